@@ -1,0 +1,11 @@
+namespace CyveZo.XPlatform.RemoteCommunication.Contracts.Ble
+{
+    /// <summary>
+    /// Scanning status, as reported by ScanStateChanged.
+    /// </summary>
+    public enum ScanState
+    {
+        Scanning,
+        NotScanning
+    }
+}

@@ -1,0 +1,35 @@
+using CyveZo.XPlatform.BleIdentifier.Attributes;
+
+namespace CyveZo.XPlatform.BleIdentifier
+{
+    /// <summary>
+    /// The algorithm package of a device.
+    /// </summary>
+    public enum AlgoPackage : byte
+    {
+        /// <summary>
+        /// No member has TargetOrganization, so every algorithm package is listed for every
+        /// organization.
+        /// </summary>
+        [BlePropertyInformation("P6", "Palpatine6")]
+        Palpatine6 = 0,
+
+        [BlePropertyInformation("D1", "Dooku1")]
+        Dooku1 = 1,
+
+        [BlePropertyInformation("D2", "Dooku2")]
+        Dooku2 = 2,
+
+        [BlePropertyInformation("M1", "Mystique1")]
+        Mystique1 = 3,
+
+        [BlePropertyInformation("D3", "Dooku3")]
+        Dooku3 = 4,
+
+        [BlePropertyInformation("F5", "Farlander5")]
+        Farlander5 = 5,
+
+        [BlePropertyInformation("G1", "Grievous1")]
+        Grievous1 = 6
+    }
+}

@@ -1,0 +1,37 @@
+using CyveZo.XPlatform.BleIdentifier.Attributes;
+using CyveZo.XPlatform.BleIdentifier.Organization;
+
+namespace CyveZo.XPlatform.BleIdentifier
+{
+    /// <summary>
+    /// The battery size of a device.
+    /// </summary>
+    public enum BatterySize : byte
+    {
+        /// <summary>
+        /// Abbreviations are compared as text, so the code must match exactly, for example "10A".
+        /// </summary>
+        [BlePropertyInformation("13", "Size 13")]
+        Size13 = 0,
+
+        [BlePropertyInformation("312", "Size 312")]
+        Size312 = 1,
+
+        [BlePropertyInformation("10A", "Size 10A")]
+        Size10A = 2,
+
+        [BlePropertyInformation("675", "Size 675")]
+        Size675 = 3,
+
+        [BlePropertyInformation("45", "Size 45")]
+        Size45 = 4,
+
+        /// <summary>
+        /// Listed only when Callano or no organization is requested. Values 5 and 6 are unused. The
+        /// lowercase "ctm" must match exactly.
+        /// </summary>
+        [TargetOrganization(Organizations.Callano)]
+        [BlePropertyInformation("ctm", "Custom")]
+        Custom = 7
+    }
+}

@@ -1,0 +1,15 @@
+using System.Linq;
+
+namespace Nibelung.Domain.DataTypes
+{
+    public class CompleteUuid32DataType : UuidListBaseType<Uuid32>
+    {
+        /// <summary>
+        /// The whole payload is reversed before the base splits it into 4-byte UUIDs.
+        /// </summary>
+        public CompleteUuid32DataType(byte[] data)
+            : base(DataFieldType.CompleteUuid32, data.Reverse().ToArray(), 32)
+        {
+        }
+    }
+}

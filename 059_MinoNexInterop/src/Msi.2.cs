@@ -1,0 +1,191 @@
+using System.Collections.Generic;
+using System.Text;
+using System.Collections;
+
+namespace MinoNex.Interop
+{
+	public static partial class Msi	
+	{
+		/// <summary>
+		/// Lazy iterator: native calls run only as the caller enumerates, and a null or empty code
+		/// yields nothing.
+		/// </summary>
+		public static IEnumerable<string> EnumClients(string componentCode)
+		{
+			if (!string.IsNullOrEmpty(componentCode))
+			{
+				Error error = Error.Success;
+
+				for (int i = 0; Error.Success == error; ++i)
+				{
+					// 39 characters hold a 38-character braced GUID plus its terminator.
+					StringBuilder productCode = new StringBuilder(39);
+					error = NativeMethods.MsiEnumClients(componentCode, i, productCode);
+
+					if (Error.Success == error)
+					{
+						yield return productCode.ToString(0, GuidLength);
+					}
+				}
+
+				// NoMoreItems is the normal end of the list; any other failure is raised after the
+				// items already yielded.
+				if (Error.NoMoreItems != error)
+				{
+					Check(error);
+				}
+			}
+		}
+		
+		public static IEnumerable<ComponentQualifier> EnumComponentQualifiers(string componentCode)
+		{
+			if (!string.IsNullOrEmpty(componentCode))
+			{
+				Error error = Error.Success;
+				int qualifierBufferSize = DefaultBufferSize;
+				StringBuilder qualifier = new StringBuilder(qualifierBufferSize);
+				int applicationDataBufferSize = DefaultBufferSize;
+				StringBuilder applicationData = new StringBuilder(applicationDataBufferSize);
+
+				for (int index = 0; Error.Success == error; ++index)
+				{
+					// The sizes are reset on each pass because the native call overwrites them
+					// with the lengths it wrote.
+					qualifierBufferSize = DefaultBufferSize;
+					qualifier.EnsureCapacity(qualifierBufferSize);
+					applicationDataBufferSize = DefaultBufferSize;
+					applicationData.EnsureCapacity(applicationDataBufferSize);
+
+					error = NativeMethods.MsiEnumComponentQualifiers(componentCode, index, qualifier, ref qualifierBufferSize, applicationData, ref applicationDataBufferSize);
+					if (Error.MoreData == error)
+					{
+						// One extra character is added to each buffer for the terminator before
+						// the call is retried.
+						qualifier.EnsureCapacity(++qualifierBufferSize);
+						applicationData.EnsureCapacity(++applicationDataBufferSize);
+						error = NativeMethods.MsiEnumComponentQualifiers(componentCode, index, qualifier, ref qualifierBufferSize, applicationData, ref applicationDataBufferSize);
+					}
+
+					if (Error.Success == error)
+					{
+						yield return new ComponentQualifier(qualifier.ToString(0, qualifierBufferSize), applicationData.ToString(0, applicationDataBufferSize));
+					}
+				}
+
+				// An unknown component is treated as an empty list instead of an error.
+				if (Error.UnknownComponent != error && Error.NoMoreItems != error)
+				{
+					Check(error);
+				}
+			}
+		}
+		
+		public static IEnumerable<string> EnumComponents()
+		{
+			Error error = Error.Success;
+			StringBuilder componentCode = new StringBuilder(39);
+
+			for (int index = 0; Error.Success == error; ++index)
+			{
+				error = NativeMethods.MsiEnumComponents(index, componentCode);
+
+				if (Error.Success == error)
+				{
+					yield return componentCode.ToString(0, GuidLength);
+				}
+			}
+
+			if (Error.NoMoreItems != error)
+			{
+				Check(error);
+			}
+		}
+
+		public static IEnumerable<FeatureParent> EnumFeatures(string productCode)
+		{
+			StringBuilder featureCode = new StringBuilder(39);
+			StringBuilder parentCode = new StringBuilder(39);
+			Error error = Error.Success;
+
+			for (int index = 0; Error.Success == error; ++index)
+			{
+				error = NativeMethods.MsiEnumFeatures(productCode, index, featureCode, parentCode);
+
+				if (Error.Success == error)
+				{
+					// The whole buffer is converted because feature names are not fixed-length
+					// GUIDs.
+					yield return new FeatureParent(featureCode.ToString(), parentCode.ToString());
+				}
+			}
+
+			if (Error.NoMoreItems != error)
+			{
+				Check(error);
+			}
+		}
+		
+		public static IEnumerable<PatchTransforms> EnumPatches(string productCode)
+		{
+			StringBuilder patchCode = new StringBuilder(39);
+			int transformsCount = DefaultBufferSize;
+			StringBuilder transforms = new StringBuilder(transformsCount);
+			Error error = Error.Success;
+
+			for (int index = 0; Error.Success == error; ++index)
+			{
+				transformsCount = DefaultBufferSize;
+				transforms.EnsureCapacity(transformsCount);
+				error = NativeMethods.MsiEnumPatches(productCode, index, patchCode, transforms, ref transformsCount);
+
+				if (Error.MoreData == error)
+				{
+					transforms.EnsureCapacity(++transformsCount);
+					error = NativeMethods.MsiEnumPatches(productCode, index, patchCode, transforms, ref transformsCount);
+				}
+
+				if (Error.Success == error)
+				{
+					yield return new PatchTransforms(patchCode.ToString(0, GuidLength), transforms.ToString());
+				}
+			}
+
+			if (Error.NoMoreItems != error)
+			{
+				Check(error);
+			}
+		}
+
+		public static IEnumerable<PatchContext> EnumPatches(string productCode, string userSid, InstallContext context, PatchState filter)
+		{
+			StringBuilder patchCode = new StringBuilder(39);
+			StringBuilder targetSid = new StringBuilder(32768);
+			int targetSidLen = targetSid.Capacity;
+			InstallContext targetCtx;
+			Error error = Error.Success;
+
+			// The index == 0 clause makes the first call run whatever error holds.
+			for (int index = 0; index == 0 || error == Error.Success ; ++index)
+			{
+				targetSidLen = targetSid.Capacity;
+				 error = NativeMethods.MsiEnumPatchesEx(productCode, userSid, context, filter, index,
+					patchCode, targetSid, out targetSidLen, out targetCtx);
+
+				// On UnknownProduct the buffers may not hold fresh data, yet an item is still
+				// yielded from them.
+				if (Error.Success == error || Error.UnknownProduct == error) // UnknownProduct is for consistency with EnumProducts since it typically is followed by NoMoreItems
+				{
+					yield return new PatchContext(patchCode.ToString(0, GuidLength),
+						targetSid.ToString(0, targetSidLen),
+						targetCtx);
+				}
+			}
+
+			// UnknownProduct ends the enumeration without raising an error.
+			if (Error.NoMoreItems != error && Error.UnknownProduct != error)
+			{
+				Check(error);
+			}
+		}
+	}
+}

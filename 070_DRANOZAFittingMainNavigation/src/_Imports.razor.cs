@@ -1,0 +1,4 @@
+namespace DRANOZA.Fitting.MainNavigation
+{
+    public partial class _Imports { }
+}

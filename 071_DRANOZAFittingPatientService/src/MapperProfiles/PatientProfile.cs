@@ -1,0 +1,13 @@
+using AutoMapper;
+
+namespace DRANOZA.Fitting.PatientService.MapperProfiles
+{
+    public class PatientProfile : Profile
+    {
+        public PatientProfile()
+        {
+            // ReverseMap also allows mapping the app patient back to the domain patient.
+            CreateMap<CyveZo.Fuse2.Domain.Patient, Patient>().ReverseMap();
+        }
+    }
+}

@@ -1,0 +1,12 @@
+namespace DRANOZA.Web.Discovery
+{
+    /// <summary>
+    /// Empty class holding the namespace for the Razor imports; it has no behaviour of its own.
+    /// </summary>
+    public class _Imports
+    {
+        protected void Execute()
+        {
+        }
+    }
+}

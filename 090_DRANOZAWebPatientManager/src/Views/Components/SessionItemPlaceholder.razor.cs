@@ -1,0 +1,8 @@
+using Microsoft.AspNetCore.Components;
+
+namespace DRANOZA.Web.PatientManager.Views.Components;
+
+public partial class SessionItemPlaceholder : ComponentBase
+{
+    
+}

@@ -1,0 +1,23 @@
+using System.Runtime.CompilerServices;
+
+namespace CyveZo.Fuse3.Automation.Connection;
+
+/// <summary>
+/// Reconfigure items per side, nested under the connection group.
+/// </summary>
+public static class ReconfigureAutomationIds
+{
+    internal static string ConstructAutomationId([CallerMemberName] string id = "")
+    {
+        return ConnectionAutomationIds.ConstructAutomationId(id, "ReconfigureAutomationIds");
+    }
+
+    public static string GetItemsAutomationIds(string side, params string[] items)
+    {
+        return Automation.ConstructAutomationId(ItemsAutomationIds, side, items);
+    }
+
+    public static readonly string Items = ConstructAutomationId();
+    public static readonly string ItemsAutomationIds = ConstructAutomationId();
+    public static readonly string ReconfigureWarningMsg = ConstructAutomationId();
+}

@@ -1,0 +1,63 @@
+using System;
+using System.Reflection;
+using System.Windows;
+using System.Windows.Media;
+using CyveZo.Fuse3.Dialogs.Interfaces;
+using CyveZo.Fuse3.Dialogs.Interfaces.PrismFork;
+using CyveZo.XPlatform.Logging.Interfaces;
+using Prism.Ioc;
+using Prism.Modularity;
+
+namespace CyveZo.Fuse3.Dialogs.WPF
+{
+    public class DialogModule : IModule
+    {
+        private readonly ILogger _Logger;
+
+        public DialogModule(ILogger logger)
+        {
+            _Logger = logger;
+        }
+
+        public void RegisterTypes(IContainerRegistry containerRegistry)
+        {
+            containerRegistry.Register<ICyveZoDialogService, CyveZoDialogService>();
+            containerRegistry.Register<IDialogServiceFork, DialogServiceFork>();
+            // Runs at Background priority after registration and works on private PresentationCore
+            // static members through reflection. Every missing member is skipped, and all
+            // exceptions are swallowed, so startup never fails here.
+            Application.Current.Dispatcher.BeginInvoke(() =>
+            {
+                const string dependency_name = "PresentationCore";
+                try
+                {
+                    var type = Type.GetTypeFromProgID(dependency_name);
+                    if (type == null)
+                    { type = typeof(VisualTreeHelper).GetTypeInfo().Assembly.GetType(dependency_name); }
+                    var field = type.GetField("_smallCaptionHeight", BindingFlags.NonPublic | BindingFlags.Static);
+                    if (field != null)
+                    {
+                        var cacheField = field.GetValue(null);
+                        var updateField = type.GetField("_cacheValid", BindingFlags.NonPublic | BindingFlags.Static);
+                        if (updateField != null)
+                        {
+                            // Clears the cache-valid flag and then calls the small-caption getter,
+                            // which takes one argument (0). The newer method name is tried first,
+                            // then the older one.
+                            updateField.SetValue(null, false);
+                            var getCachedSmallCaptionSizeAndFlagsMethod = type.GetMethod("GetCachedSmallCaptionSizeAndFlags", BindingFlags.NonPublic | BindingFlags.Static)
+                                                    ?? type.GetMethod("GetCachedSmallCaptionSize", BindingFlags.NonPublic | BindingFlags.Static);
+                            getCachedSmallCaptionSizeAndFlagsMethod?.Invoke(null, new object[] { 0 });
+                        }
+                    }
+                }
+                catch { }
+            }, System.Windows.Threading.DispatcherPriority.Background);
+        }
+
+        public void OnInitialized(IContainerProvider containerProvider)
+        {
+            _Logger?.Log("DialogModule loaded successfully", Category.Info);
+        }
+    }
+}

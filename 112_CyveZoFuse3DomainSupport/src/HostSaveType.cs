@@ -1,0 +1,11 @@
+namespace CyveZo.Fuse3.DomainSupport;
+
+/// <summary>
+/// The explicit numbers keep stored values stable if members are reordered.
+/// </summary>
+public enum HostSaveType
+{
+    InOffice=0,
+    RemoteFineTuning=1,
+    LiveAssist=2
+}

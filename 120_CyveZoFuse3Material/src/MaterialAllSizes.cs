@@ -1,0 +1,23 @@
+namespace CyveZo.Fuse3.Material
+{
+    /// <summary>
+    /// Auto is first so it is the default; None is a separate choice from Auto, and the rest ascend
+    /// from XXXSmall to XXXLarge.
+    /// </summary>
+    public enum MaterialAllSizes
+    {
+        Auto,
+
+        None,
+
+        XXXSmall,
+        XXSmall,
+        XSmall,
+        Small,
+        Medium,
+        Large,
+        XLarge,
+        XXLarge,
+        XXXLarge,
+    }
+}

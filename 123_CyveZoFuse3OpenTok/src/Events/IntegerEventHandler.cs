@@ -1,0 +1,11 @@
+using CyveZo.Fuse3.Shared.Common;
+
+namespace CyveZo.Fuse3.OpenTok.Events
+{
+    /// <summary>
+    /// Integer event handler
+    /// </summary>
+    /// <param name="sender">Sender</param>
+    /// <param name="e">Event arguments</param>
+    public delegate void IntegerEventHandler(object sender, EventArgs<int> e);
+}

@@ -1,0 +1,15 @@
+using CyveZo.Fuse3.OpenTok.Models;
+using CyveZo.Fuse3.Shared.Common;
+
+namespace CyveZo.Fuse3.OpenTok.Events
+{
+    /// <summary>
+    /// OpenTok Screen Sharing Capability response event handler
+    /// </summary>
+    /// <param name="sender">Sender</param>
+    /// <param name="e">Event arguments</param>
+    public delegate void OpenTokScreenSharingCapabilityResponseEventHandler(
+        object sender,
+        EventArgs<OpenTokScreenSharingCapabilityResponse> e)
+        ;
+}

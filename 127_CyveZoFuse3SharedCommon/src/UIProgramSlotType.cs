@@ -1,0 +1,13 @@
+namespace CyveZo.Fuse3.Shared.Common
+{
+  /// <summary>
+  /// Regular is the default value. Reordering members changes the stored numbers.
+  /// </summary>
+  public enum UIProgramSlotType
+  {
+    Regular,
+    Phone,
+    BlueToothBridge,
+    SAS,
+  }
+}

@@ -1,0 +1,12 @@
+using CyveZo.XPlatform.Common.VisualRepresentations.Thicknesses;
+
+namespace CyveZo.Fuse3.Theme.JALLERIX.GartaVan;
+
+/// <summary>
+/// Border widths for the GartaVan edition: 1.0 for small and 2.0 for large, applied on every side.
+/// </summary>
+public static class BrandCyveZoThicknesses
+{
+    public static readonly CyveZoThickness SmallBorderCyveZoThickness = new CyveZoThickness(1.0);
+    public static readonly CyveZoThickness LargeBorderCyveZoThickness = new CyveZoThickness(2.0);
+}

@@ -1,0 +1,17 @@
+using System.Reflection;
+
+namespace CyveZo.Fuse3.Theme.JALLERIX.Obrirex;
+
+/// <summary>
+/// Brand name for Obrirex, used to choose its images.
+/// </summary>
+public static class BrandStringImages
+{
+    public static readonly Assembly Assembly = typeof(BrandStringImages).GetTypeInfo().Assembly;
+    
+    /// <summary>
+    /// Must match how the brand's image resources are named.
+    /// </summary>
+    public static readonly string Brand = "Obrirex";
+    
+}

@@ -1,0 +1,57 @@
+using CyveZo.Ratatosk.Product;
+
+using System.Collections.Generic;
+
+namespace CyveZo.Algorithm.Dooku1
+{
+    public class AutoSteering : BlackboardComponent
+    {
+        /// <summary>
+        /// Input modes missing from this table map to "Off". SpatialHearingLiteFocus deliberately
+        /// shares the "SpatialHearingLite" steering name, so the two input modes cannot be told
+        /// apart by the steering value.
+        /// </summary>
+        private static readonly Dictionary<InputModeType, string> AutoSteeringMode = new Dictionary<InputModeType, string>
+        {
+            { InputModeType.SoftSwitching, "SoftSwitching" },
+            { InputModeType.BASS3Monitor, "BASS3Monitor" },
+            { InputModeType.BASS3Focus, "BASS3Focus" },
+            { InputModeType.BASS2Monitor, "BASS2Monitor" },
+            { InputModeType.BASS2FocusHyperCardioid, "BASS2FocusHyperCardioid" },
+            { InputModeType.BASS4Monitor, "BASS4Monitor" },
+            { InputModeType.BASS4Focus, "BASS4Focus" },
+            { InputModeType.BASS45Monitor, "BASS45Monitor" },
+            { InputModeType.BASS45Focus, "BASS45Focus" },
+            { InputModeType.SpatialHearingLite, "SpatialHearingLite" },
+            { InputModeType.SpatialHearingLiteFocus, "SpatialHearingLite" }
+        };
+
+        public static void ChangeAutoSteeringMode(string inputMode, out string autoSteering_Mode)
+        {
+            InputModeType inputModeEnum = InputModeTypeConverter.ConvertToInputMode(inputMode);
+            // A lookup miss returns "Off" rather than throwing, so any unlisted mode switches
+            // steering off.
+            autoSteering_Mode = AutoSteeringMode.ContainsKey(inputModeEnum) ? AutoSteeringMode[inputModeEnum] : "Off";
+        }
+
+        public static void ChangeBilateralCompressionMode(string inputMode, out bool bilcompEnable)
+        {
+            InputModeType inputModeEnum = InputModeTypeConverter.ConvertToInputMode(inputMode);
+            switch (inputModeEnum)
+            {
+                case InputModeType.BASS4Monitor:
+                case InputModeType.BASS4Focus:
+                case InputModeType.BASS45Monitor:
+                case InputModeType.BASS45Focus:
+                // SpatialHearingLiteFocus is not listed and falls to false, even though it steers
+                // the same as SpatialHearingLite.
+                case InputModeType.SpatialHearingLite:
+                    bilcompEnable = true;
+                    break;
+                default:
+                    bilcompEnable = false;
+                    break;
+            }
+        }
+    }
+}

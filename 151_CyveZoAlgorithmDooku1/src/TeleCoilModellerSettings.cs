@@ -1,0 +1,38 @@
+using CyveZo.Ratatosk.Product;
+
+
+namespace CyveZo.Algorithm.Dooku1
+{
+    /// <summary>
+    /// Low-frequency defaults are the same, 64 to 400, for every bandwidth.
+    /// </summary>
+    [PropertyAttribute("LFCosineWindowFMinTeleCoil", typeof(BandwidthSettings[]), FromConfiguration = true,
+        CustomSerializerType = typeof(BandwidthSettingsSerializer),
+        IsShared = true, DefaultValue = "{6kHz:64,7kHz:64,8kHz:64,9kHz:64,10kHz:64}")]
+    [PropertyAttribute("LFCosineWindowFMaxTeleCoil", typeof(BandwidthSettings[]), FromConfiguration = true,
+        CustomSerializerType = typeof(BandwidthSettingsSerializer),
+        IsShared = true, DefaultValue = "{6kHz:400,7kHz:400,8kHz:400,9kHz:400,10kHz:400}")]
+    [PropertyAttribute("HFCosineWindowFMinTeleCoil", typeof(BandwidthSettings[]), FromConfiguration = true,
+        CustomSerializerType = typeof(BandwidthSettingsSerializer),
+        IsShared = true, DefaultValue = @"{6kHz:7400,7kHz:7812, 8kHz:8600, 9kHz:9600, 10kHz:9800}")]
+    [PropertyAttribute("HFCosineWindowFMaxTeleCoil", typeof(BandwidthSettings[]), FromConfiguration = true,
+        CustomSerializerType = typeof(BandwidthSettingsSerializer),
+        IsShared = true, DefaultValue = @"{6kHz:9000,7kHz:10417, 8kHz:10417, 9kHz:10417, 10kHz:10417}")]
+    public class TeleCoilModellerSettings : BlackboardComponent
+    {
+        public TeleCoilModellerSettings() : base()
+        {
+        }
+    }
+
+    /// <summary>
+    /// Declared order fixes the numeric values 0 to 3.
+    /// </summary>
+    public enum ProgressState
+    {
+        Stopped,
+        Started,
+        AlmostFinish,
+        Finish
+    }
+}

@@ -1,0 +1,19 @@
+namespace CyveZo.Algorithm.Dooku3
+{
+    /// <summary>
+    /// These are plain codes, not bit flags. TypeOmni | TypeOmniAndDual gives 3, which is
+    /// TypeOmniAndTriple.
+    /// </summary>
+    public enum DfsType
+    {
+        TypeEmpty = 0,
+        TypeOmni = 1,
+        TypeOmniAndDual = 2,
+        TypeOmniAndTriple = 3,
+        TypeOmniAndDualAndTriple = 4,
+        TypeTeleCoil = 5,
+        TypeAocc = 6,
+        TypeOmniAndAocc = 7,
+        TypeDualAndAocc = 8
+    }
+}

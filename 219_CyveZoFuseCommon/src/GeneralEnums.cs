@@ -1,0 +1,132 @@
+using CyveZo.Fuse.Common.Psap;
+
+namespace CyveZo.Fuse.Common
+{
+    public enum ClientFittingMode
+    {
+        Adult,
+        Baby,
+        School,
+        Teen
+    }
+
+    public enum CommunicationInterfaceType { Wired, Wireless }
+
+    public enum CouplerTypes { InsertionGain, TwoCCGain, Coupler_OES }
+
+    public enum CurveCompressionMode
+    {
+        WDRC,
+        SemiLinear,
+        Linear,
+    }
+
+    public enum CurveTypes
+    {
+        Undefined,
+        AirConduction,
+        AirConduction_Masked,
+        BoneConduction,
+        BoneConduction_Masked,
+        UCL,
+        MCL,
+        LDL,
+        Response,
+        Gain,
+        MPO,
+        CR,
+        MSG,
+        MaxGain,
+        DFS,
+        Offset,
+        InSituAirConduction,
+        Tsg,
+        TubeCalibration,
+        REUR,
+        REIR,
+        Target,
+        RECD,
+        REUG,
+        DisplayMPO,
+        InSituUCL,
+        HearingArea,
+        SpeechWR
+    }
+
+    /// <summary>
+    /// Custom service command codes; must stay within 128 to 255 to be sent with
+    /// ServiceController.ExecuteCommand.
+    /// </summary>
+    public enum DataServiceCustumCommands : int
+    {
+        StopLogging = 128,
+        StartLogging = 129
+    }
+
+    public enum DeviceSaveOptions { Host, Instrument, Both }
+
+    public enum DeviceOptions
+    {
+        /// <summary>
+        /// Flag values; TSG and AVC skip 0x10 to 0x80.
+        /// </summary>
+        None = 0x00,
+        VC = 0x01,
+        DAI = 0x02,
+        Telecoil = 0x04,
+        PushButton = 0x08,
+        TSG = 0x0100,
+        AVC = 0x0200,
+
+        /// <summary>
+        /// All is the sum of every flag (0x030F); a new flag must be added here too.
+        /// </summary>
+        All = PushButton + Telecoil + DAI + VC + TSG + AVC
+    }
+
+    /// <summary>
+    /// Flag-style values starting at 1, so no member equals 0.
+    /// </summary>
+    public enum DialogImages { NoImage = 0x01, Information = 0x02, Warning = 0x04, Question = 0x08, Error = 0x010 }
+
+    public enum EarPiece
+    {
+        FoamTip,
+        OwnMold,
+    }
+
+    public enum EarSide
+    {
+        /// <summary>
+        /// Bit values: BOTH_EARS is 3, LEFT_EAR | RIGHT_EAR.
+        /// </summary>
+        NO_EARS = 0,
+        LEFT_EAR = 1,
+        RIGHT_EAR = 2,
+        BOTH_EARS = 3
+    }
+
+    public enum EnvironmentListType
+    {
+        INCLUDES,
+        EXCLUDES
+    }
+
+    public enum ExpressFitWindowState
+    {
+        ExpressFitFull,
+        ExpressFitNoCalibration,
+        ExpressFitNoAutoREM,
+        ExpressFitBasic
+    }
+
+    public enum DeviceUpdateNeeded
+    {
+        None,
+        Minor,
+        Major,
+        NotSupported,
+    }
+
+    public enum EVFTType { Undefined, Volume, PNR }
+}

@@ -1,0 +1,14 @@
+using System.Collections.Generic;
+using CyveZo.Fuse.Common;
+using CyveZo.Fuse.Common.XmlSerializable;
+
+namespace CyveZo.Fuse.Domain.Interfaces
+{
+    public interface INoahHost : IHost
+    {
+        /// <summary>
+        /// Returns a list that may be empty.
+        /// </summary>
+        List<RealEarMeasurementData> LoadRealEarMeasurementData();
+    }
+}

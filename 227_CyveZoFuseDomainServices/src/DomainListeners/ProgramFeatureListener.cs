@@ -1,0 +1,96 @@
+using CyveZo.Fuse.Common;
+using CyveZo.Fuse.Domain.Interfaces;
+using CyveZo.Fuse.DomainFeature.Interfaces;
+using CyveZo.Fuse.DomainServices.Common;
+using System;
+using System.Collections.Generic;
+using System.ComponentModel;
+
+namespace CyveZo.Fuse.DomainServices.DomainListeners
+{
+	/// <summary>
+	/// Watches a single feature, chosen by id, in the current program's environment, and moves to
+	/// the new one whenever the environment changes.
+	/// </summary>
+	internal class ProgramFeatureListener : EnvironmentListener
+	{
+		private readonly   string        _FeatureId;
+
+		public event Action<EarSide> ProgramFeatureChanged;
+
+		public ProgramFeatureListener(ISession session, string featureId, SessionValidator sessionValidator = null) :
+			base(session, sessionValidator)
+		{
+			// Unlike the hearing-instrument version, an empty id is also rejected here.
+			Validator.VerifyNotNullOrEmpty(featureId);
+			_FeatureId = featureId;
+			
+			// EnvironmentChanged is raised both for environment changes and for program or product
+			// changes, so this one hook covers every level above.
+			EnvironmentChanged += HandleParentChanged;
+		}
+
+		// ----
+		// Listener
+		// ----
+		public override void Attach()
+		{
+			base.Attach();
+			Attach(EarSide.Left);
+			Attach(EarSide.Right);
+		}
+
+		public override void Detach()
+		{
+			base.Detach();
+			Detach(EarSide.Left);
+			Detach(EarSide.Right);
+		}
+
+		// ----
+		// Attach and Dictachables
+		// ----
+		private readonly Dictionary<EarSide, PropertyChangedEventHandler> _Handlers = new Dictionary<EarSide, PropertyChangedEventHandler>();
+		/// <summary>
+		/// A single field is shared by both ears, so the last ear attached holds the feature and
+		/// detaching either ear drops it.
+		/// </summary>
+		private IFeature _CachedFeature;
+
+		private void Attach(EarSide side)
+		{
+			if (!SessionValidator.IsFeaturesValid(side)) return;
+
+			_Handlers[side] = (o, e) => { RaiseFeatureChanged(side); };
+			Domain.Features features = SessionReference.GetActiveProduct(side).CurrentProgram.Environment.Features;
+			if (features.ContainsKey(_FeatureId))
+			{
+				_CachedFeature = features[_FeatureId];
+				_CachedFeature.PropertyChanged += _Handlers[side];
+			}
+		}
+
+		private void Detach(EarSide side)
+		{
+			if (_CachedFeature != null && _Handlers.ContainsKey(side) && _Handlers[side] != null)
+			{
+				_CachedFeature.PropertyChanged -= _Handlers[side];
+				_CachedFeature = null;
+			}
+		}
+
+		// ----
+		// Events
+		// ----
+		private void HandleParentChanged(EarSide side)
+		{
+			Detach(side);
+			Attach(side);
+			RaiseFeatureChanged(side);
+		}
+		private void RaiseFeatureChanged(EarSide side)
+		{
+			ProgramFeatureChanged?.Invoke(side);
+		}
+	}
+}

@@ -1,0 +1,53 @@
+namespace CyveZo.Fuse.DomainSupport
+{
+	using CyveZo.Fuse.Common;
+	using CyveZo.Fuse.Support;
+	using System;
+
+	public class RulePreferenceValue : PreferenceValue, ICloneable
+	{
+		public bool IsDirty { get; set; }
+		public FittingRuleTypes Type { get; set; }
+		public CurveCollection Offsets { get; set; }
+		public double SoftTargetCoefficient { get; set; }
+		public double LoudTargetCoefficient { get; set; }
+		public bool IsPediatricFitSupported 
+		{ 
+			get 
+			{ 
+				return Type == FittingRuleTypes.PedV1 || Type == FittingRuleTypes.NALPed || Type == FittingRuleTypes.PedV1_1 || Type == FittingRuleTypes.npsPed;
+			} 
+		}
+
+		public bool IsCustom
+		{
+			get
+			{
+				// Enum.Parse throws if ID is not a FittingRuleTypes name, so this only returns
+				// true for a numeric ID that maps to no named member.
+				return !Enum.IsDefined(typeof(FittingRuleTypes), Enum.Parse(typeof(FittingRuleTypes), ID));
+			}
+		}
+
+		public RulePreferenceValue() { }
+
+		public RulePreferenceValue(SourcePreference source)
+			: base(source)
+		{
+
+		}
+
+		public object Clone()
+		{
+			// The instance copy alone is not relied on; ID, Source, Name and Description are
+			// reassigned afterwards, with Name and Description cloned separately.
+			RulePreferenceValue rulePreference = Utils.CloneInstance(this) as RulePreferenceValue;
+			rulePreference.ID = this.ID;
+			rulePreference.Source = this.Source;
+			rulePreference.Name = Utils.Clone(this.Name) as ObjectName;
+			rulePreference.Description = Utils.Clone(this.Description) as ObjectName;
+
+			return rulePreference;
+		}
+	}
+}

@@ -1,0 +1,9 @@
+namespace CyveZo.Fuse.TextBaseWizard
+{
+    /// <summary>
+    /// Linear and pediatric exclusion come from the inherited run time flags.
+    /// </summary>
+    public class TextWizardCategory:TextBaseWizardRunTimeFilter
+    {
+    }
+}

@@ -1,0 +1,36 @@
+using System.Collections.Generic;
+using Prism.Regions;
+using CyveZo.Fuse3.Logging.Interfaces;
+using CyveZo.Fuse2.StateMachineCore;
+using CyveZo.Fuse2.UICommon;
+
+namespace CyveZo.Fuse2.ExpressFit.ExpressFitStateMachine.States
+{
+    /// <summary>
+    /// This is shown when detection fails. The retry path always re-enters ConnectionSuperState.
+    /// </summary>
+    public class DetectionFailedState : ExpressFitViewState
+    {
+        public DetectionFailedState(IExpressFitContext context, ICyveZoLogger logger, IRegionManager regionManager,ISyneNia navigation)
+            : base(context, logger, regionManager,navigation)
+        {
+        }
+
+        protected override SortedSet<Transition> BuildTransitions()
+        {
+            var transitions = new SortedSet<Transition> {
+                                                            new Transition(1)
+                                                            {
+                                                                Condition = Transition.Always,
+                                                                State = typeof (ConnectionSuperState),
+                                                            },
+                                                        };
+            return transitions;
+        }
+
+        protected override string ViewName()
+        {
+            return "DetectionFailedView";
+        }
+    }
+}

@@ -1,0 +1,8 @@
+using CyveZo.XPlatform.Common;
+
+namespace CyveZo.Fuse2.FittingFrameWorkAPI.Interfaces;
+
+/// <summary>
+/// Receiver Status changed event handler
+/// </summary>
+public delegate void ReceiverStatusChangedHandler(EarSide side);

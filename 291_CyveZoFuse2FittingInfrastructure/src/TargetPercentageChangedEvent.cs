@@ -1,0 +1,13 @@
+using Prism.Events;
+using CyveZo.XPlatform.Common;
+
+namespace CyveZo.Fuse2.FittingInfrastructure
+{
+    /// <summary>
+    /// Screens subscribe to this to learn the new target percentage; the payload is the value
+    /// itself, not a delta.
+    /// </summary>
+    public class TargetPercentageChangedEvent : PubSubEvent<TargetPercentage>
+    {
+    }
+}

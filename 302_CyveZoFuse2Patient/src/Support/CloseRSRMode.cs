@@ -1,0 +1,11 @@
+namespace CyveZo.Fuse2.Patient.Support
+{
+    /// <summary>
+    /// Display mode of the close request dialog.
+    /// </summary>
+    public enum CloseRSRMode
+    {
+        Request,
+        Processing,
+    }
+}

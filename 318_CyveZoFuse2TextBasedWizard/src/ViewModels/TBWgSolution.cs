@@ -1,0 +1,16 @@
+using CyveZo.Fuse3.DomainSupport;
+using CyveZo.Fuse3.Presentation.Base;
+
+namespace CyveZo.Fuse2.TextBasedWizard.ViewModels
+{
+    /// <summary>
+    /// Holds the domain solution and its ear side; there is no further level below it.
+    /// </summary>
+    public class TBWgSolution : TBWgBase
+    {
+        public TBWgSolution() : base()
+        { }
+
+        public TBWSolution FuseSolution { get; set; }
+    }
+}

@@ -1,0 +1,19 @@
+using System;
+using System.Collections.Generic;
+using System.Xml.Serialization;
+
+namespace CyveZo.Fuse2.Theming.Serializable.Resource
+{
+    /// <summary>
+    /// Root of a XAML ResourceDictionary that holds only CornerRadius elements.
+    /// </summary>
+    [Serializable()]
+    [XmlRoot(Namespace="http://schemas.microsoft.com/winfx/2006/xaml/presentation",ElementName="ResourceDictionary")]
+    public class CornerRadiusResourceDictionary
+    {
+        [XmlElement("CornerRadius")]
+        public List<CornerRadiusResource> CornerRadii { get; set; }
+
+        public CornerRadiusResourceDictionary() { }
+    }
+}

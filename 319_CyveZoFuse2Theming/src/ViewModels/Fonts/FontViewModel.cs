@@ -1,0 +1,46 @@
+using CyveZo.Fuse2.Theming.ViewModels.Support;
+using CyveZo.Fuse2.UICommon;
+
+namespace CyveZo.Fuse2.Theming.ViewModels.Fonts
+{
+    public class FontViewModel : NavigationBaseViewModel
+    {
+        #region Constructor
+        public FontViewModel() : this(null) { }
+        public FontViewModel(ISyneNia syneNia) : base(syneNia, "Font") { }
+        #endregion
+
+        #region RegionContextBaseViewModel Override
+        public override void Initialize()
+        {
+            if (IsInitialized == false)
+            {
+                base.Initialize();
+                // With no region context the menu starts in None mode, which hides the font sizing
+                // item.
+                UserMode(RegionContext != null ? RegionContext.UserMode : Serializable.Configuration.UserModes.None);
+                IsInitialized = true;
+            }
+        }
+        public override void Dispose()
+        {
+            if (IsInitialized == true)
+            {
+                base.Dispose();
+
+                IsInitialized = false;
+            }
+        }
+        public override void UserMode(Serializable.Configuration.UserModes? userMode)
+        {
+            base.UserMode(userMode);
+            if (userMode.HasValue == true)
+            {
+                // The FontSize item is shown only for user modes at CyveZoPartner or above,
+                // based on the order of the enum values.
+                SetNavigationItemVisibility("FontSize", userMode.Value >= Serializable.Configuration.UserModes.CyveZoPartner);
+            }
+        }
+        #endregion
+    }
+}

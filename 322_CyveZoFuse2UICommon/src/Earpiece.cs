@@ -1,0 +1,14 @@
+using CyveZo.XPlatform.Common;
+
+namespace CyveZo.Fuse2.UICommon
+{
+    /// <summary>
+    /// Earpiece type with its display name.
+    /// </summary>
+    public class Earpiece
+    {
+        public EarpieceTypes EarpieceType { get; set; }
+
+        public ObjectName EarpieceDescription { get; set; }
+    }
+}

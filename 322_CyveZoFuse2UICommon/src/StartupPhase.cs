@@ -1,0 +1,11 @@
+namespace CyveZo.Fuse2.UICommon
+{
+    /// <summary>
+    /// Startup runs in two ordered phases.
+    /// </summary>
+    public enum StartupPhase
+    {
+        Phase1,
+        Phase2
+    }
+}

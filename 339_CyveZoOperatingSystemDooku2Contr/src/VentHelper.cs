@@ -1,0 +1,51 @@
+using System.Collections.Generic;
+
+namespace CyveZo.OperatingSystem.Dooku2.Controls
+{
+    /// <summary>
+    ///     Mapping of vent type names to CommonVentType enum values
+    /// </summary>
+    public static class VentHelper
+    {
+        private static readonly Dictionary<string, CommonVentType> CommonVentTypes = new Dictionary<string, CommonVentType>
+                                                                                     {
+                                                                                         {"None", CommonVentType.NoVent},
+                                                                                         {"NoDome", CommonVentType.NoVent},
+                                                                                         {"NoVent", CommonVentType.NoVent},
+                                                                                         {"ComplyTip", CommonVentType.ComplyTip},
+                                                                                         {"Open", CommonVentType.Open},
+                                                                                         {"OpenDome", CommonVentType.Open},
+                                                                                         {"Tulip", CommonVentType.Tulip},
+                                                                                         {"TulipDome", CommonVentType.Tulip},
+                                                                                         {"Power", CommonVentType.Power},
+                                                                                         {"PowerDome", CommonVentType.Power},
+                                                                                         {"Standard", CommonVentType.Standard},
+                                                                                         {"StandardDome", CommonVentType.Standard},
+                                                                                         {"DoubleDome", CommonVentType.Double},
+                                                                                         {"Pressure", CommonVentType.Pressure},
+                                                                                         {"Large", CommonVentType.LargeVent},
+                                                                                         {"LargeVent", CommonVentType.LargeVent},
+                                                                                         {"Medium", CommonVentType.MediumVent},
+                                                                                         {"MediumVent", CommonVentType.MediumVent},
+                                                                                         {"Small", CommonVentType.SmallVent},
+                                                                                         {"SmallVent", CommonVentType.SmallVent},
+                                                                                         { "HollowShellLargeVent", CommonVentType.HollowShellLargeVent },
+                                                                                         { "HollowShellMediumVent", CommonVentType.HollowShellMediumVent },
+                                                                                     };
+
+        /// <summary>
+        ///     Returns the common vent type based on the vent name.
+        ///     e.g. FromString("NoDome") == CommonVentType.NoVent
+        /// </summary>
+        /// <param name="vent">Vent name</param>
+        /// <returns>CommonVentType</returns>
+        public static CommonVentType FromString(string vent)
+        {
+            // Spaces and hyphens are removed and anything from the first "(" is dropped, e.g.
+            // "Open Dome (8mm)" becomes "OpenDome". Matching is case-sensitive, a null input
+            // throws, and any name not in the table maps to Unknown.
+            var ventName = vent.Replace(" ", string.Empty).Replace("-", string.Empty).Split('(')[0];
+            return CommonVentTypes.ContainsKey(ventName) ? CommonVentTypes[ventName] : CommonVentType.Unknown;
+        }
+    }
+}

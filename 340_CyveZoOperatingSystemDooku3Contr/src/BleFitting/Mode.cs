@@ -1,0 +1,19 @@
+using System;
+using CyveZo.Ratatosk.Numeric;
+using CyveZo.Ratatosk.Core;
+using static CyveZo.OperatingSystem.Dooku3.Controls.BleFitting.Description;
+
+namespace CyveZo.OperatingSystem.Dooku3.Controls.BleFitting
+{
+    /// <summary>
+    /// Flags that may be combined in one byte.
+    /// </summary>
+    [Flags]
+    public enum Mode : byte
+    {
+        HostConnectedMode = 0x01,
+        RftMode = 0x02,
+        LoadFittingBlock = 0x04,
+        SendFittingBlock = 0x08
+    }
+}

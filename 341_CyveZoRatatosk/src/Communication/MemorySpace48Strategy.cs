@@ -1,0 +1,9 @@
+namespace CyveZo.Ratatosk.Communication
+{
+	/// <summary>
+	/// Shared by implementations supporting 48bit addresses
+	/// </summary>
+	public abstract class MemorySpace48Strategy : MemorySpaceStrategy<long>
+	{
+	}
+}

@@ -1,0 +1,64 @@
+using System;
+using CyveZo.Ratatosk.Communication;
+using CyveZo.Ratatosk.Communication.Cpd.Ble;
+using Nibelung.CPD.Device;
+using CyveZo.Ratatosk.Helpers;
+using CyveZo.XPlatform.Ble.Contracts;
+
+namespace CyveZo.Ratatosk.FittingDongleDriver.Helpers
+{
+    static internal class FittingNetworkNodeExtensions
+    {
+        /// <summary>
+        /// Node must be non-null, a BLE node and authenticated.
+        /// </summary>
+        public static void ThrowIfNotAuthenticated(this FittingNetworkNode node)
+        {
+            if (node == null) { throw new ArgumentNullException("node"); }
+            node.MusBeBleNodeOrThrow();
+            if (!(node.IsAuthenticated)) { throw new InvalidOperationException("Not authenticated"); }
+
+        }
+
+        /// <summary>
+        /// First uses the device attached to the node address; if that fails, looks it up by type;
+        /// throws if both fail.
+        /// </summary>
+        public static global::Nibelung.CPD.Device.IBleDevice MustBeCpdBleNodeOrThrow(this FittingNetworkNode node)
+        {
+            if (node == null) { throw new ArgumentNullException("node"); }
+            node.MusBeBleNodeOrThrow();
+            // Shortcut
+            var bleAdd = node.Address as BleNodeIdentifier;
+            if (bleAdd != null)
+            {
+                var device = bleAdd.Device as CpdBleDevice;
+                if (device != null)
+                {
+                    return device.NibelungBleDevice;
+                }
+            }
+            // Try get by type
+            var res = node.GetByType<global::Nibelung.CPD.Device.IBleDevice>();
+            if (res == null)
+            {
+                throw new ArgumentException("Not a CPD BLE device", "node");
+            }
+            else
+            {
+                return res;
+            }
+        }
+
+        /// <summary>
+        /// Returns null rather than throwing when the address is not a BLE identifier.
+        /// </summary>
+        public static CyveZo.XPlatform.Ble.Contracts.IBleDevice MustBeBleNodeOrThrow(this FittingNetworkNode node)
+        {
+            if (node == null) { throw new ArgumentNullException("node"); }
+            var bleAdd = node.Address as BleNodeIdentifier;
+            if (bleAdd == null) return null;
+            return bleAdd.Device;
+        }
+    }
+}

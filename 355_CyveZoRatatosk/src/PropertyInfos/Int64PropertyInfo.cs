@@ -1,0 +1,65 @@
+using System;
+using System.Globalization;
+using CyveZo.Ratatosk.Core.Properties;
+
+namespace CyveZo.Ratatosk.PropertyInfos
+{
+    /// <summary>
+    /// Range-checked long property. The bounds are inclusive. The parameterless constructor leaves
+    /// both bounds at 0.
+    /// </summary>
+    internal class Int64PropertyInfo : FeaturePropertyInfo
+    {
+        internal Int64PropertyInfo()
+        {
+        }
+
+        internal Int64PropertyInfo(long minValue, long maxValue)
+        {
+            if (minValue > maxValue)
+            {
+                throw new ArgumentOutOfRangeException(Resources.MaxLessThanMin);
+            }
+            MinValue = minValue;
+            MaxValue = maxValue;
+        }
+
+        public long MaxValue { get; private set; }
+
+        public long MinValue { get; private set; }
+
+        public override Type Type
+        {
+            get
+            {
+                return typeof(long);
+            }
+        }
+
+        public override object ValidateAndConvertValue(object value)
+        {
+            var convertible = value as IConvertible;
+            if (convertible == null)
+            {
+                throw new ArgumentException(
+                    string.Format(Resources.UnableToCast, value.GetType().FullName, typeof(IConvertible).FullName));
+            }
+            // Fractions are rounded to the nearest even integer (2.5 gives 2). Values beyond the
+            // long range throw OverflowException before the range check runs.
+            var temp = Convert.ToInt64(value);
+            // The bounds are inclusive. With MinValue 1 and MaxValue 5, both 1 and 5 pass and 6
+            // throws.
+            if (temp < MinValue || temp > MaxValue)
+            {
+                throw new ArgumentOutOfRangeException("value", string.Format(Resources.ValueOutOfRange, MinValue, MaxValue));
+            }
+            return temp;
+        }
+
+        public override object Parse(string value)
+        {
+            // The invariant culture keeps parsing independent of the machine locale.
+            return long.Parse(value, CultureInfo.InvariantCulture);
+        }
+    }
+}

@@ -1,0 +1,157 @@
+namespace CyveZo.Ratatosk.BLEStrategies
+{
+    using System;
+    using System.Linq;
+    using Communication;
+    using Communication.BLE;
+    using Platforms;
+
+    /// <summary>
+    ///     Implements Xram 24Bit and YRAM 24 bit <c>communication strategies</c> for BLE Coyote 5 and Coyote 6 platforms.
+    /// </summary>
+    public abstract class BleXramYram24BaseStrategy : MemorySpace24Strategy
+    {
+        /// <summary>
+        /// Held for the lifetime of the strategy; all transfers use this device.
+        /// </summary>
+        private readonly BluetoothCommunicationDevice device;
+        /// <summary>
+        /// Set by the subclass, choosing which 24-bit space this instance serves.
+        /// </summary>
+        private readonly SpaceMarker spaceMarker;
+
+        /// <summary>
+        ///     Initializes a new instance of the <c>BleXramYram24BaseStrategy</c> class with the specified strategy parameters.
+        /// </summary>
+        /// <param name="device">The particular communication device the strategy has to be implemented for.</param>
+        /// <param name="platform">The particular platform the strategy has to be implemented for.</param>
+        /// <param name="spaceMarker">A value identifying the particular (XRAM, Yram) memory space.</param>
+        /// <exception cref="ArgumentNullException"><paramref name="device" /> is <see langword="null" />.</exception>
+        /// <exception cref="ArgumentException"><paramref name="device" /> is <see langword="null" /> or illegal.</exception>
+        /// <exception cref="ArgumentException"><paramref name="platform" /> is <see langword="null" /> or illegal.</exception>
+        protected BleXramYram24BaseStrategy(BluetoothCommunicationDevice device, Platform platform, SpaceMarker spaceMarker)
+        {
+            if (device == null)
+                throw new ArgumentNullException(nameof(device));
+
+            this.device = device;
+            if (this.device == null)
+                throw new ArgumentException("Given device is illegal", nameof(device));
+
+            // Only Coyote 5 and Coyote 6 are accepted.
+            if (!(platform is Coyote5Platform) && !(platform is Coyote6Platform))
+                throw new ArgumentException("Given platform is illegal", nameof(platform));
+
+            this.spaceMarker = spaceMarker;
+        }
+
+        /// <summary>
+        ///     Reads the register contents from the given memory space, starting at the specified address and stores it to the
+        ///     given array.
+        /// </summary>
+        /// <param name="side">The particular hearing instrument side.</param>
+        /// <param name="address">The address in target memory space where to start to read from.</param>
+        /// <param name="array">
+        ///     The array which will hard the data read from the given memory space. The given array must be big
+        ///     enough to hold all the data (<paramref name="count" /> number of words), starting at
+        ///     <paramref name="offset" />.
+        /// </param>
+        /// <param name="offset">
+        ///     Offset into <paramref name="array" />, telling where to start writing. <paramref name="offset" />
+        ///     has unit of chars.
+        /// </param>
+        /// <param name="count">
+        ///     Number of words to read.<br />
+        ///     There must be room for at least <paramref name="count" /> words in <paramref name="array" />,
+        ///     counting from <paramref name="offset" />.
+        /// </param>
+        /// <exception cref="ArgumentOutOfRangeException"><paramref name="address" /> is negative.</exception>
+        /// <exception cref="ArgumentOutOfRangeException">
+        ///     <paramref name="count" /> is less than one or greater than the
+        ///     selected memory space size.
+        /// </exception>
+        /// <exception cref="ArgumentNullException"><paramref name="array" /> is <see langword="null" />.</exception>
+        /// <exception cref="ArgumentOutOfRangeException"><paramref name="count" /> is not a positive number.</exception>
+        [System.Security.Permissions.SecurityPermission(System.Security.Permissions.SecurityAction.LinkDemand,
+            UnmanagedCode = true)]
+        public override void Read(Side side, int address, int[] array, int offset, int count)
+        {
+            if (count <= 0)
+                throw new ArgumentOutOfRangeException(nameof(count), "Given count should be a postive number");
+
+            if (address < 0)
+                throw new ArgumentOutOfRangeException(nameof(address), "Given address is a negative number");
+
+            // Bounds are checked in ints; each int holds one 24-bit word.
+            Validator.ValidateArray(array, offset, count);
+
+            LolaStrategyHelpers.CheckLolaEnabled(device, side);
+
+            var memoryInfo = BleDirectAccessHelpers.GetMemoryInfo(device, side, spaceMarker);
+            var wordSize = memoryInfo.WordSize;
+
+            var data = BleDirectAccessHelpers.ExecuteRead(device, memoryInfo, side, address, count);
+
+            // Steps WordSize bytes per word but always reads three bytes, so WordSize must be at
+            // least 3 and the reply a whole number of words.
+            for (var i = 0; i < data.Length;)
+            {
+                // Three reply bytes are combined into one int per entry, and offset advances one
+                // entry for each word.
+                array[offset++] = (int) new[] { data[i], data[i + 1], data[i + 2] }.GetNumber(wordSize);
+                i += wordSize;
+            }
+        }
+
+        /// <summary>
+        ///     Writes the given data to the register file at the specified address.
+        /// </summary>
+        /// <param name="side">The particular hearing instrument side.</param>
+        /// <param name="address">The address in register file where to start to write to.</param>
+        /// <param name="array">
+        ///     The array with the data to write to register file. The given array must be big enough to hold
+        ///     all the data (<paramref name="count" /> number of words), starting at <paramref name="offset" />.
+        /// </param>
+        /// <param name="offset">
+        ///     Offset into <paramref name="array" />, telling where to start reading from. <paramref name="offset" />
+        ///     has unit of chars.
+        /// </param>
+        /// <param name="count">
+        ///     Number of words to write.<br />
+        ///     There must be at least <paramref name="count" /> words in <paramref name="array" />,
+        ///     counting from <paramref name="offset" />.
+        /// </param>
+        /// <exception cref="ArgumentOutOfRangeException"><paramref name="address" /> is negative.</exception>
+        /// <exception cref="ArgumentOutOfRangeException">
+        ///     <paramref name="count" /> is less then one or greater than the selected
+        ///     memory space size.
+        /// </exception>
+        /// <exception cref="ArgumentNullException"><paramref name="array" /> is <see langword="null" />.</exception>
+        /// <exception cref="ArgumentOutOfRangeException"><paramref name="count" /> is not a positive number.</exception>
+        [System.Security.Permissions.SecurityPermission(System.Security.Permissions.SecurityAction.LinkDemand,
+            UnmanagedCode = true)]
+        public override void Write(Side side, int address, int[] array, int offset, int count)
+        {
+            if (count <= 0)
+                throw new ArgumentOutOfRangeException(nameof(count), "Given count should be a postive number");
+
+            if (address < 0)
+                throw new ArgumentOutOfRangeException(nameof(address), "Given address is a negative number");
+
+            Validator.ValidateArray(array, offset, count);
+
+            LolaStrategyHelpers.CheckLolaEnabled(device, side);
+
+            var memoryInfo = BleDirectAccessHelpers.GetMemoryInfo(device, side, spaceMarker);
+
+            // Each int keeps its low WordSize bytes in host order; with WordSize 3, 0x123456
+            // becomes 56 34 12.
+            var buffer = array.Skip(offset).Take(count)
+                .SelectMany(d => BitConverter.GetBytes(d).Take(memoryInfo.WordSize))
+                .ToArray();
+
+            // Sends count × WordSize bytes starting at address.
+            BleDirectAccessHelpers.ExecuteWrite(device, memoryInfo, side, address, buffer);
+        }
+    }
+}

@@ -1,0 +1,14 @@
+namespace CyveZo.Ratatosk.Platforms.OperatingSystem.Dooku1
+{
+  internal sealed class ObrirexEnvironmentHandler : EnvironmentIdMappingHandler
+  {
+    /// <summary>
+    /// Mapping is loaded here, so a missing configuration entry makes construction throw.
+    /// </summary>
+    internal ObrirexEnvironmentHandler()
+    {
+      Brand = "Obrirex";
+      SetMapping();
+    }
+  }
+}

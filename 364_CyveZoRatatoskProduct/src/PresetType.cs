@@ -1,0 +1,26 @@
+namespace CyveZo.Ratatosk.Product
+{
+    using System;
+
+    /// <summary>
+    /// This specifies the preset type
+    /// </summary>
+    [Serializable]
+    public enum PresetType
+    {    
+        /// <summary>
+        /// The Basic offline preset; not a real preset.
+        /// </summary>
+        Offline = 0,
+
+        /// <summary>
+        /// The normal preset; these are real presets.
+        /// </summary>
+        NormalPreset = 1,
+
+        /// <summary>
+        /// The auto preset; these are real presets.
+        /// </summary>
+        AutoPreset = 2
+    }
+}

@@ -1,0 +1,43 @@
+namespace CyveZo.Ratatosk.Product
+{
+    using System;
+
+    /// <summary>
+    /// This specifies the program type
+    /// </summary>
+    [Serializable]
+    public enum ProgramType
+    {
+        /// <summary>
+        /// Shows the global properties program which is the program that is running in the background
+        /// </summary>
+        GlobalPropertiesProgram = 0,
+
+        /// <summary>
+        /// The sound processing program
+        /// </summary>
+        [CanBePersistedToAPreset]
+        SoundProcessing = 1,
+
+        /// <summary>
+        /// The Dfs Initialization program
+        /// </summary>
+        DfsInitialization = 2,
+
+        /// <summary>
+        /// The In Situ Audiometery program
+        /// </summary>
+        InSituAudiometry = 3,
+
+        /// <summary>
+        /// The Verification program
+        /// </summary>
+        VerificationProgram = 4,
+
+        /// <summary>
+        /// The Accessory program, i.e the remote control
+        /// </summary>
+        [CanBePersistedToAPreset]
+        LinkedProgram = 5,
+    };
+}

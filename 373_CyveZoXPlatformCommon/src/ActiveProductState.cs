@@ -1,0 +1,18 @@
+namespace CyveZo.XPlatform.Common
+{
+    /// <summary>
+    /// State of the currently active product
+    /// </summary>
+    public enum ActiveProductState
+    {
+        /// <summary>
+        /// The values follow one another from zero, so the order of these members fixes their
+        /// numbers.
+        /// </summary>
+        None = 0,
+        Connected,
+        Disconnected,
+        Simulated,
+        SimulatedAndOtherSideConnected
+    }
+}

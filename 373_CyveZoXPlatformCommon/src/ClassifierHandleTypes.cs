@@ -1,0 +1,12 @@
+namespace CyveZo.XPlatform.Common
+{
+    public enum ClassifierHandleTypes
+    {
+        /// <summary>
+        /// Zero is the default and means no handle type has been set.
+        /// </summary>
+        Undefined = 0,
+        ClassifierHandle77 = 1,
+        ClassifierHandle75 = 2,
+    }
+}

@@ -1,0 +1,21 @@
+using System;
+
+namespace CyveZo.XPlatform.Common
+{
+	/// <summary>
+	/// Flag values skip 0x10 to 0x80, so those bits are free for new options.
+	/// </summary>
+	[Flags]
+	public enum DeviceOptions
+	{
+		None          = 0x00000000,
+		VC            = 0x00000001,
+		DAI           = 0x00000002,
+		Telecoil      = 0x00000004,
+		PushButton    = 0x00000008,
+		TSG			  = 0x00000100,
+		AVC			  = 0x00000200,
+		MFI			  = 0x00000400,
+		LongTube	  = 0x00000800,
+	}
+}

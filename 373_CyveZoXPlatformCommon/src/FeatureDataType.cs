@@ -1,0 +1,26 @@
+namespace CyveZo.XPlatform.Common
+{
+	/// <summary>
+	/// Implicit values, so inserting a member renumbers every member after it.
+	/// </summary>
+	public enum FeatureDataType
+	{
+		None,
+		Short,
+		Single,
+		Boolean,
+		Enum,
+		Int16,
+		Int32,
+		Int64,
+		String,
+		MELODY,
+		StringId,
+		Range,
+		HIVC,
+		OnOffRange,
+		ToggleButton,
+		EVFT,
+		EVFT_PNR
+	}
+}

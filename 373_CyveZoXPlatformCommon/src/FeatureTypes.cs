@@ -1,0 +1,15 @@
+namespace CyveZo.XPlatform.Common
+{
+	/// <summary>
+	/// Implicit values, so inserting a member renumbers every member after it.
+	/// </summary>
+	public enum FeatureTypes
+	{
+		None,
+		Program,
+		Instrument,
+		PhysicalProperties,
+		ProgramInfoSpace,
+		InstrumentInfoSpace,
+	}
+}

@@ -1,0 +1,21 @@
+namespace CyveZo.XPlatform.Common
+{
+	/// <summary>
+	/// Explicit values keep stored numbers stable; Undefined (0) is the default value.
+	/// </summary>
+	public enum FittingTypes
+	{
+		Undefined = 0,
+
+		Bilateral = 1,
+
+		Bimodal = 2,
+
+		/// <summary>
+		/// Only port 1 or 2 connected, not both
+		/// </summary>
+		Monaural = 3,
+
+		CROS = 4
+	}
+}

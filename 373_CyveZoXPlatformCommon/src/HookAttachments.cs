@@ -1,0 +1,15 @@
+namespace CyveZo.XPlatform.Common
+{
+	/// <summary>
+	/// None is the default value (0) of a new or unset field.
+	/// </summary>
+	public enum HookAttachments
+	{
+		None,
+		Canal,
+		Comply,
+		Hollow,
+		Skeleton,
+		FullShell
+	}
+}

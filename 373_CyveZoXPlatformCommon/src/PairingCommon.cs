@@ -1,0 +1,31 @@
+namespace CyveZo.XPlatform.Common
+{
+	/// <summary>
+	/// Implicit values, so inserting a member renumbers every member after it.
+	/// </summary>
+	public enum FuseAccessoryType
+	{
+		SAS,
+		RemoteControl,
+		BTB,
+		SpouseMicrophone,
+		SpouseMicrophone2,
+		BLE,
+		SpouseMicrophone2Pro,
+		SpouseMicrophone2Micro,
+		SimpleBLE,
+		Apollo_MultiMic,
+		Apollo_TVStreamer,
+		BleGenericCentral
+	}
+
+	/// <summary>
+	/// Ignore is the default value (0).
+	/// </summary>
+	public enum FusePairingAction
+	{
+		Ignore,
+		ToPair,
+		ToUnpair
+	}
+}

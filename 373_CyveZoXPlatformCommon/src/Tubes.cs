@@ -1,0 +1,20 @@
+namespace CyveZo.XPlatform.Common
+{
+	/// <summary>
+	/// None is the default value (0) of a new or unset field.
+	/// </summary>
+	public enum Tubes
+	{
+		None,
+		UP,
+		HP,
+		MP,
+		LP,
+		MaRIE,
+		BR,
+		Hook,
+		HookM,
+		Tube,
+		VC
+	}
+}

@@ -1,0 +1,16 @@
+using AutoMapper;
+using CyveZo.XPlatform.FittingRules.Interfaces;
+using NAL = NALNL3;
+
+namespace CyveZo.XPlatform.FittingRules.ThirdParty.Profiles
+{
+    public sealed class MicPositionsProfile : Profile
+    {
+        public MicPositionsProfile()
+        {
+            // Relies on matching member names in both directions, so renaming a member on either
+            // side breaks this map.
+            CreateMap<MicPositions, NAL.MicPosition>().ReverseMap();
+        }
+    }
+}

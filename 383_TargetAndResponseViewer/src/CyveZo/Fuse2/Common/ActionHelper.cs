@@ -1,0 +1,81 @@
+using System;
+using System.Threading;
+using System.Threading.Tasks;
+
+namespace CyveZo.Fuse2.Common
+{
+    public class ActionHelper: IDisposable
+    {
+        /// <summary>
+        /// Each call cancels the pending timer, so only the last call within the interval runs the
+        /// function.
+        /// </summary>
+        public async Task Debounce(int interval, Func<object, Task> function, object param = null)
+        {
+            _Timer?.Dispose();
+            _Timer = null;
+            // Set interval to 0 for immediate execution when necessary (e.g. app exit)
+            if (interval <= 0)
+            {
+                // Interval 0 or less runs the function right away and awaits it, with no timer
+                // left pending.
+                await (function?.Invoke(param) ?? Task.CompletedTask);
+            }
+            else
+            {
+                _Timer = new System.Threading.Timer(Callback, null, interval, System.Threading.Timeout.Infinite);
+            }
+            void Callback(object s)
+            {
+                // A call or Dispose that nulls the field before the timer fires stops this
+                // callback from running.
+                if (_Timer == null)
+                {
+                    return; //Debouce timer may already be cancelled by dispatcher
+                }
+                _Timer?.Dispose();
+                _Timer = null;
+                // Runs on a thread-pool thread, not the caller's context.
+                function?.Invoke(param).Await();
+            }
+        }
+
+        public void Debounce(int interval, Action<object> action, object param = null)
+        {
+            _Timer?.Dispose();
+            _Timer = null;
+            // A zero interval still goes through the timer here, firing almost at once on the
+            // thread pool.
+            _Timer = new System.Threading.Timer(Callback, null, interval, System.Threading.Timeout.Infinite);
+            void Callback(object s)
+            {
+                if (_Timer == null)
+                {
+                    return; //Debouce timer may already be cancelled by dispatcher
+                }
+                _Timer?.Dispose();
+                _Timer = null;
+                action.Invoke(param);
+            }
+        }
+
+        Timer _Timer;
+
+        #region IDisposable Support
+        public void Dispose()
+        {
+            Dispose(true);
+            GC.SuppressFinalize(this);
+        }
+
+        protected virtual void Dispose(bool isDisposing)
+        {
+            if (isDisposing)
+            {
+                _Timer?.Dispose();
+                _Timer = null;
+            }
+        }
+        #endregion
+    }
+}
