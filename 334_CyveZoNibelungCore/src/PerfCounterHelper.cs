@@ -5,7 +5,6 @@ using System.Diagnostics.CodeAnalysis;
 using System.Linq;
 using NLog;
 using CyveZo.Nibelung.Core.Domain;
-using CyveZo.Nibelung.Core.Interface;
 
 
 namespace CyveZo.Nibelung.Core
