@@ -141,7 +141,7 @@ namespace Nibelung.Domain
         public bool IsPublicAddress
         {
             [DebuggerStepThrough]
-            get => AddressType == AddressType.PublicAddress ||
+            get => AddressType == AddressType.PublicDeviceAddress ||
                    AddressType == AddressType.PublicIdentityAddress;
         }
 

@@ -3178,7 +3178,7 @@ namespace Nibelung.CPD
                     throw new CPDException("Cannot read Local BD_ADDR");
                 }
 
-                return Address.FromAddress(response.BdAddr, AddressType.PublicAddress);
+                return Address.FromAddress(response.BdAddr, AddressType.PublicDeviceAddress);
             }
 
             return _randomAddress;
@@ -4163,7 +4163,7 @@ namespace Nibelung.CPD
             private static Address WhitelistAddressStringToAddress(string address)
             {
                 // Whitelist strings are always parsed as public addresses.
-                return Address.Parse(address, AddressType.PublicAddress);
+                return Address.Parse(address, AddressType.PublicDeviceAddress);
             }
 
             private static void VerifyWhitelistAddress(Address address)

@@ -23,7 +23,7 @@ namespace Nibelung.Domain.DataTypes
             if (data == null) throw new ArgumentNullException(nameof(data));
             // Trimming changes only LocalName; the raw bytes stay untrimmed, so two fields that
             // trim to the same name can still compare unequal.
-            LocalName = data.ParseBtUtf8String().Trim();
+            LocalName = ParsingHelpers.ParseBtUtf8String(data).Trim();
         }
 
         /// <summary>
