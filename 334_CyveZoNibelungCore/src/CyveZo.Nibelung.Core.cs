@@ -460,7 +460,7 @@ namespace CyveZo.Nibelung.Core
         }
 
         [MethodImpl(MethodImplOptions.AggressiveInlining)]
-        public static string DebugBufferToString(byte[] buffer)
+        public static string DebugBufferToString(this byte[] buffer)
         {
 	        if (buffer == null) throw new ArgumentNullException(nameof(buffer));
             return Logger.IsDebugEnabled
@@ -468,7 +468,7 @@ namespace CyveZo.Nibelung.Core
                 : "<n/a>";
         }
 
-        public static string DebugBufferToString(IReadOnlyCollection<byte> buffer)
+        public static string DebugBufferToString(this IReadOnlyCollection<byte> buffer)
         {
             if (buffer == null) throw new ArgumentNullException(nameof(buffer));
             return Logger.IsDebugEnabled

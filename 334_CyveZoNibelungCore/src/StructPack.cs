@@ -3,6 +3,7 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Globalization;
 using System.Linq;
+using System.Reflection;
 
 namespace CyveZo.Nibelung.Core
 {
@@ -183,6 +184,17 @@ namespace CyveZo.Nibelung.Core
 
         private static ulong ToUInt64(object value)
         {
+            if (value != null && !(value is IConvertible))
+            {
+                // Types such as opcodes pack by their implicit conversion to a number.
+                var conversion = value.GetType().GetMethods(BindingFlags.Public | BindingFlags.Static)
+                    .FirstOrDefault(m => m.Name == "op_Implicit" && m.ReturnType == typeof(ushort));
+                if (conversion != null)
+                {
+                    value = conversion.Invoke(null, new[] { value });
+                }
+            }
+
             if (value is Enum)
             {
                 value = Convert.ChangeType(value, Enum.GetUnderlyingType(value.GetType()), CultureInfo.InvariantCulture);

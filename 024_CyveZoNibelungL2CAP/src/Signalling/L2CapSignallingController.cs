@@ -300,12 +300,12 @@ namespace CyveZo.Nibelung.L2CAP.Signalling
                 // If not implemented by the user, we'll need to return invalid PSM
                 if (!isHandledByClient)
                 {
-                    Logger.Debug($"Channel connection request not handled by the client. Will send {LeCreditBasedConnectionResult.PsmNotSupported}.");
+                    Logger.Debug($"Channel connection request not handled by the client. Will send {LeCreditBasedConnectionResult.LePsmNotSupported}.");
 
                     SendLeCreditBasedConnectionResponse(
                         ConnectionInfo.ConnectionHandle,
                         e.Identifier,
-                        0, 0, 0, 0, LeCreditBasedConnectionResult.PsmNotSupported
+                        0, 0, 0, 0, LeCreditBasedConnectionResult.LePsmNotSupported
                     );
                 }
             }

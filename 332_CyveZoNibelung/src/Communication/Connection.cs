@@ -247,7 +247,7 @@ namespace CyveZo.Nibelung.Communication
             // with the requested reason, so callers may disconnect more than once.
             if (!IsConnected)
             {
-                return new DisconnectionResponse(HciStatus.Success, ConnectionHandle, (byte)reason);
+                return new DisconnectionResponse(HciErrorCode.Success, ConnectionHandle, (byte)reason);
             }
 
             MustBeValid();

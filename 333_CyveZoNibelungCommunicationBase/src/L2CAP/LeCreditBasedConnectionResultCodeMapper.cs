@@ -21,7 +21,7 @@ namespace CyveZo.Nibelung.Communication.Base.L2CAP
         private static readonly Dictionary<LeCreditBasedConnectionResult, string> ResultCodeToMessageMap = new Dictionary<LeCreditBasedConnectionResult, string>
         {
             [LeCreditBasedConnectionResult.Success] = "Connection successful",
-            [LeCreditBasedConnectionResult.Psm] = "LE_PSM not supported",
+            [LeCreditBasedConnectionResult.LePsmNotSupported] = "LE_PSM not supported",
             [LeCreditBasedConnectionResult.NoResourcesAvailable] = "No resources available",
             [LeCreditBasedConnectionResult.InsufficientAuthentication] = "Insufficient authentication",
             [LeCreditBasedConnectionResult.InsufficientAuthorization] = "Insufficient authorization",
@@ -30,7 +30,7 @@ namespace CyveZo.Nibelung.Communication.Base.L2CAP
             [LeCreditBasedConnectionResult.InvalidSourceCid] = "Invalid Source CID",
             [LeCreditBasedConnectionResult.SourceCidAlreadyAllocated] = "Source CID already allocated",
             [LeCreditBasedConnectionResult.UnacceptableParameters] = "Unacceptable parameters",
-            [LeCreditBasedConnectionResult.CommandReject] = "LE Credit Based Connection Request Command Rejected",
+            [LeCreditBasedConnectionResult.CommandRejected] = "LE Credit Based Connection Request Command Rejected",
         };
 
         public static string MapResultCodeToString(LeCreditBasedConnectionResult resultCode)

@@ -133,7 +133,7 @@ namespace CyveZo.Nibelung.HCI.Commands
                                 HciErrorCode.UnknownConnectionIdentifier);
 
                             return CreateConnectionResponse.CreateResultFailure(
-                                (byte)HciStatus.RemoteUserTerminatedConnection, ConnectFailPhase.ConnectCommand);
+                                (byte)HciErrorCode.RemoteUserTerminatedConnection, ConnectFailPhase.ConnectCommand);
                         }
 
                         IConnection connection;
@@ -153,7 +153,7 @@ namespace CyveZo.Nibelung.HCI.Commands
                                 HciErrorCode.ConnectionTerminatedByLocalHost);
 
                             return CreateConnectionResponse.CreateResultFailure(
-                                (byte)HciStatus.ConnectionTerminatedByLocalHost, ConnectFailPhase.ConnectCommand);
+                                (byte)HciErrorCode.ConnectionTerminatedByLocalHost, ConnectFailPhase.ConnectCommand);
                         }
 
                         // Invoke the User's Connection-Prepare Delegate, so he can install his event handlers on the newly
@@ -402,7 +402,7 @@ namespace CyveZo.Nibelung.HCI.Commands
             {
                 if (silentErrors)
                 {
-                    return DisconnectionResponse.CreateErrorResponse((byte)HciStatus.UnknownConnectionIdentifier);
+                    return DisconnectionResponse.CreateErrorResponse((byte)HciErrorCode.UnknownConnectionIdentifier);
                 }
 
                 HciExceptionHelpers.LogThrowHciUnknownHandleException(Logger,
@@ -435,7 +435,7 @@ namespace CyveZo.Nibelung.HCI.Commands
                             }
                         }
                     });
-                    return new DisconnectionResponse((byte)HciStatus.Success, connectionHandle, (byte)reason);
+                    return new DisconnectionResponse((byte)HciErrorCode.Success, connectionHandle, (byte)reason);
                 }
             }
             else // waitForDisconnect == true
@@ -488,7 +488,7 @@ namespace CyveZo.Nibelung.HCI.Commands
 
                     // Reports the reason carried by the event, which can differ from the requested
                     // reason.
-                    return new DisconnectionResponse((byte)HciStatus.Success, connectionHandle, (byte)actualReason);
+                    return new DisconnectionResponse((byte)HciErrorCode.Success, connectionHandle, (byte)actualReason);
                 }
                 finally
                 {

@@ -214,7 +214,7 @@ namespace CyveZo.Nibelung.L2CAP.Signalling.Handlers
                 {
                     // These statuses are treated as the device going away, so no reject is sent to
                     // a link that is tearing down.
-                    if ((response != null) && ((response.Status == HciErrorCode.UnknownConnectionId) || (response.Status == HciErrorCode.InvalidHciCommandParameters)))
+                    if ((response != null) && ((response.Status == HciErrorCode.UnknownConnectionIdentifier) || (response.Status == HciErrorCode.InvalidHciCommandParameters)))
                     {
                         if (Logger.IsTraceEnabled)
                         {
@@ -334,7 +334,7 @@ namespace CyveZo.Nibelung.L2CAP.Signalling.Handlers
                     {
                         Logger.Debug("Connection for Connection Handle {0} disconnected. Aborting Connection Update (1)", connectionHandle);
 
-                        return LeConnectionUpdateResponse.CreateErrorResponse(HciErrorCode.UnknownConnectionId);
+                        return LeConnectionUpdateResponse.CreateErrorResponse(HciErrorCode.UnknownConnectionIdentifier);
                     }
 
                     response = controller.LeConnectionUpdate(eventArgs.ConnIntervalMin,
@@ -352,7 +352,7 @@ namespace CyveZo.Nibelung.L2CAP.Signalling.Handlers
                     {
                         Logger.Debug("Connection for Connection Handle {0} disconnected. Aborting Connection Update (2)", connectionHandle);
 
-                        return LeConnectionUpdateResponse.CreateErrorResponse(HciErrorCode.UnknownConnectionId);
+                        return LeConnectionUpdateResponse.CreateErrorResponse(HciErrorCode.UnknownConnectionIdentifier);
                     }
 
                     Logger.Warn(e, "LeConnectionUpdate failed. Try {0} / {1}. Error: {2}", retries + 1, MaxConnectionUpdateRetries, e.Message);

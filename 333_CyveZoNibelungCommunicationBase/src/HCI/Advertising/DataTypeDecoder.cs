@@ -151,13 +151,13 @@ namespace CyveZo.Nibelung.Communication.Base.HCI.Advertising
                     {
                         Logger.Warn(ex.InnerException,
                             $"Badly formatted {dataType} ({(int) dataType}) AD Data Type received " +
-                            $"({data.Skip(index).DebugBufferToString()})");
+                            $"({data.Skip(index).ToArray().DebugBufferToString()})");
 
                         return new BadFormattedDataType(dataType,
                                                         payload,
                                                         ex.InnerException.Message);
                     }
-                    Logger.Error(ex, $"Error decoding AD Data Type ({data.Skip(index).DebugBufferToString()})");
+                    Logger.Error(ex, $"Error decoding AD Data Type ({data.Skip(index).ToArray().DebugBufferToString()})");
                     ExceptionDispatchInfo.Capture(ex).Throw();
                     throw;
                 }
@@ -187,26 +187,26 @@ namespace CyveZo.Nibelung.Communication.Base.HCI.Advertising
                                                                                        {DataFieldType.ManufacturerSpecificData, typeof(ManufacturerSpecificDataType)},
                                                                                        {DataFieldType.ShortenedLocalName, typeof(ShortenedLocalNameDataType)},
                                                                                        {DataFieldType.CompleteLocalName, typeof(CompleteLocalNameDataType)},
-                                                                                       {DataFieldType.CompleteListOfUuid128, typeof(CompleteUuid128DataType)},
-                                                                                       {DataFieldType.IncompleteListOfUuid128, typeof(IncompleteUuid128DataType)},
-                                                                                       {DataFieldType.CompleteListOfUuid32, typeof(CompleteUuid32DataType)},
-                                                                                       {DataFieldType.IncompleteListOfUuid32, typeof(IncompleteUuid32DataType)},
-                                                                                       {DataFieldType.CompleteListOfUuid16, typeof(CompleteUuid16DataType)},
-                                                                                       {DataFieldType.IncompleteListOfUuid16, typeof(IncompleteUuid16DataType)},
+                                                                                       {DataFieldType.CompleteUuid128, typeof(CompleteUuid128DataType)},
+                                                                                       {DataFieldType.IncompleteUuid128, typeof(IncompleteUuid128DataType)},
+                                                                                       {DataFieldType.CompleteUuid32, typeof(CompleteUuid32DataType)},
+                                                                                       {DataFieldType.IncompleteUuid32, typeof(IncompleteUuid32DataType)},
+                                                                                       {DataFieldType.CompleteUuid16, typeof(CompleteUuid16DataType)},
+                                                                                       {DataFieldType.IncompleteUuid16, typeof(IncompleteUuid16DataType)},
                                                                                        {DataFieldType.TxPowerLevel, typeof(TxPowerLevelDataType)},
-                                                                                       {DataFieldType.SlaveConnectionIntervalRange, typeof(SlaveConnectionIntervalRangeDataType)},
+                                                                                       {DataFieldType.SlaveConnectionInterval, typeof(SlaveConnectionIntervalRangeDataType)},
                                                                                        {DataFieldType.Appearance, typeof(AppearanceDataType)},
                                                                                        {DataFieldType.AdvertisingInterval, typeof(AdvertisingIntervalDataType)},
-                                                                                       {DataFieldType.LeRole, typeof(LeRoleDataType)},
-                                                                                       {DataFieldType.LeDeviceAddress, typeof(LeDeviceAddressDataType)},
+                                                                                       {DataFieldType.LERole, typeof(LeRoleDataType)},
+                                                                                       {DataFieldType.LEBTDeviceAddress, typeof(LeDeviceAddressDataType)},
                                                                                        {DataFieldType.PublicTargetAddress, typeof(PublicTargetAddressDataType)},
                                                                                        {DataFieldType.RandomTargetAddress, typeof(RandomTargetAddressDataType)},
-                                                                                       {DataFieldType.ServiceData16, typeof(ServiceData16DataType)},
-                                                                                       {DataFieldType.ServiceData32, typeof(ServiceData32DataType)},
-                                                                                       {DataFieldType.ServiceData128, typeof(ServiceData128DataType)},
-                                                                                       {DataFieldType.ServiceSolicitation16, typeof(ServiceSolicitation16DataType)},
-                                                                                       {DataFieldType.ServiceSolicitation32, typeof(ServiceSolicitation32DataType)},
-                                                                                       {DataFieldType.ServiceSolicitation128, typeof(ServiceSolicitation128DataType)},
+                                                                                       {DataFieldType.ServiceDataUuid16, typeof(ServiceData16DataType)},
+                                                                                       {DataFieldType.ServiceDataUuid32, typeof(ServiceData32DataType)},
+                                                                                       {DataFieldType.ServiceDataUuid128, typeof(ServiceData128DataType)},
+                                                                                       {DataFieldType.ServiceSolicitationUuid16, typeof(ServiceSolicitation16DataType)},
+                                                                                       {DataFieldType.ServiceSolicitationUuid32, typeof(ServiceSolicitation32DataType)},
+                                                                                       {DataFieldType.ServiceSolicitationUuid128, typeof(ServiceSolicitation128DataType)},
                                                                                    };
     }
 }

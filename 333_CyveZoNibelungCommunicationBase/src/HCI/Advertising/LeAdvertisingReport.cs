@@ -1,6 +1,7 @@
 using System;
 using System.Diagnostics.CodeAnalysis;
 using Nibelung.Domain;
+using CyveZo.Nibelung.Core;
 using CyveZo.Nibelung.Core.Domain;
 
 namespace CyveZo.Nibelung.Communication.Base.HCI.Advertising

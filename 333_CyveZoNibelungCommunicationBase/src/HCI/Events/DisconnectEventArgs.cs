@@ -1,0 +1,21 @@
+using System.Diagnostics.CodeAnalysis;
+using CyveZo.Nibelung.Core.Domain;
+
+namespace CyveZo.Nibelung.Communication.Base.HCI.Events
+{
+    [ExcludeFromCodeCoverage]
+    public class DisconnectEventArgs : HciEventArgs
+    {
+        public DisconnectEventArgs(ConnectionHandle connectionHandle, HciErrorCode reason, IncomingPacketInfo packetInfo) : base(packetInfo)
+        {
+            ConnectionHandle = connectionHandle;
+            Reason = reason;
+        }
+
+        public ConnectionHandle ConnectionHandle { get; }
+
+        public HciErrorCode Reason { get; }
+
+        public override string ToString() => $"ConnectionHandle: {ConnectionHandle}, Reason: {Reason}, {PacketInfoString}";
+    }
+}
