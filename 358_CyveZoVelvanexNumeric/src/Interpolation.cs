@@ -1,5 +1,6 @@
 using System;
 using System.Linq;
+using CyveZo.Ratatosk;
 
 namespace CyveZo.Velvanex.Numeric;
 
