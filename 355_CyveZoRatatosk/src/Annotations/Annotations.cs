@@ -1,6 +1,7 @@
 // ReSharper disable All
 using System;
 using System.Diagnostics;
+using JetBrains.Annotations;
 #pragma warning disable 1591
 
 namespace CyveZo.Ratatosk.Annotations

@@ -1,7 +1,6 @@
 using System;
 using System.Threading;
 using NLog;
-using CyveZo.Ratatosk.Core.Preprocessors;
 
 namespace CyveZo.Ratatosk.ResourceManaging
 {

@@ -1,6 +1,5 @@
 using System;
 using System.Threading;
-using CyveZo.Ratatosk.Core.Preprocessors;
 
 namespace CyveZo.Ratatosk.ResourceManaging
 {

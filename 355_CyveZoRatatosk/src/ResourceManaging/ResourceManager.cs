@@ -5,7 +5,6 @@ using System.Reflection;
 using System.Xml.Linq;
 using System.Collections.Generic;
 using NLog;
-using CyveZo.Ratatosk.Core.Preprocessors;
 
 namespace CyveZo.Ratatosk.ResourceManaging
 {

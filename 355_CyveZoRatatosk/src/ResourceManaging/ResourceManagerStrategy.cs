@@ -1,7 +1,6 @@
 using System.IO;
 using System.Reflection;
 using System.Xml.Linq;
-using CyveZo.Ratatosk.Core.Preprocessors;
 
 namespace CyveZo.Ratatosk.ResourceManaging
 {

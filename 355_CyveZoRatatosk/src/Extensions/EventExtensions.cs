@@ -1,0 +1,79 @@
+using System;
+using System.Threading;
+
+namespace CyveZo.Ratatosk.Extensions
+{
+    /// <summary>
+    /// Waits and resets that tolerate an event disposed by another thread: a disposed event
+    /// counts as not signaled.
+    /// </summary>
+    public static class EventExtensions
+    {
+        public static bool SafeWaitOne(this EventWaitHandle waitHandle, TimeSpan timeout)
+        {
+            if (waitHandle == null)
+            {
+                return false;
+            }
+
+            try
+            {
+                return waitHandle.WaitOne(timeout);
+            }
+            catch (ObjectDisposedException)
+            {
+                return false;
+            }
+        }
+
+        public static bool SafeWait(this ManualResetEventSlim resetEvent, TimeSpan timeout)
+        {
+            if (resetEvent == null)
+            {
+                return false;
+            }
+
+            try
+            {
+                return resetEvent.Wait(timeout);
+            }
+            catch (ObjectDisposedException)
+            {
+                return false;
+            }
+        }
+
+        public static bool SafeWait(this CountdownEvent countdownEvent, TimeSpan timeout)
+        {
+            if (countdownEvent == null)
+            {
+                return false;
+            }
+
+            try
+            {
+                return countdownEvent.Wait(timeout);
+            }
+            catch (ObjectDisposedException)
+            {
+                return false;
+            }
+        }
+
+        public static void SafeReset(this ManualResetEventSlim resetEvent)
+        {
+            if (resetEvent == null)
+            {
+                return;
+            }
+
+            try
+            {
+                resetEvent.Reset();
+            }
+            catch (ObjectDisposedException)
+            {
+            }
+        }
+    }
+}

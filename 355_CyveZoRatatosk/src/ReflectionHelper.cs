@@ -1,0 +1,35 @@
+using System;
+using System.Reflection;
+
+namespace CyveZo.Ratatosk
+{
+    /// <summary>
+    /// Reads and writes members that a type does not expose publicly.
+    /// </summary>
+    public static class ReflectionHelper
+    {
+        /// <summary>
+        /// Reads an instance field of any visibility, searching the base types too. When the field
+        /// does not exist, returns default(T) if defaultIfMissing is set, else throws.
+        /// </summary>
+        public static T GetPrivateField<T>(object instance, string fieldName, bool defaultIfMissing = false)
+        {
+            if (instance == null) throw new ArgumentNullException(nameof(instance));
+
+            for (var type = instance.GetType(); type != null; type = type.BaseType)
+            {
+                var field = type.GetField(fieldName, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public);
+                if (field != null)
+                {
+                    return (T)field.GetValue(instance);
+                }
+            }
+
+            if (defaultIfMissing)
+            {
+                return default(T);
+            }
+            throw new MissingFieldException(instance.GetType().FullName, fieldName);
+        }
+    }
+}
