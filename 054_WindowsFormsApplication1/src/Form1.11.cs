@@ -138,7 +138,7 @@ namespace WindowsFormsApplication1
                 ctrl = "<tr class=h_l>" +
                               "<td class=l_l>Family</td>" +
                               "<td class=l_r>Model</td>" +
-                              "</tr>" + NL;
+                              "</tr>" + e;
                 for (int i = 0; i < Solus_Max_Comercial_HI.Count; i++)
                 {
                     ctrl = ctrl + line_2col(Solus_Max_Comercial_HI[i].ID,
@@ -156,7 +156,7 @@ namespace WindowsFormsApplication1
                 ctrl = "<tr class=h_l>" +
                               "<td class=l_l>Family</td>" +
                               "<td class=l_r>Model</td>" +
-                              "</tr>" + NL;
+                              "</tr>" + e;
                 for (int i = 0; i < Solus_Max_Customized_HI.Count; i++)
                 {
                     ctrl = ctrl + line_2col(Solus_Max_Customized_HI[i].ID,
@@ -475,7 +475,7 @@ namespace WindowsFormsApplication1
                 ctrl = "<tr class=h_l>" +
                               "<td class=l_l>Family</td>" +
                               "<td class=l_r>Model</td>" +
-                              "</tr>" + NL;
+                              "</tr>" + e;
                 for (int i = 0; i < Appraise2_Comercial_HI.Count; i++)
                 {
                     ctrl = ctrl + line_2col(Appraise2_Comercial_HI[i].ID,
@@ -495,7 +495,7 @@ namespace WindowsFormsApplication1
                 ctrl = ctrl + "<tr class=h_l>" +
                               "<td class=l_l>Family</td>" +
                               "<td class=l_r>Model</td>" +
-                              "</tr>" + NL;
+                              "</tr>" + e;
                 for (int i = 0; i < Appraise2_Customized_HI.Count; i++)
                 {
                     ctrl = ctrl + line_2col(Appraise2_Customized_HI[i].ID,
@@ -662,7 +662,7 @@ namespace WindowsFormsApplication1
                 ctrl = "<tr class=h_l>" +
                               "<td class=l_l>Family</td>" +
                               "<td class=l_r>Model</td>" +
-                              "</tr>" + NL;
+                              "</tr>" + e;
                 for (int i = 0; i < Bellera1_Comercial_HI.Count; i++)
                 {
                     ctrl = ctrl + line_2col(Bellera1_Comercial_HI[i].ID,
@@ -680,7 +680,7 @@ namespace WindowsFormsApplication1
                 ctrl = "<tr class=h_l>" +
                               "<td class=l_l>Family</td>" +
                               "<td class=l_r>Model</td>" +
-                              "</tr>" + NL;
+                              "</tr>" + e;
                 for (int i = 0; i < Bellera1_Customized_HI.Count; i++)
                 {
                     ctrl = ctrl + line_2col(Bellera1_Customized_HI[i].ID,
@@ -917,24 +917,24 @@ namespace WindowsFormsApplication1
         {
             string ctrl = "";
 
-            ctrl = ctrl + "<table class=log>" + NL;
+            ctrl = ctrl + "<table class=log>" + e;
 
 	        // The values are concatenated into the HTML as they are, with no escaping. Paths or
 	        // results that contain markup characters will change the page.
 	        ctrl = ctrl + "<tr><td width=" + '"'+ "440" + '"' + ">" + 
 			            Windows_Path + "</td><td>" + 
-			            Access_To_Windows_Path + "</td></tr>" + NL;
+			            Access_To_Windows_Path + "</td></tr>" + e;
 	        ctrl = ctrl + "<tr><td width=" + '"'+ "440" + '"' + ">" + 
 			            Program_Files_Path + "</td><td>" + 
-			            Access_To_Program_Files_Path + "</td></tr>" + NL;
+			            Access_To_Program_Files_Path + "</td></tr>" + e;
 	        ctrl = ctrl + "<tr><td width=" + '"'+ "440" + '"' + ">" + 
 			            Current_User_App_Data_Path + "</td><td>" + 
-			            Access_To_Current_User_App_Data_Path + "</td></tr>" + NL;
+			            Access_To_Current_User_App_Data_Path + "</td></tr>" + e;
 	        ctrl = ctrl + "<tr><td width=" + '"'+ "440" + '"' + ">" + 
 			            All_Users_App_Data_Path + "</td><td>" + 
-			            Access_To_All_Users_App_Data_Path + "</td></tr>" + NL;
+			            Access_To_All_Users_App_Data_Path + "</td></tr>" + e;
 
-            ctrl = ctrl + "</table>" + NL;
+            ctrl = ctrl + "</table>" + e;
             return ctrl;
         }
 
@@ -1046,14 +1046,14 @@ namespace WindowsFormsApplication1
 
             // The header and every drive row are separate tables, so the column widths
             // 60/120/120/120/70 must stay the same in both places or the columns will not line up.
-            ctrl = ctrl + "<table class=h_l>" + NL;
+            ctrl = ctrl + "<table class=h_l>" + e;
 	        ctrl = ctrl + " <tr><td width=" + '"' + "60" + '"' + 
 	           ">Drive</td><td width=" + '"' + "120" + '"' + 
 	           ">Size</td><td width=" + '"' + "120" + '"' + 
 	           ">Used</td><td width=" + '"' + "120" + '"' + 
 	           ">Free</td><td width=" + '"' + "70" + '"' + 
-	           ">Free%</td></tr>" + NL;
-            ctrl = ctrl + "</table>" + NL;
+	           ">Free%</td></tr>" + e;
+            ctrl = ctrl + "</table>" + e;
 	        // ***** Script Loop *****
 	        for (int i = 0; i < HDD_info.Count;i++)
 	        {
@@ -1065,10 +1065,10 @@ namespace WindowsFormsApplication1
 				        HDD_info[i].Size + "</td><td width=" + '"' + "120" + '"' + ">" + 
 				        HDD_info[i].Used + "</td><td width=" + '"' + "120" + '"' + ">" + 
 				        HDD_info[i].Free + "</td><td width=" + '"' + "70" + '"' + ">" + 
-				        HDD_info[i].Free_Proc + "</td></table>" + NL;
+				        HDD_info[i].Free_Proc + "</td></table>" + e;
 		        ctrl = ctrl + "<table class=l style=" + '"' + 
 				        "margin-bottom:2px; background-color: #DFEAF7; height: 12px;" + 
-				        '"' + ">" + NL;
+				        '"' + ">" + e;
 		        // The bar turns red when the Free_Proc text contains the colour code #FF0000. That
 		        // means the red/blue choice depends on markup already placed in that value and not
 		        // on a number. The bar width comes from Used_Proc, so both fields must describe
@@ -1079,8 +1079,8 @@ namespace WindowsFormsApplication1
 
 		        ctrl = ctrl + " <td class=" + classname + 
 				        " width=" + '"' + HDD_info[i].Used_Proc + "%" + '"' + ">" + 
-				        "</td><td></td>" + NL;
-		        ctrl = ctrl + "</table>" + NL;
+				        "</td><td></td>" + e;
+		        ctrl = ctrl + "</table>" + e;
 	        }
  	        return ctrl;
         }
@@ -1115,20 +1115,20 @@ namespace WindowsFormsApplication1
             string ctrl = "";
             string classname="";
 
-            ctrl = ctrl + "<table class=h_l>" + NL;
+            ctrl = ctrl + "<table class=h_l>" + e;
 	        ctrl = ctrl + " <tr><td width=" + '"' + "150" + '"' + 
 			        ">Size</td><td width=" + '"' + "135" + '"' + 
 			        ">Used</td><td width=" + '"' + "135" + '"' + 
 			        ">Free</td><td width=" + '"' + "70" + '"' + 
-			        ">Free %</td></tr>" + NL;
+			        ">Free %</td></tr>" + e;
 	        ctrl = ctrl + " <tr class=l><td>" + Memory_Size + 
 			        "</td><td>" + Memory_Used + 
 			        "</td><td>" + Memory_Free + 
-			        "</td><td>" + Memory_Free_Proc + "</td></tr>" + NL;
-	        ctrl = ctrl + "</table>" + NL;
+			        "</td><td>" + Memory_Free_Proc + "</td></tr>" + e;
+	        ctrl = ctrl + "</table>" + e;
 	        ctrl = ctrl + "<table class=l style=" + 
 			        '"' + "margin-bottom:2px; background-color: " + 
-			        "#DFEAF7; height: 12px;" + '"' + ">" + NL;
+			        "#DFEAF7; height: 12px;" + '"' + ">" + e;
 
 	        // Same rule as the disk bars: red only if Memory_Free_Proc already carries the #FF0000
 	        // colour, and the width comes from Memory_Used_Proc.
@@ -1136,9 +1136,9 @@ namespace WindowsFormsApplication1
 	        else classname="barbluehorizontal";
 	        ctrl = ctrl + " <td class=" + classname + 
 			        " width=" + '"' + Memory_Used_Proc + "%" + 
-			        '"' + ">" + "</td><td></td>" + NL;
+			        '"' + ">" + "</td><td></td>" + e;
 
-	        ctrl = ctrl + "</table>" + NL;
+	        ctrl = ctrl + "</table>" + e;
             return ctrl;
 
         }
@@ -1164,8 +1164,8 @@ namespace WindowsFormsApplication1
 	        // The bars sit in a single row of table cells, and the text row under them holds the
 	        // percentage for each sample.
 	        ctrl = ctrl + "<table width=" + '"' + "100%" + '"' + 
-			              " bgcolor=" + '"' + "#DFEAF7" + '"' + ">" + NL;
-	        ctrl = ctrl + "<tr class=proc_td>" + NL;
+			              " bgcolor=" + '"' + "#DFEAF7" + '"' + ">" + e;
+	        ctrl = ctrl + "<tr class=proc_td>" + e;
 	        // Pads Proc_busy in place with zero samples until it holds 20, so the fixed 20-column
 	        // loop below never indexes past the end. The padding stays in the list after this call
 	        // returns. Example: with 7 samples, 13 zero entries are appended and the text row
@@ -1192,19 +1192,19 @@ namespace WindowsFormsApplication1
 		        else procheight = 0;
 
 		        ctrl = ctrl + " <td><table class=" + classname + " height=" + 
-			            '"' + procheight.ToString() + '"' + "><td></td></table></td>" + NL;
+			            '"' + procheight.ToString() + '"' + "><td></td></table></td>" + e;
 	        }
-	        ctrl = ctrl + "</tr>" + NL;
-	        ctrl = ctrl + "<tr class=proc_td_text>" + NL;
+	        ctrl = ctrl + "</tr>" + e;
+	        ctrl = ctrl + "<tr class=proc_td_text>" + e;
 	        // This row loops to Proc_busy.Count and not to 20. It matches the bar row only while
 	        // the list holds no more than 20 samples. With more, the extra values are printed with
 	        // no bars above them.
 	        for (int i = 0; i < Proc_busy.Count; i++) 
 	        {
-		        ctrl = ctrl + "<td>" + Proc_busy[i].Value + "</td>" + NL;
+		        ctrl = ctrl + "<td>" + Proc_busy[i].Value + "</td>" + e;
 	        }
-	        ctrl = ctrl + "</tr>" + NL;
-	        ctrl = ctrl + "</table>" + NL;
+	        ctrl = ctrl + "</tr>" + e;
+	        ctrl = ctrl + "</table>" + e;
 
 	        return ctrl;
         }
@@ -1239,22 +1239,22 @@ namespace WindowsFormsApplication1
             // The two hardware-acceleration rows always come first. Then each video card adds
             // three rows in a fixed order: name, driver version, driver date.
             ctrl = ctrl + "<table class=log bgcolor=" + '"' + "#DFEAF7" + 
-                         '"' + ">" + NL;
+                         '"' + ">" + e;
 	        ctrl = ctrl + "\t<tr><td width=" + '"' + "194" + '"' + 
 			        "><b>Hardware Acceleration for O.S.</b></td><td>" + OSHA + 
-			        "</td></tr>" + NL;
+			        "</td></tr>" + e;
 	        ctrl = ctrl + "\t<tr><td><b>Hardware Acceleration for WPF</b></td><td>" + WPFHA + 
-			        "</td></tr>" + NL;
+			        "</td></tr>" + e;
 	        for (int i = 0; i < video_card.Count; i++) 
 	        {
 		        ctrl = ctrl + "\t<tr><td><b>Video Card Name</b></td><td>" + 
-				        video_card[i].Name + "</td></tr>" + NL;
+				        video_card[i].Name + "</td></tr>" + e;
 		        ctrl = ctrl + "\t<tr><td><b> - Driver Version</b></td><td>" + 
-				        video_card[i].Driver_Version  + "</td></tr>" + NL;
+				        video_card[i].Driver_Version  + "</td></tr>" + e;
 		        ctrl = ctrl + "\t<tr><td><b> - Driver Date</b></td><td>" + 
-				        video_card[i].Driver_Date + "</td></tr>" + NL;
+				        video_card[i].Driver_Date + "</td></tr>" + e;
 	        }
-	        ctrl = ctrl + "</table>" + NL;
+	        ctrl = ctrl + "</table>" + e;
 
 
             return ctrl;

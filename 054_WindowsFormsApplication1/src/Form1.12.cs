@@ -21,15 +21,15 @@ namespace WindowsFormsApplication1
             string output = "";
             if (run_process.Count > 0)
             {
-                output += "<table class=log_col id="+q+"zebra"+q+" style="+q+"cursor:pointer;"+q+" title="+q+"'Double Click' to find selected event description. Internet connection is required."+q+">"+nl;
-                output += "<tr class=h_l onmouseover="+q+"javascript:ChangeColor(this,'#132942');"+q+" title="+q+q+">"+nl;
-                output += " <td width="+q+"190"+q+">Name</td><td width="+q+"600"+q+">Path</td><td width="+q+"110"+q+">Working Set Size</td><td>CPU Time</td>"+nl;
-                output += "</tr>"+nl;
+                output += "<table class=log_col id="+c+"zebra"+c+" style="+c+"cursor:pointer;"+c+" title="+c+"'Double Click' to find selected event description. Internet connection is required."+c+">"+e;
+                output += "<tr class=h_l onmouseover="+c+"javascript:ChangeColor(this,'#132942');"+c+" title="+c+c+">"+e;
+                output += " <td width="+c+"190"+c+">Name</td><td width="+c+"600"+c+">Path</td><td width="+c+"110"+c+">Working Set Size</td><td>CPU Time</td>"+e;
+                output += "</tr>"+e;
                 for (int i = 0; i < run_process.Count; i++)
                 {
-                   output += "<tr><td>"+run_process[i].Name+"</td><td>"+run_process[i].Path+"</td><td>"+run_process[i].Working_Set+"</td><td>"+run_process[i].CPU_Time+"</td></tr>"+nl;
+                   output += "<tr><td>"+run_process[i].Name+"</td><td>"+run_process[i].Path+"</td><td>"+run_process[i].Working_Set+"</td><td>"+run_process[i].CPU_Time+"</td></tr>"+e;
                 }
-                output += "</table>"+nl;
+                output += "</table>"+e;
             }
             return output;
         }
@@ -42,15 +42,15 @@ namespace WindowsFormsApplication1
             string output = "";
             if (event_list.Count > 0)
             {
-                output += "<table class=log_col id="+q+"zebra"+q+" style="+q+"cursor:pointer;"+q+" title="+q+"'Double Click' to find selected event description. Internet connection is required."+q+">"+nl;
-                output += "<tr class=h_l onmouseover="+q+"javascript:ChangeColor(this,'#132942');"+q+" title="+q+q+">"+nl;
-                output += " <td width="+q+"140px"+q+">Date & Time</td><td width="+q+"100px"+q+">Event ID</td><td width="+q+"130px"+q+">Source</td><td>Message</td>"+nl;
-                output += "</tr>"+nl;
+                output += "<table class=log_col id="+c+"zebra"+c+" style="+c+"cursor:pointer;"+c+" title="+c+"'Double Click' to find selected event description. Internet connection is required."+c+">"+e;
+                output += "<tr class=h_l onmouseover="+c+"javascript:ChangeColor(this,'#132942');"+c+" title="+c+c+">"+e;
+                output += " <td width="+c+"140px"+c+">Date & Time</td><td width="+c+"100px"+c+">Event ID</td><td width="+c+"130px"+c+">Source</td><td>Message</td>"+e;
+                output += "</tr>"+e;
                 for (int i = 0; i < event_list.Count; i++)
                 {
-                    output += "<tr><td>"+ event_list[i].Date + "</td><td>" + event_list[i].ID + "</td><td>" + event_list[i].Source + "</td><td>" + event_list[i].Message + "</td></tr>" + nl;
+                    output += "<tr><td>"+ event_list[i].Date + "</td><td>" + event_list[i].ID + "</td><td>" + event_list[i].Source + "</td><td>" + event_list[i].Message + "</td></tr>" + e;
                 }
-                output += "</table>"+nl;
+                output += "</table>"+e;
             }
             return output;
         }
@@ -71,15 +71,15 @@ namespace WindowsFormsApplication1
             string output = "";
             if (add_rem.Count > 0)
             {
-                output += "<table class=log_col id="+q+"zebra"+q+" style="+q+"cursor:pointer;"+q+" title="+q+"'Double Click' to find selected event description. Internet connection is required."+q+">" + nl;
-                output += "<tr class=h_l onmouseover="+q+"javascript:ChangeColor(this,'#132942');"+q+" title="+q+q+">" + nl;
-                output += " <td width="+q+"290px"+q+">Display Name</td><td width="+q+"90px"+q+">Version</td><td width="+q+"60px"+q+">Date</td><td>Uninstall String</td>"+nl;
-                output += "</tr>" + nl;
+                output += "<table class=log_col id="+c+"zebra"+c+" style="+c+"cursor:pointer;"+c+" title="+c+"'Double Click' to find selected event description. Internet connection is required."+c+">" + e;
+                output += "<tr class=h_l onmouseover="+c+"javascript:ChangeColor(this,'#132942');"+c+" title="+c+c+">" + e;
+                output += " <td width="+c+"290px"+c+">Display Name</td><td width="+c+"90px"+c+">Version</td><td width="+c+"60px"+c+">Date</td><td>Uninstall String</td>"+e;
+                output += "</tr>" + e;
                 for (int i = 0; i < add_rem.Count; i++)
                 {
-                    output += "<tr><td>" + add_rem[i].Name + "</td><td>" + add_rem[i].Version + "</td><td>" + add_rem[i].Install_Date + "</td><td>" + add_rem[i].Uninstall_String + "</td></tr>"+nl;
+                    output += "<tr><td>" + add_rem[i].Name + "</td><td>" + add_rem[i].Version + "</td><td>" + add_rem[i].Install_Date + "</td><td>" + add_rem[i].Uninstall_String + "</td></tr>"+e;
                 }
-                output += "</table>" + nl;           
+                output += "</table>" + e;           
             }
             return output;
         }
@@ -164,13 +164,13 @@ namespace WindowsFormsApplication1
         private string writesummaryreporttext()
         {
             string output = "";
-            output += open1000_row() + nl;
-            output += "<table class=sum_title_txt>" + nl;
-            output += " <td><font style=" + q + "font-size:15pt" + q + ">T</font>he Inventory Tool has found <b>" + totalevents + "</b> issue(s) in Total :</td>" + nl;
-            output += " <td><table class=sum_title_err><td>&nbsp;<b>" + totalerrors + "</b> Error(s)&nbsp;</td></table></td>" + nl;
-            output += " <td><table class=sum_title_war><td>&nbsp;<b>" + totalwarnings + "</b> Warning(s)&nbsp;</td></table></td>" + nl;
-            output += "</table>" + nl;
-            output += close_row() + nl;
+            output += open1000_row() + e;
+            output += "<table class=sum_title_txt>" + e;
+            output += " <td><font style=" + c + "font-size:15pt" + c + ">T</font>he Inventory Tool has found <b>" + totalevents + "</b> issue(s) in Total :</td>" + e;
+            output += " <td><table class=sum_title_err><td>&nbsp;<b>" + totalerrors + "</b> Error(s)&nbsp;</td></table></td>" + e;
+            output += " <td><table class=sum_title_war><td>&nbsp;<b>" + totalwarnings + "</b> Warning(s)&nbsp;</td></table></td>" + e;
+            output += "</table>" + e;
+            output += close_row() + e;
             return output;
         }
 
@@ -413,8 +413,8 @@ namespace WindowsFormsApplication1
                 event_title = "Warning description";
                 event_color = "#FFFFCC";
             }
-            output += "<table class=log_col title=" + q + "'Double Click' to move to related tab." + q + " style=" + q + "cursor:pointer;" + q + ">" + nl;
-            output += "<tr class=h_l onmouseover=" + q + "javascript:ChangeColor(this,'#132942');" + q + " title=" + q + q + "><td width=" + q + "50%" + q + ">" + event_title + "</td><td>Suggestion how to fix the issue</td></tr>" + nl;
+            output += "<table class=log_col title=" + c + "'Double Click' to move to related tab." + c + " style=" + c + "cursor:pointer;" + c + ">" + e;
+            output += "<tr class=h_l onmouseover=" + c + "javascript:ChangeColor(this,'#132942');" + c + " title=" + c + c + "><td width=" + c + "50%" + c + ">" + event_title + "</td><td>Suggestion how to fix the issue</td></tr>" + e;
             string row_color_dark = "#FFFFFF";
             // First pass: only rows that have both a description of this type and a suggestion, so
             // issues with a known fix are listed first.
@@ -430,15 +430,15 @@ namespace WindowsFormsApplication1
                             // A double-click jump is only attached when slot 3 is set. Otherwise
                             // row_link is reset, so a link from the previous row never carries
                             // over.
-                            row_link = "ondblclick = "+q+"javascript:jumpToAnchor('" + eventsinfo[sourceid, i, 3] + "','" + eventsinfo[sourceid, i, 4] + "','" + eventsinfo[sourceid, i, 5] + "')"+q+"";
+                            row_link = "ondblclick = "+c+"javascript:jumpToAnchor('" + eventsinfo[sourceid, i, 3] + "','" + eventsinfo[sourceid, i, 4] + "','" + eventsinfo[sourceid, i, 5] + "')"+c+"";
                         }
                         else
                         {
                             row_link = "";
                         }
-                        output += "<tr bgcolor=" + q + row_color_dark + q + " onmouseover=" + q + "javascript:ChangeColor(this,'"+event_color+"');" + q + " onmouseout=" + q + "javascript:ChangeColor(this,'" + row_color_dark + "');" + q + row_link+">" + nl;
-                        output += "<td>" + eventsinfo[sourceid, i, eventtype] + "</td><td>" + eventsinfo[sourceid, i, 2] + "</td>" + nl;
-                        output += "</tr>" + nl;
+                        output += "<tr bgcolor=" + c + row_color_dark + c + " onmouseover=" + c + "javascript:ChangeColor(this,'"+event_color+"');" + c + " onmouseout=" + c + "javascript:ChangeColor(this,'" + row_color_dark + "');" + c + row_link+">" + e;
+                        output += "<td>" + eventsinfo[sourceid, i, eventtype] + "</td><td>" + eventsinfo[sourceid, i, 2] + "</td>" + e;
+                        output += "</tr>" + e;
                         // Alternates the background between white and light blue after each
                         // written row. Skipped indices do not flip the colour, so the stripes stay
                         // regular.
@@ -461,17 +461,17 @@ namespace WindowsFormsApplication1
                     {
                         if (!empty(eventsinfo[sourceid, ii, 3]))
                         {
-                            row_link = "ondblclick = " + q + "javascript:jumpToAnchor('" + eventsinfo[sourceid, ii, 3] + "','" + eventsinfo[sourceid, ii, 4] + "','" + eventsinfo[sourceid, ii, 5] + "')" + q + "";
+                            row_link = "ondblclick = " + c + "javascript:jumpToAnchor('" + eventsinfo[sourceid, ii, 3] + "','" + eventsinfo[sourceid, ii, 4] + "','" + eventsinfo[sourceid, ii, 5] + "')" + c + "";
                         }
                         else
                         {
                             row_link = "";
                         }
-                        output += "<tr bgcolor=" + q + row_color_dark + q + " onmouseover=" + q + "javascript:ChangeColor(this,'" + event_color + "');" + q + " onmouseout=" + q + "javascript:ChangeColor(this,'" + row_color_dark + "');" + q + row_link + ">" + nl;
+                        output += "<tr bgcolor=" + c + row_color_dark + c + " onmouseover=" + c + "javascript:ChangeColor(this,'" + event_color + "');" + c + " onmouseout=" + c + "javascript:ChangeColor(this,'" + row_color_dark + "');" + c + row_link + ">" + e;
                         // The suggestion cell is left empty on purpose, since this pass only takes
                         // rows whose slot 2 is empty.
-                        output += "<td>" + eventsinfo[sourceid, ii, eventtype] + "</td><td></td>" + nl;
-                        output += "</tr>" + nl;
+                        output += "<td>" + eventsinfo[sourceid, ii, eventtype] + "</td><td></td>" + e;
+                        output += "</tr>" + e;
                         if (row_color_dark == "#FFFFFF")
                         {
                             row_color_dark = "#DFEAF7";
@@ -482,7 +482,7 @@ namespace WindowsFormsApplication1
                         }
                     }
                 }
-                output += "</table>" + nl;
+                output += "</table>" + e;
             return output;
         }
         /// <summary>
@@ -492,28 +492,28 @@ namespace WindowsFormsApplication1
         private string writehelpdesksupporttools()
         {
             string output = "";
-            output += "<div class=tabbertab><h2>support.example</h2>" + nl;
-            output += " <div class=helpdesk_warning>* To browse this tab internet connection is required.</div>" + nl;
-            output += " <div class=no_internet_warning_class id="+q+"no_internet_warning"+q+"><div class=no_internet_warning_content></br>No Internet connection !</p>To browse this tab internet connection is required.</div></div>" + nl;
-            output += " <div class=tabber id="+q+"tab1"+q+">" + nl;
-            output += "<div class=tabbertab><h2>All Brands</h2>" + nl;
-            output += "<div class=arrow_left id=" + q + "arrow_left_iframe1" + q + " onclick=" + q + "javascript:goBack('iframe1')" + q + " title=" + q + "Go back" + q + "></div>" + nl;
-            output += "<iframe id="+q+"iframe1"+q+" src="+q+help_all_brands+q+" frameborder="+q+"0"+q+" scrolling="+q+"no"+q+" width="+q+"988px"+q+"></iframe>" + nl;
-            output += "</div>" + nl;
-            output += "<div class=tabbertab><h2>CyveZo</h2>" + nl;
-            output += "<div class=arrow_left id=" + q + "arrow_left_iframe2" + q + " onclick=" + q + "javascript:goBack('iframe2')" + q + " title=" + q + "Go back" + q + "></div>" + nl;
-            output += "<iframe id="+q+"iframe2"+q+" src="+q+help_cyvezo+q+" frameborder="+q+"0"+q+" scrolling="+q+"no"+q+" width="+q+"988px"+q+"></iframe>" + nl;
-            output += "</div>" + nl;
-            output += "<div class=tabbertab><h2>Obrirex</h2>" + nl;
-            output += "<div class=arrow_left id=" + q + "arrow_left_iframe3" + q + " onclick=" + q + "javascript:goBack('iframe3')" + q + " title=" + q + "Go back" + q + "></div>" + nl;
-            output += "<iframe id="+q+"iframe3"+q+" src="+q+help_obrirex+q+" frameborder="+q+"0"+q+" scrolling="+q+"no"+q+" width="+q+"988px"+q+"></iframe>" + nl;
-            output += "</div>" + nl;
-            output += "<div class=tabbertab><h2>Fenvora</h2>" + nl;
-            output += "<div class=arrow_left id=" + q + "arrow_left_iframe4" + q + " onclick=" + q + "javascript:goBack('iframe4')" + q + " title=" + q + "Go back" + q + "></div>" + nl;
-            output += "<iframe id="+q+"iframe4"+q+" src="+q+help_fenvora+q+" frameborder="+q+"0"+q+" scrolling="+q+"no"+q+" width="+q+"988px"+q+"></iframe>" + nl;
-            output += "</div>" + nl;
-            output += " </div>" + nl;
-            output += "</div>" + nl;
+            output += "<div class=tabbertab><h2>support.example</h2>" + e;
+            output += " <div class=helpdesk_warning>* To browse this tab internet connection is required.</div>" + e;
+            output += " <div class=no_internet_warning_class id="+c+"no_internet_warning"+c+"><div class=no_internet_warning_content></br>No Internet connection !</p>To browse this tab internet connection is required.</div></div>" + e;
+            output += " <div class=tabber id="+c+"tab1"+c+">" + e;
+            output += "<div class=tabbertab><h2>All Brands</h2>" + e;
+            output += "<div class=arrow_left id=" + c + "arrow_left_iframe1" + c + " onclick=" + c + "javascript:goBack('iframe1')" + c + " title=" + c + "Go back" + c + "></div>" + e;
+            output += "<iframe id="+c+"iframe1"+c+" src="+c+help_all_brands+c+" frameborder="+c+"0"+c+" scrolling="+c+"no"+c+" width="+c+"988px"+c+"></iframe>" + e;
+            output += "</div>" + e;
+            output += "<div class=tabbertab><h2>CyveZo</h2>" + e;
+            output += "<div class=arrow_left id=" + c + "arrow_left_iframe2" + c + " onclick=" + c + "javascript:goBack('iframe2')" + c + " title=" + c + "Go back" + c + "></div>" + e;
+            output += "<iframe id="+c+"iframe2"+c+" src="+c+help_cyvezo+c+" frameborder="+c+"0"+c+" scrolling="+c+"no"+c+" width="+c+"988px"+c+"></iframe>" + e;
+            output += "</div>" + e;
+            output += "<div class=tabbertab><h2>Obrirex</h2>" + e;
+            output += "<div class=arrow_left id=" + c + "arrow_left_iframe3" + c + " onclick=" + c + "javascript:goBack('iframe3')" + c + " title=" + c + "Go back" + c + "></div>" + e;
+            output += "<iframe id="+c+"iframe3"+c+" src="+c+help_obrirex+c+" frameborder="+c+"0"+c+" scrolling="+c+"no"+c+" width="+c+"988px"+c+"></iframe>" + e;
+            output += "</div>" + e;
+            output += "<div class=tabbertab><h2>Fenvora</h2>" + e;
+            output += "<div class=arrow_left id=" + c + "arrow_left_iframe4" + c + " onclick=" + c + "javascript:goBack('iframe4')" + c + " title=" + c + "Go back" + c + "></div>" + e;
+            output += "<iframe id="+c+"iframe4"+c+" src="+c+help_fenvora+c+" frameborder="+c+"0"+c+" scrolling="+c+"no"+c+" width="+c+"988px"+c+"></iframe>" + e;
+            output += "</div>" + e;
+            output += " </div>" + e;
+            output += "</div>" + e;
             return output;
         }
         /// <summary>
@@ -526,15 +526,15 @@ namespace WindowsFormsApplication1
             string title="";
             if (!empty(id))
             {
-                title = " onClick="+q+"javascript:Show_Hide_tables(this.id)"+q;
+                title = " onClick="+c+"javascript:Show_Hide_tables(this.id)"+c;
             }
-            output += open1000_row() + nl;
-            output += "<table class=head_line id="+q+id+q+" title="+q+hint+q+title+">" + nl;
-            output += " <td class=head_line_c><table class=head_line_c_t><td class=head_line_c_t_c1><b>" + leftname+ "</b></td><td class=head_line_c_t_c2>" + leftvalue+ "</td></table></td>" + nl;
-            output += " <td class=head_line_c_mid><b>JALLERIX Inventory Tool Report</b><p style=" + q + "font-size: 11px;" + q + ">version " + Inv_Tool_Version + "</td>" + nl;
-            output += " <td class=head_line_c><table class=head_line_c_t><td class=head_line_c_t_c1><b>" + rightname + "</b></td><td class=head_line_c_t_c2>" + rightvalue + "</td></table></td>" + nl;
-            output += "</table>" + nl;
-            output += close_row() + nl;
+            output += open1000_row() + e;
+            output += "<table class=head_line id="+c+id+c+" title="+c+hint+c+title+">" + e;
+            output += " <td class=head_line_c><table class=head_line_c_t><td class=head_line_c_t_c1><b>" + leftname+ "</b></td><td class=head_line_c_t_c2>" + leftvalue+ "</td></table></td>" + e;
+            output += " <td class=head_line_c_mid><b>JALLERIX Inventory Tool Report</b><p style=" + c + "font-size: 11px;" + c + ">version " + Inv_Tool_Version + "</td>" + e;
+            output += " <td class=head_line_c><table class=head_line_c_t><td class=head_line_c_t_c1><b>" + rightname + "</b></td><td class=head_line_c_t_c2>" + rightvalue + "</td></table></td>" + e;
+            output += "</table>" + e;
+            output += close_row() + e;
             return output;
         }
         /// <summary>
@@ -556,11 +556,11 @@ namespace WindowsFormsApplication1
             }
             if (!empty(text))
             {
-                output += "<table class=small_title_"+small_title_class+"><td>" + text + "</td></table>"+nl;
+                output += "<table class=small_title_"+small_title_class+"><td>" + text + "</td></table>"+e;
             }
             if (!empty(content))
             {
-                output += "<table class=log_2c>"+nl+content+"</table>"+nl;
+                output += "<table class=log_2c>"+e+content+"</table>"+e;
             }
             return output;
         }
@@ -581,31 +581,31 @@ namespace WindowsFormsApplication1
             if (!empty(right_element) && !empty(tablecontent))
             {
                 small_title_class = "1";
-                table_title = " title=" + q + "'Click' to Show/Hide" + q;
-                onclick = " onClick=" + q + "javascript:Showtable('" + right_element + "','" + right_element_pass + "')" + q;
-                right_seg = "<input class=button id=" + right_element + "_BUTTON type=" + q + "button" + q + " value=" + q + "Show" + q + onclick + ">";
+                table_title = " title=" + c + "'Click' to Show/Hide" + c;
+                onclick = " onClick=" + c + "javascript:Showtable('" + right_element + "','" + right_element_pass + "')" + c;
+                right_seg = "<input class=button id=" + right_element + "_BUTTON type=" + c + "button" + c + " value=" + c + "Show" + c + onclick + ">";
                 // Same red-colour scan as in writewindowtitle; it decides whether the "( ! )"
                 // marker is shown.
                 if ((Index(tablecontent, "#FF0000")) >= 0)
                 {
-                    warning_seg = "<b><font color=" + q + "#FF0000" + q + " title=" + q + "Errors found within tab. Click 'Show' to review." + q + "><blink>( ! )</blink></font></b>";
+                    warning_seg = "<b><font color=" + c + "#FF0000" + c + " title=" + c + "Errors found within tab. Click 'Show' to review." + c + "><blink>( ! )</blink></font></b>";
                 }
                 // With no Import button, the left cell gets a full-height clickable paragraph so
                 // the whole bar toggles the table.
                 if (empty(left_element))
                 {
-                    left_seg = "<p style=" + q + "height:100%;" + q + onclick + "></p>";
+                    left_seg = "<p style=" + c + "height:100%;" + c + onclick + "></p>";
                 }
 
             }
             if (!empty(left_element) && !empty(tablecontent))
             {
-                left_seg = "<input class=button title=" + q + "Import from the file" + q + " type=" + q + "button" + q + " value=" + q + "Import" + q + " onClick=" + q + left_element + q + ">";
+                left_seg = "<input class=button title=" + c + "Import from the file" + c + " type=" + c + "button" + c + " value=" + c + "Import" + c + " onClick=" + c + left_element + c + ">";
             }
-            output += "<table class=small_title_" + small_title_class+table_title + "><td class=button_cell>" + left_seg + "</td><td" + onclick + ">" + title + warning_seg + "</td><td class=button_cell>" + right_seg + "</td></table>"+nl;
+            output += "<table class=small_title_" + small_title_class+table_title + "><td class=button_cell>" + left_seg + "</td><td" + onclick + ">" + title + warning_seg + "</td><td class=button_cell>" + right_seg + "</td></table>"+e;
             if(!empty(right_element) && !empty(tablecontent))
             {
-                output += "<table class=log id=" + q + right_element + "_TABLE" + q + "><td>"+nl+tablecontent+"</td></table>"+nl;
+                output += "<table class=log id=" + c + right_element + "_TABLE" + c + "><td>"+e+tablecontent+"</td></table>"+e;
             }
             return output;
         }
@@ -628,15 +628,15 @@ namespace WindowsFormsApplication1
                 small_title_class = "1";
                 if (!empty(right_element) && !empty(tablecontent))
                 {
-                    table_title = " title=" + q + "'Click' to Show/Hide items" + q + " onClick=" + q + "javascript:Showtable('" + right_element + "','" + right_element_pass + "')" + q;
-                    table_buttons += "<input class=button id=" + right_element + "_BUTTON type=" + q + "button" + q + " value=" + q + "Show" + q + ">";
+                    table_title = " title=" + c + "'Click' to Show/Hide items" + c + " onClick=" + c + "javascript:Showtable('" + right_element + "','" + right_element_pass + "')" + c;
+                    table_buttons += "<input class=button id=" + right_element + "_BUTTON type=" + c + "button" + c + " value=" + c + "Show" + c + ">";
                 }
                 // A red "( ! )" marker is shown when the content contains the colour #FF0000
                 // anywhere. Any content emitting that exact colour string therefore triggers the
                 // marker.
                 if ((Index(tablecontent, "#FF0000")) >= 0)
                 {
-                    warning_seg = "<b><font color=" + q + "#FF0000" + q + " title=" + q + "Errors found within tab. Click 'Show' to review." + q + " > <blink>( ! )</blink></font></b>";
+                    warning_seg = "<b><font color=" + c + "#FF0000" + c + " title=" + c + "Errors found within tab. Click 'Show' to review." + c + " > <blink>( ! )</blink></font></b>";
                 }
             }
             else
@@ -644,15 +644,15 @@ namespace WindowsFormsApplication1
                 text_bottom_1 = "";
                 text_bottom_2 = "Not Installed";
             }
-            output += "<table class=window"+ table_title + ">"+nl;
-            output += " <tr><td class=window_top_" + small_title_class + ">" + text_top + "</td></tr>" + nl;
-            output += " <tr class=window_bottom_" + small_title_class + "><td><table class=window_bottom_" + small_title_class + "><td class=button_cell></td><td><b>" + text_bottom_1 + "</b> " + text_bottom_2 + warning_seg+"</td><td class=button_cell>" + table_buttons + "</td></table></td></tr>" + nl;
+            output += "<table class=window"+ table_title + ">"+e;
+            output += " <tr><td class=window_top_" + small_title_class + ">" + text_top + "</td></tr>" + e;
+            output += " <tr class=window_bottom_" + small_title_class + "><td><table class=window_bottom_" + small_title_class + "><td class=button_cell></td><td><b>" + text_bottom_1 + "</b> " + text_bottom_2 + warning_seg+"</td><td class=button_cell>" + table_buttons + "</td></table></td></tr>" + e;
             output += "</table>";
             // Content is still written when the header reads "Not Installed"; only its show/hide
             // controls are missing then.
             if (!empty(tablecontent))
             {
-                output +=nl+ "<table class=window_content id=" + q + right_element + "_TABLE" + q + "><tr><td>"+nl+tablecontent+"</tr></td></table>";
+                output +=e+ "<table class=window_content id=" + c + right_element + "_TABLE" + c + "><tr><td>"+e+tablecontent+"</tr></td></table>";
             }
             return output;
         }
@@ -673,7 +673,7 @@ namespace WindowsFormsApplication1
                
                 if ((Index(tablecontent, "#FF0000")) >= 0)
                 {
-                    warning_seg = "<b><font color=" + q + "#FF0000" + q + " title=" + q + "Errors found within tab. Click 'Show' to review." + q + " > <blink>( ! )</blink></font></b>";
+                    warning_seg = "<b><font color=" + c + "#FF0000" + c + " title=" + c + "Errors found within tab. Click 'Show' to review." + c + " > <blink>( ! )</blink></font></b>";
                 }
             }
             else
@@ -682,13 +682,13 @@ namespace WindowsFormsApplication1
                 text_bottom_2 = "Not Installed";
                 
             }
-            output += "<table class=window" + table_onclick + ">" + nl;
-            output += " <tr><td class=window_top_" + small_title_class + ">" + text_top + "</td></tr>" + nl;
-            output += " <tr class=window_bottom_" + small_title_class + "><td><table class=window_bottom_" + small_title_class + "><td class=button_cell></td><td><b>" + text_bottom_1 + "</b> " + text_bottom_2 + warning_seg + "</td><td class=button_cell>" + table_buttons + "</td></table></td></tr>" + nl;
+            output += "<table class=window" + table_onclick + ">" + e;
+            output += " <tr><td class=window_top_" + small_title_class + ">" + text_top + "</td></tr>" + e;
+            output += " <tr class=window_bottom_" + small_title_class + "><td><table class=window_bottom_" + small_title_class + "><td class=button_cell></td><td><b>" + text_bottom_1 + "</b> " + text_bottom_2 + warning_seg + "</td><td class=button_cell>" + table_buttons + "</td></table></td></tr>" + e;
             output += "</table>";
             if (!empty(tablecontent))
             {
-                output += nl + "<table class=window_content id=" + q + right_element + "_TABLE" + q + "><tr><td>" + nl + tablecontent + "</tr></td></table>";
+                output += e + "<table class=window_content id=" + c + right_element + "_TABLE" + c + "><tr><td>" + e + tablecontent + "</tr></td></table>";
             }
             return output;
         }
@@ -702,17 +702,17 @@ namespace WindowsFormsApplication1
             string output = "";
             if (!empty(text) & !empty(text1))
             {
-                output += "<tr><td>"+text+"</td><td>"+text1+"</td></tr>"+nl;
+                output += "<tr><td>"+text+"</td><td>"+text1+"</td></tr>"+e;
             }
             return output;
         }
         private string water_print(string title)
         {
-            return "<div class=water_print>" + title + "</div>" + nl;
+            return "<div class=water_print>" + title + "</div>" + e;
         }
         private string writefootline()
         {
-            return "<div class=foot_line_text>The names of actual companies and products mentioned herein may be the trademarks of their respective owners.</div>" + nl;
+            return "<div class=foot_line_text>The names of actual companies and products mentioned herein may be the trademarks of their respective owners.</div>" + e;
         }
         private string open1000_tab()
         {
@@ -751,7 +751,7 @@ namespace WindowsFormsApplication1
         /// </summary>
         public void h(string line)
         {
-            html += line + nl;
+            html += line + e;
         }
         /// <summary>
         /// components is only disposed when called from Dispose() (disposing true), not from the

@@ -19,52 +19,6 @@ namespace WindowsFormsApplication1
 {
     public partial class Form1 : Form
     {
-        string FSNotify_Log_File_Location;
-        string FSNotify_Log_File;
-
-        string Program_Files_Path;
-        string Current_User_App_Data_Path;
-        string Access_To_Current_User_App_Data_Path;
-        string All_Users_App_Data_Path;
-        string Access_To_All_Users_App_Data_Path;
-        string Temp_Folder;
-
-        List<NOAH_Info> NOAH = new List<NOAH_Info>();
-        List<Solus_Pro_Patches> Solus_Pro_Patch = new List<Solus_Pro_Patches>();
-
-        string Solus_Max_Window_Title;
-        string Solus_Max_Version;
-        string Solus_Max_Installation_Path;
-        string Solus_Max_Access_To_Installation_Path;
-        string Solus_Max_Market;
-        string Solus_Max_Log_File_Location;
-        string Solus_Max_Log_File;
-        List<Solus_Max_User_Preferences> Solus_Max_User_Pref = new List<Solus_Max_User_Preferences>();
-        List<Solus_Max_Machine_Preferences> Solus_Max_Machine_Pref = new List<Solus_Max_Machine_Preferences>();
-        List<Solus_Max_Market_Preferences> Solus_Max_Market_Pref = new List<Solus_Max_Market_Preferences>();
-        List<Solus_Max_Comercial_Hearing_Instrument> Solus_Max_Comercial_HI = new List<Solus_Max_Comercial_Hearing_Instrument>();
-        List<Solus_Max_Customized_Hearing_Instrument> Solus_Max_Customized_HI = new List<Solus_Max_Customized_Hearing_Instrument>();
-        List<Solus_Max_Private_Label> Solus_Max_Priv_Label = new List<Solus_Max_Private_Label>();
-
-
-        string Talrelio2_Window_Title;
-        string Talrelio2_Display_Name;
-        string Talrelio2_Version;
-        string Talrelio2_Release_Date;
-        string Talrelio2_Installation_Path;
-        string Talrelio2_Standalone_Database_Path;
-        string Access_To_Talrelio2_Standalone_Database_Path;
-        string Talrelio2_Market;
-        string Talrelio2_PIN_Code;
-        string Talrelio2_Log_File_Location;
-        string Talrelio2_Log_File;
-        string Talrelio2_Registry_Keys_Title;
-        string Talrelio2_Registry_Keys;
-        string Talrelio2_Programming_Interface;
-        List<Talrelio2_Preferences> Talrelio2_Pref = new List<Talrelio2_Preferences>();
-
-        List<Talrelio2_Patches> Talrelio2_Patch = new List<Talrelio2_Patches>();
-
         //Solus Pro Patches
         public void readsoluspropatches()
         {

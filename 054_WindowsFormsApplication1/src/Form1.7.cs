@@ -17,8 +17,6 @@ namespace WindowsFormsApplication1
 {
     public partial class Form1 : Form
     {
-        const UInt32 BM_CLICK = 0x00F5;
-        const int LVIF_TEXT = 0x0001;
 
         /// <summary>
         /// This starts the Airlink test utility minimized, clicks its Test button and stores the

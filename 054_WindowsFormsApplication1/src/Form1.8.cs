@@ -775,7 +775,7 @@ namespace WindowsFormsApplication1
         /// True only when the HKLM key opens. A missing key or a denied open gives false. The
         /// opened key is not closed here.
         /// </summary>
-        static bool LMregkeyexist(string arg)
+        bool LMregkeyexist(string arg)
         {
             RegistryKey key;
             try
@@ -1116,7 +1116,7 @@ namespace WindowsFormsApplication1
         /// upper-cased path readfile falls back to, matches no branch and is dropped without a
         /// count.
         /// </summary>
-        public void error(string eventtype, string eventlocation, string eventmsg, string suggestion, string tab, string tablename, string subtablename)
+        public void error(string eventtype, string eventlocation, string eventmsg, string suggestion, string tab, string tablename, string subtablename = "")
         {
             int eventcheck = 0;
             // Any event type other than "W" counts as an error (eventcheck 0). eventcheck is also
