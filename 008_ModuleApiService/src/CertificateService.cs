@@ -14,6 +14,9 @@ namespace ModuleApiService
     {
         private readonly ILog _log;
 
+        // Only Windows lets a program add to the machine's Root store; elsewhere the user's Root store is used.
+        private static readonly StoreLocation RootStoreLocation = OperatingSystem.IsWindows() ? StoreLocation.LocalMachine : StoreLocation.CurrentUser;
+
         public CertificateService(ILog log)
         {
             _log = log;
@@ -24,7 +27,7 @@ namespace ModuleApiService
             _log.DebugFormat("CertificateService.CreateOrUpdateCertificate: ServerName: {0}, FriendlyName: {1}, ForceUpdate: {2}", serverName, friendlyName, forceUpdate);
 
             // Ensure the 'Root Certificate Authorities' store is used
-            using (var store = new X509Store(StoreName.Root, StoreLocation.LocalMachine))
+            using (var store = new X509Store(StoreName.Root, RootStoreLocation))
             {
                 store.Open(OpenFlags.ReadWrite);
 
@@ -112,7 +115,7 @@ namespace ModuleApiService
             }
 
             // Ensure the 'Root Certificate Authorities' store is used
-            using (var store = new X509Store(StoreName.Root, StoreLocation.LocalMachine))
+            using (var store = new X509Store(StoreName.Root, RootStoreLocation))
             {
                 store.Open(OpenFlags.ReadWrite);
 
@@ -130,10 +133,10 @@ namespace ModuleApiService
         private List<X509Certificate2> FindMatchingCertificates(X509Store store, string serverName, string friendlyName)
         {
             // The subject match is a substring test, so a name such as CN=localhost2 also matches
-            // "localhost".
+            // "localhost". The friendly name is set, and so compared, on Windows only.
             return store.Certificates.Where(cert =>
                 cert.Subject.Contains("CN=" + serverName, StringComparison.OrdinalIgnoreCase) &&
-                cert.FriendlyName.Equals(friendlyName, StringComparison.OrdinalIgnoreCase)).ToList();
+                (!OperatingSystem.IsWindows() || cert.FriendlyName.Equals(friendlyName, StringComparison.OrdinalIgnoreCase))).ToList();
         }
 
         private bool IsCertificateValidAndNotExpiringSoon(X509Certificate2 cert)

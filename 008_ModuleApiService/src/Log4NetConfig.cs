@@ -23,7 +23,7 @@ namespace ModuleApiService
             var roller = new RollingFileAppender
             {
                 Name = "RollingFileAppender",
-                File = $@"{Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData)}\Privevex\Noah\Logs\ModuleApiService.log",
+                File = System.IO.Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), "Privevex", "Noah", "Logs", "ModuleApiService.log"),
                 AppendToFile = true,
                 RollingStyle = RollingFileAppender.RollingMode.Size,
                 MaxSizeRollBackups = 2,
