@@ -66,7 +66,6 @@ namespace ApolloInterface
 
         return attached;
       }
-      set { attached = value; }
     }
 
     public string Vid => "16F0";
@@ -78,10 +77,6 @@ namespace ApolloInterface
     /// False while the charger re-enumerates on the bus.
     /// </summary>
     public bool IsPresent { get; private set; }
-
-    public bool ProductionTestMode => productionTestMode;
-
-    public ushort Register(int number) => registers[number];
 
     /// <summary>
     /// Takes one out report [command, length, data...] and returns the answer
