@@ -143,10 +143,10 @@ namespace WindowsFormsApplication1
             Progress_Bar.Visible = false;
             if (reportsuccessfullycreated)
             {
-                Title_Text_Bold.Text = "The report was saved as :";
-                Text_Normal_2.Text = Report_Destination_Path + Report_Destination_File_Name + Environment.NewLine + "Open it now?";
-                YES_button.Location = new System.Drawing.Point(206, 140);
-                NO_button.Location = new System.Drawing.Point(275, 140);
+                Title_Text_Bold.Text = "The report was saved. Open it now?";
+                Text_Normal_2.Text = Report_Destination_Path + Report_Destination_File_Name;
+                YES_button.Location = new System.Drawing.Point(113, 110);
+                NO_button.Location = new System.Drawing.Point(182, 110);
                 YES_button.Visible = true;
                 NO_button.Visible = true;
             }
@@ -154,7 +154,7 @@ namespace WindowsFormsApplication1
             {
                 Title_Text_Bold.Text = "The report could not be created.";
                 Text_Normal_2.Text = "Please use Administrator account.";
-                OK_button.Location = new System.Drawing.Point(272, 140);
+                OK_button.Location = new System.Drawing.Point(113, 110);
                 OK_button.Visible = true;
             }
         }

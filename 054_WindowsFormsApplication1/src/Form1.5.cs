@@ -321,7 +321,7 @@ namespace WindowsFormsApplication1
 
         }
 
-        //Solus Max Pro Patches
+        //Solus Max Patches
         public void readSolusMaxpatches()
         {
             string Solus_Pro_Patch_Key = "";
@@ -357,7 +357,7 @@ namespace WindowsFormsApplication1
                                 object Solus_Pro_Patch_Date = rk.OpenSubKey(key).GetValue("Installed");
 
                                 if (Solus_Pro_Patch_Date != null)
-                                    Solus_Pro_Patch.Add(new Solus_Pro_Patches { Date = Solus_Pro_Patch_Date.ToString(), Name = Solus_Pro_Patch_Name.ToString() });
+                                    Solus_Max_Patch.Add(new Solus_Max_Patches { Date = Solus_Pro_Patch_Date.ToString(), Name = Solus_Pro_Patch_Name.ToString() });
                             }
                         }
                         catch { }
