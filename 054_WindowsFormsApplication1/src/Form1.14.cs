@@ -269,8 +269,8 @@ namespace WindowsFormsApplication1
             }
             catch
             {
-                OS_Version = Environment.OSVersion.ToString();
-                OS_Type = Environment.Is64BitOperatingSystem ? "64-bit" : "32-bit";
+                OS_Version = "Uknown";
+                OS_Type = "Uknown";
                 System_Boot_Date = "Uknown";
                 System_Installation_Date = "Uknown";
             }
@@ -290,7 +290,7 @@ namespace WindowsFormsApplication1
             catch
             {
                 Processor_Name = "Uknown";
-                Processor_Number_Of_Cores = Environment.ProcessorCount.ToString();
+                Processor_Number_Of_Cores = "Uknown";
                 Current_processor_Speed = "Uknown";
             }
         }
@@ -319,7 +319,7 @@ namespace WindowsFormsApplication1
             }
             catch
             {
-                NET_Version = Environment.Version.ToString();
+                NET_Version = "Uknown";
             }
         }
 

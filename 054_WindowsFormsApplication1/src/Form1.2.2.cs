@@ -1,3 +1,4 @@
+using Microsoft.VisualBasic.CompilerServices;
 using System;
 using System.Windows.Forms;
 using System.Xml;
@@ -72,7 +73,7 @@ namespace WindowsFormsApplication1
 		{
 			if (!this.empty(this.Smart_Fit_Installation_Path))
 			{
-				this.Smart_Fit_Access_To_Installation_Path = this.conv_to_string(this.accesstopath("SMARTFIT", this.Smart_Fit_Installation_Path));
+				this.Smart_Fit_Access_To_Installation_Path = Conversions.ToString(this.accesstopath("SMARTFIT", this.Smart_Fit_Installation_Path));
 				
 				try
 				{

@@ -4,6 +4,7 @@ using System.IO;
 using System.Xml;
 using System.ComponentModel;
 using Microsoft.Win32;
+using Microsoft.VisualBasic.CompilerServices;
 using System.Security.Cryptography.X509Certificates;
 using System.Security;
 using System.Management;
@@ -72,7 +73,7 @@ namespace WindowsFormsApplication1
 			{
 				// The "TALRELIO3" tag is what accesstopath and error receive to tell the product
 				// apart from the others.
-				this.Talrelio3_Access_To_Installation_Path = this.conv_to_string(this.accesstopath("TALRELIO3", this.Talrelio3_Installation_Path));
+				this.Talrelio3_Access_To_Installation_Path = Conversions.ToString(this.accesstopath("TALRELIO3", this.Talrelio3_Installation_Path));
 				
 				try
 				{

@@ -1,5 +1,6 @@
 using System;
 using Microsoft.Win32;
+using Microsoft.VisualBasic.CompilerServices;
 using System.Windows.Forms;
 using System.IO;
 using System.Xml;
@@ -27,7 +28,7 @@ namespace WindowsFormsApplication1
 			{
 				// The access result is stored as a string, so comparisons against it elsewhere are
 				// string comparisons.
-				this.Solus_Pro_Access_To_Installation_Path = this.conv_to_string(this.accesstopath("SOLUSPRO", this.Solus_Pro_Installation_Path));
+				this.Solus_Pro_Access_To_Installation_Path = Conversions.ToString(this.accesstopath("SOLUSPRO", this.Solus_Pro_Installation_Path));
 				
 				try
 				{
