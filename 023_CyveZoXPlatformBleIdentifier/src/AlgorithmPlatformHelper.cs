@@ -42,7 +42,7 @@ namespace CyveZo.XPlatform.BleIdentifier
         /// </summary>
         /// <param name="algoPackage">The <see cref="AlgoPackage"/> enum to convert.</param>
         /// <returns>The <see cref="AlgoPackage"/> abbreviation as a <see cref="string" />.</returns>
-        public static string AlgoPackageEnumToAbbreviation(AlgoPackage algoPackage)
+        public static string AlgoPackageEnumToAbbreviation(this AlgoPackage algoPackage)
         {
             // Delegates to the shared handler for this enum, so the abbreviation comes from the
             // same table that AlgoPackagesLookUp exposes.
@@ -54,7 +54,7 @@ namespace CyveZo.XPlatform.BleIdentifier
         /// </summary>
         /// <param name="abbreviation">The  <see cref="AlgoPackage"/> abbreviation to convert.</param>
         /// <returns>The <paramref name="abbreviation"/> as a <see cref="AlgoPackage"/> object.</returns>
-        public static AlgoPackage AlgoPackageAbbreviationToEnum(string abbreviation)
+        public static AlgoPackage AlgoPackageAbbreviationToEnum(this string abbreviation)
         {
             // Reverse of AlgoPackageEnumToAbbreviation; the device-name parser relies on it to
             // turn the first or second dotted segment into an AlgoPackage.

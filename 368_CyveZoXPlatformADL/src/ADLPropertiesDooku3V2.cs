@@ -58,7 +58,7 @@ namespace CyveZo.XPlatform.ADL
         private void InitializeExtentProperties()
         {
             Version = 2;
-            Platform = AlgoPackage.Algo1_Or_Algo2_With_mini_Dsp;
+            Platform = AlgoPackage.Dooku3;
             // Assigning through the setter runs the range check on the fresh zeroed counts.
             TappingOnDevice = new TappingOnDevice();
         

@@ -33,7 +33,7 @@ namespace CyveZo.XPlatform.ADL
         private void InitializeExtentProperties()
         {
             Version = 3;
-            Platform = AlgoPackage.Algo1_Or_Algo2_With_mini_Dsp;
+            Platform = AlgoPackage.Dooku3;
             // Six zeros pass the length and range checks in the setter.
             Clogging = new double[6];
         }

@@ -21,7 +21,7 @@ namespace CyveZo.XPlatform.ADL
         {
             // Reached only from the default constructor or when the source is itself this type.
             Version = 1;
-            Platform = AlgoPackage.Algo1_with_LD;
+            Platform = AlgoPackage.Mystique1;
         }
     }
 }

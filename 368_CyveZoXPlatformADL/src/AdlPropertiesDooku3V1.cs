@@ -9,7 +9,7 @@ namespace CyveZo.XPlatform.ADL
 	/// Adds battery, charger and link statistics to the accessory properties. Charger error
 	/// counters allow 0 to 65535, while the other counters stop at 32767.
 	/// </summary>
-	public class AdlPropertiesDooku3V1 : AdlPropertiesAccessory
+	public class AdlPropertiesDooku3V1 : AdlPropertiesAccessory, Interface.IAdlPropertiesUpdate, Interface.IAdlPropertiesMagneticInduction, Interface.IAdlPropertiesEpsonCharger, Interface.IAdlPropertiesVersion
 	{
 		private int _version;
 

@@ -1,3 +1,5 @@
+using CyveZo.XPlatform.CloudCommonData.Models;
+
 namespace CyveZo.XPlatform.CloudCommonData
 {
     /// <summary>

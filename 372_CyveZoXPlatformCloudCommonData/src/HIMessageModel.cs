@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using CyveZo.XPlatform.CloudCommonData.Models;
 
 namespace CyveZo.XPlatform.CloudCommonData
 {

@@ -20,6 +20,11 @@ namespace CyveZo.XPlatform.Common
 		/// <summary>
 		/// The user of the patient database has imported the patient through XML file
 		/// </summary>
-		Xml = 3
+		Xml = 3,
+
+		/// <summary>
+		/// The patient comes with a trial kit and is not yet in the patient database
+		/// </summary>
+		TrialKit = 4
 	}
 }

@@ -98,7 +98,7 @@ namespace CyveZo.XPlatform.CommonDataFormatAPI
         {
             if(_Data != null && _Data.Count > 0)
             {
-                return _Data.Any(r => r.RsrType == RemotePackageDataTypeRSR.Questionnaire);
+                return _Data.Any(r => r.RsrType == RemotePackageDataTypeRSR.RSRQuestionaire);
             }
             return false;
         }
@@ -111,7 +111,7 @@ namespace CyveZo.XPlatform.CommonDataFormatAPI
         {
             if (_Data != null && _Data.Count > 0)
             {
-                return _Data.Any(r => r.RsrType == RemotePackageDataTypeRSR.HiSettings);
+                return _Data.Any(r => r.RsrType == RemotePackageDataTypeRSR.RSRSettings);
             }
             return false;
         }
@@ -123,7 +123,7 @@ namespace CyveZo.XPlatform.CommonDataFormatAPI
         {
             if (_Data != null && _Data.Count > 0)
             {
-                return _Data.Any(r => r.RsrType == RemotePackageDataTypeRSR.Message);
+                return _Data.Any(r => r.RsrType == RemotePackageDataTypeRSR.RSRMessage);
             }
             return false;
         }

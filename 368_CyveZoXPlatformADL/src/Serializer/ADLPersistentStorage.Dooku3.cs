@@ -4,7 +4,6 @@ namespace CyveZo.XPlatform.ADL.Serializer
     using System.Collections.Generic;
     using System.Linq;
     using CyveZo.XPlatform.ADL.Interface;
-    using CyveZo.XPlatform.BleIdentifier.BluKut;
 
     /// <summary>
     /// Converts a hearing aid usage log between its device byte layout and a property object of

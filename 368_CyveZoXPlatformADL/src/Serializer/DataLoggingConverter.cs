@@ -9,7 +9,7 @@ namespace CyveZo.XPlatform.ADL.Serializer
     /// as in the current data logging specification.</remarks>
     internal class DataLoggingConverter
     {
-        /// <summary>Calculate the <see cref="DataLoggingProperties.HistogramOnMeanVolumeControlLevelPreset1"/> from its
+        /// <summary>Calculate the <see cref="AdlPropertiesBasic.HistogramOnMeanVolumeControlLevelPreset1"/> from its
         /// serialized representation.</summary>
         /// <param name="value">The serialized value.</param>
         /// <returns>Histogram, where values in index outside the control counter max are the underflow.</returns>
@@ -21,8 +21,8 @@ namespace CyveZo.XPlatform.ADL.Serializer
             if (index < 0 || index >= value.Length)
             {
                 throw new ArgumentOutOfRangeException(
-                    nameof(DataLoggingProperties.HistogramOnMeanVolumeControlLevelPreset1),
-                    index, $"The index in {nameof(DataLoggingProperties.HistogramOnMeanVolumeControlLevelPreset1)} shall be in range of 0 to 24");
+                    nameof(AdlPropertiesBasic.HistogramOnMeanVolumeControlLevelPreset1),
+                    index, $"The index in {nameof(AdlPropertiesBasic.HistogramOnMeanVolumeControlLevelPreset1)} shall be in range of 0 to 24");
             }
                 
             int underOverflowTimeCoyote = Lower16Bits(value[0]);
@@ -47,8 +47,8 @@ namespace CyveZo.XPlatform.ADL.Serializer
             return Round3(log.ToArray());
         }
 
-        /// <summary>Serialize the <see cref="DataLoggingProperties.HistogramOnMeanVolumeControlLevelPreset1" />.</summary>
-        /// <param name="value">The deserialized <see cref="DataLoggingProperties.HistogramOnMeanVolumeControlLevelPreset1" />.</param>
+        /// <summary>Serialize the <see cref="AdlPropertiesBasic.HistogramOnMeanVolumeControlLevelPreset1" />.</summary>
+        /// <param name="value">The deserialized <see cref="AdlPropertiesBasic.HistogramOnMeanVolumeControlLevelPreset1" />.</param>
         /// <param name="volumeControlCounterMax">The volume control counter max.</param>
         public static int[] VolumeHistogram(double[] value, int volumeControlCounterMax)
         {
@@ -71,8 +71,8 @@ namespace CyveZo.XPlatform.ADL.Serializer
             return values.ToArray();
         }
 
-        /// <summary>Calculate the <see cref="DataLoggingProperties.MeanVolumeControlLevelPerPreset" />
-        /// or <see cref="DataLoggingProperties.MeanVolumeControlLevelPerEnvironmentPreset1" />
+        /// <summary>Calculate the <see cref="AdlPropertiesBasic.MeanVolumeControlLevelPerPreset" />
+        /// or <see cref="AdlPropertiesBasic.MeanVolumeControlLevelPerEnvironmentPreset1" />
         /// from its serialized representation.</summary>
         public static double[] MeanVolume(IReadOnlyList<int> value, IReadOnlyList<int> useTimePerPreset)
         {
@@ -88,8 +88,8 @@ namespace CyveZo.XPlatform.ADL.Serializer
             return log.ToArray();
         }
 
-        /// <summary>Serialize the <see cref="DataLoggingProperties.MeanVolumeControlLevelPerPreset" />
-        /// or <see cref="DataLoggingProperties.MeanVolumeControlLevelPerEnvironmentPreset1" />.</summary>
+        /// <summary>Serialize the <see cref="AdlPropertiesBasic.MeanVolumeControlLevelPerPreset" />
+        /// or <see cref="AdlPropertiesBasic.MeanVolumeControlLevelPerEnvironmentPreset1" />.</summary>
         /// <param name="value">The deserialized property.</param>
         /// <param name="useTimePerPreset">UseTimePerPreset or histogram per environment.</param>
         public static int[] MeanVolume(IReadOnlyList<double> value, IReadOnlyList<double> useTimePerPreset)
@@ -131,14 +131,14 @@ namespace CyveZo.XPlatform.ADL.Serializer
             return jagged;
         }
 
-        /// <summary>Calculate the <see cref="DataLoggingProperties.SatisfyProgressPercentage" />.</summary>
+        /// <summary>Calculate the <see cref="AdlPropertiesBasic.SatisfyProgressPercentage" />.</summary>
         /// <param name="value">The serialization of the value.</param>
         public static double[] SatisfyProgress(int value)
         {
             return new[] { Math.Round(Upper16Bits(value) / (double)short.MaxValue, 2), Math.Round(Lower16Bits(value) / (double)short.MaxValue, 2) };
         }
         
-        /// <summary>Serialize the <see cref="DataLoggingProperties.SatisfyProgressPercentage" />.</summary>
+        /// <summary>Serialize the <see cref="AdlPropertiesBasic.SatisfyProgressPercentage" />.</summary>
         /// <param name="value">The deserialization of the property.</param>
         public static int SatisfyProgress(double[] value)
         {

@@ -1,4 +1,3 @@
-using CyveZo.XPlatform.ADL.Types;
 using System;
 using System.Collections.Generic;
 using System.Linq;

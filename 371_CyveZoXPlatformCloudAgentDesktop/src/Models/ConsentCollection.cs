@@ -1,3 +1,4 @@
+using CyveZo.XPlatform.CloudCommonData;
 using CyveZo.XPlatform.CloudCommonData.Models;
 using System.Collections.Generic;
 

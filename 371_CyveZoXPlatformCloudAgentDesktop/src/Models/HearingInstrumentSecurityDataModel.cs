@@ -1,3 +1,4 @@
+using CyveZo.XPlatform.CloudCommonData;
 using System.Collections.Generic;
 using CyveZo.XPlatform.CloudCommonData.Models;
 

@@ -1,3 +1,4 @@
+using CyveZo.XPlatform.CloudCommonData;
 using CyveZo.XPlatform.CloudAgentDesktop.Transducer.Models;
 using CyveZo.XPlatform.CloudCommonData.Models;
 using CyveZo.XPlatform.Helpers;

@@ -95,9 +95,9 @@ namespace CyveZo.XPlatform.CloudCommonData.Models
         private void InitializeAlgoPlatform(AlgoPackage algoPlatform)
         {
             _AlgoPlatform = algoPlatform;
-            // Every package other than P6 counts as extended, including ones AddStandardFeatures
+            // Every package other than Palpatine6 counts as extended, including ones AddStandardFeatures
             // later rejects with an exception.
-            _IsExtendedBandWidth = _AlgoPlatform != AlgoPackage.P6;
+            _IsExtendedBandWidth = _AlgoPlatform != AlgoPackage.Palpatine6;
         }
 
         /// <summary>
@@ -216,13 +216,13 @@ namespace CyveZo.XPlatform.CloudCommonData.Models
                     // first byte, after the existing features were already cleared.
                     switch (_AlgoPlatform)
                     {
-                        case AlgoPackage.P6:
+                        case AlgoPackage.Palpatine6:
                             featureModel = StandardFeaturesP6LookUp.GetFeatureModel(val);
                             break;
 
-                        case AlgoPackage.Dooku:
-						case AlgoPackage.Bespin:
-						case AlgoPackage.Mandalore:
+                        case AlgoPackage.Dooku1:
+						case AlgoPackage.Dooku2:
+						case AlgoPackage.Dooku3:
 							featureModel = StandardFeaturesDookuLookUp.GetFeatureModel(val);
                             break;
 

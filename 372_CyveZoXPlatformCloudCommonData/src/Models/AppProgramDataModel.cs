@@ -74,7 +74,7 @@ namespace CyveZo.XPlatform.CloudCommonData.Models
         {
             ProgramIndex = programIndex;
             _AlgoPlatform = algoPlatform;
-            _IsExtendedBandWidth = _AlgoPlatform != AlgoPackage.P6;
+            _IsExtendedBandWidth = _AlgoPlatform != AlgoPackage.Palpatine6;
 
             Features = new List<AppProgramFeatureModel>();
             

@@ -1,3 +1,4 @@
+using System;
 using CyveZo.XPlatform.Common;
 using CyveZo.XPlatform.CloudCommonData;
 using CyveZo.XPlatform.HardwareExtensions;

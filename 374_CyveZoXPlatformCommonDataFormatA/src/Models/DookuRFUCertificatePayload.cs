@@ -91,7 +91,7 @@ namespace CyveZo.XPlatform.CommonDataFormatAPI.Models
         }
 
         /// <summary>
-        /// Retrieves the CertificateHeaderVersions.SecureSocket certificate version
+        /// Retrieves the CertificateHeaderVersions.Dooku certificate version
         /// </summary>
         public CertificateHeaderVersions CertificateHeaderVersion { get; set; }
 
@@ -107,7 +107,7 @@ namespace CyveZo.XPlatform.CommonDataFormatAPI.Models
 
         public DookuRFUCertificatePayload()
         {
-            CertificateHeaderVersion = CertificateHeaderVersions.SecureSocket;
+            CertificateHeaderVersion = CertificateHeaderVersions.Dooku;
         }
 
         /// <summary>

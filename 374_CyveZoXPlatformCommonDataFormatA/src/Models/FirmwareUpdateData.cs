@@ -30,7 +30,7 @@ namespace CyveZo.XPlatform.CommonDataFormatAPI.Models
         public FirmwareUpdateData()
         {
             FirmwareChunks = new List<FirmwareChunkData>();
-            Extension = ModelExtension.None;
+            Extension = ModelExtension.Extension_None;
             AlgoPlatform = AlgoPackage.None;
             MicConfiguration = MicrophoneConfiguration.MultiLine;
             WirelessConfiguration = WirelessConfiguration.None;

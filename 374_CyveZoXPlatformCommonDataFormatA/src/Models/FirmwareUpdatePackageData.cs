@@ -187,10 +187,10 @@ namespace CyveZo.XPlatform.CommonDataFormatAPI.Models
             // length. Unknown versions throw NotSupportedException.
             var packagePayload = header switch
             {
-                CertificateHeaderVersions.Version1 => (IRFUCertificatePayload)new LegacyPalpatineRFUCertificatePayload(payload),
-                CertificateHeaderVersions.Version2 => (IRFUCertificatePayload)new LegacyDookuRFUCertificatePayload(payload),
-                CertificateHeaderVersions.Version3 => (IRFUCertificatePayload)new PalpatineRFUCertificatePayload(payload),
-                CertificateHeaderVersions.Version4 => (IRFUCertificatePayload)new DookuRFUCertificatePayload(payload),
+                CertificateHeaderVersions.LegacyPalpatine => (IRFUCertificatePayload)new LegacyPalpatineRFUCertificatePayload(payload),
+                CertificateHeaderVersions.LegacyDooku => (IRFUCertificatePayload)new LegacyDookuRFUCertificatePayload(payload),
+                CertificateHeaderVersions.Palpatine => (IRFUCertificatePayload)new PalpatineRFUCertificatePayload(payload),
+                CertificateHeaderVersions.Dooku => (IRFUCertificatePayload)new DookuRFUCertificatePayload(payload),
                 _ => throw new NotSupportedException($"The certificate header version of {header} is not supported.")
             };
 

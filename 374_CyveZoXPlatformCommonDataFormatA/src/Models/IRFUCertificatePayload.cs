@@ -1,3 +1,4 @@
+using System;
 using CyveZo.XPlatform.CloudCommonData;
 
 namespace CyveZo.XPlatform.CommonDataFormatAPI.Models

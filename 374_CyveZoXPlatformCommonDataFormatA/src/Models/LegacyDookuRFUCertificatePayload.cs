@@ -54,7 +54,7 @@ namespace CyveZo.XPlatform.CommonDataFormatAPI.Models
         /// </summary>
         public LegacyDookuRFUCertificatePayload()
         {
-            CertificateHeaderVersion = CertificateHeaderVersions.Version2;
+            CertificateHeaderVersion = CertificateHeaderVersions.LegacyDooku;
         }
 
         /// <summary>

@@ -59,7 +59,7 @@ namespace CyveZo.XPlatform.CommonDataFormatAPI.Models
         /// </summary>
         public LegacyPalpatineRFUCertificatePayload()
         {
-            CertificateHeaderVersion = CertificateHeaderVersions.Version1;
+            CertificateHeaderVersion = CertificateHeaderVersions.LegacyPalpatine;
         }
 
         /// <summary>

@@ -52,7 +52,7 @@ namespace CyveZo.XPlatform.CommonDataFormatAPI.Models
         /// </summary>
         public PalpatineRFUCertificatePayload()
         {
-            CertificateHeaderVersion = CertificateHeaderVersions.Version3;
+            CertificateHeaderVersion = CertificateHeaderVersions.Palpatine;
         }
 
         /// <summary>

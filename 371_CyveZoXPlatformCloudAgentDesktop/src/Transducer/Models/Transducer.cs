@@ -1,3 +1,4 @@
+using CyveZo.XPlatform.CloudCommonData;
 using CyveZo.XPlatform.CloudCommonData.Models;
 using CyveZo.XPlatform.HardwareExtensions;
 using System.Collections.Generic;

@@ -1,3 +1,4 @@
+using CyveZo.XPlatform.BleIdentifier;
 using System.Collections.Generic;
 
 namespace CyveZo.XPlatform.Common.Configuration.Cloud

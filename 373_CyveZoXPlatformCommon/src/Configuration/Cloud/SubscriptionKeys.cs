@@ -1,6 +1,7 @@
 namespace CyveZo.XPlatform.Common.Configuration.Cloud
 {
     using System.Collections.Generic;
+    using CyveZo.XPlatform.BleIdentifier;
 
     /// <summary>
     /// Root of the cloud key settings, holding API settings per environment and keys per brand.

@@ -1,0 +1,13 @@
+namespace CyveZo.XPlatform.Common
+{
+    /// <summary>
+    /// How experienced the patient is with hearing instruments.
+    /// </summary>
+    public enum ExperienceLevels
+    {
+        FirstTimeUser = 0,
+        ComfortUser = 1,
+        ExperienceLinear = 2,
+        ExperienceNonLinear = 3
+    }
+}

@@ -1,0 +1,13 @@
+namespace CyveZo.XPlatform.Common
+{
+    /// <summary>
+    /// Input sound level of a gain curve, valued in dB SPL.
+    /// </summary>
+    public enum InputLevelDecibels
+    {
+        Undefined = 0,
+        DB50 = 50,
+        DB65 = 65,
+        DB80 = 80
+    }
+}

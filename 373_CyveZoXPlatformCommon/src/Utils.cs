@@ -1,0 +1,24 @@
+using System;
+
+namespace CyveZo.XPlatform.Common
+{
+    /// <summary>
+    /// Small date helpers shared by the patient models.
+    /// </summary>
+    public static class Utils
+    {
+        /// <summary>
+        /// Whole calendar months from <paramref name="from"/> to <paramref name="to"/>; a month counts once its day is reached.
+        /// </summary>
+        public static int MonthsBetween(DateTime from, DateTime to)
+        {
+            int months = (to.Year - from.Year) * 12 + to.Month - from.Month;
+            if (to.Day < from.Day)
+            {
+                months--;
+            }
+
+            return months;
+        }
+    }
+}
