@@ -209,7 +209,7 @@ namespace CyveZo.XPlatform.CloudAgentDesktop
             using (CloudAgentDesktop agent = new CloudAgentDesktop())
             {
                 SetBaseAddress(agent);
-                rsrs = await agent.GetAllRemoteServiceRequestsAsync(fromDate, toDate, RSRStatus.All);
+                rsrs = await agent.GetAllRemoteServiceRequestsAsync(fromDate, toDate, RSRStatus.Undefined);
             }
 
             return rsrs;

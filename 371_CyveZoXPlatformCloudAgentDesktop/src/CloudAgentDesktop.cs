@@ -278,9 +278,9 @@ internal class CloudAgentDesktop : IDisposable
         // example, 2024-03-05 14:07:09 +02:00 becomes "2024-03-05T12:07:09Z".
         queryParameters.Add("fromDate", fromDate.UtcDateTime.ToString(_DateFormat, CultureInfo.InvariantCulture));
         queryParameters.Add("toDate", toDate.UtcDateTime.ToString(_DateFormat, CultureInfo.InvariantCulture));
-        // RSRStatus.NA means no filter, so the rsrStatus key is left out and requests of every
+        // RSRStatus.Undefined means no filter, so the rsrStatus key is left out and requests of every
         // status are returned.
-        if (rsrStatus != RSRStatus.NA)
+        if (rsrStatus != RSRStatus.Undefined)
         {
             queryParameters.Add("rsrStatus", rsrStatus.ToString());
         }

@@ -15,7 +15,7 @@ namespace CyveZo.XPlatform.CloudAgentDesktop.Models
         public PatientModel()
         {
             _Mode = UpdateType.Status;
-            Gender = GenderType.Unknown;
+            Gender = GenderType.UnKnown;
         }
 
         public string PatientID { get; set; }

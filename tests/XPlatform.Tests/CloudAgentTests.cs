@@ -1,0 +1,33 @@
+using System.Linq;
+using System.Threading.Tasks;
+using CyveZo.XPlatform.CloudAgentDesktop;
+using CyveZo.XPlatform.CloudAgentDesktop.Models;
+using CyveZo.XPlatform.Helpers;
+using CyveZo.XPlatform.Helpers.Extensions;
+using IxdetorCloudService;
+using Xunit;
+
+namespace XPlatform.Tests
+{
+    public class CloudAgentTests
+    {
+        [Fact]
+        public async Task CloudClientLogsInAndKeepsPatientsOnTheLocalService()
+        {
+            var options = new CloudServiceOptions { SubscriptionKey = "key-1" };
+            options.Users["hcp"] = "pw";
+            options.Stores.Add("Main street");
+            await using var service = CloudServiceStub.Create("http://127.0.0.1:0", options);
+            await service.StartAsync();
+
+            CloudAgent.SetBaseURI(service.Urls.First(), "key-1".ToSecureString());
+            Assert.NotNull(await CloudAgent.LoginAsync("hcp", "pw".ToSecureString()));
+            Assert.Equal("Main street", (await CloudAgent.GetStoreListAsync()).Stores.Single().StoreName);
+            var id = await CloudAgent.SubmitPatientConsent(new PatientModel { FirstName = "Ada", StoreID = "1" });
+            Assert.Equal("Ada", (await CloudAgent.GetPatientConsentedInfoAsync(id, "1")).FirstName);
+
+            var failure = await Assert.ThrowsAsync<ServiceException>(() => CloudAgent.LoginAsync("hcp", "wrong".ToSecureString()));
+            Assert.Equal(System.Net.HttpStatusCode.Unauthorized, failure.StatusCode);
+        }
+    }
+}
