@@ -30,7 +30,7 @@ namespace CyveZo.XPlatform.RemoteCommunication.Domain.System.RemoteLogging
 			base(RemoteLoggingEventName.MessageLogged)
 		{
 			LoggerName = "";
-			LogLevel = Logging.LogLevel.None;
+			LogLevel = Logging.LogLevel.Off;
 			LogMessage = "";
 
 			ExceptionMessage = "";

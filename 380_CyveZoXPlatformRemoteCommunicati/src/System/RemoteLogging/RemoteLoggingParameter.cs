@@ -16,7 +16,7 @@ namespace CyveZo.XPlatform.RemoteCommunication.Domain.System.RemoteLogging
 		public RemoteLoggingParameter()
 		{
 			LoggerNameFilter = "";
-			LogLevel = Logging.LogLevel.None;
+			LogLevel = Logging.LogLevel.Off;
 		}
 
 		public RemoteLoggingParameter(string loggerNameFilter, Logging.LogLevel logLevel)
