@@ -7,6 +7,7 @@ using CyveZo.Nibelung.Core;
 using CyveZo.Nibelung.Core.Domain;
 using CyveZo.Nibelung.SMP.Domain;
 using CyveZo.Nibelung.Communication.Base;
+using CyveZo.Nibelung.Communication.Base.HCI;
 using CyveZo.Nibelung.Communication.Base.HCI.Events;
 using CyveZo.Nibelung.Communication.Base.L2CAP;
 using CyveZo.Nibelung.Communication.Base.SMP;
