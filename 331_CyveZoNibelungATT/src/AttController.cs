@@ -120,9 +120,9 @@ namespace CyveZo.Nibelung.ATT
         /// </summary>
         private Dictionary<ResponseOpcode, AttResponseHandler> GetResponseHandlerMap() => new Dictionary<ResponseOpcode, AttResponseHandler>
 		    {
-		        {ResponseOpcode.ExchangeMthResponse, ExchangeMtuResponseHandler},
+		        {ResponseOpcode.ExchangeMtuResponse, ExchangeMtuResponseHandler},
 		        {ResponseOpcode.FindInformationResponse, FindInformationResponseHandler},
-                {ResponseOpcode.FindByTypeResponse, FindByTypeResponseHandler},
+                {ResponseOpcode.FindByTypeValueResponse, FindByTypeResponseHandler},
                 {ResponseOpcode.ReadResponse, ReadResponseHandler},
                 {ResponseOpcode.ReadByTypeResponse, ReadByTypeResponseHandler},
 		        {ResponseOpcode.ReadByGroupTypeResponse, ReadByGroupTypeResponseHandler},
@@ -191,7 +191,7 @@ namespace CyveZo.Nibelung.ATT
                 var packet = AttProtocolPacking.PackExchangeMtuRequest(requestedMtuSize);
 
                 var prevMtuSize = MtuSize;
-                var response = SendAttCommand<ExchangeMTUResponse>(ResponseOpcode.ExchangeMthResponse, packet);
+                var response = SendAttCommand<ExchangeMTUResponse>(ResponseOpcode.ExchangeMtuResponse, packet);
                 Logger.Debug("ExchangeMtuRequest response : {0}", response);
 
                 // If MtuSize changed while the request was outstanding, for example through a
@@ -209,7 +209,7 @@ namespace CyveZo.Nibelung.ATT
                         Logger.Warn("Server reported invalid MTU Size {0}. Using minimum MTU Size {1}", response.ServerMTU, AttConsts.MinMTUSize);
                         negotiatedMtuSize = (ushort)AttConsts.MinMTUSize;
                     }
-                    ChangeMtuSize(negotiatedMtuSize, MtuSizeChangeOrigin.Client);
+                    ChangeMtuSize(negotiatedMtuSize, MtuSizeChangeOrigin.Master);
                 }
                 else
                 {
@@ -390,7 +390,7 @@ namespace CyveZo.Nibelung.ATT
             }
 
             var packet = AttProtocolPacking.PackFindByTypeValueRequest(startHandle, endHandle, attributeType, value);
-            return SendAttCommand<FindByTypeResponse>(ResponseOpcode.FindByTypeResponse, packet)
+            return SendAttCommand<FindByTypeResponse>(ResponseOpcode.FindByTypeValueResponse, packet)
                 ?? new FindByTypeResponse(Enumerable.Empty<HandleHandlePair>());
         }
 
@@ -1017,7 +1017,7 @@ namespace CyveZo.Nibelung.ATT
                     requestedMtuSize = (ushort)AttConsts.MaxMTUSize;
                 }
 
-                ChangeMtuSize(requestedMtuSize, MtuSizeChangeOrigin.Server);
+                ChangeMtuSize(requestedMtuSize, MtuSizeChangeOrigin.Slave);
 
                 return AttProtocolPacking.PackExchangeMtuSizeResponse(MtuSize);
             }
@@ -1034,11 +1034,11 @@ namespace CyveZo.Nibelung.ATT
 
             switch (opcode)
             {
-                case ResponseOpcode.HandleValueNot:
+                case ResponseOpcode.HandleValueNotification:
                     HandleNotification(packet);
                     break;
 
-                case ResponseOpcode.HandleValueInd:
+                case ResponseOpcode.HandleValueIndication:
                     HandleIndication(packet);
                     break;
 

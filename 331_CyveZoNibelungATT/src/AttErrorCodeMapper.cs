@@ -22,15 +22,15 @@ namespace CyveZo.Nibelung.ATT
         private static readonly Dictionary<AttErrorCode, string> ErrorCodeToMessageMap =
             new Dictionary<AttErrorCode, string>
                 {
-                    {AttErrorCode.Success, "Success"},
+                    {AttErrorCode.NoError, "Success"},
                     {AttErrorCode.InvalidHandle, "The attribute handle given was not valid on this server"},
                     {AttErrorCode.ReadNotPermitted, "The attribute cannot be read"},
                     {AttErrorCode.WriteNotPermitted, "The attribute cannot be written"},
-                    {AttErrorCode.InvalidPdu, "The attribute PDU was invalid"},
+                    {AttErrorCode.InvalidPDU, "The attribute PDU was invalid"},
                     {AttErrorCode.InsufficientAuthentication, "The attribute requires authentication before it can be read or written"},
                     {AttErrorCode.RequestNotSupported, "Attribute server does not support the request received from the client"},
                     {AttErrorCode.InvalidOffset, "Offset specified was past the end of the attribute"},
-                    {AttErrorCode.InsufficientAutorization, "The attribute requires authorization before it can be read or written"},
+                    {AttErrorCode.InsufficientAuthorization, "The attribute requires authorization before it can be read or written"},
                     {AttErrorCode.PrepareQueueFull, "Too many prepare writes have been queued"},
                     {AttErrorCode.AttributeNotFound, "No attribute found within the given attribute handle range"},
                     {AttErrorCode.AttributeTooLong, "The attribute cannot be read or written using the Read Blob Request"},
@@ -40,7 +40,7 @@ namespace CyveZo.Nibelung.ATT
                     {AttErrorCode.InsufficientEncryption, "The attribute requires encryption before it can be read or written"},
                     {AttErrorCode.UnsupportedGroupType, "The attribute type is not a supported grouping attribute as defined by a higher layer specification."},
                     {AttErrorCode.InsufficientResources, "Insufficient Resources to complete the request"},
-                    {AttErrorCode.CommandCanceledByHigherLayer, "Command was canceled by higher layer"}
+                    {AttErrorCode.CommandCanceled, "Command was canceled by higher layer"}
                 };
 
         /// <summary>

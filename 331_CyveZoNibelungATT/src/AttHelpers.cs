@@ -8,7 +8,7 @@ namespace CyveZo.Nibelung.ATT
 {
     internal static class AttHelpers
     {
-        public static byte[] UUidToByteArrayForTransport(Uuid uuid)
+        public static byte[] UUidToByteArrayForTransport(this Uuid uuid)
         {
             if (uuid == null)
             {
@@ -20,6 +20,24 @@ namespace CyveZo.Nibelung.ATT
             // Only 128-bit UUIDs are reversed into transport order. Shorter forms keep the
             // ToByteArray order, and ToArray still returns a separate array.
             return uuid.Is128Bit ? uuidArray.Reverse().ToArray() : uuidArray.ToArray();
+        }
+
+        /// <summary>
+        /// Throws unless the uuid is a 16-bit uuid.
+        /// </summary>
+        public static void Expect16Bit(this Uuid uuid, string paramName)
+        {
+            if (uuid == null) throw new ArgumentNullException(paramName);
+            if (!uuid.Is16Bit) throw new ArgumentException($"Expected a 16 bit uuid, got {uuid.BitSize} bits", paramName);
+        }
+
+        /// <summary>
+        /// Throws unless the uuid is a 16- or 128-bit uuid, the sizes ATT carries.
+        /// </summary>
+        public static void Expect16Or128Bit(this Uuid uuid, string paramName)
+        {
+            if (uuid == null) throw new ArgumentNullException(paramName);
+            if (!uuid.Is16Bit && !uuid.Is128Bit) throw new ArgumentException($"Expected a 16 or 128 bit uuid, got {uuid.BitSize} bits", paramName);
         }
 
         /// <summary>

@@ -123,7 +123,7 @@ namespace CyveZo.Nibelung.ATT
         {
             // This frame carries the response opcode, so it is the reply sent when the peer asks
             // to exchange the MTU.
-            return StructPack.Pack<ushort>("B H", (byte)ResponseOpcode.ExchangeMtuResponse, mtuSize);
+            return StructPack.Pack("B H", (byte)ResponseOpcode.ExchangeMtuResponse, mtuSize);
         }
 
         public static byte[] CreateAttErrorResponse(RequestCommandOpcode opcode, AttErrorCode errorReason, AttributeHandle? attributeHandle)

@@ -37,14 +37,14 @@ namespace CyveZo.Nibelung.Communication.Base
         /// - Returns true if any exceptions were called from any event handlers.
         /// - Returns false if no exceptions were thrown or no event handlers exist.
         /// </returns>
-        public static bool InvokeUserEvent<T> (object sender, string eventName, EventHandler<T> eventHandler, T args, InvokeMethod method) where T : EventArgs
+        public static bool InvokeUserEvent<T> (this object sender, string eventName, EventHandler<T> eventHandler, T args, InvokeMethod method = default(InvokeMethod)) where T : EventArgs
         {
             // Wraps the ready-made args in a lambda so that all overloads share the factory-based
             // implementation.
             return InvokeUserEvent(sender, eventName, eventHandler, () => args, method, CancellationToken.None);
         }
 
-        public static bool InvokeUserEvent<T> (object sender, string eventName, EventHandler<T> eventHandler, CreateArgumentsDelegate<T> createArgsFunc, InvokeMethod method) where T : EventArgs
+        public static bool InvokeUserEvent<T> (this object sender, string eventName, EventHandler<T> eventHandler, CreateArgumentsDelegate<T> createArgsFunc, InvokeMethod method = default(InvokeMethod)) where T : EventArgs
         {
             return InvokeUserEvent(sender, eventName, eventHandler, createArgsFunc, method, CancellationToken.None);
         }

@@ -26,7 +26,7 @@ namespace CyveZo.Nibelung.Core
         /// Gets a boolean that determines if API debug logging is enabled or not
         /// </summary>
         [MethodImpl(MethodImplOptions.AggressiveInlining)]
-        public static bool IsApiLogEnabled(Logger logger)
+        public static bool IsApiLogEnabled(this Logger logger)
         {
             // Passing a null logger throws even when logging would be disabled.
             if (logger == null) throw new ArgumentNullException(nameof(logger));

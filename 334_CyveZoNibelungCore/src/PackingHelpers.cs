@@ -90,7 +90,7 @@ namespace CyveZo.Nibelung.Core
         /// Combines the provided list of buffers. 
         /// </summary>
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.AggressiveInlining)]
-        public static byte[] Combine(System.Collections.Generic.IList<byte[]> buffers)
+        public static byte[] Combine(this System.Collections.Generic.IList<byte[]> buffers)
         {
             // An empty list gives an empty array. A null list or a null element throws, and Sum
             // throws OverflowException if the total length exceeds int range.

@@ -61,13 +61,6 @@ namespace CyveZo.Nibelung.Core
             return Pack(format, args.ToArray());
         }
 
-        public static byte[] Pack<T>(string format, IEnumerable<T> args)
-        {
-            if (args == null) throw new ArgumentNullException(nameof(args));
-
-            return Pack(format, args.Cast<object>().ToArray());
-        }
-
         /// <summary>
         /// Unpacks the values of the format from the buffer and creates the type from them with
         /// the constructor that takes them.

@@ -26,8 +26,8 @@ namespace CyveZo.Nibelung.Communication.Base.L2CAP {
         /// If ownsEvent is true, the channel disposes signalSendAckIl2CapEvent after setting it. A
         /// customPduSize of -1 means MaxPduSize is used.
         /// </summary>
-        void Send(ConnectionHandle connectionHandle, byte[] data, IL2CapEvent signalSendAckIl2CapEvent, bool ownsEvent, int customPduSize = -1);
-        Task SendAsync(ConnectionHandle connectionHandle, byte[] data, IL2CapEvent signalSendAckIl2CapEvent, bool ownsEvent, int customPduSize = -1);
+        void Send(ConnectionHandle connectionHandle, byte[] data, IL2CapEvent signalSendAckIl2CapEvent = null, bool ownsEvent = false, int customPduSize = -1);
+        Task SendAsync(ConnectionHandle connectionHandle, byte[] data, IL2CapEvent signalSendAckIl2CapEvent = null, bool ownsEvent = false, int customPduSize = -1);
 
         /// <summary>
         /// startIndex marks where the payload begins inside data, so the buffer can be passed on

@@ -246,7 +246,7 @@ namespace CyveZo.Nibelung.GATT.Server
         private byte[] ReadByType(RequestCommandOpcode opcode, byte[] request, IConnection connection,bool readByGroupType, ushort attMtuSize)
         {
             if (request.Length != 7 && request.Length != 21)
-                return ReportError(opcode, AttErrorCode.InvalidPdu);
+                return ReportError(opcode, AttErrorCode.InvalidPDU);
 
             int opcodeStartHandle = BitConverter.ToUInt16(request, 1);
             int opcodeEndHandle = BitConverter.ToUInt16(request, 3);
@@ -332,7 +332,7 @@ namespace CyveZo.Nibelung.GATT.Server
         byte[] FindByTypeValue(RequestCommandOpcode opcode, byte[] request, ushort attMtuSize)
         {
             if(request.Length < 7)
-                return ReportError(opcode, AttErrorCode.InvalidPdu);
+                return ReportError(opcode, AttErrorCode.InvalidPDU);
 
             int handleStart = BitConverter.ToUInt16(request, 1);
             int handleEnd = BitConverter.ToUInt16(request, 3);
@@ -382,7 +382,7 @@ namespace CyveZo.Nibelung.GATT.Server
         byte[] FindInformation(RequestCommandOpcode opcode, byte[] request, ushort attMtuSize)
         {
             if (request.Length != 5)
-                return ReportError(opcode, AttErrorCode.InvalidPdu);
+                return ReportError(opcode, AttErrorCode.InvalidPDU);
 
             int startHandle = BitConverter.ToUInt16(request, 1);
             int endHandle = BitConverter.ToUInt16(request, 3);
@@ -432,7 +432,7 @@ namespace CyveZo.Nibelung.GATT.Server
             const RequestCommandOpcode opcode = RequestCommandOpcode.ReadRequest;
 
             if (request.Length != 3)
-                return ReportError(opcode, AttErrorCode.InvalidPdu);
+                return ReportError(opcode, AttErrorCode.InvalidPDU);
 
             var handle = BitConverter.ToUInt16(request, 1);
             var att = _handles[handle];
@@ -488,7 +488,7 @@ namespace CyveZo.Nibelung.GATT.Server
             const RequestCommandOpcode opcode = RequestCommandOpcode.WriteRequest;
 
             if (request.Length < 3)
-                return ReportError(RequestCommandOpcode.WriteRequest, AttErrorCode.InvalidPdu);
+                return ReportError(RequestCommandOpcode.WriteRequest, AttErrorCode.InvalidPDU);
             
             var handle = BitConverter.ToUInt16(request, 1);
             var att = _handles[handle];
