@@ -96,14 +96,14 @@ namespace CyveZo.Nibelung.SMP
         }
 
         /// <summary>
-        /// Derives the random-address flags from the address types; anonymous addresses count as
-        /// random.
+        /// Derives the random-address flags from the address types; random identity addresses count
+        /// as random.
         /// </summary>
         public static byte[] C1(byte[] k, byte[] r, byte[] pres, byte[] preq, Address initiatingAddress, Address respondingAddress)
         {
             ValidateC1Parameters(k, r, pres, preq);
-            var iatRandom = initiatingAddress.AddressType == AddressType.Random || initiatingAddress.AddressType == AddressType.AnonymousAddress;
-            var ratRandom = respondingAddress.AddressType == AddressType.Random || respondingAddress.AddressType == AddressType.AnonymousAddress;
+            var iatRandom = initiatingAddress.AddressType == AddressType.RandomDeviceAddress || initiatingAddress.AddressType == AddressType.RandomIdentityAddress;
+            var ratRandom = respondingAddress.AddressType == AddressType.RandomDeviceAddress || respondingAddress.AddressType == AddressType.RandomIdentityAddress;
             return C1(k, r, pres, preq, iatRandom, initiatingAddress.ToByteArray(), ratRandom, respondingAddress.ToByteArray());
         }
         /// <summary>
