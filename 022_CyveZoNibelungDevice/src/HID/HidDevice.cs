@@ -7,6 +7,7 @@ using System.Runtime.InteropServices;
 using Microsoft.Win32.SafeHandles;
 using NLog;
 using CyveZo.Nibelung.Core;
+using CyveZo.Nibelung.Device.USB;
 
 namespace CyveZo.Nibelung.Device.HID
 {
@@ -131,7 +132,7 @@ namespace CyveZo.Nibelung.Device.HID
 
         private static void ThrowWin32Error(int errorCode)
         {
-            var msg = errorCode.GetMessage();
+            var msg = Win32Helpers.GetMessage(errorCode);
             throw new HidDeviceException(@"Device error: {0}", msg);
         }
 

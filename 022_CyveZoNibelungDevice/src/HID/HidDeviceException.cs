@@ -27,7 +27,7 @@ namespace CyveZo.Nibelung.Device.HID
         /// overload wins over the plain message constructor.
         /// </summary>
         public HidDeviceException(string format, params object[] args)
-            : base(format.SafeStringFormat(args))
+            : base(ExceptionHelpers.SafeStringFormat(format, args))
         {
         }
 
