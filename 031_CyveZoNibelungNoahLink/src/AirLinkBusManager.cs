@@ -4,6 +4,7 @@ using System.Linq;
 using System.Management;
 using System.Text.RegularExpressions;
 using NLog;
+using CyveZo.Nibelung.Core;
 
 namespace CyveZo.Nibelung.NoahLink
 {

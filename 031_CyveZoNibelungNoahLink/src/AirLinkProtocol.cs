@@ -311,7 +311,7 @@ namespace CyveZo.Nibelung.NoahLink
 
             if (readBuffer[1] != Ack)
             {
-                throw new AirLinkException("Ack expected (got: {0})", readBuffer.Take(ReadFlashResponseHeaderLength).DebugBufferToString());
+                throw new AirLinkException("Ack expected (got: {0})", readBuffer.Take(ReadFlashResponseHeaderLength).ToArray().DebugBufferToString());
             }
 
             var length = readBuffer[2];

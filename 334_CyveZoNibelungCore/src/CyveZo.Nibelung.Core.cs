@@ -35,7 +35,7 @@ namespace CyveZo.Nibelung.Core
 
         
         [MethodImpl(MethodImplOptions.AggressiveInlining)]
-        public static void LogApiCall(Logger logger, string message)
+        public static void LogApiCall(this Logger logger, string message)
         {
             LogApiCall(logger, 3, message, EmptyArguments);
         }
@@ -47,20 +47,20 @@ namespace CyveZo.Nibelung.Core
         }
 
         [MethodImpl(MethodImplOptions.AggressiveInlining)]
-        public static void LogApiCall(Logger logger, string format, params object[] args)
+        public static void LogApiCall(this Logger logger, string format, params object[] args)
         {
             LogApiCall(logger, 3, format, args);
         }
 
         [MethodImpl(MethodImplOptions.AggressiveInlining)]
-        public static void LogApiCall(Logger logger, int frameCount, string message)
+        public static void LogApiCall(this Logger logger, int frameCount, string message)
         {
             LogApiCall(logger, frameCount, message, EmptyArguments);
         }
 
 
        
-        public static void LogApiCall(Logger logger, int frameCount, string format, params object[] args)
+        public static void LogApiCall(this Logger logger, int frameCount, string format, params object[] args)
         {
             if (logger == null) throw new ArgumentNullException(nameof(logger));
             if (format == null) throw new ArgumentNullException(nameof(format));
