@@ -287,7 +287,7 @@ namespace CyveZo.Nibelung.L2CAP
 			    EventHelpers.InvokeUserEvent(this, nameof (OnDataReceived),
 				    OnDataReceived,
 				    () => new DynamicChannelDataReceivedEventArgs (actualData, Source.Cid),
-				    InvokeMethod.BackgroundThread);
+				    InvokeMethod.InParallelAsync);
 		    }
 
 		    if (_settings.AutoGiveCredits) {
@@ -355,7 +355,7 @@ namespace CyveZo.Nibelung.L2CAP
 	    private void InvokeDisconnectedEvent(bool terminatedBySlave)
 	    {
 		    EventHelpers.InvokeUserEvent (this, nameof (OnDisconnected), OnDisconnected,
-			    () => new ConnectionOrientedChannelDisconnectEventArgs (terminatedBySlave), InvokeMethod.BackgroundThread);
+			    () => new ConnectionOrientedChannelDisconnectEventArgs (terminatedBySlave), InvokeMethod.InParallelAsync);
 	    }
 
 	    private void SendErrorEvent(DynamicChannelReceivedStatus errorCode) {
@@ -364,7 +364,7 @@ namespace CyveZo.Nibelung.L2CAP
 			    EventHelpers.InvokeUserEvent (this, nameof (OnDataReceived),
 				    OnDataReceived,
 				    () => new DynamicChannelDataReceivedEventArgs (Source.Cid, errorCode),
-				    InvokeMethod.BackgroundThread);
+				    InvokeMethod.InParallelAsync);
 		    }
 	    }
 
@@ -421,7 +421,7 @@ namespace CyveZo.Nibelung.L2CAP
 				    () => new
 					    DynamicChannelAdditionalCreditsEventArgs (Source.Cid, currentCredits, leCreditBasedConnectionHandle.DeltaCredits,
 						    (ushort) newCredits),
-				    InvokeMethod.BackgroundThread);
+				    InvokeMethod.InParallelAsync);
 		    }
 	    }
 

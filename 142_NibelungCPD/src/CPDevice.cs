@@ -3265,7 +3265,7 @@ namespace Nibelung.CPD
                 // Raised with BeginInvoke, so the user handler runs off the bus event thread.
                 EventHelpers.InvokeUserEvent(this, nameof(OnUSBDisconnect), OnUSBDisconnect,
                                                         () => new USBDisconnectEventArgs(UsbDisconnectReason.BusDisconnect),
-                                                        InvokeMethod.BeginInvoke);
+                                                        InvokeMethod.InParallelAsync);
             }
         }
 
@@ -3289,7 +3289,7 @@ namespace Nibelung.CPD
                     _IsInPowerSaveMode = false;
                     EventHelpers.InvokeUserEvent(this, nameof(OnUSBResume), OnUSBResume,
                                                             new USBResumeEventArgs(),
-                                                            InvokeMethod.BeginInvoke);
+                                                            InvokeMethod.InParallelAsync);
                     break;
                 // Powering down, needs to handle possible ongoing operations accordingly.
                 case PowerModes.Suspend:
@@ -3302,7 +3302,7 @@ namespace Nibelung.CPD
                     // the PowerSaveMode reason.
                     EventHelpers.InvokeUserEvent(this, nameof(OnUSBDisconnect), OnUSBDisconnect,
                                                             new USBDisconnectEventArgs(UsbDisconnectReason.PowerSaveMode),
-                                                            InvokeMethod.BeginInvoke);
+                                                            InvokeMethod.InParallelAsync);
                     break;
             }
         }
@@ -3347,14 +3347,14 @@ namespace Nibelung.CPD
         private void FireScanTimeoutEvent()
         {
             Logger.Debug("OnScanTimeout event");
-            EventHelpers.InvokeUserEvent(this, nameof(OnScanTimeout), OnScanTimeout, InvokeMethod.BeginInvoke);
+            EventHelpers.InvokeUserEvent(this, nameof(OnScanTimeout), OnScanTimeout, InvokeMethod.InParallelAsync);
             FireScanStoppedEvent(ScanStopReason.Timeout);
         }
 
         private void FireScanStoppedEvent(ScanStopReason stopReason)
         {
             Logger.Debug($"OnScanStopped({stopReason}) event");
-            EventHelpers.InvokeUserEvent(this, nameof(OnScanStopped), OnScanStopped, () => new ScanStoppedEventArgs(stopReason), InvokeMethod.BeginInvoke);
+            EventHelpers.InvokeUserEvent(this, nameof(OnScanStopped), OnScanStopped, () => new ScanStoppedEventArgs(stopReason), InvokeMethod.InParallelAsync);
         }
 
         private void FireOnLeDataLengthChangeEvent(object sender, LeDataLengthChangeEventArgs e)

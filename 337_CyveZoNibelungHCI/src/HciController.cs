@@ -445,7 +445,7 @@ namespace CyveZo.Nibelung.HCI
         {
             // The handler is invoked with InvokeLater, so LeConnectionUpdate returns without
             // waiting for subscribers. The args object is built lazily by the factory.
-            EventHelpers.InvokeUserEvent<ConnectionUpdatedEventArgs>(this, "OnConnectionParametersUpdated", OnConnectionParametersUpdated, () => new ConnectionUpdatedEventArgs(interval, latency, supervisionTimeout), InvokeMethod.InvokeLater);
+            EventHelpers.InvokeUserEvent<ConnectionUpdatedEventArgs>(this, "OnConnectionParametersUpdated", OnConnectionParametersUpdated, () => new ConnectionUpdatedEventArgs(interval, latency, supervisionTimeout), InvokeMethod.InParallelAsync);
         }
 
         protected virtual void Dispose(bool disposing)

@@ -2,7 +2,6 @@ using System;
 using System.Threading.Tasks;
 using Nibelung.CPD;
 using CyveZo.Nibelung.Communication.Base;
-using CyveZo.Nibelung.Communication.Base.JALVIVIK;
 using CyveZo.Nibelung.Communication.Base.HCI;
 using CyveZo.Nibelung.Communication.Base.HCI.Response;
 using CyveZo.Nibelung.Communication.Base.L2CAP;

@@ -77,11 +77,11 @@ namespace CyveZo.Nibelung.HCI
       switch (report.EventType) {
         // Direct and non-connectable advertising get no scan response, so they pass through and
         // are not cached.
-        case AdvertisingEventType.AdvDirectInd:
-        case AdvertisingEventType.AdvNonconnInd:
+        case AdvertisingEventType.ADV_DIRECT_IND:
+        case AdvertisingEventType.ADV_NONCONN_IND:
           return report;
 
-        case AdvertisingEventType.ScanRsp:
+        case AdvertisingEventType.SCAN_RSP:
           // Keys are string hash codes, so two addresses with equal hashes share one cache slot.
           var scanReportKey = report.Address.AddressBytesAsString().GetHashCode();
           _cachedScanReports[ scanReportKey ] = new DecodedDataTypes( report.DataTypes.Items );
@@ -99,7 +99,7 @@ namespace CyveZo.Nibelung.HCI
       // returns null even if a scan response is cached.
       if ( _cachedAdvReports.TryGetValue( key, out var advReport ) && 
            _cachedScanReports.TryGetValue( key, out var scanReport ) &&
-           report.EventType == AdvertisingEventType.ScanRsp ) {
+           report.EventType == AdvertisingEventType.SCAN_RSP ) {
 
         Dictionary< string, BaseDataType[] > items = DecodedDataTypes.MergeDataTypes( advReport.Items, scanReport.Items );
 

@@ -1385,7 +1385,7 @@ namespace CyveZo.Nibelung.SMP
 
             var args = new SecurityRequestEventArgs(authReq);
             // Invoked asynchronously so user code does not block the SMP receive path.
-            EventHelpers.InvokeUserEvent(this, "OnSecurityRequest", handler, args, InvokeMethod.Asynchronous);
+            EventHelpers.InvokeUserEvent(this, "OnSecurityRequest", handler, args, InvokeMethod.InParallelAsync);
         }
 
         private void UnsupportedSlaveCommandHandler(byte[] packet, WaitForL2CapResponse wfr,

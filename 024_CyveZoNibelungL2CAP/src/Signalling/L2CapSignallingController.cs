@@ -287,7 +287,7 @@ namespace CyveZo.Nibelung.L2CAP.Signalling
 
                     // Invoked synchronously (Send), so the handled and rejected flags are final
                     // when read below.
-                    EventHelpers.InvokeUserEvent(this, nameof(OnCreateChannelRequest), OnCreateChannelRequest, dynamicChannelCreateRequestEvent, InvokeMethod.Send);
+                    EventHelpers.InvokeUserEvent(this, nameof(OnCreateChannelRequest), OnCreateChannelRequest, dynamicChannelCreateRequestEvent, InvokeMethod.OnCallerThread);
                     isHandledByClient = dynamicChannelCreateRequestEvent.IsHandledByClient;
 
                     // A rejected request gives back the CID reserved for it.

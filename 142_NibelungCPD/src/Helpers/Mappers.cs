@@ -51,15 +51,15 @@ namespace Nibelung.CPD.Helpers
         {
             switch (eventType)
             {
-                case AdvertisingEventType.DirectInd:        return AdvertisementTypes.ADV_DIRECT_IND;
-                case AdvertisingEventType.Ind:              return AdvertisementTypes.ADV_IND;
-                case AdvertisingEventType.NonconnInd:       return AdvertisementTypes.ADV_NONCONN_IND;
-                case AdvertisingEventType.ScanRsp:
+                case AdvertisingEventType.ADV_DIRECT_IND:        return AdvertisementTypes.ADV_DIRECT_IND;
+                case AdvertisingEventType.ADV_IND:              return AdvertisementTypes.ADV_IND;
+                case AdvertisingEventType.ADV_NONCONN_IND:       return AdvertisementTypes.ADV_NONCONN_IND;
+                case AdvertisingEventType.SCAN_RSP:
                     if (!scanReportMergingOn)
                         return AdvertisementTypes.SCAN_RSP;
                     else
                         return AdvertisementTypes.ADV_IND | AdvertisementTypes.SCAN_RSP;
-                case AdvertisingEventType.ScanInd:          return AdvertisementTypes.ADV_SCAN_IND;
+                case AdvertisingEventType.ADV_SCAN_IND:          return AdvertisementTypes.ADV_SCAN_IND;
                 default:
                     throw new InvalidOperationException($"Unknown Advertisement Type: {eventType}");
             }

@@ -14,6 +14,11 @@ namespace CyveZo.Nibelung.Communication.Base.HCI
         private static readonly object RegistryLock = new object();
         private static readonly Dictionary<ushort, CommandOpcode> Registry = new Dictionary<ushort, CommandOpcode>();
 
+        /// <summary>
+        /// No command: the controller's own Command Complete that reports free command buffers.
+        /// </summary>
+        public static readonly CommandOpcode NOP = new CommandOpcode(OpcodeGroupField.None, 0x0000, "NOP");
+
         // Link control
         public static readonly CommandOpcode Disconnect = new CommandOpcode(OpcodeGroupField.LinkControl, 0x0006, "Disconnect");
         public static readonly CommandOpcode ReadRemoteVersionInfo = new CommandOpcode(OpcodeGroupField.LinkControl, 0x001D, "ReadRemoteVersionInfo");
@@ -111,6 +116,19 @@ namespace CyveZo.Nibelung.Communication.Base.HCI
         /// True for the dongle's own commands, which the controller answers without the air.
         /// </summary>
         public bool ControllerOnlyCommand { get; }
+
+        /// <summary>
+        /// The command carries a connection handle, and its answers belong to that connection.
+        /// </summary>
+        public bool ConnectionSpecific =>
+            this == Disconnect || this == ReadRemoteVersionInfo || this == ReadTransmitPowerLevel || this == ReadRSSI ||
+            this == LeConnectionUpdate || this == LeReadChannelMap || this == LeReadRemoteUsedFeatures ||
+            this == LeStartEncryption || this == LeSetDataLength;
+
+        /// <summary>
+        /// The controller may answer it without a command having been sent.
+        /// </summary>
+        public bool AllowResponseWithoutRequest => this == NOP;
 
         public static IEnumerable<CommandOpcode> GetRegisteredOpcodes()
         {

@@ -51,9 +51,9 @@ namespace CyveZo.Nibelung.HCI.Commands {
 		    // advertising; every other value clears the flag.
 		    switch (advertisingFilterPolicy)
 		    {
-		        case AdvertisingFilterPolicies.Both:
-		        case AdvertisingFilterPolicies.WhitelistForConnectionRequests:
-		        case AdvertisingFilterPolicies.WhitelistForScanRequests:
+		        case AdvertisingFilterPolicies.ProcessScanAndConnectionRequestsOnlyFromWhiteList:
+		        case AdvertisingFilterPolicies.ProcessConnectionRequestsOnlyFromWhiteList:
+		        case AdvertisingFilterPolicies.ProcessScanRequestsOnlyFromWhiteList:
 		            _hciLayer.AdvertisingUsesWhitelist = true;
 		            break;
 		        default:

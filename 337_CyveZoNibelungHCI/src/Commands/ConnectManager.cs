@@ -133,7 +133,7 @@ namespace CyveZo.Nibelung.HCI.Commands
                                 HciErrorCode.UnknownConnectionIdentifier);
 
                             return CreateConnectionResponse.CreateResultFailure(
-                                (byte)HciErrorCode.RemoteUserTerminatedConnection, ConnectFailPhase.ConnectCommand);
+                                (byte)HciErrorCode.RemoteUserTerminatedConnection, ConnectFailPhase.ConnectPhase);
                         }
 
                         IConnection connection;
@@ -153,7 +153,7 @@ namespace CyveZo.Nibelung.HCI.Commands
                                 HciErrorCode.ConnectionTerminatedByLocalHost);
 
                             return CreateConnectionResponse.CreateResultFailure(
-                                (byte)HciErrorCode.ConnectionTerminatedByLocalHost, ConnectFailPhase.ConnectCommand);
+                                (byte)HciErrorCode.ConnectionTerminatedByLocalHost, ConnectFailPhase.ConnectPhase);
                         }
 
                         // Invoke the User's Connection-Prepare Delegate, so he can install his event handlers on the newly
@@ -255,7 +255,7 @@ namespace CyveZo.Nibelung.HCI.Commands
             connection.Dispose();
 
             return CreateConnectionResponse.CreateResultFailure((byte) readVersionStatus,
-                ConnectFailPhase.ReadRemoteVersionInfo);
+                ConnectFailPhase.ValidateConnectionPhase);
         }
 
         /// <summary>

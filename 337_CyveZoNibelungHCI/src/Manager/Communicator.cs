@@ -4,6 +4,7 @@ using NLog;
 using CyveZo.Nibelung.Communication.Base.L2CAP;
 using CyveZo.Nibelung.Core.Domain;
 using CyveZo.Nibelung.Communication.Base.HCI;
+using CyveZo.Nibelung.Communication.Base.HCI.LoadBalancer;
 using CyveZo.Nibelung.Core;
 using CyveZo.Nibelung.Core.Device;
 using CyveZo.Nibelung.Communication.Base.HCI.Response;
@@ -583,7 +584,7 @@ namespace CyveZo.Nibelung.HCI.Manager
         {
             // A vendor event whose first byte is 0xFE is logged at Trace and not Debug. This keeps
             // frequent packets of that kind out of debug logs.
-            var isHciReception = eventCode == CyveZo.Nibelung.Core.Domain.HciEvent.VendorSpecificModELF && eventData.Length >= 1 && eventData[0] == 0xFE;
+            var isHciReception = eventCode == CyveZo.Nibelung.Core.Domain.HciEvent.VendorEvent && eventData.Length >= 1 && eventData[0] == 0xFE;
             if (isHciReception ? Logger.IsTraceEnabled : Logger.IsDebugEnabled)
             {
                 var level = isHciReception ? LogLevel.Trace : LogLevel.Debug;

@@ -1,7 +1,6 @@
 using System;
 using CyveZo.Nibelung.Communication.Base.HCI;
 using CyveZo.Nibelung.Communication.Base.HCI.Response;
-using CyveZo.Nibelung.NoahLink.Domain;
 using Nibelung.Domain;
 using CyveZo.Nibelung.Core.Domain;
 

@@ -7,6 +7,7 @@ using NLog;
 using CyveZo.Nibelung.Communication.Base.HCI;
 using CyveZo.Nibelung.Communication.Base.HCI.Response;
 using CyveZo.Nibelung.Core;
+using CyveZo.Nibelung.HCI.Exceptions;
 
 namespace CyveZo.Nibelung.HCI.Manager
 {
@@ -95,6 +96,16 @@ namespace CyveZo.Nibelung.HCI.Manager
             // A null entry is the user-cancel marker; TakeFromBuffer turns it into
             // HciCommandCanceledException.
             _receivedBuffer.SafeAdd(null);
+        }
+
+        /// <summary>
+        /// Waits for the response of type T with the given handle (-1: none), for the timeout or,
+        /// without one, the command complete timeout the options give this opcode. Null on
+        /// timeout or when another type answered.
+        /// </summary>
+        public T WaitForResponse<T>(int connectionHandleValue, TimeSpan? timeout = null) where T : CommandResponseBase
+        {
+            return TakeFromBuffer<T>(connectionHandleValue, timeout ?? _options.GetHciCommandCompletedTimeout(Opcode)) as T;
         }
 
         /// <summary>

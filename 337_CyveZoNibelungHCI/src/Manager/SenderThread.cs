@@ -156,7 +156,7 @@ namespace CyveZo.Nibelung.HCI.Manager
 
             // Prefixes the payload with the HCI packet-type byte, giving a buffer one byte longer
             // than the payload.
-            var actualDataBuffer = PackingHelpers.Combine((byte)HciPacketType.Hci, data);
+            var actualDataBuffer = PackingHelpers.Combine((byte)HciPacketType.AclData, data);
             if (Logger.IsDebugEnabled)
             {
                 Logger.Debug("#HCICOM# #SEND# HCI Send Data:\r\n{0}", actualDataBuffer.DebugBufferToString());

@@ -362,7 +362,7 @@ namespace CyveZo.Nibelung.Communication.AFH
         {
             EventHelpers.InvokeUserEvent(this, nameof(OnAfhNotify), OnAfhNotify,
                 () => new AfhNotifyEventArgs(_lastNumberOfLostPackages, _lastNumberOfConnections,
-                    _lastNumberOfHighNoiseSamples, _lastNoiseSampleCount), InvokeMethod.Parallel);
+                    _lastNumberOfHighNoiseSamples, _lastNoiseSampleCount), InvokeMethod.InParallelBlocking);
         }
 
         private static bool CheckDataLength(AfhEventType eventType, byte[] data, int expectedLength)

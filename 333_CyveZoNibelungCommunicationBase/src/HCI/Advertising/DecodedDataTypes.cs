@@ -18,11 +18,11 @@ namespace CyveZo.Nibelung.Communication.Base.HCI.Advertising
         {
         }
 
-        public DecodedDataTypes(IDictionary<string, BaseDataType[]> items)
+        public DecodedDataTypes(IEnumerable<KeyValuePair<string, BaseDataType[]>> items)
         {
             if (items == null) throw new ArgumentNullException(nameof(items));
 
-            _items = new Dictionary<string, BaseDataType[]>(items);
+            _items = items.ToDictionary(i => i.Key, i => i.Value);
         }
 
         public IReadOnlyDictionary<string, BaseDataType[]> Items
@@ -34,6 +34,20 @@ namespace CyveZo.Nibelung.Communication.Base.HCI.Advertising
                     return new Dictionary<string, BaseDataType[]>(_items);
                 }
             }
+        }
+
+        /// <summary>
+        /// The data types of an advertisement and its scan response together: for a kind in both,
+        /// the scan response's entries follow the advertisement's.
+        /// </summary>
+        public static Dictionary<string, BaseDataType[]> MergeDataTypes(IReadOnlyDictionary<string, BaseDataType[]> first, IReadOnlyDictionary<string, BaseDataType[]> second)
+        {
+            if (first == null) throw new ArgumentNullException(nameof(first));
+            if (second == null) throw new ArgumentNullException(nameof(second));
+
+            return first.Concat(second)
+                        .GroupBy(i => i.Key)
+                        .ToDictionary(g => g.Key, g => g.SelectMany(i => i.Value).ToArray());
         }
 
         /// <summary>

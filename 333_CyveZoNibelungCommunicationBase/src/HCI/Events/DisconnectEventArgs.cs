@@ -16,6 +16,8 @@ namespace CyveZo.Nibelung.Communication.Base.HCI.Events
 
         public HciErrorCode Reason { get; }
 
+        public string ReasonText => $"{Reason} (0x{(byte)Reason:X2})";
+
         public override string ToString() => $"ConnectionHandle: {ConnectionHandle}, Reason: {Reason}, {PacketInfoString}";
     }
 }

@@ -2,7 +2,6 @@ using System;
 using System.Diagnostics;
 using System.Diagnostics.CodeAnalysis;
 using CyveZo.Nibelung.Communication.Base.HCI;
-using CyveZo.Nibelung.Communication.Base.Trace;
 using CyveZo.Nibelung.Core.Domain;
 
 namespace CyveZo.Nibelung.HCI.Events.Internal

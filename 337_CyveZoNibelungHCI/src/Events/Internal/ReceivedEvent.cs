@@ -1,7 +1,6 @@
 using System;
 using System.Diagnostics;
 using System.Diagnostics.CodeAnalysis;
-using CyveZo.Nibelung.Communication.Base.Trace;
 using CyveZo.Nibelung.Core.Domain;
 
 namespace CyveZo.Nibelung.HCI.Events.Internal

@@ -3,7 +3,7 @@ using System.Diagnostics;
 using System.Diagnostics.CodeAnalysis;
 using CyveZo.Nibelung.Core.Domain;
 using CyveZo.Nibelung.HCI.Domain;
-using CyveZo.Nibelung.Communication.Base.HCI; using CyveZo.Nibelung.Communication.Base.Trace;
+using CyveZo.Nibelung.Communication.Base.HCI;
 
 namespace CyveZo.Nibelung.HCI.Events.Internal
 {

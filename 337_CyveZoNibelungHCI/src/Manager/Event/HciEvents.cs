@@ -5,7 +5,6 @@ using CyveZo.Nibelung.Communication.Base.HCI;
 using CyveZo.Nibelung.Communication.Base.HCI.Advertising;
 using CyveZo.Nibelung.Communication.Base.HCI.Events;
 using CyveZo.Nibelung.Communication.Base.SMP;
-using CyveZo.Nibelung.Communication.Base.Trace;
 using CyveZo.Nibelung.Core.Domain;
 
 namespace CyveZo.Nibelung.HCI.Manager.Event
@@ -16,18 +15,18 @@ namespace CyveZo.Nibelung.HCI.Manager.Event
     public class HciEvents : IHciEvents, IDisposable, IHciEventSender
     {
         /// <summary>
-        /// The InvokeMethod used for the fast user events. This is SyncronousInvoke
+        /// The InvokeMethod used for the fast user events. This is OnCallerThread
         /// so as little latency on these events as possible.
         /// </summary>
         private const InvokeMethod FastUserHandlerInvokeMethod =
-            InvokeMethod.SyncronousInvoke;
+            InvokeMethod.OnCallerThread;
 
         /// <summary>
         /// The InvokeMethod used for the non fast user event. Using this means that
         /// the HCI Manager will be able to receive more data while the user
         /// is processing the event.
         /// </summary>
-        private const InvokeMethod UserHandlerInvokeMethod = InvokeMethod.AsyncBeginInvoke;
+        private const InvokeMethod UserHandlerInvokeMethod = InvokeMethod.InParallelAsync;
 
 
         /// <summary>
@@ -139,7 +138,7 @@ namespace CyveZo.Nibelung.HCI.Manager.Event
             EventHelpers.InvokeUserEvent(this, nameof(OnDisconnect),
                 OnDisconnect,
                 () => new DisconnectEventArgs(connectionHandle, reason, packetInfo),
-                InvokeMethod.AsyncInvoke);
+                InvokeMethod.InParallelAsync);
         }
 
         /// <summary>

@@ -1,9 +1,7 @@
 using System;
 using CyveZo.Nibelung.Communication.Base.HCI;
 using CyveZo.Nibelung.Core.Domain;
-using CyveZo.Nibelung.Core.Manager.VendorEvent;
 using CyveZo.Nibelung.HCI.Events;
-using CyveZo.Nibelung.HCI.Manager.Disruptor.DisruptorData;
 
 namespace CyveZo.Nibelung.HCI.Manager.Event
 {

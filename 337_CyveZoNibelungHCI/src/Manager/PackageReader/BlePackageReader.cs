@@ -42,7 +42,7 @@ namespace CyveZo.Nibelung.HCI.Manager.PackageReader
             var packetType = (HciPacketType)data[0];
             switch (packetType)
             {
-                case HciPacketType.Hci:
+                case HciPacketType.AclData:
                     ReadACLData(incomingPacketInfo);
                     return;
                 case HciPacketType.Event:
@@ -106,7 +106,7 @@ namespace CyveZo.Nibelung.HCI.Manager.PackageReader
                 return;
             }
 
-            if (hciEvent == HciEvent.LeMeta)
+            if (hciEvent == HciEvent.LeMetaEvent)
             {
                 //let's take the first byte of the data as the HciLeMetaEvent
                 if (data.Length == 0)
