@@ -45,7 +45,7 @@ namespace CyveZo.Nibelung.HCI.Manager
         public byte[] PackLeCreateConnectionCancelCommand()
         {
             // This command has no parameters, so the packet is only the opcode and a length of 0.
-            return StructPack.Pack<ushort>("HB",
+            return StructPack.Pack("HB",
                         CommandOpcode.LeCreateConnectionCancel.Value,
                         0       // Dummy_Length
                         );

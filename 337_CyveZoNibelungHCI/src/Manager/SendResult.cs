@@ -47,12 +47,12 @@ namespace CyveZo.Nibelung.HCI.Manager
         }
 
         /// <summary>
-        /// Converts the response's own status type into an HciErrorCode.
+        /// The status of the response.
         /// </summary>
         public HciErrorCode Status
         {
             [MethodImpl(MethodImplOptions.AggressiveInlining)]
-            get { return Result.Status.AsHci2HciErrorCode(); }
+            get { return Result.Status; }
         }
 
 

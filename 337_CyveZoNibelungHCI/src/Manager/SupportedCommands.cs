@@ -142,7 +142,7 @@ namespace CyveZo.Nibelung.HCI.Manager
         [ExcludeFromCodeCoverage]
         public override string ToString()
         {
-            var commands = String.Join(",\r\n  ", _supportedCommands.Select(c => c.ToString(CultureInfo.InvariantCulture)));
+            var commands = String.Join(",\r\n  ", _supportedCommands.Select(c => c.ToString()));
             return "Supported Commands Map:\r\n  " + commands;
         }
 
