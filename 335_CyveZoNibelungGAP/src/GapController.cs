@@ -158,7 +158,7 @@ namespace CyveZo.Nibelung.GAP
       // The GAP service is discovered once per controller and reused for all characteristic reads.
       if (_gapService == null)
       {
-        _gapService = _gattController.DiscoverSpecificService(GapConsts.GenericAccessProfileUuid, single: true).FirstOrDefault();
+        _gapService = _gattController.DiscoverSpecificService(GapConsts.GenericAccessProfileUuid, exitOnFirstDiscovery: true).FirstOrDefault();
         if (_gapService == null) throw new GapException("GAP Service not found");
       }
 

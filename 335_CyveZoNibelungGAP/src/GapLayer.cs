@@ -57,11 +57,11 @@ namespace CyveZo.Nibelung.GAP
       AdvertisingEventToTypeFilterMap
         = new Dictionary<AdvertisingEventType, AdvertingEventTypeFilters>
         {
-          {AdvertisingEventType.AdvDirectInd, AdvertingEventTypeFilters.ConnectableDirectedAdvertising},
-          {AdvertisingEventType.AdvInd, AdvertingEventTypeFilters.ConnectableUndirectedAdvertising},
-          {AdvertisingEventType.AdvNonconnInd, AdvertingEventTypeFilters.NonConnectableUndirectedAdvertising},
-          {AdvertisingEventType.AdvScanInd, AdvertingEventTypeFilters.ScannableUndirectedAdvertising},
-          {AdvertisingEventType.ScanRsp, AdvertingEventTypeFilters.ScanResponse},
+          {AdvertisingEventType.ADV_DIRECT_IND, AdvertingEventTypeFilters.ConnectableDirectedAdvertising},
+          {AdvertisingEventType.ADV_IND, AdvertingEventTypeFilters.ConnectableUndirectedAdvertising},
+          {AdvertisingEventType.ADV_NONCONN_IND, AdvertingEventTypeFilters.NonConnectableUndirectedAdvertising},
+          {AdvertisingEventType.ADV_SCAN_IND, AdvertingEventTypeFilters.ScannableUndirectedAdvertising},
+          {AdvertisingEventType.SCAN_RSP, AdvertingEventTypeFilters.ScanResponse},
         };
 
     /// <summary>
