@@ -86,5 +86,14 @@ namespace CyveZo.Nibelung.L2CAP.Signalling.Handlers
             Wait(waitTime);
             return _response;
         }
+
+        /// <summary>
+        /// Stores the response, if it is the awaited type, and ends the wait.
+        /// </summary>
+        public override void Signal(L2CapSignallingResponseBase response)
+        {
+            _response = response as T;
+            Set();
+        }
     }
 }
