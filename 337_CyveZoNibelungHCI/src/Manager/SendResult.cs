@@ -2,7 +2,9 @@ using System;
 using System.Diagnostics.CodeAnalysis;
 using System.Runtime.CompilerServices;
 using JetBrains.Annotations;
+using NotNull = JetBrains.Annotations.NotNullAttribute;
 using CyveZo.Nibelung.Communication.Base;
+using CyveZo.Nibelung.Communication.Base.HCI;
 using CyveZo.Nibelung.Communication.Base.HCI.Response;
 using CyveZo.Nibelung.Core;
 using CyveZo.Nibelung.Core.Domain;
@@ -45,12 +47,12 @@ namespace CyveZo.Nibelung.HCI.Manager
         }
 
         /// <summary>
-        /// Converts the response's own status type into an HciErrorCode.
+        /// The status of the response.
         /// </summary>
         public HciErrorCode Status
         {
             [MethodImpl(MethodImplOptions.AggressiveInlining)]
-            get { return Result.Status.AsHci2HciErrorCode(); }
+            get { return Result.Status; }
         }
 
 
