@@ -200,7 +200,7 @@ namespace CyveZo.Ratatosk
             {
                 // We cannot use the .ForEach() extension method here,
                 // because .ForEach() does not support catching exceptions
-                foreach (var communicationDeviceId in AvailableDevices)
+                foreach (var communicationDeviceId in AvailableDevices.Values)
                 {
                     try
                     {

@@ -48,15 +48,15 @@ namespace CyveZo.Ratatosk
         /// </summary>
         private void ParseSide(IReadOnlyCollection<DirectConnectRequest> failedDirectConnectRequest)
         {
-            var rightSide = failedDirectConnectRequest.Any(directConnectRequest => directConnectRequest.Side == Side.Right);
-            var leftSide = failedDirectConnectRequest.Any(directConnectRequest => directConnectRequest.Side == Side.Left);
+            var rightSide = failedDirectConnectRequest.Any(directConnectRequest => directConnectRequest.Side == CyveZo.Ratatosk.Side.Right);
+            var leftSide = failedDirectConnectRequest.Any(directConnectRequest => directConnectRequest.Side == CyveZo.Ratatosk.Side.Left);
             
             if (rightSide && leftSide)
-                Side = Side.Both;
+                Side = CyveZo.Ratatosk.Side.Both;
             else if (rightSide && failedDirectConnectRequest.Count == 1)
-                Side = Side.Right;
+                Side = CyveZo.Ratatosk.Side.Right;
             else if (leftSide && failedDirectConnectRequest.Count == 1)
-                Side = Side.Left;
+                Side = CyveZo.Ratatosk.Side.Left;
         }
 
         /// <summary>

@@ -4,8 +4,6 @@ using System.IO.Compression;
 using System.Linq;
 using CyveZo.Ratatosk.Communication;
 using CyveZo.Ratatosk.Communication.Properties;
-using CyveZo.Ratatosk.Configuration;
-using CyveZo.XPlatform.BleIdentifier.Contracts;
 using CommunicationDevice = CyveZo.Ratatosk.Communication.CommunicationDevice;
 
 namespace CyveZo.Ratatosk

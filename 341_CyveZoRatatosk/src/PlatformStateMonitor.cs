@@ -126,7 +126,7 @@ namespace CyveZo.Ratatosk
             }
             else
             {
-                this.BootState = e.BootType == BootType.Normal ? BootState.NormalBooted : BootState.UpgradeBooted;
+                this.BootState = e.BootType == BootType.DspStopped ? BootState.BootedStopped : BootState.BootedRunning;
             }
             this.OnStateChanged(EventArgs.Empty);
         }

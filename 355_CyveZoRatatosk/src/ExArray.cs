@@ -48,7 +48,7 @@ namespace CyveZo.Ratatosk
         /// Splits the bytes into chunks of Marshal.SizeOf(T) and converts each; trailing bytes that
         /// do not fill a whole element are ignored, e.g. 10 bytes for int give 2 values.
         /// </summary>
-        public static T[] Convert<T>(byte[] array, Converter<byte[], T> converter) where T : struct
+        public static T[] Convert<T>(this byte[] array, Converter<byte[], T> converter) where T : struct
         {
             if (array == null)
             {

@@ -31,5 +31,25 @@ namespace CyveZo.Ratatosk
             }
             throw new MissingFieldException(instance.GetType().FullName, fieldName);
         }
+    
+        /// <summary>
+        /// Sets a property of any visibility, also one with a private setter declared on a base
+        /// type.
+        /// </summary>
+        public static void SetProperty(object instance, string propertyName, object value)
+        {
+            if (instance == null) throw new ArgumentNullException(nameof(instance));
+
+            for (var type = instance.GetType(); type != null; type = type.BaseType)
+            {
+                var property = type.GetProperty(propertyName, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.DeclaredOnly);
+                if (property != null && property.SetMethod != null)
+                {
+                    property.SetValue(instance, value);
+                    return;
+                }
+            }
+            throw new MissingMemberException(instance.GetType().FullName, propertyName);
+        }
     }
 }

@@ -1,6 +1,5 @@
 using System;
 using CyveZo.Ratatosk.Core;
-using CyveZo.Ratatosk.Core.Error;
 
 namespace CyveZo.Ratatosk.Communication
 {

@@ -14,7 +14,7 @@ namespace CyveZo.Ratatosk.Communication
             Token = token;
             // Both is rejected after the identity check, so a null identity reports
             // ArgumentNullException first.
-            if (side == Side.Both)
+            if (side == CyveZo.Ratatosk.Side.Both)
             {
                 throw new ArgumentException("Side cannot be Both");
             }

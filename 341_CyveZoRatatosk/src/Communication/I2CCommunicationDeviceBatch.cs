@@ -2,7 +2,6 @@ namespace CyveZo.Ratatosk.Communication
 {
     using System;
     using System.Collections.Generic;
-    using Logging;
 
     /// <summary>
     /// Batches multiple I2C commands to be executed in the communication device's native code.

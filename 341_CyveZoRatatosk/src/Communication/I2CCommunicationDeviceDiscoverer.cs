@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Threading;
 using CyveZo.Ratatosk.Core;
 using CyveZo.Ratatosk.Extensions;
-using CyveZo.Ratatosk.Logging;
 using CyveZo.XPlatform.Security;
 using CancelEventArgs = System.ComponentModel.CancelEventArgs;
 

@@ -6,7 +6,6 @@ namespace CyveZo.Ratatosk.Communication
     using System.Reflection;
     using System.Text;
     using Extensions;
-    using Logging;
 
     /// <summary>
     /// Represents the information of LoLA Configuration.

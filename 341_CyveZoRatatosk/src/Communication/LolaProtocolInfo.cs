@@ -4,7 +4,6 @@ namespace CyveZo.Ratatosk.Communication
     using System.Collections.Generic;
     using System.ComponentModel;
     using System.Reflection;
-    using Logging;
 
     /// <summary>
     /// Represents the protocol info of LoLA Configuration.

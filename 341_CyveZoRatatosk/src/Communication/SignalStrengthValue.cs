@@ -29,7 +29,7 @@ namespace CyveZo.Ratatosk.Communication
                 {
                     // MediumThresholdName and DefaultMediumThreshold must be set by the subclass
                     // before the first read, or the lookup uses null and 0.
-                    mediumThreshold = Configuration.RatatoskConfiguration.TryGetSetting("CyveZo.Ratatosk.Communication", MediumThresholdName, DefaultMediumThreshold);
+                    mediumThreshold = RatatoskConfiguration.TryGetSetting("CyveZo.Ratatosk.Communication", MediumThresholdName, DefaultMediumThreshold);
                 }
                 return mediumThreshold.Value;
             }
@@ -43,7 +43,7 @@ namespace CyveZo.Ratatosk.Communication
                 if (!strongThreshold.HasValue)
                 {
                     // Same lazy rule as the medium threshold, with its own name and default.
-                    strongThreshold = Configuration.RatatoskConfiguration.TryGetSetting("CyveZo.Ratatosk.Communication", StrongThresholdName, DefaultStrongThreshold);
+                    strongThreshold = RatatoskConfiguration.TryGetSetting("CyveZo.Ratatosk.Communication", StrongThresholdName, DefaultStrongThreshold);
                 }
                 return strongThreshold.Value;
             }

@@ -58,7 +58,7 @@ namespace CyveZo.Ratatosk.Communication
             Disposed = true;
         }
 
-        public static Channel CreateChannel(Side side = Side.Side1)
+        public static Channel CreateChannel(Side side = Side.Left)
         {
             var channel = Channel.CreateChannel(new SimulatedCommunicationDevice(), side);
             channel.CurrentProtocol = Protocols.None;

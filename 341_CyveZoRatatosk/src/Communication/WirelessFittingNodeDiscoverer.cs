@@ -1,4 +1,3 @@
-using CyveZo.Ratatosk.Configuration;
 
 namespace CyveZo.Ratatosk.Communication
 {

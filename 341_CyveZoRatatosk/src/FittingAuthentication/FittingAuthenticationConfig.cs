@@ -1,4 +1,3 @@
-using CyveZo.XPlatform.BleIdentifier.FlexIdentifier;
 
 namespace CyveZo.Ratatosk.FittingAuthentication
 {

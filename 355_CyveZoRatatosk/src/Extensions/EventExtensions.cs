@@ -26,6 +26,23 @@ namespace CyveZo.Ratatosk.Extensions
             }
         }
 
+        public static bool SafeSet(this EventWaitHandle waitHandle)
+        {
+            if (waitHandle == null)
+            {
+                return false;
+            }
+
+            try
+            {
+                return waitHandle.Set();
+            }
+            catch (ObjectDisposedException)
+            {
+                return false;
+            }
+        }
+
         public static bool SafeWait(this ManualResetEventSlim resetEvent, TimeSpan timeout)
         {
             if (resetEvent == null)

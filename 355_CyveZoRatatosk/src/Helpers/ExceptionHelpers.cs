@@ -3,9 +3,9 @@ using System.Globalization;
 
 namespace CyveZo.Ratatosk.Helpers
 {
-	internal class ExceptionHelpers
+	internal static class ExceptionHelpers
 	{
-		public static string SafeStringFormat(string format, params object[] args)
+		public static string SafeStringFormat(this string format, params object[] args)
 		{
 			if (format == null)
 			{

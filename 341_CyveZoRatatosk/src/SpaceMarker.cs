@@ -1,0 +1,14 @@
+namespace CyveZo.Ratatosk
+{
+    /// <summary>
+    /// The memory space of an instrument that a read or write addresses; the value is the
+    /// memory type byte of the LoLa memory info.
+    /// </summary>
+    public enum SpaceMarker : byte
+    {
+        Nvram = 0,
+        AnalogChip = 1,
+        Peripheral = 2,
+        Q_Nor_Data_Space = 3
+    }
+}
