@@ -1,5 +1,5 @@
 using CommandLine;
-using DRANOZA.SQLiteManager.Core.CommandLine;
+using DRANOZA.SqlCeToSQLiteMigration.Core.CommandLine;
 using CyveZo.XPlatform.Encryption.Extensions;
 using System;
 using System.ComponentModel;

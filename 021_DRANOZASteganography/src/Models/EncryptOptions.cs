@@ -65,15 +65,15 @@ public class EncryptOptions : IDisposable
     public required CipherKdfAlgorithm CipherKdfAlgorithm { get; set; }
     [Option("cipher-pagesize", Required = true, HelpText = "Cipher page size.")]
     public required CipherPageSize CipherPageSize { get; set; }
-    [Option("journal-mode", Default = Wal, HelpText = "SQLite journal mode.")]
-    public JournalMode JournalMode { get; set; } = Wal;
-    [Option("synchronous", Default = Normal, HelpText = "SQLite synchronous mode.")]
-    public SynchronousMode SynchronousMode { get; set; } = Normal;
+    [Option("journal-mode", Default = JournalMode.WAL, HelpText = "SQLite journal mode.")]
+    public JournalMode JournalMode { get; set; } = JournalMode.WAL;
+    [Option("synchronous", Default = SynchronousMode.NORMAL, HelpText = "SQLite synchronous mode.")]
+    public SynchronousMode SynchronousMode { get; set; } = SynchronousMode.NORMAL;
     /// <summary>
     /// The attribute default only applies when parsing; the property starts at the enum's zero
     /// value.
     /// </summary>
-    [Option("temp-store", Default = TempStore.Default, HelpText = "SQLite temp store.")]
+    [Option("temp-store", Default = TempStore.DEFAULT, HelpText = "SQLite temp store.")]
     public TempStore TempStore { get; set; }
     [Option("kdf-iterations", Required = true, HelpText = "PBKDF2 iteration count.")]
     public required uint KdfIterations { get; set; }

@@ -2,7 +2,7 @@ using System.ComponentModel;
 
 using CommandLine;
 
-using DRANOZA.SQLiteManager.Core.CommandLine;
+using DRANOZA.SqlCeToSQLiteMigration.Core.CommandLine;
 
 using CyveZo.XPlatform.SQLite.Encryption.OpenSQLCipher.Common;
 
@@ -59,14 +59,14 @@ public abstract class BaseOptions : IDisposable
     /// The Default on the attribute and the initializer match, so the value is the same whether or
     /// not the parser sets it.
     /// </summary>
-    [Option("journal-mode", Default = JournalMode.Wal, HelpText = "SQLite journal mode.")]
-    public JournalMode JournalMode { get; set; } = JournalMode.Wal;
+    [Option("journal-mode", Default = JournalMode.WAL, HelpText = "SQLite journal mode.")]
+    public JournalMode JournalMode { get; set; } = JournalMode.WAL;
     
-    [Option("synchronous", Default = SynchronousMode.Normal, HelpText = "SQLite synchronous mode.")]
-    public SynchronousMode SynchronousMode { get; set; } = SynchronousMode.Normal;
+    [Option("synchronous", Default = SynchronousMode.NORMAL, HelpText = "SQLite synchronous mode.")]
+    public SynchronousMode SynchronousMode { get; set; } = SynchronousMode.NORMAL;
 
-    [Option("temp-store", Default = TempStore.Default, HelpText = "SQLite temp store.")] 
-    public TempStore TempStore { get; set; } = TempStore.Default;
+    [Option("temp-store", Default = TempStore.DEFAULT, HelpText = "SQLite temp store.")] 
+    public TempStore TempStore { get; set; } = TempStore.DEFAULT;
 
     [Option("kdf-iterations", Required = true, HelpText = "PBKDF2 iteration count.")]
     public required uint KdfIterations { get; set; }

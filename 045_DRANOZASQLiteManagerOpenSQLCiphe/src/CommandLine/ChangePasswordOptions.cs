@@ -2,7 +2,7 @@ using System.ComponentModel;
 
 using CommandLine;
 
-using DRANOZA.SQLiteManager.Core.CommandLine;
+using DRANOZA.SqlCeToSQLiteMigration.Core.CommandLine;
 
 using CyveZo.XPlatform.Encryption.Extensions;
 using CyveZo.XPlatform.SQLite.Encryption.OpenSQLCipher.Common;
@@ -59,14 +59,14 @@ public class ChangePasswordOptions : BaseOptions, IDisposable
     /// Not nullable with its own default, so leaving it out gives Wal instead of the current
     /// journal mode.
     /// </summary>
-    [Option("new-journal-mode", Default = JournalMode.Wal, HelpText = "SQLite journal mode.")]
-    public JournalMode NewJournalMode { get; set; } = JournalMode.Wal;
+    [Option("new-journal-mode", Default = JournalMode.WAL, HelpText = "SQLite journal mode.")]
+    public JournalMode NewJournalMode { get; set; } = JournalMode.WAL;
     
-    [Option("new-synchronous", Default = SynchronousMode.Normal, HelpText = "SQLite synchronous mode.")]
-    public SynchronousMode NewSynchronousMode { get; set; } = SynchronousMode.Normal;
+    [Option("new-synchronous", Default = SynchronousMode.NORMAL, HelpText = "SQLite synchronous mode.")]
+    public SynchronousMode NewSynchronousMode { get; set; } = SynchronousMode.NORMAL;
 
-    [Option("new-temp-store", Default = TempStore.Default, HelpText = "SQLite temp store.")] 
-    public TempStore NewTempStore { get; set; } = TempStore.Default;
+    [Option("new-temp-store", Default = TempStore.DEFAULT, HelpText = "SQLite temp store.")] 
+    public TempStore NewTempStore { get; set; } = TempStore.DEFAULT;
 
     /// <summary>
     /// Null means keep the current KdfIterations.

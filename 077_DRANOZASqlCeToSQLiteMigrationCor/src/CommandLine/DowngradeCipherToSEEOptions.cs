@@ -1,4 +1,5 @@
 using CommandLine;
+using CyveZo.XPlatform.BleIdentifier;
 using CyveZo.XPlatform.Common;
 using System.Xml.Linq;
 

@@ -59,11 +59,11 @@ public abstract class SqlCipherDestinationOptions : BaseOptions, IDisposable
     [Option("new-journal-mode",  Required = false, Default = JournalMode.WAL, HelpText = "SQLite journal mode.")]
     public JournalMode NewJournalMode { get; set; } = JournalMode.WAL;
 
-    [Option("new-temp-store", Default = TempStore.Default, HelpText = "SQLite temp store.")]
+    [Option("new-temp-store", Default = TempStore.DEFAULT, HelpText = "SQLite temp store.")]
     public TempStore NewTempStore { get; set; }
 
-    [Option("new-synchronous",  Required = false, Default = SynchronousMode.Normal, HelpText = "SQLite synchronous mode.")]
-    public SynchronousMode NewSynchronousMode { get; set; } = SynchronousMode.Normal;
+    [Option("new-synchronous",  Required = false, Default = SynchronousMode.NORMAL, HelpText = "SQLite synchronous mode.")]
+    public SynchronousMode NewSynchronousMode { get; set; } = SynchronousMode.NORMAL;
 
     [Option("new-kdf-iterations",  Required = true, HelpText = "KDF iteration count.")]
     public required uint NewKdfIterations { get; set; }
@@ -112,11 +112,11 @@ public abstract class SqlCipherDestinationOptions : BaseOptions, IDisposable
     [Option("old-journal-mode", Required = false, Default = JournalMode.WAL, HelpText = "SQLite journal mode.")]
     public JournalMode OldJournalMode { get; set; } = JournalMode.WAL;
 
-    [Option("old-temp-store", Required = false, Default = TempStore.Default, HelpText = "SQLite temp store.")]
+    [Option("old-temp-store", Required = false, Default = TempStore.DEFAULT, HelpText = "SQLite temp store.")]
     public TempStore OldTempStore { get; set; }
 
-    [Option("old-synchronous",  Required = false, Default = SynchronousMode.Normal, HelpText = "SQLite synchronous mode.")]
-    public SynchronousMode OldSynchronousMode { get; set; } = SynchronousMode.Normal;
+    [Option("old-synchronous",  Required = false, Default = SynchronousMode.NORMAL, HelpText = "SQLite synchronous mode.")]
+    public SynchronousMode OldSynchronousMode { get; set; } = SynchronousMode.NORMAL;
 
     [Option("old-kdf-iterations",  Required = false, HelpText = "KDF iteration count.")]
     public uint? OldKdfIterations { get; set; }
