@@ -99,7 +99,7 @@ namespace DRANOZA.DevOps.Agents.JALLERIX
         internal async Task<List<UpdateInfo>> GetAllUpdatesAsync(string brand, string market, string version)
         {
             // The plain JALLERIX listing uses data version "0".
-            return await GetAllUpdatesByTypeAsync(brand, market, version, UpdateType.JALLERIX, "0");
+            return await GetAllUpdatesByTypeAsync(brand, market, version, UpdateType.Web, "0");
         }
         internal async Task<bool> IsObsoleteAsync(string brand, string market, string version)
         {
@@ -129,12 +129,12 @@ namespace DRANOZA.DevOps.Agents.JALLERIX
         }
         internal async Task<DownloadInfo> GetUpdateDownloadAsync(string brand, string market, string version, string scheduleId, IProgress<float> progress, System.Threading.CancellationToken ct)
         {
-            return await GetUpdateDownloadByTypeAsync(brand, market, version, scheduleId, UpdateType.JALLERIX, "0",progress, ct);
+            return await GetUpdateDownloadByTypeAsync(brand, market, version, scheduleId, UpdateType.Web, "0",progress, ct);
         }
         internal async Task<DownloadInfo> GetUpdateDownloadByTypeAsync(string brand, string market, string version, string scheduleId, UpdateType type, string dataVersion, IProgress<float> progress, System.Threading.CancellationToken ct)
         {
             // An enum value is written into the URL by its name. For example, scheduleId "7" with
-            // JALLERIX and "0" ends in ".../updates/download/7/JALLERIX/0".
+            // Web and "0" ends in ".../updates/download/7/Web/0".
             DownloadInfo downloadInfo = await HttpHelper.GetDownloadAsync($"api/jallerix/{brand}/{market}/{version}/updates/download/{scheduleId}/{type}/{dataVersion}", progress, ct, _Logger);
 
             // Only the first matching condition is logged. The DownloadInfo is returned in every
