@@ -24,6 +24,7 @@ using CyveZo.Nibelung.Communication.Base.GATT;
 using CyveZo.Nibelung.Communication.Base.HCI;
 using CyveZo.Nibelung.Communication.Base.HCI.Advertising;
 using CyveZo.Nibelung.Communication.Base.HCI.Events;
+using DisconnectEventArgs = Nibelung.CPD.Device.DisconnectEventArgs;
 using CyveZo.Nibelung.Communication.Base.HCI.Response;
 using CyveZo.Nibelung.Communication.Base.L2CAP;
 using CyveZo.Nibelung.Core;
@@ -3590,7 +3591,7 @@ namespace Nibelung.CPD
         /// </summary>
         private static readonly TimeSpan MaxWaitForDeviceHandlerOnCloseDown = TimeSpan.FromSeconds(1);
 
-        private const BusMonitorFlags MonitorFlags = BusMonitorFlags.Arrival | BusMonitorFlags.Removal;
+        private const BusMonitorFlags MonitorFlags = BusMonitorFlags.MonitorPlugEvent | BusMonitorFlags.MonitorUnplugEvent;
 
         private IDevice _device;
 

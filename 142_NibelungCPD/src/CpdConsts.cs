@@ -60,7 +60,7 @@ namespace Nibelung.CPD
             /// </summary>
             public const IoCapabilities WithPasscodeCapabilities = IoCapabilities.DisplayOnly;
             public const bool RequestBonding = true;
-            public const OobDataFlags OobDataFlags = CyveZo.Nibelung.Communication.Base.SMP.OobDataFlags.NoOobDataPresent;
+            public const OobDataFlags OobDataFlags = CyveZo.Nibelung.Communication.Base.SMP.OobDataFlags.OobAuthNotPresent;
             public const bool UseSecureConnections = true;
         }
     }

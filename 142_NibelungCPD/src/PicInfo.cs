@@ -2,6 +2,7 @@ using System;
 using System.Diagnostics.CodeAnalysis;
 using Nibelung.CPD.Annotations;
 using Nibelung.CPD.Internal;
+using NotNull = Nibelung.CPD.Annotations.NotNullAttribute;
 
 namespace Nibelung.CPD
 {

@@ -1,3 +1,4 @@
+using CyveZo.Nibelung.Communication.Base.HCI.Advertising;
 using Nibelung.Domain;
 using System;
 using System.Collections.Generic;

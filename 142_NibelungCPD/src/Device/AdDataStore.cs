@@ -1,3 +1,4 @@
+using CyveZo.Nibelung.Communication.Base.HCI.Advertising;
 using Nibelung.CPD.Helpers;
 using Nibelung.Domain.DataTypes;
 using System;

@@ -1,3 +1,4 @@
+using CyveZo.Nibelung.Communication.Base.HCI.Advertising;
 using System;
 using Nibelung.Domain;
 

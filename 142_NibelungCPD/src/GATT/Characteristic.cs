@@ -18,6 +18,7 @@ using Nibelung.CPD.Internal;
 using Nibelung.Domain;
 using Uuid = Nibelung.Domain.Uuid;
 using Nibelung.CPD.Device;
+using ICharacteristicEx = Nibelung.CPD.Internal.ICharacteristicEx;
 
 namespace Nibelung.CPD.GATT
 {
