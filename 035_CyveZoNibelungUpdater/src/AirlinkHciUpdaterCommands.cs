@@ -15,27 +15,28 @@ namespace CyveZo.Nibelung.Updater
     using CyveZo.Nibelung.Core.Domain;
     using CyveZo.Nibelung.HCI.Domain;
     using CyveZo.Nibelung.HCI.Manager;
+    using CyveZo.Nibelung.HCI.Exceptions;
 
     /// <summary>
-    /// Builds the vendor HCI command packets for the Pic and ProximityFes groups. Each call blocks
+    /// Builds the vendor HCI command packets for the PIC and nRF groups. Each call blocks
     /// on the controller's reply before it returns.
     /// </summary>
     [ExcludeFromCodeCoverage]
     public class AirlinkHciUpdaterCommands : IAirlinkHciUpdaterCommands
     {
-        private static readonly CommandOpcode GetPicSerialNumberOpcode = new ExternalCommandOpcode(OpcodeGroupFields.Pic, 0x0a, "hciGetPicSerialNumber");
-        private static readonly CommandOpcode GetImportCredentialsOpcode = new ExternalCommandOpcode(OpcodeGroupFields.Pic, 0x22, "hciGetImportCredentials");
-        private static readonly CommandOpcode PutImportCredentialsOpcode = new ExternalCommandOpcode(OpcodeGroupFields.Pic, 0x23, "hciPutImportCredentials");
+        private static readonly CommandOpcode GetPicSerialNumberOpcode = new ExternalCommandOpcode(OpcodeGroupField.ProprietaryPic, 0x0a, "hciGetPicSerialNumber");
+        private static readonly CommandOpcode GetImportCredentialsOpcode = new ExternalCommandOpcode(OpcodeGroupField.ProprietaryPic, 0x22, "hciGetImportCredentials");
+        private static readonly CommandOpcode PutImportCredentialsOpcode = new ExternalCommandOpcode(OpcodeGroupField.ProprietaryPic, 0x23, "hciPutImportCredentials");
 
-        private static readonly CommandOpcode NrfQueryOpcode = new ExternalCommandOpcode(OpcodeGroupFields.ProximityFes, 0x02, "hciNrfQueryOpCode");
-        private static readonly CommandOpcode NrfReadDeviceIdOpcode = new ExternalCommandOpcode(OpcodeGroupFields.ProximityFes, 0x0B, "hciNrfReadDeviceIdOpcode");
-        private static readonly CommandOpcode NrfEraseOpcode = new ExternalCommandOpcode(OpcodeGroupFields.ProximityFes, 0x04, "hciNrfEraseOpcode");
-        private static readonly CommandOpcode NrfWriteOpcode = new ExternalCommandOpcode(OpcodeGroupFields.ProximityFes, 0x05, "hciNrfWriteOpcode");
-        private static readonly CommandOpcode NrfReadOpcode = new ExternalCommandOpcode(OpcodeGroupFields.ProximityFes, 0x07, "hciNrfReadOpcode");
-        private static readonly CommandOpcode NrfResetOpcode = new ExternalCommandOpcode(OpcodeGroupFields.ProximityFes, 0x08, "hciNrfResetOpcode");
-        private static readonly CommandOpcode NrfErasePagesOpcode = new ExternalCommandOpcode(OpcodeGroupFields.ProximityFes, 0x09, "hciNrfErasePagesOpcode");
-        private static readonly CommandOpcode NrfWriteCertificateOpcode = new ExternalCommandOpcode(OpcodeGroupFields.ProximityFes, 0x0A, "hciNrfWriteCertificateOpcode");
-        private static readonly CommandOpcode NrfTransferCertificateOpcode = new ExternalCommandOpcode(OpcodeGroupFields.ProximityFes, 0x0C, "hciNrfTransferCertificateOpcode");
+        private static readonly CommandOpcode NrfQueryOpcode = new ExternalCommandOpcode(OpcodeGroupField.ProprietaryNrf, 0x02, "hciNrfQueryOpCode");
+        private static readonly CommandOpcode NrfReadDeviceIdOpcode = new ExternalCommandOpcode(OpcodeGroupField.ProprietaryNrf, 0x0B, "hciNrfReadDeviceIdOpcode");
+        private static readonly CommandOpcode NrfEraseOpcode = new ExternalCommandOpcode(OpcodeGroupField.ProprietaryNrf, 0x04, "hciNrfEraseOpcode");
+        private static readonly CommandOpcode NrfWriteOpcode = new ExternalCommandOpcode(OpcodeGroupField.ProprietaryNrf, 0x05, "hciNrfWriteOpcode");
+        private static readonly CommandOpcode NrfReadOpcode = new ExternalCommandOpcode(OpcodeGroupField.ProprietaryNrf, 0x07, "hciNrfReadOpcode");
+        private static readonly CommandOpcode NrfResetOpcode = new ExternalCommandOpcode(OpcodeGroupField.ProprietaryNrf, 0x08, "hciNrfResetOpcode");
+        private static readonly CommandOpcode NrfErasePagesOpcode = new ExternalCommandOpcode(OpcodeGroupField.ProprietaryNrf, 0x09, "hciNrfErasePagesOpcode");
+        private static readonly CommandOpcode NrfWriteCertificateOpcode = new ExternalCommandOpcode(OpcodeGroupField.ProprietaryNrf, 0x0A, "hciNrfWriteCertificateOpcode");
+        private static readonly CommandOpcode NrfTransferCertificateOpcode = new ExternalCommandOpcode(OpcodeGroupField.ProprietaryNrf, 0x0C, "hciNrfTransferCertificateOpcode");
 
         private static readonly Logger Logger = LogManager.GetCurrentClassLogger();
         /// <summary>
