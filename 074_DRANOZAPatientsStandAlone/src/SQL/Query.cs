@@ -15,7 +15,7 @@ namespace DRANOZA.Patients.StandAlone.SQL
         public string Text { get; set; } = string.Empty;
         public IEnumerable<(string, object)> Parameters
         { get; set; }
-        public static Query GetAllPatients(PatientsSortOrder sortOrder = PatientsSortOrder.IncreasingNumericalOrder)
+        public static Query GetAllPatients(PatientsSortOrder sortOrder = PatientsSortOrder.Unsorted)
         {
             // The ORDER BY text is built only from the fixed strings in this switch, so no caller
             // text reaches the SQL. Any value not listed falls back to P.ID.
@@ -54,7 +54,7 @@ namespace DRANOZA.Patients.StandAlone.SQL
         /// order is the same between calls; for example, limit 20 with offset 40 returns the third
         /// page.
         /// </summary>
-        public static Query GetPatientsRange(int limit, int offset, PatientsSortOrder sortOrder = PatientsSortOrder.IncreasingNumericalOrder)
+        public static Query GetPatientsRange(int limit, int offset, PatientsSortOrder sortOrder = PatientsSortOrder.Unsorted)
         {
             string sort = sortOrder switch
             {
