@@ -12,7 +12,10 @@ namespace Prism.Modularity
     /// <summary>A module: it registers its types, then starts once all modules are registered.</summary>
     public interface IModule
     {
-        void RegisterTypes(IContainerRegistry containerRegistry);
+        /// <summary>A module with nothing to register leaves this out.</summary>
+        void RegisterTypes(IContainerRegistry containerRegistry)
+        {
+        }
 
         void OnInitialized(IContainerProvider containerProvider);
     }
