@@ -18,6 +18,18 @@ namespace CyveZo.XPlatform.RemoteCommunication.Domain.Names
         public static readonly ResponseName StopScan = new ResponseName(MessageOwner.BleManager, nameof(StopScan));
 
         public static readonly ResponseName UpdatePacketLength = new ResponseName(MessageOwner.BleDevice, nameof(UpdatePacketLength));
+        public static readonly ResponseName Connect = new ResponseName(MessageOwner.BleDevice, nameof(Connect));
+        public static readonly ResponseName Disconnect = new ResponseName(MessageOwner.BleDevice, nameof(Disconnect));
+        public static readonly ResponseName NegotiateMtuSize = new ResponseName(MessageOwner.BleDevice, nameof(NegotiateMtuSize));
+        public static readonly ResponseName DiscoverServices = new ResponseName(MessageOwner.BleDevice, nameof(DiscoverServices));
+        public static readonly ResponseName ForgetServices = new ResponseName(MessageOwner.BleDevice, nameof(ForgetServices));
+        public static readonly ResponseName GetState = new ResponseName(MessageOwner.BleDevice, nameof(GetState));
+        public static readonly ResponseName GetName = new ResponseName(MessageOwner.BleDevice, nameof(GetName));
+        public static readonly ResponseName GetRssi = new ResponseName(MessageOwner.BleDevice, nameof(GetRssi));
+        public static readonly ResponseName GetMtuSize = new ResponseName(MessageOwner.BleDevice, nameof(GetMtuSize));
+
+        public static readonly ResponseName DiscoverCharacteristics = new ResponseName(MessageOwner.BleService, nameof(DiscoverCharacteristics));
+        public static readonly ResponseName DiscoverIncludedServices = new ResponseName(MessageOwner.BleService, nameof(DiscoverIncludedServices));
 
         public static readonly ResponseName ReadCharacteristic = new ResponseName(MessageOwner.BleCharacteristic, nameof(ReadCharacteristic));
         public static readonly ResponseName WriteCharacteristic = new ResponseName(MessageOwner.BleCharacteristic, nameof(WriteCharacteristic));

@@ -1,0 +1,12 @@
+namespace CyveZo.XPlatform.RemoteCommunication.Domain.Objects.BleService
+{
+    using Domain.Names;
+
+    public class DiscoverIncludedServicesCommand : ServiceCommandBase
+    {
+        public DiscoverIncludedServicesCommand()
+            : base(CommandName.DiscoverIncludedServices)
+        {
+        }
+    }
+}
