@@ -64,7 +64,7 @@ namespace CyveZo.Nibelung.Communication.Base
         /// - Returns true if any exceptions were called from any event handlers.
         /// - Returns false if no exceptions were thrown or no event handlers exist.
         /// </returns>
-        public static bool InvokeUserEvent (object sender, string eventName, EventHandler eventHandler, InvokeMethod method)
+        public static bool InvokeUserEvent (object sender, string eventName, EventHandler eventHandler, InvokeMethod method = default(InvokeMethod))
         {
             return InvokeUserEvent(sender, eventName, eventHandler, method, CancellationToken.None);
         }

@@ -270,8 +270,8 @@ namespace CyveZo.Nibelung.HCI
 
             // These defaults describe a failure. The handlers overwrite them from event threads
             // before setting stopEvent.
-            LeStartEncryptionStatusCode status = LeStartEncryptionStatusCode.LeStartEncryptionCommandFailed;
-            EncryptionStatus encryptionStatus = EncryptionStatus.Failed;
+            LeStartEncryptionStatusCode status = LeStartEncryptionStatusCode.Failed;
+            EncryptionStatus encryptionStatus = EncryptionStatus.LlEncryptionOff;
             // 0xff is used as a placeholder until an event supplies a real status.
             HciErrorCode statusCode = (HciErrorCode)0xff;
             var stopEvent = new ManualResetEvent(false);
@@ -284,7 +284,7 @@ namespace CyveZo.Nibelung.HCI
                 {
                     ControllerLogDebug("Disconnect received");
                     status = LeStartEncryptionStatusCode.Disconnect;
-                    encryptionStatus = EncryptionStatus.Failed;
+                    encryptionStatus = EncryptionStatus.LlEncryptionOff;
                     // The disconnect reason is kept so the timeout branch can report it instead of
                     // the command status.
                     customErrorCode = args.Reason;
@@ -295,7 +295,7 @@ namespace CyveZo.Nibelung.HCI
             EventHandler<EncryptionChangedEventArgs> onEncryptionChangedEvent = delegate(object sender, EncryptionChangedEventArgs args)
             {
                 ControllerLogDebug("Encryption-Changed received");
-                status = LeStartEncryptionStatusCode.GotEncryptionChangedEvent;
+                status = LeStartEncryptionStatusCode.OnEncryptionChanged;
                 encryptionStatus = args.EncryptionStatus;
                 statusCode = args.Status;
                 stopEvent.SafeSet();
@@ -309,10 +309,10 @@ namespace CyveZo.Nibelung.HCI
             EventHandler<EncryptionKeyRefreshCompleteEventArgs> onEncryptionKeyRefreshCompleteEvent = delegate(object sender, EncryptionKeyRefreshCompleteEventArgs args)
             {
                 ControllerLogDebug("Encryption-Key-Refresh-Complete received");
-                status = LeStartEncryptionStatusCode.GotEncryptionKeyRefreshCompleteEvent;
+                status = LeStartEncryptionStatusCode.OnEncryptionKeyRefreshCompleted;
                 // The key-refresh event only reports success or failure, so that is mapped onto
                 // EncryptionStatus.
-                encryptionStatus = (args.IsSuccess ? EncryptionStatus.Success : EncryptionStatus.Failed);
+                encryptionStatus = (args.IsSuccess ? EncryptionStatus.LlEncryptionOn : EncryptionStatus.LlEncryptionOff);
                 statusCode = args.Status;
                 stopEvent.SafeSet();
             };
@@ -335,7 +335,7 @@ namespace CyveZo.Nibelung.HCI
                 if (!response.IsSuccess)
                 {
                     ControllerLogError("LE Start Encryption: LE Start Encryption Command failed: {0}", response);
-                    return new StartEncryptionResult(EncryptionStatus.Failed, LeStartEncryptionStatusCode.LeStartEncryptionCommandFailed, response.Status);
+                    return new StartEncryptionResult(EncryptionStatus.LlEncryptionOff, LeStartEncryptionStatusCode.Failed, response.Status);
                 }
 
                 else if (!stopEvent.WaitOne(_startEncryptionEventMaxWaitTime))
@@ -344,7 +344,7 @@ namespace CyveZo.Nibelung.HCI
                     // status. Either way the result reports Timeout.
                     HciErrorCode resultStatusCode = (customErrorCode ?? (HciErrorCode)response.Status);
                     ControllerLogError("LE Start Encryption: Timeout waiting for Encryption-Change / Encryption-Key-Refresh-Complete events (timeout: {0})", _startEncryptionEventMaxWaitTime);
-                    return new StartEncryptionResult(EncryptionStatus.Failed, LeStartEncryptionStatusCode.Timeout, (byte)resultStatusCode);
+                    return new StartEncryptionResult(EncryptionStatus.LlEncryptionOff, LeStartEncryptionStatusCode.Timeout, (byte)resultStatusCode);
                 }
                 else
                 {

@@ -888,7 +888,7 @@ namespace CyveZo.Nibelung.HCI
 
 			// Scan merging is turned on only for active scans on devices with the scan pairing
 			// flag. Any other combination turns it off, even if an earlier call had turned it on.
-			_eventManager.EnableScanMerging(leScanType == ScanType.Active && _options.AreFeaturesEnabled(FeatureFlags.HasScanPairingFlag));
+			_eventManager.EnableScanMerging(leScanType == ScanType.Active && _options.AreFeaturesEnabled(FeatureFlags.MergeScanReports));
 
             if (ApiLoggingHelpers.IsApiLogEnabled(Logger))
             {
@@ -1728,7 +1728,7 @@ namespace CyveZo.Nibelung.HCI
 		{
 			// The connection is taken out of the list before anything is notified. A handle that
 			// is not in the list gives null, and then only the event is logged.
-			IConnection connection = _connectionList.RemoveConnection(disconnectEventArgs.ConnectionHandle, false);
+			IConnection connection = _connectionList.RemoveConnection(disconnectEventArgs.ConnectionHandle, false, false);
 			ApiLoggingHelpers.LogApiEvent(Logger, "Connection Disconnect EVENT : Connection Handle: {0} - \"{1} ({2})\"",
 				disconnectEventArgs.ConnectionHandle, disconnectEventArgs.ReasonText, disconnectEventArgs.Reason);
 			if (connection != null)

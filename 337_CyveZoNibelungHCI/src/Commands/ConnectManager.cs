@@ -387,7 +387,7 @@ namespace CyveZo.Nibelung.HCI.Commands
         /// error response instead of an exception. Without waitForDisconnect the command goes out
         /// on a background task and success is always returned.
         /// </summary>
-        public DisconnectionResponse Disconnect(ConnectionHandle connectionHandle, HciErrorCode reason, bool waitForDisconnect, bool silentErrors, bool forceDisconnect)
+        public DisconnectionResponse Disconnect(ConnectionHandle connectionHandle, HciErrorCode reason, bool waitForDisconnect, bool silentErrors = false, bool forceDisconnect = false)
         {
             var connection = _connectionList.TryGetConnection(connectionHandle); // Do not throw
 

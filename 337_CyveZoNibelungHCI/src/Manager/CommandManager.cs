@@ -231,7 +231,7 @@ namespace CyveZo.Nibelung.HCI.Manager
       PendingCommand pending = _issuedCommandManager.PrepareCommand( opcode, connectionHandleValue );
 
       // Writes the length byte into the caller's buffer: the number of bytes after that byte, e.g.
-      // 10 bytes with the length at index 3 give 6.
+      // 10 bytes with the length at index 2 give 7.
       data[ HciTransportLayerHeaderOffset.ParameterTotalLength ]
         = (byte)( data.Length - HciTransportLayerHeaderOffset.ParameterTotalLength - 1 );
 

@@ -10,13 +10,13 @@ namespace CyveZo.Nibelung.Communication.Base.HCI.Events
         public EncryptionChangedEventArgs(ConnectionHandle connectionHandle, HciErrorCode statusCode, EncryptionStatus encryptionStatus, IncomingPacketInfo packetInfo) : base(packetInfo)
         {
             ConnectionHandle = connectionHandle;
-            StatusCode = statusCode;
+            Status = statusCode;
             EncryptionStatus = encryptionStatus;
         }
 
         public ConnectionHandle ConnectionHandle { get; }
 
-        public HciErrorCode StatusCode { get; }
+        public HciErrorCode Status { get; }
 
         public EncryptionStatus EncryptionStatus { get; }
     }

@@ -9,11 +9,13 @@ namespace CyveZo.Nibelung.Communication.Base.HCI.Events
         public EncryptionKeyRefreshCompleteEventArgs(ConnectionHandle connectionHandle, HciErrorCode statusCode, IncomingPacketInfo packetInfo) : base(packetInfo)
         {
             ConnectionHandle = connectionHandle;
-            StatusCode = statusCode;
+            Status = statusCode;
         }
 
         public ConnectionHandle ConnectionHandle { get; }
 
-        public HciErrorCode StatusCode { get; }
+        public HciErrorCode Status { get; }
+
+        public bool IsSuccess => Status == HciErrorCode.Success;
     }
 }

@@ -20,6 +20,8 @@ namespace CyveZo.Nibelung.Communication.Base.HCI.Response
         /// </summary>
         public byte[] SupportedCommands { get; }
 
+        public byte[] GetSupportedCommands() => (byte[])SupportedCommands.Clone();
+
         /// <summary>
         /// Reads the return parameters from index on: status, then the values.
         /// </summary>

@@ -10,14 +10,14 @@ namespace CyveZo.Nibelung.Communication.Base.HCI.Response
             : base(CommandOpcode.ReadRemoteVersionInfo, status, packetInfo, connectionHandle.Value)
         {
             ConnectionHandle = connectionHandle;
-            Version = version;
+            Version = (HCIVersion)version;
             ManufacturerName = manufacturerName;
             SubVersion = subVersion;
         }
 
         public ConnectionHandle ConnectionHandle { get; }
 
-        public byte Version { get; }
+        public HCIVersion Version { get; }
 
         public ushort ManufacturerName { get; }
 

@@ -15,6 +15,11 @@ namespace CyveZo.Nibelung.Communication.Base.HCI.Response
             HciStatusCode = (HciErrorCode)hciStatusCode;
         }
 
+        public StartEncryptionResult(EncryptionStatus encryptionStatus, LeStartEncryptionStatusCode status, HciErrorCode hciStatusCode)
+            : this(encryptionStatus, status, (byte)hciStatusCode)
+        {
+        }
+
         public EncryptionStatus EncryptionStatus { get; }
 
         public LeStartEncryptionStatusCode Status { get; }
