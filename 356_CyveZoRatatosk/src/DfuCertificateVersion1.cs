@@ -222,7 +222,7 @@ namespace CyveZo.Ratatosk
 
         protected override XElement PayloadToXml()
         {
-            var payloadRoot = new XElement(nameof(Payload));
+            var payloadRoot = new XElement("Payload");
             payloadRoot.Add(
                 new XElement(nameof(CdiVersion), ArrayStringSerializer.ToString(CdiVersion)),
                 new XElement(nameof(CdiName), ArrayStringSerializer.ToString(CdiName)),

@@ -37,7 +37,7 @@ namespace CyveZo.Ratatosk
         /// <summary>
         /// The name of this firmware.
         /// </summary>
-        [global::CyveZo.Ratatosk.Configuration.ConfigurationProperty]
+        [global::CyveZo.Ratatosk.ConfigurationProperty]
         public virtual string Name
         {
             get
@@ -254,7 +254,7 @@ namespace CyveZo.Ratatosk
         /// <summary>
         /// The guid to this firmware.
         /// </summary>
-        [global::CyveZo.Ratatosk.Configuration.ConfigurationProperty]
+        [global::CyveZo.Ratatosk.ConfigurationProperty]
         public Guid Id { get; internal set; }
 
         /// <summary>

@@ -281,7 +281,7 @@ namespace CyveZo.Ratatosk
         protected override XElement PayloadToXml()
         {
             return new XElement(
-                nameof(Payload),
+                "Payload",
                 new XElement(nameof(IntendedHWPlatform), IntendedHWPlatform),
                 new XElement(nameof(IntendedSWPlatform), IntendedSWPlatform),
                 new XElement(nameof(DspFWVersion), ArrayStringSerializer.ToString(DspFWVersion)),

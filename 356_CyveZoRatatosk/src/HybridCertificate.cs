@@ -158,7 +158,7 @@ namespace CyveZo.Ratatosk
         protected override XElement PayloadToXml()
         {
             return new XElement(
-                nameof(Payload),
+                "Payload",
                 new XElement(nameof(DeviceID0), DeviceID0),
                 new XElement(nameof(DeviceID1), DeviceID1),
                 new XElement(nameof(RndFeatures), RndFeatures),
