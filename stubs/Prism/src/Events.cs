@@ -269,7 +269,7 @@ namespace Prism.Events
         {
             lock (Subscriptions)
             {
-                var subscription = Subscriptions.Cast<EventSubscription>().FirstOrDefault(s => s.Action == (Delegate)subscriber);
+                var subscription = Subscriptions.OfType<EventSubscription>().FirstOrDefault(s => s.Action == (Delegate)subscriber);
                 if (subscription != null)
                     Subscriptions.Remove(subscription);
             }
@@ -278,7 +278,7 @@ namespace Prism.Events
         public virtual bool Contains(Action subscriber)
         {
             lock (Subscriptions)
-                return Subscriptions.Cast<EventSubscription>().Any(s => s.Action == (Delegate)subscriber);
+                return Subscriptions.OfType<EventSubscription>().Any(s => s.Action == (Delegate)subscriber);
         }
     }
 
@@ -311,7 +311,7 @@ namespace Prism.Events
         {
             lock (Subscriptions)
             {
-                var subscription = Subscriptions.Cast<EventSubscription>().FirstOrDefault(s => s.Action == (Delegate)subscriber);
+                var subscription = Subscriptions.OfType<EventSubscription>().FirstOrDefault(s => s.Action == (Delegate)subscriber);
                 if (subscription != null)
                     Subscriptions.Remove(subscription);
             }
@@ -320,7 +320,7 @@ namespace Prism.Events
         public virtual bool Contains(Action<TPayload> subscriber)
         {
             lock (Subscriptions)
-                return Subscriptions.Cast<EventSubscription>().Any(s => s.Action == (Delegate)subscriber);
+                return Subscriptions.OfType<EventSubscription>().Any(s => s.Action == (Delegate)subscriber);
         }
     }
 
