@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using CyveZo.Ratatosk.IConfiguration;
 
 namespace CyveZo.Algorithm.Core
 {

@@ -1,0 +1,102 @@
+// Stand-in for the old non-generic linear-algebra API (MathNet Iridium: Vector, Matrix,
+// ComplexVector, IVector<T> and the Matlab helpers) that the algorithm parts call and that the
+// served MathNet.Numerics no longer has. It keeps only the members the parts call and hands the
+// work to MathNet.Numerics.
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.Globalization;
+using System.Linq;
+
+namespace MathNet.Numerics.LinearAlgebra
+{
+    public interface IVector<T> : IEnumerable<T>
+    {
+        int Length { get; }
+        T this[int index] { get; set; }
+    }
+
+    [Serializable]
+    public class Vector : IVector<double>, IList<double>
+    {
+        private readonly Vector<double> _data;
+
+        public Vector(int length) : this(Vector<double>.Build.Dense(length)) { }
+
+        public Vector(int length, double value) : this(Vector<double>.Build.Dense(length, value)) { }
+
+        public Vector(double[] values) : this(Vector<double>.Build.DenseOfArray((double[])values.Clone())) { }
+
+        internal Vector(Vector<double> data)
+        {
+            _data = data;
+        }
+
+        internal Vector<double> Data => _data;
+
+        public int Length => _data.Count;
+
+        public double this[int index]
+        {
+            get => _data[index];
+            set => _data[index] = value;
+        }
+
+        public static Vector Create(double[] values) => new Vector(values);
+
+        public static Vector Zeros(int length) => new Vector(length);
+
+        public static Vector Ones(int length) => new Vector(length, 1.0);
+
+        public static double ScalarProduct(IVector<double> a, IVector<double> b) => ToData(a).DotProduct(ToData(b));
+
+        public double[] CopyToArray() => _data.ToArray();
+
+        public Vector Clone() => new Vector(_data.Clone());
+
+        internal static Vector<double> ToData(IVector<double> v) =>
+            v is Vector vector ? vector._data : Vector<double>.Build.DenseOfEnumerable(v);
+
+        /// <summary>Formats as a MATLAB row vector, e.g. "[1 2.5 3]".</summary>
+        public string ToMatlabString() => "[" + string.Join(" ", _data.Select(Format)) + "]";
+
+        /// <summary>Reads a MATLAB row or column vector such as "[1 2.5 3]", "[1,2;3]" or "4".</summary>
+        public static Vector ParseMatlabString(string text) =>
+            new Vector(Matlab.SplitElements(text).Select(s => double.Parse(s, CultureInfo.InvariantCulture)).ToArray());
+
+        internal static string Format(double value) => value.ToString("R", CultureInfo.InvariantCulture);
+
+        public static implicit operator Vector(double[] values) => new Vector(values);
+
+        public static Vector operator +(Vector a, Vector b) => new Vector(a._data + b._data);
+        public static Vector operator -(Vector a, Vector b) => new Vector(a._data - b._data);
+        public static Vector operator -(Vector a) => new Vector(-a._data);
+        public static Vector operator +(Vector a, double b) => new Vector(a._data + b);
+        public static Vector operator -(Vector a, double b) => new Vector(a._data - b);
+        public static Vector operator -(double a, Vector b) => new Vector(a - b._data);
+        public static Vector operator +(double a, Vector b) => new Vector(b._data + a);
+        public static Vector operator *(Vector a, double b) => new Vector(a._data * b);
+        public static Vector operator *(double a, Vector b) => new Vector(b._data * a);
+        public static Vector operator /(Vector a, double b) => new Vector(a._data / b);
+
+        public override bool Equals(object obj) => obj is Vector v && _data.Equals(v._data);
+
+        public override int GetHashCode() => _data.GetHashCode();
+
+        public override string ToString() => ToMatlabString();
+
+        public IEnumerator<double> GetEnumerator() => _data.Enumerate().GetEnumerator();
+        IEnumerator IEnumerable.GetEnumerator() => GetEnumerator();
+
+        int ICollection<double>.Count => Length;
+        bool ICollection<double>.IsReadOnly => false;
+        int IList<double>.IndexOf(double item) => Array.IndexOf(_data.ToArray(), item);
+        bool ICollection<double>.Contains(double item) => _data.Contains(item);
+        void ICollection<double>.CopyTo(double[] array, int arrayIndex) => _data.ToArray().CopyTo(array, arrayIndex);
+        void IList<double>.Insert(int index, double item) => throw new NotSupportedException();
+        void IList<double>.RemoveAt(int index) => throw new NotSupportedException();
+        void ICollection<double>.Add(double item) => throw new NotSupportedException();
+        void ICollection<double>.Clear() => throw new NotSupportedException();
+        bool ICollection<double>.Remove(double item) => throw new NotSupportedException();
+    }
+}
