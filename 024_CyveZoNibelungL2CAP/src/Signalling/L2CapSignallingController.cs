@@ -336,7 +336,7 @@ namespace CyveZo.Nibelung.L2CAP.Signalling
                 ConnectionInfo.ConnectionHandle,
                 remoteIdentifier,
                 localChannelData.Cid, localChannelData.SduSize, localChannelData.MpsSize, localChannelData.Credits, 
-                LeCreditBasedConnectionResult.ConnectionSuccessful
+                LeCreditBasedConnectionResult.Success
             );
 
             return channel;

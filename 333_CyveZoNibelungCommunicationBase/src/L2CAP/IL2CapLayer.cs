@@ -39,8 +39,8 @@ namespace CyveZo.Nibelung.Communication.Base.L2CAP {
         /// </summary>
         void RemoveSubscription(ushort channelId, IL2CapChannel channel);
 
-        void SendData(CyveZo.Nibelung.Core.Domain.ConnectionHandle connectionHandle, ushort channelId, byte[] data, IL2CapEvent signalSendAckIl2CapEvent, bool ownsEvent, int customPduSize = -1);
+        void SendData(CyveZo.Nibelung.Core.Domain.ConnectionHandle connectionHandle, ushort channelId, byte[] data, IL2CapEvent signalSendAckIl2CapEvent = null, bool ownsEvent = false, int customPduSize = -1);
 
-        Task SendDataAsync(CyveZo.Nibelung.Core.Domain.ConnectionHandle connectionHandle, ushort channelId, byte[] data, IL2CapEvent signalSendAckIl2CapEvent, bool ownsEvent, int customPduSize = -1);
+        Task SendDataAsync(CyveZo.Nibelung.Core.Domain.ConnectionHandle connectionHandle, ushort channelId, byte[] data, IL2CapEvent signalSendAckIl2CapEvent = null, bool ownsEvent = false, int customPduSize = -1);
     }
 }

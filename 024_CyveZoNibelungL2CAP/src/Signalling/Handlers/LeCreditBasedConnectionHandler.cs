@@ -242,7 +242,7 @@ namespace CyveZo.Nibelung.L2CAP.Signalling.Handlers
             LeCreditBasedConnectionResponse response;
             // On a failed result only the result code is kept; the channel fields in the packet
             // are ignored.
-            if (result == LeCreditBasedConnectionResult.Successful)
+            if (result == LeCreditBasedConnectionResult.Success)
             {
                 response = new LeCreditBasedConnectionResponse(remoteIdentifier, dcid, sduSize, pduSize, credits);
             }
