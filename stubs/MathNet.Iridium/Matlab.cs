@@ -9,6 +9,8 @@ namespace MathNet.Numerics.LinearAlgebra
         internal static string[] SplitElements(string text) =>
             text.Replace('[', ' ').Replace(']', ' ').Split(new[] { ' ', ',', ';', '\t' }, StringSplitOptions.RemoveEmptyEntries);
 
+        public static double log2(double x) => Math.Log2(x);
+
         public static double max(IVector<double> v) => v.Max();
 
         public static double min(IVector<double> v) => v.Min();

@@ -33,6 +33,8 @@ namespace MathNet.Numerics.LinearAlgebra
 
         public static Matrix Identity(int rows, int columns) => new Matrix(Matrix<double>.Build.DenseDiagonal(rows, columns, 1.0));
 
+        public double[,] CopyToArray() => _data.ToArray();
+
         public void SetRowVector(Vector row, int rowIndex) => _data.SetRow(rowIndex, row.Data);
 
         public Vector GetRowVector(int rowIndex) => new Vector(_data.Row(rowIndex));

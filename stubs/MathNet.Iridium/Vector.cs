@@ -68,6 +68,8 @@ namespace MathNet.Numerics.LinearAlgebra
 
         public static implicit operator Vector(double[] values) => new Vector(values);
 
+        public static explicit operator double[](Vector v) => v.CopyToArray();
+
         public static Vector operator +(Vector a, Vector b) => new Vector(a._data + b._data);
         public static Vector operator -(Vector a, Vector b) => new Vector(a._data - b._data);
         public static Vector operator -(Vector a) => new Vector(-a._data);
