@@ -6,7 +6,6 @@ using System.Threading;
 using NLog;
 using CyveZo.Ratatosk.Communication;
 using CyveZo.Ratatosk.Communication.Accessories.Ble;
-using CyveZo.Ratatosk.Configuration;
 using CyveZo.Ratatosk.Extensions;
 using CyveZo.Ratatosk.Fitting.FittingSessionExceptions;
 using CyveZo.Ratatosk.Fitting.Workflows;

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using CyveZo.Ratatosk.Configuration;
 using CyveZo.Ratatosk.Product;
 
 namespace CyveZo.Ratatosk.Platforms.OperatingSystem.Palpatine6

@@ -1,6 +1,5 @@
 using NLog;
 using CyveZo.Ratatosk.Communication;
-using CyveZo.Ratatosk.Configuration;
 using CyveZo.Ratatosk.Extensions;
 using CyveZo.Ratatosk.Helpers;
 using CyveZo.Ratatosk.Product.FittingSessionExceptions;

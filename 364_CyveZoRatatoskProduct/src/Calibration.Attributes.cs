@@ -1,7 +1,6 @@
 using System;
 using System.Xml.Serialization;
 using NLog;
-using CyveZo.Ratatosk.Configuration;
 using CyveZo.Ratatosk.Product.Properties;
 using CyveZo.XPlatform.Transform;
 

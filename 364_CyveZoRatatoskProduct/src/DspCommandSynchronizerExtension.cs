@@ -1,5 +1,4 @@
 using CyveZo.Ratatosk.Core;
-using CyveZo.Ratatosk.Configuration;
 using CyveZo.Ratatosk.Dot;
 using CyveZo.XPlatform.Toolkit.Validation;
 using System;

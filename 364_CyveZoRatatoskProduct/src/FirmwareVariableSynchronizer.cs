@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Linq;
 using CyveZo.Ratatosk.Core;
-using CyveZo.Ratatosk.Configuration;
 using CyveZo.Ratatosk.Product.Properties;
 
 namespace CyveZo.Ratatosk.Product

@@ -6,7 +6,6 @@ using System.IO;
 using System.Linq;
 using System.Xml;
 using System.Xml.Linq;
-using CyveZo.Ratatosk.Configuration;
 using CyveZo.Ratatosk.Helpers;
 using CyveZo.Ratatosk.NvramLayout;
 using CyveZo.Ratatosk.Product;

@@ -11,7 +11,6 @@ using System.Text;
 using System.Xml;
 using System.Xml.Linq;
 using NLog;
-using CyveZo.Ratatosk.Configuration;
 using CyveZo.Ratatosk.Platforms;
 using CyveZo.Ratatosk.Communication;
 using CyveZo.Ratatosk.Properties;

@@ -6,7 +6,6 @@ using Polly.Timeout;
 using CyveZo.Ratatosk.Communication;
 using CyveZo.Ratatosk.Communication.Accessories.Ble;
 using CyveZo.Ratatosk.Communication.Accessories.Ble.Updaters;
-using CyveZo.Ratatosk.Configuration;
 using CyveZo.Ratatosk.Extensions;
 using CyveZo.Ratatosk.Fitting.Logging;
 using CyveZo.Ratatosk.Product;

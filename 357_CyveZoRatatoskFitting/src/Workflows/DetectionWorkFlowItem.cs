@@ -3,7 +3,6 @@ using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Linq;
 using CyveZo.Ratatosk.Communication;
-using CyveZo.Ratatosk.Configuration;
 using CyveZo.Ratatosk.Fittingt.Workflows;
 using CyveZo.Ratatosk.Logging;
 using CyveZo.Ratatosk.Product;

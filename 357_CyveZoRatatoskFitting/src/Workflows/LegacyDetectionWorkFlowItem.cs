@@ -5,7 +5,6 @@ using System.Linq;
 using System.Threading;
 using CyveZo.Ratatosk.Communication;
 using CyveZo.Ratatosk.Communication.Advertisement.ScanControllers;
-using CyveZo.Ratatosk.Configuration;
 using CyveZo.Ratatosk.Extensions;
 using CyveZo.Ratatosk.Fitting.FittingSessionExceptions;
 using CyveZo.Ratatosk.Product;

@@ -1,5 +1,4 @@
 using NLog;
-using CyveZo.Ratatosk.Configuration;
 using CyveZo.Ratatosk.Extensions;
 using CyveZo.Ratatosk.Fitting.FittingSessionExceptions;
 using CyveZo.Ratatosk.Fitting.Workflows;

@@ -1,4 +1,3 @@
-using CyveZo.Ratatosk.Configuration;
 using CyveZo.Ratatosk.Core;
 using CyveZo.Ratatosk.Fitting.Exceptions;
 using CyveZo.Ratatosk.Fitting.Logging;
