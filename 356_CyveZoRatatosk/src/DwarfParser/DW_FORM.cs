@@ -1,0 +1,52 @@
+namespace CyveZo.Ratatosk.DwarfParser
+{
+    /// <summary>
+    /// Attribute forms of the DWARF standard (DWARF 5, section 7.5.6).
+    /// </summary>
+    internal enum DW_FORM
+    {
+        Addr = 0x01,
+        Block2 = 0x03,
+        Block4 = 0x04,
+        Data2 = 0x05,
+        Data4 = 0x06,
+        Data8 = 0x07,
+        String = 0x08,
+        Block = 0x09,
+        Block1 = 0x0a,
+        Data1 = 0x0b,
+        Flag = 0x0c,
+        Sdata = 0x0d,
+        Strp = 0x0e,
+        Udata = 0x0f,
+        Ref_Addr = 0x10,
+        Ref1 = 0x11,
+        Ref2 = 0x12,
+        Ref4 = 0x13,
+        Ref8 = 0x14,
+        Ref_Udata = 0x15,
+        Indirect = 0x16,
+        Sec_Offset = 0x17,
+        Exprloc = 0x18,
+        Flag_Present = 0x19,
+        Strx = 0x1a,
+        Addrx = 0x1b,
+        Ref_Sup4 = 0x1c,
+        Strp_Sup = 0x1d,
+        Data16 = 0x1e,
+        Line_Strp = 0x1f,
+        Ref_Sig8 = 0x20,
+        Implicit_Const = 0x21,
+        Loclistx = 0x22,
+        Rnglistx = 0x23,
+        Ref_Sup8 = 0x24,
+        Strx1 = 0x25,
+        Strx2 = 0x26,
+        Strx3 = 0x27,
+        Strx4 = 0x28,
+        Addrx1 = 0x29,
+        Addrx2 = 0x2a,
+        Addrx3 = 0x2b,
+        Addrx4 = 0x2c,
+    }
+}
