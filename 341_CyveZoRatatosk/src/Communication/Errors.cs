@@ -9,6 +9,17 @@ using CyveZo.Ratatosk.Helpers;
 
 namespace CyveZo.Ratatosk.Communication
 {
+    /// <summary>
+    /// No device is known under the identifier a service call names.
+    /// </summary>
+    [Serializable]
+    public class CommunicationDeviceNotFoundException : InvalidOperationException
+    {
+        public CommunicationDeviceNotFoundException(string message) : base(message)
+        {
+        }
+    }
+
     [Serializable]
     public class CommunicationDeviceNotOpenException : InvalidOperationException
     {
