@@ -12,10 +12,11 @@ using System.Runtime.ExceptionServices;
 using System.Runtime.InteropServices;
 using System.Security.Permissions;
 using System.Threading;
-using Properties = CyveZo.Ratatosk.Communication.Properties.Resources;
 
 namespace CyveZo.Ratatosk.Communication.Noahlink.Service
 {
+    using Properties = CyveZo.Ratatosk.Communication.Properties.Resources;
+
     internal sealed class NoahLinkDriver : IDisposable
     {
         private const string DeviceName = "NoahLink";

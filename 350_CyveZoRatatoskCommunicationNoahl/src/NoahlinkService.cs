@@ -3,7 +3,6 @@ using System.Runtime.InteropServices;
 using Google.Protobuf;
 using CyveZo.Ratatosk;
 using CyveZo.Ratatosk.Communication;
-using CyveZo.Ratatosk.Communication.Noahlink.Contracts;
 using CyveZo.Ratatosk.Communication.ServiceContracts;
 using CyveZo.XPlatform.Logging;
 using Grpc.Core;

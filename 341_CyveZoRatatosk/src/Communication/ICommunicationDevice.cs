@@ -207,7 +207,19 @@ namespace CyveZo.Ratatosk.Communication
         Speed400Khz = 3,
         Speed180KHz = 4,
         Speed800KHz = 5,
-        Speed1000KHz = 6
+        Speed1000KHz = 6,
+        // The names the programmer drivers use (NOAHlink: Low, High; SpeedLink and its
+        // platforms: Slow, Medium, Fast; HiPro: LowSpeed, HighSpeed, MediumHighSpeed, UltraSpeed);
+        // no code is implied for them, so they follow in order.
+        Low = 7,
+        High = 8,
+        Slow = 9,
+        Medium = 10,
+        Fast = 11,
+        LowSpeed = 12,
+        HighSpeed = 13,
+        MediumHighSpeed = 14,
+        UltraSpeed = 15
     }
 
     /// <summary>
