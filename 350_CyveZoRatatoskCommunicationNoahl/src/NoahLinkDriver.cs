@@ -665,6 +665,9 @@ namespace CyveZo.Ratatosk.Communication.Noahlink.Service
                 throw new Exception($"{nameof(UnsafeOpen)}: noahlinkThread not initiated");
             }
 
+            // The driver's COM objects are made on the worker thread that makes every call on them.
+            _noahLink ??= new _I2C2Class();
+
             int startAddress = 0;
             int entryPointOffset = 0;
             byte id = 0;
