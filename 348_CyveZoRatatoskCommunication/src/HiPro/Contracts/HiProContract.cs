@@ -1,7 +1,7 @@
 using System;
 using Grpc.Core;
 using CyveZo.Ratatosk.Communication.ServiceContracts;
-using CyveZo.Ratatosk.Communication.ServiceContracts.HiProServiceProtocol;
+using static CyveZo.Ratatosk.Communication.ServiceContracts.HiProServiceProtocol;
 using CyveZo.Ratatosk.Extensions;
 using CyveZo.XPlatform.Logging;
 using System.Threading.Tasks;
@@ -45,7 +45,7 @@ namespace CyveZo.Ratatosk.Communication.HiPro.Contracts
 
         public void Receive(string devicePath, int instance, Side side, byte address, byte[] array, int offset, int count)
         {
-            LogContract(LogLevel.Verbose, "Receive", null);
+            LogContract(LogLevel.Trace, "Receive", null);
 
             // The reply is written back into the caller's array. CopyTo throws if array is shorter
             // than the returned data.
@@ -54,7 +54,7 @@ namespace CyveZo.Ratatosk.Communication.HiPro.Contracts
 
         public void ExecuteBatch(string devicePath, int instance, params I2CBatchCommand[] batchData)
         {
-            LogContract(LogLevel.Verbose, "ExecuteBatch", null);
+            LogContract(LogLevel.Trace, "ExecuteBatch", null);
 
             ExecuteRequest(() =>
             {
@@ -68,7 +68,7 @@ namespace CyveZo.Ratatosk.Communication.HiPro.Contracts
 
         public void Send(string devicePath, int instance, Side side, byte address, byte[] array, int offset, int count)
         {
-            LogContract(LogLevel.Verbose, "Send data to HiPro process", null);
+            LogContract(LogLevel.Trace, "Send data to HiPro process", null);
 
             ExecuteRequest(() => _client.Send(CreateSendRequest(devicePath, instance, side, address, array, offset, count), null, CreateRequestDeadline(), ProcessTokenSource.SafeGetToken()));
         }
@@ -84,14 +84,14 @@ namespace CyveZo.Ratatosk.Communication.HiPro.Contracts
 
         public void Lock(string devicePath, int instance)
         {
-            LogContract(LogLevel.Verbose, "Lock", null);
+            LogContract(LogLevel.Trace, "Lock", null);
 
             ExecuteRequest(() => _client.Lock(CreateLockRequest(devicePath, instance), null, CreateRequestDeadline(), ProcessTokenSource.SafeGetToken()));
         }
 
         public void Unlock(string devicePath, int instance)
         {
-            LogContract(LogLevel.Verbose, "Unlock", null);
+            LogContract(LogLevel.Trace, "Unlock", null);
 
             ExecuteRequest(() => _client.Unlock(CreateUnlockRequest(devicePath, instance), null, CreateRequestDeadline(), ProcessTokenSource.SafeGetToken()));
         }
@@ -123,7 +123,7 @@ namespace CyveZo.Ratatosk.Communication.HiPro.Contracts
                 return;
             }
 
-            LogContract(LogLevel.Information, $"Creating HiPro process instance {instance}, path: {path}", null);
+            LogContract(LogLevel.Info, $"Creating HiPro process instance {instance}, path: {path}", null);
 
             try
             {
