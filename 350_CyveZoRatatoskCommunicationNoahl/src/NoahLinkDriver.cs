@@ -12,10 +12,11 @@ using System.Runtime.ExceptionServices;
 using System.Runtime.InteropServices;
 using System.Security.Permissions;
 using System.Threading;
-using Properties = CyveZo.Ratatosk.Communication.Properties.Resources;
 
 namespace CyveZo.Ratatosk.Communication.Noahlink.Service
 {
+    using Properties = CyveZo.Ratatosk.Communication.Properties.Resources;
+
     internal sealed class NoahLinkDriver : IDisposable
     {
         private const string DeviceName = "NoahLink";
@@ -663,6 +664,9 @@ namespace CyveZo.Ratatosk.Communication.Noahlink.Service
                 _logger.Error($"{nameof(UnsafeOpen)}: noahlinkThread not initiated");
                 throw new Exception($"{nameof(UnsafeOpen)}: noahlinkThread not initiated");
             }
+
+            // The driver's COM objects are made on the worker thread that makes every call on them.
+            _noahLink ??= new _I2C2Class();
 
             int startAddress = 0;
             int entryPointOffset = 0;
