@@ -1,4 +1,5 @@
 using CyveZo.Ratatosk.Numeric;
+using CyveZo.Velvanex.Numeric;
 
 using CyveZo.Algorithm.Core;
 

@@ -42,6 +42,19 @@ namespace MathNet.Numerics.LinearAlgebra
             set => _data[index] = value;
         }
 
+        public Vector this[slice indexes]
+        {
+            get => new Vector(indexes.Indexes().Select(n => _data[n]).ToArray());
+            set
+            {
+                var target = indexes.Indexes();
+                for (var n = 0; n < target.Length; n++)
+                {
+                    _data[target[n]] = value[n];
+                }
+            }
+        }
+
         public static Vector Create(double[] values) => new Vector(values);
 
         public static Vector Zeros(int length) => new Vector(length);
@@ -80,6 +93,21 @@ namespace MathNet.Numerics.LinearAlgebra
         public static Vector operator *(Vector a, double b) => new Vector(a._data * b);
         public static Vector operator *(double a, Vector b) => new Vector(b._data * a);
         public static Vector operator /(Vector a, double b) => new Vector(a._data / b);
+        public static Vector operator /(double a, Vector b) => new Vector(a / b._data);
+
+        /// <summary>Element by element product, as MATLAB's .*</summary>
+        public static Vector operator *(Vector a, Vector b) => new Vector(a._data.PointwiseMultiply(b._data));
+
+        /// <summary>Element by element quotient, as MATLAB's ./</summary>
+        public static Vector operator /(Vector a, Vector b) => new Vector(a._data.PointwiseDivide(b._data));
+
+        /// <summary>Element by element power, as MATLAB's .^</summary>
+        public static Vector operator ^(Vector a, double b) => new Vector(a._data.PointwisePower(b));
+
+        public static BoolVector operator >(Vector a, double b) => new BoolVector(a.Select(x => x > b).ToArray());
+        public static BoolVector operator <(Vector a, double b) => new BoolVector(a.Select(x => x < b).ToArray());
+        public static BoolVector operator >=(Vector a, double b) => new BoolVector(a.Select(x => x >= b).ToArray());
+        public static BoolVector operator <=(Vector a, double b) => new BoolVector(a.Select(x => x <= b).ToArray());
 
         public override bool Equals(object obj) => obj is Vector v && _data.Equals(v._data);
 
