@@ -1,6 +1,4 @@
 using NLog.LayoutRenderers.Wrappers;
-using CyveZo.Hybrid.Dooku3.Controls.Diagnostic;
-using CyveZo.Ratatosk.Framework.Logging;
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;

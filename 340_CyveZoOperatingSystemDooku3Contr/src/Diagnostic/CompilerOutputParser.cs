@@ -1,4 +1,3 @@
-using CyveZo.Ratatosk.Framework.Logging;
 using System.Globalization;
 using System.IO;
 using System.Text;

@@ -1,4 +1,3 @@
-using CyveZo.Ratatosk.Framework.Logging;
 using System.Diagnostics;
 using System.Text.RegularExpressions;
 
