@@ -1,4 +1,3 @@
-using CyveZo.Ratatosk.Firmware;
 using CyveZo.Ratatosk.Numeric;
 
 namespace CyveZo.Algorithm.Dooku2

@@ -1,4 +1,3 @@
-using CyveZo.Ratatosk.Firmware;
 
 namespace CyveZo.Algorithm.Dooku2
 {

@@ -1,5 +1,4 @@
 using MathNet.Numerics.LinearAlgebra;
-using CyveZo.Algorithm.Dooku3.ShapingFilter;
 
 namespace CyveZo.Algorithm.Dooku3
 {

@@ -1,7 +1,6 @@
 using CyveZo.Ratatosk;
 using CyveZo.Ratatosk.FirmwareHelpers;
 using CyveZo.Ratatosk.Product;
-using CyveZo.Ratatosk.XPlatform;
 using System;
 
 namespace CyveZo.OperatingSystem.Dooku3.Controls

@@ -1,4 +1,3 @@
-using CyveZo.Ratatosk.Product.Environment.VentApproximation;
 
 namespace CyveZo.OperatingSystem.Dooku3.Controls {
     /// <summary>

@@ -1,7 +1,5 @@
 using CyveZo.Hybrid.Dooku3.Controls.Shared;
-using CyveZo.OperatingSystem.Dooku3.Controls.AudioFitting.Dspdata.Specific;
 using CyveZo.Ratatosk.Core;
-using CyveZo.Ratatosk.Framework.Logging;
 using System;
 
 namespace CyveZo.OperatingSystem.Dooku3.Controls

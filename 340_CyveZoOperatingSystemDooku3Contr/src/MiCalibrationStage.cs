@@ -1,8 +1,5 @@
-using CyveZo.Hybrid.Dooku3.Controls.BleFitting;
-using CyveZo.Ratatosk.Communication.Events;
 using CyveZo.Ratatosk.Numeric;
 using System;
-using CyveZo.Ratatosk.Framework.Logging;
 
 namespace CyveZo.OperatingSystem.Dooku3.Controls {
     /// <summary>

@@ -1,5 +1,4 @@
 using System.Text;
-using CyveZo.Ratatosk.Signal;
 using System;
 using System.IO;
 

@@ -1,6 +1,4 @@
-using CyveZo.Ratatosk.Communication.Events;
 using CyveZo.Ratatosk.Core;
-using CyveZo.Ratatosk.Framework.Logging;
 using System;
 
 namespace CyveZo.OperatingSystem.Dooku3.Controls.BleFitting
