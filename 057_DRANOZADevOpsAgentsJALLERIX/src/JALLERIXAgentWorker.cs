@@ -14,7 +14,6 @@ using System.Security.Cryptography;
 using System.Threading.Tasks;
 using System.IO;
 using DRANOZA.DevOps.Agents.JALLERIX.Models;
-using DRANOZA.DevOps.Common.API.Models.ProductManagementService;
 
 namespace DRANOZA.DevOps.Agents.JALLERIX
 {
