@@ -333,7 +333,7 @@ namespace CyveZo.Fuse2.StringService
                 {
                     XElement root = new XElement(XLIFF);
                     root.SetAttributeValue(VERSION, CURRENT_VERSION);
-                    var xml = DataCurrent.ToXElement();
+                    var xml = DataCurrent.ToXElement<Serialization.XlfFileData>();
                     if (xml != null)
                         root.Add(xml);
                     // Only the first storage document is written. DataCurrent is saved into it
