@@ -1,4 +1,5 @@
 using System;
+using System.Collections.ObjectModel;
 using CyveZo.Ratatosk;
 using CyveZo.Ratatosk.Product;
 

@@ -1,3 +1,4 @@
+using System.Collections.ObjectModel;
 using CyveZo.Ratatosk;
 using CyveZo.Ratatosk.Numeric;
 using CyveZo.Ratatosk.Product;

@@ -1,3 +1,4 @@
+using System.Collections.ObjectModel;
 using CyveZo.Ratatosk;
 using CyveZo.Ratatosk.Product;
 using CyveZo.Ratatosk.Core;

@@ -8,6 +8,7 @@ using CyveZo.Ratatosk.Units;
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Collections.ObjectModel;
 
 namespace CyveZo.Algorithm.Dooku3
 {

@@ -1,3 +1,4 @@
+using System.Collections.ObjectModel;
 namespace CyveZo.OperatingSystem.Dooku2.Controls
 {
     using global::CyveZo.Ratatosk;

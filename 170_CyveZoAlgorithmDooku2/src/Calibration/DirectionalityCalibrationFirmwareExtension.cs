@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Collections.ObjectModel;
 using CyveZo.Algorithm.Core;
 using MathNet.Numerics.LinearAlgebra;
 using CyveZo.Ratatosk;
