@@ -8,6 +8,14 @@ namespace CyveZo.XPlatform.Common
         FirstTimeUser = 0,
         ComfortUser = 1,
         ExperienceLinear = 2,
-        ExperienceNonLinear = 3
+        ExperienceNonLinear = 3,
+        Unaided = 4,
+        Standard = 5,
+
+        // Names the fitting rules use
+        FirstTime = FirstTimeUser,
+        New = FirstTimeUser,
+        Normal = Standard,
+        Experienced = ExperienceLinear
     }
 }

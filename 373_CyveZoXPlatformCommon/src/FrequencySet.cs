@@ -11,9 +11,20 @@ namespace CyveZo.XPlatform.Common
 		Basic = 1,
 
 		/// <summary>
+		/// Names the fitting rules use for the basic set
+		/// </summary>
+		Normal = Basic,
+		Standard = Basic,
+
+		/// <summary>
 		/// Extended frequency set, e.g. when hearing aid does not support warping
 		/// </summary>
 		Extended = 2,
+
+		/// <summary>
+		/// Name a fitting rule uses for the extended set
+		/// </summary>
+		Syris = Extended,
 
 		/// <summary>
 		/// Warp frequency set, e.g. when hearing aid supports warping

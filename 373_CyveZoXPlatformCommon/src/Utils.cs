@@ -3,7 +3,7 @@ using System;
 namespace CyveZo.XPlatform.Common
 {
     /// <summary>
-    /// Small date helpers shared by the patient models.
+    /// Small helpers shared by the patient models and fitting rules.
     /// </summary>
     public static class Utils
     {
@@ -19,6 +19,14 @@ namespace CyveZo.XPlatform.Common
             }
 
             return months;
+        }
+
+        /// <summary>
+        /// A deep copy of <paramref name="source"/> (its own Clone), or null.
+        /// </summary>
+        public static object Clone(ICloneable source)
+        {
+            return source?.Clone();
         }
     }
 }

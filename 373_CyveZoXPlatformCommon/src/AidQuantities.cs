@@ -1,0 +1,13 @@
+namespace CyveZo.XPlatform.Common
+{
+    /// <summary>
+    /// One or two hearing aids fitted.
+    /// </summary>
+    public enum AidQuantities
+    {
+        Unilateral,
+        Bilateral,
+        Single = Unilateral,
+        Binaural = Bilateral
+    }
+}

@@ -1,0 +1,14 @@
+namespace CyveZo.XPlatform.Common
+{
+    /// <summary>
+    /// Hearing aid style.
+    /// </summary>
+    public enum AidTypes
+    {
+        CIC,
+        ITC,
+        ITE,
+        BTE,
+        Custom
+    }
+}

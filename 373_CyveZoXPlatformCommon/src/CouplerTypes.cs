@@ -1,0 +1,17 @@
+namespace CyveZo.XPlatform.Common
+{
+    /// <summary>
+    /// Coupler the targets and measurements refer to.
+    /// </summary>
+    public enum CouplerTypes
+    {
+        InsertionGain,
+        TwoCCGain,
+        Coupler_OES,
+        _1CC,
+        _2CC,
+        CC_2 = _2CC,
+        EarSimulator,
+        IEC711 = EarSimulator
+    }
+}

@@ -1,0 +1,14 @@
+namespace CyveZo.XPlatform.Common
+{
+    /// <summary>
+    /// Compression of the target curves: wide dynamic range (None), semi linear, or linear (infinite front).
+    /// </summary>
+    public enum CurveCompressionMode
+    {
+        WDRC,
+        SemiLinear,
+        Linear,
+        None = WDRC,
+        InfFront = Linear
+    }
+}

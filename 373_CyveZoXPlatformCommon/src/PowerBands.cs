@@ -1,0 +1,21 @@
+namespace CyveZo.XPlatform.Common
+{
+    /// <summary>
+    /// Input levels (curve configuration) the targets are computed for.
+    /// </summary>
+    public enum PowerBands
+    {
+        OnePowerBand_50 = 1,
+        OnePowerBand_65 = 2,
+        OnePowerBand_70 = 4,
+        OnePowerBand_80 = 8,
+        OnePowerBand_90 = 16,
+        TwoPowerBands_5080 = 9,
+        ThreePowerBands_507090 = 21,
+        ThreePowerBands_506580 = 11,
+        Conversational = ThreePowerBands_507090,
+        ConversationalUnaided = ThreePowerBands_506580,
+        Musical = 22,
+        Unknown = -1
+    }
+}

@@ -1,0 +1,12 @@
+namespace CyveZo.XPlatform.Common
+{
+    /// <summary>
+    /// Stimulus the targets are computed for.
+    /// </summary>
+    public enum StimulusTypes
+    {
+        Speech,
+        PureTone,
+        Undefined
+    }
+}

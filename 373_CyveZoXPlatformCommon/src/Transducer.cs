@@ -1,0 +1,20 @@
+namespace CyveZo.XPlatform.Common
+{
+    /// <summary>
+    /// Transducer the audiogram was measured with.
+    /// </summary>
+    public enum Transducer
+    {
+        Undefined = -1,
+        INSERT_TIP = 0,
+        INSERT_EARMOLD = 1,
+        ABR_TIP = 2,
+        ABR_EARMOLD = 3,
+        TDH_HEADPHONE = 4,
+        LOUDSPEAKERZERODEGREE = 5,
+        LOUDSPEAKER45DEGREE = 6,
+        LOUDSPEAKER90DEGREE = 7,
+        REAL_EAR_SPL = 8,
+        Audiometer = TDH_HEADPHONE
+    }
+}

@@ -1,0 +1,82 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using CyveZo.XPlatform.Common;
+
+namespace CyveZo.XPlatform.Curves
+{
+    /// <summary>
+    /// The audiogram of one ear.
+    /// </summary>
+    public class Audiogram : ICloneable
+    {
+        public Audiogram()
+        {
+        }
+
+        /// <summary>
+        /// An audiogram of the ear whose air, bone and discomfort curves have a point, holding no value, at each frequency.
+        /// </summary>
+        public Audiogram(EarSide side, IEnumerable<short> frequencies)
+        {
+            Side = side;
+            AirConduction = CreateCurve(AudiogramCurveType.AirConduction, frequencies);
+            BoneConduction = CreateCurve(AudiogramCurveType.BoneConduction, frequencies);
+            UnComfortableLevel = CreateCurve(AudiogramCurveType.UCL, frequencies);
+        }
+
+        public EarSide Side { get; set; }
+
+        public AudiometerPhoneType MeasuredPhoneType { get; set; }
+
+        public IAudiogramCurve AirConduction { get; set; }
+
+        public IAudiogramCurve BoneConduction { get; set; }
+
+        public IAudiogramCurve UnComfortableLevel { get; set; }
+
+        /// <summary>
+        /// Whether every air-conduction threshold is 0 dB (or none is given).
+        /// </summary>
+        public bool IsZeroDBAudiogram()
+        {
+            return AirConduction == null || AirConduction.CurvePoints.All(p => double.IsNaN(p.Intensity) || p.Intensity == 0);
+        }
+
+        /// <summary>
+        /// Takes the source's phone type and its values at the frequencies of this audiogram's curves.
+        /// </summary>
+        public void CopyAudiogramValues(Audiogram source)
+        {
+            if (source == null)
+            {
+                return;
+            }
+
+            MeasuredPhoneType = source.MeasuredPhoneType;
+            AirConduction?.CopyValues(source.AirConduction);
+            BoneConduction?.CopyValues(source.BoneConduction);
+            UnComfortableLevel?.CopyValues(source.UnComfortableLevel);
+        }
+
+        public object Clone()
+        {
+            var copy = (Audiogram)MemberwiseClone();
+            copy.AirConduction = AirConduction?.Clone() as IAudiogramCurve;
+            copy.BoneConduction = BoneConduction?.Clone() as IAudiogramCurve;
+            copy.UnComfortableLevel = UnComfortableLevel?.Clone() as IAudiogramCurve;
+            return copy;
+        }
+
+        private static AudiogramCurve CreateCurve(AudiogramCurveType type, IEnumerable<short> frequencies)
+        {
+            var curve = new AudiogramCurve(type);
+            foreach (var frequency in frequencies)
+            {
+                curve.CurvePoints.Add(new AudiogramPoint(frequency));
+            }
+
+            return curve;
+        }
+    }
+}

@@ -1,0 +1,24 @@
+namespace CyveZo.XPlatform.Curves
+{
+    /// <summary>
+    /// One curve of an audiogram (air or bone conduction, discomfort levels...).
+    /// </summary>
+    public class AudiogramCurve : CurveBase, IAudiogramCurve
+    {
+        public AudiogramCurve()
+        {
+        }
+
+        public AudiogramCurve(AudiogramCurveType type)
+        {
+            Type = type;
+        }
+
+        public AudiogramCurveType Type { get; set; }
+
+        protected override IPoint CreatePoint(short frequency, double intensity)
+        {
+            return new AudiogramPoint(frequency, intensity);
+        }
+    }
+}

@@ -1,0 +1,17 @@
+namespace CyveZo.XPlatform.Curves
+{
+    /// <summary>
+    /// What an audiogram curve holds.
+    /// </summary>
+    public enum AudiogramCurveType
+    {
+        AirConduction = 0,
+        BoneConduction,
+        UCL,
+        Ear,
+        EstimatedUCL,
+        AC_insitu,
+        UCL_insitu,
+        AdjustedThresholds
+    }
+}

@@ -1,0 +1,27 @@
+namespace CyveZo.XPlatform.Curves
+{
+    /// <summary>
+    /// A threshold of an audiogram curve; a point made with only its frequency holds no value (NaN) until interpolated.
+    /// </summary>
+    public class AudiogramPoint : DomainPoint
+    {
+        public AudiogramPoint()
+        {
+        }
+
+        public AudiogramPoint(short frequency)
+            : base(frequency)
+        {
+        }
+
+        public AudiogramPoint(short frequency, double intensity)
+            : base(frequency, intensity)
+        {
+        }
+
+        /// <summary>
+        /// The patient gave no response at the highest level tested.
+        /// </summary>
+        public bool IsNoResponse { get; set; }
+    }
+}

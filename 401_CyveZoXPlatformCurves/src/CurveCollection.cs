@@ -1,0 +1,72 @@
+using System;
+using System.Collections.ObjectModel;
+using System.Linq;
+using CyveZo.XPlatform.Common;
+
+namespace CyveZo.XPlatform.Curves
+{
+    /// <summary>
+    /// The curves of one kind, one per input level.
+    /// </summary>
+    public class CurveCollection : ObservableCollection<IDomainCurve>, ICloneable
+    {
+        /// <summary>
+        /// The first curve at the input level, or null.
+        /// </summary>
+        public IDomainCurve GetCurveByInputLevel(InputLevel inputLevel)
+        {
+            return this.FirstOrDefault(c => c != null && c.SoundInputLevel == inputLevel);
+        }
+
+        /// <summary>
+        /// Sets the soft and loud curves to the values of the medium curve.
+        /// </summary>
+        public void CopyCurvesFromMidToLowAndHigh()
+        {
+            var medium = GetCurveByInputLevel(InputLevel.Medium);
+            if (medium == null)
+            {
+                return;
+            }
+
+            foreach (var level in new[] { InputLevel.Soft, InputLevel.Loud })
+            {
+                var curve = GetCurveByInputLevel(level);
+                if (curve != null)
+                {
+                    var copy = (IDomainCurve)medium.Clone();
+                    copy.SoundInputLevel = level;
+                    this[IndexOf(curve)] = copy;
+                }
+            }
+        }
+
+        /// <summary>
+        /// A new collection: each curve of this one minus the curve of <paramref name="curves"/> at the same input level.
+        /// Curves with no counterpart are copied unchanged.
+        /// </summary>
+        public CurveCollection SubtractCollection(CurveCollection curves)
+        {
+            var result = new CurveCollection();
+            foreach (var curve in this)
+            {
+                var difference = (IDomainCurve)curve.Clone();
+                difference.Subtract(curves?.GetCurveByInputLevel(curve.SoundInputLevel));
+                result.Add(difference);
+            }
+
+            return result;
+        }
+
+        public object Clone()
+        {
+            var copy = new CurveCollection();
+            foreach (var curve in this)
+            {
+                copy.Add(curve?.Clone() as IDomainCurve);
+            }
+
+            return copy;
+        }
+    }
+}
