@@ -54,6 +54,8 @@ namespace CyveZo.XPlatform.RemoteCommunication.Domain.Names
         /// <summary> Ble Characteristic Commands </summary>
         public static readonly CommandName ReadCharacteristic = new CommandName(MessageOwner.BleCharacteristic, nameof(ReadCharacteristic));
         public static readonly CommandName WriteCharacteristic = new CommandName(MessageOwner.BleCharacteristic, nameof(WriteCharacteristic));
+        public static readonly CommandName PrepareWriteCharacteristicBatch = new CommandName(MessageOwner.BleCharacteristic, nameof(PrepareWriteCharacteristicBatch));
+        public static readonly CommandName ExecuteWriteCharacteristicBatch = new CommandName(MessageOwner.BleCharacteristic, nameof(ExecuteWriteCharacteristicBatch));
         public static readonly CommandName DiscoverDescriptors = new CommandName(MessageOwner.BleCharacteristic, nameof(DiscoverDescriptors));
         public static readonly CommandName SetNotificationsStatus = new CommandName(MessageOwner.BleCharacteristic, nameof(SetNotificationsStatus));
         public static readonly CommandName SetIndicationsStatus = new CommandName(MessageOwner.BleCharacteristic, nameof(SetIndicationsStatus));

@@ -33,6 +33,8 @@ namespace CyveZo.XPlatform.RemoteCommunication.Domain.Names
 
         public static readonly ResponseName ReadCharacteristic = new ResponseName(MessageOwner.BleCharacteristic, nameof(ReadCharacteristic));
         public static readonly ResponseName WriteCharacteristic = new ResponseName(MessageOwner.BleCharacteristic, nameof(WriteCharacteristic));
+        public static readonly ResponseName PrepareWriteCharacteristicBatch = new ResponseName(MessageOwner.BleCharacteristic, nameof(PrepareWriteCharacteristicBatch));
+        public static readonly ResponseName ExecuteWriteCharacteristicBatch = new ResponseName(MessageOwner.BleCharacteristic, nameof(ExecuteWriteCharacteristicBatch));
         public static readonly ResponseName DiscoverDescriptors = new ResponseName(MessageOwner.BleCharacteristic, nameof(DiscoverDescriptors));
         public static readonly ResponseName SetNotificationsStatus = new ResponseName(MessageOwner.BleCharacteristic, nameof(SetNotificationsStatus));
         public static readonly ResponseName SetIndicationsStatus = new ResponseName(MessageOwner.BleCharacteristic, nameof(SetIndicationsStatus));
