@@ -1,0 +1,78 @@
+using System;
+using System.Collections.ObjectModel;
+using System.Windows.Input;
+using CyveZo.XPlatform.Common;
+using Prism.Commands;
+using Prism.Mvvm;
+
+namespace CyveZo.Fuse2.Controls.Support
+{
+    /// <summary>
+    /// One entry of the main screen's navigation tree: its header, its state in the navigation
+    /// bar, and the action that navigates to its target view.
+    /// </summary>
+    public class NavigationItem : BindableBase
+    {
+        private ObjectName _Header;
+        private bool _IsVisible = true;
+        private bool _IsEnabled = true;
+        private bool _IsSelected;
+        private bool _IsFeatureDisabled;
+
+        public NavigationItem()
+        {
+            SubNavigationItems = new ObservableCollection<NavigationItem>();
+            NavigateCommand = new DelegateCommand(() => NavigateAction?.Invoke());
+        }
+
+        public string NavigationID { get; set; }
+
+        public string ParentID { get; set; }
+
+        public string AutomationID { get; set; }
+
+        public ObservableCollection<NavigationItem> SubNavigationItems { get; }
+
+        /// <summary>
+        /// Action run by <see cref="NavigateCommand"/>, set by the module that owns the target.
+        /// </summary>
+        public Action NavigateAction { get; set; }
+
+        /// <summary>
+        /// Name of the view the item navigates to.
+        /// </summary>
+        public string Target { get; set; }
+
+        public ICommand NavigateCommand { get; }
+
+        public ObjectName Header
+        {
+            get => _Header;
+            set => SetProperty(ref _Header, value);
+        }
+
+        public bool IsVisible
+        {
+            get => _IsVisible;
+            set => SetProperty(ref _IsVisible, value);
+        }
+
+        public bool IsEnabled
+        {
+            get => _IsEnabled;
+            set => SetProperty(ref _IsEnabled, value);
+        }
+
+        public bool IsSelected
+        {
+            get => _IsSelected;
+            set => SetProperty(ref _IsSelected, value);
+        }
+
+        public bool IsFeatureDisabled
+        {
+            get => _IsFeatureDisabled;
+            set => SetProperty(ref _IsFeatureDisabled, value);
+        }
+    }
+}

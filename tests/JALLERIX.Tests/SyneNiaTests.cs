@@ -1,0 +1,42 @@
+using System;
+using System.IO;
+using System.Linq;
+using CyveZo.Fuse2.StringService;
+using CyveZo.Fuse2.StringService.Interfaces;
+using CyveZo.Fuse3.Configuration.Interfaces;
+using Xunit;
+
+namespace JALLERIX.Tests
+{
+    public class SyneNiaTests
+    {
+        private class DataPathConfig : IConfigMan
+        {
+            public IStringServiceManager StrServiceManager { get; set; } = new StringServiceManager();
+
+            public string GetApplicationPreference(string sPrefName) =>
+                sPrefName == "DataGlobalPath" ? Path.Combine(AppContext.BaseDirectory, "Data") : null;
+        }
+
+        [Fact]
+        public void NavigationTreeIsBuiltFromTheShippedFileAndDrivesNavigation()
+        {
+            var syneNia = new CyveZo.Fuse2.SyneNia.SyneNia(new DataPathConfig());
+            syneNia.Initialize();
+
+            var main = syneNia.GetNavigationItems("MainScreenNavigation").Select(i => i.NavigationID);
+            Assert.Equal(new[] { "Patient", "Instruments", "Fitting", "AdvancedFeatures", "DeviceControls", "Summary" }, main);
+            var speech = syneNia.GetNavigationItem("Speech");
+            Assert.Equal("AdvancedFeatures", speech.ParentID);
+
+            var navigated = false;
+            syneNia.SetupNavigationItem("Speech", () => navigated = true, "AdvancedFeaturesSpeechView");
+            speech.NavigateCommand.Execute(null);
+            Assert.True(navigated);
+
+            syneNia.DisableNavigation();
+            Assert.False(syneNia.GetNavigationItem("Patient").IsEnabled);
+            Assert.False(speech.IsEnabled);
+        }
+    }
+}
