@@ -96,10 +96,10 @@ namespace CyveZo.Nibelung.L2CAP
 	        // by the callback.
 	        _sourceChannel.OnDataReceivedCallback = OnDataReceivedCallback;
 
-	        _disconnectionRequestHandler = l2CapSignalling.GetSignallingHandler<IDisconnectionRequestHandler>(subscribeToPackageReceivedEvent: true);
+	        _disconnectionRequestHandler = l2CapSignalling.GetSignallingHandler<IDisconnectionRequestHandler>(throwOnNotFound: true);
 	        _disconnectionRequestHandler.OnDisconnectRequest += OnDisconnectRequestHandler;
 
-	        _leCreditBasedConnectionHandler = l2CapSignalling.GetSignallingHandler<ILeCreditBasedConnectionHandler>(subscribeToPackageReceivedEvent: true);
+	        _leCreditBasedConnectionHandler = l2CapSignalling.GetSignallingHandler<ILeCreditBasedConnectionHandler>(throwOnNotFound: true);
             _leCreditBasedConnectionHandler.OnLeFlowControlCredit += OnLeFlowControlCreditHandler;
 
             Logger.Debug ($"Creating Dynamic Channel with SourceCid: {Source.Cid} and DestinationCid: {Destination.Cid}");
@@ -261,7 +261,7 @@ namespace CyveZo.Nibelung.L2CAP
 		    lock (_creditReceiveLock) {
 			    if (Source.Credits < 1) {
 				    Logger.Warn ($"Dynamic Channel received data but is out of credits (Channel: {Source.Cid})");
-				    SendErrorEvent (DynamicChannelReceivedStatus.OutOfCredits);
+				    SendErrorEvent (DynamicChannelReceivedStatus.OutOfReceiverCredits);
 				    return;
 			    }
 
@@ -274,7 +274,7 @@ namespace CyveZo.Nibelung.L2CAP
 		    // The credit is already spent when an oversized PDU is rejected.
 		    if (actualData.Length > Source.PduSize) {
 			    Logger.Error($"Dynamic Channel data received exceeding max PDU size (received {actualData.Length} bytes, max PDU size is {Source.PduSize}, Channel: {Source.Cid})");
-			    SendErrorEvent(DynamicChannelReceivedStatus.PduSizeExceeded);
+			    SendErrorEvent(DynamicChannelReceivedStatus.DataTooBig);
 			    return;
 		    }
 

@@ -215,12 +215,12 @@ namespace CyveZo.Nibelung
             {
                 Logger.Debug("\r\nNibelung Options:\r\n===============================================\r\n" + options);
 
-                if (options.AreFeaturesEnabled(FeatureFlags.No_HCI))
+                if (options.AreFeaturesEnabled(FeatureFlags.BypassStandardSetup))
                 {
                     Logger.Debug("\r\n  WARNING : Starting up in Bypass-Standard-Setup mode! AirLink and HCI Layer will not be initialized but it still usable!\r\n");
                 }
 
-                if (options.AreFeaturesEnabled(FeatureFlags.No_Data))
+                if (options.AreFeaturesEnabled(FeatureFlags.NoAclData))
                 {
                     Logger.Debug("\r\n  WARNING : Starting up in No-Data mode! HCI ACL data will not be available!\r\n");
                 }

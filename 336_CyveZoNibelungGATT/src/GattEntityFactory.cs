@@ -61,8 +61,8 @@ namespace CyveZo.Nibelung.GATT
                 // A non-null uuid means parsing worked and the constructor failed, so the message
                 // names the uuid; otherwise only the handle is known. The original exception is
                 // not kept as inner exception.
-                if (uuid != null) throw new InvalidGattDataException("Invalid GATT Service (uuid: {0})", uuid);
-                throw new InvalidGattDataException("Invalid GATT Service (handle: {0})", serviceHandle);
+                if (uuid != null) throw new GattParseException("Invalid GATT Service (uuid: {0})", uuid);
+                throw new GattParseException("Invalid GATT Service (handle: {0})", serviceHandle);
             }
         }
 
@@ -79,8 +79,8 @@ namespace CyveZo.Nibelung.GATT
             }
             catch (Exception)
             {
-                if (uuid != null) throw new InvalidGattDataException("Invalid GATT Characteristic (uuid: {0})", uuid);
-                throw new InvalidGattDataException("Invalid GATT Characteristic (handle: {0})", handle);
+                if (uuid != null) throw new GattParseException("Invalid GATT Characteristic (uuid: {0})", uuid);
+                throw new GattParseException("Invalid GATT Characteristic (handle: {0})", handle);
             }
         }
 
@@ -129,8 +129,8 @@ namespace CyveZo.Nibelung.GATT
             }
             catch (Exception)
             {
-                if (uuid != null) throw new InvalidGattDataException("Invalid GATT Descriptor (uuid: {0})", uuid);
-                throw new InvalidGattDataException("Invalid GATT Descriptor (handle: {0})", handle);
+                if (uuid != null) throw new GattParseException("Invalid GATT Descriptor (uuid: {0})", uuid);
+                throw new GattParseException("Invalid GATT Descriptor (handle: {0})", handle);
             }
         }
 

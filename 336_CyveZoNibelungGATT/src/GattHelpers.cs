@@ -40,7 +40,7 @@ namespace CyveZo.Nibelung.GATT
             }
             catch (Exception e)
             {
-                throw new InvalidGattDataException("Invalid GATT uuid", e);
+                throw new GattParseException("Invalid GATT uuid", e);
             }
         }
     }

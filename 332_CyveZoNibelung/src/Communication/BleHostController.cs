@@ -154,9 +154,9 @@ namespace CyveZo.Nibelung.Communication
                 _hciLayer.StopReader(); // Stop any active HCI reader
             }
 
-            // No_Data also counts as a bypass, but of the two flags only No_Data skips the reset.
-            bool bypassHci = _options.AreFeaturesEnabled(FeatureFlags.No_HCI) || _options.AreFeaturesEnabled(FeatureFlags.No_Data);
-            bool skipReset = _options.AreFeaturesEnabled(FeatureFlags.No_Data);
+            // NoAclData also counts as a bypass, but of the two flags only NoAclData skips the reset.
+            bool bypassHci = _options.AreFeaturesEnabled(FeatureFlags.BypassStandardSetup) || _options.AreFeaturesEnabled(FeatureFlags.NoAclData);
+            bool skipReset = _options.AreFeaturesEnabled(FeatureFlags.NoAclData);
 
             // The reset is also skipped for a device that reports it was rebooted.
             var airLinkConnected = AirLink.ConnectToAirLink(bypassHci, skipReset || AirLink.Device.WasRebooted);
@@ -170,7 +170,7 @@ namespace CyveZo.Nibelung.Communication
                 {
                     // The HCI reset runs only when neither bypass flag is set; otherwise
                     // initSuccess is left as the result of Initialize.
-                    if (!_options.AreFeaturesEnabled(FeatureFlags.No_HCI) && !_options.AreFeaturesEnabled(FeatureFlags.No_Data))
+                    if (!_options.AreFeaturesEnabled(FeatureFlags.BypassStandardSetup) && !_options.AreFeaturesEnabled(FeatureFlags.NoAclData))
                     {
                         initSuccess = _hciLayer.Reset().IsSuccess;
                     }
@@ -179,7 +179,7 @@ namespace CyveZo.Nibelung.Communication
 
             bool initializationSucceeded = airLinkConnected && initSuccess;
 
-            if (initializationSucceeded && _options.AreFeaturesEnabled(FeatureFlags.AdaptiveFrequencyHopping))
+            if (initializationSucceeded && _options.AreFeaturesEnabled(FeatureFlags.Afh))
             {
                 _afhManager.Start();
             }
@@ -188,7 +188,7 @@ namespace CyveZo.Nibelung.Communication
                 Logger.Debug("AFH Manager not enabled");
             }
 
-            if (initializationSucceeded && _options.AreFeaturesEnabled(FeatureFlags.SecurityManagement))
+            if (initializationSucceeded && _options.AreFeaturesEnabled(FeatureFlags.SecurityManager))
             {
                 SecurityManager.Start();
             }
@@ -283,12 +283,12 @@ namespace CyveZo.Nibelung.Communication
         }
 
         /// <summary>
-        /// The reset runs only if the link supports HCI, No_Data is off and the device is
+        /// The reset runs only if the link supports HCI, NoAclData is off and the device is
         /// initialised. Exceptions from it are swallowed so disposal always completes.
         /// </summary>
         protected virtual void CloseDown()
         {
-            if (AirLink.IsCompatibleAirLink && !_options.EnabledFeatures.HasFlag(FeatureFlags.No_Data) && AirLink.Device.IsInitialized)
+            if (AirLink.IsCompatibleAirLink && !_options.EnabledFeatures.HasFlag(FeatureFlags.NoAclData) && AirLink.Device.IsInitialized)
             {
                 // Perform a HCI reset to ensure a clean shutdown
                 var sw = Stopwatch.StartNew();

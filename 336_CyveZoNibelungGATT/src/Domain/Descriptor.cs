@@ -67,7 +67,7 @@ namespace CyveZo.Nibelung.GATT.Domain
                 // the first response stopped, e.g. offset 22 for an MTU of 23.
                 var remainingBytes = Protocol.ReadDescriptorLongValue(Handle, result.Length);
 
-                result = result.Combine(remainingBytes);
+                result = PackingHelpers.Combine(result, remainingBytes);
             }
 
             return result;
@@ -92,7 +92,7 @@ namespace CyveZo.Nibelung.GATT.Domain
                 Logger.Debug("ReadValueAsync({0}) - Long value detected", Handle);
                 var remainingBytes = await Protocol.ReadDescriptorLongValueAsync(Handle, value.Length);
 
-                value = value.Combine(remainingBytes);
+                value = PackingHelpers.Combine(value, remainingBytes);
             }
 
             return value;

@@ -272,7 +272,7 @@ namespace CyveZo.Nibelung.GATT.Server
 
                 if (attribute.Type == opcodeType)
                 {
-                    if (attribute.AuthenticationRequired && connection.State != ConnectionState.Bonded)
+                    if (attribute.AuthenticationRequired && connection.State != ConnectionState.Paired)
                     {
                         if (ret.Length > 1)
                             break;
@@ -281,14 +281,14 @@ namespace CyveZo.Nibelung.GATT.Server
                         return ReportError(opcode, (ushort)opcodeStartHandle, AttErrorCode.InsufficientAuthentication);
                     }
 
-                    var keySizeErrorCode = prefixToBeWritten ? AttErrorCode.Null : CheckKeySize(attribute, (ushort) opcodeStartHandle, connection);
-                    if (!attribute.Properties.HasFlag(CharProperties.Read) || keySizeErrorCode != AttErrorCode.Null)
+                    var keySizeErrorCode = prefixToBeWritten ? AttErrorCode.NoError : CheckKeySize(attribute, (ushort) opcodeStartHandle, connection);
+                    if (!attribute.Properties.HasFlag(CharProperties.Read) || keySizeErrorCode != AttErrorCode.NoError)
                     {
                         if (ret.Length > 1)
                             break;
 
                         // if we have no response packed entries already in return, just return an error back
-                        if (keySizeErrorCode != AttErrorCode.Null)
+                        if (keySizeErrorCode != AttErrorCode.NoError)
                             return ReportError(opcode, (ushort)opcodeStartHandle, keySizeErrorCode);
 
                         return ReportError(opcode, (ushort) opcodeStartHandle, AttErrorCode.ReadNotPermitted);
@@ -446,7 +446,7 @@ namespace CyveZo.Nibelung.GATT.Server
                 return ReportError(opcode, handle, AttErrorCode.ReadNotPermitted);
             }
 
-            if (att.AuthenticationRequired && connection.State != ConnectionState.Bonded )
+            if (att.AuthenticationRequired && connection.State != ConnectionState.Paired )
             {
                 Logger.Error($"GattServer-Read: GATT entry requires authentication but connection is not bonded: {att}");
                 return ReportError(opcode, handle, AttErrorCode.InsufficientAuthentication);
@@ -457,7 +457,7 @@ namespace CyveZo.Nibelung.GATT.Server
             Logger.Debug($"Command {(RequestCommandOpcode)(byte)opcodeEvent}(handle: 0x{handle:X})");
 
             var keySizeErrorCode = CheckKeySize(att, handle, connection);
-            if (keySizeErrorCode != AttErrorCode.Null)
+            if (keySizeErrorCode != AttErrorCode.NoError)
             {
                 Logger.Error($"GattServer-Read: Wrong key-size: {att}");
                 return ReportError(opcode, handle, keySizeErrorCode);
@@ -592,14 +592,14 @@ namespace CyveZo.Nibelung.GATT.Server
         /// <returns>null if Ok (No errors), otherwise an error-response to be send to LCP</returns>
         private static byte[] WriteCommandsSecurityCheck(string commandName, IConnection connection, RequestCommandOpcode opcode, GattEntry entry, ushort handle)
         {
-            if (entry.AuthenticationRequired && connection.State != ConnectionState.Bonded)
+            if (entry.AuthenticationRequired && connection.State != ConnectionState.Paired)
             {
                 Logger.Error($"GattServer-Write: GATT entry requires authentication but connection is not bonded: {entry}");
                 return ReportError(opcode, handle, AttErrorCode.InsufficientAuthentication);
             }
 
             var keySizeErrorCode = CheckKeySize(entry, handle, connection);
-            if (keySizeErrorCode != AttErrorCode.Null)
+            if (keySizeErrorCode != AttErrorCode.NoError)
             {
                 Logger.Error($"GattServer-Write: Wrong key-size: {entry}");
                 return ReportError(opcode, handle, keySizeErrorCode);
@@ -636,7 +636,7 @@ namespace CyveZo.Nibelung.GATT.Server
                 return keySize > 0 ? AttErrorCode.InsufficientEncryptionKeySize : AttErrorCode.InsufficientAuthentication;
             }
 
-            return AttErrorCode.Null;
+            return AttErrorCode.NoError;
         }
 
         private static object GetUuidString(BTUUID uuid)

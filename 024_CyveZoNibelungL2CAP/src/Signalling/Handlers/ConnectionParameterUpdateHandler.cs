@@ -90,7 +90,7 @@ namespace CyveZo.Nibelung.L2CAP.Signalling.Handlers
             // bytes.
             if ((data.Length - 4) < length)
             {
-                Logger.Error($"Received invalid L2CAP Signaling Connection Parameter Update Request (length mismatch) : {data.ToHexString(addBrackets: false)}. Rejecting request!");
+                Logger.Error($"Received invalid L2CAP Signaling Connection Parameter Update Request (length mismatch) : {data.ToHexString()}. Rejecting request!");
 
                 SendUpdateReject(connectionHandle, remoteIdentifier);
 
@@ -101,7 +101,7 @@ namespace CyveZo.Nibelung.L2CAP.Signalling.Handlers
             // that can be read safely.
             if (data.Length < 12)
             {
-                Logger.Error($"Received invalid L2CAP Signaling Connection Parameter Update Request (to short) : {data.ToHexString(addBrackets: false)}. Rejecting request!");
+                Logger.Error($"Received invalid L2CAP Signaling Connection Parameter Update Request (to short) : {data.ToHexString()}. Rejecting request!");
 
                 SendUpdateReject(connectionHandle, remoteIdentifier);
 
@@ -117,7 +117,7 @@ namespace CyveZo.Nibelung.L2CAP.Signalling.Handlers
 
             if (ApiLoggingHelpers.IsApiLogEnabled(Logger))
             {
-                ApiLoggingHelpers.LogApiEvent(Logger, LogLevel.Info, "Received L2CAP Signalling Update Connection Request:\r\n\tConnectionHandle   : {0}\r\n\tIdentifier         : {1}\r\n\tconIntervalMin     : {2} mu\r\n\tconIntervalMax     : {3} mu\r\n\tconLatency         : {4}\r\n\tsupervisionTimeout : {5} (x10 ms units)",
+                ApiLoggingHelpers.LogApiEvent(Logger, "Received L2CAP Signalling Update Connection Request:\r\n\tConnectionHandle   : {0}\r\n\tIdentifier         : {1}\r\n\tconIntervalMin     : {2} mu\r\n\tconIntervalMax     : {3} mu\r\n\tconLatency         : {4}\r\n\tsupervisionTimeout : {5} (x10 ms units)",
                                               connectionHandle,
                                               remoteIdentifier,
                                               intervalMin,

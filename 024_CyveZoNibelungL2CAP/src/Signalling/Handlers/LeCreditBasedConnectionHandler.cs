@@ -199,7 +199,7 @@ namespace CyveZo.Nibelung.L2CAP.Signalling.Handlers
 
             if (ApiLoggingHelpers.IsApiLogEnabled(Logger))
             {
-                ApiLoggingHelpers.LogApiEvent(Logger, LogLevel.Debug, "LE Credit Based Connection Request received:\r\n\tConnectionHandle  : {0}\r\n\tIdentifier        : {1}\r\n\tPSM               : {2}\r\n\tSource CID        : {3}\r\n\tSDU Size          : {4}\r\n\tPDU Size          : {5}\r\n\tInitial Credits   : {6}",
+                ApiLoggingHelpers.LogApiEvent(Logger, "LE Credit Based Connection Request received:\r\n\tConnectionHandle  : {0}\r\n\tIdentifier        : {1}\r\n\tPSM               : {2}\r\n\tSource CID        : {3}\r\n\tSDU Size          : {4}\r\n\tPDU Size          : {5}\r\n\tInitial Credits   : {6}",
                     connectionHandle.Value, remoteIdentifier, spsm, srcCid, sduSize, pduSize, credits);
             }
 
@@ -235,7 +235,7 @@ namespace CyveZo.Nibelung.L2CAP.Signalling.Handlers
 
             if (ApiLoggingHelpers.IsApiLogEnabled(Logger))
             {
-                ApiLoggingHelpers.LogApiEvent(Logger, LogLevel.Debug, "LE Credit Based Connection Response received:\r\n\tConnectionHandle  : {0}\r\n\tIdentifier        : {1}\r\n\tDestination CID   : {2}\r\n\tSDU Size          : {3}\r\n\tPDU Size          : {4}\r\n\tInitial Credits   : {5}\r\n\tResult            : {6} (0x{7:X})",
+                ApiLoggingHelpers.LogApiEvent(Logger, "LE Credit Based Connection Response received:\r\n\tConnectionHandle  : {0}\r\n\tIdentifier        : {1}\r\n\tDestination CID   : {2}\r\n\tSDU Size          : {3}\r\n\tPDU Size          : {4}\r\n\tInitial Credits   : {5}\r\n\tResult            : {6} (0x{7:X})",
                     connectionHandle.Value, remoteIdentifier, dcid, sduSize, pduSize, credits, LeCreditBasedConnectionResultCodeMapper.MapResultCodeToString(result), (ushort)result);
             }
 

@@ -144,7 +144,7 @@ namespace CyveZo.Nibelung.Communication.AFH
 
             switch (eventType)
             {
-                case AfhEventType.NumOfLostPkts:
+                case AfhEventType.NumberOfLostPackages:
                     // Each per-channel array is ChannelCount 32-bit values in machine byte order
                     // (BitConverter); longer payloads are accepted and the extra bytes ignored.
                     if (!CheckDataLength(eventType, actualData, AfhConsts.ChannelCount * sizeof(int))) return;
@@ -157,7 +157,7 @@ namespace CyveZo.Nibelung.Communication.AFH
                         LoggingHelpers.DebugArrayToString(_lastNumberOfLostPackages));
                     break;
 
-                case AfhEventType.NumOfConns:
+                case AfhEventType.NumberOfConnections:
                     if (!CheckDataLength(eventType, actualData, AfhConsts.ChannelCount * sizeof(int))) return;
                     if (!CheckSetState(AdaptiveFrequencyHoppingState.NumberOfLostPackagesReceived, AdaptiveFrequencyHoppingState.NumberOfConnectionsReceived)) return;
                     // Reads a fixed 37 values, while the length check above uses
@@ -168,7 +168,7 @@ namespace CyveZo.Nibelung.Communication.AFH
                         LoggingHelpers.DebugArrayToString(_lastNumberOfConnections));
                     break;
 
-                case AfhEventType.NumOfTimesNslSampled:
+                case AfhEventType.NumberOfHighNoiseSamples:
                     // Layout: an 8-byte total sample count followed by ChannelCount 32-bit
                     // high-noise counts.
                     if (!CheckDataLength(eventType, actualData, sizeof(ulong) + AfhConsts.ChannelCount*sizeof(int))) return;
