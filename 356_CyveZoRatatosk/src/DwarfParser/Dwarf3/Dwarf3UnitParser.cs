@@ -82,7 +82,7 @@ namespace CyveZo.Ratatosk.DwarfParser.Dwarf3
             while (debuggingInformationEntry != null && stream.Position < nextUnitStartAddress)
             {
                 IEnumerable<DebuggingInformationEntry> children = Array.Empty<DebuggingInformationEntry>();
-                if (hasChildren == Domain.DW_CHILDREN.Yes)
+                if (hasChildren == DW_CHILDREN.Yes)
                 {
                     children = ParseDebugInformationEntries(stream, dwarfFormat, unit, abbreviationTable, debugData, nextUnitStartAddress, ref recursionLimiter);
                 }
