@@ -112,7 +112,7 @@ namespace CyveZo.Ratatosk
                 }
 
                 this._path = value;
-                _firmwareParser = FirmwareParser.CreateParser(path: _path, includeLocalVariables: IsLocalVariablesEnabled);
+                _firmwareParser = FirmwareParser.CreateParser(path: _path, isLocalVariablesEnabled: IsLocalVariablesEnabled);
             }
         }
 
@@ -293,7 +293,7 @@ namespace CyveZo.Ratatosk
             {
                 // Creates the parser on first use from Path and the current local-variable flag.
                 // Variables, Functions, EntryPoint and CodeSegments all go through here.
-                return _firmwareParser ?? (_firmwareParser = FirmwareParser.CreateParser(path: this.Path, includeLocalVariables: this.IsLocalVariablesEnabled));
+                return _firmwareParser ?? (_firmwareParser = FirmwareParser.CreateParser(path: this.Path, isLocalVariablesEnabled: this.IsLocalVariablesEnabled));
             }
 
             set
@@ -436,7 +436,7 @@ namespace CyveZo.Ratatosk
                 _codeAndData.Add(MemoryBlock.CreateFromData(
                     memorySpace: segment.MemorySpace,
                     address: segment.StartAddress,
-                    data: segment.Data));
+                    array: segment.Data));
             }
 
             return _codeAndData;

@@ -123,5 +123,7 @@ namespace CyveZo.Ratatosk
         }
 
         protected static readonly Byte[] GN = System.Text.Encoding.ASCII.GetBytes("KEY_PLACEHOLDER!");
+
+        protected static readonly Byte[] SHA256Key = System.Security.Cryptography.SHA256.HashData(GN);
     }
 }

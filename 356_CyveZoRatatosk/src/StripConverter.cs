@@ -1,6 +1,5 @@
 using System.IO;
 using System.Xml.Linq;
-using CyveZo.Ratatosk.Messaging;
 
 namespace CyveZo.Ratatosk
 {
