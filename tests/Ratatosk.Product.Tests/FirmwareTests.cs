@@ -1,0 +1,63 @@
+using System;
+using System.IO;
+using System.Text;
+using CyveZo.Ratatosk;
+using Xunit;
+
+namespace Ratatosk.Product.Tests
+{
+    public class FirmwareTests
+    {
+        // A 32-bit little-endian ELF: section names, symbol names, a symbol table with one
+        // function and one variable, and the XMEM data section the variable lies in.
+        private static string WriteElf()
+        {
+            var shstrtab = Encoding.ASCII.GetBytes("\0.shstrtab\0.strtab\0.symtab\0XMEM.data\0");
+            var strtab = Encoding.ASCII.GetBytes("\0main\0gain\0");
+            var data = new byte[4];
+            var stream = new MemoryStream();
+            var w = new BinaryWriter(stream);
+            const int shstrtabAt = 52, strtabAt = shstrtabAt + 40, symtabAt = strtabAt + 12, dataAt = symtabAt + 48, sectionsAt = dataAt + 4;
+
+            w.Write(new byte[] { 0x7f, (byte)'E', (byte)'L', (byte)'F', 1, 1, 1, 0, 0, 0, 0, 0, 0, 0, 0, 0 });
+            w.Write((ushort)2); w.Write((ushort)0); w.Write(0x01020304u); w.Write(0x100u);
+            w.Write(0u); w.Write((uint)sectionsAt); w.Write(0u);
+            w.Write((ushort)52); w.Write((ushort)32); w.Write((ushort)0); w.Write((ushort)40); w.Write((ushort)5); w.Write((ushort)1);
+
+            stream.Position = shstrtabAt; w.Write(shstrtab);
+            stream.Position = strtabAt; w.Write(strtab);
+            stream.Position = symtabAt;
+            w.Write(new byte[16]);
+            w.Write(1u); w.Write(0x40u); w.Write(4u); w.Write((byte)0x12); w.Write((byte)0); w.Write((ushort)4);
+            w.Write(6u); w.Write(0x20u); w.Write(4u); w.Write((byte)0x11); w.Write((byte)0); w.Write((ushort)4);
+            stream.Position = dataAt; w.Write(data);
+
+            stream.Position = sectionsAt;
+            void Section(uint name, uint type, uint addr, uint offset, uint size, uint link, uint entsize)
+            {
+                w.Write(name); w.Write(type); w.Write(0u); w.Write(addr); w.Write(offset); w.Write(size); w.Write(link); w.Write(0u); w.Write(0u); w.Write(entsize);
+            }
+            Section(0, 0, 0, 0, 0, 0, 0);
+            Section(1, 3, 0, shstrtabAt, (uint)shstrtab.Length, 0, 0);
+            Section(11, 3, 0, strtabAt, (uint)strtab.Length, 0, 0);
+            Section(19, 2, 0, symtabAt, 48, 2, 16);
+            Section(27, 1, 0x20, dataAt, 4, 0, 0);
+
+            var path = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N") + ".elf");
+            File.WriteAllBytes(path, stream.ToArray());
+            return path;
+        }
+
+        [Fact]
+        public void ElfFirmwareParsesVersionAndSymbols()
+        {
+            var firmware = new Firmware(WriteElf());
+
+            Assert.Equal(new Version(1, 2, 3, 4), firmware.ElfVersion);
+            Assert.Equal(0x40, firmware.Functions["main"].Address);
+            var gain = firmware.Variables["gain"];
+            Assert.Equal("Xram", gain.MemorySpace.Name);
+            Assert.Equal(0x10, gain.Address);
+        }
+    }
+}
