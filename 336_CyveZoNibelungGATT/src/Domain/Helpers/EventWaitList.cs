@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Threading;
 using CyveZo.Nibelung.Core;
-using CyveZo.Nibelung.GATT.Events;
 
 namespace CyveZo.Nibelung.GATT.Domain.Helpers
 {
