@@ -46,7 +46,7 @@ namespace CyveZo.Nibelung.SMP
                 Logger.Debug("prand: {0}, hash: {1}, randomAddress: {2}", prand.DebugBufferToString(), hash.DebugBufferToString(), randomAddress.DebugBufferToString());
             }
 
-            var addr = new Address(AddressType.Random, randomAddress);
+            var addr = new Address(AddressType.RandomDeviceAddress, randomAddress);
             Logger.Debug("GenerateRandomStaticAddress() returns {0}", addr);
             return addr;
         }
@@ -56,7 +56,7 @@ namespace CyveZo.Nibelung.SMP
             var random = CryptoToolbox.GetRandomNumber(6);
             // Clears the top two bits (00), which marks a non-resolvable private address.
             random[0] &= 0x3f;
-            var addr = new Address(AddressType.Random, random);
+            var addr = new Address(AddressType.RandomDeviceAddress, random);
             Logger.Debug("GenerateNonResolvablePrivateAddress() returns {0}", addr);
             return addr;
         }
@@ -66,7 +66,7 @@ namespace CyveZo.Nibelung.SMP
             var random = CryptoToolbox.GetRandomNumber(6);
             // Sets the top two bits (11), which marks a static random address.
             random[0] |= 0xc0;
-            var addr = new Address(AddressType.Random, random);
+            var addr = new Address(AddressType.RandomDeviceAddress, random);
             Logger.Debug("GenerateStaticRandomAddress() returns {0}", addr);
             return addr;
         }
