@@ -1,5 +1,4 @@
 using System;
-using System.Collections.ObjectModel;
 using CyveZo.Ratatosk;
 using CyveZo.Ratatosk.Product;
 

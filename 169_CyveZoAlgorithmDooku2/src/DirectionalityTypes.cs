@@ -1,7 +1,6 @@
 using System;
 using System.Linq;
 using System.Text;
-using System.Collections.ObjectModel;
 using MathNet.Numerics.LinearAlgebra;
 using CyveZo.Algorithm.Dooku2.TypesAndConverters;
 using CyveZo.Ratatosk;

@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
-using System.Collections.ObjectModel;
 using CyveZo.Ratatosk;
 using CyveZo.Ratatosk.Product;
 using CyveZo.Ratatosk.Numeric;

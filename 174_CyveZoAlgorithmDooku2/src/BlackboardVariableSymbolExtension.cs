@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using System.Collections.ObjectModel;
 using MathNet.Numerics.LinearAlgebra;
 using CyveZo.Algorithm.Core.Part2.ExpertiseModel;
 using CyveZo.Ratatosk;

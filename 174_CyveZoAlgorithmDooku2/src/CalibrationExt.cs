@@ -1,4 +1,3 @@
-using System.Collections.ObjectModel;
 using CyveZo.Ratatosk;
 using CyveZo.Ratatosk.Numeric;
 using CyveZo.Ratatosk.Product;

@@ -1,4 +1,3 @@
-using System.Collections.ObjectModel;
 using CyveZo.Ratatosk;
 using CyveZo.Ratatosk.Product;
 using CyveZo.Ratatosk.Core;

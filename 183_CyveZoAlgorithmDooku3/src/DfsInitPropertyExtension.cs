@@ -8,7 +8,6 @@ using CyveZo.Ratatosk.Units;
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using System.Collections.ObjectModel;
 
 namespace CyveZo.Algorithm.Dooku3
 {

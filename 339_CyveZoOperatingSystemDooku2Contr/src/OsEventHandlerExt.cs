@@ -1,4 +1,3 @@
-using System.Collections.ObjectModel;
 namespace CyveZo.OperatingSystem.Dooku2.Controls
 {
     using global::CyveZo.Ratatosk;

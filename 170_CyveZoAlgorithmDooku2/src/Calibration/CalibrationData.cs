@@ -1,4 +1,3 @@
-using System.Collections.ObjectModel;
 using MathNet.Numerics.LinearAlgebra;
 using CyveZo.Ratatosk;
 

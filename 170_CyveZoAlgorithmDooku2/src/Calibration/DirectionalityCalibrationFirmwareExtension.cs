@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.Collections.ObjectModel;
 using CyveZo.Algorithm.Core;
 using MathNet.Numerics.LinearAlgebra;
 using CyveZo.Ratatosk;
