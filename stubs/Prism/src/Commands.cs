@@ -40,16 +40,7 @@ namespace Prism.Commands
 
         protected virtual void OnIsActiveChanged() => IsActiveChanged?.Invoke(this, EventArgs.Empty);
 
-        protected virtual void OnCanExecuteChanged()
-        {
-            var handler = CanExecuteChanged;
-            if (handler == null)
-                return;
-            if (_synchronizationContext != null && _synchronizationContext != SynchronizationContext.Current)
-                _synchronizationContext.Post(_ => handler(this, EventArgs.Empty), null);
-            else
-                handler(this, EventArgs.Empty);
-        }
+        protected virtual void OnCanExecuteChanged() => CanExecuteChangedRaiser.Raise(CanExecuteChanged, this, _synchronizationContext);
 
         public void RaiseCanExecuteChanged() => OnCanExecuteChanged();
 
@@ -267,17 +258,22 @@ namespace Prism.Commands
         protected virtual bool ShouldExecute(ICommand command) =>
             !_monitorCommandActivity || !(command is IActiveAware activeAware) || activeAware.IsActive;
 
-        protected virtual void OnCanExecuteChanged()
-        {
-            var handler = CanExecuteChanged;
-            if (handler == null)
-                return;
-            if (_synchronizationContext != null && _synchronizationContext != SynchronizationContext.Current)
-                _synchronizationContext.Post(_ => handler(this, EventArgs.Empty), null);
-            else
-                handler(this, EventArgs.Empty);
-        }
+        protected virtual void OnCanExecuteChanged() => CanExecuteChangedRaiser.Raise(CanExecuteChanged, this, _synchronizationContext);
 
         private void OnRegisteredCommandCanExecuteChanged(object sender, EventArgs e) => OnCanExecuteChanged();
+    }
+
+    /// <summary>Raises CanExecuteChanged on the context the command was created on.</summary>
+    internal static class CanExecuteChangedRaiser
+    {
+        public static void Raise(EventHandler handler, object sender, SynchronizationContext context)
+        {
+            if (handler == null)
+                return;
+            if (context != null && context != SynchronizationContext.Current)
+                context.Post(_ => handler(sender, EventArgs.Empty), null);
+            else
+                handler(sender, EventArgs.Empty);
+        }
     }
 }
