@@ -523,13 +523,13 @@ namespace DRANOZA.Markets.Products
         }
 
         /// <summary>
-        /// The range check depends on the declared order of the MidGainHandles members: every value
+        /// The range check depends on the declared order of the GainHandleOptions members: every value
         /// from Hp_xyzCIC_Tx through Hp_xyzCIC_Tx_19 counts as CIC wireless.
         /// </summary>
         public static Boolean IsCICWireless(this Product product)
         {
             // If the mid gain handle is in the CIC TX range, it is a CIC device
-            return product.MidGainHandle >= MidGainHandles.Hp_xyzCIC_Tx && product.MidGainHandle <= MidGainHandles.Hp_xyzCIC_Tx_19;
+            return product.MidGainHandle >= GainHandleOptions.Hp_xyzCIC_Tx && product.MidGainHandle <= GainHandleOptions.Hp_xyzCIC_Tx_19;
         }
         
         /// <summary>

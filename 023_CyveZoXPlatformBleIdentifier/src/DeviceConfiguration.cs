@@ -59,6 +59,48 @@ namespace CyveZo.XPlatform.BleIdentifier
         CalibrationSet14 = 13,
 
         [BlePropertyInformation("C15", "Calibration Set 15")]
-        CalibrationSet15 = 14
+        CalibrationSet15 = 14,
+        [BlePropertyInformation("i13", "i13")]
+        i13 = 15,
+
+        [BlePropertyInformation("i16", "i16")]
+        i16 = 16,
+
+        [BlePropertyInformation("i20", "i20")]
+        i20 = 17,
+
+        [BlePropertyInformation("i25", "i25")]
+        i25 = 18,
+
+        [BlePropertyInformation("i13D", "i13 Detectable")]
+        i13_Detectable = 19,
+
+        [BlePropertyInformation("i16D", "i16 Detectable")]
+        i16_Detectable = 20,
+
+        [BlePropertyInformation("OCT", "Octopus")]
+        Octopus = 21,
+
+        [BlePropertyInformation("DR40", "Dynamic Range 40 NM")]
+        DynamicRange40NM = 22,
+
+        [BlePropertyInformation("DR40RL", "Dynamic Range 40 NM (Right AC115, Left AC175)")]
+        DynamicRange40NM_Right_AC115_Left_AC175 = 23,
+
+        [BlePropertyInformation("DR60", "Dynamic Range 60 NM")]
+        DynamicRange60NM = 24,
+
+        [BlePropertyInformation("DR60RR", "Dynamic Range 60 NM (Right AC115, Left AC115)")]
+        DynamicRange60NM_Right_AC115_Left_AC115 = 25,
+
+        [BlePropertyInformation("DR60LR", "Dynamic Range 60 NM (Right AC175, Left AC115)")]
+        DynamicRange60NM_Right_AC175_Left_AC115 = 26,
+
+        [BlePropertyInformation("DR70", "Dynamic Range 70")]
+        DynamicRange70 = 27,
+
+        [BlePropertyInformation("DR100", "Dynamic Range 100")]
+        DynamicRange100 = 28
+
     }
 }

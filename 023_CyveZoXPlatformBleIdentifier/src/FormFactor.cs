@@ -69,7 +69,7 @@ namespace CyveZo.XPlatform.BleIdentifier
         MicroReceiverInTheEar = 13,
 
         /// <summary>
-        /// Values are not contiguous. Values 14–24, 26–28 and 31–62 have no member, so lookups by
+        /// Values are not contiguous. Values 14–24, 26–28 and 48–62 have no member, so lookups by
         /// value find nothing for them.
         /// </summary>
         [TargetOrganization(Organizations.GN)]
@@ -98,6 +98,57 @@ namespace CyveZo.XPlatform.BleIdentifier
         /// </summary>
         [TargetOrganization(Organizations.Callano)]
         [BlePropertyInformation("OSIA", "Bone Anchored Hearing Aid (OSIA)")]
-        OSIA = 30
+        OSIA = 30,
+        [BlePropertyInformation("RIE", "Receiver in the Ear (RIE)")]
+        RIE = 31,
+
+        [BlePropertyInformation("SP", "Super Power (SP)")]
+        SP = 32,
+
+        [BlePropertyInformation("INE", "In the Ear Data (INE)")]
+        InEData = 33,
+
+        [BlePropertyInformation("PSO", "Pure Solo")]
+        Pure_Solo = 34,
+
+        [BlePropertyInformation("P80", "Pure 80")]
+        Pure_80 = 35,
+
+        [BlePropertyInformation("P80R", "Pure 80R")]
+        Pure_80R = 36,
+
+        [BlePropertyInformation("PNO", "Pure Noah")]
+        Pure_Noah = 37,
+
+        [BlePropertyInformation("PGP", "Pure Go Pro")]
+        Pure_Go_Pro = 38,
+
+        [BlePropertyInformation("PGP80", "Pure Go Pro 80")]
+        Pure_Go_Pro_80 = 39,
+
+        [BlePropertyInformation("PGP80R", "Pure Go Pro 80R")]
+        Pure_Go_Pro_80R = 40,
+
+        [BlePropertyInformation("PC", "Pure C")]
+        Pure_C = 41,
+
+        [BlePropertyInformation("PC80", "Pure C 80")]
+        Pure_C_80 = 42,
+
+        [BlePropertyInformation("EQ", "Enzo Q")]
+        Enzo_Q = 43,
+
+        [BlePropertyInformation("EQR", "Enzo Q R")]
+        Enzo_Q_R = 44,
+
+        [BlePropertyInformation("OAQ", "Obrirex Ace Q")]
+        Obrirex_Ace_Q = 45,
+
+        [BlePropertyInformation("PCIC", "Pure CIC")]
+        Pure_CIC = 46,
+
+        [BlePropertyInformation("PIIC", "Pure IIC")]
+        Pure_IIC = 47
+
     }
 }

@@ -177,5 +177,8 @@ namespace CyveZo.XPlatform.BleIdentifier {
         [BlePropertyInformation("Ju", "Jussi (Callano)")]
         [TargetOrganization(Organizations.Callano)]
         Jussi = 107,
+
+        [BlePropertyInformation("Ol", "Olivia")]
+        Olivia = 108,
     }
 }

@@ -60,5 +60,8 @@ namespace CyveZo.XPlatform.BleIdentifier {
 
         [BlePropertyInformation("O", "O - ZPower Batteries with No TSG Supported")]
         Extension_O = 15,
+
+        [BlePropertyInformation("R", "R - Receiver")]
+        Receiver = 16,
     }
 }

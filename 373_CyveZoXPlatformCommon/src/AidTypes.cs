@@ -9,6 +9,9 @@ namespace CyveZo.XPlatform.Common
         ITC,
         ITE,
         BTE,
-        Custom
+        Custom,
+        Earhooks,
+        Earbuds,
+        IIC
     }
 }

@@ -3,7 +3,7 @@ using System;
 namespace CyveZo.XPlatform.Common
 {
 	/// <summary>
-	/// Flag values skip 0x10 to 0x80, so those bits are free for new options.
+	/// Flag values skip 0x20 to 0x80, so those bits are free for new options.
 	/// </summary>
 	[Flags]
 	public enum DeviceOptions
@@ -13,6 +13,7 @@ namespace CyveZo.XPlatform.Common
 		DAI           = 0x00000002,
 		Telecoil      = 0x00000004,
 		PushButton    = 0x00000008,
+		CustomTube    = 0x00000010,
 		TSG			  = 0x00000100,
 		AVC			  = 0x00000200,
 		MFI			  = 0x00000400,

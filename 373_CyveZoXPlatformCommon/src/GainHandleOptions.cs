@@ -191,6 +191,12 @@ namespace CyveZo.XPlatform.Common
 		/// <summary>
 		/// Limited 17 Gain Control handles
 		/// </summary>
-		Limited17 = 37
+		Limited17 = 37,
+
+		/// <summary>
+		/// First and last of the CIC transmitter handles
+		/// </summary>
+		Hp_xyzCIC_Tx = 38,
+		Hp_xyzCIC_Tx_19 = 39
 	}
 }

@@ -15,6 +15,16 @@ namespace CyveZo.XPlatform.Common
 		Hook,
 		HookM,
 		Tube,
-		VC
+		VC,
+		Standard,
+		Flex13,
+		Flex16,
+		Flex20,
+		Flex20_FlexLP,
+		Flex25,
+		Flex25_Octopus,
+		Flex_Detec13,
+		Flex_Detec16,
+		Custom
 	}
 }

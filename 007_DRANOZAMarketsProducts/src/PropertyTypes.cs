@@ -1,0 +1,52 @@
+namespace DRANOZA.Markets.Products;
+
+/// <summary>
+/// Names of the product properties (DomainProperty.PropertyName) that the capability checks look for.
+/// </summary>
+public enum PropertyTypes
+{
+    Accelerometer,
+    ActiveVent,
+    AutoPhone,
+    BAHA,
+    Bimodal,
+    BleAudio,
+    Callano,
+    CrosBiCros,
+    CrosTransmitter,
+    Custom,
+    DAIAutoJump,
+    DNR,
+    DedicatedBimodal,
+    DetectableReceiver,
+    DualMicrophone,
+    E2E,
+    EVFT,
+    Flex,
+    HandsFree,
+    Insitu,
+    LED,
+    LEDLightPattern,
+    Legacy,
+    LegacyOpen,
+    LongPush,
+    MFI,
+    MFI2,
+    MaRIE,
+    MixInStreaming,
+    MultiButton,
+    MultiPoint,
+    OTC,
+    Pediatric,
+    PushToSelect,
+    RFT,
+    RFU,
+    Rechargeable,
+    Satisfy,
+    Streamer,
+    TSG,
+    TSGNaturalSounds,
+    Telecoil,
+    VolumeControlPushButtonAsMultiButton,
+    Wireless
+}
