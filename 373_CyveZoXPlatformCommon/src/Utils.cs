@@ -1,4 +1,6 @@
 using System;
+using System.Collections.Generic;
+using System.Linq;
 
 namespace CyveZo.XPlatform.Common
 {
@@ -27,6 +29,14 @@ namespace CyveZo.XPlatform.Common
         public static object Clone(ICloneable source)
         {
             return source?.Clone();
+        }
+
+        /// <summary>
+        /// A new list holding a copy of each item that clones itself (other items are shared), or null.
+        /// </summary>
+        public static object Clone<T>(List<T> source)
+        {
+            return source?.Select(item => item is ICloneable cloneable ? (T)cloneable.Clone() : item).ToList();
         }
     }
 }

@@ -8,7 +8,7 @@ namespace CyveZo.XPlatform.Curves
     /// <summary>
     /// The audiogram of one ear.
     /// </summary>
-    public class Audiogram : ICloneable
+    public class Audiogram : IAudiogram, ICloneable
     {
         public Audiogram()
         {

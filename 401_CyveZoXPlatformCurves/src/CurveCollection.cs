@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Linq;
 using CyveZo.XPlatform.Common;
@@ -16,6 +17,14 @@ namespace CyveZo.XPlatform.Curves
         public IDomainCurve GetCurveByInputLevel(InputLevel inputLevel)
         {
             return this.FirstOrDefault(c => c != null && c.SoundInputLevel == inputLevel);
+        }
+
+        /// <summary>
+        /// The input levels of the curves, in the order of the curves.
+        /// </summary>
+        public List<InputLevel> GetInputLevels()
+        {
+            return this.Where(c => c != null).Select(c => c.SoundInputLevel).Distinct().ToList();
         }
 
         /// <summary>

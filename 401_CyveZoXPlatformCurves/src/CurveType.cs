@@ -34,6 +34,7 @@ namespace CyveZo.XPlatform.Curves
         EstimatedReug,
         TubeCorrection,
         ExpansionThresholds,
-        AirConduction
+        AirConduction,
+        IdealPia
     }
 }

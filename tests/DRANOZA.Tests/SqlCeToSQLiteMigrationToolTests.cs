@@ -11,6 +11,10 @@ namespace DRANOZA.Tests
     {
         private static int Run(params string[] args) => DRANOZA.SqlCeToSQLiteMigration.Core.Program.Main(args);
 
+        // The options zero the licence strings in place, as they do the process's own arguments: a
+        // literal would be zeroed for the whole test run.
+        private static string NewText() => System.Guid.NewGuid().ToString();
+
         [Fact]
         public void Verbs_CheckTheirDatabaseBeforeTheLicensedSteps()
         {
@@ -18,7 +22,7 @@ namespace DRANOZA.Tests
             var existing = Path.GetTempFileName();
 
             Assert.Equal((int)Result.DatabaseDoesNotExist, Run("upgrade-ce-or-see-to-cipher", "--sqlce-database-path", missing,
-                "--sqlite-database-path", existing, "--license-id", "id", "--license-entity", "entity", "--new-password", "c2VjcmV0",
+                "--sqlite-database-path", existing, "--license-id", NewText(), "--license-entity", NewText(), "--new-password", "c2VjcmV0",
                 "--new-cipher-hmac", "HMAC_SHA512", "--new-cipher-kdf", "PBKDF2_HMAC_SHA512", "--new-cipher-pagesize", "Size4096",
                 "--new-kdf-iterations", "256000"));
             Assert.Equal((int)Result.SeeInvalidLicense, Run("downgrade-cipher-to-see", "--sqlite-database-path", existing));
