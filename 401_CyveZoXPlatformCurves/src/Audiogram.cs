@@ -15,6 +15,14 @@ namespace CyveZo.XPlatform.Curves
         }
 
         /// <summary>
+        /// An audiogram of the ear, with no curves yet.
+        /// </summary>
+        public Audiogram(EarSide side)
+        {
+            Side = side;
+        }
+
+        /// <summary>
         /// An audiogram of the ear whose air, bone and discomfort curves have a point, holding no value, at each frequency.
         /// </summary>
         public Audiogram(EarSide side, IEnumerable<short> frequencies)
@@ -35,12 +43,26 @@ namespace CyveZo.XPlatform.Curves
 
         public IAudiogramCurve UnComfortableLevel { get; set; }
 
+        public IAudiogramCurve MostComfortable { get; set; }
+
+        public DateTime CreationDate { get; set; }
+
+        public bool UsingInSituCurves { get; set; }
+
         /// <summary>
         /// Whether every air-conduction threshold is 0 dB (or none is given).
         /// </summary>
         public bool IsZeroDBAudiogram()
         {
             return AirConduction == null || AirConduction.CurvePoints.All(p => double.IsNaN(p.Intensity) || p.Intensity == 0);
+        }
+
+        /// <summary>
+        /// Whether no curve of the audiogram holds a value.
+        /// </summary>
+        public bool IsNoDataAudiogram()
+        {
+            return new[] { AirConduction, BoneConduction, UnComfortableLevel, MostComfortable }.All(c => c == null || !c.HasData());
         }
 
         /// <summary>
@@ -65,6 +87,7 @@ namespace CyveZo.XPlatform.Curves
             copy.AirConduction = AirConduction?.Clone() as IAudiogramCurve;
             copy.BoneConduction = BoneConduction?.Clone() as IAudiogramCurve;
             copy.UnComfortableLevel = UnComfortableLevel?.Clone() as IAudiogramCurve;
+            copy.MostComfortable = MostComfortable?.Clone() as IAudiogramCurve;
             return copy;
         }
 

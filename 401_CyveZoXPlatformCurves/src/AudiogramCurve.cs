@@ -16,6 +16,14 @@ namespace CyveZo.XPlatform.Curves
 
         public AudiogramCurveType Type { get; set; }
 
+        /// <summary>
+        /// Adds the point at the end of the curve.
+        /// </summary>
+        public void AddPoint(AudiogramPoint point)
+        {
+            CurvePoints.Add(point);
+        }
+
         protected override IPoint CreatePoint(short frequency, double intensity)
         {
             return new AudiogramPoint(frequency, intensity);

@@ -12,6 +12,8 @@ namespace CyveZo.XPlatform.Curves
         EstimatedUCL,
         AC_insitu,
         UCL_insitu,
-        AdjustedThresholds
+        AdjustedThresholds,
+        MostComfortable,
+        UnComfortableLevel = UCL
     }
 }

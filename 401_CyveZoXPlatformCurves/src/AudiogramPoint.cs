@@ -23,5 +23,15 @@ namespace CyveZo.XPlatform.Curves
         /// The patient gave no response at the highest level tested.
         /// </summary>
         public bool IsNoResponse { get; set; }
+
+        /// <summary>
+        /// The threshold was measured with masking of the other ear.
+        /// </summary>
+        public bool IsMasked { get; set; }
+
+        /// <summary>
+        /// The masking level used on the other ear.
+        /// </summary>
+        public double MaskingIntensity { get; set; }
     }
 }

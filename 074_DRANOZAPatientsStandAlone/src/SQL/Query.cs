@@ -149,7 +149,7 @@ namespace DRANOZA.Patients.StandAlone.SQL
                     ("@DuplicateRightFitting", DataType.DuplicateRightFitting.DBValue()),
                     ("@DuplicateQuestionaire", DataType.DuplicateQuestionaire.DBValue()),
                     ("@DuplicateOther", DataType.DuplicateOther.DBValue()),
-                    ("@DuplicateJournal", DataType.DuplicateJournel.DBValue())
+                    ("@DuplicateJournal", DataType.DuplicateJournal.DBValue())
                 }
             };
         }
@@ -193,7 +193,7 @@ namespace DRANOZA.Patients.StandAlone.SQL
                     ("@Other", DataType.Other.DBValue()),
                     ("@DuplicateOther", DataType.DuplicateOther.DBValue()),
                     ("@Journal", DataType.Journal.DBValue()),
-                    ("@DuplicateJournal", DataType.DuplicateJournel.DBValue())
+                    ("@DuplicateJournal", DataType.DuplicateJournal.DBValue())
                 }
             };
         }
