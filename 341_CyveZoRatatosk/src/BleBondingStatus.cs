@@ -390,6 +390,17 @@ public enum
 
     Ble = 0x04,
 
+    // The protocols the chip platforms' strategies are written for.
+    Isi = 0x08,
+
+    I2CIfx = 0x10,
+
+    Smart = 0x20,
+
+    DirectBle = 0x40,
+
+    BLE = Ble,
+
 
     /// <summary>
     /// This is 0x05. Proximity (0x02) is left out of the default detection set.
@@ -423,6 +434,10 @@ public enum WirelessConnectionMode
         BatteryLow           = 1 << 1,
         CheckBonding         = 1 << 2,
         Connection           = 1 << 3,
-        ResetSource          = 1 << 4
+        ResetSource          = 1 << 4,
+        // The monitor kinds of the chip platforms.
+        C5                   = 1 << 5,
+        FitterComplete       = 1 << 6,
+        MULTIPLE_C4_4KB      = 1 << 7
     }
 }

@@ -284,7 +284,7 @@ namespace CyveZo.Ratatosk
 
             // This local hides the FlashInfo property, so the platform's flash info itself stays
             // unchanged here.
-            var FlashInfo = info.GetMemoryInfo((SpaceMarker)Constants.TM_FO_FLASHINFOC4SIZE);
+            var FlashInfo = info.GetMemoryInfo(LolaConstants.Flash);
 
             if (FlashInfo.PageSize <= 0)
             {

@@ -219,7 +219,18 @@ namespace CyveZo.Ratatosk.Communication
         LowSpeed = 12,
         HighSpeed = 13,
         MediumHighSpeed = 14,
-        UltraSpeed = 15
+        UltraSpeed = 15,
+        // The names the chip platforms and their strategies use; no code is implied either.
+        ClassicSpeed = 16,
+        NormalSpeed = 17,
+        Standard = 18,
+        Half = 19,
+        I2C = 20,
+        I2CFast = 21,
+        Fast35 = 22,
+        SlowMode = 23,
+        Super = 24,
+        Ultra = 25
     }
 
     /// <summary>

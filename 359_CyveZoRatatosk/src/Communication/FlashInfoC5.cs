@@ -1,5 +1,4 @@
 using CyveZo.Ratatosk.Common;
-using CyveZo.Ratatosk.Generic;
 
 namespace CyveZo.Ratatosk.Communication
 {

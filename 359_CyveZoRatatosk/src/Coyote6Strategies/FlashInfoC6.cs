@@ -1,7 +1,5 @@
 using CyveZo.Ratatosk.Common;
-using CyveZo.Ratatosk.Communication.Coyote4ProgrammingFramework;
 using System;
-using CyveZo.Ratatosk.Generic;
 
 namespace CyveZo.Ratatosk.Coyote6Strategies
 {

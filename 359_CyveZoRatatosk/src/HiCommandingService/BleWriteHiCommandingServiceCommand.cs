@@ -26,7 +26,7 @@ namespace CyveZo.Ratatosk.HiCommandingService
             Uuid notificationUuid,
             IReadOnlyList<byte> rawData,
             IReadOnlyList<byte> successStatus,
-            Func<byte[], bool> statusCallback)
+            Func<byte[], bool> statusCallback = null)
         {
             _writeUuid = writeUuid;
             _notificationUuid = notificationUuid;

@@ -33,7 +33,7 @@ namespace CyveZo.Ratatosk.HiCommandingService
 
             returnValue.Add(new I2CSendEventHiCommandingServiceCommand(52, operationData));
             // The wait event carries two zero bytes.
-            returnValue.Add(new I2CWaitEventHiCommandingServiceCommand(52, new byte[2].ToIImmutableList()));
+            returnValue.Add(new I2CWaitEventHiCommandingServiceCommand(52, new byte[2].ToImmutableList()));
             returnValue.Add(new I2CReadBufferHiCommandingServiceCommand(48, HiCommandingServiceReadOperation.CreateDefaultCallback(BleFitCharacteristics.AssignSuccess)));
             returnValue.Add(new BleExecuteHiCommandingServiceCommand(BleFitCharacteristics.AssignUuid, BleFitCharacteristics.NotifyUuid, operationData, true, HiCommandingServiceReadOperation.CreateDefaultCallback(BleFitCharacteristics.AssignSuccess)));
 

@@ -46,5 +46,14 @@ namespace CyveZo.Ratatosk.HiCommandingService
             }
             logger.Debug($"{sender.GetType().Name}.{memberName}() - {message}");
         }
+
+        public static void Debug(this ILogger logger, Type sender, string message, [CallerMemberName] string memberName = "")
+        {
+            if (logger == null)
+            {
+                throw new InvalidOperationException("Null source.");
+            }
+            logger.Debug($"{sender.Name}.{memberName}() - {message}");
+        }
     }
 }

@@ -3,9 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using CyveZo.Ratatosk.Communication;
 using CyveZo.Ratatosk.Communication.Strategies.HiCommandingService;
-using CyveZo.Ratatosk.Communication.Transceiver;
 using CyveZo.Ratatosk.Core;
-using CyveZo.Ratatosk.Platforms.HiCommandingService;
 using NLog;
 
 namespace CyveZo.Ratatosk.HiCommandingService

@@ -4,9 +4,7 @@ using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
 using CyveZo.Ratatosk.Communication;
-using CyveZo.Ratatosk.Communication.Transceiver;
 using CyveZo.Ratatosk.Core;
-using CyveZo.Ratatosk.Platforms.HiCommandingService;
 using NLog;
 
 namespace CyveZo.Ratatosk.HiCommandingService

@@ -4,7 +4,6 @@ using System.Diagnostics.CodeAnalysis;
 using System.Linq;
 using NLog;
 using CyveZo.XPlatform.BLE.TALDERIO.Contracts;
-using static CyveZo.Ratatosk.HiCommandingService.HiCommandingServiceLoggingUtilities;
 
 namespace CyveZo.Ratatosk.HiCommandingService
 {
@@ -67,13 +66,13 @@ namespace CyveZo.Ratatosk.HiCommandingService
 
             if (_logger?.IsTraceEnabled == true)
             {
-                Trace(_logger, typeof(ReadFittingBlockFittingOperation),
+                HiCommandingServiceLoggingUtilities.Trace(_logger, typeof(ReadFittingBlockFittingOperation),
                 $"_expectedFittingBlockSize={_expectedFittingBlockSize} bytes");
             }
 
             if (_logger?.IsTraceEnabled == true)
             {
-                Trace(_logger, typeof(ReadFittingBlockFittingOperation),
+                HiCommandingServiceLoggingUtilities.Trace(_logger, typeof(ReadFittingBlockFittingOperation),
                 $"Response={{{bytes.ToHexString()}}}");
             }
 
@@ -85,7 +84,7 @@ namespace CyveZo.Ratatosk.HiCommandingService
                 var remainingLength = Math.Min(_expectedFittingBlockSize - _fittingBlock.Count, byteArray.Length);
                 if (_logger?.IsTraceEnabled == true)
                 {
-                    Trace(_logger, typeof(ReadFittingBlockFittingOperation),
+                    HiCommandingServiceLoggingUtilities.Trace(_logger, typeof(ReadFittingBlockFittingOperation),
                         $"remaining={remainingLength} bytes");
                 }
 
@@ -101,7 +100,7 @@ namespace CyveZo.Ratatosk.HiCommandingService
                 {
                     if (_logger?.IsTraceEnabled == true)
                     {
-                        Trace(_logger, typeof(ReadFittingBlockFittingOperation),
+                        HiCommandingServiceLoggingUtilities.Trace(_logger, typeof(ReadFittingBlockFittingOperation),
                         $"Return false. length={byteArray.Length} bytes, FITEventNotification={byteArray[2]}, op={byteArray[3]}");
                     }
 
@@ -113,7 +112,7 @@ namespace CyveZo.Ratatosk.HiCommandingService
                 _expectedFittingBlockSize = BitConverter.ToUInt16(byteArray, 0) - 2;
                 if (_logger?.IsTraceEnabled == true)
                 {
-                    Trace(_logger, typeof(ReadFittingBlockFittingOperation),
+                    HiCommandingServiceLoggingUtilities.Trace(_logger, typeof(ReadFittingBlockFittingOperation),
                     $"_expectedFittingBlockSize set to {_expectedFittingBlockSize} bytes");
                 }
 
@@ -136,7 +135,7 @@ namespace CyveZo.Ratatosk.HiCommandingService
         {
             if (_logger?.IsDebugEnabled == true)
             {
-                Debug(_logger, this,
+                HiCommandingServiceLoggingUtilities.Debug(_logger, this,
                     $"Executing operation. side={channel?.Side.ToString() ?? "unknown"}, currentProtocol={channel?.CurrentProtocol.ToString() ?? "unknown"}, timeout={timeout}");
             }
 

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using NLog;
 using CyveZo.Ratatosk.Communication.Strategies.HiCommandingService;
 using CyveZo.XPlatform.Ble.Contracts;
-using static CyveZo.Ratatosk.HiCommandingService.HiCommandingServiceLoggingUtilities;
 
 namespace CyveZo.Ratatosk.HiCommandingService
 {
@@ -22,7 +21,7 @@ namespace CyveZo.Ratatosk.HiCommandingService
         {
             if (Logger.IsDebugEnabled)
             {
-                Debug(Logger, typeof(ServiceCommandFactory),
+                HiCommandingServiceLoggingUtilities.Debug(Logger, typeof(ServiceCommandFactory),
                     $"targetId=0x{targetId:X}, rawData={{{rawData.ToHexString()}}}");
             }
 
@@ -33,7 +32,7 @@ namespace CyveZo.Ratatosk.HiCommandingService
         {
             if (Logger.IsDebugEnabled)
             {
-                Debug(Logger, typeof(ServiceCommandFactory),
+                HiCommandingServiceLoggingUtilities.Debug(Logger, typeof(ServiceCommandFactory),
                     $"targetId=0x{targetId:X}, i2CEventWaitSuccessResult={{{i2CEventWaitSuccessResult.ToHexString()}}}");
             }
 
@@ -44,7 +43,7 @@ namespace CyveZo.Ratatosk.HiCommandingService
         {
             if (Logger.IsDebugEnabled)
             {
-                Debug(Logger, typeof(ServiceCommandFactory),
+                HiCommandingServiceLoggingUtilities.Debug(Logger, typeof(ServiceCommandFactory),
                     $"targetId=0x{targetId:X}");
             }
            
@@ -55,7 +54,7 @@ namespace CyveZo.Ratatosk.HiCommandingService
         {
             if (Logger.IsDebugEnabled)
             {
-                Debug(Logger, typeof(ServiceCommandFactory),
+                HiCommandingServiceLoggingUtilities.Debug(Logger, typeof(ServiceCommandFactory),
                     $"writeUuid={writeUuid}, notificationUuid={notificationUuid}, rawData={{{rawData}}}, successStatus={successStatus}");
             }
            

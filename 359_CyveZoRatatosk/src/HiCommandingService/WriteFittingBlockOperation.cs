@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using NLog;
-using static CyveZo.Ratatosk.HiCommandingService.HiCommandingServiceLoggingUtilities;
 
 namespace CyveZo.Ratatosk.HiCommandingService
 {
@@ -22,7 +21,7 @@ namespace CyveZo.Ratatosk.HiCommandingService
         public WriteFittingBlockOperation(IReadOnlyList<byte> data)
             : base(data, FinalProgramming, 1)
         {
-            Trace(LogManager.GetLogger(LoggingKeys.HiCommandingServiceLogKey), typeof(WriteFittingBlockOperation),
+            HiCommandingServiceLoggingUtilities.Trace(LogManager.GetLogger(LoggingKeys.HiCommandingServiceLogKey), typeof(WriteFittingBlockOperation),
                $"data={{{data}}}");
         }
 

@@ -7,7 +7,7 @@ using CyveZo.Ratatosk.HiCommandingService;
 
 namespace CyveZo.Ratatosk.CommonStrategies
 {
-    [ImplementsCommunicationStrategy(deviceType: typeof(I2CCommunicationDevice), platformType: typeof(C7Platform), protocol: Protocols.I2CIfx)]
+    [ImplementsCommunicationStrategy(deviceType: typeof(I2CCommunicationDevice), platformType: typeof(C7Platform), protocols: Protocols.I2CIfx)]
     public sealed class I2CHiCommandingServiceStrategy : HiCommandingServiceStrategy
     {
         private const int RetryTimeout = 5 * 1000; //5 seconds

@@ -10,7 +10,7 @@ namespace CyveZo.Ratatosk.Communication
     /// The <see cref="I2CArmFlashStrategy"/> contains methods for reading from and writing to 
     /// the internal flash chip using the I2C bus.
     /// </summary>
-    [ImplementsCommunicationStrategy(deviceType: typeof(I2CCommunicationDevice), platformType: typeof(Coyote4ArmPlatform), protocol: Protocols.I2CIfx, SpaceName = "ArmFlash")]
+    [ImplementsCommunicationStrategy(deviceType: typeof(I2CCommunicationDevice), platformType: typeof(Coyote4ArmPlatform), protocols: Protocols.I2CIfx, SpaceName = "ArmFlash")]
     public class I2CArmFlashStrategy : MemorySpace32Strategy
     {
         private const int ArmAppBoundary = 0x00008000;

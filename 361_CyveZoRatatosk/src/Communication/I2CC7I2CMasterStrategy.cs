@@ -4,7 +4,7 @@ using CyveZo.Ratatosk.C7Strategies;
 namespace CyveZo.Ratatosk.Communication
 {
     //Corresponds to I2cMaster0
-    [ImplementsCommunicationStrategy(deviceType: typeof(I2CCommunicationDevice), platformType: typeof(C7Platform), protocol: Protocols.I2CIfx, SpaceName = "I2CMaster0Peripheral")]
+    [ImplementsCommunicationStrategy(deviceType: typeof(I2CCommunicationDevice), platformType: typeof(C7Platform), protocols: Protocols.I2CIfx, SpaceName = "I2CMaster0Peripheral")]
     internal class I2CC7I2CMaster0Strategy : I2CC7I2CMasterStrategyBase
     {
         /// <summary>
@@ -19,7 +19,7 @@ namespace CyveZo.Ratatosk.Communication
         }
     }
     
-    [ImplementsCommunicationStrategy(deviceType: typeof(I2CCommunicationDevice), platformType: typeof(C7Platform), protocol: Protocols.I2CIfx, SpaceName = "I2CMaster1Peripheral")]
+    [ImplementsCommunicationStrategy(deviceType: typeof(I2CCommunicationDevice), platformType: typeof(C7Platform), protocols: Protocols.I2CIfx, SpaceName = "I2CMaster1Peripheral")]
     internal class I2CC7I2CMaster1Strategy : I2CC7I2CMasterStrategyBase
     {
         private const short I2CMaster1BaseAddress = 0x1400;

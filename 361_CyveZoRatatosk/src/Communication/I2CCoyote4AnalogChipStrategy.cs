@@ -3,7 +3,7 @@ namespace CyveZo.Ratatosk.Communication
     /// <summary>
     /// The <see cref="I2CCoyote4AnalogChipStrategy"/> contains methods for reading from and writing to the Coyote 4 Analog Chip.
     /// </summary>
-    [ImplementsCommunicationStrategy(deviceType: typeof(I2CCommunicationDevice), platformType: typeof(Coyote4ArmPlatform), protocol: Protocols.I2CIfx, SpaceName = "AnalogChip")]
+    [ImplementsCommunicationStrategy(deviceType: typeof(I2CCommunicationDevice), platformType: typeof(Coyote4ArmPlatform), protocols: Protocols.I2CIfx, SpaceName = "AnalogChip")]
     public class I2CCoyote4AnalogChipStrategy : RegisterSpace64Strategy
     {
         private const byte ADVersionRegisterAddress = 0x1F;

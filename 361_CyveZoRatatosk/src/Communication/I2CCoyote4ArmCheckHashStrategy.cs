@@ -6,7 +6,7 @@ namespace CyveZo.Ratatosk.Communication
     /// The <see cref="I2CCoyote4ArmCheckHashStrategy"/> contains methods for checking 
     /// that the arm firmware is seceded in loading and verifying hash.
     /// </summary>
-    [ImplementsCommunicationStrategy(deviceType: typeof(I2CCommunicationDevice), platformType: typeof(Coyote4ArmPlatform), protocol: Protocols.I2CIfx, SpaceName = "ArmFlash")]
+    [ImplementsCommunicationStrategy(deviceType: typeof(I2CCommunicationDevice), platformType: typeof(Coyote4ArmPlatform), protocols: Protocols.I2CIfx, SpaceName = "ArmFlash")]
     public class I2CCoyote4ArmCheckHashStrategy : CheckHashStrategy
     {
         private readonly I2CCoyote4NvramStrategy453 flashInterface;

@@ -8,7 +8,7 @@ namespace CyveZo.Ratatosk.Communication
     /// The <see cref="I2CCoyote4BootStrategy"/> contains methods for setting the platform up 
     /// in preparation for ASIC firmware download.
     /// </summary>
-    [ImplementsCommunicationStrategy(deviceType: typeof(I2CCommunicationDevice), platformType: typeof(Coyote4ArmPlatform), protocol: Protocols.I2CIfx)]
+    [ImplementsCommunicationStrategy(deviceType: typeof(I2CCommunicationDevice), platformType: typeof(Coyote4ArmPlatform), protocols: Protocols.I2CIfx)]
     public class I2CCoyote4BootStrategy : BootStrategy
     {
         private const short BootIndicatorOsRunning = unchecked((short)0xF1E2);

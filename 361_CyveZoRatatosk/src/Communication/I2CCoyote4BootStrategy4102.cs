@@ -7,7 +7,7 @@ namespace CyveZo.Ratatosk.Communication
     /// </summary>
     /// <remarks>Nees special handling in the boot code to make sure the register maps to the right address on both 412 (defined in excel file)
     /// and 413 (defined by header file)</remarks>
-    [ImplementsCommunicationStrategy(deviceType: typeof(I2CCommunicationDevice), platformType: typeof(Coyote4ArmPlatform), protocol: Protocols.I2CIfx, MinorVersionMatch = 0x01, TapeOutVersion = 0x02)]
+    [ImplementsCommunicationStrategy(deviceType: typeof(I2CCommunicationDevice), platformType: typeof(Coyote4ArmPlatform), protocols: Protocols.I2CIfx, MinorVersionMatch = 0x01, TapeOutVersion = 0x02)]
 
     public class I2CCoyote4BootStrategy4102 : I2CCoyote4BootStrategy
     {

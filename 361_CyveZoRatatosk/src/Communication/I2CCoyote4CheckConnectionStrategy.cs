@@ -7,7 +7,7 @@ namespace CyveZo.Ratatosk.Communication
     /// The <see cref="I2CCoyote4CheckConnectionStrategy"/> class provides a method for verifying 
     /// that the platform is connected and communicating.
     /// </summary>
-    [ImplementsCommunicationStrategy(deviceType: typeof(I2CCommunicationDevice), platformType: typeof(Coyote4ArmPlatform), protocol: Protocols.I2CIfx)]
+    [ImplementsCommunicationStrategy(deviceType: typeof(I2CCommunicationDevice), platformType: typeof(Coyote4ArmPlatform), protocols: Protocols.I2CIfx)]
     public class I2CCoyote4CheckConnectionStrategy : ConnectionStrategy
     {
         private readonly I2CCoyote4XramStrategy xramStrategy;
