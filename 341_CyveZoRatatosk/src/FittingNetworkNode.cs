@@ -1,4 +1,6 @@
 using System;
+using System.Collections.Generic;
+using System.Linq;
 using CyveZo.XPlatform.BleIdentifier;
 using CyveZo.XPlatform.HardwareExtensions;
 
@@ -92,6 +94,101 @@ namespace CyveZo.Ratatosk
         public BleDeviceIdentity DeviceIdentity { get; set; }
 
         public byte[] DeviceId { get; set; }
+
+        /// <summary>
+        /// True when one of the nodes is this node: the same serial number (when valid), else the
+        /// same device id, else the same address. With matchAddress, the addresses must match
+        /// too.
+        /// </summary>
+        public bool ExistsIn(IEnumerable<FittingNetworkNode> nodes, bool matchAddress = true)
+        {
+            return nodes.Any(n => IsSameNode(n) && (!matchAddress || Equals(n.Address, Address)));
+        }
+
+        /// <summary>
+        /// The known node that this node is: first by serial number, then by device id, then by
+        /// address. Null when none is.
+        /// </summary>
+        public FittingNetworkNode FindBestMatchedNode(IEnumerable<FittingNetworkNode> knownNodes)
+        {
+            if (knownNodes == null)
+            {
+                return null;
+            }
+            var known = knownNodes.Where(n => n != null).ToList();
+            if (this.HasValidSerialNumber())
+            {
+                var bySerialNumber = known.FirstOrDefault(n => n.SerialNumber == SerialNumber);
+                if (bySerialNumber != null)
+                {
+                    return bySerialNumber;
+                }
+            }
+            if (DeviceId != null)
+            {
+                var byDeviceId = known.FirstOrDefault(n => n.DeviceId != null && n.DeviceId.SequenceEqual(DeviceId));
+                if (byDeviceId != null)
+                {
+                    return byDeviceId;
+                }
+            }
+            return Address == null ? null : known.FirstOrDefault(n => Equals(n.Address, Address));
+        }
+
+        /// <summary>
+        /// Takes what the other node found of the same instrument: its addresses, state and
+        /// identity. Values the other node has not found keep theirs.
+        /// </summary>
+        public void MergeWith(FittingNetworkNode other)
+        {
+            if (other == null)
+            {
+                throw new ArgumentNullException(nameof(other));
+            }
+            NodeType = other.NodeType;
+            Protocol = other.Protocol;
+            Side = other.Side;
+            DetectedSide = other.DetectedSide;
+            SerialNumber = other.SerialNumber ?? SerialNumber;
+            DeviceName = other.DeviceName ?? DeviceName;
+            PatientName = other.PatientName ?? PatientName;
+            BrandInfo = other.BrandInfo;
+            PrivateLabel = other.PrivateLabel;
+            OptionsForDevice = other.OptionsForDevice;
+            DateModified = other.DateModified;
+            IsOffline = other.IsOffline;
+            IsNotDiscoverable = other.IsNotDiscoverable;
+            DeviceConfiguration = other.DeviceConfiguration;
+            BatteryLevel = other.BatteryLevel ?? BatteryLevel;
+            IsFlexDevice = other.IsFlexDevice;
+            CurrentReceiverData = other.CurrentReceiverData ?? CurrentReceiverData;
+            FittedReceiverData = other.FittedReceiverData ?? FittedReceiverData;
+            ReceiverStatus = other.ReceiverStatus ?? ReceiverStatus;
+            Platform = other.Platform ?? Platform;
+            OwnProximityAddress = other.OwnProximityAddress ?? OwnProximityAddress;
+            Address = other.Address ?? Address;
+            OtherAddress = other.OtherAddress ?? OtherAddress;
+            AuthenticationToken = other.AuthenticationToken ?? AuthenticationToken;
+            DeviceIdentity = other.DeviceIdentity ?? DeviceIdentity;
+            DeviceId = other.DeviceId ?? DeviceId;
+        }
+
+        private bool IsSameNode(FittingNetworkNode other)
+        {
+            if (other == null)
+            {
+                return false;
+            }
+            if (this.HasValidSerialNumber() && other.HasValidSerialNumber())
+            {
+                return SerialNumber == other.SerialNumber;
+            }
+            if (DeviceId != null && other.DeviceId != null)
+            {
+                return DeviceId.SequenceEqual(other.DeviceId);
+            }
+            return Equals(Address, other.Address);
+        }
 
         public override string ToString()
         {

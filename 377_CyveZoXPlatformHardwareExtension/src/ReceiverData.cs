@@ -16,6 +16,11 @@ namespace CyveZo.XPlatform.HardwareExtensions
         /// The hash base value to be used with <see cref="GetHashCode"/>.
         /// </summary>
         private const int HashBase = -1521134295;
+
+        /// <summary>
+        /// The name of the element ToXml writes.
+        /// </summary>
+        public const string TagName = "ReceiverData";
         /// <summary>
         /// The required amount of bytes needed to successfully parse the received input.
         /// </summary>
@@ -407,7 +412,7 @@ namespace CyveZo.XPlatform.HardwareExtensions
 
             // ToString(2) writes "major.minor" only. Enums are written by name, which FromXml
             // reads back with Enum.Parse.
-            return new XElement("ReceiverData",
+            return new XElement(TagName,
                 new XElement("TransducerDataVersion", TransducerDataVersion.ToString()),
                 new XElement("RomVersion", RomVersion.ToString(2)),
                 new XElement("SerialNumber", SerialNumber),
