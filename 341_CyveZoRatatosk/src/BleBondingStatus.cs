@@ -423,6 +423,7 @@ public enum WirelessConnectionMode
         BatteryLow           = 1 << 1,
         CheckBonding         = 1 << 2,
         Connection           = 1 << 3,
-        ResetSource          = 1 << 4
+        ResetSource          = 1 << 4,
+        MULTIPLE_C4_4KB      = 1 << 5
     }
 }

@@ -57,6 +57,8 @@ namespace CyveZo.Ratatosk
 
         public DateTimeOffset DateModified { get; set; }
 
+        public Version FittingBlockVersion { get; set; }
+
         public Guid? MasterId { get; set; }
 
         public Guid? CdiId { get; set; }

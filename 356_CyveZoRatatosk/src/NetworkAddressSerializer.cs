@@ -1,6 +1,5 @@
 using System;
 using JetBrains.Annotations;
-using CyveZo.Ratatosk.Messaging;
 using CyveZo.XPlatform.Helpers;
 using System.Globalization;
 namespace CyveZo.Ratatosk

@@ -153,7 +153,7 @@ namespace CyveZo.Ratatosk.Communication
         /// <exception cref="System.ArgumentNullException"><paramref name="array"/> cannot be null.</exception>
         /// <exception cref="System.ArgumentOutOfRangeException">Thrown in case number of bytes is outside valid range.</exception>
         [SecurityPermission(SecurityAction.LinkDemand, UnmanagedCode = true)]
-        public void Send(Side side, byte address, byte[] array)
+        public void Send(Side side, byte address, params byte[] array)
         {
             // Checked here because array.Length is read below.
             if (array == null)

@@ -219,7 +219,8 @@ namespace CyveZo.Ratatosk.Communication
         LowSpeed = 12,
         HighSpeed = 13,
         MediumHighSpeed = 14,
-        UltraSpeed = 15
+        UltraSpeed = 15,
+        ClassicSpeed = 16
     }
 
     /// <summary>

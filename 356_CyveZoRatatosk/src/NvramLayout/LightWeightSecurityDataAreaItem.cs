@@ -425,7 +425,7 @@ namespace CyveZo.Ratatosk.NvramLayout
 			this.RecalculateOffsets();
 		}
 
-		public override void Read(Core.Channel channel)
+		public override void Read(Channel channel)
 		{
 			if (channel == null)
 			{
@@ -491,7 +491,7 @@ namespace CyveZo.Ratatosk.NvramLayout
 			}
 		}
 
-		public override void Write(Core.Channel channel)
+		public override void Write(Channel channel)
 		{
 			if (channel == null)
 			{

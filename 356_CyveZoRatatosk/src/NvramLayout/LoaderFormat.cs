@@ -57,7 +57,7 @@ namespace CyveZo.Ratatosk.NvramLayout
                 // bytes come from the same arrays.
                 foreach (var chunk in this.chunks)
                 {
-                    Byte[] bytes = chunk.Data;
+                    Byte[] bytes = (Byte[])chunk.Data;
                     chunkBuffers.Add(bytes);
                     totalLength += bytes.Length;
                 }
@@ -79,6 +79,14 @@ namespace CyveZo.Ratatosk.NvramLayout
             {
                 return new ReadOnlyCollection<MemoryBlock>((from chunk in chunks select chunk.ToMemoryBlock()).ToList());
             }
+        }
+
+        /// <summary>
+        /// The given byte runs one after the other, as the checksums cover them.
+        /// </summary>
+        protected static IEnumerable<byte> Concat(params byte[][] parts)
+        {
+            return parts.SelectMany(part => part);
         }
 
         /// <summary>

@@ -349,7 +349,7 @@ namespace CyveZo.Ratatosk.NvramLayout
             // getters, which first decode the block bytes into the cached instances.
             NetworkAddress.SetAddress(global::CyveZo.Ratatosk.NetworkAddress.CreateRandomNetWorkAddress().Address);
             OtherNetworkAddress.SetAddress(0);
-            Side = Side.NA;
+            Side = Side.None;
             PrivateLabel = 0;
             DateModified = 0;
         }

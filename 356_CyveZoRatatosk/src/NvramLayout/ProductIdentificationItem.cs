@@ -125,7 +125,7 @@ namespace CyveZo.Ratatosk.NvramLayout
             // not start out equal under Equals, which compares serial number and own address.
             NetworkAddress.SetAddress(Ratatosk.NetworkAddress.CreateRandomNetWorkAddress().Address);
             OtherNetworkAddress.SetAddress(0);
-            Side = Side.NotIdentified;
+            Side = Side.Unknown;
             PrivateLabel = 0;
             // This is stored as the "u" text form, which is 20 characters long and exactly fills
             // the DateModified field.

@@ -11,14 +11,12 @@ using System.Text;
 using System.Xml;
 using System.Xml.Linq;
 using NLog;
-using CyveZo.Ratatosk.Platforms;
 using CyveZo.Ratatosk.Communication;
 using CyveZo.Ratatosk.Properties;
 using CyveZo.XPlatform;
 using CyveZo.XPlatform.BleIdentifier;
 using CyveZo.XPlatform.CommonDataFormatAPI;
 using CyveZo.XPlatform.Helpers;
-using static CyveZo.XPlatform.Helpers.MoreLinq;
 
 namespace CyveZo.Ratatosk.NvramLayout
 {

@@ -4,7 +4,6 @@ using System.Data;
 using System.Linq;
 using NLog;
 using CyveZo.Ratatosk.Properties;
-using CyveZo.XPlatform.Helpers.Collections.Generic;
 
 namespace CyveZo.Ratatosk.NvramLayout
 {

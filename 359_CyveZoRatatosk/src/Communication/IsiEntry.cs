@@ -1,4 +1,3 @@
-using CyveZo.Ratatosk.Common;
 using System.Collections.Generic;
 using System.Linq;
 
