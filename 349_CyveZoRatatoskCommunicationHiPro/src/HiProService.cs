@@ -57,7 +57,7 @@ internal sealed class HiProService : HiProProtocol.HiProServiceProtocolBase, IDi
             // When the log stream ends for any reason, every registered driver is disposed and
             // Closed is raised, so the end of the logging stream also closes the service.
             Dispose();
-            ServiceStateChanged?.Invoke(this, new ServiceStateChangedEventArgs(ServiceState.Closed));
+            ServiceStateChanged?.Invoke(this, new ServiceStateChangedEventArgs(ServiceState.Stopped));
         }
     }
 
@@ -100,7 +100,7 @@ internal sealed class HiProService : HiProProtocol.HiProServiceProtocolBase, IDi
             _logger.Info("Service closed");
             // Closed is raised every time a single box is disposed, even when other boxes are
             // still registered.
-            ServiceStateChanged?.Invoke(this, new ServiceStateChangedEventArgs(ServiceState.Closed));
+            ServiceStateChanged?.Invoke(this, new ServiceStateChangedEventArgs(ServiceState.Stopped));
             return Task.FromResult(new DisposeResponse { Success = true });
         }
         catch (CommunicationDeviceNotFoundException)

@@ -37,7 +37,7 @@ internal static class Program
         service.ServiceStateChanged += (_, serviceClosedEventArgs) =>
                                        {
                                            Console.WriteLine($@"[{port}] HiPro service state changed: {serviceClosedEventArgs.State}");
-                                           if (serviceClosedEventArgs.State == ServiceState.Connected)
+                                           if (serviceClosedEventArgs.State == ServiceState.Running)
                                            {
                                                connectedEvent.SafeSet();
                                            }
@@ -65,7 +65,7 @@ internal static class Program
         try
         {
             // Keep alive until kill event is fired
-            while (exitArgs is not {State: ServiceState.Killed} && seenConnection)
+            while (exitArgs is not {State: ServiceState.Stopped} && seenConnection)
             {
                 // Polls every 100 ms and exits only once a Killed state has been recorded.
                 await Task.Delay(100).ConfigureAwait(false);
