@@ -32,6 +32,7 @@ namespace CyveZo.XPlatform.Ble.Contracts {
 
     public enum BleManagerState {
         Off = 0,
-        On = 1
+        On = 1,
+        Uninitialized = 2
     }
 }

@@ -9,6 +9,7 @@ using CyveZo.XPlatform.RemoteCommunication.Central.System;
 using CyveZo.XPlatform.RemoteCommunication.Central.System.RemoteLogging;
 using CyveZo.XPlatform.RemoteCommunication.Contracts;
 using CyveZo.XPlatform.RemoteCommunication.Domain.Central;
+using CyveZo.XPlatform.RemoteCommunication.Domain.System;
 using CyveZo.XPlatform.RemoteCommunication.Domain.JSON;
 using CyveZo.XPlatform.RemoteCommunication.Domain.Objects;
 using CyveZo.XPlatform.RemoteCommunication.Domain.Objects.System;
@@ -185,7 +186,7 @@ namespace CyveZo.XPlatform.RemoteCommunication.Central
 
             switch (CentralRouter.State)
             {
-                case Domain.System.RemoteCommunicationSystemState.Running:
+                case Domain.System.RemoteCommunicationSystemState.Live:
                     _logger.Debug("System is running. Resetting system.");
                     await StartAsync().ConfigureAwait(false);
                     break;

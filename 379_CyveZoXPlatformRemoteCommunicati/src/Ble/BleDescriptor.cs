@@ -1,10 +1,10 @@
 namespace CyveZo.XPlatform.RemoteCommunication.Central.Ble
 {
-    using System;
-    using System.Collections.Generic;
-    using System.Linq;
-    using System.Runtime.CompilerServices;
-    using System.Threading.Tasks;
+    using global::System;
+    using global::System.Collections.Generic;
+    using global::System.Linq;
+    using global::System.Runtime.CompilerServices;
+    using global::System.Threading.Tasks;
 
     using CyveZo.XPlatform.Ble.Contracts;
     using CyveZo.XPlatform.Ble.Contracts.Exceptions;

@@ -306,7 +306,7 @@ namespace CyveZo.XPlatform.RemoteCommunication.Central.Ble
         private void ReleaseNonConnectedDevices()
         {
             var devicesToKeep = _foundDevices
-                .Where(d => d.State != BleDeviceState.Uninitialized)
+                .Where(d => d.State != DeviceState.Disconnected)
                 .ToList();
             // Except is deferred, but its source is the old list, so replacing the field before
             // enumerating still yields the devices being released.

@@ -47,10 +47,12 @@ namespace CyveZo.XPlatform.RemoteCommunication.Central.Master
                         // Device responses take the per-device path; every other device-owned item
                         // falls through to the common queue.
                         case DispatchOwnerType.Device:
+                        case DispatchOwnerType.BleDevice:
                             if (item.Item is DeviceResponseBase)
                                 goto case DispatchOwnerType.Manager;
                             goto case DispatchOwnerType.System;
                         case DispatchOwnerType.Manager:
+                        case DispatchOwnerType.BleManager:
                             var deviceId = GetDeviceId(item);
                             if (deviceId == null || deviceId == Guid.Empty)
                             {
@@ -82,6 +84,7 @@ namespace CyveZo.XPlatform.RemoteCommunication.Central.Master
                             return;
                         case DispatchOwnerType.Unknown:
                         case DispatchOwnerType.System:
+                        case DispatchOwnerType.CustomExtension:
                             base.EnqueueCommonItem(item);
                             return;
                         default:

@@ -4,6 +4,7 @@ using CyveZo.XPlatform.Logging;
 using CyveZo.XPlatform.RemoteCommunication.Central;
 using CyveZo.XPlatform.RemoteCommunication.Domain.BaseClasses;
 using CyveZo.XPlatform.RemoteCommunication.Domain.Central;
+using CyveZo.XPlatform.RemoteCommunication.Domain.System;
 
 namespace CyveZo.XPlatform.RemoteCommunication.Central.Master
 {

@@ -20,7 +20,7 @@ namespace CyveZo.XPlatform.RemoteCommunication.Central.Master
     {
         public delegate Task EventListener(object sender, object args);
 
-        private readonly System.Collections.Generic.Dictionary<Type, EventListener> _map;
+        private readonly global::System.Collections.Generic.Dictionary<Type, EventListener> _map;
 
         public int Count => _map.Count;
 
@@ -33,7 +33,7 @@ namespace CyveZo.XPlatform.RemoteCommunication.Central.Master
 
         public EventListenerMap()
         {
-            _map = new System.Collections.Generic.Dictionary<Type, EventListener>();
+            _map = new global::System.Collections.Generic.Dictionary<Type, EventListener>();
         }
 
         public void Remove(Type eventType)

@@ -4,7 +4,9 @@ using System.Collections.Generic;
 using System.Diagnostics;
 using System.Linq;
 using System.Threading.Tasks;
+using CyveZo.XPlatform.RemoteCommunication.Contracts;
 using CyveZo.XPlatform.RemoteCommunication.Domain;
+using CyveZo.XPlatform.RemoteCommunication.Domain.JSON;
 using CyveZo.XPlatform.RemoteCommunication.Domain.Utility;
 using CyveZo.XPlatform.RemoteCommunication.Domain.BaseClasses;
 using CyveZo.XPlatform.RemoteCommunication.Domain.Central;
@@ -30,7 +32,15 @@ namespace CyveZo.XPlatform.RemoteCommunication.Central.Master
         RemoteCommunicationSystemState IRemoteChannelCentralRouter.State => base.State;
 
         #endregion
-        
+
+        public RemoteChannelCentralRouter(IRemoteChannel channel, IRemoteCommunicationSerializer serializer, ICentralSettings settings, ILoggerFactory loggerFactory)
+            : base(channel, serializer, loggerFactory, "RemoteChannelCentralRouter")
+        {
+            _settings = settings ?? throw new ArgumentNullException(nameof(settings));
+            PendingCommands = new ConcurrentDictionary<Guid, PendingCommand>();
+            DispatchStrategy = new CentralDispatchStrategy(Logger, this, settings);
+        }
+
         public void RegisterEventDispatcher(IEventDispatcher eventDispatcher)
         {
             _eventDispatcher = eventDispatcher ?? throw new ArgumentNullException(nameof(eventDispatcher));
@@ -131,7 +141,7 @@ namespace CyveZo.XPlatform.RemoteCommunication.Central.Master
         {
             if (root.Origin != CommandOrigin.Peripheral)
             {
-                Logger.WriteLog(LogLevel.Critical, $"Unexpected origin for command received: {root.Origin}. Expected: Peripheral");
+                Logger.WriteLog(LogLevel.Fatal, $"Unexpected origin for command received: {root.Origin}. Expected: Peripheral");
             }
 
             // While Resetting, any root without a ResetSystem response is dropped, so only the
@@ -165,9 +175,10 @@ namespace CyveZo.XPlatform.RemoteCommunication.Central.Master
 
         private async Task DispatchPacket(DispatchItem item)
         {
-            // Before Live, only LocalClasses items reach the dispatcher or the pending commands.
-            // Other events and responses are silently dropped.
-            if (State == RemoteCommunicationSystemState.Live || item.MessageOwner == MessageOwner.LocalClasses)
+            // Before Live, only LocalClasses items, and while Resetting the reset reply (the only
+            // root let through then), reach the dispatcher or the pending commands. Other events
+            // and responses are silently dropped.
+            if (State == RemoteCommunicationSystemState.Live || State == RemoteCommunicationSystemState.Resetting || item.MessageOwner == MessageOwner.LocalClasses)
             {
                 if (item.Item is EventBase evt)
                 {

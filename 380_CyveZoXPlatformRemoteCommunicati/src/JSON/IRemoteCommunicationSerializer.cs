@@ -10,5 +10,7 @@ namespace CyveZo.XPlatform.RemoteCommunication.Domain.JSON
         CommandRoot Deserialize(string serializedData);
 
         string Serialize(CommandRoot commandRoot);
+
+        bool FormatIndented { get; set; }
     }
 }

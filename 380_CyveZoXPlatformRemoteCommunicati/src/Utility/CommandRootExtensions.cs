@@ -146,6 +146,7 @@ namespace CyveZo.XPlatform.RemoteCommunication.Domain.Utility
 				case MessageOwner.CustomExtension:
 					return DispatchOwnerType.CustomExtension;
 				case MessageOwner.System:
+				case MessageOwner.LocalClasses:
 					return DispatchOwnerType.System;
 				default:
 					throw new ArgumentOutOfRangeException(nameof(messageOwner));

@@ -9,7 +9,7 @@ namespace CyveZo.XPlatform.RemoteCommunication.Domain.System.ProtocolVersion
 	internal class GetSupportedProtocolVersionsCommandName : CommandName
 	{
 		private GetSupportedProtocolVersionsCommandName(string name) :
-			base(MessageOwner.System, name)
+			base(MessageOwner.LocalClasses, name)
 		{
 		}
 

@@ -9,7 +9,7 @@ namespace CyveZo.XPlatform.RemoteCommunication.Domain.System.ProtocolVersion
 	internal class GetSupportedProtocolVersionsResponseName : ResponseName
 	{
 		private GetSupportedProtocolVersionsResponseName(string name) :
-			base(MessageOwner.System, name)
+			base(MessageOwner.LocalClasses, name)
 		{
 		}
 
