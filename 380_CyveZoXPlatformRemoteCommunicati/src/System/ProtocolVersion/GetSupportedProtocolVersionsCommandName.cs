@@ -5,6 +5,8 @@ namespace CyveZo.XPlatform.RemoteCommunication.Domain.System.ProtocolVersion
 {
 	/// <summary>
 	/// Its wire name matches the response name, so the request and its answer share one string.
+	/// Owned by LocalClasses, so the central may send it while Ready, before the reset makes the
+	/// link Live.
 	/// </summary>
 	internal class GetSupportedProtocolVersionsCommandName : CommandName
 	{
