@@ -12,6 +12,8 @@ namespace CyveZo.XPlatform.Common
         _2CC,
         CC_2 = _2CC,
         EarSimulator,
-        IEC711 = EarSimulator
+        IEC711 = EarSimulator,
+        Standard_2cc = _2CC,
+        Flat_2cc
     }
 }

@@ -72,7 +72,7 @@ public class NAL : ThirdPartyFittingRule
 
     private void ApplySettings()
     {
-        var version = _NALwrapper.GetVersion(DllPath);
+        _NALwrapper.GetVersion(DllPath);
 
         //We use the default, which is for EASY mode
         _NALwrapper.RealEarMeasurementType = 1;

@@ -330,7 +330,7 @@ namespace CyveZo.XPlatform.FittingRules.ThirdParty
         /// Asks the library for gain Channels frequencies at a time and writes the results into
         /// points 1..18 of rEIR and rEAR.
         /// </summary>
-        public DomainCurve GainAt(int inputLevel, GainTypes gainTypes = GainTypes.RealEarInsertion)
+        public DomainCurve GainAt(int inputLevel, GainTypes gainTypes = GainTypes.REIG)
         {
             int err = -1;
 
@@ -413,7 +413,7 @@ namespace CyveZo.XPlatform.FittingRules.ThirdParty
 
             // RealAid reads the aided array and anything else the insertion array; both were
             // filled with the same values above.
-            returnCurveDomain = CreateCurveFromDoubleArray(gainTypes == GainTypes.RealAid ? rEAR : rEIR, CurveType.Target);
+            returnCurveDomain = CreateCurveFromDoubleArray(gainTypes == GainTypes.REAG ? rEAR : rEIR, CurveType.Target);
             return returnCurveDomain;
         }
 

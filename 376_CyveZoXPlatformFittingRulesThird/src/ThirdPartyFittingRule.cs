@@ -2,7 +2,6 @@ using CyveZo.XPlatform.Curves;
 using CyveZo.XPlatform.FittingRules.Interfaces;
 using CyveZo.XPlatform.FittingRules.ThirdParty.Interfaces;
 using CyveZo.XPlatform.Common;
-using NAL = NALNL3;
 
 namespace CyveZo.XPlatform.FittingRules.ThirdParty
 {

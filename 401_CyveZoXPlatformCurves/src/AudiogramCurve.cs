@@ -14,6 +14,12 @@ namespace CyveZo.XPlatform.Curves
             Type = type;
         }
 
+        public AudiogramCurve(AudiogramCurveType type, System.Collections.IEnumerable frequencies, double value)
+            : this(type)
+        {
+            SetPoints(frequencies, value);
+        }
+
         public AudiogramCurveType Type { get; set; }
 
         protected override IPoint CreatePoint(short frequency, double intensity)

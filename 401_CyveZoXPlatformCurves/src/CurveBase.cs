@@ -81,6 +81,11 @@ namespace CyveZo.XPlatform.Curves
             return CurvePoints.Select(p => p.Intensity).ToArray();
         }
 
+        public int[] GetIntensitiesAsIntegers()
+        {
+            return CurvePoints.Select(p => (int)Math.Round(p.Intensity)).ToArray();
+        }
+
         /// <summary>
         /// Takes the other curve's values at the frequencies both curves hold.
         /// </summary>

@@ -2,6 +2,7 @@ using System;
 using CyveZo.XPlatform.Common;
 using CyveZo.XPlatform.Curves;
 using CyveZo.XPlatform.FittingRules.Proprietary;
+using CyveZo.XPlatform.FittingRules.ThirdParty;
 using Xunit;
 
 namespace XPlatform.Tests
@@ -23,6 +24,20 @@ namespace XPlatform.Tests
         public void AudiogramPlusPrescribesMoreGainForSoftThanLoudInput()
         {
             var rule = new AudiogramPlus(FlatLoss(50));
+
+            rule.Process();
+
+            var targets = rule.GetTargets();
+            var soft = targets.GetCurveByInputLevel(InputLevel.Soft);
+            var loud = targets.GetCurveByInputLevel(InputLevel.Loud);
+            Assert.False(double.IsNaN(soft[1000]));
+            Assert.True(soft[1000] > loud[1000]);
+        }
+
+        [Fact]
+        public void NalNl1TargetsComeFromTheLibraryForTheAudiogram()
+        {
+            var rule = new NAL(FlatLoss(60));
 
             rule.Process();
 
