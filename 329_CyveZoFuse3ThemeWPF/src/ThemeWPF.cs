@@ -32,7 +32,7 @@ public static class ThemeWPF
         BrandThickness.Initialize();
 
         // set the last one Colors since they are updated by the UserColors, and dependent on above
-        BrandColors.Initialize(updateUserColors: true);
+        BrandColors.Initialize(true);
 
         // Always true; callers cannot use the result to detect failure.
         return true;

@@ -1,6 +1,7 @@
 using CommandLine;
 using CyveZo.XPlatform.BleIdentifier;
 using CyveZo.XPlatform.Common;
+using Brand = CyveZo.XPlatform.BleIdentifier.Brand;
 using System.Xml.Linq;
 
 namespace DRANOZA.SqlCeToSQLiteMigration.Core.CommandLine;

@@ -1,4 +1,4 @@
-using CyveZo.XPlatform.Common.VisualRepresentations.CornerRadii;
+using CyveZo.XPlatform.Common;
 
 namespace CyveZo.Fuse3.Theme.JALLERIX.Alreza;
 

@@ -1,4 +1,4 @@
-using CyveZo.XPlatform.Common.VisualRepresentations.Thicknesses;
+using CyveZo.XPlatform.Common;
 
 namespace CyveZo.Fuse3.Theme.JALLERIX.GartaVan;
 

@@ -42,13 +42,13 @@ namespace CyveZo.Fuse3.Theme.WPF.Extensions
             }
         }
 
-        internal static void AddValueToResourceDictionary(string name, object value)
+        internal static void AddValueToResourceDictionary(this string name, object value)
         {
             // Adds or overwrites with no checks on whether the key exists or on its type.
             Application.Current.Resources[name] = value;
         }
 
-        internal static bool TryAddValueToResourceDictionary(string name, object value)
+        internal static bool TryAddValueToResourceDictionary(this string name, object value)
         {
             bool result = false;
             // TryFindResource looks through the application's resources; a key that is missing
