@@ -224,3 +224,22 @@ namespace Prism.Common
         }
     }
 }
+
+namespace System
+{
+    /// <summary>Unwraps an exception to the one that caused it.</summary>
+    public static class ExceptionExtensions
+    {
+        /// <summary>The innermost exception of the chain.</summary>
+        public static Exception GetRootException(this Exception exception)
+        {
+            var root = exception;
+            while (root?.InnerException != null)
+            {
+                root = root.InnerException;
+            }
+
+            return root;
+        }
+    }
+}

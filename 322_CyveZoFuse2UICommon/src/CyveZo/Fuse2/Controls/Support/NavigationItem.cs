@@ -18,6 +18,10 @@ namespace CyveZo.Fuse2.Controls.Support
         private bool _IsEnabled = true;
         private bool _IsSelected;
         private bool _IsFeatureDisabled;
+        private bool _IsOpened;
+        private double _HorizontalOffset;
+        private double _VerticalOffset;
+        private double _MinWidth;
 
         public NavigationItem()
         {
@@ -44,6 +48,49 @@ namespace CyveZo.Fuse2.Controls.Support
         public string Target { get; set; }
 
         public ICommand NavigateCommand { get; }
+
+        /// <summary>
+        /// Run on the item that was selected when another selectable item is selected.
+        /// </summary>
+        public ICommand NavigatedCommand { get; set; }
+
+        /// <summary>
+        /// The item clicked first in the navigation bar, shared by every bar.
+        /// </summary>
+        public static string FirstClickNavigationID { get; set; }
+
+        public NavigationDataType DataType { get; set; }
+
+        /// <summary>
+        /// Whether the item is to be highlighted as the current one besides its own target.
+        /// </summary>
+        public Func<bool> HighLightCriteria { get; set; } = () => false;
+
+        public bool IsSelectable { get; set; } = true;
+
+        public bool IsOpened
+        {
+            get => _IsOpened;
+            set => SetProperty(ref _IsOpened, value);
+        }
+
+        public double HorizontalOffset
+        {
+            get => _HorizontalOffset;
+            set => SetProperty(ref _HorizontalOffset, value);
+        }
+
+        public double VerticalOffset
+        {
+            get => _VerticalOffset;
+            set => SetProperty(ref _VerticalOffset, value);
+        }
+
+        public double MinWidth
+        {
+            get => _MinWidth;
+            set => SetProperty(ref _MinWidth, value);
+        }
 
         public ObjectName Header
         {
