@@ -100,7 +100,22 @@ namespace CyveZo.XPlatform.BleIdentifier
         DynamicRange70 = 27,
 
         [BlePropertyInformation("DR100", "Dynamic Range 100")]
-        DynamicRange100 = 28
+        DynamicRange100 = 28,
+
+        [BlePropertyInformation("UND", "Undefined")]
+        Undefined = 29,
+
+        [BlePropertyInformation("MRD", "MaRIE Receiver (MRD)")]
+        MRD = 30,
+
+        [BlePropertyInformation("RIE", "Receiver in the Ear (RIE)")]
+        RIE = 31,
+
+        [BlePropertyInformation("BTE", "Behind the Ear (BTE)")]
+        BTE = 32,
+
+        [BlePropertyInformation("CIC", "Completely in the Canal (CIC)")]
+        CIC = 33
 
     }
 }

@@ -23,6 +23,10 @@ namespace CyveZo.XPlatform.HardwareExtensions
         /// <summary>
         /// Ultra high power receiver exists in the instrument
         /// </summary>
-        Ultra = 3
+        Ultra = 3,
+
+        Standard = Normal,
+
+        Unknown = 0xFF
     }
 }

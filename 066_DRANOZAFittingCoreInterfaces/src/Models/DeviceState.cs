@@ -6,6 +6,7 @@ namespace DRANOZA.Fitting.Core.Interfaces.Models;
 public enum DeviceState
 {
     Normal,
+    Connectable,
     NotConnectable,
     BootRequired,
     InDFUMode,

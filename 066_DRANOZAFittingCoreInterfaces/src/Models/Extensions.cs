@@ -38,7 +38,7 @@ public static class Extensions
         DeviceConfiguration currentConfiguration = DeviceConfiguration.Undefined;
         if (data.CurrentReceiver != null)
         {
-            currentConfiguration = data.CurrentReceiver.ReceiverType == ReceiverType.Marie
+            currentConfiguration = data.CurrentReceiver.ReceiverType == ReceiverType.MaRIE
                 ? DeviceConfiguration.MRD
                 : data.CurrentReceiver.PowerLevel switch
                 {

@@ -25,7 +25,7 @@ namespace DRANOZA.Fitting.Core.Interfaces.Models
         /// Also requires the product to support detectable receivers. The product check does not
         /// guard against a null device.
         /// </summary>
-        public static bool HasMarieReceiver(this HearingDevice hearingDevice) => hearingDevice.SupportsDetectableReceiver() && hearingDevice.DetectableReceiverData?.CurrentReceiver?.ReceiverType == ReceiverType.Marie;
+        public static bool HasMarieReceiver(this HearingDevice hearingDevice) => hearingDevice.SupportsDetectableReceiver() && hearingDevice.DetectableReceiverData?.CurrentReceiver?.ReceiverType == ReceiverType.MaRIE;
         public static bool IsFlexDevice(this HearingDevice hearingDevice) => hearingDevice.Properties.Any(x => x == "Flex");
     }
 }

@@ -1,7 +1,6 @@
 namespace CyveZo.XPlatform.Common.Configuration.Cloud
 {
     using System.Collections.Generic;
-    using CyveZo.XPlatform.BleIdentifier;
 
     /// <summary>
     /// Root of the cloud key settings, holding API settings per environment and keys per brand.
