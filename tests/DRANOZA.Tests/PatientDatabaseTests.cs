@@ -1,10 +1,12 @@
 using System;
 using System.IO;
+using System.IO.Compression;
 using System.Linq;
 using System.Threading.Tasks;
 using CyveZo.XPlatform.Common;
 using CyveZo.XPlatform.Curves;
 using DRANOZA.Patients.Interfaces;
+using DRANOZA.Patients.Interfaces.Data.Serialization.Product;
 using DRANOZA.Patients.StandAlone;
 using DRANOZA.SqlCeToSQLiteMigration.Core.Common;
 using Microsoft.Data.Sqlite;
@@ -69,6 +71,39 @@ namespace DRANOZA.Tests
             Assert.Equal(1, await otherManager.ImportPatients(exported));
             var imported = (await otherManager.GetPatients("Lovelace")).Single();
             Assert.Equal(45, (await otherManager.LoadLatestAudiograms(imported.PatientId))[EarSide.Left].AirConduction[1000]);
+        }
+
+        [Fact]
+        public async Task StoredFittingIsParsedFromItsSession()
+        {
+            using var scope = OpenDatabase("fitting.db");
+            var manager = scope.ServiceProvider.GetRequiredService<IPatientManager>();
+            var patient = scope.ServiceProvider.GetRequiredService<IPatientFactory>().CreatePatient();
+            patient.LastName = "Fitted";
+            var patientId = await manager.AddNewPatient(patient);
+            await manager.CreateAudiograms(new[] { new Audiogram(EarSide.Right) { AirConduction = new AudiogramCurve(AudiogramCurveType.AirConduction) { [1000] = 40 } } }, patientId);
+            var sessionId = (await manager.GetLatestSession(patientId)).Id;
+
+            using var zipped = new MemoryStream();
+            using (var gzip = new GZipStream(zipped, CompressionLevel.Fastest, true))
+                gzip.Write(System.Text.Encoding.UTF8.GetBytes("<Session><ActiveProduct EarSide=\"Left\" SerialNumber=\"1234\" MaximumPrograms=\"4\"><Programs /></ActiveProduct></Session>"));
+            using (var connection = new SqliteConnection($"Data Source={Path.Combine(_Folder, "fitting.db")}"))
+            {
+                connection.Open();
+                using var insert = connection.CreateCommand();
+                insert.CommandText = "INSERT INTO TFittingStorage (CreateDate, FittingStorageValue, DisplayString, SessionID, StorageType) VALUES (@date, @value, 'left', @session, @type)";
+                insert.Parameters.AddWithValue("@date", "2024-05-01 10:00:00");
+                insert.Parameters.AddWithValue("@value", zipped.ToArray());
+                insert.Parameters.AddWithValue("@session", sessionId);
+                insert.Parameters.AddWithValue("@type", (int)DataType.LeftFitting);
+                insert.ExecuteNonQuery();
+            }
+
+            var item = (await manager.LoadSessions(patientId)).Single().FittingItems.Single();
+            var fitting = Assert.IsType<FittedProductData>(await item.GetParsedData());
+            Assert.Equal(DataType.LeftFitting, fitting.DataType);
+            Assert.Equal("1234", fitting.SerialNumber);
+            Assert.Equal(4, fitting.MaximumPrograms);
         }
     }
 }
