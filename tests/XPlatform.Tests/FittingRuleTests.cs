@@ -47,5 +47,18 @@ namespace XPlatform.Tests
             Assert.False(double.IsNaN(soft[1000]));
             Assert.True(soft[1000] > loud[1000]);
         }
+
+        [Fact]
+        public void NalRpGivesTheSameGainAtEveryLevelFromThePtaFormula()
+        {
+            var rule = new NAL_RP(FlatLoss(70));
+
+            rule.Process();
+
+            // 0.15 x PTA 70 + 0.2 x (70 - 60) + 0.31 x 70 + the 1 kHz offset of 1 dB = 35.2, in whole dB
+            var targets = rule.GetTargets();
+            Assert.Equal(35, targets.GetCurveByInputLevel(InputLevel.Soft)[1000]);
+            Assert.Equal(35, targets.GetCurveByInputLevel(InputLevel.Loud)[1000]);
+        }
     }
 }
