@@ -2,6 +2,7 @@ using System;
 using System.Linq;
 using System.Threading.Tasks;
 using CyveZo.XPlatform.Ble.Contracts;
+using CyveZo.XPlatform.Ble.Contracts.Exceptions;
 using CyveZo.XPlatform.RemoteCommunication.Central;
 using CyveZo.XPlatform.RemoteCommunication.Contracts;
 using CyveZo.XPlatform.RemoteCommunication.Domain.BaseClasses;
@@ -20,6 +21,7 @@ namespace XPlatform.Tests
         {
             private readonly RemoteCommunicationJsonSerializer _serializer = new RemoteCommunicationJsonSerializer();
             public readonly Guid DeviceId = Guid.NewGuid();
+            public ProtocolVersionInfo Versions = new ProtocolVersionInfo(8, 10);
             public string ChannelType => "test";
             public event EventHandler<DataReceivedEventArgs> DataReceived;
 
@@ -31,7 +33,7 @@ namespace XPlatform.Tests
                     switch (command)
                     {
                         case GetSupportedProtocolVersionsCommand _:
-                            root.Responses.Add(new GetSupportedProtocolVersionsResponse { Id = command.Id, Versions = new ProtocolVersionInfo(8, 10) });
+                            root.Responses.Add(new GetSupportedProtocolVersionsResponse { Id = command.Id, Versions = Versions });
                             break;
                         case ResetSystemCommand _:
                             root.Responses.Add(new ResetSystemResponse { Id = command.Id });
@@ -68,6 +70,16 @@ namespace XPlatform.Tests
                 Assert.True(manager.IsScanning);
                 Assert.Equal(peripheral.DeviceId, (await found.Task.WaitAsync(TimeSpan.FromSeconds(5))).DeviceId);
                 Assert.Single(manager.FoundDevices);
+            }
+        }
+
+        [Fact]
+        public async Task CentralRefusesAPeripheralWithNoCommonProtocolVersion()
+        {
+            var peripheral = new Peripheral { Versions = new ProtocolVersionInfo(13, 14) };
+            using (var central = new RemoteCommunicationCentralFactory().Create(peripheral))
+            {
+                await Assert.ThrowsAsync<ConnectionException>(() => central.InitializeAsync());
             }
         }
     }
