@@ -278,6 +278,24 @@ namespace CyveZo.Ratatosk
             }
         }
 
+        public static void SetCustomData<TContext, TItem>(TItem item, Guid contextId, params KeyValuePair<string, string>[] data) where TItem : class
+        {
+            SetCustomData<TContext, TItem>(item, contextId, (IEnumerable<KeyValuePair<string, string>>)data);
+        }
+
+        /// <summary>
+        /// Saves the custom data under the given display name rather than the item's own.
+        /// </summary>
+        public static void SetCustomData<TContext, TItem>(TItem item, Guid contextId, string displayName,
+            IEnumerable<KeyValuePair<string, string>> data) where TItem : class
+        {
+            if (data == null)
+                throw new ArgumentNullException(nameof(data));
+
+            SetCustomData<TContext, TItem>(item, contextId,
+                new[] { new KeyValuePair<string, string>("DisplayName", displayName) }.Concat(data.Where(k => k.Key != "DisplayName")));
+        }
+
         public static IEnumerable<KeyValuePair<string, string>> GetCustomData<TContext, TItem>(TItem item,
             Guid contextId)
             where TItem : class

@@ -17,6 +17,11 @@ namespace CyveZo.Ratatosk
             _items = new Dictionary<TKey, TValue>(items);
         }
 
+        public ReadOnlyDictionary(ReadOnlyDictionary<TKey, TValue> items)
+        {
+            _items = new Dictionary<TKey, TValue>(items._items);
+        }
+
         public ReadOnlyDictionary(IEnumerable<TValue> items, Func<TValue, TKey> keySelector)
         {
             _items = items.ToDictionary(keySelector);
@@ -29,6 +34,8 @@ namespace CyveZo.Ratatosk
         public IEnumerable<TValue> Values => _items.Values;
 
         public int Count => _items.Count;
+
+        public Dictionary<TKey, TValue> ToDictionary() => new Dictionary<TKey, TValue>(_items);
 
         public bool ContainsKey(TKey key) => _items.ContainsKey(key);
 

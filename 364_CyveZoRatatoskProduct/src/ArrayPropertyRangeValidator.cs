@@ -1,5 +1,4 @@
 using System;
-using CyveZo.XPlatform.Toolkit.Validation;
 
 namespace CyveZo.Ratatosk.Product
 {

@@ -3,7 +3,6 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Linq;
-using CyveZo.Utilities.Dsp.Memory;
 
 namespace CyveZo.Ratatosk.Product
 {

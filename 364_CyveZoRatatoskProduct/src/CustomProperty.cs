@@ -1,8 +1,6 @@
 using System;
 using System.Diagnostics;
-using CyveZo.Diagnostics;
 using CyveZo.Ratatosk.Product.Properties;
-using CyveZo.Utils;
 
 namespace CyveZo.Ratatosk.Product
 {

@@ -7,7 +7,6 @@ using System.Linq;
 using System.Reflection;
 using NLog;
 using CyveZo.Ratatosk.Communication;
-using CyveZo.Ratatosk.Firmware;
 using CyveZo.Ratatosk.NvramLayout;
 using CyveZo.Ratatosk.Properties;
 using CyveZo.XPlatform.BleIdentifier;
@@ -20,7 +19,7 @@ namespace CyveZo.Ratatosk.Product
     {
         private static readonly Logger _logger = LogManager.GetLogger("Ratatosk.HearingInstrument.Program");
         private HearingInstrument _hearingInstrument;
-        private ICollection<Firmware.Firmware> _firmwares;
+        private ICollection<Ratatosk.Firmware> _firmwares;
         private HearingInstrumentProgramStrategies.IHearingInstrumentProgramStrategy _hearingInstrumentProgramStrategy;
         private int presetNumber;
         private PresetType presetType;
@@ -271,7 +270,7 @@ namespace CyveZo.Ratatosk.Product
             }
         }
 
-        internal Firmware.Firmware Firmware
+        internal Ratatosk.Firmware Firmware
         {
             get => blackboard.Firmware;
             set => blackboard.Firmware = value;
@@ -279,7 +278,7 @@ namespace CyveZo.Ratatosk.Product
 
         /// <summary>Reads and writes/parses list of firmware files </summary>
         [ConfigurationProperty]
-        internal Firmware.Firmware[] Firmwares
+        internal Ratatosk.Firmware[] Firmwares
         {
             get => _firmwares?.ToArray();
             set
@@ -672,7 +671,7 @@ namespace CyveZo.Ratatosk.Product
             var clone                           = new HearingInstrumentProgram
                                                       {
                                                           Name                = Name,
-                                                          Firmware            = new Firmware.Firmware(Firmware.Path),
+                                                          Firmware            = new Ratatosk.Firmware(Firmware.Path),
                                                           ProgramType         = ProgramType,
                                                           Id                  = Id,
                                                           InstanceId          = Guid.NewGuid(),

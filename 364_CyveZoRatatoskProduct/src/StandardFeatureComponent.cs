@@ -140,10 +140,10 @@ namespace CyveZo.Ratatosk.Product
 
 			GlobalBleFeatures = sfProperties.Where((p) => p.IsGlobalBleFeature).Select((p) => p.Name).ToArray();
 
-			((BlackboardProperty<short>)Blackboard.Properties["MaximumCommandId"]).Value = MaximumCommandId;
-			((BlackboardProperty<short>)Blackboard.Properties["BleCommandOffset"]).Value = BleCommandOffset;
-			((BlackboardProperty<string[]>)Blackboard.Properties["GlobalBleFeatures"]).Value = GlobalBleFeatures;
-			((BlackboardProperty<Dictionary<string, Dictionary<string, string[]>>>)Blackboard.Properties["StdFeaturesMapping"]).Value = BleFeaturesPerEnvironment;
+			Blackboard.Properties["MaximumCommandId"].Value = MaximumCommandId;
+			Blackboard.Properties["BleCommandOffset"].Value = BleCommandOffset;
+			Blackboard.Properties["GlobalBleFeatures"].Value = GlobalBleFeatures;
+			Blackboard.Properties["StdFeaturesMapping"].Value = BleFeaturesPerEnvironment;
 
 			// The parent is set again after each load so the four summary properties point back to
 			// this component.
