@@ -52,6 +52,7 @@ using System.Windows.Media;
 using System.Windows.Threading;
 using System.IO;
 using Unity;
+using Unity.Lifetime;
 
 namespace CyveZo.Fuse3.JALLERIX
 {
@@ -266,6 +267,38 @@ namespace CyveZo.Fuse3.JALLERIX
         protected override void OnInitialized()
         {
 
+        }
+
+        /// <summary>
+        /// Registers the program's own types: the logger and analytics, the region behaviors and
+        /// the view registry of the shell, the system menus, and the configuration with its services.
+        /// </summary>
+        /// <param name="containerRegistry">The container of the application.</param>
+        protected override void RegisterTypes(IContainerRegistry containerRegistry)
+        {
+            _ContainerRegistry = containerRegistry;
+
+            _ContainerRegistry.RegisterInstance<ICyveZoLogger>(CyveZoLogger.Instance);
+            CyveZo.Fuse3.Logging.Analytics.Analytics.PerformRegistration((t1, t2) => { _ContainerRegistry.RegisterInstance(t1, t2); });
+
+            var container = _ContainerRegistry.GetContainer();
+            container.RegisterType(typeof(IRegionBehaviorFactory), typeof(CyveZoRegionBehaviorFactory), new ContainerControlledLifetimeManager());
+            container.RegisterType(typeof(IRegionNavigationContentLoader), typeof(CyveZoContentLoader), new ContainerControlledLifetimeManager());
+            container.RegisterType(typeof(IRegionViewRegistry), typeof(CyveZoViewRegistry), new ContainerControlledLifetimeManager());
+            container.RegisterType(typeof(ISystemMenusProvider), typeof(SystemMenusProvider), new ContainerControlledLifetimeManager());
+
+            _Logger = Container.Resolve<ICyveZoLogger>();
+            _EventAggregator = Container.Resolve<IEventAggregator>();
+            _RegionManager = Container.Resolve<IRegionManager>();
+
+            // ConfigMan registers its own services through two callbacks: the first for instances
+            // and the second for type mappings.
+            _ContainerRegistry.RegisterInstance(_ConfigMan);
+            ConfigMan.Instance.RegisterServices((type, instance) => { containerRegistry.RegisterInstance(type, instance); }, (service, implementation) => { containerRegistry.Register(service, implementation); });
+            _StringServiceManager = _ConfigMan.StrServiceManager;
+
+            _EventAggregator.GetEvent<CompletingMarketUpdateEvent>().Subscribe(OnCompleteMarketUpdateRequest);
+            _EventAggregator.GetEvent<ShuttingDownEvent>().Subscribe(OnShutDownRequest);
         }
 
         /// <summary>
