@@ -68,6 +68,11 @@ namespace CyveZo.Fuse2.Controls.Support
 
         public bool IsSelectable { get; set; } = true;
 
+        /// <summary>
+        /// Place of the item in its navigation bar, lowest first.
+        /// </summary>
+        public int Position { get; set; }
+
         public bool IsOpened
         {
             get => _IsOpened;
