@@ -12,6 +12,8 @@ namespace CyveZo.XPlatform.Common
         Custom,
         Earhooks,
         Earbuds,
-        IIC
+        IIC,
+        CROS,
+        Receiver_in_the_Ear
     }
 }

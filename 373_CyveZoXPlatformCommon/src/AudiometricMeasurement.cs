@@ -9,6 +9,7 @@ namespace CyveZo.XPlatform.Common
         dbHL,
         dbeHL,
         dbnHL,
+        EquivalentSPL,
         HL = dbHL
     }
 }

@@ -14,6 +14,7 @@ namespace CyveZo.XPlatform.Common
         EarSimulator,
         IEC711 = EarSimulator,
         Standard_2cc = _2CC,
-        Flat_2cc
+        Flat_2cc,
+        TwoCC = _2CC
     }
 }

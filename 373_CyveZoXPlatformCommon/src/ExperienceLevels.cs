@@ -11,11 +11,14 @@ namespace CyveZo.XPlatform.Common
         ExperienceNonLinear = 3,
         Unaided = 4,
         Standard = 5,
+        None = -1,
 
         // Names the fitting rules use
         FirstTime = FirstTimeUser,
         New = FirstTimeUser,
         Normal = Standard,
-        Experienced = ExperienceLinear
+        Experienced = ExperienceLinear,
+        Inexperienced = FirstTimeUser,
+        Moderately_Experienced = ComfortUser
     }
 }

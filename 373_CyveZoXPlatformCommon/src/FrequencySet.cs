@@ -25,6 +25,7 @@ namespace CyveZo.XPlatform.Common
 		/// Name a fitting rule uses for the extended set
 		/// </summary>
 		Syris = Extended,
+		IEC48 = Extended,
 
 		/// <summary>
 		/// Warp frequency set, e.g. when hearing aid supports warping

@@ -13,6 +13,7 @@ namespace CyveZo.XPlatform.Common
         Average = Medium,
         Loud = 3,
         Seventy_dB = 4,
-        Aggregated = 5
+        Aggregated = 5,
+        MPO = 6
     }
 }

@@ -15,6 +15,14 @@ namespace CyveZo.XPlatform.Common
         LOUDSPEAKER45DEGREE = 6,
         LOUDSPEAKER90DEGREE = 7,
         REAL_EAR_SPL = 8,
+        TDH39P = 9,
+        TDH49P = 10,
+        TDH50P = 11,
+        Insert_Phone_ER2 = 12,
+        Insert_Phone_EarBuds = 13,
+        RadioEar_DD450 = 14,
+        RadioEar_B71 = 15,
+        Bone_Vibrator = 16,
         Audiometer = TDH_HEADPHONE
     }
 }

@@ -38,5 +38,21 @@ namespace CyveZo.XPlatform.Common
         {
             return source?.Select(item => item is ICloneable cloneable ? (T)cloneable.Clone() : item).ToList();
         }
+
+        /// <summary>
+        /// A new list of the element-wise sums, as long as the shorter list.
+        /// </summary>
+        public static List<double> Add(this List<double> source, List<double> other)
+        {
+            return source.Zip(other, (a, b) => a + b).ToList();
+        }
+
+        /// <summary>
+        /// A new list of the element-wise differences, as long as the shorter list.
+        /// </summary>
+        public static List<double> Subtract(this List<double> source, List<double> other)
+        {
+            return source.Zip(other, (a, b) => a - b).ToList();
+        }
     }
 }

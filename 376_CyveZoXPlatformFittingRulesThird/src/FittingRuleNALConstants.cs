@@ -15,6 +15,9 @@ namespace CyveZo.XPlatform.FittingRules.ThirdParty
         public const int FREQ_1k = 1000;
         public const int FREQ_4k = 4000;
         public const double NAL_NL_UNDefined = 999;
+        public const double NALDefaultIntensity = NAL_NL_UNDefined;
+        public const double NALRelMinImpl = -10;
+        public const double NALRelMaxImpl = 120;
 
         public static readonly short[] NALInputFrequencies = new short[] { 250, 500, 1000, 1500, 2000, 3000, 4000, 6000, 8000 };
         public static readonly short[] NALFrequencies = new short[] { 125, 160, 200, 250, 315, 400, 500, 630, 800, 1000, 1250, 1600, 2000, 2500, 3150, 4000, 5000, 6300, 8000 };

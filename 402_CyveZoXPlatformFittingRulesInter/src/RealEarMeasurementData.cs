@@ -1,3 +1,6 @@
+using CyveZo.XPlatform.Common;
+using CyveZo.XPlatform.Curves;
+
 namespace CyveZo.XPlatform.FittingRules.Interfaces
 {
     /// <summary>
@@ -5,5 +8,8 @@ namespace CyveZo.XPlatform.FittingRules.Interfaces
     /// </summary>
     public class RealEarMeasurementData
     {
+        public Acoustic_Transform_Procedures Transducer { get; set; }
+        public bool UsingMeasured { get; set; }
+        public DomainCurve Measured { get; set; }
     }
 }
