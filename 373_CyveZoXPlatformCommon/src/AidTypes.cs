@@ -14,6 +14,7 @@ namespace CyveZo.XPlatform.Common
         Earbuds,
         IIC,
         CROS,
-        Receiver_in_the_Ear
+        Receiver_in_the_Ear,
+        OpenFit
     }
 }

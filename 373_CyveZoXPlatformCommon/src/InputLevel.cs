@@ -11,6 +11,7 @@ namespace CyveZo.XPlatform.Common
         Medium = 2,
         Moderate = Medium,
         Average = Medium,
+        Normal = Medium,
         Loud = 3,
         Seventy_dB = 4,
         Aggregated = 5,

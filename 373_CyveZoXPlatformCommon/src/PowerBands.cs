@@ -16,6 +16,7 @@ namespace CyveZo.XPlatform.Common
         Conversational = ThreePowerBands_507090,
         ConversationalUnaided = ThreePowerBands_506580,
         Musical = 22,
+        BCenter11 = 32,
         Unknown = -1
     }
 }

@@ -9,8 +9,6 @@ namespace CyveZo.XPlatform.FittingRules.ThirdParty
     using CyveZo.XPlatform.FittingRules.ThirdParty.Native;
     using CyveZo.XPlatform.FittingRules.ThirdParty.Native.Models;
 
-    using global::CyveZo.XPlatform.Common.ThirdParty;
-    using global::CyveZo.XPlatform.Common.ThirdParty.Interfaces;
 
     using InputLevel = global::CyveZo.XPlatform.Common.InputLevel;
     using CyveZo.XPlatform.FittingRules.ThirdParty.Interfaces;
