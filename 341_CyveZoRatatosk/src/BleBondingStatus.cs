@@ -316,7 +316,10 @@ namespace CyveZo.Ratatosk
         DspRunningNotInHostMode,
         DspRunningNotInHostModeAsync,
         DfuMode,
-        ServiceMode
+        ServiceMode,
+        Normal,
+        Boot2,
+        ColdStart
     }
 
 /// <summary>

@@ -144,7 +144,7 @@ namespace CyveZo.Ratatosk
         /// <typeparam name="T">Type of the matrix</typeparam>
         /// <param name="matrix">The original array</param>
         /// <returns>Converted array in jagged format</returns>
-        public static T[][] ToJaggedArray<T>(T[,] matrix)
+        public static T[][] ToJaggedArray<T>(this T[,] matrix)
         {
             if (matrix == null)
             {
@@ -171,7 +171,7 @@ namespace CyveZo.Ratatosk
         /// <param name="array">The original array</param>
         /// <returns>Converted array in 2d format</returns>
         [SuppressMessage("Microsoft.Design", "CA1006:DoNotNestGenericTypesInMemberSignatures", Justification = "Doesn't make sense to have an array class")]
-        public static T[,] To2dArray<T>(T[][] array)
+        public static T[,] To2dArray<T>(this T[][] array)
         {
             if (array == null)
             {

@@ -34,6 +34,16 @@ namespace CyveZo.Ratatosk
             return ToString(array, serializer.ToString);
         }
 
+        public static string ToString(T[,] array, IStringSerializer<T> serializer)
+        {
+            if (array == null)
+            {
+                return "{}";
+            }
+            var rows = Enumerable.Range(0, array.GetLength(0)).Select(i => ToString(ArrayHelper.FetchRow(array, i), serializer));
+            return "{" + string.Join(",", rows) + "}";
+        }
+
         /// <summary>
         /// Returns a T[] for one-dimensional text and a T[,] for two-dimensional text.
         /// </summary>

@@ -33,6 +33,24 @@ namespace CyveZo.Ratatosk
         }
     
         /// <summary>
+        /// Reads a property of any visibility, also one declared on a base type.
+        /// </summary>
+        public static T GetProperty<T>(object instance, string propertyName)
+        {
+            if (instance == null) throw new ArgumentNullException(nameof(instance));
+
+            for (var type = instance.GetType(); type != null; type = type.BaseType)
+            {
+                var property = type.GetProperty(propertyName, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.DeclaredOnly);
+                if (property != null && property.GetMethod != null)
+                {
+                    return (T)property.GetValue(instance);
+                }
+            }
+            throw new MissingMemberException(instance.GetType().FullName, propertyName);
+        }
+
+        /// <summary>
         /// Sets a property of any visibility, also one with a private setter declared on a base
         /// type.
         /// </summary>

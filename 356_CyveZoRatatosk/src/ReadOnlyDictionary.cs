@@ -14,7 +14,8 @@ namespace CyveZo.Ratatosk
 
         public ReadOnlyDictionary(IDictionary<TKey, TValue> items)
         {
-            _items = new Dictionary<TKey, TValue>(items);
+            // A view of the given dictionary: later changes to it show through.
+            _items = items ?? throw new ArgumentNullException(nameof(items));
         }
 
         public ReadOnlyDictionary(ReadOnlyDictionary<TKey, TValue> items)

@@ -6,7 +6,7 @@ namespace CyveZo.Ratatosk.Product
     /// Checks every element of a one- or two-dimensional array of T against one min/max range. Any
     /// other rank or element type is rejected as the wrong type.
     /// </summary>
-    internal class ArrayPropertyRangeValidator<T> : PropertyValidator<Array> where T : IComparable<T>
+    internal class ArrayPropertyRangeValidator<T> : PropertyValidator<Array>
     {
         /// <summary>
         /// Gets the minimum value passed to the constructor.

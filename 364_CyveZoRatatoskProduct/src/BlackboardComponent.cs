@@ -12,7 +12,7 @@ namespace CyveZo.Ratatosk.Product
     /// binaural rules (static, marked by their attributes). <see cref="Blackboard.Add(BlackboardComponent)"/> takes
     /// them all.
     /// </summary>
-    public abstract class BlackboardComponent
+    public abstract class BlackboardComponent : IDisposable
     {
         private List<BlackboardProperty> constructedProperties;
         private List<BlackboardTransformation> transformations;
@@ -339,6 +339,24 @@ namespace CyveZo.Ratatosk.Product
             }
 
             commands = newCommands;
+        }
+
+        /// <summary>
+        /// Lets go of what the component made for its blackboard; the blackboard made from it is disposed first.
+        /// </summary>
+        public virtual void Dispose()
+        {
+            constructedProperties = null;
+            transformations = null;
+            commands = null;
+            decoders = null;
+            encoders = null;
+            foreignEntityEncoders = null;
+            validators = null;
+            calibrationValidators = null;
+            coordinators = null;
+            binauralRules = null;
+            calibrationProperties = null;
         }
     }
 }

@@ -1,6 +1,4 @@
 using CyveZo.Ratatosk.Core;
-using CyveZo.Ratatosk.Dot;
-using CyveZo.XPlatform.Toolkit.Validation;
 using System;
 using System.Collections.Generic;
 using System.Globalization;

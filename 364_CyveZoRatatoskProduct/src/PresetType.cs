@@ -8,6 +8,9 @@ namespace CyveZo.Ratatosk.Product
     [Serializable]
     public enum PresetType
     {    
+        /// <summary>The program is stored in no preset.</summary>
+        NoPreset = -1,
+
         /// <summary>
         /// The Basic offline preset; not a real preset.
         /// </summary>

@@ -8,6 +8,12 @@ namespace CyveZo.Ratatosk.Product
     [Serializable]
     public enum ProgramType
     {
+        /// <summary>No program type: a program that cannot be used.</summary>
+        Invalid = -1,
+
+        /// <summary>A program type that is not known yet.</summary>
+        Unknown = -2,
+
         /// <summary>
         /// Shows the global properties program which is the program that is running in the background
         /// </summary>

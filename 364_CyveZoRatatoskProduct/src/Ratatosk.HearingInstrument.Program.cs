@@ -262,8 +262,8 @@ namespace CyveZo.Ratatosk.Product
                 // IsAllowedInPreset is derived from whether the enum member carries
                 // CanBePersistedToAPresetAttribute. A value that is not a named member makes
                 // GetName return null and the lookup fail.
-                var field = value.GetType().GetField(Enum.GetName(value.GetType(),                value));
-                object[] attrs = field.GetCustomAttributes(typeof(CanBePersistedToAPresetAttribute), false);
+                var @field = value.GetType().GetField(Enum.GetName(value.GetType(),                value));
+                object[] attrs = @field.GetCustomAttributes(typeof(CanBePersistedToAPresetAttribute), false);
                 IsAllowedInPreset = attrs.Length > 0;
                 programType       = value;
                 blackboard.ProgramType = value;

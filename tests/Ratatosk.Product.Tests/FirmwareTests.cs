@@ -10,7 +10,7 @@ namespace Ratatosk.Product.Tests
     {
         // A 32-bit little-endian ELF: section names, symbol names, a symbol table with one
         // function and one variable, and the XMEM data section the variable lies in.
-        private static string WriteElf()
+        internal static string WriteElf()
         {
             var shstrtab = Encoding.ASCII.GetBytes("\0.shstrtab\0.strtab\0.symtab\0XMEM.data\0");
             var strtab = Encoding.ASCII.GetBytes("\0main\0gain\0");
