@@ -1224,6 +1224,7 @@ namespace CyveZo.Ratatosk.Product
             }
 
             properties.Add(property.Name, property);
+            property.Blackboard = this;
 
             // A property that is both input and output of one transformation is linked only as its
             // input here.

@@ -24,8 +24,9 @@ namespace Ratatosk.Product.Tests
             var synchronizer = new FirmwareVariableSynchronizer();
             blackboard.Add(new GainComponent());
             blackboard.Add(synchronizer);
-            blackboard.Properties["Gain"].Value = (short)7;
             blackboard.Initialize();
+
+            blackboard.Properties["Gain"].Value = (short)7;
 
             var block = synchronizer.FormatAsMemoryBlocks(SynchronizationType.Full).Single();
             Assert.Equal("Xram", block.MemorySpace.Name);
