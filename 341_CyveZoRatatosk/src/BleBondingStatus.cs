@@ -316,7 +316,12 @@ namespace CyveZo.Ratatosk
         DspRunningNotInHostMode,
         DspRunningNotInHostModeAsync,
         DfuMode,
-        ServiceMode
+        ServiceMode,
+        // The names the chip platforms' boot strategies use.
+        Host = DspRunning,
+        Dfu = DfuMode,
+        Usb,
+        Auto
     }
 
 /// <summary>

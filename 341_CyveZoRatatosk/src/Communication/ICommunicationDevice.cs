@@ -241,7 +241,11 @@ namespace CyveZo.Ratatosk.Communication
         Unknown = 0,
         Dfu = 1,
         Service = 2,
-        Normal = 3
+        Normal = 3,
+        // The names the chip platforms' boot strategies use.
+        None = Unknown,
+        ServiceMode = Service,
+        Host = Normal
     }
 
     /// <summary>
