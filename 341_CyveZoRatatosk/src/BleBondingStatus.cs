@@ -252,7 +252,7 @@ namespace CyveZo.Ratatosk
     }
 
     /// <summary>
-    /// The values are implicit, 0 to 5. Normal is the default, and inserting a member renumbers
+    /// The values are implicit, from 0. Normal is the default, and inserting a member renumbers
     /// every member after it.
     /// </summary>
     public enum FittingNetworkNodeMode
@@ -262,7 +262,20 @@ namespace CyveZo.Ratatosk
         Fitting,
         NotConnectible,  
         Charging,  
-        Service
+        Service,
+        Off,
+        Stream,
+        Bimodal,
+        Asha,
+        CrossLink,
+        Hdi,
+        PendingFitting,
+        ClassicPairing,
+        PushCam,
+        LoanPairing,
+        MitePairing,
+        MultiPairing,
+        NoahLinkPairing
     }
 
     namespace Communication

@@ -4,7 +4,7 @@ using CyveZo.XPlatform.BleIdentifier;
 
 namespace CyveZo.Ratatosk
 {
-    internal static class BleIdentifierHelpers
+    public static class BleIdentifierHelpers
     {
         /// <summary>
         /// Null leaves the identifier unchanged. Components are cast to byte, so values above 255
@@ -37,7 +37,7 @@ namespace CyveZo.Ratatosk
         /// Returns an empty string rather than throwing when the identifier cannot be built or
         /// named; the failure is logged only if a logger is given and error logging is on.
         /// </summary>
-        public static string GetDeviceNameFromBleIdentifier(Logger logger, int parsedBleIdentifier, Brand parsedBrand, Version parsedVersion)
+        public static string GetDeviceNameFromBleIdentifier(this Logger logger, int parsedBleIdentifier, Brand parsedBrand, Version parsedVersion)
         {
             try
             {

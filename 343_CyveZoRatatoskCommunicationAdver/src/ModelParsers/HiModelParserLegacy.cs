@@ -1,7 +1,6 @@
 using System;
 using System.Linq;
 using CyveZo.Ratatosk.Communication.Advertisement.BLE;
-using CyveZo.Ratatosk.Communication.Advertisement.Helpers;
 using CyveZo.Ratatosk.Communication.Advertisement.Internals;
 using CyveZo.Ratatosk.Communication.Advertisement.Readers;
 using CyveZo.XPlatform.BleIdentifier;

@@ -3,7 +3,6 @@ namespace CyveZo.Ratatosk.Communication.Advertisement.Readers
     using System;
     using System.Collections.Generic;
     using System.Linq;
-    using Advertisement.AD.Enums;
     using Advertisement.AD.Types;
     using Advertisement.BLE;
     using Advertisement.Model;

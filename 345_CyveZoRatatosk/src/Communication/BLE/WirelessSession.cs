@@ -645,7 +645,7 @@ namespace CyveZo.Ratatosk.Communication.BLE
         {
             using (var node = new FittingNetworkNode
             {
-                Mode = FittingNetworkNodeMode.NormalMode,
+                Mode = FittingNetworkNodeMode.Normal,
                 Address = new BleNodeIdentifier(device)
             })
             {
