@@ -330,11 +330,14 @@ namespace CyveZo.Ratatosk
         DspRunningNotInHostModeAsync,
         DfuMode,
         ServiceMode,
+        Normal,
+        Boot2,
+        ColdStart,
         // The names the chip platforms' boot strategies use.
-        Host = DspRunning,
-        Dfu = DfuMode,
         Usb,
-        Auto
+        Auto,
+        Host = DspRunning,
+        Dfu = DfuMode
     }
 
 /// <summary>
