@@ -14,6 +14,7 @@ using CyveZo.Ratatosk.Communication.Advertisement.Model;
 using CyveZo.Ratatosk.Communication.Advertisement.ModelParsers.Accessory;
 using CyveZo.Ratatosk.Communication.Advertisement.Readers;
 using CyveZo.Ratatosk.Communication.Advertisement.Strategies;
+using CyveZo.Ratatosk.Communication.Advertisement.Strategies.Standard;
 using CyveZo.Ratatosk.Extensions;
 using CyveZo.XPlatform.Ble.Contracts;
 using CyveZo.XPlatform.BLE.TALDERIO.Contracts;

@@ -1,6 +1,7 @@
 using System;
 using CyveZo.Ratatosk.Communication.Advertisement.BLE;
 using CyveZo.Ratatosk.Communication.Advertisement.Model;
+using CyveZo.Ratatosk.Communication.Advertisement.Readers;
 using Xunit;
 
 namespace Ratatosk.Communication.Tests
@@ -36,6 +37,26 @@ namespace Ratatosk.Communication.Tests
         public void ServiceModeNeedsAFullPackage()
         {
             Assert.Throws<InvalidOperationException>(() => new GNSpecificManufacturerData(new[] { new byte[] { 1, 2 } }, AdvertisementNodeMode.Service));
+        }
+    
+        [Fact]
+        public void FittingDataEntriesParseAfterTheServiceHeader()
+        {
+            var data = new byte[]
+            {
+                11, 0x16, 0xFE, 0xFE,
+                4, (byte)CustomDataType.CompleteDeviceId, 0xAA, 0xBB, 0xCC,
+                2, (byte)CustomDataType.ChargingIndication, 0x35
+            };
+
+            var fittingData = FittingDataParser.Parse(data);
+
+            Assert.Equal(new byte[] { 0xAA, 0xBB, 0xCC }, fittingData.DeviceId);
+            Assert.Equal(5, fittingData.BatteryLevel);
+            Assert.True(fittingData.IsCharging);
+
+            data[1] = 0xFF;
+            Assert.Throws<ArgumentException>(() => FittingDataParser.Parse(data));
         }
     }
 }

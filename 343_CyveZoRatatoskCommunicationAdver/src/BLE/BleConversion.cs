@@ -34,14 +34,14 @@ namespace CyveZo.Ratatosk.Communication.Advertisement.BLE
         }
 
         /// <summary>
-        /// Raw values are one-based, with 0 meaning "not set". Null or 0 gives RegularHD, and any
+        /// Raw values are one-based, with 0 meaning "not set". Null or 0 gives the regular NormalPowerClosed, and any
         /// other value n maps to enum value n-1.
         /// </summary>
         public static DeviceConfiguration GenerateDeviceConfiguration(byte? parsedDeviceConfig)
         {
             if (parsedDeviceConfig == null || parsedDeviceConfig.Value == 0)
             {
-                return DeviceConfiguration.RegularHD;
+                return DeviceConfiguration.NormalPowerClosed;
             }
             return (DeviceConfiguration) parsedDeviceConfig.Value - 1;
         }

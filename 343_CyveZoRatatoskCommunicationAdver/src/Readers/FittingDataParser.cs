@@ -270,7 +270,7 @@ namespace CyveZo.Ratatosk.Communication.Advertisement.Readers
         {
             Logger.Trace("Parsing E2E Pairing Characteristics.");
 
-            var expectedLength = E2EPairingCharacteristics.Size;
+            var expectedLength = E2EPairingCharacteristics.E2EPairingCharacteristicsLen;
             var length = rawData.Count;
             // Longer payloads are accepted; Deserialize gets the whole payload.
             if (length < expectedLength)

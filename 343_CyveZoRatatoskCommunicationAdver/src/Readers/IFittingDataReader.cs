@@ -15,5 +15,7 @@ namespace CyveZo.Ratatosk.Communication.Advertisement.Readers
         Task<AdvertisementNode> ReadAsync(IBleDevice device, AdvertisementNode node, CancellationToken cancellationToken);
 
         void CancelPendingConnects();
+
+        int TotalConnectionTokens { get; }
     }
 }

@@ -34,7 +34,7 @@ namespace CyveZo.Ratatosk.Communication.Advertisement.ScanControllers
 		/// advertising device is reported.
 		/// </summary>
 		protected override Task StartScanning(bool duplicateFiltering, bool active, TimeSpan scanTimeout)
-			=> _bleManager.StartScanning(scanTimeout, active ? ScanType.ActiveScanning : ScanType.PassiveScanning, Array.Empty<Uuid>());
+			=> _bleManager.StartScanning(scanTimeout, active ? ScanType.Active : ScanType.Passive, Array.Empty<Uuid>());
 
 		/// <summary>
 		/// Interval and window are dropped; only timeout and scan type reach the Bluetooth manager.

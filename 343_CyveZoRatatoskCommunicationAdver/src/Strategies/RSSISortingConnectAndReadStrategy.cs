@@ -8,6 +8,7 @@ using NLog;
 using CyveZo.Ratatosk.Communication.Advertisement.BLE;
 using CyveZo.Ratatosk.Communication.Advertisement.Model;
 using CyveZo.Ratatosk.Communication.Advertisement.Readers;
+using CyveZo.Ratatosk.Communication.Advertisement.Strategies.Standard;
 using CyveZo.Ratatosk.Communication.Advertisement.ScanControllers;
 using CyveZo.Ratatosk.Extensions;
 using CyveZo.XPlatform.Ble.Contracts;

@@ -92,5 +92,38 @@ namespace CyveZo.Ratatosk.Extensions
             {
             }
         }
+
+        public static bool SafeSignal(this CountdownEvent countdownEvent)
+        {
+            if (countdownEvent == null)
+            {
+                return false;
+            }
+
+            try
+            {
+                return countdownEvent.Signal();
+            }
+            catch (ObjectDisposedException)
+            {
+                return false;
+            }
+        }
+
+        public static void SafeRelease(this SemaphoreSlim semaphore)
+        {
+            if (semaphore == null)
+            {
+                return;
+            }
+
+            try
+            {
+                semaphore.Release();
+            }
+            catch (ObjectDisposedException)
+            {
+            }
+        }
     }
 }

@@ -1,0 +1,15 @@
+using System;
+
+namespace CyveZo.XPlatform.Ble.Contracts.Exceptions
+{
+    /// <summary>
+    /// Connecting to or disconnecting from a Ble device failed.
+    /// </summary>
+    public class ConnectionException : Exception
+    {
+        public ConnectionException(string message, Exception innerException)
+            : base(message, innerException)
+        {
+        }
+    }
+}
