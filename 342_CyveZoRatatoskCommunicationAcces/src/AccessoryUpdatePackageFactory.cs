@@ -101,7 +101,7 @@ namespace CyveZo.Ratatosk.Communication.Accessories.Ble
                 throw new ArgumentNullException("versionString");
             // Only the four-part version scheme is accepted, matching the device-side check in the
             // package.
-            var dcVersion = new DcVersionParser().FromVersionString(versionString, VersionScheme.Tdi4PartVersion);
+            var dcVersion = new DcVersionParser().FromVersionString(versionString, VersionScheme.FourPart);
             return new Version(dcVersion.TdiMajorVersion, dcVersion.TdiMinorVersion, dcVersion.CdiVersion, dcVersion.FdiVersion);
         }
     }

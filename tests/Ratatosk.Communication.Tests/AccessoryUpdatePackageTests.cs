@@ -35,5 +35,17 @@ namespace Ratatosk.Communication.Tests
             Assert.Throws<ArgumentException>(() => new AccessoryUpdatePackage(new byte[0], new[] { new byte[] { 1 } }, Platform, Algo, new Version(1, 0)));
             Assert.Throws<ArgumentException>(() => new AccessoryUpdatePackage(new byte[] { 1 }, new[] { new byte[0] }, Platform, Algo, new Version(1, 0)));
         }
+    
+        [Fact]
+        public void PackageParsedFromJsonIsCheckedAgainstTheDevice()
+        {
+            const string json = "{ \"FirmwareData\": { \"FirmwareChunks\": [ { \"Data\": \"AgM=\" } ], \"FirmwareCertificate\": \"AQ==\", " +
+                                "\"HardwareConfiguration\": 0, \"AlgoPlatform\": 0, \"FirmwareVersion\": \"P6C01020305\" } }";
+
+            var package = new AccessoryUpdatePackageFactory().CreateFromJson(json);
+
+            Assert.Equal(AccessoryUpdatePackageValidationResult.ValidUpdate, package.CheckIfPackageIsValidUpdateForDevice(Device(1)));
+            Assert.Throws<InvalidOperationException>(() => new AccessoryUpdatePackageFactory().CreateFromJson("{ \"FirmwareData\": { } }"));
+        }
     }
 }
