@@ -3,7 +3,7 @@ using System;
 namespace CyveZo.XPlatform.Ble.Contracts.Exceptions
 {
     /// <summary>
-    /// A connection could not be made or kept, e.g. the two ends share no protocol version.
+    /// Connecting to or disconnecting from a Ble device failed, or the two ends share no protocol version.
     /// </summary>
     public class ConnectionException : Exception
     {
