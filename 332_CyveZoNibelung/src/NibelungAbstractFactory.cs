@@ -154,7 +154,7 @@ namespace CyveZo.Nibelung
             Container.RegisterInstance((IAirLinkProtocol)airLinkProtocol);
 
             //Register the implementation
-            Container.RegisterType<NoahLink.IAirLink, NoahLink.AirLink>();
+            Container.RegisterType<NoahLink.IAirLink, NoahLink.AirLink>(true);
 
             // Registered with false so that disposing the container does not dispose this factory
             // again from inside its own Dispose.
@@ -162,30 +162,30 @@ namespace CyveZo.Nibelung
             Container.RegisterInstance((IPerfCounterHelper)new PerfCounterHelper());
             Container.RegisterInstance((IAirLinkBusManager)new AirLinkBusManager(device.DevicePath));
 
-            Container.RegisterType<ScanReportMerger>();
-            Container.RegisterType<ICommandManager, CommandManager>();
+            Container.RegisterType<ScanReportMerger>(true);
+            Container.RegisterType<ICommandManager, CommandManager>(true);
             // One ConnectionList serves both the read and update interfaces, so updates are seen
             // by every reader.
             Container.RegisterTypes<ConnectionList>(true, typeof(IConnectionList), typeof(IConnectionListUpdater));
-            Container.RegisterType<Communication.Base.IConnectionKeySizeProvider, ConnectionKeySizeProvider>();
-            Container.RegisterType<IGattServer, GattServer>();
+            Container.RegisterType<Communication.Base.IConnectionKeySizeProvider, ConnectionKeySizeProvider>(true);
+            Container.RegisterType<IGattServer, GattServer>(true);
             Container.RegisterInstance((IBlePackageReader)new BlePackageReader());
 
-            Container.RegisterType<IAdaptiveFrequencyHoppingAlgorithm, DefaultAdaptiveFrequencyHoppingAlgorithm>();
-            Container.RegisterType<IAdaptiveFrequencyHoppingManager, AdaptiveFrequencyHoppingManager>();
-            Container.RegisterType<ISecurityManager, SecurityManager>();
-            Container.RegisterType<IDynamicChannelDispatcher, DynamicChannelDispatcher>();
-            Container.RegisterType<IIssuedCommandManager, IssuedCommandManager>();
-            Container.RegisterType<IEventManager, EventManager>();
-            Container.RegisterType<Communication.Base.L2CAP.IWaitForL2CapResponseFactory, Communication.Base.L2CAP.WaitForL2CapResponseFactory>();
-            Container.RegisterType<IAttLayer, AttLayer>();
-            Container.RegisterType<IHciLayer, HciLayer>();
-            Container.RegisterType<IGapLayer, GapLayer>();
-            Container.RegisterType<ICommunicationManager, CommunicationManager>();
-            Container.RegisterType<ICommunicator, Communicator>();
-            Container.RegisterType<IBleHostController, BleHostController>();
-            Container.RegisterType<IL2CapSignalling, L2CapSignalling>();
-            Container.RegisterType<IRemovedConnectionCache, RemovedConnectionCache>();
+            Container.RegisterType<IAdaptiveFrequencyHoppingAlgorithm, DefaultAdaptiveFrequencyHoppingAlgorithm>(true);
+            Container.RegisterType<IAdaptiveFrequencyHoppingManager, AdaptiveFrequencyHoppingManager>(true);
+            Container.RegisterType<ISecurityManager, SecurityManager>(true);
+            Container.RegisterType<IDynamicChannelDispatcher, DynamicChannelDispatcher>(true);
+            Container.RegisterType<IIssuedCommandManager, IssuedCommandManager>(true);
+            Container.RegisterType<IEventManager, EventManager>(true);
+            Container.RegisterType<Communication.Base.L2CAP.IWaitForL2CapResponseFactory, Communication.Base.L2CAP.WaitForL2CapResponseFactory>(true);
+            Container.RegisterType<IAttLayer, AttLayer>(true);
+            Container.RegisterType<IHciLayer, HciLayer>(true);
+            Container.RegisterType<IGapLayer, GapLayer>(true);
+            Container.RegisterType<ICommunicationManager, CommunicationManager>(true);
+            Container.RegisterType<ICommunicator, Communicator>(true);
+            Container.RegisterType<IBleHostController, BleHostController>(true);
+            Container.RegisterType<IL2CapSignalling, L2CapSignalling>(true);
+            Container.RegisterType<IRemovedConnectionCache, RemovedConnectionCache>(true);
             // Registered with false, unlike the other non-instance type registrations made with
             // the flag.
             Container.RegisterType<IL2CapSignallingResponseQueue, L2CapSignallingResponseQueue>(false);
@@ -202,8 +202,8 @@ namespace CyveZo.Nibelung
             // events reach every subscriber.
             Container.RegisterTypes<HciEvents>(true, typeof(IHciEvents), typeof(HciEvents), typeof(IHciEventSender));
             Container.RegisterTypes<L2CapLayer>(true, typeof(Communication.Base.L2CAP.IL2CapLayer), typeof(Communication.Base.L2CAP.IL2CapReceiver));
-            Container.RegisterType<IControllerFactory, ControllerFactory>();
-            Container.RegisterType<IConnectionFactory, ConnectionFactory>();
+            Container.RegisterType<IControllerFactory, ControllerFactory>(true);
+            Container.RegisterType<IConnectionFactory, ConnectionFactory>(true);
         }
 
         /// <summary>

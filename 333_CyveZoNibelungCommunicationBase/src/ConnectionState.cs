@@ -8,6 +8,7 @@ namespace CyveZo.Nibelung.Communication.Base
         Disconnected,
         Connected,
         Pairing,
-        Paired
+        Paired,
+        Starting
     }
 }

@@ -399,8 +399,8 @@ namespace CyveZo.Nibelung.SMP
             LeSecureConnectorDeviceProperties slaveProps)
         {
             // Out Of Bands Capabilities rule
-            if (masterProps.OobDataFlags.HasFlag(OobDataFlags.OobDataFromRemoteDevice) ||
-                slaveProps.OobDataFlags.HasFlag(OobDataFlags.OobDataFromRemoteDevice))
+            if (masterProps.OobDataFlags.HasFlag(OobDataFlags.OobAuthPresent) ||
+                slaveProps.OobDataFlags.HasFlag(OobDataFlags.OobAuthPresent))
             {
                 return KeyGenerationMethod.OutOfBand;
             }

@@ -1,4 +1,5 @@
 using System;
+using System.Runtime.ExceptionServices;
 using System.Collections.Generic;
 using System.Linq;
 using NLog;
@@ -53,7 +54,7 @@ namespace CyveZo.Nibelung.SMP
             _waitForL2CapResponseFactory = waitForL2CapResponseFactory ?? throw new ArgumentNullException(nameof(waitForL2CapResponseFactory));
             _loadBalancer = loadBalancer ?? throw new ArgumentNullException(nameof(loadBalancer));
 
-            _featureEnabled = options.AreFeaturesEnabled(FeatureFlags.SmpFeatureEnabled);
+            _featureEnabled = options.AreFeaturesEnabled(FeatureFlags.SecurityManager);
             _smpCommandResponseTimeout = options.SmpCommandResponseTimeout;
             _smpMapThrowAttExceptionMap = GetStandardSmpExceptionMappers();
             _bondingLock = new object();
@@ -145,9 +146,9 @@ namespace CyveZo.Nibelung.SMP
             }
             catch (Exception e)
             {
-                // RethrowPreserveStack keeps the original stack trace. The following throw is
+                // ExceptionDispatchInfo keeps the original stack trace. The following throw is
                 // never reached but satisfies definite-return analysis.
-                e.RethrowPreserveStack();
+                ExceptionDispatchInfo.Capture(e).Throw();
                 throw; // Required by compiler
             }
 
@@ -171,7 +172,7 @@ namespace CyveZo.Nibelung.SMP
             {
                 Logger.Debug(e, "SMP Response Exception waiting for command: {0} - {1} (SMP SendCommand)",
                                responseOpcode, e.Message);
-                e.RethrowPreserveStack();
+                ExceptionDispatchInfo.Capture(e).Throw();
                 throw; // Required by compiler
             }
             catch (Exception e)
@@ -187,7 +188,7 @@ namespace CyveZo.Nibelung.SMP
                     Logger.Debug("FindRemoveWaitResponse: {0}", r == null ? "failed" : "success");
                 }
                 
-                e.RethrowPreserveStack();
+                ExceptionDispatchInfo.Capture(e).Throw();
                 throw; // Required by compiler
             }
         }
@@ -404,7 +405,7 @@ namespace CyveZo.Nibelung.SMP
                 Logger.Warn("Connection dropped while waiting for Pairing response. Connection Handle: {0}", e.ConnectionHandle);
 
                 wfr.SignalCompleted(new SmpResponseError(
-                    new SmpDisconnectException("Connection dropped while waiting for Pairing response"), SmpErrorCode.UnspecifiedReasonError));
+                    new SmpDisconnectException("Connection dropped while waiting for Pairing response"), SmpErrorCode.UnspecifiedReason));
             }
 
             // All remaining waits for the dropped handle are cleared, so a reused handle does not
@@ -462,12 +463,12 @@ namespace CyveZo.Nibelung.SMP
                 { SmpErrorCode.PairingNotSupported, (o, c) => { throw new PairingNotSupportedException(o, c); } },
                 { SmpErrorCode.EncryptionKeySize, (o, c) => { throw new EncryptionKeySizeException(o, c); } },
                 { SmpErrorCode.CommandNotSupported, (o, c) => { throw new CommandNotSupportedException(o, c); } },
-                { SmpErrorCode.UnspecifiedReasonError, (o, c) => { throw new UnspecifiedReasonException(o, c); } },
+                { SmpErrorCode.UnspecifiedReason, (o, c) => { throw new UnspecifiedReasonException(o, c); } },
                 { SmpErrorCode.RepeatedAttempts, (o, c) => { throw new RepeatedAttemptsException(o, c); } },
                 { SmpErrorCode.InvalidParameters, (o, c) => { throw new InvalidParametersException(o, c); } },
                 { SmpErrorCode.DHKeyCheckFailed, (o, c) => { throw new DHKeyCheckFailedException(o, c); } },
                 { SmpErrorCode.NumericComparisonFailed, (o, c) => { throw new NumericComparisonFailedException(o, c); } },
-                { SmpErrorCode.CrossTransportKeyDerivationCorrectionGenerationNotAllowed, (o, c) => { throw new CrossTransportKeyDerivationGenerationException(o, c); } },
+                { SmpErrorCode.CrossTransportKeyDerivationGeneration, (o, c) => { throw new CrossTransportKeyDerivationGenerationException(o, c); } },
             };
         }
 
@@ -486,12 +487,12 @@ namespace CyveZo.Nibelung.SMP
                 case SmpErrorCode.PairingNotSupported: return new PairingNotSupportedException(o, c);
                 case SmpErrorCode.EncryptionKeySize: return new EncryptionKeySizeException(o, c);
                 case SmpErrorCode.CommandNotSupported: return new CommandNotSupportedException(o, c);
-                case SmpErrorCode.UnspecifiedReasonError: return new UnspecifiedReasonException(o, c);
+                case SmpErrorCode.UnspecifiedReason: return new UnspecifiedReasonException(o, c);
                 case SmpErrorCode.RepeatedAttempts: return new RepeatedAttemptsException(o, c);
                 case SmpErrorCode.InvalidParameters: return new InvalidParametersException(o, c);
                 case SmpErrorCode.DHKeyCheckFailed: return new DHKeyCheckFailedException(o, c);
                 case SmpErrorCode.NumericComparisonFailed: return new NumericComparisonFailedException(o, c);
-                case SmpErrorCode.CrossTransportKeyDerivationCorrectionGenerationNotAllowed: return new CrossTransportKeyDerivationGenerationException(o, c);
+                case SmpErrorCode.CrossTransportKeyDerivationGeneration: return new CrossTransportKeyDerivationGenerationException(o, c);
                 default: return new SmpErrorResponseException(o, c, errorCode);
             }
         }
@@ -504,7 +505,7 @@ namespace CyveZo.Nibelung.SMP
         /// <summary>
         /// Any failure in the action is delivered to the waiting caller instead of escaping onto
         /// the receive thread. SMP errors keep their code, and all other exceptions report
-        /// SmpErrorCode.Unknown.
+        /// SmpErrorCode.UnspecifiedReason.
         /// </summary>
         private static void InvokeActionWithErrorHandling(Action action, WaitForL2CapResponse wfr)
         {
@@ -518,7 +519,7 @@ namespace CyveZo.Nibelung.SMP
             }
             catch (Exception e)
             {
-                wfr.SignalCompleted(new SmpResponseError(e, SmpErrorCode.Unknown));
+                wfr.SignalCompleted(new SmpResponseError(e, SmpErrorCode.UnspecifiedReason));
             }
         }
         #endregion

@@ -147,11 +147,11 @@ namespace CyveZo.Nibelung.SMP
             // Which capabilities are sent depends only on whether a passcode was supplied.
             IoCapabilities ioCapabilities = parms.Passcode == null ? parms.DefaultCapabilities : parms.WithPasscodeCapabilities;
 
-            var nsc = parms.RequestBonding ? NibelungSecurityCapabilities.Bonding : 0;
+            var nsc = parms.RequestBonding ? NibelungSecurityCapabilities.RequestBonding : 0;
 
             if (parms.UseSecureConnections)
             {
-                nsc |= NibelungSecurityCapabilities.SecureConnections;
+                nsc |= NibelungSecurityCapabilities.RequestLeSecurePairing;
             }
 
             // A test override takes precedence over the passcode rule. An override of false
@@ -162,18 +162,18 @@ namespace CyveZo.Nibelung.SMP
 
                 if (parms.RequestMITMOverride == true)
                 {
-                    nsc |= NibelungSecurityCapabilities.MITM;
+                    nsc |= NibelungSecurityCapabilities.RequestMitm;
                 }
             }
             else if (parms.Passcode != null)
             {
-                nsc |= NibelungSecurityCapabilities.MITM;
+                nsc |= NibelungSecurityCapabilities.RequestMitm;
             }
 
             // Keys are offered for distribution only when there is a local IRK to send. Otherwise
             // none are offered.
-            LeKeyDistributionFormats initiatorKeyFormats = parms.Irk == null ? LeKeyDistributionFormats.None : LeKeyDistributionFormats.Master | LeKeyDistributionFormats.Slave;
-            LeKeyDistributionFormats responderKeyFormats = LeKeyDistributionFormats.Master | LeKeyDistributionFormats.Slave | LeKeyDistributionFormats.Signing;
+            LeKeyDistributionFormats initiatorKeyFormats = parms.Irk == null ? LeKeyDistributionFormats.None : LeKeyDistributionFormats.EncKey | LeKeyDistributionFormats.IdKey;
+            LeKeyDistributionFormats responderKeyFormats = LeKeyDistributionFormats.EncKey | LeKeyDistributionFormats.IdKey | LeKeyDistributionFormats.Sign;
             OobDataFlags oobDataFlags = parms.OobDataFlags;
 
             if (Logger.IsDebugEnabled)
@@ -185,7 +185,7 @@ namespace CyveZo.Nibelung.SMP
                 ControllerLogDebug("oobFlags: {0}", oobDataFlags);
             }
             // The previous state is returned here so that every exit path can restore it.
-            var previousState = SetConnectionState(ConnectionState.Bonding);
+            var previousState = SetConnectionState(ConnectionState.Pairing);
 
             try
             {
@@ -203,8 +203,8 @@ namespace CyveZo.Nibelung.SMP
 
                 // Secure connections are used only when both sides set the flag. Otherwise legacy
                 // pairing is used, even if it was requested.
-                if (nsc.HasFlag(NibelungSecurityCapabilities.SecureConnections) &&
-                    pairingResponseResult.AuthReq.HasFlag(NibelungSecurityCapabilities.SecureConnections))
+                if (nsc.HasFlag(NibelungSecurityCapabilities.RequestLeSecurePairing) &&
+                    pairingResponseResult.AuthReq.HasFlag(NibelungSecurityCapabilities.RequestLeSecurePairing))
                 {
                     var masterProps = new LeSecureConnectorDeviceProperties(
                         ioCapabilities, 
@@ -253,7 +253,7 @@ namespace CyveZo.Nibelung.SMP
 
                 // A null result means no identity could be built. The state then reverts instead
                 // of becoming Bonded.
-                SetConnectionState(result == null ? previousState : ConnectionState.Bonded);
+                SetConnectionState(result == null ? previousState : ConnectionState.Paired);
 
                 ConnectedDeviceIdentity = result;
 
@@ -312,7 +312,7 @@ namespace CyveZo.Nibelung.SMP
                 throw new InvalidOperationException("Bonding requires an LTK");
             }
 
-            if (this.IsApiLogEnabled(Logger))
+            if (Logger.IsApiLogEnabled())
             {
                 var selfOrDevice = firstTime ? "self" : "di";
 
@@ -415,20 +415,20 @@ namespace CyveZo.Nibelung.SMP
 
                     // Local keys are sent only after the peer's keys have been received. Both
                     // kinds also require a local IRK.
-                    if (keysToSend.HasFlag(LeKeyDistributionFormats.Master) && selfCdi.HasIrk)
+                    if (keysToSend.HasFlag(LeKeyDistributionFormats.EncKey) && selfCdi.HasIrk)
                     {
                         ControllerLogDebug("Sending Enc key");
-                        SendKeys(LeKeyDistributionFormats.Master, selfCdi, fakeAddress);
+                        SendKeys(LeKeyDistributionFormats.EncKey, selfCdi, fakeAddress);
                     }
                     else
                     {
                         ControllerLogDebug("No Enc key send. KeysToSend: {0}, HasIrk: {1}", keysToSend, selfCdi.HasIrk);
                     }
 
-                    if (keysToSend.HasFlag(LeKeyDistributionFormats.Slave) && selfCdi.HasIrk)
+                    if (keysToSend.HasFlag(LeKeyDistributionFormats.IdKey) && selfCdi.HasIrk)
                     {
                         ControllerLogDebug("Sending ID key");
-                        SendKeys(LeKeyDistributionFormats.Slave, selfCdi, fakeAddress);
+                        SendKeys(LeKeyDistributionFormats.IdKey, selfCdi, fakeAddress);
                     }
                     else
                     {
@@ -459,8 +459,8 @@ namespace CyveZo.Nibelung.SMP
                             peerAdd,
                             _ediv,
                             _irk,
-                            selfCdi.PairingMethod == PairingType.LeSecureConnections ? selfCdi.Ltk : _ltk,
-                            selfCdi.PairingMethod == PairingType.LeSecureConnections ? new byte[8] : _rand,
+                            selfCdi.PairingMethod == PairingType.SecureConnections ? selfCdi.Ltk : _ltk,
+                            selfCdi.PairingMethod == PairingType.SecureConnections ? new byte[8] : _rand,
                             _csrk,
                             false,
                             selfCdi.PairingMethod,
@@ -508,7 +508,7 @@ namespace CyveZo.Nibelung.SMP
                 throw new InvalidOperationException("Encryption requires an LTK");
             }
 
-            if (this.IsApiLogEnabled(Logger))
+            if (Logger.IsApiLogEnabled())
             {
                 LogApiCall("RefreshEncryption():\r\n" +
                            "Local Address : {0}\r\n" +
@@ -530,8 +530,8 @@ namespace CyveZo.Nibelung.SMP
                 if (!IsEncrypted)
                 {
                     int numOfKeysToReceive = SmpHelpers.ComputeNumberOfKeyPhaseEventsExpected(
-                        (cdi.HasIrk ? LeKeyDistributionFormats.Slave : LeKeyDistributionFormats.None) |
-                        LeKeyDistributionFormats.Master, cdi.PairingMethod);
+                        (cdi.HasIrk ? LeKeyDistributionFormats.IdKey : LeKeyDistributionFormats.None) |
+                        LeKeyDistributionFormats.EncKey, cdi.PairingMethod);
 
                     _waitForKeysEvent = new CountdownEvent(numOfKeysToReceive);
                 }
@@ -565,7 +565,7 @@ namespace CyveZo.Nibelung.SMP
             {
                 if (cdi.HasIrk)
                 {
-                    SendKeys(LeKeyDistributionFormats.Slave, cdi, fakeAddress);
+                    SendKeys(LeKeyDistributionFormats.IdKey, cdi, fakeAddress);
                 }
             }
 
@@ -692,7 +692,7 @@ namespace CyveZo.Nibelung.SMP
                         pairingVerificationMethod = PairingVerificationMethod.NumericComparison;
                         break;
                     case LeSecureConnector.KeyGenerationMethod.Passkey:
-                        pairingVerificationMethod = PairingVerificationMethod.PassKey;
+                        pairingVerificationMethod = PairingVerificationMethod.PasskeyEntry;
                         break;
                     case LeSecureConnector.KeyGenerationMethod.OutOfBand:
                         pairingVerificationMethod = PairingVerificationMethod.OutOfBand;
@@ -763,7 +763,7 @@ namespace CyveZo.Nibelung.SMP
 
             return new ConnectedDeviceIdentity(ConnectionInfo.Address, 0,
                 masterProps.Irk, longTermKey.LTK.Reverse().ToArray(), new byte[8],
-                null, true, PairingType.LeSecureConnections, pairingVerificationMethod);
+                null, true, PairingType.SecureConnections, pairingVerificationMethod);
         }
 
         private byte[] SendPairingPublicKeyRequest(byte[] publicKeyBytes)
@@ -799,7 +799,7 @@ namespace CyveZo.Nibelung.SMP
             byte[] tk = EncodeTkFromPasscode(properties.Passcode);
 
             PairingVerificationMethod pairingVerificationMethod = properties.UsingPasscode
-                ? PairingVerificationMethod.PassKey
+                ? PairingVerificationMethod.PasskeyEntry
                 : PairingVerificationMethod.NumericComparison;
 
             byte[] mrand = CryptoToolbox.GetRandomNumber(16);
@@ -840,7 +840,7 @@ namespace CyveZo.Nibelung.SMP
                 new byte[8],
                 null,
                 true,
-                PairingType.LegacyPairing,
+                PairingType.Legacy,
                 verificationMethod);
         }
 
@@ -898,7 +898,7 @@ namespace CyveZo.Nibelung.SMP
 
                 // In test mode, legacy pairing requires LTK and Rand to be received together, and
                 // IRK and identity address to be received together.
-                if (pairingMethod != PairingType.LeSecureConnections && !AreBothSetOrBothNull(_ltk, _rand))
+                if (pairingMethod != PairingType.SecureConnections && !AreBothSetOrBothNull(_ltk, _rand))
                 {
                     return false;
                 }
@@ -915,7 +915,7 @@ namespace CyveZo.Nibelung.SMP
             }
             else
             {
-                if (pairingMethod == PairingType.LeSecureConnections)
+                if (pairingMethod == PairingType.SecureConnections)
                 {
                     return true;
                 }
@@ -945,7 +945,7 @@ namespace CyveZo.Nibelung.SMP
         {
             ControllerLogDebug("SendKeys({0}, {1}, {2})", initiatorKeyFormats, cdi, localAddress);
 
-            if (initiatorKeyFormats.HasFlag(LeKeyDistributionFormats.Master))
+            if (initiatorKeyFormats.HasFlag(LeKeyDistributionFormats.EncKey))
             {
                 ControllerLogDebug("Sending EncryptionInformation");
                 _smpManager.SendCommandNoResponse(ConnectionInfo.ConnectionHandle,
@@ -956,7 +956,7 @@ namespace CyveZo.Nibelung.SMP
                     SmpOpcode.MasterIdentification, EncodingHelpers.EncodeMasterIdentification(cdi));
             }
 
-            if (initiatorKeyFormats.HasFlag(LeKeyDistributionFormats.Slave))
+            if (initiatorKeyFormats.HasFlag(LeKeyDistributionFormats.IdKey))
             {
                 if (!cdi.HasIrk)
                 {
@@ -974,7 +974,7 @@ namespace CyveZo.Nibelung.SMP
                     SmpOpcode.IdentityAddressInformation, EncodingHelpers.EncodeIdentityAddressInformation(localAddress));
             }
 
-            if (initiatorKeyFormats.HasFlag(LeKeyDistributionFormats.Signing))
+            if (initiatorKeyFormats.HasFlag(LeKeyDistributionFormats.Sign))
             {
                 if (!cdi.HasCsrk)
                 {
@@ -995,7 +995,7 @@ namespace CyveZo.Nibelung.SMP
             LeKeyDistributionFormats initiatorKeyFormats,
             LeKeyDistributionFormats responderKeyFormats)
         {
-            if (this.IsApiLogEnabled(Logger))
+            if (Logger.IsApiLogEnabled())
             {
                 LogApiCall(
                     "SendPairingRequest(): Sending Request:\r\n" +
@@ -1112,8 +1112,8 @@ namespace CyveZo.Nibelung.SMP
                     response.MaxEncryptionKeySize, maxKeySize);
             }
 
-            if (response.AuthReq.HasFlag(NibelungSecurityCapabilities.SecureConnections) &&
-                !requestedNibelungSecurityCapabilities.HasFlag(NibelungSecurityCapabilities.SecureConnections))
+            if (response.AuthReq.HasFlag(NibelungSecurityCapabilities.RequestLeSecurePairing) &&
+                !requestedNibelungSecurityCapabilities.HasFlag(NibelungSecurityCapabilities.RequestLeSecurePairing))
             {
                 ControllerLogDebug("Slave responded with LE Secure Pairing capabilities even though we didn't request it. Ignoring it!");
             }
@@ -1296,8 +1296,8 @@ namespace CyveZo.Nibelung.SMP
                 // Address-type byte: 0 maps to IdentityResolveableAddress and any other value to
                 // Public. The six address bytes are reversed.
                 AddressType addressType = packet[1] == 0
-                    ? AddressType.IdentityResolveableAddress
-                    : AddressType.Public;
+                    ? AddressType.RandomDeviceAddress
+                    : AddressType.PublicDeviceAddress;
 
                 IEnumerable<byte> addressBytes = packet.Skip(2).Take(6).Reverse();
 
@@ -1359,14 +1359,14 @@ namespace CyveZo.Nibelung.SMP
             }
 
             // The two reserved bonding bits are refused with NotSupported.
-            if (authReq.HasFlag(NibelungSecurityCapabilities.Reserved2) || authReq.HasFlag(NibelungSecurityCapabilities.Reserved3))
+            if (authReq.HasFlag(NibelungSecurityCapabilities.Reserved02) || authReq.HasFlag(NibelungSecurityCapabilities.Reserved03))
             {
                 Logger.Error("Received security request with an unhandled bonding type: 0x{0:X}", packet[1] & 0x03);
-                SendPairingFailed(SmpErrorCode.NotSupported);
+                SendPairingFailed(SmpErrorCode.PairingNotSupported);
                 return;
             }
 
-            if (ConnectionInfo.State == ConnectionState.Bonding || ConnectionInfo.State == ConnectionState.Bonded)
+            if (ConnectionInfo.State == ConnectionState.Pairing || ConnectionInfo.State == ConnectionState.Paired)
             {
                 ControllerLogDebug("Connection {0}: Already in {1} state. Ignoring Slave Security Request", ConnectionInfo.ConnectionHandle,
                     ConnectionInfo.State);
@@ -1379,7 +1379,7 @@ namespace CyveZo.Nibelung.SMP
             if (handler == null)
             {
                 ControllerLogDebug("No Security Request handler configured. Sending Pairing Failed/Pairing Not Supported response to slave");
-                SendPairingFailed(SmpErrorCode.NotSupported);
+                SendPairingFailed(SmpErrorCode.PairingNotSupported);
                 return;
             }
 
@@ -1507,8 +1507,8 @@ namespace CyveZo.Nibelung.SMP
                 { SmpOpcode.SigningInformation, SigningInformationHandler },
                 { SmpOpcode.SecurityRequest, SecurityRequestHandler },
                 { SmpOpcode.PairingPublicKey, PairingGenericDataHandler },
-                { SmpOpcode.PairingDHKeyCheck, PairingGenericDataHandler },
-                { SmpOpcode.KeyPressNotification, UnsupportedSlaveCommandHandler }
+                { SmpOpcode.PairingDhKeyCheck, PairingGenericDataHandler },
+                { SmpOpcode.PairingKeypressNotification, UnsupportedSlaveCommandHandler }
             };
         }
 

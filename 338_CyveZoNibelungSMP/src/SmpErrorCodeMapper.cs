@@ -25,7 +25,7 @@ namespace CyveZo.Nibelung.SMP
         /// </summary>
         private static readonly Dictionary<SmpErrorCode, string> ErrorCodeToMessageMap = new Dictionary<SmpErrorCode, string>
         {
-            { SmpErrorCode.Success,                        "Success"},
+            { SmpErrorCode.NoError,                        "Success"},
             { SmpErrorCode.PasskeyEntryFailed,             $"The user input of passkey failed," +
                                                                $" for example, the user canceled the operation"},
             { SmpErrorCode.OobNotAvailable,                $"The OOB data is not available"},
@@ -45,7 +45,7 @@ namespace CyveZo.Nibelung.SMP
             { SmpErrorCode.NumericComparisonFailed,        $"Indicates that the confirm values in the numeric comparison protocol do not match"},
             { SmpErrorCode.PairingInProgress,              $"Indicates that the pairing over the LE transport failed due to a Pairing Request sent" +
                                                                $" over the BR/EDR transport in process"},
-            { SmpErrorCode.CrossTransportKeyDerivationGenerationNotAllowed,
+            { SmpErrorCode.CrossTransportKeyDerivationGeneration,
                                                            $"Indicates that the BR/EDR Link Key generated on the BR/EDR transport cannot be used" +
                                                                $" to derive and distribute keys for the LE transport"},
         };

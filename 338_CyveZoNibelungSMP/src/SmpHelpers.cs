@@ -69,7 +69,7 @@ namespace CyveZo.Nibelung.SMP
             int count = 0;
 
             // The host expects a KeyPhaseStartedEvent for the IRK exchange in the response phase
-            if (responderKeyFormats.HasFlag(LeKeyDistributionFormats.IdentityInformation) &&
+            if (responderKeyFormats.HasFlag(LeKeyDistributionFormats.IdKey) &&
                 pairingType != PairingType.LinkKey)
             {
                 // Identity information counts as two phases, and is skipped entirely for LinkKey
@@ -78,14 +78,14 @@ namespace CyveZo.Nibelung.SMP
             }
 
             // The host expects a KeyPhaseStartedEvent for the SingingInformatio exchange in the response phase
-            if (responderKeyFormats.HasFlag(LeKeyDistributionFormats.SigningInformation))
+            if (responderKeyFormats.HasFlag(LeKeyDistributionFormats.Sign))
             {
                 // Signing information also counts as two phases, whatever the pairing type.
                 count += 2;
             }
 
             // The host expects a KeyPhaseStartedEvent for the LTK exchange initiated from the slave side
-            if (responderKeyFormats.HasFlag(LeKeyDistributionFormats.EncryptionInformation))
+            if (responderKeyFormats.HasFlag(LeKeyDistributionFormats.EncKey))
             {
                 // Encryption information adds one phase; no flags at all yields 0.
                 count += 1;

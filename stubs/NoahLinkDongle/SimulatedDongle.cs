@@ -20,7 +20,16 @@ namespace NoahLinkDongle
         private const byte LeMetaEvent = 0x3E;
         private const byte LeAdvertisingReportSubEvent = 0x02;
         private const byte FlashReadCommand = 0xA0;
+        private const byte SoftResetCommand = 0x70;
+        private const byte RebootCommand = 0xF5;
+        private const byte NrfVersionCommand = 0xC3;
+        private const byte HardwareVersionCommand = 0xFE;
+        private const byte FirmwareVersionCommand = 0xFF;
         private const byte Ack = 0x01;
+
+        // Firmware 2.20 of a BLE dongle, named as the stack expects ("AirLink2", zero-terminated in 10 bytes).
+        private static readonly byte[] FirmwareVersion = { 2, 20 };
+        private const string FirmwareName = "AirLink2";
 
         private readonly object _lock = new object();
         private readonly Queue<byte> _toHost = new Queue<byte>();
@@ -121,6 +130,41 @@ namespace NoahLinkDongle
                 answer.AddRange(Flash.Skip(address).Take(length));
                 lock (_lock) answer.ForEach(_toHost.Enqueue);
             }
+            else if (data.Length >= 1)
+            {
+                AnswerDongleCommand(data[0]);
+            }
+        }
+
+        /// <summary>
+        /// The dongle's own commands: reboots are acknowledged; the version queries answer
+        /// opcode, ACK, length and the values.
+        /// </summary>
+        private void AnswerDongleCommand(byte opcode)
+        {
+            var answer = new List<byte> { opcode, Ack };
+            switch (opcode)
+            {
+                case SoftResetCommand:
+                case RebootCommand:
+                    break;
+                case FirmwareVersionCommand:
+                    answer.Add(0x0A);
+                    answer.AddRange(FirmwareVersion);
+                    answer.AddRange(System.Text.Encoding.ASCII.GetBytes(FirmwareName.PadRight(10, '\0')));
+                    break;
+                case NrfVersionCommand:
+                    answer.Add(2);
+                    answer.AddRange(FirmwareVersion);
+                    break;
+                case HardwareVersionCommand:
+                    answer.AddRange(new byte[] { 1, 2 });
+                    break;
+                default:
+                    return;
+            }
+
+            lock (_lock) answer.ForEach(_toHost.Enqueue);
         }
 
         public Task WriteAsync(params byte[] data)
@@ -146,6 +190,9 @@ namespace NoahLinkDongle
             {
                 case 0x1001: // Read Local Version Information: HCI 5.0, LMP 5.0
                     parameters.AddRange(new byte[] { 0x09, 0x00, 0x00, 0x09, 0xFF, 0xFF, 0x00, 0x00 });
+                    break;
+                case 0x1002: // Read Local Supported Commands: every command
+                    parameters.AddRange(Enumerable.Repeat((byte)0xFF, 64));
                     break;
                 case 0x1009: // Read BD_ADDR
                     parameters.AddRange(Address);

@@ -218,7 +218,7 @@ namespace CyveZo.Nibelung.Communication
                 throw new HciException("ReadBluetoothControllerAddress failed: {0}", response.StatusMessage);
             }
 
-            return response.BdAddr.IsValidAddress();
+            return AddressWithoutType.IsValidAddress(response.BdAddr);
         }
 
         /// <summary>

@@ -17,6 +17,7 @@ namespace CyveZo.Nibelung.Communication.Base.SMP {
         RequestKeypress        = 0x00000020,
         Reserved01             = 0x00000040,
         Reserved02             = 0x00000080,
-        Reserved03             = 0x00000100
+        Reserved03             = 0x00000100,
+        LastReceivedPasscodeExchange = 0x00000200
     }
 }

@@ -31,7 +31,8 @@ namespace CyveZo.Nibelung.Communication.Base.SMP {
         /// Secure Connections pairing, the counterpart to Legacy; the error codes DHKeyCheckFailed
         /// and NumericComparisonFailed below only arise under this mode.
         /// </summary>
-        SecureConnections = 2
+        SecureConnections = 2,
+        LinkKey = 3
     }
 
     /// <summary>
@@ -45,7 +46,8 @@ namespace CyveZo.Nibelung.Communication.Base.SMP {
         None,
         JustWorks,
         PasskeyEntry,
-        OutOfBand
+        OutOfBand,
+        NumericComparison
     }
 
     /// <summary>

@@ -25,6 +25,7 @@ namespace CyveZo.Nibelung.HCI.Manager
         private int _signalCounter;
 
         private IntPtr[] _awaiters;
+        private WaitHandle[] _awaiterHandles;
         private bool _disposed;
 
         private static int _waitSendEventCount;
@@ -155,6 +156,7 @@ namespace CyveZo.Nibelung.HCI.Manager
             // Order matters: WaitSendEvent treats index 0 as cancellation and any other success
             // index as the semaphore. Swapping the handles would invert that meaning.
             this._awaiters = new IntPtr[] { cancellationToken.WaitHandle.SafeWaitHandle.DangerousGetHandle(), this._waitForAvailableBuffers.SafeWaitHandle.DangerousGetHandle() };
+            this._awaiterHandles = new WaitHandle[] { cancellationToken.WaitHandle, this._waitForAvailableBuffers };
         }
 
         public bool WaitSendEvent()
@@ -186,7 +188,11 @@ namespace CyveZo.Nibelung.HCI.Manager
                     // Waits up to 50 ms for either handle, so the loop runs again about 20 times a
                     // second while idle. A failed wait raises Win32Exception, which none of the
                     // catch blocks below handle.
-                    int index = WaitForMultipleObjectsWrapper(2, this._awaiters, false, 50);
+                    // Where kernel32 is not at hand, the same wait on the managed handles gives the
+                    // same indexes (258 is the timeout).
+                    int index = OperatingSystem.IsWindows()
+                        ? WaitForMultipleObjectsWrapper(2, this._awaiters, false, 50)
+                        : WaitHandle.WaitAny(this._awaiterHandles, 50);
 
                     switch (index)
                     {

@@ -13,10 +13,10 @@ namespace CyveZo.Nibelung.SMP.Domain
     internal static class EncodingHelpers
     {
         [MethodImpl(MethodImplOptions.AggressiveInlining)]
-        public static NibelungSecurityCapabilities DecodeAuthReq(byte authReq)
+        public static NibelungSecurityCapabilities DecodeAuthReq(this byte authReq)
         {
             NibelungSecurityCapabilities bonding =
-                NibelungSecurityCapabilities.NoBonding;
+                NibelungSecurityCapabilities.None;
 
             // The low two bits form one bonding value (0 to 3) rather than two independent flags,
             // so they are matched as a number, not tested bit by bit.
@@ -24,100 +24,100 @@ namespace CyveZo.Nibelung.SMP.Domain
 
             if ((authReq & 3) == 1)
             {
-                bonding = NibelungSecurityCapabilities.Bonding;
+                bonding = NibelungSecurityCapabilities.RequestBonding;
             }
 
             if (bondingValue == 2)
             {
-                bonding = NibelungSecurityCapabilities.ReservedBonding2;
+                bonding = NibelungSecurityCapabilities.ReservedBondingType01;
             }
 
             if (bondingValue == 3)
             {
-                bonding = NibelungSecurityCapabilities.ReservedBonding3;
+                bonding = NibelungSecurityCapabilities.ReservedBondingType02;
             }
 
             // Bits 2 to 7 are independent flags and are ORed onto the bonding value, so 0x0D
-            // decodes to Bonding | Mitm | LeSecureConnection.
+            // decodes to RequestBonding | RequestMitm | RequestLeSecurePairing.
             var authReq4 = (authReq & 4) == 4;
             if (authReq4)
             {
-                bonding |= NibelungSecurityCapabilities.Mitm;
+                bonding |= NibelungSecurityCapabilities.RequestMitm;
             }
 
             var authReq8 = (authReq & 8) == 8;
             if (authReq8)
             {
-                bonding |= NibelungSecurityCapabilities.LeSecureConnection;
+                bonding |= NibelungSecurityCapabilities.RequestLeSecurePairing;
             }
 
             var authReq16 = (authReq & 16) == 16;
             if (authReq16)
             {
-                bonding |= NibelungSecurityCapabilities.SimultaneousLeAndBleOverDifferentTransports;
+                bonding |= NibelungSecurityCapabilities.RequestKeypress;
             }
 
             var authReq32 = (authReq & 32) == 32;
             if (authReq32)
             {
-                bonding |= NibelungSecurityCapabilities.Reserved5;
+                bonding |= NibelungSecurityCapabilities.Reserved01;
             }
 
             var authReq64 = (authReq & 64) == 64;
             if (authReq64)
             {
-                bonding |= NibelungSecurityCapabilities.Reserved6;
+                bonding |= NibelungSecurityCapabilities.Reserved02;
             }
 
             var authReq128 = (authReq & 128) == 128;
             if (authReq128)
             {
-                bonding |= NibelungSecurityCapabilities.Ct2;
+                bonding |= NibelungSecurityCapabilities.Reserved03;
             }
 
             return bonding;
         }
 
         [MethodImpl(MethodImplOptions.AggressiveInlining)]
-        public static byte EncodeAuthReq(NibelungSecurityCapabilities capabilities)
+        public static byte EncodeAuthReq(this NibelungSecurityCapabilities capabilities)
         {
             // The bonding checks assign rather than OR, so when several bonding flags are set the
             // last match wins; all later bits are ORed in.
             byte authReq = 0;
 
-            if (capabilities.HasFlag(NibelungSecurityCapabilities.Bonding))
+            if (capabilities.HasFlag(NibelungSecurityCapabilities.RequestBonding))
             {
                 authReq = 1;
             }
-            if (capabilities.HasFlag(NibelungSecurityCapabilities.ReservedBonding2))
+            if (capabilities.HasFlag(NibelungSecurityCapabilities.ReservedBondingType01))
             {
                 authReq = 2;
             }
-            if (capabilities.HasFlag(NibelungSecurityCapabilities.ReservedBonding3))
+            if (capabilities.HasFlag(NibelungSecurityCapabilities.ReservedBondingType02))
             {
                 authReq = 3;
             }
-            if (capabilities.HasFlag(NibelungSecurityCapabilities.Mitm))
+            if (capabilities.HasFlag(NibelungSecurityCapabilities.RequestMitm))
             {
                 authReq |= 4;
             }
-            if (capabilities.HasFlag(NibelungSecurityCapabilities.LeSecureConnection))
+            if (capabilities.HasFlag(NibelungSecurityCapabilities.RequestLeSecurePairing))
             {
                 authReq |= 8;
             }
-            if (capabilities.HasFlag(NibelungSecurityCapabilities.SimultaneousLeAndBleOverDifferentTransports))
+            if (capabilities.HasFlag(NibelungSecurityCapabilities.RequestKeypress))
             {
                 authReq |= 16;
             }
-            if (capabilities.HasFlag(NibelungSecurityCapabilities.Reserved5))
+            if (capabilities.HasFlag(NibelungSecurityCapabilities.Reserved01))
             {
                 authReq |= 32;
             }
-            if (capabilities.HasFlag(NibelungSecurityCapabilities.Reserved6))
+            if (capabilities.HasFlag(NibelungSecurityCapabilities.Reserved02))
             {
                 authReq |= 64;
             }
-            if (capabilities.HasFlag(NibelungSecurityCapabilities.Ct2))
+            if (capabilities.HasFlag(NibelungSecurityCapabilities.Reserved03))
             {
                 authReq |= 128;
             }
@@ -126,7 +126,7 @@ namespace CyveZo.Nibelung.SMP.Domain
         }
 
         /// <summary>
-        /// Bits 0, 1 and 3 are the defined key kinds; every other bit decodes to a Reserved flag so
+        /// Bits 0 to 3 are the defined key kinds; every other bit decodes to a Reserved flag so
         /// it is not lost.
         /// </summary>
         [MethodImpl(MethodImplOptions.AggressiveInlining)]
@@ -136,89 +136,89 @@ namespace CyveZo.Nibelung.SMP.Domain
 
             if ((keyFormat & 1) == 1)
             {
-                kd = LeKeyDistributionFormats.EncryptionKey;
+                kd = LeKeyDistributionFormats.EncKey;
             }
 
             if ((keyFormat & 2) == 2)
             {
-                kd |= LeKeyDistributionFormats.Identifying;
+                kd |= LeKeyDistributionFormats.IdKey;
             }
 
             if ((keyFormat & 4) == 4)
             {
-                kd |= LeKeyDistributionFormats.Reserved2;
+                kd |= LeKeyDistributionFormats.Sign;
             }
 
             if ((keyFormat & 8) == 8)
             {
-                kd |= LeKeyDistributionFormats.Signing;
+                kd |= LeKeyDistributionFormats.LinkKey;
             }
 
             if ((keyFormat & 16) == 16)
             {
-                kd |= LeKeyDistributionFormats.Reserved4;
+                kd |= LeKeyDistributionFormats.Reserved00;
             }
 
             if ((keyFormat & 32) == 32)
             {
-                kd |= LeKeyDistributionFormats.Reserved5;
+                kd |= LeKeyDistributionFormats.Reserved01;
             }
 
             if ((keyFormat & 64) == 64)
             {
-                kd |= LeKeyDistributionFormats.Reserved6;
+                kd |= LeKeyDistributionFormats.Reserved02;
             }
 
             if ((keyFormat & 128) == 128)
             {
-                kd |= LeKeyDistributionFormats.Reserved7;
+                kd |= LeKeyDistributionFormats.Reserved03;
             }
 
             return kd;
         }
 
         [MethodImpl(MethodImplOptions.AggressiveInlining)]
-        public static byte EncodeKeyDistFormat(LeKeyDistributionFormats keyFormats)
+        public static byte EncodeKeyDistFormat(this LeKeyDistributionFormats keyFormats)
         {
-            // Example: EncryptionKey | Signing encodes to 1 | 8 = 0x09.
+            // Example: EncKey | LinkKey encodes to 1 | 8 = 0x09.
             byte kd = 0;
 
-            if (keyFormats.HasFlag(LeKeyDistributionFormats.EncryptionKey))
+            if (keyFormats.HasFlag(LeKeyDistributionFormats.EncKey))
             {
                 kd = 1;
             }
 
-            if (keyFormats.HasFlag(LeKeyDistributionFormats.Identifying))
+            if (keyFormats.HasFlag(LeKeyDistributionFormats.IdKey))
             {
                 kd |= 2;
             }
 
-            if (keyFormats.HasFlag(LeKeyDistributionFormats.Reserved2))
+            if (keyFormats.HasFlag(LeKeyDistributionFormats.Sign))
             {
                 kd |= 4;
             }
 
-            if (keyFormats.HasFlag(LeKeyDistributionFormats.Signing))
+            if (keyFormats.HasFlag(LeKeyDistributionFormats.LinkKey))
             {
                 kd |= 8;
             }
 
-            if (keyFormats.HasFlag(LeKeyDistributionFormats.Reserved4))
+            if (keyFormats.HasFlag(LeKeyDistributionFormats.Reserved00))
             {
                 kd |= 16;
             }
 
-            if (keyFormats.HasFlag(LeKeyDistributionFormats.Reserved5))
+            if (keyFormats.HasFlag(LeKeyDistributionFormats.Reserved01))
             {
                 kd |= 32;
             }
 
-            if (keyFormats.HasFlag(LeKeyDistributionFormats.Reserved6))
+            if (keyFormats.HasFlag(LeKeyDistributionFormats.Reserved02))
             {
                 kd |= 64;
             }
 
-            if (keyFormats.HasFlag(LeKeyDistributionFormats.Reserved7))
+            if (keyFormats.HasFlag(LeKeyDistributionFormats.Reserved03))
             {
                 kd |= 128;
             }

@@ -12,7 +12,7 @@ namespace CyveZo.Nibelung.Communication.Base.HCI.Response
         public LeCreateConnectionResponse(byte status, ConnectionHandle connectionHandle, Role role, Address peerAddress,
                                           ushort connInterval, ushort connLatency, ushort supervisionTimeout, byte masterClockAccuracy,
                                           IncomingPacketInfo packetInfo)
-            : base(CommandOpcode.LeCreateConnection, status, packetInfo, connectionHandle.Value)
+            : base(CommandOpcode.LeCreateConnection, status, packetInfo)
         {
             ConnectionHandle = connectionHandle;
             Role = role;

@@ -27,7 +27,7 @@ namespace CyveZo.Nibelung.SMP.Exceptions.Response
 
 
         public CrossTransportKeyDerivationGenerationException(SmpOpcode opCode, ConnectionHandle connectionHandle) :
-            base(opCode, connectionHandle, SmpErrorCode.CrossTransportKeyDerivationGenerationNotAllowed)
+            base(opCode, connectionHandle, SmpErrorCode.CrossTransportKeyDerivationGeneration)
         {
         }
     }
