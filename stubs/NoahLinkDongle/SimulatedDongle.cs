@@ -1,7 +1,8 @@
 // Stand-in for the NoahLink Wireless USB dongle, which can't be had here: a device the stack
 // reads and writes like the real one. Its controller answers every HCI command with a Command
 // Complete (success, with the return parameters of the commands the stack asks at start-up),
-// answers the dongle's own flash read command from a flash image, and reports the advertising a
+// answers the dongle's own flash read command and the radio's flash erase, write and read
+// vendor HCI commands on a flash image, answers its version queries, and reports the advertising a
 // test feeds it as LE Advertising Report events.
 using System;
 using System.Collections.Generic;
@@ -26,6 +27,11 @@ namespace NoahLinkDongle
         private const byte HardwareVersionCommand = 0xFE;
         private const byte FirmwareVersionCommand = 0xFF;
         private const byte Ack = 0x01;
+
+        // The dongle's vendor HCI commands for its radio's flash (opcode group 0xFE).
+        private const ushort NrfWriteCommand = 0xFE05;
+        private const ushort NrfReadCommand = 0xFE07;
+        private const ushort NrfErasePagesCommand = 0xFE09;
 
         // Firmware 2.20 of a BLE dongle, named as the stack expects ("AirLink2", zero-terminated in 10 bytes).
         private static readonly byte[] FirmwareVersion = { 2, 20 };
@@ -120,7 +126,7 @@ namespace NoahLinkDongle
 
             if (data.Length >= 4 && data[0] == HciCommandPacket)
             {
-                AnswerHciCommand((ushort)(data[1] | (data[2] << 8)));
+                AnswerHciCommand((ushort)(data[1] | (data[2] << 8)), data.Skip(4).ToArray());
             }
             else if (data.Length >= 5 && data[0] == FlashReadCommand)
             {
@@ -183,11 +189,32 @@ namespace NoahLinkDongle
 
         public void Dispose() => Close();
 
-        private void AnswerHciCommand(ushort opcode)
+        private void AnswerHciCommand(ushort opcode, byte[] command)
         {
             var parameters = new List<byte> { 1, (byte)opcode, (byte)(opcode >> 8), 0 };
             switch (opcode)
             {
+                case NrfErasePagesCommand: // address, length: the bytes become 0xFF
+                {
+                    var address = BitConverter.ToInt32(command, 0);
+                    var length = BitConverter.ToInt32(command, 4);
+                    for (var i = address; i < address + length && i < Flash.Length; i++) Flash[i] = 0xFF;
+                    break;
+                }
+                case NrfWriteCommand: // address, then the bytes
+                {
+                    var address = BitConverter.ToInt32(command, 0);
+                    Array.Copy(command, 4, Flash, address, Math.Min(command.Length - 4, Flash.Length - address));
+                    break;
+                }
+                case NrfReadCommand: // address, length: the length, then the bytes
+                {
+                    var address = BitConverter.ToInt32(command, 0);
+                    var length = command[4];
+                    parameters.Add(length);
+                    parameters.AddRange(Flash.Skip(address).Take(length));
+                    break;
+                }
                 case 0x1001: // Read Local Version Information: HCI 5.0, LMP 5.0
                     parameters.AddRange(new byte[] { 0x09, 0x00, 0x00, 0x09, 0xFF, 0xFF, 0x00, 0x00 });
                     break;

@@ -71,9 +71,7 @@ namespace CyveZo.Nibelung.Updater.Controllers
             if (_factory == null)
             {
                 var options = new NibelungOptionsBuilder()
-                    .WithL2CapSignallingMode(L2CapSignallingMode.Uninitialized) // Note: This must be kept in sync with the other projects
-                    .WithoutFeatures(FeatureFlags.HciCommandReset) // Note: This must be kept in sync with the other projects
-                    .WithFeatures(FeatureFlags.RequestAconString) // Note: This must be kept in sync with the other projects
+                    .WithL2CapSignallingMode(L2CapSignallingMode.Off) // Note: This must be kept in sync with the other projects
                     .Build();
                 _factory = NibelungAbstractFactory.Create(_device, false, options);
             }

@@ -46,12 +46,9 @@ namespace CyveZo.Nibelung.Updater.Controllers
 
             if (_factory == null)
             {
-                // The option set matches the one used by BleControllerImpl, only listed in a
-                // different order.
+                // The options match the ones used by BleControllerImpl.
                 var options = new NibelungOptionsBuilder()
-                    .WithFeatures(FeatureFlags.RequestAconString)
-                    .WithL2CapSignallingMode(L2CapSignallingMode.Uninitialized)
-                    .WithoutFeatures(FeatureFlags.HciCommandReset)
+                    .WithL2CapSignallingMode(L2CapSignallingMode.Off)
                     .Build();
                 _factory = NibelungAbstractFactory.Create(_device, false, options);
             }

@@ -207,7 +207,8 @@ namespace CyveZo.Nibelung.HCI.Manager.Event
         public void RegisterCustomHciCommand(CommandOpcode opcode, CreateFromDataHandler commandCompleteHandler)
         {
             if (opcode == null) throw new ArgumentNullException(nameof(opcode));
-            if (commandCompleteHandler == null) throw new ArgumentNullException(nameof(commandCompleteHandler));
+
+            // A null handler registers the opcode with the plain status response.
 
             lock (_registrationLock)
             {
