@@ -1,4 +1,11 @@
+using System;
+using System.Linq;
+using System.Threading;
+using System.Threading.Tasks;
 using CyveZo.Nibelung;
+using CyveZo.Nibelung.Communication.Base.HCI.Advertising;
+using CyveZo.Nibelung.GAP;
+using CyveZo.Nibelung.GAP.Domain;
 using NoahLinkDongle;
 using Xunit;
 
@@ -18,6 +25,33 @@ namespace Nibelung.Tests
 
                 Assert.True(factory.Controller.ConnectAndInitialize());
                 Assert.True(factory.Controller.IsValidBluetoothAddress());
+            }
+        }
+    
+        [Fact]
+        public void DiscoverReportsTheAdvertisingDevice()
+        {
+            var dongle = new SimulatedDongle(DongleAddress, new byte[256]);
+            using (var factory = (NibelungAbstractFactory)NibelungAbstractFactory.Create(dongle, false))
+            {
+                factory.Start();
+                Assert.True(factory.Controller.ConnectAndInitialize());
+                var config = new DiscoverConfig { LeScanInterval = 0x10, LeScanWindow = 0x10, Timeout = TimeSpan.FromSeconds(5), ScanRunningEvent = new ManualResetEvent(false),
+                                                  EventFilter = AdvertingEventTypeFilters.ConnectableUndirectedAdvertising, OnDeviceFoundCallback = report => true };
+                var advertiser = Task.Run(() =>
+                {
+                    config.ScanRunningEvent.WaitOne(TimeSpan.FromSeconds(5));
+                    dongle.ReportAdvertising(0x00, 0x01, new byte[] { 0xA1, 0xA2, 0xA3, 0xA4, 0xA5, 0xC6 },
+                                             new byte[] { 0x02, 0x01, 0x06, 0x05, 0x09, 0x48, 0x49, 0x2D, 0x31 }, -60);
+                });
+
+                var result = factory.GapLayer.Discover(config);
+                advertiser.Wait();
+
+                Assert.False(result.ScanTimeout);
+                var found = (LeAdvertisingReport)result.BleReports.Single();
+                Assert.Equal("HI-1", found.DataTypes.GetUnconnectedName());
+                Assert.Equal(-60, found.RSSI);
             }
         }
     }
