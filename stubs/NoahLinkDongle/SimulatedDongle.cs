@@ -3,7 +3,8 @@
 // Complete (success, with the return parameters of the commands the stack asks at start-up),
 // answers the dongle's own flash read command and the radio's flash erase, write and read
 // vendor HCI commands on a flash image, answers its version queries, and reports the advertising a
-// test feeds it as LE Advertising Report events.
+// test feeds it as LE Advertising Report events. A connection it makes leads to one peripheral whose
+// attribute table (filled by the test) it serves over ATT: discovery, read, write and notification.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -27,6 +28,18 @@ namespace NoahLinkDongle
         private const byte HardwareVersionCommand = 0xFE;
         private const byte FirmwareVersionCommand = 0xFF;
         private const byte Ack = 0x01;
+        private const byte HciAclDataPacket = 0x02;
+        private const byte CommandStatusEvent = 0x0F;
+        private const ushort LeCreateConnectionCommand = 0x200D;
+        private const ushort DisconnectCommand = 0x0406;
+        private const ushort ReadRemoteVersionCommand = 0x041D;
+        private const ushort ConnectionHandle = 0x0040;
+        private const ushort AttChannel = 0x0004;
+        private const ushort PrimaryServiceType = 0x2800;
+        private const ushort CharacteristicType = 0x2803;
+        private const ushort CccdType = 0x2902;
+
+        private readonly List<Attribute> _attributes = new List<Attribute>();
 
         // The dongle's vendor HCI commands for its radio's flash (opcode group 0xFE).
         private const ushort NrfWriteCommand = 0xFE05;
@@ -136,6 +149,12 @@ namespace NoahLinkDongle
                 answer.AddRange(Flash.Skip(address).Take(length));
                 lock (_lock) answer.ForEach(_toHost.Enqueue);
             }
+            else if (data.Length >= 9 && data[0] == HciAclDataPacket)
+            {
+                AnswerAttRequest(data.Skip(9).ToArray());
+                // Number Of Completed Packets: one for the connection
+                Send(HciEventPacket, 0x13, new byte[] { 1, (byte)ConnectionHandle, ConnectionHandle >> 8, 1, 0 });
+            }
             else if (data.Length >= 1)
             {
                 AnswerDongleCommand(data[0]);
@@ -191,6 +210,13 @@ namespace NoahLinkDongle
 
         private void AnswerHciCommand(ushort opcode, byte[] command)
         {
+            if (opcode == LeCreateConnectionCommand || opcode == DisconnectCommand || opcode == ReadRemoteVersionCommand)
+            {
+                Send(HciEventPacket, CommandStatusEvent, new byte[] { 0, 1, (byte)opcode, (byte)(opcode >> 8) });
+                AnswerConnectionCommand(opcode, command);
+                return;
+            }
+
             var parameters = new List<byte> { 1, (byte)opcode, (byte)(opcode >> 8), 0 };
             switch (opcode)
             {
@@ -233,6 +259,162 @@ namespace NoahLinkDongle
             }
 
             Send(HciEventPacket, CommandCompleteEvent, parameters.ToArray());
+        }
+
+        /// <summary>
+        /// Adds a primary service to the peripheral's attribute table; returns its handle.
+        /// </summary>
+        public ushort AddService(ushort uuid) => AddAttribute(PrimaryServiceType, BitConverter.GetBytes(uuid));
+
+        /// <summary>
+        /// Adds a characteristic (declaration, value and, when it can notify, its CCCD) to the
+        /// last service; returns the value handle.
+        /// </summary>
+        public ushort AddCharacteristic(ushort uuid, byte properties, byte[] value)
+        {
+            var valueHandle = (ushort)(_attributes.Count + 2);
+            AddAttribute(CharacteristicType, new[] { properties, (byte)valueHandle, (byte)(valueHandle >> 8), (byte)uuid, (byte)(uuid >> 8) });
+            AddAttribute(uuid, value);
+            if ((properties & 0x10) != 0) AddAttribute(CccdType, new byte[2]);
+            return valueHandle;
+        }
+
+        /// <summary>
+        /// The current value of an attribute of the peripheral.
+        /// </summary>
+        public byte[] GetValue(ushort handle) => _attributes[handle - 1].Value;
+
+        /// <summary>
+        /// Notifies a new value, as the peripheral does when its CCCD enables notifications.
+        /// </summary>
+        public bool Notify(ushort valueHandle, byte[] value)
+        {
+            _attributes[valueHandle - 1].Value = value;
+            var cccd = _attributes.ElementAtOrDefault(valueHandle);
+            if (cccd == null || cccd.Type != CccdType || (cccd.Value[0] & 1) == 0) return false;
+
+            SendAtt(new byte[] { 0x1B, (byte)valueHandle, (byte)(valueHandle >> 8) }.Concat(value).ToArray());
+            return true;
+        }
+
+        private ushort AddAttribute(ushort type, byte[] value)
+        {
+            _attributes.Add(new Attribute { Type = type, Value = value });
+            return (ushort)_attributes.Count;
+        }
+
+        private void AnswerConnectionCommand(ushort opcode, byte[] command)
+        {
+            var handle = new[] { (byte)ConnectionHandle, (byte)(ConnectionHandle >> 8) };
+            switch (opcode)
+            {
+                case LeCreateConnectionCommand: // LE Connection Complete: master, the peer asked for, its interval, latency and timeout
+                    var complete = new List<byte> { 0x01, 0 };
+                    complete.AddRange(handle);
+                    complete.Add(0);
+                    complete.AddRange(command.Skip(5).Take(7));
+                    complete.AddRange(command.Skip(15).Take(2));
+                    complete.AddRange(command.Skip(17).Take(4));
+                    complete.Add(0);
+                    Send(HciEventPacket, LeMetaEvent, complete.ToArray());
+                    break;
+                case ReadRemoteVersionCommand: // Bluetooth 5.0
+                    Send(HciEventPacket, 0x0C, new byte[] { 0, handle[0], handle[1], 0x09, 0xFF, 0xFF, 0, 0 });
+                    break;
+                case DisconnectCommand:
+                    Send(HciEventPacket, 0x05, new byte[] { 0, handle[0], handle[1], 0x16 });
+                    break;
+            }
+        }
+
+        /// <summary>
+        /// Answers one ATT request of the host from the attribute table; 0x0A is Attribute Not
+        /// Found.
+        /// </summary>
+        private void AnswerAttRequest(byte[] pdu)
+        {
+            if (pdu.Length == 0) return;
+
+            var opcode = pdu[0];
+            var start = pdu.Length >= 5 ? BitConverter.ToUInt16(pdu, 1) : (ushort)0;
+            var end = pdu.Length >= 5 ? Math.Min(BitConverter.ToUInt16(pdu, 3), (ushort)_attributes.Count) : (ushort)0;
+            switch (opcode)
+            {
+                case 0x02: // Exchange MTU
+                    SendAtt(new byte[] { 0x03, 23, 0 });
+                    return;
+                case 0x04: // Find Information: 16-bit uuids
+                {
+                    var found = Enumerable.Range(start, Math.Max(0, end - start + 1)).ToList();
+                    if (found.Count == 0) break;
+                    var answer = new List<byte> { 0x05, 0x01 };
+                    foreach (var h in found) answer.AddRange(new[] { (byte)h, (byte)(h >> 8), (byte)_attributes[h - 1].Type, (byte)(_attributes[h - 1].Type >> 8) });
+                    SendAtt(answer.ToArray());
+                    return;
+                }
+                case 0x08: // Read By Type: the first run of equal-length values
+                {
+                    var type = BitConverter.ToUInt16(pdu, 5);
+                    var found = Enumerable.Range(start, Math.Max(0, end - start + 1)).Where(h => _attributes[h - 1].Type == type).ToList();
+                    if (found.Count == 0) break;
+                    var length = _attributes[found[0] - 1].Value.Length;
+                    var answer = new List<byte> { 0x09, (byte)(length + 2) };
+                    foreach (var h in found.TakeWhile(h => _attributes[h - 1].Value.Length == length))
+                        answer.AddRange(new[] { (byte)h, (byte)(h >> 8) }.Concat(_attributes[h - 1].Value));
+                    SendAtt(answer.ToArray());
+                    return;
+                }
+                case 0x10: // Read By Group Type: primary services with their end handles
+                {
+                    var found = Enumerable.Range(start, Math.Max(0, end - start + 1)).Where(h => _attributes[h - 1].Type == PrimaryServiceType).ToList();
+                    if (found.Count == 0) break;
+                    var answer = new List<byte> { 0x11, 6 };
+                    foreach (var h in found)
+                    {
+                        var next = _attributes.FindIndex(h, a => a.Type == PrimaryServiceType);
+                        var groupEnd = next < 0 ? _attributes.Count : next;
+                        answer.AddRange(new[] { (byte)h, (byte)(h >> 8), (byte)groupEnd, (byte)(groupEnd >> 8) }.Concat(_attributes[h - 1].Value));
+                    }
+                    SendAtt(answer.ToArray());
+                    return;
+                }
+                case 0x0A: // Read
+                {
+                    var h = BitConverter.ToUInt16(pdu, 1);
+                    if (h < 1 || h > _attributes.Count) break;
+                    SendAtt(new byte[] { 0x0B }.Concat(_attributes[h - 1].Value).ToArray());
+                    return;
+                }
+                case 0x12: // Write Request
+                case 0x52: // Write Command
+                {
+                    var h = BitConverter.ToUInt16(pdu, 1);
+                    if (h < 1 || h > _attributes.Count) break;
+                    _attributes[h - 1].Value = pdu.Skip(3).ToArray();
+                    if (opcode == 0x12) SendAtt(new byte[] { 0x13 });
+                    return;
+                }
+                default:
+                    return;
+            }
+
+            SendAtt(new byte[] { 0x01, opcode, (byte)start, (byte)(start >> 8), 0x0A });
+        }
+
+        private void SendAtt(byte[] pdu)
+        {
+            var packet = new List<byte> { HciAclDataPacket, (byte)ConnectionHandle, (byte)(0x20 | (ConnectionHandle >> 8)) };
+            packet.AddRange(BitConverter.GetBytes((ushort)(pdu.Length + 4)));
+            packet.AddRange(BitConverter.GetBytes((ushort)pdu.Length));
+            packet.AddRange(BitConverter.GetBytes(AttChannel));
+            packet.AddRange(pdu);
+            lock (_lock) packet.ForEach(_toHost.Enqueue);
+        }
+
+        private sealed class Attribute
+        {
+            public ushort Type;
+            public byte[] Value;
         }
 
         private void Send(byte packetType, byte eventCode, byte[] parameters)
