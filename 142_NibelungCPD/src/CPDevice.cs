@@ -462,7 +462,7 @@ namespace Nibelung.CPD
         {
             if (irk != null)
             {
-                ValidationHelpers.CheckValidIrk(irk);
+                Helpers.ValidationHelpers.CheckValidIrk(irk);
             }
 
             DoInitialize(irk, -1.0);
@@ -488,7 +488,7 @@ namespace Nibelung.CPD
         {
             if (irk != null)
             {
-                ValidationHelpers.CheckValidIrk(irk);
+                Helpers.ValidationHelpers.CheckValidIrk(irk);
             }
 
             DoInitialize(irk, baseTimeMs);
@@ -1109,13 +1109,13 @@ namespace Nibelung.CPD
 
         private void SetEventMask()
         {
-            LeEventMasks mask = LeEventMasks.ConnectionComplete | LeEventMasks.AdvertisingReport | LeEventMasks.ConnectionUpdateComplete |
-                                LeEventMasks.ReadRemoteFeaturesComplete | LeEventMasks.LongTermKeyRequest | LeEventMasks.DataLengthChange;
+            LeEventMasks mask = LeEventMasks.LEConnectionCompleteEvent | LeEventMasks.LEAdvertisingReportEvent | LeEventMasks.LEConnectionUpdateCompleteEvent |
+                                LeEventMasks.LEReadRemoteUsedFeaturesCompleteEvent | LeEventMasks.LELongTermKeyRequestEvent | LeEventMasks.LEDataLengthChangeEvent;
 
             if (IsUsingIrk)
             {
                 // When using an IRK, the enhanced connection complete event is used instead of the connection complete event
-                mask = mask & ~LeEventMasks.ConnectionComplete | LeEventMasks.EnhancedConnectionComplete;
+                mask = mask & ~LeEventMasks.LEConnectionCompleteEvent | LeEventMasks.LEEnhancedConnectionCompleteEvent;
             }
 
             _controller.Hci.LeSetEventMask(mask);

@@ -123,7 +123,7 @@ namespace Nibelung.CPD
             {
                 // ReSharper disable once UnusedVariable
                 const bool wait = true;
-                horn2Updater.RunHorn2ToHorn2Updater(wait);
+                horn2Updater.RunHorn2ToHorn2Updater(wait, false);
             }
             catch (Exception exception)
             {

@@ -35,7 +35,7 @@ namespace Nibelung.CPD
 
         public void SetLedsOff()
         {
-            SetLeds(LedPattern.Off, LedPattern.Off);
+            SetLeds(LedPattern.None, LedPattern.None);
         }
     }
 }

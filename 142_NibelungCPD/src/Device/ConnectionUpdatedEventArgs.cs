@@ -22,8 +22,8 @@ namespace Nibelung.CPD.Device
 
             // Converts 1.25 ms units to milliseconds with truncation, for example 6 units gives 7
             // ms.
-            Interval = (ushort)(args.Interval * 1.25);
-            Latency = args.Latency;
+            Interval = (ushort)(args.ConnectionInterval * 1.25);
+            Latency = args.ConnectionLatency;
             // Converts 10 ms units to milliseconds, so 50 becomes 500 ms.
             SupervisionTimeout = (ushort)(args.SupervisionTimeout * 10);
         }

@@ -96,7 +96,7 @@ namespace Nibelung.CPD.Device
                                     ? connectedDeviceIdentity.Ltk.ToArray()
                                     : null;
 
-            var rand = (connectedDeviceIdentity.HasRand && connectedDeviceIdentity.PairingMethod == PairingType.LEGACY)
+            var rand = (connectedDeviceIdentity.HasRand && connectedDeviceIdentity.PairingMethod == PairingType.Legacy)
                                     ? connectedDeviceIdentity.Rand.ToArray()
                                     : null;
 

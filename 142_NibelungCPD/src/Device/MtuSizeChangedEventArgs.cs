@@ -26,9 +26,9 @@ namespace Nibelung.CPD.Device
 
             MtuSize = nibelungEventData.MtuSize;
             OldMtuSize = nibelungEventData.OldMtuSize;
-            Origin = nibelungEventData.Origin == CyveZo.Nibelung.Communication.Base.ATT.MtuSizeChangeOrigin.LocalDevice
-                                                    ? MtuSizeChangeOrigin.LocalDevice
-                                                    : MtuSizeChangeOrigin.RemoteDevice;
+            Origin = nibelungEventData.Origin == CyveZo.Nibelung.Communication.Base.ATT.MtuSizeChangeOrigin.Master
+                                                    ? MtuSizeChangeOrigin.Master
+                                                    : MtuSizeChangeOrigin.Slave;
         }
 
         public override string ToString() => $"MtuSize: {MtuSize} (was {OldMtuSize}), Origin: {Origin}";

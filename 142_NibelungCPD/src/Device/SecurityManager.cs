@@ -212,13 +212,13 @@ namespace Nibelung.CPD.Device
 
             var deviceIdentity = connection.GetSmpController().PerformBonding(parms);
 
-            // A null result or an Unknown pairing type leaves PairingMethod at its earlier value.
-            // Every type other than JustWorks counts as passkey entry.
-            if (deviceIdentity != null && deviceIdentity.PairingMethod != CyveZo.Nibelung.Communication.Base.SMP.PairingType.Unknown)
+            // A null result or no pairing type leaves PairingMethod at its earlier value.
+            // Every type other than Legacy counts as Secure Connections.
+            if (deviceIdentity != null && deviceIdentity.PairingMethod != CyveZo.Nibelung.Communication.Base.SMP.PairingType.None)
             {
-                PairingMethod = deviceIdentity.PairingMethod == CyveZo.Nibelung.Communication.Base.SMP.PairingType.JustWorks
-                    ? PairingMethod.JustWorks
-                    : PairingMethod.PassKeyEntry;
+                PairingMethod = deviceIdentity.PairingMethod == CyveZo.Nibelung.Communication.Base.SMP.PairingType.Legacy
+                    ? PairingMethod.Legacy
+                    : PairingMethod.SecureConnections;
             }
             Logger.Debug("Pairing method used: {0}", PairingMethod);
 
@@ -256,7 +256,7 @@ namespace Nibelung.CPD.Device
                                 deviceIdentity.HasRand ? deviceIdentity.Rand : null,
                                 deviceIdentity.HasCsrk ? deviceIdentity.Csrk : null,
                                 false,
-                                PairingType.Unknown,
+                                PairingType.None,
                                 PairingVerificationMethod.None);
         }
 
@@ -334,8 +334,8 @@ namespace Nibelung.CPD.Device
 
             Connection.GetSmpController().BondWithKnownDevice(
                 ci,
-                LeKeyDistributionFormats.DividedKeyValue, 
-                LeKeyDistributionFormats.DividedKeyValue,
+                LeKeyDistributionFormats.EncKey, 
+                LeKeyDistributionFormats.EncKey,
                 DeviceIdentity.FakeAddress, 
                 false,
                 SecurityTestSettings.DoStartEncryption,
@@ -382,9 +382,9 @@ namespace Nibelung.CPD.Device
 
             return Address.FromAddress(
                 DeviceIdentity.Address,
-                DeviceIdentity.Address.AddressType == AddressType.Public
-                    ? AddressType.PublicIdentity
-                    : AddressType.StaticRandomIdentity
+                DeviceIdentity.Address.AddressType == AddressType.PublicDeviceAddress
+                    ? AddressType.PublicIdentityAddress
+                    : AddressType.RandomIdentityAddress
             );
         }
 

@@ -16,28 +16,28 @@ namespace Nibelung.CPD.Helpers
     internal static class Mappers
     {
         // Map to NL's Nibelung.Domain.AddressType enum
-        public static AddressType MapBleAddressType(BleAddressType bleAddressType)
+        public static AddressType MapBleAddressType(this BleAddressType bleAddressType)
         {
             switch (bleAddressType)
             {
-                case BleAddressType.PublicDeviceAddress:        return AddressType.Public;
-                case BleAddressType.PublicIdentityAddress:      return AddressType.PublicIdentity;
-                case BleAddressType.RandomDeviceAddress:        return AddressType.Random;
-                case BleAddressType.RandomIdentityAddress:      return AddressType.RandomIdentity;
+                case BleAddressType.PublicDeviceAddress:        return AddressType.PublicDeviceAddress;
+                case BleAddressType.PublicIdentityAddress:      return AddressType.PublicIdentityAddress;
+                case BleAddressType.RandomDeviceAddress:        return AddressType.RandomDeviceAddress;
+                case BleAddressType.RandomIdentityAddress:      return AddressType.RandomIdentityAddress;
                 default:
                     throw new InvalidOperationException($"Unknown address type: {bleAddressType}");
             }
         }
 
         // Map from NL's Nibelung.Domain.AddressType enum
-        public static BleAddressType MapAddressType(AddressType addressType)
+        public static BleAddressType MapAddressType(this AddressType addressType)
         {
             switch (addressType)
             {
-                case AddressType.Public:                    return BleAddressType.PublicDeviceAddress;
-                case AddressType.PublicIdentity:            return BleAddressType.PublicIdentityAddress;
-                case AddressType.Random:                    return BleAddressType.RandomDeviceAddress;
-                case AddressType.RandomIdentity:            return BleAddressType.RandomIdentityAddress;
+                case AddressType.PublicDeviceAddress:                    return BleAddressType.PublicDeviceAddress;
+                case AddressType.PublicIdentityAddress:            return BleAddressType.PublicIdentityAddress;
+                case AddressType.RandomDeviceAddress:                    return BleAddressType.RandomDeviceAddress;
+                case AddressType.RandomIdentityAddress:            return BleAddressType.RandomIdentityAddress;
                 default:
                     throw new InvalidOperationException($"Unknown address type: {addressType}");
             }
@@ -47,7 +47,7 @@ namespace Nibelung.CPD.Helpers
         /// With report merging, a scan response also carries ADV_IND, because it arrives merged
         /// with its advertisement.
         /// </summary>
-        public static AdvertisementTypes MapAdvertisementType(AdvertisingEventType eventType, bool scanReportMergingOn)
+        public static AdvertisementTypes MapAdvertisementType(this AdvertisingEventType eventType, bool scanReportMergingOn)
         {
             switch (eventType)
             {

@@ -193,7 +193,7 @@ namespace Nibelung.CPD.Internal
             _defaultCapabilities = IoCapabilities.NoInputNoOutput;
             _withPasscodeCapabilities = IoCapabilities.DisplayOnly;
 			_requestBonding = true;
-            _oobDataFlags = OobDataFlags.None;
+            _oobDataFlags = OobDataFlags.OobAuthNotPresent;
             _requestMITMOverride = null;
             _enableAllDescriptors = false;
             _doStartEncryption = true;

@@ -48,7 +48,7 @@ namespace Nibelung.CPD.Device.COC
                     return CoCReceiveStatus.Success;
                 case DynamicChannelReceivedStatus.DataTooBig:
                     return CoCReceiveStatus.DataTooBig;
-                case DynamicChannelReceivedStatus.OutOfCredits:
+                case DynamicChannelReceivedStatus.OutOfReceiverCredits:
                     return CoCReceiveStatus.OutOfReceiverCredits;
                 default:
                     throw new ArgumentOutOfRangeException(nameof(nibelungStatus), nibelungStatus, null);

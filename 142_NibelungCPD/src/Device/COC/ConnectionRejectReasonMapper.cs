@@ -16,27 +16,27 @@ namespace Nibelung.CPD.Device.COC
             {
                 // Success maps to None, so a successful result can be passed here without
                 // throwing.
-                case LeCreditBasedConnectionResult.ConnectionSuccesful:
+                case LeCreditBasedConnectionResult.Success:
                     return ConnectionRejectReason.None;
-                case LeCreditBasedConnectionResult.ConnectionRefusedLePsmnotSupported:
+                case LeCreditBasedConnectionResult.LePsmNotSupported:
                     return ConnectionRejectReason.LePsmNotSupported;
-                case LeCreditBasedConnectionResult.ConnectionRefusedNoResourcesAvailable:
+                case LeCreditBasedConnectionResult.NoResourcesAvailable:
                     return ConnectionRejectReason.NoResourcesAvailable;
-                case LeCreditBasedConnectionResult.ConnectionRefusedInsufficientAuthentication:
+                case LeCreditBasedConnectionResult.InsufficientAuthentication:
                     return ConnectionRejectReason.InsufficientAuthentication;
-                case LeCreditBasedConnectionResult.ConnectionRefusedInsufficientAuthorization:
+                case LeCreditBasedConnectionResult.InsufficientAuthorization:
                     return ConnectionRejectReason.InsufficientAuthorization;
-                case LeCreditBasedConnectionResult.ConnectionRefusedInsufficientEncKeySize:
+                case LeCreditBasedConnectionResult.InsufficientEncryptionKeySize:
                     return ConnectionRejectReason.InsufficientEncryptionKeySize;
-                case LeCreditBasedConnectionResult.ConnectionRefusedInsufficientEncryption:
+                case LeCreditBasedConnectionResult.InsufficientEncryption:
                     return ConnectionRejectReason.InsufficientEncryption;
-                case LeCreditBasedConnectionResult.ConnectionRefusedInvalidSouceCid:
+                case LeCreditBasedConnectionResult.InvalidSourceCid:
                     return ConnectionRejectReason.InvalidSourceCid;
-                case LeCreditBasedConnectionResult.ConnectionRefusedSouceCidAlreadyAllocated:
+                case LeCreditBasedConnectionResult.SourceCidAlreadyAllocated:
                     return ConnectionRejectReason.SourceCidAlreadyAllocated;
-                case LeCreditBasedConnectionResult.ConnectionRefusedUnacceptableParameters:
+                case LeCreditBasedConnectionResult.UnacceptableParameters:
                     return ConnectionRejectReason.UnacceptableParameters;
-                case LeCreditBasedConnectionResult.LECreditBasedConnectionReqCommandRejected:
+                case LeCreditBasedConnectionResult.CommandRejected:
                     return ConnectionRejectReason.CommandRejected;
             }
             throw new ArgumentOutOfRangeException(nameof(result), result, "Unknown LeCreditBasedConnectionResult value");
@@ -52,27 +52,27 @@ namespace Nibelung.CPD.Device.COC
             switch (reason)
             {
                 case ConnectionRejectReason.None:
-                    return LeCreditBasedConnectionResult.ConnectionSuccesful;
+                    return LeCreditBasedConnectionResult.Success;
                 case ConnectionRejectReason.LePsmNotSupported:
-                    return LeCreditBasedConnectionResult.ConnectionRefusedLePsmnotSupported;
+                    return LeCreditBasedConnectionResult.LePsmNotSupported;
                 case ConnectionRejectReason.NoResourcesAvailable:
-                    return LeCreditBasedConnectionResult.ConnectionRefusedNoResourcesAvailable;
+                    return LeCreditBasedConnectionResult.NoResourcesAvailable;
                 case ConnectionRejectReason.InsufficientAuthentication:
-                    return LeCreditBasedConnectionResult.ConnectionRefusedInsufficientAuthentication;
+                    return LeCreditBasedConnectionResult.InsufficientAuthentication;
                 case ConnectionRejectReason.InsufficientAuthorization:
-                    return LeCreditBasedConnectionResult.ConnectionRefusedInsufficientAuthorization;
+                    return LeCreditBasedConnectionResult.InsufficientAuthorization;
                 case ConnectionRejectReason.InsufficientEncryptionKeySize:
-                    return LeCreditBasedConnectionResult.ConnectionRefusedInsufficientEncKeySize;
+                    return LeCreditBasedConnectionResult.InsufficientEncryptionKeySize;
                 case ConnectionRejectReason.InsufficientEncryption:
-                    return LeCreditBasedConnectionResult.ConnectionRefusedInsufficientEncryption;
+                    return LeCreditBasedConnectionResult.InsufficientEncryption;
                 case ConnectionRejectReason.InvalidSourceCid:
-                    return LeCreditBasedConnectionResult.ConnectionRefusedInvalidSouceCid;
+                    return LeCreditBasedConnectionResult.InvalidSourceCid;
                 case ConnectionRejectReason.SourceCidAlreadyAllocated:
-                    return LeCreditBasedConnectionResult.ConnectionRefusedSouceCidAlreadyAllocated;
+                    return LeCreditBasedConnectionResult.SourceCidAlreadyAllocated;
                 case ConnectionRejectReason.UnacceptableParameters:
-                    return LeCreditBasedConnectionResult.ConnectionRefusedUnacceptableParameters;
+                    return LeCreditBasedConnectionResult.UnacceptableParameters;
                 case ConnectionRejectReason.CommandRejected:
-                    return LeCreditBasedConnectionResult.ConnectionRefusedNoResourcesAvailable;
+                    return LeCreditBasedConnectionResult.NoResourcesAvailable;
             }
             throw new ArgumentOutOfRangeException(nameof(reason), reason, "Unknown ConnectionRejectReason value");
         }

@@ -9,7 +9,7 @@ namespace CyveZo.Nibelung.Communication.Base.HCI.Response
         {
             Status = status;
             FailPhase = failPhase;
-            ConnectResponse = connectResponse;
+            Response = connectResponse;
             Connection = connection;
         }
 
@@ -17,7 +17,7 @@ namespace CyveZo.Nibelung.Communication.Base.HCI.Response
 
         public ConnectFailPhase FailPhase { get; }
 
-        public LeCreateConnectionResponse ConnectResponse { get; }
+        public LeCreateConnectionResponse Response { get; }
 
         public IConnection Connection { get; }
 

@@ -138,6 +138,12 @@ namespace CyveZo.Nibelung.HCI.Manager.Event
                 case HciLeMetaEvent.LeMetaConnectionComplete:
                     _commandManager.FindAndSignalPendingCommand(CommandOpcode.LeCreateConnection, LeCreateConnectionResponse.CreateFromData(eventData, 1, packetInfo));
                     break;
+                case HciLeMetaEvent.LeMetaEnhancedConnectionCompleteEvent:
+                    // The local and the peer resolvable private address (12 bytes) lie between the
+                    // peer address and the interval; without them it reads as a Connection Complete.
+                    var connectionComplete = eventData.Take(12).Concat(eventData.Skip(24)).ToArray();
+                    _commandManager.FindAndSignalPendingCommand(CommandOpcode.LeCreateConnection, LeCreateConnectionResponse.CreateFromData(connectionComplete, 1, packetInfo));
+                    break;
                 case HciLeMetaEvent.LeMetaAdvertisingReport:
                     if (_hciEventSender.OnAdvertisingReportsReceivedEventEnabled)
                     {
