@@ -34,6 +34,7 @@ namespace NoahLinkDongle
         private const ushort DisconnectCommand = 0x0406;
         private const ushort ReadRemoteVersionCommand = 0x041D;
         private const ushort ConnectionHandle = 0x0040;
+        private static readonly TimeSpan ConnectionEvent = TimeSpan.FromMilliseconds(10);
         private const ushort AttChannel = 0x0004;
         private const ushort PrimaryServiceType = 0x2800;
         private const ushort CharacteristicType = 0x2803;
@@ -151,9 +152,9 @@ namespace NoahLinkDongle
             }
             else if (data.Length >= 9 && data[0] == HciAclDataPacket)
             {
-                AnswerAttRequest(data.Skip(9).ToArray());
-                // Number Of Completed Packets: one for the connection
+                // Number Of Completed Packets: the packet went out before the peer answers it
                 Send(HciEventPacket, 0x13, new byte[] { 1, (byte)ConnectionHandle, ConnectionHandle >> 8, 1, 0 });
+                AnswerAttRequest(data.Skip(9).ToArray());
             }
             else if (data.Length >= 1)
             {
@@ -408,7 +409,9 @@ namespace NoahLinkDongle
             packet.AddRange(BitConverter.GetBytes((ushort)pdu.Length));
             packet.AddRange(BitConverter.GetBytes(AttChannel));
             packet.AddRange(pdu);
-            lock (_lock) packet.ForEach(_toHost.Enqueue);
+            // The peer's answer comes over the air one connection event later, after the host has
+            // seen its request leave.
+            Task.Delay(ConnectionEvent).ContinueWith(_ => { lock (_lock) packet.ForEach(_toHost.Enqueue); });
         }
 
         private sealed class Attribute
