@@ -1,5 +1,7 @@
 using System.Linq;
+using CyveZo.Nibelung.Communication.Base.SMP;
 using CyveZo.Nibelung.SMP;
+using CyveZo.Nibelung.SMP.Domain;
 using Xunit;
 
 namespace Nibelung.Tests
@@ -27,6 +29,15 @@ namespace Nibelung.Tests
             var stk = CryptoToolbox.S1(new byte[16], Le("000F0E0D0C0B0A091122334455667788"), Le("010203040506070899AABBCCDDEEFF00"));
 
             Assert.Equal(Le("9A1FE1F0E8B0F49B5B4216AE796DA062"), stk);
+        }
+
+        [Fact]
+        public void PairingRequestFieldsCarryTheSpecificationBits()
+        {
+            Assert.Equal(0x07, (LeKeyDistributionFormats.EncKey | LeKeyDistributionFormats.IdKey | LeKeyDistributionFormats.Sign).EncodeKeyDistFormat());
+            Assert.Equal(LeKeyDistributionFormats.EncKey | LeKeyDistributionFormats.LinkKey, EncodingHelpers.DecodeKeyDistFormat(0x09));
+            Assert.Equal(NibelungSecurityCapabilities.RequestBonding | NibelungSecurityCapabilities.RequestMitm | NibelungSecurityCapabilities.RequestLeSecurePairing,
+                         ((byte)0x0D).DecodeAuthReq());
         }
     }
 }
