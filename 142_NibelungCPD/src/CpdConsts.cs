@@ -37,9 +37,9 @@ namespace Nibelung.CPD
             /// <summary>
             /// Used in place of FilterPolicy when only white-listed devices should be reported.
             /// </summary>
-            public static readonly FilterPolicy FilterPolicyWithWhiteList = FilterPolicy.WhiteListOnly;
+            public static readonly FilterPolicy FilterPolicyWithWhiteList = FilterPolicy.AcceptOnlyWhiteList;
 
-            public static readonly AdvertingEventTypeFilters AdvertingEventTypeFilters = AdvertingEventTypeFilters.AllKnownAdvertisings;
+            public static readonly AdvertingEventTypeFilters AdvertingEventTypeFilters = AdvertingEventTypeFilters.All;
         }
 
         public static class ConnectionOrientedChannels

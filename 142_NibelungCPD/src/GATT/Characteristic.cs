@@ -138,7 +138,7 @@ namespace Nibelung.CPD.GATT
         /// <inheritdoc />
         public CharProperties Properties
         {
-            get { return _gattCharacteristic.Properties; }
+            get { return (CharProperties)_gattCharacteristic.Properties; }
         }
 
         /// <inheritdoc />
