@@ -7,6 +7,7 @@ using System.Linq;
 using System.Reflection;
 using MathNet.Numerics.LinearAlgebra;
 using CyveZo.Algorithm.Core;
+using CyveZo.Algorithm.Core.Filter;
 using CyveZo.Algorithm.Core.Extensions;
 using CyveZo.Algorithm.Dooku3.ShapingFilter;
 using CyveZo.Ratatosk;
@@ -229,12 +230,12 @@ namespace CyveZo.Algorithm.Dooku3
         [PropertyValidator("DfsInitializationMlsSequenceLength")]
         public static void ValidateMlsSequenceLength(short dfsInitializationMlsSequenceLength)
         {
-            // Only lengths listed in Mls.PossibleMlsSequence are accepted; the error lists the
+            // Only lengths listed in MaximumLengthSequence.PossibleMlsSequence are accepted; the error lists the
             // allowed ones.
-            if (Mls.PossibleMlsSequence.Any(s => s == dfsInitializationMlsSequenceLength))
+            if (MaximumLengthSequence.PossibleMlsSequence.Any(s => s == dfsInitializationMlsSequenceLength))
                 return;
 
-            var possible = Mls.PossibleMlsSequence.Select(c => c.ToString(CultureInfo.InvariantCulture)).Aggregate((workingSentence, next) => workingSentence + "," + next);
+            var possible = MaximumLengthSequence.PossibleMlsSequence.Select(c => c.ToString(CultureInfo.InvariantCulture)).Aggregate((workingSentence, next) => workingSentence + "," + next);
             throw new PropertyValidationException($"The MlsSequenceLength is not possible, the possible length is only [{possible}]");
         }
 

@@ -4,6 +4,7 @@ using System.Collections.Generic;
 using System.Globalization;
 using System.Linq;
 using System.Reflection;
+using CyveZo.Algorithm.Core.Filter;
 using static MathNet.Numerics.LinearAlgebra.Matlab;
 using static CyveZo.Algorithm.Dooku3.ExtendedPrecisionConverters;
 using matlabslice = MathNet.Numerics.LinearAlgebra.slice;

@@ -4,6 +4,8 @@ using System.Globalization;
 using System.IO;
 using System.Linq;
 using MathNet.Numerics.LinearAlgebra;
+using CyveZo.Algorithm.Core;
+using CyveZo.Algorithm.Core.LinearAlgebra;
 
 namespace CyveZo.Algorithm.Dooku3
 {
@@ -173,7 +175,7 @@ namespace CyveZo.Algorithm.Dooku3
             base.Write(variable, v);
         }
 
-        public override void Write(string variable, FilterCoefficients v)
+        public override void Write(string variable, Core.Filter.FilterCoefficients v)
         {
             if (Logger.IsDebugEnabled)
             {

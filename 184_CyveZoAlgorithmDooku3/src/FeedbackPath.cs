@@ -1,4 +1,5 @@
 using MathNet.Numerics.LinearAlgebra;
+using CyveZo.Algorithm.Core.Filter;
 
 namespace CyveZo.Algorithm.Dooku3
 {
@@ -13,7 +14,7 @@ namespace CyveZo.Algorithm.Dooku3
         public FeedbackPath(int nMls)
         {
             _nMls = nMls;
-            _mls = Mls.GetMls(nMls); 
+            _mls = MaximumLengthSequence.GetMaximumLengthSequence(nMls); 
         }
 
         /// <summary>

@@ -14,6 +14,8 @@ namespace CyveZo.Algorithm.Dooku3
         TypeTeleCoil = 5,
         TypeAocc = 6,
         TypeOmniAndAocc = 7,
-        TypeDualAndAocc = 8
+        TypeDualAndAocc = 8,
+        OneStaticBeam = 9,
+        BdAndFdModel = 10
     }
 }

@@ -2,6 +2,7 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
+using System.Linq;
 
 namespace MathNet.Numerics.LinearAlgebra
 {
@@ -22,6 +23,12 @@ namespace MathNet.Numerics.LinearAlgebra
             get => _data[index];
             set => _data[index] = value;
         }
+
+        public int CountTrue => _data.Count(b => b);
+
+        public static BoolVector operator &(BoolVector a, BoolVector b) => new BoolVector(a.Zip(b, (x, y) => x && y).ToArray());
+        public static BoolVector operator |(BoolVector a, BoolVector b) => new BoolVector(a.Zip(b, (x, y) => x || y).ToArray());
+        public static BoolVector operator !(BoolVector a) => new BoolVector(a.Select(x => !x).ToArray());
 
         public IEnumerator<bool> GetEnumerator() => ((IEnumerable<bool>)_data).GetEnumerator();
         IEnumerator IEnumerable.GetEnumerator() => GetEnumerator();

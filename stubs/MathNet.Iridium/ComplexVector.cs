@@ -29,6 +29,39 @@ namespace MathNet.Numerics.LinearAlgebra
             set => _data[index] = value;
         }
 
+        public ComplexVector this[int[] indexes]
+        {
+            get => new ComplexVector(indexes.Select(n => _data[n]).ToArray());
+            set
+            {
+                for (var n = 0; n < indexes.Length; n++)
+                {
+                    _data[indexes[n]] = value[n];
+                }
+            }
+        }
+
+        /// <summary>The real parts.</summary>
+        public Vector Real() => new Vector(_data.Real());
+
+        public static ComplexVector operator +(ComplexVector a, ComplexVector b) => new ComplexVector(a._data + b._data);
+        public static ComplexVector operator -(ComplexVector a, ComplexVector b) => new ComplexVector(a._data - b._data);
+        public static ComplexVector operator -(ComplexVector a) => new ComplexVector(-a._data);
+        public static ComplexVector operator *(ComplexVector a, double b) => new ComplexVector(a._data * b);
+        public static ComplexVector operator *(double a, ComplexVector b) => new ComplexVector(b._data * a);
+
+        /// <summary>Element by element product, as MATLAB's .*</summary>
+        public static ComplexVector operator *(ComplexVector a, ComplexVector b) => new ComplexVector(a._data.PointwiseMultiply(b._data));
+        public static ComplexVector operator *(ComplexVector a, Vector b) => a * ToComplex(b);
+        public static ComplexVector operator *(Vector a, ComplexVector b) => ToComplex(a) * b;
+
+        /// <summary>Element by element quotient, as MATLAB's ./</summary>
+        public static ComplexVector operator /(ComplexVector a, ComplexVector b) => new ComplexVector(a._data.PointwiseDivide(b._data));
+        public static ComplexVector operator /(ComplexVector a, Vector b) => a / ToComplex(b);
+        public static ComplexVector operator /(ComplexVector a, double b) => new ComplexVector(a._data / b);
+
+        private static ComplexVector ToComplex(Vector v) => new ComplexVector(v.Select(x => new System.Numerics.Complex(x, 0)).ToArray());
+
         public static ComplexVector Zeros(int length) => new ComplexVector(length);
 
         public System.Numerics.Complex[] CopyToArray() => _data.ToArray();

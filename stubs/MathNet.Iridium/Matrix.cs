@@ -17,6 +17,8 @@ namespace MathNet.Numerics.LinearAlgebra
             _data = data;
         }
 
+        internal Matrix<double> Data => _data;
+
         public int RowCount => _data.RowCount;
 
         public int ColumnCount => _data.ColumnCount;
@@ -53,6 +55,17 @@ namespace MathNet.Numerics.LinearAlgebra
                 .ToArray();
             return new Matrix(Matrix<double>.Build.DenseOfRowArrays(rows));
         }
+
+        public CholeskyDecomposition CholeskyDecomposition => new CholeskyDecomposition(this);
+
+        /// <summary>The 2-norm, the largest singular value.</summary>
+        public double Norm2() => _data.L2Norm();
+
+        public static Matrix operator +(Matrix a, Matrix b) => new Matrix(a._data + b._data);
+        public static Matrix operator -(Matrix a, Matrix b) => new Matrix(a._data - b._data);
+        public static Matrix operator *(Matrix a, double b) => new Matrix(a._data * b);
+        public static Matrix operator *(double a, Matrix b) => new Matrix(b._data * a);
+        public static Matrix operator *(Matrix a, Matrix b) => new Matrix(a._data * b._data);
 
         public override string ToString() => ToMatlabString();
     }

@@ -19,13 +19,15 @@ namespace MathNet.Numerics.LinearAlgebra
     [Serializable]
     public class Vector : IVector<double>, IList<double>
     {
-        private readonly Vector<double> _data;
+        private Vector<double> _data;
 
         public Vector(int length) : this(Vector<double>.Build.Dense(length)) { }
 
         public Vector(int length, double value) : this(Vector<double>.Build.Dense(length, value)) { }
 
         public Vector(double[] values) : this(Vector<double>.Build.DenseOfArray((double[])values.Clone())) { }
+
+        public Vector(IVector<double> values) : this(Vector<double>.Build.DenseOfEnumerable(values)) { }
 
         internal Vector(Vector<double> data)
         {
@@ -54,6 +56,48 @@ namespace MathNet.Numerics.LinearAlgebra
                 }
             }
         }
+
+        public Vector this[int[] indexes]
+        {
+            get => new Vector(indexes.Select(n => _data[n]).ToArray());
+            set
+            {
+                for (var n = 0; n < indexes.Length; n++)
+                {
+                    _data[indexes[n]] = value[n];
+                }
+            }
+        }
+
+        /// <summary>Sets the elements where the mask is true.</summary>
+        public double this[BoolVector mask]
+        {
+            set
+            {
+                for (var n = 0; n < mask.Length; n++)
+                {
+                    if (mask[n])
+                    {
+                        _data[n] = value;
+                    }
+                }
+            }
+        }
+
+        /// <summary>Changes the length, new elements taking the value given.</summary>
+        public void resize(int length, double value)
+        {
+            var old = _data.ToArray();
+            var resized = Vector<double>.Build.Dense(length, value);
+            for (var n = 0; n < Math.Min(length, old.Length); n++)
+            {
+                resized[n] = old[n];
+            }
+            _data = resized;
+        }
+
+        /// <summary>The Euclidean norm.</summary>
+        public double Norm() => _data.L2Norm();
 
         public static Vector Create(double[] values) => new Vector(values);
 
@@ -108,6 +152,13 @@ namespace MathNet.Numerics.LinearAlgebra
         public static BoolVector operator <(Vector a, double b) => new BoolVector(a.Select(x => x < b).ToArray());
         public static BoolVector operator >=(Vector a, double b) => new BoolVector(a.Select(x => x >= b).ToArray());
         public static BoolVector operator <=(Vector a, double b) => new BoolVector(a.Select(x => x <= b).ToArray());
+
+        public static BoolVector operator >(Vector a, Vector b) => new BoolVector(a.Zip(b, (x, y) => x > y).ToArray());
+        public static BoolVector operator <(Vector a, Vector b) => new BoolVector(a.Zip(b, (x, y) => x < y).ToArray());
+        public static BoolVector operator >=(Vector a, Vector b) => new BoolVector(a.Zip(b, (x, y) => x >= y).ToArray());
+        public static BoolVector operator <=(Vector a, Vector b) => new BoolVector(a.Zip(b, (x, y) => x <= y).ToArray());
+        public static BoolVector operator ==(Vector a, double b) => new BoolVector(a.Select(x => x == b).ToArray());
+        public static BoolVector operator !=(Vector a, double b) => new BoolVector(a.Select(x => x != b).ToArray());
 
         public override bool Equals(object obj) => obj is Vector v && _data.Equals(v._data);
 
