@@ -1,0 +1,29 @@
+using System;
+using CyveZo.Algorithm.Dooku3;
+using MathNet.Numerics.LinearAlgebra;
+using Xunit;
+
+namespace Algorithm.Dooku23.Tests
+{
+    public class DfsModellerTests
+    {
+        [Fact]
+        public void FeedbackPathModellerFitsMeasuredPath()
+        {
+            // A measured path: 3 samples of bulk delay, then a decaying resonance of third order.
+            var path = Matlab.filter(new Vector(new[] { 0, 0, 0, 0.2, 0.5, -0.3, 0.1, 0.05 }), new Vector(new[] { 1, -1.2, 0.6, -0.1 }), new Vector(64) { [0] = 1 });
+            var modeller = new DfsModeller2();
+
+            modeller.FastFit(path, new[] { 6, 2 }, null, null, 2.0, out var b, out var a, out var bulkDelay);
+
+            Assert.True(Matlab.max(Matlab.abs(Matlab.roots(a))) < modeller.MaxAbsPole);
+            var f = Matlab.linspace(0, 127, 128) * (Math.PI / 128);
+            var model = new Vector(bulkDelay + b.Length);
+            model[slice.init(bulkDelay, b.Length, 1)] = b;
+            var error = Matlab.abs(Matlab.freqz(path, 1, f) - Matlab.freqz(model, a, f));
+            // Inside the band the modeller keeps (0.7-9.3 kHz at 20.8 kHz) the fit stays 10 dB under the path.
+            var band = Matlab.find((f > 0.2) & (f < 2.8));
+            Assert.True(Matlab.sum(Matlab.pow(error[band], 2)) < 0.1 * Matlab.sum(Matlab.pow(Matlab.abs(Matlab.freqz(path, 1, f))[band], 2)));
+        }
+    }
+}
