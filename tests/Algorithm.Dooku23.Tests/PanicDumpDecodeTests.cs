@@ -1,4 +1,5 @@
 using System.IO;
+using CyveZo.OperatingSystem.Dooku3.Controls;
 using CyveZo.OperatingSystem.Dooku3.Controls.Diagnostic;
 using Xunit;
 
@@ -34,6 +35,28 @@ namespace Algorithm.Dooku23.Tests
             var parser = new MapParser();
             Assert.False(parser.ParseFile(Path.Combine(Path.GetTempPath(), "no_such_firmware.map"), new FirmwareInfo()));
             Assert.Contains("not found", parser.Errors);
+        }
+
+        [Fact]
+        public void PanicBufferDecodesPanicSection()
+        {
+            // 2048 words of erased flash; at word 10 a PANIC section (3 header words and the
+            // panic id 0x0500, an assert) and then the erased end.
+            var words = new ushort[2048];
+            for (var i = 0; i < words.Length; i++)
+            {
+                words[i] = 0xFFFF;
+            }
+            new ushort[] { 4, 8, 1, 0x0500 }.CopyTo(words, 10);
+            var bytes = new byte[words.Length * 2];
+            System.Buffer.BlockCopy(words, 0, bytes, 0, bytes.Length);
+
+            var decoder = new PanicBufferDecoder(bytes);
+
+            var panic = Assert.Single(decoder.Panics);
+            Assert.Contains("Panic ID: [0500]", panic);
+            Assert.Contains("Panic from assert", panic);
+            Assert.Contains("Total number of panics: 1", decoder.ToString());
         }
     }
 }
