@@ -1,13 +1,14 @@
 namespace CyveZo.Ratatosk
 {
     /// <summary>
-    /// The receiver fitted to a device, the form older layouts and files store instead of the device
-    /// configuration: a value above NoReceiver is the device configuration plus one.
+    /// The receiver configuration that stored nodes and identification items held before
+    /// DeviceConfiguration replaced it. Apart from LX, a value is one above the
+    /// DeviceConfiguration it stands for.
     /// </summary>
     public enum ReceiverConfiguration : byte
     {
         NoReceiver = 0,
-        LX = 1,
-        WithTransducer = 2
+        LX,
+        WithTransducer
     }
 }
