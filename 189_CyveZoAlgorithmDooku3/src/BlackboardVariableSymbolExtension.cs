@@ -4,7 +4,6 @@ namespace CyveZo.Algorithm.Dooku3
     using System;
     using System.Collections.Generic;
     using System.Linq;
-    using System.Collections.ObjectModel;
     using Complex;
     using Matrix;
     using XPlatform.BLE.TALDERIO.Contracts;
