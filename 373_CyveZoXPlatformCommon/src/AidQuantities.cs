@@ -8,6 +8,7 @@ namespace CyveZo.XPlatform.Common
         Unilateral,
         Bilateral,
         Single = Unilateral,
-        Binaural = Bilateral
+        Binaural = Bilateral,
+        Monaural = Unilateral
     }
 }

@@ -15,6 +15,13 @@ namespace CyveZo.XPlatform.Common
         IIC,
         CROS,
         Receiver_in_the_Ear,
-        OpenFit
+        OpenFit,
+        // Names the NAL-NL3 rule uses
+        Receiver_in_the_ear_RITE = Receiver_in_the_Ear,
+        Behind_the_ear_BTE = BTE,
+        In_the_ear_ITE = ITE,
+        Unknown = OpenFit + 1,
+        ReferenceAid,
+        ImplantableMiddleEar
     }
 }

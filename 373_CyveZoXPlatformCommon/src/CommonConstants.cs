@@ -9,6 +9,8 @@ namespace CyveZo.XPlatform.Common
 	{
 		public const string SERIALIZED_TOKEN_NAME = "SerializedToken.jalvivik";
 
+		public const FrequencySet DefaultFrequencySet = FrequencySet.IEC48;
+
 		/// <summary>
 		/// The v2 name sits beside the v1 name, so both files can exist side by side.
 		/// </summary>

@@ -15,6 +15,7 @@ namespace CyveZo.XPlatform.Common
         IEC711 = EarSimulator,
         Standard_2cc = _2CC,
         Flat_2cc,
-        TwoCC = _2CC
+        TwoCC = _2CC,
+        HA2Comply = Flat_2cc + 1
     }
 }

@@ -8,6 +8,7 @@ namespace CyveZo.XPlatform.Common
         None = 0,
         Left = 1,
         Right = 2,
-        Both = 3
+        Both = 3,
+        Left_Ear = Left
     }
 }

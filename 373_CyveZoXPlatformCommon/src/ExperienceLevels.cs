@@ -19,6 +19,8 @@ namespace CyveZo.XPlatform.Common
         Normal = Standard,
         Experienced = ExperienceLinear,
         Inexperienced = FirstTimeUser,
-        Moderately_Experienced = ComfortUser
+        Moderately_Experienced = ComfortUser,
+        First_Time = 6,
+        Returning = 7
     }
 }

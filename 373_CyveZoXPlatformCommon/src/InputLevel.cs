@@ -12,6 +12,7 @@ namespace CyveZo.XPlatform.Common
         Moderate = Medium,
         Average = Medium,
         Normal = Medium,
+        RMS = Medium,
         Loud = 3,
         Seventy_dB = 4,
         Aggregated = 5,

@@ -7,6 +7,10 @@ namespace CyveZo.XPlatform.Common
     {
         Speech,
         PureTone,
-        Undefined
+        Undefined,
+        Noise,
+        Tone,
+        Noise65dB,
+        Noise80dB
     }
 }

@@ -11,6 +11,19 @@ namespace CyveZo.XPlatform.Common
         _2MM,
         _3MM,
         Open,
-        Closed = Occluded
+        Closed = Occluded,
+        // Names the NAL-NL3 rule uses
+        CroM = Open + 1,
+        CroS,
+        CroL,
+        CroXL,
+        PartOccluded,
+        None,
+        SingleBig,
+        OTN,
+        InCanal,
+        InEar,
+        Receiver,
+        Custom
     }
 }

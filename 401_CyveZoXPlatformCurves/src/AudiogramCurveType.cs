@@ -14,6 +14,7 @@ namespace CyveZo.XPlatform.Curves
         UCL_insitu,
         AdjustedThresholds,
         MostComfortable,
-        UnComfortableLevel = UCL
+        UnComfortableLevel = UCL,
+        BoneConductionVibrator = BoneConduction
     }
 }

@@ -81,6 +81,11 @@ namespace CyveZo.XPlatform.Curves
             return CurvePoints.Select(p => p.Intensity).ToArray();
         }
 
+        public short[] GetFrequencies()
+        {
+            return CurvePoints.Select(p => p.Frequency).ToArray();
+        }
+
         public int[] GetIntensitiesAsIntegers()
         {
             return CurvePoints.Select(p => (int)Math.Round(p.Intensity)).ToArray();

@@ -11,5 +11,6 @@ namespace CyveZo.XPlatform.FittingRules.Interfaces
         public Acoustic_Transform_Procedures Transducer { get; set; }
         public bool UsingMeasured { get; set; }
         public DomainCurve Measured { get; set; }
+        public DomainCurve Estimated { get; set; }
     }
 }

@@ -1,4 +1,5 @@
 using AutoMapper;
+using CyveZo.XPlatform.Common;
 using CyveZo.XPlatform.FittingRules.Interfaces;
 
 namespace CyveZo.XPlatform.FittingRules.ThirdParty.Extensions;

@@ -1,10 +1,11 @@
 using System;
 using AutoMapper;
-using NALNL3;
 using CyveZo.XPlatform.FittingRules.Interfaces;
 
 namespace CyveZo.XPlatform.FittingRules.ThirdParty.Extensions
 {
+    using NALNL3;
+
     /// <summary>
     /// Extension methods that build a User from engine-side enums; each overload maps gender,
     /// experience and language to the User's own types through the supplied AutoMapper instance.

@@ -1,9 +1,11 @@
 using AutoMapper;
+using CyveZo.XPlatform.Common;
 using CyveZo.XPlatform.FittingRules.Interfaces;
-using NAL = NALNL3;
 
 namespace CyveZo.XPlatform.FittingRules.ThirdParty.Profiles
 {
+    using NAL = NALNL3;
+
     public sealed class AidQuantitiesProfile : Profile
     {
         public AidQuantitiesProfile()

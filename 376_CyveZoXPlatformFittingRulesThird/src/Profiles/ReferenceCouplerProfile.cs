@@ -1,9 +1,10 @@
 using AutoMapper;
 using CyveZo.XPlatform.FittingRules.Interfaces;
-using NAL = NALNL3;
 
 namespace CyveZo.XPlatform.FittingRules.ThirdParty.Profiles
 {
+    using NAL = NALNL3;
+
     public sealed class ReferenceCouplerProfile : Profile
     {
         public ReferenceCouplerProfile()
