@@ -1,5 +1,4 @@
 using System;
-using CyveZo.Ratatosk.Communication.Firmware.V4;
 using CyveZo.Ratatosk.Core;
 using System.Collections;
 using System.Text;

@@ -32,5 +32,25 @@ namespace CyveZo.Ratatosk.Product
         /// The requested fitting block was not found
         /// </summary>
         MissingFittingBlock,
+
+        /// <summary>
+        /// Reading the fitting block information failed
+        /// </summary>
+        GetBlockInfoError,
+
+        /// <summary>
+        /// The operation is not valid in the instrument's state
+        /// </summary>
+        InvalidOperation,
+
+        /// <summary>
+        /// The instrument's shell reported an error
+        /// </summary>
+        BlueShellError,
+
+        /// <summary>
+        /// An argument was not valid
+        /// </summary>
+        ArgumentException,
     }
 }

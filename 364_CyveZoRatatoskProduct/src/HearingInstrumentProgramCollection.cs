@@ -1,4 +1,6 @@
+using System;
 using System.Collections;
+using System.Collections.ObjectModel;
 using System.Collections.Generic;
 using System.Linq;
 
@@ -21,6 +23,49 @@ namespace CyveZo.Ratatosk.Product
         public int Count
         {
             get { return programs.Count; }
+        }
+
+        /// <summary>
+        /// The programs the instrument has now.
+        /// </summary>
+        public ReadOnlyCollection<HearingInstrumentProgram> AvailablePrograms
+        {
+            get { return programs.AsReadOnly(); }
+        }
+
+        /// <summary>
+        /// One program of each type the instrument can run.
+        /// </summary>
+        public ReadOnlyCollection<HearingInstrumentProgram> PossiblePrograms
+        {
+            get { return Array.AsReadOnly(HearingInstrument.PossibleProgramsBackingCollection ?? new HearingInstrumentProgram[0]); }
+        }
+
+        /// <summary>
+        /// Creates a new program of the type of the given possible program and adds it to the instrument.
+        /// </summary>
+        public HearingInstrumentProgram CreateProgram(HearingInstrumentProgram possibleProgram)
+        {
+            var program = possibleProgram.CreateProgramOfThisType();
+            program.HearingInstrument = HearingInstrument;
+            Add(program);
+            return program;
+        }
+
+        public HearingInstrumentProgram CreateProgram(ProgramType programType)
+        {
+            var possibleProgram = PossiblePrograms.FirstOrDefault(p => p.ProgramType == programType);
+            if (possibleProgram == null)
+            {
+                throw new ProductException(string.Format("The instrument has no program of type {0}", programType));
+            }
+
+            return CreateProgram(possibleProgram);
+        }
+
+        public bool RemoveProgram(HearingInstrumentProgram program)
+        {
+            return RemoveProgramInternal(program);
         }
 
         internal void Add(HearingInstrumentProgram program)

@@ -16,6 +16,8 @@ namespace CyveZo.Ratatosk.Product
 
         public ProductException(string message, Exception innerException) : base(message, innerException) { }
 
+        public ProductException(string format, params object[] args) : base(string.Format(CultureInfo.CurrentCulture, format, args)) { }
+
         public ProductException(Exception innerException, string format, params object[] args) : base(string.Format(CultureInfo.CurrentCulture, format, args), innerException) { }
 
         protected ProductException(SerializationInfo info, StreamingContext context) : base(info, context) { }

@@ -43,6 +43,23 @@ namespace CyveZo.Ratatosk.Extensions
             }
         }
 
+        public static bool SafeReset(this EventWaitHandle waitHandle)
+        {
+            if (waitHandle == null)
+            {
+                return false;
+            }
+
+            try
+            {
+                return waitHandle.Reset();
+            }
+            catch (ObjectDisposedException)
+            {
+                return false;
+            }
+        }
+
         public static bool SafeWait(this ManualResetEventSlim resetEvent, TimeSpan timeout)
         {
             if (resetEvent == null)

@@ -32,6 +32,15 @@ namespace CyveZo.Ratatosk.Product.FittingSessionExceptions
             Side = side;
         }
 
+        /// <summary>
+        /// Takes its error code from the inner exception with the highest suggested action.
+        /// </summary>
+        protected FittingSessionSideException(AggregateException aggregateException, Side side) : base(aggregateException?.Message, aggregateException)
+        {
+            Side = side;
+            SetFromAggregateException(aggregateException);
+        }
+
         public override string ToString() => $"{GetType().Name}: {nameof(Side)}: {Side}" + Environment.NewLine + base.ToString();
     }
 }

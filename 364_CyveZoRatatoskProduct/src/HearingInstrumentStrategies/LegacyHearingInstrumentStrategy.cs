@@ -42,10 +42,10 @@ namespace CyveZo.Ratatosk.Product.HearingInstrumentStrategies
 
         public override void CreatePrograms(Channel channel, bool shouldReadPrograms)
         {
-            // PresetType.None is skipped because it marks no real preset slot.
+            // PresetType.NoPreset is skipped because it marks no real preset slot.
             foreach (PresetType type in Enum.GetValues(typeof(PresetType)))
             {
-                if (type == PresetType.None)
+                if (type == PresetType.NoPreset)
                 {
                     continue;
                 }
@@ -80,7 +80,7 @@ namespace CyveZo.Ratatosk.Product.HearingInstrumentStrategies
             }
 
             // We dont care about programs with a preset number of -1, because they are not connected to a hearing instrument..
-            var dirtyPrograms = Programs.Where(p => p.PresetNumber != -1 && p.IsDirty && p.ProgramType != ProgramType.None);
+            var dirtyPrograms = Programs.Where(p => p.PresetNumber != -1 && p.IsDirty && p.ProgramType != ProgramType.Unknown);
             foreach (var program in dirtyPrograms)
             {
                 program.WriteProgram();
@@ -88,7 +88,7 @@ namespace CyveZo.Ratatosk.Product.HearingInstrumentStrategies
 
             // One fast-load preset is written per possible program type; the temporary program is
             // removed after writing so it never shows up among the fitted programs.
-            var possiblePrograms = Programs.PossiblePrograms.Where(pr => pr.ProgramType != ProgramType.None);
+            var possiblePrograms = Programs.PossiblePrograms.Where(pr => pr.ProgramType != ProgramType.Unknown);
             foreach (var possibleProgram in possiblePrograms)
             {
                 var program = Programs.CreateProgram(possibleProgram.ProgramType);
@@ -127,7 +127,7 @@ namespace CyveZo.Ratatosk.Product.HearingInstrumentStrategies
 
         public override void ReserveFastLoadPresetNumbers()
         {
-            foreach (var primitiveProgram in HearingInstrument.Programs.PossiblePrograms.Where(pr => pr.ProgramType != ProgramType.None))
+            foreach (var primitiveProgram in HearingInstrument.Programs.PossiblePrograms.Where(pr => pr.ProgramType != ProgramType.Unknown))
             {
                 // Marks each fast-load slot as used so ordinary presets cannot be assigned to it.
                 var presetNumber = (short)Commands["StartHandler.ProgramTypeToFastLoadPresetNumber"].Execute(primitiveProgram.ProgramType);
@@ -161,9 +161,9 @@ namespace CyveZo.Ratatosk.Product.HearingInstrumentStrategies
             }
             catch (Exception e)
             {
-                // Only N6 images tolerate a failed global program write; it is logged and
+                // Only HDI images tolerate a failed global program write; it is logged and
                 // finalising continues. All other image types rethrow.
-                if (HearingInstrument.ProductImageType == ProductImageType.N6)
+                if (HearingInstrument.ProductImageType == ImageType.Hdi)
                 {
                     Logger.Trace("I unable to write the OS program for HDI: {0}, msg: {1}", HearingInstrument.DeviceName, e.Message);
                 }

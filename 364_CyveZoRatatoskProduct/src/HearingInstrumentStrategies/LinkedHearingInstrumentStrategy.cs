@@ -157,7 +157,7 @@ namespace CyveZo.Ratatosk.Product.HearingInstrumentStrategies
             {
                 // HDI images tolerate a failing global-properties write and only log it; other
                 // image types rethrow.
-                if (HearingInstrument.ProductImageType == ProductImageType.Hdi)
+                if (HearingInstrument.ProductImageType == ImageType.Hdi)
                 {
                     Logger.Trace("I unable to write the OS program for HDI: {0}, msg: {1}", HearingInstrument.DeviceName, ex.Message);
                 }

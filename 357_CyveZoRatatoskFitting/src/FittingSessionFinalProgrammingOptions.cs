@@ -1,0 +1,15 @@
+namespace CyveZo.Ratatosk.Fitting
+{
+    /// <summary>
+    /// Which side final programming writes.
+    /// </summary>
+    public class FittingSessionFinalProgrammingOptions
+    {
+        public FittingSessionFinalProgrammingOptions(Side side)
+        {
+            Side = side;
+        }
+
+        public Side Side { get; private set; }
+    }
+}
