@@ -44,6 +44,13 @@ namespace CyveZo.Ratatosk.Product.FittingSessionExceptions
             ErrorCode = errorCode;
         }
 
+        /// <summary>
+        /// Keeps the aggregate as the inner exception under the given error code.
+        /// </summary>
+        protected FittingSessionException(AggregateException aggregateException, T errorCode) : this(aggregateException?.Message, errorCode, aggregateException)
+        {
+        }
+
         #endregion
 
         protected SuggestedAction GetBestSuggestedAction(IEnumerable<SuggestedAction> suggestedActions)

@@ -58,5 +58,29 @@ namespace CyveZo.Ratatosk.Product.FittingSessionExceptions
         /// The user needs to click relevant button
         /// </summary>
         ClickButton,
+        /// <summary>
+        /// Cancel the current operation
+        /// </summary>
+        Cancel,
+        /// <summary>
+        /// Close the session
+        /// </summary>
+        Close,
+        /// <summary>
+        /// Leave the current workflow
+        /// </summary>
+        ExitWorkflow,
+        /// <summary>
+        /// Restart the operation
+        /// </summary>
+        Restart,
+        /// <summary>
+        /// Start the workflow over
+        /// </summary>
+        StartOver,
+        /// <summary>
+        /// Try another way to the same result
+        /// </summary>
+        TryAlternativeAction,
     }
 }
