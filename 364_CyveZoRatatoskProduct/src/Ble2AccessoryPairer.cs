@@ -235,7 +235,7 @@ namespace CyveZo.Ratatosk.Product
 
                 if (StopPairingCallBackLeft == null && StopPairingCallBackRight == null)
                 {
-                    _cancellationTokenSource.SafeCancel(throwOnFirstException: false);
+                    _cancellationTokenSource.SafeCancel();
                 }
             }
         }
@@ -456,7 +456,7 @@ namespace CyveZo.Ratatosk.Product
 
         private void OnAccessoryFound(AccessoryDiscoveredEventArgs e)
         {
-            _logger.AsyncInvokeHandlers(this, "AccessoryDiscovered", AccessoryDiscoveredHandler, e);
+            EventHelpers.AsyncInvokeHandlers(_logger, this, "AccessoryDiscovered", AccessoryDiscoveredHandler, e);
         }
 
         private void OnProgressChanged(string message = null)
@@ -500,14 +500,14 @@ namespace CyveZo.Ratatosk.Product
                 }
                 _logger.Info("Cancelling pairing " + cancelReason + ".");
 
-                _cancellationTokenSource?.SafeCancel(throwOnFirstException: false);
+                _cancellationTokenSource?.SafeCancel();
                 _cancellationTokenSource?.Dispose();
                 _cancellationTokenSource = null;
 
                 IsCancelled = true;
                 DisableDiscovery();
                 ConsolidatePairingTable();
-                _logger.AsyncInvokeHandlers(
+                EventHelpers.AsyncInvokeHandlers(_logger, 
                     this,
                     "AccessoryPairingCompleted",
                     AccessoryPairingCompletedHandler,
