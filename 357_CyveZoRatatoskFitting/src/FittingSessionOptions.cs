@@ -55,14 +55,6 @@ namespace CyveZo.Ratatosk.Fitting
         /// </summary>
         public Func<FittingNetworkNode, HearingInstrument> CreatorMethod { get; set; }
 
-        /// <summary>
-        /// Replaces the session's timeout of the given name.
-        /// </summary>
-        public void Set(string name, TimeSpan value)
-        {
-            timeouts[name] = value;
-        }
-
         public TimeSpan GetOrDefault(string name, TimeSpan defaultValue)
         {
             TimeSpan value;
