@@ -30,6 +30,9 @@ namespace CyveZo.XPlatform.BleIdentifier
         Farlander5 = 5,
 
         [BlePropertyInformation("G1", "Grievous1")]
-        Grievous1 = 6
+        Grievous1 = 6,
+
+        [BlePropertyInformation("N", "None")]
+        None = 255
     }
 }

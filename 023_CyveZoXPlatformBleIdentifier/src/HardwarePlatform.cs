@@ -180,5 +180,11 @@ namespace CyveZo.XPlatform.BleIdentifier {
 
         [BlePropertyInformation("Ol", "Olivia")]
         Olivia = 108,
+
+        [BlePropertyInformation("Dk", "Dooku")]
+        Dooku = 109,
+
+        [BlePropertyInformation("Dkk", "Dukku")]
+        Dukku = 110,
     }
 }

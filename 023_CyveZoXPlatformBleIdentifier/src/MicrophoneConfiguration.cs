@@ -31,5 +31,8 @@ namespace CyveZo.XPlatform.BleIdentifier
         /// </summary>
         [BlePropertyInformation("Q", "Quad")]
         Quad = 3,
+
+        [BlePropertyInformation("M", "MultiLine")]
+        MultiLine = 4,
     }
 }

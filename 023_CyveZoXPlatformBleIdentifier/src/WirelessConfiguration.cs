@@ -18,5 +18,8 @@ namespace CyveZo.XPlatform.BleIdentifier
         /// </summary>
         [BlePropertyInformation("N", "Non - Wireless")]
         Non_Wireless = 1,
+
+        [BlePropertyInformation("-", "None")]
+        None = 2,
     }
 }

@@ -337,7 +337,9 @@ namespace CyveZo.Ratatosk
         Usb,
         Auto,
         Host = DspRunning,
-        Dfu = DfuMode
+        Dfu = DfuMode,
+        // The boot a written image ends with unless another is asked for.
+        Default = Normal
     }
 
 /// <summary>

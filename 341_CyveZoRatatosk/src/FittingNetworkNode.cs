@@ -45,6 +45,8 @@ namespace CyveZo.Ratatosk
 
         public Protocols Protocol { get; set; }
 
+        public FittingNetworkNodeMode Mode { get; set; }
+
         public string SerialNumber { get; set; }
 
         public string DeviceName { get; set; }
@@ -190,6 +192,27 @@ namespace CyveZo.Ratatosk
                 return DeviceId.SequenceEqual(other.DeviceId);
             }
             return Equals(Address, other.Address);
+        }
+
+        /// <summary>
+        /// Raised once a connection to the node is complete, after the fitting session's connect
+        /// steps.
+        /// </summary>
+        public event EventHandler<NodeConnectionFinalizedEventArgs> OnNodeConnectionFinalized;
+
+        public void RaiseNodeConnectionFinalized()
+        {
+            OnNodeConnectionFinalized?.Invoke(this, new NodeConnectionFinalizedEventArgs(this));
+        }
+
+        public class NodeConnectionFinalizedEventArgs : EventArgs
+        {
+            public NodeConnectionFinalizedEventArgs(FittingNetworkNode node)
+            {
+                Node = node;
+            }
+
+            public FittingNetworkNode Node { get; }
         }
 
         public override string ToString()

@@ -1,15 +1,13 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using CyveZo.TaskExtentions;
 
 namespace CyveZo.Ratatosk.Fitting
 {
-    using Logging;
     using Communication;
     using Product;
     using XPlatform.BleIdentifier;
-    using HardwareExtensions;
+    using XPlatform.HardwareExtensions;
     using XPlatform.Ble.Contracts;
     using XPlatform.Ble.Contracts.Exceptions;
     using XPlatform.BLE.TALDERIO.Contracts;

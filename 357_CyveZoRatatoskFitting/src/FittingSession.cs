@@ -1385,8 +1385,8 @@ namespace CyveZo.Ratatosk.Fitting
 		/// not set.</exception>
 		public void WriteImage(DeviceUpdatePackage package)
 		{
-			// Boots into BootType.HiDefault after writing.
-			WriteImage(package, BootType.HiDefault);
+			// Boots into BootType.Default after writing.
+			WriteImage(package, BootType.Default);
 		}
 
 		/// <summary>
@@ -2488,7 +2488,7 @@ namespace CyveZo.Ratatosk.Fitting
 		/// <returns>Collection of <see cref="FittingBlockInfo"/> </returns>
 		/// <exception cref="ArgumentException">If neither LeftInstrument nor RightInstrument was not assigned </exception>
 		public IEnumerable<FittingBlockInfo> GetFittingBlockInfos(Side side = Side.Both,
-			FittingBlockOptions option = FittingBlockOptions.ReadWriteAllPages)
+			FittingBlockOptions option = FittingBlockOptions.AllPages)
 		{
 			// This method is an iterator, so these checks and the disposed check run on the first
 			// MoveNext, not when the method is called. A caller that never enumerates gets no

@@ -1,12 +1,10 @@
 using NLog;
-using CyveZo.Ratatosk.Contracts;
 using CyveZo.Ratatosk.Fitting.FittingSessionExceptions;
 using CyveZo.Ratatosk.Fitting.Workflows;
 using CyveZo.Ratatosk.NvramLayout;
 using CyveZo.Ratatosk.Product;
 using CyveZo.Ratatosk.Product.Properties;
 using CyveZo.Ratatosk.Product.Workflows;
-using CyveZo.XPlatform.ExceptionHandling;
 using System;
 using System.Linq;
 

@@ -552,7 +552,7 @@ namespace CyveZo.Ratatosk.Product
             if (component is BlackboardSynchronizer)
             {
                 var synchronizer = (BlackboardSynchronizer)component;
-                synchronizers.Add(component.Name, synchronizer);
+                synchronizers.Add(component.GetType().FullName, synchronizer);
                 synchronizer.Blackboard = this;
             }
 
@@ -649,7 +649,7 @@ namespace CyveZo.Ratatosk.Product
             if (component is BlackboardSynchronizer)
             {
                 var synchronizer = (BlackboardSynchronizer)component;
-                synchronizers.Remove(component.Name);
+                synchronizers.Remove(component.GetType().FullName);
                 synchronizer.Blackboard = null;
             }
 

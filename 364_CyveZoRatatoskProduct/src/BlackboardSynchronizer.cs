@@ -53,7 +53,13 @@ namespace CyveZo.Ratatosk.Product
     public abstract void UnpackFromMemoryBlock(MemoryBlock block);
 
     [Hidden]
-    public abstract void UnpackFromMemoryBlocks(IEnumerable<MemoryBlock> blocks);
+    public virtual void UnpackFromMemoryBlocks(IEnumerable<MemoryBlock> blocks)
+    {
+      foreach (var block in blocks)
+      {
+        UnpackFromMemoryBlock(block);
+      }
+    }
 
 
     /// <summary>

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using CyveZo.Diagnostics;
 using NLog;
 
 namespace CyveZo.Ratatosk.Product

@@ -10,11 +10,9 @@ namespace CyveZo.Ratatosk.Product
     using System.Threading;
     using Communication;
     using HiCommandingService;
-    using Firmware;
     using NLog;
     using XPlatform.BLE.TALDERIO.Contracts;
     using XPlatform.BleIdentifier;
-    using DspCommandSynchronizerExtension = Extensions.DspCommandSynchronizerExtension;
 
     [HasManualStateMaintenance]
     public class DspCommandSynchronizer : BlackboardSynchronizer<DspCommand, ReadOnlyCollection<DspCommand>>
@@ -138,12 +136,12 @@ namespace CyveZo.Ratatosk.Product
             { // BTE-FW9.0
                 this.SynchronizeWithNotifications(channel, synchronizationType, null);
             }
-            else if (channel.CurrentProtocol.HasFlag(Protocols.BluetoothLowEnergy))
+            else if (channel.CurrentProtocol.HasFlag(Protocols.BLE))
             {
                 // BLE in program mode always goes through GATT. Outside program mode, direct
                 // memory access is used when it is granted.
                 if (channel.Device is IBluetoothLowEnergyDevice ble &&
-                    ble.GetConnectedNode(channel.Side)?.Mode == FittingNetworkNodeMode.InProgram)
+                    ble.GetConnectedNode(channel.Side)?.Mode == FittingNetworkNodeMode.Fitting)
                 {
                     this.BleSynchronize(channel, synchronizationType);
                 }
@@ -201,7 +199,7 @@ namespace CyveZo.Ratatosk.Product
 
                         // On Digital9 over two-wire serial, each written block has to be followed
                         // by an in-program sync signal before its status is polled.
-                        if (channel.Platform?.ProcessorType == ProcessorType.Digital9 && channel.CurrentProtocol.HasFlag(Protocols.TwoWireSerial))
+                        if (channel.Platform?.ProcessorType == ProcessorType.Digital9 && channel.CurrentProtocol.HasFlag(Protocols.I2C))
                         {
                             if (channel.Device is I2CCommunicationDevice i2CCommunicationDevice)
                             {
@@ -902,6 +900,11 @@ namespace CyveZo.Ratatosk.Product
         private static bool AckCheck(IReadOnlyList<byte> buffer, byte command)
         {
             return buffer != null && buffer.Count >= 2 && buffer[0] == command && buffer[1] == 0x02;
+        }
+
+        internal string ToShortString()
+        {
+            return "[" + (this.Name ?? string.Empty) + "]";
         }
     }
 }

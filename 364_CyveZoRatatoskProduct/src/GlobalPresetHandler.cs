@@ -21,7 +21,7 @@ namespace CyveZo.Ratatosk.Product {
       get {
         // Only a sound processing blackboard whose firmware has its private osVariables field set
         // is used; the field is read by reflection, so renaming it turns this property into null.
-        var soundProcessing = Blackboard.BlackboardsController.Blackboards.FirstOrDefault(b => b.ProgramType == ProgramType.SoundProcessing && ReflectionHelper.GetField<Firmware, ReadOnlyDictionary<string, VariableSymbol>>(b.Firmware, "osVariables") != null);
+        var soundProcessing = Blackboard.BlackboardsController.Blackboards.FirstOrDefault(b => b.ProgramType == ProgramType.SoundProcessing && ReflectionHelper.GetPrivateField<ReadOnlyDictionary<string, VariableSymbol>>(b.Firmware, "osVariables", true) != null);
         if(soundProcessing == null) {
           return null;
         }

@@ -20,5 +20,15 @@ namespace CyveZo.Ratatosk.Product
         /// The Offline mode makes it possible to proceed with an Hearing Instrument session using a simulated IHA
         /// </summary>
         Offline,
+
+        /// <summary>
+        /// Connected for monitoring only; settings are not written.
+        /// </summary>
+        Monitor,
+
+        /// <summary>
+        /// Connected while no program runs.
+        /// </summary>
+        Standby,
     }
 }

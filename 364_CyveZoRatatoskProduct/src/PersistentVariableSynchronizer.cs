@@ -153,7 +153,7 @@ namespace CyveZo.Ratatosk.Product
 
             using (var assembledItems = new MemoryStream())
             {
-                foreach (var b in block.Data)
+                foreach (byte b in block.Data)
                 {
                     assembledItems.WriteByte(b);
                 }

@@ -238,11 +238,11 @@ namespace CyveZo.Ratatosk.Product
         /// <returns>The formatted preset.</returns>
         public Preset InternalWriteToPreset(ProcessorType processorType, int presetNumber, ProgramType programType)
         {
-            string presetName = (string)this.Blackboard.Commands["PresetTableHandler.FindNameForPresetNumber"](presetNumber);
-            int appAddress = (int)this.Blackboard.Commands["StartHandler.GetApplicationStartAddressInNvRam"](programType);
+            string presetName = (string)this.Blackboard.Commands["PresetTableHandler.FindNameForPresetNumber"].Invoke(presetNumber);
+            int appAddress = (int)this.Blackboard.Commands["StartHandler.GetApplicationStartAddressInNvRam"].Invoke(programType);
 
             // Give the platforms a way to set common properties and commands that should be written to all presets.
-            this.Blackboard.Commands["PresetHandler.WriteToPresetTrigger"]();
+            this.Blackboard.Commands["PresetHandler.WriteToPresetTrigger"].Invoke();
 
             var preset = (Preset)this.Blackboard.LayoutItems[presetName];
             // The structure layout version is always set to 3 before formatting.
@@ -263,11 +263,11 @@ namespace CyveZo.Ratatosk.Product
         /// <returns>The formatted preset.</returns>
         public Preset WriteFastLoadPreset(ProcessorType processorType, int presetNumber, ProgramType programType)
         {
-            string presetName = (string)this.Blackboard.Commands["PresetTableHandler.FindNameForPresetNumber"](presetNumber);
-            int appAddress = (int)this.Blackboard.Commands["StartHandler.GetApplicationStartAddressInNvRam"](programType);
+            string presetName = (string)this.Blackboard.Commands["PresetTableHandler.FindNameForPresetNumber"].Invoke(presetNumber);
+            int appAddress = (int)this.Blackboard.Commands["StartHandler.GetApplicationStartAddressInNvRam"].Invoke(programType);
 
             // Give the platforms a way to set common properties and commands that should be written to all presets.
-            this.Blackboard.Commands["PresetHandler.WriteToPresetTrigger"]();
+            this.Blackboard.Commands["PresetHandler.WriteToPresetTrigger"].Invoke();
 
             var preset = (Preset)this.Blackboard.LayoutItems[presetName];
             preset.StructureLayoutVersion = 3;
@@ -290,7 +290,7 @@ namespace CyveZo.Ratatosk.Product
                 throw new System.ArgumentNullException("channel");
             }
 
-            string presetName = (string)this.Blackboard.Commands["PresetTableHandler.FindNameForPresetNumber"](presetNumber);
+            string presetName = (string)this.Blackboard.Commands["PresetTableHandler.FindNameForPresetNumber"].Invoke(presetNumber);
 
             var preset = (Preset)this.Blackboard.LayoutItems[presetName];
 

@@ -13,7 +13,7 @@ namespace CyveZo.XPlatform.Helpers
             return JsonConvert.SerializeObject(value);
         }
 
-        public static T Deserialize<T>(string json)
+        public static T Deserialize<T>(this string json)
         {
             return JsonConvert.DeserializeObject<T>(json);
         }

@@ -1,3 +1,4 @@
+using System.Collections.ObjectModel;
 using System.Linq;
 using CyveZo.Ratatosk;
 using CyveZo.Ratatosk.Product;
@@ -12,6 +13,12 @@ namespace Ratatosk.Product.Tests
         public static FirmwareVariable GainEncoder(short gain)
         {
             return new FirmwareVariable("gain", new short[] { gain, (short)-gain });
+        }
+
+        [PropertyDecoder("Gain")]
+        public static short? GainDecoder(ReadOnlyCollection<FirmwareVariable> vars)
+        {
+            return (vars.FirstOrDefault(v => v.Name == "gain")?.Value as short[])?[0];
         }
     }
 

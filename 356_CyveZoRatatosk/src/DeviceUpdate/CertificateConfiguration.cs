@@ -10,7 +10,7 @@ namespace CyveZo.Ratatosk.DeviceUpdate
         /// A layout item is optional, but when given it must hold a DfuCertificate. The firmware
         /// certificate is required.
         /// </summary>
-        public CertificateConfiguration(Certificate firmwareCertificate, CertificateLayoutItem dfuCertificateLayoutItem)
+        public CertificateConfiguration(Certificate firmwareCertificate, CertificateLayoutItem dfuCertificateLayoutItem = null)
         {
             // Assigned before the check because DfuCertificate is derived from this property.
             DfuCertificateLayoutItem = dfuCertificateLayoutItem;

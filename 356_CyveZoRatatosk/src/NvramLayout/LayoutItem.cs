@@ -490,6 +490,16 @@ namespace CyveZo.Ratatosk.NvramLayout
         }
 
         /// <summary>
+        /// Reads the item from its raw bytes, starting at the first byte.
+        /// </summary>
+        public void Read(byte[] data)
+        {
+            if (data == null) { throw new ArgumentNullException("data"); }
+
+            Load(count => Slice(data, 0, count), data.Length);
+        }
+
+        /// <summary>
         /// Reads the item from the device.
         /// </summary>
         public virtual void Read(Channel channel)

@@ -1,6 +1,5 @@
 using System.Diagnostics.CodeAnalysis;
 
-using CyveZo.Ratatosk.Boot;
 using CyveZo.Ratatosk.Communication.Authentication;
 using CyveZo.Ratatosk.Product;
 using CyveZo.Ratatosk.Product.FittingSessionExceptions;

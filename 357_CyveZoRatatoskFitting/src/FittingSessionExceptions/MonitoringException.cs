@@ -1,7 +1,6 @@
 using System;
 using System.Diagnostics.CodeAnalysis;
 
-using CyveZo.Ratatosk.Fitting.Internal;
 using CyveZo.Ratatosk.Product;
 using CyveZo.Ratatosk.Product.FittingSessionExceptions;
 

@@ -1,11 +1,8 @@
 using System;
 using System.Diagnostics.CodeAnalysis;
 
-using CyveZo.Ratatosk.Fitting.Internal;
 using CyveZo.Ratatosk.Product;
 using CyveZo.Ratatosk.Product.FittingSessionExceptions;
-using CyveZo.Ratatosk.Product.Launcher;
-using CyveZo.Ratatosk.Product.Specifications;
 
 namespace CyveZo.Ratatosk.Fitting.FittingSessionExceptions{
     [ExcludeFromCodeCoverage]

@@ -3,7 +3,6 @@ using System.Diagnostics.CodeAnalysis;
 using System.Text.RegularExpressions;
 using System.Threading;
 
-using CyveZo.Ratatosk.Fitting.Internal;
 using CyveZo.Ratatosk.Fitting.Workflows;
 using CyveZo.Ratatosk.Product;
 using CyveZo.Ratatosk.Product.FittingSessionExceptions;

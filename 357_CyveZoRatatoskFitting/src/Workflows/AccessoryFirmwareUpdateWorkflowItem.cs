@@ -7,7 +7,6 @@ using CyveZo.Ratatosk.Communication;
 using CyveZo.Ratatosk.Communication.Accessories.Ble;
 using CyveZo.Ratatosk.Communication.Accessories.Ble.Updaters;
 using CyveZo.Ratatosk.Extensions;
-using CyveZo.Ratatosk.Fitting.Logging;
 using CyveZo.Ratatosk.Product;
 using CyveZo.XPlatform.Ble.Contracts;
 using CyveZo.XPlatform.Ble.Contracts.Events;

@@ -22,7 +22,7 @@ namespace CyveZo.Ratatosk.Fitting.Workflows
         /// <summary>
         /// Skips missing, offline or already connected nodes, since they need no service discovery.
         /// </summary>
-        private bool CanFindService(Communication.Side side)
+        private bool CanFindService(Side side)
         {
             var node = FittingSession.GetFittingNetworkNode(side);
             if (node == null)
@@ -43,7 +43,7 @@ namespace CyveZo.Ratatosk.Fitting.Workflows
             return true;
         }
 
-        private void FindService(Communication.Side side)
+        private void FindService(Side side)
         {
             if (logger.IsDebugEnabled)
                 logger.Debug($"[WorkFlow] BleFindServiceWorkflowItem.FindService: Side={side}");

@@ -23,7 +23,7 @@ namespace CyveZo.Ratatosk.Fitting.Workflows
             if (Options.CreatorMethod != null)
                 return Options.CreatorMethod(node);
             var hi = HearingInstrument.CreateHearingInstrument(node);
-            hi.Mode = node.IsOffline ? HearingInstrumentMode.Offline : HearingInstrumentMode.Connected;
+            hi.Mode = node.IsOffline ? HearingInstrumentMode.Offline : HearingInstrumentMode.Online;
             return hi;
         }
 

@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using System.Linq;
 using CyveZo.Ratatosk.Communication;
 using CyveZo.Ratatosk.Fittingt.Workflows;
-using CyveZo.Ratatosk.Logging;
 using CyveZo.Ratatosk.Product;
 using CyveZo.Ratatosk.Extensions;
 using CyveZo.Ratatosk.NodeProcessing;

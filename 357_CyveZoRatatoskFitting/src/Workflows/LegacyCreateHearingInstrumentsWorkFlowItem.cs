@@ -1,6 +1,5 @@
 using CyveZo.Ratatosk.Communication;
 using CyveZo.Ratatosk.Product;
-using CyveZo.Ratatosk.Product.Helpers;
 using CyveZo.XPlatform.BleIdentifier;
 
 namespace CyveZo.Ratatosk.Fitting.Workflows

@@ -1,5 +1,4 @@
 using CyveZo.Ratatosk.Product;
-using CyveZo.Ratatosk.Product.Helpers;
 
 namespace CyveZo.Ratatosk.Fitting.Workflows
 {

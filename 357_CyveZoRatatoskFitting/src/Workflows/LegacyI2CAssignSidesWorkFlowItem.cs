@@ -1,9 +1,7 @@
 using System;
 using System.Diagnostics.CodeAnalysis;
 using CyveZo.Ratatosk.Communication;
-using CyveZo.Ratatosk.Fitting.BLE;
 using CyveZo.Ratatosk.Product;
-using CyveZo.Ratatosk.Product.Helpers;
 
 namespace CyveZo.Ratatosk.Fitting.Workflows
 {

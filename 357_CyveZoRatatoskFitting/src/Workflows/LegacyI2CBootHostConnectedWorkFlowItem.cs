@@ -5,7 +5,6 @@ using CyveZo.Ratatosk.Communication;
 using CyveZo.Ratatosk.Core;
 using CyveZo.Ratatosk.Fitting.FittingSessionExceptions;
 using CyveZo.Ratatosk.Product;
-using CyveZo.Ratatosk.Product.Helpers;
 
 namespace CyveZo.Ratatosk.Fitting.Workflows
 {

@@ -1,4 +1,3 @@
-using CyveZo.Ratatosk.HiCommon;
 using CyveZo.Ratatosk.NvramLayout;
 using CyveZo.Ratatosk.Product;
 using CyveZo.XPlatform.BleIdentifier;

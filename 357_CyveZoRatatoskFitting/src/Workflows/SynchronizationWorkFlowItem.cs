@@ -1,5 +1,4 @@
 using CyveZo.Ratatosk.Fitting.FittingSessionExceptions;
-using CyveZo.Ratatosk.Logging;
 using CyveZo.Ratatosk.Product;
 using System;
 

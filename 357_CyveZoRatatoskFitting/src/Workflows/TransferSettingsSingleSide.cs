@@ -2,7 +2,6 @@ using NLog;
 using CyveZo.Ratatosk.Extensions;
 using CyveZo.Ratatosk.Fitting.FittingSessionExceptions;
 using CyveZo.Ratatosk.Fitting.Workflows;
-using CyveZo.Ratatosk.Hardware;
 using CyveZo.Ratatosk.NvramLayout;
 using CyveZo.Ratatosk.Product;
 using CyveZo.XPlatform.BleIdentifier;

@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using CyveZo.Ratatosk.Fitting.Logging;
 using CyveZo.Ratatosk.Helpers;
 using NLog;
 

@@ -1,6 +1,4 @@
 using CyveZo.Ratatosk.Core;
-using CyveZo.Ratatosk.Fitting.Exceptions;
-using CyveZo.Ratatosk.Fitting.Logging;
 using CyveZo.Ratatosk.Product;
 using CyveZo.Ratatosk.Helpers;
 using NLog;

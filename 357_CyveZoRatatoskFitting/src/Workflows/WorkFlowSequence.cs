@@ -5,7 +5,6 @@ using System.Net.NetworkInformation;
 using System.Runtime.ExceptionServices;
 
 using CyveZo.Ratatosk.Fitting.FittingSessionExceptions;
-using CyveZo.Ratatosk.Fitting.Internal;
 using CyveZo.Ratatosk.Helpers;
 
 using NLog;

@@ -6,14 +6,13 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
-using Platform = CyveZo.Ratatosk.Product.Properties.Platform;
 
 namespace CyveZo.Ratatosk.Product.Strategies
 {
     /// <summary>
     /// Describes I2C fitting node detection.
     /// </summary>
-    [ImplementsFittingNodeDetectionStrategyAttribute(Protocols.SpeakCom, CommunicationDeviceType = typeof(I2CCommunicationDevice), PlatformType = typeof(Platform))]
+    [ImplementsFittingNodeDetectionStrategyAttribute(Protocols.I2C, CommunicationDeviceType = typeof(I2CCommunicationDevice), PlatformType = typeof(Platform))]
     public class I2CFittingNodeDetectionStrategy : FittingNodeDetectionStrategy
     {
         private static readonly Logger Logger = LogManager.GetLogger("Ratatosk.HearingInstrument");

@@ -1,3 +1,4 @@
+using CyveZo.XPlatform.BleIdentifier;
 using CyveZo.XPlatform.CloudCommonData;
 using CyveZo.XPlatform.Helpers;
 using System;
