@@ -4,7 +4,6 @@ using System.Linq;
 using CyveZo.Algorithm.Dooku1;
 using CyveZo.Ratatosk;
 using CyveZo.Ratatosk.Core;
-using CyveZo.Ratatosk.Firmware;
 using CyveZo.Ratatosk.Product;
 
 namespace CyveZo.Ratatosk.Platforms.OperatingSystem.Dooku1

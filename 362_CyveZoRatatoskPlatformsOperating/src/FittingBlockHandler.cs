@@ -4,7 +4,6 @@ using System.Linq;
 using System.Text;
 using System.Threading;
 using CyveZo.Algorithm.Dooku1;
-using CyveZo.FittingTransformationPackage.Dooku1;
 using CyveZo.Ratatosk.FirmwareHelpers;
 using CyveZo.Ratatosk.NvramLayout;
 using CyveZo.Ratatosk.Product;
@@ -54,12 +53,12 @@ namespace CyveZo.Ratatosk.Platforms.OperatingSystem.Dooku1
                 throw new ArgumentNullException(nameof(channel));
             if (channel.CurrentProtocol.HasFlag(Protocols.BLE))
                 return;
-            if ((channel.CurrentProtocol & Protocols.LI64) != 0)
+            if ((channel.CurrentProtocol & Protocols.I2C) != 0)
                 LegacyReadFittingBlock(channel);
         }
 
         [Hidden]
-        [Protocols(Protocols.LI64)]
+        [Protocols(Protocols.I2C)]
         public void LegacyReadFittingBlock(Channel channel)
         {
             if (channel == null)
@@ -117,7 +116,7 @@ namespace CyveZo.Ratatosk.Platforms.OperatingSystem.Dooku1
 
         [Hidden]
         [Override("FittingBlockHandler.WriteFittingBlock")]
-        [Protocols(Protocols.LI64)]
+        [Protocols(Protocols.I2C)]
         public void LegacyWriteFittingBlock(Channel channel)
         {
             if (channel == null)

@@ -5,7 +5,6 @@ using System.Security.Cryptography;
 using System.Text;
 using CyveZo.Ratatosk.Communication;
 using CyveZo.Ratatosk.Core;
-using CyveZo.Ratatosk.Firmware;
 using CyveZo.Ratatosk.NvramLayout;
 using CyveZo.Ratatosk.Product;
 using CyveZo.Ratatosk.Product.Specialized;

@@ -5,7 +5,6 @@ using System.Text;
 using NLog;
 using CyveZo.Ratatosk.Communication;
 using CyveZo.Ratatosk.Core;
-using CyveZo.Ratatosk.Firmware;
 using CyveZo.Ratatosk.NvramLayout;
 using CyveZo.Ratatosk.Product;
 

@@ -5,7 +5,6 @@ using System.Threading;
 using NLog;
 using CyveZo.Ratatosk.Communication;
 using CyveZo.Ratatosk.Exceptions;
-using CyveZo.Ratatosk.Firmware;
 using CyveZo.Ratatosk.Numeric;
 using CyveZo.Ratatosk.Product;
 using CyveZo.Ratatosk.Product.Specialized;

@@ -4,7 +4,6 @@ using System.Collections.ObjectModel;
 using System.Linq;
 using NLog;
 using CyveZo.Ratatosk.Communication;
-using CyveZo.Ratatosk.Firmware;
 
 namespace CyveZo.Ratatosk.Product.Environment
 {

@@ -6,7 +6,6 @@ namespace CyveZo.Ratatosk.Product.Specialized
 	using System.Linq;
 	using System.Text;
 	using System.Text.RegularExpressions;
-	using CyveZo.Ratatosk.Guidance;
 	using CyveZo.Ratatosk.NvramLayout;
 
 	/// <summary>

@@ -1,7 +1,6 @@
 namespace CyveZo.Ratatosk.Product.Specialized
 {
 	using System;
-	using CyveZo.Ratatosk.Guidance;
 
 	/// <summary>
 	/// A parameter of a <see cref="RecipeModelData"/>, used by the guidance to identify a specific 
