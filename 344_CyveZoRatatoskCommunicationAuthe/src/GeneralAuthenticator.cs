@@ -102,7 +102,7 @@ namespace CyveZo.Ratatosk.Communication.Authentication
     /// </summary>
     public async Task<AuthenticationResult> Authenticate(Uuid serviceUuid, byte[] tokenBaseKey, int sharedIndex, bool disableMic, bool enableMicMonitor, bool enableMicTestHook)
     {
-      if (serviceUuid is null) throw new ArgumentNullException(nameof(serviceUuid));
+      if (serviceUuid == null) throw new ArgumentNullException(nameof(serviceUuid));
       if (tokenBaseKey is null) throw new ArgumentNullException(nameof(tokenBaseKey));
       // Token-based keys require exactly 32 bytes.
       if (tokenBaseKey.Length != 32)
@@ -404,7 +404,7 @@ namespace CyveZo.Ratatosk.Communication.Authentication
 
         // 0 reports success. A wrong reply is reported as GnFailed together with the transformer,
         // but only the status should be trusted.
-        return ((AuthGnErrorCodes)(authStateOk ? 0 : GnErrorCode.GnFailed), _messageTransformer);
+        return ((AuthGnErrorCodes)(authStateOk ? 0 : AuthGnErrorCodes.GenericFailure), _messageTransformer);
       }
     }
 

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using CyveZo.Ratatosk.Communication.Authentication.Security.Credentials;
-using CyveZo.Security.Credentials;
 
 namespace CyveZo.Ratatosk.Communication.Authentication.Security.Credentials
 {

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using CyveZo.Ratatosk.Logging;
 using CyveZo.XPlatform.Ble.Contracts;
 using CyveZo.XPlatform.Ble.Contracts.Events;
 using CyveZo.XPlatform.Logging;

@@ -6,7 +6,7 @@ namespace CyveZo.Ratatosk.Communication.LolaServiceClient
 
     /// <summary>
     /// Status helpers used by notifications and callers. Every code other than Success counts as an
-    /// error, ProtocolRetry included.
+    /// error, Retry included.
     /// </summary>
     internal static class LolaStatusCodeExtensions
     {
@@ -22,8 +22,8 @@ namespace CyveZo.Ratatosk.Communication.LolaServiceClient
 
         public static bool IsProtocolRetry(this LoLaStatusCode loLaStatusCode)
         {
-            // True only for ProtocolRetry, which is also an error under IsError.
-            return (loLaStatusCode == LoLaStatusCode.ProtocolRetry);
+            // True only for Retry, which is also an error under IsError.
+            return (loLaStatusCode == LoLaStatusCode.Retry);
         }
     }
 }

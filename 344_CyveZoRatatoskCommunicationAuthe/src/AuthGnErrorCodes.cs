@@ -1,0 +1,66 @@
+namespace CyveZo.Ratatosk.Communication.Authentication
+{
+    /// <summary>
+    /// Status of a fitting authentication step. The codes below 0x100 are the status byte the
+    /// instrument or the dongle reports; the 0xFFxx codes are the host's own (the same table the
+    /// dongle updater keeps for its certificate commands).
+    /// </summary>
+    public enum AuthGnErrorCodes
+    {
+        Ok = 0x00,
+        NoError = Ok,
+        TokenNeeded = 0x0A,
+        TokenNotAccepted = 0x0C,
+        SharedIndexNotSupported = 0x14,
+        AuthInterrupted = 0x16,
+        HiNotReadyYet = 0x18,
+        ResourceBusy = 0xFF42,
+        InvalidCapabilities = 0xFF43,
+        InvalidChallenge = 0xFF44,
+        AuthFailedToGetKeys = 0xFF46,
+        AuthFailedToGetCertificate = 0xFF47,
+        AuthFailedToGetCredentials = 0xFF48,
+        NoMatchingCertificate = 0xFF49,
+        RemoteBoundToAnotherOrOnline = 0xFF51,
+        EmptyTransportResponse,
+        EmptyCapabilitiesResponse,
+        GenericFailure,
+        NoLocalRole,
+        HiidMismatch,
+        InvalidData,
+        InvalidState,
+        InvalidLength,
+        InvalidParameter,
+        InvalidSignature,
+        InvalidCertificate,
+        CertificateExpired,
+        InvalidToken,
+        TokenExpired,
+        TokenMismatch,
+        KeyNotFound,
+        KeyVersionMismatch,
+        DecryptionFailed,
+        EncryptionFailed,
+        MicFailure,
+        Timeout,
+        Busy,
+        NotSupported,
+        NotAuthenticated,
+        AlreadyAuthenticated,
+        SessionNotFound,
+        InvalidCredential,
+        AccessDenied,
+        OutOfMemory,
+        RetryOnNewConnection,
+        RetryAfterRebootSameConnection,
+        RetryOnNewConnectionReasonInvalidToken,
+        RetryAfterReboot,
+        RetryOnNewConnect,
+        RetryAfterRebootAndTokenRetrieve,
+        RetryTokenRetrieve,
+        RetryBootOrUseToken,
+        RetryBlockConnection,
+        ShortedCable,
+        LeftDKTokeNotExpired
+    }
+}
