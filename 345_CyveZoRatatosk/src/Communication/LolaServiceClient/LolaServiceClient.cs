@@ -203,7 +203,7 @@ namespace CyveZo.Ratatosk.Communication.LolaServiceClient
                 {
                     // The level doesn't matter, we check the enablement state directly.
                     // This flags tells if the device is in a mode where read/write are unlocked (but in Software Protected this flag is only temporary)
-                    if (_lolaInfo != null && _lolaInfo.SecurityAccessLevelFlags != LolaInfo.LolaSecurityAccessLevelFlags.None)
+                    if (_lolaInfo != null && _lolaInfo.SecurityAccessLevelFlags != LolaInfo.LolaSecurityAccessLevelFlags.NoAccess)
                         return true;
 
                     // If the level is not None, it means that we've read it from a commissioned device.
@@ -222,7 +222,7 @@ namespace CyveZo.Ratatosk.Communication.LolaServiceClient
                 {
                     // The level doesn't matter, we check the enablement state directly.
                     // This flags tells if the device is in a mode where read/write are unlocked (but in Software Protected this flag is only temporary)
-                    if (_lolaInfo != null && _lolaInfo.SecurityAccessLevelFlags != LolaInfo.LolaSecurityAccessLevelFlags.None)
+                    if (_lolaInfo != null && _lolaInfo.SecurityAccessLevelFlags != LolaInfo.LolaSecurityAccessLevelFlags.NoAccess)
                         return true;
 
                     // If the level is not None, it means that we've read it from a commissioned device.
@@ -321,11 +321,11 @@ namespace CyveZo.Ratatosk.Communication.LolaServiceClient
                     _lolaOperation = GetCharacteristic(_lolaService, LolaCharacteristics.LolaOperationUuid, "LolaOperationUuid");
 
                     // Initialize encryption status
-                    _isLolaInfoEncrypted = GetIsEncrypted(LolaProtocolInfo.LolaLcds.LolaInfoLcd);
+                    _isLolaInfoEncrypted = GetIsEncrypted(LolaProtocolInfo.LolaLcds.LolaInfo);
                     // The encryption flags must be set before any LolaInfo read, because that read
                     // and the notification handlers depend on them.
-                    _isCertificateEncrypted = GetIsEncrypted(LolaProtocolInfo.LolaLcds.LolaCertificateLcd);
-                    _isOperationEncrypted = GetIsEncrypted(LolaProtocolInfo.LolaLcds.LolaOperationLcd);
+                    _isCertificateEncrypted = GetIsEncrypted(LolaProtocolInfo.LolaLcds.LolaCertificate);
+                    _isOperationEncrypted = GetIsEncrypted(LolaProtocolInfo.LolaLcds.LolaOperation);
                     _logger.Debug($"LoLA Info Encrypted       : {_isLolaInfoEncrypted}");
                     _logger.Debug($"LoLA Certificate Encrypted: {_isCertificateEncrypted}");
                     _logger.Debug($"LoLA Operation Encrypted  : {_isOperationEncrypted}");
@@ -340,7 +340,7 @@ namespace CyveZo.Ratatosk.Communication.LolaServiceClient
 
                     // Without an access level, operation notifications stay off until a
                     // certificate is uploaded or ReadLolaInfo turns them on.
-                    if (_lolaInfo != null && _lolaInfo.SecurityAccessLevelFlags != LolaInfo.LolaSecurityAccessLevelFlags.None)
+                    if (_lolaInfo != null && _lolaInfo.SecurityAccessLevelFlags != LolaInfo.LolaSecurityAccessLevelFlags.NoAccess)
                     {
                         // If we are already on a lola device, start/enable notifications
                         EnableOperationsNotification();
@@ -949,7 +949,7 @@ namespace CyveZo.Ratatosk.Communication.LolaServiceClient
             // Any characteristic other than the operation one uses the certificate flag. Each
             // write asks for a response and blocks until the write task completes.
             var isOperationEncrypted = characteristic.Equals(_lolaOperation) ? _isOperationEncrypted : _isCertificateEncrypted;
-            characteristic.Write(EncryptIfNeeded(characteristic.Uuid, chunk, isOperationEncrypted), withResponse: true).Wait();
+            characteristic.Write(EncryptIfNeeded(characteristic.Uuid, chunk, isOperationEncrypted), writeWithoutResponse: false).Wait();
         }
 
 
@@ -1079,8 +1079,8 @@ namespace CyveZo.Ratatosk.Communication.LolaServiceClient
 
             // Only the two encrypted detail values count. A characteristic with no details entry
             // is treated as plain.
-            return lolaLcd == LolaProtocolInfo.LoLaCharacteristicDetails.EncryptedNonSecure
-                 || lolaLcd == LolaProtocolInfo.LoLaCharacteristicDetails.EncryptedSecure;
+            return lolaLcd == LolaProtocolInfo.LoLaCharacteristicDetails.EncryptedGlobalStream
+                 || lolaLcd == LolaProtocolInfo.LoLaCharacteristicDetails.EncryptedSpecialStream;
         }
 
         private byte[] ReadDeviceId(IBleService lolaService)
