@@ -31,7 +31,7 @@ namespace CyveZo.Ratatosk.Windows
         AK1_OUT_AK2_IN = 0
     }
 
-    public static class UnsafeNativeMethods
+    public static partial class UnsafeNativeMethods
     {
         private static readonly object Sync = new object();
         private static readonly Dictionary<(HIPROCHANNEL, byte), Queue<byte>> Instruments = new Dictionary<(HIPROCHANNEL, byte), Queue<byte>>();

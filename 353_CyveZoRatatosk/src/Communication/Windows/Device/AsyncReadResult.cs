@@ -38,7 +38,6 @@ namespace CyveZo.Ratatosk.Communication.Windows.Device
         /// should not reuse the array afterwards.
         /// </summary>
         [MethodImpl(MethodImplOptions.AggressiveInlining)]
-        [ContractAnnotation("halt<=buffer:null")]
         internal AsyncReadResult([NotNull] byte[] buffer) {
             Buffer = buffer ?? throw new ArgumentNullException(nameof(buffer));
         }

@@ -19,6 +19,7 @@ using CyveZo.Ratatosk.Communication;
 using CyveZo.Ratatosk.Communication.Windows.Exception;
 using CyveZo.Ratatosk.Extensions;
 using Microsoft.Win32.SafeHandles;
+using ErrorCodes = CyveZo.Ratatosk.Communication.Windows.Device.Win32Helpers.Win32ErrorCodes;
 
 namespace CyveZo.Ratatosk.Communication.Windows.Device
 {
@@ -176,7 +177,7 @@ namespace CyveZo.Ratatosk.Communication.Windows.Device
 
             _objectId = GlobalObjectId.GetObjectId(this);
 
-            this.LogLifetimeApiCall(Logger, "WinUsbDevice() : 0x{0:X4}", _objectId);
+            ApiLoggingHelpers.LogLifetimeApiCall(Logger, "WinUsbDevice() : 0x{0:X4}", _objectId);
             UsbDeviceGlobalCounters.LowLevelDevice.Create++;
 
             _readPipeTimeout    = readPipeTimeout;
@@ -203,7 +204,7 @@ namespace CyveZo.Ratatosk.Communication.Windows.Device
         /// </exception>
         public override IDevice Initialize()
         {
-            this.LogLifetimeApiCall(Logger, "WinUsbDevice Initialize() : 0x{0:X4}", _objectId);
+            ApiLoggingHelpers.LogLifetimeApiCall(Logger, "WinUsbDevice Initialize() : 0x{0:X4}", _objectId);
 
             if (_disposed)
             {
@@ -248,7 +249,7 @@ namespace CyveZo.Ratatosk.Communication.Windows.Device
         /// <inheritdoc cref="IDevice.Close"/>
         public override void Close()
         {
-            this.LogLifetimeApiCall(Logger, "WinUsbDevice.Close() : 0x{0:X4}", _objectId);
+            ApiLoggingHelpers.LogLifetimeApiCall(Logger, "WinUsbDevice.Close() : 0x{0:X4}", _objectId);
 
             if (!_disposed)
             {
@@ -446,7 +447,7 @@ namespace CyveZo.Ratatosk.Communication.Windows.Device
                 {
                     _disposed = true;
                     
-                    this.LogLifetimeApiCall(Logger, "WinUsbDevice Dispose() : 0x{0:X4}", _objectId);
+                    ApiLoggingHelpers.LogLifetimeApiCall(Logger, "WinUsbDevice Dispose() : 0x{0:X4}", _objectId);
                     UsbDeviceGlobalCounters.LowLevelDevice.Close++;
                     
                     CloseDown(true);                    
@@ -538,7 +539,7 @@ namespace CyveZo.Ratatosk.Communication.Windows.Device
                     return EmptyBuffer;
                 }
 
-                if (lastError == ErrorCodes.ERROR_SEM_TIME_OUT)
+                if (lastError == ErrorCodes.ERROR_SEM_TIMEOUT)
                 {
                     Logger.Trace(baseMsg);
 
@@ -801,7 +802,7 @@ namespace CyveZo.Ratatosk.Communication.Windows.Device
             // handle all cases of operation failures
             if (_deviceHandle.IsInvalid)
             {
-                if (err == ErrorCodes.ERROR_FILE_NOT_FOUND)
+                if (err == ErrorCodes.FILE_NOT_FOUND)
                 {
                     throw new FileNotFoundException("Device path not found: " + _devicePathName);
                 }
@@ -904,7 +905,7 @@ namespace CyveZo.Ratatosk.Communication.Windows.Device
             }
 
             // this indicates some kind of hardware error, but may be temporary
-            if (lastError == ErrorCodes.ERROR_SEM_TIME_OUT)
+            if (lastError == ErrorCodes.ERROR_SEM_TIMEOUT)
             {
                 var result = new AsyncReadResult(EmptyBuffer);
                 tcs.TrySetResult(result);
@@ -950,7 +951,7 @@ namespace CyveZo.Ratatosk.Communication.Windows.Device
                         
                         // ERROR_SEM_TIME_OUT comes from the PipeTransferTimeout pipe policy, not
                         // from a fault in the device.
-                        case ErrorCodes.ERROR_SEM_TIME_OUT:
+                        case ErrorCodes.ERROR_SEM_TIMEOUT:
                             // the USB read timed out; perform a normal ReadAsync operation to continue listening 
                             // for data from the device
                             tcs.TrySetResult(new AsyncReadResult(EmptyBuffer));
@@ -1094,7 +1095,7 @@ namespace CyveZo.Ratatosk.Communication.Windows.Device
             try
             {
                 var err = Marshal.GetLastWin32Error();
-                if (err == ErrorCodes.ERROR_SEM_TIME_OUT)
+                if (err == ErrorCodes.ERROR_SEM_TIMEOUT)
                 {
                     return "USB stack operation timed out";
                 }
@@ -1115,7 +1116,7 @@ namespace CyveZo.Ratatosk.Communication.Windows.Device
         {
             try
             {
-                if (errorCode == ErrorCodes.ERROR_SEM_TIME_OUT)
+                if (errorCode == ErrorCodes.ERROR_SEM_TIMEOUT)
                 {
                     return "USB stack operation timed out";
                 }
