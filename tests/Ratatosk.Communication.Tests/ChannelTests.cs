@@ -4,6 +4,7 @@ using Xunit;
 
 namespace Ratatosk.Communication.Tests
 {
+    [Collection("CommunicationReflector")]
     public class ChannelTests
     {
         [Fact]

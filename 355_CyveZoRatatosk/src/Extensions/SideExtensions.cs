@@ -1,4 +1,6 @@
 using System;
+using System.Collections.Generic;
+using System.Linq;
 
 namespace CyveZo.Ratatosk.Extensions
 {
@@ -16,6 +18,20 @@ namespace CyveZo.Ratatosk.Extensions
             {
                 throw new ArgumentOutOfRangeException(nameof(side), side, "Side must be Left or Right.");
             }
+        }
+
+        /// <summary>
+        /// The one side the sides name: a single side is itself, several are Both, none is None.
+        /// </summary>
+        public static Side MergeSides(this IEnumerable<Side> sides)
+        {
+            var distinct = sides.Distinct().ToArray();
+            if (distinct.Length == 0)
+            {
+                return Side.None;
+            }
+
+            return distinct.Length == 1 ? distinct[0] : Side.Both;
         }
     }
 }
