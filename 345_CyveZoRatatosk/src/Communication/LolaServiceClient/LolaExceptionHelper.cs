@@ -50,7 +50,7 @@ namespace CyveZo.Ratatosk.Communication.LolaServiceClient
         public void LogThrowOperationException(LoLaStatusCode statusCode, string message)
         {
             _logger.Error(message);
-            throw new LolaOperationException(message, statusCode);
+            throw new LolaOperationException(Side.None, statusCode, message);
         }
 
         public void LogThrowOperationException(string message)
