@@ -221,7 +221,7 @@ namespace Nibelung.CPD
         /// Collection of discovered devices. <br/>
         /// Is read-only, but supports clearing the collection via the <see cref="DeviceCollection.Clear()"/> method.
         /// </summary>
-        public DeviceCollection ScannedDevices => new DeviceCollection(_scannedDeviceRepository.ScannedDevices);
+        public DeviceCollection ScannedDevices => new DeviceCollection(_scannedDeviceRepository.ScannedDevices, _scannedDeviceRepository.ClearScannedDevices);
 
         /// <summary>
         /// Control the NoahLink Wireless LEDS that otherwise are controlled by Connect / Disconnect etc.
@@ -391,7 +391,7 @@ namespace Nibelung.CPD
             // The factory validates the device after the availability check and can reject it for
             // its own reasons.
             ValidateDeviceResult validation = _cpdNibelungFactory.ValidateEnumeratedDevice(enumeratedDeviceEx);
-            if (validation != ValidateDeviceResult.Valid)
+            if (validation != ValidateDeviceResult.IsValid)
             {
                 throw new CPDException("Enumerated device is not compatible. Reason: {0}", validation.MapInvalidReason());
             }
@@ -997,10 +997,10 @@ namespace Nibelung.CPD
             }
             if (_withoutScanReportMerge)
             {
-                ob.WithoutFeatures(FeatureFlags.ScanReportMerge);
+                ob.WithoutFeatures(FeatureFlags.MergeScanReports);
             }
             // Signalling is on unless the test override disabled it.
-            ob.WithL2CapSignallingMode(_withoutSignalling ? L2CapSignallingMode.Disabled : L2CapSignallingMode.Enabled);
+            ob.WithL2CapSignallingMode(_withoutSignalling ? L2CapSignallingMode.Off : L2CapSignallingMode.On);
             ob.WithAsynchronousIo(_withAsynchronousIo);
             // Reboot is always bypassed. This is not a configurable option.
             ob.WithBypassReboot(true);
@@ -1161,7 +1161,7 @@ namespace Nibelung.CPD
                 throw new ArgumentException("Must be 6 bytes", nameof(address));
             }
 
-            Address btAddress = new Address(AddressType.RandomAddress, address);
+            Address btAddress = new Address(AddressType.RandomDeviceAddress, address);
 
             // Only static random and non-resolvable private addresses are accepted. Resolvable
             // addresses are produced only from an IRK.
@@ -2514,7 +2514,7 @@ namespace Nibelung.CPD
 
             // Bonding starts only when the device's security manager is the concrete
             // SecurityManager type.
-            if (device.SecurityManager is SecurityManager)
+            if (device.SecurityManager is Device.SecurityManager)
             {
                 device.DoConnectBonding(false);
             }
@@ -3243,7 +3243,7 @@ namespace Nibelung.CPD
         private void OnAirLinkPlugUnplugEvent(object sender, BusEventArgs e)
         {
             Logger.Debug("OnAirLinkPlugUnplugEvent event : {0}", e);
-            if (e.EventType == BusEventType.Removal)
+            if (e.EventType == BusEventType.UnplugEvent)
             {
                 Logger.Debug("USB-Disconnect event received");
 

@@ -30,7 +30,7 @@ namespace CyveZo.Nibelung.Core
         /// The cast to ushort is unchecked, so values above about 40959 ms overflow. Example: 3 ms
         /// is 4.8 mu, which rounds to 5.
         /// </summary>
-        public static ushort ToMu(ushort ms)
+        public static ushort ToMu(this ushort ms)
         {
             return (ushort)Math.Round((ms * MsToMuRatio), MidpointRounding.AwayFromZero);
         }

@@ -54,7 +54,7 @@ namespace Nibelung.Tests
 
             var response = CyveZo.Nibelung.Communication.Base.HCI.Response.ReadBDAddrResponse.CreateFromData(parameters, 3, null);
             Assert.True(response.IsSuccess);
-            Assert.Equal(DongleAddress, response.BdAddr);
+            Assert.Equal(DongleAddress.Reverse(), response.BdAddr.ToByteArray());
         }
 
         [Fact]

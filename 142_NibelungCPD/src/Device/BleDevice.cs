@@ -1114,8 +1114,8 @@ namespace Nibelung.CPD.Device
                     var connFlags = GetConnectionFlags(highPriority);
                     // A random own address becomes resolvable only when the device uses an IRK.
                     var ownAddressType = _usesRandomAddress
-                        ? (_cpDevice.IsUsingIrk ? OwnAddressType.RandomPrivateResolvable : OwnAddressType.Random)
-                        : OwnAddressType.Public;
+                        ? (_cpDevice.IsUsingIrk ? OwnAddressType.ResolvablePrivateAddressOrRandom : OwnAddressType.RandomDeviceAddress)
+                        : OwnAddressType.PublicDeviceAddress;
 
                     // Address resolution must be set up before the peer address is chosen.
                     // GetPeerAddressForConnect may depend on the resolving state it prepares.
@@ -1127,7 +1127,7 @@ namespace Nibelung.CPD.Device
                         CpdInternalConsts.Connect.ConnectScanWindow,
 
                         // Currently always do client procedure --> use directed connection
-                        ConnectFilterPolicy.UseLeConnectCreationParms,
+                        ConnectFilterPolicy.DoNotUseWhiteList,
                         magicPeerAddress,
                         ownAddressType,
 
@@ -1164,7 +1164,7 @@ namespace Nibelung.CPD.Device
                         if (_cpDevice.IsUsingIrk)
                         {
                             LocalResolvableAddress = Nibelung.Domain.Address.FromAddress(response.Response.LocalResolvablePrivateAddress,
-                                Nibelung.Domain.AddressType.RandomPrivateResolved);
+                                Nibelung.Domain.AddressType.RandomDeviceAddress);
                         }
 
                         // Services kept from an earlier connection are re-bound to the new
@@ -1186,25 +1186,25 @@ namespace Nibelung.CPD.Device
 
                         // Status 0x10 is mapped to a timeout exception rather than a generic
                         // connect failure.
-                        if (response.Response.Status == 0x10)
+                        if ((byte)response.Response.Status == 0x10)
                         {
                             // Map timeout error
-                            throw new CPDTimeoutException(response.Response.ConnectFailPhase.MapConnectFailPhase(),
+                            throw new CPDTimeoutException(response.FailPhase.MapConnectFailPhase(),
                                 "Error connecting to device");
                         }
 
-                        if (response.Response.Status == (byte) HciErrorCode.ConnectionFailedToBeEstablished)
+                        if (response.Response.Status == HciErrorCode.ConnectionFailedToBeEstablished)
                         {
-                            throw new ConnectException(response.Response.ConnectFailPhase.MapConnectFailPhase(),
+                            throw new ConnectException(response.FailPhase.MapConnectFailPhase(),
                                 "Connection failed to be established");
                         }
 
-                        if (response.Response.WasCanceled)
+                        if (response.Response.Status == HciErrorCode.UnknownConnectionIdentifier)
                         {
                             throw new ConnectionCancelException("Connection request canceled");
                         }
 
-                        throw new ConnectException(response.Response.ConnectFailPhase.MapConnectFailPhase(),
+                        throw new ConnectException(response.FailPhase.MapConnectFailPhase(),
                             "Error connecting to device: {0}", response.Response.StatusMessage);
                     }
                 }
@@ -1394,10 +1394,10 @@ namespace Nibelung.CPD.Device
         private static CreateConnectionFlags GetConnectionFlags(bool highPriority)
         {
             // Currently hardcoded options - maybe user-created flex
-            CreateConnectionFlags connFlags = CreateConnectionFlags.ProhibitParameterChange;
+            CreateConnectionFlags connFlags = CreateConnectionFlags.ThrottleEvents;
             if (highPriority)
             {
-                connFlags |= CreateConnectionFlags.UseHighPriorityLlcp;
+                connFlags |= CreateConnectionFlags.HighPriorityConnection;
             }
 
             return connFlags;
@@ -2323,7 +2323,7 @@ namespace Nibelung.CPD.Device
 
         private bool IsScanMergingEnabled()
         {
-            return _controller.Options.AreFeaturesEnabled(FeatureFlags.ScanMerging);
+            return _controller.Options.AreFeaturesEnabled(FeatureFlags.MergeScanReports);
         }
 
         private void CloseConnection()
@@ -2570,7 +2570,7 @@ namespace Nibelung.CPD.Device
 
         #region ChannelAcceptor
 
-        private sealed class ChannelAcceptor : ICoCConnectionAcceptor
+        private sealed class ChannelAcceptor : ICoCConnectionAcceptor, IDisposable
         {
             private BleDevice _device;
             private DynamicChannelCreateRequestEventArgs _channelRequestArgs;

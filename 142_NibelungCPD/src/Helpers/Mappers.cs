@@ -65,7 +65,7 @@ namespace Nibelung.CPD.Helpers
             }
         }
 
-        public static string MapInvalidReason(ValidateDeviceResult reason)
+        public static string MapInvalidReason(this ValidateDeviceResult reason)
         {
             switch (reason)
             {
@@ -99,7 +99,7 @@ namespace Nibelung.CPD.Helpers
                                                         isHighPriority, schedulingBaseTimeMs);
         }
 
-        public static ConnectFailPhase MapConnectFailPhase(HciConnectFailPhase connectFailPhase)
+        public static ConnectFailPhase MapConnectFailPhase(this HciConnectFailPhase connectFailPhase)
         {
             switch (connectFailPhase)
             {
@@ -113,7 +113,7 @@ namespace Nibelung.CPD.Helpers
         /// <summary>
         /// Only the four listed flags are copied. Any other bits of the input are dropped.
         /// </summary>
-        public static SecurityCapabilities MapSecurityCapabilities(NibelungSecurityCapabilities capabilities)
+        public static SecurityCapabilities MapSecurityCapabilities(this NibelungSecurityCapabilities capabilities)
         {
             SecurityCapabilities result = SecurityCapabilities.None;
             if (capabilities.HasFlag(NibelungSecurityCapabilities.RequestBonding))

@@ -87,6 +87,14 @@ namespace Nibelung.CPD.Helpers
             }
         }
 
+        /// <summary>
+        /// Clears the scanned devices that are not connected; the Clear of the scanned-devices view.
+        /// </summary>
+        public void ClearScannedDevices()
+        {
+            ClearDeviceList(_scannedDevices, false);
+        }
+
         private void ClearDeviceLists()
         {
             ClearDeviceList(_scannedDevices, true);

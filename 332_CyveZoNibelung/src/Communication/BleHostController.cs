@@ -218,7 +218,7 @@ namespace CyveZo.Nibelung.Communication
                 throw new HciException("ReadBluetoothControllerAddress failed: {0}", response.StatusMessage);
             }
 
-            return AddressWithoutType.IsValidAddress(response.BdAddr);
+            return response.BdAddr.IsValidAddress();
         }
 
         /// <summary>

@@ -47,7 +47,7 @@ namespace Nibelung.CPD.Device.COC
         /// Maps a reject reason back to an L2CAP result code. Unknown reasons throw rather than
         /// falling back to a default.
         /// </summary>
-        public static LeCreditBasedConnectionResult ConnectionRejectReasonToL2CapResult(ConnectionRejectReason reason)
+        public static LeCreditBasedConnectionResult ConnectionRejectReasonToL2CapResult(this ConnectionRejectReason reason)
         {
             switch (reason)
             {

@@ -38,6 +38,12 @@ namespace CyveZo.Nibelung.Communication.Base.HCI.Response
         public byte MasterClockAccuracy { get; }
 
         /// <summary>
+        /// The local resolvable private address the controller used, from an Enhanced Connection
+        /// Complete event; null from a Connection Complete event.
+        /// </summary>
+        public AddressWithoutType LocalResolvablePrivateAddress { get; set; }
+
+        /// <summary>
         /// Reads the event parameters after the sub event code: status, handle, role, peer address
         /// type and address, interval, latency, supervision timeout, clock accuracy.
         /// </summary>

@@ -1,6 +1,8 @@
 using System;
+using System.Linq;
 using CyveZo.Nibelung.Core;
 using CyveZo.Nibelung.Core.Domain;
+using Nibelung.Domain;
 
 namespace CyveZo.Nibelung.Communication.Base.HCI.Response
 {
@@ -12,13 +14,13 @@ namespace CyveZo.Nibelung.Communication.Base.HCI.Response
         public ReadBDAddrResponse(byte status, byte[] bdAddr, IncomingPacketInfo packetInfo)
             : base(CommandOpcode.ReadBluetoothControllerAddress, status, packetInfo)
         {
-            BdAddr = bdAddr ?? new byte[6];
+            BdAddr = new AddressWithoutType((bdAddr ?? new byte[6]).Reverse());
         }
 
         /// <summary>
-        /// The controller's public address, least significant byte first.
+        /// The controller's public address, most significant byte first (reversed from the wire).
         /// </summary>
-        public byte[] BdAddr { get; }
+        public AddressWithoutType BdAddr { get; }
 
         /// <summary>
         /// Reads the return parameters from index on: status, then the values.

@@ -142,7 +142,12 @@ namespace CyveZo.Nibelung.HCI.Manager.Event
                     // The local and the peer resolvable private address (12 bytes) lie between the
                     // peer address and the interval; without them it reads as a Connection Complete.
                     var connectionComplete = eventData.Take(12).Concat(eventData.Skip(24)).ToArray();
-                    _commandManager.FindAndSignalPendingCommand(CommandOpcode.LeCreateConnection, LeCreateConnectionResponse.CreateFromData(connectionComplete, 1, packetInfo));
+                    var enhancedResponse = LeCreateConnectionResponse.CreateFromData(connectionComplete, 1, packetInfo);
+                    if (eventData.Length >= 18)
+                    {
+                        enhancedResponse.LocalResolvablePrivateAddress = new global::Nibelung.Domain.AddressWithoutType(eventData.Skip(12).Take(6).Reverse());
+                    }
+                    _commandManager.FindAndSignalPendingCommand(CommandOpcode.LeCreateConnection, enhancedResponse);
                     break;
                 case HciLeMetaEvent.LeMetaAdvertisingReport:
                     if (_hciEventSender.OnAdvertisingReportsReceivedEventEnabled)
