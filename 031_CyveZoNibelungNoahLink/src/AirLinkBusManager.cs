@@ -87,7 +87,10 @@ namespace CyveZo.Nibelung.NoahLink
                 Logger.Warn(e, "Unable to start Monitor. Probably a WMI problem?");
                 // If the ManagementEventWatcher constructor itself threw, _eventWatcher may be
                 // null or still hold an earlier watcher.
-                _eventWatcher.EventArrived -= WatcherOnEventArrived;
+                if (_eventWatcher != null)
+                {
+                    _eventWatcher.EventArrived -= WatcherOnEventArrived;
+                }
                 return false;
             }
             return true;

@@ -1,0 +1,36 @@
+using CyveZo.Nibelung.Core.Device;
+using Nibelung.CPD;
+using Nibelung.CPD.Factory;
+using NoahLinkDongle;
+using Xunit;
+
+namespace Nibelung.Tests
+{
+    public class CpDeviceTests
+    {
+        private static readonly byte[] DongleAddress = { 0x06, 0x05, 0x04, 0x03, 0x02, 0x01 };
+
+        private sealed class DongleFactory : IUsbDeviceFactory
+        {
+            private readonly IDevice _dongle;
+
+            public DongleFactory(IDevice dongle) => _dongle = dongle;
+
+            public IDevice CreateUsbDevice(string devicePath, int index) => _dongle;
+        }
+
+        [Fact]
+        public void CpDeviceInitializesOnTheDongle()
+        {
+            var dongle = new SimulatedDongle(DongleAddress, new byte[256]);
+            var enumerated = new EnumeratedDevice(new DongleFactory(dongle), dongle.DevicePath, 0, true);
+            using (var cpd = CPDevice.Create(enumerated, new DefaultCPDNibelungFactory()))
+            {
+                cpd.Initialize();
+
+                Assert.True(cpd.IsInitialized);
+                Assert.Equal("01-02-03-04-05-06", cpd.GetLocalBluetoothAddress());
+            }
+        }
+    }
+}
