@@ -65,7 +65,7 @@ namespace CyveZo.Nibelung.SMP
         public static int ComputeNumberOfKeyPhaseEventsExpected(LeKeyDistributionFormats responderKeyFormats, PairingType pairingType)
         {
             // Example: identity, signing and encryption flags with a pairing type other than
-            // LinkKey give 2 + 2 + 1 = 5.
+            // LinkKey give 2 + 1 + 2 = 5.
             int count = 0;
 
             // The host expects a KeyPhaseStartedEvent for the IRK exchange in the response phase
@@ -80,15 +80,16 @@ namespace CyveZo.Nibelung.SMP
             // The host expects a KeyPhaseStartedEvent for the SingingInformatio exchange in the response phase
             if (responderKeyFormats.HasFlag(LeKeyDistributionFormats.Sign))
             {
-                // Signing information also counts as two phases, whatever the pairing type.
-                count += 2;
+                // Signing information is one phase, whatever the pairing type.
+                count += 1;
             }
 
             // The host expects a KeyPhaseStartedEvent for the LTK exchange initiated from the slave side
             if (responderKeyFormats.HasFlag(LeKeyDistributionFormats.EncKey))
             {
-                // Encryption information adds one phase; no flags at all yields 0.
-                count += 1;
+                // Encryption information and master identification are two phases; no flags at
+                // all yields 0.
+                count += 2;
             }
 
             return count;

@@ -5,9 +5,13 @@
 // vendor HCI commands on a flash image, answers its version queries, and reports the advertising a
 // test feeds it as LE Advertising Report events. A connection it makes leads to one peripheral whose
 // attribute table (filled by the test) it serves over ATT: discovery, read, write and notification.
+// The peripheral pairs as an SMP responder (legacy pairing, Just Works): it answers the pairing
+// request, confirm and random, accepts encryption only with the short term key both sides derive,
+// then distributes its own long term key, EDIV and Rand.
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Security.Cryptography;
 using System.Threading.Tasks;
 using CyveZo.Nibelung.Core;
 using CyveZo.Nibelung.Core.Device;
@@ -36,11 +40,22 @@ namespace NoahLinkDongle
         private const ushort ConnectionHandle = 0x0040;
         private static readonly TimeSpan ConnectionEvent = TimeSpan.FromMilliseconds(10);
         private const ushort AttChannel = 0x0004;
+        private const ushort SmpChannel = 0x0006;
+        private const ushort LeStartEncryptionCommand = 0x2019;
         private const ushort PrimaryServiceType = 0x2800;
         private const ushort CharacteristicType = 0x2803;
         private const ushort CccdType = 0x2902;
 
         private readonly List<Attribute> _attributes = new List<Attribute>();
+
+        // The pairing exchange as the peripheral sees it, all arrays least significant byte first.
+        private byte[] _pairingRequest;
+        private byte[] _pairingResponse;
+        private byte[] _peerRandom;
+        private byte[] _shortTermKey;
+        private byte _initiatorAddressType;
+        private byte _responderAddressType;
+        private byte[] _responderAddress = new byte[6];
 
         // The dongle's vendor HCI commands for its radio's flash (opcode group 0xFE).
         private const ushort NrfWriteCommand = 0xFE05;
@@ -154,7 +169,14 @@ namespace NoahLinkDongle
             {
                 // Number Of Completed Packets: the packet went out before the peer answers it
                 Send(HciEventPacket, 0x13, new byte[] { 1, (byte)ConnectionHandle, ConnectionHandle >> 8, 1, 0 });
-                AnswerAttRequest(data.Skip(9).ToArray());
+                if (BitConverter.ToUInt16(data, 7) == SmpChannel)
+                {
+                    AnswerSmpCommand(data.Skip(9).ToArray());
+                }
+                else
+                {
+                    AnswerAttRequest(data.Skip(9).ToArray());
+                }
             }
             else if (data.Length >= 1)
             {
@@ -211,7 +233,7 @@ namespace NoahLinkDongle
 
         private void AnswerHciCommand(ushort opcode, byte[] command)
         {
-            if (opcode == LeCreateConnectionCommand || opcode == DisconnectCommand || opcode == ReadRemoteVersionCommand)
+            if (opcode == LeCreateConnectionCommand || opcode == DisconnectCommand || opcode == ReadRemoteVersionCommand || opcode == LeStartEncryptionCommand)
             {
                 Send(HciEventPacket, CommandStatusEvent, new byte[] { 0, 1, (byte)opcode, (byte)(opcode >> 8) });
                 AnswerConnectionCommand(opcode, command);
@@ -310,6 +332,9 @@ namespace NoahLinkDongle
             switch (opcode)
             {
                 case LeCreateConnectionCommand: // LE Connection Complete: master, the peer asked for, its interval, latency and timeout
+                    _responderAddressType = command[5];
+                    _responderAddress = command.Skip(6).Take(6).ToArray();
+                    _initiatorAddressType = command[12];
                     var complete = new List<byte> { 0x01, 0 };
                     complete.AddRange(handle);
                     complete.Add(0);
@@ -321,6 +346,14 @@ namespace NoahLinkDongle
                     break;
                 case ReadRemoteVersionCommand: // Bluetooth 5.0
                     Send(HciEventPacket, 0x0C, new byte[] { 0, handle[0], handle[1], 0x09, 0xFF, 0xFF, 0, 0 });
+                    break;
+                case LeStartEncryptionCommand: // handle, Rand, EDIV, LTK: the link encrypts only with the key the peer holds
+                    var keyMatches = _shortTermKey != null && command.Skip(12).Take(16).SequenceEqual(_shortTermKey);
+                    Send(HciEventPacket, 0x08, new byte[] { keyMatches ? (byte)0 : (byte)0x06, handle[0], handle[1], keyMatches ? (byte)1 : (byte)0 });
+                    if (keyMatches)
+                    {
+                        DistributeKeys();
+                    }
                     break;
                 case DisconnectCommand:
                     Send(HciEventPacket, 0x05, new byte[] { 0, handle[0], handle[1], 0x16 });
@@ -402,12 +435,85 @@ namespace NoahLinkDongle
             SendAtt(new byte[] { 0x01, opcode, (byte)start, (byte)(start >> 8), 0x0A });
         }
 
-        private void SendAtt(byte[] pdu)
+        /// <summary>
+        /// The long term key, EDIV and Rand the peripheral distributed after its last pairing.
+        /// </summary>
+        public byte[] DistributedLtk { get; private set; }
+
+        public ushort DistributedEdiv { get; private set; }
+
+        public byte[] DistributedRand { get; private set; }
+
+        /// <summary>
+        /// Answers the host's SMP commands as a responder without input or output (Just Works,
+        /// so the temporary key is zero); it distributes its encryption key only.
+        /// </summary>
+        private void AnswerSmpCommand(byte[] pdu)
+        {
+            if (pdu.Length == 0) return;
+
+            switch (pdu[0])
+            {
+                case 0x01: // Pairing Request
+                    _pairingRequest = pdu.Take(7).ToArray();
+                    _pairingResponse = new byte[] { 0x02, 0x03, 0x00, 0x01, 0x10, 0x00, (byte)(pdu[6] & 0x01) };
+                    SendL2Cap(SmpChannel, _pairingResponse);
+                    break;
+                case 0x03: // Pairing Confirm: answered with the peripheral's own confirm value
+                    _peerRandom = RandomNumberGenerator.GetBytes(16);
+                    SendL2Cap(SmpChannel, new byte[] { 0x03 }.Concat(ConfirmValue(_peerRandom)).ToArray());
+                    break;
+                case 0x04: // Pairing Random: the short term key is s1(TK, Srand, Mrand), Mrand in the low half
+                    var hostRandom = pdu.Skip(1).Take(16).ToArray();
+                    _shortTermKey = Encrypt(new byte[16], hostRandom.Take(8).Concat(_peerRandom.Take(8)).ToArray());
+                    SendL2Cap(SmpChannel, new byte[] { 0x04 }.Concat(_peerRandom).ToArray());
+                    break;
+            }
+        }
+
+        /// <summary>
+        /// c1(TK, r, preq, pres, iat, ia, rat, ra) of the Bluetooth specification; the initiator is
+        /// the dongle at its public address.
+        /// </summary>
+        private byte[] ConfirmValue(byte[] random)
+        {
+            var p1 = new[] { _initiatorAddressType, _responderAddressType }.Concat(_pairingRequest).Concat(_pairingResponse).ToArray();
+            var p2 = _responderAddress.Concat(Address).Concat(new byte[4]).ToArray();
+            var first = Encrypt(new byte[16], random.Select((b, i) => (byte)(b ^ p1[i])).ToArray());
+            return Encrypt(new byte[16], first.Select((b, i) => (byte)(b ^ p2[i])).ToArray());
+        }
+
+        /// <summary>
+        /// The security function e: AES-128 of one block, key and block least significant byte first.
+        /// </summary>
+        private static byte[] Encrypt(byte[] key, byte[] block)
+        {
+            using (var aes = Aes.Create())
+            {
+                aes.Key = key.Reverse().ToArray();
+                return aes.EncryptEcb(block.Reverse().ToArray(), PaddingMode.None).Reverse().ToArray();
+            }
+        }
+
+        private void DistributeKeys()
+        {
+            if (_pairingResponse == null || (_pairingResponse[6] & 0x01) == 0) return;
+
+            DistributedLtk = RandomNumberGenerator.GetBytes(16);
+            DistributedRand = RandomNumberGenerator.GetBytes(8);
+            DistributedEdiv = BitConverter.ToUInt16(RandomNumberGenerator.GetBytes(2), 0);
+            SendL2Cap(SmpChannel, new byte[] { 0x06 }.Concat(DistributedLtk).ToArray());
+            SendL2Cap(SmpChannel, new byte[] { 0x07 }.Concat(BitConverter.GetBytes(DistributedEdiv)).Concat(DistributedRand).ToArray());
+        }
+
+        private void SendAtt(byte[] pdu) => SendL2Cap(AttChannel, pdu);
+
+        private void SendL2Cap(ushort channel, byte[] pdu)
         {
             var packet = new List<byte> { HciAclDataPacket, (byte)ConnectionHandle, (byte)(0x20 | (ConnectionHandle >> 8)) };
             packet.AddRange(BitConverter.GetBytes((ushort)(pdu.Length + 4)));
             packet.AddRange(BitConverter.GetBytes((ushort)pdu.Length));
-            packet.AddRange(BitConverter.GetBytes(AttChannel));
+            packet.AddRange(BitConverter.GetBytes(channel));
             packet.AddRange(pdu);
             // The peer's answer comes over the air one connection event later, after the host has
             // seen its request leave.

@@ -1,4 +1,5 @@
 using System;
+using System.Linq;
 using CyveZo.Nibelung.Core.Domain;
 using Nibelung.Domain;
 
@@ -59,7 +60,8 @@ namespace CyveZo.Nibelung.Communication.Base.HCI.Response
 
             var addressBytes = new byte[6];
             Array.Copy(data, index + 5, addressBytes, 0, 6);
-            var peerAddress = Address.FromAddress(new AddressWithoutType(addressBytes), (AddressType)data[index + 4]);
+            // The address comes least significant byte first.
+            var peerAddress = Address.FromAddress(new AddressWithoutType(addressBytes.Reverse()), (AddressType)data[index + 4]);
 
             return new LeCreateConnectionResponse(status, new ConnectionHandle(data, index + 1), (Role)data[index + 3], peerAddress,
                                                   BitConverter.ToUInt16(data, index + 11), BitConverter.ToUInt16(data, index + 13),
