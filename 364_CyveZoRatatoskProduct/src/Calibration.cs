@@ -35,6 +35,28 @@ namespace CyveZo.Ratatosk.Product
             get { return properties.AsReadOnly(); }
         }
 
+        /// <summary>
+        /// The calibration sets, one for each value of the switching property.
+        /// </summary>
+        public CalibrationSetCollection Sets { get; private set; }
+
+        /// <summary>
+        /// The set that the switching property's value selects; null while it selects none.
+        /// </summary>
+        public CalibrationSet ActiveSet
+        {
+            get
+            {
+                var value = SwitchingProperty?.Value;
+                return Sets != null && value != null && Sets.TryGetValue(value.ToString(), out var set) ? set : null;
+            }
+        }
+
+        public bool IsEmpty => Sets == null || Sets.Count == 0;
+
+        private BlackboardProperty SwitchingProperty => NameOfSwitchingProperty == null ? null
+            : controller.Blackboards.Where(b => b.Properties.ContainsKey(NameOfSwitchingProperty)).Select(b => b.Properties[NameOfSwitchingProperty]).FirstOrDefault();
+
         internal void SetNameOfSwitchingProperty(string name)
         {
             NameOfSwitchingProperty = name;
@@ -46,6 +68,11 @@ namespace CyveZo.Ratatosk.Product
         internal void Update(IEnumerable<InternalCalibrationProperty> calibrationProperties)
         {
             properties = calibrationProperties.ToList();
+            // Set i takes the i-th default of each property; the switching property's possible values name the sets.
+            var names = SwitchingProperty?.PossibleValues?.ToList() ?? new List<string>();
+            var count = properties.Select(p => p.Values?.Length ?? 0).DefaultIfEmpty(0).Max();
+            var mapping = Enumerable.Range(0, count).ToDictionary(i => (object)(i < names.Count ? names[i] : i.ToString()), i => i);
+            Sets = CalibrationSetCollection.CreateCalibration(this, mapping, properties);
             Update();
         }
 
