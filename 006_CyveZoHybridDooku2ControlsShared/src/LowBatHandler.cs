@@ -1,5 +1,4 @@
 using System;
-using CyveZo.Ratatosk.Configuration;
 using CyveZo.Ratatosk;
 using CyveZo.Ratatosk.Communication;
 using CyveZo.Ratatosk.Product;

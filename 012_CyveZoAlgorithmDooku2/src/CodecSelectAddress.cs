@@ -1,8 +1,6 @@
 using System;
 
 using CyveZo.Ratatosk.Product;
-using CyveZo.Ratatosk.Product.Descriptor;
-using CyveZo.Ratatosk.Product.NodeStructure;
 
 namespace CyveZo.Algorithm.Dooku2
 {

@@ -1,7 +1,6 @@
 using System.Linq;
 using CyveZo.Ratatosk.Product;
 using CyveZo.Algorithm.Core;
-using CyveZo.Algorithm.Dooku2.Platform;
 using MathNet.Numerics.LinearAlgebra;
 using MathNet.Numerics;
 using System;

@@ -9,7 +9,6 @@ using MathNet.Numerics.LinearAlgebra;
 using CyveZo.Algorithm.Core;
 using CyveZo.Ratatosk;
 using CyveZo.Ratatosk.Product;
-using CyveZo.Algorithm.Dooku2.Platform;
 
 namespace CyveZo.Algorithm.Dooku2
 {

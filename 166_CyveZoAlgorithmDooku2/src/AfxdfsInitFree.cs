@@ -52,12 +52,12 @@ namespace CyveZo.Algorithm.Dooku2
 
             // form Recipe only for DirectMicWired or DirectMicWireless input modes
             bool isIonLocal = false;
-            // An input mode the DFS check does not recognise maps to NA; it is treated as
-            // DirectMicWired only so the conversion has a value, and isIonLocal then forces the
+            // An input mode without DFS microphones maps to None; it is treated as
+            // Omni only so the conversion has a value, and isIonLocal then forces the
             // recipe to "Off".
-            if (convertedInputMode == DfsInputType.NA)
+            if (convertedInputMode == DfsInputType.None)
             {
-                convertedInputMode = DfsInputType.DirectMicWired;
+                convertedInputMode = DfsInputType.Omni;
                 isIonLocal = true;
             }
 

@@ -4,7 +4,6 @@ using System.Globalization;
 using System.Linq;
 using CyveZo.Ratatosk;
 using CyveZo.Ratatosk.Product;
-using CyveZo.Ratatosk.Firmware;
 using CyveZo.Ratatosk.Core;
 using CyveZo.Ratatosk.Communication;
 using CyveZo.Ratatosk.Numeric;

@@ -2,7 +2,6 @@ using System;
 using System.IO;
 using System.Reflection;
 using CyveZo.Algorithm.Core;
-using CyveZo.Algorithm.Dooku2.Platform.Contracts;
 using CyveZo.Ratatosk.Product;
 using System.Collections.Generic;
 using System.Linq;

@@ -1,6 +1,5 @@
 using System.Linq;
 using MathNet.Numerics.LinearAlgebra;
-using CyveZo.Algorithm.Dooku2.Platform;
 using CyveZo.Ratatosk;
 using CyveZo.Ratatosk.Core;
 using CyveZo.Ratatosk.Numeric;

@@ -1485,7 +1485,7 @@ namespace CyveZo.Algorithm.Dooku2
         /// <param name="prop">Blackboard property.</param>
         /// <param name="value">Value</param>
         /// <returns>Property and value string.</returns>
-        public static string SetValue<T>(IDictionary<string, BlackboardProperty> blackboardProperties, string prop, object value)
+        public static string SetValue<T>(this IDictionary<string, BlackboardProperty> blackboardProperties, string prop, object value)
         {
             // The cast to T unboxes the boxed value, so the runtime type must be exactly T: a
             // boxed int passed to SetValue<double> throws InvalidCastException before anything is
@@ -1513,7 +1513,7 @@ namespace CyveZo.Algorithm.Dooku2
         /// <param name="blackboardProperties">Blackboard properties.</param>
         /// <param name="prop">Blackboard property.</param>
         /// <returns>Value.</returns>
-        public static T GetValue<T>(IDictionary<string, BlackboardProperty> blackboardProperties, string prop)
+        public static T GetValue<T>(this IDictionary<string, BlackboardProperty> blackboardProperties, string prop)
         {
             // Casting a null Value to a value type T throws NullReferenceException, while a
             // reference type T just yields null. A boxed value must be exactly T; for example, a
@@ -1534,7 +1534,7 @@ namespace CyveZo.Algorithm.Dooku2
         /// <param name="blackboardProperties">Blackboard properties.</param>
         /// <param name="prop">Blackboard property.</param>
         /// <returns>Default value.</returns>
-        public static T GetDefaultValue<T>(IDictionary<string, BlackboardProperty> blackboardProperties, string prop)
+        public static T GetDefaultValue<T>(this IDictionary<string, BlackboardProperty> blackboardProperties, string prop)
         {
             // This reads the stored default and leaves the current Value untouched, so it can be
             // used to restore a setting without first reading what is stored now.

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using MathNet.Numerics.LinearAlgebra;
-using CyveZo.Algorithm.Core.Part2.ExpertiseModel;
 using CyveZo.Ratatosk;
 
 namespace CyveZo.Algorithm.Dooku2

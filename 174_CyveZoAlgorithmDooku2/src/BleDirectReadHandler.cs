@@ -4,7 +4,6 @@ using System.Diagnostics.CodeAnalysis;
 using System.Linq;
 using System.Threading;
 using CyveZo.Ratatosk;
-using CyveZo.Ratatosk.Firmware;
 using CyveZo.Ratatosk.Product;
 using CyveZo.XPlatform.BLE.TALDERIO.Contracts;
 

@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using System.Diagnostics.CodeAnalysis;
 using System.Linq;
 using CyveZo.Ratatosk;
-using CyveZo.Ratatosk.Firmware;
 using CyveZo.Ratatosk.Product;
 
 // ReSharper disable once CheckNamespace

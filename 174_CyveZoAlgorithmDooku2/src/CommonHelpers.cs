@@ -11,7 +11,7 @@ namespace CyveZo.Algorithm.Dooku2
 		/// Returns the blackboard property name bound to a method through its encoder or decoder
 		/// attribute. Returns null if the method has neither.
 		/// </summary>
-		public static string PersistentVariableName(MethodBase methodBase)
+		public static string PersistentVariableName(this MethodBase methodBase)
 		{
             foreach (object sc in methodBase.GetCustomAttributes(true))
 			{

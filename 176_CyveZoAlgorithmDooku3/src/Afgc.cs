@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using CyveZo.Algorithm.Dooku3.Platform;
 using CyveZo.Ratatosk.Product;
 using System;
 using System.Linq;

@@ -2,7 +2,6 @@ using CyveZo.Ratatosk;
 using CyveZo.Ratatosk.Product;
 using CyveZo.Ratatosk.Core;
 
-using CyveZo.Algorithm.Dooku3.Platform;
 
 using MathNet.Numerics.LinearAlgebra;
 

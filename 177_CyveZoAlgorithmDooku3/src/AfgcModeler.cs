@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
 using MathNet.Numerics.LinearAlgebra;
-using CyveZo.Algorithm.Dooku3.Platform.FeedbackManagement;
 
 using CyveZo.Ratatosk.Product;
 

@@ -1,5 +1,4 @@
 using MathNet.Numerics.LinearAlgebra;
-using CyveZo.Algorithm.Dooku3.Platform;
 using CyveZo.Ratatosk;
 using CyveZo.Ratatosk.Numeric;
 using CyveZo.Ratatosk.Numeric.LinearAlgebra.MathNet;

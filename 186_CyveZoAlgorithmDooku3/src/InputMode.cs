@@ -4,7 +4,6 @@ using System.Collections.ObjectModel;
 using System.Linq;
 using JetBrains.Annotations;
 using CyveZo.Algorithm.Core;
-using CyveZo.Algorithm.Dooku3.Platform;
 using CyveZo.Ratatosk.Product;
 
 namespace CyveZo.Algorithm.Dooku3

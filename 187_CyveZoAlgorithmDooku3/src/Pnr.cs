@@ -11,10 +11,10 @@ namespace CyveZo.Algorithm.Dooku3
 {
     [Property("Pnr.CurrentPnrGain", typeof(Curve),
         CustomSerializerType = typeof(CurveSerializer),
-        IsVisibleOn = nameof(SoundProcessing))]
+        IsVisibleOn = "SoundProcessing")]
     [Property("Pnr.CurrentInputPower", typeof(Curve),
         CustomSerializerType = typeof(CurveSerializer),
-        IsVisibleOn = nameof(SoundProcessing))]
+        IsVisibleOn = "SoundProcessing")]
     [Property("FineTunerPnrEnable", typeof(bool), DefaultValue = false)]
     public class Pnr : BlackboardComponent
     {

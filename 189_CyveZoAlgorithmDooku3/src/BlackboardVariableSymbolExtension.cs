@@ -4,8 +4,6 @@ namespace CyveZo.Algorithm.Dooku3
     using System;
     using System.Collections.Generic;
     using System.Linq;
-    using Complex;
-    using Matrix;
     using XPlatform.BLE.TALDERIO.Contracts;
     using XPlatform.HardwareExtensions;
     using Vector = MathNet.Numerics.LinearAlgebra.Vector;
@@ -654,7 +652,7 @@ namespace CyveZo.Algorithm.Dooku3
         public static string SetMarieRecProductionOffset(this ReadOnlyDictionary<string, VariableSymbol> variableSymbol, Channel channel, double value)
         {
             var value1 = GetValue<short[]>(variableSymbol, "osIfRieData", channel);
-            value1[3] = CyveZo.XPlatform.HardwareExtensions.ConversionsExtensions.ToDSPdB(value);
+            value1[3] = ConversionsExtensions.ToDSPdB(value);
 
             return SetValue<short[]>(variableSymbol, "osIfRieData", value1, channel);
         }
@@ -666,7 +664,7 @@ namespace CyveZo.Algorithm.Dooku3
         public static string SetMarieMicProductionOffset(this ReadOnlyDictionary<string, VariableSymbol> variableSymbol, Channel channel, double value)
         {
             var value1 = GetValue<short[]>(variableSymbol, "osIfRieData", channel);
-            value1[2] = CyveZo.XPlatform.HardwareExtensions.ConversionsExtensions.ToDSPdB(value);
+            value1[2] = ConversionsExtensions.ToDSPdB(value);
 
             return SetValue<short[]>(variableSymbol, "osIfRieData", value1, channel);
         }
@@ -871,9 +869,9 @@ namespace CyveZo.Algorithm.Dooku3
                 // The receiver type and power level use only the low byte of their word. For
                 // example, 0x0103 decodes as 3.
                 RieType = (ReceiverType)(byte)value[1];
-                MicProductionOffset = CyveZo.XPlatform.HardwareExtensions.ConversionsExtensions.FromDSPdB(value[2]);
-                RecProductionOffset = CyveZo.XPlatform.HardwareExtensions.ConversionsExtensions.FromDSPdB(value[3]);
-                SafePower = CyveZo.XPlatform.HardwareExtensions.ConversionsExtensions.FromDSPdB(value[4]);
+                MicProductionOffset = ConversionsExtensions.FromDSPdB(value[2]);
+                RecProductionOffset = ConversionsExtensions.FromDSPdB(value[3]);
+                SafePower = ConversionsExtensions.FromDSPdB(value[4]);
                 PowerLevel = (PowerLevel)(byte)value[5];
             }
 

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading;
+using CyveZo.Algorithm.Core;
 using CyveZo.Ratatosk;
 using CyveZo.Ratatosk.Product;
 using CyveZo.XPlatform.BLE.TALDERIO.Contracts;

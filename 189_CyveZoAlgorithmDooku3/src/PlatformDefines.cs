@@ -10,7 +10,7 @@ namespace CyveZo.Algorithm.Dooku3
     /// </summary>
     public static class PlatformDefines
     {
-        public const AlgoPackage PlatformName = AlgoPackage.Algorithm_Dooku3;
+        public const AlgoPackage PlatformName = AlgoPackage.Dooku3;
 
         /// <summary>
         /// Samples per second. One 32-sample block lasts about 1.54 ms.

@@ -3,6 +3,8 @@ using System.Linq;
 using System.Reflection;
 using System.Text;
 using MathNet.Numerics.LinearAlgebra;
+using CyveZo.Algorithm.Core;
+using CyveZo.Algorithm.Core.LinearAlgebra;
 using CyveZo.Ratatosk.Product;
 
 namespace CyveZo.Algorithm.Dooku3

@@ -7,7 +7,7 @@ using CyveZo.Ratatosk.Product;
 
 namespace CyveZo.Algorithm.Dooku3
 {
-    [Property("Bandwidth", typeof(int), IsShared = true, IsVisibleOn = VisibleOn.GlobalPropertiesProgram)]
+    [Property("Bandwidth", typeof(int), IsShared = true, IsVisibleOn = "GlobalPropertiesProgram")]
     [Property("NumberOfCompressorBands", typeof(int), IsShared = true, FromConfiguration = true, DefaultValue = 17)]
     [Property("NumberOfCompressorHandles", typeof(int), FromConfiguration = true, DefaultValue = 10)]
     [Property("BandCenterFrequencies", typeof(int[]), FromConfiguration = true, DefaultValue = "{0,168,340,518,706,908,1131,1383,1674,2019,2442,2981,3693,4672,6059,7997,10417}")]

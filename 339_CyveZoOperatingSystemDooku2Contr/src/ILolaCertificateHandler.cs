@@ -1,7 +1,6 @@
 namespace CyveZo.OperatingSystem.Dooku2.Controls
 {
     using System.Linq;
-    using CyveZo.Algorithm.Dooku2.Platform;
     using CyveZo.Ratatosk;
     using CyveZo.Ratatosk.Communication;
     using CyveZo.Ratatosk.Product;

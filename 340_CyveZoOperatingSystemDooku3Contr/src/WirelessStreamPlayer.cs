@@ -1,6 +1,5 @@
 using System;
 using CyveZo.Ratatosk;
-using CyveZo.Ratatosk.Configuration;
 using CyveZo.Ratatosk.Product;
 using CyveZo.Ratatosk.Product.Environment;
 

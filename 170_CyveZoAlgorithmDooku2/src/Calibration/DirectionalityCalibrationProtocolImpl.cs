@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Globalization;
 using System.Text;
 using MathNet.Numerics.LinearAlgebra;
-using CyveZo.Algorithm.Dooku2.Platform;
 using CyveZo.Ratatosk;
 using CyveZo.Ratatosk.NvramLayout;
 using CyveZo.Algorithm.Core;

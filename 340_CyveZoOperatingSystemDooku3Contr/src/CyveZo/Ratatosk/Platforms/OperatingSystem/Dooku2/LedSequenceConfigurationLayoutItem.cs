@@ -7,7 +7,6 @@ using CyveZo.Common;
 using CyveZo.Ratatosk.Core;
 using CyveZo.Ratatosk.Product;
 using NLog;
-using CyveZo.Ratatosk.Firmware;
 using CyveZo.XPlatform.Transform;
 
 
