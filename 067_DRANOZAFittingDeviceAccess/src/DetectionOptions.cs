@@ -1,3 +1,4 @@
+using CyveZo.Ratatosk;
 using CyveZo.Ratatosk.Communication;
 
 namespace DRANOZA.Fitting.DeviceAccess

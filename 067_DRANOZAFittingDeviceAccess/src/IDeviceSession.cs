@@ -1,3 +1,4 @@
+using CyveZo.Ratatosk;
 using CyveZo.Ratatosk.Communication;
 using CyveZo.Ratatosk.Fitting;
 using CyveZo.Ratatosk.Product;

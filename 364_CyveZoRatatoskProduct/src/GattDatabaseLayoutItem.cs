@@ -47,6 +47,17 @@ namespace CyveZo.Ratatosk.Product
             get { return entries; }
         }
 
+        public bool ContainsEntry(string name)
+        {
+            return entries.Any(entry => entry.Name == name);
+        }
+
+        public bool TryGetGattEntry(string name, out GattEntry gattEntry)
+        {
+            gattEntry = entries.FirstOrDefault(entry => entry.Name == name);
+            return gattEntry != null;
+        }
+
         /// <summary>
         /// Reads the database definition: its DB_FIELD elements, in order.
         /// </summary>

@@ -1,6 +1,7 @@
 using System;
 using System.Threading.Tasks;
 
+using CyveZo.Ratatosk;
 using CyveZo.Ratatosk.Communication;
 
 namespace DRANOZA.Updates.FW.Services.AccessoryFWUpdater.Interfaces

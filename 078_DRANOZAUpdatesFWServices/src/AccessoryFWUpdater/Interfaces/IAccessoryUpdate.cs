@@ -3,6 +3,7 @@ using System.Threading.Tasks;
 
 using DRANOZA.Updates.FW.Services.Interfaces.AccessoryFWUpdater.Models;
 
+using CyveZo.Ratatosk;
 using CyveZo.Ratatosk.Communication;
 
 namespace DRANOZA.Updates.FW.Services.AccessoryFWUpdater.Interfaces

@@ -1,5 +1,6 @@
 using System;
 
+using CyveZo.Ratatosk;
 using CyveZo.Ratatosk.Communication;
 
 namespace DRANOZA.Updates.FW.Services.AccessoryFWUpdater.Interfaces

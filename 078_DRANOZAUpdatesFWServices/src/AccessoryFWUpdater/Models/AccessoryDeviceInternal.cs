@@ -1,4 +1,5 @@
 using DRANOZA.Updates.FW.Services.Interfaces.AccessoryFWUpdater.Models;
+using CyveZo.Ratatosk;
 using CyveZo.Ratatosk.Communication;
 
 namespace DRANOZA.Updates.FW.Services.AccessoryFWUpdater.Models
