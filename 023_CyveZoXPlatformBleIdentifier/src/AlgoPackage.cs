@@ -30,6 +30,10 @@ namespace CyveZo.XPlatform.BleIdentifier
         Farlander5 = 5,
 
         [BlePropertyInformation("G1", "Grievous1")]
-        Grievous1 = 6
+        Grievous1 = 6,
+        Dooku1_0 = Dooku1,
+        Dooku2_0 = Dooku2,
+        Dooku3_0 = Dooku3,
+        NotDefined
     }
 }

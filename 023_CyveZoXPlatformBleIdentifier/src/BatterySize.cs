@@ -32,6 +32,8 @@ namespace CyveZo.XPlatform.BleIdentifier
         /// </summary>
         [TargetOrganization(Organizations.Callano)]
         [BlePropertyInformation("ctm", "Custom")]
-        Custom = 7
+        Custom = 7,
+        KIT,
+        Rechargeable
     }
 }

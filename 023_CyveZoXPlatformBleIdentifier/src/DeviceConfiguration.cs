@@ -115,7 +115,20 @@ namespace CyveZo.XPlatform.BleIdentifier
         BTE = 32,
 
         [BlePropertyInformation("CIC", "Completely in the Canal (CIC)")]
-        CIC = 33
+        CIC = 33,
+        BaseCalibration,
+        ConsonantEmphasisPacky,
+        ConsonantEmphasisZuffen,
+        CustomConnectorPacky,
+        CustomConnectorZuffen,
+        CustomSculpted,
+        Fiber,
+        NoXTera,
+        NotDefined,
+        PotentiometerPacky,
+        PotentiometerZuffen,
+        RicPacky,
+        RicZuffen
 
     }
 }

@@ -148,7 +148,25 @@ namespace CyveZo.XPlatform.BleIdentifier
         Pure_CIC = 46,
 
         [BlePropertyInformation("PIIC", "Pure IIC")]
-        Pure_IIC = 47
+        Pure_IIC = 47,
+        BTE = BehindTheEar,
+        CompletelyInCanal = CompletelyInTheCanal,
+        CragClassic,
+        CustomFit,
+        EarHook,
+        EarMold,
+        ITC = InTheCanal,
+        IteBTE,
+        MicroRIC = MicroReceiverInTheEar,
+        OpenComfortEarHook,
+        OpenEarBud,
+        OpenEarBudBTE,
+        PegBehindTheEar,
+        RIC = RecieverInTheEar,
+        RICO,
+        RITC,
+        RonlyDemo,
+        TrueITC
 
     }
 }

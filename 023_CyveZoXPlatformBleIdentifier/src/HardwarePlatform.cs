@@ -180,5 +180,7 @@ namespace CyveZo.XPlatform.BleIdentifier {
 
         [BlePropertyInformation("Ol", "Olivia")]
         Olivia = 108,
+        D,
+        Trumpet
     }
 }

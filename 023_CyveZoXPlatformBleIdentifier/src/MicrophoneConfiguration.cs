@@ -31,5 +31,6 @@ namespace CyveZo.XPlatform.BleIdentifier
         /// </summary>
         [BlePropertyInformation("Q", "Quad")]
         Quad = 3,
+        DualMic
     }
 }

@@ -18,5 +18,6 @@ namespace CyveZo.XPlatform.BleIdentifier
         /// </summary>
         [BlePropertyInformation("N", "Non - Wireless")]
         Non_Wireless = 1,
+        LocalWiFi
     }
 }

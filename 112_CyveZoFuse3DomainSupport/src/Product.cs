@@ -603,7 +603,7 @@ namespace CyveZo.Fuse3.DomainSupport
             return DevicePowerLevels?.FirstOrDefault(c => { return c.DeviceConfig == configuration; });
         }
 
-        public IUIDeviceImagePaths GetDeviceImagePaths(EarSide earSide = EarSide.NotKnown)
+        public IUIDeviceImagePaths GetDeviceImagePaths(EarSide earSide = EarSide.None)
         {
             // If no calibration matches the current configuration, the first calibration is used
             // so an image can still be produced. The result is null only when DevicePowerLevels is
@@ -624,7 +624,7 @@ namespace CyveZo.Fuse3.DomainSupport
 
 
         public IUIDeviceImagePaths GetDeviceImagePaths(IDeviceCalibration deviceCalibration, DeviceConfiguration? configuration,
-            EarSide earSide = EarSide.NotKnown, bool setTubeAttachment = false)
+            EarSide earSide = EarSide.None, bool setTubeAttachment = false)
         {
             // This returns null when either argument is null. It falls back to MainPicturePath
             // when none of the three composed image paths is set.

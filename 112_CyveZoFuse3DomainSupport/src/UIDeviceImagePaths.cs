@@ -99,7 +99,7 @@ namespace CyveZo.Fuse3.DomainSupport
         /// Initializes a new instance of the <see cref="UIDeviceImagePaths"/> class.
         /// </summary>
         /// <param name="paths">The paths.</param>
-        public UIDeviceImagePaths(string[] paths)
+        public UIDeviceImagePaths(params string[] paths)
             : this(Tubes.None, HookAttachments.None, TubeAttachments.None, EarSide.None, paths)
         {
         }
@@ -112,7 +112,7 @@ namespace CyveZo.Fuse3.DomainSupport
         /// <param name="attachment">The attachment.</param>
         /// <param name="earSide">The ear side.</param>
         /// <param name="paths">The paths.</param>
-        public UIDeviceImagePaths(Tubes tube, HookAttachments hookAttachment, TubeAttachments attachment, EarSide earSide, string[] paths)
+        public UIDeviceImagePaths(Tubes tube, HookAttachments hookAttachment, TubeAttachments attachment, EarSide earSide, params string[] paths)
         {
             // With null paths every property stays null.
             if (paths != null)

@@ -8,6 +8,7 @@ namespace CyveZo.Fuse3.Shared.Common
         HI,//ADL from HI
         Cloud,//ADL from Cloud
         Host,//ADL from Host
-        Demo
+        Demo,
+        AFU
     }
 }

@@ -1,4 +1,3 @@
-using CyveZo.Fuse2.StringService.Interfaces.Interfaces.Base;
 using System;
 
 

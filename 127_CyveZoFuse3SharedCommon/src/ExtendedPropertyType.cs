@@ -9,5 +9,6 @@ namespace CyveZo.Fuse3.Shared.Common
         BandQuantity,
         MaxGain,
         MaxOutput,
+        MultiSelection
     }
 }

@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using System.Numerics;
 using CyveZo.XPlatform.Common;
-using CyveZo.XPlatform.CloudCommonData.V1;
 
 namespace CyveZo.Fuse3.Shared.Common;
 

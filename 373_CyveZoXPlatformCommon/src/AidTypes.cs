@@ -22,6 +22,11 @@ namespace CyveZo.XPlatform.Common
         In_the_ear_ITE = ITE,
         Unknown = OpenFit + 1,
         ReferenceAid,
-        ImplantableMiddleEar
+        ImplantableMiddleEar,
+        AidUnknown,
+        LegacyNHLeftFile,
+        LegacyNHRightFile,
+        NHLeft,
+        NHRight
     }
 }

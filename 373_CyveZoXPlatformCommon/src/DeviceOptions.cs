@@ -18,5 +18,6 @@ namespace CyveZo.XPlatform.Common
 		AVC			  = 0x00000200,
 		MFI			  = 0x00000400,
 		LongTube	  = 0x00000800,
+		UseCustomDeviceImage = 0x00001000
 	}
 }

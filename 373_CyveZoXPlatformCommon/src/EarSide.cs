@@ -9,6 +9,8 @@ namespace CyveZo.XPlatform.Common
         Left = 1,
         Right = 2,
         Both = 3,
-        Left_Ear = Left
+        Left_Ear = Left,
+        Binaural = Both,
+        Undefined = None
     }
 }

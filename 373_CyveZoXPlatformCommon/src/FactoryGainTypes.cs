@@ -13,6 +13,8 @@ namespace CyveZo.XPlatform.Common
 		RTG7,
 		RTG12,
 		RTG14,
-		UserDefined
+		UserDefined,
+		CustomGain2,
+		None
 	}
 }

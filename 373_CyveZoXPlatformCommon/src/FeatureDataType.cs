@@ -21,6 +21,15 @@ namespace CyveZo.XPlatform.Common
 		OnOffRange,
 		ToggleButton,
 		EVFT,
-		EVFT_PNR
+		EVFT_PNR,
+		Bool,
+		Byte,
+		FeatureValue,
+		Int,
+		IntArray,
+		ShortArray,
+		SignedInt,
+		SmartString,
+		Undefined
 	}
 }

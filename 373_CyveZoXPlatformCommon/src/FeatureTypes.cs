@@ -11,5 +11,6 @@ namespace CyveZo.XPlatform.Common
 		PhysicalProperties,
 		ProgramInfoSpace,
 		InstrumentInfoSpace,
+		Undefined
 	}
 }

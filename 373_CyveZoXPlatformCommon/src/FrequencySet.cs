@@ -30,6 +30,7 @@ namespace CyveZo.XPlatform.Common
 		/// <summary>
 		/// Warp frequency set, e.g. when hearing aid supports warping
 		/// </summary>
-		Warp = 3
+		Warp = 3,
+		U32
 	}
 }

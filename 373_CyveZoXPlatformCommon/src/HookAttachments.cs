@@ -10,6 +10,7 @@ namespace CyveZo.XPlatform.Common
 		Comply,
 		Hollow,
 		Skeleton,
-		FullShell
+		FullShell,
+		Default
 	}
 }

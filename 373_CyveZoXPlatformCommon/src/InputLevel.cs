@@ -16,6 +16,7 @@ namespace CyveZo.XPlatform.Common
         Loud = 3,
         Seventy_dB = 4,
         Aggregated = 5,
-        MPO = 6
+        MPO = 6,
+        Quiet
     }
 }

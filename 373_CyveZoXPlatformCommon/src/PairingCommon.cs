@@ -16,7 +16,8 @@ namespace CyveZo.XPlatform.Common
 		SimpleBLE,
 		Apollo_MultiMic,
 		Apollo_TVStreamer,
-		BleGenericCentral
+		BleGenericCentral,
+		Streamer
 	}
 
 	/// <summary>

@@ -17,6 +17,14 @@ namespace CyveZo.XPlatform.Common
         ConversationalUnaided = ThreePowerBands_506580,
         Musical = 22,
         BCenter11 = 32,
-        Unknown = -1
+        Unknown = -1,
+        BTE = 64,
+        HA3Final = 65,
+        HA3NC = 66,
+        HA3P_NC = 67,
+        HA3Preset = 68,
+        HA4Final = 69,
+        HA4NC = 70,
+        HA4Preset = 71
     }
 }

@@ -11,6 +11,9 @@ namespace CyveZo.XPlatform.Common
 		/// <summary>
 		/// 3 = ExcludeFromLinearMode | ExcludeFromPediatricMode, both bits together.
 		/// </summary>
-		ExcludeFromPediatricAndLienar = 0x00000003
+		ExcludeFromPediatricAndLienar = 0x00000003,
+		DisabledInBothPediatricAndLinearMode = ExcludeFromPediatricAndLienar,
+		DisabledInLinearMode = ExcludeFromLinearMode,
+		DisabledInPediatricMode = ExcludeFromPediatricMode
 	}
 }

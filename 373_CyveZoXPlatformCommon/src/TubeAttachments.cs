@@ -19,6 +19,10 @@ namespace CyveZo.XPlatform.Common
 		TulipAllFit,
 		VentedAllFit,
 		SleeveAllFit,
-		PowerAllFit
+		PowerAllFit,
+		Default,
+		CustomConnector_HighFlow,
+		CustomConnector_LowFlow,
+		CustomConnector_Damper
 	}
 }

@@ -25,6 +25,16 @@ namespace CyveZo.XPlatform.Common
 		Flex25_Octopus,
 		Flex_Detec13,
 		Flex_Detec16,
-		Custom
+		Custom,
+		CustomConnector,
+		CustomDevice,
+		CustomHook,
+		Default,
+		Dome,
+		HighFlow,
+		LowFlow,
+		Receiver,
+		ThinTube,
+		UltraLight
 	}
 }

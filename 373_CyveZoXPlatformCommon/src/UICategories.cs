@@ -53,6 +53,7 @@ namespace CyveZo.XPlatform.Common
 		/// <summary>
 		/// TSG is a defined UI category as it cannot fall into one of the above definitions.
 		/// </summary>
-		TSG = 9
+		TSG = 9,
+		Undefined
 	}
 }

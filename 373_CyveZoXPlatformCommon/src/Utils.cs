@@ -54,5 +54,21 @@ namespace CyveZo.XPlatform.Common
         {
             return source.Zip(other, (a, b) => a - b).ToList();
         }
+
+        /// <summary>
+        /// The array's values joined as "1, 2, 3"; null gives null.
+        /// </summary>
+        public static string ConvertArrayToString(int[] values)
+        {
+            return values == null ? null : string.Join(", ", values);
+        }
+
+        /// <summary>
+        /// Splits text written by <see cref="ConvertArrayToString"/> back into its values.
+        /// </summary>
+        public static string[] ConvertStringToArray(this string value)
+        {
+            return value.Split(new[] { ',' }, StringSplitOptions.RemoveEmptyEntries).Select(v => v.Trim()).ToArray();
+        }
     }
 }

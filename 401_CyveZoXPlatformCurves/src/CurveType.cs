@@ -35,6 +35,8 @@ namespace CyveZo.XPlatform.Curves
         TubeCorrection,
         ExpansionThresholds,
         AirConduction,
-        IdealPia
+        IdealPia,
+        DFS,
+        VStream
     }
 }

@@ -1,0 +1,6 @@
+namespace CyveZo.Fuse3.DomainSupport.Interfaces
+{
+    public interface IEnvironmentOffsetGroup
+    {
+    }
+}

@@ -1,0 +1,7 @@
+namespace CyveZo.Fuse3.DomainSupport.Interfaces
+{
+    public interface IPortableClonable
+    {
+        object Clone();
+    }
+}

@@ -1,0 +1,8 @@
+namespace CyveZo.Fuse3.DomainSupport.Interfaces
+{
+    public interface ISimpleProduct
+    {
+        string ProductID { get; set; }
+        int CustomerCode { get; set; }
+    }
+}

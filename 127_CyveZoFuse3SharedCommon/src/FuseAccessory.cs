@@ -1,0 +1,25 @@
+using System;
+using CyveZo.XPlatform.Common;
+
+namespace CyveZo.Fuse3.Shared.Common;
+
+/// <summary>
+/// An accessory a product supports or a device is paired with: its type and serial number;
+/// a serial number of -1 marks it invalid.
+/// </summary>
+public class FuseAccessory
+{
+    public FuseAccessory(FuseAccessoryType type)
+    {
+        Type = type;
+    }
+
+    public FuseAccessoryType Type { get; private set; }
+
+    public Int32 SerialNumber { get; set; }
+
+    public bool IsValid
+    {
+        get { return SerialNumber != -1; }
+    }
+}
