@@ -186,5 +186,11 @@ namespace CyveZo.XPlatform.BleIdentifier {
 
         [BlePropertyInformation("Dkk", "Dukku")]
         Dukku = 110,
+
+        [BlePropertyInformation("D", "D")]
+        D = 111,
+
+        [BlePropertyInformation("Tr", "Trumpet")]
+        Trumpet = 112,
     }
 }

@@ -141,7 +141,7 @@ namespace CyveZo.Fuse3.DomainSupport
         /// </summary>
         public FactorySetting()
         {
-            MicConfiguration = MicrophoneConfiguration.DualMic;
+            MicConfiguration = MicrophoneConfiguration.Dual;
             FactoryPrograms = new List<FactoryProgram>();
             Features = new List<FactoryFeature>();
         }

@@ -265,7 +265,7 @@ public class FuseProductIdentifier
 
         if (wirelessAbb is not null)
         {
-            IsWireless = wirelessAbb == CyveZo.XPlatform.BleIdentifier.WirelessHelper.WirelessConfigurationEnumToAbbreviation(WirelessConfiguration.LocalWiFi);
+            IsWireless = wirelessAbb == CyveZo.XPlatform.BleIdentifier.WirelessHelper.WirelessConfigurationEnumToAbbreviation(WirelessConfiguration.Wireless);
         }
 
         if (microphoneAbb is not null)

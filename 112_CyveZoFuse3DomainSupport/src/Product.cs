@@ -328,7 +328,7 @@ namespace CyveZo.Fuse3.DomainSupport
 
                 // BTB is reported only for wireless products with AlgoPackage NotDefined and at
                 // least one valid BTB accessory.
-                if ((AlgoPackage == AlgoPackage.NotDefined) && (IsWireless))
+                if ((AlgoPackage == AlgoPackage.None) && (IsWireless))
                 {
                     // This reads the backing field, so a null accessory list yields null rather
                     // than creating an empty list.
@@ -423,7 +423,7 @@ namespace CyveZo.Fuse3.DomainSupport
         /// for DooKu3.0 and above pivoting platform. Will return true if we have a detectable receiver or not push to selct receivers.
         /// </summary>
         [XmlIgnore]
-        public bool IsPushToSelectSupported => this.AlgoPackage >= AlgoPackage.Dooku3_0 && (this.IsDetectableReceiverSupported || this.IsCustomDevice());
+        public bool IsPushToSelectSupported => this.AlgoPackage >= AlgoPackage.Dooku3 && (this.IsDetectableReceiverSupported || this.IsCustomDevice());
 
         [XmlIgnore]
         public List<StringVersion> CDIDrivers { get; set; }
@@ -585,7 +585,7 @@ namespace CyveZo.Fuse3.DomainSupport
             }
 
             BleIdentifier id = new BleIdentifier(ProductID);
-            return (AlgoPackage == AlgoPackage.Dooku3_0 && AidType == FormFactor.BehindTheEar && id.HWPlatform == HardwarePlatform.Trumpet);
+            return (AlgoPackage == AlgoPackage.Dooku3 && AidType == FormFactor.BehindTheEar && id.HWPlatform == HardwarePlatform.Trumpet);
         }
 
         public Boolean CanShowCompressionLimitModes()
@@ -603,7 +603,7 @@ namespace CyveZo.Fuse3.DomainSupport
             return DevicePowerLevels?.FirstOrDefault(c => { return c.DeviceConfig == configuration; });
         }
 
-        public IUIDeviceImagePaths GetDeviceImagePaths(EarSide earSide = EarSide.NotKnown)
+        public IUIDeviceImagePaths GetDeviceImagePaths(EarSide earSide = EarSide.None)
         {
             // If no calibration matches the current configuration, the first calibration is used
             // so an image can still be produced. The result is null only when DevicePowerLevels is
@@ -624,7 +624,7 @@ namespace CyveZo.Fuse3.DomainSupport
 
 
         public IUIDeviceImagePaths GetDeviceImagePaths(IDeviceCalibration deviceCalibration, DeviceConfiguration? configuration,
-            EarSide earSide = EarSide.NotKnown, bool setTubeAttachment = false)
+            EarSide earSide = EarSide.None, bool setTubeAttachment = false)
         {
             // This returns null when either argument is null. It falls back to MainPicturePath
             // when none of the three composed image paths is set.
@@ -790,7 +790,7 @@ namespace CyveZo.Fuse3.DomainSupport
             {
                 // This relies on AlgoPackage values increasing with version, so Dooku2_0 and every
                 // later package qualify.
-                return (AlgoPackage >= AlgoPackage.Dooku2_0
+                return (AlgoPackage >= AlgoPackage.Dooku2
                         && (AidType == FormFactor.PegBehindTheEar
                             || AidType == FormFactor.OpenComfortEarHook
                             || AidType == FormFactor.EarMold));
@@ -804,7 +804,7 @@ namespace CyveZo.Fuse3.DomainSupport
             {
                 // This is true for Dooku1_0 and later when the frequency set is U32. U32 is the
                 // constructor default, so it applies unless FrequencySet is changed.
-                return (AlgoPackage >= AlgoPackage.Dooku1_0)
+                return (AlgoPackage >= AlgoPackage.Dooku1)
                         && (this.HasFrequencySet(CyveZo.XPlatform.Common.FrequencySet.U32));
             }
         }
