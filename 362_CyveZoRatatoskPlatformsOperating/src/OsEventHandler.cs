@@ -137,8 +137,7 @@ namespace CyveZo.Ratatosk.Platforms.OperatingSystem.Dooku1
                                               new byte[] { BleFitCharacteristics.FitEventNotificationMainId, (byte)eventNumber, 0, 0 },
                                               timeOut);
                     break;
-                case Protocols.Nha:
-                case Protocols.Nfemi:
+                case Protocols.I2C:
                     // The parameter variable must be written before the event, because the
                     // firmware may act on the event as soon as it sees it.
                     VariableSymbol paramVar = Blackboard.Firmware.Variables[OsMsgEventParam];

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 
 using CyveZo.Ratatosk.Product;
-using ExConversions = CyveZo.Ratatosk.Product.Extensions;
 
 namespace CyveZo.Ratatosk.Platforms.OperatingSystem.Palpatine6
 {

@@ -84,13 +84,12 @@ namespace CyveZo.Ratatosk.Platforms.OperatingSystem.Palpatine6
 
             // Over BLE nothing is read here; BleReadFittingBlock is the separate path for that.
             // Other protocols fall through without doing anything.
-            if (channel.CurrentProtocol.HasFlag(Protocols.BluetoothLowEnergy))
+            if (channel.CurrentProtocol.HasFlag(Protocols.Ble))
             {
                 return;
             }
 
-            if (channel.CurrentProtocol.HasFlag(Protocols.SerialImmitance) ||
-                channel.CurrentProtocol.HasFlag(Protocols.BluetoothClassic))
+            if (channel.CurrentProtocol.HasFlag(Protocols.I2C))
             {
                 this.LegacyReadFittingBlock(channel);
                 return;
@@ -103,7 +102,7 @@ namespace CyveZo.Ratatosk.Platforms.OperatingSystem.Palpatine6
         /// <param name="channel">The channel.</param>
         /// <exception cref="ArgumentNullException">channel</exception>
         [Hidden]
-        [Protocols(Protocols.SerialImmitance | Protocols.BluetoothClassic)]
+        [Protocols(Protocols.I2C)]
         public void LegacyReadFittingBlock(Channel channel)
         {
             if (channel == null)
@@ -138,7 +137,7 @@ namespace CyveZo.Ratatosk.Platforms.OperatingSystem.Palpatine6
 
             // This needs a channel whose protocol is exactly BLE, not merely one that includes the
             // BLE flag.
-            if (channel.CurrentProtocol != Protocols.BluetoothLowEnergy)
+            if (channel.CurrentProtocol != Protocols.Ble)
             {
                 throw new ArgumentException("Not a BLE device.");
             }
@@ -199,7 +198,7 @@ namespace CyveZo.Ratatosk.Platforms.OperatingSystem.Palpatine6
         /// <exception cref="ProductException">Fitting Block is missing.</exception>
         [Hidden]
         [Override("FittingBlockHandler.WriteFittingBlock")]
-        [Protocols(Protocols.SerialImmitance | Protocols.BluetoothClassic)]
+        [Protocols(Protocols.I2C)]
         public void LegacyWriteFittingBlock(Channel channel)
         {
             if (channel == null)
@@ -230,7 +229,7 @@ namespace CyveZo.Ratatosk.Platforms.OperatingSystem.Palpatine6
         /// <exception cref="ProductException">Fitting Block is missing.</exception>
         [Hidden]
         [Override("FittingBlockHandler.WriteFittingBlock")]
-        [Protocols(Protocols.BluetoothLowEnergy)]
+        [Protocols(Protocols.Ble)]
         public void BleWriteFittingBlock(Channel channel)
         {
             if (channel == null)

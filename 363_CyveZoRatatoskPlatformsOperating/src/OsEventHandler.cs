@@ -122,7 +122,7 @@ namespace CyveZo.Ratatosk.Platforms.OperatingSystem.Palpatine6
             if(channel == null)
                 throw new ArgumentNullException("channel", "ExecuteEvent() called with null");
 
-            if (channel.CurrentProtocol == Protocols.TALDERIO)
+            if (channel.CurrentProtocol == Protocols.Ble)
                 throw new NotSupportedException("ExecuteEvent() does not support BLE");
 
             // Only the event number is written here, so any parameter must already be in the
@@ -168,14 +168,13 @@ namespace CyveZo.Ratatosk.Platforms.OperatingSystem.Palpatine6
             {
                 // On the wired links the parameter must be written before the event number,
                 // because writing the event triggers the firmware.
-                case Protocols.CcosCom:
-                case Protocols.USB:
+                case Protocols.I2C:
                     VariableSymbol vyParam = Blackboard.Firmware.Variables[OsMsgEventParam];
                     vyParam.Value = param;
                     vyParam.Write(channel);
                     ExecuteEvent(channel, eventNumber, timeOut);
                     break;
-                case Protocols.TALDERIO:
+                case Protocols.Ble:
                     // Payload is the event byte, a zero byte, then the 16-bit parameter in
                     // BitConverter byte order, e.g. ProgramShift(5) with param 1 gives 05 00 01 00
                     // on little-endian hosts. It completes when the matching fit-event
