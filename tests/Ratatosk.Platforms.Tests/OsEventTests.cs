@@ -1,0 +1,179 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Text;
+using CyveZo.Ratatosk;
+using CyveZo.Ratatosk.Communication;
+using CyveZo.Ratatosk.Product;
+using Xunit;
+
+namespace Ratatosk.Platforms.Tests
+{
+    using Dooku1 = CyveZo.Ratatosk.Platforms.OperatingSystem.Dooku1;
+    using Palpatine6 = CyveZo.Ratatosk.Platforms.OperatingSystem.Palpatine6;
+
+    public class OsEventTests
+    {
+        static OsEventTests()
+        {
+            // As the host program does before its first channel: the assemblies the communication
+            // reflector scans for strategies (here also this one, for the instrument's memory).
+            if (RatatoskConfiguration.TryGetSettings("CyveZo.Ratatosk.Communication") == null)
+            {
+                RatatoskConfiguration.RegisterSettings("CyveZo.Ratatosk.Communication", new[]
+                {
+                    ("RatatoskCommunicationAssemblies", "CyveZo.Ratatosk.Coyote6Platform,Ratatosk.Platforms.Tests")
+                });
+            }
+        }
+
+        private static (Blackboard, Channel, Instrument) Connect(BlackboardComponent osEventHandler, bool booted)
+        {
+            var firmware = new Firmware(WriteElf("VY_MsgEvent", "osMsgEventParam", "VX_BootIndicator"));
+            var instrument = new Instrument(firmware, booted);
+            var channel = Channel.CreateChannel(instrument, Side.Left);
+            channel.Platform = new C7Platform();
+            var blackboard = new Blackboard(firmware);
+            blackboard.Add(osEventHandler);
+            blackboard.Initialize();
+            return (blackboard, channel, instrument);
+        }
+
+        [Fact]
+        public void APalpatine6InstrumentGetsTheEventWithItsParameter()
+        {
+            var (blackboard, channel, instrument) = Connect(new Palpatine6.OsEventHandler(), booted: true);
+            using (channel)
+            {
+                blackboard.Commands["OsEventHandler.ExecuteEventWithParameter"].Invoke(
+                    channel, Palpatine6.OsEventHandler.Events.FitGoToPreset, (short)3, (short)100);
+
+                Assert.Equal(((short)Palpatine6.OsEventHandler.Events.FitGoToPreset, (short)3), instrument.Handled.Single());
+            }
+        }
+
+        [Fact]
+        public void ADooku1InstrumentGetsTheEventWithItsParameter()
+        {
+            var (blackboard, channel, instrument) = Connect(new Dooku1.OsEventHandler(), booted: true);
+            using (channel)
+            {
+                blackboard.Commands["OsEventHandler.ExecuteEventWithParameter"].Invoke(
+                    channel, Dooku1.OsEventHandler.Events.FitPersistFittingBlock, (short)9, (short)100);
+
+                Assert.Equal(((short)Dooku1.OsEventHandler.Events.FitPersistFittingBlock, (short)9), instrument.Handled.Single());
+            }
+        }
+
+        [Fact]
+        public void AnInstrumentThatHasNotBootedIsNotRunning()
+        {
+            var handler = new Palpatine6.OsEventHandler();
+            var (_, channel, instrument) = Connect(handler, booted: false);
+            using (channel)
+            {
+                Assert.False(handler.IsRunning(channel));
+                Assert.Empty(instrument.Handled);
+            }
+        }
+
+        /// <summary>
+        /// A 32-bit little-endian ELF holding one 16-bit variable per name in its XMEM data
+        /// section, from byte address 0x20 on.
+        /// </summary>
+        private static string WriteElf(params string[] names)
+        {
+            var shstrtab = Encoding.ASCII.GetBytes("\0.shstrtab\0.strtab\0.symtab\0XMEM.data\0");
+            var strtab = Encoding.ASCII.GetBytes("\0" + string.Join("\0", names) + "\0");
+            var stream = new MemoryStream();
+            var w = new BinaryWriter(stream);
+            int strtabAt = 52 + shstrtab.Length, symtabAt = strtabAt + strtab.Length, symtabSize = 16 * (names.Length + 1);
+            int dataAt = symtabAt + symtabSize, dataSize = 2 * names.Length, sectionsAt = dataAt + dataSize;
+
+            w.Write(new byte[] { 0x7f, (byte)'E', (byte)'L', (byte)'F', 1, 1, 1, 0, 0, 0, 0, 0, 0, 0, 0, 0 });
+            w.Write((ushort)2); w.Write((ushort)0); w.Write(0x01000000u); w.Write(0u);
+            w.Write(0u); w.Write((uint)sectionsAt); w.Write(0u);
+            w.Write((ushort)52); w.Write((ushort)32); w.Write((ushort)0); w.Write((ushort)40); w.Write((ushort)5); w.Write((ushort)1);
+            w.Write(shstrtab);
+            w.Write(strtab);
+            w.Write(new byte[16]);
+            for (int i = 0, name = 1; i < names.Length; name += names[i].Length + 1, i++)
+            {
+                w.Write((uint)name); w.Write((uint)(0x20 + 2 * i)); w.Write(2u); w.Write((byte)0x11); w.Write((byte)0); w.Write((ushort)4);
+            }
+            w.Write(new byte[dataSize]);
+
+            void Section(uint name, uint type, uint addr, int offset, int size, uint link, uint entsize)
+            {
+                w.Write(name); w.Write(type); w.Write(0u); w.Write(addr); w.Write((uint)offset); w.Write((uint)size); w.Write(link); w.Write(0u); w.Write(0u); w.Write(entsize);
+            }
+            Section(0, 0, 0, 0, 0, 0, 0);
+            Section(1, 3, 0, 52, shstrtab.Length, 0, 0);
+            Section(11, 3, 0, strtabAt, strtab.Length, 0, 0);
+            Section(19, 2, 0, symtabAt, symtabSize, 2, 16);
+            Section(27, 1, 0x20, dataAt, dataSize, 0, 0);
+
+            var path = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N") + ".elf");
+            File.WriteAllBytes(path, stream.ToArray());
+            return path;
+        }
+    }
+
+    /// <summary>
+    /// A wired instrument whose operating system, once booted, takes the event written to
+    /// VY_MsgEvent together with osMsgEventParam and clears the event when it has handled it.
+    /// </summary>
+    public sealed class Instrument : SimulatedCommunicationDevice
+    {
+        private readonly Dictionary<int, short> xram = new Dictionary<int, short>();
+        private readonly int eventAddress;
+        private readonly int paramAddress;
+        private readonly int bootIndicatorAddress;
+
+        public Instrument(Firmware firmware, bool booted)
+        {
+            eventAddress = firmware.Variables["VY_MsgEvent"].Address;
+            paramAddress = firmware.Variables["osMsgEventParam"].Address;
+            bootIndicatorAddress = firmware.Variables["VX_BootIndicator"].Address;
+            xram[bootIndicatorAddress] = (short)(booted ? 0x1E2 : 0);
+        }
+
+        public List<(short, short)> Handled { get; } = new List<(short, short)>();
+
+        public override Protocols CurrentProtocol => Protocols.I2C;
+
+        internal short Read(int address) => xram.TryGetValue(address, out var value) ? value : (short)0;
+
+        internal void Write(int address, short value)
+        {
+            xram[address] = value;
+            if (address == eventAddress && value != 0 && Read(bootIndicatorAddress) == 0x1E2)
+            {
+                Handled.Add((value, Read(paramAddress)));
+                xram[address] = 0;
+            }
+        }
+    }
+
+    [ImplementsCommunicationStrategy(typeof(Instrument), typeof(C7Platform), Protocols.I2C, SpaceName = "Xram")]
+    public sealed class InstrumentXramStrategy : MemorySpace16Strategy
+    {
+        private readonly Instrument instrument;
+
+        public InstrumentXramStrategy(CommunicationDevice device, Platform platform)
+        {
+            instrument = (Instrument)device;
+        }
+
+        public override void Read(Side side, int address, short[] array, int offset, int count)
+        {
+            for (var i = 0; i < count; i++) array[offset + i] = instrument.Read(address + i);
+        }
+
+        public override void Write(Side side, int address, short[] array, int offset, int count)
+        {
+            for (var i = 0; i < count; i++) instrument.Write(address + i, array[offset + i]);
+        }
+    }
+}
