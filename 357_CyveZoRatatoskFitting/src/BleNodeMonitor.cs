@@ -873,7 +873,7 @@ namespace CyveZo.Ratatosk.Fitting
                 // is absent.
                 if (!IsHearingInstrumentStateSupported() || hearingInstrument == null)
                 {
-                    return HearingInstrumentState.Undefined;
+                    return HearingInstrumentState.Unknown;
                 }
 
                 return (HearingInstrumentState)hearingInstrument.Commands[GetHearingInstrumentStateName]

@@ -1363,7 +1363,7 @@ namespace CyveZo.Ratatosk.Fitting
 				}
 				catch (WorkFlowBusyException wfe)
 				{
-					throw new WriteImageException("WorkFlowBusyException occurred in during write image", side, code: WriteImageErrorCode.WorkflowBusy, innerException: wfe);
+					throw new WriteImageException("WorkFlowBusyException occurred in during write image", side, errorCode: WriteImageErrorCode.WorkflowBusy, innerException: wfe);
 				}
 			}
 			catch (Exception e)
@@ -1494,7 +1494,7 @@ namespace CyveZo.Ratatosk.Fitting
 					// sees the new firmware only if re-detection refreshed that instance. Version
 					// compares by value.
 					Logger.Error("Unexpected BLE Accessory firmware version detected after upgrade. Accessory detected with pre-upgrade version.");
-					throw new WriteImageException("Unexpected BLE Accessory firmware version detected after upgrade. Accessory detected with pre-upgrade version.", Side.None, WriteImageErrorCode.UnknownError);
+					throw new WriteImageException("Unexpected BLE Accessory firmware version detected after upgrade. Accessory detected with pre-upgrade version.", Side.None, WriteImageErrorCode.Unknown);
 				}
 			}
 			catch (WriteImageException)
@@ -1510,12 +1510,12 @@ namespace CyveZo.Ratatosk.Fitting
 			catch (WorkFlowBusyException wfe)
 			{
 				Logger.Error(wfe, "Workflow error while executing BLE Accessory Write-Image: " + wfe.Message);
-				throw new WriteImageException("WorkFlowBusyException occurred in during BLE Accessory Write-Image", Side.None, code: WriteImageErrorCode.WorkflowBusy, innerException: wfe);
+				throw new WriteImageException("WorkFlowBusyException occurred in during BLE Accessory Write-Image", Side.None, errorCode: WriteImageErrorCode.WorkflowBusy, innerException: wfe);
 			}
 			catch (Exception e)
 			{
 				Logger.Error(e, "General error while executing BLE Accessory Write-Image: " + e.Message);
-				throw new WriteImageException("Error updating BLE Accessory", Side.None, WriteImageErrorCode.UnknownError, e);
+				throw new WriteImageException("Error updating BLE Accessory", Side.None, WriteImageErrorCode.Unknown, e);
 			}
 			finally
 			{
@@ -1567,14 +1567,14 @@ namespace CyveZo.Ratatosk.Fitting
 				case AccessoryUpdatePackageValidationResult.IncompatibleAlgoPackage:
 					var algoPackageException =
 						new WriteImageException(message: $"Incompatible AlgoPackage. Cannot update a {bleIdentifier.AlgoPackage} device with a {accessoryUpdatePackageToUse.AlgoPackage} accessory update package. AlgoPackage must be identical.",
-							side: Side.None, code: WriteImageErrorCode.IncompatibleFile);
+							side: Side.None, errorCode: WriteImageErrorCode.IncompatibleFile);
 					Logger.Error(algoPackageException);
 					throw algoPackageException;
 
 				case AccessoryUpdatePackageValidationResult.IncompatibleHardwarePlatform:
 					var hardwarePlatformException =
 						new WriteImageException(message: $"Incompatible HardwarePlatform. Cannot update a {bleIdentifier.HWPlatform} device with a {accessoryUpdatePackageToUse.HardwarePlatform} accessory update package. HardwarePlatform must be identical.",
-							side: Side.None, code: WriteImageErrorCode.IncompatibleFile);
+							side: Side.None, errorCode: WriteImageErrorCode.IncompatibleFile);
 					Logger.Error(hardwarePlatformException);
 					throw hardwarePlatformException;
 
@@ -1906,7 +1906,7 @@ namespace CyveZo.Ratatosk.Fitting
 						{
 							throw new Product.FittingSessionExceptions.AccessoryException(ae, side);
 						}
-						throw new Product.FittingSessionExceptions.AccessoryException(ex.Message, side, Product.FittingSessionExceptions.AccessoryErrorCode.UnexpectedError, ex);
+						throw new Product.FittingSessionExceptions.AccessoryException(ex.Message, side, Product.FittingSessionExceptions.AccessoryErrorCode.Unknown, ex);
 					}
 					finally
 					{
@@ -2325,7 +2325,7 @@ namespace CyveZo.Ratatosk.Fitting
 				}
 				catch (Exception ex)
 				{
-					throw new Product.FittingSessionExceptions.AccessoryException(ex.Message, ActiveSide, Product.FittingSessionExceptions.AccessoryErrorCode.FailedToAssociate, ex);
+					throw new Product.FittingSessionExceptions.AccessoryException(ex.Message, ActiveSide, Product.FittingSessionExceptions.AccessoryErrorCode.AssociateException, ex);
 				}
 
 				// get the maximum number of entries associated with the pairing table version
@@ -2346,7 +2346,7 @@ namespace CyveZo.Ratatosk.Fitting
 					}
 					catch (Exception ex)
 					{
-						throw new Product.FittingSessionExceptions.AccessoryException(ex.Message, ActiveSide, Product.FittingSessionExceptions.AccessoryErrorCode.FailedToReadPairingTable, ex);
+						throw new Product.FittingSessionExceptions.AccessoryException(ex.Message, ActiveSide, Product.FittingSessionExceptions.AccessoryErrorCode.ReadPairingTableException, ex);
 					}
 				}
 				else
@@ -2362,7 +2362,7 @@ namespace CyveZo.Ratatosk.Fitting
 					}
 					catch (Exception ex)
 					{
-						throw new Product.FittingSessionExceptions.AccessoryException(ex.Message, ActiveSide, Product.FittingSessionExceptions.AccessoryErrorCode.FailedToConsolidatePairingTable, ex);
+						throw new Product.FittingSessionExceptions.AccessoryException(ex.Message, ActiveSide, Product.FittingSessionExceptions.AccessoryErrorCode.GetConsolidatedPairingTableException, ex);
 					}
 				}
 			}
@@ -2375,7 +2375,7 @@ namespace CyveZo.Ratatosk.Fitting
 			{
 				var errorString = "Unknown error in GetAccessories : " + e.Message;
 				Logger.Error(e, errorString);
-				throw new Product.FittingSessionExceptions.AccessoryException(errorString, ActiveSide, Product.FittingSessionExceptions.AccessoryErrorCode.UnexpectedError, e);
+				throw new Product.FittingSessionExceptions.AccessoryException(errorString, ActiveSide, Product.FittingSessionExceptions.AccessoryErrorCode.Unknown, e);
 			}
 		}
 
@@ -2431,7 +2431,7 @@ namespace CyveZo.Ratatosk.Fitting
 				}
 				catch (Exception ex)
 				{
-					throw new Product.FittingSessionExceptions.AccessoryException(ex.Message, ActiveSide, Product.FittingSessionExceptions.AccessoryErrorCode.FailedToAssociate, ex);
+					throw new Product.FittingSessionExceptions.AccessoryException(ex.Message, ActiveSide, Product.FittingSessionExceptions.AccessoryErrorCode.AssociateException, ex);
 				}
 
 				// get the maximum number of entries associated with the pairing table version
@@ -2444,7 +2444,7 @@ namespace CyveZo.Ratatosk.Fitting
 					}
 					catch (Exception ex)
 					{
-						throw new Product.FittingSessionExceptions.AccessoryException(ex.Message, ActiveSide, Product.FittingSessionExceptions.AccessoryErrorCode.FailedToWritePairingTable, ex);
+						throw new Product.FittingSessionExceptions.AccessoryException(ex.Message, ActiveSide, Product.FittingSessionExceptions.AccessoryErrorCode.WritePairingTableException, ex);
 					}
 				}
 				else
@@ -2472,7 +2472,7 @@ namespace CyveZo.Ratatosk.Fitting
 			{
 				var errorString = "Unknown error : " + e.Message;
 				Logger.Error(e, errorString);
-				throw new Product.FittingSessionExceptions.AccessoryException(errorString, ActiveSide, Product.FittingSessionExceptions.AccessoryErrorCode.UnexpectedError, e);
+				throw new Product.FittingSessionExceptions.AccessoryException(errorString, ActiveSide, Product.FittingSessionExceptions.AccessoryErrorCode.Unknown, e);
 			}
 		}
 
@@ -2585,7 +2585,7 @@ namespace CyveZo.Ratatosk.Fitting
 			catch (Exception e)
 			{
 				LogError(e, "SetFittingBlockInfos error: {0}", e.Message);
-				throw new FittingBlockInfoException("FittingBlockInfo error", side, FittingBlockInfoErrorCode.UnexpectedError, e);
+				throw new FittingBlockInfoException("FittingBlockInfo error", side, FittingBlockInfoErrorCode.Unknown, e);
 			}
 		}
 

@@ -74,7 +74,7 @@ namespace CyveZo.Ratatosk.Fitting
             try
             {
                 // Pair removes every entry at once, not only entries whose Side equals Pair.
-                if (side == Side.Pair)
+                if (side == Side.Paired)
                 {
                     _monitorResultValues.Clear();
                     return;

@@ -39,5 +39,10 @@ namespace CyveZo.Ratatosk.Product
         /// Updates the gatt page version with the latest version of gatt config engine
         /// </summary>
         UpdateGattPageVersion = 1 << 4, // 16
+
+        /// <summary>
+        /// Keeps the read-only pages of the fitting block apart, so they are handed back unchanged
+        /// </summary>
+        ReadOnlyPageHandling = 1 << 5, // 32
     }
 }

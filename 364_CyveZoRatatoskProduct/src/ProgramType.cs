@@ -45,5 +45,10 @@ namespace CyveZo.Ratatosk.Product
         /// </summary>
         [CanBePersistedToAPreset]
         LinkedProgram = 5,
+
+        /// <summary>
+        /// A program started from one of the presets stored on the instrument
+        /// </summary>
+        Preset = 6,
     };
 }

@@ -37,5 +37,10 @@ namespace CyveZo.Ratatosk.Product
         /// A global properties synchronization only performs the synchronization stages that are registered as global properties
         /// </summary>
         Global,
+
+        /// <summary>
+        /// An incremental synchronization that also writes the gain and data logging values
+        /// </summary>
+        IncrementalGainAndDataLog,
     }
 }

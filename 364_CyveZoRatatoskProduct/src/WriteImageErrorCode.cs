@@ -127,5 +127,25 @@ namespace CyveZo.Ratatosk.Product
         /// Error in rebooting the device
         /// </summary>
         RebootFailed,
+
+        /// <summary>
+        /// The update file does not fit the device
+        /// </summary>
+        IncompatibleFile,
+
+        /// <summary>
+        /// The update archive could not be created
+        /// </summary>
+        CreateArchiveException,
+
+        /// <summary>
+        /// The device runs a newer firmware than the files to load
+        /// </summary>
+        FirmwareNewerThanFilesToLoad,
+
+        /// <summary>
+        /// The device was not found again after the update
+        /// </summary>
+        UnableToFindRepaired,
     }
 }

@@ -124,14 +124,14 @@ namespace CyveZo.Ratatosk.Fitting.Workflows
 					// WriteImageException handler below, which disconnects and rethrows it, so the
 					// typed FirmwareUpdater handlers apply only to exceptions thrown outside this
 					// inner block.
-					throw new WriteImageException("Error writing image to BLE Accessory", Side.None, WriteImageErrorCode.WriteFailed_UnknownError, ex);
+					throw new WriteImageException("Error writing image to BLE Accessory", Side.None, WriteImageErrorCode.WriteError, ex);
 				}
 
 				RaiseProgressEvent(ProgressEndPercentage, "Done writing image to BLE Accessory");
 			}
 			catch (FirmwareUpdaterTimeoutException ex)
 			{
-				LogThrow("Accessory update timeout", WriteImageErrorCode.UpdateTimeout, ex);
+				LogThrow("Accessory update timeout", WriteImageErrorCode.TimeoutOfWriting, ex);
 			}
 			catch (FirmwareUpdaterInvalidCertificateException ex)
 			{
@@ -143,11 +143,11 @@ namespace CyveZo.Ratatosk.Fitting.Workflows
 			}
 			catch (FirmwareUpdaterGattException ex)
 			{
-				LogThrow($"Accessory GATT error: {ex.Message}", WriteImageErrorCode.UpdateGattError, ex);
+				LogThrow($"Accessory GATT error: {ex.Message}", WriteImageErrorCode.ServiceError, ex);
 			}
 			catch (FirmwareUpdaterCertificateException ex)
 			{
-				LogThrow($"Error writing certificate: {ex.Message}", WriteImageErrorCode.WriteFailed_UnknownError, ex);
+				LogThrow($"Error writing certificate: {ex.Message}", WriteImageErrorCode.WriteError, ex);
 			}
 			catch (FirmwareUpdaterException ex)
 			{
@@ -227,14 +227,14 @@ namespace CyveZo.Ratatosk.Fitting.Workflows
 			var retries = node.AutoReconnect ? _connectRetryCount : 0;
 
 			await DoWithRetry(retries, BleNodeConnectionTimeoutMilliseconds,
-				$"Invalid state for master {node.Side} when connecting to BLE Accessory {bleDevice.DeviceId}. ", WriteImageErrorCode.WriteFailed_ConnectionError,
+				$"Invalid state for master {node.Side} when connecting to BLE Accessory {bleDevice.DeviceId}. ", WriteImageErrorCode.ConnectException,
 				() => bleDevice.ConnectEx(10, 20, 0, true, TimeSpan.FromSeconds(2), CancellationToken.None)).ConfigureAwait(false);
 
 			// The log text speaks of MTU negotiation, but the call is PerformBonding. Failure maps
 			// to the bonding error code, and the retry count comes from the
 			// AccessoryNegotiateMtuRetries setting.
 			await DoWithRetry(_negotiateMtuRetries, BleNodeConnectionTimeoutMilliseconds,
-				$"Failed to negotiate MTU size for BLE Accessory {bleDevice.DeviceId}.", WriteImageErrorCode.WriteFailed_BondingError,
+				$"Failed to negotiate MTU size for BLE Accessory {bleDevice.DeviceId}.", WriteImageErrorCode.BondingAuthException,
 				() => bleDevice.PerformBonding()).ConfigureAwait(false);
 		}
 

@@ -33,7 +33,7 @@ namespace CyveZo.Ratatosk.Fitting.Workflows
             {
                 Task.Run(() =>
                 {
-                    if (((Side == Side.Binaural) || (Side == Side.Left)))
+                    if (((Side == Side.Both) || (Side == Side.Left)))
                         if (FittingSession.LeftInstrument != null)
                         {
                             ReconfigureSide(Side.Left);
@@ -41,7 +41,7 @@ namespace CyveZo.Ratatosk.Fitting.Workflows
                 }),
                 Task.Run(() =>
                 {
-                    if (((Side == Side.Binaural) || (Side == Side.Right)))
+                    if (((Side == Side.Both) || (Side == Side.Right)))
                         if (FittingSession.RightInstrument != null)
                         {
                             ReconfigureSide(Side.Right);

@@ -19,7 +19,7 @@ namespace CyveZo.Ratatosk.Fitting.Workflows
             // Rejects a non-BLE device at construction, before any workflow step runs.
             if (!(session.CommunicationDevice is IBluetoothLowEnergyDevice))
             {
-                throw new SynchronizeException("Communication device must support BLE.", Side.Binaural, SynchronizeErrorCode.ValidateException);
+                throw new SynchronizeException("Communication device must support BLE.", Side.Both, SynchronizeErrorCode.ValidateException);
             }
             Protocols = Protocols.Ble;
             ExecutionType =
@@ -36,7 +36,7 @@ namespace CyveZo.Ratatosk.Fitting.Workflows
             }
             catch (Exception e)
             {
-                throw new SynchronizeException(e.Message, Side.Binaural, SynchronizeErrorCode.SideToSideSynchronizationException, e);
+                throw new SynchronizeException(e.Message, Side.Both, SynchronizeErrorCode.SideToSideSynchronizationException, e);
             }
             Task.WaitAll(new[]
             {

@@ -36,7 +36,7 @@ namespace CyveZo.Ratatosk.Fitting.Workflows
 
             // For a monaural boot exactly one node is expected; Single throws if Side matches
             // neither or both sides. A missing node shows as an empty serial number.
-            var infoString = Options.Side == Side.Binaural ? "Booting devices (" + string.Join(",", nodes.Select(node => node?.SerialNumber)) + ")" : "Booting device (" + nodes.Single()?.SerialNumber + ")";
+            var infoString = Options.Side == Side.Both ? "Booting devices (" + string.Join(",", nodes.Select(node => node?.SerialNumber)) + ")" : "Booting device (" + nodes.Single()?.SerialNumber + ")";
             RaiseProgressEvent(0, $"{infoString}, BootType={Options.BootType}");
 
             // Both sides boot in parallel. Each failure is tagged with its side and with whether
@@ -46,7 +46,7 @@ namespace CyveZo.Ratatosk.Fitting.Workflows
                 Task.Run(() =>
                 {
 
-                    if ((Options.Side == Side.Left) || (Options.Side == Side.Binaural))
+                    if ((Options.Side == Side.Left) || (Options.Side == Side.Both))
                     {
                         Channel nernstChannel;
                         try
@@ -69,7 +69,7 @@ namespace CyveZo.Ratatosk.Fitting.Workflows
                 }),
                 Task.Run(() =>
                 {
-                    if (Options.Side == Side.Right || (Options.Side == Side.Binaural))
+                    if (Options.Side == Side.Right || (Options.Side == Side.Both))
                     {
 
                         Channel nernstChannel;

@@ -39,7 +39,7 @@ namespace CyveZo.Ratatosk.Fitting.Workflows
         {
             // Binaural options program every side. Otherwise only sides included in Options.Side
             // are programmed.
-            if (Options.Side != Side.Binaural)
+            if (Options.Side != Side.Both)
             {
                 if (!side.IncludesSide(Options.Side))
                 {
@@ -66,7 +66,7 @@ namespace CyveZo.Ratatosk.Fitting.Workflows
                 catch (Exception ex)
                 {
                     throw new Product.FittingSessionExceptions.FinalProgrammingException(ex.Message, side,
-                        Product.FittingSessionExceptions.FinalProgrammingErrorCode.CreateChannel, ex);
+                        Product.FittingSessionExceptions.FinalProgrammingErrorCode.CreateChannelException, ex);
                 }
 
                 instrument.FinalProgramming(channel);

@@ -32,7 +32,7 @@ namespace CyveZo.Ratatosk.Fitting.Workflows
                 {
                     // Lets try to find a dirty program instead.
                     return hi.Programs.FirstOrDefault(
-                        p2 => p2.PresetType == CyveZo.Ratatosk.Product.PresetType.None 
+                        p2 => p2.PresetType == CyveZo.Ratatosk.Product.PresetType.NoPreset 
                             && p2.IsDirty 
                             && p2.IsActive);
                 }

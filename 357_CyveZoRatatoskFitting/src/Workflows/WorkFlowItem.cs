@@ -62,7 +62,7 @@ namespace CyveZo.Ratatosk.Fitting.Workflows
 				case WorkFlowItemType.Connection:
 					// Tested with HasFlag, so a protocol value that has both Legacy and BLE set
 					// takes the Legacy branch here.
-					if ((session.CurrentProtocol).HasFlag(Fitting.Protocols.Legacy))
+					if ((session.CurrentProtocol).HasFlag(Protocols.Legacy))
 					{
 						if (session.Options.ShouldEnableFittingMode)
 						{
@@ -75,7 +75,7 @@ namespace CyveZo.Ratatosk.Fitting.Workflows
 						}
 						yield return new LegacyCreateHearingInstrumentsWorkFlowItem(session);
 					}
-					else if (session.CurrentProtocol.HasFlag(Fitting.Protocols.BLE))
+					else if (session.CurrentProtocol.HasFlag(Protocols.BLE))
 					{
 						yield return new BleConnectDeviceWorkFlowItem(session);
 						yield return new BleAuthenticateWorkFlowItem(session);

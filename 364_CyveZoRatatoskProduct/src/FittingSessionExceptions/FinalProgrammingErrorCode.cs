@@ -83,5 +83,7 @@ namespace CyveZo.Ratatosk.Product.FittingSessionExceptions
         /// </summary>
         WriteLayoutItemException,
 
+        ProgrammingFailed,
+
     }
 }

@@ -29,7 +29,7 @@ namespace CyveZo.Ratatosk.Product.Strategies
         /// </summary>
         private void DetectItem(Side side, bool preserveStateDuringWiredDetection)
         {
-            if (side == Side.Bilateral)
+            if (side == Side.Both)
             {
                 throw new NotSupportedException("Only supports detecting one side.");
             }
