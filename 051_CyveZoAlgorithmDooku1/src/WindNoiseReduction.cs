@@ -2,7 +2,6 @@ using System;
 using System.Linq;
 using System.Reflection;
 
-using CyveZo.Algorithm.Dooku1.Platform;
 using CyveZo.Ratatosk;
 using CyveZo.Ratatosk.Communication;
 using System.IO;

@@ -10,12 +10,12 @@ namespace CyveZo.Algorithm.Dooku1
     {
         public static ShapingCoefficients[] GetShapingFilterCoefficients(this ReadOnlyDictionary<string, BlackboardProperty> blackboardProperties)
         {
-            return blackboardProperties.GetValue<ShapingCoefficients[]>("ShapingFilterCoefficients");
+            return BlackboardPropertyExtension.GetValue<ShapingCoefficients[]>(blackboardProperties, "ShapingFilterCoefficients");
         }
 
         public static void SetShapingFilterCoefficients(this ReadOnlyDictionary<string, BlackboardProperty> blackboardProperties, ShapingCoefficients[] value)
         {
-            blackboardProperties.SetValue<ShapingCoefficients[]>("ShapingFilterCoefficients", value);
+            BlackboardPropertyExtension.SetValue<ShapingCoefficients[]>(blackboardProperties, "ShapingFilterCoefficients", value);
         }
     }
 

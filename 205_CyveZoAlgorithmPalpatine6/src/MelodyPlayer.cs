@@ -3,8 +3,6 @@ using System.Linq;
 using System.Collections.ObjectModel;
 using CyveZo.Ratatosk;
 using CyveZo.Ratatosk.Product;
-using CyveZo.Ratatosk.Firmware;
-using CyveZo.Ratatosk.Compiler.Symbols;
 
 namespace CyveZo.Algorithm.Palpatine6
 {

@@ -1,4 +1,5 @@
 using System;
+using System.Linq;
 using System.ComponentModel;
 using CyveZo.Ratatosk.NvramLayout;
 
@@ -37,7 +38,7 @@ namespace CyveZo.Algorithm.Palpatine6
                 // Exactly nine coefficients are required, so a partial write can never leave the
                 // filter half updated.
                 if (value == null || value.Length != filterSize) { throw new ArgumentException(); }
-                base.SetRange(rearZoomFilterOffset, value);
+                base.SetRange(rearZoomFilterOffset, value.SelectMany(BitConverter.GetBytes));
             }
         }
 

@@ -1,4 +1,5 @@
 using System;
+using System.Linq;
 using System.ComponentModel;
 
 namespace CyveZo.Algorithm.Palpatine6
@@ -36,7 +37,7 @@ namespace CyveZo.Algorithm.Palpatine6
             set
             {
                 if (value == null || value.Length != filterSize) { throw new ArgumentException(); }
-                base.SetRange(swappedRearZoomFilterOffset, value);
+                base.SetRange(swappedRearZoomFilterOffset, value.SelectMany(BitConverter.GetBytes));
             }
         }
 

@@ -1,4 +1,5 @@
 using System;
+using DataLogging = CyveZo.XPlatform.ADL.Serializer.DataLoggingConverter;
 using CyveZo.Algorithm.Core;
 using CyveZo.Ratatosk;
 using CyveZo.Ratatosk.NvramLayout;

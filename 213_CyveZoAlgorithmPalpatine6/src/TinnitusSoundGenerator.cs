@@ -44,7 +44,7 @@ namespace CyveZo.Algorithm.Palpatine6
             // Without an active calibration set there is no noise offset, so no command is
             // produced at all. This is different from the disabled case, which sends the same id
             // with empty data.
-            if (calibrations == null || calibrations.Sets == null || calibrations.ActiveSet.Keys.Count == 0)
+            if (calibrations == null || calibrations.Sets == null || calibrations.ActiveSet.Keys.Count() == 0)
             {
                 return null;
             }

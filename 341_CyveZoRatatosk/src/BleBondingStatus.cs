@@ -420,6 +420,19 @@ public enum
 
     DirectBle = 0x40,
 
+    // The protocols the algorithm components' commands name.
+    Legacy = 0x80,
+
+    BleLir = 0x100,
+
+    Detachable = 0x200,
+
+    Hiscore = 0x400,
+
+    Bpk = 0x800,
+
+    HiPro = 0x1000,
+
     BLE = Ble,
 
 

@@ -171,6 +171,26 @@ namespace MathNet.Numerics.LinearAlgebra
         public static ComplexMatrix horzcat(ComplexMatrix a, ComplexMatrix b) =>
             a == null ? b : b == null ? a : new ComplexMatrix(a.Data.Append(b.Data));
 
+        /// <summary>a:b, the whole numbers from a to b.</summary>
+        public static Vector colon(int a, int b) => new Vector(Enumerable.Range(a, Math.Max(b - a + 1, 0)).Select(x => (double)x).ToArray());
+
+        public static Vector floor(IVector<double> v) => new Vector(v.Select(Math.Floor).ToArray());
+
+        public static Vector conv(double[] a, double[] b) => conv(new Vector(a), new Vector(b));
+
+        public static Vector diff(double[] v) => diff(new Vector(v));
+
+        /// <summary>Differences of neighbours: v[i+1] - v[i].</summary>
+        public static Vector diff(IVector<double> v)
+        {
+            var result = new Vector(Math.Max(v.Length - 1, 0));
+            for (var i = 0; i < result.Length; i++)
+            {
+                result[i] = v[i + 1] - v[i];
+            }
+            return result;
+        }
+
         public static Vector conv(IVector<double> a, IVector<double> b)
         {
             var result = new Vector(a.Length + b.Length - 1);

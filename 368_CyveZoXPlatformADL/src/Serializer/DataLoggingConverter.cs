@@ -7,7 +7,7 @@ namespace CyveZo.XPlatform.ADL.Serializer
     /// <summary> A class for converting and verifying the raw data for the data logging item.</summary>
     /// <remarks>The conversions assumes that the different parts of the data logging properties have the same number
     /// as in the current data logging specification.</remarks>
-    internal class DataLoggingConverter
+    public class DataLoggingConverter
     {
         /// <summary>Calculate the <see cref="AdlPropertiesBasic.HistogramOnMeanVolumeControlLevelPreset1"/> from its
         /// serialized representation.</summary>
@@ -145,13 +145,13 @@ namespace CyveZo.XPlatform.ADL.Serializer
             return ((int)Math.Round((short.MaxValue) * value[0]) << 16) + (int)Math.Round((short.MaxValue) * value[1]);
         }
         
-        internal static int TimeHours2TimeCoy(double timeHours)
+        public static int TimeHours2TimeCoy(double timeHours)
         {
             double timeSeconds = timeHours * 3600;
             return TimeSeconds2TimeCoy(timeSeconds);
         }
         
-        internal static double TimeCoy2TimeHours(int timeCoyote)
+        public static double TimeCoy2TimeHours(int timeCoyote)
         {
             return Round3(TimeCoy2TimeHoursNoRound(timeCoyote));
         }

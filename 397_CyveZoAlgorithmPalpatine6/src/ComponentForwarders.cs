@@ -1,0 +1,14 @@
+// The Palpatine6 components under the assembly name the configuration's MetaData rows give them: the
+// Blackboard host loads a component by "type, assembly" (Configuration, MetaDataInfo.Type), and the
+// components are built in several parts, so this assembly forwards each to the part that builds it.
+using System.Runtime.CompilerServices;
+
+[assembly: TypeForwardedTo(typeof(CyveZo.Algorithm.Palpatine6.CalibrationSetup))]
+[assembly: TypeForwardedTo(typeof(CyveZo.Algorithm.Palpatine6.CorfigCollection))]
+[assembly: TypeForwardedTo(typeof(CyveZo.Algorithm.Palpatine6.CustomCommandIDs))]
+[assembly: TypeForwardedTo(typeof(CyveZo.Algorithm.Palpatine6.PlatformSettings))]
+[assembly: TypeForwardedTo(typeof(CyveZo.Algorithm.Palpatine6.Pnr))]
+[assembly: TypeForwardedTo(typeof(CyveZo.Algorithm.Palpatine6.Satisfy))]
+[assembly: TypeForwardedTo(typeof(CyveZo.Algorithm.Palpatine6.Synchronization))]
+[assembly: TypeForwardedTo(typeof(CyveZo.Algorithm.Palpatine6.Timer))]
+[assembly: TypeForwardedTo(typeof(CyveZo.Algorithm.Palpatine6.TimerEncoders))]
