@@ -1,4 +1,5 @@
 using System;
+using CyveZo.OperatingSystem.Dooku2.Controls;
 using CyveZo.Ratatosk;
 using CyveZo.Ratatosk.NvramLayout;
 using CyveZo.Ratatosk.Product;
