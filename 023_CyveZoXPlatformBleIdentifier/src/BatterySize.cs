@@ -33,7 +33,9 @@ namespace CyveZo.XPlatform.BleIdentifier
         [TargetOrganization(Organizations.Callano)]
         [BlePropertyInformation("ctm", "Custom")]
         Custom = 7,
-        KIT,
-        Rechargeable
+        [BlePropertyInformation("KIT", "KIT")]
+        KIT = 8,
+        [BlePropertyInformation("Rechargeable", "Rechargeable")]
+        Rechargeable = 9
     }
 }

@@ -116,19 +116,32 @@ namespace CyveZo.XPlatform.BleIdentifier
 
         [BlePropertyInformation("CIC", "Completely in the Canal (CIC)")]
         CIC = 33,
-        BaseCalibration,
-        ConsonantEmphasisPacky,
-        ConsonantEmphasisZuffen,
-        CustomConnectorPacky,
-        CustomConnectorZuffen,
-        CustomSculpted,
-        Fiber,
-        NoXTera,
-        NotDefined,
-        PotentiometerPacky,
-        PotentiometerZuffen,
-        RicPacky,
-        RicZuffen
+        [BlePropertyInformation("BaseCalibration", "BaseCalibration")]
+        BaseCalibration = 34,
+        [BlePropertyInformation("ConsonantEmphasisPacky", "ConsonantEmphasisPacky")]
+        ConsonantEmphasisPacky = 35,
+        [BlePropertyInformation("ConsonantEmphasisZuffen", "ConsonantEmphasisZuffen")]
+        ConsonantEmphasisZuffen = 36,
+        [BlePropertyInformation("CustomConnectorPacky", "CustomConnectorPacky")]
+        CustomConnectorPacky = 37,
+        [BlePropertyInformation("CustomConnectorZuffen", "CustomConnectorZuffen")]
+        CustomConnectorZuffen = 38,
+        [BlePropertyInformation("CustomSculpted", "CustomSculpted")]
+        CustomSculpted = 39,
+        [BlePropertyInformation("Fiber", "Fiber")]
+        Fiber = 40,
+        [BlePropertyInformation("NoXTera", "NoXTera")]
+        NoXTera = 41,
+        [BlePropertyInformation("NotDefined", "NotDefined")]
+        NotDefined = 42,
+        [BlePropertyInformation("PotentiometerPacky", "PotentiometerPacky")]
+        PotentiometerPacky = 43,
+        [BlePropertyInformation("PotentiometerZuffen", "PotentiometerZuffen")]
+        PotentiometerZuffen = 44,
+        [BlePropertyInformation("RicPacky", "RicPacky")]
+        RicPacky = 45,
+        [BlePropertyInformation("RicZuffen", "RicZuffen")]
+        RicZuffen = 46
 
     }
 }

@@ -149,24 +149,32 @@ namespace CyveZo.XPlatform.BleIdentifier
 
         [BlePropertyInformation("PIIC", "Pure IIC")]
         Pure_IIC = 47,
-        BTE = BehindTheEar,
-        CompletelyInCanal = CompletelyInTheCanal,
-        CragClassic,
-        CustomFit,
-        EarHook,
-        EarMold,
-        ITC = InTheCanal,
-        IteBTE,
-        MicroRIC = MicroReceiverInTheEar,
-        OpenComfortEarHook,
-        OpenEarBud,
-        OpenEarBudBTE,
-        PegBehindTheEar,
-        RIC = RecieverInTheEar,
-        RICO,
-        RITC,
-        RonlyDemo,
-        TrueITC
+        [BlePropertyInformation("CragClassic", "CragClassic")]
+        CragClassic = 64,
+        [BlePropertyInformation("CustomFit", "CustomFit")]
+        CustomFit = 65,
+        [BlePropertyInformation("EarHook", "EarHook")]
+        EarHook = 66,
+        [BlePropertyInformation("EarMold", "EarMold")]
+        EarMold = 67,
+        [BlePropertyInformation("IteBTE", "IteBTE")]
+        IteBTE = 68,
+        [BlePropertyInformation("OpenComfortEarHook", "OpenComfortEarHook")]
+        OpenComfortEarHook = 69,
+        [BlePropertyInformation("OpenEarBud", "OpenEarBud")]
+        OpenEarBud = 70,
+        [BlePropertyInformation("OpenEarBudBTE", "OpenEarBudBTE")]
+        OpenEarBudBTE = 71,
+        [BlePropertyInformation("PegBehindTheEar", "PegBehindTheEar")]
+        PegBehindTheEar = 72,
+        [BlePropertyInformation("RICO", "RICO")]
+        RICO = 73,
+        [BlePropertyInformation("RITC", "RITC")]
+        RITC = 74,
+        [BlePropertyInformation("RonlyDemo", "RonlyDemo")]
+        RonlyDemo = 75,
+        [BlePropertyInformation("TrueITC", "TrueITC")]
+        TrueITC = 76
 
     }
 }

@@ -93,10 +93,10 @@ public class FuseProductIdentifier
                 FormFactor.RITC => bleIdentifier.BatterySize == BatterySize.Orange || bleIdentifier.HWPlatform == HardwarePlatform.D
                     ? DeviceConfiguration.NotDefined
                     : DeviceConfiguration.BaseCalibration,
-                FormFactor.RIC  => (bleIdentifier.AlgoPackage == AlgoPackage.M || bleIdentifier.AlgoPackage == AlgoPackage.Y)
+                FormFactor.RecieverInTheEar  => (bleIdentifier.AlgoPackage == AlgoPackage.M || bleIdentifier.AlgoPackage == AlgoPackage.Y)
                     ? DeviceConfiguration.BaseCalibration
                     : DeviceConfiguration.NoXTera,
-                FormFactor.TrueITC or FormFactor.ITC or FormFactor.BTE => DeviceConfiguration.NotDefined,
+                FormFactor.TrueITC or FormFactor.InTheCanal or FormFactor.BehindTheEar => DeviceConfiguration.NotDefined,
                 _ => bleIdentifier.CalibrationPowerlevel
             };
             HwPlatform = bleIdentifier.HWPlatform;

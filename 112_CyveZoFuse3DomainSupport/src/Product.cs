@@ -20,7 +20,7 @@ namespace CyveZo.Fuse3.DomainSupport
         /// GetDeviceImagePaths.
         /// </summary>
         private static readonly List<FormFactor> _CustomDevicesSet = new List<FormFactor>()
-            { FormFactor.RonlyDemo, FormFactor.InTheCanal, FormFactor.CompletelyInCanal, FormFactor.OpenEarBud, FormFactor.OpenEarBudBTE, FormFactor.EarHook, FormFactor.IteBTE }; // Do not change order of the enums
+            { FormFactor.RonlyDemo, FormFactor.InTheCanal, FormFactor.CompletelyInTheCanal, FormFactor.OpenEarBud, FormFactor.OpenEarBudBTE, FormFactor.EarHook, FormFactor.IteBTE }; // Do not change order of the enums
         
         /// <summary>
         /// These substrings are matched with Contains anywhere in ProductID. They are only used to
@@ -594,7 +594,7 @@ namespace CyveZo.Fuse3.DomainSupport
             // it is not the current configuration.
             return
                     (DevicePowerLevels?.FirstOrDefault(c => { return c.DeviceConfig == DeviceConfiguration.RicZuffen; }) != null)
-                        || (AidType == FormFactor.RIC)
+                        || (AidType == FormFactor.RecieverInTheEar)
                         || (BatterySize == BatterySize.Rechargeable);
         }
 
@@ -724,8 +724,8 @@ namespace CyveZo.Fuse3.DomainSupport
                             break;
                     }
                 }
-                else if (AidType == FormFactor.RICO || AidType == FormFactor.RIC ||
-                         AidType == FormFactor.BehindTheEar || AidType == FormFactor.MicroRIC)
+                else if (AidType == FormFactor.RICO || AidType == FormFactor.RecieverInTheEar ||
+                         AidType == FormFactor.BehindTheEar || AidType == FormFactor.MicroReceiverInTheEar)
                 {
                     switch ((DeviceConfiguration)configuration)
                     {
