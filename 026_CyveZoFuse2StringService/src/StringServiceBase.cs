@@ -172,8 +172,8 @@ namespace CyveZo.Fuse2.StringService
                     {
                         this.SetDataPathBase(directory);
                     }
-                    // Blocks until the reload finishes, so callers see updated strings once the
-                    // setter returns.
+                    // The strings are reloaded before the setter returns; Await does not block, so
+                    // the language-change event that follows on the dispatcher cannot deadlock it.
                     this.ReloadStrings().Await();
                 }
             }
