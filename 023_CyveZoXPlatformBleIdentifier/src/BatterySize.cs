@@ -33,7 +33,6 @@ namespace CyveZo.XPlatform.BleIdentifier
         [TargetOrganization(Organizations.Callano)]
         [BlePropertyInformation("ctm", "Custom")]
         Custom = 7,
-        KIT,
         Rechargeable
     }
 }

@@ -116,15 +116,11 @@ namespace CyveZo.XPlatform.BleIdentifier
 
         [BlePropertyInformation("CIC", "Completely in the Canal (CIC)")]
         CIC = 33,
-        BaseCalibration,
         ConsonantEmphasisPacky,
         ConsonantEmphasisZuffen,
         CustomConnectorPacky,
         CustomConnectorZuffen,
-        CustomSculpted,
-        Fiber,
         NoXTera,
-        NotDefined,
         PotentiometerPacky,
         PotentiometerZuffen,
         RicPacky,

@@ -151,8 +151,6 @@ namespace CyveZo.XPlatform.BleIdentifier
         Pure_IIC = 47,
         BTE = BehindTheEar,
         CompletelyInCanal = CompletelyInTheCanal,
-        CragClassic,
-        CustomFit,
         EarHook,
         EarMold,
         ITC = InTheCanal,
@@ -164,9 +162,7 @@ namespace CyveZo.XPlatform.BleIdentifier
         PegBehindTheEar,
         RIC = RecieverInTheEar,
         RICO,
-        RITC,
-        RonlyDemo,
-        TrueITC
+        RonlyDemo
 
     }
 }

@@ -180,7 +180,6 @@ namespace CyveZo.XPlatform.BleIdentifier {
 
         [BlePropertyInformation("Ol", "Olivia")]
         Olivia = 108,
-        D,
         Trumpet
     }
 }

@@ -17,7 +17,6 @@ namespace CyveZo.XPlatform.BleIdentifier
         /// Non - Wireless
         /// </summary>
         [BlePropertyInformation("N", "Non - Wireless")]
-        Non_Wireless = 1,
-        LocalWiFi
+        Non_Wireless = 1
     }
 }

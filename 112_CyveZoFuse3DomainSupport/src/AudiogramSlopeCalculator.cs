@@ -162,7 +162,7 @@ namespace CyveZo.Fuse3.DomainSupport
 
                 this._SlopeList.Add(frequencyPrev, slope);
 
-                frequencyPrev = frequencyNext;
+                frequencyPrev = (short)frequencyNext;
                 indexPrev = indexNext;
                 intensityPrev = intensityNext;
             }

@@ -20,6 +20,14 @@ namespace CyveZo.XPlatform.Curves
         }
 
         /// <summary>
+        /// The first curve of the type, or null.
+        /// </summary>
+        public IDomainCurve GetCurveByType(CurveType curveType)
+        {
+            return this.FirstOrDefault(c => c != null && c.CurveType == curveType);
+        }
+
+        /// <summary>
         /// The input levels of the curves, in the order of the curves.
         /// </summary>
         public List<InputLevel> GetInputLevels()
