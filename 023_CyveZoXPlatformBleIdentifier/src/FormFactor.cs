@@ -175,6 +175,5 @@ namespace CyveZo.XPlatform.BleIdentifier
         RonlyDemo = 75,
         [BlePropertyInformation("TrueITC", "TrueITC")]
         TrueITC = 76
-
     }
 }
