@@ -375,7 +375,12 @@ public enum FittingNetworkNodeType
     /// <summary>
     /// Accessory Node
     /// </summary>
-    Accessory
+    Accessory,
+
+    /// <summary>
+    /// A fitting dongle seen on the network.
+    /// </summary>
+    Dongle
 }
 
 namespace Communication

@@ -98,6 +98,97 @@ namespace CyveZo.Ratatosk
         public byte[] DeviceId { get; set; }
 
         /// <summary>
+        /// The identifier of the BLE device the node was advertised by.
+        /// </summary>
+        public Guid Identifier { get; set; }
+
+        public FittingNetworkNodeMode Mode { get; set; }
+
+        public LolaState LolaState { get; set; }
+
+        public BleIdentifier BleIdentifier { get; set; }
+
+        public Communication.SignalStrengthValue SignalStrength { get; set; }
+
+        public int RSSI { get; set; }
+
+        public string DeviceModel { get; set; }
+
+        public bool IsConnectAndReadFlagSupported { get; set; }
+
+        public bool CanAuthenticate { get; set; }
+
+        /// <summary>
+        /// How long the instrument accepts an authentication after it advertised.
+        /// </summary>
+        public TimeSpan AuthenticationWindow { get; set; }
+
+        public bool IsBimodalPairingSupported { get; private set; }
+
+        public bool IsBimodalPaired { get; private set; }
+
+        public Core.E2EPairingCharacteristics E2EPairingCharacteristics { get; set; }
+
+        /// <summary>
+        /// Whether the node has been handed on to the detection's listeners.
+        /// </summary>
+        public bool IsPublished { get; set; }
+
+        internal PushButtonNotificationPredictor PushButtonNotificationPredictor { get; } = new PushButtonNotificationPredictor();
+
+        public event EventHandler<ModeChangedEventArgs> ModeChanged;
+
+        public event EventHandler<ButtonPressTimeChangedEventArgs> ButtonPressTimeChanged;
+
+        public void SetBiModalPairingFlags(bool isBimodalPairingSupported, bool isBimodalPaired)
+        {
+            IsBimodalPairingSupported = isBimodalPairingSupported;
+            IsBimodalPaired = isBimodalPaired;
+        }
+
+        /// <summary>
+        /// Sets the mode and tells the listeners when it changed.
+        /// </summary>
+        public void UpdateMode(FittingNetworkNodeMode mode)
+        {
+            if (Mode == mode)
+            {
+                return;
+            }
+
+            Mode = mode;
+            ModeChanged?.Invoke(this, new ModeChangedEventArgs(mode));
+        }
+
+        /// <summary>
+        /// Tells the listeners the time the instrument's button is predicted to be pressed.
+        /// </summary>
+        public void RaiseButtonPressTimeChanged()
+        {
+            ButtonPressTimeChanged?.Invoke(this, new ButtonPressTimeChangedEventArgs(PushButtonNotificationPredictor.ButtonPressTime));
+        }
+
+        public class ModeChangedEventArgs : EventArgs
+        {
+            public ModeChangedEventArgs(FittingNetworkNodeMode mode)
+            {
+                Mode = mode;
+            }
+
+            public FittingNetworkNodeMode Mode { get; }
+        }
+
+        public class ButtonPressTimeChangedEventArgs : EventArgs
+        {
+            public ButtonPressTimeChangedEventArgs(DateTime buttonPressTime)
+            {
+                ButtonPressTime = buttonPressTime;
+            }
+
+            public DateTime ButtonPressTime { get; }
+        }
+
+        /// <summary>
         /// True when one of the nodes is this node: the same serial number (when valid), else the
         /// same device id, else the same address. With matchAddress, the addresses must match
         /// too.

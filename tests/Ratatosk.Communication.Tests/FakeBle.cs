@@ -39,7 +39,7 @@ namespace Ratatosk.Communication.Tests
         public IReadOnlyList<IBleService> IncludedServices => Array.Empty<IBleService>();
         public IReadOnlyList<IBleCharacteristic> Characteristics => _characteristics;
         public Task<IEnumerable<IBleService>> DiscoverIncludedServices() => Task.FromResult(Enumerable.Empty<IBleService>());
-        public Guid DeviceId => Guid.Empty;
+        public Guid DeviceId { get; set; }
         public int MtuSize { get; }
         public int Rssi => 0;
         public SignalStrength SignalStrength => default;

@@ -10,7 +10,8 @@ namespace CyveZo.Ratatosk.Communication.Advertisement.Model
     {
         None = 0,
         HearingInstrument = 1,
-        Accessory = 2
+        Accessory = 2,
+        Dongle = 4
     }
 
     /// <summary>

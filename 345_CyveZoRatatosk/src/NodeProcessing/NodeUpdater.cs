@@ -269,7 +269,7 @@ namespace CyveZo.Ratatosk.NodeProcessing
                 }
             }
 
-            // Runs on every call, so a node without a Dongle device type is reset to Hearingaid.
+            // Runs on every call, so a node without a Dongle device type is reset to HearingInstrument.
             SetNodeType(node, advertisementNode);
 
             if (changes > 0 && _logger.IsTraceEnabled)
@@ -291,7 +291,7 @@ namespace CyveZo.Ratatosk.NodeProcessing
                 return;
             }
 
-            node.NodeType = FittingNetworkNodeType.Hearingaid;
+            node.NodeType = FittingNetworkNodeType.HearingInstrument;
         }
         #endregion
     }

@@ -89,9 +89,9 @@ namespace CyveZo.Ratatosk.Communication.Helpers
 
             var fittingNetworkNode = new FittingNetworkNode
                                          {
-                                             NodeType = FittingNetworkNodeType.Hearingaid,
-                                             Protocol = Protocols.Lola,
-                                             LolaState = LolaState.Deactivated,
+                                             NodeType = FittingNetworkNodeType.HearingInstrument,
+                                             Protocol = Protocols.Ble,
+                                             LolaState = LolaState.NotEnabled,
                                              SerialNumber = advertisementNode.SerialNumber,
                                              DeviceConfiguration = advertisementNode.DeviceConfiguration.GetValueOrDefault(),
                                              IsNotDiscoverable = advertisementNode.IsNotDiscoverable.GetValueOrDefault(),
@@ -187,7 +187,7 @@ namespace CyveZo.Ratatosk.Communication.Helpers
             {
                 NodeType = FittingNetworkNodeType.Accessory,
                 Side = Side.Other,
-                Protocol = Protocols.Lola,
+                Protocol = Protocols.Ble,
                 SerialNumber = advertisementNode.SerialNumber,
                 DeviceName = advertisementNode.DeviceName,
                 PatientName = advertisementNode.CompleteLocalName ?? advertisementNode.ShortenedLocalName,
