@@ -54,7 +54,7 @@ namespace CyveZo.Ratatosk.Communication.BLE
 
         protected WirelessSession()
         {
-            Logger = new NLogLogger("WirelessSession");
+            Logger = new CyveZo.Ratatosk.Communication.Authentication.NLogWrapper(NLog.LogManager.GetLogger("WirelessSession"));
         }
 
         protected IAdvertisementNodeProcessor AdvertisementNodeProcessor;
@@ -168,7 +168,7 @@ namespace CyveZo.Ratatosk.Communication.BLE
             switch (bleDevice.State)
             {
                 case DeviceState.Connecting:
-                    throw new ConnectionFailedException(ConnectFailedReason.InvalidDeviceState,
+                    throw new ConnectionFailedException(ConnectFailedReason.CannotConnect,
                         $"Device state is invalid for this operation. State=${bleDevice.State}");
                 case DeviceState.Connected:
                     if (Logger.IsWarnEnabled)
@@ -184,7 +184,7 @@ namespace CyveZo.Ratatosk.Communication.BLE
             // WriteValue for LoLA attributes will fail if the MTU is too small.
             if (bleDevice.MtuSize < 5)
             {
-                throw new ConnectionFailedException(ConnectFailedReason.MtuNegotiationFailed,
+                throw new ConnectionFailedException(ConnectFailedReason.InvalidMtuSize,
                     $"Connection is terminated as the negotiated MTU is not valid: {bleDevice.MtuSize}, should be at least {5}");
             }
 
@@ -250,7 +250,7 @@ namespace CyveZo.Ratatosk.Communication.BLE
             {
                 try
                 {
-                    identity = await bleDevice.PerformBonding()
+                    identity = await bleDevice.PerformBonding(null)
                         .ConfigureAwait(false);
                     break;
                 }
@@ -378,7 +378,7 @@ namespace CyveZo.Ratatosk.Communication.BLE
                 if (Logger.IsErrorEnabled)
                     Logger.Error(message);
 
-                throw new ConnectionFailedException(ConnectFailedReason.ConnectionFailed, message);
+                throw new ConnectionFailedException(ConnectFailedReason.FailedAfterRetry, message);
             }
         }
 
@@ -425,9 +425,9 @@ namespace CyveZo.Ratatosk.Communication.BLE
                 hostDeviceResolver = CreateHostDeviceResolver(null);
             }
 
-            // Without the IndividualHardware flag no advertisement processor is created, so
+            // Without the Ble flag no advertisement processor is created, so
             // nothing reaches the node publisher and no nodes are reported.
-            if (discoverStartOptions.DetectionProtocols.HasFlag(Protocols.IndividualHardware))
+            if (discoverStartOptions.DetectionProtocols.HasFlag(Protocols.Ble))
             {
                 var rawFittingReader = new HardwareHiRawFittingDataReader();
 
@@ -581,7 +581,7 @@ namespace CyveZo.Ratatosk.Communication.BLE
         {
             return new NodeProcessorConfiguration
             {
-                CooldownServiceType = CooldownServiceType.Service,
+                CooldownServiceType = CooldownServiceType.StaticSequence,
 
                 WaitTimeForEachFittingDataReadMs = RatatoskConfiguration.TryGetSetting(
                     "CyveZo.Ratatosk.Communication",
@@ -643,14 +643,13 @@ namespace CyveZo.Ratatosk.Communication.BLE
         /// </summary>
         public virtual Task<IGNAuthenticationResult> AuthenticateAsync(IBleDevice device)
         {
-            using (var node = new FittingNetworkNode
+            var node = new FittingNetworkNode
             {
                 Mode = FittingNetworkNodeMode.Normal,
                 Address = new BleNodeIdentifier(device)
-            })
-            {
-                return AuthenticateAsync(node);
-            }
+            };
+
+            return AuthenticateAsync(node);
         }
 
         /// <summary>
