@@ -23,7 +23,7 @@ namespace CyveZo.Ratatosk.Communication.Cpd
             {
                 throw new System.ArgumentNullException("enumeratedDevice");
             }
-            ValidateDeviceResult result = ValidateDeviceResult.Ok;
+            ValidateDeviceResult result = ValidateDeviceResult.IsValid;
             if (enumeratedDevice.DeviceInfo != null && enumeratedDevice.DeviceInfo.IsBle)
             {
                 // For BLE devices the base result stands, except that the three cases below are
@@ -31,24 +31,24 @@ namespace CyveZo.Ratatosk.Communication.Cpd
                 result = base.ValidateEnumeratedDevice(enumeratedDevice);
                 switch (result)
                 {
-                    case ValidateDeviceResult.OldFirmware:
+                    case ValidateDeviceResult.FirmwareTooOld:
                     {
                         Logger.Debug<IEnumeratedDevice, IDeviceInfo>("Enumerated device Firmware is too old ({0} - {1}) - Ratatosk override", enumeratedDevice, enumeratedDevice.DeviceInfo);
-                        result = ValidateDeviceResult.Ok;
+                        result = ValidateDeviceResult.IsValid;
                         break;
                     }
-                    case ValidateDeviceResult.MismatchingFirmware:
+                    case ValidateDeviceResult.FirmwareMismatch:
                     {
                         Logger.Debug<IEnumeratedDevice, IDeviceInfo>("Enumerated device has mismatching Firmware versions ({0} - {1}) - Ratatosk override", enumeratedDevice, enumeratedDevice.DeviceInfo);
-                        result = ValidateDeviceResult.Ok;
+                        result = ValidateDeviceResult.IsValid;
                         break;
                     }
                     // Only reached if the base check reports NotBle for a device whose own
                     // DeviceInfo says it is BLE; it is accepted like the firmware cases.
-                    case ValidateDeviceResult.NotBle:
+                    case ValidateDeviceResult.NonBleDevice:
                     {
                         Logger.Debug<IEnumeratedDevice, IDeviceInfo>("Enumerated device is non-BLE ({0} - {1}) - Ratatosk override", enumeratedDevice, enumeratedDevice.DeviceInfo);
-                        result = ValidateDeviceResult.Ok;
+                        result = ValidateDeviceResult.IsValid;
                         break;
                     }
                 }

@@ -12,7 +12,7 @@ namespace CyveZo.Ratatosk.Communication.Cpd.Response
     [ExcludeFromCodeCoverage]
     public class FittingAuthKeysResponse : FittingCommandResponseBase, IFittingAuthKeysResponse
     {
-        byte IFittingAuthKeysResponse.Status => Status;
+        byte IFittingAuthKeysResponse.Status => (byte)Status;
 
         string IFittingAuthKeysResponse.PacketInfoString => PacketInfoString;
 

@@ -38,7 +38,7 @@ namespace CyveZo.Nibelung.Communication.Base.HCI.Response
 
         public bool IsSuccess => Status == HciErrorCode.Success;
 
-        public string StatusMessage => $"{Status} (0x{(byte)Status:X2})";
+        public virtual string StatusMessage => $"{Status} (0x{(byte)Status:X2})";
 
         public int ConnectionHandleValue { get; }
 

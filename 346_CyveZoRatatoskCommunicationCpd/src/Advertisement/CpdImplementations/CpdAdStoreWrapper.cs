@@ -5,6 +5,7 @@ namespace CyveZo.Ratatosk.Communication.Cpd.Advertisement.CpdImplementations
     using global::Nibelung.CPD.Device;
     using global::Nibelung.Domain;
     using global::Nibelung.Domain.DataTypes;
+    using CyveZo.Nibelung.Communication.Base.HCI.Advertising;
     using CyveZo.Ratatosk.Communication.Advertisement.AD;
     using CyveZo.Ratatosk.Communication.Advertisement.AD.Types;
     using CyveZo.Ratatosk.Communication.Cpd.Authentication;
