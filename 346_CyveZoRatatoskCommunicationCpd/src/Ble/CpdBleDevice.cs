@@ -24,6 +24,8 @@ using DeviceIdentity = Nibelung.CPD.Device.DeviceIdentity;
 
 namespace CyveZo.Ratatosk.Communication.Cpd.Ble
 {
+    using SignalStrength = CyveZo.XPlatform.Ble.Contracts.SignalStrength;
+
     public class CpdBleDevice : IBleDeviceEx, IDisposable
     {
         /// <summary>
@@ -116,15 +118,15 @@ namespace CyveZo.Ratatosk.Communication.Cpd.Ble
                 int rssi = Rssi;
                 if (rssi >= BleRssiStrongThreshold)
                 {
-                    return SignalStrength.STRONG;
+                    return SignalStrength.Strong;
                 }
 
                 if (rssi >= BleRssiMediumThreshold)
                 {
-                    return SignalStrength.MEDIUM;
+                    return SignalStrength.Medium;
                 }
 
-                return SignalStrength.WEAK;
+                return SignalStrength.Weak;
             }
         }
 
@@ -146,7 +148,7 @@ namespace CyveZo.Ratatosk.Communication.Cpd.Ble
         ///     Tech state of device (i.e. in connecting, connected etc)
         ///     Update with OnConnect and OnDisconnect
         /// </summary>
-        public virtual DeviceState State => _bleDevice.IsConnected ? DeviceState.CONNECTED : DeviceState.DISCONNECTED;
+        public virtual DeviceState State => _bleDevice.IsConnected ? DeviceState.Connected : DeviceState.Disconnected;
 
         /// <summary>
         ///     Returns discovered (not all) services, from GATT table
@@ -238,13 +240,13 @@ namespace CyveZo.Ratatosk.Communication.Cpd.Ble
             {
                 await _bleDevice.ConnectAsync(minConnectionInterval, maxConnectionInterval, connectionLatency, highPriority,
                     (ushort)supervisionTimeout.TotalMilliseconds).ConfigureAwait(false);
-                await NotifyStateChanged(DeviceState.CONNECTED).ConfigureAwait(false);
+                await NotifyStateChanged(DeviceState.Connected).ConfigureAwait(false);
 
             }
             catch (Exception e)
             {
                 _logger.Error(e, $"Error connecting device: {e.Message}");
-                await NotifyStateChanged(DeviceState.DISCONNECTED).ConfigureAwait(false);
+                await NotifyStateChanged(DeviceState.Disconnected).ConfigureAwait(false);
                 // Every failure, including cancellation, surfaces as ConnectionException.
                 // StateChanged with DISCONNECTED is raised before the throw.
                 throw new ConnectionException($"Error connecting device: {e.Message}", e);
@@ -289,12 +291,12 @@ namespace CyveZo.Ratatosk.Communication.Cpd.Ble
                 // services belong to the previous object, so they are cleared.
                 _bleDevice = newDevice;
                 _services.Clear();
-                await NotifyStateChanged(DeviceState.CONNECTED).ConfigureAwait(false);
+                await NotifyStateChanged(DeviceState.Connected).ConfigureAwait(false);
             }
             catch (Exception e)
             {
                 _logger.Error(e, $"Error connecting device: {e.Message}");
-                await NotifyStateChanged(DeviceState.DISCONNECTED).ConfigureAwait(false);
+                await NotifyStateChanged(DeviceState.Disconnected).ConfigureAwait(false);
                 throw new ConnectionException($"Error connecting device: {e.Message}", e);
             }
             finally
@@ -318,7 +320,7 @@ namespace CyveZo.Ratatosk.Communication.Cpd.Ble
 
             // Disconnecting when not connected only logs an error and returns. It does not throw
             // and does not raise StateChanged.
-            if (State != DeviceState.CONNECTED)
+            if (State != DeviceState.Connected)
             {
                 _logger.Error($"Trying to disconnect device {DeviceId} in State: {State}");
                 return;
@@ -345,7 +347,7 @@ namespace CyveZo.Ratatosk.Communication.Cpd.Ble
                 // freed and DISCONNECTED is raised in every case.
                 FreeUpCpdCoChannels();
                 FreeUpConnectionType();
-                await NotifyStateChanged(DeviceState.DISCONNECTED).ConfigureAwait(false);
+                await NotifyStateChanged(DeviceState.Disconnected).ConfigureAwait(false);
             }
         }
 
@@ -511,7 +513,7 @@ namespace CyveZo.Ratatosk.Communication.Cpd.Ble
             // The old state is not tracked. It is taken as the opposite of newState. The state
             // handed to handlers is read from the live State property when the args are built, so
             // it reflects the link at that moment.
-            DeviceState oldState = newState == DeviceState.CONNECTED ? DeviceState.DISCONNECTED : DeviceState.CONNECTED;
+            DeviceState oldState = newState == DeviceState.Connected ? DeviceState.Disconnected : DeviceState.Connected;
             _logger.Debug($"ChangeState: {oldState} -> {newState}");
             return EventHelpers.AsyncInvokeUserEvent(_logger, this, nameof(StateChanged), StateChanged, () => new StateChangeEventArgs(oldState, State));
         }
@@ -631,7 +633,7 @@ namespace CyveZo.Ratatosk.Communication.Cpd.Ble
             _logger.Debug($"Device {DeviceId} disconnected. Reason: {e.Reason}");
             EventHelpers.InvokeUserEvent(_logger, this, nameof(Disconnected), Disconnected, () => new DisconnectedEventArgs(e.Reason));
             FreeUpConnectionType();
-            NotifyStateChanged(DeviceState.DISCONNECTED).Wait();
+            NotifyStateChanged(DeviceState.Disconnected).Wait();
         }
 
         private void OnConnectionParametersUpdateRequested(object sender, global::Nibelung.CPD.Device.ConnectionUpdateParametersEventArgs e)
