@@ -1,6 +1,7 @@
 using AutoMapper;
 using DRANOZA.Markets.Products;
 using CyveZo.Fuse3.DomainSupport;
+using EarPiece = DRANOZA.Markets.Products.EarPiece;
 
 namespace DRANOZA.ProductCatalog.MapperProfiles
 {

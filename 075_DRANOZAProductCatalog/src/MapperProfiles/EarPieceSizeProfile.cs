@@ -1,6 +1,8 @@
 using AutoMapper;
 using DRANOZA.Markets.Products;
 using CyveZo.Fuse3.DomainSupport;
+using EarPieceSize = DRANOZA.Markets.Products.EarPieceSize;
+using FeatureValue = CyveZo.Fuse3.DomainSupport.FeatureValue;
 
 namespace DRANOZA.ProductCatalog.MapperProfiles
 {

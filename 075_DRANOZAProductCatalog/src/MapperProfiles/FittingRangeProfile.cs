@@ -1,6 +1,7 @@
 using AutoMapper;
 using DRANOZA.Markets.Products;
 using CyveZo.Fuse3.DomainSupport;
+using FittingRange = DRANOZA.Markets.Products.FittingRange;
 
 namespace DRANOZA.ProductCatalog.MapperProfiles
 {

@@ -205,7 +205,7 @@ namespace DRANOZA.ProductCatalog.MapperProfiles
                 { "CrosBiCros", p => p.IsCrosBiCrosSupported},
                 { "CrosTransmitter", p => p.IsCrosTxSupported},
                 { "Legacy", p => p.IsLegacy},
-                { "Telecoil", p => p.HasDeviceOption(DeviceOptions.AID_TELECOIL)},
+                { "Telecoil", p => p.HasDeviceOption(DeviceOptions.Telecoil)},
                 { "DetectableReceiver", p => p.IsDetectableReceiverSupported},
                 { "PushToSelect", p => p.IsPushToSelectSupported},
                 { "MultiPoint", p => p.IsMultipleCommunicationsSupported},

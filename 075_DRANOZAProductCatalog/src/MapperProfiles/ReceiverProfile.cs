@@ -1,6 +1,7 @@
 using AutoMapper;
 using DRANOZA.Markets.Products;
 using CyveZo.Fuse3.DomainSupport;
+using Receiver = DRANOZA.Markets.Products.Receiver;
 
 namespace DRANOZA.ProductCatalog.MapperProfiles
 {
