@@ -34,6 +34,9 @@ namespace CyveZo.XPlatform.BleIdentifier
         Dooku1_0 = Dooku1,
         Dooku2_0 = Dooku2,
         Dooku3_0 = Dooku3,
-        NotDefined
+        NotDefined,
+
+        [BlePropertyInformation("N", "None")]
+        None = 255
     }
 }

@@ -31,6 +31,9 @@ namespace CyveZo.XPlatform.BleIdentifier
         /// </summary>
         [BlePropertyInformation("Q", "Quad")]
         Quad = 3,
+
+        [BlePropertyInformation("M", "MultiLine")]
+        MultiLine = 4,
         DualMic
     }
 }

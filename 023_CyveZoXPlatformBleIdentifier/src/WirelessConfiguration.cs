@@ -18,6 +18,9 @@ namespace CyveZo.XPlatform.BleIdentifier
         /// </summary>
         [BlePropertyInformation("N", "Non - Wireless")]
         Non_Wireless = 1,
+
+        [BlePropertyInformation("-", "None")]
+        None = 2,
         LocalWiFi
     }
 }

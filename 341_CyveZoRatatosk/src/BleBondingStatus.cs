@@ -337,7 +337,9 @@ namespace CyveZo.Ratatosk
         Usb,
         Auto,
         Host = DspRunning,
-        Dfu = DfuMode
+        Dfu = DfuMode,
+        // The boot a written image ends with unless another is asked for.
+        Default = Normal
     }
 
 /// <summary>
@@ -419,6 +421,19 @@ public enum
     Smart = 0x20,
 
     DirectBle = 0x40,
+
+    // The protocols the algorithm components' commands name.
+    Legacy = 0x80,
+
+    BleLir = 0x100,
+
+    Detachable = 0x200,
+
+    Hiscore = 0x400,
+
+    Bpk = 0x800,
+
+    HiPro = 0x1000,
 
     BLE = Ble,
 
