@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Linq;
+using System.Reflection;
 using CyveZo.XPlatform.BleIdentifier.Attributes;
 
 namespace CyveZo.XPlatform.BleIdentifier.Helpers
@@ -115,19 +116,19 @@ namespace CyveZo.XPlatform.BleIdentifier.Helpers
                     return;
                 }
 
-                // ToList runs the attribute check for every member before either dictionary is
-                // assigned. A missing attribute therefore throws with both fields still null. Lazy
-                // caches that exception, and later accesses rethrow it.
-                var tupList = ((T[])Enum.GetValues(typeof(T)))
-                    .Select(x => new
+                // Attributes sit on the enum's named fields, so the members are read field by
+                // field; a member without the attribute (an alias of another member's value, or a
+                // name the fitting software uses that is no BLE value) has no abbreviation.
+                var tupList = typeof(T).GetFields(BindingFlags.Public | BindingFlags.Static)
+                    .Select(field => new
                     {
-                        EnumValue = x,
-                        BlePropertyInformation = x.GetAttribute<BlePropertyInformationAttribute>() ?? 
-                            throw new InvalidOperationException($"Unable to parse Enum: {typeof(T).Name} value: {x} as it does not implement {nameof(BlePropertyInformationAttribute)} attribute")
+                        EnumValue = (T)field.GetValue(null),
+                        BlePropertyInformation = field.GetCustomAttributes(false).OfType<BlePropertyInformationAttribute>().SingleOrDefault()
                     })
+                    .Where(x => x.BlePropertyInformation != null)
                     .ToList();
 
-                // Keys are enum values, so two members with the same numeric value make
+                // Keys are enum values, so two attributed members with the same numeric value make
                 // ToDictionary throw ArgumentException.
                 _enumToAbbreviationLookUp = new ReadOnlyDictionary<T, string>(tupList.ToDictionary(x => x.EnumValue, x => x.BlePropertyInformation.Abbreviation));
                 _enumToDisplayNameLookUp = new ReadOnlyDictionary<T, string>(tupList.ToDictionary(x => x.EnumValue, x => x.BlePropertyInformation.DisplayName));

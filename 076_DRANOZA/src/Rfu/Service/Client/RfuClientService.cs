@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Threading.Tasks;
-using DRANOZA.Rfu.Service.Client.Extentions;
 using DRANOZA.Rfu.Service.Client.Models;
 using System;
 using CyveZo.XPlatform.Helpers;

@@ -197,7 +197,7 @@ namespace DRANOZA.Updates.FW.Services.Common
                             // The package must also match the given accessory's BLE identifier. A
                             // mismatch returns null, and the warning below is not logged for it.
                             var validationResult = accessoryRfuPackage.CheckIfPackageIsValidUpdateForDevice(bleIdentifier);
-                            if (validationResult == AccessoryUpdatePackageValidationResult.Ok) {
+                            if (validationResult == AccessoryUpdatePackageValidationResult.ValidUpdate) {
                                 updatePackage = accessoryRfuPackage;
                                 _Logger.LogInformation($"Successfully validated package for {deviceName} from {rfuFile}");
                             }
