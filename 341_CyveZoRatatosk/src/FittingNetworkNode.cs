@@ -104,8 +104,6 @@ namespace CyveZo.Ratatosk
         /// </summary>
         public Guid Identifier { get; set; }
 
-        public FittingNetworkNodeMode Mode { get; set; }
-
         public LolaState LolaState { get; set; }
 
         public BleIdentifier BleIdentifier { get; set; }
