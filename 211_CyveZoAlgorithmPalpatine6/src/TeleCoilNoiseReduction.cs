@@ -2,7 +2,6 @@ using System;
 using System.IO;
 using System.Reflection;
 using CyveZo.Algorithm.Core;
-using CyveZo.Algorithm.Palpatine6.Platform;
 using CyveZo.Ratatosk.Product;
 
 namespace CyveZo.Algorithm.Palpatine6

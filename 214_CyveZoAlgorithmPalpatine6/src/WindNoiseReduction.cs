@@ -8,7 +8,7 @@ using Conversions = CyveZo.Ratatosk.Numeric.Conversions;
 
 namespace CyveZo.Algorithm.Palpatine6
 {
-    [Property("WindNoiseReduction.DetectionMonitor", typeof(double), IsVisibleOn = nameof(FittingStage.SoundProcessing), MinValue=0.0, MaxValue=1.0)]
+    [Property("WindNoiseReduction.DetectionMonitor", typeof(double), IsVisibleOn = nameof(ProgramType.SoundProcessing), MinValue=0.0, MaxValue=1.0)]
     [Property("WindNoiseReduction.MinimumMic1Power", typeof(int), FromConfiguration = true, DefaultValue = 70, IsVisibleOn = "", MinValue = 0, MaxValue = 96)]
     [Property("WindNoiseReduction.MinimumMic2Power", typeof(int), FromConfiguration = true, DefaultValue = 50, IsVisibleOn = "", MinValue = 0, MaxValue = 96)]
     [Property("WindNoiseReduction.DetectionMonitorMaximum", typeof(int), FromConfiguration = true, DefaultValue = 100, IsVisibleOn = "", MinValue = 80, MaxValue = 120)]

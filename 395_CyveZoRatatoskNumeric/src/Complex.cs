@@ -28,6 +28,8 @@ namespace CyveZo.Ratatosk.Numeric
 
         public static implicit operator Complex(double real) => new Complex(real, 0);
 
+        public static implicit operator Complex(System.Numerics.Complex value) => new Complex(value);
+
         public static Complex operator +(Complex a, Complex b) => new Complex(a.value + b.value);
 
         public static Complex operator -(Complex a, Complex b) => new Complex(a.value - b.value);

@@ -7,6 +7,7 @@ using System.Runtime.CompilerServices;
 [assembly: TypeForwardedTo(typeof(CyveZo.Algorithm.Dooku1.CodecSelectAddress))]
 [assembly: TypeForwardedTo(typeof(CyveZo.Algorithm.Dooku1.CorfigCollection))]
 [assembly: TypeForwardedTo(typeof(CyveZo.Algorithm.Dooku1.CustomCommandIDs))]
+[assembly: TypeForwardedTo(typeof(CyveZo.Algorithm.Dooku1.GainModel))]
 [assembly: TypeForwardedTo(typeof(CyveZo.Algorithm.Dooku1.InputMode))]
 [assembly: TypeForwardedTo(typeof(CyveZo.Algorithm.Dooku1.MelodyPlayer))]
 [assembly: TypeForwardedTo(typeof(CyveZo.Algorithm.Dooku1.PlatformSettings))]
@@ -17,4 +18,5 @@ using System.Runtime.CompilerServices;
 [assembly: TypeForwardedTo(typeof(CyveZo.Algorithm.Dooku1.ShapingFilterRecipe))]
 [assembly: TypeForwardedTo(typeof(CyveZo.Algorithm.Dooku1.Synchronization))]
 [assembly: TypeForwardedTo(typeof(CyveZo.Algorithm.Dooku1.TeleCoilModellerSettings))]
+[assembly: TypeForwardedTo(typeof(CyveZo.Algorithm.Dooku1.TinnitusSoundGenerator))]
 [assembly: TypeForwardedTo(typeof(CyveZo.Algorithm.Dooku1.WirelessFeatures))]

@@ -12,3 +12,4 @@ using System.Runtime.CompilerServices;
 [assembly: TypeForwardedTo(typeof(CyveZo.Algorithm.Palpatine6.Synchronization))]
 [assembly: TypeForwardedTo(typeof(CyveZo.Algorithm.Palpatine6.Timer))]
 [assembly: TypeForwardedTo(typeof(CyveZo.Algorithm.Palpatine6.TimerEncoders))]
+[assembly: TypeForwardedTo(typeof(CyveZo.Algorithm.Palpatine6.TinnitusSoundGenerator))]

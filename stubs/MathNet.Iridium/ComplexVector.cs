@@ -16,6 +16,8 @@ namespace MathNet.Numerics.LinearAlgebra
 
         public ComplexVector(System.Numerics.Complex[] values) : this(Vector<System.Numerics.Complex>.Build.DenseOfArray((System.Numerics.Complex[])values.Clone())) { }
 
+        public ComplexVector(IVector<System.Numerics.Complex> values) : this(Vector<System.Numerics.Complex>.Build.DenseOfEnumerable(values)) { }
+
         internal ComplexVector(Vector<System.Numerics.Complex> data)
         {
             _data = data;

@@ -65,6 +65,8 @@ namespace MathNet.Numerics.LinearAlgebra
             freqz(b, new Vector(1, a), w);
 
         /// <summary>Frequency response of b(z)/a(z) at the normalised angular frequencies w (rad/sample).</summary>
+        public static ComplexVector freqz(IVector<double> b, IVector<double> a, double[] w) => freqz(b, a, new Vector(w));
+
         public static ComplexVector freqz(IVector<double> b, IVector<double> a, IVector<double> w) =>
             new ComplexVector(w.Select(f => Polyval(b, f) / Polyval(a, f)).ToArray());
 
@@ -173,6 +175,13 @@ namespace MathNet.Numerics.LinearAlgebra
 
         /// <summary>a:b, the whole numbers from a to b.</summary>
         public static Vector colon(int a, int b) => new Vector(Enumerable.Range(a, Math.Max(b - a + 1, 0)).Select(x => (double)x).ToArray());
+
+        public static Vector round(IVector<double> v) => new Vector(v.Select(x => Math.Round(x, MidpointRounding.AwayFromZero)).ToArray());
+
+        public static Vector exp(IVector<double> v) => new Vector(v.Select(Math.Exp).ToArray());
+
+        /// <summary>The elements in reverse order.</summary>
+        public static Vector fliplr(IVector<double> v) => new Vector(v.Reverse().ToArray());
 
         public static Vector floor(IVector<double> v) => new Vector(v.Select(Math.Floor).ToArray());
 
