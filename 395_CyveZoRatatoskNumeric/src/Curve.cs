@@ -11,6 +11,14 @@ namespace CyveZo.Ratatosk.Numeric
     {
         private readonly SortedList<double, double> _points;
 
+        /// <summary>
+        ///     An empty curve, the initial value the blackboard gives a curve property.
+        /// </summary>
+        public Curve()
+            : this(new SortedList<double, double>())
+        {
+        }
+
         public Curve(SortedList<double, double> points)
         {
             _points = new SortedList<double, double>(points);
