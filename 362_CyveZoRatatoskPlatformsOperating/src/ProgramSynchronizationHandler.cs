@@ -10,7 +10,7 @@ namespace CyveZo.Ratatosk.Platforms.OperatingSystem.Dooku1
         /// </summary>
         [Hidden]
         [Override("EnvironmentSynchronizer.DoSynchronization")]
-        [Protocols(Protocols.Classic | Protocols.Evolutions)]
+        [Protocols(Protocols.I2C)]
         public void LegacySynchronizeEnvironment(Channel channel, short environmentId)
         {
             OsEventHandlerExt.ExecuteEventWithParameter(Blackboard.Commands, channel, OsEventHandler.Events.EnvironmentSync, environmentId, (short) Blackboard.Properties["LoadPresetTimeOut"].Value);
@@ -18,7 +18,7 @@ namespace CyveZo.Ratatosk.Platforms.OperatingSystem.Dooku1
 
         [Hidden]
         [Override("EnvironmentSynchronizer.DoSynchronization")]
-        [Protocols(Protocols.ExclusiveGeneric)]
+        [Protocols(Protocols.Ble)]
         public void BleSynchronizeEnvironment(Channel channel, short environmentId)
         {
             OsEventHandlerExt.ExecuteEventWithParameter(Blackboard.Commands, channel, OsEventHandler.Events.EnvironmentSync, environmentId, (short)Blackboard.Properties["LoadPresetTimeOut"].Value);

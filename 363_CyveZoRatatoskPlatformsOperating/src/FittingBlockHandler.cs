@@ -117,7 +117,7 @@ namespace CyveZo.Ratatosk.Platforms.OperatingSystem.Palpatine6
 
             // The device is put into fitting mode with parameter 5 before the RAM buffer is read,
             // using the LoadPresetTimeOut property as the timeout.
-            Blackboard.Commands["OsEventHandler.ExecuteEventWithParameter"](channel, OsEventHandler.Events.FittingMode, (short)5, (short)Blackboard.Properties["LoadPresetTimeOut"].Value);
+            Blackboard.Commands["OsEventHandler.ExecuteEventWithParameter"].Invoke(channel, OsEventHandler.Events.FittingMode, (short)5, (short)Blackboard.Properties["LoadPresetTimeOut"].Value);
             this.FittingBlockRam.Read(channel);
         }
 
@@ -212,10 +212,10 @@ namespace CyveZo.Ratatosk.Platforms.OperatingSystem.Palpatine6
             }
 
             // prevent apps from doing their thing while we're writing
-            Blackboard.Commands["StartHandler.StopApplicationFirmware"](channel);
+            Blackboard.Commands["StartHandler.StopApplicationFirmware"].Invoke(channel);
 
             this.FittingBlockRam.Write(channel);
-            Blackboard.Commands["OsEventHandler.ExecuteEventWithParameter"](
+            Blackboard.Commands["OsEventHandler.ExecuteEventWithParameter"].Invoke(
                 channel, 
                 OsEventHandler.Events.FitPersistFittingBlock,
                 BleFitting.Write.FittingBlock,
@@ -242,7 +242,7 @@ namespace CyveZo.Ratatosk.Platforms.OperatingSystem.Palpatine6
                 throw new ProductException("Fitting Block is missing.");
             }
 
-            Blackboard.Commands["StartHandler.StopApplicationFirmware"](channel);
+            Blackboard.Commands["StartHandler.StopApplicationFirmware"].Invoke(channel);
 
             var fittingBlock = new List<byte>();
             foreach (var page in this.FittingBlock.Pages.Where(p => !p.IsReadOnly))

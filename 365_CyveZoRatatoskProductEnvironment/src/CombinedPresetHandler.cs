@@ -58,10 +58,10 @@ namespace CyveZo.Ratatosk.Product.Environment {
 			for (int i = 0; i < CombinedPreset.NumberOfPresets; i++) {
 				// Only presets reported as in use are marked. Unused ones keep whatever flags they
 				// already had.
-				if ((bool) Blackboard.Commands["PresetTableHandler.GetInUse"](i))
+				if ((bool) Blackboard.Commands["PresetTableHandler.GetInUse"].Invoke(i))
 				{
-					Blackboard.Commands["PresetTableHandler.SetPresetUsed"](i);
-					Blackboard.Commands["PresetTableHandler.SetPresetUsedInCopy"](i);
+					Blackboard.Commands["PresetTableHandler.SetPresetUsed"].Invoke(i);
+					Blackboard.Commands["PresetTableHandler.SetPresetUsedInCopy"].Invoke(i);
 				}
 			}
 		}

@@ -117,7 +117,7 @@ namespace CyveZo.Ratatosk.Product.Environment
                 return;
 
             // If this is not a full sync, and no items are updated, then we have nothing to do.
-            if (synchronizationType == SynchronizationType.UpdatesOnly && UpdatedItems.Count == 0)
+            if (synchronizationType == SynchronizationType.Delta && UpdatedItems.Count == 0)
                 return;
 
             var optType = (OptimizationType)Blackboard.Properties["OptimizationType"].Value;
@@ -127,9 +127,9 @@ namespace CyveZo.Ratatosk.Product.Environment
                 case OptimizationType.Off:
                     return;
                 case OptimizationType.FinalizationOnly:
-                    // FinalizationOnly trims only for sync types other than UpdatesOnly and
-                    // AllItems.
-                    if (synchronizationType == SynchronizationType.UpdatesOnly || synchronizationType == SynchronizationType.AllItems)
+                    // FinalizationOnly trims only for sync types other than Delta and
+                    // Full.
+                    if (synchronizationType == SynchronizationType.Delta || synchronizationType == SynchronizationType.Full)
                         return;
 
                     goto case OptimizationType.Full;
@@ -149,7 +149,7 @@ namespace CyveZo.Ratatosk.Product.Environment
 
         public override void Synchronize(Channel channel, SynchronizationType synchronizationType)
         {
-            var itemsToBeSynchronized = synchronizationType == SynchronizationType.AllItems ? allItems.Values : updatedItems.Values;
+            var itemsToBeSynchronized = synchronizationType == SynchronizationType.Full ? allItems.Values : updatedItems.Values;
 
             // If no items need synchronization, we return.
             if (!itemsToBeSynchronized.Any())

@@ -59,7 +59,7 @@ namespace CyveZo.Ratatosk.Product.Environment
 
                 // Newly added slots are filled with -1 so they read as unused.
                 if (value > maxNumberOfEntries)
-                    SetRange(maxNumberOfEntries * sizeof(Int32), Enumerable.Repeat(-1, value - maxNumberOfEntries).ToArray());
+                    SetRange(maxNumberOfEntries * sizeof(Int32), Enumerable.Repeat(-1, value - maxNumberOfEntries).SelectMany(i => BitConverter.GetBytes(i)));
 
                 maxNumberOfEntries = value;
                 // Size includes one extra four-byte word besides the entries; 10 entries give 44
@@ -70,7 +70,7 @@ namespace CyveZo.Ratatosk.Product.Environment
 
         public void ClearAllEntries()
         {
-            SetRange(EntriesOffset, Enumerable.Repeat(-1, MaximumNumberOfEntries).ToArray());
+            SetRange(EntriesOffset, Enumerable.Repeat(-1, MaximumNumberOfEntries).SelectMany(i => BitConverter.GetBytes(i)));
         }
 
         public override IEnumerable<KeyValuePair<string, object>> GetCustomData()
