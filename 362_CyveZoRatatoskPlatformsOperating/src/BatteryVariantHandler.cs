@@ -19,12 +19,12 @@ namespace CyveZo.Ratatosk.Platforms.OperatingSystem.Dooku1
 		/// <exception cref="System.NotSupportedException"> For the protocols that are not supported.</exception>
         public void WriteBatteryVariant(Channel channel,BatteryVariant batteryVariant)
         {
-            // Writing is supported only over the serial protocol V0; other protocols throw before
+            // Writing is supported only over the wired I2C link; other protocols throw before
             // the layout is touched.
             if (channel == null)
                 throw new ArgumentNullException("channel");
           
-            if (channel.CurrentProtocol != Protocols.GnComSerialProtocolV0)
+            if (channel.CurrentProtocol != Protocols.I2C)
                 throw new NotSupportedException("Unsupported protocol: " + channel.CurrentProtocol);
 
             // Only the first battery-variant item found in the storage layout is used.
@@ -48,7 +48,7 @@ namespace CyveZo.Ratatosk.Platforms.OperatingSystem.Dooku1
             if (channel == null)
                 throw new ArgumentNullException("channel");
           
-            if (channel.CurrentProtocol != Protocols.GnComSerialProtocolV0)
+            if (channel.CurrentProtocol != Protocols.I2C)
                 throw new NotSupportedException("Unsupported protocol: " + channel.CurrentProtocol);
 
             // This is the same lookup as in WriteBatteryVariant, and a missing item raises the

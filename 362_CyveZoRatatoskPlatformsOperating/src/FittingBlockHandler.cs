@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Text;
 using System.Threading;
+using CyveZo.Algorithm.Core;
 using CyveZo.Algorithm.Dooku1;
 using CyveZo.Ratatosk.FirmwareHelpers;
 using CyveZo.Ratatosk.NvramLayout;
@@ -233,7 +234,7 @@ namespace CyveZo.Ratatosk.Platforms.OperatingSystem.Dooku1
                     _channel.UnsubscribeNotification(BleFitCharacteristics.NotifyName, FittingBlockDataReceived);
                 }
                 if (Logger.IsTraceEnabled)
-                    Logger.Trace("I got all fitting block data for {0}{1}{2}", _side, Environment.NewLine,
+                    Logger.Trace("I got all fitting block data for {0}{1}{2}", _side, System.Environment.NewLine,
                         _fittingBlock.ToArray().ToHexString());
 
                 return UnpackCompactFittingBlock(_fittingBlock.ToArray(), _fittingBlockStartAddress, _fittingBlockSize);
@@ -333,7 +334,7 @@ namespace CyveZo.Ratatosk.Platforms.OperatingSystem.Dooku1
             private void Read(byte[] data)
             {
                 if (Logger.IsTraceEnabled)
-                    Logger.Trace("I reading:{0}{1}", Environment.NewLine, data.ToHexString());
+                    Logger.Trace("I reading:{0}{1}", System.Environment.NewLine, data.ToHexString());
 
                 var compactFittingBlock = UnpackCompactFittingBlock(data, _fittingBlock.DataStartAddress, _fittingBlock.Size);
                 var memoryBlock = MemoryBlock.CreateFromData(_memorySpace, DataAddress, compactFittingBlock);
@@ -406,7 +407,7 @@ namespace CyveZo.Ratatosk.Platforms.OperatingSystem.Dooku1
                     throw new BlackboardException($"Fitting block section address {address} with length {wordsToRead} is outside the fitting block");
 
                 if (Logger.IsTraceEnabled)
-                    Logger.Trace("I copying the section:" + Environment.NewLine + compactFittingBlock.SubArray(j, wordsToRead).ToHexString());
+                    Logger.Trace("I copying the section:" + System.Environment.NewLine + compactFittingBlock.SubArray(j, wordsToRead).ToHexString());
 
                 Buffer.BlockCopy(compactFittingBlock, j, buffer, (int)targetOffset, wordsToRead);
                 j += wordsToRead;

@@ -10,7 +10,7 @@ namespace CyveZo.Ratatosk.Platforms.OperatingSystem.Dooku1
         {
             var hiState = ReadHearingInstrumentState(channel);
 
-            return hiState.HasFlag(HearingInstrumentState.IS_FITTING_ALLOWED);
+            return hiState.HasFlag(HearingInstrumentState.FittingIsAllowed);
         }
 
         /// <summary>
@@ -46,7 +46,7 @@ namespace CyveZo.Ratatosk.Platforms.OperatingSystem.Dooku1
                 channel.ReadGatt(BleFitCharacteristics.HiState, fitHiStateRaw);
             }
             else
-                fitHiStateRaw[0] = (byte)HearingInstrumentState.IS_FITTING_ALLOWED | (byte)HearingInstrumentState.IS_FITTING_COMMITTED;
+                fitHiStateRaw[0] = (byte)HearingInstrumentState.FittingIsAllowed | (byte)HearingInstrumentState.Fitting;
 
             return GetHearingInstrumentState(fitHiStateRaw);
         }

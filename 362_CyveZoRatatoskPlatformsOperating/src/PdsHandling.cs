@@ -126,7 +126,7 @@ namespace CyveZo.Ratatosk.Platforms.OperatingSystem.Dooku1
         [PropertyEncoder("ApplicationPdsHandling.SaveEnable")]
         public static FirmwareVariable PdsSaveEnableEncoder(bool pdsSaveEnable)
         {
-            return new FirmwareVariable(PdsSaveEnableName, pdsSaveEnable.CsBool2DspSInt16());
+            return new FirmwareVariable(PdsSaveEnableName, Conversions.CsBool2DspSInt16(pdsSaveEnable));
         }
 
         [PropertyDecoder("ApplicationPdsHandling.SaveEnable")]

@@ -6,7 +6,6 @@ namespace CyveZo.Ratatosk.Platforms.OperatingSystem.Dooku1
     using System.Collections.Generic;
     using System.Linq;
     using CyveZo.XPlatform.BleIdentifier;
-    using CyveZo.XPlatform.Transform.Common;
     using CyveZo.XPlatform.Transform.Parsers;
     using CyveZo.XPlatform.Transform.Enums;
 

@@ -31,7 +31,7 @@ namespace CyveZo.Ratatosk.Platforms.OperatingSystem.Dooku1
             Blackboard.Commands.ExecuteEventWithParameter(channel, newState, 0, 5000);
             // The extra 500 ms wait applies only over the wireless protocol. Removing it lets the
             // next command follow immediately after the mute event.
-            if (channel.CurrentProtocol == Protocols.Wireless)
+            if (channel.CurrentProtocol.IsWireless())
             {
                 Thread.Sleep(500);
             }

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Threading;
 using CyveZo.Algorithm.Dooku1;
-using CyveZo.Ratatosk.Platforms.Assert;
 using CyveZo.Ratatosk.Product;
 using CyveZo.XPlatform.BLE.TALDERIO.Contracts;
 

@@ -58,7 +58,7 @@ namespace CyveZo.Ratatosk.Platforms.OperatingSystem.Palpatine6
         public static FirmwareVariable MaximumVolumeIncreaseEncoder(int maximumVolumeIncrease)
         {
             // Sends the value in dB as a float and converts it to the DSP dB format.
-            return new FirmwareVariable(OsMaximumVolumeIncrease, ((float)maximumVolumeIncrease).Db2DspDb());
+            return new FirmwareVariable(OsMaximumVolumeIncrease, Conversions.Db2DspDb((float)maximumVolumeIncrease));
         }
 
         [PropertyDecoder("MaximumVolumeIncrease")]
@@ -70,7 +70,7 @@ namespace CyveZo.Ratatosk.Platforms.OperatingSystem.Palpatine6
             {
                 // Returns null when the variable is absent, so the caller can tell a missing value
                 // from 0 dB.
-                return Convert.ToInt32(((short)maxvolincr.Value).DspDb2Db());
+                return Convert.ToInt32(Conversions.DspDb2Db((short)maxvolincr.Value));
             }
 
             return null;
@@ -79,7 +79,7 @@ namespace CyveZo.Ratatosk.Platforms.OperatingSystem.Palpatine6
         [PropertyEncoder("MaximumVolumeDecrease")]
         public static FirmwareVariable MaximumVolumeDecreaseEncoder(int maximumVolumeDecrease)
         {
-            return new FirmwareVariable(OsMaximumVolumeDecrease, ((float)maximumVolumeDecrease).Db2DspDb());
+            return new FirmwareVariable(OsMaximumVolumeDecrease, Conversions.Db2DspDb((float)maximumVolumeDecrease));
         }
 
         [PropertyDecoder("MaximumVolumeDecrease")]
@@ -89,7 +89,7 @@ namespace CyveZo.Ratatosk.Platforms.OperatingSystem.Palpatine6
 
             if (maxvoldecr != null)
             {
-                return Convert.ToInt32(((short)maxvoldecr.Value).DspDb2Db());
+                return Convert.ToInt32(Conversions.DspDb2Db((short)maxvoldecr.Value));
             }
 
             return null;

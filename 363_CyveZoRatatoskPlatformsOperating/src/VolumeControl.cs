@@ -35,7 +35,7 @@ namespace CyveZo.Ratatosk.Platforms.OperatingSystem.Palpatine6
 
             // Uses a fixed 5000 timeout value here, not the LoadPresetTimeOut property used for
             // starts.
-            Blackboard.Commands["OsEventHandler.ExecuteEventWithParameter"](channel, (short)evt, (short)0, (short)5000);
+            Blackboard.Commands["OsEventHandler.ExecuteEventWithParameter"].Invoke(channel, (short)evt, (short)0, (short)5000);
 
             // Waits half a second after the event, so a GetMuteEnable that follows sees the new
             // state.
@@ -48,7 +48,7 @@ namespace CyveZo.Ratatosk.Platforms.OperatingSystem.Palpatine6
             VariableSymbol ev = Blackboard.Firmware.Variables["osAudioMuteEvent"];
             ev.Read(channel);
 
-            return ((short) ev.Value).DspSInt162CsBool();
+            return Conversions.DspSInt162CsBool((short) ev.Value);
         }
         #region Volume Control Enable Handling
 
