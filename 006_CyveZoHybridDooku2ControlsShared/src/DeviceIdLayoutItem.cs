@@ -208,7 +208,7 @@ namespace CyveZo.Hybrid.Dooku2.Controls.Shared
             {
                 // The setter checks the length, so a wrong-sized identifier in the XML raises a
                 // LayoutException rather than a FormatException.
-                this.DeviceId = ArrayStringSerializer<byte>.FromString(s);
+                this.DeviceId = (byte[])ArrayStringSerializer<byte>.FromString(s);
             }
             catch (FormatException e)
             {

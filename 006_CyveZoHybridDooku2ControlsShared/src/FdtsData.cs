@@ -1,5 +1,6 @@
 using System;
 using System.Linq;
+using CyveZo.Hybrid.Dooku3.Controls.Shared;
 using CyveZo.Ratatosk;
 using CyveZo.Ratatosk.NvramLayout;
 using CyveZo.Ratatosk.Product;

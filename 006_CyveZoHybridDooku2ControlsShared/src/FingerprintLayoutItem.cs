@@ -144,7 +144,7 @@ namespace CyveZo.Hybrid.Dooku2.Controls.Shared
             string s = this.ParseAttribute(xml, XmlFingerprintAttribute);
             try
             {
-                this.Fingerprint = ArrayStringSerializer<byte>.FromString(s);
+                this.Fingerprint = (byte[])ArrayStringSerializer<byte>.FromString(s);
             }
             catch (FormatException e)
             {

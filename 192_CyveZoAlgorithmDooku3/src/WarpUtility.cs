@@ -106,7 +106,7 @@ namespace CyveZo.Algorithm.Dooku3
         {
             // Inverse of the pack layout: each pair of shorts yields five values, and the last
             // short yields two more.
-            var values4BitWise = new int[(uiSystemCalibrationValues.Length * 2) + 1];
+            var values4BitWise = new int[(uiSystemCalibrationValues.Length * 2) + 2];
             short tempShiftedValue;
 
 
@@ -131,7 +131,7 @@ namespace CyveZo.Algorithm.Dooku3
             values4BitWise[pointer] = ((tempShiftedValue >> 4) & 0x3F) + SystemCalibrationMinimum;
 
             // Every unpacked value is checked against -31..32 before returning.
-            for (int i = 0; i <= uiSystemCalibrationValues.Length * 2; i++)
+            for (int i = 0; i < values4BitWise.Length; i++)
             {
                 if (values4BitWise[i] < SystemCalibrationMinimum || values4BitWise[i] > SystemCalibrationMaximum)
                 {

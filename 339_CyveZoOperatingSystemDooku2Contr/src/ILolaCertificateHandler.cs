@@ -1,6 +1,7 @@
 namespace CyveZo.OperatingSystem.Dooku2.Controls
 {
     using System.Linq;
+    using CyveZo.Hybrid.Dooku3.Controls.Shared;
     using CyveZo.Ratatosk;
     using CyveZo.Ratatosk.Communication;
     using CyveZo.Ratatosk.Product;
