@@ -12,7 +12,7 @@ namespace CyveZo.Algorithm.Dooku3
     [Property("HighFrequencyShifterModeConfig", typeof(HighFrequencyShifterConfigMode[]), UseEqualForComparison = true, CustomSerializerType = typeof(HighFrequencyShifterConfigSerializer), FromConfiguration = true, DefaultValue = "{Off:Off;High (2000 Hz),Very mild:10 Hz;High (2000 Hz), Mild:10 Hz;Mid (1500 Hz),Mild-Moderate:10 Hz;Low (1000 Hz),Moderate:50 Hz;High (2000 Hz),Moderate-Strong:50 Hz;Mid (1500 Hz),Strong:100 Hz;High (2000 Hz),Extra Strong:200 Hz;High (2000 Hz)}")]
     [Property("HighFrequencyShifterPossibleShiftModes", typeof(string), FromConfiguration = true, DefaultValue = "Off,Very mild,Mild,Mild-Moderate,Moderate,Moderate-Strong,Strong,Extra Strong")]
     [Property("HighFrequencyShifterActualShift", typeof(double), MinValue = 0d, MaxValue = 1000d, DefaultValue = 0d)]
-    [Property("AfxdfsHighFrequencyShifterMode", typeof(Dictionary<string, string>), CustomSerializerType = typeof(DictionarySerializer<string>), FromConfiguration = true, DefaultValue = "{*InitFree:Mild}")]
+    [Property("AfxdfsHighFrequencyShifterMode", typeof(Dictionary<string, string>), CustomSerializerType = typeof(DictionarySerializer<string, string>), FromConfiguration = true, DefaultValue = "{*InitFree:Mild}")]
     public class HighFrequencyShifter : BlackboardComponent
     {
         /// <summary>

@@ -73,8 +73,8 @@ namespace CyveZo.Algorithm.Dooku3
         {
             // Each field's hash is shifted by a different amount before XOR, so swapping the shift
             // and bandsplit texts still changes the result.
-            return HighFrequencyShifterShiftMode.GetHashCode().ShiftAndWrap(4) ^
-                HighFrequencyShifterBandsplitMode.GetHashCode().ShiftAndWrap(2) ^
+            return EqualsHelper.ShiftAndWrap(HighFrequencyShifterShiftMode.GetHashCode(), 4) ^
+                EqualsHelper.ShiftAndWrap(HighFrequencyShifterBandsplitMode.GetHashCode(), 2) ^
                 MasterMode.GetHashCode();
         }
     }

@@ -7,6 +7,7 @@ using System.Runtime.CompilerServices;
 [assembly: TypeForwardedTo(typeof(CyveZo.Algorithm.Dooku3.CodecSelectAddress))]
 [assembly: TypeForwardedTo(typeof(CyveZo.Algorithm.Dooku3.CrosBiCros))]
 [assembly: TypeForwardedTo(typeof(CyveZo.Algorithm.Dooku3.CrosBiCrosCommands))]
+[assembly: TypeForwardedTo(typeof(CyveZo.Algorithm.Dooku3.HighFrequencyShifter))]
 [assembly: TypeForwardedTo(typeof(CyveZo.Algorithm.Dooku3.MpoLevelOffset))]
 [assembly: TypeForwardedTo(typeof(CyveZo.Algorithm.Dooku3.OwnVoicePickup))]
 [assembly: TypeForwardedTo(typeof(CyveZo.Algorithm.Dooku3.Pnr1))]
