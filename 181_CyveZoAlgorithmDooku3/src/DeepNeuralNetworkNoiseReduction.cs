@@ -1,5 +1,4 @@
 using CyveZo.Algorithm.Core;
-using CyveZo.Algorithm.Core.Parameters;
 using CyveZo.Ratatosk;
 using CyveZo.Ratatosk.Product;
 using System.Collections.Generic;
