@@ -33,8 +33,6 @@ namespace CyveZo.XPlatform.BleIdentifier
         [TargetOrganization(Organizations.Callano)]
         [BlePropertyInformation("ctm", "Custom")]
         Custom = 7,
-        [BlePropertyInformation("KIT", "KIT")]
-        KIT = 8,
         [BlePropertyInformation("Rechargeable", "Rechargeable")]
         Rechargeable = 9
     }

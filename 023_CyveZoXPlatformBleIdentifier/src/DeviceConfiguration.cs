@@ -116,8 +116,6 @@ namespace CyveZo.XPlatform.BleIdentifier
 
         [BlePropertyInformation("CIC", "Completely in the Canal (CIC)")]
         CIC = 33,
-        [BlePropertyInformation("BaseCalibration", "BaseCalibration")]
-        BaseCalibration = 34,
         [BlePropertyInformation("ConsonantEmphasisPacky", "ConsonantEmphasisPacky")]
         ConsonantEmphasisPacky = 35,
         [BlePropertyInformation("ConsonantEmphasisZuffen", "ConsonantEmphasisZuffen")]
@@ -126,14 +124,6 @@ namespace CyveZo.XPlatform.BleIdentifier
         CustomConnectorPacky = 37,
         [BlePropertyInformation("CustomConnectorZuffen", "CustomConnectorZuffen")]
         CustomConnectorZuffen = 38,
-        [BlePropertyInformation("CustomSculpted", "CustomSculpted")]
-        CustomSculpted = 39,
-        [BlePropertyInformation("Fiber", "Fiber")]
-        Fiber = 40,
-        [BlePropertyInformation("NoXTera", "NoXTera")]
-        NoXTera = 41,
-        [BlePropertyInformation("NotDefined", "NotDefined")]
-        NotDefined = 42,
         [BlePropertyInformation("PotentiometerPacky", "PotentiometerPacky")]
         PotentiometerPacky = 43,
         [BlePropertyInformation("PotentiometerZuffen", "PotentiometerZuffen")]
@@ -142,6 +132,5 @@ namespace CyveZo.XPlatform.BleIdentifier
         RicPacky = 45,
         [BlePropertyInformation("RicZuffen", "RicZuffen")]
         RicZuffen = 46
-
     }
 }

@@ -149,10 +149,6 @@ namespace CyveZo.XPlatform.BleIdentifier
 
         [BlePropertyInformation("PIIC", "Pure IIC")]
         Pure_IIC = 47,
-        [BlePropertyInformation("CragClassic", "CragClassic")]
-        CragClassic = 64,
-        [BlePropertyInformation("CustomFit", "CustomFit")]
-        CustomFit = 65,
         [BlePropertyInformation("EarHook", "EarHook")]
         EarHook = 66,
         [BlePropertyInformation("EarMold", "EarMold")]
@@ -169,11 +165,7 @@ namespace CyveZo.XPlatform.BleIdentifier
         PegBehindTheEar = 72,
         [BlePropertyInformation("RICO", "RICO")]
         RICO = 73,
-        [BlePropertyInformation("RITC", "RITC")]
-        RITC = 74,
         [BlePropertyInformation("RonlyDemo", "RonlyDemo")]
-        RonlyDemo = 75,
-        [BlePropertyInformation("TrueITC", "TrueITC")]
-        TrueITC = 76
+        RonlyDemo = 75
     }
 }

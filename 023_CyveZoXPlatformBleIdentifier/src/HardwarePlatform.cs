@@ -187,10 +187,7 @@ namespace CyveZo.XPlatform.BleIdentifier {
         [BlePropertyInformation("Dkk", "Dukku")]
         Dukku = 110,
 
-        [BlePropertyInformation("D", "D")]
-        D = 111,
-
         [BlePropertyInformation("Tr", "Trumpet")]
-        Trumpet = 112,
+        Trumpet = 112
     }
 }
