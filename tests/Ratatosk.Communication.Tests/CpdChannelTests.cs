@@ -30,11 +30,18 @@ namespace Ratatosk.Communication.Tests
             dongle.AddService(0xFFF0);
             var handle = dongle.AddCharacteristic(0xFFF1, 0x1A, new byte[] { 1 });
             var enumerated = new EnumeratedDevice(new DongleFactory(dongle), dongle.DevicePath, 0, true);
-            using (var cpd = CPDevice.Create(enumerated, new DefaultCPDNibelungFactory()))
+            using (var manager = new CpdBleManager(CPDevice.Create(enumerated, new DefaultCPDNibelungFactory()), null, null))
             {
-                cpd.Initialize();
-                var instrument = cpd.CreateBleDevice(new byte[] { 0xC6, 0xA5, 0xA4, 0xA3, 0xA2, 0xA1 }, BleAddressType.RandomDeviceAddress);
-                var device = new CpdBleDevice(null, null, instrument, Guid.NewGuid(), null);
+                var found = new ManualResetEventSlim();
+                manager.DeviceUpdate += (sender, e) => found.Set();
+                manager.StartScanning(TimeSpan.FromSeconds(10), ScanType.Passive).Wait();
+                for (var i = 0; i < 50 && !found.Wait(100); i++)
+                {
+                    dongle.ReportAdvertising(0x00, 0x01, new byte[] { 0xA1, 0xA2, 0xA3, 0xA4, 0xA5, 0xC6 },
+                                             new byte[] { 0x02, 0x01, 0x06, 0x05, 0x09, 0x48, 0x49, 0x2D, 0x31 }, -60);
+                }
+                manager.StopScanning().Wait();
+                var device = manager.FoundDevices.Single();
 
                 device.Connect(CancellationToken.None).Wait();
                 var service = device.DiscoverServices().Result.Single();

@@ -395,13 +395,8 @@ namespace CyveZo.Ratatosk.Communication.Cpd.Ble
 
             try
             {
-                var instance = new CPDevice(device);
-                // The CPD instance connects when started and disconnects after 10 seconds idle.
-                instance.SetConnectionPolicy(ConnectionPolicy.ConnectWhenStarted,
-                                             ConnectionPolicy.DisconnectWhenIdle,
-                                             ConnectionIdleTimeout.Seconds_10);
-
-                return instance;
+                // The CPDevice constructor sets its default connection policy.
+                return new CPDevice(device);
             }
             catch (NoNoahLINKWirelessFoundException ex)
             {
@@ -473,7 +468,7 @@ namespace CyveZo.Ratatosk.Communication.Cpd.Ble
             lock (_deviceUpdateLock)
             {
                 // Any state other than Disconnected counts as connected and is kept.
-                var connectedDevices = _devices.Where(d => d.Value.State != BleDeviceState.Disconnected).ToList();
+                var connectedDevices = _devices.Where(d => d.Value.State != DeviceState.Disconnected).ToList();
                 nonConnectedDevices = _devices
                     .Except(connectedDevices)
                     .Select(d => d.Value).ToList();

@@ -32,16 +32,14 @@ namespace CyveZo.Ratatosk.Communication.Cpd.Ble.Helpers
             if ( properties.HasFlag( CpdGattCharProperties.Indicate ) ) {
                 result |= CharProperties.Indicate;
             }
-            if ( properties.HasFlag( CpdGattCharProperties.AppendedWrite ) ) {
-                result |= CharProperties.AppendedWrite;
+            if ( properties.HasFlag( CpdGattCharProperties.AuthenticatedSignedWrites ) ) {
+                result |= CharProperties.AuthenticatedSignedWrites;
             }
-            if ( properties.HasFlag( CpdGattCharProperties.ReliableWrite ) ) {
-                result |= CharProperties.ReliableWrite;
+            if ( properties.HasFlag( CpdGattCharProperties.ExtendedProperties ) ) {
+                result |= CharProperties.ExtendedProperties;
             }
             if ( properties.HasFlag( CpdGattCharProperties.WriteWithoutResponse ) ) {
-                // The platform flag WriteWithoutResponse maps to the cross-platform flag
-                // WithoutResponse.
-                result |= CharProperties.WithoutResponse;
+                result |= CharProperties.WriteWithoutResponse;
             }
             return result;
         }

@@ -55,8 +55,8 @@ namespace CyveZo.Ratatosk
 
             // Both interfaces resolve to the same NibelungBleDevice object; the cast yields null
             // if it does not implement T.
-            if (typeof(T) == typeof(Nibelung.CPD.Device.IBleDevice) ||
-                typeof(T) == typeof(Nibelung.CPD.Internal.IBleDeviceEx))
+            if (typeof(T) == typeof(global::Nibelung.CPD.Device.IBleDevice) ||
+                typeof(T) == typeof(global::Nibelung.CPD.Internal.IBleDeviceEx))
                 return CpdBleDevice.NibelungBleDevice as T;
 
             return base.GetByType<T>();
