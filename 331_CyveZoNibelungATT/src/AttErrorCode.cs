@@ -24,6 +24,11 @@ namespace CyveZo.Nibelung.ATT
         UnsupportedGroupType          = 0x10,
         InsufficientResources         = 0x11,
         /// <summary>
+        /// Application error codes (0x80 to 0x9F) of the instruments' fitting service.
+        /// </summary>
+        NeedAuthentication            = 0x80,
+        ResourceBusy                  = 0x81,
+        /// <summary>
         /// Falls outside the contiguous 0x00 to 0x11 range; its exception type is not a subclass of
         /// AttErrorResponseException.
         /// </summary>

@@ -60,7 +60,7 @@ namespace CyveZo.Ratatosk.Communication.Cpd.Authentication
                 metaDataList.Add(CredentialsInfoConverter(credential));
             // Status and success are passed through from the dongle response without being
             // checked.
-            var ret = new SecurityCredentials(metaDataList, response.Status, response.IsSuccess);
+            var ret = new SecurityCredentials(metaDataList, (byte)response.Status, response.IsSuccess);
             return ret;
         }
 

@@ -4,6 +4,7 @@ using System.Collections.Generic;
 using CyveZo.Nibelung.Communication.Base.HCI;
 using CyveZo.Nibelung.Core;
 using CyveZo.Nibelung.Core.Domain;
+using CyveZo.Nibelung.HCI.Exceptions;
 
 namespace CyveZo.Ratatosk.Communication.Cpd.Response
 {
@@ -32,9 +33,9 @@ namespace CyveZo.Ratatosk.Communication.Cpd.Response
             // bytes.
             var responseDataLength = data.Length - index - 1;
             // A reply that carries no echoed bytes is rejected.
-            if (responseDataLength < 1) throw new HciCommandException("Echo data response is too short");
+            if (responseDataLength < 1) throw new HciCommandException(Stack.JalvivikCommandOpcode.JalvivikHciEcho, "Echo data response is too short");
 
-            var result = StructPack.Unpack<EchoResponse>($"B{responseDataLength}b", data, index);
+            var result = (EchoResponse)StructPack.Unpack(typeof(EchoResponse), $"B{responseDataLength}b", data.Skip(index).ToArray());
             result.PacketInfo = packetInfo;
 
             return result;

@@ -30,10 +30,10 @@ namespace CyveZo.Ratatosk.Communication.Cpd.Stack
 
         /// <summary>
         /// The request opcode and both handles identify the failed request; only this constructor
-        /// passes AttGnNeedAuthenticationError to the base.
+        /// passes NeedAuthentication to the base.
         /// </summary>
         public AttGnNeedAuthenticationException(RequestCommandOpcode opCode, AttributeHandle attributeHandle, ConnectionHandle connectionHandle)
-            : base(opCode, attributeHandle, connectionHandle, AttErrorCode.AttGnNeedAuthenticationError)
+            : base(opCode, attributeHandle, connectionHandle, AttErrorCode.NeedAuthentication)
         {
         }
     }

@@ -30,11 +30,11 @@ namespace CyveZo.Ratatosk.Communication.Cpd.Stack
         }
 
         /// <summary>
-        /// Only this constructor passes AttGnResourceBusyError to the base; the others carry no
+        /// Only this constructor passes ResourceBusy to the base; the others carry no
         /// error code.
         /// </summary>
         public AttGnResourceBusyException(RequestCommandOpcode opCode, AttributeHandle attributeHandle, ConnectionHandle connectionHandle)
-            : base(opCode, attributeHandle, connectionHandle, AttErrorCode.AttGnResourceBusyError)
+            : base(opCode, attributeHandle, connectionHandle, AttErrorCode.ResourceBusy)
         {
         }
     }

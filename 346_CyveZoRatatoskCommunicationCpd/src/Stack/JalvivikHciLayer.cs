@@ -53,10 +53,10 @@ namespace CyveZo.Ratatosk.Communication.Cpd.Stack
             // or sent.
             EnsureCommandsAreAllowed(JalvivikCommandOpcode.JalvivikGetFittingAuthKeys);
 
-            if (ApiLoggingHelpers.IsApiLogEnabled(Logger))
+            if (CyveZo.Nibelung.Core.ApiLoggingHelpers.IsApiLogEnabled(Logger))
             {
                 // The challenge is logged only as "[..]", so its bytes never reach the API log.
-                ApiLoggingHelpers.LogApiCall(Logger, ApiLoggingHelpers.DumpParms("JALVIVIK GetFittingAuthKeys", "keyVersion", keyVersion, "keyIndex", keyIndex, "type", type, "hiChallenge", "[..]"));
+                CyveZo.Nibelung.Core.ApiLoggingHelpers.LogApiCall(Logger, CyveZo.Nibelung.Core.ApiLoggingHelpers.DumpParms("JALVIVIK GetFittingAuthKeys", "keyVersion", keyVersion, "keyIndex", keyIndex, "type", type, "hiChallenge", "[..]"));
             }
 
             // HCI Command: HB HHH36b
@@ -92,9 +92,9 @@ namespace CyveZo.Ratatosk.Communication.Cpd.Stack
 
             EnsureCommandsAreAllowed(JalvivikCommandOpcode.JalvivikGetFittingAuthCertificate);
 
-            if (ApiLoggingHelpers.IsApiLogEnabled(Logger))
+            if (CyveZo.Nibelung.Core.ApiLoggingHelpers.IsApiLogEnabled(Logger))
             {
-                ApiLoggingHelpers.LogApiCall(Logger, ApiLoggingHelpers.DumpParms("JALVIVIK GetFittingAuthCertificate", "keyVersion", keyVersion, "keyIndex", keyIndex, "type", type, "hiChallenge", "[..]"));
+                CyveZo.Nibelung.Core.ApiLoggingHelpers.LogApiCall(Logger, CyveZo.Nibelung.Core.ApiLoggingHelpers.DumpParms("JALVIVIK GetFittingAuthCertificate", "keyVersion", keyVersion, "keyIndex", keyIndex, "type", type, "hiChallenge", "[..]"));
             }
 
             // HCI Command: HB HHH36b
@@ -132,10 +132,10 @@ namespace CyveZo.Ratatosk.Communication.Cpd.Stack
 
             EnsureCommandsAreAllowed(JalvivikCommandOpcode.JalvivikGetFittingAuthSessionToken);
 
-            if (ApiLoggingHelpers.IsApiLogEnabled(Logger))
+            if (CyveZo.Nibelung.Core.ApiLoggingHelpers.IsApiLogEnabled(Logger))
             {
                 // Both the challenge and the token base key are masked in the API log.
-                ApiLoggingHelpers.LogApiCall(Logger, ApiLoggingHelpers.DumpParms("JALVIVIK JalvivikGetFittingAuthKeysFromSessionToken", "keyVersion", keyVersion, "keyIndex", keyIndex, "type", type, "hiChallenge", "[..]", "tokenBaseKey", "[..]"));
+                CyveZo.Nibelung.Core.ApiLoggingHelpers.LogApiCall(Logger, CyveZo.Nibelung.Core.ApiLoggingHelpers.DumpParms("JALVIVIK JalvivikGetFittingAuthKeysFromSessionToken", "keyVersion", keyVersion, "keyIndex", keyIndex, "type", type, "hiChallenge", "[..]", "tokenBaseKey", "[..]"));
             }
 
             // HCI Command: HB HHH36b32b

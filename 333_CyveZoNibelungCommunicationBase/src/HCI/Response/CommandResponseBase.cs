@@ -42,7 +42,7 @@ namespace CyveZo.Nibelung.Communication.Base.HCI.Response
 
         public int ConnectionHandleValue { get; }
 
-        public IncomingPacketInfo PacketInfo { get; }
+        public IncomingPacketInfo PacketInfo { get; protected set; }
 
         public string PacketInfoString => PacketInfo == null ? "<no packet info>" : PacketInfo.ToString();
 

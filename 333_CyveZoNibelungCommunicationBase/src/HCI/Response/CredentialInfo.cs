@@ -5,16 +5,19 @@ namespace CyveZo.Nibelung.Communication.Base.HCI.Response
     /// </summary>
     public class CredentialInfo
     {
-        public CredentialInfo(byte keyVersion, byte keyIndex)
+        public CredentialInfo(byte keyVersion, byte keyIndex, byte fittingType)
         {
             KeyVersion = keyVersion;
             KeyIndex = keyIndex;
+            FittingType = fittingType;
         }
 
         public byte KeyVersion { get; }
 
         public byte KeyIndex { get; }
 
-        public override string ToString() => $"Key Version: {KeyVersion}, Key Index: {KeyIndex}";
+        public byte FittingType { get; }
+
+        public override string ToString() => $"Key Version: {KeyVersion}, Key Index: {KeyIndex}, Fitting Type: {FittingType}";
     }
 }

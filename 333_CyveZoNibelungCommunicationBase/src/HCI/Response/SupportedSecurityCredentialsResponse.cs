@@ -6,7 +6,7 @@ using CyveZo.Nibelung.Core.Domain;
 namespace CyveZo.Nibelung.Communication.Base.HCI.Response
 {
     /// <summary>
-    /// The credentials the dongle holds: status, count, then a key version and key index each.
+    /// The credentials the dongle holds: status, count, then a key version, key index and fitting type each.
     /// </summary>
     public class SupportedSecurityCredentialsResponse : CommandResponseBase
     {
@@ -27,9 +27,9 @@ namespace CyveZo.Nibelung.Communication.Base.HCI.Response
             if (status == 0 && data.Length > index + 1)
             {
                 var count = data[index + 1];
-                for (var i = 0; i < count && index + 3 + i * 2 < data.Length; i++)
+                for (var i = 0; i < count && index + 4 + i * 3 < data.Length; i++)
                 {
-                    credentials.Add(new CredentialInfo(data[index + 2 + i * 2], data[index + 3 + i * 2]));
+                    credentials.Add(new CredentialInfo(data[index + 2 + i * 3], data[index + 3 + i * 3], data[index + 4 + i * 3]));
                 }
             }
 

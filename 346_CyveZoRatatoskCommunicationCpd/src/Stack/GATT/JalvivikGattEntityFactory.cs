@@ -36,9 +36,9 @@ namespace CyveZo.Ratatosk.Communication.Cpd.Stack.GATT
             catch (Exception)
             {
                 // Any failure, from parsing or from construction, is rethrown as
-                // InvalidGattDataException and the original exception is dropped.
-                if (uuid != null) throw new InvalidGattDataException("Invalid GATT Service (uuid: {0})", uuid);
-                throw new InvalidGattDataException("Invalid GATT Service (handle: {0})", serviceHandle);
+                // GattParseException and the original exception is dropped.
+                if (uuid != null) throw new GattParseException("Invalid GATT Service (uuid: {0})", uuid);
+                throw new GattParseException("Invalid GATT Service (handle: {0})", serviceHandle);
             }
         }
 
@@ -61,8 +61,8 @@ namespace CyveZo.Ratatosk.Communication.Cpd.Stack.GATT
             }
             catch (Exception)
             {
-                if (uuid != null) throw new InvalidGattDataException("Invalid GATT Characteristic (uuid: {0})", uuid);
-                throw new InvalidGattDataException("Invalid GATT Characteristic (handle: {0})", handle);
+                if (uuid != null) throw new GattParseException("Invalid GATT Characteristic (uuid: {0})", uuid);
+                throw new GattParseException("Invalid GATT Characteristic (handle: {0})", handle);
             }
         }
 
@@ -81,8 +81,8 @@ namespace CyveZo.Ratatosk.Communication.Cpd.Stack.GATT
             }
             catch (Exception)
             {
-                if (uuid != null) throw new InvalidGattDataException("Invalid GATT Descriptor (uuid: {0})", uuid);
-                throw new InvalidGattDataException("Invalid GATT Descriptor (handle: {0})", handle);
+                if (uuid != null) throw new GattParseException("Invalid GATT Descriptor (uuid: {0})", uuid);
+                throw new GattParseException("Invalid GATT Descriptor (handle: {0})", handle);
             }
         }
     }
