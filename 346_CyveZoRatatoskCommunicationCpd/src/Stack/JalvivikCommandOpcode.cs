@@ -15,12 +15,12 @@ namespace CyveZo.Ratatosk.Communication.Cpd.Stack
         /// The opcode values must match those used by the controller firmware; changing one sends a
         /// different command.
         /// </summary>
-        public static JalvivikCommandOpcode JalvivikHciEcho = new JalvivikCommandOpcode(OpcodeGroupField.Proprietary, 0x0001, "JalvivikHciEcho");
+        public static JalvivikCommandOpcode JalvivikHciEcho = new JalvivikCommandOpcode(OpcodeGroupField.ProprietaryNrf, 0x0001, "JalvivikHciEcho");
 
-        public static JalvivikCommandOpcode JalvivikGetFittingAuthKeys = new JalvivikCommandOpcode(OpcodeGroupField.Proprietary, 0x0024, nameof(JalvivikGetFittingAuthKeys));
+        public static JalvivikCommandOpcode JalvivikGetFittingAuthKeys = new JalvivikCommandOpcode(OpcodeGroupField.ProprietaryNrf, 0x0024, nameof(JalvivikGetFittingAuthKeys));
 
-        public static JalvivikCommandOpcode JalvivikGetFittingAuthCertificate = new JalvivikCommandOpcode(OpcodeGroupField.Proprietary, 0x0025, nameof(JalvivikGetFittingAuthCertificate));
+        public static JalvivikCommandOpcode JalvivikGetFittingAuthCertificate = new JalvivikCommandOpcode(OpcodeGroupField.ProprietaryNrf, 0x0025, nameof(JalvivikGetFittingAuthCertificate));
 
-        public static JalvivikCommandOpcode JalvivikGetFittingAuthSessionToken = new JalvivikCommandOpcode(OpcodeGroupField.Proprietary, 0x0026, nameof(JalvivikGetFittingAuthSessionToken));
+        public static JalvivikCommandOpcode JalvivikGetFittingAuthSessionToken = new JalvivikCommandOpcode(OpcodeGroupField.ProprietaryNrf, 0x0026, nameof(JalvivikGetFittingAuthSessionToken));
     }
 }
