@@ -283,7 +283,7 @@ namespace CyveZo.Fuse2.Domain.Interfaces
         /// Calculates the CR from the suppliyed curves
         /// </summary>
         /// <param name="eCurves">Type of curve</param>
-        void CalculateCR(SatisfyCurves eCurves = SatisfyCurves.satCurveCurrent);
+        void CalculateCR(SatisfyCurves eCurves = SatisfyCurves.Current);
 
         /// <summary>
         /// Copies all object references (not deep copies) from one program to another.
@@ -302,7 +302,7 @@ namespace CyveZo.Fuse2.Domain.Interfaces
         /// <summary>
         /// Force re calculation of the current gains from the initial values. Used for RIC21 minimum gain.
         /// </summary>
-        void ForceToReCalculateGains(SatisfyCurves eCurves = SatisfyCurves.satCurveCurrent, CurveCollection newCurrentGains = null);
+        void ForceToReCalculateGains(SatisfyCurves eCurves = SatisfyCurves.Current, CurveCollection newCurrentGains = null);
 
         /// <summary>
         /// Builds the display target curves. NAL-NL2 offsets are applied unless false is passed.
