@@ -45,7 +45,7 @@ namespace CyveZo.Fuse3.Shared.Common
         }
 
         /// <summary>
-        /// With isRemoved false the item stays listed but is still unpaired and marked Unpair.
+        /// With isRemoved false the item stays listed but is still unpaired and marked ToUnpair.
         /// Returns true for any non-null item, listed or not.
         /// </summary>
         public bool Remove(FuseAccessory item, bool isRemoved)
@@ -57,7 +57,7 @@ namespace CyveZo.Fuse3.Shared.Common
                     _Accessories.Remove(item);
                 }
                 item.UnPair();
-                item.PairingActionType = FusePairingAction.Unpair;
+                item.PairingActionType = FusePairingAction.ToUnpair;
                 return true;
             }
             return false;

@@ -22,4 +22,14 @@ public class FuseAccessory
     {
         get { return SerialNumber != -1; }
     }
+
+    public FusePairingAction PairingActionType { get; set; }
+
+    /// <summary>
+    /// Resets the serial number to 0 rather than -1, so the accessory stays valid after unpairing.
+    /// </summary>
+    public void UnPair()
+    {
+        SerialNumber = 0;
+    }
 }

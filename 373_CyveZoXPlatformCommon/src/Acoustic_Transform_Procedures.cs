@@ -9,6 +9,7 @@ namespace CyveZo.XPlatform.Common
         Adjusted_WithOEStandardTransducerDescription,
         Measured_WithPESMindhearTransducerDescription,
         Adjusted_WithPESMindhearTransducerDescription,
-        IEC_711, IEC_60318_1, ANSI_3_7, NBS_9A, ANSI_S3_22
+        IEC_711, IEC_60318_1, ANSI_3_7, NBS_9A, ANSI_S3_22,
+        None
     }
 }
