@@ -17,7 +17,7 @@ public interface IFittingAPITransferSettingsHandler
     /// </summary>
     Task<CommunicationStatusMessage> CreateTempActiveProducts(IDeviceInformation rightDevice, string rightId,
                                                   IDeviceInformation leftDevice, string leftId,
-                                                  FittingTypes originalFittingType = FittingTypes.None,
+                                                  FittingTypes originalFittingType = FittingTypes.Undefined,
                                                   EarSide originalTxSide = EarSide.None,
                                                   bool isTechnologyLevelChangedFromFitting = false,
                                                   EarSide technologyLevelUpgradeSide = EarSide.None);
@@ -25,7 +25,7 @@ public interface IFittingAPITransferSettingsHandler
     /// <summary>
     /// With no side given, the temporary products of both sides are cleared.
     /// </summary>
-    void ClearTempProducts(EarSide side = EarSide.BiNaural);
+    void ClearTempProducts(EarSide side = EarSide.Binaural);
     EarSide GetTempActiveProductSide();
     /// <summary>
     /// The action is called with a message and a double, and synchronizeAccessories defaults to
