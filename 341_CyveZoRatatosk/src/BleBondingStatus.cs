@@ -73,7 +73,17 @@ namespace CyveZo.Ratatosk
             /// <summary>
             /// Failed to to bond the devices
             /// </summary>
-            FailedToBond
+            FailedToBond,
+
+            /// <summary>
+            /// The instrument ended the connection.
+            /// </summary>
+            RemoteDisconnect,
+
+            /// <summary>
+            /// The MTU size was not negotiated in time.
+            /// </summary>
+            MtuExchangeTimeout
         
     }
 
@@ -441,6 +451,20 @@ public enum
     HiPro = 0x1000,
 
     BLE = Ble,
+
+    // The protocols the fitting session's workflows name.
+    Zircon = 0x2000,
+
+    BinaryProtocol = 0x4000,
+
+    JSONProtocol = 0x8000,
+
+    GenericNetwork = 0x10000,
+
+    Wireless = Proximity | Ble | Zircon,
+
+    All = I2C | Proximity | Ble | Isi | I2CIfx | Smart | DirectBle | Legacy | BleLir | Detachable | Hiscore | Bpk | HiPro
+          | Zircon | BinaryProtocol | JSONProtocol | GenericNetwork,
 
 
     /// <summary>

@@ -10,7 +10,7 @@ namespace CyveZo.Ratatosk
     /// One node found on a fitting network: a hearing instrument or an accessory, with what
     /// detection and advertisements told about it. Serialized by FittingNetworkNodeXmlSerializer.
     /// </summary>
-    public class FittingNetworkNode
+    public class FittingNetworkNode : IDisposable
     {
         public FittingNetworkNode()
         {
@@ -302,6 +302,73 @@ namespace CyveZo.Ratatosk
             }
 
             public FittingNetworkNode Node { get; }
+        }
+
+        /// <summary>
+        /// Whether a fitting session holds a connection to the node.
+        /// </summary>
+        public bool IsConnected { get; set; }
+
+        /// <summary>
+        /// Whether the settings must be transferred from the instrument before it is fitted.
+        /// </summary>
+        public bool IsSettingsTransferRequired { get; set; }
+
+        public BleBondingStatus BondingStatus { get; set; }
+
+        public bool IsBleBondingSupported { get; set; }
+
+        /// <summary>
+        /// Whether a lost connection is tried again.
+        /// </summary>
+        public bool AutoReconnect { get; set; }
+
+        /// <summary>
+        /// Whether a receiver is to be attached; null when not known.
+        /// </summary>
+        public bool? ShouldHaveReceiverAttached { get; set; }
+
+        /// <summary>
+        /// The node, checked to be a hearing instrument.
+        /// </summary>
+        public FittingNetworkNode MustBeAHearingInstrument()
+        {
+            if (NodeType != FittingNetworkNodeType.HearingInstrument)
+            {
+                throw new ArgumentException($"Not a hearing instrument: {this}");
+            }
+            return this;
+        }
+
+        /// <summary>
+        /// True when each of the two nodes names the other as its other address.
+        /// </summary>
+        public bool IsProximityMatching(FittingNetworkNode otherNode)
+        {
+            return otherNode != null && Address != null && otherNode.Address != null
+                   && Equals(OtherAddress, otherNode.Address) && Equals(otherNode.OtherAddress, Address);
+        }
+
+        /// <summary>
+        /// A copy of the node without its listeners.
+        /// </summary>
+        public FittingNetworkNode Clone()
+        {
+            var clone = (FittingNetworkNode)MemberwiseClone();
+            clone.ModeChanged = null;
+            clone.ButtonPressTimeChanged = null;
+            clone.OnNodeConnectionFinalized = null;
+            return clone;
+        }
+
+        /// <summary>
+        /// Lets go of the node's listeners.
+        /// </summary>
+        public void Dispose()
+        {
+            ModeChanged = null;
+            ButtonPressTimeChanged = null;
+            OnNodeConnectionFinalized = null;
         }
 
         public override string ToString()

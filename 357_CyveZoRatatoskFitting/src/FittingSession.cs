@@ -1478,7 +1478,7 @@ namespace CyveZo.Ratatosk.Fitting
 				    .WithNodesToLookFor(node)
 				    .WithDuration(_accessoryFirmwareUpdateReDetectTimeout)
 				    .WithDetectionBleOnly()
-				    .WithDeviceDetectionType(DetectionDeviceType.AccessoryWithBle)
+				    .WithDeviceDetectionType(DetectionDeviceType.Accessory)
 				    .WithMultiDetect_FromTotalDetectDuration(_accessoryFirmwareUpdateReDetectTimeout, multiDetectMaxAttempts));
 				// Re-detection looks only for this serial number, over BLE only. If it throws, the
 				// catch-all below reports the failure as UnknownError; this check covers a run
@@ -1561,7 +1561,7 @@ namespace CyveZo.Ratatosk.Fitting
 
 			switch (updatePackageValidationResult)
 			{
-				case AccessoryUpdatePackageValidationResult.Ok:
+				case AccessoryUpdatePackageValidationResult.ValidUpdate:
 					break;
 
 				case AccessoryUpdatePackageValidationResult.IncompatibleAlgoPackage:
@@ -1578,7 +1578,7 @@ namespace CyveZo.Ratatosk.Fitting
 					Logger.Error(hardwarePlatformException);
 					throw hardwarePlatformException;
 
-				case AccessoryUpdatePackageValidationResult.FirmwareVersionNotHighEnough:
+				case AccessoryUpdatePackageValidationResult.OlderOrEqualVersion:
 					if (BypassWriteImagePreconditionVersionCheck)
 					{
 						Logger.Info("WriteImage: Firmware it too old but pre-condition version check has been disabled");
@@ -1742,7 +1742,7 @@ namespace CyveZo.Ratatosk.Fitting
 				// side.
 				workFlowItems.OfType<BootDeviceWorkFlowItem>()
 				             .ToList()
-				             .ForEach(item => item.Options = new FittingSessionBootDeviceOptions(clonedOptions.Side, BootType.Restart));
+				             .ForEach(item => item.Options = new FittingSessionBootDeviceOptions(clonedOptions.Side, BootType.Normal));
 				workFlowItems.OfType<FinalProgrammingWorkFlowItem>()
 				             .ToList()
 				             .ForEach(item => item.Options = new FittingSessionFinalProgrammingOptions(clonedOptions.Side));
@@ -2707,7 +2707,7 @@ namespace CyveZo.Ratatosk.Fitting
 					alialleRenInstrumentsOptions);
 				LeftNode = targetLeftNode;
 				LeftInstrument = newLeftHi;
-				LeftInstrument.Mode = HearingInstrumentMode.Normal;
+				LeftInstrument.Mode = HearingInstrumentMode.Online;
 			}
 
 			if (targetRightNode != null)
@@ -2718,7 +2718,7 @@ namespace CyveZo.Ratatosk.Fitting
 					alialleRenInstrumentsOptions);
 				RightNode = targetRightNode;
 				RightInstrument = newRightHi;
-				RightInstrument.Mode = HearingInstrumentMode.Normal;
+				RightInstrument.Mode = HearingInstrumentMode.Online;
 			}
 		}
 
@@ -2761,6 +2761,21 @@ namespace CyveZo.Ratatosk.Fitting
 			else
 			{
 				return RightInstrument;
+			}
+		}
+
+		/// <summary>
+		/// Sets the node as the session's node of its side.
+		/// </summary>
+		internal void SetFittingNetworkNodeFromSide(FittingNetworkNode node)
+		{
+			if (node.Side == Side.Left)
+			{
+				LeftNode = node;
+			}
+			else
+			{
+				RightNode = node;
 			}
 		}
 

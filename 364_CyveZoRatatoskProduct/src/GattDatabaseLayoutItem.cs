@@ -52,6 +52,15 @@ namespace CyveZo.Ratatosk.Product
             return entries.Any(entry => entry.Name == name);
         }
 
+        /// <summary>
+        /// The value of the entry of that name.
+        /// </summary>
+        public object this[string name]
+        {
+            get { return entries.First(entry => entry.Name == name).Value; }
+            set { entries.First(entry => entry.Name == name).Value = value; }
+        }
+
         public bool TryGetGattEntry(string name, out GattEntry gattEntry)
         {
             gattEntry = entries.FirstOrDefault(entry => entry.Name == name);

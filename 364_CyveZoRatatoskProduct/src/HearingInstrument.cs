@@ -80,9 +80,15 @@ namespace CyveZo.Ratatosk.Product
         /// </summary>
         public Channel Channel { get; private set; }
 
+        private bool? isConnected;
+
+        /// <summary>
+        /// Whether the instrument has a channel, unless a fitting step has set it.
+        /// </summary>
         public bool IsConnected
         {
-            get { return Channel != null; }
+            get { return isConnected ?? Channel != null; }
+            set { isConnected = value; }
         }
 
         public bool IsDisposed { get; private set; }
@@ -116,6 +122,34 @@ namespace CyveZo.Ratatosk.Product
             Channel = channel;
         }
 
+        /// <summary>
+        /// Takes the channel and, as the options ask, creates the programs the instrument lacks
+        /// and reads the programs from it.
+        /// </summary>
+        public void Connect(Channel channel, HearingInstrumentConnectionOptions options)
+        {
+            Connect(channel, options.CreateProgramsMissing, options.ReadPrograms, options.ReadOsPreset);
+        }
+
+        public void Connect(Channel channel, bool createProgramsMissing, bool readPrograms, bool readOsPreset)
+        {
+            Connect(channel);
+            if (createProgramsMissing && Programs.Count == 0)
+            {
+                foreach (var possibleProgram in Programs.PossiblePrograms)
+                {
+                    Programs.CreateProgram(possibleProgram);
+                }
+            }
+            if (readPrograms)
+            {
+                foreach (var program in Programs.Where(p => p.CanReadProgram))
+                {
+                    program.ReadProgram(channel);
+                }
+            }
+        }
+
         public void Disconnect()
         {
             Channel = null;
@@ -129,7 +163,145 @@ namespace CyveZo.Ratatosk.Product
             get { return Program.Properties; }
         }
 
+        #region Fitting block
+
+        public FittingBlock FittingBlock => StorageLayout?.FittingBlock;
+
+        public event EventHandler<HearingInstrumentFinalProgrammingProgressEventArgs> OnFinalProgrammingProgress;
+
+        /// <summary>
+        /// Reads the storage layout, the fitting block with it, from the instrument.
+        /// </summary>
+        public void Read(Channel channel)
+        {
+            StorageLayout.Read(channel);
+        }
+
+        public void FinalProgramming()
+        {
+            FinalProgramming(Channel);
+        }
+
+        /// <summary>
+        /// Writes each program's settings and then the fitting block into the instrument's
+        /// memory, telling the listeners after each step.
+        /// </summary>
+        public void FinalProgramming(Channel channel)
+        {
+            var programs = Programs.ToList();
+            var total = programs.Count + 1;
+            for (var i = 0; i < programs.Count; i++)
+            {
+                programs[i].Synchronize(channel);
+                OnFinalProgrammingProgress?.Invoke(this, new HearingInstrumentFinalProgrammingProgressEventArgs(total, i + 1, $"Program {programs[i].Name}"));
+            }
+            FittingBlock?.Write(channel);
+            OnFinalProgrammingProgress?.Invoke(this, new HearingInstrumentFinalProgrammingProgressEventArgs(total, total, "Fitting block"));
+        }
+
+        /// <summary>
+        /// The fitting block's bytes, as written into the instrument.
+        /// </summary>
+        public byte[] CreateFittingBlockBuffer(FittingBlockOptions options)
+        {
+            FittingBlock.BeforeWrite();
+            return FittingBlock.RawData;
+        }
+
+        public void LoadFromFittingBlock(byte[] data, bool readPrograms, bool hasReadOnlyPages)
+        {
+            FittingBlock.Read(data);
+        }
+
+        /// <summary>
+        /// Writes the package's items into the instrument and boots it as the mode says.
+        /// </summary>
+        public void WriteImage(Channel channel, DeviceUpdatePackage package, BootType mode)
+        {
+            foreach (var item in package.LayoutItems)
+            {
+                item.Write(channel);
+            }
+            channel.Boot(mode);
+        }
+
+        public void TransferProgramsFromHearingInstrument(ref HearingInstrument source, Workflows.IAlialleRenInstrumentsOptions options)
+        {
+            var service = new Workflows.AlignProgramsService { PropertyIssueHandler = options.AligningProgramsIssueOccured };
+            if (options.AligningProgramsIssueOccured == null)
+            {
+                service.PropertyIssueHandler += (sender, args) => options.DoIgnoreMissingProperties;
+            }
+            service.AlignPrograms(ref source, this);
+        }
+
+        public void Mute(Channel channel)
+        {
+            Commands["VolumeControl.SetMuteEnable"].Execute(channel, true);
+        }
+
+        public void UnMute(Channel channel)
+        {
+            Commands["VolumeControl.SetMuteEnable"].Execute(channel, false);
+        }
+
+        #endregion
+
         #region Pairing table
+
+        private static Communication.CommunicationDevice associatedDevice;
+        private static HearingInstrument associatedRight;
+        private static HearingInstrument associatedLeft;
+
+        /// <summary>
+        /// Names the device and the instruments the static pairing table calls work on.
+        /// </summary>
+        public static void Associate(Communication.CommunicationDevice device, HearingInstrument right, HearingInstrument left)
+        {
+            associatedDevice = device;
+            associatedRight = right;
+            associatedLeft = left;
+        }
+
+        /// <summary>
+        /// The accessories of both associated instruments, each once; read from the instruments'
+        /// memory when readFromHI, else the common table.
+        /// </summary>
+        public static IEnumerable<Accessory> GetConsolidatedPairingTable(bool readFromHI)
+        {
+            if (!readFromHI)
+            {
+                return ReadPairingTable();
+            }
+            var accessories = new List<Accessory>();
+            foreach (var (instrument, side) in new[] { (associatedLeft, Side.Left), (associatedRight, Side.Right) })
+            {
+                if (instrument == null)
+                {
+                    continue;
+                }
+                var channel = instrument.Channel ?? Channel.CreateChannel(associatedDevice, side);
+                accessories.AddRange(instrument.ReadPairingTable(channel, true).Where(a => !accessories.Contains(a)));
+            }
+            return accessories;
+        }
+
+        /// <summary>
+        /// Gives the instrument on the side the other side's address for proximity pairing.
+        /// </summary>
+        public static void BleFixProximityPairing(Communication.IBluetoothLowEnergyDevice device, Side side, FittingNetworkNode node, FittingNetworkNode otherSideNode)
+        {
+            if (otherSideNode == null || node.IsProximityMatching(otherSideNode))
+            {
+                return;
+            }
+            node.OtherAddress = otherSideNode.Address;
+            Channel.CreateChannel((Communication.CommunicationDevice)device, side).ConnectOtherAddress(node.OtherAddress);
+        }
+
+        public int MaximumNumberOfBlePairingEntries => GetEmptyPairingTable().Count(a => a.AccessoryType == AccessoryType.BleAccessory);
+
+        public int MaximumNumberOfProximityPairingEntries => GetEmptyPairingTable().Count(a => a.AccessoryType != AccessoryType.BleAccessory);
 
         /// <summary>
         /// The pairing table shared by the instruments of a session (pairing table versions up to 3).

@@ -14,6 +14,8 @@ namespace CyveZo.Ratatosk.Communication.Advertisement.Readers
 
         Task<AdvertisementNode> ReadAsync(IBleDevice device, AdvertisementNode node, CancellationToken cancellationToken);
 
+        Task<AdvertisementNode> ReadAsync(IBleDevice bleDevice, AdvertisementNodeMode mode);
+
         void CancelPendingConnects();
 
         int TotalConnectionTokens { get; }

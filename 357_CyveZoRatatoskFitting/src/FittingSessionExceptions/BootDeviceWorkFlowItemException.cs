@@ -6,6 +6,11 @@ using CyveZo.Ratatosk.Product.FittingSessionExceptions;
 
 namespace CyveZo.Ratatosk.Fitting.FittingSessionExceptions {
     public class BootDeviceWorkFlowItemException : FittingSessionSideException<BootDeviceWorkFlowItemErrorCode> {
+
+        public BootDeviceWorkFlowItemException(Side side, BootDeviceWorkFlowItemErrorCode errorCode, System.Exception innerException)
+            : base(innerException?.Message ?? string.Empty, side, errorCode, innerException) {
+        }
+
         /// <summary>
         /// Only BootDeviceException suggests starting over; every other code ends the workflow.
         /// </summary>

@@ -64,15 +64,15 @@ namespace CyveZo.Ratatosk.Fitting.FittingSessionExceptions{
                 // failure share one code.
                 switch (exception.FailedReason)
                 {
-                    case ConnectFailedReason.FailedConnect:
+                    case ConnectFailedReason.CannotConnect:
                     case ConnectFailedReason.RemoteDisconnect:
                         return ConnectErrorCode.FailedToBleConnect;
-                    case ConnectFailedReason.MtuExchangeFailed:
+                    case ConnectFailedReason.NegotiateMtuFailed:
                     case ConnectFailedReason.MtuExchangeTimeout:
                         return ConnectErrorCode.FailedToNegotiateMtuSize;
                     case ConnectFailedReason.AlreadyConnected:
                         return ConnectErrorCode.AlreadyConnected;
-                    case ConnectFailedReason.FailedBondDevice:
+                    case ConnectFailedReason.FailedToBond:
                         return ConnectErrorCode.FailedToBleBond;
                     default:
                         return ConnectErrorCode.Unknown;

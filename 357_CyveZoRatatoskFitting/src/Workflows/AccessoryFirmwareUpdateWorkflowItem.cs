@@ -75,7 +75,7 @@ namespace CyveZo.Ratatosk.Fitting.Workflows
 				throw new InvalidOperationException("Node must be of BLE type");
 			}
 
-			if (Node.NodeType != FittingNetworkNodeType.BleAccessory)
+			if (Node.NodeType != FittingNetworkNodeType.Accessory)
 			{
 				throw new InvalidOperationException("Not a BLE Accessory");
 			}
@@ -235,7 +235,7 @@ namespace CyveZo.Ratatosk.Fitting.Workflows
 			// AccessoryNegotiateMtuRetries setting.
 			await DoWithRetry(_negotiateMtuRetries, BleNodeConnectionTimeoutMilliseconds,
 				$"Failed to negotiate MTU size for BLE Accessory {bleDevice.DeviceId}.", WriteImageErrorCode.BondingAuthException,
-				() => bleDevice.PerformBonding()).ConfigureAwait(false);
+				() => bleDevice.PerformBonding(null)).ConfigureAwait(false);
 		}
 
 		private static async Task DoWithRetry(int retries, int timeoutInMs, string errorMessage, WriteImageErrorCode errorCode, Func<Task> task)

@@ -82,8 +82,8 @@ namespace CyveZo.Ratatosk.Fitting.Workflows
                     BleDevice.BleBondDevice(node);
                     // A bond call that returns without error but leaves the status Unknown counts
                     // as a failed try.
-                    if (node.BondingStatus == BleBondingStatus.Unknown)
-                        throw new ConnectionFailedException(node.Side, ConnectFailedReason.BluetoothBonding, "BLE bonding failed");
+                    if (node.BondingStatus == BleBondingStatus.None)
+                        throw new ConnectionFailedException(node.Side, ConnectFailedReason.FailedToBond, "BLE bonding failed");
                 }
                 catch (Exception ex)
                 {

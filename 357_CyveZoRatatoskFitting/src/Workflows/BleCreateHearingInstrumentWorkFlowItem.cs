@@ -19,7 +19,7 @@ namespace CyveZo.Ratatosk.Fitting.Workflows
             if (this.ble == null)
                 throw new ArgumentException("Communication device must support BLE");
 
-            Protocols = Protocols.BluetoothLowEnergy;
+            Protocols = Protocols.Ble;
             ExecutionType = WorkFlowExecutionTypes.Sequential|
                 WorkFlowExecutionTypes.Synchronous|
                 WorkFlowExecutionTypes.Binaural;

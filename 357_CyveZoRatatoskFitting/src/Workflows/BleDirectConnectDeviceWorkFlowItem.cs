@@ -20,7 +20,7 @@ namespace CyveZo.Ratatosk.Fitting.Workflows
         /// <summary>
         /// Collects each failed request with its exception; filled during InnerExecute.
         /// </summary>
-        public IEnumerable<(Exception exception, DirectConnectRequest request)> ExceptionRequests => _exceptionRequests;
+        public IEnumerable<(Exception Exception, DirectConnectRequest Request)> ExceptionRequests => _exceptionRequests;
         private readonly List<(Exception exception, DirectConnectRequest request)> _exceptionRequests = new List<(Exception exception, DirectConnectRequest request)>();
 
         public BleDirectConnectDeviceWorkFlowItem(FittingSession session) : base(session)
@@ -69,7 +69,7 @@ namespace CyveZo.Ratatosk.Fitting.Workflows
             {
                 AuthenticationToken = directConnectRequest.Token,
                 DeviceIdentity = directConnectRequest.DeviceIdentity,
-                Protocol = Protocols.BluetoothLowEnergy
+                Protocol = Protocols.Ble
             };
 
             try
@@ -124,7 +124,7 @@ namespace CyveZo.Ratatosk.Fitting.Workflows
 
         private static AdvertisementNode CreateAdvertisementNode(FittingNetworkNode node, IFittingDataReader fittingDataReader)
         {
-            var bleDevice = node.GetBleDevice();
+            var bleDevice = BLEHelpers.GetBleDevice(node);
             // Blocks on the read; a null result becomes an error naming the device.
             return fittingDataReader.ReadAsync(bleDevice, AdvertisementNodeMode.Bluetooth).Result ??
                    throw new InvalidOperationException($"Fitting data could not be read from {bleDevice}");

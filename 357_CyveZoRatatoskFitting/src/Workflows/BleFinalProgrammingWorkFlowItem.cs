@@ -19,7 +19,7 @@ namespace CyveZo.Ratatosk.Fitting.Workflows
                 throw new Product.FittingSessionExceptions.FinalProgrammingException("Communication device must support BLE.",
                     Side.Both, Product.FittingSessionExceptions.FinalProgrammingErrorCode.ProgrammingFailed);
 
-            Protocols = Protocols.BluetoothLowEnergy;
+            Protocols = Protocols.Ble;
             ExecutionType = WorkFlowExecutionTypes.Sequential |
                 WorkFlowExecutionTypes.Synchronous | 
                 WorkFlowExecutionTypes.Binaural;

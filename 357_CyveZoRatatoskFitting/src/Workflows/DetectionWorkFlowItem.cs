@@ -86,7 +86,7 @@ namespace CyveZo.Ratatosk.Fitting.Workflows
             NodesToLookFor = new List<FittingNetworkNode>();
             Duration = TimeSpan.FromSeconds(20);
             DetectionProtocols = Protocols.All;
-            DetectionDeviceType = DetectionDeviceType.Hi;
+            DetectionDeviceType = DetectionDeviceType.HearingInstrument;
             PreserveStateDuringWiredDetection = false;
         }
 

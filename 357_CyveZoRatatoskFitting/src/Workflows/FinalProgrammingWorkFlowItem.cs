@@ -35,7 +35,7 @@ namespace CyveZo.Ratatosk.Fitting.Workflows
         }
 
 
-        protected void FinalProgrammingSide(HearingInstrument instrument, Side side, int pct)
+        protected void FinalProgrammingSide(HearingInstrument instrument, Side side, int pct = 0)
         {
             // Binaural options program every side. Otherwise only sides included in Options.Side
             // are programmed.

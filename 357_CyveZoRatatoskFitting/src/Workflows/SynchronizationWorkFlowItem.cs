@@ -16,7 +16,7 @@ namespace CyveZo.Ratatosk.Fitting.Workflows
             this.SynchronizationType = SynchronizationType.IncrementalGainAndDataLog;
         }
 
-        protected void SynchronizeSide(HearingInstrument instrument, Side side, int pct)
+        protected void SynchronizeSide(HearingInstrument instrument, Side side, int pct = 0)
         {
             if (instrument == null || instrument.Mode == HearingInstrumentMode.Standby)
                 return;

@@ -67,7 +67,7 @@ namespace CyveZo.Ratatosk.Fitting.Workflows {
 			Exception exception = null;
 			if ((e1 != null) && (this.OnProgressChanged != null)) {
 				var progressEventArgs = new WorkFlowSchedulerProgressEventArgs(e1, this.queue.Count);
-				exception = logger.InvokeUserEvent(this, "ProgressChanged", this.OnProgressChanged, progressEventArgs);
+				exception = EventHelpers.InvokeUserEvent(logger, this, "ProgressChanged", this.OnProgressChanged, progressEventArgs);
 			}
 			if (exception != null) {
 				// A handler exception is rethrown with its original stack trace, after the logger
@@ -80,7 +80,7 @@ namespace CyveZo.Ratatosk.Fitting.Workflows {
 			logger.Trace("I WorkFlowSequence gets a completed event");
 			// Completion is relayed even when nobody subscribed; any handler exception is rethrown
 			// the same way as for progress.
-			var exception = logger.InvokeUserEvent(this,  "OperationCompleted",this.OnOperationCompleted, e);
+			var exception = EventHelpers.InvokeUserEvent(logger, this,  "OperationCompleted",this.OnOperationCompleted, e);
 			if (exception != null) {
 				ExceptionDispatchInfo.Capture(exception).Throw();
 			}

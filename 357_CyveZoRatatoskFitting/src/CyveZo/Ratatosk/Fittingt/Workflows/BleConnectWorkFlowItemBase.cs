@@ -22,7 +22,7 @@ namespace CyveZo.Ratatosk.Fittingt.Workflows
             {
                 throw new ArgumentException("Communication device must be BLE wireless");
             }
-            Protocols = Protocols.BluetoothLowEnergy;
+            Protocols = Protocols.Ble;
         }
 
         protected virtual void ExecuteActions(IEnumerable<Action> actions, bool parallel)
