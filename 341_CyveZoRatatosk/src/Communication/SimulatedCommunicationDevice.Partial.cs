@@ -1,13 +1,43 @@
+using System;
 using System.Collections.Generic;
+using System.Linq;
 
 namespace CyveZo.Ratatosk.Communication
 {
-    public class SimulatedCommunicationDevice : CommunicationDevice
+    /// <summary>
+    /// A wired fitting network without hardware: the bytes sent go into Buffer and the bytes
+    /// received are taken from it, and detection finds the instruments listed in Nodes.
+    /// </summary>
+    public class SimulatedCommunicationDevice : I2CCommunicationDevice
     {
         /// <summary>
         /// Public and shared, so a test can fill or inspect it directly.
         /// </summary>
         public List<byte> Buffer = new List<byte>();
+
+        /// <summary>
+        /// The instruments on the simulated network.
+        /// </summary>
+        public List<FittingNetworkNode> Nodes { get; } = new List<FittingNetworkNode>();
+
+        private class SimulatedNodeDiscoverer : FittingNodeDiscoverer
+        {
+            public SimulatedNodeDiscoverer(SimulatedCommunicationDevice device) : base(device)
+            {
+            }
+
+            protected override void WorkerThreadStart(WorkItem workItem)
+            {
+                var nodes = ((SimulatedCommunicationDevice)CommunicationDevice).Nodes.ToArray();
+                foreach (var node in nodes)
+                {
+                    ReportNode(node, null);
+                }
+                IsBusy = false;
+                EventWaitHandle.Set();
+                ReportCompletion(new NetworkDiscoveryCompletedEventArgs(nodes, null, CancellationPending));
+            }
+        }
 
         private class SimulatedCommunicationDeviceEnumerator : CommunicationDeviceEnumerator
         {
@@ -35,8 +65,29 @@ namespace CyveZo.Ratatosk.Communication
 
         public override FittingNodeDiscoverer CreateDiscoverer()
         {
-            // No discovery is available, so callers must handle a null discoverer.
-            return null;
+            return new SimulatedNodeDiscoverer(this);
+        }
+
+        protected override void SendCore(Side side, byte address, byte[] array, int offset, int count)
+        {
+            lock (Buffer)
+            {
+                Buffer.AddRange(array.Skip(offset).Take(count));
+            }
+        }
+
+        protected override void ReceiveCore(Side side, byte address, byte[] array, int offset, int count)
+        {
+            lock (Buffer)
+            {
+                var received = Math.Min(count, Buffer.Count);
+                Buffer.CopyTo(0, array, offset, received);
+                Buffer.RemoveRange(0, received);
+            }
+        }
+
+        protected override void SetI2CSpeedCore(Side side, I2CSpeed speed)
+        {
         }
 
         /// <summary>
