@@ -114,6 +114,21 @@ namespace CyveZo.Ratatosk.Product
             return CreateHearingInstrument(node.DeviceName);
         }
 
+        /// <summary>
+        /// Reads the product identification of the instrument on the channel: the storage layout
+        /// its memory names, then that layout's product identification item. Null when the layout
+        /// has none.
+        /// </summary>
+        public static ProductIdentificationItem DetectProductIdentification(Channel channel)
+        {
+            if (channel == null) { throw new ArgumentNullException("channel"); }
+
+            var storageLayout = new StorageLayout(new StorageIdentifier { LayoutId = StorageIdentifier.FastRead(channel) });
+            var productIdentification = storageLayout.ProductIdentificationItem;
+            productIdentification?.Read(channel);
+            return productIdentification;
+        }
+
         public void Connect(Channel channel)
         {
             if (channel == null) { throw new ArgumentNullException("channel"); }

@@ -54,7 +54,7 @@ namespace CyveZo.Ratatosk.Product.Strategies
             else
             {
                 Logger.Trace($"Booting into DspStopped as requested (PreserveStateDuringWiredDetection flag set). Side: {side}");
-                channel.Boot(BootType.DspStop);
+                channel.Boot(BootType.DspStopped);
             }
             
             var productIdentificationItem = HearingInstrument.DetectProductIdentification(channel);
@@ -79,7 +79,7 @@ namespace CyveZo.Ratatosk.Product.Strategies
             {
                 Address = (FittingNetworkAddress) productIdentificationItem.NetworkAddress,
                 Protocol = channel.CurrentProtocol,
-                BrandInfo = Brand.Brand0,
+                BrandInfo = Brand.AlleRen,
                 CdiId = productIdentificationItem.CdiId,
                 DetectedSide = side,
                 DeviceName = productIdentificationItem.DeviceName,
@@ -116,7 +116,7 @@ namespace CyveZo.Ratatosk.Product.Strategies
 
                 // IsFlexDevice is set only when the identifier is read; otherwise it keeps its
                 // default.
-                fittingNetworkNodeToAdd.IsFlexDevice = bleIdentifierValue.PricePoint == PricePoint.PricePoint15;
+                fittingNetworkNodeToAdd.IsFlexDevice = bleIdentifierValue.PricePoint == PricePoint.FlexDemo;
             }
             else
             {
