@@ -139,7 +139,7 @@ namespace CyveZo.Algorithm.Dooku1
                 // acbSpace samples and makes the vector longer by the same amount.
                 RawFront = valcat(Vector.Zeros(acbSpace), RawFront);
             }
-            if (this.DfsType == dfsProp.DfsType.OmniDual)
+            if (this.DfsType == dfsProp.DfsType.TypeOmniAndDual)
             {
                 if (acbSpace > 0)
                 {

@@ -5,7 +5,6 @@ using MathNet.Numerics.LinearAlgebra;
 using CyveZo.Ratatosk;
 using CyveZo.Ratatosk.Numeric;
 using CyveZo.Ratatosk.NvramLayout;
-using CyveZo.Ratatosk.NvramLayout.FieldSerializers;
 
 namespace CyveZo.Algorithm.Dooku1
 {

@@ -4,11 +4,9 @@ using System.Collections.Generic;
 using MathNet.Numerics.LinearAlgebra;
 using CyveZo.Ratatosk;
 using CyveZo.Ratatosk.Communication;
-using CyveZo.Ratatosk.Firmware.Dsp;
 using CyveZo.Ratatosk.Numeric;
 using CyveZo.Ratatosk.Product;
 using CyveZo.Algorithm.Dooku1.DfsModeller1;
-using CyveZo.Algorithm.Dooku1.ShapingFilter;
 
 namespace CyveZo.Algorithm.Dooku1
 {

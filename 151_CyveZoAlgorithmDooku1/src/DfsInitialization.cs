@@ -5,7 +5,6 @@ using MathNet.Numerics;
 using MathNet.Numerics.LinearAlgebra;
 using CyveZo.Algorithm.Core;
 using CyveZo.Algorithm.Dooku1.DfsModeller1;
-using CyveZo.Algorithm.Dooku1.Platform;
 using CyveZo.Ratatosk;
 using CyveZo.Ratatosk.Communication;
 using CyveZo.Ratatosk.Numeric;

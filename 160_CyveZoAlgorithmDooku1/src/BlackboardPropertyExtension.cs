@@ -361,7 +361,7 @@ namespace CyveZo.Algorithm.Dooku1
         /// throws InvalidCastException. A missing key throws KeyNotFoundException. The return value
         /// is only a "prop = value" description.
         /// </summary>
-        public static string SetValue<T>(IDictionary<string, BlackboardProperty> blackboardProperties, string prop, object value)
+        public static string SetValue<T>(this IDictionary<string, BlackboardProperty> blackboardProperties, string prop, object value)
         {
            blackboardProperties[prop].Value = (T)value;  
 
@@ -378,7 +378,7 @@ namespace CyveZo.Algorithm.Dooku1
         /// <summary>
         /// The same unboxing rule applies: the stored Value must be exactly T, or the cast throws.
         /// </summary>
-        public static T GetValue<T>(IDictionary<string, BlackboardProperty> blackboardProperties, string prop)
+        public static T GetValue<T>(this IDictionary<string, BlackboardProperty> blackboardProperties, string prop)
         {
             return (T)blackboardProperties[prop].Value;
         }
@@ -388,7 +388,7 @@ namespace CyveZo.Algorithm.Dooku1
             return (T)blackboardProperties[prop].Value;
         }
 
-        public static T GetDefaultValue<T>(IDictionary<string, BlackboardProperty> blackboardProperties, string prop)
+        public static T GetDefaultValue<T>(this IDictionary<string, BlackboardProperty> blackboardProperties, string prop)
         {
             return (T)blackboardProperties[prop].DefaultValue;
         }

@@ -21,6 +21,8 @@ namespace MathNet.Numerics.LinearAlgebra
     {
         private Vector<double> _data;
 
+        public Vector() : this(0) { }
+
         public Vector(int length) : this(Vector<double>.Build.Dense(length)) { }
 
         public Vector(int length, double value) : this(Vector<double>.Build.Dense(length, value)) { }
@@ -95,6 +97,12 @@ namespace MathNet.Numerics.LinearAlgebra
             }
             _data = resized;
         }
+
+        /// <summary>Changes the length, new elements being zero.</summary>
+        public void resize(int length) => resize(length, 0.0);
+
+        /// <summary>The largest absolute value.</summary>
+        public double NormInf() => _data.InfinityNorm();
 
         /// <summary>The Euclidean norm.</summary>
         public double Norm() => _data.L2Norm();
