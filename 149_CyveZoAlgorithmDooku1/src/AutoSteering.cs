@@ -13,15 +13,15 @@ namespace CyveZo.Algorithm.Dooku1
         /// </summary>
         private static readonly Dictionary<InputModeType, string> AutoSteeringMode = new Dictionary<InputModeType, string>
         {
-            { InputModeType.SoftSwitching, "SoftSwitching" },
-            { InputModeType.BASS3Monitor, "BASS3Monitor" },
-            { InputModeType.BASS3Focus, "BASS3Focus" },
-            { InputModeType.BASS2Monitor, "BASS2Monitor" },
-            { InputModeType.BASS2FocusHyperCardioid, "BASS2FocusHyperCardioid" },
-            { InputModeType.BASS4Monitor, "BASS4Monitor" },
-            { InputModeType.BASS4Focus, "BASS4Focus" },
-            { InputModeType.BASS45Monitor, "BASS45Monitor" },
-            { InputModeType.BASS45Focus, "BASS45Focus" },
+            { InputModeType.AdaptiveDirectionalitySoftSwitching, "SoftSwitching" },
+            { InputModeType.Bass3Monitor, "BASS3Monitor" },
+            { InputModeType.Bass3Focus, "BASS3Focus" },
+            { InputModeType.Bass2Monitor, "BASS2Monitor" },
+            { InputModeType.Bass2FocusHyperCardioid, "BASS2FocusHyperCardioid" },
+            { InputModeType.Bass4Monitor, "BASS4Monitor" },
+            { InputModeType.Bass4Focus, "BASS4Focus" },
+            { InputModeType.Bass45Monitor, "BASS45Monitor" },
+            { InputModeType.Bass45Focus, "BASS45Focus" },
             { InputModeType.SpatialHearingLite, "SpatialHearingLite" },
             { InputModeType.SpatialHearingLiteFocus, "SpatialHearingLite" }
         };
@@ -39,10 +39,10 @@ namespace CyveZo.Algorithm.Dooku1
             InputModeType inputModeEnum = InputModeTypeConverter.ConvertToInputMode(inputMode);
             switch (inputModeEnum)
             {
-                case InputModeType.BASS4Monitor:
-                case InputModeType.BASS4Focus:
-                case InputModeType.BASS45Monitor:
-                case InputModeType.BASS45Focus:
+                case InputModeType.Bass4Monitor:
+                case InputModeType.Bass4Focus:
+                case InputModeType.Bass45Monitor:
+                case InputModeType.Bass45Focus:
                 // SpatialHearingLiteFocus is not listed and falls to false, even though it steers
                 // the same as SpatialHearingLite.
                 case InputModeType.SpatialHearingLite:

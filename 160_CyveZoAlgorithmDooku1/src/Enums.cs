@@ -36,7 +36,8 @@ namespace CyveZo.Algorithm.Dooku1
         ExternalStreaming,
         ExternalStreamingMic1,
         DAITelecoil,
-        DAITelecoilMic1
+        DAITelecoilMic1,
+        SpatialHearingLiteFocus
     }
     
     /// <summary>

@@ -3,6 +3,7 @@
 // components are built in several parts, so this assembly forwards each to the part that builds it.
 using System.Runtime.CompilerServices;
 
+[assembly: TypeForwardedTo(typeof(CyveZo.Algorithm.Dooku1.AutoSteering))]
 [assembly: TypeForwardedTo(typeof(CyveZo.Algorithm.Dooku1.CalibrationSetup))]
 [assembly: TypeForwardedTo(typeof(CyveZo.Algorithm.Dooku1.CodecSelectAddress))]
 [assembly: TypeForwardedTo(typeof(CyveZo.Algorithm.Dooku1.CorfigCollection))]
