@@ -43,9 +43,9 @@ namespace CyveZo.Algorithm.Palpatine6
             var command = new DspCommand(commandId, false, new short[] { commandIdValue });
             // Sends anything already pending first, so that the direct-read command goes out in a
             // write of its own.
-            syncer.Synchronize(channel, SynchronizationType.Write);
+            syncer.Synchronize(channel, SynchronizationType.Incremental);
             syncer.Update(command, true);
-            syncer.Synchronize(channel, SynchronizationType.Write);
+            syncer.Synchronize(channel, SynchronizationType.Incremental);
 
             DateTime syncStart = DateTime.Now;
 
@@ -71,7 +71,7 @@ namespace CyveZo.Algorithm.Palpatine6
             // Sends the same command id with no payload once the data has arrived.
             command = new DspCommand(commandId, false, new short[]{});
             syncer.Update(command, true);
-            syncer.Synchronize(channel, SynchronizationType.Write);
+            syncer.Synchronize(channel, SynchronizationType.Incremental);
 
             return _receivedBytes.ToArray();
         }

@@ -19,5 +19,6 @@ using System.Runtime.CompilerServices;
 [assembly: TypeForwardedTo(typeof(CyveZo.Algorithm.Dooku1.ShapingFilterRecipe))]
 [assembly: TypeForwardedTo(typeof(CyveZo.Algorithm.Dooku1.Synchronization))]
 [assembly: TypeForwardedTo(typeof(CyveZo.Algorithm.Dooku1.TeleCoilModellerSettings))]
+[assembly: TypeForwardedTo(typeof(CyveZo.Algorithm.Dooku1.WarpGlobals))]
 [assembly: TypeForwardedTo(typeof(CyveZo.Algorithm.Dooku1.TinnitusSoundGenerator))]
 [assembly: TypeForwardedTo(typeof(CyveZo.Algorithm.Dooku1.WirelessFeatures))]

@@ -10,6 +10,8 @@ namespace MathNet.Numerics.LinearAlgebra
     {
         private readonly Matrix<double> _data;
 
+        public Matrix() : this(0, 0) { }
+
         public Matrix(int rows, int columns) : this(Matrix<double>.Build.Dense(rows, columns)) { }
 
         internal Matrix(Matrix<double> data)
@@ -28,6 +30,8 @@ namespace MathNet.Numerics.LinearAlgebra
             get => _data[row, column];
             set => _data[row, column] = value;
         }
+
+        public static Matrix CreateFromColumns(System.Collections.Generic.IList<Vector> columns) => new Matrix(Matrix<double>.Build.DenseOfColumnVectors(columns.Select(c => c.Data)));
 
         public static Matrix Create(double[,] values) => new Matrix(Matrix<double>.Build.DenseOfArray(values));
 
