@@ -4,9 +4,7 @@ using System.Collections.Generic;
 using System.Linq;
 using CyveZo.Ratatosk.Numeric;
 using CyveZo.Ratatosk;
-using CyveZo.Platform;
 using CyveZo.Algorithm.Core;
-using CyveZo.Algorithm.AFx;
 
 namespace CyveZo.Algorithm.Palpatine6
 {
@@ -92,20 +90,20 @@ namespace CyveZo.Algorithm.Palpatine6
         }
     }
 
-    [Property(typeof(Dictionary<string, string>), "Afxdfs.AdaptiveReference.Enable", FromConfiguration = true, DefaultValue = "{}", CustomSerializerType = typeof(DictionarySerializer<string>))]
-    [Property(typeof(Dictionary<string, string>), "Afxdfs.HighFrequencyShift.Mode", FromConfiguration = true, DefaultValue = "{*InitFree:Mild}", CustomSerializerType = typeof(DictionarySerializer<string>))]
-    [Property(typeof(double), "DecorrActualFreqShift", DefaultValue = 0.0, MinValue = 0, MaxValue = 1000)]
-    [Property(typeof(DecorrelationConfigMode[]), "Decorr.HighFrequencyShiftModeConfig", CustomSerializerType = typeof(DecorrelationConfigSerializer), FromConfiguration = true, DefaultValue = "{Off:Off;High (2000 Hz),Very mild:10 Hz;High (2000 Hz), Mild:10 Hz;Mid (1500 Hz),Mild-Moderate:10 Hz;Low (1000 Hz),Moderate:50 Hz;High (2000 Hz),Moderate-Strong:50 Hz;Mid (1500 Hz),Strong:100 Hz;High (2000 Hz),Extra Strong:200 Hz;High (2000 Hz)}")]
-    [Property(typeof(String), "HighFrequencyShift.PossibleModes", FromConfiguration = true, DefaultValue = "Off,Very mild,Mild,Mild-Moderate,Moderate,Moderate-Strong,Strong,Extra Strong")]
-    [Property(typeof(double), "DesiredAdaptiveRef.ForgettingFactor", FromConfiguration = true, DefaultValue = 120.0, MinValue = 0, MaxValue = 1500)]
-    [Property(typeof(double), "ActualAdaptiveRef.ForgettingFactor", DefaultValue = 0.0, MinValue = 0, MaxValue = 1500)]
-    [Property(typeof(ParameterOffsets), "OffsetRulesAdaptiveRefForgettingFactor", FromConfiguration = true, IsShared = true, CustomSerializerType = typeof(ParameterOffsetSerializer), DefaultValue = "", Description = "Leave empty if no offset required")]
-    [Property(typeof(short), "AdaptiveRef.InterleaveOffseted")]
-    [Property(typeof(short), "AdaptiveRef.ForgettingFactorOffseted")]
-    [Property(typeof(double), "DesiredAdaptiveRef.Clamp", FromConfiguration = true, DefaultValue = 8.0, MinValue = 0, MaxValue = 16)]
-    [Property(typeof(double), "ActualAdaptiveRef.Clamp", DefaultValue = 0.0, MinValue = 0, MaxValue = 16)]
-    [Property(typeof(ParameterOffsets), "OffsetRulesAdaptiveRefClamp", FromConfiguration = true, IsShared = true, CustomSerializerType = typeof(ParameterOffsetSerializer), DefaultValue = "", Description = "Leave empty if no offset required")]
-    [Property(typeof(short), "AdaptiveRef.ClampOffseted")]
+    [Property("Afxdfs.AdaptiveReference.Enable", typeof(Dictionary<string, string>), FromConfiguration = true, DefaultValue = "{}", CustomSerializerType = typeof(DictionarySerializer<string>))]
+    [Property("Afxdfs.HighFrequencyShift.Mode", typeof(Dictionary<string, string>), FromConfiguration = true, DefaultValue = "{*InitFree:Mild}", CustomSerializerType = typeof(DictionarySerializer<string>))]
+    [Property("DecorrActualFreqShift", typeof(double), DefaultValue = 0.0, MinValue = 0, MaxValue = 1000)]
+    [Property("Decorr.HighFrequencyShiftModeConfig", typeof(DecorrelationConfigMode[]), CustomSerializerType = typeof(DecorrelationConfigSerializer), FromConfiguration = true, DefaultValue = "{Off:Off;High (2000 Hz),Very mild:10 Hz;High (2000 Hz), Mild:10 Hz;Mid (1500 Hz),Mild-Moderate:10 Hz;Low (1000 Hz),Moderate:50 Hz;High (2000 Hz),Moderate-Strong:50 Hz;Mid (1500 Hz),Strong:100 Hz;High (2000 Hz),Extra Strong:200 Hz;High (2000 Hz)}")]
+    [Property("HighFrequencyShift.PossibleModes", typeof(String), FromConfiguration = true, DefaultValue = "Off,Very mild,Mild,Mild-Moderate,Moderate,Moderate-Strong,Strong,Extra Strong")]
+    [Property("DesiredAdaptiveRef.ForgettingFactor", typeof(double), FromConfiguration = true, DefaultValue = 120.0, MinValue = 0, MaxValue = 1500)]
+    [Property("ActualAdaptiveRef.ForgettingFactor", typeof(double), DefaultValue = 0.0, MinValue = 0, MaxValue = 1500)]
+    [Property("OffsetRulesAdaptiveRefForgettingFactor", typeof(ParameterOffsets), FromConfiguration = true, IsShared = true, CustomSerializerType = typeof(ParameterOffsetSerializer), DefaultValue = "", Description = "Leave empty if no offset required")]
+    [Property("AdaptiveRef.InterleaveOffseted", typeof(short))]
+    [Property("AdaptiveRef.ForgettingFactorOffseted", typeof(short))]
+    [Property("DesiredAdaptiveRef.Clamp", typeof(double), FromConfiguration = true, DefaultValue = 8.0, MinValue = 0, MaxValue = 16)]
+    [Property("ActualAdaptiveRef.Clamp", typeof(double), DefaultValue = 0.0, MinValue = 0, MaxValue = 16)]
+    [Property("OffsetRulesAdaptiveRefClamp", typeof(ParameterOffsets), FromConfiguration = true, IsShared = true, CustomSerializerType = typeof(ParameterOffsetSerializer), DefaultValue = "", Description = "Leave empty if no offset required")]
+    [Property("AdaptiveRef.ClampOffseted", typeof(short))]
     public class Decorr : BlackboardComponent
     {
         // Converts the device phase-rotation settings into the frequency shift in Hz. The 2π

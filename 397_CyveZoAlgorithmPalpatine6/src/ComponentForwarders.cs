@@ -7,6 +7,7 @@ using System.Runtime.CompilerServices;
 [assembly: TypeForwardedTo(typeof(CyveZo.Algorithm.Palpatine6.CalibrationSetup))]
 [assembly: TypeForwardedTo(typeof(CyveZo.Algorithm.Palpatine6.CorfigCollection))]
 [assembly: TypeForwardedTo(typeof(CyveZo.Algorithm.Palpatine6.CustomCommandIDs))]
+[assembly: TypeForwardedTo(typeof(CyveZo.Algorithm.Palpatine6.Decorr))]
 [assembly: TypeForwardedTo(typeof(CyveZo.Algorithm.Palpatine6.PlatformSettings))]
 [assembly: TypeForwardedTo(typeof(CyveZo.Algorithm.Palpatine6.Pnr))]
 [assembly: TypeForwardedTo(typeof(CyveZo.Algorithm.Palpatine6.Satisfy))]

@@ -10,6 +10,7 @@ namespace Algorithm.Dooku1.Tests
         [Theory]
         [InlineData("CyveZo.Algorithm.Dooku1.MelodyPlayer", "CyveZo.Algorithm.Dooku1")]
         [InlineData("CyveZo.Algorithm.Palpatine6.Pnr", "CyveZo.Algorithm.Palpatine6")]
+        [InlineData("CyveZo.Algorithm.Palpatine6.Decorr", "CyveZo.Algorithm.Palpatine6")]
         public void ConfigurationLoadsAComponentByItsTypeAndAssemblyName(string typeName, string assembly)
         {
             var info = new MetaDataInfo { TypeName = typeName, AssemblyString = assembly };
