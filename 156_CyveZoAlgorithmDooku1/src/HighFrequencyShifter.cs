@@ -4,7 +4,6 @@ using System.Linq;
 using CyveZo.Algorithm.Core;
 using CyveZo.Ratatosk;
 using CyveZo.Ratatosk.Product;
-using ITransientProperty = CyveZo.Ratatosk.Product.ITransientProperty;
 using PropertyAttribute = CyveZo.Ratatosk.Product.PropertyAttribute;
 
 namespace CyveZo.Algorithm.Dooku1

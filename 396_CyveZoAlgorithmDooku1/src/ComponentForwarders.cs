@@ -9,6 +9,7 @@ using System.Runtime.CompilerServices;
 [assembly: TypeForwardedTo(typeof(CyveZo.Algorithm.Dooku1.CorfigCollection))]
 [assembly: TypeForwardedTo(typeof(CyveZo.Algorithm.Dooku1.CustomCommandIDs))]
 [assembly: TypeForwardedTo(typeof(CyveZo.Algorithm.Dooku1.GainModel))]
+[assembly: TypeForwardedTo(typeof(CyveZo.Algorithm.Dooku1.HighFrequencyShifter))]
 [assembly: TypeForwardedTo(typeof(CyveZo.Algorithm.Dooku1.InputMode))]
 [assembly: TypeForwardedTo(typeof(CyveZo.Algorithm.Dooku1.MelodyPlayer))]
 [assembly: TypeForwardedTo(typeof(CyveZo.Algorithm.Dooku1.PlatformSettings))]
