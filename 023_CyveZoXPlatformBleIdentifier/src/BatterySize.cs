@@ -34,6 +34,6 @@ namespace CyveZo.XPlatform.BleIdentifier
         [BlePropertyInformation("ctm", "Custom")]
         Custom = 7,
         [BlePropertyInformation("Rechargeable", "Rechargeable")]
-        Rechargeable = 9
+        Rechargeable = 8
     }
 }

@@ -117,20 +117,20 @@ namespace CyveZo.XPlatform.BleIdentifier
         [BlePropertyInformation("CIC", "Completely in the Canal (CIC)")]
         CIC = 33,
         [BlePropertyInformation("ConsonantEmphasisPacky", "ConsonantEmphasisPacky")]
-        ConsonantEmphasisPacky = 35,
+        ConsonantEmphasisPacky = 34,
         [BlePropertyInformation("ConsonantEmphasisZuffen", "ConsonantEmphasisZuffen")]
-        ConsonantEmphasisZuffen = 36,
+        ConsonantEmphasisZuffen = 35,
         [BlePropertyInformation("CustomConnectorPacky", "CustomConnectorPacky")]
-        CustomConnectorPacky = 37,
+        CustomConnectorPacky = 36,
         [BlePropertyInformation("CustomConnectorZuffen", "CustomConnectorZuffen")]
-        CustomConnectorZuffen = 38,
+        CustomConnectorZuffen = 37,
         [BlePropertyInformation("PotentiometerPacky", "PotentiometerPacky")]
-        PotentiometerPacky = 43,
+        PotentiometerPacky = 38,
         [BlePropertyInformation("PotentiometerZuffen", "PotentiometerZuffen")]
-        PotentiometerZuffen = 44,
+        PotentiometerZuffen = 39,
         [BlePropertyInformation("RicPacky", "RicPacky")]
-        RicPacky = 45,
+        RicPacky = 40,
         [BlePropertyInformation("RicZuffen", "RicZuffen")]
-        RicZuffen = 46
+        RicZuffen = 41
     }
 }

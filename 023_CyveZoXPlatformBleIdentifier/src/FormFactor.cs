@@ -150,22 +150,22 @@ namespace CyveZo.XPlatform.BleIdentifier
         [BlePropertyInformation("PIIC", "Pure IIC")]
         Pure_IIC = 47,
         [BlePropertyInformation("EarHook", "EarHook")]
-        EarHook = 66,
+        EarHook = 64,
         [BlePropertyInformation("EarMold", "EarMold")]
-        EarMold = 67,
+        EarMold = 65,
         [BlePropertyInformation("IteBTE", "IteBTE")]
-        IteBTE = 68,
+        IteBTE = 66,
         [BlePropertyInformation("OpenComfortEarHook", "OpenComfortEarHook")]
-        OpenComfortEarHook = 69,
+        OpenComfortEarHook = 67,
         [BlePropertyInformation("OpenEarBud", "OpenEarBud")]
-        OpenEarBud = 70,
+        OpenEarBud = 68,
         [BlePropertyInformation("OpenEarBudBTE", "OpenEarBudBTE")]
-        OpenEarBudBTE = 71,
+        OpenEarBudBTE = 69,
         [BlePropertyInformation("PegBehindTheEar", "PegBehindTheEar")]
-        PegBehindTheEar = 72,
+        PegBehindTheEar = 70,
         [BlePropertyInformation("RICO", "RICO")]
-        RICO = 73,
+        RICO = 71,
         [BlePropertyInformation("RonlyDemo", "RonlyDemo")]
-        RonlyDemo = 75
+        RonlyDemo = 72
     }
 }

@@ -188,6 +188,6 @@ namespace CyveZo.XPlatform.BleIdentifier {
         Dukku = 110,
 
         [BlePropertyInformation("Tr", "Trumpet")]
-        Trumpet = 112
+        Trumpet = 111
     }
 }
