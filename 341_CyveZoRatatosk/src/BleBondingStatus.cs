@@ -346,6 +346,15 @@ namespace CyveZo.Ratatosk
         // The names the chip platforms' boot strategies use.
         Usb,
         Auto,
+        // The Coyote4/5 boot strategies' own boots: into the ARM bootloader, without waiting for
+        // the indicator, into buffered (secondary boot) mode, from the ROM image, and OS restart.
+        ArmBootloader,
+        Timeout,
+        Buffered,
+        RomImage,
+        Osr,
+        // The Coyote6 measurement DSP boot, which reports no boot indicator.
+        Measurement,
         Host = DspRunning,
         Dfu = DfuMode,
         // The boot a written image ends with unless another is asked for.

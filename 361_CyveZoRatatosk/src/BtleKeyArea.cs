@@ -16,7 +16,7 @@ namespace CyveZo.Ratatosk
         /// 514 + 514 + 16 + 6 = 1050, so the slices below end exactly at the buffer end.
         /// </summary>
         private const int Size = 1050; // 2 * 514 + 16 + 6 -- CertificatePartA + CertificatePartB + IRK + BTLE address
-        private I2CCoyote4NvramStrategy453 strategy;
+        private I2CCoyote4NvramStrategy4103 strategy;
 
         public byte[] CertificatePartA { get; private set; }
         public byte[] CertificatePartB { get; private set; }
@@ -33,12 +33,12 @@ namespace CyveZo.Ratatosk
             {
                 // The strategy field is set here because SetIndicator uses it, so it must come
                 // before the first SetIndicator call.
-                strategy = new I2CCoyote4NvramStrategy453(channel.Device);
+                strategy = new I2CCoyote4NvramStrategy4103(channel.Device);
 
                 // The indicator is written before the boot so the booted OS sees it set; it is
                 // cleared and the chip rebooted afterwards to leave it in normal OS mode.
                 SetIndicator(channel.Side, true);
-                channel.Boot(BootType.Os);
+                channel.Boot(BootType.Normal);
 
                 var buffer = new byte[Size];
                 // The key area is read at StartAddress offset by 0x80000, giving 0x87800.
@@ -53,7 +53,7 @@ namespace CyveZo.Ratatosk
                 BtleAddress = buffers.Skip(1044).ToArray(); // 6 bytes
 
                 SetIndicator(channel.Side, false);
-                channel.Boot(BootType.Os);
+                channel.Boot(BootType.Normal);
             }
             catch (Exception exception)
             {

@@ -15,7 +15,9 @@ namespace Ratatosk.Platforms.Tests
 
     public class OsEventTests
     {
-        static OsEventTests()
+        static OsEventTests() => RegisterStrategyAssemblies();
+
+        internal static void RegisterStrategyAssemblies()
         {
             // As the host program does before its first channel: the assemblies the communication
             // reflector scans for strategies (here also this one, for the instrument's memory).
@@ -23,7 +25,7 @@ namespace Ratatosk.Platforms.Tests
             {
                 RatatoskConfiguration.RegisterSettings("CyveZo.Ratatosk.Communication", new[]
                 {
-                    ("RatatoskCommunicationAssemblies", "CyveZo.Ratatosk.Coyote6Platform,Ratatosk.Platforms.Tests")
+                    ("RatatoskCommunicationAssemblies", "CyveZo.Ratatosk.Coyote6Platform,CyveZo.Ratatosk.I2CCoyote4NvramStrategy4103,Ratatosk.Platforms.Tests")
                 });
             }
         }

@@ -242,6 +242,8 @@ namespace CyveZo.Ratatosk.Communication
         Dfu = 1,
         Service = 2,
         Normal = 3,
+        // A boot indicator no mode has, such as a boot left unfinished.
+        Error = 4,
         // The names the chip platforms' boot strategies use.
         None = Unknown,
         ServiceMode = Service,

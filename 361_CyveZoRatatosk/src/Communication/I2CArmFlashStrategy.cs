@@ -15,12 +15,12 @@ namespace CyveZo.Ratatosk.Communication
     {
         private const int ArmAppBoundary = 0x00008000;
 
-        private readonly I2CCoyote4NvramStrategy453 armStrategy;
+        private readonly I2CCoyote4NvramStrategy4103 armStrategy;
         private readonly I2CCoyote4BootStrategy bootStrategy;
 
         public I2CArmFlashStrategy(CommunicationDevice device)
         {
-            armStrategy = new I2CCoyote4NvramStrategy453(device);
+            armStrategy = new I2CCoyote4NvramStrategy4103(device);
             bootStrategy = new I2CCoyote4BootStrategy(device);
         }
 

@@ -9,11 +9,11 @@ namespace CyveZo.Ratatosk.Communication
     [ImplementsCommunicationStrategy(deviceType: typeof(I2CCommunicationDevice), platformType: typeof(Coyote4ArmPlatform), protocols: Protocols.I2CIfx, SpaceName = "ArmFlash")]
     public class I2CCoyote4ArmCheckHashStrategy : CheckHashStrategy
     {
-        private readonly I2CCoyote4NvramStrategy453 flashInterface;
+        private readonly I2CCoyote4NvramStrategy4103 flashInterface;
 
         public I2CCoyote4ArmCheckHashStrategy(CommunicationDevice device)
         {
-            flashInterface = new I2CCoyote4NvramStrategy453(device);
+            flashInterface = new I2CCoyote4NvramStrategy4103(device);
         }
 
         [System.Security.Permissions.SecurityPermission(System.Security.Permissions.SecurityAction.LinkDemand, UnmanagedCode = true)]

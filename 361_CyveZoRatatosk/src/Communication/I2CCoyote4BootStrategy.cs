@@ -32,7 +32,7 @@ namespace CyveZo.Ratatosk.Communication
             {unchecked((short)0x8028), "BootIndicatorTlLibInit"}
         };
 
-        private static readonly BootType[] _bootTypesSupported = {BootType.Normal, BootType.ArmBootloader, BootType.Timeout, BootType.DFU};
+        private static readonly BootType[] _bootTypesSupported = {BootType.Normal, BootType.ArmBootloader, BootType.Timeout, BootType.Dfu};
 
         public override IReadOnlyCollection<BootType> SupportedBootTypes => _bootTypesSupported;
 
@@ -79,7 +79,7 @@ namespace CyveZo.Ratatosk.Communication
                     waitingBootStatus = BootIndicatorOsRunning;
                     break;
 
-                case BootType.DFU:
+                case BootType.Dfu:
                     waitingBootStatus = BootIndicatorDfuMode;
                     break;
 
@@ -194,9 +194,9 @@ namespace CyveZo.Ratatosk.Communication
             switch (bootRunStatus[0])
             {
                 case BootIndicatorOsRunning :
-                    return DetectedMode.OS;
+                    return DetectedMode.Host;
                 case BootIndicatorDfuMode :
-                    return DetectedMode.DFU;
+                    return DetectedMode.Dfu;
             }
 
             return DetectedMode.None;

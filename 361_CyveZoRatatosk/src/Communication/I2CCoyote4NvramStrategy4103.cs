@@ -78,7 +78,7 @@ namespace CyveZo.Ratatosk.Communication
       }
 
       var bootState = BootStateInformation.GetBootState(deviceId, side);
-      if (bootState == BootType.None)
+      if (bootState == BootType.DspStopped)
       {
         return false;
       }
@@ -783,7 +783,7 @@ namespace CyveZo.Ratatosk.Communication
     {
       this.AssertConsts();
       var bootState = BootStateInformation.GetBootState(deviceId, side);
-      if (bootState == BootType.None)
+      if (bootState == BootType.DspStopped)
       {
         return false;
       }

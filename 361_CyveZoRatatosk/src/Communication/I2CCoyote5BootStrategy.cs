@@ -46,13 +46,13 @@ namespace CyveZo.Ratatosk.Communication
         static readonly Dictionary<BootType, short> TestRegisterMagicValues = new Dictionary<BootType, short>
             {
                 {BootType.Dfu, BootIndicatorDfuMode},
-                {BootType.Service, BootIndicatorServiceMode},
+                {BootType.ServiceMode, BootIndicatorServiceMode},
             };
 
         static readonly Dictionary<BootType, short> SupportedBootIndicatorValues = new Dictionary<BootType, short>
             {
                 {BootType.Dfu, BootIndicatorDfuMode},
-                {BootType.Service, BootIndicatorServiceMode}
+                {BootType.ServiceMode, BootIndicatorServiceMode}
             };
 
         /// <summary>
@@ -63,7 +63,7 @@ namespace CyveZo.Ratatosk.Communication
         static readonly BootType[] _bootTypesSupported = new[]
             {
                 BootType.Dfu,
-                BootType.Service
+                BootType.ServiceMode
             };
 
         public override IReadOnlyCollection<BootType> SupportedBootTypes
@@ -224,7 +224,7 @@ namespace CyveZo.Ratatosk.Communication
                 pramStrategy.Read(side, 0x18, instruction, 0, instruction.Length);
                 pramStrategy.Write(side, 0x3F, instruction, 0, instruction.Length);
             }
-            if (bootType == BootType.Dfu || bootType == BootType.Service)
+            if (bootType == BootType.Dfu || bootType == BootType.ServiceMode)
             {
                 // Use non-DMA access when checking for magic value
                 I2CCoyote5CommandBasedStrategy.DetectI2CFastMode(platform, device, side);
@@ -252,7 +252,7 @@ namespace CyveZo.Ratatosk.Communication
                 case BootIndicatorServiceMode:
                     return DetectedMode.Service;
                 case BootIndicatorOsRunning:
-                    return DetectedMode.OsRunning;
+                    return DetectedMode.Host;
                 default:
                     return DetectedMode.Unknown;
             }

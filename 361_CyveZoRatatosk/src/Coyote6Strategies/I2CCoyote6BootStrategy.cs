@@ -15,7 +15,7 @@ namespace CyveZo.Ratatosk.Coyote6Strategies
         /// Boots the chip into OS, DFU or service mode by reset, then polls an XRAM boot indicator
         /// for the mode-specific value.
         /// </summary>
-        private static readonly Logger Logger = LogManager.GetLogger(NLogLoggers.CommunicationLogger);
+        private static readonly Logger Logger = LogManager.GetLogger("Ratatosk.Communication");
 
         private readonly I2CCommunicationDevice device;
 
@@ -45,16 +45,16 @@ namespace CyveZo.Ratatosk.Coyote6Strategies
 
         private static readonly Dictionary<BootType, short> SupportedBootIndicatorValues = new Dictionary<BootType, short>
         {
-            { BootType.Os, BootIndicatorOsRunning },
+            { BootType.Host, BootIndicatorOsRunning },
             { BootType.Dfu, BootIndicatorDfuMode },
-            { BootType.Service, BootIndicatorServiceMode },
+            { BootType.ServiceMode, BootIndicatorServiceMode },
         };
 
         private static readonly BootType[] BootTypesSupported = new BootType[]
         {
             BootType.Dfu,
-            BootType.Service,
-            BootType.Os
+            BootType.ServiceMode,
+            BootType.Host
         };
 
         /// <summary>
@@ -63,9 +63,9 @@ namespace CyveZo.Ratatosk.Coyote6Strategies
         /// </summary>
         private static readonly Dictionary<BootType, short> TestRegisterMagicValues = new Dictionary<BootType, short>
         {
-            { BootType.Os, 0x5151 },
+            { BootType.Host, 0x5151 },
             { BootType.Dfu, unchecked((short)0x9531) },
-            { BootType.Service, 0x5311 },
+            { BootType.ServiceMode, 0x5311 },
         };
 
         /// <summary>
@@ -134,7 +134,7 @@ namespace CyveZo.Ratatosk.Coyote6Strategies
             // already returned above.
             var expectedBootIndicator = SupportedBootIndicatorValues[bootType];
             // OS boot uses the running timeout; DFU and service use the not-host timeout.
-            var timeout = bootType == BootType.Os ? BootRunningTimeout : BootNotHostTimeout;
+            var timeout = bootType == BootType.Host ? BootRunningTimeout : BootNotHostTimeout;
 
             var startTime = DateTime.Now;
 
@@ -245,7 +245,7 @@ namespace CyveZo.Ratatosk.Coyote6Strategies
                 PramStrategy.Write(side, 0x3F, buffer, 0, buffer.Length);
             }
 
-            if (bootType == BootType.Dfu || bootType == BootType.Os) //This was not performed previously in the OS boot part, hence, we didnt run i2c fastmode and communicated with low speed - now we start this mode directly to speed up comm time
+            if (bootType == BootType.Dfu || bootType == BootType.Host) //This was not performed previously in the OS boot part, hence, we didnt run i2c fastmode and communicated with low speed - now we start this mode directly to speed up comm time
             {
                 I2CCoyote6CommandBasedStrategy.DetectI2CFastMode(Platform, device, side);
             }
@@ -264,7 +264,7 @@ namespace CyveZo.Ratatosk.Coyote6Strategies
             switch (bootIndicator)
             {
                 case BootIndicatorOsRunning:
-                    return DetectedMode.OsRunning;
+                    return DetectedMode.Host;
 
                 case BootIndicatorDfuMode:
                     return DetectedMode.Dfu;

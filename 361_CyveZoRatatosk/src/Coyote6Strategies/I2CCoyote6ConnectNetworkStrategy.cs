@@ -64,7 +64,7 @@ namespace CyveZo.Ratatosk.Coyote6Strategies
         {
             // All writes go into one batch and are sent together by Execute, under the device
             // mutex so they are not interleaved with other traffic.
-            var cleanAddress = BitManipulations.ToDspUInt32(otherAddress.Address);
+            var cleanAddress = BitManipulations.ToDspUInt32(otherAddress.GetByType<NetworkAddress>().Address);
 
             using (ResourceManager.WaitOnMutex(CommonMutexNames.GetMutexName(device)))
             using (var cdb = new I2CCommunicationDeviceBatch(device, side))
