@@ -9,7 +9,7 @@ namespace CyveZo.Ratatosk.Communication
     public class MemoryInfo
     {
         [Flags]
-        public enum LolaMemoryProtocol : byte { None = 0, WriteRequestRequired = 0x1 }
+        public enum LolaMemoryProtocol : byte { None = 0, WriteRequestRequired = 0x1, LolaPaged = 0x2 }
 
         private readonly ushort _maxReadLength;
 

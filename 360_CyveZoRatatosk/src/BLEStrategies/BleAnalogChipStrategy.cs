@@ -14,7 +14,7 @@ namespace CyveZo.Ratatosk.BLEStrategies
         /// This constant shares its type's name, so SpaceMarker.AnalogChip in the constructor still
         /// binds to the enum member, not to this constant.
         /// </summary>
-        private const SpaceMarker SpaceMarker = CyveZo.Ratatosk.Communication.SpaceMarker.AnalogChip;
+        private const SpaceMarker SpaceMarker = CyveZo.Ratatosk.SpaceMarker.AnalogChip;
 
         public BleAnalogChipStrategy(BluetoothCommunicationDevice device, Platform platform)
             : base(device, platform, SpaceMarker.AnalogChip)

@@ -15,7 +15,7 @@ namespace CyveZo.Ratatosk.BLEStrategies
 		/// using the Nvram memory info.
 		/// </summary>
 		private readonly BluetoothCommunicationDevice device;
-		private const SpaceMarker SpaceMarker = Ratatosk.Communication.SpaceMarker.Nvram;
+		private const SpaceMarker SpaceMarker = Ratatosk.SpaceMarker.Nvram;
 
 		/// <summary>
 		/// Creates a new BleNvramStrategy with the specified communication device and
@@ -66,7 +66,7 @@ namespace CyveZo.Ratatosk.BLEStrategies
 			// before any transfer starts.
 			LolaStrategyHelpers.CheckLolaEnabled(device, side);
 
-			var memoryInfo = BleDirectAccessHelpers.GetMemoryInfo(device, side, Ratatosk.Communication.SpaceMarker.Nvram);
+			var memoryInfo = BleDirectAccessHelpers.GetMemoryInfo(device, side, Ratatosk.SpaceMarker.Nvram);
 			// count is passed as the length argument; the first count bytes of the result are
 			// copied into the caller's array at offset.
 			var readBytes = BleDirectAccessHelpers.ExecuteRead(device, memoryInfo, side, address, count);
@@ -103,7 +103,7 @@ namespace CyveZo.Ratatosk.BLEStrategies
             // with count 6 sends array[4] through array[9].
             var buffer = array.Skip(offset).Take(count).ToArray();
 
-			var memoryInfo = BleDirectAccessHelpers.GetMemoryInfo(device, side, Ratatosk.Communication.SpaceMarker.Nvram);
+			var memoryInfo = BleDirectAccessHelpers.GetMemoryInfo(device, side, Ratatosk.SpaceMarker.Nvram);
 
 			BleDirectAccessHelpers.ExecuteWrite(device, memoryInfo, side, address, buffer);
 		}

@@ -17,7 +17,7 @@ namespace CyveZo.Ratatosk.BLEStrategies
 		/// This fixed marker is handed to the public base constructor, which rejects platforms
 		/// other than Coyote 5, Coyote 6 and C7.
 		/// </summary>
-		private const SpaceMarker SpaceMarker = Ratatosk.Communication.SpaceMarker.Peripheral;
+		private const SpaceMarker SpaceMarker = Ratatosk.SpaceMarker.Peripheral;
 
 		/// <summary>
 		/// Creates a new BlePeripheralStrategy with the specified communication device and

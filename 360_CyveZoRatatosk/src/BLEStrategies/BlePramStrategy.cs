@@ -30,7 +30,7 @@ namespace CyveZo.Ratatosk.BLEStrategies
         /// Selects the PRAM area when the memory layout is queried from the device; changing it
         /// redirects every read and write to another space.
         /// </summary>
-        private const SpaceMarker SpaceMarker = Constants.SpaceMarkers.Pram;
+        private const SpaceMarker SpaceMarker = Ratatosk.SpaceMarker.Pram;
 
         /// <summary>
         ///     Initializes a new instance of the <c>BlePramStrategy</c> class with the specified strategy parameters.

@@ -26,7 +26,7 @@ namespace CyveZo.Ratatosk.BLEStrategies
         /// <summary>
         /// Selects the 16-bit radio RAM area in the device memory query.
         /// </summary>
-        private const SpaceMarker SpaceMarker = Constants.SpaceMarkers.RadioRam16;
+        private const SpaceMarker SpaceMarker = Ratatosk.SpaceMarker.RadioRam16;
 
         /// <summary>
         ///     Initializes a new instance of the <c>BleRadioRam16Strategy</c> class with the specified strategy parameters.

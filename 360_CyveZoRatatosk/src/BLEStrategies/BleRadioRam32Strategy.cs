@@ -25,7 +25,7 @@ namespace CyveZo.Ratatosk.BLEStrategies
         /// <summary>
         /// Selects the 32-bit radio RAM area in the device memory query.
         /// </summary>
-        private const SpaceMarker SpaceMarker = Constants.SpaceMarkers.RadioRam32;
+        private const SpaceMarker SpaceMarker = Ratatosk.SpaceMarker.RadioRam32;
 
         /// <summary>
         ///     Initializes a new instance of the <c>BleRadioRam32Strategy</c> class with the specified strategy parameters.

@@ -25,7 +25,7 @@ namespace CyveZo.Ratatosk.BLEStrategies
         /// <summary>
         /// Selects the 8-bit radio RAM area in the device memory query.
         /// </summary>
-        private const SpaceMarker SpaceMarker = Constants.SpaceMarkers.RadioRam8;
+        private const SpaceMarker SpaceMarker = Ratatosk.SpaceMarker.RadioRam8;
 
         /// <summary>
         ///     Initializes a new instance of the <c>BleRadioRam8Strategy</c> class with the specified strategy parameters.

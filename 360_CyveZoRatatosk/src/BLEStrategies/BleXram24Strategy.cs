@@ -24,7 +24,7 @@ namespace CyveZo.Ratatosk.BLEStrategies
         /// <exception cref="System.ArgumentException"><paramref name="device" /> is <see langword="null" /> or illegal.</exception>
         /// <exception cref="System.ArgumentException"><paramref name="platform" /> is <see langword="null" /> or illegal.</exception>
         public BleXram24Strategy(BluetoothCommunicationDevice device, Platform platform)
-            : base(device, platform, Constants.SpaceMarkers.Xram24)
+            : base(device, platform, Ratatosk.SpaceMarker.Xram24)
         {
         }
     }
