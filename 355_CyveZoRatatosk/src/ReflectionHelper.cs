@@ -33,6 +33,27 @@ namespace CyveZo.Ratatosk
         }
     
         /// <summary>
+        /// Writes an instance field of any visibility, searching the base types too; throws when
+        /// the field does not exist.
+        /// </summary>
+        public static void SetPrivateField(object instance, string fieldName, object value)
+        {
+            if (instance == null) throw new ArgumentNullException(nameof(instance));
+
+            for (var type = instance.GetType(); type != null; type = type.BaseType)
+            {
+                var field = type.GetField(fieldName, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public);
+                if (field != null)
+                {
+                    field.SetValue(instance, value);
+                    return;
+                }
+            }
+
+            throw new MissingFieldException(instance.GetType().FullName, fieldName);
+        }
+
+        /// <summary>
         /// Reads a property of any visibility, also one declared on a base type.
         /// </summary>
         public static T GetProperty<T>(object instance, string propertyName)

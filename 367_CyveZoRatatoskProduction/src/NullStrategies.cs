@@ -30,7 +30,7 @@ namespace CyveZo.Ratatosk.Production
 
         public override DetectedMode DetectDeviceMode(Side side)
         {
-            return DetectedMode.Application;
+            return DetectedMode.Normal;
         }
 
     }
