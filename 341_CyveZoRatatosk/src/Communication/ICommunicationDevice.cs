@@ -244,6 +244,8 @@ namespace CyveZo.Ratatosk.Communication
         Normal = 3,
         // A boot indicator no mode has, such as a boot left unfinished.
         Error = 4,
+        // A BLE node running its hearing-device-interface firmware.
+        Hdi = 5,
         // The names the chip platforms' boot strategies use.
         None = Unknown,
         ServiceMode = Service,

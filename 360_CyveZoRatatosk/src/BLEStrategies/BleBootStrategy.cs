@@ -73,12 +73,12 @@ namespace CyveZo.Ratatosk.BLEStrategies
             }
             switch (fittingNetworkNode.Mode)
             {
-                case FittingNetworkNodeMode.Fit:
-                    return DetectedMode.Fit;
+                case FittingNetworkNodeMode.Fitting:
+                    return DetectedMode.Normal;
                 case FittingNetworkNodeMode.Hdi:
                     return DetectedMode.Hdi;
-                case FittingNetworkNodeMode.Bootloader:
-                    return DetectedMode.Boot;
+                case FittingNetworkNodeMode.Dfu:
+                    return DetectedMode.Dfu;
             }
             return DetectedMode.None;
         }
@@ -107,7 +107,7 @@ namespace CyveZo.Ratatosk.BLEStrategies
             {
                 case FittingNetworkNodeMode.Hdi:
                     return "4FD741F4-4C36-484A-8F2C-F468459DBA42";
-                case FittingNetworkNodeMode.Bootloader:
+                case FittingNetworkNodeMode.Dfu:
                     return "213885C7-488A-412C-BA95-E36436B88C42";
                 default:
                     return "A53062B9-7DFD-446C-BCA5-1E13269560BD";
@@ -120,7 +120,7 @@ namespace CyveZo.Ratatosk.BLEStrategies
             {
                 case FittingNetworkNodeMode.Hdi:
                     return HdiServiceCharacteristics.HdiCommand;
-                case FittingNetworkNodeMode.Bootloader:
+                case FittingNetworkNodeMode.Dfu:
                     return BleDfuCharacteristics.DfuCommand;
                 default:
                     return BleFitCharacteristics.BootCommand;
