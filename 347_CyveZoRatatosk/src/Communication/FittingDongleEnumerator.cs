@@ -1,5 +1,4 @@
 using Nibelung.CPD;
-using Nibelung.Domain.XPlatform.Enumeration;
 using System;
 using System.Collections.Generic;
 using System.Diagnostics.CodeAnalysis;

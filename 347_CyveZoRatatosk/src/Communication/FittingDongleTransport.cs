@@ -3,9 +3,7 @@ using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading;
-using CyveZo.Nibelung.Core.Applications.Fundamental.Airlink;
 using CyveZo.Nibelung.Core.Device;
-using CyveZo.Ratatosk.Communication.Cpd.Core;
 using CyveZo.Nibelung.NoahLink;
 using CyveZo.Ratatosk.Communication.Cpd;
 using CyveZo.Ratatosk.Communication.FittingDongleDriver;
@@ -13,7 +11,6 @@ using Nibelung.CPD;
 using Nibelung.CPD.Factory;
 using Nibelung.CPD.Internal;
 using CyveZo.Ratatosk.Communication.Cpd.Helpers;
-using CyveZo.Ratatosk.Logging;
 using NLog;
 
 namespace CyveZo.Ratatosk.Communication

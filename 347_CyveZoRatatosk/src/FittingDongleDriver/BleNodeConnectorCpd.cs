@@ -24,12 +24,11 @@ using CyveZo.Ratatosk.Communication.BLE;
 using CyveZo.Ratatosk.Communication.Cpd.Authentication.Legacy;
 using CyveZo.Ratatosk.Communication.Cpd.Ble;
 using CyveZo.Ratatosk.Communication.Cpd.Helpers;
-using CyveZo.Ratatosk.Communication.Cpd.Pairing;
-using CyveZo.Ratatosk.Communication.FittingDongleDriver.Helpers;
+using CyveZo.Ratatosk.Communication.Cpd.Authentication;
 using CyveZo.Ratatosk.Communication.FittingDongleDriver.Internals;
 using CyveZo.Ratatosk.Communication.Helpers;
 using CyveZo.Ratatosk.Communication.LolaServiceClient;
-using CyveZo.Ratatosk.FittingDongleDriver.Exceptions;
+using CyveZo.Ratatosk.Communication.FittingDongleDriver.Exceptions;
 using CyveZo.Ratatosk.FittingDongleDriver.Helpers;
 using CyveZo.Ratatosk.FittingDongleDriver.RptService;
 using CyveZo.Ratatosk.Helpers;
@@ -38,6 +37,7 @@ using CyveZo.XPlatform.Ble.Contracts;
 using CyveZo.XPlatform.Logging;
 using CyveZo.XPlatform.Security;
 using Uuid = CyveZo.XPlatform.Ble.Contracts.Uuid;
+using SignalStrength = CyveZo.Ratatosk.Communication.SignalStrength;
 
 namespace CyveZo.Ratatosk.FittingDongleDriver
 {
@@ -1762,7 +1762,7 @@ namespace CyveZo.Ratatosk.FittingDongleDriver
 
         private Communication.Authentication.AuthenticationResult GetToken(Side side, FittingNetworkNode node)
         {
-            var serviceUuid = GetServiceUuid(node).ToNibelungCpdUuid();
+            var serviceUuid = GetServiceUuid(node).GetAsNibelungUuid();
             var bleDevice = GetConnectedDevice(node);
             if (bleDevice is null)
             {
@@ -1830,7 +1830,7 @@ namespace CyveZo.Ratatosk.FittingDongleDriver
                 throw new CommunicationException("Node '" + node.SerialNumber + "' does not have a Token base key");
             }
 
-            var serviceUUid = GetServiceUuid(node).ToNibelungCpdUuid();
+            var serviceUUid = GetServiceUuid(node).GetAsNibelungUuid();
             EnableMicMonitor = !DisableMic;
             if (DisableMic)
             {

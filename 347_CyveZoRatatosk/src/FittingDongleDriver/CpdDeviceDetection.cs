@@ -15,7 +15,6 @@ using CyveZo.Ratatosk.Communication.BLE;
 using CyveZo.Ratatosk.Communication.Cpd.Advertisement.CpdImplementations;
 using CyveZo.Ratatosk.Communication.Cpd.Ble;
 using CyveZo.Ratatosk.Communication.Cpd.Helpers;
-using CyveZo.Ratatosk.Diagnostics;
 using CyveZo.Ratatosk.FittingDongleDriver.Helpers;
 using CyveZo.Ratatosk.Helpers;
 using CyveZo.Ratatosk.Communication.Advertisement.Extensions;

@@ -94,6 +94,22 @@ namespace CyveZo.Ratatosk.Extensions
             }
         }
 
+        public static void SafeSet(this ManualResetEventSlim resetEvent)
+        {
+            if (resetEvent == null)
+            {
+                return;
+            }
+
+            try
+            {
+                resetEvent.Set();
+            }
+            catch (ObjectDisposedException)
+            {
+            }
+        }
+
         public static void SafeReset(this ManualResetEventSlim resetEvent)
         {
             if (resetEvent == null)

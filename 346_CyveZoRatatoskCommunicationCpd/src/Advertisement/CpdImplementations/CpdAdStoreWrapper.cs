@@ -58,15 +58,15 @@ namespace CyveZo.Ratatosk.Communication.Cpd.Advertisement.CpdImplementations
             // recognised bits maps to Unknown.
             var newFlags = AD.AdvertisementTypes.Unknown;
 
-            AdvertisementTypeMapping(AdvertisementTypes.LE_Limited_Discoverable_Mode, AD.AdvertisementTypes.LE_Limited_Discoverable_Mode);
-            AdvertisementTypeMapping(AdvertisementTypes.LE_General_Discoverable_Mode, AD.AdvertisementTypes.LE_General_Discoverable_Mode);
-            AdvertisementTypeMapping(AdvertisementTypes.BR_EDR_Not_Supported, AD.AdvertisementTypes.BR_EDR_Not_Supported);
-            AdvertisementTypeMapping(AdvertisementTypes.Si_m_SimLE_BR_EDR_Controller, AD.AdvertisementTypes.Si_m_SimLE_BR_EDR_Controller);
-            AdvertisementTypeMapping(AdvertisementTypes.Si_m_SimLE_BR_EDR_Host, AD.AdvertisementTypes.Si_m_SimLE_BR_EDR_Host);
+            AdvertisementTypeMapping(AdvertisementTypes.ADV_IND, AD.AdvertisementTypes.LE_Limited_Discoverable_Mode);
+            AdvertisementTypeMapping(AdvertisementTypes.ADV_DIRECT_IND, AD.AdvertisementTypes.LE_General_Discoverable_Mode);
+            AdvertisementTypeMapping(AdvertisementTypes.ADV_SCAN_IND, AD.AdvertisementTypes.BR_EDR_Not_Supported);
+            AdvertisementTypeMapping(AdvertisementTypes.ADV_NONCONN_IND, AD.AdvertisementTypes.Si_m_SimLE_BR_EDR_Controller);
+            AdvertisementTypeMapping(AdvertisementTypes.SCAN_RSP, AD.AdvertisementTypes.Si_m_SimLE_BR_EDR_Host);
 
             // By now every mapped bit has been cleared, so anything left is an unmapped flag. It
             // is logged but dropped, and the result holds only the mapped bits.
-            if (advertisementTypes != AdvertisementTypes.Unknown)
+            if (advertisementTypes != AdvertisementTypes.None)
             {
                 Logger.Warn($"MapAdvertisementType: Unknown Advertisement Type flag values: {advertisementTypes}");
             }
@@ -138,9 +138,9 @@ namespace CyveZo.Ratatosk.Communication.Cpd.Advertisement.CpdImplementations
         private void SetIsDiscoverable(AdvertisementTypes advertisementTypes, DecodedDataTypes dataTypes, ref IAdStoreBuilder builder)
         {
             // Fallback used only when the advertisement has no Flags entry. The comparison is
-            // exact equality, so Si_m_SimLE_BR_EDR_Controller combined with any other bit still
+            // exact equality, so ADV_NONCONN_IND combined with any other bit still
             // counts as discoverable.
-            var isDiscoverable = !(advertisementTypes == AdvertisementTypes.Si_m_SimLE_BR_EDR_Controller);
+            var isDiscoverable = !(advertisementTypes == AdvertisementTypes.ADV_NONCONN_IND);
 
             var flags = GetFirstOrDefault<FlagsDataType>(dataTypes);
 

@@ -10,7 +10,6 @@ using CyveZo.Nibelung.Communication.Base.GATT;
 using CyveZo.Ratatosk.Communication.Authentication;
 using CyveZo.Ratatosk.Communication.Authentication.MicMonitor;
 using CyveZo.Ratatosk.Communication.Authentication.Security.Credentials;
-using CyveZo.Ratatosk.Communication.Cpd.Authentication.MicMonitor;
 using CyveZo.Ratatosk.Extensions;
 using CyveZo.XPlatform.Security;
 // ReSharper disable FormatStringProblem
@@ -173,7 +172,7 @@ namespace CyveZo.Ratatosk.Communication.Cpd.Authentication.Legacy
                 _securityCharacteristic.EnableNotification();
 
                 var loadCredentialsStatusCode = LoadCredentials();
-                if (loadCredentialsStatusCode != AuthGnErrorCodes.Success)
+                if (loadCredentialsStatusCode != AuthGnErrorCodes.Ok)
                 {
                     return new AuthenticationResult(loadCredentialsStatusCode);
                 }
@@ -276,13 +275,13 @@ namespace CyveZo.Ratatosk.Communication.Cpd.Authentication.Legacy
                 usableCapabilities, _credentials, Logger);
             if (selectCredentialResult == null)
             {
-                return (AuthGnErrorCodes.ErrorNoCredentialMatches, null);
+                return (AuthGnErrorCodes.NoMatchingCertificate, null);
             }
 
             var hiCapabilitiesToUse = selectCredentialResult.HiCapabilities;
             // With disableMic, an optional MIC is forced off. A mandatory MIC mode is left as the
             // device requires.
-            if (disableMic && hiCapabilitiesToUse.MicMode == MicModeType.OptionalMic)
+            if (disableMic && hiCapabilitiesToUse.MicMode == MicModeType.Optional)
             {
                 Logger.Debug("Turning Optional-MIC into No-MIC since disableMic is set");
                 hiCapabilitiesToUse.MicMode = MicModeType.NoMic;
@@ -309,7 +308,7 @@ namespace CyveZo.Ratatosk.Communication.Cpd.Authentication.Legacy
             var certificate = GetCertificate(selectCredentialResult.NlwCredentials, selectCredentialResult.NlwCredentials.FittingType, getChallengeResult.Result);
             if (certificate == null)
             {
-                return (AuthGnErrorCodes.ErrorHSMNoCertificate, null);
+                return (AuthGnErrorCodes.AuthFailedToGetCertificate, null);
             }
 
             // The MIC monitor is always started when the chosen mode uses a MIC, whatever the
@@ -332,7 +331,7 @@ namespace CyveZo.Ratatosk.Communication.Cpd.Authentication.Legacy
             byte[] encryptedPayload;
             // Token connections send the HSM's session token encrypted. All other connection types
             // send the fixed challenge text.
-            if (connectionType == ConnectionType.Token || connectionType == ConnectionType.FullToken)
+            if (connectionType == ConnectionType.WithTokenNoMic || connectionType == ConnectionType.WithTokenWithMic)
             {
                 encryptedPayload = _messageTransformer.TransformOutgoingMessage(authKeysResult.TokenBaseKey);
             }
@@ -410,7 +409,7 @@ namespace CyveZo.Ratatosk.Communication.Cpd.Authentication.Legacy
                 }
             }
 
-            return (responseIsOkay ? AuthGnErrorCodes.Success : AuthGnErrorCodes.ErrorIncorrectResponse, _messageTransformer);
+            return (responseIsOkay ? AuthGnErrorCodes.Ok : AuthGnErrorCodes.GenericFailure, _messageTransformer);
         }
 
         private StandardMicMonitor CreateStartMicMonitor(bool enableMicMonitor, bool enableMicTestHook)
@@ -498,7 +497,7 @@ namespace CyveZo.Ratatosk.Communication.Cpd.Authentication.Legacy
             // Byte 0 of the notification is the device status. Only on Success are the remaining
             // bytes passed on as the encrypted challenge response.
             var statusCode = (AuthGnErrorCodes)response[0];
-            return statusCode != AuthGnErrorCodes.Success ? new ChallengeResult(statusCode) : new ChallengeResult(response.Skip(1).ToArray());
+            return statusCode != AuthGnErrorCodes.Ok ? new ChallengeResult(statusCode) : new ChallengeResult(response.Skip(1).ToArray());
         }
 
         private ChallengeResult GetChallenge()
@@ -509,7 +508,7 @@ namespace CyveZo.Ratatosk.Communication.Cpd.Authentication.Legacy
             var challenge = GNGattHelpers.GetCharacteristicValueHandleBusyException(() => _securityCharacteristic.ReadValue());
             if (challenge == null)
             {
-                return new ChallengeResult(AuthGnErrorCodes.ErrorChallengeReadNull);
+                return new ChallengeResult(AuthGnErrorCodes.ResourceBusy);
             }
 
             if (Logger.IsDebugEnabled)
@@ -522,12 +521,12 @@ namespace CyveZo.Ratatosk.Communication.Cpd.Authentication.Legacy
             // 0..19 and the address is bytes 36..41.
             if (challenge.Length < 2)
             {
-                return new ChallengeResult(challenge.Length == 0 ? AuthGnErrorCodes.ErrorChallengeReadInvalid : (AuthGnErrorCodes)challenge[0]);
+                return new ChallengeResult(challenge.Length == 0 ? AuthGnErrorCodes.InvalidChallenge : (AuthGnErrorCodes)challenge[0]);
             }
 
             if (challenge.Length < 42)
             {
-                return new ChallengeResult(AuthGnErrorCodes.ErrorChallengeReadInvalid);
+                return new ChallengeResult(AuthGnErrorCodes.InvalidChallenge);
             }
 
             return new ChallengeResult(challenge);
@@ -558,7 +557,7 @@ namespace CyveZo.Ratatosk.Communication.Cpd.Authentication.Legacy
                 //Target side check of valid response
                 if (!response.IsSuccess)
                 {
-                    return new AuthKeysResult(AuthGnErrorCodes.ErrorUnableToGetAuthKeys);   
+                    return new AuthKeysResult(AuthGnErrorCodes.AuthFailedToGetKeys);   
                 }
             }
 
@@ -586,7 +585,7 @@ namespace CyveZo.Ratatosk.Communication.Cpd.Authentication.Legacy
                 //Target side check of valid response
                 if (!response.IsSuccess)
                 {
-                    return new AuthKeysResult(AuthGnErrorCodes.ErrorUnableToGetAuthKeys);
+                    return new AuthKeysResult(AuthGnErrorCodes.AuthFailedToGetKeys);
                 }
             }
             Logger.Debug("Auth Keys with token: {0}", response);
@@ -649,7 +648,7 @@ namespace CyveZo.Ratatosk.Communication.Cpd.Authentication.Legacy
                 // empty.
                 if (!credentialInfo.CredentialInfo.Any())
                 {
-                    return AuthGnErrorCodes.ErrorNoCredentialFound;
+                    return AuthGnErrorCodes.AuthFailedToGetCredentials;
                 }
 
                 _credentials = credentialInfo.CredentialInfo.ToArray();
@@ -657,7 +656,7 @@ namespace CyveZo.Ratatosk.Communication.Cpd.Authentication.Legacy
 
             Logger.Debug($"Credentials loaded: {_credentials.Length}");
 
-            return AuthGnErrorCodes.Success;
+            return AuthGnErrorCodes.Ok;
         }
 
         private void LoadCharacteristics()
@@ -727,7 +726,7 @@ namespace CyveZo.Ratatosk.Communication.Cpd.Authentication.Legacy
 
             public byte[] Result { get; }
 
-            public bool IsSuccess => StatusCode == AuthGnErrorCodes.Success;
+            public bool IsSuccess => StatusCode == AuthGnErrorCodes.Ok;
 
             public ChallengeResult(AuthGnErrorCodes statusCode)
             {
@@ -737,7 +736,7 @@ namespace CyveZo.Ratatosk.Communication.Cpd.Authentication.Legacy
             public ChallengeResult(byte[] result)
             {
                 Result = result ?? throw new ArgumentNullException(nameof(result));
-                StatusCode = AuthGnErrorCodes.Success;
+                StatusCode = AuthGnErrorCodes.Ok;
             }
 
             public byte[] GetHIID()
@@ -749,7 +748,7 @@ namespace CyveZo.Ratatosk.Communication.Cpd.Authentication.Legacy
             {
                 // The address bytes are read from byte 36 to the end and reversed into the order
                 // Address expects.
-                return new Address(AddressType.Public, Result.Skip(36).Reverse()); // reverse always
+                return new Address(AddressType.PublicDeviceAddress, Result.Skip(36).Reverse()); // reverse always
             }
         }
 
@@ -764,7 +763,7 @@ namespace CyveZo.Ratatosk.Communication.Cpd.Authentication.Legacy
 
             public byte[] TokenBaseKey { get; }
 
-            public bool IsSuccess => StatusCode == AuthGnErrorCodes.Success;
+            public bool IsSuccess => StatusCode == AuthGnErrorCodes.Ok;
 
             public AuthKeysResult(AuthGnErrorCodes statusCode)
             {
@@ -775,7 +774,7 @@ namespace CyveZo.Ratatosk.Communication.Cpd.Authentication.Legacy
             {
                 DataEncryptor = dataEncryptor;
                 TokenBaseKey = tokenBaseKey;
-                StatusCode = AuthGnErrorCodes.Success;
+                StatusCode = AuthGnErrorCodes.Ok;
             }
 
             public void Dispose()

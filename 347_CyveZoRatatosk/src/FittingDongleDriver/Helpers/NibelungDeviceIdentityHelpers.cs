@@ -1,7 +1,7 @@
 using System;
 using Nibelung.CPD.Device;
 using Nibelung.Domain;
-using RC = CyveZo.Ratatosk.Communication;
+using RC = CyveZo.Ratatosk;
 using RCA = CyveZo.Ratatosk.Communication.Advertisement;
 
 namespace CyveZo.Ratatosk.FittingDongleDriver.Helpers

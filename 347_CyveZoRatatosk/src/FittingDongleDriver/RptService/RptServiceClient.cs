@@ -4,7 +4,7 @@ using System.Threading;
 using NLog;
 using CyveZo.Nibelung.Communication.Base;
 using CyveZo.Nibelung.Communication.Base.GATT;
-using CyveZo.Ratatosk.Communication.FittingDongleDriver.Helpers;
+using CyveZo.Ratatosk.Communication.Cpd.Authentication;
 using CyveZo.Ratatosk.Exceptions;
 using CyveZo.Ratatosk.Extensions;
 using CyveZo.XPlatform.BLE.TALDERIO.Contracts;
@@ -72,14 +72,14 @@ namespace CyveZo.Ratatosk.FittingDongleDriver.RptService
             // Because the helper always throws, a missing controller never reaches the discovery
             // call.
             if (gattController == null) _rptExceptionHelper.LogThrowRptException("Unable to acquire GATT Controller");
-            _lolaService = gattController.DiscoverSpecificService(BleLolaCharacteristics.LolaServiceUuid.ToNibelungCpdUuid(), true).First();
+            _lolaService = gattController.DiscoverSpecificService(BleLolaCharacteristics.LolaServiceUuid.GetAsNibelungUuid(), true).First();
         }
 
         public void SendRptCommand(byte[] data)
         {
             if (data == null) throw new ArgumentNullException("data");
             // The characteristic is looked up on first send and reused afterwards.
-            if (_rptCommand == null) _rptCommand = GetCharacteristic(_lolaService, BleLolaCharacteristics.RptCommand.Uuid.ToNibelungCpdUuid(), "RptCommand");
+            if (_rptCommand == null) _rptCommand = GetCharacteristic(_lolaService, BleLolaCharacteristics.RptCommand.Uuid.GetAsNibelungUuid(), "RptCommand");
             try
             {
                 using (var lockObject = new ManualResetEvent(false))
