@@ -108,7 +108,7 @@ namespace CyveZo.Ratatosk.Communication
                 Logger.Info($"BLE Connection Timeout set to: {timeout}");
 
                 // Override the default timeout value for Connect and ReadNcdInfo
-                cpd.SetHciCommandTimeout(HciCommandType.ConnectAndReadStartAndStopScan, TimeSpan.FromMilliseconds(ConnectAndReadStartStopScanTimeoutMs), TimeSpan.FromMilliseconds(ConnectAndReadStartStopScanTimeoutMs));
+                cpd.SetHciCommandTimeout(HciCommandType.LeSetScanEnable, TimeSpan.FromMilliseconds(ConnectAndReadStartStopScanTimeoutMs), TimeSpan.FromMilliseconds(ConnectAndReadStartStopScanTimeoutMs));
                 cpd.Initialize();
 
                 // The connection policy is applied only after Initialize has run.

@@ -15,7 +15,7 @@ namespace CyveZo.Ratatosk.FittingDongleDriver.Helpers
         public static void ThrowIfNotAuthenticated(this FittingNetworkNode node)
         {
             if (node == null) { throw new ArgumentNullException("node"); }
-            node.MusBeBleNodeOrThrow();
+            node.MustBeBleNodeOrThrow();
             if (!(node.IsAuthenticated)) { throw new InvalidOperationException("Not authenticated"); }
 
         }
@@ -27,7 +27,7 @@ namespace CyveZo.Ratatosk.FittingDongleDriver.Helpers
         public static global::Nibelung.CPD.Device.IBleDevice MustBeCpdBleNodeOrThrow(this FittingNetworkNode node)
         {
             if (node == null) { throw new ArgumentNullException("node"); }
-            node.MusBeBleNodeOrThrow();
+            node.MustBeBleNodeOrThrow();
             // Shortcut
             var bleAdd = node.Address as BleNodeIdentifier;
             if (bleAdd != null)
