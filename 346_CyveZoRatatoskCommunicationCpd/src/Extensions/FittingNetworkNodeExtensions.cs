@@ -5,6 +5,21 @@ namespace CyveZo.Ratatosk.Communication.Cpd.Extensions
     public static class FittingNetworkNodeExtensions
     {
         /// <summary>
+        /// Only nodes whose Address is a BleNodeIdentifier have a device; any other address throws
+        /// InvalidOperationException.
+        /// </summary>
+        public static CyveZo.XPlatform.Ble.Contracts.IBleDevice ToBleDevice(this FittingNetworkNode fittingNetworkNode)
+        {
+            var bleNodeIdentifier = fittingNetworkNode.Address as BleNodeIdentifier;
+            if (bleNodeIdentifier != null)
+            {
+                return bleNodeIdentifier.Device;
+            }
+
+            throw new System.InvalidOperationException("BLE Device expected");
+        }
+
+        /// <summary>
         /// Throws InvalidOperationException when the node's address is not a BLE node, and
         /// InvalidCastException when it wraps a non-CPD device.
         /// </summary>
