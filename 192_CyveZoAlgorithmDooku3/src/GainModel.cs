@@ -306,7 +306,7 @@ namespace CyveZo.Algorithm.Dooku3
             designFilter[numberOfTaps] = gain[k];
 
             // Calculates the inverse real fft.
-            new RealFft(numberOfTaps + 1).BackwardTransform((double[])designFilter);
+            new RealFft(numberOfTaps + 1).BackwardTransform(designFilter);
             // The first half is reversed so the centre ends up last, then windowed; the lengths
             // match because the Hann window has (numberOfTaps + 1) / 2 entries.
             Vector x = MathNet.Numerics.LinearAlgebra.Matlab.fliplr(designFilter[new MathNet.Numerics.LinearAlgebra.slice(0, (numberOfTaps + 1) / 2, 1)]) * vonHannWindow;
