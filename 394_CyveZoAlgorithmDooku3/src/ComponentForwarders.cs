@@ -9,6 +9,7 @@ using System.Runtime.CompilerServices;
 [assembly: TypeForwardedTo(typeof(CyveZo.Algorithm.Dooku3.CrosBiCrosCommands))]
 [assembly: TypeForwardedTo(typeof(CyveZo.Algorithm.Dooku3.DeepNeuralNetworkNoiseReduction))]
 [assembly: TypeForwardedTo(typeof(CyveZo.Algorithm.Dooku3.DeepNeuralNetworkNoiseReduction1))]
+[assembly: TypeForwardedTo(typeof(CyveZo.Algorithm.Dooku3.GainModel))]
 [assembly: TypeForwardedTo(typeof(CyveZo.Algorithm.Dooku3.HighFrequencyShifter))]
 [assembly: TypeForwardedTo(typeof(CyveZo.Algorithm.Dooku3.MpoLevelOffset))]
 [assembly: TypeForwardedTo(typeof(CyveZo.Algorithm.Dooku3.OwnVoicePickup))]
