@@ -30,6 +30,32 @@ namespace Algorithm.Dooku23.Tests
         }
 
         [Fact]
+        public void AssemblerListingGivesSourceLinesAndReturnAddresses()
+        {
+            var os = Path.Combine(Path.GetTempPath(), "dooku3_panic_test.as");
+            var app = Path.Combine(Path.GetTempPath(), "App_dooku3_panic_test.as");
+            File.WriteAllLines(os, new[]
+            {
+                ".label OsMain",
+                ".function_start",
+                ".src_ref 0 \"os.c\" 42",
+                "  /* 0x1a00 */ call 0x2000",
+                ".return_address",
+                "  /* 0x1a01 */ nop",
+            });
+            File.WriteAllLines(app, new[] { ".label AlgoRun", ".function_start", ".src_ref 0 \"algo.c\" 7", "  /* 0x1a00 */ nop" });
+            var firmware = new FirmwareInfo();
+
+            Assert.True(new AsmParser().ParseFile(os, firmware));
+            Assert.True(new AsmParser().ParseFile(app, firmware));
+
+            Assert.Equal("OsMain():os.c:42", firmware.GetAddressInfoString(0x1a00, 0));
+            Assert.Equal("AlgoRun():algo.c:7", firmware.GetAddressInfoString(0x1a00, 1));
+            Assert.Equal("OsMain", firmware.returnAddresses[0x1a01]);
+            Assert.Equal("Unknown address", firmware.GetAddressInfoString(0x3000, 0));
+        }
+
+        [Fact]
         public void MissingMapFileIsReported()
         {
             var parser = new MapParser();
