@@ -461,10 +461,17 @@ public enum
 
     GenericNetwork = 0x10000,
 
+    // The protocols the operating-system controls name.
+    Talderio = 0x20000,
+
+    Lola = 0x40000,
+
+    Serial = 0x80000,
+
     Wireless = Proximity | Ble | Zircon,
 
     All = I2C | Proximity | Ble | Isi | I2CIfx | Smart | DirectBle | Legacy | BleLir | Detachable | Hiscore | Bpk | HiPro
-          | Zircon | BinaryProtocol | JSONProtocol | GenericNetwork,
+          | Zircon | BinaryProtocol | JSONProtocol | GenericNetwork | Talderio | Lola | Serial,
 
 
     /// <summary>
