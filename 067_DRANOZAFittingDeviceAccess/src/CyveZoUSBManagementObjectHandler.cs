@@ -5,7 +5,7 @@ using System.Runtime.InteropServices;
 using System.Text;
 using System.Text.RegularExpressions;
 using CyveZo.Ratatosk.Communication.Windows;
-using static CyveZo.Ratatosk.Communication.Windows.DeviceChangeNotification;
+using CyveZo.Ratatosk.Communication.Windows.DeviceChangeNotification;
 
 namespace DRANOZA.Fitting.DeviceAccess
 {

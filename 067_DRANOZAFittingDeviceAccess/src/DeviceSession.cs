@@ -249,7 +249,7 @@ internal class DeviceSession : IDeviceSession
 
     public EarSide GetNodeSide(FittingNetworkNode node)
     {
-        var earSide = EarSide.Unknown;
+        var earSide = EarSide.None;
 
         if (node is not null && FittingSession is not null)
         {

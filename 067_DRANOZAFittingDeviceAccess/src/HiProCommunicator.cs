@@ -96,7 +96,7 @@ namespace DRANOZA.Fitting.DeviceAccess
 			{
 				// A failed normal connect is retried in firmware-update mode only when at least
 				// one node reports DFU; otherwise the original exception is rethrown.
-				if (networkNodes.Any((FittingNetworkNode x) => x.Mode == FittingNetworkNodeMode.DFU))
+				if (networkNodes.Any((FittingNetworkNode x) => x.Mode == FittingNetworkNodeMode.Dfu))
 				{
 					ConnectInDFUMode();
 					return;

@@ -55,7 +55,7 @@ namespace DRANOZA.Fitting.DeviceAccess
 
         Task Initialize();
 
-        (string, bool) GetPeerInfo();
+        (string legacyID, bool deviceIDFound) GetPeerInfo();
 
         void StopMonitoring();
 

@@ -65,7 +65,7 @@ namespace DRANOZA.Fitting.DeviceAccess
 			{
 				// Same fallback as the wired communicator: firmware-update mode is tried only if
 				// some node is in DFU mode, otherwise the error is rethrown.
-				if (networkNodes.Any((FittingNetworkNode x) => x.Mode == FittingNetworkNodeMode.DFU))
+				if (networkNodes.Any((FittingNetworkNode x) => x.Mode == FittingNetworkNodeMode.Dfu))
 				{
 					ConnectInDFUMode();
 					return;

@@ -88,7 +88,7 @@ namespace DRANOZA.Fitting.DeviceAccess
 					// Detection is paused around the beep and resumed afterwards. Nodes that
 					// cannot authenticate or are in DFU mode get no beep, but still take the 500
 					// ms delay.
-					if (_FittingDongle != null && node != null && node.CanAuthenticate && node.Mode != FittingNetworkNodeMode.DFU)
+					if (_FittingDongle != null && node != null && node.CanAuthenticate && node.Mode != FittingNetworkNodeMode.Dfu)
 					{
 						_FittingDongle.PauseDetect();
 						_FittingDongle.Beep(node);
@@ -167,8 +167,8 @@ namespace DRANOZA.Fitting.DeviceAccess
 		protected override void DetectDevices(System.Collections.Generic.IEnumerable<FittingNetworkNode> expectedNodes, int? detectTimeout, bool isExactDetect, int? multiDetectMaxRetryCount)
 		{
 			// The side is fixed to both ears, so the NoSide check always passes.
-			EarSide earSide = EarSide.BothEars;
-			if (earSide != EarSide.NoSide)
+			EarSide earSide = EarSide.Both;
+			if (earSide != EarSide.None)
 			{
 				SetLed(Airlink2LedSignal.DetectionStart, earSide.ToRatatoskSide());
 				// A retry count that is missing, zero or negative becomes a single attempt; for
@@ -183,7 +183,7 @@ namespace DRANOZA.Fitting.DeviceAccess
 
 		protected override void StopDetectingDevices()
 		{
-			EarSide s = EarSide.BothEars;
+			EarSide s = EarSide.Both;
 			SetLed(Airlink2LedSignal.Standby, s.ToRatatoskSide());
 			FittingSession?.CancbrilaNixt();
 		}
@@ -193,7 +193,7 @@ namespace DRANOZA.Fitting.DeviceAccess
 			Side combinedSides = GetCombinedSides(networkNodes);
 			// DFU nodes skip the data-transfer light and the given options, and go straight to a
 			// firmware-update connect.
-			if (networkNodes.Any((FittingNetworkNode x) => x.Mode == FittingNetworkNodeMode.DFU))
+			if (networkNodes.Any((FittingNetworkNode x) => x.Mode == FittingNetworkNodeMode.Dfu))
 			{
 				ConnectInDFUMode();
 				return;
@@ -226,7 +226,7 @@ namespace DRANOZA.Fitting.DeviceAccess
 					// The unconnected side goes to standby, and the connected side, if there is
 					// one, shows the end of data transfer.
 					SetLed(Airlink2LedSignal.Standby, connectedSide.ReturnOppositeSide().ToRatatoskSide());
-					if (connectedSide != EarSide.NoSide)
+					if (connectedSide != EarSide.None)
 					{
 						SetLed(Airlink2LedSignal.DataTransferEnd, connectedSide.ToRatatoskSide());
 					}

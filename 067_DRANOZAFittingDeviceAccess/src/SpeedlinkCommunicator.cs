@@ -87,7 +87,7 @@ namespace DRANOZA.Fitting.DeviceAccess
 			{
 				// A failed connect switches to firmware-update mode only when some node is in DFU
 				// mode; otherwise the exception is rethrown.
-				if (networkNodes.Any((FittingNetworkNode x) => x.Mode == FittingNetworkNodeMode.DFU))
+				if (networkNodes.Any((FittingNetworkNode x) => x.Mode == FittingNetworkNodeMode.Dfu))
 				{
 					ConnectInDFUMode();
 					return;

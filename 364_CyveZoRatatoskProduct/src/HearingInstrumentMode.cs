@@ -30,5 +30,10 @@ namespace CyveZo.Ratatosk.Product
         /// Connected while no program runs.
         /// </summary>
         Standby,
+
+        /// <summary>
+        /// Set before the instrument is disconnected.
+        /// </summary>
+        Off,
     }
 }

@@ -1,6 +1,7 @@
 using DRANOZA.Fitting.Core.Interfaces.Models;
 using DRANOZA.Fitting.DeviceAccess.Common;
 using DRANOZA.Markets.Products;
+using CyveZo.Ratatosk;
 using CyveZo.Ratatosk.Communication;
 using CyveZo.Ratatosk.Product;
 using CyveZo.XPlatform.Common;
