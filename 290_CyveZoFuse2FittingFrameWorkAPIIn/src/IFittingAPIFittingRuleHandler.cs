@@ -225,10 +225,10 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI.Interfaces
         AudiogramCurve GetAdultEquivalentHearingLoss(IAudiogram audiogram, AudiogramCurveType curveType, CyveZo.XPlatform.Common.AidTypes hiStyle);
         AudiogramCurve GetAdultEquivalentHearingLoss(IAudiogram audiogram, AudiogramCurveType curveType, Transducer transducer, CyveZo.XPlatform.Common.AidTypes hiStyle, short ageInMonths, AudiometricMeasurement measuredIn);
         /// <summary>
-        /// The transducer defaults to INSERT, so callers whose audiogram came from another
+        /// The transducer defaults to DEFAULT, so callers whose audiogram came from another
         /// transducer must pass it explicitly.
         /// </summary>
-        DomainCurve GetEstimatedRealEarMeasurementCurve(EarSide side, RemDataType dataType, Acoustic_Transform_Procedures transducer = Acoustic_Transform_Procedures.INSERT);
+        DomainCurve GetEstimatedRealEarMeasurementCurve(EarSide side, RemDataType dataType, Acoustic_Transform_Procedures transducer = Acoustic_Transform_Procedures.DEFAULT);
         /// <summary>
         /// Applies the real-ear measurement for one ear to the fitting.
         /// </summary>

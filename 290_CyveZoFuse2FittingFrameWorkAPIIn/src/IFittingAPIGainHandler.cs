@@ -2,6 +2,7 @@ using CyveZo.Fuse2.Domain.Interfaces;
 using CyveZo.XPlatform.Curves;
 using CyveZo.Fuse3.Shared.Common;
 using CyveZo.XPlatform.Common;
+using CyveZo.XPlatform.FittingRules.Interfaces;
 using System.Threading.Tasks;
 
 namespace CyveZo.Fuse2.FittingFrameWorkAPI.Interfaces
@@ -17,7 +18,7 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI.Interfaces
         /// <param name="side">The side.</param>
         /// <param name="newGains">The NEW gains.</param>
         /// <param name="eCurves">The e curves.</param>
-        Task SetCurrentProgramGain(EarSide side, CurveCollection newGains, SatisfyCurves eCurves = SatisfyCurves.Gains);
+        Task SetCurrentProgramGain(EarSide side, CurveCollection newGains, SatisfyCurves eCurves = SatisfyCurves.EndNone);
 
         /// <summary>
         /// Sets the gains.
@@ -27,7 +28,7 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI.Interfaces
         /// <param name="programIndex">Index of the program.</param>
         /// <param name="eCurves">The curveType.</param>
         /// <param name="shouldSynchronize">if set to <c>true</c> [should synchronize].</param>
-        Task SetGains(EarSide side, CurveCollection newGains, int programIndex, SatisfyCurves eCurves = SatisfyCurves.Gains, bool shouldSynchronize = true);
+        Task SetGains(EarSide side, CurveCollection newGains, int programIndex, SatisfyCurves eCurves = SatisfyCurves.EndNone, bool shouldSynchronize = true);
 
         /// <summary>
         /// Sets the current MPO.
@@ -48,7 +49,7 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI.Interfaces
         /// <param name="side">The side.</param>
         /// <param name="eCurves">The curve type.</param>
         /// <returns>A curve collection with the requested curves.</returns>
-        CurveCollection GetCurrentProgramResponses(EarSide side, SatisfyCurves eCurves = SatisfyCurves.Gains);
+        CurveCollection GetCurrentProgramResponses(EarSide side, SatisfyCurves eCurves = SatisfyCurves.EndNone);
 
         /// <summary>
         /// Applies gain as a percentage of target; side defaults to Both, and the bool result

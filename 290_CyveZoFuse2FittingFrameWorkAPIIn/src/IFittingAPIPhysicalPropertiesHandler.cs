@@ -22,7 +22,7 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI.Interfaces
         /// <param name="product">The product.</param>
         /// <param name="deviceConfig">The device configuration.</param>
         /// <param name="typeofVent">The type of vent.</param>
-        List<Feature> GetPhysicalPropertyFeatures(EarSide side, IProduct product, DeviceConfiguration deviceConfig, VentTypes typeofVent = VentTypes.NotAvailable);
+        List<Feature> GetPhysicalPropertyFeatures(EarSide side, IProduct product, DeviceConfiguration deviceConfig, VentTypes typeofVent = VentTypes.None);
 
         /// <summary>
         /// Updates the attributes of the given vent value in place and returns nothing, so callers

@@ -34,7 +34,7 @@ public interface IFittingAPIREMHandler
     /// <param name="usePureToneTargets"></param>
     /// <param name="targetType"></param>
     /// <returns></returns>
-    Task<IRemProgram> CreateAndSetupRealEarMeasurementProgram(EarSide side, int programIndex = -1, bool usePureToneTargets = false, TargetTypes targetType = TargetTypes.Measured);
+    Task<IRemProgram> CreateAndSetupRealEarMeasurementProgram(EarSide side, int programIndex = -1, bool usePureToneTargets = false, TargetTypes targetType = TargetTypes.Normal);
     /// <summary>
     /// Get Instrument gains 
     /// </summary>

@@ -51,7 +51,7 @@ public interface IFittingAPISatisfyHandler
     /// <param name="duration">Duration(hours) for the satisfy process (generally 28)</param>
     /// <param name="satisfyProgress">Starting point(%) for the satisfy process (generally 0) </param>
     /// <param name="satisfyDirection">Direction for satisfy process</param>
-    Task EnableSatisfyAsync(int duration = 28, short satisfyProgress = 0, SatisfyDirection satisfyDirection= SatisfyDirection.Enable);
+    Task EnableSatisfyAsync(int duration = 28, short satisfyProgress = 0, SatisfyDirection satisfyDirection= SatisfyDirection.None);
     /// <summary>
     /// Enable Satisfy on active product for specified side.
     /// </summary>
@@ -59,18 +59,18 @@ public interface IFittingAPISatisfyHandler
     /// <param name="duration">Duration(hours) for the satisfy process (generally 28)</param>
     /// <param name="satisfyProgress">Starting point(%) for the satisfy process (generally 0) </param>
     /// <param name="satisfyDirection">Direction for satisfy process</param>
-    Task EnableSatisfyAsync(EarSide side, int duration, short satisfyProgress = 0, SatisfyDirection satisfyDirection = SatisfyDirection.Enable);
+    Task EnableSatisfyAsync(EarSide side, int duration, short satisfyProgress = 0, SatisfyDirection satisfyDirection = SatisfyDirection.None);
     /// <summary>
     /// Disable Satisfy fields on product for specified curve
     /// </summary>
     /// <param name="side"></param>
     /// <param name="eCurves"></param>
-    Task DisableSatisfyAsync(EarSide side, SatisfyCurves eCurves = SatisfyCurves.Binaural);
+    Task DisableSatisfyAsync(EarSide side, SatisfyCurves eCurves = SatisfyCurves.EndNone);
     /// <summary>
     /// With no side given this covers both sides, matching the side-less EnableSatisfyAsync
     /// overload.
     /// </summary>
-    Task DisableSatisfyAsync(SatisfyCurves eCurves = SatisfyCurves.Binaural);
+    Task DisableSatisfyAsync(SatisfyCurves eCurves = SatisfyCurves.EndNone);
     bool IsSatisfyComplete(EarSide side);
     bool IsSatisfyAvailable(EarSide side);
 
