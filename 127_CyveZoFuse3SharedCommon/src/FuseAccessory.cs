@@ -18,6 +18,8 @@ public class FuseAccessory
 
     public Int32 SerialNumber { get; set; }
 
+    public string BleDeviceName { get; set; }
+
     public bool IsValid
     {
         get { return SerialNumber != -1; }

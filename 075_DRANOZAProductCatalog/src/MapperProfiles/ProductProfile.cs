@@ -9,6 +9,7 @@ using CyveZo.Fuse3.Shared.Common;
 using CyveZo.XPlatform.BleIdentifier;
 using CyveZo.XPlatform.Common;
 using Product = CyveZo.Fuse3.DomainSupport.Product;
+using Family = DRANOZA.Markets.Products.Family;
 
 namespace DRANOZA.ProductCatalog.MapperProfiles
 {
