@@ -1,6 +1,7 @@
 using CyveZo.Fuse3.DomainSupport.Interfaces;
 using CyveZo.Fuse3.Shared.Common;
 using CyveZo.XPlatform.Curves;
+using CyveZo.XPlatform.Common;
 
 namespace CyveZo.Fuse2.DeviceAccessLayer.Interfaces;
 public interface IDeviceDfs : IDeviceHandler

@@ -8,18 +8,18 @@ public interface IDeviceGains : IDeviceHandler
 	DomainCurve GetDeviceMPO( EarSide side );
 	/// <summary>
 	/// Returns a curve collection; the program wrapper is optional and defaults to null. eCurves
-	/// defaults to BothCurves.
+	/// defaults to EndNone.
 	/// </summary>
 	Task<CurveCollection> SetGains( EarSide side,
 		CurveCollection gains,
 		int programIndex,
-		SatisfyCurves eCurves = SatisfyCurves.BothCurves,
+		SatisfyCurves eCurves = SatisfyCurves.EndNone,
 		IProgramWrapper deviceProgram = null );
 	CurveCollection GetInstrumentGains( IProgramWrapper deviceProgram );
 
 	CurveCollection GetResponses( EarSide side,
 		int programIndex,
-		SatisfyCurves eCurves = SatisfyCurves.BothCurves );
+		SatisfyCurves eCurves = SatisfyCurves.EndNone );
 
 	CurveCollection GetProgramSatisfyCurrentGains( EarSide side,
 		int programIndex );
@@ -41,7 +41,7 @@ public interface IDeviceGains : IDeviceHandler
 	/// </summary>
 	CurveCollection GetActualGains( IProgramWrapper programCommunication,
 		CurveCollection newGains,
-		SatisfyCurves eCurves = SatisfyCurves.BothCurves );
+		SatisfyCurves eCurves = SatisfyCurves.EndNone );
 
 	CurveCollection GetCompressorGain( IProgramWrapper programCommunication );
 
