@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using CyveZo.Fuse3.Configuration.Interfaces;
 using CyveZo.Fuse3.MultiMedia.Interfaces;
+using Common = CyveZo.Fuse3.MultiMedia.Interfaces.Common;
 
 namespace CyveZo.Fuse3.MultiMedia;
 

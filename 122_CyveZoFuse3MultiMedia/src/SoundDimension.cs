@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using CyveZo.Fuse3.MultiMedia.Interfaces;
+using Common = CyveZo.Fuse3.MultiMedia.Interfaces.Common;
 using CyveZo.XPlatform.Common;
 
 namespace CyveZo.Fuse3.MultiMedia;

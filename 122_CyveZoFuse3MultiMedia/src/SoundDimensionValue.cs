@@ -1,4 +1,5 @@
 using CyveZo.Fuse3.MultiMedia.Interfaces;
+using Common = CyveZo.Fuse3.MultiMedia.Interfaces.Common;
 using CyveZo.XPlatform.Common;
 
 namespace CyveZo.Fuse3.MultiMedia;

@@ -1,11 +1,9 @@
 using CyveZo.XPlatform.Common;
 using CyveZo.XPlatform.Curves;
-using DRANOZA.Fitting.Preferences.Model;
 using CyveZo.Fuse3.Configuration.Interfaces;
 using CyveZo.Fuse3.DomainSupport;
 using CyveZo.Fuse2.DataAccessLayer;
 using CyveZo.Fuse3.DomainSupport.Interfaces;
-using CyveZo.Fuse2.DataAccessLayer.CurvesDataModels;
 using CyveZo.Fuse2.DataAccessLayer.SPDDataModels;
 using CyveZo.Fuse2.StringService;
 using CyveZo.Fuse2.StringService.Interfaces;
@@ -26,7 +24,6 @@ using System.Threading.Tasks;
 using System.Xml.Linq;
 
 using CyveZo.Fuse3.Exceptions;
-using ExceptionKeys = CyveZo.Fuse3.Exceptions.ExceptionKeys;
 using Newtonsoft.Json;
 
 namespace CyveZo.Fuse2.DataAccessLayer

@@ -1,4 +1,3 @@
-using DRANOZA.Fitting.Pref.Fuse3Configuration;
 using DRANOZA.Fitting.Preferences;
 using DRANOZA.Steganography;
 using CyveZo.XPlatform.BleIdentifier;
@@ -7,13 +6,11 @@ using CyveZo.Fuse2.DataAccessLayer.SPDDataModels;
 using CyveZo.Fuse2.StringService.Interfaces;
 using CyveZo.Fuse3.Configuration.Interfaces;
 using CyveZo.Fuse3.DomainSupport;
-using CyveZo.Fuse3.DomainSupport.Algorithm;
 using CyveZo.Fuse3.DomainSupport.Interfaces;
 using CyveZo.Fuse3.Exceptions;
 using CyveZo.Fuse3.Logging;
 using CyveZo.Fuse3.MultiMedia.Interfaces;
 using CyveZo.Fuse3.Shared.Common;
-using CyveZo.Fuse3.Shared.Common.Telemetry;
 using System;
 using System.Collections.Generic;
 using CyveZo.XPlatform.Common;
@@ -22,7 +19,6 @@ using CyveZo.XPlatform.Logging.Interfaces;
 using System.Linq;
 using CyveZo.XPlatform.Curves;
 using Newtonsoft.Json;
-using ProductIdentifier = DRANOZA.Steganography.ProductIdentifier;
 
 namespace CyveZo.Fuse2.DataAccessLayer
 {

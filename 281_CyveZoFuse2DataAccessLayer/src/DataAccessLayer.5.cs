@@ -1,6 +1,5 @@
 using DRANOZA.Fitting.Preferences;
 using CyveZo.Fuse2.DataAccessLayer.SPDDataModels;
-using CyveZo.Fuse3.Configuration.FuseConfiguration;
 using CyveZo.Fuse3.Configuration.Interfaces;
 using CyveZo.Fuse3.DomainSupport;
 using CyveZo.Fuse3.DomainSupport.Interfaces;

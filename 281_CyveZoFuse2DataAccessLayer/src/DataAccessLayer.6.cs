@@ -14,7 +14,6 @@ using CyveZo.Fuse3.Shared.Common;
 using CyveZo.XPlatform.Curves;
 using System.Xml.Linq;
 using CyveZo.Fuse3.DomainSupport.Interfaces;
-using CyveZo.Fuse3.DomainSupport.PageModel;
 using CyveZo.XPlatform.Common;
 
 namespace CyveZo.Fuse2.DataAccessLayer

@@ -10,13 +10,10 @@ using Newtonsoft.Json.Linq;
 using CyveZo.Fuse2.DataAccessLayer.SPDDataModels;
 
 using CyveZo.Fuse3.Configuration.Interfaces;
-using CyveZo.Fuse3.Configuration.Interfaces .PatchTable;
 using CyveZo.XPlatform.BleIdentifier;
 using CyveZo.XPlatform.Common;
 using CyveZo.XPlatform.Logging.Interfaces;
 
-using Helpers = CyveZo.XPlatform.Common.Helpers;
-using Xml = CyveZo.XPlatform.Common.Xml;
 using Microsoft.Win32;
 
 namespace CyveZo.Fuse2.DataAccessLayer

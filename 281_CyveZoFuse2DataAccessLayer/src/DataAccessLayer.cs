@@ -56,7 +56,7 @@ namespace CyveZo.Fuse2.DataAccessLayer
         private const string EnvironmentalOptimizer2_TopPP = "EnvironmentalOptimizer2";
         private const string EnvironmentalOptimizer_NonTopPP = "EnvironmentalOptimizer";
 
-        private const Category LogCategory = Category.Shared;
+        private const Category LogCategory = Category.Fuse2DAL;
 
         private const string SPDS_FOLDER_NAME = "SPDs";
 

@@ -1,4 +1,6 @@
 using CyveZo.Fuse2.StringService.Interfaces;
+using CyveZo.Fuse3.MultiMedia.Interfaces;
+using CyveZo.XPlatform.Common;
 
 namespace CyveZo.Fuse3.Configuration.Interfaces
 {
@@ -11,5 +13,11 @@ namespace CyveZo.Fuse3.Configuration.Interfaces
         IStringServiceManager StrServiceManager { get; set; }
 
         string GetApplicationPreference(string sPrefName);
+
+        bool LoadMultiMediaFiles(IMultiMedia mediaInstance);
+
+        bool LoadMultiMediaFiles(IMultiMedia mediaInstance, bool isCommon, bool isSpecific);
+
+        StringVersion GetProductCdiDriver(string productId, int customerCode = 0);
     }
 }

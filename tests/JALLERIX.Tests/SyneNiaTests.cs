@@ -16,6 +16,12 @@ namespace JALLERIX.Tests
 
             public string GetApplicationPreference(string sPrefName) =>
                 sPrefName == "DataGlobalPath" ? Path.Combine(AppContext.BaseDirectory, "Data") : null;
+
+            public bool LoadMultiMediaFiles(CyveZo.Fuse3.MultiMedia.Interfaces.IMultiMedia mediaInstance) => false;
+
+            public bool LoadMultiMediaFiles(CyveZo.Fuse3.MultiMedia.Interfaces.IMultiMedia mediaInstance, bool isCommon, bool isSpecific) => false;
+
+            public CyveZo.XPlatform.Common.StringVersion GetProductCdiDriver(string productId, int customerCode = 0) => null;
         }
 
         [Fact]
