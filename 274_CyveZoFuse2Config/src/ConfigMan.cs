@@ -272,7 +272,7 @@ namespace CyveZo.Fuse2.Config
             DocumentsPath = _AssemblyInfo.GetDataPath(Environment.GetFolderPath(Environment.SpecialFolder.MyDocuments), includeDateSubfolder: true, includeUsersInSubFolder: true, includeCommon: true, AssemblyInfo.VersionType.MajorVersions, returnEmptyIfNotExists: true);
 
             // register some actions to be taken on a background thread
-            CyveZo.Fuse3.Shared.Common.JALLERIXBackgroundService.RegisterAction(InitializeSteganography, "InitializeSteganography", Phase.High);
+            CyveZo.Fuse3.Shared.Common.JALLERIXBackgroundService.RegisterAction(InitializeSteganography, "InitializeSteganography", Phase.Phase1);
 
             JALLERIXBackgroundService.RegisterAction(
                 () => Task.Run(() =>
@@ -280,12 +280,12 @@ namespace CyveZo.Fuse2.Config
                     InitializeStringService();
                 }),
                 "InitializeStringService",
-                Phase.High
+                Phase.Phase1
             );
             // PostPreferenceLoad and IsRftServiceEnabled look this action up by the name
             // "LoadPreferences", so renaming it here breaks them.
             JALLERIXBackgroundService.RegisterAction(LoadPreferences, "LoadPreferences");
-            JALLERIXBackgroundService.RegisterAction(PostPreferenceLoad, "PostPreferenceLoad", Phase.Low);
+            JALLERIXBackgroundService.RegisterAction(PostPreferenceLoad, "PostPreferenceLoad", Phase.Phase2);
             JALLERIXBackgroundService.RegisterAction(InitializeConfigMan, "InitializeConfigMan");
         }
         private void LogStartupConfigValues()
@@ -1099,60 +1099,60 @@ namespace CyveZo.Fuse2.Config
             // family-group branch. It is true only when the pair differs in CROS/BiCROS support
             // and at least one side supports CROS TX.
             var nonCrosAndTxMismatch = NonCrosAndTxDeviceMismatch(product1, product2);
-            CanFitBinaural canFitBinaural = CanFitBinaural.Yes;
+            CanFitBinaural canFitBinaural = CanFitBinaural.OK;
 
             //Dedicated bimodal products sides cannot be fit binaurally
             if (product1.IsBimodalDedicatedProduct() || product2.IsBimodalDedicatedProduct())
             {
-                canFitBinaural = CanFitBinaural.BimodalDedicatedProductSelectedIpsilateral;
+                canFitBinaural = CanFitBinaural.MisMatchDedicatedBimodal;
             }
             else if (IsCICWireless(product1) != IsCICWireless(product2))
             {
-                canFitBinaural = CanFitBinaural.MixCICMiniDecki;
+                canFitBinaural = CanFitBinaural.MisMatchCICWireless;
             }
             else if (product1.AlgoPackageName != product2.AlgoPackageName)
             {
-                canFitBinaural = CanFitBinaural.AlgoPlatform;
+                canFitBinaural = CanFitBinaural.MisMatchAlgo;
             }
             else if (product1.IsCrosTxSupported && product2.IsCrosTxSupported)
             {
                 // Both devices System & System device will always support CROSStreaming.
                 // we do not need any condition check for CROS devices to fit binaurally
                 // Custom Bimodal should be allowed as a Bimodal controller.
-                canFitBinaural = CanFitBinaural.SystemSystemBimodalDevices;
+                canFitBinaural = CanFitBinaural.MisMatchCROSTransmitters;
             }
             else if (HasDevicesFromDifferentFamilyGroups(product1, product2) && !CanBeCROSFitted(product1, product2)
                 && (nonCrosAndTxMismatch || DevicesHaveMixInStreamingSupportMismatch(product1, product2) || DevicesHaveCROSSupportMismatch(product1, product2)))
             {
-                canFitBinaural = nonCrosAndTxMismatch ? CanFitBinaural.CrosTxSupportMissMatch : CanFitBinaural.CrosSupportMissMatch;
+                canFitBinaural = nonCrosAndTxMismatch ? CanFitBinaural.MisMatchCROSTransmitters : CanFitBinaural.MisMatchCROSFittingSupport;
             }
             else if (product1.IsDetectableReceiverSupported != product2.IsDetectableReceiverSupported)
             {
-                canFitBinaural = CanFitBinaural.DetectableReceiverMismatch;
+                canFitBinaural = CanFitBinaural.MisMatchReceiverType;
             }
             else if (product1.IsWireless != product2.IsWireless)
             {
-                canFitBinaural = CanFitBinaural.WirelessMismatch; // one device is wireless, another one is not
+                canFitBinaural = CanFitBinaural.MisMatchWireless; // one device is wireless, another one is not
             }
             else if (CanBeCROSFitted(product1, product2))
             {
-                canFitBinaural = DevicesHaveCrosHwPlatformMismatch(product1, product2) ? CanFitBinaural.CrosSupportMissMatch : CanFitBinaural.Yes;
+                canFitBinaural = DevicesHaveCrosHwPlatformMismatch(product1, product2) ? CanFitBinaural.MisMatchCROSFittingSupport : CanFitBinaural.OK;
             }
             else if (!HasSameAccessories(product1, product2))
             {
-                canFitBinaural = CanFitBinaural.AudioAccessoriesMismatch;
+                canFitBinaural = CanFitBinaural.MisMatchAccessories;
             }
             else if (product1.IsMFISupported != product2.IsMFISupported)
             {
-                canFitBinaural = CanFitBinaural.MfiMixMatch;
+                canFitBinaural = CanFitBinaural.MisMatchMFI;
             }
             else if (HaveDooku3Mismatch(product1, product2))
             {
-                canFitBinaural = CanFitBinaural.CrosSupportMissMatch;
+                canFitBinaural = CanFitBinaural.MisMatchCROSFittingSupport;
             }
             else
             {
-                canFitBinaural = CanFitBinaural.Yes;
+                canFitBinaural = CanFitBinaural.OK;
             }
             return canFitBinaural;
         }

@@ -16,6 +16,8 @@ namespace CyveZo.XPlatform.Common
         Standard_2cc = _2CC,
         Flat_2cc,
         TwoCC = _2CC,
-        HA2Comply = Flat_2cc + 1
+        HA2Comply = Flat_2cc + 1,
+        Oes,
+        Illumigear
     }
 }

@@ -4,5 +4,6 @@ namespace CyveZo.Fuse3.DomainSupport.Interfaces
     {
         string ProductID { get; set; }
         int CustomerCode { get; set; }
+        string FamilyGroup { get; set; }
     }
 }
