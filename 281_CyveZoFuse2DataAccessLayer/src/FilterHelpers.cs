@@ -234,7 +234,7 @@ namespace CyveZo.Fuse2.DataAccessLayer
         /// <param name="itemValue"></param>
         /// <param name="filterValue"></param>
         /// <returns></returns>
-        public static bool FilterMatches(BigInteger itemValue, BigInteger filterValue)
+        public static bool FilterMatches(this BigInteger itemValue, BigInteger filterValue)
         {
             // A filter of -1 matches everything, including an item value of 0. Any other filter
             // needs at least one shared bit, so a filter of 0 never matches. With BigInteger, -1
@@ -249,7 +249,7 @@ namespace CyveZo.Fuse2.DataAccessLayer
         /// <param name="itemValue"></param>
         /// <param name="filterValue"></param>
         /// <returns></returns>
-        public static bool FilterMatches(long itemValue, long filterValue)
+        public static bool FilterMatches(this long itemValue, long filterValue)
         {
             // With long, a filter of -1 and an item of -1 give -1, which is not positive, so the
             // -1 check on the filter side is required. A negative item that shares the sign bit
