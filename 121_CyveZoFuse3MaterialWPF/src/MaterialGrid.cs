@@ -1163,9 +1163,9 @@ namespace CyveZo.Fuse3.Material.WPF
         {
             GridLength gridLength;
             // None means the default, in which both Left and Right get the margin, but a query for
-            // All does not. Otherwise only the side that exactly matches MaterialMarginSide gets
+            // Both does not. Otherwise only the side that exactly matches MaterialMarginSide gets
             // the margin, and every other side is zero width.
-            if (MaterialMarginSide == MaterialMarginSides.None && marginSide != MaterialMarginSides.All ||
+            if (MaterialMarginSide == MaterialMarginSides.None && marginSide != MaterialMarginSides.Both ||
                 MaterialMarginSide == marginSide)
             {
                 // A MarginType set explicitly overrides the breakpoint's margin size. The result
@@ -1603,5 +1603,17 @@ namespace CyveZo.Fuse3.Material.WPF
         }
 
         #endregion
+
+        private T FindParent<T>(DependencyObject child) where T : DependencyObject
+        {
+            var parent = child;
+
+            while (parent != null && !(parent is T))
+            {
+                parent = VisualTreeHelper.GetParent(parent);
+            }
+
+            return parent as T;
+        }
     }
 }

@@ -1,6 +1,5 @@
 using System.Windows;
 using System.Windows.Media;
-using CyveZo.Fuse3.Material.Colors;
 
 namespace CyveZo.Fuse3.Material.WPF.Colors;
 
