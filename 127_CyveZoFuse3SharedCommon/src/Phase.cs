@@ -9,4 +9,5 @@ public enum Phase
     Phase2,
     Phase3,
     Phase4,
+    Appointment,
 }

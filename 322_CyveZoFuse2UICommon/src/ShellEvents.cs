@@ -18,4 +18,9 @@ namespace CyveZo.Fuse2.UICommon
     /// Published when the patient host has loaded.
     /// </summary>
     public class HostLoadCompletedEvent : PubSubEvent<EventArgs> { }
+
+    /// <summary>
+    /// Published with the name of the property of a menu item that changed.
+    /// </summary>
+    public class CyveZoMenuItemChangedEvent : PubSubEvent<string> { }
 }
