@@ -444,6 +444,7 @@ public sealed class MenuService : IMenuService, IDisposable
         {
             foreach (var item in pendingChildern.Cast<CyveZoMenuItem>())
             {
+                item.Parent = newMenuItem;
                 IncludeMenuItem(newMenuItem.Children, item);
                 _PendingMenuItems.Remove(item);
             }
