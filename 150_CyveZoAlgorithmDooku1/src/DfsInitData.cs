@@ -153,7 +153,7 @@ namespace CyveZo.Algorithm.Dooku1 {
             throw new BlackboardException("Missing the protocol specific implementation");
         }
 
-        [Protocols(Protocols.BleDfu)]
+        [Protocols(Protocols.Bpk | Protocols.HiPro)]
         [Override(nameof(DfsInitData) + "." + nameof(SaveDfsData))]
         [Hidden]
         public void LegacySaveDfsData(Channel channel, HearingInstrument hi)
@@ -167,7 +167,7 @@ namespace CyveZo.Algorithm.Dooku1 {
             dfsLayout.Write(channel);
         }
 
-        [Protocols(Protocols.BleUart)]
+        [Protocols(Protocols.Ble)]
         [Override(nameof(DfsInitData) + "." + nameof(SaveDfsData))]
         [Hidden]
         public void BleSaveDfsData(Channel channel, HearingInstrument hi)
@@ -195,7 +195,7 @@ namespace CyveZo.Algorithm.Dooku1 {
             throw new BlackboardException("Missing the protocol specific implementation");
         }
 
-        [Protocols(Protocols.BleDfu)]
+        [Protocols(Protocols.Bpk | Protocols.HiPro)]
         [Override(nameof(DfsInitData) + "." + nameof(SaveTcDfsData))]
         [Hidden]
         public void LegacySaveTcDfsData(Channel channel, HearingInstrument hi)
@@ -208,7 +208,7 @@ namespace CyveZo.Algorithm.Dooku1 {
             tcDfsLayout.Write(channel);
         }
 
-        [Protocols(Protocols.BleUart)]
+        [Protocols(Protocols.Ble)]
         [Override(nameof(DfsInitData) + "." + nameof(SaveTcDfsData))]
         [Hidden]
         public void BleSaveTcDfsData(Channel channel, HearingInstrument hi)

@@ -271,10 +271,10 @@ namespace CyveZo.Algorithm.Dooku1
             // not reused across runs.
             if (!_varList.ContainsKey(symbol))
             {
-                // The split read into several lists is used only on the extended protocol and only
-                // for symbols with more than one list; otherwise the first list is read in one
-                // call.
-                if (channel.CurrentProtocol.HasFlag(ProtocolExtended.Extended) &&
+                // The split read into several lists is used only on BLE, whose direct read returns
+                // each list by its index, and only for symbols with more than one list; otherwise
+                // the first list is read in one call.
+                if (channel.CurrentProtocol.HasFlag(Protocols.Ble) &&
                     _responseList[symbol].Count > 1)
                 {
                     symbolValue = new Vector();

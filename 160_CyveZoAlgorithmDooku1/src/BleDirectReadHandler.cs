@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Threading;
 using CyveZo.Ratatosk;
-using CyveZo.Ratatosk.Devices;
 using CyveZo.Ratatosk.Product;
 using CyveZo.XPlatform.BLE.TALDERIO.Contracts;
 
@@ -37,11 +36,11 @@ namespace CyveZo.Algorithm.Dooku1
 
       var commandId = (short) Blackboard.Properties[commandIdName].Value;
       var dspSynchronizer = Blackboard.Synchronizers.Values.FirstOrDefault(s => s is DspCommandSynchronizer);
-      var dspCommand = new DspCommand(commandId, false , (short) commandIdValue);
+      var dspCommand = new DspCommand(commandId, false, new short[] { commandIdValue });
       // Flushes pending DSP commands first so the read request is sent on its own.
-      dspSynchronizer.Synchronize(channel);
+      dspSynchronizer.Synchronize(channel, SynchronizationType.Incremental);
       dspSynchronizer.Update(dspCommand, true);
-      dspSynchronizer.Synchronize(channel);
+      dspSynchronizer.Synchronize(channel, SynchronizationType.Incremental);
 
       var timeoutDateTime = DateTime.Now;
       // Polls every 100 ms and gives up after 15 seconds; the subscription is left in place when
@@ -66,9 +65,9 @@ namespace CyveZo.Algorithm.Dooku1
       }
 
       // Sends the command again without data, which ends the read request on the device.
-      dspCommand = new DspCommand(commandId);
+      dspCommand = new DspCommand(commandId, false, new short[] { });
       dspSynchronizer.Update(dspCommand, true);
-      dspSynchronizer.Synchronize(channel);
+      dspSynchronizer.Synchronize(channel, SynchronizationType.Incremental);
 
       return _receivedBytes.ToArray();
     }

@@ -1,6 +1,5 @@
 using System.Linq;
 using CyveZo.Ratatosk;
-using CyveZo.Ratatosk.Devices;
 using CyveZo.Ratatosk.Product;
 
 namespace CyveZo.Algorithm.Dooku1
@@ -22,12 +21,12 @@ namespace CyveZo.Algorithm.Dooku1
       var commandData = data.ToArray();
       var dspCommand = new DspCommand(commandId, false, commandData);
       dspSynchronizer.Update( dspCommand, true );
-      dspSynchronizer.Synchronize(channel);
+      dspSynchronizer.Synchronize(channel, SynchronizationType.Incremental);
 
       // A command with no data follows, ending the invocation on the device, as in the read path.
-      dspCommand = new DspCommand(commandId);
+      dspCommand = new DspCommand(commandId, false, new short[] { });
       dspSynchronizer.Update( dspCommand, true );
-      dspSynchronizer.Synchronize(channel);
+      dspSynchronizer.Synchronize(channel, SynchronizationType.Incremental);
     }
   }
 }

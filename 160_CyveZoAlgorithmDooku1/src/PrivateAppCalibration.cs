@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Data;
 using System.Linq;
 using CyveZo.Ratatosk;
+using CyveZo.Algorithm.Core;
 using CyveZo.Ratatosk.NvramLayout;
 using String = System.String;
 
@@ -159,7 +160,7 @@ namespace CyveZo.Algorithm.Dooku1
                 throw new ArgumentException(String.Format("The firmware only support a DeviceSpecificApplicationCalibration length of 64 words, current length is {0}", values.Length));
             }
 
-            MemoryBlock data = new MemoryBlock24(new MemorySpace("Xram24", PhysicalMemorySpaceInt.XRam24),0, values);
+            MemoryBlock data = new MemoryBlock24(new MemorySpace("Xram24", 3),0, values);
 
             // Chunks are cleared first so that the image holds only this block; AfterRead rejects
             // any count other than one chunk.

@@ -4,10 +4,13 @@
 using System.Runtime.CompilerServices;
 
 [assembly: TypeForwardedTo(typeof(CyveZo.Algorithm.Dooku1.AutoSteering))]
+[assembly: TypeForwardedTo(typeof(CyveZo.Algorithm.Dooku1.BleDirectReadHandler))]
+[assembly: TypeForwardedTo(typeof(CyveZo.Algorithm.Dooku1.BleDirectWriteHandler))]
 [assembly: TypeForwardedTo(typeof(CyveZo.Algorithm.Dooku1.CalibrationSetup))]
 [assembly: TypeForwardedTo(typeof(CyveZo.Algorithm.Dooku1.CodecSelectAddress))]
 [assembly: TypeForwardedTo(typeof(CyveZo.Algorithm.Dooku1.CorfigCollection))]
 [assembly: TypeForwardedTo(typeof(CyveZo.Algorithm.Dooku1.CustomCommandIDs))]
+[assembly: TypeForwardedTo(typeof(CyveZo.Algorithm.Dooku1.DfsInitialization))]
 [assembly: TypeForwardedTo(typeof(CyveZo.Algorithm.Dooku1.GainModel))]
 [assembly: TypeForwardedTo(typeof(CyveZo.Algorithm.Dooku1.HighFrequencyShifter))]
 [assembly: TypeForwardedTo(typeof(CyveZo.Algorithm.Dooku1.InputMode))]
@@ -20,6 +23,6 @@ using System.Runtime.CompilerServices;
 [assembly: TypeForwardedTo(typeof(CyveZo.Algorithm.Dooku1.ShapingFilterRecipe))]
 [assembly: TypeForwardedTo(typeof(CyveZo.Algorithm.Dooku1.Synchronization))]
 [assembly: TypeForwardedTo(typeof(CyveZo.Algorithm.Dooku1.TeleCoilModellerSettings))]
-[assembly: TypeForwardedTo(typeof(CyveZo.Algorithm.Dooku1.WarpGlobals))]
 [assembly: TypeForwardedTo(typeof(CyveZo.Algorithm.Dooku1.TinnitusSoundGenerator))]
+[assembly: TypeForwardedTo(typeof(CyveZo.Algorithm.Dooku1.WarpGlobals))]
 [assembly: TypeForwardedTo(typeof(CyveZo.Algorithm.Dooku1.WirelessFeatures))]
