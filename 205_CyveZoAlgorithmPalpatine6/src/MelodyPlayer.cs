@@ -140,7 +140,7 @@ namespace CyveZo.Algorithm.Palpatine6
 			var fmDone = Blackboard.Firmware.Variables["VX_fm_done"];
 			// The read asks for 2 bytes, which are joined into one short and stored in the
 			// VX_fm_done variable before it is compared.
-			var result = (byte[])Blackboard.Commands["BleDirectReadHandler.BleReadSymbols"].Invoke(channel, "DirectReadCommandId", (short)DirectReadCommandId.USER_REQUEST_FM_DONE, 2);
+			var result = (byte[])Blackboard.Commands["BleDirectReadHandler.BleReadSymbols"].Invoke(channel, "DirectReadCommandId", (short)CustomCommandIDs.DirectReadId.MelodyPlayerId, 2);
 			fmDone.Value = DirectReadConvert.CombineBytesToShort(result);
 
 			// The device reports ready only when the value is exactly 1; any other value counts as
@@ -476,16 +476,16 @@ namespace CyveZo.Algorithm.Palpatine6
 
 			//update DSP command to play the melody
 			var dspCommand = new DspCommand(melodyCommandId, false, data);
-			// A deep update replaces the pending command with this one holding just the melody id,
+			// The update replaces the pending command with this one holding just the melody id,
 			// and Synchronize then sends it on the given channel.
-			melodyCommandSynchronizer.Update(dspCommand, deep: true);
-			melodyCommandSynchronizer.Synchronize(channel);
+			melodyCommandSynchronizer.Update(dspCommand, true);
+			melodyCommandSynchronizer.Synchronize(channel, SynchronizationType.Incremental);
 
 			//update DSP command to stop playing the melody
 			data = new short[] { };
 			dspCommand = new DspCommand(melodyCommandId, false, data);
-			melodyCommandSynchronizer.Update(dspCommand, deep: true);
-			melodyCommandSynchronizer.Synchronize(channel);
+			melodyCommandSynchronizer.Update(dspCommand, true);
+			melodyCommandSynchronizer.Synchronize(channel, SynchronizationType.Incremental);
 		}
 	}
 }

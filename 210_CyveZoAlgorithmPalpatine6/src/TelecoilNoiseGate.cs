@@ -26,7 +26,7 @@ namespace CyveZo.Algorithm.Palpatine6
             VariableSymbol symbol = Blackboard.Firmware.Variables[NgSmoothPowerName];
             // The request size is in bytes, four per firmware word of the symbol.
             var dummyDataLength = 4 * symbol.WordCount;
-            var dummyData = (byte[])Blackboard.Commands["BleDirectReadHandler.BleReadSymbols"].Invoke(channel, "DirectReadCommandId", (short)DirectReadType.CyveZo, dummyDataLength );
+            var dummyData = (byte[])Blackboard.Commands["BleDirectReadHandler.BleReadSymbols"].Invoke(channel, "DirectReadCommandId", (short)CustomCommandIDs.DirectReadId.TelecoilNoiseGateId, dummyDataLength );
 			symbol.Value = DirectReadConvert.CombineShortsToInt(DirectReadConvert.CombineBytesToShort(dummyData, 2));
             // Reads the symbol as a signed 32-bit fixed-point fraction, dividing by 2^31 so the
             // result lies in [-1, 1); for example a raw value of 2^30 gives 0.5.
