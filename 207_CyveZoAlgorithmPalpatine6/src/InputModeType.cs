@@ -33,5 +33,11 @@ namespace CyveZo.Algorithm.Palpatine6
         ExternalStreamingMic1,
         DAITelecoil,
         DAITelecoilMic1,
+        // The modes the telecoil noise reduction names.
+        Audio,
+        UplinkMemory1,
+        UplinkMemory2,
+        Datalog,
+        Cros,
     }
 }

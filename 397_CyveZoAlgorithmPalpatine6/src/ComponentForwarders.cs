@@ -13,6 +13,7 @@ using System.Runtime.CompilerServices;
 [assembly: TypeForwardedTo(typeof(CyveZo.Algorithm.Palpatine6.Pnr))]
 [assembly: TypeForwardedTo(typeof(CyveZo.Algorithm.Palpatine6.Satisfy))]
 [assembly: TypeForwardedTo(typeof(CyveZo.Algorithm.Palpatine6.Synchronization))]
+[assembly: TypeForwardedTo(typeof(CyveZo.Algorithm.Palpatine6.TeleCoilNoiseReduction))]
 [assembly: TypeForwardedTo(typeof(CyveZo.Algorithm.Palpatine6.TelecoilNoiseGate))]
 [assembly: TypeForwardedTo(typeof(CyveZo.Algorithm.Palpatine6.Timer))]
 [assembly: TypeForwardedTo(typeof(CyveZo.Algorithm.Palpatine6.TimerEncoders))]
