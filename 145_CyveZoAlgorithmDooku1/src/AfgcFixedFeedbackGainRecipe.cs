@@ -33,7 +33,7 @@ namespace CyveZo.Algorithm.Dooku1
             // band.
             var fixedLoopGains = new Vector(afgcFrequencyBands.Length);
 
-            if (dfsInitData.Mode != DfsInitProp.DfsType.Disabled)
+            if (dfsInitData.Mode != DfsInitProp.DfsType.TypeEmpty)
             {
                 // 256 evenly spaced points from 0 to pi radians per sample; filter responses are
                 // sampled here and then interpolated at the band frequencies.

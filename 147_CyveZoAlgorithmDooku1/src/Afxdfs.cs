@@ -74,7 +74,7 @@ namespace CyveZo.Algorithm.Dooku1
             // The null test must come first because the later clauses dereference
             // dfsInitDataInUse.
             if (dfsInitDataInUse == null                                                            // Initialize signal modeler not done or mode is off
-                || dfsInitDataInUse.Mode == DfsInitProp.DfsType.Off                            // Not in init mode
+                || dfsInitDataInUse.Mode == DfsInitProp.DfsType.TypeEmpty                            // Not in init mode
                 || dfsInitDataInUse.Bandwidth != bandwidth                                      // Initialized with other bandwidth
                 || dfsInitDataInUse.CoefficientsA[0].ToFix24() == 0)                           // Initialized A filter is wrong
             {
@@ -87,7 +87,7 @@ namespace CyveZo.Algorithm.Dooku1
             var currentInputMode = DfsEnableMode.CheckInputMode(inputMode);
             // Any other input type, including Error, keeps the domain at Off only.
             if((currentInputMode == DfsEnableMode.InputType.Omni) || (currentInputMode == DfsEnableMode.InputType.Dual &&
-                        dfsInitDataInUse != null && dfsInitDataInUse.Mode == DfsInitProp.DfsType.Tc) || (currentInputMode == DfsEnableMode.InputType.Dual && afxdfsInitFree))
+                        dfsInitDataInUse != null && dfsInitDataInUse.Mode == DfsInitProp.DfsType.TypeOmniAndDual) || (currentInputMode == DfsEnableMode.InputType.Dual && afxdfsInitFree))
             {
                 dfsModeValues = array;
             }
@@ -104,7 +104,7 @@ namespace CyveZo.Algorithm.Dooku1
             string offValue = dfsModes.First().Name;
             string outInfo = desiredAfxdfs_Mode;
             if (dfsInitDataInUse == null                                       // Initialize signal modeler not done or mode is off
-                || dfsInitDataInUse.Mode == DfsInitProp.DfsType.Off            // Not in init mode
+                || dfsInitDataInUse.Mode == DfsInitProp.DfsType.TypeEmpty            // Not in init mode
                 || dfsInitDataInUse.Bandwidth != bandwidth                     // Initialized with other bandwidth
                 || dfsInitDataInUse.CoefficientsA[0].ToFix24() == 0)           // Initialized A filter is wrong
             {
@@ -170,7 +170,7 @@ namespace CyveZo.Algorithm.Dooku1
             DfsEnableMode.InputType currentInputMode = DfsEnableMode.CheckInputMode(inputMode);
             // An unrecognised input mode falls back to Omni, so the recipe becomes "On.Omni"
             // rather than carrying an error suffix.
-            if (currentInputMode == DfsEnableMode.InputType.Error)
+            if (currentInputMode == DfsEnableMode.InputType.None)
             {
                 currentInputMode = DfsEnableMode.InputType.Omni;
             }
@@ -270,8 +270,8 @@ namespace CyveZo.Algorithm.Dooku1
             var res = new ModeRegister
             {
                 Bit24 = true,
-                Round = RoundMode.RoundHalfEven,
-                Shift = dfsInitData.ScaleC < 1.5 ? ShiftMode.ShiftNone : ShiftMode.ShiftOneBitRightTo24Bit
+                Round = RoundMode.Normal,
+                Shift = dfsInitData.ScaleC < 1.5 ? ShiftMode.NoShift : ShiftMode.ShiftRightOnce
             };
 
             // Each entry is keyed by its firmware variable name, and the value formats (Int16,

@@ -78,7 +78,7 @@ namespace CyveZo.Algorithm.Dooku1
                     // Omni input accepts Omni or Tc calibration data.
                     case DfsEnableMode.InputType.Omni:
                         // FAS3223.2: 6.1.1 Reference Modes
-                        if (dfsInitDataInUse.Mode == DfsInitProp.DfsType.Omni || dfsInitDataInUse.Mode == DfsInitProp.DfsType.Tc)
+                        if (dfsInitDataInUse.Mode == DfsInitProp.DfsType.TypeOmni || dfsInitDataInUse.Mode == DfsInitProp.DfsType.TypeOmniAndDual)
                         {
                             if (dfsInitDataInUse.MaximumStableGainOmni == null) return;
                             maximumStableGainAfxMeasured = dfsInitDataInUse.MaximumStableGainOmni.Clone();
@@ -86,7 +86,7 @@ namespace CyveZo.Algorithm.Dooku1
                         break;
                     // Dual input accepts only Tc calibration data.
                     case DfsEnableMode.InputType.Dual:
-                        if (dfsInitDataInUse.Mode == DfsInitProp.DfsType.Tc)
+                        if (dfsInitDataInUse.Mode == DfsInitProp.DfsType.TypeOmniAndDual)
                         {
                             if (dfsInitDataInUse.MaximumStableGainDual == null) return;
                             // The curve is cloned so later edits do not alter the calibration

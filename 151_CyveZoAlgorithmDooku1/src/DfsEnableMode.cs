@@ -5,7 +5,9 @@ namespace CyveZo.Algorithm.Dooku1 {
 		public enum InputType {
 			None,
 			Omni,
-			Dual
+			Dual,
+			// The reference gain recipe Afgc names for an input mode of neither group.
+			Microphone
 		}
 
 		/// <summary>
@@ -14,28 +16,28 @@ namespace CyveZo.Algorithm.Dooku1 {
 		/// </summary>
 		private static InputType CheckInputMode(InputModeType mode) {
 			switch (mode) {
-			case InputModeType.FreeInput:
-			case InputModeType.FlipOmni:
-			case InputModeType.FrontOmni:
-			case InputModeType.RearOmni:
-			case InputModeType.SideOmni:
-			// The flip and back cardioid modes are grouped with the omni modes, not the dual ones.
-			case InputModeType.FlipCardioid:
-			case InputModeType.BackCardioid:
+			case InputModeType.Omni:
+			case InputModeType.TelecoilMic1:
+			case InputModeType.DAIMic1:
+			case InputModeType.PhoneEarToEarStreamingMic1:
+			case InputModeType.PhoneEarToEarStreamingTelecoilMic1:
+			case InputModeType.ExternalStreamingMic1:
+			case InputModeType.DAITelecoilMic1:
 				return InputType.Omni;
 
-			case InputModeType.OmniFreq:
-			case InputModeType.OmniStatic:
-			case InputModeType.OmniTurn:
-			case InputModeType.FrontCardioid:
-			case InputModeType.RearCardioid:
-			case InputModeType.FrontCardioidxx:
-			case InputModeType.RearCardioidxx:
-			case InputModeType.DirectionalFixed:
-			case InputModeType.DirectionalAdaptive:
-			case InputModeType.DirectionalMultiband:
-			case InputModeType.DirectionalSoftSwitch:
-			case InputModeType.DirectionalBinaural:
+			case InputModeType.AdaptiveDirectionality:
+			case InputModeType.AdaptiveDirectionalitySoftSwitching:
+			case InputModeType.Bass2Monitor:
+			case InputModeType.Bass2FocusHyperCardioid:
+			case InputModeType.Bass3Monitor:
+			case InputModeType.Bass3Focus:
+			case InputModeType.Bass4Monitor:
+			case InputModeType.Bass4Focus:
+			case InputModeType.Bass45Monitor:
+			case InputModeType.Bass45Focus:
+			case InputModeType.SpatialHearingLite:
+			case InputModeType.SpatialHearingLiteFocus:
+			case InputModeType.PinnaRestoration:
 				return InputType.Dual;
 
 			default:

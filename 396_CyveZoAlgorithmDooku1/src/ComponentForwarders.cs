@@ -3,6 +3,11 @@
 // components are built in several parts, so this assembly forwards each to the part that builds it.
 using System.Runtime.CompilerServices;
 
+[assembly: TypeForwardedTo(typeof(CyveZo.Algorithm.Dooku1.Afgc))]
+[assembly: TypeForwardedTo(typeof(CyveZo.Algorithm.Dooku1.AfgcFixedFeedbackGainRecipe))]
+[assembly: TypeForwardedTo(typeof(CyveZo.Algorithm.Dooku1.Afxdfs))]
+[assembly: TypeForwardedTo(typeof(CyveZo.Algorithm.Dooku1.AfxdfsCoefficientsRecipe))]
+[assembly: TypeForwardedTo(typeof(CyveZo.Algorithm.Dooku1.AfxdfsMaximumStableGain))]
 [assembly: TypeForwardedTo(typeof(CyveZo.Algorithm.Dooku1.AutoSteering))]
 [assembly: TypeForwardedTo(typeof(CyveZo.Algorithm.Dooku1.BleDirectReadHandler))]
 [assembly: TypeForwardedTo(typeof(CyveZo.Algorithm.Dooku1.BleDirectWriteHandler))]
@@ -10,6 +15,7 @@ using System.Runtime.CompilerServices;
 [assembly: TypeForwardedTo(typeof(CyveZo.Algorithm.Dooku1.CodecSelectAddress))]
 [assembly: TypeForwardedTo(typeof(CyveZo.Algorithm.Dooku1.CorfigCollection))]
 [assembly: TypeForwardedTo(typeof(CyveZo.Algorithm.Dooku1.CustomCommandIDs))]
+[assembly: TypeForwardedTo(typeof(CyveZo.Algorithm.Dooku1.DfsInitDataRuntime))]
 [assembly: TypeForwardedTo(typeof(CyveZo.Algorithm.Dooku1.DfsInitialization))]
 [assembly: TypeForwardedTo(typeof(CyveZo.Algorithm.Dooku1.GainModel))]
 [assembly: TypeForwardedTo(typeof(CyveZo.Algorithm.Dooku1.HighFrequencyShifter))]
