@@ -16,11 +16,11 @@ namespace CyveZo.Algorithm.Palpatine6
             // Both methods parse the same string the same way, so their results stay consistent
             // for a given input.
             var mode = InputModeTypeConverter.ConvertToInputMode(inputMode);
-            if (mode == InputModeType.SoftSwitching)
+            if (mode == InputModeType.AdaptiveDirectionalitySoftSwitching)
             {
                 autoSteering_Mode = "SoftSwitching";
             }
-            else if (mode == InputModeType.MonitorSingle)
+            else if (mode == InputModeType.Bass3Monitor)
             {
                 autoSteering_Mode = "BASS3Monitor";
             }
@@ -28,7 +28,7 @@ namespace CyveZo.Algorithm.Palpatine6
             {
                 autoSteering_Mode = "BASS3Focus";
             }
-            else if (mode == InputModeType.MonitorSingleGap)
+            else if (mode == InputModeType.Bass2Monitor)
             {
                 autoSteering_Mode = "BASS2Monitor";
             }
@@ -36,7 +36,7 @@ namespace CyveZo.Algorithm.Palpatine6
             {
                 autoSteering_Mode = "BASS2FocusHyperCardioid";
             }
-            else if (mode == InputModeType.MonitorEssential)
+            else if (mode == InputModeType.Bass4Monitor)
             {
                 autoSteering_Mode = "BASS4Monitor";
             }
@@ -44,7 +44,7 @@ namespace CyveZo.Algorithm.Palpatine6
             {
                 autoSteering_Mode = "BASS4Focus";
             }
-            else if (mode == InputModeType.MonitorEssentialGap)
+            else if (mode == InputModeType.Bass45Monitor)
             {
                 autoSteering_Mode = "BASS45Monitor";
             }
@@ -52,7 +52,7 @@ namespace CyveZo.Algorithm.Palpatine6
             {
                 autoSteering_Mode = "BASS45Focus";
             }
-            else if (mode == InputModeType.MyWind)
+            else if (mode == InputModeType.SpatialHearingLite)
             {
                 autoSteering_Mode = "SpatialHearingLite";
             }
@@ -70,11 +70,11 @@ namespace CyveZo.Algorithm.Palpatine6
         public static void ChangeBilateralCompressionMode(string inputMode, out bool bilateralCompression_Enable)
         {
             var mode = InputModeTypeConverter.ConvertToInputMode(inputMode);
-            if (mode == InputModeType.MonitorEssential
+            if (mode == InputModeType.Bass4Monitor
                 || mode == InputModeType.Bass4Focus
-                || mode == InputModeType.MonitorEssentialGap
+                || mode == InputModeType.Bass45Monitor
                 || mode == InputModeType.Bass45Focus
-                || mode == InputModeType.MyWind)
+                || mode == InputModeType.SpatialHearingLite)
             {
                 bilateralCompression_Enable = true;
             }

@@ -3,6 +3,7 @@
 // components are built in several parts, so this assembly forwards each to the part that builds it.
 using System.Runtime.CompilerServices;
 
+[assembly: TypeForwardedTo(typeof(CyveZo.Algorithm.Palpatine6.AutoSteering))]
 [assembly: TypeForwardedTo(typeof(CyveZo.Algorithm.Palpatine6.BleDirectReadHandler))]
 [assembly: TypeForwardedTo(typeof(CyveZo.Algorithm.Palpatine6.CalibrationSetup))]
 [assembly: TypeForwardedTo(typeof(CyveZo.Algorithm.Palpatine6.CorfigCollection))]
