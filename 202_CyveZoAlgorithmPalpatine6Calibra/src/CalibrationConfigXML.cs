@@ -7,7 +7,6 @@ using System.IO;
 using CyveZo.Ratatosk.Product;
 using CyveZo.Ratatosk.Communication;
 using CyveZo.Ratatosk;
-using CyveZo.Ratatosk.Analysis;
 
 namespace CyveZo.Algorithm.Palpatine6.Calibration
 {

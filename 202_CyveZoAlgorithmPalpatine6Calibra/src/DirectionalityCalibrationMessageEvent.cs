@@ -1,4 +1,3 @@
-using CyveZo.Ratatosk.Document;
 
 namespace CyveZo.Algorithm.Palpatine6.Calibration
 {
