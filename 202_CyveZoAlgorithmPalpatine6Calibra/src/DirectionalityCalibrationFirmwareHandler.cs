@@ -5,7 +5,6 @@ using System.Reflection;
 using System.Collections;
 
 using CyveZo.Ratatosk;
-using CyveZo.Ratatosk.Analysis;
 using CyveZo.Ratatosk.Communication;
 using CyveZo.Ratatosk.Product;
 using CyveZo.Algorithm.Core;
@@ -86,7 +85,7 @@ namespace CyveZo.Algorithm.Palpatine6.Calibration
             {
                 try
                 {
-                    channel.Boot(BootType.Hearing);
+                    channel.Boot(BootType.Normal);
                 }
                 catch (Exception exception)
                 {
