@@ -56,7 +56,7 @@ namespace CyveZo.Ratatosk
         /// <summary>
         /// Reads a property of any visibility, also one declared on a base type.
         /// </summary>
-        public static T GetProperty<T>(object instance, string propertyName)
+        public static T GetProperty<T>(this object instance, string propertyName)
         {
             if (instance == null) throw new ArgumentNullException(nameof(instance));
 
@@ -75,7 +75,7 @@ namespace CyveZo.Ratatosk
         /// Sets a property of any visibility, also one with a private setter declared on a base
         /// type.
         /// </summary>
-        public static void SetProperty(object instance, string propertyName, object value)
+        public static void SetProperty(this object instance, string propertyName, object value)
         {
             if (instance == null) throw new ArgumentNullException(nameof(instance));
 

@@ -73,6 +73,38 @@ namespace CyveZo.Ratatosk.Product
 
         public HearingInstrumentProgramCollection Programs { get; private set; }
 
+        /// <summary>
+        /// The programs stored in the instrument's normal presets.
+        /// </summary>
+        public IEnumerable<HearingInstrumentProgram> ProgramsForPreset
+        {
+            get { return Programs.GetProgramsOfPresetType(PresetType.NormalPreset); }
+        }
+
+        /// <summary>
+        /// The programs stored in the instrument's automatic presets.
+        /// </summary>
+        public IEnumerable<HearingInstrumentProgram> AutoPrograms
+        {
+            get { return Programs.GetProgramsOfPresetType(PresetType.AutoPreset); }
+        }
+
+        /// <summary>
+        /// The program types the instrument can create programs of.
+        /// </summary>
+        public IEnumerable<ProgramType> SupportedProgramTypes
+        {
+            get { return Programs.PossiblePrograms.Select(p => p.ProgramType).Distinct(); }
+        }
+
+        /// <summary>
+        /// The instrument's id in the configuration store, the context its layout items' custom data is saved under.
+        /// </summary>
+        public Guid GetId()
+        {
+            return SqlDataPopulator.GetIdForItem(this);
+        }
+
         public HearingInstrumentMode Mode { get; set; }
 
         /// <summary>

@@ -50,5 +50,10 @@ namespace CyveZo.Ratatosk.Product
         /// A program started from one of the presets stored on the instrument
         /// </summary>
         Preset = 6,
+
+        /// <summary>
+        /// Marks an instrument whose feature data is built from each of its possible programs
+        /// </summary>
+        FeatureDataBuilding = 7,
     };
 }

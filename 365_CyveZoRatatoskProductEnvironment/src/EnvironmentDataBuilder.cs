@@ -91,7 +91,7 @@ namespace CyveZo.Ratatosk.Product.Environment {
 			// Stored statically for FormatEntry, which formats the data for this processor.
 			procType = hi.StorageLayout.Platform.ProcessorType;
 
-			using (var program = hi.Programs.CreateProgram(ProgramType.Normal))
+			using (var program = hi.Programs.CreateProgram(ProgramType.SoundProcessing))
 			{
 				var envProgramHandler = program.BlackboardComponents.FirstOrDefault(bc => bc is EnvironmentProgramHandler) as EnvironmentProgramHandler;
 				var synch = program.BlackboardComponents.FirstOrDefault(bc => bc is BlackboardSynchronizer<DspCommand, ReadOnlyCollection<DspCommand>>) as BlackboardSynchronizer<DspCommand, ReadOnlyCollection<DspCommand>>;
@@ -156,7 +156,7 @@ namespace CyveZo.Ratatosk.Product.Environment {
 			}
 
 			// Only commands that were updated are formatted.
-			var data = new List<byte>(new PresetFormatter(255, procType).Format(SynchronizationType.OnlyUpdated, dspSync));
+			var data = new List<byte>(new PresetFormatter(255, procType).Format(SynchronizationType.Incremental, dspSync));
 			return new EnvironmentDataEntry {
 				Id = id,
 				Offset = offset,

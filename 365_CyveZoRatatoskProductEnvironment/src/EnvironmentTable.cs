@@ -41,6 +41,14 @@ namespace CyveZo.Ratatosk.Product.Environment
 
         public short DataCrc { get; set; }
 
+        /// <summary>
+        /// The CRC of the item's current data, compared with <see cref="DataCrc"/> to tell whether the data was built.
+        /// </summary>
+        public short Crc
+        {
+            get { return CalculateCrc(RawData); }
+        }
+
         public EnvironmentTable()
             : base("EnvironmentTable", 0, 44)
         {

@@ -88,7 +88,7 @@ namespace CyveZo.Ratatosk.Product.Specialized
                 // per supported program type.
                 if(hi.Programs.PossiblePrograms.Any(t => t.ProgramType == ProgramType.FeatureDataBuilding))
                 {
-                    foreach(var program in hi.Programs.PossiblePrograms.Where(t => t.ProgramType != ProgramType.NotSet))
+                    foreach(var program in hi.Programs.PossiblePrograms.Where(t => t.ProgramType != ProgramType.Unknown))
                     {
                         // Programs without a FirmwareVariableSynchronizer are skipped here,
                         // because BuildFeatureData would throw for them.

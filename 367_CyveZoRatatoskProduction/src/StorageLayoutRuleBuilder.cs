@@ -180,7 +180,7 @@ namespace CyveZo.Ratatosk.Production
                         // New items are created from the Type attribute by name, and their
                         // StartAddress comes from the XML. StorageLayout is assigned after Add,
                         // through reflection.
-                        item = Configuration.Configuration.CreateInstance<LayoutItem>(candidate.TypeName, "DisplayName", candidate.DisplayName);
+                        item = Configuration.CreateInstance<LayoutItem>(candidate.TypeName, "DisplayName", candidate.DisplayName);
                         item.StartAddress = startAddress;
 
                         layout.Add(item);

@@ -561,7 +561,7 @@ namespace CyveZo.Ratatosk.Production
                 {
                     prevBlockMemSpace = block.MemorySpace;
                     SetBootIndicators(storageLayout, channel, false);
-                    channel.Boot(BootType.MainApp);
+                    channel.Boot(BootType.Normal);
                     channel.DetectPlatform();
                 }
 

@@ -609,6 +609,17 @@ namespace CyveZo.Ratatosk.NvramLayout
         }
 
         /// <summary>
+        /// Saves the item's own properties for the given context (e.g. a hearing instrument id), under the item's display name.
+        /// </summary>
+        /// <typeparam name="T">The context type</typeparam>
+        /// <param name="contextId">Context identifier.</param>
+        public void SaveConfigurableProperties<T>(Guid contextId)
+        {
+            Configuration.SetCustomData<T, LayoutItem>(this, contextId, DisplayName,
+                GetCustomData().Where(p => p.Value != null).Select(p => new KeyValuePair<string, string>(p.Key, ValueSerializer.CreateSerializer(p.Value.GetType()).Serialize(p.Value))));
+        }
+
+        /// <summary>
         /// Sets the item's own properties from values.
         /// </summary>
         public virtual void SetCustomData(IEnumerable<KeyValuePair<string, object>> pairs)

@@ -14,7 +14,7 @@ namespace CyveZo.Ratatosk.NvramLayout
         /// </summary>
         /// <param name="item">The layout item to examine.</param>
         /// <param name="channel">The channel to examine.</param>
-        public static bool IsItemInWriteProtectedArea(LayoutItem item, Channel channel)
+        public static bool IsItemInWriteProtectedArea(this LayoutItem item, Channel channel)
         {
             if (channel == null)
             {
