@@ -74,6 +74,11 @@ namespace CyveZo.Ratatosk.Product
         public HearingInstrumentProgramCollection Programs { get; private set; }
 
         /// <summary>
+        /// Shares the properties, commands and calibration of the instrument's programs' blackboards.
+        /// </summary>
+        internal BlackboardsController Controller { get; } = new BlackboardsController();
+
+        /// <summary>
         /// The programs stored in the instrument's normal presets.
         /// </summary>
         public IEnumerable<HearingInstrumentProgram> ProgramsForPreset

@@ -73,12 +73,22 @@ namespace CyveZo.Ratatosk.Product
             if (!programs.Contains(program))
             {
                 programs.Add(program);
+                if (program.Blackboard != null) HearingInstrument.Controller.AddBlackboard(program.Blackboard);
             }
         }
 
         internal bool RemoveProgramInternal(HearingInstrumentProgram program)
         {
-            return programs.Remove(program);
+            if (!programs.Remove(program))
+            {
+                return false;
+            }
+            // A disposed program's blackboard has already left the controller.
+            if (program.Blackboard?.BlackboardsController == HearingInstrument.Controller)
+            {
+                HearingInstrument.Controller.RemoveBlackboard(program.Blackboard);
+            }
+            return true;
         }
 
         /// <summary>
