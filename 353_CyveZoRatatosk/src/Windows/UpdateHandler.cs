@@ -372,31 +372,29 @@ namespace CyveZo.Ratatosk.Windows
         /// <param name="reset">The requested ResetType.</param>
         public void PerformResetOperation(ResetOperation reset)
         {
-            // The AndBack cases run the matching pair in order. Nothing, and any value not listed,
-            // leave the device as it is.
+            // ToBootLoader and Normal run the matching pair in order. Any value not listed leaves
+            // the device as it is.
             switch (reset)
             {
-                case ResetOperation.ToBootloader:
+                case ResetOperation.ToBootLoaderPreamble:
                     ToBootLoaderPreamble();
                     break;
-                case ResetOperation.FromBootloader:
+                case ResetOperation.ToBootLoaderPostamble:
                     ToBootLoaderPostamble();
                     break;
-                case ResetOperation.ToApplication:
+                case ResetOperation.NormalPreamble:
                     NormalPreamble();
                     break;
-                case ResetOperation.FromApplication:
+                case ResetOperation.NormalPostamble:
                     NormalPostamble();
                     break;
-                case ResetOperation.ToBootloaderAndBack:
+                case ResetOperation.ToBootLoader:
                     ToBootLoaderPreamble();
                     ToBootLoaderPostamble();
                     break;
-                case ResetOperation.ToApplicationAndBack:
+                case ResetOperation.Normal:
                     NormalPreamble();
                     NormalPostamble();
-                    break;
-                case ResetOperation.Nothing:
                     break;
             }
         }
