@@ -4,6 +4,7 @@ using System.Linq;
 using MathNet.Numerics.LinearAlgebra;
 using CyveZo.Ratatosk;
 using CyveZo.Ratatosk.Numeric;
+using CyveZo.Velvanex.Numeric;
 using CyveZo.Ratatosk.Product;
 
 namespace CyveZo.Algorithm.Dooku3

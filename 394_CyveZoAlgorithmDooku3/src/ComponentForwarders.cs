@@ -16,4 +16,5 @@ using System.Runtime.CompilerServices;
 [assembly: TypeForwardedTo(typeof(CyveZo.Algorithm.Dooku3.Pnr1))]
 [assembly: TypeForwardedTo(typeof(CyveZo.Algorithm.Dooku3.Synchronization))]
 [assembly: TypeForwardedTo(typeof(CyveZo.Algorithm.Dooku3.TeleCoilModellerSettings))]
+[assembly: TypeForwardedTo(typeof(CyveZo.Algorithm.Dooku3.WarpGlobals))]
 [assembly: TypeForwardedTo(typeof(CyveZo.Algorithm.Dooku3.WirelessFeatures))]

@@ -298,5 +298,7 @@ namespace MathNet.Numerics.LinearAlgebra
                     return new Vector(xi.Select(t => t <= xs[0] ? ys[0] : t >= xs[xs.Length - 1] ? ys[ys.Length - 1] : linear.Interpolate(t)).ToArray());
             }
         }
+
+        public static Vector valcat(IVector<double> first, double last) => valcat(first, new Vector(1, last));
     }
 }

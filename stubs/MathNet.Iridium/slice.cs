@@ -38,5 +38,8 @@ namespace MathNet.Numerics.LinearAlgebra
 
         public IEnumerator<int> GetEnumerator() => ((IEnumerable<int>)Indexes()).GetEnumerator();
         IEnumerator IEnumerable.GetEnumerator() => GetEnumerator();
+
+        /// <summary>The run of count indexes from start, step 1.</summary>
+        public static slice init(int start, int count) => new slice(start, count, 1);
     }
 }
