@@ -4,6 +4,7 @@ using System.Linq;
 using System.Text;
 using MathNet.Numerics;
 using MathNet.Numerics.LinearAlgebra;
+using Complex = System.Numerics.Complex;
 
 using CyveZo.Algorithm.Core;
 
@@ -599,7 +600,7 @@ namespace CyveZo.Algorithm.Dooku2
                 uiFDerror[9] = true;                        // Test failed - Magnitude outside tolerance
             }
 
-            return uiFDmag;
+            return (double[])uiFDmag;
         }
         #endregion
 

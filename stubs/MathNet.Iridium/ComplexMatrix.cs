@@ -6,7 +6,7 @@ using System.Linq;
 namespace MathNet.Numerics.LinearAlgebra
 {
     [Serializable]
-    public class ComplexMatrix
+    public partial class ComplexMatrix
     {
         private readonly Matrix<System.Numerics.Complex> _data;
 

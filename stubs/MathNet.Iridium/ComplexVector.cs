@@ -8,7 +8,7 @@ using System.Linq;
 namespace MathNet.Numerics.LinearAlgebra
 {
     [Serializable]
-    public class ComplexVector : IVector<System.Numerics.Complex>
+    public partial class ComplexVector : IVector<System.Numerics.Complex>
     {
         private readonly Vector<System.Numerics.Complex> _data;
 

@@ -10,7 +10,7 @@ namespace MathNet.Numerics.LinearAlgebra
         Pchip
     }
 
-    public static class Matlab
+    public static partial class Matlab
     {
         internal static string[] SplitElements(string text) =>
             text.Replace('[', ' ').Replace(']', ' ').Split(new[] { ' ', ',', ';', '\t' }, StringSplitOptions.RemoveEmptyEntries);

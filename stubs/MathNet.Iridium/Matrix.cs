@@ -6,7 +6,7 @@ using System.Linq;
 namespace MathNet.Numerics.LinearAlgebra
 {
     [Serializable]
-    public class Matrix
+    public partial class Matrix
     {
         private readonly Matrix<double> _data;
 

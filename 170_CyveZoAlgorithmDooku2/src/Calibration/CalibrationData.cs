@@ -23,7 +23,7 @@ namespace CyveZo.Algorithm.Dooku2.Calibration
             _bitshift = appFirmwareVariableSymbols.GetBitShiftAll(channel);
             // Rounds is at least 1, so ScaleData never divides by zero. A zero or negative count
             // from the device becomes 1.
-            _rounds = System.Math.Max(appFirmwareVariableSymbols.GetRounds(channel), 1);
+            _rounds = System.Math.Max(appFirmwareVariableSymbols.GetRounds(channel), (short)1);
             _fconjf = appFirmwareVariableSymbols.GetDirFiltersState(channel);
             _rconjr = appFirmwareVariableSymbols.GetMagState(channel);
             _refconjr = appFirmwareVariableSymbols.GetRepState(channel);

@@ -1,0 +1,17 @@
+using System;
+
+namespace CyveZo.Algorithm.Dooku2.Calibration
+{
+    /// <summary>
+    /// Raised when directional microphone calibration fails; Code tells which failure occurred
+    /// (zero when none was given).
+    /// </summary>
+    public class DirectionalityCalibrationException : Exception
+    {
+        public DirectionalityCalibrationException(string message) : base(message) { }
+        public DirectionalityCalibrationException(string message, DirectionalityCalibrationStatusCode code) : base(message) { Code = code; }
+        public DirectionalityCalibrationException(string message, Exception innerException) : base(message, innerException) { }
+
+        public DirectionalityCalibrationStatusCode Code { get; }
+    }
+}
