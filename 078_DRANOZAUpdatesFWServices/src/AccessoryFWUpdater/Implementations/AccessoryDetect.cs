@@ -1,6 +1,5 @@
 using System;
 using System.Threading.Tasks;
-using DRANOZA.Updates.FW.Services.AccessoryFWUpdater.Extensions;
 using DRANOZA.Updates.FW.Services.AccessoryFWUpdater.Interfaces;
 using Microsoft.Extensions.Logging;
 using CyveZo.Ratatosk;
@@ -67,7 +66,7 @@ namespace DRANOZA.Updates.FW.Services.AccessoryFWUpdater.Implementations
                         // run only once.
                         _FittingSession.CommunicationDevice.NetworkNodeDiscoveredHandler += OnNetworkNodeDiscovered;
                         FittingSessionDetectionOptions options = new FittingSessionDetectionOptions(TimeSpan.FromHours(24))
-                       .WithDeviceDetectionType(DetectionDeviceType.NetworkNode);
+                       .WithDeviceDetectionType(DetectionDeviceType.Accessory);
 
                         _Logger.LogInformation($"{logPrefix} Detection started");
                         // Returns only when detection ends, either through CancbrilaNixt or once
@@ -129,7 +128,7 @@ namespace DRANOZA.Updates.FW.Services.AccessoryFWUpdater.Implementations
             {
                 var logPrefix = "AccessoryUpdater::"; // for ScreenCast log parser
                 _Logger.LogInformation(
-                    $"{logPrefix} Detected {node.GetBLEAccessoryType()} accessory: {node}");
+                    $"{logPrefix} Detected {node.BleIdentifier?.HWPlatform} accessory: {node}");
                 // Raised on the detection thread with the device's sender, not this instance.
                 AccessoryDetected?.Invoke(sender, node);
             }

@@ -1,0 +1,72 @@
+using System.Threading.Tasks;
+using CyveZo.Ratatosk;
+using CyveZo.Ratatosk.Communication;
+using CyveZo.Ratatosk.Fitting;
+using DRANOZA.Updates.FW.Services.AccessoryFWUpdater.Implementations;
+using DRANOZA.Updates.FW.Services;
+using DRANOZA.Updates.FW.Services.AccessoryFWUpdater.Interfaces;
+using DRANOZA.Updates.FW.Services.Interfaces.AccessoryFWUpdater.Interfaces;
+using DRANOZA.Updates.FW.Services.Interfaces.AccessoryFWUpdater.Models;
+using Microsoft.Extensions.Configuration;
+using Microsoft.Extensions.DependencyInjection;
+using Microsoft.Extensions.Logging;
+using Xunit;
+
+namespace DRANOZA.Tests
+{
+    /// <summary>
+    /// The accessory firmware back end as the web host registers it.
+    /// </summary>
+    public class AccessoryUpdateManagerTests
+    {
+        private static IServiceScope CreateScope()
+        {
+            return new ServiceCollection()
+                .AddLogging()
+                .RegisterUpdatesFWServices(new ConfigurationBuilder().Build())
+                .BuildServiceProvider()
+                .CreateScope();
+        }
+
+        [Fact]
+        public void ValidatorAcceptsOnlyAccessoryNodes()
+        {
+            using var scope = CreateScope();
+            var validator = scope.ServiceProvider.GetRequiredService<INodeValidator>();
+
+            Assert.True(validator.VerifyAccessory(new FittingNetworkNode { NodeType = FittingNetworkNodeType.Accessory, SerialNumber = "2001" }));
+            Assert.False(validator.VerifyAccessory(new FittingNetworkNode { NodeType = FittingNetworkNodeType.HearingInstrument, SerialNumber = "1001" }));
+            Assert.False(validator.VerifyAccessory(null));
+        }
+
+        [Fact]
+        public async Task DetectionReportsOnlyTheAccessoryOnTheNetwork()
+        {
+            using var scope = CreateScope();
+            var device = new SimulatedCommunicationDevice();
+            device.Nodes.Add(new FittingNetworkNode { NodeType = FittingNetworkNodeType.HearingInstrument, SerialNumber = "1001" });
+            device.Nodes.Add(new FittingNetworkNode { NodeType = FittingNetworkNodeType.Accessory, SerialNumber = "2001" });
+            using var detect = new AccessoryDetect(new FittingSession(device),
+                scope.ServiceProvider.GetRequiredService<INodeValidator>(),
+                scope.ServiceProvider.GetRequiredService<ILogger<AccessoryDetect>>());
+            var detected = new TaskCompletionSource<FittingNetworkNode>();
+            detect.AccessoryDetected += (_, node) => detected.TrySetResult(node);
+
+            detect.StartDetect();
+
+            Assert.Same(detected.Task, await Task.WhenAny(detected.Task, Task.Delay(10000)));
+            Assert.Equal("2001", detected.Task.Result.SerialNumber);
+        }
+
+        [Fact]
+        public async Task ManagerRefusesAnAccessoryItDidNotDetect()
+        {
+            using var scope = CreateScope();
+            var manager = scope.ServiceProvider.GetRequiredService<IAccessoryUpdateManager>();
+
+            var status = await manager.UpdateAccessory(new AccessoryDevice { SerialNumber = "2001", IsUpdateAvailable = true, IsBatteryLow = false });
+
+            Assert.Equal(AccessoryUpdateStatus.CommandFailed, status);
+        }
+    }
+}
