@@ -12,6 +12,10 @@ using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Extensions.Logging;
 using Xunit;
 
+// Ratatosk runs every fitting session's detection on one scheduler, so tests that detect
+// must not run side by side.
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
 namespace DRANOZA.Tests
 {
     /// <summary>

@@ -128,7 +128,7 @@ namespace DRANOZA.Updates.FW.Services.AccessoryFWUpdater
                 {
                     AccessoryNode = node,
                     SerialNumber = node.SerialNumber,
-                    CurrentVersion = node.FittingBlockVersion,
+                    CurrentVersion = node.BleIdentifier?.CreateVersion(),
                     IsBatteryLow = node.BatteryLevel.HasValue ? node.BatteryLevel < Constants.BatteryLowThreshold : null,
                 };
                 if (_AccessoryUpdate != null)
