@@ -13,8 +13,7 @@ namespace DRANOZA.Updates.FW.Services.AccessoryFWUpdater
         public bool VerifyAccessory(FittingNetworkNode accessoryNode)
         {
             return accessoryNode != null
-                && accessoryNode.NodeType == FittingNetworkNodeType.Accessory
-                && !string.IsNullOrEmpty(accessoryNode.SerialNumber);
+                && accessoryNode.NodeType == FittingNetworkNodeType.Accessory;
         }
 
         public void Dispose()
