@@ -4,7 +4,7 @@ namespace CyveZo.Algorithm.Dooku2
     using MathNet.Numerics.LinearAlgebra;
     using MathNet.Numerics.Transformations;
     using CyveZo.Algorithm.Core;
-    using CyveZo.Algorithm.Initialization;
+    using CyveZo.Algorithm.Dooku3;
     using CyveZo.Ratatosk;
     using CyveZo.Ratatosk.Numeric;
     using CyveZo.Ratatosk.Product;
@@ -504,7 +504,7 @@ namespace CyveZo.Algorithm.Dooku2
         [PropertyTransformation]
         public static void TransformFrequencyLoweringModes(string desiredFreqLow_Level, string inputMode, int bandwidth, out string actualFreqLow_Level)
         {
-            var mode = inputMode.ConvertToInputMode();
+            var mode = InputModeTypeConverter.ConvertToInputMode(inputMode);
             // Frequency lowering is forced Off unless the input mode allows it and the bandwidth
             // is exactly 10000.
             actualFreqLow_Level = InputModeSetups.GetDfsInitFreeEnable(mode) && bandwidth == AllowedBandwidth ? desiredFreqLow_Level : "Off";            
@@ -1125,7 +1125,7 @@ namespace CyveZo.Algorithm.Dooku2
             
             // Outside the allowed input mode or bandwidth, only the first allowed value, "Off", is
             // offered.
-            return InputModeSetups.GetDfsInitFreeEnable(inputMode.ConvertToInputMode()) && bandwidth == AllowedBandwidth ? allowedVal : new string[] { allowedVal.First() };
+            return InputModeSetups.GetDfsInitFreeEnable(InputModeTypeConverter.ConvertToInputMode(inputMode)) && bandwidth == AllowedBandwidth ? allowedVal : new string[] { allowedVal.First() };
         }
 
         #endregion
@@ -1296,7 +1296,7 @@ namespace CyveZo.Algorithm.Dooku2
             for (int k = 0; k < fftlength; k++)
             {
                 ComplexVector data = dataMat.GetRowVector(k);
-                fft.TransformForward((Complex[])data);
+                fft.TransformForward((System.Numerics.Complex[])data);
                 fftsmtx.SetRowVector((data.Real()) / fftlength, k);
             }
 

@@ -54,6 +54,10 @@ namespace CyveZo.Algorithm.Dooku3
             return Tuple.Create(fullOnGainInput, fullOnGainOutput);
         }
 
+        /// <summary>The same guards for a Dooku2 gain curve configuration, whose power bands are listed alike.</summary>
+        public static Tuple<short[], short[]> CalculateFullOnGainGuardCompression(Dooku2.GainCurveConfigurationType gainCurveConfiguration, int[] gainHandleFrequencies, IList<int> bandCenterFrequencies, double[] maximumSoftGain, double[] maximumLoudGain) =>
+            CalculateFullOnGainGuardCompression((GainCurveConfigurationType)gainCurveConfiguration, gainHandleFrequencies, bandCenterFrequencies, maximumSoftGain, maximumLoudGain);
+
         // Pack an array of int values in range -31 and +32 with step 1 into an array of short values
         public static short[] PackSystemCalibration(int[] systemCalibrationValues)
         {

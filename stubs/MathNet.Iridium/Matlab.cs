@@ -7,6 +7,7 @@ namespace MathNet.Numerics.LinearAlgebra
     public enum Interp1Type
     {
         nearest_linear,
+        Linear,
         Pchip
     }
 
@@ -292,6 +293,8 @@ namespace MathNet.Numerics.LinearAlgebra
                 case Interp1Type.Pchip:
                     var pchip = Interpolation.CubicSpline.InterpolatePchipSorted(xs, ys);
                     return new Vector(xi.Select(pchip.Interpolate).ToArray());
+                case Interp1Type.Linear:
+                    return new Vector(xi.Select(Interpolation.LinearSpline.InterpolateSorted(xs, ys).Interpolate).ToArray());
                 default:
                     // Linear inside x, the nearest end value outside it.
                     var linear = Interpolation.LinearSpline.InterpolateSorted(xs, ys);

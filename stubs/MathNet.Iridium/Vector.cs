@@ -17,7 +17,7 @@ namespace MathNet.Numerics.LinearAlgebra
     }
 
     [Serializable]
-    public class Vector : IVector<double>, IList<double>
+    public partial class Vector : IVector<double>, IList<double>
     {
         private Vector<double> _data;
 
