@@ -130,7 +130,7 @@ namespace Ratatosk.Platforms.Tests
             Spi[at] = (byte)value; Spi[at + 1] = (byte)(value >> 8);
         }
 
-        private sealed class NoEnumerator : CommunicationDeviceEnumerator
+        internal sealed class NoEnumerator : CommunicationDeviceEnumerator
         {
             public override void EnumerateDevices() { }
         }

@@ -25,7 +25,7 @@ namespace Ratatosk.Platforms.Tests
             {
                 RatatoskConfiguration.RegisterSettings("CyveZo.Ratatosk.Communication", new[]
                 {
-                    ("RatatoskCommunicationAssemblies", "CyveZo.Ratatosk.Coyote6Platform,CyveZo.Ratatosk.I2CCoyote4NvramStrategy4103,Ratatosk.Platforms.Tests")
+                    ("RatatoskCommunicationAssemblies", "CyveZo.Ratatosk.Coyote6Platform,CyveZo.Ratatosk.BleRamStrategy,CyveZo.Ratatosk.I2CCoyote4NvramStrategy4103,Ratatosk.Platforms.Tests")
                 });
             }
         }
