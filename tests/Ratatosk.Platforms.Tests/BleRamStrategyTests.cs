@@ -24,18 +24,37 @@ namespace Ratatosk.Platforms.Tests
             channel.Read("Pram", 0x10, read);
 
             Assert.Equal(words, read);
-            Assert.Equal(new byte[] { 0x44, 0x33, 0x22, 0x11 }, instrument.Pram[0x40..0x44]);
-            Assert.Equal(new byte[] { 0x88, 0x77, 0x66, 0x55 }, instrument.Pram[0x54..0x58]);
+            Assert.Equal(new byte[] { 0x44, 0x33, 0x22, 0x11 }, instrument.Memory[SpaceMarker.Pram][0x40..0x44]);
+            Assert.Equal(new byte[] { 0x88, 0x77, 0x66, 0x55 }, instrument.Memory[SpaceMarker.Pram][0x54..0x58]);
             Assert.Equal(new[] { 0x10, 0x14 }, instrument.WriteAddresses);
+        }
+
+        [Fact]
+        public void NvramWriteAcrossAPageContinuesAtTheNextPage()
+        {
+            var instrument = new LolaInstrument();
+            using var channel = Channel.CreateChannel(instrument, Side.Left);
+            channel.Platform = new Coyote5Platform();
+
+            var data = new byte[] { 1, 2, 3, 4, 5, 6, 7, 8, 9, 10 };
+            channel.Write("Nvram", 12, data);
+
+            Assert.Equal(new[] { 12, 16 }, instrument.WriteAddresses);
+            Assert.Equal(data, instrument.Memory[SpaceMarker.Nvram][12..22]);
         }
 
         /// <summary>
         /// A LoLa-enabled instrument over BLE with a 4 KB PRAM of 32-bit words, one address a word,
-        /// that takes at most 16 bytes a direct-access command.
+        /// and a paged NVRAM of 16-byte pages, byte-addressed in 16-bit words; each takes at most 16
+        /// bytes a direct-access command.
         /// </summary>
         private sealed class LolaInstrument : BluetoothCommunicationDevice
         {
-            private readonly MemoryInfo _pramInfo = new MemoryInfo(SpaceMarker.Pram, MemoryInfo.LolaMemoryProtocol.None, 4, 1, 4, 0, 16, 16, 4096);
+            private readonly Dictionary<SpaceMarker, MemoryInfo> _info = new Dictionary<SpaceMarker, MemoryInfo>
+            {
+                [SpaceMarker.Pram] = new MemoryInfo(SpaceMarker.Pram, MemoryInfo.LolaMemoryProtocol.None, 4, 1, 4, 0, 16, 16, 4096),
+                [SpaceMarker.Nvram] = new MemoryInfo(SpaceMarker.Nvram, MemoryInfo.LolaMemoryProtocol.LolaPaged, 1, 2, 2, 16, 16, 16, 4096),
+            };
 
             public LolaInstrument()
             {
@@ -43,20 +62,20 @@ namespace Ratatosk.Platforms.Tests
                 CommunicationDeviceId = new CommunicationDeviceId("LolaInstrument");
             }
 
-            public byte[] Pram { get; } = new byte[4096];
+            public Dictionary<SpaceMarker, byte[]> Memory { get; } = new Dictionary<SpaceMarker, byte[]> { [SpaceMarker.Pram] = new byte[4096], [SpaceMarker.Nvram] = new byte[4096] };
             public List<int> WriteAddresses { get; } = new List<int>();
 
             internal override byte[] DirectAccessRead(Side side, SpaceMarker space, int address, int length) =>
-                Pram[(address * _pramInfo.AddressDepth)..(address * _pramInfo.AddressDepth + length)];
+                Memory[space][(address * _info[space].AddressDepth)..(address * _info[space].AddressDepth + length)];
 
             internal override void DirectAccessWrite(Side side, SpaceMarker space, int address, byte[] data)
             {
                 WriteAddresses.Add(address);
-                data.CopyTo(Pram, address * _pramInfo.AddressDepth);
+                data.CopyTo(Memory[space], address * _info[space].AddressDepth);
             }
 
             internal override LolaState GetLolaState(Side side) => LolaState.Enabled;
-            internal override MemoryInfo GetLolaMemoryInfo(Side side, SpaceMarker spaceMarker) => spaceMarker == SpaceMarker.Pram ? _pramInfo : null;
+            internal override MemoryInfo GetLolaMemoryInfo(Side side, SpaceMarker spaceMarker) => _info.GetValueOrDefault(spaceMarker);
             internal override bool IsLolaBootEnabled(Side side) => true;
             internal override void LolaBoot(Side side, BootType bootType) { }
             public override byte[] GetDeviceId(Side side) => new byte[6];

@@ -31,7 +31,7 @@ namespace CyveZo.Ratatosk.BLEStrategies
                     }
 				
                     data = data.Skip(firstPageRest).ToArray();
-                    address += firstPageRest / memoryInfo.WordSize;
+                    address += firstPageRest / memoryInfo.AddressDepth;
                 }
             }
 			
