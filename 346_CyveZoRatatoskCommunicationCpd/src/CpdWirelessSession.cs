@@ -230,7 +230,7 @@ namespace CyveZo.Ratatosk.Communication.Cpd
             var cpdBleDevice = (device as CpdBleDevice) ??
                                throw new ArgumentException("Device must be of type CpdBleDevice", nameof(device));
             //Copy connection options provided from the caller here, in case caller doesn't provide connectionOptions at all.
-            connectionOptions ??= new WirelessSessionConnectionOptions(enableAppLayerEncryption:true, cacheProtectedAttributeValues:true);
+            connectionOptions ??= new WirelessSessionConnectionOptions();
             //Always disable bonding when performing connected inquiry and authentication.
             connectionOptions.PerformBonding = false;
 
@@ -330,10 +330,8 @@ namespace CyveZo.Ratatosk.Communication.Cpd
 
         internal override IConnectionTokenProvider CreateConnectionTokenProvider(DiscoverStartOptions discoverStartOptions)
         {                
-            // The provider runs 3 iterations and changes advertising after the 2nd.
-            return new ConnectionTokenProviderCpd(
-                iteration: 3, 
-                iterationBeforeAdvertisingIsChanged: 2);
+            // The provider hands out 3 low-priority connections, then 2 high-priority ones.
+            return new ConnectionTokenProviderCpd(3, 2);
         }
 
         protected override IFittingAuthenticator CreateFittingAuthenticator()
