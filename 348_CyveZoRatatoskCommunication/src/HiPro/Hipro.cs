@@ -14,13 +14,13 @@ namespace CyveZo.Ratatosk.Communication
 
         private readonly HiProContract contract = new HiProContract();
 
-        public Hipro(CommunicationDeviceId deviceId)
+        public Hipro(string instanceName)
         {
             Enumerator = CommunicationReflector.Instance.GetEnumerator(typeof(Hipro));
             Sides = AllowedSides;
-            CommunicationDeviceId = deviceId;
-            DevicePath = deviceId.DevicePath;
-            Instance = string.IsNullOrEmpty(deviceId.InstanceName) ? 0 : int.Parse(deviceId.InstanceName, CultureInfo.InvariantCulture);
+            DevicePath = Enumerator.GetDevicePath(instanceName);
+            Instance = string.IsNullOrEmpty(instanceName) ? 0 : int.Parse(instanceName, CultureInfo.InvariantCulture);
+            CommunicationDeviceId = new CommunicationDeviceId("Hipro", Instance.ToString(CultureInfo.InvariantCulture), DevicePath);
         }
 
         public override int MaxReceiveBytes => 300;

@@ -37,7 +37,7 @@ namespace CyveZo.Ratatosk.Communication
 
         public override CommunicationDevice CreateDevice(CommunicationDeviceId deviceId)
         {
-            return new Hipro(deviceId);
+            return new Hipro(deviceId.InstanceName);
         }
     }
 }
