@@ -59,14 +59,14 @@ namespace CyveZo.Ratatosk.FittingDongleDriver
                 // A missing advertised mode is treated as PushCam.
                 node.Mode = AdvertisementNodeModeToFittingNetworkNodeMode(advertisementResult.Mode ?? AdvertisementNodeMode.PushCam);
                 node.IsNotDiscoverable = advertisementResult.IsNotBleDiscoverable ?? false;
-                node.SignalStrength = new BleSignalStrengthValue(advertisementResult.BleSignalStrengthValue);
+                node.SignalStrength = new BleSignalStrengthValue((short)advertisementResult.BleSignalStrengthValue);
                 // The flag is OR-ed in, so once set it stays set across detections.
                 node.IsConnectAndReadFlagSupported |= advertisementResult.ConnectAndReadFlag ?? false;
                 if (node.Mode == FittingNetworkNodeMode.PushCam)
                 {
                     // The counter is only meaningful in PushCam mode; other modes keep the earlier
                     // value.
-                    node.PushToDetectCounter = advertisementResult.PushToDetectCounter ?? 0;
+                    node.PushButtonNotificationPredictor.UpdatePushButtonCounter(advertisementResult.PushToDetectCounter ?? 0);
                 }
 
                 if (predicate != null && !predicate(node))
