@@ -1,0 +1,41 @@
+namespace CyveZo.Ratatosk.Coyote6Strategies
+{
+    using CyveZo.Ratatosk.Communication;
+
+    /// <summary>
+    /// The Coyote6 flash over I2C as detection reads it: the chip's flash function hands back the
+    /// Xram address of its flash info, whose words are read and given to the platform.
+    /// </summary>
+    public class I2CCoyote6NvramStrategy
+    {
+        // Function and sub-function numbers of the flash info request (values chosen, see README).
+        private const byte FlashISIFunction = 14;
+        private const byte FlashInfoSubFunction = 0x80;
+        private const int FlashInfoWords = 10;
+
+        private readonly I2CCommunicationDevice device;
+        private readonly Coyote6Platform platform;
+
+        public I2CCoyote6NvramStrategy(I2CCommunicationDevice device, Coyote6Platform platform)
+        {
+            this.device = device;
+            this.platform = platform;
+        }
+
+        public void UpdateFlashInfoForPlatform(Side side)
+        {
+            var pointer = new byte[2];
+            using (var batch = new I2CCommunicationDeviceBatch(this.device, side))
+            {
+                batch.Send(Coyote6Platform.HostI2CAddress, new byte[] { Coyote6Platform.ISISelectFunction, FlashISIFunction, 0 });
+                batch.Send(Coyote6Platform.HostI2CAddress, new byte[] { Coyote6Platform.ISIExecuteFunction, FlashInfoSubFunction, 0 });
+                batch.Receive(Coyote6Platform.HostI2CAddress, pointer);
+                batch.Execute();
+            }
+
+            var data = new short[FlashInfoWords];
+            new I2CCoyote6XramStrategy(this.device, this.platform).Read(side, pointer[0] | (pointer[1] << 8), data, 0, data.Length);
+            this.platform.UpdateFlashInfo(FlashInfoC6.ParseFlashInfo(data));
+        }
+    }
+}
