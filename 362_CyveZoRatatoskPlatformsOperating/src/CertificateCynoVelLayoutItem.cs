@@ -454,7 +454,7 @@ namespace CyveZo.Ratatosk.Platforms.OperatingSystem.Dooku1
             {
                 // The setter checks this length against the constructor's 864 and throws
                 // LayoutException on a mismatch.
-                CertificateData = ArrayStringSerializer<Byte>.FromString(temp);
+                CertificateData = (Byte[])ArrayStringSerializer<Byte>.FromString(temp);
             }
             catch (FormatException e)
             {

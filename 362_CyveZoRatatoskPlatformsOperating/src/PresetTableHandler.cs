@@ -1,3 +1,4 @@
+using static CyveZo.Algorithm.Core.ArrayExt;
 using CyveZo.Algorithm.Dooku1;
 using CyveZo.Ratatosk.Product;
 using CyveZo.Ratatosk.Product.Environment;
@@ -307,7 +308,7 @@ namespace CyveZo.Ratatosk.Platforms.OperatingSystem.Dooku1
             if (numberOfButtonsPresets == -1)
             {
                 Initialize();
-                numberOfButtonsPresets = (Int16)ActivePresets(PresetType.Normal).Count();
+                numberOfButtonsPresets = (Int16)ActivePresets(PresetType.NormalPreset).Count();
             }
             Blackboard.Properties["NumberOfButtonsPresets"].Value = numberOfButtonsPresets;
         }
@@ -345,11 +346,11 @@ namespace CyveZo.Ratatosk.Platforms.OperatingSystem.Dooku1
         {
             Initialize();
 
-            Int32 begin = (type == PresetType.Normal ? _minNormal : _minAuto);
+            Int32 begin = (type == PresetType.NormalPreset ? _minNormal : _minAuto);
 
             // begin is incremented inside the projection, so each element gets its absolute slot
             // index rather than its position within the sub-range.
-            return PresetTable.Table.SubArray(begin, type == PresetType.Normal ? _normalNumber : _autoNumber).Select(s => new { index = begin++, value = s }).Where(q => q.value != 0).Select(z => z.index);
+            return PresetTable.Table.SubArray(begin, type == PresetType.NormalPreset ? _normalNumber : _autoNumber).Select(s => new { index = begin++, value = s }).Where(q => q.value != 0).Select(z => z.index);
 
         }
 
@@ -362,9 +363,9 @@ namespace CyveZo.Ratatosk.Platforms.OperatingSystem.Dooku1
             if (type == PresetType.All)
                 return Int32.MaxValue;
 
-            Int32 begin = (type == PresetType.Normal ? _minNormal : _minAuto);
+            Int32 begin = (type == PresetType.NormalPreset ? _minNormal : _minAuto);
 
-            return PresetTable.Table.SubArray(begin, type == PresetType.Normal ? _normalNumber : _autoNumber).Count(p => p == 0);
+            return PresetTable.Table.SubArray(begin, type == PresetType.NormalPreset ? _normalNumber : _autoNumber).Count(p => p == 0);
         }
 
         /// <summary>
@@ -394,8 +395,8 @@ namespace CyveZo.Ratatosk.Platforms.OperatingSystem.Dooku1
         {
             Initialize();
 
-            Int32 begin = (type == PresetType.Normal ? _minNormal : _minAuto);
-            var q = PresetTable.Table.SubArray(begin, type == PresetType.Normal ? _normalNumber : _autoNumber).Select(s => new { index = begin++, value = s }).FirstOrDefault(p => p.value == 0);
+            Int32 begin = (type == PresetType.NormalPreset ? _minNormal : _minAuto);
+            var q = PresetTable.Table.SubArray(begin, type == PresetType.NormalPreset ? _normalNumber : _autoNumber).Select(s => new { index = begin++, value = s }).FirstOrDefault(p => p.value == 0);
 
             // -1 means no free slot exists in the requested range.
             if (q == null)

@@ -24,6 +24,11 @@ namespace CyveZo.Ratatosk.Product
         /// <summary>
         /// The auto preset; these are real presets.
         /// </summary>
-        AutoPreset = 2
+        AutoPreset = 2,
+
+        /// <summary>
+        /// Every preset, normal and auto.
+        /// </summary>
+        All = 3
     }
 }
