@@ -119,7 +119,7 @@ namespace CyveZo.Ratatosk.Platforms.OperatingSystem.Dooku1
         [SharedCommand]
         public void StartProgram(Channel channel, ProgramType programType)
         {
-            // Only Audio, DeviceFamilyImplementation and InSitu map to a preset (13, 14, 15).
+            // Only SoundProcessing, DfsInitialization and InSituAudiometry map to a preset (13, 14, 15).
             // Other types throw before any event is sent.
             var fastLoadPresetNumber = ProgramTypeToFastLoadPresetNumber(programType);
             StartFromPreset(channel, fastLoadPresetNumber);
@@ -131,7 +131,7 @@ namespace CyveZo.Ratatosk.Platforms.OperatingSystem.Dooku1
         }
 
         /// <summary>
-        ///     Goes to the given preset. On the DHAP protocols VX_BootIndicator is then read up to 4 times;
+        ///     Goes to the given preset. On I2C and BLE VX_BootIndicator is then read up to 4 times;
         ///     if it never holds 0x11E2 the last panic value is read and an exception is thrown.
         /// </summary>
         /// <param name="channel">
@@ -157,13 +157,13 @@ namespace CyveZo.Ratatosk.Platforms.OperatingSystem.Dooku1
                 throw new ArgumentOutOfRangeException(string.Format("presetNumber should be in the range from 0..15, was {0}", presetNumber));
             }
 
-            // The first GotoPreset is sent for every protocol. Only DHAP and DHAP_BLE go on to
+            // The first GotoPreset is sent for every protocol. Only I2C and BLE go on to
             // check whether the application actually booted.
             Blackboard.Commands.ExecuteEventWithParameter(channel, OsEventHandler.Events.GotoPreset, (short)presetNumber, (short)Blackboard.Properties["LoadPresetTimeOut"].Value);
 
             // The symbols are looked up before the loop so the last panic can still be read after
             // the final retry.
-            if (channel.CurrentProtocol == Protocols.DHAP || channel.CurrentProtocol == Protocols.DHAP_BLE)
+            if (channel.CurrentProtocol == Protocols.I2C || channel.CurrentProtocol == Protocols.Ble)
             {
                 var bootIndicator = Blackboard.Firmware.Variables[BootIndicatorName] as VariableSymbol;
                 var lastPanic = Blackboard.Firmware.Variables[LastPanicName] as VariableSymbol;
@@ -226,9 +226,9 @@ namespace CyveZo.Ratatosk.Platforms.OperatingSystem.Dooku1
         [SharedCommand]
         public void StartApplicationFirmware(Channel channel, Firmware applicationfirmware)
         {
-            // Only DHAP and DHAP_BLE can start application firmware. Every other protocol throws
+            // Only I2C and BLE can start application firmware. Every other protocol throws
             // before any write.
-            if (!(channel.CurrentProtocol == Protocols.DHAP || channel.CurrentProtocol == Protocols.DHAP_BLE))
+            if (!(channel.CurrentProtocol == Protocols.I2C || channel.CurrentProtocol == Protocols.Ble))
             {
                 throw new NotSupportedException("StartApplicationFirmware() is not supported for protocol " + channel.CurrentProtocol.ToString());
             }
@@ -252,9 +252,9 @@ namespace CyveZo.Ratatosk.Platforms.OperatingSystem.Dooku1
             {
                 // Preset numbers 13 to 15 here line up with FastLoadPreset0 to 2 in
                 // ProgramTypeToFastLoadPresetName. Change both together.
-                case ProgramType.Audio: return 13;
-                case ProgramType.DeviceFamilyImplementation: return 14;
-                case ProgramType.InSitu: return 15;
+                case ProgramType.SoundProcessing: return 13;
+                case ProgramType.DfsInitialization: return 14;
+                case ProgramType.InSituAudiometry: return 15;
                 default: throw new AlgorithmException(string.Format("Can not map ProgramType \"{0}\" to a fastload preset", type));
             }
         }
@@ -264,9 +264,9 @@ namespace CyveZo.Ratatosk.Platforms.OperatingSystem.Dooku1
         {
             switch (type)
             {
-                case ProgramType.Audio: return "FastLoadPreset0";
-                case ProgramType.DeviceFamilyImplementation: return "FastLoadPreset1";
-                case ProgramType.InSitu: return "FastLoadPreset2";
+                case ProgramType.SoundProcessing: return "FastLoadPreset0";
+                case ProgramType.DfsInitialization: return "FastLoadPreset1";
+                case ProgramType.InSituAudiometry: return "FastLoadPreset2";
                 default: throw new AlgorithmException(string.Format("Can not map ProgramType \"{0}\" to a fastload preset", type));
             }
         }
@@ -305,9 +305,9 @@ namespace CyveZo.Ratatosk.Platforms.OperatingSystem.Dooku1
                 // OperatingSystem has a code slot but no fast-load preset, so it is valid here and
                 // invalid for the preset mappings.
                 case ProgramType.OperatingSystem: return "OsCodeSlot";
-                case ProgramType.DeviceFamilyImplementation: return "DfsCodeSlot";
-                case ProgramType.Audio: return "AudioCodeSlot";
-                case ProgramType.InSitu: return "InSituCodeSlot";
+                case ProgramType.DfsInitialization: return "DfsCodeSlot";
+                case ProgramType.SoundProcessing: return "AudioCodeSlot";
+                case ProgramType.InSituAudiometry: return "InSituCodeSlot";
                 default: throw new AlgorithmException("Can not map program type to a Code slot name ");
             }
         }
@@ -400,7 +400,7 @@ namespace CyveZo.Ratatosk.Platforms.OperatingSystem.Dooku1
         [SharedCommand]
         public void SetDoNotBootFlag(Channel channel, bool value)
         {
-            if (channel.CurrentProtocol == Protocols.GENERIC_BLE)
+            if (channel.CurrentProtocol == Protocols.Ble)
             {
                 // Over BLE the flag is sent through the FIT write id as two shorts: the flag value
                 // followed by a zero word.

@@ -55,5 +55,10 @@ namespace CyveZo.Ratatosk.Product
         /// Marks an instrument whose feature data is built from each of its possible programs
         /// </summary>
         FeatureDataBuilding = 7,
+
+        /// <summary>
+        /// The operating system, which runs from its own code slot
+        /// </summary>
+        OperatingSystem = 8,
     };
 }

@@ -6,18 +6,23 @@ using CyveZo.Ratatosk.Product.Properties;
 namespace CyveZo.Ratatosk.Product
 {
     /// <summary>
-    /// Accepts only values between a minimum and a maximum, both included.
+    /// Accepts only values between a minimum and a maximum, both included; a bound not given
+    /// leaves that side open.
     /// </summary>
     internal class PropertyRangeValidator<T> : PropertyValidator<T>
     {
         private readonly T minValue;
         private readonly T maxValue;
+        private readonly bool hasMin;
+        private readonly bool hasMax;
 
         public PropertyRangeValidator(object minValue, object maxValue)
         {
-            this.minValue = ToT(minValue);
-            this.maxValue = ToT(maxValue);
-            if (Comparer<T>.Default.Compare(this.minValue, this.maxValue) > 0)
+            hasMin = minValue != null;
+            hasMax = maxValue != null;
+            this.minValue = hasMin ? ToT(minValue) : default(T);
+            this.maxValue = hasMax ? ToT(maxValue) : default(T);
+            if (hasMin && hasMax && Comparer<T>.Default.Compare(this.minValue, this.maxValue) > 0)
             {
                 throw new ArgumentException(Resources.MaxLessThanMin);
             }
@@ -31,7 +36,7 @@ namespace CyveZo.Ratatosk.Product
             }
 
             var typed = ToT(value);
-            if (Comparer<T>.Default.Compare(typed, minValue) < 0 || Comparer<T>.Default.Compare(typed, maxValue) > 0)
+            if ((hasMin && Comparer<T>.Default.Compare(typed, minValue) < 0) || (hasMax && Comparer<T>.Default.Compare(typed, maxValue) > 0))
             {
                 throw new PropertyValidationException(Resources.ValueOutOfRange, minValue, maxValue);
             }

@@ -30,14 +30,15 @@ namespace Ratatosk.Platforms.Tests
             }
         }
 
-        private static (Blackboard, Channel, Instrument) Connect(BlackboardComponent osEventHandler, bool booted)
+        private static (Blackboard, Channel, Instrument) Connect(BlackboardComponent osEventHandler, bool booted, params BlackboardComponent[] others)
         {
-            var firmware = new Firmware(WriteElf("VY_MsgEvent", "osMsgEventParam", "VX_BootIndicator"));
+            var firmware = new Firmware(WriteElf("VY_MsgEvent", "osMsgEventParam", "VX_BootIndicator", "osSystemLastPanic"));
             var instrument = new Instrument(firmware, booted);
             var channel = Channel.CreateChannel(instrument, Side.Left);
             channel.Platform = new C7Platform();
             var blackboard = new Blackboard(firmware);
             blackboard.Add(osEventHandler);
+            foreach (var component in others) blackboard.Add(component);
             blackboard.Initialize();
             return (blackboard, channel, instrument);
         }
@@ -65,6 +66,21 @@ namespace Ratatosk.Platforms.Tests
                     channel, Dooku1.OsEventHandler.Events.FitPersistFittingBlock, (short)9, (short)100);
 
                 Assert.Equal(((short)Dooku1.OsEventHandler.Events.FitPersistFittingBlock, (short)9), instrument.Handled.Single());
+            }
+        }
+
+        [Fact]
+        public void StartingADooku1ProgramGoesToItsFastLoadPresetAndSeesTheApplicationBoot()
+        {
+            var (blackboard, channel, instrument) = Connect(new Dooku1.OsEventHandler(), true, new Dooku1.OsConfig(), new Dooku1.StartHandler());
+            using (channel)
+            {
+                blackboard.Commands["StartHandler.StartProgram"].Invoke(channel, ProgramType.SoundProcessing);
+
+                Assert.Equal(((short)Dooku1.OsEventHandler.Events.GotoPreset, (short)13), instrument.Handled.Single());
+                var e = Assert.Throws<BlackboardException>(() => blackboard.Commands["StartHandler.StartProgram"].Invoke(channel, ProgramType.Preset));
+                Assert.IsType<CyveZo.Ratatosk.Product.Specialized.AlgorithmException>(e.GetBaseException());
+                Assert.Single(instrument.Handled);
             }
         }
 
@@ -124,7 +140,8 @@ namespace Ratatosk.Platforms.Tests
 
     /// <summary>
     /// A wired instrument whose operating system, once booted, takes the event written to
-    /// VY_MsgEvent together with osMsgEventParam and clears the event when it has handled it.
+    /// VY_MsgEvent together with osMsgEventParam and clears the event when it has handled it; the
+    /// application it then runs marks VX_BootIndicator started (0x11E2).
     /// </summary>
     public sealed class Instrument : SimulatedCommunicationDevice
     {
@@ -150,10 +167,11 @@ namespace Ratatosk.Platforms.Tests
         internal void Write(int address, short value)
         {
             xram[address] = value;
-            if (address == eventAddress && value != 0 && Read(bootIndicatorAddress) == 0x1E2)
+            if (address == eventAddress && value != 0 && (Read(bootIndicatorAddress) & 0xFFF) == 0x1E2)
             {
                 Handled.Add((value, Read(paramAddress)));
                 xram[address] = 0;
+                xram[bootIndicatorAddress] = 0x11E2;   // the application it runs has started
             }
         }
     }
