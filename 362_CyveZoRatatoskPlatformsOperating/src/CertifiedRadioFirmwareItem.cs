@@ -43,7 +43,7 @@ namespace CyveZo.Ratatosk.Platforms.OperatingSystem.Dooku1
             // The indicator also need to be set here because we switch from the ADSP to ARM.
             this.SetBootIndicator(channel, true);
 
-            channel.Boot(BootType.StatePin);
+            channel.Boot(BootType.ArmBootloader);
 
             if (!channel.CheckHash(this.MemorySpace))
             {
@@ -78,7 +78,7 @@ namespace CyveZo.Ratatosk.Platforms.OperatingSystem.Dooku1
         {
             this.SetBootIndicator(channel, true);
 
-            channel.Boot(BootType.StatePin);
+            channel.Boot(BootType.ArmBootloader);
 
             channel.DetectPlatform();
 

@@ -6,6 +6,7 @@ namespace CyveZo.Ratatosk.Platforms.OperatingSystem.Dooku1
     using System.Threading;
     using NLog;
     using CyveZo.Algorithm.Dooku1;
+    using static CyveZo.Algorithm.Core.ArrayExt;
     using CyveZo.Ratatosk.FirmwareHelpers;
     using CyveZo.Ratatosk.NvramLayout;
     using CyveZo.Ratatosk.Product;
@@ -134,7 +135,7 @@ namespace CyveZo.Ratatosk.Platforms.OperatingSystem.Dooku1
         private void ResetDevice(Channel channel)
         {
             // For DSP (I2C)
-            if (channel.CurrentProtocol.HasFlag(Protocols.Bluetooth))
+            if (channel.CurrentProtocol.HasFlag(Protocols.Ble))
             {
                 // No need to await the acknowledgment as the restart terminates the communication to FIT
                 channel.WriteGatt(BleDfuCharacteristics.DfuCommand, BitConverter.GetBytes(DfuCmdRestart));
@@ -142,13 +143,13 @@ namespace CyveZo.Ratatosk.Platforms.OperatingSystem.Dooku1
             else
             {
                 this.I2CSetDfuModeFlag(channel, false);
-                channel.Boot(BootType.StatePin);
+                channel.Boot(BootType.Normal);
             }
         }
 
         private void WriteCertificate(Channel channel, DeviceUpdateChunk certificate)
         {
-            if (channel.CurrentProtocol.HasFlag(Protocols.Bluetooth))
+            if (channel.CurrentProtocol.HasFlag(Protocols.Ble))
             {
                 // For BT DFU, the following values are default and are not user configurable
                 // -- DataLen, 32 bytes
@@ -167,7 +168,7 @@ namespace CyveZo.Ratatosk.Platforms.OperatingSystem.Dooku1
 
         private void WriteChunk(Channel channel, DeviceUpdateChunk chunk)
         {
-            if (channel.CurrentProtocol.HasFlag(Protocols.Bluetooth))
+            if (channel.CurrentProtocol.HasFlag(Protocols.Ble))
             {
                 // For BT DFU, the following values are default and are not user configurable
                 // -- DataLen, 32 bytes
@@ -189,7 +190,7 @@ namespace CyveZo.Ratatosk.Platforms.OperatingSystem.Dooku1
         /// </summary>
         private void CheckImageAgainstCertificate(Channel channel)
         {
-            if (channel.CurrentProtocol.HasFlag(Protocols.Bluetooth))
+            if (channel.CurrentProtocol.HasFlag(Protocols.Ble))
             {
                 // This command doesn't return until after completion or timed out
                 // Assuming the check takes 8.45s to complete per SVN-175 in 2011, push the time-out for BT DFU to 20s.
@@ -312,7 +313,7 @@ namespace CyveZo.Ratatosk.Platforms.OperatingSystem.Dooku1
         private void SetDfuModeFlag(Channel channel, bool enable)
         {
             // For DSP (I2C)
-            if (channel.CurrentProtocol.HasFlag(Protocols.Bluetooth))
+            if (channel.CurrentProtocol.HasFlag(Protocols.Ble))
             {
                 BleSetDfuModeFlag(channel, enable);
             }

@@ -35,7 +35,7 @@ namespace CyveZo.Ratatosk.Platforms.OperatingSystem.Palpatine6
             // Setting the flag keeps the radio from booting its own firmware while the uploader
             // checks the hash.
             SetBootIndicator(channel, true);
-            channel.Boot(BootType.ArmUploader);
+            channel.Boot(BootType.ArmBootloader);
             if (!channel.CheckHash(base.MemorySpace))
             {
                 throw new PlatformException("Arm hash check has failed!");
@@ -58,7 +58,7 @@ namespace CyveZo.Ratatosk.Platforms.OperatingSystem.Palpatine6
         private void VerifyArm(Channel channel)
         {
             SetBootIndicator(channel, true);
-            channel.Boot(BootType.ArmUploader);
+            channel.Boot(BootType.ArmBootloader);
             channel.DetectPlatform();
             if (channel.Platform?.Name != "C4Arm")
             {

@@ -102,22 +102,22 @@ namespace CyveZo.Ratatosk.Platforms.OperatingSystem.Palpatine6
         private void ResetDevice(Channel channel)
         {
             // Over BLE a single restart command is written to the DFU command characteristic. Over
-            // other links the DFU mode flag is cleared first and the device is then booted by slot
-            // number.
-            if (channel.CurrentProtocol.HasFlag(Protocols.BluetoothLowEnergy))
+            // other links the DFU mode flag is cleared first and the device is then booted
+            // normally.
+            if (channel.CurrentProtocol.HasFlag(Protocols.Ble))
             {
                 channel.WriteGatt(XPlatform.BLE.TALDERIO.Contracts.BleDfuCharacteristics.DfuCommand, BitConverter.GetBytes(DfuCmdRestart));
             }
             else
             {
                 this.I2CSetDfuModeFlag(channel, false);
-                channel.Boot(BootType.SpecifiedSlotNumber);
+                channel.Boot(BootType.Normal);
             }
         }
 
         private void WriteCertificate(Channel channel, DeviceUpdateChunk certificate)
         {
-            if (channel.CurrentProtocol.HasFlag(Protocols.BluetoothLowEnergy))
+            if (channel.CurrentProtocol.HasFlag(Protocols.Ble))
             {
                 // The call returns only after the device notifies with these four bytes, so each
                 // certificate or chunk write waits for the device to acknowledge it.
@@ -133,7 +133,7 @@ namespace CyveZo.Ratatosk.Platforms.OperatingSystem.Palpatine6
 
         private void WriteChunk(Channel channel, DeviceUpdateChunk chunk)
         {
-            if (channel.CurrentProtocol.HasFlag(Protocols.BluetoothLowEnergy))
+            if (channel.CurrentProtocol.HasFlag(Protocols.Ble))
             {
                 this.BleWrite(channel, XPlatform.BLE.TALDERIO.Contracts.BleDfuCharacteristics.DfuFlashWrite, chunk.Data, new byte[] { 0x20, 0x00, 0x01, 0x00 });
             }
@@ -145,7 +145,7 @@ namespace CyveZo.Ratatosk.Platforms.OperatingSystem.Palpatine6
 
         private void CheckImageAgainstCertificate(Channel channel)
         {
-            if (channel.CurrentProtocol.HasFlag(Protocols.BluetoothLowEnergy))
+            if (channel.CurrentProtocol.HasFlag(Protocols.Ble))
             {
                 // Over BLE the update-complete command waits for the notification 20 00 0E 00. Its
                 // third byte is 0x0E, which is 14, the same value as DfuStatusAllCheckPassed on
@@ -262,7 +262,7 @@ namespace CyveZo.Ratatosk.Platforms.OperatingSystem.Palpatine6
 
         private void SetDfuModeFlag(Channel channel, bool enable)
         {
-            if (channel.CurrentProtocol.HasFlag(Protocols.BluetoothLowEnergy))
+            if (channel.CurrentProtocol.HasFlag(Protocols.Ble))
             {
                 this.BleSetDfuModeFlag(channel, enable);
                 return;
