@@ -6,7 +6,7 @@ using CyveZo.Ratatosk.Product;
 namespace CyveZo.Ratatosk.Platforms.OperatingSystem.Dooku1
 {
 	/// <summary>
-	/// The SAS count caps how many paired Fit accessories StartStreaming searches, so a streamer
+	/// The SAS count caps how many paired SAS accessories StartStreaming searches, so a streamer
 	/// past this count is rejected even when paired.
 	/// </summary>
 	[Property("Os.NumberOfSas", typeof(int), DefaultValue = 3, FromConfiguration = true)]
@@ -27,10 +27,10 @@ namespace CyveZo.Ratatosk.Platforms.OperatingSystem.Dooku1
 
             switch (streamer.SuperType)
             {
-                case AccessoryType.Fit:
+                case AccessoryType.StationaryAuditoryStreamer:
                     Blackboard.Commands.ExecuteEventWithParameter(channel, OsEventHandler.Events.FitSasStreaming, (short)0, (short)Blackboard.Properties["Os.JumpToSpecificSasIndexTimeOut"].Value);
                     break;
-                case AccessoryType.Pop:
+                case AccessoryType.BluetoothBridge:
                     Blackboard.Commands.ExecuteEventWithParameter(channel, OsEventHandler.Events.FitBtbStreaming, (short)0, (short)Blackboard.Properties["Os.JumpToSpecificSasIndexTimeOut"].Value);
                     break;
                 default:
@@ -45,11 +45,11 @@ namespace CyveZo.Ratatosk.Platforms.OperatingSystem.Dooku1
             if (streamer == null) throw new ArgumentNullException("streamer");
             if (!streamer.IsPaired) throw new ArgumentException("streamer " + streamer.Name + " not paired");
 
-            // Fit streamers are addressed by their position among Fit accessories in RAM, while
-            // Pop streamers always use index 1.
+            // SAS streamers are addressed by their position among SAS accessories in RAM, while
+            // Bluetooth bridges always use index 1.
             switch (streamer.SuperType)
             {
-                case AccessoryType.Fit:
+                case AccessoryType.StationaryAuditoryStreamer:
                     var sasAccessoryList = Blackboard.Commands[@"WirelessConfiguration.GetAccessoriesFromRam"].Invoke(channel) as IEnumerable<Accessory>;
                     var nsas = (int)Blackboard.Properties["Os.NumberOfSas"].Value;
                     // Only accessories of the streamer's super type are counted, so the index is
@@ -69,7 +69,7 @@ namespace CyveZo.Ratatosk.Platforms.OperatingSystem.Dooku1
                     // This is reached when the streamer's address is missing from RAM or sits
                     // beyond Os.NumberOfSas, even though IsPaired was true.
                     throw new ArgumentException("SAS " + streamer.Name + " not paired");
-                case AccessoryType.Pop:
+                case AccessoryType.BluetoothBridge:
                     Blackboard.Commands.ExecuteEventWithParameter(channel, OsEventHandler.Events.FitBtbStreaming, (short)1, (short)Blackboard.Properties["Os.JumpToSpecificSasIndexTimeOut"].Value);
                     break;
                 default:
