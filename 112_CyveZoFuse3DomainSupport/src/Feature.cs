@@ -20,7 +20,7 @@ namespace CyveZo.Fuse3.DomainSupport
     [XmlSerialization.XmlInclude(typeof(MultiButtonFeature))]
     [XmlSerialization.XmlInclude(typeof(RangeFeature))]
     [XmlSerialization.XmlInclude(typeof(VentFeature))]
-    public class Feature : BaseEntity, IFeature
+    public class Feature : BaseEntity, IFeature, ICloneable
     {
         #region XMLPersisted properties
 

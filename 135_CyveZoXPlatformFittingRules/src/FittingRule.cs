@@ -1049,6 +1049,14 @@ namespace CyveZo.XPlatform.FittingRules
             return offsets;
         }
 
+        /// <summary>
+        /// The base rule has no conversion and returns null.
+        /// </summary>
+        public virtual CurveCollection ConvertSpeechAndPureTone(ref CurveCollection curveOffsets, PowerBands powerBands, int sign)
+        {
+            return null;
+        }
+
         public virtual bool ShouldApply3rdPartyCORFIGOffset()
         {
             return false;

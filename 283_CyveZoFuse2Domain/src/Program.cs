@@ -297,7 +297,7 @@ namespace CyveZo.Fuse2.Domain
         public CurveCollection Gains
         {
             get { return _Gains; }
-            set { this.SetGain(ref _Gains, value, SatisfyCurves.OptimalCurves); }
+            set { this.SetGain(ref _Gains, value, SatisfyCurves.EndNone); }
         }
 
         [XmlIgnore()]
@@ -378,7 +378,7 @@ namespace CyveZo.Fuse2.Domain
                 var rt = Utils.Clone(this.GetDisplayMSGCurve()) as DomainCurve;
                 if (rt != null)
                 {
-                    if (this._Session.CouplerType == CouplerTypes.CouplerOff)
+                    if (this._Session.CouplerType == CouplerTypes.InsertionGain)
                     {
                         Apply3rdPartyCorfigOffset(rt, true);
                     }
@@ -399,7 +399,7 @@ namespace CyveZo.Fuse2.Domain
                 var rt = Utils.Clone(this.GetDisplayMSGClampingCurve()) as DomainCurve;
                 if (rt != null)
                 {
-                    if (this._Session.CouplerType == CouplerTypes.CouplerOff)
+                    if (this._Session.CouplerType == CouplerTypes.InsertionGain)
                     {
                         Apply3rdPartyCorfigOffset(rt, true);
                     }
@@ -423,7 +423,7 @@ namespace CyveZo.Fuse2.Domain
                         if (outputPoint != null)
                         {
                             outputPoint.SoundInputLevel = point.SoundInputLevel;
-                            outputPoint.CurveType = CurveType.Gains;
+                            outputPoint.CurveType = CurveType.Gain;
                             rt.Add(outputPoint);
                         }
                         else
@@ -492,7 +492,7 @@ namespace CyveZo.Fuse2.Domain
         public CurveCollection SatisfyCurrentGains
         {
             get { return _SatisfyCurrentGains; }
-            set { this.SetGain(ref _SatisfyCurrentGains, value, SatisfyCurves.SatisfyCurrentCurves); }
+            set { this.SetGain(ref _SatisfyCurrentGains, value, SatisfyCurves.Current); }
         }
 
         [XmlIgnore()]
@@ -529,7 +529,7 @@ namespace CyveZo.Fuse2.Domain
         public CurveCollection SatisfyStartGains
         {
             get { return this._SatisfyStartGains; }
-            set { this.SetGain(ref _SatisfyStartGains, value, SatisfyCurves.SatisfyInitialCurves); }
+            set { this.SetGain(ref _SatisfyStartGains, value, SatisfyCurves.Start); }
         }
 
         [XmlIgnore()]
@@ -740,9 +740,9 @@ namespace CyveZo.Fuse2.Domain
 
         internal RftRestriction CanMakeRemoteFineTuningSession(RftRestriction restrictions)
         {
-            bool tsgRestricted = restrictions.HasFlag(RftRestriction.RestrictedTSG);
-            bool dfsRestricted = restrictions.HasFlag(RftRestriction.RestrictedDfs);
-            bool gainChangesViaRftAreNotRestricted = restrictions.HasFlag(RftRestriction.RestrictedGainChanges) == false;
+            bool tsgRestricted = restrictions.HasFlag(RftRestriction.TSGFeatureChanged);
+            bool dfsRestricted = restrictions.HasFlag(RftRestriction.DFSFeatureChanged);
+            bool gainChangesViaRftAreNotRestricted = restrictions.HasFlag(RftRestriction.GainChangedMoreThanSixdB) == false;
 
             if (tsgRestricted == false)
             {
@@ -766,7 +766,7 @@ namespace CyveZo.Fuse2.Domain
                     }
                     else
                     {
-                        restrictions |= RftRestriction.RestrictedTSG;
+                        restrictions |= RftRestriction.TSGFeatureChanged;
                         tsgRestricted = true;
                     }
                 }
@@ -782,7 +782,7 @@ namespace CyveZo.Fuse2.Domain
                 // feature adds the TSG restriction.
                 if (this.Features?.Where(f => f.IsRftRestricted && f.UICategory == UICategories.Instruments).Any(f => f.CanMakeRemoteFineTuningChanges() == false) == true)
                 {
-                    restrictions |= RftRestriction.RestrictedTSG;
+                    restrictions |= RftRestriction.TSGFeatureChanged;
                 }
             }
 
@@ -791,7 +791,7 @@ namespace CyveZo.Fuse2.Domain
                 var dfs = this.Features.FirstOrDefault(f => f.FeatureID == "DFS");
                 if (dfs?.CanMakeRemoteFineTuningChanges() == false)
                 {
-                    restrictions |= RftRestriction.RestrictedDfs ;
+                    restrictions |= RftRestriction.DFSFeatureChanged ;
                 }
             }
 
@@ -799,7 +799,7 @@ namespace CyveZo.Fuse2.Domain
             // gain rose more than 6 dB above the loaded values.
             if (gainChangesViaRftAreNotRestricted && IsGainAboveRecommendedValue(MAX_RFT_GAIN_CHANGE))
             {
-                restrictions |= RftRestriction.RestrictedGainChanges ;
+                restrictions |= RftRestriction.GainChangedMoreThanSixdB ;
             }
 
             return restrictions;
@@ -814,6 +814,21 @@ namespace CyveZo.Fuse2.Domain
                 myFeature.SavedFeatureValue = myFeature.CurrentFeatureValue;
             }
             
+        }
+
+        public object Clone()
+        {
+            Program clone = (Program)this.MemberwiseClone();
+            clone._Gains = this._Gains?.Clone() as CurveCollection;
+            clone._InitialGains = this._InitialGains?.Clone() as CurveCollection;
+            clone._SatisfyCurrentGains = this._SatisfyCurrentGains?.Clone() as CurveCollection;
+            clone._SatisfyInitialStartGains = this._SatisfyInitialStartGains?.Clone() as CurveCollection;
+            clone._SatisfyStartGains = this._SatisfyStartGains?.Clone() as CurveCollection;
+            clone._SatisfyStartResponses = this._SatisfyStartResponses?.Clone() as CurveCollection;
+            clone._MPO = Utils.Clone(this._MPO) as DomainCurve;
+            clone._InitialMPO = Utils.Clone(this._InitialMPO) as DomainCurve;
+            clone.Features = Utils.Clone(this.Features) as List<Feature>;
+            return clone;
         }
 
         public bool Copy(IProgram prog)
@@ -948,13 +963,13 @@ namespace CyveZo.Fuse2.Domain
 
         public void ApplyOffsets(CurveCollection offsets, bool bReset = false)
         {
-            if (offsets.Any(c => c.CurveType == CurveType.Gains))
+            if (offsets.Any(c => c.CurveType == CurveType.Gain))
             {
                 this.ApplyGainsOffsets(offsets, bReset);
             }
         }
 
-        public void CalculateCR(SatisfyCurves eCurves = SatisfyCurves.OptimalCurves)
+        public void CalculateCR(SatisfyCurves eCurves = SatisfyCurves.EndNone)
         {
             if (this._Session == null)
             {
@@ -962,11 +977,11 @@ namespace CyveZo.Fuse2.Domain
             }
 
             CurveCollection gains;
-            if (eCurves == SatisfyCurves.SatisfyInitialCurves)
+            if (eCurves == SatisfyCurves.Start)
             {
                 gains = this.SatisfyStartGains;
             }
-            else if (eCurves == SatisfyCurves.SatisfyCurrentCurves)
+            else if (eCurves == SatisfyCurves.Current)
             {
                 gains = this.SatisfyCurrentGains;
             }
@@ -993,11 +1008,11 @@ namespace CyveZo.Fuse2.Domain
                     break;
             }
 
-            if (eCurves == SatisfyCurves.SatisfyInitialCurves)
+            if (eCurves == SatisfyCurves.Start)
             {
                 this.SatisfyStartCR = compressionRatio;
             }
-            else if (eCurves == SatisfyCurves.SatisfyCurrentCurves)
+            else if (eCurves == SatisfyCurves.Current)
             {
                 this.SatisfyCurrentCR = compressionRatio;
             }
@@ -1012,11 +1027,11 @@ namespace CyveZo.Fuse2.Domain
             this._FittingRule = null;
         }
 
-        public void ForceToReCalculateGains(SatisfyCurves eCurves = SatisfyCurves.OptimalCurves, CurveCollection newCurrentGains = null)
+        public void ForceToReCalculateGains(SatisfyCurves eCurves = SatisfyCurves.EndNone, CurveCollection newCurrentGains = null)
         {
             try
             {
-                if (eCurves == SatisfyCurves.SatisfyCurrentCurves)
+                if (eCurves == SatisfyCurves.Current)
                 {
                     if (newCurrentGains != null &&
                         newCurrentGains.Equals(this.SatisfyCurrentGains) == false &&
@@ -1026,7 +1041,7 @@ namespace CyveZo.Fuse2.Domain
                     }
                     return;
                 }
-                else if (eCurves == SatisfyCurves.SatisfyInitialCurves)
+                else if (eCurves == SatisfyCurves.Start)
                 {
                     CyveZoLogger.Instance.LogException(new Exception("ForceToRaCalculateGains called with Start option"));
                     return;
@@ -1097,7 +1112,7 @@ namespace CyveZo.Fuse2.Domain
                 Boolean applyEnvOffsetsToTarget = false;
                 // When no product store is known, the product is treated as having the wideband
                 // set, and points from 8 kHz up are removed.
-                bool hasBasicFrequencies = (this._Product?.ProductStore?.HasFrequencySet(FrequencySet.Wideband) ?? true);
+                bool hasBasicFrequencies = (this._Product?.ProductStore?.HasFrequencySet(FrequencySet.Extended) ?? true);
 
                 Preference environmentTargetPref = _Session?.FindPreference("ApplyEnvOffsetsToTarget");
                 if (environmentTargetPref != null)
@@ -1224,7 +1239,7 @@ namespace CyveZo.Fuse2.Domain
                 var product = this.GetActiveProduct();
                 // This requires an active product. A null product throws here.
                 var coupler = product.CouplerCorfig;
-                if (this._Session.CouplerType != CouplerTypes.CouplerOff && coupler != null)
+                if (this._Session.CouplerType != CouplerTypes.InsertionGain && coupler != null)
                 {
                     curve.Add(coupler);
                 }
@@ -1232,7 +1247,7 @@ namespace CyveZo.Fuse2.Domain
                 {
                     // Only the minimum-level speech-weighted offset from the last display-response
                     // pass is used. It stays null until Responses has been read.
-                    var speechWeightedOffset = this._SpeechWeightedOffsetForResponses?.FirstOrDefault(o => o.SoundInputLevel == InputLevel.Minimum) as DomainCurve;
+                    var speechWeightedOffset = this._SpeechWeightedOffsetForResponses?.FirstOrDefault(o => o.SoundInputLevel == InputLevel.Soft) as DomainCurve;
                     if (speechWeightedOffset != null)
                     {
                         curve?.Add(speechWeightedOffset);
@@ -1250,12 +1265,12 @@ namespace CyveZo.Fuse2.Domain
             bool rt = false;
             switch (this._Session.CouplerType)
             {
-                case CouplerTypes.CouplerOff:
+                case CouplerTypes.InsertionGain:
                     {
                         rt = false;
                     }
                     break;
-                case CouplerTypes.Coupler2cc:
+                case CouplerTypes._2CC:
                     {
                         rt = true;
                     }
@@ -1461,7 +1476,7 @@ namespace CyveZo.Fuse2.Domain
                 foreach (DomainCurve tCurve in targetcurves)
                 {
                     DomainCurve newCurve = Utils.Clone(tCurve) as DomainCurve;
-                    newCurve.CurveType = CurveType.Gains;
+                    newCurve.CurveType = CurveType.Gain;
                     // environment offset
                     DomainCurve environmentOffset = null;
                     if (this.EnvironmentOffset != null && this.EnvironmentOffset.Count > 0)
@@ -1563,11 +1578,11 @@ namespace CyveZo.Fuse2.Domain
                 newGains.Add(curve.Clone() as DomainCurve);
             }
 
-            foreach (DomainCurve offset in offsets.Where(c => c.CurveType == CurveType.Gains))
+            foreach (DomainCurve offset in offsets.Where(c => c.CurveType == CurveType.Gain))
             {
-                if (newGains.GetCurveByType(CurveType.Gains, offset.SoundInputLevel) != null)
+                if (newGains.GetCurveByType(CurveType.Gain, offset.SoundInputLevel) != null)
                 {
-                    DomainCurve gainCurve = newGains.GetCurveByType(CurveType.Gains, offset.SoundInputLevel) as DomainCurve;
+                    DomainCurve gainCurve = newGains.GetCurveByType(CurveType.Gain, offset.SoundInputLevel) as DomainCurve;
                     gainCurve.Add(offset);
                 }
             }
@@ -1602,9 +1617,9 @@ namespace CyveZo.Fuse2.Domain
 
         private DomainCurve CalculateCRBetweenThreeCurves(CurveCollection threeCurveCollection)
         {
-            DomainCurve softCurve = threeCurveCollection.GetCurveByInputLevel(InputLevel.Minimum) as DomainCurve;
+            DomainCurve softCurve = threeCurveCollection.GetCurveByInputLevel(InputLevel.Soft) as DomainCurve;
             DomainCurve moderateCurve = threeCurveCollection.GetCurveByInputLevel(InputLevel.Loud) as DomainCurve;
-            DomainCurve loudCurve = threeCurveCollection.GetCurveByInputLevel(InputLevel.Maximum) as DomainCurve;
+            DomainCurve loudCurve = threeCurveCollection.GetCurveByInputLevel(InputLevel.Loud) as DomainCurve;
             DomainCurve rt = this.CalculateCRBetweenTwoCurves(softCurve, moderateCurve);
             DomainCurve upperRatio = this.CalculateCRBetweenTwoCurves(moderateCurve, loudCurve);
             for (int i = 0; i < rt.AssignedFrequencies.Count; i++)
@@ -1659,7 +1674,7 @@ namespace CyveZo.Fuse2.Domain
                 {
                     // This reuses the offsets cached by the collection overload. If that has not
                     // run yet, nothing is applied and rt is null.
-                    rt = this._ThirdPartyCorfigOffsets?.FirstOrDefault(c => c.SoundInputLevel == InputLevel.Minimum) as DomainCurve;
+                    rt = this._ThirdPartyCorfigOffsets?.FirstOrDefault(c => c.SoundInputLevel == InputLevel.Soft) as DomainCurve;
                     if (rt != null)
                     {
                         if (addOffset)
@@ -1685,7 +1700,7 @@ namespace CyveZo.Fuse2.Domain
             {
                 if (curve != null)
                 {
-                    rt = this._ThirdPartyCorfigOffsets?.FirstOrDefault(c => c.SoundInputLevel == InputLevel.Minimum) as DomainCurve;
+                    rt = this._ThirdPartyCorfigOffsets?.FirstOrDefault(c => c.SoundInputLevel == InputLevel.Soft) as DomainCurve;
                     if (rt != null)
                     {
                         rt = rt.Clone() as DomainCurve;
@@ -1756,7 +1771,7 @@ namespace CyveZo.Fuse2.Domain
             {
                 if (curve != null)
                 {
-                    rt = this._SpeechConversionOffsets?.FirstOrDefault(c => c.SoundInputLevel == InputLevel.Minimum) as DomainCurve;
+                    rt = this._SpeechConversionOffsets?.FirstOrDefault(c => c.SoundInputLevel == InputLevel.Soft) as DomainCurve;
                     if (rt != null)
                     {
                         if (addOffset)
@@ -1790,7 +1805,7 @@ namespace CyveZo.Fuse2.Domain
 
             if (this._FittingRule != null && ShouldApplySpeechConversionOffset())
             {
-                rt = this._FittingRule.ConvertSpeechAndPureTone(ref curves,_Session.FittingRuleManager.DefaultPowerBandConfiguration );
+                rt = this._FittingRule.ConvertSpeechAndPureTone(ref curves,_Session.FittingRuleManager.DefaultPowerBandConfiguration, 1);
             }
 
             return rt;
@@ -1818,7 +1833,7 @@ namespace CyveZo.Fuse2.Domain
             }
             // For the demo environment, only the 3000 Hz point of the minimum-level offset is
             // zeroed.
-            if (this.EnvironmentId == DEMO_ENVIRONMENT_ID && offset.SoundInputLevel == InputLevel.Minimum)
+            if (this.EnvironmentId == DEMO_ENVIRONMENT_ID && offset.SoundInputLevel == InputLevel.Soft)
             {
                 // For the demo environment, there is issue with the offset imported from environment offset table
                 offset[3000] = 0;
@@ -1835,27 +1850,27 @@ namespace CyveZo.Fuse2.Domain
                 Double maxDifference = 0;
                 switch (GetCurveConfiguration(curves))
                 {
-                    case PowerBands.MinimumMaximum:
+                    case PowerBands.TwoPowerBands_5080:
                         {
-                            firstCurve = curves.GetCurveByInputLevel(InputLevel.Minimum) as DomainCurve;
-                            thirdCurve = curves.GetCurveByInputLevel(InputLevel.Maximum) as DomainCurve;
+                            firstCurve = curves.GetCurveByInputLevel(InputLevel.Soft) as DomainCurve;
+                            thirdCurve = curves.GetCurveByInputLevel(InputLevel.Loud) as DomainCurve;
                             maxDifference = POWERBAND_5080_INPUTLEVELS_GAIN_DIFF;
                             secondCurve = null;
                         }
                         break;
-                    case PowerBands.Minimum60Maximum:
+                    case PowerBands.ThreePowerBands_506580:
                         {
-                            firstCurve = curves.GetCurveByInputLevel(InputLevel.Minimum) as DomainCurve;
-                            secondCurve = curves.GetCurveByInputLevel(InputLevel.Loud ) as DomainCurve;
-                            thirdCurve = curves.GetCurveByInputLevel(InputLevel.Maximum) as DomainCurve;
+                            firstCurve = curves.GetCurveByInputLevel(InputLevel.Soft) as DomainCurve;
+                            secondCurve = curves.GetCurveByInputLevel(InputLevel.Medium) as DomainCurve;
+                            thirdCurve = curves.GetCurveByInputLevel(InputLevel.Loud) as DomainCurve;
                             maxDifference = POWERBAND_506580_INPUTLEVELS_GAIN_DIFF;
                         }
                         break;
-                    case PowerBands.MinimumLoudMaximum:
+                    case PowerBands.ThreePowerBands_507090:
                         {
-                            firstCurve = curves.GetCurveByInputLevel(InputLevel.Minimum) as DomainCurve;
-                            secondCurve = curves.GetCurveByInputLevel(InputLevel.Loud ) as DomainCurve;
-                            thirdCurve = curves.GetCurveByInputLevel(InputLevel.Maximum) as DomainCurve;
+                            firstCurve = curves.GetCurveByInputLevel(InputLevel.Soft) as DomainCurve;
+                            secondCurve = curves.GetCurveByInputLevel(InputLevel.Medium) as DomainCurve;
+                            thirdCurve = curves.GetCurveByInputLevel(InputLevel.Loud) as DomainCurve;
                             maxDifference = POWERBAND_507080_INPUTLEVELS_GAIN_DIFF;
                         }
                         break;
@@ -1959,7 +1974,7 @@ namespace CyveZo.Fuse2.Domain
             {
                 CurveCollection newCollection = new CurveCollection();
                 var curves = from dc in newGain
-                             where dc.CurveType == CurveType.Gains
+                             where dc.CurveType == CurveType.Gain
                              select dc;
                 foreach (DomainCurve curve in curves)
                 {
@@ -1980,9 +1995,9 @@ namespace CyveZo.Fuse2.Domain
                 {
                     // Current satisfy curves are never written to the saved form. Optimal curves
                     // fill SavedGains, and start curves fill SavedSatisfyGains.
-                    if (newCollection.Any() && eCurves != SatisfyCurves.SatisfyCurrentCurves)
+                    if (newCollection.Any() && eCurves != SatisfyCurves.Current)
                     {
-                        if (eCurves == SatisfyCurves.OptimalCurves)
+                        if (eCurves == SatisfyCurves.EndNone)
                         {
                             this._SavedGains = CurveConversionHelpers.ConvertToSoundInputLevelCurves(gain, _Session.FittingRuleManager.DefaultPowerBandConfiguration);
                         }
@@ -2004,7 +2019,7 @@ namespace CyveZo.Fuse2.Domain
         /// </summary>
         private void RemoveExcessFrequenciesFromCurve(ref DomainCurve curve)
         {
-            var hasBasicFrequencies = (this._Product?.ProductStore?.HasFrequencySet(FrequencySet.Wideband) ?? true);
+            var hasBasicFrequencies = (this._Product?.ProductStore?.HasFrequencySet(FrequencySet.Extended) ?? true);
             if (curve != null)
             {
                 // The 125 Hz and 7 kHz points are always dropped. The 8 kHz point is dropped only
@@ -2104,7 +2119,7 @@ namespace CyveZo.Fuse2.Domain
                     }
 
 
-                    if (this._Session.CouplerType == CouplerTypes.CouplerOff)
+                    if (this._Session.CouplerType == CouplerTypes.InsertionGain)
                     {
                         this.ApplyMinimumGainLimit(point);
                         this.TRVProperties.AddCurve(TRV_CurveType.ApplyMinLimitInsertionGainDisplayResponses, point);
@@ -2177,7 +2192,7 @@ namespace CyveZo.Fuse2.Domain
                     }
                 }
 
-                if ((this._Session != null) && (this._Session.CouplerType == CouplerTypes.CouplerOff))
+                if ((this._Session != null) && (this._Session.CouplerType == CouplerTypes.InsertionGain))
                 {
                     this.ApplyMinimumGainLimit(point);
                     this.TRVProperties.AddCurve(TRV_CurveType.ApplyMinLimitInsertionGainReponses, point);
@@ -2268,7 +2283,7 @@ namespace CyveZo.Fuse2.Domain
                 {
                     if (this.FittingRule is DSLv5)
                     {
-                        if (this._Session.CouplerType != CouplerTypes.KemarCouplerRE70)
+                        if (this._Session.CouplerType != CouplerTypes.EarSimulator)
                         {
                             rt = true;
                         }
@@ -2282,7 +2297,7 @@ namespace CyveZo.Fuse2.Domain
         {
             // A zero curve collects the half-size third-party offset and the coupler MPO offset.
             // These are then added point by point to matching audiogram frequencies.
-            DomainCurve offsetCurve = new DomainCurve(CurveType.FittingMethodOffset, audiogramCurve.AssignedFrequencies.ToArray(), InputLevel.Minimum, 0);
+            DomainCurve offsetCurve = new DomainCurve(CurveType.FittingMethodOffset, audiogramCurve.AssignedFrequencies.ToArray(), InputLevel.Soft, 0);
             this.Apply3rdPartyCorfigOffsetMPO(offsetCurve, true);
             this.AddCouplerMPOOffsets(offsetCurve);
             foreach (IPoint audiogramPoint in audiogramCurve.CurvePoints)
@@ -2367,7 +2382,7 @@ namespace CyveZo.Fuse2.Domain
             {
                 if (this.FittingRule is DSLv5)
                 {
-                    if (this._Session.CouplerType == CouplerTypes.Coupler2cc || this._Session.CouplerType == CouplerTypes.CouplerOff)
+                    if (this._Session.CouplerType == CouplerTypes._2CC || this._Session.CouplerType == CouplerTypes.InsertionGain)
                     {
                         // Under DSLv5 with a 2cc or no coupler, only the loud curve gets the
                         // speech-weighted output offset. Other couplers get it for every curve.
@@ -2400,8 +2415,8 @@ namespace CyveZo.Fuse2.Domain
             {
                 if (this.FittingRule is DSLv5)
                 {
-                    if (this._Session.CouplerType == CouplerTypes.Coupler2cc
-                        || this._Session.CouplerType == CouplerTypes.CouplerOff)
+                    if (this._Session.CouplerType == CouplerTypes._2CC
+                        || this._Session.CouplerType == CouplerTypes.InsertionGain)
                     {
                         if (IsLoudCurveAndObrirex(curveToCorrect) == false)
                         {
@@ -2421,7 +2436,7 @@ namespace CyveZo.Fuse2.Domain
             {
                 if (this.FittingRule is DSLv5)
                 {
-                    if (this._Session.CouplerType == CouplerTypes.CouplerOff)
+                    if (this._Session.CouplerType == CouplerTypes.InsertionGain)
                     {
                         if (IsLoudCurveAndObrirex(curveToCorrect))
                         {
@@ -2443,11 +2458,11 @@ namespace CyveZo.Fuse2.Domain
             InputLevel inputLevel = (curveToCorrect != null) ? curveToCorrect.SoundInputLevel : InputLevel.UserLevel;
             // This is true only for the maximum input level under the MinimumLoudMaximum or
             // Minimum65Maximum configuration.
-            return (inputLevel == InputLevel.Maximum) &&
+            return (inputLevel == InputLevel.Loud) &&
                 
 
-                ((this._Session.CurveConfiguration == PowerBands.MinimumLoudMaximum) ||
-                (this._Session.CurveConfiguration == PowerBands.Minimum65Maximum));
+                ((this._Session.CurveConfiguration == PowerBands.ThreePowerBands_507090) ||
+                (this._Session.CurveConfiguration == PowerBands.ThreePowerBands_506580));
         }
 
         private DomainCurve GetSpeechWeightedOutputOffset(InputLevel inputLevel)
@@ -2484,7 +2499,7 @@ namespace CyveZo.Fuse2.Domain
             bool hasHigherValue = false;
             if (this._CachedSavedGains != null && this._CachedSavedGains.Count > 0)
             {
-                CurveCollection cachedGains = CurveConversionHelpers.ConvertToDomainCurves(this._CachedSavedGains, CyveZoLogger.Instance, CurveType.Gains);
+                CurveCollection cachedGains = CurveConversionHelpers.ConvertToDomainCurves(this._CachedSavedGains, CyveZoLogger.Instance, CurveType.Gain);
                 if (cachedGains != null && cachedGains.Count > 0)
                 {
                     foreach (DomainCurve cachedGain in cachedGains)
@@ -2516,7 +2531,7 @@ namespace CyveZo.Fuse2.Domain
         {
             if (this._CachedSavedGains != null && this._CachedSavedGains.Count > 0)
             {
-                CurveCollection collection = CurveConversionHelpers.ConvertToDomainCurves(this._CachedSavedGains, CyveZoLogger.Instance, CurveType.Gains);
+                CurveCollection collection = CurveConversionHelpers.ConvertToDomainCurves(this._CachedSavedGains, CyveZoLogger.Instance, CurveType.Gain);
                 this.Gains = collection.Clone() as CurveCollection;
             }
         }
@@ -2551,7 +2566,7 @@ namespace CyveZo.Fuse2.Domain
         {
             if (this._CachedSavedSatisfyGains != null)
             {
-                CurveCollection collection = CurveConversionHelpers.ConvertToDomainCurves(this._CachedSavedSatisfyGains, CyveZoLogger.Instance, CurveType.Gains);
+                CurveCollection collection = CurveConversionHelpers.ConvertToDomainCurves(this._CachedSavedSatisfyGains, CyveZoLogger.Instance, CurveType.Gain);
                 this.SatisfyInitialStartGains = collection.Clone() as CurveCollection;
                 this.SatisfyStartGains = collection.Clone() as CurveCollection;
             }
@@ -2571,7 +2586,7 @@ namespace CyveZo.Fuse2.Domain
         {
             DomainCurve returnCurve = new DomainCurve();
             DomainCurve couplerMPOOffset = this._FittingRule?.CouplerMPOOffsets;
-            if (curve != null && this._Session?.CouplerType == CouplerTypes.Coupler2cc)
+            if (curve != null && this._Session?.CouplerType == CouplerTypes._2CC)
             {
                 if (couplerMPOOffset != null)
                 {

@@ -9,6 +9,8 @@ namespace CyveZo.XPlatform.Common
         SemiLinear,
         Linear,
         None = WDRC,
-        InfFront = Linear
+        InfFront = Linear,
+        Off = Linear,
+        Low
     }
 }

@@ -30,6 +30,8 @@ namespace CyveZo.XPlatform.Common
 		ShortArray,
 		SignedInt,
 		SmartString,
-		Undefined
+		Undefined,
+		XYLStringValue,
+		XYLNumericValue
 	}
 }

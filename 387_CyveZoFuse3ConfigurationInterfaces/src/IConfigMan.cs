@@ -12,6 +12,8 @@ namespace CyveZo.Fuse3.Configuration.Interfaces
     {
         IStringServiceManager StrServiceManager { get; set; }
 
+        int CurveConfiguration { get; }
+
         string GetApplicationPreference(string sPrefName);
 
         bool LoadMultiMediaFiles(IMultiMedia mediaInstance);

@@ -15,6 +15,7 @@ namespace CyveZo.XPlatform.Curves
         AdjustedThresholds,
         MostComfortable,
         UnComfortableLevel = UCL,
-        BoneConductionVibrator = BoneConduction
+        BoneConductionVibrator = BoneConduction,
+        Output = MostComfortable + 1
     }
 }

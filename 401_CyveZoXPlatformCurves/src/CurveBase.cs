@@ -123,6 +123,17 @@ namespace CyveZo.XPlatform.Curves
         }
 
         /// <summary>
+        /// Lowers the values above <paramref name="limit"/> to it.
+        /// </summary>
+        public void ApplyMaxLimit(double limit)
+        {
+            foreach (var point in CurvePoints.Where(p => p.Intensity > limit))
+            {
+                point.Intensity = limit;
+            }
+        }
+
+        /// <summary>
         /// Lowers each value above the other curve's value at the same frequency to it.
         /// </summary>
         public void ApplyMaxLimit(ICurve limit)

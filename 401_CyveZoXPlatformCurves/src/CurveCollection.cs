@@ -11,6 +11,21 @@ namespace CyveZo.XPlatform.Curves
     /// </summary>
     public class CurveCollection : ObservableCollection<IDomainCurve>, ICloneable
     {
+        public CurveCollection()
+        {
+        }
+
+        /// <summary>
+        /// A collection holding <paramref name="curve"/>, or empty when it is null.
+        /// </summary>
+        public CurveCollection(IDomainCurve curve)
+        {
+            if (curve != null)
+            {
+                Add(curve);
+            }
+        }
+
         /// <summary>
         /// The first curve at the input level, or null.
         /// </summary>
@@ -25,6 +40,14 @@ namespace CyveZo.XPlatform.Curves
         public IDomainCurve GetCurveByType(CurveType curveType)
         {
             return this.FirstOrDefault(c => c != null && c.CurveType == curveType);
+        }
+
+        /// <summary>
+        /// The first curve of the type at the input level, or null.
+        /// </summary>
+        public IDomainCurve GetCurveByType(CurveType curveType, InputLevel inputLevel)
+        {
+            return this.FirstOrDefault(c => c != null && c.CurveType == curveType && c.SoundInputLevel == inputLevel);
         }
 
         /// <summary>
@@ -70,6 +93,23 @@ namespace CyveZo.XPlatform.Curves
                 var difference = (IDomainCurve)curve.Clone();
                 difference.Subtract(curves?.GetCurveByInputLevel(curve.SoundInputLevel));
                 result.Add(difference);
+            }
+
+            return result;
+        }
+
+        /// <summary>
+        /// A new collection: each curve of this one plus the curve of <paramref name="curves"/> at the same input level.
+        /// Curves with no counterpart are copied unchanged.
+        /// </summary>
+        public CurveCollection AddCollection(CurveCollection curves)
+        {
+            var result = new CurveCollection();
+            foreach (var curve in this)
+            {
+                var sum = (IDomainCurve)curve.Clone();
+                sum.Add(curves?.GetCurveByInputLevel(curve.SoundInputLevel));
+                result.Add(sum);
             }
 
             return result;

@@ -37,6 +37,14 @@ namespace CyveZo.XPlatform.Curves
         AirConduction,
         IdealPia,
         DFS,
-        VStream
+        VStream,
+        CompressionRatio,
+        MaxMPO,
+        DisplayMPO,
+        DisplayTargetMPO,
+        TsgCurve,
+        FittingMethodOffset,
+        DisplayResponses,
+        CalculatedUncomittedGains
     }
 }

@@ -41,5 +41,19 @@ namespace CyveZo.XPlatform.FittingRules.Interfaces
         /// The targets for the stimulus in use.
         /// </summary>
         CurveCollection GetTargets();
+
+        CurveCollection GetTargets(CurveCompressionMode compMode);
+
+        DomainCurve MPO { get; }
+
+        CurveCollection RearTargetsOffsets { get; }
+
+        DomainCurve CouplerMPOOffsets { get; }
+
+        bool ShouldApply3rdPartyCORFIGOffset();
+
+        CurveCollection Calculate3rdPartyCORFIGOffset(DomainCurve twoccCouplerCorfig);
+
+        CurveCollection ConvertSpeechAndPureTone(ref CurveCollection curveOffsets, PowerBands powerBands, int sign);
     }
 }

@@ -14,6 +14,8 @@ namespace JALLERIX.Tests
         {
             public IStringServiceManager StrServiceManager { get; set; } = new StringServiceManager();
 
+            public int CurveConfiguration => 0;
+
             public string GetApplicationPreference(string sPrefName) =>
                 sPrefName == "DataGlobalPath" ? Path.Combine(AppContext.BaseDirectory, "Data") : null;
 

@@ -11,6 +11,12 @@ namespace CyveZo.Fuse3.DomainSupport.Interfaces
 
         string AlgoPackageName { get; set; }
 
+        AlgoPackage AlgoPackage { get; set; }
+
+        bool IsExtendedBandwidthDefeatured { get; }
+
+        bool HasFrequencySet(FrequencySet frequencySet);
+
         GainHandleOptions GainHandleMid { get; set; }
 
         bool IsCrosBiCrosSupported { get; set; }
