@@ -10,6 +10,7 @@ namespace CyveZo.XPlatform.Common
         dbeHL,
         dbnHL,
         EquivalentSPL,
-        HL = dbHL
+        HL = dbHL,
+        Unknown = EquivalentSPL + 1
     }
 }

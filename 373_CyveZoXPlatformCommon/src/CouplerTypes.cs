@@ -18,6 +18,7 @@ namespace CyveZo.XPlatform.Common
         TwoCC = _2CC,
         HA2Comply = Flat_2cc + 1,
         Oes,
-        Illumigear
+        Illumigear,
+        NotSpecified
     }
 }

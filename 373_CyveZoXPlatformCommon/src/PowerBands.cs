@@ -25,6 +25,7 @@ namespace CyveZo.XPlatform.Common
         HA3Preset = 68,
         HA4Final = 69,
         HA4NC = 70,
-        HA4Preset = 71
+        HA4Preset = 71,
+        ExtendedBandwidth = HA4Preset + 1
     }
 }

@@ -88,9 +88,9 @@ namespace CyveZo.XPlatform.FittingRules.ThirdParty
             if (this.SpeechWeightedOffsets != null)
             {
                 // Convert based on differences between inputs
-                const InputLevel soft = InputLevel.InputLevel50;
-                const InputLevel avg = InputLevel.InputLevel65;
-                const InputLevel loud = InputLevel.InputLevel80;
+                const InputLevel soft = InputLevel.Soft;
+                const InputLevel avg = InputLevel.Medium;
+                const InputLevel loud = InputLevel.Loud;
                 // This is the span in dB between the 50 and 80 inputs. Extended bandwidth uses 40,
                 // matching 80 dB being treated as 84 elsewhere in this class.
                 int denominator = 30;
@@ -202,7 +202,7 @@ namespace CyveZo.XPlatform.FittingRules.ThirdParty
             // than a stale curve.
             _CouplerMPOOffsets = null;
             // create curve with average 0 offset
-            _CouplerMPOOffsets = new DomainCurve(CurveType.CouplerMPOOffsets, _DSL5Wrapper.DSLFrequencies, InputLevel.none, 0);
+            _CouplerMPOOffsets = new DomainCurve(CurveType.CouplerMPOOffsets, _DSL5Wrapper.DSLFrequencies, InputLevel.None, 0);
 
             DomainCurve domainCurveCoupler2ccMPO = _DSL5Wrapper.Generate2ccCouplerMPO();
             if (domainCurveCoupler2ccMPO != null && domainCurveCoupler2ccMPO.AssignedFrequencies.Count > 0)
@@ -294,7 +294,7 @@ namespace CyveZo.XPlatform.FittingRules.ThirdParty
         {
             // -999.9 stands for "no value" at each frequency. Any frequency not filled in below is
             // passed to the wrapper as unset.
-            DomainCurve curve = new DomainCurve(CurveType.TubeCorrection, _DSL5Wrapper.DSLFrequencies, InputLevel.none, -999.9);
+            DomainCurve curve = new DomainCurve(CurveType.TubeCorrection, _DSL5Wrapper.DSLFrequencies, InputLevel.None, -999.9);
 
             if (curveCorrection != null && curveCorrection.AssignedFrequencies.Count > 0)
             {
@@ -313,7 +313,7 @@ namespace CyveZo.XPlatform.FittingRules.ThirdParty
 
         private void SetMeasuredCurveValues(DomainCurve curveMeasured, RemDataType dataType)
         {
-            DomainCurve curve = new DomainCurve(CurveType.TubeCorrection, _DSL5Wrapper.DSLFrequencies, InputLevel.none, -999.9);
+            DomainCurve curve = new DomainCurve(CurveType.TubeCorrection, _DSL5Wrapper.DSLFrequencies, InputLevel.None, -999.9);
 
             if (curveMeasured != null && curveMeasured.AssignedFrequencies.Count > 0)
             {
@@ -380,8 +380,8 @@ namespace CyveZo.XPlatform.FittingRules.ThirdParty
         private void SetAudiograms()
         {
             AudiogramCurve curveAirConduction = new AudiogramCurve(AudiogramCurveType.AirConduction, _DSL5Wrapper.DSLFrequencies, -999.9);
-            AudiogramCurve curveBoneConduction = new AudiogramCurve(AudiogramCurveType.BoneConductionRight, _DSL5Wrapper.DSLFrequencies, -999.9);
-            AudiogramCurve curveUCL = new AudiogramCurve(AudiogramCurveType.LoudnessDiscomfort, _DSL5Wrapper.DSLFrequencies, -999.9);
+            AudiogramCurve curveBoneConduction = new AudiogramCurve(AudiogramCurveType.BoneConduction, _DSL5Wrapper.DSLFrequencies, -999.9);
+            AudiogramCurve curveUCL = new AudiogramCurve(AudiogramCurveType.UCL, _DSL5Wrapper.DSLFrequencies, -999.9);
 
             if (Source != null)
             {
@@ -465,7 +465,7 @@ namespace CyveZo.XPlatform.FittingRules.ThirdParty
                 // A standard coupler offset is the wrapper's 2cc output target for the
                 // verification signal minus the stored 2cc pure-tone target. A 2cc coupler needs
                 // no conversion, so it gets a flat curve at the input level.
-                if (_CouplerType == CouplerTypes.Standard)
+                if (_CouplerType == CouplerTypes.Standard_2cc)
                 {
                     if (UseFlatRearTargetOffsetCurve(pureTargetOffset))
                     {
@@ -489,7 +489,7 @@ namespace CyveZo.XPlatform.FittingRules.ThirdParty
                         }
                     }
                 }
-                else if (_CouplerType == CouplerTypes.Type2cc)
+                else if (_CouplerType == CouplerTypes._2CC)
                 {
                     int iOutput = GetInputLevelDecibels(pureTargetOffset.SoundInputLevel);
                     DomainCurve targetOffset = new DomainCurve(CurveType.RearTargetOffsets, this.TargetFrequencies, pureTargetOffset.SoundInputLevel, iOutput);
@@ -526,11 +526,11 @@ namespace CyveZo.XPlatform.FittingRules.ThirdParty
             bool flatRearTargetOffset = false;
             if (_StimulsType == StimulusTypes.Speech)
             {
-                if (_CouplerType == CouplerTypes.Standard || _CouplerType == CouplerTypes.NotSpecified)
+                if (_CouplerType == CouplerTypes.Standard_2cc || _CouplerType == CouplerTypes.NotSpecified)
                 {
                     // A flat offset is used only for the speech stimulus at the 80 dB input with
                     // extended bandwidth, on a standard or unspecified coupler.
-                    if (curve.SoundInputLevel == InputLevel.InputLevel80 && this.CurveConfig == PowerBands.ExtendedBandwidth)
+                    if (curve.SoundInputLevel == InputLevel.Loud && this.CurveConfig == PowerBands.ExtendedBandwidth)
                     {
                         flatRearTargetOffset = true;
                     }
@@ -726,7 +726,7 @@ namespace CyveZo.XPlatform.FittingRules.ThirdParty
             // 80dB Input is 84dB in DSLv5
             int dbValue;
             // With extended bandwidth, an 80 dB speech input is sent to the wrapper as 84 dB.
-            if (this.CurveConfig == PowerBands.ExtendedBandwidth && level == InputLevel.InputLevel80)
+            if (this.CurveConfig == PowerBands.ExtendedBandwidth && level == InputLevel.Loud)
             {
                 dbValue = DB84;
             }
@@ -742,7 +742,7 @@ namespace CyveZo.XPlatform.FittingRules.ThirdParty
         {
             InputLevel level = targetCurve84.SoundInputLevel;
 
-            if (this.CurveConfig == PowerBands.ExtendedBandwidth && level == InputLevel.InputLevel80)
+            if (this.CurveConfig == PowerBands.ExtendedBandwidth && level == InputLevel.Loud)
             {
                 // The 84 dB target is lowered by how much the 78 dB target differs from it. If the
                 // 78 dB target is 2 dB below, the result is raised by 2, giving T84 - (T78 - T84).

@@ -67,7 +67,7 @@ namespace CyveZo.XPlatform.FittingRules.ThirdParty
         {
             // The static constructor gives the shared wrapper a Full frequency set before any
             // instance exists.
-            _DslWrapperNative = new FuseDsl5Wrapper(FrequencySet.Full);
+            _DslWrapperNative = new FuseDsl5Wrapper(FrequencySet.Extended);
         }
 
         /// <summary>
@@ -130,7 +130,7 @@ namespace CyveZo.XPlatform.FittingRules.ThirdParty
         {
             // Real-ear data is kept per ear; Unknown and Binaural sides leave the native RECD/REUG
             // settings as they were from the last call.
-            if (side != EarSide.Unknown && side != EarSide.Binaural && null != _DslWrapperNative)
+            if (side != EarSide.None && side != EarSide.Binaural && null != _DslWrapperNative)
             {
                 // Reads the static ear properties, which callers must set before requesting values
                 // for that side.
@@ -181,9 +181,9 @@ namespace CyveZo.XPlatform.FittingRules.ThirdParty
             // and any other curve type returns an all-placeholder curve.
             AudiogramCurve adaptedCurve = new AudiogramCurve(curveType, _DslWrapperNative.DSLFrequencies, -999.9);
 
-            if (curveType == AudiogramCurveType.AC ||
+            if (curveType == AudiogramCurveType.AirConduction ||
                 curveType == AudiogramCurveType.AC_insitu || 
-                curveType == AudiogramCurveType.BC ||
+                curveType == AudiogramCurveType.BoneConduction ||
                 curveType == AudiogramCurveType.UCL ||
                 curveType == AudiogramCurveType.UCL_insitu)
             {
@@ -191,7 +191,7 @@ namespace CyveZo.XPlatform.FittingRules.ThirdParty
 
                 switch (curveType)
                 {
-                    case AudiogramCurveType.AC:
+                    case AudiogramCurveType.AirConduction:
                         if (null != audiogram.GetConventionalACCurve())
                         {
                             processedCurve = Utils.Clone((audiogram.GetConventionalACCurve())) as AudiogramCurve;
@@ -204,7 +204,7 @@ namespace CyveZo.XPlatform.FittingRules.ThirdParty
                         }
                         break;
 
-                    case AudiogramCurveType.BC:
+                    case AudiogramCurveType.BoneConduction:
                         if (null != audiogram.BoneConduction)
                         {
                             processedCurve = Utils.Clone((audiogram.BoneConduction)) as AudiogramCurve;
@@ -228,7 +228,7 @@ namespace CyveZo.XPlatform.FittingRules.ThirdParty
                 }
                 if(processedCurve != null)
                 {
-                    if (processedCurve.Type == AudiogramCurveType.AC && _InterpolateMissingPoints == true)
+                    if (processedCurve.Type == AudiogramCurveType.AirConduction && _InterpolateMissingPoints == true)
                     {
                         // Prepare runs on the clone, so the audiogram's own AC curve is not
                         // changed.
@@ -263,8 +263,8 @@ namespace CyveZo.XPlatform.FittingRules.ThirdParty
             {
                 // The AC and UCL curves follow _UsingInsitu, while BC has no in-situ variant and
                 // is always the conventional curve.
-                AudiogramCurve ac = (_UsingInsitu ? GetCurveFromAudiogram(audiogram, AudiogramCurveType.AC_insitu) : GetCurveFromAudiogram(audiogram, AudiogramCurveType.AC));
-                AudiogramCurve bc = GetCurveFromAudiogram(audiogram, AudiogramCurveType.BC);
+                AudiogramCurve ac = (_UsingInsitu ? GetCurveFromAudiogram(audiogram, AudiogramCurveType.AC_insitu) : GetCurveFromAudiogram(audiogram, AudiogramCurveType.AirConduction));
+                AudiogramCurve bc = GetCurveFromAudiogram(audiogram, AudiogramCurveType.BoneConduction);
 
                 AudiogramCurve uncomfLevel = (_UsingInsitu ? GetCurveFromAudiogram(audiogram, AudiogramCurveType.UCL_insitu) : GetCurveFromAudiogram(audiogram, AudiogramCurveType.UCL));
 
@@ -311,7 +311,7 @@ namespace CyveZo.XPlatform.FittingRules.ThirdParty
             // from convenThreshold.
             AudiogramCurve modifiedCurve = GetCurveFromAudiogram(audiogram, curveType);
 
-            if (curveType == AudiogramCurveType.AC || curveType == AudiogramCurveType.AC_insitu)
+            if (curveType == AudiogramCurveType.AirConduction || curveType == AudiogramCurveType.AC_insitu)
             {
                 // For AC curves the conventional values come back from the native library in dB
                 // SPL. For UCL curves they come straight from the audiogram, and BC or other types

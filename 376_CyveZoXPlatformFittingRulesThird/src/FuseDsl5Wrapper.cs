@@ -5,7 +5,7 @@ using CyveZo.XPlatform.Common;
 using CyveZo.XPlatform.Curves;
 using CyveZo.XPlatform.FittingRules.ThirdParty.Native;
 using DomainCurve = CyveZo.XPlatform.Curves.DomainCurve;
-using Transducer = CyveZo.XPlatform.FittingRules.Interfaces.Transducer;
+using Transducer = CyveZo.XPlatform.Common.Transducer;
 
 namespace CyveZo.XPlatform.FittingRules.ThirdParty
 {
@@ -35,8 +35,8 @@ namespace CyveZo.XPlatform.FittingRules.ThirdParty
         public List<double> BoneConduction { set { if (value != null) _BoneConduction = ConvertToExtended(value.ToArray()); } }
         public bool BinauralCorrection;
         public List<double> LoudnessDiscomfort { set { if (value != null) _UCL = ConvertToExtended(value.ToArray()); } }
-        public CyveZo.XPlatform.FittingRules.Interfaces.Transducer AudiometricTransducer = CyveZo.XPlatform.FittingRules.Interfaces.Transducer.Undefined;
-        public CyveZo.XPlatform.FittingRules.Interfaces.AudiometricMeasurement MeasuredIn = CyveZo.XPlatform.FittingRules.Interfaces.AudiometricMeasurement.Undefined;
+        public CyveZo.XPlatform.Common.Transducer AudiometricTransducer = CyveZo.XPlatform.Common.Transducer.Undefined;
+        public CyveZo.XPlatform.Common.AudiometricMeasurement MeasuredIn = CyveZo.XPlatform.Common.AudiometricMeasurement.Undefined;
         public Acoustic_Transform_Procedures RecdTransducer;  //RecdProcedure
         public List<double> MeasuredRECD { set { if (value != null) _MeasuredRECD = ConvertToExtended(value.ToArray()); } }
         public Acoustic_Transform_Procedures ReugTransducer;  //ReugProcedure
@@ -116,7 +116,7 @@ namespace CyveZo.XPlatform.FittingRules.ThirdParty
                 _DSLFrequencies = FittingRuleDSLConstants.DSLFrequencies;
                 _TargetFrequencies = FittingRuleConstants.TargetFrequencies;
             }
-            else if (_FrequencySet == FrequencySet.ExtendedBandwidth)
+            else if (_FrequencySet == FrequencySet.Extended)
             {
                 _DSLFrequencies = FittingRuleDSLConstants.DSLFrequenciesExtendedBandwidth;
                 _TargetFrequencies = FittingRuleConstants.TargetFrequenciesExtended;
@@ -293,7 +293,7 @@ namespace CyveZo.XPlatform.FittingRules.ThirdParty
                 case AidTypes.CIC: aidStyle = Hearing_Aid_Style.CIC_SHALLOW; break;
                 case AidTypes.ITC: aidStyle = Hearing_Aid_Style.ITC; break;
                 case AidTypes.ITE: aidStyle = Hearing_Aid_Style.ITE; break;
-                case AidTypes.RITE: aidStyle = Hearing_Aid_Style.RITE_SHALLOW; break; // assume shallow to avoid occlusion
+                case AidTypes.Receiver_in_the_Ear: aidStyle = Hearing_Aid_Style.RITE_SHALLOW; break; // assume shallow to avoid occlusion
                 default: aidStyle = Hearing_Aid_Style.BTE; break;
             }
             if (TubeType == TubeType.Thin)
@@ -311,8 +311,8 @@ namespace CyveZo.XPlatform.FittingRules.ThirdParty
 
             // Undefined becomes Unknown before the value is sent. This also changes the public
             // field for later callers.
-            if (AudiometricTransducer == CyveZo.XPlatform.FittingRules.Interfaces.Transducer.Undefined)
-                AudiometricTransducer = CyveZo.XPlatform.FittingRules.Interfaces.Transducer.Unknown;
+            if (AudiometricTransducer == CyveZo.XPlatform.Common.Transducer.Undefined)
+                AudiometricTransducer = CyveZo.XPlatform.Common.Transducer.Unknown;
             FuseDsl5WrapperNative.SetTransducerType((int)AudiometricTransducer);
 
             SetHearingAidStyle();
@@ -323,8 +323,8 @@ namespace CyveZo.XPlatform.FittingRules.ThirdParty
             
             // When the transducer is unknown, MeasuredIn is forced to Unknown as well, even if a
             // real value was set.
-            if (MeasuredIn == CyveZo.XPlatform.FittingRules.Interfaces.AudiometricMeasurement.Undefined || AudiometricTransducer == CyveZo.XPlatform.FittingRules.Interfaces.Transducer.Unknown)
-                MeasuredIn = CyveZo.XPlatform.FittingRules.Interfaces.AudiometricMeasurement.Unknown;
+            if (MeasuredIn == CyveZo.XPlatform.Common.AudiometricMeasurement.Undefined || AudiometricTransducer == CyveZo.XPlatform.Common.Transducer.Unknown)
+                MeasuredIn = CyveZo.XPlatform.Common.AudiometricMeasurement.Unknown;
 
             FuseDsl5WrapperNative.SetMeasuredIn((short)MeasuredIn);
             FuseDsl5WrapperNative.SetRECDProcedureType((short)RecdTransducer);
@@ -482,7 +482,7 @@ namespace CyveZo.XPlatform.FittingRules.ThirdParty
                 output = new double[input.Length - 1];
                 Array.Copy(input, output, output.Length);
             }
-            else if (_FrequencySet == FrequencySet.ExtendedBandwidth)
+            else if (_FrequencySet == FrequencySet.Extended)
             {
                 output = input;
             }
@@ -506,7 +506,7 @@ namespace CyveZo.XPlatform.FittingRules.ThirdParty
                 Array.Copy(input, output, input.Length);
                 output[output.Length -1] = FittingRuleDSLConstants.DSLBLANK;
             }
-            else if (_FrequencySet == FrequencySet.ExtendedBandwidth)
+            else if (_FrequencySet == FrequencySet.Extended)
             {
                 output = input;
             }

@@ -52,6 +52,31 @@ namespace CyveZo.XPlatform.Curves
         /// <summary>
         /// Whether every air-conduction threshold is 0 dB (or none is given).
         /// </summary>
+        /// <summary>
+        /// The in-situ discomfort levels: the discomfort curve when the audiogram holds in-situ curves, else null.
+        /// </summary>
+        public IAudiogramCurve InsituUnComfortableLevel => UsingInSituCurves ? UnComfortableLevel : null;
+
+        /// <summary>
+        /// The air conduction curve measured with an audiometer, or null when the audiogram holds in-situ curves.
+        /// </summary>
+        public IAudiogramCurve GetConventionalACCurve() => UsingInSituCurves ? null : AirConduction;
+
+        /// <summary>
+        /// The air conduction curve measured in-situ, or null when the audiogram holds audiometer curves.
+        /// </summary>
+        public IAudiogramCurve GetInSituACCurve() => UsingInSituCurves ? AirConduction : null;
+
+        /// <summary>
+        /// The discomfort levels measured with an audiometer, or null when the audiogram holds in-situ curves.
+        /// </summary>
+        public IAudiogramCurve GetConventionalLDLCurve() => UsingInSituCurves ? null : UnComfortableLevel;
+
+        /// <summary>
+        /// The discomfort levels measured in-situ, or null when the audiogram holds audiometer curves.
+        /// </summary>
+        public IAudiogramCurve GetInSituLDLCurve() => InsituUnComfortableLevel;
+
         public bool IsZeroDBAudiogram()
         {
             return AirConduction == null || AirConduction.CurvePoints.All(p => double.IsNaN(p.Intensity) || p.Intensity == 0);

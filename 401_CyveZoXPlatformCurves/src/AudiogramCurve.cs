@@ -14,6 +14,11 @@ namespace CyveZo.XPlatform.Curves
             Type = type;
         }
 
+        public AudiogramCurve(AudiogramCurveType type, System.Collections.IEnumerable frequencies)
+            : this(type, frequencies, double.NaN)
+        {
+        }
+
         public AudiogramCurve(AudiogramCurveType type, System.Collections.IEnumerable frequencies, double value)
             : this(type)
         {
