@@ -413,6 +413,7 @@ public enum LegalConsentState
     Rejected,
     Withdrawn,
     Renewed,
+    Unknown,
 }
 
 /// <summary>

@@ -192,7 +192,7 @@ namespace CyveZo.Fuse2.Domain
                 this.EnvironmentId = domainEnvironment.EnvironmentID;
                 // Features come from the environment. They are cloned, and string-type values are
                 // preset to defaults or zero.
-                InitializeFeatures(domainEnvironment.Features.ToList());
+                InitializeFeatures(domainEnvironment.Features.ToList<IFeature>());
             }
         }
 

@@ -381,7 +381,7 @@ namespace CyveZo.Fuse2.Domain
             FirstName = "-";
             MiddleName = String.Empty;
             LastName = "-";
-            PatientType = PatientType.Standard;
+            PatientType = PatientType.StandAlone;
             IsFreshCloudPatient = true;
             // NaN marks the SNR and WRN values as not measured.
             SNRLeft = Double.NaN;

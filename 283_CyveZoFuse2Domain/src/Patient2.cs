@@ -78,6 +78,22 @@ namespace CyveZo.Fuse2.Domain
 
         public LegalConsentState ConsentStatus { get; set; }
 
+        /// <summary>
+        /// Undoes the experience level set by the autofit.
+        /// </summary>
+        public void UndoHIExperience()
+        {
+            this.IsExperienceAutofited = false;
+        }
+
+        /// <summary>
+        /// Either side having cloud product info counts as a cloud session.
+        /// </summary>
+        public bool HasCloudSession()
+        {
+            return !string.IsNullOrEmpty(CloudProductInfoRight) || !string.IsNullOrEmpty(CloudProductInfoLeft);
+        }
+
         [Obsolete("This method is redundant as it's purpose could be achieved with the Age property (years) and AgeInMonths property")]
         public bool? GetPatientAgeInYearsAndMonths(out int years, out short months)
         {

@@ -89,27 +89,27 @@ namespace CyveZo.Fuse2.Domain
                 // the earlier result can persist unless both sides end up equal.
                 if (SourceValue == _NotSupported)
                 {
-                    _State = TransferSettingStates.Conflicted;
+                    _State = TransferSettingStates.Mismatch;
                 }
 
                 // Checked after the source test, so when both sides are unsupported the result is
                 // TargetNotSupported, unless the equal-values rule below overrides it.
                 if (TargetValue == _NotSupported)
                 {
-                    _State = TransferSettingStates.TargetNotSupported;
+                    _State = TransferSettingStates.UnSupported;
                 }
 
                 // A fresh instance with both sides present compares values directly: equal gives
                 // Valid, different gives Conflicted.
-                if (_State ==  TransferSettingStates.Undefined)
+                if (_State ==  TransferSettingStates.Waiting)
                 {
                     if (TargetValue == SourceValue)
                     {
-                        _State = TransferSettingStates.Valid;
+                        _State = TransferSettingStates.Match;
                     }
                     else
                     {
-                        _State = TransferSettingStates.Conflicted;
+                        _State = TransferSettingStates.Mismatch;
                     }
                 }
                 else
@@ -117,7 +117,7 @@ namespace CyveZo.Fuse2.Domain
                     // Equal values always win, so two "not supported" sides compare as Valid.
                     if (TargetValue == SourceValue)
                     {
-                        _State = TransferSettingStates.Valid;
+                        _State = TransferSettingStates.Match;
                     }
                 }
 

@@ -74,7 +74,7 @@ namespace CyveZo.Fuse2.Domain
         {
             get
             {
-                return TSFeatures.Any(t => t.State == TransferSettingStates.Conflicted);
+                return TSFeatures.Any(t => t.State == TransferSettingStates.Mismatch);
             }
         }
 
@@ -283,12 +283,12 @@ namespace CyveZo.Fuse2.Domain
             // UP-matching features are removed unless the product runs the UP matching
             // configuration. A null product keeps them all. Casting to ActiveProduct throws for
             // any other implementation.
-            if ((ap != null) && (((ActiveProduct)ap).CurrentConfig != DeviceConfiguration.UPMatchingFittingSoftware))
+            if ((ap != null) && (((ActiveProduct)ap).CurrentConfig != DeviceConfiguration.HighPowerOpen))
             {
                 // Iterating backwards keeps indexes valid while removing.
                 for (int i = displayFeatures.Count - 1; i >= 0; i--)
                 {
-                    if (displayFeatures[i].FeatureRestriction == FeatureRestriction.UPMatching)
+                    if (displayFeatures[i].FeatureRestriction == FeatureRestrictionType.NeedsUPReciever)
                     {
                         displayFeatures.Remove(displayFeatures[i]);
                     }
@@ -304,7 +304,7 @@ namespace CyveZo.Fuse2.Domain
             }
             // These ids are shown by dedicated rows or not compared at all; features without a
             // string id cannot be labelled.
-            IList<Feature> lFeatures = features.Where(f => f.UICategory == UICategories.Advanced && f.IsVisible && f.FeatureID != "CompressionLimitMode" && f.FeatureID != "AGCI" 
+            IList<Feature> lFeatures = features.Where(f => f.UICategory == UICategories.AdvancedFeature && f.IsVisible && f.FeatureID != "CompressionLimitMode" && f.FeatureID != "AGCI" 
                                              && f.FeatureID != "E2E.SynchronizedAutosteering" && f.FeatureID != "Tel.RemoteControlMute.Master"
                                               &&!String.IsNullOrEmpty(f.FeatureStringId)).ToList();
             return lFeatures;
@@ -482,7 +482,7 @@ namespace CyveZo.Fuse2.Domain
         private string GetGainHandles(Program program, IActiveProduct ap)
         {
             // Null program or product gives the numeric value of None, as text.
-            int val = Convert.ToInt32(GainHandleOptions.None);
+            int val = Convert.ToInt32(GainHandleOptions.Undefined);
             if (program != null && ap != null)
             {
                 GainHandleOptions gainHandeOption = ap.ProductStore.GainHandleMax;

@@ -130,7 +130,7 @@ namespace CyveZo.Fuse2.Domain
         /// Copies the program's features into a new list once; adding to or removing from this list
         /// does not change the program's feature set.
         /// </summary>
-        public List<IFeature> Features => _Features ?? (_Features = _Program?.Features.ToList() ?? new List<IFeature>());
+        public List<IFeature> Features => _Features ?? (_Features = _Program?.Features.ToList<IFeature>() ?? new List<IFeature>());
         public CurveCollection GainsFromApp => _GainsFromApp ?? (_GainsFromApp = _Program?.GainsFromApp ?? new CurveCollection());
         /// <summary>
         /// Reads the program's GainsOffsetsFromApp member despite the shorter property name here.

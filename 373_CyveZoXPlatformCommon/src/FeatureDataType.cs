@@ -32,6 +32,7 @@ namespace CyveZo.XPlatform.Common
 		SmartString,
 		Undefined,
 		XYLStringValue,
-		XYLNumericValue
+		XYLNumericValue,
+		RowCollectionString
 	}
 }

@@ -17,7 +17,11 @@ namespace CyveZo.Fuse3.DomainSupport.Interfaces
 
         bool HasFrequencySet(FrequencySet frequencySet);
 
+        GainHandleOptions GainHandleMax { get; set; }
+
         GainHandleOptions GainHandleMid { get; set; }
+
+        bool IsTSGNatualSoundsSupported { get; set; }
 
         bool IsCrosBiCrosSupported { get; set; }
 
