@@ -30,6 +30,9 @@ namespace CyveZo.XPlatform.Common
 		ShortArray,
 		SignedInt,
 		SmartString,
-		Undefined
+		Undefined,
+		XYLStringValue,
+		XYLNumericValue,
+		RowCollectionString
 	}
 }

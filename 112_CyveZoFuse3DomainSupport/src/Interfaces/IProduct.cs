@@ -11,7 +11,17 @@ namespace CyveZo.Fuse3.DomainSupport.Interfaces
 
         string AlgoPackageName { get; set; }
 
+        AlgoPackage AlgoPackage { get; set; }
+
+        bool IsExtendedBandwidthDefeatured { get; }
+
+        bool HasFrequencySet(FrequencySet frequencySet);
+
+        GainHandleOptions GainHandleMax { get; set; }
+
         GainHandleOptions GainHandleMid { get; set; }
+
+        bool IsTSGNatualSoundsSupported { get; set; }
 
         bool IsCrosBiCrosSupported { get; set; }
 
