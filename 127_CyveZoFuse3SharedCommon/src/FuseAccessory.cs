@@ -27,6 +27,13 @@ public class FuseAccessory
 
     public FusePairingAction PairingActionType { get; set; }
 
+    public bool IsSupported { get; set; }
+
+    public void MarkAsInvalid()
+    {
+        SerialNumber = -1;
+    }
+
     /// <summary>
     /// Resets the serial number to 0 rather than -1, so the accessory stays valid after unpairing.
     /// </summary>

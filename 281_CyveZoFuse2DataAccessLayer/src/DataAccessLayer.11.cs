@@ -595,7 +595,7 @@ namespace CyveZo.Fuse2.DataAccessLayer
         public bool AddToFittedDisplayOnConnectPlusProducts(Product product)
         {
             if (product != null && 
-                product.DisplayMode == ProductSelectionDisplayMode.OnConnectPlus &&
+                product.DisplayMode == ProductSelectionDisplayMode.DisplayOnConnectPlus &&
                 !_FittedDisplayOnConnectPlusProducts.Any(p => p.ModelName == product.ModelName))
             {
                 var fittedProduct = new FittedDisplayOnConnectPlusProduct();
@@ -613,7 +613,7 @@ namespace CyveZo.Fuse2.DataAccessLayer
         public bool IsFittedDisplayOnConnectPlusProduct(Product product)
         {
             return product != null && 
-                   product.DisplayMode == ProductSelectionDisplayMode.OnConnectPlus &&
+                   product.DisplayMode == ProductSelectionDisplayMode.DisplayOnConnectPlus &&
                    _FittedDisplayOnConnectPlusProducts.Any(p => p.ModelName == product.ModelName);
         }
 

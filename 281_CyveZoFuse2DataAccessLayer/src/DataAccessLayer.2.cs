@@ -277,7 +277,7 @@ namespace CyveZo.Fuse2.DataAccessLayer
                 return true;
             }
 
-            CyveZoLogger.Instance.Log($"EVFT:: In ShouldAddEnvironmentalOptimizerFeature with not IsOTCwithEVFT2 with product.PricePoint = {product.PricePoint} and featureId = {featureId}");
+            CyveZoLogger.Instance.Log($"EVFT:: In ShouldAddEnvironmentalOptimizerFeature with not IsOTCwithEVFT2 with product.PricePoint = {product.PricePoint} and featureId = {featureId}", LogCategory);
             var isArchivedEnvMarketing = IsMarketingEVFT2Feature(featureId);
             var pricePoint = PricePoint.DevelopmentFeature;
             // && binds tighter than ||, so this rejects in three cases. The first is the
@@ -290,10 +290,10 @@ namespace CyveZo.Fuse2.DataAccessLayer
                 IsOTCMicroRIE(product) && !isArchivedEnvMarketing && product.PricePoint != pricePoint || //microRie is environmentalOptimizer
                  !isArchivedEnvMarketing && product.PricePoint == pricePoint) //prevents feature from being Deveploptment pricepoints
             {
-               CyveZoLogger.Instance.Log($"EVFT:: In ShouldAddEnvironmentalOptimizerFeature with not IsOTCwithEVFT2 with product.PricePoint = {product.PricePoint} and featureId = {featureId} before returning false");
+               CyveZoLogger.Instance.Log($"EVFT:: In ShouldAddEnvironmentalOptimizerFeature with not IsOTCwithEVFT2 with product.PricePoint = {product.PricePoint} and featureId = {featureId} before returning false", LogCategory);
                 return false;
             }
-            CyveZoLogger.Instance.Log($"EVFT:: In ShouldAddEnvironmentalOptimizerFeature with not IsOTCwithEVFT2 with product.PricePoint = {product.PricePoint} and featureId = {featureId} before returning true");
+            CyveZoLogger.Instance.Log($"EVFT:: In ShouldAddEnvironmentalOptimizerFeature with not IsOTCwithEVFT2 with product.PricePoint = {product.PricePoint} and featureId = {featureId} before returning true", LogCategory);
             return true; // Show Non-Featured if no archived featured has been assigned to the product
         }
 
@@ -307,7 +307,7 @@ namespace CyveZo.Fuse2.DataAccessLayer
             {
                 return false;
             }
-            return numberedPricePoint.FormFactorValue == FormFactor.MicroRIC;
+            return numberedPricePoint.FormFactorValue == FormFactor.MicroReceiverInTheEar;
         }
 
         private bool IsOTCwithEVFT2(Product product, string featureId) => product != null &&

@@ -253,7 +253,7 @@ namespace CyveZo.Fuse2.DataAccessLayer
                 // Zinger and ReCom environments.
                 bool isReComCnOptionAvailable = optionsAvailable.HasFlag(DeviceOptions.ReComCNDL_000) && avaliableOptions.HasFlag(DeviceOptions.ReComCNDL_000);
                 bool isZingerOptionAvailable = optionsAvailable.HasFlag(DeviceOptions.Zinger) && avaliableOptions.HasFlag(DeviceOptions.Zinger);
-                bool hasVC = optionsAvailable.HasFlag(DeviceOptions.VC_000) || product.IsWireless; 
+                bool hasVC = optionsAvailable.HasFlag(DeviceOptions.VC) || product.IsWireless; 
                 bool useLectureEnvironemnt = _PreferenceService?.GetValue<bool>("UseLectureEnvironment") ?? false;
                 bool useDemoEnvironemnt = _PreferenceService?.GetValue<bool>("UseDemoEnvironment") ?? false;
                 // TSG-only mode applies to non-wireless devices without a volume control; wireless
@@ -307,7 +307,7 @@ namespace CyveZo.Fuse2.DataAccessLayer
 
                     // Music is dropped for any product with an algo package above NA, so the Music
                     // branch in the switch below only ever runs for NA products.
-                    if (env.Type == EnvironmentType.Music && product.AlgoPackage > AlgoPackageType.NA)
+                    if (env.Type == EnvironmentType.Music && product.AlgoPackage > AlgoPackageType.None)
                         continue;
 
                     // MixIn is built only for streamer-capable products without mix-in streaming
@@ -331,7 +331,7 @@ namespace CyveZo.Fuse2.DataAccessLayer
                         case EnvironmentType.TSGOnly:
                             // For algo-package products the SPD list is rebuilt without OnlyForTSG
                             // features, replacing the features assigned just above.
-                            if (product.AlgoPackage > AlgoPackageType.NA)
+                            if (product.AlgoPackage > AlgoPackageType.None)
                             {
                                 filterEnvFeatures = filterEnvFeatures.Where(fe => fe.FeatureRestriction!=FeatureRestrictionType.OnlyForTSG).ToList();
                                 tempEnv.Features = LoadFeaturesForEnvironment(filterEnvFeatures, product, env.EnvionmentFilter);
@@ -360,7 +360,7 @@ namespace CyveZo.Fuse2.DataAccessLayer
                             }
                             break;
                         case EnvironmentType.MixIn:
-                            if (product.AlgoPackage > AlgoPackageType.NA)
+                            if (product.AlgoPackage > AlgoPackageType.None)
                             {
                                 if (!product.IsStreamerSupported)
                                 {
@@ -388,7 +388,7 @@ namespace CyveZo.Fuse2.DataAccessLayer
                         case EnvironmentType.Calling:
                             // Algo-package products get no extra features in these environments;
                             // only their SPD-filtered features remain.
-                            if (product.AlgoPackage == AlgoPackageType.NA)
+                            if (product.AlgoPackage == AlgoPackageType.None)
                             {
                                 extraFeaturesFromSPD = features.Where(fe =>
                                     fe.FeatureRestriction != FeatureRestrictionType.OnlyForTSG && 
@@ -398,7 +398,7 @@ namespace CyveZo.Fuse2.DataAccessLayer
                             }
                             break;
                         case EnvironmentType.Music:
-                            if (product.AlgoPackage == AlgoPackageType.NA)
+                            if (product.AlgoPackage == AlgoPackageType.None)
                             {
                                 extraFeaturesFromSPD = features.Where(fe =>
                                     fe.FeatureRestriction == FeatureRestrictionType.OnlyForLecture ||

@@ -43,24 +43,24 @@ namespace CyveZo.Fuse2.DataAccessLayer
                         var inputLevelToUseForPowerbandChecking = false;
                         switch (index.SoundLevel)
                         {
-                            case InputLevelDecibels.InputLevel50Decibels:
+                            case InputLevelDecibels.DB50:
                                 inputLevelToUseForPowerbandChecking = true;
                                 break;
-                            case InputLevelDecibels.InputLevel65Decibels:
+                            case InputLevelDecibels.DB65:
                                 // Powerband filter: 50 dB rows are always kept. A higher level is
                                 // kept only for the bands listed with it. For example, band Num11
                                 // keeps 50, 65 and 80 dB, and band Num4 keeps 50 and 70 dB. Levels
                                 // not named in the switch are dropped.
-                                inputLevelToUseForPowerbandChecking = powerBand == PowerBands.Num11 || powerBand == PowerBands.Num2;
+                                inputLevelToUseForPowerbandChecking = powerBand == PowerBands.ThreePowerBands_506580 || powerBand == PowerBands.OnePowerBand_65;
                                 break;
-                            case InputLevelDecibels.InputLevel70Decibels:
-                                inputLevelToUseForPowerbandChecking = powerBand == PowerBands.Num21 || powerBand == PowerBands.Num4;
+                            case InputLevelDecibels.Medium:
+                                inputLevelToUseForPowerbandChecking = powerBand == PowerBands.ThreePowerBands_507090 || powerBand == PowerBands.OnePowerBand_70;
                                 break;
-                            case InputLevelDecibels.InputLevel80Decibels:
-                                inputLevelToUseForPowerbandChecking = powerBand == PowerBands.Num11 || powerBand == PowerBands.Num9 || powerBand == PowerBands.Num8;
+                            case InputLevelDecibels.DB80:
+                                inputLevelToUseForPowerbandChecking = powerBand == PowerBands.ThreePowerBands_506580 || powerBand == PowerBands.TwoPowerBands_5080 || powerBand == PowerBands.OnePowerBand_80;
                                 break;
-                            case InputLevelDecibels.InputLevel90Decibels:
-                                inputLevelToUseForPowerbandChecking = powerBand == PowerBands.Num21 || powerBand == PowerBands.Num16;
+                            case InputLevelDecibels.VeryLoud:
+                                inputLevelToUseForPowerbandChecking = powerBand == PowerBands.ThreePowerBands_507090 || powerBand == PowerBands.OnePowerBand_90;
                                 break;
                             default:
                                 break;
@@ -100,22 +100,22 @@ namespace CyveZo.Fuse2.DataAccessLayer
                         var inputLevelToUseForPowerbandChecking = false;
                         switch (index.SoundLevel)
                         {
-                            case InputLevelDecibels.InputLevel50Decibels:
+                            case InputLevelDecibels.DB50:
                                 inputLevelToUseForPowerbandChecking = true;
                                 break;
-                            case InputLevelDecibels.InputLevel65Decibels:
+                            case InputLevelDecibels.DB65:
                                 // Same level-to-band table as the input-offset loader. Change both
                                 // together so input and output offsets stay paired per level.
-                                inputLevelToUseForPowerbandChecking = powerBand == PowerBands.Num11 || powerBand == PowerBands.Num2;
+                                inputLevelToUseForPowerbandChecking = powerBand == PowerBands.ThreePowerBands_506580 || powerBand == PowerBands.OnePowerBand_65;
                                 break;
-                            case InputLevelDecibels.InputLevel70Decibels:
-                                inputLevelToUseForPowerbandChecking = powerBand == PowerBands.Num21 || powerBand == PowerBands.Num4;
+                            case InputLevelDecibels.Medium:
+                                inputLevelToUseForPowerbandChecking = powerBand == PowerBands.ThreePowerBands_507090 || powerBand == PowerBands.OnePowerBand_70;
                                 break;
-                            case InputLevelDecibels.InputLevel80Decibels:
-                                inputLevelToUseForPowerbandChecking = powerBand == PowerBands.Num11 || powerBand == PowerBands.Num9 || powerBand == PowerBands.Num8;
+                            case InputLevelDecibels.DB80:
+                                inputLevelToUseForPowerbandChecking = powerBand == PowerBands.ThreePowerBands_506580 || powerBand == PowerBands.TwoPowerBands_5080 || powerBand == PowerBands.OnePowerBand_80;
                                 break;
-                            case InputLevelDecibels.InputLevel90Decibels:
-                                inputLevelToUseForPowerbandChecking = powerBand == PowerBands.Num21 || powerBand == PowerBands.Num16;
+                            case InputLevelDecibels.VeryLoud:
+                                inputLevelToUseForPowerbandChecking = powerBand == PowerBands.ThreePowerBands_507090 || powerBand == PowerBands.OnePowerBand_90;
                                 break;
                             default:
                                 break;
@@ -173,7 +173,7 @@ namespace CyveZo.Fuse2.DataAccessLayer
                 FormFactorType ff = null;
                 // CIC form factors are also told apart by battery size. Other form factors are
                 // matched only on type and hardware platform.
-                if (product.AidType == FormFactor.CIC)
+                if (product.AidType == FormFactor.CompletelyInTheCanal)
                 {
                     ff = _FuseGlobals.FormFactorTypes.FirstOrDefault(ff => ff.Type == product.AidType &&
                                                                            ff.BatteryType == product.BatterySize &&

@@ -45,7 +45,7 @@ namespace CyveZo.Fuse2.DataAccessLayer
                     // label is shown.
                     StringId strIDAux = productFeature.Strings.FirstOrDefault(
                         strg => strg.lEV.FilterMatches(evFilter)
-                                && strg.lPP.FilterMatches(filter.lPP)
+                                && FilterHelpers.FilterMatches(strg.lPP, filter.lPP)
                                 && strg.lFF.FilterMatches(filter.lFF));
                     if (strIDAux != null)
                     {
@@ -60,7 +60,7 @@ namespace CyveZo.Fuse2.DataAccessLayer
                 {
                     SPDUICategory featureUICategory = productFeature.UICategories.FirstOrDefault(
                         uic => uic.lEV.FilterMatches(evFilter)
-                               && uic.lPP.FilterMatches(filter.lPP)
+                               && FilterHelpers.FilterMatches(uic.lPP, filter.lPP)
                                && uic.lFF.FilterMatches(filter.lFF));
                     if (featureUICategory != null)
                     {
@@ -170,7 +170,7 @@ namespace CyveZo.Fuse2.DataAccessLayer
                         {
                             StringId strIDAux = productFeatureValue.Strings.FirstOrDefault(
                                 strg => strg.lEV.FilterMatches(evFilter)
-                                        && strg.lPP.FilterMatches(filter.lPP)
+                                        && FilterHelpers.FilterMatches(strg.lPP, filter.lPP)
                                         && strg.lFF.FilterMatches(filter.lFF));
                             if (strIDAux != null)
                             {
@@ -222,7 +222,7 @@ namespace CyveZo.Fuse2.DataAccessLayer
                         {
                             // Picks the first default that matches the environment and both
                             // product filters. If none matches, the plain DefaultValue stays.
-                            DefaultValue dVal = productFeatureValue.DefaultValues.Where(dv => dv.lEV.FilterMatches(lEV) && dv.lFF.FilterMatches(lFF) && dv.lPP.FilterMatches(lPP)).FirstOrDefault();
+                            DefaultValue dVal = productFeatureValue.DefaultValues.Where(dv => dv.lEV.FilterMatches(lEV) && dv.lFF.FilterMatches(lFF) && FilterHelpers.FilterMatches(dv.lPP, lPP)).FirstOrDefault();
 
                             int defaultValue;
                             if (dVal is not null && dVal.Value is not null && int.TryParse(dVal.Value.ToString(), out defaultValue))
@@ -256,7 +256,7 @@ namespace CyveZo.Fuse2.DataAccessLayer
         /// <summary>
         /// Returns null, not an empty list, when no feature is produced. Callers must handle null.
         /// </summary>
-        private List<Feature> LoadFeaturesForEnvironment(List<ProductFeature> productFeatures, Product product, long lEV)
+        private List<Feature> LoadFeaturesForEnvironment(List<ProductFeature> productFeatures, Product product, long lEV = -1)
         {
             List<Feature> envFeatures = null;
 
@@ -318,7 +318,7 @@ namespace CyveZo.Fuse2.DataAccessLayer
                                         // kept. The same filters are then passed on, so each
                                         // value's default is picked per environment.
                                         parsedFeatureValues = GetFeatureValuesFromProductFeatureValues(productFeature.FeatureValues
-                                            .Where(fv => fv.lEV.FilterMatches(lEV) && fv.lFF.FilterMatches(product.lFF) && fv.lPP.FilterMatches(product.lPP)).ToList(), lEV, product.lFF, product.lPP);
+                                            .Where(fv => fv.lEV.FilterMatches(lEV) && fv.lFF.FilterMatches(product.lFF) && FilterHelpers.FilterMatches(fv.lPP, product.lPP)).ToList(), lEV, product.lFF, product.lPP);
 
                                         // `continue` drops this feature from the environment when
                                         // none of its values apply. Because this happens before

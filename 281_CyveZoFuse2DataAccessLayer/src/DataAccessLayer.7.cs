@@ -36,58 +36,58 @@ namespace CyveZo.Fuse2.DataAccessLayer
             // always match, so check the mapping here rather than going by names.
             switch (supportedProperty)
             {
-                case CyveZo.Fuse3.Shared.Common.ProductSupport.E2E:
+                case CyveZo.Fuse3.Shared.Common.ProductSupport.SupportsEar2Ear:
                     p.IsE2ESupported = value;
                     break;
-                case CyveZo.Fuse3.Shared.Common.ProductSupport.MFI:
+                case CyveZo.Fuse3.Shared.Common.ProductSupport.SupportsMFI:
                     p.IsMFISupported = value;
                     break;
-                case CyveZo.Fuse3.Shared.Common.ProductSupport.InSitu:
+                case CyveZo.Fuse3.Shared.Common.ProductSupport.SupportsInsitu:
                     p.IsInSituSupported = value;
                     break;
-                case CyveZo.Fuse3.Shared.Common.ProductSupport.EVFT:
+                case CyveZo.Fuse3.Shared.Common.ProductSupport.SupportsEVFT:
                     p.IsEVFTSupported = value;
                     break;
-                case CyveZo.Fuse3.Shared.Common.ProductSupport.TSG:
+                case CyveZo.Fuse3.Shared.Common.ProductSupport.SupportsTSGOnly:
                     p.IsTSGSupported = value;
                     break;
-                case CyveZo.Fuse3.Shared.Common.ProductSupport.TSGNS:
+                case CyveZo.Fuse3.Shared.Common.ProductSupport.SupportsTSGNaturalSounds:
                     p.IsTSGNatualSoundsSupported = value;
                     break;
-                case CyveZo.Fuse3.Shared.Common.ProductSupport.AP:
+                case CyveZo.Fuse3.Shared.Common.ProductSupport.SupportsAutoPhone:
                     p.IsAutoPhoneSupported = value;
                     break;
-                case CyveZo.Fuse3.Shared.Common.ProductSupport.Satisfy:
+                case CyveZo.Fuse3.Shared.Common.ProductSupport.SupportsSatisfy:
                     p.IsSatisfySupported = value;
                     break;
-                case CyveZo.Fuse3.Shared.Common.ProductSupport.MultiButton:
+                case CyveZo.Fuse3.Shared.Common.ProductSupport.SupportsMultiButton:
                     p.IsVCPBAsMultiButtonDevice = value;
                     break;
-                case CyveZo.Fuse3.Shared.Common.ProductSupport.VCPB:
+                case CyveZo.Fuse3.Shared.Common.ProductSupport.SupportsPBVCASMultiButton:
                     p.IsMultiButtonDevice = value;
                     break;
-                case CyveZo.Fuse3.Shared.Common.ProductSupport.Pediatric:
+                case CyveZo.Fuse3.Shared.Common.ProductSupport.SupportsPediatrics:
                     p.PediatricSupported = value;
                     break;
-                case CyveZo.Fuse3.Shared.Common.ProductSupport.LED:
+                case CyveZo.Fuse3.Shared.Common.ProductSupport.SupportsLED:
                     p.IsLedSupported = value;
                     break;
-                case CyveZo.Fuse3.Shared.Common.ProductSupport.LongPush:
+                case CyveZo.Fuse3.Shared.Common.ProductSupport.SupportsLongPushEvents:
                     p.IsLongPushSupported = value;
                     break;
-                case CyveZo.Fuse3.Shared.Common.ProductSupport.DAIAutoJump:
+                case CyveZo.Fuse3.Shared.Common.ProductSupport.SupportsDisableDAIJump:
                     p.IsDAIAutoJumpDisabled = value;
                     break;
-                case CyveZo.Fuse3.Shared.Common.ProductSupport.RFT:
+                case CyveZo.Fuse3.Shared.Common.ProductSupport.SupportsRFT:
                     p.IsRFTSupported = value;
                     break;
-                case CyveZo.Fuse3.Shared.Common.ProductSupport.RFU:
+                case CyveZo.Fuse3.Shared.Common.ProductSupport.SupportsRFU:
                     p.IsRFUSupported = value;
                     break;
-                case CyveZo.Fuse3.Shared.Common.ProductSupport.MFI2:
+                case CyveZo.Fuse3.Shared.Common.ProductSupport.SupportsMFI2:
                     p.IsMFI2Supported = value;
                     break;
-                case CyveZo.Fuse3.Shared.Common.ProductSupport.MaRIE:
+                case CyveZo.Fuse3.Shared.Common.ProductSupport.SupportsMaRIE:
                     p.IsMaRIEReceiverSupported = value;
                     // Turning MaRIE support off also strips the MaRIE receiver power levels. This
                     // affects only detectable receiver products; for any other model the list
@@ -95,18 +95,18 @@ namespace CyveZo.Fuse2.DataAccessLayer
                     if (p.IsMaRIEReceiverSupported == false)
                         RemoveConfigurationIfNeeded(p, DeviceConfiguration.MaRIE);
                     break;
-                case CyveZo.Fuse3.Shared.Common.ProductSupport.BimodalPairing:
+                case CyveZo.Fuse3.Shared.Common.ProductSupport.SupportsBimodalPairing:
                     p.IsBimodalPairingSupported = value;
                     break;
-                case CyveZo.Fuse3.Shared.Common.ProductSupport.LEDPattern:
+                case CyveZo.Fuse3.Shared.Common.ProductSupport.SupportsLEDLightPattern:
                     p.IsLEDLightPatternSupported = value;
                     break;
-                case CyveZo.Fuse3.Shared.Common.ProductSupport.CROSBICROS:
+                case CyveZo.Fuse3.Shared.Common.ProductSupport.SupportsCrosBiCros:
                     // When IsCROSAvailable is false, the product flag is forced to false whatever
                     // value the definition supplies. The same gate applies to the CROS case below.
                     p.IsCrosBiCrosSupported = IsCROSAvailable ? value : false;
                     break;
-                case CyveZo.Fuse3.Shared.Common.ProductSupport.CROS:
+                case CyveZo.Fuse3.Shared.Common.ProductSupport.SupportsCrosTx:
                     p.IsCrosTxSupported = IsCROSAvailable ? value : false;
                     // CrosTx power levels are stripped when CROS transmit support ends up true.
                     // This differs from the MaRIE branch, which strips on false. Keep each
@@ -114,35 +114,35 @@ namespace CyveZo.Fuse2.DataAccessLayer
                     if (p.IsCrosTxSupported == true)
                         RemoveConfigurationIfNeeded(p, DeviceConfiguration.CrosTx);
                     break;
-                case CyveZo.Fuse3.Shared.Common.ProductSupport.Accelerometer:
+                case CyveZo.Fuse3.Shared.Common.ProductSupport.SupportsAccelerometer:
                     p.IsAccelerometerSupported = value;
                     break;
 
-                case CyveZo.Fuse3.Shared.Common.ProductSupport.MixInStreaming:
+                case CyveZo.Fuse3.Shared.Common.ProductSupport.SupportsMixInStreaming:
                     p.IsMixInStreamingSupported = value;
                     break;
-                case CyveZo.Fuse3.Shared.Common.ProductSupport.HandsFree:
+                case CyveZo.Fuse3.Shared.Common.ProductSupport.SupportsHandsFree:
                     p.IsHandsFreeSupported = value;
                     break;
-                case CyveZo.Fuse3.Shared.Common.ProductSupport.BleAudio:
+                case CyveZo.Fuse3.Shared.Common.ProductSupport.SupportsBleAudio:
                     p.IsBleAudioSupported = value;
                     break;
-                case CyveZo.Fuse3.Shared.Common.ProductSupport.DNR:
+                case CyveZo.Fuse3.Shared.Common.ProductSupport.SupportsDNR:
                     p.IsDNRSupported = value;
                     break;
-                case CyveZo.Fuse3.Shared.Common.ProductSupport.MultipleCommunications:
+                case CyveZo.Fuse3.Shared.Common.ProductSupport.SupportsMultipleCommunications:
                     p.IsMultipleCommunicationsSupported = value;
                     break;
-                case CyveZo.Fuse3.Shared.Common.ProductSupport.AutoStreamingMM:
+                case CyveZo.Fuse3.Shared.Common.ProductSupport.SupportsAutoStreamingMM:
                     p.IsAutoStreamingMMSupported = value;
                     break;
-                case CyveZo.Fuse3.Shared.Common.ProductSupport.AutoStreamingTV:
+                case CyveZo.Fuse3.Shared.Common.ProductSupport.SupportsAutoStreamingTV:
                     p.IsAutoStreamingTVSupported = value;
                     break;
-                case CyveZo.Fuse3.Shared.Common.ProductSupport.SyncSoftSwitching:
+                case CyveZo.Fuse3.Shared.Common.ProductSupport.SupportsSyncSoftSwitching:
                     p.IsSyncSoftSwitchingSupported = value;
                     break;
-                case CyveZo.Fuse3.Shared.Common.ProductSupport.DedicatedBimodalPairing:
+                case CyveZo.Fuse3.Shared.Common.ProductSupport.SupportsDedicatedBimodal:
                     p.IsDedicatedBimodalSupported = value;
                     break;
                 default:

@@ -134,7 +134,7 @@ namespace CyveZo.Fuse2.DataAccessLayer
                 // ignored.
                 switch (supportedProperty)
                 {
-                    case ProductPropertyId.Frequency:
+                    case ProductPropertyId.FrequencySet:
                         // An unrecognised value leaves freqEnumValue at the enum's default, and
                         // that is what gets stored.
                         Enum.TryParse<FrequencySet>(value, out FrequencySet freqEnumValue);
@@ -189,7 +189,7 @@ namespace CyveZo.Fuse2.DataAccessLayer
 
                     if (product.IsEVFTSupported && data.ProgramFeatures.EVFTFeatures != null)
                     {
-                        resultFeatures.AddRange(this.LoadProductFeaturesForProduct(data.ProgramFeatures.EVFTFeatures.ToList(), product));
+                        resultFeatures.AddRange(this.LoadProductFeaturesForProduct(data.ProgramFeatures.EVFTFeatures.ToList<SPDDataModels.ProductFeature>(), product));
                     }
 
                     // H, J, K Legacy and Slider BTEs, and K3 SP BTE (Dooku3) support CompressionLimitModes
@@ -227,8 +227,8 @@ namespace CyveZo.Fuse2.DataAccessLayer
                         }
                         else
                         {
-                            DeviceOptions deviceOnDevice = product.OptionsOnDevice;
-                            DeviceOptions deviceAvailable = product.AvailableOptions;
+                            DeviceOptions deviceOnDevice = (DeviceOptions)product.OptionsOnDevice;
+                            DeviceOptions deviceAvailable = (DeviceOptions)product.AvailableOptions;
 
                             bool hasLevelBalance = deviceOnDevice.HasFlag(DeviceOptions.LevelBalance) && deviceAvailable.HasFlag(DeviceOptions.LevelBalance);
                             bool hasSoundBalance = deviceOnDevice.HasFlag(DeviceOptions.SoundBalance) && deviceAvailable.HasFlag(DeviceOptions.SoundBalance);
@@ -268,8 +268,8 @@ namespace CyveZo.Fuse2.DataAccessLayer
             List<SPDDataModels.ProductFeature> resultFeatures = null;
             if (product != null)
             {
-                var deviceOnDevice = product.OptionsOnDevice;
-                var deviceAvailable = product.AvailableOptions;
+                var deviceOnDevice = (DeviceOptions)product.OptionsOnDevice;
+                var deviceAvailable = (DeviceOptions)product.AvailableOptions;
 
                 bool hasLevelBalance = deviceOnDevice.HasFlag(DeviceOptions.LevelBalance) && deviceAvailable.HasFlag(DeviceOptions.LevelBalance);
                 bool hasSoundBalance = deviceOnDevice.HasFlag(DeviceOptions.SoundBalance) && deviceAvailable.HasFlag(DeviceOptions.SoundBalance);
@@ -439,7 +439,7 @@ namespace CyveZo.Fuse2.DataAccessLayer
                 XElement xml = null;
                 try
                 {
-                        CyveZoLogger.Instance.Log("Loading SPD File: " + spdFilePath);
+                        CyveZoLogger.Instance.Log("Loading SPD File: " + spdFilePath, LogCategory);
                         xml = XElement.Load(spdFilePath);
 
                         if (xml != null)
@@ -447,12 +447,12 @@ namespace CyveZo.Fuse2.DataAccessLayer
                             XElement stdFiles = xml.XPathSelectElement(XML_SPD_STANDARD_FILES_NODE);
                             if (stdFiles != null)
                             {
-                                CyveZoLogger.Instance.Log("...StandardPE File found");
+                                CyveZoLogger.Instance.Log("...StandardPE File found", LogCategory);
 
                                 string globalFileName = CyveZo.Fuse2.DataAccessLayer.SPDDataModels.SPDStandardProduct.GetStandardGlobalFileName(stdFiles);
                                 string brandFileName = CyveZo.Fuse2.DataAccessLayer.SPDDataModels.SPDStandardProduct.GetStandardBrandFileName(stdFiles);
-                                CyveZoLogger.Instance.Log("......Global File Requested: " + globalFileName);
-                                CyveZoLogger.Instance.Log("......Brand File Requested: " + brandFileName);
+                                CyveZoLogger.Instance.Log("......Global File Requested: " + globalFileName, LogCategory);
+                                CyveZoLogger.Instance.Log("......Brand File Requested: " + brandFileName, LogCategory);
 
                                 // Load phoenix global information.
 
@@ -475,12 +475,12 @@ namespace CyveZo.Fuse2.DataAccessLayer
                                 // that is deserialized.
                                 xml = globalRootElement;
 
-                                CyveZoLogger.Instance.Log("...StandardPE Files Combined");
+                                CyveZoLogger.Instance.Log("...StandardPE Files Combined", LogCategory);
                             }
 
                             // Without standard files, the product XML is deserialized as loaded.
                             spdData = xml.FromXElement<CyveZo.Fuse2.DataAccessLayer.SPDDataModels.SPDData>();
-                            CyveZoLogger.Instance.Log("SPD Deserialized Successfully.");
+                            CyveZoLogger.Instance.Log("SPD Deserialized Successfully.", LogCategory);
                         }                    
                 }
                 catch (Exception ex)

@@ -143,14 +143,14 @@ namespace CyveZo.Fuse2.DataAccessLayer
                                     // TwsCIC always takes the names from the CROS global
                                     // calibration, whatever this calibration's own config is.
                                     DeviceCalibrationData deviceCalibrationData = product.AidType == FormFactor.TwsCIC
-                                        ? _FuseGlobals.DeviceCalibrations.FirstOrDefault(dcd => dcd.Config == DeviceConfiguration.CROS)
-                                        : _FuseGlobals.DeviceCalibrations.FirstOrDefault(dcd => dcd.Config == deviceCalibration.DeviceConfig);
+                                        ? _FuseGlobals.DeviceCalibrations.FirstOrDefault(dcd => dcd.Type == DeviceConfiguration.CROS)
+                                        : _FuseGlobals.DeviceCalibrations.FirstOrDefault(dcd => dcd.Type == deviceCalibration.DeviceConfig);
 
 
                                     if (deviceCalibrationData != null)
                                     {
 
-                                        if (product.AidType == FormFactor.TwsCIC || product.AidType == FormFactor.RITE || product.AidType == FormFactor.BTE)
+                                        if (product.AidType == FormFactor.TwsCIC || product.AidType == FormFactor.RecieverInTheEar || product.AidType == FormFactor.BehindTheEar)
                                         {
                                             if (product.IsDooku3SPBTEDevice())
                                             {
@@ -163,7 +163,7 @@ namespace CyveZo.Fuse2.DataAccessLayer
                                                 deviceCalibration.DeviceConfigName = _StrServiceManager.GetString(deviceCalibrationData.StringIDBTE);
                                             }
                                         }
-                                        else if (product.AidType == FormFactor.CIC)
+                                        else if (product.AidType == FormFactor.CompletelyInTheCanal)
                                         {
                                             // A CIC with exactly two power levels uses the PBTE
                                             // strings, but only when both PBTE string IDs are
@@ -215,7 +215,7 @@ namespace CyveZo.Fuse2.DataAccessLayer
                                     // Sorted ascending by StringVersion.CompareTo after each
                                     // merge. Order-dependent consumers therefore see the lowest
                                     // version first.
-                                    product.CDIDrivers.Sort(new Comparison<StringVersion>(delegate(StringVersion cv1, StringVersion cv2) { return cv1.CompareTo(cv2); }));
+                                    product.CDIDrivers.Sort(new Comparison<StringVersion>(new StringVersionVersionComparer().Compare));
                                 }
 
                                 // Checked even when this file added no names. A product that still

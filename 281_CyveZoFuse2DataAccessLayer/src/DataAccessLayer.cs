@@ -110,7 +110,7 @@ namespace CyveZo.Fuse2.DataAccessLayer
         private readonly List<Product> _MasterProductList = new List<Product>();
         private readonly List<Family> _ProductFamilies = new List<Family>();
         
-        private readonly List<FittedDisplayOnConnectPlusProduct> _FittedDisplayOnConnectPlusProducts = new List<FittedDisplayOnConnectPlusProduct>();
+        private List<FittedDisplayOnConnectPlusProduct> _FittedDisplayOnConnectPlusProducts = new List<FittedDisplayOnConnectPlusProduct>();
 
         private TBWCategories _TBWCategories;
         private string _XmlPath;

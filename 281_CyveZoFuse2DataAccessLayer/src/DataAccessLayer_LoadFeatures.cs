@@ -134,7 +134,7 @@ namespace CyveZo.Fuse2.DataAccessLayer
                             }
                         }
 
-                        if (mbf.DataType == FeatureDataType.ENUM)
+                        if (mbf.DataType == FeatureDataType.Enum)
                         {
                             // FeatureValues must be non-null for ENUM features, because this loop
                             // does not guard against null.
@@ -167,7 +167,7 @@ namespace CyveZo.Fuse2.DataAccessLayer
                             }
 
                         }
-                        if (mbf.DataType == FeatureDataType.BOOLEAN)
+                        if (mbf.DataType == FeatureDataType.Boolean)
                         {
                             if (mbf.DefaultValues != null && mbf.DefaultValues.Count > 0)
                             {
@@ -320,7 +320,7 @@ namespace CyveZo.Fuse2.DataAccessLayer
                                 Feature localLongPressFeature = multiButtonFeatures.FirstOrDefault(f => f.FeatureID == LongPushDownButtonEventFeatureID);
                                 if (localLongPressFeature != null && localLongPressFeature.FeatureValues != null && localLongPressFeature.FeatureValues.Count > 0)
                                 {
-                                    List<FeatureValue> remList = localLongPressFeature.FeatureValues.Where(fv => fv.FeatureValueRestriction != FeatureRestrictionType.NO_RESTRICTION && fv.FeatureValueRestriction != FeatureRestrictionType.PERSIST).ToList();
+                                    List<FeatureValue> remList = localLongPressFeature.FeatureValues.Where(fv => fv.FeatureValueRestriction != FeatureRestrictionType.NoRestriction && fv.FeatureValueRestriction != FeatureRestrictionType.PERSIST).ToList();
                                     if (remList != null)
                                     {
                                         foreach (FeatureValue fv in remList)
@@ -352,7 +352,7 @@ namespace CyveZo.Fuse2.DataAccessLayer
 
                             if (downLocalLongPressFeature != null && downLocalLongPressFeature.FeatureValues != null && downLocalLongPressFeature.FeatureValues.Count > 0)
                             {
-                                List<FeatureValue> remList = downLocalLongPressFeature.FeatureValues.Where(fv => fv.FeatureValueRestriction != FeatureRestrictionType.NO_RESTRICTION && fv.FeatureValueRestriction != FeatureRestrictionType.NON_PERSIST).ToList();
+                                List<FeatureValue> remList = downLocalLongPressFeature.FeatureValues.Where(fv => fv.FeatureValueRestriction != FeatureRestrictionType.NoRestriction && fv.FeatureValueRestriction != FeatureRestrictionType.NON_PERSIST).ToList();
                                 if (downLocalLongPressFeature != null)
                                 {
                                     foreach (FeatureValue fv in remList)
@@ -373,7 +373,7 @@ namespace CyveZo.Fuse2.DataAccessLayer
 
                                 if (upLocalLongPressFeature != null && upLocalLongPressFeature.FeatureValues != null && upLocalLongPressFeature.FeatureValues.Count > 0)
                                 {
-                                    List<FeatureValue> remList = upLocalLongPressFeature.FeatureValues.Where(fv => fv.FeatureValueRestriction != FeatureRestrictionType.NO_RESTRICTION && fv.FeatureValueRestriction != FeatureRestrictionType.NON_PERSIST).ToList();
+                                    List<FeatureValue> remList = upLocalLongPressFeature.FeatureValues.Where(fv => fv.FeatureValueRestriction != FeatureRestrictionType.NoRestriction && fv.FeatureValueRestriction != FeatureRestrictionType.NON_PERSIST).ToList();
                                     if (remList != null)
                                     {
                                         foreach (FeatureValue fv in remList)

@@ -24,7 +24,7 @@ namespace CyveZo.Fuse2.DataAccessLayer
                     var encryptedBytes = await File.ReadAllBytesAsync(file);
                     // Legacy files use the DES routine without a key; others use AES with the
                     // caller's password and salt, which may be null.
-                    var decryptedBytes = isLegacy ? CyveZoDESEncryption.DecryptByteArray(encryptedBytes) :
+                    var decryptedBytes = isLegacy ? CyveZo.Fuse.Library.IOUtils.DESEncryptionHelper.DecryptByteArray(encryptedBytes) :
                         await new CyveZoAesEncryption().DecryptAsync(encryptedBytes,password,salt);
                     
                         if (decryptedBytes != null && decryptedBytes.Length!=0)

@@ -18,6 +18,16 @@ namespace CyveZo.XPlatform.Common
 		AVC			  = 0x00000200,
 		MFI			  = 0x00000400,
 		LongTube	  = 0x00000800,
-		UseCustomDeviceImage = 0x00001000
+		UseCustomDeviceImage = 0x00001000,
+		LevelBalance = 0x00002000,
+		SoundBalance = 0x00004000,
+		ReComCNDL_000 = 0x00008000,
+		Zinger = 0x00010000,
+		Master = 0x00020000,
+		Slave = 0x00040000,
+		Both = 0x00080000,
+		RANGE = 0x00100000,
+		Rechargable = 0x00200000,
+		T2Implant = 0x00400000
 	}
 }

@@ -1,12 +1,13 @@
+using System.Xml.Serialization;
+
 namespace CyveZo.XPlatform.Common
 {
     /// <summary>
-    /// Size of a dome earpiece.
+    /// A dome size a vent supports, named by the feature value id of the dome.
     /// </summary>
-    public enum DomeSize
+    public class DomeSize
     {
-        Small,
-        Medium,
-        Large
+        [XmlAttribute("FeatureValueId")]
+        public string FeatureValueId { get; set; }
     }
 }

@@ -7,6 +7,8 @@ namespace CyveZo.XPlatform.Common
 	{
 		None,
 		Dome,
-		Earmold
+		Earmold,
+		Acoustic,
+		Receiver
 	}
 }

@@ -12,6 +12,14 @@ namespace CyveZo.XPlatform.Common
 		DirectAudioInput = 4,
 		BlueToothBridge = 5,
 		Streamer = 6,
-		TestEnvironment = 7
+		TestEnvironment = 7,
+		Normal,
+		Music,
+		Calling,
+		MixIn,
+		ReCom,
+		Zinger,
+		BassBoost,
+		TSGOnly
 	}
 }

@@ -30,6 +30,10 @@ namespace CyveZo.XPlatform.Common
 		ShortArray,
 		SignedInt,
 		SmartString,
-		Undefined
+		Undefined,
+		Enumerated,
+		EnumerationFlat,
+		EnumerationList,
+		EnumerationTree
 	}
 }

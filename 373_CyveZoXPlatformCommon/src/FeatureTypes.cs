@@ -11,6 +11,7 @@ namespace CyveZo.XPlatform.Common
 		PhysicalProperties,
 		ProgramInfoSpace,
 		InstrumentInfoSpace,
-		Undefined
+		Undefined,
+		Melody
 	}
 }

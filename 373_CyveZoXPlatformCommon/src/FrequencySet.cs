@@ -31,6 +31,7 @@ namespace CyveZo.XPlatform.Common
 		/// Warp frequency set, e.g. when hearing aid supports warping
 		/// </summary>
 		Warp = 3,
-		U32
+		U32,
+		FullBandwidth
 	}
 }

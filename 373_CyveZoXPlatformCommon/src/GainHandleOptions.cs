@@ -197,6 +197,7 @@ namespace CyveZo.XPlatform.Common
 		/// First and last of the CIC transmitter handles
 		/// </summary>
 		Hp_xyzCIC_Tx = 38,
-		Hp_xyzCIC_Tx_19 = 39
+		Hp_xyzCIC_Tx_19 = 39,
+		Standard
 	}
 }

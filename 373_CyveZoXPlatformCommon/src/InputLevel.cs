@@ -17,6 +17,7 @@ namespace CyveZo.XPlatform.Common
         Seventy_dB = 4,
         Aggregated = 5,
         MPO = 6,
-        Quiet
+        Quiet,
+        Background
     }
 }

@@ -15,6 +15,9 @@ namespace CyveZo.XPlatform.Common
         None = Undefined,
         Quiet = DB50,
         Soft = DB65,
-        VeryLoud = 90
+        VeryLoud = 90,
+        Background,
+        Moderate,
+        ModerateHearingImpaired
     }
 }

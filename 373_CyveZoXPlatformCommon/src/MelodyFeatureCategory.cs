@@ -13,6 +13,7 @@ namespace CyveZo.XPlatform.Common
 		VolumeControl,
 		DelayedActivation,
 		WirelessNotifications,
-		PowerDown
+		PowerDown,
+		RechargeCurveMelody
 	}
 }

@@ -17,7 +17,17 @@ namespace CyveZo.XPlatform.Common
 		Apollo_MultiMic,
 		Apollo_TVStreamer,
 		BleGenericCentral,
-		Streamer
+		Streamer,
+		None,
+		MFI,
+		PhoneClip,
+		TVConnector,
+		MoxiTV,
+		Neckloop,
+		Readi,
+		UPCComboStd,
+		UPCComboMini,
+		AccessoryAPI2
 	}
 
 	/// <summary>

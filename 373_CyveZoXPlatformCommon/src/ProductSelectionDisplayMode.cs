@@ -9,6 +9,8 @@ namespace CyveZo.XPlatform.Common
 		DisplayOnConnect,       // Show instrument selection page for programming if connecting for "first time".
 		DoNotConnect,           // Do not connect when interacting with features in CyveZo (i.e. Bluetooth features or Natural sounds).
 		DisplayOnConnectPlus,   // Allow prompt for CyveZo products when connecting for "e.g. second time".
-		DisplayAlways
+		DisplayAlways,
+		VisibleNonActive,
+		NotVisibleActive
 	}
 }

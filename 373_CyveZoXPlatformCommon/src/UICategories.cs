@@ -54,6 +54,7 @@ namespace CyveZo.XPlatform.Common
 		/// TSG is a defined UI category as it cannot fall into one of the above definitions.
 		/// </summary>
 		TSG = 9,
-		Undefined
+		Undefined,
+		HiddenFromUI
 	}
 }

@@ -32,6 +32,34 @@ namespace CyveZo.XPlatform.Common
         }
 
         /// <summary>
+        /// A deep copy of <paramref name="source"/>: its own Clone where it has one, else a copy
+        /// made through XML serialization of its type; null for null.
+        /// </summary>
+        public static object Clone(object source)
+        {
+            if (source == null)
+            {
+                return null;
+            }
+            if (source is ICloneable cloneable)
+            {
+                return cloneable.Clone();
+            }
+            var ownClone = source.GetType().GetMethod("Clone", Type.EmptyTypes);
+            if (ownClone != null)
+            {
+                return ownClone.Invoke(source, null);
+            }
+            var serializer = new System.Xml.Serialization.XmlSerializer(source.GetType());
+            using (var stream = new System.IO.MemoryStream())
+            {
+                serializer.Serialize(stream, source);
+                stream.Position = 0;
+                return serializer.Deserialize(stream);
+            }
+        }
+
+        /// <summary>
         /// A new list holding a copy of each item that clones itself (other items are shared), or null.
         /// </summary>
         public static object Clone<T>(List<T> source)

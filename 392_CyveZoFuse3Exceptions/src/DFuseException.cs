@@ -26,6 +26,11 @@ namespace CyveZo.Fuse3.Exceptions
         {
         }
 
+        public DFuseException(string message, ExceptionSeverity severity, Exception exception)
+            : this(message, severity, ExceptionKeys.UNKNOWN_EXCEPTION, exception)
+        {
+        }
+
         public DFuseException(string message, ExceptionSeverity severity, int key)
             : this(message, severity, key, null)
         {

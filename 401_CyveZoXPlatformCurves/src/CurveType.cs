@@ -37,6 +37,7 @@ namespace CyveZo.XPlatform.Curves
         AirConduction,
         IdealPia,
         DFS,
-        VStream
+        VStream,
+        CLTSoundLevelOffset
     }
 }

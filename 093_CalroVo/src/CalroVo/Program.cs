@@ -202,6 +202,10 @@ namespace CalroVo
                 // Only set here. DoReboot reads it without a null check, so it must stay ahead of
                 // the Run call.
                 _ConfigMan = ConfigMan.Instance;
+                // The registered start-up actions (InitializeConfigMan among them) run here, as the
+                // main program runs them, so the product list is loaded before DoReboot reads it.
+                CyveZo.Fuse3.Shared.Common.JALLERIXBackgroundService.ExecutePhase1().Wait();
+                CyveZo.Fuse3.Shared.Common.JALLERIXBackgroundService.ExecutePendingPhases().Wait();
                 // get command line seial number
                 var serial = commandLine[CommandLineArgs.SerialNumber];
                 // SpeedLink is the default. CommandLineIsValid has already limited the value to

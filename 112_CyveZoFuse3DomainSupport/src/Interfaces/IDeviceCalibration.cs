@@ -1,4 +1,5 @@
 using CyveZo.XPlatform.BleIdentifier;
+using CyveZo.XPlatform.Common;
 
 namespace CyveZo.Fuse3.DomainSupport.Interfaces
 {
@@ -10,5 +11,8 @@ namespace CyveZo.Fuse3.DomainSupport.Interfaces
         string DeveloperCommonDeviceImagePath { get; set; }
         string DeveloperCommonBrandDeviceImagePath { get; set; }
         IUIDeviceImagePaths UIDeviceImagePaths { get; set; }
+        string SpecificationFilePath { get; set; }
+        string ExtendedBandwidthSpecFilePath { get; set; }
+        ObjectName DeviceConfigShortName { get; set; }
     }
 }

@@ -4,5 +4,7 @@ namespace CyveZo.Fuse3.DomainSupport.Interfaces
     {
         string FeatureValueId { get; set; }
         string RatatoskID { get; set; }
+        string FeatureValueStringId { get; set; }
+        CyveZo.XPlatform.Common.ObjectName FeatureValueName { get; set; }
     }
 }

@@ -30,5 +30,21 @@ namespace CyveZo.Fuse3.DomainSupport.Interfaces
         StringVersion GetLatestCDI();
 
         bool IsBimodalDedicatedProduct();
+
+        AlgoPackage AlgoPackage { get; set; }
+
+        BatterySize BatterySize { get; set; }
+
+        FormFactor AidType { get; set; }
+
+        bool IsLegacy { get; }
+
+        bool IsCustomDevice();
+
+        bool IsDooku3SPBTEDevice();
+
+        bool CanShowCompressionLimitModes();
+
+        bool HasFrequencySet(FrequencySet frequencySet);
     }
 }

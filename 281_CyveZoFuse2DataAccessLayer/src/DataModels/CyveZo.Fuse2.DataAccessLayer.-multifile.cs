@@ -158,11 +158,11 @@ namespace CyveZo.Fuse2.DataAccessLayer.DataModels
             // if found, the PR44 battery is returned instead of null.
             if ((formfactorType == null) && ((formfactor == FormFactor.Ricston_A) || (formfactor == FormFactor.Ricston_B)))
             {
-                if (batterySize == BatterySize.S10A)
+                if (batterySize == BatterySize.Size10A)
                 {
-                    formfactorType = GetFormFactor(formfactor, hwPlatform, BatterySize.PR44);
+                    formfactorType = GetFormFactor(formfactor, hwPlatform, BatterySize.Size675);
                     if (formfactorType != null)
-                        batterySize = BatterySize.PR44;
+                        batterySize = BatterySize.Size675;
                 }
             }
             if ((formfactorType != null) && (Batteries != null))

@@ -334,6 +334,9 @@ namespace CyveZo.Fuse2.DataAccessLayer.SPDDataModels
     {
         #region =============================== Public Properties ======================
 
+        [XmlAttribute("ProductID")]
+        public string ProductID { get; set; }
+
         [XmlAttribute("DeviceOptions")]
         public int DeviceOption { get; set; }
 

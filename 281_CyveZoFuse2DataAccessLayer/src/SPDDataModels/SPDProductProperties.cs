@@ -21,6 +21,9 @@ namespace CyveZo.Fuse2.DataAccessLayer.SPDDataModels
         [XmlAttribute("AlgoPackage")]
         public AlgoPackage AlgoPackage { get; set; }
 
+        [XmlAttribute("ModelName")]
+        public string ModelName { get; set; }
+
         [XmlElement("Version")]
         public SPDDataVersion DataVersion { get; set; }
 
