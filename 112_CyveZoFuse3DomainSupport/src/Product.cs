@@ -120,6 +120,12 @@ namespace CyveZo.Fuse3.DomainSupport
         
         [XmlAttribute("FormFactor")]
         public FormFactor AidType { get; set; }
+
+        [XmlAttribute("IgnoreFitSoftwareAlgo")]
+        public bool IgnoreFitSoftwareAlgo { get; set; }
+
+        [XmlIgnore]
+        public Dictionary<string, List<string>> AlgoVersionModelMapping { get; set; } = new Dictionary<string, List<string>>();
         
         [XmlAttribute("DeviceOptions")]
         public int AvailableOptions { get; set; }

@@ -1205,8 +1205,8 @@ namespace CyveZo.Fuse2.Config
 
             bool hasMismatch = false;
 
-            FuseProductIdentifier product1Identifier = new FuseProductIdentifier(product1.ProductID);
-            FuseProductIdentifier product2Identifier = new FuseProductIdentifier(product2.ProductID);
+            FuseProductIdentifier product1Identifier = new FuseProductIdentifier(product1.ProductID, false);
+            FuseProductIdentifier product2Identifier = new FuseProductIdentifier(product2.ProductID, false);
 
             if ((product1Identifier != null && product2Identifier != null) && product1Identifier.HwPlatform != product2Identifier.HwPlatform)
             {

@@ -300,7 +300,7 @@ namespace CyveZo.Fuse2.DataAccessLayer
         private bool IsOTCMicroRIE(Product product)
         {
             // The form factor is read from the product id. This only checks for a micro RIC.
-            var numberedPricePoint = new FuseProductIdentifier(product.ProductID);
+            var numberedPricePoint = new FuseProductIdentifier(product.ProductID, false);
             // This null check is kept as the code stands; the method returns false only for a form
             // factor other than micro RIC.
             if (numberedPricePoint == null)

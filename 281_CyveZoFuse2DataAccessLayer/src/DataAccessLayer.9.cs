@@ -181,7 +181,7 @@ namespace CyveZo.Fuse2.DataAccessLayer
                                                 deviceCalibration.DeviceConfigName = _StrServiceManager.GetString(deviceCalibrationData.StringIDBTE);
                                             }
                                         }
-                                        else if (product.AlgoPackage >= AlgorithmPackage.NELSON &&
+                                        else if (product.AlgoPackage >= CyveZo.XPlatform.BleIdentifier.AlgoPackage.Dooku2 &&
                                             deviceCalibration.DeviceConfig == DeviceConfiguration.MaRIE)
                                         {//Nelson Release changed for MaRIE
                                             deviceCalibration.DeviceConfigShortName = _StrServiceManager.GetString(StringMaRIEAbbreviation);
@@ -321,7 +321,7 @@ namespace CyveZo.Fuse2.DataAccessLayer
                     }
                     #endregion
                     #region FormFactorType
-                    FormFactorType formFactorType = _FuseGlobals.GetFormFactor(productIdentifier.FormFactorValue, productIdentifier.BatterySize, productIdentifier.DeviceConfigurationValue, productIdentifier.HwPlatform, product.IsLegacy);
+                    FormFactorType formFactorType = _FuseGlobals.GetFormFactor(productIdentifier.FormFactorValue, productIdentifier.HwPlatform, productIdentifier.BatterySize);
 
                     if (formFactorType == null)
                     {
@@ -329,7 +329,7 @@ namespace CyveZo.Fuse2.DataAccessLayer
                         // retried as if the battery were RB13.
                         if ((productIdentifier.FormFactorValue == FormFactor.Hinge || productIdentifier.FormFactorValue == FormFactor.TWS) && productIdentifier.BatterySize == BatterySize.None && !product.IsLegacy)
                         {
-                           formFactorType = _FuseGlobals.GetFormFactor(productIdentifier.FormFactorValue, BatterySize.RB13, productIdentifier.DeviceConfigurationValue, productIdentifier.HwPlatform, product.IsLegacy);
+                           formFactorType = _FuseGlobals.GetFormFactor(productIdentifier.FormFactorValue, productIdentifier.HwPlatform, BatterySize.RB13);
                         }
                     }
                     if (formFactorType != null)

@@ -10,6 +10,9 @@ namespace CyveZo.XPlatform.Common
         LgdiD,
         LgdiDh,
         LgdiS,
-        LgdiH
+        LgdiH,
+        BFLLL,
+        BFULL,
+        DynEVipplATC
     }
 }

@@ -11,6 +11,9 @@ namespace CyveZo.XPlatform.Common
 		DisplayOnConnectPlus,   // Allow prompt for CyveZo products when connecting for "e.g. second time".
 		DisplayAlways,
 		VisibleNonActive,
-		NotVisibleActive
+		NotVisibleActive,
+		Normal,
+		NormalAstutica,
+		Remote
 	}
 }
