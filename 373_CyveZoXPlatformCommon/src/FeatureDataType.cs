@@ -33,6 +33,10 @@ namespace CyveZo.XPlatform.Common
 		Undefined,
 		XYLStringValue,
 		XYLNumericValue,
-		RowCollectionString
+		RowCollectionString,
+		Enumerated,
+		EnumerationFlat,
+		EnumerationList,
+		EnumerationTree
 	}
 }

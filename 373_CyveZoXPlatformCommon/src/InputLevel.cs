@@ -18,6 +18,7 @@ namespace CyveZo.XPlatform.Common
         Aggregated = 5,
         MPO = 6,
         Quiet,
-        UserLevel
+        UserLevel,
+        Background
     }
 }

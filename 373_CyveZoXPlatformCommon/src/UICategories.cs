@@ -55,6 +55,7 @@ namespace CyveZo.XPlatform.Common
 		/// </summary>
 		TSG = 9,
 		Undefined,
-		Instruments
+		Instruments,
+		HiddenFromUI
 	}
 }

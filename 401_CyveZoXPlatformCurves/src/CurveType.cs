@@ -45,6 +45,7 @@ namespace CyveZo.XPlatform.Curves
         TsgCurve,
         FittingMethodOffset,
         DisplayResponses,
-        CalculatedUncomittedGains
+        CalculatedUncomittedGains,
+        CLTSoundLevelOffset
     }
 }
