@@ -2,7 +2,6 @@ using System;
 using System.IO;
 using System.Linq;
 using CyveZo.Algorithm.Core;
-using CyveZo.Algorithm.Dooku1.Platform;
 using CyveZo.Ratatosk.Product;
 
 namespace CyveZo.Algorithm.Dooku1
@@ -28,15 +27,12 @@ namespace CyveZo.Algorithm.Dooku1
         {
             DfsEnableMode.InputType input_type = DfsEnableMode.CheckInputMode(inputMode);
             bool bModelLimitsToProduction = false;
-            // Curve programming is reported as complex input, but it always forces the recipe to
-            // "Off".
-            if (input_type == DfsEnableMode.InputType.CURVE_PROGRAMMING)
+            // An input of neither group always forces the recipe to "Off".
+            if (input_type == DfsEnableMode.InputType.None)
             {
-                input_type = DfsEnableMode.InputType.COMPLEX;
                 bModelLimitsToProduction = true;
             }
-            // The shadow mode counts as disabled both under its plain name and with a leading "*";
-            // for input type COMPLEX the enabled recipe reads "On.COMPLEX".
+            // The shadow mode counts as disabled both under its plain name and with a leading "*".
             if (afxdfsInitFree && (afxdfsShadowMode != disableAfxdfsName) && (afxdfsShadowMode != "*" + disableAfxdfsName) && (!bModelLimitsToProduction))
                 afxdfsInitFreeEnableRecipe = "On." + input_type.ToString();
             else

@@ -40,9 +40,9 @@ namespace CyveZo.Algorithm.Dooku1 {
             {
                 SampleRate = sampleRate,
                 Bandwidth = (int) bw,
-                Mode = dfsTypeString == DfsInitProp.DfsType.SINGLE.ToString()
-                    ? DfsInitProp.DfsType.SINGLE
-                    : DfsInitProp.DfsType.TWIN
+                Mode = dfsTypeString == DfsInitProp.DfsType.TypeOmni.ToString()
+                    ? DfsInitProp.DfsType.TypeOmni
+                    : DfsInitProp.DfsType.TypeOmniAndDual
             };
             
             fixedFbcFilterProp.A = internalInitIn.ReadArray("DFSInit.fixed_fbc_filter.a");
@@ -72,7 +72,7 @@ namespace CyveZo.Algorithm.Dooku1 {
             dialogDfsCalibration.ScaleB = fixedFbcFilterProp.BScale;
             dialogDfsCalibration.ScaleOut = fixedFbcFilterProp.OutScale;
 
-            if (dfsTypeString == DfsInitProp.DfsType.TWIN.ToString()) {
+            if (dfsTypeString == DfsInitProp.DfsType.TypeOmniAndDual.ToString()) {
                 fixedFbcFilterProp.C = internalInitIn.ReadArray("DFSInit.fixed_fbc_filter.c");
                 dialogDfsCalibration.CoefficientsC = fixedFbcFilterProp.C;
 
@@ -96,7 +96,7 @@ namespace CyveZo.Algorithm.Dooku1 {
 
             dialogDfsCalibration.FeedbackPathReferenceGainOmni = internalInitIn.ReadArray("DFSInit.Afgc.FeedbackPathReferenceGain.Omni");
 
-            if (dfsTypeString == DfsInitProp.DfsType.TWIN.ToString()) {
+            if (dfsTypeString == DfsInitProp.DfsType.TypeOmniAndDual.ToString()) {
                 dialogDfsCalibration.FeedbackPathReferenceGainDual = internalInitIn.ReadArray("DFSInit.Afgc.FeedbackPathReferenceGain.Dual");
             }
 

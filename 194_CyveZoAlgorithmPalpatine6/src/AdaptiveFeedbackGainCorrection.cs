@@ -51,7 +51,7 @@ namespace CyveZo.Algorithm.Palpatine6
     {
       // An unrecognised input type falls back to Omni, so the recipe never carries Invalid.
       var mode = DfsEnableMode.CheckInputMode(inputMode);
-      mode = (mode == DfsEnableMode.InputType.Invalid) ? DfsEnableMode.InputType.Omni : mode;
+      mode = (mode == DfsEnableMode.InputType.Unknown) ? DfsEnableMode.InputType.Omni : mode;
 
       // Single throws if no mode, or more than one mode, has the shadow mode's name.
       if (dfs_Modes.Single(s => s.Name.Equals(afxdfs_ShadowMode)).AfgcEnable)

@@ -1,6 +1,5 @@
 using MathNet.Numerics.LinearAlgebra;
 using CyveZo.Algorithm.Core;
-using CyveZo.Ratatosk.Firmware;
 using CyveZo.Ratatosk.Numeric;
 using CyveZo.Ratatosk.Product;
 using System;

@@ -4,7 +4,6 @@ using System.Linq;
 using CyveZo.Algorithm.Core;
 using CyveZo.Ratatosk;
 using CyveZo.Ratatosk.Communication;
-using CyveZo.Ratatosk.Firmware;
 using CyveZo.Ratatosk.Numeric;
 using CyveZo.Ratatosk.Product;
 

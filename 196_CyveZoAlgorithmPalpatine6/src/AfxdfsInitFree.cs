@@ -23,11 +23,10 @@ namespace CyveZo.Algorithm.Palpatine6
 		{
 			var inputType = DfsEnableMode.CheckInputMode(inputMode);
 			bool manualInput = false;
-			// An unrecognised input mode (NA) counts as manual, and manual input always gives
+			// An unrecognised input mode (Unknown) counts as manual, and manual input always gives
 			// "Off".
-			if (inputType == DfsEnableMode.InputType.NA)
+			if (inputType == DfsEnableMode.InputType.Unknown)
 			{
-				inputType = DfsEnableMode.InputType.Manual;
 				manualInput = true;
 			}
 

@@ -136,7 +136,7 @@ namespace CyveZo.Algorithm.Palpatine6
 
             for (int i = 0; i < coeffs.Length; i++)
             {
-                coeffs[i] = GetInt32((int)offset + i * 4).SFix322Double();
+                coeffs[i] = Conversions.SFix322Double(GetInt32((int)offset + i * 4));
             }
             return coeffs;
         }
@@ -146,7 +146,7 @@ namespace CyveZo.Algorithm.Palpatine6
             // Pads with zeros up to 12 taps so the whole field is overwritten; more than 12 taps
             // gives a negative length.
             value = value.valcat(new Vector(FilterSize - value.Length));
-            var values = value.Select(s => s.Double2SFix32()).ToArray();
+            var values = value.Select(s => Conversions.Double2SFix32(s)).ToArray();
             SetRange((int)offset, values);
         }
 
@@ -265,8 +265,8 @@ namespace CyveZo.Algorithm.Palpatine6
 
         public double BScale
         {
-            get { return GetInt16((int)DataLayout.BScale).SFix162Single(); }
-            set { SetData((int)DataLayout.BScale, ((Single)value).Single2SFix16()); }
+            get { return Conversions.SFix162Single(GetInt16((int)DataLayout.BScale)); }
+            set { SetData((int)DataLayout.BScale, Conversions.Single2SFix16((Single)value)); }
         }
 
         [CustomDataSerializer(typeof(VectorSerializer))]
@@ -278,14 +278,14 @@ namespace CyveZo.Algorithm.Palpatine6
                 if (value == null) { return; }
                 // Each gain takes 2 bytes; the 34-byte field between 355 and 389 holds the 17
                 // values that the getter reads.
-                SetRange((int)DataLayout.FeedbackPathRefGainOmni, value.Select(s => ((Single)s).Db2DspDb()).ToArray());
+                SetRange((int)DataLayout.FeedbackPathRefGainOmni, value.Select(s => Conversions.Db2DspDb((Single)s)).ToArray());
             }
             get
             {
                 var refGain = new Vector(FeedbackPathRefGainSize);
                 for (int i = 0; i < FeedbackPathRefGainSize; i++)
                 {
-                    refGain[i] = GetInt16((int) DataLayout.FeedbackPathRefGainOmni + i*2).DspDb2Db();
+                    refGain[i] = Conversions.DspDb2Db(GetInt16((int) DataLayout.FeedbackPathRefGainOmni + i*2));
                 }
                 return refGain;
             }
@@ -297,14 +297,14 @@ namespace CyveZo.Algorithm.Palpatine6
             set
             {
                 if (value == null) { return; }
-                SetRange((int)DataLayout.FeedbackPathRefGainDual, value.Select(s => ((Single)s).Db2DspDb()).ToArray());
+                SetRange((int)DataLayout.FeedbackPathRefGainDual, value.Select(s => Conversions.Db2DspDb((Single)s)).ToArray());
             }
             get
             {
                 Vector refGain = new Vector(FeedbackPathRefGainSize);
                 for (int i = 0; i < FeedbackPathRefGainSize; i++)
                 {
-                    refGain[i] = GetInt16((int) DataLayout.FeedbackPathRefGainDual + i*2).DspDb2Db();
+                    refGain[i] = Conversions.DspDb2Db(GetInt16((int) DataLayout.FeedbackPathRefGainDual + i*2));
                 }
                 return refGain;
             }
@@ -312,8 +312,8 @@ namespace CyveZo.Algorithm.Palpatine6
 
         public double BetaMin
         {
-            get {return GetInt16((int) DataLayout.BetaMin).DspDb2Db();}
-            set { SetData((int) DataLayout.BetaMin, ((Single) value).Db2DspDb()); }
+            get {return Conversions.DspDb2Db(GetInt16((int) DataLayout.BetaMin));}
+            set { SetData((int) DataLayout.BetaMin, Conversions.Db2DspDb((Single)value)); }
         }
 
         public int PumpCount

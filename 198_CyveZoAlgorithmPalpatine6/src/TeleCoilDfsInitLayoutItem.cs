@@ -102,8 +102,8 @@ namespace CyveZo.Algorithm.Palpatine6
 
         public double BScale
         {
-            get { return GetInt16((int) DataLayout.BScale).SFix162Single(); }
-            set { SetData((int) DataLayout.BScale, ((Single) value).Single2SFix16()); }
+            get { return Conversions.SFix162Single(GetInt16((int) DataLayout.BScale)); }
+            set { SetData((int) DataLayout.BScale, Conversions.Single2SFix16((Single)value)); }
         }
 
         [CustomDataSerializer(typeof (CurveSerializer))]
@@ -157,7 +157,7 @@ namespace CyveZo.Algorithm.Palpatine6
 
             for (int i = 0; i < coeffs.Length; i++)
             {
-                coeffs[i] = GetInt32((int) offset + i*4).SFix322Double();
+                coeffs[i] = Conversions.SFix322Double(GetInt32((int) offset + i*4));
             }
             return coeffs;
         }
@@ -166,7 +166,7 @@ namespace CyveZo.Algorithm.Palpatine6
         {
             // Pads to 12 taps with zeros so the whole coefficient field is overwritten.
             value = value.valcat(new Vector(FilterSize - value.Length));
-            var values = value.Select(s => s.Double2SFix32()).ToArray();
+            var values = value.Select(s => Conversions.Double2SFix32(s)).ToArray();
             SetRange((int) offset, values);
         }
 

@@ -5,7 +5,6 @@ using System.Linq;
 using MathNet.Numerics.LinearAlgebra;
 
 using CyveZo.Algorithm.Core;
-using CyveZo.Ratatosk.Blackboard.Contracts;
 using CyveZo.Ratatosk.Numeric;
 using CyveZo.Ratatosk.Product;
 

@@ -415,7 +415,7 @@ namespace CyveZo.Algorithm.Palpatine6
         }
 
         // This is the magnitude of a complex value.
-        private static double cabs (Complex cdouble)
+        private static double cabs (MathNet.Numerics.Complex cdouble)
         {
             return (Math.Sqrt(cdouble.Real * cdouble.Real + cdouble.Imag * cdouble.Imag));
         }

@@ -365,6 +365,16 @@ namespace CyveZo.Ratatosk.NvramLayout
             }
         }
 
+        public void SetRange(int offset, short[] data)
+        {
+            SetRange(offset, data.SelectMany(BitConverter.GetBytes));
+        }
+
+        public void SetRange(int offset, int[] data)
+        {
+            SetRange(offset, data.SelectMany(BitConverter.GetBytes));
+        }
+
         /// <summary>
         /// The data from the given offset on.
         /// </summary>
