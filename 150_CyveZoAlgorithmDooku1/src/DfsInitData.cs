@@ -140,7 +140,7 @@ namespace CyveZo.Algorithm.Dooku1 {
             }
             
             
-            var dfsFeature = FeatureDataBuilder.CreateFeatureDataForProgramType(hi, ProgramType.UserProgram, stdFeaturePredicate);
+            var dfsFeature = FeatureDataBuilder.CreateFeatureDataForProgramType(hi, ProgramType.SoundProcessing, stdFeaturePredicate);
 
             return dfsFeature.CreateTableAndDataSpecial(hi.StorageLayout, featureDataName).Second;
         }

@@ -1,9 +1,5 @@
 using MathNet.Numerics.LinearAlgebra;
 using CyveZo.Algorithm.Core;
-using CyveZo.Algorithm.Palpatine6.AdaptiveFeedbackGainCorrection.Initialization;
-using CyveZo.Algorithm.Palpatine6.DfsDataStorage;
-using CyveZo.Algorithm.Palpatine6.DfsInitialization;
-using CyveZo.Ratatosk.Firmware;
 using CyveZo.Ratatosk.Numeric;
 using CyveZo.Ratatosk.Product;
 using System;
@@ -104,6 +100,11 @@ namespace CyveZo.Algorithm.Palpatine6
     FromConfiguration = true)]
     public class Afxdfs : BlackboardComponent
     {
+        // The program types the logging and production properties show on: none, and the sound
+        // processing program.
+        private const string DataLoggingProduction = "";
+        private const string DataLoggingSoundProcessing = "SoundProcessing";
+
         // Rejects mode lists that the selection code relies on: index 0 is used as the fallback
         // mode everywhere, so it must exist, be named "Off" and have both AFX-DFS and AFGC
         // disabled.
@@ -171,7 +172,7 @@ namespace CyveZo.Algorithm.Palpatine6
                 return res; //Not supported - default to Empty results
 
             DfsEnableMode.InputType inputModeType = DfsEnableMode.CheckInputMode(inputMode);
-            DfsEnableMode.InputType physicalInputModeType = InputModeTypeConverter.ConvertToInputMode(inputMode);
+            InputModeType physicalInputModeType = InputModeTypeConverter.ConvertToInputMode(inputMode);
 
             if (!dfsInitData_DfsType.Equals(DfsInitProp.TypeEmpty))
             {
@@ -371,10 +372,10 @@ namespace CyveZo.Algorithm.Palpatine6
             string inputMode,
             out string afxdfs_EnableRecipe)
         {
-            // Voice input is treated as omni for the recipe, so the firmware gets the omni
-            // coefficient set.
+            // An input mode of neither group is treated as omni for the recipe, so the firmware
+            // gets the omni coefficient set.
             DfsEnableMode.InputType inputModeType = DfsEnableMode.CheckInputMode(inputMode);
-            if (inputModeType == DfsEnableMode.InputType.Voice)
+            if (inputModeType == DfsEnableMode.InputType.Unknown)
             {
                 inputModeType = DfsEnableMode.InputType.Omni;
             }

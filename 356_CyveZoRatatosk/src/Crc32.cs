@@ -39,6 +39,25 @@ namespace CyveZo.Ratatosk
             return new[] { (byte)value, (byte)(value >> 8), (byte)(value >> 16), (byte)(value >> 24) };
         }
 
+        /// <summary>
+        /// The CRC-32 of the bytes for the given generator polynomial and initial value, most
+        /// significant bit first, with no final XOR.
+        /// </summary>
+        public static uint Compute(uint initial, uint polynomial, byte[] bytes)
+        {
+            var crc = initial;
+            foreach (var b in bytes)
+            {
+                crc ^= (uint)b << 24;
+                for (var k = 0; k < 8; k++)
+                {
+                    crc = (crc & 0x80000000) != 0 ? (crc << 1) ^ polynomial : crc << 1;
+                }
+            }
+
+            return crc;
+        }
+
         private static uint[] CreateTable()
         {
             var table = new uint[256];

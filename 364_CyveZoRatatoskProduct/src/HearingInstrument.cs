@@ -208,6 +208,15 @@ namespace CyveZo.Ratatosk.Product
         }
 
         /// <summary>
+        /// Stops the program running on the instrument, as the instrument's strategy (linked or
+        /// legacy programs) does it.
+        /// </summary>
+        public void StopRunningProgram(Channel channel)
+        {
+            new HearingInstrumentStrategies.HearingInstrumentStrategyFactory().Create(this).StopRunningProgram(channel);
+        }
+
+        /// <summary>
         /// The properties of the global properties program.
         /// </summary>
         public ReadOnlyDictionary<string, HearingInstrumentProperty> HearingInstrumentProperties

@@ -16,6 +16,7 @@ using System.Runtime.CompilerServices;
 [assembly: TypeForwardedTo(typeof(CyveZo.Algorithm.Dooku1.CodecSelectAddress))]
 [assembly: TypeForwardedTo(typeof(CyveZo.Algorithm.Dooku1.CorfigCollection))]
 [assembly: TypeForwardedTo(typeof(CyveZo.Algorithm.Dooku1.CustomCommandIDs))]
+[assembly: TypeForwardedTo(typeof(CyveZo.Algorithm.Dooku1.DfsInitData))]
 [assembly: TypeForwardedTo(typeof(CyveZo.Algorithm.Dooku1.DfsInitDataRuntime))]
 [assembly: TypeForwardedTo(typeof(CyveZo.Algorithm.Dooku1.DfsInitialization))]
 [assembly: TypeForwardedTo(typeof(CyveZo.Algorithm.Dooku1.GainModel))]
