@@ -5,6 +5,7 @@ using System.Runtime.CompilerServices;
 
 [assembly: TypeForwardedTo(typeof(CyveZo.Algorithm.Palpatine6.AdaptiveFeedbackGainCorrection))]
 [assembly: TypeForwardedTo(typeof(CyveZo.Algorithm.Palpatine6.AfgcRecipe))]
+[assembly: TypeForwardedTo(typeof(CyveZo.Algorithm.Palpatine6.Afxdfs))]
 [assembly: TypeForwardedTo(typeof(CyveZo.Algorithm.Palpatine6.AfxdfsCoefficientsRecipe))]
 [assembly: TypeForwardedTo(typeof(CyveZo.Algorithm.Palpatine6.AfxdfsInitFree))]
 [assembly: TypeForwardedTo(typeof(CyveZo.Algorithm.Palpatine6.AfxdfsTuningParameters))]
