@@ -41,8 +41,6 @@ namespace CyveZo.Fuse3.DomainSupport.Interfaces
 
         bool IsBimodalDedicatedProduct();
 
-        AlgoPackage AlgoPackage { get; set; }
-
         BatterySize BatterySize { get; set; }
 
         FormFactor AidType { get; set; }
@@ -54,7 +52,5 @@ namespace CyveZo.Fuse3.DomainSupport.Interfaces
         bool IsDooku3SPBTEDevice();
 
         bool CanShowCompressionLimitModes();
-
-        bool HasFrequencySet(FrequencySet frequencySet);
     }
 }
