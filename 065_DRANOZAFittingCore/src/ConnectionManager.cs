@@ -116,9 +116,9 @@ partial class ConnectionManager : IConnectionManager
             // battery level is reported as -1.
             var result = new MonitorConnectionResultStatus(
                 side,
-                isConnected: newValue.IsConnected,
-                isReceiverAttached: newValue.ReceiverParseResult?.Status?.IsReceiverAttached ?? false,
-                isBatterLevelOk: newValue.IsBatteryOK,
+                isDeviceConnected: newValue.IsConnected,
+                isReceiverConnected: newValue.ReceiverParseResult?.Status?.IsReceiverAttached ?? false,
+                isBatteryOK: newValue.IsBatteryOK,
                 batteryLevel: newValue.BatteryLevel ?? -1);
 
             _MonitorConnectionStatusChanged(result);

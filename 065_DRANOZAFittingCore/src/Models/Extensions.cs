@@ -12,12 +12,12 @@ internal static class Extensions
     {
         return nodeMode switch
         {
-            FittingNetworkNodeMode.BaseMode => DeviceState.Detected,
-            FittingNetworkNodeMode.InTransit => DeviceState.DetectedAndTransient,
-            FittingNetworkNodeMode.TransientMode => DeviceState.DetectedAndNotFit,
-            FittingNetworkNodeMode.GainReductionResetIsEnabled => DeviceState.DetectedAndGainReduced,
-            FittingNetworkNodeMode.Operational => DeviceState.FittedAndConnected,
-            _ => DeviceState.Detected
+            FittingNetworkNodeMode.Normal => DeviceState.Connectable,
+            FittingNetworkNodeMode.Dfu => DeviceState.InDFUMode,
+            FittingNetworkNodeMode.NotConnectible => DeviceState.NotConnectable,
+            FittingNetworkNodeMode.Charging => DeviceState.Charging,
+            FittingNetworkNodeMode.Fitting => DeviceState.Connected,
+            _ => DeviceState.Normal
         };
     }
 }
