@@ -16,7 +16,7 @@ namespace DRANOZA.Tests
     /// </summary>
     public class DeviceCommunicatorTests
     {
-        private class SimulatedCommunicator : DeviceCommunicator
+        internal class SimulatedCommunicator : DeviceCommunicator
         {
             private readonly SimulatedCommunicationDevice _Device = new SimulatedCommunicationDevice();
 
