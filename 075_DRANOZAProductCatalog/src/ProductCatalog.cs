@@ -373,14 +373,14 @@ namespace DRANOZA.ProductCatalog
         {
             // For Connect products, "fitted" means active on either side or saved in the host
             // session information.
-            return product is not null && product.DisplayMode == ProductSelectionDisplayMode.Connect && (IsAnActiveProduct(product) || IsAHostSavedProduct(product));
+            return product is not null && product.DisplayMode == ProductSelectionDisplayMode.DisplayOnConnect && (IsAnActiveProduct(product) || IsAHostSavedProduct(product));
         }
 
         private bool IsFittedDisplayOnConnectPlusProduct(JALLERIXProduct product)
         {
             // For ConnectPlus products, the saved state is decided by ConfigMan instead of the
             // host session.
-            return product is not null && product.DisplayMode == ProductSelectionDisplayMode.ConnectPlus 
+            return product is not null && product.DisplayMode == ProductSelectionDisplayMode.DisplayOnConnectPlus 
                 && (IsAnActiveProduct(product) 
                 || _ConfigMan.IsFittedDisplayOnConnectPlusProduct(product));
         }

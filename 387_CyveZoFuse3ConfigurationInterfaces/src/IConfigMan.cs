@@ -1,4 +1,7 @@
+using System.Collections.Generic;
 using CyveZo.Fuse2.StringService.Interfaces;
+using CyveZo.Fuse3.DomainSupport;
+using CyveZo.Fuse3.DomainSupport.Interfaces;
 using CyveZo.Fuse3.MultiMedia.Interfaces;
 using CyveZo.XPlatform.Common;
 
@@ -19,5 +22,19 @@ namespace CyveZo.Fuse3.Configuration.Interfaces
         bool LoadMultiMediaFiles(IMultiMedia mediaInstance, bool isCommon, bool isSpecific);
 
         StringVersion GetProductCdiDriver(string productId, int customerCode = 0);
+
+        List<Product> MasterProductList { get; }
+
+        List<Family> ProductFamilies { get; }
+
+        IProduct GetProduct(string productId, int customerCode = 0, bool ignoreCustomerCode = false);
+
+        IEnumerable<Product> GetFlexDevicesForProductId(string productId, int customerCode);
+
+        bool IsFittedDisplayOnConnectPlusProduct(Product product);
+
+        void LoadSpecifications(ISimpleProduct simpleProduct);
+
+        void PopulateMarketingFeatures(ISimpleProduct simpleProduct);
     }
 }

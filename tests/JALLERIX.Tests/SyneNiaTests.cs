@@ -22,6 +22,20 @@ namespace JALLERIX.Tests
             public bool LoadMultiMediaFiles(CyveZo.Fuse3.MultiMedia.Interfaces.IMultiMedia mediaInstance, bool isCommon, bool isSpecific) => false;
 
             public CyveZo.XPlatform.Common.StringVersion GetProductCdiDriver(string productId, int customerCode = 0) => null;
+
+            public System.Collections.Generic.List<CyveZo.Fuse3.DomainSupport.Product> MasterProductList => null;
+
+            public System.Collections.Generic.List<CyveZo.Fuse3.DomainSupport.Family> ProductFamilies => null;
+
+            public CyveZo.Fuse3.DomainSupport.Interfaces.IProduct GetProduct(string productId, int customerCode = 0, bool ignoreCustomerCode = false) => null;
+
+            public System.Collections.Generic.IEnumerable<CyveZo.Fuse3.DomainSupport.Product> GetFlexDevicesForProductId(string productId, int customerCode) => null;
+
+            public bool IsFittedDisplayOnConnectPlusProduct(CyveZo.Fuse3.DomainSupport.Product product) => false;
+
+            public void LoadSpecifications(CyveZo.Fuse3.DomainSupport.Interfaces.ISimpleProduct simpleProduct) { }
+
+            public void PopulateMarketingFeatures(CyveZo.Fuse3.DomainSupport.Interfaces.ISimpleProduct simpleProduct) { }
         }
 
         [Fact]

@@ -3,6 +3,7 @@ namespace CyveZo.Fuse3.DomainSupport.Interfaces
     public interface ISimpleProduct
     {
         string ProductID { get; set; }
+        string ModelName { get; set; }
         int CustomerCode { get; set; }
         string FamilyGroup { get; set; }
     }
