@@ -15,6 +15,7 @@ using CyveZo.Fuse3.FittingFrameworkAPI.Interfaces;
 using CyveZo.Fuse3.Shared.Common;
 using CyveZo.XPlatform.Common;
 using Unity;
+using Patient = DRANOZA.Patients.StandAlone.Patient;
 
 namespace DRANOZA.Fitting.PatientService
 {

@@ -14,5 +14,7 @@ namespace CyveZo.XPlatform.Curves
         IAudiogramCurve BoneConduction { get; set; }
 
         IAudiogramCurve UnComfortableLevel { get; set; }
+
+        bool UsingInSituCurves { get; set; }
     }
 }

@@ -26,7 +26,8 @@ namespace DRANOZA.Tests
         {
             public Func<MethodInfo, object[], object> Answer;
 
-            protected override object Invoke(MethodInfo method, object[] args) => Answer(method, args);
+            protected override object Invoke(MethodInfo method, object[] args)
+                => Answer(method, args) ?? (method.ReturnType.IsValueType && method.ReturnType != typeof(void) ? Activator.CreateInstance(method.ReturnType) : null);
 
             public static T With(Func<MethodInfo, object[], object> answer)
             {

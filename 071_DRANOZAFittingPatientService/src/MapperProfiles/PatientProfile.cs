@@ -1,4 +1,5 @@
 using AutoMapper;
+using Patient = DRANOZA.Patients.StandAlone.Patient;
 
 namespace DRANOZA.Fitting.PatientService.MapperProfiles
 {
