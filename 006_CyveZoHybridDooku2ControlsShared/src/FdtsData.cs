@@ -56,7 +56,7 @@ namespace CyveZo.Hybrid.Dooku2.Controls.Shared
                 throw new NotSupportedException("Unsupported protocol: " + channel.CurrentProtocol);
             }
 
-            return OsEventHandlerShared.ReadGattCharateristicInServiceMode(channel, sizeof(uint), OsEventHandlerShared.DfuCommands.ReadPcbaPartNumber);
+            return OsEventHandlerShared.ReadGattCharateristicInServiceMode(channel, sizeof(uint), OsEventHandlerShared.DfuCommands.PcbaPartNo);
         }
 
         public int GetBleIdentifierFromPricePointCert(Channel channel)

@@ -75,7 +75,7 @@ namespace CyveZo.Hybrid.Dooku2.Controls.Shared
                 throw new NotSupportedException("Unsupported protocol: " + channel.CurrentProtocol);
             }
 
-            return OsEventHandlerShared.ReadGattCharateristicInServiceMode(channel, (OsEventHandlerShared.DfuCommands)(short)BootloaderProtocol.BootCommands.FirmwareVersion);
+            return OsEventHandlerShared.ReadGattCharateristicInServiceMode(channel, OsEventHandlerShared.DfuCommands.FwVersion);
         }
     }
 }

@@ -45,13 +45,13 @@ namespace CyveZo.Hybrid.Dooku2.Controls.Shared
                 // The battery type is 2 when rechargeable 
 				return ((short)rechargeAbilityVariable.Value == (short)BatteryType.LithiumIon);
             }
-            else if (channel.CurrentProtocol == Protocols.Gatt)
+            else if (channel.CurrentProtocol == Protocols.BluetoothGatt)
             {
                 // Discover service mode attribute
                 short attribute = 2;
 
                 // Request the battery type via Service Control GATT Characteristic.
-                short executedCommand = (short)OsEventHandlerShared.DfuCommands.GetLowBatteryStatus;
+                short executedCommand = (short)OsEventHandlerShared.DfuCommands.BatteryType;
 
                 short result = (short)OsEventHandlerShared.ReadGattCharateristicInServiceMode(channel, attribute, (OsEventHandlerShared.DfuCommands)executedCommand);
 
@@ -117,13 +117,13 @@ namespace CyveZo.Hybrid.Dooku2.Controls.Shared
                     batteryHealth = Int16.MinValue;
                 }
             }
-            else if (channel.CurrentProtocol == Protocols.Gatt)
+            else if (channel.CurrentProtocol == Protocols.BluetoothGatt)
             {
                 // Discover service mode attribute
                 short attribute = 2;
 
                 // Request the battery level via Service Control GATT Characteristic.
-                short executedCommand = (short)OsEventHandlerShared.DfuCommands.GetBatteryLevel;
+                short executedCommand = (short)OsEventHandlerShared.DfuCommands.BatteryLevel;
 
                 // Over GATT this returns the level at once; exceptions from the call are not
                 // caught here, unlike the firmware path.

@@ -5,8 +5,8 @@ using CyveZo.Ratatosk;
 using CyveZo.Ratatosk.FirmwareHelpers;
 using CyveZo.Ratatosk.NvramLayout;
 using CyveZo.Ratatosk.Product;
-using CyveZo.Ratatosk.Product.Utilities;
 using CyveZo.XPlatform.BLE.TALDERIO.Contracts;
+using CyveZo.Hybrid.Dooku3.Controls.Shared;
 using NLog;
 
 namespace CyveZo.Hybrid.Dooku2.Controls.Shared
@@ -120,7 +120,7 @@ namespace CyveZo.Hybrid.Dooku2.Controls.Shared
                 throw new ArgumentNullException("channel");
             }
 
-            channel.Boot(BootType.Service);
+            channel.Boot(BootType.ServiceMode);
         }
 
         public void WriteTheCertificate(Channel channel, byte[] certificate)

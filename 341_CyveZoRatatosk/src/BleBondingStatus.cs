@@ -477,10 +477,17 @@ public enum
 
     Serial = 0x80000,
 
+    // The protocols the hybrid OS controls name: firmware variables, the GATT service characteristic and the Tekelek link.
+    Firmware = 0x100000,
+
+    BluetoothGatt = 0x200000,
+
+    Tekelek = 0x400000,
+
     Wireless = Proximity | Ble | Zircon,
 
     All = I2C | Proximity | Ble | Isi | I2CIfx | Smart | DirectBle | Legacy | BleLir | Detachable | Hiscore | Bpk | HiPro
-          | Zircon | BinaryProtocol | JSONProtocol | GenericNetwork | Talderio | Lola | Serial,
+          | Zircon | BinaryProtocol | JSONProtocol | GenericNetwork | Talderio | Lola | Serial | Firmware | BluetoothGatt | Tekelek,
 
 
     /// <summary>
