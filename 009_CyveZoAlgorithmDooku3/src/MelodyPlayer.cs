@@ -46,10 +46,10 @@ namespace CyveZo.Algorithm.Dooku3
             Play(channel, (MelodyId)Enum.Parse(typeof(MelodyId), melody));
         }
 
-        // Stops playback by sending MelodyId.Abort through the same play command.
+        // Stops playback by sending MelodyId.Kill through the same play command.
         public void Abort(Channel channel)
         {
-            Play(channel, MelodyId.Abort);
+            Play(channel, MelodyId.Kill);
         }
 
         // Reads the device's done flag on every call, so polling this issues one device read each
@@ -184,133 +184,133 @@ namespace CyveZo.Algorithm.Dooku3
         [PropertyDecoderDependencies("MelodyPlayer.CommandId", "MelodyPlayer.LevelOffset")]
         public static int? MelodyPlayer_DelayedActivationLevelDecoder(ReadOnlyCollection<DspCommand> commands, short melodyCommandId, short levelOffset)
         {
-            return UnpackLevel(commands, melodyCommandId, MelodyId.DelayedActivationLevel, levelOffset);
+            return UnpackLevel(commands, melodyCommandId, MelodyId.DelayedActivation10, levelOffset);
         }
 
         [PropertyDecoder("MelodyPlayer.VolumeChangeLevel")]
         [PropertyDecoderDependencies("MelodyPlayer.CommandId", "MelodyPlayer.LevelOffset")]
         public static int? MelodyPlayer_VolumeChangeLevelDecoder(ReadOnlyCollection<DspCommand> commands, short melodyCommandId, short levelOffset)
         {
-            return UnpackLevel(commands, melodyCommandId, MelodyId.VolumeChangeLevel, levelOffset);
+            return UnpackLevel(commands, melodyCommandId, MelodyId.VolumeChange, levelOffset);
         }
 
         [PropertyDecoder("MelodyPlayer.VolumeLimitLevel")]
         [PropertyDecoderDependencies("MelodyPlayer.CommandId", "MelodyPlayer.LevelOffset")]
         public static int? MelodyPlayer_VolumeLimitLevelDecoder(ReadOnlyCollection<DspCommand> commands, short melodyCommandId, short levelOffset)
         {
-            return UnpackLevel(commands, melodyCommandId, MelodyId.VolumeLimitLevel, levelOffset);
+            return UnpackLevel(commands, melodyCommandId, MelodyId.VolumeLimit, levelOffset);
         }
 
         [PropertyDecoder("MelodyPlayer.LowBatWarningLevel")]
         [PropertyDecoderDependencies("MelodyPlayer.CommandId", "MelodyPlayer.LevelOffset")]
         public static int? MelodyPlayer_LowBatWarningLevelDecoder(ReadOnlyCollection<DspCommand> commands, short melodyCommandId, short levelOffset)
         {
-            return UnpackLevel(commands, melodyCommandId, MelodyId.LowBatWarningLevel, levelOffset);
+            return UnpackLevel(commands, melodyCommandId, MelodyId.LowBatWarning, levelOffset);
         }
 
         [PropertyDecoder("MelodyPlayer.PowerDownLevel")]
         [PropertyDecoderDependencies("MelodyPlayer.CommandId", "MelodyPlayer.LevelOffset")]
         public static int? MelodyPlayer_PowerDownLevelDecoder(ReadOnlyCollection<DspCommand> commands, short melodyCommandId, short levelOffset)
         {
-            return UnpackLevel(commands, melodyCommandId, MelodyId.PowerDownLevel, levelOffset);
+            return UnpackLevel(commands, melodyCommandId, MelodyId.PowerDown, levelOffset);
         }
 
         [PropertyDecoder("MelodyPlayer.Preset1Level")]
         [PropertyDecoderDependencies("MelodyPlayer.CommandId", "MelodyPlayer.LevelOffset")]
         public static int? MelodyPlayer_Preset1LevelDecoder(ReadOnlyCollection<DspCommand> commands, short melodyCommandId, short levelOffset)
         {
-            return UnpackLevel(commands, melodyCommandId, MelodyId.Preset1Level, levelOffset);
+            return UnpackLevel(commands, melodyCommandId, MelodyId.Preset1, levelOffset);
         }
 
         [PropertyDecoder("MelodyPlayer.Preset2Level")]
         [PropertyDecoderDependencies("MelodyPlayer.CommandId", "MelodyPlayer.LevelOffset")]
         public static int? MelodyPlayer_Preset2LevelDecoder(ReadOnlyCollection<DspCommand> commands, short melodyCommandId, short levelOffset)
         {
-            return UnpackLevel(commands, melodyCommandId, MelodyId.Preset2Level, levelOffset);
+            return UnpackLevel(commands, melodyCommandId, MelodyId.Preset2, levelOffset);
         }
 
         [PropertyDecoder("MelodyPlayer.Preset3Level")]
         [PropertyDecoderDependencies("MelodyPlayer.CommandId", "MelodyPlayer.LevelOffset")]
         public static int? MelodyPlayer_Preset3LevelDecoder(ReadOnlyCollection<DspCommand> commands, short melodyCommandId, short levelOffset)
         {
-            return UnpackLevel(commands, melodyCommandId, MelodyId.Preset3Level, levelOffset);
+            return UnpackLevel(commands, melodyCommandId, MelodyId.Preset3, levelOffset);
         }
 
         [PropertyDecoder("MelodyPlayer.Preset4Level")]
         [PropertyDecoderDependencies("MelodyPlayer.CommandId", "MelodyPlayer.LevelOffset")]
         public static int? MelodyPlayer_Preset4Decoder(ReadOnlyCollection<DspCommand> commands, short melodyCommandId, short levelOffset)
         {
-            return UnpackLevel(commands, melodyCommandId, MelodyId.Preset4Level, levelOffset);
+            return UnpackLevel(commands, melodyCommandId, MelodyId.Preset4, levelOffset);
         }
 
         [PropertyDecoder("MelodyPlayer.AutoPhoneLevel")]
         [PropertyDecoderDependencies("MelodyPlayer.CommandId", "MelodyPlayer.LevelOffset")]
         public static int? MelodyPlayer_AutoPhoneDecoder(ReadOnlyCollection<DspCommand> commands, short melodyCommandId, short levelOffset)
         {
-            return UnpackLevel(commands, melodyCommandId, MelodyId.AutoPhoneLevel, levelOffset);
+            return UnpackLevel(commands, melodyCommandId, MelodyId.AutoPhone, levelOffset);
         }
 
         [PropertyDecoder("MelodyPlayer.DAILevel")]
         [PropertyDecoderDependencies("MelodyPlayer.CommandId", "MelodyPlayer.LevelOffset")]
         public static int? MelodyPlayer_DAIDecoder(ReadOnlyCollection<DspCommand> commands, short melodyCommandId, short levelOffset)
         {
-            return UnpackLevel(commands, melodyCommandId, MelodyId.DAILevel, levelOffset);
+            return UnpackLevel(commands, melodyCommandId, MelodyId.DAI, levelOffset);
         }
 
         [PropertyDecoder("MelodyPlayer.ExternalStreamingEnabledLevel")]
         [PropertyDecoderDependencies("MelodyPlayer.CommandId", "MelodyPlayer.LevelOffset")]
         public static int? MelodyPlayer_ExternalStreamingEnabledDecoder(ReadOnlyCollection<DspCommand> commands, short melodyCommandId, short levelOffset)
         {
-            return UnpackLevel(commands, melodyCommandId, MelodyId.ExternalStreamingEnabledLevel, levelOffset);
+            return UnpackLevel(commands, melodyCommandId, MelodyId.ExternalStreamingEnabled, levelOffset);
         }
 
         [PropertyDecoder("MelodyPlayer.WirelessPairingLevel")]
         [PropertyDecoderDependencies("MelodyPlayer.CommandId", "MelodyPlayer.LevelOffset")]
         public static int? MelodyPlayer_WirelessPairingSucceededDecoder(ReadOnlyCollection<DspCommand> commands, short melodyCommandId, short levelOffset)
         {
-            return UnpackLevel(commands, melodyCommandId, MelodyId.WirelessPairingLevel, levelOffset);
+            return UnpackLevel(commands, melodyCommandId, MelodyId.WirelessPairingSucceeded, levelOffset);
         }
 
         [PropertyDecoder("MelodyPlayer.BluetoothPhoneRingingLevel")]
         [PropertyDecoderDependencies("MelodyPlayer.CommandId", "MelodyPlayer.LevelOffset")]
         public static int? MelodyPlayer_BluetoothPhoneRingingDecoder(ReadOnlyCollection<DspCommand> commands, short melodyCommandId, short levelOffset)
         {
-            return UnpackLevel(commands, melodyCommandId, MelodyId.BluetoothPhoneRingingLevel, levelOffset);
+            return UnpackLevel(commands, melodyCommandId, MelodyId.BluetoothPhoneRinging, levelOffset);
         }
 
         [PropertyDecoder("MelodyPlayer.BTBStreamingLevel")]
         [PropertyDecoderDependencies("MelodyPlayer.CommandId", "MelodyPlayer.LevelOffset")]
         public static int? MelodyPlayer_BTBStreamingDecoder(ReadOnlyCollection<DspCommand> commands, short melodyCommandId, short levelOffset)
         {
-            return UnpackLevel(commands, melodyCommandId, MelodyId.BTBStreamingLevel, levelOffset);
+            return UnpackLevel(commands, melodyCommandId, MelodyId.BTBStreamingEnabled, levelOffset);
         }
 
         [PropertyDecoder("MelodyPlayer.DeviceDiagnosticsLevel")]
         [PropertyDecoderDependencies("MelodyPlayer.CommandId", "MelodyPlayer.LevelOffset")]
         public static int? MelodyPlayer_DeviceDiagnosticsDecoder(ReadOnlyCollection<DspCommand> commands, short melodyCommandId, short levelOffset)
         {
-            return UnpackLevel(commands, melodyCommandId, MelodyId.DeviceDiagnosticsLevel, levelOffset);
+            return UnpackLevel(commands, melodyCommandId, MelodyId.DeviceDiagnostics, levelOffset);
         }
 
         [PropertyDecoder("MelodyPlayer.WirelessExitLevel")]
         [PropertyDecoderDependencies("MelodyPlayer.CommandId", "MelodyPlayer.LevelOffset")]
         public static int? MelodyPlayer_WirelessExitDecoder(ReadOnlyCollection<DspCommand> commands, short melodyCommandId, short levelOffset)
         {
-            return UnpackLevel(commands, melodyCommandId, MelodyId.WirelessExitLevel, levelOffset);
+            return UnpackLevel(commands, melodyCommandId, MelodyId.WirelessExit, levelOffset);
         }
 
         [PropertyDecoder("MelodyPlayer.DelayedActivationFlightModeLevel")]
         [PropertyDecoderDependencies("MelodyPlayer.CommandId", "MelodyPlayer.LevelOffset")]
         public static int? MelodyPlayer_DelayedActivationFlightModeDecoder(ReadOnlyCollection<DspCommand> commands, short melodyCommandId, short levelOffset)
         {
-            return UnpackLevel(commands, melodyCommandId, MelodyId.DelayedActivationFlightModeLevel, levelOffset);
+            return UnpackLevel(commands, melodyCommandId, MelodyId.DelayedActivationFlightMode, levelOffset);
         }
 
         [PropertyDecoder("MelodyPlayer.ReceiverErrorDetectedLevel")]
         [PropertyDecoderDependencies("MelodyPlayer.CommandId", "MelodyPlayer.LevelOffset")]
         public static int? MelodyPlayer_ReceiverErrorDetectedModeDecoder(ReadOnlyCollection<DspCommand> commands, short melodyCommandId, short levelOffset)
         {
-            return UnpackLevel(commands, melodyCommandId, MelodyId.ReceiverErrorDetectedLevel, levelOffset);
+            return UnpackLevel(commands, melodyCommandId, MelodyId.ReceiverErrorDetected, levelOffset);
         }
     }
 }

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Data;
 using System.Linq;
 using MathNet.Numerics.LinearAlgebra;
+using CyveZo.Algorithm.Core;
 using CyveZo.Ratatosk;
 using CyveZo.Ratatosk.NvramLayout;
 

@@ -15,6 +15,7 @@ using CyveZo.XPlatform.BleIdentifier;
 using CyveZo.XPlatform.HardwareExtensions;
 
 using Accessory = CyveZo.XPlatform.ADL.Accessory;
+using PrivateAppCalibration = CyveZo.Algorithm.Dooku2.PrivateAppCalibration;
 
 namespace CyveZo.Algorithm.Dooku3
 {

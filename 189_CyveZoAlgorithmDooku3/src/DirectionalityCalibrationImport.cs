@@ -1,9 +1,5 @@
 using System.Collections.Generic;
 using System.Linq;
-using CyveZo.AlgoFunctions.Basic.Filter.Calculation;
-using CyveZo.MapperGenerated.Algorithm;
-using Dooku3.Typedefs;
-using Dooku3.ConstantsAndFlags;
 using MathNet.Numerics.LinearAlgebra;
 
 namespace CyveZo.Algorithm.Dooku3
