@@ -202,7 +202,7 @@ namespace CyveZo.Algorithm.Dooku2.Calibration
         /// The value must already be of type T; for example passing an int where T is short throws
         /// InvalidCastException. An unknown name throws KeyNotFoundException.
         /// </summary>
-        private static void SetValue<T>(this IDictionary<string, VariableSymbol> variableSymbols, string prop, object value, Channel channel)
+        internal static void SetValue<T>(this IDictionary<string, VariableSymbol> variableSymbols, string prop, object value, Channel channel)
         {
             variableSymbols[prop].Value = (T) value;
             variableSymbols[prop].Write(channel);

@@ -5,11 +5,6 @@ using System.Threading;
 using MathNet.Numerics.LinearAlgebra;
 using CyveZo.Algorithm.Core;
 using CyveZo.Ratatosk;
-using CyveZo.Ratatosk.CoreTypes;
-using CyveZo.Ratatosk.DataConverters;
-using CyveZo.Ratatosk.HearingInstrumentSoftware;
-using CyveZo.Ratatosk.MMI;
-using CyveZo.Ratatosk.Signal;
 using CyveZo.Ratatosk.Product;
 
 namespace CyveZo.Algorithm.Dooku2.Calibration

@@ -1,6 +1,4 @@
 using CyveZo.Ratatosk;
-using CyveZo.Ratatosk.CoreTypes;
-using CyveZo.Ratatosk.MMI;
 using CyveZo.Ratatosk.Product;
 
 namespace CyveZo.Algorithm.Dooku2.Calibration
