@@ -152,6 +152,14 @@ namespace CyveZo.Ratatosk.Product
         }
 
         /// <summary>
+        /// Creates the configured instrument that a product identification read from a channel names.
+        /// </summary>
+        public static HearingInstrument CreateHearingInstrument(ProductIdentificationItem productIdentification)
+        {
+            return CreateHearingInstrument(productIdentification.DeviceName);
+        }
+
+        /// <summary>
         /// Reads the product identification of the instrument on the channel: the storage layout
         /// its memory names, then that layout's product identification item. Null when the layout
         /// has none.

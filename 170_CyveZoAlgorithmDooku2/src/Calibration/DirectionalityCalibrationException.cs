@@ -11,6 +11,7 @@ namespace CyveZo.Algorithm.Dooku2.Calibration
         public DirectionalityCalibrationException(string message) : base(message) { }
         public DirectionalityCalibrationException(string message, DirectionalityCalibrationStatusCode code) : base(message) { Code = code; }
         public DirectionalityCalibrationException(string message, Exception innerException) : base(message, innerException) { }
+        public DirectionalityCalibrationException(string message, DirectionalityCalibrationStatusCode code, Exception innerException) : base(message, innerException) { Code = code; }
 
         public DirectionalityCalibrationStatusCode Code { get; }
     }

@@ -201,8 +201,8 @@ namespace CyveZo.Algorithm.Dooku2.Calibration
                     {
                         MicRearFilterCoefficients = microphoneFilterCoefficients,
                         FrmFilterMode = _hearingInstrument.Program.Blackboard.Properties.GetForceDirectFrmFilter()
-                            ? FrmFilterMode.ForceDirectFilter
-                            : FrmFilterMode.ForceZoom
+                            ? FrmFilterMode.Direct
+                            : FrmFilterMode.FrmFilter
                     };
 
             }
@@ -590,7 +590,7 @@ namespace CyveZo.Algorithm.Dooku2.Calibration
             if(!_allowBootOnStart)
                 throw new DirectionalityCalibrationException("When specifying that device may not boot a HearingInstrument must be supplied during read or write of FMM calibration data.");
 
-            channel.Boot(BootType.FromStartup);
+            channel.Boot(BootType.Normal);
             return HearingInstrument.CreateHearingInstrument(HearingInstrument.DetectProductIdentification(channel));
         }
 
