@@ -413,7 +413,7 @@ namespace CyveZo.OperatingSystem.Dooku2.Controls
             // already in place. Its length must be 864.
             try
             {
-                this.CertificateData = ArrayStringSerializer<byte>.FromString(value);
+                this.CertificateData = (byte[])ArrayStringSerializer<byte>.FromString(value);
             }
             catch (FormatException e)
             {

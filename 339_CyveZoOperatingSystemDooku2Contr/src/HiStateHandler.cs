@@ -20,7 +20,7 @@ namespace CyveZo.OperatingSystem.Dooku2.Controls
 		public bool IsFittingCurrentlyAllowed(Channel channel)
 		{
 			var state = ReadHearingInstrumentState(channel);
-			return state.HasFlag(HearingInstrumentState.FittingAllowed);
+			return state.HasFlag(HearingInstrumentState.FittingIsAllowed);
 		}
 
 		/// <summary>

@@ -1,6 +1,7 @@
 namespace CyveZo.OperatingSystem.Dooku2.Controls
 {
     using System;
+    using System.Linq;
     using Ratatosk;
     using Ratatosk.NvramLayout;
     using Ratatosk.Product;

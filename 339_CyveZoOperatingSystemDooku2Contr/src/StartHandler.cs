@@ -3,7 +3,6 @@ namespace CyveZo.OperatingSystem.Dooku2.Controls
     using System;
     using System.Threading;
     using CyveZo.Ratatosk;
-    using CyveZo.Ratatosk.Firmware;
     using CyveZo.Ratatosk.NvramLayout;
     using CyveZo.Ratatosk.Product;
     using CyveZo.Ratatosk.Product.Specialized;

@@ -1,3 +1,4 @@
+using CyveZo.Ratatosk;
 using CyveZo.Ratatosk.Product;
 using System;
 using System.Linq;
