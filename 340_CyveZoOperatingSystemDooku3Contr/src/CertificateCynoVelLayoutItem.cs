@@ -391,7 +391,7 @@ namespace CyveZo.OperatingSystem.Dooku3.Controls
             value = ParseAttribute(xml, XmlCertificateDataAttribute);
             try
             {
-                CertificateData = ArrayStringSerializer<byte>.FromString(value);
+                CertificateData = (byte[])ArrayStringSerializer<byte>.FromString(value);
             }
             catch (FormatException fe)
             {

@@ -4,6 +4,7 @@ using CyveZo.Ratatosk;
 using CyveZo.Ratatosk.FirmwareHelpers;
 using CyveZo.Ratatosk.NvramLayout;
 using CyveZo.Ratatosk.Product;
+using CyveZo.Hybrid.Dooku3.Controls.Shared;
 using CyveZo.XPlatform.BLE.TALDERIO.Contracts;
 using System;
 using System.Collections.Generic;

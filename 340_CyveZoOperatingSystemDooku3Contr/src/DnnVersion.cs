@@ -2,7 +2,6 @@ using System;
 using CyveZo.Ratatosk;
 using CyveZo.Ratatosk.FirmwareHelpers;
 using CyveZo.Ratatosk.Product;
-using CyveZo.Ratatosk.XPlatform;
 
 namespace CyveZo.OperatingSystem.Dooku3.Controls
 {
