@@ -79,7 +79,7 @@ namespace CyveZo.Hybrid.Dooku2.Controls.Shared
 
             // When this read returns null, 16 bytes of 0xFF are used instead, so the request can
             // still be built.
-            var unencryptedMessage = OsEventHandlerShared.ReadGattCharateristicInServiceMode(channel, OsEventHandlerShared.DfuCommands.ReadUnencryptedMessage, 16);
+            var unencryptedMessage = OsEventHandlerShared.ReadGattCharateristicInServiceMode(channel, OsEventHandlerShared.DfuCommands.ReadChallenge, 16);
             if (unencryptedMessage == null)
             {
                 unencryptedMessage = new byte[] { 255, 255, 255, 255, 255, 255, 255, 255, 255, 255, 255, 255, 255, 255, 255, 255 };
