@@ -36,5 +36,6 @@ namespace CyveZo.XPlatform.Logging.Interfaces
         TraceMajorEvent,
         UI,
         UserInteraction,
+        Action,
     }
 }

@@ -116,8 +116,8 @@ namespace CyveZo.Fuse2.JALLERIX.ViewModels
         private bool _IsSidebarOpen = true;
 
         private void OnShutDowRequested(ShutDownRequest e) {
-            // The panel state is saved on every shutdown request except Discard.
-            if (e != ShutDownRequest.Discard) {
+            // The panel state is saved on every shutdown request except a declined one.
+            if (e != ShutDownRequest.Declined) {
                 SetPreferenceFromSidebar();
             }
         }

@@ -7,8 +7,8 @@ namespace CyveZo.Fuse2.JALLERIX.ViewModels.Sidebar
     using CyveZo.Fuse3.Presentation.Commands;
     using System;
     using System.Windows.Input;
-    using Prism.Events;
-    using Prism.Ioc;
+    using global::Prism.Events;
+    using Unity;
 
     /// <summary>
     /// Opens the sidebar.
@@ -35,7 +35,7 @@ namespace CyveZo.Fuse2.JALLERIX.ViewModels.Sidebar
         /// </summary>
         /// <param name="eventAggregator">The PRISM event aggregator.</param>
         /// <param name="stringService">The Cyvezo string service</param>
-        [PreferredConstructor]
+        [InjectionConstructor]
         public OpenSidebarIconViewModel(
             IEventAggregator eventAggregator,
             IStringServiceManager stringService) 

@@ -1,19 +1,16 @@
 using System;
 using System.Collections.Generic;
 
-using DRANOZA.Fitting.Preferences.Enums.BilateralEnums;
 using Prism.Events;
 using Prism.Modularity;
 using Prism.Regions;
 using CyveZo.Fuse2.StringService.Interfaces;
 using CyveZo.Fuse2.UICommon;
 using CyveZo.Fuse3.Dialogs.Interfaces;
-using CyveZo.Fuse3.FittingFrameworkAPI.FittingAPISessionManagement;
 using CyveZo.Fuse3.FittingFrameworkAPI.Interfaces;
 using CyveZo.Fuse3.Logging;
 using CyveZo.Fuse3.Presentation.Interfaces;
 using CyveZo.Fuse3.Shared.Common;
-using CyveZo.Fuse3.Shared.FittingFrameworkAPI;
 using CyveZo.XPlatform.Common;
 
 namespace CyveZo.Fuse2.JALLERIX.ViewModels.Sidebar

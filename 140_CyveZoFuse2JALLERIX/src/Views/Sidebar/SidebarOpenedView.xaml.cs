@@ -12,11 +12,7 @@ using CyveZo.Fuse2.JALLERIX.ViewModels.Sidebar;
 using CyveZo.Fuse3.Bindable.WPF;
 using CyveZo.Fuse3.Exceptions;
 using CyveZo.Fuse3.Presentation.Interfaces;
-using CyveZo.Fuse3.Shared.Common.Theme;
-using CyveZo.Fuse3.Shared.Common.Theme.Bindable;
-using CyveZo.Fuse3.Shared.Common.Theme.Resources.Brushes;
 using CyveZo.Fuse3.Theme.Interfaces;
-using CyveZo.Fuse3.Theme.WPF.Bindable;
 
 namespace CyveZo.Fuse2.JALLERIX.Views.Sidebar
 {

@@ -560,7 +560,7 @@ namespace CyveZo.Fuse3.JALLERIX
                 CyveZoLogger.Instance.LogException(ex);
             }
 
-            if (shutdownRequest == ShutDownRequest.Close)
+            if (shutdownRequest == ShutDownRequest.ExplicitTermination)
             {
                 RunOnUIThread(Dispose);
             }
