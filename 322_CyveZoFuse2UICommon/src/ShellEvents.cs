@@ -1,5 +1,7 @@
 using Prism.Events;
 using System;
+using CyveZo.Fuse3.Shared.Common;
+using CyveZo.XPlatform.Common;
 
 namespace CyveZo.Fuse2.UICommon
 {
@@ -23,4 +25,65 @@ namespace CyveZo.Fuse2.UICommon
     /// Published with the name of the property of a menu item that changed.
     /// </summary>
     public class CyveZoMenuItemChangedEvent : PubSubEvent<string> { }
+
+    /// <summary>
+    /// Published when the module loader has initialized the modules of a group.
+    /// </summary>
+    public class ModulesLoadedEvent : PubSubEvent<object> { }
+
+    /// <summary>
+    /// Published with whether the shell's menu is to be shown.
+    /// </summary>
+    public class MenuVisibilityEvent : PubSubEvent<bool> { }
+
+    /// <summary>
+    /// Published when the shell's slide animation has ended.
+    /// </summary>
+    public class ShellAnimationCompleted : PubSubEvent { }
+
+    /// <summary>
+    /// Published with the side whose audiogram of the session changed.
+    /// </summary>
+    public class SessionAudiogramChangedEvent : PubSubEvent<EventArgs<EarSide>> { }
+
+    /// <summary>
+    /// Published when the host's data (patient, session) changed.
+    /// </summary>
+    public class HostDataChangedEvent : PubSubEvent<EventArgs> { }
+
+    /// <summary>
+    /// Published with the side whose instrument reports a low battery.
+    /// </summary>
+    public class LowBatteryEvent : PubSubEvent<EarSide> { }
+
+    /// <summary>
+    /// Published with true while an operation that must not be interrupted (a save) runs, and
+    /// false when it ends.
+    /// </summary>
+    public class CriticalOperationInProcess : PubSubEvent<bool> { }
+
+    /// <summary>
+    /// Published when the Noah host asks the program to disconnect.
+    /// </summary>
+    public class NoahDisconnectRequestedEvent : PubSubEvent<EventArgs> { }
+
+    /// <summary>
+    /// Published when the Noah host asks the program to switch to another patient.
+    /// </summary>
+    public class NoahSwitchPatientRequestedEvent : PubSubEvent<EventArgs> { }
+
+    /// <summary>
+    /// Published when the Noah host's audiograms changed.
+    /// </summary>
+    public class NoahAudiogramChangedEvent : PubSubEvent<EventArgs> { }
+
+    /// <summary>
+    /// Published when the Noah host is closing.
+    /// </summary>
+    public class NoahHostClosingEvent : PubSubEvent<EventArgs> { }
+
+    /// <summary>
+    /// Published when an item (patient, session) was removed in the Noah host.
+    /// </summary>
+    public class NoahHostItemRemovedEvent : PubSubEvent<EventArgs> { }
 }

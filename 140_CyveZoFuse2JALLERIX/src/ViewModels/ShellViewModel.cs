@@ -364,11 +364,11 @@ namespace CyveZo.Fuse2.JALLERIX.ViewModels
             await this.ClearSessionForInvalidAudiogramSide().ConfigureAwait(true);
 
             // With a valid fitted product left, listeners are told the audiogram changed.
-            // EarSide.Unknown is passed as the side. Otherwise the launch pad is requested
+            // EarSide.Undefined is passed as the side. Otherwise the launch pad is requested
             // instead.
             if (sessionHandler.HasValidFittedProduct())
             {
-                _EventAggregator.GetEvent<SessionAudiogramChangedEvent>().Publish(new EventArgs<EarSide>(EarSide.Unknown));
+                _EventAggregator.GetEvent<SessionAudiogramChangedEvent>().Publish(new EventArgs<EarSide>(EarSide.Undefined));
             }
             else
             {
@@ -391,7 +391,7 @@ namespace CyveZo.Fuse2.JALLERIX.ViewModels
             // reported as missing.
             EarSide missingEar = fittingAPIConnection.GetMissingAudiogramMinimumPointsSide(Minimum_Audiogram_Points);
 
-            if (missingEar != EarSide.Unknown)
+            if (missingEar != EarSide.Undefined)
             {
                 task = sessionHandler.RemoveFittingForSideAsync(missingEar, removeAudiograms : true, removeFittingMethodAndStyle : true, reapplyProgram : true);
             }
