@@ -60,7 +60,7 @@ namespace CyveZo.Fuse2.JALLERIX.ViewModels
             IRegionManager regionManager, IConfigMan configMan, IStringServiceManager stringService, 
             ICyveZoDialogService cyvezoDialogService, ICyveZoLogger logger,
             IPreferenceService preferenceService, IRegionViewRegistry regionViewRegistry)
-            : base(stringService: stringService, cyvezoDialogService: cyvezoDialogService)
+            : base(stringServiceManager: stringService, cyvezoDialogService: cyvezoDialogService)
         {
             this._RegionManager = regionManager;
 

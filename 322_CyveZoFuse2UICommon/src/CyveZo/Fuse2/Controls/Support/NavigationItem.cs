@@ -29,6 +29,15 @@ namespace CyveZo.Fuse2.Controls.Support
             NavigateCommand = new DelegateCommand(() => NavigateAction?.Invoke());
         }
 
+        /// <summary>
+        /// An item placed at the given position of its navigation bar.
+        /// </summary>
+        public NavigationItem(int position)
+            : this()
+        {
+            Position = position;
+        }
+
         public string NavigationID { get; set; }
 
         public string ParentID { get; set; }
