@@ -36,6 +36,10 @@ namespace CyveZo.XPlatform.Logging.Interfaces
         TraceMajorEvent,
         UI,
         UserInteraction,
+<<<<<<< HEAD
         Shared
+=======
+        Action,
+>>>>>>> h13i
     }
 }
