@@ -36,10 +36,7 @@ namespace CyveZo.XPlatform.Logging.Interfaces
         TraceMajorEvent,
         UI,
         UserInteraction,
-<<<<<<< HEAD
-        Shared
-=======
+        Shared,
         Action,
->>>>>>> h13i
     }
 }
