@@ -33,6 +33,24 @@ namespace CyveZo.XPlatform.BleIdentifier
         Grievous1 = 6,
 
         [BlePropertyInformation("N", "None")]
-        None = 255
+        None = 255,
+
+        [BlePropertyInformation("Genie", "Genie")]
+        Genie = 7,
+
+        [BlePropertyInformation("VAD", "Voice Activity Detection (VAD)")]
+        VAD = 8,
+
+        [BlePropertyInformation("Zolo", "Zolo")]
+        Zolo = 9,
+
+        [BlePropertyInformation("M", "M")]
+        M = 10,
+
+        [BlePropertyInformation("Y", "Y")]
+        Y = 11,
+
+        [BlePropertyInformation("TwentyEight", "Twenty Eight")]
+        TwentyEight = 12
     }
 }

@@ -34,6 +34,18 @@ namespace CyveZo.XPlatform.BleIdentifier
         [BlePropertyInformation("ctm", "Custom")]
         Custom = 7,
         [BlePropertyInformation("Rechargeable", "Rechargeable")]
-        Rechargeable = 8
+        Rechargeable = 8,
+
+        [BlePropertyInformation("None", "None")]
+        None = 9,
+
+        [BlePropertyInformation("RB13", "Rechargeable Battery 13")]
+        RB13 = 10,
+
+        [BlePropertyInformation("KIT", "Kit")]
+        KIT = 11,
+
+        [BlePropertyInformation("Orange", "Orange")]
+        Orange = 12
     }
 }

@@ -131,6 +131,33 @@ namespace CyveZo.XPlatform.BleIdentifier
         [BlePropertyInformation("RicPacky", "RicPacky")]
         RicPacky = 40,
         [BlePropertyInformation("RicZuffen", "RicZuffen")]
-        RicZuffen = 41
+        RicZuffen = 41,
+
+        [BlePropertyInformation("CROS", "Contralateral Routing Of Signals (CROS)")]
+        CROS = 42,
+
+        [BlePropertyInformation("CrosTx", "CROS Transmitter")]
+        CrosTx = 43,
+
+        [BlePropertyInformation("MaRIE", "MaRIE")]
+        MaRIE = 44,
+
+        [BlePropertyInformation("Universal", "Universal")]
+        Universal = 45,
+
+        [BlePropertyInformation("BaseCalibration", "Base Calibration")]
+        BaseCalibration = 46,
+
+        [BlePropertyInformation("CustomSculpted", "Custom Sculpted")]
+        CustomSculpted = 47,
+
+        [BlePropertyInformation("Fiber", "Fiber")]
+        Fiber = 48,
+
+        [BlePropertyInformation("NoXTera", "No XTera")]
+        NoXTera = 49,
+
+        [BlePropertyInformation("NotDefined", "Not Defined")]
+        NotDefined = 50
     }
 }

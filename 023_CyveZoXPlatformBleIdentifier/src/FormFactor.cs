@@ -166,6 +166,42 @@ namespace CyveZo.XPlatform.BleIdentifier
         [BlePropertyInformation("RICO", "RICO")]
         RICO = 71,
         [BlePropertyInformation("RonlyDemo", "RonlyDemo")]
-        RonlyDemo = 72
+        RonlyDemo = 72,
+
+        [BlePropertyInformation("Hinge", "Hinge")]
+        Hinge = 73,
+
+        [BlePropertyInformation("TWS", "True Wireless Stereo (TWS)")]
+        TWS = 74,
+
+        [BlePropertyInformation("TwsCIC", "True Wireless Stereo Completely In the Canal")]
+        TwsCIC = 75,
+
+        [BlePropertyInformation("Ricston_A", "Ricston A")]
+        Ricston_A = 76,
+
+        [BlePropertyInformation("Ricston_B", "Ricston B")]
+        Ricston_B = 77,
+
+        [BlePropertyInformation("Receiver12_5", "Receiver 12.5")]
+        Receiver12_5 = 78,
+
+        [BlePropertyInformation("Receiver15V2", "Receiver 15 V2")]
+        Receiver15V2 = 79,
+
+        [BlePropertyInformation("Receiver33", "Receiver 33")]
+        Receiver33 = 80,
+
+        [BlePropertyInformation("CragClassic", "Crag Classic")]
+        CragClassic = 81,
+
+        [BlePropertyInformation("CustomFit", "Custom Fit")]
+        CustomFit = 82,
+
+        [BlePropertyInformation("RITC", "Receiver In The Canal (RITC)")]
+        RITC = 83,
+
+        [BlePropertyInformation("TrueITC", "True In The Canal (TrueITC)")]
+        TrueITC = 84
     }
 }

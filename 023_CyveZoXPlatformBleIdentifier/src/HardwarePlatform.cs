@@ -188,6 +188,21 @@ namespace CyveZo.XPlatform.BleIdentifier {
         Dukku = 110,
 
         [BlePropertyInformation("Tr", "Trumpet")]
-        Trumpet = 111
+        Trumpet = 111,
+
+        [BlePropertyInformation("D", "D")]
+        D = 112,
+
+        [BlePropertyInformation("Palladium_S", "Palladium S")]
+        Palladium_S = 113,
+
+        [BlePropertyInformation("Palladium_TX", "Palladium TX")]
+        Palladium_TX = 114,
+
+        [BlePropertyInformation("Gallium", "Gallium")]
+        Gallium = 115,
+
+        [BlePropertyInformation("Gallium_TX", "Gallium TX")]
+        Gallium_TX = 116
     }
 }

@@ -63,5 +63,8 @@ namespace CyveZo.XPlatform.BleIdentifier {
 
         [BlePropertyInformation("R", "R - Receiver")]
         Receiver = 16,
+
+        [BlePropertyInformation("Essentials", "Essentials")]
+        Essentials = 17
     }
 }

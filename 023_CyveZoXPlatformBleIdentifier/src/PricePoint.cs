@@ -66,5 +66,8 @@ namespace CyveZo.XPlatform.BleIdentifier
         /// </summary>
         [BlePropertyInformation("Flx", "Flex Demo")]
         FlexDemo = 9,
+
+        [BlePropertyInformation("DevelopmentFeature", "Development Feature")]
+        DevelopmentFeature = 10
     }
 }

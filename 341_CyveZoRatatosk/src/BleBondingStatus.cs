@@ -355,6 +355,8 @@ namespace CyveZo.Ratatosk
         Osr,
         // The Coyote6 measurement DSP boot, which reports no boot indicator.
         Measurement,
+        // A restart of the instrument without a power cycle.
+        SoftBoot,
         Host = DspRunning,
         Dfu = DfuMode,
         // The boot a written image ends with unless another is asked for.
