@@ -1,0 +1,41 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using Xunit;
+
+namespace ConsolePrograms.Tests
+{
+    public class CalroVoTests
+    {
+        // CalroVo runs from its own build output (bin/<configuration>/<framework> as the tests).
+        private static readonly string CalroVo = Path.Combine(ProgramRunner.RepositoryRoot, "093_CalroVo",
+            Path.GetRelativePath(Path.Combine(ProgramRunner.RepositoryRoot, "tests", "ConsolePrograms.Tests"), AppContext.BaseDirectory),
+            "CalroVo.dll");
+
+        private static readonly Dictionary<string, string> NoEnvironment = new Dictionary<string, string>();
+
+        [Fact]
+        public void RebootRequestLoadsTheProductsAndLooksForTheChosenInterface()
+        {
+            var (exitCode, output) = ProgramRunner.Run(CalroVo, "-R -N 1600807777 -S Left -C Speedlink", NoEnvironment);
+
+            Assert.Contains("Supported communication devices available on this machine:", output);
+            // No SpeedLink is attached here: the reboot stops at the interface lookup, after the
+            // start-up actions have loaded the configuration without a general failure.
+            Assert.Contains("'SpeedLink:0'", output);
+            Assert.DoesNotContain("General Failure", output);
+            Assert.Equal(0, exitCode);
+        }
+
+        [Fact]
+        public void NonNumericSerialIsRefusedWithUsage()
+        {
+            var (exitCode, output) = ProgramRunner.Run(CalroVo, "-R -N ABC123 -S Left -C Speedlink", NoEnvironment);
+
+            Assert.Contains("The serial number 'ABC123' is not numeric!", output);
+            Assert.Contains("Command line Usage:", output);
+            // Invalid_Commandline (1001); Linux keeps only the exit code's low byte.
+            Assert.Equal(1001 & 0xFF, exitCode & 0xFF);
+        }
+    }
+}
