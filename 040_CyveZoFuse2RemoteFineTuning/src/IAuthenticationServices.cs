@@ -190,7 +190,7 @@ public interface IAuthenticationServices : IDisposable
     /// <param name="leftHiid"></param>
     /// <param name="countryCode"></param>
     /// <returns>Consent Model</returns>
-    Task<XPlatform.CloudCommonData.Models.ConsentModel?> GetPreConsentDetailsAsync(string? rightHiid, string? leftHiid, string countryCode);
+    Task<XPlatform.CloudCommonData.ConsentModel?> GetPreConsentDetailsAsync(string? rightHiid, string? leftHiid, string countryCode);
 
     /// <summary>
     /// Get serialized token

@@ -1,5 +1,6 @@
 using CyveZo.Fuse3.Domain.Interfaces;
 using CyveZo.Fuse3.Shared.Common;
+using CyveZo.XPlatform.CloudCommonData;
 using CyveZo.XPlatform.CloudCommonData.Models;
 using System.Threading.Tasks;
 namespace CyveZo.Fuse2.RemoteFineTuning;

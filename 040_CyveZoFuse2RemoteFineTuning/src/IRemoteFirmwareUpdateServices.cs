@@ -1,4 +1,5 @@
 using CyveZo.Fuse2.RemoteFineTuning.Models;
+using CyveZo.XPlatform.CloudCommonData;
 using CyveZo.XPlatform.CloudCommonData.Models;
 using System;
 using System.Collections.Generic;

@@ -36,12 +36,11 @@ namespace CyveZo.Fuse3.Shared.Common
                     return LegalConsentState.Renewed;
                 case ConsentStatus.Withdrawn:
                     return LegalConsentState.Withdrawn;
-                case ConsentStatus.Rejected:
+                case ConsentStatus.Denied:
                     return LegalConsentState.Rejected;
                 case ConsentStatus.Expired:
                     return LegalConsentState.Expired;
-                case ConsentStatus.Required:
-                // Required and any unknown or future status both map to Required.
+                // Undefined and any unknown or future status map to Required.
                 default:
                     return LegalConsentState.Required;
             }

@@ -1,7 +1,6 @@
 using System;
 using System.Threading.Tasks;
 using CyveZo.Fuse2.ContextClient.Support;
-using CyveZo.Fuse2.EllaTor.Exceptions;
 using CyveZo.Fuse2.EllaTor.States;
 using CyveZo.Fuse2.StateMachineCore;
 

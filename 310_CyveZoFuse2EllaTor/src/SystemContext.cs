@@ -52,7 +52,7 @@ namespace CyveZo.Fuse2.EllaTor
       // Launch adds LaunchArg and ExitOptions before the first transition so RegistrationState can
       // read them.
       Parameters.Add("LaunchArg", launchArgument);
-      Parameters.Add("ExitOptions", ExitOptions.AllExitOptions);
+      Parameters.Add("ExitOptions", ExitOptions.All);
 
       return SetCurrentState(new Transition() { State = typeof(RegistrationState), TrailLog = "Fitting software started" });
     }

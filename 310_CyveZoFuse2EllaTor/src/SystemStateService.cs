@@ -2,6 +2,7 @@ using System;
 using System.Threading.Tasks;
 using CyveZo.Fuse2.ContextClient;
 using CyveZo.Fuse2.ContextClient.Support;
+using CyveZo.Fuse2.StateMachineCore;
 using CyveZo.Fuse2.EllaTor.States;
 using System.Linq;
 

@@ -22,5 +22,13 @@ namespace CyveZo.Fuse2.StateMachineCore
         {
             return Value is T value ? value : default;
         }
+
+        /// <summary>
+        /// The value as <typeparamref name="T"/>; <paramref name="defaultValue"/> when it is absent or of another type.
+        /// </summary>
+        public T GetValueOrDefault<T>(T defaultValue)
+        {
+            return Value is T value ? value : defaultValue;
+        }
     }
 }

@@ -83,9 +83,9 @@ namespace CyveZo.Fuse2.RemoteFineTuning.Models
         public string? ReceiverSerialNumber { get; set; }
 
 		/// <summary>
-		/// Defaults to NA so that an instance built without receiver details has a defined value.
+		/// Defaults to Undefined so that an instance built without receiver details has a defined value.
 		/// </summary>
-		public ReceiverType ReceiverType { get; set; } = ReceiverType.NA;
+		public ReceiverType ReceiverType { get; set; } = ReceiverType.Undefined;
 
         public DeviceFittingMode DeviceFittingMode { get; set; }
 

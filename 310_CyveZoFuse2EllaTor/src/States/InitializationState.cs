@@ -110,7 +110,7 @@ namespace CyveZo.Fuse2.EllaTor.States
             JALLERIXBackgroundService.RegisterAction(DetermineProxyUsage, nameof(DetermineProxyUsage), Phase.App);
             // The display name here interpolates the Setup method group rather than a literal
             // name, so the text shown is whatever that conversion produces.
-            JALLERIXBackgroundService.RegisterAction(() => { return CyveZoAnalytics.Instance.Setup(LogEnvironment.Prod); },
+            JALLERIXBackgroundService.RegisterAction(() => { return CyveZoAnalytics.Instance.Setup(LogEnvironment.Production); },
                 $"{nameof(CyveZoAnalytics)}.{CyveZoAnalytics.Instance.Setup}", Phase.App);
         }
 

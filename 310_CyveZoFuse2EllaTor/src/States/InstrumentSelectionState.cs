@@ -8,7 +8,6 @@ using CyveZo.Fuse3.Dialogs.Interfaces;
 using CyveZo.Fuse3.Logging.Interfaces;
 using System.Collections.Generic;
 using System.Threading.Tasks;
-using Extension = CyveZo.Fuse2.UICommon.Extension;
 
 namespace CyveZo.Fuse2.EllaTor.States
 {

@@ -12,7 +12,6 @@ using CyveZo.Fuse3.Dialogs.Interfaces;
 using CyveZo.XPlatform.Common;
 using CyveZo.XPlatform.Logging.Interfaces;
 using Unity;
-using Extension = CyveZo.Fuse2.StateMachineCore.Extension;
 
 namespace CyveZo.Fuse2.EllaTor.States
 {
@@ -184,7 +183,7 @@ namespace CyveZo.Fuse2.EllaTor.States
                         Text = _StringService.GetString(Please_Wait)
                     };
 
-                    var viewModelParamDialogParams = new Prism.Services.Dialogs.DialogParameters
+                    var viewModelParamDialogParams = new global::Prism.Services.Dialogs.DialogParameters
                     {
                         { "ProgressViewParameter", viewModelParam }
                     };

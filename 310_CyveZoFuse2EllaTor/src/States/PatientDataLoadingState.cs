@@ -89,7 +89,7 @@ namespace CyveZo.Fuse2.EllaTor.States
             await base.Initialize();
             // The subscription is added once at initialization and removed in the handler, so the
             // ready event is raised for the first loaded patient only.
-            _EventAggregator.GetEvent<HostPatientLoadedEvent>().Subscribe(OnHostDataProcessed);
+            _EventAggregator.GetEvent<HostLoadCompletedEvent>().Subscribe(OnHostDataProcessed);
         }
 
         protected override async Task HandleStateActivation()
@@ -291,7 +291,7 @@ namespace CyveZo.Fuse2.EllaTor.States
         
         private void OnHostDataProcessed(EventArgs e)
         {
-            _EventAggregator.GetEvent<HostPatientLoadedEvent>().Unsubscribe(OnHostDataProcessed);
+            _EventAggregator.GetEvent<HostLoadCompletedEvent>().Unsubscribe(OnHostDataProcessed);
             
             bool showLaunchPad = Context.Parameters["StartFromLaunchPad"].GetValueAs<bool>();
 
@@ -320,7 +320,7 @@ namespace CyveZo.Fuse2.EllaTor.States
                 {"MessageViewParameter", new MessageViewParameter
                 {
                     Message = GetString(FatalErrorMessage), 
-                    Thumbnail = ProgressStates.Failed, 
+                    Thumbnail = ProgressStates.Error, 
                     PositiveLabel = GetString("2197"), 
                     CloseAction = OnFatalErrorAction, 
                     PositiveAction = OnFatalErrorAction

@@ -5,7 +5,6 @@ using System.Threading.Tasks;
 using Prism;
 using CyveZo.Fuse2.FittingFrameWorkAPI;
 using CyveZo.Fuse2.FittingFrameWorkAPI.Interfaces;
-using CyveZo.Fuse2.Prism.PrismExtension.Unity;
 using CyveZo.Fuse2.RemoteFineTuning;
 using CyveZo.Fuse2.StateMachineCore;
 using CyveZo.Fuse3.Configuration.Interfaces;
@@ -13,9 +12,6 @@ using CyveZo.Fuse3.Logging.Interfaces;
 using CyveZo.Fuse3.Shared.Common;
 using CyveZo.XPlatform.Logging.Interfaces;
 using Unity;
-using Unity.Interception;
-using Unity.Interception.ContainerIntegration;
-using Unity.Interception.Interceptors.InstanceInterceptors.InterfaceInterception;
 using Unity.Lifetime;
 using Unity.Resolution;
 using ILogger = CyveZo.XPlatform.Logging.Interfaces.ILogger;
@@ -130,15 +126,12 @@ namespace CyveZo.Fuse2.EllaTor.States
                                 // ContainerControlledLifetimeManager gives one shared instance per
                                 // service for the container's lifetime.
                                 _Container.RegisterType(typeof(ICloudServices), typeof(CloudServices), new ContainerControlledLifetimeManager());                              
-                                // Interface interception wraps the service.
-                                // InternetInterceptionBehavior runs before
-                                // CachingInterceptionBehavior, in the order they are listed here.
-                                _Container.RegisterType(typeof(IAuthenticationServices), typeof(AuthenticationServices), new ContainerControlledLifetimeManager(), new Interceptor<InterfaceInterceptor>(), new InterceptionBehavior<InternetInterceptionBehavior>(), new InterceptionBehavior<CachingInterceptionBehavior>());
-                                _Container.RegisterType(typeof(IRemoteFineTuningServices), typeof(RemoteFineTuningServices), new ContainerControlledLifetimeManager(), new Interceptor<InterfaceInterceptor>(), new InterceptionBehavior<InternetInterceptionBehavior>(), new InterceptionBehavior<CachingInterceptionBehavior>());
-                                _Container.RegisterType(typeof(IRemoteServiceRequestServices), typeof(RemoteServiceRequestServices), new ContainerControlledLifetimeManager(), new Interceptor<InterfaceInterceptor>(), new InterceptionBehavior<InternetInterceptionBehavior>(), new InterceptionBehavior<CachingInterceptionBehavior>());
-                                _Container.RegisterType(typeof(IRemoteFirmwareUpdateServices), typeof(RemoteFirmwareUpdateServices), new ContainerControlledLifetimeManager(), new Interceptor<InterfaceInterceptor>(), new InterceptionBehavior<InternetInterceptionBehavior>(), new InterceptionBehavior<CachingInterceptionBehavior>());
-                                _Container.RegisterType(typeof(IADLServices), typeof(ADLServices), new ContainerControlledLifetimeManager(), new Interceptor<InterfaceInterceptor>(), new InterceptionBehavior<InternetInterceptionBehavior>(), new InterceptionBehavior<CachingInterceptionBehavior>());
-                                _Container.RegisterType(typeof(IPatientConsentServices), typeof(PatientConsentServices), new ContainerControlledLifetimeManager(), new Interceptor<InterfaceInterceptor>(), new InterceptionBehavior<InternetInterceptionBehavior>(), new InterceptionBehavior<CachingInterceptionBehavior>());
+                                _Container.RegisterType(typeof(IAuthenticationServices), typeof(AuthenticationServices), new ContainerControlledLifetimeManager());
+                                _Container.RegisterType(typeof(IRemoteFineTuningServices), typeof(RemoteFineTuningServices), new ContainerControlledLifetimeManager());
+                                _Container.RegisterType(typeof(IRemoteServiceRequestServices), typeof(RemoteServiceRequestServices), new ContainerControlledLifetimeManager());
+                                _Container.RegisterType(typeof(IRemoteFirmwareUpdateServices), typeof(RemoteFirmwareUpdateServices), new ContainerControlledLifetimeManager());
+                                _Container.RegisterType(typeof(IADLServices), typeof(ADLServices), new ContainerControlledLifetimeManager());
+                                _Container.RegisterType(typeof(IPatientConsentServices), typeof(PatientConsentServices), new ContainerControlledLifetimeManager());
                             });
         }
 

@@ -199,7 +199,7 @@ namespace CyveZo.Fuse2.EllaTor.States
         /// </summary>
         private Task ContinueFitting()
         {
-            _EventAggregator.GetEvent<ShuttingDownEvent>().Publish(ShutDownRequest.Cancel);
+            _EventAggregator.GetEvent<ShuttingDownEvent>().Publish(ShutDownRequest.Declined);
 
             var isCurrentViewMainShell = _RegionManager?.Regions["ShellContent"]?.ActiveViews?.FirstOrDefault()?.ToString()
                 ?.Contains("MainWebShell");
@@ -214,7 +214,7 @@ namespace CyveZo.Fuse2.EllaTor.States
 
         private Task BeginSaveProcess()
         {
-            return _SaveInvoker.BeginSave(SaveOptions.Normal, ShutDownFittingSoftware);
+            return _SaveInvoker.BeginSave(SaveOptions.Database | SaveOptions.Instrument, ShutDownFittingSoftware);
         }
 
         /// <summary>
@@ -325,7 +325,7 @@ namespace CyveZo.Fuse2.EllaTor.States
         private Task TerminateFittingSoftwareProcess()
         {
             Logger.Log("Fitting Software Terminated", Category.Info);
-            _EventAggregator.GetEvent<ShuttingDownEvent>().Publish(ShutDownRequest.Shutdown);
+            _EventAggregator.GetEvent<ShuttingDownEvent>().Publish(ShutDownRequest.ExplicitTermination);
             Context.Dispose();
 
             return PostOnMainThread(() => { Environment.Exit(0); }, DispatcherPriority.Send);

@@ -4,7 +4,7 @@ namespace CyveZo.Fuse2.EllaTor.States
     using System.Collections.Generic;
     using System.Threading.Tasks;
     using System.Windows;
-    using Prism.Regions;
+    using global::Prism.Regions;
     using CyveZo.Fuse2.EllaTor.Support;
     using CyveZo.Fuse2.StateMachineCore;
     using CyveZo.Fuse2.UICommon;

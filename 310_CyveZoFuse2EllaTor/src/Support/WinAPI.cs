@@ -1,0 +1,19 @@
+using System;
+using System.Runtime.InteropServices;
+
+namespace CyveZo.Fuse2.EllaTor.Support
+{
+    /// <summary>
+    /// The window messages the system exchanges with the other programs on the desktop.
+    /// </summary>
+    internal static class WinAPI
+    {
+        public const int WM_CLOSE = 0x0010;
+
+        [DllImport("user32.dll", CharSet = CharSet.Unicode, SetLastError = true)]
+        public static extern int RegisterWindowMessage(string message);
+
+        [DllImport("user32.dll", SetLastError = true)]
+        public static extern bool PostMessage(IntPtr hWnd, uint msg, IntPtr wParam, IntPtr lParam);
+    }
+}
