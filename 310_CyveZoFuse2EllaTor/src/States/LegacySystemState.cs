@@ -188,7 +188,7 @@ namespace CyveZo.Fuse2.EllaTor.States
                         { "ProgressViewParameter", viewModelParam }
                     };
 
-                    await (_CyveZoDialogService.ShowAsync("ProgressView", dialogParameters: viewModelParamDialogParams,
+                    await (_CyveZoDialogService.ShowAsync("ProgressView", parameters: viewModelParamDialogParams,
                         windowName: "SecondaryHiddenTitleModalDialogWindow") ?? Task.CompletedTask);
                 }
 

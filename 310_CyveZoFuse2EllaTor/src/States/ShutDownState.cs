@@ -22,6 +22,7 @@ using System.Windows;
 using System.Windows.Threading;
 using Unity;
 using Category = CyveZo.XPlatform.Logging.Interfaces.Category;
+using EarSide = CyveZo.XPlatform.Common.EarSide;
 
 namespace CyveZo.Fuse2.EllaTor.States
 {
@@ -174,7 +175,7 @@ namespace CyveZo.Fuse2.EllaTor.States
             };
 
             // Returns null if the dialog service is missing. Awaiting that null task throws.
-            return _CyvezoDialogService?.ShowAsync("ProgressView", dialogParameters: viewModelParamDialogParams,
+            return _CyvezoDialogService?.ShowAsync("ProgressView", parameters: viewModelParamDialogParams,
                 windowName: "SecondaryHiddenTitleModalDialogWindow");
         }
 
