@@ -12,7 +12,6 @@ using CyveZo.Fuse3.Dialogs.Interfaces;
 using CyveZo.XPlatform.Common;
 using CyveZo.XPlatform.Logging.Interfaces;
 using Unity;
-using Extension = CyveZo.Fuse2.StateMachineCore.Extension;
 
 namespace CyveZo.Fuse2.EllaTor.States
 {
@@ -184,12 +183,12 @@ namespace CyveZo.Fuse2.EllaTor.States
                         Text = _StringService.GetString(Please_Wait)
                     };
 
-                    var viewModelParamDialogParams = new Prism.Services.Dialogs.DialogParameters
+                    var viewModelParamDialogParams = new global::Prism.Services.Dialogs.DialogParameters
                     {
                         { "ProgressViewParameter", viewModelParam }
                     };
 
-                    await (_CyveZoDialogService.ShowAsync("ProgressView", dialogParameters: viewModelParamDialogParams,
+                    await (_CyveZoDialogService.ShowAsync("ProgressView", parameters: viewModelParamDialogParams,
                         windowName: "SecondaryHiddenTitleModalDialogWindow") ?? Task.CompletedTask);
                 }
 

@@ -22,6 +22,7 @@ using System.Windows;
 using System.Windows.Threading;
 using Unity;
 using Category = CyveZo.XPlatform.Logging.Interfaces.Category;
+using EarSide = CyveZo.XPlatform.Common.EarSide;
 
 namespace CyveZo.Fuse2.EllaTor.States
 {
@@ -174,7 +175,7 @@ namespace CyveZo.Fuse2.EllaTor.States
             };
 
             // Returns null if the dialog service is missing. Awaiting that null task throws.
-            return _CyvezoDialogService?.ShowAsync("ProgressView", dialogParameters: viewModelParamDialogParams,
+            return _CyvezoDialogService?.ShowAsync("ProgressView", parameters: viewModelParamDialogParams,
                 windowName: "SecondaryHiddenTitleModalDialogWindow");
         }
 
@@ -199,7 +200,7 @@ namespace CyveZo.Fuse2.EllaTor.States
         /// </summary>
         private Task ContinueFitting()
         {
-            _EventAggregator.GetEvent<ShuttingDownEvent>().Publish(ShutDownRequest.Cancel);
+            _EventAggregator.GetEvent<ShuttingDownEvent>().Publish(ShutDownRequest.Declined);
 
             var isCurrentViewMainShell = _RegionManager?.Regions["ShellContent"]?.ActiveViews?.FirstOrDefault()?.ToString()
                 ?.Contains("MainWebShell");
@@ -214,7 +215,7 @@ namespace CyveZo.Fuse2.EllaTor.States
 
         private Task BeginSaveProcess()
         {
-            return _SaveInvoker.BeginSave(SaveOptions.Normal, ShutDownFittingSoftware);
+            return _SaveInvoker.BeginSave(SaveOptions.Database | SaveOptions.Instrument, ShutDownFittingSoftware);
         }
 
         /// <summary>
@@ -325,7 +326,7 @@ namespace CyveZo.Fuse2.EllaTor.States
         private Task TerminateFittingSoftwareProcess()
         {
             Logger.Log("Fitting Software Terminated", Category.Info);
-            _EventAggregator.GetEvent<ShuttingDownEvent>().Publish(ShutDownRequest.Shutdown);
+            _EventAggregator.GetEvent<ShuttingDownEvent>().Publish(ShutDownRequest.ExplicitTermination);
             Context.Dispose();
 
             return PostOnMainThread(() => { Environment.Exit(0); }, DispatcherPriority.Send);
