@@ -18,6 +18,7 @@ using System.Runtime.CompilerServices;
 [assembly: TypeForwardedTo(typeof(CyveZo.Algorithm.Dooku3.Pnr1))]
 [assembly: TypeForwardedTo(typeof(CyveZo.Algorithm.Dooku3.Synchronization))]
 [assembly: TypeForwardedTo(typeof(CyveZo.Algorithm.Dooku3.TeleCoilModellerSettings))]
+[assembly: TypeForwardedTo(typeof(CyveZo.Algorithm.Dooku3.TinnitusSoundGenerator))]
 [assembly: TypeForwardedTo(typeof(CyveZo.Algorithm.Dooku3.WarpGlobals))]
 [assembly: TypeForwardedTo(typeof(CyveZo.Algorithm.Dooku3.WindNoiseReduction))]
 [assembly: TypeForwardedTo(typeof(CyveZo.Algorithm.Dooku3.WirelessFeatures))]
