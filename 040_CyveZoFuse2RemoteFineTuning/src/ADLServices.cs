@@ -6,6 +6,7 @@ using CyveZo.Fuse3.Shared.Common;
 using CyveZo.XPlatform.ADL;
 using CyveZo.XPlatform.BleIdentifier;
 using CyveZo.XPlatform.CloudAgentDesktop;
+using CyveZo.XPlatform.CloudCommonData;
 using CyveZo.XPlatform.CloudCommonData.Models;
 using CyveZo.XPlatform.CommonDataFormatAPI;
 using CyveZo.XPlatform.CommonDataFormatAPI.Models;

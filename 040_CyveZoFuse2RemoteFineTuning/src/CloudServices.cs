@@ -17,6 +17,7 @@ using Microsoft.Extensions.Configuration;
 using CyveZo.Fuse2.RemoteFineTuning.Support;
 using CyveZo.Fuse3.Logging;
 using CyveZo.XPlatform.CloudAgentDesktop;
+using CyveZo.XPlatform.CloudCommonData;
 using CyveZo.XPlatform.CloudCommonData.Models;
 using CyveZo.XPlatform.Encryption.Extensions;
 using CyveZo.XPlatform.HardwareExtensions;

@@ -1,7 +1,7 @@
 namespace CyveZo.Fuse2.RemoteFineTuning;
 
 using Fuse3.Shared.Common;
-using XPlatform.CloudCommonData.Models;
+using XPlatform.CloudCommonData;
 
 public static class HearingInstrumentsExtension
 {

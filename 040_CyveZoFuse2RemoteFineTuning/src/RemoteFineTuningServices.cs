@@ -1,8 +1,6 @@
 using Newtonsoft.Json;
 using CyveZo.Fuse2.Domain;
 using CyveZo.Fuse2.RemoteFineTuning.Models;
-using CyveZo.Fuse2.RemoteFineTuning.Services.JALLERIXLearnings;
-using CyveZo.Fuse2.RemoteFineTuning.Services.Interfaces;
 using CyveZo.Fuse3.Exceptions;
 using CyveZo.Fuse3.Logging;
 using CyveZo.Fuse3.Shared.Common;
@@ -241,7 +239,7 @@ namespace CyveZo.Fuse2.RemoteFineTuning
         }
 
         [RequiresInternet]
-        public async Task<List<CD.Models.RemoteFineTuningDataModel>> GetAllRemoteFineTuning(string patientId, CD.Models.HearingInstrumentDataModel modelRight, CD.Models.HearingInstrumentDataModel modelLeft)
+        public async Task<List<CD.Models.RemoteFineTuningDataModel>> GetAllRemoteFineTuning(string patientId, CD.HearingInstrumentDataModel modelRight, CD.HearingInstrumentDataModel modelLeft)
         {
             List<CD.Models.RemoteFineTuningDataModel> rftList = null;
             try
@@ -291,9 +289,9 @@ namespace CyveZo.Fuse2.RemoteFineTuning
         }
 
         [RequiresInternet]
-        public async Task<CyveZo.XPlatform.CloudCommonData.Models.CallanoPairingInfoModel> GetCallanoPairingInformation(CD.Models.HearingInstrumentDataModel hInstrument)
+        public async Task<CyveZo.XPlatform.CloudCommonData.CallanoPairingInfoModel> GetCallanoPairingInformation(CD.HearingInstrumentDataModel hInstrument)
         {
-            CyveZo.XPlatform.CloudCommonData.Models.CallanoPairingInfoModel pairingInfo = null;
+            CyveZo.XPlatform.CloudCommonData.CallanoPairingInfoModel pairingInfo = null;
             try
             {
                 // A null instrument skips the cloud call and returns null. The log lines below

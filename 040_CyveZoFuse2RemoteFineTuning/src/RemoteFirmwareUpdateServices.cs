@@ -1,4 +1,4 @@
-using CyveZo.Fuse2.Domain.BaseClasses;
+using CyveZo.XPlatform.CloudCommonData;
 using CyveZo.Fuse2.RemoteFineTuning.Models;
 using CyveZo.XPlatform.CloudAgentDesktop;
 using CyveZo.XPlatform.CloudCommonData.Models;

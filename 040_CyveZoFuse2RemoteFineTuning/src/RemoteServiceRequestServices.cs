@@ -1,4 +1,3 @@
-using CyveZo.Fuse2.Domain.BaseClasses;
 using CyveZo.XPlatform.CloudAgentDesktop;
 using CyveZo.XPlatform.CloudCommonData;
 using CyveZo.XPlatform.CloudCommonData.Models;
@@ -14,6 +13,7 @@ using CyveZo.Fuse3.Shared.Common;
 using CyveZo.Fuse3.Logging;
 using CyveZo.Fuse3.Exceptions;
 using Category = CyveZo.XPlatform.Logging.Interfaces.Category;
+using RSRStatus = CyveZo.XPlatform.CloudCommonData.RSRStatus;
 
 namespace CyveZo.Fuse2.RemoteFineTuning
 {

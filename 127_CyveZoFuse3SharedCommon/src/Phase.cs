@@ -6,8 +6,13 @@ namespace CyveZo.Fuse3.Shared.Common;
 public enum Phase
 {
     Phase1 = 0,
+    Immediately,
     Phase2,
     Phase3,
     Phase4,
+    Essential68,
+    Essential69,
+    App,
+    PatientStart,
     Appointment,
 }

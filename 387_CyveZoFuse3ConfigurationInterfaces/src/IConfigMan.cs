@@ -38,5 +38,13 @@ namespace CyveZo.Fuse3.Configuration.Interfaces
         void LoadSpecifications(ISimpleProduct simpleProduct);
 
         void PopulateMarketingFeatures(ISimpleProduct simpleProduct);
+
+        bool AllowWebUpdates { get; }
+
+        void InitializeNoahModuleId();
+
+        bool IsRftServiceEnabled();
+
+        bool IsLiveAssistEnabled();
     }
 }

@@ -36,6 +36,11 @@ namespace CyveZo.Fuse2.StateMachineCore
         public bool IsActive { get; set; } = true;
 
         /// <summary>
+        /// Set by the states that build the transition; no runner of this core reads it.
+        /// </summary>
+        public bool ShouldReEvaluationCondition { get; set; } = true;
+
+        /// <summary>
         /// Whether the transition can be taken now: both conditions given must hold, and one must be given.
         /// </summary>
         public async Task<bool> CanTransit()

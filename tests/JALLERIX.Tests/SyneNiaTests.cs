@@ -38,6 +38,14 @@ namespace JALLERIX.Tests
             public void LoadSpecifications(CyveZo.Fuse3.DomainSupport.Interfaces.ISimpleProduct simpleProduct) { }
 
             public void PopulateMarketingFeatures(CyveZo.Fuse3.DomainSupport.Interfaces.ISimpleProduct simpleProduct) { }
+
+            public bool AllowWebUpdates => false;
+
+            public void InitializeNoahModuleId() { }
+
+            public bool IsRftServiceEnabled() => false;
+
+            public bool IsLiveAssistEnabled() => false;
         }
 
         [Fact]

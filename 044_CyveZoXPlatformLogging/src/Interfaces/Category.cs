@@ -38,5 +38,6 @@ namespace CyveZo.XPlatform.Logging.Interfaces
         UserInteraction,
         Shared,
         Action,
+        Event,
     }
 }

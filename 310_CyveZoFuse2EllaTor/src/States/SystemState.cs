@@ -225,7 +225,7 @@ public class NoahState : SystemState
                                  var messageViewParams = new MessageViewParameter
                                  {
                                      Message = _StringServiceManager.GetString(message),
-                                     Thumbnail = ProgressStates.Absent,
+                                     Thumbnail = ProgressStates.None,
                                      PositiveLabel = _StringServiceManager.GetString("2197")
                                  };
 
