@@ -289,6 +289,32 @@ namespace CyveZo.Ratatosk
         /// </summary>
         public event EventHandler<NodeConnectionFinalizedEventArgs> OnNodeConnectionFinalized;
 
+        /// <summary>
+        /// Raised each time the fitting authentication of the node succeeds.
+        /// </summary>
+        public event EventHandler OnNodeAuthenticated;
+
+        public void RaiseNodeAuthenticated()
+        {
+            OnNodeAuthenticated?.Invoke(this, EventArgs.Empty);
+        }
+
+        /// <summary>
+        /// The transformer the node's fitting authentication gave; null until then and again
+        /// after a disconnect.
+        /// </summary>
+        public CyveZo.XPlatform.Security.IMessageTransformer MessageTransformer { get; set; }
+
+        public bool IsAuthenticated => MessageTransformer != null;
+
+        public bool IsMicActive { get; set; }
+
+        /// <summary>
+        /// Whether the node was connected directly by its bonded identity rather than from its
+        /// advertisement.
+        /// </summary>
+        public bool WasConnectedUsingDeviceIdentity { get; set; }
+
         public void RaiseNodeConnectionFinalized()
         {
             OnNodeConnectionFinalized?.Invoke(this, new NodeConnectionFinalizedEventArgs(this));

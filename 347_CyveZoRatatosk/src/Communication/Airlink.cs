@@ -3,12 +3,13 @@ using System.Runtime.Serialization;
 namespace CyveZo.Ratatosk.Communication
 {
     [DataContract]
-    internal enum Airlink
+    public enum Airlink
     {
         None = 0,
         Noahlink,
         NoahlinkPro,
         Airlink1,
+        Airlink2,
         Airlink2Ble,
         NoahlinkWireless,
         NoahlinkWireless2,

@@ -17,6 +17,7 @@ using Polly;
 using Polly.Retry;
 using Polly.Timeout;
 using CyveZo.Nibelung.Communication.Base;
+using CyveZo.Nibelung.Communication.Base.HCI;
 using CyveZo.Nibelung.NoahLink;
 using CyveZo.Ratatosk.Communication;
 using CyveZo.Ratatosk.Communication.Authentication;
@@ -105,19 +106,20 @@ namespace CyveZo.Ratatosk.FittingDongleDriver
         {
             get
             {
-                // Mutual once any node has completed service discovery, Exclusive otherwise.
-                return IsConnected ? WirelessConnectionMode.Mutual : WirelessConnectionMode.Exclusive;
+                // StreamingAllowed once any node has completed service discovery, StreamingDisallowed otherwise.
+                return IsConnected ? WirelessConnectionMode.StreamingAllowed : WirelessConnectionMode.StreamingDisallowed;
             }
         }
 
         private readonly IMessageTransformer _nullTransformer = new NullTransformer();
         private const int AttHeaderSize = 3;
         private const int MicSize = 4;
-        private const int GattSendAndWaitDefaultTimeoutMs = 5000;
+        internal const int GattSendAndWaitDefaultTimeoutMs = 5000;
         private bool disposed;
         private readonly object _connectorLock = new object();
 
         private const int NumberOfDirectConnectRetriesDefault = 5;
+        private const ushort SupervisionTimeoutMs = 4000;
 
         private readonly HashSet<global::Nibelung.CPD.Device.IBleDevice> _registeredDeviceHandlers = new HashSet<global::Nibelung.CPD.Device.IBleDevice>();
         private readonly object _registerDeviceHandlerLock = new object();
@@ -222,7 +224,7 @@ namespace CyveZo.Ratatosk.FittingDongleDriver
 
         public BleNodeConnectorCpd(FittingDongleTransport trans)
         {
-            Protocol = Protocols.Cpd;
+            Protocol = Protocols.Ble;
             Transport = trans;
             _bleUuidMapper = new BleUuidMapper();
             lolaServiceClients = new ILolaServiceClient[2];
@@ -252,7 +254,7 @@ namespace CyveZo.Ratatosk.FittingDongleDriver
         {
             var bleDevice = node.MustBeCpdBleNodeOrThrow();
             // Any earlier LoLA state belongs to the previous link.
-            node.LolaState = LolaState.NotInitialized;
+            node.LolaState = LolaState.Unknown;
             var isDone = false;
             var mtuPhase = false;
             int retry = 0;
@@ -263,7 +265,7 @@ namespace CyveZo.Ratatosk.FittingDongleDriver
             {
                 var message = $"EstablishBleConnection: Device {bleDevice.Address} ({node.SerialNumber} is already connected";
                 Logger.Error(message);
-                throw new ConnectionFailedException(ConnectFailedReason.DeviceAddressAlreadyUsed, message, new object[] { node.Side });
+                throw new ConnectionFailedException(ConnectFailedReason.AlreadyConnected, message, new object[] { node.Side });
             }
 
             var sw = Stopwatch.StartNew();
@@ -289,12 +291,12 @@ namespace CyveZo.Ratatosk.FittingDongleDriver
                 if (mtuPhase)
                 {
                     LogThrowConnectionFailedException(ex, true, node, $"Failed to negotiate MTU for node: {node} Error: {ex.Message}",
-                        ConnectFailedReason.MtuNegotationFailed);
+                        ConnectFailedReason.NegotiateMtuFailed);
                 }
                 else
                 {
                     LogThrowConnectionFailedException(ex, false, node, $"Error establishing BLE connection for node: {node} {ex.Message}",
-                        ConnectFailedReason.BlePairingFailed);
+                        ConnectFailedReason.FailedToBond);
                 }
 
                 return false;
@@ -354,7 +356,7 @@ namespace CyveZo.Ratatosk.FittingDongleDriver
                     message: $"Failed to establish BLE connection for node: {node} after retries " +
                              $"({retry}/{NumberOfReconnects} and timeout ({sw.ElapsedMilliseconds}/{BleNodeConnectionTimeoutMilliseconds})). " +
                              $"Exit reason={exitReason}", 
-                    reason: ConnectFailedReason.TimeoutWaitingForConnection);
+                    reason: ConnectFailedReason.FailedAfterRetry);
             }
 
             // An MTU below 5 is rejected even when negotiation itself succeeded.
@@ -364,7 +366,7 @@ namespace CyveZo.Ratatosk.FittingDongleDriver
                 LogThrowConnectionFailedException(disconnectNode: true, node,
                     message: $"Connection is terminated as the negotiated MTU is not valid: {bleDevice.MtuSize}, " +
                              $"should be at least {5}", 
-                    reason: ConnectFailedReason.MtuOrDataLengthOutOfRange);
+                    reason: ConnectFailedReason.InvalidMtuSize);
             }
 
             LogTrace("Node {0} is connected over BLE at {1}:{2}", node, bleDevice.Address, bleDevice.DeviceId);
@@ -385,7 +387,7 @@ namespace CyveZo.Ratatosk.FittingDongleDriver
 
         private static void SetAddressFromNibelungBleDevice(FittingNetworkNode node, global::Nibelung.CPD.Device.IBleDevice bleDevice)
         {
-            var deviceId = bleDevice.CreateDeviceIdFromBleDevice();
+            var deviceId = DeviceIdHelpers.CreateDeviceIdFromBleDevice(bleDevice);
             var cpdBleDevice = new CpdBleDevice(null, bleDevice, deviceId, XPlatformLoggerFactory);
             node.Address = new CpdBleNodeIdentifier(cpdBleDevice);
         }
@@ -426,13 +428,12 @@ namespace CyveZo.Ratatosk.FittingDongleDriver
                     {
                         connectedDevice = Transport.CPD.ConnectToDeviceIdentity(
                             deviceIdentity: cpdDeviceIdentity,
-                            connectionIntervalMin: 10,
-                            connectionIntervalMax: 20,
-                            connectionSlaveLatency: 4,
-                            autoConnect: true,
-                            connectionSpeedUpgradeTime: 2000,
-                            setUpCallBack: SetUpBleDeviceHandlers,
-                            passiveScan: true);
+                            minConnectionInterval: 10,
+                            maxConnectionInterval: 20,
+                            latency: 4,
+                            highPriority: true,
+                            supervisionTimeout: SupervisionTimeoutMs,
+                            eventHandlerSetupCallback: SetUpBleDeviceHandlers);
                     }
 
                     // From here on the device exists and carries handlers. A later failure is
@@ -442,7 +443,7 @@ namespace CyveZo.Ratatosk.FittingDongleDriver
                     // This replaces node.Address, which the caller then uses as the
                     // ConnectedDevice key.
                     SetAddressFromNibelungBleDevice(node, connectedDevice);
-                    node.BondingStatus = BleBondingStatus.Preset;
+                    node.BondingStatus = BleBondingStatus.Resolved;
 
                     // Success
                     node.WasConnectedUsingDeviceIdentity = true;
@@ -457,7 +458,7 @@ namespace CyveZo.Ratatosk.FittingDongleDriver
                             new Communication.FittingDongleDriver.MappedExceptions.CpdMappedConnectException("Connect error", ex),
                             disconnectNode: true,
                             node,
-                            ConnectFailedReason.TimeoutWaitingForConnection,
+                            ConnectFailedReason.FailedAfterRetry,
                             message: $"Failed to establish direct BLE connection with Identity (Hash: {identityHash}) after "
                                      + $"{NumberOfDirectConnectRetries} retries and {sw.ElapsedMilliseconds}ms");
                     }
@@ -475,7 +476,7 @@ namespace CyveZo.Ratatosk.FittingDongleDriver
                         LogThrowDirectConnectionFailedException(ex,
                             disconnectNode: true,
                             node,
-                            ConnectFailedReason.MtuNegotationFailed,
+                            ConnectFailedReason.NegotiateMtuFailed,
                             message: $"Failed to negotiate MTU for node: {node} Error: {ex.Message}");
                     }
                     else
@@ -483,7 +484,7 @@ namespace CyveZo.Ratatosk.FittingDongleDriver
                         LogThrowDirectConnectionFailedException(ex,
                             disconnectNode: false,
                             node,
-                            ConnectFailedReason.OtherConnectionError,
+                            ConnectFailedReason.GeneralFailure,
                             message: $"Error establishing BLE connection for node: {node} {ex.Message}");
                     }
                 }
@@ -513,7 +514,7 @@ namespace CyveZo.Ratatosk.FittingDongleDriver
             {
                 // Any side other than left, including Both, goes to the right slot.
                 // AddConnectedDevice does the same.
-                if (node.Side == Side.LeftHearingInstrument)
+                if (node.Side == Side.Left)
                 {
                     LeftNode = node;
                 }
@@ -577,7 +578,7 @@ namespace CyveZo.Ratatosk.FittingDongleDriver
                 }
                 var result = node.MustBeCpdBleNodeOrThrow().SecurityManager.ResolveDeviceIdentity(new DeviceIdentity(node.DeviceIdentity.BleDeviceIdentityBlob));
                 // A non-negative index means the identity is known, so the node is marked Preset.
-                node.BondingStatus = result > -1 ? BleBondingStatus.Preset : BleBondingStatus.None;
+                node.BondingStatus = result > -1 ? BleBondingStatus.Resolved : BleBondingStatus.None;
                 return result;
             }
             catch (Exception ex)
@@ -629,7 +630,7 @@ namespace CyveZo.Ratatosk.FittingDongleDriver
                 Logger.Debug($"Perform BLE bonding, side: {node.Side}");
                 // Secure connections are switched off before bonding on this path.
                 bleDevice.SecurityManager.UseSecureConnections = false;
-                var result = bleDevice.SecurityManager.PerformBonding();
+                var result = bleDevice.SecurityManager.PerformBonding(null);
                 node.DeviceIdentity = new BleDeviceIdentity(result?.ToBlob());
                 // An empty result leaves the status at None, yet the method still returns true.
                 // BondingStatus tells the two cases apart.
@@ -705,7 +706,7 @@ namespace CyveZo.Ratatosk.FittingDongleDriver
                 {
                     node.AuthenticationToken = null;
                 }
-                throw new Communication.AuthenticationFailedException(node.Side, "Connection is terminated as the authentication failed (" + exception.Message + ")", exception);
+                throw new AuthenticationFailedException(node.Side, "Connection is terminated as the authentication failed (" + exception.Message + ")", exception);
             }
             LogTrace("Node {0} is authenticated", node);
         }
@@ -766,7 +767,7 @@ namespace CyveZo.Ratatosk.FittingDongleDriver
             }
 
             LogTrace(message);
-            throw new ConnectionFailedException(node.Side, reason ?? ConnectFailedReason.OtherConnectionError, exception, message);
+            throw new ConnectionFailedException(node.Side, reason ?? ConnectFailedReason.GeneralFailure, exception, message);
         }
 
         private void LogThrowConnectionFailedException(
@@ -778,7 +779,7 @@ namespace CyveZo.Ratatosk.FittingDongleDriver
             }
 
             LogTrace(message);
-            throw new ConnectionFailedException(node.Side, reason ?? ConnectFailedReason.OtherConnectionError, message);
+            throw new ConnectionFailedException(node.Side, reason ?? ConnectFailedReason.GeneralFailure, message);
         }
 
         private global::Nibelung.CPD.Device.IBleDevice ConnectNormalMode(global::Nibelung.CPD.Device.IBleDevice bleDevice)
@@ -787,12 +788,12 @@ namespace CyveZo.Ratatosk.FittingDongleDriver
             {
                 return bleDevice.CpDevice.ConnectToBleDevice(
                     bleDevice: bleDevice,
-                    connectionIntervalMin: 10,
-                    connectionIntervalMax: 20,
-                    connectionSlaveLatency: 4,
-                    autoConnect: true,
-                    connectionSpeedUpgradeTime: 2000,
-                    setUpCallback: SetUpBleDeviceHandlers);
+                    minConnectionInterval: 10,
+                    maxConnectionInterval: 20,
+                    latency: 4,
+                    highPriority: true,
+                    supervisionTimeout: SupervisionTimeoutMs,
+                    eventHandlerSetupCallback: SetUpBleDeviceHandlers);
             }
         }
 
@@ -866,7 +867,7 @@ namespace CyveZo.Ratatosk.FittingDongleDriver
         {
             ConnectedDevice[node.Address.ToString()] = bleDevice;
 
-            if (node.Side == Side.LeftHearingInstrument)
+            if (node.Side == Side.Left)
             {
                 LeftNode = node;
             }
@@ -1047,7 +1048,7 @@ namespace CyveZo.Ratatosk.FittingDongleDriver
         }
         public bool IsAssigned(Side side)
         {
-            return (side == Side.LeftHearingInstrument) ? LeftNode != null : RightNode != null;
+            return (side == Side.Left) ? LeftNode != null : RightNode != null;
         }
         /// <summary>
         /// Checks if the fitting nodes have been put in fitting mode for the given side.
@@ -1067,7 +1068,7 @@ namespace CyveZo.Ratatosk.FittingDongleDriver
         {
             switch (side)
             {
-                case Side.LeftHearingInstrument:
+                case Side.Left:
                     if (LeftNode == null)
                     {
                         throw new ArgumentException("No node for left side.", nameof(side));
@@ -1076,7 +1077,7 @@ namespace CyveZo.Ratatosk.FittingDongleDriver
                     yield return LeftNode;
                     break;
 
-                case Side.RightHearingInstrument:
+                case Side.Right:
                     if (RightNode == null)
                     {
                         throw new ArgumentException("No node for right side.", nameof(side));
@@ -1102,7 +1103,7 @@ namespace CyveZo.Ratatosk.FittingDongleDriver
         /// </summary>
         public IEnumerable<FittingNetworkNode> TryGetNodesForSide(Side side)
         {
-            if (side == Side.LeftHearingInstrument || side == Side.BothHearingInstruments)
+            if (side == Side.Left || side == Side.Both)
             {
                 if (LeftNode != null)
                 {
@@ -1110,7 +1111,7 @@ namespace CyveZo.Ratatosk.FittingDongleDriver
                 }
             }
 
-            if (side == Side.RightHearingInstrument || side == Side.BothHearingInstruments)
+            if (side == Side.Right || side == Side.Both)
             {
                 if (RightNode != null)
                 {
@@ -1140,7 +1141,7 @@ namespace CyveZo.Ratatosk.FittingDongleDriver
         /// </summary>
         public void SetMode(WirelessConnectionMode mode)
         {
-            if (mode != WirelessConnectionMode.Exclusive && mode != WirelessConnectionMode.Mutual)
+            if (mode != WirelessConnectionMode.StreamingDisallowed && mode != WirelessConnectionMode.StreamingAllowed)
             {
                 throw new ArgumentException($"Unsupported streaming mode '{mode}'.", nameof(mode));
             }
@@ -1177,11 +1178,11 @@ namespace CyveZo.Ratatosk.FittingDongleDriver
                     // A side slot is cleared only when it holds a node with this address.
                     // Disconnecting a stale node therefore does not clear the node currently
                     // assigned.
-                    if (node.Side == Side.LeftHearingInstrument && LeftNode?.Address.Equals(node.Address) == true)
+                    if (node.Side == Side.Left && LeftNode?.Address.Equals(node.Address) == true)
                     {
                         LeftNode = null;
                     }
-                    else if (node.Side == Side.RightHearingInstrument)
+                    else if (node.Side == Side.Right)
                     {
                         if (RightNode?.Address.Equals(node.Address) == true)
                         {
@@ -1478,7 +1479,7 @@ namespace CyveZo.Ratatosk.FittingDongleDriver
         public byte[] GattReceive(string gattCharacteristic, Side side)
         {
             // Both is rejected because a single read returns one node's value.
-            if (side == Side.BothHearingInstruments)
+            if (side == Side.Both)
             {
                 throw new CommunicationException("Can only receive data from GATT characteristic in monaural mode.");
             }
@@ -1768,7 +1769,7 @@ namespace CyveZo.Ratatosk.FittingDongleDriver
             {
                 throw new InvalidOperationException("Not a BLE device");
             }
-            var connection = bleDevice.GetConnection();
+            var connection = CPDHelpers.GetConnection(bleDevice);
 
             // DisableMic turns off both the MIC monitor and the test hook. These are
             // connector-wide properties, so the change affects every later authentication, not
@@ -1781,7 +1782,7 @@ namespace CyveZo.Ratatosk.FittingDongleDriver
 
             var overloadSettings = new OverloadSettings();
 
-            var authenticator = new Authenticator(connection, bleDevice.CpDevice.GetHardwareSecurityModuleAdapter(), overloadSettings);
+            var authenticator = new Authenticator(connection, CPDHelpers.GetHardwareSecurityModuleAdapter(bleDevice.CpDevice), overloadSettings);
             bool encrypt = !DfuAndServiceMode.Contains(node.Mode);  // No encryption in DFU or Service mode.
             Communication.Authentication.AuthenticationResult result = authenticator.Authenticate(serviceUuid, encrypt, DisableMic, EnableMicMonitor, EnableMicTestHook);
             if (result.IsSuccess)
@@ -1797,7 +1798,7 @@ namespace CyveZo.Ratatosk.FittingDongleDriver
             }
             if (!result.IsSuccess)
             {
-                throw new Communication.AuthenticationFailedException(side, $"Failed to authenticate. Error code: {result.StatusCode}");
+                throw new AuthenticationFailedException(side, $"Failed to authenticate. Error code: {result.StatusCode}");
             }
 
             // This is reached only on success. IsMicActive decides whether GetMaxPacketDataLength
@@ -1819,7 +1820,7 @@ namespace CyveZo.Ratatosk.FittingDongleDriver
             {
                 return;
             }
-            var connection = bleDevice.GetConnection();
+            var connection = CPDHelpers.GetConnection(bleDevice);
             if (node.IsAuthenticated)
             {
                 return;
@@ -1839,7 +1840,7 @@ namespace CyveZo.Ratatosk.FittingDongleDriver
 
             var overloadSettings = new OverloadSettings();
 
-            var authenticator = new Authenticator(connection, bleDevice.CpDevice.GetHardwareSecurityModuleAdapter(), overloadSettings);
+            var authenticator = new Authenticator(connection, CPDHelpers.GetHardwareSecurityModuleAdapter(bleDevice.CpDevice), overloadSettings);
             Communication.Authentication.AuthenticationResult result = authenticator.Authenticate(
                 serviceUUid, token.TokenBaseKey.ToArray(), token.SharedIndex, DisableMic, EnableMicMonitor, EnableMicTestHook);
             if (result.IsSuccess)
@@ -1861,7 +1862,7 @@ namespace CyveZo.Ratatosk.FittingDongleDriver
                     if (node.WasConnectedUsingDeviceIdentity)
                     {
                         // The link is dropped with a MIC failure code before the local teardown.
-                        connection.Disconnect(HciErrorCode.MicFailure, suppressExCodeHC15: true);
+                        connection.Disconnect(HciErrorCode.MicFailure, waitForDisconnect: true);
                         Disconnect(node, false);
 
                         BleDirectConnectSingleNode(node);
@@ -1876,7 +1877,7 @@ namespace CyveZo.Ratatosk.FittingDongleDriver
                 }
                 else
                 {
-                    throw new Communication.AuthenticationFailedException(node.Side, "Authentication with current token failed. Retry with new token not permitted.");
+                    throw new AuthenticationFailedException(node.Side, "Authentication with current token failed. Retry with new token not permitted.");
                 }
             }
             node.RaiseNodeAuthenticated();
@@ -1956,10 +1957,10 @@ namespace CyveZo.Ratatosk.FittingDongleDriver
         private bool IsCharacteristicAvailable(Side side, Uuid serviceUuId, Uuid characteristicUuid)
         {
             // Both requires the characteristic on both sides.
-            if (side == Side.BothHearingInstruments)
+            if (side == Side.Both)
             {
-                return IsCharacteristicAvailable(Side.LeftHearingInstrument, serviceUuId, characteristicUuid) &&
-                       IsCharacteristicAvailable(Side.RightHearingInstrument, serviceUuId, characteristicUuid);
+                return IsCharacteristicAvailable(Side.Left, serviceUuId, characteristicUuid) &&
+                       IsCharacteristicAvailable(Side.Right, serviceUuId, characteristicUuid);
             }
             // Any failure, including a side with no node, yields false.
             try
@@ -2109,15 +2110,14 @@ namespace CyveZo.Ratatosk.FittingDongleDriver
             var client = GetLolaClientForSide(side);
             switch (bootType)
             {
-                case BootType.Dsp:
-                    client.Boot(BootDspOsImage.RestartWithoutAppImage, BootRadioImage.Restart, BootDspAppImage.Unchanged, BootOsFlags.DropInCodeUpdatesAllowed);
+                case BootType.DspStopped:
+                    client.Boot(BootDspOsImage.BootDspStopped, BootRadioImage.Normal, BootDspAppImage.None, BootOsFlags.None);
                     break;
-                case BootType.Dongle:
-                case BootType.Hearingdevice:
-                    client.Boot(BootDspOsImage.RestartWithoutAppImage, BootRadioImage.Restart, BootDspAppImage.RestartWithoutAppImage, BootOsFlags.None);
+                case BootType.Normal:
+                    client.Boot(BootDspOsImage.BootNormal, BootRadioImage.Normal, BootDspAppImage.Normal, BootOsFlags.None);
                     break;
-                case BootType.Hearingdevice_residualimage:
-                    client.Boot(BootDspOsImage.Unchanged, BootRadioImage.Unchanged, BootDspAppImage.Unchanged, BootOsFlags.None);
+                case BootType.DfuMode:
+                    client.Boot(BootDspOsImage.BootToDfu, BootRadioImage.Dfu, BootDspAppImage.None, BootOsFlags.None);
                     break;
                 default:
                     throw new NotSupportedException($"BootType '{bootType}' not supported over BLE");
@@ -2149,16 +2149,16 @@ namespace CyveZo.Ratatosk.FittingDongleDriver
         public void InitializeLola(Side side)
         {
             LogTrace("InitializeLola : {0}", side);
-            if (side == Side.BothHearingInstruments)
+            if (side == Side.Both)
             {
                 if (RightNode != null)
                 {
-                    InitializeLola(Side.RightHearingInstrument);
+                    InitializeLola(Side.Right);
                 }
 
                 if (LeftNode != null)
                 {
-                    InitializeLola(Side.LeftHearingInstrument);
+                    InitializeLola(Side.Left);
                 }
 
                 return;
@@ -2170,12 +2170,12 @@ namespace CyveZo.Ratatosk.FittingDongleDriver
             FittingNetworkNode node = GetNodesForSide(side).First();
             // Initialized without a client is inconsistent. The state is reset so the next call
             // can rebuild the client.
-            if (node.LolaState == LolaState.Initialized)
+            if (node.LolaState == LolaState.Enabled)
             {
                 if (client == null)
                 {
                     var oldState = node.LolaState;
-                    node.LolaState = LolaState.NotInitialized;
+                    node.LolaState = LolaState.Unknown;
                     LogError("Internal error: LoLA client not initialized (side: {0}, old state: {1}, new state: {2})", side, oldState, node.LolaState);
                     throw new LolaException(side, $"Internal error: LoLA client not initialized (side: {side}, old state: {oldState}, new state: {node.LolaState})");
                 }
@@ -2198,9 +2198,9 @@ namespace CyveZo.Ratatosk.FittingDongleDriver
                 return;
             }
 
-            node.LolaState = LolaState.NotInitialized;
+            node.LolaState = LolaState.Unknown;
             var device = GetConnectedDevice(node) ?? throw new CommunicationException("Cannot get connected device.");
-            var deviceId = device.CreateDeviceIdFromBleDevice();
+            var deviceId = DeviceIdHelpers.CreateDeviceIdFromBleDevice(device);
             var cpdBleDevice = new CpdBleDevice(null, device, deviceId, XPlatformLoggerFactory);
 
             if (UseAuthentication)
@@ -2227,7 +2227,7 @@ namespace CyveZo.Ratatosk.FittingDongleDriver
                 LogTrace("LoLA initialized for side: {0}", side);
                 if (newClient.IsLolaReadWriteEnabled)
                 {
-                    node.LolaState = LolaState.Initialized;
+                    node.LolaState = LolaState.Enabled;
 
                     LogTrace("LoLA Read/Write access was automatically enabled by build-in certificate (side: {0}, state: {1})", side, node.LolaState);
                 }
@@ -2235,7 +2235,7 @@ namespace CyveZo.Ratatosk.FittingDongleDriver
                 {
                     // Read and write stay unavailable until UploadLolaCertificate succeeds and
                     // moves the state to Initialized.
-                    node.LolaState = LolaState.WaitingForCertificate;
+                    node.LolaState = LolaState.NotEnabled;
 
                     LogTrace("LoLA has been initialized but Read/Write access require a certificate to be uploaded (side: {0}, state: {1})", side, node.LolaState);
                 }
@@ -2249,7 +2249,7 @@ namespace CyveZo.Ratatosk.FittingDongleDriver
             }
             catch (Exception ex)
             {
-                node.LolaState = LolaState.NotInitialized;
+                node.LolaState = LolaState.Unknown;
                 newClient.Dispose();
                 LogError(ex, "Error initializing LoLA client (side: {0}, state: {1})", side, node.LolaState);
                 throw;
@@ -2276,7 +2276,7 @@ namespace CyveZo.Ratatosk.FittingDongleDriver
             {
                 ILolaServiceClient lolaClient = GetLolaClientForSide(side);
                 lolaClient.UploadCertificate(certificate);
-                node.LolaState = LolaState.Initialized;
+                node.LolaState = LolaState.Enabled;
                 if (lolaClient.LolaInfo != null)
                 {
                     node.Platform.UpdatePlatform(side, lolaClient.LolaInfo);
@@ -2286,7 +2286,7 @@ namespace CyveZo.Ratatosk.FittingDongleDriver
             {
                 // A failed upload leaves the node waiting for a certificate, so the upload can be
                 // retried without reinitialising.
-                node.LolaState = LolaState.WaitingForCertificate;
+                node.LolaState = LolaState.NotEnabled;
                 LogError(e, "Error uploading LoLA certificate (side: {0})", side);
                 throw new LolaCertificateException(side, "Error uploading LoLA certificate", e);
             }
@@ -2311,7 +2311,7 @@ namespace CyveZo.Ratatosk.FittingDongleDriver
 
         internal ILolaServiceClient GetLolaClientForSide(Side side)
         {
-            if (side == Side.BothHearingInstruments)
+            if (side == Side.Both)
             {
                 throw new ArgumentException("Cannot use Side: Both with Direct Access", nameof(side));
             }
@@ -2327,7 +2327,7 @@ namespace CyveZo.Ratatosk.FittingDongleDriver
 
         internal IRptServiceClient GetRptClientForSide(Side side)
         {
-            if (side == Side.BothHearingInstruments)
+            if (side == Side.Both)
             {
                 throw new ArgumentException("Cannot use Side: Both with Direct Access", nameof(side));
             }
@@ -2339,14 +2339,14 @@ namespace CyveZo.Ratatosk.FittingDongleDriver
                 return rptServiceClients[(int)side];
             }
 
-            IConnection connection = GetConnectedDevice(side == Side.LeftHearingInstrument ? LeftNode : RightNode).GetConnection();
+            IConnection connection = CPDHelpers.GetConnection(GetConnectedDevice(side == Side.Left ? LeftNode : RightNode));
             rptServiceClients[(int)side] = new RptServiceClient(connection, side);
             return rptServiceClients[(int)side];
         }
 
         internal ILolaServiceClient TryGetLolaClientForSide(Side side)
         {
-            if (side == Side.BothHearingInstruments)
+            if (side == Side.Both)
             {
                 return null;
             }
@@ -2356,7 +2356,7 @@ namespace CyveZo.Ratatosk.FittingDongleDriver
 
         private void SetLolaClientForSide(Side side, ILolaServiceClient client)
         {
-            if (side == Side.BothHearingInstruments)
+            if (side == Side.Both)
             {
                 throw new ArgumentException("Cannot use Side: Both with Direct Access", nameof(side));
             }
@@ -2366,10 +2366,10 @@ namespace CyveZo.Ratatosk.FittingDongleDriver
 
         private void ReleaseLolaAndRptClientForSide(Side side)
         {
-            if (side == Side.BothHearingInstruments)
+            if (side == Side.Both)
             {
-                ReleaseLolaAndRptClientForSide(Side.LeftHearingInstrument);
-                ReleaseLolaAndRptClientForSide(Side.RightHearingInstrument);
+                ReleaseLolaAndRptClientForSide(Side.Left);
+                ReleaseLolaAndRptClientForSide(Side.Right);
             }
             else
             {
@@ -2423,7 +2423,7 @@ namespace CyveZo.Ratatosk.FittingDongleDriver
             // released.
             if (disposing && !disposed)
             {
-                ReleaseLolaAndRptClientForSide(Side.BothHearingInstruments);
+                ReleaseLolaAndRptClientForSide(Side.Both);
 
                 foreach (var device in ConnectedDevice.Values)
                 {

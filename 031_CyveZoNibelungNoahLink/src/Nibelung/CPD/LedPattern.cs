@@ -6,7 +6,7 @@ namespace Nibelung.CPD
     public enum LedPattern
     {
         /// <summary>
-        /// Values run 0 to 9 in order, so inserting a member shifts every later value. None is 0
+        /// Values run 0 to 18 in order, so inserting a member shifts every later value. None is 0
         /// and is therefore the default.
         /// </summary>
         None,
@@ -18,6 +18,16 @@ namespace Nibelung.CPD
         LostConnection,
         FirmwareUpdate,
         TestRunning,
-        NotConnected
+        NotConnected,
+        // The colour patterns the fitting dongle's side lights show.
+        AllOff,
+        Green,
+        YellowSolid,
+        Blue,
+        RgbPattern1,
+        RgbPattern2,
+        FastBlinkRgb,
+        FastBlinkRed,
+        FastBlinkGreen
     }
 }

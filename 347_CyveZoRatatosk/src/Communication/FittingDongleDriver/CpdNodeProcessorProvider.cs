@@ -133,15 +133,13 @@ namespace CyveZo.Ratatosk.Communication.FittingDongleDriver
             else
                 resolver = new CpdHostDeviceResolver(null);
 
-            Advertisement.DetectionDeviceType ConvertDetectionDeviceType(DetectionDeviceType detectionDeviceType)
+            // The advertisement processor takes the same DetectionDeviceType, so only None is refused.
+            DetectionDeviceType ConvertDetectionDeviceType(DetectionDeviceType detectionDeviceType)
             {
                 return detectionDeviceType switch
                 {
-                    DetectionDeviceType.Any => Advertisement.DetectionDeviceType.Any,
-                    DetectionDeviceType.PsoHLStack => Advertisement.DetectionDeviceType.PsoHLStack,
-                    DetectionDeviceType.PsoExperimentalStack => Advertisement.DetectionDeviceType.PsoExperimentalStack,
                     DetectionDeviceType.None => throw new InvalidOperationException("detectionDeviceType cannot be None"),
-                    _ => throw new ArgumentOutOfRangeException(nameof(detectionDeviceType), detectionDeviceType, null)
+                    _ => detectionDeviceType
                 };
             }
 
@@ -152,7 +150,7 @@ namespace CyveZo.Ratatosk.Communication.FittingDongleDriver
             }
 
             // if cpd enabled
-            if (discoverStartOptions.DetectionProtocols.HasFlag(Protocols.Cpd))
+            if (discoverStartOptions.DetectionProtocols.HasFlag(Protocols.Ble))
             {
                 // Read data directly from advertisement
                 HardwareHiRawFittingDataReader rawReader = new();
@@ -287,7 +285,7 @@ namespace CyveZo.Ratatosk.Communication.FittingDongleDriver
 
         void SubscribeToScanEvents(Protocols detectionProtocols)
         {
-            if (detectionProtocols.HasFlag(Protocols.Cpd))
+            if (detectionProtocols.HasFlag(Protocols.Ble))
             {
                 _cpd.OnScannedDevicesUpdates += DeviceFoundEvent;
             }
@@ -398,7 +396,7 @@ namespace CyveZo.Ratatosk.Communication.FittingDongleDriver
 
         IScanController CreateScanController(Protocols detectionProtocols, ScanParameters scanParameters)
         {
-            if (!detectionProtocols.HasFlag(Protocols.Cpd))
+            if (!detectionProtocols.HasFlag(Protocols.Ble))
             {
                 throw new InvalidOperationException($"Cannot instantiate Scan-Controller from Detection-Protocols: {detectionProtocols}");
             }

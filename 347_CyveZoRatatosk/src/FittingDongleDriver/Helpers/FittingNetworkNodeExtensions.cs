@@ -21,8 +21,8 @@ namespace CyveZo.Ratatosk.FittingDongleDriver.Helpers
         }
 
         /// <summary>
-        /// First uses the device attached to the node address; if that fails, looks it up by type;
-        /// throws if both fail.
+        /// Uses the CPD device attached to the node address;
+        /// throws if there is none.
         /// </summary>
         public static global::Nibelung.CPD.Device.IBleDevice MustBeCpdBleNodeOrThrow(this FittingNetworkNode node)
         {
@@ -38,16 +38,7 @@ namespace CyveZo.Ratatosk.FittingDongleDriver.Helpers
                     return device.NibelungBleDevice;
                 }
             }
-            // Try get by type
-            var res = node.GetByType<global::Nibelung.CPD.Device.IBleDevice>();
-            if (res == null)
-            {
-                throw new ArgumentException("Not a CPD BLE device", "node");
-            }
-            else
-            {
-                return res;
-            }
+            throw new ArgumentException("Not a CPD BLE device", "node");
         }
 
         /// <summary>
