@@ -36,6 +36,7 @@ namespace CyveZo.Ratatosk.Communication
         public FittingDongle(string instanceName)
         {
             _instance = int.Parse(instanceName, CultureInfo.InvariantCulture);
+            SupportedProtocols = Protocols.Ble;
         }
 
         /// <summary>
@@ -103,7 +104,11 @@ namespace CyveZo.Ratatosk.Communication
 
         #region IWireless
 
-        public void DiscoverStart(DiscoverStartOptions discoverStartOptions) => _transport.DiscoverStart(discoverStartOptions);
+        /// <summary>
+        /// The scan may connect to as many nodes as the connector has free connections.
+        /// </summary>
+        public void DiscoverStart(DiscoverStartOptions discoverStartOptions) =>
+            _transport.DiscoverStart(discoverStartOptions.WithNumberOfAvailableConnections(_connector.NumberOfAvailableConnections));
 
         public void DiscoverStart() => DiscoverStart(new DiscoverStartOptions(TimeSpan.FromSeconds(30)));
 

@@ -340,7 +340,7 @@ namespace CyveZo.Ratatosk.FittingDongleDriver
                 AddConnectedDevice(node, bleDevice);
 
                 // This is set only after AddConnectedDevice. A failure in NegotiateMTU is
-                // therefore reported as MtuNegotationFailed, and the node, which is now
+                // therefore reported as NegotiateMtuFailed, and the node, which is now
                 // registered, is disconnected.
                 mtuPhase = true;
                 bleDevice.NegotiateMTU();
@@ -577,7 +577,7 @@ namespace CyveZo.Ratatosk.FittingDongleDriver
                     return -1;
                 }
                 var result = node.MustBeCpdBleNodeOrThrow().SecurityManager.ResolveDeviceIdentity(new DeviceIdentity(node.DeviceIdentity.BleDeviceIdentityBlob));
-                // A non-negative index means the identity is known, so the node is marked Preset.
+                // A non-negative index means the identity is known, so the node is marked Resolved.
                 node.BondingStatus = result > -1 ? BleBondingStatus.Resolved : BleBondingStatus.None;
                 return result;
             }
@@ -2168,7 +2168,7 @@ namespace CyveZo.Ratatosk.FittingDongleDriver
             // and never reaches an index.
             ILolaServiceClient client = lolaServiceClients[(int)side];
             FittingNetworkNode node = GetNodesForSide(side).First();
-            // Initialized without a client is inconsistent. The state is reset so the next call
+            // Enabled without a client is inconsistent. The state is reset so the next call
             // can rebuild the client.
             if (node.LolaState == LolaState.Enabled)
             {
@@ -2234,7 +2234,7 @@ namespace CyveZo.Ratatosk.FittingDongleDriver
                 else
                 {
                     // Read and write stay unavailable until UploadLolaCertificate succeeds and
-                    // moves the state to Initialized.
+                    // moves the state to Enabled.
                     node.LolaState = LolaState.NotEnabled;
 
                     LogTrace("LoLA has been initialized but Read/Write access require a certificate to be uploaded (side: {0}, state: {1})", side, node.LolaState);
