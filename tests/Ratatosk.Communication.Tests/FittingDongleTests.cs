@@ -53,6 +53,7 @@ namespace Ratatosk.Communication.Tests
             using (var fittingDongle = (FittingDongle)CommunicationDevice.CreateDevice(enumerator.DeviceIds.Single()))
             {
                 fittingDongle.Open();
+                fittingDongle.SetLedSignal(Airlink2LedSignal.Standby, Side.Unknown);
                 FittingNetworkNode found = null;
                 var discovered = new ManualResetEventSlim();
                 fittingDongle.NetworkNodeDiscoveredHandler += (sender, e) =>

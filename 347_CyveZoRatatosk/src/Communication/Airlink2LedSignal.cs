@@ -2,8 +2,8 @@ namespace CyveZo.Ratatosk.Communication
 {
     /// <summary>
     /// The signals the fitting dongle shows on its side lights. The fitting dongle's LED controller
-    /// maps the colour and pattern signals to the dongle's LED patterns; the others name the fitting
-    /// states the callers signal.
+    /// maps the colour and pattern signals to the dongle's colour patterns and the fitting states
+    /// the callers signal to its state patterns (A_ to F_ it does not show).
     /// </summary>
     public enum Airlink2LedSignal : byte
     {

@@ -90,7 +90,11 @@ namespace CyveZo.Ratatosk.Communication
 
         public void SetLedSignal(Airlink2LedSignal signal) => SetLedSignal(signal, Side.Both);
 
-        public void SetLedSignal(Airlink2LedSignal signal, Side side) => _transport.SetLed(signal, side);
+        /// <summary>
+        /// A side other than left or right signals on both lights.
+        /// </summary>
+        public void SetLedSignal(Airlink2LedSignal signal, Side side) =>
+            _transport.SetLed(signal, side == Side.Left || side == Side.Right ? side : Side.Both);
 
         protected override void Dispose(bool disposing)
         {

@@ -26,6 +26,18 @@ namespace CyveZo.Ratatosk.Communication.FittingDongleDriver
             { Airlink2LedSignal.FastBlinkRgb, LedPattern.FastBlinkRgb },
             { Airlink2LedSignal.FastBlinkRed, LedPattern.FastBlinkRed },
             { Airlink2LedSignal.FastBlinkGreen, LedPattern.FastBlinkGreen },
+            // The fitting states show as the dongle's own state patterns.
+            { Airlink2LedSignal.Standby, LedPattern.Launched },
+            { Airlink2LedSignal.DetectionStart, LedPattern.NotConnected },
+            { Airlink2LedSignal.DataTransferStart, LedPattern.DataTransfer },
+            { Airlink2LedSignal.DataTransferEnd, LedPattern.Connected },
+            { Airlink2LedSignal.DownloadToAidStart, LedPattern.DataTransfer },
+            { Airlink2LedSignal.TestModeStart, LedPattern.TestRunning },
+            { Airlink2LedSignal.TestMode, LedPattern.TestRunning },
+            { Airlink2LedSignal.TestModeSlowBlink, LedPattern.TestRunning },
+            { Airlink2LedSignal.EarMarkOn, LedPattern.Connected },
+            { Airlink2LedSignal.EarMarkSlowBlink, LedPattern.Connected },
+            { Airlink2LedSignal.Jallerix2ActProgramOn, LedPattern.Connected },
         };
 
         public CpdLedController(ICPDevice cpd)
