@@ -111,19 +111,19 @@ namespace CyveZo.Ratatosk
                     case ProcessorType.C3:
                         this._machineName = "C3";
                         break;
-                    case ProcessorType.C4:
+                    case ProcessorType.R21:
                         this._machineName = "C4";
                         break;
-                    case ProcessorType.C5:
+                    case ProcessorType.M21:
                         this._machineName = "C5";
                         break;
-                    case ProcessorType.C6:
+                    case ProcessorType.M3Xa:
                         this._machineName = "C6";
                         break;
-                    case ProcessorType.C7:
+                    case ProcessorType.T4:
                         this._machineName = "C7";
                         break;
-                    case ProcessorType.Arm:
+                    case ProcessorType.ARM:
                         this._machineName = "Arm";
                         break;
                     default:
