@@ -1,5 +1,7 @@
 using System;
 using System.IO;
+using System.Linq;
+using System.Xml.Linq;
 using CyveZo.Ratatosk;
 using TestSupport;
 using Xunit;
@@ -39,6 +41,31 @@ namespace Ratatosk.Product.Tests
             Assert.Equal(conversion == FirmwareConversion.Clf ? 0x2000 : (int?)null, (loaded.Certificate as FirmwareCertificate)?.LengthFirmware);
         }
 
+        // A stripped firmware whose memory block holds the given encoded data record.
+        private static string StrippedWithBlock(byte[] record)
+        {
+            var path = FirmwareConverter.Convert(MakeFirmware(), FirmwareConversion.Stripped);
+            var xml = XElement.Load(path);
+            var blocks = MemoryBlock.Serialize(new[] { MemoryBlock.CreateFromData(new MemorySpace("Xram", 2), 0x10, new short[] { 0x1234, 0x5678 }) });
+            if (record != null)
+            {
+                blocks.Descendants("Data").Single().Value = Convert.ToBase64String(record);
+            }
+
+            xml.Element("MemoryBlocks").ReplaceWith(blocks);
+            xml.Save(path);
+            return path;
+        }
+
+        [Fact]
+        public void StrippedMemoryBlocksGiveTheVariablesTheirValues()
+        {
+            var loaded = new Firmware(StrippedWithBlock(null));
+
+            Assert.Equal(0x10, loaded.GetCodeAndData().Single().Address);
+            Assert.Equal((short)0x5678, loaded.Variables["level"].Value);
+        }
+
         [Fact]
         public void ConversionsRefuseWhatTheyCannotCarry()
         {
@@ -46,6 +73,9 @@ namespace Ratatosk.Product.Tests
             Assert.Throws<ArgumentException>(() => FirmwareConverter.Convert(elf, FirmwareConversion.Clf));
             Assert.Null(elf.Certificate);
             Assert.Throws<FirmwareException>(() => FirmwareConverter.Convert(elf, FirmwareConversion.Stripped, elf.Path));
+
+            var damaged = StrippedWithBlock(new byte[] { 9, 0x34, 0x12 });
+            Assert.Throws<CommunicationException>(() => new Firmware(damaged));
 
             var unknownMachine = FirmwareConverter.Convert(MakeFirmware(machine: 0), FirmwareConversion.Stripped);
             Assert.Throws<FirmwareException>(() => new Firmware(unknownMachine));
