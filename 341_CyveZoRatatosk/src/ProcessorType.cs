@@ -16,21 +16,21 @@ namespace CyveZo.Ratatosk
         C4,
         Coyote4,
         ProcessorC4,
-        R21,
         C5,
         Coyote5,
         Coyote5P,
-        M21,
         C6,
         Coyote6,
         ProcessorC6,
-        M3Xa,
         C7,
         ProcessorC7,
-        T4,
         Arm,
-        ARM,
         ArmChunk,
-        Nordic_nRF52810
+        Nordic_nRF52810,
+        R21 = C4,
+        M21 = C5,
+        M3Xa = C6,
+        T4 = C7,
+        ARM = Arm
     }
 }

@@ -111,19 +111,19 @@ namespace CyveZo.Ratatosk
                     case ProcessorType.C3:
                         this._machineName = "C3";
                         break;
-                    case ProcessorType.R21:
+                    case ProcessorType.C4:
                         this._machineName = "C4";
                         break;
-                    case ProcessorType.M21:
+                    case ProcessorType.C5:
                         this._machineName = "C5";
                         break;
-                    case ProcessorType.M3Xa:
+                    case ProcessorType.C6:
                         this._machineName = "C6";
                         break;
-                    case ProcessorType.T4:
+                    case ProcessorType.C7:
                         this._machineName = "C7";
                         break;
-                    case ProcessorType.ARM:
+                    case ProcessorType.Arm:
                         this._machineName = "Arm";
                         break;
                     default:
