@@ -83,7 +83,10 @@ namespace CyveZo.Ratatosk
             /// <summary>
             /// The MTU size was not negotiated in time.
             /// </summary>
-            MtuExchangeTimeout
+            MtuExchangeTimeout,
+
+            // The node asked for is not one the device knows.
+            NotSelected
         
     }
 
@@ -285,7 +288,11 @@ namespace CyveZo.Ratatosk
         LoanPairing,
         MitePairing,
         MultiPairing,
-        NoahLinkPairing
+        NoahLinkPairing,
+        // The modes a Coyote 4 ARM node advertises: its application, its mass-production application and its DFU loader.
+        CoyoteApp,
+        CoyoteMpapp,
+        CoyoteDfu
     }
 
     namespace Communication
@@ -357,6 +364,9 @@ namespace CyveZo.Ratatosk
         Measurement,
         // A restart of the instrument without a power cycle.
         SoftBoot,
+        // The Coyote 4 ARM boots over BLE: into its DFU loader, and back into its application.
+        CoyoteDfu,
+        CoyoteAppBoot,
         Host = DspRunning,
         Dfu = DfuMode,
         // The boot a written image ends with unless another is asked for.
@@ -485,6 +495,8 @@ public enum
     BluetoothGatt = 0x200000,
 
     Tekelek = 0x400000,
+        // The host-controller interface a detection may name.
+        Hci = 0x800000,
 
     Wireless = Proximity | Ble | Zircon,
 

@@ -246,6 +246,9 @@ namespace CyveZo.Ratatosk.Communication
         Error = 4,
         // A BLE node running its hearing-device-interface firmware.
         Hdi = 5,
+        // A Coyote 4 ARM node running its mass-production application, and one in its bootloader.
+        Inotana = 6,
+        Bootloader = 7,
         // The names the chip platforms' boot strategies use.
         None = Unknown,
         ServiceMode = Service,

@@ -11,7 +11,6 @@ using CyveZo.Ratatosk.Extensions;
 using CyveZo.Ratatosk.FittingAuthentication;
 using CyveZo.Ratatosk.NodeProcessing;
 using CyveZo.Ratatosk.ProjectExtensions;
-using CyveZo.Ratatosk.WebLink.Runtime;
 using CyveZo.XPlatform.Ble.Contracts;
 using CyveZo.XPlatform.Ble.Contracts.Events;
 using CyveZo.XPlatform.BLE.TALDERIO.Contracts;
@@ -245,7 +244,7 @@ namespace CyveZo.Ratatosk.Communication.WebLink
                 // Subscribes before scanning starts so the first advertisements reach the
                 // processor.
                 BleManager.DeviceUpdate += BleManagerOnDeviceUpdate;
-                BleManager.StartScanning(duration, ScanType.ActiveScan, BleServiceSpecificDataIds.GnCyveZoServiceXPlatformUuid, UuidStore.Resolve(BleLeaCharacteristics.ServiceUuidString)).Wait(token);
+                BleManager.StartScanning(duration, ScanType.Active, BleServiceSpecificDataIds.GnCyveZoServiceXPlatformUuid, UuidStore.Resolve(BleLeaCharacteristics.ServiceUuidString)).Wait(token);
 
                 var start = DateTime.Now;
                 var lastProgress = -1;
@@ -325,15 +324,15 @@ namespace CyveZo.Ratatosk.Communication.WebLink
 
         private void NodeProcessorOnFatalConnectAndReadError(object sender, Advertisement.FatalConnectAndReadErrorEventArgs e)
         {
-            base.OnFatalDetectionErrorEvent(this, new Ratatosk.FatalConnectAndReadErrorEventArgs(e.Exception, e.Node.SerialNumber));
+            base.OnFatalDetectionErrorEvent(this, new Ratatosk.FatalConnectAndReadErrorEventArgs(e.Exception, e.Node.SerialNumber, e.Node.BleDevice?.DeviceId.ToString()));
         }
 
         private static ScanParameters CreateScanParameters(TimeSpan duration)
         {
             return new ScanParameters(
-                receiveHearingInstrumentIdentity: true,
-                isReceiveHearingInstrumentIdentityErrorFatal: false,
-                duration: duration,
+                active: true,
+                duplicateFiltering: false,
+                scanTimeout: duration,
                 scanInterval: TimeSpan.FromMilliseconds(ScanIntervalMs),
                 scanWindow: TimeSpan.FromMilliseconds(ScanWindowMs),
                 minimumScanTime: TimeSpan.FromMilliseconds(MinimumScanTimeMs),
