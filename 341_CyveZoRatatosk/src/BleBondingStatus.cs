@@ -369,6 +369,8 @@ namespace CyveZo.Ratatosk
         CoyoteAppBoot,
         Host = DspRunning,
         Dfu = DfuMode,
+        // The boot the WebLink communicator ends a session with: back into the application.
+        WebLink = CoyoteAppBoot,
         // The boot a written image ends with unless another is asked for.
         Default = Normal
     }

@@ -13,6 +13,14 @@ public static class SideExtensions
         return side == otherSide || side == Side.Both;
     }
 
+    /// <summary>
+    /// Left with Right gives Both; any other pair keeps the first side.
+    /// </summary>
+    public static Side Include(this Side side, Side otherSide)
+    {
+        return (side == Side.Left && otherSide == Side.Right) || (side == Side.Right && otherSide == Side.Left) ? Side.Both : side;
+    }
+
     public static EarSide ToEarSide(this Side side)
     {
         return side switch

@@ -56,5 +56,10 @@ public enum WeblinkStatus
 
     TakeBackBLEConnectionTimeout = 23,
 
-    Reset = 24
+    Reset = 24,
+
+    /// <summary>
+    /// The remote end reports an error; the remote channel is unregistered.
+    /// </summary>
+    RefError = 25
 }

@@ -7,6 +7,7 @@ using CyveZo.Ratatosk.FittingAuthentication;
 using CyveZo.XPlatform.Ble.Contracts;
 using CyveZo.XPlatform.Logging;
 using CyveZo.XPlatform.RemoteCommunication.Central;
+using CyveZo.XPlatform.RemoteCommunication.Central.System.RemoteLogging;
 using CyveZo.XPlatform.RemoteCommunication.Contracts;
 using CyveZo.XPlatform.RemoteCommunication.Domain.JSON;
 
@@ -75,7 +76,7 @@ namespace CyveZo.Ratatosk.Communication.WebLink
             await central.StartAsync().ConfigureAwait(false);
             if (peripheralLogLevel.HasValue)
             {
-                loggerFactory.CreateLogger(nameof(WebLinkEnumerator)).Debug($"Peripheral log level {peripheralLogLevel.Value}");
+                await central.GetByType<IRemoteLoggingRedirector>().ConfigureRemoteLogging(peripheralLogLevel.Value).ConfigureAwait(false);
             }
 
             lock (_lock)
