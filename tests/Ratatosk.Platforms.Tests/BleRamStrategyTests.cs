@@ -48,7 +48,7 @@ namespace Ratatosk.Platforms.Tests
         /// and a paged NVRAM of 16-byte pages, byte-addressed in 16-bit words; each takes at most 16
         /// bytes a direct-access command.
         /// </summary>
-        private sealed class LolaInstrument : BluetoothCommunicationDevice
+        private sealed class LolaInstrument : BluetoothCommunicationDevice, IBluetoothLowEnergyDevice
         {
             private readonly Dictionary<SpaceMarker, MemoryInfo> _info = new Dictionary<SpaceMarker, MemoryInfo>
             {
@@ -91,6 +91,44 @@ namespace Ratatosk.Platforms.Tests
             public override void Open() { }
             public override void Close() { }
             public override FittingNodeDiscoverer CreateDiscoverer() => throw new NotSupportedException();
+
+            // The BLE transport of a program's BLE device, which its platform detectors require; the
+            // memory jobs here go over LoLa only.
+            event EventHandler<FittingNetworkNodeConnectionEstablishedEventArgs> IBluetoothLowEnergyDevice.OnConnectionEstablished { add { } remove { } }
+            event EventHandler<FittingNetworkNodeConnectionLostEventArgs> IBluetoothLowEnergyDevice.OnConnectionLost { add { } remove { } }
+            FittingNetworkNode IBluetoothLowEnergyDevice.GetConnectedNode(Side side) => null;
+            void IBluetoothLowEnergyDevice.GattSend(string name, byte[] data, params FittingNetworkNode[] nodes) => throw new NotSupportedException();
+            void IBluetoothLowEnergyDevice.GattSendAndWait(string send, byte[] data, string wait, byte[] result, params FittingNetworkNode[] nodes) => throw new NotSupportedException();
+            void IBluetoothLowEnergyDevice.MonauralGattSend(Side side, string name, byte[] data) => throw new NotSupportedException();
+            void IBluetoothLowEnergyDevice.MonauralGattSend(Side side, CyveZo.XPlatform.Ble.Contracts.Uuid uuid, byte[] data) => throw new NotSupportedException();
+            void IBluetoothLowEnergyDevice.MonauralGattSendWithoutResponse(Side side, string name, byte[] data) => throw new NotSupportedException();
+            void IBluetoothLowEnergyDevice.MonauralGattSendAndWait(Side side, string send, byte[] data, string wait, byte[] result) => throw new NotSupportedException();
+            void IBluetoothLowEnergyDevice.MonauralGattSendAndWait(Side side, string send, byte[] data, string wait, byte[] result, int timeOut) => throw new NotSupportedException();
+            void IBluetoothLowEnergyDevice.MonauralGattSendAndWait(Side side, CyveZo.XPlatform.Ble.Contracts.Uuid send, byte[] data, CyveZo.XPlatform.Ble.Contracts.Uuid wait, byte[] result, int timeOut) => throw new NotSupportedException();
+            void IBluetoothLowEnergyDevice.GattReceive(string name, byte[] data, FittingNetworkNode node) => throw new NotSupportedException();
+            byte[] IBluetoothLowEnergyDevice.GattReceive(string name, FittingNetworkNode node) => throw new NotSupportedException();
+            void IBluetoothLowEnergyDevice.MonuaralGattReceive(Side side, string name, byte[] data) => throw new NotSupportedException();
+            byte[] IBluetoothLowEnergyDevice.MonuaralGattReceive(Side side, string name) => throw new NotSupportedException();
+            void IBluetoothLowEnergyDevice.GattAwaitNotification(string name, byte[] expected, int timeOut, params FittingNetworkNode[] nodes) => throw new NotSupportedException();
+            void IBluetoothLowEnergyDevice.MonauralGattAwaitNotification(Side side, string name, byte[] expected, int timeOut) => throw new NotSupportedException();
+            void IBluetoothLowEnergyDevice.Connect(FittingNetworkNode node) => throw new NotSupportedException();
+            void IBluetoothLowEnergyDevice.BleConnectNode(FittingNetworkNode node) => throw new NotSupportedException();
+            void IBluetoothLowEnergyDevice.AssignConnectedNode(FittingNetworkNode node) => throw new NotSupportedException();
+            void IBluetoothLowEnergyDevice.BleDirectConnectNode(FittingNetworkNode node) => throw new NotSupportedException();
+            void IBluetoothLowEnergyDevice.BleAuthenticate(FittingNetworkNode node) => throw new NotSupportedException();
+            void IBluetoothLowEnergyDevice.BleFindServices(FittingNetworkNode node) => throw new NotSupportedException();
+            void IBluetoothLowEnergyDevice.Disconnect(FittingNetworkNode node) => throw new NotSupportedException();
+            void IBluetoothLowEnergyDevice.SubscribeNotification(Side side, string name, EventHandler<BleNotificationEventArgs> callback) => throw new NotSupportedException();
+            void IBluetoothLowEnergyDevice.SubscribeNotification(Side side, CyveZo.XPlatform.Ble.Contracts.Uuid uuid, EventHandler<BleNotificationEventArgs> callback) => throw new NotSupportedException();
+            void IBluetoothLowEnergyDevice.UnsubscribeNotification(Side side, string name, EventHandler<BleNotificationEventArgs> callback) => throw new NotSupportedException();
+            void IBluetoothLowEnergyDevice.UnsubscribeNotification(Side side, CyveZo.XPlatform.Ble.Contracts.Uuid uuid, EventHandler<BleNotificationEventArgs> callback) => throw new NotSupportedException();
+            void IBluetoothLowEnergyDevice.SubscribeSpecialNotification(Side side, string uuid, string service, EventHandler<BleNotificationEventArgs> callback) => throw new NotSupportedException();
+            void IBluetoothLowEnergyDevice.UnsubscribeSpecialNotification(Side side, string uuid, string service, EventHandler<BleNotificationEventArgs> callback) => throw new NotSupportedException();
+            BleAuthenticationToken IBluetoothLowEnergyDevice.GetToken(Side side) => throw new NotSupportedException();
+            void IBluetoothLowEnergyDevice.SetToken(Side side, BleAuthenticationToken token) => throw new NotSupportedException();
+            int IBluetoothLowEnergyDevice.GetMaxGattPacketDataLength(Side side) => 244;
+            bool IBluetoothLowEnergyDevice.IsCharacteristicAvailable(Side side, string service, string characteristic) => false;
+            bool IBluetoothLowEnergyDevice.BleBondDevice(FittingNetworkNode node) => throw new NotSupportedException();
         }
     }
 }
