@@ -28,6 +28,30 @@ namespace ConsolePrograms.Tests
         }
 
         [Fact]
+        public void SpeedLinkDetectionThatIdentifiesNoInstrumentEndsAsNothingDetected()
+        {
+            // A SpeedLink programmer (stand-in) with a blank instrument on its left bus: its memory
+            // names no chip, so no detection strategy identifies it.
+            var folder = ProgramRunner.TempDirectory();
+            const string devicePath = @"\\?\usb#vid_0000&pid_0000#speedlink";
+            File.WriteAllBytes(Path.Combine(folder, "left.bin"), new byte[0x100]);
+            File.WriteAllLines(Path.Combine(folder, "speedlink.txt"), new[] { "DevicePath=" + devicePath, "Left=left.bin", "Traffic=traffic.log" });
+            var environment = new Dictionary<string, string>
+            {
+                ["SETUPAPI_DEVICE_INTERFACES"] = "{cf5f4087-7b40-4c9e-94d9-1a801c56be48}=" + devicePath,
+                ["SPEEDLINK_PROGRAMMER"] = Path.Combine(folder, "speedlink.txt"),
+            };
+
+            var (exitCode, output) = ProgramRunner.Run(CalroVo, "-R -N 1600800001 -S Left -C Speedlink", environment);
+
+            Assert.Contains("Speedlink", output);
+            Assert.Contains("Nothing Found", output);
+            // Nothing_Detected (1003), after the detection read the instrument on the left bus.
+            Assert.Equal(1003 & 0xFF, exitCode & 0xFF);
+            Assert.Contains(File.ReadAllLines(Path.Combine(folder, "traffic.log")), line => line.StartsWith("Left ") && line.Contains(" R "));
+        }
+
+        [Fact]
         public void NonNumericSerialIsRefusedWithUsage()
         {
             var (exitCode, output) = ProgramRunner.Run(CalroVo, "-R -N ABC123 -S Left -C Speedlink", NoEnvironment);
