@@ -51,6 +51,7 @@ namespace CyveZo.Ratatosk
                         dbmsConnectionController = RatatoskSqlConnection.DbmsConnectionController.CreateDbmsConnectionStringBuilder(_serverType, null);
                     }
                     _connectionString = dbmsConnectionController.BuildConnectionString(settings);
+                    RatatoskSqlConnection.ConnectionString = _connectionString;
                     MetaDataHandler.ResetMetaDataCache();
                 }
                 return _connectionString;
@@ -58,6 +59,7 @@ namespace CyveZo.Ratatosk
             set
             {
                 _connectionString = value;
+                RatatoskSqlConnection.ConnectionString = value;
                 if (!string.IsNullOrEmpty(value))
                 {
                     SetServerTypeFromConnectionString(value);
