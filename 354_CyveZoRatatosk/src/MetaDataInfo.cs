@@ -27,7 +27,8 @@ namespace CyveZo.Ratatosk
 
         /// <summary>
         /// Creates an instance from the column values of its row: by the creating method when one is named,
-        /// else by the type's parameterless constructor, setting the properties that share a column's name.
+        /// else, for an abstract type, as the stored item the row names by id, else by the type's parameterless
+        /// constructor, setting the properties that share a column's name.
         /// </summary>
         public object CreateInstance(IEnumerable<KeyValuePair<string, object>> values)
         {
@@ -38,6 +39,14 @@ namespace CyveZo.Ratatosk
                 var method = type.GetMethod(Method, BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic)
                              ?? throw new ConfigurationException("Type '{0}' has no method '{1}'.", TypeName, Method);
                 return method.Invoke(null, new object[] { columns });
+            }
+
+            // A row of a relation table names an item of an abstract type by its id: the item is read from its own table,
+            // whose MetaDataId gives its concrete type.
+            var itemId = columns.FirstOrDefault(c => c.Key == type.Name + "Id").Value;
+            if (type.IsAbstract && itemId is Guid)
+            {
+                return typeof(Configuration).GetMethod("CreateInstance", new[] { typeof(Guid) }).MakeGenericMethod(type).Invoke(null, new[] { itemId });
             }
 
             var instance = Activator.CreateInstance(type, true);

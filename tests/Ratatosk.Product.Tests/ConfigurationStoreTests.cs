@@ -3,45 +3,82 @@ using System.Data;
 using System.IO;
 using System.Linq;
 using CyveZo.Ratatosk;
+using CyveZo.Ratatosk.NvramLayout;
 using Xunit;
 
 namespace Ratatosk.Product.Tests
 {
-    public class ConfigurationStoreTests
+    /// <summary>
+    /// The configuration store on a SQLite database made here, written and read through 354's own SQL.
+    /// </summary>
+    public class ConfigurationStoreTests : IDisposable
     {
+        private readonly string file = Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".db");
+
+        public ConfigurationStoreTests()
+        {
+            Configuration.ConnectionString = "Data Source=" + file;
+        }
+
+        public void Dispose()
+        {
+            Configuration.ConnectionString = null;
+            Microsoft.Data.Sqlite.SqliteConnection.ClearAllPools();
+            File.Delete(file);
+        }
+
         [Fact]
         public void LocationsWrittenToTheSqliteStoreAreReadBackForTheirInstrumentOnly()
         {
-            var file = Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".db");
-            try
+            CreateTable("Location", "[Id] UniqueIdentifier, [HearingInstrument] NVarChar(256), [Path] NVarChar(256)");
+            Insert("Location", Guid.NewGuid(), "C6", "/fw/c6");
+            Insert("Location", Guid.NewGuid(), "Other", "/fw/other");
+
+            using (var connection = RatatoskSqlConnection.Create())
             {
-                Configuration.ConnectionString = "Data Source=" + file;
-                SqlDataPopulator.PassThruNonQuery("CREATE TABLE [RatatoskLocation] ([Id] UniqueIdentifier, [HearingInstrument] NVarChar(256), [Path] NVarChar(256))");
-                Assert.True(SqlDataPopulator.TableExists("Location"));
-
-                using (var connection = RatatoskSqlConnection.Create())
-                {
-                    foreach (var (instrument, path) in new[] { ("C6", "/fw/c6"), ("Other", "/fw/other") })
-                    {
-                        var row = SqlDataPopulator.CreateEmptyRow("Location", connection);
-                        row["Id"] = Guid.NewGuid();
-                        row["HearingInstrument"] = instrument;
-                        row["Path"] = path;
-                        SqlDataPopulator.InsertRow(connection, "Location", row);
-                    }
-
-                    var moved = SqlDataPopulator.SelectAll(connection, "Location").First(r => r.Field<string>("HearingInstrument") == "C6");
-                    moved["Path"] = "/fw/c6b";
-                    SqlDataPopulator.InsertOrUpdateRow("Location", moved, null, connection);
-                }
-
-                Assert.Equal(new[] { "/fw/c6b" }, SqlUtilities.GetAllLocations("C6"));
+                var moved = SqlDataPopulator.SelectAll(connection, "Location").First(r => r.Field<string>("HearingInstrument") == "C6");
+                moved["Path"] = "/fw/c6b";
+                SqlDataPopulator.InsertOrUpdateRow("Location", moved, null, connection);
             }
-            finally
+
+            Assert.Equal(new[] { "/fw/c6b" }, SqlUtilities.GetAllLocations("C6"));
+        }
+
+        [Fact]
+        public void StoredStorageLayoutIsCreatedWithItsProductIdentificationItem()
+        {
+            var layoutId = Guid.NewGuid();
+            var itemId = Guid.NewGuid();
+            var productIdentificationType = Guid.NewGuid();
+            CreateTable("MetaData", "[Id] UniqueIdentifier, [Type] NVarChar(256), [Assembly] NVarChar(256), [Method] NVarChar(256)");
+            CreateTable("StorageLayout", "[Id] UniqueIdentifier, [Name] NVarChar(256)");
+            CreateTable("LayoutItem", "[Id] UniqueIdentifier, [Name] NVarChar(256), [MetaDataId] UniqueIdentifier, [DisplayName] NVarChar(256), [StartAddress] Int, [MemorySpace] NVarChar(256)");
+            CreateTable("StorageLayoutLayoutItem", "[StorageLayoutId] UniqueIdentifier, [LayoutItemId] UniqueIdentifier");
+            Insert("MetaData", Guid.NewGuid(), typeof(LayoutItem).FullName, "CyveZo.Ratatosk.StorageLayout", null);
+            Insert("MetaData", productIdentificationType, typeof(ProductIdentificationItem).FullName, "CyveZo.Ratatosk.StorageLayout", null);
+            Insert("StorageLayout", layoutId, "Layout");
+            Insert("LayoutItem", itemId, "Product.LayoutItem", productIdentificationType, "ProductIdentification", 0x40, "Nvram");
+            Insert("StorageLayoutLayoutItem", layoutId, itemId);
+            MetaDataHandler.ResetMetaDataCache();
+
+            var item = new StorageLayout(new StorageIdentifier { LayoutId = layoutId }).ProductIdentificationItem;
+
+            Assert.Equal(0x40, item.StartAddress);
+            Assert.Equal("ProductIdentification", item.DisplayName);
+        }
+
+        private static void CreateTable(string name, string columns)
+        {
+            SqlDataPopulator.PassThruNonQuery("CREATE TABLE [" + SqlDataPopulator.FullyQualifyTableName(name) + "] (" + columns + ")");
+        }
+
+        private static void Insert(string table, params object[] values)
+        {
+            using (var connection = RatatoskSqlConnection.Create())
             {
-                Configuration.ConnectionString = null;
-                Microsoft.Data.Sqlite.SqliteConnection.ClearAllPools();
-                File.Delete(file);
+                var row = SqlDataPopulator.CreateEmptyRow(table, connection);
+                row.ItemArray = values.Select(v => v ?? DBNull.Value).ToArray();
+                SqlDataPopulator.InsertRow(connection, table, row);
             }
         }
     }
