@@ -2,9 +2,7 @@ namespace CyveZo.Algorithm.Dooku2
 {
     using System;
     using MathNet.Numerics.LinearAlgebra;
-    using CyveZo.Ratatosk.Core.Logger;
     using CyveZo.Ratatosk.Product;
-    using CyveZo.Ratatosk.Product.DataPool;
 
     /// <summary>
     /// The tuning coefficients and window come from configuration and are checked by the validators

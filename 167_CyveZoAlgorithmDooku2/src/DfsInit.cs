@@ -7,13 +7,12 @@ using System.Reflection;
 using MathNet.Numerics;
 using MathNet.Numerics.LinearAlgebra;
 using CyveZo.Algorithm.Core;
-using CyveZo.Algorithm.Dooku2.Directionality;
-using CyveZo.Algorithm.Dooku2.ShapingFilter;
 using CyveZo.Ratatosk;
 using CyveZo.Ratatosk.Communication;
 using CyveZo.Ratatosk.Numeric;
 using CyveZo.Ratatosk.Product;
 using MPatosk = CyveZo.Ratatosk.Product.PropertyAttribute;
+using FeedbackPath = CyveZo.Algorithm.Dooku3.FeedbackPath;
 
 namespace CyveZo.Algorithm.Dooku2
 {
@@ -410,7 +409,7 @@ namespace CyveZo.Algorithm.Dooku2
             if(_log.Enabled && Blackboard.Properties.GetFilterResponseTotalGain() != null)
             {
                 _log.Write("FilterResponseTotalGain",
-                    Blackboard.Properties.GetFilterResponseTotalGain().Decibels);
+                    Blackboard.Properties.GetFilterResponseTotalGain().Decibels.ToVector());
             }
         }
 

@@ -18,7 +18,15 @@ namespace CyveZo.Algorithm.Dooku2
       TypeTeleCoil,
       TypeAocc,
       TypeOmniAndAocc,
-      TypeDualAndAocc
+      TypeDualAndAocc,
+      // The calibration modes the AFGC modeller and the maximum stable gain read
+      Standard,
+      TrueOmni,
+      TrueOmniBilMix,
+      Hybrid,
+      Dfs,
+      RampOmni,
+      Enhanced
     };
 
     /// <summary>

@@ -5,7 +5,6 @@ using System.Linq;
 using CyveZo.Algorithm.Core;
 using CyveZo.Ratatosk.Product;
 using CyveZo.Ratatosk.Numeric;
-using CyveZo.Ratatosk.Variability;
 
 namespace CyveZo.Algorithm.Dooku3
 {

@@ -8,12 +8,9 @@ using System.Reflection;
 using MathNet.Numerics.LinearAlgebra;
 using CyveZo.Algorithm.Core;
 using CyveZo.Algorithm.Core.Filter;
-using CyveZo.Algorithm.Core.Extensions;
-using CyveZo.Algorithm.Dooku3.ShapingFilter;
 using CyveZo.Ratatosk;
 using CyveZo.Ratatosk.Numeric;
 using CyveZo.Ratatosk.Product;
-using CyveZo.Algorithm.Dooku3.DfsModeller1;
 
 namespace CyveZo.Algorithm.Dooku3
 {

@@ -1,9 +1,8 @@
 using MathNet.Numerics.LinearAlgebra;
 using CyveZo.Ratatosk;
 using CyveZo.Ratatosk.Numeric;
-using CyveZo.Ratatosk.Numeric.LinearAlgebra.MathNet;
+using CyveZo.Algorithm.Core.Filter;
 using CyveZo.Ratatosk.Product;
-using CyveZo.Ratatosk.Units;
 using System;
 using System.Collections.Generic;
 using System.Linq;

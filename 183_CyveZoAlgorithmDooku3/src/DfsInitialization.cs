@@ -30,7 +30,7 @@ namespace CyveZo.Algorithm.Dooku3
         CustomSerializerType = typeof(CurveSerializer), IsVisibleOn = "*")]
     [Property("DfsInitializationProgressState", typeof(ProgressState), DefaultValue = ProgressState.Stopped)]
     [Property("DfsInitializationStatusCodeEnum", typeof(DfsInitErrorCode),
-        DefaultValue = DfsInitErrorCode.Unknown)]
+        DefaultValue = DfsInitErrorCode.DFSInitNotInitialized)]
     [Property("DfsInitializationRear", typeof(Vector))]
     [Property("DfsInitializationFront", typeof(Vector))]
     [Property("DfsInitializationMie", typeof(Vector))]

@@ -3,12 +3,15 @@
 // components are built in several parts, so this assembly forwards each to the part that builds it.
 using System.Runtime.CompilerServices;
 
+[assembly: TypeForwardedTo(typeof(CyveZo.Algorithm.Dooku2.AfgcInitialization))]
 [assembly: TypeForwardedTo(typeof(CyveZo.Algorithm.Dooku2.AfxdfsInitFree))]
 [assembly: TypeForwardedTo(typeof(CyveZo.Algorithm.Dooku2.AutoSteering))]
 [assembly: TypeForwardedTo(typeof(CyveZo.Algorithm.Dooku2.CalibrationSetup))]
 [assembly: TypeForwardedTo(typeof(CyveZo.Algorithm.Dooku2.CodecSelectAddress))]
 [assembly: TypeForwardedTo(typeof(CyveZo.Algorithm.Dooku2.CorfigCollection))]
 [assembly: TypeForwardedTo(typeof(CyveZo.Algorithm.Dooku2.CustomCommandIDs))]
+[assembly: TypeForwardedTo(typeof(CyveZo.Algorithm.Dooku2.DfsInit))]
+[assembly: TypeForwardedTo(typeof(CyveZo.Algorithm.Dooku2.FrequencyLowering))]
 [assembly: TypeForwardedTo(typeof(CyveZo.Algorithm.Dooku2.PlatformSettings))]
 [assembly: TypeForwardedTo(typeof(CyveZo.Algorithm.Dooku2.Pnr))]
 [assembly: TypeForwardedTo(typeof(CyveZo.Algorithm.Dooku2.Satisfy))]

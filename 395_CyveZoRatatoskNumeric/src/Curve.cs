@@ -37,6 +37,9 @@ namespace CyveZo.Ratatosk.Numeric
 
         public IList<double> Decibels => _points.Values;
 
+        /// <summary>The points as (frequency, gain) pairs.</summary>
+        public SortedList<double, double> Pairs => new SortedList<double, double>(_points);
+
         public int Count => _points.Count;
 
         public Curve Clone()
