@@ -7,6 +7,7 @@ using MathNet.Numerics;
 using MathNet.Numerics.LinearAlgebra;
 
 using CyveZo.Algorithm.Core;
+using CyveZo.Algorithm.Core.Filter;
 using CyveZo.Ratatosk;
 using CyveZo.Ratatosk.Product;
 
@@ -58,7 +59,7 @@ namespace CyveZo.Algorithm.Dooku2
             double betaMinBte = dfsInitData.BetaMinBte;
             double betaMinMie = dfsInitData.BetaMinMie;
 
-            if (dfsInitData.Mode != DfsInitProp.DfsType.Off)
+            if (dfsInitData.Mode != DfsInitProp.DfsType.TypeEmpty)
             {
                 // This is a 256-point grid on [0, π] where the fixed filters are sampled and then
                 // interpolated at the band frequencies.
