@@ -11,6 +11,8 @@ using System.Runtime.CompilerServices;
 [assembly: TypeForwardedTo(typeof(CyveZo.Algorithm.Dooku2.CorfigCollection))]
 [assembly: TypeForwardedTo(typeof(CyveZo.Algorithm.Dooku2.CustomCommandIDs))]
 [assembly: TypeForwardedTo(typeof(CyveZo.Algorithm.Dooku2.DfsInit))]
+[assembly: TypeForwardedTo(typeof(CyveZo.Algorithm.Dooku2.DfsInitDataRuntime))]
+[assembly: TypeForwardedTo(typeof(CyveZo.Algorithm.Dooku2.DfsInitLayoutItem))]
 [assembly: TypeForwardedTo(typeof(CyveZo.Algorithm.Dooku2.FrequencyLowering))]
 [assembly: TypeForwardedTo(typeof(CyveZo.Algorithm.Dooku2.PlatformSettings))]
 [assembly: TypeForwardedTo(typeof(CyveZo.Algorithm.Dooku2.Pnr))]
