@@ -19,14 +19,10 @@ namespace CyveZo.Algorithm.Dooku2
       TypeAocc,
       TypeOmniAndAocc,
       TypeDualAndAocc,
-      // The calibration modes the AFGC modeller and the maximum stable gain read
+      // The calibration modes the AFGC initialization model reads
       Standard,
       TrueOmni,
-      TrueOmniBilMix,
-      Hybrid,
-      Dfs,
-      RampOmni,
-      Enhanced
+      TrueOmniBilMix
     };
 
     /// <summary>
