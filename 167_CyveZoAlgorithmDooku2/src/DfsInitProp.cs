@@ -18,7 +18,11 @@ namespace CyveZo.Algorithm.Dooku2
       TypeTeleCoil,
       TypeAocc,
       TypeOmniAndAocc,
-      TypeDualAndAocc
+      TypeDualAndAocc,
+      // The calibration modes the AFGC initialization model reads
+      Standard,
+      TrueOmni,
+      TrueOmniBilMix
     };
 
     /// <summary>
