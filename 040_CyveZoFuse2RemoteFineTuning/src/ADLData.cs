@@ -79,7 +79,7 @@ namespace CyveZo.Fuse2.RemoteFineTuning
             // Starts at the earliest possible date, so a record built without a cloud timestamp
             // never looks newer than a received one.
             ReceivedDate = DateTimeOffset.MinValue;
-            SourceType = ADLSourceType.FromIhp;
+            SourceType = ADLSourceType.Cloud;
             // Both arrays are pre-sized to MaxPrograms (7) entries of zero, so readers can index
             // them before any package data arrives; a decoded package replaces the whole array and
             // its length then comes from the payload.

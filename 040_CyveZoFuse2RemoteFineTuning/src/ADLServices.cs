@@ -130,7 +130,7 @@ namespace CyveZo.Fuse2.RemoteFineTuning
             ADLEventArgs eventArgs = new();
             // NoWindow on a single record is how listeners tell a missing instrument, a cloud
             // failure or an exception apart from real data.
-            ADLData binauralData = new ADLData { Side = EarSide.NoWindow };
+            ADLData binauralData = new ADLData { Side = EarSide.None };
             eventArgs.BinauralADLItems = new List<ADLData>();
             eventArgs.BinauralADLItems.Add(binauralData);
             RaiseADLChanged(this, eventArgs);
@@ -154,7 +154,7 @@ namespace CyveZo.Fuse2.RemoteFineTuning
             var rawBytes = Convert.FromBase64String(data.ADLRawData);
             var properties = ADLHelper.GetADLPropertiesFromRawBytes(rawBytes, algoPackage, true);
 
-            EarSide side = EarSide.NoWindow;
+            EarSide side = EarSide.None;
             // Left is checked first, so if both models share an HIID the package is always
             // assigned to the left ear.
             if (hiModelLeft != null && packageData.HearingInstrumentID == hiModelLeft.HIID)

@@ -107,7 +107,7 @@ namespace CyveZo.Fuse2.RemoteFineTuning
             try
             {
                 bool isAccessible = await CloudAgent.IsRemoteOptimizationServiceAvailableAsync().ConfigureAwait(true);
-                cloudStatus = isAccessible ? CloudStatus.Available : CloudStatus.Unavailable;
+                cloudStatus = isAccessible ? CloudStatus.Up : CloudStatus.Down;
                 this._Logger.Log($"CheckCloudStatus Status: {cloudStatus}.", Category.Debug);
             }
             catch (ServiceException serviceException)
@@ -146,7 +146,7 @@ namespace CyveZo.Fuse2.RemoteFineTuning
             try
             {
                 bool isAccessible = await CloudAgent.IsRemoteFirmwareUpdateServiceAvailableAsync().ConfigureAwait(true);
-                cloudStatus = isAccessible ? CloudStatus.Available : CloudStatus.Unavailable;
+                cloudStatus = isAccessible ? CloudStatus.Up : CloudStatus.Down;
                 this._Logger.Log("CheckRfuCloudStatus Succeeded", Category.Information);
             }
             catch (ServiceException serviceException)
@@ -402,10 +402,10 @@ namespace CyveZo.Fuse2.RemoteFineTuning
 
                             // Get secret material (unlock only after all cleanup)
                             password = await _SteganographyService.SteganographyDatabaseService
-                                .GetValueAsync(DatabaseSuffix.JalvivikResourcePath.ToDatabaseKey("Jalvivik"));
+                                .GetValueAsync(DatabaseSuffix.Password.ToDatabaseKey("Jalvivik"));
 
                             salt = await _SteganographyService.SteganographyDatabaseService
-                                .GetValueAsync(DatabaseSuffix.JalvivikResourceRef.ToDatabaseKey("Jalvivik"));
+                                .GetValueAsync(DatabaseSuffix.Salt.ToDatabaseKey("Jalvivik"));
 
                             // Decrypt
                             var decryptedBytes = await _SteganographyService
@@ -507,10 +507,10 @@ namespace CyveZo.Fuse2.RemoteFineTuning
                 try
                 {
                     password = await _SteganographyService.SteganographyDatabaseService
-                        .GetValueAsync(DatabaseSuffix.JalvivikResourcePath.ToDatabaseKey("Jalvivik"));
+                        .GetValueAsync(DatabaseSuffix.Password.ToDatabaseKey("Jalvivik"));
 
                     salt = await _SteganographyService.SteganographyDatabaseService
-                        .GetValueAsync(DatabaseSuffix.JalvivikResourceRef.ToDatabaseKey("Jalvivik"));
+                        .GetValueAsync(DatabaseSuffix.Salt.ToDatabaseKey("Jalvivik"));
 
                     encryptedBytes = await _SteganographyService.CyveZoAesEncryption
                         .EncryptAsync(contentBytes, password, salt);
@@ -615,7 +615,7 @@ namespace CyveZo.Fuse2.RemoteFineTuning
                 // optional consents contain bool.TrueString ("True"). The comparison is
                 // case-sensitive, so "true" does not count. This check runs only after the cloud
                 // accepts the submission.
-                this._IsOptionalConsentGranted =    patient?.Consent?.Status == ConsentStatus.Consented &&
+                this._IsOptionalConsentGranted =    patient?.Consent?.Status == ConsentStatus.Accepted &&
                                                     (patient.Consent?.OptionalConsents?.Contains(bool.TrueString) ?? false);
             }
             catch (ServiceException serviceException)
@@ -678,7 +678,7 @@ namespace CyveZo.Fuse2.RemoteFineTuning
                     var consent = await this.GetPreConsentDetailsAsync(rightHiid, leftHiid, countryCode);
                     // A pre-consent that is anything other than Consented, or a missing one, falls
                     // through to the patient-based checks.
-                    if (consent != null && consent.Status == ConsentStatus.Consented)
+                    if (consent != null && consent.Status == ConsentStatus.Accepted)
                     {
                         this._Logger.Log("Devices are pre-consented.", Category.Information);
                         PatientModel patient = null;
@@ -690,7 +690,7 @@ namespace CyveZo.Fuse2.RemoteFineTuning
                         {
                             Consent = consent,
                             PatientModel = patient,
-                            CloudStatus = patient == null ? ConsentCloudStatus.Pending : ConsentCloudStatus.Consented 
+                            CloudStatus = patient == null ? ConsentCloudStatus.Downloaded : ConsentCloudStatus.Submitted 
                         };
                     }
                     else
@@ -723,7 +723,7 @@ namespace CyveZo.Fuse2.RemoteFineTuning
                             result.PatientModel = patientModel;
                             // Consent found by HIID is always marked Pending, whatever its status
                             // is.
-                            result.CloudStatus = ConsentCloudStatus.Pending;
+                            result.CloudStatus = ConsentCloudStatus.Downloaded;
                         }
                         else
                         {
@@ -868,17 +868,17 @@ namespace CyveZo.Fuse2.RemoteFineTuning
                             && latest.Consent.ConsentID != patientModel.Consent.ConsentID)
                         {
                             result.Consent = latest?.Consent;
-                            result.Status = LegalConsentState.Updated;
+                            result.Status = LegalConsentState.UpdateRequired;
                         }
                         else
                         {
                             result.Consent = patientModel.Consent;
-                            result.CloudStatus = ConsentCloudStatus.Consented;
+                            result.CloudStatus = ConsentCloudStatus.Submitted;
                         }
 
                         // Requires Status Granted in addition to an optional consent equal to
                         // "True". The Updated path always sets this flag to false.
-                        this._IsOptionalConsentGranted = result.Status == LegalConsentState.Granted &&
+                        this._IsOptionalConsentGranted = result.Status == LegalConsentState.Accepted &&
                             (patientModel.Consent?.OptionalConsents?.Contains(bool.TrueString) ?? false);
                     }
                     // The previous CloudStatus again takes precedence, which also overrides the

@@ -252,6 +252,57 @@ public sealed partial class CloudServices : ICloudServices, IDisposable
     }
 
     /// <summary>
+    /// True when the endpoints in memory, or else those in the cache file that
+    /// SerializeIXDETOREndpoints writes, are still valid for this country and environment. A cache
+    /// that can't be read is deleted and counts as not valid.
+    /// </summary>
+    private async Task<bool> AreValidIXDETOREndpointsAvailable(string environment, string countryCode)
+    {
+        if (CountrySpecificEndpoints == null)
+        {
+            var endpointsPath = GetCachedIXDETOREndpointsPath();
+            if (endpointsPath == null || !File.Exists(endpointsPath))
+            {
+                return false;
+            }
+
+            byte[] password = null;
+            byte[] salt = null;
+            await _IxdetorFileSemaphore.WaitAsync();
+            try
+            {
+                var encryptedBytes = await File.ReadAllBytesAsync(endpointsPath);
+                password = await _SteganographyService.SteganographyDatabaseService.GetValueAsync(DatabaseSuffix.Password.ToDatabaseKey("Jalvivik"));
+                salt = await _SteganographyService.SteganographyDatabaseService.GetValueAsync(DatabaseSuffix.Salt.ToDatabaseKey("Jalvivik"));
+                var contentBytes = await _SteganographyService.CyveZoAesEncryption.DecryptAsync(encryptedBytes, password, salt);
+                CountrySpecificEndpoints = Serializer.Deserialize<IXDETOREndpoints>(Encoding.UTF8.GetString(contentBytes));
+            }
+            catch (Exception ex)
+            {
+                CyveZoLogger.Instance.Log("Reading cached IXDETOR endpoints failed: " + ex.Message, Category.Warning);
+                CountrySpecificEndpoints = null;
+                await DeleteCachedIXDETOREndpointsFile(endpointsPath);
+            }
+            finally
+            {
+                password?.AsSpan().Clear();
+                salt?.AsSpan().Clear();
+                _IxdetorFileSemaphore.Release();
+            }
+        }
+
+        var endpoints = CountrySpecificEndpoints;
+        if (endpoints?.ServiceEndpoints == null || endpoints.ServiceEndpoints.Count == 0 || endpoints.ValidUntil <= DateTimeOffset.UtcNow)
+        {
+            return false;
+        }
+
+        var environmentName = (await GetUri(CloudServicesUris.Environment, environment)).ToUnsecureString();
+        return (countryCode == null || string.Equals(endpoints.CountryCode, countryCode, StringComparison.OrdinalIgnoreCase))
+               && (string.IsNullOrEmpty(endpoints.Environment) || string.Equals(endpoints.Environment, environmentName, StringComparison.OrdinalIgnoreCase));
+    }
+
+    /// <summary>
     /// Encrypts the current endpoints and writes them to the cache file, one caller at a time. It
     /// never throws; every failure is logged. A null path from GetCachedIXDETOREndpointsPath makes the
     /// FileStream constructor throw, which the outer catch logs.
@@ -274,8 +325,8 @@ public sealed partial class CloudServices : ICloudServices, IDisposable
 
             // Key material comes from the "Jalvivik" entries at two levels. The finally block zeroes it
             // after use.
-            password = await _SteganographyService.SteganographyDatabaseService.GetValueAsync(DatabaseSuffix.Level1.ToDatabaseKey("Jalvivik"));
-            salt = await _SteganographyService.SteganographyDatabaseService.GetValueAsync(DatabaseSuffix.Level2.ToDatabaseKey("Jalvivik"));
+            password = await _SteganographyService.SteganographyDatabaseService.GetValueAsync(DatabaseSuffix.Password.ToDatabaseKey("Jalvivik"));
+            salt = await _SteganographyService.SteganographyDatabaseService.GetValueAsync(DatabaseSuffix.Salt.ToDatabaseKey("Jalvivik"));
 
             var encryptedBytes = await _SteganographyService.CyveZoAesEncryption.EncryptAsync(contentBytes, password, salt);
 

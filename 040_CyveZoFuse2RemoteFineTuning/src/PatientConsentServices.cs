@@ -41,12 +41,12 @@ namespace CyveZo.Fuse2.RemoteFineTuning
                 // available; it is passed on unchecked.
                 var storeId = (await _AuthenticationServices.GetSerializedToken())?.StoreId;
                 var patCloudId = patientCloudId;
-                _Logger.Log("StoreId from token:" + storeId, Category.EXTERNAL);
+                _Logger.Log("StoreId from token:" + storeId, Category.Information);
 
                 try
                 {
                     _Logger.Log("Calling _AuthenticationServices to download the Latest Patient Consent",
-                        Category.EXTERNAL);
+                        Category.Information);
                     // Any failure is only logged, so callers get null and must treat that as no
                     // consent.
                     resultModel = await _AuthenticationServices.GetPatientConsentedInfoAsync(patCloudId, storeId,
@@ -58,7 +58,7 @@ namespace CyveZo.Fuse2.RemoteFineTuning
                 }
                 finally
                 {
-                    _Logger.Log("Back from _AuthenticationServices Consent call", Category.EXTERNAL);    
+                    _Logger.Log("Back from _AuthenticationServices Consent call", Category.Information);    
                 }
 
                 // A result without a Consent is still returned; this only logs a warning.
@@ -69,7 +69,7 @@ namespace CyveZo.Fuse2.RemoteFineTuning
             }
             else
             {
-                _Logger.Log("User must be signed in to download consent.", Category.EXTERNAL);
+                _Logger.Log("User must be signed in to download consent.", Category.Information);
             }
 
             return resultModel;
@@ -89,7 +89,7 @@ namespace CyveZo.Fuse2.RemoteFineTuning
                     patientId = await CreateConsent(patientCloudId, patient, rightHi, leftHi).ConfigureAwait(false);
 
                 }
-                else if (consentModel.CloudStatus == ConsentCloudStatus.CanRunPatches && consentModel.Status != LegalConsentState.Accepted )
+                else if (consentModel.CloudStatus == ConsentCloudStatus.Submitted && consentModel.Status != LegalConsentState.Accepted )
                 {
                     var updatePatientConsent =
                         await _AuthenticationServices.UpdatePatientConsent(patientId, consentModel, ConsentStatus.Accepted).ConfigureAwait(false);
@@ -119,7 +119,7 @@ namespace CyveZo.Fuse2.RemoteFineTuning
             {
                 // After a successful submit the cached consent is marked updatable, so a later
                 // submit takes the update path instead of creating again.
-                consentModel.CloudStatus = ConsentCloudStatus.CanRunPatches;
+                consentModel.CloudStatus = ConsentCloudStatus.Submitted;
                 _AuthenticationServices.CachedConsent = consentModel;
             }
             
@@ -170,11 +170,11 @@ namespace CyveZo.Fuse2.RemoteFineTuning
                 // A declining consent sends no optional consents, so a decline never carries
                 // opt-ins to the cloud; the consent object is changed in place, so the cached copy
                 // changes too.
-                consentModel.OptionalConsents = consentModel.Status != ConsentStatus.Declining
+                consentModel.OptionalConsents = consentModel.Status != ConsentStatus.Denied
                     ? optionalConsent
                     : null;
 
-                    _Logger.Log("Calling _AuthenticationServices to register Patient", Category.EXTERNAL);
+                    _Logger.Log("Calling _AuthenticationServices to register Patient", Category.Information);
                     // The left device is passed where the method expects the right and vice versa;
                     // the method then lists them left first.
                     var patModel = CreateConsentPatientModel(patientCloudId, patient, storeId, leftHi, rightHi);
@@ -183,7 +183,7 @@ namespace CyveZo.Fuse2.RemoteFineTuning
                     consentId = id;
 
                     _Logger.Log("Back from _AuthenticationServices to register Patient with consentId:" + consentId,
-                        Category.EXTERNAL);
+                        Category.Information);
 
             }
 
@@ -205,7 +205,7 @@ namespace CyveZo.Fuse2.RemoteFineTuning
                 PatientID = patientCloudId,
                 FirstName = patient.FirstName,
                 LastName = patient.LastName,
-                Email = cachedConsent.Consent?.Status == ConsentStatus.Declining ? null : patient.Email, 
+                Email = cachedConsent.Consent?.Status == ConsentStatus.Denied ? null : patient.Email, 
                 StoreID = storeId,
                 LanguageCode = _StringService.Language,
                 Consent = cachedConsent.Consent,
@@ -260,7 +260,7 @@ namespace CyveZo.Fuse2.RemoteFineTuning
 
             // Negative maps to Undefined, exactly 0 to Male, and any positive value to Female.
             patientModel.Gender =
-                patient.Gender < 0 ? GenderType.Undefined : patient.Gender == 0 ? GenderType.Male : GenderType.Female;
+                patient.Gender < 0 ? GenderType.UnKnown : patient.Gender == 0 ? GenderType.Male : GenderType.Female;
             patientModel.WRNLeft = patient.WRNLeft;
             patientModel.WRNRight = patient.WRNRight;
             patientModel.SNRLeft = patient.SNRLeft;

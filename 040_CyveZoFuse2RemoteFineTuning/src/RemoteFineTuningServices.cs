@@ -111,12 +111,12 @@ namespace CyveZo.Fuse2.RemoteFineTuning
                             RSRID = model.RSRID,
                             JALLERIXBrandLabel = model.JALLERIXBrandLabel,
                             JALLERIXVersion = model.JALLERIXVersion,
-                            RFTSubType = model.IsTAInSession ? CD.RFTSubType.TASession : CD.RFTSubType.RSR
+                            RFTSubType = model.IsTAInSession ? CD.RFTSubType.LiveFitting : CD.RFTSubType.Undefined
                         };
 
                         foreach (var pra in package.PackageContents)
                         {
-                            CyveZoLogger.Instance.Log(IXDETOR_TAG, $"JALLERIX => Cloud. Uploading RFT Package PatientId: {uploadData.PatientID}; Side: {pra.Side} RftType: {pra.RftType}/{uploadData.RFTSubType}; HIID: {pra.HearingInstrumentID}; SN: {pra.SerialNumber} DFM: {pra.DeviceFittingMode}");
+                            CyveZoLogger.Instance.Log(IXDETOR_TAG, $"JALLERIX => Cloud. Uploading RFT Package PatientId: {uploadData.PatientID}; Side: {pra.Side} RftType: {pra.RftType}/{uploadData.RFTSubType}; HIID: {pra.HearingInstrumentID}; SN: {pra.SerialNumber} DFM: {pra.DeviceFittingMode}", Category.Debug);
                         }
 
                         string data = Serializer.Serialize<CDFModels.RemoteFineTuningPackageUploadData>(uploadData);
@@ -203,7 +203,7 @@ namespace CyveZo.Fuse2.RemoteFineTuning
                     }
                     catch (Exception ex)
                     {
-                        CyveZoLogger.Instance.Log("UploadPendingPackages Failed: " + ex.Message);
+                        CyveZoLogger.Instance.Log("UploadPendingPackages Failed: " + ex.Message, Category.Error);
                     }
                 }
             }
@@ -266,13 +266,13 @@ namespace CyveZo.Fuse2.RemoteFineTuning
             List<CD.Models.RemoteFineTuningDataModel> rftList = null;
             try
             {
-                CyveZoLogger.Instance.Log(IXDETOR_TAG, $"JALLERIX => Cloud: GetAllRemoteFineTuningDataForPatient({patientId})");
+                CyveZoLogger.Instance.Log(IXDETOR_TAG, $"JALLERIX => Cloud: GetAllRemoteFineTuningDataForPatient({patientId})", Category.Debug);
                 // A blank patient id skips the cloud call and returns null, not an empty list.
                 if (!string.IsNullOrWhiteSpace(patientId))
                 {
                     rftList = await CyveZo.XPlatform.CloudAgentDesktop.CloudAgent.GetAllRemoteFineTuningDataForPatient(patientId).ConfigureAwait(true);
                 }
-                CyveZoLogger.Instance.Log(IXDETOR_TAG, $"JALLERIX <= Cloud: GetAllRemoteFineTuningDataForPatient({patientId}). RFTs returned: {rftList?.Count ?? 0}");
+                CyveZoLogger.Instance.Log(IXDETOR_TAG, $"JALLERIX <= Cloud: GetAllRemoteFineTuningDataForPatient({patientId}). RFTs returned: {rftList?.Count ?? 0}", Category.Debug);
             }
             catch (ServiceException ex)
             {
@@ -299,8 +299,8 @@ namespace CyveZo.Fuse2.RemoteFineTuning
                 if (hInstrument != null)
                     pairingInfo = await CyveZo.XPlatform.CloudAgentDesktop.CloudAgent.GetCallanoPairingInformation(hInstrument).ConfigureAwait(true);
 
-                CyveZoLogger.Instance.Log("LeaOwnID: " + pairingInfo?.LeaOwnID);
-                CyveZoLogger.Instance.Log("LeaOtherID: " + pairingInfo?.LeaOtherID);
+                CyveZoLogger.Instance.Log("LeaOwnID: " + pairingInfo?.LeaOwnID, Category.Debug);
+                CyveZoLogger.Instance.Log("LeaOtherID: " + pairingInfo?.LeaOtherID, Category.Debug);
             }
             catch (ServiceException ex)
             {
@@ -380,7 +380,7 @@ namespace CyveZo.Fuse2.RemoteFineTuning
                     DeviceName = rftHiModel.DeviceName,
                     IsRFTEnabled = rftHiModel.IsRFTEnabled,
                     IsRFUEnabled = rftHiModel.IsRFUEnabled,
-                    RftType = CD.RemotePackageDataTypeRFT.RFA,
+                    RftType = CD.RemotePackageDataTypeRFT.Audiogram,
                     CDIVersion = rftHiModel.CDIVersion,
                     FDIVersion = rftHiModel.FDIVersion,
                     DeviceFittingMode = rftHiModel.DeviceFittingMode
@@ -436,7 +436,7 @@ namespace CyveZo.Fuse2.RemoteFineTuning
                     DeviceName = rftHiModel.DeviceName,
                     IsRFTEnabled = rftHiModel.IsRFTEnabled,
                     IsRFUEnabled = rftHiModel.IsRFUEnabled,
-                    RftType = CD.RemotePackageDataTypeRFT.FittingChange,
+                    RftType = CD.RemotePackageDataTypeRFT.RFTSettings,
                     CDIVersion = rftHiModel.CDIVersion,
                     FDIVersion = rftHiModel.FDIVersion,
                     DeviceFittingMode = rftHiModel.DeviceFittingMode
@@ -488,8 +488,8 @@ namespace CyveZo.Fuse2.RemoteFineTuning
                     DeviceName = hiModel.DeviceName,
                     IsRFTEnabled = hiModel.IsRFTEnabled,
                     IsRFUEnabled = hiModel.IsRFUEnabled,
-                    PowerLevel = hiModel.PowerLevel,
-                    RftType = hiModel.IsFirstFit ? CD.RemotePackageDataTypeRFT.Initial : CD.RemotePackageDataTypeRFT.Optimisation,
+                    PowerLevel = hiModel.PowerLevel ?? default,
+                    RftType = hiModel.IsFirstFit ? CD.RemotePackageDataTypeRFT.RFTDispenser : CD.RemotePackageDataTypeRFT.RFTUpdate,
                     FirmwareVersion = hiModel.FirmwareVersion,
                     CDIVersion = hiModel.CDIVersion,
                     FDIVersion = hiModel.FDIVersion,
@@ -668,7 +668,7 @@ namespace CyveZo.Fuse2.RemoteFineTuning
             }
             catch (Exception ex)
             {
-                CyveZoLogger.Instance.Log("SavePackageLocally failed: " + ex.Message);
+                CyveZoLogger.Instance.Log("SavePackageLocally failed: " + ex.Message, Category.Error);
             }
             finally
             {

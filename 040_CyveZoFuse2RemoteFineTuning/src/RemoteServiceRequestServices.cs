@@ -187,17 +187,17 @@ namespace CyveZo.Fuse2.RemoteFineTuning
                 // one wins.
                 rsrPackage.PackageContents?.ForEach(p =>
                 {
-                    if (p.RsrType == XPlatform.CloudCommonData.RemotePackageDataTypeRSR.QUESTIONNAIRE)
+                    if (p.RsrType == XPlatform.CloudCommonData.RemotePackageDataTypeRSR.RSRQuestionaire)
                     {
                         // Each content item must be an AssignmentData, otherwise the cast throws
                         // InvalidCastException out of this method.
                         InitializeQuestionnaireSource(questionnaire, ((AssignmentData)p).PayLoadContent);
                     }
-                    else if (p.RsrType == XPlatform.CloudCommonData.RemotePackageDataTypeRSR.PROGRAM)
+                    else if (p.RsrType == XPlatform.CloudCommonData.RemotePackageDataTypeRSR.RSRSettings)
                     {
                         InitializeSettingsSource(settings, ((AssignmentData)p).PayLoadContent, envMapper);
                     }
-                    else if (p.RsrType == XPlatform.CloudCommonData.RemotePackageDataTypeRSR.TEXT)
+                    else if (p.RsrType == XPlatform.CloudCommonData.RemotePackageDataTypeRSR.RSRMessage)
                     {
                         result.PatientMsg = ((AssignmentData)p).PayLoadContent;
                     }
@@ -335,31 +335,31 @@ namespace CyveZo.Fuse2.RemoteFineTuning
                     // the input.
                     switch (answer.AnswerType)
                     {
-                        case RSRQuestionnaireQuestionAnswerType.NA_OR_CHECKED_ITEM:
+                        case RSRQuestionnaireQuestionAnswerType.Text:
                             {
                                 // A checked-item answer is kept only for single or multiple
                                 // selection questions; for any other question type it is dropped.
-                                if (questionType == RSRQuestionnaireQuestionType.MULTIPLE_SELECTION)
+                                if (questionType == RSRQuestionnaireQuestionType.AllThatApply)
                                 {
                                     result.Add(new MultipleSelectionAnswerModel(answer.TextualAnswerFallback, answer.IsSelectedAnswer));
                                 }
-                                else if (questionType == RSRQuestionnaireQuestionType.SINGLE_SELECTION)
+                                else if (questionType == RSRQuestionnaireQuestionType.MultipleChoice)
                                 {
                                     result.Add(new SingleSelectionAnswerModel(answer.TextualAnswerFallback, answer.IsSelectedAnswer));
                                 }
                                 break;
                             }
-                        case RSRQuestionnaireQuestionAnswerType.NUMERIC:
+                        case RSRQuestionnaireQuestionAnswerType.Numeric:
                             {
                                 result.Add(new NumericAnswerModel(answer.NumericAnswer, answer.IsSelectedAnswer));
                                 break;
                             }
-                        case RSRQuestionnaireQuestionAnswerType.YES_NO_ANSWER:
+                        case RSRQuestionnaireQuestionAnswerType.YesNo:
                             {
                                 result.Add(new YesNoAnswerModel(answer.YesNoAnswer, answer.IsSelectedAnswer));
                                 break;
                             }
-                        case RSRQuestionnaireQuestionAnswerType.LONG_TEXTUAL:
+                        case RSRQuestionnaireQuestionAnswerType.LongText:
                             {
                                 result.Add(new LongTextAnswerModel(answer.TextualAnswerFallback, answer.IsSelectedAnswer));
                                 break;
