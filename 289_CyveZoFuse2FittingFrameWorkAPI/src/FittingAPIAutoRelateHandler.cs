@@ -118,7 +118,7 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
 
             // Bilateral runs the single-ear path for the right ear first, then the left. Each ear
             // uses its own programs with the same indices.
-            if (side == EarSide.Bilateral)
+            if (side == EarSide.Both)
             {
                 await AutoRelateProgramGains(EarSide.Right, sourceProgramIndex, targetProgramIndex);
                 await AutoRelateProgramGains(EarSide.Left, sourceProgramIndex, targetProgramIndex);
@@ -258,7 +258,7 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
 
             // Bilateral runs the right ear, then the left, using the same program indices on each
             // ear.
-            if (side == EarSide.Bilateral)
+            if (side == EarSide.Both)
             {
                 AutoRelateProgramMPO(EarSide.Right, sourceProgramIndex, targetProgramIndex);
                 AutoRelateProgramMPO(EarSide.Left, sourceProgramIndex, targetProgramIndex);

@@ -7,7 +7,6 @@ using CyveZo.Fuse2.DeviceAccessLayer.Interfaces;
 using CyveZo.Fuse3.Exceptions;
 using CyveZo.Fuse3.Shared.Common;
 using CyveZo.XPlatform.Common;
-using CyveZo.XPlatform.Curves.Interfaces;
 using CyveZo.XPlatform.FittingRules.Interfaces;
 using Prism.Events;
 using CyveZo.Fuse2.FittingAPI.FittingHandlers;

@@ -195,7 +195,7 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
         /// <summary>
         /// Connected means at least one side is connected, so a monaural connection also counts.
         /// </summary>
-        public bool IsConnected { get { return ConnectedSide != EarSide.NoEars; } }
+        public bool IsConnected { get { return ConnectedSide != EarSide.None; } }
 
         public string LeftHINetworkAddressCached { get; private set; }
 
@@ -496,7 +496,7 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
         /// </summary>
         public EarSide GetFlexDeviceSide()
         {
-            EarSide side = EarSide.NoEars;
+            EarSide side = EarSide.None;
             side.IncludeIf(() => DeviceSession.IsFlexDevice(EarSide.Left), EarSide.Left);
             side.IncludeIf(() => DeviceSession.IsFlexDevice(EarSide.Right), EarSide.Right);
 
@@ -731,7 +731,7 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
         {
             get
             {
-                return GetConnectedDeviceInDFUModeSide() != EarSide.NoEars;
+                return GetConnectedDeviceInDFUModeSide() != EarSide.None;
             }
         }
 
@@ -813,7 +813,7 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
         /// </summary>
         private EarSide GetSameProductAsSessionSide()
         {
-            EarSide earSide = EarSide.NoEars;
+            EarSide earSide = EarSide.None;
             earSide.IncludeIf(() => DetectedProductSameAsSession(EarSide.Left), EarSide.Left);
             earSide.IncludeIf(() => DetectedProductSameAsSession(EarSide.Right), EarSide.Right);
             return earSide;
@@ -839,7 +839,7 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
         public async Task<CommunicationStatusMessage> ConnectHearingInstrumentsAsync()
         {
             CommunicationStatusMessage result = CommunicationStatusMessage.Success;
-            EarSide tempSide = EarSide.NoEars;
+            EarSide tempSide = EarSide.None;
 
             try
             {
@@ -847,7 +847,7 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
                 // the newly detected ear.
                 tempSide = DeviceDetect.GetDetectedSide().ReturnExcluding(DeviceConnect.ConnectedSide);
 
-                EarSide binauralOnlySide = EarSide.NoEars;
+                EarSide binauralOnlySide = EarSide.None;
                 // When a monaural connection grows to both ears, only the new ear's network state
                 // is cached. The already connected ear keeps its cached values.
                 if (tempSide.IsBinaural() && DeviceConnect.ConnectedSide.IsMonaural())
@@ -858,13 +858,13 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
                 // Tokens and the network cache must be set before ConnectAsync, which uses them
                 // during the handshake.
                 SetDeviceConnectionAuthenticationTokens(tempSide);
-                EarSide cacheTempSide = (binauralOnlySide == EarSide.NoEars) ? tempSide : binauralOnlySide;
+                EarSide cacheTempSide = (binauralOnlySide == EarSide.None) ? tempSide : binauralOnlySide;
                 CacheHINetworkState(cacheTempSide);
                 // Monitor handlers are attached before connecting, so a drop during the connection
                 // is reported.
                 AddConnectionMonitorEventHandlers();
 
-                result = await DeviceConnect.ConnectAsync(EarSide.NoEars, EarSide.NoEars, GetSameProductAsSessionSide()).ConfigureAwait(false);
+                result = await DeviceConnect.ConnectAsync(EarSide.None, EarSide.None, GetSameProductAsSessionSide()).ConfigureAwait(false);
 
                 if (result == CommunicationStatusMessage.Success)
                 {
@@ -922,19 +922,19 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
         /// accessories and ear-to-ear. Events are raised last, only if the device is still
         /// connected. Otherwise it disconnects.
         /// </summary>
-        public async Task SetConnectedProductInformation(EarSide side, EarSide initialFitSide, EarSide readSide, EarSide satisfyUseSessionSide = EarSide.NoEars, bool forceResetAccessories = false)
+        public async Task SetConnectedProductInformation(EarSide side, EarSide initialFitSide, EarSide readSide, EarSide satisfyUseSessionSide = EarSide.None, bool forceResetAccessories = false)
         {
             var connectedSideTemp = DeviceConnect.ConnectedSide;
             // The opposite of the connected side. For example, Left connected gives Right lost,
             // and Both connected gives NoEars, so that branch is skipped.
             var lostConnectionSide = DeviceConnect.ConnectedSide.ReturnOppositeSide();
 
-            if (connectedSideTemp != EarSide.NoEars)
+            if (connectedSideTemp != EarSide.None)
             {
                 SetActiveProductConnectionStatus(connectedSideTemp, ActiveProductState.Connected, true);
             }
 
-            if (lostConnectionSide != EarSide.NoEars)
+            if (lostConnectionSide != EarSide.None)
             {
                 SetActiveProductConnectionStatus(lostConnectionSide, ActiveProductState.ConnectionLost, true);
             }
@@ -960,7 +960,7 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
 
                 // The calibration and spec files are switched only on a plain connect, when no
                 // side is being initially fitted or read.
-                if (initialFitSide == EarSide.NoEars && readSide == EarSide.NoEars)
+                if (initialFitSide == EarSide.None && readSide == EarSide.None)
                 {
                     SwitchCalibrationAndTechSpecFile(EarSide.Left);
                 }
@@ -983,7 +983,7 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
                     SetAccelerometerOptions(EarSide.Right);
                 }
 
-                if (initialFitSide == EarSide.NoEars && readSide == EarSide.NoEars)
+                if (initialFitSide == EarSide.None && readSide == EarSide.None)
                 {
                     SwitchCalibrationAndTechSpecFile(EarSide.Right);
                 }
@@ -1007,7 +1007,7 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
                 await SetSessionConnectionAuthenticationTokensAsync(side);
                 await SetSessionAuthenticationTokenKeyInformationAsync(side);
 
-                if (readSide == EarSide.NoEars)
+                if (readSide == EarSide.None)
                 {
                     await SessionsHandler.ApplyTsgRestrictions();
                 }
@@ -1030,7 +1030,7 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
                 {
                     // Picks the one ear whose programs are copied to the other: the initial fit
                     // side first, then the connected side. Two ears or none means no sync.
-                    EarSide monauralSideToSyncPrograms = initialFitSide.IsMonaural() ? initialFitSide : side.IsMonaural() ? side : EarSide.NoEars;
+                    EarSide monauralSideToSyncPrograms = initialFitSide.IsMonaural() ? initialFitSide : side.IsMonaural() ? side : EarSide.None;
                     if (monauralSideToSyncPrograms.IsMonaural())
                     {
                         await ProgramsHandler.SynchronizeBinauralSessionPrograms(monauralSideToSyncPrograms).ConfigureAwait(false);
@@ -1054,14 +1054,14 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
                             // Ear-to-ear is turned on automatically only on a first fit or an
                             // initial fit, and only when it is not already on.
                             if (!Session.IsEarToEarEnabled
-                                && (SessionsHandler.IsFirstFit(EarSide.Both) || initialFitSide != EarSide.NoEars))
+                                && (SessionsHandler.IsFirstFit(EarSide.Both) || initialFitSide != EarSide.None))
                             {
                                 await EarToEarHandler.EnableE2E();
                                 await EarToEarHandler.UpdateBinauralSessionBinauralFeatures();
                             }
                             else if(side.IsMonaural()
-                                    && initialFitSide == EarSide.NoEars
-                                    && readSide == EarSide.NoEars
+                                    && initialFitSide == EarSide.None
+                                    && readSide == EarSide.None
                                     && Session.IsEarToEarEnabled)
                             {
                                 //when a monaural side is read with E2E on, we need to sync soft switching names
@@ -1078,7 +1078,7 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
             // connect decides again.
             AccessoriesHandler.SessionAccessoriesStatus = AccessoriesStatus.NotSet;
 
-            if (initialFitSide != EarSide.NoEars)
+            if (initialFitSide != EarSide.None)
             {
                 TurnOnADL();
             }
@@ -1089,9 +1089,9 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
             {
                 // Names are taken from the session only when the connected side is the satisfy
                 // session side and nothing is being read.
-                SetStreamerNamesToSession(initialFitSide, side == satisfyUseSessionSide && readSide == EarSide.NoEars);
+                SetStreamerNamesToSession(initialFitSide, side == satisfyUseSessionSide && readSide == EarSide.None);
 
-                if (initialFitSide != EarSide.NoEars)
+                if (initialFitSide != EarSide.None)
                 {
                     AccessoriesHandler.ResetNewBleAutoStreamingToDefaultIfNeeded();
                 }
@@ -1182,7 +1182,7 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
                         // An initial fit of a used instrument goes back to the default names.
                         // Otherwise names are checked and written back to the device only when the
                         // check changed them.
-                        if (initialFitSide != EarSide.NoEars && !isFreshInstrument)
+                        if (initialFitSide != EarSide.None && !isFreshInstrument)
                         {
                             validNames = ConnectionValidation.GetDefaultStreamerNames();
                         }
@@ -1521,7 +1521,7 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
         /// </summary>
         private EarSide GetAdlResetSideForBinaural(EarSide side, EarSide resetSide)
         {
-            var resetSideLocal = EarSide.NoEars;
+            var resetSideLocal = EarSide.None;
             if (Session.IsBinaural && Session.IsMonauralToBinaural)
             {
                 var statusRight = SessionsHandler.GetInstrumentConnectionStatus(EarSide.Right);
@@ -1567,7 +1567,7 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
                 await MutePostConnect(side).ConfigureAwait(false);
 
                 SetActiveProductConnectionStatus(ConnectedSide, ActiveProductState.Connected, false);
-                if (SessionsHandler.CachedResetAccessoriesSide != EarSide.NoEars)
+                if (SessionsHandler.CachedResetAccessoriesSide != EarSide.None)
                 {
                     await ResetAccessories(EarSide.Both).ConfigureAwait(true);
                 }
@@ -1583,7 +1583,7 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
         {
             EarSide statusChangedSide = IsReceiverStatusChanged(EarSide.Right);
             statusChangedSide.Include(IsReceiverStatusChanged(EarSide.Left));
-            return statusChangedSide != EarSide.NoEars;
+            return statusChangedSide != EarSide.None;
         }
 
         public void VerifyReceiversAfterReconnect()
@@ -1591,7 +1591,7 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
             EarSide statusChangedSide = IsReceiverStatusChanged(EarSide.Right);
             statusChangedSide.Include(IsReceiverStatusChanged(EarSide.Left));
             
-            if(statusChangedSide != EarSide.NoEars)
+            if(statusChangedSide != EarSide.None)
             {
                 DeviceMonitor.RaiseReceiverStatusChangedEvent(statusChangedSide);
             }
@@ -1603,7 +1603,7 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
         /// </summary>
         private EarSide IsReceiverStatusChanged(EarSide receiverSide)
         {
-            var resultSide = EarSide.NoEars;
+            var resultSide = EarSide.None;
             var receiverSideProduct = Session.GetActiveProduct(receiverSide);
 
             var receiverSideInformation = DeviceDetect.GetDeviceInformation(receiverSide)?.ReceiverData;
@@ -1626,10 +1626,10 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
         public async Task<CommunicationStatusMessage> ReconnectAsync(bool reconnectConnectionLostDevices = true, bool reconnectAnyDetected = false)
         {
             CommunicationStatusMessage connectionResult = CommunicationStatusMessage.HwCommunicationNoConnectionMessage;
-            EarSide side = EarSide.NoEars;
-            EarSide resultSide = EarSide.NoEars;
+            EarSide side = EarSide.None;
+            EarSide resultSide = EarSide.None;
 
-            _SerialNumberMismatchSide = EarSide.NoEars;
+            _SerialNumberMismatchSide = EarSide.None;
 
             if (reconnectConnectionLostDevices)
             {
@@ -1655,7 +1655,7 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
             }
 
             // Nothing to reconnect. This returns before the try, so ReConnectFinal does not run.
-            if (side == EarSide.NoEars)
+            if (side == EarSide.None)
             {
                 return connectionResult;
             }
@@ -1698,7 +1698,7 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
                 // whatever the callback found, and the lost-side checks are skipped.
                 if (reconnectAnyDetected && SessionsHandler.IsBinaural)
                 {
-                    side = EarSide.NoEars;
+                    side = EarSide.None;
                     if(_RightFound)
                     {
                         side = EarSide.Right;
@@ -1733,25 +1733,25 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
                     {
                         if(DeviceDetect.RightDeviceInformation.IsDeviceCharging || DeviceDetect.LeftDeviceInformation.IsDeviceCharging)
                         {
-                            side = EarSide.NoEars;
+                            side = EarSide.None;
                         }
                     }
                     else if (LostConnectionSide == EarSide.Left)
                     {
                         if (DeviceDetect.LeftDeviceInformation.IsDeviceCharging == true)
                         {
-                            side = EarSide.NoEars;
+                            side = EarSide.None;
                         }
                     }
                     else if (LostConnectionSide == EarSide.Right)
                     {
                         if (DeviceDetect.RightDeviceInformation.IsDeviceCharging == true)
                         {
-                            side = EarSide.NoEars;
+                            side = EarSide.None;
                         }
                     }
                     
-                    if(side == EarSide.NoEars)
+                    if(side == EarSide.None)
                     {
                         return CommunicationStatusMessage.GainsSelectionOutOfSync;
                     }                
@@ -1782,7 +1782,7 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
                 EarSide sideConfigMissmatch = CheckDeviceConfigurationMissmatch(side);
                 // A configuration change matters only for receivers that are not detectable.
                 // Detectable receivers are handled by the receiver status checks.
-                if (sideConfigMissmatch != EarSide.NoEars && DoesSideContainRegularReceiver(sideConfigMissmatch))
+                if (sideConfigMissmatch != EarSide.None && DoesSideContainRegularReceiver(sideConfigMissmatch))
                 {
                     _Logger.Log($"Reconnect - Configuration Missmatch for {sideConfigMissmatch}", Category.Debug);
                     connectionResult = CommunicationStatusMessage.SelectedHIsConfigurationsDoNotMatch;
@@ -1790,9 +1790,9 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
                 }
                 SetDeviceConnectionAuthenticationTokens(EarSide.Both);
                 CacheHINetworkState(side);
-                AccessoriesHandler.CheckResetAccessories(EarSide.NoEars, false);
+                AccessoriesHandler.CheckResetAccessories(EarSide.None, false);
 
-                connectionResult = await DeviceConnect.ConnectAsync(EarSide.NoEars, side, side).ConfigureAwait(false);
+                connectionResult = await DeviceConnect.ConnectAsync(EarSide.None, side, side).ConfigureAwait(false);
 
                 // Price points are written back to flex devices after connecting, whether or not
                 // the connect succeeded.
@@ -1911,7 +1911,7 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
         /// </summary>
         private EarSide TransferSessionToInstrumentSide()
         {
-            EarSide side = EarSide.NoEars;
+            EarSide side = EarSide.None;
             if (IsTransferringSessionToInstrumentSide(EarSide.Right))
             {
                 side.Include(EarSide.Right);
@@ -1963,7 +1963,7 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
         /// </summary>
         private void RestorePricePointChanges(EarSide side = EarSide.Both)
         {
-            if (side == EarSide.NoEars)
+            if (side == EarSide.None)
             {
                 return;
             }
@@ -2029,13 +2029,13 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
                         AccessoriesHandler.UnpairAccessoriesIfNeeded();
                     }
 
-                    if (ConnectedSide is not EarSide.NoEars && SessionsHandler.IsOneSideConnectedOneSideSimulated())
+                    if (ConnectedSide is not EarSide.None && SessionsHandler.IsOneSideConnectedOneSideSimulated())
                     {
                         await AccessoriesHandler.RefreshAccessories().ConfigureAwait(true);
                     }
                 }
                 else if (AccessoriesHandler.SessionAccessoriesStatus == AccessoriesStatus.ResetAccessories ||
-                    resetSide != EarSide.NoEars && AccessoriesHandler.SessionAccessoriesStatus != AccessoriesStatus.KeepAccessoriesAsIs)
+                    resetSide != EarSide.None && AccessoriesHandler.SessionAccessoriesStatus != AccessoriesStatus.KeepAccessoriesAsIs)
                 {
                     await AccessoriesHandler.ResetAccessories().ConfigureAwait(true);
 
@@ -2044,7 +2044,7 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
                 else
                 {
                     await AccessoriesHandler.GetAccessoriesFromFittingBlock().ConfigureAwait(true);
-                    if (ConnectedSide is not EarSide.NoEars)
+                    if (ConnectedSide is not EarSide.None)
                     {
                         await AccessoriesHandler.RefreshAccessories().ConfigureAwait(true);
                     }
@@ -2460,15 +2460,15 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
         /// Resets usage logs on the device first, outside DFU. The simulated ear of a
         /// one-connected-one-simulated session gets a fresh empty log and is not read.
         /// </summary>
-        internal async Task SetSessionAdlData(EarSide side, EarSide resetAdlSide = EarSide.NoEars, bool readDeviceAdl = false)
+        internal async Task SetSessionAdlData(EarSide side, EarSide resetAdlSide = EarSide.None, bool readDeviceAdl = false)
         {
             bool isInDfuMode = IsAnyConnectedDeviceInDFUMode;
             _Logger.Log($"Connection Handler - SetSessionAdlData in DFU Mode {isInDfuMode}", Category.Debug);
-            if (resetAdlSide != EarSide.NoEars && !isInDfuMode)
+            if (resetAdlSide != EarSide.None && !isInDfuMode)
             {
                 await DeviceSession.ResetAdl(resetAdlSide, false).ConfigureAwait(false);
             }
-            EarSide simulatedSideIfOneConnected = (SessionsHandler.IsOneSideConnectedOneSideSimulated()) ? SessionsHandler.GetSimulatedSide() : EarSide.NoEars;
+            EarSide simulatedSideIfOneConnected = (SessionsHandler.IsOneSideConnectedOneSideSimulated()) ? SessionsHandler.GetSimulatedSide() : EarSide.None;
 
             if (SessionsHandler.IsOneSideConnectedOneSideSimulated())
             {
@@ -2523,7 +2523,7 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
             }
         }
 
-        private void SetADLDataToSession(ADL adl, EarSide side, EarSide resetAdlSide = EarSide.NoEars, bool readDeviceAdl = false)
+        private void SetADLDataToSession(ADL adl, EarSide side, EarSide resetAdlSide = EarSide.None, bool readDeviceAdl = false)
         {
             if (adl != null)
             {
@@ -2643,9 +2643,9 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
 
         private EarSide CheckDeviceConfigurationMissmatch(EarSide side)
         {
-            var sideMissmatch = EarSide.NoEars;
+            var sideMissmatch = EarSide.None;
 
-            if (side != EarSide.NoEars)
+            if (side != EarSide.None)
             {
                 if (side.ContainsSide(EarSide.Right))
                 {
@@ -2718,7 +2718,7 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
 
         private void UpdateCDIOfActiveProduct(EarSide side)
         {
-            if (side == EarSide.NoEars)
+            if (side == EarSide.None)
             {
                 return;
             }
@@ -2750,7 +2750,7 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
 
         private void UpdateFirmwareVersionOfActiveProduct(EarSide side)
         {
-            if (side == EarSide.NoEars)
+            if (side == EarSide.None)
             {
                 return;
             }

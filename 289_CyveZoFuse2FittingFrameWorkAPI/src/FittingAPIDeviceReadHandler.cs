@@ -124,7 +124,7 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
         /// <param name="isInTestMode"><c>true</c> if session is in Test Mode.</param>
         /// <param name="readFittingRule">Should session values be read from hearing instrument info space. <c>false</c> if not.</param>
         /// <returns>Message reporting success or failure</returns>
-        public async Task<CommunicationStatusMessage> ReadHearingInstrumentsAsync(EarSide side, EarSide satisfyUseSessionSide = EarSide.NoEars, bool isInTestMode = false, bool readFittingRule = true, bool readDeviceAudiogram = false)
+        public async Task<CommunicationStatusMessage> ReadHearingInstrumentsAsync(EarSide side, EarSide satisfyUseSessionSide = EarSide.None, bool isInTestMode = false, bool readFittingRule = true, bool readDeviceAudiogram = false)
         {
             CommunicationStatusMessage status = CommunicationStatusMessage.NoErrors;
             // The current culture is swapped for the invariant culture so that number and enum
@@ -244,7 +244,7 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
                 // Binaural program synchronization is skipped in test mode.
                 if (!isInTestMode)
                 {
-                    var firstTimePairedSide = EarSide.NoEars;
+                    var firstTimePairedSide = EarSide.None;
                     var leftInstrumentInformation = Connection.GetDeviceInformation(EarSide.Left);
                     var rightInstrumentInformation = Connection.GetDeviceInformation(EarSide.Right);
 
@@ -290,7 +290,7 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
 
                 // FOUNDRYNINE-3220 when we read and find that we have a legacy stereo, we need to ensure we do not remember the stremer in
                 // hardware setup, so we, as opposed to the legacy fuse behavior just clears streamers on side.none - readhearinginstruments
-                Connection.SetStreamerNamesToSession(EarSide.NoEars, false);
+                Connection.SetStreamerNamesToSession(EarSide.None, false);
 
                 EvaluateTechSpecFile(side);
             }
@@ -431,7 +431,7 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
         /// </summary>
         private async Task UpdateE2EAfterInstrumentRead(EarSide side)
         {
-            EarSide sidesRead = EarSide.NoEars;
+            EarSide sidesRead = EarSide.None;
             if (side.ContainsSide(EarSide.Left) && CanReadSide(EarSide.Left))
             {
                 // Plain assignment is used here because sidesRead still holds NoEars at this
@@ -595,7 +595,7 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
                 {
                     // If no transmitter ear is stored yet, one is worked out here so that the
                     // comparison below is meaningful.
-                    EarSide txSide = CrosBiCrosHandler.TxSide != EarSide.NoEars ? CrosBiCrosHandler.TxSide : CrosBiCrosHandler.DetermineTxSide();
+                    EarSide txSide = CrosBiCrosHandler.TxSide != EarSide.None ? CrosBiCrosHandler.TxSide : CrosBiCrosHandler.DetermineTxSide();
                     matches = side != txSide;
                 }
                 else
@@ -637,7 +637,7 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
         /// </summary>
         public EarSide GetReadableSide()
         {
-            EarSide side = EarSide.NoEars;
+            EarSide side = EarSide.None;
 
             if (CanReadSide(EarSide.Left))
             {
@@ -947,7 +947,7 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
                 return;
             }
 
-            await Connection.SetSessionAdlData(side, EarSide.NoEars, true).ConfigureAwait(false);
+            await Connection.SetSessionAdlData(side, EarSide.None, true).ConfigureAwait(false);
         }
 
         /// <summary>
@@ -1171,7 +1171,7 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
         /// </summary>
         private void UpdateSessionStimulusTypeFromInstrument(EarSide side)
         {
-            CyveZo.XPlatform.FittingRules.Interfaces.StimulusTypes stimulusType = Session.StimulusType;
+            CyveZo.XPlatform.Common.StimulusTypes stimulusType = Session.StimulusType;
 
             // As with gain clamping, stored values of 2 or more count as unset, and left
             // overwrites right.
@@ -1180,7 +1180,7 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
                 IInfoSpaceDataStorage rightInfoSpaceStorage = DeviceInfoSpace.GetInfoSpaceDataStorage(EarSide.Right);
                 if (rightInfoSpaceStorage != null && Convert.ToInt32(rightInfoSpaceStorage.StimulusType) < 2)
                 {
-                    stimulusType = (CyveZo.XPlatform.FittingRules.Interfaces.StimulusTypes)Convert.ToInt32(rightInfoSpaceStorage.StimulusType);
+                    stimulusType = (CyveZo.XPlatform.Common.StimulusTypes)Convert.ToInt32(rightInfoSpaceStorage.StimulusType);
                 }
             }
 
@@ -1189,7 +1189,7 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
                 IInfoSpaceDataStorage leftInfoSpaceStorage = DeviceInfoSpace.GetInfoSpaceDataStorage(EarSide.Left);
                 if (leftInfoSpaceStorage != null && Convert.ToInt32(leftInfoSpaceStorage.StimulusType) < 2)
                 {
-                    stimulusType = (CyveZo.XPlatform.FittingRules.Interfaces.StimulusTypes)Convert.ToInt32(leftInfoSpaceStorage.StimulusType);
+                    stimulusType = (CyveZo.XPlatform.Common.StimulusTypes)Convert.ToInt32(leftInfoSpaceStorage.StimulusType);
                 }
             }
 

@@ -153,7 +153,7 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
         /// <param name="muteSide"></param>
         /// <param name="failureCount"></param>
         /// <returns></returns>
-        public async Task<DFSStatusCodes> DfsCalibrateAsync(EarSide side, EarSide muteSide = EarSide.NoEars, int failureCount = 0)
+        public async Task<DFSStatusCodes> DfsCalibrateAsync(EarSide side, EarSide muteSide = EarSide.None, int failureCount = 0)
         {
             DfsCalibrationResult dfsResult = new DfsCalibrationResult();
             dfsResult.Status = DFSStatusCodes.CalibrationAborted;
@@ -349,7 +349,7 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
                     // Any side that was connected when calibration began but is no longer seen by
                     // the monitor gets a connection-lost event.
                     EarSide sidesToDisconnect = EarSideExtentions.ReturnExcluding(connectedSideForCalibration, DeviceMonitor.ConnectedSide);
-                    if (sidesToDisconnect != EarSide.NoEars)
+                    if (sidesToDisconnect != EarSide.None)
                     {
                         await DeviceMonitor.RaiseConnectionLostEvent(sidesToDisconnect);
                     }
@@ -1001,7 +1001,7 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
             }
         }
 
-        private async Task FinalizeDfsCalibration(ActiveProduct activeProduct, EarSide muteSide = EarSide.NoEars)
+        private async Task FinalizeDfsCalibration(ActiveProduct activeProduct, EarSide muteSide = EarSide.None)
         {
             try
             {
@@ -1013,7 +1013,7 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
                     // afterwards.
                     var currentProgramIndex = GetCurrentProgramIndex(activeProduct.EarSide);
 
-                    if (muteSide != EarSide.NoEars)
+                    if (muteSide != EarSide.None)
                     {
                         //NOTE: This is required to ensure correct sequence of gain clamping and change to
                         //      current program. Must be done after MSG calibration and reload of MSG data
@@ -1211,7 +1211,7 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
         /// <param name="side"></param>
         public async Task ClearDFS(EarSide side)
         {
-            if (side != EarSide.NoEars)
+            if (side != EarSide.None)
             {
                 // This will stop the DFS program, read out the  canned gain before de-initializing DFS,
                 // otherwise we get the compensated gain back!
@@ -1243,11 +1243,11 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
         /// <param name="side">Connected side</param>
         /// <param name="clearedDfsSide">If the caller has already cleared one of the sides, we should avoid clearing the complementary side.</param>
         /// <returns></returns>
-        public async Task<EarSide> ReadDFSFromHearingInstrument(EarSide side, EarSide clearedDfsSide = EarSide.NoEars)
+        public async Task<EarSide> ReadDFSFromHearingInstrument(EarSide side, EarSide clearedDfsSide = EarSide.None)
         {
-            EarSide clearDfsSide = EarSide.NoEars;
+            EarSide clearDfsSide = EarSide.None;
 
-            if (side != EarSide.NoEars)
+            if (side != EarSide.None)
             {
                 // This will stop the DFS program, read out the  canned gain before de-initializing DFS,
                 // otherwise we get the compensated gain back!
@@ -1276,7 +1276,7 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
                 // in case we have a bi-aural problem, where it is already decided that that we need to clear one side...
                 // we return the signaling value so the caller will do that..
                 // NOTE: This return value can be ignored!
-                clearDfsSide = EarSide.NoEars;
+                clearDfsSide = EarSide.None;
                 // Builds the set of sides whose read found no calibration data on the instrument.
                 clearDfsSide.IncludeIf(async () => side.ContainsSide(EarSide.Left) && !await leftTask, EarSide.Left);
                 clearDfsSide.IncludeIf(async () => side.ContainsSide(EarSide.Right) && !await rightTask, EarSide.Right);
@@ -1297,15 +1297,15 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
         /// <param name="side">Connected side</param>
         /// <param name="clearedDfsSide">If the caller has already cleared one of the sides, we should avoid clearing the complementary side.</param>
         /// <returns></returns>
-        public async Task<EarSide> UseDFSFromSession(EarSide side, EarSide clearedDfsSide = EarSide.NoEars)
+        public async Task<EarSide> UseDFSFromSession(EarSide side, EarSide clearedDfsSide = EarSide.None)
         {
-            EarSide clearDfsSide = EarSide.NoEars;
+            EarSide clearDfsSide = EarSide.None;
 
-            if (side != EarSide.NoEars)
+            if (side != EarSide.None)
             {
                 // Push the DFS from session to each HI if HI supports this.                
                 var updateRawDFSData = new List<Task>();
-                EarSide shouldUseDFSfromHostSide = EarSide.NoEars;
+                EarSide shouldUseDFSfromHostSide = EarSide.None;
                 shouldUseDFSfromHostSide.IncludeIf(() => side.ContainsSide(EarSide.Left) && this.CanUseSessionDFS(EarSide.Left), EarSide.Left);
                 shouldUseDFSfromHostSide.IncludeIf(() => side.ContainsSide(EarSide.Right) && this.CanUseSessionDFS(EarSide.Right), EarSide.Right);
 
@@ -1324,7 +1324,7 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
                 await Task.WhenAll(updateRawDFSData).ConfigureAwait(false);
 
                 // BETA-51671: Clearing DFS on other side to avoid binaural mismatch issues.
-                if (shouldUseDFSfromHostSide != EarSide.NoEars || clearedDfsSide != EarSide.NoEars)
+                if (shouldUseDFSfromHostSide != EarSide.None || clearedDfsSide != EarSide.None)
                 {
                     // Clears the sides in the request that are opposite a side receiving session
                     // data, leaving out sides already cleared, so the two instruments do not keep
@@ -1422,7 +1422,7 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
         /// <returns></returns>
         public EarSide GetClearDFSForSide(EarSide side)
         {
-            EarSide clearDFS = EarSide.NoEars;
+            EarSide clearDFS = EarSide.None;
             if (side.IsBinaural())
             {
                 clearDFS.Include(this.GetClearDFSForSide(EarSide.Left));

@@ -985,7 +985,7 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
         /// level to a clone of the gains, which then replaces the program's gains and is sent to
         /// the device. Any exception is logged and swallowed.
         /// </summary>
-        public async Task ApplyOffsets(EarSide side, List<SoundInputLevel> offsets, SatisfyCurves eCurves = SatisfyCurves.None)
+        public async Task ApplyOffsets(EarSide side, List<SoundInputLevel> offsets, SatisfyCurves eCurves = SatisfyCurves.EndNone)
         {
             if (eCurves == SatisfyCurves.Current)
             {
@@ -2936,14 +2936,14 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
             }
         }
 
-        private async Task SetGainsWithOffsets(EarSide side, int programIndex, Program program, CurveCollection currentvalueGainOffsets, CurveCollection valueGainOffsets, SatisfyCurves eSatisfyCurves = SatisfyCurves.None)
+        private async Task SetGainsWithOffsets(EarSide side, int programIndex, Program program, CurveCollection currentvalueGainOffsets, CurveCollection valueGainOffsets, SatisfyCurves eSatisfyCurves = SatisfyCurves.EndNone)
         {
             CurveCollection programGain;
             if (eSatisfyCurves == SatisfyCurves.Start)
             {
                 programGain = CyveZo.XPlatform.Common.Utils.Clone(program.SatisfyStartGains) as CurveCollection;
             }
-            else if (eSatisfyCurves == SatisfyCurves.None)
+            else if (eSatisfyCurves == SatisfyCurves.EndNone)
             {
                 programGain = CyveZo.XPlatform.Common.Utils.Clone(program.Gains) as CurveCollection;
             }

@@ -133,7 +133,7 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
         /// <param name="side">The side.</param>
         /// <param name="eCurves">The e curves.</param>
         /// <returns>The gains of the instrument</returns>
-        public CurveCollection GetCurrentProgramResponses(EarSide side, SatisfyCurves eCurves = SatisfyCurves.Gain)
+        public CurveCollection GetCurrentProgramResponses(EarSide side, SatisfyCurves eCurves = SatisfyCurves.EndNone)
         {
             CurveCollection crvReturn = null;
 
@@ -165,7 +165,7 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
         /// <param name="newGains">The new gains.</param>
         /// <param name="eCurves">The curve type to set</param>
         /// <returns>awaitable task</returns>
-        public async Task SetCurrentProgramGain(EarSide side, CurveCollection newGains, SatisfyCurves eCurves = SatisfyCurves.Gain)
+        public async Task SetCurrentProgramGain(EarSide side, CurveCollection newGains, SatisfyCurves eCurves = SatisfyCurves.EndNone)
         {
             if (side.IsMonaural() && newGains != null)
             {
@@ -904,7 +904,7 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
         /// <param name="programIndex">Program Index.</param>
         /// <param name="satisfyCurveType">The type of satisfy curve.</param>
         /// <returns>Gains based on satisfy curve type given</returns>
-        internal CurveCollection GetGainsFromProgram(EarSide side, int programIndex, SatisfyCurves satisfyCurveType = SatisfyCurves.Gain)
+        internal CurveCollection GetGainsFromProgram(EarSide side, int programIndex, SatisfyCurves satisfyCurveType = SatisfyCurves.EndNone)
         {
             CurveCollection crv = null;
 
@@ -920,7 +920,7 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
                     case SatisfyCurves.Current:
                         crv = p?.SatisfyCurrentGains;
                         break;
-                    case SatisfyCurves.Gain:
+                    case SatisfyCurves.EndNone:
                         crv = p?.Gains;
                         break;
                 }
@@ -935,7 +935,7 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
         /// <param name="program">The Program.</param>
         /// <param name="readActualGains">The read actual gains.</param>
         /// <param name="eCurves">The e curves.</param>
-        private async Task RefreshCurrentDomainProgramGainsAsync(IProgram program, CurveCollection readActualGains, SatisfyCurves eCurves = SatisfyCurves.Gain)
+        private async Task RefreshCurrentDomainProgramGainsAsync(IProgram program, CurveCollection readActualGains, SatisfyCurves eCurves = SatisfyCurves.EndNone)
         {
             if (program != null)
             {
@@ -1004,7 +1004,7 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
         /// <param name="programIndex">Program Index.</param>
         /// <param name="eCurves">The e curves.</param>
         /// <param name="shouldSynchronize">Passed on to the undo action.</param>
-        public async Task SetGains(EarSide side, CurveCollection newGains, int programIndex, SatisfyCurves eCurves = SatisfyCurves.Gain, bool shouldSynchronize = true)
+        public async Task SetGains(EarSide side, CurveCollection newGains, int programIndex, SatisfyCurves eCurves = SatisfyCurves.EndNone, bool shouldSynchronize = true)
         {
             if (side.IsMonaural() && newGains != null)
             {
@@ -1155,7 +1155,7 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
                                        oldResponse = program.SatisfyCurrentGains.Clone() as CurveCollection;
                                        break;
 
-                                   case SatisfyCurves.Gain:
+                                   case SatisfyCurves.EndNone:
                                        oldResponse = program.Gains.Clone() as CurveCollection;
                                        break;
                                }
@@ -1169,9 +1169,9 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
                                    {
                                        if (eCurves == SatisfyCurves.Start)
                                        {
-                                           satisfy = SatisfyCurves.Gain;
+                                           satisfy = SatisfyCurves.EndNone;
                                        }
-                                       else if (eCurves == SatisfyCurves.Gain)
+                                       else if (eCurves == SatisfyCurves.EndNone)
                                        {
                                            satisfy = SatisfyCurves.Start;
                                        }
@@ -1518,7 +1518,7 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
         internal async Task AdjustGainsForFirstFitAndThirdPartyCouplerChangesAsync(
                                                                                         Program program, 
                                                                                         CurveCollection readActualGains, 
-                                                                                        SatisfyCurves eCurves = SatisfyCurves.Gain,
+                                                                                        SatisfyCurves eCurves = SatisfyCurves.EndNone,
                                                                                         bool adjustGainAndResponses = true
                                                                                     )
         {

@@ -139,7 +139,7 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
         /// </summary>
         public async Task<IRemProgram> CreateAndSetupRealEarMeasurementProgram(EarSide side, int programIndex = -1, bool usePureToneTargets = false, TargetTypes targetType = TargetTypes.Speech)
         {
-            if (side == EarSide.NoEars || side == EarSide.Bilateral)
+            if (side == EarSide.None || side == EarSide.Both)
                 return null;
 
             bool useREMProgram = true;
@@ -313,7 +313,7 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
         /// </summary>
         public async Task CleanupRemProgram(EarSide side)
         {
-            if (side == EarSide.Bilateral)
+            if (side == EarSide.Both)
             {
                 await CleanupRemProgram(EarSide.Right);
                 await CleanupRemProgram(EarSide.Left);
@@ -466,7 +466,7 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
         /// </summary>
         public CyveZo.XPlatform.Curves.CurveCollection GetInstrumentGains(EarSide side)
         {
-            if ((side == EarSide.Bilateral) || (side == EarSide.NoEars))
+            if ((side == EarSide.Both) || (side == EarSide.None))
                 return null;
 
             IProgramWrapper instrumentProgram = (side == EarSide.Right) ? _InstrumentProgramRight : _InstrumentProgramLeft;
@@ -662,7 +662,7 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
         /// </summary>
         public bool ApplySpeechWeightedOffsets(EarSide side, CyveZo.XPlatform.Curves.CurveCollection curve)
         {
-            if (side == EarSide.Bilateral || side == EarSide.NoEars)
+            if (side == EarSide.Both || side == EarSide.None)
                 return false;
 
             EarSide activeSide = FittingFramework.SessionProperties.GetActiveProductSide();
@@ -761,7 +761,7 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
 
         private Task<CurveCollection> SetInstrumentGainsMisc(EarSide side, CurveCollection gains, IProgramWrapper sideProgram)
         {
-            if (side == EarSide.Bilateral || side == EarSide.NoEars)
+            if (side == EarSide.Both || side == EarSide.None)
                 return Task.FromResult<CurveCollection>(null);
 
             if (sideProgram == null)
@@ -858,7 +858,7 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
 
         public void DeleteRealEarMeasurementProgram(EarSide side)
         {
-            if (side == EarSide.Bilateral || side == EarSide.NoEars)
+            if (side == EarSide.Both || side == EarSide.None)
                 return;
             
             IProgramWrapper p = side == EarSide.Right ? _InstrumentProgramRight : _InstrumentProgramLeft;
@@ -899,7 +899,7 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
 
         public Task<bool> CanPerformRealEarMeasurement()
         {
-            return CanPerformRealEarMeasurement(EarSide.Bilateral);
+            return CanPerformRealEarMeasurement(EarSide.Both);
         }
 
         public async Task<bool> CanPerformRealEarMeasurement(EarSide side)
@@ -956,7 +956,7 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
         public Task<bool> CanResetToRealEarMeasurementCalculatedOffsets(EarSide side)
         {
             // Never offered while Satisfy is enabled on either ear.
-            if (FittingFramework.Satisfy.IsSatisfyEnabled(EarSide.Bilateral))
+            if (FittingFramework.Satisfy.IsSatisfyEnabled(EarSide.Both))
                 return Task.FromResult(false);
 
             if (side.IsMonaural())
@@ -986,7 +986,7 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
         public bool RemoveCachedProgramData(EarSide side)
         {
             bool removed = false;
-            if (side == EarSide.Bilateral)
+            if (side == EarSide.Both)
             {
                 removed = RemoveCachedProgramData(EarSide.Left);
                 removed |= RemoveCachedProgramData(EarSide.Right);

@@ -154,13 +154,13 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
                             {
                                 switch (satisfyCurveType)
                                 {
-                                    case SatisfyCurves.SatisfyInitialStart:
+                                    case SatisfyCurves.Start:
                                         curves = program.SatisfyStartGains.Clone() as CurveCollection;
                                         break;
-                                    case SatisfyCurves.SatisfyCurrent:
+                                    case SatisfyCurves.Current:
                                         curves = program.SatisfyCurrentGains.Clone() as CurveCollection;
                                         break;
-                                    case SatisfyCurves.SatisfyTargeted:
+                                    case SatisfyCurves.EndNone:
                                         // For 9 band, TRV_CurveType.Gain and TRV_CurveType.TargetGain are pretty much the same since we removed the Trim controls.
                                         // So program.Gains is equal to program.TargetedGains besides
                                         curves = program.Gains.Clone() as CurveCollection;
@@ -227,13 +227,13 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
                             {
                                 switch (satisfyCurveType)
                                 {
-                                    case SatisfyCurves.SatisfyInitialStart:
+                                    case SatisfyCurves.Start:
                                         curves = program.SatisfyStartResponses.Clone() as CurveCollection;
                                         break;
-                                    case SatisfyCurves.SatisfyCurrent:
+                                    case SatisfyCurves.Current:
                                         curves = program.SatisfyCurrentResponses.Clone() as CurveCollection;
                                         break;
-                                    case SatisfyCurves.SatisfyTargeted:
+                                    case SatisfyCurves.EndNone:
                                         curves = program.Responses.Clone() as CurveCollection;
                                         break;
                                 }
@@ -366,7 +366,7 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
                 if (product != null && !IsSatisfyEnabled(product))
                 {
                     // Get the current satisfy gains
-                    curves = GetSatifyGains(side, SatisfyCurves.SatisfyCurrent, programIndex);
+                    curves = GetSatifyGains(side, SatisfyCurves.Current, programIndex);
                     if (curves != null)
                     {
                         // A percentage at or below 100 keeps the direction On; anything above 100
@@ -409,7 +409,7 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
                 if (product != null && !IsSatisfyEnabled(product))
                 {
                     // Get the current satisfy gains
-                    curves = GetSatifyGains(side, SatisfyCurves.SatisfyTargeted, programIndex);
+                    curves = GetSatifyGains(side, SatisfyCurves.EndNone, programIndex);
                     if (curves != null)
                     {
                         // Unlike the start-gain variant, this always sets the direction to Off,
@@ -440,7 +440,7 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
         /// </summary>
         public SatisfyDirection GetSatisfyDirection(EarSide side)
         {
-            SatisfyDirection result = SatisfyDirection.Unknown;
+            SatisfyDirection result = SatisfyDirection.None;
             if (side.IsMonaural())
             {
                 ActiveProduct product = Session?.GetActiveProduct(side) as ActiveProduct;
@@ -478,7 +478,7 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
         /// <param name="satisfyProgress">Satisfy progress</param>
         /// <param name="satisfyDirection">Turn on or off Satisfy</param>
         public async Task EnableSatisfyAsync(int duration = DEFAULT_DURATION_PERIOD,
-            short satisfyProgress = 0, SatisfyDirection satisfyDirection = SatisfyDirection.Unknown)
+            short satisfyProgress = 0, SatisfyDirection satisfyDirection = SatisfyDirection.None)
         {
 
             // Right is enabled before left. The ear-to-ear update and the device sync run once,
@@ -499,7 +499,7 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
         /// <param name="satisfyProgress">Satisfy progress</param>
         /// <param name="satisfyDirection">Turn on or off Satisfy</param>
         public async Task EnableSatisfyAsync(EarSide side, int duration = DEFAULT_DURATION_PERIOD,
-            short satisfyProgress = 0, SatisfyDirection satisfyDirection = SatisfyDirection.Unknown)
+            short satisfyProgress = 0, SatisfyDirection satisfyDirection = SatisfyDirection.None)
         {
             // Caches the binaural state at enable time, so later IsMonauralToBinauralSatisfy
             // checks use this value instead of asking the host for the saved fitting.
@@ -547,14 +547,14 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
         /// <summary>
         /// Ends Satisfy
         /// </summary>
-        public async Task DisableSatisfyAsync(SatisfyCurves satisfyCurveType = SatisfyCurves.SatisfyTargeted)
+        public async Task DisableSatisfyAsync(SatisfyCurves satisfyCurveType = SatisfyCurves.EndNone)
         {
             await DisableSatisfyBySideAsync(EarSide.Right, satisfyCurveType).ConfigureAwait(false);
             await DisableSatisfyBySideAsync(EarSide.Left, satisfyCurveType).ConfigureAwait(false);
             await SessionProperties.SynchronizeWithDevice();
         }
 
-        private async Task DisableSatisfyBySideAsync(EarSide side, SatisfyCurves eCurves = SatisfyCurves.SatisfyTargeted)
+        private async Task DisableSatisfyBySideAsync(EarSide side, SatisfyCurves eCurves = SatisfyCurves.EndNone)
         {
             if (side.IsMonaural())
             {
@@ -592,7 +592,7 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
             }
         }
 
-        public async Task DisableSatisfyAsync(EarSide side, SatisfyCurves satisfyCurveType = SatisfyCurves.SatisfyTargeted)
+        public async Task DisableSatisfyAsync(EarSide side, SatisfyCurves satisfyCurveType = SatisfyCurves.EndNone)
         {
             // Binaural is split inside DisableSatisfyAsync, which syncs with the device once for
             // both sides; a single side syncs here.
@@ -704,7 +704,7 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
                         if (!isPreview || p.ProgramIndex == programIndex)
                         {
                             CurveCollection currentGains = gains.GetProgramSatisfyCurrentGains(p.Side, p.ProgramIndex);
-                            CurveCollection currentResponses = gains.GetResponses(p.Side, p.ProgramIndex, SatisfyCurves.SatisfyCurrent);
+                            CurveCollection currentResponses = gains.GetResponses(p.Side, p.ProgramIndex, SatisfyCurves.Current);
                             // Removes the first-fit offsets from the device responses before they
                             // are stored as the current responses.
                             UpdateFirstFitResponseChanges(p, currentResponses);
@@ -713,7 +713,7 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
                             p.SatisfyCurrentResponses = currentResponses;
                             p.TRVProperties[TRV_CurveType.CurrentGain] = currentGains;
                             p.TRVProperties[TRV_CurveType.CurrentResponse] = currentResponses;
-                            p.CalculateCR(SatisfyCurves.SatisfyCurrent);
+                            p.CalculateCR(SatisfyCurves.Current);
                             // Update display
                             if (!isPreview && p.ProgramIndex == programIndex)
                             {
@@ -1003,10 +1003,10 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
 
                         switch (endSatisfyOption)
                         {
-                            case SatisfyCurves.SatisfyInitialStart:
+                            case SatisfyCurves.Start:
                                 p.Gains = p.SatisfyInitialStartGains.Clone() as CurveCollection;
                                 break;
-                            case SatisfyCurves.SatisfyCurrent:
+                            case SatisfyCurves.Current:
                                 p.Gains = p.SatisfyCurrentGains.Clone() as CurveCollection;
                                 break;
                             // For Targeted, Gains is left as it is but is still written back to
@@ -1017,7 +1017,7 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
                         }
                         // Writes gains only for programs that have current Satisfy gains. Other
                         // programs are skipped entirely.
-                        await GainHandler.SetGains(product.EarSide, p.Gains, p.ProgramIndex, SatisfyCurves.SatisfyTargeted, true);
+                        await GainHandler.SetGains(product.EarSide, p.Gains, p.ProgramIndex, SatisfyCurves.EndNone, true);
                     }
                 });
             }
@@ -1204,7 +1204,7 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
                 if (IsSatisfyComplete(side))
                 {
 
-                    await DisableSatisfyAsync(side, SatisfyCurves.SatisfyTargeted);
+                    await DisableSatisfyAsync(side, SatisfyCurves.EndNone);
                     //Set the combined value
                     SatisfyCompletedSide = (SatisfyCompletedSide == EarSide.None ? side : EarSide.Binaural);
                     EventHandler.RaiseSatisfyProgressCompleted(this, new CyveZo.Fuse3.Shared.Common.EventArgs<EarSide>(side));
@@ -1482,7 +1482,7 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
                         {
                             // Start gains are written first so the progress commit below works
                             // from the stored start curves.
-                            await GainHandler.SetGains(side, p.SatisfyStartGains, p.ProgramIndex, SatisfyCurves.SatisfyInitialStart, true).ConfigureAwait(false);
+                            await GainHandler.SetGains(side, p.SatisfyStartGains, p.ProgramIndex, SatisfyCurves.Start, true).ConfigureAwait(false);
                         }
                     }
                     await CommitSatisfyProgressAsync(side, GetSatisfyProgress(side)).ConfigureAwait(true);
@@ -1493,8 +1493,8 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
         {
             // Takes a snapshot of the targeted gains of each side's current program. The
             // simulation scales from this snapshot, and EndSatisfySimulation restores it.
-            _LeftSideOriginalGains = GainHandler.GetGainsFromProgram(EarSide.Left, FittingAPIBase.CurrentLeftProgramIndex, SatisfyCurves.SatisfyTargeted);
-            _RightSideOriginalGains = GainHandler.GetGainsFromProgram(EarSide.Right, FittingAPIBase.CurrentRightProgramIndex, SatisfyCurves.SatisfyTargeted);
+            _LeftSideOriginalGains = GainHandler.GetGainsFromProgram(EarSide.Left, FittingAPIBase.CurrentLeftProgramIndex, SatisfyCurves.EndNone);
+            _RightSideOriginalGains = GainHandler.GetGainsFromProgram(EarSide.Right, FittingAPIBase.CurrentRightProgramIndex, SatisfyCurves.EndNone);
         }
         public async Task SimulateSatisfyChangeByPercentage(EarSide side, int percentage)
         {
@@ -1521,7 +1521,7 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
                 double multiplier = (percentage / 100.0);
 
                 ApplyMultiplierChangeToCurves(gains, multiplier);
-                await GainHandler.SetCurrentProgramGain(side, gains, SatisfyCurves.SatisfyTargeted);
+                await GainHandler.SetCurrentProgramGain(side, gains, SatisfyCurves.EndNone);
                 await SessionProperties.SynchronizeWithDevice();
             }
         }
@@ -1531,12 +1531,12 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
             {
                 // Restores the snapshot and then clears it, so a second call does nothing but
                 // sync.
-                await GainHandler.SetCurrentProgramGain(EarSide.Left, _LeftSideOriginalGains, SatisfyCurves.SatisfyTargeted);
+                await GainHandler.SetCurrentProgramGain(EarSide.Left, _LeftSideOriginalGains, SatisfyCurves.EndNone);
                 _LeftSideOriginalGains = null;
             }
             if (_RightSideOriginalGains != null)
             {
-                await GainHandler.SetCurrentProgramGain(EarSide.Right, _RightSideOriginalGains, SatisfyCurves.SatisfyTargeted);
+                await GainHandler.SetCurrentProgramGain(EarSide.Right, _RightSideOriginalGains, SatisfyCurves.EndNone);
                 _RightSideOriginalGains = null;
             }
             await SessionProperties.SynchronizeWithDevice();

@@ -52,7 +52,7 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
             return acAudiogramCurve;
         }
 
-        public async Task ApplyPFFExperienceLevelOnAdvancedFeatures(ExperienceLevels experienceLevel, EarSide side = EarSide.Bilateral, int programIndex = -1)
+        public async Task ApplyPFFExperienceLevelOnAdvancedFeatures(ExperienceLevels experienceLevel, EarSide side = EarSide.Both, int programIndex = -1)
         {
             // Binaural requests are split into one call per ear, right first. An ear without an
             // active product is skipped.
@@ -72,7 +72,7 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
             }
         }
 
-        public async Task ApplyPFFAudiogramOnAdvancedFeatures(EarSide side = EarSide.Bilateral, int programIndex = -1)
+        public async Task ApplyPFFAudiogramOnAdvancedFeatures(EarSide side = EarSide.Both, int programIndex = -1)
         {
             // Nothing is applied when neither ear has a product. A side with no product is skipped
             // even if requested.
@@ -399,7 +399,7 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
                 return;
             }
 
-            if (side == EarSide.Bilateral)
+            if (side == EarSide.Both)
             {
                 UpdateCDIOfActiveProduct(EarSide.Left);
                 UpdateCDIOfActiveProduct(EarSide.Right);
@@ -432,7 +432,7 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
                 return;
             }
 
-            if (side == EarSide.Bilateral)
+            if (side == EarSide.Both)
             {
                 UpdateFirmwareVersionOfActiveProduct(EarSide.Left);
                 UpdateFirmwareVersionOfActiveProduct(EarSide.Right);
@@ -457,7 +457,7 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
                 return;
             }
 
-            if (side == EarSide.Bilateral)
+            if (side == EarSide.Both)
             {
                 VerifyFirmwareVersionAndSerialNumber(EarSide.Left);
                 VerifyFirmwareVersionAndSerialNumber(EarSide.Right);

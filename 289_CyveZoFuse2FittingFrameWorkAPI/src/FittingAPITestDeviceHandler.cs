@@ -22,7 +22,7 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
     using XPlatform.FittingRules;
     using XPlatform.FittingRules.Interfaces;
     using XPlatform.Logging.Interfaces;
-    using StimulusTypes = XPlatform.FittingRules.Interfaces.StimulusTypes;
+    using StimulusTypes = XPlatform.Common.StimulusTypes;
     /// <summary>
     /// Drives hearing-instrument test mode: it detects and connects instruments, writes temporary
     /// test programs into fixed slots, and restores the original program, mute, CROS and Satisfy

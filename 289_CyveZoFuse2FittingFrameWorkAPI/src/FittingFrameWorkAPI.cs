@@ -34,7 +34,7 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI {
       get;
       set;
     }
-    public XPlatform.FittingRules.Interfaces.StimulusTypes StimulusType {
+    public XPlatform.Common.StimulusTypes StimulusType {
       get;
       set;
     }

@@ -223,7 +223,7 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
                 return;
             }
 
-            SatisfyCurves curveUseIndex = isSatisfy ? SatisfyCurves.SatisfyTargets : SatisfyCurves.Gain;
+            SatisfyCurves curveUseIndex = isSatisfy ? SatisfyCurves.SatisfyTargets : SatisfyCurves.EndNone;
             var curveToSave = gainOrSatisfyGain.Clone() as CurveCollection;
             if (powerBand == PowerBands.Single)
             {
