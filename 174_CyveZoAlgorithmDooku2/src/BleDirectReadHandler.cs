@@ -102,12 +102,12 @@ namespace CyveZo.Algorithm.Dooku2
 
             var directCommandId = (short)Blackboard.Properties[commandIdName].Value;
             var synchronizer = Blackboard.Synchronizers.Values.FirstOrDefault(s => s is DspCommandSynchronizer);
-            var command = new DspCommand(directCommandId, false, commandIdValue);
+            var command = new DspCommand(directCommandId, false, new[] { commandIdValue });
             // The first push flushes any pending synchronizer state, so only this command goes out
             // in the next push.
-            synchronizer.Synchronize(channel, SynchronizationType.Push);
-            synchronizer.Update(command);
-            synchronizer.Synchronize(channel, SynchronizationType.Push);
+            synchronizer.Synchronize(channel, SynchronizationType.Incremental);
+            synchronizer.Update(command, true);
+            synchronizer.Synchronize(channel, SynchronizationType.Incremental);
 
             var timeStart = DateTime.Now;
 
@@ -134,9 +134,9 @@ namespace CyveZo.Algorithm.Dooku2
 
             // The command is resent without an argument, which clears the request on the
             // instrument.
-            command = new DspCommand(directCommandId, false);
-            synchronizer.Update(command);
-            synchronizer.Synchronize(channel, SynchronizationType.Push);
+            command = new DspCommand(directCommandId, false, new short[0]);
+            synchronizer.Update(command, true);
+            synchronizer.Synchronize(channel, SynchronizationType.Incremental);
 
             return this._receivedBytes.ToArray();
         }
@@ -197,13 +197,13 @@ namespace CyveZo.Algorithm.Dooku2
             throw new BlackboardException("Missing the protocol specific implementation");
         }
 
-        [Protocols(Protocols.BleFit)]
+        [Protocols(Protocols.Ble)]
         [Override("BleDirectReadHandler.ReadFromDevice")]
         [Hidden]
         public Dictionary<string, object> BleReadFromDevice([Implicit] Channel channel, string symbolList)
         {
             var symbolListToUse = SymbolList;
-            if (Blackboard.ProgramType == ProgramType.DFS)
+            if (Blackboard.ProgramType == ProgramType.DfsInitialization)
             {
                 symbolListToUse = SymbolListDfsInitialization;
             }
@@ -250,7 +250,7 @@ namespace CyveZo.Algorithm.Dooku2
             return value.Value.WordCount;
         }
 
-        [Protocols(Protocols.UartFit)]
+        [Protocols(Protocols.Bpk | Protocols.HiPro)]
         [Override("BleDirectReadHandler.ReadFromDevice")]
         [Hidden]
         public Dictionary<string, object> LegacyReadFromDevice([Implicit] Channel channel, string symbolList)
@@ -258,7 +258,7 @@ namespace CyveZo.Algorithm.Dooku2
             var result = new Dictionary<string, object>();
 
             var symbolListToUse = SymbolList;
-            if (Blackboard.ProgramType == ProgramType.DFS)
+            if (Blackboard.ProgramType == ProgramType.DfsInitialization)
             {
                 symbolListToUse = SymbolListDfsInitializationLegacy;
             }

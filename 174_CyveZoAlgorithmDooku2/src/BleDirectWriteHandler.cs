@@ -26,14 +26,14 @@ namespace CyveZo.Algorithm.Dooku2
             var synchronizer = Blackboard.Synchronizers.Values.FirstOrDefault(s => s is DspCommandSynchronizer);
             var customWriteArray = customWriteCommandList.ToArray();
             var command = new DspCommand(customWriteCommandId, false, customWriteArray);
-            synchronizer.Update(command);
-            synchronizer.Synchronize(channel, SynchronizationType.Push);
+            synchronizer.Update(command, true);
+            synchronizer.Synchronize(channel, SynchronizationType.Incremental);
 
             // An argumentless command is pushed right after, so the instrument sees a fresh
             // request on the next write.
-            command = new DspCommand(customWriteCommandId, false); // Reset message
-            synchronizer.Update(command);
-            synchronizer.Synchronize(channel, SynchronizationType.Push);
+            command = new DspCommand(customWriteCommandId, false, new short[0]); // Reset message
+            synchronizer.Update(command, true);
+            synchronizer.Synchronize(channel, SynchronizationType.Incremental);
         }
     }
 }

@@ -1,3 +1,4 @@
+using CyveZo.Algorithm.Core;
 using CyveZo.Ratatosk;
 using CyveZo.Ratatosk.Product;
 
@@ -44,7 +45,7 @@ namespace CyveZo.Algorithm.Dooku2
         {
             // Calibration is read only for normal programs; any other program type leaves the
             // shared properties at their current values.
-            if (programType != ProgramType.Normal)
+            if (programType != ProgramType.SoundProcessing)
                 return;
             // The read returns both the packed calibration block and the smart connector fields
             // used further down.

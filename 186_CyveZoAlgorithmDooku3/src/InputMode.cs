@@ -331,18 +331,17 @@ namespace CyveZo.Algorithm.Dooku3
     }
 
     // All input modes are offered when FRM filtering is off. They are also offered when the filter
-    // mode matches the forcing: forced direct filtering with two microphones, or no forcing with
-    // one microphone. Every other combination is limited to the one-microphone modes, with the
-    // unprocessed mode selected.
+    // mode matches the forcing: forced with direct filtering, or no forcing with the FRM filter.
+    // Every other combination is limited to the one-microphone modes.
     protected static InputModeType[] SetInputModeDomainType(bool forceDirectFrmFilter, FrmFilterMode frmFilterMode)
     {
-      if (frmFilterMode == FrmFilterMode.Off)
+      if (frmFilterMode == FrmFilterMode.None)
         return InputModeSetups.GetAllInputModes;
 
-      if ((forceDirectFrmFilter && frmFilterMode == FrmFilterMode.TwoMics) || (!forceDirectFrmFilter && frmFilterMode == FrmFilterMode.OneMic))
+      if ((forceDirectFrmFilter && frmFilterMode == FrmFilterMode.Direct) || (!forceDirectFrmFilter && frmFilterMode == FrmFilterMode.FrmFilter))
         return InputModeSetups.GetAllInputModes;
 
-      return InputModeSetups.GetAllOneMic(selectUnprocessed: true);
+      return InputModeSetups.GetAllOneMic(true);
     }
   }
 }

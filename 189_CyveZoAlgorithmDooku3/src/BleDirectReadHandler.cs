@@ -100,7 +100,7 @@ namespace CyveZo.Algorithm.Dooku3
         {
             var dspCommand = new DspCommand(directReadCommandId, false, new short[0]);
             synchronizer.Update(dspCommand, true);
-            synchronizer.Synchronize(channel, SynchronizationType.Write);
+            synchronizer.Synchronize(channel, SynchronizationType.Incremental);
         }
 
         private static void TriggerCustomCmd(Channel channel, short directReadCommandId, short listIdValue,
@@ -110,9 +110,9 @@ namespace CyveZo.Algorithm.Dooku3
             // the command is queued.
             var dspCommand = new DspCommand(directReadCommandId, false, new short[] { listIdValue });
 
-            synchronizer.Synchronize(channel, SynchronizationType.Write);
+            synchronizer.Synchronize(channel, SynchronizationType.Incremental);
             synchronizer.Update(dspCommand, true);
-            synchronizer.Synchronize(channel, SynchronizationType.Write);
+            synchronizer.Synchronize(channel, SynchronizationType.Incremental);
         }
 
         [Hidden]
@@ -264,7 +264,7 @@ namespace CyveZo.Algorithm.Dooku3
 
             // The same handler type has a different list ID depending on the program type.
             var currentSymbolList = SymbolList;
-            if (Blackboard.ProgramType == ProgramType.Dfs)
+            if (Blackboard.ProgramType == ProgramType.DfsInitialization)
             {
                 currentSymbolList = SymbolListDfsInitialization;
             }

@@ -28,14 +28,14 @@ namespace CyveZo.Algorithm.Dooku3
             var dspInvocation = new DspCommand(invocationCommandId, false, valuesToSendArray);
 
             synchronizer.Update(dspInvocation, true);
-            synchronizer.Synchronize(channel, SynchronizationType.Write);
+            synchronizer.Synchronize(channel, SynchronizationType.Incremental);
 
             // Sending an empty command afterwards clears the invocation so it does not stay
             // pending.
             dspInvocation = new DspCommand(invocationCommandId, false, new short[0]);
 
             synchronizer.Update(dspInvocation, true);
-            synchronizer.Synchronize(channel, SynchronizationType.Write);
+            synchronizer.Synchronize(channel, SynchronizationType.Incremental);
         }
     }
 }

@@ -79,7 +79,7 @@ namespace CyveZo.OperatingSystem.Dooku2.Controls
                 throw new BlackboardException($"Property {key} wasn't found in LayoutItem {HardwareInitDataItemName} (HardwareConfiguration-section)");
             hardwareInitDataItem.HardwareConfiguration[key] = Convert.ToInt16(value);
             // Saves to the device immediately on every change.
-            hardwareInitDataItem.SaveConfigurableProperties(Blackboard.Program.HearingInstrument.GetId());
+            hardwareInitDataItem.SaveConfigurableProperties<HardwareInitDataItem>(Blackboard.Program.HearingInstrument.GetId());
             return value;
         }
     }

@@ -10,7 +10,7 @@ namespace CyveZo.OperatingSystem.Dooku3.Controls
     /// <summary>
     /// Default behaviour handler for "AudioOutputBoost" property 
     /// </summary>
-    [PropertyAttribute(Name = "AudioOutputBoost", Type = typeof(string), FromConfiguration = true, DefaultValue = "Disabled", AllowedValues = new string[] { "Disabled", "Enabled" }, IsVisibleOn = "GlobalPropertiesProgram")]
+    [PropertyAttribute("AudioOutputBoost", typeof(string), FromConfiguration = true, DefaultValue = "Disabled", AllowedValues = new string[] { "Disabled", "Enabled" }, IsVisibleOn = "GlobalPropertiesProgram")]
     public class AudioOutputBoost : BlackboardComponent
     {
         private const string ConfigurationDataItemName = "ConfigurationData";

@@ -36,7 +36,7 @@ namespace CyveZo.OperatingSystem.Dooku3.Controls
                 hardwareInitDataItem.HardwareConfiguration[MiMutingConfig] = 0;
 
             // Saved for the current instrument so the change is stored, not only held in memory.
-            hardwareInitDataItem.SaveConfigurableProperties(this.Blackboard.Program.HearingInstrument.GetId());
+            hardwareInitDataItem.SaveConfigurableProperties<HardwareInitDataItem>(this.Blackboard.Program.HearingInstrument.GetId());
         }
 
 

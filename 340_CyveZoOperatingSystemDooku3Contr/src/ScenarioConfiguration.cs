@@ -165,7 +165,7 @@ namespace CyveZo.OperatingSystem.Dooku3.Controls
 
         dfuCertificateVersion.CdiName = xdiNameLayoutItem.GetXdiNameAsBytes();
         dfuCertificateVersion.CdiVersion = cdiVersionBytes;
-        dfuCertificateVersion.DfuHashFormat = DfuHashFormats.SHA256;
+        dfuCertificateVersion.DfuHashFormat = DfuHashFormats.Sha2_256;
         dfuCertificateVersion.DfuType = DfuTypes.Enhanced;
         dfuCertificateVersion.SignatureType = SigningAlgorithms.Rsa;
 

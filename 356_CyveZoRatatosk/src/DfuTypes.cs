@@ -1,10 +1,12 @@
 namespace CyveZo.Ratatosk
 {
     /// <summary>
-    /// Byte-sized; only 1 is named, so 0 has no name.
+    /// Byte-sized; 0 has no name.
     /// </summary>
     public enum DfuTypes : byte
     {
-        FullFirmwareUpdate = 1
+        FullFirmwareUpdate = 1,
+
+        Enhanced = 2
     }
 }

@@ -5,10 +5,13 @@ using System.Runtime.CompilerServices;
 
 [assembly: TypeForwardedTo(typeof(CyveZo.Algorithm.Dooku2.AfxdfsInitFree))]
 [assembly: TypeForwardedTo(typeof(CyveZo.Algorithm.Dooku2.AutoSteering))]
+[assembly: TypeForwardedTo(typeof(CyveZo.Algorithm.Dooku2.BleDirectReadHandler))]
+[assembly: TypeForwardedTo(typeof(CyveZo.Algorithm.Dooku2.BleDirectWriteHandler))]
 [assembly: TypeForwardedTo(typeof(CyveZo.Algorithm.Dooku2.CalibrationSetup))]
 [assembly: TypeForwardedTo(typeof(CyveZo.Algorithm.Dooku2.CodecSelectAddress))]
 [assembly: TypeForwardedTo(typeof(CyveZo.Algorithm.Dooku2.CorfigCollection))]
 [assembly: TypeForwardedTo(typeof(CyveZo.Algorithm.Dooku2.CustomCommandIDs))]
+[assembly: TypeForwardedTo(typeof(CyveZo.Algorithm.Dooku2.DeviceSpecificApplicationCalibrationRunTime))]
 [assembly: TypeForwardedTo(typeof(CyveZo.Algorithm.Dooku2.PlatformSettings))]
 [assembly: TypeForwardedTo(typeof(CyveZo.Algorithm.Dooku2.Pnr))]
 [assembly: TypeForwardedTo(typeof(CyveZo.Algorithm.Dooku2.Satisfy))]

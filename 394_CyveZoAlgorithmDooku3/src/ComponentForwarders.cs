@@ -4,6 +4,8 @@
 using System.Runtime.CompilerServices;
 
 [assembly: TypeForwardedTo(typeof(CyveZo.Algorithm.Dooku3.AutoSteering))]
+[assembly: TypeForwardedTo(typeof(CyveZo.Algorithm.Dooku3.BleDirectReadHandler))]
+[assembly: TypeForwardedTo(typeof(CyveZo.Algorithm.Dooku3.BleDirectWriteHandler))]
 [assembly: TypeForwardedTo(typeof(CyveZo.Algorithm.Dooku3.CodecSelectAddress))]
 [assembly: TypeForwardedTo(typeof(CyveZo.Algorithm.Dooku3.CrosBiCros))]
 [assembly: TypeForwardedTo(typeof(CyveZo.Algorithm.Dooku3.CrosBiCrosCommands))]
@@ -11,6 +13,8 @@ using System.Runtime.CompilerServices;
 [assembly: TypeForwardedTo(typeof(CyveZo.Algorithm.Dooku3.DeepNeuralNetworkNoiseReduction1))]
 [assembly: TypeForwardedTo(typeof(CyveZo.Algorithm.Dooku3.GainModel))]
 [assembly: TypeForwardedTo(typeof(CyveZo.Algorithm.Dooku3.HighFrequencyShifter))]
+[assembly: TypeForwardedTo(typeof(CyveZo.Algorithm.Dooku3.InputMode))]
+[assembly: TypeForwardedTo(typeof(CyveZo.Algorithm.Dooku3.InputMode2))]
 [assembly: TypeForwardedTo(typeof(CyveZo.Algorithm.Dooku3.MelodyPlayer))]
 [assembly: TypeForwardedTo(typeof(CyveZo.Algorithm.Dooku3.MpoLevelOffset))]
 [assembly: TypeForwardedTo(typeof(CyveZo.Algorithm.Dooku3.OwnVoicePickup))]
