@@ -48,7 +48,7 @@ namespace CyveZo.OperatingSystem.Dooku2.Controls
             // the exception leaves the flag set to 1, and it is cleared only on success.
             this.SetBootIndicator(channel, true);
 
-            channel.Boot(BootType.Application);
+            channel.Boot(BootType.Normal);
 
             bool writeComplete = channel.CheckHash(this.MemorySpace);
 
@@ -79,7 +79,7 @@ namespace CyveZo.OperatingSystem.Dooku2.Controls
         {
             //Verify if the boot sector is ready
             this.SetBootIndicator(channel, true);
-            channel.Boot(BootType.Application);
+            channel.Boot(BootType.Normal);
 
             //Verify that the xrom is the correct one
             channel.DetectPlatform();

@@ -8,6 +8,7 @@ using CyveZo.Ratatosk.NvramLayout;
 using CyveZo.Ratatosk.Product;
 using NLog;
 using BitConverter = System.BitConverter;
+using CyveZo.Algorithm.Core;
 using CyveZo.Algorithm.Dooku2;
 
 namespace CyveZo.OperatingSystem.Dooku2.Controls
@@ -276,7 +277,7 @@ namespace CyveZo.OperatingSystem.Dooku2.Controls
 			// The flag is written over the current link before booting, so the device comes up in
 			// DFU mode.
 			SetBootModeFlag(channel, enable: true);
-			channel.Boot(BootType.Dfu44100bps);
+			channel.Boot(BootType.Dfu);
 			DeviceFlashUpdater.Logger.Trace("C  Booted into the DFU mode.");
 		}
 

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Threading;
 using NLog;
+using CyveZo.Algorithm.Core;
 using CyveZo.Algorithm.Dooku2;
 using CyveZo.Ratatosk;
 using CyveZo.Ratatosk.FirmwareHelpers;

@@ -46,18 +46,18 @@ namespace CyveZo.OperatingSystem.Dooku2.Controls
             if (mode == FittingNetworkNodeMode.Service)
                 throw new BlackboardException("Service mode not supported");
 
-            if (node.LolaState == LolaState.BadCertificateOrCommunication || node.LolaState == LolaState.Unknonwn)
+            if (node.LolaState == LolaState.NotAvailable || node.LolaState == LolaState.Unknown)
                 throw new BlackboardException(string.Format("Bad Lola state: {0}", node.LolaState));
 
             var deviceId = node.DeviceId;
             if (deviceId == null)
                 throw new BlackboardException("Couldn't read DeviceId in Normal/Dfu mode");
 
-            CloudAesBaseKeyVersion = ext.ReadLolaInfo(node.Side, LolaInfoKind.CloudAesBaseKeyVersion);
-            CloudKeyIndex = ext.ReadLolaInfo(node.Side, LolaInfoKind.CloudKeyIndex);
-            HiId = ext.ReadLolaInfo(node.Side, LolaInfoKind.HiId);
+            CloudAesBaseKeyVersion = ext.ReadLolaInfo(node.Side, LolaInfoKind.LolaSecurityCloudAesKey);
+            CloudKeyIndex = ext.ReadLolaInfo(node.Side, LolaInfoKind.LolaSecurityCloudIndex);
+            HiId = ext.ReadLolaInfo(node.Side, LolaInfoKind.LolaSecurityHiId);
 
-            var challenge = ext.ReadLolaInfo(node.Side, LolaInfoKind.Challenge);
+            var challenge = ext.ReadLolaInfo(node.Side, LolaInfoKind.LolaSecurityChallenge);
 
             if (challenge == null)
                 throw new BlackboardException(string.Format("Couldn't read challenge in {0}", mode));

@@ -75,7 +75,7 @@ namespace CyveZo.OperatingSystem.Dooku2.Controls
         IsVisibleOn = "",
         FromConfiguration = true,
         IsNotForPreset = true,
-        DefaultValue = TransducerSide.Unknown,
+        DefaultValue = TransducerSide.Unassigned,
         Description = "Default side"
         )]
     [Ratatosk.Product.Property(

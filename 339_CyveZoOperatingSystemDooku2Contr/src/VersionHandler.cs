@@ -214,8 +214,8 @@ namespace CyveZo.OperatingSystem.Dooku2.Controls
             if (!writeVersionInDatabase) return;
             try
             {
-                gattDatabaseItem.SaveConfigurableProperties(hi.GetId());
-                hi.StorageLayout.MiniIdentificationItem.SaveConfigurableProperties(hi.GetId());
+                gattDatabaseItem.SaveConfigurableProperties<HearingInstrument>(hi.GetId());
+                hi.StorageLayout.MiniIdentificationItem.SaveConfigurableProperties<HearingInstrument>(hi.GetId());
             }
             catch (Exception e)
             {
@@ -247,7 +247,7 @@ namespace CyveZo.OperatingSystem.Dooku2.Controls
             if (!writeVersionInDatabase) return;
             try
             {
-                productConfigurationVersionLayoutItem.SaveConfigurableProperties(hi.GetId());
+                productConfigurationVersionLayoutItem.SaveConfigurableProperties<HearingInstrument>(hi.GetId());
             }
             catch (Exception e)
             {
@@ -257,7 +257,7 @@ namespace CyveZo.OperatingSystem.Dooku2.Controls
             try
             {
                 // This save runs only after the product item saved successfully.
-                dfuProductConfigurationVersion?.SaveConfigurableProperties(hi.GetId());
+                dfuProductConfigurationVersion?.SaveConfigurableProperties<HearingInstrument>(hi.GetId());
             }
             catch (Exception e)
             {

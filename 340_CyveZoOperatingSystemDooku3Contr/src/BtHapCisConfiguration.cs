@@ -8,15 +8,15 @@ namespace CyveZo.OperatingSystem.Dooku3.Controls
     /// Controls the BT-HAP CIS configuration.
     /// </summary>
     [Property(
-         Name         = "Os.BtHapCisConfiguration",
-         Type         = typeof(int),
+         "Os.BtHapCisConfiguration",
+         typeof(int),
          FromConfiguration = true, 
         DefaultValue = 2,
         MinValue = 0, MaxValue = 2,
         IsVisibleOn = "GlobalPropertiesProgram")]
     [Property(
-        Name       = "Os.BtHapCisEnabled",
-        Type       = typeof(bool),
+        "Os.BtHapCisEnabled",
+        typeof(bool),
         FromConfiguration = false,
         DefaultValue = true,
         IsVisibleOn = "GlobalPropertiesProgram")]
@@ -35,7 +35,7 @@ namespace CyveZo.OperatingSystem.Dooku3.Controls
             return new FirmwareVariable(OsBtHapCisConfiguration, (short)Math.Min(btHapCisConfig, isMfiV2OwnVoicePickupEnabled ? 2 : 1));
         }
 
-        [PropertyDecoder(PropertyName = "Os.BtHapCisEnabled")]
+        [PropertyDecoder("Os.BtHapCisEnabled")]
         public static bool BtHapCisEnabledDecoder(ReadOnlyCollection<FirmwareVariable> vars)
         {
             var btHapCisCfg = vars.FirstOrDefault(va => va.Name == OsBtHapCisConfiguration);

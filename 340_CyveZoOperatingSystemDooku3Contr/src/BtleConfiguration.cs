@@ -13,11 +13,11 @@ namespace CyveZo.OperatingSystem.Dooku3.Controls
     /// <summary>
     /// Default -1 is encoded as is into the GATT device id variable.
     /// </summary>
-    [Property(Name = "BleIdentifier", Type = typeof(int), FromConfiguration = true, DefaultValue = -1, Description = "The identifier of the product as broadcast over BLE, will be mapped to a Device Name by a database lookup.")]
-    [Property(Name = "IsAppsInterfaceEnabled", Type = typeof(bool), FromConfiguration = true, DefaultValue = false, IsVisibleOn = "*", Description = "Whether or not the advanced mobile phone interface is enabled")]
-    [Property(Name = "AttenuationDefaults", Type = typeof(byte[]), IsNotForPreset = true, IsVisibleOn = "*", Description = "Must contain two bytes; the first is the microphone and the second the streaming default attenuation.")]
-    [Property(Name = "MicAttenuation", Type = typeof(byte), IsNotForPreset = true, IsVisibleOn = "*", Description = "Microphone attenuation, 0 means mute.")]
-    [Property(Name = "StreamAttenuation", Type = typeof(byte), IsNotForPreset = true, IsVisibleOn = "*", Description = "Secondary input. attenuation. 0 means mute.")]
+    [Property("BleIdentifier", typeof(int), FromConfiguration = true, DefaultValue = -1, Description = "The identifier of the product as broadcast over BLE, will be mapped to a Device Name by a database lookup.")]
+    [Property("IsAppsInterfaceEnabled", typeof(bool), FromConfiguration = true, DefaultValue = false, IsVisibleOn = "*", Description = "Whether or not the advanced mobile phone interface is enabled")]
+    [Property("AttenuationDefaults", typeof(byte[]), IsNotForPreset = true, IsVisibleOn = "*", Description = "Must contain two bytes; the first is the microphone and the second the streaming default attenuation.")]
+    [Property("MicAttenuation", typeof(byte), IsNotForPreset = true, IsVisibleOn = "*", Description = "Microphone attenuation, 0 means mute.")]
+    [Property("StreamAttenuation", typeof(byte), IsNotForPreset = true, IsVisibleOn = "*", Description = "Secondary input. attenuation. 0 means mute.")]
     [Property("BleFeaturesAreAllowed", typeof(bool), DefaultValue = true, IsShared = true, FromConfiguration = true, IsVisibleOn = "*")]
     public class BtleConfiguration : BlackboardComponent
     {
@@ -54,7 +54,7 @@ namespace CyveZo.OperatingSystem.Dooku3.Controls
             return PersistentVariable.Create("IsAppsInterfaceEnabled", typeof(short), (short)(isAppsInterfaceEnabled ? 1 : 0));
         }
 
-        [PropertyDecoder(PropertyName = "IsAppsInterfaceEnabled")]
+        [PropertyDecoder("IsAppsInterfaceEnabled")]
         public static bool? DecodeAppsEnabled(Stream stream)
         {
             var persistentVariable = PersistentVariable.Create("IsAppsInterfaceEnabled", typeof(short));
@@ -75,7 +75,7 @@ namespace CyveZo.OperatingSystem.Dooku3.Controls
         /// <summary>
         ///     Decodes the mic attenuation
         /// </summary>
-        [PropertyDecoder(PropertyName = "MicAttenuation")]
+        [PropertyDecoder("MicAttenuation")]
         public static byte? DecodeMicAttenuation(ReadOnlyCollection<GattVariable> stream)
         {
             return GattVariableHelper.DecodeNumber<byte>(GattMicAttenuation, stream);
@@ -93,7 +93,7 @@ namespace CyveZo.OperatingSystem.Dooku3.Controls
         /// <summary>
         ///     Decodes the stream attenuation
         /// </summary>
-        [PropertyDecoder(PropertyName = "StreamAttenuation")]
+        [PropertyDecoder("StreamAttenuation")]
         public static byte? DecodeStreamAttenuation(ReadOnlyCollection<GattVariable> stream)
         {
             return GattVariableHelper.DecodeNumber<byte>(GattStreamAttenuation, stream);
@@ -117,7 +117,7 @@ namespace CyveZo.OperatingSystem.Dooku3.Controls
         /// <summary>
         ///     Decodes the attenuation defaults (the first item is the mic attenuation and the second the stream attenuation)
         /// </summary>
-        [PropertyDecoder(PropertyName = "AttenuationDefaults")]
+        [PropertyDecoder("AttenuationDefaults")]
         public static byte[] DecodeAttenuationDefaults(ReadOnlyCollection<GattVariable> stream)
         {
             return GattVariableHelper.DecodeArray<byte>(GattAttenuation, stream);
@@ -135,7 +135,7 @@ namespace CyveZo.OperatingSystem.Dooku3.Controls
         /// <summary>
         ///     Decodes the bleidentifier
         /// </summary>
-        [PropertyDecoder(PropertyName = "BleIdentifier")]
+        [PropertyDecoder("BleIdentifier")]
         public static int? DecodeBleIdentifier(ReadOnlyCollection<GattVariable> stream)
         {
             return GattVariableHelper.DecodeNumber<int>(GattDeviceId, stream);

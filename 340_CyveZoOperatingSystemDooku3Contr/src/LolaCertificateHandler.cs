@@ -3,6 +3,7 @@ using CyveZo.Ratatosk.Communication;
 using CyveZo.Ratatosk.Product;
 using CyveZo.Ratatosk;
 using System.Linq;
+using CyveZo.Hybrid.Dooku3.Controls.Shared;
 
 namespace CyveZo.OperatingSystem.Dooku3.Controls
 {

@@ -19,7 +19,7 @@ namespace CyveZo.OperatingSystem.Dooku3.Controls
     [Property("ReceiverSerialNumber"    , typeof(UInt64)      , FromConfiguration = true, IsVisibleOn = "",                               IsNotForPreset = true, DefaultValue = (UInt64)0,                           Description = "Default serial number")]
     [Property("ReceiverRomMajorVersion" , typeof(byte)        , FromConfiguration = true, IsVisibleOn = "",                               IsNotForPreset = true, DefaultValue = (byte)1,                             Description = "Default major version")]
     [Property("ReceiverRomMinorVersion" , typeof(byte)        , FromConfiguration = true, IsVisibleOn = "",                               IsNotForPreset = true, DefaultValue = (byte)0,                             Description = "Default minor version")]
-    [Property("ReceiverSide"            , typeof(TransducerSide), FromConfiguration = true, IsVisibleOn = "",                             IsNotForPreset = true, DefaultValue = TransducerSide.Either,               Description = "Default side")]
+    [Property("ReceiverSide"            , typeof(TransducerSide), FromConfiguration = true, IsVisibleOn = "",                             IsNotForPreset = true, DefaultValue = TransducerSide.Unassigned,              Description = "Default side")]
     [Property("ReceiverTubeLength"      , typeof(byte)        , FromConfiguration = true, IsVisibleOn = "",                               IsNotForPreset = true, DefaultValue = (byte)2,                             Description = "Default tube length")]
     public class TransducerModule : BlackboardComponent
     {

@@ -479,6 +479,9 @@ public enum
 
     Serial = 0x80000,
 
+    // The serial wire debug link the fitting-block handlers name.
+    Swd = 0x800000,
+
     // The protocols the hybrid OS controls name: firmware variables, the GATT service characteristic and the Tekelek link.
     Firmware = 0x100000,
 
@@ -489,7 +492,7 @@ public enum
     Wireless = Proximity | Ble | Zircon,
 
     All = I2C | Proximity | Ble | Isi | I2CIfx | Smart | DirectBle | Legacy | BleLir | Detachable | Hiscore | Bpk | HiPro
-          | Zircon | BinaryProtocol | JSONProtocol | GenericNetwork | Talderio | Lola | Serial | Firmware | BluetoothGatt | Tekelek,
+          | Zircon | BinaryProtocol | JSONProtocol | GenericNetwork | Talderio | Lola | Serial | Firmware | BluetoothGatt | Tekelek | Swd,
 
 
     /// <summary>

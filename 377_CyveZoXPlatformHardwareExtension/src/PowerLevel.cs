@@ -24,6 +24,10 @@ namespace CyveZo.XPlatform.HardwareExtensions
         /// Ultra high power receiver exists in the instrument
         /// </summary>
         Ultra = 3,
+        /// <summary>
+        /// Full power receiver exists in the instrument
+        /// </summary>
+        Full = 4,
 
         Standard = Normal,
 

@@ -38,6 +38,10 @@ namespace CyveZo.XPlatform.HardwareExtensions
         /// <summary>
         /// AoCC Receiver
         /// </summary>
-        AoCC = 8
+        AoCC = 8,
+        /// <summary>
+        /// Constant-age receiver
+        /// </summary>
+        ConstantAge = 9
     }
 }

@@ -1,7 +1,6 @@
 using System;
 using CyveZo.Ratatosk.Numeric;
 using CyveZo.Ratatosk.Core;
-using static CyveZo.OperatingSystem.Dooku3.Controls.BleFitting.Description;
 
 namespace CyveZo.OperatingSystem.Dooku3.Controls.BleFitting
 {

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Text;
 using CyveZo.Ratatosk.NvramLayout;
-using CyveZo.Common;
 using CyveZo.Ratatosk.Core;
 using CyveZo.Ratatosk.Product;
 using NLog;
