@@ -1,3 +1,5 @@
+[assembly: System.Runtime.CompilerServices.InternalsVisibleTo("CyveZo.OperatingSystem.Dooku3.Controls")]
+
 namespace CyveZo.OperatingSystem.Dooku2.Controls
 {
     using global::CyveZo.Ratatosk;

@@ -2,6 +2,8 @@ using System;
 using CyveZo.Ratatosk;
 using CyveZo.Ratatosk.NvramLayout;
 using CyveZo.Ratatosk.Product;
+using System.Linq;
+using CyveZo.OperatingSystem.Dooku2.Controls;
 
 namespace CyveZo.OperatingSystem.Dooku3.Controls
 {

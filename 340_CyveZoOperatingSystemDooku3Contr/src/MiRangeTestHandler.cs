@@ -10,6 +10,8 @@ namespace CyveZo.OperatingSystem.Dooku3.Controls
     using CyveZo.Ratatosk.Product;
     using CyveZo.Ratatosk.NvramLayout;
     using CyveZo.Hybrid.Dooku3.Controls.Shared;
+    using CyveZo.Hybrid.Dooku2.Controls.Shared;
+    using CyveZo.OperatingSystem.Dooku2.Controls;
 
     [Property("MiRangeTestSyncWord", typeof(uint), FromConfiguration = false, MinValue = 0u, MaxValue = 12582906u, DefaultValue = 12237498u, IsShared = true)]
     public class MiRangeTestHandler : BlackboardComponent
