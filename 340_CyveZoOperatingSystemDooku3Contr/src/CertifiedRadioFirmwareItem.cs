@@ -36,7 +36,7 @@ namespace CyveZo.OperatingSystem.Dooku3.Controls
         private void CheckHash(Channel channel)
         {
             SetBootIndicator(channel, true);
-            channel.Boot(BootType.WithCrc);
+            channel.Boot(BootType.Normal);
 
             if (!channel.CheckHash(MemorySpace))
             {
@@ -62,7 +62,7 @@ namespace CyveZo.OperatingSystem.Dooku3.Controls
         private void VerifyArm(Channel channel)
         {
             SetBootIndicator(channel, true);
-            channel.Boot(BootType.WithCrc);
+            channel.Boot(BootType.Normal);
 
             channel.DetectPlatform();
         }

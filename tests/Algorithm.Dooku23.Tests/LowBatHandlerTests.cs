@@ -8,6 +8,7 @@ using Xunit;
 
 namespace Algorithm.Dooku23.Tests
 {
+    [Collection("Ratatosk communication settings")]
     public class LowBatHandlerTests
     {
         [Fact]

@@ -9,6 +9,7 @@ using Xunit;
 
 namespace Algorithm.Dooku23.Tests
 {
+    [Collection("Ratatosk communication settings")]
     public class ServiceModeHandlerTests
     {
         [Fact]
