@@ -497,13 +497,17 @@ public enum
     BluetoothGatt = 0x200000,
 
     Tekelek = 0x400000,
-        // The host-controller interface a detection may name.
-        Hci = 0x800000,
+
+    // The host-controller interface a detection may name.
+    Hci = 0x800000,
+
+    // The serial wire debug link the fitting-block handlers name.
+    Swd = 0x1000000,
 
     Wireless = Proximity | Ble | Zircon,
 
     All = I2C | Proximity | Ble | Isi | I2CIfx | Smart | DirectBle | Legacy | BleLir | Detachable | Hiscore | Bpk | HiPro
-          | Zircon | BinaryProtocol | JSONProtocol | GenericNetwork | Talderio | Lola | Serial | Firmware | BluetoothGatt | Tekelek,
+          | Zircon | BinaryProtocol | JSONProtocol | GenericNetwork | Talderio | Lola | Serial | Firmware | BluetoothGatt | Tekelek | Hci | Swd,
 
 
     /// <summary>
