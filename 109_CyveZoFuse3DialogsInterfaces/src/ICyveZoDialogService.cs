@@ -28,7 +28,7 @@ namespace CyveZo.Fuse3.Dialogs.Interfaces
     /// ShowAsync.
     /// </summary>
     Task<IDialogResult> ShowDialogAsync(string name, IDialogParameters parameters = null,
-                                        bool isBlur = true, string windowName = null, string automationId = null, bool forceShow = false,
+                                        bool isBlur = true, string windowName = null, string automationId = null, bool isForceShow = false,
                                         params ResolverOverride[] viewOverrides);
 
     Task UpdateDialogTitleAsync(object title, string dialogId = null);

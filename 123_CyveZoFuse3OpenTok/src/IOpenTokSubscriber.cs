@@ -2,6 +2,7 @@ using CefSharp;
 using CyveZo.Fuse3.OpenTok.Common;
 using CyveZo.Fuse3.OpenTok.Events;
 using CyveZo.Fuse3.OpenTok.Models;
+using OpenTokResolution = CyveZo.Fuse3.OpenTok.Models.OpenTokResolution;
 using System.Threading.Tasks;
 
 namespace CyveZo.Fuse3.OpenTok

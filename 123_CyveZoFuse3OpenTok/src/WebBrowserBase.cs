@@ -125,7 +125,7 @@ namespace CyveZo.Fuse3.OpenTok
         /// </summary>
         /// <param name="message"></param>
         /// <param name="category"></param>
-        public void Log(string message, Category category)
+        public void Log(string message, Category category = Category.Debug)
         {
             // A single static switch turns logging on or off for every wrapper.
             if(OpenTokSettings.IsLogingEnabled)

@@ -15,5 +15,9 @@ namespace CyveZo.Fuse3.Shared.Common
     Expired,
     Revoked,
     Undefined,
+    Connected,
+    InvalidLicensePLink,
+    UnknownState,
+    NotInSetting,
   }
 }

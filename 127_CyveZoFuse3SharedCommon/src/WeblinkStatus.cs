@@ -31,5 +31,7 @@ namespace CyveZo.Fuse3.Shared.Common
     TakeBackBLEConnection,
     TakeBackBLEConnectionTimeout,
     Reset,
+    Connected,
+    ConnectedBothClient,
   }
 }

@@ -21,7 +21,7 @@ namespace CyveZo.Fuse2.UICommon
         /// Only the first call takes effect; later calls, even with another logger or level, are
         /// ignored until StopListening.
         /// </summary>
-        public static void StartListening(ICyveZoLogger logger, SourceLevels sourceLevels)
+        public static void StartListening(ICyveZoLogger logger, SourceLevels sourceLevels = SourceLevels.All)
         {
             if (null == _Listener)
             {

@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using Prism.Events;
 
 namespace CyveZo.Fuse2.UICommon
@@ -7,5 +8,9 @@ namespace CyveZo.Fuse2.UICommon
     /// </summary>
     public class CyveZoFittingEvent<T> : PubSubEvent<T>
     {
+        /// <summary>
+        /// The subscriptions the event holds now.
+        /// </summary>
+        public IEnumerable<IEventSubscription> Subscribers => Subscriptions;
     }
 }

@@ -90,6 +90,26 @@ namespace CyveZo.Fuse2.UICommon
     }
 
     /// <summary>
+    /// Event published when a sign-in ends; the payload tells whether the user is signed in.
+    /// </summary>
+    public class UserSignedInEvent : CyveZoFittingEvent<bool> { }
+
+    /// <summary>
+    /// Event published when the user has signed out.
+    /// </summary>
+    public class UserSignedOutEvent : CyveZoFittingEvent<bool> { }
+
+    /// <summary>
+    /// Event published with the side whose hearing instrument connected or disconnected.
+    /// </summary>
+    public class ConnectionStatusChangedEvent : CyveZoFittingEvent<EarSide> { }
+
+    /// <summary>
+    /// Event published with the side whose product has become the active one.
+    /// </summary>
+    public class ProductActivatedEvent : CyveZoFittingEvent<EventArgs<EarSide>> { }
+
+    /// <summary>
     /// Event published when remoe channel status changes.
     /// </summary>
     public class RemoteChannelStatusChangedEvent : CyveZoFittingEvent<RemoteChannelStatus>

@@ -22,6 +22,12 @@ namespace CyveZo.Fuse2.UICommon
     public class HostLoadCompletedEvent : PubSubEvent<EventArgs> { }
 
     /// <summary>
+    /// Published with the width and height of the main window when the views must lay themselves
+    /// out again.
+    /// </summary>
+    public class WindowSizeChangedEvent : PubSubEvent<Tuple<double, double>> { }
+
+    /// <summary>
     /// Published with the name of the property of a menu item that changed.
     /// </summary>
     public class CyveZoMenuItemChangedEvent : PubSubEvent<string> { }

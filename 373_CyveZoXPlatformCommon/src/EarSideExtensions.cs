@@ -9,5 +9,13 @@ namespace CyveZo.XPlatform.Common
         {
             return side == EarSide.Left || side == EarSide.Right;
         }
+
+        /// <summary>
+        /// True for both ears.
+        /// </summary>
+        public static bool IsBinaural(this EarSide side)
+        {
+            return side == EarSide.Both;
+        }
     }
 }

@@ -1,6 +1,9 @@
 namespace CyveZo.XPlatform.Common
 {
+    using System;
+    using System.Diagnostics;
     using System.Reflection;
+    using System.Runtime.InteropServices;
     using System.Threading;
 
     /// <summary>
@@ -30,5 +33,27 @@ namespace CyveZo.XPlatform.Common
             }
             return AppStarted;
         }
+
+        /// <summary>
+        /// Brings the main window of each running process of that name (without ".exe") to the
+        /// front; does nothing when none runs.
+        /// </summary>
+        public static void BringToFront(string processName)
+        {
+            foreach (var process in Process.GetProcessesByName(processName))
+            {
+                using (process)
+                {
+                    if (process.MainWindowHandle != IntPtr.Zero)
+                    {
+                        SetForegroundWindow(process.MainWindowHandle);
+                    }
+                }
+            }
+        }
+
+        [DllImport("user32.dll")]
+        [return: MarshalAs(UnmanagedType.Bool)]
+        private static extern bool SetForegroundWindow(IntPtr hWnd);
     }
 }

@@ -14,5 +14,10 @@ namespace CyveZo.Fuse2.Hosts.Interfaces
 
         Func<string, string> PlainTextToRtfAction { get; set; }
         Func<string, string> RtfToPlainTextAction { get; set; }
+
+        /// <summary>
+        /// Whether an audiogram the host sent is being taken in.
+        /// </summary>
+        bool ProcessingAudiogram { get; set; }
     }
 }

@@ -19,6 +19,8 @@ namespace CyveZo.Fuse3.Theme.Interfaces
 
         ICommand Command { get; set; }
 
+        object CommandParameter { get; set; }
+
         ObservableCollection<ICyveZoMenuItem> Children { get; set; }
 
         ICyveZoMenuItem Parent { get; set; }

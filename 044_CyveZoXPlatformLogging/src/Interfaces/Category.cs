@@ -39,5 +39,6 @@ namespace CyveZo.XPlatform.Logging.Interfaces
         Shared,
         Action,
         Event,
+        Log,
     }
 }

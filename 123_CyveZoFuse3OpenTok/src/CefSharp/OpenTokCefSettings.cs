@@ -1,6 +1,5 @@
 using System;
 using CefSharp;
-using CefSharp.Structs;
 
 namespace CyveZo.Fuse3.OpenTok.CefSharp
 {

@@ -1,5 +1,6 @@
 using CyveZo.Fuse3.OpenTok.Common;
 using CyveZo.Fuse3.OpenTok.Models;
+using OpenTokResolution = CyveZo.Fuse3.OpenTok.Models.OpenTokResolution;
 using CyveZo.Fuse3.Shared.Common;
 
 namespace CyveZo.Fuse3.OpenTok.Events

@@ -377,9 +377,8 @@ namespace CyveZo.Fuse2.JALLERIX.ViewModels
         }
 
         /// <summary>
-        /// Returns a completed task when no ear falls short. Only the single side reported by
-        /// GetMissingAudiogramMinimumPointsSide is removed, together with its audiograms, fitting
-        /// method and style, and the program is reapplied.
+        /// Returns a completed task when no ear falls short. Only the fitting of the single side
+        /// reported by GetMissingAudiogramMinimumPointsSide is removed.
         /// </summary>
         private Task ClearSessionForInvalidAudiogramSide()
         {
@@ -393,7 +392,7 @@ namespace CyveZo.Fuse2.JALLERIX.ViewModels
 
             if (missingEar != EarSide.Undefined)
             {
-                task = sessionHandler.RemoveFittingForSideAsync(missingEar, removeAudiograms : true, removeFittingMethodAndStyle : true, reapplyProgram : true);
+                task = sessionHandler.RemoveFittingForSideAsync(missingEar);
             }
 
             return task;
@@ -425,7 +424,7 @@ namespace CyveZo.Fuse2.JALLERIX.ViewModels
                     PositiveLabel = this.GetString("843"),
                     NegativeLabel = this.GetString("841"),
                     PositiveAction = () => HandlePositiveNoahRequest(disconnectRequest: false),
-                    NegativeAction = () => HostHandler?.SignalNoahSwitchPatientAccepted(isConfirmedToSwitch : false),
+                    NegativeAction = () => HostHandler?.SignalNoahSwitchPatientAccepted(isAccepted: false),
                     IsNegativeActionTriggeredOnCloseAction = true
                 };
 
@@ -454,11 +453,11 @@ namespace CyveZo.Fuse2.JALLERIX.ViewModels
             {
                 if (disconnectRequest)
                 {
-                    await (HostHandler?.SignalNoahDisconnectAccepted(isConfirmedToDisconnect : true)??Task.CompletedTask);
+                    await (HostHandler?.SignalNoahDisconnectAccepted(isAccepted: true)??Task.CompletedTask);
                 }
                 else
                 {
-                    await (HostHandler?.SignalNoahSwitchPatientAccepted(isConfirmedToSwitch : true)??Task.CompletedTask);
+                    await (HostHandler?.SignalNoahSwitchPatientAccepted(isAccepted: true)??Task.CompletedTask);
                 }
             }
             // The shutdown request is queued on the dispatcher whether or not the session was
@@ -479,7 +478,7 @@ namespace CyveZo.Fuse2.JALLERIX.ViewModels
                 PositiveLabel = this.GetString("843"),
                 NegativeLabel = this.GetString("841"),
                 PositiveAction = () => HandlePositiveNoahRequest(disconnectRequest : true),
-                NegativeAction = () => HostHandler?.SignalNoahDisconnectAccepted(isConfirmedToDisconnect: false),
+                NegativeAction = () => HostHandler?.SignalNoahDisconnectAccepted(isAccepted: false),
                 IsNegativeActionTriggeredOnCloseAction = true
             };
 
@@ -569,12 +568,9 @@ namespace CyveZo.Fuse2.JALLERIX.ViewModels
             IsInitialized = true;
         }
 
-        /// <summary>
-        /// The shutdown keeps the patient logged in and asks for a crash log.
-        /// </summary>
         private Task InitializeShutDown()
         {
-            return _SystemStateService.RequestShutDown(logOutPatient: false, createCrashLog: true);
+            return _SystemStateService.RequestShutDown();
         }
 
         /// <summary>

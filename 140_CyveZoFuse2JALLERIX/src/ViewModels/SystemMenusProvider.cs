@@ -18,9 +18,7 @@ using CyveZo.Fuse2.ContextClient;
 using CyveZo.Fuse2.Prism.PrismExtension;
 using CyveZo.Fuse2.UICommon;
 using CyveZo.Fuse2.UICommon.Interfaces;
-using CyveZo.Fuse3.Analytics.Data.Enums;
 using CyveZo.Fuse3.Automation.Menu;
-using CyveZo.Fuse3.Component.ViewModels;
 using CyveZo.Fuse3.Configuration.Interfaces;
 using CyveZo.Fuse3.Dialogs;
 using CyveZo.Fuse3.Dialogs.Interfaces;
@@ -28,8 +26,6 @@ using CyveZo.Fuse3.FittingFrameworkAPI.Interfaces;
 using CyveZo.Fuse3.IconPack;
 using CyveZo.Fuse3.Logging;
 using CyveZo.Fuse3.Logging.Interfaces;
-using CyveZo.Fuse3.Material.Shapes;
-using CyveZo.Fuse3.Pattern;
 using CyveZo.Fuse3.Presentation.Commands;
 using CyveZo.Fuse3.Shared.Common;
 using CyveZo.Fuse3.Theme;
@@ -41,10 +37,7 @@ using CyveZo.Fuse3.Presentation.Interfaces;
 using CyveZo.Fuse2.StringService.Interfaces;
 using System.Windows.Threading;
 using Unity.Resolution;
-using CyveZo.Fuse3.Sound.JALLERIX.Views;
-using CyveZo.Fuse3.JALLERIX.Views;
-using CyveZo.Fuse2.UIDynamic.JALLERIX.ViewModels;
-using CyveZo.Fuse2.UIDynamic.JALLERIX.Views;
+using CyveZo.Fuse2.JALLERIX.Views;
 
 namespace CyveZo.Fuse2.JALLERIX.ViewModels
 {
@@ -497,7 +490,7 @@ namespace CyveZo.Fuse2.JALLERIX.ViewModels
 
             // A titleless item at the HelpAbout sort position; the menu service treats it by its
             // ID and position only.
-            _MenuService?.RegisterMenu(new CyveZoMenuItem { ID = MenuSortOrderEnum.HelpAbout.ToString(), Title = null, ParentID = "Help", SortIndex = (int)MenuSortOrderEnum.HelpAbout });
+            _MenuService?.RegisterMenu(new CyveZoMenuItem { ID = MenuSortOrderEnum.Separator_CheckUpdates_About.ToString(), Title = null, ParentID = "Help", SortIndex = (int)MenuSortOrderEnum.Separator_CheckUpdates_About });
 
             bShow = _PreferenceService?.GetValue<bool>("ShowBrandWebsiteMenu");
             if (bShow.GetValueOrDefault())
@@ -588,7 +581,7 @@ namespace CyveZo.Fuse2.JALLERIX.ViewModels
             {
                 // Another titleless item at the HelpFeaturesAndSpecs sort position, registered
                 // just before the real features-and-specs entry.
-                _MenuService?.RegisterMenu(new CyveZoMenuItem { ID = MenuSortOrderEnum.HelpFeaturesAndSpecs.ToString(), Title = null, ParentID = "Help", SortIndex = (int)MenuSortOrderEnum.HelpFeaturesAndSpecs });
+                _MenuService?.RegisterMenu(new CyveZoMenuItem { ID = MenuSortOrderEnum.Separator_FeaturesAndSpecs.ToString(), Title = null, ParentID = "Help", SortIndex = (int)MenuSortOrderEnum.Separator_FeaturesAndSpecs });
                 var buildHelpFeaturesAndSpecsMenu = new CyveZoMenuItem
                 {
                     Title = GetString(RuntimeStrings.FeaturesAndSpecs),
@@ -667,7 +660,7 @@ namespace CyveZo.Fuse2.JALLERIX.ViewModels
                         parameters = new DialogParameters { { "Title", GetString(RuntimeStrings.FileOpenError) }, { "MessageViewParameter", messageViewParameter } };
                         // If the dialog service is missing, this awaits a completed task instead,
                         // so no dialog appears.
-                        await (_CyveZoDialogService?.ShowDialogAsync(nameof(MessageView), parameters, isForceShow: true) ?? Task.CompletedTask);
+                        await (_CyveZoDialogService?.ShowDialogAsync("MessageView", parameters, isForceShow: true) ?? Task.CompletedTask);
                         break;
                     case PDFOpenReturnCode.ERROR_NOT_ENOUGH_MEMORY:
                         messageViewParameter = new MessageViewParameter
@@ -677,7 +670,7 @@ namespace CyveZo.Fuse2.JALLERIX.ViewModels
                             PositiveLabel = GetString("2197")
                         };
                         parameters = new DialogParameters { { "Title", GetString(RuntimeStrings.FileOpenError) }, { "MessageViewParameter", messageViewParameter } };
-                        await (_CyveZoDialogService?.ShowDialogAsync(nameof(MessageView), parameters, isForceShow: true) ?? Task.CompletedTask);
+                        await (_CyveZoDialogService?.ShowDialogAsync("MessageView", parameters, isForceShow: true) ?? Task.CompletedTask);
 
                         break;
                     case PDFOpenReturnCode.ERROR_ACCESS_DENIED:
@@ -688,7 +681,7 @@ namespace CyveZo.Fuse2.JALLERIX.ViewModels
                             PositiveLabel = GetString("2197")
                         };
                         parameters = new DialogParameters { { "Title", GetString(RuntimeStrings.FileOpenError) }, { "MessageViewParameter", messageViewParameter } };
-                        await (_CyveZoDialogService?.ShowDialogAsync(nameof(MessageView), parameters, isForceShow: true) ?? Task.CompletedTask);
+                        await (_CyveZoDialogService?.ShowDialogAsync("MessageView", parameters, isForceShow: true) ?? Task.CompletedTask);
 
                         break;
                     case PDFOpenReturnCode.ERROR_NO_ASSOCIATION:
@@ -708,7 +701,7 @@ namespace CyveZo.Fuse2.JALLERIX.ViewModels
                             IsPositiveActionTriggeredOnCloseAction = true
                         };
                         parameters = new DialogParameters { { "Title", GetString(RuntimeStrings.FileOpenError) }, { "MessageViewParameter", messageViewParameter } };
-                        await (_CyveZoDialogService?.ShowDialogAsync(nameof(MessageView), parameters, isForceShow: true) ?? Task.CompletedTask);
+                        await (_CyveZoDialogService?.ShowDialogAsync("MessageView", parameters, isForceShow: true) ?? Task.CompletedTask);
 
                         break;
                     case PDFOpenReturnCode.HELPTYPE_UNKNOWN:
@@ -720,7 +713,7 @@ namespace CyveZo.Fuse2.JALLERIX.ViewModels
                             PositiveLabel = GetString("2197")
                         };
                         parameters = new DialogParameters { { "Title", GetString(RuntimeStrings.FileOpenError) }, { "MessageViewParameter", messageViewParameter } };
-                        await (_CyveZoDialogService?.ShowDialogAsync(nameof(MessageView), parameters, isForceShow: true) ?? Task.CompletedTask);
+                        await (_CyveZoDialogService?.ShowDialogAsync("MessageView", parameters, isForceShow: true) ?? Task.CompletedTask);
                         break;
                     case PDFOpenReturnCode.SUCCESS:
                     default:
@@ -879,7 +872,7 @@ namespace CyveZo.Fuse2.JALLERIX.ViewModels
 
         private void NavigateToAudiogramView()
         {
-            _RegionManager.NavigateTo(nameof(AudiogramView))
+            _RegionManager.NavigateTo("AudiogramView")
                           .In("MainSystemContent", new NavigationParameters("?showNavigation=Menu"));
         }
 
@@ -890,7 +883,7 @@ namespace CyveZo.Fuse2.JALLERIX.ViewModels
 
         private void EducationCommandEx()
         {
-            _RegionManager.NavigateTo(nameof(PatientEducationView))
+            _RegionManager.NavigateTo("PatientEducationView")
                           .In("MainSystemContent");
         }
 
@@ -901,7 +894,7 @@ namespace CyveZo.Fuse2.JALLERIX.ViewModels
 
         private void HLSCommandEx()
         {
-            _RegionManager.NavigateTo(nameof(HearingLossView))
+            _RegionManager.NavigateTo("HearingLossView")
                           .In("MainSystemContent");
         }
 
@@ -1122,7 +1115,7 @@ namespace CyveZo.Fuse2.JALLERIX.ViewModels
                 { "Title", GetString(RuntimeStrings.About_DSLv5) }
             };
 
-            return _CyveZoDialogService?.ShowDialogAsync(nameof(DSLv5AboutDialog), parameters, isForceShow: true) ?? Task.CompletedTask;
+            return _CyveZoDialogService?.ShowDialogAsync("DSLv5AboutDialog", parameters, isForceShow: true) ?? Task.CompletedTask;
         }
 
         private Task InitializeShutDown()

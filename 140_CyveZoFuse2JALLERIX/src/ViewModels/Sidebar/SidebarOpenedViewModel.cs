@@ -224,7 +224,7 @@ namespace CyveZo.Fuse2.JALLERIX.ViewModels.Sidebar
         private void SetCloudMajorFirmwareVersionNotSupportedTooltip()
         {
             // Reduces the unsupported side to a single EarSide for the lookups below. A binaural
-            // result is queried as RightAndLeft, and any side that is neither monaural nor
+            // result is queried as Binaural, and any side that is neither monaural nor
             // binaural leaves the tooltip untouched.
             var unsupportedSide = _SessionHandler.GetCloudMajorFirmwareVersionNotSupportedSide();
             var monoUnsupportedSide = EarSide.Undefined; // Initial value
@@ -234,7 +234,7 @@ namespace CyveZo.Fuse2.JALLERIX.ViewModels.Sidebar
             }
             else if (unsupportedSide.IsBinaural())
             {
-                monoUnsupportedSide = EarSide.RightAndLeft;
+                monoUnsupportedSide = EarSide.Binaural;
             }
 
             if (monoUnsupportedSide != EarSide.Undefined)
@@ -379,22 +379,22 @@ namespace CyveZo.Fuse2.JALLERIX.ViewModels.Sidebar
         /// </summary>
         private void OnRegionLoaded(string region)
         {
-            if (region == SidebarRegionServices.SidebarOpenedPatientInfoRegion)
+            if (region == SidebarRegionNames.SidebarOpenedPatientInfoRegion)
             {
                 IsSidebarOpenedPatientInfoRegionLoading = false;
             }
-            else if (region == SidebarRegionServices.SidebarOpenedTeleAudiologyRegion)
+            else if (region == SidebarRegionNames.SidebarOpenedTeleAudiologyRegion)
             {
                 IsSidebarOpenedTeleAudiologyRegionLoading = false;
                 // Tele-audiology availability depends on this region having loaded, so the status
                 // must be recomputed as soon as the loading flag clears.
                 UpdateTeleaudiologyStatus();
             }
-            else if (region == SidebarRegionServices.SidebarOpenedMediaPlayerRegion)
+            else if (region == SidebarRegionNames.SidebarOpenedMediaPlayerRegion)
             {
                 IsSidebarOpenedMediaPlayerRegionLoading = false;
             }
-            else if (region == SidebarRegionServices.SidebarOpenedGpsRegion)
+            else if (region == SidebarRegionNames.SidebarOpenedGpsRegion)
             {
                 IsSidebarOpenedGpsRegionLoading = false;
             }

@@ -9,7 +9,7 @@ using Prism.Unity;
 using CyveZo.Fuse2.Config;
 using CyveZo.Fuse2.ContextClient;
 using CyveZo.Fuse2.Controls.Navigation;
-using CyveZo.Fuse2.FittingFrameworkAPI.Interfaces;
+using CyveZo.Fuse2.FittingFrameWorkAPI.Interfaces;
 using CyveZo.Fuse2.JALLERIX;
 using CyveZo.Fuse2.JALLERIX.ViewModels;
 using CyveZo.Fuse2.JALLERIX.Views;
@@ -31,7 +31,6 @@ using CyveZo.Fuse3.Logging.Analytics.Common;
 using CyveZo.Fuse3.Logging.Interfaces;
 using CyveZo.Fuse3.Native.Extensions;
 using CyveZo.Fuse3.OpenTok.CefSharp;
-using CyveZo.Fuse3.OpenTok.Interfaces;
 using CyveZo.Fuse3.Presentation.Interfaces;
 using CyveZo.Fuse3.Shared.Common;
 using CyveZo.Fuse3.Theme.JALLERIX;
@@ -459,10 +458,10 @@ namespace CyveZo.Fuse3.JALLERIX
 
         private void PerformSidePanelRegistration()
         {
-            _RegionManager.RegisterViewWithRegion(RegionNames.SidebarOpenedRegion, typeof(SidebarOpenedView));
-            _RegionManager.RegisterViewWithRegion(RegionNames.SidebarClosedRegion, typeof(SidebarClosedView));
-            _RegionManager.RegisterViewWithRegion(RegionNames.SidebarOpenedCloseRegion, typeof(CloseSidebarSectionView));
-            _RegionManager.RegisterViewWithRegion(RegionNames.SidebarClosedIconsRegion, typeof(OpenSidebarIconView));
+            _RegionManager.RegisterViewWithRegion(SidebarRegionNames.SidebarOpenedRegion, typeof(SidebarOpenedView));
+            _RegionManager.RegisterViewWithRegion(SidebarRegionNames.SidebarClosedRegion, typeof(SidebarClosedView));
+            _RegionManager.RegisterViewWithRegion(SidebarRegionNames.SidebarOpenedCloseRegion, typeof(CloseSidebarSectionView));
+            _RegionManager.RegisterViewWithRegion(SidebarRegionNames.SidebarClosedIconsRegion, typeof(OpenSidebarIconView));
         }
 
         private void OnCompleteMarketUpdateRequest(string downloadedMarket)
