@@ -7,7 +7,7 @@ namespace CyveZo.Fuse3.Native
     /// <summary>
     /// Win32 calls of the layered splash window (user32, gdi32, kernel32).
     /// </summary>
-    public static class NativeMethods
+    public static partial class NativeMethods
     {
         public const byte AC_SRC_OVER = 0x00;
         public const byte AC_SRC_ALPHA = 0x01;
