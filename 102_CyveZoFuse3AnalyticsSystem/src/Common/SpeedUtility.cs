@@ -4,10 +4,11 @@ namespace CyveZo.Fuse3.Analytics.System.Common
 {
     public static class SpeedUtility
     {
-        public static readonly string[] SpeedSuffixes = { "bps", "Kbps", "Mbps", "Gbps", "Tbps" };
+        public static readonly string[] SpeedSuffixes = { string.Empty, "K", "M", "G", "T" };
 
         /// <summary>
-        /// Formats a rate in bits per second with a decimal (1000-based) suffix, e.g. "1.5 Gbps".
+        /// Formats a rate (bits or cycles per second) with a decimal (1000-based) prefix, e.g.
+        /// "1.5 G".
         /// </summary>
         public static string GetSpeedWithSuffix(long value, int decimalPlaces = 1)
         {
@@ -24,7 +25,7 @@ namespace CyveZo.Fuse3.Analytics.System.Common
                 index++;
             }
 
-            return string.Format(CultureInfo.InvariantCulture, "{0:n" + decimalPlaces + "} {1}", newValue, SpeedSuffixes[index]);
+            return string.Format(CultureInfo.InvariantCulture, "{0:n" + decimalPlaces + "} {1}", newValue, SpeedSuffixes[index]).TrimEnd();
         }
     }
 }
