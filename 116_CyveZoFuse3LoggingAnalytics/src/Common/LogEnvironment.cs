@@ -19,4 +19,6 @@ public enum LogEnvironment
   /// The target environment is set to the Production server.
   /// </summary>
   Production,
+
+  Unknown,
 }
