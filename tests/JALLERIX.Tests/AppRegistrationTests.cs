@@ -1,0 +1,49 @@
+using System.Reflection;
+using CyveZo.Fuse2.Config;
+using CyveZo.Fuse2.ContextClient;
+using CyveZo.Fuse2.JALLERIX.ViewModels;
+using CyveZo.Fuse2.StringService.Interfaces;
+using CyveZo.Fuse3.Configuration.Interfaces;
+using CyveZo.Fuse3.Logging;
+using CyveZo.Fuse3.Logging.Analytics;
+using CyveZo.Fuse3.Logging.Interfaces;
+using CyveZo.XPlatform.Logging.Analytics.Interfaces;
+using DRANOZA.Fitting.Preferences;
+using Prism.Events;
+using Prism.Ioc;
+using Prism.Unity;
+using Xunit;
+
+namespace JALLERIX.Tests
+{
+    public class AppRegistrationTests
+    {
+        public class IdleSystemState : DispatchProxy
+        {
+            protected override object Invoke(MethodInfo targetMethod, object[] args) => null;
+        }
+
+        [Fact]
+        public void TheStartsRegistrationsResolveTheShellsViewModelAndServices()
+        {
+            var extension = new UnityContainerExtension();
+            IContainerRegistry registry = extension;
+            registry.RegisterSingleton<IEventAggregator, EventAggregator>();
+            registry.RegisterInstance(DispatchProxy.Create<ISystemStateService, IdleSystemState>());
+
+            // What App.RegisterTypes registers from the parts, in its order.
+            registry.RegisterInstance<ICyveZoLogger>(CyveZoLogger.Instance);
+            Analytics.PerformRegistration((type, instance) => registry.RegisterInstance(type, instance));
+            IConfigMan configMan = ConfigMan.Instance;
+            registry.RegisterInstance(configMan);
+            ConfigMan.Instance.RegisterServices((type, instance) => registry.RegisterInstance(type, instance), (service, implementation) => registry.Register(service, implementation));
+
+            IContainerProvider container = extension;
+            var main = container.Resolve<MainViewModel>();
+            Assert.Same(configMan.StrServiceManager, main.StringService);
+            Assert.Same(configMan.StrServiceManager, container.Resolve<IStringServiceManager>());
+            Assert.NotNull(container.Resolve<IPreferenceService>());
+            Assert.Same(CyveZoAnalytics.Instance, container.Resolve<IAnalyticsLogger>());
+        }
+    }
+}
