@@ -7,7 +7,7 @@ using Xunit;
 
 namespace JALLERIX.Tests
 {
-    public class StateMachineTests
+    public partial class StateMachineTests
     {
         public sealed class Machine : FuseContext
         {

@@ -1,0 +1,59 @@
+using System;
+using System.Threading.Tasks;
+using CyveZo.Fuse2.Config;
+using CyveZo.Fuse2.ContextClient;
+using CyveZo.Fuse2.EllaTor;
+using CyveZo.Fuse2.EllaTor.States;
+using CyveZo.Fuse2.FittingFrameWorkAPI.Interfaces;
+using CyveZo.Fuse3.Configuration.Interfaces;
+using CyveZo.Fuse3.Dispatch.Interfaces;
+using CyveZo.Fuse3.Logging;
+using CyveZo.Fuse3.Logging.Interfaces;
+using Prism.Events;
+using Prism.Ioc;
+using Prism.Unity;
+using Unity;
+using Unity.Lifetime;
+using Xunit;
+
+namespace JALLERIX.Tests
+{
+    public partial class StateMachineTests
+    {
+        private sealed class InlineDispatcher : IDispatcher
+        {
+            public bool CheckAccess() => true;
+            public void Invoke(Action action) => action();
+            public void Invoke(Action action, DispatcherPriority dispatcherPriority) => action();
+            public Task BeginInvoke(Action action) { action(); return Task.CompletedTask; }
+            public Task BeginInvoke(Action action, DispatcherPriority dispatcherPriority) { action(); return Task.CompletedTask; }
+        }
+
+        [Fact]
+        public async Task StartFittingSoftwareRegistersTheFrameworkAndWaitsInTheRequestedMode()
+        {
+            ContainerLocator.ResetContainer();
+            ContainerLocator.SetContainerExtension(() => new UnityContainerExtension());
+            var container = ((IContainerExtension<IUnityContainer>)ContainerLocator.Current).Instance;
+            // What App.RegisterTypes registers; the WPF dispatcher is replaced by one that runs inline.
+            container.RegisterInstance<ICyveZoLogger>(CyveZoLogger.Instance);
+            CyveZo.Fuse3.Logging.Analytics.Analytics.PerformRegistration((t, o) => container.RegisterInstance(t, o));
+            container.RegisterInstance<IEventAggregator>(new EventAggregator());
+            container.RegisterInstance<IDispatcher>(new InlineDispatcher());
+            container.RegisterInstance<IConfigMan>(ConfigMan.Instance);
+            SystemStateService.InitializeTypes((t1, t2) => container.RegisterType(t1, t2, new ContainerControlledLifetimeManager()));
+            container.RegisterType<ISystemStateService, SystemStateService>(new ContainerControlledLifetimeManager());
+
+            var service = container.Resolve<ISystemStateService>();
+            // "-play": the one start mode whose waiting state opens no window.
+            await service.StartFittingSoftware("-play");
+
+            var context = container.Resolve<ISystemContext>();
+            Assert.IsType<PlayGroundState>(context.CurrentState);
+            Assert.IsType<LaunchState>(context.PreviousState);
+            Assert.False(service.IsLaunchedFromNoah);
+            // RegistrationState put the framework's essential handlers into the container.
+            Assert.Same(container.Resolve<IFittingFrameWorkAPI>().HostHandler, container.Resolve<IFittingAPIHostHandler>());
+        }
+    }
+}
