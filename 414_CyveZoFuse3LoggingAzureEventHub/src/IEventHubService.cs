@@ -1,4 +1,4 @@
-// Stand-in for the event hub client interface of the logging libraries.
+// The event hub client interface of the logging libraries.
 using System;
 using System.Collections.Generic;
 using System.Threading.Tasks;

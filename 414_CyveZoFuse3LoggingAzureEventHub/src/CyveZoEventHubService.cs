@@ -1,4 +1,4 @@
-// Stand-in for the event hub client of the logging libraries: a thin wrapper over the Azure
+// The event hub client of the logging libraries: a thin wrapper over the Azure
 // Event Hubs producer client.
 using System.Collections.Generic;
 using System.Threading.Tasks;

@@ -1,4 +1,4 @@
-// Stand-in for the event hub NLog target of the logging libraries: sends each rendered event to
+// The event hub NLog target of the logging libraries: sends each rendered event to
 // the event hub named by its settings, once both are set.
 using System.Text;
 using Azure.Messaging.EventHubs;
