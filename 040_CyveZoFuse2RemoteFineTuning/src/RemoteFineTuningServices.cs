@@ -111,7 +111,7 @@ namespace CyveZo.Fuse2.RemoteFineTuning
                             RSRID = model.RSRID,
                             JALLERIXBrandLabel = model.JALLERIXBrandLabel,
                             JALLERIXVersion = model.JALLERIXVersion,
-                            RFTSubType = model.IsTAInSession ? CD.RFTSubType.LiveFitting : CD.RFTSubType.Undefined
+                            RFTSubType = model.IsTAInSession ? CD.RFTSubType.LiveFitting : CD.RFTSubType.RSR
                         };
 
                         foreach (var pra in package.PackageContents)

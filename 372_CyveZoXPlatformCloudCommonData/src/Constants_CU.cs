@@ -92,6 +92,7 @@ namespace CyveZo.XPlatform.CloudCommonData
     {
         Undefined = 0,
         LiveFitting,
+        RSR,
     }
     #endregion
 }
