@@ -234,7 +234,7 @@ namespace CyveZo.Ratatosk.Windows
                     var onControl = value >> 8;
                     var onSecondPipe = index & 0xFF;
                     var onThirdPipe = index >> 8;
-                    var data = instrumentOnBus?.Read(onControl + onSecondPipe + onThirdPipe);
+                    var data = instrumentOnBus?.Read(address, onControl + onSecondPipe + onThirdPipe);
                     Log(side, address, "R", data);
                     if (data == null)
                     {
@@ -268,7 +268,7 @@ namespace CyveZo.Ratatosk.Windows
                 return NotAcknowledge;
             }
 
-            instrument.Write(data);
+            instrument.Write(address, data);
             return Acknowledge;
         }
 

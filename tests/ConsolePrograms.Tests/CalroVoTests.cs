@@ -32,15 +32,7 @@ namespace ConsolePrograms.Tests
         {
             // A SpeedLink programmer (stand-in) with a blank instrument on its left bus: its memory
             // names no chip, so no detection strategy identifies it.
-            var folder = ProgramRunner.TempDirectory();
-            const string devicePath = @"\\?\usb#vid_0000&pid_0000#speedlink";
-            File.WriteAllBytes(Path.Combine(folder, "left.bin"), new byte[0x100]);
-            File.WriteAllLines(Path.Combine(folder, "speedlink.txt"), new[] { "DevicePath=" + devicePath, "Left=left.bin", "Traffic=traffic.log" });
-            var environment = new Dictionary<string, string>
-            {
-                ["SETUPAPI_DEVICE_INTERFACES"] = "{cf5f4087-7b40-4c9e-94d9-1a801c56be48}=" + devicePath,
-                ["SPEEDLINK_PROGRAMMER"] = Path.Combine(folder, "speedlink.txt"),
-            };
+            var (folder, environment) = SpeedLink(new byte[0x100]);
 
             var (exitCode, output) = ProgramRunner.Run(CalroVo, "-R -N 1600800001 -S Left -C Speedlink", environment);
 
@@ -49,6 +41,47 @@ namespace ConsolePrograms.Tests
             // Nothing_Detected (1003), after the detection read the instrument on the left bus.
             Assert.Equal(1003 & 0xFF, exitCode & 0xFF);
             Assert.Contains(File.ReadAllLines(Path.Combine(folder, "traffic.log")), line => line.StartsWith("Left ") && line.Contains(" R "));
+        }
+
+        [Fact]
+        public void SpeedLinkDetectionIdentifiesTheCoyote6OnItsBusThroughTheChipsCommands()
+        {
+            // A Coyote6 (version register 0x8C: 11 6D) on the left bus. Its firmware table answers
+            // the flash function (14) with the Xram address of its flash info, and the host buffer's
+            // message size setting (0x29) with 0x40 words (image layout: stubs/SpeedLinkProgrammer).
+            var image = new byte[0x30000];
+            image[0x8C] = 0x11;
+            image[0x8D] = 0x6D;
+            void Xram(int address, params ushort[] words)
+            {
+                for (var i = 0; i < words.Length; i++)
+                    BitConverter.GetBytes(words[i]).CopyTo(image, 0x10000 + 2 * (address + i));
+            }
+            Xram(0xFF00 + 14, 0x1000);
+            Xram(0xFF00 + 0x29, 0x40);
+            Xram(0x1000, 0, 2048, 16, 0x2000, 0x2100, 256, 1, 2, 3, 4);
+            var (folder, environment) = SpeedLink(image);
+
+            ProgramRunner.Run(CalroVo, "-R -N 1600800001 -S Left -C Speedlink", environment);
+
+            var traffic = File.ReadAllLines(Path.Combine(folder, "traffic.log"));
+            // The flash info is read where the flash function pointed, then the message size.
+            Assert.Contains("Left 28 R 00 10", traffic);
+            Assert.Contains(traffic, line => line.StartsWith("Left 28 R 00 00 00 08 10 00"));
+            Assert.Contains("Left 25 R 42 02 40 00", traffic);
+        }
+
+        private static (string Folder, Dictionary<string, string> Environment) SpeedLink(byte[] leftImage)
+        {
+            var folder = ProgramRunner.TempDirectory();
+            const string devicePath = @"\\?\usb#vid_0000&pid_0000#speedlink";
+            File.WriteAllBytes(Path.Combine(folder, "left.bin"), leftImage);
+            File.WriteAllLines(Path.Combine(folder, "speedlink.txt"), new[] { "DevicePath=" + devicePath, "Left=left.bin", "Traffic=traffic.log" });
+            return (folder, new Dictionary<string, string>
+            {
+                ["SETUPAPI_DEVICE_INTERFACES"] = "{cf5f4087-7b40-4c9e-94d9-1a801c56be48}=" + devicePath,
+                ["SPEEDLINK_PROGRAMMER"] = Path.Combine(folder, "speedlink.txt"),
+            });
         }
 
         [Fact]
