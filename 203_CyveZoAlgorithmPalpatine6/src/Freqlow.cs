@@ -8,6 +8,7 @@ using CyveZo.Ratatosk;
 using CyveZo.Ratatosk.Numeric;
 using CyveZo.Ratatosk.Product;
 using MathNet.Numerics.Interpolation;
+using AfgcModeler = CyveZo.Algorithm.Dooku1.AfgcModeler;
 
 namespace CyveZo.Algorithm.Palpatine6
 {
@@ -182,7 +183,7 @@ namespace CyveZo.Algorithm.Palpatine6
             Vector FeedbackPathReferenceGain = new Vector();
 
             DfsEnableMode.InputType  dfsEnableModeInputType = DfsEnableMode.CheckInputMode(inputMode);
-            if ((dfsEnableModeInputType == DfsEnableMode.InputType.Omni) || (dfsEnableModeInputType == DfsEnableMode.InputType.DualMicNotAvailable))
+            if ((dfsEnableModeInputType == DfsEnableMode.InputType.Omni) || (dfsEnableModeInputType == DfsEnableMode.InputType.Unknown))
             {
                 FeedbackPathReferenceGain = afgc_FeedbackPathReferenceGain_Omni;
             }
@@ -616,8 +617,8 @@ namespace CyveZo.Algorithm.Palpatine6
             Vector inputFeedbackPathReferenceGain = new Vector();
             DfsEnableMode.InputType dfsEnableModeInputType = DfsEnableMode.CheckInputMode(inputMode);
 
-            // DualMicNotAvailable is treated like omni.
-            if ((dfsEnableModeInputType == DfsEnableMode.InputType.Omni) || (dfsEnableModeInputType == DfsEnableMode.InputType.DualMicNotAvailable))
+            // An input mode of neither microphone group (Unknown) is treated like omni.
+            if ((dfsEnableModeInputType == DfsEnableMode.InputType.Omni) || (dfsEnableModeInputType == DfsEnableMode.InputType.Unknown))
             {
                 inputFeedbackPathReferenceGain = afgc_FeedbackPathReferenceGain_Omni;
             }
@@ -1189,7 +1190,7 @@ namespace CyveZo.Algorithm.Palpatine6
             for (int i = 0; i < fftlen; i++)
             {
                 shift = cI.GetRowVector(i);
-                ftrans.TransformForward((MathNet.Numerics.Complex[])shift);
+                ftrans.TransformForward((System.Numerics.Complex[])shift);
                 mod.SetRowVector(shift.Real() / (double)fftlen, i);
             }
 

@@ -16,6 +16,7 @@ using System.Runtime.CompilerServices;
 [assembly: TypeForwardedTo(typeof(CyveZo.Algorithm.Palpatine6.CustomCommandIDs))]
 [assembly: TypeForwardedTo(typeof(CyveZo.Algorithm.Palpatine6.Decorr))]
 [assembly: TypeForwardedTo(typeof(CyveZo.Algorithm.Palpatine6.DfsInitDataRuntime))]
+[assembly: TypeForwardedTo(typeof(CyveZo.Algorithm.Palpatine6.Freqlow))]
 [assembly: TypeForwardedTo(typeof(CyveZo.Algorithm.Palpatine6.InternalDfsInitialization))]
 [assembly: TypeForwardedTo(typeof(CyveZo.Algorithm.Palpatine6.MelodyPlayer))]
 [assembly: TypeForwardedTo(typeof(CyveZo.Algorithm.Palpatine6.PlatformSettings))]
