@@ -332,7 +332,10 @@ namespace CyveZo.Ratatosk.Product
                 {
                     newCommands.Add(BlackboardCommand.CreateCommand(this, method));
                 }
-                else
+                // A public static method that returns a value and is none of the above is a helper that
+                // the components' own methods call (Freqlow's MATLAB ports, the encoder ShapingFilterRecipe
+                // hands on): it is passed over.
+                else if (!method.IsStatic || method.ReturnType == typeof(void))
                 {
                     throw new BlackboardException(Resources.InvalidComponent, GetType().Name + "." + method.Name);
                 }

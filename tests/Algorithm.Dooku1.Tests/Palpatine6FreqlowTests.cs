@@ -1,30 +1,38 @@
-using System.Linq;
 using CyveZo.Algorithm.Palpatine6;
-using CyveZo.Ratatosk;
+using CyveZo.Ratatosk.Product;
 using Xunit;
 
 namespace Algorithm.Dooku1.Tests
 {
+    // The frequency-lowering settings and block size that the configuration declares.
+    [Property("FreqLow.Level", typeof(string), DefaultValue = "Off")]
+    [Property("FreqLow.Mode", typeof(string))]
+    [Property("FreqLow.Kneepoint", typeof(string))]
+    [Property("FreqLow.Compression", typeof(string))]
+    [Property("FreqLow.PhsrotTargetFreqShift", typeof(string))]
+    [Property("BlockSize", typeof(short), DefaultValue = (short)32)]
+    public class FreqlowSettingsComponent : BlackboardComponent
+    {
+    }
+
     public class Palpatine6FreqlowTests
     {
         [Fact]
         public void FrequencyLoweringLevelSetsKneepointCompressionAndPhaseRotation()
         {
-            var defaults = new Freqlow().GetProperties().ToDictionary(p => p.Name, p => p.Value);
-            var levels = (FreqlowLevel[])defaults["FreqLow.Levels"];
-            var up = (Pair<string, short>[])defaults["FreqLow.CompressionUpSampleTable"];
-            var dn = (Pair<string, short>[])defaults["FreqLow.CompressionDnSampleTable"];
+            var blackboard = new Blackboard();
+            blackboard.Add(new FreqlowSettingsComponent());
+            blackboard.Add(new PlatformSettings());
+            blackboard.Add(new Freqlow());
+            blackboard.Initialize();
 
-            Freqlow.SetFreqLowModeTransformation("4", out var mode);
-            Freqlow.SetFreqLowKneepointTransformation("4", levels, out var kneepoint);
-            Freqlow.SetFreqLowCompressionRatioTransformation("4", levels, out var ratio);
-            Freqlow.SetDesiredFreqLowCompressionModeTransformation(ratio, out var desired);
-            Freqlow.SetActualFreqLowCompressionModeTransformation(desired, kneepoint, (short)defaults["FreqLowHilbertTransformMinFreq"], up, out var compression);
-            Freqlow.CalculateFreqLowPhsrotTargetFreqShiftTransformation(kneepoint, compression, (Pair<string, short>[])defaults["FreqLow.ActualBandsplitTable"], up, dn, out var target);
-            Freqlow.CalculateFreqLowPhsrotActualFreqShiftTransformation(15625, 32, target, out var actual);
+            blackboard.Properties["FreqLow.Level"].Value = "4";
 
-            Assert.Equal(("On", "3500", "0.5000", "1733"), (mode, kneepoint, compression, target));
-            Assert.Equal(1709, actual);
+            Assert.Equal("On", blackboard.Properties["FreqLow.Mode"].Value);
+            Assert.Equal("3500", blackboard.Properties["FreqLow.Kneepoint"].Value);
+            Assert.Equal("0.5000", blackboard.Properties["FreqLow.Compression"].Value);
+            Assert.Equal("1733", blackboard.Properties["FreqLow.PhsrotTargetFreqShift"].Value);
+            Assert.Equal((short)1709, blackboard.Properties["FreqLowPhsrotActualFreqShift"].Value);
         }
     }
 }
