@@ -122,7 +122,13 @@ namespace CyveZo.Ratatosk
                     start = i + 1;
                 }
             }
-            items.Add(inner.Substring(start).Trim());
+            // A comma before the closing brace ends the list: it adds no empty item (the DfsModes
+            // defaults of 147 and 178 end so).
+            var last = inner.Substring(start).Trim();
+            if (last.Length != 0)
+            {
+                items.Add(last);
+            }
             return items;
         }
     }
