@@ -1,8 +1,10 @@
 using System;
 using MathNet.Numerics.LinearAlgebra;
-using CyveZo.Algorithm.Dooku3.DfsInitialization;
+using static CyveZo.Algorithm.Dooku3.DfsInitialization;
 using MathNet.Numerics;
 using CyveZo.Ratatosk.Product;
+
+using VectorSerializer = CyveZo.Algorithm.Dooku2.VectorSerializer;
 
 namespace CyveZo.Algorithm.Dooku3
 {

@@ -4,6 +4,7 @@ using System.Linq;
 using System.Threading.Tasks;
 using MathNet.Numerics.LinearAlgebra;
 
+using CyveZo.Algorithm.Core.Filter;
 using CyveZo.Ratatosk.Product;
 
 namespace CyveZo.Algorithm.Dooku3

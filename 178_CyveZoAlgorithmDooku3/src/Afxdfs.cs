@@ -1,6 +1,6 @@
 using MathNet.Numerics.LinearAlgebra;
 using CyveZo.Algorithm.Core;
-using CyveZo.Algorithm.Dooku3.DfsInitialization;
+using static CyveZo.Algorithm.Dooku3.DfsInitialization;
 using CyveZo.Ratatosk.Product;
 using System;
 using System.Collections.Generic;

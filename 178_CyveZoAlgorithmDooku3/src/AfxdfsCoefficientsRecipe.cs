@@ -1,5 +1,5 @@
 using CyveZo.Algorithm.Core;
-using CyveZo.Algorithm.Dooku3.DfsInitialization;
+using static CyveZo.Algorithm.Dooku3.DfsInitialization;
 using CyveZo.Ratatosk.Product;
 using System;
 using System.Collections.Generic;

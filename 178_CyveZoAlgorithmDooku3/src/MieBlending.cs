@@ -5,6 +5,8 @@ using CyveZo.Ratatosk;
 using CyveZo.Ratatosk.Numeric;
 using CyveZo.Ratatosk.Product;
 
+using VectorSerializer = CyveZo.Algorithm.Dooku2.VectorSerializer;
+
 namespace CyveZo.Algorithm.Dooku3
 {
     // Thin blackboard wrapper that exposes the MieBlendingBase calculations as property

@@ -6,6 +6,8 @@ using MathNet.Numerics.LinearAlgebra;
 using CyveZo.Algorithm.Core;
 using CyveZo.Ratatosk.Product;
 
+using VectorSerializer = CyveZo.Algorithm.Dooku2.VectorSerializer;
+
 namespace CyveZo.Algorithm.Dooku3
 {    
     // Attribute default values are read back at run time, so changing DefaultValue of

@@ -154,7 +154,7 @@ namespace CyveZo.Algorithm.Dooku3
             throw new BlackboardException("Missing the protocol specific implementation");
         }
 
-        [Protocols(Protocols.X1300)]
+        [Protocols(Protocols.Bpk | Protocols.HiPro)]
         [Override("DfsInitData.SaveDfsData")]
         [Hidden]
         public void LegacySaveDfsData(Channel channel, HearingInstrument hi)
@@ -166,7 +166,7 @@ namespace CyveZo.Algorithm.Dooku3
             dfsInitLayoutItem.Write(channel);
         }
 
-        [Protocols(Protocols.Bluetooth)]
+        [Protocols(Protocols.Ble)]
         [Override("DfsInitData.SaveDfsData")]
         [Hidden]
         public void BleSaveDfsData(Channel channel, HearingInstrument hi)
@@ -191,7 +191,7 @@ namespace CyveZo.Algorithm.Dooku3
             throw new BlackboardException("Missing the protocol specific implementation");
         }
 
-        [Protocols(Protocols.X1300)]
+        [Protocols(Protocols.Bpk | Protocols.HiPro)]
         [Override("DfsInitData.SaveTcDfsData")]
         [Hidden]
         public void LegacySaveTcDfsData(Channel channel, HearingInstrument hi)
@@ -202,7 +202,7 @@ namespace CyveZo.Algorithm.Dooku3
             teleCoilDfsInitLayoutItem.Write(channel);
         }
 
-        [Protocols(Protocols.Bluetooth)]
+        [Protocols(Protocols.Ble)]
         [Override("DfsInitData.SaveTcDfsData")]
         [Hidden]
         public void BleSaveTcDfsData(Channel channel, HearingInstrument hi)

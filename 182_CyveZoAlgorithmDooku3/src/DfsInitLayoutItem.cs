@@ -7,6 +7,8 @@ using CyveZo.Ratatosk.NvramLayout;
 using CyveZo.Ratatosk.Numeric;
 using CyveZo.Ratatosk.Product;
 
+using CyveZo.Algorithm.Dooku2;
+
 namespace CyveZo.Algorithm.Dooku3
 {
     /// <summary>

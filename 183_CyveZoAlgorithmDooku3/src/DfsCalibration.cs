@@ -5,6 +5,9 @@ using MathNet.Numerics.Interpolation;
 using MathNet.Numerics.LinearAlgebra;
 using CyveZo.Ratatosk.Numeric;
 
+using SerializationReader = CyveZo.Algorithm.Dooku1.SerializationReader;
+using SerializationWriter = CyveZo.Algorithm.Dooku1.SerializationWriter;
+
 namespace CyveZo.Algorithm.Dooku3
 {
     /// <summary>

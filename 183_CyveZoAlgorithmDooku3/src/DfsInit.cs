@@ -103,7 +103,7 @@ namespace CyveZo.Algorithm.Dooku3
             // The modeller is skipped after the responses are stored, so they remain available
             // even when fitting is disabled.
             if (disableDfsModelerDirCal || disableDfsModelerAfxdfs)
-                return DfsInitErrorCode.DISABLE_MODELER;
+                return DfsInitErrorCode.DFSInitModelingDisabled;
 
             try
             {
@@ -127,7 +127,7 @@ namespace CyveZo.Algorithm.Dooku3
             {
                 _log.Write("Error", exception.Message);
                 _log.Write("ErrorStackTrace", exception.StackTrace);
-                return DfsInitErrorCode.DFS_UNDEFINED;
+                return DfsInitErrorCode.DFSInitFailed;
             }
             
             if (DfsInitProp.InitSetups[Blackboard.Properties.GetDfsType()].MieChannel != 0)
@@ -151,7 +151,7 @@ namespace CyveZo.Algorithm.Dooku3
                 {
                     _log.Write("ErrorMie", exception.Message);
                     _log.Write("ErrorStackTraceMie", exception.StackTrace);
-                    return DfsInitErrorCode.DFS_UNDEFINED;
+                    return DfsInitErrorCode.DFSInitFailed;
                 }
             }
 
@@ -193,7 +193,7 @@ namespace CyveZo.Algorithm.Dooku3
             }
 
             Blackboard.Properties.SetFixedFbcFilter(fixedFbcFilter);
-            return DfsInitErrorCode.NONE;
+            return DfsInitErrorCode.DFSInitSuccess;
         }
 
         [PropertyValidator("DfsInitializationNumberOfZerosInModeller")]
@@ -257,9 +257,9 @@ namespace CyveZo.Algorithm.Dooku3
         [PropertyTransformation]
         public static void AutoLevelEnableTransformation(bool desiredDfsInitialization_AutoLevelEnabled, string dfsInitialization_DfsType, bool dfsInitializationCallano, out bool actualDfsInitialization_AutoLevelEnabled)
         {
-            // Autolevel is always forced off for the Ch2 type and for callano setups, whatever
+            // Autolevel is always forced off for the telecoil type and for callano setups, whatever
             // was requested.
-            if (dfsInitialization_DfsType == DfsType.Ch2.ToString() || dfsInitializationCallano)
+            if (dfsInitialization_DfsType == DfsType.TypeTeleCoil.ToString() || dfsInitializationCallano)
                 actualDfsInitialization_AutoLevelEnabled = false;
             else
                 actualDfsInitialization_AutoLevelEnabled = desiredDfsInitialization_AutoLevelEnabled;
@@ -368,7 +368,7 @@ namespace CyveZo.Algorithm.Dooku3
             Blackboard.Properties.SetInitializationProgressModuleState(p);
 
             if (_log.Enabled && Blackboard.Properties.GetFilterResponseTotalGain() != null)
-                _log.Write("FilterResponseTotalGain", Blackboard.Properties.GetFilterResponseTotalGain().Decibels);
+                _log.Write("FilterResponseTotalGain", Blackboard.Properties.GetFilterResponseTotalGain().Decibels.ToVector());
         }
 
         [RunAfter("DfsInitialization.AbortInitialization")]
@@ -376,7 +376,7 @@ namespace CyveZo.Algorithm.Dooku3
         public void AbortDfsInit(Channel channel)
         {
             if (!DfsInitProp.InitSetups[Blackboard.Properties.GetDfsType()].IsDfsInit) return;
-            Blackboard.Properties.SetStatusCodeEnum(DfsInitErrorCode.USR_ABORT);
+            Blackboard.Properties.SetStatusCodeEnum(DfsInitErrorCode.DFSInitAborted);
             Blackboard.Commands.InvokeWriteToDevice(channel, "progress_abort_list", (short)0);
         }
 
@@ -482,8 +482,8 @@ namespace CyveZo.Algorithm.Dooku3
             // modeller amplitude below.
             if (scale == 0)
             {
-                Blackboard.Properties.SetStatusCodeEnum(DfsInitErrorCode.DFS_ZERO_NOISE);
-                _log.Write(DfsInitErrorCode.DFS_ZERO_NOISE.ToString(), 0);
+                Blackboard.Properties.SetStatusCodeEnum(DfsInitErrorCode.DFSInitZeroNoise);
+                _log.Write(DfsInitErrorCode.DFSInitZeroNoise.ToString(), 0);
                 return;
             }
 
@@ -567,12 +567,12 @@ namespace CyveZo.Algorithm.Dooku3
 
             var res = PerformModeling(respFront, respRear, respMie, out var fixedFbcFilter, out var fixedFbcFilterMie, out var bulkDelay, out var bulkDelayMie);
             Blackboard.Properties.SetStatusCodeEnum(res);
-            // A disabled modeller is recorded as NONE, yet the branch below still takes the error
+            // A disabled modeller is recorded as DFSInitSuccess, yet the branch below still takes the error
             // path because res itself is unchanged.
-            var tmp = res == DfsInitErrorCode.DISABLE_MODELER ? DfsInitErrorCode.NONE: res;
-            /* if in disable modeler then store NONE */
+            var tmp = res == DfsInitErrorCode.DFSInitModelingDisabled ? DfsInitErrorCode.DFSInitSuccess: res;
+            /* if in disable modeler then store DFSInitSuccess */
             Blackboard.Properties.SetStatusCodeEnum(tmp);
-            if (res != DfsInitErrorCode.NONE)
+            if (res != DfsInitErrorCode.DFSInitSuccess)
             {
                 _log.Write("ErrorCode", Blackboard.Properties.GetStatusCodeEnum().ToString());
                 // On failure the stable gain curves are built directly from the measured
@@ -586,7 +586,7 @@ namespace CyveZo.Algorithm.Dooku3
             // succeeded.
             if (Matlab.any(bulkDelay > Blackboard.Properties.GetMaxAllowableDelay()))
             {
-                res = DfsInitErrorCode.DFS_NOT_SUITED_MIC;
+                res = DfsInitErrorCode.DFSInitDelayTooLarge;
                 _log.Write("ErrorCode", res.ToString());
                 Blackboard.Properties.SetStatusCodeEnum(res);
                 return;
@@ -637,10 +637,10 @@ namespace CyveZo.Algorithm.Dooku3
                 _log.Write("FmmB", fmmCoeff.B);
 
                 Logger.Debug("Keys " + string.Join(", ", dirChainResponses.Keys));
-                Logger.Debug("Med Keys " + string.Join(", ", dirChainResponses[ChainResponseBassBoostLevel.Level1].Keys));
-                Logger.Debug($"Length {dirChainResponses[ChainResponseBassBoostLevel.Level1][ChainResponseInputMode.Front].Length}");
-                _log.Write("FrontPinnaTwoMicsResponse", dirChainResponses[ChainResponseBassBoostLevel.Level1][ChainResponseInputMode.Front]);
-                _log.Write("RearPinnaTwoMicsResponse", dirChainResponses[ChainResponseBassBoostLevel.Level1][ChainResponseInputMode.Rear]);
+                Logger.Debug("Med Keys " + string.Join(", ", dirChainResponses[ChainResponseBassBoostLevel.Med].Keys));
+                Logger.Debug($"Length {dirChainResponses[ChainResponseBassBoostLevel.Med][ChainResponseInputMode.Front].Length}");
+                _log.Write("FrontPinnaTwoMicsResponse", dirChainResponses[ChainResponseBassBoostLevel.Med][ChainResponseInputMode.Front]);
+                _log.Write("RearPinnaTwoMicsResponse", dirChainResponses[ChainResponseBassBoostLevel.Med][ChainResponseInputMode.Rear]);
 
                 var dualResponses = ExtractDualResponses(
                     respFront,
@@ -649,7 +649,7 @@ namespace CyveZo.Algorithm.Dooku3
                     modelRear,
                     ReadFrontFilter(DfsType.Recommended),
                     fmmCoeff,
-                    dirChainResponses[ChainResponseBassBoostLevel.Level1]);
+                    dirChainResponses[ChainResponseBassBoostLevel.Med]);
 
                 msgSettingRear = _dfsModel.EvaluateImpulseResponses(respRear, modelRear, ref sF, ref evaluationOutput);
                 msgSettingDual = _dfsModel.EvaluateImpulseResponses(dualResponses.dual, dualResponses.modelDual, ref sF, ref evaluationOutput);
@@ -688,7 +688,7 @@ namespace CyveZo.Algorithm.Dooku3
 
             // The telecoil mode stores its own calibration record and skips the dual and MIE
             // results.
-            if (dfsType == DfsType.Ch2)
+            if (dfsType == DfsType.TypeTeleCoil)
             {
                 var msg = new TelecoilCalibration
                 {
@@ -771,7 +771,7 @@ namespace CyveZo.Algorithm.Dooku3
         public FilterCoefficients ReadFrontFilter(DfsType dfsType)
         {
             FilterCoefficients fmmCoRaw, fmmCo;
-            if (dfsType == DfsType.Ch2)
+            if (dfsType == DfsType.TypeTeleCoil)
             {
                 fmmCoRaw = Blackboard.Properties.GetTelecoilFmmFilterCoefficients();
                 // Only the first A coefficient is kept; it is placed after an implicit leading 1
@@ -866,7 +866,7 @@ namespace CyveZo.Algorithm.Dooku3
                     rear,
                     ReadFrontFilter(DfsType.Recommended),
                     zoomRearFilterResponses,
-                    dirChainResponses[ChainResponseBassBoostLevel.Level1]);
+                    dirChainResponses[ChainResponseBassBoostLevel.Med]);
 
                 var s = Matlab.freqz(dual.dual, 1, w);
                 var msg = (-20 * Matlab.log10(Matlab.abs(s)));

@@ -10,25 +10,25 @@ namespace CyveZo.Algorithm.Dooku3
         /// </summary>
         public static readonly Dictionary<DfsType, InitSetup> InitSetups = new Dictionary<DfsType, InitSetup>
         {
-            { DfsType.None, new InitSetup { } },
-            { DfsType.DfsF, new InitSetup(){
+            { DfsType.TypeEmpty, new InitSetup { } },
+            { DfsType.TypeOmni, new InitSetup(){
                 IsDfsInit = true,
                 Channel1 = true,
                 FrontChannel = 1} },
-            { DfsType.DfsFR, new InitSetup(){
+            { DfsType.TypeOmniAndDual, new InitSetup(){
                 IsDfsInit = true,
                 Channel1 = true,
                 Channel2 = true,
                 FrontChannel = 1, 
                 RearChannel = 2,
                 AutoLevelChannel = 2} },
-            { DfsType.DfsFM, new InitSetup(){
+            { DfsType.TypeOmniAndTriple, new InitSetup(){
                 IsDfsInit = true,
                 Channel1 = true,
                 Channel3 = true,
                 FrontChannel = 1, 
                 MieChannel = 3} },
-            { DfsType.DfsFRM, new InitSetup {
+            { DfsType.TypeOmniAndDualAndTriple, new InitSetup {
                 IsDfsInit = true,
                 Channel1 = true,
                 Channel2 = true,
@@ -37,24 +37,24 @@ namespace CyveZo.Algorithm.Dooku3
                 RearChannel = 2,
                 MieChannel = 3,
                 AutoLevelChannel = 2} },
-           { DfsType.DfsTC,new InitSetup(){
+           { DfsType.TypeTeleCoil,new InitSetup(){
                IsDfsInit = true,
                Telecoil = true,
                Channel3 = true,
                FrontChannel = 3
             } },
-            { DfsType.DfsAOCCF, new InitSetup(){
+            { DfsType.TypeAocc, new InitSetup(){
                 IsAoccInit = true,
                 Aocc = true,
                 MieChannel = 3} },
-            { DfsType.DfsAOCCFRM, new InitSetup(){
+            { DfsType.TypeOmniAndAocc, new InitSetup(){
                 IsAoccInit = true,
                 IsDfsInit = true,
                 Channel1 = true,
                 FrontChannel = 1,
                 MieChannel = 3,
                 Aocc = true } },
-            { DfsType.DfsAOCReceiver, new InitSetup(){
+            { DfsType.TypeDualAndAocc, new InitSetup(){
                 IsAoccInit = true,
                 IsDfsInit = true,
                 Channel1 = true,

@@ -312,16 +312,16 @@ namespace CyveZo.Algorithm.Dooku3
         public static double GetBoostMax(this ReadOnlyDictionary<string, BlackboardProperty> blackboardProperties) { return blackboardProperties.GetValue<double>("BoostMax"); }
         public static double GetBoostNorm(this ReadOnlyDictionary<string, BlackboardProperty> blackboardProperties) { return blackboardProperties.GetValue<double>("BoostNorm"); }
         /// <summary>
-        /// Only DfsType.TeleCoil selects the "...TeleCoil" key; every other DfsType reads the plain
+        /// Only DfsType.TypeTeleCoil selects the "...TeleCoil" key; every other DfsType reads the plain
         /// key. Single requires exactly one entry whose Bandwidth equals the current audio
         /// bandwidth, and throws InvalidOperationException when there are none or several. For
         /// example, with entries for two bandwidths, only the one matching GetAudioBandwidth is
         /// returned. GetAudioBandwidth is called inside the predicate, so it runs once per entry
         /// scanned.
         /// </summary>
-        public static double GetLowFreqCosineWindowFreqMin(this ReadOnlyDictionary<string, BlackboardProperty> blackboardProperties, DfsType dfsType) { return blackboardProperties.GetValue<BandwidthSettings[]>(dfsType == DfsType.TeleCoil ? "LFCosineWindowFMinTeleCoil" : "LFCosineWindowFMin").Single(s => s.Bandwidth.Equals(blackboardProperties.GetAudioBandwidth())).Settings; }
-        public static double GetLowFreqCosineWindowFreqMax(this ReadOnlyDictionary<string, BlackboardProperty> blackboardProperties, DfsType dfsType) { return blackboardProperties.GetValue<BandwidthSettings[]>(dfsType == DfsType.TeleCoil ? "LFCosineWindowFMaxTeleCoil" : "LFCosineWindowFMax").Single(s => s.Bandwidth.Equals(blackboardProperties.GetAudioBandwidth())).Settings; }
-        public static double GetHighFreqCosineWindowFreqMin(this ReadOnlyDictionary<string, BlackboardProperty> blackboardProperties, DfsType dfsType) { return blackboardProperties.GetValue<BandwidthSettings[]>(dfsType == DfsType.TeleCoil ? "HFCosineWindowFMinTeleCoil" : "HFCosineWindowFMin").Single(s => s.Bandwidth.Equals(blackboardProperties.GetAudioBandwidth())).Settings; }
-        public static double GetHighFreqCosineWindowFreqMax(this ReadOnlyDictionary<string, BlackboardProperty> blackboardProperties, DfsType dfsType) { return blackboardProperties.GetValue<BandwidthSettings[]>(dfsType == DfsType.TeleCoil ? "HFCosineWindowFMaxTeleCoil" : "HFCosineWindowFMax").Single(s => s.Bandwidth.Equals(blackboardProperties.GetAudioBandwidth())).Settings; }
+        public static double GetLowFreqCosineWindowFreqMin(this ReadOnlyDictionary<string, BlackboardProperty> blackboardProperties, DfsType dfsType) { return blackboardProperties.GetValue<BandwidthSettings[]>(dfsType == DfsType.TypeTeleCoil ? "LFCosineWindowFMinTeleCoil" : "LFCosineWindowFMin").Single(s => s.Bandwidth.Equals(blackboardProperties.GetAudioBandwidth())).Settings; }
+        public static double GetLowFreqCosineWindowFreqMax(this ReadOnlyDictionary<string, BlackboardProperty> blackboardProperties, DfsType dfsType) { return blackboardProperties.GetValue<BandwidthSettings[]>(dfsType == DfsType.TypeTeleCoil ? "LFCosineWindowFMaxTeleCoil" : "LFCosineWindowFMax").Single(s => s.Bandwidth.Equals(blackboardProperties.GetAudioBandwidth())).Settings; }
+        public static double GetHighFreqCosineWindowFreqMin(this ReadOnlyDictionary<string, BlackboardProperty> blackboardProperties, DfsType dfsType) { return blackboardProperties.GetValue<BandwidthSettings[]>(dfsType == DfsType.TypeTeleCoil ? "HFCosineWindowFMinTeleCoil" : "HFCosineWindowFMin").Single(s => s.Bandwidth.Equals(blackboardProperties.GetAudioBandwidth())).Settings; }
+        public static double GetHighFreqCosineWindowFreqMax(this ReadOnlyDictionary<string, BlackboardProperty> blackboardProperties, DfsType dfsType) { return blackboardProperties.GetValue<BandwidthSettings[]>(dfsType == DfsType.TypeTeleCoil ? "HFCosineWindowFMaxTeleCoil" : "HFCosineWindowFMax").Single(s => s.Bandwidth.Equals(blackboardProperties.GetAudioBandwidth())).Settings; }
     }
 }

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using MathNet.Numerics.LinearAlgebra;
 using CyveZo.Algorithm.Core;
+using CyveZo.Algorithm.Core.LinearAlgebra;
 using CyveZo.Ratatosk;
 using CyveZo.Ratatosk.Numeric;
 using CyveZo.Ratatosk.Product;
@@ -142,7 +143,7 @@ namespace CyveZo.Algorithm.Dooku3
             // Clearing the module state and the error code first keeps stale values from a
             // previous run out of the progress weighting and out of the finish check.
             Blackboard.Properties.SetInitializationProgressModuleState(null);
-            Blackboard.Properties.SetStatusCodeEnum(DfsInitErrorCode.Unknown);
+            Blackboard.Properties.SetStatusCodeEnum(DfsInitErrorCode.DFSInitNotInitialized);
             // The log must be open before the header is written. An open failure is recorded as a
             // status code instead of being thrown.
             OpenDfsLog();
@@ -215,14 +216,14 @@ namespace CyveZo.Algorithm.Dooku3
                 Blackboard.Properties.SetProgressState(ProgressState.Finish);
                 // Results are read only if no error code was recorded during the run, for example
                 // by a failed log open in OpenDfsLog.
-                if (Blackboard.Properties.GetStatusCodeEnum() == DfsInitErrorCode.Unknown)
+                if (Blackboard.Properties.GetStatusCodeEnum() == DfsInitErrorCode.DFSInitNotInitialized)
                 {
                     Blackboard.Commands.ReadAccumulatedResponse(channel);
                     // Saving needs an instrument. When hi is null the responses are still read and
                     // logged, but nothing is written.
-                    if (Blackboard.Properties.GetStatusCodeEnum() == DfsInitErrorCode.Ok && (object)hi != null)
+                    if (Blackboard.Properties.GetStatusCodeEnum() == DfsInitErrorCode.DFSInitSuccess && (object)hi != null)
                     {
-                        if (Blackboard.Properties.GetDfsType() == DfsType.TeleLoop)
+                        if (Blackboard.Properties.GetDfsType() == DfsType.TypeTeleCoil)
                         {
                             Blackboard.Commands.WriteTeleCoilData();
                             Blackboard.Commands.SaveTeleCoilData(channel, hi);

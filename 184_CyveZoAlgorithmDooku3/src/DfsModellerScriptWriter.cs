@@ -185,5 +185,12 @@ namespace CyveZo.Algorithm.Dooku3
 
             base.Write(variable, v);
         }
+    
+        /// <summary>The Dooku3 coefficients, written as the two fields variable.B and variable.A.</summary>
+        public void Write(string variable, FilterCoefficients v)
+        {
+            Write(variable + ".B", v.B);
+            Write(variable + ".A", v.A);
+        }
     }
 }

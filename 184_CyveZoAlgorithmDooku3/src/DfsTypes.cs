@@ -48,6 +48,10 @@ namespace CyveZo.Algorithm.Dooku3
         /// needs an unused number.
         /// </summary>
         DFSInitModelingDisabled = 11,
+        /// <summary>
+        /// The device measured no noise (its init scale is zero), so no response can be modelled.
+        /// </summary>
+        DFSInitZeroNoise = 12,
     }
 
     /// <summary>

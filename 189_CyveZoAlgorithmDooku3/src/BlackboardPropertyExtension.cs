@@ -2458,7 +2458,7 @@ namespace CyveZo.Algorithm.Dooku3
 		/// uses the value's ToString, so arrays and curves show their type name rather than their
 		/// contents.
 		/// </summary>
-		public static string SetValue<T>( IDictionary<string, BlackboardProperty> blackboardProperties, string prop, T value )
+		public static string SetValue<T>( this IDictionary<string, BlackboardProperty> blackboardProperties, string prop, T value )
 		{
 			blackboardProperties[prop].Value = value;
 			return $"{prop} = {value}";
@@ -2478,7 +2478,7 @@ namespace CyveZo.Algorithm.Dooku3
 		/// reading a stored int as short throws InvalidCastException, even when the number would
 		/// fit.
 		/// </summary>
-		public static T GetValue<T>( IDictionary<string, BlackboardProperty> blackboardProperties, string prop )
+		public static T GetValue<T>( this IDictionary<string, BlackboardProperty> blackboardProperties, string prop )
 		{
 			return (T)GetValue( blackboardProperties, prop ).Value;
 		}

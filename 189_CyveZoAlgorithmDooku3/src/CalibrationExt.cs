@@ -1,3 +1,4 @@
+using CyveZo.Ratatosk;
 using CyveZo.Ratatosk.Product;
 
 namespace CyveZo.Algorithm.Dooku3
@@ -13,6 +14,24 @@ namespace CyveZo.Algorithm.Dooku3
         public static bool IsValid(this Calibration calibration)
         {
             return calibration != null && !calibration.IsEmpty && calibration.ActiveSet != null && calibration.ActiveSet.Count > 0;
+        }
+
+        /// <summary>
+        /// Reads the "Calibrations" blackboard entry.
+        /// </summary>
+        public static Calibration GetCalibration(this ReadOnlyDictionary<string, BlackboardProperty> blackboardProperties)
+        {
+            return BlackboardPropertyExtension.GetValue<Calibration>(blackboardProperties, "Calibrations");
+        }
+
+        public static int DbSplCalibration(this Calibration calibration)
+        {
+            return (int)calibration.ActiveSet["Afxdfs.DBSPLCalibration"].Value;
+        }
+
+        public static int[] MaxAllowableCalibration(this Calibration calibration)
+        {
+            return (int[])calibration.ActiveSet["Afxdfs.MaxAllowableCalibration"].Value;
         }
 
         public static int[] SystemCalibration(this Calibration calibration)

@@ -16,6 +16,22 @@ namespace CyveZo.Algorithm.Dooku3
         TypeOmniAndAocc = 7,
         TypeDualAndAocc = 8,
         OneStaticBeam = 9,
-        BdAndFdModel = 10
+        BdAndFdModel = 10,
+        /// <summary>
+        /// The front filter of the microphone modes, asked for where no telecoil filter is meant.
+        /// </summary>
+        Recommended = 11,
+
+        // The mode numbers the calibration record stores, in the firmware's order: the same
+        // values as the types above.
+        BCT_MODE1 = TypeEmpty,
+        BCT_MODE2 = TypeOmni,
+        BCT_MODE3 = TypeOmniAndDual,
+        BCT_MODE4 = TypeOmniAndTriple,
+        BCT_MODE5 = TypeOmniAndDualAndTriple,
+        BCT_MODE_M1 = TypeTeleCoil,
+        BCT_MODE_M2 = TypeAocc,
+        BCT_MODE_M5 = TypeOmniAndAocc,
+        BCT_MODE_M6 = TypeDualAndAocc
     }
 }

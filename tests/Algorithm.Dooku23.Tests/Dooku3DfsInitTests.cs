@@ -1,0 +1,39 @@
+using System.Collections.Generic;
+using System.Linq;
+using CyveZo.Algorithm.Dooku3;
+using CyveZo.Ratatosk.Numeric;
+using Xunit;
+
+namespace Algorithm.Dooku23.Tests
+{
+    public class Dooku3DfsInitTests
+    {
+        [Fact]
+        public void MeasuredCalibrationRoundTripsThroughTheDeviceRecord()
+        {
+            var msg = new Curve(new SortedList<double, double> { { 0, 20 }, { 10000, 30 } });
+            var calibration = new DfsCalibration { Mode = DfsType.TypeOmniAndDual, SampleRate = 20833, Bandwidth = 8000, MaximumStableGainOmni = msg };
+
+            var record = calibration.Serialization();
+            var read = new DfsCalibration().DeSerialization(record);
+
+            Assert.Equal(DfsCalibration.Size, record.Length);
+            Assert.Equal(DfsType.TypeOmniAndDual, read.Mode);
+            Assert.Equal(8000, read.Bandwidth);
+            // The packed gain keeps the curve to within its quantisation step.
+            Assert.InRange(read.MaximumStableGainOmni.Decibels.First(), 20, 21.5);
+            Assert.InRange(read.MaximumStableGainOmni.Decibels.Last(), 28.5, 30);
+        }
+
+        [Fact]
+        public void ModesTheRecordCannotHoldAreStoredAsTheirBaseMode()
+        {
+            // An empty record (mode 0) reads back, as DfsInit's stable-gain limiting needs.
+            var empty = new DfsCalibration().DeSerialization(new DfsCalibration().Serialization());
+            Assert.Equal(DfsType.TypeEmpty, empty.Mode);
+
+            Assert.Equal(DfsType.BCT_MODE2, new DfsCalibration { Mode = DfsType.BCT_MODE_M1 }.Mode);
+            Assert.Equal(DfsType.BCT_MODE1, new DfsCalibration { Mode = DfsType.BCT_MODE_M6 }.Mode);
+        }
+    }
+}
