@@ -20,12 +20,12 @@ namespace CyveZo.Algorithm.Dooku3
 		/// </summary>
 		private static readonly Dictionary<BassVersionType, AfgcBassSystem> BassSystemsToStandardFeature = new Dictionary<BassVersionType, AfgcBassSystem>
 		{
-			{BassVersionType.BassZeta, AfgcBassSystem.BassZeta},
-			{BassVersionType.BassEpsilon, AfgcBassSystem.BassEpsilon},
-			{BassVersionType.BassBeta, AfgcBassSystem.None},
-			{BassVersionType.BassAlpha, AfgcBassSystem.None},
-			{BassVersionType.Standard, AfgcBassSystem.None},
-			{BassVersionType.BassEta, AfgcBassSystem.BassZeta}
+			{BassVersionType.Zeta, AfgcBassSystem.BassZeta},
+			{BassVersionType.Epsilon, AfgcBassSystem.BassEpsilon},
+			{BassVersionType.Beta, AfgcBassSystem.None},
+			{BassVersionType.Delta, AfgcBassSystem.None},
+			{BassVersionType.None, AfgcBassSystem.None},
+			{BassVersionType.Eta, AfgcBassSystem.BassZeta}
 		};
 		/// <summary>
 		/// Steering is on only when the input mode allows it and the afxdfs initialization is not
@@ -68,7 +68,7 @@ namespace CyveZo.Algorithm.Dooku3
 		{
 			// MIE layout only for coil DFS together with a MIP input mode; every other combination
 			// falls back to BTE.
-			if (dfsInitData.Mode == DfsType.CoilDfs && DfsEnableMode.CheckInputMode(inputMode) == DfsInputType.MIP)
+			if (dfsInitData.Mode == DfsType.CoilDfs && DfsEnableMode.CheckInputMode(inputMode) == DfsInputType.Triple)
 			{
 				afgcSteeringConfiguration = "MIE";
 			}

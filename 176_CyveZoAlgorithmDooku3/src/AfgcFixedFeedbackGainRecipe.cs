@@ -1,10 +1,13 @@
 using System.Collections.Generic;
+using CyveZo.Algorithm.Core.Filter;
 using CyveZo.Ratatosk.Product;
 using MathNet.Numerics.LinearAlgebra;
 using System.Linq;
 using System;
 using System.Threading.Tasks;
 using MathNet.Numerics;
+
+using VectorSerializer = CyveZo.Algorithm.Dooku2.VectorSerializer;
 
 namespace CyveZo.Algorithm.Dooku3
 {
@@ -52,7 +55,7 @@ namespace CyveZo.Algorithm.Dooku3
 
             // With DFS off, loop gains, direction gain scales and the BTE table keep their zero
             // defaults, but beta minimums and the MIE table still come from the calibration.
-            if (dfsInitData.Mode != DfsType.None)
+            if (dfsInitData.Mode != DfsType.TypeEmpty)
             {
                 // vectors for active dfs static filter response
                 var fvec = Matlab.linspace(0, Math.PI, (int)Math.Pow(2, 8));

@@ -69,7 +69,7 @@ namespace CyveZo.Algorithm.Dooku3
             // Stored on the blackboard so later modeler steps read this precomputed matrix instead
             // of recomputing it.
             Blackboard.Properties.SetWarpConversionMatrixCalculation(warpConversionMatrixCalculation);
-            ((Ratatosk.Product.MatlabScriptWriter)DfsModellerScriptWriter.GetInstance).Write("WarpFactor", warpFactor);
+            ((CyveZo.Algorithm.Core.LinearAlgebra.MatlabScriptWriter)DfsModellerScriptWriter.GetInstance).Write("WarpFactor", warpFactor);
         }
     }
 }

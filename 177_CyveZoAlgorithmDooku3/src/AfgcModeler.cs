@@ -140,7 +140,7 @@ namespace CyveZo.Algorithm.Dooku3
                 RawFront = Matlab.valcat(Vector.Zeros(processDelay), RawFront);
             }
 
-            if (DfsType == DfsType.Binaural || DfsType == DfsType.ThreeMics)
+            if (DfsType == DfsType.TypeOmniAndDual || DfsType == DfsType.TypeOmniAndDualAndTriple)
             {
                 // Rear and Mie paths get the same shift as the front, so the chains stay
                 // time-aligned.
@@ -149,7 +149,7 @@ namespace CyveZo.Algorithm.Dooku3
                     RawRear = Matlab.circshift(RawRear, -processDelay);
                     RawRear = Matlab.valcat(Vector.Zeros(processDelay), RawRear);
                     
-                    if (DfsType == DfsType.ThreeMics)
+                    if (DfsType == DfsType.TypeOmniAndDualAndTriple)
                     {
                         RawMie = Matlab.circshift(RawMie, -processDelay);
                         RawMie = Matlab.valcat(Vector.Zeros(processDelay), RawMie);    
@@ -168,7 +168,7 @@ namespace CyveZo.Algorithm.Dooku3
             // is added to it.
             BulkDelays = processDelay + BulkDelays - 1;
             
-            if (DfsType == DfsType.ThreeMics)
+            if (DfsType == DfsType.TypeOmniAndDualAndTriple)
                 BulkDelayMie = processDelay + BulkDelayMie - 1;
         }
     
@@ -207,7 +207,7 @@ namespace CyveZo.Algorithm.Dooku3
 
             // Evaluate model error for the rear chain
             Vector rawRearTooBigInputGain = null;
-            if (DfsType == DfsType.Binaural || DfsType == DfsType.ThreeMics)
+            if (DfsType == DfsType.TypeOmniAndDual || DfsType == DfsType.TypeOmniAndDualAndTriple)
             {
                 // This checks Length > 0, but BulkDelays[1] is read below, so two entries are
                 // assumed in binaural and three-mic mode.
@@ -233,7 +233,7 @@ namespace CyveZo.Algorithm.Dooku3
                                      Matlab.sum(RawFront ^ 2) / Matlab.sum((RawFront - rawFrontTooBigInputGain) ^ 2));
             var betaMaxForModelErrors = Math.Min(LBHeadroom, headroomRawFrt);
             BetaMinBte = - betaMaxForModelErrors;
-            if (dfsType == DfsType.ThreeMics)
+            if (dfsType == DfsType.TypeOmniAndDualAndTriple)
             {
                 var filterBScaMie = FixedFeedbackCorrectionFilter.OutScale *
                                      FixedFeedbackCorrectionFilter.BScaleMie
@@ -254,7 +254,7 @@ namespace CyveZo.Algorithm.Dooku3
             var nModes = _directionalChainResponseDictionary.Count;
             var hasDnnExtensionLicense = blackboard.Properties.GetDeepNeuralNetworkAvailable();
 
-            if (DfsType == DfsType.Monaural)
+            if (DfsType == DfsType.TypeOmni)
             {
                 // Monaural devices get all-zero tables with a zero scale. The BTE table has 10
                 // rows when the two extra DNN modes exist, otherwise 8, with 17 columns.
@@ -270,7 +270,7 @@ namespace CyveZo.Algorithm.Dooku3
             // Without three mics the Mie table stays all zero with a scale of 0.
             var dirGainMieScaleForModes = 0.0;
             var dirGainMieModes = Matrix.Zeros(nModes, NumberOfCompressorBands);
-            if (DfsType == DfsType.ThreeMics)
+            if (DfsType == DfsType.TypeOmniAndDualAndTriple)
             {
                 (dirGainMieModes, dirGainMieScaleForModes) = CalculateDirectionalGains(blackboard, nModes,
                     rawFrontTooBigInputGain, rawMieTooBigInputGain,
@@ -395,10 +395,10 @@ namespace CyveZo.Algorithm.Dooku3
                     // low. There is one row for each NumberOfBassBoostLevels.
                     var chainResponseBassBoostMapping = new Dictionary<int, ChainResponseBassBoostLevel>
                     {
-                        {0, ChainResponseBassBoostLevel.BassBoostVeryHigh},
-                        {1, ChainResponseBassBoostLevel.BassBoostHigh},
-                        {2, ChainResponseBassBoostLevel.BassBoostMedium},
-                        {3, ChainResponseBassBoostLevel.BassBoostLow}
+                        {0, ChainResponseBassBoostLevel.High},
+                        {1, ChainResponseBassBoostLevel.Med},
+                        {2, ChainResponseBassBoostLevel.Mild},
+                        {3, ChainResponseBassBoostLevel.Low}
                     };
                     var chainResponses = directionalChainResponsesModesDictionary[
                         chainResponseBassBoostMapping[iResponseMode]];

@@ -140,7 +140,7 @@ namespace CyveZo.Algorithm.Dooku3
                 configurationName = "TeleCoilDfsFeatureData";
             }
 
-            var pair = FeatureDataBuilder.CreateFeatureDataForProgramType(hi, ProgramType.Internal, dfsFunc)
+            var pair = FeatureDataBuilder.CreateFeatureDataForProgramType(hi, ProgramType.SoundProcessing, dfsFunc)
                 .CreateTableAndDataSpecial(hi.StorageLayout, configurationName);
             return pair.Second;
         }

@@ -1,5 +1,6 @@
 using System;
 using MathNet.Numerics.LinearAlgebra;
+using CyveZo.Algorithm.Core.LinearAlgebra;
 using CyveZo.Ratatosk;
 using CyveZo.Ratatosk.NvramLayout;
 using CyveZo.Ratatosk.Product;
@@ -72,13 +73,13 @@ namespace CyveZo.Algorithm.Dooku3
             dfsCalibration.ScaleB = fixedFeedbackCorrectionFilter.BScale;
             dfsCalibration.ScaleOut = fixedFeedbackCorrectionFilter.OutScale;
 
-            // Dual and Both read the rear-microphone data; Both additionally reads the Mie data.
+            // The dual types read the rear-microphone data; the one with Mie additionally reads the Mie data.
             // Any other type gets zeroed directional gains.
             switch (type)
             {
-                case DfsType.Dual:
-                case DfsType.Both:
-                    if (type == DfsType.Both)
+                case DfsType.TypeOmniAndDual:
+                case DfsType.TypeOmniAndDualAndTriple:
+                    if (type == DfsType.TypeOmniAndDualAndTriple)
                     {
                         var msgDfsOffMie = matlabScriptReader.ReadArray("DFSInit.mie.msg_dfs_off");
                         dfsCalibration.MaximumStableGainMie = CurveHelper.CreateCurve(linspace, msgDfsOffMie);

@@ -2496,7 +2496,7 @@ namespace CyveZo.Algorithm.Dooku3
 		/// This returns the property's default, not its current value. The same exact-type cast
 		/// rule applies.
 		/// </summary>
-		public static T GetDefaultValue<T>( IDictionary<string, BlackboardProperty> blackboardProperties, string prop )
+		public static T GetDefaultValue<T>( this IDictionary<string, BlackboardProperty> blackboardProperties, string prop )
 		{
 			return (T)blackboardProperties[prop].DefaultValue;
 		}

@@ -21,6 +21,10 @@ namespace CyveZo.Algorithm.Dooku3
         /// The front filter of the microphone modes, asked for where no telecoil filter is meant.
         /// </summary>
         Recommended = 11,
+        /// <summary>
+        /// The coil DFS, whose calibration the AFGC's MIE loop gain and MIE steering are for.
+        /// </summary>
+        CoilDfs = 12,
 
         // The mode numbers the calibration record stores, in the firmware's order: the same
         // values as the types above.

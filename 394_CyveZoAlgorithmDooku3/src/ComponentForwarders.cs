@@ -3,6 +3,9 @@
 // components are built in several parts, so this assembly forwards each to the part that builds it.
 using System.Runtime.CompilerServices;
 
+[assembly: TypeForwardedTo(typeof(CyveZo.Algorithm.Dooku3.Afgc))]
+[assembly: TypeForwardedTo(typeof(CyveZo.Algorithm.Dooku3.AfgcFixedFeedbackGainRecipe))]
+[assembly: TypeForwardedTo(typeof(CyveZo.Algorithm.Dooku3.AfgcInitialization))]
 [assembly: TypeForwardedTo(typeof(CyveZo.Algorithm.Dooku3.AutoSteering))]
 [assembly: TypeForwardedTo(typeof(CyveZo.Algorithm.Dooku3.BleDirectReadHandler))]
 [assembly: TypeForwardedTo(typeof(CyveZo.Algorithm.Dooku3.BleDirectWriteHandler))]
@@ -12,12 +15,14 @@ using System.Runtime.CompilerServices;
 [assembly: TypeForwardedTo(typeof(CyveZo.Algorithm.Dooku3.DeepNeuralNetworkNoiseReduction))]
 [assembly: TypeForwardedTo(typeof(CyveZo.Algorithm.Dooku3.DeepNeuralNetworkNoiseReduction1))]
 [assembly: TypeForwardedTo(typeof(CyveZo.Algorithm.Dooku3.DfsInit))]
+[assembly: TypeForwardedTo(typeof(CyveZo.Algorithm.Dooku3.DfsInitData))]
 [assembly: TypeForwardedTo(typeof(CyveZo.Algorithm.Dooku3.DfsInitRecipe))]
 [assembly: TypeForwardedTo(typeof(CyveZo.Algorithm.Dooku3.DfsInitialization))]
 [assembly: TypeForwardedTo(typeof(CyveZo.Algorithm.Dooku3.GainModel))]
 [assembly: TypeForwardedTo(typeof(CyveZo.Algorithm.Dooku3.HighFrequencyShifter))]
 [assembly: TypeForwardedTo(typeof(CyveZo.Algorithm.Dooku3.InputMode))]
 [assembly: TypeForwardedTo(typeof(CyveZo.Algorithm.Dooku3.InputMode2))]
+[assembly: TypeForwardedTo(typeof(CyveZo.Algorithm.Dooku3.InternalDfsInitialization))]
 [assembly: TypeForwardedTo(typeof(CyveZo.Algorithm.Dooku3.MelodyPlayer))]
 [assembly: TypeForwardedTo(typeof(CyveZo.Algorithm.Dooku3.ModellerSettings))]
 [assembly: TypeForwardedTo(typeof(CyveZo.Algorithm.Dooku3.MpoLevelOffset))]

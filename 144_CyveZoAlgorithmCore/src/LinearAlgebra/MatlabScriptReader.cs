@@ -124,6 +124,21 @@ namespace CyveZo.Algorithm.Core.LinearAlgebra
         }
 
         /// <summary>
+        /// A matrix as the writer writes it, "name=[1 2;3 4];": its rows run to the closing
+        /// bracket. A missing variable gives an empty matrix.
+        /// </summary>
+        public Matrix ReadMatrix(string variable)
+        {
+            var line = FindVariable(variable);
+            if (line == null)
+            {
+                return new Matrix();
+            }
+            var startIndex = line.IndexOf('=') + 1;
+            return Matrix.ParseMatlabString(line.Substring(startIndex, line.LastIndexOf(']') + 1 - startIndex));
+        }
+
+        /// <summary>
         /// A missing variable gives an empty vector rather than an exception.
         /// </summary>
         public Vector ReadArray(string variable)
