@@ -69,7 +69,7 @@ namespace CyveZo.Algorithm.Dooku3
             };
 
             // A C scale of 1.5 or more selects a right shift by two. Anything lower uses no shift.
-            var cscale = new ModeRegister { Bit24 = true, Round = RoundMode.Nearest, Shift = dfsInitData.ScaleC < 1.5 ? ShiftMode.Zero : ShiftMode.RightShift2 };
+            var cscale = new Dooku2.ModeRegister { Bit24 = true, Round = Dooku2.RoundMode.Normal, Shift = dfsInitData.ScaleC < 1.5 ? Dooku2.ShiftMode.NoShift : Dooku2.ShiftMode.ShiftRightTwice };
 
             return new List<FirmwareVariable>{
                     new FirmwareVariable(@"afxdfs_fbdelay", dfsInitData.BulkDelays.ToInt16()),

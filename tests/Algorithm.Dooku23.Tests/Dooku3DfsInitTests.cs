@@ -35,5 +35,22 @@ namespace Algorithm.Dooku23.Tests
             Assert.Equal(DfsType.BCT_MODE2, new DfsCalibration { Mode = DfsType.BCT_MODE_M1 }.Mode);
             Assert.Equal(DfsType.BCT_MODE1, new DfsCalibration { Mode = DfsType.BCT_MODE_M6 }.Mode);
         }
+
+        [Fact]
+        public void MeasuredFilterBecomesTheFirmwareCoefficients()
+        {
+            var calibration = new DfsCalibration { ScaleA = 1, ScaleB = 1, ScaleAMie = 1, ScaleBMie = 1, ScaleOut = 1, ScaleC = 2 };
+            calibration.CoefficientsA[0] = 0.5;
+            calibration.CoefficientsA[1] = 0.25;
+
+            var variables = AfxdfsCoefficientsRecipe.AfxdfsCoefficientsEncoder("Enable", calibration, 2, 2, 2).ToDictionary(v => v.Name, v => v.Value);
+            calibration.ScaleC = 1;
+            var oneShift = AfxdfsCoefficientsRecipe.AfxdfsCoefficientsEncoder("Enable", calibration, 2, 2, 2).Single(v => v.Name == "afxdfs_cscale").Value;
+
+            // The poles are sent reversed and negated.
+            Assert.Equal(new[] { (-0.25).ToFix24(), (-0.5).ToFix24() }, ((int[])variables["afxdfs_iircoeff"]).Take(2));
+            Assert.NotEqual(oneShift, variables["afxdfs_cscale"]);
+            Assert.Null(AfxdfsCoefficientsRecipe.AfxdfsCoefficientsEncoder("Disable", calibration, 2, 2, 2));
+        }
     }
 }
