@@ -1,8 +1,10 @@
 using System;
 using MathNet.Numerics.LinearAlgebra;
-using CyveZo.Algorithm.Dooku3.DfsInitialization;
+using static CyveZo.Algorithm.Dooku3.DfsInitialization;
 using MathNet.Numerics;
 using CyveZo.Ratatosk.Product;
+
+using VectorSerializer = CyveZo.Algorithm.Dooku2.VectorSerializer;
 
 namespace CyveZo.Algorithm.Dooku3
 {
@@ -67,7 +69,7 @@ namespace CyveZo.Algorithm.Dooku3
             // Stored on the blackboard so later modeler steps read this precomputed matrix instead
             // of recomputing it.
             Blackboard.Properties.SetWarpConversionMatrixCalculation(warpConversionMatrixCalculation);
-            ((Ratatosk.Product.MatlabScriptWriter)DfsModellerScriptWriter.GetInstance).Write("WarpFactor", warpFactor);
+            ((CyveZo.Algorithm.Core.LinearAlgebra.MatlabScriptWriter)DfsModellerScriptWriter.GetInstance).Write("WarpFactor", warpFactor);
         }
     }
 }
