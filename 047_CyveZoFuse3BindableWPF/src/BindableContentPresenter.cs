@@ -1,7 +1,6 @@
 namespace CyveZo.Fuse3.Bindable.WPF
 {
   using Interfaces;
-  using Extensions;
   using System;
   using System.Windows;
   using System.Windows.Controls;

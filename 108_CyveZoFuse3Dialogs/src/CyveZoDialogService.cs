@@ -72,7 +72,7 @@ namespace CyveZo.Fuse3.Dialogs
                     // Original Dialog Service can't track dialogs opened for the same pop-up/window
                     // manually track them, add dialog, then pass on to be shown
                     dialogsOpened.Add(name);
-                    _EventAggregator?.GetEvent<DialogOpenedEvent>()?.Publish(new DialogEventArgs(DialogType.Show, dialogsOpened));
+                    _EventAggregator?.GetEvent<DialogOpenedEvent>()?.Publish(new DialogEventArgs(DialogType.Modeless, dialogsOpened));
 
                     DialogAnalyticsItem analyticsItem = new DialogAnalyticsItem { Id = automationId, IsOpened = true };
                     LogAnalytics(analyticsItem);
@@ -93,7 +93,7 @@ namespace CyveZo.Fuse3.Dialogs
                             GetDialogsOpenedAsync().Await(dialogsOpened =>
                             {
                                 _EventAggregator?.GetEvent<DialogClosedEvent>()
-                                    ?.Publish(new DialogEventArgs(DialogType.Show, dialogsOpened));
+                                    ?.Publish(new DialogEventArgs(DialogType.Modeless, dialogsOpened));
                             });
                         },
                         windowName,
@@ -130,13 +130,13 @@ namespace CyveZo.Fuse3.Dialogs
                     return;
                 }
 
-                // Same opened-list handling as ShowAsync, but tagged DialogType.ShowDialog.
+                // Same opened-list handling as ShowAsync, but tagged DialogType.Modal.
                 GetDialogsOpenedAsync().Await(dialogsOpened =>
                 {
                     // Original Dialog Service can't track dialogs opened for the same pop-up/window
                     // manually track them, add dialog, then pass on to be shown
                     dialogsOpened.Add(name);
-                    _EventAggregator?.GetEvent<DialogOpenedEvent>()?.Publish(new DialogEventArgs(DialogType.ShowDialog, dialogsOpened));
+                    _EventAggregator?.GetEvent<DialogOpenedEvent>()?.Publish(new DialogEventArgs(DialogType.Modal, dialogsOpened));
 
                     DialogAnalyticsItem analyticsItem = new DialogAnalyticsItem { Id = automationId, IsOpened = true };
                     LogAnalytics(analyticsItem);
@@ -151,7 +151,7 @@ namespace CyveZo.Fuse3.Dialogs
                         GetDialogsOpenedAsync()
                             .Await(dialogsOpened =>
                             {
-                                _EventAggregator?.GetEvent<DialogClosedEvent>()?.Publish(new DialogEventArgs(DialogType.ShowDialog, dialogsOpened));
+                                _EventAggregator?.GetEvent<DialogClosedEvent>()?.Publish(new DialogEventArgs(DialogType.Modal, dialogsOpened));
                             });
                     });
                 });

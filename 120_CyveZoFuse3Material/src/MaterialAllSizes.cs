@@ -19,5 +19,6 @@ namespace CyveZo.Fuse3.Material
         XLarge,
         XXLarge,
         XXXLarge,
+        SC,
     }
 }

@@ -54,6 +54,10 @@ namespace CyveZo.Fuse3.Presentation.Interfaces
         /// <summary>
         /// Default size of Label meant for static images
         /// </summary>
-        LabelStatic
+        LabelStatic,
+        Smallest,
+        Small,
+        Medium,
+        H5
     }
 }

@@ -21,6 +21,7 @@ namespace CyveZo.Fuse3.Presentation.Interfaces
         /// Tertiary
         /// </summary>
         Tertiary,
+        Normal,
 
     }
 }

@@ -52,6 +52,12 @@ namespace CyveZo.Fuse3.Presentation.Interfaces
         /// <summary>
         /// Brush set to null
         /// </summary>
-        Null
+        Null,
+        Transparent,
+        Colorless,
+        ForestPrimary,
+        ColorBrush,
+        ChartPink,
+        ChartPurple
     }
 }

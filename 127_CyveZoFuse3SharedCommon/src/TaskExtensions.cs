@@ -10,5 +10,23 @@ namespace System.Threading.Tasks
         {
             await task;
         }
+
+        /// <summary>
+        /// As Await, then runs completed on the caller's synchronization context.
+        /// </summary>
+        public static async void Await(this Task task, Action completed)
+        {
+            await task;
+            completed?.Invoke();
+        }
+
+        /// <summary>
+        /// As Await, then hands the task's result to completed.
+        /// </summary>
+        public static async void Await<T>(this Task<T> task, Action<T> completed)
+        {
+            T result = await task;
+            completed?.Invoke(result);
+        }
     }
 }

@@ -9,7 +9,7 @@ namespace CyveZo.Fuse3.IconPack.WPF
     public class Icon : Control
     {
         public static readonly DependencyProperty IconTypeProperty = DependencyProperty.Register(nameof(IconType), typeof(IconTypes), typeof(Icon),
-        new FrameworkPropertyMetadata(IconTypes.Unknown, FrameworkPropertyMetadataOptions.BindsTwoWayByDefault, new PropertyChangedCallback(OnIconTypeChanged)));
+        new FrameworkPropertyMetadata(IconTypes.Empty, FrameworkPropertyMetadataOptions.BindsTwoWayByDefault, new PropertyChangedCallback(OnIconTypeChanged)));
 
         public IconTypes IconType
         {
@@ -17,7 +17,7 @@ namespace CyveZo.Fuse3.IconPack.WPF
             set => SetValue(IconTypeProperty, value);
         }
         /// <summary>
-        /// Runs only when IconType actually changes, so an icon left at the default Unknown never
+        /// Runs only when IconType actually changes, so an icon left at the default Empty never
         /// performs a lookup and ActiveGeometry stays null.
         /// </summary>
         private static void OnIconTypeChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)

@@ -40,5 +40,6 @@ namespace CyveZo.XPlatform.Logging.Interfaces
         Action,
         Event,
         Log,
+        Audit,
     }
 }

@@ -1,0 +1,7 @@
+namespace CyveZo.Fuse3.Bindable.Interfaces
+{
+    public interface IBindableContentControlSelectionViewModel<T> : IBindableContentControlViewModel<T>
+    {
+        bool IsSelected { get; set; }
+    }
+}

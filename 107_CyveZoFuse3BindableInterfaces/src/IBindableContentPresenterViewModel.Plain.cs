@@ -1,0 +1,7 @@
+namespace CyveZo.Fuse3.Bindable.Interfaces
+{
+    public interface IBindableContentPresenterViewModel : IBindableControlViewModel
+    {
+
+    }
+}

@@ -1,0 +1,6 @@
+namespace CyveZo.Fuse3.Bindable.Interfaces
+{
+    public interface IBindableGridViewModel : IBindablePanelViewModel
+    {
+    }
+}

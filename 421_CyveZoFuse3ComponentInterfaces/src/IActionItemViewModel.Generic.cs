@@ -1,0 +1,7 @@
+namespace CyveZo.Fuse3.Component.Interfaces
+{
+    public interface IActionItemViewModel<T> : IActionItemViewModel
+    {
+        T Content { get; set; }
+    }
+}

@@ -1,0 +1,7 @@
+namespace CyveZo.Fuse3.Component.Interfaces
+{
+    public interface ILayoutContentItemsViewModel<T> : ILayoutContentViewModel<IItemsViewModel<T>>
+    {
+        void AddItem(T item);
+    }
+}

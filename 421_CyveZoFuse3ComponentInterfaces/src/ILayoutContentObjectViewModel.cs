@@ -1,0 +1,6 @@
+namespace CyveZo.Fuse3.Component.Interfaces
+{
+    public interface ILayoutContentObjectViewModel : ILayoutContentViewModel<object>
+    {
+    }
+}
