@@ -175,7 +175,7 @@ namespace CyveZo.Fuse3.Bindable.WPF
         // from (0,0) if there was none.
         Vector diff = _StartLeftButtonPoint - mousePos;
 
-        if (e.LeftButton == MouseButtonState.Pressed)
+        if (e.LeftButton == System.Windows.Input.MouseButtonState.Pressed)
         {
           // A drag starts only after the pointer passes the system minimum drag distance on either
           // axis, so plain clicks that select rows do not begin a drag.

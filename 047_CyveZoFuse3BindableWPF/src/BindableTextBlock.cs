@@ -335,7 +335,7 @@ namespace CyveZo.Fuse3.Bindable.WPF
 				Point currentPosition = e.GetPosition( null );
 				Vector diff = _StartLeftButtonPoint - currentPosition;
 
-				if( e.LeftButton == MouseButtonState.Pressed )
+				if( e.LeftButton == System.Windows.Input.MouseButtonState.Pressed )
 					{
 					// Dragging starts only after the mouse moves past the system drag threshold on
 					// either axis, measured from the point recorded on button down. Both points

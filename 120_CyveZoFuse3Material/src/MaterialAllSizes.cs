@@ -20,5 +20,9 @@ namespace CyveZo.Fuse3.Material
         XXLarge,
         XXXLarge,
         SC,
+        Size24,
+        Size012,
+        Empty,
+        Smallest,
     }
 }

@@ -22,6 +22,8 @@ namespace CyveZo.Fuse3.Presentation.Interfaces
         /// </summary>
         Tertiary,
         Normal,
+        ContainedPrimary,
+        TextSecondary,
 
     }
 }

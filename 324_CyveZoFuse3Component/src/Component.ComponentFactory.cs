@@ -6,6 +6,7 @@ using CyveZo.Fuse3.Material;
 using CyveZo.Fuse3.Presentation.Interfaces;
 using CyveZo.Fuse2.StringService.Interfaces;
 using CyveZo.XPlatform.Logging.Interfaces;
+using IProgressViewModel = CyveZo.Fuse3.Component.Interfaces.IProgressViewModel;
 
 namespace CyveZo.Fuse3.Component
 {

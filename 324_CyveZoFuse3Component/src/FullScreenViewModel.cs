@@ -3,7 +3,7 @@ using Interfaces;
 using Presentation.Interfaces;
 using Presentation;
 using Dialogs.Interfaces;
-using StringService.Interfaces;
+using Fuse2.StringService.Interfaces;
 
 /// <summary>
 /// Defines the <see cref="FullScreenViewModel" />

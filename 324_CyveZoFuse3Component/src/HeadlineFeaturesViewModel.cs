@@ -25,9 +25,7 @@ public class HeadlineFeaturesViewModel : TextViewModel, IHeadlineFeaturesViewMod
         TextWrapping = Bindable.Interfaces.TextWrapping.NoWrap;
         TextTrimming = Bindable.Interfaces.TextTrimming.CharacterEllipsis;
 
-        // This sets the font style, not the font weight, unlike the bold runs elsewhere in this
-        // component.
-        FontStyle = FontStyle.Bold;
+        FontWeight = FontWeight.Bold;
 
         // Without a factory there is no inline collection and FormattedHeadline stays null, so
         // ToString then throws.

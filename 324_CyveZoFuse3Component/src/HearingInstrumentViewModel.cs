@@ -11,7 +11,6 @@ namespace CyveZo.Fuse3.Component
     using CyveZo.Fuse3.Presentation.Interfaces;
     using CyveZo.Fuse3.Shared.Common;
     using CyveZo.XPlatform.Common;
-    using Resources;
     using System.Collections.Generic;
 
     /// <remarks>
@@ -143,7 +142,7 @@ namespace CyveZo.Fuse3.Component
             IsCrosOverlayVisible = false;
             // Gives the name a non-null value, since the backing field is otherwise null until
             // set.
-            SetCallanoDevice(CallanoTypes.None, string.Empty);
+            SetCallanoDevice(CallanoTypes.Undefined, string.Empty);
         }
 
         #endregion ctor
@@ -264,9 +263,9 @@ namespace CyveZo.Fuse3.Component
             IUIDeviceImagePaths uiDeviceImagePaths,
             IReceiverDetailsPosition? receiverDetailsPosition = null,
             IList<IButtonPositions>? buttonPositionCollection = null,
-            EarSide side = EarSide.All,
+            EarSide side = EarSide.Both,
             bool isCrosOverlayVisible = false,
-            CallanoTypes callanoType = CallanoTypes.None,
+            CallanoTypes callanoType = CallanoTypes.Undefined,
             string callanoDeviceName = "")
         {
             // A null path set leaves the previous images in place rather than clearing them.

@@ -38,6 +38,7 @@ public enum IconTypes
 	BatteryEmpty,
 	BatteryFull,
 	BatteryLow,
+	BatteryStatus,
 	Bell,
 	BiModalLeftInstrument,
 	BiModalRightInstrument,

@@ -22,9 +22,12 @@ namespace CyveZo.Fuse3.Component.Interfaces
         ILayoutContentItemsViewModel<T> CreateLayoutContentItemsViewModel<T>();
         ILayoutContentObjectItemsViewModel CreateLayoutContentObjectItemsViewModel();
         IProgressViewModel CreateProgressViewModel();
+        IFullNameViewModel CreateFullNameViewModel();
         ISerialNumberViewModel CreateSerialNumberViewModel();
         IFirmwareVersionViewModel CreateFirmwareVersionViewModel();
+        IDetectableReceiverViewModel CreateDetectableReceiverViewModel();
         IDetectableReceiverInformationViewModel CreateDetectableReceiverInformationViewModel();
+        IHearingInstrumentViewModel CreateHearingInstrumentViewModel();
         IHeadlineFeaturesViewModel CreateHeadlineFeaturesViewModel();
     }
 }

@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Generic;
 using System.Windows.Input;
 using CyveZo.Fuse3.Bindable.Interfaces;
@@ -9,7 +10,7 @@ namespace CyveZo.Fuse3.Component.Interfaces
     /// <summary>
     /// Header and footer of a full screen view.
     /// </summary>
-    public interface IFullScreenLayout
+    public interface IFullScreenLayout : IDisposable
     {
         IMaterialHeaderViewModel HeaderViewModel { get; }
         IFooterViewModel FooterViewModel { get; }

@@ -31,7 +31,7 @@ namespace CyveZo.Fuse3.Bindable.WPF.Converters
                     case BindableAutoToolTipPlacement.TopLeft:
                         target = WpfAutoToolTipPlacement.TopLeft;
                         break;
-                    case BindableAutoToolTipPlacement.BottomLeft:
+                    case BindableAutoToolTipPlacement.BottomRight:
                         target = WpfAutoToolTipPlacement.BottomRight;
                         break;
                 }
@@ -56,7 +56,7 @@ namespace CyveZo.Fuse3.Bindable.WPF.Converters
                         target = BindableAutoToolTipPlacement.TopLeft;
                         break;
                     case WpfAutoToolTipPlacement.BottomRight:
-                        target = BindableAutoToolTipPlacement.BottomLeft;
+                        target = BindableAutoToolTipPlacement.BottomRight;
                         break;
                 }
             }

@@ -1,0 +1,24 @@
+using System;
+using System.Windows.Input;
+using CyveZo.Fuse3.Bindable.Interfaces;
+using CyveZo.XPlatform.Logging.Interfaces;
+
+namespace CyveZo.Fuse3.Controls.Extended.Interfaces;
+
+/// <summary>
+/// Image that fades in when its source changes.
+/// </summary>
+public interface IFadingImageViewModel : IBindableBaseViewModel
+{
+    string SourcePath { get; set; }
+    bool IsFadeOn { get; set; }
+    ICommand? FadeCompletedCommand { get; set; }
+    double FadeTimeInMilliseconds { get; set; }
+    double ScaleX { get; set; }
+    double ScaleY { get; set; }
+    int DecodePixelHeight { get; set; }
+    int DecodePixelWidth { get; set; }
+    bool IsCached { get; set; }
+    Action? LoadedAction { get; set; }
+    ILogger? Logger { get; set; }
+}

@@ -1,0 +1,5 @@
+namespace CyveZo.Fuse3.Controls.Extended.Interfaces;
+
+public interface IObjectToggleSwitchViewModel : IToggleSwitchViewModel<object>
+{
+}

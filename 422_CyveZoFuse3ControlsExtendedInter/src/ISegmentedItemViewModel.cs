@@ -1,0 +1,7 @@
+using CyveZo.Fuse3.Bindable.Interfaces;
+
+namespace CyveZo.Fuse3.Controls.Extended.Interfaces;
+
+public interface ISegmentedItemViewModel<T> : IBindableContentControlSelectionViewModel<T>
+{
+}
