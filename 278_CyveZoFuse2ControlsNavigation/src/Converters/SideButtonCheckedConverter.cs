@@ -79,7 +79,7 @@ namespace CyveZo.Fuse2.Controls.Navigation.Converters
                             }
                         }
                         break;
-                    case EarSide.BothLocally:
+                    case EarSide.Both:
                         isChecked = (leftID >= 0 && rightID >= 0) && (currentEnvOptions.HasLeftSide && currentEnvOptions.HasRightSide);
                         if (isChecked && !manualSelection)
                         {
@@ -106,7 +106,7 @@ namespace CyveZo.Fuse2.Controls.Navigation.Converters
                         return leftActive && (manualSelection || !isLimited);
                     case EarSide.Right:
                         return rightActive && (manualSelection || !isLimited);
-                    case EarSide.BothLocally:
+                    case EarSide.Both:
                         // Unlike Left and Right, this does not need any active side to match the
                         // button.
                         return manualSelection || (isLimited && !bothSides);
