@@ -56,6 +56,35 @@ namespace CyveZo.Fuse3.Shared.Common
         }
 
         /// <summary>
+        /// ToXElement extension method for converting xml object to XElement, serialized as its own type.
+        /// </summary>
+        public static XElement ToXElement(this object obj)
+        {
+            return obj.ToXElement(new XmlSerializer(obj.GetType()));
+        }
+
+        /// <summary>
+        /// ToXElement extension method for converting xml object to XElement named elementNameOverride,
+        /// serialized as its own type.
+        /// </summary>
+        public static XElement ToXElement(this object obj, string elementNameOverride)
+        {
+            var xRoot = new XmlRootAttribute { ElementName = elementNameOverride, Namespace = string.Empty, IsNullable = true };
+            return obj.ToXElement(new XmlSerializer(obj.GetType(), xRoot));
+        }
+
+        private static XElement ToXElement(this object obj, XmlSerializer xmlserializer)
+        {
+            var document = new XDocument();
+            using (var writer = document.CreateWriter())
+            {
+                xmlserializer.Serialize(writer, obj);
+            }
+
+            return document.Root;
+        }
+
+        /// <summary>
         /// FromXElement extension method for converting XElement to xml object.
         /// </summary>
         public static T FromXElement<T>(this XElement xElement)

@@ -221,7 +221,7 @@ namespace CyveZo.Fuse2.HostData
 
 				if (doc == null)
 				{
-					throw ExceptionFactory.DFuseException("Data has an invalid schema.", ExceptionSeverity.Fatal);
+					throw ExceptionFactory.DFuseException("Data has an invalid schema.", ExceptionSeverity.FATAL);
 				}
 
 				// Check to see how many Products are being loaded.
@@ -231,7 +231,7 @@ namespace CyveZo.Fuse2.HostData
 					// we'll barf at this point.
 					throw ExceptionFactory.DFuseException(
 						"Data being loaded has more than 2 products.",
-						ExceptionSeverity.Fatal);
+						ExceptionSeverity.FATAL);
 				}
 
 				this.FittingData = doc.FromXElement<FittingData>();
@@ -240,7 +240,7 @@ namespace CyveZo.Fuse2.HostData
 				{
 					throw ExceptionFactory.DFuseException(
 						"No Fitting data being loaded.",
-						ExceptionSeverity.Fatal);
+						ExceptionSeverity.FATAL);
 				}
 
 				// This must run after the model is built but before Serialize, so that the
@@ -551,7 +551,7 @@ namespace CyveZo.Fuse2.HostData
 			// If the attribute is not present in the saved data, default to wide band
 			if (attr is null)
 			{
-				this.FittingData.Others.StimulusType = XPlatform.FittingRules.Interfaces.StimulusTypes.WideBand;
+				this.FittingData.Others.StimulusType = XPlatform.Common.StimulusTypes.Speech;
 			}
 		}
 
