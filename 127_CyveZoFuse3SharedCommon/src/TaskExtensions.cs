@@ -10,5 +10,22 @@ namespace System.Threading.Tasks
         {
             await task;
         }
+
+        /// <summary>
+        /// Runs completed on the caller's synchronization context once the task has finished.
+        /// </summary>
+        public static async void Await(this Task task, Action completed)
+        {
+            await task;
+            completed();
+        }
+
+        /// <summary>
+        /// Hands the task's result to completed on the caller's synchronization context.
+        /// </summary>
+        public static async void Await<T>(this Task<T> task, Action<T> completed)
+        {
+            completed(await task);
+        }
     }
 }

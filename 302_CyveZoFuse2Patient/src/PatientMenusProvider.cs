@@ -1,5 +1,4 @@
 using DRANOZA.Fitting.Preferences;
-using DRANOZA.Unity.Interception.Logging;
 using Prism.Events;
 using Prism.Mvvm;
 using Prism.Regions;

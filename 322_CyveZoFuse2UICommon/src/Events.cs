@@ -180,6 +180,11 @@ namespace CyveZo.Fuse2.UICommon
     public class ConnectionTerminatedEvent : PubSubEvent { }
 
     /// <summary>
+    /// Event published when a cloud call finds no internet connection (true when found before the call)
+    /// </summary>
+    public class InternetConnectionLostEvent : PubSubEvent<object> { }
+
+    /// <summary>
     /// Event published when beep test is activated/deactivated
     /// </summary>
     public class BeepInProgressEvent : PubSubEvent<bool> { }

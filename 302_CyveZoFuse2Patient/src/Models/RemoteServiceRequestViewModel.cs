@@ -7,6 +7,7 @@ using System.Threading.Tasks;
 using CyveZo.Fuse2.StringService.Interfaces;
 using CyveZo.Fuse2.Config;
 using CyveZo.Fuse3.Shared.Common;
+using CyveZo.XPlatform.Common;
 using CyveZo.XPlatform.CloudCommonData;
 using CyveZo.XPlatform.CloudCommonData.Models;
 using Prism.Mvvm;
