@@ -8,3 +8,14 @@ namespace CyveZo.Fuse3.Bindable.Interfaces
         bool IsSelected { get; set; }
     }
 }
+
+namespace CyveZo.Fuse3.Bindable.Interfaces
+{
+    /// <summary>
+    /// Typed content control with a selection flag, for use inside a selection list.
+    /// </summary>
+    public interface IBindableContentControlSelectionViewModel<T> : IBindableContentControlViewModel<T>
+    {
+        bool IsSelected { get; set; }
+    }
+}

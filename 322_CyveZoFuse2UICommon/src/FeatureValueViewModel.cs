@@ -6,7 +6,6 @@ using CyveZo.Fuse3.Dialogs.Interfaces;
 using CyveZo.Fuse2.Domain;
 using CyveZo.Fuse3.DomainSupport;
 using CyveZo.Fuse3.Domain.Interfaces;
-using CyveZo.XPlatform.BleIdentifier.Interfaces;
 using CyveZo.XPlatform.Common;
 using CyveZo.XPlatform.RemoteCommunication.Contracts;
 
