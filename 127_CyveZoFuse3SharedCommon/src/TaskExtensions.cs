@@ -12,21 +12,20 @@ namespace System.Threading.Tasks
         }
 
         /// <summary>
-        /// As Await, then runs completed on the caller's synchronization context.
+        /// Runs completed on the caller's synchronization context once the task has finished.
         /// </summary>
         public static async void Await(this Task task, Action completed)
         {
             await task;
-            completed?.Invoke();
+            completed();
         }
 
         /// <summary>
-        /// As Await, then hands the task's result to completed.
+        /// Hands the task's result to completed on the caller's synchronization context.
         /// </summary>
         public static async void Await<T>(this Task<T> task, Action<T> completed)
         {
-            T result = await task;
-            completed?.Invoke(result);
+            completed(await task);
         }
     }
 }

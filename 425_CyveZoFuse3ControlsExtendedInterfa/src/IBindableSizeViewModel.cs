@@ -1,8 +1,9 @@
-using CyveZo.Fuse3.Bindable.Interfaces;
-
 namespace CyveZo.Fuse3.Controls.Extended.Interfaces;
 
-public interface IBindableSizeViewModel : IBindableBaseViewModel
+/// <summary>
+/// Width and height of a cached image.
+/// </summary>
+public interface IBindableSizeViewModel
 {
     double Width { get; set; }
     double Height { get; set; }

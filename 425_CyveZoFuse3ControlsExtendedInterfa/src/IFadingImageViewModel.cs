@@ -1,14 +1,13 @@
 using System;
 using System.Windows.Input;
-using CyveZo.Fuse3.Bindable.Interfaces;
 using CyveZo.XPlatform.Logging.Interfaces;
 
 namespace CyveZo.Fuse3.Controls.Extended.Interfaces;
 
 /// <summary>
-/// Image that fades in when its source changes.
+/// Image that fades in from its source path.
 /// </summary>
-public interface IFadingImageViewModel : IBindableBaseViewModel
+public interface IFadingImageViewModel
 {
     string SourcePath { get; set; }
     bool IsFadeOn { get; set; }

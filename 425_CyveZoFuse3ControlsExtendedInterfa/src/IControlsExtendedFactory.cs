@@ -1,7 +1,7 @@
 namespace CyveZo.Fuse3.Controls.Extended.Interfaces;
 
 /// <summary>
-/// Creates the extended control view models.
+/// Creates the extended control view models; every call returns a new instance.
 /// </summary>
 public interface IControlsExtendedFactory
 {

@@ -1,5 +1,0 @@
-namespace CyveZo.Fuse3.Controls.Extended.Interfaces;
-
-public interface IObjectSegmentedItemViewModel : ISegmentedItemViewModel<object>
-{
-}
