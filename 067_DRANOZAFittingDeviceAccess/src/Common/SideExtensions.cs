@@ -45,16 +45,6 @@ public static class SideExtensions
         };
     }
 
-    public static EarSide ReturnOppositeSide(this EarSide side)
-    {
-        return side switch
-        {
-            EarSide.Left => EarSide.Right,
-            EarSide.Right => EarSide.Left,
-            _ => EarSide.None
-        };
-    }
-
     internal static EarSide GetConnectedSide(this IFittingSession fittingSession)
     {
         var left = fittingSession?.IsLeftConnected ?? false;

@@ -402,7 +402,7 @@ namespace CalroVo
         /// </summary>
         internal static Channel GetChannel(EarSide side)
         {
-            if (_CommunicationDevice == null || !EarSideExtensions.IsMonaural(side)) { return null; }
+            if (_CommunicationDevice == null || !EarSideExtentions.IsMonaural(side)) { return null; }
 
             return side == EarSide.Left ? LeftChannel : RightChannel;
         }
@@ -415,7 +415,7 @@ namespace CalroVo
         private static bool BootDevice(EarSide side, BootType bootType)
         {
             var success = false;
-            if (EarSideExtensions.IsMonaural(side))
+            if (EarSideExtentions.IsMonaural(side))
             {
                 System.Console.WriteLine("Boot " + side.ToString() + " started. Boot type=" + bootType.ToString());
                 try
