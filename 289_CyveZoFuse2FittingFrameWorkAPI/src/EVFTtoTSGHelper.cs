@@ -165,9 +165,9 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
         /// <summary>
         /// With no side given, both ears are refreshed, right first.
         /// </summary>
-        private void ReSetStatus(EarSide side = EarSide.Eb)
+        private void ReSetStatus(EarSide side = EarSide.Both)
         {
-            if (side == EarSide.Eb)
+            if (side == EarSide.Both)
             {
                 ReSetStatus(EarSide.Right);
                 ReSetStatus(EarSide.Left);
@@ -184,7 +184,7 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
         /// </summary>
         private async Task ForceSideOff(EarSide side)
         {
-            if (side == EarSide.Eb)
+            if (side == EarSide.Both)
             {
                 await ForceSideOff(EarSide.Right);
                 await ForceSideOff(EarSide.Left);
@@ -201,7 +201,7 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
 
         private async Task SetToZeroes(EarSide side)
         {
-            if (side == EarSide.Eb)
+            if (side == EarSide.Both)
             {
                 await SetToZeroes(EarSide.Right);
                 await SetToZeroes(EarSide.Left);
@@ -253,7 +253,7 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
 
         private async Task SetToDefaults(EarSide side)
         {
-            if (side == EarSide.Eb)
+            if (side == EarSide.Both)
             {
                 await SetToDefaults(EarSide.Right);
                 await SetToDefaults(EarSide.Left);

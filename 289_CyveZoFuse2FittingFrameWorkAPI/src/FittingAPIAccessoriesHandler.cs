@@ -236,7 +236,7 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
 
                 // Dooku3 devices need their BLE slots filled out before the list is copied, and
                 // only while a side is connected.
-                if (HasDooku3Device() && Session.GetConnectedSide() != EarSide.NotSet)
+                if (HasDooku3Device() && Session.GetConnectedSide() != EarSide.None)
                 {
                     devAccessories = DeviceAccessories.FillOutBleAccessoriesSlot(devAccessories);
                 }
@@ -705,7 +705,7 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
         /// first match sets SessionAccessoriesStatus. Forcing from session has priority over
         /// everything, including forceResetAccessories.
         /// </summary>
-        internal void CheckResetAccessories(EarSide initialFitSide = EarSide.NotSet, bool forceResetAccessories = false)
+        internal void CheckResetAccessories(EarSide initialFitSide = EarSide.None, bool forceResetAccessories = false)
         {
             if (ConnectionValidation.ForceAccessoriesFromSession())
             {
@@ -731,7 +731,7 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
 
                     // Any disconnected side during an initial fit makes the saved state
                     // unreliable, so accessories are reset.
-                    bool hasError = initialFitSide != EarSide.NotSet && (statusL.HasFlag(InstrumentConnectionStatus.Disconnected) || statusR.HasFlag(InstrumentConnectionStatus.Disconnected));
+                    bool hasError = initialFitSide != EarSide.None && (statusL.HasFlag(InstrumentConnectionStatus.Disconnected) || statusR.HasFlag(InstrumentConnectionStatus.Disconnected));
 
                     bool hasSavedInTheRAM = SessionsHandler.IsInAutoFit && initialFitSide == ConnectionHandler.ConnectedSide;
 
@@ -1039,10 +1039,10 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
 
         public EarSide GetActiveSide()
         {
-            EarSide earSide = EarSide.NotSet;
+            EarSide earSide = EarSide.None;
             if (FittingFramework?.CrosBiCrosHandler is IFittingAPICrosBiCrosHandler crosBiCrosHandler)
             {
-                if (crosBiCrosHandler.RxSide == EarSide.NotSet)
+                if (crosBiCrosHandler.RxSide == EarSide.None)
                 {
                     // Without an Rx side, binaural sessions use the right side and monaural ones
                     // the active product's side. Without a CROS/BiCROS handler the result is

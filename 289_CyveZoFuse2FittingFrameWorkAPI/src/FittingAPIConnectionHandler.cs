@@ -895,7 +895,7 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
                         // checked again before Success is reported.
                         if (!DeviceConnect.IsConnected())
                         {
-                            result = CommunicationStatusMessage.HwCommunicationNoConnectionMessage;
+                            result = CommunicationStatusMessage.DeviceNotConnected;
                         }
                     }
                 }
@@ -909,7 +909,7 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
             }
             catch (Exception ex)
             {
-                result = CommunicationStatusMessage.HwCommunicationNoConnectionMessage;
+                result = CommunicationStatusMessage.DeviceNotConnected;
                 CyveZoLogger.Instance.LogException(ex);
             }
 
@@ -1625,7 +1625,7 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
         /// </summary>
         public async Task<CommunicationStatusMessage> ReconnectAsync(bool reconnectConnectionLostDevices = true, bool reconnectAnyDetected = false)
         {
-            CommunicationStatusMessage connectionResult = CommunicationStatusMessage.HwCommunicationNoConnectionMessage;
+            CommunicationStatusMessage connectionResult = CommunicationStatusMessage.DeviceNotConnected;
             EarSide side = EarSide.None;
             EarSide resultSide = EarSide.None;
 
@@ -1719,12 +1719,12 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
                         || (LostConnectionSide == EarSide.Right && DeviceDetect.RightDeviceInformation == null)
                         )
                     {
-                        return CommunicationStatusMessage.HwCommunicationNoConnectionMessage;
+                        return CommunicationStatusMessage.DeviceNotConnected;
                     }
 
                     if ((!_LeftFound && DeviceDetect.LeftDeviceInformation != null) || (!_RightFound && DeviceDetect.RightDeviceInformation != null))
                     {
-                        return CommunicationStatusMessage.HwCommunicationNoConnectionMessage;
+                        return CommunicationStatusMessage.DeviceNotConnected;
                     }
 
                     // A lost device that is in the charger is not reconnected. This gives
@@ -1805,7 +1805,7 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
                 _Logger.Log($"ConnectedDevice: DeviceConnect.ConnectAsync result={connectionResult}", Category.Info);
                 if (connectionResult != CommunicationStatusMessage.Success)
                 {
-                    return CommunicationStatusMessage.HwCommunicationNoConnectionMessage;
+                    return CommunicationStatusMessage.DeviceNotConnected;
                 }
 
                 // This is always true here, because failure returned just above.
@@ -1824,7 +1824,7 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
                     // result into no connection.
                     bool programsStarted = await DevicePrograms.StartProgramsAsync(ConnectedSide, CurrentRightProgramIndex, CurrentLeftProgramIndex).ConfigureAwait(false);
 
-                    connectionResult = programsStarted ? CommunicationStatusMessage.Success : CommunicationStatusMessage.HwCommunicationNoConnectionMessage;
+                    connectionResult = programsStarted ? CommunicationStatusMessage.Success : CommunicationStatusMessage.DeviceNotConnected;
 
                     DevicePrograms.MarkProgramsPresetModeOffline(ConnectedSide);
                 }
@@ -1838,7 +1838,7 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
             }
             catch (Exception ex)
             {
-                connectionResult = CommunicationStatusMessage.HwCommunicationNoConnectionMessage;
+                connectionResult = CommunicationStatusMessage.DeviceNotConnected;
                 CyveZoLogger.Instance.LogException(ex);
             }
             finally
@@ -2613,9 +2613,9 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
         /// device becomes BondingIssue before the timeout check. Everything else gives no
         /// connection.
         /// </summary>
-        private CommunicationStatusMessage GetConnectionErrorCommunicationMessage(CommunicationStatusMessage message = CommunicationStatusMessage.HwCommunicationNoConnectionMessage)
+        private CommunicationStatusMessage GetConnectionErrorCommunicationMessage(CommunicationStatusMessage message = CommunicationStatusMessage.DeviceNotConnected)
         {
-            CommunicationStatusMessage result = CommunicationStatusMessage.HwCommunicationNoConnectionMessage;
+            CommunicationStatusMessage result = CommunicationStatusMessage.DeviceNotConnected;
 
             if (message == CommunicationStatusMessage.ConsentTimedOutMessage)
             {

@@ -1,11 +1,9 @@
 using CyveZo.Fuse2.DeviceAccessLayer.Interfaces;
 using CyveZo.Fuse2.Domain;
 using CyveZo.Fuse2.FittingFrameWorkAPI.Interfaces;
-using CyveZo.Fuse2.FittingFrameWorkAPI.Model.Data;
 using CyveZo.Fuse3.Configuration.Interfaces;
 using CyveZo.Fuse3.DomainSupport;
 using CyveZo.Fuse3.DomainSupport.Interfaces;
-using CyveZo.Fuse3.FittingFrameWorkAPI.Exceptions;
 using CyveZo.Fuse3.Logging;
 using CyveZo.XPlatform.BleIdentifier;
 using CyveZo.XPlatform.Common;
@@ -518,21 +516,6 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
                 }
             }
         }
-        /// <summary>
-        /// Syncs the programs from both devices to have all programs before the Cros fitting starts
-        /// </summary>
-        /// <returns></returns>
-        private async Task SyncProgramsForCrosFitting()
-        {
-            // Enabling happens only when both sides have program lists, so a single-sided session
-            // is left untouched.
-            if (SessionProperties.LeftActiveProduct?.AllPrograms != null && SessionProperties.RightActiveProduct?.AllPrograms != null)
-            {
-                SessionProperties.RightActiveProduct?.EnableAllAddedPrograms();
-                SessionProperties.LeftActiveProduct?.EnableAllAddedPrograms();
-            }
-        }
-
         /// <summary>
         /// Sets the visibility of features not availale in the Rx side
         /// </summary>

@@ -2,22 +2,18 @@ using System.ComponentModel;
 using System.Linq;
 using System.Runtime;
 using System.Threading.Tasks;
-using CyveZo.Fuse2.Console;
 using CyveZo.Fuse2.Domain;
 using CyveZo.Fuse2.Domain.Interfaces;
 using CyveZo.Fuse2.FittingFrameWorkAPI;
 using CyveZo.Fuse2.FittingFrameWorkAPI.Interfaces;
-using CyveZo.Fuse2.FittingFrameWorkAPI.Events;
 using CyveZo.Ratatosk.Core;
 using Prism.Events;
-using CyveZo.Fuse2.UndoCommandBlockClasses.UCBAPIFactory.FittingFrameworkUCB;
 using CyveZo.Fuse3.DomainSupport;
 using CyveZo.Fuse2.Hosts.Interfaces;
 using CyveZo.XPlatform.Common;
 using CyveZo.Fuse3.Logging;
 using CyveZo.Fuse3.Logging.Interfaces;
 using CyveZo.Fuse3.Shared.Common;
-using Preferences = DRANOZA.Fitting.Preferences.Preferences;
 using System.Collections.Generic;
 
 namespace CyveZo.Fuse2.FittingFrameWorkAPI

@@ -20,7 +20,7 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
     /// <summary>
     /// FittingAPICrosBiCrosHandler
     /// </summary>
-    internal class FittingAPICrosBiCrosHandler : FittingAPIBase, IFittingAPICrosBiCrosHandler
+    internal partial class FittingAPICrosBiCrosHandler : FittingAPIBase, IFittingAPICrosBiCrosHandler
     {
         #region Private Fields
 

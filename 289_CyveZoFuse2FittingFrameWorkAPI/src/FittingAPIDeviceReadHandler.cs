@@ -17,7 +17,6 @@ using CyveZo.Fuse3.DomainSupport;
 using CyveZo.Fuse3.DomainSupport.Interfaces;
 using CyveZo.Fuse3.Logging;
 using CyveZo.Fuse3.Logging.Interfaces;
-using CyveZo.Fuse3.Shared.Common.DeviceAccessLayer;
 using CyveZo.Ratatosk.Fitting;
 using CyveZo.XPlatform.Common;
 using CyveZo.XPlatform.Curves;

@@ -1995,7 +1995,7 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
             switch (side)
             {
                 case EarSide.Undefined:
-                case EarSide.All:
+                case EarSide.Both:
                     /*
                     SWAT-8565 No need to explicitly enable/disable POST SAVE of autophone/sas/btb features. 
                     Buzzer works with default enable/disable status configured at the time i.e. during DFU/PF process.
@@ -2061,7 +2061,7 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
         {
             // Valid IDs of 14 and 15 for RECD and REUG are not being sent to Ratatosk. Only audiogram IDs should be sent.
             
-            if ((side == EarSide.Undefined) || (side == EarSide.All))
+            if ((side == EarSide.Undefined) || (side == EarSide.Both))
             {
                 // A side must be Left or Right. Otherwise null is returned, not an empty
                 // collection.
@@ -2129,7 +2129,7 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
 
         private CurveCollection GetWordRecognitionScores(EarSide side, bool isReset)
         {
-            if ((side == EarSide.Undefined) || (side == EarSide.All))
+            if ((side == EarSide.Undefined) || (side == EarSide.Both))
             {
                 return null;
             }

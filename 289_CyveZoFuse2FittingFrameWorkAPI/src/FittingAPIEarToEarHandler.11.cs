@@ -105,24 +105,24 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
 			var leftFeature = GetDirectionalityFeature(leftProgram);
 			if (rightFeature?.FeatureValues != null && leftFeature?.FeatureValues != null)
 			{
-				var featureValueRight = GetCalculatedBassValue(rightFeature.FeatureValues, rightFeature.FeatureValue as FeatureValue, focus == EarSide.MONAURAL_RIGHT);
-				var featureValueLeft = GetCalculatedBassValue(leftFeature.FeatureValues, leftFeature.FeatureValue as FeatureValue, focus == EarSide.MONAURAL_LEFT);
+				var featureValueRight = GetCalculatedBassValue(rightFeature.FeatureValues, rightFeature.FeatureValue as FeatureValue, focus == EarSide.Right);
+				var featureValueLeft = GetCalculatedBassValue(leftFeature.FeatureValues, leftFeature.FeatureValue as FeatureValue, focus == EarSide.Left);
 				if (featureValueRight != null && featureValueLeft != null)
 				{
 					// Right is handled before left. The left call can overwrite visibility that
 					// the right call set on the right feature's values, so the order matters.
-					SetFeatureValueVisibilityOnSides(EarSide.MONAURAL_RIGHT, featureValueRight, leftFeature);
+					SetFeatureValueVisibilityOnSides(EarSide.Right, featureValueRight, leftFeature);
 					if (featureValueRight.IsVisible)
 						rightFeature.RecommendedFeatureValue = rightFeature.FeatureValues.FirstOrDefault(fv => fv.FeatureValueId == featureValueRight.FeatureValueId);
-					SetFeatureValueVisibilityOnSides(EarSide.MONAURAL_LEFT, featureValueLeft, rightFeature);
+					SetFeatureValueVisibilityOnSides(EarSide.Left, featureValueLeft, rightFeature);
 					if (featureValueLeft.IsVisible)
 						leftFeature.RecommendedFeatureValue = leftFeature.FeatureValues.FirstOrDefault(fv => fv.FeatureValueId == featureValueLeft.FeatureValueId);
 				}
 
 				// Both sides are written even when no calculated value was found. In that case the
 				// recommended value left over from earlier is what gets written.
-				await SetFeatureOnProgram(EarSide.MONAURAL_RIGHT, rightProgram.ProgramIndex, rightFeature.FeatureID, rightFeature.RecommendedFeatureValue);
-				await SetFeatureOnProgram(EarSide.MONAURAL_LEFT, leftProgram.ProgramIndex, leftFeature.FeatureID, leftFeature.RecommendedFeatureValue);
+				await SetFeatureOnProgram(EarSide.Right, rightProgram.ProgramIndex, rightFeature.FeatureID, rightFeature.RecommendedFeatureValue);
+				await SetFeatureOnProgram(EarSide.Left, leftProgram.ProgramIndex, leftFeature.FeatureID, leftFeature.RecommendedFeatureValue);
 			}
 		}
 
@@ -261,7 +261,7 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
 			if (e.Value.IsMonaural() && Session.IsBinaural)
 				await ValidateOtherSideDirectionality(e.Value, e.OldValue);
 			else
-				await InitializeDirectionalityOnProgram(e.OldValue, EarSide.BINAURAL);
+				await InitializeDirectionalityOnProgram(e.OldValue, EarSide.Both);
 			EventHandler.ProgramFitted += OnProgramFittedChanged;
 		}
 
@@ -271,8 +271,8 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
 			// trigger validation again.
 			if (_Synchronizing || !side.IsMonaural())
 				return;
-			var ap = side == EarSide.MONAURAL_RIGHT ? Session.RightActiveProduct as ActiveProduct : Session.LeftActiveProduct as ActiveProduct;
-			var apOtherSide = side == EarSide.MONAURAL_RIGHT ? Session.LeftActiveProduct as ActiveProduct : Session.RightActiveProduct as ActiveProduct;
+			var ap = side == EarSide.Right ? Session.RightActiveProduct as ActiveProduct : Session.LeftActiveProduct as ActiveProduct;
+			var apOtherSide = side == EarSide.Right ? Session.LeftActiveProduct as ActiveProduct : Session.RightActiveProduct as ActiveProduct;
 			var program = GetRegularOrAutoPhoneProgram(ap, programIndex);
 			var programOtherSide = GetRegularOrAutoPhoneProgram(apOtherSide, programIndex);
 			var dir = GetDirectionalityFeature(program);
@@ -286,7 +286,7 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
 			if (program == null || programOtherSide == null)
 				return;
 			// The right program is always passed first, whichever side triggered the change.
-			if (program.Side == EarSide.MONAURAL_RIGHT)
+			if (program.Side == EarSide.Right)
 				SetSyncSoftswitchingNameOnPrograms(program, programOtherSide, Session.IsEarToEarEnabled);
 			else
 				SetSyncSoftswitchingNameOnPrograms(programOtherSide, program, Session.IsEarToEarEnabled);
@@ -312,9 +312,9 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
 
 		internal void SynchronizeSoftSwitchingNames(EarSide side)
 		{
-			var ap = side == EarSide.MONAURAL_RIGHT
+			var ap = side == EarSide.Right
 				? SessionPropertiesHandler.RightActiveProduct
-				: side == EarSide.MONAURAL_LEFT ? SessionPropertiesHandler.LeftActiveProduct : null;
+				: side == EarSide.Left ? SessionPropertiesHandler.LeftActiveProduct : null;
 			if (ap == null)
 				return;
 			foreach (var p in ap.AllPrograms)

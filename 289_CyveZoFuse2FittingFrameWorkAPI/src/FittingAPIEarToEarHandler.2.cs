@@ -7,7 +7,6 @@ using CyveZo.Fuse2.HostData;
 using CyveZo.Fuse3.Domain;
 using CyveZo.Fuse3.DomainSupport;
 using CyveZo.Fuse3.DomainSupport.Interfaces;
-using CyveZo.Fuse3.FittingFrameworkAPI.Interfaces.Enums;
 using CyveZo.Fuse3.Shared.Common;
 using CyveZo.XPlatform.Common;
 using CyveZo.XPlatform.Helpers;

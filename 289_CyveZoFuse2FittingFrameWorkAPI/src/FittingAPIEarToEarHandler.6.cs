@@ -204,7 +204,7 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
 
             //If binaural, only hide invisible values if one side is restricted and the other is not
             //This means neither side shows a bilateral fitting value
-            EarSide side = EarSide.Unset;
+            EarSide side = EarSide.None;
 
             if (Session.IsBinaural)
             {

@@ -40,8 +40,8 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
                 return;
             }
 
-            ActiveProduct leftActiveProduct = Session.GetActiveProduct(EarSide.L) as ActiveProduct;
-            ActiveProduct rightActiveProduct = Session.GetActiveProduct(EarSide.R) as ActiveProduct;
+            ActiveProduct leftActiveProduct = Session.GetActiveProduct(EarSide.Left) as ActiveProduct;
+            ActiveProduct rightActiveProduct = Session.GetActiveProduct(EarSide.Right) as ActiveProduct;
             if (leftActiveProduct?.ProductStore == null || rightActiveProduct?.ProductStore == null)
             {
                 // Sides are not wireless
@@ -406,9 +406,9 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
         {
             if (Session.IsBinaural && Session.FittingType != FittingTypes.Auto)
             {
-                ActiveProduct rightActiveProduct = Session.GetActiveProduct(EarSide.R) as ActiveProduct;
+                ActiveProduct rightActiveProduct = Session.GetActiveProduct(EarSide.Right) as ActiveProduct;
 
-                ActiveProduct leftActiveProduct = Session.GetActiveProduct(EarSide.L) as ActiveProduct;
+                ActiveProduct leftActiveProduct = Session.GetActiveProduct(EarSide.Left) as ActiveProduct;
 
                 List<Feature> rightInstrumentFeatures = rightActiveProduct.Features.Where(f => f.UICategory == UICategories.Instrument).ToList();
                 List<Feature> leftInstrumentFeatures = leftActiveProduct.Features.Where(f => f.UICategory == UICategories.Instrument).ToList();
@@ -441,9 +441,9 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
 
                     // As with the features, the "right" wrapper is the left main program, and the
                     // "left" wrapper is the right main program.
-                    IProgramWrapper rightDevicePrograms1 = rightDevicePrograms.GetMainProgram(EarSide.L);
+                    IProgramWrapper rightDevicePrograms1 = rightDevicePrograms.GetMainProgram(EarSide.Left);
 
-                    IProgramWrapper leftDevicePrograms1 = rightDevicePrograms.GetMainProgram(EarSide.R);
+                    IProgramWrapper leftDevicePrograms1 = rightDevicePrograms.GetMainProgram(EarSide.Right);
 
                     // Device properties are written only when both main programs exist and each
                     // property exists. Otherwise the feature model and the device can disagree.
@@ -538,9 +538,9 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
             {
                 if (programRight != null && programRight.ProgramIndex > 0)
                 {
-                    // The left program is always looked up on EarSide.L rather than on
+                    // The left program is always looked up on EarSide.Left rather than on
                     // leftActiveProduct.EarSide, unlike in InitializeRecommendedValues.
-                    Program programLeft = GetRegularOrAutoPhonePerSide(EarSide.L, programRight.ProgramIndex);
+                    Program programLeft = GetRegularOrAutoPhonePerSide(EarSide.Left, programRight.ProgramIndex);
                     if (programLeft != null)
                     {
                         await InitializeDefaultBandsplitValues(programRight, programLeft);

@@ -1,8 +1,6 @@
 using System;
 using System.Linq;
 using System.Threading.Tasks;
-using DRANOZA.Fitting.Preferences.Helper;
-using DRANOZA.Fitting.Preferences.Settings;
 using CyveZo.Fuse2.DeviceAccessLayer;
 using CyveZo.Fuse2.Domain.Interfaces;
 using CyveZo.Fuse3.Domain.Interfaces;
@@ -12,12 +10,9 @@ using CyveZo.Fuse3.Logging;
 using CyveZo.Fuse3.Logging.Analytics;
 using CyveZo.Ratatosk.Core;
 using CyveZo.Ratatosk.Fitting;
-using CyveZo.Fuse2.FittingFrameworkAPIInterfaces;
 using CyveZo.XPlatform.FittingRules.Interfaces;
-using CyveZo.XPlatform.BLEIdentifier.Common.Interfaces;
 using CyveZo.XPlatform.Common;
 using CyveZo.Fuse3.DomainSupport;
-using Version = DRANOZA.Fitting.Preferences.Helper.Version;
 
 namespace CyveZo.Fuse2.FittingFrameWorkAPI
 {

@@ -6,7 +6,6 @@ using DRANOZA.Fitting.Preferences;
 using CyveZo.Fuse2.DeviceAccessLayer.Interfaces;
 using CyveZo.Fuse2.Domain;
 using CyveZo.Fuse2.Domain.Interfaces;
-using CyveZo.Fuse2.FittingCommon;
 using CyveZo.Fuse2.FittingFrameWorkAPI.FittingHandlers.Support;
 using CyveZo.Fuse2.FittingFrameWorkAPI.Interfaces;
 using CyveZo.Fuse3.DomainSupport;

@@ -655,16 +655,16 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
         /// </summary>
         private async Task RestorePercentageGain(EarSide side)
         {
-            if (Session.TargetPercentageValue != TargetPercentage.Zero)
+            if (Session.TargetPercentageValue != TargetPercentage.P100)
             {
                 if (side.ContainsSide(EarSide.Left) && Session.LeftActiveProduct != null)
                 {
-                    await GainHandler.ApplyPercentageGain(Session.LeftActiveProduct, TargetPercentage.Zero, Session.TargetPercentageValue);
+                    await GainHandler.ApplyPercentageGain(Session.LeftActiveProduct, TargetPercentage.P100, Session.TargetPercentageValue);
                 }
 
                 if (side.ContainsSide(EarSide.Right) && Session.RightActiveProduct != null)
                 {
-                    await GainHandler.ApplyPercentageGain(Session.RightActiveProduct, TargetPercentage.Zero, Session.TargetPercentageValue);
+                    await GainHandler.ApplyPercentageGain(Session.RightActiveProduct, TargetPercentage.P100, Session.TargetPercentageValue);
                 }
             }
         }
@@ -783,7 +783,7 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
             {
                 throw new ArgumentException("Specify RECD or REUG REM data type");
             }
-            if (side == EarSide.Unknown || side == EarSide.Both)
+            if (side == EarSide.None || side == EarSide.Both)
             {
                 throw new ArgumentException("Specify right or left Ear Side");
             }
@@ -829,7 +829,7 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
         }
 
         /// <inheritdoc />
-        public DomainCurve GetEstimatedRealEarMeasurementCurve(EarSide side, RemDataType remDataType, Acoustic_Transform_Procedures transducer = Acoustic_Transform_Procedures.Unknown)
+        public DomainCurve GetEstimatedRealEarMeasurementCurve(EarSide side, RemDataType remDataType, Acoustic_Transform_Procedures transducer = Acoustic_Transform_Procedures.None)
         {
             IFittingRule fittingRule = GetFittingRule(side);
             return _FittingRuleManager.GetEstimatedRealEarMeasurementCurve(remDataType, fittingRule, transducer);

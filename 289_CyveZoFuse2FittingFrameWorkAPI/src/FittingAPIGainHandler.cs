@@ -16,6 +16,7 @@ using CyveZo.Fuse3.DomainSupport;
 using CyveZo.Fuse3.Logging;
 using CyveZo.Fuse3.Shared.Common;
 using CyveZo.XPlatform.Common;
+using CyveZo.XPlatform.FittingRules.Interfaces;
 using CyveZo.XPlatform.Curves;
 using CyveZo.XPlatform.Logging.Interfaces;
 
@@ -844,27 +845,27 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
 
             switch (targetPercentage)
             {
-                case TargetPercentage.PlusTen:
+                case TargetPercentage.P110:
                     retvalue = 1.10;
                     break;
 
-                case TargetPercentage.Target:
+                case TargetPercentage.P100:
                     retvalue = 1;
                     break;
 
-                case TargetPercentage.MinusTen:
+                case TargetPercentage.P90:
                     retvalue = 0.90;
                     break;
 
-                case TargetPercentage.MinusTwenty:
+                case TargetPercentage.P80:
                     retvalue = 0.80;
                     break;
 
-                case TargetPercentage.MinusThirty:
+                case TargetPercentage.P70:
                     retvalue = 0.70;
                     break;
 
-                case TargetPercentage.MinusForty:
+                case TargetPercentage.P60:
                     retvalue = 0.60;
                     break;
             }

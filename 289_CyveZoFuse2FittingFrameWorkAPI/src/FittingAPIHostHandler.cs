@@ -17,7 +17,6 @@ using CyveZo.Fuse2.HostData;
 using CyveZo.Fuse2.HostData.FittingDataSerialization;
 using CyveZo.Fuse2.Hosts.Interfaces;
 using CyveZo.Fuse2.UndoRedoService.Interfaces;
-using CyveZo.Fuse3.Domain.DataImporter;
 using CyveZo.Fuse3.Domain.Interfaces;
 using CyveZo.Fuse3.DomainSupport;
 using CyveZo.Fuse3.DomainSupport.Interfaces;
@@ -87,8 +86,8 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
         /// non-null only when that ear has saved fitting data, and most of the "fitted side"
         /// queries below depend on that.
         /// </summary>
-        private readonly ExistingSessionInformation _LeftSessionInformation = new ExistingSessionInformation { Side = EarSide.LeftEar };
-        private readonly ExistingSessionInformation _RightSessionInformation = new ExistingSessionInformation { Side = EarSide.RightEar };
+        private readonly ExistingSessionInformation _LeftSessionInformation = new ExistingSessionInformation { Side = EarSide.Left };
+        private readonly ExistingSessionInformation _RightSessionInformation = new ExistingSessionInformation { Side = EarSide.Right };
         #endregion
 
         #region AppCoordinator stuff
@@ -280,7 +279,7 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
                      LeftSessionInformation.Product != null && !LeftSessionInformation.Product.IsLegacy))
                 {
                     ActiveProduct apLeft = null, apRight = null;
-                    if (side.ContainsSide(EarSide.RightEar) && factory.RightProductElement != null)
+                    if (side.ContainsSide(EarSide.Right) && factory.RightProductElement != null)
                     {
                         apRight = factory.RightProductElement.FromXElement<ActiveProduct>();
 
@@ -294,7 +293,7 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
                         apRight.CrosBiCrosMode = factory.FittingData.Others.RightCrosBiCrosMode;
                     }
 
-                    if (side.ContainsSide(EarSide.LeftEar) && factory.LeftProductElement != null)
+                    if (side.ContainsSide(EarSide.Left) && factory.LeftProductElement != null)
                     {
                         apLeft = factory.LeftProductElement.FromXElement<ActiveProduct>();
 
@@ -346,9 +345,9 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
                     if (Session.FittingType == FittingTypes.CrossCore)
                     {
                         if (RightSessionInformation?.CrosBiCrosMode == CrosBiCrosModes.Tx)
-                            await (FittingFramework.CrosBiCrosHandler?.SetTxSide(EarSide.RightEar, true) ?? Task.CompletedTask);
+                            await (FittingFramework.CrosBiCrosHandler?.SetTxSide(EarSide.Right, true) ?? Task.CompletedTask);
                         if (LeftSessionInformation?.CrosBiCrosMode == CrosBiCrosModes.Tx)
-                            await (FittingFramework.CrosBiCrosHandler?.SetTxSide(EarSide.LeftEar, true) ?? Task.CompletedTask);
+                            await (FittingFramework.CrosBiCrosHandler?.SetTxSide(EarSide.Left, true) ?? Task.CompletedTask);
                     }
 
                     var dboSessionReadTask = SimulationHandler.ActiveProductsInitialized;
@@ -358,8 +357,8 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
                     // side2 ends up holding the ears that actually produced an active product from
                     // stored data. Example: only a left element loaded gives LeftEar.
                     var side2 = EarSide.None;
-                    EarSideExtentions.IncludeIf(ref side2, () => apLeft != null, EarSide.LeftEar);
-                    EarSideExtentions.IncludeIf(ref side2, () => apRight != null, EarSide.RightEar);
+                    EarSideExtentions.IncludeIf(ref side2, () => apLeft != null, EarSide.Left);
+                    EarSideExtentions.IncludeIf(ref side2, () => apRight != null, EarSide.Right);
 
                     // Ensure receiver data will be correctly set when status changed from undefined (=true in DeviceSession/Device_Receiver_detection_available)
                     if ((ConnectionHandler.ConnectedSide.ReturnOppositeSide()).ReturnIntersecting(side2) != 0)
@@ -380,20 +379,20 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
                     bool insituUsedRight = false;
                     if (factory != null && factory.FittingData != null && factory.FittingData.Others != null)
                     {
-                        insituUsedLeft = DataStructureHelper.IsInsituUsedInHostSession(factory.FittingData.Others.InSituSettings, EarSide.LeftEar);
-                        insituUsedRight = DataStructureHelper.IsInsituUsedInHostSession(factory.FittingData.Others.InSituSettings, EarSide.RightEar);
+                        insituUsedLeft = DataStructureHelper.IsInsituUsedInHostSession(factory.FittingData.Others.InSituSettings, EarSide.Left);
+                        insituUsedRight = DataStructureHelper.IsInsituUsedInHostSession(factory.FittingData.Others.InSituSettings, EarSide.Right);
                     }
 
                     if (factory != null && factory.FittingData != null)
                     {
                         if (RightSessionInformation.Product != null && RightSessionInformation.Product.IsLegacy && factory.FittingData.Others != null)
                         {
-                            ProcessLegacyOtherAudiogram(EarSide.RightEar, factory, insituUsedRight);
+                            ProcessLegacyOtherAudiogram(EarSide.Right, factory, insituUsedRight);
                         }
 
                         if (LeftSessionInformation.Product != null && LeftSessionInformation.Product.IsLegacy && factory.FittingData.Others != null)
                         {
-                            ProcessLegacyOtherAudiogram(EarSide.LeftEar, factory, insituUsedLeft);
+                            ProcessLegacyOtherAudiogram(EarSide.Left, factory, insituUsedLeft);
                         }
                     }
 
@@ -443,11 +442,11 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
 
         private void DisableE2EProperties()
         {
-            var deviceInformationLeft = (FittingFramework as IFittingAPIFramework).Connection.GetDeviceInformation(EarSide.LeftEar);
-            var deviceInformationRight = (FittingFramework as IFittingAPIFramework).Connection.GetDeviceInformation(EarSide.RightEar);
+            var deviceInformationLeft = (FittingFramework as IFittingAPIFramework).Connection.GetDeviceInformation(EarSide.Left);
+            var deviceInformationRight = (FittingFramework as IFittingAPIFramework).Connection.GetDeviceInformation(EarSide.Right);
 
-            if (deviceInformationLeft != null) DeviceSession.DisableE2EProperties(EarSide.LeftEar);
-            if (deviceInformationRight != null) DeviceSession.DisableE2EProperties(EarSide.RightEar);
+            if (deviceInformationLeft != null) DeviceSession.DisableE2EProperties(EarSide.Left);
+            if (deviceInformationRight != null) DeviceSession.DisableE2EProperties(EarSide.Right);
         }
 
         private bool BinauralWithE2EOff()
@@ -457,8 +456,8 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
 
         private void SetSessionAdl()
         {
-            (FittingFramework.Connection as FittingAPIConnectionHandler)?.SetSessionAdlDataFromHost(EarSide.LeftEar);
-            (FittingFramework.Connection as FittingAPIConnectionHandler)?.SetSessionAdlDataFromHost(EarSide.RightEar);
+            (FittingFramework.Connection as FittingAPIConnectionHandler)?.SetSessionAdlDataFromHost(EarSide.Left);
+            (FittingFramework.Connection as FittingAPIConnectionHandler)?.SetSessionAdlDataFromHost(EarSide.Right);
         }
 
         /// <summary>
@@ -468,12 +467,12 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
         /// </summary>
         private async Task SetReceiverDataFromOthers(Others others, EarSide side)
         {
-            var deviceInformationLeft = (FittingFramework as IFittingAPIFramework).Connection.GetDeviceInformation(EarSide.LeftEar);
-            var deviceInformationRight = (FittingFramework as IFittingAPIFramework).Connection.GetDeviceInformation(EarSide.RightEar);
+            var deviceInformationLeft = (FittingFramework as IFittingAPIFramework).Connection.GetDeviceInformation(EarSide.Left);
+            var deviceInformationRight = (FittingFramework as IFittingAPIFramework).Connection.GetDeviceInformation(EarSide.Right);
 
             if (deviceInformationLeft != null &&
                 deviceInformationLeft.IsDetectableReceiverSupported &&
-                side.ContainsSide(EarSide.LeftEar))
+                side.ContainsSide(EarSide.Left))
             {
                 if (!(deviceInformationLeft.ReceiverData?.IsValidReceiverAttached() ?? false))
                 {
@@ -484,13 +483,13 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
                     deviceInformationLeft.ReceiverData.ReceiverStatus = receiverStatus;
                     deviceInformationLeft.ReceiverData?.AcceptReceiverData();
 
-                    await DeviceSession.SetDetectableReceiverData(EarSide.LeftEar, deviceInformationLeft.ReceiverData?.CurrentReceiverData);
+                    await DeviceSession.SetDetectableReceiverData(EarSide.Left, deviceInformationLeft.ReceiverData?.CurrentReceiverData);
                 }
             }
 
             if (deviceInformationRight != null &&
                 deviceInformationRight.IsDetectableReceiverSupported &&
-                side.ContainsSide(EarSide.RightEar))
+                side.ContainsSide(EarSide.Right))
             {
                 if (!(deviceInformationRight.ReceiverData?.IsValidReceiverAttached() ?? false))
                 {
@@ -499,7 +498,7 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
                     deviceInformationRight.ReceiverData.ReceiverStatus = receiverStatus;
                     deviceInformationRight.ReceiverData?.AcceptReceiverData();
 
-                    await DeviceSession.SetDetectableReceiverData(EarSide.RightEar, deviceInformationRight.ReceiverData?.CurrentReceiverData);
+                    await DeviceSession.SetDetectableReceiverData(EarSide.Right, deviceInformationRight.ReceiverData?.CurrentReceiverData);
                 }
             }
         }
@@ -581,7 +580,7 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
 
             if (side.IsMonaural())
             {
-                var productInDB = side == EarSide.RightEar ? RightSessionInformation.Product : LeftSessionInformation.Product;
+                var productInDB = side == EarSide.Right ? RightSessionInformation.Product : LeftSessionInformation.Product;
                 var ap = Session.GetActiveProduct(side) as ActiveProduct; //Fuse2.Domain.ActiveProduct
                 if (productInDB != null)
                 {
@@ -644,7 +643,7 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
             bool result = false;
             if (side.IsMonaural())
             {
-                var productInDB = side == EarSide.RightEar ? RightSessionInformation.Product : LeftSessionInformation.Product;
+                var productInDB = side == EarSide.Right ? RightSessionInformation.Product : LeftSessionInformation.Product;
                 result = productInDB != null && !productInDB.IsLegacy; // We do not support legacy hearing instrument product importing into the API         
             }
             return result;
@@ -665,10 +664,10 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
             
             // Both per-ear checks are computed up front. The branches below compare them against
             // each other.
-            var hasFittingdataLeft = HasFittingDataToLoad(EarSide.LeftEar);
-            var hasFittingdataRight = HasFittingDataToLoad(EarSide.RightEar);
-            var canLoadLeft = await CanLoadFromHost(EarSide.LeftEar);
-            var canLoadRight = await CanLoadFromHost(EarSide.RightEar);
+            var hasFittingdataLeft = HasFittingDataToLoad(EarSide.Left);
+            var hasFittingdataRight = HasFittingDataToLoad(EarSide.Right);
+            var canLoadLeft = await CanLoadFromHost(EarSide.Left);
+            var canLoadRight = await CanLoadFromHost(EarSide.Right);
 
             if (!(hasFittingdataLeft || hasFittingdataRight))
             {
@@ -677,8 +676,8 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
             //Scenario: Bi (Different HAs on each side) or E2EON
             else if (canLoadLeft == HostLoadData.Success && canLoadRight == HostLoadData.Success)
             {
-                var apLeft = Session.GetActiveProduct(EarSide.LeftEar) as ActiveProduct; //Fuse2.Domain.ActiveProduct
-                var apRight = Session.GetActiveProduct(EarSide.RightEar) as ActiveProduct; //Fuse2.Domain.ActiveProduct
+                var apLeft = Session.GetActiveProduct(EarSide.Left) as ActiveProduct; //Fuse2.Domain.ActiveProduct
+                var apRight = Session.GetActiveProduct(EarSide.Right) as ActiveProduct; //Fuse2.Domain.ActiveProduct
                 if (apLeft == null || apRight == null)
                 {
                     result = HostLoadData.Prompt;
@@ -717,16 +716,16 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
                 result = HostLoadData.Ignore;
                 var connectedSide = DeviceConnect.ConnectedSide;
                 if (hasFittingdataLeft &&
-                    ((Session.GetActiveProduct(EarSide.LeftEar) != null) || connectedSide == EarSide.RightEar))
+                    ((Session.GetActiveProduct(EarSide.Left) != null) || connectedSide == EarSide.Right))
                 {
-                    result = await CanLoadFromHost(EarSide.LeftEar);
+                    result = await CanLoadFromHost(EarSide.Left);
                 }
 
                 if (result != HostLoadData.Prompt &&
                     hasFittingdataRight &&
-                    ((Session.GetActiveProduct(EarSide.RightEar) != null) || connectedSide == EarSide.LeftEar))
+                    ((Session.GetActiveProduct(EarSide.Right) != null) || connectedSide == EarSide.Left))
                 {
-                    result = await CanLoadFromHost(EarSide.RightEar);
+                    result = await CanLoadFromHost(EarSide.Right);
                 }
             }
 
@@ -856,14 +855,14 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
                 if (Session.LeftActiveProduct != null)
                 {
                     // "monaural" product in the left side
-                    SetCurrentProgramIndex(EarSide.LeftEar, 1);
+                    SetCurrentProgramIndex(EarSide.Left, 1);
                     CyveZoLogger.Instance.Log("SetCurrentProgramIndex Left completed");
                 }
 
                 if (Session.RightActiveProduct != null)
                 {
                     // "monaural" product in the right side
-                    SetCurrentProgramIndex(EarSide.RightEar, 1);
+                    SetCurrentProgramIndex(EarSide.Right, 1);
                     CyveZoLogger.Instance.Log("SetCurrentProgramIndex Right completed");
                 }
 
@@ -883,8 +882,8 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
                 RightSessionInformation.Product is not null && RightSessionInformation.FittingType == FittingTypes.CrossCore)
             {
                 var sideWithTxSet = LeftSessionInformation.CrosBiCrosMode == CrosBiCrosModes.Tx
-                    ? EarSide.LeftEar
-                    : RightSessionInformation.CrosBiCrosMode == CrosBiCrosModes.Tx ? EarSide.RightEar : EarSide.None;
+                    ? EarSide.Left
+                    : RightSessionInformation.CrosBiCrosMode == CrosBiCrosModes.Tx ? EarSide.Right : EarSide.None;
 
                 await CrosBiCrosHandler.SetTxSide(sideWithTxSet, false, false);
             }
@@ -950,15 +949,15 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
         /// </summary>
         public async Task LoadAudiograms(IPatient patient = null, bool loadMostRecent = false)
         {
-            var rightAudiogram = await LoadHostAudiogram(EarSide.RightEar, patient, loadMostRecent);
-            var leftAudiogram = await LoadHostAudiogram(EarSide.LeftEar, patient, loadMostRecent);
+            var rightAudiogram = await LoadHostAudiogram(EarSide.Right, patient, loadMostRecent);
+            var leftAudiogram = await LoadHostAudiogram(EarSide.Left, patient, loadMostRecent);
 
             var hasRightAudiogram = AudiogramHelpers.HasAudiogram(rightAudiogram, false);
             var hasLeftAudiogram = AudiogramHelpers.HasAudiogram(leftAudiogram, false);
             if (hasRightAudiogram)
             {
                 Session.RightAudiogram = rightAudiogram;
-                Session.HostRightAudiogram = new Audiogram(EarSide.RightEar, rightAudiogram.CreationDate);
+                Session.HostRightAudiogram = new Audiogram(EarSide.Right, rightAudiogram.CreationDate);
                 Session.HostRightAudiogram.CopyAudiogramValues(rightAudiogram as Audiogram);
                 Session.HostRightAudiogram.UsingInSituCurves = rightAudiogram.UsingInSituCurves;
             }
@@ -966,7 +965,7 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
             if (hasLeftAudiogram)
             {
                 Session.LeftAudiogram = leftAudiogram;
-                Session.HostLeftAudiogram = new Audiogram(EarSide.LeftEar, leftAudiogram.CreationDate);
+                Session.HostLeftAudiogram = new Audiogram(EarSide.Left, leftAudiogram.CreationDate);
                 Session.HostLeftAudiogram.CopyAudiogramValues(leftAudiogram as Audiogram);
                 Session.HostLeftAudiogram.UsingInSituCurves = leftAudiogram.UsingInSituCurves;
             }
@@ -982,7 +981,7 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
         /// </summary>
         private async Task<IAudiogram> LoadHostAudiogram(EarSide side, IPatient patient, bool loadMostRecent)
         {
-            var currentSessionAudiogram = side == EarSide.RightEar ? Session.RightAudiogram : Session.LeftAudiogram;
+            var currentSessionAudiogram = side == EarSide.Right ? Session.RightAudiogram : Session.LeftAudiogram;
             IAudiogram result = null;
 
             if (currentSessionAudiogram == null || loadMostRecent)
@@ -1012,12 +1011,12 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
         {
             DateTimeOffset? result = null;
 
-            if (side == EarSide.LeftEar && LeftSessionInformation.Product is not null)
+            if (side == EarSide.Left && LeftSessionInformation.Product is not null)
             {
                 result = TimestampHostData;
             }
 
-            if (side == EarSide.RightEar && RightSessionInformation.Product is not null)
+            if (side == EarSide.Right && RightSessionInformation.Product is not null)
             {
                 result = TimestampHostData;
             }
@@ -1055,8 +1054,8 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
                             Session.FittingDataFactory = PrepareSession(isCloudSession);
                         }
 
-                        var apRight = Session.GetActiveProduct(EarSide.RightEar) as ActiveProduct; 
-                        var apLeft = Session.GetActiveProduct(EarSide.LeftEar) as ActiveProduct; 
+                        var apRight = Session.GetActiveProduct(EarSide.Right) as ActiveProduct; 
+                        var apLeft = Session.GetActiveProduct(EarSide.Left) as ActiveProduct; 
 
                         string leftModelName = apLeft?.ProductStore?.ModelName;
                         string rightModelName = apRight?.ProductStore?.ModelName;
@@ -1241,7 +1240,7 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
         /// </summary>
         public IExistingSessionInformation GetExistingSessionInformation(EarSide side)
         {
-            return side == EarSide.LeftEar ? (IExistingSessionInformation)_LeftSessionInformation : _RightSessionInformation;
+            return side == EarSide.Left ? (IExistingSessionInformation)_LeftSessionInformation : _RightSessionInformation;
         }
 
         /// <summary>
@@ -1316,13 +1315,13 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
 
         private void ResetCrosInfo(EarSide side)
         {
-            if (side.ContainsSide(EarSide.RightEar) && _RightSessionInformation != null)
+            if (side.ContainsSide(EarSide.Right) && _RightSessionInformation != null)
             {
                 _RightSessionInformation.FittingType = FittingTypes.Unknown;
                 _RightSessionInformation.CrosBiCrosMode = CrosBiCrosModes.Off;
             }
 
-            if (side.ContainsSide(EarSide.LeftEar) && _LeftSessionInformation != null)
+            if (side.ContainsSide(EarSide.Left) && _LeftSessionInformation != null)
             {
                 _LeftSessionInformation.FittingType = FittingTypes.Unknown;
                 _LeftSessionInformation.CrosBiCrosMode = CrosBiCrosModes.Off;
@@ -1368,14 +1367,14 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
                 {
                     if (SessionHandler.RightAudiogram is Audiogram rightSessionAudiogram)
                     {
-                        rightAudiogram = new Audiogram(EarSide.RightEar, rightSessionAudiogram.CreationDate);
+                        rightAudiogram = new Audiogram(EarSide.Right, rightSessionAudiogram.CreationDate);
                         rightAudiogram.CopyAudiogramValues(rightSessionAudiogram);
                         rightAudiogram.UsingInSituCurves = rightSessionAudiogram.UsingInSituCurves;
                     }
 
                     if (SessionHandler.LeftAudiogram is Audiogram leftSessionAudiogram)
                     {
-                        leftAudiogram = new Audiogram(EarSide.LeftEar, leftSessionAudiogram.CreationDate);
+                        leftAudiogram = new Audiogram(EarSide.Left, leftSessionAudiogram.CreationDate);
                         leftAudiogram.CopyAudiogramValues(leftSessionAudiogram);
                         leftAudiogram.UsingInSituCurves = leftSessionAudiogram.UsingInSituCurves;
                     }
@@ -1388,16 +1387,16 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
                 {
                     if (rightAudiogram != null)
                     {
-                        SetInSituCurvesForNoah(EarSide.RightEar, rightAudiogram);
+                        SetInSituCurvesForNoah(EarSide.Right, rightAudiogram);
                     }
                     if (leftAudiogram != null)
                     {
-                        SetInSituCurvesForNoah(EarSide.LeftEar, leftAudiogram);
+                        SetInSituCurvesForNoah(EarSide.Left, leftAudiogram);
                     }
                 }
 
-                var apLeft = Session.GetActiveProduct(EarSide.LeftEar);
-                var apRight = Session.GetActiveProduct(EarSide.RightEar);
+                var apLeft = Session.GetActiveProduct(EarSide.Left);
+                var apRight = Session.GetActiveProduct(EarSide.Right);
 
                 // Check for right active product
                 if (apRight != null)
@@ -1410,8 +1409,8 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
                         apRight.FittingRule.OtherSideSource = Session.LeftAudiogram as Audiogram;
                     }
                     apRight.FittingRule.Process();
-                    await SessionHandler.ReGenerateTargetsAsync(EarSide.RightEar).ConfigureAwait(false);
-                    await SessionHandler.SetDFSValueToRecommendedOnSide(EarSide.RightEar, true).ConfigureAwait(false);
+                    await SessionHandler.ReGenerateTargetsAsync(EarSide.Right).ConfigureAwait(false);
+                    await SessionHandler.SetDFSValueToRecommendedOnSide(EarSide.Right, true).ConfigureAwait(false);
                 }
 
 
@@ -1424,8 +1423,8 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
                         apLeft.FittingRule.OtherSideSource = Session.RightAudiogram as Audiogram;
                     }
                     apLeft.FittingRule.Process();
-                    await SessionHandler.ReGenerateTargetsAsync(EarSide.LeftEar).ConfigureAwait(false);
-                    await SessionHandler.SetDFSValueToRecommendedOnSide(EarSide.LeftEar, true).ConfigureAwait(false);
+                    await SessionHandler.ReGenerateTargetsAsync(EarSide.Left).ConfigureAwait(false);
+                    await SessionHandler.SetDFSValueToRecommendedOnSide(EarSide.Left, true).ConfigureAwait(false);
                 }
             }
             catch (Exception e)
@@ -1444,17 +1443,17 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
 
         public void ClearLoadedProductForSide(EarSide side)
         {
-            if (side.ContainsSide(EarSide.LeftEar))
+            if (side.ContainsSide(EarSide.Left))
             {
                 _LeftSessionInformation.Product = null;
                 _LeftSessionInformation.DeviceInformation = null;
-                ResetCrosInfo(EarSide.LeftEar);
+                ResetCrosInfo(EarSide.Left);
             }
-            if (side.ContainsSide(EarSide.RightEar))
+            if (side.ContainsSide(EarSide.Right))
             {
                 _RightSessionInformation.Product = null;
                 _RightSessionInformation.DeviceInformation = null;
-                ResetCrosInfo(EarSide.RightEar);
+                ResetCrosInfo(EarSide.Right);
             }
         }
 
@@ -1463,11 +1462,11 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
             EarSide result = EarSide.None;
             if (LeftSessionInformation.Product != null)
             {
-                EarSideExtentions.Include(ref result, EarSide.LeftEar);
+                EarSideExtentions.Include(ref result, EarSide.Left);
             }
             if (RightSessionInformation.Product != null)
             {
-                EarSideExtentions.Include(ref result, EarSide.RightEar);
+                EarSideExtentions.Include(ref result, EarSide.Right);
             }
             return result;
         }
@@ -1507,18 +1506,18 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
                     others.UseGainClamping = Convert.ToBoolean(overwriteValue).ToString();
                 }
 
-                var insituUsedLeft = DataStructureHelper.IsInsituUsedInHostSession(others.InSituSettings, EarSide.LeftEar);
-                var insituUsedRight = DataStructureHelper.IsInsituUsedInHostSession(others.InSituSettings, EarSide.RightEar);
+                var insituUsedLeft = DataStructureHelper.IsInsituUsedInHostSession(others.InSituSettings, EarSide.Left);
+                var insituUsedRight = DataStructureHelper.IsInsituUsedInHostSession(others.InSituSettings, EarSide.Right);
 
                 // Set the AudiogramLeft and  AudiogramRight values from newFittingData 
                 if (!string.IsNullOrEmpty(others?.AudiogramLeft))
                 {
-                    DataStructureHelper.ProcessOtherAudiogram(EarSide.LeftEar, others.AudiogramLeft, insituUsedLeft);
+                    DataStructureHelper.ProcessOtherAudiogram(EarSide.Left, others.AudiogramLeft, insituUsedLeft);
                 }
 
                 if (!string.IsNullOrEmpty(others?.AudiogramRight))
                 {
-                    DataStructureHelper.ProcessOtherAudiogram(EarSide.RightEar, others.AudiogramRight, insituUsedRight);
+                    DataStructureHelper.ProcessOtherAudiogram(EarSide.Right, others.AudiogramRight, insituUsedRight);
                 }
             }
             catch (Exception ex)
@@ -1552,14 +1551,14 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
 
         public void SetHiTimeStamp(EarSide side)
         {
-            if (side.ContainsSide(EarSide.RightEar))
+            if (side.ContainsSide(EarSide.Right))
             {
-                TimestampHIDataRight = DeviceSession.GetDateModified(EarSide.RightEar);
+                TimestampHIDataRight = DeviceSession.GetDateModified(EarSide.Right);
             }
 
-            if (side.ContainsSide(EarSide.LeftEar))
+            if (side.ContainsSide(EarSide.Left))
             {
-                TimestampHIDataLeft = DeviceSession.GetDateModified(EarSide.LeftEar);
+                TimestampHIDataLeft = DeviceSession.GetDateModified(EarSide.Left);
             }
         }
 
@@ -1580,11 +1579,11 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
 
             if (LeftSessionInformation.Product != null)
             {
-                EarSideExtentions.Include(ref result, EarSide.LeftEar);
+                EarSideExtentions.Include(ref result, EarSide.Left);
             }
             if (RightSessionInformation.Product != null)
             {
-                EarSideExtentions.Include(ref result, EarSide.RightEar);
+                EarSideExtentions.Include(ref result, EarSide.Right);
             }
 
             return result;
@@ -1629,7 +1628,7 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
         {
             if (SessionHandler is not null && audiogram is not null)
             {
-                var noahAudiogram = side == EarSide.RightEar ? SessionHandler.RightAudiogram : SessionHandler.LeftAudiogram;
+                var noahAudiogram = side == EarSide.Right ? SessionHandler.RightAudiogram : SessionHandler.LeftAudiogram;
 
                 if (noahAudiogram is not null)
                 {
@@ -1834,9 +1833,9 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
                         // otherwise it will continue spinning indefinitely.
                         IsHostLoading = false;
 
-                        var apLeft = fittingDataFactory.FittingData.ActiveProducts.FirstOrDefault(x => x.EarSide == EarSide.LeftEar);
+                        var apLeft = fittingDataFactory.FittingData.ActiveProducts.FirstOrDefault(x => x.EarSide == EarSide.Left);
                         CyveZoLogger.Instance.Log("apLeft set");
-                        var apRight = fittingDataFactory.FittingData.ActiveProducts.FirstOrDefault(x => x.EarSide == EarSide.RightEar);
+                        var apRight = fittingDataFactory.FittingData.ActiveProducts.FirstOrDefault(x => x.EarSide == EarSide.Right);
                         CyveZoLogger.Instance.Log("apRight set");
                         if (apRight != null)
                         {
@@ -1909,7 +1908,7 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
             if (activeProduct != null)
             {
                 // Any ear other than left is written to the right-ear record.
-                var existingSessionInformation = activeProduct.EarSide == EarSide.LeftEar ? _LeftSessionInformation : _RightSessionInformation;
+                var existingSessionInformation = activeProduct.EarSide == EarSide.Left ? _LeftSessionInformation : _RightSessionInformation;
                 existingSessionInformation.Side = activeProduct.EarSide;
                 existingSessionInformation.DeviceInformation = GetDeviceInfoFromActiveProduct(activeProduct);
                 existingSessionInformation.Product = product;
@@ -1933,7 +1932,7 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
                 // A paired address that is neither null nor "0" marks the device as paired. The
                 // right ear becomes Lead and the left ear becomes Subordinate.
                 if (activeProd.OtherNetworkAddress != null && activeProd.OtherNetworkAddress != "0")
-                    pairState = activeProd.EarSide == EarSide.RightEar ? PairedState.Lead : PairedState.Subordinate;
+                    pairState = activeProd.EarSide == EarSide.Right ? PairedState.Lead : PairedState.Subordinate;
 
                 deviceInformation = new FakeDeviceInformation
                 {
@@ -2024,20 +2023,20 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
 
             uint lastFittedId = 0;
 
-            if (side.ContainsSide(EarSide.LeftEar))
+            if (side.ContainsSide(EarSide.Left))
             {
-                var leftAuthentication = SessionHandler.GetSessionAuthenticationToken(EarSide.LeftEar);
+                var leftAuthentication = SessionHandler.GetSessionAuthenticationToken(EarSide.Left);
                 if (leftAuthentication != null)
                 {
                     leftHiId = leftAuthentication.HIUniqueID.GetBase64StringFromBytes();
                     leftBtAddress = leftAuthentication.BlueToothAddress.GetBase64StringFromBytes();
                 }
-                lastFittedId = SessionHandler.GetLastFittedId(EarSide.LeftEar);
+                lastFittedId = SessionHandler.GetLastFittedId(EarSide.Left);
             }
 
-            if (side.ContainsSide(EarSide.RightEar))
+            if (side.ContainsSide(EarSide.Right))
             {
-                var rightAuthentication = SessionHandler.GetSessionAuthenticationToken(EarSide.RightEar);
+                var rightAuthentication = SessionHandler.GetSessionAuthenticationToken(EarSide.Right);
                 if (rightAuthentication != null)
                 {
                     rightHiId = rightAuthentication.HIUniqueID.GetBase64StringFromBytes();
@@ -2046,7 +2045,7 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
 
                 if (lastFittedId == 0)
                 {
-                    lastFittedId = SessionHandler.GetLastFittedId(EarSide.RightEar);
+                    lastFittedId = SessionHandler.GetLastFittedId(EarSide.Right);
                 }
             }
 
@@ -2068,7 +2067,7 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
             IProduct result = null;
             if (side.IsMonaural())
             {
-                result = side == EarSide.LeftEar ? LeftSessionInformation.Product : RightSessionInformation.Product;
+                result = side == EarSide.Left ? LeftSessionInformation.Product : RightSessionInformation.Product;
             }
             return result;
         }
@@ -2092,7 +2091,7 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
             string result = null;
             if (side.IsMonaural())
             {
-                result = side == EarSide.LeftEar ? LeftSessionInformation.DeviceInformation?.SerialNumber : RightSessionInformation.DeviceInformation?.SerialNumber;
+                result = side == EarSide.Left ? LeftSessionInformation.DeviceInformation?.SerialNumber : RightSessionInformation.DeviceInformation?.SerialNumber;
             }
             return result;
         }
@@ -2167,7 +2166,7 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
             IDeviceInformation result = null;
             if (side.IsMonaural())
             {
-                result = side == EarSide.LeftEar ? LeftSessionInformation.DeviceInformation : RightSessionInformation.DeviceInformation;
+                result = side == EarSide.Left ? LeftSessionInformation.DeviceInformation : RightSessionInformation.DeviceInformation;
             }
 
             return result;
@@ -2200,7 +2199,7 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
 
             if (side.IsMonaural() && factory != null)
             {
-                if (side != EarSide.LeftEar)
+                if (side != EarSide.Left)
                 {
                     var rightXElement = SanitizeDataElement(factory.RightProductElement);
 

@@ -439,7 +439,7 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
         {
             // Starts from Unknown and adds each side whose pin code is not valid. Unknown is
             // returned when both sides are valid.
-            var validationSide = EarSide.Unknown;
+            var validationSide = EarSide.None;
             if (!Session.IsValidPinCodeOnRight)
             {
                 // Include's return value is discarded, so the result depends on Include changing

@@ -58,7 +58,7 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
 		/// configuration has no physical properties.
 		/// </summary>
 		public List<Feature> GetPhysicalPropertyFeatures(CyveZo.XPlatform.Common.EarSide side, IProduct prod,
-                DeviceConfiguration deviceConfig, CyveZo.XPlatform.Common.VentTypes typeofVent = CyveZo.XPlatform.Common.VentTypes.PositiveVent)
+                DeviceConfiguration deviceConfig, CyveZo.XPlatform.Common.VentTypes typeofVent = CyveZo.XPlatform.Common.VentTypes.Regular)
 		{
 		    List<Feature> physicalProperties = null;
 

@@ -254,7 +254,7 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
 	                await SetupGainsAndMPO(program, rule, true);
 
 		            // calculate percentage
-			        if (this.Session.TargetPercentageValue != TargetPercentage.Percent_100)
+			        if (this.Session.TargetPercentageValue != TargetPercentage.P100)
 			        {
 				        FittingAPIGainHandler gainHandler = GainHandler as FittingAPIGainHandler;
 				        if (gainHandler != null)
@@ -290,8 +290,8 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
 			// A binaural side is split, and each ear is processed on its own, left first.
 			if (side.IsBinaural())
 			{
-				await ProcessDFSFeatures(EarSide.LEFT, preserveDFSValue);
-				await ProcessDFSFeatures(EarSide.RIGHT, preserveDFSValue);
+				await ProcessDFSFeatures(EarSide.Left, preserveDFSValue);
+				await ProcessDFSFeatures(EarSide.Right, preserveDFSValue);
 			}
 			else
 			{
@@ -308,8 +308,8 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
 		{
 		    if (side.IsBinaural())
 		    {
-		        await ProcessMaRieAutoDFSFeature(EarSide.LEFT);
-		        await ProcessMaRieAutoDFSFeature(EarSide.RIGHT);
+		        await ProcessMaRieAutoDFSFeature(EarSide.Left);
+		        await ProcessMaRieAutoDFSFeature(EarSide.Right);
 		    }
 			else
 			{
@@ -337,8 +337,8 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
 		{
 			if (side.IsBinaural())
 			{
-				await ProcessAutoDFSforTA(EarSide.LEFT);
-				await ProcessAutoDFSforTA(EarSide.RIGHT);
+				await ProcessAutoDFSforTA(EarSide.Left);
+				await ProcessAutoDFSforTA(EarSide.Right);
 			}
 			else
 			{
@@ -582,22 +582,22 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
 		/// Reset re-applies the stored offsets with the reset flag for each requested ear. A
 		/// missing product on one ear does not stop the other ear.
 		/// </summary>
-		public async Task RemReset(EarSide side = EarSide.BINAURAL)
+		public async Task RemReset(EarSide side = EarSide.Both)
 		{
 			try
 			{
-				if (side.ContainsSide(EarSide.LEFT))
+				if (side.ContainsSide(EarSide.Left))
 				{
-					ActiveProduct ap = Session.GetActiveProduct(EarSide.LEFT) as ActiveProduct;
+					ActiveProduct ap = Session.GetActiveProduct(EarSide.Left) as ActiveProduct;
 					if (ap != null)
 					{
 						await ApplyOffsetsToAllPrograms(ap, true);
 					}
 				}
 
-				if (side.ContainsSide(EarSide.RIGHT))
+				if (side.ContainsSide(EarSide.Right))
 				{
-					ActiveProduct ap = Session.GetActiveProduct(EarSide.RIGHT) as ActiveProduct;
+					ActiveProduct ap = Session.GetActiveProduct(EarSide.Right) as ActiveProduct;
 					if (ap != null)
 					{
 						await ApplyOffsetsToAllPrograms(ap,  true);

@@ -9,7 +9,6 @@ using CyveZo.Fuse3.DomainSupport.Interfaces;
 using CyveZo.Fuse3.Shared.Common;
 using CyveZo.XPlatform.Common;
 using CyveZo.XPlatform.FittingRules.Interfaces;
-using CyveZo.XPlatform.FittingRules.Interfaces.Types;
 using SharedLib;
 using System;
 using System.Collections.Generic;

@@ -4,6 +4,7 @@ using System.Linq;
 using System.Threading.Tasks;
 using CyveZo.Fuse2.DeviceAccessLayer.Interfaces;
 using CyveZo.Fuse2.Domain;
+using CyveZo.Fuse2.Domain.Interfaces;
 using CyveZo.Fuse2.FittingAPI.FittingHandlers.Support;
 using CyveZo.Fuse2.FittingAPI.Interfaces;
 using CyveZo.Fuse2.FittingFrameWorkAPI.Interfaces;
@@ -29,9 +30,6 @@ using ResPreferences = DRANOZA.Fitting.Preferences;
 using Newtonsoft.Json;
 using CyveZo.Fuse3.Configuration.Interfaces;
 using SharedLib.Models;
-using SharedLib.Models.FittingRuleTargets;
-using SharedLib.Models.GainData;
-using SharedLib.Models.IMC2Support;
 using Curve = SharedLib.Models.FittingRuleTargets.Curve;
 using Curves = SharedLib.Models.FittingRuleTargets.Curves;
 
@@ -137,7 +135,7 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
         /// Left are accepted, Bilateral and NoEars give null. programIndex -1 creates a dedicated
         /// REM program at index 8, any other index measures on that existing program.
         /// </summary>
-        public async Task<IRemProgram> CreateAndSetupRealEarMeasurementProgram(EarSide side, int programIndex = -1, bool usePureToneTargets = false, TargetTypes targetType = TargetTypes.Speech)
+        public async Task<IRemProgram> CreateAndSetupRealEarMeasurementProgram(EarSide side, int programIndex = -1, bool usePureToneTargets = false, TargetTypes targetType = TargetTypes.Normal)
         {
             if (side == EarSide.None || side == EarSide.Both)
                 return null;
@@ -631,7 +629,7 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
         /// </summary>
         public InputLevel PowerBandAndInputLevelToDecibels(CyveZo.XPlatform.Common.PowerBands powerBand, int decibels)
         {
-            InputLevel level = InputLevel.UnDefined;
+            InputLevel level = InputLevel.Unknown;
             if (decibels == 50)
                 level = InputLevel.Soft;
             else if (decibels == 65 || decibels == 70)
@@ -696,7 +694,7 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
         /// estimated medium curve and optionally clears that level's delta. Without reset, the
         /// response is only computed when gains were cached for the side.
         /// </summary>
-        public async Task<bool> SetInstrumentGains(EarSide side, IDomainCurve workingCurve, double minimumGainLimit, InputLevel inputLevel = InputLevel.UnDefined, bool bReset = false, bool clearRemOffsets = true)
+        public async Task<bool> SetInstrumentGains(EarSide side, IDomainCurve workingCurve, double minimumGainLimit, InputLevel inputLevel = InputLevel.Unknown, bool bReset = false, bool clearRemOffsets = true)
         {
             IRemProgram sideProgram = (side == EarSide.Right) ? RemProgramRight : RemProgramLeft;
             if (sideProgram == null)

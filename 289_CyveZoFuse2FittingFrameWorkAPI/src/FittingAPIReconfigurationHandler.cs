@@ -102,7 +102,7 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
         }
 
         #region [ Reconfiguration Methods ]
-        public async Task<CommunicationStatusMessage> Reconfigure(IProduct rightProduct, IProduct leftProduct, bool updateCompressionMode = true, EarSide addedSide = EarSide.NoEar)
+        public async Task<CommunicationStatusMessage> Reconfigure(IProduct rightProduct, IProduct leftProduct, bool updateCompressionMode = true, EarSide addedSide = EarSide.None)
         {
             var reconfigureSucceeded = true;
             try

@@ -3,7 +3,6 @@ using CyveZo.Fuse2.DeviceAccessLayer;
 using CyveZo.Fuse2.DeviceAccessLayer.Interfaces;
 using CyveZo.Fuse2.Domain;
 using CyveZo.Fuse2.Domain.Interfaces;
-using CyveZo.Fuse2.Domain.Lib;
 using CyveZo.Fuse2.FittingFrameWorkAPI.Interfaces;
 using CyveZo.Fuse3.DomainSupport;
 using CyveZo.Fuse3.DomainSupport.Interfaces;
@@ -31,6 +30,7 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
         public const int SATISFY_COMPLETED_PROGRESS = 100;
         private const int DEFAULT_DURATION_PERIOD = 28;
         private const int DEFAULT_PERDAY_HOURS = 8;
+        private const int INVALID_INDEX = -1;
 
         #endregion
 

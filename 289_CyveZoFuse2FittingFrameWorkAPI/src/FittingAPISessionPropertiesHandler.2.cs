@@ -5,9 +5,9 @@ using CyveZo.Fuse2.Domain.Interfaces;
 using CyveZo.Fuse2.HostData;
 using CyveZo.Fuse2.UndoRedoService.Interfaces;
 using CyveZo.Fuse3.DomainSupport;
+using CyveZo.Fuse3.DomainSupport.Interfaces;
 using CyveZo.Fuse3.Logging;
 using CyveZo.Fuse3.Shared.Common;
-using CyveZo.Fuse3.Shared.Common.Exceptions;
 using CyveZo.XPlatform.Common;
 using CyveZo.XPlatform.Curves;
 using CyveZo.XPlatform.FittingRules.Interfaces;
@@ -20,10 +20,8 @@ using System.Threading.Tasks;
 using CyveZo.Fuse2.Common;
 using CyveZo.Fuse3.Domain.Interfaces;
 using CyveZo.XPlatform.Helpers;
-using CyveZo.Fuse3.FittingFrameworkAPI.Interfaces.Lists;
 using CyveZo.Fuse2.Domain;
 using CyveZo.Fuse2.DeviceAccessLayer;
-using CyveZo.Fuse2.FittingFrameWorkAPI.Utils;
 using CyveZo.Ratatosk.Core;
 using CyveZo.XPlatform.FittingRules;
 using CyveZo.XPlatform.FittingRules.Proprietary;
@@ -31,15 +29,11 @@ using CyveZo.Fuse3.FittingFrameworkAPI.Interfaces;
 using static CyveZo.Fuse2.DeviceAccessLayer.Hooks.Hooks;
 using CyveZo.XPlatform.CloudCommonData;
 using CyveZo.XPlatform.BleIdentifier;
-using FittingRulesConstants = CyveZo.XPlatform.FittingRules.Constants;
 using CyveZo.Ratatosk.Fitting;
-using DomainProgram = CyveZo.Fuse3.DomainSupport.DomainProgram;
-using FeatureDataList = CyveZo.Fuse3.FittingFrameworkAPI.Interfaces.Lists.FeatureDataList;
 using Threading = System.Threading;
 using CyveZo.Fuse2.Hosts.Interfaces;
 using CyveZo.Fuse2.StringService.Interfaces;
 using Logger = CyveZo.Fuse3.Logging.CyveZoLogger;
-using LoggerFilter = CyveZo.Fuse3.Logging.LogFilter;
 
 namespace CyveZo.Fuse2.FittingFrameWorkAPI
 {

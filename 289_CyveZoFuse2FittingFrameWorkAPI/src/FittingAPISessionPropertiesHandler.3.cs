@@ -23,7 +23,7 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
     /// <summary>
     /// Fitting API implementation for session properties.
     /// </summary>
-    internal class FittingAPISessionPropertiesHandler : FittingAPIBase, IFittingAPISessionPropertiesHandler
+    internal partial class FittingAPISessionPropertiesHandler : FittingAPIBase, IFittingAPISessionPropertiesHandler
     {
         /// <summary>
         /// Remove curve points above 8KHz for devices that do not support > 8KHz.
@@ -50,7 +50,7 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
         /// <returns>True if Device doesn't supports >8KHz otherwise false.</returns>
         private bool DeviceWithDefeaturedExtendedBandwidth(EarSide side)
         {
-            var productStoreParameter = side == EarSide.L ? Session.LeftActiveProduct : Session.RightActiveProduct;
+            var productStoreParameter = side == EarSide.Left ? Session.LeftActiveProduct : Session.RightActiveProduct;
             // Returns false when there is no active product or product store for the side.
             return productStoreParameter?.ProductStore?.IsExtendedBandwidthDefeatured == true;
         }
@@ -71,8 +71,8 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
             if (side.IsBinaural())
             {
                 // Recursively call on left and right.
-                ClearInstrumentConnectionStatus(EarSide.R, clearStatus);
-                ClearInstrumentConnectionStatus(EarSide.L, clearStatus);
+                ClearInstrumentConnectionStatus(EarSide.Right, clearStatus);
+                ClearInstrumentConnectionStatus(EarSide.Left, clearStatus);
             }
             else
             {
@@ -104,11 +104,11 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
             Session.InstrumentsConnectionStatus = new Dictionary<EarSide, InstrumentConnectionStatus>
             {
                                                       {
-                                                          EarSide.R,
+                                                          EarSide.Right,
                                                           InstrumentConnectionStatus.None
                                                       },
                                                       {
-                                                          EarSide.L,
+                                                          EarSide.Left,
                                                           InstrumentConnectionStatus.None
                                                       }
                                                   };
@@ -122,22 +122,22 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
             {
                 // Targets are regenerated before the percentage is applied. The scaling below then
                 // runs from 100% to the session value on fresh gains.
-                await ReGenerateTargetsAsync(EarSide.R, false, applyTargetsToGains).ConfigureAwait(false);
+                await ReGenerateTargetsAsync(EarSide.Right, false, applyTargetsToGains).ConfigureAwait(false);
 
                 // At 100% the regenerated gains already match, so no scaling pass is needed.
-                if (Session.TargetPercentageValue != TargetPercentage.Hundered)
+                if (Session.TargetPercentageValue != TargetPercentage.P100)
                 {
-                    await GainHandler.ApplyPercentageGain(RightActiveProduct, TargetPercentage.Hundered, Session.TargetPercentageValue);
+                    await GainHandler.ApplyPercentageGain(RightActiveProduct, TargetPercentage.P100, Session.TargetPercentageValue);
                 }
             }
 
             if (LeftActiveProduct != null)
             {
-                await ReGenerateTargetsAsync(EarSide.L, false, applyTargetsToGains).ConfigureAwait(false);
+                await ReGenerateTargetsAsync(EarSide.Left, false, applyTargetsToGains).ConfigureAwait(false);
 
-                if (Session.TargetPercentageValue != TargetPercentage.Hundered)
+                if (Session.TargetPercentageValue != TargetPercentage.P100)
                 {
-                    await GainHandler.ApplyPercentageGain(LeftActiveProduct, TargetPercentage.Hundered, Session.TargetPercentageValue);
+                    await GainHandler.ApplyPercentageGain(LeftActiveProduct, TargetPercentage.P100, Session.TargetPercentageValue);
                 }
             }
         }
@@ -161,8 +161,8 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
 
             // Reading is allowed when at least one connected ear lacks the NONAM status. One
             // readable ear is enough.
-            if ((connectedSide.ContainsSide(EarSide.R) && !Session.RightInstrumentStatus.HasFlag(InstrumentStatus.NONAM)) ||
-                 (connectedSide.ContainsSide(EarSide.L) && !Session.LeftInstrumentStatus.HasFlag(InstrumentStatus.NONAM)))
+            if ((connectedSide.ContainsSide(EarSide.Right) && !Session.RightInstrumentStatus.HasFlag(InstrumentStatus.NONAM)) ||
+                 (connectedSide.ContainsSide(EarSide.Left) && !Session.LeftInstrumentStatus.HasFlag(InstrumentStatus.NONAM)))
             {
                 Session.CanReadDevice = true;
                 // Properties are synced only on the sides currently connected. Both is split into
@@ -183,8 +183,8 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
         {
             if (connectedSide == EarSide.Both)
             {
-                SyncRatatoskPropertyToActiveProductProperty(EarSide.L);
-                SyncRatatoskPropertyToActiveProductProperty(EarSide.R);
+                SyncRatatoskPropertyToActiveProductProperty(EarSide.Left);
+                SyncRatatoskPropertyToActiveProductProperty(EarSide.Right);
             }
             else
             {
@@ -323,10 +323,10 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
 
             switch (side)
             {
-                case EarSide.R:
+                case EarSide.Right:
                     activeProduct = RightActiveProduct;
                     break;
-                case EarSide.L:
+                case EarSide.Left:
                     activeProduct = LeftActiveProduct;
                     break;
             }
@@ -380,14 +380,14 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
 
             switch (side)
             {
-                case EarSide.R:
+                case EarSide.Right:
                     {
                         // This assumes the active product for the side exists. It is not
                         // null-checked here.
                         Session.RightActiveProduct.SerialNumber = serialNumber;
                         break;
                     }
-                case EarSide.L:
+                case EarSide.Left:
                     {
                         Session.LeftActiveProduct.SerialNumber = serialNumber;
                         break;
@@ -438,14 +438,14 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
             // state read back after the change.
             await DeviceSession.SetMutedStateAsync(side, isMuted, forceMute).ConfigureAwait(true);
 
-            if (side.ContainsSide(EarSide.L))
+            if (side.ContainsSide(EarSide.Left))
             {
-                EventHandler.RaiseMuteChanged(this, new Fuse3.Shared.Common.EventArgs<EarSide, bool>(EarSide.L, GetIsMuted(EarSide.L)));
+                EventHandler.RaiseMuteChanged(this, new Fuse3.Shared.Common.EventArgs<EarSide, bool>(EarSide.Left, GetIsMuted(EarSide.Left)));
             }
 
-            if (side.ContainsSide(EarSide.R))
+            if (side.ContainsSide(EarSide.Right))
             {
-                EventHandler.RaiseMuteChanged(this, new Fuse3.Shared.Common.EventArgs<EarSide, bool>(EarSide.R, GetIsMuted(EarSide.R)));
+                EventHandler.RaiseMuteChanged(this, new Fuse3.Shared.Common.EventArgs<EarSide, bool>(EarSide.Right, GetIsMuted(EarSide.Right)));
             }
         }
 
@@ -465,12 +465,12 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
         {
             // The same curve instance is assigned to each requested ear that has measurement data.
             // Ears without it are skipped.
-            if (side.ContainsSide(EarSide.R) && Session.REUGRight != null)
+            if (side.ContainsSide(EarSide.Right) && Session.REUGRight != null)
             {
                 Session.REUGRight.Measured = reugCurve;
             }
 
-            if (side.ContainsSide(EarSide.L) && Session.REUGLeft != null)
+            if (side.ContainsSide(EarSide.Left) && Session.REUGLeft != null)
             {
                 Session.REUGLeft.Measured = reugCurve;
             }
@@ -481,7 +481,7 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
         {
             if (EarSideExtentions.IsMonaural(side))
             {
-                return side == EarSide.R ? Session.REUGRight : Session.REUGLeft;
+                return side == EarSide.Right ? Session.REUGRight : Session.REUGLeft;
             }
 
             return null;
@@ -520,7 +520,7 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
 
                     if (boolRightSide)
                     {
-                        await ReGenerateTargetsAsync(EarSide.R, bCreateFittingRule).ConfigureAwait(false);
+                        await ReGenerateTargetsAsync(EarSide.Right, bCreateFittingRule).ConfigureAwait(false);
                     }
                 }
             }
@@ -545,7 +545,7 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
 
                     if (boolLeftSide)
                     {
-                        await ReGenerateTargetsAsync(EarSide.L, bCreateFittingRule).ConfigureAwait(false);
+                        await ReGenerateTargetsAsync(EarSide.Left, bCreateFittingRule).ConfigureAwait(false);
                     }
                 }
             }
@@ -580,7 +580,7 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
 
                     if (IsBinaural)
                     {
-                        await EarToEarHandler.InitializeDirectionalityOnPrograms(true, EarSide.R);
+                        await EarToEarHandler.InitializeDirectionalityOnPrograms(true, EarSide.Right);
                     }
                 }
             }
@@ -595,12 +595,12 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
                 // with a program index of at least 1.
                 if (LeftActiveProduct != null && FittingAPIBase.CurrentLeftProgramIndex <= 0)
                 {
-                    SetCurrentProgramIndex(EarSide.L, 1);
+                    SetCurrentProgramIndex(EarSide.Left, 1);
                 }
 
                 if (RightActiveProduct != null && FittingAPIBase.CurrentRightProgramIndex <= 0)
                 {
-                    SetCurrentProgramIndex(EarSide.R, 1);
+                    SetCurrentProgramIndex(EarSide.Right, 1);
                 }
             }
 
@@ -711,7 +711,7 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
 
                     // The product gets the fitting rule for its own ear before the initial fit is
                     // performed.
-                    ap.FittingRule = ap.EarSide == EarSide.R ? FittingRuleRight : FittingRuleLeft;
+                    ap.FittingRule = ap.EarSide == EarSide.Right ? FittingRuleRight : FittingRuleLeft;
                     SimulationHandler.PopulateCouplerCorrectionforThirdPartyFittingRule(ap as ActiveProduct);
                     await ProgramsHandler.PerformInitialFitOnActiveProduct(ap as ActiveProduct).ConfigureAwait(false);
                     ProgramsHandler.InitializeProgramDisplayNames(ap.EarSide);
@@ -775,20 +775,20 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
 
                 var initialfitTaskList = new List<Task>();
 
-                if (side.ContainsSide(EarSide.R))
+                if (side.ContainsSide(EarSide.Right))
                 {
-                    CreateFittingRule(EarSide.R);
+                    CreateFittingRule(EarSide.Right);
                     // The per-ear resets are started now and awaited together. Target regeneration
                     // for this ear runs while its reset task may still be running.
                     initialfitTaskList.Add(ResetToInitialFitOnActiveProduct(Session.RightActiveProduct));
-                    await ReGenerateTargetsAsync(EarSide.R, false, true);
+                    await ReGenerateTargetsAsync(EarSide.Right, false, true);
                 }
 
-                if (side.ContainsSide(EarSide.L))
+                if (side.ContainsSide(EarSide.Left))
                 {
-                    CreateFittingRule(EarSide.L);
+                    CreateFittingRule(EarSide.Left);
                     initialfitTaskList.Add(ResetToInitialFitOnActiveProduct(Session.LeftActiveProduct));
-                    await ReGenerateTargetsAsync(EarSide.L, false, true);
+                    await ReGenerateTargetsAsync(EarSide.Left, false, true);
                 }
 
                 // Binaural features and the later per-side syncs depend on both ears having
@@ -810,39 +810,39 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
 
                 ClearDummyPrograms();
 
-                if (side.ContainsSide(EarSide.R) && Session.RightAudiogram != null)
+                if (side.ContainsSide(EarSide.Right) && Session.RightAudiogram != null)
                 {
                     InSituAudiogramUsedRight = Session.RightAudiogram.UsingInSituCurves;
                 }
 
-                if (side.ContainsSide(EarSide.L) && Session.LeftAudiogram != null)
+                if (side.ContainsSide(EarSide.Left) && Session.LeftAudiogram != null)
                 {
                     InSituAudiogramUsedLeft = Session.LeftAudiogram.UsingInSituCurves;
                 }
 
                 // These steps use the sides that actually have active products, not the requested
                 // side. A single-ear reset therefore still syncs both present ears.
-                if (GetActiveProductSide().ContainsSide(EarSide.R))
+                if (GetActiveProductSide().ContainsSide(EarSide.Right))
                 {
-                    await ProgramsHandler.SyncDirectionalityValuesToReceiverType(EarSide.R);
+                    await ProgramsHandler.SyncDirectionalityValuesToReceiverType(EarSide.Right);
 
                     if (!SpeechInNoiseHandler.IsRightSpeechInNoiseEnabled)
                     {
                         // The flag is set before calling SetSpeechInNoiseEnvOnSide, because that
                         // method returns early when the flag is false.
                         SpeechInNoiseHandler.IsRightSpeechInNoiseEnabled = true;
-                        SetSpeechInNoiseEnvOnSide(EarSide.R);
+                        SetSpeechInNoiseEnvOnSide(EarSide.Right);
                     }
                 }
 
-                if (GetActiveProductSide().ContainsSide(EarSide.L))
+                if (GetActiveProductSide().ContainsSide(EarSide.Left))
                 {
-                    await ProgramsHandler.SyncDirectionalityValuesToReceiverType(EarSide.L);
+                    await ProgramsHandler.SyncDirectionalityValuesToReceiverType(EarSide.Left);
 
                     if (!SpeechInNoiseHandler.IsLeftSpeechInNoiseEnabled)
                     {
                         SpeechInNoiseHandler.IsLeftSpeechInNoiseEnabled = true;
-                        SetSpeechInNoiseEnvOnSide(EarSide.L);
+                        SetSpeechInNoiseEnvOnSide(EarSide.Left);
                     }
                 }
 
@@ -884,7 +884,7 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
                 return;
             }
 
-            bool hasSpeechInNoiseEnv = side == EarSide.R ? SpeechInNoiseHandler.IsRightSpeechInNoiseEnabled : SpeechInNoiseHandler.IsLeftSpeechInNoiseEnabled;
+            bool hasSpeechInNoiseEnv = side == EarSide.Right ? SpeechInNoiseHandler.IsRightSpeechInNoiseEnabled : SpeechInNoiseHandler.IsLeftSpeechInNoiseEnabled;
             if (!hasSpeechInNoiseEnv)
             {
                 return;

@@ -631,7 +631,7 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
         {
             // The fitting is removed for both ears before session data is cleared and the base
             // reset runs.
-            await RemoveFittingForSideAsync(EarSide.RightAndLeft, false, true, true);
+            await RemoveFittingForSideAsync(EarSide.Both, false, true, true);
             ClearSessionData();
             WasTsg70dbWarningShown = false;
             await base.Reset();

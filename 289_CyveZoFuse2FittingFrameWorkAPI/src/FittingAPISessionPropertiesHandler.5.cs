@@ -11,7 +11,6 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
     using CyveZo.Fuse2.DeviceAccessLayer;
     using CyveZo.Fuse2.DeviceAccessLayer.Interfaces;
     using CyveZo.Fuse2.Domain;
-    using CyveZo.Fuse2.Domain.DomainServices;
     using CyveZo.Fuse2.Domain.Interfaces;
     using CyveZo.Fuse2.HostData;
     using CyveZo.Fuse2.HostData.Presentation.Factories;
@@ -20,16 +19,15 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
     using CyveZo.Fuse2.UndoRedoService;
     using CyveZo.Fuse3.Configuration.Interfaces;
     using CyveZo.Fuse3.Domain.Interfaces;
+    using CyveZo.Fuse3.DomainSupport.Interfaces;
     using CyveZo.Fuse3.Exceptions;
     using CyveZo.Fuse3.FittingFrameworkAPI.Interfaces;
     using CyveZo.Fuse3.Logging;
     using CyveZo.Fuse3.Logging.Interfaces;
     using CyveZo.Fuse3.Shared.Common;
-    using CyveZo.Fuse3.Shared.Common.HistoryActions;
     using CyveZo.XPlatform.BleIdentifier;
     using CyveZo.XPlatform.Common;
     using CyveZo.XPlatform.Curves;
-    using CyveZo.XPlatform.CurvesImpl;
     using CyveZo.XPlatform.HardwareExtensions;
     using CyveZo.XPlatform.Helpers;
     using CyveZo.XPlatform.Logging.Interfaces;
@@ -230,7 +228,7 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
 
         public Task ChooseSessionAudiogramAsync(
             EarSide side,
-            EarSide ignoreTargetRuleChangedSide = EarSide.Neither)
+            EarSide ignoreTargetRuleChangedSide = EarSide.None)
         {
             // ignoreTargetRuleChangedSide is accepted but not read. Targets are regenerated
             // without creating a new rule and without applying them to gains.
@@ -256,7 +254,7 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
                     result = IsInvalidDateTimeOffsetForInitialFit(firstFitDate);
                 }
             }
-            else if (side != EarSide.Neither)
+            else if (side != EarSide.None)
             {
                 DateTimeOffset? firstFitDate = DeviceInfoSpace.GetInfoSpaceDataStorage(side)?.FirstFitDate;
                 result = IsInvalidDateTimeOffsetForInitialFit(firstFitDate);
@@ -600,7 +598,7 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
         {
             // Neither is the only side that does no work, and it returns before the culture is
             // switched.
-            if (side == EarSide.Neither)
+            if (side == EarSide.None)
             {
                 return;
             }

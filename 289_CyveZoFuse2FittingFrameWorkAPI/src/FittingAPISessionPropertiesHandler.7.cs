@@ -13,6 +13,7 @@ using CyveZo.Fuse3.Logging;
 using CyveZo.Fuse3.Shared.Common;
 using CyveZo.XPlatform.Common;
 using CyveZo.XPlatform.CloudCommonData.Models;
+using CyveZo.XPlatform.CloudCommonData;
 using CyveZo.XPlatform.Curves;
 using CyveZo.XPlatform.FittingRules.Interfaces;
 using CyveZo.XPlatform.Helpers;

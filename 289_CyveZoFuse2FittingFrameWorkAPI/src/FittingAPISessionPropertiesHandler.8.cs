@@ -12,8 +12,9 @@ using CyveZo.Fuse3.Logging;
 using CyveZo.Fuse3.Shared.Common;
 using CyveZo.XPlatform.Common;
 using CyveZo.XPlatform.Curves;
-using static CyveZo.XPlatform.Common.EarSideExtentions;
+using static CyveZo.XPlatform.Common.EarSideExtensions;
 using CyveZo.XPlatform.CloudCommonData.Models;
+using CyveZo.XPlatform.CloudCommonData;
 using CyveZo.XPlatform.Helpers;
 
 namespace CyveZo.Fuse2.FittingFrameWorkAPI

@@ -6,7 +6,6 @@ using CyveZo.Fuse2.UndoRedoService;
 using CyveZo.Fuse3.Configuration.Interfaces;
 using CyveZo.Fuse3.DomainSupport;
 using CyveZo.Fuse3.FittingFrameworkAPI.Interfaces;
-using CyveZo.Fuse3.Shared.Common.Interfaces;
 using CyveZo.XPlatform.Common;
 
 namespace CyveZo.Fuse2.FittingFrameWorkAPI;

@@ -3,14 +3,8 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
 using CyveZo.Fuse2.Common;
-using CyveZo.Fuse2.Common.AnalyticsLog;
 using CyveZo.Fuse2.Domain;
 using CyveZo.Fuse2.Domain.Interfaces;
-using CyveZo.Fuse2.Common.AnalyticsLog.Events.FittingScreen;
-using CyveZo.Fuse2.Common.AnalyticsLog.Events.FittingScreen.IMUEvents;
-using CyveZo.Fuse2.Common.AnalyticsLog.Events.FittingScreen.TamGainEvents;
-using CyveZo.Fuse2.Common.AnalyticsLog.Events.FittingScreen.ThreeDattributeEvents;
-using CyveZo.Fuse2.Common.AnalyticsLog.Events.FittingScreen.VentSelectionEvents;
 using CyveZo.Fuse2.DeviceAccessLayer.Interfaces;
 using CyveZo.Fuse3.DomainSupport;
 using CyveZo.Fuse3.DomainSupport.Interfaces;
@@ -20,7 +14,6 @@ using CyveZo.XPlatform.BleIdentifier;
 using CyveZo.XPlatform.Common;
 using CyveZo.XPlatform.Curves;
 using CyveZo.XPlatform.FittingRules.Interfaces;
-using CyveZo.XPlatform.FittingRules.Proprietary.Common;
 using CyveZo.XPlatform.HardwareExtensions;
 using CyveZo.XPlatform.Logging.Interfaces;
 using CyveZo.Fuse3.Logging;
@@ -94,7 +87,7 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
         {
             // With no session the target percentage falls back to the 60 percent value rather than
             // throwing.
-            get { return Session?.TargetPercentageValue ?? TargetPercentage._60; }
+            get { return Session?.TargetPercentageValue ?? TargetPercentage.P60; }
         }
 
         public bool IsEarToEarAvailable

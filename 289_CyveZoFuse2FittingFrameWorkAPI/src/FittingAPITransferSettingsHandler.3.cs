@@ -716,8 +716,8 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
             _SrcDirectionalityRestrictions = false;
             _IsCrosToNonCrosTransfer = false;
             _CrosTransferSettingsType = CrosTransferSettingsType.Unknown;
-            _OriginalSessionTxSide = EarSide.Null;
-            _NewForcedCrosTxSide = EarSide.Null;
+            _OriginalSessionTxSide = EarSide.None;
+            _NewForcedCrosTxSide = EarSide.None;
         }
 
         /// <summary>

@@ -13,7 +13,6 @@ using CyveZo.Fuse3.Logging;
 using CyveZo.Fuse3.Shared.Common;
 using CyveZo.XPlatform.Common;
 using CyveZo.XPlatform.FittingRules.Proprietary;
-using CyveZo.XPlatform.Helpers.PublicEnums;
 using CyveZo.XPlatform.Logging.Interfaces;
 
 namespace CyveZo.Fuse2.FittingFrameWorkAPI
@@ -232,13 +231,13 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
 
         private IActiveProduct GetTempOrSessionProductForSide(EarSide earSide)
         {
-            if (earSide == EarSide.SideLeft)
+            if (earSide == EarSide.Left)
             {
                 return _TempLeftActiveProduct == null
                     ? (_TempLeftSessionActiveProduct == null ? null : _TempLeftSessionActiveProduct)
                     : _TempLeftActiveProduct;
             }
-            else if (earSide == EarSide.SideRight)
+            else if (earSide == EarSide.Right)
             {
                 // Temp product wins over the session product; an unknown side yields null.
                 return _TempRightActiveProduct == null

@@ -2,10 +2,8 @@ using DRANOZA.Fitting.Preferences;
 using CyveZo;
 using CyveZo.Fuse2.Config;
 using CyveZo.Fuse2.Connection;
-using CyveZo.Fuse2.Diagnostics;
 using CyveZo.Fuse2.DeviceAccessLayer;
 using CyveZo.Fuse2.DeviceAccessLayer.Interfaces;
-using CyveZo.Fuse2.DeviceAccessLayer.Product;
 using CyveZo.Fuse2.Domain;
 using CyveZo.Fuse2.Domain.Interfaces;
 using CyveZo.Fuse2.FittingFrameWorkAPI.Interfaces;
@@ -18,7 +16,6 @@ using CyveZo.Fuse3.Shared.Common;
 using CyveZo.XPlatform.BleIdentifier;
 using CyveZo.XPlatform.Common;
 using CyveZo.XPlatform.Curves;
-using CyveZo.XPlatform.FittingRules.Interfaces.Programs;
 using CyveZo.XPlatform.HardwareExtensions;
 using System;
 using System.Collections.Generic;
@@ -313,7 +310,7 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
 
         private async Task SynchronizeDomainToRatatoskInstrument(EarSide side)
         {
-            if (side == EarSide.None || side == EarSide.Unknown)
+            if (side == EarSide.None || side == EarSide.None)
                 return;
 
             if (_TempActiveProductSide == EarSide.None)

@@ -1,4 +1,3 @@
-using CyveZo.Fuse3.Interfaces;
 using System;
 using System.Linq;
 using System.Threading.Tasks;
@@ -7,8 +6,6 @@ using CyveZo.Fuse2.Domain;
 using CyveZo.Fuse2.Domain.Interfaces;
 using CyveZo.Fuse2.DeviceAccessLayer;
 using CyveZo.Fuse2.DeviceAccessLayer.Interfaces;
-using CyveZo.Fuse3.Interfaces.DeviceApi;
-using CyveZo.Fuse3.Interfaces.Devices;
 using CyveZo.Fuse2.FittingFrameWorkAPI.Interfaces;
 using CyveZo.Fuse2.UndoRedoService.Interfaces;
 using CyveZo.XPlatform.FittingRules;

@@ -1,6 +1,5 @@
 using DRANOZA.Fitting.Preferences;
 using Newtonsoft.Json;
-using CyveZo.Data.TargetCurveProperties;
 using CyveZo.Fuse2.Config;
 using CyveZo.Fuse2.DeviceAccessLayer.Interfaces;
 using CyveZo.Fuse2.Domain;
@@ -19,22 +18,14 @@ using CyveZo.Fuse3.Logging;
 using CyveZo.Fuse3.Logging.Analytics;
 using CyveZo.Fuse3.Logging.Interfaces;
 using CyveZo.Fuse3.Shared.Common;
-using CyveZo.Ratatosk.Core.TelemetryFittingDataStructures;
-using CyveZo.Ratatosk.Fitting.EarToEar;
-using CyveZo.Ratatosk.Fitting.Gains;
 using CyveZo.XPlatform.Common;
 using CyveZo.XPlatform.FittingRules;
 using CyveZo.XPlatform.FittingRules.Interfaces;
 using CyveZo.XPlatform.FittingRules.ThirdParty.Interfaces;
-using CyveZo.XPlatform.FittingRules.ThirdParty.PCGain.Data;
-using CyveZo.XPlatform.RemoteCommunication.Contracts.Interfaces;
-using CyveZo.XPlatform.RemoteCommunication.Contracts.MultiEnvironmentFramework;
-using CyveZo.XPlatform.SpeechInNoiseConverter.ThirdParty;
 using System;
 using System.Globalization;
 using System.Linq;
 using System.Threading.Tasks;
-using WeightedAverageProposal = CyveZo.Data.TargetCurveProperties.WeightedAverageProposal;
 
 namespace CyveZo.Fuse2.FittingFrameWorkAPI
 {
@@ -310,7 +301,7 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
         /// <param name="leftId">Left instrument id</param>
         /// <param name="originalFittingType">The fitting type of the original session</param>
         /// <param name="originalTxSide">The transmitter side of the original session</param>
-        public async Task<CommunicationStatusMessage> CreateTempActiveProducts(IDeviceInformation rightDevice, string rightId, IDeviceInformation leftDevice, string leftId, FittingTypes originalFittingType = FittingTypes.eDoubleNone, EarSide originalTxSide = EarSide.None,
+        public async Task<CommunicationStatusMessage> CreateTempActiveProducts(IDeviceInformation rightDevice, string rightId, IDeviceInformation leftDevice, string leftId, FittingTypes originalFittingType = FittingTypes.Undefined, EarSide originalTxSide = EarSide.None,
             bool isTechnologyLevelChangedFromFitting = false, EarSide technologyLevelUpgradeSide = EarSide.None)
         {
             // Undo/redo is suspended before any temp state is built so that the intermediate edits

@@ -1,11 +1,9 @@
 using System.Collections.Generic;
 using System.Linq;
 using CyveZo.Fuse2.DeviceAccessLayer.Interfaces;
-using CyveZo.Fuse2.DeviceAccessLayer.ProgramWrappers;
 using CyveZo.Fuse3.DomainSupport;
 using CyveZo.Fuse3.Logging;
 using CyveZo.Fuse3.Shared.Common;
-using CyveZo.Fuse2.Hosts.DomainBackEnd2Hosts.DomainBackEndSupport;
 
 namespace CyveZo.Fuse2.FittingFrameWorkAPI
 {

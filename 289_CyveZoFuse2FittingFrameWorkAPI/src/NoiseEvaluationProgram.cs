@@ -1,7 +1,6 @@
 using System;
 using System.Threading.Tasks;
 using CyveZo.Fuse2.DeviceAccessLayer.Interfaces;
-using CyveZo.Fuse2.DeviceAccessLayer.ProgramWrappers;
 using CyveZo.Fuse3.Logging;
 using CyveZo.Fuse3.Shared.Common;
 using CyveZo.XPlatform.Common;

@@ -801,7 +801,7 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
         /// </summary>
         public void InitializeRealEarMeasurementData(EarSide side, RemDataType dataType)
         {
-            if (side == EarSide.Neither || dataType == RemDataType.Invalid)
+            if (side == EarSide.None || dataType == RemDataType.Invalid)
             {
                 return;
             }
@@ -862,7 +862,7 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
         /// </summary>
         private void ClearRealEarMeasurementData(EarSide side, RemDataType dataType)
         {
-            if (dataType == RemDataType.Invalid || side == EarSide.Neither)
+            if (dataType == RemDataType.Invalid || side == EarSide.None)
             {
                 return;
             }
@@ -1214,7 +1214,7 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
         public void InitializeTargetPercentageFromPreferences()
         {
             string preferenceName = Patient?.ExperienceLevel == ExperienceLevels.NewUser ? "PercentGainForComfortUser" : "PercentGain";
-            TargetPercentageValue = Patient?.ExperienceLevel == ExperienceLevels.NewUser ? TargetPercentage.Level70 : TargetPercentage.Level100;
+            TargetPercentageValue = Patient?.ExperienceLevel == ExperienceLevels.NewUser ? TargetPercentage.P70 : TargetPercentage.P100;
 
             var preferenceGain = _PreferenceService.GetPreference(preferenceName);
             var valueGain = preferenceGain?.GetPreferenceValue();
@@ -1228,7 +1228,7 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
                 }
                 catch (Exception ex)
                 {
-                    TargetPercentageValue = TargetPercentage.Level100;
+                    TargetPercentageValue = TargetPercentage.P100;
                     CyveZoLogger.Instance.LogException(ex);
                 }
             }
@@ -1240,23 +1240,23 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
         /// <param name="persentage">The percent value.</param>
         private TargetPercentage GetTargetPercentage(int persentage)
         {
-            var result = TargetPercentage.Level100;
+            var result = TargetPercentage.P100;
             switch (persentage)
             {
                 case 60:
-                    result = TargetPercentage.Level60;
+                    result = TargetPercentage.P60;
                     break;
                 case 70:
-                    result = TargetPercentage.Level70;
+                    result = TargetPercentage.P70;
                     break;
                 case 80:
-                    result = TargetPercentage.Level80;
+                    result = TargetPercentage.P80;
                     break;
                 case 90:
-                    result = TargetPercentage.Level90;
+                    result = TargetPercentage.P90;
                     break;
                 case 110:
-                    result = TargetPercentage.Level110;
+                    result = TargetPercentage.P110;
                     break;
             }
             return result;
@@ -1268,7 +1268,7 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
         public void ClearActiveProducts(EarSide side, bool clearPinValid = true)
         {
             //Do not clear if unspecified
-            if (side == EarSide.Neither)
+            if (side == EarSide.None)
             {
                 return;
             }
@@ -1462,7 +1462,7 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
         /// </summary>
         private void ClearCompressionCurveStorage(EarSide side = EarSide.Both)
         {
-            if (side == EarSide.Neither)
+            if (side == EarSide.None)
             {
                 return;
             }
@@ -1882,7 +1882,7 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
             IFittingRule fittingRule = null;
 
             //Unspecified or both we don't create a fitting rule.
-            if (side != EarSide.Both && side != EarSide.Neither && FittingRuleManager != null)
+            if (side != EarSide.Both && side != EarSide.None && FittingRuleManager != null)
             {
                 fittingRule = FittingRuleManager.CreateFittingRule(side);
             }
@@ -1895,7 +1895,7 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
         /// </summary>
         public EarSide GetConnectedSide()
         {
-            EarSide side = EarSide.Neither;
+            EarSide side = EarSide.None;
             if (RightActiveProduct != null && RightActiveProduct.IsConnected)
             {
                 side.Include(EarSide.Right);
@@ -1914,7 +1914,7 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
         /// </summary>
         public EarSide GetDisconnectedSide()
         {
-            EarSide side = EarSide.Neither;
+            EarSide side = EarSide.None;
             if (RightActiveProduct != null && !RightActiveProduct.IsConnected && RightActiveProduct.State != ActiveProductState.Configured)
             {
                 side.Include(EarSide.Right);

@@ -2,7 +2,6 @@ using CyveZo.Fuse2.Domain.Interfaces;
 using CyveZo.Fuse2.Domain;
 using CyveZo.Fuse3.DomainSupport;
 using CyveZo.Fuse3.Logging;
-using CyveZo.Ratatosk.Core.Champion;
 using CyveZo.XPlatform.Logging.Interfaces;
 using System.Linq;
 using System.Threading.Tasks;

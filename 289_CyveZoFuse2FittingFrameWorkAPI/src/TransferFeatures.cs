@@ -1,6 +1,5 @@
 using CyveZo.Fuse3.DomainSupport;
 using CyveZo.Fuse3.Logging;
-using CyveZo.Ratatosk.Core.Champion;
 using CyveZo.XPlatform.Logging.Interfaces;
 using System.Collections.Generic;
 using System.Linq;

@@ -195,7 +195,7 @@ public interface IFittingAPIConnectionHandler
     /// <summary>
     /// Returns two flags instead of one, so callers must read both parts of the tuple.
     /// </summary>
-    Task<(bool, bool)> IsWirelessCommunicationDeviceVersionValid();
+    Task<(bool IsFittingDongleAccesible, bool IsFittingDongleVersionValidForProgramming)> IsWirelessCommunicationDeviceVersionValid();
 
     bool IsFlexDevice(EarSide side);
 

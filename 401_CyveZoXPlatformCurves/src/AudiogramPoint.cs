@@ -3,7 +3,7 @@ namespace CyveZo.XPlatform.Curves
     /// <summary>
     /// A threshold of an audiogram curve; a point made with only its frequency holds no value (NaN) until interpolated.
     /// </summary>
-    public class AudiogramPoint : DomainPoint
+    public class AudiogramPoint : DomainPoint, IAudiogramPoint
     {
         public AudiogramPoint()
         {
