@@ -63,6 +63,19 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
             return r ? CommunicationStatusMessage.None : CommunicationStatusMessage.SwitchOffDeviceCommandResponseError;
         }
 
+        public async Task<CommunicationStatusMessage> FullRestore(EarSide side, CommunicationDeviceTypes communicationDevice)
+        {
+            // The three calls of a factory reset in one: a connection that is not approved ends it.
+            await IntializeDeviceReset();
+            var result = await ConnectInstrumentToReset(side, communicationDevice);
+            if (result == CommunicationStatusMessage.Success)
+            {
+                result = await ResetInstrumentToFactory();
+            }
+
+            return result;
+        }
+
         private void ResetBleStreamerNamesToDefault()
         {
             ResetBleStreamerNamesToDefault(EarSide.Left);

@@ -438,6 +438,20 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
         }
 
         /// <inheritdoc />
+        public void DeleteCustomFittingRule(string customFittingRuleID)
+        {
+            if (CanDeleteCustomFittingRule(customFittingRuleID))
+            {
+                var rule = _FittingRuleManager.Rules.First(rl => rl.Id == customFittingRuleID);
+                _FittingRuleManager.Rules.Remove(rule);
+
+                // remove it from the preferences and save the xml file
+                _PreferenceService.GetPreference("TargetRule")?.Values?.RemoveAll(value => value.Id == customFittingRuleID);
+                SaveCustomRuleAsync().Await();
+            }
+        }
+
+        /// <inheritdoc />
         public List<RulePrefValue> GetAllFittingRules()
         {
             return _FittingRuleManager?.Rules;
@@ -822,8 +836,8 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
             return GetAdultEquivalentHearingLoss(audiogram, curveType, AudiogramTransducer, hiStyle, AgeInMonths, AudiogramMeasuredIn);
         }
 
-        public AudiogramCurve GetAdultEquivalentHearingLoss(IAudiogram audiogram, AudiogramCurveType curveType, CyveZo.XPlatform.FittingRules.Interfaces.Transducer transducer, AidTypes hiStyle, 
-            short ageInMonths, CyveZo.XPlatform.FittingRules.Interfaces.AudiometricMeasurement measuredIn)
+        public AudiogramCurve GetAdultEquivalentHearingLoss(IAudiogram audiogram, AudiogramCurveType curveType, CyveZo.XPlatform.Common.Transducer transducer, AidTypes hiStyle, 
+            short ageInMonths, CyveZo.XPlatform.Common.AudiometricMeasurement measuredIn)
         {
             return _FittingRuleManager.GetAdultEquivalentHearingLoss(audiogram, curveType, transducer, hiStyle, ageInMonths, measuredIn);
         }
