@@ -742,7 +742,7 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
         public EarSide GetCrosMismatchingSide()
         {
             EarSide mismatchSide = EarSide.None;
-            if (Session.FittingType != FittingTypes.Cros)
+            if (Session.FittingType != FittingTypes.CROS)
             {
                 return mismatchSide;
             }
@@ -786,7 +786,7 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
 
         public bool CanReadCrosDevices(EarSide fittingDataMismatchSide)
         {
-            if (Session.FittingType != FittingTypes.Cros)
+            if (Session.FittingType != FittingTypes.CROS)
             {
                 return true;
             }
@@ -896,7 +896,7 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
             // saved sides must be in a transmitter or receiver mode.
             if (Session.LeftActiveProduct != null && Session.RightActiveProduct != null)
             {
-                return Session.FittingType == FittingTypes.Cros;
+                return Session.FittingType == FittingTypes.CROS;
             }
 
             return HostHandler.LeftSessionInformation != null

@@ -256,11 +256,11 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
             IExistingSessionInformation txSessionInfo = TxSide == EarSide.Right ? HostHandler?.RightSessionInformation : HostHandler?.LeftSessionInformation;
             // True only when the current fitting is binaural but both ears were previously fitted
             // with a product and neither as binaural.
-            return SessionProperties.FittingType == FittingTypes.Binaural
+            return SessionProperties.FittingType == FittingTypes.Bilateral
                    && rxSessionInfo.Product != null
                    && txSessionInfo.Product != null
-                   && rxSessionInfo.FittingType != FittingTypes.Binaural
-                   && txSessionInfo.FittingType != FittingTypes.Binaural;
+                   && rxSessionInfo.FittingType != FittingTypes.Bilateral
+                   && txSessionInfo.FittingType != FittingTypes.Bilateral;
         }
 
         private bool MonauralToCrosRx()

@@ -125,7 +125,7 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
         /// <returns>Message reporting success or failure</returns>
         public async Task<CommunicationStatusMessage> ReadHearingInstrumentsAsync(EarSide side, EarSide satisfyUseSessionSide = EarSide.None, bool isInTestMode = false, bool readFittingRule = true, bool readDeviceAudiogram = false)
         {
-            CommunicationStatusMessage status = CommunicationStatusMessage.NoErrors;
+            CommunicationStatusMessage status = CommunicationStatusMessage.Success;
             // The current culture is swapped for the invariant culture so that number and enum
             // text parsed from the instruments does not depend on the user's locale; the finally
             // block restores the saved culture on every exit path after this point.

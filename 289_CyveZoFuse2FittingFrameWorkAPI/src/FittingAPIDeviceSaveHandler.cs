@@ -168,7 +168,7 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
             // the instruments does not depend on the user's locale. The original culture is
             // restored after the try block, on both success and failure.
             CultureInfo.CurrentCulture = CultureInfo.InvariantCulture;
-            CommunicationStatusMessage communicationResult = CommunicationStatusMessage.SUCCESS;
+            CommunicationStatusMessage communicationResult = CommunicationStatusMessage.Success;
 
             DeviceAccessories.LogPairingTable(EarSide.Undefined, "DoFinalProgrammingOnInstruments");
 
@@ -260,7 +260,7 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
             {
                 // An exception and a false result from FinalProgramAsync both map to the transfer
                 // error. Steps after the failing one are skipped.
-                communicationResult = finalProgramResult ? CommunicationStatusMessage.SUCCESS : CommunicationStatusMessage.INSTRUMENT_DATA_TRANSFER_ERROR;
+                communicationResult = finalProgramResult ? CommunicationStatusMessage.Success : CommunicationStatusMessage.INSTRUMENT_DATA_TRANSFER_ERROR;
             }
 
             DeviceAccessories.LogPairingTable(EarSide.Undefined, "DoFinalProgrammingOnInstruments");
@@ -347,7 +347,7 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
         {
             DeviceSession.LogLastFittedID(side, "PostWriteHI");
 
-            var communicationResult = CommunicationStatusMessage.SUCCESS;
+            var communicationResult = CommunicationStatusMessage.Success;
             try
             {
                 // MinValue is cached when there is no device information for the side, so the
@@ -389,7 +389,7 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
             }
 
             // Clear instrument connection status in GPHandler, to prevent cache error.
-            if (communicationResult == CommunicationStatusMessage.SUCCESS)
+            if (communicationResult == CommunicationStatusMessage.Success)
             {
                 ConnectionHandler.CacheHINetworkState(side);
                 if (SessionHandler is FittingAPISessionPropertiesHandler sessionInstance)
@@ -1317,7 +1317,7 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
             infoSpaceStorage.AudiogramTransducer = Transducer.UNKNOWN;
             infoSpaceStorage.AudiogramMeasuredIn = AudiometricMeasurement.UNKNOWN;
             infoSpaceStorage.AudiogramMeasurementMethod = MeasurementMethod.UNKNOWN;
-            infoSpaceStorage.FittingType = FittingTypes.Unknown;
+            infoSpaceStorage.FittingType = FittingTypes.Undefined;
             var patientConsentStorage = DevicePatientConsent.GetPatientConsentDataStorage(activeProduct.EarSide);
             if (patientConsentStorage != null)
             {

@@ -1578,7 +1578,7 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
                 if (receiverData != null && receiverData.CurrentReceiverData?.ReceiverType == ReceiverType.TwinFlex)
                 {
                     // The transmitting side of a CROS fitting never requires calibration.
-                    if (this.SessionProperties.FittingType != FittingTypes.CROS_TX ||
+                    if (this.SessionProperties.FittingType != FittingTypes.CROS ||
                         this.SessionProperties.GetCrosTxSide() != side)
                     {
                         calibrationRequired = !this.ConnectionValidator.CalibrationExistsForSide(side);

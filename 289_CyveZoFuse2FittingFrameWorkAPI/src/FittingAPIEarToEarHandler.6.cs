@@ -539,7 +539,7 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
                 await UpdateOtherSideProgram(directionality, programOtherSide, linked);
             }
             // A single-fit monaural session is treated as unlinked even when ear-to-ear is on.
-            bool EarToEarEnabled = Session.IsEarToEarEnabled && Session.FittingType != FittingTypes.SingleFitMonaural;
+            bool EarToEarEnabled = Session.IsEarToEarEnabled && Session.FittingType != FittingTypes.Monaural;
             SetSyncSoftswitchingNameOnPrograms(program, programOtherSide, EarToEarEnabled);
             _Synchronizing = false;
         }

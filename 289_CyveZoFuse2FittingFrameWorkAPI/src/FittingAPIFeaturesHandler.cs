@@ -2688,7 +2688,7 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
             {
                 // On a unilateral CROS transmitter, the push button is reassigned to volume: short
                 // press is VolumeUp and long press is VolumeDown, when available.
-                bool isCrosTx = this.Session.FittingType == CyveZo.XPlatform.Common.FittingTypes.Unilateral && this.CrosBiCrosHandler.TxSide == ap.EarSide;
+                bool isCrosTx = this.Session.FittingType == CyveZo.XPlatform.Common.FittingTypes.CROS && this.CrosBiCrosHandler.TxSide == ap.EarSide;
 
                 foreach (Feature feature in pushButtonFeatures.Where(f => _MultiButtonFeatureIds.Contains(f.FeatureID)))
                 {

@@ -243,7 +243,7 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
                 // write, may run off the calling context.
                 result = await _DeviceUpdate.UpdateFirmware(side).ConfigureAwait(false);
 
-                if (result == CommunicationStatusMessage.OK)
+                if (result == CommunicationStatusMessage.Success)
                 {
                     // Update data is recorded only on an OK result; GetDeviceFirmwareVersion still
                     // returns the session's pre-update version here, which is stored as the

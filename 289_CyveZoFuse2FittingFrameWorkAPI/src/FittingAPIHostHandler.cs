@@ -28,7 +28,6 @@ using CyveZo.XPlatform.Curves;
 using CyveZo.XPlatform.FittingRules.Interfaces;
 using CyveZo.XPlatform.HardwareExtensions;
 using CyveZo.XPlatform.Helpers;
-using OSType = CyveZo.Fuse2.HostData.OSType;
 
 
 namespace CyveZo.Fuse2.FittingFrameWorkAPI
@@ -1317,13 +1316,13 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
         {
             if (side.ContainsSide(EarSide.Right) && _RightSessionInformation != null)
             {
-                _RightSessionInformation.FittingType = FittingTypes.Unknown;
+                _RightSessionInformation.FittingType = FittingTypes.Undefined;
                 _RightSessionInformation.CrosBiCrosMode = CrosBiCrosModes.Off;
             }
 
             if (side.ContainsSide(EarSide.Left) && _LeftSessionInformation != null)
             {
-                _LeftSessionInformation.FittingType = FittingTypes.Unknown;
+                _LeftSessionInformation.FittingType = FittingTypes.Undefined;
                 _LeftSessionInformation.CrosBiCrosMode = CrosBiCrosModes.Off;
             }
         }
@@ -1819,7 +1818,7 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
                         }
                         else
                         {
-                            Session.FittingType = FittingTypes.Unknown;
+                            Session.FittingType = FittingTypes.Undefined;
                         }
                         CyveZoLogger.Instance.Log("Session.FittingType set completed");
 

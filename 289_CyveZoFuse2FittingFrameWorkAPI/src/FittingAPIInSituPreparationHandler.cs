@@ -491,7 +491,7 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
                 {
                     _Timer.Stop();
                     var noiseReadingResult = await ReadAmbientNoise();
-                    if (noiseReadingResult == CommunicationStatusMessage.Ok && currentDuration < Duration)
+                    if (noiseReadingResult == CommunicationStatusMessage.Success && currentDuration < Duration)
                     {
                         // Gives a percentage from 0 to 100, because this branch runs only while
                         // currentDuration is below Duration; for example, 7500 of 15000 ms gives
@@ -525,7 +525,7 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
                     return CommunicationStatusMessage.SideUpdatingProperty;
 
                 var capturedStatus = await program.ReadAmbientNoise();
-                if (capturedStatus == CommunicationStatusMessage.Ok)
+                if (capturedStatus == CommunicationStatusMessage.Success)
                 {
                     // Only successful captures are recorded, but a failed capture still counts as
                     // an Ok step, so sampling continues.
@@ -557,7 +557,7 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
                         _SideToRead = EarSide.Right;
                     }
                 }
-                result = CommunicationStatusMessage.Ok;
+                result = CommunicationStatusMessage.Success;
             }
             catch (Exception ex)
             {
@@ -581,12 +581,12 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
             }
             catch
             {
-                if (result == CommunicationStatusMessage.Ok)
+                if (result == CommunicationStatusMessage.Success)
                 {
                     result = CommunicationStatusMessage.SideUpdatingProperty;
                 }
             }
-            if (result == CommunicationStatusMessage.Ok)
+            if (result == CommunicationStatusMessage.Success)
             {
                 var powerMetrics = _NormalizedNoise.GetNormalizedPowerMonitor();
                 if (powerMetrics <= MaxQuietDbSPL)

@@ -13,7 +13,7 @@ using CyveZo.Fuse2.Domain.Interfaces;
 using CyveZo.Fuse2.FittingFrameWorkAPI.Interfaces;
 using CyveZo.Fuse3.Configuration.Interfaces;
 using CyveZo.Fuse3.DomainSupport.Interfaces;
-using static CyveZo.XPlatform.Common.EarSideExtensions;
+using static CyveZo.XPlatform.Common.EarSideExtentions;
 using CyveZo.Fuse3.Shared.Common;
 
 namespace CyveZo.Fuse2.FittingFrameWorkAPI

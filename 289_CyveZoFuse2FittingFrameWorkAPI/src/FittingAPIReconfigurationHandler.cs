@@ -72,7 +72,7 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
 
         public async Task<CommunicationStatusMessage> SaveToInstrumentsKeepFresh()
         {
-            var result = CommunicationStatusMessage.NoError;
+            var result = CommunicationStatusMessage.Success;
 
             try
             {
@@ -228,7 +228,7 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
                 ResetIsReconfiguring();
             }
 
-            return reconfigureSucceeded ? CommunicationStatusMessage.NoError : CommunicationStatusMessage.SynchronizeError;
+            return reconfigureSucceeded ? CommunicationStatusMessage.Success : CommunicationStatusMessage.SynchronizeError;
         }
 		
 		/// <summary>
@@ -418,7 +418,7 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
                 CyveZoLogger.Instance.LogException(exc);
             }
 
-            return reconfigureSucceeded ? CommunicationStatusMessage.NoError : CommunicationStatusMessage.SynchronizeError;
+            return reconfigureSucceeded ? CommunicationStatusMessage.Success : CommunicationStatusMessage.SynchronizeError;
 
         }
 

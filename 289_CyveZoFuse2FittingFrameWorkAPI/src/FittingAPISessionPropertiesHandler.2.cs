@@ -729,7 +729,7 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
                     {
                         if (Session.RightActiveProduct != null || Session.LeftActiveProduct != null)
                         {
-                            await SetSessionFittingType(FittingTypes.Binaural).ConfigureAwait(true);
+                            await SetSessionFittingType(FittingTypes.Bilateral).ConfigureAwait(true);
                         }
                     }
                     

@@ -175,7 +175,7 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
             var proposedSide = CrosBiCrosHandler.TxSide;
             // In a CROS fitting with a monaural Tx side, Rx/Tx modes are set on the handler before
             // that side is returned.
-            if (Session.FittingType == FittingTypes.CrosFitting && proposedSide.IsMonaural())
+            if (Session.FittingType == FittingTypes.CROS && proposedSide.IsMonaural())
             {
                 CrosBiCrosHandler.SetCrosModeForRxTxSides();
                 return proposedSide;

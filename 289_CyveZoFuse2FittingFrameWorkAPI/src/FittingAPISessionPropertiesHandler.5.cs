@@ -13,8 +13,6 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
     using CyveZo.Fuse2.Domain;
     using CyveZo.Fuse2.Domain.Interfaces;
     using CyveZo.Fuse2.HostData;
-    using CyveZo.Fuse2.HostData.Presentation.Factories;
-    using CyveZo.Fuse2.HostData.Presentation.Factories.Interfaces;
     using CyveZo.Fuse2.Hosts.Interfaces;
     using CyveZo.Fuse2.UndoRedoService;
     using CyveZo.Fuse3.Configuration.Interfaces;

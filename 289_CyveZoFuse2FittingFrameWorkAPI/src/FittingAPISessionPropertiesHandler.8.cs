@@ -12,7 +12,7 @@ using CyveZo.Fuse3.Logging;
 using CyveZo.Fuse3.Shared.Common;
 using CyveZo.XPlatform.Common;
 using CyveZo.XPlatform.Curves;
-using static CyveZo.XPlatform.Common.EarSideExtensions;
+using static CyveZo.XPlatform.Common.EarSideExtentions;
 using CyveZo.XPlatform.CloudCommonData.Models;
 using CyveZo.XPlatform.CloudCommonData;
 using CyveZo.XPlatform.Helpers;

@@ -160,7 +160,7 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
 
         public bool IsSideRestrictedByFittingType(EarSide side)
         {
-            if (FittingType != FittingTypes.Cros)
+            if (FittingType != FittingTypes.CROS)
             {
                 return false;
             }
@@ -171,12 +171,12 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
 
                 // Only the transmitter side is restricted in a CROS fitting, and only while a
                 // product is present on that side.
-                return product != null && FittingType == FittingTypes.Cros && CrosBiCrosHandler.TxSide == side;
+                return product != null && FittingType == FittingTypes.CROS && CrosBiCrosHandler.TxSide == side;
             }
 
             // Binaural is restricted only when CROS-specific features are in use; any other side
             // value returns false.
-            return side == EarSide.Binaural && (FittingType == FittingTypes.Cros && CrosBiCrosHandler.HasRestrictedByCrosFeatures());
+            return side == EarSide.Binaural && (FittingType == FittingTypes.CROS && CrosBiCrosHandler.HasRestrictedByCrosFeatures());
         }
 
         public async Task SetSessionFittingType(FittingTypes fittingType)
@@ -188,11 +188,11 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
 
             // Leaving CROS needs the CROS handler to be disabled first; switching between non-CROS
             // types only sets the property.
-            if (FittingType == FittingTypes.Cros && (fittingType == FittingTypes.Bilateral || fittingType == FittingTypes.Unilateral))
+            if (FittingType == FittingTypes.CROS && (fittingType == FittingTypes.Bilateral || fittingType == FittingTypes.Monaural))
             {
                 await ChangeFittingTypeFromCROS(fittingType);
             }
-            else if (FittingType != FittingTypes.Cros && fittingType == FittingTypes.Cros)
+            else if (FittingType != FittingTypes.CROS && fittingType == FittingTypes.CROS)
             {
                 await ChangeFittingTypeToCROS(fittingType);
             }
@@ -229,7 +229,7 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
             {
                 // FittingType is set before the handler is configured, so the handler already sees
                 // the CROS type while it runs.
-                FittingType = FittingTypes.Cros;
+                FittingType = FittingTypes.CROS;
                 await CrosBiCrosHandler.SetFittingTypeToCrosBiCros();
             }
         }

@@ -588,7 +588,7 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
                 // Restore the original fitting type in case of Cros To Non Cros transfer
                 if (_IsCrosToNonCrosTransfer)
                 {
-                    FittingTypes fittingType = this._SessionHandler.IsBinaural ? FittingTypes.Binaural : FittingTypes.Ear;
+                    FittingTypes fittingType = this._SessionHandler.IsBinaural ? FittingTypes.Bilateral : FittingTypes.Ear;
                     // Session fitting type should be same as the active product fitting type
                     await this._SessionHandler.SetSessionFittingType(fittingType);
 
