@@ -34,7 +34,7 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
             SessionProperties.CacheRestoreToFactorySettingsValues();
             // The fitting is removed from the session but kept in the store, and wireless devices
             // stay active so the instruments can still be reached for the reset.
-            return SessionProperties.RemoveFittingForSideAsync(EarSide.BiNaural,
+            return SessionProperties.RemoveFittingForSideAsync(EarSide.Both,
                                                                deleteFromStore: false,
                                                                doNotDeactiveWirelessDevices: true,
                                                                doNotWaitWhenDeactivating: true);
@@ -61,6 +61,19 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
             var r = await DeviceReset.ResetToFactorySettingsResetConnectedAsync(isInDFUMode);
             // Any failed reset maps to one error status; there is no finer detail.
             return r ? CommunicationStatusMessage.None : CommunicationStatusMessage.SwitchOffDeviceCommandResponseError;
+        }
+
+        public async Task<CommunicationStatusMessage> FullRestore(EarSide side, CommunicationDeviceTypes communicationDevice)
+        {
+            // The three calls of a factory reset in one: a connection that is not approved ends it.
+            await IntializeDeviceReset();
+            var result = await ConnectInstrumentToReset(side, communicationDevice);
+            if (result == CommunicationStatusMessage.Success)
+            {
+                result = await ResetInstrumentToFactory();
+            }
+
+            return result;
         }
 
         private void ResetBleStreamerNamesToDefault()

@@ -175,7 +175,7 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
             var proposedSide = CrosBiCrosHandler.TxSide;
             // In a CROS fitting with a monaural Tx side, Rx/Tx modes are set on the handler before
             // that side is returned.
-            if (Session.FittingType == FittingTypes.CrosFitting && proposedSide.IsMonaural())
+            if (Session.FittingType == FittingTypes.CROS && proposedSide.IsMonaural())
             {
                 CrosBiCrosHandler.SetCrosModeForRxTxSides();
                 return proposedSide;
@@ -631,7 +631,7 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
         {
             // The fitting is removed for both ears before session data is cleared and the base
             // reset runs.
-            await RemoveFittingForSideAsync(EarSide.RightAndLeft, false, true, true);
+            await RemoveFittingForSideAsync(EarSide.Both, false, true, true);
             ClearSessionData();
             WasTsg70dbWarningShown = false;
             await base.Reset();

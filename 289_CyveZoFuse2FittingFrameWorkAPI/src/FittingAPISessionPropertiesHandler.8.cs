@@ -14,6 +14,7 @@ using CyveZo.XPlatform.Common;
 using CyveZo.XPlatform.Curves;
 using static CyveZo.XPlatform.Common.EarSideExtentions;
 using CyveZo.XPlatform.CloudCommonData.Models;
+using CyveZo.XPlatform.CloudCommonData;
 using CyveZo.XPlatform.Helpers;
 
 namespace CyveZo.Fuse2.FittingFrameWorkAPI
