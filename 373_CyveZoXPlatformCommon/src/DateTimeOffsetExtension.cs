@@ -1,0 +1,28 @@
+using System;
+
+namespace CyveZo.XPlatform.Common
+{
+    /// <summary>
+    /// Timestamps as the devices and hosts store them: whole seconds since 1970-01-01 UTC in 32 bits,
+    /// 0 meaning no timestamp.
+    /// </summary>
+    public static class DateTimeOffsetExtension
+    {
+        /// <summary>
+        /// Seconds since 1970-01-01 UTC; 0 for a time before then, uint.MaxValue past the 32-bit range.
+        /// </summary>
+        public static uint ToUInt32(this DateTimeOffset date)
+        {
+            var seconds = date.ToUnixTimeSeconds();
+            return seconds <= 0 ? 0u : seconds >= uint.MaxValue ? uint.MaxValue : (uint)seconds;
+        }
+
+        /// <summary>
+        /// The UTC time the given seconds since 1970-01-01 UTC name.
+        /// </summary>
+        public static DateTimeOffset ToDateTimeOffset(this uint seconds)
+        {
+            return DateTimeOffset.FromUnixTimeSeconds(seconds);
+        }
+    }
+}
