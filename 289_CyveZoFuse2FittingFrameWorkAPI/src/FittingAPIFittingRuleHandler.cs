@@ -438,6 +438,20 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
         }
 
         /// <inheritdoc />
+        public void DeleteCustomFittingRule(string customFittingRuleID)
+        {
+            if (CanDeleteCustomFittingRule(customFittingRuleID))
+            {
+                var rule = _FittingRuleManager.Rules.First(rl => rl.Id == customFittingRuleID);
+                _FittingRuleManager.Rules.Remove(rule);
+
+                // remove it from the preferences and save the xml file
+                _PreferenceService.GetPreference("TargetRule")?.Values?.RemoveAll(value => value.Id == customFittingRuleID);
+                SaveCustomRuleAsync().Await();
+            }
+        }
+
+        /// <inheritdoc />
         public List<RulePrefValue> GetAllFittingRules()
         {
             return _FittingRuleManager?.Rules;
@@ -655,16 +669,16 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
         /// </summary>
         private async Task RestorePercentageGain(EarSide side)
         {
-            if (Session.TargetPercentageValue != TargetPercentage.Zero)
+            if (Session.TargetPercentageValue != TargetPercentage.P100)
             {
                 if (side.ContainsSide(EarSide.Left) && Session.LeftActiveProduct != null)
                 {
-                    await GainHandler.ApplyPercentageGain(Session.LeftActiveProduct, TargetPercentage.Zero, Session.TargetPercentageValue);
+                    await GainHandler.ApplyPercentageGain(Session.LeftActiveProduct, TargetPercentage.P100, Session.TargetPercentageValue);
                 }
 
                 if (side.ContainsSide(EarSide.Right) && Session.RightActiveProduct != null)
                 {
-                    await GainHandler.ApplyPercentageGain(Session.RightActiveProduct, TargetPercentage.Zero, Session.TargetPercentageValue);
+                    await GainHandler.ApplyPercentageGain(Session.RightActiveProduct, TargetPercentage.P100, Session.TargetPercentageValue);
                 }
             }
         }
@@ -783,7 +797,7 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
             {
                 throw new ArgumentException("Specify RECD or REUG REM data type");
             }
-            if (side == EarSide.Unknown || side == EarSide.Both)
+            if (side == EarSide.None || side == EarSide.Both)
             {
                 throw new ArgumentException("Specify right or left Ear Side");
             }
@@ -822,14 +836,14 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
             return GetAdultEquivalentHearingLoss(audiogram, curveType, AudiogramTransducer, hiStyle, AgeInMonths, AudiogramMeasuredIn);
         }
 
-        public AudiogramCurve GetAdultEquivalentHearingLoss(IAudiogram audiogram, AudiogramCurveType curveType, CyveZo.XPlatform.FittingRules.Interfaces.Transducer transducer, AidTypes hiStyle, 
-            short ageInMonths, CyveZo.XPlatform.FittingRules.Interfaces.AudiometricMeasurement measuredIn)
+        public AudiogramCurve GetAdultEquivalentHearingLoss(IAudiogram audiogram, AudiogramCurveType curveType, CyveZo.XPlatform.Common.Transducer transducer, AidTypes hiStyle, 
+            short ageInMonths, CyveZo.XPlatform.Common.AudiometricMeasurement measuredIn)
         {
             return _FittingRuleManager.GetAdultEquivalentHearingLoss(audiogram, curveType, transducer, hiStyle, ageInMonths, measuredIn);
         }
 
         /// <inheritdoc />
-        public DomainCurve GetEstimatedRealEarMeasurementCurve(EarSide side, RemDataType remDataType, Acoustic_Transform_Procedures transducer = Acoustic_Transform_Procedures.Unknown)
+        public DomainCurve GetEstimatedRealEarMeasurementCurve(EarSide side, RemDataType remDataType, Acoustic_Transform_Procedures transducer = Acoustic_Transform_Procedures.None)
         {
             IFittingRule fittingRule = GetFittingRule(side);
             return _FittingRuleManager.GetEstimatedRealEarMeasurementCurve(remDataType, fittingRule, transducer);
