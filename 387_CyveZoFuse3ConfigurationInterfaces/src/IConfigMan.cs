@@ -15,6 +15,8 @@ namespace CyveZo.Fuse3.Configuration.Interfaces
     {
         IStringServiceManager StrServiceManager { get; set; }
 
+        DRANOZA.Fitting.Preferences.IPreferenceService PreferenceServiceNew { get; }
+
         int CurveConfiguration { get; }
 
         string GetApplicationPreference(string sPrefName);

@@ -14,6 +14,8 @@ namespace JALLERIX.Tests
         {
             public IStringServiceManager StrServiceManager { get; set; } = new StringServiceManager();
 
+            public DRANOZA.Fitting.Preferences.IPreferenceService PreferenceServiceNew => null;
+
             public int CurveConfiguration => 0;
 
             public string GetApplicationPreference(string sPrefName) =>
