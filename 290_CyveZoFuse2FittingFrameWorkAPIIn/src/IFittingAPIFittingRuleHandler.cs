@@ -228,7 +228,7 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI.Interfaces
         /// The transducer defaults to DEFAULT, so callers whose audiogram came from another
         /// transducer must pass it explicitly.
         /// </summary>
-        DomainCurve GetEstimatedRealEarMeasurementCurve(EarSide side, RemDataType dataType, Acoustic_Transform_Procedures transducer = Acoustic_Transform_Procedures.DEFAULT);
+        DomainCurve GetEstimatedRealEarMeasurementCurve(EarSide side, RemDataType dataType, Acoustic_Transform_Procedures transducer = Acoustic_Transform_Procedures.None);
         /// <summary>
         /// Applies the real-ear measurement for one ear to the fitting.
         /// </summary>
