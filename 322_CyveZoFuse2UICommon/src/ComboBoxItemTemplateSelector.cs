@@ -1,5 +1,3 @@
-using CyveZo.Fuse3.Native.Modules;
-using CyveZo.XPlatform.RemoteCommunication.Contracts.Controls;
 using System;
 using System.Collections.ObjectModel;
 using System.Linq;

@@ -5,7 +5,6 @@ namespace CyveZo.Fuse2.UICommon
 
     using CyveZo.Fuse2.StringService.Interfaces;
     using CyveZo.XPlatform.Curves;
-    using static CyveZo.Fuse2.UICommon.FrequencyLoweringCurvesViewModel;
 
     /// <summary>
     /// Gain chart that adds MPO, MSG, MSG-clamping and frequency-lowering tooltips and visibility
