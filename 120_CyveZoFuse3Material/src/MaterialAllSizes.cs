@@ -19,5 +19,10 @@ namespace CyveZo.Fuse3.Material
         XLarge,
         XXLarge,
         XXXLarge,
+        SC,
+        Size24,
+        Size012,
+        Empty,
+        Smallest,
     }
 }

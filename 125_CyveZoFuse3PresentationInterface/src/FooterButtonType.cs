@@ -21,6 +21,9 @@ namespace CyveZo.Fuse3.Presentation.Interfaces
         /// Tertiary
         /// </summary>
         Tertiary,
+        Normal,
+        ContainedPrimary,
+        TextSecondary,
 
     }
 }
