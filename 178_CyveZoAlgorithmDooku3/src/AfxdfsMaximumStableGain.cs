@@ -69,7 +69,7 @@ namespace CyveZo.Algorithm.Dooku3
         [PropertyTransformation]
         static public void ChooseMaximumStableGainCurve(string desiredChooseMaximumStableGainCurve, string inputMode, out string actualChooseMaximumStableGainCurve)
         {
-            actualChooseMaximumStableGainCurve = DfsEnableMode.CheckInputMode(inputMode) == DfsInputType.ThreeMics 
+            actualChooseMaximumStableGainCurve = DfsEnableMode.CheckInputMode(inputMode) == DfsInputType.Triple 
                 ? desiredChooseMaximumStableGainCurve 
                 : "Default";
         }
@@ -79,7 +79,7 @@ namespace CyveZo.Algorithm.Dooku3
         [ValueDomainCoordinator(nameof(ChooseMaximumStableGainCurve), "InputMode")]
         static public IEnumerable<string> SetChooseMaximumStableGainCurve(string inputMode)
         {
-            return DfsEnableMode.CheckInputMode(inputMode) != DfsInputType.ThreeMics ? new []{"Default"} : new[] { "Default", "Dual", "Mie" };
+            return DfsEnableMode.CheckInputMode(inputMode) != DfsInputType.Triple ? new []{"Default"} : new[] { "Default", "Dual", "Mie" };
         }
 
         // Picks the calibration curve matching the input mode and the microphone count the
@@ -102,11 +102,11 @@ namespace CyveZo.Algorithm.Dooku3
 
             switch (DfsEnableMode.CheckInputMode(inputMode))
             {
-                case DfsInputType.OneMic:
+                case DfsInputType.Omni:
                     // A one-microphone input can use any calibration type, since all of them carry
                     // an omni curve.
-                    if (dfsInitDataInUse.Mode == DfsType.SingleMic || dfsInitDataInUse.Mode == DfsType.DualMic ||
-                        dfsInitDataInUse.Mode == DfsType.ThreeMics)
+                    if (dfsInitDataInUse.Mode == DfsType.TypeOmni || dfsInitDataInUse.Mode == DfsType.TypeOmniAndDual ||
+                        dfsInitDataInUse.Mode == DfsType.TypeOmniAndDualAndTriple)
                     {
                         // A missing omni curve leaves the result null instead of failing on Clone.
                         if (dfsInitDataInUse.MaximumStableGainOmni == null)
@@ -117,33 +117,29 @@ namespace CyveZo.Algorithm.Dooku3
                     }
                     break;
 
-                case DfsInputType.TwoMics:
+                case DfsInputType.Dual:
                     // A single-microphone calibration has no dual curve, so two-microphone inputs
                     // need a dual or three-microphone calibration.
-                    if (dfsInitDataInUse.Mode == DfsType.DualMic || dfsInitDataInUse.Mode == DfsType.ThreeMics)
+                    if (dfsInitDataInUse.Mode == DfsType.TypeOmniAndDual || dfsInitDataInUse.Mode == DfsType.TypeOmniAndDualAndTriple)
                     {
                         if (dfsInitDataInUse.MaximumStableGainDual == null)
                         {
                             return;
                         }
 
-                        // Only the listed omni-style modes can turn the noise-level boost on; any
-                        // other mode keeps the plain dual curve.
+                        // Only the modes whose setup names a BMNS curve can turn the noise-level
+                        // boost on; any other mode keeps the plain dual curve.
                         bool useOmni = true;
-                        switch (inputModeType)
+                        switch (InputModeSetups.GetMaximumStableGainCurve(inputModeType))
                         {
-                            case InputModeType.TimeOmniDWNS:
-                            case InputModeType.TimeOmniDWNSDual:
+                            case MaximumStableGainCurve.IadBmns:
                                 useOmni = !directionalityBmnsMicrophoneNoiseLevelBoostEnable;
                                 break;
 
-                            case InputModeType.FreqOmniAS_F:
-                            case InputModeType.TimeOmniDWNS_F:
-                            case InputModeType.FreqOmniDWNS_F:
+                            case MaximumStableGainCurve.FixedDirBmns:
                                 useOmni = !fixedDirectionalityBmnsMicrophoneNoiseLevelBoostEnable;
                                 break;
-                            case InputModeType.TimeOmniDWNS_PinnaRestoration_F:
-                            case InputModeType.FreqOmniAS_PinnaRestoration_F:
+                            case MaximumStableGainCurve.FixedDirBmnsPinna:
                                 useOmni = !fixedDirectionalityBmnsPinnaRestorationMicrophoneNoiseLevelBoostEnable;
                                 break;
                         }
@@ -163,9 +159,9 @@ namespace CyveZo.Algorithm.Dooku3
                     }
                     break;
 
-                case DfsInputType.ThreeMics:
+                case DfsInputType.Triple:
                     // Three-microphone inputs are served only by a three-microphone calibration.
-                    if (dfsInitDataInUse.Mode == DfsType.ThreeMics)
+                    if (dfsInitDataInUse.Mode == DfsType.TypeOmniAndDualAndTriple)
                     {
                         switch (actualChooseMaximumStableGainCurve)
                         {

@@ -7,6 +7,7 @@ using System.Runtime.CompilerServices;
 [assembly: TypeForwardedTo(typeof(CyveZo.Algorithm.Dooku3.AfgcFixedFeedbackGainRecipe))]
 [assembly: TypeForwardedTo(typeof(CyveZo.Algorithm.Dooku3.AfgcInitialization))]
 [assembly: TypeForwardedTo(typeof(CyveZo.Algorithm.Dooku3.AfxdfsCoefficientsRecipe))]
+[assembly: TypeForwardedTo(typeof(CyveZo.Algorithm.Dooku3.AfxdfsMaximumStableGain))]
 [assembly: TypeForwardedTo(typeof(CyveZo.Algorithm.Dooku3.AutoSteering))]
 [assembly: TypeForwardedTo(typeof(CyveZo.Algorithm.Dooku3.BleDirectReadHandler))]
 [assembly: TypeForwardedTo(typeof(CyveZo.Algorithm.Dooku3.BleDirectWriteHandler))]

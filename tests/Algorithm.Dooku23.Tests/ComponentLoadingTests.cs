@@ -11,6 +11,7 @@ namespace Algorithm.Dooku23.Tests
         [InlineData("CyveZo.Algorithm.Dooku2.AfxdfsInitFree", "CyveZo.Algorithm.Dooku2")]
         [InlineData("CyveZo.Algorithm.Dooku3.CrosBiCros", "CyveZo.Algorithm.Dooku3")]
         [InlineData("CyveZo.Algorithm.Dooku3.AfgcFixedFeedbackGainRecipe", "CyveZo.Algorithm.Dooku3")]
+        [InlineData("CyveZo.Algorithm.Dooku3.AfxdfsMaximumStableGain", "CyveZo.Algorithm.Dooku3")]
         public void ConfigurationLoadsAComponentByItsTypeAndAssemblyName(string typeName, string assembly)
         {
             var info = new MetaDataInfo { TypeName = typeName, AssemblyString = assembly };
