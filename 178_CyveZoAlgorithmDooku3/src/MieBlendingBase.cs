@@ -5,6 +5,7 @@ using System.Linq;
 using MathNet.Numerics.LinearAlgebra;
 using CyveZo.Ratatosk.Product;
 using Vector = MathNet.Numerics.LinearAlgebra.Vector;
+using MatlabScriptReader = CyveZo.Algorithm.Core.LinearAlgebra.MatlabScriptReader;
 
 namespace CyveZo.Algorithm.Dooku3
 {
@@ -50,7 +51,7 @@ namespace CyveZo.Algorithm.Dooku3
         {
             // Only the MIE DC-blocking mode with a delayed dual input type gets computed factors;
             // otherwise every band uses the default and no warning is raised.
-            if (dfsInitDataInUse.Mode != DfsType.MieDcBlocking || maximumStableGainCorrection == null || DfsEnableMode.CheckInputMode(inputMode) != DfsInputType.MdfsDualDelayedUdfsDelayed)
+            if (dfsInitDataInUse.Mode != DfsType.TypeOmniAndDualAndTriple || maximumStableGainCorrection == null || DfsEnableMode.CheckInputMode(inputMode) != DfsInputType.Triple)
             {
                 mieBlendingFactorOwn = new Vector(targetGainValues.ColumnCount, mieBlendingFactorDefault);
                 mieWarning = "None";
@@ -320,7 +321,7 @@ namespace CyveZo.Algorithm.Dooku3
         public static void CalculateMieBlendingEnable(string inputMode, out bool mieBlendingEnable)
         {
             var inputModeValue = InputModeTypeConverter.ConvertToInputMode(inputMode);
-            mieBlendingEnable = InputModeSetups.GetDfsInputType(inputModeValue) == DfsInputType.MdfsDualDelayedUdfsDelayed;
+            mieBlendingEnable = InputModeSetups.GetDfsInputType(inputModeValue) == DfsInputType.Triple;
         }
     }
 }

@@ -27,6 +27,8 @@ using System.Runtime.CompilerServices;
 [assembly: TypeForwardedTo(typeof(CyveZo.Algorithm.Dooku3.InputMode2))]
 [assembly: TypeForwardedTo(typeof(CyveZo.Algorithm.Dooku3.InternalDfsInitialization))]
 [assembly: TypeForwardedTo(typeof(CyveZo.Algorithm.Dooku3.MelodyPlayer))]
+[assembly: TypeForwardedTo(typeof(CyveZo.Algorithm.Dooku3.MieBlending))]
+[assembly: TypeForwardedTo(typeof(CyveZo.Algorithm.Dooku3.MieBlending1))]
 [assembly: TypeForwardedTo(typeof(CyveZo.Algorithm.Dooku3.ModellerSettings))]
 [assembly: TypeForwardedTo(typeof(CyveZo.Algorithm.Dooku3.MpoLevelOffset))]
 [assembly: TypeForwardedTo(typeof(CyveZo.Algorithm.Dooku3.OwnVoicePickup))]

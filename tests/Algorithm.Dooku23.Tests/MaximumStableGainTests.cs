@@ -3,6 +3,7 @@ using System.Linq;
 using CyveZo.Algorithm.Dooku3;
 using CyveZo.Ratatosk.Numeric;
 using CyveZo.Ratatosk.Product;
+using MathNet.Numerics.LinearAlgebra;
 using Xunit;
 
 namespace Algorithm.Dooku23.Tests
@@ -42,6 +43,16 @@ namespace Algorithm.Dooku23.Tests
 
             properties["Bandwidth"].Value = 10000;
             Assert.Null(properties["MaximumStableGainMeasured"].Value);
+        }
+
+        [Fact]
+        public void MieBlendedCurveRunsFromTheDualToTheMieCurveWithTheFactor()
+        {
+            var calibration = new DfsCalibration { MaximumStableGainDual = Flat(20), MaximumStableGainMie = Flat(40) };
+
+            MieBlending.CalculateResultingMieBlendingMaximumStableGain(new Vector(new[] { 0.0, 1.0 }), calibration, new[] { 5000 }, -2, out var blended);
+
+            Assert.Equal(new[] { 20.0, 38.0 }, blended.Decibels.Select(d => System.Math.Round(d, 6)).ToArray());
         }
     }
 }
