@@ -49,7 +49,7 @@ namespace CyveZo.Algorithm.Dooku3
             out string mieWarning,
             out Vector mieBlendingFactorOwn)
         {
-            // Only the MIE DC-blocking mode with a delayed dual input type gets computed factors;
+            // Only a three-microphone calibration with a triple input type gets computed factors;
             // otherwise every band uses the default and no warning is raised.
             if (dfsInitDataInUse.Mode != DfsType.TypeOmniAndDualAndTriple || maximumStableGainCorrection == null || DfsEnableMode.CheckInputMode(inputMode) != DfsInputType.Triple)
             {
