@@ -13,7 +13,9 @@ namespace JALLERIX.Tests
         private const string Fitting =
             "<Product ID=\"P-1\" EarSide=\"Left\" MajorVersion=\"5\" MinorVersion=\"2\"><Programs><Program Location=\"1\" /></Programs></Product>" +
             "<Questions><Question ID=\"ExperienceLevel\" Value=\"New\" /></Questions>" +
-            "<Others SessionNotes=\"note\"><AudiogramRight>&lt;Audiogram Side=\"Right\" /&gt;</AudiogramRight></Others>";
+            "<Others SessionNotes=\"note\"><Accessories><Accessory SerialNumber=\"A-1\" IsAutoStreamingOn=\"true\" /></Accessories>" +
+            "<FittingRule><FittingRuleParameter ParamName=\"Depth\" ParamValue=\"2\" /></FittingRule><InSituSettings EarSide=\"Left\" UsingInSituAC=\"true\" />" +
+            "<AudiogramRight>&lt;Audiogram Side=\"Right\" /&gt;</AudiogramRight></Others>";
 
         [Fact]
         public async Task AHostsStoredFittingComesBackAsTheSameSidesQuestionsAndOthers()
@@ -33,6 +35,9 @@ namespace JALLERIX.Tests
             Assert.Equal("Left", XElement.Parse(factory.LeftProduct).Attribute("EarSide").Value);
             Assert.Equal("New", factory.FittingData.Questions.Question.Single().Value);
             Assert.Equal("note", factory.FittingData.Others.SessionNotes);
+            Assert.True(factory.FittingData.Others.Accessories.Single().IsAutoStreamingOn);
+            Assert.Equal("2", factory.FittingData.Others.FittingRules.Single(p => p.ParamName == "Depth").ParamValue);
+            Assert.True(factory.FittingData.Others.InSituSettings.Single(s => s.EarSide == EarSide.Left).UsingInSituAC);
             Assert.Equal(StimulusTypes.Speech, factory.FittingData.Others.StimulusType);
             Assert.Equal("Right", factory.GetLegacyAudiogramForSide(EarSide.Right).Attribute("Side").Value);
             Assert.Equal("P-1", helper.ConvertFittingDataToXElement(factory).Element("Product").Attribute("ID").Value);

@@ -10,6 +10,12 @@ namespace CyveZo.Fuse2.HostData.FittingDataSerialization
 	using global::CyveZo.XPlatform.Common;
 	using global::CyveZo.XPlatform.FittingRules.Interfaces;
 
+	using AccessoryData = global::DRANOZA.Patients.Interfaces.Data.Serialization.Others.AccessoryData;
+	using AudiogramMeasurement = global::DRANOZA.Patients.Interfaces.Data.Serialization.Others.AudiogramMeasurement;
+	using CloudPatientData = global::DRANOZA.Patients.Interfaces.Data.Serialization.Others.CloudPatientData;
+	using FittingRuleParameterData = global::DRANOZA.Patients.Interfaces.Data.Serialization.Product.FittingRuleParameterData;
+	using InsituSettings = global::DRANOZA.Patients.Interfaces.Data.Serialization.Others.InsituSettings;
+
 	/// <summary>
 	/// Class to define the Others part of the FittingData object model: what the session holds
 	/// besides the products and the questions.
@@ -42,13 +48,13 @@ namespace CyveZo.Fuse2.HostData.FittingDataSerialization
 		/// </summary>
 		[XmlArray("FittingRule")]
 		[XmlArrayItem("FittingRuleParameter")]
-		public ObservableCollection<FittingRuleParameter> FittingRules { get; set; }
+		public ObservableCollection<FittingRuleParameterData> FittingRules { get; set; }
 
 		/// <summary>
 		/// Gets or sets the in-situ settings.
 		/// </summary>
 		[XmlElement("InSituSettings")]
-		public ObservableCollection<InSituSetting> InSituSettings { get; set; }
+		public ObservableCollection<InsituSettings> InSituSettings { get; set; }
 
 		/// <summary>
 		/// Gets or sets the measurement data.
@@ -236,93 +242,6 @@ namespace CyveZo.Fuse2.HostData.FittingDataSerialization
 	}
 
 	/// <summary>
-	/// Class to define one saved accessory.
-	/// </summary>
-	[Serializable]
-	public class AccessoryData
-	{
-		/// <summary>
-		/// Gets or sets the serial number.
-		/// </summary>
-		[XmlAttribute("SerialNumber")]
-		public string SerialNumber { get; set; }
-
-		/// <summary>
-		/// Gets or sets the accessory type name.
-		/// </summary>
-		[XmlAttribute("Type")]
-		public string Type { get; set; }
-
-		/// <summary>
-		/// Gets or sets the BLE address.
-		/// </summary>
-		[XmlAttribute("BLEAddress")]
-		public long BLEAddress { get; set; }
-
-		/// <summary>
-		/// Gets or sets the BLE name.
-		/// </summary>
-		[XmlAttribute("BLEName")]
-		public string BLEName { get; set; }
-
-		/// <summary>
-		/// Gets or sets the BLE byte address as base64 text.
-		/// </summary>
-		[XmlAttribute("BLEByteAddress")]
-		public string BLEByteAddress { get; set; }
-
-		/// <summary>
-		/// Gets or sets the BLE info.
-		/// </summary>
-		[XmlAttribute("BLEByteInfo")]
-		public byte[] BLEByteInfo { get; set; }
-
-		/// <summary>
-		/// Gets or sets a value indicating whether auto streaming is on.
-		/// </summary>
-		[XmlAttribute("IsAutoStreamingOn")]
-		public bool IsAutoStreamingOn { get; set; }
-
-		/// <summary>
-		/// Initializes a new instance of the AccessoryData class.
-		/// </summary>
-		public AccessoryData()
-		{
-		}
-
-		/// <summary>
-		/// Initializes a new instance of the AccessoryData class.
-		/// </summary>
-		/// <param name="serialNumber">The serial number.</param>
-		/// <param name="type">The accessory type name.</param>
-		public AccessoryData(string serialNumber, string type)
-		{
-			this.SerialNumber = serialNumber;
-			this.Type = type;
-		}
-
-		/// <summary>
-		/// Initializes a new instance of the AccessoryData class for a BLE accessory.
-		/// </summary>
-		/// <param name="serialNumber">The serial number.</param>
-		/// <param name="type">The accessory type name.</param>
-		/// <param name="bleAddress">The BLE address.</param>
-		/// <param name="bleName">The BLE name.</param>
-		/// <param name="bleByteAddress">The BLE byte address as base64 text.</param>
-		/// <param name="bleByteInfo">The BLE info.</param>
-		/// <param name="isAutoStreamingOn">Whether auto streaming is on.</param>
-		public AccessoryData(string serialNumber, string type, long bleAddress, string bleName, string bleByteAddress, byte[] bleByteInfo, bool isAutoStreamingOn)
-			: this(serialNumber, type)
-		{
-			this.BLEAddress = bleAddress;
-			this.BLEName = bleName;
-			this.BLEByteAddress = bleByteAddress;
-			this.BLEByteInfo = bleByteInfo;
-			this.IsAutoStreamingOn = isAutoStreamingOn;
-		}
-	}
-
-	/// <summary>
 	/// Class to define the data of a replacement program.
 	/// </summary>
 	[Serializable]
@@ -360,62 +279,6 @@ namespace CyveZo.Fuse2.HostData.FittingDataSerialization
 	}
 
 	/// <summary>
-	/// Class to define one fitting rule parameter.
-	/// </summary>
-	[Serializable]
-	public class FittingRuleParameter
-	{
-		/// <summary>
-		/// Gets or sets the parameter name.
-		/// </summary>
-		[XmlAttribute("ParamName")]
-		public string ParamName { get; set; }
-
-		/// <summary>
-		/// Gets or sets the parameter value.
-		/// </summary>
-		[XmlAttribute("ParamValue")]
-		public string ParamValue { get; set; }
-
-		/// <summary>
-		/// Initializes a new instance of the FittingRuleParameter class.
-		/// </summary>
-		public FittingRuleParameter()
-		{
-		}
-
-		/// <summary>
-		/// Initializes a new instance of the FittingRuleParameter class.
-		/// </summary>
-		/// <param name="paramName">The parameter name.</param>
-		/// <param name="paramValue">The parameter value.</param>
-		public FittingRuleParameter(string paramName, string paramValue)
-		{
-			this.ParamName = paramName;
-			this.ParamValue = paramValue;
-		}
-	}
-
-	/// <summary>
-	/// Class to define the in-situ setting of one side.
-	/// </summary>
-	[Serializable]
-	public class InSituSetting
-	{
-		/// <summary>
-		/// Gets or sets the ear side.
-		/// </summary>
-		[XmlAttribute("EarSide")]
-		public EarSide EarSide { get; set; }
-
-		/// <summary>
-		/// Gets or sets a value indicating whether the in-situ air conduction is used.
-		/// </summary>
-		[XmlAttribute("UsingInSituAC")]
-		public bool UsingInSituAC { get; set; }
-	}
-
-	/// <summary>
 	/// Class to define the measurement data.
 	/// </summary>
 	[Serializable]
@@ -438,37 +301,6 @@ namespace CyveZo.Fuse2.HostData.FittingDataSerialization
 		/// </summary>
 		[XmlElement("REUG")]
 		public ObservableCollection<RECDREUG> REUGs { get; set; }
-	}
-
-	/// <summary>
-	/// Class to define how the audiogram was measured.
-	/// </summary>
-	[Serializable]
-	public class AudiogramMeasurement
-	{
-		/// <summary>
-		/// Gets or sets the measurement method.
-		/// </summary>
-		[XmlAttribute("MeasurementMethod")]
-		public string MeasurementMethod { get; set; }
-
-		/// <summary>
-		/// Gets or sets what the audiogram is measured in.
-		/// </summary>
-		[XmlAttribute("MeasuredIn")]
-		public string MeasuredIn { get; set; }
-
-		/// <summary>
-		/// Gets or sets the transducer.
-		/// </summary>
-		[XmlAttribute("Transducer")]
-		public string Transducer { get; set; }
-
-		/// <summary>
-		/// Gets or sets the client fitting mode.
-		/// </summary>
-		[XmlAttribute("ClientFittingMode")]
-		public string ClientFittingMode { get; set; }
 	}
 
 	/// <summary>
@@ -558,46 +390,4 @@ namespace CyveZo.Fuse2.HostData.FittingDataSerialization
 		}
 	}
 
-	/// <summary>
-	/// Class to define the cloud data of the patient.
-	/// </summary>
-	[Serializable]
-	public class CloudPatientData
-	{
-		/// <summary>
-		/// Gets or sets the cloud patient ID.
-		/// </summary>
-		[XmlAttribute("CloudPatientID")]
-		public string PatientID { get; set; }
-
-		/// <summary>
-		/// Gets or sets the pass code.
-		/// </summary>
-		[XmlAttribute("HICode")]
-		public string PassCode { get; set; }
-
-		/// <summary>
-		/// Gets or sets a value indicating whether remote fine tuning is allowed.
-		/// </summary>
-		[XmlAttribute("AllowROS")]
-		public bool ROSEnabled { get; set; }
-
-		/// <summary>
-		/// Gets or sets a value indicating whether remote firmware update is allowed.
-		/// </summary>
-		[XmlAttribute("AllowRFU")]
-		public bool RFUEnabled { get; set; }
-
-		/// <summary>
-		/// Gets or sets the right cloud product info.
-		/// </summary>
-		[XmlAttribute("CloudProductInfoRight")]
-		public string CloudProductInfoRight { get; set; }
-
-		/// <summary>
-		/// Gets or sets the left cloud product info.
-		/// </summary>
-		[XmlAttribute("CloudProductInfoLeft")]
-		public string CloudProductInfoLeft { get; set; }
-	}
 }

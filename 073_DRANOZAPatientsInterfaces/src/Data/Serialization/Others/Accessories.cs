@@ -38,5 +38,28 @@ namespace DRANOZA.Patients.Interfaces.Data.Serialization.Others
         /// </summary>
         [XmlAttribute("BLEByteInfo")]
         public byte[] BLEByteInfo { get; set; }
+
+        [XmlAttribute("IsAutoStreamingOn")]
+        public bool IsAutoStreamingOn { get; set; }
+
+        public AccessoryData()
+        {
+        }
+
+        public AccessoryData(string serialNumber, string type)
+        {
+            SerialNumber = serialNumber;
+            Type = type;
+        }
+
+        public AccessoryData(string serialNumber, string type, long bleAddress, string bleName, string bleByteAddress, byte[] bleByteInfo, bool isAutoStreamingOn)
+            : this(serialNumber, type)
+        {
+            BLEAddress = bleAddress;
+            BLEName = bleName;
+            BLEByteAddress = bleByteAddress;
+            BLEByteInfo = bleByteInfo;
+            IsAutoStreamingOn = isAutoStreamingOn;
+        }
     }
 }

@@ -36,5 +36,15 @@ namespace DRANOZA.Patients.Interfaces.Data.Serialization.Product
         /// <value>The Value.</value>
         [XmlAttribute("ParamValue")]
         public string ParamValue { get; set; }
+
+        public FittingRuleParameterData()
+        {
+        }
+
+        public FittingRuleParameterData(string paramName, string paramValue)
+        {
+            ParamName = paramName;
+            ParamValue = paramValue;
+        }
     }
 }
