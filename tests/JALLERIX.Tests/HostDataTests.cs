@@ -11,7 +11,7 @@ namespace JALLERIX.Tests
     public class HostDataTests
     {
         private const string Fitting =
-            "<Product ID=\"P-1\" EarSide=\"Left\" MajorVersion=\"5\" MinorVersion=\"2\"><Programs><Program Location=\"1\" /></Programs></Product>" +
+            "<Product ID=\"P-1\" EarSide=\"Left\" MajorVersion=\"5\" MinorVersion=\"2\"><Programs><Program Location=\"1\"><Environment ID=\"E-1\"><Feature ID=\"F-1\" Value=\"3\" /></Environment></Program></Programs></Product>" +
             "<Questions><Question ID=\"ExperienceLevel\" Value=\"New\" /></Questions>" +
             "<Others SessionNotes=\"note\"><Accessories><Accessory SerialNumber=\"A-1\" IsAutoStreamingOn=\"true\" /></Accessories>" +
             "<FittingRule><FittingRuleParameter ParamName=\"Depth\" ParamValue=\"2\" /></FittingRule><InSituSettings EarSide=\"Left\" UsingInSituAC=\"true\" />" +
@@ -33,6 +33,7 @@ namespace JALLERIX.Tests
             Assert.Equal(string.Empty, factory.RightProductID);
             Assert.Equal(new System.Version(5, 2), factory.DataFileVersion);
             Assert.Equal("Left", XElement.Parse(factory.LeftProduct).Attribute("EarSide").Value);
+            Assert.Equal("3", factory.FittingData.ActiveProducts.Single().Programs.Single().Environment.Features.Single(f => f.ID == "F-1").Value);
             Assert.Equal("New", factory.FittingData.Questions.Question.Single().Value);
             Assert.Equal("note", factory.FittingData.Others.SessionNotes);
             Assert.True(factory.FittingData.Others.Accessories.Single().IsAutoStreamingOn);

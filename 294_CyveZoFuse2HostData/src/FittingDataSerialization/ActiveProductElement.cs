@@ -6,6 +6,9 @@ namespace CyveZo.Fuse2.HostData.FittingDataSerialization
 
 	using global::CyveZo.XPlatform.Common;
 
+	using Environment = global::DRANOZA.Patients.Interfaces.Data.Serialization.Product.Environment;
+	using LegacyFeature = global::DRANOZA.Patients.Interfaces.Data.Serialization.Product.LegacyFeature;
+
 	/// <summary>
 	/// Class to define the Product part of the FittingData object model: the fitted product of one ear.
 	/// </summary>
@@ -86,7 +89,7 @@ namespace CyveZo.Fuse2.HostData.FittingDataSerialization
 		/// </summary>
 		[XmlArray("HIFeatures")]
 		[XmlArrayItem("Feature")]
-		public ObservableCollection<FeatureData> Features { get; set; }
+		public ObservableCollection<LegacyFeature> Features { get; set; }
 
 		/// <summary>
 		/// Initializes a new instance of the ActiveProductElement class.
@@ -95,7 +98,7 @@ namespace CyveZo.Fuse2.HostData.FittingDataSerialization
 		{
 			this.Programs = new ObservableCollection<ProgramData>();
 			this.AccessoryPrograms = new ObservableCollection<ProgramData>();
-			this.Features = new ObservableCollection<FeatureData>();
+			this.Features = new ObservableCollection<LegacyFeature>();
 		}
 	}
 
@@ -109,7 +112,7 @@ namespace CyveZo.Fuse2.HostData.FittingDataSerialization
 		/// Gets or sets the environment of the program.
 		/// </summary>
 		[XmlElement("Environment")]
-		public EnvironmentData Environment { get; set; }
+		public Environment Environment { get; set; }
 
 		/// <summary>
 		/// Gets or sets the fitting rule of the program.
@@ -155,52 +158,6 @@ namespace CyveZo.Fuse2.HostData.FittingDataSerialization
 		{
 			this.MPO = new ObservableCollection<Pair>();
 		}
-	}
-
-	/// <summary>
-	/// Class to define the environment of a program and its features.
-	/// </summary>
-	[Serializable]
-	public class EnvironmentData
-	{
-		/// <summary>
-		/// Gets or sets the environment ID.
-		/// </summary>
-		[XmlAttribute("ID")]
-		public string ID { get; set; }
-
-		/// <summary>
-		/// Gets or sets the features.
-		/// </summary>
-		[XmlElement("Feature")]
-		public ObservableCollection<FeatureData> Features { get; set; }
-
-		/// <summary>
-		/// Initializes a new instance of the EnvironmentData class.
-		/// </summary>
-		public EnvironmentData()
-		{
-			this.Features = new ObservableCollection<FeatureData>();
-		}
-	}
-
-	/// <summary>
-	/// Class to define one feature value as the ID and Value pair.
-	/// </summary>
-	[Serializable]
-	public class FeatureData
-	{
-		/// <summary>
-		/// Gets or sets the feature ID.
-		/// </summary>
-		[XmlAttribute("ID")]
-		public string ID { get; set; }
-
-		/// <summary>
-		/// Gets or sets the value.
-		/// </summary>
-		[XmlAttribute("Value")]
-		public string Value { get; set; }
 	}
 
 	/// <summary>
