@@ -25,5 +25,17 @@ namespace Algorithm.Dooku23.Tests
             var band = Matlab.find((f > 0.2) & (f < 2.8));
             Assert.True(Matlab.sum(Matlab.pow(error[band], 2)) < 0.1 * Matlab.sum(Matlab.pow(Matlab.abs(Matlab.freqz(path, 1, f))[band], 2)));
         }
+
+        [Fact]
+        public void PathWithAPeakInItsTailIsRefusedAsNoisy()
+        {
+            // The tail (from 80 % of the path on) holds the path's largest peak: not 20 dB below it.
+            var path = new Vector(64) { [3] = 0.1, [60] = 0.5 };
+
+            var ex = Assert.Throws<DfsModellerException>(() => new DfsModeller2().FastFit(path, new[] { 6, 2 }, null, null, 2.0, out _, out _, out _));
+
+            Assert.Equal(DfsInitErrorCode.DFSInitNoisyF, ex.Data["StatusCode"]);
+            Assert.False(string.IsNullOrEmpty(ex.Message));
+        }
     }
 }
