@@ -43,7 +43,7 @@ namespace CyveZo.Fuse3.Logging
 
         public event EventHandler<EventArgs<Exception>> ExceptionLogged;
 
-        public void Log(string message, Category category)
+        public void Log(string message, Category category = Category.Info)
         {
             _Logger.Log(category.ToLogLevel(), message);
         }

@@ -29,6 +29,27 @@ public class FuseAccessory
 
     public bool IsSupported { get; set; }
 
+    public int Status { get; set; }
+
+    public Int64 BleAddress { get; set; }
+
+    public byte[] BleByteAddress { get; set; }
+
+    public byte[] BleInfo { get; set; }
+
+    public bool IsAutoStreamingOn { get; set; }
+
+    /// <summary>
+    /// A BLE accessory is paired when it has a BLE address; any other when its serial number is
+    /// neither 0 (unpaired) nor -1 (invalid).
+    /// </summary>
+    public bool IsPaired => Type == FuseAccessoryType.BLE ? BleAddress != 0 : SerialNumber != 0 && SerialNumber != -1;
+
+    public void Pair(Int32 serialNumber)
+    {
+        SerialNumber = serialNumber;
+    }
+
     public void MarkAsInvalid()
     {
         SerialNumber = -1;

@@ -45,6 +45,9 @@ namespace CyveZo.Fuse2.Domain
             Features = new List<Feature>();
             SupportedEnvironments = new List<DomainEnvironment>();
             AllPrograms = new List<IProgram>();
+            AvailablePrograms = new List<Program>();
+            AccessoryPrograms = new List<Program>();
+            Accessories = new List<FuseAccessory>();
             State = ActiveProductState.None;
         }
 
@@ -155,6 +158,21 @@ namespace CyveZo.Fuse2.Domain
 
         [XmlIgnore()]
         public List<IProgram> AllPrograms { get; private set; }
+
+        [XmlIgnore()]
+        public List<Program> AvailablePrograms { get; set; }
+
+        [XmlIgnore()]
+        public List<Program> AccessoryPrograms { get; set; }
+
+        [XmlIgnore()]
+        public List<FuseAccessory> Accessories { get; set; }
+
+        public int MaximumPrograms { get; set; }
+
+        public bool VCEnabled { get; set; }
+
+        public bool PBEnabled { get; set; }
 
         public bool HasFeature(string featureId)
         {

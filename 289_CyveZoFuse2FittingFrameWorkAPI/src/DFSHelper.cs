@@ -170,7 +170,7 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
             }
             // Clones are compared so the product's curves are never changed by this check.
             msgCurve = msgCurve.Clone() as DomainCurve;
-            var target50dB = targetCurve.GetCurveByInputLevel(InputLevel.SPL50) as DomainCurve;
+            var target50dB = targetCurve.GetCurveByInputLevel(InputLevel.Soft) as DomainCurve;
             target50dB = target50dB?.Clone() as DomainCurve;
 
             return HasMSGOverlap(target50dB, msgCurve);

@@ -807,8 +807,8 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
                 {
                     // A side with no CROS mode, either saved or on the device, places no
                     // restriction.
-                    return sessionInformation.CrosBiCrosMode == CrosBiCrosModes.None
-                           || infoSpaceDataStorage.CrosMode == CrosBiCrosModes.None
+                    return sessionInformation.CrosBiCrosMode == CrosBiCrosModes.Off
+                           || infoSpaceDataStorage.CrosMode == CrosBiCrosModes.Off
                            || sessionInformation.CrosBiCrosMode == infoSpaceDataStorage.CrosMode;
                 }
             }
@@ -884,7 +884,7 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
             if (deviceInfoSpace != null)
             {
                 IInfoSpaceDataStorage infoSpaceDataStorage = deviceInfoSpace.GetInfoSpaceDataStorage(side);
-                return infoSpaceDataStorage != null && infoSpaceDataStorage.CrosMode != CrosBiCrosModes.None;
+                return infoSpaceDataStorage != null && infoSpaceDataStorage.CrosMode != CrosBiCrosModes.Off;
             }
 
             return false;

@@ -171,7 +171,7 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
         {
             // Any other fitting type forces Cros mode off on both devices. For CrosBiCros, nothing
             // is sent until a monaural Tx side exists.
-            if (SessionProperties.FittingType != FittingTypes.CrosBiCros)
+            if (SessionProperties.FittingType != FittingTypes.CROS)
             {
                 this.DisableCrosBiCrosMode();
                 this.SyncCrosModeToDevices();
@@ -216,7 +216,7 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
             // target product supports Cros Tx and that side must transmit.
             if (txSide != 0)
             {
-                if (SessionProperties.FittingType == FittingTypes.CrosBiCros && !SessionProperties.IsInAutoFit)
+                if (SessionProperties.FittingType == FittingTypes.CROS && !SessionProperties.IsInAutoFit)
                 {
                     //The fitting is forced cros. We need to know which is Cros capable and set it to be the transmitter
                     await SwapOrSetTxSide(txSide);
@@ -225,9 +225,9 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
                 {
                     // In case the TxSide is changed, there are features on one side that must hidden in the other - i.e Left to Right Side
                     await this.SetTxSide(txSide, true);
-                    if (targetFittingType == FittingTypes.CrosBiCros)
+                    if (targetFittingType == FittingTypes.CROS)
                     {
-                        SessionProperties.FittingType = FittingTypes.CrosBiCros;
+                        SessionProperties.FittingType = FittingTypes.CROS;
                         await this.SetFittingTypeToCrosBiCros();
                     }
                 }
@@ -242,13 +242,13 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
                     await RestoreToOriginalProduct(TxSide);
                 }
 
-                if (targetFittingType == FittingTypes.CrosBiCros)
+                if (targetFittingType == FittingTypes.CROS)
                 {
                     if (targetFittingType != SessionProperties.FittingType)
                     {
                         // In case the TxSide is changed, there are features on one side that must hidden in the other - i.e Left to Right Side
                         await this.SetTxSide(targetTxSide, true);
-                        SessionProperties.FittingType = FittingTypes.CrosBiCros;
+                        SessionProperties.FittingType = FittingTypes.CROS;
                         await this.SetFittingTypeToCrosBiCros();
                     }
                     else
@@ -360,7 +360,7 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
             {
                 await SwapTxRxSides();
             }
-            else if (isCrosWithForcedTxSide && _TxSide == targetTxSide && newRxSide == _RxSide && SessionProperties.GetActiveProduct(RxSide)?.CrosBiCrosMode == CrosBiCrosModes.BiCros)
+            else if (isCrosWithForcedTxSide && _TxSide == targetTxSide && newRxSide == _RxSide && SessionProperties.GetActiveProduct(RxSide)?.CrosBiCrosMode == CrosBiCrosModes.Receiver)
             {
                 if (SessionProperties.IsInAutoFit)
                 {
@@ -396,16 +396,16 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
 
             // Only a None mode is replaced. Tx becomes Cros and Rx becomes BiCros; existing modes
             // are kept, and the session and instrument feature are updated together.
-            if (txSession.CrosBiCrosMode == CrosBiCrosModes.None)
+            if (txSession.CrosBiCrosMode == CrosBiCrosModes.Off)
             {
-                txSession.CrosBiCrosMode = CrosBiCrosModes.Cros;
-                FeaturesHandler.SetInstrumentFeature(EarSide: TxSide, featureId: "CrosBiCrosMode", value: CrosBiCrosModes.Cros);
+                txSession.CrosBiCrosMode = CrosBiCrosModes.Transmitter;
+                FeaturesHandler.SetInstrumentFeature(EarSide: TxSide, featureId: "CrosBiCrosMode", value: CrosBiCrosModes.Transmitter);
             }
 
-            if (rxSession.CrosBiCrosMode == CrosBiCrosModes.None)
+            if (rxSession.CrosBiCrosMode == CrosBiCrosModes.Off)
             {
-                rxSession.CrosBiCrosMode = CrosBiCrosModes.BiCros;
-                FeaturesHandler.SetInstrumentFeature(EarSide: this.TxSide.ReturnOppositeSide(), featureId: "CrosBiCrosMode", value: CrosBiCrosModes.BiCros);
+                rxSession.CrosBiCrosMode = CrosBiCrosModes.Receiver;
+                FeaturesHandler.SetInstrumentFeature(EarSide: this.TxSide.ReturnOppositeSide(), featureId: "CrosBiCrosMode", value: CrosBiCrosModes.Receiver);
             }
         }
 
@@ -424,7 +424,7 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
         {
             // Requires both product support and a non-None mode; a missing active product counts
             // as None.
-            return HasCrosBiCros(side: side) && (SessionProperties.GetActiveProduct(side)?.CrosBiCrosMode ?? CrosBiCrosModes.None) != CrosBiCrosModes.None;
+            return HasCrosBiCros(side: side) && (SessionProperties.GetActiveProduct(side)?.CrosBiCrosMode ?? CrosBiCrosModes.Off) != CrosBiCrosModes.Off;
         }
 
         /// <summary>
@@ -437,7 +437,7 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
         {
             // Restricted means an advanced bass value other than a Spatial Hearing Lite value, and
             // only while the fitting type is CrosBiCros.
-            return (SessionProperties.FittingType == FittingTypes.CrosBiCros) && (IsCrosRestrictedValue(featureValueId));
+            return (SessionProperties.FittingType == FittingTypes.CROS) && (IsCrosRestrictedValue(featureValueId));
         }
 
         private bool IsCrosRestrictedValue(string featureValueId)
@@ -466,7 +466,7 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
                 await this.SetForcedTxSide();
             }
 
-            await SessionProperties.SetSessionFittingType(fittingType: FittingTypes.CrosBiCros);
+            await SessionProperties.SetSessionFittingType(fittingType: FittingTypes.CROS);
         }
 
         /// <summary>
@@ -490,7 +490,7 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
             if (forcedTxSide.IsMonaural())
             {
                 //Transmitter needs to be forced to which ever side is cros enabled
-                if (SessionProperties.FittingType == FittingTypes.CrosBiCros
+                if (SessionProperties.FittingType == FittingTypes.CROS
                     && currentTxSide.IsMonaural()
                     && forcedTxSide != currentTxSide)
                 {

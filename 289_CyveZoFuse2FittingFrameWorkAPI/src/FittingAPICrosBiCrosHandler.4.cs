@@ -385,7 +385,7 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
             // transmitting, even if its mode is not CROS_BiCROS.
             return SessionProperties.IsBinaural && 
                 ap != null && 
-                 (ap.CrosBiCrosMode == CrosBiCrosModes.CROS_BiCROS || (IsCrosWithForcedTxSide() && ap.ProductStore.IsCrosTxSupported));
+                 (ap.CrosBiCrosMode == CrosBiCrosModes.Transmitter || (IsCrosWithForcedTxSide() && ap.ProductStore.IsCrosTxSupported));
         }
 
         public bool IsTxDevice(EarSide side)

@@ -143,8 +143,8 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
                 // A Tx-capable device becomes the transmitting ear and any other supported device
                 // the body-worn receiver.
                 product.CrosBiCrosMode = product.ProductStore.IsCrosTxSupported
-                    ? CrosBiCrosModes.CrosTxEar
-                    : CrosBiCrosModes.CrosRxBodyWorn;
+                    ? CrosBiCrosModes.Transmitter
+                    : CrosBiCrosModes.Receiver;
             }
         }
 
@@ -161,7 +161,7 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
                 return;
             }
 
-            if (SessionProperties.FittingType == FittingTypes.CrosBiCros)
+            if (SessionProperties.FittingType == FittingTypes.CROS)
             {
                 SetCrosModeForRxTxSides();
             }
@@ -174,8 +174,8 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
             if (Session.GetActiveProduct(RxSide) is ActiveProduct rxap &&
                 Session.GetActiveProduct(TxSide) is ActiveProduct txap)
             {
-                rxap.CrosBiCrosMode = CrosBiCrosModes.CrosRxBodyWorn;
-                txap.CrosBiCrosMode = CrosBiCrosModes.CrosTxEar;
+                rxap.CrosBiCrosMode = CrosBiCrosModes.Receiver;
+                txap.CrosBiCrosMode = CrosBiCrosModes.Transmitter;
             }
         }
 
@@ -268,7 +268,7 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
 
             // Any fitting type other than CrosBiCros turns the mode off on both devices, even for
             // a forced pair, which is only logged.
-            if (SessionProperties.FittingType != FittingTypes.CrosBiCros)
+            if (SessionProperties.FittingType != FittingTypes.CROS)
             {
                 if (IsCrosWithForcedTxSide())
                 {
@@ -282,8 +282,8 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
             // A non-monaural TxSide (Both or None) leaves the device modes unchanged.
             if (TxSide.IsMonaural())
             {
-                SetCrosModeOnDevice(TxSide, CrosBiCrosModes.CrosTxEar);
-                SetCrosModeOnDevice(TxSide.ReturnOppositeSide(), CrosBiCrosModes.CrosRxBodyWorn);
+                SetCrosModeOnDevice(TxSide, CrosBiCrosModes.Transmitter);
+                SetCrosModeOnDevice(TxSide.ReturnOppositeSide(), CrosBiCrosModes.Receiver);
             }
         }
 
@@ -305,13 +305,13 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
             CrosBiCrosModes sessionValue = CrosBiCrosModes.Off;
             if (crosAvailable && crosEnabled)
             {
-                if (deviceCrosMode == CrosBiCrosModes.CrosTxEar)
+                if (deviceCrosMode == CrosBiCrosModes.Transmitter)
                 {
-                    sessionValue = CrosBiCrosModes.CrosTxEar;
+                    sessionValue = CrosBiCrosModes.Transmitter;
                 }
                 else
                 {
-                    sessionValue = CrosBiCrosModes.CrosRxBodyWorn;
+                    sessionValue = CrosBiCrosModes.Receiver;
                 }
             }
             else

@@ -130,7 +130,7 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
 
         public bool CrosBiCrosEnabled()
         {
-            return SessionProperties.FittingType == FittingTypes.CrosBiCros
+            return SessionProperties.FittingType == FittingTypes.CROS
                    && (IsCrosWithForcedTxSide() || CrosBiCrosEnabled(EarSide.Right) && CrosBiCrosEnabled(EarSide.Left));
                    //For one side CROS, we will not have Rx side assigned (This is how Fuse2 works)
         }
@@ -162,12 +162,12 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
 
             if (lAp != null)
             {
-                lAp.CrosBiCrosMode = CrosBiCrosModes.None;
+                lAp.CrosBiCrosMode = CrosBiCrosModes.Off;
             }
 
             if (rAp != null)
             {
-                rAp.CrosBiCrosMode = CrosBiCrosModes.None;
+                rAp.CrosBiCrosMode = CrosBiCrosModes.Off;
             }
         }
 
@@ -627,8 +627,8 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
                 Session.GetActiveProduct(EarSide.Left);
 
             // The Tx side is only reassigned while at least one ear is not yet in a CROS mode.
-            if (rightActiveProduct?.CrosBiCrosMode == CrosBiCrosModes.None
-                || leftActiveProduct?.CrosBiCrosMode == CrosBiCrosModes.None)
+            if (rightActiveProduct?.CrosBiCrosMode == CrosBiCrosModes.Off
+                || leftActiveProduct?.CrosBiCrosMode == CrosBiCrosModes.Off)
             {
                 await SetTxSide(txSide);
             }

@@ -599,7 +599,7 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
                 }
                 else
                 {
-                    matches = infoSpaceStorage.CrosMode == CrosBiCrosModes.None;
+                    matches = infoSpaceStorage.CrosMode == CrosBiCrosModes.Off;
                 }
             }
 
@@ -1532,7 +1532,7 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
 
             activeProduct.CrosBiCrosMode = CrosBiCrosHandler.GetCrosModeFromDevice(CrosBiCrosHandler.CrosBiCrosAvailable(), isCrosEnabled, crosMode);
             // A product in BiCros mode sets its own ear as the transmitter side.
-            if (activeProduct.CrosBiCrosMode == CrosBiCrosModes.BiCros)
+            if (activeProduct.CrosBiCrosMode == CrosBiCrosModes.Receiver)
             {
                 await CrosBiCrosHandler.SetTxSide(activeProduct.EarSide, true, false);
             }

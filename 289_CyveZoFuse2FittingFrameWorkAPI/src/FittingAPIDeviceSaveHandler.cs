@@ -23,6 +23,7 @@ using System.Text;
 using System.Threading.Tasks;
 using CyveZo.Fuse2.DeviceAccessLayer.Common;
 using CyveZo.Fuse3.FittingFrameworkAPI.Interfaces;
+using CyveZo.XPlatform.Logging.Interfaces;
 
 namespace CyveZo.Fuse2.FittingFrameWorkAPI
 {
@@ -1451,9 +1452,9 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
             {
                 if (program.FirstFitGainOffsets != null && ap.FittingRule.UseFirstFitOffsets)
                 {
-                    var foundationLowInputLevelTargetGains = program.FirstFitGainOffsets.GetCurveByInputLevel(InputLevel.LOW) as DomainCurve;
-                    var foundationMidInputLevelTargetGains = program.FirstFitGainOffsets.GetCurveByInputLevel(InputLevel.MEDIUM) as DomainCurve;
-                    var foundationHighInputLevelTargetGains = program.FirstFitGainOffsets.GetCurveByInputLevel(InputLevel.HIGH) as DomainCurve;
+                    var foundationLowInputLevelTargetGains = program.FirstFitGainOffsets.GetCurveByInputLevel(InputLevel.Soft) as DomainCurve;
+                    var foundationMidInputLevelTargetGains = program.FirstFitGainOffsets.GetCurveByInputLevel(InputLevel.Medium) as DomainCurve;
+                    var foundationHighInputLevelTargetGains = program.FirstFitGainOffsets.GetCurveByInputLevel(InputLevel.Loud) as DomainCurve;
 
                     if (foundationLowInputLevelTargetGains != null && foundationMidInputLevelTargetGains != null && foundationHighInputLevelTargetGains != null)
                     {
@@ -1583,7 +1584,7 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
             }
             else
             {
-                infoSpaceStorage.CrosMode = CrosBiCrosModes.None;
+                infoSpaceStorage.CrosMode = CrosBiCrosModes.Off;
                 infoSpaceStorage.CrosBiCrosEnabled = false;
             }
 
@@ -2043,7 +2044,7 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
 
         private DomainCurve ConvertAudiogramCurveToDomainCurve(AudiogramCurve audCurve)
         {
-            DomainCurve destCurve = new DomainCurve(CurveType.AUDIOGRAM, AssistAppAudiogramFrequencies, InputLevel.NONE, ASSIST_APP_NOPOINT_VALUE);
+            DomainCurve destCurve = new DomainCurve(CurveType.AUDIOGRAM, AssistAppAudiogramFrequencies, InputLevel.None, ASSIST_APP_NOPOINT_VALUE);
 
             if ((audCurve != null) && (audCurve.AssignedFrequencies.Count > 0))
             {
@@ -2111,7 +2112,7 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
 
                             var newPoint = new DomainPoint(newDecibel, curveToAdjust[decibel]);
                             if (adjustedCurve == null)
-                                adjustedCurve = new DomainCurve(CurveType.NONE, InputLevel.NONE);
+                                adjustedCurve = new DomainCurve(CurveType.NONE, InputLevel.None);
 
                             // Two source levels can round to the same step, for example 72 and 68
                             // both become 70. Only the first one seen is kept and later ones are

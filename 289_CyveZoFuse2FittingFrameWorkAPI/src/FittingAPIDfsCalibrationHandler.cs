@@ -724,7 +724,7 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
                         }
                     }
 
-                    DomainCurve maxGain = activeProduct.MaximumGains.GetCurveByInputLevel(InputLevel.Level65) as DomainCurve;
+                    DomainCurve maxGain = activeProduct.MaximumGains.GetCurveByInputLevel(InputLevel.Medium) as DomainCurve;
 
                     // Apply the updates of the downward pass
                     foreach (DataHolder item in tempUpdates)
@@ -824,7 +824,7 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
         private bool GainsNeedRecalculation(CurveCollection gains, DomainCurve msgClampingCurve)
         {
             bool recalc = false;
-            DomainCurve maxGain = gains.GetCurveByInputLevel(InputLevel.Level65) as DomainCurve;
+            DomainCurve maxGain = gains.GetCurveByInputLevel(InputLevel.Medium) as DomainCurve;
             if (maxGain != null)
             {
                 foreach (short freq in maxGain.AssignedFrequencies)

@@ -56,7 +56,7 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
 			{
 				// Auto-steering is only turned on when ear-to-ear is enabled or the fitting is
 				// Bi-CROS; otherwise a request for true writes false.
-				var autoSteeringTgtValue = ((value && (Session.IsEarToEarEnabled || Session.FittingType == FittingTypes.Bi_CROS)) ? value : false);
+				var autoSteeringTgtValue = ((value && (Session.IsEarToEarEnabled || Session.FittingType == FittingTypes.CROS)) ? value : false);
 				await SetFeatureOnProgram(program.Side, program.ProgramIndex, autoSteering.FeatureID, autoSteeringTgtValue, null);
 			}
 		}
@@ -216,7 +216,7 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
 				}
 				else if (e.OldValue == "BandsplitLevel")
 					await SetBandsplitBassLevel(e.Value);
-				else if (SessionPropertiesHandler.FittingType == FittingTypes.Bi_CROS && e.Value == CrosBiCrosHandler.TxSide && e.OldValue == "BeamWidthLevel")
+				else if (SessionPropertiesHandler.FittingType == FittingTypes.CROS && e.Value == CrosBiCrosHandler.TxSide && e.OldValue == "BeamWidthLevel")
 					await SetCurrentProgramBandsplitBeamWidthVisibility(e.Value);
 
 				EventHandler.CurrentProgramFeatureChanged += OnCurrentProgramFeatureChanged;

@@ -18,6 +18,7 @@ using CyveZo.XPlatform.BleIdentifier;
 using CyveZo.XPlatform.Common;
 using CyveZo.XPlatform.Curves;
 using CyveZo.XPlatform.HardwareExtensions;
+using CyveZo.XPlatform.Logging.Interfaces;
 
 namespace CyveZo.Fuse2.FittingFrameWorkAPI
 {

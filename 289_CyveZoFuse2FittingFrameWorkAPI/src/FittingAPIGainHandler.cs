@@ -427,13 +427,13 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
                 CurveCollection curveCollection = Utils.Clone(wdrcValue) as CurveCollection;
                 CurveCollection semiLinearCollection = new CurveCollection();
                 // 50-target = 50-WDRC - SoftTarget-Coefficient * (50-WDRC - 65-WDRC);
-                DomainCurve il50Curve = curveCollection.GetCurveByInputLevel(InputLevel.SoundLevel50) as DomainCurve;
+                DomainCurve il50Curve = curveCollection.GetCurveByInputLevel(InputLevel.Soft) as DomainCurve;
 
                 // 65-target = 65-WDRC;
-                DomainCurve il65Curve = curveCollection.GetCurveByInputLevel(InputLevel.SoundLevel65) as DomainCurve;
+                DomainCurve il65Curve = curveCollection.GetCurveByInputLevel(InputLevel.Medium) as DomainCurve;
 
                 // 80-target = 80-WDRC + LoudTarget-Coefficient * (65-WDRC - 80-WDRC);
-                DomainCurve il80Curve = curveCollection.GetCurveByInputLevel(InputLevel.SoundLevel80) as DomainCurve;
+                DomainCurve il80Curve = curveCollection.GetCurveByInputLevel(InputLevel.Loud) as DomainCurve;
 
                 // Assumes the 50, 65 and 80 curves all exist; a missing one throws a
                 // NullReferenceException here.
@@ -480,13 +480,13 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
                 CurveCollection wdrcCollection = new CurveCollection();
 
                 // 50-WDRC = (50-target - SoftTarget-Coefficient * 65-target) / (1 - SoftTarget-Coefficient)
-                DomainCurve il50Curve = curveCollection.GetCurveByInputLevel(InputLevel.SoundLevel50) as DomainCurve;
+                DomainCurve il50Curve = curveCollection.GetCurveByInputLevel(InputLevel.Soft) as DomainCurve;
 
                 // 65-WDRC = 65-target
-                DomainCurve il65Curve = curveCollection.GetCurveByInputLevel(InputLevel.SoundLevel65) as DomainCurve;
+                DomainCurve il65Curve = curveCollection.GetCurveByInputLevel(InputLevel.Medium) as DomainCurve;
 
                 // 80-WDRC = (80-target - LoudTarget-Coefficient * 65-target) / (1 - LoudTarget-Coefficient)
-                DomainCurve il80Curve = curveCollection.GetCurveByInputLevel(InputLevel.SoundLevel80) as DomainCurve;
+                DomainCurve il80Curve = curveCollection.GetCurveByInputLevel(InputLevel.Loud) as DomainCurve;
 
                 foreach (var item in il50Curve.AssignedFrequencies)
                 {
@@ -525,10 +525,10 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
                 GenerateWDRCCurveFromLinear(currentProgram);
             }
 
-            DomainCurve il50Curve = currentProgram?.CompressionCurveStorage?.GetCurveByInputLevel(InputLevel.SoundLevel50) as DomainCurve;
-            DomainCurve il65Curve = currentProgram?.CompressionCurveStorage?.GetCurveByInputLevel(InputLevel.SoundLevel65) as DomainCurve;
-            DomainCurve il80Curve = currentProgram?.CompressionCurveStorage?.GetCurveByInputLevel(InputLevel.SoundLevel80) as DomainCurve;
-            DomainCurve lin65Curve = linearCurves?.GetCurveByInputLevel(InputLevel.SoundLevel65) as DomainCurve;
+            DomainCurve il50Curve = currentProgram?.CompressionCurveStorage?.GetCurveByInputLevel(InputLevel.Soft) as DomainCurve;
+            DomainCurve il65Curve = currentProgram?.CompressionCurveStorage?.GetCurveByInputLevel(InputLevel.Medium) as DomainCurve;
+            DomainCurve il80Curve = currentProgram?.CompressionCurveStorage?.GetCurveByInputLevel(InputLevel.Loud) as DomainCurve;
+            DomainCurve lin65Curve = linearCurves?.GetCurveByInputLevel(InputLevel.Medium) as DomainCurve;
 
             if (il65Curve != null && lin65Curve != null)
             {
@@ -562,15 +562,15 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
         private void GenerateWDRCCurveFromLinear(Program currentProgram)
         {
             var linear = Utils.Clone(currentProgram.Gains) as CurveCollection;
-            DomainCurve linearMid = linear.GetCurveByInputLevel(InputLevel.SoundLevel65) as DomainCurve;
+            DomainCurve linearMid = linear.GetCurveByInputLevel(InputLevel.Medium) as DomainCurve;
             DomainCurve linearMidClone = Utils.Clone(linearMid) as DomainCurve;
             CurveCollection targets = currentProgram.FittingRule.GetTargets();
             // Initial gains are created from the targets to supply the soft and loud shape around
             // the 65 curve.
             CurveCollection gainsOf80Level = currentProgram.CreateInitialGainsFromTargets(targets, true);
-            DomainCurve il50Curve = gainsOf80Level.GetCurveByInputLevel(InputLevel.SoundLevel50) as DomainCurve;
-            DomainCurve il65Curve = gainsOf80Level.GetCurveByInputLevel(InputLevel.SoundLevel65) as DomainCurve;
-            DomainCurve il80Curve = gainsOf80Level.GetCurveByInputLevel(InputLevel.SoundLevel80) as DomainCurve;
+            DomainCurve il50Curve = gainsOf80Level.GetCurveByInputLevel(InputLevel.Soft) as DomainCurve;
+            DomainCurve il65Curve = gainsOf80Level.GetCurveByInputLevel(InputLevel.Medium) as DomainCurve;
+            DomainCurve il80Curve = gainsOf80Level.GetCurveByInputLevel(InputLevel.Loud) as DomainCurve;
 
             CurveCollection wdrcCollection = new CurveCollection();
             // linearMidClone now holds, per frequency, linear mid minus initial-fit mid. That
@@ -774,7 +774,7 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
         internal Task ApplyPercentageGainToOneProgram(EarSide side, IProgram program, double multiplier)
         {
             CurveCollection gains = Utils.Clone(program.Gains) as CurveCollection;
-            DomainCurve mid65Curve = gains.FirstOrDefault(c => c.SoundInputLevel == InputLevel.SoundLevel65) as DomainCurve;
+            DomainCurve mid65Curve = gains.FirstOrDefault(c => c.SoundInputLevel == InputLevel.Medium) as DomainCurve;
 
             if (mid65Curve != null)
             {
@@ -1199,8 +1199,8 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
             if (((program != null) ? program.FittingRule : null) != null && oldGains != null && newGains != null)
             {
                 CurveCollection targets = program.FittingRule.GetTargets();
-                DomainCurve oldGain = oldGains.GetCurveByInputLevel(InputLevel.SoundLevel50) as DomainCurve;
-                DomainCurve newGain = newGains.GetCurveByInputLevel(InputLevel.SoundLevel50) as DomainCurve;
+                DomainCurve oldGain = oldGains.GetCurveByInputLevel(InputLevel.Soft) as DomainCurve;
+                DomainCurve newGain = newGains.GetCurveByInputLevel(InputLevel.Soft) as DomainCurve;
                 var oldRule = IsLowFrequencyGainRestrictionRuleSatisfied(oldGains, targets);
                 var newRule = IsLowFrequencyGainRestrictionRuleSatisfied(newGains, targets);
 
@@ -1357,12 +1357,12 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
         {
             if (newGains != null && oldGains != null)
             {
-                DomainCurve oldGain50 = oldGains.GetCurveByInputLevel(InputLevel.SoundLevel50) as DomainCurve;
-                DomainCurve newGain50 = newGains.GetCurveByInputLevel(InputLevel.SoundLevel50) as DomainCurve;
-                DomainCurve oldGain80 = oldGains.GetCurveByInputLevel(InputLevel.SoundLevel80) as DomainCurve;
-                DomainCurve newGain80 = newGains.GetCurveByInputLevel(InputLevel.SoundLevel80) as DomainCurve;
-                DomainCurve oldGain65 = oldGains.GetCurveByInputLevel(InputLevel.SoundLevel65) as DomainCurve;
-                DomainCurve newGain65 = newGains.GetCurveByInputLevel(InputLevel.SoundLevel65) as DomainCurve;
+                DomainCurve oldGain50 = oldGains.GetCurveByInputLevel(InputLevel.Soft) as DomainCurve;
+                DomainCurve newGain50 = newGains.GetCurveByInputLevel(InputLevel.Soft) as DomainCurve;
+                DomainCurve oldGain80 = oldGains.GetCurveByInputLevel(InputLevel.Loud) as DomainCurve;
+                DomainCurve newGain80 = newGains.GetCurveByInputLevel(InputLevel.Loud) as DomainCurve;
+                DomainCurve oldGain65 = oldGains.GetCurveByInputLevel(InputLevel.Medium) as DomainCurve;
+                DomainCurve newGain65 = newGains.GetCurveByInputLevel(InputLevel.Medium) as DomainCurve;
 
                 bool IL50Changed = !AreCurveEqual(oldGain50, newGain50);
                 bool IL65Changed = !AreCurveEqual(oldGain65, newGain65);
@@ -1783,9 +1783,9 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
                 return;
             }
 
-            DomainCurve il50Curve = curves.FirstOrDefault(p => p.SoundInputLevel == InputLevel.SoundLevel50) as DomainCurve;
-            DomainCurve il65Curve = curves.FirstOrDefault(p => p.SoundInputLevel == InputLevel.SoundLevel65) as DomainCurve;
-            DomainCurve il80Curve = curves.FirstOrDefault(p => p.SoundInputLevel == InputLevel.SoundLevel80) as DomainCurve;
+            DomainCurve il50Curve = curves.FirstOrDefault(p => p.SoundInputLevel == InputLevel.Soft) as DomainCurve;
+            DomainCurve il65Curve = curves.FirstOrDefault(p => p.SoundInputLevel == InputLevel.Medium) as DomainCurve;
+            DomainCurve il80Curve = curves.FirstOrDefault(p => p.SoundInputLevel == InputLevel.Loud) as DomainCurve;
 
             if (il50Curve != null && il80Curve != null && il65Curve != null)
             {

@@ -343,9 +343,9 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
 
                     if (Session.FittingType == FittingTypes.CrossCore)
                     {
-                        if (RightSessionInformation?.CrosBiCrosMode == CrosBiCrosModes.Tx)
+                        if (RightSessionInformation?.CrosBiCrosMode == CrosBiCrosModes.Transmitter)
                             await (FittingFramework.CrosBiCrosHandler?.SetTxSide(EarSide.Right, true) ?? Task.CompletedTask);
-                        if (LeftSessionInformation?.CrosBiCrosMode == CrosBiCrosModes.Tx)
+                        if (LeftSessionInformation?.CrosBiCrosMode == CrosBiCrosModes.Transmitter)
                             await (FittingFramework.CrosBiCrosHandler?.SetTxSide(EarSide.Left, true) ?? Task.CompletedTask);
                     }
 
@@ -880,9 +880,9 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
             if (LeftSessionInformation.Product is not null && LeftSessionInformation.FittingType == FittingTypes.CrossCore &&
                 RightSessionInformation.Product is not null && RightSessionInformation.FittingType == FittingTypes.CrossCore)
             {
-                var sideWithTxSet = LeftSessionInformation.CrosBiCrosMode == CrosBiCrosModes.Tx
+                var sideWithTxSet = LeftSessionInformation.CrosBiCrosMode == CrosBiCrosModes.Transmitter
                     ? EarSide.Left
-                    : RightSessionInformation.CrosBiCrosMode == CrosBiCrosModes.Tx ? EarSide.Right : EarSide.None;
+                    : RightSessionInformation.CrosBiCrosMode == CrosBiCrosModes.Transmitter ? EarSide.Right : EarSide.None;
 
                 await CrosBiCrosHandler.SetTxSide(sideWithTxSet, false, false);
             }

@@ -710,7 +710,7 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
             {
                 switch (inputLevel)
                 {
-                    case InputLevel.UnDefined:
+                    case InputLevel.Unknown:
                     case InputLevel.Medium:
                     {
                         response = sideProgram.ResetToInitialGains(clearRemOffsets);

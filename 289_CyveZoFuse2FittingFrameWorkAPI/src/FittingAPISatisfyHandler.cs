@@ -1115,9 +1115,9 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
                 return false;
             // Compares only the 50, 65 and 80 dB input-level curves. A missing curve at any of
             // these levels makes the result false.
-            return (AreCurvesSame(curves1.GetCurveByInputLevel(InputLevel.SIL50) as DomainCurve, curves2.GetCurveByInputLevel(InputLevel.SIL50) as DomainCurve) &&
-                    AreCurvesSame(curves1.GetCurveByInputLevel(InputLevel.SIL65) as DomainCurve, curves2.GetCurveByInputLevel(InputLevel.SIL65) as DomainCurve) &&
-                    AreCurvesSame(curves1.GetCurveByInputLevel(InputLevel.SIL80) as DomainCurve, curves2.GetCurveByInputLevel(InputLevel.SIL80) as DomainCurve));
+            return (AreCurvesSame(curves1.GetCurveByInputLevel(InputLevel.Soft) as DomainCurve, curves2.GetCurveByInputLevel(InputLevel.Soft) as DomainCurve) &&
+                    AreCurvesSame(curves1.GetCurveByInputLevel(InputLevel.Medium) as DomainCurve, curves2.GetCurveByInputLevel(InputLevel.Medium) as DomainCurve) &&
+                    AreCurvesSame(curves1.GetCurveByInputLevel(InputLevel.Loud) as DomainCurve, curves2.GetCurveByInputLevel(InputLevel.Loud) as DomainCurve));
         }
 
         /// <summary>

@@ -184,9 +184,9 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
             // Otherwise a Tx side is reported only when both ears carry a CROS/BiCros mode. Right
             // is returned if the right product is BiCros, else Left; in every other case the
             // result is None.
-            if ((RightActiveProduct?.CrosBiCrosMode ?? CrosBiCrosModes.None) != CrosBiCrosModes.None && (LeftActiveProduct?.CrosBiCrosMode ?? CrosBiCrosModes.None) != CrosBiCrosModes.None)
+            if ((RightActiveProduct?.CrosBiCrosMode ?? CrosBiCrosModes.Off) != CrosBiCrosModes.Off && (LeftActiveProduct?.CrosBiCrosMode ?? CrosBiCrosModes.Off) != CrosBiCrosModes.Off)
             {
-                result = RightActiveProduct!.CrosBiCrosMode == CrosBiCrosModes.BiCros ? EarSide.Right : EarSide.Left;
+                result = RightActiveProduct!.CrosBiCrosMode == CrosBiCrosModes.Receiver ? EarSide.Right : EarSide.Left;
             }
             return result;
         }

@@ -317,8 +317,8 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
             // later.
             _CachedMuteStateLeft = this.SessionPropertiesHandler.GetIsMuted(EarSide.Left);
             _CachedMuteStateRight = this.SessionPropertiesHandler.GetIsMuted(EarSide.Right);
-            _CachedLeftCrosMode = this.SessionPropertiesHandler.LeftActiveProduct?.CrosBiCrosMode ?? CrosBiCrosModes.NA;
-            _CachedRightCrosMode = this.SessionPropertiesHandler.RightActiveProduct?.CrosBiCrosMode ?? CrosBiCrosModes.NA;
+            _CachedLeftCrosMode = this.SessionPropertiesHandler.LeftActiveProduct?.CrosBiCrosMode ?? CrosBiCrosModes.Off;
+            _CachedRightCrosMode = this.SessionPropertiesHandler.RightActiveProduct?.CrosBiCrosMode ?? CrosBiCrosModes.Off;
             // A missing or non-bool feature value is cached as false.
             bool? left = this.FittingFramework.Features.GetRatatoskInstrumentFeature(EarSide.Left, "Satisfy.Enabled") as bool?;
             _CachedSatisfyEnabledLeft = left ?? false;
@@ -790,8 +790,8 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
                 }
                 if (ap != null)
                 {
-                    ap.CrosBiCrosMode = CrosBiCrosModes.NA;
-                    this.FeaturesHandler.SetInstrumentFeature(side, nameof(ActiveProduct.CrosBiCrosMode), CrosBiCrosModes.NA, applyImmediate: true);
+                    ap.CrosBiCrosMode = CrosBiCrosModes.Off;
+                    this.FeaturesHandler.SetInstrumentFeature(side, nameof(ActiveProduct.CrosBiCrosMode), CrosBiCrosModes.Off, applyImmediate: true);
                 }
             }
         }
@@ -1037,9 +1037,9 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
             short[] frequencyAssignment = isDooku1OrLater ? FittingRuleConstants.ExtendedTargetFrequencies : FittingRuleConstants.DefaultGainFrequencies;
             // Three flat curves, one each for soft, medium and loud, all at the same value. With
             // intensity 15 every frequency at every level gets 15.
-            lineCurves.Add(new DomainCurve(CurveType.Gain, frequencyAssignment, InputLevel.SoftIOV, intensity));
-            lineCurves.Add(new DomainCurve(CurveType.Gain, frequencyAssignment, InputLevel.MediumIOV, intensity));
-            lineCurves.Add(new DomainCurve(CurveType.Gain, frequencyAssignment, InputLevel.LoudIOV, intensity));
+            lineCurves.Add(new DomainCurve(CurveType.Gain, frequencyAssignment, InputLevel.Soft, intensity));
+            lineCurves.Add(new DomainCurve(CurveType.Gain, frequencyAssignment, InputLevel.Medium, intensity));
+            lineCurves.Add(new DomainCurve(CurveType.Gain, frequencyAssignment, InputLevel.Loud, intensity));
             linearGainCurve = new CurveCollection(lineCurves);
             _Logger.Log($"Reset Program {programWrapper.Name} to Intensity {intensity}");
             return this.DeviceGains.SetGains(side, linearGainCurve, programWrapper.ProgramIndex, SatisfyCurves.Disabled);
@@ -1500,17 +1500,17 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
                 // gives medium; 80 or 90 gives loud. Anything else gives Unknown.
                 case "50":
                     {
-                        return InputLevel.SoftIOV;
+                        return InputLevel.Soft;
                     }
                 case "70":
                 case "65":
                     {
-                        return InputLevel.MediumIOV;
+                        return InputLevel.Medium;
                     }
                 case "90":
                 case "80":
                     {
-                        return InputLevel.LoudIOV;
+                        return InputLevel.Loud;
                     }
                 default:
                     {

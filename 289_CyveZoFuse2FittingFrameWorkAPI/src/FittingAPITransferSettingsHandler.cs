@@ -625,8 +625,8 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
             }
             else if(_TempRightSessionActiveProduct.ProductStore.IsCrosTxSupported && _TempLeftSessionActiveProduct.ProductStore.IsCrosTxSupported
                 && productRight.IsCrosTxSupported ^ productLeft.IsCrosTxSupported &&
-                ((_TempRightSessionActiveProduct.CrosBiCrosMode == CrosBiCrosModes.CrosTx && !productRight.IsCrosTxSupported) ||
-                (_TempLeftSessionActiveProduct.CrosBiCrosMode == CrosBiCrosModes.CrosTx && !productLeft.IsCrosTxSupported)))
+                ((_TempRightSessionActiveProduct.CrosBiCrosMode == CrosBiCrosModes.Transmitter && !productRight.IsCrosTxSupported) ||
+                (_TempLeftSessionActiveProduct.CrosBiCrosMode == CrosBiCrosModes.Transmitter && !productLeft.IsCrosTxSupported)))
             {
                 return true;
             }

@@ -326,7 +326,7 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
         private bool UseRightBasedOnCros()
         {
             // Only BiCROS fittings can make the right ear the leading ear.
-            if (_Session.FittingType == FittingTypes.BiCROS)
+            if (_Session.FittingType == FittingTypes.CROS)
             {
                 return _CrosBiCrosHandler?.TxSide == EarSide.Right || _CrosBiCrosHandler.MonauralToCrosTx(EarSide.Left);
             }

@@ -705,13 +705,13 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
             switch (dbLevel)
             {
                 case "DB50":
-                    return InputLevel.DB50;
+                    return InputLevel.Soft;
                 case "DB65":
                 case "DB70":
-                    return InputLevel.DB65;
+                    return InputLevel.Medium;
                 case "DB80":
                 case "DB90":
-                    return InputLevel.DB80;
+                    return InputLevel.Loud;
                 default:
                     return InputLevel.Default;
             }

@@ -19,6 +19,7 @@ namespace CyveZo.XPlatform.Common
         MPO = 6,
         Quiet,
         UserLevel,
-        Background
+        Background,
+        Ltass65
     }
 }

@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Generic;
 using CyveZo.XPlatform.BleIdentifier;
 using CyveZo.Fuse3.Shared.Common;
@@ -52,5 +53,95 @@ namespace CyveZo.Fuse3.DomainSupport.Interfaces
         bool IsDooku3SPBTEDevice();
 
         bool CanShowCompressionLimitModes();
+
+        int AvailableOptions { get; set; }
+
+        string BandQtyDefaultValue { get; set; }
+
+        List<PropertyValue> BandQtyList { get; set; }
+
+        ClassifierHandleTypes ClassifierHandles { get; set; }
+
+        IDeviceCalibration CurrentDeviceCalibration { get; }
+
+        FrequencySet FrequencySet { get; set; }
+
+        IList<IButtonPositions> GetButtonPositions();
+
+        IUIDeviceImagePaths GetDeviceImagePaths(EarSide earSide = EarSide.None);
+
+        StringVersion GetLatestCDIForMajorVersion(int majorVersion);
+
+        Version GetLatestCDIVersion();
+
+        StringVersion GetLowestMajorVersionCDI();
+
+        Tubes GetTubeType(DeviceConfiguration? configuration);
+
+        HookAttachments HookAttachments { get; set; }
+
+        bool IsAccelerometerSupported { get; set; }
+
+        bool IsAutoPhoneSupported { get; set; }
+
+        bool IsBimodalPairingSupported { get; set; }
+
+        bool IsBleAudioSupported { get; set; }
+
+        bool IsDAIAutoJumpDisabled { get; set; }
+
+        bool IsDNRSupported { get; set; }
+
+        bool IsDualMicroPhoneDevices { get; set; }
+
+        bool IsE2ESupported { get; set; }
+
+        bool IsEVFTSupported { get; set; }
+
+        bool IsHandsFreeSupported { get; set; }
+
+        bool IsInSituSupported { get; set; }
+
+        bool IsLEDLightPatternSupported { get; set; }
+
+        bool IsLedSupported { get; set; }
+
+        bool IsLongPushSupported { get; set; }
+
+        bool IsMaRIEReceiverSupported { get; set; }
+
+        bool IsMultiButtonDevice { get; set; }
+
+        bool IsMultipleCommunicationsSupported { get; set; }
+
+        bool IsRFTSupported { get; set; }
+
+        bool IsRFUSupported { get; set; }
+
+        bool IsRechargeable { get; set; }
+
+        bool IsSatisfySupported { get; set; }
+
+        bool IsVCPBAsMultiButtonDevice { get; set; }
+
+        string MaxGainDefaultValue { get; set; }
+
+        List<PropertyValue> MaxGainList { get; set; }
+
+        string MaxOutputDefaultValue { get; set; }
+
+        List<PropertyValue> MaxOutputList { get; set; }
+
+        short MaxProgramCount { get; set; }
+
+        int OptionsOnDevice { get; set; }
+
+        DeviceConfiguration RecommendedDeviceConfig { get; set; }
+
+        DeviceConfiguration RecommendedReceiverConfig { get; set; }
+
+        DeviceConfiguration ReconfigureDeviceConfig { get; set; }
+
+        TubeAttachments TubeAttachments { get; set; }
     }
 }
