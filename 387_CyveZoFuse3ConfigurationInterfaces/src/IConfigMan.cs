@@ -1,3 +1,7 @@
+using CyveZo.XPlatform.BleIdentifier;
+using CyveZo.Fuse3.Shared.Common;
+using CyveZo.XPlatform.Curves;
+using System.Threading.Tasks;
 using System.Collections.Generic;
 using CyveZo.Fuse2.StringService.Interfaces;
 using CyveZo.Fuse3.DomainSupport;
@@ -48,5 +52,41 @@ namespace CyveZo.Fuse3.Configuration.Interfaces
         bool IsRftServiceEnabled();
 
         bool IsLiveAssistEnabled();
+
+        bool AddToFittedDisplayOnConnectPlusProducts(Product product);
+
+        CanFitBinaural CanDevicesBeFitBinaurally(IProduct product1, IProduct product2);
+
+        string DocumentsPath { get; }
+
+        string GetAlternateEnvironmentID(string originalEnvID);
+
+        string GetProductCdiName(string productId, int customerCode = 0);
+
+        Task<string> GetProductUpdatePackageAsync(IProduct product);
+
+        DomainCurve GetVentOffsetCurve(string ratatoskId);
+
+        bool HasSameAccessories(IProduct productLeft, IProduct productRight);
+
+        bool IsCICWireless(IProduct product);
+
+        bool IsRfuServiceEnabled();
+
+        List<DomainEnvironment> LoadEnvironments(Product product, int currentMajorFWVersion = -1);
+
+        List<Feature> LoadInstrumentFeatures(Product product, int currentMajorFWVersion = -1);
+
+        List<Feature> LoadPhysicalPropertyFeatures(EarSide side, IProduct product, DeviceConfiguration deviceConfig);
+
+        Dictionary<AlgoPackage, List<SoundInputLevel>> LoadSpeechWeightedNoiseOffsetData();
+
+        Dictionary<AlgoPackage, List<SoundInputLevel>> LoadSpeechWeightedNoiseOutputOffsetData();
+
+        List<TBWCategory> LoadTextBasedWizardSolutions(ISimpleProduct product);
+
+        Task SaveFittedDisplayOnConnectPlusProducts();
+
+        void UpdateVentFeatureValueAttributes(IVentFeatureValue ventFeatureValue);
     }
 }

@@ -48,6 +48,42 @@ namespace JALLERIX.Tests
             public bool IsRftServiceEnabled() => false;
 
             public bool IsLiveAssistEnabled() => false;
+
+            public bool AddToFittedDisplayOnConnectPlusProducts(CyveZo.Fuse3.DomainSupport.Product product) => false;
+
+            public CyveZo.Fuse3.Shared.Common.CanFitBinaural CanDevicesBeFitBinaurally(CyveZo.Fuse3.DomainSupport.Interfaces.IProduct product1, CyveZo.Fuse3.DomainSupport.Interfaces.IProduct product2) => default;
+
+            public string DocumentsPath => null;
+
+            public string GetAlternateEnvironmentID(string originalEnvID) => null;
+
+            public string GetProductCdiName(string productId, int customerCode = 0) => null;
+
+            public System.Threading.Tasks.Task<string> GetProductUpdatePackageAsync(CyveZo.Fuse3.DomainSupport.Interfaces.IProduct product) => null;
+
+            public CyveZo.XPlatform.Curves.DomainCurve GetVentOffsetCurve(string ratatoskId) => null;
+
+            public bool HasSameAccessories(CyveZo.Fuse3.DomainSupport.Interfaces.IProduct productLeft, CyveZo.Fuse3.DomainSupport.Interfaces.IProduct productRight) => false;
+
+            public bool IsCICWireless(CyveZo.Fuse3.DomainSupport.Interfaces.IProduct product) => false;
+
+            public bool IsRfuServiceEnabled() => false;
+
+            public System.Collections.Generic.List<CyveZo.Fuse3.DomainSupport.DomainEnvironment> LoadEnvironments(CyveZo.Fuse3.DomainSupport.Product product, int currentMajorFWVersion = -1) => null;
+
+            public System.Collections.Generic.List<CyveZo.Fuse3.DomainSupport.Feature> LoadInstrumentFeatures(CyveZo.Fuse3.DomainSupport.Product product, int currentMajorFWVersion = -1) => null;
+
+            public System.Collections.Generic.List<CyveZo.Fuse3.DomainSupport.Feature> LoadPhysicalPropertyFeatures(CyveZo.XPlatform.Common.EarSide side, CyveZo.Fuse3.DomainSupport.Interfaces.IProduct product, CyveZo.XPlatform.BleIdentifier.DeviceConfiguration deviceConfig) => null;
+
+            public System.Collections.Generic.Dictionary<CyveZo.XPlatform.BleIdentifier.AlgoPackage, System.Collections.Generic.List<CyveZo.Fuse3.DomainSupport.SoundInputLevel>> LoadSpeechWeightedNoiseOffsetData() => null;
+
+            public System.Collections.Generic.Dictionary<CyveZo.XPlatform.BleIdentifier.AlgoPackage, System.Collections.Generic.List<CyveZo.Fuse3.DomainSupport.SoundInputLevel>> LoadSpeechWeightedNoiseOutputOffsetData() => null;
+
+            public System.Collections.Generic.List<CyveZo.Fuse3.DomainSupport.TBWCategory> LoadTextBasedWizardSolutions(CyveZo.Fuse3.DomainSupport.Interfaces.ISimpleProduct product) => null;
+
+            public System.Threading.Tasks.Task SaveFittedDisplayOnConnectPlusProducts() => null;
+
+            public void UpdateVentFeatureValueAttributes(CyveZo.Fuse3.DomainSupport.Interfaces.IVentFeatureValue ventFeatureValue) { }
         }
 
         [Fact]
