@@ -1782,7 +1782,7 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
             // The simulated side is excluded from the product ID differences but not from the
             // serial differences.
             var differentProductIDSide =  WrongProductId(rightProduct, leftProduct).ReturnExcluding(simulatingSide);
-            return GetDeviceWrongSerialSide().ReturnIncluding(differentProductIDSide);
+            return GetDeviceWrongSerialSide().GetCombinedSide(differentProductIDSide);
         }
 
         public bool AreDevicesSwapped(IDeviceInformation leftDeviceInformation, IDeviceInformation rightDeviceInformation)
@@ -2095,7 +2095,7 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
                 fromDevice.Include(EarSide.Right);
             }
 
-            return fromSession.ReturnIncluding(fromDevice);
+            return fromSession.GetCombinedSide(fromDevice);
         }
 
         public bool CalibrationDataExists()

@@ -1758,7 +1758,7 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
                 var activeProduct = this.Session.GetActiveProduct(side) as ActiveProduct;
                 var program = DevicePrograms.GetMainProgram(side);
 
-                if (activeProduct != null && activeProduct.HasDeviceOption(DeviceOptions.VolumeControl))
+                if (activeProduct != null && activeProduct.HasDeviceOption(DeviceOptions.VC))
                 {
                     if (program != null)
                     {
@@ -2456,7 +2456,7 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
                 bool hasTSG = activeProduct.HasDeviceOption(DeviceOptions.TSG);
                 bool hasDAI = activeProduct.HasDeviceOption(DeviceOptions.DAI);
                 bool hasToggle = activeProduct.HasDeviceOption(DeviceOptions.Toggle);
-                bool hasVolumeControl = activeProduct.HasDeviceOption(DeviceOptions.VolumeControl);
+                bool hasVolumeControl = activeProduct.HasDeviceOption(DeviceOptions.VC);
                 bool hasPushButton = activeProduct.HasDeviceOption(DeviceOptions.PushButton);
 
                 bool hasRemoteInstalled = this.FittingFramework.Accessories?.Accessories?.Any(x => x.Type == FuseAccessoryType.Remote) ?? false;

@@ -388,7 +388,7 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
         }
         private ActiveProductState GetActiveProductState(EarSide side)
         {
-            ActiveProductState state = ActiveProductState.NotConnected;
+            ActiveProductState state = ActiveProductState.Disconnected;
             if (side.IsMonaural())
             {
                 if (Session.GetActiveProduct(side) is ActiveProduct product)

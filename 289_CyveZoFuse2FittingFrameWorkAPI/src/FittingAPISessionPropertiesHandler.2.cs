@@ -362,7 +362,7 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
         public EarSide GetSessionOrHostProductSide()
         {
             // Combines the sides that have session products with the host's fitted side.
-            return GetActiveProductSide().ReturnIncluding(HostHandler.GetFittedSide());
+            return GetActiveProductSide().GetCombinedSide(HostHandler.GetFittedSide());
         }
 
         /// <summary>

@@ -308,7 +308,7 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
                         //get button functions for the current product
                         bool hasConfigurableButtonEvents = product.HasConfigurableButtonEvents();
                         bool isAssistRemote = product.HasDeviceOption(XPlatform.Common.DeviceOptions.IsAssistRemote);
-                        bool hasVC = product.HasDeviceOption(XPlatform.Common.DeviceOptions.HasVC);
+                        bool hasVC = product.HasDeviceOption(XPlatform.Common.DeviceOptions.VC);
                         bool hasLongPush = product.ProductStore.IsLongPushSupported;
 
                         if (hasConfigurableButtonEvents || isAssistRemote || hasVC || hasLongPush)

@@ -75,10 +75,10 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
                 TransferGainsTargets.InitializeGain(activeProduct, p);
             }
 
-            if (activeProduct.HasDeviceOption(DeviceOptions.SupportsPB))
+            if (activeProduct.HasDeviceOption(DeviceOptions.PushButton))
                 activeProduct.PBEnabled = true;
 
-            if (activeProduct.HasDeviceOption(DeviceOptions.SupportsVC))
+            if (activeProduct.HasDeviceOption(DeviceOptions.VC))
                 activeProduct.VCEnabled = true;
 
             if (activeProduct.ProductStore?.IsHandsFreeSupported == true)

@@ -51,7 +51,7 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
                 bool currentTransferIsCompatible = isLegacyTransfer ?
                     CanTransferVCPBButtonsFromLegacy(apSrc, apDest) : SupportOfMultiButtonsMatch(apSrc, apDest);
 
-                if (currentTransferIsCompatible && apSrc.HasDeviceOption(DeviceOptions.VOLUMECONTROL) && apDest.HasDeviceOption(DeviceOptions.VOLUMECONTROL))
+                if (currentTransferIsCompatible && apSrc.HasDeviceOption(DeviceOptions.VC) && apDest.HasDeviceOption(DeviceOptions.VC))
                 {
                     apDest.VCEnabled = apSrc.VCEnabled;
                 }
@@ -60,16 +60,16 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
                     // When the settings cannot carry over, the control is simply on for any device
                     // that has the option. Without this, the destination could keep a stale flag
                     // from its own defaults.
-                    apDest.VCEnabled = apDest.HasDeviceOption(DeviceOptions.VOLUMECONTROL);
+                    apDest.VCEnabled = apDest.HasDeviceOption(DeviceOptions.VC);
                 }
 
-                if (currentTransferIsCompatible && apSrc.HasDeviceOption(DeviceOptions.PULLBUTTON) && apDest.HasDeviceOption(DeviceOptions.PULLBUTTON))
+                if (currentTransferIsCompatible && apSrc.HasDeviceOption(DeviceOptions.PushButton) && apDest.HasDeviceOption(DeviceOptions.PushButton))
                 {
                     apDest.PBEnabled = apSrc.PBEnabled;
                 }
                 else
                 {
-                    apDest.PBEnabled = apDest.HasDeviceOption(DeviceOptions.PULLBUTTON);
+                    apDest.PBEnabled = apDest.HasDeviceOption(DeviceOptions.PushButton);
                 }
 
                 if (apSrc.ProductStore.IsLEDLightPatternSupported && apDest.ProductStore.IsLEDLightPatternSupported)
@@ -155,18 +155,18 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
                 || string.IsNullOrEmpty(_VolRockerUpLongPressEventLeft)
                 || string.IsNullOrEmpty(_VolRockerUpShortPressEventLeft)))
             {
-                result = ManualControlType.AllRocker;
+                result = ManualControlType.RockerButton;
             }
             else if (!string.IsNullOrEmpty(_VolRockerDownLongPressEventLeft))
             {
-                result = ManualControlType.DownRocker;
+                result = ManualControlType.LongVolumeDown;
             }
             else if (!(string.IsNullOrEmpty(_ButtonShortPressEventLeft)
                 || string.IsNullOrEmpty(_ButtonLongPressEventLeft)))
             {
                 // An ear with nothing cached, or with only one of the two button events, falls
                 // through and keeps the default value of the enum.
-                result = ManualControlType.MuliButtonPush;
+                result = ManualControlType.ShortLongButton;
             }
 
             return result;
@@ -181,16 +181,16 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
                 || string.IsNullOrEmpty(_VolRockerUpLongPressEventRight)
                 || string.IsNullOrEmpty(_VolRockerUpShortPressEventRight)))
             {
-                result = ManualControlType.AllRocker;
+                result = ManualControlType.RockerButton;
             }
             else if (!string.IsNullOrEmpty(_VolRockerDownLongPressEventRight))
             {
-                result = ManualControlType.DownRocker;
+                result = ManualControlType.LongVolumeDown;
             }
             else if (!(string.IsNullOrEmpty(_ButtonShortPressEventRight)
                 || string.IsNullOrEmpty(_ButtonLongPressEventRight)))
             {
-                result = ManualControlType.MuliButtonPush;
+                result = ManualControlType.ShortLongButton;
             }
 
             return result;
@@ -205,7 +205,7 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
 
             // A device with neither a volume control nor a push button is left untouched, whatever
             // the old device had.
-            if (ap != null && (ap.HasDeviceOption(DeviceOptions.VOLUMECONTROL) || ap.HasDeviceOption(DeviceOptions.PULLBUTTON)))
+            if (ap != null && (ap.HasDeviceOption(DeviceOptions.VC) || ap.HasDeviceOption(DeviceOptions.PushButton)))
             {
                 CyveZo.Fuse3.Shared.Common.ManualControlType previousType = GetCachedManualControlType(ap.EarSide);
                 CyveZo.Fuse3.Shared.Common.ManualControlType newType = GetManualControlType(ap);
@@ -216,13 +216,13 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
                 // set them.
                 switch (previousType)
                 {
-                    case ManualControlType.None:
+                    case ManualControlType.NoEvents:
                         switch (newType)
                         {
-                            case ManualControlType.None:
+                            case ManualControlType.NoEvents:
                                 TransferEnableDisableEvents(ap, program);
                                 break;
-                            case ManualControlType.DownRocker:
+                            case ManualControlType.LongVolumeDown:
                                 // The new rocker has only a long volume-down event. With the
                                 // volume control switched off, its short up and down presses are
                                 // cleared to "None", but only where the program exposes them.
@@ -240,13 +240,13 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
                                 break;
                         }
                         break;
-                    case ManualControlType.DownRocker:
+                    case ManualControlType.LongVolumeDown:
                         switch (newType)
                         {
-                            case ManualControlType.None:
+                            case ManualControlType.NoEvents:
                                 TransferEnableDisableEvents(ap, program);
                                 break;
-                            case ManualControlType.DownRocker:
+                            case ManualControlType.LongVolumeDown:
                                 // The enable flags are written first, and then the long
                                 // volume-down press takes the identifier cached from the old
                                 // device on the same ear. That identifier may be null when the old
@@ -259,30 +259,30 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
                                 // expose "Os.VolumeDownLongEvent" whenever this branch runs.
                                 program.GetProperty("Os.VolumeDownLongEvent").Set(ratatoskId);
                                 break;
-                            case ManualControlType.MuliButtonPush:
+                            case ManualControlType.ShortLongButton:
                                 break;
-                            case ManualControlType.AllRocker:
-                                break;
-                        }
-                        break;
-                    case ManualControlType.MuliButtonPush:
-                        switch (newType)
-                        {
-                            case ManualControlType.None:
-                                break;
-                            case ManualControlType.DownRocker:
-                                break;
-                            case ManualControlType.MuliButtonPush:
-                                break;
-                            case ManualControlType.AllRocker:
+                            case ManualControlType.RockerButton:
                                 break;
                         }
                         break;
-                    case ManualControlType.AllRocker:
+                    case ManualControlType.ShortLongButton:
                         switch (newType)
                         {
-                            case ManualControlType.None:
-                                if (ap.HasDeviceOption(DeviceOptions.PULLBUTTON))
+                            case ManualControlType.NoEvents:
+                                break;
+                            case ManualControlType.LongVolumeDown:
+                                break;
+                            case ManualControlType.ShortLongButton:
+                                break;
+                            case ManualControlType.RockerButton:
+                                break;
+                        }
+                        break;
+                    case ManualControlType.RockerButton:
+                        switch (newType)
+                        {
+                            case ManualControlType.NoEvents:
+                                if (ap.HasDeviceOption(DeviceOptions.PushButton))
                                 {
                                     // Going from a full rocker to a device with no multi-function
                                     // events switches the push button back on for this ear. This
@@ -291,11 +291,11 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
                                     featuresHandler?.EnableDisablePushButton(ap.EarSide, true);
                                 }
                                 break;
-                            case ManualControlType.DownRocker:
+                            case ManualControlType.LongVolumeDown:
                                 break;
-                            case ManualControlType.MuliButtonPush:
+                            case ManualControlType.ShortLongButton:
                                 break;
-                            case ManualControlType.AllRocker:
+                            case ManualControlType.RockerButton:
                                 break;
                         }
                         break;
@@ -311,7 +311,7 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
 
         private static void CacheMultiPushButtonEvents(ActiveProduct ap)
         {
-            if (ap == null || !ap.HasDeviceOption(DeviceOptions.PULLBUTTON))
+            if (ap == null || !ap.HasDeviceOption(DeviceOptions.PushButton))
             {
                 return;
             }
@@ -356,7 +356,7 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
 
         private static void CacheVolumeRockerEvents(ActiveProduct ap)
         {
-            if (ap == null || !ap.HasDeviceOption(DeviceOptions.VOLUMECONTROL))
+            if (ap == null || !ap.HasDeviceOption(DeviceOptions.VC))
             {
                 return;
             }
@@ -439,7 +439,7 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
 
         private static ManualControlType GetManualControlType(ActiveProduct ap)
         {
-            CyveZo.Fuse3.Shared.Common.ManualControlType result = CyveZo.Fuse3.Shared.Common.ManualControlType.None;
+            CyveZo.Fuse3.Shared.Common.ManualControlType result = CyveZo.Fuse3.Shared.Common.ManualControlType.NoEvents;
 
             if (ap != null)
             {
@@ -449,15 +449,15 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
                 if (ap.HasFeature("Os.VolumeUpShortEvent") && ap.HasFeature("Os.VolumeDownShortEvent") &&
                     ap.HasFeature("Os.VolumeUpLongEvent") && ap.HasFeature("Os.VolumeDownLongEvent"))
                 {
-                    result = ManualControlType.AllRocker;
+                    result = ManualControlType.RockerButton;
                 }
                 else if (ap.HasFeature("Os.VolumeDownLongEvent"))
                 {
-                    result = ManualControlType.DownRocker;
+                    result = ManualControlType.LongVolumeDown;
                 }
                 else if (ap.HasFeature("Os.ButtonShortEvent") && (ap.HasFeature("Os.ButtonLongEvent")))
                 {
-                    result = ManualControlType.MuliButtonPush;
+                    result = ManualControlType.ShortLongButton;
                 }
             }
 
@@ -652,9 +652,9 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
         private static bool LongVolumeDownButtonMatch(ActiveProduct apSrc, ActiveProduct apDest)
         {
             if (apSrc?.ProductStore != null && apDest?.ProductStore != null &&
-                GetManualControlType(apSrc) == ManualControlType.DownRocker)
+                GetManualControlType(apSrc) == ManualControlType.LongVolumeDown)
             {
-                return GetManualControlType(apDest) == ManualControlType.DownRocker;
+                return GetManualControlType(apDest) == ManualControlType.LongVolumeDown;
             }
 
             return false;
@@ -701,7 +701,7 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
 
         private static bool LongDownButtonsMatch(ActiveProduct apLegacy, ActiveProduct apDest)
         {
-            if (GetManualControlType(apDest) == ManualControlType.DownRocker)
+            if (GetManualControlType(apDest) == ManualControlType.LongVolumeDown)
             {
                 return apLegacy?.HasFeature("Os.VolumeDownLongEvent") == true;
             }
@@ -712,9 +712,9 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
         private static bool ShortLongButtonMatch(ActiveProduct apSrc, ActiveProduct apDest)
         {
             if (apSrc?.ProductStore != null && apDest?.ProductStore != null &&
-                GetManualControlType(apSrc) == ManualControlType.MuliButtonPush)
+                GetManualControlType(apSrc) == ManualControlType.ShortLongButton)
             {
-                return GetManualControlType(apDest) == ManualControlType.MuliButtonPush;
+                return GetManualControlType(apDest) == ManualControlType.ShortLongButton;
             }
 
             return false;
@@ -724,9 +724,9 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
         {
             if (apSrc?.ProductStore?.IsMultiButtonDevice == true &&
                 apDest?.ProductStore?.IsMultiButtonDevice == true &&
-                GetManualControlType(apSrc) == ManualControlType.AllRocker)
+                GetManualControlType(apSrc) == ManualControlType.RockerButton)
             {
-                return GetManualControlType(apDest) == ManualControlType.AllRocker;
+                return GetManualControlType(apDest) == ManualControlType.RockerButton;
             }
 
             return false;

@@ -13,6 +13,11 @@ namespace CyveZo.XPlatform.Common
         Connected,
         Disconnected,
         Simulated,
-        SimulatedAndOtherSideConnected
+        SimulatedAndOtherSideConnected,
+        Connecting,
+        ConnectionLost,
+        DFU,
+        ConnectedDFU,
+        Configured
     }
 }
