@@ -609,7 +609,7 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
             // device; false when there is no product store.
             return rxActiveProduct?.ProductStore != null
             && (rxActiveProduct.ProductStore.CurrentDeviceConfig == DeviceConfiguration.RIC ||
-            rxActiveProduct.ProductStore.AidType == FormFactor.BTE ||
+            rxActiveProduct.ProductStore.AidType == FormFactor.BehindTheEar ||
             rxActiveProduct.ProductStore.BatterySize == BatterySize.Pega75 ||
             rxActiveProduct.ProductStore.IsDooku3SPBTEDevice());
         }

@@ -310,7 +310,7 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
 
             // DooKu3 and later are judged per program: the text is hidden only when
             // synchronization is on in both ears but one side has no display string.
-            if (leftProduct != null && leftProduct.AlgoPackage >= AlgoPackage.DooKu3)
+            if (leftProduct != null && leftProduct.AlgoPackage >= AlgoPackage.Dooku3)
             {
                 return HideEVFTSyncIfNoDisplayString(productRight, productLeft);
             }
@@ -370,7 +370,7 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
             E2EUIFeatureStatus e2EUIFeatureStatus = GetSoftSwitchingStatus();
             // Generations before DooKu3 can always set soft switching; from DooKu3 on it depends
             // on the availability check.
-            bool ableToSetSoftSwitching = (activeProduct != null && activeProduct.ProductStore.AlgoPackage < AlgoPackage.DooKu3) ||
+            bool ableToSetSoftSwitching = (activeProduct != null && activeProduct.ProductStore.AlgoPackage < AlgoPackage.Dooku3) ||
                                            IsSoftSwitchingAvailable();
             if (e2EUIFeatureStatus != null && activeProduct != null && activeProduct.ProductStore != null)
             {
@@ -568,7 +568,7 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
             if (activeProduct == null)
                 return false;
 
-            return (activeProduct.ProductStore.AlgoPackage >= AlgoPackage.DooKu3);
+            return (activeProduct.ProductStore.AlgoPackage >= AlgoPackage.Dooku3);
         }
 
         /// <summary>

@@ -121,7 +121,7 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
 
         private bool IsCustomProductWithInSituSupport(IProduct product)
         {
-            return (product.AidType == FormFactor.ITC || product.AidType == FormFactor.CIC);
+            return (product.AidType == FormFactor.InTheCanal || product.AidType == FormFactor.CompletelyInTheCanal);
         }
         #endregion
 

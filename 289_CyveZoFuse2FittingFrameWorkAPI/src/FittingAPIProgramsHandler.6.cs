@@ -102,7 +102,7 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
 
                         // A slot is added for every index from 1 to MaxProgramCount even when no
                         // program exists there; programslot is then null.
-                        programSlot.InitializeProperties(programslot, index, GetSupportedEnvironmentsFortheSlot(filtertedEnvironemnts, UIProgramSlotType.Normal), false);
+                        programSlot.InitializeProperties(programslot, index, GetSupportedEnvironmentsFortheSlot(filtertedEnvironemnts, UIProgramSlotType.Regular), false);
                         slots.Add(programSlot);
                     }
                 }
@@ -292,7 +292,7 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
                 List<DomainEnvironment> slectedEnvironments = null;
                 switch (type)
                 {
-                    case UIProgramSlotType.Normal:
+                    case UIProgramSlotType.Regular:
                         // Normal slots may use any environment except TV and streamer ones;
                         // telecoil and booster types are removed by the caller, not here.
                         slectedEnvironments = environments.Where(ev => ev.Type != EnvironmentType.TVStreamer && ev.Type != EnvironmentType.Streamer).ToList();

@@ -469,7 +469,7 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
 
                         // Only CIC, ITC and ITE use the slope and the MaRIE option; every other
                         // form factor goes to the BTE rules.
-                        if (product.AidType == FormFactor.CIC || product.AidType == FormFactor.ITC || product.AidType == FormFactor.ITE)
+                        if (product.AidType == FormFactor.CompletelyInTheCanal || product.AidType == FormFactor.InTheCanal || product.AidType == FormFactor.InTheEar)
                         {
                             //RIE Devices
                             recommendedConfig = GetRIERecommendation(product, lowFreqAverage, midAverage, midAndHighAverage, hfRangeSlope, includeMM);
@@ -531,7 +531,7 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
             var heraInput = new BleIdentifier(product.ProductID);
 
             // A HeraOmnia platform takes the power branch even when the form factor is plain BTE.
-            if ((product.AidType == FormFactor.BTE && heraInput.HWPlatform != HardwarePlatform.HeraOmnia) || product.AidType == FormFactor.Inputhook)
+            if ((product.AidType == FormFactor.BehindTheEar && heraInput.HWPlatform != HardwarePlatform.HeraOmnia) || product.AidType == FormFactor.Inputhook)
             {
                 if (lowAudioGram)
                 {
@@ -552,7 +552,7 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
                             .DefaultIfEmpty(product.CurrentDeviceConfig).FirstOrDefault();
                 }
             }
-            else if (product.AidType == FormFactor.BTEPower || heraInput.HWPlatform == HardwarePlatform.HeraOmnia)
+            else if (product.AidType == FormFactor.PowerBehindTheEar || heraInput.HWPlatform == HardwarePlatform.HeraOmnia)
             {
                 // Because && binds tighter than ||, either average above 84 selects the stronger
                 // setup. For example, a low average of 70 with a mid-high average of 90 qualifies,

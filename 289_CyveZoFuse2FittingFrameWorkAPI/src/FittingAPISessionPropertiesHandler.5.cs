@@ -708,7 +708,7 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
                     rightProduct = Session.RightActiveProduct?.ProductStore;
                 }
 
-                result = leftProduct != null && leftProduct.AlgoPackage != AlgoPackage.UNKNOWN || rightProduct != null && rightProduct.AlgoPackage != AlgoPackage.UNKNOWN;
+                result = leftProduct != null && leftProduct.AlgoPackage != AlgoPackage.None || rightProduct != null && rightProduct.AlgoPackage != AlgoPackage.None;
             }
 
             return result;

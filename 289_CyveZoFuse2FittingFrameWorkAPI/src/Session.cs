@@ -1944,14 +1944,14 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
                     found = true;
                     aidType = AidTypes.BTE;
                     break;
-                case FormFactor.RIE_Mini:
+                case FormFactor.MiniRecieverInTheEar:
                 case FormFactor.RIE_Standard:
-                case FormFactor.RIE_RIC:
+                case FormFactor.RecieverInTheEar:
                     found = true;
                     aidType = AidTypes.RIE;
                     break;
                 case FormFactor.CIC_Deep:
-                case FormFactor.CIC_CompleteInTheCanal:
+                case FormFactor.CompletelyInTheCanal:
                     found = true;
                     aidType = AidTypes.SE;
                     break;

@@ -1277,7 +1277,7 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
         /// </summary>
         private static DomainEnvironment GetEnvironment(ActiveProduct activeProduct, string envId)
         {
-            var algoPackage = XPlatform.BleIdentifier.AlgoPackage.NotSet;
+            var algoPackage = XPlatform.BleIdentifier.AlgoPackage.None;
             if (activeProduct?.ProductStore != null)
                 algoPackage = activeProduct.ProductStore.AlgoPackage;
 

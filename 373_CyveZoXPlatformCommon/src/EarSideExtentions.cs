@@ -17,6 +17,14 @@ namespace CyveZo.XPlatform.Common
         }
 
         /// <summary>
+        /// True when side names no ear.
+        /// </summary>
+        public static bool IsNoEars(this EarSide side)
+        {
+            return side == EarSide.None;
+        }
+
+        /// <summary>
         /// True for both ears.
         /// </summary>
         public static bool IsBinaural(this EarSide side)
@@ -38,6 +46,14 @@ namespace CyveZo.XPlatform.Common
         public static EarSide GetCombinedSide(this EarSide side, EarSide otherSide)
         {
             return side | otherSide;
+        }
+
+        /// <summary>
+        /// The ears that side and otherSide share.
+        /// </summary>
+        public static EarSide ReturnIntersecting(this EarSide side, EarSide otherSide)
+        {
+            return side & otherSide;
         }
 
         /// <summary>

@@ -1,3 +1,4 @@
+using System;
 using CyveZo.XPlatform.Common;
 
 namespace CyveZo.XPlatform.Curves
@@ -16,5 +17,19 @@ namespace CyveZo.XPlatform.Curves
         IAudiogramCurve UnComfortableLevel { get; set; }
 
         bool UsingInSituCurves { get; set; }
+
+        IAudiogramCurve MostComfortable { get; set; }
+
+        DateTime CreationDate { get; set; }
+
+        IAudiogramCurve InsituUnComfortableLevel { get; }
+
+        IAudiogramCurve GetConventionalACCurve();
+
+        IAudiogramCurve GetInSituACCurve();
+
+        IAudiogramCurve GetConventionalLDLCurve();
+
+        IAudiogramCurve GetInSituLDLCurve();
     }
 }

@@ -1,3 +1,4 @@
+using System;
 using CyveZo.XPlatform.Common;
 using CyveZo.XPlatform.Curves;
 
@@ -12,5 +13,6 @@ namespace CyveZo.XPlatform.FittingRules.Interfaces
         public bool UsingMeasured { get; set; }
         public DomainCurve Measured { get; set; }
         public DomainCurve Estimated { get; set; }
+        public DateTime CreationDate { get; set; }
     }
 }
