@@ -116,6 +116,30 @@ namespace CyveZo.Fuse3.Shared.Common
         /// needed action.
         /// </summary>
         ConnectionSuccessWithAnyDeviceInDFUMode,
+        ApplicationError,
+        BondingIssue,
+        Communication_Disconnect_EXTERNAL,
+        CommunicationsFailure,
+        ConsentReadTimedOutMessage,
+        ConsentTimedOutMessage,
+        DeviceConnectedInDFUMode,
+        Error,
+        FailedToStartPrograms,
+        Failure,
+        FatalError,
+        GainsSelectionOutOfSync,
+        GeneralError,
+        HiSerialNumberMismatchMessage,
+        HwCommunicationErrorMessage,
+        INSTRUMENT_DATA_TRANSFER_ERROR,
+        NoResponse,
+        None,
+        SelectedHIsConfigurationsDoNotMatch,
+        SideUpdatingProperty,
+        SwitchOffDeviceCommandResponseError,
+        SynchronizeError,
+        TransferSettingsFailed,
+        TsgRestrictionHit,
     }
 
     /// <summary>

@@ -9,5 +9,12 @@ namespace CyveZo.Fuse3.Shared.Common
     Phone,
     BlueToothBridge,
     SAS,
+    Adaptive,
+    Telecoil,
+    SingleProgram,
+    Adjustable,
+    TelecoilAccessory,
+    TVAccessory,
+    StreamingAccessory,
   }
 }

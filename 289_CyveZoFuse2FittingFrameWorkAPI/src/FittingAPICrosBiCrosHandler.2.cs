@@ -208,7 +208,7 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
             // would no longer describe the previous setup.
             bool fromForcedCrosToBothTxCapableProducts = FromForcedCrosToBothTxCapableProducts(targetLeftDevice, targetRightDevice);
 
-            CyveZoLogger.Instance.Log($"CROS:: In Cros Reconcile: targetRightDevice = {targetRightDevice}, targetLeftDevice = {targetLeftDevice}, targetFittingType = {targetFittingType}, targetTxSide = {targetTxSide}, Session FittingType = {SessionProperties.FittingType}, Session IsMonauralToBinaural = {SessionProperties.IsMonauralToBinaural}", Category.Serious);
+            CyveZoLogger.Instance.Log($"CROS:: In Cros Reconcile: targetRightDevice = {targetRightDevice}, targetLeftDevice = {targetLeftDevice}, targetFittingType = {targetFittingType}, targetTxSide = {targetTxSide}, Session FittingType = {SessionProperties.FittingType}, Session IsMonauralToBinaural = {SessionProperties.IsMonauralToBinaural}", Category.Error);
 
             EarSide txSide = DetermineTxSide(targetRightDevice, targetLeftDevice);
 

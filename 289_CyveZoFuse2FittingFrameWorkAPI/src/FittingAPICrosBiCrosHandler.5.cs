@@ -112,13 +112,13 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
             if (leftActiveProduct != null && leftActiveProduct.CrosBiCrosMode == CrosBiCrosModes.Off)
             {
                 SetProductCrosModeForForcedCros(leftActiveProduct);
-                CyveZoLogger.Instance.Log($"CROS:: For isCrosWithForcedTxSide LeftActiveProduct Cross Value is Off, setting to {leftActiveProduct.CrosBiCrosMode}", Category.NOTICE);
+                CyveZoLogger.Instance.Log($"CROS:: For isCrosWithForcedTxSide LeftActiveProduct Cross Value is Off, setting to {leftActiveProduct.CrosBiCrosMode}", Category.Info);
             }
 
             if (rightActiveProduct != null && rightActiveProduct.CrosBiCrosMode == CrosBiCrosModes.Off)
             {
                 SetProductCrosModeForForcedCros(rightActiveProduct);
-                CyveZoLogger.Instance.Log($"CROS:: For isCrosWithForcedTxSide RightActiveProduct Cross Value is Off, setting to {rightActiveProduct.CrosBiCrosMode}", Category.NOTICE);
+                CyveZoLogger.Instance.Log($"CROS:: For isCrosWithForcedTxSide RightActiveProduct Cross Value is Off, setting to {rightActiveProduct.CrosBiCrosMode}", Category.Info);
             }
         }
 

@@ -2459,7 +2459,7 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
                 bool hasVolumeControl = activeProduct.HasDeviceOption(DeviceOptions.VC);
                 bool hasPushButton = activeProduct.HasDeviceOption(DeviceOptions.PushButton);
 
-                bool hasRemoteInstalled = this.FittingFramework.Accessories?.Accessories?.Any(x => x.Type == FuseAccessoryType.Remote) ?? false;
+                bool hasRemoteInstalled = this.FittingFramework.Accessories?.Accessories?.Any(x => x.Type == FuseAccessoryType.RemoteControl) ?? false;
 
                 if (!hasVolumeControl)
                 {
@@ -2541,7 +2541,7 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
             int? defaultCheck = ConvertNoiseTrackerFeatureIDToInt(featureValue.RatatoskID);
             if (!defaultCheck.HasValue)
             {
-                CyveZoLogger.Instance.Log("Noise Tracker Feature [" + featureValue.FeatureValueName + "] doesn't have known ratatosk id! [" + featureValue.RatatoskID + "]", Category.Verbose);
+                CyveZoLogger.Instance.Log("Noise Tracker Feature [" + featureValue.FeatureValueName + "] doesn't have known ratatosk id! [" + featureValue.RatatoskID + "]", Category.Trace);
                 defaultCheck = ConvertNoiseTrackerFeatureIDToInt(featureValue.FeatureValueId);
             }
 
@@ -2552,7 +2552,7 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
             }
             else
             {
-                CyveZoLogger.Instance.Log("Couldn`t find predetermined value. [" + featureValue.FeatureValueId + "] Returning 0.", Category.Verbose);
+                CyveZoLogger.Instance.Log("Couldn`t find predetermined value. [" + featureValue.FeatureValueId + "] Returning 0.", Category.Trace);
             }
 
             return defaultValue;
@@ -2842,7 +2842,7 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
                 // Logging for TFS 1354769
                 if (ratatoskFeatureId == FittingAPIFeaturesHandler.DNRratatoskFeatureId)
                 {
-                    Category category = isPropertyEnabled ? Category.Info : Category.Verbose;
+                    Category category = isPropertyEnabled ? Category.Info : Category.Trace;
                     CyveZoLogger.Instance.Log($"DNRData:: programIndex = {programIndex}, Property for {ratatoskFeatureId} Enabled = {isPropertyEnabled}", category);
                 }
                 if (isPropertyEnabled)

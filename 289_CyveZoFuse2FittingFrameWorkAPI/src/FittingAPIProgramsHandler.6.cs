@@ -70,7 +70,7 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
                             // slots before the first existing program receive the unfiltered list.
                             if (!hasTelecoil)
                             {
-                                filtertedEnvironemnts = filtertedEnvironemnts.Where(environment => environment.Type != EnvironmentType.Telecoil)
+                                filtertedEnvironemnts = filtertedEnvironemnts.Where(environment => environment.Type != EnvironmentType.Telcoil)
                                         .ToList();
                             }
                             if (!hasDAI)
@@ -298,7 +298,7 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
                         slectedEnvironments = environments.Where(ev => ev.Type != EnvironmentType.TVStreamer && ev.Type != EnvironmentType.Streamer).ToList();
                         break;
                     case UIProgramSlotType.TelecoilAccessory:
-                        slectedEnvironments = environments.Where(ev => ev.Type == EnvironmentType.Telecoil || ev.Type == EnvironmentType.TelecoilStreamer).ToList();
+                        slectedEnvironments = environments.Where(ev => ev.Type == EnvironmentType.Telcoil || ev.Type == EnvironmentType.TelecoilStreamer).ToList();
                         break;
                     case UIProgramSlotType.TVAccessory:
                         slectedEnvironments = environments.Where(ev => ev.Type == EnvironmentType.TVStreamer).ToList();

@@ -388,7 +388,7 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
                                         CyveZoLogger.Instance.Log($"RSRData:: SetAppSettingsToDomain: IsAppRequestedForRFT :{featureValue.IsAppRequestedForRFT}", Category.Info);
                                     }
                                     else
-                                        CyveZoLogger.Instance.Log($"RSRData:: SetAppSettingsToDomain: Feature value is null for feature " + currentFeature.FeatureID, Category.Diagnostics);
+                                        CyveZoLogger.Instance.Log($"RSRData:: SetAppSettingsToDomain: Feature value is null for feature " + currentFeature.FeatureID, Category.Diagnostic);
                                 }
                             }
                         }

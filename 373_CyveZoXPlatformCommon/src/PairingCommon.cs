@@ -27,7 +27,31 @@ namespace CyveZo.XPlatform.Common
 		Readi,
 		UPCComboStd,
 		UPCComboMini,
-		AccessoryAPI2
+		AccessoryAPI2,
+		EA_Bluetooth_Mic_Hub,
+		EA_Enhanced_Spouse_Microphone,
+		EA_Spouse_Microphone,
+		EA_Streamer_Pro,
+		EduTuner,
+		ExternalControlUSBMac,
+		ExternalControlUSBPC,
+		LegacyRemoteControl,
+		LegacyStreamer,
+		MultiChannelIntegratedMicrophone,
+		MultiChannelRemote,
+		RemoteControlCircular,
+		SASStreamer,
+		SpouseMultiMicrophone,
+		SpouseRemoteControl,
+		StreamerPlus,
+		StreamerPro,
+		TV,
+		ThreeWayRemote,
+		Tuner,
+		TunerNew,
+		TwoWayRemote,
+		XinoMicLeft,
+		XinoMicRight
 	}
 
 	/// <summary>
