@@ -36,7 +36,7 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
             // sides are set, even before the mode is applied.
             if (this.CrosBiCrosEnabled() || (TxSide.IsMonaural() && RxSide.IsMonaural()))
             {
-                FeaturesHandler.SetInstrumentFeature(EarSide: TxSide, featureId: "Satisfy.Enabled", value: false);
+                FeaturesHandler.SetInstrumentFeature(side: TxSide, featureId: "Satisfy.Enabled", featureValueID: false);
                 EventHandler.RaiseSatisfyEnabledChanged(this, new Fuse3.Shared.Common.EventArgs<EarSide>(TxSide));
             }
         }
@@ -101,7 +101,7 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
         {
             // Program index 1 is read as the representative value; SetMicCrosBalance writes the
             // same value to every program. A missing or non-numeric value yields 0.
-            var micCrosBalanceObject = FeaturesHandler.GetFeatureOnProgram(EarSide: TxSide, programIndex: 1, featureIdentifier: "MicCrosBalance")?.ToString();
+            var micCrosBalanceObject = FeaturesHandler.GetFeatureOnProgram(side: TxSide, programIndex: 1, featureId: "MicCrosBalance")?.ToString();
             int returnValue = 0;
             // TryParse writes 0 on failure, so the preset 0 remains the result.
             int.TryParse(micCrosBalanceObject, out returnValue);
@@ -115,7 +115,7 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
         /// <returns>The Cros mute value to apply</returns>
         public bool GetCrosMuteFeatureValue()
         {
-            object crosMuteObject = FeaturesHandler.GetProgramFeatureValue(EarSide: RxSide, programIndex: 1, featureIdentifier: "Cros.RemoteControlMute.Cros");
+            object crosMuteObject = FeaturesHandler.GetProgramFeatureValue(side: RxSide, programIndex: 1, featureId: "Cros.RemoteControlMute.Cros");
 
             // A missing mute feature triggers a reset from the original product, and the default
             // is returned rather than re-reading the feature.
@@ -136,7 +136,7 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
         /// <returns></returns>
         public async Task SetCrosMuteFeatureValueOnAllPrograms(bool isMuted)
         {
-            await FeaturesHandler.SetCrosMicMuteFeatureOnAllPrograms(EarSide:RxSide, featureIdentifier: "Cros.RemoteControlMute.Cros", featureValue: isMuted);
+            await FeaturesHandler.SetCrosMicMuteFeatureOnAllPrograms(side: RxSide, featureID: "Cros.RemoteControlMute.Cros", featureValueID: isMuted);
             await DevicePrograms.Synchronize().ConfigureAwait(false);
         }
         /// <summary>
@@ -150,7 +150,7 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
             // written nor synchronized.
             if (TxSide.IsMonaural())
             {
-                await FeaturesHandler.SetFeatureOnAllPrograms(EarSide: TxSide, featureId: "MicCrosBalance", value: value);
+                await FeaturesHandler.SetFeatureOnAllPrograms(side: TxSide, featureID: "MicCrosBalance", featureValueID: value);
                 await DevicePrograms.Synchronize().ConfigureAwait(false);
             }
         }
@@ -399,13 +399,13 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
             if (txSession.CrosBiCrosMode == CrosBiCrosModes.Off)
             {
                 txSession.CrosBiCrosMode = CrosBiCrosModes.Transmitter;
-                FeaturesHandler.SetInstrumentFeature(EarSide: TxSide, featureId: "CrosBiCrosMode", value: CrosBiCrosModes.Transmitter);
+                FeaturesHandler.SetInstrumentFeature(side: TxSide, featureId: "CrosBiCrosMode", featureValueID: CrosBiCrosModes.Transmitter);
             }
 
             if (rxSession.CrosBiCrosMode == CrosBiCrosModes.Off)
             {
                 rxSession.CrosBiCrosMode = CrosBiCrosModes.Receiver;
-                FeaturesHandler.SetInstrumentFeature(EarSide: this.TxSide.ReturnOppositeSide(), featureId: "CrosBiCrosMode", value: CrosBiCrosModes.Receiver);
+                FeaturesHandler.SetInstrumentFeature(side: this.TxSide.ReturnOppositeSide(), featureId: "CrosBiCrosMode", featureValueID: CrosBiCrosModes.Receiver);
             }
         }
 

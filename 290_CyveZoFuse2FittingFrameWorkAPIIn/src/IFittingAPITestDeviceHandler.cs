@@ -73,4 +73,9 @@ public enum SpecificationType
     IEC118_7,
     IEC118_0,
     IEC118_0_1983,
+    IEC,
+    IECAE3,
+    IECFAL4,
+    TestMode,
+    SatisfyTestMode,
 }
