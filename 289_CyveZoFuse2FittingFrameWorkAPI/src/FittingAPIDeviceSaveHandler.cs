@@ -2112,7 +2112,7 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
 
                             var newPoint = new DomainPoint(newDecibel, curveToAdjust[decibel]);
                             if (adjustedCurve == null)
-                                adjustedCurve = new DomainCurve(CurveType.NONE, InputLevel.None);
+                                adjustedCurve = new DomainCurve(CurveType.Unknown, InputLevel.None);
 
                             // Two source levels can round to the same step, for example 72 and 68
                             // both become 70. Only the first one seen is kept and later ones are

@@ -415,7 +415,7 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
             // Uses the in-situ air-conduction curve when requested, otherwise the ordinary
             // air-conduction curve.
             IAudiogramCurve audiogram = (useInsituAudiogram
-                ? GetAudiogramForPhysicalProperties(side)?.InsituAirConduction
+                ? GetAudiogramForPhysicalProperties(side)?.GetInSituACCurve()
                 : GetAudiogramForPhysicalProperties(side)?.AirConduction) as AudiogramCurve;
             var recommendedVentDomeId = string.Empty;
             {

@@ -624,7 +624,7 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
 					// coupler type.
 					ap.TwoccCouplerCorfig =
 						DeviceSession.GetCurrentConfigCouplerOffsetCurve(side,
-							CouplerTypes.Twocc);
+							CouplerTypes.TwoCC);
 					ap.CouplerCorfig =
 						DeviceSession.GetCurrentConfigCouplerOffsetCurve(side,
 							Session.CouplerType);

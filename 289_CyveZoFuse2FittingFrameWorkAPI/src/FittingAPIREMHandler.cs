@@ -175,7 +175,7 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
                             // Cache before overriding so the first call keeps the user's original
                             // types; later calls do not overwrite the cache.
                             CacheStimulusAndCouplerTypes();
-                            Session.CouplerType = CouplerTypes.Coupler2Ccm;
+                            Session.CouplerType = CouplerTypes._2CC;
                             if (usePureToneTargets)
                                 Session.StimulusType = StimulusTypes.PureTone;
                             else
@@ -250,7 +250,7 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
                         if (p != null)
                         {
                             CacheStimulusAndCouplerTypes();
-                            Session.CouplerType = CouplerTypes.Coupler2Ccm;
+                            Session.CouplerType = CouplerTypes._2CC;
                             if (usePureToneTargets)
                                 Session.StimulusType = StimulusTypes.PureTone;
                             else

@@ -133,10 +133,10 @@ internal partial class FittingAPISessionPropertiesHandler : FittingAPIBase, IFit
         // True when one audiogram holds a conventional air-conduction curve and the other holds an
         // in-situ air-conduction curve, in either direction.
         return (HasValidPoints(sessionAudiogram?.GetConventionalACCurve()) && 
-               HasValidPoints(hostAudiogram?.InsituAirConduction))
+               HasValidPoints(hostAudiogram?.GetInSituACCurve()))
                || 
                (HasValidPoints(hostAudiogram?.GetConventionalACCurve()) && 
-               HasValidPoints(sessionAudiogram?.InsituAirConduction));
+               HasValidPoints(sessionAudiogram?.GetInSituACCurve()));
     }
 
     public bool HostAndSessionAudiogramHaveDifferentCurves()
@@ -158,7 +158,7 @@ internal partial class FittingAPISessionPropertiesHandler : FittingAPIBase, IFit
             audiogram.CreationDate = GetLatestCreationDate(LeftAudiogram, HostLeftAudiogram);
             // In-situ curves are flagged as used only when the side's in-situ setting is on and
             // the merged in-situ air-conduction curve actually has data.
-            audiogram.UsingInSituCurves = InSituAudiogramUsedLeft && audiogram.InsituAirConduction?.HasData() == true;
+            audiogram.UsingInSituCurves = InSituAudiogramUsedLeft && audiogram.GetInSituACCurve()?.HasData() == true;
             LeftAudiogram = audiogram;
         }
         if (side.ContainsSide(EarSide.Right))
@@ -167,7 +167,7 @@ internal partial class FittingAPISessionPropertiesHandler : FittingAPIBase, IFit
             audiogram.CopyAudiogramValues(RightAudiogram as Audiogram);
             audiogram.CopyAudiogramValues(HostRightAudiogram as Audiogram);
             audiogram.CreationDate = GetLatestCreationDate(RightAudiogram, HostRightAudiogram);
-            audiogram.UsingInSituCurves = InSituAudiogramUsedRight && audiogram.InsituAirConduction?.HasData() == true;            
+            audiogram.UsingInSituCurves = InSituAudiogramUsedRight && audiogram.GetInSituACCurve()?.HasData() == true;            
             RightAudiogram = audiogram;
         }
     }
@@ -183,7 +183,7 @@ internal partial class FittingAPISessionPropertiesHandler : FittingAPIBase, IFit
 
     private bool AudiogramHasMultipleCurves(IAudiogram audiogram)
     {
-       return HasValidPoints(audiogram?.GetConventionalACCurve()) && HasValidPoints(audiogram?.InsituAirConduction);
+       return HasValidPoints(audiogram?.GetConventionalACCurve()) && HasValidPoints(audiogram?.GetInSituACCurve());
     }
 
     private bool HasValidPoints(ICurve curve)

@@ -40,9 +40,9 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
                 // In-situ air conduction is used only when it is switched on and has points.
                 // Otherwise normal air conduction is used, and the result is null when neither has
                 // points.
-                if (audiogram.UsingInSituCurves && audiogram.InsituAirConduction?.CurvePoints?.Count > 0)
+                if (audiogram.UsingInSituCurves && audiogram.GetInSituACCurve()?.CurvePoints?.Count > 0)
                 {
-                    acAudiogramCurve = audiogram.InsituAirConduction?.CurvePoints;
+                    acAudiogramCurve = audiogram.GetInSituACCurve()?.CurvePoints;
                 }
                 else if (audiogram.AirConduction?.CurvePoints?.Count > 0)
                 {

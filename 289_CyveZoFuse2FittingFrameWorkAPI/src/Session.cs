@@ -111,7 +111,7 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
 
         public bool IsDisplayVentOffsetsEnabled
         {
-            get { return Patient?.RemoteServiceRequest == null && CouplerType == CyveZo.XPlatform.Common.CouplerTypes.Unspecified; }
+            get { return Patient?.RemoteServiceRequest == null && CouplerType == CyveZo.XPlatform.Common.CouplerTypes.NotSpecified; }
         }
 
         public bool IsDFSCalibrationCurveVisible { get; set; }
@@ -1129,7 +1129,7 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
         public CurveCollection ApplyCouplerCorrection(EarSide side, ref CurveCollection curveToCorrect)
         {
             var correctedCurve = new CurveCollection();
-            if (side.IsMonaural() && FittingRuleManager != null && curveToCorrect != null && curveToCorrect.Any() && CouplerType != CyveZo.XPlatform.Common.CouplerTypes.Unspecified)
+            if (side.IsMonaural() && FittingRuleManager != null && curveToCorrect != null && curveToCorrect.Any() && CouplerType != CyveZo.XPlatform.Common.CouplerTypes.NotSpecified)
             {
                 var activeProduct = GetActiveProduct(side) as ActiveProduct;
                 if (activeProduct != null && activeProduct.CouplerCorfig != null)
@@ -1170,7 +1170,7 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
             {
                 // The value is reset to Unspecified first, so an empty preference value clears any
                 // earlier coupler. Enum.Parse throws on an unknown name.
-                CouplerType = CyveZo.XPlatform.Common.CouplerTypes.Unspecified;
+                CouplerType = CyveZo.XPlatform.Common.CouplerTypes.NotSpecified;
                 var couplerType = _PreferenceService.GetValue<string>("CouplerType");
 
                 if (!string.IsNullOrEmpty(couplerType))

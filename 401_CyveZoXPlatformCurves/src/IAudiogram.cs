@@ -31,5 +31,7 @@ namespace CyveZo.XPlatform.Curves
         IAudiogramCurve GetConventionalLDLCurve();
 
         IAudiogramCurve GetInSituLDLCurve();
+
+        void CopyAudiogramValues(Audiogram source);
     }
 }

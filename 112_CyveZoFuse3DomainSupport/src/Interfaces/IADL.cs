@@ -1,6 +1,21 @@
+using System;
+using System.Collections.Generic;
+using CyveZo.Fuse3.Shared.Common;
+using CyveZo.XPlatform.ADL;
+using CyveZo.XPlatform.Common;
+
 namespace CyveZo.Fuse3.DomainSupport.Interfaces
 {
     public interface IADL
     {
+        ADLMode Mode { get; set; }
+
+        DateTime ResetDate { get; set; }
+
+        List<IADLProgram> Programs { get; set; }
+
+        EarSide Side { get; set; }
+
+        ADLSourceType SourceType { get; set; }
     }
 }
