@@ -87,6 +87,12 @@ namespace CyveZo.Fuse2.Domain
 
         public bool IsDetectableReceiverSupported => ProductStore?.IsDetectableReceiverSupported == true;
 
+        public bool IsMaRIEReceiverSupported => ProductStore?.IsMaRIEReceiverSupported == true;
+
+        public string ID => ProductStore?.ProductID;
+
+        public string Name => ProductStore?.ModelName;
+
         public bool CanBeReconfigured => (ProductStore as Product)?.CanBeReconfigured() == true;
 
         public DeviceConfiguration CurrentConfig => _CurrentConfig;
