@@ -70,7 +70,7 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
                             // slots before the first existing program receive the unfiltered list.
                             if (!hasTelecoil)
                             {
-                                filtertedEnvironemnts = filtertedEnvironemnts.Where(environment => environment.Type != EnvironmentType.Telecoil)
+                                filtertedEnvironemnts = filtertedEnvironemnts.Where(environment => environment.Type != EnvironmentType.Telcoil)
                                         .ToList();
                             }
                             if (!hasDAI)
@@ -102,7 +102,7 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
 
                         // A slot is added for every index from 1 to MaxProgramCount even when no
                         // program exists there; programslot is then null.
-                        programSlot.InitializeProperties(programslot, index, GetSupportedEnvironmentsFortheSlot(filtertedEnvironemnts, UIProgramSlotType.Normal), false);
+                        programSlot.InitializeProperties(programslot, index, GetSupportedEnvironmentsFortheSlot(filtertedEnvironemnts, UIProgramSlotType.Regular), false);
                         slots.Add(programSlot);
                     }
                 }
@@ -292,13 +292,13 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
                 List<DomainEnvironment> slectedEnvironments = null;
                 switch (type)
                 {
-                    case UIProgramSlotType.Normal:
+                    case UIProgramSlotType.Regular:
                         // Normal slots may use any environment except TV and streamer ones;
                         // telecoil and booster types are removed by the caller, not here.
                         slectedEnvironments = environments.Where(ev => ev.Type != EnvironmentType.TVStreamer && ev.Type != EnvironmentType.Streamer).ToList();
                         break;
                     case UIProgramSlotType.TelecoilAccessory:
-                        slectedEnvironments = environments.Where(ev => ev.Type == EnvironmentType.Telecoil || ev.Type == EnvironmentType.TelecoilStreamer).ToList();
+                        slectedEnvironments = environments.Where(ev => ev.Type == EnvironmentType.Telcoil || ev.Type == EnvironmentType.TelecoilStreamer).ToList();
                         break;
                     case UIProgramSlotType.TVAccessory:
                         slectedEnvironments = environments.Where(ev => ev.Type == EnvironmentType.TVStreamer).ToList();
