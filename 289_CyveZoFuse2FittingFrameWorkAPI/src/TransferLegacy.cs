@@ -15,6 +15,7 @@ using CyveZo.Fuse3.Shared.Common;
 using CyveZo.Fuse3.DomainSupport;
 using CyveZo.Fuse3.Logging;
 using CyveZo.XPlatform.Logging.Interfaces;
+using FeatureData = DRANOZA.Patients.Interfaces.Data.Serialization.Product.LegacyFeature;
 
 namespace CyveZo.Fuse2.FittingFrameWorkAPI
 {

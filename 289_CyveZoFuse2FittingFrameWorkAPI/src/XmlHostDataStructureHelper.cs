@@ -26,6 +26,11 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
 
     using CyveZo.Fuse3.Logging.Interfaces;
     using CyveZo.XPlatform.Logging.Interfaces;
+    using AccessoryData = DRANOZA.Patients.Interfaces.Data.Serialization.Others.AccessoryData;
+    using AudiogramMeasurement = DRANOZA.Patients.Interfaces.Data.Serialization.Others.AudiogramMeasurement;
+    using CloudPatientData = DRANOZA.Patients.Interfaces.Data.Serialization.Others.CloudPatientData;
+    using InSituSetting = DRANOZA.Patients.Interfaces.Data.Serialization.Others.InsituSettings;
+    using FittingRuleParameter = DRANOZA.Patients.Interfaces.Data.Serialization.Product.FittingRuleParameterData;
 
     /// <summary>
     /// Helper to create host data structure from fitting data
