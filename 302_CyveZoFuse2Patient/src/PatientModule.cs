@@ -2,13 +2,18 @@ using Prism.Ioc;
 using Prism.Modularity;
 using Prism.Regions;
 using CyveZo.Fuse2.Controls.Support;
+using CyveZo.Fuse2.Patient.Interfaces;
+using CyveZo.Fuse2.Patient.Models;
+using CyveZo.Fuse2.Patient.Support;
 using CyveZo.Fuse2.Patient.ViewModels;
 using CyveZo.Fuse2.Patient.Views;
 using CyveZo.Fuse2.Patient.Views.LegalConsent;
+using CyveZo.Fuse2.Patient.Views.SpeechTestResult;
 using CyveZo.Fuse2.UICommon;
 using CyveZo.Fuse3.Configuration.Interfaces;
 using CyveZo.Fuse3.Logging.Interfaces;
 using CyveZo.Fuse3.Presentation.Interfaces;
+using CyveZo.Fuse3.Shared.Common;
 using System;
 using System.Threading.Tasks;
 
@@ -37,8 +42,8 @@ namespace CyveZo.Fuse2.Patient
         private readonly ISyneNia _SyneNia;
         private readonly IMenuProviderRegistry _MenuProviderRegistry;
         /// <summary>
-        /// Both flags gate view registration. Nothing in this class sets them, so they stay false
-        /// unless set elsewhere.
+        /// Both flags gate view registration. RegisterTypes reads them once the preferences have
+        /// loaded.
         /// </summary>
         private bool _IsRftServiceEnabled;
         private bool _IsLiveAssistEnabled;
@@ -51,6 +56,28 @@ namespace CyveZo.Fuse2.Patient
             this._SyneNia = syneNia;
             this._ConfigMan = configMan;
             _MenuProviderRegistry = menuProviderRegistry;
+        }
+
+        /// <summary>
+        /// The providers and services the patient views resolve, and the dialogs they open by name.
+        /// The remote-service flags depend on the preferences, so they are read when those have
+        /// loaded; OnInitialized waits for that.
+        /// </summary>
+        public void RegisterTypes(IContainerRegistry containerRegistry)
+        {
+            containerRegistry.Register<IPatientMenusProvider, PatientMenusProvider>();
+            containerRegistry.RegisterSingleton<ITimelineCloudServices, TimelineCloudServices>();
+            containerRegistry.Register<IADLReportService, ADLReportService>();
+
+            containerRegistry.RegisterDialog<ChangeAudiogramDialogView>();
+            containerRegistry.RegisterDialog<SpeechTestResultView>();
+            containerRegistry.RegisterDialog<SendRFTView>();
+
+            _RegisterTypes = JALLERIXBackgroundService.GetTask("LoadPreferences").ContinueWith(_ =>
+            {
+                _IsRftServiceEnabled = _ConfigMan?.IsRftServiceEnabled() ?? false;
+                _IsLiveAssistEnabled = _ConfigMan?.IsLiveAssistEnabled() ?? false;
+            });
         }
 
         /// <summary>
