@@ -3,11 +3,12 @@ using System;
 namespace CyveZo.XPlatform.Logging.Interfaces
 {
     /// <summary>
-    /// Logger contract that takes a category with each message; the host hands in the implementation.
+    /// Logger contract that takes a category with each message (Info when none is given, as the
+    /// implementation does); the host hands in the implementation.
     /// </summary>
     public interface ILogger
     {
-        void Log(string message, Category category);
+        void Log(string message, Category category = Category.Info);
 
         void Log(string tag, string message, Category category);
 

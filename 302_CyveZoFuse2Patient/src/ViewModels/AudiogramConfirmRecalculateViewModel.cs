@@ -65,15 +65,15 @@ namespace CyveZo.Fuse2.Patient.ViewModels
 			return RaiseRequestClose(new DialogResult(ButtonResult.Cancel), null);
 		}
 		/// <summary>
-		/// Maps the fine-tuning choice to the shared context: checked means ResetFineTunings,
-		/// otherwise ResetMpoAndGain. It does nothing until DialogContext is an
+		/// Maps the fine-tuning choice to the shared context: checked means FineTuning,
+		/// otherwise GainsAndMPOOnly. It does nothing until DialogContext is an
 		/// AudiogramChangeContext.
 		/// </summary>
 		private void SetDialogContextShouldRecalculate()
 		{
 			if (DialogContext != null && DialogContext is AudiogramChangeContext)
 			{
-				AudiogramContext.RecalculateType = RecalculateFineTunung ? AudiogramRecalculateOption.ResetFineTunings : AudiogramRecalculateOption.ResetMpoAndGain;
+				AudiogramContext.RecalculateType = RecalculateFineTunung ? AudiogramRecalculateOption.FineTuning : AudiogramRecalculateOption.GainsAndMPOOnly;
 			}
 		}
 

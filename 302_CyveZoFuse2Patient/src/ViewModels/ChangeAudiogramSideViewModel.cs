@@ -278,7 +278,7 @@ namespace CyveZo.Fuse2.Patient.ViewModels
                 {
                     InstrumentHeaderViewModel.Title.Title.Text = GetString("3761");
                 }
-                InstrumentHeaderViewModel.Title.Title.FontSize = CyveZo.Fuse3.Presentation.Interfaces.FontSize.Regular;
+                InstrumentHeaderViewModel.Title.Title.FontSize = CyveZo.Fuse3.Presentation.Interfaces.FontSize.Body;
             }
             var isDetectorReceiver = false;
             DetectableReceiverData recevierData = null;

@@ -164,7 +164,7 @@ namespace CyveZo.Fuse2.Patient.ViewModels.PassCode
             // Joins the six boxes in order into one string with no further checks.
             string passCode = $"{PassCode1}{PassCode2}{PassCode3}{PassCode4}{PassCode5}{PassCode6}";
 
-            _ = _SessionProperties.ChangePatientAppPassCode(passCode);
+            _SessionProperties.ChangePatientAppPassCode(passCode);
         }
 
         private void CloseCommandEx()

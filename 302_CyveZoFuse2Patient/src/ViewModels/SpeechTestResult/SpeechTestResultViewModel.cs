@@ -291,7 +291,7 @@ namespace CyveZo.Fuse2.Patient.ViewModels.SpeechTestResult
                     var messageViewParameter = new MessageViewParameter
                     {
                         Message = StringService.GetString(RunTimeStringIDs.SpeechTestDataChanged),
-                        Thumbnail = ProgressStates.Issue,
+                        Thumbnail = ProgressStates.Question,
                         PositiveLabel = StringService.GetString(RunTimeStringIDs.Yes),                        
                         PositiveAction = CalculateFocusEar,
                         NegativeLabel = StringService.GetString(RunTimeStringIDs.No),
