@@ -8,6 +8,7 @@ using CyveZo.Fuse2.Patient.Support;
 using CyveZo.Fuse2.Patient.ViewModels;
 using CyveZo.Fuse2.Patient.Views;
 using CyveZo.Fuse2.Patient.Views.LegalConsent;
+using CyveZo.Fuse2.Patient.Views.Profile;
 using CyveZo.Fuse2.Patient.Views.SpeechTestResult;
 using CyveZo.Fuse2.UICommon;
 using CyveZo.Fuse3.Configuration.Interfaces;
@@ -70,6 +71,9 @@ namespace CyveZo.Fuse2.Patient
             containerRegistry.Register<IADLReportService, ADLReportService>();
 
             containerRegistry.RegisterDialog<ChangeAudiogramDialogView>();
+            containerRegistry.RegisterDialog<AudiogramConfirmRecalculateView>();
+            containerRegistry.RegisterDialog<ConfirmRecalculateView>("ConfirmRecalculateWindow");
+            containerRegistry.RegisterDialog<ConfirmExperienceLevelView>("ConfirmExperienceLevel");
             containerRegistry.RegisterDialog<SpeechTestResultView>();
             containerRegistry.RegisterDialog<SendRFTView>();
 
