@@ -362,12 +362,12 @@ namespace CyveZo.Ratatosk
         Osr,
         // The Coyote6 measurement DSP boot, which reports no boot indicator.
         Measurement,
-        // A restart of the instrument without a power cycle.
-        SoftBoot,
         // The Coyote 4 ARM boots over BLE: into its DFU loader, and back into its application.
         CoyoteDfu,
         CoyoteAppBoot,
         Host = DspRunning,
+        // A restart of the instrument without a power cycle: it ends with the DSP running.
+        SoftBoot = DspRunning,
         Dfu = DfuMode,
         // The boot the WebLink communicator ends a session with: back into the application.
         WebLink = CoyoteAppBoot,

@@ -208,29 +208,33 @@ namespace CyveZo.Ratatosk.Communication
         Speed180KHz = 4,
         Speed800KHz = 5,
         Speed1000KHz = 6,
-        // The names the programmer drivers use (NOAHlink: Low, High; SpeedLink and its
-        // platforms: Slow, Medium, Fast; HiPro: LowSpeed, HighSpeed, MediumHighSpeed, UltraSpeed);
-        // no code is implied for them, so they follow in order.
+        // The names the programmer drivers and the chip platforms use. Where the code or the I2C
+        // bus's own standard gives a name's rate, the name is an alias of that rate's code:
+        // Standard is Standard-mode (100 kHz); Fast and I2CFast are Fast-mode (400 kHz, the rate
+        // Coyote6's "Fast mode(400KHz)" device mode names). Ultra is the "high I2C frequency"
+        // Coyote6 sets after a reset, the one after its bootstrapping: its fast device mode, so
+        // 400 kHz. SpeedLink (Slow, Medium, Fast) opens at Medium, the bus's default speed, so
+        // Medium is Standard-mode; Slow is slower than that, at a rate no file gives.
+        // No file gives the rates of the other names, so they keep codes of their own (in order).
         Low = 7,
         High = 8,
         Slow = 9,
-        Medium = 10,
-        Fast = 11,
+        Medium = Speed100Khz,
+        Fast = Speed400Khz,
         LowSpeed = 12,
         HighSpeed = 13,
         MediumHighSpeed = 14,
         UltraSpeed = 15,
-        // The names the chip platforms and their strategies use; no code is implied either.
         ClassicSpeed = 16,
         NormalSpeed = 17,
-        Standard = 18,
+        Standard = Speed100Khz,
         Half = 19,
         I2C = 20,
-        I2CFast = 21,
+        I2CFast = Speed400Khz,
         Fast35 = 22,
         SlowMode = 23,
         Super = 24,
-        Ultra = 25
+        Ultra = Speed400Khz
     }
 
     /// <summary>

@@ -48,13 +48,16 @@ namespace CyveZo.Ratatosk.Coyote6Strategies
             { BootType.Host, BootIndicatorOsRunning },
             { BootType.Dfu, BootIndicatorDfuMode },
             { BootType.ServiceMode, BootIndicatorServiceMode },
+            // A stopped DSP is Coyote6's service mode: waiting for a boot from the host.
+            { BootType.DspStopped, BootIndicatorServiceMode },
         };
 
         private static readonly BootType[] BootTypesSupported = new BootType[]
         {
             BootType.Dfu,
             BootType.ServiceMode,
-            BootType.Host
+            BootType.Host,
+            BootType.DspStopped
         };
 
         /// <summary>
@@ -66,6 +69,7 @@ namespace CyveZo.Ratatosk.Coyote6Strategies
             { BootType.Host, 0x5151 },
             { BootType.Dfu, unchecked((short)0x9531) },
             { BootType.ServiceMode, 0x5311 },
+            { BootType.DspStopped, 0x5311 },
         };
 
         /// <summary>
