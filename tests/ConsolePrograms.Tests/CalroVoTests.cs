@@ -44,11 +44,12 @@ namespace ConsolePrograms.Tests
         }
 
         [Fact]
-        public void SpeedLinkDetectionIdentifiesTheCoyote6OnItsBusThroughTheChipsCommands()
+        public void SpeedLinkDetectionIdentifiesTheCoyote6StopsItsDspAndReadsItsStorageIdentifier()
         {
             // A Coyote6 (version register 0x8C: 11 6D) on the left bus. Its firmware table answers
             // the flash function (14) with the Xram address of its flash info, and the host buffer's
             // message size setting (0x29) with 0x40 words (image layout: stubs/SpeedLinkProgrammer).
+            // Its flash holds no storage layout yet.
             var image = new byte[0x30000];
             image[0x8C] = 0x11;
             image[0x8D] = 0x6D;
@@ -62,13 +63,21 @@ namespace ConsolePrograms.Tests
             Xram(0x1000, 0, 2048, 16, 0x2000, 0x2100, 256, 1, 2, 3, 4);
             var (folder, environment) = SpeedLink(image);
 
-            ProgramRunner.Run(CalroVo, "-R -N 1600800001 -S Left -C Speedlink", environment);
+            var (_, output) = ProgramRunner.Run(CalroVo, "-R -N 1600800001 -S Left -C Speedlink", environment);
 
             var traffic = File.ReadAllLines(Path.Combine(folder, "traffic.log"));
             // The flash info is read where the flash function pointed, then the message size.
             Assert.Contains("Left 28 R 00 10", traffic);
             Assert.Contains(traffic, line => line.StartsWith("Left 28 R 00 00 00 08 10 00"));
             Assert.Contains("Left 25 R 42 02 40 00", traffic);
+            // The DSP is stopped: booted into service mode (0x5311 in the test register), whose
+            // boot indicator (0xF1E4) the chip then shows.
+            Assert.Contains("Left 28 W 08 11 53", traffic);
+            Assert.Contains("Left 28 R E4 F1", traffic);
+            // The storage identifier's checksum and Guid are read from the flash (address 8, 9
+            // words) through the host command buffer; a blank flash holds none.
+            Assert.Contains("Left 25 W 42 23 09 08 00 00", traffic);
+            Assert.Contains("The checksum of the Guid read for 'StorageIdentifier' did not match", output);
         }
 
         private static (string Folder, Dictionary<string, string> Environment) SpeedLink(byte[] leftImage)
