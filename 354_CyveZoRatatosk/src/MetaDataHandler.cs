@@ -14,7 +14,15 @@ namespace CyveZo.Ratatosk
 
         public static MetaDataCache MetaDataCache
         {
-            get { return metaDataCache; }
+            get
+            {
+                // As Configuration's members do: reading the connection string first loads the
+                // configured database and, with it, this cache.
+                if (SqlDataPopulator.SqlServerType == SqlServerType.NA)
+                    _ = SqlDataPopulator.ConnectionString;
+
+                return metaDataCache;
+            }
         }
 
         /// <summary>

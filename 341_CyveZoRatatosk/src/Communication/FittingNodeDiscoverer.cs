@@ -120,7 +120,11 @@ namespace CyveZo.Ratatosk.Communication
             {
                 return;
             }
-            EventHelpers.InvokeUserEvent(Logger, this, "NetworkNodeDiscovered", NetworkNodeDiscoveredHandler, new NetworkNodeDiscoveredEventArgs(networkNode, fittingNetworkNode));
+            // Raised off the worker thread, so a handler may wait for the discovery it belongs to
+            // (cancel it, and wait for its completion) while the scan goes on; a node's event may
+            // therefore arrive after the completion event.
+            var args = new NetworkNodeDiscoveredEventArgs(networkNode, fittingNetworkNode);
+            ThreadPool.QueueUserWorkItem(_ => EventHelpers.InvokeUserEvent(Logger, this, "NetworkNodeDiscovered", NetworkNodeDiscoveredHandler, args));
         }
 
         protected void ReportProgress(int percentage)

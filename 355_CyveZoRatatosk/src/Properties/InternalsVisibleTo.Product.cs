@@ -2,7 +2,7 @@ using System.Runtime.CompilerServices;
 
 // The configuration store, firmware, product and platform assemblies share the helpers of this one
 // (ExceptionHelpers, XmlExtensions, the resource manager's locations).
-[assembly: InternalsVisibleTo("CyveZo.Ratatosk.SqlDataPopulator")]
+[assembly: InternalsVisibleTo("CyveZo.Ratatosk.Configuration")]
 [assembly: InternalsVisibleTo("CyveZo.Ratatosk.StorageLayout")]
 [assembly: InternalsVisibleTo("CyveZo.Ratatosk.Fitting")]
 [assembly: InternalsVisibleTo("CyveZo.Ratatosk.Coyote6Platform")]
