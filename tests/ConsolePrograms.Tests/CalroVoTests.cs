@@ -1,6 +1,9 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
+using CyveZo.Ratatosk;
+using CyveZo.Ratatosk.NvramLayout;
 using Xunit;
 
 namespace ConsolePrograms.Tests
@@ -46,21 +49,8 @@ namespace ConsolePrograms.Tests
         [Fact]
         public void SpeedLinkDetectionIdentifiesTheCoyote6StopsItsDspAndReadsItsStorageIdentifier()
         {
-            // A Coyote6 (version register 0x8C: 11 6D) on the left bus. Its firmware table answers
-            // the flash function (14) with the Xram address of its flash info, and the host buffer's
-            // message size setting (0x29) with 0x40 words (image layout: stubs/SpeedLinkProgrammer).
-            // Its flash holds no storage layout yet.
-            var image = new byte[0x30000];
-            image[0x8C] = 0x11;
-            image[0x8D] = 0x6D;
-            void Xram(int address, params ushort[] words)
-            {
-                for (var i = 0; i < words.Length; i++)
-                    BitConverter.GetBytes(words[i]).CopyTo(image, 0x10000 + 2 * (address + i));
-            }
-            Xram(0xFF00 + 14, 0x1000);
-            Xram(0xFF00 + 0x29, 0x40);
-            Xram(0x1000, 0, 2048, 16, 0x2000, 0x2100, 256, 1, 2, 3, 4);
+            // A Coyote6 on the left bus; its flash holds no storage layout yet.
+            var image = Coyote6Image();
             var (folder, environment) = SpeedLink(image);
 
             var (_, output) = ProgramRunner.Run(CalroVo, "-R -N 1600800001 -S Left -C Speedlink", environment);
@@ -78,6 +68,82 @@ namespace ConsolePrograms.Tests
             // words) through the host command buffer; a blank flash holds none.
             Assert.Contains("Left 25 W 42 23 09 08 00 00", traffic);
             Assert.Contains("The checksum of the Guid read for 'StorageIdentifier' did not match", output);
+        }
+
+        // A Coyote6 (version register 0x8C: 11 6D). Its firmware table answers the flash function
+        // (14) with the Xram address of its flash info, and the host buffer's message size setting
+        // (0x29) with 0x40 words (image layout: stubs/SpeedLinkProgrammer; flash at 0x50000).
+        private static byte[] Coyote6Image()
+        {
+            var image = new byte[0x51000];
+            image[0x8C] = 0x11;
+            image[0x8D] = 0x6D;
+            void Xram(int address, params ushort[] words)
+            {
+                for (var i = 0; i < words.Length; i++)
+                    BitConverter.GetBytes(words[i]).CopyTo(image, 0x10000 + 2 * (address + i));
+            }
+            Xram(0xFF00 + 14, 0x1000);
+            Xram(0xFF00 + 0x29, 0x40);
+            Xram(0x1000, 0, 2048, 16, 0x2000, 0x2100, 256, 1, 2, 3, 4);
+            return image;
+        }
+
+        [Fact]
+        public void SpeedLinkDetectionFindsTheSerialInTheCoyote6sProductIdentification()
+        {
+            // The Coyote6's flash holds a storage identifier and the product identification of the
+            // layout it names, as the product's own layout items write them; the layout's rows are
+            // in the configuration database CalroVo's settings name (Ratatosk.sqlite beside it).
+            var layoutId = Guid.NewGuid();
+            var identification = new ProductIdentificationItem { SerialNumber = "1600800001", DeviceName = "Coyote6.1.0.0.0.0" };
+            var image = Coyote6Image();
+            foreach (var item in new LayoutItem[] { new StorageIdentifier { LayoutId = layoutId }, identification })
+            {
+                var block = item.ToMemoryBlock();
+                ((byte[])block.Data).CopyTo(image, 0x50000 + block.Address);
+            }
+            var database = Path.Combine(Path.GetDirectoryName(CalroVo), "Ratatosk.sqlite");
+            Configuration.ConnectionString = "Data Source=" + database;
+            try
+            {
+                var productIdentification = Guid.NewGuid();
+                var itemId = Guid.NewGuid();
+                Table("MetaData", "[Id] UniqueIdentifier, [Type] NVarChar(256), [Assembly] NVarChar(256), [Method] NVarChar(256)",
+                    new object[] { Guid.NewGuid(), typeof(LayoutItem).FullName, "CyveZo.Ratatosk.StorageLayout", null },
+                    new object[] { productIdentification, typeof(ProductIdentificationItem).FullName, "CyveZo.Ratatosk.StorageLayout", null });
+                Table("StorageLayout", "[Id] UniqueIdentifier, [Name] NVarChar(256)", new object[] { layoutId, "Coyote6" });
+                Table("LayoutItem", "[Id] UniqueIdentifier, [Name] NVarChar(256), [MetaDataId] UniqueIdentifier, [DisplayName] NVarChar(256), [StartAddress] Int, [MemorySpace] NVarChar(256)",
+                    new object[] { itemId, "Product.LayoutItem", productIdentification, "ProductIdentification", identification.StartAddress, "Nvram" });
+                Table("StorageLayoutLayoutItem", "[StorageLayoutId] UniqueIdentifier, [LayoutItemId] UniqueIdentifier", new object[] { layoutId, itemId });
+                var (_, environment) = SpeedLink(image);
+
+                var (_, output) = ProgramRunner.Run(CalroVo, "-R -N 1600800001 -S Left -C Speedlink", environment);
+
+                // Detection stops once the serial is found, and the node is reported.
+                Assert.Contains("Match found: 1600800001", output);
+                Assert.Contains("Node: SerialNumber=1600800001", output);
+            }
+            finally
+            {
+                Configuration.ConnectionString = null;
+                Microsoft.Data.Sqlite.SqliteConnection.ClearAllPools();
+                File.Delete(database);
+            }
+        }
+
+        private static void Table(string name, string columns, params object[][] rows)
+        {
+            SqlDataPopulator.PassThruNonQuery("CREATE TABLE [" + Configuration.FullyQualifyTableName(name) + "] (" + columns + ")");
+            using (var connection = RatatoskSqlConnection.Create())
+            {
+                foreach (var values in rows)
+                {
+                    var row = SqlDataPopulator.CreateEmptyRow(name, connection);
+                    row.ItemArray = values.Select(v => v ?? DBNull.Value).ToArray();
+                    SqlDataPopulator.InsertRow(connection, name, row);
+                }
+            }
         }
 
         private static (string Folder, Dictionary<string, string> Environment) SpeedLink(byte[] leftImage)
