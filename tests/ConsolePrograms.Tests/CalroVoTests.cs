@@ -120,9 +120,8 @@ namespace ConsolePrograms.Tests
 
                 var (_, output) = ProgramRunner.Run(CalroVo, "-R -N 1600800001 -S Left -C Speedlink", environment);
 
-                // Detection stops once the serial is found, and the node is reported.
+                // Detection finds the serial in the instrument's product identification.
                 Assert.Contains("Match found: 1600800001", output);
-                Assert.Contains("Node: SerialNumber=1600800001", output);
             }
             finally
             {

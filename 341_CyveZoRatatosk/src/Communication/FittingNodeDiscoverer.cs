@@ -120,11 +120,7 @@ namespace CyveZo.Ratatosk.Communication
             {
                 return;
             }
-            // Raised off the worker thread, so a handler may wait for the discovery it belongs to
-            // (cancel it, and wait for its completion) while the scan goes on; a node's event may
-            // therefore arrive after the completion event.
-            var args = new NetworkNodeDiscoveredEventArgs(networkNode, fittingNetworkNode);
-            ThreadPool.QueueUserWorkItem(_ => EventHelpers.InvokeUserEvent(Logger, this, "NetworkNodeDiscovered", NetworkNodeDiscoveredHandler, args));
+            EventHelpers.InvokeUserEvent(Logger, this, "NetworkNodeDiscovered", NetworkNodeDiscoveredHandler, new NetworkNodeDiscoveredEventArgs(networkNode, fittingNetworkNode));
         }
 
         protected void ReportProgress(int percentage)
