@@ -52,7 +52,7 @@ namespace CyveZo.Fuse3.Shared.Common
         {
             // Only the in-situ air and UCL curves count, and only when the audiogram is in in-situ
             // mode.
-            return audiogram != null && audiogram.UsingInSituCurves && (IsCurveValid(audiogram.InsituAirConduction) || IsCurveValid(audiogram.InsituUnComfortableLevel));
+            return audiogram != null && audiogram.UsingInSituCurves && (IsCurveValid(audiogram.GetInSituACCurve()) || IsCurveValid(audiogram.InsituUnComfortableLevel));
         }
         //Checks if a SIG has ABG, UCL, BCL, InsituAirConduction or InsituUncomfortable curve present
         public static bool HasAudiogram(IAudiogram audiogram, bool isRequiredForFitting = false)
@@ -92,8 +92,8 @@ namespace CyveZo.Fuse3.Shared.Common
                 }
                 else
                 {
-                    if (IsCurveValid(audiogram.InsituAirConduction))
-                        curve = audiogram.InsituAirConduction;
+                    if (IsCurveValid(audiogram.GetInSituACCurve()))
+                        curve = audiogram.GetInSituACCurve();
                     else if (IsCurveValid(audiogram.InsituUnComfortableLevel))
                         curve = audiogram.InsituUnComfortableLevel;
                 }

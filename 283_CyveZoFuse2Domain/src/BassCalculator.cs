@@ -99,11 +99,6 @@ namespace CyveZo.Fuse2.Domain
             {
                 return value;
             }
-            // The bass-control environment always gets High, whatever the ear or the audiogram.
-            if (program.EnvironmentId == InternalEnvironmentId.BassControl)
-            {
-                return BandsplitLevelHigh;
-            }
             // The Bass5 level is used only when the program's Directionality value is one of the
             // FocusEar or MonitorEar modes. Any other program falls back to the per-ear level for
             // its side.
@@ -264,31 +259,18 @@ namespace CyveZo.Fuse2.Domain
                 string[] level = new string[3];
                 string[] levelBass5 = new string[] { BandsplitLevelMild, BandsplitLevelMedium, BandsplitLevelHigh };
                 FormFactor type = product.ProductStore.AidType;
-
-                if (type == FormFactor.None)
-                {
-                    // When no form factor is set, an XLarge battery or a Dooku3SPBTE device is
-                    // treated as SlimTube.
-                    if (product.ProductStore.BatterySize == BatterySize.XLarge || product.ProductStore.IsDooku3SPBTEDevice())
-                    {
-                        type = FormFactor.SlimTube;
-                    }
-                }
                 switch (type)
                 {
-                    case FormFactor.ITE:
-                    case FormFactor.SlimTube:
+                    case FormFactor.InTheEar:
                         level[0] = BandsplitLevelLow;
                         level[1] = BandsplitLevelMedium;
                         level[2] = BandsplitLevelHigh;
                         break;
-                    case FormFactor.None:
-                    case FormFactor.BTE:
-                    case FormFactor.ReceiverInTheCanal:
-                    case FormFactor.ITC:
-                    case FormFactor.MicroITE:
-                    case FormFactor.CIC:
-                    case FormFactor.ReceiverInTheEar:
+                    case FormFactor.BehindTheEar:
+                    case FormFactor.RITC:
+                    case FormFactor.InTheCanal:
+                    case FormFactor.CompletelyInTheCanal:
+                    case FormFactor.RecieverInTheEar:
                         level[0] = BandsplitLevelLow;
                         level[1] = BandsplitLevelMild;
                         level[2] = BandsplitLevelMedium;

@@ -190,11 +190,6 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
 
         public async Task SetFeatureForCros(Domain.Program rxProgram, Domain.Program txProgram, string featureId)
         {
-            Fitting_370_CBPPropertySetVertical instanceRx = FormulaCalculator.GetAlgoInstance(RxSide);
-            // Both instances are fetched from RxSide, so instanceTx always equals instanceRx;
-            // neither is read further on in this method.
-            Fitting_370_CBPPropertySetVertical instanceTx = FormulaCalculator.GetAlgoInstance(RxSide);
-
             Domain.ActiveProduct rxAp = rxProgram?.ParentAudiogram?.ActiveProduct;
             bool formula_370_CBP_oventBased = rxAp is not null && rxAp.ProductStore.Units.FirstOrDefault(u => u.UnitOptions.Parameters.Any(up => up.Name == "Fitting_370_CBP_ventBased")) is not null;
 

@@ -1393,11 +1393,11 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
             {
                 StringBuilder logBuilder = new StringBuilder();
                 logBuilder.AppendLine("Saving RFT Service Flags...");
-                CyveZo.Fuse3.Configuration.Interfaces.IConfigurationManager configMan = this.Session?.ConfigMan;
+                CyveZo.Fuse3.Configuration.Interfaces.IConfigMan configMan = this.Session?.ConfigMan;
 
                 bool? jallerixFlag = configMan?.AllowRemoteServices();
 
-                logBuilder.AppendLine($"{nameof(CyveZo.Fuse3.Configuration.Interfaces.IConfigurationManager.AllowRemoteServices)}: {jallerixFlag ?? false}");
+                logBuilder.AppendLine($"{nameof(CyveZo.Fuse3.Configuration.Interfaces.IConfigMan.AllowRemoteServices)}: {jallerixFlag ?? false}");
 
                 Preference remoteFineTunePref = _PreferenceService?.GetPreference("RemoteFineTune");
 

@@ -54,7 +54,7 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
             {
                 _IsDFSLogEnabled = value;
 
-                IFittingAPIEventHandler eventHandler = EventHandler;
+                FittingAPIDomainEventHandler eventHandler = EventHandler;
                 if (eventHandler != null)
                 {
                     eventHandler.RaiseDfsLoggingToggled(this, null);
@@ -236,13 +236,13 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
                             // passing 100 ends the loop on the next line.
                             if (completionPercent <= 100)
                             {
-                                IFittingAPIEventHandler eventHandler = EventHandler;
+                                FittingAPIDomainEventHandler eventHandler = EventHandler;
                                 eventHandler?.RaiseDFSProgressChanged(this, (int)completionPercent);
                             }
                             done = completionPercent >= 100.0;
                         }
                         else 
-                            throw new DFuseException(new DFuseExceptionArguments("Dfs calibration progress command failed", ExceptionSeverity.Error));
+                            throw new DFuseException("Dfs calibration progress command failed", ExceptionSeverity.Error);
  
                         // An abort seen on the device ends polling early; the status read after
                         // the loop then decides the result.
@@ -372,7 +372,7 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
                 }
 
                 CyveZoLogger.Instance.Log($"DFSCalibration:: {side} RaiseDFSCalibrationCompleted status={dfsResult.Status} IsConnected={activeProduct.IsConnected}", CyveZo.XPlatform.Logging.Interfaces.Category.Message);
-                IFittingAPIEventHandler eventHandler = EventHandler;
+                FittingAPIDomainEventHandler eventHandler = EventHandler;
                 eventHandler?.RaiseDFSCalibrationCompleted(this, new CyveZo.Fuse3.Shared.Common.EventArgs<EarSide>(side));
 
                 await Task.Delay(1000);
@@ -436,7 +436,7 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
         /// </summary>
         public void RaiseCalibrationIsCompleted(EarSide side)
         {
-            IFittingAPIEventHandler eventHandler = EventHandler;
+            FittingAPIDomainEventHandler eventHandler = EventHandler;
             eventHandler?.RaiseDFSCalibrationCompleted(this, new CyveZo.Fuse3.Shared.Common.EventArgs<EarSide>(side));
         }
 
@@ -1454,7 +1454,7 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
                 ap.AllPrograms?.ForEach(program => program.MSGClampingCurve = null);
 
                 // Raise MSGCurve update event 
-                IFittingAPIEventHandler eventHandler = EventHandler;
+                FittingAPIDomainEventHandler eventHandler = EventHandler;
                 if (eventHandler != null)
                 {
                     eventHandler.RaiseDFSCalibrationCompleted(this, new CyveZo.Fuse3.Shared.Common.EventArgs<EarSide>(side));

@@ -441,8 +441,8 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
 
         private void DisableE2EProperties()
         {
-            var deviceInformationLeft = (FittingFramework as IFittingAPIFramework).Connection.GetDeviceInformation(EarSide.Left);
-            var deviceInformationRight = (FittingFramework as IFittingAPIFramework).Connection.GetDeviceInformation(EarSide.Right);
+            var deviceInformationLeft = (FittingFramework as IFittingFrameWorkAPI).Connection.GetDeviceInformation(EarSide.Left);
+            var deviceInformationRight = (FittingFramework as IFittingFrameWorkAPI).Connection.GetDeviceInformation(EarSide.Right);
 
             if (deviceInformationLeft != null) DeviceSession.DisableE2EProperties(EarSide.Left);
             if (deviceInformationRight != null) DeviceSession.DisableE2EProperties(EarSide.Right);
@@ -466,8 +466,8 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
         /// </summary>
         private async Task SetReceiverDataFromOthers(Others others, EarSide side)
         {
-            var deviceInformationLeft = (FittingFramework as IFittingAPIFramework).Connection.GetDeviceInformation(EarSide.Left);
-            var deviceInformationRight = (FittingFramework as IFittingAPIFramework).Connection.GetDeviceInformation(EarSide.Right);
+            var deviceInformationLeft = (FittingFramework as IFittingFrameWorkAPI).Connection.GetDeviceInformation(EarSide.Left);
+            var deviceInformationRight = (FittingFramework as IFittingFrameWorkAPI).Connection.GetDeviceInformation(EarSide.Right);
 
             if (deviceInformationLeft != null &&
                 deviceInformationLeft.IsDetectableReceiverSupported &&

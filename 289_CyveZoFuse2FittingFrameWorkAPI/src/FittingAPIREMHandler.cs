@@ -30,8 +30,6 @@ using ResPreferences = DRANOZA.Fitting.Preferences;
 using Newtonsoft.Json;
 using CyveZo.Fuse3.Configuration.Interfaces;
 using SharedLib.Models;
-using Curve = SharedLib.Models.FittingRuleTargets.Curve;
-using Curves = SharedLib.Models.FittingRuleTargets.Curves;
 
 namespace CyveZo.Fuse2.FittingFrameWorkAPI
 {

@@ -26,7 +26,6 @@ using CyveZo.Ratatosk.Core;
 using CyveZo.XPlatform.FittingRules;
 using CyveZo.XPlatform.FittingRules.Proprietary;
 using CyveZo.Fuse3.FittingFrameworkAPI.Interfaces;
-using static CyveZo.Fuse2.DeviceAccessLayer.Hooks.Hooks;
 using CyveZo.XPlatform.CloudCommonData;
 using CyveZo.XPlatform.BleIdentifier;
 using CyveZo.Ratatosk.Fitting;

@@ -51,6 +51,8 @@ namespace CyveZo.Fuse3.Configuration.Interfaces
 
         bool IsRftServiceEnabled();
 
+        bool AllowRemoteServices();
+
         bool IsLiveAssistEnabled();
 
         bool AddToFittedDisplayOnConnectPlusProducts(Product product);

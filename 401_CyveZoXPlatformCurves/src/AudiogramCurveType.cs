@@ -16,6 +16,7 @@ namespace CyveZo.XPlatform.Curves
         MostComfortable,
         UnComfortableLevel = UCL,
         BoneConductionVibrator = BoneConduction,
-        Output = MostComfortable + 1
+        Output = MostComfortable + 1,
+        None
     }
 }

@@ -47,6 +47,8 @@ namespace JALLERIX.Tests
 
             public bool IsRftServiceEnabled() => false;
 
+            public bool AllowRemoteServices() => false;
+
             public bool IsLiveAssistEnabled() => false;
 
             public bool AddToFittedDisplayOnConnectPlusProducts(CyveZo.Fuse3.DomainSupport.Product product) => false;
