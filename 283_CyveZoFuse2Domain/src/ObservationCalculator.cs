@@ -144,10 +144,10 @@ namespace CyveZo.Fuse2.Domain
             var isOpen = false;
             switch (deviceConfig)
             {
-                case DeviceConfiguration.Open:
-                case DeviceConfiguration.CustomTube:
-                case DeviceConfiguration.OpenClosedTube:
-                case DeviceConfiguration.SlimTube:
+                case DeviceConfiguration.NormalPowerOpen:
+                case DeviceConfiguration.HighPowerOpen:
+                case DeviceConfiguration.LowPowerLowNoiseOpen:
+                case DeviceConfiguration.ExtendedBandwidthOpen:
                     isOpen = true;
                     break;
             }

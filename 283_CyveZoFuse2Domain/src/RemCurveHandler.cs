@@ -24,9 +24,9 @@ namespace CyveZo.Fuse2.Domain
                 return null;
             }
 
-            var quietTestCurve = new DomainCurve(CurveType.Resultant, InputLevel.Quiet);
-            var moderateTestCurve = new DomainCurve(CurveType.Resultant, InputLevel.Speech);
-            var loudTestCurve = new DomainCurve(CurveType.Resultant, InputLevel.Loud);
+            var quietTestCurve = new DomainCurve(CurveType.Offset, InputLevel.Quiet);
+            var moderateTestCurve = new DomainCurve(CurveType.Offset, InputLevel.Medium);
+            var loudTestCurve = new DomainCurve(CurveType.Offset, InputLevel.Loud);
 
             foreach (var point in curveOffset.CurvePoints)
             {
@@ -133,8 +133,8 @@ namespace CyveZo.Fuse2.Domain
             // collection is skipped by ApplyOffsetToGain.
             ApplyOffsetToGain(newGains.GetCurveByInputLevel(InputLevel.Loud),
                 deltaCurves.GetCurveByInputLevel(InputLevel.Loud), minimumGainLimit);
-            ApplyOffsetToGain(newGains.GetCurveByInputLevel(InputLevel.Speech),
-                deltaCurves.GetCurveByInputLevel(InputLevel.Speech), minimumGainLimit);
+            ApplyOffsetToGain(newGains.GetCurveByInputLevel(InputLevel.Medium),
+                deltaCurves.GetCurveByInputLevel(InputLevel.Medium), minimumGainLimit);
             ApplyOffsetToGain(newGains.GetCurveByInputLevel(InputLevel.Quiet),
                 deltaCurves.GetCurveByInputLevel(InputLevel.Quiet), minimumGainLimit);
 
@@ -254,8 +254,8 @@ namespace CyveZo.Fuse2.Domain
                 // gain limit at 0, and the curves stay unchanged.
                 switch (powerBands)
                 {
-                    case PowerBands.None:
-                    case PowerBands.MEDIUM:
+                    case PowerBands.Unknown:
+                    case PowerBands.OnePowerBand_65:
                         quiet = null;
                         loud = null;
                         moderate = null;
@@ -263,21 +263,21 @@ namespace CyveZo.Fuse2.Domain
                         break;
                     // With two bands, the Speech curve plays the louder role and there is no
                     // middle curve.
-                    case PowerBands.QUIET | PowerBands.LOUD:
+                    case PowerBands.OnePowerBand_50 | PowerBands.OnePowerBand_80:
                         quiet = curves.GetCurveByInputLevel(InputLevel.Quiet);
-                        loud = curves.GetCurveByInputLevel(InputLevel.Speech);
+                        loud = curves.GetCurveByInputLevel(InputLevel.Medium);
                         gainlimit = 20.0;
                         moderate = null;
                         break;
-                    case PowerBands.QUIET | PowerBands.MEDIUM | PowerBands.LOUD:
+                    case PowerBands.OnePowerBand_50 | PowerBands.OnePowerBand_65 | PowerBands.OnePowerBand_80:
                         quiet = curves.GetCurveByInputLevel(InputLevel.Quiet);
-                        moderate = curves.GetCurveByInputLevel(InputLevel.Speech);
+                        moderate = curves.GetCurveByInputLevel(InputLevel.Medium);
                         loud = curves.GetCurveByInputLevel(InputLevel.Loud);
                         gainlimit = 10.0;
                         break;
-                    case PowerBands.QUIET | PowerBands.CHALLENGING | PowerBands.TCLOUDLOUDLVL:
+                    case PowerBands.OnePowerBand_50 | PowerBands.OnePowerBand_70 | PowerBands.OnePowerBand_90:
                         quiet = curves.GetCurveByInputLevel(InputLevel.Quiet);
-                        moderate = curves.GetCurveByInputLevel(InputLevel.Speech);
+                        moderate = curves.GetCurveByInputLevel(InputLevel.Medium);
                         loud = curves.GetCurveByInputLevel(InputLevel.Loud);
                         gainlimit = 15.0;
                         break;
@@ -344,7 +344,7 @@ namespace CyveZo.Fuse2.Domain
         /// <returns>return curvecollectionwith input level</returns>
         public static CurveCollection ApplyPowerBands(CurveCollection curveCollection, PowerBands bands)
         {
-            if (bands == PowerBands.None)
+            if (bands == PowerBands.Unknown)
             {
                 var ex = new DFuseException("Extension.ToCurveCollection: This can't be called with unknown power bands",
                     ExceptionSeverity.Warning);
@@ -358,26 +358,26 @@ namespace CyveZo.Fuse2.Domain
             // Input levels are set on the curves themselves, so the caller's collection is changed
             // and also returned.
             var enumer = curveCollection.GetEnumerator();
-            if ((bands & PowerBands.QUIET) != 0)
+            if ((bands & PowerBands.OnePowerBand_50) != 0)
             {
                 success = enumer.MoveNext();
                 enumer.Current.SoundInputLevel = InputLevel.Quiet;
             }
 
-            if ((bands & PowerBands.MEDIUM) != 0)
+            if ((bands & PowerBands.OnePowerBand_65) != 0)
             {
                 success = enumer.MoveNext();
-                enumer.Current.SoundInputLevel = InputLevel.Speech;
+                enumer.Current.SoundInputLevel = InputLevel.Medium;
             }
 
             // A Challenging band counts as the speech level, the same as Medium.
-            if ((bands & PowerBands.CHALLENGING) != 0)
+            if ((bands & PowerBands.OnePowerBand_70) != 0)
             {
                 success = enumer.MoveNext();
-                enumer.Current.SoundInputLevel = InputLevel.Speech;
+                enumer.Current.SoundInputLevel = InputLevel.Medium;
             }
 
-            if ((bands & PowerBands.LOUD) != 0)
+            if ((bands & PowerBands.OnePowerBand_80) != 0)
             {
                 success = enumer.MoveNext();
                 enumer.Current.SoundInputLevel = InputLevel.Loud;
@@ -385,7 +385,7 @@ namespace CyveZo.Fuse2.Domain
 
             // TcLoudLoudLvl also gets the Loud level. If Loud is set as well, two curves are
             // marked Loud.
-            if ((bands & PowerBands.TCLOUDLOUDLVL) != 0)
+            if ((bands & PowerBands.OnePowerBand_90) != 0)
             {
                 success = enumer.MoveNext();
                 enumer.Current.SoundInputLevel = InputLevel.Loud;

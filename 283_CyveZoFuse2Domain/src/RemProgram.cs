@@ -209,8 +209,7 @@ public sealed class RemProgram : IDisposable, IRemProgram
     {
       var ex = new DFuseException(
         "RemProgram.IsResponseInRange: Response gains is null or empty",
-        ExceptionSeverity.Error,
-        (int)PatientScenePage.Rem
+        ExceptionSeverity.Error
       );
 
       CyveZoLogger.Instance.LogException(ex);
@@ -230,8 +229,7 @@ public sealed class RemProgram : IDisposable, IRemProgram
     {
       var ex = new DFuseException(
         "RemProgram.IsResponseInRange: Target curve is null or empty.",
-        ExceptionSeverity.Error,
-        (int)PatientScenePage.Rem
+        ExceptionSeverity.Error
       );
 
       CyveZoLogger.Instance.LogException(ex);
@@ -256,8 +254,7 @@ public sealed class RemProgram : IDisposable, IRemProgram
       {
         var ex = new DFuseException(
           "RemProgram.IsResponseInRange: Response gains or targetsCurve is null",
-          ExceptionSeverity.Error,
-          (int)PatientScenePage.Rem
+          ExceptionSeverity.Error
         );
 
       CyveZoLogger.Instance.LogException(ex);
@@ -269,7 +266,7 @@ public sealed class RemProgram : IDisposable, IRemProgram
     // The offset is Target minus the measured response, so a positive value means the response
     // fell short of the target.
     offset.Subtract(response);
-    offset.CurveType = CurveType.InstrumentResponseOffset;
+    offset.CurveType = CurveType.Offset;
 
     // This call also clamps the offset's points to MAX_REM_DELTA in place. That happens before
     // UpdateDelta, so the stored delta is already capped.
@@ -413,7 +410,7 @@ public sealed class RemProgram : IDisposable, IRemProgram
       ClearEstimationDeltaCurve();
     }
     // Off marks that no REM input level is under test after a reset.
-    TestInputLevel = InputLevel.Off;
+    TestInputLevel = InputLevel.None;
     return GenerateInsturmentGains(null);
   }
 
@@ -456,11 +453,11 @@ public sealed class RemProgram : IDisposable, IRemProgram
 
     switch (TargetType)
     {
-      case TargetTypes.Obeys:
+      case TargetTypes.Normal:
         // For Obeys, speech targets take precedence and pure-tone targets are the fallback.
         Targets = speechTargets == null ? pureToneTargets : speechTargets;
         break;
-      case TargetTypes.GainTarget:
+      case TargetTypes.REIG:
         Targets = _AidedGainTargetCurves;
         break;
       default:
@@ -480,8 +477,7 @@ public sealed class RemProgram : IDisposable, IRemProgram
     {
       var ex = new DFuseException(
         "RemProgram.InitializeCurves: system curve can't be null",
-        ExceptionSeverity.Error,
-        (int)PatientScenePage.Rem
+        ExceptionSeverity.Error
       );
 
       CyveZoLogger.Instance.LogException(ex);
@@ -500,8 +496,7 @@ public sealed class RemProgram : IDisposable, IRemProgram
     {
       var ex = new DFuseException(
         "RemProgram.InitializeCurves: Normalized Targets can not be null.",
-        ExceptionSeverity.Error,
-        (int)PatientScenePage.Rem
+        ExceptionSeverity.Error
       );
 
       CyveZoLogger.Instance.LogException(ex);
@@ -514,8 +509,7 @@ public sealed class RemProgram : IDisposable, IRemProgram
     {
       var ex = new DFuseException(
         "RemProgram.InitializeCurves: Normalized Target DomainCurve can not be null.",
-        ExceptionSeverity.Error,
-        (int)PatientScenePage.Rem
+        ExceptionSeverity.Error
       );
 
       CyveZoLogger.Instance.LogException(ex);
@@ -527,8 +521,7 @@ public sealed class RemProgram : IDisposable, IRemProgram
     {
       var ex = new DFuseException(
         "RemProgram.InitializeCurves: Targets can not be null.",
-        ExceptionSeverity.Error,
-        (int)PatientScenePage.Rem
+        ExceptionSeverity.Error
       );
 
       CyveZoLogger.Instance.LogException(ex);
@@ -541,8 +534,7 @@ public sealed class RemProgram : IDisposable, IRemProgram
     {
       var ex = new DFuseException(
         "RemProgram.InitializeCurves: Normalized Target DomainCurve can not be null.",
-        ExceptionSeverity.Error,
-        (int)PatientScenePage.Rem
+        ExceptionSeverity.Error
       );
 
       CyveZoLogger.Instance.LogException(ex);
@@ -561,15 +553,15 @@ public sealed class RemProgram : IDisposable, IRemProgram
     this.TargetType = targetType;
 
     // Only these three types change Targets. Any other type leaves the current Targets in place.
-    if (TargetType == TargetTypes.GainTarget)
+    if (TargetType == TargetTypes.REIG)
     {
       Targets = AidedGainTargetCurves;
     }
-    if (TargetType == TargetTypes.Response)
+    if (TargetType == TargetTypes.REAG)
     {
       Targets = AidedResponseTargetCurves;
     }
-    if (TargetType == TargetTypes.Obeys)
+    if (TargetType == TargetTypes.Normal)
     {
       Targets = Program.DisplayTargets;
     }

@@ -531,7 +531,7 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
                 }
                 else
                 {
-                    var rule = Session.FittingRuleManager?.Rules?.FirstOrDefault(rl => rl.Id == customFittingRuleID);
+                    var rule = _FittingRuleManager?.Rules?.FirstOrDefault(rl => rl.Id == customFittingRuleID);
 
                     if (rule != null)
                     {

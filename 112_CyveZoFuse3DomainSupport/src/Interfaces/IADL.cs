@@ -17,5 +17,13 @@ namespace CyveZo.Fuse3.DomainSupport.Interfaces
         EarSide Side { get; set; }
 
         ADLSourceType SourceType { get; set; }
+
+        ADLPropertiesBase Properties { get; set; }
+
+        int DaysSinceReset { get; }
+
+        double TotalUseTime { get; set; }
+
+        bool IsDataValid { get; }
     }
 }
