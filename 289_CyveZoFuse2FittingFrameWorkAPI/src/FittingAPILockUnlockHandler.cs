@@ -50,7 +50,7 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
             // The flags depend on preferences, so they are read only after the LoadPreferences
             // background task completes. Until then IsLockUnlockSupported stays false and
             // NumberOfTrialDays stays 0, and every setter and the timestamp getter do nothing.
-            JALLERIXBackgroundService.GetTask(nameof(Fuse3.Shared.Common.Tasks.LoadPreferences))
+            JALLERIXBackgroundService.GetTask("LoadPreferences")
                 .ContinueWith(
                                  t =>
                                  {

@@ -140,11 +140,8 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
 
         public void ClearFittingRule(EarSide side)
         {
-            if (_FittingRules.TryGetValue(side, out var rule))
-            {
-                _FittingRules.Remove(side);
-                (rule as IDisposable)?.Dispose();
-            }
+            // Programs may still hold the rule, so it is only let go here.
+            _FittingRules.Remove(side);
         }
 
         public CurveCollection GetTargets(EarSide side)
