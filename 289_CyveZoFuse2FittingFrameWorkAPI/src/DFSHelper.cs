@@ -148,9 +148,9 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
             // Restaurant, Music and Party Music scenes never get a DFS recommendation nor supply
             // the MSG curve.
             return (program is null 
-                || program.EnvironmentId == (int) SoundSceneProgram.Restaurant
-                || program.EnvironmentId == (int)SoundSceneProgram.Music
-                || program.EnvironmentId == (int)SoundSceneProgram.PartyMusic);
+                || program.EnvironmentId == (int)Environments.Restaurant
+                || program.EnvironmentId == (int)Environments.Music
+                || program.EnvironmentId == (int)Environments.PartyMusic);
         }
 
         internal static bool HasMSGOverlapOnSide(IActiveProduct ap, CurveCompressionMode compressionMode)

@@ -591,7 +591,7 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
                             // Features restricted by the instant-fit device configuration become
                             // visible only for receiver products that pass
                             // GetNeedsUPReceiverFeatureVisibility; the rest become visible.
-                            rxProgramFeature.IsVisible = rxProgramFeature.FeatureRestriction == FeatureRestrictions.DevConfigInstantFitting ? GetNeedsUPReceiverFeatureVisibility(rxActiveProduct) : true;
+                            rxProgramFeature.IsVisible = rxProgramFeature.FeatureRestriction == FeatureRestrictionType.DevConfigInstantFitting ? GetNeedsUPReceiverFeatureVisibility(rxActiveProduct) : true;
                         }
 
                         if (IsClassifierFeature(rxProgramFeature))

@@ -410,7 +410,7 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
                         {
                             txfeature.IsVisible = f.IsVisible;
 
-                            if (txfeature.IsVisible && txfeature.FeatureRestriction == FeatureRestrictions.NeedsUPReceiver)
+                            if (txfeature.IsVisible && txfeature.FeatureRestriction == FeatureRestrictionType.NeedsUPReciever)
                             {
                                 txfeature.IsVisible = GetNeedsUPReceiverFeatureVisibility(activeProduct);
                             }

@@ -213,11 +213,11 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
                 // it too.
                 var ValueToIgnore = WellknownFeatureValueIdStrings.BandsplitLevelOff;
 
-                if (featureId == WellknownFeatureIDStrings.BeamWidthLevel)
+                if (featureId == FeatureIDs.BeamWidthLevel)
                 {
                     ValueToIgnore = WellknownFeatureValueIdStrings.BeamWidthLevelOff;
                 }
-                else if (featureId == WellknownFeatureIDStrings.BandsplitBassLevel)
+                else if (featureId == FeatureIDs.BandsplitBassLevel)
                 {
                     ValueToIgnore = WellknownFeatureValueIdStrings.BandsplitBassLevelOff;
                 }

@@ -294,7 +294,7 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
         {
             // A null program makes its cast null, which never equals the enum value. Both programs
             // must exist and both must be speech-in-noise.
-            return (int?)programRight?.EnvironmentId == (int)EnvironmentId.SpeechInNoise && (int?)programLeft?.EnvironmentId == (int)EnvironmentId.SpeechInNoise;
+            return (int?)programRight?.EnvironmentId == (int)Environments.SpeechInNoise && (int?)programLeft?.EnvironmentId == (int)Environments.SpeechInNoise;
         }
 
         /// <summary>
@@ -453,10 +453,10 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
 
             foreach (Program programSide in apSide.AllPrograms)
             {
-                if (programSide != null && programSide.EnvironmentId != (int)EnvironmentId.SpeechInNoise)
+                if (programSide != null && programSide.EnvironmentId != (int)Environments.SpeechInNoise)
                 {
                     Program programOtherSide = GetRegularOrAutoPhoneProgram(apOtherSide, programSide.ProgramIndex);
-                    if (programOtherSide != null && programOtherSide.EnvironmentId != (int)EnvironmentId.SpeechInNoise)
+                    if (programOtherSide != null && programOtherSide.EnvironmentId != (int)Environments.SpeechInNoise)
                     {
                         foreach (Feature featureSide in programSide.Features.Where(f => f.NeedsBinaural && f.DataType == FeatureDataType.Boolean))
                         {

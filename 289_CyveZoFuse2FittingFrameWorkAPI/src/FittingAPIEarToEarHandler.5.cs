@@ -31,7 +31,7 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
             }
 
             DomainEnvironment singleEnv = activeProduct.SupportedEnvironments?.FirstOrDefault(ev => ev.EnvironmentID == 1);
-            Feature directionalityFeature = singleEnv?.Features?.FirstOrDefault(f => f.FeatureID == ComplexFeatureId.Directionality.ToString());
+            Feature directionalityFeature = singleEnv?.Features?.FirstOrDefault(f => f.FeatureID == FeatureIDs.Directionality);
 
             if (directionalityFeature?.FeatureValues == null)
             {
@@ -111,22 +111,22 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
                 case "EVFTSynchronization":
                     featureId = "E2E.EVFT.Synchronized";
                     break;
-                case nameof(E2EUI.EarToEarSyncFeature.FrontOrUltraFocusState):
-                case nameof(E2EUI.EarToEarSyncFeature.BinauralDirectionalityState):
-                case nameof(E2EUI.EarToEarSyncFeature.SpatialHearingLiteState):
-                case nameof(E2EUI.EarToEarSyncFeature.SoftSwitchingState):
-                    featureId = ComplexFeatureId.Directionality.ToString();
+                case EarToEarUIFeaturesNames.FrontOrUltraFocusState:
+                case EarToEarUIFeaturesNames.BinauralDirectionalityState:
+                case EarToEarUIFeaturesNames.SpatialHearingLiteState:
+                case EarToEarUIFeaturesNames.SoftSwitchingState:
+                    featureId = FeatureIDs.Directionality;
                     break;
-                case nameof(E2EUI.EarToEarSyncFeature.VolumeState):
+                case EarToEarUIFeaturesNames.VolumeState:
                     featureId = "E2E.IsMSVCEnabled";
                     break;
-                case nameof(E2EUI.EarToEarSyncFeature.TSGState):
+                case EarToEarUIFeaturesNames.TSGState:
                     featureId = "E2E.TSG.EnvironmentalSynchronized";
                     break;
-                case nameof(E2EUI.EarToEarSyncFeature.AcousticPhoneState):
+                case EarToEarUIFeaturesNames.AcousticPhoneState:
                     featureId = "AutoPhoneLevel";
                     break;
-                case nameof(E2EUI.EarToEarSyncFeature.AcceptanceManagerState):
+                case EarToEarUIFeaturesNames.AcceptanceManagerState:
                     featureId = "Satisfy.SyncEnabled";
                     break;
             }
@@ -223,8 +223,8 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
                     Program oppositeProgram = GetRegularOrAutoPhoneProgram(leftActiveProduct, program.ProgramIndex);
                     if (oppositeProgram != null && oppositeProgram.EnvironmentId != 15)
                     {
-                        Feature rightFeature = program.Features.FirstOrDefault(f => f.FeatureID == ComplexFeatureId.Directionality.ToString());
-                        Feature leftFeature = oppositeProgram.Features.FirstOrDefault(f => f.FeatureID == ComplexFeatureId.Directionality.ToString());
+                        Feature rightFeature = program.Features.FirstOrDefault(f => f.FeatureID == FeatureIDs.Directionality);
+                        Feature leftFeature = oppositeProgram.Features.FirstOrDefault(f => f.FeatureID == FeatureIDs.Directionality);
 
                         if (rightFeature != null && leftFeature != null)
                         {
@@ -435,7 +435,7 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
             {
                 return;
             }
-            if (rightProgram.HasFeature(ComplexFeatureId.Directionality.ToString()) && leftProgram.HasFeature(ComplexFeatureId.Directionality.ToString()))
+            if (rightProgram.HasFeature(FeatureIDs.Directionality) && leftProgram.HasFeature(FeatureIDs.Directionality))
             {
                 Feature leftFeature = GetDirectionalityFeature(leftProgram);
                 Feature rightFeature = GetDirectionalityFeature(rightProgram);
@@ -449,7 +449,7 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
         }
         private Feature GetDirectionalityFeature(Program program)
         {
-            return program?.Features?.FirstOrDefault(f => f.FeatureID == ComplexFeatureId.Directionality.ToString());
+            return program?.Features?.FirstOrDefault(f => f.FeatureID == FeatureIDs.Directionality);
         }
         /// <summary>
         /// Returns null for None and Binaural, because only a single side selects an active

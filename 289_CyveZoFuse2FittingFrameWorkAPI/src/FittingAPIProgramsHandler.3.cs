@@ -179,7 +179,7 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
 
 					        // The occlusion-technique feature only has its visibility set. Its
 					        // value is not written from this branch.
-					        if (feature.FeatureRestriction == FeatureRestriction.TenchniquesToRemoveOcclusion)
+					        if (feature.FeatureRestriction == FeatureRestrictionType.TenchniquesToRemoveOcclusion)
 					        {
 					            feature.IsVisible = ap != null && ap.SupportsMultipleCompressionModesInCurrentConfiguration;
 					        }

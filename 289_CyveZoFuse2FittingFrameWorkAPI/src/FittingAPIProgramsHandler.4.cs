@@ -263,7 +263,7 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
 
                         // Radio-restricted features are hidden when up-receiver support is
                         // missing.
-                        if (!upReceiverSupport && feature4Prog.FeatureRestriction == FeatureRestricion.Radio && feature4Prog.IsVisible)
+                        if (!upReceiverSupport && feature4Prog.FeatureRestriction == FeatureRestrictionType.UPReceiver && feature4Prog.IsVisible)
                         {
                             feature4Prog.IsVisible = false;
                         }

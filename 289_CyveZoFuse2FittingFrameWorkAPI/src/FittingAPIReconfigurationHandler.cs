@@ -760,7 +760,7 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
             var _previousConfigSupportsCompression = ap.SupportsMultipleCompressionModesInGivenConfiguration(previousConfig);
             bool _bothConfigurationSupportMultipleCompressionMode = ap.SupportsMultipleCompressionModesInCurrentConfiguration;
 
-            List<Feature> filterCurveFeatures = program.Features.Where(f => f.FeatureRestriction == FeatureRestriction.CompressionModes).ToList();
+            List<Feature> filterCurveFeatures = program.Features.Where(f => f.FeatureRestriction == FeatureRestrictionType.CompressionModes).ToList();
 
             if (filterCurveFeatures != null)
             {

@@ -200,7 +200,7 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
                 // Entries start with IsConfigured false. Each CreateTestProgramAsync call for the
                 // same index and side adds a further entry, and GetTestProgram returns the first
                 // match.
-                var programModifier = new TestProgram() { ProgramIndex = programIndex, Side = side, DisplayName = programName, EnvironmentId = (short)FittingEnvironment.DooEverywhere, IsConfigured = false };
+                var programModifier = new TestProgram() { ProgramIndex = programIndex, Side = side, DisplayName = programName, EnvironmentId = (short)Environments.AllAround, IsConfigured = false };
                 _TestPrograms.Add(programModifier);
             }
 
@@ -978,7 +978,7 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
             }
 
             // Only the DooEverywhere environment is looked up for directional programs.
-            DomainEnvironment environment = activeProduct.SupportedEnvironments.FirstOrDefault(ev => ev.EnvironmentID == (short)FittingEnvironment.DooEverywhere);
+            DomainEnvironment environment = activeProduct.SupportedEnvironments.FirstOrDefault(ev => ev.EnvironmentID == (short)Environments.AllAround);
             TestProgramType programType = GetTestProgramType(programIndex);
             IProgramWrapper programWrapper = DevicePrograms.CreateTestProgram(side, programIndex, GetProgramTypeShortName(programType));
 
@@ -1014,7 +1014,7 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
 
             // Features are synchronised after all properties and gains are written. The wrapper is
             // then fetched again, and that instance is returned.
-            DevicePrograms.SyncronizeGNStandardFeatures(side, programIndex, (short)FittingEnvironment.DooEverywhere, false);
+            DevicePrograms.SyncronizeGNStandardFeatures(side, programIndex, (short)Environments.AllAround, false);
             programWrapper = DevicePrograms.GetProgram(side, programIndex);
             IsDeviceSetToFactoryMode = true;
             return programWrapper;

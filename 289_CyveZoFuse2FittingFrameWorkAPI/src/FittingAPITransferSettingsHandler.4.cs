@@ -347,16 +347,16 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
 
                     // A default-environment telecoil program is dropped from the destination when
                     // the source has no telecoil program at all.
-                    if (programsSrc.Find(p => p.ProgramIndex == (int)ProgramIndexTypes.Telecoil) == null
-                        && pDest.ProgramIndex == (int)ProgramIndexTypes.Telecoil
-                        && pDest.EnvironmentId == (int)ProgramIndexTypes.Default)
+                    if (programsSrc.Find(p => p.ProgramIndex == (int)ProgramIndex.Telecoil) == null
+                        && pDest.ProgramIndex == (int)ProgramIndex.Telecoil
+                        && pDest.EnvironmentId == (int)ProgramIndex.Default)
                         toRemove.Add(pDest);
                 }
                 else
                 {
                     // Destination programs beyond the source count are dropped, except
                     // bidirectional-communication and quick-adjust programs.
-                    if (pDest.ProgramIndex != (int)ProgramIndexTypes.BidirectionalComm && pDest.ProgramIndex != (int)ProgramIndexTypes.QuickAdjust)
+                    if (pDest.ProgramIndex != (int)ProgramIndex.BidirectionalComm && pDest.ProgramIndex != (int)ProgramIndex.QuickAdjust)
                         toRemove.Add(pDest);
                 }
             }

@@ -182,7 +182,7 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
                 IProgram programSrc = programsSrc?.FirstOrDefault(p => p.ProgramIndex == programDest.ProgramIndex);
                 if (programSrc == null)
                 {
-                    var listfeatureDest = programDest.Features.Where(ftr => ftr.FeatureRestriction == FeatureRestrictions.UpReceiver);
+                    var listfeatureDest = programDest.Features.Where(ftr => ftr.FeatureRestriction == FeatureRestrictionType.UPReceiver);
                     if (listfeatureDest == null)
                     {
                         continue;   

@@ -111,12 +111,12 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
         /// </summary>
         private bool DestAllAroundSupportsWNR(IActiveProduct apDest, IProgram programDest)
         {
-            if (apDest?.SupportedEnvironments == null || programDest?.EnvironmentId != (int)EnvironmentID.AllAround)
+            if (apDest?.SupportedEnvironments == null || programDest?.EnvironmentId != (int)Environments.AllAround)
             {
                 return false;
             }
 
-            var allAroundEnv = apDest.SupportedEnvironments.FirstOrDefault(ev => ev.EnvironmentID == (int)EnvironmentID.AllAround);
+            var allAroundEnv = apDest.SupportedEnvironments.FirstOrDefault(ev => ev.EnvironmentID == (int)Environments.AllAround);
             return allAroundEnv?.Features?.FirstOrDefault(f => f.FeatureID == "WindNoiseReduction.Mode")?.IsVisible ?? false;
         }
 
@@ -432,8 +432,8 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
             if (availableTempEnvironment == null || !IsAutoPhoneWithAvailableEnvironment(programDest, availableTempEnvironment))
             {
                 //handle speech in noise
-                if (programSrc.EnvironmentId == (int)EnvironmentID.SpeechInNoise
-                    || programSrc.EnvironmentId == (int)EnvironmentID.AutoPhone)
+                if (programSrc.EnvironmentId == (int)Environments.SpeechInNoise
+                    || programSrc.EnvironmentId == (int)Environments.AutoPhone)
                 {
                     availableTempEnvironment = GetSpeechInNoiseEnvironment(programSrc, programDest);
                 }
@@ -453,13 +453,13 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
         /// </summary>
         private DomainEnvironment GetSpeechInNoiseEnvironment(IProgram programSrc, IProgram programDest)
         {
-            if (programSrc.EnvironmentId == (int)EnvironmentID.SpeechInNoise)
+            if (programSrc.EnvironmentId == (int)Environments.SpeechInNoise)
             {
-                return GetEnvironment(programDest.Side, (int)EnvironmentID.AutoPhone, true);
+                return GetEnvironment(programDest.Side, (int)Environments.AutoPhone, true);
             }
-            else if (programSrc.EnvironmentId == (int)EnvironmentID.AutoPhone)
+            else if (programSrc.EnvironmentId == (int)Environments.AutoPhone)
             {
-                return GetEnvironment(programDest.Side, (int)EnvironmentID.SpeechInNoise, true);
+                return GetEnvironment(programDest.Side, (int)Environments.SpeechInNoise, true);
             }
 
             return null;

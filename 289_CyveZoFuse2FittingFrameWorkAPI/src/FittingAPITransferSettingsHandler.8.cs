@@ -131,7 +131,7 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
                                 }
                                 else if ((feature.FeatureID == "AfxdfsInitFree" && SkipInitFreeTransfer()) ||
                                          ((feature.FeatureID == "NoiseTracker" || feature.FeatureID == "ImpulseNoiseReduction" )
-                                          && (programSrc.EnvironmentId == (int) SoundSceneProgram.Transparency && SkipOnDNRMismatch(apSrc, apDest))))
+                                          && (programSrc.EnvironmentId == (int)Environments.Transparency && SkipOnDNRMismatch(apSrc, apDest))))
                                 {
                                     continue;
                                 }

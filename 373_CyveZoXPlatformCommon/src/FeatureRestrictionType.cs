@@ -108,6 +108,9 @@ namespace CyveZo.XPlatform.Common
 		UPReceiverMini = 0x10000039,
 		Wireless = 0x1000003A,
 		WirelessWithoutRemote = 0x1000003B,
-		WirelessWithoutRemoteAndRechargableAndAutoPhone = 0x1000003C
+		WirelessWithoutRemoteAndRechargableAndAutoPhone = 0x1000003C,
+		TenchniquesToRemoveOcclusion = 0x1000003D,
+		CompressionModes = 0x1000003E,
+		DevConfigInstantFitting = 0x1000003F
 	}
 }

@@ -1,0 +1,22 @@
+namespace CyveZo.Fuse2.FittingFrameWorkAPI
+{
+    /// <summary>
+    /// Environment ids of the programs (DomainEnvironment.EnvironmentID, Program.EnvironmentId).
+    /// </summary>
+    internal enum Environments : short
+    {
+        AllAround = 1,
+        Restaurant = 2,
+        AutoPhone = 5,
+        Phone = AutoPhone,
+        REMTest = 8,
+        SpeechInNoise = 15,
+        BabblyNoise = SpeechInNoise,
+        Miscellaneous = 16,
+        Chat = 17,
+        Phone_client_side = 18,
+        Music = 19,
+        PartyMusic = 20,
+        Transparency = 21
+    }
+}
