@@ -77,6 +77,19 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
             _TsgEnabledStatus.Clear();
         }
 
+        private async void OnTsgOnHiMicOffEvent(object sender, Fuse3.Shared.Common.EventArgs<EarSide> e)
+        { await OnTsgOnHiMicOffEventAsync(sender, e); }
+
+        /// <summary>
+        /// An initial fit starts with the generator off on the fitted side.
+        /// </summary>
+        private async void OnInitialFitCompleted(object sender, Fuse3.Shared.Common.EventArgs<EarSide> e)
+        {
+            var side = e.Value;
+            await ForceSideOff(side);
+            ReSetStatus(side);
+        }
+
         /// <summary>
         /// Reacts only when the generator has just become enabled or its mic-off state has flipped.
         /// Mic-off zeroes the volume gains and turns the volume feature off; mic-on restores

@@ -178,7 +178,7 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
             // Accessories are re-read from the devices first only when fitting data exists, the
             // device is not a new one on the same side, and the session serial matches the saved
             // one for the connected side.
-            bool refreshAccesories = await HostHandler.HasFittingData && ConnectionValidation.SerialNumberExistsAndSameSide() != WithSerialNumberState.FittingWithNewDoverDevice
+            bool refreshAccesories = await HostHandler.HasFittingData && ConnectionValidation.SerialNumberExistsAndSameSide() != EarSide.None
                && ConnectionValidation.SessionSerialSameAsSaved(SessionsHandler.GetConnectedSide());
 
             if (refreshAccesories)

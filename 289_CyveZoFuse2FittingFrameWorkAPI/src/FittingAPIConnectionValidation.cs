@@ -2110,7 +2110,7 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
             var activeProduct = Session.GetActiveProduct(side);
             if (activeProduct != null)
             {
-                calibrationDataExists = activeProduct.SourceDFS != CalibrationSource.Default;
+                calibrationDataExists = activeProduct.SourceDFS != DFSSource.None;
             }
 
             return calibrationDataExists;

@@ -149,12 +149,12 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
                     if (origProduct != null)
                     {
                         // A product that originally lacked E2E gets E2E turned off and its
-                        // UsOnly-restricted features removed. Otherwise the E2E features are
+                        // E2E-restricted features removed. Otherwise the E2E features are
                         // restored from the original.
                         if (!origProduct.IsE2ESupported)
                         {
                             txAP.ProductStore.IsE2ESupported = false;
-                            txAP.Features.RemoveAll(f => f.FeatureRestriction == GainRestriction.UsOnly);
+                            txAP.Features.RemoveAll(f => f.FeatureRestriction == FeatureRestrictionType.IsE2E);
                         }
                         else
                         {
@@ -278,6 +278,62 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
         {
             return value?.FeatureValueId == WellknownFeatureValueIdStrings.BandsplitLevelOff || value?.FeatureValueId == WellknownFeatureValueIdStrings.BandsplitBassLevelOff
                 || value?.FeatureValueId == WellknownFeatureValueIdStrings.BeamWidthLevelOff;
+        }
+
+        /// <summary>
+        /// A CROS feature holding a value it does not offer takes its default.
+        /// </summary>
+        private Task ResetCrosValuesForNonSupportedFeatures(CyveZo.Fuse3.DomainSupport.Feature feature)
+        {
+            if (feature?.FeatureValue is CyveZo.Fuse3.DomainSupport.FeatureValue value && !feature.HasAvailableFeatureValueId(value.FeatureValueId))
+            {
+                feature.FeatureValue = feature.DefaultFeatureValue;
+            }
+            return Task.CompletedTask;
+        }
+
+        /// <summary>
+        /// Leaving CROS, the directional features of both programs go back to their defaults.
+        /// </summary>
+        private async Task ResetDirectionalFeaturesAndValuesForCros(Domain.Program txProgram, Domain.Program rxProgram)
+        {
+            foreach (var program in new[] { txProgram, rxProgram })
+            {
+                foreach (var feature in program.Features.Where(f => _DirectionalFeatures.Contains(f.FeatureID)).ToList())
+                {
+                    await FeaturesHandler.SetFeatureOnProgram(program.Side, program.ProgramIndex, feature.FeatureID, feature.DefaultFeatureValue);
+                }
+            }
+        }
+
+        /// <summary>
+        /// The transmitter is not fitted binaurally: features that need a binaural fitting are
+        /// hidden on its program.
+        /// </summary>
+        private Task ProcessProgramBinauralFeaturesForCros(Domain.Program txProgram)
+        {
+            if (txProgram?.Features != null)
+            {
+                foreach (var feature in txProgram.Features.Where(f => f.NeedsBinaural))
+                {
+                    feature.IsVisible = false;
+                }
+            }
+            return Task.CompletedTask;
+        }
+
+        /// <summary>
+        /// Volume-control sync between the ears is turned off on each product that has it.
+        /// </summary>
+        private void SetVCSyncOffOnCros()
+        {
+            foreach (var activeProduct in new[] { SessionProperties.RightActiveProduct, SessionProperties.LeftActiveProduct })
+            {
+                if (activeProduct?.HasFeature("E2E.IsMSVCEnabled") == true)
+                {
+                    FeaturesHandler.SetInstrumentFeature(activeProduct.EarSide, "E2E.IsMSVCEnabled", false);
+                }
+            }
         }
     }
 }

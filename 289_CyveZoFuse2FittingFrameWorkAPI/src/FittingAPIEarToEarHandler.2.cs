@@ -326,7 +326,7 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
 
                 // Default first, then the side-dependent adjustment. The second call relies on the
                 // defaults the first one wrote.
-                await SetDirectionalityToDefault(program);
+                await SetDirectionalityDefault(program);
                 await SetDirectionalityDependedOnSide(program);
             }
         }

@@ -719,10 +719,10 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
                 else
                 {
                     // set default bass values when restricting
-                    await SetDirectionalityToDefault(program);
+                    await SetDirectionalityDefault(program);
                     // When values match or the mapped one is missing, both sides go to their
                     // defaults.
-                    await SetDirectionalityToDefault(passiveProgram);
+                    await SetDirectionalityDefault(passiveProgram);
                 }
             }
             else if (!isMonauralToBinauralFittedSideRead)

@@ -430,7 +430,7 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
             ActiveProduct ap = Session.GetActiveProduct(side) as ActiveProduct;
             // Support is read only from the Restaurant environment's Directionality values, so a
             // value offered only in other environments does not count.
-            DomainEnvironment ev = ap?.SupportedEnvironments?.FirstOrDefault(ev => ev.EnvironmentID == CyveZoData.Environments.Restaurant);
+            DomainEnvironment ev = ap?.SupportedEnvironments?.FirstOrDefault(ev => ev.EnvironmentID == (short)Environments.Restaurant);
             Feature directionalityFeature = ev?.Features?.FirstOrDefault(f => f.FeatureID == "Directionality");
             var fv = directionalityFeature?.FeatureValues?.FirstOrDefault(fv => fv != null && fv.FeatureValueId == featureValueId);
             return fv != null;

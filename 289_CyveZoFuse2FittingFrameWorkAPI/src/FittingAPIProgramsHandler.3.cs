@@ -383,7 +383,7 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
 				// and only from algo package 2 upward.
 				if (program.EnvironmentId == (byte) DomainEnvironment.PredefinedEnvironment.ListenAid || program.EnvironmentId == (byte)DomainEnvironment.PredefinedEnvironment.MultipleSpeakers)
 				{
-					return program.GetActiveProduct().ProductStore.AlgoPackage >= AlgoPackage.ALGO_PACKAGE_2;
+					return program.GetActiveProduct().ProductStore.AlgoPackage >= CyveZo.XPlatform.BleIdentifier.AlgoPackage.Dooku2;
 				}
 			}
 			return false;

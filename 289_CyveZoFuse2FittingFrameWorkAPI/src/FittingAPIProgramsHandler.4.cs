@@ -222,11 +222,11 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
         {
             if (envId == 2)
             {
-                return ap.ProductStore.AlgoPackage >= AlgoPackage.Beast;
+                return ap.ProductStore.AlgoPackage >= CyveZo.XPlatform.BleIdentifier.AlgoPackage.M;
             }
             else if (envId == 15)
             {
-                return ap.ProductStore.AlgoPackage < AlgoPackage.Beast;
+                return ap.ProductStore.AlgoPackage < CyveZo.XPlatform.BleIdentifier.AlgoPackage.M;
             }
             return false;
         }

@@ -243,7 +243,7 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
 
                 // Wireless products above the Standard algorithm package get one accessory program
                 // fewer.
-                if (product.AlgoPackage > AlgorithmPackageType.Standard)
+                if (product.AlgoPackage > CyveZo.XPlatform.BleIdentifier.AlgoPackage.Palpatine6)
                 {
                     programCount = 2;
                 }

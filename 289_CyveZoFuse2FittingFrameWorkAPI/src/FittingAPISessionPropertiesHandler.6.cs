@@ -310,8 +310,8 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
             if (_PrevLevel == null || _CurrentLevel == null || (_PrevLevel != prevLevel && _CurrentLevel != currentLevel))
             {
                 //NR V2
-                await ReduceNoiseTrackerLevel(EarSide.Right);
-                await ReduceNoiseTrackerLevel(EarSide.Left);
+                await ApplyNoiseTrackerPerEnvAsync(EarSide.Right);
+                await ApplyNoiseTrackerPerEnvAsync(EarSide.Left);
                 EventHandler.RaiseCurrentProgramFeatureChanged(this,
                     new Fuse3.Shared.Common.EventArgs<EarSide, string>(EarSide.Both, "NoiseTracker"));
                 // The pair is remembered only after both sides are reduced and the event is

@@ -347,7 +347,7 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
                 if (notSupportedSide != EarSide.None)
                 {
                     supportsCloudMajorFW =
-                        IsOneSideConnectedOneSideSimulated() ? !ReturnOppositeSide(GetConnectedSide()).ContainsSide(notSupportedSide) :
+                        IsOneSideConnectedOneSideSimulated() ? !GetConnectedSide().ReturnOppositeSide().ContainsSide(notSupportedSide) :
                             (Mode == FittingMode.Counseling && notSupportedSide == EarSide.None);
                 }
             }

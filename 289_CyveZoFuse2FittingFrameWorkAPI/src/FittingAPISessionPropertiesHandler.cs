@@ -475,7 +475,7 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
             // The right product is preferred, and the left one is used only when the right is
             // missing. With no products the comparison is null, so the result is false.
             var product = Session.RightActiveProduct?.ProductStore ?? Session.LeftActiveProduct?.ProductStore;
-            return product?.AlgoPackage > AlgorithPackageVersion.Dooku_0;
+            return product?.AlgoPackage > CyveZo.XPlatform.BleIdentifier.AlgoPackage.Palpatine6;
         }
         #endregion Platform
 

@@ -1984,7 +1984,7 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
         /// </summary>
         public string GetBandSplitLevelDefault(EarSide side)
         {
-            string result = BandSplitLevel.Low.ToString();
+            string result = FeatureValueIDs.BandsplitLevelLow;
 
             if (_BassCalculator != null)
             {

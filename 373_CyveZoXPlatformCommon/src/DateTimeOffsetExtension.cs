@@ -24,5 +24,14 @@ namespace CyveZo.XPlatform.Common
         {
             return DateTimeOffset.FromUnixTimeSeconds(seconds);
         }
+
+        /// <summary>
+        /// The timestamp that marks an instrument sold: the first stored second after 0 (no
+        /// timestamp), so every real trial date lies after it.
+        /// </summary>
+        public static DateTimeOffset SoldDate()
+        {
+            return 1u.ToDateTimeOffset();
+        }
     }
 }
