@@ -222,11 +222,11 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
         {
             if (envId == 2)
             {
-                return ap.ProductStore.AlgoPackage >= AlgoPackage.Beast;
+                return ap.ProductStore.AlgoPackage >= CyveZo.XPlatform.BleIdentifier.AlgoPackage.M;
             }
             else if (envId == 15)
             {
-                return ap.ProductStore.AlgoPackage < AlgoPackage.Beast;
+                return ap.ProductStore.AlgoPackage < CyveZo.XPlatform.BleIdentifier.AlgoPackage.M;
             }
             return false;
         }
@@ -263,7 +263,7 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
 
                         // Radio-restricted features are hidden when up-receiver support is
                         // missing.
-                        if (!upReceiverSupport && feature4Prog.FeatureRestriction == FeatureRestricion.Radio && feature4Prog.IsVisible)
+                        if (!upReceiverSupport && feature4Prog.FeatureRestriction == FeatureRestrictionType.UPReceiver && feature4Prog.IsVisible)
                         {
                             feature4Prog.IsVisible = false;
                         }
