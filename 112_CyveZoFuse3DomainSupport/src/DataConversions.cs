@@ -15,7 +15,7 @@ namespace CyveZo.Fuse3.DomainSupport
         /// <param name="data">Double precision two dimensional array of valor values</param>
         /// <returns>A List of CalibrationData whith each value set to the string representation 
         /// of a given line from the original two dimensional array</returns>
-        public static List<CalibrationData> ConvertData(double[,] data)
+        public static List<CalibrationData> ConvertData(this double[,] data)
         {
             // Null input yields an empty list, not null.
             List<CalibrationData> calibrationDatas = new List<CalibrationData>();
@@ -54,7 +54,7 @@ namespace CyveZo.Fuse3.DomainSupport
         /// </summary>
         /// <param name="datas">List of CalibrationData with each value storing the data for a row in the two dimensional array</param>
         /// <returns>A double precision two dimensional array of values from the CalibrationData passed in.</returns>
-        public static double[,] ConvertData(List<CalibrationData> datas)
+        public static double[,] ConvertData(this List<CalibrationData> datas)
         {
             if ((datas == null) || (datas.Count == 0))
             {

@@ -25,6 +25,19 @@ public class FrequencyLoweringLevelRecommender
     readonly AudiogramSlopeCalculator _AudiogramSlopeCalculator;
     readonly IAudiogramCurve _AudiogramCurve;
 
+    /// <summary>
+    /// The slope calculator is made only for a curve with enough measurements; Recommend gives
+    /// "LevelOff" for any other.
+    /// </summary>
+    public FrequencyLoweringLevelRecommender(IAudiogramCurve audiogramCurve)
+    {
+        _AudiogramCurve = audiogramCurve;
+        if ((audiogramCurve?.AssignedFrequencies.Count ?? 0) >= MIN_MEASUR_COUNT)
+        {
+            _AudiogramSlopeCalculator = new AudiogramSlopeCalculator(audiogramCurve, true);
+        }
+    }
+
     public string Recommend()
     {
         var frequencyLoweringLevel = "LevelOff"; //Default level

@@ -14,9 +14,22 @@ public class FuseAccessory
         Type = type;
     }
 
-    public FuseAccessoryType Type { get; private set; }
+    public FuseAccessory(FuseAccessoryType type, string bleDeviceName, Int64 bleAddress, byte[] bleInfo) : this(type)
+    {
+        BleDeviceName = bleDeviceName;
+        BleAddress = bleAddress;
+        BleInfo = bleInfo;
+    }
 
-    public Int32 SerialNumber { get; set; }
+    public FuseAccessory(FuseAccessoryType type, string bleDeviceName, byte[] bleByteAddress) : this(type)
+    {
+        BleDeviceName = bleDeviceName;
+        BleByteAddress = bleByteAddress;
+    }
+
+    public FuseAccessoryType Type { get; set; }
+
+    public Int64 SerialNumber { get; set; }
 
     public string BleDeviceName { get; set; }
 
@@ -45,7 +58,7 @@ public class FuseAccessory
     /// </summary>
     public bool IsPaired => Type == FuseAccessoryType.BLE ? BleAddress != 0 : SerialNumber != 0 && SerialNumber != -1;
 
-    public void Pair(Int32 serialNumber)
+    public void Pair(Int64 serialNumber)
     {
         SerialNumber = serialNumber;
     }

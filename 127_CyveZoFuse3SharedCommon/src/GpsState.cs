@@ -1,11 +1,13 @@
 namespace CyveZo.Fuse3.Shared.Common
 {
     /// <summary>
-    /// Two states of a guided or manual flow; Guided is the default value.
+    /// The states of a guided or manual flow, and the states before it is known; Guided is the default value.
     /// </summary>
     public enum GpsState
     {
         Guided,
-        Manual
+        Manual,
+        NotChecked,
+        NotDetermined
     }
 }

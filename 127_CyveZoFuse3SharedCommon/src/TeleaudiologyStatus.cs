@@ -19,5 +19,14 @@ namespace CyveZo.Fuse3.Shared.Common
     InvalidLicensePLink,
     UnknownState,
     NotInSetting,
+    Default,
+    SiteKeyInvalid,
+    SiteKeyNotAssociated,
+    InvalidHI,
+    SiteActiveAndAssistSelected,
+    ConnectedNoTlg,
+    NA = NotAvailable,
+    NotEnabled = Disabled,
+    Unknown = UnknownState,
   }
 }

@@ -47,22 +47,28 @@ namespace CyveZo.Fuse2.Domain
             AllPrograms = new List<IProgram>();
             AvailablePrograms = new List<Program>();
             AccessoryPrograms = new List<Program>();
-            Accessories = new List<FuseAccessory>();
+            Accessories = new FuseAccessoriesCollection();
             State = ActiveProductState.None;
         }
 
         public ActiveProduct(ISession session, IProduct product, EarSide side) : this()
         {
+            EarSide = side;
+            InitializeMembers(session, product, (product as Product)?.SupportedEnvironments);
+        }
+
+        /// <summary>
+        /// Joins the product to its session and catalog product; the supported environments are
+        /// replaced only when given.
+        /// </summary>
+        public void InitializeMembers(ISession session, IProduct product, IEnumerable<DomainEnvironment> environments)
+        {
             _Session = session;
             ProductStore = product;
-            EarSide = side;
-            if (product != null)
+            _CurrentConfig = product?.CurrentDeviceConfig ?? _CurrentConfig;
+            if (environments != null)
             {
-                _CurrentConfig = product.CurrentDeviceConfig;
-                if (product is Product catalogProduct && catalogProduct.SupportedEnvironments != null)
-                {
-                    SupportedEnvironments = catalogProduct.SupportedEnvironments.ToList();
-                }
+                SupportedEnvironments = environments.ToList();
             }
         }
 
@@ -135,6 +141,15 @@ namespace CyveZo.Fuse2.Domain
             _CurrentConfig = currentConfig;
         }
 
+        public DeviceOptions DeviceOptions => (DeviceOptions)Options;
+
+        public List<CalibrationData> UICalibrationData { get; set; }
+
+        public bool HasConfigurableButtonEvents()
+        {
+            return HasDeviceOption(DeviceOptions.PushButton) || ProductStore?.IsMultiButtonDevice == true;
+        }
+
         public bool HasDeviceOption(DeviceOptions deviceOption)
         {
             return deviceOption != DeviceOptions.None && ((DeviceOptions)Options & deviceOption) == deviceOption;
@@ -172,13 +187,27 @@ namespace CyveZo.Fuse2.Domain
         public List<Program> AccessoryPrograms { get; set; }
 
         [XmlIgnore()]
-        public List<FuseAccessory> Accessories { get; set; }
+        public FuseAccessoriesCollection Accessories { get; set; }
 
         public int MaximumPrograms { get; set; }
 
         public bool VCEnabled { get; set; }
 
         public bool PBEnabled { get; set; }
+
+        public List<LedFeature> LedFeatures { get; set; }
+
+        public bool IsFeatureAvailableAndOn(string featureId)
+        {
+            return Features?.FirstOrDefault(f => f.FeatureID == featureId && f.FeatureValue is bool isOn && isOn) != null;
+        }
+
+        public void RemoveInstrumentFeature(string featureId)
+        {
+            Features?.RemoveAll(f => f.FeatureID == featureId);
+        }
+
+        IEnumerable<IProgram> IActiveProduct.AvailablePrograms => AvailablePrograms;
 
         public bool HasFeature(string featureId)
         {
@@ -230,7 +259,18 @@ namespace CyveZo.Fuse2.Domain
 
         public bool IsSatisfyAvailable => HasFeature(SatisfyEnabledFeatureId);
 
-        public bool IsSatisfyEnabled => Features?.FirstOrDefault(f => f.FeatureID == SatisfyEnabledFeatureId)?.FeatureValue is bool isEnabled && isEnabled;
+        public bool IsSatisfyEnabled
+        {
+            get => Features?.FirstOrDefault(f => f.FeatureID == SatisfyEnabledFeatureId)?.FeatureValue is bool isEnabled && isEnabled;
+            set
+            {
+                var feature = Features?.FirstOrDefault(f => f.FeatureID == SatisfyEnabledFeatureId);
+                if (feature != null)
+                {
+                    feature.FeatureValue = value;
+                }
+            }
+        }
 
         public short SatisfyPerDay { get; set; }
 
@@ -238,7 +278,9 @@ namespace CyveZo.Fuse2.Domain
 
         public short SatisfyGainPercentage { get; set; }
 
-        public ObjectName SatisfyDurationPeriodText => new ObjectName(0, SatisfyPerDay.ToString());
+        public short SatisfyDurationPeriod { get; set; }
+
+        public ObjectName SatisfyDurationPeriodText => new ObjectName(0, SatisfyDurationPeriod.ToString());
 
         #endregion
 
@@ -447,6 +489,18 @@ namespace CyveZo.Fuse2.Domain
         public bool BleAudioEnabled { get; set; }
 
         public bool IsFlexDevice { get; set; }
+
+        public string[] StreamerNames { get; set; }
+
+        public string[] GetStreamersNames()
+        {
+            return StreamerNames;
+        }
+
+        public void SetStreamersNameArray(string[] streamerNames)
+        {
+            StreamerNames = streamerNames;
+        }
 
         public CallanoTypes CallanoType { get; set; }
 

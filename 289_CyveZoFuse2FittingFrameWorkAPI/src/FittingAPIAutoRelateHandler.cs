@@ -66,7 +66,7 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
                     Program referenceProgram = ap.AllPrograms?.FirstOrDefault(p => p.ProgramIndex == programIndex) as Program;
                     // The value is cloned so the destinations do not share the source's value
                     // object. If the source lacks the feature, null is passed to each destination.
-                    object featureValue = referenceProgram?.Features?.Find(f => f.FeatureID == featureId) != null ? referenceProgram?.Features?.Find(f => f.FeatureID == featureId).FeatureValue.Clone() : null;
+                    object featureValue = referenceProgram?.Features?.Find(f => f.FeatureID == featureId) != null ? Utils.Clone(referenceProgram?.Features?.Find(f => f.FeatureID == featureId).FeatureValue) : null;
 
                     foreach (var destinationIndex in destinationPrograms)
                     {

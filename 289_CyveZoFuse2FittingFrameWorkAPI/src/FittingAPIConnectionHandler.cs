@@ -761,7 +761,7 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
                     NetworkAddress = activeProduct.NetworkAddress,
                     OtherNetworkAddress = activeProduct.OtherNetworkAddress,
                     ConnectedSide = activeProduct.EarSide,
-                    OptionsForDevice = activeProduct.ProductStore?.AvailableOptions ?? (long)0,
+                    OptionsForDevice = (int)(activeProduct.ProductStore?.AvailableOptions ?? 0),
                     PrivateLabel = activeProduct.PrivateLabel,
                     CurrentConfiguration = activeProduct.CurrentConfig,
                     NetworkPairedState = pairedState,
@@ -1033,7 +1033,7 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
                     EarSide monauralSideToSyncPrograms = initialFitSide.IsMonaural() ? initialFitSide : side.IsMonaural() ? side : EarSide.None;
                     if (monauralSideToSyncPrograms.IsMonaural())
                     {
-                        await ProgramsHandler.SynchronizeBinauralSessionPrograms(monauralSideToSyncPrograms).ConfigureAwait(false);
+                        await ProgramsHandler.SynchronizeBinauralSessionPrograms(monauralSideToSyncPrograms, ProgramMismatchStates.Connect).ConfigureAwait(false);
                     }
 
                     // Ear-to-ear settings apply only when both products are wireless and loaded.
@@ -1388,7 +1388,7 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
             return activeProduct?.ProductStore != null
                    && !activeProduct.ProductStore.IsAutoPhoneSupported
                    && activeProduct.ProductStore.IsWireless
-                   && activeProduct.ProductStore.AlgoPackage >= 2;
+                   && activeProduct.ProductStore.AlgoPackage >= AlgoPackage.Dooku2;
         }
 
         private void SetActiveProductTubeFeature(EarSide side)
@@ -2696,7 +2696,7 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
             // Only custom devices from algo package 2 up switch files. Allison-option devices take
             // a power-level calibration, and others look it up in the configuration map, which
             // throws on an unknown configuration.
-            if(product?.ProductStore?.IsCustomDevice() != true || product.ProductStore.AlgoPackage < 2)
+            if(product?.ProductStore?.IsCustomDevice() != true || product.ProductStore.AlgoPackage < AlgoPackage.Dooku2)
             {
                 return;
             }

@@ -371,7 +371,7 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
             {
                 // Cros mode information might get corrupted somehow,
                 // if that happens, the mode of the devices won't change, so we should ensure these values are correct in this case
-                await SetTxSide(targetTxSide, isForce: true);
+                await SetTxSide(targetTxSide, alwaysPublish: true);
             }
         }
 
@@ -442,8 +442,8 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
 
         private bool IsCrosRestrictedValue(string featureValueId)
         {
-            return (this.EarToEarHandler.IsAdvancedBassValue(featureValueId: featureValueId))
-                    && (!this.EarToEarHandler.IsSpatialHearingLiteMieValue(featureValueId: featureValueId));
+            return (this.EarToEarHandler.IsAdvancedBassValue(featureValueID: featureValueId))
+                    && (!this.EarToEarHandler.IsSpatialHearingLiteMieValue(featureValueID: featureValueId));
         }
 
         /// <summary>

@@ -30,9 +30,9 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
                 if (rxAP?.AvailablePrograms is not null && (Session as Session).IsBinaural)
                 {
                     var txAP = TxSide == EarSide.Right ? SessionProperties.RightActiveProduct as Domain.ActiveProduct : SessionProperties.LeftActiveProduct as Domain.ActiveProduct;
-                    // The Rx program is matched to the Tx program by Name only. If several Rx
+                    // The Rx program is matched to the Tx program by DisplayName only. If several Rx
                     // programs share that name, the first one is used.
-                    var rxProgram = rxAP.AllPrograms.FirstOrDefault(p => p.Name == txProgram.Name) as Domain.Program;
+                    var rxProgram = rxAP.AllPrograms.FirstOrDefault(p => p.DisplayName == txProgram.DisplayName) as Domain.Program;
                     if (rxProgram is not null && txProgram.HasFeature("Directionality") && rxProgram.HasFeature("Directionality"))
                     {
                         //FUSE-34926 SetAvailableCrosInputModesOnProgram must be called twice for disabling/enabling Mic Steering of the two programs
@@ -222,12 +222,11 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
                     ValueToIgnore = WellknownFeatureValueIdStrings.BandsplitBassLevelOff;
                 }
 
-                // On a monaural transmitter, an "Off" description on the Tx value is swapped for
-                // the feature's default. Here Off is matched by Description, while IsValueOFF
-                // matches by FeatureValueId.
+                // On a monaural transmitter, an "Off" value on the Tx side is swapped for the
+                // feature's default.
                 if (featureTx?.FeatureValue is CyveZo.Fuse3.DomainSupport.FeatureValue txVal)
                 {
-                    if (txVal.Description == ValueToIgnore)
+                    if (txVal.FeatureValueId == ValueToIgnore)
                         featureTx.FeatureValue = featureTx.DefaultFeatureValue;
                 }
 

@@ -21,8 +21,8 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
         /// </summary>
         private async Task SyncFeatureFromRxToTx(string featureId, CyveZo.Fuse2.Domain.Program rxProgram, CyveZo.Fuse2.Domain.Program txProgram)
         {
-            var rxFeature = rxProgram?.Features?.FirstOrDefault(feature => feature.FeatureId == featureId);
-            var txFeature = txProgram?.Features?.FirstOrDefault(feature => feature.FeatureId == featureId);
+            var rxFeature = rxProgram?.Features?.FirstOrDefault(feature => feature.FeatureID == featureId);
+            var txFeature = txProgram?.Features?.FirstOrDefault(feature => feature.FeatureID == featureId);
 
             if (rxFeature != null && txFeature != null)
             {
@@ -140,7 +140,7 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
                     }
                     else if (matchingProgram == null)
                     {
-                        var environment = rxActiveProduct?.SupportedEnvironments?.FirstOrDefault(env => env.EnvironmentId == rxProgram.EnvironmentId);
+                        var environment = rxActiveProduct?.SupportedEnvironments?.FirstOrDefault(env => env.EnvironmentID == rxProgram.EnvironmentId);
                         // A missing Tx program is created at the Rx index, using the Rx
                         // environment when it can be found.
                         await ProgramsHandler.CreateAndSetUpProgram(txActiveProduct, rxProgram.ProgramIndex, environment as DomainEnvironment, false);

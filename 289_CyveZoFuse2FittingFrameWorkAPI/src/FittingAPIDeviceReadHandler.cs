@@ -1849,7 +1849,7 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
                         {
                             slot.CurrentCompressionMode = useCompMode;
 
-                            slot.SetupInitialGain(false, converterAdjustmentPath: true);
+                            slot.SetupInitialGain(false);
 
                             slot.InitializeDisplayTargets(true);
                         }

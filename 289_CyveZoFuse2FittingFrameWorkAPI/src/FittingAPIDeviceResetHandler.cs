@@ -34,10 +34,7 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
             SessionProperties.CacheRestoreToFactorySettingsValues();
             // The fitting is removed from the session but kept in the store, and wireless devices
             // stay active so the instruments can still be reached for the reset.
-            return SessionProperties.RemoveFittingForSideAsync(EarSide.Both,
-                                                               deleteFromStore: false,
-                                                               doNotDeactiveWirelessDevices: true,
-                                                               doNotWaitWhenDeactivating: true);
+            return SessionProperties.RemoveFittingForSideAsync(EarSide.Both);
         }
 
         public Task<CommunicationStatusMessage> ConnectInstrumentToReset(EarSide side, CommunicationDeviceTypes communicationDevice)

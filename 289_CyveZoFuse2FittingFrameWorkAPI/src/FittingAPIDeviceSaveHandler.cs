@@ -276,7 +276,7 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
                 // programming leaves the connection open.
                 if (exceptionThrown && DeviceConnection.IsConnected())
                 {
-                    await ConnectionHandler.DisconnectAsync(EarSide.Undefined, doPrepareForDisconnect: true, dfsCleanup: true, resetAdl: true);
+                    await ConnectionHandler.DisconnectAsync(EarSide.Undefined);
                 }
             }
             catch (Exception ex)
@@ -862,7 +862,7 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
             }
             // This runs after the saved progress is recorded so the session keeps the device value
             // from before the commit.
-            await SatisfyHandler.CommitProgressOnInstrumentAsync(ap.EarSide, commitSingleSideOnTwoStep:false, resetSatisfyProgressOnReset: true).ConfigureAwait(false);
+            await SatisfyHandler.CommitProgressOnInstrumentAsync(ap.EarSide, reloadDataLogging: false, commitDataLogging: true).ConfigureAwait(false);
 
             // QCODES-9086 - Need to commit after saving to infospace instead of before. This date is used for preferred contour - Satisfy tab. 
             SetInstrumentFeature(ap.EarSide, "DataLogging.PersistData", true);
@@ -879,7 +879,7 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
                 if (activeProduct.Mode == ADLMode.STANDART || activeProduct.Mode == ADLMode.ON || resetDevice == true)
                 {
                     activeProduct.ResetDate = DateTime.Now;
-                    await DeviceSession.ResetAdl(side).ConfigureAwait(false);
+                    await DeviceSession.ResetAdl(side, resetBassOnly: false).ConfigureAwait(false);
                     // if RESET_ADL, then reset state on _deviceBeingProcessed but only if device is in STANDARD or ON. 
                     // If device is in OFF do not change.
                     // if CLEANUP, do not change device state
@@ -893,7 +893,7 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
                     // In OFF mode the ADL is only cleared when the reset mode asks to clear state.
                     if (activeProduct.ResetMode == ADLResetMode.CLEARSTATE)
                     {
-                        await DeviceSession.ResetAdl(side, resetOverride: true).ConfigureAwait(false);
+                        await DeviceSession.ResetAdl(side, resetBassOnly: false).ConfigureAwait(false);
                     }
                 }
             }
@@ -1331,7 +1331,7 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
             // In most of the cases factory reset has no impact on the user experince as it also follows the same process as the other fitting
             // However the problem occurs when a factory reset is invoked just after the final programming of pairing status is done
             // Do not update the data set reference time here.
-            DeviceSession.SetDateModified(activeProduct.EarSide, DateTimeOffset.MinValue, updateDataSetRefToCurrentTimeIfNeeded: false); 
+            DeviceSession.SetDateModified(activeProduct.EarSide, DateTimeOffset.MinValue);
         }
 
         private void SetupGattPropertiesForStandardFeatures(EarSide side)

@@ -568,9 +568,9 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
             TsgOnHiMicOffEvent?.Invoke(sender, e);
         }
 
-        internal void RaiseUIStatusChanged(object sender, bool args)
+        internal void RaiseUIStatusChanged(object sender, bool isReading)
         {
-            UIStatusChanged?.Invoke(sender, args);
+            UIStatusChanged?.Invoke(sender, isReading);
         }
 
         internal void RaiseDFSValueRecalculated(object sender, EventArgs<EarSide> e)

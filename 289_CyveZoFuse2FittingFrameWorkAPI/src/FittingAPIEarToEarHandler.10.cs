@@ -94,7 +94,7 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
         /// cannot be picked again. Ear-to-ear is disabled for the session even when no product is
         /// found for the side.
         /// </summary>
-        private async Task SetBinauralFeaturesOffOnSide(EarSide side)
+        internal async Task SetBinauralFeaturesOffOnSide(EarSide side)
         {
             if (!side.IsMonaural())
                 return;

@@ -294,7 +294,7 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
             // Order matters: features are updated first, then recommended bass values, then
             // binaural bass features, and sync runs last. The side-dependent bandsplit settings
             // are applied to each ear at the end.
-            await UpdateProgramsFeatures(programChangedSide, passiveProgram, true);
+            await SyncProgramPairAfterChangeInOnePair(programChangedSide, passiveProgram, true);
             if (HasDirectionalityWithBinauralValues(programChangedSide) || HasDirectionalityWithBinauralValues(passiveProgram))
             {
                 await InitializeAndSetRecommendedBassValues(programChangedSide, passiveProgram);

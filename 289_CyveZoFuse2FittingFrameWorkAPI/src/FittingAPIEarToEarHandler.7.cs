@@ -68,8 +68,8 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
             if (val != null)
             {
                 // Right is set before left, and both sides go through usage constraints.
-                FeaturesHandler.SetInstrumentFeature(EarSide.Right, featureId, syncOn, applyUsageConstraints: true);
-                FeaturesHandler.SetInstrumentFeature(EarSide.Left, featureId, syncOn, applyUsageConstraints: true);
+                FeaturesHandler.SetInstrumentFeature(EarSide.Right, featureId, syncOn);
+                FeaturesHandler.SetInstrumentFeature(EarSide.Left, featureId, syncOn);
             }
             else await SetE2EFeatureOnAllPrograms(EarSide.Even, featureId, syncOn);
         }

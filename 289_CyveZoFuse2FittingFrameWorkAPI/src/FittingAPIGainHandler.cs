@@ -303,7 +303,7 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
                         currentProgram.CurrentCompressionMode = compressionMode;
 
                         // Set up initial gain and featurevalue here
-                        currentProgram.SetupInitialGain(false, bResetDefaultTargetForCurrentMode: true);
+                        currentProgram.SetupInitialGain(false);
                         await SetPeakClippingFeature(currentProgram);
                         await SetAGCIFeatureValue(currentProgram);
 

@@ -1228,7 +1228,7 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
                 leftProductElement: leftProductElement,
                 rightProductElement: rightProductElement,
                 othersElement: othersElement,
-                questionElement: questionsElement);
+                questionaire: questionsElement);
             #endregion
 
             return factory;
@@ -1408,7 +1408,7 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
                         apRight.FittingRule.OtherSideSource = Session.LeftAudiogram as Audiogram;
                     }
                     apRight.FittingRule.Process();
-                    await SessionHandler.ReGenerateTargetsAsync(EarSide.Right).ConfigureAwait(false);
+                    await SessionHandler.ReGenerateTargetsAsync(EarSide.Right, false).ConfigureAwait(false);
                     await SessionHandler.SetDFSValueToRecommendedOnSide(EarSide.Right, true).ConfigureAwait(false);
                 }
 
@@ -1422,7 +1422,7 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
                         apLeft.FittingRule.OtherSideSource = Session.RightAudiogram as Audiogram;
                     }
                     apLeft.FittingRule.Process();
-                    await SessionHandler.ReGenerateTargetsAsync(EarSide.Left).ConfigureAwait(false);
+                    await SessionHandler.ReGenerateTargetsAsync(EarSide.Left, false).ConfigureAwait(false);
                     await SessionHandler.SetDFSValueToRecommendedOnSide(EarSide.Left, true).ConfigureAwait(false);
                 }
             }
@@ -1712,8 +1712,8 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
                             CyveZoLogger.Instance.Log("ProcessSessionFittingDataFactory SetDefaultCommunicationDeviceSelection completed");
                             communicationDevice = ConnectionHandler.CurrentCommunicationDevice;
                         }
-                        ConnectionHandler.SetCurrentCommunicationDevice(communicationDevice);
-                        CyveZoLogger.Instance.Log("ProcessSessionFittingDataFactory SetCurrentCommunicationDevice completed");
+                        ConnectionHandler.SetSelectedCommunicationDevice(communicationDevice);
+                        CyveZoLogger.Instance.Log("ProcessSessionFittingDataFactory SetSelectedCommunicationDevice completed");
 
                         var others = fittingDataFactory.FittingData.Others;
 

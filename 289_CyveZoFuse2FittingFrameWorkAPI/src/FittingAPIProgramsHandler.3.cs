@@ -26,7 +26,7 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
 	{
 		#region Methods
 
-		internal async Task<bool> PerformInitialFitOnProgram(Program program, IFittingRule rule, bool setToShared)
+		internal async Task<bool> PerformInitialFitOnProgram(Program program, IFittingRule rule, bool setToShared = false)
 	    {
 		    bool success = true;
 	        try

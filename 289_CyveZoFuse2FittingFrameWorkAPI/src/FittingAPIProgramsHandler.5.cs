@@ -617,7 +617,7 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
             // The paired-device check is only awaited when the session is not already a known
             // binaural E2E session. A null properties handler counts as false.
             bool binauralVisibility = isKnownBinauralSession ||
-                (await (this.SessionPropertiesHandler?.IsMonauralReadFromBinaurallyPairedDevice(side) ?? Task.FromResult(false)));
+                (await (this.ConnectionValidation?.IsMonauralReadFromBinaurallyPairedDevice(side) ?? Task.FromResult(false)));
             return binauralVisibility;
         }
 

@@ -46,7 +46,7 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
 
                     for (var index = 1; index <= ((ISimpleProduct)ap.ProductStore).MaxProgramCount; index++)
                     {
-                        UIProgramSlot programSlot = new UIProgramSlot(side);
+                        UIProgramSlot programSlot = new UIProgramSlot(side, UIProgramSlotType.Regular);
                         Program program = ap.AllPrograms.FirstOrDefault(p => p.ProgramIndex == index) as Program;
                         UIProgram programslot = null;
 
@@ -145,7 +145,7 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
             string programName = Session.ConfigMan.StrServiceManager.GetString(ProgramPrefix).StringValue;
             // With no environment found, the program falls back to environment id 1.
             program.EnvironmentId = env != null ? env.EnvironmentID : (short)1;
-            program.InitializeProgramEnvironment(env, copySettingsForAideDirectaudio: true);
+            program.InitializeProgramEnvironment(env, copyFeatures: true);
 
             if (isBLESupported)
             {
@@ -509,7 +509,7 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
                     if (environment != null)
                     {
                         // Going through SetProgramEnvironment keeps the fail-safe check active.
-                        await this.SetProgramEnvironment(targetProgram.Side, targetProgram.ProgramIndex, environment.EnvironmentID, skipFailSafeCheck: false);
+                        await this.SetProgramEnvironment(targetProgram.Side, targetProgram.ProgramIndex, environment.EnvironmentID);
                     }
                 }
             }

@@ -635,7 +635,7 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
                                         "E2E.IsMSVCEnabled",
                                         cachedFeaturesOnReCalculate["E2E.IsMSVCEnabled"],
                                         false);
-                    EventHandler.RaiseEarToEarChanged(this);
+                    EventHandler.RaiseEarToEarChanged(this, EventArgs.Empty);
                 }
             }
         }

@@ -81,9 +81,9 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
                 const bool crossFadeInputLevels = false;
 
                 result = await SaveHandler.DoFinalProgrammingOnInstruments(
-                             saveAudibility: true,
-                             incrementLockUnlockWriteCount: crossFadeInputLevels,
-                             preserveFreshState: true).ConfigureAwait(false);
+                             synchronizeHostAndHiTimeStamps: true,
+                             saveLockUnlockData: crossFadeInputLevels,
+                             needsPreserveFreshState: true).ConfigureAwait(false);
 
                 // Directionality is re-synced after any result except SynchronizeError.
                 if (result != CommunicationStatusMessage.SynchronizeError)
@@ -177,7 +177,7 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
                         if (hasSavedSession)
                         {
                             HostHandler.TimestampSave = timestamp;
-                            await HostHandler.SaveToHost();
+                            await HostHandler.SaveToHost(Session.HasCloudSession(), setTimeStamp: false);
                         }
 
                         // The second argument of DoFinalProgrammingOnInstruments is the
@@ -393,7 +393,7 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
                 {
                     // forceCheck makes the fresh state be evaluated again rather than taken from
                     // an earlier result.
-                    if (ConnectionValidation.GetIsFreshInstrument(EarSide.Right, forceCheck: true) || IsDifferentDeviceConnectedToSessionOnSide(EarSide.Right))
+                    if (ConnectionValidation.GetIsFreshInstrument(EarSide.Right, skipValidation: true) || IsDifferentDeviceConnectedToSessionOnSide(EarSide.Right))
                     {
                         var previousRightConfiguration = Session.RightActiveProduct.CurrentConfig;
                         UpdateConfigurationValues(EarSide.Right, rightProduct, useCurrentConfiguration: true);
@@ -402,7 +402,7 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
                 }
                 if (leftProduct != null && Session.LeftActiveProduct != null)
                 {
-                    if (ConnectionValidation.GetIsFreshInstrument(EarSide.Left, forceCheck: true) || IsDifferentDeviceConnectedToSessionOnSide(EarSide.Left))
+                    if (ConnectionValidation.GetIsFreshInstrument(EarSide.Left, skipValidation: true) || IsDifferentDeviceConnectedToSessionOnSide(EarSide.Left))
                     {
                         var previousLeftConfiguration = Session.LeftActiveProduct.CurrentConfig;
                         UpdateConfigurationValues(EarSide.Left, leftProduct, useCurrentConfiguration: true);
@@ -809,7 +809,7 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
                 var isCurrentConfigMaRIE = IsMaRIEConfig(ap.CurrentConfig);
                 if (isCurrentConfigMaRIE)
                 {
-                    await ProgramsHandler.SetFrequencyLoweringOff(program, true);
+                    await ((FittingAPIFeaturesHandler)FeaturesHandler).TurnOffFrequencyLowering(ap.EarSide, program);
                 }
             }
         }

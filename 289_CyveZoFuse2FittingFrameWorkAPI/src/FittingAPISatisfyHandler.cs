@@ -533,8 +533,8 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
                     
                     // The stored duration is in hours: the per-day hours times the number of days.
                     // With the defaults that is 8 × 28 = 224.
-                    FeaturesHandler.SetInstrumentFeature(side, "Satisfy.Duration", (short)(DEFAULT_PERDAY_HOURS * duration), setDirtyBit: true);
-                    FeaturesHandler.SetInstrumentFeature(side, "Satisfy.Enabled", true, setDirtyBit: true);
+                    FeaturesHandler.SetInstrumentFeature(side, "Satisfy.Duration", (short)(DEFAULT_PERDAY_HOURS * duration));
+                    FeaturesHandler.SetInstrumentFeature(side, "Satisfy.Enabled", true);
                     // Progress is committed as 0 only after the Enabled feature is set.
                     // CommitSatisfyProgressAsync ignores products where Satisfy is not available.
                     await CommitSatisfyProgressAsync(side, 0).ConfigureAwait(false);
@@ -575,14 +575,14 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
                         p.TRVProperties.Clear(TRV_CurveType.CurrentGain);
                         p.TRVProperties.Clear(TRV_CurveType.CurrentResponse);
                     }
-                    FeaturesHandler.SetInstrumentFeature(side, "Satisfy.Enabled", false, setDirtyBit: true);
+                    FeaturesHandler.SetInstrumentFeature(side, "Satisfy.Enabled", false);
                     // Runs after Enabled is set to false, so that the gain writes inside
                     // ResetGains happen with Satisfy already off.
                     await ResetGains(product, eCurves);
                 }
                 product.SatisfyPerDay = DEFAULT_PERDAY_HOURS;
-                FeaturesHandler.SetInstrumentFeature(side, "Satisfy.Duration", DefaultDurationPeriod, setDirtyBit: true);
-                FeaturesHandler.SetInstrumentFeature(side, "Satisfy.SyncEnabled", false, setDirtyBit: true);
+                FeaturesHandler.SetInstrumentFeature(side, "Satisfy.Duration", DefaultDurationPeriod);
+                FeaturesHandler.SetInstrumentFeature(side, "Satisfy.SyncEnabled", false);
 
                 await ResetSatisfyProgressAsync(side).ConfigureAwait(false);
 
@@ -633,7 +633,7 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
                         ActiveProduct product = Session?.GetActiveProduct(side) as ActiveProduct;
                         if (product != null && IsSatisfyAvailable(product))
                         {
-                            FeaturesHandler.SetInstrumentFeature(side, "Satisfy.Progress", progress, setDirtyBit: true);
+                            FeaturesHandler.SetInstrumentFeature(side, "Satisfy.Progress", progress);
                             if (!isPreview)
                             {
                                 //If on device simply send progress to safe house without affecting the gains
@@ -1234,7 +1234,7 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
                     // connected, because a connected side gets its progress through the device
                     // command instead.
                     double[]  progress = new double[2] { nProgress / 100.0, nProgress / 100.0 };
-                    FeaturesHandler.SetInstrumentFeature(side, "DataLogging.SatisfyProgressPercentage", progress, setDirtyBit: true);
+                    FeaturesHandler.SetInstrumentFeature(side, "DataLogging.SatisfyProgressPercentage", progress);
                 }
             }
             catch (Exception ex)

@@ -432,11 +432,17 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
         /// <param name="isMuted">True for Mute and False to UnMute</param>
         /// <param name="forceMute">Will inform the DLL to call Mute instrument Force Mute without Finish FF check.
         /// Used for Leaving Screen unmolested functionality</param>
-        public async Task SetIsMuted(EarSide side, bool isMuted, bool forceMute = false)
+        /// <param name="notifyChange">Whether the mute change is raised to listeners.</param>
+        public async Task SetIsMuted(EarSide side, bool isMuted, bool forceMute = false, bool notifyChange = true)
         {
             // The mute change is awaited before the events are raised, so each event carries the
             // state read back after the change.
             await DeviceSession.SetMutedStateAsync(side, isMuted, forceMute).ConfigureAwait(true);
+
+            if (!notifyChange)
+            {
+                return;
+            }
 
             if (side.ContainsSide(EarSide.Left))
             {
@@ -922,7 +928,7 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
             bool skiptApplyMethod = !IsBinaural && side.IsMonaural();
             if (skiptApplyMethod)
             {
-                var isMonauralForBi2Bi = await IsMonauralReadFromBinaurallyPairedDevice(side);
+                var isMonauralForBi2Bi = await ConnectionValidation.IsMonauralReadFromBinaurallyPairedDevice(side);
                 skiptApplyMethod = !isMonauralForBi2Bi;
             }
             return skiptApplyMethod;

@@ -29,10 +29,10 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
         /// </summary>
         public async Task<bool> IsMonauralReadFromBinaurallyPairedDevice()
         {
-            bool isMonaural = await IsMonauralReadFromBinaurallyPairedDevice(EarSide.Left);
+            bool isMonaural = await ConnectionValidation.IsMonauralReadFromBinaurallyPairedDevice(EarSide.Left);
             if (!isMonaural)
             {
-                isMonaural = await IsMonauralReadFromBinaurallyPairedDevice(EarSide.Right);
+                isMonaural = await ConnectionValidation.IsMonauralReadFromBinaurallyPairedDevice(EarSide.Right);
             }
             return isMonaural;
         }

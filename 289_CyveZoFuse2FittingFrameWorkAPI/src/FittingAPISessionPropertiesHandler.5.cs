@@ -590,6 +590,18 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
             return result;
         }
 
+        /// <summary>
+        /// The environment of the side's current program; null when the side has no product, no such program or
+        /// the product does not support its environment.
+        /// </summary>
+        public DomainEnvironment GetDomainEnvironment(EarSide side)
+        {
+            var activeProduct = Session?.GetActiveProduct(side);
+            int programIndex = GetCurrentProgramIndex(side);
+            var program = activeProduct?.AllPrograms?.FirstOrDefault(p => p.ProgramIndex == programIndex);
+            return program == null ? null : activeProduct.SupportedEnvironments?.FirstOrDefault(ev => ev.EnvironmentID == program.EnvironmentId);
+        }
+
         #region Internal
 
         internal async Task ReGenerateTargetsAsync(EarSide side, bool bCreateFittingRule, bool applyTargetsToGains = false)

@@ -596,7 +596,7 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
                 // Program binaural features are awaited before the manual controls are reset.
                 // Bimodal pairing then follows what the product store reports, and is false when
                 // the store is missing.
-                await ProgramsHandler.ResetProgramsBinauralFeatures(ap);
+                await EarToEarHandler.SetBinauralFeaturesOffOnSide(side);
                 ProgramsHandler.ResetManualControlsBinauralSettings(ap);
                 // Process bi-modal aid pairing information.
                 ap.BimodalPairingEnabled = ap.ProductStore?.IsBimodalPairingSupported ?? false;

@@ -88,7 +88,7 @@ internal partial class FittingAPISessionPropertiesHandler : FittingAPIBase, IFit
                         var envID = env.EnvironmentID;
                         
                         // The environment is forced into the slot for this ear.
-                        var result = await ProgramsHandler.SetProgramEnvironment(product.EarSide, index, envID, force: true);
+                        var result = await ProgramsHandler.SetProgramEnvironment(product.EarSide, index, envID);
                         if (result)
                         {
                             CyveZoLogger.Instance.Log("Frequent Environment: " + prefValue.Name + "Slot:" + index, Category.Information);
@@ -172,12 +172,12 @@ internal partial class FittingAPISessionPropertiesHandler : FittingAPIBase, IFit
         }
     }
 
-    private DateTimeOffset GetLatestCreationDate(IAudiogram firstAudiogram, IAudiogram secondAudiogram)
+    private DateTime GetLatestCreationDate(IAudiogram firstAudiogram, IAudiogram secondAudiogram)
     {
         // A missing audiogram or date is treated as MinValue, so the other date wins; if both are
         // missing the result is MinValue.
-        var firstDate = firstAudiogram?.CreationDate ?? DateTimeOffset.MinValue;
-        var secondDate = secondAudiogram?.CreationDate ?? DateTimeOffset.MinValue;
+        var firstDate = firstAudiogram?.CreationDate ?? DateTime.MinValue;
+        var secondDate = secondAudiogram?.CreationDate ?? DateTime.MinValue;
         return firstDate >= secondDate ? firstDate : secondDate;
     }
 

@@ -233,10 +233,10 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
 
         private bool IsOESCouplerDirty()
         {
-            // Only an Otoscale cached coupler can make the session dirty here; a cached value of
+            // Only an OES cached coupler can make the session dirty here; a cached value of
             // any other type never counts as a pending change.
             return Session != null &&
-                   Session.CachedCouplerType is CouplerTypes.Otoscale &&
+                   Session.CachedCouplerType is CouplerTypes.Oes &&
                    Session.CachedCouplerType != Session.CouplerType;
         }
 
@@ -664,7 +664,7 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
                     Session.UseBoneConduction = value;
                     // Bone conduction changes the targets, so they are regenerated without
                     // awaiting; the setter returns before that finishes.
-                    _ = ReGenerateTargetsAsync(false, reduce50Percent: false);
+                    _ = ReGenerateTargetsAsync(false);
                 }
             }
         }
@@ -689,7 +689,7 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
                     Session.UseUCL = value;
                     // The UCL option feeds into target calculation, so a change regenerates the
                     // targets in the background, as for bone conduction.
-                    _ = ReGenerateTargetsAsync(false, reduce50Percent: false);
+                    _ = ReGenerateTargetsAsync(false);
                 }
             }
         }

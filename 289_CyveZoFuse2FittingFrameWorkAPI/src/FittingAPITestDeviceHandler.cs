@@ -397,9 +397,9 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
         // in a 2HI system, ie: This method mutes the microphone in the test device so the phone's mic is used for streaming traffic instead.
         public Task EnableDisableMicrophoneinPrograms(EarSide side, bool muteState)
         {
-            // Only Left or Right is passed to the device session, and debouncing is bypassed so
-            // the state applies immediately.
-            return side.IsMonaural() ? this.DeviceSession.SetMutedStateAsync(side, muteState, bypassDebounce: true) : Task.CompletedTask;
+            // Only Left or Right is passed to the device session, and the state applies
+            // immediately.
+            return side.IsMonaural() ? this.DeviceSession.SetMutedStateAsync(side, muteState) : Task.CompletedTask;
         }
 
         public List<Preference> GetTestPreferences(EarSide side)
@@ -719,7 +719,7 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
                 if (ap != null)
                 {
                     ap.CrosBiCrosMode = cacheCrosBiCrosMode;
-                    this.FeaturesHandler.SetInstrumentFeature(side, nameof(ActiveProduct.CrosBiCrosMode), cacheCrosBiCrosMode, applyImmediate: true);
+                    this.FeaturesHandler.SetInstrumentFeature(side, nameof(ActiveProduct.CrosBiCrosMode), cacheCrosBiCrosMode);
                 }
             }
         }
@@ -791,7 +791,7 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
                 if (ap != null)
                 {
                     ap.CrosBiCrosMode = CrosBiCrosModes.Off;
-                    this.FeaturesHandler.SetInstrumentFeature(side, nameof(ActiveProduct.CrosBiCrosMode), CrosBiCrosModes.Off, applyImmediate: true);
+                    this.FeaturesHandler.SetInstrumentFeature(side, nameof(ActiveProduct.CrosBiCrosMode), CrosBiCrosModes.Off);
                 }
             }
         }

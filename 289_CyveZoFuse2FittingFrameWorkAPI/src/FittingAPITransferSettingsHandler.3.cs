@@ -746,7 +746,7 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
                     // "id" parameter used by HandsetDLL is a FuseProductIdentifier.NormalisedIdAsString
                     // While the Fuse development harness is defined with a FuseProductIdentifier.NormalisedId
                     // which is only the algo package. So we need to handlethe two scenarios
-                    var legacyIdentifier = new FuseProductIdentifier(rightId ?? leftId, isNormalized: false);
+                    var legacyIdentifier = new FuseProductIdentifier(rightId ?? leftId, islegacy: true);
                     var algoPackage = legacyIdentifier.AlgoPackage;
 
                     IActiveProduct rightActiveProduct = GetLegacyActiveProductFromAPE(EarSide.Right, algoPackage);

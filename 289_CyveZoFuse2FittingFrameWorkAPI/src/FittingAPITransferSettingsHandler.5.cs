@@ -444,7 +444,7 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
                 // be carried over.
                 if (environmentDest.EnvironmentID == environmentSrc.EnvironmentID || SpeechInNoiseTransfer(environmentSrc.EnvironmentID, environmentDest.EnvironmentID))
                 {
-                    await CopyProgramFeaturesToTemp(apSrc, apDest, programSrc, programDest, supportsUpReceiverFeatures);
+                    await CopyProgramFeaturesToTemp(apDest, programSrc, programDest, apSrc, supportsUpReceiverFeatures);
 
                     if (transferDisplayNameForSpeechInNoise)
                     {

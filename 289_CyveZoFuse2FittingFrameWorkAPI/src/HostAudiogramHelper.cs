@@ -208,7 +208,7 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
 			if(createDateElement != null)
 			{
 
-				audiogram.CreationDate = this.GetAudiogramCreationDate(createDateElement);
+				audiogram.CreationDate = this.GetAudiogramCreationDate(createDateElement).DateTime;
 			}
 			if(airElement != null)
 			{

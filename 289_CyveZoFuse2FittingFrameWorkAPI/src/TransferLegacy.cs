@@ -93,12 +93,12 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
             activeproduct.Accessories = GetLegacyAccessories(session, side);
 
             // Legacy Cloud Merge Rule numbers
-            activeproduct.SatisfyPerDay = ape.SatisfyPerDay;
-            activeproduct.SatisfyDurationPeriod = ape.SatisfyDurationPeriod;
+            activeproduct.SatisfyPerDay = (short)ape.SatisfyPerDay;
+            activeproduct.SatisfyDurationPeriod = (short)ape.SatisfyDurationPeriod;
             activeproduct.SerialNumber = ape.SerialNumber;
             activeproduct.IsFlexDevice = false;
-            activeproduct.NetworkAddress = ape.NetworkAddress;
-            activeproduct.OtherNetworkAddress = ape.OtherNetworkAddress;
+            activeproduct.NetworkAddress = ape.NetworkAddress.ToString();
+            activeproduct.OtherNetworkAddress = ape.OtherNetworkAddress.ToString();
             // Satisfy Enabled Hack
             if (ape.Features != null)
             {
@@ -603,7 +603,7 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
             {
                 // The legacy Location is used directly as a 0-based index into AvailablePrograms.
                 // ProgramIndex itself is numbered from 1 in CreateLegacyActiveProductFromAPE.
-                if (!isAccessory) currentIndex = pg.Location;
+                if (!isAccessory) currentIndex = pg.ProgramIndex;
 
                 // Get the Program 
                 IProgram tempProgram = null;
@@ -1753,7 +1753,7 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
             // Could remove and generate a definitve list by GenericActiveProduct if required by the base case...
             // Initial Environments have to be from a Wireless HA product or All possible environments
             var product = session.ConfigMan.MasterProductList.FirstOrDefault((p) => p.IsWireless == true && p.PricePoint == XPlatform.BleIdentifier.PricePoint.ProductShipped
-                                             && p.AlgoPackage == algoPackage && p.AvailableOptions.HasFlag(DeviceOptions.EnvironmentsAvailableAlways) && p.AvailableOptions.HasFlag(DeviceOptions.SatisfyAvailable));
+                                             && p.AlgoPackage == algoPackage && ((DeviceOptions)p.AvailableOptions).HasFlag(DeviceOptions.EnvironmentsAvailableAlways) && ((DeviceOptions)p.AvailableOptions).HasFlag(DeviceOptions.SatisfyAvailable));
 
             // The search relaxes step by step: shipped wireless product with the options, then any
             // wireless product with the options, then any product with the package, and last the
@@ -1762,8 +1762,8 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
             {
                 product = session.ConfigMan.MasterProductList.FirstOrDefault((p) =>
                 {
-                    return p.IsWireless == true && p.AlgoPackage == algoPackage && p.AvailableOptions.HasFlag(DeviceOptions.EnvironmentsAvailableAlways) &&
-                                                               p.AvailableOptions.HasFlag(DeviceOptions.SatisfyAvailable);
+                    return p.IsWireless == true && p.AlgoPackage == algoPackage && ((DeviceOptions)p.AvailableOptions).HasFlag(DeviceOptions.EnvironmentsAvailableAlways) &&
+                                                               ((DeviceOptions)p.AvailableOptions).HasFlag(DeviceOptions.SatisfyAvailable);
                 });
             }
 

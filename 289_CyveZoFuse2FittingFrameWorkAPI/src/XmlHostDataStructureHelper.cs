@@ -873,7 +873,7 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
             if (data != null && data.Side == side)
             {
                 prog.EnvironmentId = data.EnvironmentId;
-                prog.ProgramIndex = data.ProgramIndex;
+                prog.ProgramIndex = (short)data.ProgramIndex;
                 prog.Features = data.Features;
                 prog.Responses = ConvertToCurveCollection(data.Responses);
                 prog.Side = data.Side;

@@ -353,6 +353,15 @@ public class NoahHost : INoahHost, IRemHost
         return GetImcModules(ModuleProtocols.Two);
     }
 
+    /// <summary>
+    /// Real-ear measurement is available when the host has a measurement module installed.
+    /// </summary>
+    public async Task<bool> IsRemAvailable()
+    {
+        var modules = await GetImc2Modules();
+        return modules?.Count > 0;
+    }
+
     public async Task<IList<int>> GetRunningModules()
     {
         IList<int> runningModules = new List<int>();

@@ -6,7 +6,7 @@ namespace CyveZo.XPlatform.Helpers
     public static class ConversionHelpers
     {
         #region Base64 Helpers
-        public static string GetBase64StringFromBytes(Byte[] input)
+        public static string GetBase64StringFromBytes(this Byte[] input)
         {
             string base64EncodedText = 
                 Convert.ToBase64String(input);

@@ -43,6 +43,8 @@ namespace CyveZo.Fuse3.Configuration.Interfaces
 
         void LoadSpecifications(ISimpleProduct simpleProduct);
 
+        void LoadSpecifications(IDeviceCalibration deviceCalibration, ISimpleProduct product);
+
         void PopulateMarketingFeatures(ISimpleProduct simpleProduct);
 
         bool AllowWebUpdates { get; }
@@ -60,6 +62,8 @@ namespace CyveZo.Fuse3.Configuration.Interfaces
         string DocumentsPath { get; }
 
         string GetAlternateEnvironmentID(string originalEnvID);
+
+        string GetAlternateEnvironmentID(short originalEnvID);
 
         string GetProductCdiName(string productId, int customerCode = 0);
 

@@ -10,6 +10,11 @@ namespace CyveZo.XPlatform.Curves
     /// </summary>
     public class Audiogram : IAudiogram, ICloneable
     {
+        private IAudiogramCurve _AirConduction;
+        private IAudiogramCurve _InSituAirConduction;
+        private IAudiogramCurve _UnComfortableLevel;
+        private IAudiogramCurve _InSituUnComfortableLevel;
+
         public Audiogram()
         {
         }
@@ -20,6 +25,14 @@ namespace CyveZo.XPlatform.Curves
         public Audiogram(EarSide side)
         {
             Side = side;
+        }
+
+        /// <summary>
+        /// An audiogram of the ear created at the given date, with no curves yet.
+        /// </summary>
+        public Audiogram(EarSide side, DateTime creationDate) : this(side)
+        {
+            CreationDate = creationDate;
         }
 
         /// <summary>
@@ -37,11 +50,37 @@ namespace CyveZo.XPlatform.Curves
 
         public AudiometerPhoneType MeasuredPhoneType { get; set; }
 
-        public IAudiogramCurve AirConduction { get; set; }
+        /// <summary>
+        /// The air conduction curve in use: the in-situ one when the audiogram uses in-situ curves, else the conventional one.
+        /// </summary>
+        public IAudiogramCurve AirConduction
+        {
+            get => UsingInSituCurves ? _InSituAirConduction : _AirConduction;
+            set
+            {
+                if (UsingInSituCurves)
+                    _InSituAirConduction = value;
+                else
+                    _AirConduction = value;
+            }
+        }
 
         public IAudiogramCurve BoneConduction { get; set; }
 
-        public IAudiogramCurve UnComfortableLevel { get; set; }
+        /// <summary>
+        /// The discomfort levels in use: the in-situ ones when the audiogram uses in-situ curves, else the conventional ones.
+        /// </summary>
+        public IAudiogramCurve UnComfortableLevel
+        {
+            get => UsingInSituCurves ? _InSituUnComfortableLevel : _UnComfortableLevel;
+            set
+            {
+                if (UsingInSituCurves)
+                    _InSituUnComfortableLevel = value;
+                else
+                    _UnComfortableLevel = value;
+            }
+        }
 
         public IAudiogramCurve MostComfortable { get; set; }
 
@@ -50,32 +89,62 @@ namespace CyveZo.XPlatform.Curves
         public bool UsingInSituCurves { get; set; }
 
         /// <summary>
-        /// Whether every air-conduction threshold is 0 dB (or none is given).
+        /// Whether the audiogram comes from the host (the patient database) rather than from the instrument.
         /// </summary>
-        /// <summary>
-        /// The in-situ discomfort levels: the discomfort curve when the audiogram holds in-situ curves, else null.
-        /// </summary>
-        public IAudiogramCurve InsituUnComfortableLevel => UsingInSituCurves ? UnComfortableLevel : null;
+        public bool UsingHostAudiogram { get; set; }
 
         /// <summary>
-        /// The air conduction curve measured with an audiometer, or null when the audiogram holds in-situ curves.
+        /// The discomfort levels measured in-situ.
         /// </summary>
-        public IAudiogramCurve GetConventionalACCurve() => UsingInSituCurves ? null : AirConduction;
+        public IAudiogramCurve InsituUnComfortableLevel
+        {
+            get => _InSituUnComfortableLevel;
+            set => _InSituUnComfortableLevel = value;
+        }
 
         /// <summary>
-        /// The air conduction curve measured in-situ, or null when the audiogram holds audiometer curves.
+        /// The air conduction curve measured with an audiometer.
         /// </summary>
-        public IAudiogramCurve GetInSituACCurve() => UsingInSituCurves ? AirConduction : null;
+        public IAudiogramCurve GetConventionalACCurve() => _AirConduction;
+
+        public void SetConventionalACCurve(IAudiogramCurve curve) => _AirConduction = curve;
 
         /// <summary>
-        /// The discomfort levels measured with an audiometer, or null when the audiogram holds in-situ curves.
+        /// The air conduction curve measured in-situ.
         /// </summary>
-        public IAudiogramCurve GetConventionalLDLCurve() => UsingInSituCurves ? null : UnComfortableLevel;
+        public IAudiogramCurve GetInSituACCurve() => _InSituAirConduction;
+
+        public void SetInSituACCurve(IAudiogramCurve curve) => _InSituAirConduction = curve;
 
         /// <summary>
-        /// The discomfort levels measured in-situ, or null when the audiogram holds audiometer curves.
+        /// The discomfort levels measured with an audiometer.
         /// </summary>
-        public IAudiogramCurve GetInSituLDLCurve() => InsituUnComfortableLevel;
+        public IAudiogramCurve GetConventionalLDLCurve() => _UnComfortableLevel;
+
+        public void SetConventionalLDLCurve(IAudiogramCurve curve) => _UnComfortableLevel = curve;
+
+        /// <summary>
+        /// The discomfort levels measured in-situ.
+        /// </summary>
+        public IAudiogramCurve GetInSituLDLCurve() => _InSituUnComfortableLevel;
+
+        public void SetInSituLDLCurve(IAudiogramCurve curve) => _InSituUnComfortableLevel = curve;
+
+        /// <summary>
+        /// Whether the conventional air conduction curve holds at least <paramref name="minimumPoints"/> thresholds.
+        /// </summary>
+        public bool HasMinimumPoints(int minimumPoints = 2)
+        {
+            return _AirConduction?.CurvePoints != null && _AirConduction.CurvePoints.Count(p => !double.IsNaN(p.Intensity)) >= minimumPoints;
+        }
+
+        /// <summary>
+        /// Whether any conventional curve (air, bone, discomfort or most comfortable) holds a value.
+        /// </summary>
+        public bool HasConventionalData()
+        {
+            return new[] { _AirConduction, BoneConduction, _UnComfortableLevel, MostComfortable }.Any(c => c != null && c.HasData());
+        }
 
         public bool IsZeroDBAudiogram()
         {
@@ -101,17 +170,21 @@ namespace CyveZo.XPlatform.Curves
             }
 
             MeasuredPhoneType = source.MeasuredPhoneType;
-            AirConduction?.CopyValues(source.AirConduction);
+            _AirConduction?.CopyValues(source._AirConduction);
+            _InSituAirConduction?.CopyValues(source._InSituAirConduction);
             BoneConduction?.CopyValues(source.BoneConduction);
-            UnComfortableLevel?.CopyValues(source.UnComfortableLevel);
+            _UnComfortableLevel?.CopyValues(source._UnComfortableLevel);
+            _InSituUnComfortableLevel?.CopyValues(source._InSituUnComfortableLevel);
         }
 
         public object Clone()
         {
             var copy = (Audiogram)MemberwiseClone();
-            copy.AirConduction = AirConduction?.Clone() as IAudiogramCurve;
+            copy._AirConduction = _AirConduction?.Clone() as IAudiogramCurve;
+            copy._InSituAirConduction = _InSituAirConduction?.Clone() as IAudiogramCurve;
             copy.BoneConduction = BoneConduction?.Clone() as IAudiogramCurve;
-            copy.UnComfortableLevel = UnComfortableLevel?.Clone() as IAudiogramCurve;
+            copy._UnComfortableLevel = _UnComfortableLevel?.Clone() as IAudiogramCurve;
+            copy._InSituUnComfortableLevel = _InSituUnComfortableLevel?.Clone() as IAudiogramCurve;
             copy.MostComfortable = MostComfortable?.Clone() as IAudiogramCurve;
             return copy;
         }

@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Generic;
 using CyveZo.XPlatform.Common;
 
@@ -8,5 +9,35 @@ namespace CyveZo.XPlatform.Curves
     /// </summary>
     public class Audiograms : Dictionary<EarSide, Audiogram>
     {
+        /// <summary>
+        /// Raised when the audiogram of an ear is set, added or removed.
+        /// </summary>
+        public event EventHandler<AudiogramChangeEventArgs> AudiogramChanged;
+
+        public new Audiogram this[EarSide side]
+        {
+            get => base[side];
+            set
+            {
+                base[side] = value;
+                AudiogramChanged?.Invoke(this, new AudiogramChangeEventArgs(side));
+            }
+        }
+
+        public new void Add(EarSide side, Audiogram audiogram)
+        {
+            base.Add(side, audiogram);
+            AudiogramChanged?.Invoke(this, new AudiogramChangeEventArgs(side));
+        }
+
+        public new bool Remove(EarSide side)
+        {
+            bool removed = base.Remove(side);
+            if (removed)
+            {
+                AudiogramChanged?.Invoke(this, new AudiogramChangeEventArgs(side));
+            }
+            return removed;
+        }
     }
 }

@@ -153,6 +153,25 @@ namespace CyveZo.XPlatform.Curves
             }
         }
 
+        /// <summary>
+        /// Multiplies each value by <paramref name="factor"/>.
+        /// </summary>
+        public void Multiply(double factor)
+        {
+            foreach (var point in CurvePoints)
+            {
+                point.Intensity *= factor;
+            }
+        }
+
+        /// <summary>
+        /// The values as the instrument stores them: one byte each, rounded, with 255 for a point holding no value.
+        /// </summary>
+        public byte[] GetBytesForStorage()
+        {
+            return CurvePoints.Select(p => double.IsNaN(p.Intensity) ? byte.MaxValue : (byte)Math.Round(p.Intensity, 0, MidpointRounding.AwayFromZero)).ToArray();
+        }
+
         public void ConvertToIntegers()
         {
             foreach (var point in CurvePoints)

@@ -16,6 +16,13 @@ namespace CyveZo.XPlatform.Curves
         }
 
         /// <summary>
+        /// A collection holding the <paramref name="curves"/>.
+        /// </summary>
+        public CurveCollection(IEnumerable<IDomainCurve> curves) : base(curves)
+        {
+        }
+
+        /// <summary>
         /// A collection holding <paramref name="curve"/>, or empty when it is null.
         /// </summary>
         public CurveCollection(IDomainCurve curve)
@@ -113,6 +120,17 @@ namespace CyveZo.XPlatform.Curves
             }
 
             return result;
+        }
+
+        /// <summary>
+        /// Rounds the values of every curve to whole numbers.
+        /// </summary>
+        public void ConvertToIntegers()
+        {
+            foreach (var curve in this)
+            {
+                curve?.ConvertToIntegers();
+            }
         }
 
         public object Clone()

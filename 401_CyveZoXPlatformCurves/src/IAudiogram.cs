@@ -22,15 +22,21 @@ namespace CyveZo.XPlatform.Curves
 
         DateTime CreationDate { get; set; }
 
-        IAudiogramCurve InsituUnComfortableLevel { get; }
+        IAudiogramCurve InsituUnComfortableLevel { get; set; }
+
+        bool UsingHostAudiogram { get; set; }
 
         IAudiogramCurve GetConventionalACCurve();
 
         IAudiogramCurve GetInSituACCurve();
 
+        void SetInSituACCurve(IAudiogramCurve curve);
+
         IAudiogramCurve GetConventionalLDLCurve();
 
         IAudiogramCurve GetInSituLDLCurve();
+
+        void SetInSituLDLCurve(IAudiogramCurve curve);
 
         void CopyAudiogramValues(Audiogram source);
     }

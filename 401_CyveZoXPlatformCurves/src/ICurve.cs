@@ -43,6 +43,8 @@ namespace CyveZo.XPlatform.Curves
 
         void ApplyMinLimit(double limit);
 
+        void ApplyMaxLimit(double limit);
+
         void ApplyMaxLimit(ICurve limit);
 
         /// <summary>

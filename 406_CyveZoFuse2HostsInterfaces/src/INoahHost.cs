@@ -1,4 +1,7 @@
 using System;
+using System.Collections.Generic;
+using System.Threading.Tasks;
+using CyveZo.XPlatform.FittingRules.Interfaces;
 using ModuleApiProxyLib;
 using SharedLib.Models;
 
@@ -19,5 +22,30 @@ namespace CyveZo.Fuse2.Hosts.Interfaces
         /// Whether an audiogram the host sent is being taken in.
         /// </summary>
         bool ProcessingAudiogram { get; set; }
+
+        /// <summary>
+        /// The action the host started the module with.
+        /// </summary>
+        int LaunchActionID { get; }
+
+        /// <summary>
+        /// The host's session of the audiogram in use.
+        /// </summary>
+        int AudiogramSessionId { get; }
+
+        /// <summary>
+        /// Asked before the host disconnects the module; answers whether it may.
+        /// </summary>
+        Func<Task<bool>> AcceptDisconnectCallback { get; set; }
+
+        /// <summary>
+        /// Asked before the host switches patient; answers whether it may.
+        /// </summary>
+        Func<Task<bool>> CanSwitchPatientCallback { get; set; }
+
+        /// <summary>
+        /// The real-ear measurements the host holds for the patient, both ears.
+        /// </summary>
+        Task<List<RealEarMeasurementData>> LoadRealEarMeasurementData();
     }
 }

@@ -10,6 +10,7 @@ namespace CyveZo.Fuse2.Hosts.Interfaces
     public interface IRemHost
     {
         Task<IList<Module>> GetImc2Modules();
+        Task<bool> IsRemAvailable();
         Task<IList<int>> GetRunningModules();
         Task<bool> IsMeasurmentModuleOpen();
         Task<bool> IsModuleOpen(Module module);

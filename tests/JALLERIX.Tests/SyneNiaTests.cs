@@ -38,6 +38,7 @@ namespace JALLERIX.Tests
             public bool IsFittedDisplayOnConnectPlusProduct(CyveZo.Fuse3.DomainSupport.Product product) => false;
 
             public void LoadSpecifications(CyveZo.Fuse3.DomainSupport.Interfaces.ISimpleProduct simpleProduct) { }
+            public void LoadSpecifications(CyveZo.Fuse3.DomainSupport.Interfaces.IDeviceCalibration deviceCalibration, CyveZo.Fuse3.DomainSupport.Interfaces.ISimpleProduct product) { }
 
             public void PopulateMarketingFeatures(CyveZo.Fuse3.DomainSupport.Interfaces.ISimpleProduct simpleProduct) { }
 
@@ -56,6 +57,7 @@ namespace JALLERIX.Tests
             public string DocumentsPath => null;
 
             public string GetAlternateEnvironmentID(string originalEnvID) => null;
+            public string GetAlternateEnvironmentID(short originalEnvID) => null;
 
             public string GetProductCdiName(string productId, int customerCode = 0) => null;
 

@@ -41,5 +41,14 @@ namespace CyveZo.XPlatform.Logging.Interfaces
         Event,
         Log,
         Audit,
+        Accessory,
+        BimodalPairing,
+        CF_Bimodal,
+        CF_FittingFramework,
+        FittingSession,
+        FittingSoftware,
+        LegacyTransfer,
+        PerfProfiling,
+        PhaseInversion,
     }
 }

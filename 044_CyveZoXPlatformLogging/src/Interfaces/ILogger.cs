@@ -7,7 +7,7 @@ namespace CyveZo.XPlatform.Logging.Interfaces
     /// </summary>
     public interface ILogger
     {
-        void Log(string message, Category category);
+        void Log(string message, Category category = Category.Info);
 
         void Log(string tag, string message, Category category);
 

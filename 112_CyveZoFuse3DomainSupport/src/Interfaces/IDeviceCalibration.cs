@@ -12,6 +12,8 @@ namespace CyveZo.Fuse3.DomainSupport.Interfaces
         string DeveloperCommonBrandDeviceImagePath { get; set; }
         IUIDeviceImagePaths UIDeviceImagePaths { get; set; }
         string SpecificationFilePath { get; set; }
+        string DeveloperCommonSpecificationFilePath { get; set; }
+        string DeveloperCommonBrandSpecificationFilePath { get; set; }
         string ExtendedBandwidthSpecFilePath { get; set; }
         ObjectName DeviceConfigShortName { get; set; }
     }

@@ -6,9 +6,13 @@ namespace CyveZo.Fuse3.DomainSupport.Interfaces
     {
         string FeatureID { get; set; }
 
+        string RatatoskID { get; set; }
+
         FeatureDataType DataType { get; set; }
 
         object FeatureValue { get; set; }
+
+        object DefaultFeatureValue { get; set; }
 
         object Clone();
     }

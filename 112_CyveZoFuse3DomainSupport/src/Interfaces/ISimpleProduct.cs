@@ -6,5 +6,6 @@ namespace CyveZo.Fuse3.DomainSupport.Interfaces
         string ModelName { get; set; }
         int CustomerCode { get; set; }
         string FamilyGroup { get; set; }
+        short MaxProgramCount { get; set; }
     }
 }

@@ -1,6 +1,11 @@
+using CyveZo.XPlatform.Common;
+
 namespace CyveZo.Fuse3.DomainSupport.Interfaces
 {
     public interface ITestProgram
     {
+        int ProgramIndex { get; set; }
+
+        EarSide Side { get; set; }
     }
 }

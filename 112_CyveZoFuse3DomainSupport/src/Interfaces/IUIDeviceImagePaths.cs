@@ -2,5 +2,6 @@ namespace CyveZo.Fuse3.DomainSupport.Interfaces
 {
     public interface IUIDeviceImagePaths
     {
+        string ShellPath { get; }
     }
 }

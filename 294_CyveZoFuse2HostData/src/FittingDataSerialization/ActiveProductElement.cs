@@ -152,6 +152,12 @@ namespace CyveZo.Fuse2.HostData.FittingDataSerialization
 		public string DisplayName { get; set; }
 
 		/// <summary>
+		/// Gets or sets whether the program's gains follow the master program (auto relate).
+		/// </summary>
+		[XmlAttribute("AutoRelate")]
+		public bool AutoRelate { get; set; }
+
+		/// <summary>
 		/// Initializes a new instance of the ProgramData class.
 		/// </summary>
 		public ProgramData()

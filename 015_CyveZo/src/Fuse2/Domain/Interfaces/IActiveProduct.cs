@@ -171,6 +171,16 @@ namespace CyveZo.Fuse2.Domain.Interfaces
         List<IProgram> AllPrograms { get; }
 
         /// <summary>
+        /// The programs the product makes available to the fitting.
+        /// </summary>
+        IEnumerable<IProgram> AvailablePrograms { get; }
+
+        /// <summary>
+        /// Removes the feature of the given ID from the instrument's features.
+        /// </summary>
+        void RemoveInstrumentFeature(string featureId);
+
+        /// <summary>
         /// Gets and sets the feature by environment. 
         /// This is set when loading from storage or a setting the profile plan.
         /// </summary>

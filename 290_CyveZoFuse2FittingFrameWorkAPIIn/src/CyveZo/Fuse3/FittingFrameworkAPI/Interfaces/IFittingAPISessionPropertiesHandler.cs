@@ -75,7 +75,7 @@ public interface IFittingAPISessionPropertiesHandler
     bool GetIsConnected(EarSide side);
     bool HaveProductsSerialNumber();
     bool GetIsMuted(EarSide side);
-    Task SetIsMuted(EarSide side, bool isMuted, bool forceMute = false);
+    Task SetIsMuted(EarSide side, bool isMuted, bool forceMute = false, bool notifyChange = true);
     CurveCollection GetTargets(EarSide side);
     void SetREUGCurve(EarSide side, DomainCurve reugCurve);
     RealEarMeasurementData GetRealEarMeasurementData(EarSide side);
