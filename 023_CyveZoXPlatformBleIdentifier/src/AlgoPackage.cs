@@ -51,6 +51,27 @@ namespace CyveZo.XPlatform.BleIdentifier
         Y = 11,
 
         [BlePropertyInformation("TwentyEight", "Twenty Eight")]
-        TwentyEight = 12
+        TwentyEight = 12,
+
+        [BlePropertyInformation("Ansi", "Ansi")]
+        Ansi = 13,
+
+        [BlePropertyInformation("AnsiX", "Ansi Extended")]
+        AnsiExtended = 14,
+
+        [BlePropertyInformation("Pearl", "Pearl")]
+        Pearl = 15,
+
+        [BlePropertyInformation("Darwin", "Darwin")]
+        Darwin = 16,
+
+        [BlePropertyInformation("Vigo130", "Vigo 130")]
+        Vigo130 = 17,
+
+        [BlePropertyInformation("Saphir", "Saphir")]
+        Saphir = 18,
+
+        [BlePropertyInformation("NewAlgo", "New Algorithm")]
+        NewAlgo = 19
     }
 }

@@ -33,6 +33,7 @@ namespace CyveZo.XPlatform.BleIdentifier
         [TargetOrganization(Organizations.Callano)]
         [BlePropertyInformation("ctm", "Custom")]
         Custom = 7,
+
         [BlePropertyInformation("Rechargeable", "Rechargeable")]
         Rechargeable = 8,
 
@@ -46,6 +47,9 @@ namespace CyveZo.XPlatform.BleIdentifier
         KIT = 11,
 
         [BlePropertyInformation("Orange", "Orange")]
-        Orange = 12
+        Orange = 12,
+
+        [BlePropertyInformation("P75", "Pega 75")]
+        Pega75 = 13
     }
 }

@@ -60,6 +60,7 @@ namespace CyveZo.XPlatform.BleIdentifier
 
         [BlePropertyInformation("C15", "Calibration Set 15")]
         CalibrationSet15 = 14,
+
         [BlePropertyInformation("i13", "i13")]
         i13 = 15,
 
@@ -116,20 +117,28 @@ namespace CyveZo.XPlatform.BleIdentifier
 
         [BlePropertyInformation("CIC", "Completely in the Canal (CIC)")]
         CIC = 33,
+
         [BlePropertyInformation("ConsonantEmphasisPacky", "ConsonantEmphasisPacky")]
         ConsonantEmphasisPacky = 34,
+
         [BlePropertyInformation("ConsonantEmphasisZuffen", "ConsonantEmphasisZuffen")]
         ConsonantEmphasisZuffen = 35,
+
         [BlePropertyInformation("CustomConnectorPacky", "CustomConnectorPacky")]
         CustomConnectorPacky = 36,
+
         [BlePropertyInformation("CustomConnectorZuffen", "CustomConnectorZuffen")]
         CustomConnectorZuffen = 37,
+
         [BlePropertyInformation("PotentiometerPacky", "PotentiometerPacky")]
         PotentiometerPacky = 38,
+
         [BlePropertyInformation("PotentiometerZuffen", "PotentiometerZuffen")]
         PotentiometerZuffen = 39,
+
         [BlePropertyInformation("RicPacky", "RicPacky")]
         RicPacky = 40,
+
         [BlePropertyInformation("RicZuffen", "RicZuffen")]
         RicZuffen = 41,
 
@@ -158,6 +167,27 @@ namespace CyveZo.XPlatform.BleIdentifier
         NoXTera = 49,
 
         [BlePropertyInformation("NotDefined", "Not Defined")]
-        NotDefined = 50
+        NotDefined = 50,
+
+        [BlePropertyInformation("R0", "Receiver 0")]
+        Receiver0 = 51,
+
+        [BlePropertyInformation("R1", "Receiver 1")]
+        Receiver1 = 52,
+
+        [BlePropertyInformation("R2", "Receiver 2")]
+        Receiver2 = 53,
+
+        [BlePropertyInformation("R3", "Receiver 3")]
+        Receiver3 = 54,
+
+        [BlePropertyInformation("T0", "Tube 0")]
+        Tube0 = 55,
+
+        [BlePropertyInformation("T1", "Tube 1")]
+        Tube1 = 56,
+
+        [BlePropertyInformation("MT", "Microphone and Telecoil")]
+        MicAndTelecoil = 57
     }
 }

@@ -202,6 +202,12 @@ namespace CyveZo.XPlatform.BleIdentifier
         RITC = 83,
 
         [BlePropertyInformation("TrueITC", "True In The Canal (TrueITC)")]
-        TrueITC = 84
+        TrueITC = 84,
+
+        [BlePropertyInformation("UNK", "Unknown")]
+        Unknown = 85,
+
+        [BlePropertyInformation("InputHook", "Input Hook")]
+        InputHook = 86
     }
 }

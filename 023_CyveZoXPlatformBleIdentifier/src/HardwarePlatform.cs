@@ -203,6 +203,9 @@ namespace CyveZo.XPlatform.BleIdentifier {
         Gallium = 115,
 
         [BlePropertyInformation("Gallium_TX", "Gallium TX")]
-        Gallium_TX = 116
+        Gallium_TX = 116,
+
+        [BlePropertyInformation("HeO", "Hera Omnia")]
+        HeraOmnia = 117
     }
 }

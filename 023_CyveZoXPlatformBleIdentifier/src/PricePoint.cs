@@ -68,6 +68,60 @@ namespace CyveZo.XPlatform.BleIdentifier
         FlexDemo = 9,
 
         [BlePropertyInformation("DevelopmentFeature", "Development Feature")]
-        DevelopmentFeature = 10
+        DevelopmentFeature = 10,
+
+        [BlePropertyInformation("PP1", "Price Point 1")]
+        PP1 = 11,
+
+        [BlePropertyInformation("Val", "Value")]
+        Value = 12,
+
+        [BlePropertyInformation("Opn", "Openness")]
+        Openness = 13,
+
+        [BlePropertyInformation("Dsc", "Discovery")]
+        Discovery = 14,
+
+        [BlePropertyInformation("Exp", "Expand")]
+        Expand = 15,
+
+        [BlePropertyInformation("Spc", "Spectrum")]
+        Spectrum = 16,
+
+        [BlePropertyInformation("Inc", "Inclusion")]
+        Inclusion = 17,
+
+        [BlePropertyInformation("Fld", "Folded")]
+        Folded = 18,
+
+        [BlePropertyInformation("Ent", "Entry")]
+        Entry = 19,
+
+        [BlePropertyInformation("Pf1", "Performance 1")]
+        Performance1 = 20,
+
+        [BlePropertyInformation("Pf2", "Performance 2")]
+        Performance2 = 21,
+
+        [BlePropertyInformation("Ad1", "Advanced 1")]
+        Advanced1 = 22,
+
+        [BlePropertyInformation("Ad2", "Advanced 2")]
+        Advanced2 = 23,
+
+        [BlePropertyInformation("Cor", "Core")]
+        Core = 24,
+
+        [BlePropertyInformation("MsL", "Mainstream Low")]
+        MainstreamLow = 25,
+
+        [BlePropertyInformation("P01", "P1")]
+        P1 = 26,
+
+        [BlePropertyInformation("P03", "P3")]
+        P3 = 27,
+
+        [BlePropertyInformation("Shp", "Product Shipped")]
+        ProductShipped = 28
     }
 }

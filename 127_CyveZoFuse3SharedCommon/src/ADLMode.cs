@@ -8,6 +8,8 @@ namespace CyveZo.Fuse3.Shared.Common
         On,
         Off,
         Update,
-        Reset
+        Reset,
+        Standard,
+        UseClassic
     }
 }

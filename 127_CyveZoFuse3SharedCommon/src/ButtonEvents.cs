@@ -14,5 +14,8 @@ namespace CyveZo.Fuse3.Shared.Common
         Mute,
         VolumenMinToggle,
         VoiceCommandActivation,
+        SasMode,
+        TinnitusMaskerHalfIntensity,
+        VolumecontrolOnOff
     }
 }

@@ -9,7 +9,10 @@ namespace CyveZo.Fuse3.Shared.Common
 
         CoonfigurableButton,
 
-        NonConfigurableButton
+        NonConfigurableButton,
+        Wireless,
+        HiFeature,
+        Ratatosk
     }
     /// <summary>
     /// HIVC is last, so appending keeps existing press types at the same numbers.
@@ -22,6 +25,7 @@ namespace CyveZo.Fuse3.Shared.Common
         LongPressUp,
         ShortPressDown,
         LongPressDown,
-        HIVC
+        HIVC,
+        BatteryLevel
     }
 }

@@ -17,5 +17,6 @@ namespace CyveZo.Fuse3.Shared.Common
         MisMatchCROSTransmitters,
         MisMatchCROSFittingSupport,
         MisMatchDedicatedBimodal,
+        NotCompatible
     }
 }

@@ -42,6 +42,10 @@ namespace CyveZo.Fuse3.Shared.Common
         /// </summary>
         [Description("10337")]
         WebLink = 8, //Web Link Is only used in Remote Scenarios
+        OpenVocaWireless = 16,
+        IronWireless = 32,
+        OnlySoftware = 64,
+        NoiOS = 128
     }
     /// <summary>
     /// Members take implicit values in order, so inserting one renumbers every later status; add

@@ -325,6 +325,8 @@ public enum InstrumentStatus
     ClientMismatch = 1 << 2,
     BinauralEnvironmentMisMatch = 1 << 3,
     ReadOnly = 1 << 4,
+    NONAM = 1 << 5,
+    Monaural = 1 << 6
 }
 
 /// <summary>
@@ -345,6 +347,24 @@ public enum InstrumentConnectionStatus
     DeviceDifferentMismatch = 1 << 7,
     ClearDFSAfterTransfer = 1 << 8,
     FirmwareVersionMismatch = 1 << 9,
+    Unknown = None,
+    Disconnected = 1 << 10,
+    Connected = 1 << 11,
+    Undetermined = 1 << 12,
+    OtherDevice = 1 << 13,
+    SameDevice = 1 << 14,
+    NotRead = 1 << 15,
+    SessionTransfer = 1 << 16,
+    UseSession = 1 << 17,
+    ReadDevice = 1 << 18,
+    Instrument = 1 << 19,
+    PeerInstrumentOutOfBatteries = 1 << 20,
+    PeerInstrumentCommunicationError = 1 << 21,
+    NewMonauralDevice = 1 << 22,
+    SameMonauralDevice = 1 << 23,
+    ConnectionIsVerified = 1 << 24,
+    InstrumentReconnected = 1 << 25,
+    ShouldUseArcStreamerName = 1 << 26
 }
 
 public enum HostLoadData
@@ -468,6 +488,7 @@ public enum PairedState
     Right,
     Left,
     Unassigned,
+    Paired
 }
 
 /// <summary>

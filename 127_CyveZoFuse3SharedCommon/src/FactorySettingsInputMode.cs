@@ -12,5 +12,6 @@ namespace CyveZo.Fuse3.Shared.Common
         ExternalStreamingMic1,
         DAIMic1,
         TelecoilMic1,
+        FixedDirectional
     }
 }

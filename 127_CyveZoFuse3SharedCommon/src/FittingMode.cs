@@ -8,5 +8,12 @@ namespace CyveZo.Fuse3.Shared.Common
         SimulationMode,
         ProgrammingMode,
         ToolMode,
+        RemoteFineTuning,
+        Remote,
+        SelfFit,
+        Normal,
+        Counseling,
+        New,
+        Observation
     }
 }

@@ -66,6 +66,7 @@ namespace CyveZo.Fuse3.Shared.Common
         Offline = 0, // Applied in offline mode.
         Normal = 1,  // Applied normally in an existing session.
         AutoProgram = 2, // Automatic program selection performed.
-        Online = 3   // Applied in online mode - If not active need to activate.
+        Online = 3, // Applied in online mode - If not active need to activate.
+        Preset = 4
     }
 }

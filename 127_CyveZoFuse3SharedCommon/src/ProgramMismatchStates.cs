@@ -9,6 +9,9 @@ namespace CyveZo.Fuse3.Shared.Common
         None = 0,
         InitialFit, 
         Read,
-        Connect
+        Connect,
+        SyncBinauralPrograms = 4,
+        SyncHighMidLow = 5,
+        MasterApplied = 6
     }
 }

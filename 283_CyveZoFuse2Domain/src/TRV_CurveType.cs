@@ -89,6 +89,18 @@ namespace CyveZo.Fuse2.Domain
         TargetsFromFittingRule,
         ThirdPartyCorfigOffsets,
         ThirdPartyCorfigMPOOffsets,
-        VentCorrectionsOffsets
+        VentCorrectionsOffsets,
+        ProgramFirstFitGainOffsets,
+        UiDemandedGains,
+        ProgramGainLimit,
+        ProgramGainClamped,
+        UiDemandedGainsWithMGC,
+        ProgramGainsWithFirstFit,
+        GainDemanded,
+        UiDemandedMPO,
+        ActualResponsesAfterGainsDAL,
+        ResponsesDiff,
+        ResponsesWithFirstFit,
+        GainsWithFirstFit
     }
 }

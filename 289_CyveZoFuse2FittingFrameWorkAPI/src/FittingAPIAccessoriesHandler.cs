@@ -194,7 +194,7 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
 
             if (accToSetAction != null)
             {
-                accToSetAction.PairingActionType = toPair ? FusePairingAction.Pair : FusePairingAction.UnPair;
+                accToSetAction.PairingActionType = toPair ? FusePairingAction.ToPair : FusePairingAction.ToUnpair;
             }
 
             return accUpdated;
@@ -301,7 +301,7 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
                     if (i > indexToClean && stats[i - 1].IsPaired)
                     {
                         stats[i - 1].UnPair();
-                        stats[i - 1].PairingActionType = FusePairingAction.UnPair;
+                        stats[i - 1].PairingActionType = FusePairingAction.ToUnpair;
                     }
                 }
             }
@@ -315,7 +315,7 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
                 if (acc != null)
                 {
                     acc.UnPair();
-                    acc.PairingActionType = FusePairingAction.UnPair;
+                    acc.PairingActionType = FusePairingAction.ToUnpair;
                 }
             }
         }
@@ -340,7 +340,7 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
         public void RemoveAccessory(FuseAccessory accessory, int channel)
         {
             accessory.UnPair();
-            accessory.PairingActionType = FusePairingAction.UnPair;
+            accessory.PairingActionType = FusePairingAction.ToUnpair;
             UnPairAccessory(accessory, channel);
         }
 
@@ -365,7 +365,7 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
             if (unpairedAccessory != null && unpairedAccessory.IsValid && unpairedAccessory.IsPaired)
             {
                 unpairedAccessory.UnPair();
-                unpairedAccessory.PairingActionType = FusePairingAction.UnPair;
+                unpairedAccessory.PairingActionType = FusePairingAction.ToUnpair;
             }
         }
 
@@ -774,7 +774,7 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
                 retVal = rDevInfo.NetworkAddress != lDevInfo.OtherNetworkAddress;
                 SessionAccessoriesStatus = retVal
                     ? AccessoriesStatus.KeepAccessoriesAsIs
-                    : AccessoriesStatus.UnpairAccessories;
+                    : AccessoriesStatus.ResetAccessories;
                 return;
             }
             else if (rDevInfo == null && lDevInfo != null || rDevInfo != null && lDevInfo == null)

@@ -208,11 +208,11 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
                 if (isSatisfyEnabled)
                 {
                     var autorelatedSatisfyGain = CalculateAutorelatedSatisfy(targetProgram, sourceSatisfyGainsDelta);
-                    await GainHandler.SetGains(targetProgram.Side, autorelatedSatisfyGain, targetProgram.ProgramIndex, SatisfyCurves.SatisfyStartInitialGains, true);
+                    await GainHandler.SetGains(targetProgram.Side, autorelatedSatisfyGain, targetProgram.ProgramIndex, SatisfyCurves.Start, true);
                 }
 
                 var autorelatedGain = CalculateAutorelatedGains(targetProgram, sourceProgramGainsDelta);
-                await GainHandler.SetGains(targetProgram.Side, autorelatedGain, targetProgram.ProgramIndex, SatisfyCurves.InitialGains, true);
+                await GainHandler.SetGains(targetProgram.Side, autorelatedGain, targetProgram.ProgramIndex, SatisfyCurves.EndNone, true);
                 await GainHandler.SetProgramCompressionMode(targetProgram.Side, targetProgram.ProgramIndex, sourceCompressionModeValue);
             }
         }

@@ -172,7 +172,7 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
             {
                 // With no interface chosen yet, the answer comes from the communication layer.
                 // Otherwise only the two wireless interface types count as wireless.
-                if (CurrentCommunicationDevice == CommunicationDeviceTypes.NotUsed)
+                if (CurrentCommunicationDevice == CommunicationDeviceTypes.NotSet)
                 {
                     return DeviceCommunication.IsWireless;
                 }
@@ -211,7 +211,7 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
 
         public bool FirmwareUpdateInProgress { get; set; }
 
-        public CommunicationDeviceTypes CurrentCommunicationDevice { get; private set; } = CommunicationDeviceTypes.NotUsed;
+        public CommunicationDeviceTypes CurrentCommunicationDevice { get; private set; } = CommunicationDeviceTypes.NotSet;
 
         public string PeerId => DeviceCommunication.PeerId;
 
@@ -277,7 +277,7 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
             //Should dettach event if TA is in session
             if (SessionsHandler.IsTAInSession)
             {
-                await SendRemoteData(WeblinkStatus.Disconnect.ToString());
+                await SendRemoteData(WeblinkStatus.TerminateSession.ToString());
             }
         }
 
@@ -405,7 +405,7 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
         {
             // The initial value is overwritten before it is used. It is never applied if the
             // session is null.
-            var communicationDevice = CommunicationDeviceTypes.NotUsed;
+            var communicationDevice = CommunicationDeviceTypes.NotSet;
 
             try
             {
@@ -746,7 +746,7 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
             FakeDeviceInformation deviceInformation = null;
             if (activeProduct != null && !(string.IsNullOrEmpty(activeProduct.SerialNumber)))
             {
-                var pairedState = PairedState.Single;
+                var pairedState = PairedState.Unassigned;
                 // An other-network address other than null or "0" means the device is paired. The
                 // paired state names the opposite ear, so a right device becomes PairedState.Left.
                 if (activeProduct.OtherNetworkAddress != null && activeProduct.OtherNetworkAddress != "0")
@@ -874,7 +874,7 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
                     {
                         await SaveDeviceFittingBlocks().ConfigureAwait(false);
 
-                        Session.Mode = FittingMode.Connected;
+                        Session.Mode = FittingMode.ProgrammingMode;
                         InitializePatientConsentData(tempSide);
                         InitializeSessionPinCode(tempSide);
                         InitializeSessionPinCodeTrialPeriod(tempSide);
@@ -1130,7 +1130,7 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
 
         private bool IsDifferentDeviceForSide(EarSide side)
         {
-            return SessionsHandler.GetInstrumentConnectionStatus(side).HasFlag(InstrumentConnectionStatus.DifferentDevice);
+            return SessionsHandler.GetInstrumentConnectionStatus(side).HasFlag(InstrumentConnectionStatus.DeviceDifferentMismatch);
         }
 
         public void WriteStreamerNames()
@@ -1175,7 +1175,7 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
                 {
                     string[] currentDeviceNames = readingFromSession ? activeProduct.GetStreamersNames() : DeviceSession.GetStreamerDeviceNames(side);
                     string[] validNames = null;
-                    bool isDifferentDevice = SessionsHandler.GetInstrumentConnectionStatus(side).HasFlag(InstrumentConnectionStatus.DifferentDevice);
+                    bool isDifferentDevice = SessionsHandler.GetInstrumentConnectionStatus(side).HasFlag(InstrumentConnectionStatus.DeviceDifferentMismatch);
 
                     if (currentDeviceNames != null)
                     {
@@ -1548,11 +1548,11 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
 
             if (adlLeft != null)
             {
-                adlLeft.Mode = ADLMode.ADLOn;
+                adlLeft.Mode = ADLMode.On;
             }
             if (adlRight != null)
             {
-                adlRight.Mode = ADLMode.ADLOn;
+                adlRight.Mode = ADLMode.On;
             }
         }
 
@@ -1946,14 +1946,14 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
                 var leftHiData = DeviceDetect.GetDeviceInformation(EarSide.Left);
                 LeftHINetworkAddressCached = leftHiData?.NetworkAddress;
                 LeftHIOtherNetworkAddressCached = leftHiData?.OtherNetworkAddress;
-                LeftHINetworkPairedStateCached = leftHiData?.NetworkPairedState ?? PairedState.Single;
+                LeftHINetworkPairedStateCached = leftHiData?.NetworkPairedState ?? PairedState.Unassigned;
             }
             if (side.ContainsSide(EarSide.Right))
             {
                 var rightHiData = DeviceDetect?.GetDeviceInformation(EarSide.Right);
                 RightHINetworkAddressCached = rightHiData?.NetworkAddress;
                 RightHIOtherNetworkAddressCached = rightHiData?.OtherNetworkAddress;
-                RightHINetworkPairedStateCached = rightHiData?.NetworkPairedState ?? PairedState.Single;
+                RightHINetworkPairedStateCached = rightHiData?.NetworkPairedState ?? PairedState.Unassigned;
             }
         }
 
@@ -2022,7 +2022,7 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
                     // With two ears, only the left ear's status decides the transfer.
                     var side = (ConnectedSide.IsBinaural()) ? EarSide.Left : ConnectedSide;
                     var statusSide = SessionsHandler.GetInstrumentConnectionStatus(side);
-                    bool transferSessionAccessories = statusSide.HasFlag(InstrumentConnectionStatus.OtherDevice) && statusSide.HasFlag(InstrumentConnectionStatus.DifferentDevice);
+                    bool transferSessionAccessories = statusSide.HasFlag(InstrumentConnectionStatus.OtherDevice) && statusSide.HasFlag(InstrumentConnectionStatus.DeviceDifferentMismatch);
 
                     if (transferSessionAccessories)
                     {
@@ -2440,7 +2440,7 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
             var adlEventArgs = new ADLEventArgs
             {
                 Side = side,
-                Source = ADLSourceType.Device
+                Source = ADLSourceType.HI
             };
 
             EventHandler.RaiseADLChanged(this, adlEventArgs);
@@ -2500,7 +2500,7 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
             var adlEventArgs = new ADLEventArgs
             {
                 Side = side,
-                Source = ADLSourceType.Device
+                Source = ADLSourceType.HI
             };
 
             EventHandler.RaiseADLChanged(this, adlEventArgs);
@@ -2527,7 +2527,7 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
         {
             if (adl != null)
             {
-                adl.SourceType = ADLSourceType.Device;
+                adl.SourceType = ADLSourceType.HI;
                 SetPlatform(adl);
                 if (readDeviceAdl)
                 {
@@ -2571,12 +2571,12 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
             else
             {
                 adl.ResetDate = DateTimeOffset.MinValue.LocalDateTime;
-                adl.Mode = ADLMode.ADLOff;
+                adl.Mode = ADLMode.Off;
             }
 
             // Raw data is copied as Base64 only when logging is on and this side is not being
             // reset. Otherwise it is cleared.
-            if (adl.Mode != ADLMode.ADLOff && !resetAdlSide.ContainsSide(side))
+            if (adl.Mode != ADLMode.Off && !resetAdlSide.ContainsSide(side))
             {
                 byte[] rawAdlData = DeviceSession.GetRawAdlData(side);
                 if (rawAdlData != null)

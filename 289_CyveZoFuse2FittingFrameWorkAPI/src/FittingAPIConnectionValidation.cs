@@ -183,7 +183,7 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
                     return CanFitBinaural.NotCompatible;
                 }
 
-                return CanFitBinaural.Yes;
+                return CanFitBinaural.OK;
             }
 
             // This compares the HasFittingData task to null, not its result. It passes only when
@@ -191,7 +191,7 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
             // null?.HasFittingData, which also equals null.
             if (HostHandler?.HasFittingData == null && ArePP1FittedDevices())
             {
-                return CanFitBinaural.Yes;
+                return CanFitBinaural.OK;
             }
 
             return CanFitBinaural.NotCompatible;
@@ -1611,7 +1611,7 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
 
         private bool HasMultipleVentsAvailable(EarSide side, IProduct product)
         {
-            var features = FittingFramework.PhysicalPropertiesHandler.GetPhysicalPropertyFeatures(side, product, product.CurrentDeviceConfig, VentTypes.Vent);
+            var features = FittingFramework.PhysicalPropertiesHandler.GetPhysicalPropertyFeatures(side, product, product.CurrentDeviceConfig, VentTypes.Regular);
             var ventConfigurationFeature = features?.OfType<VentFeature>()?.Where(feature => feature.FeatureID == "VentConfiguration")?.FirstOrDefault();
             var ventConfigurationValues = ventConfigurationFeature?.FeatureValues;
             bool HasMultipleVentOptions = ventConfigurationValues != null && ventConfigurationValues.Count > 1;
@@ -2057,11 +2057,11 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
             EarSide detectedSide = DeviceManager.Get<IDeviceDetect>().GetDetectedSide();
             // Only an exact single detected side is considered. With both sides detected, no side
             // is treated as read-only.
-            if (detectedSide == EarSide.Left && Session.LeftInstrumentStatus == InstrumentStatus.DisplayOnly)
+            if (detectedSide == EarSide.Left && Session.LeftInstrumentStatus == InstrumentStatus.ReadOnly)
             {
                 readOnlySide = EarSide.Left;
             }
-            if (detectedSide == EarSide.Right && Session.RightInstrumentStatus == InstrumentStatus.DisplayOnly)
+            if (detectedSide == EarSide.Right && Session.RightInstrumentStatus == InstrumentStatus.ReadOnly)
             {
                 readOnlySide = EarSide.Right;
             }

@@ -608,7 +608,7 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
             // True for RIC configuration, BTE form factor, Pega75 battery, or the Dooku3 SP BTE
             // device; false when there is no product store.
             return rxActiveProduct?.ProductStore != null
-            && (rxActiveProduct.ProductStore.CurrentDeviceConfig == DeviceConfiguration.RIC ||
+            && (rxActiveProduct.ProductStore.CurrentDeviceConfig == DeviceConfiguration.RIE ||
             rxActiveProduct.ProductStore.AidType == FormFactor.BehindTheEar ||
             rxActiveProduct.ProductStore.BatterySize == BatterySize.Pega75 ||
             rxActiveProduct.ProductStore.IsDooku3SPBTEDevice());

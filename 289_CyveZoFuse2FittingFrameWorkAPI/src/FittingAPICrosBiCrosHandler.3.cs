@@ -229,7 +229,7 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
             var txIdentifier = new CyveZo.XPlatform.BleIdentifier.BleIdentifier(destProduct.ProductID);
             // Multi-connect support is copied only for a tx product without a model extension, and
             // only from a rechargeable rx product; otherwise the tx value is kept.
-            if (txIdentifier != null && txIdentifier.ModelExtension == ModelExtension.None)
+            if (txIdentifier != null && txIdentifier.ModelExtension == ModelExtension.Extension_None)
             {
                 if (srcProduct.IsRechargeable)
                 {

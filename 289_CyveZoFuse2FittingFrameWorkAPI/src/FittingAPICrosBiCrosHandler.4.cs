@@ -27,7 +27,7 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
             }
             // With no transmitter side chosen on a binaural session, either device could be the
             // transmitter, so the programs on both sides are processed.
-            if (TxSide == EarSide.Monaural && SessionProperties.IsBinaural)
+            if (TxSide == EarSide.None && SessionProperties.IsBinaural)
             {
                 foreach (Program program in SessionProperties.RightActiveProduct.AllPrograms)
                 {
@@ -364,16 +364,16 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
         {
             // This starts as "no transmitter support" and stays so on a binaural pair where
             // neither device can transmit.
-            var status = CrosBiCrosStatus.BothNoTXSupport;
+            var status = CrosBiCrosStatus.CrosBiCrosTxNotSupported;
             if (!SessionProperties.IsBinaural)
-                status = CrosBiCrosStatus.MonoDevice;
+                status = CrosBiCrosStatus.CrosBiCrosSessionNotBinauralError;
             else
             {
                 bool rightCrosTxSupport = (SessionProperties.RightActiveProduct?.ProductStore as Product)?.IsCrosTxSupported ?? false;
                 bool leftCrosTxSupport = (SessionProperties.LeftActiveProduct?.ProductStore as Product)?.IsCrosTxSupported ?? false;
 
                 // One transmit-capable device is enough for the mode to be offered.
-                status = (rightCrosTxSupport || leftCrosTxSupport) ? CrosBiCrosStatus.Supported : CrosBiCrosStatus.BothNoTXSupport;
+                status = (rightCrosTxSupport || leftCrosTxSupport) ? CrosBiCrosStatus.CrosBiCrosOk : CrosBiCrosStatus.CrosBiCrosTxNotSupported;
             }
             return status;
         }
@@ -392,7 +392,7 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
         {
             var isTxDevice = false;
             EarSide txSide = DetermineTxSide();
-            if (txSide == EarSide.Monaural)
+            if (txSide == EarSide.None)
             {
                 isTxDevice = IsTxSide(side);
             }
@@ -479,7 +479,7 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
             var crosmode = SessionProperties.GetCrosTxSide();
             // Monaural means no stored transmitter side, so the mode is not enabled, but features
             // are still processed.
-            if (crosmode != EarSide.Monaural)
+            if (crosmode != EarSide.None)
             {
                 await EnableCrosBiCros(crosmode);
             }

@@ -166,7 +166,7 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
                 // Only a binaural session reading both ears moves the accessories status off None,
                 // so later accessory handling leaves the accessories as they are instead of
                 // treating them as unset.
-                if (AccessoriesHandler.SessionAccessoriesStatus == AccessoriesStatus.None && side == EarSide.Both && SessionProperties.IsBinaural)
+                if (AccessoriesHandler.SessionAccessoriesStatus == AccessoriesStatus.NotSet && side == EarSide.Both && SessionProperties.IsBinaural)
                 {
                     AccessoriesHandler.SessionAccessoriesStatus = AccessoriesStatus.KeepAccessoriesAsIs;
                 }
@@ -669,7 +669,7 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
                 if (DeviceDetect.GetDetectedSide() == EarSide.Both && !ConnectionValidation.GetIsFreshInstrument(side, true)
                                                                    && ConnectionValidation.GetIsFreshInstrument(
                                                                        side.ReturnOppositeSide(), true)
-                                                                   && pairedState == PairedState.Unpaired
+                                                                   && pairedState == PairedState.Unassigned
                                                                    && otherSideMAC == NotPairedAddress
                                                                    && SessionProperties.FittingType != FittingTypes.CROS)
                 {
@@ -910,7 +910,7 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
                 {
                     // An ADL that is switched off gets its raw data cleared and returns early, so
                     // program assignment and observations are not recalculated.
-                    if (adl.Mode == ADLMode.ADL_Off)
+                    if (adl.Mode == ADLMode.Off)
                     {
                         adl.RawData = string.Empty;
                         return;
@@ -1286,7 +1286,7 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
                         ADL adl = side == EarSide.Right ? Session.RightADL as ADL : Session.LeftADL as ADL;
                         if (adl != null)
                         {
-                            adl.SourceType = ADLSourceType.Device;
+                            adl.SourceType = ADLSourceType.HI;
                             adl.ResetDate = infoSpaceStorage.ADLResetDate.LocalDateTime;
                             // The raw ADL state is cast to ADLMode without a range check.
                             adl.Mode = (ADLMode)Enum.ToObject(typeof(ADLMode), infoSpaceStorage.ADLState);
@@ -1377,7 +1377,7 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
                         // Raise event for ADL changed on the host, specifying the source of the change
                         ADLEventArgs eventArgs = new ADLEventArgs();
                         eventArgs.Side = side;
-                        eventArgs.Source = ADLSourceType.Device;
+                        eventArgs.Source = ADLSourceType.HI;
                         EventHandler.RaiseADLChanged(this, eventArgs);
                     }
                 }
@@ -1497,7 +1497,7 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
             activeProduct.SatisfyDurationPeriod = infoSpaceStorage.SatisfyDuration;
             // A direction value outside the enum falls back to Decrease.
             SatisfyDirection satisfyDirection = (SatisfyDirection)infoSpaceStorage.SatisfyDirection;
-            activeProduct.SatisfyDirection = Enum.IsDefined(typeof(SatisfyDirection), satisfyDirection) ? satisfyDirection : SatisfyDirection.Decrease;
+            activeProduct.SatisfyDirection = Enum.IsDefined(typeof(SatisfyDirection), satisfyDirection) ? satisfyDirection : SatisfyDirection.CurrentToEnd;
             activeProduct.SatisfyGainPercentage = infoSpaceStorage.SatisfyGainPercentage;
 
             // Assigned the cros values if the device is binaural

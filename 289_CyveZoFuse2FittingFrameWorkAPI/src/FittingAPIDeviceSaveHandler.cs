@@ -569,15 +569,15 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
             if (SessionHandler.LeftActiveProduct?.ProductStore.IsLEDLightPatternSupported == true)
             {
                 var selectedLedLightPattern = SessionHandler.LeftActiveProduct.LEDLightPattern;
-                if (selectedLedLightPattern == LedLightPattern.OFF)
+                if (selectedLedLightPattern == LedLightPattern.Disable)
                 {
                     DeviceSession.SetLEDLightPatternOnDevice(EarSide.Left, false, false);
                 }
-                else if (selectedLedLightPattern == LedLightPattern.ON)
+                else if (selectedLedLightPattern == LedLightPattern.ContinuousFeedback)
                 {
                     DeviceSession.SetLEDLightPatternOnDevice(EarSide.Left, true, false);
                 }
-                else if (selectedLedLightPattern == LedLightPattern.BLINK_ON_CHANGE_PROGRAM)
+                else if (selectedLedLightPattern == LedLightPattern.OperationalChange)
                 {
                     DeviceSession.SetLEDLightPatternOnDevice(EarSide.Left, true, true);
                 }
@@ -585,15 +585,15 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
             if (SessionHandler.RightActiveProduct?.ProductStore.IsLEDLightPatternSupported == true)
             {
                 var selectedLedLightPattern = SessionHandler.RightActiveProduct.LEDLightPattern;
-                if (selectedLedLightPattern == LedLightPattern.OFF)
+                if (selectedLedLightPattern == LedLightPattern.Disable)
                 {
                     DeviceSession.SetLEDLightPatternOnDevice(EarSide.Right, false, false);
                 }
-                else if (selectedLedLightPattern == LedLightPattern.ON)
+                else if (selectedLedLightPattern == LedLightPattern.ContinuousFeedback)
                 {
                     DeviceSession.SetLEDLightPatternOnDevice(EarSide.Right, true, false);
                 }
-                else if (selectedLedLightPattern == LedLightPattern.BLINK_ON_CHANGE_PROGRAM)
+                else if (selectedLedLightPattern == LedLightPattern.OperationalChange)
                 {
                     DeviceSession.SetLEDLightPatternOnDevice(EarSide.Right, true, true);
                 }
@@ -876,22 +876,22 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
                 // ADL is reset in STANDART or ON mode, or on any device reset. Mode becomes OFF
                 // only from STANDART or on a device reset, so ON stays ON and OFF is never changed
                 // here.
-                if (activeProduct.Mode == ADLMode.STANDART || activeProduct.Mode == ADLMode.ON || resetDevice == true)
+                if (activeProduct.Mode == ADLMode.Standard || activeProduct.Mode == ADLMode.On || resetDevice == true)
                 {
                     activeProduct.ResetDate = DateTime.Now;
                     await DeviceSession.ResetAdl(side).ConfigureAwait(false);
                     // if RESET_ADL, then reset state on _deviceBeingProcessed but only if device is in STANDARD or ON. 
                     // If device is in OFF do not change.
                     // if CLEANUP, do not change device state
-                    if (activeProduct.Mode == ADLMode.STANDART || resetDevice == true)
+                    if (activeProduct.Mode == ADLMode.Standard || resetDevice == true)
                     {
-                        activeProduct.Mode = ADLMode.OFF;
+                        activeProduct.Mode = ADLMode.Off;
                     }
                 }
                 else
                 {
                     // In OFF mode the ADL is only cleared when the reset mode asks to clear state.
-                    if (activeProduct.ResetMode == ADLResetMode.CLEARSTATE)
+                    if (activeProduct.ResetMode == ADLResetMode.All)
                     {
                         await DeviceSession.ResetAdl(side, resetOverride: true).ConfigureAwait(false);
                     }
@@ -1116,7 +1116,7 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
         {
             if (ap != null)
             {
-                if (ap.ProductStore.AidType != FormFactor.UNKNOWN && ap.HasDeviceOption(DeviceOptions.ANALOG))
+                if (ap.ProductStore.AidType != FormFactor.Unknown && ap.HasDeviceOption(DeviceOptions.ANALOG))
                 {
                     DeviceSession.UpdateVCButtonThresoldOsParams(ap.EarSide);
                 }
@@ -1315,9 +1315,9 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
             infoSpaceStorage.WRS = double.NaN;
             infoSpaceStorage.Audiogram = (IAudiogram)(this.Session).Audiograms[activeProduct.EarSide];
             await DeviceManager.Get<CyveZo.Fuse2.DeviceAccessLayer.Interfaces.IDeviceDfs>().ClearDFSAsync(activeProduct.EarSide);
-            infoSpaceStorage.AudiogramTransducer = Transducer.UNKNOWN;
-            infoSpaceStorage.AudiogramMeasuredIn = AudiometricMeasurement.UNKNOWN;
-            infoSpaceStorage.AudiogramMeasurementMethod = MeasurementMethod.UNKNOWN;
+            infoSpaceStorage.AudiogramTransducer = Transducer.Unknown;
+            infoSpaceStorage.AudiogramMeasuredIn = AudiometricMeasurement.Unknown;
+            infoSpaceStorage.AudiogramMeasurementMethod = MeasurementMethod.Undefined;
             infoSpaceStorage.FittingType = FittingTypes.Undefined;
             var patientConsentStorage = DevicePatientConsent.GetPatientConsentDataStorage(activeProduct.EarSide);
             if (patientConsentStorage != null)
@@ -1498,7 +1498,7 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
             
             Guid idType = Guid.Empty;
             // A user ID that parses as a GUID is tagged as a GUID, otherwise as a provider ID.
-            patientConsentStorage.HcpIdType = Guid.TryParse(this.HcpUserId, out idType) ? HcpIdType.Guid : HcpIdType.Provider;
+            patientConsentStorage.HcpIdType = Guid.TryParse(this.HcpUserId, out idType) ? HcpIdType.Guid : HcpIdType.HexString;
             patientConsentStorage.HcpId = HcpUserId;
             patientConsentStorage.StoreId = StoreId;
             patientConsentStorage.PatientGuid = SessionHandler.Patient.Guid.ToString();

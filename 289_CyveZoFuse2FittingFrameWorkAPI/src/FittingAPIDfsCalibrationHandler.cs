@@ -156,12 +156,12 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
         public async Task<DFSStatusCodes> DfsCalibrateAsync(EarSide side, EarSide muteSide = EarSide.None, int failureCount = 0)
         {
             DfsCalibrationResult dfsResult = new DfsCalibrationResult();
-            dfsResult.Status = DFSStatusCodes.CalibrationAborted;
+            dfsResult.Status = DFSStatusCodes.DFSInitAborted;
             EarSide connectedSideForCalibration = this.DeviceMonitor.ConnectedSide;
 
             if (side.IsMonaural() == false)
             {
-                return DFSStatusCodes.UnknownError;
+                return DFSStatusCodes.DFSInitFailed;
             }
 
             const double DefaultIntensity = 10.0;
@@ -171,9 +171,9 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
                 this.Session.LeftActiveProduct as CyveZo.Fuse2.Domain.ActiveProduct;
 
             if (activeProduct == null)
-                return DFSStatusCodes.UnknownError;
+                return DFSStatusCodes.DFSInitFailed;
             if (activeProduct.IsConnected==false)
-                return DFSStatusCodes.ProductDisconnected;
+                return DFSStatusCodes.DFSDisconnected;
 
             try
             {
@@ -270,7 +270,7 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
                             }
                             else
                             {
-                                dfsResult.Status = DFSStatusCodes.UnknownError;
+                                dfsResult.Status = DFSStatusCodes.DFSInitFailed;
                                 CyveZoLogger.Instance.Log($"DFSCalibration:: {side} prop=valid status={value} not found", CyveZo.XPlatform.Logging.Interfaces.Category.Error);
                             }
 
@@ -279,7 +279,7 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
                         else
                         {
                             // No status was returned, the calibration is treated as successful
-                            dfsResult.Status = DFSStatusCodes.Success;
+                            dfsResult.Status = DFSStatusCodes.DFSInitSuccess;
 
                             CyveZoLogger.Instance.Log($"DFSCalibration:: {side} prop=null status={dfsResult.Status}", CyveZo.XPlatform.Logging.Interfaces.Category.Message);
                         }
@@ -289,7 +289,7 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
                         // After an abort the instrument may still hold an earlier calibration;
                         // reading the maximum stable gain of program 1 tells whether usable data
                         // is left.
-                        if (dfsResult.Status == DFSStatusCodes.CalibrationAborted)
+                        if (dfsResult.Status == DFSStatusCodes.DFSInitAborted)
                         {
                             CyveZo.XPlatform.Curves.DomainCurve msgCurve = await (DeviceGains?.GetMaximumStableGain(side, 1) ?? Task.FromResult<CyveZo.XPlatform.Curves.DomainCurve>(null));
                             hasMSGData = msgCurve != null;
@@ -298,16 +298,16 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
                         }
 
                         // Update active product if either success or MSG data is available
-                        if (dfsResult.Status == DFSStatusCodes.Success || hasMSGData)
+                        if (dfsResult.Status == DFSStatusCodes.DFSInitSuccess || hasMSGData)
                         {
                             string rawDFSData = await DfsProgramHandler.GetRawDFSDataAsync(side);
                             activeProduct.RawDFSData = rawDFSData;
-                            activeProduct.SourceDFS = DFSSource.Hi;
+                            activeProduct.SourceDFS = DFSSource.HearingInstrument;
                         }
                     }
                     else
                     {
-                        dfsResult.Status = DFSStatusCodes.ProductDisconnected;
+                        dfsResult.Status = DFSStatusCodes.DFSDisconnected;
                     }
 
                     dfsProgram = null;
@@ -315,7 +315,7 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
             }
             catch (Exception ex)
             {
-                dfsResult.Status = DFSStatusCodes.UnknownError;
+                dfsResult.Status = DFSStatusCodes.DFSInitFailed;
                 CyveZoLogger.Instance.LogException(ex);
             }
             finally
@@ -327,7 +327,7 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
             // programs are restarted and the completed event is raised even after a failure.
             try
             {
-                if (dfsResult.Status == DFSStatusCodes.Success)
+                if (dfsResult.Status == DFSStatusCodes.DFSInitSuccess)
                 {
                     CyveZoLogger.Instance.Log($"DFSCalibration:: {side} SetDFSValueToRecommendedOnSide status={dfsResult.Status} IsConnected={activeProduct.IsConnected}", CyveZo.XPlatform.Logging.Interfaces.Category.Message);
                     await SessionProperties.SetDFSValueToRecommendedOnSide(side, false);
@@ -357,7 +357,7 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
 
                 // Update Cal Rec for home screen
                 CyveZoLogger.Instance.Log($"DFSCalibration:: {side} SetCalibrationStatusOnReceiver status={dfsResult.Status} IsConnected={activeProduct.IsConnected}", CyveZo.XPlatform.Logging.Interfaces.Category.Message);
-                if (dfsResult.Status == DFSStatusCodes.Success)
+                if (dfsResult.Status == DFSStatusCodes.DFSInitSuccess)
                 {
                     // When calibration is successful, ignore MxIE on the shipped receiver
                     this.SetCalibrationStatusOnReceiver(side, false);
@@ -379,7 +379,7 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
             }
             catch (Exception ex)
             {
-                dfsResult.Status = DFSStatusCodes.UnknownError;
+                dfsResult.Status = DFSStatusCodes.DFSInitFailed;
                 CyveZoLogger.Instance.LogException(ex);
             }
             finally
@@ -410,7 +410,7 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
                 dfsResult.Status = status;
             }
 
-            return dfsResult.Status == DFSStatusCodes.CalibrationAborted;
+            return dfsResult.Status == DFSStatusCodes.DFSInitAborted;
         }
 
         /// <summary>
@@ -805,7 +805,7 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
                     if (program.IsGainClampingEnabled(false) && program.SatisfyStartGains != null && program.SatisfyStartGains.Any() &&
                         GainsNeedRecalculation(program.SatisfyStartGains, msgClampingCurve))
                     {
-                        await GainHandler.SetGains(program.Side, program.SatisfyStartGains, program.ProgramIndex, SatisfyCurves.StartingGains, true);
+                        await GainHandler.SetGains(program.Side, program.SatisfyStartGains, program.ProgramIndex, SatisfyCurves.Start, true);
                     }
                 }
             }
@@ -813,7 +813,7 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
             if (program.IsGainClampingEnabled(false) && program.Gains != null && program.Gains.Any() &&
                 GainsNeedRecalculation(program.Gains, msgClampingCurve))
             {
-                await GainHandler.SetGains(program.Side, program.Gains, program.ProgramIndex, SatisfyCurves.Gains, true);
+                await GainHandler.SetGains(program.Side, program.Gains, program.ProgramIndex, SatisfyCurves.EndNone, true);
             }
         }
 
@@ -1135,7 +1135,7 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
             if (FeedbackCalibrationDefaults.FeedbackLevelCalculationInfo.ContainsKey(aidType) &&
                 this.DevicePrograms != null)
             {
-                CyveZo.Fuse2.DeviceAccessLayer.Interfaces.IProgramWrapper dfsProgram = this.DevicePrograms.CreateProgram(product.EarSide, ProgramWrapperType.Dfs);
+                CyveZo.Fuse2.DeviceAccessLayer.Interfaces.IProgramWrapper dfsProgram = this.DevicePrograms.CreateProgram(product.EarSide, ProgramWrapperType.DfsInitialization);
                 if (dfsProgram != null && dfsProgram.PropertyExist("DfsInitialization.MaxAllowableCalibrationCurve"))
                 {
                     FeedBackCalculationInfo fbInfo = FeedbackCalibrationDefaults.FeedbackLevelCalculationInfo[aidType];
@@ -1348,19 +1348,19 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
             if (sidesToStart.ContainsSide(EarSide.Left))
             {
                 // Create program
-                this.DevicePrograms.CreateProgram(EarSide.Left, ProgramWrapperType.Dfs);
+                this.DevicePrograms.CreateProgram(EarSide.Left, ProgramWrapperType.DfsInitialization);
             }
 
             if (sidesToStart.ContainsSide(EarSide.Right))
             {
                 // Create program
-                this.DevicePrograms.CreateProgram(EarSide.Right, ProgramWrapperType.Dfs);
+                this.DevicePrograms.CreateProgram(EarSide.Right, ProgramWrapperType.DfsInitialization);
             }
 
             if (!sidesToStart.IsNoEars())
             {
                 // Start program
-                await this.DevicePrograms.StartProgramsAsync(sidesToStart, ProgramWrapperType.Dfs).ConfigureAwait(false);
+                await this.DevicePrograms.StartProgramsAsync(sidesToStart, ProgramWrapperType.DfsInitialization).ConfigureAwait(false);
             }
         }
 
@@ -1446,7 +1446,7 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
             if (ap != null)
             {
                 await DfsProgramHandler.ClearDFSAsync(side).ConfigureAwait(false);
-                ap.SourceDFS = DFSSource.Cleared;
+                ap.SourceDFS = DFSSource.None;
                 ap.RawDFSData = null;
 
                 // Clear within active product
@@ -1477,7 +1477,7 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
 
                 // Update Active Product with new raw data from HI
                 ap.RawDFSData = rawDFSData;
-                ap.SourceDFS = DFSSource.Hi;
+                ap.SourceDFS = DFSSource.HearingInstrument;
             }
 
             return hasDFSData;
@@ -1496,7 +1496,7 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
                     await DfsProgramHandler.SetDFSDataAsync(side, dfsData);
 
                     // Set source to DFS to be send to GainView
-                    ap.SourceDFS = DFSSource.Session;
+                    ap.SourceDFS = DFSSource.Noah;
                 }
 
                 // Sync with Active Product

@@ -235,9 +235,9 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
                 if (localProduct != null)
                 {
                     // If both are DooKu, and if both are premium, use EVFT-70
-                    if ((remoteProduct.AlgoPackage >= AlgoPackage.DooKu) && (localProduct.AlgoPackage >= AlgoPackage.DooKu))
+                    if ((remoteProduct.AlgoPackage >= AlgoPackage.Dooku1) && (localProduct.AlgoPackage >= AlgoPackage.Dooku1))
                     {
-                        if (remoteProduct.PricePoint == PricePoint.Premium && localProduct.PricePoint == PricePoint.Premium)
+                        if (remoteProduct.PricePoint == PricePoint.Top && localProduct.PricePoint == PricePoint.Top)
                         {
                             evftStringId = "3468";
                         }
@@ -317,14 +317,14 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
 
             // For DooKu (and not later) the text is shown only when both products are Premium; any
             // other price point, or a store that is not a Product, hides it.
-            if (leftProduct != null && leftProduct.AlgoPackage == AlgoPackage.DooKu)
+            if (leftProduct != null && leftProduct.AlgoPackage == AlgoPackage.Dooku1)
             {
                 Product remoteProduct = leftProduct as Product;
-                if (!(leftProduct is Product) || remoteProduct.PricePoint != PricePoint.Premium)
+                if (!(leftProduct is Product) || remoteProduct.PricePoint != PricePoint.Top)
                     return true;
 
                 Product localProduct = rightProduct as Product;
-                if (!(rightProduct is Product) || localProduct.PricePoint != PricePoint.Premium)
+                if (!(rightProduct is Product) || localProduct.PricePoint != PricePoint.Top)
                     return true;
                 return false;
             }
@@ -387,7 +387,7 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
 
                     switch (product.PricePoint)
                     {
-                        case PricePoint.Premium:
+                        case PricePoint.Top:
                         case PricePoint.Value:
                             // The "off" text is used whenever the caller asks for off, the feature
                             // is disabled, or soft switching cannot be set; only all three
@@ -582,7 +582,7 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
             if (activeProduct == null)
                 return false;
 
-            return activeProduct.ProductStore.AlgoPackage == AlgoPackage.DooKu;
+            return activeProduct.ProductStore.AlgoPackage == AlgoPackage.Dooku1;
         }
 
         /// <summary>

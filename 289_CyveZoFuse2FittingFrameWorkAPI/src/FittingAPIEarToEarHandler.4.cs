@@ -395,7 +395,7 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
                 case PricePoint.Performance2:
                 case PricePoint.Advanced1:
                 case PricePoint.Advanced2:
-                case PricePoint.Premium:
+                case PricePoint.Top:
                     return ObjectNames.PERCEPTIVE_HEARING;
                 // Price points not listed keep the plain directionality name.
                 default:

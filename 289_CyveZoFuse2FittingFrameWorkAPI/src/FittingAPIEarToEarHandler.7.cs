@@ -71,7 +71,7 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
                 FeaturesHandler.SetInstrumentFeature(EarSide.Right, featureId, syncOn, applyUsageConstraints: true);
                 FeaturesHandler.SetInstrumentFeature(EarSide.Left, featureId, syncOn, applyUsageConstraints: true);
             }
-            else await SetE2EFeatureOnAllPrograms(EarSide.Even, featureId, syncOn);
+            else await SetE2EFeatureOnAllPrograms(EarSide.Both, featureId, syncOn);
         }
         /// <summary>
         /// Sets the Soft Switching names on Programs and Features
@@ -203,7 +203,7 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
 
             // Even is split into right and then left. The second side starts only after the first
             // has finished.
-            if (side == EarSide.Even)
+            if (side == EarSide.Both)
             {
                 await SetE2EFeatureOnAllPrograms(EarSide.Right, featureId, e2eOn, fireEvent);
                 await SetE2EFeatureOnAllPrograms(EarSide.Left, featureId, e2eOn, fireEvent);

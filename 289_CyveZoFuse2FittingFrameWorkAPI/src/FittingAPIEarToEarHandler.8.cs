@@ -54,7 +54,7 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
 
             // Nothing is copied when neither side is Premium and both have the same price point.
             // When the price points differ, or both are Premium, the code goes on.
-            if (leftPricePoint != PricePoint.Premium && (leftPricePoint == rightPricePoint))
+            if (leftPricePoint != PricePoint.Top && (leftPricePoint == rightPricePoint))
             {
                 // Neither side is classified Premium and both sides have the same price point
                 return;
@@ -62,7 +62,7 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
 
             // With both sides Premium, both 45 values get the fixed string id "8661" on either
             // side, whichever side is taken as source.
-            bool bothSidesArePremium = (leftPricePoint == PricePoint.Premium) && (leftPricePoint == rightPricePoint);
+            bool bothSidesArePremium = (leftPricePoint == PricePoint.Top) && (leftPricePoint == rightPricePoint);
 
             // pick highest priced feature
             Feature src = (leftPricePoint <= rightPricePoint) ? featureLeft : featureRight;
@@ -410,8 +410,8 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
 
                 ActiveProduct leftActiveProduct = Session.GetActiveProduct(EarSide.Left) as ActiveProduct;
 
-                List<Feature> rightInstrumentFeatures = rightActiveProduct.Features.Where(f => f.UICategory == UICategories.Instrument).ToList();
-                List<Feature> leftInstrumentFeatures = leftActiveProduct.Features.Where(f => f.UICategory == UICategories.Instrument).ToList();
+                List<Feature> rightInstrumentFeatures = rightActiveProduct.Features.Where(f => f.UICategory == UICategories.Instruments).ToList();
+                List<Feature> leftInstrumentFeatures = leftActiveProduct.Features.Where(f => f.UICategory == UICategories.Instruments).ToList();
 
                 // Features read from the left product are stored in the right* variables and the
                 // other way round, so every "right" name below refers to the left device.

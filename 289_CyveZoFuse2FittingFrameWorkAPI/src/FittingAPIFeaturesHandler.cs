@@ -442,7 +442,7 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
                     ReceiverType? receiverType = supportsDooku1OrNewer ? this.SessionPropertiesHandler.GetReceiverData(side)?.CurrentReceiverData?.ReceiverType : null;
                     // The MaRIE receiver filter applies only when detectable receivers are
                     // supported and the current receiver is MaRIE.
-                    bool isMaRIERecSimulation = supportsDooku1OrNewer && receiverType == ReceiverType.MaRie;
+                    bool isMaRIERecSimulation = supportsDooku1OrNewer && receiverType == ReceiverType.MaRIE;
 
                     var programFeatures = program.Features.Where(fe => fe.UICategory == uicategory);
 
@@ -552,7 +552,7 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
 
         private bool IsMonauralWithBinauralValuesInSimulation(UICategories uicategory) => !this.SessionPropertiesHandler.IsBinaural &&
                                                                 ((uicategory == UICategories.HearingAim1) &&
-                                                                this.SessionPropertiesHandler.Mode == FittingMode.Simulation &&
+                                                                this.SessionPropertiesHandler.Mode == FittingMode.SimulationMode &&
                                                                 this.SessionPropertiesHandler.HaveProductsSerialNumber());
 
         private bool FilterFeatureForMaRIE(Feature feature) => feature?.NeedsGNRec ?? false;
@@ -1264,13 +1264,13 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
                 }
                 switch (featureChange.Type)
                 {
-                    case FeatureChangeType.Delta:
+                    case FeatureChangeType.FEATURE_CHANGE_RELATIVE:
                         this.ApplyRelativeFeatureChange(feature, featureChange, featureChangeLimit);
                         break;
-                    case FeatureChangeType.Absolute:
+                    case FeatureChangeType.FEATURE_CHANGE_ABSOLUTE:
                         this.ApplyAbsoluteFeatureChange(feature, featureChange, side);
                         break;
-                    case FeatureChangeType.Extreme:
+                    case FeatureChangeType.FEATURE_CHANGE_EXTREME:
                         this.ApplyExtremeFeatureChange(feature, featureChange, featureChangeLimit);
                         break;
                     default:
@@ -1583,7 +1583,7 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
 
                         switch (featureChange.Type)
                         {
-                            case FeatureChangeType.Delta:
+                            case FeatureChangeType.FEATURE_CHANGE_RELATIVE:
                                 int delta;
                                 delta = Convert.ToInt16(featureChange.Value, System.Globalization.CultureInfo.InvariantCulture);
 
@@ -1599,7 +1599,7 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
                                     value = Math.Max(value, gainMinimum);
                                 }
                                 break;
-                            case FeatureChangeType.Absolute:
+                            case FeatureChangeType.FEATURE_CHANGE_ABSOLUTE:
                                 if (featureChange.Value == "Default")
                                 {
                                     value = (int)(feature.DefaultFeatureValue as Array).GetValue(index);
@@ -1610,7 +1610,7 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
                                     value = Math.Max(Math.Min(value, gainMaximum), gainMinimum);
                                 }
                                 break;
-                            case FeatureChangeType.Extreme:
+                            case FeatureChangeType.FEATURE_CHANGE_EXTREME:
                                 switch (featureChange.Value.ToUpper(System.Globalization.CultureInfo.InvariantCulture))
                                 {
                                     case "MAX":
@@ -2610,12 +2610,12 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
         {
             if (apLeft?.ProductStore?.IsLEDLightPatternSupported == true)
             {
-                apLeft.LEDLightPattern = LedLightPattern.None;
+                apLeft.LEDLightPattern = LedLightPattern.Disable;
             }
 
             if (apRight?.ProductStore?.IsLEDLightPatternSupported == true)
             {
-                apRight.LEDLightPattern = LedLightPattern.None;
+                apRight.LEDLightPattern = LedLightPattern.Disable;
             }
         }
 

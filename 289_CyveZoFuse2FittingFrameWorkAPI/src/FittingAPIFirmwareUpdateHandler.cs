@@ -308,7 +308,7 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
         /// <inheritdoc cref="IFittingAPIFirmwareUpdateHandler.EvaluateFirmwareUpdateAction"/>
         public async Task<FirmwareUpdateActionResult> EvaluateFirmwareUpdateAction()
         {
-            FirmwareUpdateActionResult firmwareUpdateActionResult = FirmwareUpdateActionResult.None;
+            FirmwareUpdateActionResult firmwareUpdateActionResult = FirmwareUpdateActionResult.Undefined;
 
             EarSide connectedDeviceInDFUMode = _ConnectionHandler.GetConnectedDeviceInDFUModeSide();
             bool isAnyDeviceInDFU = connectedDeviceInDFUMode != EarSide.None;
@@ -327,15 +327,15 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
                 // is checked, so it is reported even when updating is not allowed.
                 if (isAnyDeviceInDFUWithoutUpdateAvailable)
                 {
-                    firmwareUpdateActionResult = FirmwareUpdateActionResult.DeviceInDFUModeWithoutUpdateAvailable;
+                    firmwareUpdateActionResult = FirmwareUpdateActionResult.DFUModeWithoutUpdateError;
                 }
                 else if (CanUpdateFirmware())
                 {
-                    firmwareUpdateActionResult = FirmwareUpdateActionResult.UpdateDeviceInDFU;
+                    firmwareUpdateActionResult = FirmwareUpdateActionResult.ForceUpdate;
                 }
                 else
                 {
-                    firmwareUpdateActionResult = FirmwareUpdateActionResult.NotSet;
+                    firmwareUpdateActionResult = FirmwareUpdateActionResult.Undefined;
                 }
             }
             else if (!isMatchingVersion)
@@ -344,11 +344,11 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
                 {
                     // A version mismatch between the ears is offered the same DFU update action as
                     // a device already in DFU mode.
-                    firmwareUpdateActionResult = FirmwareUpdateActionResult.UpdateDeviceInDFU;
+                    firmwareUpdateActionResult = FirmwareUpdateActionResult.ForceUpdate;
                 }
                 else
                 {
-                    firmwareUpdateActionResult = FirmwareUpdateActionResult.NotSet;
+                    firmwareUpdateActionResult = FirmwareUpdateActionResult.Undefined;
                 }
             }
             else
@@ -362,17 +362,17 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
                 // update.
                 if (isHalfConnection || !isFirmwareUpdateAvailable)
                 {
-                    firmwareUpdateActionResult = FirmwareUpdateActionResult.Close;
+                    firmwareUpdateActionResult = FirmwareUpdateActionResult.ContinueToFitting;
                 }
                 else
                 {
                     if (CanUpdateFirmware())
                     {
-                        firmwareUpdateActionResult = FirmwareUpdateActionResult.UpdateDevice;
+                        firmwareUpdateActionResult = FirmwareUpdateActionResult.AllowUpdate;
                     }
                     else
                     {
-                        firmwareUpdateActionResult = FirmwareUpdateActionResult.Close;
+                        firmwareUpdateActionResult = FirmwareUpdateActionResult.ContinueToFitting;
                     }
                 }
             }

@@ -222,7 +222,7 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
                     ExperienceLevels experienceLevels = Session.Patient.ExperienceLevel;
                     // Only wearers with earlier aid experience get Linear (or SemiLinear if Linear
                     // is missing). Everyone else, and products with a single mode, keep WDRC.
-                    if (experienceLevels == ExperienceLevels.WearedHA)
+                    if (experienceLevels == ExperienceLevels.Experienced)
                     {
                         if (isCompressionModeLinearAvailable)
                         {
@@ -1062,7 +1062,7 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
                         // The device returns the gains it actually applied, which may differ from
                         // those sent.
                         CurveCollection actualGains = await DeviceGains.SetGains(side, newGains, programIndex, eCurves, null).ConfigureAwait(false);
-                        program.TRVProperties[TRV_CurveType.AppliedGainsOnDevice] = actualGains;
+                        program.TRVProperties[TRV_CurveType.GainsAcceptedByDevice] = actualGains;
 
 
                         // First-fit offsets are subtracted again only when the target is fitted to
@@ -1284,7 +1284,7 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
             if (program != null && newMPO != null)
             {
                 program.TRVProperties.Clear(TRV_CurveType.UiDemandedMPO);
-                program.TRVProperties.Clear(TRV_CurveType.MPOApplied);
+                program.TRVProperties.Clear(TRV_CurveType.MPOAcceptedByDevice);
 
                 IActiveProduct ap = (program.Side == EarSide.Left) ? Session.LeftActiveProduct : Session.RightActiveProduct;
                 // The limit is applied again because SetMPO can be called directly, not through
@@ -1298,7 +1298,7 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
                 // the device may change it.
                 DomainCurve crvReturned = DeviceGains.GetProgramMPO(program.Side, program.ProgramIndex);
                 SessionProperties.ProcessExtendedBandwidthCurve(program.Side, crvReturned);
-                program.TRVProperties.AddCurve(TRV_CurveType.MPOApplied, crvReturned);
+                program.TRVProperties.AddCurve(TRV_CurveType.MPOAcceptedByDevice, crvReturned);
 
                 program.MPO = crvReturned;
                 EventHandler.RaiseCurrentProgramMPOChanged(this, new EventArgs<EarSide>(program.Side));
@@ -1380,7 +1380,7 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
                     {
                         // PB50to80 uses a 10 dB limit between neighbouring levels; any other setup
                         // uses 15 dB.
-                        double MaxGainDifference = (Session.CurveConfiguration == PowerBands.PB50to80) ? POWERBAND_506580_INPUTLEVELS_GAIN_DIFF : POWERBAND_507090_INPUTLEVELS_GAIN_DIFF;
+                        double MaxGainDifference = (Session.CurveConfiguration == PowerBands.TwoPowerBands_5080) ? POWERBAND_506580_INPUTLEVELS_GAIN_DIFF : POWERBAND_507090_INPUTLEVELS_GAIN_DIFF;
                         foreach (short freq in newGain80.AssignedFrequencies)
                         {
                             double gain80 = newGain80[freq];

@@ -575,7 +575,7 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
         /// </summary>
         private async Task<HostLoadData> CanLoadFromHost(EarSide side)
         {
-            HostLoadData result = HostLoadData.Success;
+            HostLoadData result = HostLoadData.HasDataToLoad;
 
             if (side.IsMonaural())
             {
@@ -589,7 +589,7 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
                         // so the user is asked.
                         if (ap == null)
                         {
-                            result = HostLoadData.Prompt;
+                            result = HostLoadData.SessionMismatch;
                         }
                         else if (productInDB.ProductID != ap.ProductStore.ProductID || productInDB.CustomerCode != ap.ProductStore.CustomerCode)
                         {
@@ -605,30 +605,30 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
                             var isBackwardCompatible = pricePointIntersections.Any() && pricePointIntersections.Contains(productInDB as Product) && SessionHandler.IsFlexDevice(ap.EarSide, ap.ProductStore);
                             if (isBackwardCompatible)
                             {
-                                result = HostLoadData.Success;
+                                result = HostLoadData.HasDataToLoad;
                             }
                             else
                             {
-                                result = HostLoadData.Prompt;
+                                result = HostLoadData.SessionMismatch;
                             }
                         }
                         else if (productInDB.CurrentDeviceConfig != ap.ProductStore.CurrentDeviceConfig && ap.IsConnected)
                         {
-                            result = HostLoadData.Ignore;
+                            result = HostLoadData.NoDataToLoad;
                         }
                     }
                     else // We do not support legacy hearing instrument product importing into the API 
                     {
-                        result = HostLoadData.Ignore;
+                        result = HostLoadData.NoDataToLoad;
                     }
                 }
                 else if (ap != null)
                 {
-                    result = HostLoadData.Prompt;
+                    result = HostLoadData.SessionMismatch;
                 }
                 else
                 {
-                    result = HostLoadData.Ignore;
+                    result = HostLoadData.NoDataToLoad;
                 }
             }
             return result;
@@ -654,11 +654,11 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
         /// <returns></returns>
         public async Task<HostLoadData> CanLoadFromHost()
         {
-            HostLoadData result = HostLoadData.Success;
+            HostLoadData result = HostLoadData.HasDataToLoad;
 
             if (!await HasFittingData)
             {
-                return result = HostLoadData.Ignore;
+                return result = HostLoadData.NoDataToLoad;
             }
             
             // Both per-ear checks are computed up front. The branches below compare them against
@@ -670,26 +670,26 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
 
             if (!(hasFittingdataLeft || hasFittingdataRight))
             {
-                result = HostLoadData.Ignore;
+                result = HostLoadData.NoDataToLoad;
             }
             //Scenario: Bi (Different HAs on each side) or E2EON
-            else if (canLoadLeft == HostLoadData.Success && canLoadRight == HostLoadData.Success)
+            else if (canLoadLeft == HostLoadData.HasDataToLoad && canLoadRight == HostLoadData.HasDataToLoad)
             {
                 var apLeft = Session.GetActiveProduct(EarSide.Left) as ActiveProduct; //Fuse2.Domain.ActiveProduct
                 var apRight = Session.GetActiveProduct(EarSide.Right) as ActiveProduct; //Fuse2.Domain.ActiveProduct
                 if (apLeft == null || apRight == null)
                 {
-                    result = HostLoadData.Prompt;
+                    result = HostLoadData.SessionMismatch;
                 }
             }
 
             // Any non-Success result from the steps above is final.
-            if (result != HostLoadData.Success)
+            if (result != HostLoadData.HasDataToLoad)
             {
                 return result;
             }
             //Scenario: Monaural
-            if (canLoadLeft == HostLoadData.Prompt || canLoadRight == HostLoadData.Prompt)
+            if (canLoadLeft == HostLoadData.SessionMismatch || canLoadRight == HostLoadData.SessionMismatch)
             {
                 // If both ears report Prompt, the result is Prompt. If only one does, the result
                 // is still Prompt.
@@ -699,20 +699,20 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
                 }
                 else
                 {
-                    result = HostLoadData.Prompt;
+                    result = HostLoadData.SessionMismatch;
                 }
             }
             //Scenario: Bi with missing Data on the other side
             else if (hasFittingdataLeft != hasFittingdataRight && Session.IsBinaural)
             {
-                result = HostLoadData.Prompt;
+                result = HostLoadData.SessionMismatch;
             }
             else
             {
                 // Defaults to Ignore, and each ear's own check replaces that value. An ear is
                 // considered only when it has an active product or the opposite ear is the
                 // connected one. Once the left ear yields Prompt, the right ear is not checked.
-                result = HostLoadData.Ignore;
+                result = HostLoadData.NoDataToLoad;
                 var connectedSide = DeviceConnect.ConnectedSide;
                 if (hasFittingdataLeft &&
                     ((Session.GetActiveProduct(EarSide.Left) != null) || connectedSide == EarSide.Right))
@@ -720,7 +720,7 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
                     result = await CanLoadFromHost(EarSide.Left);
                 }
 
-                if (result != HostLoadData.Prompt &&
+                if (result != HostLoadData.SessionMismatch &&
                     hasFittingdataRight &&
                     ((Session.GetActiveProduct(EarSide.Right) != null) || connectedSide == EarSide.Left))
                 {
@@ -1072,15 +1072,15 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
 
 
                         // A TA session takes priority over RFT when both are present.
-                        var hostSaveType = HostSaveType.Default;
+                        var hostSaveType = HostSaveType.InOffice;
 
                         if (Session.IsTAInSession)
                         {
-                            hostSaveType = HostSaveType.Synchronization;
+                            hostSaveType = HostSaveType.LiveAssist;
                         }
                         else if (Session.IsRFTInSession)
                         {
-                            hostSaveType = HostSaveType.FineTuning;
+                            hostSaveType = HostSaveType.RemoteFineTuning;
                         }
 
                         if (await Host.Save(Session.Patient, Session.FittingDataFactory, Session.LeftAudiogram, Session.RightAudiogram,
@@ -1702,11 +1702,11 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
                     if (fittingDataFactory.FittingData.ActiveProducts.Count() == 0)
                     {
                         // There are no active products saved in data factory.
-                        var communicationDevice = fittingDataFactory.FittingData.Others?.CommunicationDeviceType ?? CommunicationDeviceTypes.None;
+                        var communicationDevice = fittingDataFactory.FittingData.Others?.CommunicationDeviceType ?? CommunicationDeviceTypes.NotSet;
                         // None or Unknown means the session carries no usable device choice. In
                         // that case the preference-based default is applied, and whatever device
                         // it selects is used.
-                        if (communicationDevice == CommunicationDeviceTypes.None || communicationDevice == CommunicationDeviceTypes.Unknown)
+                        if (communicationDevice == CommunicationDeviceTypes.NotSet || communicationDevice == CommunicationDeviceTypes.NotSet)
                         {
                             SetDefaultCommunicationDeviceSelection();
                             CyveZoLogger.Instance.Log("ProcessSessionFittingDataFactory SetDefaultCommunicationDeviceSelection completed");
@@ -1871,7 +1871,7 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
             {
                 // Set the default command as per user prefs, but only if the timestampHostData is invalid.
                 // If a user explicitly disconnected (while connected), we will just retain the last method, even if it's set to "None".
-                if (timestampHostDataInvalid || ConnectionHandler.CurrentCommunicationDevice == CommunicationDeviceTypes.None)
+                if (timestampHostDataInvalid || ConnectionHandler.CurrentCommunicationDevice == CommunicationDeviceTypes.NotSet)
                 {
                     ConnectionHandler?.SetCommunicationDeviceFromPreference();
                 }
@@ -1927,11 +1927,11 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
 
             if (activeProd != null)
             {
-                PairedState pairState = PairedState.Unpaired;
+                PairedState pairState = PairedState.Unassigned;
                 // A paired address that is neither null nor "0" marks the device as paired. The
                 // right ear becomes Lead and the left ear becomes Subordinate.
                 if (activeProd.OtherNetworkAddress != null && activeProd.OtherNetworkAddress != "0")
-                    pairState = activeProd.EarSide == EarSide.Right ? PairedState.Lead : PairedState.Subordinate;
+                    pairState = activeProd.EarSide == EarSide.Right ? PairedState.Right : PairedState.Left;
 
                 deviceInformation = new FakeDeviceInformation
                 {

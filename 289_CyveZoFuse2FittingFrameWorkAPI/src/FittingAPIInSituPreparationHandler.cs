@@ -257,11 +257,11 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
                         {
                             displayItem.DomeImagePath = imagePaths.ShellPath;
                         }
-                        else if (ventFeatueValue.HookAttachment != HookAttachments.NoHook)
+                        else if (ventFeatueValue.HookAttachment != HookAttachments.None)
                         {
                             displayItem.DomeImagePath = imagePaths.TubePath;
                         }
-                        else if (ventFeatueValue.TubeAttachment != TubeAttachments.NoTubeAttachment)
+                        else if (ventFeatueValue.TubeAttachment != TubeAttachments.None)
                         {
                             displayItem.DomeImagePath = imagePaths.AttachmentPath;
                         }
@@ -324,21 +324,21 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
 
             // Normal is returned when at least one side is available for in-situ but neither side
             // is over 730 days. None is returned only when no side is available.
-            var buildingUp = BuildUpWarningStates.Normal;
+            var buildingUp = BuildUpWarningStates.None;
 
             if (leftDaysSinceFirstFit > 730 && rightDaysSinceFirstFit > 730)
             {
-                buildingUp = BuildUpWarningStates.BuildingUpBoth;
+                buildingUp = BuildUpWarningStates.BinauralWarning;
             }
             else if (leftDaysSinceFirstFit > 730)
             {
                 // Only left is building up
-                buildingUp = BuildUpWarningStates.BuildingUpLeft;
+                buildingUp = BuildUpWarningStates.MonoLeftWarning;
             }
             else if (rightDaysSinceFirstFit > 730)
             {
                 // Only right is building up
-                buildingUp = BuildUpWarningStates.BuildingUpRight;
+                buildingUp = BuildUpWarningStates.MonoRightWarning;
             }
 
             return buildingUp;
@@ -365,12 +365,12 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
             }
             catch
             {
-                DetectedLevel = EnvironmentalNoiseLevels.NotCollected;
+                DetectedLevel = EnvironmentalNoiseLevels.FailedToObtain;
             }
         }
         private void PrepareTask()
         {
-            DetectedLevel = EnvironmentalNoiseLevels.None;
+            DetectedLevel = EnvironmentalNoiseLevels.Unknown;
             if (!IsConnectionStateValidForInSitu())
             {
                 throw new System.InvalidOperationException("No Devices Connected in InSitu");
@@ -591,7 +591,7 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
                 var powerMetrics = _NormalizedNoise.GetNormalizedPowerMonitor();
                 if (powerMetrics <= MaxQuietDbSPL)
                 {
-                    DetectedLevel = EnvironmentalNoiseLevels.Quiet;
+                    DetectedLevel = EnvironmentalNoiseLevels.Low;
                 }
                 else if (powerMetrics <= MaxModerateDbSPL)
                 {
@@ -599,12 +599,12 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
                 }
                 else
                 {
-                    DetectedLevel = EnvironmentalNoiseLevels.Unacceptable;
+                    DetectedLevel = EnvironmentalNoiseLevels.Excessive;
                 }
             }
             else
             {
-                DetectedLevel = EnvironmentalNoiseLevels.NotCollected;
+                DetectedLevel = EnvironmentalNoiseLevels.FailedToObtain;
             }
             // The accumulator is dropped after each run; DoInitializePrograms creates a fresh one
             // for the next run.

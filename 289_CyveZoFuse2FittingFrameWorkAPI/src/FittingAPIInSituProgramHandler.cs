@@ -94,7 +94,7 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
         public System.Threading.Tasks.Task<bool> StartInsituProgramsAsync(EarSide side = EarSide.Both)
         {
             var connectedSide = ConnectionHandler.ConnectedSide;
-            return DevicePrograms.StartProgramsAsync(connectedSide, ProgramWrapperType.CS8270_InSitu);
+            return DevicePrograms.StartProgramsAsync(connectedSide, ProgramWrapperType.InSituAudiometry);
             
         }
 

@@ -473,7 +473,7 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
 	        {
 	            var receiverData = GetReceiverData(side);
                 if (receiverData?.CurrentReceiverData != null)
-                    return receiverData.CurrentReceiverData.ReceiverType == ReceiverType.Mic_RIC;
+                    return receiverData.CurrentReceiverData.ReceiverType == ReceiverType.MIE;
 	        }
 			return product.CurrentDeviceConfig == DeviceConfiguration.MicAndTelecoil;
 		}
@@ -605,9 +605,9 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
 					// Satisfy start gains go out before the resulting gains, once for each
 					// program.
 					if (ap.IsSatisfyEnabled)
-						await GainHandler.SetGains(ap.EarSide, program.SatisfyStartGains, program.ProgramIndex, SatisfyCurves.StartAdjust, true);
+						await GainHandler.SetGains(ap.EarSide, program.SatisfyStartGains, program.ProgramIndex, SatisfyCurves.Start, true);
 
-					await GainHandler.SetGains(ap.EarSide, program.Gains, program.ProgramIndex, SatisfyCurves.Result, true);
+					await GainHandler.SetGains(ap.EarSide, program.Gains, program.ProgramIndex, SatisfyCurves.EndNone, true);
 				}
 			}
 		}
@@ -622,9 +622,9 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
                 await ap.AllPrograms.ForEachSequentialAsync(async p =>
                 {
                     if (ap.IsSatisfyEnabled)
-                        await GainHandler.SetGains(ap.EarSide, p.SatisfyStartGains, p.ProgramIndex, SatisfyCurves.StartAdjust, true);
+                        await GainHandler.SetGains(ap.EarSide, p.SatisfyStartGains, p.ProgramIndex, SatisfyCurves.Start, true);
 
-                    await GainHandler.SetGains(ap.EarSide, p.Gains, p.ProgramIndex, SatisfyCurves.Result, true);
+                    await GainHandler.SetGains(ap.EarSide, p.Gains, p.ProgramIndex, SatisfyCurves.EndNone, true);
                 });
             }
         }

@@ -491,7 +491,7 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
                 {
                     // The final argument is false here, unlike in SetProgramGainToInstrument. This
                     // is the variant named "no synchronization".
-                    await GainHandler.SetGains(program.Side, program.Gains, program.ProgramIndex, SatisfyCurves.ActualGains, false);
+                    await GainHandler.SetGains(program.Side, program.Gains, program.ProgramIndex, SatisfyCurves.EndNone, false);
 
                     DeviceGains.SetProgramMPO(program.Side, program.MPO, program.ProgramIndex);
                     // MPO is read back from the device after it is written, so the program stores
@@ -537,7 +537,7 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
             {
                 if (program != null && GainHandler != null)
                 {
-                    await GainHandler.SetGains(program.Side, program.Gains, program.ProgramIndex, XPlatform.Common.SatisfyCurves.ActualGains, true);
+                    await GainHandler.SetGains(program.Side, program.Gains, program.ProgramIndex, XPlatform.Common.SatisfyCurves.EndNone, true);
                 }
             }
             catch (Exception ex)
@@ -556,7 +556,7 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
               
                 // ConfigureAwait(false) lets the device synchronization after this call continue
                 // off the caller's context.
-                readActualGains = await DeviceGains.SetGains(side, gains, programIndex, SatisfyCurves.ActualGains, deviceProgram).ConfigureAwait(false);
+                readActualGains = await DeviceGains.SetGains(side, gains, programIndex, SatisfyCurves.EndNone, deviceProgram).ConfigureAwait(false);
 
                 await SessionPropertiesHandler.SynchronizeWithDevice();
             }
@@ -584,19 +584,19 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
                 // When the level increases, the current gains become the Original curve and the
                 // scaled gains become the actual ones. When it decreases, these roles swap, and
                 // the scaled gains are saved as the start point.
-                if (direction == SatisfyDirection.IncreaseSatisfyLevel)
+                if (direction == SatisfyDirection.StartToCurrent)
                 {
                     program.SatisfyStartGains = satisfyGainStartPoint.Clone() as CurveCollection;
                     program.SatisfyInitialStartGains = satisfyGainStartPoint.Clone() as CurveCollection;
-                    await GainHandler.SetGains(program.Side, satisfyGainStartPoint, program.ProgramIndex, SatisfyCurves.Original, true);
-                    await GainHandler.SetGains(program.Side, satisfyNewGains, program.ProgramIndex, SatisfyCurves.ActualGains, true);
+                    await GainHandler.SetGains(program.Side, satisfyGainStartPoint, program.ProgramIndex, SatisfyCurves.Start, true);
+                    await GainHandler.SetGains(program.Side, satisfyNewGains, program.ProgramIndex, SatisfyCurves.EndNone, true);
                 }
                 else
                 {
                     program.SatisfyStartGains = satisfyNewGains.Clone() as CurveCollection;
                     program.SatisfyInitialStartGains = satisfyNewGains.Clone() as CurveCollection;
-                    await GainHandler.SetGains(program.Side, satisfyGainStartPoint, program.ProgramIndex, SatisfyCurves.ActualGains, true);
-                    await GainHandler.SetGains(program.Side, satisfyNewGains, program.ProgramIndex, SatisfyCurves.Original, true);
+                    await GainHandler.SetGains(program.Side, satisfyGainStartPoint, program.ProgramIndex, SatisfyCurves.EndNone, true);
+                    await GainHandler.SetGains(program.Side, satisfyNewGains, program.ProgramIndex, SatisfyCurves.Start, true);
                 }
 
                 // Current gains are refreshed after both writes, so the side reflects the final

@@ -554,7 +554,7 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
 					program.ApplyOffsets(offsets, bReset);
 
 					await gainHandler.SetGains(ap.EarSide, program.Gains, programIndex,
-						SatisfyCurves.TUNED, true);
+						SatisfyCurves.EndNone, true);
 				}
 			}
 		}
@@ -573,7 +573,7 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
 					program.ApplyOffsets(offsets, bReset);
 
 					await gainHandler.SetGains(ap.EarSide, program.Gains, prIndex,
-						SatisfyCurves.TUNED, true);
+						SatisfyCurves.EndNone, true);
 				}
 			}
 		}

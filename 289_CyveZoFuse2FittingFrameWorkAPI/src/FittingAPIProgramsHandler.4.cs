@@ -253,7 +253,7 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
                     Feature feature4Prog = feature.Clone() as Feature;
                     if (feature4Prog != null)
                     {
-                        if (feature.DataType == FeatureDataType.STREAM || feature.DataType == FeatureDataType.EVFTPNR)
+                        if (feature.DataType == FeatureDataType.STREAM || feature.DataType == FeatureDataType.EVFT_PNR)
                         {
                             // Stream and EVFTPNR features share the environment's value collection
                             // instead of the cloned one before they are initialised.
@@ -562,7 +562,7 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
                                         gainCurve.Add(tcurve);
                                     }
 
-                                    await GainHandler.SetGains(prg.Side, gains, prg.ProgramIndex, SatisfyCurves.TargetAndGain, true);
+                                    await GainHandler.SetGains(prg.Side, gains, prg.ProgramIndex, SatisfyCurves.EndNone, true);
                                     success = true;
                                 }
                             }

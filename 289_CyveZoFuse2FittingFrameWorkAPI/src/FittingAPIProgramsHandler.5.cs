@@ -398,8 +398,8 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
                 this.Session.LeftActiveProduct as ActiveProduct;
 
             // If no receiver is detected, NoReceiver is used.
-            ReceiverType detectedReceiverType = ConnectionHandler.GetDetectedReceiver(side)?.CurrentReceiverData?.ReceiverType ?? ReceiverType.NoReceiver;
-            ReceiverType detectedReceiverTypeForOppositeSide = ConnectionHandler.GetDetectedReceiver(side.ReturnOppositeSide())?.CurrentReceiverData?.ReceiverType ?? ReceiverType.NoReceiver;
+            ReceiverType detectedReceiverType = ConnectionHandler.GetDetectedReceiver(side)?.CurrentReceiverData?.ReceiverType ?? ReceiverType.Undefined;
+            ReceiverType detectedReceiverTypeForOppositeSide = ConnectionHandler.GetDetectedReceiver(side.ReturnOppositeSide())?.CurrentReceiverData?.ReceiverType ?? ReceiverType.Undefined;
 
             if (activeProduct == null)
             {
@@ -413,7 +413,7 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
             }
 
             // If the detected receiver is MaRIE but MaRIE receivers aren't supported - abort
-            if (detectedReceiverType == ReceiverType.VROD_Marie && !activeProduct.IsMaRIEReceiverSupported)
+            if (detectedReceiverType == ReceiverType.MaVRIE && !activeProduct.IsMaRIEReceiverSupported)
             {
                 return;
             }

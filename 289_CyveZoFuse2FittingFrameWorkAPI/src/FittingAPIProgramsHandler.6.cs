@@ -37,7 +37,7 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
                 if (ap != null)
                 {
                     var isBLESupported = ap.ProductStore.IsMFISupported;
-                    var hasDAI = ap.HasDeviceOption(DeviceOptions.XEdition);
+                    var hasDAI = ap.HasDeviceOption(DeviceOptions.DAI);
                     var hasTelecoil = ap.HasDeviceOption(DeviceOptions.Telecoil);
 
                     // The filtered list starts from the full supported list; the telecoil and

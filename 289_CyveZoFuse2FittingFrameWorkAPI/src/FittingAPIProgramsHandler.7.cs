@@ -658,7 +658,7 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
         public async Task<bool> ResetCurrentProgramPNRToPFFValues(EarSide side)
         {
             // check if patient level is expereienced or first time wearer
-            if (this.Session.Patient.ExperienceLevel != ExperienceLevels.NotSet)
+            if (this.Session.Patient.ExperienceLevel != ExperienceLevels.None)
             {
                 // Any side other than Left, including Both, resolves to the right product.
                 var ap = side == EarSide.Left ? Session.LeftActiveProduct as ActiveProduct : Session.RightActiveProduct as ActiveProduct;

@@ -210,7 +210,7 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
                         // InitializeCurves runs again here so targets exist even when the domain
                         // program was not found above.
                         targets = sideProgram.InitializeCurves(origTargets, speechTargets);
-                        CurveCollection gains = await DeviceGains.SetGains(side, targets, RemProgramIndex, SatisfyCurves.Plain, null).ConfigureAwait(false);
+                        CurveCollection gains = await DeviceGains.SetGains(side, targets, RemProgramIndex, SatisfyCurves.EndNone, null).ConfigureAwait(false);
 
                         // The REM program index must be current before starting programs, since
                         // StartProgramsAsync is given the current indices of both sides.
@@ -409,7 +409,7 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
                             p.IsTargetFittedToGain = false;
 
                             // Set the PWS program to the last known gains
-                            await FittingFramework.Gain.SetGains(side, cachedProgramData.Gains, cachedProgramData.ProgramIndex, SatisfyCurves.Plain, true);
+                            await FittingFramework.Gain.SetGains(side, cachedProgramData.Gains, cachedProgramData.ProgramIndex, SatisfyCurves.EndNone, true);
                             
                             p.IsTargetFittedToGain = bis;
                         }

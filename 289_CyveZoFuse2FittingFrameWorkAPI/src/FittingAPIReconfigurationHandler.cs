@@ -531,7 +531,7 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
             var heraInput = new BleIdentifier(product.ProductID);
 
             // A HeraOmnia platform takes the power branch even when the form factor is plain BTE.
-            if ((product.AidType == FormFactor.BehindTheEar && heraInput.HWPlatform != HardwarePlatform.HeraOmnia) || product.AidType == FormFactor.Inputhook)
+            if ((product.AidType == FormFactor.BehindTheEar && heraInput.HWPlatform != HardwarePlatform.HeraOmnia) || product.AidType == FormFactor.InputHook)
             {
                 if (lowAudioGram)
                 {

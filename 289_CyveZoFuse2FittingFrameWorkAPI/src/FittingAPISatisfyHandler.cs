@@ -242,7 +242,7 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
                             {
                                 // Here the 8 kHz trimming applies when the FullRange set is
                                 // present, the opposite test from GetSatifyGains.
-                                if (product.ProductStore?.HasFrequencySet(XPlatform.Common.FrequencySet.FullRange) ?? false)
+                                if (product.ProductStore?.HasFrequencySet(XPlatform.Common.FrequencySet.FullBandwidth) ?? false)
                                 {
                                     var responseCurves = program.Responses.Clone() as CurveCollection;
 
@@ -371,7 +371,7 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
                     {
                         // A percentage at or below 100 keeps the direction On; anything above 100
                         // switches it Off.
-                        product.SatisfyDirection = percentage <= SATISFY_COMPLETED_PROGRESS ? SatisfyDirection.On : SatisfyDirection.Off;
+                        product.SatisfyDirection = percentage <= SATISFY_COMPLETED_PROGRESS ? SatisfyDirection.StartToCurrent : SatisfyDirection.None;
 
                         if (product.SatisfyGainPercentage != percentage)
                             product.SatisfyGainPercentage = percentage;
@@ -414,7 +414,7 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
                     {
                         // Unlike the start-gain variant, this always sets the direction to Off,
                         // whatever the percentage.
-                        product.SatisfyDirection = SatisfyDirection.Off;
+                        product.SatisfyDirection = SatisfyDirection.None;
 
                         if (product.SatisfyGainPercentage != percentage)
                             product.SatisfyGainPercentage = percentage;
@@ -572,8 +572,8 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
                 {
                     foreach (Program p in product.AllPrograms)
                     {
-                        p.TRVProperties.Clear(TRV_CurveType.CurrentGain);
-                        p.TRVProperties.Clear(TRV_CurveType.CurrentResponse);
+                        p.TRVProperties.Clear(TRV_CurveType.SatisfyCurrentGains);
+                        p.TRVProperties.Clear(TRV_CurveType.SatisfyCurrentResponses);
                     }
                     FeaturesHandler.SetInstrumentFeature(side, "Satisfy.Enabled", false, setDirtyBit: true);
                     // Runs after Enabled is set to false, so that the gain writes inside
@@ -711,8 +711,8 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
 
                             p.SatisfyCurrentGains = currentGains;
                             p.SatisfyCurrentResponses = currentResponses;
-                            p.TRVProperties[TRV_CurveType.CurrentGain] = currentGains;
-                            p.TRVProperties[TRV_CurveType.CurrentResponse] = currentResponses;
+                            p.TRVProperties[TRV_CurveType.SatisfyCurrentGains] = currentGains;
+                            p.TRVProperties[TRV_CurveType.SatisfyCurrentResponses] = currentResponses;
                             p.CalculateCR(SatisfyCurves.Current);
                             // Update display
                             if (!isPreview && p.ProgramIndex == programIndex)
@@ -1048,7 +1048,7 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
         /// <returns></returns>
         private async Task<bool> IsSatisfySynched(EarSide side)
         {
-            var features = await FeaturesHandler.GetCurrentProgramFeatures(side, UICategories.Satisfy_Unknown, true);
+            var features = await FeaturesHandler.GetCurrentProgramFeatures(side, UICategories.Satisfy, true);
             if (features != null)
             {
                 var feature = features.FirstOrDefault(f => f.FeatureID == "Satisfy.SyncEnabled");

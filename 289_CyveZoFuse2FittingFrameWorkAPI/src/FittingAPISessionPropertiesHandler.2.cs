@@ -840,7 +840,7 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
             // Binaural and None have no single status, so None is returned for them.
             if (!side.IsMonaural())
             {
-                return InstrumentStatus.None;
+                return InstrumentStatus.OK;
             }
 
             return side == EarSide.Right ? Session.RightInstrumentStatus : Session.LeftInstrumentStatus;
@@ -927,12 +927,12 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
             {
                 if (side.ContainsSide(EarSide.Right) && CanResetInstrumentStatus(EarSide.Right))
                 {
-                    Session.RightInstrumentStatus = InstrumentStatus.None;
+                    Session.RightInstrumentStatus = InstrumentStatus.OK;
                 }
 
                 if (side.ContainsSide(EarSide.Left) && CanResetInstrumentStatus(EarSide.Left))
                 {
-                    Session.LeftInstrumentStatus = InstrumentStatus.None;
+                    Session.LeftInstrumentStatus = InstrumentStatus.OK;
                 }
 
                 UpdateCanReadDevice();

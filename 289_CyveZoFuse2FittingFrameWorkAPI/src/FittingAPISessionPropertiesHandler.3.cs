@@ -722,7 +722,7 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
                         await EarToEarHandler.UpdateDirectionalityFeaturesVisibility(ap, GetCurrentProgramIndex(ap.EarSide));
                     }
 
-                    await SatisfyHandler.DisableSatisfyAsync(ap.EarSide, SatisfyCurves.Normal).ConfigureAwait(false);
+                    await SatisfyHandler.DisableSatisfyAsync(ap.EarSide, SatisfyCurves.EndNone).ConfigureAwait(false);
 
                     var adl = FittingFramework.ADL.GetADL(ap.EarSide);
                     if (adl != null)

@@ -323,22 +323,22 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
                                 // volume down, for both short and long presses.
                                 if (product.ProductStore.IsMultiButtonDevice)
                                 {
-                                    ButtonFeatureType buttonFeatureType = ButtonFeatureType.MultiButton;
+                                    ButtonFeatureType buttonFeatureType = ButtonFeatureType.ConfigurableMultiButton;
                                     i = 1;
-                                    mappings.Add(ButtonPressTypes.VolumeUpShort, new Tuple<int, ButtonEvents>(i, GetButtonEvent(side, "Os.VolumeUpShortEvent", buttonFeatureType)));
+                                    mappings.Add(ButtonPressTypes.ShortPressUp, new Tuple<int, ButtonEvents>(i, GetButtonEvent(side, "Os.VolumeUpShortEvent", buttonFeatureType)));
                                     i = 2;
-                                    mappings.Add(ButtonPressTypes.VolumeDownShort, new Tuple<int, ButtonEvents>(i, GetButtonEvent(side, "Os.VolumeDownShortEvent", buttonFeatureType)));
+                                    mappings.Add(ButtonPressTypes.ShortPressDown, new Tuple<int, ButtonEvents>(i, GetButtonEvent(side, "Os.VolumeDownShortEvent", buttonFeatureType)));
                                     i = 1;
-                                    mappings.Add(ButtonPressTypes.VolumeUpLong, new Tuple<int, ButtonEvents>(i, GetButtonEvent(side, "Os.VolumeUpLongEvent", buttonFeatureType)));
+                                    mappings.Add(ButtonPressTypes.LongPressUp, new Tuple<int, ButtonEvents>(i, GetButtonEvent(side, "Os.VolumeUpLongEvent", buttonFeatureType)));
                                     i = 2;
-                                    mappings.Add(ButtonPressTypes.VolumeDownLong, new Tuple<int, ButtonEvents>(i, GetButtonEvent(side, "Os.VolumeDownLongEvent", buttonFeatureType)));
+                                    mappings.Add(ButtonPressTypes.LongPressDown, new Tuple<int, ButtonEvents>(i, GetButtonEvent(side, "Os.VolumeDownLongEvent", buttonFeatureType)));
                                 }
                                 else
                                 {
-                                    ButtonFeatureType buttonFeatureType = ButtonFeatureType.SingleButton;
+                                    ButtonFeatureType buttonFeatureType = ButtonFeatureType.CoonfigurableButton;
                                     i = 1;
-                                    mappings.Add(ButtonPressTypes.Program, new Tuple<int, ButtonEvents>(i, GetButtonEvent(side, "Os.ButtonShortEvent", buttonFeatureType)));
-                                    mappings.Add(ButtonPressTypes.LongPress, new Tuple<int, ButtonEvents>(i, GetButtonEvent(side, "Os.ButtonLongEvent", buttonFeatureType)));
+                                    mappings.Add(ButtonPressTypes.ShortPush, new Tuple<int, ButtonEvents>(i, GetButtonEvent(side, "Os.ButtonShortEvent", buttonFeatureType)));
+                                    mappings.Add(ButtonPressTypes.LongPush, new Tuple<int, ButtonEvents>(i, GetButtonEvent(side, "Os.ButtonLongEvent", buttonFeatureType)));
                                     // On custom devices with volume control, the second button
                                     // slot is marked with the BatteryLevel key, and its event
                                     // depends on whether volume control is enabled.
@@ -354,13 +354,13 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
                                 ButtonFeatureType buttonFeatureType = ButtonFeatureType.Wireless;
                                 if (isAssistRemote)
                                 {
-                                    mappings.Add(ButtonPressTypes.Program, new Tuple<int, ButtonEvents>(1, GetButtonEvent(side, "Os.ButtonShortEvent", buttonFeatureType)));
+                                    mappings.Add(ButtonPressTypes.ShortPush, new Tuple<int, ButtonEvents>(1, GetButtonEvent(side, "Os.ButtonShortEvent", buttonFeatureType)));
                                     // Long press on the assist-remote button also needs the
                                     // ShowInstrumentE2EComm preference to be on.
                                     bool singleE2ConfigurabilityEnabled = _PreferenceService.GetValue<bool>("ShowInstrumentE2EComm");
                                     if (hasLongPush && singleE2ConfigurabilityEnabled)
                                     {
-                                        mappings.Add(ButtonPressTypes.LongPress, new Tuple<int, ButtonEvents>(1, GetButtonEvent(side, "Os.ButtonLongEvent", buttonFeatureType)));
+                                        mappings.Add(ButtonPressTypes.LongPush, new Tuple<int, ButtonEvents>(1, GetButtonEvent(side, "Os.ButtonLongEvent", buttonFeatureType)));
                                     }
                                 }
                                 // Wireless button numbering starts at 2 when the assist remote
@@ -376,8 +376,8 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
                                     }
                                     else
                                     {
-                                        mappings.Add(ButtonPressTypes.VolumeUpShort, new Tuple<int, ButtonEvents>(num++, GetButtonEvent(side, "Os.VolumeUpShortEvent", buttonFeatureType)));
-                                        mappings.Add(ButtonPressTypes.VolumeDownShort, new Tuple<int, ButtonEvents>(num, GetButtonEvent(side, "Os.VolumeDownShortEvent", buttonFeatureType)));
+                                        mappings.Add(ButtonPressTypes.ShortPressUp, new Tuple<int, ButtonEvents>(num++, GetButtonEvent(side, "Os.VolumeUpShortEvent", buttonFeatureType)));
+                                        mappings.Add(ButtonPressTypes.ShortPressDown, new Tuple<int, ButtonEvents>(num, GetButtonEvent(side, "Os.VolumeDownShortEvent", buttonFeatureType)));
                                     }
                                 }
                                 if (hasLongPush)
@@ -387,10 +387,10 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
                                     // it. For example, with an assist remote and volume control,
                                     // volume up is 2, volume down is 3, long down is 3 and long up
                                     // is 2.
-                                    mappings.Add(ButtonPressTypes.VolumeDownLong, new Tuple<int, ButtonEvents>(num, GetButtonEvent(side, "Os.VolumeDownLongEvent", buttonFeatureType)));
+                                    mappings.Add(ButtonPressTypes.LongPressDown, new Tuple<int, ButtonEvents>(num, GetButtonEvent(side, "Os.VolumeDownLongEvent", buttonFeatureType)));
                                     if (HasSynchronizedUpDownLongButtonPush(side))
                                     {
-                                        mappings.Add(ButtonPressTypes.VolumeUpLong, new Tuple<int, ButtonEvents>(num - 1, GetButtonEvent(side, "Os.VolumeUpLongEvent", buttonFeatureType)));
+                                        mappings.Add(ButtonPressTypes.LongPressUp, new Tuple<int, ButtonEvents>(num - 1, GetButtonEvent(side, "Os.VolumeUpLongEvent", buttonFeatureType)));
                                     }
                                 }
                             }
@@ -427,8 +427,8 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
 
         public DeviceConfiguration GetCurrentDeviceConfiguration(EarSide side)
         {
-            // Binaural sides and missing products return DeviceConfiguration.Default.
-            DeviceConfiguration deviceConfiguration = DeviceConfiguration.Default;
+            // Binaural sides and missing products return DeviceConfiguration.Undefined.
+            DeviceConfiguration deviceConfiguration = DeviceConfiguration.Undefined;
 
             if (side.IsMonaural())
             {

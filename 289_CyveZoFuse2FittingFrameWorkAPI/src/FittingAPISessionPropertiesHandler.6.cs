@@ -337,7 +337,7 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
             // Remote mode allows saving unless the patient is a fresh cloud patient without
             // completed consent. Self-fit always allows it, and other modes never do.
             var useSaveToCloud =
-                  (Mode == FittingMode.Remote && ((!Patient.IsFreshCloudPatient) || Patient.ConsentStatus == LegalConsentState.Done))
+                  (Mode == FittingMode.Remote && ((!Patient.IsFreshCloudPatient) || Patient.ConsentStatus == LegalConsentState.Accepted))
                   || (Mode == FittingMode.SelfFit);
 
             return useSaveToCloud;
@@ -442,7 +442,7 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
                     await deviceGains.SetGains(program.Side,
                         program.Gains,
                         program.ProgramIndex,
-                        SatisfyCurves.OldGains,
+                        SatisfyCurves.EndNone,
                         null).ConfigureAwait(false);
                 }
                 else
@@ -450,7 +450,7 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
                     await GainHandler.SetGains(program.Side,
                         program.Gains,
                         program.ProgramIndex,
-                        SatisfyCurves.OldGains, true)
+                        SatisfyCurves.EndNone, true)
                         .ConfigureAwait(false);
                 }
             }
@@ -519,24 +519,24 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
                 var isRightBinauralMismatch = IsBinauralEnvironmentMismatch(EarSide.Right);
 
                 // Reset statuses
-                if (Session.LeftInstrumentStatus.HasFlag(InstrumentStatus.BinauralnMismatch))
+                if (Session.LeftInstrumentStatus.HasFlag(InstrumentStatus.BinauralEnvironmentMisMatch))
                 {
-                    Session.LeftInstrumentStatus ^= InstrumentStatus.BinauralnMismatch;
+                    Session.LeftInstrumentStatus ^= InstrumentStatus.BinauralEnvironmentMisMatch;
                 }
 
-                if (Session.RightInstrumentStatus.HasFlag(InstrumentStatus.BinauralnMismatch))
+                if (Session.RightInstrumentStatus.HasFlag(InstrumentStatus.BinauralEnvironmentMisMatch))
                 {
-                    Session.RightInstrumentStatus ^= InstrumentStatus.BinauralnMismatch;
+                    Session.RightInstrumentStatus ^= InstrumentStatus.BinauralEnvironmentMisMatch;
                 }
 
                 // Setting a mismatch status instantly trigger event to disable FittingUI
                 if (isLeftBinauralMismatch && !isRightBinauralMismatch)
                 {
-                    Session.LeftInstrumentStatus |= InstrumentStatus.BinauralnMismatch;
+                    Session.LeftInstrumentStatus |= InstrumentStatus.BinauralEnvironmentMisMatch;
                 }
                 else if (!isLeftBinauralMismatch && isRightBinauralMismatch)
                 {
-                    Session.RightInstrumentStatus |= InstrumentStatus.BinauralnMismatch;
+                    Session.RightInstrumentStatus |= InstrumentStatus.BinauralEnvironmentMisMatch;
                 }
             }  
         }
@@ -562,7 +562,7 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
                             // current value decides, and the first binaural value found returns
                             // true at once.
                             var bucketOfBinauralOnFeatures = prog.Features.Where(ftr =>
-                                ftr.IsVisible && ftr.NeedsBinaural && ftr.DataType == FeatureDataType.List);
+                                ftr.IsVisible && ftr.NeedsBinaural && ftr.DataType == FeatureDataType.EnumerationList);
 
                             foreach (var feature in bucketOfBinauralOnFeatures)
                             { 
@@ -648,7 +648,7 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
             {
                 switch (type)
                 {
-                    case ButtonFeatureType.MultiButton:
+                    case ButtonFeatureType.ConfigurableMultiButton:
                         var multiButtonFeatures = FeaturesHandler.GetMultiButtonFeatures(side);
                         var multbuttonFeature = multiButtonFeatures?.FirstOrDefault(f => f.FeatureID == featureId);
                         // Multi-button and Hi features give the value id of the feature's current
@@ -678,7 +678,7 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
         /// <returns>The <see cref="ButtonEvents"/> of <paramref name="featureId"/> Value</returns>        
         private ButtonEvents GetButtonEvent(EarSide side, string featureId, ButtonFeatureType type)
         {
-            var buttonEvent = ButtonEvents.None;
+            var buttonEvent = ButtonEvents.EventNone;
             // Only Left or Right with a non-blank id is mapped; everything else gives None.
             if (side.IsMonaural() && !string.IsNullOrEmpty(featureId) && !string.IsNullOrWhiteSpace(featureId))
             {
@@ -697,7 +697,7 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
                             buttonEvent = ButtonEvents.VolumeChange;
                             break;
                         case "ProgramShift":
-                            buttonEvent = ButtonEvents.ProgramShift;
+                            buttonEvent = ButtonEvents.ProgramChange;
                             break;
                         case "SasMode":
                             buttonEvent = ButtonEvents.SasMode;
@@ -705,18 +705,18 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
                         // Two command names map to MuteMic, and two others map to MinimumVolume.
                         case "MuteUnmute" :
                         case "MuteMic":
-                            buttonEvent = ButtonEvents.MuteMic;
+                            buttonEvent = ButtonEvents.Mute;
                             break;
                         case "MinVolToggle":
                         case "MinimumVolume":
-                            buttonEvent = ButtonEvents.MinimumVolume;
+                            buttonEvent = ButtonEvents.VolumenMinToggle;
                             break;
                         case "VoiceCommandActivation":
                             buttonEvent = ButtonEvents.VoiceCommandActivation;
                             break;
                         // Any command without a match, including differing case, maps to None.
                         default:
-                            buttonEvent = ButtonEvents.None;
+                            buttonEvent = ButtonEvents.EventNone;
                             break;
                     }
                 }

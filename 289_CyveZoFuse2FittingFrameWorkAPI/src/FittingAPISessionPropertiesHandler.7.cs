@@ -222,7 +222,7 @@ internal partial class FittingAPISessionPropertiesHandler : FittingAPIBase, IFit
             {
                 FeaturesHandler.EnableDisableVolumeControl(ap.EarSide, true);
             }
-            if (ap.HasDeviceOption(DeviceOptions.PBK))
+            if (ap.HasDeviceOption(DeviceOptions.PushButton))
             {
                 FeaturesHandler.EnableDisablePushButton(ap.EarSide, true);
             }
@@ -444,7 +444,7 @@ internal partial class FittingAPISessionPropertiesHandler : FittingAPIBase, IFit
         // Mismatch only matters for patients already known to the cloud, with consent given, in
         // normal fitting mode. Patient is dereferenced here without a null check, unlike the lines
         // above.
-        return !Patient.IsFreshCloudPatient && Patient.ConsentStatus == LegalConsentState.Given && Mode == FittingMode.Normal && mismatchedData;
+        return !Patient.IsFreshCloudPatient && Patient.ConsentStatus == LegalConsentState.Accepted && Mode == FittingMode.Normal && mismatchedData;
     }
 
     public void ResetMonauralOtherNetworkAddress()

@@ -41,7 +41,7 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
             {
                 switch (telekeyStatus)
                 {
-                    case TelekeyStatus.SiteKeyRemoved:
+                    case TelekeyStatus.Revoked:
                         TeleaudiologyStatus = TeleaudiologyStatus.SiteKeyInvalid;
                         break;
                     case TelekeyStatus.InvalidHearingInstrument:
@@ -50,7 +50,7 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
                     case TelekeyStatus.SiteKeyRequired:
                         TeleaudiologyStatus = TeleaudiologyStatus.SiteKeyNotAssociated;
                         break;
-                    case TelekeyStatus.ConnectionEstablishedAndSiteActivated:
+                    case TelekeyStatus.Active:
                         {
                             // The last fitted instrument models supply HIID and BTAddress per
                             // side; a missing side gives null, which GetLiveAssistToggleValue
@@ -225,7 +225,7 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
   
             // If the products do not support CROS, the fitting type stays unchanged and the call
             // returns without any error.
-            if (crosBiCrosStatus == CrosBiCrosStatus.Supported)
+            if (crosBiCrosStatus == CrosBiCrosStatus.CrosBiCrosOk)
             {
                 // FittingType is set before the handler is configured, so the handler already sees
                 // the CROS type while it runs.

@@ -453,7 +453,7 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
 
         public ReceiverType GetReceiverType(EarSide side)
         {
-            return GetReceiverData(side)?.CurrentReceiverData?.ReceiverType ?? ReceiverType.Error;
+            return GetReceiverData(side)?.CurrentReceiverData?.ReceiverType ?? ReceiverType.Undefined;
         }
 
         #region InstrumentConnectionStatus
@@ -854,7 +854,7 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
             if (side.IsMonaural())
             {
                 // A missing receiver is mapped to Error, which never counts as MaRIE.
-                var receiverType = GetReceiverData(side)?.CurrentReceiverData?.ReceiverType ?? ReceiverType.Error;
+                var receiverType = GetReceiverData(side)?.CurrentReceiverData?.ReceiverType ?? ReceiverType.Undefined;
                 return receiverType == ReceiverType.MaRIE;
             }
             return false;

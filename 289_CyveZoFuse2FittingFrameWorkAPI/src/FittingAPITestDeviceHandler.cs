@@ -221,7 +221,7 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
             if (IsDirectionalProgram(programIndex))
             {
                 testProgramWrapper = await ConfigureDirectionalPrograms(side, programIndex, false);
-                gainType = FactoryGainTypes.FullOnGain;
+                gainType = FactoryGainTypes.FOG;
             }
             else
             {
@@ -251,7 +251,7 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
 
         public bool IsTelecoilProgram(TestProgramType programType)
         {
-            return (programType == TestProgramType.FullOnGainTCoil) || (programType == TestProgramType.TestReferenceANSITCoil);
+            return (programType == TestProgramType.FullOnGainTCoil) || (programType == TestProgramType.RefTestGainTCoil);
         }
 
         public TestProgramType GetTelecoilProgram(TestProgramType nonTelecoilProgramType)
@@ -260,8 +260,8 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
             {
                 case TestProgramType.FullOnGain:
                     return TestProgramType.FullOnGainTCoil;
-                case TestProgramType.TestReferenceANSI:
-                    return TestProgramType.TestReferenceANSITCoil;
+                case TestProgramType.RefTestGain:
+                    return TestProgramType.RefTestGainTCoil;
                 default:
                     return nonTelecoilProgramType;
             }
@@ -273,8 +273,8 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
             {
                 case TestProgramType.FullOnGainTCoil:
                     return TestProgramType.FullOnGain;
-                case TestProgramType.TestReferenceANSITCoil:
-                    return TestProgramType.TestReferenceANSI;
+                case TestProgramType.RefTestGainTCoil:
+                    return TestProgramType.RefTestGain;
                 default:
                     return telecoilProgramType;
             }
@@ -289,7 +289,7 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
                 case (int)(FULL_ON_GAIN_PROGRAM_INDEX):
                     return TestProgramType.FullOnGain;
                 case (int)(REF_TEST_GAIN_PROGRAM_INDEX):
-                    return TestProgramType.TestReferenceANSI;
+                    return TestProgramType.RefTestGain;
                 case (int)(FIXED_DIR_PROGRAM_INDEX):
                     return TestProgramType.FixedDirectional;
                 case (int)(OMNI_DIR_PROGRAM_INDEX):
@@ -297,7 +297,7 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
                 case (int)(FULL_ON_GAIN_TCOIL_PROGRAM_INDEX):
                     return TestProgramType.FullOnGainTCoil;
                 case (int)(REF_TEST_GAIN_TCOIL_PROGRAM_INDEX):
-                    return TestProgramType.TestReferenceANSITCoil;
+                    return TestProgramType.RefTestGainTCoil;
                 default:
                     // Unknown indices are reported as Muted.
                     return TestProgramType.Muted;
@@ -351,8 +351,8 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
             {
                 DeleteProgram(side, GetProgramIndexFromType(TestProgramType.FullOnGain));
                 DeleteProgram(side, GetProgramIndexFromType(TestProgramType.FullOnGainTCoil));
-                DeleteProgram(side, GetProgramIndexFromType(TestProgramType.TestReferenceANSI));
-                DeleteProgram(side, GetProgramIndexFromType(TestProgramType.TestReferenceANSITCoil));
+                DeleteProgram(side, GetProgramIndexFromType(TestProgramType.RefTestGain));
+                DeleteProgram(side, GetProgramIndexFromType(TestProgramType.RefTestGainTCoil));
                 DeleteProgram(side, GetProgramIndexFromType(TestProgramType.FixedDirectional));
                 DeleteProgram(side, GetProgramIndexFromType(TestProgramType.OmniDirectional));
             }
@@ -597,7 +597,7 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
                 case TestProgramType.FullOnGain:
                     programIndex = (int)FULL_ON_GAIN_PROGRAM_INDEX;
                     break;
-                case TestProgramType.TestReferenceANSI:
+                case TestProgramType.RefTestGain:
                     programIndex = (int)REF_TEST_GAIN_PROGRAM_INDEX;
                     break;
                 case TestProgramType.FixedDirectional:
@@ -609,7 +609,7 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
                 case TestProgramType.FullOnGainTCoil:
                     programIndex = (int)FULL_ON_GAIN_TCOIL_PROGRAM_INDEX;
                     break;
-                case TestProgramType.TestReferenceANSITCoil:
+                case TestProgramType.RefTestGainTCoil:
                     programIndex = (int)REF_TEST_GAIN_TCOIL_PROGRAM_INDEX;
                     break;
             }
@@ -882,7 +882,7 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
 
             switch (programType)
             {
-                case TestProgramType.TestReferenceANSI:
+                case TestProgramType.RefTestGain:
                     offsetSpecs = specifications.Where(s => s.SpecType.Equals(specificationType.ToString(), StringComparison.OrdinalIgnoreCase)).ToList();
                     // The IEC fallback is used only for IECFAL4 and IECAE3, and only when no spec
                     // of the exact type exists.
@@ -893,10 +893,10 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
                     }
                     break;
                 case TestProgramType.FullOnGainTCoil:
-                    inputMode = FactorySettingsInputMode.Telecoil;
+                    inputMode = FactorySettingsInputMode.TelecoilMic1;
                     break;
-                case TestProgramType.TestReferenceANSITCoil:
-                    inputMode = FactorySettingsInputMode.Telecoil;
+                case TestProgramType.RefTestGainTCoil:
+                    inputMode = FactorySettingsInputMode.TelecoilMic1;
                     // The telecoil reference program filters on IsTestModeSpec as well as the
                     // type. The non-telecoil reference case filters on type only.
                     offsetSpecs = specifications.Where(s => s.IsTestModeSpec && s.SpecType.Equals(specificationType.ToString(), StringComparison.OrdinalIgnoreCase)).ToList();
@@ -1042,7 +1042,7 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
             lineCurves.Add(new DomainCurve(CurveType.Gain, frequencyAssignment, InputLevel.Loud, intensity));
             linearGainCurve = new CurveCollection(lineCurves);
             _Logger.Log($"Reset Program {programWrapper.Name} to Intensity {intensity}");
-            return this.DeviceGains.SetGains(side, linearGainCurve, programWrapper.ProgramIndex, SatisfyCurves.Disabled);
+            return this.DeviceGains.SetGains(side, linearGainCurve, programWrapper.ProgramIndex, SatisfyCurves.EndNone);
         }
 
         #region Program Wrapper Utilities
@@ -1452,7 +1452,7 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
 
             // Gains are written with Satisfy curves disabled, and before the input mode and
             // telecoil properties are set on the program.
-            await this.DeviceGains.SetGains(side, testCurveCollection, programIndex, SatisfyCurves.Disabled);
+            await this.DeviceGains.SetGains(side, testCurveCollection, programIndex, SatisfyCurves.EndNone);
 
             SetProgramPropertyString(side, programWrapper, "Expansion", "Mild");
             SetProgramPropertyString(side, programWrapper, "InputMode", inputMode.ToString());

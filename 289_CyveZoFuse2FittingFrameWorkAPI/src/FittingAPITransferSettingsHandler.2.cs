@@ -183,7 +183,7 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
             // The session side counts as Palpatine only for a non-legacy transfer whose stored
             // product has an algo package above Invalid; a missing product or store falls back to
             // Invalid and so counts as not Palpatine.
-            var isPalpatine = !_IsLegacyTransfer && (sideProduct?.ProductStore?.AlgoPackage ?? AlgoPackage.Invalid) > AlgoPackage.Invalid;
+            var isPalpatine = !_IsLegacyTransfer && (sideProduct?.ProductStore?.AlgoPackage ?? AlgoPackage.None) > AlgoPackage.None;
             string[] tokens = deviceNameId.Split('.');
             // A device name id with more than three dot-separated tokens carries the algo package
             // in its second token, otherwise in its first; "a.b.c.d" yields "b", while "a.b.c" and
@@ -588,7 +588,7 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
                 // Restore the original fitting type in case of Cros To Non Cros transfer
                 if (_IsCrosToNonCrosTransfer)
                 {
-                    FittingTypes fittingType = this._SessionHandler.IsBinaural ? FittingTypes.Bilateral : FittingTypes.Ear;
+                    FittingTypes fittingType = this._SessionHandler.IsBinaural ? FittingTypes.Bilateral : FittingTypes.Monaural;
                     // Session fitting type should be same as the active product fitting type
                     await this._SessionHandler.SetSessionFittingType(fittingType);
 

@@ -325,13 +325,13 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
             if (_SessionHandler.IsBinaural)
             {
                 // In a binaural session a mismatch on either ear counts.
-                isReadSessionMismatch = _SessionHandler.GetInstrumentConnectionStatus(EarSide.Right).HasFlag(InstrumentConnectionStatus.SessionMemberMismatch) ||
-                                _SessionHandler.GetInstrumentConnectionStatus(EarSide.Left).HasFlag(InstrumentConnectionStatus.SessionMemberMismatch);
+                isReadSessionMismatch = _SessionHandler.GetInstrumentConnectionStatus(EarSide.Right).HasFlag(InstrumentConnectionStatus.ReadSessionMismatch) ||
+                                _SessionHandler.GetInstrumentConnectionStatus(EarSide.Left).HasFlag(InstrumentConnectionStatus.ReadSessionMismatch);
             }
             else
             {
                 // A monaural session checks only the side of its active product.
-                isReadSessionMismatch = _SessionHandler.GetInstrumentConnectionStatus(_SessionHandler.GetActiveProductSide()).HasFlag(InstrumentConnectionStatus.SessionMemberMismatch);
+                isReadSessionMismatch = _SessionHandler.GetInstrumentConnectionStatus(_SessionHandler.GetActiveProductSide()).HasFlag(InstrumentConnectionStatus.ReadSessionMismatch);
             }
 
             return isReadSessionMismatch;
@@ -676,7 +676,7 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
 
                 // For PTA the measured-in and transducer values are cleared to -1 on purpose, even
                 // if the legacy data carries them.
-                if (method == MeasurementMethod.PTA)
+                if (method == MeasurementMethod.PureToneAudiometry)
                 {
                     this.Session.AudiogramMeasuredIn = (AudiometricMeasurement)(-1);
                     this.Session.AudiogramTransducer = (Transducer)(-1);
@@ -841,7 +841,7 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
                 // Only the Core, Premium and MainstreamLow price points get the flag, and all
                 // others are left unchanged.
                 var isNextToMSLOrHigher = product.PricePoint == PricePoint.Core ||
-                    product.PricePoint == PricePoint.Premium ||
+                    product.PricePoint == PricePoint.Top ||
                     product.PricePoint == PricePoint.MainstreamLow;
 
                 if (isNextToMSLOrHigher)

@@ -326,7 +326,7 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
 
                 if (programSrc == null)
                 {
-                    foreach (var featureDest in programDest.Features.Where(f => f.NeedsBinaural && f.DataType == FeatureDataType.ENUMERATION))
+                    foreach (var featureDest in programDest.Features.Where(f => f.NeedsBinaural && f.DataType == FeatureDataType.Enum))
                     {
                         if (featureDest == null) continue;
 
@@ -489,7 +489,7 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
                 // For a Beginner, Fast is also accepted as a match. The first value offered by the
                 // feature wins.
                 var featureValue = featureCompMode?.FeatureValues?.FirstOrDefault(f => !string.IsNullOrEmpty(f?.FeatureValueId) && Enum.TryParse<CurveCompressionMode>(f.FeatureValueId, out var mode) &&
-                                                                                      (mode == compressionMode || (Session.Patient.ExperienceLevel == ExperienceLevels.Beginner && mode == CurveCompressionMode.Fast)));
+                                                                                      (mode == compressionMode || (Session.Patient.ExperienceLevel == ExperienceLevels.FirstTimeUser && mode == CurveCompressionMode.Fast)));
 
                 // If no value matches, or the feature is missing, the mode falls back to Slow.
                 if (!Enum.TryParse<CurveCompressionMode>(featureValue?.FeatureValueId, out var modeCompression))

@@ -164,7 +164,7 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
 
         private bool HasHiddenFrequencyLowering(Feature featureDest)
         {
-            return featureDest?.FeatureID == "FreqLow.Level" && featureDest.UICategory == UICategories.Hidden;
+            return featureDest?.FeatureID == "FreqLow.Level" && featureDest.UICategory == UICategories.HiddenFromUI;
         }
 
         private bool HasAvailableLowFrequencyBoost(Feature feature)
@@ -246,28 +246,28 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
                     return false;
                 }
 
-                ReceiverType receiverType = ReceiverType.Unknown;
+                ReceiverType receiverType = ReceiverType.Undefined;
 
                 // Receiver data reported by the session takes precedence. Without it, the receiver
                 // is inferred from the configuration: MaRIE means Pro, anything else means
                 // MiniCircle.
                 if (_SessionHandler.GetReceiverData(program.Side)?.CurrentReceiverData != null)
                 {
-                    receiverType = _SessionHandler.GetReceiverData(program.Side)?.CurrentReceiverData.ReceiverType ?? ReceiverType.Unknown;
+                    receiverType = _SessionHandler.GetReceiverData(program.Side)?.CurrentReceiverData.ReceiverType ?? ReceiverType.Undefined;
                 }
                 else if (activeProduct != null)
                 {
-                    receiverType = activeProduct.CurrentConfig == DeviceConfiguration.MaRIE ? ReceiverType.Pro : ReceiverType.MiniCircle;
+                    receiverType = activeProduct.CurrentConfig == DeviceConfiguration.MaRIE ? ReceiverType.MaRIE : ReceiverType.RIE;
                 }
 
                 // For MiniCircle, only P1 with a Bass5 or Bass5Mie mode qualifies. For Pro, P1
                 // with either mode qualifies, and P3 qualifies only with Bass5Mie. Other receivers
                 // never hide.
-                if (receiverType == ReceiverType.MiniCircle)
+                if (receiverType == ReceiverType.RIE)
                 {
                     visible = product.PricePoint == PricePoint.P1 && IsBass5OrMieInputMode(ratatoskId);
                 }
-                else if (receiverType == ReceiverType.Pro)
+                else if (receiverType == ReceiverType.MaRIE)
                 {
                     visible = (product.PricePoint == PricePoint.P1 && IsBass5OrMieInputMode(ratatoskId))
                                || (product.PricePoint == PricePoint.P3 && IsBass5MieInputMode(ratatoskId));
@@ -532,7 +532,7 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
 
                 // TSG features are skipped here because they are transferred to the product
                 // directly after the program copy.
-                if (_SkipSessionTsgTransfer == true && fSrc.FeatureRestriction.HasFlag(FeatureRestrictionType.TSG))
+                if (_SkipSessionTsgTransfer == true && fSrc.FeatureRestriction.HasFlag(FeatureRestrictionType.NeedsTSG))
                 {// ignore transfer TSG file to temp product since this point. We transfer TSG file to product after copy program directly.
                     continue;
                 }

@@ -77,7 +77,7 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
                     // When the source program shows the MSG curve, its AfxdfsInitFree value is
                     // never carried over.
                     if ((programSrc.ShowMSGCurve && feature.FeatureID == "AfxdfsInitFree") ||
-                        (skipTSGTransfer  && feature.FeatureRestriction.HasFlag(FeatureRestrictionType.TSG)))
+                        (skipTSGTransfer  && feature.FeatureRestriction.HasFlag(FeatureRestrictionType.NeedsTSG)))
                     {
                         continue;
                     }

@@ -95,7 +95,7 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
 			Side = side;
 			
 			// Verify 'SPU' 'InSitu' can be found against the platform (Available on CI2.1)                                            
-			ProgramWrapper = _DevicePrograms.CreateProgram(Side, ProgramWrapperType.InSitu);
+			ProgramWrapper = _DevicePrograms.CreateProgram(Side, ProgramWrapperType.InSituAudiometry);
             if (ProgramWrapper == null)
             {
                 throw new System.ArgumentNullException("ProgramWrapper", "The InSitu Program can't be null");

@@ -229,22 +229,22 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
                     if ((LeftActiveProduct.IsConnected || LeftActiveProduct.State == ActiveProductState.Configured) &&
                         (RightActiveProduct.IsConnected || RightActiveProduct.State == ActiveProductState.Configured))
                     {
-                        _Mode = FittingMode.Connected;
+                        _Mode = FittingMode.ProgrammingMode;
                     }
                     else
                     {
                         // Even when one ear of a binaural pair is connected, the result is
                         // Simulation if the other ear is neither connected nor Configured.
-                        _Mode = FittingMode.Simulation;
+                        _Mode = FittingMode.SimulationMode;
                     }
                 }
                 else if ((LeftActiveProduct != null && LeftActiveProduct.IsConnected) || (RightActiveProduct != null && RightActiveProduct.IsConnected))
                 {
-                    _Mode = FittingMode.Connected;
+                    _Mode = FittingMode.ProgrammingMode;
                 }
                 else
                 {
-                    _Mode = FittingMode.Simulation;
+                    _Mode = FittingMode.SimulationMode;
                 }
                 return _Mode;
             }
@@ -545,7 +545,7 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
             _ConfigMan = configman;
             _PreferenceService = preferenceService;
 
-            AudiogramTransducer = Transducer.None;
+            AudiogramTransducer = Transducer.Undefined;
             _Audiograms = new Audiograms();
             _Audiograms.AudiogramChanged += OnAudiogramChanged;
             Accessories = new FuseAccessoriesCollection();
@@ -779,7 +779,7 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
                 // compressor feature needs a patient.
                 ExperienceLevels usageExperince = Patient.ExperienceLevel;
 
-                if (usageExperince == ExperienceLevels.ExperiencedLinear)
+                if (usageExperince == ExperienceLevels.ExperienceLinear)
                 {
                     if (isLinearValueAvailble)
                     {
@@ -801,7 +801,7 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
         /// </summary>
         public void InitializeRealEarMeasurementData(EarSide side, RemDataType dataType)
         {
-            if (side == EarSide.None || dataType == RemDataType.Invalid)
+            if (side == EarSide.None || dataType == RemDataType.Unknown)
             {
                 return;
             }
@@ -862,7 +862,7 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
         /// </summary>
         private void ClearRealEarMeasurementData(EarSide side, RemDataType dataType)
         {
-            if (dataType == RemDataType.Invalid || side == EarSide.None)
+            if (dataType == RemDataType.Unknown || side == EarSide.None)
             {
                 return;
             }
@@ -1057,7 +1057,7 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
 
                 if (pediatricsPreferences.PreferenceAudiogramInputs != null)
                 {
-                    this.AudiogramMeasurementMethod = pediatricsPreferences.PreferenceAudiogramInputs.DefaultMeasurementMethod ?? MeasurementMethod.NotMeasured;
+                    this.AudiogramMeasurementMethod = pediatricsPreferences.PreferenceAudiogramInputs.DefaultMeasurementMethod ?? MeasurementMethod.Undefined;
 
                     if (pediatricsPreferences.PreferenceAudiogramInputs.PreferenceMeasurementMethods != null)
                     {
@@ -1068,7 +1068,7 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
                             if (preference != null && preference.MeasurementMethod == pediatricsPreferences.PreferenceAudiogramInputs.DefaultMeasurementMethod)
                             {
                                 this.AudiogramTransducer = preference.DefaultTransducer;
-                                this.AudiogramMeasuredIn = preference.DefaultAudiometricMeasurement ?? AudiometricMeasurement.Unspecified;
+                                this.AudiogramMeasuredIn = preference.DefaultAudiometricMeasurement ?? AudiometricMeasurement.Undefined;
                                 break;
                             }
                         }
@@ -1148,7 +1148,7 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
         public CurveCollection ApplySpeechWeightedNoiseOffsets(EarSide side, ref CurveCollection curveToCorrect)
         {
             var correctedCurve = new CurveCollection();
-            if (side.IsMonaural() && FittingRuleManager != null && curveToCorrect != null && curveToCorrect.Any() && StimulusType == StimulusTypes.Wideband)
+            if (side.IsMonaural() && FittingRuleManager != null && curveToCorrect != null && curveToCorrect.Any() && StimulusType == StimulusTypes.Noise)
             {
                 var activeProduct = GetActiveProduct(side) as ActiveProduct;
                 if (activeProduct != null)
@@ -1213,8 +1213,8 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
         /// </summary>
         public void InitializeTargetPercentageFromPreferences()
         {
-            string preferenceName = Patient?.ExperienceLevel == ExperienceLevels.NewUser ? "PercentGainForComfortUser" : "PercentGain";
-            TargetPercentageValue = Patient?.ExperienceLevel == ExperienceLevels.NewUser ? TargetPercentage.P70 : TargetPercentage.P100;
+            string preferenceName = Patient?.ExperienceLevel == ExperienceLevels.FirstTimeUser ? "PercentGainForComfortUser" : "PercentGain";
+            TargetPercentageValue = Patient?.ExperienceLevel == ExperienceLevels.FirstTimeUser ? TargetPercentage.P70 : TargetPercentage.P100;
 
             var preferenceGain = _PreferenceService.GetPreference(preferenceName);
             var valueGain = preferenceGain?.GetPreferenceValue();
@@ -1581,7 +1581,7 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
         private bool CompareRecdReugWithFittingData(ObservableCollection<RECDREUG> recdReugData, RemDataType dataType)
         {
             var differenceFound = false;
-            if (recdReugData != null && dataType != RemDataType.Invalid)
+            if (recdReugData != null && dataType != RemDataType.Unknown)
             {
                 foreach (var recdReug in recdReugData)
                 {
@@ -1937,32 +1937,32 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
             var found = false;
             switch (formFactoryType)
             {
-                case FormFactor.BTE_FullShell:
-                case FormFactor.BTE_MicroStandard:
-                case FormFactor.BTE_MiniStandard:
-                case FormFactor.BTE_Cros:
+                case FormFactor.BehindTheEar:
+                case FormFactor.MiniBehindTheEar:
+                case FormFactor.PowerBehindTheEar:
+                case FormFactor.HighPowerBehindTheEar:
                     found = true;
                     aidType = AidTypes.BTE;
                     break;
                 case FormFactor.MiniRecieverInTheEar:
-                case FormFactor.RIE_Standard:
+                case FormFactor.RIE:
                 case FormFactor.RecieverInTheEar:
                     found = true;
                     aidType = AidTypes.RIE;
                     break;
-                case FormFactor.CIC_Deep:
+                case FormFactor.InvisibleInTheCanal:
                 case FormFactor.CompletelyInTheCanal:
                     found = true;
-                    aidType = AidTypes.SE;
+                    aidType = AidTypes.CIC;
                     break;
-                case FormFactor.ITE_Full:
-                case FormFactor.ITE_Half:
-                case FormFactor.ITE_HalfAtY:
+                case FormFactor.InTheEar:
+                case FormFactor.MicrophoneInTheEar:
+                case FormFactor.IteBTE:
                     found = true;
                     aidType = AidTypes.ITE;
                     break;
-                case FormFactor.ITC_Half:
-                case FormFactor.ITC_Quarter:
+                case FormFactor.InTheCanal:
+                case FormFactor.MicrophoneInTheCanal:
                     found = true;
                     aidType = AidTypes.ITC;
                     break;

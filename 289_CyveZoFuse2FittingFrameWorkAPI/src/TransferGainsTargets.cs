@@ -112,7 +112,7 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
                 // initial value only matters if targets is empty.
                 var gainFreqCount = -11; // Value smaller than -10 to count for the PC value extension, e.g. 100 for CROS PC or -10 for Power PC
                 IPoint point = null;
-                var hasExtendedBandwidth = ap.ProductStore?.HasFrequencySet(FrequencySet.P10) ?? false;
+                var hasExtendedBandwidth = ap.ProductStore?.HasFrequencySet(FrequencySet.Extended) ?? false;
 
                 foreach (DomainCurve curve in targets)
                 {
@@ -223,7 +223,7 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
                 return;
             }
 
-            SatisfyCurves curveUseIndex = isSatisfy ? SatisfyCurves.SatisfyTargets : SatisfyCurves.EndNone;
+            SatisfyCurves curveUseIndex = isSatisfy ? SatisfyCurves.Current : SatisfyCurves.EndNone;
             var curveToSave = gainOrSatisfyGain.Clone() as CurveCollection;
             if (powerBand == PowerBands.Single)
             {

@@ -714,7 +714,7 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
                 case "DB90":
                     return InputLevel.Loud;
                 default:
-                    return InputLevel.Default;
+                    return InputLevel.Unknown;
             }
         }
 

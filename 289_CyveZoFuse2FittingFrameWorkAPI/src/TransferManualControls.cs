@@ -737,7 +737,7 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
             // A feature counts as a multi-button feature when it carries either restriction flag
             // or is one of the six event IDs. A null feature returns false.
             return feature is not null &&
-                (feature.FeatureRestriction.HasFlag(FeatureRestrictionType.ShortLongPushFeature) ||
+                (feature.FeatureRestriction.HasFlag(FeatureRestrictionType.NeedsLongPushEvents) ||
                 feature.FeatureRestriction.HasFlag(FeatureRestrictionType.RockerDeviceOption) ||
                 feature.FeatureID == "Os.ButtonShortEvent" ||
                 feature.FeatureID == "Os.ButtonLongEvent" ||

@@ -265,7 +265,7 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
             }
             else
             {
-                others.CommunicationDeviceType = CommunicationDeviceTypes.Unknown;
+                others.CommunicationDeviceType = CommunicationDeviceTypes.NotSet;
             }
 
             if (_Session.Patient != null)
@@ -555,12 +555,12 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
                 if (adl.Side == EarSide.Left && CanUpdateADL(_Session.LeftADL, adl))
                 {
                     _Session.LeftADL = adl;
-                    _Session.LeftADL.SourceType = ADLSourceType.HostData;
+                    _Session.LeftADL.SourceType = ADLSourceType.Host;
                 }
                 else if (adl.Side == EarSide.Right && CanUpdateADL(_Session.RightADL, adl))
                 {
                     _Session.RightADL = adl;
-                    _Session.RightADL.SourceType = ADLSourceType.HostData;
+                    _Session.RightADL.SourceType = ADLSourceType.Host;
                 }
             }
 
@@ -1369,7 +1369,7 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
         /// <param name="dataType">recd or reug.</param>
         private void DeSerializeRecdReugData(ObservableCollection<RECDREUG> recdReugData, RemDataType dataType)
         {
-            if (recdReugData != null && dataType != RemDataType.INVALID)
+            if (recdReugData != null && dataType != RemDataType.Unknown)
             {
                 foreach (RECDREUG dataCurve in recdReugData)
                 {
@@ -1563,7 +1563,7 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
         {
             // A session ADL may be replaced unless it came from Remote. Remote data always takes
             // priority over host data.
-            if ((sessionADL != null && sessionADL.SourceType != ADLSourceType.Remote) || sessionADL == null)
+            if ((sessionADL != null && sessionADL.SourceType != ADLSourceType.Cloud) || sessionADL == null)
             {
                 return true;
             }

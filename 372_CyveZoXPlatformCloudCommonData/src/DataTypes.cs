@@ -84,7 +84,9 @@ namespace CyveZo.XPlatform.CloudCommonData
         Undefined = 0,
         Active = 1,
         Revoked = 2,
-        Expired = 3
+        Expired = 3,
+        InvalidHearingInstrument = 4,
+        SiteKeyRequired = 5
     }
 
     public enum TelekeyPlanType : int

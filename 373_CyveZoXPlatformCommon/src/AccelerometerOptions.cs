@@ -12,6 +12,10 @@ namespace CyveZo.XPlatform.Common
         ProgramChangeAllowed = 0x01,
         ProgramChangeEnabled = 0x02,
         CallControlAllowed = 0x04,
-        CallControlEnabled = 0x08
+        CallControlEnabled = 0x08,
+        SupportsDoubleTap = 0x00000010,
+        SupportsLeft = 0x00000020,
+        SupportsRight = 0x00000040,
+        SupportsTap = 0x00000080
     }
 }

@@ -10,6 +10,8 @@ namespace CyveZo.XPlatform.Common
         Measured_WithPESMindhearTransducerDescription,
         Adjusted_WithPESMindhearTransducerDescription,
         IEC_711, IEC_60318_1, ANSI_3_7, NBS_9A, ANSI_S3_22,
-        None
+        None,
+        RECD_Insert,
+        REUG
     }
 }

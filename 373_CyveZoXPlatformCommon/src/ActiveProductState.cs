@@ -18,6 +18,11 @@ namespace CyveZo.XPlatform.Common
         ConnectionLost,
         DFU,
         ConnectedDFU,
-        Configured
+        Configured,
+        Disabled = 10,
+        Mixed = 11,
+        Cloud = 12,
+        Remote = 13,
+        Local = 14
     }
 }

@@ -9,6 +9,8 @@ namespace CyveZo.XPlatform.Common
         Bilateral,
         Single = Unilateral,
         Binaural = Bilateral,
-        Monaural = Unilateral
+        Monaural = Unilateral,
+        One = Unilateral,
+        Two = Bilateral
     }
 }

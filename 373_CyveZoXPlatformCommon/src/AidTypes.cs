@@ -27,6 +27,8 @@ namespace CyveZo.XPlatform.Common
         LegacyNHLeftFile,
         LegacyNHRightFile,
         NHLeft,
-        NHRight
+        NHRight,
+        Receiver = Receiver_in_the_Ear,
+        RIE = Receiver_in_the_Ear
     }
 }

@@ -8,5 +8,6 @@ namespace CyveZo.XPlatform.Common
         Undefined = 0,
         ClassifierHandle77 = 1,
         ClassifierHandle75 = 2,
+        HPowerEscape = 3
     }
 }

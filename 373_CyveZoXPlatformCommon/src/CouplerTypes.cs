@@ -19,6 +19,12 @@ namespace CyveZo.XPlatform.Common
         HA2Comply = Flat_2cc + 1,
         Oes,
         Illumigear,
-        NotSpecified
+        NotSpecified,
+        Both = 10,
+        Custom = 11,
+        NotRequired = 12,
+        CouplerUponInitialhit = 13,
+        Auto = 14,
+        Real = 15
     }
 }

@@ -11,6 +11,11 @@ namespace CyveZo.XPlatform.Common
         None = WDRC,
         InfFront = Linear,
         Off = Linear,
-        Low
+        Low,
+        Fast = 4,
+        Slow = 5,
+        Wide = 6,
+        Undefined = 7,
+        EQF = 8
     }
 }

@@ -28,6 +28,17 @@ namespace CyveZo.XPlatform.Common
 		Both = 0x00080000,
 		RANGE = 0x00100000,
 		Rechargable = 0x00200000,
-		T2Implant = 0x00400000
+		T2Implant = 0x00400000,
+		Allison = 0x00000020,
+		NaturalDirectionality = 0x00000040,
+		ANALOG = 0x00000080,
+		ANALOG3 = 0x00800000,
+		DAI_AUTO_JUMP = 0x01000000,
+		Toggle = 0x02000000,
+		TinnitusMasking = 0x04000000,
+		IsAssistRemote = 0x08000000,
+		MultipleVolumeControl = 0x10000000,
+		EnvironmentsAvailableAlways = 0x20000000,
+		SatisfyAvailable = 0x40000000
 	}
 }

@@ -20,6 +20,22 @@ namespace CyveZo.XPlatform.Common
 		ReCom,
 		Zinger,
 		BassBoost,
-		TSGOnly
+		TSGOnly,
+		Unknown = 16,
+		AudID_Multi_DirectionalityEasy = 17,
+		DYNAMIC_AUTO_ADAPTIVE = 18,
+		TVStreamer = 19,
+		TelecoilStreamer = 20,
+		Booster = 21,
+		RemoteEdit = 22,
+		RemoteCore = 23,
+		BLEV2 = 24,
+		Open = 25,
+		RECEIVER_IN_CALL = 26,
+		CrossTalkCanceller = 27,
+		Special = 28,
+		Stethoscope = 29,
+		RemoteMicrophone = 30,
+		TelecoilManualOnTransmitter = 31
 	}
 }

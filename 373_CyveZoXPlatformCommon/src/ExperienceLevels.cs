@@ -21,6 +21,10 @@ namespace CyveZo.XPlatform.Common
         Inexperienced = FirstTimeUser,
         Moderately_Experienced = ComfortUser,
         First_Time = 6,
-        Returning = 7
+        Returning = 7,
+        Pro = 8,
+        ExtensiveFittingExperience = 9,
+        TypicalFittingExperience = 10,
+        BasicFittingExperience = 11
     }
 }

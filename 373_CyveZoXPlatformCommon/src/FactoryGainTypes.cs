@@ -15,6 +15,7 @@ namespace CyveZo.XPlatform.Common
 		RTG14,
 		UserDefined,
 		CustomGain2,
-		None
+		None,
+		CompressorOFF
 	}
 }

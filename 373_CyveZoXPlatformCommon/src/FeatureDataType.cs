@@ -37,6 +37,14 @@ namespace CyveZo.XPlatform.Common
 		Enumerated,
 		EnumerationFlat,
 		EnumerationList,
-		EnumerationTree
+		EnumerationTree,
+		HearingDevice,
+		EnumKeyNumOptions,
+		Curve,
+		SoundAmpExpTPNR,
+		SoundAmpExpTIER,
+		STREAM,
+		Choice,
+		CompressionIntArray
 	}
 }

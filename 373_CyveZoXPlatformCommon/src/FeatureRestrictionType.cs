@@ -108,6 +108,8 @@ namespace CyveZo.XPlatform.Common
 		UPReceiverMini = 0x10000039,
 		Wireless = 0x1000003A,
 		WirelessWithoutRemote = 0x1000003B,
-		WirelessWithoutRemoteAndRechargableAndAutoPhone = 0x1000003C
+		WirelessWithoutRemoteAndRechargableAndAutoPhone = 0x1000003C,
+		LegacyHearingAssistance = 0x20000000,
+		RockerDeviceOption = 0x40000000
 	}
 }

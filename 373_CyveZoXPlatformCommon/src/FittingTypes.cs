@@ -16,6 +16,17 @@ namespace CyveZo.XPlatform.Common
 		/// </summary>
 		Monaural = 3,
 
-		CROS = 4
+		CROS = 4,
+		ThirdPartyCros = 5,
+		SpecialNormalization = 6,
+		Analog = 7,
+		SelfFit = 8,
+		Auto = 9,
+		CrossCore = 10,
+		Invivo = 11,
+		IOS = 12,
+		EarToEar = 13,
+		Measurement = 14,
+		eDoubleCros = 15
 	}
 }

@@ -32,6 +32,8 @@ namespace CyveZo.XPlatform.Common
 		/// </summary>
 		Warp = 3,
 		U32,
-		FullBandwidth
+		FullBandwidth,
+		IdealFrequencySet = 6,
+		IntegratedControlOriginalGains = 7
 	}
 }

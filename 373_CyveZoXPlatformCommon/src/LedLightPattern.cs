@@ -7,6 +7,7 @@ namespace CyveZo.XPlatform.Common
 	{
 		Disable = 0,
 		OperationalChange = 1,
-		ContinuousFeedback = 2
+		ContinuousFeedback = 2,
+		Unknown = 3
 	}
 }

@@ -7,6 +7,8 @@ namespace CyveZo.XPlatform.Common
     {
         Unknown,
         RECD,
-        REUG
+        REUG,
+        Measured,
+        Calculate
     }
 }

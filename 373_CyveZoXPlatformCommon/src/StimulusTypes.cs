@@ -11,6 +11,7 @@ namespace CyveZo.XPlatform.Common
         Noise,
         Tone,
         Noise65dB,
-        Noise80dB
+        Noise80dB,
+        Soft
     }
 }

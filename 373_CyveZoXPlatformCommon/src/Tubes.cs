@@ -35,6 +35,7 @@ namespace CyveZo.XPlatform.Common
 		LowFlow,
 		Receiver,
 		ThinTube,
-		UltraLight
+		UltraLight,
+		Sleeve16
 	}
 }

@@ -56,6 +56,12 @@ namespace CyveZo.XPlatform.Common
 		TSG = 9,
 		Undefined,
 		Instruments,
-		HiddenFromUI
+		HiddenFromUI,
+		FTC = 13,
+		Singleton = 14,
+		Processing = 15,
+		PushButton = 16,
+		HearingAim1 = 17,
+		OmniVision = 18
 	}
 }

@@ -15,6 +15,10 @@ namespace CyveZo.XPlatform.Common
 		/// 1 &lt;&lt; 1 is 2, the second bit.
 		/// </summary>
 		InsituOnly  = 0x00000001 << 1,
-		Both        = 0x00000004
+		Both        = 0x00000004,
+		NoVentDome = 0x00000008,
+		FrontVentDome = 0x00000010,
+		ClosedVent = 0x00000020,
+		SenseVent = 0x00000040
 	}
 }

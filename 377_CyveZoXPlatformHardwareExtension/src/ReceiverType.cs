@@ -42,6 +42,7 @@ namespace CyveZo.XPlatform.HardwareExtensions
         /// <summary>
         /// Constant-age receiver
         /// </summary>
-        ConstantAge = 9
+        ConstantAge = 9,
+        TwinFlex = 10
     }
 }

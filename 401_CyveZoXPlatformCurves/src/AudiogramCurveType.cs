@@ -16,6 +16,14 @@ namespace CyveZo.XPlatform.Curves
         MostComfortable,
         UnComfortableLevel = UCL,
         BoneConductionVibrator = BoneConduction,
-        Output = MostComfortable + 1
+        Output = MostComfortable + 1,
+        AirConductionThreshold = AirConduction,
+        PTauditory = AirConduction,
+        InSituAirConductionThreshold = AC_insitu,
+        BoneConductionThreshold = BoneConduction,
+        LoudnessDiscomfortLevel = UCL,
+        LDL = UCL,
+        InSituLoudnessDiscomfortLevel = UCL_insitu,
+        MostComfortableLevel = MostComfortable
     }
 }

@@ -46,6 +46,19 @@ namespace CyveZo.XPlatform.Curves
         FittingMethodOffset,
         DisplayResponses,
         CalculatedUncomittedGains,
-        CLTSoundLevelOffset
+        CLTSoundLevelOffset,
+        REUG = 42,
+        AUDIOGRAM = 43,
+        OutputCompensation = 44,
+        MinimumToneAmplitude = 45,
+        MaximumToneAmplitude = 46,
+        UserOffset = 47,
+        NoGainLimits = 48,
+        MaximumOutput = MPO,
+        TsgOutput = TsgCurve,
+        MaxToneAmplitudeCurve = MaximumToneAmplitude,
+        MinToneAmplitudeCurve = MinimumToneAmplitude,
+        MeasuredRECD = RECD,
+        MeasuredREUG = REUG
     }
 }
