@@ -17,6 +17,5 @@ namespace CyveZo.Fuse3.Shared.Common
         MisMatchCROSTransmitters,
         MisMatchCROSFittingSupport,
         MisMatchDedicatedBimodal,
-        NotCompatible
     }
 }

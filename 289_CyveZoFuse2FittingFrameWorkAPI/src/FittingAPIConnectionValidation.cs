@@ -167,7 +167,7 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
         {
             if (!AreRIECrosSupportedProducts(productRight, productLeft))
             {
-                return CanFitBinaural.NotCompatible;
+                return CanFitBinaural.MisMatchCROSTransmitters;
             }
 
             // When fitted products are saved for both sides, those saved products decide the
@@ -180,7 +180,7 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
                     || !HostHandler.LeftSessionInformation.Product.IsCrosTxSupported
                     || !HostHandler.RightSessionInformation.Product.IsCrosTxSupported)
                 {
-                    return CanFitBinaural.NotCompatible;
+                    return CanFitBinaural.MisMatchCROSTransmitters;
                 }
 
                 return CanFitBinaural.OK;
@@ -194,7 +194,7 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
                 return CanFitBinaural.OK;
             }
 
-            return CanFitBinaural.NotCompatible;
+            return CanFitBinaural.MisMatchCROSTransmitters;
         }
 
         private bool ArePP1FittedDevices()

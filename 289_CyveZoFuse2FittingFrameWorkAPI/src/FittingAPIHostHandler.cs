@@ -569,9 +569,9 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
         #region LoadFromHost
 
         /// <summary>
-        /// Per-ear decision. Returns Success when stored data can be applied directly, Prompt when
-        /// the user must choose, and Ignore when there is nothing usable. EarSide.Both or None
-        /// always returns Success, because only monaural sides are evaluated.
+        /// Per-ear decision. Returns HasDataToLoad when stored data can be applied directly,
+        /// SessionMismatch when the user must choose, and NoDataToLoad when there is nothing usable.
+        /// EarSide.Both or None always returns HasDataToLoad, because only monaural sides are evaluated.
         /// </summary>
         private async Task<HostLoadData> CanLoadFromHost(EarSide side)
         {
@@ -683,7 +683,7 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
                 }
             }
 
-            // Any non-Success result from the steps above is final.
+            // Any non-HasDataToLoad result from the steps above is final.
             if (result != HostLoadData.HasDataToLoad)
             {
                 return result;
@@ -691,8 +691,8 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
             //Scenario: Monaural
             if (canLoadLeft == HostLoadData.SessionMismatch || canLoadRight == HostLoadData.SessionMismatch)
             {
-                // If both ears report Prompt, the result is Prompt. If only one does, the result
-                // is still Prompt.
+                // If both ears report SessionMismatch, the result is SessionMismatch. If only one does, the result
+                // is still SessionMismatch.
                 if (canLoadLeft == canLoadRight)
                 {
                     result = canLoadLeft;
@@ -709,9 +709,9 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
             }
             else
             {
-                // Defaults to Ignore, and each ear's own check replaces that value. An ear is
+                // Defaults to NoDataToLoad, and each ear's own check replaces that value. An ear is
                 // considered only when it has an active product or the opposite ear is the
-                // connected one. Once the left ear yields Prompt, the right ear is not checked.
+                // connected one. Once the left ear yields SessionMismatch, the right ear is not checked.
                 result = HostLoadData.NoDataToLoad;
                 var connectedSide = DeviceConnect.ConnectedSide;
                 if (hasFittingdataLeft &&
@@ -1703,10 +1703,10 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
                     {
                         // There are no active products saved in data factory.
                         var communicationDevice = fittingDataFactory.FittingData.Others?.CommunicationDeviceType ?? CommunicationDeviceTypes.NotSet;
-                        // None or Unknown means the session carries no usable device choice. In
+                        // NotSet means the session carries no usable device choice. In
                         // that case the preference-based default is applied, and whatever device
                         // it selects is used.
-                        if (communicationDevice == CommunicationDeviceTypes.NotSet || communicationDevice == CommunicationDeviceTypes.NotSet)
+                        if (communicationDevice == CommunicationDeviceTypes.NotSet)
                         {
                             SetDefaultCommunicationDeviceSelection();
                             CyveZoLogger.Instance.Log("ProcessSessionFittingDataFactory SetDefaultCommunicationDeviceSelection completed");

@@ -539,7 +539,7 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
 
         /// <summary>
         /// Single-level power bands map to a fixed dB whatever the input level; Moderate bands give
-        /// 50/65/80 dB and IP1MP 50/70/90 dB for Soft/Medium/Loud. Unknown bands give 0.
+        /// 50/65/80 dB and ThreePowerBands_507090 50/70/90 dB for Soft/Medium/Loud. Unknown bands give 0.
         /// </summary>
         public int PowerBandAndInputLevelToDecibels(CyveZo.XPlatform.Common.PowerBands powerBand, InputLevel inputLevel)
         {
@@ -549,19 +549,19 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
                 case PowerBands.Wl4Wi70_Class3:
                     decibels = 0;
                     break;
-                case PowerBands.Wl8Wi70_Class3:
+                case PowerBands.OnePowerBand_50:
                     decibels = 50;
                     break;
-                case PowerBands.Wl10Wi80_Class3:
+                case PowerBands.OnePowerBand_65:
                     decibels = 65;
                     break;
-                case PowerBands.Wl12Wi86_Class3:
+                case PowerBands.OnePowerBand_70:
                     decibels = 70;
                     break;
-                case PowerBands.Wl12Wi96_Class3:
+                case PowerBands.OnePowerBand_80:
                     decibels = 80;
                     break;
-                case PowerBands.Moderate1MP:
+                case PowerBands.ThreePowerBands_506580:
                     switch (inputLevel)
                     {
                         case InputLevel.Soft:
@@ -595,10 +595,10 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
                             break;
                     }
                     break;
-                case PowerBands.IP:
+                case PowerBands.OnePowerBand_90:
                     decibels = 90;
                     break;
-                case PowerBands.IP1MP:
+                case PowerBands.ThreePowerBands_507090:
                     switch (inputLevel)
                     {
                         case InputLevel.Soft:

@@ -181,9 +181,9 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
             IActiveProduct sideProduct = side == EarSide.Right ? Session.RightActiveProduct : Session.LeftActiveProduct;
 
             // The session side counts as Palpatine only for a non-legacy transfer whose stored
-            // product has an algo package above Invalid; a missing product or store falls back to
-            // Invalid and so counts as not Palpatine.
-            var isPalpatine = !_IsLegacyTransfer && (sideProduct?.ProductStore?.AlgoPackage ?? AlgoPackage.None) > AlgoPackage.None;
+            // product has an algo package; a missing product or store falls back to None and so
+            // counts as not Palpatine.
+            var isPalpatine = !_IsLegacyTransfer && (sideProduct?.ProductStore?.AlgoPackage ?? AlgoPackage.None) != AlgoPackage.None;
             string[] tokens = deviceNameId.Split('.');
             // A device name id with more than three dot-separated tokens carries the algo package
             // in its second token, otherwise in its first; "a.b.c.d" yields "b", while "a.b.c" and

@@ -30,13 +30,6 @@ namespace CyveZo.XPlatform.Common
         Single = 73,
         Dual = 74,
         Wl4Wi70_Class3 = 75,
-        Wl8Wi70_Class3 = 76,
-        Wl10Wi80_Class3 = 77,
-        Wl12Wi86_Class3 = 78,
-        Wl12Wi96_Class3 = 79,
-        Moderate1MP = 80,
-        Moderate2MP = 81,
-        IP = 82,
-        IP1MP = 83
+        Moderate2MP = 76
     }
 }
