@@ -223,7 +223,7 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
                 return;
             }
 
-            SatisfyCurves curveUseIndex = isSatisfy ? SatisfyCurves.Current : SatisfyCurves.EndNone;
+            SatisfyCurves curveUseIndex = isSatisfy ? SatisfyCurves.Start : SatisfyCurves.EndNone;
             var curveToSave = gainOrSatisfyGain.Clone() as CurveCollection;
             if (powerBand == PowerBands.Single)
             {
