@@ -15,5 +15,5 @@ public enum Phase
     App,
     PatientStart,
     Appointment,
-    ServicesLoaded = 10
+    ServicesLoaded
 }

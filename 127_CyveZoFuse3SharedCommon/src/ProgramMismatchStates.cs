@@ -10,8 +10,8 @@ namespace CyveZo.Fuse3.Shared.Common
         InitialFit, 
         Read,
         Connect,
-        SyncBinauralPrograms = 4,
-        SyncHighMidLow = 5,
-        MasterApplied = 6
+        SyncBinauralPrograms,
+        SyncHighMidLow,
+        MasterApplied
     }
 }

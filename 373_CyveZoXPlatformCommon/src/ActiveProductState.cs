@@ -19,10 +19,10 @@ namespace CyveZo.XPlatform.Common
         DFU,
         ConnectedDFU,
         Configured,
-        Disabled = 10,
-        Mixed = 11,
-        Cloud = 12,
-        Remote = 13,
-        Local = 14
+        Disabled,
+        Mixed,
+        Cloud,
+        Remote,
+        Local
     }
 }

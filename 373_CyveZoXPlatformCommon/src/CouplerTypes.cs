@@ -20,11 +20,11 @@ namespace CyveZo.XPlatform.Common
         Oes,
         Illumigear,
         NotSpecified,
-        Both = 10,
-        Custom = 11,
-        NotRequired = 12,
-        CouplerUponInitialhit = 13,
-        Auto = 14,
-        Real = 15
+        Both,
+        Custom,
+        NotRequired,
+        CouplerUponInitialhit,
+        Auto,
+        Real
     }
 }

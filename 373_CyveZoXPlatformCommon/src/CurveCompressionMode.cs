@@ -12,10 +12,10 @@ namespace CyveZo.XPlatform.Common
         InfFront = Linear,
         Off = Linear,
         Low,
-        Fast = 4,
-        Slow = 5,
-        Wide = 6,
-        Undefined = 7,
-        EQF = 8
+        Fast,
+        Slow,
+        Wide,
+        Undefined,
+        EQF
     }
 }

@@ -33,7 +33,7 @@ namespace CyveZo.XPlatform.Common
 		Warp = 3,
 		U32,
 		FullBandwidth,
-		IdealFrequencySet = 6,
-		IntegratedControlOriginalGains = 7
+		IdealFrequencySet,
+		IntegratedControlOriginalGains
 	}
 }

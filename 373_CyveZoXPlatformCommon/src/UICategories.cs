@@ -57,11 +57,11 @@ namespace CyveZo.XPlatform.Common
 		Undefined,
 		Instruments,
 		HiddenFromUI,
-		FTC = 13,
-		Singleton = 14,
-		Processing = 15,
-		PushButton = 16,
-		HearingAim1 = 17,
-		OmniVision = 18
+		FTC,
+		Singleton,
+		Processing,
+		PushButton,
+		HearingAim1,
+		OmniVision
 	}
 }
