@@ -873,8 +873,8 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
             var activeProduct = side == EarSide.Right ? Session.RightADL as ADL : Session.LeftADL as ADL;
             if (activeProduct != null)
             {
-                // ADL is reset in STANDART or ON mode, or on any device reset. Mode becomes OFF
-                // only from STANDART or on a device reset, so ON stays ON and OFF is never changed
+                // ADL is reset in Standard or On mode, or on any device reset. Mode becomes Off
+                // only from Standard or on a device reset, so On stays On and Off is never changed
                 // here.
                 if (activeProduct.Mode == ADLMode.Standard || activeProduct.Mode == ADLMode.On || resetDevice == true)
                 {
