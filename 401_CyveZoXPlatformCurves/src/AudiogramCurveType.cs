@@ -17,6 +17,7 @@ namespace CyveZo.XPlatform.Curves
         UnComfortableLevel = UCL,
         BoneConductionVibrator = BoneConduction,
         Output = MostComfortable + 1,
+        None,
         AirConductionThreshold = AirConduction,
         PTauditory = AirConduction,
         InSituAirConductionThreshold = AC_insitu,
