@@ -179,7 +179,7 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
 
 					        // The occlusion-technique feature only has its visibility set. Its
 					        // value is not written from this branch.
-					        if (feature.FeatureRestriction == FeatureRestriction.TenchniquesToRemoveOcclusion)
+					        if (feature.FeatureRestriction == FeatureRestrictionType.TenchniquesToRemoveOcclusion)
 					        {
 					            feature.IsVisible = ap != null && ap.SupportsMultipleCompressionModesInCurrentConfiguration;
 					        }
@@ -383,7 +383,7 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
 				// and only from algo package 2 upward.
 				if (program.EnvironmentId == (byte) DomainEnvironment.PredefinedEnvironment.ListenAid || program.EnvironmentId == (byte)DomainEnvironment.PredefinedEnvironment.MultipleSpeakers)
 				{
-					return program.GetActiveProduct().ProductStore.AlgoPackage >= AlgoPackage.ALGO_PACKAGE_2;
+					return program.GetActiveProduct().ProductStore.AlgoPackage >= CyveZo.XPlatform.BleIdentifier.AlgoPackage.Dooku2;
 				}
 			}
 			return false;

@@ -109,6 +109,9 @@ namespace CyveZo.XPlatform.Common
 		Wireless = 0x1000003A,
 		WirelessWithoutRemote = 0x1000003B,
 		WirelessWithoutRemoteAndRechargableAndAutoPhone = 0x1000003C,
+		TenchniquesToRemoveOcclusion = 0x1000003D,
+		CompressionModes = 0x1000003E,
+		DevConfigInstantFitting = 0x1000003F,
 		LegacyHearingAssistance = 0x20000000,
 		RockerDeviceOption = 0x40000000
 	}
