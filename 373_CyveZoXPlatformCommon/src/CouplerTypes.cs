@@ -19,6 +19,12 @@ namespace CyveZo.XPlatform.Common
         HA2Comply = Flat_2cc + 1,
         Oes,
         Illumigear,
-        NotSpecified
+        NotSpecified,
+        Both,
+        Custom,
+        NotRequired,
+        CouplerUponInitialhit,
+        Auto,
+        Real
     }
 }

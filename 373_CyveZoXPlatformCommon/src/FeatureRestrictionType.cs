@@ -111,6 +111,8 @@ namespace CyveZo.XPlatform.Common
 		WirelessWithoutRemoteAndRechargableAndAutoPhone = 0x1000003C,
 		TenchniquesToRemoveOcclusion = 0x1000003D,
 		CompressionModes = 0x1000003E,
-		DevConfigInstantFitting = 0x1000003F
+		DevConfigInstantFitting = 0x1000003F,
+		LegacyHearingAssistance = 0x20000000,
+		RockerDeviceOption = 0x40000000
 	}
 }

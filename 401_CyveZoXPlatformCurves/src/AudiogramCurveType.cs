@@ -17,6 +17,14 @@ namespace CyveZo.XPlatform.Curves
         UnComfortableLevel = UCL,
         BoneConductionVibrator = BoneConduction,
         Output = MostComfortable + 1,
-        None
+        None,
+        AirConductionThreshold = AirConduction,
+        PTauditory = AirConduction,
+        InSituAirConductionThreshold = AC_insitu,
+        BoneConductionThreshold = BoneConduction,
+        LoudnessDiscomfortLevel = UCL,
+        LDL = UCL,
+        InSituLoudnessDiscomfortLevel = UCL_insitu,
+        MostComfortableLevel = MostComfortable
     }
 }
