@@ -9,9 +9,10 @@ namespace JALLERIX.Tests
     {
         private static Audiogram WithAirConduction(bool inSitu)
         {
-            var audiogram = new Audiogram(EarSide.Left, new short[] { 500, 1000 }) { UsingInSituCurves = inSitu };
-            audiogram.AirConduction.CurvePoints[0].Intensity = 40;
-            return audiogram;
+            var airConduction = new AudiogramCurve(AudiogramCurveType.AirConduction);
+            airConduction.CurvePoints.Add(new AudiogramPoint(500) { Intensity = 40 });
+            airConduction.CurvePoints.Add(new AudiogramPoint(1000));
+            return new Audiogram(EarSide.Left) { UsingInSituCurves = inSitu, AirConduction = airConduction };
         }
 
         [Fact]
