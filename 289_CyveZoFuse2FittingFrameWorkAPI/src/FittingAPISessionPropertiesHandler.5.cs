@@ -17,6 +17,7 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
     using CyveZo.Fuse2.UndoRedoService;
     using CyveZo.Fuse3.Configuration.Interfaces;
     using CyveZo.Fuse3.Domain.Interfaces;
+    using CyveZo.Fuse3.DomainSupport;
     using CyveZo.Fuse3.DomainSupport.Interfaces;
     using CyveZo.Fuse3.Exceptions;
     using CyveZo.Fuse3.FittingFrameworkAPI.Interfaces;
