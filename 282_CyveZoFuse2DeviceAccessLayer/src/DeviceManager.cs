@@ -1,5 +1,6 @@
 using CyveZo.Fuse2.DeviceAccessLayer.Interfaces;
 using CyveZo.Fuse3.Configuration.Interfaces;
+using CyveZo.Ratatosk;
 using CyveZo.Ratatosk.Communication;
 using CyveZo.Ratatosk.Fitting;
 using System;
