@@ -419,7 +419,7 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
                 : GetAudiogramForPhysicalProperties(side)?.AirConduction) as AudiogramCurve;
             var recommendedVentDomeId = string.Empty;
             {
-                if (product.AlgoPackage < AlgorithmPackage.ZEUSDONIC)
+                if (product.AlgoPackage < CyveZo.XPlatform.BleIdentifier.AlgoPackage.Dooku2)
                 {
                     recommendedVentDomeId = audiogram.GetRecommendedVentDomeIdPrevGen(isBte, hasMaRIEConfiguration);
                 }

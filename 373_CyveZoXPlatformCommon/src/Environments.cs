@@ -1,9 +1,9 @@
-namespace CyveZo.Fuse2.FittingFrameWorkAPI
+namespace CyveZo.XPlatform.Common
 {
     /// <summary>
     /// Environment ids of the programs (DomainEnvironment.EnvironmentID, Program.EnvironmentId).
     /// </summary>
-    internal enum Environments : short
+    public enum Environments : short
     {
         AllAround = 1,
         Restaurant = 2,
