@@ -77,8 +77,9 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
                 return;
 
             var dnrFeature = GetFeature(GetCurrentProgram(side), DNR_FEATURE_ID);
-            // The DNR mode takes the value of the same id; a value the DNR feature lacks turns it off.
-            var dnrValue = dnrFeature?.FeatureValues?.FirstOrDefault(fv => fv.FeatureValueId == newFeatureValue.FeatureValueId) ?? GetOffValue(dnrFeature);
+            // DNR works with the binaural beamformer: the directionality that selects it brings DNR
+            // to its default, any other directionality turns it off.
+            var dnrValue = newFeatureValue.FeatureValueId == BASS7_VALUE_ID ? dnrFeature?.DefaultFeatureValue : GetOffValue(dnrFeature);
             if (dnrValue != null)
             {
                 await FeaturesHandler.SetFeatureOnCurrentProgram(side, DNR_FEATURE_ID, dnrValue);
