@@ -24,12 +24,14 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
         #endregion
 
         #region Private Properties
-        private FittingAPISessionPropertiesHandler SessionProperties => FittingFramework?.SessionProperties as FittingAPISessionPropertiesHandler;
         private FittingAPIProgramsHandler ProgramsHandler => FittingFramework?.Programs as FittingAPIProgramsHandler;
         private FittingAPIEarToEarHandler EarToEarHandler => FittingFramework?.EarToEar as FittingAPIEarToEarHandler;
+        private FittingAPIConnectionHandler ConnectionHandler => FittingFramework?.Connection as FittingAPIConnectionHandler;
+        private FittingAPISatisfyHandler SatisfyHandler => FittingFramework?.Satisfy as FittingAPISatisfyHandler;
         private IDeviceSession DeviceSession => DeviceManager?.Get<IDeviceSession>();
         private IDeviceDetect DeviceDetect => DeviceManager?.Get<IDeviceDetect>();
         private IDeviceGains DeviceGains => DeviceManager?.Get<IDeviceGains>();
+        private IDevicePrograms DevicePrograms => DeviceManager?.Get<IDevicePrograms>();
         #endregion
 
         #region Public Properties
@@ -62,7 +64,11 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
 
             foreach (var ap in new[] { rightProduct, leftProduct }.OfType<ActiveProduct>())
             {
-                await InitializeActiveProductinSession(ap, satisfyUseSessionSide.ContainsSide(ap.EarSide));
+                await InitializeActiveProductinSession(ap, true);
+                if (SatisfyHandler?.IsSatisfyEnabled(ap.EarSide) == true)
+                {
+                    await SatisfyHandler.RefreshGainsAsync(ap.EarSide, false, satisfyUseSessionSide);
+                }
             }
 
             if (rightProduct != null && leftProduct != null)
@@ -74,17 +80,17 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
         }
 
         /// <summary>
-        /// A side without a connected instrument is described by the simulated instrument of its
+        /// The side goes on with a simulated instrument: the device information rebuilt from its
         /// active product.
         /// </summary>
         public void SimulateDeviceInformation(EarSide side)
         {
             foreach (EarSide monauralSide in new[] { EarSide.Right, EarSide.Left }.Where(s => side.ContainsSide(s)))
             {
-                var activeProduct = Session?.GetActiveProduct(monauralSide);
-                if (activeProduct?.ProductStore != null && DeviceDetect?.GetDeviceInformation(monauralSide) == null)
+                var deviceInformation = ConnectionHandler?.GetDeviceInfoFromActiveProduct(Session?.GetActiveProduct(monauralSide));
+                if (deviceInformation != null)
                 {
-                    DeviceSession?.CreateHearingInstrumentFromDetected(monauralSide, false);
+                    DeviceDetect?.SetDeviceInformation(monauralSide, deviceInformation);
                 }
             }
         }
@@ -115,7 +121,11 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
 
         #region Internal Methods
 
-        internal async Task InitializeActiveProductinSession(ActiveProduct ap, bool useSessionData)
+        /// <summary>
+        /// With keepGains the programs keep the gains they hold and only a program without gains
+        /// gets the initial gains of the fitting rule.
+        /// </summary>
+        internal async Task InitializeActiveProductinSession(ActiveProduct ap, bool keepGains)
         {
             if (ap == null)
                 return;
@@ -127,7 +137,7 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
             foreach (Program program in ap.AllPrograms.ToList())
             {
                 program.InitializeMembers(Session, ap, ap.FittingRule);
-                if (!useSessionData)
+                if (!keepGains || program.Gains == null || !program.Gains.Any())
                 {
                     TransferGainsTargets.InitializeGain(ap, program);
                 }
@@ -148,13 +158,28 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
             }
         }
 
+        /// <summary>
+        /// Reading an instrument, the session's programs take the gains the instrument holds.
+        /// </summary>
         internal async Task SynchronizeInstrumentToDomainAsync(EarSide side, global::CyveZo.Fuse3.DomainSupport.Product product, bool isReading)
         {
             var ap = Session?.GetActiveProduct(side) as ActiveProduct;
             if (ap == null || product == null)
                 return;
 
-            await InitializeActiveProductinSession(ap, isReading);
+            if (isReading && DevicePrograms != null && DeviceGains != null)
+            {
+                foreach (Program program in ap.AllPrograms.ToList())
+                {
+                    var deviceProgram = DevicePrograms.GetProgram(side, program.ProgramIndex);
+                    if (deviceProgram != null)
+                    {
+                        program.Gains = DeviceGains.GetInstrumentGains(deviceProgram);
+                    }
+                }
+            }
+
+            await InitializeActiveProductinSession(ap, true);
             if (Session.IsBinaural)
             {
                 await ReconcileBinauralData(side);
