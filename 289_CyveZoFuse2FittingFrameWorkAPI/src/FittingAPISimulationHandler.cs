@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
 using DRANOZA.Fitting.Preferences;
@@ -100,7 +101,8 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
             if (Session == null || !Session.IsBinaural || ProgramsHandler == null)
                 return;
 
-            // The given side is the source; both sides take its programs when neither is given.
+            // The given side is the source (the right one unless Left is given); the other side
+            // takes its programs.
             var source = Session.GetActiveProduct(side == EarSide.Left ? EarSide.Left : EarSide.Right) as ActiveProduct;
             var target = Session.GetActiveProduct(side == EarSide.Left ? EarSide.Right : EarSide.Left) as ActiveProduct;
             await ProgramsHandler.SynchronizeAvailablePrograms(source, target);
@@ -243,7 +245,20 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
             if (product == null)
                 return null;
 
+            // The frequency set comes before the fitting rule, which is built for it; environments
+            // and features are those of the product's latest CDI, ready for the initial fit.
+            var domainProduct = product as global::CyveZo.Fuse3.DomainSupport.Product;
+            Session.FittingRuleManager.SetFrequencySet(side, domainProduct?.FrequencySet ?? FrequencySet.Standard);
+
             var activeProduct = new ActiveProduct(Session, product, side);
+            if (string.IsNullOrEmpty(activeProduct.CurrentCDIName))
+                activeProduct.CurrentCDIName = product.GetLatestCDI()?.ToString();
+
+            int cdiVersionMajor = new StringVersion(activeProduct.CurrentCDIName).Version?.Major ?? 0;
+            activeProduct.SupportedEnvironments = Session.ConfigMan.LoadEnvironments(domainProduct, cdiVersionMajor);
+            activeProduct.Features = Session.ConfigMan.LoadInstrumentFeatures(domainProduct, cdiVersionMajor);
+            activeProduct.Accessories = new List<FuseAccessory>(product.SupportedAccessories);
+
             await (DeviceSession?.CreateHearingInstrument(side, product.ProductID) ?? Task.CompletedTask);
             return activeProduct;
         }
