@@ -872,8 +872,8 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
             // Program is returned, never null.
             if (data != null && data.Side == side)
             {
-                prog.EnvironmentId = data.EnvironmentId;
-                prog.ProgramIndex = (short)data.ProgramIndex;
+                prog.EnvironmentId = (short)data.EnvironmentId;
+                prog.ProgramIndex = data.ProgramIndex;
                 prog.Features = data.Features;
                 prog.Responses = ConvertToCurveCollection(data.Responses);
                 prog.Side = data.Side;
