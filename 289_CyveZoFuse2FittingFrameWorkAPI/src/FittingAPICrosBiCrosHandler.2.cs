@@ -591,7 +591,7 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
                             // Features restricted by the instant-fit device configuration become
                             // visible only for receiver products that pass
                             // GetNeedsUPReceiverFeatureVisibility; the rest become visible.
-                            rxProgramFeature.IsVisible = rxProgramFeature.FeatureRestriction == FeatureRestrictions.DevConfigInstantFitting ? GetNeedsUPReceiverFeatureVisibility(rxActiveProduct) : true;
+                            rxProgramFeature.IsVisible = rxProgramFeature.FeatureRestriction == FeatureRestrictionType.DevConfigInstantFitting ? GetNeedsUPReceiverFeatureVisibility(rxActiveProduct) : true;
                         }
 
                         if (IsClassifierFeature(rxProgramFeature))
@@ -608,7 +608,7 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
             // True for RIC configuration, BTE form factor, Pega75 battery, or the Dooku3 SP BTE
             // device; false when there is no product store.
             return rxActiveProduct?.ProductStore != null
-            && (rxActiveProduct.ProductStore.CurrentDeviceConfig == DeviceConfiguration.RIC ||
+            && (rxActiveProduct.ProductStore.CurrentDeviceConfig == DeviceConfiguration.RIE ||
             rxActiveProduct.ProductStore.AidType == FormFactor.BehindTheEar ||
             rxActiveProduct.ProductStore.BatterySize == BatterySize.Pega75 ||
             rxActiveProduct.ProductStore.IsDooku3SPBTEDevice());

@@ -222,11 +222,11 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
         {
             if (envId == 2)
             {
-                return ap.ProductStore.AlgoPackage >= AlgoPackage.Beast;
+                return ap.ProductStore.AlgoPackage >= CyveZo.XPlatform.BleIdentifier.AlgoPackage.M;
             }
             else if (envId == 15)
             {
-                return ap.ProductStore.AlgoPackage < AlgoPackage.Beast;
+                return ap.ProductStore.AlgoPackage < CyveZo.XPlatform.BleIdentifier.AlgoPackage.M;
             }
             return false;
         }
@@ -253,7 +253,7 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
                     Feature feature4Prog = feature.Clone() as Feature;
                     if (feature4Prog != null)
                     {
-                        if (feature.DataType == FeatureDataType.STREAM || feature.DataType == FeatureDataType.EVFTPNR)
+                        if (feature.DataType == FeatureDataType.STREAM || feature.DataType == FeatureDataType.EVFT_PNR)
                         {
                             // Stream and EVFTPNR features share the environment's value collection
                             // instead of the cloned one before they are initialised.
@@ -263,7 +263,7 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
 
                         // Radio-restricted features are hidden when up-receiver support is
                         // missing.
-                        if (!upReceiverSupport && feature4Prog.FeatureRestriction == FeatureRestricion.Radio && feature4Prog.IsVisible)
+                        if (!upReceiverSupport && feature4Prog.FeatureRestriction == FeatureRestrictionType.UPReceiver && feature4Prog.IsVisible)
                         {
                             feature4Prog.IsVisible = false;
                         }
@@ -562,7 +562,7 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
                                         gainCurve.Add(tcurve);
                                     }
 
-                                    await GainHandler.SetGains(prg.Side, gains, prg.ProgramIndex, SatisfyCurves.TargetAndGain, true);
+                                    await GainHandler.SetGains(prg.Side, gains, prg.ProgramIndex, SatisfyCurves.EndNone, true);
                                     success = true;
                                 }
                             }

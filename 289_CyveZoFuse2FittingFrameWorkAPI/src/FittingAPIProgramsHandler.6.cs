@@ -37,7 +37,7 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
                 if (ap != null)
                 {
                     var isBLESupported = ap.ProductStore.IsMFISupported;
-                    var hasDAI = ap.HasDeviceOption(DeviceOptions.XEdition);
+                    var hasDAI = ap.HasDeviceOption(DeviceOptions.DAI);
                     var hasTelecoil = ap.HasDeviceOption(DeviceOptions.Telecoil);
 
                     // The filtered list starts from the full supported list; the telecoil and
@@ -243,7 +243,7 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
 
                 // Wireless products above the Standard algorithm package get one accessory program
                 // fewer.
-                if (product.AlgoPackage > AlgorithmPackageType.Standard)
+                if (product.AlgoPackage > CyveZo.XPlatform.BleIdentifier.AlgoPackage.Palpatine6)
                 {
                     programCount = 2;
                 }

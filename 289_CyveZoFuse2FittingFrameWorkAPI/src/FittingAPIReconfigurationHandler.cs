@@ -531,7 +531,7 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
             var heraInput = new BleIdentifier(product.ProductID);
 
             // A HeraOmnia platform takes the power branch even when the form factor is plain BTE.
-            if ((product.AidType == FormFactor.BehindTheEar && heraInput.HWPlatform != HardwarePlatform.HeraOmnia) || product.AidType == FormFactor.Inputhook)
+            if ((product.AidType == FormFactor.BehindTheEar && heraInput.HWPlatform != HardwarePlatform.HeraOmnia) || product.AidType == FormFactor.InputHook)
             {
                 if (lowAudioGram)
                 {
@@ -760,7 +760,7 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
             var _previousConfigSupportsCompression = ap.SupportsMultipleCompressionModesInGivenConfiguration(previousConfig);
             bool _bothConfigurationSupportMultipleCompressionMode = ap.SupportsMultipleCompressionModesInCurrentConfiguration;
 
-            List<Feature> filterCurveFeatures = program.Features.Where(f => f.FeatureRestriction == FeatureRestriction.CompressionModes).ToList();
+            List<Feature> filterCurveFeatures = program.Features.Where(f => f.FeatureRestriction == FeatureRestrictionType.CompressionModes).ToList();
 
             if (filterCurveFeatures != null)
             {

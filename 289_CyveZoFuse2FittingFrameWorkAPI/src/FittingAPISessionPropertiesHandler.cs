@@ -453,7 +453,7 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
 
         public ReceiverType GetReceiverType(EarSide side)
         {
-            return GetReceiverData(side)?.CurrentReceiverData?.ReceiverType ?? ReceiverType.Error;
+            return GetReceiverData(side)?.CurrentReceiverData?.ReceiverType ?? ReceiverType.Undefined;
         }
 
         #region InstrumentConnectionStatus
@@ -475,7 +475,7 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
             // The right product is preferred, and the left one is used only when the right is
             // missing. With no products the comparison is null, so the result is false.
             var product = Session.RightActiveProduct?.ProductStore ?? Session.LeftActiveProduct?.ProductStore;
-            return product?.AlgoPackage > AlgorithPackageVersion.Dooku_0;
+            return product?.AlgoPackage > CyveZo.XPlatform.BleIdentifier.AlgoPackage.Palpatine6;
         }
         #endregion Platform
 
@@ -854,7 +854,7 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
             if (side.IsMonaural())
             {
                 // A missing receiver is mapped to Error, which never counts as MaRIE.
-                var receiverType = GetReceiverData(side)?.CurrentReceiverData?.ReceiverType ?? ReceiverType.Error;
+                var receiverType = GetReceiverData(side)?.CurrentReceiverData?.ReceiverType ?? ReceiverType.Undefined;
                 return receiverType == ReceiverType.MaRIE;
             }
             return false;

@@ -77,7 +77,7 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
                     // When the source program shows the MSG curve, its AfxdfsInitFree value is
                     // never carried over.
                     if ((programSrc.ShowMSGCurve && feature.FeatureID == "AfxdfsInitFree") ||
-                        (skipTSGTransfer  && feature.FeatureRestriction.HasFlag(FeatureRestrictionType.TSG)))
+                        (skipTSGTransfer  && feature.FeatureRestriction.HasFlag(FeatureRestrictionType.NeedsTSG)))
                     {
                         continue;
                     }
@@ -131,7 +131,7 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
                                 }
                                 else if ((feature.FeatureID == "AfxdfsInitFree" && SkipInitFreeTransfer()) ||
                                          ((feature.FeatureID == "NoiseTracker" || feature.FeatureID == "ImpulseNoiseReduction" )
-                                          && (programSrc.EnvironmentId == (int) SoundSceneProgram.Transparency && SkipOnDNRMismatch(apSrc, apDest))))
+                                          && (programSrc.EnvironmentId == (int)Environments.Transparency && SkipOnDNRMismatch(apSrc, apDest))))
                                 {
                                     continue;
                                 }

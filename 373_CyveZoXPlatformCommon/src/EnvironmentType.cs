@@ -20,6 +20,22 @@ namespace CyveZo.XPlatform.Common
 		ReCom,
 		Zinger,
 		BassBoost,
-		TSGOnly
+		TSGOnly,
+		Unknown,
+		AudID_Multi_DirectionalityEasy,
+		DYNAMIC_AUTO_ADAPTIVE,
+		TVStreamer,
+		TelecoilStreamer,
+		Booster,
+		RemoteEdit,
+		RemoteCore,
+		BLEV2,
+		Open,
+		RECEIVER_IN_CALL,
+		CrossTalkCanceller,
+		Special,
+		Stethoscope,
+		RemoteMicrophone,
+		TelecoilManualOnTransmitter
 	}
 }

@@ -56,6 +56,12 @@ namespace CyveZo.XPlatform.Common
 		TSG = 9,
 		Undefined,
 		Instruments,
-		HiddenFromUI
+		HiddenFromUI,
+		FTC,
+		Singleton,
+		Processing,
+		PushButton,
+		HearingAim1,
+		OmniVision
 	}
 }
