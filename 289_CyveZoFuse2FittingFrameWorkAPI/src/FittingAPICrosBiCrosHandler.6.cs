@@ -190,9 +190,6 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
 
         public async Task SetFeatureForCros(Domain.Program rxProgram, Domain.Program txProgram, string featureId)
         {
-            Domain.ActiveProduct rxAp = rxProgram?.ParentAudiogram?.ActiveProduct;
-            bool formula_370_CBP_oventBased = rxAp is not null && rxAp.ProductStore.Units.FirstOrDefault(u => u.UnitOptions.Parameters.Any(up => up.Name == "Fitting_370_CBP_ventBased")) is not null;
-
             System.Collections.Generic.List<CyveZo.Fuse3.DomainSupport.Feature> rxFeatures = rxProgram?.Features;
             System.Collections.Generic.List<CyveZo.Fuse3.DomainSupport.Feature> txFeature = txProgram?.Features;
 

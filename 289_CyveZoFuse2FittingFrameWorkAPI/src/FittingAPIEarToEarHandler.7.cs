@@ -428,7 +428,7 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
                         // selected directionality ids differ.
                         resetDnr = HaveMismatchedDirectionality(program, otherSideProgram);
                     }
-                    await SpeechInNoiseHandler.SetDefaultDirectionalityForSpeechInNoise(program, otherSideProgram, resetDnr);
+                    await SpeechInNoiseHandler.SetDefaultDirectionalityForSpeechInNoise(program as Program, otherSideProgram as Program, resetDnr);
                 }
                 else
                 {

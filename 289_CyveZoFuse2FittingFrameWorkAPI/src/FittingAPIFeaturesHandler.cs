@@ -1420,6 +1420,40 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
             }
         }
 
+        /// <summary>
+        /// Gives the feature the category, visibility and current value of the same feature in use
+        /// on the other side; a value the feature does not offer leaves its current value.
+        /// </summary>
+        internal void SyncFeaturesPropertiesOnSingleSide(Feature feature, Feature sourceFeature, UICategories uiCategory)
+        {
+            feature.UICategory = uiCategory;
+            feature.IsVisible = sourceFeature.IsVisible;
+            foreach (var featureValue in feature.FeatureValues ?? new List<FeatureValue>())
+            {
+                var sourceValue = sourceFeature.FeatureValues?.FirstOrDefault(fv => fv.FeatureValueId == featureValue.FeatureValueId);
+                if (sourceValue != null)
+                {
+                    featureValue.IsVisible = sourceValue.IsVisible;
+                }
+            }
+
+            var currentValueId = (sourceFeature.FeatureValue as FeatureValue)?.FeatureValueId;
+            feature.FeatureValue = feature.FeatureValues?.FirstOrDefault(fv => fv.FeatureValueId == currentValueId) ?? feature.FeatureValue;
+        }
+
+        /// <summary>
+        /// Puts the feature of the side back to its default value in the domain; the caller writes it to the device.
+        /// </summary>
+        internal Task ResetLocalFeatureValuesBasedOnAssociatedFeature(EarSide side, Feature feature)
+        {
+            if (side.IsMonaural() && feature?.DefaultFeatureValue != null)
+            {
+                feature.FeatureValue = feature.DefaultFeatureValue;
+            }
+
+            return Task.CompletedTask;
+        }
+
         public async Task TurnOffFrequencyLowering(EarSide side, Program program)
         {
             if (program != null)

@@ -87,8 +87,7 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
                     // The check above reads the current value, so it must run before this
                     // assignment replaces it with the default.
                     f.FeatureValue = newFeatureValue;
-                    // Passing saveValues false updates the program without saving the values.
-                    await FeaturesHandler.SetFeatureOnProgram(ap.EarSide, program.ProgramIndex, f.FeatureID, newFeatureValue, saveValues: false);
+                    await FeaturesHandler.SetFeatureOnProgram(ap.EarSide, program.ProgramIndex, f.FeatureID, newFeatureValue);
                 }
                 // Update directionality features visibility
                 await EarToEarHandler.UpdateDirectionalityFeaturesVisibility(ap, program.ProgramIndex);

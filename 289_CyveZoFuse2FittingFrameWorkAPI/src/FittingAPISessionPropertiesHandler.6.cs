@@ -380,7 +380,7 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
                             // The device program is looked up by the same program index as the
                             // session program.
                             var dp = DevicePrograms.GetProgram(side, mp.ProgramIndex);
-                            await SimulationHandler.ApplyFirstFitGainOffsetsFromInstrumentAsync(dp, mp, SatisfyHandler.IsSatisfyEnabled(side))
+                            await SimulationHandler.ApplyFirstFitGainOffsetsFromInstrumentAsync(dp, mp as Program, SatisfyHandler.IsSatisfyEnabled(side))
                                 .ConfigureAwait(false);
                         }
                     }

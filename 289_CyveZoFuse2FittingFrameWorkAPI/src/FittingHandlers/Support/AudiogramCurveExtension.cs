@@ -67,7 +67,7 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI.FittingHandlers.Support
             return htlCount <= 0 ? double.NaN : Math.Round(sumValue / htlCount);
         }
 
-        internal static string GetRecommendedVentDomeIdPrevGen(IAudiogramCurve audiogramCurve, bool isThinTube, bool hasMaRIEConfiguration)
+        internal static string GetRecommendedVentDomeIdPrevGen(this IAudiogramCurve audiogramCurve, bool isThinTube, bool hasMaRIEConfiguration)
         {
             var retVal = string.Empty;
             // The low band is tried first. The full 250–6000 Hz average is used only when the low
@@ -107,7 +107,7 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI.FittingHandlers.Support
         /// band is at most 40. Otherwise the full band gives power for values strictly between 40
         /// and 70 and an earmold from 70 up. A full-band value of exactly 40 gives an empty result.
         /// </summary>
-        internal static string GetRecommendedVentDomeIdMaRIE(IAudiogramCurve audiogramCurve)
+        internal static string GetRecommendedVentDomeIdMaRIE(this IAudiogramCurve audiogramCurve)
         {
             var retVal = string.Empty;
             var averageLF = GetAverageHTLInAudiogram(audiogramCurve, _Freq_250_750);
@@ -140,7 +140,7 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI.FittingHandlers.Support
         /// nothing falls between 29 and 30. With no low-band data, a high band of 40 or less gives
         /// vented.
         /// </summary>
-        internal static string GetRecommendedVentDomeIdAllFit(IAudiogramCurve audiogramCurve, bool isThinTube)
+        internal static string GetRecommendedVentDomeIdAllFit(this IAudiogramCurve audiogramCurve, bool isThinTube)
         {
             var retVal = string.Empty;
             var averageLF = GetAverageHTLInAudiogram(audiogramCurve, _Freq_250_750);
