@@ -80,7 +80,7 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
             {
                 try
                 {
-                    var hiDataCollection = await RendezvousAgent.Instance.GetLiveAssistanceStatusAsync(rightHiModel?.HIID, rightHiModel?.BTAddress,
+                    var hiDataCollection = await RendezvousAgent.GetLiveAssistanceStatusAsync(rightHiModel?.HIID, rightHiModel?.BTAddress,
                                                                                                      leftHiModel?.HIID, leftHiModel?.BTAddress).ConfigureAwait(true);
 
                     // Succeeds only if at least one instrument is reported and the first has live

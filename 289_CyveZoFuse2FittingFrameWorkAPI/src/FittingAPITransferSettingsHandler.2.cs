@@ -409,7 +409,7 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
                     // The numbers passed with the progress callback rise 0, 45, 92, 96, 100 across
                     // the transfer; the strings are passed through unchanged.
                     action?.Invoke("7652", 0);
-                    await base.SynchronizeDomainToRatatoskInstrument(EarSide.Right).ConfigureAwait(false);
+                    await SynchronizeDomainToRatatoskInstrument(EarSide.Right).ConfigureAwait(false);
                 }
 
                 action?.Invoke("7806", 45);
@@ -417,7 +417,7 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
                 if (side.ContainsSide(EarSide.Left))
                 {
                     action?.Invoke("7653", 45);
-                    await base.SynchronizeDomainToRatatoskInstrument(EarSide.Left).ConfigureAwait(false);
+                    await SynchronizeDomainToRatatoskInstrument(EarSide.Left).ConfigureAwait(false);
                 }
 
                 if (_SessionHandler.GetActiveProductSide().ContainsSide(EarSide.Right))
