@@ -160,7 +160,8 @@ namespace CyveZo.XPlatform.Curves
         }
 
         /// <summary>
-        /// Takes the source's phone type and its values at the frequencies of this audiogram's curves.
+        /// Takes the source's phone type and its values at the frequencies of this audiogram's curves; a curve this
+        /// audiogram does not have yet is taken as a copy of the source's.
         /// </summary>
         public void CopyAudiogramValues(Audiogram source)
         {
@@ -170,11 +171,23 @@ namespace CyveZo.XPlatform.Curves
             }
 
             MeasuredPhoneType = source.MeasuredPhoneType;
-            _AirConduction?.CopyValues(source._AirConduction);
-            _InSituAirConduction?.CopyValues(source._InSituAirConduction);
-            BoneConduction?.CopyValues(source.BoneConduction);
-            _UnComfortableLevel?.CopyValues(source._UnComfortableLevel);
-            _InSituUnComfortableLevel?.CopyValues(source._InSituUnComfortableLevel);
+            _AirConduction = CopyCurve(_AirConduction, source._AirConduction);
+            _InSituAirConduction = CopyCurve(_InSituAirConduction, source._InSituAirConduction);
+            BoneConduction = CopyCurve(BoneConduction, source.BoneConduction);
+            _UnComfortableLevel = CopyCurve(_UnComfortableLevel, source._UnComfortableLevel);
+            _InSituUnComfortableLevel = CopyCurve(_InSituUnComfortableLevel, source._InSituUnComfortableLevel);
+            MostComfortable = CopyCurve(MostComfortable, source.MostComfortable);
+        }
+
+        private static IAudiogramCurve CopyCurve(IAudiogramCurve target, IAudiogramCurve source)
+        {
+            if (target == null)
+            {
+                return source?.Clone() as IAudiogramCurve;
+            }
+
+            target.CopyValues(source);
+            return target;
         }
 
         public object Clone()
