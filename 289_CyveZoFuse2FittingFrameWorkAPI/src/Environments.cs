@@ -17,6 +17,8 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
         Phone_client_side = 18,
         Music = 19,
         PartyMusic = 20,
-        Transparency = 21
+        Transparency = 21,
+        ListenAid = 22,
+        MultipleSpeakers = 23
     }
 }

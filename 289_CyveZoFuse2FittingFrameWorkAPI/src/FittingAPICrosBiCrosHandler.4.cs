@@ -297,20 +297,6 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
             }
         }
 
-        /// <summary>
-        /// Wireless volume sync is switched off on each CROS side whose product has the feature.
-        /// </summary>
-        private void SetVCSyncOffOnCros()
-        {
-            foreach (var product in new[] { Session.GetActiveProduct(RxSide), Session.GetActiveProduct(TxSide) })
-            {
-                if (product?.HasFeature("OS.WirelessVolumeSync") == true)
-                {
-                    FeaturesHandler.SetInstrumentFeature(product.EarSide, "OS.WirelessVolumeSync", false);
-                }
-            }
-        }
-
         private async Task SetOffE2ESyncFeaturesOnProgram(Program rxProgram, Program txProgram)
         {
             if (rxProgram?.Features == null || txProgram?.Features == null)

@@ -93,11 +93,11 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
 						            SetDefaultDirectionalityForMaRIE(feature);
 						        }
 
-						        // In the HearInNoise environment, Directionality takes the
+						        // In the SpeechInNoise environment, Directionality takes the
 						        // recommended value from the speech-in-noise handler. The continue
 						        // means it is neither reset to its default nor sent from this
 						        // loop.
-						        if (feature.FeatureID == "Directionality" && program.EnvironmentId == (byte)DomainEnvironment.PredefinedEnvironment.HearInNoise)
+						        if (feature.FeatureID == "Directionality" && program.EnvironmentId == (byte)Environments.SpeechInNoise)
 						        {
 						            this.SpeechInNoiseConverterHandler.SetRecommendedDirectionalityForHearInNoise(feature, false);
 						            feature.FeatureValue = feature.RecommendedFeatureValue;
@@ -112,7 +112,7 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
 						        continue;
 						    }
 
-					        if (this.Session.IsBinaural == false && feature.FeatureID == "DNRNoiseReductionMode" && program.EnvironmentId == (byte) DomainEnvironment.PredefinedEnvironment.HearInNoise)
+					        if (this.Session.IsBinaural == false && feature.FeatureID == "DNRNoiseReductionMode" && program.EnvironmentId == (byte)Environments.SpeechInNoise)
 					        {
 					            await this.SpeechInNoiseConverterHandler.SetDNRModeOffOnMonauralInitialFit(program, feature);
 					        }
@@ -381,7 +381,7 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
 			{
 				// MaRIE defaults apply only to the ListenAid and MultipleSpeakers environments,
 				// and only from algo package 2 upward.
-				if (program.EnvironmentId == (byte) DomainEnvironment.PredefinedEnvironment.ListenAid || program.EnvironmentId == (byte)DomainEnvironment.PredefinedEnvironment.MultipleSpeakers)
+				if (program.EnvironmentId == (byte)Environments.ListenAid || program.EnvironmentId == (byte)Environments.MultipleSpeakers)
 				{
 					return program.GetActiveProduct().ProductStore.AlgoPackage >= CyveZo.XPlatform.BleIdentifier.AlgoPackage.Dooku2;
 				}

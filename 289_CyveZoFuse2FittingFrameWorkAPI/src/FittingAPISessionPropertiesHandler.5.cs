@@ -594,7 +594,7 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
         /// The environment of the side's current program; null when the side has no product, no such program or
         /// the product does not support its environment.
         /// </summary>
-        public DomainEnvironment GetDomainEnvironment(EarSide side)
+        public CyveZo.Fuse3.DomainSupport.DomainEnvironment GetDomainEnvironment(EarSide side)
         {
             var activeProduct = Session?.GetActiveProduct(side);
             int programIndex = GetCurrentProgramIndex(side);
