@@ -12,8 +12,8 @@ public enum Phase
     Phase4,
     Essential68,
     Essential69,
+    ServicesLoaded,
     App,
     PatientStart,
     Appointment,
-    ServicesLoaded
 }
