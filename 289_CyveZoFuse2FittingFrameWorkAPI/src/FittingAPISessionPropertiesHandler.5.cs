@@ -17,7 +17,6 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
     using CyveZo.Fuse2.UndoRedoService;
     using CyveZo.Fuse3.Configuration.Interfaces;
     using CyveZo.Fuse3.Domain.Interfaces;
-    using CyveZo.Fuse3.DomainSupport;
     using CyveZo.Fuse3.DomainSupport.Interfaces;
     using CyveZo.Fuse3.Exceptions;
     using CyveZo.Fuse3.FittingFrameworkAPI.Interfaces;
@@ -595,7 +594,7 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
         /// The environment of the side's current program; null when the side has no product, no such program or
         /// the product does not support its environment.
         /// </summary>
-        public Fuse3.DomainSupport.DomainEnvironment GetDomainEnvironment(EarSide side)
+        public CyveZo.Fuse3.DomainSupport.DomainEnvironment GetDomainEnvironment(EarSide side)
         {
             var activeProduct = Session?.GetActiveProduct(side);
             int programIndex = GetCurrentProgramIndex(side);
