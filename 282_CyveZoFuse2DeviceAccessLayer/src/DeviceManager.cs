@@ -1,8 +1,5 @@
 using CyveZo.Fuse2.DeviceAccessLayer.Interfaces;
 using CyveZo.Fuse3.Configuration.Interfaces;
-using CyveZo.Ratatosk;
-using CyveZo.Ratatosk.Communication;
-using CyveZo.Ratatosk.Fitting;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -15,7 +12,7 @@ namespace CyveZo.Fuse2.DeviceAccessLayer
     /// Owns the device fitting session and one instance of each device handler. A handler is
     /// created, and initialized, the first time it is asked for, by its contract or its class.
     /// </summary>
-    public class DeviceManager : IDeviceManager
+    public partial class DeviceManager : IDeviceManager
     {
         private readonly Dictionary<Type, IDeviceHandler> _Handlers = new Dictionary<Type, IDeviceHandler>();
         private readonly object _HandlersLock = new object();
@@ -23,14 +20,10 @@ namespace CyveZo.Fuse2.DeviceAccessLayer
         public DeviceManager(IConfigMan configMan)
         {
             ConfigMan = configMan;
-            DeviceFittingSession = new DeviceFittingSession();
+            CreateFittingSession();
         }
 
         internal IConfigMan ConfigMan { get; }
-
-        internal DeviceFittingSession DeviceFittingSession { get; private set; }
-
-        internal FittingSession FittingSession => DeviceFittingSession?.FittingSession;
 
         internal string TelririaPeerId { get; private set; }
 
@@ -75,30 +68,33 @@ namespace CyveZo.Fuse2.DeviceAccessLayer
         /// Takes the communicator chosen outside this layer and the instruments' nodes into the
         /// fitting session.
         /// </summary>
-        public async Task SetDeviceAccessValues(object deviceCommunicator, object leftNode, object rightNode)
+        public Task SetDeviceAccessValues(object deviceCommunicator, object leftNode, object rightNode)
         {
-            await DeviceFittingSession.SetDeviceCommunicatorValues(deviceCommunicator).ConfigureAwait(false);
-            if (leftNode is FittingNetworkNode left)
-                FittingSession.LeftNode = left;
-            if (rightNode is FittingNetworkNode right)
-                FittingSession.RightNode = right;
+            Task setting = Task.CompletedTask;
+            SetDeviceAccess(deviceCommunicator, leftNode, rightNode, ref setting);
+            return setting;
         }
 
         public void SetFittingSession(object fittingSession)
         {
-            if (fittingSession is FittingSession session)
-            {
-                DeviceFittingSession.FittingSession = session;
-                DeviceTask.SetFittingSession(session);
-            }
+            UseFittingSession(fittingSession);
         }
 
         public void Dispose()
         {
             ResetAll();
-            DeviceFittingSession?.Dispose();
-            DeviceFittingSession = null;
+            DisposeFittingSession();
         }
+
+        // The device fitting session's part (DeviceManager.FittingSession.cs) joins the build with
+        // DeviceFittingSession and its communicators.
+        partial void CreateFittingSession();
+
+        partial void SetDeviceAccess(object deviceCommunicator, object leftNode, object rightNode, ref Task setting);
+
+        partial void UseFittingSession(object fittingSession);
+
+        partial void DisposeFittingSession();
 
         private IDeviceHandler GetHandler(Type handlerType)
         {
