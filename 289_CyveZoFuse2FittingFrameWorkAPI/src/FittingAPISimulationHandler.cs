@@ -257,7 +257,7 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
             int cdiVersionMajor = new StringVersion(activeProduct.CurrentCDIName).Version?.Major ?? 0;
             activeProduct.SupportedEnvironments = Session.ConfigMan.LoadEnvironments(domainProduct, cdiVersionMajor);
             activeProduct.Features = Session.ConfigMan.LoadInstrumentFeatures(domainProduct, cdiVersionMajor);
-            activeProduct.Accessories = new List<FuseAccessory>(product.SupportedAccessories);
+            activeProduct.Accessories = new FuseAccessoriesCollection(product.SupportedAccessories);
 
             await (DeviceSession?.CreateHearingInstrument(side, product.ProductID) ?? Task.CompletedTask);
             return activeProduct;
