@@ -285,6 +285,9 @@ namespace CyveZo.Fuse3.JALLERIX
             container.RegisterType(typeof(IRegionNavigationContentLoader), typeof(CyveZoContentLoader), new ContainerControlledLifetimeManager());
             container.RegisterType(typeof(IRegionViewRegistry), typeof(CyveZoViewRegistry), new ContainerControlledLifetimeManager());
             container.RegisterType(typeof(ISystemMenusProvider), typeof(SystemMenusProvider), new ContainerControlledLifetimeManager());
+            CyveZo.Fuse2.EllaTor.SystemStateService.InitializeTypes((t1, t2) => container.RegisterType(t1, t2, new ContainerControlledLifetimeManager()));
+            container.RegisterType(typeof(ISystemStateService), typeof(CyveZo.Fuse2.EllaTor.SystemStateService), new ContainerControlledLifetimeManager());
+            container.RegisterType(typeof(CyveZo.Fuse2.UndoRedoService.Interfaces.IUndoRedoService), typeof(CyveZo.Fuse2.UndoRedoService.UndoRedoService), new ContainerControlledLifetimeManager());
 
             _Logger = Container.Resolve<ICyveZoLogger>();
             _EventAggregator = Container.Resolve<IEventAggregator>();
