@@ -217,7 +217,7 @@ public class NoahState : SystemState
                                  {
                                      flatWindow.BringToFront();
 
-                                     if (flatWindow.DataContext is IBaseViewModel flatWindowViewModel)
+                                     if (flatWindow.DataContext is CyveZo.Fuse2.UICommon.IBaseViewModel flatWindowViewModel)
                                          flatWindowViewModel.IsLoading = flatWindowViewModel.IsLoadingAsync = false;
                                  }
 
