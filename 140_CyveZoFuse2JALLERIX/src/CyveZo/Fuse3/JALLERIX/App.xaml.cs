@@ -9,7 +9,6 @@ using Prism.Unity;
 using CyveZo.Fuse2.Config;
 using CyveZo.Fuse2.ContextClient;
 using CyveZo.Fuse2.Controls.Navigation;
-using CyveZo.Fuse2.EllaTor;
 using CyveZo.Fuse2.FittingFrameWorkAPI.Interfaces;
 using CyveZo.Fuse2.JALLERIX;
 using CyveZo.Fuse2.JALLERIX.ViewModels;
@@ -22,8 +21,6 @@ using CyveZo.Fuse2.Prism.PrismExtension.Regions.Behaviors;
 using CyveZo.Fuse2.RegionAdapters;
 using CyveZo.Fuse2.StringService.Interfaces;
 using CyveZo.Fuse2.UICommon;
-using CyveZo.Fuse2.UndoRedoService;
-using CyveZo.Fuse2.UndoRedoService.Interfaces;
 using CyveZo.Fuse3.Configuration.Interfaces;
 using CyveZo.Fuse3.Controls.Extended.WPF;
 using CyveZo.Fuse3.Exceptions.WPF;
@@ -288,9 +285,6 @@ namespace CyveZo.Fuse3.JALLERIX
             container.RegisterType(typeof(IRegionNavigationContentLoader), typeof(CyveZoContentLoader), new ContainerControlledLifetimeManager());
             container.RegisterType(typeof(IRegionViewRegistry), typeof(CyveZoViewRegistry), new ContainerControlledLifetimeManager());
             container.RegisterType(typeof(ISystemMenusProvider), typeof(SystemMenusProvider), new ContainerControlledLifetimeManager());
-            SystemStateService.InitializeTypes((t1, t2) => container.RegisterType(t1, t2, new ContainerControlledLifetimeManager()));
-            container.RegisterType(typeof(ISystemStateService), typeof(SystemStateService), new ContainerControlledLifetimeManager());
-            container.RegisterType(typeof(IUndoRedoService), typeof(UndoRedoService), new ContainerControlledLifetimeManager());
 
             _Logger = Container.Resolve<ICyveZoLogger>();
             _EventAggregator = Container.Resolve<IEventAggregator>();
