@@ -302,11 +302,6 @@ namespace CyveZo.Fuse3.JALLERIX
             ConfigMan.Instance.RegisterServices((type, instance) => { containerRegistry.RegisterInstance(type, instance); }, (service, implementation) => { containerRegistry.Register(service, implementation); });
             _StringServiceManager = _ConfigMan.StrServiceManager;
 
-            // The state machine's states and the services StartFittingSoftware runs on.
-            CyveZo.Fuse2.EllaTor.SystemStateService.InitializeTypes((t1, t2) => container.RegisterType(t1, t2, new ContainerControlledLifetimeManager()));
-            container.RegisterType<ISystemStateService, CyveZo.Fuse2.EllaTor.SystemStateService>(new ContainerControlledLifetimeManager());
-            container.RegisterType<CyveZo.Fuse2.UndoRedoService.Interfaces.IUndoRedoService, CyveZo.Fuse2.UndoRedoService.UndoRedoService>(new ContainerControlledLifetimeManager());
-
             _EventAggregator.GetEvent<CompletingMarketUpdateEvent>().Subscribe(OnCompleteMarketUpdateRequest);
             _EventAggregator.GetEvent<ShuttingDownEvent>().Subscribe(OnShutDownRequest);
         }
