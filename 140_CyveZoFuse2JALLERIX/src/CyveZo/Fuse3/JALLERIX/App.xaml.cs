@@ -285,6 +285,10 @@ namespace CyveZo.Fuse3.JALLERIX
             container.RegisterType(typeof(IRegionNavigationContentLoader), typeof(CyveZoContentLoader), new ContainerControlledLifetimeManager());
             container.RegisterType(typeof(IRegionViewRegistry), typeof(CyveZoViewRegistry), new ContainerControlledLifetimeManager());
             container.RegisterType(typeof(ISystemMenusProvider), typeof(SystemMenusProvider), new ContainerControlledLifetimeManager());
+            // The state machine's states and the services StartFittingSoftware runs on.
+            CyveZo.Fuse2.EllaTor.SystemStateService.InitializeTypes((t1, t2) => container.RegisterType(t1, t2, new ContainerControlledLifetimeManager()));
+            container.RegisterType<ISystemStateService, CyveZo.Fuse2.EllaTor.SystemStateService>(new ContainerControlledLifetimeManager());
+            container.RegisterType<CyveZo.Fuse2.UndoRedoService.Interfaces.IUndoRedoService, CyveZo.Fuse2.UndoRedoService.UndoRedoService>(new ContainerControlledLifetimeManager());
 
             _Logger = Container.Resolve<ICyveZoLogger>();
             _EventAggregator = Container.Resolve<IEventAggregator>();
