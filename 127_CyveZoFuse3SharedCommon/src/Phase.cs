@@ -12,6 +12,7 @@ public enum Phase
     Phase4,
     Essential68,
     Essential69,
+    ServicesLoaded,
     App,
     PatientStart,
     Appointment,

@@ -66,7 +66,7 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
                     Program referenceProgram = ap.AllPrograms?.FirstOrDefault(p => p.ProgramIndex == programIndex) as Program;
                     // The value is cloned so the destinations do not share the source's value
                     // object. If the source lacks the feature, null is passed to each destination.
-                    object featureValue = referenceProgram?.Features?.Find(f => f.FeatureID == featureId) != null ? referenceProgram?.Features?.Find(f => f.FeatureID == featureId).FeatureValue.Clone() : null;
+                    object featureValue = referenceProgram?.Features?.Find(f => f.FeatureID == featureId) != null ? Utils.Clone(referenceProgram?.Features?.Find(f => f.FeatureID == featureId).FeatureValue) : null;
 
                     foreach (var destinationIndex in destinationPrograms)
                     {
@@ -208,11 +208,11 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
                 if (isSatisfyEnabled)
                 {
                     var autorelatedSatisfyGain = CalculateAutorelatedSatisfy(targetProgram, sourceSatisfyGainsDelta);
-                    await GainHandler.SetGains(targetProgram.Side, autorelatedSatisfyGain, targetProgram.ProgramIndex, SatisfyCurves.SatisfyStartInitialGains, true);
+                    await GainHandler.SetGains(targetProgram.Side, autorelatedSatisfyGain, targetProgram.ProgramIndex, SatisfyCurves.Start, true);
                 }
 
                 var autorelatedGain = CalculateAutorelatedGains(targetProgram, sourceProgramGainsDelta);
-                await GainHandler.SetGains(targetProgram.Side, autorelatedGain, targetProgram.ProgramIndex, SatisfyCurves.InitialGains, true);
+                await GainHandler.SetGains(targetProgram.Side, autorelatedGain, targetProgram.ProgramIndex, SatisfyCurves.EndNone, true);
                 await GainHandler.SetProgramCompressionMode(targetProgram.Side, targetProgram.ProgramIndex, sourceCompressionModeValue);
             }
         }

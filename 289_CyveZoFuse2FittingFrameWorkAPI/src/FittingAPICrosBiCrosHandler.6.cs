@@ -30,9 +30,9 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
                 if (rxAP?.AvailablePrograms is not null && (Session as Session).IsBinaural)
                 {
                     var txAP = TxSide == EarSide.Right ? SessionProperties.RightActiveProduct as Domain.ActiveProduct : SessionProperties.LeftActiveProduct as Domain.ActiveProduct;
-                    // The Rx program is matched to the Tx program by Name only. If several Rx
+                    // The Rx program is matched to the Tx program by DisplayName only. If several Rx
                     // programs share that name, the first one is used.
-                    var rxProgram = rxAP.AllPrograms.FirstOrDefault(p => p.Name == txProgram.Name) as Domain.Program;
+                    var rxProgram = rxAP.AllPrograms.FirstOrDefault(p => p.DisplayName == txProgram.DisplayName) as Domain.Program;
                     if (rxProgram is not null && txProgram.HasFeature("Directionality") && rxProgram.HasFeature("Directionality"))
                     {
                         //FUSE-34926 SetAvailableCrosInputModesOnProgram must be called twice for disabling/enabling Mic Steering of the two programs
@@ -149,12 +149,12 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
                     if (origProduct != null)
                     {
                         // A product that originally lacked E2E gets E2E turned off and its
-                        // UsOnly-restricted features removed. Otherwise the E2E features are
+                        // E2E-restricted features removed. Otherwise the E2E features are
                         // restored from the original.
                         if (!origProduct.IsE2ESupported)
                         {
                             txAP.ProductStore.IsE2ESupported = false;
-                            txAP.Features.RemoveAll(f => f.FeatureRestriction == GainRestriction.UsOnly);
+                            txAP.Features.RemoveAll(f => f.FeatureRestriction == FeatureRestrictionType.IsE2E);
                         }
                         else
                         {
@@ -190,14 +190,6 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
 
         public async Task SetFeatureForCros(Domain.Program rxProgram, Domain.Program txProgram, string featureId)
         {
-            Fitting_370_CBPPropertySetVertical instanceRx = FormulaCalculator.GetAlgoInstance(RxSide);
-            // Both instances are fetched from RxSide, so instanceTx always equals instanceRx;
-            // neither is read further on in this method.
-            Fitting_370_CBPPropertySetVertical instanceTx = FormulaCalculator.GetAlgoInstance(RxSide);
-
-            Domain.ActiveProduct rxAp = rxProgram?.ParentAudiogram?.ActiveProduct;
-            bool formula_370_CBP_oventBased = rxAp is not null && rxAp.ProductStore.Units.FirstOrDefault(u => u.UnitOptions.Parameters.Any(up => up.Name == "Fitting_370_CBP_ventBased")) is not null;
-
             System.Collections.Generic.List<CyveZo.Fuse3.DomainSupport.Feature> rxFeatures = rxProgram?.Features;
             System.Collections.Generic.List<CyveZo.Fuse3.DomainSupport.Feature> txFeature = txProgram?.Features;
 
@@ -213,21 +205,20 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
                 // it too.
                 var ValueToIgnore = WellknownFeatureValueIdStrings.BandsplitLevelOff;
 
-                if (featureId == WellknownFeatureIDStrings.BeamWidthLevel)
+                if (featureId == FeatureIDs.BeamWidthLevel)
                 {
                     ValueToIgnore = WellknownFeatureValueIdStrings.BeamWidthLevelOff;
                 }
-                else if (featureId == WellknownFeatureIDStrings.BandsplitBassLevel)
+                else if (featureId == FeatureIDs.BandsplitBassLevel)
                 {
                     ValueToIgnore = WellknownFeatureValueIdStrings.BandsplitBassLevelOff;
                 }
 
-                // On a monaural transmitter, an "Off" description on the Tx value is swapped for
-                // the feature's default. Here Off is matched by Description, while IsValueOFF
-                // matches by FeatureValueId.
+                // On a monaural transmitter, an "Off" value on the Tx side is swapped for the
+                // feature's default.
                 if (featureTx?.FeatureValue is CyveZo.Fuse3.DomainSupport.FeatureValue txVal)
                 {
-                    if (txVal.Description == ValueToIgnore)
+                    if (txVal.FeatureValueId == ValueToIgnore)
                         featureTx.FeatureValue = featureTx.DefaultFeatureValue;
                 }
 
@@ -278,6 +269,62 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
         {
             return value?.FeatureValueId == WellknownFeatureValueIdStrings.BandsplitLevelOff || value?.FeatureValueId == WellknownFeatureValueIdStrings.BandsplitBassLevelOff
                 || value?.FeatureValueId == WellknownFeatureValueIdStrings.BeamWidthLevelOff;
+        }
+
+        /// <summary>
+        /// A CROS feature holding a value it does not offer takes its default.
+        /// </summary>
+        private Task ResetCrosValuesForNonSupportedFeatures(CyveZo.Fuse3.DomainSupport.Feature feature)
+        {
+            if (feature?.FeatureValue is CyveZo.Fuse3.DomainSupport.FeatureValue value && !feature.HasAvailableFeatureValueId(value.FeatureValueId))
+            {
+                feature.FeatureValue = feature.DefaultFeatureValue;
+            }
+            return Task.CompletedTask;
+        }
+
+        /// <summary>
+        /// Leaving CROS, the directional features of both programs go back to their defaults.
+        /// </summary>
+        private async Task ResetDirectionalFeaturesAndValuesForCros(Domain.Program txProgram, Domain.Program rxProgram)
+        {
+            foreach (var program in new[] { txProgram, rxProgram })
+            {
+                foreach (var feature in program.Features.Where(f => _DirectionalFeatures.Contains(f.FeatureID)).ToList())
+                {
+                    await FeaturesHandler.SetFeatureOnProgram(program.Side, program.ProgramIndex, feature.FeatureID, feature.DefaultFeatureValue);
+                }
+            }
+        }
+
+        /// <summary>
+        /// The transmitter is not fitted binaurally: features that need a binaural fitting are
+        /// hidden on its program.
+        /// </summary>
+        private Task ProcessProgramBinauralFeaturesForCros(Domain.Program txProgram)
+        {
+            if (txProgram?.Features != null)
+            {
+                foreach (var feature in txProgram.Features.Where(f => f.NeedsBinaural))
+                {
+                    feature.IsVisible = false;
+                }
+            }
+            return Task.CompletedTask;
+        }
+
+        /// <summary>
+        /// Volume-control sync between the ears is turned off on each product that has it.
+        /// </summary>
+        private void SetVCSyncOffOnCros()
+        {
+            foreach (var activeProduct in new[] { SessionProperties.RightActiveProduct, SessionProperties.LeftActiveProduct })
+            {
+                if (activeProduct?.HasFeature("E2E.IsMSVCEnabled") == true)
+                {
+                    FeaturesHandler.SetInstrumentFeature(activeProduct.EarSide, "E2E.IsMSVCEnabled", false);
+                }
+            }
         }
     }
 }

@@ -276,7 +276,7 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
                 // programming leaves the connection open.
                 if (exceptionThrown && DeviceConnection.IsConnected())
                 {
-                    await ConnectionHandler.DisconnectAsync(EarSide.Undefined, doPrepareForDisconnect: true, dfsCleanup: true, resetAdl: true);
+                    await ConnectionHandler.DisconnectAsync(EarSide.Undefined);
                 }
             }
             catch (Exception ex)
@@ -569,15 +569,15 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
             if (SessionHandler.LeftActiveProduct?.ProductStore.IsLEDLightPatternSupported == true)
             {
                 var selectedLedLightPattern = SessionHandler.LeftActiveProduct.LEDLightPattern;
-                if (selectedLedLightPattern == LedLightPattern.OFF)
+                if (selectedLedLightPattern == LedLightPattern.Disable)
                 {
                     DeviceSession.SetLEDLightPatternOnDevice(EarSide.Left, false, false);
                 }
-                else if (selectedLedLightPattern == LedLightPattern.ON)
+                else if (selectedLedLightPattern == LedLightPattern.ContinuousFeedback)
                 {
                     DeviceSession.SetLEDLightPatternOnDevice(EarSide.Left, true, false);
                 }
-                else if (selectedLedLightPattern == LedLightPattern.BLINK_ON_CHANGE_PROGRAM)
+                else if (selectedLedLightPattern == LedLightPattern.OperationalChange)
                 {
                     DeviceSession.SetLEDLightPatternOnDevice(EarSide.Left, true, true);
                 }
@@ -585,15 +585,15 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
             if (SessionHandler.RightActiveProduct?.ProductStore.IsLEDLightPatternSupported == true)
             {
                 var selectedLedLightPattern = SessionHandler.RightActiveProduct.LEDLightPattern;
-                if (selectedLedLightPattern == LedLightPattern.OFF)
+                if (selectedLedLightPattern == LedLightPattern.Disable)
                 {
                     DeviceSession.SetLEDLightPatternOnDevice(EarSide.Right, false, false);
                 }
-                else if (selectedLedLightPattern == LedLightPattern.ON)
+                else if (selectedLedLightPattern == LedLightPattern.ContinuousFeedback)
                 {
                     DeviceSession.SetLEDLightPatternOnDevice(EarSide.Right, true, false);
                 }
-                else if (selectedLedLightPattern == LedLightPattern.BLINK_ON_CHANGE_PROGRAM)
+                else if (selectedLedLightPattern == LedLightPattern.OperationalChange)
                 {
                     DeviceSession.SetLEDLightPatternOnDevice(EarSide.Right, true, true);
                 }
@@ -862,7 +862,7 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
             }
             // This runs after the saved progress is recorded so the session keeps the device value
             // from before the commit.
-            await SatisfyHandler.CommitProgressOnInstrumentAsync(ap.EarSide, commitSingleSideOnTwoStep:false, resetSatisfyProgressOnReset: true).ConfigureAwait(false);
+            await SatisfyHandler.CommitProgressOnInstrumentAsync(ap.EarSide, reloadDataLogging: false, commitDataLogging: true).ConfigureAwait(false);
 
             // QCODES-9086 - Need to commit after saving to infospace instead of before. This date is used for preferred contour - Satisfy tab. 
             SetInstrumentFeature(ap.EarSide, "DataLogging.PersistData", true);
@@ -873,27 +873,27 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
             var activeProduct = side == EarSide.Right ? Session.RightADL as ADL : Session.LeftADL as ADL;
             if (activeProduct != null)
             {
-                // ADL is reset in STANDART or ON mode, or on any device reset. Mode becomes OFF
-                // only from STANDART or on a device reset, so ON stays ON and OFF is never changed
+                // ADL is reset in Standard or On mode, or on any device reset. Mode becomes Off
+                // only from Standard or on a device reset, so On stays On and Off is never changed
                 // here.
-                if (activeProduct.Mode == ADLMode.STANDART || activeProduct.Mode == ADLMode.ON || resetDevice == true)
+                if (activeProduct.Mode == ADLMode.Standard || activeProduct.Mode == ADLMode.On || resetDevice == true)
                 {
                     activeProduct.ResetDate = DateTime.Now;
-                    await DeviceSession.ResetAdl(side).ConfigureAwait(false);
+                    await DeviceSession.ResetAdl(side, resetBassOnly: false).ConfigureAwait(false);
                     // if RESET_ADL, then reset state on _deviceBeingProcessed but only if device is in STANDARD or ON. 
                     // If device is in OFF do not change.
                     // if CLEANUP, do not change device state
-                    if (activeProduct.Mode == ADLMode.STANDART || resetDevice == true)
+                    if (activeProduct.Mode == ADLMode.Standard || resetDevice == true)
                     {
-                        activeProduct.Mode = ADLMode.OFF;
+                        activeProduct.Mode = ADLMode.Off;
                     }
                 }
                 else
                 {
                     // In OFF mode the ADL is only cleared when the reset mode asks to clear state.
-                    if (activeProduct.ResetMode == ADLResetMode.CLEARSTATE)
+                    if (activeProduct.ResetMode == ADLResetMode.All)
                     {
-                        await DeviceSession.ResetAdl(side, resetOverride: true).ConfigureAwait(false);
+                        await DeviceSession.ResetAdl(side, resetBassOnly: false).ConfigureAwait(false);
                     }
                 }
             }
@@ -1116,7 +1116,7 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
         {
             if (ap != null)
             {
-                if (ap.ProductStore.AidType != FormFactor.UNKNOWN && ap.HasDeviceOption(DeviceOptions.ANALOG))
+                if (ap.ProductStore.AidType != FormFactor.Unknown && ap.HasDeviceOption(DeviceOptions.ANALOG))
                 {
                     DeviceSession.UpdateVCButtonThresoldOsParams(ap.EarSide);
                 }
@@ -1315,9 +1315,9 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
             infoSpaceStorage.WRS = double.NaN;
             infoSpaceStorage.Audiogram = (IAudiogram)(this.Session).Audiograms[activeProduct.EarSide];
             await DeviceManager.Get<CyveZo.Fuse2.DeviceAccessLayer.Interfaces.IDeviceDfs>().ClearDFSAsync(activeProduct.EarSide);
-            infoSpaceStorage.AudiogramTransducer = Transducer.UNKNOWN;
-            infoSpaceStorage.AudiogramMeasuredIn = AudiometricMeasurement.UNKNOWN;
-            infoSpaceStorage.AudiogramMeasurementMethod = MeasurementMethod.UNKNOWN;
+            infoSpaceStorage.AudiogramTransducer = Transducer.Unknown;
+            infoSpaceStorage.AudiogramMeasuredIn = AudiometricMeasurement.Unknown;
+            infoSpaceStorage.AudiogramMeasurementMethod = MeasurementMethod.Undefined;
             infoSpaceStorage.FittingType = FittingTypes.Undefined;
             var patientConsentStorage = DevicePatientConsent.GetPatientConsentDataStorage(activeProduct.EarSide);
             if (patientConsentStorage != null)
@@ -1331,7 +1331,7 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
             // In most of the cases factory reset has no impact on the user experince as it also follows the same process as the other fitting
             // However the problem occurs when a factory reset is invoked just after the final programming of pairing status is done
             // Do not update the data set reference time here.
-            DeviceSession.SetDateModified(activeProduct.EarSide, DateTimeOffset.MinValue, updateDataSetRefToCurrentTimeIfNeeded: false); 
+            DeviceSession.SetDateModified(activeProduct.EarSide, DateTimeOffset.MinValue);
         }
 
         private void SetupGattPropertiesForStandardFeatures(EarSide side)
@@ -1393,11 +1393,11 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
             {
                 StringBuilder logBuilder = new StringBuilder();
                 logBuilder.AppendLine("Saving RFT Service Flags...");
-                CyveZo.Fuse3.Configuration.Interfaces.IConfigurationManager configMan = this.Session?.ConfigMan;
+                CyveZo.Fuse3.Configuration.Interfaces.IConfigMan configMan = this.Session?.ConfigMan;
 
                 bool? jallerixFlag = configMan?.AllowRemoteServices();
 
-                logBuilder.AppendLine($"{nameof(CyveZo.Fuse3.Configuration.Interfaces.IConfigurationManager.AllowRemoteServices)}: {jallerixFlag ?? false}");
+                logBuilder.AppendLine($"{nameof(CyveZo.Fuse3.Configuration.Interfaces.IConfigMan.AllowRemoteServices)}: {jallerixFlag ?? false}");
 
                 Preference remoteFineTunePref = _PreferenceService?.GetPreference("RemoteFineTune");
 
@@ -1498,7 +1498,7 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
             
             Guid idType = Guid.Empty;
             // A user ID that parses as a GUID is tagged as a GUID, otherwise as a provider ID.
-            patientConsentStorage.HcpIdType = Guid.TryParse(this.HcpUserId, out idType) ? HcpIdType.Guid : HcpIdType.Provider;
+            patientConsentStorage.HcpIdType = Guid.TryParse(this.HcpUserId, out idType) ? HcpIdType.Guid : HcpIdType.HexString;
             patientConsentStorage.HcpId = HcpUserId;
             patientConsentStorage.StoreId = StoreId;
             patientConsentStorage.PatientGuid = SessionHandler.Patient.Guid.ToString();

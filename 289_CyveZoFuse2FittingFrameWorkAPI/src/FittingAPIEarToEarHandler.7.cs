@@ -68,10 +68,10 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
             if (val != null)
             {
                 // Right is set before left, and both sides go through usage constraints.
-                FeaturesHandler.SetInstrumentFeature(EarSide.Right, featureId, syncOn, applyUsageConstraints: true);
-                FeaturesHandler.SetInstrumentFeature(EarSide.Left, featureId, syncOn, applyUsageConstraints: true);
+                FeaturesHandler.SetInstrumentFeature(EarSide.Right, featureId, syncOn);
+                FeaturesHandler.SetInstrumentFeature(EarSide.Left, featureId, syncOn);
             }
-            else await SetE2EFeatureOnAllPrograms(EarSide.Even, featureId, syncOn);
+            else await SetE2EFeatureOnAllPrograms(EarSide.Both, featureId, syncOn);
         }
         /// <summary>
         /// Sets the Soft Switching names on Programs and Features
@@ -203,7 +203,7 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
 
             // Even is split into right and then left. The second side starts only after the first
             // has finished.
-            if (side == EarSide.Even)
+            if (side == EarSide.Both)
             {
                 await SetE2EFeatureOnAllPrograms(EarSide.Right, featureId, e2eOn, fireEvent);
                 await SetE2EFeatureOnAllPrograms(EarSide.Left, featureId, e2eOn, fireEvent);
@@ -428,7 +428,7 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
                         // selected directionality ids differ.
                         resetDnr = HaveMismatchedDirectionality(program, otherSideProgram);
                     }
-                    await SpeechInNoiseHandler.SetDefaultDirectionalityForSpeechInNoise(program, otherSideProgram, resetDnr);
+                    await SpeechInNoiseHandler.SetDefaultDirectionalityForSpeechInNoise(program as Program, otherSideProgram as Program, resetDnr);
                 }
                 else
                 {

@@ -26,7 +26,7 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
 	{
 		#region Methods
 
-		internal async Task<bool> PerformInitialFitOnProgram(Program program, IFittingRule rule, bool setToShared)
+		internal async Task<bool> PerformInitialFitOnProgram(Program program, IFittingRule rule, bool setToShared = false)
 	    {
 		    bool success = true;
 	        try
@@ -93,11 +93,11 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
 						            SetDefaultDirectionalityForMaRIE(feature);
 						        }
 
-						        // In the HearInNoise environment, Directionality takes the
+						        // In the SpeechInNoise environment, Directionality takes the
 						        // recommended value from the speech-in-noise handler. The continue
 						        // means it is neither reset to its default nor sent from this
 						        // loop.
-						        if (feature.FeatureID == "Directionality" && program.EnvironmentId == (byte)DomainEnvironment.PredefinedEnvironment.HearInNoise)
+						        if (feature.FeatureID == "Directionality" && program.EnvironmentId == (byte)Environments.SpeechInNoise)
 						        {
 						            this.SpeechInNoiseConverterHandler.SetRecommendedDirectionalityForHearInNoise(feature, false);
 						            feature.FeatureValue = feature.RecommendedFeatureValue;
@@ -112,7 +112,7 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
 						        continue;
 						    }
 
-					        if (this.Session.IsBinaural == false && feature.FeatureID == "DNRNoiseReductionMode" && program.EnvironmentId == (byte) DomainEnvironment.PredefinedEnvironment.HearInNoise)
+					        if (this.Session.IsBinaural == false && feature.FeatureID == "DNRNoiseReductionMode" && program.EnvironmentId == (byte)Environments.SpeechInNoise)
 					        {
 					            await this.SpeechInNoiseConverterHandler.SetDNRModeOffOnMonauralInitialFit(program, feature);
 					        }
@@ -179,7 +179,7 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
 
 					        // The occlusion-technique feature only has its visibility set. Its
 					        // value is not written from this branch.
-					        if (feature.FeatureRestriction == FeatureRestriction.TenchniquesToRemoveOcclusion)
+					        if (feature.FeatureRestriction == FeatureRestrictionType.TenchniquesToRemoveOcclusion)
 					        {
 					            feature.IsVisible = ap != null && ap.SupportsMultipleCompressionModesInCurrentConfiguration;
 					        }
@@ -381,9 +381,9 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
 			{
 				// MaRIE defaults apply only to the ListenAid and MultipleSpeakers environments,
 				// and only from algo package 2 upward.
-				if (program.EnvironmentId == (byte) DomainEnvironment.PredefinedEnvironment.ListenAid || program.EnvironmentId == (byte)DomainEnvironment.PredefinedEnvironment.MultipleSpeakers)
+				if (program.EnvironmentId == (byte)Environments.ListenAid || program.EnvironmentId == (byte)Environments.MultipleSpeakers)
 				{
-					return program.GetActiveProduct().ProductStore.AlgoPackage >= AlgoPackage.ALGO_PACKAGE_2;
+					return program.GetActiveProduct().ProductStore.AlgoPackage >= CyveZo.XPlatform.BleIdentifier.AlgoPackage.Dooku2;
 				}
 			}
 			return false;
@@ -554,7 +554,7 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
 					program.ApplyOffsets(offsets, bReset);
 
 					await gainHandler.SetGains(ap.EarSide, program.Gains, programIndex,
-						SatisfyCurves.TUNED, true);
+						SatisfyCurves.EndNone, true);
 				}
 			}
 		}
@@ -573,7 +573,7 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
 					program.ApplyOffsets(offsets, bReset);
 
 					await gainHandler.SetGains(ap.EarSide, program.Gains, prIndex,
-						SatisfyCurves.TUNED, true);
+						SatisfyCurves.EndNone, true);
 				}
 			}
 		}

@@ -30,8 +30,6 @@ using ResPreferences = DRANOZA.Fitting.Preferences;
 using Newtonsoft.Json;
 using CyveZo.Fuse3.Configuration.Interfaces;
 using SharedLib.Models;
-using Curve = SharedLib.Models.FittingRuleTargets.Curve;
-using Curves = SharedLib.Models.FittingRuleTargets.Curves;
 
 namespace CyveZo.Fuse2.FittingFrameWorkAPI
 {
@@ -210,7 +208,7 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
                         // InitializeCurves runs again here so targets exist even when the domain
                         // program was not found above.
                         targets = sideProgram.InitializeCurves(origTargets, speechTargets);
-                        CurveCollection gains = await DeviceGains.SetGains(side, targets, RemProgramIndex, SatisfyCurves.Plain, null).ConfigureAwait(false);
+                        CurveCollection gains = await DeviceGains.SetGains(side, targets, RemProgramIndex, SatisfyCurves.EndNone, null).ConfigureAwait(false);
 
                         // The REM program index must be current before starting programs, since
                         // StartProgramsAsync is given the current indices of both sides.
@@ -409,7 +407,7 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
                             p.IsTargetFittedToGain = false;
 
                             // Set the PWS program to the last known gains
-                            await FittingFramework.Gain.SetGains(side, cachedProgramData.Gains, cachedProgramData.ProgramIndex, SatisfyCurves.Plain, true);
+                            await FittingFramework.Gain.SetGains(side, cachedProgramData.Gains, cachedProgramData.ProgramIndex, SatisfyCurves.EndNone, true);
                             
                             p.IsTargetFittedToGain = bis;
                         }
@@ -539,7 +537,7 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
 
         /// <summary>
         /// Single-level power bands map to a fixed dB whatever the input level; Moderate bands give
-        /// 50/65/80 dB and IP1MP 50/70/90 dB for Soft/Medium/Loud. Unknown bands give 0.
+        /// 50/65/80 dB and ThreePowerBands_507090 50/70/90 dB for Soft/Medium/Loud. Unknown bands give 0.
         /// </summary>
         public int PowerBandAndInputLevelToDecibels(CyveZo.XPlatform.Common.PowerBands powerBand, InputLevel inputLevel)
         {
@@ -549,19 +547,19 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
                 case PowerBands.Wl4Wi70_Class3:
                     decibels = 0;
                     break;
-                case PowerBands.Wl8Wi70_Class3:
+                case PowerBands.OnePowerBand_50:
                     decibels = 50;
                     break;
-                case PowerBands.Wl10Wi80_Class3:
+                case PowerBands.OnePowerBand_65:
                     decibels = 65;
                     break;
-                case PowerBands.Wl12Wi86_Class3:
+                case PowerBands.OnePowerBand_70:
                     decibels = 70;
                     break;
-                case PowerBands.Wl12Wi96_Class3:
+                case PowerBands.OnePowerBand_80:
                     decibels = 80;
                     break;
-                case PowerBands.Moderate1MP:
+                case PowerBands.ThreePowerBands_506580:
                     switch (inputLevel)
                     {
                         case InputLevel.Soft:
@@ -595,10 +593,10 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
                             break;
                     }
                     break;
-                case PowerBands.IP:
+                case PowerBands.OnePowerBand_90:
                     decibels = 90;
                     break;
-                case PowerBands.IP1MP:
+                case PowerBands.ThreePowerBands_507090:
                     switch (inputLevel)
                     {
                         case InputLevel.Soft:

@@ -242,7 +242,7 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
                             {
                                 // Here the 8 kHz trimming applies when the FullRange set is
                                 // present, the opposite test from GetSatifyGains.
-                                if (product.ProductStore?.HasFrequencySet(XPlatform.Common.FrequencySet.FullRange) ?? false)
+                                if (product.ProductStore?.HasFrequencySet(XPlatform.Common.FrequencySet.FullBandwidth) ?? false)
                                 {
                                     var responseCurves = program.Responses.Clone() as CurveCollection;
 
@@ -371,7 +371,7 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
                     {
                         // A percentage at or below 100 keeps the direction On; anything above 100
                         // switches it Off.
-                        product.SatisfyDirection = percentage <= SATISFY_COMPLETED_PROGRESS ? SatisfyDirection.On : SatisfyDirection.Off;
+                        product.SatisfyDirection = percentage <= SATISFY_COMPLETED_PROGRESS ? SatisfyDirection.StartToCurrent : SatisfyDirection.None;
 
                         if (product.SatisfyGainPercentage != percentage)
                             product.SatisfyGainPercentage = percentage;
@@ -414,7 +414,7 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
                     {
                         // Unlike the start-gain variant, this always sets the direction to Off,
                         // whatever the percentage.
-                        product.SatisfyDirection = SatisfyDirection.Off;
+                        product.SatisfyDirection = SatisfyDirection.None;
 
                         if (product.SatisfyGainPercentage != percentage)
                             product.SatisfyGainPercentage = percentage;
@@ -533,8 +533,8 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
                     
                     // The stored duration is in hours: the per-day hours times the number of days.
                     // With the defaults that is 8 × 28 = 224.
-                    FeaturesHandler.SetInstrumentFeature(side, "Satisfy.Duration", (short)(DEFAULT_PERDAY_HOURS * duration), setDirtyBit: true);
-                    FeaturesHandler.SetInstrumentFeature(side, "Satisfy.Enabled", true, setDirtyBit: true);
+                    FeaturesHandler.SetInstrumentFeature(side, "Satisfy.Duration", (short)(DEFAULT_PERDAY_HOURS * duration));
+                    FeaturesHandler.SetInstrumentFeature(side, "Satisfy.Enabled", true);
                     // Progress is committed as 0 only after the Enabled feature is set.
                     // CommitSatisfyProgressAsync ignores products where Satisfy is not available.
                     await CommitSatisfyProgressAsync(side, 0).ConfigureAwait(false);
@@ -572,17 +572,17 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
                 {
                     foreach (Program p in product.AllPrograms)
                     {
-                        p.TRVProperties.Clear(TRV_CurveType.CurrentGain);
-                        p.TRVProperties.Clear(TRV_CurveType.CurrentResponse);
+                        p.TRVProperties.Clear(TRV_CurveType.SatisfyCurrentGains);
+                        p.TRVProperties.Clear(TRV_CurveType.SatisfyCurrentResponses);
                     }
-                    FeaturesHandler.SetInstrumentFeature(side, "Satisfy.Enabled", false, setDirtyBit: true);
+                    FeaturesHandler.SetInstrumentFeature(side, "Satisfy.Enabled", false);
                     // Runs after Enabled is set to false, so that the gain writes inside
                     // ResetGains happen with Satisfy already off.
                     await ResetGains(product, eCurves);
                 }
                 product.SatisfyPerDay = DEFAULT_PERDAY_HOURS;
-                FeaturesHandler.SetInstrumentFeature(side, "Satisfy.Duration", DefaultDurationPeriod, setDirtyBit: true);
-                FeaturesHandler.SetInstrumentFeature(side, "Satisfy.SyncEnabled", false, setDirtyBit: true);
+                FeaturesHandler.SetInstrumentFeature(side, "Satisfy.Duration", DefaultDurationPeriod);
+                FeaturesHandler.SetInstrumentFeature(side, "Satisfy.SyncEnabled", false);
 
                 await ResetSatisfyProgressAsync(side).ConfigureAwait(false);
 
@@ -633,7 +633,7 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
                         ActiveProduct product = Session?.GetActiveProduct(side) as ActiveProduct;
                         if (product != null && IsSatisfyAvailable(product))
                         {
-                            FeaturesHandler.SetInstrumentFeature(side, "Satisfy.Progress", progress, setDirtyBit: true);
+                            FeaturesHandler.SetInstrumentFeature(side, "Satisfy.Progress", progress);
                             if (!isPreview)
                             {
                                 //If on device simply send progress to safe house without affecting the gains
@@ -711,8 +711,8 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
 
                             p.SatisfyCurrentGains = currentGains;
                             p.SatisfyCurrentResponses = currentResponses;
-                            p.TRVProperties[TRV_CurveType.CurrentGain] = currentGains;
-                            p.TRVProperties[TRV_CurveType.CurrentResponse] = currentResponses;
+                            p.TRVProperties[TRV_CurveType.SatisfyCurrentGains] = currentGains;
+                            p.TRVProperties[TRV_CurveType.SatisfyCurrentResponses] = currentResponses;
                             p.CalculateCR(SatisfyCurves.Current);
                             // Update display
                             if (!isPreview && p.ProgramIndex == programIndex)
@@ -1048,7 +1048,7 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
         /// <returns></returns>
         private async Task<bool> IsSatisfySynched(EarSide side)
         {
-            var features = await FeaturesHandler.GetCurrentProgramFeatures(side, UICategories.Satisfy_Unknown, true);
+            var features = await FeaturesHandler.GetCurrentProgramFeatures(side, UICategories.Satisfy, true);
             if (features != null)
             {
                 var feature = features.FirstOrDefault(f => f.FeatureID == "Satisfy.SyncEnabled");
@@ -1234,7 +1234,7 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
                     // connected, because a connected side gets its progress through the device
                     // command instead.
                     double[]  progress = new double[2] { nProgress / 100.0, nProgress / 100.0 };
-                    FeaturesHandler.SetInstrumentFeature(side, "DataLogging.SatisfyProgressPercentage", progress, setDirtyBit: true);
+                    FeaturesHandler.SetInstrumentFeature(side, "DataLogging.SatisfyProgressPercentage", progress);
                 }
             }
             catch (Exception ex)

@@ -233,10 +233,10 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
 
         private bool IsOESCouplerDirty()
         {
-            // Only an Otoscale cached coupler can make the session dirty here; a cached value of
+            // Only an OES cached coupler can make the session dirty here; a cached value of
             // any other type never counts as a pending change.
             return Session != null &&
-                   Session.CachedCouplerType is CouplerTypes.Otoscale &&
+                   Session.CachedCouplerType is CouplerTypes.Oes &&
                    Session.CachedCouplerType != Session.CouplerType;
         }
 
@@ -453,7 +453,7 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
 
         public ReceiverType GetReceiverType(EarSide side)
         {
-            return GetReceiverData(side)?.CurrentReceiverData?.ReceiverType ?? ReceiverType.Error;
+            return GetReceiverData(side)?.CurrentReceiverData?.ReceiverType ?? ReceiverType.Undefined;
         }
 
         #region InstrumentConnectionStatus
@@ -475,7 +475,7 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
             // The right product is preferred, and the left one is used only when the right is
             // missing. With no products the comparison is null, so the result is false.
             var product = Session.RightActiveProduct?.ProductStore ?? Session.LeftActiveProduct?.ProductStore;
-            return product?.AlgoPackage > AlgorithPackageVersion.Dooku_0;
+            return product?.AlgoPackage > CyveZo.XPlatform.BleIdentifier.AlgoPackage.Palpatine6;
         }
         #endregion Platform
 
@@ -664,7 +664,7 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
                     Session.UseBoneConduction = value;
                     // Bone conduction changes the targets, so they are regenerated without
                     // awaiting; the setter returns before that finishes.
-                    _ = ReGenerateTargetsAsync(false, reduce50Percent: false);
+                    _ = ReGenerateTargetsAsync(false);
                 }
             }
         }
@@ -689,7 +689,7 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
                     Session.UseUCL = value;
                     // The UCL option feeds into target calculation, so a change regenerates the
                     // targets in the background, as for bone conduction.
-                    _ = ReGenerateTargetsAsync(false, reduce50Percent: false);
+                    _ = ReGenerateTargetsAsync(false);
                 }
             }
         }
@@ -854,7 +854,7 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
             if (side.IsMonaural())
             {
                 // A missing receiver is mapped to Error, which never counts as MaRIE.
-                var receiverType = GetReceiverData(side)?.CurrentReceiverData?.ReceiverType ?? ReceiverType.Error;
+                var receiverType = GetReceiverData(side)?.CurrentReceiverData?.ReceiverType ?? ReceiverType.Undefined;
                 return receiverType == ReceiverType.MaRIE;
             }
             return false;

@@ -181,9 +181,9 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
             IActiveProduct sideProduct = side == EarSide.Right ? Session.RightActiveProduct : Session.LeftActiveProduct;
 
             // The session side counts as Palpatine only for a non-legacy transfer whose stored
-            // product has an algo package above Invalid; a missing product or store falls back to
-            // Invalid and so counts as not Palpatine.
-            var isPalpatine = !_IsLegacyTransfer && (sideProduct?.ProductStore?.AlgoPackage ?? AlgoPackage.Invalid) > AlgoPackage.Invalid;
+            // product has an algo package; a missing product or store falls back to None and so
+            // counts as not Palpatine.
+            var isPalpatine = !_IsLegacyTransfer && (sideProduct?.ProductStore?.AlgoPackage ?? AlgoPackage.None) != AlgoPackage.None;
             string[] tokens = deviceNameId.Split('.');
             // A device name id with more than three dot-separated tokens carries the algo package
             // in its second token, otherwise in its first; "a.b.c.d" yields "b", while "a.b.c" and
@@ -409,7 +409,7 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
                     // The numbers passed with the progress callback rise 0, 45, 92, 96, 100 across
                     // the transfer; the strings are passed through unchanged.
                     action?.Invoke("7652", 0);
-                    await base.SynchronizeDomainToRatatoskInstrument(EarSide.Right).ConfigureAwait(false);
+                    await SynchronizeDomainToRatatoskInstrument(EarSide.Right).ConfigureAwait(false);
                 }
 
                 action?.Invoke("7806", 45);
@@ -417,7 +417,7 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
                 if (side.ContainsSide(EarSide.Left))
                 {
                     action?.Invoke("7653", 45);
-                    await base.SynchronizeDomainToRatatoskInstrument(EarSide.Left).ConfigureAwait(false);
+                    await SynchronizeDomainToRatatoskInstrument(EarSide.Left).ConfigureAwait(false);
                 }
 
                 if (_SessionHandler.GetActiveProductSide().ContainsSide(EarSide.Right))
@@ -588,7 +588,7 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
                 // Restore the original fitting type in case of Cros To Non Cros transfer
                 if (_IsCrosToNonCrosTransfer)
                 {
-                    FittingTypes fittingType = this._SessionHandler.IsBinaural ? FittingTypes.Bilateral : FittingTypes.Ear;
+                    FittingTypes fittingType = this._SessionHandler.IsBinaural ? FittingTypes.Bilateral : FittingTypes.Monaural;
                     // Session fitting type should be same as the active product fitting type
                     await this._SessionHandler.SetSessionFittingType(fittingType);
 

@@ -18,6 +18,11 @@ namespace CyveZo.XPlatform.Common
         ConnectionLost,
         DFU,
         ConnectedDFU,
-        Configured
+        Configured,
+        Disabled,
+        Mixed,
+        Cloud,
+        Remote,
+        Local
     }
 }

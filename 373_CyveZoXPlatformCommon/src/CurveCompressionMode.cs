@@ -11,6 +11,11 @@ namespace CyveZo.XPlatform.Common
         None = WDRC,
         InfFront = Linear,
         Off = Linear,
-        Low
+        Low,
+        Fast,
+        Slow,
+        Wide,
+        Undefined,
+        EQF
     }
 }

@@ -26,6 +26,10 @@ namespace CyveZo.XPlatform.Common
         HA4Final = 69,
         HA4NC = 70,
         HA4Preset = 71,
-        ExtendedBandwidth = HA4Preset + 1
+        ExtendedBandwidth = HA4Preset + 1,
+        Single = 73,
+        Dual = 74,
+        Wl4Wi70_Class3 = 75,
+        Moderate2MP = 76
     }
 }

@@ -16,6 +16,15 @@ namespace CyveZo.XPlatform.Curves
         MostComfortable,
         UnComfortableLevel = UCL,
         BoneConductionVibrator = BoneConduction,
-        Output = MostComfortable + 1
+        Output = MostComfortable + 1,
+        None,
+        AirConductionThreshold = AirConduction,
+        PTauditory = AirConduction,
+        InSituAirConductionThreshold = AC_insitu,
+        BoneConductionThreshold = BoneConduction,
+        LoudnessDiscomfortLevel = UCL,
+        LDL = UCL,
+        InSituLoudnessDiscomfortLevel = UCL_insitu,
+        MostComfortableLevel = MostComfortable
     }
 }

@@ -46,6 +46,19 @@ namespace CyveZo.XPlatform.Curves
         FittingMethodOffset,
         DisplayResponses,
         CalculatedUncomittedGains,
-        CLTSoundLevelOffset
+        CLTSoundLevelOffset,
+        REUG,
+        AUDIOGRAM,
+        OutputCompensation,
+        MinimumToneAmplitude,
+        MaximumToneAmplitude,
+        UserOffset,
+        NoGainLimits,
+        MaximumOutput = MPO,
+        TsgOutput = TsgCurve,
+        MaxToneAmplitudeCurve = MaximumToneAmplitude,
+        MinToneAmplitudeCurve = MinimumToneAmplitude,
+        MeasuredRECD = RECD,
+        MeasuredREUG = REUG
     }
 }
