@@ -12,7 +12,7 @@ using System.Threading.Tasks;
 namespace CyveZo.Fuse2.DeviceAccessLayer
 {
     /// <summary>
-    /// Serializes device operations through SideOperation queues; one queue is shared by Monaural
+    /// Serializes device operations through SideOperation queues; one queue is shared by None (no side)
     /// and Binaural, and each other side gets its own queue.
     /// </summary>
     public static class DeviceTask
@@ -20,10 +20,10 @@ namespace CyveZo.Fuse2.DeviceAccessLayer
         private static SideOperation _SideAgnosticOperation = new SideOperation(EarSide.Binaural);
 
         /// <summary>
-        /// Monaural and Binaural map to the same instance, so requests for either side run one
+        /// None and Binaural map to the same instance, so requests for either side run one
         /// after another on a single queue.
         /// </summary>
-        private static Dictionary<EarSide, SideOperation> _SideOperations = new(){ { EarSide.Monaural, _SideAgnosticOperation},
+        private static Dictionary<EarSide, SideOperation> _SideOperations = new(){ { EarSide.None, _SideAgnosticOperation},
                                                                                    { EarSide.Binaural, _SideAgnosticOperation } };
 
         private static FittingSession _FittingSession;
@@ -58,7 +58,7 @@ namespace CyveZo.Fuse2.DeviceAccessLayer
         /// Workflow commands are always queued on the Binaural queue whatever side is passed, and
         /// they block until the fitting session reports that the operation completed.
         /// </summary>
-        public static Task Run(Action action, string commandName, EarSide side = EarSide.Monaural)
+        public static Task Run(Action action, string commandName, EarSide side = EarSide.None)
         {
             DeviceWorkItem workItem;
             CancellationTokenSource _CancelOperationSource = new CancellationTokenSource();
@@ -138,7 +138,7 @@ namespace CyveZo.Fuse2.DeviceAccessLayer
         }
 
         /// <summary>
-        /// Monaural and Binaural share one instance, so that instance is disposed and awaited
+        /// None and Binaural share one instance, so that instance is disposed and awaited
         /// twice.
         /// </summary>
         public async static Task CleanUp()

@@ -1,4 +1,3 @@
-using CyveZo.Fuse2.DeviceAccessLayer.LegacyHelpers;
 using CyveZo.Fuse3.Logging;
 using CyveZo.Ratatosk.Fitting.Workflows;
 using CyveZo.XPlatform.Common;

@@ -1,4 +1,3 @@
-using CyveZo.Fuse2.DeviceAccessLayer.LegacyHelpers;
 using CyveZo.Fuse3.Logging;
 using CyveZo.XPlatform.Common;
 using CyveZo.XPlatform.Logging.Interfaces;
@@ -94,7 +93,7 @@ namespace CyveZo.Fuse2.DeviceAccessLayer
                 }
                 catch (ThreadAbortException tae)
                 {
-                    CyveZoLogger.Instance.Log($"{nameof(DeviceOperation)}{_SideTag}:: Queue Thread has been aborted. Current Operation is {this.CurrentWorkItem} and Completed is: {this.CurrentWorkItem?.Task.IsCompleted ?? false}", Category.Debug);
+                    CyveZoLogger.Instance.Log($"{nameof(SideOperation)}{_SideTag}:: Queue Thread has been aborted. Current Operation is {this.CurrentWorkItem} and Completed is: {this.CurrentWorkItem?.Task.IsCompleted ?? false}", Category.Debug);
                     break;
                 }
             }
@@ -118,7 +117,7 @@ namespace CyveZo.Fuse2.DeviceAccessLayer
                 // Blocks the queue thread until the task ends, so the done flag check acts mainly
                 // as a second guard.
                 CaptureTime(workItem.Name).Wait();
-                CyveZoLogger.Instance.Log($"{nameof(DeviceOperation)}{_SideTag}:: {workItem} {Side}", Category.Debug);
+                CyveZoLogger.Instance.Log($"{nameof(SideOperation)}{_SideTag}:: {workItem} {Side}", Category.Debug);
             }
         }
 
@@ -197,19 +196,19 @@ namespace CyveZo.Fuse2.DeviceAccessLayer
             }
             catch (Exception e)
             {
-                CyveZoLogger.Instance.Log($"Failed{nameof(DeviceOperation)}{_SideTag}:: {commandName} exception {e.Message}", Category.Error);
+                CyveZoLogger.Instance.Log($"Failed{nameof(SideOperation)}{_SideTag}:: {commandName} exception {e.Message}", Category.Error);
                 if (e.InnerException != null)
                 {
-                    CyveZoLogger.Instance.Log($"Failed{nameof(DeviceOperation)}InnerException{_SideTag}:: {commandName} exception {e.InnerException.Message}", Category.Error);
+                    CyveZoLogger.Instance.Log($"Failed{nameof(SideOperation)}InnerException{_SideTag}:: {commandName} exception {e.InnerException.Message}", Category.Error);
                 }
             }
             finally
             {
                 stopWatch.Stop();
-                CyveZoLogger.Instance.Log($"SingleDevice{nameof(DeviceOperation)}Time{_SideTag}::{commandName}: {stopWatch.Elapsed.TotalSeconds}", Category.Debug);
+                CyveZoLogger.Instance.Log($"SingleDevice{nameof(SideOperation)}Time{_SideTag}::{commandName}: {stopWatch.Elapsed.TotalSeconds}", Category.Debug);
 
                 _TotalDeviceTime += stopWatch.Elapsed.TotalSeconds;
-                CyveZoLogger.Instance.Log($"Total{nameof(DeviceOperation)}Time{_SideTag}::{commandName}: {_TotalDeviceTime}", Category.Debug);
+                CyveZoLogger.Instance.Log($"Total{nameof(SideOperation)}Time{_SideTag}::{commandName}: {_TotalDeviceTime}", Category.Debug);
                 if (commandName.Contains("Detect"))
                 {
                     _TotalDeviceTime = 0;
