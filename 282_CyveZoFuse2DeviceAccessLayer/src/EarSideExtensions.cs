@@ -23,9 +23,8 @@ namespace CyveZo.Fuse2.DeviceAccessLayer
                     result = Side.Right;
                     break;
 
-                case EarSide.Monaural:
+                case EarSide.None:
                 case EarSide.Both:
-                case EarSide.Binaural:
                     break;
             }
 
