@@ -14,6 +14,9 @@ namespace CyveZo.Fuse2.DeviceAccessLayer
     /// </summary>
     public partial class DeviceManager : IDeviceManager
     {
+        // The handler classes of this layer, found once.
+        private static readonly Type[] HandlerTypes = typeof(DeviceManager).Assembly.GetTypes()
+            .Where(t => t.IsClass && !t.IsAbstract && typeof(IDeviceHandler).IsAssignableFrom(t)).ToArray();
         private readonly Dictionary<Type, IDeviceHandler> _Handlers = new Dictionary<Type, IDeviceHandler>();
         private readonly object _HandlersLock = new object();
 
@@ -31,8 +34,7 @@ namespace CyveZo.Fuse2.DeviceAccessLayer
 
         public DeviceInterfaceType Get<DeviceInterfaceType>() where DeviceInterfaceType : IDeviceHandler
         {
-            Type handlerType = typeof(DeviceManager).Assembly.GetTypes()
-                .FirstOrDefault(t => t.IsClass && !t.IsAbstract && typeof(DeviceInterfaceType).IsAssignableFrom(t));
+            Type handlerType = HandlerTypes.FirstOrDefault(t => typeof(DeviceInterfaceType).IsAssignableFrom(t));
             return handlerType == null ? default : (DeviceInterfaceType)GetHandler(handlerType);
         }
 
@@ -41,7 +43,7 @@ namespace CyveZo.Fuse2.DeviceAccessLayer
         /// </summary>
         public void Initialize()
         {
-            foreach (Type handlerType in typeof(DeviceManager).Assembly.GetTypes().Where(t => t.IsClass && !t.IsAbstract && typeof(IDeviceHandler).IsAssignableFrom(t)))
+            foreach (Type handlerType in HandlerTypes)
                 GetHandler(handlerType);
         }
 

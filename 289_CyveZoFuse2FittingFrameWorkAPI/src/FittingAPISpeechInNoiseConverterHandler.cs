@@ -7,6 +7,7 @@ using CyveZo.Fuse2.FittingFrameWorkAPI.Interfaces;
 using CyveZo.Fuse3.DomainSupport;
 using CyveZo.Fuse3.DomainSupport.Interfaces;
 using CyveZo.Fuse3.Logging;
+using CyveZo.Fuse3.Shared.Common;
 using CyveZo.XPlatform.Common;
 
 namespace CyveZo.Fuse2.FittingFrameWorkAPI
@@ -19,15 +20,11 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
     {
         #region Private Fields
 
-        private const string DNR_FEATURE_ID = "DNRNoiseReductionMode";
-        private const string DIRECTIONALITY_FEATURE_ID = "Directionality";
-        private const string BASS7_VALUE_ID = "Bass7BilateralBeamformer";
-
         private readonly List<string> _NoiseInSpeechFeatures = new List<string>
         {
-            DNR_FEATURE_ID,
-            "NoiseTracker",
-            "ImpulseNoiseReduction"
+            FeatureIDs.DNRNoiseReductionMode,
+            FeatureIDs.NoiseTracker,
+            FeatureIDs.ImpulseNoiseReduction
         };
 
         #endregion
@@ -63,10 +60,10 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
 
             foreach (IProgram program in activeProduct.AllPrograms)
             {
-                var dnrFeature = GetFeature(program, DNR_FEATURE_ID);
+                var dnrFeature = GetFeature(program, FeatureIDs.DNRNoiseReductionMode);
                 if (dnrFeature != null)
                 {
-                    CyveZoLogger.Instance.Log($"{caller}: {activeProduct.EarSide} program {program.ProgramIndex} environment {program.EnvironmentId} DNR={GetValueId(dnrFeature)} Directionality={GetValueId(GetFeature(program, DIRECTIONALITY_FEATURE_ID))}");
+                    CyveZoLogger.Instance.Log($"{caller}: {activeProduct.EarSide} program {program.ProgramIndex} environment {program.EnvironmentId} DNR={GetValueId(dnrFeature)} Directionality={GetValueId(GetFeature(program, FeatureIDs.Directionality))}");
                 }
             }
         }
@@ -76,13 +73,13 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
             if (newFeatureValue == null || newFeatureValue.FeatureValueId == oldFeatureValue?.FeatureValueId)
                 return;
 
-            var dnrFeature = GetFeature(GetCurrentProgram(side), DNR_FEATURE_ID);
+            var dnrFeature = GetFeature(GetCurrentProgram(side), FeatureIDs.DNRNoiseReductionMode);
             // DNR works with the binaural beamformer: the directionality that selects it brings DNR
             // to its default, any other directionality turns it off.
-            var dnrValue = newFeatureValue.FeatureValueId == BASS7_VALUE_ID ? dnrFeature?.DefaultFeatureValue : GetOffValue(dnrFeature);
+            var dnrValue = newFeatureValue.FeatureValueId == FeatureValueIDs.Bass7BilateralBeamformer ? dnrFeature?.DefaultFeatureValue : GetOffValue(dnrFeature);
             if (dnrValue != null)
             {
-                await FeaturesHandler.SetFeatureOnCurrentProgram(side, DNR_FEATURE_ID, dnrValue);
+                await FeaturesHandler.SetFeatureOnCurrentProgram(side, FeatureIDs.DNRNoiseReductionMode, dnrValue);
             }
         }
 
@@ -96,10 +93,10 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
 
                 foreach (IProgram program in activeProduct.AllPrograms)
                 {
-                    var dnrFeature = GetFeature(program, DNR_FEATURE_ID);
+                    var dnrFeature = GetFeature(program, FeatureIDs.DNRNoiseReductionMode);
                     if (dnrFeature?.FeatureValue != null)
                     {
-                        await FeaturesHandler.SetFeatureOnProgram(side, program.ProgramIndex, DNR_FEATURE_ID, dnrFeature.FeatureValue);
+                        await FeaturesHandler.SetFeatureOnProgram(side, program.ProgramIndex, FeatureIDs.DNRNoiseReductionMode, dnrFeature.FeatureValue);
                     }
                 }
             }
@@ -107,10 +104,10 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
 
         public async Task SetDNRModeOffOnCurrentProgram(EarSide side)
         {
-            var offValue = GetOffValue(GetFeature(GetCurrentProgram(side), DNR_FEATURE_ID));
+            var offValue = GetOffValue(GetFeature(GetCurrentProgram(side), FeatureIDs.DNRNoiseReductionMode));
             if (offValue != null)
             {
-                await FeaturesHandler.SetFeatureOnCurrentProgram(side, DNR_FEATURE_ID, offValue);
+                await FeaturesHandler.SetFeatureOnCurrentProgram(side, FeatureIDs.DNRNoiseReductionMode, offValue);
             }
         }
 
@@ -120,7 +117,7 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
 
         internal bool HasDNRFeatureSet(IProgram program)
         {
-            var dnrFeature = GetFeature(program, DNR_FEATURE_ID);
+            var dnrFeature = GetFeature(program, FeatureIDs.DNRNoiseReductionMode);
             return dnrFeature?.FeatureValue != null && GetValueId(dnrFeature) != GetOffValue(dnrFeature)?.FeatureValueId;
         }
 
@@ -142,7 +139,7 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
             foreach (var program in new[] { rightProgram, leftProgram }.Where(p => p != null))
             {
                 SetBinauralDirectionalitiesVisible(program, bothInSpeechInNoise);
-                var dnrFeature = GetFeature(program, DNR_FEATURE_ID);
+                var dnrFeature = GetFeature(program, FeatureIDs.DNRNoiseReductionMode);
                 if (dnrFeature != null)
                 {
                     var dnrValue = bothInSpeechInNoise ? dnrFeature.DefaultFeatureValue : GetOffValue(dnrFeature);
@@ -164,7 +161,7 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
 
         internal void SetBass7ValueNameIfNeeded(FeatureValue featureValue, string stringId)
         {
-            if (featureValue?.FeatureValueId == BASS7_VALUE_ID)
+            if (featureValue?.FeatureValueId == FeatureValueIDs.Bass7BilateralBeamformer)
             {
                 featureValue.FeatureValueStringId = stringId;
             }
@@ -190,8 +187,8 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
 
             foreach (IProgram program in activeProduct.AllPrograms.Where(p => p.EnvironmentId == (short)Environments.SpeechInNoise))
             {
-                var directionality = GetFeature(program, DIRECTIONALITY_FEATURE_ID);
-                if (GetValueId(directionality) == BASS7_VALUE_ID)
+                var directionality = GetFeature(program, FeatureIDs.Directionality);
+                if (GetValueId(directionality) == FeatureValueIDs.Bass7BilateralBeamformer)
                 {
                     await SetFeature(program, directionality, directionality.DefaultFeatureValue);
                 }
@@ -200,20 +197,20 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
 
         internal async Task SetDefaultDirectionalityForSpeechInNoise(Program program, Program otherSideProgram, bool resetDnr)
         {
-            var directionality = GetFeature(program, DIRECTIONALITY_FEATURE_ID);
-            var otherDirectionality = GetFeature(otherSideProgram, DIRECTIONALITY_FEATURE_ID);
+            var directionality = GetFeature(program, FeatureIDs.Directionality);
+            var otherDirectionality = GetFeature(otherSideProgram, FeatureIDs.Directionality);
             if (directionality == null || otherDirectionality == null)
                 return;
 
-            bool bass7OnBothSides = directionality.HasAvailableFeatureValueId(BASS7_VALUE_ID) && otherDirectionality.HasAvailableFeatureValueId(BASS7_VALUE_ID);
-            await SetFeature(program, directionality, bass7OnBothSides ? directionality.FeatureValues.First(fv => fv.FeatureValueId == BASS7_VALUE_ID) : directionality.DefaultFeatureValue);
-            await SetFeature(otherSideProgram, otherDirectionality, bass7OnBothSides ? otherDirectionality.FeatureValues.First(fv => fv.FeatureValueId == BASS7_VALUE_ID) : otherDirectionality.DefaultFeatureValue);
+            bool bass7OnBothSides = directionality.HasAvailableFeatureValueId(FeatureValueIDs.Bass7BilateralBeamformer) && otherDirectionality.HasAvailableFeatureValueId(FeatureValueIDs.Bass7BilateralBeamformer);
+            await SetFeature(program, directionality, bass7OnBothSides ? directionality.FeatureValues.First(fv => fv.FeatureValueId == FeatureValueIDs.Bass7BilateralBeamformer) : directionality.DefaultFeatureValue);
+            await SetFeature(otherSideProgram, otherDirectionality, bass7OnBothSides ? otherDirectionality.FeatureValues.First(fv => fv.FeatureValueId == FeatureValueIDs.Bass7BilateralBeamformer) : otherDirectionality.DefaultFeatureValue);
 
             if (resetDnr)
             {
                 foreach (var p in new[] { program, otherSideProgram })
                 {
-                    var dnrFeature = GetFeature(p, DNR_FEATURE_ID);
+                    var dnrFeature = GetFeature(p, FeatureIDs.DNRNoiseReductionMode);
                     if (dnrFeature != null)
                     {
                         await SetFeature(p, dnrFeature, dnrFeature.DefaultFeatureValue);
@@ -236,7 +233,7 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
 
                 foreach (IProgram program in activeProduct.AllPrograms.Where(p => p.EnvironmentId == (short)Environments.SpeechInNoise))
                 {
-                    var dnrFeature = GetFeature(program, DNR_FEATURE_ID);
+                    var dnrFeature = GetFeature(program, FeatureIDs.DNRNoiseReductionMode);
                     var offValue = GetOffValue(dnrFeature);
                     if (offValue != null)
                     {
@@ -251,7 +248,7 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
             if (feature == null)
                 return;
 
-            var bass7Value = feature.FeatureValues?.FirstOrDefault(fv => fv.FeatureValueId == BASS7_VALUE_ID);
+            var bass7Value = feature.FeatureValues?.FirstOrDefault(fv => fv.FeatureValueId == FeatureValueIDs.Bass7BilateralBeamformer);
             feature.RecommendedFeatureValue = isBinaural && bass7Value != null ? bass7Value : feature.DefaultFeatureValue;
         }
 
@@ -264,7 +261,7 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
                 return;
 
             bool isEnabled = ap.EarSide == EarSide.Left ? IsLeftSpeechInNoiseEnabled : IsRightSpeechInNoiseEnabled;
-            var dnrFeature = environment.Features.FirstOrDefault(f => f.FeatureID == DNR_FEATURE_ID);
+            var dnrFeature = environment.Features.FirstOrDefault(f => f.FeatureID == FeatureIDs.DNRNoiseReductionMode);
             if (dnrFeature != null && !isEnabled && dnrFeature.OffValue != null)
             {
                 dnrFeature.InitialFitDefaultFeatureValue = dnrFeature.OffValue;
@@ -277,7 +274,7 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
 
         private bool HasDNRFeature(EarSide side)
         {
-            return Session?.GetActiveProduct(side)?.AllPrograms?.Any(p => p.HasFeature(DNR_FEATURE_ID)) == true;
+            return Session?.GetActiveProduct(side)?.AllPrograms?.Any(p => p.HasFeature(FeatureIDs.DNRNoiseReductionMode)) == true;
         }
 
         private IProgram GetCurrentProgram(EarSide side)
@@ -307,7 +304,7 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
 
         private static void SetBinauralDirectionalitiesVisible(IProgram program, bool visible)
         {
-            var directionality = GetFeature(program, DIRECTIONALITY_FEATURE_ID);
+            var directionality = GetFeature(program, FeatureIDs.Directionality);
             if (directionality?.FeatureValues == null)
                 return;
 

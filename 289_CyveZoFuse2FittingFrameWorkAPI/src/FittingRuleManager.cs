@@ -116,7 +116,7 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
                 return null;
 
             _Session.Audiograms.TryGetValue(side, out Audiogram source);
-            _Session.Audiograms.TryGetValue(side == EarSide.Left ? EarSide.Right : EarSide.Left, out Audiogram otherSide);
+            _Session.Audiograms.TryGetValue(side.ReturnOppositeSide(), out Audiogram otherSide);
             IFittingRule rule = CreateRule(_SessionTargetRule.GetBaseTypeEnum(), source, otherSide, _FrequencySets.TryGetValue(side, out var frequencySet) ? frequencySet : FrequencySet.Standard);
 
             if (rule is FittingRule fittingRule)
