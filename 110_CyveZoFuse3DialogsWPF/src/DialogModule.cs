@@ -7,6 +7,7 @@ using CyveZo.Fuse3.Dialogs.Interfaces.PrismFork;
 using CyveZo.XPlatform.Logging.Interfaces;
 using Prism.Ioc;
 using Prism.Modularity;
+using Prism.Services.Dialogs;
 
 namespace CyveZo.Fuse3.Dialogs.WPF
 {
@@ -23,6 +24,11 @@ namespace CyveZo.Fuse3.Dialogs.WPF
         {
             containerRegistry.Register<ICyveZoDialogService, CyveZoDialogService>();
             containerRegistry.Register<IDialogServiceFork, DialogServiceFork>();
+            // The windows the dialog service shows dialogs in: the default one and those callers name.
+            containerRegistry.RegisterDialogWindow<DialogWindow>();
+            containerRegistry.Register<IDialogWindow, PrimaryModalessDialogWindow>(DialogNames.PrimaryModalessDialogWindow);
+            containerRegistry.Register<IDialogWindow, SecondaryHiddenTitleModalDialogWindow>(DialogNames.SecondaryHiddenTitleModalDialogWindow);
+            containerRegistry.Register<IDialogWindow, HiddenRendererDialogWindow>(DialogNames.HiddenRendererDialogWindow);
             // Runs at Background priority after registration and works on private PresentationCore
             // static members through reflection. Every missing member is skipped, and all
             // exceptions are swallowed, so startup never fails here.

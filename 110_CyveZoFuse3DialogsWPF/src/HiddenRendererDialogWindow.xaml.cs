@@ -1,6 +1,5 @@
 using System.Windows.Interop;
 using CyveZo.Fuse3.Dialogs.Interfaces;
-using CyveZo.Fuse3.Native.Constants;
 
 namespace CyveZo.Fuse3.Dialogs.WPF
 {

@@ -27,5 +27,42 @@ namespace System.Threading.Tasks
         {
             completed(await task);
         }
+
+        /// <summary>
+        /// Runs completed once the task has finished; a fault goes to error when one is given,
+        /// else it is raised as above.
+        /// </summary>
+        public static async void Await(this Task task, Action completed, Action<Exception> error, bool continueOnCapturedContext)
+        {
+            try
+            {
+                await task.ConfigureAwait(continueOnCapturedContext);
+            }
+            catch (Exception e) when (error != null)
+            {
+                error(e);
+                return;
+            }
+            completed?.Invoke();
+        }
+
+        /// <summary>
+        /// Hands the task's result to completed; a fault goes to error when one is given, else it
+        /// is raised as above.
+        /// </summary>
+        public static async void Await<T>(this Task<T> task, Action<T> completed, Action<Exception> error, bool continueOnCapturedContext)
+        {
+            T result;
+            try
+            {
+                result = await task.ConfigureAwait(continueOnCapturedContext);
+            }
+            catch (Exception e) when (error != null)
+            {
+                error(e);
+                return;
+            }
+            completed?.Invoke(result);
+        }
     }
 }

@@ -5,7 +5,7 @@ using CyveZo.Fuse3.Native.Common;
 namespace CyveZo.Fuse3.Native
 {
     /// <summary>
-    /// Win32 calls of the layered splash window (user32, gdi32, kernel32).
+    /// Win32 calls of the layered splash window and the dialog windows (user32, gdi32, kernel32).
     /// </summary>
     public static partial class NativeMethods
     {
@@ -50,6 +50,9 @@ namespace CyveZo.Fuse3.Native
 
         [DllImport("user32.dll", SetLastError = true)]
         public static extern bool DestroyWindow(IntPtr hWnd);
+
+        [DllImport("user32.dll", SetLastError = true)]
+        public static extern bool GetWindowRect(IntPtr hWnd, out RECT lpRect);
 
         [DllImport("user32.dll")]
         public static extern IntPtr GetDC(IntPtr hWnd);
