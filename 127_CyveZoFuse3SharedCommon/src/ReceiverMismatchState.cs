@@ -12,6 +12,9 @@ namespace CyveZo.Fuse3.Shared.Common
         SideMismatch,
         SizeMismatch,
         RedetectFailedMismatch,
-        SerialNumberMismatch
+        SerialNumberMismatch,
+        SizeAndPowerLevelMismatch,
+        OneReceiverMissingOnePresent,
+        BothReceiversMissing
     }
 }

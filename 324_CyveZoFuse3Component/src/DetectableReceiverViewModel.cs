@@ -28,10 +28,10 @@ public class DetectableReceiverViewModel : TextViewModel, IDetectableReceiverVie
     /// </summary>
     private readonly Dictionary<PowerLevel, string> _ReceiverPowerLevelMap = new Dictionary<PowerLevel, string>()
     {
-        [CyveZo.XPlatform.HardwareExtensions.PowerLevel.MP] = RunTimeStringIDs.MP,
-        [CyveZo.XPlatform.HardwareExtensions.PowerLevel.UP] = RunTimeStringIDs.UP,
-        [CyveZo.XPlatform.HardwareExtensions.PowerLevel.HP] = RunTimeStringIDs.HP,
-        [CyveZo.XPlatform.HardwareExtensions.PowerLevel.LP] = RunTimeStringIDs.LP,
+        [CyveZo.XPlatform.HardwareExtensions.PowerLevel.Normal] = RunTimeStringIDs.MP,
+        [CyveZo.XPlatform.HardwareExtensions.PowerLevel.Ultra] = RunTimeStringIDs.UP,
+        [CyveZo.XPlatform.HardwareExtensions.PowerLevel.High] = RunTimeStringIDs.HP,
+        [CyveZo.XPlatform.HardwareExtensions.PowerLevel.Low] = RunTimeStringIDs.LP,
     };
 
     /// <summary>
@@ -39,7 +39,7 @@ public class DetectableReceiverViewModel : TextViewModel, IDetectableReceiverVie
     /// </summary>
     private readonly Dictionary<PowerLevel, string> _MaRIEReceiverPowerLevelMap = new Dictionary<PowerLevel, string>()
     {
-        [CyveZo.XPlatform.HardwareExtensions.PowerLevel.MP] = RunTimeStringIDs.MM,
+        [CyveZo.XPlatform.HardwareExtensions.PowerLevel.Normal] = RunTimeStringIDs.MM,
     };
 
     /// <summary>
@@ -338,12 +338,12 @@ public class DetectableReceiverViewModel : TextViewModel, IDetectableReceiverVie
                 case ReceiverMismatchState.OneReceiverMissingOnePresent:
                     toolTip = this.StringServiceManager.GetString("10477");
                     break;
-                case ReceiverMismatchState.ModelMismatch:
+                case ReceiverMismatchState.TypeMismatch:
                     toolTip = this.StringServiceManager.GetString("10455");
                     break;
                 case ReceiverMismatchState.SizeMismatch:
                 // Size, power level and combined mismatches all share one warning text.
-                case ReceiverMismatchState.PowerLevelMismatch:
+                case ReceiverMismatchState.PowerMismatch:
                 case ReceiverMismatchState.SizeAndPowerLevelMismatch:
                     toolTip = this.StringServiceManager.GetString("10474");
                     break;

@@ -100,7 +100,7 @@ public class FullNameViewModel : ObjectItemsViewModel, IFullNameViewModel
         _PresentationFactory = presentationFactory;
 
         Orientation = ItemOrientation.Columns;
-        Spacing = MaterialAllSizes.MediumSmall;
+        Spacing = MaterialAllSizes.Small;
         if (_PresentationFactory != null)
         {
             // Creation order is display order: each group is appended with AddContent, so the
@@ -312,7 +312,7 @@ public class FullNameViewModel : ObjectItemsViewModel, IFullNameViewModel
         // The component factory is used without a null check here, unlike in
         // CreateDetectableReceiverGroup.
         IconWithDescription.Orientation = ItemOrientation.Rows;
-        IconWithDescription.Spacing = MaterialAllSizes.MediumSmall;
+        IconWithDescription.Spacing = MaterialAllSizes.Small;
         IconWithDescription.Background = PresentationBrush.Transparent;
         IconWithDescription.Items.HorizontalAlignment = HorizontalAlignment.Left;
         IconWithDescription.Items.CornerRadius = new BindableCornerRadius(8);
@@ -320,12 +320,12 @@ public class FullNameViewModel : ObjectItemsViewModel, IFullNameViewModel
         // the rounded row.
         IconWithDescription.AddContent(" ");
         Icon = new MaterialItem(true);
-        Icon.SetWidth(MaterialAllSizes.SmallMedium);
+        Icon.SetWidth(MaterialAllSizes.Small);
         IconWithDescription.AddContent(Icon);
 
         IconDescription = _PresentationFactory.CreateTextViewModel();
-        IconDescription.TextWrapping = Bindable.Interfaces.TextWrapping.NoWrap;
-        IconDescription.TextTrimming = Bindable.Interfaces.TextTrimming.CharacterEllipsis;
+        IconDescription.TextWrapping = TextWrapping.NoWrap;
+        IconDescription.TextTrimming = TextTrimming.CharacterEllipsis;
         IconDescription.IsTextBoundToToolTip = true;
         IconDescription.FontWeight = FontWeight.Bold;
         IconDescription.FontSize = FontSize.Smallest;
@@ -342,8 +342,8 @@ public class FullNameViewModel : ObjectItemsViewModel, IFullNameViewModel
     private void CreateFamilyGroup()
     {
         var familyDetailsViewModel = _PresentationFactory.CreateTextViewModel();
-        familyDetailsViewModel.TextWrapping = Bindable.Interfaces.TextWrapping.NoWrap;
-        familyDetailsViewModel.TextTrimming = Bindable.Interfaces.TextTrimming.CharacterEllipsis;
+        familyDetailsViewModel.TextWrapping = TextWrapping.NoWrap;
+        familyDetailsViewModel.TextTrimming = TextTrimming.CharacterEllipsis;
         familyDetailsViewModel.InlineCollection = new ObservableCollection<IBindableInlineViewModel>();
 
         Family = _PresentationFactory.CreateRunViewModel();
@@ -363,8 +363,8 @@ public class FullNameViewModel : ObjectItemsViewModel, IFullNameViewModel
     {
         // Add Model group
         var modelDetailsViewModel = _PresentationFactory.CreateTextViewModel();
-        modelDetailsViewModel.TextWrapping = Bindable.Interfaces.TextWrapping.NoWrap;
-        modelDetailsViewModel.TextTrimming = Bindable.Interfaces.TextTrimming.CharacterEllipsis;
+        modelDetailsViewModel.TextWrapping = TextWrapping.NoWrap;
+        modelDetailsViewModel.TextTrimming = TextTrimming.CharacterEllipsis;
         modelDetailsViewModel.InlineCollection = new ObservableCollection<IBindableInlineViewModel>();
 
         Model = _PresentationFactory.CreateRunViewModel();
@@ -386,8 +386,8 @@ public class FullNameViewModel : ObjectItemsViewModel, IFullNameViewModel
     {
         // Add the tube and device configuration group
         Configuration = _PresentationFactory.CreateTextViewModel();
-        Configuration.TextWrapping = Bindable.Interfaces.TextWrapping.NoWrap;
-        Configuration.TextTrimming = Bindable.Interfaces.TextTrimming.CharacterEllipsis;
+        Configuration.TextWrapping = TextWrapping.NoWrap;
+        Configuration.TextTrimming = TextTrimming.CharacterEllipsis;
         Configuration.InlineCollection = new ObservableCollection<IBindableInlineViewModel>();
 
         Tube = _PresentationFactory.CreateRunViewModel();
@@ -407,7 +407,7 @@ public class FullNameViewModel : ObjectItemsViewModel, IFullNameViewModel
         var bimodalType = BimodalType.BIMODAL;
         // The enum name is used as the label, so renaming the member changes the text shown.
         this.IconDescription.Text = bimodalType.ToString();
-        Icon.Content = IconTypes.HearingSymbol_Flat;
+        Icon.Content = IconTypes.HiFamily;
         this.SetIconVisibility(isVisible: true);
     }
 
@@ -422,11 +422,11 @@ public class FullNameViewModel : ObjectItemsViewModel, IFullNameViewModel
         // the row is still shown.
         if (side == EarSide.Right)
         {
-            Icon.Content = IconTypes.CROSSymbolRight_Flat;
+            Icon.Content = IconTypes.CrosBiCrosRightIconPerson;
         }
         else if (side == EarSide.Left)
         {
-            Icon.Content = IconTypes.CrosSymbolLeft_Flat;
+            Icon.Content = IconTypes.CrosBiCrosLeftIconPerson;
         }
 
         this.SetIconVisibility(isVisible: true);
@@ -441,11 +441,11 @@ public class FullNameViewModel : ObjectItemsViewModel, IFullNameViewModel
         this.IconDescription.Text = "OTC";
         if (side == EarSide.Right)
         {
-            Icon.Content = IconTypes.OTCRightMonaural_Flat;
+            Icon.Content = IconTypes.HiOTCRight;
         }
         else if (side == EarSide.Left)
         {
-            Icon.Content = IconTypes.OTCLeftMonaural_Flat;
+            Icon.Content = IconTypes.HiOTCLeft;
         }
 
         this.SetIconVisibility(isVisible: true);
@@ -461,11 +461,11 @@ public class FullNameViewModel : ObjectItemsViewModel, IFullNameViewModel
         this.IconDescription.Text = "FLEX";
         if (side == EarSide.Right)
         {
-            Icon.Content = IconTypes.FLEXRightMonaural_Flat;
+            Icon.Content = IconTypes.HiRieFlexRight;
         }
         else if (side == EarSide.Left)
         {
-            Icon.Content = IconTypes.FLEXLeftMonaural_Flat;
+            Icon.Content = IconTypes.HiRieFlexLeft;
         }
 
         // Flex is shown only for a monaural side; for any other side the row is hidden even though

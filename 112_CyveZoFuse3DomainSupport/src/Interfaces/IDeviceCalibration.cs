@@ -16,5 +16,6 @@ namespace CyveZo.Fuse3.DomainSupport.Interfaces
         string DeveloperCommonBrandSpecificationFilePath { get; set; }
         string ExtendedBandwidthSpecFilePath { get; set; }
         ObjectName DeviceConfigShortName { get; set; }
+        ObjectName DeviceConfigName { get; set; }
     }
 }

@@ -46,6 +46,10 @@ namespace CyveZo.Fuse3.DomainSupport.Interfaces
 
         FormFactor AidType { get; set; }
 
+        ObjectName FormFactorName { get; set; }
+
+        bool IsOTCDevice();
+
         bool IsLegacy { get; }
 
         bool IsCustomDevice();

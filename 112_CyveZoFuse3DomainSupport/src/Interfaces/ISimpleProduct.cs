@@ -6,6 +6,7 @@ namespace CyveZo.Fuse3.DomainSupport.Interfaces
         string ModelName { get; set; }
         int CustomerCode { get; set; }
         string FamilyGroup { get; set; }
+        string FamilyName { get; set; }
         short MaxProgramCount { get; set; }
     }
 }
