@@ -3,6 +3,8 @@ using CyveZo.Fuse2.Config;
 using CyveZo.Fuse2.ContextClient;
 using CyveZo.Fuse2.JALLERIX.ViewModels;
 using CyveZo.Fuse2.StringService.Interfaces;
+using CyveZo.Fuse3.Component;
+using CyveZo.Fuse3.Component.Interfaces;
 using CyveZo.Fuse3.Configuration.Interfaces;
 using CyveZo.Fuse3.Logging;
 using CyveZo.Fuse3.Logging.Analytics;
@@ -34,6 +36,13 @@ namespace JALLERIX.Tests
             // What App.RegisterTypes registers from the parts, in its order.
             registry.RegisterInstance<ICyveZoLogger>(CyveZoLogger.Instance);
             Analytics.PerformRegistration((type, instance) => registry.RegisterInstance(type, instance));
+            CyveZo.Fuse3.IconPack.IconPack.PerformRegistration((from, to) => registry.Register(from, to));
+            CyveZo.Fuse3.Material.Material.PerformRegistration((from, to) => registry.Register(from, to));
+            CyveZo.Fuse3.Bindable.WPF.BindableWPF.PerformRegistration((from, to) => registry.Register(from, to));
+            CyveZo.Fuse3.Controls.Extended.ControlsExtended.PerformRegistration((from, to) => registry.Register(from, to));
+            CyveZo.Fuse3.Presentation.Presentation.PerformRegistration((from, to) => registry.Register(from, to));
+            CyveZo.Fuse3.Component.Component.PerformRegistration((from, to) => registry.Register(from, to));
+            CyveZo.Fuse3.Pattern.Pattern.PerformRegistration((from, to) => registry.Register(from, to));
             IConfigMan configMan = ConfigMan.Instance;
             registry.RegisterInstance(configMan);
             ConfigMan.Instance.RegisterServices((type, instance) => registry.RegisterInstance(type, instance), (service, implementation) => registry.Register(service, implementation));
@@ -44,6 +53,7 @@ namespace JALLERIX.Tests
             Assert.Same(configMan.StrServiceManager, container.Resolve<IStringServiceManager>());
             Assert.NotNull(container.Resolve<IPreferenceService>());
             Assert.Same(CyveZoAnalytics.Instance, container.Resolve<IAnalyticsLogger>());
+            Assert.IsType<ComponentFactory>(container.Resolve<IComponentFactory>());
         }
     }
 }

@@ -269,7 +269,7 @@ namespace CyveZo.Fuse3.JALLERIX
         }
 
         /// <summary>
-        /// Registers the program's own types: the logger and analytics, the region behaviors and
+        /// Registers the program's own types: the logger and analytics, the Fuse3 layers, the region behaviors and
         /// the view registry of the shell, the system menus, and the configuration with its services.
         /// </summary>
         /// <param name="containerRegistry">The container of the application.</param>
@@ -279,6 +279,14 @@ namespace CyveZo.Fuse3.JALLERIX
 
             _ContainerRegistry.RegisterInstance<ICyveZoLogger>(CyveZoLogger.Instance);
             CyveZo.Fuse3.Logging.Analytics.Analytics.PerformRegistration((t1, t2) => { _ContainerRegistry.RegisterInstance(t1, t2); });
+            CyveZo.Fuse3.Dispatch.WPF.DispatchWPF.PerformRegistration((t1, t2) => { _ContainerRegistry.RegisterInstance(t1, t2); });
+            CyveZo.Fuse3.IconPack.IconPack.PerformRegistration((t1, t2) => { _ContainerRegistry.Register(t1, t2); });
+            CyveZo.Fuse3.Material.Material.PerformRegistration((t1, t2) => { _ContainerRegistry.Register(t1, t2); });
+            CyveZo.Fuse3.Bindable.WPF.BindableWPF.PerformRegistration((t1, t2) => { _ContainerRegistry.Register(t1, t2); });
+            CyveZo.Fuse3.Controls.Extended.ControlsExtended.PerformRegistration((t1, t2) => { _ContainerRegistry.Register(t1, t2); });
+            CyveZo.Fuse3.Presentation.Presentation.PerformRegistration((t1, t2) => { _ContainerRegistry.Register(t1, t2); });
+            CyveZo.Fuse3.Component.Component.PerformRegistration((t1, t2) => { _ContainerRegistry.Register(t1, t2); });
+            CyveZo.Fuse3.Pattern.Pattern.PerformRegistration((t1, t2) => { _ContainerRegistry.Register(t1, t2); });
 
             var container = _ContainerRegistry.GetContainer();
             container.RegisterType(typeof(IRegionBehaviorFactory), typeof(CyveZoRegionBehaviorFactory), new ContainerControlledLifetimeManager());
