@@ -4,9 +4,11 @@ using System.Windows;
 using System.Windows.Media;
 using CyveZo.Fuse3.Dialogs.Interfaces;
 using CyveZo.Fuse3.Dialogs.Interfaces.PrismFork;
+using CyveZo.Fuse3.Material.Views.Dialogs;
 using CyveZo.XPlatform.Logging.Interfaces;
 using Prism.Ioc;
 using Prism.Modularity;
+using Prism.Mvvm;
 using Prism.Services.Dialogs;
 
 namespace CyveZo.Fuse3.Dialogs.WPF
@@ -29,6 +31,11 @@ namespace CyveZo.Fuse3.Dialogs.WPF
             containerRegistry.Register<IDialogWindow, PrimaryModalessDialogWindow>(DialogNames.PrimaryModalessDialogWindow);
             containerRegistry.Register<IDialogWindow, SecondaryHiddenTitleModalDialogWindow>(DialogNames.SecondaryHiddenTitleModalDialogWindow);
             containerRegistry.Register<IDialogWindow, HiddenRendererDialogWindow>(DialogNames.HiddenRendererDialogWindow);
+            // The dialogs callers show by name, each view wired to its view model.
+            ViewModelLocationProvider.Register<MessageView, MessageViewModel>();
+            ViewModelLocationProvider.Register<ProgressView, ProgressViewModel>();
+            containerRegistry.RegisterDialog<MessageView>(DialogNames.MessageView);
+            containerRegistry.RegisterDialog<ProgressView>(DialogNames.ProgressView);
             // Runs at Background priority after registration and works on private PresentationCore
             // static members through reflection. Every missing member is skipped, and all
             // exceptions are swallowed, so startup never fails here.
