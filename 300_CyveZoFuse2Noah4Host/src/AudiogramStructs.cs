@@ -2,22 +2,22 @@ using System.Runtime.InteropServices;
 
 namespace CyveZo.Fuse2.Noah4Host;
 	/// <summary>
-	/// A tone audiogram is a condition header followed by exactly 192 points.
+	/// A tone audiogram is a condition header followed by exactly 24 tone points (250 Hz to 8 kHz).
 	/// </summary>
 	[StructLayout(LayoutKind.Sequential, Pack = 1)]
 	public struct TToneAudiogram
 	{
 		public TMeasureMentCondition MeasCondition;
-		[MarshalAs(UnmanagedType.ByValArray, SizeConst = 192)]
-		public TToneAudiogramPoint[] Curve;
+		[MarshalAs(UnmanagedType.ByValArray, SizeConst = 24)]
+		public TTonePoint[] Curve;
  	}
 
 	[StructLayout(LayoutKind.Sequential, Pack = 1)]
 	public struct TToneAudiogram200
 	{
 		public TMeasureMentCondition200 MeasCondition;
-		[MarshalAs(UnmanagedType.ByValArray, SizeConst = 192)]
-		public TToneAudiogramPoint18[] Curve;
+		[MarshalAs(UnmanagedType.ByValArray, SizeConst = 24)]
+		public TTonePoint[] Curve;
 	}
 
 	[StructLayout(LayoutKind.Sequential, Pack = 1)]

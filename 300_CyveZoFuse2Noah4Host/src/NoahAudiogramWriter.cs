@@ -153,7 +153,7 @@ namespace CyveZo.Fuse2.Noah4Host
             if (_LeftAudiogram != null)
             {
                 IAudiogramCurve curve = _LeftAudiogram.GetConventionalACCurve();
-                if (curve.HasData())
+                if (curve?.HasData() == true)
                 {
                     WriteAudiogram(curve, ref audiogram, TSignalOutput.SO_ACL);
                     didWrite = true;
@@ -168,7 +168,7 @@ namespace CyveZo.Fuse2.Noah4Host
             if (_RightAudiogram != null)
             {
                 IAudiogramCurve curve = _RightAudiogram.GetConventionalACCurve();
-                if (curve.HasData())
+                if (curve?.HasData() == true)
                 {
                     WriteAudiogram(curve, ref audiogram, TSignalOutput.SO_ACR);
                     didWrite = true;
@@ -183,7 +183,7 @@ namespace CyveZo.Fuse2.Noah4Host
             if (_LeftAudiogram != null)
             {
                 IAudiogramCurve curve = _LeftAudiogram.BoneConduction;
-                if (curve.HasData())
+                if (curve?.HasData() == true)
                 {
                     WriteAudiogram(curve, ref audiogram, TSignalOutput.SO_BCL);
                     didWrite = true;
@@ -198,7 +198,7 @@ namespace CyveZo.Fuse2.Noah4Host
             if (_RightAudiogram != null)
             {
                 IAudiogramCurve curve = _RightAudiogram.BoneConduction;
-                if (curve.HasData())
+                if (curve?.HasData() == true)
                 {
                     WriteAudiogram(curve, ref audiogram, TSignalOutput.SO_BCR);
                     didWrite = true;
@@ -217,7 +217,7 @@ namespace CyveZo.Fuse2.Noah4Host
             if (_LeftAudiogram != null)
             {
                 IAudiogramCurve curve = _LeftAudiogram.GetInSituACCurve();
-                if (curve.HasData())
+                if (curve?.HasData() == true)
                 {
                     WriteAudiogram(curve, ref audiogram, TSignalOutput.SO_IPL);
                     // These are set after WriteAudiogram because ResetMeasurementCondition sets
@@ -236,7 +236,7 @@ namespace CyveZo.Fuse2.Noah4Host
             if (_RightAudiogram != null)
             {
                 IAudiogramCurve curve = _RightAudiogram.GetInSituACCurve();
-                if (curve.HasData())
+                if (curve?.HasData() == true)
                 {
                     WriteAudiogram(curve, ref audiogram, TSignalOutput.SO_IPR);
                     audiogram.MeasCondition.TransType1 = TTransType.TT_User2;
@@ -257,7 +257,7 @@ namespace CyveZo.Fuse2.Noah4Host
             if (_LeftAudiogram != null)
             {
                 IAudiogramCurve curve = _LeftAudiogram.MostComfortable;
-                if (curve.HasData())
+                if (curve?.HasData() == true)
                 {
                     WriteAudiogram(curve, ref audiogram, TSignalOutput.SO_ACL);
                     didWrite = true;
@@ -272,7 +272,7 @@ namespace CyveZo.Fuse2.Noah4Host
             if (_RightAudiogram != null)
             {
                 IAudiogramCurve curve = _RightAudiogram.MostComfortable;
-                if (curve.HasData())
+                if (curve?.HasData() == true)
                 {
                     WriteAudiogram(curve, ref audiogram, TSignalOutput.SO_ACR);
                     didWrite = true;
@@ -287,7 +287,7 @@ namespace CyveZo.Fuse2.Noah4Host
             if (_LeftAudiogram != null)
             {
                 IAudiogramCurve curve = _LeftAudiogram.GetConventionalLDLCurve();
-                if (curve.HasData())
+                if (curve?.HasData() == true)
                 {
                     WriteAudiogram(curve, ref audiogram, TSignalOutput.SO_ACL);
                     didWrite = true;
@@ -302,7 +302,7 @@ namespace CyveZo.Fuse2.Noah4Host
             if (_RightAudiogram != null)
             {
                 IAudiogramCurve curve = _RightAudiogram.GetConventionalLDLCurve();
-                if (curve.HasData())
+                if (curve?.HasData() == true)
                 {
                     WriteAudiogram(curve, ref audiogram, TSignalOutput.SO_ACR);
                     didWrite = true;
@@ -317,7 +317,7 @@ namespace CyveZo.Fuse2.Noah4Host
             if (_LeftAudiogram != null)
             {
                 IAudiogramCurve curve = _LeftAudiogram.GetInSituLDLCurve();
-                if (curve.HasData())
+                if (curve?.HasData() == true)
                 {
                     WriteAudiogram(curve, ref audiogram, TSignalOutput.SO_IPL);
                     audiogram.MeasCondition.TransType1 = TTransType.TT_User1;
@@ -334,7 +334,7 @@ namespace CyveZo.Fuse2.Noah4Host
             if (_RightAudiogram != null)
             {
                 IAudiogramCurve curve = _RightAudiogram.GetInSituLDLCurve();
-                if (curve.HasData())
+                if (curve?.HasData() == true)
                 {
                     WriteAudiogram(curve, ref audiogram, TSignalOutput.SO_IPR);
                     audiogram.MeasCondition.TransType1 = TTransType.TT_User2;

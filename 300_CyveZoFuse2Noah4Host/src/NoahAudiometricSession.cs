@@ -175,11 +175,11 @@ namespace CyveZo.Fuse2.Noah4Host
                         if (signalOutput1 == TSignalOutput.SO_IPL && audiogram.MeasCondition.TransType1 == TTransType.TT_EARTONE3A)
                             LeftHeadPhones = AudiometerPhoneType.EarTone;
 
-                        curve.Type = AudiogramCurveType.ACCurveLeft;
+                        curve.Type = AudiogramCurveType.AirConduction;
                         leftAudiogram.AirConduction = curve;
                         break;
                     case TSignalOutput.SO_BCL:
-                        curve.Type = AudiogramCurveType.BCCurveLeft;
+                        curve.Type = AudiogramCurveType.BoneConduction;
                         leftAudiogram.BoneConduction = curve;
                         break;
                     case TSignalOutput.SO_ACR:
@@ -187,13 +187,11 @@ namespace CyveZo.Fuse2.Noah4Host
                         if (signalOutput1 == TSignalOutput.SO_IPR && audiogram.MeasCondition.TransType1 == TTransType.TT_EARTONE3A)
                             RightHeadPhones = AudiometerPhoneType.EarTone;
 
-                        // The right ear also gets the left curve type, so the ear is identified by
-                        // which audiogram holds the curve and not by its Type.
-                        curve.Type = AudiogramCurveType.ACCurveLeft;
+                        curve.Type = AudiogramCurveType.AirConduction;
                         rightAudiogram.AirConduction = curve;
                         break;
                     case TSignalOutput.SO_BCR:
-                        curve.Type = AudiogramCurveType.BCCurveLeft;
+                        curve.Type = AudiogramCurveType.BoneConduction;
                         rightAudiogram.BoneConduction = curve;
                         break;
                 }
@@ -255,7 +253,7 @@ namespace CyveZo.Fuse2.Noah4Host
                     continue;
                 }
 
-                curve.Type = AudiogramCurveType.UCC;
+                curve.Type = AudiogramCurveType.UCL;
                 switch (signalOutput1)
                 {
                     case TSignalOutput.SO_ACL:

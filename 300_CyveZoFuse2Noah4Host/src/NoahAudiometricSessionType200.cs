@@ -30,8 +30,8 @@ namespace CyveZo.Fuse2.Noah4Host
 				// it. Those steps must run after this assignment.
 				_TAudioSession = byteArray.ToTAudioSession200();
 
-				var leftAudiogram = new Audiogram(EarSide.LEFT);
-				var rightAudiogram = new Audiogram(EarSide.RIGHT);
+				var leftAudiogram = new Audiogram(EarSide.Left);
+				var rightAudiogram = new Audiogram(EarSide.Right);
 
 				GetToneAudiograms(ref leftAudiogram, ref rightAudiogram);
 				GetMCLAudiograms(ref leftAudiogram, ref rightAudiogram);
@@ -84,7 +84,7 @@ namespace CyveZo.Fuse2.Noah4Host
 						// in-situ curve. Every other transducer goes to the conventional AC curve.
 						if (toneAudiogram1.MeasCondition.TransType1 == TTransType.TT_User1 && toneAudiogram1.MeasCondition.Condition1 == THICondition.HC_Aided1)
 						{
-							curve.Type = AudiogramCurveType.InSitu;
+							curve.Type = AudiogramCurveType.AC_insitu;
 							leftAudiogram.SetInSituACCurve(curve);
 						}
 						else
@@ -96,12 +96,12 @@ namespace CyveZo.Fuse2.Noah4Host
 								LeftHeadPhones = AudiometerPhoneType.Insert;
 							}
 
-							curve.Type = AudiogramCurveType.Conventional;
+							curve.Type = AudiogramCurveType.AirConduction;
 							leftAudiogram.SetConventionalACCurve(curve);
 						}
 						break;
 					case TSignalOutput.SO_ACL:
-						curve.Type = AudiogramCurveType.Conventional;
+						curve.Type = AudiogramCurveType.AirConduction;
 						leftAudiogram.SetConventionalACCurve(curve);
 						break;
 					case TSignalOutput.SO_BCL:
@@ -113,7 +113,7 @@ namespace CyveZo.Fuse2.Noah4Host
 					case TSignalOutput.SO_IPR:
 						if (toneAudiogram1.MeasCondition.TransType1 == TTransType.TT_User2 && toneAudiogram1.MeasCondition.Condition1 == THICondition.HC_Aided1)
 						{
-							curve.Type = AudiogramCurveType.InSitu;
+							curve.Type = AudiogramCurveType.AC_insitu;
 							rightAudiogram.SetInSituACCurve(curve);
 						}
 						else
@@ -123,12 +123,12 @@ namespace CyveZo.Fuse2.Noah4Host
 								RightHeadPhones = AudiometerPhoneType.Insert;
 							}
 
-							curve.Type = AudiogramCurveType.Conventional;
+							curve.Type = AudiogramCurveType.AirConduction;
 							rightAudiogram.SetConventionalACCurve(curve);
 						}
 						break;
 					case TSignalOutput.SO_ACR:
-						curve.Type = AudiogramCurveType.Conventional;
+						curve.Type = AudiogramCurveType.AirConduction;
 						rightAudiogram.SetConventionalACCurve(curve);
 						break;
 					case TSignalOutput.SO_BCR:
@@ -211,35 +211,35 @@ namespace CyveZo.Fuse2.Noah4Host
 						{
 							// The in-situ loudness-discomfort curve is labelled InSituUnaidedUCL,
 							// even though the condition tested is aided.
-							curve.Type = AudiogramCurveType.InSituUnaidedUCL;
+							curve.Type = AudiogramCurveType.UCL_insitu;
 							leftAudiogram.SetInSituLDLCurve(curve);
 						}
 						else
 						{
-							curve.Type = AudiogramCurveType.Ldl;
+							curve.Type = AudiogramCurveType.LDL;
 							leftAudiogram.SetConventionalLDLCurve(curve);
 						}
 						break;
 					case TSignalOutput.SO_ACL:
 					case TSignalOutput.SO_FFL:
-						curve.Type = AudiogramCurveType.Ldl;
+						curve.Type = AudiogramCurveType.LDL;
 						leftAudiogram.SetConventionalLDLCurve(curve);
 						break;
 					case TSignalOutput.SO_IPR:
 						if (toneAudiogram1.MeasCondition.TransType1 == TTransType.TT_User2 && toneAudiogram1.MeasCondition.Condition1 == THICondition.HC_Aided1)
 						{
-							curve.Type = AudiogramCurveType.InSituUnaidedUCL;
+							curve.Type = AudiogramCurveType.UCL_insitu;
 							rightAudiogram.SetInSituLDLCurve(curve);
 						}
 						else
 						{
-							curve.Type = AudiogramCurveType.Ldl;
+							curve.Type = AudiogramCurveType.LDL;
 							rightAudiogram.SetConventionalLDLCurve(curve);
 						}
 						break;
 					case TSignalOutput.SO_ACR:
 					case TSignalOutput.SO_FFR:
-						curve.Type = AudiogramCurveType.Ldl;
+						curve.Type = AudiogramCurveType.LDL;
 						rightAudiogram.SetConventionalLDLCurve(curve);
 						break;
 				}

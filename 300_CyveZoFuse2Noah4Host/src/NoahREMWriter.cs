@@ -57,7 +57,7 @@ namespace CyveZo.Fuse2.Noah4Host
 		/// <param name="REMCurves">DomainCurves</param>
 		/// <param name="side">side</param>
 		/// <param name="moduleId">moduleId</param>
-		public NoahREMWriter(CurveCollection REMCurves, EarSide side, int moduleId, PowerBands powerbands = PowerBands.Undefined)
+		public NoahREMWriter(CurveCollection REMCurves, EarSide side, int moduleId, PowerBands powerbands = PowerBands.Unknown)
 		{
 			_Side = side;
 			_ModuleId = moduleId;
@@ -125,7 +125,7 @@ namespace CyveZo.Fuse2.Noah4Host
 							_REURMeasCond.SignalLevel = (short)((int)inputLevel * 10.0);
 						}
 						//Insertion Gain
-						if (curve.CurveType == CurveType.InsertionGainReal)
+						if (curve.CurveType == CurveType.InsertionGain)
 						{
 							if (_REIR == null)
 							{
@@ -296,8 +296,8 @@ namespace CyveZo.Fuse2.Noah4Host
 				InitMeasCond(ref REMSession.IOMeas[indexIOMeas].MeasCond);
 				for (int indexIOCurve = 0; indexIOCurve < REMConstants.MAX_IOMEAS_POINTS; indexIOCurve++)
 				{
-					REMSession.IOMeas[indexIOMeas].IOCrv[indexIOCurve].Input = -32767;
-					REMSession.IOMeas[indexIOMeas].IOCrv[indexIOCurve].Output = -32767;
+					REMSession.IOMeas[indexIOMeas].IOCurve[indexIOCurve].Input = -32767;
+					REMSession.IOMeas[indexIOMeas].IOCurve[indexIOCurve].Output = -32767;
 				}
 			}
 			//Distortion

@@ -25,6 +25,7 @@ namespace CyveZo.XPlatform.Curves
         LoudnessDiscomfortLevel = UCL,
         LDL = UCL,
         InSituLoudnessDiscomfortLevel = UCL_insitu,
-        MostComfortableLevel = MostComfortable
+        MostComfortableLevel = MostComfortable,
+        WRCurveRight = None + 1
     }
 }
