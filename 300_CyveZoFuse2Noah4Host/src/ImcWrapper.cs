@@ -1,11 +1,8 @@
-using CyveZo.Fuse2.Hosts.Extensions;
 using CyveZo.Fuse2.Hosts.Interfaces;
 using CyveZo.XPlatform.Logging.Interfaces;
 using SharedLib.Models;
-using SharedLib.Enums;
 using System;
 using System.Threading.Tasks;
-using SharedLib.ModuleAPI;
 
 namespace CyveZo.Fuse2.Noah4Host
 {

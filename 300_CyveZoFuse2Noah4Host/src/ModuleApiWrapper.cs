@@ -1,5 +1,6 @@
 using System.Collections.Concurrent;
 using CyveZo.Fuse2.Noah4Host;
+using ModuleApiProxyLib;
 using SharedLib.Models;
 using Action = SharedLib.Models.Action;
 

@@ -266,7 +266,7 @@ namespace CyveZo.Fuse2.Noah4Host
             }
             catch (Exception ex)
             {
-                _Logger?.Log($"{ ex }", Category.Bug);
+                _Logger?.Log($"{ ex }", Category.Error);
             }
 
             return Task.CompletedTask;

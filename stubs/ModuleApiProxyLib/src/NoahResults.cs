@@ -7,7 +7,8 @@ namespace ModuleApiProxyLib
     /// </summary>
     public enum ConnectRes
     {
-        Ok
+        Ok,
+        OK = Ok
     }
 }
 

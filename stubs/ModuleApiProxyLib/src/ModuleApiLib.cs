@@ -1,0 +1,177 @@
+// Stand-in for the Noah office system's module API client library (ModuleApiProxyLib.ModuleApiLib):
+// the calls the fitting program makes to the office system. It answers as an office system that is
+// running with no patient open and no measurement modules installed: it keeps the actions a module
+// stores during this run, and reports no patient, session, user or module.
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Threading.Tasks;
+using SharedLib.Models;
+using Action = SharedLib.Models.Action;
+
+namespace ModuleApiProxyLib
+{
+    /// <summary>
+    /// The connection to the office system, one per process.
+    /// </summary>
+    public class ModuleApiLib
+    {
+        static readonly Lazy<ModuleApiLib> _Instance = new Lazy<ModuleApiLib>(() => new ModuleApiLib());
+
+        readonly List<Action> _Actions = new List<Action>();
+        bool _Connected;
+
+        public static ModuleApiLib Instance => _Instance.Value;
+
+        /// <summary>
+        /// Raised for each notification the office system sends the module.
+        /// </summary>
+        public event EventHandler<NotifyEventArgs> EventReceived;
+
+        /// <summary>
+        /// No office system is installed here, so there is no version to report.
+        /// </summary>
+        public static Task<Version> GetInstalledNoahVersion() => Task.FromResult<Version>(null);
+
+        public Task<ConnectRes> Connect(int moduleId, bool connectAsPrintHandler, bool switchPatientWithoutDisconnect)
+        {
+            _Connected = true;
+            return Task.FromResult(ConnectRes.Ok);
+        }
+
+        public Task Disconnect()
+        {
+            _Connected = false;
+            return Task.CompletedTask;
+        }
+
+        public Task<bool> IsNoahAlive() => Task.FromResult(_Connected);
+
+        public Task<List<ActionCategory>> GetActionCategories() => Task.FromResult(new List<ActionCategory>());
+
+        public Task<List<ActionConverter>> GetActionConverters() => Task.FromResult(new List<ActionConverter>());
+
+        public Task<List<Action>> GetActions()
+        {
+            lock (_Actions) return Task.FromResult(_Actions.ToList());
+        }
+
+        public Task<Action> GetAction(int actionId)
+        {
+            lock (_Actions) return Task.FromResult(_Actions.FirstOrDefault(a => a.ActionId == actionId));
+        }
+
+        /// <summary>
+        /// Stores the action and tells the module it was added; the new action's id is returned.
+        /// </summary>
+        public Task<int> CreateAction(NewAction newAction, DateTime? createDate)
+        {
+            Action action;
+            lock (_Actions)
+            {
+                action = new Action
+                {
+                    ActionId = _Actions.Count + 1,
+                    CreateDate = createDate ?? DateTime.Now,
+                    DataType = newAction.DataType,
+                    Description = newAction.Description,
+                    PublicData = newAction.PublicData
+                };
+                _Actions.Add(action);
+            }
+            EventReceived?.Invoke(this, new NotifyEventArgs { Notification = NotificationType.ActionAdded });
+            return Task.FromResult(action.ActionId);
+        }
+
+        /// <summary>
+        /// The office system converts between the data formats it knows; with no converters installed
+        /// an action is only given back in its own format.
+        /// </summary>
+        public Task<Action> ConvertAction(int actionId, short convertToFormat)
+        {
+            lock (_Actions) return Task.FromResult(_Actions.FirstOrDefault(a => a.ActionId == actionId && a.DataType?.Format == convertToFormat));
+        }
+
+        public Task<Patient> GetCurrentPatient() => Task.FromResult<Patient>(null);
+
+        public Task<Session> GetCurrentSession(bool includeReferences) => Task.FromResult<Session>(null);
+
+        public Task<List<Session>> GetSessions(bool includeReferences) => Task.FromResult(new List<Session>());
+
+        public Task<User> GetCurrentUser() => Task.FromResult<User>(null);
+
+        public Task<bool?> EditOldActionsAllowed() => Task.FromResult<bool?>(null);
+
+        public Task<int?> GetLanguageId() => Task.FromResult<int?>(null);
+
+        public Task<int?> GetRegionId() => Task.FromResult<int?>(null);
+
+        public Task<int?> GetModuleAlias() => Task.FromResult<int?>(null);
+
+        public Task<List<Manufacturer>> GetManufacturers() => Task.FromResult(new List<Manufacturer>());
+
+        public Task<NoahProperties> GetNoahProperties() => Task.FromResult<NoahProperties>(null);
+
+        public Task<List<ModuleCategory>> GetModuleCategories() => Task.FromResult(new List<ModuleCategory>());
+
+        public Task<List<Module>> GetModules() => Task.FromResult(new List<Module>());
+
+        public Task<int[]> GetRunningModules() => Task.FromResult(new int[0]);
+
+        public Task<LaunchInfo> GetLaunchInfo() => Task.FromResult<LaunchInfo>(null);
+
+        public Task<PatientSetup[]> GetPatientSetupForCompanyModulesEx() => Task.FromResult(new PatientSetup[0]);
+
+        public Task<PatientSetup[]> GetPatientsSetupEx() => Task.FromResult(new PatientSetup[0]);
+
+        public Task<int[]> GetPatientIDsByInfo(string patientInfo) => Task.FromResult(new int[0]);
+
+        public Task<SetPatientByInfoResponse> SetPatientByInfo(int[] patientInfo) => throw NoPatient();
+
+        public Task PutInfoByPatientID(string identification) => throw NoPatient();
+
+        public Task DeleteInfoByPatientID(string identification) => throw NoPatient();
+
+        public Task<ManufacturerSetup[]> GetManufacturerSetupData(int manufacturerID, string[] keys) => Task.FromResult(new ManufacturerSetup[0]);
+
+        public Task<string[]> GetManufacturerSetupKeys(int manufacturerID) => Task.FromResult(new string[0]);
+
+        public Task DeleteManufacturerSetupData(int manufacturerID, string key) => Task.CompletedTask;
+
+        public Task PutValidationFiles(string path) => Task.CompletedTask;
+
+        public Task LaunchWithAction(int moduleId, Action action) => throw NoModule(moduleId);
+
+        public Task CloseAndLaunchWithAction(int module, Action action) => throw NoModule(module);
+
+        public Task AcceptToDisconnectCallBack(bool accepted)
+        {
+            if (accepted) _Connected = false;
+            return Task.CompletedTask;
+        }
+
+        public Task CanSwitchPatientCallBack(bool accepted) => Task.CompletedTask;
+
+        /// <summary>
+        /// No measurement module is installed, so no IMC server starts.
+        /// </summary>
+        public Task<bool> LaunchIMC(Module module) => Task.FromResult(false);
+
+        public Task<IMCServerCommand> IMCCommand(IMCServerCommand cmd) => throw NoImcServer();
+
+        public Task SetIMCCommandResult(IMCServerCommand cmd) => throw NoImcServer();
+
+        public Task IMCDataReady(object data) => throw NoImcServer();
+
+        public Task StopIMCServer() => Task.CompletedTask;
+
+        static ModuleApiException NoPatient() =>
+            new ModuleApiException { NoahError = NoahExceptionType.PatientNotFound, ErrorMessage = $"No patient is open ({(int)NoahExceptionType.PatientNotFound})" };
+
+        static ModuleApiException NoModule(int moduleId) =>
+            new ModuleApiException { ErrorMessage = $"Module {moduleId} is not installed" };
+
+        static ModuleApiException NoImcServer() =>
+            new ModuleApiException { ErrorMessage = "No IMC server is running" };
+    }
+}
