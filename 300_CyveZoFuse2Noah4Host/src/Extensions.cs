@@ -8,7 +8,7 @@ namespace CyveZo.Fuse2.Noah4Host;
 /// "no value" marker (-32767) before they are filled. A marshalling failure is logged and gives an
 /// empty array or a default structure.
 /// </summary>
-public static class NoahStructExtensions
+public static class Extensions
 {
     const short NoValue = -32767;
 
