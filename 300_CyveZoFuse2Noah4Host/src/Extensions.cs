@@ -1,12 +1,14 @@
+using System.IO;
 using System.Runtime.InteropServices;
+using System.Xml.Serialization;
 using CyveZo.Fuse3.Logging;
 
 namespace CyveZo.Fuse2.Noah4Host;
 
 /// <summary>
-/// Turns Noah's binary records into their structures and back, and resets records to the
-/// "no value" marker (-32767) before they are filled. A marshalling failure is logged and gives an
-/// empty array or a default structure.
+/// Turns Noah's binary records into their structures and back, reads its XML standard records, and
+/// resets records to the "no value" marker (-32767) before they are filled. A marshalling failure
+/// is logged and gives an empty array or a default structure.
 /// </summary>
 public static class Extensions
 {
@@ -23,6 +25,16 @@ public static class Extensions
     public static TAudioSession200 ToTAudioSession200(this byte[] data) => BytesToStruct<TAudioSession200>(data);
 
     public static TRemData200 ToTRemData200(this byte[] data) => BytesToStruct<TRemData200>(data);
+
+    /// <summary>
+    /// Reads a record of one of the XML data standards (an audiometric or real-ear standard) from
+    /// its bytes; a record that does not parse throws.
+    /// </summary>
+    public static T ToPRIVEVEXXmlStandard<T>(this byte[] data) where T : class
+    {
+        using var stream = new MemoryStream(data);
+        return (T)new XmlSerializer(typeof(T)).Deserialize(stream);
+    }
 
     public static TToneAudiogram200[] ResetToDefaults(this TToneAudiogram200[] audiograms)
     {

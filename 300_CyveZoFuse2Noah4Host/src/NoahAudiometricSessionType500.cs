@@ -103,7 +103,7 @@ namespace CyveZo.Fuse2.Noah4Host
                                 if (audiosession.AudMeasurementConditions.StimulusTransducerType == Transducer_Type.User1
                                     && audiosession.AudMeasurementConditions.HearingInstrument_1_Condition == HearingInstrumentCondition_Type.Aided1)
                                 {
-                                    curve.Type = AudiogramCurveType.InSituThreshold;
+                                    curve.Type = AudiogramCurveType.AC_insitu;
                                     leftAudiogram.SetInSituACCurve(curve);
                                 }
                                 else
@@ -114,14 +114,14 @@ namespace CyveZo.Fuse2.Noah4Host
                                         // earphone produced the left conventional curve. The flag
                                         // is only ever set, never cleared, so one ER-3A session is
                                         // enough.
-                                        LeftHeadPhones = AudiometerPhoneType.ER3A;
+                                        LeftHeadPhones = AudiometerPhoneType.EarTone;
                                     }
-                                    curve.Type = AudiogramCurveType.Threshold;
+                                    curve.Type = AudiogramCurveType.AirConduction;
                                     leftAudiogram.SetConventionalACCurve(curve);
                                 }
                                 break;
                             case SignalOutput_Type.AirConductorLeft:
-                                curve.Type = AudiogramCurveType.Threshold;
+                                curve.Type = AudiogramCurveType.AirConduction;
                                 leftAudiogram.SetConventionalACCurve(curve);
                                 break;
                             case SignalOutput_Type.BoneConductorLeft:
@@ -136,21 +136,21 @@ namespace CyveZo.Fuse2.Noah4Host
                                 if (audiosession.AudMeasurementConditions.StimulusTransducerType == Transducer_Type.User2
                                     && audiosession.AudMeasurementConditions.HearingInstrument_1_Condition == HearingInstrumentCondition_Type.Aided1)
                                 {
-                                    curve.Type = AudiogramCurveType.InSituThreshold;
+                                    curve.Type = AudiogramCurveType.AC_insitu;
                                     rightAudiogram.SetInSituACCurve(curve);
                                 }
                                 else
                                 {
                                     if (audiosession.AudMeasurementConditions.StimulusTransducerType == Transducer_Type.EARTONE3A)
                                     {
-                                        RightHeadPhones = AudiometerPhoneType.ER3A;
+                                        RightHeadPhones = AudiometerPhoneType.EarTone;
                                     }
-                                    curve.Type = AudiogramCurveType.Threshold;
+                                    curve.Type = AudiogramCurveType.AirConduction;
                                     rightAudiogram.SetConventionalACCurve(curve);
                                 }
                                 break;
                             case SignalOutput_Type.AirConductorRight:
-                                curve.Type = AudiogramCurveType.Threshold;
+                                curve.Type = AudiogramCurveType.AirConduction;
                                 rightAudiogram.SetConventionalACCurve(curve);
                                 break;
                             case SignalOutput_Type.BoneConductorRight:
@@ -255,12 +255,12 @@ namespace CyveZo.Fuse2.Noah4Host
                                 if (audiosession.AudMeasurementConditions.StimulusTransducerType == Transducer_Type.User1
                                     && audiosession.AudMeasurementConditions.HearingInstrument_1_Condition == HearingInstrumentCondition_Type.Aided1)
                                 {
-                                    curve.Type = AudiogramCurveType.InSituUncomfortableLevel;
+                                    curve.Type = AudiogramCurveType.UCL_insitu;
                                     leftAudiogram.SetInSituLDLCurve(curve);
                                 }
                                 else
                                 {
-                                    curve.Type = AudiogramCurveType.UncomfortableLevel;
+                                    curve.Type = AudiogramCurveType.UCL;
                                     leftAudiogram.SetConventionalLDLCurve(curve);
                                 }
                                 break;
@@ -270,7 +270,7 @@ namespace CyveZo.Fuse2.Noah4Host
                                 // Free-field UCL counts as a conventional loudness discomfort
                                 // curve for that ear, unlike the tone thresholds, where free-field
                                 // is ignored.
-                                curve.Type = AudiogramCurveType.UncomfortableLevel;
+                                curve.Type = AudiogramCurveType.UCL;
                                 leftAudiogram.SetConventionalLDLCurve(curve);
                                 break;
 
@@ -279,19 +279,19 @@ namespace CyveZo.Fuse2.Noah4Host
                                 if (audiosession.AudMeasurementConditions.StimulusTransducerType == Transducer_Type.User2
                                     && audiosession.AudMeasurementConditions.HearingInstrument_1_Condition == HearingInstrumentCondition_Type.Aided1)
                                 {
-                                    curve.Type = AudiogramCurveType.InSituUncomfortableLevel;
+                                    curve.Type = AudiogramCurveType.UCL_insitu;
                                     rightAudiogram.SetInSituLDLCurve(curve);
                                 }
                                 else
                                 {
-                                    curve.Type = AudiogramCurveType.UncomfortableLevel;
+                                    curve.Type = AudiogramCurveType.UCL;
                                     rightAudiogram.SetConventionalLDLCurve(curve);
                                 }
                                 break;
 
                             case SignalOutput_Type.AirConductorRight:
                             case SignalOutput_Type.FreeFieldRight:
-                                curve.Type = AudiogramCurveType.UncomfortableLevel;
+                                curve.Type = AudiogramCurveType.UCL;
                                 rightAudiogram.SetConventionalLDLCurve(curve);
                                 break;
 

@@ -105,7 +105,7 @@ namespace CyveZo.Fuse2.Noah4Host
                             if(audiogram.AudMeasurementConditions.StimulusTransducerType == Transducer_Type.User1 &&
                                audiogram.AudMeasurementConditions.HearingInstrument_1_Condition == HearingInstrumentCondition_Type.Aided1)
                             {
-                                curve.Type = AudiogramCurveType.InSituAC;
+                                curve.Type = AudiogramCurveType.AC_insitu;
                                 leftAudiogram.SetInSituACCurve(curve);
                             }
                             else
@@ -116,19 +116,19 @@ namespace CyveZo.Fuse2.Noah4Host
                                 {
                                     LeftHeadPhones = AudiometerPhoneType.EAR_3A;
                                 }
-                                curve.Type = AudiogramCurveType.ConventionalAC;
+                                curve.Type = AudiogramCurveType.AirConduction;
                                 leftAudiogram.SetConventionalACCurve(curve);
                             }
                             
                             break;
 
                         case SignalOutput_Type.AirConductorLeft:
-                            curve.Type = AudiogramCurveType.ConventionalAC;
+                            curve.Type = AudiogramCurveType.AirConduction;
                             leftAudiogram.SetConventionalACCurve(curve);
                             break;
 
                         case SignalOutput_Type.BoneConductorLeft:
-                            curve.Type = AudiogramCurveType.ConventionalBC;
+                            curve.Type = AudiogramCurveType.BoneConduction;
                             leftAudiogram.BoneConduction = curve;
                             break;
 
@@ -138,7 +138,7 @@ namespace CyveZo.Fuse2.Noah4Host
                             if (audiogram.AudMeasurementConditions.StimulusTransducerType == Transducer_Type.User2 &&
                                 audiogram.AudMeasurementConditions.HearingInstrument_1_Condition == HearingInstrumentCondition_Type.Aided1)
                             {
-                                curve.Type = AudiogramCurveType.InSituAC;
+                                curve.Type = AudiogramCurveType.AC_insitu;
                                 rightAudiogram.SetInSituACCurve(curve);
                             }
                             else
@@ -147,19 +147,19 @@ namespace CyveZo.Fuse2.Noah4Host
                                 {
                                     RightHeadPhones = AudiometerPhoneType.EAR_3A;
                                 }
-                                curve.Type = AudiogramCurveType.ConventionalAC;
+                                curve.Type = AudiogramCurveType.AirConduction;
                                 rightAudiogram.SetConventionalACCurve(curve);
                             }
 
                             break;
 
                         case SignalOutput_Type.AirConductorRight:
-                            curve.Type = AudiogramCurveType.ConventionalAC;
+                            curve.Type = AudiogramCurveType.AirConduction;
                             rightAudiogram.SetConventionalACCurve(curve);
                             break;
 
                         case SignalOutput_Type.BoneConductorRight:
-                            curve.Type = AudiogramCurveType.ConventionalBC;
+                            curve.Type = AudiogramCurveType.BoneConduction;
                             rightAudiogram.BoneConduction = curve;
                             break;
                     }
@@ -193,7 +193,7 @@ namespace CyveZo.Fuse2.Noah4Host
                     {
                         continue;
                     }
-                    curve.Type = AudiogramCurveType.MCL;
+                    curve.Type = AudiogramCurveType.MostComfortable;
 
                     switch (signalOutput)
                     {
@@ -249,19 +249,19 @@ namespace CyveZo.Fuse2.Noah4Host
                             if (audiogram.AudMeasurementConditions.StimulusTransducerType == Transducer_Type.User1 &&
                                audiogram.AudMeasurementConditions.HearingInstrument_1_Condition == HearingInstrumentCondition_Type.Aided1)
                             {
-                                curve.Type = AudiogramCurveType.InSituLDL;
+                                curve.Type = AudiogramCurveType.UCL_insitu;
                                 leftAudiogram.SetInSituLDLCurve(curve);
                             }
                             else
                             {
-                                curve.Type = AudiogramCurveType.ConventionalLDL;
+                                curve.Type = AudiogramCurveType.LDL;
                                 leftAudiogram.SetConventionalLDLCurve(curve);
                             }
                             break;
 
                         case SignalOutput_Type.AirConductorLeft:
                         case SignalOutput_Type.FreeFieldLeft:
-                            curve.Type = AudiogramCurveType.ConventionalLDL;
+                            curve.Type = AudiogramCurveType.LDL;
                             leftAudiogram.SetConventionalLDLCurve(curve);
                             break;
 
@@ -269,19 +269,19 @@ namespace CyveZo.Fuse2.Noah4Host
                             if (audiogram.AudMeasurementConditions.StimulusTransducerType == Transducer_Type.User2 &&
                                audiogram.AudMeasurementConditions.HearingInstrument_1_Condition == HearingInstrumentCondition_Type.Aided1)
                             {
-                                curve.Type = AudiogramCurveType.InSituLDL;
+                                curve.Type = AudiogramCurveType.UCL_insitu;
                                 rightAudiogram.SetInSituLDLCurve(curve);
                             }
                             else
                             {
-                                curve.Type = AudiogramCurveType.ConventionalLDL;
+                                curve.Type = AudiogramCurveType.LDL;
                                 rightAudiogram.SetConventionalLDLCurve(curve);
                             }
                             break;
 
                         case SignalOutput_Type.AirConductorRight:
                         case SignalOutput_Type.FreeFieldRight:
-                            curve.Type = AudiogramCurveType.ConventionalLDL;
+                            curve.Type = AudiogramCurveType.LDL;
                             rightAudiogram.SetConventionalLDLCurve(curve);
                             break;
 
