@@ -114,7 +114,7 @@ namespace CyveZo.Fuse2.Noah4Host
                                 // seen through an insert phone is remembered for the left side.
                                 if (audiogram.AudMeasurementConditions.StimulusTransducerType == Transducer_Type.EARTONE3A)
                                 {
-                                    LeftHeadPhones = AudiometerPhoneType.EAR_3A;
+                                    LeftHeadPhones = AudiometerPhoneType.EAR;
                                 }
                                 curve.Type = AudiogramCurveType.AirConduction;
                                 leftAudiogram.SetConventionalACCurve(curve);
@@ -145,7 +145,7 @@ namespace CyveZo.Fuse2.Noah4Host
                             {
                                 if (audiogram.AudMeasurementConditions.StimulusTransducerType == Transducer_Type.EARTONE3A)
                                 {
-                                    RightHeadPhones = AudiometerPhoneType.EAR_3A;
+                                    RightHeadPhones = AudiometerPhoneType.EAR;
                                 }
                                 curve.Type = AudiogramCurveType.AirConduction;
                                 rightAudiogram.SetConventionalACCurve(curve);

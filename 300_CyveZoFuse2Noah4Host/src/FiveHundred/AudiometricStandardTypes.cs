@@ -30,7 +30,7 @@ namespace CyveZo.Fuse2.Noah4Host.FiveHundred
         public AudioMetricMeasurementConditions_Type AudMeasurementConditions { get; set; }
 
         [XmlElement("SpeechDiscriminationPoints")]
-        public SpeechPoints_Type[] SpeechDiscriminationPoints { get; set; }
+        public SpeechScorePoint_Type[] SpeechDiscriminationPoints { get; set; }
     }
 
     [XmlType(AnonymousType = true, Namespace = "http://www.privevex.com/Measurement/Audiogram")]
@@ -92,7 +92,7 @@ namespace CyveZo.Fuse2.Noah4Host.FiveHundred
     /// One speech point: the presentation level (dB) and the score in percent.
     /// </summary>
     [XmlType(Namespace = "http://www.privevex.com/Measurement/Audiogram")]
-    public class SpeechPoints_Type
+    public class SpeechScorePoint_Type
     {
         public decimal StimulusLevel { get; set; }
 
