@@ -105,7 +105,7 @@ namespace CyveZo.Fuse2.Noah4Host
                             if(audiogram.AudMeasurementConditions.StimulusTransducerType == Transducer_Type.User1 &&
                                audiogram.AudMeasurementConditions.HearingInstrument_1_Condition == HearingInstrumentCondition_Type.Aided1)
                             {
-                                curve.Type = AudiogramCurveType.InSituAC;
+                                curve.Type = AudiogramCurveType.AC_insitu;
                                 leftAudiogram.SetInSituACCurve(curve);
                             }
                             else
@@ -114,21 +114,21 @@ namespace CyveZo.Fuse2.Noah4Host
                                 // seen through an insert phone is remembered for the left side.
                                 if (audiogram.AudMeasurementConditions.StimulusTransducerType == Transducer_Type.EARTONE3A)
                                 {
-                                    LeftHeadPhones = AudiometerPhoneType.EAR_3A;
+                                    LeftHeadPhones = AudiometerPhoneType.EAR;
                                 }
-                                curve.Type = AudiogramCurveType.ConventionalAC;
+                                curve.Type = AudiogramCurveType.AirConduction;
                                 leftAudiogram.SetConventionalACCurve(curve);
                             }
                             
                             break;
 
                         case SignalOutput_Type.AirConductorLeft:
-                            curve.Type = AudiogramCurveType.ConventionalAC;
+                            curve.Type = AudiogramCurveType.AirConduction;
                             leftAudiogram.SetConventionalACCurve(curve);
                             break;
 
                         case SignalOutput_Type.BoneConductorLeft:
-                            curve.Type = AudiogramCurveType.ConventionalBC;
+                            curve.Type = AudiogramCurveType.BoneConduction;
                             leftAudiogram.BoneConduction = curve;
                             break;
 
@@ -138,28 +138,28 @@ namespace CyveZo.Fuse2.Noah4Host
                             if (audiogram.AudMeasurementConditions.StimulusTransducerType == Transducer_Type.User2 &&
                                 audiogram.AudMeasurementConditions.HearingInstrument_1_Condition == HearingInstrumentCondition_Type.Aided1)
                             {
-                                curve.Type = AudiogramCurveType.InSituAC;
+                                curve.Type = AudiogramCurveType.AC_insitu;
                                 rightAudiogram.SetInSituACCurve(curve);
                             }
                             else
                             {
                                 if (audiogram.AudMeasurementConditions.StimulusTransducerType == Transducer_Type.EARTONE3A)
                                 {
-                                    RightHeadPhones = AudiometerPhoneType.EAR_3A;
+                                    RightHeadPhones = AudiometerPhoneType.EAR;
                                 }
-                                curve.Type = AudiogramCurveType.ConventionalAC;
+                                curve.Type = AudiogramCurveType.AirConduction;
                                 rightAudiogram.SetConventionalACCurve(curve);
                             }
 
                             break;
 
                         case SignalOutput_Type.AirConductorRight:
-                            curve.Type = AudiogramCurveType.ConventionalAC;
+                            curve.Type = AudiogramCurveType.AirConduction;
                             rightAudiogram.SetConventionalACCurve(curve);
                             break;
 
                         case SignalOutput_Type.BoneConductorRight:
-                            curve.Type = AudiogramCurveType.ConventionalBC;
+                            curve.Type = AudiogramCurveType.BoneConduction;
                             rightAudiogram.BoneConduction = curve;
                             break;
                     }
@@ -193,7 +193,7 @@ namespace CyveZo.Fuse2.Noah4Host
                     {
                         continue;
                     }
-                    curve.Type = AudiogramCurveType.MCL;
+                    curve.Type = AudiogramCurveType.MostComfortable;
 
                     switch (signalOutput)
                     {
@@ -249,19 +249,19 @@ namespace CyveZo.Fuse2.Noah4Host
                             if (audiogram.AudMeasurementConditions.StimulusTransducerType == Transducer_Type.User1 &&
                                audiogram.AudMeasurementConditions.HearingInstrument_1_Condition == HearingInstrumentCondition_Type.Aided1)
                             {
-                                curve.Type = AudiogramCurveType.InSituLDL;
+                                curve.Type = AudiogramCurveType.UCL_insitu;
                                 leftAudiogram.SetInSituLDLCurve(curve);
                             }
                             else
                             {
-                                curve.Type = AudiogramCurveType.ConventionalLDL;
+                                curve.Type = AudiogramCurveType.LDL;
                                 leftAudiogram.SetConventionalLDLCurve(curve);
                             }
                             break;
 
                         case SignalOutput_Type.AirConductorLeft:
                         case SignalOutput_Type.FreeFieldLeft:
-                            curve.Type = AudiogramCurveType.ConventionalLDL;
+                            curve.Type = AudiogramCurveType.LDL;
                             leftAudiogram.SetConventionalLDLCurve(curve);
                             break;
 
@@ -269,19 +269,19 @@ namespace CyveZo.Fuse2.Noah4Host
                             if (audiogram.AudMeasurementConditions.StimulusTransducerType == Transducer_Type.User2 &&
                                audiogram.AudMeasurementConditions.HearingInstrument_1_Condition == HearingInstrumentCondition_Type.Aided1)
                             {
-                                curve.Type = AudiogramCurveType.InSituLDL;
+                                curve.Type = AudiogramCurveType.UCL_insitu;
                                 rightAudiogram.SetInSituLDLCurve(curve);
                             }
                             else
                             {
-                                curve.Type = AudiogramCurveType.ConventionalLDL;
+                                curve.Type = AudiogramCurveType.LDL;
                                 rightAudiogram.SetConventionalLDLCurve(curve);
                             }
                             break;
 
                         case SignalOutput_Type.AirConductorRight:
                         case SignalOutput_Type.FreeFieldRight:
-                            curve.Type = AudiogramCurveType.ConventionalLDL;
+                            curve.Type = AudiogramCurveType.LDL;
                             rightAudiogram.SetConventionalLDLCurve(curve);
                             break;
 
