@@ -8,7 +8,6 @@ using System.Windows.Media;
 using System.Windows.Media.TextFormatting;
 
 using CyveZo.Fuse2.UICommon;
-using CyveZo.Fuse2.Patient.ViewModel;
 using CyveZo.XPlatform.Common;
 
 namespace CyveZo.Fuse2.Patient.Converters

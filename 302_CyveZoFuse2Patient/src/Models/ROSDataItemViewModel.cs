@@ -16,7 +16,6 @@ using CyveZo.XPlatform.Common;
 using CyveZo.XPlatform.CloudCommonData;
 using CyveZo.XPlatform.CloudCommonData.Models;
 using System.Runtime.CompilerServices;
-using CyveZo.XPlatform.CloudAgentDesktop.Interfaces;
 using CyveZo.XPlatform.Transform.Parsers;
 
 public class ROSDataItemViewModel : BindableBase

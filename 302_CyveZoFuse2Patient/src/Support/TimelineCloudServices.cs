@@ -8,7 +8,6 @@ using System.Windows;
 using System.Windows.Threading;
 using Prism.Events;
 using Prism.Services.Dialogs;
-using CyveZo.Fuse2.Context;
 using CyveZo.Fuse2.Patient.Models;
 using CyveZo.Fuse2.RemoteFineTuning;
 using CyveZo.Fuse2.RemoteFineTuning.Models;

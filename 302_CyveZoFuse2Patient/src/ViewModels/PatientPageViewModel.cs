@@ -1,10 +1,8 @@
 using DRANOZA.Fitting.Preferences;
-using GN.Unity.Accessors;
 using Prism.Events;
 using Prism.Regions;
 using CyveZo.Fuse2.Config;
 using CyveZo.Fuse2.ContextClient;
-using CyveZo.Fuse2.Controls.Extended.WPF.Controls;
 using CyveZo.Fuse2.Controls.Support;
 using CyveZo.Fuse2.Domain.Interfaces;
 using CyveZo.Fuse2.FittingFrameWorkAPI.Interfaces;
@@ -30,8 +28,6 @@ using System.Windows;
 using System.Windows.Input;
 using Unity;
 using Prism.Modularity;
-using static CyveZo.Fuse2.Config.ProductConfiguration;
-using CyveZo.Fuse3.Logging.Extensions;
 using CyveZo.Fuse3.Configuration.Interfaces;
 
 namespace CyveZo.Fuse2.Patient.ViewModels

@@ -19,7 +19,6 @@ using System.Windows.Media;
 using CyveZo.Fuse3.Dispatch.Interfaces;
 using CyveZo.Fuse2.Patient.Support;
 using CyveZo.XPlatform.Common;
-using Unity.Interception.Utilities;
 
 namespace CyveZo.Fuse2.Patient.ViewModels.DataLogging
 {

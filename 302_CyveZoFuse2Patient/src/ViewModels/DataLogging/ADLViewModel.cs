@@ -1,10 +1,7 @@
 using Prism.Mvvm;
 using CyveZo.Fuse2.Config;
-using CyveZo.Fuse2.Config.Helpers;
 using CyveZo.Fuse2.Domain;
 using CyveZo.Fuse2.Patient.Models;
-using CyveZo.Fuse2.Patient.Resources;
-using CyveZo.Fuse2.Patient.ViewModels.SoundFeedback;
 using CyveZo.Fuse2.StringService.Interfaces;
 using CyveZo.Fuse2.UICommon;
 using CyveZo.Fuse3.Configuration.Interfaces;

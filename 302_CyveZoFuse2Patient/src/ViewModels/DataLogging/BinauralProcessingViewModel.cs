@@ -1,5 +1,3 @@
-using CyveZo.Fuse2.Patient.ViewModels.StatusBar;
-using CyveZo.Fuse2.Patient.ViewModels.SoundFeedback;
 using CyveZo.Fuse2.StringService.Interfaces;
 using CyveZo.Fuse2.UICommon;
 using CyveZo.XPlatform.Common;

@@ -1,5 +1,4 @@
 using Prism.Commands;
-using CyveZo.Fuse2.Domain.Utilities;
 using CyveZo.Fuse2.StringService.Interfaces;
 using CyveZo.Fuse2.UICommon;
 using CyveZo.Fuse3.Bindable.Interfaces;

@@ -429,32 +429,32 @@ namespace CyveZo.Fuse2.Patient.ViewModels.Profile
         /// Maps a gain string ID to its percentage; any ID not listed, including the one for 100%,
         /// falls back to OneHundred.
         /// </summary>
-        private XPlatform.Common.TargetPercentage GetTargetPercentage(long percentageStringID)
+        private XPlatform.FittingRules.Interfaces.TargetPercentage GetTargetPercentage(long percentageStringID)
         {
-            XPlatform.Common.TargetPercentage percentage = XPlatform.Common.TargetPercentage.OneHundred;
+            XPlatform.FittingRules.Interfaces.TargetPercentage percentage = XPlatform.FittingRules.Interfaces.TargetPercentage.P100;
             switch (percentageStringID)
             {
                 case GainPercentageStringIDs.Sixty:
-                    percentage = XPlatform.Common.TargetPercentage.Sixty;
+                    percentage = XPlatform.FittingRules.Interfaces.TargetPercentage.P60;
                     break;
                 case GainPercentageStringIDs.Seventy:
-                    percentage = XPlatform.Common.TargetPercentage.Seventy;
+                    percentage = XPlatform.FittingRules.Interfaces.TargetPercentage.P70;
                     break;
                 case GainPercentageStringIDs.Eighty:
-                    percentage = XPlatform.Common.TargetPercentage.Eighty;
+                    percentage = XPlatform.FittingRules.Interfaces.TargetPercentage.P80;
                     break;
                 case GainPercentageStringIDs.Ninety:
-                    percentage = XPlatform.Common.TargetPercentage.Ninety;
+                    percentage = XPlatform.FittingRules.Interfaces.TargetPercentage.P90;
                     break;
                 case GainPercentageStringIDs.OneHundredTen:
-                    percentage = XPlatform.Common.TargetPercentage.OneHundredTen;
+                    percentage = XPlatform.FittingRules.Interfaces.TargetPercentage.P110;
                     break;
             }
 
             return percentage;
         }
 
-        private long GetTargetPercentageStringID(XPlatform.Common.TargetPercentage percEnum)
+        private long GetTargetPercentageStringID(XPlatform.FittingRules.Interfaces.TargetPercentage percEnum)
         {
             // Starts at the 60% ID, so a percentage not in the switch maps to 60%, not to 100% as
             // in the reverse lookup.
@@ -462,22 +462,22 @@ namespace CyveZo.Fuse2.Patient.ViewModels.Profile
 
             switch (percEnum)
             {
-                case XPlatform.Common.TargetPercentage.Sixty:
+                case XPlatform.FittingRules.Interfaces.TargetPercentage.P60:
                     percentID = GainPercentageStringIDs.Sixty;
                     break;
-                case XPlatform.Common.TargetPercentage.Seventy:
+                case XPlatform.FittingRules.Interfaces.TargetPercentage.P70:
                     percentID = GainPercentageStringIDs.Seventy;
                     break;
-                case XPlatform.Common.TargetPercentage.Eighty:
+                case XPlatform.FittingRules.Interfaces.TargetPercentage.P80:
                     percentID = GainPercentageStringIDs.Eighty;
                     break;
-                case XPlatform.Common.TargetPercentage.Ninety:
+                case XPlatform.FittingRules.Interfaces.TargetPercentage.P90:
                     percentID = GainPercentageStringIDs.Ninety;
                     break;
-                case XPlatform.Common.TargetPercentage.OneHundred:
+                case XPlatform.FittingRules.Interfaces.TargetPercentage.P100:
                     percentID = GainPercentageStringIDs.OneHundred;
                     break;
-                case XPlatform.Common.TargetPercentage.OneHundredTen:
+                case XPlatform.FittingRules.Interfaces.TargetPercentage.P110:
                     percentID = GainPercentageStringIDs.OneHundredTen;
                     break;
             }
@@ -968,7 +968,7 @@ namespace CyveZo.Fuse2.Patient.ViewModels.Profile
         private async Task ApplyPercentageGain()
         {
             // Parses the numeric string ID of the selected item; a null selection throws.
-            XPlatform.Common.TargetPercentage percentage = GetTargetPercentage(long.Parse(GainLevelSetting.ComboBox.SelectedItem.Content.Name));
+            XPlatform.FittingRules.Interfaces.TargetPercentage percentage = GetTargetPercentage(long.Parse(GainLevelSetting.ComboBox.SelectedItem.Content.Name));
             await _FittingGainHndler.ApplyPercentageGain(percentage);
 
             // Changes during initial loading are applied but not counted as user edits.
@@ -1293,7 +1293,7 @@ namespace CyveZo.Fuse2.Patient.ViewModels.Profile
             PreferenceValue gainLevel = _CachedSessionSavedOrDefaultGains ?? _PreviousGains;
             var originalGainLevel = GainLevelSetting.ComboBox.ItemsSource.FirstOrDefault(x => x.Content.Name == gainLevel?.Name);
             GainLevelSetting.ComboBox.SelectedItem = originalGainLevel;
-            XPlatform.Common.TargetPercentage percentage = GetTargetPercentage(long.Parse(originalGainLevel.Content.Name));
+            XPlatform.FittingRules.Interfaces.TargetPercentage percentage = GetTargetPercentage(long.Parse(originalGainLevel.Content.Name));
             await _FittingGainHndler.ApplyPercentageGain(percentage);
             _PreviousGains = gainLevel;
         }

@@ -5,7 +5,6 @@ using CyveZo.Fuse2.Patient.Models;
 using CyveZo.Fuse2.Patient.Support;
 using CyveZo.Fuse2.StringService.Interfaces;
 using CyveZo.Fuse2.UICommon;
-using CyveZo.Fuse2.UICommon.DataModels;
 using CyveZo.Fuse3.Automation.RemoteAssist;
 using CyveZo.Fuse3.Automation.Save;
 using CyveZo.Fuse3.Dialogs.Interfaces;

@@ -24,7 +24,6 @@ using CyveZo.Fuse2.Patient.Support;
 using CyveZo.Fuse2.RemoteFineTuning;
 using CyveZo.Fuse2.StringService.Interfaces;
 using CyveZo.Fuse2.UICommon;
-using CyveZo.Fuse2.UICommon.DataModels;
 using CyveZo.Fuse2.UICommon.Interfaces;
 using CyveZo.Fuse3.Configuration.Interfaces;
 using CyveZo.Fuse3.Controls.Extended.Interfaces;
