@@ -122,7 +122,7 @@ namespace CyveZo.Fuse2.Patient
                     ID = SPEECH_TEST_RESULT_MENUITEM,
                     Title = _StringService.GetString(StringIDs.Speech),
                     Command = new AnalyticsDelegateCommand(async () => await OpenSpeechTestResult(), CanOpenSpeechTestResult, PatientAutomationIds.SpeechAction, XPlatform.Logging.Interfaces.Category.UI),
-                    Location = Fuse2.UICommon.HamburgerMenuLocation.Bottom,
+                    Location = Fuse2.UICommon.HamburgerMenuLocation.Patient,
                     SortIndex = 102,
                     AutomationId = PatientAutomationIds.SpeechAction,
                 };

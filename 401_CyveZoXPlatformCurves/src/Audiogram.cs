@@ -146,6 +146,39 @@ namespace CyveZo.XPlatform.Curves
             return new[] { _AirConduction, BoneConduction, _UnComfortableLevel, MostComfortable }.Any(c => c != null && c.HasData());
         }
 
+        /// <summary>
+        /// Whether the other audiogram is of the same side and holds the same points in its air, bone, discomfort and
+        /// most comfortable curves; with <paramref name="includeInSitu"/>, in its in-situ curves too.
+        /// </summary>
+        public bool AreCurvesEqual(Audiogram audiogram, bool includeInSitu)
+        {
+            if (audiogram == null || Side != audiogram.Side)
+            {
+                return false;
+            }
+
+            var curves = new List<(IAudiogramCurve, IAudiogramCurve)>
+            {
+                (_AirConduction, audiogram._AirConduction), (BoneConduction, audiogram.BoneConduction),
+                (_UnComfortableLevel, audiogram._UnComfortableLevel), (MostComfortable, audiogram.MostComfortable),
+            };
+            if (includeInSitu)
+            {
+                curves.Add((_InSituAirConduction, audiogram._InSituAirConduction));
+                curves.Add((_InSituUnComfortableLevel, audiogram._InSituUnComfortableLevel));
+            }
+            return curves.All(c => AreCurvesEqual(c.Item1, c.Item2));
+        }
+
+        private static bool AreCurvesEqual(IAudiogramCurve first, IAudiogramCurve second)
+        {
+            if (first == null || second == null)
+            {
+                return first == second;
+            }
+            return first.AllFrequencies.SequenceEqual(second.AllFrequencies) && first.GetIntensities().SequenceEqual(second.GetIntensities());
+        }
+
         public bool IsZeroDBAudiogram()
         {
             return AirConduction == null || AirConduction.CurvePoints.All(p => double.IsNaN(p.Intensity) || p.Intensity == 0);

@@ -39,5 +39,7 @@ namespace CyveZo.XPlatform.Curves
         void SetInSituLDLCurve(IAudiogramCurve curve);
 
         void CopyAudiogramValues(Audiogram source);
+
+        bool AreCurvesEqual(Audiogram audiogram, bool includeInSitu);
     }
 }

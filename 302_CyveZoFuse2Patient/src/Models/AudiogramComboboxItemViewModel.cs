@@ -34,7 +34,8 @@ public class AudiogramComboboxItemViewModel : BindableBase
             Audiogram = audiogram;
             // The creation date is converted to a time value, shifted by its stored offset and
             // then stripped of the offset, so the list shows that local clock time.
-            var nonRFTDate = Audiogram.CreationDate.ToUInt32().ToDateTimeOffset().Add(Audiogram.CreationDate.Offset).DateTime;
+            DateTimeOffset creationDate = Audiogram.CreationDate;
+            var nonRFTDate = creationDate.ToUInt32().ToDateTimeOffset().Add(creationDate.Offset).DateTime;
             CreationDateDisplay = new ObjectName(-1, nonRFTDate.ToString());
         }
     }

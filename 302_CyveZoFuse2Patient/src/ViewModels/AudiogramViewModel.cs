@@ -102,8 +102,9 @@ namespace CyveZo.Fuse2.Patient.ViewModels
 
 				// The date goes through a whole-seconds value and then gets its offset added back,
 				// so the text shows local wall time with sub-second precision dropped.
-				var dateInSeconds = HostAudiogram.CreationDate.ToUInt32();
-				var dateTimeOffset = dateInSeconds.ToDateTimeOffset().Add(HostAudiogram.CreationDate.Offset);
+				DateTimeOffset creationDate = HostAudiogram.CreationDate;
+				var dateInSeconds = creationDate.ToUInt32();
+				var dateTimeOffset = dateInSeconds.ToDateTimeOffset().Add(creationDate.Offset);
 
 				HostAudiogramDate = new ObjectName(-1, dateTimeOffset.DateTime.ToString());
 			}
@@ -119,9 +120,9 @@ namespace CyveZo.Fuse2.Patient.ViewModels
 
 			if (audiogram.UsingInSituCurves)
 			{
-				if (audiogram.InsituAirConduction != null && audiogram.InsituAirConduction.HasData())
+				if (audiogram.GetInSituACCurve() != null && audiogram.GetInSituACCurve().HasData())
 				{
-					curves.Add(audiogram.InsituAirConduction);
+					curves.Add(audiogram.GetInSituACCurve());
 					return curves;
 				}
 			}
@@ -139,7 +140,7 @@ namespace CyveZo.Fuse2.Patient.ViewModels
 			InstrumentCurves = SetCurves(InstrumentAudiogram);
 			// Unlike the host date, the instrument date uses the stored DateTime directly with no
 			// seconds conversion.
-			InstrumentAudiogramDate = new ObjectName(-1, InstrumentAudiogram.CreationDate.DateTime.ToString());
+			InstrumentAudiogramDate = new ObjectName(-1, InstrumentAudiogram.CreationDate.ToString());
 		}
 
 		public override void Dispose()
