@@ -19,30 +19,30 @@ public static class ROSStatusExtension
         ROSStatus rosStatus = ROSStatus.Undefined;
         switch (rftStatus)
         {
-            case RFTStatus.Closed:
+            case RFTStatus.SavedInCloud:
                 // A closed fine-tuning shows as Saved, while a closed rating or service request
                 // shows as Closed.
                 rosStatus = ROSStatus.Saved;
                 break;
-            case RFTStatus.Sent:
+            case RFTStatus.SentToApp:
                 rosStatus = ROSStatus.Sent;
                 break;
-            case RFTStatus.Downloaded:
+            case RFTStatus.DownloadedByApp:
                 rosStatus = ROSStatus.Downloaded;
                 break;
-            case RFTStatus.Accepted:
+            case RFTStatus.AcceptedAndAppliedByApp:
                 rosStatus = ROSStatus.Accepted;
                 break;
-            case RFTStatus.Obsolete:
+            case RFTStatus.DeletedByDispenser:
                 rosStatus = ROSStatus.Obsolete;
                 break;
-            case RFTStatus.Rejected:
+            case RFTStatus.ReJectedByApp:
                 rosStatus = ROSStatus.Rejected;
                 break;
             case RFTStatus.Failed:
                 rosStatus = ROSStatus.Failed;
                 break;
-            case RFTStatus.DispenserFit:
+            case RFTStatus.SavedInCloudAsDispenserFit:
                 rosStatus = ROSStatus.DispenserFit;
                 break;
             case RFTStatus.Undefined:
@@ -66,13 +66,13 @@ public static class ROSStatusExtension
         switch (rsrStatus)
         {
             // An open service request is shown as New.
-            case RSRStatus.Open:
+            case RSRStatus.SentByApp:
                 rosStatus = ROSStatus.New;
                 break;
-            case RSRStatus.Closed:
+            case RSRStatus.ClosedByDispenser:
                 rosStatus = ROSStatus.Closed;
                 break;
-            case RSRStatus.Failed:
+            case RSRStatus.FailedToDownload:
                 rosStatus = ROSStatus.Failed;
                 break;
             case RSRStatus.Undefined:
@@ -94,23 +94,23 @@ public static class ROSStatusExtension
         ROSStatus rosStatus = ROSStatus.Undefined;
         switch (rfuStatus)
         {
-            case RFUStatus.Accepted:
+            case RFUStatus.AcceptedbyApp:
                 rosStatus = ROSStatus.Accepted;
                 break;
             case RFUStatus.Failed:
                 rosStatus = ROSStatus.Failed;
                 break;
-            case RFUStatus.Rejected:
+            case RFUStatus.RejectedbyApp:
                 rosStatus = ROSStatus.Rejected;
                 break;
-            case RFUStatus.Downloaded:
+            case RFUStatus.DownloadedByApp:
                 rosStatus = ROSStatus.Downloaded;
                 break;
             case RFUStatus.Undefined:
             // New and Sent fine-tune updates deliberately fall through to Undefined rather than to
             // the matching unified statuses.
-            case RFUStatus.New:
-            case RFUStatus.Sent:
+            case RFUStatus.UploadedToCloud:
+            case RFUStatus.NotifiedtoApp:
             default:
                 // Undefined ROS status.
                 break;

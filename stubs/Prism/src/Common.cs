@@ -243,3 +243,19 @@ namespace System
         }
     }
 }
+
+namespace System.Collections.ObjectModel
+{
+    /// <summary>Prism's AddRange on collections (an ObservableCollection raises one change per item).</summary>
+    public static class CollectionExtensions
+    {
+        public static Collection<T> AddRange<T>(this Collection<T> collection, IEnumerable<T> items)
+        {
+            foreach (var item in items)
+            {
+                collection.Add(item);
+            }
+            return collection;
+        }
+    }
+}
