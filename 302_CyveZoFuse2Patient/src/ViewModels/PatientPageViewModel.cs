@@ -186,9 +186,9 @@ namespace CyveZo.Fuse2.Patient.ViewModels
 
             // All three actions run in background phase three. HandleCloudServices is registered
             // under the CheckCloudStatusAsync name, so the two share that key.
-            JALLERIXBackgroundService.RegisterAction(RefreshCloudMajorFirmwareVersion, nameof(RefreshCloudMajorFirmwareVersion), Phase.Three);
-            JALLERIXBackgroundService.RegisterAction(CheckCloudStatusAsync, nameof(CheckCloudStatusAsync), Phase.Three);
-            JALLERIXBackgroundService.RegisterAction(HandleCloudServices, nameof(CheckCloudStatusAsync), Phase.Three);
+            JALLERIXBackgroundService.RegisterAction(RefreshCloudMajorFirmwareVersion, nameof(RefreshCloudMajorFirmwareVersion), Phase.Phase3);
+            JALLERIXBackgroundService.RegisterAction(CheckCloudStatusAsync, nameof(CheckCloudStatusAsync), Phase.Phase3);
+            JALLERIXBackgroundService.RegisterAction(HandleCloudServices, nameof(CheckCloudStatusAsync), Phase.Phase3);
         }
         private Task HandleCloudServices()
         {
@@ -196,7 +196,7 @@ namespace CyveZo.Fuse2.Patient.ViewModels
             // and live-assist flags, since both depend on cloud setup.
             return Task.Run(async () =>
             {
-                await JALLERIXBackgroundService.GetTask(nameof(InitializeCloudEndpoints));
+                await JALLERIXBackgroundService.GetTask("InitializeCloudEndpoints");
                 _IsCloudServiceEnabled = (_SessionProperties?.IsRftServiceEnabled() ?? false) || (_ConfigMan?.IsLiveAssistEnabled() ?? false);
                 if (_IsCloudServiceEnabled)
                 {
@@ -218,7 +218,7 @@ namespace CyveZo.Fuse2.Patient.ViewModels
         {
             Application.Current.Dispatcher.Invoke(() =>
             {
-                _TimelineNavigationItem = NavigationItems?.FirstOrDefault(x => x.NavigationID == nameof(Assist));
+                _TimelineNavigationItem = NavigationItems?.FirstOrDefault(x => x.NavigationID == "Assist");
                 if (_TimelineNavigationItem is not null && !_IsCloudServiceEnabled)
                 {
                     NavigationItems?.Remove(_TimelineNavigationItem);
@@ -414,7 +414,7 @@ namespace CyveZo.Fuse2.Patient.ViewModels
 
         private void UpdateInSituEnableFlag(bool flag)
         {
-            var item = NavigationItems.Where(n => n.NavigationID == nameof(InSitu)).FirstOrDefault();
+            var item = NavigationItems.Where(n => n.NavigationID == "InSitu").FirstOrDefault();
             if (item != null)
             {
                 item.IsEnabled = flag;
@@ -427,7 +427,7 @@ namespace CyveZo.Fuse2.Patient.ViewModels
         /// </summary>
         private void RefreshInSituTab()
         {
-            var nav = _SyneNia?.GetNavigationItem(nameof(InSitu));
+            var nav = _SyneNia?.GetNavigationItem("InSitu");
             if (nav?.IsSelected == true && nav?.IsEnabled == true)
             {
                 nav.NavigateCommand?.Execute(null);
@@ -442,7 +442,7 @@ namespace CyveZo.Fuse2.Patient.ViewModels
 
         private void SetAssistAvailability()
         {
-            var item = _SyneNia?.GetNavigationItem(nameof(Assist));          
+            var item = _SyneNia?.GetNavigationItem("Assist");          
 
             if (item != null)
             {               
@@ -484,7 +484,7 @@ namespace CyveZo.Fuse2.Patient.ViewModels
 
         private Task SaveSessionAndCalibrate()
         {
-            return _SaveInvoker.BeginSave(SaveOptions.Cloud | SaveOptions.Device);
+            return _SaveInvoker.BeginSave(SaveOptions.Database | SaveOptions.Instrument);
         }
 
         private void LaunchFittingEx()

@@ -171,7 +171,7 @@ namespace CyveZo.Fuse2.Patient.ViewModels.Profile
 
         private bool IsSatisfyEnabled()
         {
-            return _SatisfyHandler?.IsSatisfyEnabled() ?? false;
+            return _SatisfyHandler?.IsSatisfyEnabled(EarSide.Both) ?? false;
         }
 
         private async Task InitializeAddedSideIfNeeded()
@@ -374,7 +374,7 @@ namespace CyveZo.Fuse2.Patient.ViewModels.Profile
             var hostLoadData = await _HostHandler.CanLoadFromHost();
             // Both conditions are needed: the host reports no loadable data and there is no legacy
             // fitting data either.
-            return hostLoadData == Fuse3.Shared.Common.HostLoadData.None && !_HostHandler.HasLegacyFittingData;
+            return hostLoadData == Fuse3.Shared.Common.HostLoadData.NoDataToLoad && !_HostHandler.HasLegacyFittingData;
         }
 
         private bool ReadInstrumentOrSessionOnConnect()
@@ -820,7 +820,7 @@ namespace CyveZo.Fuse2.Patient.ViewModels.Profile
                 var message = new MessageViewParameter
                 {
                     Message = GetString(RunTimeStringIDs.SatisfyWillBeTurnedOff),
-                    Thumbnail = ProgressStates.Info,
+                    Thumbnail = ProgressStates.Information,
                     PositiveLabel = GetString(RunTimeStringIDs.OKText),
                     PositiveAction = RevertExperienceLevelSetting,
                     IsPositiveActionTriggeredOnCloseAction = true
@@ -891,10 +891,10 @@ namespace CyveZo.Fuse2.Patient.ViewModels.Profile
                 case ExperienceLevels.FirstTimeUser:
                     description = GetString(RunTimeStringIDs.FirstTimeUserDescription);
                     break;
-                case ExperienceLevels.ExperiencedNonLinear:
+                case ExperienceLevels.ExperienceNonLinear:
                     description = GetString(RunTimeStringIDs.ExperienceNonLinearUserDescription);
                     break;
-                case ExperienceLevels.ExperiencedLinear:
+                case ExperienceLevels.ExperienceLinear:
                     description = GetString(RunTimeStringIDs.ExperienceLinearUserDescription);
                     break;
                 // Levels without a description leave Description null, clearing any earlier text.
@@ -1196,7 +1196,7 @@ namespace CyveZo.Fuse2.Patient.ViewModels.Profile
                 var message = new MessageViewParameter
                 {
                     Message = GetString(RunTimeStringIDs.SatisfyShouldBeTurnedOffFittingRules),
-                    Thumbnail = ProgressStates.Info,
+                    Thumbnail = ProgressStates.Information,
                     PositiveLabel = GetString(RunTimeStringIDs.OKText),
                     PositiveAction = RevertTargetRuleSetting,
                     IsPositiveActionTriggeredOnCloseAction = true
@@ -1381,7 +1381,7 @@ namespace CyveZo.Fuse2.Patient.ViewModels.Profile
         {
             // Satisfy is checked again because it may have been turned off before the dialog was
             // needed.
-            if (_SatisfyHandler?.IsSatisfyEnabled() ?? false)
+            if (_SatisfyHandler?.IsSatisfyEnabled(EarSide.Both) ?? false)
             {
                 var message = new MessageViewParameter
                 {

@@ -598,8 +598,8 @@ namespace CyveZo.Fuse2.Patient.ViewModels.Profile
                 // conduction is added only when it has data.
                 if (rightAudiogram.UsingInSituCurves)
                 {
-                    var rightInSituCurve = rightAudiogram.InsituAirConduction?.HasData() == true
-                        ? rightAudiogram.InsituAirConduction
+                    var rightInSituCurve = rightAudiogram.GetInSituACCurve()?.HasData() == true
+                        ? rightAudiogram.GetInSituACCurve()
                         : rightAudiogram.AirConduction;
                     rightCurves.Add(rightInSituCurve);
                 }
@@ -631,8 +631,8 @@ namespace CyveZo.Fuse2.Patient.ViewModels.Profile
                 
                 if (leftAudiogram.UsingInSituCurves)
                 {
-                    var leftInSituCurve = leftAudiogram.InsituAirConduction?.HasData() == true
-                        ? leftAudiogram.InsituAirConduction
+                    var leftInSituCurve = leftAudiogram.GetInSituACCurve()?.HasData() == true
+                        ? leftAudiogram.GetInSituACCurve()
                         : leftAudiogram.AirConduction;
                     leftCurves.Add(leftInSituCurve);
                 }

@@ -491,7 +491,7 @@ namespace CyveZo.Fuse2.Patient.ViewModels.Profile
                     GetString(RunTimeStringIDs.DetectableReceiver),
                     null,
                     null,
-                    ProgressStates.Idle,
+                    ProgressStates.None,
                     GetString(RunTimeStringIDs.DetectableReceiverToolTip)));
 
                 detailsViewModel.AddContent(CreateTextViewModel(
@@ -549,7 +549,7 @@ namespace CyveZo.Fuse2.Patient.ViewModels.Profile
                 // transmitting side.
                 bool isCrosOverlayVisible = (_CrosBiCrosHandler.CrosBiCrosEnabled() && _CrosBiCrosHandler.TxSide == EarSide);
 
-                HearingInstrumentViewModel?.SetHearingInstrumentViewModel(deviceImagePaths, null, null, EarSide, isCrosOverlayVisible, CallanoTypes.None, "");
+                HearingInstrumentViewModel?.SetHearingInstrumentViewModel(deviceImagePaths, null, null, EarSide, isCrosOverlayVisible, CallanoTypes.Undefined, "");
             }
         }
 
@@ -621,7 +621,7 @@ namespace CyveZo.Fuse2.Patient.ViewModels.Profile
                 var hyperlink = _PresentationFactory.CreateHyperlinkViewModel();
                 var copyableSerialNumberRun = _PresentationFactory.CreateRunViewModel();
                 copyableSerialNumberRun.Text = item2;
-                hyperlink.FontForeground = EarSide == EarSide.Left ? PresentationBrush.LeftSide : PresentationBrush.RightSide;
+                hyperlink.FontForeground = EarSide == EarSide.Left ? PresentationBrush.LeftEar : PresentationBrush.RightEar;
                 hyperlink.Command = _CopySNCommand;
                 hyperlink.InlineCollection = new ObservableCollection<IBindableInlineViewModel>{ copyableSerialNumberRun };
                 retTextViewModel.InlineCollection.Add(hyperlink);
@@ -749,7 +749,7 @@ namespace CyveZo.Fuse2.Patient.ViewModels.Profile
         {
             // The overlay is on only when the new fitting type is CROS and this ear is the
             // transmitting side.
-            HearingInstrumentViewModel.IsCrosOverlayVisible = eventArgs.Value == FittingTypes.Cros &&
+            HearingInstrumentViewModel.IsCrosOverlayVisible = eventArgs.Value == FittingTypes.CROS &&
                                                               _EarSide == _CrosBiCrosHandler.TxSide;
         }
 

@@ -412,7 +412,7 @@ public class ProfilePreferencesViewModel : BaseViewModel
                 var messageViewParams = new MessageViewParameter
                 {
                     Message = GetString(RunTimeStringIDs.SatisfyWillBeTurnedOff),
-                    Thumbnail = ProgressStates.warning,
+                    Thumbnail = ProgressStates.Warning,
                     PositiveLabel = GetString(RunTimeStringIDs.OKText)
                 };
 
@@ -534,7 +534,7 @@ public class ProfilePreferencesViewModel : BaseViewModel
             || (rightSideState == ActiveProductState.Unprogrammed && leftSideState == ActiveProductState.NotInSystem))
         {
             var isFirstFit = _SessionHandler.IsFirstFit(EarSide.Binaural);
-            return isFirstFit || await _HostHandler.CanLoadFromHost() == HostLoadData.No;
+            return isFirstFit || await _HostHandler.CanLoadFromHost() == HostLoadData.NoDataToLoad;
         }
 
         // Both ears read, or one read and the other absent: editable only when no host data can be
@@ -543,7 +543,7 @@ public class ProfilePreferencesViewModel : BaseViewModel
             || (leftSideState == ActiveProductState.Read && rightSideState == ActiveProductState.NotInSystem)
             || (rightSideState == ActiveProductState.Read && leftSideState == ActiveProductState.NotInSystem))
         {
-            return await _HostHandler.CanLoadFromHost() == HostLoadData.No;
+            return await _HostHandler.CanLoadFromHost() == HostLoadData.NoDataToLoad;
         }
 
         // Any unsupported ear blocks editing before the Virgin check.

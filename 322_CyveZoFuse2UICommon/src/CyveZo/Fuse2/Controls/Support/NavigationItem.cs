@@ -71,6 +71,11 @@ namespace CyveZo.Fuse2.Controls.Support
         public NavigationDataType DataType { get; set; }
 
         /// <summary>
+        /// What the item shows beside its header, of the kind DataType names (a toast's view model).
+        /// </summary>
+        public object Data { get; set; }
+
+        /// <summary>
         /// Whether the item is to be highlighted as the current one besides its own target.
         /// </summary>
         public Func<bool> HighLightCriteria { get; set; } = () => false;
