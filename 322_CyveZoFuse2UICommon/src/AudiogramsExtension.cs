@@ -21,18 +21,18 @@ namespace CyveZo.Fuse2.UICommon
 
         public static DateTime GetLocalCreationDateTime(this IAudiogram audiogram)
         {
-            var dateTimeOffset = audiogram?.CreationDate;
+            var creationDate = audiogram?.CreationDate;
 
-            if (dateTimeOffset == null)
+            if (creationDate == null)
             {
-                // A missing audiogram or creation date yields DateTime.MinValue instead of null.
+                // A missing audiogram yields DateTime.MinValue instead of null.
                 return DateTime.MinValue;
             }
 
-            // A zero offset is returned as its UTC value without local conversion; any other
-            // offset is converted to the machine's local time.
-            return (dateTimeOffset.Value.Offset == TimeSpan.Zero) ?
-                dateTimeOffset.Value.UtcDateTime : dateTimeOffset.Value.LocalDateTime;
+            // A UTC date is returned as its UTC value without local conversion; any other date
+            // is converted to the machine's local time.
+            return (creationDate.Value.Kind == DateTimeKind.Utc) ?
+                creationDate.Value : creationDate.Value.ToLocalTime();
         }
 
         public static List<IAudiogram> GetAudiogramHistory(EarSide side, IFittingAPISessionPropertiesHandler sessionHandler)

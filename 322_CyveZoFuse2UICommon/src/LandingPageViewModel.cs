@@ -8,13 +8,13 @@ using CyveZo.Fuse2.Hosts.Interfaces;
 using CyveZo.Fuse2.StringService.Interfaces;
 using CyveZo.Fuse3.Component.Interfaces;
 using CyveZo.Fuse3.Presentation.Commands;
-using CyveZo.Fuse3.Presentation.Framework;
 using CyveZo.Fuse3.Theme;
 
 using System;
 using System.Threading.Tasks;
 using System.Windows.Input;
 using DRANOZA.Fitting.Preferences;
+using Prism.Commands;
 using Prism.Events;
 using Prism.Regions;
 using CyveZo.Fuse3.Bindable.Interfaces;
@@ -151,11 +151,11 @@ namespace CyveZo.Fuse2.UICommon
         protected async Task<bool> ShouldDisplayCouplerSnackBar()
         {
             // Shows only when the preference was converted, the cached coupler differs from the
-            // current one, the cached one is ClosedDome, and fitting data exists; the await comes
+            // current one, the cached one is OES, and fitting data exists; the await comes
             // last so it runs only if the cheaper checks pass.
             return _PreferenceService.GetIsPreferenceOESCouplerConverted() &&
                 _SessionHandler.GetCachedCouplerType() != _SessionHandler.CouplerType &&
-                _SessionHandler.GetCachedCouplerType() == CouplerTypes.ClosedDome &&
+                _SessionHandler.GetCachedCouplerType() == CouplerTypes.Oes &&
                 await _HostHandler.HasFittingData;
         }
 
@@ -193,6 +193,47 @@ namespace CyveZo.Fuse2.UICommon
             }
         }
 
+        /// <summary>
+        /// Shows the coupler notice; when it is dismissed, the automated-preferences notice follows.
+        /// </summary>
+        private Task ShowCouplerSnackBar(string landingPage)
+        {
+            ShowPreferencesSnackBar(StringIDs.CouplerPreferencesNotification, StringIDs.Preferences, CouplerSnackbarTimerMilliseconds);
+            SnackbarAfterCloseCommand = new DelegateCommand(async () => await OnCouplerSnackBarClosed(landingPage));
+            return Task.CompletedTask;
+        }
+
+        /// <summary>
+        /// The automated-preferences notice shows once after the automation changed the preferences,
+        /// and only on the page the preferences open first; otherwise the RECD notice may show.
+        /// </summary>
+        private async Task ShowAutomatedPreferencesSnackBar(string landingPage)
+        {
+            var automatedPreferences = _ConfigMan?.AutomatedPrefServiceManager;
+            if (automatedPreferences == null || !automatedPreferences.GetIsPreferencesChanged() || landingPage != await GetPreferredFirstPage())
+            {
+                await ShowRECDSnackBar();
+                return;
+            }
+
+            await automatedPreferences.SetIsPreferencesChanged(false);
+            ShowPreferencesSnackBar(StringIDs.AutomatedPreferencesNotification, StringIDs.GoToPreferences, AutomatedPreferencesSnackbarTimerMilliseconds);
+            SnackbarAfterCloseCommand = new DelegateCommand(async () => await ShowRECDSnackBar());
+        }
+
+        private void ShowPreferencesSnackBar(string notificationId, string hyperlinkId, int timerMilliseconds)
+        {
+            var snackbarHyperlinkContent = _ComponentFactory.CreateLayoutHyperlinkViewModel();
+            snackbarHyperlinkContent.Title.Text = GetString(notificationId);
+            snackbarHyperlinkContent.Thumbnail.Content = ProgressStates.Information;
+            snackbarHyperlinkContent.HyperlinkText.Text = GetString(hyperlinkId);
+            snackbarHyperlinkContent.HyperlinkText.FontWeight = FontWeight.Bold;
+            snackbarHyperlinkContent.HyperlinkCommand = new AnalyticsDelegateCommand(async () => await ShowPreferencesDialog(), PreferencesPage);
+            MaterialSnackbarItem = new MaterialSnackbarItem(snackbarHyperlinkContent, SnackbarTypes.TimerAndCloseButton, true, false, ProgressStates.Information);
+            SnackbarTimerMilliseconds = timerMilliseconds;
+            SnackbarCheckBoxContent = null;
+        }
+
         private async Task<string> GetPreferredFirstPage()
         {
             // With no host, the session counts as valid, so the fine-tune start setting is used.
@@ -219,13 +260,13 @@ namespace CyveZo.Fuse2.UICommon
 
             var snackbarHyperlinkContent = _ComponentFactory.CreateLayoutHyperlinkViewModel();
             snackbarHyperlinkContent.Title.Text = GetString(StringIDs.RECDNotification);
-            snackbarHyperlinkContent.Thumbnail.Content = ProgressStates.Success;
+            snackbarHyperlinkContent.Thumbnail.Content = ProgressStates.Good;
             snackbarHyperlinkContent.HyperlinkText.Text = GetString(StringIDs.ClickHere);
             snackbarHyperlinkContent.HyperlinkText.FontWeight = FontWeight.Bold;
             snackbarHyperlinkContent.HyperlinkCommand = new AnalyticsDelegateCommand(() => ShowPediatricsMeasurementView(), PatientAutomationIds.PediatricsMeasurementsAction);
             // A fresh item replaces whatever snackbar is current, with a 20 s timeout and the "do
             // not show again" checkbox.
-            MaterialSnackbarItem = new MaterialSnackbarItem(snackbarHyperlinkContent, SnackbarTypes.Success, true, true, ProgressStates.Success);
+            MaterialSnackbarItem = new MaterialSnackbarItem(snackbarHyperlinkContent, SnackbarTypes.TimerAndCloseButton, true, true, ProgressStates.Good);
             SnackbarTimerMilliseconds = RECDSnackbarTimerMilliseconds;
             SnackbarCheckBoxContent = GetString(StringIDs.DoNotShowAgain);
             // Clearing the after-close command stops an earlier coupler chain from running when

@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Threading.Tasks;
 using DRANOZA.Fitting.Preferences;
 using Newtonsoft.Json;
 using Prism.Ioc;

@@ -23,6 +23,8 @@ namespace CyveZo.Fuse3.Configuration.Interfaces
 
         int CurveConfiguration { get; }
 
+        CyveZo.Fuse3.AutomatedPreference.Interfaces.IAutomatedPreferenceService AutomatedPrefServiceManager { get; set; }
+
         string GetApplicationPreference(string sPrefName);
 
         bool LoadMultiMediaFiles(IMultiMedia mediaInstance);

@@ -18,6 +18,8 @@ namespace JALLERIX.Tests
 
             public int CurveConfiguration => 0;
 
+            public CyveZo.Fuse3.AutomatedPreference.Interfaces.IAutomatedPreferenceService AutomatedPrefServiceManager { get; set; }
+
             public string GetApplicationPreference(string sPrefName) =>
                 sPrefName == "DataGlobalPath" ? Path.Combine(AppContext.BaseDirectory, "Data") : null;
 

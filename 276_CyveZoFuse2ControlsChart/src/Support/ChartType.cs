@@ -6,6 +6,7 @@ namespace CyveZo.Fuse2.Controls.Chart.Support
     public enum ChartType
     {
         Bar,
-        Line
+        Line,
+        None
     };
 }

@@ -55,7 +55,7 @@ namespace CyveZo.Fuse2.Controls.Chart.Support
                         }
                         else if (pathSegment is PolyLineSegment polyLineSegment)
                         {
-                            foreach (Point polyPoint in polyLineSegment.Points)
+                            foreach (var polyPoint in polyLineSegment.Points)
                             {
                                 segmentList.Add(new(polyPoint.X, polyPoint.Y));
                             }

@@ -6,6 +6,8 @@ namespace CyveZo.Fuse2.Controls.Chart.Support
     public enum Direction
     {
         Left,
-        Right
+        Right,
+        Negative = Left,
+        Positive = Right
     }
 }

@@ -38,6 +38,14 @@ namespace CyveZo.Fuse2.Controls.Support
             Position = position;
         }
 
+        /// <summary>
+        /// A separator between items of a navigation bar; it navigates nowhere and is never selected.
+        /// </summary>
+        public static NavigationItem SeparatorNavigationItem()
+        {
+            return new NavigationItem { DataType = NavigationDataType.SeparatorDefault, IsSelectable = false };
+        }
+
         public string NavigationID { get; set; }
 
         public string ParentID { get; set; }

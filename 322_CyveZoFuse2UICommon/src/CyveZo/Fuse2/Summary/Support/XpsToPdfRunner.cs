@@ -222,7 +222,7 @@ namespace CyveZo.Fuse2.Summary.Support
 				{
 					EnumeratedPrintQueueTypes[] queueType =
 					{
-						EnumeratedPrintQueueTypes.LocalSpooler
+						EnumeratedPrintQueueTypes.Local
 					};
 
 					var queues = firstPrintServer.GetPrintQueues(queueType);
