@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Windows;
+using Point = System.Windows.Point;
 using System.Windows.Controls;
 using System.Windows.Media;
 using System.Windows.Media.Imaging;

@@ -510,7 +510,7 @@ namespace CyveZo.Fuse2.UICommon
         {
             // Any result that is not a Feature, including null, leaves compression marked
             // non-linear.
-            if(FeaturesHandler.GetProgramFeatureById(Side, FittingAPIFeatureIds.CompressionMode) is Feature compMode)
+            if(FeaturesHandler.GetProgramFeatureById(Side, FeatureIDs.JALLERIX_CompressionMode) is Feature compMode)
             {
                 // This is an ordinal, case-sensitive comparison; a value that is not a
                 // FeatureValue yields false.
@@ -526,7 +526,7 @@ namespace CyveZo.Fuse2.UICommon
 
         /// <summary>
         /// Determines if the Medium Curve is available. 
-        /// This is true when the curve configuration is fourteen or sixteen banded.
+        /// This is true when the curve configuration has three input levels (soft, medium, loud).
         /// </summary>
         /// <returns>True if medium power band curve available. Otherwise, false.</returns>
         public bool IsMediumCurveAvailable()
@@ -535,16 +535,16 @@ namespace CyveZo.Fuse2.UICommon
 
             var curveConfiguration = SessionHandler.CurrentCurveConfiguration;
 
-            // Only the fourteen- and sixteen-band configurations return true; eight-banded and
-            // every other value return false.
+            // Only the three-level configurations return true; the two-level one and every
+            // other value return false.
             switch (curveConfiguration)
             {
-                case PowerBands.EightBanded:
+                case PowerBands.TwoPowerBands_5080:
                     isAvailable = false;
                     break;
 
-                case PowerBands.FourteenBanded:
-                case PowerBands.SixteenBanded:
+                case PowerBands.ThreePowerBands_507090:
+                case PowerBands.ThreePowerBands_506580:
                     isAvailable = true;
                     break;
 

@@ -206,7 +206,7 @@ namespace CyveZo.Fuse2.UICommon
             {
                 // Sides are combined as flags: Left starting while Right is loading gives both,
                 // and each completion removes only its own side.
-                DataLoadingSide = DataLoadingSide.ReturnIncluding(side.Value);
+                DataLoadingSide = DataLoadingSide.GetCombinedSide(side.Value);
             }            
         }
 
@@ -302,7 +302,7 @@ namespace CyveZo.Fuse2.UICommon
                 // Unlike the overload above, this one ignores UpdateEnabled and IsVisible and
                 // merges the side into the pending level as ear-side flags; EarSide.None or
                 // loading clears it.
-                _UpdateLevel = IsDataLoading == false && side != EarSide.None ? (uint)side.ReturnIncluding((EarSide)_UpdateLevel) : 0;
+                _UpdateLevel = IsDataLoading == false && side != EarSide.None ? (uint)side.GetCombinedSide((EarSide)_UpdateLevel) : 0;
 
                 if (_UpdateLevel > 0)
                 {

@@ -290,4 +290,183 @@ namespace CyveZo.Fuse2.UICommon
     }
 
     #endregion
+
+#region Domain Events
+
+    /// <summary>
+    /// The current program of a side changed.
+    /// </summary>
+    public class CurrentProgramChangedEvent : CyveZoFittingEvent<EventArgs<EarSide>> { }
+
+    /// <summary>
+    /// The compression mode of a side's current program changed.
+    /// </summary>
+    public class CurrentCompressionModeChangedEvent : CyveZoFittingEvent<EventArgs<EarSide>> { }
+
+    /// <summary>
+    /// A feature of a side's current program changed; the string is the feature id.
+    /// </summary>
+    public class CurrentProgramFeatureChangedEvent : CyveZoFittingEvent<EventArgs<EarSide, string>> { }
+
+    /// <summary>
+    /// The MPO curve of a side's current program changed.
+    /// </summary>
+    public class CurrentProgramMPOChangedEvent : CyveZoFittingEvent<EventArgs<EarSide>> { }
+
+    /// <summary>
+    /// The response curves of a side's current program changed.
+    /// </summary>
+    public class CurrentProgramResponseChangedEvent : CyveZoFittingEvent<EventArgs<EarSide>> { }
+
+    /// <summary>
+    /// The target curves of a side's current program changed.
+    /// </summary>
+    public class CurrentProgramTargetChangedEvent : CyveZoFittingEvent<EventArgs<EarSide>> { }
+
+    /// <summary>
+    /// The TSG output of a side's current program changed.
+    /// </summary>
+    public class CurrentProgramTsgOutPutChangedEvent : CyveZoFittingEvent<EventArgs<EarSide>> { }
+
+    /// <summary>
+    /// A program of a side was fitted; the number is the program index.
+    /// </summary>
+    public class ProgramFittedEvent : CyveZoFittingEvent<EventArgs<EarSide, int>> { }
+
+    /// <summary>
+    /// The initial fit of a side started.
+    /// </summary>
+    public class InitialFitStartedEvent : CyveZoFittingEvent<EventArgs<EarSide>> { }
+
+    /// <summary>
+    /// The initial fit of a side completed.
+    /// </summary>
+    public class InitialFitCompletedEvent : CyveZoFittingEvent<EventArgs<EarSide>> { }
+
+    /// <summary>
+    /// The gains of a side changed.
+    /// </summary>
+    public class GainChangedEvent : CyveZoFittingEvent<EventArgs<EarSide>> { }
+
+    /// <summary>
+    /// The gain clamping of a side changed.
+    /// </summary>
+    public class GainClampingChangedEvent : CyveZoFittingEvent<EventArgs<EarSide>> { }
+
+    /// <summary>
+    /// Satisfy was enabled or disabled on a side.
+    /// </summary>
+    public class SatisfyEnabledChangedEvent : CyveZoFittingEvent<EventArgs<EarSide>> { }
+
+    /// <summary>
+    /// The satisfy progress of a side completed.
+    /// </summary>
+    public class SatisfyProgressCompletedEvent : CyveZoFittingEvent<EventArgs<EarSide>> { }
+
+    /// <summary>
+    /// A fine-tuning solution was applied to a side; the string names it.
+    /// </summary>
+    public class SolutionAppliedEvent : CyveZoFittingEvent<EventArgs<EarSide, string>> { }
+
+    /// <summary>
+    /// An instrument feature of a side changed; the string is the feature id.
+    /// </summary>
+    public class InstrumentFeatureChangedEvent : CyveZoFittingEvent<EventArgs<EarSide, string>> { }
+
+    /// <summary>
+    /// The instruments were read.
+    /// </summary>
+    public class InstrumentReadCompletedEvent : CyveZoFittingEvent<EventArgs> { }
+
+    /// <summary>
+    /// The product of a side was cleared.
+    /// </summary>
+    public class ProductClearedEvent : CyveZoFittingEvent<EventArgs<EarSide>> { }
+
+    /// <summary>
+    /// The connection to the instruments of the sides was established.
+    /// </summary>
+    public class ConnectionEstablishedEvent : CyveZoFittingEvent<EarSide> { }
+
+    /// <summary>
+    /// The connection to the instruments of the sides was lost.
+    /// </summary>
+    public class ConnectionLostEvent : CyveZoFittingEvent<EarSide> { }
+
+    /// <summary>
+    /// The receiver connection of the sides changed.
+    /// </summary>
+    public class ReceiverConnectionStatusChangedEvent : CyveZoFittingEvent<EarSide> { }
+
+    /// <summary>
+    /// The instrument of the sides was put in its charger.
+    /// </summary>
+    public class HearingInstrumentInChargerEvent : CyveZoFittingEvent<EarSide> { }
+
+    /// <summary>
+    /// A side was muted or unmuted.
+    /// </summary>
+    public class MuteChangedEvent : CyveZoFittingEvent<EventArgs<EarSide, bool>> { }
+
+    /// <summary>
+    /// The domain data of a side started loading.
+    /// </summary>
+    public class DomainDataLoadingEventStarted : CyveZoFittingEvent<EventArgs<EarSide>> { }
+
+    /// <summary>
+    /// The domain data of a side finished loading.
+    /// </summary>
+    public class DomainDataLoadingEventCompleted : CyveZoFittingEvent<EventArgs<EarSide>> { }
+
+    /// <summary>
+    /// The feedback calibration of a side completed.
+    /// </summary>
+    public class DFSCalibrationCompletedEvent : CyveZoFittingEvent<EventArgs<EarSide>> { }
+
+    /// <summary>
+    /// The feedback calibration progressed; the number is its percentage.
+    /// </summary>
+    public class DFSProgessChangedEvent : CyveZoFittingEvent<int> { }
+
+    /// <summary>
+    /// Feedback logging was switched on or off.
+    /// </summary>
+    public class DfsLoggingToggledEvent : CyveZoFittingEvent<EventArgs> { }
+
+    /// <summary>
+    /// The ear-to-ear settings changed.
+    /// </summary>
+    public class EarToEarChangedEvent : CyveZoFittingEvent<EventArgs> { }
+
+    /// <summary>
+    /// TSG is on while the instrument microphone of a side is off.
+    /// </summary>
+    public class TsgOnHiMicOffEvent : CyveZoFittingEvent<EventArgs<EarSide>> { }
+
+    /// <summary>
+    /// The host data was processed.
+    /// </summary>
+    public class HostDataProcessedEvent : CyveZoFittingEvent<EventArgs> { }
+
+    /// <summary>
+    /// The host started loading its data.
+    /// </summary>
+    public class HostLoadStartedEvent : CyveZoFittingEvent<object> { }
+
+    /// <summary>
+    /// The host loaded its patient.
+    /// </summary>
+    public class HostPatientLoadedEvent : CyveZoFittingEvent<EventArgs> { }
+
+    /// <summary>
+    /// Saving started.
+    /// </summary>
+    public class SaveStartedEvent : CyveZoFittingEvent<EventArgs> { }
+
+    /// <summary>
+    /// Saving completed.
+    /// </summary>
+    public class SaveCompletedEvent : CyveZoFittingEvent<EventArgs> { }
+
+    #endregion
 }

@@ -157,7 +157,7 @@ namespace CyveZo.Fuse2.UICommon
 
         private Task Mute()
         {
-            _Logger.Log("Workflow:: Mute toggled", Category.Activity);
+            _Logger.Log("Workflow:: Mute toggled", Category.UserInteraction);
 
             // This toggles from the handler's current state rather than from the cached IsMuted.
             return Mute(!_SessionPropertiesHandler.GetIsMuted(RegionContext));
@@ -261,8 +261,8 @@ namespace CyveZo.Fuse2.UICommon
                     }
                     catch (Exception ex)
                     {
-                        _Logger.Log("Mute toggle failed. JALLERIX will continue.", Category.Fault);
-                        _Logger.Log(ex.Message, Category.Fault);
+                        _Logger.Log("Mute toggle failed. JALLERIX will continue.", Category.Error);
+                        _Logger.Log(ex.Message, Category.Error);
                     }
                 }
                 while (sw.ElapsedMilliseconds <= TIME_OUT && isMuted != IsMuted);

@@ -16,7 +16,7 @@ namespace CyveZo.Fuse2.Controls.Chart.Series
       : base(brush, direction)
     {
       // Bone curves show markers only, no connecting line.
-      CurveType = AudiogramCurveType.BC;
+      CurveType = AudiogramCurveType.BoneConduction;
       LineStyle = LineStyle.None;
     }
   }

@@ -2,6 +2,7 @@ using OxyPlot;
 using OxyPlot.Axes;
 using System;
 using System.Windows;
+using Point = System.Windows.Point;
 using System.Windows.Media;
 using HorizontalAlignment = OxyPlot.HorizontalAlignment;
 using VerticalAlignment = OxyPlot.VerticalAlignment;

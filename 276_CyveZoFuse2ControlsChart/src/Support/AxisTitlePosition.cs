@@ -9,6 +9,7 @@ namespace CyveZo.Fuse2.Controls.Chart.Support
         Top,
         Left,
         Right,
-        Middle
+        Middle,
+        None
     };
 }
