@@ -7,6 +7,7 @@ using Xunit;
 
 namespace JALLERIX.Tests
 {
+    [Collection(nameof(Prism.Ioc.ContainerLocator))]
     public partial class StateMachineTests
     {
         public sealed class Machine : FuseContext
