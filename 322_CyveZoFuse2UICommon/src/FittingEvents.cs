@@ -7,33 +7,8 @@ using System;
 namespace CyveZo.Fuse2.UICommon
 {
     /// <summary>
-    /// Events the domain event relay (285) publishes for the fitting API's domain events, with the payloads it
-    /// publishes them with, and the events the views raise to each other about the same fitting.
+    /// The fitting rule of the current prescription changed (the domain event relay publishes it with the rule).
     /// </summary>
-    public class ConnectionEstablishedEvent : CyveZoFittingEvent<EarSide> { }
-
-    public class ConnectionLostEvent : CyveZoFittingEvent<EarSide> { }
-
-    public class ProductClearedEvent : CyveZoFittingEvent<EventArgs<EarSide>> { }
-
-    public class InstrumentReadCompletedEvent : CyveZoFittingEvent<EventArgs> { }
-
-    public class SaveCompletedEvent : CyveZoFittingEvent<EventArgs> { }
-
-    public class HostDataProcessedEvent : CyveZoFittingEvent<EventArgs> { }
-
-    public class DomainDataLoadingEventCompleted : CyveZoFittingEvent<EventArgs<EarSide>> { }
-
-    public class CurrentProgramResponseChangedEvent : CyveZoFittingEvent<EventArgs<EarSide>> { }
-
-    public class InitialFitStartedEvent : CyveZoFittingEvent<EventArgs<EarSide>> { }
-
-    public class InitialFitCompletedEvent : CyveZoFittingEvent<EventArgs<EarSide>> { }
-
-    public class ProgramFittedEvent : CyveZoFittingEvent<EventArgs<EarSide, int>> { }
-
-    public class SatisfyEnabledChangedEvent : CyveZoFittingEvent<EventArgs<EarSide>> { }
-
     public class TargetRuleChangedEvent : CyveZoFittingEvent<EventArgs<RulePrefValue>> { }
 
     /// <summary>
