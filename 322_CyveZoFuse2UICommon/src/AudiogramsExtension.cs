@@ -35,7 +35,7 @@ namespace CyveZo.Fuse2.UICommon
                 creationDate.Value : creationDate.Value.ToLocalTime();
         }
 
-        public static List<IAudiogram> GetAudiogramHistory(EarSide side, IFittingAPISessionPropertiesHandler sessionHandler)
+        public static List<IAudiogram> GetAudiogramHistory(this EarSide side, IFittingAPISessionPropertiesHandler sessionHandler)
         {
             var audiogramHistory = new List<IAudiogram>();
 

@@ -104,7 +104,7 @@ namespace CyveZo.Fuse2.Patient.Support
             // The demo preference picks the starting source. CanOverwriteHIADL then keeps demo
             // data until a real instrument read replaces it.
             var showADLDemoDataPreference = _PreferenceService?.GetValue<bool>("ShowADLDemoData") ?? false;
-            _HIADLData.SourceType = showADLDemoDataPreference ? ADLSourceType.InstrumentDemo : ADLSourceType.PatientHistoric;
+            _HIADLData.SourceType = showADLDemoDataPreference ? ADLSourceType.Demo : ADLSourceType.Host;
 
             UpdateHIADLData();
             SubscribeToEvents();
@@ -320,13 +320,13 @@ namespace CyveZo.Fuse2.Patient.Support
         private void OnHostLoadCompleted(EventArgs obj)
         {
             UpdateProduct(EarSide.Binaural);
-            ADLChanged(ADLSourceType.PatientHistoric);
+            ADLChanged(ADLSourceType.Host);
         }
 
         private void OnInstrumentReadCompleted(EventArgs obj)
         {
             UpdateProduct(EarSide.Binaural);
-            ADLChanged(ADLSourceType.Instrument);
+            ADLChanged(ADLSourceType.HI);
         }
 
         private void OnADLRead(EventArgs obj)
@@ -568,7 +568,7 @@ namespace CyveZo.Fuse2.Patient.Support
         /// </summary>
         private bool IsHiConnectedDifferent()
         {
-            bool ret = _ADLViewModel?.DataLoggingSource == ADLSourceType.Instrument &&
+            bool ret = _ADLViewModel?.DataLoggingSource == ADLSourceType.HI &&
                 IsDeviceDifferentMismatch(ConnectedSideDeviceDifferent, _SessionProperties.GetConnectedSide()) &&
                 !_SessionProperties.IsOneSideConnectedOneSideSimulated();
 
@@ -781,7 +781,7 @@ namespace CyveZo.Fuse2.Patient.Support
 
             // Patient-history data must not replace live instrument data. An instrument read
             // always refreshes.
-            if ((sourceType == ADLSourceType.PatientHistoric && _HIADLData.SourceType != ADLSourceType.Instrument) || sourceType == ADLSourceType.Instrument)
+            if ((sourceType == ADLSourceType.Host && _HIADLData.SourceType != ADLSourceType.HI) || sourceType == ADLSourceType.HI)
             {
                 UpdateHIADLData();
                 CreateHistoryListOnUIThread();
@@ -1059,19 +1059,19 @@ namespace CyveZo.Fuse2.Patient.Support
 
             switch (sourceTypeNew)
             {
-                case ADLSourceType.Instrument:
+                case ADLSourceType.HI:
                     ret = true;
                     break;
 
-                case ADLSourceType.PatientHistoric:
-                    if (_HIADLData.SourceType != ADLSourceType.Instrument)
+                case ADLSourceType.Host:
+                    if (_HIADLData.SourceType != ADLSourceType.HI)
                     {
                         ret = true;
                     }
                     break;
 
-                case ADLSourceType.InstrumentDemo:
-                    if (_HIADLData.SourceType == ADLSourceType.InstrumentDemo)
+                case ADLSourceType.Demo:
+                    if (_HIADLData.SourceType == ADLSourceType.Demo)
                     {
                         ret = true;
                     }
@@ -1247,7 +1247,7 @@ namespace CyveZo.Fuse2.Patient.Support
                 double totalUseTime = GetTotalUseTime(dataLoggingSide?.Properties);
 
                 EarSide simSide = EarSide.None;
-                if (_SessionProperties.IsOneSideConnectedOneSideSimulated() && _ADLViewModel.DataLoggingSource == ADLSourceType.Instrument)
+                if (_SessionProperties.IsOneSideConnectedOneSideSimulated() && _ADLViewModel.DataLoggingSource == ADLSourceType.HI)
                 {
                     simSide = _SessionProperties.GetSimulatedSide();
                 }

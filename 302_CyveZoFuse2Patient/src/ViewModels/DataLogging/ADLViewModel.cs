@@ -2,6 +2,7 @@ using Prism.Mvvm;
 using CyveZo.Fuse2.Config;
 using CyveZo.Fuse2.Domain;
 using CyveZo.Fuse2.Patient.Models;
+using CyveZo.Fuse2.Patient.Support;
 using CyveZo.Fuse2.StringService.Interfaces;
 using CyveZo.Fuse2.UICommon;
 using CyveZo.Fuse3.Configuration.Interfaces;
@@ -42,7 +43,7 @@ namespace CyveZo.Fuse2.Patient.ViewModels.DataLogging
             LoadingStart?.Invoke(this, null);
         }
 
-        private ADLSourceType _DataLoggingSource = ADLSourceType.device;
+        private ADLSourceType _DataLoggingSource = ADLSourceType.HI;
 
         public ADLSourceType DataLoggingSource
         {

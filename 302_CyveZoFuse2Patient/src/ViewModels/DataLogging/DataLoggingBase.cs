@@ -207,7 +207,7 @@ namespace CyveZo.Fuse2.Patient.ViewModels.DataLogging
 
         #region Constructors
 
-        public DataLoggingBase(EarSide side, IStringServiceManager stringService, bool isModesEnabled, IControlsExtendedFactory controlsExtendedFactory) : base(stringService: stringService)
+        public DataLoggingBase(EarSide side, IStringServiceManager stringService, bool isModesEnabled, IControlsExtendedFactory controlsExtendedFactory) : base(stringServiceManager: stringService)
         {
             // Component Initialization
             this.Side = side;
@@ -246,18 +246,18 @@ namespace CyveZo.Fuse2.Patient.ViewModels.DataLogging
             start.DisplayContent = GetString("2890");
             // Start is selected by default. The UpdateSelectedMode call below then aligns the
             // selection with _Mode.
-            start.Content = ADLMode.Enabled;
+            start.Content = ADLMode.On;
             start.IsSelected = true;
             this.Modes.AddItem(start);
 
             var reset = this.ControlsExtendedFactory.CreateSegmentedItemViewModel<ADLMode>();
             reset.DisplayContent = GetString("2891");
-            reset.Content = ADLMode.ForceReset;
+            reset.Content = ADLMode.Reset;
             this.Modes.AddItem(reset);
 
             var off = this.ControlsExtendedFactory.CreateSegmentedItemViewModel<ADLMode>();
             off.DisplayContent = GetString("2892");
-            off.Content = ADLMode.Disabled;
+            off.Content = ADLMode.Off;
             this.Modes.AddItem(off);
 
             UpdateSelectedMode();
