@@ -51,3 +51,19 @@ namespace Unity.Interception.InterceptionBehaviors
         bool WillExecute { get; }
     }
 }
+
+namespace Unity.Interception.Utilities
+{
+    /// <summary>The sequence helper the ADL report (302) calls.</summary>
+    public static class EnumerableExtensions
+    {
+        /// <summary>Runs the action on each item of the sequence, in its order.</summary>
+        public static void ForEach<T>(this IEnumerable<T> sequence, Action<T> action)
+        {
+            foreach (var item in sequence)
+            {
+                action(item);
+            }
+        }
+    }
+}

@@ -19,6 +19,7 @@ using System.Windows.Media;
 using CyveZo.Fuse3.Dispatch.Interfaces;
 using CyveZo.Fuse2.Patient.Support;
 using CyveZo.XPlatform.Common;
+using Unity.Interception.Utilities;
 
 namespace CyveZo.Fuse2.Patient.ViewModels.DataLogging
 {
@@ -253,8 +254,8 @@ namespace CyveZo.Fuse2.Patient.ViewModels.DataLogging
                         _GenerateReport.GetGeneratedReport().Await(xpsGenerateReport =>
                         {
                             // A null document means the user cancelled, or generation produced
-                            // nothing; the dialog then closes with No and the CANCEL status.
-                            var reportStatus = xpsGenerateReport != null ? ADLReportStatus.SUCCESS : ADLReportStatus.CANCEL;
+                            // nothing; the dialog then closes with No and the CANCELLED status.
+                            var reportStatus = xpsGenerateReport != null ? ADLReportStatus.SUCCESS : ADLReportStatus.CANCELLED;
                             var parameters = new DialogParameters
                             {
                                 { "Report", xpsGenerateReport },

@@ -440,7 +440,7 @@ namespace CyveZo.Fuse2.Patient.ViewModels.DataLogging
         /// <summary>
         /// A CROS session counts only when CROS/BiCROS is enabled and a transmitter side is set.
         /// </summary>
-        private bool IsCrosSession { get { return _CrosHandler.CrosBiCrosEnabled() && (_CrosHandler.TxSide != FittingAPICrosEarSide.Off); } }
+        private bool IsCrosSession { get { return _CrosHandler.CrosBiCrosEnabled() && (_CrosHandler.TxSide != EarSide.None); } }
 
         private bool ShowBinauralProcessingNavigation()
         {
@@ -484,7 +484,7 @@ namespace CyveZo.Fuse2.Patient.ViewModels.DataLogging
                     // valid volume control accessory.
                     if (product.IsWireless)
                     {
-                        var vcAccessory = product.SupportedAccessories?.Find(acc => acc.Type == FuseAccessoryType.VolumeControl && acc.IsValid);
+                        var vcAccessory = product.SupportedAccessories?.Find(acc => acc.Type == FuseAccessoryType.RemoteControl && acc.IsValid);
                         if (product.SupportedAccessories != null && vcAccessory != null)
                         {
                             return true;
