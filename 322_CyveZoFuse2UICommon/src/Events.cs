@@ -314,11 +314,6 @@ namespace CyveZo.Fuse2.UICommon
     public class CurrentProgramMPOChangedEvent : CyveZoFittingEvent<EventArgs<EarSide>> { }
 
     /// <summary>
-    /// The response curves of a side's current program changed.
-    /// </summary>
-    public class CurrentProgramResponseChangedEvent : CyveZoFittingEvent<EventArgs<EarSide>> { }
-
-    /// <summary>
     /// The target curves of a side's current program changed.
     /// </summary>
     public class CurrentProgramTargetChangedEvent : CyveZoFittingEvent<EventArgs<EarSide>> { }
@@ -329,21 +324,6 @@ namespace CyveZo.Fuse2.UICommon
     public class CurrentProgramTsgOutPutChangedEvent : CyveZoFittingEvent<EventArgs<EarSide>> { }
 
     /// <summary>
-    /// A program of a side was fitted; the number is the program index.
-    /// </summary>
-    public class ProgramFittedEvent : CyveZoFittingEvent<EventArgs<EarSide, int>> { }
-
-    /// <summary>
-    /// The initial fit of a side started.
-    /// </summary>
-    public class InitialFitStartedEvent : CyveZoFittingEvent<EventArgs<EarSide>> { }
-
-    /// <summary>
-    /// The initial fit of a side completed.
-    /// </summary>
-    public class InitialFitCompletedEvent : CyveZoFittingEvent<EventArgs<EarSide>> { }
-
-    /// <summary>
     /// The gains of a side changed.
     /// </summary>
     public class GainChangedEvent : CyveZoFittingEvent<EventArgs<EarSide>> { }
@@ -352,11 +332,6 @@ namespace CyveZo.Fuse2.UICommon
     /// The gain clamping of a side changed.
     /// </summary>
     public class GainClampingChangedEvent : CyveZoFittingEvent<EventArgs<EarSide>> { }
-
-    /// <summary>
-    /// Satisfy was enabled or disabled on a side.
-    /// </summary>
-    public class SatisfyEnabledChangedEvent : CyveZoFittingEvent<EventArgs<EarSide>> { }
 
     /// <summary>
     /// The satisfy progress of a side completed.
@@ -372,26 +347,6 @@ namespace CyveZo.Fuse2.UICommon
     /// An instrument feature of a side changed; the string is the feature id.
     /// </summary>
     public class InstrumentFeatureChangedEvent : CyveZoFittingEvent<EventArgs<EarSide, string>> { }
-
-    /// <summary>
-    /// The instruments were read.
-    /// </summary>
-    public class InstrumentReadCompletedEvent : CyveZoFittingEvent<EventArgs> { }
-
-    /// <summary>
-    /// The product of a side was cleared.
-    /// </summary>
-    public class ProductClearedEvent : CyveZoFittingEvent<EventArgs<EarSide>> { }
-
-    /// <summary>
-    /// The connection to the instruments of the sides was established.
-    /// </summary>
-    public class ConnectionEstablishedEvent : CyveZoFittingEvent<EarSide> { }
-
-    /// <summary>
-    /// The connection to the instruments of the sides was lost.
-    /// </summary>
-    public class ConnectionLostEvent : CyveZoFittingEvent<EarSide> { }
 
     /// <summary>
     /// The receiver connection of the sides changed.
@@ -412,11 +367,6 @@ namespace CyveZo.Fuse2.UICommon
     /// The domain data of a side started loading.
     /// </summary>
     public class DomainDataLoadingEventStarted : CyveZoFittingEvent<EventArgs<EarSide>> { }
-
-    /// <summary>
-    /// The domain data of a side finished loading.
-    /// </summary>
-    public class DomainDataLoadingEventCompleted : CyveZoFittingEvent<EventArgs<EarSide>> { }
 
     /// <summary>
     /// The feedback calibration of a side completed.
@@ -444,11 +394,6 @@ namespace CyveZo.Fuse2.UICommon
     public class TsgOnHiMicOffEvent : CyveZoFittingEvent<EventArgs<EarSide>> { }
 
     /// <summary>
-    /// The host data was processed.
-    /// </summary>
-    public class HostDataProcessedEvent : CyveZoFittingEvent<EventArgs> { }
-
-    /// <summary>
     /// The host started loading its data.
     /// </summary>
     public class HostLoadStartedEvent : CyveZoFittingEvent<object> { }
@@ -462,11 +407,6 @@ namespace CyveZo.Fuse2.UICommon
     /// Saving started.
     /// </summary>
     public class SaveStartedEvent : CyveZoFittingEvent<EventArgs> { }
-
-    /// <summary>
-    /// Saving completed.
-    /// </summary>
-    public class SaveCompletedEvent : CyveZoFittingEvent<EventArgs> { }
 
     #endregion
 }
