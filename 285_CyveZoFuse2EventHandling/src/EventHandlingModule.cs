@@ -3,7 +3,6 @@ using Prism.Ioc;
 using Prism.Modularity;
 using Prism.Unity;
 using CyveZo.Fuse2.UICommon;
-using CyveZo.Fuse2.UICommon.Dispatch;
 using CyveZo.Fuse2.UICommon.PubSubEvents;
 using CyveZo.Fuse3.Logging;
 using CyveZo.Fuse3.Logging.Interfaces;

@@ -408,5 +408,40 @@ namespace CyveZo.Fuse2.UICommon
     /// </summary>
     public class SaveStartedEvent : CyveZoFittingEvent<EventArgs> { }
 
+    /// <summary>
+    /// The data logging of an instrument was read.
+    /// </summary>
+    public class ADLReadEvent : CyveZoFittingEvent<CyveZo.Fuse3.Shared.Common.ADLEventArgs> { }
+
+    /// <summary>
+    /// The battery level of an instrument changed.
+    /// </summary>
+    public class BatteryLevelChangedEvent : CyveZoFittingEvent<CyveZo.Fuse3.Shared.Common.BatteryLevelEventArgs> { }
+
+    /// <summary>
+    /// The communication device in use changed.
+    /// </summary>
+    public class CommunicationDeviceChangedEvent : CyveZoFittingEvent<EventArgs<CyveZo.Fuse3.Shared.Common.CommunicationDeviceTypes>> { }
+
+    /// <summary>
+    /// An instrument was detected.
+    /// </summary>
+    public class DeviceDetectedEvent : CyveZoFittingEvent<EventArgs<CyveZo.Fuse3.Shared.Common.IDeviceInformation>> { }
+
+    /// <summary>
+    /// A remote-service request was launched.
+    /// </summary>
+    public class RemoteServiceRequestLaunched : CyveZoFittingEvent<CyveZo.Fuse3.Shared.Common.RemoteServiceRequestModel> { }
+
+    /// <summary>
+    /// Saving to a side completed, with its result.
+    /// </summary>
+    public class SaveUICompletedEvent : CyveZoFittingEvent<EventArgs<EarSide, CyveZo.Fuse3.Shared.Common.CommunicationStatusMessage>> { }
+
+    /// <summary>
+    /// The signal strength of an instrument changed.
+    /// </summary>
+    public class SignalStrengthChangedEvent : CyveZoFittingEvent<CyveZo.Fuse3.Shared.Common.SignalStrengthEventArgs> { }
+
     #endregion
 }

@@ -19,7 +19,7 @@ namespace CyveZo.Fuse2.UICommon
     /// <summary>
     /// Published when the patient host has loaded.
     /// </summary>
-    public class HostLoadCompletedEvent : PubSubEvent<EventArgs> { }
+    public class HostLoadCompletedEvent : CyveZoFittingEvent<EventArgs> { }
 
     /// <summary>
     /// Published with the width and height of the main window when the views must lay themselves
@@ -50,17 +50,17 @@ namespace CyveZo.Fuse2.UICommon
     /// <summary>
     /// Published with the side whose audiogram of the session changed.
     /// </summary>
-    public class SessionAudiogramChangedEvent : PubSubEvent<EventArgs<EarSide>> { }
+    public class SessionAudiogramChangedEvent : CyveZoFittingEvent<EventArgs<EarSide>> { }
 
     /// <summary>
     /// Published when the host's data (patient, session) changed.
     /// </summary>
-    public class HostDataChangedEvent : PubSubEvent<EventArgs> { }
+    public class HostDataChangedEvent : CyveZoFittingEvent<EventArgs> { }
 
     /// <summary>
     /// Published with the side whose instrument reports a low battery.
     /// </summary>
-    public class LowBatteryEvent : PubSubEvent<EarSide> { }
+    public class LowBatteryEvent : CyveZoFittingEvent<EarSide> { }
 
     /// <summary>
     /// Published with true while an operation that must not be interrupted (a save) runs, and
@@ -71,17 +71,17 @@ namespace CyveZo.Fuse2.UICommon
     /// <summary>
     /// Published when the Noah host asks the program to disconnect.
     /// </summary>
-    public class NoahDisconnectRequestedEvent : PubSubEvent<EventArgs> { }
+    public class NoahDisconnectRequestedEvent : CyveZoFittingEvent<EventArgs> { }
 
     /// <summary>
     /// Published when the Noah host asks the program to switch to another patient.
     /// </summary>
-    public class NoahSwitchPatientRequestedEvent : PubSubEvent<EventArgs> { }
+    public class NoahSwitchPatientRequestedEvent : CyveZoFittingEvent<EventArgs> { }
 
     /// <summary>
     /// Published when the Noah host's audiograms changed.
     /// </summary>
-    public class NoahAudiogramChangedEvent : PubSubEvent<EventArgs> { }
+    public class NoahAudiogramChangedEvent : CyveZoFittingEvent<EventArgs> { }
 
     /// <summary>
     /// Published when the Noah host is closing.
