@@ -71,7 +71,7 @@ namespace CyveZo.Fuse2.Controls.Chart
 
     private Rect PlotArea => new Rect(AxisTextWidth + Margin, Margin, Math.Max(0, ActualWidth - AxisTextWidth - 2 * Margin), Math.Max(0, ActualHeight - AxisTextHeight - 2 * Margin));
 
-    private int CategoryCount => Categories?.Count ?? Series?.Max(points => points.Count) ?? 0;
+    private int CategoryCount => Categories?.Count ?? Series?.Select(points => points.Count).DefaultIfEmpty(0).Max() ?? 0;
 
     protected override void OnRender(DrawingContext drawingContext)
     {
