@@ -443,5 +443,65 @@ namespace CyveZo.Fuse2.UICommon
     /// </summary>
     public class SignalStrengthChangedEvent : CyveZoFittingEvent<CyveZo.Fuse3.Shared.Common.SignalStrengthEventArgs> { }
 
+    /// <summary>
+    /// The response curves of a side's current program changed.
+    /// </summary>
+    public class CurrentProgramResponseChangedEvent : CyveZoFittingEvent<EventArgs<EarSide>> { }
+
+    /// <summary>
+    /// A program of a side was fitted; the number is the program index.
+    /// </summary>
+    public class ProgramFittedEvent : CyveZoFittingEvent<EventArgs<EarSide, int>> { }
+
+    /// <summary>
+    /// The initial fit of a side started.
+    /// </summary>
+    public class InitialFitStartedEvent : CyveZoFittingEvent<EventArgs<EarSide>> { }
+
+    /// <summary>
+    /// The initial fit of a side completed.
+    /// </summary>
+    public class InitialFitCompletedEvent : CyveZoFittingEvent<EventArgs<EarSide>> { }
+
+    /// <summary>
+    /// Satisfy was enabled or disabled on a side.
+    /// </summary>
+    public class SatisfyEnabledChangedEvent : CyveZoFittingEvent<EventArgs<EarSide>> { }
+
+    /// <summary>
+    /// The instruments were read.
+    /// </summary>
+    public class InstrumentReadCompletedEvent : CyveZoFittingEvent<EventArgs> { }
+
+    /// <summary>
+    /// The product of a side was cleared.
+    /// </summary>
+    public class ProductClearedEvent : CyveZoFittingEvent<EventArgs<EarSide>> { }
+
+    /// <summary>
+    /// The connection to the instruments of the sides was established.
+    /// </summary>
+    public class ConnectionEstablishedEvent : CyveZoFittingEvent<EarSide> { }
+
+    /// <summary>
+    /// The connection to the instruments of the sides was lost.
+    /// </summary>
+    public class ConnectionLostEvent : CyveZoFittingEvent<EarSide> { }
+
+    /// <summary>
+    /// The domain data of a side finished loading.
+    /// </summary>
+    public class DomainDataLoadingEventCompleted : CyveZoFittingEvent<EventArgs<EarSide>> { }
+
+    /// <summary>
+    /// The host data was processed.
+    /// </summary>
+    public class HostDataProcessedEvent : CyveZoFittingEvent<EventArgs> { }
+
+    /// <summary>
+    /// Saving completed.
+    /// </summary>
+    public class SaveCompletedEvent : CyveZoFittingEvent<EventArgs> { }
+
     #endregion
 }
