@@ -127,19 +127,19 @@ public static class ROSStatusExtension
         ROSStatus rosStatus = ROSStatus.Undefined;
         switch (rftRatingsStatus)
         {
-            case RFTRatingsStatus.Sent:
+            case RFTRatingsStatus.PendingSubmission:
                 rosStatus = ROSStatus.Sent;
                 break;
-            case RFTRatingsStatus.Downloaded:
+            case RFTRatingsStatus.PendingRated:
                 rosStatus = ROSStatus.Downloaded;
                 break;
-            case RFTRatingsStatus.Accepted:
+            case RFTRatingsStatus.Rated:
                 rosStatus = ROSStatus.Accepted;
                 break;
-            case RFTRatingsStatus.Rejected:
+            case RFTRatingsStatus.DeclinedToRating:
                 rosStatus = ROSStatus.Rejected;
                 break;
-            case RFTRatingsStatus.Closed:
+            case RFTRatingsStatus.Cancelled:
                 rosStatus = ROSStatus.Closed;
                 break;
             default:
