@@ -38,6 +38,14 @@ namespace CyveZo.Fuse2.Controls.Support
             Position = position;
         }
 
+        /// <summary>
+        /// A separator between items of a navigation bar; it navigates nowhere and is never selected.
+        /// </summary>
+        public static NavigationItem SeparatorNavigationItem()
+        {
+            return new NavigationItem { DataType = NavigationDataType.SeparatorDefault, IsSelectable = false };
+        }
+
         public string NavigationID { get; set; }
 
         public string ParentID { get; set; }
@@ -69,6 +77,11 @@ namespace CyveZo.Fuse2.Controls.Support
         public static string FirstClickNavigationID { get; set; }
 
         public NavigationDataType DataType { get; set; }
+
+        /// <summary>
+        /// What the item shows beside its header, of the kind DataType names (a toast's view model).
+        /// </summary>
+        public object Data { get; set; }
 
         /// <summary>
         /// Whether the item is to be highlighted as the current one besides its own target.
