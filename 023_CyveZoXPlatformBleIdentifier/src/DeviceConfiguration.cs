@@ -188,6 +188,21 @@ namespace CyveZo.XPlatform.BleIdentifier
         Tube1 = 56,
 
         [BlePropertyInformation("MT", "Microphone and Telecoil")]
-        MicAndTelecoil = 57
+        MicAndTelecoil = 57,
+
+        [BlePropertyInformation("WT", "With Transducer")]
+        WithTransducer = 58,
+
+        [BlePropertyInformation("BAHA", "Baha")]
+        Baha = 59,
+
+        [BlePropertyInformation("TR", "Two Receivers")]
+        TwoReceivers = 60,
+
+        [BlePropertyInformation("OLP", "One Low Power")]
+        OneLowPower = 61,
+
+        [BlePropertyInformation("TP", "Two Pin")]
+        TwoPin = 62
     }
 }

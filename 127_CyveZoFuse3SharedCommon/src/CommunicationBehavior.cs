@@ -45,7 +45,12 @@ namespace CyveZo.Fuse3.Shared.Common
         OpenVocaWireless = 16,
         IronWireless = 32,
         OnlySoftware = 64,
-        NoiOS = 128
+        NoiOS = 128,
+        HelixNfmi = 256,
+        Airlink = FittingDongle,
+        Speedlink = SpeedLink,
+        Noahlink = NoahLink,
+        Weblink = WebLink
     }
     /// <summary>
     /// Members take implicit values in order, so inserting one renumbers every later status; add
@@ -144,6 +149,17 @@ namespace CyveZo.Fuse3.Shared.Common
         SynchronizeError,
         TransferSettingsFailed,
         TsgRestrictionHit,
+        ConnectFailed,
+        DeviceInformationValidating,
+        FirmwareUpdateFailed,
+        ConnectionUnavailable,
+        ValidationInterruptedByUnknownError,
+        Undefined = None,
+        Default = None,
+        Ok = Success,
+        Completed = Success,
+        Unsuccessful = Failure,
+        FittingDeviceNotConnected = NoCommunicationDeviceAttached,
     }
 
     /// <summary>

@@ -488,7 +488,10 @@ public enum PairedState
     Right,
     Left,
     Unassigned,
-    Paired
+    Paired,
+    Unpaired = Unassigned,
+    PairedWithLeft = Left,
+    PairedWithRight = Right
 }
 
 /// <summary>

@@ -12,6 +12,8 @@ namespace CyveZo.Fuse3.Shared.Common
         ExternalStreamingMic1,
         DAIMic1,
         TelecoilMic1,
-        FixedDirectional
+        FixedDirectional,
+        RemoteStreamer,
+        DynamicExternalMic
     }
 }

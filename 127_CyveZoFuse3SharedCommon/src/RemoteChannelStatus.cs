@@ -14,6 +14,10 @@ namespace CyveZo.Fuse3.Shared.Common
         Disconnect = 8,
         SaveFailed = 9,
         RebootFailed = 10,
-        RemoteChannelDisposed = 11
+        RemoteChannelDisposed = 11,
+        OK = 12,
+        Failed = 13,
+        SessionFailed = 14,
+        WeblinkTimeout = 15
     }
 }

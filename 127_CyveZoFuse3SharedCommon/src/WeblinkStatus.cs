@@ -33,5 +33,8 @@ namespace CyveZo.Fuse3.Shared.Common
     Reset,
     Connected,
     ConnectedBothClient,
+    Disconnected,
+    ConnectionClosed,
+    TimedOut,
   }
 }

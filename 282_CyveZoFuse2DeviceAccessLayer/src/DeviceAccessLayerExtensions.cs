@@ -27,7 +27,7 @@ namespace CyveZo.Fuse2.DeviceAccessLayer
                 case EarSide.Left:
                     side = Side.Left;
                     break;
-                case EarSide.Monaural:
+                case EarSide.None:
                 case EarSide.Right:
                     side = Side.Right;
                     break;
@@ -37,7 +37,7 @@ namespace CyveZo.Fuse2.DeviceAccessLayer
 
         internal static EarSide ToEarSide(this Side side)
         {
-            EarSide earSide = EarSide.Monaural;
+            EarSide earSide = EarSide.None;
             switch (side)
             {
                 case Side.Left:
@@ -55,7 +55,7 @@ namespace CyveZo.Fuse2.DeviceAccessLayer
 
         internal static EarSide ToEarSide(this TransducerSide side)
         {
-            EarSide earSide = EarSide.Monaural;
+            EarSide earSide = EarSide.None;
             switch (side)
             {
                 case TransducerSide.Left:
@@ -107,7 +107,7 @@ namespace CyveZo.Fuse2.DeviceAccessLayer
 
         public static EarSide GetConnectedSide(this FittingSession fittingSession)
         {
-            EarSide connectedSide = EarSide.Monaural;
+            EarSide connectedSide = EarSide.None;
             if (fittingSession is not null)
             {
                 if (fittingSession.IsLeftConnected)

@@ -3,12 +3,13 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
 using CyveZo.Fuse3.Logging;
+using CyveZo.XPlatform.Logging.Interfaces;
 using CyveZo.Ratatosk;
 using CyveZo.Ratatosk.Communication;
 using CyveZo.Ratatosk.Fitting;
 using CyveZo.Ratatosk.Product;
 using EarSide = CyveZo.XPlatform.Common.EarSide;
-using EarSideExtensions = CyveZo.Ratatosk.EarSideExtensions;
+using EarSideExtensions = CyveZo.Fuse2.DeviceAccessLayer.EarSideExtensions;
 
 namespace CyveZo.Fuse2.DeviceAccessLayer
 {
@@ -195,7 +196,7 @@ namespace CyveZo.Fuse2.DeviceAccessLayer
                 {
                     GetChannelFor(Side.Right)?.Boot(GetBootType());
                 }
-            }, EarSide: side.ToEarSide());
+            }, side: side.ToEarSide());
         }
 
         protected virtual BootType GetBootType() => BootType.SoftReBoot;
@@ -228,7 +229,7 @@ namespace CyveZo.Fuse2.DeviceAccessLayer
                     FittingSession.RightNode = null;
                     FittingSession.RightInstrument = null;
                 }
-            }, EarSide: side.ToEarSide());
+            }, side: side.ToEarSide());
         }
         
         private bool IsConnected(Side side)

@@ -10,7 +10,6 @@ using CyveZo.Fuse3.Logging;
 using CyveZo.Fuse3.Logging.Analytics;
 using CyveZo.Fuse3.Shared.Common;
 using DRANOZA.Fitting.Preferences;
-using CyveZo.Fuse2.DeviceAccessLayer.Extensions;
 using CyveZo.Fuse2.DeviceAccessLayer.Interfaces;
 using CyveZo.XPlatform.Common;
 using CyveZo.XPlatform.Logging.Interfaces;
@@ -27,6 +26,7 @@ using System.Threading.Tasks;
 using System.Xml;
 using System.Xml.Serialization;
 using Category = CyveZo.XPlatform.Logging.Interfaces.Category;
+using Configuration = System.Configuration.Configuration;
 using EarSide = CyveZo.XPlatform.Common.EarSide;
 
 namespace CyveZo.Fuse2.DeviceAccessLayer

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Text;
 using System.Threading.Tasks;
-using CyveZo.Fuse2.DeviceAccessLayer.Extensions;
 using CyveZo.Fuse2.DeviceAccessLayer.Interfaces;
 using CyveZo.Fuse3.Analytics.Data.Models;
 using CyveZo.Fuse3.Analytics.System.Models;

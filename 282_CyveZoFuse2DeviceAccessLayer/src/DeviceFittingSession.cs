@@ -124,7 +124,7 @@ namespace CyveZo.Fuse2.DeviceAccessLayer
 
         internal Task Boot(XPlatform.Common.EarSide side)
         {
-            return DeviceCommunicator?.Boot(Ratatosk.EarSideExtensions.ToRatatoskSide(side)) ?? Task.CompletedTask;
+            return DeviceCommunicator?.Boot(EarSideExtensions.ToRatatoskSide(side)) ?? Task.CompletedTask;
         }
 
         public Task Disconnect(XPlatform.Common.EarSide side)

@@ -92,7 +92,7 @@ namespace CyveZo.Fuse2.DeviceAccessLayer
                     case AlgoPackage.Dooku3:
                         platformName = "D3";
                         break;
-                    case AlgoPackage.Monza:
+                    case AlgoPackage.Palpatine6:
                         platformName = "P6";
                         break;
                 }
@@ -111,9 +111,8 @@ namespace CyveZo.Fuse2.DeviceAccessLayer
             if (deviceInfo != null)
             {
                 var product = ConfigMan.GetProduct(deviceInfo.DeviceName.Name, deviceInfo.PrivateLabel, false);
-                // This relies on AlgoPackage values ordered so that any known package compares
-                // greater than Unknown.
-                isPlatform = product != null ? product.AlgoPackage > AlgoPackage.Unknown : false;
+                // Dooku1 and every later package compare greater than Palpatine6.
+                isPlatform = product != null ? product.AlgoPackage > AlgoPackage.Palpatine6 : false;
             }
             else
             {
@@ -132,7 +131,7 @@ namespace CyveZo.Fuse2.DeviceAccessLayer
             if (deviceInfo != null)
             {
                 var product = ConfigMan.GetProduct(deviceInfo.DeviceName.Name, deviceInfo.PrivateLabel, false);
-                isPlatform = product != null ? product.AlgoPackage > AlgoPackage.Unknown : false;
+                isPlatform = product != null ? product.AlgoPackage > AlgoPackage.Palpatine6 : false;
             }
 
             return isPlatform;

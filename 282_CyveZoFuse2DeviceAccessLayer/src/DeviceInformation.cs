@@ -168,7 +168,7 @@ namespace CyveZo.Fuse2.DeviceAccessLayer
         /// </summary>
         private DeviceConfiguration GetCurrentConfiguration()
         {
-            DeviceConfiguration configuration = DeviceConfiguration.None;
+            DeviceConfiguration configuration = DeviceConfiguration.Undefined;
 
             // Without receiver detection the node's own configuration is used; with it, only a
             // valid attached receiver yields a configuration, otherwise None.
@@ -338,7 +338,7 @@ namespace CyveZo.Fuse2.DeviceAccessLayer
             {
                 // When paired, any node side other than Left is reported as paired with right.
                 NetworkPairedState =
-                    FittingNetworkNode.Side == RatatoskNetworkNodeSide.Left
+                    FittingNetworkNode.Side == Side.Left
                         ? PairedState.PairedWithLeft
                         : PairedState.PairedWithRight;
             }

@@ -8,7 +8,7 @@ using CyveZo.Fuse3.Native.Common;
 using CyveZo.Fuse3.Shared.Common;
 using CyveZo.XPlatform.Common;
 using CyveZo.XPlatform.HardwareExtensions;
-using CyveZo.XPlatform.Logging;
+using CyveZo.XPlatform.Logging.Interfaces;
 using CyveZo.Ratatosk;
 using CyveZo.Ratatosk.Communication;
 using CyveZo.Ratatosk.Fitting;

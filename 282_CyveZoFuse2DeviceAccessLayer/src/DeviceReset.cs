@@ -11,16 +11,9 @@ using CyveZo.Fuse3.Shared.Common;
 using CyveZo.Fuse3.Logging;
 using CyveZo.Ratatosk.Product;
 using CyveZo.Fuse3.DomainSupport.Interfaces;
-using CyveZo.XPlatform.Common.Const;
 using CyveZo.XPlatform.BleIdentifier;
-using CyveZo.Ratatosk.Core.Structure;
-using CyveZo.Ratatosk.Core.Structure.Feature;
-using CyveZo.Ratatosk.Product.Managers;
 using CyveZo.XPlatform.Curves;
 using CyveZo.XPlatform.Helpers;
-using CyveZo.Ratatosk.Communication.ConnectionOptions;
-using CyveZo.Ratatosk.Core.Structure.Enums;
-using CyveZo.Fuse3.DomainSupport.Rules;
 using CyveZo.XPlatform.Logging;
 using CyveZo.XPlatform.Logging.Interfaces;
 
@@ -353,7 +346,7 @@ namespace CyveZo.Fuse2.DeviceAccessLayer
                 // The device's current full name is reused with only the price point replaced by
                 // the top point.
                 BleIdentifier productIdentifier = new BleIdentifier(version?.FullName);
-                productIdentifier.PricePoint = PricePoint.TopPoint;
+                productIdentifier.PricePoint = PricePoint.Top;
                 result = productIdentifier.ToDeviceNameWithBrandAndVersionInfo();
             }
             return result;

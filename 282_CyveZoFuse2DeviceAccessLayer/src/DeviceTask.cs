@@ -58,7 +58,7 @@ namespace CyveZo.Fuse2.DeviceAccessLayer
         /// Workflow commands are always queued on the Binaural queue whatever side is passed, and
         /// they block until the fitting session reports that the operation completed.
         /// </summary>
-        public static Task Run(Action action, string commandName, EarSide side = EarSide.None)
+        public static Task Run(Action action, string commandName = null, EarSide side = EarSide.None)
         {
             DeviceWorkItem workItem;
             CancellationTokenSource _CancelOperationSource = new CancellationTokenSource();

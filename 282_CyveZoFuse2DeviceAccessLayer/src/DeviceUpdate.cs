@@ -11,7 +11,6 @@ using CyveZo.Fuse3.Shared.Common;
 using CyveZo.Ratatosk;
 using CyveZo.Ratatosk.Fitting;
 using CyveZo.Ratatosk.Fitting.Workflows;
-using CyveZo.Ratatosk.Firmware;
 using CyveZo.Ratatosk.NvramLayout;
 using CyveZo.Ratatosk.Product;
 using CyveZo.XPlatform.Common;

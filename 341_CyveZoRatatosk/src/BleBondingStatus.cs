@@ -292,7 +292,10 @@ namespace CyveZo.Ratatosk
         // The modes a Coyote 4 ARM node advertises: its application, its mass-production application and its DFU loader.
         CoyoteApp,
         CoyoteMpapp,
-        CoyoteDfu
+        CoyoteDfu,
+        PhonePairedProtected,
+        Device = Normal,
+        DeviceFirmwareUpdate = Dfu
     }
 
     namespace Communication
@@ -372,7 +375,9 @@ namespace CyveZo.Ratatosk
         // The boot the WebLink communicator ends a session with: back into the application.
         WebLink = CoyoteAppBoot,
         // The boot a written image ends with unless another is asked for.
-        Default = Normal
+        Default = Normal,
+        SoftReBoot = SoftBoot,
+        Forced = ColdStart
     }
 
 /// <summary>
@@ -503,6 +508,8 @@ public enum
 
     // The serial wire debug link the fitting-block handlers name.
     Swd = 0x1000000,
+
+    Adp = 0x2000000,
 
     Wireless = Proximity | Ble | Zircon,
 

@@ -75,7 +75,22 @@ namespace CyveZo.Ratatosk
 
         public DeviceConfiguration DeviceConfiguration { get; set; }
 
-        public int? BatteryLevel { get; set; }
+        private int? _BatteryLevel;
+
+        public int? BatteryLevel
+        {
+            get => _BatteryLevel;
+            set
+            {
+                if (_BatteryLevel == value)
+                {
+                    return;
+                }
+
+                _BatteryLevel = value;
+                BatteryLevelChanged?.Invoke(this, new BatteryLevelChangedEventArgs(value));
+            }
+        }
 
         public bool IsFlexDevice { get; set; }
 
@@ -83,7 +98,22 @@ namespace CyveZo.Ratatosk
 
         public ReceiverData FittedReceiverData { get; set; }
 
-        public ReceiverStatus ReceiverStatus { get; set; }
+        private ReceiverStatus _ReceiverStatus;
+
+        public ReceiverStatus ReceiverStatus
+        {
+            get => _ReceiverStatus;
+            set
+            {
+                if (Equals(_ReceiverStatus, value))
+                {
+                    return;
+                }
+
+                _ReceiverStatus = value;
+                ReceiverStatusChanged?.Invoke(this, new ReceiverStatusChangedEventArgs(value));
+            }
+        }
 
         public Platform Platform { get; set; }
 
@@ -108,7 +138,22 @@ namespace CyveZo.Ratatosk
 
         public BleIdentifier BleIdentifier { get; set; }
 
-        public Communication.SignalStrengthValue SignalStrength { get; set; }
+        private Communication.SignalStrengthValue _SignalStrength;
+
+        public Communication.SignalStrengthValue SignalStrength
+        {
+            get => _SignalStrength;
+            set
+            {
+                if (Equals(_SignalStrength, value))
+                {
+                    return;
+                }
+
+                _SignalStrength = value;
+                SignalStrengthChanged?.Invoke(this, new SignalStrengthChangedEventArgs(value));
+            }
+        }
 
         public int RSSI { get; set; }
 
@@ -116,7 +161,22 @@ namespace CyveZo.Ratatosk
 
         public bool IsConnectAndReadFlagSupported { get; set; }
 
-        public bool CanAuthenticate { get; set; }
+        private bool _CanAuthenticate;
+
+        public bool CanAuthenticate
+        {
+            get => _CanAuthenticate;
+            set
+            {
+                if (_CanAuthenticate == value)
+                {
+                    return;
+                }
+
+                _CanAuthenticate = value;
+                CanAuthenticateChanged?.Invoke(this, new CanAuthenticateChangedEventArgs(value));
+            }
+        }
 
         /// <summary>
         /// How long the instrument accepts an authentication after it advertised.
@@ -139,6 +199,14 @@ namespace CyveZo.Ratatosk
         public event EventHandler<ModeChangedEventArgs> ModeChanged;
 
         public event EventHandler<ButtonPressTimeChangedEventArgs> ButtonPressTimeChanged;
+
+        public event EventHandler<CanAuthenticateChangedEventArgs> CanAuthenticateChanged;
+
+        public event EventHandler<BatteryLevelChangedEventArgs> BatteryLevelChanged;
+
+        public event EventHandler<ReceiverStatusChangedEventArgs> ReceiverStatusChanged;
+
+        public event EventHandler<SignalStrengthChangedEventArgs> SignalStrengthChanged;
 
         public void SetBiModalPairingFlags(bool isBimodalPairingSupported, bool isBimodalPaired)
         {
@@ -186,6 +254,46 @@ namespace CyveZo.Ratatosk
             }
 
             public DateTime ButtonPressTime { get; }
+        }
+
+        public class CanAuthenticateChangedEventArgs : EventArgs
+        {
+            public CanAuthenticateChangedEventArgs(bool canAuthenticate)
+            {
+                CanAuthenticate = canAuthenticate;
+            }
+
+            public bool CanAuthenticate { get; }
+        }
+
+        public class BatteryLevelChangedEventArgs : EventArgs
+        {
+            public BatteryLevelChangedEventArgs(int? batteryLevel)
+            {
+                BatteryLevel = batteryLevel;
+            }
+
+            public int? BatteryLevel { get; }
+        }
+
+        public class ReceiverStatusChangedEventArgs : EventArgs
+        {
+            public ReceiverStatusChangedEventArgs(ReceiverStatus receiverStatus)
+            {
+                ReceiverStatus = receiverStatus;
+            }
+
+            public ReceiverStatus ReceiverStatus { get; }
+        }
+
+        public class SignalStrengthChangedEventArgs : EventArgs
+        {
+            public SignalStrengthChangedEventArgs(Communication.SignalStrengthValue signalStrength)
+            {
+                SignalStrength = signalStrength;
+            }
+
+            public Communication.SignalStrengthValue SignalStrength { get; }
         }
 
         /// <summary>
@@ -383,6 +491,10 @@ namespace CyveZo.Ratatosk
             var clone = (FittingNetworkNode)MemberwiseClone();
             clone.ModeChanged = null;
             clone.ButtonPressTimeChanged = null;
+            clone.CanAuthenticateChanged = null;
+            clone.BatteryLevelChanged = null;
+            clone.ReceiverStatusChanged = null;
+            clone.SignalStrengthChanged = null;
             clone.OnNodeConnectionFinalized = null;
             return clone;
         }
@@ -394,6 +506,10 @@ namespace CyveZo.Ratatosk
         {
             ModeChanged = null;
             ButtonPressTimeChanged = null;
+            CanAuthenticateChanged = null;
+            BatteryLevelChanged = null;
+            ReceiverStatusChanged = null;
+            SignalStrengthChanged = null;
             OnNodeConnectionFinalized = null;
         }
 

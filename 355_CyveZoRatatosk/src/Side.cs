@@ -13,6 +13,7 @@ namespace CyveZo.Ratatosk
         Unknown = 4,
         Unspecified = 5,
         Other = 6,
-        Paired = 7
+        Paired = 7,
+        Binaural = Both
     }
 }

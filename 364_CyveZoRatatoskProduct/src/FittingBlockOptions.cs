@@ -44,5 +44,11 @@ namespace CyveZo.Ratatosk.Product
         /// Keeps the read-only pages of the fitting block apart, so they are handed back unchanged
         /// </summary>
         ReadOnlyPageHandling = 1 << 5, // 32
+
+        PackFittingSymbols = 1 << 6,
+
+        AddDeviceInfoToMiniID = 1 << 7,
+
+        UseCache = 1 << 8,
     }
 }

@@ -35,5 +35,9 @@ namespace CyveZo.Ratatosk.Product
         /// Set before the instrument is disconnected.
         /// </summary>
         Off,
+
+        Pairing,
+
+        OutOfTheBox,
     }
 }

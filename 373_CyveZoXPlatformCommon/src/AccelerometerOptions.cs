@@ -16,6 +16,7 @@ namespace CyveZo.XPlatform.Common
         SupportsDoubleTap = 0x00000010,
         SupportsLeft = 0x00000020,
         SupportsRight = 0x00000040,
-        SupportsTap = 0x00000080
+        SupportsTap = 0x00000080,
+        AccelerometerCallControlAllowed = CallControlAllowed
     }
 }

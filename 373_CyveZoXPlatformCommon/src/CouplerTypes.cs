@@ -25,6 +25,8 @@ namespace CyveZo.XPlatform.Common
         NotRequired,
         CouplerUponInitialhit,
         Auto,
-        Real
+        Real,
+        couplerBTE = _2CC,
+        couplerITE = EarSimulator
     }
 }

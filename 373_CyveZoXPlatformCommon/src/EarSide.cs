@@ -11,6 +11,12 @@ namespace CyveZo.XPlatform.Common
         Both = 3,
         Left_Ear = Left,
         Binaural = Both,
-        Undefined = None
+        Undefined = None,
+        NotAssigned = None,
+        All = Both,
+        Bilateral = Both,
+        BinauralSync = Both,
+        BothEars = Both,
+        NoSide = None
     }
 }

@@ -45,6 +45,7 @@ namespace CyveZo.XPlatform.Common
 		SoundAmpExpTIER,
 		STREAM,
 		Choice,
-		CompressionIntArray
+		CompressionIntArray,
+		BOOLEAN = Boolean
 	}
 }

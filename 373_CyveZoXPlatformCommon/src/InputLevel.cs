@@ -20,6 +20,12 @@ namespace CyveZo.XPlatform.Common
         Quiet,
         UserLevel,
         Background,
-        Ltass65
+        Ltass65,
+        NA = None,
+        Raw = Unknown,
+        SoftSound = Soft,
+        MediumSound = Medium,
+        LoudSound = Loud,
+        Mild = Soft
     }
 }

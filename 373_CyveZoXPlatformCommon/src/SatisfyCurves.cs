@@ -7,6 +7,10 @@ namespace CyveZo.XPlatform.Common
 	{
 		Start,
 		Current,
-		EndNone
+		EndNone,
+		Initial = Start,
+		CurrentCurves = Current,
+		Responses = EndNone,
+		Fold = EndNone
 	}
 }

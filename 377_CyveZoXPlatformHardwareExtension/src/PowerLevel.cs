@@ -30,6 +30,7 @@ namespace CyveZo.XPlatform.HardwareExtensions
         Full = 4,
 
         Standard = Normal,
+        Medium = Normal,
 
         Unknown = 0xFF
     }

@@ -43,6 +43,7 @@ namespace CyveZo.XPlatform.HardwareExtensions
         /// Constant-age receiver
         /// </summary>
         ConstantAge = 9,
-        TwinFlex = 10
+        TwinFlex = 10,
+        Baha = 11
     }
 }

@@ -18,6 +18,7 @@ namespace CyveZo.XPlatform.HardwareExtensions
         /// <summary>
         /// Transducer which is not assigned to a side
         /// </summary>
-        Unassigned = 2
+        Unassigned = 2,
+        Neither = Unassigned
     }
 }

@@ -54,11 +54,14 @@ namespace CyveZo.XPlatform.Curves
         MaximumToneAmplitude,
         UserOffset,
         NoGainLimits,
+        Calculated,
         MaximumOutput = MPO,
         TsgOutput = TsgCurve,
         MaxToneAmplitudeCurve = MaximumToneAmplitude,
         MinToneAmplitudeCurve = MinimumToneAmplitude,
         MeasuredRECD = RECD,
-        MeasuredREUG = REUG
+        MeasuredREUG = REUG,
+        TargetGainCurve = Target,
+        MaximumPowerOutputCurve = MPO
     }
 }

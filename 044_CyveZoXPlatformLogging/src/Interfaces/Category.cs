@@ -50,5 +50,7 @@ namespace CyveZo.XPlatform.Logging.Interfaces
         LegacyTransfer,
         PerfProfiling,
         PhaseInversion,
+        Informational = Information,
+        FittingApplication = FittingSoftware,
     }
 }

@@ -3,6 +3,7 @@ using System.ComponentModel;
 using System.Text.RegularExpressions;
 using System.Management;
 using CyveZo.Ratatosk.Communication.Windows;
+using DeviceChangeNotification = CyveZo.Ratatosk.Communication.Windows.DeviceChangeNotification;
 using System.Runtime.InteropServices;
 using System.Collections.Generic;
 

@@ -52,6 +52,8 @@ namespace CyveZo.Ratatosk.Communication
         /// Access the Y RAM
         /// </summary>
         Yram,
+
+        WriteToNvramMemoryAreadRA4mini2,
     }
 
     /// <summary>

@@ -6,6 +6,7 @@ namespace CyveZo.Ratatosk.Communication.Windows.DeviceChangeNotification
     public enum DeviceChangeEventType
     {
         Arrive,
-        Remove
+        Remove,
+        None
     }
 }
