@@ -1,3 +1,5 @@
+using CyveZo.Fuse3.Analytics.Data.Models;
+using CyveZo.Fuse3.Configuration.Interfaces;
 using CyveZo.Ratatosk;
 using CyveZo.Ratatosk.Fitting;
 using CyveZo.Ratatosk.Product;
@@ -10,6 +12,31 @@ namespace CyveZo.Fuse2.DeviceAccessLayer
 {
     public static class DeviceAccessLayerExtensions
     {
+        /// <summary>
+        /// What analytics records of a detected device: its name and version, label, addresses,
+        /// configuration, battery, signal and side. Null for no device.
+        /// </summary>
+        internal static DetectedDeviceInformationAnalyticsItem ToDetectedDeviceInformationAnalyticsItem(this Fuse3.Shared.Common.IDeviceInformation deviceInformation, IConfigMan configMan)
+        {
+            if (deviceInformation == null)
+            {
+                return null;
+            }
+
+            return new DetectedDeviceInformationAnalyticsItem
+            {
+                StringVersion = new StringVersionAnalyticsItem { FullName = deviceInformation.DeviceName?.FullName, FullVersion = deviceInformation.DeviceName?.FullVersion },
+                PrivateLabel = deviceInformation.PrivateLabel,
+                NetworkAddress = deviceInformation.NetworkAddress,
+                OtherNetworkAddress = deviceInformation.OtherNetworkAddress,
+                DateModified = deviceInformation.DateModified,
+                CurrentConfiguration = deviceInformation.CurrentConfiguration.ToString(),
+                BatteryLevel = deviceInformation.BatteryLevel,
+                SignalStrength = deviceInformation.SignalStrength,
+                ConnectedSide = deviceInformation.ConnectedSide.ToString()
+            };
+        }
+
         public static readonly DateTime BaseReferenceTime = new DateTime(1970, 1, 1, 0, 0, 0, DateTimeKind.Utc);
 
         /// <summary>

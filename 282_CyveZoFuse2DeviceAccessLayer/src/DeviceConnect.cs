@@ -225,7 +225,7 @@ namespace CyveZo.Fuse2.DeviceAccessLayer
             if ((connectedDeviceInformationAnalyticsItem.RightDevice != null
                 || connectedDeviceInformationAnalyticsItem.LeftDevice != null))
             {
-                var analyticsItem = new AnalyticsItem()
+                var analyticsItem = new SystemAnalyticsItem()
                 {
                     Name = "Right Device "
                     + (connectedDeviceInformationAnalyticsItem?.RightDevice?.StringVersion?.FullName
@@ -805,7 +805,7 @@ namespace CyveZo.Fuse2.DeviceAccessLayer
                     duration = 30000; // default if the config not available
                 }
 
-                communicationStatusMessage = await DeviceDetect.DetectDevicesAsync(rightDeviceInformation, leftDeviceInformation, exactDuration: duration, retryWithIncreasedDuration: false, shouldStopDetectionWhenDoneDetecting: true, multiDetectMaxRetryCount).ConfigureAwait(false);
+                communicationStatusMessage = await DeviceDetect.DetectDevicesAsync(rightDeviceInformation, leftDeviceInformation, detectTimeout: duration, isExactDetect: true, multiDetectMaxRetryCount: multiDetectMaxRetryCount).ConfigureAwait(false);
             }
             catch (Exception e)
             {
@@ -879,7 +879,7 @@ namespace CyveZo.Fuse2.DeviceAccessLayer
             string cdiString = null;
 
             var stringVersion = new StringVersion(deviceName);
-            var product = ConfigMan?.GetProduct(stringVersion?.Name, productType: 0, true);
+            var product = ConfigMan?.GetProduct(stringVersion?.Name, 0, true);
             if (product != null)
             {
                 var deviceCDIMajorVersion = stringVersion?.Version;

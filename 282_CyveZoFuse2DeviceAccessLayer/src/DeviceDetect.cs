@@ -151,7 +151,7 @@ namespace CyveZo.Fuse2.DeviceAccessLayer
 
             if (detectedAnalytics != null)
             {
-                AnalyticsItem analyticsItem = new AnalyticsItem
+                SystemAnalyticsItem analyticsItem = new SystemAnalyticsItem
                 {
                     Name = detectedAnalytics.StringVersion?.FullName,
                     Value = detectedAnalytics
@@ -367,9 +367,9 @@ namespace CyveZo.Fuse2.DeviceAccessLayer
                     new BleIdentifier(alternatePointProduct.ProductID)
                     {
                         VersionTdiMajor = (byte?) ver.Version.Major,
-                        VersionTdiMinor = (byte?) ver.Version.Minor,
-                        VersionCdi = (byte?) ver.Version.Build,
-                        VersionFdi = (byte?) ver.Version.Revision
+                        VersionTdiMinor = (byte) ver.Version.Minor,
+                        VersionCdi = (byte) ver.Version.Build,
+                        VersionFdi = (byte) ver.Version.Revision
                     };
 
                 node.BleIdentifier = brdcastedIdent;

@@ -487,7 +487,7 @@ namespace CyveZo.Fuse2.DeviceAccessLayer
             {
                 return;
             }
-            IProduct product = ConfigMan?.GetProduct(monaural?.DeviceName?.Name, monaural?.PrivateLabel, false);
+            IProduct product = ConfigMan?.GetProduct(monaural?.DeviceName?.Name, monaural?.PrivateLabel ?? 0, false);
             if (product == null || product.IsWireless == false || DeviceAccessories == null)
             {
                 return;
@@ -772,7 +772,7 @@ namespace CyveZo.Fuse2.DeviceAccessLayer
 
         private async Task ResetCleanup(EarSide side)
         {
-            await DeviceConnect.DisconnectAsync(side, forceDisconnect: true, resetCachedHearingInstrument: true).ConfigureAwait(false);
+            await DeviceConnect.DisconnectAsync(side, clearDevices: true).ConfigureAwait(false);
             await DeviceSession.ClearHearingInstrument(side, true, true).ConfigureAwait(false);
         }
 

@@ -101,7 +101,7 @@ namespace CyveZo.Fuse2.DeviceAccessLayer
         public async Task CreateHearingInstrument(EarSide side, string deviceId, bool clearFittingSessionInstrument = true, bool disposeDeviceSessionInstrument = true)
         {
             if (!side.IsMonaural())
-                throw new Fuse3.Exceptions.DFuseException("Illegal side value used in setting hi", Fuse3.Exceptions.ExceptionSeverity.Critical);
+                throw new CyveZo.Fuse3.Exceptions.DFuseException("Illegal side value used in setting hi", CyveZo.Fuse3.Exceptions.ExceptionSeverity.Critical);
 
             // When an instrument with this id already exists, the call does nothing, and
             // DeviceConfigurationMap is not initialised again.
@@ -122,7 +122,7 @@ namespace CyveZo.Fuse2.DeviceAccessLayer
                     CyveZoLogger.Instance.LogException(exception);
                     // Any failure while creating, setting or mapping is rethrown as a critical
                     // exception; the original is only logged.
-                    throw new Fuse3.Exceptions.DFuseException("Cannot create HearingInstrument", Fuse3.Exceptions.ExceptionSeverity.Critical);
+                    throw new CyveZo.Fuse3.Exceptions.DFuseException("Cannot create HearingInstrument", CyveZo.Fuse3.Exceptions.ExceptionSeverity.Critical);
                 }
             }
         }
@@ -171,7 +171,7 @@ namespace CyveZo.Fuse2.DeviceAccessLayer
         public void CreateHearingInstrumentFromDetected(EarSide side, bool clearFittingSessionInstrument = true, bool disposeDeviceSessionInstrument = true)
         {
             if (!side.IsMonaural())
-                throw new Fuse3.Exceptions.DFuseException("Illegal side value used in setting hi", Fuse3.Exceptions.ExceptionSeverity.Critical);
+                throw new CyveZo.Fuse3.Exceptions.DFuseException("Illegal side value used in setting hi", CyveZo.Fuse3.Exceptions.ExceptionSeverity.Critical);
 
             // Do ClearHearingInstrument
             this.DoClearHearingInstrument(side, clearFittingSessionInstrument, disposeDeviceSessionInstrument);
@@ -204,7 +204,7 @@ namespace CyveZo.Fuse2.DeviceAccessLayer
             {
                 var fittingNetworkNode = GetFittingNetworkNode(side);
                 var productIdItem = ProductIdentificationItem.CreateFrom(fittingNetworkNode);
-                hi = HearingInstrument.CreateHearingInstrument(deviceName, productIdItem);
+                hi = HearingInstrument.CreateHearingInstrument(productIdItem);
             }
             else
             {
@@ -354,7 +354,7 @@ namespace CyveZo.Fuse2.DeviceAccessLayer
                     }
 
                     // Write the receiver info from FBH to log
-                    if (GetDeviceInformation(side) is DeviceInformation deviceInfo)
+                    if (DeviceDetect.GetDeviceInformation(side) is DeviceInformation deviceInfo)
                     {
                         var dateModified = GetDateModified(side);
                         var detectableNetworkNode = deviceInfo.FittingNetworkNode;                       
@@ -398,7 +398,7 @@ namespace CyveZo.Fuse2.DeviceAccessLayer
                         // The programs are captured before loading so the wrappers can be rebuilt
                         // from the list that existed before the load.
                         var programs = hi.Programs.ToList();
-                        hi.LoadFromFittingBlock(data, true);
+                        hi.LoadFromFittingBlock(data, true, false);
 
                         // The order matters: presets go online first, the wrappers are rebuilt,
                         // and then the presets are marked offline.
@@ -609,7 +609,7 @@ namespace CyveZo.Fuse2.DeviceAccessLayer
             {
                 var program = GetHearingInstrument(side)?.Program;
 
-                await DevicePrograms.ExecuteCommand(side, program, "VolumeControl.SetMuteEnable", true)
+                await DevicePrograms.ExecuteCommand(side, program, "VolumeControl.SetMuteEnable", new object[] { true })
                     .ConfigureAwait(false);
             }
         }
@@ -920,22 +920,22 @@ namespace CyveZo.Fuse2.DeviceAccessLayer
                     {
                         case "RS":
                             {
-                                miniIdentificationItem.BrandInfo = Brand.CyveZo;
+                                miniIdentificationItem.BrandInfo = XPlatform.BleIdentifier.Brand.CyveZo;
                             }
                             break;
                         case "BT":
                             {
-                                miniIdentificationItem.BrandInfo = Brand.Obrirex;
+                                miniIdentificationItem.BrandInfo = XPlatform.BleIdentifier.Brand.Obrirex;
                             }
                             break;
                         case "IN":
                             {
-                                miniIdentificationItem.BrandInfo = Brand.Fenvora;
+                                miniIdentificationItem.BrandInfo = XPlatform.BleIdentifier.Brand.Fenvora;
                             }
                             break;
                         case "DV":
                             {
-                                miniIdentificationItem.BrandInfo = Brand.Danavox;
+                                miniIdentificationItem.BrandInfo = XPlatform.BleIdentifier.Brand.Danavox;
                             }
                             break;
                         default:
@@ -1132,7 +1132,7 @@ namespace CyveZo.Fuse2.DeviceAccessLayer
             }
 
             // Write the receiver info from FBH to log
-            if (GetDeviceInformation(side) is DeviceInformation deviceInfo)
+            if (DeviceDetect.GetDeviceInformation(side) is DeviceInformation deviceInfo)
             {
                 var detectableNetworkNode = deviceInfo.FittingNetworkNode;
                 var dateModified = GetDateModified(side);
@@ -1157,10 +1157,10 @@ namespace CyveZo.Fuse2.DeviceAccessLayer
 
                 // The current mute state is passed to the accept command.
                 await DevicePrograms.ExecuteCommand(side, program, "TransducerModule.AcceptReceiver",
-                        GetMutedState(side)).ConfigureAwait(false);
+                        new object[] { GetMutedState(side) }).ConfigureAwait(false);
 
                 // Write the receiver info from FBH to log
-                if (GetDeviceInformation(side) is DeviceInformation deviceInfo)
+                if (DeviceDetect.GetDeviceInformation(side) is DeviceInformation deviceInfo)
                 {
                     var detectableNetworkNode = deviceInfo.FittingNetworkNode;
                     var dateModified = GetDateModified(side);
@@ -1253,7 +1253,7 @@ namespace CyveZo.Fuse2.DeviceAccessLayer
                     program.Blackboard.Properties["Os.IsLedPlayerEnabled"].Value = ledPlayedEnabled;
                 }
 
-                if (program.Blackboard.Properties.Contains("Os.IsLedPlayerStatusEnabled"))
+                if (program.Blackboard.Properties.ContainsKey("Os.IsLedPlayerStatusEnabled"))
                 {
                     program.Blackboard.Properties["Os.IsLedPlayerStatusEnabled"].Value = ledPlayedStatusEnabled;
                 }
@@ -1477,15 +1477,15 @@ namespace CyveZo.Fuse2.DeviceAccessLayer
 
             // Both is reported only when each fitting session instrument lists the command.
             // Otherwise the left side is checked before the right.
-            if (FittingSession?.LeftInstrument?.Commands?.Contains(commandName) == true && FittingSession?.RightInstrument?.Commands?.Contains(commandName) == true)
+            if (FittingSession?.LeftInstrument?.Commands?.ContainsKey(commandName) == true && FittingSession?.RightInstrument?.Commands?.ContainsKey(commandName) == true)
             {
                 sideSupported = EarSide.Both;
             }
-            else if (FittingSession?.LeftInstrument?.Commands?.Contains(commandName) == true)
+            else if (FittingSession?.LeftInstrument?.Commands?.ContainsKey(commandName) == true)
             {
                 sideSupported = EarSide.Left;
             }
-            else if (FittingSession?.RightInstrument?.Commands?.Contains(commandName) == true)
+            else if (FittingSession?.RightInstrument?.Commands?.ContainsKey(commandName) == true)
             {
                 sideSupported = EarSide.Right;
             }
@@ -1728,7 +1728,7 @@ namespace CyveZo.Fuse2.DeviceAccessLayer
                         // The channel is booted only on a wired link.
                         if (!DeviceCommunication.IsWireless)
                         {
-                            channel.Boot();
+                            channel.Boot(BootType.Default);
                         }
                         // The do-not-boot flag stays set for the whole write and is cleared in the
                         // finally block, even after a failure. A failure to clear it is ignored.
@@ -1744,7 +1744,7 @@ namespace CyveZo.Fuse2.DeviceAccessLayer
                             var rulesScenarios = Scenario.MfgBurn;
 
                             StorageLayoutRuleEngine storageLayoutRuleEngine = new StorageLayoutRuleEngine();
-                            storageLayoutRuleEngine.CommitDeviceImage(hearingInstrument, LoadRulesFromScenarios(storageLayoutRuleEngine, hearingInstrument, rulesScenarios), channel, token: token);
+                            storageLayoutRuleEngine.CommitDeviceImage(hearingInstrument, LoadRulesFromScenarios(storageLayoutRuleEngine, hearingInstrument, rulesScenarios), channel, null, token);
                         }
                     }
                     catch (Exception)
@@ -1787,7 +1787,7 @@ namespace CyveZo.Fuse2.DeviceAccessLayer
 			{
 				var hearingInstrument = DeviceSession.GetHearingInstrument(side);
 
-				if ((hearingInstrument != null) && hearingInstrument.HearingInstrumentProperties.Contains(_StreamerName))
+				if ((hearingInstrument != null) && hearingInstrument.HearingInstrumentProperties.ContainsKey(_StreamerName))
 				{
 					var t = hearingInstrument.HearingInstrumentProperties[_StreamerName];
 					// The exception handler returns null, the same as when the property is absent.
@@ -1813,7 +1813,7 @@ namespace CyveZo.Fuse2.DeviceAccessLayer
 				return;
 
 			var hearingInstrument = DeviceSession.GetHearingInstrument(side);
-			if ((hearingInstrument != null) && hearingInstrument.HearingInstrumentProperties.Contains(_StreamerName))
+			if ((hearingInstrument != null) && hearingInstrument.HearingInstrumentProperties.ContainsKey(_StreamerName))
 			{
 				var t = hearingInstrument.HearingInstrumentProperties[_StreamerName];
 				// The new names are stored only when the current value is already a string array,
@@ -1917,7 +1917,7 @@ namespace CyveZo.Fuse2.DeviceAccessLayer
                             // The price point comes from the detected product id and is sent to
                             // the device for this side.
                             var bleIdentifier = new CyveZo.XPlatform.BleIdentifier.BleIdentifier(productId.ToString());
-                            await DevicePrograms.ExecuteCommand(side, program, "BtleConfiguration.ChangePricePoint", bleIdentifier.PricePoint, side.ToRatatoskSide());
+                            await DevicePrograms.ExecuteCommand(side, program, "BtleConfiguration.ChangePricePoint", new object[] { bleIdentifier.PricePoint, side.ToRatatoskSide() });
                             CyveZoLogger.Instance.Log("FlexDevice",
                                 $"{side} save PP to device. PricePoint={bleIdentifier.PricePoint}, ProductID={deviceInfo.DeviceName?.Name}", Category.Information);
                         }
@@ -2305,7 +2305,7 @@ namespace CyveZo.Fuse2.DeviceAccessLayer
                     var propertySpeech = program.GetProperty("SpeechBasedFittingEnable");
                     propertySpeech?.Set(useSpeechTargets);
                     var hearingInstrument = this.GetHearingInstrument(side);
-                    var targetMeasurementType = useSpeechTargets ? XPlatform.FittingRules.Interfaces.StimulusTypes.Speech : XPlatform.FittingRules.Interfaces.StimulusTypes.Tone;
+                    var targetMeasurementType = useSpeechTargets ? StimulusTypes.Speech : StimulusTypes.Tone;
 
                     CyveZoLogger.Instance.Log($"FitToTarget:: Use {targetMeasurementType} Targets for {side} {hearingInstrument}", Category.Information);
                 }

@@ -82,8 +82,8 @@ namespace CyveZo.Fuse2.DeviceAccessLayer
 						// than updating one side.
 						if (rightInfo != null && leftInfo != null && rightInfo.FittingNetworkNode.Mode == FittingNetworkNodeMode.Device && leftInfo.FittingNetworkNode.Mode == FittingNetworkNodeMode.Device)
 						{
-							writeImagePackageConfigurationRight = new WriteImagePackageConfiguration { RfuPackage = packageDataRight };
-							writeImagePackageConfigurationLeft = new WriteImagePackageConfiguration { RfuPackage = packageDataLeft };
+							writeImagePackageConfigurationRight = new WriteImagePackageConfiguration(Side.Right, packageDataRight);
+							writeImagePackageConfigurationLeft = new WriteImagePackageConfiguration(Side.Left, packageDataLeft);
 							// Both images go in a single WriteImage call, run on the thread pool
 							// so the blocking write does not hold the caller's thread.
 							await Task.Run(() => FittingSession.WriteImage(new[] { writeImagePackageConfigurationRight, writeImagePackageConfigurationLeft })).ConfigureAwait(false);
@@ -112,7 +112,7 @@ namespace CyveZo.Fuse2.DeviceAccessLayer
 								// anything.
 								break;
 							}
-							writeImagePackageConfigurationRight = new WriteImagePackageConfiguration { RfuPackage = packageData };
+							writeImagePackageConfigurationRight = new WriteImagePackageConfiguration(Side.Right, packageData);
 							await Task.Run(() => this.FittingSession.WriteImage(new[] { writeImagePackageConfigurationRight })).ConfigureAwait(false);
 						}
 						else
@@ -140,7 +140,7 @@ namespace CyveZo.Fuse2.DeviceAccessLayer
 								communicationStatusMessage = CommunicationStatusMessage.FirmwareUpdateFailed;
 								break;
 							}
-							writeImagePackageConfigurationLeft = new WriteImagePackageConfiguration { RfuPackage = packageData };
+							writeImagePackageConfigurationLeft = new WriteImagePackageConfiguration(Side.Left, packageData);
 							await Task.Run(() => this.FittingSession.WriteImage(new[] { writeImagePackageConfigurationLeft })).ConfigureAwait(false);
 						}
 						else

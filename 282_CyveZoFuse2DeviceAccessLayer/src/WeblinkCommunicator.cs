@@ -234,7 +234,7 @@ namespace CyveZo.Fuse2.DeviceAccessLayer
         {
             try
             {
-                this.FittingSession?.CancelCurrentOperation(millisecondsTimeout: _CancelOperationTimeoutInSeconds * 1000);
+                this.FittingSession?.CancelCurrentOperation(_CancelOperationTimeoutInSeconds * 1000);
             }
             catch (WorkFlowTimeoutException ex)
             {

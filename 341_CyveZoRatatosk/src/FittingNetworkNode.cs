@@ -463,6 +463,11 @@ namespace CyveZo.Ratatosk
         public bool? ShouldHaveReceiverAttached { get; set; }
 
         /// <summary>
+        /// A receiver is attached and its data passed the CRC check.
+        /// </summary>
+        public bool IsValidReceiverAttached => (ReceiverStatus?.IsReceiverAttached ?? false) && (ReceiverStatus?.IsCRCValid ?? false);
+
+        /// <summary>
         /// The node, checked to be a hearing instrument.
         /// </summary>
         public FittingNetworkNode MustBeAHearingInstrument()

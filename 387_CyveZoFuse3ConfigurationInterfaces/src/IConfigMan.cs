@@ -37,6 +37,8 @@ namespace CyveZo.Fuse3.Configuration.Interfaces
 
         IProduct GetProduct(string productId, int customerCode = 0, bool ignoreCustomerCode = false);
 
+        FactorySetting LoadFactorySettings(IProduct product);
+
         IEnumerable<Product> GetFlexDevicesForProductId(string productId, int customerCode);
 
         bool IsFittedDisplayOnConnectPlusProduct(Product product);

@@ -33,6 +33,8 @@ namespace JALLERIX.Tests
 
             public CyveZo.Fuse3.DomainSupport.Interfaces.IProduct GetProduct(string productId, int customerCode = 0, bool ignoreCustomerCode = false) => null;
 
+            public CyveZo.Fuse3.DomainSupport.FactorySetting LoadFactorySettings(CyveZo.Fuse3.DomainSupport.Interfaces.IProduct product) => null;
+
             public System.Collections.Generic.IEnumerable<CyveZo.Fuse3.DomainSupport.Product> GetFlexDevicesForProductId(string productId, int customerCode) => null;
 
             public bool IsFittedDisplayOnConnectPlusProduct(CyveZo.Fuse3.DomainSupport.Product product) => false;

@@ -84,6 +84,8 @@ namespace CyveZo.Fuse3.DomainSupport.Interfaces
 
         bool IsAutoPhoneSupported { get; set; }
 
+        bool IsStreamerSupported { get; }
+
         bool IsBimodalPairingSupported { get; set; }
 
         bool IsBleAudioSupported { get; set; }
