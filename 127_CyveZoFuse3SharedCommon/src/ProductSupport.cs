@@ -67,6 +67,7 @@ namespace CyveZo.Fuse3.Shared.Common
         Normal = 1,  // Applied normally in an existing session.
         AutoProgram = 2, // Automatic program selection performed.
         Online = 3, // Applied in online mode - If not active need to activate.
-        Preset = 4
+        Preset = 4,
+        Accessory = AutoProgram // Accessory (streaming) programs, in the automatic presets.
     }
 }

@@ -3,7 +3,6 @@ using System.Threading.Tasks;
 using CyveZo.Fuse2.DeviceAccessLayer.Interfaces;
 using CyveZo.Ratatosk.Core;
 using CyveZo.Ratatosk.Fitting;
-using CyveZo.Ratatosk.Fitting.Interfaces;
 using CyveZo.Ratatosk.Numeric;
 using CyveZo.Ratatosk.Product;
 using CyveZo.XPlatform.Common;

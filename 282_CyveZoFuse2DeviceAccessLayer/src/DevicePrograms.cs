@@ -3,14 +3,11 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Text;
 using System.Threading.Tasks;
-using CyveZo.Ratatosk.Configuration.Interfaces;
 using CyveZo.Ratatosk.Fitting;
 using CyveZo.Ratatosk.Product;
 using CyveZo.Fuse2.DeviceAccessLayer.Interfaces;
 using CyveZo.Ratatosk.NvramLayout;
 using CyveZo.Ratatosk.Communication;
-using CyveZo.Ratatosk.Product.Interfaces;
-using CyveZo.Ratatosk.Fitting.Audiogram;
 using CyveZo.Ratatosk.Numeric;
 using CyveZo.Ratatosk;
 using CyveZo.XPlatform.Common;
@@ -371,6 +368,11 @@ namespace CyveZo.Fuse2.DeviceAccessLayer
                 }
             }
         }
+
+        /// <summary>
+        /// True while a DFS program runs on either side.
+        /// </summary>
+        public bool IsDfsProgramRunning => GetDFSProgramRunningSide() != EarSide.None;
 
         /// <summary>
         /// Returns the side of the currently running DFS program

@@ -222,7 +222,7 @@ namespace CyveZo.Fuse2.DeviceAccessLayer
             string hcpStoredId = string.Empty;
             // The stored bytes are interpreted according to HcpIdType; any other type returns an
             // empty string.
-            if (HcpIdType == HcpIdType.StoreId)
+            if (HcpIdType == HcpIdType.HexString)
             {
                 // Zero bytes are dropped, so a short ID padded with zeros comes back without its
                 // padding, as do any zero bytes inside the ID.

@@ -33,5 +33,21 @@ namespace CyveZo.XPlatform.Common
         {
             return 1u.ToDateTimeOffset();
         }
+
+        /// <summary>
+        /// A UTC offset in one byte: signed quarter hours (UTC+05:30 is 22).
+        /// </summary>
+        public static byte EncodeOffsetAsByte(this TimeSpan offset)
+        {
+            return unchecked((byte)(sbyte)(offset.Ticks / TimeSpan.FromMinutes(15).Ticks));
+        }
+
+        /// <summary>
+        /// The UTC offset that EncodeOffsetAsByte stored in the byte.
+        /// </summary>
+        public static TimeSpan DecodeOffsetFromByte(byte value)
+        {
+            return TimeSpan.FromMinutes(unchecked((sbyte)value) * 15);
+        }
     }
 }
