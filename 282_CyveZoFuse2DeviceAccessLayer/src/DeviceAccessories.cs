@@ -975,14 +975,14 @@ namespace CyveZo.Fuse2.DeviceAccessLayer
             }
             else if (!long.TryParse(newBleAcc.SerialNumber, out SerialNumber))
             {
-                CyveZoLogger.Instance.Log($"**** BLE Accessory {fuseAcc.BleDeviceName} SerialNumber={newBleAcc.SerialNumber} cannot be parsed to long", Category.Verbose);
+                CyveZoLogger.Instance.Log($"**** BLE Accessory {fuseAcc.BleDeviceName} SerialNumber={newBleAcc.SerialNumber} cannot be parsed to long", Category.Trace);
             }
 
             // An unparsable serial number is also stored as 0, because TryParse leaves the out
             // value at 0 on failure.
             fuseAcc.SerialNumber = SerialNumber;
 
-            CyveZoLogger.Instance.Log($"**** BLE Accessory Set SerialNumber for Name={fuseAcc.BleDeviceName}, orig SerialNumber={newBleAcc.SerialNumber}, assigned SerialNumber={fuseAcc.SerialNumber}.", Category.Verbose);
+            CyveZoLogger.Instance.Log($"**** BLE Accessory Set SerialNumber for Name={fuseAcc.BleDeviceName}, orig SerialNumber={newBleAcc.SerialNumber}, assigned SerialNumber={fuseAcc.SerialNumber}.", Category.Trace);
         }
 
         /// <summary>
@@ -1375,11 +1375,11 @@ namespace CyveZo.Fuse2.DeviceAccessLayer
                 // The device side numbering is inverted relative to the branch: Right maps to 0
                 // and any other side to 1.
                 var accessories = HearingInstrument.ReadPairingTable((Ratatosk.Side)(side == EarSide.Right ? 0 : 1));
-                CyveZoLogger.Instance.Log($"RATATOSKPairingTable:: RATATOSK Pairing table Accessory values for {side}, caller={caller}", Category.Verbose);
+                CyveZoLogger.Instance.Log($"RATATOSKPairingTable:: RATATOSK Pairing table Accessory values for {side}, caller={caller}", Category.Trace);
                 foreach (var acc in accessories)
                 {
                     var msg = $"RATATOSKPairingTable:: AccessoryType={acc.AccessoryType}, BleDeviceName={acc.Name}, IsPaired={acc.IsPaired}, PairingAction={acc.PairingAction}, IsEnabled={acc.IsEnabled}";
-                    CyveZoLogger.Instance.Log(msg, Category.Verbose);
+                    CyveZoLogger.Instance.Log(msg, Category.Trace);
                 };
             }
 

@@ -10,6 +10,7 @@ using CyveZo.XPlatform.Curves;
 using CyveZo.Fuse3.Logging;
 using CyveZo.Fuse3.Exceptions;
 using CyveZo.Fuse3.DomainSupport;
+using Curve = CyveZo.Ratatosk.Numeric.Curve;
 
 namespace CyveZo.Fuse2.DeviceAccessLayer
 {

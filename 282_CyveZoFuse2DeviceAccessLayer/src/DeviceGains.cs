@@ -484,7 +484,7 @@ namespace CyveZo.Fuse2.DeviceAccessLayer
             if (instrument != null)
             {
                 // The cut-off frequencies are read from the first Standard program only.
-                var program = instrument.Programs.FirstOrDefault(p => p.ProgramType == Ratatosk.Product.ProgramType.Standard);
+                var program = instrument.Programs.FirstOrDefault(p => p.ProgramType == Ratatosk.Product.ProgramType.SoundProcessing);
 
                 if (program != null)
                 {

@@ -381,8 +381,8 @@ namespace CyveZo.Fuse2.DeviceAccessLayer
         public EarSide GetDFSProgramRunningSide()
         {
             EarSide side = EarSide.None;
-            side.IncludeIf(() => { return GetRunningProgram(EarSide.Left)?.ProgramType == ProgramType.AutoProgram; }, EarSide.Left);
-            side.IncludeIf(() => { return GetRunningProgram(EarSide.Right)?.ProgramType == ProgramType.AutoProgram; }, EarSide.Right);
+            side.IncludeIf(() => { return GetRunningProgram(EarSide.Left)?.ProgramType == ProgramType.DfsInitialization; }, EarSide.Left);
+            side.IncludeIf(() => { return GetRunningProgram(EarSide.Right)?.ProgramType == ProgramType.DfsInitialization; }, EarSide.Right);
             return side;
         }
 
@@ -486,7 +486,7 @@ namespace CyveZo.Fuse2.DeviceAccessLayer
                     {
                         programs?.ForEach(program =>
                         {
-                            if (program.Program.PresetType != PresetType.None)
+                            if (program.Program.PresetType != PresetType.NoPreset)
                             {
                                 // The index is recomputed from the preset number (0-based to
                                 // 1-based) unless the program is offline with no preset type.
@@ -1112,7 +1112,7 @@ namespace CyveZo.Fuse2.DeviceAccessLayer
                     int autoPhonePreset = 4;
                     // Accessory preset number 4 is kept. Every other accessory program is cleared
                     // and removed from the instrument.
-                    List<HearingInstrumentProgram> hiPrograms = hi.Programs.Where(p => p.PresetType == PresetType.Accessory && p.PresetNumber != autoPhonePreset).ToList();
+                    List<HearingInstrumentProgram> hiPrograms = hi.Programs.Where(p => p.PresetType == PresetType.AutoPreset && p.PresetNumber != autoPhonePreset).ToList();
                     foreach (HearingInstrumentProgram program in hiPrograms)
                     {
                         ProgramWrapper programWrapper = programCollection.FirstOrDefault(p => p.Program == program);
@@ -1321,7 +1321,7 @@ namespace CyveZo.Fuse2.DeviceAccessLayer
             ProgramWrapper p = null;
             if (programCollection != null)
             {
-                p = programCollection.FirstOrDefault(p => p.Program != null && p.Program.ProgramType == ProgramType.AutoProgram);
+                p = programCollection.FirstOrDefault(p => p.Program != null && p.Program.ProgramType == ProgramType.DfsInitialization);
             }
 
             return p;
@@ -1394,7 +1394,7 @@ namespace CyveZo.Fuse2.DeviceAccessLayer
                         {
                             HearingInstrumentProgram hiProgram = programToDelete.Program;
 
-                            if (hiProgram != null && hiProgram.ProgramType != ProgramType.None)
+                            if (hiProgram != null && hiProgram.ProgramType != ProgramType.Invalid)
                             {
                                 HearingInstrument hi = DeviceSession.GetHearingInstrument(programToDelete.Side);
 
@@ -1440,7 +1440,7 @@ namespace CyveZo.Fuse2.DeviceAccessLayer
                     {
                         // The list is copied with ToList because RemoveProgram changes hi.Programs
                         // during the loop.
-                        List<HearingInstrumentProgram> hiPrograms = hi.Programs.Where(p => p.ProgramType != ProgramType.None).ToList();
+                        List<HearingInstrumentProgram> hiPrograms = hi.Programs.Where(p => p.ProgramType != ProgramType.Invalid).ToList();
                         foreach (HearingInstrumentProgram program in hiPrograms)
                         {
                             ProgramWrapper programWrapper = programCollection.FirstOrDefault(p => p.Program == program);
@@ -1747,7 +1747,7 @@ namespace CyveZo.Fuse2.DeviceAccessLayer
 
                             if (feature == _DeepNeuralNetworkNoiseReductionMode)
                             {
-                                CyveZoLogger.Instance.Log($"DNRData:: In SetBleCommandOffsets for programIndex = {programIndex} for {_DeepNeuralNetworkNoiseReductionMode} commandValue = {stdProgFeatures[index - 1]}", Category.Verbose);
+                                CyveZoLogger.Instance.Log($"DNRData:: In SetBleCommandOffsets for programIndex = {programIndex} for {_DeepNeuralNetworkNoiseReductionMode} commandValue = {stdProgFeatures[index - 1]}", Category.Trace);
                             }
                         }
                     }
@@ -1818,7 +1818,7 @@ namespace CyveZo.Fuse2.DeviceAccessLayer
 
         private ProgramWrapper CreateProgram(EarSide side, ProgramType programType, int programIndex)
         {
-            if (programType == ProgramType.None)
+            if (programType == ProgramType.Invalid)
             {
                 return null;
             }
@@ -1851,7 +1851,7 @@ namespace CyveZo.Fuse2.DeviceAccessLayer
 
                                 // Auto programs reuse the instrument's existing program of that
                                 // type before a new one is created.
-                                if (programType == ProgramType.AutoMobileProgram || programType == ProgramType.AutoProgram)
+                                if (programType == ProgramType.DfsInitialization)
                                 {
                                     hiProgram = hi.Programs.FirstOrDefault(p => p.ProgramType == programType);
                                 }
@@ -1924,7 +1924,7 @@ namespace CyveZo.Fuse2.DeviceAccessLayer
                     {
                         foreach (HearingInstrumentProgram program in hearingInstrument.Programs)
                         {
-                            if (program.ProgramType == ProgramType.SoundProcessing && program.CanReadProgram && program.PresetType != PresetType.None)
+                            if (program.ProgramType == ProgramType.SoundProcessing && program.CanReadProgram && program.PresetType != PresetType.NoPreset)
                             {
                                 program.ReadProgram(channel);
                             }
@@ -1950,7 +1950,7 @@ namespace CyveZo.Fuse2.DeviceAccessLayer
             List<ProgramWrapper> curCollection = GetProgramCollection(side);
 
             var hiPrograms = hi.Programs.Where(program => program.ProgramType == ProgramType.SoundProcessing);
-            var programWrapper = curCollection.Where(program => program.IsSoundProcessing);
+            var programWrapper = curCollection.Where(program => program.Program?.ProgramType == ProgramType.SoundProcessing);
 
             // Only a surplus of instrument programs is handled. Extra wrappers are never removed
             // here.
@@ -2196,11 +2196,11 @@ namespace CyveZo.Fuse2.DeviceAccessLayer
 
                     foreach (HearingInstrumentProgram program in programs)
                     {
-                        if (program.PresetType != PresetType.None)
+                        if (program.PresetType != PresetType.NoPreset)
                         {
                             // Taking programs offline clears every sound processing program's
                             // preset type. GetPrograms then keeps their current indices.
-                            program.PresetType = PresetType.None;
+                            program.PresetType = PresetType.NoPreset;
                         }
                     }
                 }

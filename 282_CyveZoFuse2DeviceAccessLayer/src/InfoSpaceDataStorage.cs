@@ -103,7 +103,7 @@ public class InfoSpaceDataStorage : IInfoSpaceDataStorage
         this.ClientFittingMode = (ClientTypeFittingMode)0;
         // Assigning Audiogram also writes the creation date, the offset and all curves into the
         // data block.
-        this.Audiogram = new Audiogram(this.Side, DateTimeOffset.MinValue);
+        this.Audiogram = new Audiogram(this.Side, DateTime.MinValue);
         this.RECD = new DomainCurve(CurveType.RecdDomainCurve, InputLevel.NA);
         this.UsingMeasuredRECDData = false;
         this.REUG = new DomainCurve(CurveType.ReugDomainCurve, InputLevel.NA);
@@ -722,11 +722,10 @@ public class InfoSpaceDataStorage : IInfoSpaceDataStorage
 
                 byte v = (byte)this.GetInfoSpaceValue(InfoSpaceParameterTypes.AudiogramCreationDateOffset);
                 TimeSpan offset = DateTimeOffsetExtension.DecodeOffsetFromByte(v);
-                // The stored date is shifted by the decoded offset before that offset is attached
-                // to it. As a result, the wall-clock time and the offset are rebuilt together from
-                // the stored values.
+                // The stored UTC date is shifted by the decoded offset, which gives the local
+                // wall-clock time the audiogram was made.
                 DateTime d = ((DateTimeOffset)this.GetInfoSpaceValue(InfoSpaceParameterTypes.AudiogramCreationDate)).DateTime.Add(offset);
-                this._Audiogram.CreationDate = new DateTimeOffset(d, offset);
+                this._Audiogram.CreationDate = d;
 
                 this._Audiogram.UsingInSituCurves = (byte)this.GetInfoSpaceValue(InfoSpaceParameterTypes.AudiogramIsUsingInsitu) > 0;
 
@@ -750,10 +749,12 @@ public class InfoSpaceDataStorage : IInfoSpaceDataStorage
             this._Audiogram = value as Audiogram;
             if (this._Audiogram != null)
             {
-                this.SetInfoSpaceValue(InfoSpaceParameterTypes.AudiogramCreationDate, this._Audiogram.CreationDate);
+                // The audiogram holds its local creation time; the unset date stays unset.
+                DateTimeOffset creationDate = this._Audiogram.CreationDate == DateTime.MinValue ? DateTimeOffset.MinValue : new DateTimeOffset(this._Audiogram.CreationDate);
+                this.SetInfoSpaceValue(InfoSpaceParameterTypes.AudiogramCreationDate, creationDate);
                 // The offset is stored separately because the date itself is packed into a UInt32
                 // by ToUInt32.
-                this.SetInfoSpaceValue(InfoSpaceParameterTypes.AudiogramCreationDateOffset, this._Audiogram.CreationDate.Offset);
+                this.SetInfoSpaceValue(InfoSpaceParameterTypes.AudiogramCreationDateOffset, creationDate.Offset);
 
                 this.SetInfoSpaceValue(InfoSpaceParameterTypes.AirConduction, this._Audiogram.GetConventionalACCurve());
                 this.SetInfoSpaceValue(InfoSpaceParameterTypes.BoneConduction, this._Audiogram.BoneConduction);

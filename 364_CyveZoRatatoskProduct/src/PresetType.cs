@@ -29,12 +29,6 @@ namespace CyveZo.Ratatosk.Product
         /// <summary>
         /// Every preset, normal and auto.
         /// </summary>
-        All = 3,
-
-        /// <summary>The program is stored in no preset.</summary>
-        None = NoPreset,
-
-        /// <summary>The accessory (streaming) programs, kept in the auto presets.</summary>
-        Accessory = AutoPreset
+        All = 3
     }
 }

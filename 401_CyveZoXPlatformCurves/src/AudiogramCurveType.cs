@@ -25,6 +25,10 @@ namespace CyveZo.XPlatform.Curves
         LoudnessDiscomfortLevel = UCL,
         LDL = UCL,
         InSituLoudnessDiscomfortLevel = UCL_insitu,
-        MostComfortableLevel = MostComfortable
+        MostComfortableLevel = MostComfortable,
+        Air = AirConduction,
+        Bone = BoneConduction,
+        InsituAir = AC_insitu,
+        InsituUnComfortableLevel = UCL_insitu
     }
 }

@@ -10,6 +10,7 @@ namespace CyveZo.XPlatform.FittingRules.Interfaces
         P80,
         P90,
         P100,
-        P110
+        P110,
+        OneHundred = P100
     }
 }
