@@ -57,6 +57,9 @@ namespace CyveZo.XPlatform.BleIdentifier
         [TargetOrganization(Organizations.GN)]
         [BrandTypeAttribute(BrandType.KeyAccount)]
         [BlePropertyInformation("BM", "GartaVan")]
-        GartaVan = 7
+        GartaVan = 7,
+
+        [BlePropertyInformation("DV", "Cytelin")]
+        Cytelin = 8
     }
 }

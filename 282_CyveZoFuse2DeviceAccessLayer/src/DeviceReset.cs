@@ -459,7 +459,7 @@ namespace CyveZo.Fuse2.DeviceAccessLayer
             var hi = DeviceSession.GetHearingInstrument(side);
 
             ProgramWrapper program = DevicePrograms.CreateProgram(side, Fuse2.DeviceAccessLayer.Common.ProgramWrapperType.DfsInitialization) as ProgramWrapper;
-            await DevicePrograms.ExecuteCommand(side, program.Program, "DfsInitialization.ResetInitData", hi).ConfigureAwait(true);
+            await DevicePrograms.ExecuteCommand(side, program.Program, "DfsInitialization.ResetInitData", new object[] { hi }).ConfigureAwait(true);
 
             if (!isDfuMode)
             {

@@ -935,7 +935,7 @@ namespace CyveZo.Fuse2.DeviceAccessLayer
                             break;
                         case "DV":
                             {
-                                miniIdentificationItem.BrandInfo = XPlatform.BleIdentifier.Brand.Danavox;
+                                miniIdentificationItem.BrandInfo = XPlatform.BleIdentifier.Brand.Cytelin;
                             }
                             break;
                         default:

@@ -52,5 +52,8 @@ namespace CyveZo.XPlatform.Logging.Interfaces
         PhaseInversion,
         Informational = Information,
         FittingApplication = FittingSoftware,
+        InfoExtreme = Trace,
+        Verbose = Trace,
+        Issue = Warning,
     }
 }
