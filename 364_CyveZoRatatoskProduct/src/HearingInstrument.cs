@@ -69,6 +69,14 @@ namespace CyveZo.Ratatosk.Product
             get { return Program.Commands; }
         }
 
+        /// <summary>
+        /// Writes the do-not-boot flag through the start handler's shared command.
+        /// </summary>
+        public void SetDoNotBootFlag(Channel channel, bool value)
+        {
+            Commands["StartHandler.SetDoNotBootFlag"].Execute(channel, value);
+        }
+
         public ILogger Logger { get; } = LogManager.GetLogger("Ratatosk.HearingInstrument");
 
         public HearingInstrumentProgramCollection Programs { get; private set; }
