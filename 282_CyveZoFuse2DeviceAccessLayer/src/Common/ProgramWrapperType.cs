@@ -7,5 +7,6 @@ public enum ProgramWrapperType
 {
 	SoundProcessing = 1,
 	DfsInitialization,
-	InSituAudiometry
+	InSituAudiometry,
+	FullFit = SoundProcessing
 }
