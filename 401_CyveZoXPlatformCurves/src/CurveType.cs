@@ -71,11 +71,6 @@ namespace CyveZo.XPlatform.Curves
         MeasuredRECD = RECD,
         MeasuredREUG = REUG,
         TargetGainCurve = Target,
-        MaximumPowerOutputCurve = MPO,
-        MPOCurve = MPO,
-        MaximumOutputCurve = MPO,
-        CompressionGainCurve = Gain,
-        RecdDomainCurve = RECD,
-        ReugDomainCurve = REUG
+        MaximumPowerOutputCurve = MPO
     }
 }
