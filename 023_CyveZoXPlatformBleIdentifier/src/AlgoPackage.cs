@@ -72,6 +72,9 @@ namespace CyveZo.XPlatform.BleIdentifier
         Saphir = 18,
 
         [BlePropertyInformation("NewAlgo", "New Algorithm")]
-        NewAlgo = 19
+        NewAlgo = 19,
+
+        [BlePropertyInformation("B5", "Bass5")]
+        Bass5 = 20
     }
 }

@@ -42,5 +42,7 @@ namespace CyveZo.Ratatosk.Product
         /// An incremental synchronization that also writes the gain and data logging values
         /// </summary>
         IncrementalGainAndDataLog,
+
+        BinauralDynamic,
     }
 }

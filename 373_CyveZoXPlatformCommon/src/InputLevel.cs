@@ -26,6 +26,9 @@ namespace CyveZo.XPlatform.Common
         SoftSound = Soft,
         MediumSound = Medium,
         LoudSound = Loud,
-        Mild = Soft
+        Mild = Soft,
+        L = Soft,
+        M = Medium,
+        H = Loud
     }
 }
