@@ -66,6 +66,11 @@ namespace CyveZo.XPlatform.Curves
         MeasuredRECD = RECD,
         MeasuredREUG = REUG,
         TargetGainCurve = Target,
-        MaximumPowerOutputCurve = MPO
+        MaximumPowerOutputCurve = MPO,
+        MPOCurve = MPO,
+        MaximumOutputCurve = MPO,
+        CompressionGainCurve = Gain,
+        RecdDomainCurve = RECD,
+        ReugDomainCurve = REUG
     }
 }
