@@ -1,3 +1,5 @@
+using CyveZo.Fuse3.Analytics.Data.Models;
+using CyveZo.Fuse3.Configuration.Interfaces;
 using CyveZo.Ratatosk;
 using CyveZo.Ratatosk.Fitting;
 using CyveZo.Ratatosk.Product;
@@ -10,6 +12,31 @@ namespace CyveZo.Fuse2.DeviceAccessLayer
 {
     public static class DeviceAccessLayerExtensions
     {
+        /// <summary>
+        /// What analytics records of a detected device: its name and version, label, addresses,
+        /// configuration, battery, signal and side. Null for no device.
+        /// </summary>
+        internal static DetectedDeviceInformationAnalyticsItem ToDetectedDeviceInformationAnalyticsItem(this Fuse3.Shared.Common.IDeviceInformation deviceInformation, IConfigMan configMan)
+        {
+            if (deviceInformation == null)
+            {
+                return null;
+            }
+
+            return new DetectedDeviceInformationAnalyticsItem
+            {
+                StringVersion = new StringVersionAnalyticsItem { FullName = deviceInformation.DeviceName?.FullName, FullVersion = deviceInformation.DeviceName?.FullVersion },
+                PrivateLabel = deviceInformation.PrivateLabel,
+                NetworkAddress = deviceInformation.NetworkAddress,
+                OtherNetworkAddress = deviceInformation.OtherNetworkAddress,
+                DateModified = deviceInformation.DateModified,
+                CurrentConfiguration = deviceInformation.CurrentConfiguration.ToString(),
+                BatteryLevel = deviceInformation.BatteryLevel,
+                SignalStrength = deviceInformation.SignalStrength,
+                ConnectedSide = deviceInformation.ConnectedSide.ToString()
+            };
+        }
+
         public static readonly DateTime BaseReferenceTime = new DateTime(1970, 1, 1, 0, 0, 0, DateTimeKind.Utc);
 
         /// <summary>
@@ -27,7 +54,7 @@ namespace CyveZo.Fuse2.DeviceAccessLayer
                 case EarSide.Left:
                     side = Side.Left;
                     break;
-                case EarSide.Monaural:
+                case EarSide.None:
                 case EarSide.Right:
                     side = Side.Right;
                     break;
@@ -37,7 +64,7 @@ namespace CyveZo.Fuse2.DeviceAccessLayer
 
         internal static EarSide ToEarSide(this Side side)
         {
-            EarSide earSide = EarSide.Monaural;
+            EarSide earSide = EarSide.None;
             switch (side)
             {
                 case Side.Left:
@@ -55,7 +82,7 @@ namespace CyveZo.Fuse2.DeviceAccessLayer
 
         internal static EarSide ToEarSide(this TransducerSide side)
         {
-            EarSide earSide = EarSide.Monaural;
+            EarSide earSide = EarSide.None;
             switch (side)
             {
                 case TransducerSide.Left:
@@ -107,7 +134,7 @@ namespace CyveZo.Fuse2.DeviceAccessLayer
 
         public static EarSide GetConnectedSide(this FittingSession fittingSession)
         {
-            EarSide connectedSide = EarSide.Monaural;
+            EarSide connectedSide = EarSide.None;
             if (fittingSession is not null)
             {
                 if (fittingSession.IsLeftConnected)

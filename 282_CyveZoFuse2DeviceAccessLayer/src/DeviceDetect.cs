@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Text;
 using System.Threading.Tasks;
-using CyveZo.Fuse2.DeviceAccessLayer.Extensions;
 using CyveZo.Fuse2.DeviceAccessLayer.Interfaces;
 using CyveZo.Fuse3.Analytics.Data.Models;
 using CyveZo.Fuse3.Analytics.System.Models;
@@ -152,7 +151,7 @@ namespace CyveZo.Fuse2.DeviceAccessLayer
 
             if (detectedAnalytics != null)
             {
-                AnalyticsItem analyticsItem = new AnalyticsItem
+                SystemAnalyticsItem analyticsItem = new SystemAnalyticsItem
                 {
                     Name = detectedAnalytics.StringVersion?.FullName,
                     Value = detectedAnalytics
@@ -368,9 +367,9 @@ namespace CyveZo.Fuse2.DeviceAccessLayer
                     new BleIdentifier(alternatePointProduct.ProductID)
                     {
                         VersionTdiMajor = (byte?) ver.Version.Major,
-                        VersionTdiMinor = (byte?) ver.Version.Minor,
-                        VersionCdi = (byte?) ver.Version.Build,
-                        VersionFdi = (byte?) ver.Version.Revision
+                        VersionTdiMinor = (byte) ver.Version.Minor,
+                        VersionCdi = (byte) ver.Version.Build,
+                        VersionFdi = (byte) ver.Version.Revision
                     };
 
                 node.BleIdentifier = brdcastedIdent;

@@ -3,7 +3,6 @@ using System.Threading.Tasks;
 using CyveZo.Fuse2.DeviceAccessLayer.Interfaces;
 using CyveZo.Ratatosk.Core;
 using CyveZo.Ratatosk.Fitting;
-using CyveZo.Ratatosk.Fitting.Interfaces;
 using CyveZo.Ratatosk.Numeric;
 using CyveZo.Ratatosk.Product;
 using CyveZo.XPlatform.Common;
@@ -11,6 +10,7 @@ using CyveZo.XPlatform.Curves;
 using CyveZo.Fuse3.Logging;
 using CyveZo.Fuse3.Exceptions;
 using CyveZo.Fuse3.DomainSupport;
+using Curve = CyveZo.Ratatosk.Numeric.Curve;
 
 namespace CyveZo.Fuse2.DeviceAccessLayer
 {
@@ -301,7 +301,7 @@ namespace CyveZo.Fuse2.DeviceAccessLayer
         {
             ProgramWrapper program =
                 this.DevicePrograms?.GetProgram(side,
-                    Common.ProgramWrapperType.FullFit) as ProgramWrapper;
+                    (int)Common.ProgramWrapperType.FullFit) as ProgramWrapper;
 
             Curve maxStableGain = null;
 

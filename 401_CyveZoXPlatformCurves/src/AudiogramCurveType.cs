@@ -26,6 +26,10 @@ namespace CyveZo.XPlatform.Curves
         LDL = UCL,
         InSituLoudnessDiscomfortLevel = UCL_insitu,
         MostComfortableLevel = MostComfortable,
-        WRCurveRight = None + 1
+        WRCurveRight = None + 1,
+        Air = AirConduction,
+        Bone = BoneConduction,
+        InsituAir = AC_insitu,
+        InsituUnComfortableLevel = UCL_insitu
     }
 }

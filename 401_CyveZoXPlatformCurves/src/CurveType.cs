@@ -54,11 +54,23 @@ namespace CyveZo.XPlatform.Curves
         MaximumToneAmplitude,
         UserOffset,
         NoGainLimits,
+        Calculated,
+        ResponseCurve,
+        MSGCurve,
+        CorrectionMeasuredCurve,
+        CustomTargetDomainCurve,
         MaximumOutput = MPO,
         TsgOutput = TsgCurve,
         MaxToneAmplitudeCurve = MaximumToneAmplitude,
         MinToneAmplitudeCurve = MinimumToneAmplitude,
         MeasuredRECD = RECD,
-        MeasuredREUG = REUG
+        MeasuredREUG = REUG,
+        TargetGainCurve = Target,
+        MaximumPowerOutputCurve = MPO,
+        MPOCurve = MPO,
+        MaximumOutputCurve = MPO,
+        CompressionGainCurve = Gain,
+        RecdDomainCurve = RECD,
+        ReugDomainCurve = REUG
     }
 }

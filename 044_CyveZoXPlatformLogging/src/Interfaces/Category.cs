@@ -50,5 +50,10 @@ namespace CyveZo.XPlatform.Logging.Interfaces
         LegacyTransfer,
         PerfProfiling,
         PhaseInversion,
+        Informational = Information,
+        FittingApplication = FittingSoftware,
+        InfoExtreme = Trace,
+        Verbose = Trace,
+        Issue = Warning,
     }
 }
