@@ -42,12 +42,60 @@ internal class HearingDeviceInternal : HearingDevice
     private void SubscribeToEvents()
     {
         Node.ModeChanged += OnModeChanged;
+        Node.BatteryLevelChanged += OnBatteryLevelChanged;
+        Node.ReceiverStatusChanged += OnReceiverStatusChanged;
+        Node.SignalStrengthChanged += OnSignalStrengthChanged;
         Node.ButtonPressTimeChanged += OnButtonPushed;
+        Node.CanAuthenticateChanged += OnCanAuthenticateChanged;
+    }
+
+    private void OnCanAuthenticateChanged(object? sender, FittingNetworkNode.CanAuthenticateChangedEventArgs e)
+    {
+        // Authentication available means fitting can continue; otherwise the device falls back to
+        // Idle.
+        DeviceState = e.CanAuthenticate ? DeviceState.ReadyForContinueFitting : DeviceState.Idle;
+        NotifyDeviceStateChanged(DeviceState);
     }
 
     private void OnButtonPushed(object? sender, FittingNetworkNode.ButtonPressTimeChangedEventArgs e)
     {
         NotifyButtonPushed();
+    }
+
+    private void OnSignalStrengthChanged(object? sender, FittingNetworkNode.SignalStrengthChangedEventArgs e)
+    {
+        NotifySignalStrengthChanged((int)e
+            .SignalStrength
+            .NormalizedSignalStrength);
+    }
+
+    private void OnReceiverStatusChanged(object? sender, FittingNetworkNode.ReceiverStatusChangedEventArgs e)
+    {
+        // Devices built without receiver data (no receiver expected) ignore receiver events
+        // entirely, including the notification.
+        if (DetectableReceiverData == null) return;
+
+        if (Node != null)
+        {
+            Side = Node.CurrentReceiverData?.Side.ToEarSide() ?? EarSide.None;
+
+            DetectableReceiverData.CurrentReceiver = Node.CurrentReceiverData;
+            DetectableReceiverData.ReceiverStatus = Node.ReceiverStatus;
+        }
+
+        // Runs after CurrentReceiver is refreshed so a fresh device records the receiver just
+        // attached.
+        SetInitialReceiverForFreshDevice();
+
+        if (Product?.Receivers != null!)
+        {
+            var currentConfiguration = DetectableReceiverData.GetCurrentConfiguration();
+
+            Product!.CurrentReceiver =
+                Product.Receivers.Find(r => r is { Power: var power } && power == currentConfiguration);
+        }
+
+        NotifyReceiverStatusChanged(e.ReceiverStatus);
     }
 
     private void SetInitialReceiverForFreshDevice()
@@ -56,6 +104,12 @@ internal class HearingDeviceInternal : HearingDevice
         // receiver now attached becomes its initial receiver.
         if (DateModified == HearingDeviceExtensions.UnixEpoch && DetectableReceiverData.IsValidReceiverAttached())
             DetectableReceiverData.InitialReceiver = Node?.CurrentReceiverData!;
+    }
+
+    private void OnBatteryLevelChanged(object? sender, FittingNetworkNode.BatteryLevelChangedEventArgs e)
+    {
+        // A missing battery level is reported as the type's default value.
+        NotifyBatteryLevelChanged(e.BatteryLevel.GetValueOrDefault());
     }
 
     private void OnModeChanged(object? sender,

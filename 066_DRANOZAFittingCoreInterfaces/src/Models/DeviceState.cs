@@ -11,5 +11,7 @@ public enum DeviceState
     BootRequired,
     InDFUMode,
     Charging,
-    Connected
+    Connected,
+    ReadyForContinueFitting,
+    Idle
 }
