@@ -1101,6 +1101,7 @@ namespace CyveZo.Fuse.Hosts
         pta_8000 = 0x400,
         pta_12000 = 0x800,
         pta_16000 = 0x1000,
+        CC_500_1k_2k = pta_500 | pta_1000 | pta_2000,
         pta_User1 = 0x2000,
         pta_User2 = 0x4000,
         /// <summary>

@@ -1,25 +1,6 @@
 using System.Runtime.InteropServices;
 
 namespace CyveZo.Fuse2.Noah4Host;
-	/// <summary>
-	/// A tone audiogram is a condition header followed by exactly 24 tone points (250 Hz to 8 kHz).
-	/// </summary>
-	[StructLayout(LayoutKind.Sequential, Pack = 1)]
-	public struct TToneAudiogram
-	{
-		public TMeasureMentCondition MeasCondition;
-		[MarshalAs(UnmanagedType.ByValArray, SizeConst = 24)]
-		public TTonePoint[] Curve;
- 	}
-
-	[StructLayout(LayoutKind.Sequential, Pack = 1)]
-	public struct TToneAudiogram200
-	{
-		public TMeasureMentCondition200 MeasCondition;
-		[MarshalAs(UnmanagedType.ByValArray, SizeConst = 24)]
-		public TTonePoint[] Curve;
-	}
-
 	[StructLayout(LayoutKind.Sequential, Pack = 1)]
 	public struct TABLBAudiogram
 	{
@@ -88,37 +69,6 @@ namespace CyveZo.Fuse2.Noah4Host;
 		public TDecayPoint[] Curve;
 	}
 
-	/// <summary>
-	/// A 2-byte stored value. User rules start at 100, and FR_Undefined uses the shared marker
-	/// -32767.
-	/// </summary>
-	public enum TFittingRule_REM : short 
-	{     
-		FR_POGO    =  1,
-		FR_POGOII   = 2,
-		FR_NAL      = 3,
-		FR_NALProf  = 4,
-		FR_Berger   = 5,
-		FR_HalfGain = 6,
-		FR_ThirdGain = 7,
-		FR_DSL       = 8,
-		FR_LIBBY     = 9,
-		FR_Byrne     = 10,
-		FT_CoxMSU    = 11,
-		FR_User1     = 100,
-		FR_User2     = 101,
-		FR_User3     = 102,
-		FR_User4     = 103,
-		FR_User5     = 104,
-		FR_User6     = 105,
-		FR_User7     = 106,
-		FR_User8     = 107,
-		FR_User9     = 108,
-		FR_User10    = 109,
-		FR_Undefined  =  -32767
-	}
-
-	
 	/// <summary>
 	/// Six shorts make 12 bytes per point, which sets the 50-point decay curve at 600 bytes.
 	/// </summary>

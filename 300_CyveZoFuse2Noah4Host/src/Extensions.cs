@@ -43,7 +43,7 @@ public static class Extensions
             ResetMeasCondition(ref audiograms[i].MeasCondition);
             for (int k = 0; k < audiograms[i].Curve.Length; k++)
             {
-                audiograms[i].Curve[k] = new TTonePoint { Freq1 = NoValue, Freq2 = NoValue, Intensity1 = NoValue, Intensity2 = NoValue, Status = TPointStatus.PS_NoStatus };
+                audiograms[i].Curve[k] = new TTonePoint { Freq1 = NoValue, Freq2 = NoValue, Intensity1 = NoValue, Intensity2 = NoValue, Status = TPointStatus.ps_NoStatus };
             }
         }
         return audiograms;
@@ -97,18 +97,18 @@ public static class Extensions
     {
         switch (signalOutput1)
         {
-            case TSignalOutput.SO_ACL:
-            case TSignalOutput.SO_IPL:
-                return TSignalOutput.SO_ACR;
-            case TSignalOutput.SO_ACR:
-            case TSignalOutput.SO_IPR:
-                return TSignalOutput.SO_ACL;
-            case TSignalOutput.SO_BCL:
-                return TSignalOutput.SO_BCR;
-            case TSignalOutput.SO_BCR:
-                return TSignalOutput.SO_BCL;
+            case TSignalOutput.so_ACL:
+            case TSignalOutput.so_IPL:
+                return TSignalOutput.so_ACR;
+            case TSignalOutput.so_ACR:
+            case TSignalOutput.so_IPR:
+                return TSignalOutput.so_ACL;
+            case TSignalOutput.so_BCL:
+                return TSignalOutput.so_BCR;
+            case TSignalOutput.so_BCR:
+                return TSignalOutput.so_BCL;
             default:
-                return TSignalOutput.SO_NoSignalOutput;
+                return TSignalOutput.so_NoSignalOutput;
         }
     }
 
@@ -119,8 +119,8 @@ public static class Extensions
     {
         measCondition = new TMeasureMentCondition200
         {
-            SignalOutput1 = TSignalOutput.SO_NoSignalOutput,
-            SignalOutput2 = TSignalOutput.SO_NoSignalOutput
+            SignalOutput1 = TSignalOutput.so_NoSignalOutput,
+            SignalOutput2 = TSignalOutput.so_NoSignalOutput
         };
     }
 

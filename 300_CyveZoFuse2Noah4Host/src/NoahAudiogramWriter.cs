@@ -155,7 +155,7 @@ namespace CyveZo.Fuse2.Noah4Host
                 IAudiogramCurve curve = _LeftAudiogram.GetConventionalACCurve();
                 if (curve?.HasData() == true)
                 {
-                    WriteAudiogram(curve, ref audiogram, TSignalOutput.SO_ACL);
+                    WriteAudiogram(curve, ref audiogram, TSignalOutput.so_ACL);
                     didWrite = true;
                 }
             }
@@ -170,7 +170,7 @@ namespace CyveZo.Fuse2.Noah4Host
                 IAudiogramCurve curve = _RightAudiogram.GetConventionalACCurve();
                 if (curve?.HasData() == true)
                 {
-                    WriteAudiogram(curve, ref audiogram, TSignalOutput.SO_ACR);
+                    WriteAudiogram(curve, ref audiogram, TSignalOutput.so_ACR);
                     didWrite = true;
                 }
             }
@@ -185,7 +185,7 @@ namespace CyveZo.Fuse2.Noah4Host
                 IAudiogramCurve curve = _LeftAudiogram.BoneConduction;
                 if (curve?.HasData() == true)
                 {
-                    WriteAudiogram(curve, ref audiogram, TSignalOutput.SO_BCL);
+                    WriteAudiogram(curve, ref audiogram, TSignalOutput.so_BCL);
                     didWrite = true;
                 }
             }
@@ -200,7 +200,7 @@ namespace CyveZo.Fuse2.Noah4Host
                 IAudiogramCurve curve = _RightAudiogram.BoneConduction;
                 if (curve?.HasData() == true)
                 {
-                    WriteAudiogram(curve, ref audiogram, TSignalOutput.SO_BCR);
+                    WriteAudiogram(curve, ref audiogram, TSignalOutput.so_BCR);
                     didWrite = true;
                 }
             }
@@ -219,11 +219,11 @@ namespace CyveZo.Fuse2.Noah4Host
                 IAudiogramCurve curve = _LeftAudiogram.GetInSituACCurve();
                 if (curve?.HasData() == true)
                 {
-                    WriteAudiogram(curve, ref audiogram, TSignalOutput.SO_IPL);
+                    WriteAudiogram(curve, ref audiogram, TSignalOutput.so_IPL);
                     // These are set after WriteAudiogram because ResetMeasurementCondition sets
                     // the condition back to unaided.
                     audiogram.MeasCondition.TransType1 = TTransType.TT_User1;
-                    audiogram.MeasCondition.Condition1 = THICondition.HC_Aided1;
+                    audiogram.MeasCondition.Condition1 = THICondition.hc_Aided1;
                     didWrite = true;
                 }
             }
@@ -238,9 +238,9 @@ namespace CyveZo.Fuse2.Noah4Host
                 IAudiogramCurve curve = _RightAudiogram.GetInSituACCurve();
                 if (curve?.HasData() == true)
                 {
-                    WriteAudiogram(curve, ref audiogram, TSignalOutput.SO_IPR);
+                    WriteAudiogram(curve, ref audiogram, TSignalOutput.so_IPR);
                     audiogram.MeasCondition.TransType1 = TTransType.TT_User2;
-                    audiogram.MeasCondition.Condition1 = THICondition.HC_Aided1;
+                    audiogram.MeasCondition.Condition1 = THICondition.hc_Aided1;
                     didWrite = true;
                 }
             }
@@ -259,7 +259,7 @@ namespace CyveZo.Fuse2.Noah4Host
                 IAudiogramCurve curve = _LeftAudiogram.MostComfortable;
                 if (curve?.HasData() == true)
                 {
-                    WriteAudiogram(curve, ref audiogram, TSignalOutput.SO_ACL);
+                    WriteAudiogram(curve, ref audiogram, TSignalOutput.so_ACL);
                     didWrite = true;
                 }
             }
@@ -274,7 +274,7 @@ namespace CyveZo.Fuse2.Noah4Host
                 IAudiogramCurve curve = _RightAudiogram.MostComfortable;
                 if (curve?.HasData() == true)
                 {
-                    WriteAudiogram(curve, ref audiogram, TSignalOutput.SO_ACR);
+                    WriteAudiogram(curve, ref audiogram, TSignalOutput.so_ACR);
                     didWrite = true;
                 }
             }
@@ -289,7 +289,7 @@ namespace CyveZo.Fuse2.Noah4Host
                 IAudiogramCurve curve = _LeftAudiogram.GetConventionalLDLCurve();
                 if (curve?.HasData() == true)
                 {
-                    WriteAudiogram(curve, ref audiogram, TSignalOutput.SO_ACL);
+                    WriteAudiogram(curve, ref audiogram, TSignalOutput.so_ACL);
                     didWrite = true;
                 }
             }
@@ -304,7 +304,7 @@ namespace CyveZo.Fuse2.Noah4Host
                 IAudiogramCurve curve = _RightAudiogram.GetConventionalLDLCurve();
                 if (curve?.HasData() == true)
                 {
-                    WriteAudiogram(curve, ref audiogram, TSignalOutput.SO_ACR);
+                    WriteAudiogram(curve, ref audiogram, TSignalOutput.so_ACR);
                     didWrite = true;
                 }
             }
@@ -319,9 +319,9 @@ namespace CyveZo.Fuse2.Noah4Host
                 IAudiogramCurve curve = _LeftAudiogram.GetInSituLDLCurve();
                 if (curve?.HasData() == true)
                 {
-                    WriteAudiogram(curve, ref audiogram, TSignalOutput.SO_IPL);
+                    WriteAudiogram(curve, ref audiogram, TSignalOutput.so_IPL);
                     audiogram.MeasCondition.TransType1 = TTransType.TT_User1;
-                    audiogram.MeasCondition.Condition1 = THICondition.HC_Aided1;
+                    audiogram.MeasCondition.Condition1 = THICondition.hc_Aided1;
                     didWrite = true;
                 }
             }
@@ -336,9 +336,9 @@ namespace CyveZo.Fuse2.Noah4Host
                 IAudiogramCurve curve = _RightAudiogram.GetInSituLDLCurve();
                 if (curve?.HasData() == true)
                 {
-                    WriteAudiogram(curve, ref audiogram, TSignalOutput.SO_IPR);
+                    WriteAudiogram(curve, ref audiogram, TSignalOutput.so_IPR);
                     audiogram.MeasCondition.TransType1 = TTransType.TT_User2;
-                    audiogram.MeasCondition.Condition1 = THICondition.HC_Aided1;
+                    audiogram.MeasCondition.Condition1 = THICondition.hc_Aided1;
                     didWrite = true;
                 }
             }
@@ -363,11 +363,11 @@ namespace CyveZo.Fuse2.Noah4Host
         /// </summary>
         private void ResetMeasurementCondition(ref TMeasureMentCondition200 measCondition, TSignalOutput signalOutput1, bool isMasked)
         {
-            measCondition.SignalType1 = TSignalType.ST_Tone;
+            measCondition.SignalType1 = TSignalType.st_Tone;
             measCondition.SignalOutput1 = signalOutput1;
-            measCondition.PresentType1 = TPresentType.PT_Continuous;
-            measCondition.DBWeighting1 = TdBWeighting.DW_HTL;
-            measCondition.Condition1 = THICondition.HC_UnAided;
+            measCondition.PresentType1 = TPresentType.pt_Continuous;
+            measCondition.dBWeighting1 = TdBWeighting.DW_HTL;
+            measCondition.Condition1 = THICondition.hc_UnAided;
             measCondition.WarbleModFreq1 = 0;
             measCondition.WarbleModFreq2 = 0;
             measCondition.WarbleModSize1 = 0;
@@ -392,8 +392,8 @@ namespace CyveZo.Fuse2.Noah4Host
                 // The masking channel comes from the test channel, so masked and unmasked curves
                 // differ only in the second output.
                 measCondition.SignalOutput2 = signalOutput1.GetMaskedSignalOutput();
-                measCondition.PresentType2 = TPresentType.PT_Continuous;
-                measCondition.DBWeighting2 = TdBWeighting.DW_HTL;
+                measCondition.PresentType2 = TPresentType.pt_Continuous;
+                measCondition.dBWeighting2 = TdBWeighting.DW_HTL;
             }
         }
         /// <summary>
@@ -418,7 +418,7 @@ namespace CyveZo.Fuse2.Noah4Host
                     // becomes 355 because the cast truncates.
                     destination[i].Intensity1 = (short)(point.Intensity * 10);
                     destination[i].Freq2 = 0;
-                    destination[i].Status = point.IsNoResponse ? TPointStatus.PS_NoResponse : TPointStatus.PS_NoStatus;
+                    destination[i].Status = point.IsNoResponse ? TPointStatus.ps_NoResponse : TPointStatus.ps_NoStatus;
 
                     if (point.IsMasked)
                     {

@@ -156,7 +156,7 @@ namespace CyveZo.Fuse2.Noah4Host
             {
                 TSignalOutput signalOutput1 = audiogram.MeasCondition.SignalOutput1;
                 // Slots that were never filled carry no signal output and are skipped.
-                if (signalOutput1 == TSignalOutput.SO_NoSignalOutput)
+                if (signalOutput1 == TSignalOutput.so_NoSignalOutput)
                 {
                     continue;
                 }
@@ -168,29 +168,29 @@ namespace CyveZo.Fuse2.Noah4Host
                 }
                 switch (signalOutput1)
                 {
-                    case TSignalOutput.SO_ACL:
-                    case TSignalOutput.SO_IPL:
+                    case TSignalOutput.so_ACL:
+                    case TSignalOutput.so_IPL:
                         // The EarTone headphone type is only detected from in-situ curves measured
                         // with an EARTONE 3A transducer.
-                        if (signalOutput1 == TSignalOutput.SO_IPL && audiogram.MeasCondition.TransType1 == TTransType.TT_EARTONE3A)
+                        if (signalOutput1 == TSignalOutput.so_IPL && audiogram.MeasCondition.TransType1 == TTransType.TT_EARTONE3A)
                             LeftHeadPhones = AudiometerPhoneType.EarTone;
 
                         curve.Type = AudiogramCurveType.AirConduction;
                         leftAudiogram.AirConduction = curve;
                         break;
-                    case TSignalOutput.SO_BCL:
+                    case TSignalOutput.so_BCL:
                         curve.Type = AudiogramCurveType.BoneConduction;
                         leftAudiogram.BoneConduction = curve;
                         break;
-                    case TSignalOutput.SO_ACR:
-                    case TSignalOutput.SO_IPR:
-                        if (signalOutput1 == TSignalOutput.SO_IPR && audiogram.MeasCondition.TransType1 == TTransType.TT_EARTONE3A)
+                    case TSignalOutput.so_ACR:
+                    case TSignalOutput.so_IPR:
+                        if (signalOutput1 == TSignalOutput.so_IPR && audiogram.MeasCondition.TransType1 == TTransType.TT_EARTONE3A)
                             RightHeadPhones = AudiometerPhoneType.EarTone;
 
                         curve.Type = AudiogramCurveType.AirConduction;
                         rightAudiogram.AirConduction = curve;
                         break;
-                    case TSignalOutput.SO_BCR:
+                    case TSignalOutput.so_BCR:
                         curve.Type = AudiogramCurveType.BoneConduction;
                         rightAudiogram.BoneConduction = curve;
                         break;
@@ -209,7 +209,7 @@ namespace CyveZo.Fuse2.Noah4Host
             foreach (TToneAudiogram audiogram in _TAudioSession.ToneMCLAudiogram)
             {
                 TSignalOutput signalOutput1 = audiogram.MeasCondition.SignalOutput1;
-                if (signalOutput1 == TSignalOutput.SO_NoSignalOutput)
+                if (signalOutput1 == TSignalOutput.so_NoSignalOutput)
                 {
                     continue;
                 }
@@ -223,10 +223,10 @@ namespace CyveZo.Fuse2.Noah4Host
                 curve.Type = AudiogramCurveType.MostComfortable;
                 switch (signalOutput1)
                 {
-                    case TSignalOutput.SO_ACL:
+                    case TSignalOutput.so_ACL:
                         leftAudiogram.MostComfortable = curve;
                         break;
-                    case TSignalOutput.SO_ACR:
+                    case TSignalOutput.so_ACR:
                         rightAudiogram.MostComfortable = curve;
                         break;
                 }
@@ -242,7 +242,7 @@ namespace CyveZo.Fuse2.Noah4Host
             foreach (TToneAudiogram audiogram in _TAudioSession.ToneUCLAudiogram)
             {
                 TSignalOutput signalOutput1 = audiogram.MeasCondition.SignalOutput1;
-                if (signalOutput1 == TSignalOutput.SO_NoSignalOutput)
+                if (signalOutput1 == TSignalOutput.so_NoSignalOutput)
                 {
                     continue;
                 }
@@ -256,10 +256,10 @@ namespace CyveZo.Fuse2.Noah4Host
                 curve.Type = AudiogramCurveType.UCL;
                 switch (signalOutput1)
                 {
-                    case TSignalOutput.SO_ACL:
+                    case TSignalOutput.so_ACL:
                         leftAudiogram.UnComfortableLevel = curve;
                         break;
-                    case TSignalOutput.SO_ACR:
+                    case TSignalOutput.so_ACR:
                         rightAudiogram.UnComfortableLevel = curve;
                         break;
                 }
@@ -275,7 +275,7 @@ namespace CyveZo.Fuse2.Noah4Host
                 TSignalOutput speechOutput = speechScoreDL.MeasCondition.SignalOutput1;
                 // Speech slots are taken to be packed, so the first empty output ends the scan and
                 // any later slots are ignored.
-                if (speechOutput == TSignalOutput.SO_NoSignalOutput || (int)speechOutput == 0)
+                if (speechOutput == TSignalOutput.so_NoSignalOutput || (int)speechOutput == 0)
                 {
                     break;
                 }
@@ -307,26 +307,26 @@ namespace CyveZo.Fuse2.Noah4Host
                         AudiogramPoint audiogramPoint = new AudiogramPoint(intensity, score);
                         switch (speechOutput)
                         {
-                            case TSignalOutput.SO_ACR:
-                            case TSignalOutput.SO_FFR:
-                            case TSignalOutput.SO_IPR:
-                                if (speechTestType == TSignalType.ST_SN)
+                            case TSignalOutput.so_ACR:
+                            case TSignalOutput.so_FFR:
+                            case TSignalOutput.so_IPR:
+                                if (speechTestType == TSignalType.st_SN)
                                     SpeechScoreWRNRight.AddPoint(audiogramPoint);
                                 else
                                     SpeechScoreWRRight.AddPoint(audiogramPoint);
                                 break;
-                            case TSignalOutput.SO_ACL:
-                            case TSignalOutput.SO_FFL:
-                            case TSignalOutput.SO_IPL:
-                                if (speechTestType == TSignalType.ST_SN)
+                            case TSignalOutput.so_ACL:
+                            case TSignalOutput.so_FFL:
+                            case TSignalOutput.so_IPL:
+                                if (speechTestType == TSignalType.st_SN)
                                     SpeechScoreWRNLeft.AddPoint(audiogramPoint);
                                 else
                                     SpeechScoreWRLeft.AddPoint(audiogramPoint);
                                 break;
-                            case TSignalOutput.SO_ACBin:
-                            case TSignalOutput.SO_FFBin:
-                            case TSignalOutput.SO_IPBin:
-                                if (speechTestType == TSignalType.ST_SN)
+                            case TSignalOutput.so_ACBin:
+                            case TSignalOutput.so_FFBin:
+                            case TSignalOutput.so_IPBin:
+                                if (speechTestType == TSignalType.st_SN)
                                     SpeechScoreWRNBinaural.AddPoint(audiogramPoint);
                                 else
                                     SpeechScoreWRBinaural.AddPoint(audiogramPoint);
@@ -340,26 +340,26 @@ namespace CyveZo.Fuse2.Noah4Host
 
                 switch (speechOutput)
                 {
-                    case TSignalOutput.SO_ACR:
-                    case TSignalOutput.SO_FFR:
-                    case TSignalOutput.SO_IPR:
-                        if (speechTestType == TSignalType.ST_SN)
+                    case TSignalOutput.so_ACR:
+                    case TSignalOutput.so_FFR:
+                    case TSignalOutput.so_IPR:
+                        if (speechTestType == TSignalType.st_SN)
                             WRNRight = maxScore;
                         else
                             WRRight = maxScore;
                         break;
-                    case TSignalOutput.SO_ACL:
-                    case TSignalOutput.SO_FFL:
-                    case TSignalOutput.SO_IPL:
-                        if (speechTestType == TSignalType.ST_SN)
+                    case TSignalOutput.so_ACL:
+                    case TSignalOutput.so_FFL:
+                    case TSignalOutput.so_IPL:
+                        if (speechTestType == TSignalType.st_SN)
                             WRNLeft = maxScore;
                         else
                             WRLeft = maxScore;
                         break;
-                    case TSignalOutput.SO_ACBin:
-                    case TSignalOutput.SO_FFBin:
-                    case TSignalOutput.SO_IPBin:
-                        if (speechTestType == TSignalType.ST_SN)
+                    case TSignalOutput.so_ACBin:
+                    case TSignalOutput.so_FFBin:
+                    case TSignalOutput.so_IPBin:
+                        if (speechTestType == TSignalType.st_SN)
                             WRNBinaural = maxScore;
                         else
                             WRBinaural = maxScore;
@@ -375,7 +375,7 @@ namespace CyveZo.Fuse2.Noah4Host
         private AudiogramCurve GetCurveFromAudioSession(TToneAudiogram audiogram)
         {
             TSignalOutput signalOutput1 = audiogram.MeasCondition.SignalOutput1;
-            TdBWeighting dBWeighting1 = audiogram.MeasCondition.DBWeighting1;
+            TdBWeighting dBWeighting1 = audiogram.MeasCondition.dBWeighting1;
             if (signalOutput1 == 0 || dBWeighting1 == TdBWeighting.DW_SPL)
             {
                 return null;
@@ -390,7 +390,7 @@ namespace CyveZo.Fuse2.Noah4Host
                 }
                 // Points that were not tested, could not be tested or are not measurable are left
                 // out, but no-response points are kept.
-                if (point.Freq1 != 0 && point.Status != TPointStatus.PS_CouldNotTest && point.Status != TPointStatus.PS_DidNotTest && point.Status != TPointStatus.PS_NotMeasureable)
+                if (point.Freq1 != 0 && point.Status != TPointStatus.ps_CouldNotTest && point.Status != TPointStatus.ps_DidNotTest && point.Status != TPointStatus.ps_NotMeasureable)
                 {
                     short frequency = (short)point.Freq1;
                     double intensity = (double)point.Intensity1 / 10.0;

@@ -66,7 +66,7 @@ namespace CyveZo.Fuse2.Noah4Host
 				var toneAudiogram1 = toneAudiogram;
 				var singalOutput = toneAudiogram1.MeasCondition.SignalOutput1;
 
-				if (singalOutput == TSignalOutput.SO_NoSignalOutput)
+				if (singalOutput == TSignalOutput.so_NoSignalOutput)
 				{
 					continue;
 				}
@@ -79,10 +79,10 @@ namespace CyveZo.Fuse2.Noah4Host
 
 				switch (singalOutput)
 				{
-					case TSignalOutput.SO_IPL:
+					case TSignalOutput.so_IPL:
 						// An aided measurement with the user transducer on this output is an
 						// in-situ curve. Every other transducer goes to the conventional AC curve.
-						if (toneAudiogram1.MeasCondition.TransType1 == TTransType.TT_User1 && toneAudiogram1.MeasCondition.Condition1 == THICondition.HC_Aided1)
+						if (toneAudiogram1.MeasCondition.TransType1 == TTransType.TT_User1 && toneAudiogram1.MeasCondition.Condition1 == THICondition.hc_Aided1)
 						{
 							curve.Type = AudiogramCurveType.AC_insitu;
 							leftAudiogram.SetInSituACCurve(curve);
@@ -100,18 +100,18 @@ namespace CyveZo.Fuse2.Noah4Host
 							leftAudiogram.SetConventionalACCurve(curve);
 						}
 						break;
-					case TSignalOutput.SO_ACL:
+					case TSignalOutput.so_ACL:
 						curve.Type = AudiogramCurveType.AirConduction;
 						leftAudiogram.SetConventionalACCurve(curve);
 						break;
-					case TSignalOutput.SO_BCL:
+					case TSignalOutput.so_BCL:
 						curve.Type = AudiogramCurveType.BoneConduction;
 						// A later BCL entry replaces an earlier one, because the property is
 						// assigned and not merged.
 						leftAudiogram.BoneConduction = curve;
 						break;
-					case TSignalOutput.SO_IPR:
-						if (toneAudiogram1.MeasCondition.TransType1 == TTransType.TT_User2 && toneAudiogram1.MeasCondition.Condition1 == THICondition.HC_Aided1)
+					case TSignalOutput.so_IPR:
+						if (toneAudiogram1.MeasCondition.TransType1 == TTransType.TT_User2 && toneAudiogram1.MeasCondition.Condition1 == THICondition.hc_Aided1)
 						{
 							curve.Type = AudiogramCurveType.AC_insitu;
 							rightAudiogram.SetInSituACCurve(curve);
@@ -127,11 +127,11 @@ namespace CyveZo.Fuse2.Noah4Host
 							rightAudiogram.SetConventionalACCurve(curve);
 						}
 						break;
-					case TSignalOutput.SO_ACR:
+					case TSignalOutput.so_ACR:
 						curve.Type = AudiogramCurveType.AirConduction;
 						rightAudiogram.SetConventionalACCurve(curve);
 						break;
-					case TSignalOutput.SO_BCR:
+					case TSignalOutput.so_BCR:
 						curve.Type = AudiogramCurveType.BoneConduction;
 						rightAudiogram.BoneConduction = curve;
 						break;
@@ -151,7 +151,7 @@ namespace CyveZo.Fuse2.Noah4Host
 				var toneAudiogram1 = toneAudiogram;
 				var singalOutput = toneAudiogram1.MeasCondition.SignalOutput1;
 
-				if (singalOutput == TSignalOutput.SO_NoSignalOutput)
+				if (singalOutput == TSignalOutput.so_NoSignalOutput)
 				{
 					continue;
 				}
@@ -167,14 +167,14 @@ namespace CyveZo.Fuse2.Noah4Host
 				curve.Type = AudiogramCurveType.MostComfortable;
 				switch (singalOutput)
 				{
-					case TSignalOutput.SO_ACL:
-					case TSignalOutput.SO_FFL:
-					case TSignalOutput.SO_IPL:
+					case TSignalOutput.so_ACL:
+					case TSignalOutput.so_FFL:
+					case TSignalOutput.so_IPL:
 						leftAudiogram.MostComfortable = curve;
 						break;
-					case TSignalOutput.SO_ACR:
-					case TSignalOutput.SO_FFR:
-					case TSignalOutput.SO_IPR:
+					case TSignalOutput.so_ACR:
+					case TSignalOutput.so_FFR:
+					case TSignalOutput.so_IPR:
 						rightAudiogram.MostComfortable = curve;
 						break;
 				}
@@ -193,7 +193,7 @@ namespace CyveZo.Fuse2.Noah4Host
 				var toneAudiogram1 = toneAudiogram;
 				var singalOutput = toneAudiogram1.MeasCondition.SignalOutput1;
 
-				if (singalOutput == TSignalOutput.SO_NoSignalOutput)
+				if (singalOutput == TSignalOutput.so_NoSignalOutput)
 				{
 					continue;
 				}
@@ -206,8 +206,8 @@ namespace CyveZo.Fuse2.Noah4Host
 
 				switch (singalOutput)
 				{
-					case TSignalOutput.SO_IPL:
-						if (toneAudiogram1.MeasCondition.TransType1 == TTransType.TT_User1 && toneAudiogram1.MeasCondition.Condition1 == THICondition.HC_Aided1)
+					case TSignalOutput.so_IPL:
+						if (toneAudiogram1.MeasCondition.TransType1 == TTransType.TT_User1 && toneAudiogram1.MeasCondition.Condition1 == THICondition.hc_Aided1)
 						{
 							// The in-situ loudness-discomfort curve is labelled InSituUnaidedUCL,
 							// even though the condition tested is aided.
@@ -220,13 +220,13 @@ namespace CyveZo.Fuse2.Noah4Host
 							leftAudiogram.SetConventionalLDLCurve(curve);
 						}
 						break;
-					case TSignalOutput.SO_ACL:
-					case TSignalOutput.SO_FFL:
+					case TSignalOutput.so_ACL:
+					case TSignalOutput.so_FFL:
 						curve.Type = AudiogramCurveType.LDL;
 						leftAudiogram.SetConventionalLDLCurve(curve);
 						break;
-					case TSignalOutput.SO_IPR:
-						if (toneAudiogram1.MeasCondition.TransType1 == TTransType.TT_User2 && toneAudiogram1.MeasCondition.Condition1 == THICondition.HC_Aided1)
+					case TSignalOutput.so_IPR:
+						if (toneAudiogram1.MeasCondition.TransType1 == TTransType.TT_User2 && toneAudiogram1.MeasCondition.Condition1 == THICondition.hc_Aided1)
 						{
 							curve.Type = AudiogramCurveType.UCL_insitu;
 							rightAudiogram.SetInSituLDLCurve(curve);
@@ -237,8 +237,8 @@ namespace CyveZo.Fuse2.Noah4Host
 							rightAudiogram.SetConventionalLDLCurve(curve);
 						}
 						break;
-					case TSignalOutput.SO_ACR:
-					case TSignalOutput.SO_FFR:
+					case TSignalOutput.so_ACR:
+					case TSignalOutput.so_FFR:
 						curve.Type = AudiogramCurveType.LDL;
 						rightAudiogram.SetConventionalLDLCurve(curve);
 						break;
@@ -254,7 +254,7 @@ namespace CyveZo.Fuse2.Noah4Host
 				var singalOutput = speechAudiogram1.MeasCondition.SignalOutput1;
 				// This stops the whole speech loop rather than skipping the entry, so any speech
 				// audiogram after the first one without a signal output is never read.
-				if (singalOutput == TSignalOutput.SO_NoSignalOutput || (short)singalOutput == 0)
+				if (singalOutput == TSignalOutput.so_NoSignalOutput || (short)singalOutput == 0)
 				{
 					break;
 				}
@@ -287,10 +287,10 @@ namespace CyveZo.Fuse2.Noah4Host
 					var speechPoint = new AudiogramPoint(intensity, scorePct);
 					switch (singalOutput)
 					{
-						case TSignalOutput.SO_ACR:
-						case TSignalOutput.SO_FFR:
-						case TSignalOutput.SO_IPR:
-							if (signalType == TSignalType.ST_SN)
+						case TSignalOutput.so_ACR:
+						case TSignalOutput.so_FFR:
+						case TSignalOutput.so_IPR:
+							if (signalType == TSignalType.st_SN)
 							{
 								SpeechScoreWRNRight.AddPoint(speechPoint);
 							}
@@ -299,10 +299,10 @@ namespace CyveZo.Fuse2.Noah4Host
 								SpeechScoreWRRight.AddPoint(speechPoint);
 							}
 							break;
-						case TSignalOutput.SO_ACL:
-						case TSignalOutput.SO_FFL:
-						case TSignalOutput.SO_IPL:
-							if (signalType == TSignalType.ST_SN)
+						case TSignalOutput.so_ACL:
+						case TSignalOutput.so_FFL:
+						case TSignalOutput.so_IPL:
+							if (signalType == TSignalType.st_SN)
 							{
 								SpeechScoreWRNLeft.AddPoint(speechPoint);
 							}
@@ -311,10 +311,10 @@ namespace CyveZo.Fuse2.Noah4Host
 								SpeechScoreWRLeft.AddPoint(speechPoint);
 							}
 							break;
-						case TSignalOutput.SO_ACBin:
-						case TSignalOutput.SO_FFBin:
-						case TSignalOutput.SO_IPBin:
-							if (signalType == TSignalType.ST_SN)
+						case TSignalOutput.so_ACBin:
+						case TSignalOutput.so_FFBin:
+						case TSignalOutput.so_IPBin:
+							if (signalType == TSignalType.st_SN)
 							{
 								SpeechScoreWRNBinaural.AddPoint(speechPoint);
 							}
@@ -335,10 +335,10 @@ namespace CyveZo.Fuse2.Noah4Host
 
 				switch (singalOutput)
 				{
-					case TSignalOutput.SO_ACR:
-					case TSignalOutput.SO_FFR:
-					case TSignalOutput.SO_IPR:
-						if (signalType == TSignalType.ST_SN)
+					case TSignalOutput.so_ACR:
+					case TSignalOutput.so_FFR:
+					case TSignalOutput.so_IPR:
+						if (signalType == TSignalType.st_SN)
 						{
 							WRNRight = currentMaxScorePct;
 						}
@@ -347,10 +347,10 @@ namespace CyveZo.Fuse2.Noah4Host
 							WRRight = currentMaxScorePct;
 						}
 						break;
-					case TSignalOutput.SO_ACL:
-					case TSignalOutput.SO_FFL:
-					case TSignalOutput.SO_IPL:
-						if (signalType == TSignalType.ST_SN)
+					case TSignalOutput.so_ACL:
+					case TSignalOutput.so_FFL:
+					case TSignalOutput.so_IPL:
+						if (signalType == TSignalType.st_SN)
 						{
 							WRNLeft = currentMaxScorePct;
 						}
@@ -359,10 +359,10 @@ namespace CyveZo.Fuse2.Noah4Host
 							WRLeft = currentMaxScorePct;
 						}
 						break;
-					case TSignalOutput.SO_ACBin:
-					case TSignalOutput.SO_FFBin:
-					case TSignalOutput.SO_IPBin:
-						if (signalType == TSignalType.ST_SN)
+					case TSignalOutput.so_ACBin:
+					case TSignalOutput.so_FFBin:
+					case TSignalOutput.so_IPBin:
+						if (signalType == TSignalType.st_SN)
 						{
 							WRNBinaural = currentMaxScorePct;
 						}
@@ -382,7 +382,7 @@ namespace CyveZo.Fuse2.Noah4Host
 		private AudiogramCurve GetCurveFromAudioSession(TToneAudiogram200 audiogram)
 		{
 			var signalOutput = audiogram.MeasCondition.SignalOutput1;
-			var weighting = audiogram.MeasCondition.DBWeighting1;
+			var weighting = audiogram.MeasCondition.dBWeighting1;
 			// if there is no stimulus or if the audiogram is measured in dB SPL, ignore
 			if ((short)signalOutput == 0 || weighting == TdBWeighting.DW_SPL)
 			{
@@ -402,13 +402,13 @@ namespace CyveZo.Fuse2.Noah4Host
 				const short defaultIntensity = 0;
 				// A frequency of 0 and points marked could-not-test, did-not-test or
 				// not-measurable are dropped. A no-response point is kept but flagged.
-				if (defaultIntensity != tonePoint.Freq1 && tonePoint.Status != TPointStatus.PS_CouldNotTest && tonePoint.Status != TPointStatus.PS_DidNotTest && tonePoint.Status != TPointStatus.PS_NotMeasureable)
+				if (defaultIntensity != tonePoint.Freq1 && tonePoint.Status != TPointStatus.ps_CouldNotTest && tonePoint.Status != TPointStatus.ps_DidNotTest && tonePoint.Status != TPointStatus.ps_NotMeasureable)
 				{
 					var frequency = tonePoint.Freq1;
 					var intensity = tonePoint.Intensity1 / 10.0;
 					var point = new AudiogramPoint(frequency, intensity);
 
-					point.IsNoResponse = tonePoint.Status == TPointStatus.PS_NoResponse;
+					point.IsNoResponse = tonePoint.Status == TPointStatus.ps_NoResponse;
 
 					// An Intensity2 of -32767 means no masking was used. Any other value is the
 					// masking level in tenths of a dB.

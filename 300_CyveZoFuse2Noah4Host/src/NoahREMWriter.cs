@@ -115,11 +115,11 @@ namespace CyveZo.Fuse2.Noah4Host
 							// later one overwrites the field and its condition.
 							_REUR = curve;
 							_REURMeasCond.ManufCode = nManufcode;
-							_REURMeasCond.MeasMode = TMeasMode_REM.MM_FFT;
-							_REURMeasCond.Measurement = TMeasurement_REM.Meas_UnAided;
+							_REURMeasCond.MeasMode = TMeasMode_REM.mm_FFT;
+							_REURMeasCond.Measurement = TMeasurement_REM.meas_UnAided;
 							_REURMeasCond.DevTypeCode = (_Side == EarSide.Left ? (short)3 : (short)4);
-							_REURMeasCond.SignalType = TSignalType_REM.ST_SpeechNoise;
-							_REURMeasCond.SignalOutput = TSignalOutput_REM.SO_FF;
+							_REURMeasCond.SignalType = TSignalType_REM.st_SpeechNoise;
+							_REURMeasCond.SignalOutput = TSignalOutput_REM.so_FF;
 							// Signal levels are stored in tenths of a dB after truncating to whole
 							// dB, so 65 dB is stored as 650.
 							_REURMeasCond.SignalLevel = (short)((int)inputLevel * 10.0);
@@ -136,11 +136,11 @@ namespace CyveZo.Fuse2.Noah4Host
 							_REIR.Add(curve);
 							TRHMeasCond localMeasCond = new TRHMeasCond();
 							localMeasCond.ManufCode = nManufcode;
-							localMeasCond.MeasMode = TMeasMode_REM.MM_FFT;
-							localMeasCond.Measurement = TMeasurement_REM.Meas_InsertGain_C;
+							localMeasCond.MeasMode = TMeasMode_REM.mm_FFT;
+							localMeasCond.Measurement = TMeasurement_REM.meas_InsertGain_C;
 							localMeasCond.DevTypeCode = (_Side == EarSide.Left ? (short)3 : (short)4);
-							localMeasCond.SignalType = TSignalType_REM.ST_SpeechNoise;
-							localMeasCond.SignalOutput = TSignalOutput_REM.SO_FF;
+							localMeasCond.SignalType = TSignalType_REM.st_SpeechNoise;
+							localMeasCond.SignalOutput = TSignalOutput_REM.so_FF;
 							localMeasCond.SignalLevel = (short)((int)inputLevel * 10.0);
 							_REIRMeasCond.Add(localMeasCond);
 						}
@@ -159,8 +159,8 @@ namespace CyveZo.Fuse2.Noah4Host
 							_TargetCond.CouplerType = TCouplerType_REM.CT_RealEar;
 							_TargetCond.DevTypeCode = (_Side == EarSide.Left ? (short)3 : (short)4);
  							_TargetCond.SignalLevel = (short)((int)inputLevel * 10.0);
-							_TargetCond.HIType = THIType_REM.Hit_BTE;
-							_TargetCond.FittingRule = TFittingRule_REM.FR_User1;
+							_TargetCond.HIType = THIType_REM.hit_BTE;
+							_TargetCond.FittingRule = TFittingRule_REM.fr_User1;
 							_TargetCond.VentDiam = 0;
 							_TargetCond.VentLen = 0;
 							_TargetCond.ResGain = 0;
@@ -209,12 +209,12 @@ namespace CyveZo.Fuse2.Noah4Host
 			//unused = -1
 			//unknown = -32767
 			measCond.ManufCode = -32767;
-			measCond.MeasMode = TMeasMode_REM.MM_NU;
-			measCond.Measurement = TMeasurement_REM.Meas_NU;
+			measCond.MeasMode = TMeasMode_REM.mm_NU;
+			measCond.Measurement = TMeasurement_REM.meas_NU;
 			measCond.DevTypeCode = -32767;
-			measCond.SignalType = TSignalType_REM.ST_NU;
+			measCond.SignalType = TSignalType_REM.st_NU;
 			measCond.SignalLevel = -32767;
-			measCond.SignalOutput = TSignalOutput_REM.SO_NU;
+			measCond.SignalOutput = TSignalOutput_REM.so_NU;
 			measCond.SignalFreq = -32767;
 			measCond.BattImp = -32767;
 			measCond.BattPill = TBattPill_REM.BP_NU;
@@ -248,8 +248,8 @@ namespace CyveZo.Fuse2.Noah4Host
 				REMSession.Target[indexTarget].CouplerType = TCouplerType_REM.CT_NU;
 				REMSession.Target[indexTarget].DevTypeCode = -32767;
 				REMSession.Target[indexTarget].SignalLevel = -32767;
-				REMSession.Target[indexTarget].HIType = THIType_REM.Hit_Undefined;
-				REMSession.Target[indexTarget].FittingRule = TFittingRule_REM.FR_Undefined;
+				REMSession.Target[indexTarget].HIType = THIType_REM.hit_Undefined;
+				REMSession.Target[indexTarget].FittingRule = TFittingRule_REM.fr_Undefined;
 				REMSession.Target[indexTarget].ResGain = -32767;
 				REMSession.Target[indexTarget].VentDiam = -32767;
 				REMSession.Target[indexTarget].VentLen = -32767;
@@ -296,8 +296,8 @@ namespace CyveZo.Fuse2.Noah4Host
 				InitMeasCond(ref REMSession.IOMeas[indexIOMeas].MeasCond);
 				for (int indexIOCurve = 0; indexIOCurve < REMConstants.MAX_IOMEAS_POINTS; indexIOCurve++)
 				{
-					REMSession.IOMeas[indexIOMeas].IOCurve[indexIOCurve].Input = -32767;
-					REMSession.IOMeas[indexIOMeas].IOCurve[indexIOCurve].Output = -32767;
+					REMSession.IOMeas[indexIOMeas].IOCrv[indexIOCurve].Input = -32767;
+					REMSession.IOMeas[indexIOMeas].IOCrv[indexIOCurve].Output = -32767;
 				}
 			}
 			//Distortion
