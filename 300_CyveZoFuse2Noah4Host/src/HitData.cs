@@ -23,7 +23,7 @@ public struct HitData
     [MarshalAs(UnmanagedType.ByValArray, SizeConst = 2)]
     public TTIMDistMeas[] InterDistortion;
     [MarshalAs(UnmanagedType.ByValArray, SizeConst = 2)]
-    public EINMeas[] EquivInputNoise;
+    public TFreqMeas[] EquivInputNoise;
     [MarshalAs(UnmanagedType.ByValArray, SizeConst = 2)]
     public TIOMeas[] IOMeas;
     [MarshalAs(UnmanagedType.ByValArray, SizeConst = 2)]

@@ -17,5 +17,5 @@ public struct TIOMeas
     [MarshalAs(UnmanagedType.I2)]
     public short WarbleFreq;
     [MarshalAs(UnmanagedType.ByValArray, SizeConst = 169)]
-    public EIOMeasPoint[] IOCurve;
+    public TIOMeasPoint[] IOCurve;
 }
