@@ -1063,22 +1063,22 @@ public class InfoSpaceDataStorage : IInfoSpaceDataStorage
                     this._Data.AudiogramCreationDateOffset = ((TimeSpan)value).EncodeOffsetAsByte();
                     break;
                 case InfoSpaceParameterTypes.AirConduction:
-                    this._Data.AirConduction = ((AudiogramCurve)value).GetBytes();
+                    this._Data.AirConduction = ((AudiogramCurve)value).GetBytesForStorage();
                     break;
                 case InfoSpaceParameterTypes.BoneConduction:
-                    this._Data.BoneConduction = ((AudiogramCurve)value).GetBytes();
+                    this._Data.BoneConduction = ((AudiogramCurve)value).GetBytesForStorage();
                     break;
                 case InfoSpaceParameterTypes.MostComfortableLevel:
-                    this._Data.MostComfortableLevel = ((AudiogramCurve)value).GetBytes();
+                    this._Data.MostComfortableLevel = ((AudiogramCurve)value).GetBytesForStorage();
                     break;
                 case InfoSpaceParameterTypes.UncomfortableLevel:
-                    this._Data.UncomfortableLevel = ((AudiogramCurve)value).GetBytes();
+                    this._Data.UncomfortableLevel = ((AudiogramCurve)value).GetBytesForStorage();
                     break;
                 case InfoSpaceParameterTypes.InsituAirConduction:
-                    this._Data.InsituAirConduction = ((AudiogramCurve)value).GetBytes();
+                    this._Data.InsituAirConduction = ((AudiogramCurve)value).GetBytesForStorage();
                     break;
                 case InfoSpaceParameterTypes.InsituUncomfortableLevel:
-                    this._Data.InsituUncomfortableLevel = ((AudiogramCurve)value).GetBytes();
+                    this._Data.InsituUncomfortableLevel = ((AudiogramCurve)value).GetBytesForStorage();
                     break;
                 case InfoSpaceParameterTypes.AudiogramIsUsingInsitu:
                     this._Data.AudiogramIsUsingInsitu = Convert.ToByte(value);
