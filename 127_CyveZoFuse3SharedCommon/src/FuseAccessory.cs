@@ -9,9 +9,23 @@ namespace CyveZo.Fuse3.Shared.Common;
 /// </summary>
 public class FuseAccessory
 {
+    public FuseAccessory()
+    {
+    }
+
     public FuseAccessory(FuseAccessoryType type)
     {
         Type = type;
+    }
+
+    public FuseAccessory(FuseAccessoryType type, int generation) : this(type)
+    {
+        Generation = generation;
+    }
+
+    public FuseAccessory(FuseAccessoryType type, int generation, Int64 serialNumber) : this(type, generation)
+    {
+        SerialNumber = serialNumber;
     }
 
     public FuseAccessory(FuseAccessoryType type, string bleDeviceName, Int64 bleAddress, byte[] bleInfo) : this(type)
@@ -53,6 +67,13 @@ public class FuseAccessory
     public bool IsAutoStreamingOn { get; set; }
 
     /// <summary>
+    /// The generation of a proximity accessory (1 or 2).
+    /// </summary>
+    public int Generation { get; set; }
+
+    public ProximityGeneration ProximityGenerationProp { get; set; }
+
+    /// <summary>
     /// A BLE accessory is paired when it has a BLE address; any other when its serial number is
     /// neither 0 (unpaired) nor -1 (invalid).
     /// </summary>
@@ -61,6 +82,34 @@ public class FuseAccessory
     public void Pair(Int64 serialNumber)
     {
         SerialNumber = serialNumber;
+    }
+
+    /// <summary>
+    /// Takes a BLE accessory's address and information; its serial number only when the device holds it paired.
+    /// </summary>
+    public void PairBle(Int64 serialNumber, Int64 bleAddress, bool isPaired, byte[] bleInfo)
+    {
+        BleAddress = bleAddress;
+        PairBle(serialNumber, isPaired, bleInfo);
+    }
+
+    public void PairBle(Int64 serialNumber, byte[] bleByteAddress, bool isPaired, byte[] bleInfo)
+    {
+        BleByteAddress = bleByteAddress;
+        PairBle(serialNumber, isPaired, bleInfo);
+    }
+
+    private void PairBle(Int64 serialNumber, bool isPaired, byte[] bleInfo)
+    {
+        BleInfo = bleInfo;
+        if (isPaired)
+        {
+            Pair(serialNumber);
+        }
+        else
+        {
+            UnPair();
+        }
     }
 
     public void MarkAsInvalid()

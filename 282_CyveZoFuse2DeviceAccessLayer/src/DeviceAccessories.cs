@@ -205,7 +205,7 @@ namespace CyveZo.Fuse2.DeviceAccessLayer
             // not kept.
             tempAccessoryList.AddRange(accessories.Where(acc => acc.Type != FuseAccessoryType.BleAccessoryV2));
             // Remove duplicate Central BLEs
-            var bleAccessories = accessories.Where(acc => acc.Type == FuseAccessoryType.BleAccessoryV2)?.DistinctBy(acc => acc.BleByteAddress.GetBase64StringFromBytes())?.ToList();
+            var bleAccessories = CyveZo.Ratatosk.MoreLinq.DistinctBy(accessories.Where(acc => acc.Type == FuseAccessoryType.BleAccessoryV2), acc => acc.BleByteAddress.GetBase64StringFromBytes())?.ToList();
             if (bleAccessories != null)
             {
                 tempAccessoryList.AddRange(bleAccessories);

@@ -480,6 +480,8 @@ public enum
 
     BLE = Ble,
 
+    WirelessBluetoothLowEnergy = Ble,
+
     // The protocols the fitting session's workflows name.
     Zircon = 0x2000,
 

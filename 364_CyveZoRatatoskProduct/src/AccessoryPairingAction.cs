@@ -41,6 +41,12 @@ namespace CyveZo.Ratatosk.Product
         /// <summary>
         /// Indicates that the accessory is disabled
         /// </summary>
-        IsDisabled
+        IsDisabled,
+
+        Cleared = IsCleared,
+
+        Disabled = IsDisabled,
+
+        Keep
     }
 }

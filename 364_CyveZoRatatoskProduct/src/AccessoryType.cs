@@ -52,5 +52,7 @@ namespace CyveZo.Ratatosk.Product
         BleTVStreamer1 = 18,
         BleSpouseMicrophone1 = 19,
         BleRemoteControl1 = 20,
+
+        None = Unknown,
     }
 }

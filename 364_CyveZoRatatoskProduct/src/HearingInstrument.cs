@@ -390,6 +390,19 @@ namespace CyveZo.Ratatosk.Product
             return commonAccessories ?? new Accessory[0];
         }
 
+        /// <summary>
+        /// The pairing table of the associated instrument on the side, read from its memory; empty when none is associated there.
+        /// </summary>
+        public static IEnumerable<Accessory> ReadPairingTable(Side side)
+        {
+            var instrument = side == Side.Left ? associatedLeft : associatedRight;
+            if (instrument == null)
+            {
+                return new Accessory[0];
+            }
+            return instrument.ReadPairingTable(instrument.Channel ?? Channel.CreateChannel(associatedDevice, side), true);
+        }
+
         public static void WritePairingTable(IEnumerable<Accessory> accessories)
         {
             commonAccessories = accessories.ToArray();

@@ -14,5 +14,9 @@ namespace CyveZo.Ratatosk.Product
         /// SPU sensitive functionality in HW
         /// </summary>
         Proximity3,
+
+        Generation1 = Proximity2,
+
+        Generation2 = Proximity3,
     }
 }

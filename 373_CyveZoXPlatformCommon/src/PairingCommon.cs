@@ -51,7 +51,20 @@ namespace CyveZo.XPlatform.Common
 		TunerNew,
 		TwoWayRemote,
 		XinoMicLeft,
-		XinoMicRight
+		XinoMicRight,
+		BleTvStreamer1,
+		BleSpouseMicrophone1,
+		// The names the device access layer gives the types it converts from the instrument's accessories.
+		BleAccessory = BLE,
+		SimpleBleAccessory = SimpleBLE,
+		BleAccessoryV2 = BleGenericCentral,
+		RemoteController = RemoteControl,
+		BluetoothBridge = BTB,
+		AuditoryStreamer = SAS,
+		MiniMic = SpouseMicrophone,
+		MiniMic2 = SpouseMicrophone2,
+		MiniMicPro = SpouseMicrophone2Pro,
+		MiniMicMicro = SpouseMicrophone2Micro
 	}
 
 	/// <summary>
@@ -61,6 +74,9 @@ namespace CyveZo.XPlatform.Common
 	{
 		Ignore,
 		ToPair,
-		ToUnpair
+		ToUnpair,
+		Pair = ToPair,
+		Unpair = ToUnpair,
+		Connect
 	}
 }

@@ -10,5 +10,7 @@ namespace CyveZo.XPlatform.Common
 		/// </summary>
 		Proximity2,
 		Proximity3,
+		Generation1 = Proximity2,
+		Generation2 = Proximity3,
 	}
 }
