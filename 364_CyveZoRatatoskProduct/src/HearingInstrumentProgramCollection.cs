@@ -99,6 +99,14 @@ namespace CyveZo.Ratatosk.Product
             return programs.Where(p => p.PresetType == presetType && (applicationId == null || p.ApplicationId == applicationId)).ToList();
         }
 
+        /// <summary>
+        /// The number of presets of the given type that no program takes yet, as the instrument's preset table counts them.
+        /// </summary>
+        public int GetNumberOfFreePresetsOfPresetType(PresetType presetType)
+        {
+            return (int)HearingInstrument.Program.Blackboard.Commands["PresetTableHandler.FindNumberOfUnused"].Invoke(presetType);
+        }
+
         public IEnumerator<HearingInstrumentProgram> GetEnumerator()
         {
             return programs.GetEnumerator();

@@ -289,11 +289,11 @@ namespace CyveZo.Ratatosk.Production
 				var programType = (ProgramType)Enum.Parse(typeof(ProgramType), program.Attribute("ProgramType").Value);
 				int presetNumber = int.Parse(program.Attribute("PresetNumber").Value);
 
-				// A program entry with ProgramType None writes its properties onto the
+				// A program entry with ProgramType Invalid writes its properties onto the
 				// instrument's current program instead of creating a new one.
 				HearingInstrumentProgram hiprogram = device.Program;
 
-				if (programType != ProgramType.None)
+				if (programType != ProgramType.Invalid)
 				{
 					hiprogram = device.Programs.CreateProgram(programType);
 					hiprogram.PresetType = presetType;
@@ -341,7 +341,7 @@ namespace CyveZo.Ratatosk.Production
 		/// </summary>
 		private static string[] MapName(PresetType ptype, int number)
 		{
-			if (ptype != PresetType.Manual)
+			if (ptype != PresetType.NormalPreset)
 			{
 				switch (number)
 				{
@@ -590,7 +590,7 @@ namespace CyveZo.Ratatosk.Production
 
 			if (hearingInstrument.Program.Blackboard.Commands.ContainsKey("ScenarioConfiguration.GetDfuCertificateItemName"))
 			{
-				string certName = hearingInstrument.Program.Blackboard.Commands["ScenarioConfiguration.GetDfuCertificateItemName"](scenario).ToString();
+				string certName = hearingInstrument.Program.Blackboard.Commands["ScenarioConfiguration.GetDfuCertificateItemName"].Invoke(scenario).ToString();
 				if (!certName.IsNullOrEmpty())
 				{
 					certificateItemName = certName;
@@ -661,7 +661,7 @@ namespace CyveZo.Ratatosk.Production
 		{
 			if(hearingInstrument.Program.Blackboard.Commands.ContainsKey("ScenarioConfiguration.GetDfuCertificateLayoutItem"))
 			{
-				return hearingInstrument.Program.Blackboard.Commands["ScenarioConfiguration.GetDfuCertificateLayoutItem"](scenario) as CertificateLayoutItem;
+				return hearingInstrument.Program.Blackboard.Commands["ScenarioConfiguration.GetDfuCertificateLayoutItem"].Invoke(scenario) as CertificateLayoutItem;
 			}
 
 			return null;
@@ -674,7 +674,7 @@ namespace CyveZo.Ratatosk.Production
 			{
 				// An HDI image without feature items skips this step silently. Any other image
 				// type must define the feature items.
-				if (hearingInstrument.ProductImageType == ImageType.HDI)
+				if (hearingInstrument.ProductImageType == ImageType.Hdi)
 				{
 					Logger.Trace(" Skip the feature data building for the HDI {0}",hearingInstrument.DeviceName);
 					return;
@@ -700,11 +700,11 @@ namespace CyveZo.Ratatosk.Production
 				FireProgressEvent("Creating feature data for DFS features", maxCompleted, completed);
 
 				//All other features that doesn't start with Tcdfs belongs in the first table and them plain telecoil features belongs in the second
-				var dfsCollection = FeatureDataBuilder.CreateFeatureDataForProgramType(hearingInstrument, ProgramType.Telecoil, sf => !sf.Name.StartsWith("Tcdfs"));
+				var dfsCollection = FeatureDataBuilder.CreateFeatureDataForProgramType(hearingInstrument, ProgramType.DfsInitialization, sf => !sf.Name.StartsWith("Tcdfs"));
 				var tableAndDataDfs = dfsCollection.CreateTableAndDataSpecial(hearingInstrument.StorageLayout, "DfsFeatureData");
 				completed += 5;
 				FireProgressEvent("Creating feature data for TeleCoil DFS features", maxCompleted, completed);
-				var tcDfsCollection = FeatureDataBuilder.CreateFeatureDataForProgramType(hearingInstrument, ProgramType.Telecoil, sf => sf.Name.StartsWith("Tcdfs"));
+				var tcDfsCollection = FeatureDataBuilder.CreateFeatureDataForProgramType(hearingInstrument, ProgramType.DfsInitialization, sf => sf.Name.StartsWith("Tcdfs"));
 				var tableAndDataTcDfs = tcDfsCollection.CreateTableAndDataSpecial(hearingInstrument.StorageLayout, "TeleCoilDfsFeatureData");
 				completed += 5;
 				//Merge the two tables into the base feature table
@@ -748,14 +748,14 @@ namespace CyveZo.Ratatosk.Production
 			try
 			{
 				//Try and create all programs
-				freeAutomatic = hearingInstrument.Programs.GetNumberOfFreePresetsOfPresetType(PresetType.Automatic);
-				freeManual = hearingInstrument.Programs.GetNumberOfFreePresetsOfPresetType(PresetType.Manual);
+				freeAutomatic = hearingInstrument.Programs.GetNumberOfFreePresetsOfPresetType(PresetType.AutoPreset);
+				freeManual = hearingInstrument.Programs.GetNumberOfFreePresetsOfPresetType(PresetType.NormalPreset);
 			}
 			catch (Exception ex)
 			{
 				// For HDI images a failure to count free presets is only logged. Both counts then
 				// stay 0, so no manual or automatic programs are created.
-				if (hearingInstrument.ProductImageType == ImageType.HDI)
+				if (hearingInstrument.ProductImageType == ImageType.Hdi)
 				{
 					Logger.Trace(" unable to get GetNumberOfFreePresetsOfPresetType for HDI: {0}, msg: {1}", hearingInstrument.DeviceName, ex.Message);
 				}
@@ -769,7 +769,7 @@ namespace CyveZo.Ratatosk.Production
 			// them, but the remaining steps still run.
 			if (freeAutomatic + freeManual > 0)
 			{
-				if (hearingInstrument.SupportedProgramTypes.Any(pt => ProgramType.Manual == pt))
+				if (hearingInstrument.SupportedProgramTypes.Any(pt => ProgramType.SoundProcessing == pt))
 				{
 					// Fifty progress units are split evenly across all free presets, with the
 					// result truncated. For example, 4 manual and 3 automatic presets give 50/7 =
@@ -782,7 +782,7 @@ namespace CyveZo.Ratatosk.Production
 						completed += progressStep;
 						FireProgressEvent(string.Format("Creating program {0}", n), maxCompleted, completed);
 						//Create the program
-						CreateProgram(hearingInstrument, ProgramType.Manual, PresetType.Manual);
+						CreateProgram(hearingInstrument, ProgramType.SoundProcessing, PresetType.NormalPreset);
 					}
 
 					//Create auto programs
@@ -792,7 +792,7 @@ namespace CyveZo.Ratatosk.Production
 						completed += progressStep;
 						FireProgressEvent(string.Format("Creating auto program {0}", n), maxCompleted, completed);
 						//Create the program
-						var p = CreateProgram(hearingInstrument, ProgramType.Manual, PresetType.Automatic);
+						var p = CreateProgram(hearingInstrument, ProgramType.SoundProcessing, PresetType.AutoPreset);
 						//Input = EMic
 						if (configuration.DoAssignExternalStreamingMicToBTBandSAS)
 						{
@@ -813,10 +813,10 @@ namespace CyveZo.Ratatosk.Production
 			}
 
 			// Create all other preset.
-			foreach (ProgramType programType in hearingInstrument.SupportedProgramTypes.Where(pt => pt != ProgramType.None && !(pt == ProgramType.Manual)))
+			foreach (ProgramType programType in hearingInstrument.SupportedProgramTypes.Where(pt => pt != ProgramType.Invalid && !(pt == ProgramType.SoundProcessing)))
 			{
 				// Every other supported program type gets one program with no preset type.
-				hearingInstrument.Programs.CreateProgram(programType).PresetType = PresetType.None;
+				hearingInstrument.Programs.CreateProgram(programType).PresetType = PresetType.NoPreset;
 			}
 
 			// Configure DAI
@@ -905,7 +905,7 @@ namespace CyveZo.Ratatosk.Production
 		public static void SaveDfsData(Channel channel, HearingInstrument hearingInstrument)
 		{
 			//Create the feature data
-			var collection = FeatureDataBuilder.CreateFeatureDataForProgramType(hearingInstrument, ProgramType.Telecoil);
+			var collection = FeatureDataBuilder.CreateFeatureDataForProgramType(hearingInstrument, ProgramType.DfsInitialization);
 			//Create the Dfs feature data and Dfs feature data table
 			var td = collection.CreateTableAndDataSpecial(hearingInstrument.StorageLayout);
 			//Get the current telecoil feature data table and read it from the device
