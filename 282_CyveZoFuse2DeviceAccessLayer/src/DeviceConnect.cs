@@ -102,7 +102,7 @@ namespace CyveZo.Fuse2.DeviceAccessLayer
                     // None, so connecting then proceeds with no new sides.
                     connectingSide = nodesToConnect.
                         Select(x => x.Side.ToEarSide()).
-                        Aggregate((sideAccumulator, current) => sideAccumulator.ReturnIncluding(current));
+                        Aggregate((sideAccumulator, current) => sideAccumulator.GetCombinedSide(current));
                 }
                 catch (Exception ex)
                 {

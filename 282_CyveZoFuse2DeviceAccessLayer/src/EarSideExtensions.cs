@@ -7,14 +7,6 @@ namespace CyveZo.Fuse2.DeviceAccessLayer
     internal static class EarSideExtensions
     {
         /// <summary>
-        /// Both sides together: the bits of side and otherSide combined.
-        /// </summary>
-        internal static EarSide ReturnIncluding(this EarSide side, EarSide otherSide)
-        {
-            return side | otherSide;
-        }
-
-        /// <summary>
         /// Every value other than Left and Right maps to Side.Both.
         /// </summary>
         internal static Side ToRatatoskSide(this EarSide side)
