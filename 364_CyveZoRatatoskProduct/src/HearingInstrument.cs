@@ -121,6 +121,11 @@ namespace CyveZo.Ratatosk.Product
         public HearingInstrumentMode Mode { get; set; }
 
         /// <summary>
+        /// The stage the instrument is set up for.
+        /// </summary>
+        public Stages StageEnum { get; set; }
+
+        /// <summary>
         /// The channel the instrument is connected through; null while it is not connected.
         /// </summary>
         public Channel Channel { get; private set; }

@@ -37,5 +37,10 @@ namespace CyveZo.Ratatosk.Product
         /// Fitting Software stages
         /// </summary>
         FittingSoftware = 5,
+
+        /// <summary>
+        /// Production stages
+        /// </summary>
+        Production = 6,
     }
 }

@@ -1,0 +1,26 @@
+/*
+ * Stand-in for the Windows power-management library (powrprof.dll), which only Windows has.
+ * It exports the one function that 388's NativeMethods imports: a registration for suspend and
+ * resume notifications. It keeps the recipient and hands back a registration handle; this
+ * machine has no power events, so the callback is never called.
+ */
+typedef struct
+{
+    void *Callback;
+    void *Context;
+} DEVICE_NOTIFY_SUBSCRIBE_PARAMETERS;
+
+static DEVICE_NOTIFY_SUBSCRIBE_PARAMETERS registered;
+
+unsigned int PowerRegisterSuspendResumeNotification(unsigned int flags, DEVICE_NOTIFY_SUBSCRIBE_PARAMETERS *recipient, void **registrationHandle)
+{
+    (void)flags;
+    if (recipient == 0 || registrationHandle == 0)
+    {
+        return 87; /* ERROR_INVALID_PARAMETER */
+    }
+
+    registered = *recipient;
+    *registrationHandle = &registered;
+    return 0; /* ERROR_SUCCESS */
+}
