@@ -88,7 +88,7 @@ namespace CyveZo.Fuse3.WebHost
                     nameValue = !string.IsNullOrWhiteSpace(nameString) ? Convert.FromBase64String(nameString) : null;
 
                     password = await steganographyService.SteganographyDatabaseService
-                                                        .GetValueAsync(DatabaseSuffix.Pswd.ToDatabaseKey("AzureEventHubAnalytics"))
+                                                        .GetValueAsync(DatabaseSuffix.Password.ToDatabaseKey("AzureEventHubAnalytics"))
                                                         .ConfigureAwait(false);
 
                     salt = await steganographyService.SteganographyDatabaseService
@@ -275,9 +275,9 @@ namespace CyveZo.Fuse3.WebHost
 
             //If environment is PRD --> Select Product Data Base
             if (ixdetorEnvironment == "prd")
-                environment = LogEnvironment.PRD;
+                environment = LogEnvironment.Production;
             else
-                environment = LogEnvironment.RDQA;
+                environment = LogEnvironment.Development;
 
             return environment;
         }

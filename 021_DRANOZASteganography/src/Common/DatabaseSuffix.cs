@@ -9,5 +9,6 @@ public enum DatabaseSuffix
 {
     Value,
     Password,
-    Salt
+    Salt,
+    NoExtension
 }
