@@ -8,6 +8,7 @@ using System.Threading.Tasks;
 
 using CyveZo.XPlatform.Curves;
 using CyveZo.XPlatform.Common;
+using CyveZo.XPlatform.FittingRules.Interfaces;
 using CyveZo.XPlatform.Logging.Interfaces;
 using CyveZo.Fuse2.Hosts.Interfaces;
 using CyveZo.Fuse2.StringService.Interfaces;
@@ -25,6 +26,7 @@ using SharedLib;
 using DRANOZA.Steganography.Common;
 using DRANOZA.Steganography.Extensions;
 using DRANOZA.Steganography.Interfaces;
+using Module = SharedLib.Models.Module;
 
 namespace CyveZo.Fuse2.Noah4Host;
 
@@ -353,15 +355,6 @@ public class NoahHost : INoahHost, IRemHost
         return GetImcModules(ModuleProtocols.Two);
     }
 
-    /// <summary>
-    /// Real-ear measurement is available when the host has a measurement module installed.
-    /// </summary>
-    public async Task<bool> IsRemAvailable()
-    {
-        var modules = await GetImc2Modules();
-        return modules?.Count > 0;
-    }
-
     public async Task<IList<int>> GetRunningModules()
     {
         IList<int> runningModules = new List<int>();
@@ -655,9 +648,9 @@ public class NoahHost : INoahHost, IRemHost
             IPersistableHostObject questions = _HostHelper.CreatePersistableObject();
             IPersistableHostObject others = _HostHelper.CreatePersistableObject();
 
-            left.DataType = HostObjectTypes.SelectionLeftEar;
-            right.DataType = HostObjectTypes.SelectionRightEar;
-            questions.DataType = HostObjectTypes.QuestionnaireData;
+            left.DataType = HostObjectTypes.FittingData_Left;
+            right.DataType = HostObjectTypes.FittingData_Right;
+            questions.DataType = HostObjectTypes.QuestionaireData;
             others.DataType = HostObjectTypes.OtherData;
 
             left.Version = dataFactory.ProductDataVersion.ToString();
@@ -670,7 +663,7 @@ public class NoahHost : INoahHost, IRemHost
             questions.XMLData = dataFactory.Questions;
             others.XMLData = dataFactory.Others;
 
-            var saveResult = await SaveAction(_HostHelper.IPersistToString(left), HostObjectTypes.SelectionLeftEar, modificationDate.LocalDateTime, leftProductName, leftHostSaveType, null, fastViewReportFile);
+            var saveResult = await SaveAction(_HostHelper.IPersistToString(left), HostObjectTypes.FittingData_Left, modificationDate.LocalDateTime, leftProductName, leftHostSaveType, null, fastViewReportFile);
             if (!saveResult.Item1) { success = false; }
 
             var leftSelectionDataSaved = await SaveSelectionData(EarSide.Left, dataFactory.LeftProductSerialNumber, leftProductName, modificationDate.LocalDateTime);
@@ -678,19 +671,19 @@ public class NoahHost : INoahHost, IRemHost
 
             // FastView is requested again only if the previous save did not attach it. This way
             // the report is stored once, on the first action that succeeds with it.
-            saveResult = await SaveAction(_HostHelper.IPersistToString(right), HostObjectTypes.SelectionRightEar, modificationDate.LocalDateTime, rightProductName, rightHostSaveType, null, fastViewReportFile, !saveResult.Item2);
+            saveResult = await SaveAction(_HostHelper.IPersistToString(right), HostObjectTypes.FittingData_Right, modificationDate.LocalDateTime, rightProductName, rightHostSaveType, null, fastViewReportFile, !saveResult.Item2);
             if (!saveResult.Item1) { success = false; }
 
             var rightSelectionDataSaved = await SaveSelectionData(EarSide.Right, dataFactory.RightProductSerialNumber, rightProductName, modificationDate.LocalDateTime);
             if (!rightSelectionDataSaved) { success = false; }
 
-            saveResult = await SaveAction(_HostHelper.IPersistToString(questions), HostObjectTypes.QuestionnaireData, modificationDate.LocalDateTime, null, HostSaveType.InOffice, null, null, !saveResult.Item2);
+            saveResult = await SaveAction(_HostHelper.IPersistToString(questions), HostObjectTypes.QuestionaireData, modificationDate.LocalDateTime, null, HostSaveType.InOffice, null, null, !saveResult.Item2);
             if (!saveResult.Item1) { success = false; }
 
             saveResult = await SaveAction(_HostHelper.IPersistToString(others), HostObjectTypes.OtherData, modificationDate.LocalDateTime, null, HostSaveType.InOffice, null, null, !saveResult.Item2);
             if (!saveResult.Item1) { success = false; }
 
-            saveResult = await SaveAction(notes, HostObjectTypes.SessionNotes, modificationDate.LocalDateTime, null, HostSaveType.InOffice, patientNotes, null, !saveResult.Item2);
+            saveResult = await SaveAction(notes, HostObjectTypes.JournalData, modificationDate.LocalDateTime, null, HostSaveType.InOffice, patientNotes, null, !saveResult.Item2);
             if (!saveResult.Item1) { success = false; }
 
             // Later lookups then follow the newest saved group instead of the launch action.
@@ -852,7 +845,7 @@ public class NoahHost : INoahHost, IRemHost
                     _ => CyvezoUnknownPatient,
                 };
 
-                PatientType label = PatientType.None;
+                PatientType label = PatientType.Undefined;
                 string accNumber = identifier,
                        auxIDString1 = createdBy;
                 long auxIDLong1 = noahPatient.Id;
@@ -901,7 +894,7 @@ public class NoahHost : INoahHost, IRemHost
 
     public async Task<long> GetCurrentPatientId()
     {
-        var patient = await ModuleAPI.CurrentPatient(forceReload: false);
+        var patient = await ModuleAPI.CurrentPatient(refresh: false);
         return patient?.Id ?? -1;
     }
 
@@ -958,21 +951,21 @@ public class NoahHost : INoahHost, IRemHost
     private RealEarMeasurementData GetRealEarMeasurementData(EarSide side, RemDataType dataType, TRemData200 remdataStruct)
     {
         RealEarMeasurementData remData = null;
-        if (dataType == RemDataType.Reug)
+        if (dataType == RemDataType.REUG)
         {
             // SO_NU in the signal output marks an unmeasured unaided response, so that side yields
             // no REUG.
-            if (remdataStruct.REUR.MeasCond.SignalOutput != TSignalOutput_REM.SO_NU)
+            if (remdataStruct.REUR.MeasCond.SignalOutput != TSignalOutput_REM.so_NU)
             {
                 remData = new RealEarMeasurementData(side, dataType);
-                remData.Measured = TFreqMeasPointsToDomainCurve(CurveType.Reug, remdataStruct.REUR.FreqCrv);
+                remData.Measured = TFreqMeasPointsToDomainCurve(CurveType.REUG, remdataStruct.REUR.FreqCrv);
             }
         }
         else
         {
             // RECD counts as present if a signal was output or the coupler flag is set, even with
             // no signal.
-            if (remdataStruct.RECoupler.MeasCond.SignalOutput != TSignalOutput_REM.SO_NU ||
+            if (remdataStruct.RECoupler.MeasCond.SignalOutput != TSignalOutput_REM.so_NU ||
                 remdataStruct.RECoupler.MeasCond.UseRECoupler > 0)
             {
                 remData = new RealEarMeasurementData(side, dataType);
@@ -986,12 +979,12 @@ public class NoahHost : INoahHost, IRemHost
     private RealEarMeasurementData GetRealEarMeasurementData(EarSide side, RemDataType dataType, PRIVEVEXRemStandard remdataStruct)
     {
         RealEarMeasurementData remData = null;
-        if (dataType == RemDataType.Reug)
+        if (dataType == RemDataType.REUG)
         {
             if (remdataStruct?.RealEarData?.RealEarUnaidedResponse?.MeasurementConditions != null && remdataStruct.RealEarData.RealEarUnaidedResponse.MeasurementConditions.SignalOutput != 0)
             {
                 remData = new RealEarMeasurementData(side, dataType);
-                remData.Measured = FrequencyMeasurementPointsToDomainCurve(CurveType.Reug, remdataStruct.RealEarData.RealEarUnaidedResponse.Point);
+                remData.Measured = FrequencyMeasurementPointsToDomainCurve(CurveType.REUG, remdataStruct.RealEarData.RealEarUnaidedResponse.Point);
             }
         }
         else
@@ -1011,12 +1004,12 @@ public class NoahHost : INoahHost, IRemHost
     private RealEarMeasurementData GetRealEarMeasurementData(EarSide side, RemDataType dataType, Noah4Host501.PRIVEVEXRemStandard remdataStruct)
     {
         RealEarMeasurementData remData = null;
-        if (dataType == RemDataType.Reug)
+        if (dataType == RemDataType.REUG)
         {
             if (remdataStruct?.RealEarData?.Unaided?.MeasurementConditions != null && remdataStruct.RealEarData.Unaided.MeasurementConditions.SignalOutput != 0)
             {
                 remData = new RealEarMeasurementData(side, dataType);
-                remData.Measured = MeasurementPointPercentilesToDomainCurve(CurveType.Reug, remdataStruct.RealEarData.Unaided.Points);
+                remData.Measured = MeasurementPointPercentilesToDomainCurve(CurveType.REUG, remdataStruct.RealEarData.Unaided.Points);
                 // The ear piece comes from the RECD conditions even for the unaided curve, so
                 // RealEarData.RECD must be present whenever Unaided is.
                 var procedures = CouplerAdapterToAcousticTransformProcedures(remdataStruct.RealEarData.Unaided.MeasurementConditions.CouplerAdapter, remdataStruct.RealEarData.RECD.MeasurementConditions.EarPiece);
@@ -1048,12 +1041,12 @@ public class NoahHost : INoahHost, IRemHost
     private RealEarMeasurementData GetRealEarMeasurementData(EarSide side, RemDataType dataType, Noah4Host502.PRIVEVEXRemStandard remdataStruct)
     {
         RealEarMeasurementData remData = null;
-        if (dataType == RemDataType.Reug)
+        if (dataType == RemDataType.REUG)
         {
             if (remdataStruct?.RealEarData?.Unaided?.MeasurementConditions != null && remdataStruct.RealEarData.Unaided.MeasurementConditions.SignalOutput != 0)
             {
                 remData = new RealEarMeasurementData(side, dataType);
-                remData.Measured = MeasurementPointPercentilesToDomainCurve(CurveType.Reug, remdataStruct.RealEarData.Unaided.Points);
+                remData.Measured = MeasurementPointPercentilesToDomainCurve(CurveType.REUG, remdataStruct.RealEarData.Unaided.Points);
                 var procedures = CouplerAdapterToAcousticTransformProcedures(remdataStruct.RealEarData.Unaided.MeasurementConditions.CouplerAdapter, remdataStruct.RealEarData.RECD.RECDMeasurementConditions.EarPiece);
                 if (procedures != Acoustic_Transform_Procedures.None)
                 {
@@ -1473,22 +1466,22 @@ public class NoahHost : INoahHost, IRemHost
                 if (earPiece == Noah4Host501.EarPiece.CostumEarMould ||
                     earPiece == Noah4Host501.EarPiece.OccludedEarMould)
                 {
-                    procedures = Acoustic_Transform_Procedures.HA1toHA2_AddVentVol;
+                    procedures = Acoustic_Transform_Procedures.HA1_MOLD;
                 }
                 else
                 {
-                    procedures = Acoustic_Transform_Procedures.HA1toHA2;
+                    procedures = Acoustic_Transform_Procedures.HA1_TIP;
                 }
                 break;
             case Noah4Host501.CouplerAdapter.HA2:
                 if (earPiece == Noah4Host501.EarPiece.CostumEarMould ||
                     earPiece == Noah4Host501.EarPiece.OccludedEarMould)
                 {
-                    procedures = Acoustic_Transform_Procedures.HA2toHA1_SubVentVol;
+                    procedures = Acoustic_Transform_Procedures.HA2_MOLD;
                 }
                 else
                 {
-                    procedures = Acoustic_Transform_Procedures.HA2toHA1;
+                    procedures = Acoustic_Transform_Procedures.HA2_TIP;
                 }
                 break;
         }
@@ -1506,22 +1499,22 @@ public class NoahHost : INoahHost, IRemHost
                 if (earPiece == Noah4Host502.EarPiece.CostumEarMould ||
                     earPiece == Noah4Host502.EarPiece.OccludedEarMould)
                 {
-                    procedures = Acoustic_Transform_Procedures.HA1toHA2_AddVentVol;
+                    procedures = Acoustic_Transform_Procedures.HA1_MOLD;
                 }
                 else
                 {
-                    procedures = Acoustic_Transform_Procedures.HA1toHA2;
+                    procedures = Acoustic_Transform_Procedures.HA1_TIP;
                 }
                 break;
             case Noah4Host502.CouplerAdapter.HA2:
                 if (earPiece == Noah4Host502.EarPiece.CostumEarMould ||
                     earPiece == Noah4Host502.EarPiece.OccludedEarMould)
                 {
-                    procedures = Acoustic_Transform_Procedures.HA2toHA1_SubVentVol;
+                    procedures = Acoustic_Transform_Procedures.HA2_MOLD;
                 }
                 else
                 {
-                    procedures = Acoustic_Transform_Procedures.HA2toHA1;
+                    procedures = Acoustic_Transform_Procedures.HA2_TIP;
                 }
                 break;
         }
@@ -1560,11 +1553,11 @@ public class NoahHost : INoahHost, IRemHost
                 // shape as the later stages.
                 if (remDataRecd == null)
                 {
-                    remDataRecd = GetRealEarMeasurementData(side, RemDataType.Recd, remstandard502);
+                    remDataRecd = GetRealEarMeasurementData(side, RemDataType.RECD, remstandard502);
                 }
                 if (remDataReug == null)
                 {
-                    remDataReug = GetRealEarMeasurementData(side, RemDataType.Reug, remstandard502);
+                    remDataReug = GetRealEarMeasurementData(side, RemDataType.REUG, remstandard502);
                 }
 
                 var convertedAction = await ModuleAPI.ConvertAction(noahRemAction.Id, FormatType500);
@@ -1584,11 +1577,11 @@ public class NoahHost : INoahHost, IRemHost
                     var remstandard501 = pubData501.ToPRIVEVEXXmlStandard<Noah4Host501.PRIVEVEXRemStandard>();
                     if (remDataRecd == null)
                     {
-                        remDataRecd = GetRealEarMeasurementData(side, RemDataType.Recd, remstandard501);
+                        remDataRecd = GetRealEarMeasurementData(side, RemDataType.RECD, remstandard501);
                     }
                     if (remDataReug == null)
                     {
-                        remDataReug = GetRealEarMeasurementData(side, RemDataType.Reug, remstandard501);
+                        remDataReug = GetRealEarMeasurementData(side, RemDataType.REUG, remstandard501);
                     }
 
                     var convertedAction = await ModuleAPI.ConvertAction(noahRemAction.Id, FormatType500);
@@ -1608,11 +1601,11 @@ public class NoahHost : INoahHost, IRemHost
                     var remStandard = pubData.ToPRIVEVEXXmlStandard<PRIVEVEXRemStandard>();
                     if (remDataRecd == null)
                     {
-                        remDataRecd = GetRealEarMeasurementData(side, RemDataType.Recd, remStandard);
+                        remDataRecd = GetRealEarMeasurementData(side, RemDataType.RECD, remStandard);
                     }
                     if (remDataReug == null)
                     {
-                        remDataReug = GetRealEarMeasurementData(side, RemDataType.Reug, remStandard);
+                        remDataReug = GetRealEarMeasurementData(side, RemDataType.REUG, remStandard);
                     }
 
                     var convertedAction = await ModuleAPI.ConvertAction(noahRemAction.Id, FormatType200);
@@ -1647,11 +1640,11 @@ public class NoahHost : INoahHost, IRemHost
                     var remdataStruct = pubData200.ToTRemData200();
                     if (remDataRecd == null)
                     {
-                        remDataRecd = GetRealEarMeasurementData(side, RemDataType.Recd, remdataStruct);
+                        remDataRecd = GetRealEarMeasurementData(side, RemDataType.RECD, remdataStruct);
                     }
                     if (remDataReug == null)
                     {
-                        remDataReug = GetRealEarMeasurementData(side, RemDataType.Reug, remdataStruct);
+                        remDataReug = GetRealEarMeasurementData(side, RemDataType.REUG, remdataStruct);
                     }
                 }
             }
@@ -2597,7 +2590,7 @@ public class NoahHost : INoahHost, IRemHost
         {
             try
             {
-                var obj = CyveZo.XPlatform.Encryption.CyveZoDESEncryption.DecryptByteArrayToObject(encrypted);
+                var obj = CyveZo.Fuse.Library.IOUtils.DESEncryptionHelper.DecryptByteArrayToObject(encrypted);
                 if (obj != null)
                 {
                     result = obj.ToString();
@@ -2717,7 +2710,7 @@ public class NoahHost : INoahHost, IRemHost
         {
             success = isFastViewSaved = false;
             var hasData = !string.IsNullOrEmpty(data);
-            var setPatientNotes = hostType == HostObjectTypes.SessionNotes && !string.IsNullOrEmpty(patientNotes);
+            var setPatientNotes = hostType == HostObjectTypes.JournalData && !string.IsNullOrEmpty(patientNotes);
 
             // With nothing to write, the call succeeds without creating an action.
             if (!hasData && !setPatientNotes)
@@ -2746,7 +2739,7 @@ public class NoahHost : INoahHost, IRemHost
                 var hostSaveTypeString = string.Empty;
                 switch (hostSaveType)
                 {
-                    case HostSaveType.RemoteFitting:
+                    case HostSaveType.RemoteFineTuning:
                         hostSaveTypeString = GetString(LocalStrings.RemoteTuning);
                         break;
                     case HostSaveType.LiveAssist:
@@ -2756,7 +2749,7 @@ public class NoahHost : INoahHost, IRemHost
                         break;
                 }
 
-                if (hostType != HostObjectTypes.SessionNotes)
+                if (hostType != HostObjectTypes.JournalData)
                 {
                     action.PrivateData = formattedData;
                 }
@@ -2797,17 +2790,17 @@ public class NoahHost : INoahHost, IRemHost
 
                 switch (hostType)
                 {
-                    case HostObjectTypes.SelectionLeftEar:
+                    case HostObjectTypes.FittingData_Left:
                         action.DataType = new SharedLib.Models.DataType { Format = FormatType100, Code = noahActionSelectionLeft };
                         descriptionText =
                             $"{_Brand} {GetString("3410")} {modelName} {hostSaveTypeString}";
                         break;
-                    case HostObjectTypes.SelectionRightEar:
+                    case HostObjectTypes.FittingData_Right:
                         action.DataType = new SharedLib.Models.DataType { Format = FormatType100, Code = noahActionSelectionRight };
                         descriptionText =
                             $"{_Brand} {GetString("3411")} {modelName} {hostSaveTypeString}";
                         break;
-                    case HostObjectTypes.QuestionnaireData:
+                    case HostObjectTypes.QuestionaireData:
                         action.DataType = new SharedLib.Models.DataType { Format = FormatType100, Code = noahActionQuestionaire };
                         descriptionText = $"{_Brand} {GetString("3412")}";
                         break;
@@ -2815,7 +2808,7 @@ public class NoahHost : INoahHost, IRemHost
                         action.DataType = new SharedLib.Models.DataType { Format = FormatType100, Code = noahActionOtherData };
                         descriptionText = $"{_Brand} {GetString("3413")}";
                         break;
-                    case HostObjectTypes.SessionNotes:
+                    case HostObjectTypes.JournalData:
                         action.DataType = new SharedLib.Models.DataType { Format = FormatType100, Code = noahActionJournal };
                         descriptionText = $"{_Brand} {GetString("3691")}";
                         if (hasData)
@@ -2872,7 +2865,7 @@ public class NoahHost : INoahHost, IRemHost
     {
         // Only public session notes may use the big blob size; everything else, including private
         // patient notes, is limited to the small size. A null limit means no truncation.
-        int? maxSize = ((hostType == HostObjectTypes.SessionNotes) && isPublic) ? noahProperties.MaxBigBlobSize : noahProperties.MaxSmallBlobSize;
+        int? maxSize = ((hostType == HostObjectTypes.JournalData) && isPublic) ? noahProperties.MaxBigBlobSize : noahProperties.MaxSmallBlobSize;
         if (maxSize != null && data.Length > maxSize)
         {
             string message = string.Format("The private data for the {0} action exceeds the maximum size limit for this version of NOAH.", hostType);
@@ -2939,7 +2932,7 @@ public class NoahHost : INoahHost, IRemHost
     private async Task<byte[]> FormatActionData(string data, HostObjectTypes hostType)
     {
         byte[] bytes = null;
-        if (hostType == HostObjectTypes.SessionNotes)
+        if (hostType == HostObjectTypes.JournalData)
         {
             var formattedRtf = PlainTextToRtfAction?.Invoke(data) ?? data;
             bytes = Encoding.UTF8.GetBytes(formattedRtf);

@@ -53,6 +53,8 @@ namespace CyveZo.Fuse3.Configuration.Interfaces
 
         bool AllowWebUpdates { get; }
 
+        int NoahModuleId { get; }
+
         void InitializeNoahModuleId();
 
         bool IsRftServiceEnabled();

@@ -48,6 +48,8 @@ namespace JALLERIX.Tests
 
             public bool AllowWebUpdates => false;
 
+            public int NoahModuleId => 0;
+
             public void InitializeNoahModuleId() { }
 
             public bool IsRftServiceEnabled() => false;

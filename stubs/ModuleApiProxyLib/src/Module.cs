@@ -14,6 +14,8 @@ namespace SharedLib.Models
 
         public string Name { get; set; }
 
+        public ModuleCategory Category { get; set; }
+
         public string IMCServer { get; set; }
 
         public IList<Protocol> Protocols { get; set; }

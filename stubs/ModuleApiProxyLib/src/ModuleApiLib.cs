@@ -20,6 +20,7 @@ namespace ModuleApiProxyLib
 
         readonly List<Action> _Actions = new List<Action>();
         bool _Connected;
+        int _ModuleId;
 
         public static ModuleApiLib Instance => _Instance.Value;
 
@@ -36,6 +37,7 @@ namespace ModuleApiProxyLib
         public Task<ConnectRes> Connect(int moduleId, bool connectAsPrintHandler, bool switchPatientWithoutDisconnect)
         {
             _Connected = true;
+            _ModuleId = moduleId;
             return Task.FromResult(ConnectRes.Ok);
         }
 
@@ -58,7 +60,7 @@ namespace ModuleApiProxyLib
 
         public Task<Action> GetAction(int actionId)
         {
-            lock (_Actions) return Task.FromResult(_Actions.FirstOrDefault(a => a.ActionId == actionId));
+            lock (_Actions) return Task.FromResult(_Actions.FirstOrDefault(a => a.Id == actionId));
         }
 
         /// <summary>
@@ -71,16 +73,21 @@ namespace ModuleApiProxyLib
             {
                 action = new Action
                 {
-                    ActionId = _Actions.Count + 1,
+                    Id = _Actions.Count + 1,
+                    ModuleId = _ModuleId,
                     CreateDate = createDate ?? DateTime.Now,
+                    LastModifiedDate = createDate ?? DateTime.Now,
+                    ActionGroup = newAction.ActionGroup ?? createDate ?? DateTime.Now,
                     DataType = newAction.DataType,
                     Description = newAction.Description,
-                    PublicData = newAction.PublicData
+                    Hidden = newAction.Hidden,
+                    PublicData = newAction.PublicData,
+                    PrivateData = newAction.PrivateData
                 };
                 _Actions.Add(action);
             }
             EventReceived?.Invoke(this, new NotifyEventArgs { Notification = NotificationType.ActionAdded });
-            return Task.FromResult(action.ActionId);
+            return Task.FromResult(action.Id);
         }
 
         /// <summary>
@@ -89,7 +96,7 @@ namespace ModuleApiProxyLib
         /// </summary>
         public Task<Action> ConvertAction(int actionId, short convertToFormat)
         {
-            lock (_Actions) return Task.FromResult(_Actions.FirstOrDefault(a => a.ActionId == actionId && a.DataType?.Format == convertToFormat));
+            lock (_Actions) return Task.FromResult(_Actions.FirstOrDefault(a => a.Id == actionId && a.DataType?.Format == convertToFormat));
         }
 
         public Task<Patient> GetCurrentPatient() => Task.FromResult<Patient>(null);
@@ -110,7 +117,7 @@ namespace ModuleApiProxyLib
 
         public Task<List<Manufacturer>> GetManufacturers() => Task.FromResult(new List<Manufacturer>());
 
-        public Task<NoahProperties> GetNoahProperties() => Task.FromResult<NoahProperties>(null);
+        public Task<NoahProperties> GetNoahProperties() => Task.FromResult(new NoahProperties());
 
         public Task<List<ModuleCategory>> GetModuleCategories() => Task.FromResult(new List<ModuleCategory>());
 
@@ -126,7 +133,18 @@ namespace ModuleApiProxyLib
 
         public Task<int[]> GetPatientIDsByInfo(string patientInfo) => Task.FromResult(new int[0]);
 
-        public Task<SetPatientByInfoResponse> SetPatientByInfo(int[] patientInfo) => throw NoPatient();
+        /// <summary>
+        /// There is no patient to select, so a switch is never done.
+        /// </summary>
+        public Task<SetPatientByInfoResponse> SetPatientByInfo(int[] patientInfo) =>
+            Task.FromResult(new SetPatientByInfoResponse { Result = SwitchPatientRes.Failed });
+
+        /// <summary>
+        /// The module's data kept with the open patient; there is none.
+        /// </summary>
+        public Task<byte[]> GetSetupData() => throw NoPatient();
+
+        public Task SetSetupData(byte[] data) => throw NoPatient();
 
         public Task PutInfoByPatientID(string identification) => throw NoPatient();
 

@@ -20,6 +20,8 @@ namespace SharedLib.Models
     public enum NoahExceptionType
     {
         PatientNotFound,
+        // The patient asked for could not be selected: a patient the office system doesn't find.
+        PATIENT_NOT_SELECTED = PatientNotFound,
         ProfileDataDeleted
     }
 }
