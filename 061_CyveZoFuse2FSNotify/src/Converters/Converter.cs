@@ -87,7 +87,7 @@ namespace CyveZo.Fuse2.FSNotify.Converters
             ListBoxItem listBoxItem = (values?.Length ?? 0) > 1 ? values[0] as ListBoxItem : null;
             if (listBoxItem != null)
             {
-                ListBox listBox = CyveZo.Fuse2.FSNotify.Support.PopupHelpers.FindAncestor<ListBox>(listBoxItem);
+                ListBox listBox = CyveZo.Fuse2.UICommon.VisualTreeHelpers.FindAncestor<ListBox>(listBoxItem);
                 if (listBox != null)
                 {
                     // This is the item's bottom edge in ListBox coordinates. For a list 100 high,
