@@ -2914,7 +2914,7 @@ public class NoahHost : INoahHost, IRemHost
                 }
             }
 
-            await ModuleAPI.CreateAction(action, modificationDate);
+            var actionId = await ModuleAPI.CreateAction(action, modificationDate);
 
             // After saving an audiogram, the cache is pointed at the current session so later
             // lookups use it.
@@ -2922,7 +2922,7 @@ public class NoahHost : INoahHost, IRemHost
             {
                 var activeSession = await ModuleAPI.CurrentSession(false);
                 _AudiogramSession = activeSession;
-                _AudiogramAction = _AudiogramSession.Actions.FirstOrDefault(a => a.Id == ModuleAPI.CurrentSession(false).Id);
+                _AudiogramAction = _AudiogramSession.Actions.FirstOrDefault(a => a.Id == actionId);
             }
 
             return true;
