@@ -1,4 +1,5 @@
 using System.Linq;
+using CyveZo.Fuse.Hosts;
 using CyveZo.Fuse2.Noah4Host;
 using CyveZo.XPlatform.Common;
 using CyveZo.XPlatform.Curves;
@@ -30,6 +31,24 @@ namespace JALLERIX.Tests
             Assert.Null(audiograms[0].BoneConduction);
             Assert.Equal(20.0, audiograms[1].BoneConduction.CurvePoints.Single().Intensity);
             Assert.Null(audiograms[1].GetConventionalACCurve());
+        }
+
+        [Fact]
+        public void RemCurvesWrittenForTheMeasurementModuleReadBackFromNoahsRemRecord()
+        {
+            var target = new DomainCurve(CurveType.Target, new short[] { 500, 1000 }, InputLevel.Medium, 0);
+            target.CurvePoints[1].Intensity = 12.37;
+            var curves = new CurveCollection { target };
+
+            var rem = new NoahREMWriter(curves, EarSide.Left, 2002).Write().ToTRemData200();
+
+            Assert.Equal(2002, rem.Target[0].ManufCode);
+            Assert.Equal(new short[] { 500, 1000 }, rem.Target[0].Target.Take(2).Select(p => p.TargetFreq));
+            Assert.Equal(new short[] { 0, 123 }, rem.Target[0].Target.Take(2).Select(p => p.TargetGain));
+            Assert.Equal(-32767, rem.Target[0].Target[2].TargetFreq);
+            Assert.Equal(-32767, rem.Target[1].ManufCode);
+            Assert.Equal(TSignalOutput_REM.so_NU, rem.REUR.MeasCond.SignalOutput);
+            Assert.Null(new NoahREMWriter(curves, EarSide.Left, 2003).Write());
         }
     }
 }
