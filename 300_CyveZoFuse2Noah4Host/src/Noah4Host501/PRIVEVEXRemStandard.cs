@@ -10,9 +10,6 @@ namespace CyveZo.Fuse2.Noah4Host.Noah4Host501
     public class PRIVEVEXRemStandard
     {
         public RealEarData RealEarData { get; set; }
-
-        [XmlAttribute(DataType = "integer")]
-        public string Version { get; set; } = "501";
     }
 
     [XmlType(Namespace = "http://www.privevex.com/Measurement/RealEar")]

@@ -11,9 +11,6 @@ namespace CyveZo.Fuse2.Noah4Host.Noah4Host502
     public class PRIVEVEXRemStandard
     {
         public RealEarData RealEarData { get; set; }
-
-        [XmlAttribute(DataType = "integer")]
-        public string Version { get; set; } = "502";
     }
 
     [XmlType(Namespace = "http://www.privevex.com/Measurement/RealEar")]
