@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using System.Threading.Tasks;
-using DRANOZA.Fitting.Preferences.Messaging;
 using Prism.Regions;
 using CyveZo.Fuse2.ContextClient;
 using CyveZo.Fuse2.StateMachineCore;

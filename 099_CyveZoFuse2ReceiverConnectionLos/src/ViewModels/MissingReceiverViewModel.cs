@@ -10,7 +10,6 @@ using CyveZo.Fuse3.Component.Interfaces;
 using CyveZo.Fuse3.Configuration.Interfaces;
 using CyveZo.Fuse3.Dialogs.Interfaces;
 using CyveZo.Fuse3.Presentation.Interfaces;
-using CyveZo.Fuse3.Presentation.Utils;
 using CyveZo.XPlatform.Common;
 using Prism.Events;
 using CyveZo.Fuse3.Bindable.Interfaces;

@@ -1,0 +1,9 @@
+namespace CyveZo.Fuse2.ReceiverConnectionLost.ViewModels.Interfaces
+{
+    /// <summary>
+    /// View model of the ReceiverMismatchView; the view takes it as its data context.
+    /// </summary>
+    public interface IReceiverMismatchViewModel
+    {
+    }
+}
