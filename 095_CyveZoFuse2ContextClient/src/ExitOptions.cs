@@ -17,4 +17,10 @@ public enum ExitOptions
     /// All equals 7, combining the three single-bit choices.
     /// </summary>
     All = ExitWithoutSaving | SaveAndExit | ContinueFitting,
+    /// <summary>
+    /// Where exit is offered: the ribbon, the system top bar, the exit command.
+    /// </summary>
+    Ribbon = 8,
+    SystemTop = 16,
+    Exit = 32,
 }

@@ -53,7 +53,7 @@ namespace CyveZo.Fuse2.ReceiverConnectionLost
             // receivers are being recovered.
             _EventAggregator.GetEvent<PauseViewModelUpdatesEvent>().Publish(true);
 
-            var transition = new Transition(TransitionKind.Initiate);
+            var transition = new Transition();
             transition.State = typeof(InitiateReceiverConnectionLostSuperState);
             transition.TrailLog = "Begin Receiver Connection Lost flow";
             return TransitionToState(transition);

@@ -31,6 +31,7 @@ namespace CyveZo.XPlatform.HardwareExtensions
 
         Standard = Normal,
         Medium = Normal,
+        Max = Full,
 
         Unknown = 0xFF
     }

@@ -44,6 +44,7 @@ namespace CyveZo.XPlatform.HardwareExtensions
         /// </summary>
         ConstantAge = 9,
         TwinFlex = 10,
-        Baha = 11
+        Baha = 11,
+        UniversalPower = 12
     }
 }

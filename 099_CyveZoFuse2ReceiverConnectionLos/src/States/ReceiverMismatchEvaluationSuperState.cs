@@ -151,7 +151,7 @@ namespace CyveZo.Fuse2.ReceiverConnectionLost.States
             if (_DeviceInfos[side]?.ReceiverData?.IsValidReceiverAttached() == true)
             {
                 var receiverData = _DeviceInfos[side].ReceiverData;
-                var receiverType = receiverData?.CurrentReceiverData?.ReceiverType ?? ReceiverType.Invalid;
+                var receiverType = receiverData?.CurrentReceiverData?.ReceiverType ?? ReceiverType.Undefined;
                 if (receiverType == ReceiverType.UniversalPower && receiverData.CurrentReceiverData.PowerLevel == CyveZo.XPlatform.HardwareExtensions.PowerLevel.Max)
                 {
                     isIncompatible = product?.IsCrosTxSupported == true;
@@ -179,8 +179,8 @@ namespace CyveZo.Fuse2.ReceiverConnectionLost.States
             if (_DeviceInfos[side]?.ReceiverData?.IsValidReceiverAttached() == true)
             {
                 var receiverData = _DeviceInfos[side].ReceiverData;
-                var receiverType = receiverData?.CurrentReceiverData?.ReceiverType ?? ReceiverType.Invalid;
-                if (receiverType == ReceiverType.Marie)
+                var receiverType = receiverData?.CurrentReceiverData?.ReceiverType ?? ReceiverType.Undefined;
+                if (receiverType == ReceiverType.MaRIE)
                 {
                     isIncompatible = product?.IsMaRIEReceiverSupported == false;
                 }

@@ -58,7 +58,7 @@ public class MismatchingMarieReceiversViewModel : ReceiverBaseViewModel, IMismat
         {
             var thumbnailViewModel = PresentationFactory.CreateLayoutContentViewModel<ITextViewModel>(LayoutTypes.Append);
             thumbnailViewModel.Title.Text = GetString(RuntimeStrings.Title);
-            thumbnailViewModel.Thumbnail.Content = ProgressStates.StepError;
+            thumbnailViewModel.Thumbnail.Content = ProgressStates.Error;
             var contentControlViewModel = PresentationFactory.CreateBindableContentControlViewModel(thumbnailViewModel);
             itemsViewModel.AddContent(contentControlViewModel);
         }

@@ -109,7 +109,7 @@ public class MissingReceiverViewModel : ReceiverBaseViewModel, IMissingReceiverV
         {
             var thumbnailViewModel = PresentationFactory.CreateLayoutContentViewModel<ITextViewModel>(LayoutTypes.Append);
             thumbnailViewModel.Title.Text = GetString(RuntimeStrings.ReceiverNotDetectedTitle);
-            thumbnailViewModel.Thumbnail.Content = ProgressStates.StepError;
+            thumbnailViewModel.Thumbnail.Content = ProgressStates.Error;
             var textViewModel = PresentationFactory.CreateTextViewModel(LayoutTypes.TextPlain);
             textViewModel.Text = GetString(RuntimeStrings.ReceiverNotDetectedMessage);
             thumbnailViewModel.Content = textViewModel;
@@ -136,12 +136,12 @@ public class MissingReceiverViewModel : ReceiverBaseViewModel, IMissingReceiverV
         // leaves that ear out.
         if (leftError is { DeviceError: DeviceError.DeviceNotDetected })
         {
-            this.ConcernedSide = this.ConcernedSide.ReturnIncluding(EarSide.Left);
+            this.ConcernedSide = this.ConcernedSide.GetCombinedSide(EarSide.Left);
         }
         if (rightError is { DeviceError: DeviceError.DeviceNotDetected })
         {
             // When both sides are undetected, the two calls combine Left and Right.
-            this.ConcernedSide = this.ConcernedSide.ReturnIncluding(EarSide.Right);
+            this.ConcernedSide = this.ConcernedSide.GetCombinedSide(EarSide.Right);
         }
     }
 }

@@ -145,9 +145,9 @@ namespace CyveZo.Fuse2.ReceiverConnectionLost.ViewModels
         /// </summary>
         protected override void SetConcernedSide()
         {
-            ConcernedSide = ConcernedSide.ReturnIncluding(GetReceiverNotAttachedSide());
-            ConcernedSide = ConcernedSide.ReturnIncluding(GetDifferentReceiverAttachedSide());
-            ConcernedSide = ConcernedSide.ReturnIncluding(GetReceiverChangedSide());
+            ConcernedSide = ConcernedSide.GetCombinedSide(GetReceiverNotAttachedSide());
+            ConcernedSide = ConcernedSide.GetCombinedSide(GetDifferentReceiverAttachedSide());
+            ConcernedSide = ConcernedSide.GetCombinedSide(GetReceiverChangedSide());
             ConcernedSide = ConcernedSide.ReturnExcluding(ConnectionHandler.ConnectedSide.ReturnOppositeSide());
         }
 
@@ -244,7 +244,7 @@ namespace CyveZo.Fuse2.ReceiverConnectionLost.ViewModels
             }
             else
             {
-                ConcernedSide = ConcernedSide.ReturnIncluding(side);
+                ConcernedSide = ConcernedSide.GetCombinedSide(side);
             }
 
             UpdateReceiverInformationForSide(side);
@@ -519,7 +519,7 @@ namespace CyveZo.Fuse2.ReceiverConnectionLost.ViewModels
             var layoutViewModel = PresentationFactory.CreateLayoutViewModel(LayoutTypes.Button);
             object text = GetString(RuntimeStrings.IncompatableReceiverAttached);
             layoutViewModel.Title.Text = text;
-            layoutViewModel.Thumbnail.Content = ProgressStates.Failed;
+            layoutViewModel.Thumbnail.Content = ProgressStates.Error;
 
             IBindableContentControlViewModel<ILayoutViewModel> layoutViewContentModel =
                 PresentationFactory.CreateBindableContentControlViewModel(layoutViewModel);
@@ -754,7 +754,7 @@ namespace CyveZo.Fuse2.ReceiverConnectionLost.ViewModels
             var layoutViewModel = GetReceiverInformationContentForDisplay();
             var currentReceiverViewModel = GetOriginalReceiverInformation(side);
 
-            layoutViewModel.Content.Thumbnail.Content = ProgressStates.Success;
+            layoutViewModel.Content.Thumbnail.Content = ProgressStates.Good;
             layoutViewModel.Content.Title.InlineCollection = currentReceiverViewModel.InlineCollection;
             layoutViewModel.Content.Content = ComponentFactory.CreateObjectItemsViewModel();
             layoutViewModel.Content.Content.Orientation = ItemOrientation.Horizontal;
@@ -789,7 +789,7 @@ namespace CyveZo.Fuse2.ReceiverConnectionLost.ViewModels
             var currentReceiverViewModel = GetCurrentReceiverInformation(side);
 
             // Success only when the side is connected. Otherwise the state is shown as unknown.
-            layoutViewModel.Content.Thumbnail.Content = ConnectionHandler.ConnectedSide.ContainsSide(side) ? ProgressStates.Success : ProgressStates.Unknown;
+            layoutViewModel.Content.Thumbnail.Content = ConnectionHandler.ConnectedSide.ContainsSide(side) ? ProgressStates.Good : ProgressStates.None;
             layoutViewModel.Content.Title.InlineCollection = currentReceiverViewModel.InlineCollection;
 
             IObjectItemsViewModel objectItemsViewModel = layoutViewModel.Content.Content;
@@ -955,7 +955,7 @@ namespace CyveZo.Fuse2.ReceiverConnectionLost.ViewModels
 
         protected EarSide GetAnyReceiverIncompatibleSide()
         {
-            return GetMarieReceiverIncompatibleSide().ReturnIncluding(GetReceiverIncompatibleForOTCSide());
+            return GetMarieReceiverIncompatibleSide().GetCombinedSide(GetReceiverIncompatibleForOTCSide());
         }
 
         /// <summary>
@@ -1165,7 +1165,7 @@ namespace CyveZo.Fuse2.ReceiverConnectionLost.ViewModels
         {
             ILayoutContentViewModel<IObjectItemsViewModel> layoutViewModel = PresentationFactory.CreateLayoutContentViewModel<IObjectItemsViewModel>(LayoutTypes.Detail);
             layoutViewModel.Title.Text = GetSideTitleText(side);
-            layoutViewModel.Thumbnail.Content = ConnectionHandler.ConnectedSide.ContainsSide(side) ? ProgressStates.Success : ProgressStates.Unknown;
+            layoutViewModel.Thumbnail.Content = ConnectionHandler.ConnectedSide.ContainsSide(side) ? ProgressStates.Good : ProgressStates.None;
             IObjectItemsViewModel itemsViewModel = PresentationFactory.CreateObjectItemsViewModel();
             itemsViewModel.Orientation = ItemOrientation.Vertical;
             itemsViewModel.Spacing = MaterialAllSizes.Size2;
@@ -1183,7 +1183,7 @@ namespace CyveZo.Fuse2.ReceiverConnectionLost.ViewModels
             // When a replace action is pending anywhere, the replace text wins.
             object text = GetString(_ReplaceRequestedSide != EarSide.None ? RuntimeStrings.ReplaceInstrument : RuntimeStrings.SimulateInstrument);
             layoutViewModel.Title.Text = text;
-            layoutViewModel.Thumbnail.Content = ProgressStates.Pending;
+            layoutViewModel.Thumbnail.Content = ProgressStates.Waiting;
             IObjectItemsViewModel fittingConnectionErrorInformation = ComponentFactory.CreateObjectItemsViewModel();
             layoutViewModel.Content = fittingConnectionErrorInformation;
 

@@ -74,7 +74,7 @@ namespace CyveZo.Fuse2.ReceiverConnectionLost.ViewModels
         protected override Task ReconfigureIfRequired()
         {
             // Add to context
-            EarSide side = EarSide.NoEars;
+            EarSide side = EarSide.None;
             // Sides are OR-ed into the NoEars seed, so Left and Right together give a combined
             // value that is not NoEars.
             side.IncludeIf(() => IsReconfigureRequired(EarSide.Left), EarSide.Left);

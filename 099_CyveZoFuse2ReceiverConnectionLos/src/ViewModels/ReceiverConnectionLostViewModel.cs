@@ -195,7 +195,7 @@ namespace CyveZo.Fuse2.ReceiverConnectionLost.ViewModels
             // Troubleshoot is offered only when no side has a different receiver and the session
             // can be modified. A read-only session always gets Continue, which EvaluateCanContinue
             // may disable.
-            if (sideToContinue != EarSide.NoEars || !_SessionHandler.CanModifySession)
+            if (sideToContinue != EarSide.None || !_SessionHandler.CanModifySession)
             {
                 ChangeFooterToContinue();
             }

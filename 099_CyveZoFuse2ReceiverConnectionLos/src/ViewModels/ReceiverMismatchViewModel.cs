@@ -71,7 +71,7 @@ namespace CyveZo.Fuse2.ReceiverConnectionLost.ViewModels
             if (!IsSetForReceiverChanged)
             {
                 title.Title.Text = GetString(RuntimeStrings.ReceiverDetected);
-                title.Thumbnail.Content = ProgressStates.Done;
+                title.Thumbnail.Content = ProgressStates.Good;
             }
             else
             {
@@ -178,7 +178,7 @@ namespace CyveZo.Fuse2.ReceiverConnectionLost.ViewModels
 
             var originalLayout = PresentationFactory.CreateLayoutContentViewModel<IBindableContentControlViewModel<ILayoutContentViewModel<IObjectItemsViewModel>>>(LayoutTypes.Static);
             originalLayout.Title.Text = GetString(RuntimeStrings.To);
-            originalLayout.Thumbnail.Content = ProgressStates.Done;
+            originalLayout.Thumbnail.Content = ProgressStates.Good;
             var originalContentControl = PresentationFactory.CreateBindableContentControlViewModel(originalLayout, true);
 
             var currentContent = GetCurrentReceiverDisplayContent(side);
@@ -195,8 +195,8 @@ namespace CyveZo.Fuse2.ReceiverConnectionLost.ViewModels
         protected override void SetConcernedSide()
         {
             base.SetConcernedSide();
-            ConcernedSide = ConcernedSide.ReturnIncluding(GetDifferentReceiverAttachedSide());
-            ConcernedSide = ConcernedSide.ReturnIncluding(GetReceiverChangedSide());
+            ConcernedSide = ConcernedSide.GetCombinedSide(GetDifferentReceiverAttachedSide());
+            ConcernedSide = ConcernedSide.GetCombinedSide(GetReceiverChangedSide());
         }
 
         protected override void SetUpFooter()

@@ -106,7 +106,7 @@ namespace CyveZo.Fuse2.ReceiverConnectionLost.ViewModels
                     // The flag is removed before continuing, so a later status change on this
                     // screen does not trigger the default transition a second time.
                     Context.Parameters.Remove("NotCompatibleReceiver");
-                    await ContinueWith();
+                    await ContinueWith(null);
                     return;
                 }
             }

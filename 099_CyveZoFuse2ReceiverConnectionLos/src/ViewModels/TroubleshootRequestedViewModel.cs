@@ -181,8 +181,8 @@ public class TroubleshootRequestedViewModel : ReceiverBaseViewModel, ITroublesho
         base.SetConcernedSide();
         // The concerned side is widened to include sides whose receiver changed or where a
         // different receiver is attached, even if the base did not flag them.
-        ConcernedSide = ConcernedSide.ReturnIncluding(GetReceiverChangedSide())
-                                     .ReturnIncluding(GetDifferentReceiverAttachedSide());
+        ConcernedSide = ConcernedSide.GetCombinedSide(GetReceiverChangedSide())
+                                     .GetCombinedSide(GetDifferentReceiverAttachedSide());
     }
 
     #endregion
