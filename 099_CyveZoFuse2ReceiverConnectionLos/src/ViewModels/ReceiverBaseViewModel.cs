@@ -403,7 +403,7 @@ namespace CyveZo.Fuse2.ReceiverConnectionLost.ViewModels
             // never reported here.
             if (productInformation.Product != null && productInformation.DeviceInformation?.ReceiverData?.IsValidReceiverAttached() == true)
             {
-                ReceiverType receiverType = productInformation.DeviceInformation.ReceiverData.CurrentReceiverData?.ReceiverType ?? ReceiverType.none;
+                ReceiverType receiverType = productInformation.DeviceInformation.ReceiverData.CurrentReceiverData?.ReceiverType ?? ReceiverType.Undefined;
                 if (receiverType == ReceiverType.VRIE && productInformation.DeviceInformation.ReceiverData.CurrentReceiverData.PowerLevel == PowerLevel.High)
                 {
                     // A high power VRIE receiver is compatible only when the product does not
@@ -1008,7 +1008,7 @@ namespace CyveZo.Fuse2.ReceiverConnectionLost.ViewModels
             var productInformation = GetProductInformation(side);
             if (productInformation?.DeviceInformation?.ReceiverData?.IsValidReceiverAttached() == true)
             {
-                ReceiverType receiverType = productInformation.DeviceInformation.ReceiverData.CurrentReceiverData?.ReceiverType ?? ReceiverType.none;
+                ReceiverType receiverType = productInformation.DeviceInformation.ReceiverData.CurrentReceiverData?.ReceiverType ?? ReceiverType.Undefined;
                 if (receiverType == ReceiverType.M)
                 {
                     // An M receiver is compatible only if the product explicitly supports it. A
