@@ -121,7 +121,7 @@ namespace DRANOZA.DevOps.Agents.JALLERIX
         {
             if (result == null)
             {
-                throw new HttpRequestException("No result from the DevOps API: " + (_LastAgentApiResponse ?? "no response"));
+                throw new AgentApiException("No result from the DevOps API: " + (_LastAgentApiResponse ?? "no response"));
             }
         }
 

@@ -7,9 +7,11 @@ public enum Phase
 {
     Phase1 = 0,
     Immediately,
+    BEFORE_SHOW_UI,
     Phase2,
     Phase3,
     Phase4,
+    LoadRemoteResources,
     Essential68,
     Essential69,
     ServicesLoaded,

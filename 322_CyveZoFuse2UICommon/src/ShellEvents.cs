@@ -1,5 +1,6 @@
 using Prism.Events;
 using System;
+using System.Collections.Generic;
 using CyveZo.Fuse3.Shared.Common;
 using CyveZo.XPlatform.Common;
 
@@ -15,6 +16,22 @@ namespace CyveZo.Fuse2.UICommon
     /// program shuts down.
     /// </summary>
     public class CompletingMarketUpdateEvent : PubSubEvent<string> { }
+
+    /// <summary>
+    /// Published to ask for a check for web updates.
+    /// </summary>
+    public class WebUpdateCheck : PubSubEvent { }
+
+    /// <summary>
+    /// Published with the display names of the web updates found; an empty name marks the running
+    /// version as obsolete.
+    /// </summary>
+    public class WebUpdateAvailable : PubSubEvent<List<string>> { }
+
+    /// <summary>
+    /// Published with the number of web updates available.
+    /// </summary>
+    public class WebUpdateCount : PubSubEvent<int> { }
 
     /// <summary>
     /// Published when the patient host has loaded.

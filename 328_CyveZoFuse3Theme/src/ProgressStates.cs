@@ -17,4 +17,7 @@ public enum ProgressStates
     Mail,
     Attention,
     Testing,
+    Pair,
+    JALLERIXBlue,
+    JALLERIXBlueWarning,
 }

@@ -83,6 +83,12 @@ namespace CyveZo.Fuse3.Configuration.Interfaces
 
         bool IsRfuServiceEnabled();
 
+        bool IsProductUpdateEnabled();
+
+        List<string> GetRfuFolders(bool includeInstall = true, bool includeDownloaded = true);
+
+        string GetRfuDownloadPath();
+
         List<DomainEnvironment> LoadEnvironments(Product product, int currentMajorFWVersion = -1);
 
         List<Feature> LoadInstrumentFeatures(Product product, int currentMajorFWVersion = -1);

@@ -77,6 +77,12 @@ namespace JALLERIX.Tests
 
             public bool IsRfuServiceEnabled() => false;
 
+            public bool IsProductUpdateEnabled() => false;
+
+            public System.Collections.Generic.List<string> GetRfuFolders(bool includeInstall = true, bool includeDownloaded = true) => null;
+
+            public string GetRfuDownloadPath() => null;
+
             public System.Collections.Generic.List<CyveZo.Fuse3.DomainSupport.DomainEnvironment> LoadEnvironments(CyveZo.Fuse3.DomainSupport.Product product, int currentMajorFWVersion = -1) => null;
 
             public System.Collections.Generic.List<CyveZo.Fuse3.DomainSupport.Feature> LoadInstrumentFeatures(CyveZo.Fuse3.DomainSupport.Product product, int currentMajorFWVersion = -1) => null;

@@ -50,6 +50,8 @@ namespace CyveZo.XPlatform.Logging.Interfaces
         LegacyTransfer,
         PerfProfiling,
         PhaseInversion,
+        ProcessStep,
+        DataError,
         Informational = Information,
         FittingApplication = FittingSoftware,
         InfoExtreme = Trace,

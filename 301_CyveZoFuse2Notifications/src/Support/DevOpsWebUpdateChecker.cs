@@ -6,7 +6,6 @@ using System.Linq;
 using System.Threading.Tasks;
 using System.Windows;
 using DRANOZA.DevOps.Agents.JALLERIX;
-using DRANOZA.DevOps.Agents.JALLERIX.Models.Version2;
 using DRANOZA.Fitting.Preferences;
 using Prism.Events;
 using CyveZo.Fuse2.StringService.Interfaces;
@@ -542,16 +541,15 @@ namespace CyveZo.Fuse2.Notifications.Support
                                 // every other value is given as null.
                                 webUpdateSession.SetConfigVals
                                     (
-                                        inDevOpsActive: null,
-                                        inDevOpsMarketDbVersion: null,
-                                        inDevOpsMarketDbLastUpdate: null,
-                                        inMarketDbVersion: null,
-                                        inMarketUpdatesAvailable: null,
-                                        inMarketUpdateFilename: null,
-                                        inMarketDbDataVersion: webUpdateSession.CurrentUpdateInfo.DataVersion,
-                                        inUpdateKeyFile: updateKeyFile,
-                                        inWebUpdatesAvailable: null,
-                                        eventId: eventId
+                                        installReadyFlag: null,
+                                        eventId: null,
+                                        zipFilename: null,
+                                        zipLength: null,
+                                        displayName: null,
+                                        releaseDate: null,
+                                        updatedMarketDbVersion: webUpdateSession.CurrentUpdateInfo.DataVersion,
+                                        marketDb: updateKeyFile,
+                                        marketEventId: eventId
                                     );
 
                                 // Because of ConfigureAwait(false), this code may be running on a

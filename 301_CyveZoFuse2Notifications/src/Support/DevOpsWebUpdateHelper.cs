@@ -18,7 +18,6 @@ using CyveZo.Fuse2.StringService.Interfaces;
 using CyveZo.Fuse3.Dialogs.Interfaces;
 using CyveZo.Fuse3.FittingFrameworkAPI.Interfaces;
 using CyveZo.Fuse3.Shared.Common;
-using EventArgs = CyveZo.Fuse3.Shared.Common.EventArgs;
 
 namespace CyveZo.Fuse2.Notifications.Support;
 
@@ -163,7 +162,7 @@ public class DevOpsWebUpdateHelper : IDisposable
                     // Set before BeginSave starts, so OnSaveUICompleted sees it when the save
                     // reports back.
                     _ShowWebUpdateDialogAfterSave = true;
-                    return saveInvoker?.BeginSave(SaveOptions.Side1 | SaveOptions.Side2);
+                    return saveInvoker?.BeginSave(SaveOptions.Database | SaveOptions.Instrument);
                 };
         
                 // Unsubscribing first keeps repeated checks from stacking duplicate handlers.

@@ -6,7 +6,6 @@ using CyveZo.Fuse3.Collections;
 using CyveZo.Fuse3.Configuration.Interfaces;
 using CyveZo.Fuse3.Logging.Interfaces;
 using CyveZo.Fuse3.Shared.Common;
-using CyveZo.Fuse3.Shared.Common.Constants;
 using CyveZo.XPlatform.CloudAgentDesktop;
 using CyveZo.XPlatform.CloudAgentDesktop.Models;
 using CyveZo.XPlatform.Helpers;
@@ -95,7 +94,7 @@ namespace CyveZo.Fuse2.Notifications.Support
             // downloaded again below.
             await CheckAndRemoveInvalidRfus().ConfigureAwait(false);
 
-            var brands = CyveZo.XPlatform.BleIdentifier.Brand.TF /* ALWAYS TF */;
+            var brands = CyveZo.XPlatform.BleIdentifier.Brand.AlleRen;
 
             try
             {
@@ -269,12 +268,12 @@ namespace CyveZo.Fuse2.Notifications.Support
         {
             // Every message is logged under the EnableFirmwareUpdates name so these entries sit
             // together.
-            _Logger?.Log(nameof(PropertyNames.EnableFirmwareUpdates), message, Category.Information);
+            _Logger?.Log(nameof(PreferenceIDs.EnableFirmwareUpdates), message, Category.Information);
         }
 
         private void LogTrace(string message)
         {
-            _Logger?.Log(nameof(PropertyNames.EnableFirmwareUpdates), message, Category.Trace);
+            _Logger?.Log(nameof(PreferenceIDs.EnableFirmwareUpdates), message, Category.Trace);
         }
 
         /// <summary>

@@ -6,6 +6,7 @@ using CyveZo.Fuse2.StringService.Interfaces;
 using CyveZo.Fuse2.UICommon;
 using CyveZo.Fuse3.Automation.WebUpdate;
 using CyveZo.Fuse3.Configuration.Interfaces;
+using CyveZo.Fuse3.Dialogs.Interfaces;
 using CyveZo.Fuse3.Logging;
 using CyveZo.Fuse3.Logging.Interfaces;
 using CyveZo.Fuse3.Presentation.Commands;
