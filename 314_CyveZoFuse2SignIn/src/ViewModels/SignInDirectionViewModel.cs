@@ -7,7 +7,6 @@ using Prism.Mvvm;
 using Prism.Regions;
 using Prism.Services.Dialogs;
 using CyveZo.Fuse2.RemoteFineTuning;
-using CyveZo.Fuse2.SignIn.StringResources;
 using CyveZo.Fuse2.SignIn.Web;
 using CyveZo.Fuse2.StringService.Interfaces;
 using CyveZo.Fuse2.UICommon;

@@ -30,7 +30,6 @@ using System.Windows.Input;
 using Unity;
 using DRANOZA.Fitting.Preferences;
 using CyveZo.Fuse3.Exceptions;
-using CyveZo.XPlatform.Helpers.Logging.Events;
 using CyveZo.Fuse3.Logging;
 using System.Linq;
  using CyveZo.XPlatform.CloudCommonData.Models;

@@ -10,7 +10,6 @@ using System.Windows;
 using Unity;
 using CyveZo.Fuse2.RemoteFineTuning;
 using CyveZo.Fuse2.RemoteFineTuning.Models;
-using CyveZo.Fuse2.SignIn.Interfaces;
 using CyveZo.Fuse2.SignIn.Navigation;
 using CyveZo.Fuse2.SignIn.Support;
 using CyveZo.Fuse2.UICommon;

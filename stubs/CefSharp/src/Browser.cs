@@ -7,13 +7,18 @@ using CefSharp.Event;
 
 namespace CefSharp
 {
-    public interface IBrowser { }
+    public interface IBrowser
+    {
+        bool IsDisposed { get; }
+        bool IsLoading { get; }
+    }
 
     public interface IFrame { }
 
     public interface IRequest
     {
         string Url { get; }
+        System.Collections.Specialized.NameValueCollection Headers { get; set; }
     }
 
     public interface ICallback
@@ -35,7 +40,7 @@ namespace CefSharp
         ContinueAsync
     }
 
-    public enum CefErrorCode { None = 0 }
+    public enum CefErrorCode { None = 0, NameNotResolved = -105, InternetDisconnected = -106 }
     public enum CefMenuCommand { NotFound = -1 }
     [Flags] public enum CefEventFlags { None = 0 }
 
@@ -63,6 +68,9 @@ namespace CefSharp
         IJavascriptObjectRepository JavascriptObjectRepository { get; }
         bool CanExecuteJavascriptInMainFrame { get; }
         Task<JavascriptResponse> EvaluateScriptAsync(string script, params object[] args);
+        event EventHandler<LoadErrorEventArgs>? LoadError;
+        event EventHandler<LoadingStateChangedEventArgs>? LoadingStateChanged;
+        event EventHandler<ConsoleMessageEventArgs>? ConsoleMessage;
     }
 
     public interface IResourceHandler { }
@@ -121,6 +129,16 @@ namespace CefSharp.Handler
         protected virtual bool OnCertificateError(IWebBrowser chromiumWebBrowser, IBrowser browser, CefErrorCode errorCode, string requestUrl, ISslInfo sslInfo, IRequestCallback callback)
         {
             return false;
+        }
+
+        protected virtual bool OnBeforeBrowse(IWebBrowser chromiumWebBrowser, IBrowser browser, IFrame frame, IRequest request, bool userGesture, bool isRedirect)
+        {
+            return false;
+        }
+
+        protected virtual IResourceRequestHandler? GetResourceRequestHandler(IWebBrowser chromiumWebBrowser, IBrowser browser, IFrame frame, IRequest request, bool isNavigation, bool isDownload, string requestInitiator, ref bool disableDefaultHandling)
+        {
+            return null;
         }
     }
 }

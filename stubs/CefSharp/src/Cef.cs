@@ -23,6 +23,21 @@ namespace CefSharp
             return true;
         }
 
+        /// <summary>
+        /// The store of cookies all browsers share; it holds none here.
+        /// </summary>
+        public static ICookieManager GetGlobalCookieManager()
+        {
+            return CookieManager;
+        }
+
+        private static readonly ICookieManager CookieManager = new EmptyCookieManager();
+
+        private class EmptyCookieManager : ICookieManager
+        {
+            public bool DeleteCookies(string url, string name) => true;
+        }
+
         public static void ShutdownWithoutChecks()
         {
             IsInitialized = false;

@@ -1,0 +1,24 @@
+using System.Windows.Controls;
+using CyveZo.Fuse2.SignIn.ViewModels;
+
+namespace CyveZo.Fuse2.SignIn.Views
+{
+    /// <summary>
+    /// Shows the sign-in login form, shown full size in the save flow.
+    /// </summary>
+    public partial class SignInIXDETORFullView : ContentPresenter
+    {
+        public SignInIXDETORFullView() : this(null)
+        {
+        }
+
+        public SignInIXDETORFullView(SignInIXDETORViewModel viewModel)
+        {
+            if (viewModel != null)
+            {
+                DataContext = viewModel;
+            }
+            InitializeComponent();
+        }
+    }
+}
