@@ -90,7 +90,7 @@ namespace CyveZo.Fuse2.SignIn.ViewModels
                     break;
                 case MigrationState.Successful:
                     ResultMessage = GetString(RunTimeStringIDs.MigrationSuccessful);
-                    ProgressState = ProgressStates.Passed;
+                    ProgressState = ProgressStates.Good;
                     break;
                 case MigrationState.Undefined:
                 case MigrationState.Failed:
