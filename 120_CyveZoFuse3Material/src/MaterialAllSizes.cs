@@ -24,5 +24,12 @@ namespace CyveZo.Fuse3.Material
         Size012,
         Empty,
         Smallest,
+        Size1,
+        Size2,
+        Size6,
+        Size7,
+        Size8,
+        Size10,
+        L,
     }
 }

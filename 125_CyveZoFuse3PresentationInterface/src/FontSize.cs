@@ -58,6 +58,9 @@ namespace CyveZo.Fuse3.Presentation.Interfaces
         Smallest,
         Small,
         Medium,
-        H5
+        H5,
+        Normal,
+        Footnote,
+        Xl
     }
 }

@@ -58,6 +58,8 @@ namespace CyveZo.Fuse3.Presentation.Interfaces
         ForestPrimary,
         ColorBrush,
         ChartPink,
-        ChartPurple
+        ChartPurple,
+        Body,
+        ContentBackground
     }
 }

@@ -503,7 +503,7 @@ namespace CyveZo.Fuse2.StatemachinePresentation.ViewModels
             return Product.IsCustomDevice() && Side.IsMonaural();
         }
 
-        protected void SetDiscoveredItemError(DeviceError deviceError, string messageId, bool isCritical, string toolTipId = null, ProgressStates progress = ProgressStates.Failure)
+        protected void SetDiscoveredItemError(DeviceError deviceError, string messageId, bool isCritical, string toolTipId = null, ProgressStates progress = ProgressStates.Error)
         {
             var error = new DiscoveredItemError(deviceError, GetString(messageId)) { ErrorState = progress, IsCritical = isCritical };
 

@@ -9,7 +9,7 @@ using CyveZo.Fuse3.Shared.Common.Validation;
 using CyveZo.XPlatform.Common;
 using CyveZo.XPlatform.Curves;
 using CyveZo.Fuse3.Logging.Interfaces;
-using ILogger = CyveZo.Fuse3.Logging.Interfaces.ILogger;
+using ILogger = CyveZo.XPlatform.Logging.Interfaces.ILogger;
 
 namespace CyveZo.Fuse2.StatemachinePresentation.ViewModels
 {

@@ -8,7 +8,7 @@ using CyveZo.Fuse3.Shared.Common;
 using CyveZo.Fuse3.Shared.Common.Validation;
 using CyveZo.XPlatform.Common;
 using CyveZo.Fuse3.Logging.Interfaces;
-using ILogger = CyveZo.Fuse3.Logging.Interfaces.ILogger;
+using ILogger = CyveZo.XPlatform.Logging.Interfaces.ILogger;
 
 namespace CyveZo.Fuse2.StatemachinePresentation.ViewModels
 {

@@ -1,12 +1,13 @@
 using Prism.Ioc;
 using Prism.Modularity;
 using CyveZo.Fuse3.Logging.Interfaces;
+using CyveZo.Fuse2.StatemachinePresentation.ViewModels;
 
 namespace CyveZo.Fuse2.StatemachinePresentation
 {
     /// <summary>
-    /// Prism module whose initialization does nothing; it only takes the logger through its
-    /// constructor.
+    /// Prism module that registers the presentation factory and screen layout the state views are
+    /// built with; its initialization does nothing, it only takes the logger through its constructor.
     /// </summary>
     public class StatemachinePresentationModule : IModule
     {
@@ -15,6 +16,12 @@ namespace CyveZo.Fuse2.StatemachinePresentation
         public StatemachinePresentationModule(ICyveZoLogger logger)
         {
             _Logger = logger;
+        }
+
+        public void RegisterTypes(IContainerRegistry containerRegistry)
+        {
+            containerRegistry.Register<IStatemachinePresentationFactory, StatemachinePresentationFactory>();
+            containerRegistry.Register<IFullContentScreenLayout, FullContentScreenLayout>();
         }
 
         public void OnInitialized(IContainerProvider containerProvider)
