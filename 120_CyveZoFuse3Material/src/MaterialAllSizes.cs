@@ -26,6 +26,7 @@ namespace CyveZo.Fuse3.Material
         Smallest,
         Size1,
         Size2,
+        Size5,
         Size6,
         Size7,
         Size8,

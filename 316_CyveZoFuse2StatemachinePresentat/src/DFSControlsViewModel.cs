@@ -9,6 +9,7 @@ using CyveZo.Fuse3.FittingFrameworkAPI.Interfaces;
 using CyveZo.Fuse3.IconPack;
 using CyveZo.Fuse3.Material;
 using CyveZo.Fuse3.Presentation;
+using BaseViewModel = CyveZo.Fuse3.Presentation.BaseViewModel;
 using CyveZo.Fuse3.Presentation.Commands;
 using CyveZo.Fuse3.Presentation.Interfaces;
 using CyveZo.Fuse3.Shared.Common;

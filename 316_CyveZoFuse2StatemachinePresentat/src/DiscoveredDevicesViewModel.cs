@@ -20,6 +20,7 @@ namespace CyveZo.Fuse2.StatemachinePresentation.ViewModels
     using Fuse3.Logging;
     using XPlatform.Logging.Interfaces;
     using Fuse3.Presentation;
+    using BaseViewModel = CyveZo.Fuse3.Presentation.BaseViewModel;
     using Fuse3.Presentation.Interfaces;
     using Fuse3.Shared.Common;
     using StateMachineCore;

@@ -25,7 +25,7 @@ namespace CyveZo.Fuse2.StatemachinePresentation.ViewModels
 
         public bool IsCritical { get; set; }
 
-        public ProgressStates ErrorState { get; set; } = ProgressStates.Failure;
+        public ProgressStates ErrorState { get; set; } = ProgressStates.Error;
 
         #endregion
 

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
 using CyveZo.Fuse3.Logging.Interfaces;
+using Prism.Regions;
 
 namespace CyveZo.Fuse2.StateMachineCore
 {
@@ -91,6 +92,20 @@ namespace CyveZo.Fuse2.StateMachineCore
         Task IFuseState.ActionPerformed(ParameterCollection parameters)
         {
             return OnExternalActionPerformed(parameters);
+        }
+
+        /// <summary>
+        /// The parameters a state's view is navigated with: every parameter of the context.
+        /// </summary>
+        protected virtual NavigationParameters GetNavigationParameters()
+        {
+            var navigationParameters = new NavigationParameters();
+            foreach (Parameter parameter in Context.Parameters)
+            {
+                navigationParameters.Add(parameter.Name, parameter.Value);
+            }
+
+            return navigationParameters;
         }
 
         protected virtual void Dispose(bool disposing)
