@@ -95,6 +95,12 @@ namespace CyveZo.Fuse2.UICommon
     public class UserSignedInEvent : CyveZoFittingEvent<bool> { }
 
     /// <summary>
+    /// Event published when the patient's consent has been submitted; the payload tells whether
+    /// the patient consented.
+    /// </summary>
+    public class UserConsentedEvent : CyveZoFittingEvent<bool> { }
+
+    /// <summary>
     /// Event published when the user has signed out.
     /// </summary>
     public class UserSignedOutEvent : CyveZoFittingEvent<bool> { }

@@ -14,6 +14,8 @@ namespace CyveZo.Fuse3.DomainSupport.Interfaces
 
         List<IADLProgram> Programs { get; set; }
 
+        ADLResetMode ResetMode { get; set; }
+
         EarSide Side { get; set; }
 
         ADLSourceType SourceType { get; set; }

@@ -2,5 +2,7 @@ namespace CyveZo.Fuse3.DomainSupport.Interfaces
 {
     public interface IADLProgram
     {
+        int ProgramIndex { get; set; }
+        string ProgramNameId { get; set; }
     }
 }

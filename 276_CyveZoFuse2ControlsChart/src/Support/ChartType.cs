@@ -7,6 +7,7 @@ namespace CyveZo.Fuse2.Controls.Chart.Support
     {
         Bar,
         Line,
-        None
+        None,
+        StackedBar
     };
 }

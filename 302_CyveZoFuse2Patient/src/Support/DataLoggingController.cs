@@ -26,6 +26,7 @@ using System.Windows;
 using System.Windows.Media;
 using System.Windows.Threading;
 using Point = CyveZo.Fuse2.Controls.Chart.Support.Point;
+using Observation = CyveZo.Fuse2.Patient.ViewModels.DataLogging.Observation;
 
 namespace CyveZo.Fuse2.Patient.Support
 {
@@ -67,7 +68,7 @@ namespace CyveZo.Fuse2.Patient.Support
         private Color _ColorLeft;
         private Func<Task> _ShowSnackBar;
         private bool _IsInitializing;
-        private ClassifierHandleTypes _ClassifierHandleType = ClassifierHandleTypes.VC;
+        private ClassifierHandleTypes _ClassifierHandleType = ClassifierHandleTypes.ClassifierHandle77;
         #endregion
 
         #region ctor
@@ -204,17 +205,17 @@ namespace CyveZo.Fuse2.Patient.Support
         /// </summary>
         private async Task GetADLDataFromCloud()
         {
-            _Logger.Log("GetADLDataFromCloud", Category.CodeReview);
+            _Logger.Log("GetADLDataFromCloud", Category.Debug);
 
             if (IsHiConnectedDifferent())
             {
-                _Logger.Log("GetADLDataFromCloud: Device Mismatch - No Cloud Loading", Category.CodeReview);
+                _Logger.Log("GetADLDataFromCloud: Device Mismatch - No Cloud Loading", Category.Debug);
                 return;
             }
 
             if (await IsCloudAvailable().ConfigureAwait(true))
             {
-                _Logger.Log("GetADLDataFromCloud: Cloud Available", Category.CodeReview);
+                _Logger.Log("GetADLDataFromCloud: Cloud Available", Category.Debug);
 
                 var tokenRight = _SessionProperties?.GetSessionAuthenticationToken(EarSide.Right);
                 var tokenLeft = _SessionProperties?.GetSessionAuthenticationToken(EarSide.Left);
@@ -227,7 +228,7 @@ namespace CyveZo.Fuse2.Patient.Support
 
                     var patientId = _SessionProperties?.Patient?.PatientCloudId;
 
-                    _Logger.Log($"GetADLDataFromCloud - Cloud patientId: {patientId}", Category.CodeReview);
+                    _Logger.Log($"GetADLDataFromCloud - Cloud patientId: {patientId}", Category.Debug);
                     // fittingProduct is null when neither ear has an active product, so
                     // AlgoPackage would throw here.
                     var fittingProduct = _SessionProperties?.RightActiveProduct?.ProductStore ?? _SessionProperties?.LeftActiveProduct?.ProductStore;
@@ -261,12 +262,12 @@ namespace CyveZo.Fuse2.Patient.Support
 
         private bool ConnectedSideDeviceDifferent(EarSide side)
         {
-            return _SessionProperties.GetInstrumentConnectionStatus(side).HasFlag(InstrumentConnectionStatus.DeviceMismatch);
+            return _SessionProperties.GetInstrumentConnectionStatus(side).HasFlag(InstrumentConnectionStatus.DeviceDifferentMismatch);
         }
 
         private bool SideDeviceDifferentReadSessionOrInitialFit(EarSide side)
         {
-            return _SessionProperties.GetInstrumentConnectionStatus(side).HasFlag(InstrumentConnectionStatus.Soft)
+            return _SessionProperties.GetInstrumentConnectionStatus(side).HasFlag(InstrumentConnectionStatus.ReadSessionMismatch)
                         || _SessionProperties.GetInstrumentConnectionStatus(side).HasFlag(InstrumentConnectionStatus.InitialFit);
         }
 
@@ -454,7 +455,7 @@ namespace CyveZo.Fuse2.Patient.Support
                 if (isUserSignedIn)
                 {
                     var status = await GetCloudStatus();
-                    isCloudAvailable = status == CloudStatus.Available;
+                    isCloudAvailable = status == CloudStatus.Up;
                 }
 
                 if (isCloudAvailable && !isHostTimestampMissing)
@@ -479,8 +480,8 @@ namespace CyveZo.Fuse2.Patient.Support
 
                     if (consentData != null && consentData.Consent?.ConsentPackage != null && consentData.Status != LegalConsentState.Error)
                     {
-                        if (consentData.Status == LegalConsentState.ConsentAvailable
-                                || consentData.Status == LegalConsentState.Unrecognized)
+                        if (consentData.Status == LegalConsentState.Accepted
+                                || consentData.Status == LegalConsentState.Unknown)
                         {
                             isConsented = true;
                         }
@@ -500,7 +501,7 @@ namespace CyveZo.Fuse2.Patient.Support
         /// </summary>
         private async Task<CloudStatus> GetCloudStatus()
         {
-            var status = CloudStatus.NotSet;
+            var status = CloudStatus.Unknown;
 
             try
             {
@@ -508,7 +509,7 @@ namespace CyveZo.Fuse2.Patient.Support
             }
             catch (InternetConnectionException)
             {
-                status = CloudStatus.Unavailable;
+                status = CloudStatus.Down;
             }
 
             return status;
@@ -577,7 +578,7 @@ namespace CyveZo.Fuse2.Patient.Support
 
         private bool IsSimulated()
         {
-            return _SessionProperties.Mode == FittingMode.ClientDemo;
+            return _SessionProperties.Mode == FittingMode.SimulationMode;
         }
 
         private void SubscribeToEvents()
@@ -669,7 +670,7 @@ namespace CyveZo.Fuse2.Patient.Support
             }
             else
             {
-                ret = _SessionProperties.Mode == FittingMode.Offline ? _StringServiceMgr.GetStringValueByID("11275") : _StringServiceMgr.GetStringValueByID("11276");
+                ret = _SessionProperties.Mode == FittingMode.SimulationMode ? _StringServiceMgr.GetStringValueByID("11275") : _StringServiceMgr.GetStringValueByID("11276");
             }
 
             return ret;
@@ -702,11 +703,11 @@ namespace CyveZo.Fuse2.Patient.Support
         /// </summary>
         private void SetClassifierType()
         {
-            if (_SessionProperties?.RightActiveProduct?.ProductStore?.ClassifierHandles == ClassifierHandleTypes.WLA)
-                _ClassifierHandleType = ClassifierHandleTypes.WLA;
+            if (_SessionProperties?.RightActiveProduct?.ProductStore?.ClassifierHandles == ClassifierHandleTypes.HPowerEscape)
+                _ClassifierHandleType = ClassifierHandleTypes.HPowerEscape;
 
-            if (_SessionProperties?.LeftActiveProduct?.ProductStore?.ClassifierHandles == ClassifierHandleTypes.WLA)
-                _ClassifierHandleType = ClassifierHandleTypes.WLA;
+            if (_SessionProperties?.LeftActiveProduct?.ProductStore?.ClassifierHandles == ClassifierHandleTypes.HPowerEscape)
+                _ClassifierHandleType = ClassifierHandleTypes.HPowerEscape;
         }
 
         /// <summary>
@@ -755,7 +756,7 @@ namespace CyveZo.Fuse2.Patient.Support
             var adl = _AdlHandler?.GetADL(side);
             if (adl != null)
             {
-                adl.ResetMode = reset ? ADLResetMode.ResetBass : ADLResetMode.NoReset;
+                adl.ResetMode = reset ? ADLResetMode.BASS : ADLResetMode.None;
             }
         }
 
@@ -928,7 +929,7 @@ namespace CyveZo.Fuse2.Patient.Support
         /// </summary>
         private ADLMode GetMode(EarSide side)
         {
-            var mode = ADLMode.Classic;
+            var mode = ADLMode.UseClassic;
             if (IsSimulated() == false)
             {
                 var adl = _AdlHandler?.GetADL(side);
@@ -1397,7 +1398,7 @@ namespace CyveZo.Fuse2.Patient.Support
                 // WLA combines the four middle environments into two named categories. This must
                 // match what GetCombinedClassifierValue returns, or the bars and categories drift
                 // apart.
-                if (_ClassifierHandleType == ClassifierHandleTypes.WLA)
+                if (_ClassifierHandleType == ClassifierHandleTypes.HPowerEscape)
                 {
                     categories.Add(new ChartAxis(_StringServiceMgr.GetString(_FeaturesHandler.GetCombinedClassifierName(1))));
                     categories.Add(new ChartAxis(_StringServiceMgr.GetString(_FeaturesHandler.GetCombinedClassifierName(3))));
@@ -1469,7 +1470,7 @@ namespace CyveZo.Fuse2.Patient.Support
                 {
                     var values = GetIndexerClassifierValues(dataLoggingSide.Properties.HistogramOnClassifiedEnvironmentPerPreset, program.Index - 1, dataLoggingSide.Side);
 
-                    if (_ClassifierHandleType == ClassifierHandleTypes.WLA)
+                    if (_ClassifierHandleType == ClassifierHandleTypes.HPowerEscape)
                     {
                         values = _FeaturesHandler.GetCombinedClassifierValue(values);
                     }
@@ -1667,7 +1668,7 @@ namespace CyveZo.Fuse2.Patient.Support
             model.Categories.Add(new ChartAxis(_StringServiceMgr.GetString("3472")));
 
             // Same category layout as the environment chart above; keep both in step.
-            if (_ClassifierHandleType == ClassifierHandleTypes.WLA)
+            if (_ClassifierHandleType == ClassifierHandleTypes.HPowerEscape)
             {
                 model.Categories.Add(new ChartAxis(_StringServiceMgr.GetString(_FeaturesHandler.GetCombinedClassifierName(1))));
                 model.Categories.Add(new ChartAxis(_StringServiceMgr.GetString(_FeaturesHandler.GetCombinedClassifierName(3))));
@@ -1705,7 +1706,7 @@ namespace CyveZo.Fuse2.Patient.Support
             if (dataLoggingSide != null && dataLoggingSide.Properties != null && dataLoggingSide.IsDataValid)
             {
                 var values = dataLoggingSide.Properties.MeanVolumeControlLevelPerEnvironmentPreset1;
-                if (_ClassifierHandleType == ClassifierHandleTypes.WLA)
+                if (_ClassifierHandleType == ClassifierHandleTypes.HPowerEscape)
                 {
                     values = _FeaturesHandler.GetCombinedClassifierValue(values);
                 }
@@ -1897,7 +1898,7 @@ namespace CyveZo.Fuse2.Patient.Support
                     }
 
                     var side = _StringServiceMgr.GetString(observation.SideID.ToString(System.Globalization.CultureInfo.InvariantCulture));
-                    _ADLViewModel.Observations.Add(new Observation(observation.ID, description, side));
+                    _ADLViewModel.Observations.Add(new Observation(observation.ID, description, side, null));
                 }
 
                 var observationHelper = new ObservationHelper(_StringServiceMgr, _ClassifierHandleType, _FeaturesHandler, _CrosHandler);
