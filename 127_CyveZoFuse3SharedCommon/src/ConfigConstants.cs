@@ -6,8 +6,8 @@ namespace CyveZo.Fuse3.Shared.Common
         /// <summary>
         /// Coupler types used by default and for OES conversion.
         /// </summary>
-        public const CouplerTypes DefaultCouplerType = CouplerTypes.IEC;
-        public const CouplerTypes OESConversionCouplerType = CouplerTypes.DACC;
+        public const CouplerTypes DefaultCouplerType = CouplerTypes.IEC711;
+        public const CouplerTypes OESConversionCouplerType = CouplerTypes.Illumigear;
 
         /// <summary>
         /// Configuration keys. The constant name and its key string differ in some entries, so look

@@ -18,10 +18,10 @@ namespace CyveZo.Fuse3.Shared.Common
 
             switch (side)
             {
-                case TransducerSide.LeftSide:
+                case TransducerSide.Left:
                     earSide = EarSide.Left;
                     break;
-                case TransducerSide.RightSide:
+                case TransducerSide.Right:
                     earSide = EarSide.Right;
                     break;
                 default:
@@ -33,16 +33,16 @@ namespace CyveZo.Fuse3.Shared.Common
 
         public static TransducerSide ToTransducerSide(this EarSide side)
         {
-            // None and any other non-left/right side become SidesNotDetectable.
-            TransducerSide transducerSide = TransducerSide.SidesNotDetectable;
+            // None and any other non-left/right side become Unassigned.
+            TransducerSide transducerSide = TransducerSide.Unassigned;
 
             switch (side)
             {
                 case EarSide.Left:
-                    transducerSide = TransducerSide.LeftSide;
+                    transducerSide = TransducerSide.Left;
                     break;
                 case EarSide.Right:
-                    transducerSide = TransducerSide.RightSide;
+                    transducerSide = TransducerSide.Right;
                     break;
                 default:
                     break;
@@ -53,24 +53,22 @@ namespace CyveZo.Fuse3.Shared.Common
 
         public static PowerLevel ToPowerLevel(this DeviceConfiguration deviceConfiguration)
         {
-            // Unlisted configurations fall back to the 60 dB SPL damage-protection level.
-            PowerLevel powerLevel = PowerLevel.DamageProtectionPower_60dBSPL;
+            // Unlisted configurations, those without a receiver among them, give Unknown.
+            PowerLevel powerLevel = PowerLevel.Unknown;
             switch (deviceConfiguration)
             {
-                case DeviceConfiguration.RIE85:
-                    powerLevel = PowerLevel.HighPower_90dBSPL;
+                case DeviceConfiguration.HighPowerClosed:
+                case DeviceConfiguration.HighPowerOpen:
+                    powerLevel = PowerLevel.High;
                     break;
-                case DeviceConfiguration.RIE75:
-                    powerLevel = PowerLevel.MidPower_80dBSPL;
+                case DeviceConfiguration.NormalPowerClosed:
+                case DeviceConfiguration.NormalPowerOpen:
+                    powerLevel = PowerLevel.Normal;
                     break;
-                case DeviceConfiguration.RIE61:
-                case DeviceConfiguration.HF_RIE61:
-                case DeviceConfiguration.MARIE:
-                    powerLevel = PowerLevel.LowPower_70dBSPL;
-                    break;
-                case DeviceConfiguration.RECEIVER_LESS:
-                case DeviceConfiguration.RECEIVER_LESS_CIC:
-                    powerLevel = PowerLevel.DamageProtectionPower_60dBSPL;
+                case DeviceConfiguration.LowPowerLowNoiseClosed:
+                case DeviceConfiguration.LowPowerLowNoiseOpen:
+                case DeviceConfiguration.MaRIE:
+                    powerLevel = PowerLevel.Low;
                     break;
                 default:
                     break;
@@ -80,24 +78,20 @@ namespace CyveZo.Fuse3.Shared.Common
 
         public static DeviceConfiguration ToDeviceConfiguration(this PowerLevel powerLevel, bool isMaRie)
         {
-            // RECEIVER_LESS_CIC is returned only for unlisted power levels; the 60 dB SPL level
-            // maps to RECEIVER_LESS. The round trip is therefore lossy: HF_RIE61 and RIE61 both
-            // come back as RIE61 or MARIE.
-            DeviceConfiguration deviceConfiguration = DeviceConfiguration.RECEIVER_LESS_CIC;
+            // NotDefined is returned for unlisted power levels. The round trip is lossy: open and
+            // closed configurations both come back as the closed one.
+            DeviceConfiguration deviceConfiguration = DeviceConfiguration.NotDefined;
 
             switch (powerLevel)
             {
-                case PowerLevel.HighPower_90dBSPL:
-                    deviceConfiguration = DeviceConfiguration.RIE85;
+                case PowerLevel.High:
+                    deviceConfiguration = DeviceConfiguration.HighPowerClosed;
                     break;
-                case PowerLevel.MidPower_80dBSPL:
-                    deviceConfiguration = DeviceConfiguration.RIE75;
+                case PowerLevel.Normal:
+                    deviceConfiguration = DeviceConfiguration.NormalPowerClosed;
                     break;
-                case PowerLevel.LowPower_70dBSPL:
-                    deviceConfiguration = isMaRie ? DeviceConfiguration.MARIE : DeviceConfiguration.RIE61;
-                    break;
-                case PowerLevel.DamageProtectionPower_60dBSPL:
-                    deviceConfiguration = DeviceConfiguration.RECEIVER_LESS;
+                case PowerLevel.Low:
+                    deviceConfiguration = isMaRie ? DeviceConfiguration.MaRIE : DeviceConfiguration.LowPowerLowNoiseClosed;
                     break;
                 default:
                     break;
@@ -109,12 +103,12 @@ namespace CyveZo.Fuse3.Shared.Common
         public static ReceiverType ToReceiverType(this DeviceConfiguration deviceConfiguration, AlgoPackage algo)
         {
             // The algo argument is not used; only MARIE gives a MaRIE receiver.
-            if (deviceConfiguration == DeviceConfiguration.MARIE)
+            if (deviceConfiguration == DeviceConfiguration.MaRIE)
             {
                 return ReceiverType.MaRIE;
             }
 
-            return ReceiverType.Receiver;
+            return ReceiverType.RIE;
         }
 
         public static T ParseEnum<T>(this string value)

@@ -703,11 +703,11 @@ namespace CyveZo.Fuse2.Patient.Support
         /// </summary>
         private void SetClassifierType()
         {
-            if (_SessionProperties?.RightActiveProduct?.ProductStore?.ClassifierHandles == ClassifierHandleTypes.HPowerEscape)
-                _ClassifierHandleType = ClassifierHandleTypes.HPowerEscape;
+            if (_SessionProperties?.RightActiveProduct?.ProductStore?.ClassifierHandles == ClassifierHandleTypes.ClassifierHandle75)
+                _ClassifierHandleType = ClassifierHandleTypes.ClassifierHandle75;
 
-            if (_SessionProperties?.LeftActiveProduct?.ProductStore?.ClassifierHandles == ClassifierHandleTypes.HPowerEscape)
-                _ClassifierHandleType = ClassifierHandleTypes.HPowerEscape;
+            if (_SessionProperties?.LeftActiveProduct?.ProductStore?.ClassifierHandles == ClassifierHandleTypes.ClassifierHandle75)
+                _ClassifierHandleType = ClassifierHandleTypes.ClassifierHandle75;
         }
 
         /// <summary>
@@ -1398,7 +1398,7 @@ namespace CyveZo.Fuse2.Patient.Support
                 // WLA combines the four middle environments into two named categories. This must
                 // match what GetCombinedClassifierValue returns, or the bars and categories drift
                 // apart.
-                if (_ClassifierHandleType == ClassifierHandleTypes.HPowerEscape)
+                if (_ClassifierHandleType == ClassifierHandleTypes.ClassifierHandle75)
                 {
                     categories.Add(new ChartAxis(_StringServiceMgr.GetString(_FeaturesHandler.GetCombinedClassifierName(1))));
                     categories.Add(new ChartAxis(_StringServiceMgr.GetString(_FeaturesHandler.GetCombinedClassifierName(3))));
@@ -1470,7 +1470,7 @@ namespace CyveZo.Fuse2.Patient.Support
                 {
                     var values = GetIndexerClassifierValues(dataLoggingSide.Properties.HistogramOnClassifiedEnvironmentPerPreset, program.Index - 1, dataLoggingSide.Side);
 
-                    if (_ClassifierHandleType == ClassifierHandleTypes.HPowerEscape)
+                    if (_ClassifierHandleType == ClassifierHandleTypes.ClassifierHandle75)
                     {
                         values = _FeaturesHandler.GetCombinedClassifierValue(values);
                     }
@@ -1668,7 +1668,7 @@ namespace CyveZo.Fuse2.Patient.Support
             model.Categories.Add(new ChartAxis(_StringServiceMgr.GetString("3472")));
 
             // Same category layout as the environment chart above; keep both in step.
-            if (_ClassifierHandleType == ClassifierHandleTypes.HPowerEscape)
+            if (_ClassifierHandleType == ClassifierHandleTypes.ClassifierHandle75)
             {
                 model.Categories.Add(new ChartAxis(_StringServiceMgr.GetString(_FeaturesHandler.GetCombinedClassifierName(1))));
                 model.Categories.Add(new ChartAxis(_StringServiceMgr.GetString(_FeaturesHandler.GetCombinedClassifierName(3))));
@@ -1706,7 +1706,7 @@ namespace CyveZo.Fuse2.Patient.Support
             if (dataLoggingSide != null && dataLoggingSide.Properties != null && dataLoggingSide.IsDataValid)
             {
                 var values = dataLoggingSide.Properties.MeanVolumeControlLevelPerEnvironmentPreset1;
-                if (_ClassifierHandleType == ClassifierHandleTypes.HPowerEscape)
+                if (_ClassifierHandleType == ClassifierHandleTypes.ClassifierHandle75)
                 {
                     values = _FeaturesHandler.GetCombinedClassifierValue(values);
                 }
