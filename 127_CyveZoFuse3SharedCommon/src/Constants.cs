@@ -364,7 +364,8 @@ public enum InstrumentConnectionStatus
     SameMonauralDevice = 1 << 23,
     ConnectionIsVerified = 1 << 24,
     InstrumentReconnected = 1 << 25,
-    ShouldUseArcStreamerName = 1 << 26
+    ShouldUseArcStreamerName = 1 << 26,
+    ReForm = 1 << 27
 }
 
 public enum HostLoadData

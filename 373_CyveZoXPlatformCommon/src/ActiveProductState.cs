@@ -23,6 +23,10 @@ namespace CyveZo.XPlatform.Common
         Mixed,
         Cloud,
         Remote,
-        Local
+        Local,
+        /// <summary>
+        /// A fresh instrument that holds no fitting yet.
+        /// </summary>
+        Virgin
     }
 }

@@ -48,6 +48,12 @@ namespace CyveZo.Fuse3.DomainSupport.Interfaces
 
         ObjectName FormFactorName { get; set; }
 
+        ObjectName CableName { get; set; }
+
+        ObjectName BatteryName { get; set; }
+
+        bool HasDeviceOption(DeviceOptions options);
+
         bool IsOTCDevice();
 
         bool IsLegacy { get; }

@@ -186,7 +186,7 @@ namespace CyveZo.Fuse2.Patient.ViewModels.Profile
 
             // Only a monaural-to-binaural change in assessment mode initializes the side that has
             // just been added; the side with no product yet is taken as the new one.
-            if (_SessionHandler.IsMonauralToBinaural && _SessionHandler.Mode == Fuse3.Shared.Common.FittingMode.Assessment)
+            if (_SessionHandler.IsMonauralToBinaural && _SessionHandler.Mode == Fuse3.Shared.Common.FittingMode.SimulationMode)
             {
                 XPlatform.Common.EarSide sideActive = _HostHandler.LeftSessionInformation.Product == null ? XPlatform.Common.EarSide.Left : XPlatform.Common.EarSide.Right;
                 // The flag lets ShiftINRandNoiseTrackerBasedOnExperienceLevel apply the experience
@@ -343,14 +343,14 @@ namespace CyveZo.Fuse2.Patient.ViewModels.Profile
                 return false;
             }
 
-            if (_SessionHandler.Mode == Fuse3.Shared.Common.FittingMode.Fitting)
+            if (_SessionHandler.Mode == Fuse3.Shared.Common.FittingMode.ProgrammingMode)
             {
                 var noDataToLoad = await NoDataToLoad();
                 // In fitting mode defaults apply when the host has nothing to load, or when a
                 // monaural fitting has just become binaural with products on both sides.
                 return noDataToLoad || (_SessionHandler.IsMonauralToBinaural && _SessionHandler.LeftActiveProduct != null && _SessionHandler.RightActiveProduct != null);
             }
-            else if (_SessionHandler.Mode == Fuse3.Shared.Common.FittingMode.Assessment)
+            else if (_SessionHandler.Mode == Fuse3.Shared.Common.FittingMode.SimulationMode)
             {
                 // In assessment mode nothing is applied while a device is being read or has been
                 // connected in a mode that reads existing settings.
@@ -397,8 +397,8 @@ namespace CyveZo.Fuse2.Patient.ViewModels.Profile
             // Any one of the ReForm, Session or ReadMode flags means the existing instrument or
             // session settings are being read on connect.
             return _SessionHandler.GetInstrumentConnectionStatus(side).HasFlag(Fuse3.Shared.Common.InstrumentConnectionStatus.ReForm) ||
-                _SessionHandler.GetInstrumentConnectionStatus(side).HasFlag(Fuse3.Shared.Common.InstrumentConnectionStatus.Session) ||
-                _SessionHandler.GetInstrumentConnectionStatus(side).HasFlag(Fuse3.Shared.Common.InstrumentConnectionStatus.ReadMode);
+                _SessionHandler.GetInstrumentConnectionStatus(side).HasFlag(Fuse3.Shared.Common.InstrumentConnectionStatus.UseSession) ||
+                _SessionHandler.GetInstrumentConnectionStatus(side).HasFlag(Fuse3.Shared.Common.InstrumentConnectionStatus.ReadDevice);
         }
 
         private async Task ApplyPFFDefaults()

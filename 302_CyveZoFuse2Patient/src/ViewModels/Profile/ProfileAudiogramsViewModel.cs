@@ -10,6 +10,7 @@ using CyveZo.Fuse2.Domain;
 using CyveZo.Fuse2.FittingFrameWorkAPI.Interfaces;
 using CyveZo.Fuse2.Patient.Models;
 using CyveZo.Fuse2.Patient.Support;
+using CyveZo.Fuse2.Patient.Views;
 using CyveZo.Fuse2.Patient.Views.Profile;
 using CyveZo.Fuse2.StringService.Interfaces;
 using CyveZo.Fuse2.UICommon;
@@ -457,7 +458,7 @@ namespace CyveZo.Fuse2.Patient.ViewModels.Profile
             // fitting also needs a device audiogram for the connected side, while a binaural one
             // does not.
             CanOpenAudiogramChangeDialog = !_SessionProperties.IsOneSideConnectedOneSideSimulated() && _SessionProperties.CanModifySession
-                && (_SessionProperties.Mode == FittingMode.Binaural || (_SessionProperties.Mode == FittingMode.Monaural && instrumentAudiogramIsAvailable))
+                && (_SessionProperties.IsBinaural || instrumentAudiogramIsAvailable)
                 && !IsSatisfyEnabled;
         }
 

@@ -233,7 +233,7 @@ namespace CyveZo.Fuse2.Patient.ViewModels.Profile
 
                 // The icon names the opposite side to this ear, so a Left screen shows the
                 // right-side icon and vice versa.
-                BiModalIcon = EarSide == EarSide.Left? IconTypes.RightSide : IconTypes.LeftSide;
+                BiModalIcon = EarSide == EarSide.Left? IconTypes.BiModalRightInstrument : IconTypes.BiModalLeftInstrument;
 
                 IsValidProduct = false;
             }
@@ -385,7 +385,7 @@ namespace CyveZo.Fuse2.Patient.ViewModels.Profile
                 HearingInstrumentDetailsViewModel.VerticalAlignment = CyveZo.Fuse3.Bindable.Interfaces.VerticalAlignment.Top;
                 HearingInstrumentDetailsViewModel.Content.Items?.Clear();
                 HearingInstrumentDetailsViewModel.Content.Orientation = ItemOrientation.Vertical;
-                HearingInstrumentDetailsViewModel.Content.Spacing = MaterialAllSizes.Three;
+                HearingInstrumentDetailsViewModel.Content.Spacing = MaterialAllSizes.XSmall;
 
                 // A cable line is shown only for wired products and a battery line only for
                 // non-rechargeable ones.
@@ -432,16 +432,16 @@ namespace CyveZo.Fuse2.Patient.ViewModels.Profile
             {
                 HearingInstrumentDetailsViewModel.VerticalAlignment = CyveZo.Fuse3.Bindable.Interfaces.VerticalAlignment.Center;
                 HearingInstrumentDetailsViewModel.Content.Orientation = ItemOrientation.Horizontal;
-                HearingInstrumentDetailsViewModel.Content.Spacing = MaterialAllSizes.Three;
+                HearingInstrumentDetailsViewModel.Content.Spacing = MaterialAllSizes.XSmall;
 
                 // The receiver size, power and title go in the top group; cable, battery, serial
                 // number and firmware go in the bottom group, matching the layout described below.
                 var detailsViewModel = _ComponentFactory.CreateObjectItemsViewModel();
-                detailsViewModel.Spacing = MaterialAllSizes.TinyMinus;
+                detailsViewModel.Spacing = MaterialAllSizes.Smallest;
                 detailsViewModel.IsVisible = true;
 
                 var receiverDetailsViewModel = _ComponentFactory.CreateObjectItemsViewModel();
-                receiverDetailsViewModel.Spacing = MaterialAllSizes.TinyMinus;
+                receiverDetailsViewModel.Spacing = MaterialAllSizes.Smallest;
                 receiverDetailsViewModel.IsVisible = true;
 
                 if (product.CableName != null && !product.IsWireless)
@@ -655,18 +655,18 @@ namespace CyveZo.Fuse2.Patient.ViewModels.Profile
                 retActionItemViewModel.Title.Text = text;
                 retActionItemViewModel.Title.RefreshInlines();
                 retActionItemViewModel.Title.IsTextBoundToToolTip = true;
-                retActionItemViewModel.Title.FontSize = CyveZo.Fuse3.Presentation.Interfaces.FontSize.Normal;
+                retActionItemViewModel.Title.FontSize = CyveZo.Fuse3.Presentation.Interfaces.FontSize.Body;
                 retActionItemViewModel.Title.FontWeight = CyveZo.Fuse3.Bindable.Interfaces.FontWeight.SemiBold;
                 retActionItemViewModel.Title.TextWrapping = CyveZo.Fuse3.Bindable.Interfaces.TextWrapping.NoWrap;
                 retActionItemViewModel.Title.TextTrimming = TextTrimming.CharacterEllipsis;
 
                 retActionItemViewModel.TitleThumbnail.Content = titleThumbnail;
                 retActionItemViewModel.TitleThumbnail.ToolTip = titleThumbnailToolTip;
-                retActionItemViewModel.TitleThumbnail.SetHeight(MaterialAllSizes.Six);
+                retActionItemViewModel.TitleThumbnail.SetHeight(MaterialAllSizes.Medium);
 
                 retActionItemViewModel.ContentThumbnail.Content = contentThumbnail;
                 retActionItemViewModel.ContentThumbnail.ToolTip = contentThumbnailToolTip;
-                retActionItemViewModel.ContentThumbnail.SetHeight(MaterialAllSizes.Six);
+                retActionItemViewModel.ContentThumbnail.SetHeight(MaterialAllSizes.Medium);
 
                 retActionItemViewModel.IsTitleThumbnailSizeRestrictedToTitle = retActionItemViewModel.IsContentThumbnailSizeRestrictedToTitle = true;
             }
@@ -726,6 +726,16 @@ namespace CyveZo.Fuse2.Patient.ViewModels.Profile
             if (StringService != null)
             {
                 StringService.AfterLanguageChange -= OnAfterLanguageChange;
+            }
+        }
+
+        private void OnTubeLengthChanged(EventArgs<EarSide, ObjectName> eventargs)
+        {
+            // Value carries the ear side of the changed tube; the header reads this ear's tube
+            // size again.
+            if (eventargs?.Value == EarSide)
+            {
+                ConstructInstrumentHeaderViewModel();
             }
         }
 

@@ -529,9 +529,9 @@ public class ProfilePreferencesViewModel : BaseViewModel
         var leftSideState = _SessionHandler.GetActiveProductState(EarSide.Left);
         var rightSideState = _SessionHandler.GetActiveProductState(EarSide.Right);
 
-        if ((leftSideState == ActiveProductState.Unprogrammed && rightSideState == ActiveProductState.Unprogrammed)
-            || (leftSideState == ActiveProductState.Unprogrammed && rightSideState == ActiveProductState.NotInSystem)
-            || (rightSideState == ActiveProductState.Unprogrammed && leftSideState == ActiveProductState.NotInSystem))
+        if ((leftSideState == ActiveProductState.Simulated && rightSideState == ActiveProductState.Simulated)
+            || (leftSideState == ActiveProductState.Simulated && rightSideState == ActiveProductState.None)
+            || (rightSideState == ActiveProductState.Simulated && leftSideState == ActiveProductState.None))
         {
             var isFirstFit = _SessionHandler.IsFirstFit(EarSide.Binaural);
             return isFirstFit || await _HostHandler.CanLoadFromHost() == HostLoadData.NoDataToLoad;
@@ -539,15 +539,15 @@ public class ProfilePreferencesViewModel : BaseViewModel
 
         // Both ears read, or one read and the other absent: editable only when no host data can be
         // loaded.
-        if ((leftSideState == ActiveProductState.Read && rightSideState == ActiveProductState.Read)
-            || (leftSideState == ActiveProductState.Read && rightSideState == ActiveProductState.NotInSystem)
-            || (rightSideState == ActiveProductState.Read && leftSideState == ActiveProductState.NotInSystem))
+        if ((leftSideState == ActiveProductState.Connected && rightSideState == ActiveProductState.Connected)
+            || (leftSideState == ActiveProductState.Connected && rightSideState == ActiveProductState.None)
+            || (rightSideState == ActiveProductState.Connected && leftSideState == ActiveProductState.None))
         {
             return await _HostHandler.CanLoadFromHost() == HostLoadData.NoDataToLoad;
         }
 
         // Any unsupported ear blocks editing before the Virgin check.
-        if (leftSideState == ActiveProductState.NotSupported || rightSideState == ActiveProductState.NotSupported)
+        if (leftSideState == ActiveProductState.Disabled || rightSideState == ActiveProductState.Disabled)
         {
             return false;
         }

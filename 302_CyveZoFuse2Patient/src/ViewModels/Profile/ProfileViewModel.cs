@@ -124,9 +124,9 @@ namespace CyveZo.Fuse2.Patient.ViewModels.Profile
             IsNavigationVetoed = HandleIsNavigationVetoed;
 
             LaunchFittingCommand = new AnalyticsDelegateCommand(LaunchFittingEx, ProfileAutomationIds.FitPatientAction);
-            // Runs HandlePFFInitialization in the patient-loaded phase; InitializeAsync waits on
+            // Runs HandlePFFInitialization in the patient-start phase; InitializeAsync waits on
             // the same task by this name, so the two names must stay in step.
-            JALLERIXBackgroundService.RegisterAction(HandlePFFInitialization, nameof(HandlePFFInitialization), Phase.PatientLoaded);
+            JALLERIXBackgroundService.RegisterAction(HandlePFFInitialization, nameof(HandlePFFInitialization), Phase.PatientStart);
         }
 
         #endregion
