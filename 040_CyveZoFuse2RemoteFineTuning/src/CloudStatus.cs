@@ -25,5 +25,19 @@ namespace CyveZo.Fuse2.RemoteFineTuning
         /// Valid for only Windows
         /// </summary>
         AuthenticationRequired,
+
+        /// <summary>
+        /// The session has the remote service switched off, so the cloud is not asked.
+        /// </summary>
+        ServicesDisabled,
+
+        // The names the timeline uses for the states above.
+        CloudUp = Up,
+        Ok = Up,
+        CloudDown = Down,
+        EndpointDown = Down,
+        NotReachable = Unknown,
+        UserNotSignedIn = AuthenticationRequired,
+        SignInRequired = AuthenticationRequired,
     }
 }

@@ -156,6 +156,7 @@ namespace CyveZo.Fuse3.Shared.Common
         ValidationInterruptedByUnknownError,
         Undefined = None,
         Default = None,
+        Uninitialized = None,
         Ok = Success,
         Completed = Success,
         Unsuccessful = Failure,

@@ -434,6 +434,7 @@ public enum LegalConsentState
     Withdrawn,
     Renewed,
     Unknown,
+    NotRequired,
 }
 
 /// <summary>

@@ -14,6 +14,7 @@ namespace CyveZo.Fuse3.Shared.Common
         Normal,
         Counseling,
         New,
-        Observation
+        Observation,
+        Programming = ProgrammingMode
     }
 }

@@ -12,6 +12,14 @@ namespace System.Threading.Tasks
         }
 
         /// <summary>
+        /// Starts the task; a fault is raised as above, on the captured context when asked.
+        /// </summary>
+        public static void Await(this Task task, bool continueOnCapturedContext)
+        {
+            task.Await(null, null, continueOnCapturedContext);
+        }
+
+        /// <summary>
         /// Runs completed on the caller's synchronization context once the task has finished.
         /// </summary>
         public static async void Await(this Task task, Action completed)

@@ -28,5 +28,12 @@ namespace CyveZo.Fuse3.Shared.Common
     NA = NotAvailable,
     NotEnabled = Disabled,
     Unknown = UnknownState,
+    Enabled = On,
+    Standby = Off,
+    InSession = Connected,
+    AccessExpired = Expired,
+    AccessRevoked = Revoked,
+    AccessUndefined = Undefined,
+    TeleaudioNotLicensed = InvalidLicensePLink,
   }
 }

@@ -100,6 +100,11 @@ namespace CyveZo.Fuse2.UICommon
     public class UserSignedOutEvent : CyveZoFittingEvent<bool> { }
 
     /// <summary>
+    /// Event published when the cloud asks the user to sign in again; the payload tells whether the services are down.
+    /// </summary>
+    public class AuthenticationRequiredEvent : CyveZoFittingEvent<bool> { }
+
+    /// <summary>
     /// Event published with the side whose hearing instrument connected or disconnected.
     /// </summary>
     public class ConnectionStatusChangedEvent : CyveZoFittingEvent<EarSide> { }

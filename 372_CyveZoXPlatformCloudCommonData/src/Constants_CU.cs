@@ -11,7 +11,11 @@ namespace CyveZo.XPlatform.CloudCommonData
         Undefined = 0,
         SentByApp = 200,
         ClosedByDispenser,
-        FailedToDownload
+        FailedToDownload,
+        OnHold,
+        Rejected,
+        Stopped,
+        Closed = ClosedByDispenser
     }
     #endregion
     #region enum ProcessingStatus
@@ -50,7 +54,24 @@ namespace CyveZo.XPlatform.CloudCommonData
         Failed,
         ReJectedByApp,
         SavedInCloudAsDispenserFit,
-        DeletedByRepairTool
+        DeletedByRepairTool,
+        OpenArchived,
+        DPSExportError,
+
+        // The names the timeline uses for the states above.
+        Unknown = Undefined,
+        New = SavedInCloud,
+        OpenUnRead = SavedInCloud,
+        InProgress = SentToApp,
+        OpenRead = DownloadedByApp,
+        TuningActionProcessing = DownloadedByApp,
+        Installed = AcceptedAndAppliedByApp,
+        CompletedUnackdByClient = AcceptedAndAppliedByApp,
+        CompletedActionReqrdByClient = AcceptedAndAppliedByApp,
+        Closed = DeletedByDispenser,
+        ClosedSessionNoAction = DeletedByDispenser,
+        Obsolete = DeletedByDispenser,
+        Rejected = ReJectedByApp
     }
     #endregion
 
@@ -65,7 +86,11 @@ namespace CyveZo.XPlatform.CloudCommonData
         Postponed,
         Rated,
         DeclinedToRating,
-        Cancelled
+        Cancelled,
+        Updated,
+        Submitted = Rated,
+        Accepted = Rated,
+        Expired = Cancelled
     }
     #endregion
 
@@ -93,6 +118,7 @@ namespace CyveZo.XPlatform.CloudCommonData
         Undefined = 0,
         LiveFitting,
         RSR,
+        LiveAssist = LiveFitting,
     }
     #endregion
 }

@@ -10,7 +10,9 @@ namespace CyveZo.XPlatform.CloudCommonData
         Undefined = 0,
         FittingSoftware,
         App,
-        OTC
+        OTC,
+        RFT,
+        LiveAssist
     }
     #endregion
 

@@ -11,7 +11,9 @@ namespace CyveZo.XPlatform.CloudCommonData
         Undefined = -1,
         RSRQuestionaire = 0,
         RSRSettings = 1,
-        RSRMessage = 2
+        RSRMessage = 2,
+        Questionare = RSRQuestionaire,
+        Settings = RSRSettings
     }
 
     public enum RemotePackageDataTypeRFT : short
@@ -23,6 +25,7 @@ namespace CyveZo.XPlatform.CloudCommonData
         RFTSettings = 3,
         Audiogram = 4,
         SelfFitting = 5,
+        RFT = RFTDispenser,
     }
 
     public enum RemotePackageDataTypeRFU : short
@@ -41,7 +44,8 @@ namespace CyveZo.XPlatform.CloudCommonData
         Undefined = 0,
         New = 100,
         Read = 101,
-        Hidden = 102
+        Hidden = 102,
+        Viewed = Read
     }
 
     public enum VisibilityStatus : short
@@ -49,7 +53,9 @@ namespace CyveZo.XPlatform.CloudCommonData
         Undefined = 0,
         New = 100,
         Read = 101,
-        Hidden = 102
+        Hidden = 102,
+        View = Read,
+        Viewed = Read
     }
 
     public enum RemotePackageDataTypeContent : short

@@ -8,6 +8,9 @@ namespace CyveZo.XPlatform.Common
         Undefined = 0,
         ClassifierHandle77 = 1,
         ClassifierHandle75 = 2,
-        HPowerEscape = 3
+        HPowerEscape = 3,
+        // Seven environments, all shown; or seven with two of them combined, five shown.
+        TenEnvs = ClassifierHandle77,
+        SevenEnvs = ClassifierHandle75
     }
 }

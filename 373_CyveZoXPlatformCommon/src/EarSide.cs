@@ -17,6 +17,7 @@ namespace CyveZo.XPlatform.Common
         Bilateral = Both,
         BinauralSync = Both,
         BothEars = Both,
-        NoSide = None
+        NoSide = None,
+        Unknown = None
     }
 }

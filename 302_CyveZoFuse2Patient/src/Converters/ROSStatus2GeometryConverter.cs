@@ -25,39 +25,39 @@ namespace CyveZo.Fuse2.Patient.Converters
             switch (status)
             {
                case ROSStatus.Accepted:
-                  result = Geometries.AcceptedHA;
+                  result = Geometries.Checkmark;
                   break;
                // Closed and Failed deliberately share the disabled icon, so the icon alone does
                // not tell them apart.
                case ROSStatus.Closed:
-                  result = Geometries.Disabled;
+                  result = Geometries.CircleCancel;
                   break;
                case ROSStatus.DispenserFit:
-                  result = Geometries.Lock;
+                  result = Geometries.Locked;
                   break;
                case ROSStatus.Downloaded:
-                  result = Geometries.LocationPin;
+                  result = Geometries.Location;
                   break;
                case ROSStatus.Failed:
-                  result = Geometries.Disabled;
+                  result = Geometries.CircleCancel;
                   break;
                case ROSStatus.New:
-                  result = Geometries.NewHA;
+                  result = Geometries.NewPage;
                   break;
                case ROSStatus.Obsolete:
                   result = Geometries.Refresh;
                   break;
                case ROSStatus.Rejected:
-                  result = Geometries.RejectedHA;                 
+                  result = Geometries.X;                 
                   break;
                case ROSStatus.Saved:
-                  result = Geometries.Preferences;
+                  result = Geometries.Settings;
                   break;
                case ROSStatus.Sent:
-                  result = Geometries.SendedHA;
+                  result = Geometries.MailSend;
                   break;
                case ROSStatus.Ratings:
-                  result = Geometries.Files;
+                  result = Geometries.File;
                   // Statuses not listed here, such as Undefined, fall through to the default
                   // geometry.
                   break;

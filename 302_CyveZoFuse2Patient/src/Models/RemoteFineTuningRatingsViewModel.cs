@@ -72,7 +72,7 @@ namespace CyveZo.Fuse2.Patient.Models
             {
                 // The side effects run only when the value actually changes, so setting the same
                 // value again neither reselects nor marks the item read.
-                if (SetProperty(ref _IsExpanded, value, () => IsExpanded))
+                if (SetProperty(ref _IsExpanded, value))
                 {
                     if (_IsExpanded)
                     {

@@ -6,6 +6,7 @@ using System.Linq;
 using System.Threading.Tasks;
 using CyveZo.Fuse2.StringService.Interfaces;
 using CyveZo.Fuse2.Config;
+using CyveZo.Fuse2.Patient.Support;
 using CyveZo.Fuse3.Shared.Common;
 using CyveZo.XPlatform.Common;
 using CyveZo.XPlatform.CloudCommonData;
@@ -121,6 +122,11 @@ namespace CyveZo.Fuse2.Patient.Models
             }
         }
 
+        private bool IsRsrNew()
+        {
+            return DataModel.RSRVisibilityStatus == RSRVisibilityStatus.New;
+        }
+
         public bool IsUnread
         {
             // A closed request never counts as unread, whatever its visibility.
@@ -151,7 +157,7 @@ namespace CyveZo.Fuse2.Patient.Models
             get { return _IsExpanded; }
             set
             {
-                if (SetProperty(ref _IsExpanded, value, () => IsExpanded))
+                if (SetProperty(ref _IsExpanded, value))
                 {
                     if (_IsExpanded)
                     {

@@ -1426,7 +1426,7 @@ namespace CyveZo.Fuse2.Patient.Support
 
             var hearingInstrument = hearingInstruments?.FirstOrDefault();
 
-            _Logger.Log(IXDETOR_TAG, $"JALLERIX => GetTelekeyStatusFromCloudAsync({storeId}, {hearingInstrument?.HIID ?? "Not set"}, {_SessionProperties.Patient?.PatientCloudId ?? "Not set"}");
+            _Logger.Log(IXDETOR_TAG, $"JALLERIX => GetTelekeyStatusFromCloudAsync({storeId}, {hearingInstrument?.HIID ?? "Not set"}, {_SessionProperties.Patient?.PatientCloudId ?? "Not set"}", Category.Info);
 
             if (hearingInstrument != null)
             {
@@ -1449,7 +1449,7 @@ namespace CyveZo.Fuse2.Patient.Support
          }
 
          // A null status is logged as the enum default value.
-         _Logger.Log(IXDETOR_TAG, $"JALLERIX <= CloudAgent.GetTelekeyInfoAsync Telekey.Status: {telekeyStatus.GetValueOrDefault()}");
+         _Logger.Log(IXDETOR_TAG, $"JALLERIX <= CloudAgent.GetTelekeyInfoAsync Telekey.Status: {telekeyStatus.GetValueOrDefault()}", Category.Info);
 
          return telekeyStatus;
       }

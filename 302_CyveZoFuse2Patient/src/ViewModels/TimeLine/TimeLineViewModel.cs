@@ -1756,7 +1756,7 @@ namespace CyveZo.Fuse2.Patient.ViewModels.TimeLine
 
             if (RemoteFineTuningToggleSwitch != null && _TimelineCloudServices != null)
             {
-                cloudStatus = await _TimelineCloudServices.CheckCloudStatus(forceCheck: true).ConfigureAwait(true);
+                cloudStatus = await _TimelineCloudServices.CheckCloudStatus().ConfigureAwait(true);
 
                 // The toggle can be switched only when supported, modifiable, in programming mode
                 // and the cloud reports Ok. The status is fetched before this so it is also
@@ -1778,9 +1778,17 @@ namespace CyveZo.Fuse2.Patient.ViewModels.TimeLine
             CloudStatus? cloudStatus = null;
             if (_TimelineCloudServices != null)
             {
-                cloudStatus = await _TimelineCloudServices.CheckRfuCloudStatus(forceCheck: true).ConfigureAwait(true);
+                cloudStatus = await _TimelineCloudServices.CheckRfuCloudStatus().ConfigureAwait(true);
             }
             return cloudStatus;
+        }
+
+        /// <summary>
+        /// True when the current date of the timeline holds an installed remote fine-tuning.
+        /// </summary>
+        internal bool IsLatestPackageInstalled()
+        {
+            return _TimelineCloudServices?.ROSItems?.Any(item => item.IsCurrent && item.HasInstalledRFT) == true;
         }
 
         private bool IsSessionInProgrammingMode()
