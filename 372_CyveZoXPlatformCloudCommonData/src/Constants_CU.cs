@@ -40,8 +40,8 @@ namespace CyveZo.XPlatform.CloudCommonData
 
     #region enum RFTStatus
     /// <summary>
-    /// Fine-tuning statuses occupy 300-308. SavedInCloudAsDispenserFit and DeletedByRepairTool come
-    /// last, at 307 and 308.
+    /// Fine-tuning statuses occupy 300-310. SavedInCloudAsDispenserFit and DeletedByRepairTool are
+    /// at 307 and 308, OpenArchived and DPSExportError last, at 309 and 310.
     /// </summary>
     public enum RFTStatus : short
     {
