@@ -436,6 +436,7 @@ public enum LegalConsentState
     Renewed,
     Unknown,
     NotRequired,
+    Error,
 }
 
 /// <summary>
