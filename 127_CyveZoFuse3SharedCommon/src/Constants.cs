@@ -435,6 +435,7 @@ public enum LegalConsentState
     Withdrawn,
     Renewed,
     Unknown,
+    NotRequired,
     Error,
 }
 
