@@ -22,6 +22,7 @@ namespace CyveZo.Fuse2.Controls.Support
         private double _HorizontalOffset;
         private double _VerticalOffset;
         private double _MinWidth;
+        private ObjectName _ToolTip;
 
         public NavigationItem()
         {
@@ -123,6 +124,15 @@ namespace CyveZo.Fuse2.Controls.Support
         {
             get => _Header;
             set => SetProperty(ref _Header, value);
+        }
+
+        /// <summary>
+        /// Text shown over the item, such as why it is disabled.
+        /// </summary>
+        public ObjectName ToolTip
+        {
+            get => _ToolTip;
+            set => SetProperty(ref _ToolTip, value);
         }
 
         public bool IsVisible
