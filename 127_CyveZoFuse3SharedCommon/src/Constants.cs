@@ -435,6 +435,8 @@ public enum LegalConsentState
     Withdrawn,
     Renewed,
     Unknown,
+    NotRequired,
+    Error,
 }
 
 /// <summary>
