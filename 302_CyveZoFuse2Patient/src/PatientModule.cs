@@ -10,7 +10,9 @@ using CyveZo.Fuse2.Patient.Views;
 using CyveZo.Fuse2.Patient.Views.LegalConsent;
 using CyveZo.Fuse2.Patient.Views.Profile;
 using CyveZo.Fuse2.Patient.Views.SpeechTestResult;
+using CyveZo.Fuse2.Summary.Support;
 using CyveZo.Fuse2.UICommon;
+using CyveZo.Fuse2.UICommon.Interfaces;
 using CyveZo.Fuse3.Configuration.Interfaces;
 using CyveZo.Fuse3.Logging.Interfaces;
 using CyveZo.Fuse3.Presentation.Interfaces;
@@ -69,6 +71,7 @@ namespace CyveZo.Fuse2.Patient
             containerRegistry.Register<IPatientMenusProvider, PatientMenusProvider>();
             containerRegistry.RegisterSingleton<ITimelineCloudServices, TimelineCloudServices>();
             containerRegistry.Register<IADLReportService, ADLReportService>();
+            containerRegistry.Register<IXpsToPdfService, XpsToPdfRunner>();
 
             containerRegistry.RegisterDialog<ChangeAudiogramDialogView>();
             containerRegistry.RegisterDialog<AudiogramConfirmRecalculateView>();
