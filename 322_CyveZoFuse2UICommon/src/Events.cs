@@ -95,9 +95,20 @@ namespace CyveZo.Fuse2.UICommon
     public class UserSignedInEvent : CyveZoFittingEvent<bool> { }
 
     /// <summary>
+    /// Event published when the patient's consent has been submitted; the payload tells whether
+    /// the patient consented.
+    /// </summary>
+    public class UserConsentedEvent : CyveZoFittingEvent<bool> { }
+
+    /// <summary>
     /// Event published when the user has signed out.
     /// </summary>
     public class UserSignedOutEvent : CyveZoFittingEvent<bool> { }
+
+    /// <summary>
+    /// Event published when the cloud asks the user to sign in again; the payload tells whether the services are down.
+    /// </summary>
+    public class AuthenticationRequiredEvent : CyveZoFittingEvent<bool> { }
 
     /// <summary>
     /// Event published with the side whose hearing instrument connected or disconnected.
