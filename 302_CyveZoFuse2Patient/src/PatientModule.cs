@@ -71,12 +71,8 @@ namespace CyveZo.Fuse2.Patient
             containerRegistry.Register<IPatientMenusProvider, PatientMenusProvider>();
             containerRegistry.RegisterSingleton<ITimelineCloudServices, TimelineCloudServices>();
             containerRegistry.Register<IADLReportService, ADLReportService>();
-            // The report service saves its PDF through the XPS runner, which logs to the program's logger.
+            // The report service saves its PDF through the XPS runner.
             containerRegistry.Register<IXpsToPdfService, XpsToPdfRunner>();
-            if (!containerRegistry.IsRegistered(typeof(XPlatform.Logging.Interfaces.ILogger)))
-            {
-                containerRegistry.RegisterInstance<XPlatform.Logging.Interfaces.ILogger>(_Logger);
-            }
 
             containerRegistry.RegisterDialog<ChangeAudiogramDialogView>();
             containerRegistry.RegisterDialog<AudiogramConfirmRecalculateView>();

@@ -29,7 +29,7 @@ namespace JALLERIX.Tests
             Assert.Equal(new[] { "Patient" }, patient.Group);
             Assert.Equal(InitializationMode.OnDemand, patient.InitializationMode);
             // A module whose assembly is not beside the program is left out.
-            Assert.DoesNotContain("NoahModule", modules.Keys);
+            Assert.DoesNotContain("SandboxModule", modules.Keys);
         }
     }
 }

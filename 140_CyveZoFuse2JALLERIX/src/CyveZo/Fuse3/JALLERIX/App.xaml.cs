@@ -278,6 +278,8 @@ namespace CyveZo.Fuse3.JALLERIX
             _ContainerRegistry = containerRegistry;
 
             _ContainerRegistry.RegisterInstance<ICyveZoLogger>(CyveZoLogger.Instance);
+            // The parts that log through the shared logger contract (322's XPS runner and mute view model) get the same logger.
+            _ContainerRegistry.RegisterInstance<CyveZo.XPlatform.Logging.Interfaces.ILogger>(CyveZoLogger.Instance);
             CyveZo.Fuse3.Logging.Analytics.Analytics.PerformRegistration((t1, t2) => { _ContainerRegistry.RegisterInstance(t1, t2); });
             CyveZo.Fuse3.Dispatch.WPF.DispatchWPF.PerformRegistration((t1, t2) => { _ContainerRegistry.RegisterInstance(t1, t2); });
             CyveZo.Fuse3.IconPack.IconPack.PerformRegistration((t1, t2) => { _ContainerRegistry.Register(t1, t2); });
