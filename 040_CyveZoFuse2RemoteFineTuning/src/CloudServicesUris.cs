@@ -73,5 +73,7 @@ public enum CloudServicesUris
 
     Scopes,
 
-    Tenant
+    Tenant,
+
+    UipProfile
 }

@@ -14,6 +14,8 @@ using CyveZo.Fuse3.Logging.Interfaces;
 using CyveZo.Fuse3.Shared.Common;
 using CyveZo.XPlatform.Encryption.Extensions;
 using CyveZo.XPlatform.Logging.Interfaces;
+using RegionNames = CyveZo.Fuse2.UICommon.RegionNames;
+using ViewNames = CyveZo.Fuse2.UICommon.DialogNames;
 
 namespace CyveZo.Fuse2.SignIn
 {
@@ -65,11 +67,11 @@ namespace CyveZo.Fuse2.SignIn
 
                 // Each address is read by blocking on its task, which is acceptable only because
                 // this runs on a pool thread; a missing value stays null.
-                var cloudLoginUrl = _CloudServices.GetUri(CloudServicesUris.CloudLoginUrl).GetAwaiter().GetResult()?.ToUnsecureString();
-                var cloudClientId = _CloudServices.GetUri(CloudServicesUris.CloudClientId).GetAwaiter().GetResult()?.ToUnsecureString();
-                var cloudRedirectUri = _CloudServices.GetUri(CloudServicesUris.CloudRedirectUri).GetAwaiter().GetResult()?.ToUnsecureString();
-                var cloudTenant = _CloudServices.GetUri(CloudServicesUris.CloudTenant).GetAwaiter().GetResult()?.ToUnsecureString();
-                var cloudProfile = _CloudServices.GetUri(CloudServicesUris.CloudProfile).GetAwaiter().GetResult()?.ToUnsecureString();
+                var cloudLoginUrl = _CloudServices.GetUri(CloudServicesUris.LoginUrl).GetAwaiter().GetResult()?.ToUnsecureString();
+                var cloudClientId = _CloudServices.GetUri(CloudServicesUris.ClientId).GetAwaiter().GetResult()?.ToUnsecureString();
+                var cloudRedirectUri = _CloudServices.GetUri(CloudServicesUris.RedirectUri).GetAwaiter().GetResult()?.ToUnsecureString();
+                var cloudTenant = _CloudServices.GetUri(CloudServicesUris.Tenant).GetAwaiter().GetResult()?.ToUnsecureString();
+                var cloudProfile = _CloudServices.GetUri(CloudServicesUris.Profile).GetAwaiter().GetResult()?.ToUnsecureString();
  
                 containerRegistry.RegisterSingleton<IPublicClientApplication>(cp =>
                 {

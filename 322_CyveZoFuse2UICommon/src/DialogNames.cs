@@ -58,5 +58,8 @@ namespace CyveZo.Fuse2.UICommon
         public const string SignInDirectionView = nameof(SignInDirectionView);
         public const string SignInDirectionFullView = nameof(SignInDirectionFullView);
         public const string SignInStoreFullView = nameof(SignInStoreFullView);
+        public const string StoreView = nameof(StoreView);
+        public const string MigrationPromptView = nameof(MigrationPromptView);
+        public const string MigrationPageView = nameof(MigrationPageView);
     }
 }

@@ -35,5 +35,12 @@ namespace CyveZo.Fuse2.UICommon
         /// </summary>
         public const string SignInDialogRegion = nameof(SignInDialogRegion);
         public const string DiscoveryScreenCommunicationInterface = nameof(DiscoveryScreenCommunicationInterface);
+        /// <summary>
+        /// Same string as SignInRegionNames.SignInRegion.
+        /// </summary>
+        public const string SignInContent = nameof(SignInContent);
+        public const string SignInSaveRegion = nameof(SignInSaveRegion);
+        public const string ConnectionFlowRootRegion = nameof(ConnectionFlowRootRegion);
+        public const string SaveRemoteServiceRegion = nameof(SaveRemoteServiceRegion);
     }
 }

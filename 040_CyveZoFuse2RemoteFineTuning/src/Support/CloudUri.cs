@@ -171,6 +171,8 @@ namespace CyveZo.Fuse2.RemoteFineTuning.Support
                     return (IxdetorConstants.PREFIX, IxdetorConstants.DATABASE_KEY_SCOPES);
                 case CloudServicesUris.Tenant:
                     return (IxdetorConstants.PREFIX, IxdetorConstants.DATABASE_KEY_TENANT);
+                case CloudServicesUris.UipProfile:
+                    return (IxdetorConstants.PREFIX, nameof(CloudServicesUris.UipProfile));
                 case CloudServicesUris.TelririaOneProgrammerBaseUri:
                     // These two entries use their own "A1P" prefix and fixed key names instead of
                     // the shared IXDETOR prefix.

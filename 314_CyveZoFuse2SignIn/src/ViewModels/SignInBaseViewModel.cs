@@ -8,6 +8,7 @@ using CyveZo.Fuse2.UICommon;
 using CyveZo.Fuse3.Dialogs.Interfaces;
 using CyveZo.Fuse3.FittingFrameworkAPI.Interfaces;
 using CyveZo.Fuse3.Logging.Interfaces;
+using CyveZo.XPlatform.CloudCommonData;
 using CyveZo.XPlatform.CloudCommonData.Models;
 using CyveZo.XPlatform.Logging.Interfaces;
 using System;
@@ -90,7 +91,7 @@ public class SignInBaseViewModel : BaseViewModel
 
 	protected Task<SecureString> GetCloudScope()
 	{
-		return CloudServices.GetUri(CloudServicesUris.Scope, null);
+		return CloudServices.GetUri(CloudServicesUris.Scopes, null);
 	}
 
 	protected Task<SecureString> GetUipProfile()
@@ -125,7 +126,7 @@ public class SignInBaseViewModel : BaseViewModel
 			string storeId = payload.StoreID;
 			// If AuthenticationService is null the awaited expression is null and the await
 			// throws.
-			await AuthenticationService?.SerializeToken(payload.Token, Name, storeId, isStoreIdVerified: true, isLastUsedToken: true, payload.Token.Email);
+			await AuthenticationService?.SerializeToken(payload.Token, Name, storeId, canReuse: true, forceDelete: true, payload.Token.Email);
 			Logger.Log("Token saved", Category.Info);
 		}
 		else

@@ -151,6 +151,13 @@ namespace Prism.Common
 
         public void Add(string key, object value) => _entries.Add(new KeyValuePair<string, object>(key, value));
 
+        /// <summary>Adds each of the given entries.</summary>
+        public void FromParameters(IEnumerable<KeyValuePair<string, object>> parameters)
+        {
+            foreach (var parameter in parameters)
+                _entries.Add(parameter);
+        }
+
         public bool ContainsKey(string key) => _entries.Any(e => e.Key == key);
 
         public T GetValue<T>(string key)

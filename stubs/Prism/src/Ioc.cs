@@ -29,6 +29,10 @@ namespace Prism.Ioc
 
         IContainerRegistry Register(Type from, Type to, string name);
 
+        IContainerRegistry Register(Type type, Func<IContainerProvider, object> factoryMethod);
+
+        IContainerRegistry RegisterSingleton(Type type, Func<IContainerProvider, object> factoryMethod);
+
         bool IsRegistered(Type type);
 
         bool IsRegistered(Type type, string name);
@@ -101,6 +105,14 @@ namespace Prism.Ioc
 
         public static IContainerRegistry Register(this IContainerRegistry registry, Type type) =>
             registry.Register(type, type);
+
+        /// <summary>Registers a factory that builds a new object on each resolve.</summary>
+        public static IContainerRegistry Register<T>(this IContainerRegistry registry, Func<IContainerProvider, object> factoryMethod) =>
+            registry.Register(typeof(T), factoryMethod);
+
+        /// <summary>Registers a factory whose first built object is returned on every resolve.</summary>
+        public static IContainerRegistry RegisterSingleton<T>(this IContainerRegistry registry, Func<IContainerProvider, object> factoryMethod) =>
+            registry.RegisterSingleton(typeof(T), factoryMethod);
 
         public static bool IsRegistered<T>(this IContainerRegistry registry) => registry.IsRegistered(typeof(T));
 
@@ -181,6 +193,18 @@ namespace Prism.Unity
         public IContainerRegistry Register(Type from, Type to, string name)
         {
             Instance.RegisterType(from, to, name);
+            return this;
+        }
+
+        public IContainerRegistry Register(Type type, Func<IContainerProvider, object> factoryMethod)
+        {
+            Instance.RegisterFactory(type, _ => factoryMethod(this));
+            return this;
+        }
+
+        public IContainerRegistry RegisterSingleton(Type type, Func<IContainerProvider, object> factoryMethod)
+        {
+            Instance.RegisterFactory(type, _ => factoryMethod(this), new ContainerControlledLifetimeManager());
             return this;
         }
 
