@@ -18,6 +18,7 @@ using CyveZo.Fuse3.Logging.Interfaces;
 using CyveZo.Fuse3.Presentation.Commands;
 using CyveZo.Fuse3.Shared.Common;
 using CyveZo.XPlatform.Common;
+using CyveZo.XPlatform.Logging.Interfaces;
 using CyveZo.XPlatform.Encryption.Extensions;
 using System;
 using System.Collections.Generic;
