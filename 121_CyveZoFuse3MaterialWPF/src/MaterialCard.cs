@@ -553,13 +553,13 @@ namespace CyveZo.Fuse3.Material.WPF
                     {
                         // Only a solid pure white is cleared. Other brushes, including gradients,
                         // stay as they are.
-                        if ((Background as SolidColorBrush)?.Color == Colors.White)
+                        if ((Background as SolidColorBrush)?.Color == System.Windows.Media.Colors.White)
                         {
                             _IgnoreBackgroundCache = true;
                             Background = null;
                         }
 
-                        if ((BorderBrush as SolidColorBrush)?.Color == Colors.White)
+                        if ((BorderBrush as SolidColorBrush)?.Color == System.Windows.Media.Colors.White)
                         {
                             _IgnoreBorderBrushCache = true;
                             BorderBrush = null;
@@ -1033,7 +1033,7 @@ namespace CyveZo.Fuse3.Material.WPF
                 Opacity = ShadowOpacity,
                 ShadowDepth = ShadowDepth,
                 Direction = ShadowDirection,
-                Color = ShadowColor != null ? ShadowColor.Color : Colors.Transparent,
+                Color = ShadowColor != null ? ShadowColor.Color : System.Windows.Media.Colors.Transparent,
                 RenderingBias = RenderingBias.Performance
             };
 
@@ -1159,13 +1159,13 @@ namespace CyveZo.Fuse3.Material.WPF
                 {
                     var materialThickness = PaddingMaterialThicknesses?.FindMaterialThicknessOrDefault(materialSize);
 
-                    // Fallback padding per size: ExtraSmall 2, Small 4, Medium 8, Large 16,
-                    // ExtraLarge 24. Any other size gets a default thickness.
+                    // Fallback padding per size: XSmall 2, Small 4, Medium 8, Large 16,
+                    // XLarge 24. Any other size gets a default thickness.
                     if (materialThickness == null)
                     {
                         switch (materialSize)
                         {
-                            case MaterialSizes.ExtraSmall:
+                            case MaterialSizes.XSmall:
                                 materialThickness = new MaterialThickness(materialSize, 2);
                                 break;
                             case MaterialSizes.Small:
@@ -1177,7 +1177,7 @@ namespace CyveZo.Fuse3.Material.WPF
                             case MaterialSizes.Large:
                                 materialThickness = new MaterialThickness(materialSize, 16);
                                 break;
-                            case MaterialSizes.ExtraLarge:
+                            case MaterialSizes.XLarge:
                                 materialThickness = new MaterialThickness(materialSize, 24);
                                 break;
                             default:

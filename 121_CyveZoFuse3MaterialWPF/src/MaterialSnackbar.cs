@@ -87,7 +87,7 @@ namespace CyveZo.Fuse3.Material.WPF
                 "CurrentSnackbarType",
                 typeof(SnackbarTypes),
                 typeof(MaterialSnackbar),
-                new PropertyMetadata(SnackbarTypes.ActionCenter)
+                new PropertyMetadata(SnackbarTypes.Enter)
             );
 
         public static readonly DependencyProperty SnackbarTypeProperty =
@@ -410,8 +410,8 @@ namespace CyveZo.Fuse3.Material.WPF
         protected override void OnMouseEnter(MouseEventArgs e)
         {
             base.OnMouseEnter(e);
-            // ActionCenter items close as soon as the pointer enters the bar.
-            if (CurrentSnackbarType == SnackbarTypes.ActionCenter)
+            // Enter items close as soon as the pointer enters the bar.
+            if (CurrentSnackbarType == SnackbarTypes.Enter)
             {
                 Close();
             }
@@ -420,7 +420,7 @@ namespace CyveZo.Fuse3.Material.WPF
         protected override void OnMouseLeave(MouseEventArgs e)
         {
             base.OnMouseLeave(e);
-            if (CurrentSnackbarType == SnackbarTypes.ActionCenterMouseLeave)
+            if (CurrentSnackbarType == SnackbarTypes.Leave)
             {
                 Close();
             }
@@ -429,7 +429,7 @@ namespace CyveZo.Fuse3.Material.WPF
         protected override void OnMouseLeftButtonDown(MouseButtonEventArgs e)
         {
             base.OnMouseLeftButtonDown(e);
-            if (CurrentSnackbarType == SnackbarTypes.ActionCenterMouseLeftButtonDown)
+            if (CurrentSnackbarType == SnackbarTypes.ClickDown)
             {
                 Close();
             }
@@ -438,7 +438,7 @@ namespace CyveZo.Fuse3.Material.WPF
         protected override void OnMouseLeftButtonUp(MouseButtonEventArgs e)
         {
             base.OnMouseLeftButtonUp(e);
-            if (CurrentSnackbarType == SnackbarTypes.ActionCenterMouseLeftButtonUp)
+            if (CurrentSnackbarType == SnackbarTypes.ClickUp)
             {
                 Close();
             }
@@ -448,8 +448,8 @@ namespace CyveZo.Fuse3.Material.WPF
         {
             // The close button only acts for the two option types; for every other type the click
             // is ignored.
-            if (CurrentSnackbarType == SnackbarTypes.OptionCenter
-                || CurrentSnackbarType == SnackbarTypes.OptionCenterWithCheckBox)
+            if (CurrentSnackbarType == SnackbarTypes.CloseButton
+                || CurrentSnackbarType == SnackbarTypes.TimerAndCloseButton)
             {
                 Close();
             }
@@ -555,8 +555,8 @@ namespace CyveZo.Fuse3.Material.WPF
             }
             // Only these types close on the timer. Other types wait for mouse actions, the close
             // button or an urgent item.
-            if (CurrentSnackbarType == SnackbarTypes.MessageCenter
-                || CurrentSnackbarType == SnackbarTypes.OptionCenterWithCheckBox)
+            if (CurrentSnackbarType == SnackbarTypes.Timer
+                || CurrentSnackbarType == SnackbarTypes.TimerAndCloseButton)
             {
                 StartThread();
             }
@@ -738,9 +738,9 @@ namespace CyveZo.Fuse3.Material.WPF
         private bool ShouldClose(MaterialSnackbarItem snackbarItem)
         {
             // An urgent item always replaces the current one. Any item that has content also ends
-            // a MessageCenterPermanent item, which never closes on its own.
+            // a KeepOpen item, which never closes on its own.
             return snackbarItem.IsUrgent
-                   || (snackbarItem.SnackbarItem != null && CurrentSnackbarType == SnackbarTypes.MessageCenterPermanent);
+                   || (snackbarItem.SnackbarItem != null && CurrentSnackbarType == SnackbarTypes.KeepOpen);
         }
 
         public void Update(MaterialSnackbarItem snackbarItem)

@@ -33,8 +33,8 @@ namespace CyveZo.Fuse2.StatemachinePresentation.ViewModels;
 public abstract class StateMachineBaseViewModel : FullScreenViewModel, INavigationAware
 {
     /// <summary>
-    /// Footer item tags are the resource key names, so subclasses can find the Back and Continue
-    /// items by tag.
+    /// Footer item ids are the resource key names, so subclasses can find the Back and Continue
+    /// items by id.
     /// </summary>
     protected const string Back = nameof(RuntimeStrings.Back);
     protected const string Continue = nameof(RuntimeStrings.Continue);
@@ -179,7 +179,7 @@ public abstract class StateMachineBaseViewModel : FullScreenViewModel, INavigati
     {
         var displayContentLayoutContainer = PresentationFactory.CreateLayoutViewModel(LayoutTypes.ImportantInformation);
         displayContentLayoutContainer.Title.Text = GetString(side == EarSide.Right ? RuntimeStrings.RightInstrument : RuntimeStrings.LeftInstrument);
-        displayContentLayoutContainer.Thumbnail.Content = ProgressStates.Synchronized;
+        displayContentLayoutContainer.Thumbnail.Content = ProgressStates.Good;
         var displayContent = PresentationFactory
             .CreateBindableContentControlViewModel<ILayoutViewModel>(displayContentLayoutContainer);
         return displayContent;
@@ -201,7 +201,7 @@ public abstract class StateMachineBaseViewModel : FullScreenViewModel, INavigati
         // Continue is the only primary footer item; override to add or replace items.
         return [
             PresentationFactory.CreateFooterItem(GetContinueCommand(), GetString(RuntimeStrings.Continue)
-            , tag: Continue,automationId: StateMachineAutomationIds.ContinueAction, footerButtonType: FooterButtonType.Primary)
+            , id: Continue,automationId: StateMachineAutomationIds.ContinueAction, footerButtonType: FooterButtonType.Primary)
         ];
     }
 
@@ -209,7 +209,7 @@ public abstract class StateMachineBaseViewModel : FullScreenViewModel, INavigati
     {
         return [
             PresentationFactory.CreateFooterItem(GetExitCommand(), GetString(RuntimeStrings.Back),
-            tag: Back,automationId:StateMachineAutomationIds.ExitFooterAction, footerButtonType: FooterButtonType.Primary)
+            id: Back,automationId:StateMachineAutomationIds.ExitFooterAction, footerButtonType: FooterButtonType.Primary)
         ];
     }
 
