@@ -18,6 +18,7 @@ using Xunit;
 
 namespace JALLERIX.Tests
 {
+    [Collection(nameof(ContainerLocator))]
     public class AppRegistrationTests
     {
         public class IdleSystemState : DispatchProxy

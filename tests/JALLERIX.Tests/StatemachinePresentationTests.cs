@@ -12,6 +12,7 @@ using Xunit;
 
 namespace JALLERIX.Tests
 {
+    [Collection(nameof(ContainerLocator))]
     public class StatemachinePresentationTests
     {
         [Fact]
