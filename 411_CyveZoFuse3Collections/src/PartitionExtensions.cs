@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Linq;
 
 namespace CyveZo.Fuse3.Collections
 {
@@ -12,21 +13,7 @@ namespace CyveZo.Fuse3.Collections
         /// </summary>
         public static IEnumerable<IList<T>> Partition<T>(this IEnumerable<T> source, int size)
         {
-            var part = new List<T>(size);
-            foreach (var item in source)
-            {
-                part.Add(item);
-                if (part.Count == size)
-                {
-                    yield return part;
-                    part = new List<T>(size);
-                }
-            }
-
-            if (part.Count > 0)
-            {
-                yield return part;
-            }
+            return source.Chunk(size);
         }
     }
 }
