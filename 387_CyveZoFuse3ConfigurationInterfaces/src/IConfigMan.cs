@@ -95,6 +95,8 @@ namespace CyveZo.Fuse3.Configuration.Interfaces
 
         List<Feature> LoadInstrumentFeatures(Product product, int currentMajorFWVersion = -1);
 
+        bool IsFeatureSupportedByMajorVersion(IProduct product, string featureId, int currentMajorFWVersion);
+
         List<Feature> LoadPhysicalPropertyFeatures(EarSide side, IProduct product, DeviceConfiguration deviceConfig);
 
         Dictionary<AlgoPackage, List<SoundInputLevel>> LoadSpeechWeightedNoiseOffsetData();

@@ -89,6 +89,8 @@ namespace JALLERIX.Tests
 
             public System.Collections.Generic.List<CyveZo.Fuse3.DomainSupport.Feature> LoadInstrumentFeatures(CyveZo.Fuse3.DomainSupport.Product product, int currentMajorFWVersion = -1) => null;
 
+            public bool IsFeatureSupportedByMajorVersion(CyveZo.Fuse3.DomainSupport.Interfaces.IProduct product, string featureId, int currentMajorFWVersion) => false;
+
             public System.Collections.Generic.List<CyveZo.Fuse3.DomainSupport.Feature> LoadPhysicalPropertyFeatures(CyveZo.XPlatform.Common.EarSide side, CyveZo.Fuse3.DomainSupport.Interfaces.IProduct product, CyveZo.XPlatform.BleIdentifier.DeviceConfiguration deviceConfig) => null;
 
             public System.Collections.Generic.Dictionary<CyveZo.XPlatform.BleIdentifier.AlgoPackage, System.Collections.Generic.List<CyveZo.Fuse3.DomainSupport.SoundInputLevel>> LoadSpeechWeightedNoiseOffsetData() => null;

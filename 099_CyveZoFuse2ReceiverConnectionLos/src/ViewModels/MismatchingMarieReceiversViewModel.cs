@@ -56,7 +56,7 @@ public class MismatchingMarieReceiversViewModel : ReceiverBaseViewModel, IMismat
     {
         if (itemsViewModel != null)
         {
-            var thumbnailViewModel = PresentationFactory.CreateLayoutContentViewModel<ITextViewModel>(LayoutTypes.Append);
+            var thumbnailViewModel = PresentationFactory.CreateLayoutContentViewModel<ITextViewModel>(LayoutTypes.ImportantInformation);
             thumbnailViewModel.Title.Text = GetString(RuntimeStrings.Title);
             thumbnailViewModel.Thumbnail.Content = ProgressStates.Error;
             var contentControlViewModel = PresentationFactory.CreateBindableContentControlViewModel(thumbnailViewModel);

@@ -107,10 +107,10 @@ public class MissingReceiverViewModel : ReceiverBaseViewModel, IMissingReceiverV
     {
         if (itemsViewModel != null)
         {
-            var thumbnailViewModel = PresentationFactory.CreateLayoutContentViewModel<ITextViewModel>(LayoutTypes.Append);
+            var thumbnailViewModel = PresentationFactory.CreateLayoutContentViewModel<ITextViewModel>(LayoutTypes.ImportantInformation);
             thumbnailViewModel.Title.Text = GetString(RuntimeStrings.ReceiverNotDetectedTitle);
             thumbnailViewModel.Thumbnail.Content = ProgressStates.Error;
-            var textViewModel = PresentationFactory.CreateTextViewModel(LayoutTypes.TextPlain);
+            var textViewModel = PresentationFactory.CreateTextViewModel(LayoutTypes.Information);
             textViewModel.Text = GetString(RuntimeStrings.ReceiverNotDetectedMessage);
             thumbnailViewModel.Content = textViewModel;
             var contentControlViewModel = PresentationFactory.CreateBindableContentControlViewModel(thumbnailViewModel);
@@ -129,16 +129,16 @@ public class MissingReceiverViewModel : ReceiverBaseViewModel, IMissingReceiverV
         var leftError = this.Context.Parameters["LeftDiscoveredItemError"].GetValueAs<DiscoveredItemError>();
         var rightError = this.Context.Parameters["RightDiscoveredItemError"].GetValueAs<DiscoveredItemError>();
 
-        // Resets the side so the base value is discarded; only DeviceNotDetected errors count. If
+        // Resets the side so the base value is discarded; only ReceiverNotDetected errors count. If
         // neither side has that error, the result stays None.
         this.ConcernedSide = EarSide.None; 
         // Property pattern is false for a null error, so a missing result for one side simply
         // leaves that ear out.
-        if (leftError is { DeviceError: DeviceError.DeviceNotDetected })
+        if (leftError is { DeviceError: DeviceError.ReceiverNotDetected })
         {
             this.ConcernedSide = this.ConcernedSide.GetCombinedSide(EarSide.Left);
         }
-        if (rightError is { DeviceError: DeviceError.DeviceNotDetected })
+        if (rightError is { DeviceError: DeviceError.ReceiverNotDetected })
         {
             // When both sides are undetected, the two calls combine Left and Right.
             this.ConcernedSide = this.ConcernedSide.GetCombinedSide(EarSide.Right);

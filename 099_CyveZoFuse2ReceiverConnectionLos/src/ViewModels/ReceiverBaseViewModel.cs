@@ -208,7 +208,7 @@ namespace CyveZo.Fuse2.ReceiverConnectionLost.ViewModels
 
         protected void CreateReceiverTypeMismatchInformation()
         {
-            ILayoutContentViewModel<ITextViewModel> layoutViewModel = PresentationFactory.CreateLayoutContentViewModel<ITextViewModel>(LayoutTypes.Message);
+            ILayoutContentViewModel<ITextViewModel> layoutViewModel = PresentationFactory.CreateLayoutContentViewModel<ITextViewModel>(LayoutTypes.ImportantInformation);
             layoutViewModel.Title.Text = GetString(RuntimeStrings.ReceiverMismatchWarningMessage);
             layoutViewModel.Thumbnail.Content = ProgressStates.Warning;
             ReceiverTypeMismatch = PresentationFactory.CreateBindableContentControlViewModel(layoutViewModel);
@@ -434,7 +434,7 @@ namespace CyveZo.Fuse2.ReceiverConnectionLost.ViewModels
             // volume control position.
             if (currentReceiverData != null && receiverData.IsReceiverChanged())
             {
-                DeviceConfiguration currentDeviceConfiguration = currentReceiverData.ReceiverDataToConfiguration();
+                DeviceConfiguration currentDeviceConfiguration = currentReceiverData.PowerLevel.ToDeviceConfiguration(currentReceiverData.ReceiverType == ReceiverType.MaRIE);
                 // The receiver data must map to one of the product's known power level
                 // configurations. If it does not, neither the instrument size nor the vent is
                 // updated.
@@ -452,7 +452,7 @@ namespace CyveZo.Fuse2.ReceiverConnectionLost.ViewModels
                     ReceiverType receiverType = receiverData.CurrentReceiverData.ReceiverType;
                     // Only M and VRIE receivers get a default vent. Other types keep their current
                     // vent setting.
-                    if (receiverType == ReceiverType.M || receiverType == ReceiverType.VRIE)
+                    if (receiverType == ReceiverType.MaRIE || receiverType == ReceiverType.VRIE)
                     {
                         await SetDefaultVentConfigurationForSide(side, currentDeviceConfiguration);
                     }
@@ -466,7 +466,7 @@ namespace CyveZo.Fuse2.ReceiverConnectionLost.ViewModels
             if (side.IsMonaural())
             {
                 Feature? physicalPropertyFeature = PhysicalProperties?
-                    .GetPhysicalPropertyFeatures(side, GetProduct(side), currentDeviceConfiguration, VentTypes.MV)
+                    .GetPhysicalPropertyFeatures(side, GetProduct(side), currentDeviceConfiguration, VentTypes.Regular)
                     .FirstOrDefault(f => f.FeatureID == "VentConfiguration");
 
                 // This call runs even when no VentConfiguration feature was found, in which case
@@ -516,7 +516,7 @@ namespace CyveZo.Fuse2.ReceiverConnectionLost.ViewModels
         /// </summary>
         protected object GetNotCompatibleReceiverWarning(EarSide side)
         {
-            var layoutViewModel = PresentationFactory.CreateLayoutViewModel(LayoutTypes.Button);
+            var layoutViewModel = PresentationFactory.CreateLayoutViewModel(LayoutTypes.ImportantInformation);
             object text = GetString(RuntimeStrings.IncompatableReceiverAttached);
             layoutViewModel.Title.Text = text;
             layoutViewModel.Thumbnail.Content = ProgressStates.Error;
@@ -654,7 +654,7 @@ namespace CyveZo.Fuse2.ReceiverConnectionLost.ViewModels
         /// </summary>
         private ILayoutContentViewModel<IObjectItemsViewModel> GetOriginalReceiverDisplayContent(EarSide side, bool closed = true)
         {
-            var layoutViewModel = PresentationFactory.CreateLayoutContentViewModel<IObjectItemsViewModel>(LayoutTypes.Detail);
+            var layoutViewModel = PresentationFactory.CreateLayoutContentViewModel<IObjectItemsViewModel>(LayoutTypes.Information);
             layoutViewModel.Title.Text = GetString(RuntimeStrings.ReceiverNotDetected);
             layoutViewModel.Thumbnail.Content = ProgressStates.Error;
             layoutViewModel.Content = ComponentFactory.CreateObjectItemsViewModel();
@@ -687,7 +687,7 @@ namespace CyveZo.Fuse2.ReceiverConnectionLost.ViewModels
 
         private IBindableContentControlViewModel<ILayoutContentViewModel<IObjectItemsViewModel>> GetErrorReceiverWithSNDisplayContent(EarSide side)
         {
-            var layoutViewModel = PresentationFactory.CreateLayoutContentViewModel<IObjectItemsViewModel>(LayoutTypes.Detail);
+            var layoutViewModel = PresentationFactory.CreateLayoutContentViewModel<IObjectItemsViewModel>(LayoutTypes.Information);
             layoutViewModel.Title.Text = GetString(RuntimeStrings.ReceiverNotDetected);
             layoutViewModel.Thumbnail.Content = ProgressStates.Error;
             layoutViewModel.Content = ComponentFactory.CreateObjectItemsViewModel();
@@ -711,7 +711,7 @@ namespace CyveZo.Fuse2.ReceiverConnectionLost.ViewModels
 
         private ILayoutContentViewModel<IObjectItemsViewModel> GetOriginalReceiverSerialNumberDisplayContent(EarSide side)
         {
-            var currentReceiverInformation = PresentationFactory.CreateLayoutContentViewModel<IObjectItemsViewModel>(LayoutTypes.Detail);
+            var currentReceiverInformation = PresentationFactory.CreateLayoutContentViewModel<IObjectItemsViewModel>(LayoutTypes.Information);
             currentReceiverInformation.Content = ComponentFactory.CreateObjectItemsViewModel();
             currentReceiverInformation.Content.Orientation = ItemOrientation.Horizontal;
 
@@ -822,7 +822,7 @@ namespace CyveZo.Fuse2.ReceiverConnectionLost.ViewModels
 
         protected IBindableContentControlViewModel<ILayoutContentViewModel<IObjectItemsViewModel>> GetReceiverChangedWarning()
         {
-            var layoutViewModel = PresentationFactory.CreateLayoutContentViewModel<IObjectItemsViewModel>(LayoutTypes.Button);
+            var layoutViewModel = PresentationFactory.CreateLayoutContentViewModel<IObjectItemsViewModel>(LayoutTypes.ImportantInformation);
             layoutViewModel.Title.Text = GetString(RuntimeStrings.ReceiverChanged);
             layoutViewModel.Thumbnail.Content = ProgressStates.Warning;
             IObjectItemsViewModel warning = ComponentFactory.CreateObjectItemsViewModel();
@@ -838,7 +838,7 @@ namespace CyveZo.Fuse2.ReceiverConnectionLost.ViewModels
 
         protected IBindableContentControlViewModel<ILayoutContentViewModel<IObjectItemsViewModel>> GetReceiverSideChangedWarning()
         {
-            var layoutViewModel = PresentationFactory.CreateLayoutContentViewModel<IObjectItemsViewModel>(LayoutTypes.Button);
+            var layoutViewModel = PresentationFactory.CreateLayoutContentViewModel<IObjectItemsViewModel>(LayoutTypes.ImportantInformation);
             layoutViewModel.Title.Text = GetString(RuntimeStrings.ReceiverChanged);
             layoutViewModel.Thumbnail.Content = ProgressStates.Warning;
             IObjectItemsViewModel warning = ComponentFactory.CreateObjectItemsViewModel();
@@ -1009,7 +1009,7 @@ namespace CyveZo.Fuse2.ReceiverConnectionLost.ViewModels
             if (productInformation?.DeviceInformation?.ReceiverData?.IsValidReceiverAttached() == true)
             {
                 ReceiverType receiverType = productInformation.DeviceInformation.ReceiverData.CurrentReceiverData?.ReceiverType ?? ReceiverType.Undefined;
-                if (receiverType == ReceiverType.M)
+                if (receiverType == ReceiverType.MaRIE)
                 {
                     // An M receiver is compatible only if the product explicitly supports it. A
                     // missing product counts as not supported.
@@ -1132,7 +1132,7 @@ namespace CyveZo.Fuse2.ReceiverConnectionLost.ViewModels
 
         private IBindableContentControlViewModel<ILayoutContentViewModel<IObjectItemsViewModel>> GetReceiverInformationContentForDisplay()
         {
-            ILayoutContentViewModel<IObjectItemsViewModel> layoutViewModel = PresentationFactory.CreateLayoutContentViewModel<IObjectItemsViewModel>(LayoutTypes.Detail);
+            ILayoutContentViewModel<IObjectItemsViewModel> layoutViewModel = PresentationFactory.CreateLayoutContentViewModel<IObjectItemsViewModel>(LayoutTypes.Information);
             IObjectItemsViewModel itemsViewModel = ComponentFactory.CreateObjectItemsViewModel();
             itemsViewModel.Orientation = ItemOrientation.Vertical;
             layoutViewModel.Content = itemsViewModel;
@@ -1163,7 +1163,7 @@ namespace CyveZo.Fuse2.ReceiverConnectionLost.ViewModels
 
         private IBindableContentControlViewModel<ILayoutContentViewModel<IObjectItemsViewModel>> GetDeviceInformationContentForDisplay(EarSide side)
         {
-            ILayoutContentViewModel<IObjectItemsViewModel> layoutViewModel = PresentationFactory.CreateLayoutContentViewModel<IObjectItemsViewModel>(LayoutTypes.Detail);
+            ILayoutContentViewModel<IObjectItemsViewModel> layoutViewModel = PresentationFactory.CreateLayoutContentViewModel<IObjectItemsViewModel>(LayoutTypes.Information);
             layoutViewModel.Title.Text = GetSideTitleText(side);
             layoutViewModel.Thumbnail.Content = ConnectionHandler.ConnectedSide.ContainsSide(side) ? ProgressStates.Good : ProgressStates.None;
             IObjectItemsViewModel itemsViewModel = PresentationFactory.CreateObjectItemsViewModel();
@@ -1178,7 +1178,7 @@ namespace CyveZo.Fuse2.ReceiverConnectionLost.ViewModels
 
         private IBindableContentControlViewModel<ILayoutContentViewModel<IObjectItemsViewModel>> GetPendingActionContent()
         {
-            ILayoutContentViewModel<IObjectItemsViewModel> layoutViewModel = PresentationFactory.CreateLayoutContentViewModel<IObjectItemsViewModel>(LayoutTypes.Button);
+            ILayoutContentViewModel<IObjectItemsViewModel> layoutViewModel = PresentationFactory.CreateLayoutContentViewModel<IObjectItemsViewModel>(LayoutTypes.ImportantInformation);
             // The pending action is labelled by which parameter is set, not by the side asked for.
             // When a replace action is pending anywhere, the replace text wins.
             object text = GetString(_ReplaceRequestedSide != EarSide.None ? RuntimeStrings.ReplaceInstrument : RuntimeStrings.SimulateInstrument);

@@ -108,7 +108,7 @@ namespace CyveZo.Fuse2.ReceiverConnectionLost.ViewModels
         {
             if (itemsViewModel is not null)
             {
-                var layoutContentViewModel = PresentationFactory.CreateLayoutContentViewModel<IObjectItemsViewModel>(LayoutTypes.PrimaryRootContent); //Sends an object to the UserInteractionContentView and defines the Orientation Type for the user instructions part of this view - StateMachineView 
+                var layoutContentViewModel = PresentationFactory.CreateLayoutContentViewModel<IObjectItemsViewModel>(LayoutTypes.Title); //Sends an object to the UserInteractionContentView and defines the Orientation Type for the user instructions part of this view - StateMachineView 
                 AddReceiverInteractionContent(layoutContentViewModel);
 
                 var bindableContentControlViewModel = PresentationFactory.CreateBindableContentControlViewModel<ILayoutContentViewModel<IObjectItemsViewModel>>(layoutContentViewModel, true);
@@ -137,9 +137,9 @@ namespace CyveZo.Fuse2.ReceiverConnectionLost.ViewModels
             layoutContent.Orientation = ItemOrientation.Horizontal;
 
             _LayoutContentViewModel.Title.Text = GetString(RuntimeStrings.Detecting);
-            _LayoutContentViewModel.Thumbnail.Content = IconTypes.Hearingaid;
+            _LayoutContentViewModel.Thumbnail.Content = IconTypes.HiFilled;
 
-            var receiverStatusTextViewModel = PresentationFactory.CreateTextViewModel(LayoutTypes.DefaultContent);
+            var receiverStatusTextViewModel = PresentationFactory.CreateTextViewModel(LayoutTypes.Information);
             receiverStatusTextViewModel.Text = GetString(messageId);
 
 

@@ -65,7 +65,7 @@ namespace CyveZo.Fuse2.ReceiverConnectionLost.ViewModels
             IList<IInteractionContentPerSide> ret = await base.CreateUserIteractionContentsCollection();
             IInteractionContentPerSide bothSideInteractionContent = PresentationFactory.CreateInteractionContentsPerSide();
 
-            ILayoutContentViewModel<IObjectItemsViewModel> title = PresentationFactory.CreateLayoutContentViewModel<IObjectItemsViewModel>(LayoutTypes.Standard);
+            ILayoutContentViewModel<IObjectItemsViewModel> title = PresentationFactory.CreateLayoutContentViewModel<IObjectItemsViewModel>(LayoutTypes.Title);
             // IsSetForReceiverChanged switches the title from a "detected" success state to an
             // error state about a change since the last session.
             if (!IsSetForReceiverChanged)
@@ -80,7 +80,7 @@ namespace CyveZo.Fuse2.ReceiverConnectionLost.ViewModels
             }
             IObjectItemsViewModel titleAndMessageContent = PresentationFactory.CreateObjectItemsViewModel();
             titleAndMessageContent.Orientation = ItemOrientation.Vertical;
-            ILayoutViewModel message = PresentationFactory.CreateLayoutViewModel(LayoutTypes.Compact);
+            ILayoutViewModel message = PresentationFactory.CreateLayoutViewModel(LayoutTypes.Information);
             message.Title.Text = GetRecalibrationSupportText();
             message.Thumbnail.Content = ProgressStates.Warning;
             titleAndMessageContent.AddContent(message);
@@ -141,12 +141,12 @@ namespace CyveZo.Fuse2.ReceiverConnectionLost.ViewModels
         /// </summary>
         private IBindableContentControlViewModel<ILayoutContentViewModel<IObjectItemsViewModel>> GetReceiverChangedContentForDisplay(EarSide side)
         {
-            var recentContent = PresentationFactory.CreateLayoutContentViewModel<IObjectItemsViewModel>(LayoutTypes.Static);
+            var recentContent = PresentationFactory.CreateLayoutContentViewModel<IObjectItemsViewModel>(LayoutTypes.Information);
             recentContent.Title.Text = GetString(RuntimeStrings.ReceiverChanged);
             recentContent.Thumbnail.Content = ProgressStates.Error;
             var objectItems1 = ComponentFactory.CreateObjectItemsViewModel();
             objectItems1.Orientation = ItemOrientation.HorizontalWrap;
-            objectItems1.Spacing = MaterialAllSizes.Spacing4;
+            objectItems1.Spacing = MaterialAllSizes.Size2;
             recentContent.Content = objectItems1;
 
             var bcRecentContent = PresentationFactory.CreateBindableContentControlViewModel(recentContent, true);
@@ -161,7 +161,7 @@ namespace CyveZo.Fuse2.ReceiverConnectionLost.ViewModels
         /// </summary>
         private void SetReceiverChangedInstrumentDetails(EarSide side, IObjectItemsViewModel instrumentDetailsContent)
         {
-            var changedLayout = PresentationFactory.CreateLayoutContentViewModel<IBindableContentControlViewModel<ILayoutContentViewModel<IObjectItemsViewModel>>>(LayoutTypes.Static);
+            var changedLayout = PresentationFactory.CreateLayoutContentViewModel<IBindableContentControlViewModel<ILayoutContentViewModel<IObjectItemsViewModel>>>(LayoutTypes.Information);
             changedLayout.Title.Text = GetString(RuntimeStrings.From);
             var changedContentControl = PresentationFactory.CreateBindableContentControlViewModel(changedLayout, true);
 
@@ -176,7 +176,7 @@ namespace CyveZo.Fuse2.ReceiverConnectionLost.ViewModels
             changedLayout.Content = originalContent;
             instrumentDetailsContent.AddContent(changedContentControl);
 
-            var originalLayout = PresentationFactory.CreateLayoutContentViewModel<IBindableContentControlViewModel<ILayoutContentViewModel<IObjectItemsViewModel>>>(LayoutTypes.Static);
+            var originalLayout = PresentationFactory.CreateLayoutContentViewModel<IBindableContentControlViewModel<ILayoutContentViewModel<IObjectItemsViewModel>>>(LayoutTypes.Information);
             originalLayout.Title.Text = GetString(RuntimeStrings.To);
             originalLayout.Thumbnail.Content = ProgressStates.Good;
             var originalContentControl = PresentationFactory.CreateBindableContentControlViewModel(originalLayout, true);
@@ -291,7 +291,7 @@ namespace CyveZo.Fuse2.ReceiverConnectionLost.ViewModels
 
         /// <summary>
         /// The order matters. The product gets the device's current configuration before any
-        /// reconfigure reads it. DFS is cleared before the session is marked ReducedExperience and
+        /// reconfigure reads it. DFS is cleared before the session is marked ConfigMismatch and
         /// before reconfiguring. The new receiver is accepted last, so the event listeners see the
         /// final state.
         /// </summary>
@@ -495,18 +495,18 @@ namespace CyveZo.Fuse2.ReceiverConnectionLost.ViewModels
         }
 
         /// <summary>
-        /// A changed type or power level marks that ear as ReducedExperience until it has been
+        /// A changed type or power level marks that ear as ConfigMismatch until it has been
         /// reconfigured.
         /// </summary>
         private void SetConfigurationMismatchIfRequired()
         {
             if (IsReconfigureRequired(EarSide.Left))
             {
-                _SessionHandler.SetInstrumentConnectionStatus(EarSide.Left, InstrumentConnectionStatus.ReducedExperience);
+                _SessionHandler.SetInstrumentConnectionStatus(EarSide.Left, InstrumentConnectionStatus.ConfigMismatch);
             }
             if (IsReconfigureRequired(EarSide.Right))
             {
-                _SessionHandler.SetInstrumentConnectionStatus(EarSide.Right, InstrumentConnectionStatus.ReducedExperience);
+                _SessionHandler.SetInstrumentConnectionStatus(EarSide.Right, InstrumentConnectionStatus.ConfigMismatch);
             }
         }
 

@@ -128,7 +128,7 @@ namespace CyveZo.Fuse2.ReceiverConnectionLost.ViewModels
 
             AddInteractionContents(monauralItemsViewModel);
 
-            monauralContentPerSides.Add(EarSide.Monaural, monauralItemsViewModel);
+            monauralContentPerSides.Add(EarSide.Bilateral, monauralItemsViewModel);
             collection.Add(monauralContentPerSides);
 
             return collection;
@@ -218,11 +218,11 @@ namespace CyveZo.Fuse2.ReceiverConnectionLost.ViewModels
         {
             if (itemsViewModel is not null)
             {
-                ILayoutContentViewModel<ITextViewModel> monauralLayoutViewModel = PresentationFactory.CreateLayoutContentViewModel<ITextViewModel>(Fuse2.StatemachinePresentation.LayoutTypes.Vertical);
+                ILayoutContentViewModel<ITextViewModel> monauralLayoutViewModel = PresentationFactory.CreateLayoutContentViewModel<ITextViewModel>(Fuse2.StatemachinePresentation.LayoutTypes.ImportantInformation);
                 monauralLayoutViewModel.Title.Text = GetString(RuntimeStrings.IncompatableReceiverAttached);
                 monauralLayoutViewModel.Thumbnail.Content = ProgressStates.Warning;
 
-                ITextViewModel monauralTextViewModel = PresentationFactory.CreateTextViewModel(Fuse2.StatemachinePresentation.LayoutTypes.Description);
+                ITextViewModel monauralTextViewModel = PresentationFactory.CreateTextViewModel(Fuse2.StatemachinePresentation.LayoutTypes.Information);
                 // The body text comes from GetNonCompatibleReceiverText, not from a fixed string
                 // ID, unlike the title.
                 monauralTextViewModel.Text = GetNonCompatibleReceiverText();

@@ -117,7 +117,7 @@ namespace CyveZo.Fuse2.ReceiverConnectionLost.ViewModels
 
             AddInteractionContents(monauralItemsViewModel);
 
-            monauralContentPerSides.Add(EarSide.Monaural, monauralItemsViewModel);
+            monauralContentPerSides.Add(EarSide.Bilateral, monauralItemsViewModel);
             collection.Add(monauralContentPerSides);
 
             return collection;
@@ -326,11 +326,11 @@ namespace CyveZo.Fuse2.ReceiverConnectionLost.ViewModels
         {
             if (itemsViewModel is not null)
             {
-                ILayoutContentViewModel<ITextViewModel> monauralLayoutViewModel = PresentationFactory.CreateLayoutContentViewModel<ITextViewModel>(LayoutTypes.Vertical);
+                ILayoutContentViewModel<ITextViewModel> monauralLayoutViewModel = PresentationFactory.CreateLayoutContentViewModel<ITextViewModel>(LayoutTypes.ImportantInformation);
                 monauralLayoutViewModel.Title.Text = GetString(RuntimeStrings.WrongSideReceiverAttached);
                 monauralLayoutViewModel.Thumbnail.Content = ProgressStates.Warning;
 
-                ITextViewModel monauralTextViewModel = PresentationFactory.CreateTextViewModel(LayoutTypes.Description);
+                ITextViewModel monauralTextViewModel = PresentationFactory.CreateTextViewModel(LayoutTypes.Information);
                 monauralTextViewModel.Text = GetString(RuntimeStrings.WrongSideReceiverSupport);
 
                 monauralLayoutViewModel.Content = monauralTextViewModel;
@@ -348,9 +348,9 @@ namespace CyveZo.Fuse2.ReceiverConnectionLost.ViewModels
             // A null product or null receiver data leaves the current config unchanged.
             if (product != null && receiverData != null)
             {
-                // Slim-tip fitting receivers map the same power level to a different device
+                // MaRIE receivers map the same power level to a different device
                 // configuration than other receiver types.
-                product.CurrentDeviceConfig = receiverData.PowerLevel.ToDeviceConfiguration(receiverData.ReceiverType == XPlatform.HardwareExtensions.ReceiverType.SlimTipFitting);
+                product.CurrentDeviceConfig = receiverData.PowerLevel.ToDeviceConfiguration(receiverData.ReceiverType == XPlatform.HardwareExtensions.ReceiverType.MaRIE);
             }
         }
 

@@ -192,7 +192,7 @@ public class TroubleshootRequestedViewModel : ReceiverBaseViewModel, ITroublesho
     {
         if (itemsViewModel is not null)
         {
-            var layoutContentViewModel = PresentationFactory.CreateLayoutContentViewModel<IObjectItemsViewModel>(LayoutTypes.S2_VerticalAlignment_Start_VL);
+            var layoutContentViewModel = PresentationFactory.CreateLayoutContentViewModel<IObjectItemsViewModel>(LayoutTypes.ImportantInformation);
             AddReceiverInteractionContent(layoutContentViewModel);
 
             var bindableContentControlViewModel =
@@ -212,7 +212,7 @@ public class TroubleshootRequestedViewModel : ReceiverBaseViewModel, ITroublesho
             var receiverStateChange = PresentationFactory.CreateObjectItemsViewModel();
             receiverStateChange.Orientation = ItemOrientation.Horizontal;
 
-            var receiverNotDetectedTextViewModel = PresentationFactory.CreateTextViewModel(LayoutTypes.S2_Access);
+            var receiverNotDetectedTextViewModel = PresentationFactory.CreateTextViewModel(LayoutTypes.Information);
             // The row and the text built here are not attached to the layout, so only the title
             // and the warning thumbnail appear.
             receiverNotDetectedTextViewModel.Text = GetString(RuntimeStrings.ReceiverNotDetectedMessage);
@@ -224,14 +224,8 @@ public class TroubleshootRequestedViewModel : ReceiverBaseViewModel, ITroublesho
         if (side == EarSide.None)
             return;
 
-        // The regular connection is closed and frozen and the NFMI connection is closed, but NFMI
-        // is left unfrozen. Device information is simulated afterwards so the side keeps data once
-        // it is offline.
-        await _ConnectionHandler.DisconnectAsync(side,
-            isConnectClosed: true,
-            isConnectFrozen: true,
-            isNFMIConnectionClosed: true,
-            isNFMIConnectionFrozen: false).ConfigureAwait(false);
+        // Device information is simulated afterwards so the side keeps data once it is offline.
+        await _ConnectionHandler.DisconnectAsync(side).ConfigureAwait(false);
        
         _SimulationHandler.SimulateDeviceInformation(side);
     }
@@ -336,7 +330,7 @@ public class TroubleshootRequestedViewModel : ReceiverBaseViewModel, ITroublesho
 
     private IBindableContentControlViewModel<ILayoutViewModel> GetRedetectInfo()
     {
-        var layout = PresentationFactory.CreateLayoutViewModel(LayoutTypes.S2_Details);
+        var layout = PresentationFactory.CreateLayoutViewModel(LayoutTypes.Information);
 
         layout.Title.Text = GetString(RuntimeStrings.MayAttachReceiverMessage);
         layout.Thumbnail.Content = ProgressStates.Information;
