@@ -1,8 +1,30 @@
+using System;
+using System.Collections.Generic;
 using System.Threading.Tasks;
+using CyveZo.Fuse2.Config;
 using CyveZo.Fuse2.ContextClient;
+using CyveZo.Fuse2.FittingFrameWorkAPI.Interfaces;
 using CyveZo.Fuse2.ReceiverConnectionLost;
+using CyveZo.Fuse2.ReceiverConnectionLost.ViewModels;
+using CyveZo.Fuse2.StateMachineCore;
+using CyveZo.Fuse2.StatemachinePresentation;
+using CyveZo.Fuse2.StatemachinePresentation.ViewModels;
+using CyveZo.Fuse2.StringService.Interfaces;
 using CyveZo.Fuse2.UICommon;
+using CyveZo.Fuse3.Bindable.Interfaces;
+using CyveZo.Fuse3.Component.Interfaces;
+using CyveZo.Fuse3.FittingFrameworkAPI.Interfaces;
+using CyveZo.Fuse3.Presentation.Interfaces;
+using CyveZo.Fuse3.Configuration.Interfaces;
+using CyveZo.Fuse3.Dialogs.Interfaces;
+using CyveZo.Fuse3.DomainSupport;
+using CyveZo.Fuse3.Logging;
+using CyveZo.Fuse3.Logging.Interfaces;
+using CyveZo.Fuse3.Shared.Common;
 using CyveZo.XPlatform.Common;
+using CyveZo.XPlatform.HardwareExtensions;
+using Prism.Regions;
+using static JALLERIX.Tests.LandingPageViewModelTests;
 using Prism.Events;
 using Prism.Ioc;
 using Prism.Unity;
@@ -44,6 +66,123 @@ namespace JALLERIX.Tests
             monitor.StopMonitoringReceiverConnectionLoss();
             events.GetEvent<ReceiverConnectionStatusChangedEvent>().Publish(EarSide.Right);
             Assert.Equal(1, invoker.Begun);
+        }
+    
+
+        /// <summary>
+        /// The receiver-lost screen with the steps of its initialisation that need no WPF: the side
+        /// panels and the screen's upper layout (a WPF snackbar) are left out, and so is the side
+        /// content provider, whose implementation is not in the build yet.
+        /// </summary>
+        private sealed class LostScreen : ReceiverConnectionLostViewModel
+        {
+            public LostScreen(IStringServiceManager stringService, ICyveZoDialogService dialogService, IStateMachineScreenLayout screenLayout,
+                IStatemachinePresentationFactory statemachinePresentationFactory, IFittingAPIConnectionHandler connectionHandler,
+                IEventAggregator eventAggregator, IPresentationFactory presentationFactory, IComponentFactory componentFactory,
+                IBindableFactory bindableFactory, IFittingAPISessionPropertiesHandler sessionHandler,
+                IFittingAPIPhysicalPropertiesHandler physicalProperties, IFittingAPIReconfigurationHandler reconfigurationHandler, IConfigMan configMan)
+                : base(stringService, dialogService, screenLayout, null, statemachinePresentationFactory, connectionHandler, eventAggregator,
+                      presentationFactory, componentFactory, bindableFactory, sessionHandler, physicalProperties, reconfigurationHandler, configMan)
+            {
+            }
+
+            public async Task Show(IFuseContext context)
+            {
+                OnNavigatedTo(new NavigationContext(null, new Uri("ReceiverConnectionLostView", UriKind.Relative), new NavigationParameters { { "Context", context } }));
+                await InitializeParametersAsync();
+                SetConcernedSide();
+                await CreateUserIteractionContentsCollection();
+                SetUpFooter();
+                SubscribeToEvents();
+            }
+        }
+
+        private sealed class Flow
+        {
+            public LostScreen Screen;
+            public IEventAggregator Events;
+            public readonly List<EarSide> Accepted = new();
+            public readonly List<ParameterCollection> Raised = new();
+        }
+
+        /// <summary>
+        /// The screen for a connected left instrument whose receiver went missing, built on the
+        /// registrations of the start and of the presentation module; the framework's handlers and
+        /// the dialog service are fakes.
+        /// </summary>
+        private static async Task<Flow> ShowReceiverLostOnTheLeft(Product product, DetectableReceiverData receiver)
+        {
+            ContainerLocator.ResetContainer();
+            ContainerLocator.SetContainerExtension(() => new UnityContainerExtension());
+            var registry = (IContainerRegistry)ContainerLocator.Current;
+            var flow = new Flow { Events = new EventAggregator() };
+            registry.RegisterInstance(flow.Events);
+            registry.RegisterInstance<ICyveZoLogger>(CyveZoLogger.Instance);
+            registry.RegisterInstance<CyveZo.XPlatform.Logging.Interfaces.ILogger>(CyveZoLogger.Instance);
+            CyveZo.Fuse3.IconPack.IconPack.PerformRegistration((from, to) => registry.Register(from, to));
+            CyveZo.Fuse3.Material.Material.PerformRegistration((from, to) => registry.Register(from, to));
+            CyveZo.Fuse3.Bindable.WPF.BindableWPF.PerformRegistration((from, to) => registry.Register(from, to));
+            CyveZo.Fuse3.Controls.Extended.ControlsExtended.PerformRegistration((from, to) => registry.Register(from, to));
+            CyveZo.Fuse3.Presentation.Presentation.PerformRegistration((from, to) => registry.Register(from, to));
+            CyveZo.Fuse3.Component.Component.PerformRegistration((from, to) => registry.Register(from, to));
+            registry.RegisterInstance<IConfigMan>(ConfigMan.Instance);
+            ConfigMan.Instance.RegisterServices((type, instance) => registry.RegisterInstance(type, instance), (service, implementation) => registry.Register(service, implementation));
+            registry.RegisterInstance(Fake.Of<ICyveZoDialogService>());
+            registry.RegisterInstance(Fake.Of<IFittingAPIConnectionHandler>(new() { ["get_ConnectedSide"] = _ => EarSide.Left }));
+            registry.RegisterInstance(Fake.Of<IFittingAPIReconfigurationHandler>(new()
+            {
+                ["SetAcceptedDetectableReceiverDataOnDevice"] = args => { flow.Accepted.Add((EarSide)args[0]); return Task.CompletedTask; }
+            }));
+            registry.RegisterInstance(Fake.Of<IFittingAPIPhysicalPropertiesHandler>());
+            registry.RegisterInstance(Fake.Of<IFittingAPISessionPropertiesHandler>());
+            new StatemachinePresentationModule(CyveZoLogger.Instance).RegisterTypes(registry);
+
+            var parameters = new ParameterCollection
+            {
+                { "LeftProduct", product },
+                { "LeftDeviceInformation", Fake.Of<IDeviceInformation>(new() { ["get_ReceiverData"] = _ => receiver }) },
+            };
+            var context = Fake.Of<IFuseContext>(new()
+            {
+                ["get_Parameters"] = _ => parameters,
+                ["RaiseActionPerformed"] = args => { flow.Raised.Add((ParameterCollection)args[0]); return Task.CompletedTask; }
+            });
+            flow.Screen = ContainerLocator.Container.Resolve<LostScreen>();
+            await flow.Screen.Show(context);
+            return flow;
+        }
+
+        private static ReceiverData Receiver(ulong serialNumber, ReceiverType type) =>
+            new ReceiverData { SerialNumber = serialNumber, ReceiverType = type, Side = TransducerSide.Left, PowerLevel = CyveZo.XPlatform.HardwareExtensions.PowerLevel.Normal };
+
+        private static readonly ReceiverStatus Attached = new ReceiverStatus { IsReceiverAttached = true, IsCRCValid = true };
+
+        [Fact]
+        public async Task TheSameReceiverBackOnTheLostSideIsAcceptedAndTheFlowGoesOn()
+        {
+            var receiver = new DetectableReceiverData(null, new ReceiverStatus(), Receiver(1001, ReceiverType.RIE));
+            var flow = await ShowReceiverLostOnTheLeft(new Product(), receiver);
+            Assert.Equal(EarSide.Left, flow.Screen.ConcernedSide);
+
+            receiver.SetCurrentDetectableReceiverData(Receiver(1001, ReceiverType.RIE), Attached);
+            flow.Events.GetEvent<ReceiverConnectionStatusChangedEvent>().Publish(EarSide.Left);
+
+            Assert.Equal(EarSide.None, flow.Screen.ConcernedSide);
+            Assert.Equal(new[] { EarSide.Left }, flow.Accepted);
+            Assert.True(Assert.Single(flow.Raised)["ReceiversConnected"].GetValueAs<bool>());
+        }
+
+        [Fact]
+        public async Task AnotherMaRIEReceiverOnAProductWithoutMaRIESupportIsNotAcceptedButTakenToTheIncompatibleScreen()
+        {
+            var receiver = new DetectableReceiverData(null, new ReceiverStatus(), Receiver(1001, ReceiverType.RIE));
+            var flow = await ShowReceiverLostOnTheLeft(new Product { IsMaRIEReceiverSupported = false }, receiver);
+
+            receiver.SetCurrentDetectableReceiverData(Receiver(2002, ReceiverType.MaRIE), Attached);
+            flow.Events.GetEvent<ReceiverConnectionStatusChangedEvent>().Publish(EarSide.Left);
+
+            Assert.Empty(flow.Accepted);
+            Assert.True(Assert.Single(flow.Raised)["NotCompatibleReceiver"].GetValueAs<bool>());
         }
     }
 }

@@ -22,6 +22,7 @@ namespace CyveZo.Fuse2.StatemachinePresentation
         {
             containerRegistry.Register<IStatemachinePresentationFactory, StatemachinePresentationFactory>();
             containerRegistry.Register<IFullContentScreenLayout, FullContentScreenLayout>();
+            containerRegistry.Register<IStateMachineScreenLayout, StateMachineScreenLayout>();
         }
 
         public void OnInitialized(IContainerProvider containerProvider)
