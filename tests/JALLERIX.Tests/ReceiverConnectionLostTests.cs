@@ -67,7 +67,6 @@ namespace JALLERIX.Tests
             events.GetEvent<ReceiverConnectionStatusChangedEvent>().Publish(EarSide.Right);
             Assert.Equal(1, invoker.Begun);
         }
-    
 
         /// <summary>
         /// The receiver-lost screen with the steps of its initialisation that need no WPF: the side
@@ -97,20 +96,43 @@ namespace JALLERIX.Tests
             }
         }
 
+        /// <summary>
+        /// The missing-receiver screen up to the side it concerns, without the side content provider.
+        /// </summary>
+        private sealed class MissingScreen : MissingReceiverViewModel
+        {
+            public MissingScreen(IStringServiceManager stringService, ICyveZoDialogService dialogService, IStateMachineScreenLayout screenLayout,
+                IStatemachinePresentationFactory statemachinePresentationFactory, IFittingAPIConnectionHandler connectionHandler,
+                IEventAggregator eventAggregator, IPresentationFactory presentationFactory, IComponentFactory componentFactory,
+                IBindableFactory bindableFactory, IFittingAPIPhysicalPropertiesHandler physicalProperties,
+                IFittingAPIReconfigurationHandler reconfigurationHandler, IConfigMan configMan)
+                : base(stringService, dialogService, screenLayout, null, statemachinePresentationFactory, connectionHandler, eventAggregator,
+                      presentationFactory, componentFactory, bindableFactory, physicalProperties, reconfigurationHandler, configMan)
+            {
+            }
+
+            public async Task<EarSide> Concern(IFuseContext context)
+            {
+                OnNavigatedTo(new NavigationContext(null, new Uri("MissingReceiverView", UriKind.Relative), new NavigationParameters { { "Context", context } }));
+                await InitializeParametersAsync();
+                SetConcernedSide();
+                return ConcernedSide;
+            }
+        }
+
         private sealed class Flow
         {
-            public LostScreen Screen;
+            public IFuseContext Context;
             public IEventAggregator Events;
             public readonly List<EarSide> Accepted = new();
             public readonly List<ParameterCollection> Raised = new();
         }
 
         /// <summary>
-        /// The screen for a connected left instrument whose receiver went missing, built on the
-        /// registrations of the start and of the presentation module; the framework's handlers and
-        /// the dialog service are fakes.
+        /// A connected left instrument's flow, on the registrations of the start and of the
+        /// presentation module; the framework's handlers and the dialog service are fakes.
         /// </summary>
-        private static async Task<Flow> ShowReceiverLostOnTheLeft(Product product, DetectableReceiverData receiver)
+        private static Flow StartFlow(ParameterCollection parameters)
         {
             ContainerLocator.ResetContainer();
             ContainerLocator.SetContainerExtension(() => new UnityContainerExtension());
@@ -136,20 +158,27 @@ namespace JALLERIX.Tests
             registry.RegisterInstance(Fake.Of<IFittingAPIPhysicalPropertiesHandler>());
             registry.RegisterInstance(Fake.Of<IFittingAPISessionPropertiesHandler>());
             new StatemachinePresentationModule(CyveZoLogger.Instance).RegisterTypes(registry);
-
-            var parameters = new ParameterCollection
-            {
-                { "LeftProduct", product },
-                { "LeftDeviceInformation", Fake.Of<IDeviceInformation>(new() { ["get_ReceiverData"] = _ => receiver }) },
-            };
-            var context = Fake.Of<IFuseContext>(new()
+            flow.Context = Fake.Of<IFuseContext>(new()
             {
                 ["get_Parameters"] = _ => parameters,
                 ["RaiseActionPerformed"] = args => { flow.Raised.Add((ParameterCollection)args[0]); return Task.CompletedTask; }
             });
-            flow.Screen = ContainerLocator.Container.Resolve<LostScreen>();
-            await flow.Screen.Show(context);
             return flow;
+        }
+
+        /// <summary>
+        /// The receiver-lost screen for a connected left instrument whose receiver went missing.
+        /// </summary>
+        private static async Task<(Flow, LostScreen)> ShowReceiverLostOnTheLeft(Product product, DetectableReceiverData receiver)
+        {
+            var flow = StartFlow(new ParameterCollection
+            {
+                { "LeftProduct", product },
+                { "LeftDeviceInformation", Fake.Of<IDeviceInformation>(new() { ["get_ReceiverData"] = _ => receiver }) },
+            });
+            var screen = ContainerLocator.Container.Resolve<LostScreen>();
+            await screen.Show(flow.Context);
+            return (flow, screen);
         }
 
         private static ReceiverData Receiver(ulong serialNumber, ReceiverType type) =>
@@ -161,13 +190,13 @@ namespace JALLERIX.Tests
         public async Task TheSameReceiverBackOnTheLostSideIsAcceptedAndTheFlowGoesOn()
         {
             var receiver = new DetectableReceiverData(null, new ReceiverStatus(), Receiver(1001, ReceiverType.RIE));
-            var flow = await ShowReceiverLostOnTheLeft(new Product(), receiver);
-            Assert.Equal(EarSide.Left, flow.Screen.ConcernedSide);
+            var (flow, screen) = await ShowReceiverLostOnTheLeft(new Product(), receiver);
+            Assert.Equal(EarSide.Left, screen.ConcernedSide);
 
             receiver.SetCurrentDetectableReceiverData(Receiver(1001, ReceiverType.RIE), Attached);
             flow.Events.GetEvent<ReceiverConnectionStatusChangedEvent>().Publish(EarSide.Left);
 
-            Assert.Equal(EarSide.None, flow.Screen.ConcernedSide);
+            Assert.Equal(EarSide.None, screen.ConcernedSide);
             Assert.Equal(new[] { EarSide.Left }, flow.Accepted);
             Assert.True(Assert.Single(flow.Raised)["ReceiversConnected"].GetValueAs<bool>());
         }
@@ -176,13 +205,25 @@ namespace JALLERIX.Tests
         public async Task AnotherMaRIEReceiverOnAProductWithoutMaRIESupportIsNotAcceptedButTakenToTheIncompatibleScreen()
         {
             var receiver = new DetectableReceiverData(null, new ReceiverStatus(), Receiver(1001, ReceiverType.RIE));
-            var flow = await ShowReceiverLostOnTheLeft(new Product { IsMaRIEReceiverSupported = false }, receiver);
+            var (flow, screen) = await ShowReceiverLostOnTheLeft(new Product { IsMaRIEReceiverSupported = false }, receiver);
 
             receiver.SetCurrentDetectableReceiverData(Receiver(2002, ReceiverType.MaRIE), Attached);
             flow.Events.GetEvent<ReceiverConnectionStatusChangedEvent>().Publish(EarSide.Left);
 
             Assert.Empty(flow.Accepted);
             Assert.True(Assert.Single(flow.Raised)["NotCompatibleReceiver"].GetValueAs<bool>());
+        }
+
+        [Fact]
+        public async Task TheMissingReceiverScreenConcernsOnlyTheSidesWhoseReceiverWasNotDetected()
+        {
+            var flow = StartFlow(new ParameterCollection
+            {
+                { "LeftDiscoveredItemError", new DiscoveredItemError(DeviceError.Charging, null) },
+                { "RightDiscoveredItemError", new DiscoveredItemError(DeviceError.ReceiverNotDetected, null) },
+            });
+
+            Assert.Equal(EarSide.Right, await ContainerLocator.Container.Resolve<MissingScreen>().Concern(flow.Context));
         }
     }
 }
