@@ -10,4 +10,5 @@ public enum DialogResult
     Yes = 2,
     No = 3,
     Continue = 4,
+    Dismissed = 5,
 }
