@@ -7,7 +7,7 @@ using CyveZo.XPlatform.Common;
 namespace DRANOZA.Web.Automation
 {
     [System.Diagnostics.DebuggerDisplay("WebAutomation")]
-    public static class ElementIds
+    public static class A
     {
         /// <summary>
         /// Builds "{page}-{element}-{id}" with whitespace removed and lowercased. A call from
