@@ -1,0 +1,55 @@
+using DRANOZA.Web.CommonComponents.Data;
+using Microsoft.AspNetCore.Components;
+using Microsoft.AspNetCore.Components.Rendering;
+
+namespace DRANOZA.Web.CommonComponents
+{
+    /// <summary>
+    /// Navigation bar: the LeftSide content, then a list holding the child content (usually
+    /// NavigationLinks) followed by one link for each of NavigationItems.
+    /// </summary>
+    public class Navigation : BaseWebComponent
+    {
+        [Parameter]
+        public RenderFragment? LeftSide { get; set; }
+
+        [Parameter]
+        public RenderFragment? ChildContent { get; set; }
+
+        [Parameter]
+        public IEnumerable<NavigationItem>? NavigationItems { get; set; }
+
+        protected override void BuildRenderTree(RenderTreeBuilder builder)
+        {
+            builder.OpenElement(0, "nav");
+            builder.AddAttribute(1, "class", $"navbar navbar-expand {CssClass}");
+            builder.AddMultipleAttributes(2, Attributes);
+
+            if (LeftSide != null)
+            {
+                builder.AddContent(3, LeftSide);
+            }
+
+            builder.OpenElement(4, "ul");
+            builder.AddAttribute(5, "class", "navbar-nav ms-auto");
+
+            if (ChildContent != null)
+            {
+                builder.AddContent(6, ChildContent);
+            }
+
+            if (NavigationItems != null)
+            {
+                foreach (NavigationItem item in NavigationItems)
+                {
+                    builder.OpenComponent<NavigationLink>(7);
+                    builder.AddComponentParameter(8, "Item", item);
+                    builder.CloseComponent();
+                }
+            }
+
+            builder.CloseElement();
+            builder.CloseElement();
+        }
+    }
+}
