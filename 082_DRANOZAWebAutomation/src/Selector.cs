@@ -133,6 +133,9 @@ namespace DRANOZA.Web.Automation
         Icon,
 
         [System.Runtime.Serialization.EnumMember(Value = "carousel")]
-        Carousel
+        Carousel,
+
+        [System.Runtime.Serialization.EnumMember(Value = "container")]
+        Container
     }
 }
