@@ -1,3 +1,3 @@
 global using DRANOZA.Web.FirmwareUpdate.Views.Components;
-global using DRANOZA.Web.FirmwareUpdate.Views.Layouts;
+global using DRANOZA.Web.FirmwareUpdate.Views;
 global using Microsoft.AspNetCore.Components;
