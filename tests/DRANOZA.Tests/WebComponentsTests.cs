@@ -1,8 +1,10 @@
 using System;
 using System.Collections.Generic;
+using System.Threading;
 using System.Threading.Tasks;
 using DRANOZA.Web.CommonComponents;
 using Microsoft.Extensions.DependencyInjection;
+using Microsoft.JSInterop;
 using Xunit;
 
 namespace DRANOZA.Tests
@@ -12,6 +14,23 @@ namespace DRANOZA.Tests
     /// </summary>
     public class WebComponentsTests
     {
+        /// <summary>
+        /// The browser side of components.js: showModal answers that the modal is shown.
+        /// </summary>
+        private class ModalScript : IJSRuntime, IJSObjectReference
+        {
+            public ValueTask<TValue> InvokeAsync<TValue>(string identifier, object[] args)
+            {
+                object result = identifier == JS.Import ? this : identifier == JsFunction.ShowModal;
+                return ValueTask.FromResult(result is TValue value ? value : default);
+            }
+
+            public ValueTask<TValue> InvokeAsync<TValue>(string identifier, CancellationToken cancellationToken, object[] args)
+                => InvokeAsync<TValue>(identifier, args);
+
+            public ValueTask DisposeAsync() => ValueTask.CompletedTask;
+        }
+
         [Fact]
         public void EachScopeGetsItsOwnDialogService()
         {
@@ -42,6 +61,21 @@ namespace DRANOZA.Tests
             Assert.Equal(DialogResult.No, await service.ShowMessageDialog("title", "message"));
             Assert.Equal("title", shown[nameof(MessageDialog.Title)]);
             Assert.Equal("message", shown[nameof(MessageDialog.Message)]);
+        }
+
+        [Fact]
+        public async Task MessageDialogClosedWithoutAButtonIsDismissed()
+        {
+            var dialog = new MessageDialog { Id = "generic-message-dialog", JSRuntime = new ModalScript() };
+
+            var shown = dialog.Show();
+            Assert.True(dialog.IsOpen);
+            Assert.False(shown.IsCompleted);
+
+            await dialog.Close();
+
+            Assert.False(dialog.IsOpen);
+            Assert.Equal(DialogResult.Dismissed, await shown.WaitAsync(TimeSpan.FromSeconds(5)));
         }
 
         [Fact]
