@@ -22,8 +22,8 @@ namespace DRANOZA.Web.CommonComponents
                     cancellationTokenSource.Dispose();
                 }
 
-                cancellationTokenSource = new CancellationTokenSource();
-                Task.Delay(delay, cancellationTokenSource.Token).ContinueWith(task =>
+                var source = cancellationTokenSource = new CancellationTokenSource();
+                Task.Delay(delay, source.Token).ContinueWith(task =>
                 {
                     if (!task.IsCanceled)
                     {
@@ -32,9 +32,9 @@ namespace DRANOZA.Web.CommonComponents
 
                     // Only the call whose source was not replaced clears it; a superseded
                     // continuation must leave the newer source alone.
-                    if (!(cancellationTokenSource!.IsCancellationRequested))
+                    if (!(source.IsCancellationRequested))
                     {
-                        cancellationTokenSource!.Dispose();
+                        source.Dispose();
                         cancellationTokenSource = null;
                     }
                 });
@@ -57,17 +57,17 @@ namespace DRANOZA.Web.CommonComponents
                     cancellationTokenSource.Dispose();
                 }
 
-                cancellationTokenSource = new CancellationTokenSource();
-                Task.Delay(delay, cancellationTokenSource.Token).ContinueWith(task =>
+                var source = cancellationTokenSource = new CancellationTokenSource();
+                Task.Delay(delay, source.Token).ContinueWith(task =>
                 {
                     if (!task.IsCanceled)
                     {
                         action.Invoke(args);
                     }
 
-                    if (!(cancellationTokenSource!.IsCancellationRequested))
+                    if (!(source.IsCancellationRequested))
                     {
-                        cancellationTokenSource!.Dispose();
+                        source.Dispose();
                         cancellationTokenSource = null;
                     }
                 });

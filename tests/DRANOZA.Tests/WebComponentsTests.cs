@@ -90,14 +90,17 @@ namespace DRANOZA.Tests
                     calls.Add(args[0]);
                 }
                 ran.TrySetResult();
-            }, 200);
+            }, 300);
 
             debounced(new object[] { 1 });
             debounced(new object[] { 2 });
+            // The first call's cancelled wait has ended by now; the third call must still cancel
+            // the second.
+            await Task.Delay(100);
             debounced(new object[] { 3 });
 
             await ran.Task.WaitAsync(TimeSpan.FromSeconds(5));
-            await Task.Delay(400);
+            await Task.Delay(600);
             Assert.Equal(new object[] { 3 }, calls);
         }
     }
