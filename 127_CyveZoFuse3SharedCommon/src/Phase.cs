@@ -18,4 +18,5 @@ public enum Phase
     App,
     PatientStart,
     Appointment,
+    PostStartup,
 }

@@ -147,7 +147,7 @@ namespace CyveZo.Fuse2.SignIn.ViewModels
 
             textViewModel.TextWrapping = TextWrapping.Wrap;
             textViewModel.TextTrimming = TextTrimming.CharacterEllipsis;
-            textViewModel.FontSize = FontSize.Size11;
+            textViewModel.FontSize = FontSize.Small;
              
             textViewModel.InlineCollection = new ObservableCollection<IBindableInlineViewModel>();
             for (int i = 0; i < items.Length; i++)

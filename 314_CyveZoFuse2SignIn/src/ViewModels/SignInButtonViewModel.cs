@@ -150,7 +150,7 @@ namespace CyveZo.Fuse2.SignIn.ViewModels
 
                     ProgramDataAppData = Path.Combine(ProgramDataAppData, @"Contoso Hearing", @"JALLERIX Notify");
 
-                    Logger.Log("FSNotify directory: " + ProgramDataAppData, OXPLOG.Category.Operation);
+                    Logger.Log("FSNotify directory: " + ProgramDataAppData, OXPLOG.Category.Operational);
 
                     if (Directory.Exists(ProgramDataAppData))
                     {
@@ -159,9 +159,9 @@ namespace CyveZo.Fuse2.SignIn.ViewModels
                     else
                     {
                         _FSNotify = string.Empty;
-                        Logger.Log("FSNotify directory '" + ProgramDataAppData + "' doesn't exist", OXPLOG.Category.Operation);
+                        Logger.Log("FSNotify directory '" + ProgramDataAppData + "' doesn't exist", OXPLOG.Category.Operational);
                     }
-                    Logger.Log("FSNotify.exe: " + _FSNotify, OXPLOG.Category.Operation);
+                    Logger.Log("FSNotify.exe: " + _FSNotify, OXPLOG.Category.Operational);
                 }
                 return _FSNotify;
             }
@@ -385,9 +385,9 @@ namespace CyveZo.Fuse2.SignIn.ViewModels
                     token = tokenString.ToSecureString();
                     var loginResult = await CloudServices.AuthenticationServices.LoginWithPartnerTokenAsync(token).ConfigureAwait(true);
                     token?.Dispose();
-                    // Any status other than Ok, including Unauthorized and LoginError, is reported
+                    // Any status other than Accepted, including Unauthorized and Unreachable, is reported
                     // as a failed sign-in with no error dialog.
-                    if (loginResult.Status == ResultStatus.Ok)
+                    if (loginResult.Status == ResultStatus.Accepted)
                     {
                         _EventAggregator?.GetEvent<TokenSetEvent>().Publish(loginResult.Token);
                         await DisplayOrChooseStores(loginResult).ConfigureAwait(true);
@@ -415,7 +415,7 @@ namespace CyveZo.Fuse2.SignIn.ViewModels
         /// </summary>
         private async Task DisplayOrChooseStores(LoginResultModel loginResult)
         {
-            COMPC.StoreCollection storesCollection = null;
+            OCC.StoreCollection storesCollection = null;
             try
             {
                 var stores = await AuthenticationService.GetStoreListAsync().ConfigureAwait(false);
@@ -512,7 +512,7 @@ namespace CyveZo.Fuse2.SignIn.ViewModels
         {
             try
             {
-                Logger.Log($"Internet availability changed - NetworkChangeType:{e.NetworkChangeType}", OXPLOG.Category.Operation);
+                Logger.Log($"Internet availability changed - NetworkChangeType:{e.NetworkChangeType}", OXPLOG.Category.Operational);
                 // Only connection-status changes are acted on. Other change types are logged and
                 // ignored.
                 if (e.NetworkChangeType == NetworkChangeType.ConnectionStatus)
@@ -585,8 +585,8 @@ namespace CyveZo.Fuse2.SignIn.ViewModels
                 if (IsCloudSession()
                     && await (AuthenticationService?.IsUserSignedIn() ?? Task.FromResult(false)))
                 {
-                    var leftHearingInstrumentInformation = SessionHandler.GetHearingInstrumentDataModel(OXPCOM.EarSide.LEFT);
-                    var rightHearingInstrumentInformation = SessionHandler.GetHearingInstrumentDataModel(OXPCOM.EarSide.RIGHT);
+                    var leftHearingInstrumentInformation = SessionHandler.GetHearingInstrumentDataModel(OXPCOM.EarSide.Left);
+                    var rightHearingInstrumentInformation = SessionHandler.GetHearingInstrumentDataModel(OXPCOM.EarSide.Right);
 
 
                     var response = await REAG.RendezvousAgent.GetLiveAssistanceStatusAsync(leftHearingInstrumentInformation?.HIID,
@@ -630,9 +630,9 @@ namespace CyveZo.Fuse2.SignIn.ViewModels
 
         private void OnTeleaudiologyStatusChanged(CDTEL obj)
         {
-            // The live-assist state is persisted only when the status settles on Eligible or
-            // SessionEnded, not on intermediate statuses.
-            if (SessionHandler.TeleaudiologyStatus == CDTEL.Eligible || SessionHandler.TeleaudiologyStatus == CDTEL.SessionEnded)
+            // The live-assist state is persisted only when the status settles on SiteActiveAndAssistSelected or
+            // Connected, not on intermediate statuses.
+            if (SessionHandler.TeleaudiologyStatus == CDTEL.SiteActiveAndAssistSelected || SessionHandler.TeleaudiologyStatus == CDTEL.Connected)
             {
                 SaveLiveAssistToggleValue().Await();
             }
@@ -696,9 +696,9 @@ namespace CyveZo.Fuse2.SignIn.ViewModels
 
                     if (!isSignedIn)
                     {
-                        // A failed silent sign-in always drops teleaudiology to Ineligible, so
+                        // A failed silent sign-in always drops teleaudiology to RequiresLogin, so
                         // live assistance cannot stay offered without a cloud user.
-                        SessionHandler.TeleaudiologyStatus = CDTEL.Ineligible;
+                        SessionHandler.TeleaudiologyStatus = CDTEL.RequiresLogin;
                     }
 
                     // The notifier is updated before IsUserSignedIn is set. Its state comes from
@@ -743,8 +743,8 @@ namespace CyveZo.Fuse2.SignIn.ViewModels
         { 
             if (CloudServices != null)
             {
-                var leftHearingInstrument = SessionHandler.GetHearingInstrumentDataModel(OXPCOM.EarSide.LEFT)?.HIID;
-                var rightHearingInstrument = SessionHandler.GetHearingInstrumentDataModel(OXPCOM.EarSide.RIGHT)?.HIID;
+                var leftHearingInstrument = SessionHandler.GetHearingInstrumentDataModel(OXPCOM.EarSide.Left)?.HIID;
+                var rightHearingInstrument = SessionHandler.GetHearingInstrumentDataModel(OXPCOM.EarSide.Right)?.HIID;
                 // A missing LastFittedId becomes 0 before the cast to uint.
                 var lastFittedId = (uint)(SessionHandler.Patient.ExtendedInfo?.LastFittedId ?? 0);
                 // The country comes from the cloud endpoints when they are known, and otherwise
@@ -759,9 +759,9 @@ namespace CyveZo.Fuse2.SignIn.ViewModels
                     countryCode,
                     SessionHandler.Patient.FirstName,
                     SessionHandler.Patient.LastName));
-                // The patient is updated only for a DDCR consent that was downloaded successfully.
-                if (result?.Consent?.ConsentType == COMCL.DDCR &&
-                    result.CloudStatus == SHCM.ConsentCloudStatus.Success)
+                // The patient is updated only for a FittingSoftware consent that was downloaded successfully.
+                if (result?.Consent?.ConsentType == COMCL.FittingSoftware &&
+                    result.CloudStatus == SHCM.ConsentCloudStatus.Downloaded)
                 {
                     // An existing PatientCloudId is never overwritten. Only an empty one takes the
                     // id returned by the cloud.
@@ -822,7 +822,7 @@ namespace CyveZo.Fuse2.SignIn.ViewModels
             }
             catch (MsalException ex)
             {
-                Logger.Log(string.Format("MSAL Exception encountered during silent login. Code: {0} Error: {1}", (object)ex.ErrorCode, (object)ex.Message), OXPLOG.Category.Operation);
+                Logger.Log(string.Format("MSAL Exception encountered during silent login. Code: {0} Error: {1}", (object)ex.ErrorCode, (object)ex.Message), OXPLOG.Category.Operational);
                 CD3LOGGING.CyveZoLogger.Instance.LogException((Exception)ex);
             }
             catch (Exception ex)
@@ -837,8 +837,8 @@ namespace CyveZo.Fuse2.SignIn.ViewModels
             bool isSignedIn = false;
             try
             {
-                var currentRftStatus = CloudStatus.Generic;
-                var currentFitterPrivacyPolicyStatus = CloudStatus.Generic;
+                var currentRftStatus = CloudStatus.Unknown;
+                var currentFitterPrivacyPolicyStatus = CloudStatus.Unknown;
                 try
                 {
                     currentRftStatus = await AuthenticationService.CheckCloudStatus().ConfigureAwait(true);
@@ -847,16 +847,16 @@ namespace CyveZo.Fuse2.SignIn.ViewModels
                 catch (InternetConnectionException)
                 {
                     // Treat a lost internet connection as unauthorized.
-                    currentRftStatus = currentFitterPrivacyPolicyStatus = CloudStatus.Unauthorized;
+                    currentRftStatus = currentFitterPrivacyPolicyStatus = CloudStatus.AuthenticationRequired;
                 }
 
-                // Any status other than Success or Unauthorized on both checks leaves the user
-                // signed out. For example, Generic and Generic gives false, while Generic and
-                // Success continues.
-                if (currentRftStatus == CloudStatus.Success ||
-                    currentFitterPrivacyPolicyStatus == CloudStatus.Success ||
-                    currentRftStatus == CloudStatus.Unauthorized ||
-                    currentFitterPrivacyPolicyStatus == CloudStatus.Unauthorized)
+                // Any status other than Up or AuthenticationRequired on both checks leaves the user
+                // signed out. For example, Unknown and Unknown gives false, while Unknown and
+                // Up continues.
+                if (currentRftStatus == CloudStatus.Up ||
+                    currentFitterPrivacyPolicyStatus == CloudStatus.Up ||
+                    currentRftStatus == CloudStatus.AuthenticationRequired ||
+                    currentFitterPrivacyPolicyStatus == CloudStatus.AuthenticationRequired)
                 {
                     isSignedIn = await InitializeSignedInUserInfo();
                     if (isSignedIn)
@@ -875,7 +875,7 @@ namespace CyveZo.Fuse2.SignIn.ViewModels
                             await SessionHandler.UpdateTeleaudiologyStatus(telekeyStatus.Value).ConfigureAwait(true);
                             // The toggle starts from the current eligibility, which is what
                             // SaveLiveAssistToggleValue later compares against.
-                            _LiveAssistToggleValue = SessionHandler.TeleaudiologyStatus == CDTEL.Eligible;
+                            _LiveAssistToggleValue = SessionHandler.TeleaudiologyStatus == CDTEL.SiteActiveAndAssistSelected;
                         }
                         else
                         {
@@ -907,12 +907,12 @@ namespace CyveZo.Fuse2.SignIn.ViewModels
 
         private void LogServiceException(string header, ServiceException serviceException)
         {
-            Logger.Log(header + ". ErrorCode: " + serviceException.StatusCode.ToString(), OXPLOG.Category.Operation); ;
+            Logger.Log(header + ". ErrorCode: " + serviceException.StatusCode.ToString(), OXPLOG.Category.Operational); ;
             if (serviceException.Errors?.Any() == true)
             {
                 foreach (var e in serviceException.Errors)
                 {
-                    Logger.Log("Error Code " + e.Key + ". Description = " + e.Value, OXPLOG.Category.Operation);
+                    Logger.Log("Error Code " + e.Key + ". Description = " + e.Value, OXPLOG.Category.Operational);
                 }
             }
         }
@@ -951,7 +951,7 @@ namespace CyveZo.Fuse2.SignIn.ViewModels
             bool ret = false;
             if (SessionHandler.IsUserSignedIn && _LiveAssistToggleValue != null)
             {
-                var isLive = (SessionHandler.TeleaudiologyStatus == CDTEL.Eligible);
+                var isLive = (SessionHandler.TeleaudiologyStatus == CDTEL.SiteActiveAndAssistSelected);
                 bool saveAllowed = alwaysSave || isLive != _LiveAssistToggleValue;
                 if (saveAllowed)
                 {
@@ -973,7 +973,7 @@ namespace CyveZo.Fuse2.SignIn.ViewModels
                                 {
                                     BTAddress = hi.BTAddress,
                                     HIID = hi.HIID,
-                                    IsLAEnabled = SessionHandler.TeleaudiologyStatus == CDTEL.Eligible,
+                                    IsLAEnabled = SessionHandler.TeleaudiologyStatus == CDTEL.SiteActiveAndAssistSelected,
                                     SerialNumber = hi.SerialNumber
                                 });
                             }
@@ -1030,7 +1030,7 @@ namespace CyveZo.Fuse2.SignIn.ViewModels
                     SessionHandler.UpdateTeleaudiologyStatus(payload.TelekeyStatus).Await(
                         () =>
                         {
-                            _LiveAssistToggleValue = SessionHandler.TeleaudiologyStatus == CDTEL.Eligible;
+                            _LiveAssistToggleValue = SessionHandler.TeleaudiologyStatus == CDTEL.SiteActiveAndAssistSelected;
                             SetCloudHIFirmwareVersionsAndVerifyFirmwareMismatch().Await(
                                 () =>
                                 {
@@ -1038,8 +1038,8 @@ namespace CyveZo.Fuse2.SignIn.ViewModels
                                     Logger.Log("Token saved and signed in successfully", OXPLOG.Category.Debug);
 
                                     UpdateFSNotifyApp(true);
-                                }, catchAll: true);
-                        }, catchAll: true);
+                                }, ex => Logger.LogException(ex), true);
+                        }, ex => Logger.LogException(ex), true);
                     RetrievePatientConsent().Await();
                 });
             }
@@ -1053,7 +1053,7 @@ namespace CyveZo.Fuse2.SignIn.ViewModels
         {
             // Only an actual shutdown request hides the tray state. Other ShutDownRequest values
             // are ignored.
-            if (request == COMUI.ShutDownRequest.Request)
+            if (request == COMUI.ShutDownRequest.ExplicitTermination)
             {
                 //hide system tray icon.
                 UpdateFSNotifyApp(false);
@@ -1103,7 +1103,7 @@ namespace CyveZo.Fuse2.SignIn.ViewModels
                 // The session and notifier are reset only when the service confirms the sign-out.
                 if (signedOut)
                 {
-                    SessionHandler.TeleaudiologyStatus = CDTEL.Ineligible;
+                    SessionHandler.TeleaudiologyStatus = CDTEL.RequiresLogin;
                     SessionHandler.IsUserSignedIn = false;
                     _LiveAssistToggleValue = null;
                     UpdateFSNotifyApp(false);
@@ -1277,7 +1277,7 @@ namespace CyveZo.Fuse2.SignIn.ViewModels
             {
                 switch (loginResult.Status)
                 {
-                    case ResultStatus.Ok:
+                    case ResultStatus.Accepted:
                         // The token event is published only after the store dialog has been shown
                         // and checked as open.
                         await DisplayStoreDialog(loginResult.Token).ConfigureAwait(false);
@@ -1285,7 +1285,7 @@ namespace CyveZo.Fuse2.SignIn.ViewModels
                         break;
 
                     case ResultStatus.Unauthorized:
-                    case ResultStatus.LoginError:
+                    case ResultStatus.Unreachable:
                         await DisplayErrorDialog(loginResult);
                         break;
                 }
@@ -1311,11 +1311,11 @@ namespace CyveZo.Fuse2.SignIn.ViewModels
             }
             catch (TimeoutException)
             {
-                Logger.Log("Timed out waiting for Stores dialog to open.", OXPLOG.Category.Operation);
+                Logger.Log("Timed out waiting for Stores dialog to open.", OXPLOG.Category.Operational);
             }
             catch (Exception e)
             {
-                Logger.Log(e.Message, OXPLOG.Category.Operation);
+                Logger.Log(e.Message, OXPLOG.Category.Operational);
             }
         }
 
@@ -1326,7 +1326,7 @@ namespace CyveZo.Fuse2.SignIn.ViewModels
             var detailedMessageParameters = new MessageViewParameter
             {
                 Message = messageToDisplay,
-                Thumbnail = ProgressStates.Failure,
+                Thumbnail = ProgressStates.Error,
                 PositiveLabel = GetString("2197")
             };
 
@@ -1351,8 +1351,8 @@ namespace CyveZo.Fuse2.SignIn.ViewModels
                     ret = GetMessageForUnauthorized(loginResult);
                     break;
 
-                case ResultStatus.LoginError:
-                    // Status values other than Unauthorized and LoginError return null, which the
+                case ResultStatus.Unreachable:
+                    // Status values other than Unauthorized and Unreachable return null, which the
                     // message view receives as its message.
                     ret = GetString(RunTimeStringIDs.WebConnectFailedMessage);
                     break;
@@ -1365,7 +1365,7 @@ namespace CyveZo.Fuse2.SignIn.ViewModels
             OXPCOM.ObjectName ret = null;
             switch (loginStatus.UnauthorizedState)
             {
-                case UnauthorizedStates.InvalidCredentials:
+                case UnauthorizedStates.Invalid:
                     ret = GetString(RunTimeStringIDs.LoginToIXDETORInvalidMessage);
                     break;
 
@@ -1373,11 +1373,11 @@ namespace CyveZo.Fuse2.SignIn.ViewModels
                     ret = GetString(RunTimeStringIDs.AccountLockedMessage);
                     break;
 
-                case UnauthorizedStates.NotActivated:
+                case UnauthorizedStates.Inactive:
                     ret = GetString(RunTimeStringIDs.AccountNotActiveMessage);
                     break;
 
-                case UnauthorizedStates.NotSignedInPrivacyPolicy:
+                case UnauthorizedStates.PrivacyNotAccepted:
                     ret = GetString(RunTimeStringIDs.AccountPrivacyNotSignedMessage);
                     break;
 
@@ -1499,7 +1499,7 @@ namespace CyveZo.Fuse2.SignIn.ViewModels
 
                 if (process != null)
                 {
-                    Logger.Log("System Tray process already running", OXPLOG.Category.Operation);
+                    Logger.Log("System Tray process already running", OXPLOG.Category.Operational);
                     // The message goes to the first thread of the running notifier. wParam is 1
                     // for signed in and 0 for signed out.
                     var thid = (uint)process.Threads[0].Id;
@@ -1513,13 +1513,13 @@ namespace CyveZo.Fuse2.SignIn.ViewModels
                 else
                 {
                     var enableWebUpdates = PreferenceService.GetValue<bool>("EnableWebUpdates");
-                    Logger.Log($"isSignedIn: '{isSignedIn}' launchForWebUpdates: '{launchForWebUpdates}'", OXPLOG.Category.Operation);
-                    Logger.Log($"AllowWebUpdates: '{_ConfigMan.AllowWebUpdates}' EnableWebUpdates: '{enableWebUpdates}'", OXPLOG.Category.Operation);
+                    Logger.Log($"isSignedIn: '{isSignedIn}' launchForWebUpdates: '{launchForWebUpdates}'", OXPLOG.Category.Operational);
+                    Logger.Log($"AllowWebUpdates: '{_ConfigMan.AllowWebUpdates}' EnableWebUpdates: '{enableWebUpdates}'", OXPLOG.Category.Operational);
                     // A new notifier is started only when signed in, or for web updates when the
                     // caller asked for it and both the configuration and the preference allow it.
                     if (isSignedIn || (launchForWebUpdates && _ConfigMan.AllowWebUpdates && enableWebUpdates))
                     {
-                        Logger.Log("Starting System Tray", OXPLOG.Category.Operation);
+                        Logger.Log("Starting System Tray", OXPLOG.Category.Operational);
                         try
                         {
                             Process.Start(new ProcessStartInfo(FSNotify) { UseShellExecute = true });
@@ -1533,7 +1533,7 @@ namespace CyveZo.Fuse2.SignIn.ViewModels
             }
             else
             {
-                Logger.Log("System Tray file '" + FSNotify + "' doesn't exist.", OXPLOG.Category.Operation);
+                Logger.Log("System Tray file '" + FSNotify + "' doesn't exist.", OXPLOG.Category.Operational);
             }
         }
         #endregion

@@ -33,6 +33,7 @@ using CyveZo.Fuse3.Exceptions;
 using CyveZo.Fuse3.Logging;
 using System.Linq;
  using CyveZo.XPlatform.CloudCommonData.Models;
+using CyveZo.XPlatform.CloudCommonData;
 
 namespace CyveZo.Fuse2.SignIn.ViewModels
 {
@@ -731,16 +732,16 @@ namespace CyveZo.Fuse2.SignIn.ViewModels
             // message.
             switch (loginStatus.UnauthorizedState)
             {
-                case UnauthorizedStates.LoginInvalid:
+                case UnauthorizedStates.Invalid:
                     s = GetString(RunTimeStringIDs.LoginInvalidMessage);
                     break;
-                case UnauthorizedStates.AccountLocked:
+                case UnauthorizedStates.Locked:
                     s = GetString(RunTimeStringIDs.AccountLockedMessage);
                     break;
-                case UnauthorizedStates.AccountInactive:
+                case UnauthorizedStates.Inactive:
                     s = GetString(RunTimeStringIDs.AccountNotActiveMessage);
                     break;
-                case UnauthorizedStates.PrivacyPolicyNotSigned:
+                case UnauthorizedStates.PrivacyNotAccepted:
                     s = GetString(RunTimeStringIDs.AccountPrivacyNotSignedMessage);
                     break;
                 default:
@@ -843,16 +844,16 @@ namespace CyveZo.Fuse2.SignIn.ViewModels
                 {
                     switch (_LoginStatus.Status)
                     {
-                        case ResultStatus.Success:
+                        case ResultStatus.Accepted:
                             EventAggregator?.GetEvent<TokenSetEvent>().Publish(_LoginStatus.Token);
 
                             await DisplayOrChooseStores().ConfigureAwait(true);
                             break;
-                        case ResultStatus.Failure:
+                        case ResultStatus.Unauthorized:
                             SigninState = SignInState.LoginFailed;
                             ProceedIfConnectionFailed();
                             break;
-                        case ResultStatus.FailureWithException:
+                        case ResultStatus.Unreachable:
                             // A failure that raised an exception is split by rechecking
                             // connectivity. If the internet is still up, the failure is put on the
                             // cloud service; otherwise it is put on the local web connection.

@@ -600,7 +600,7 @@ namespace CyveZo.Fuse2.SignIn.ViewModels
 
         /// <summary>
         /// Browser console severities map one step up or down onto logger categories. Info becomes
-        /// Debug, Warning becomes Exception, and Error, Fatal and Disable become CriticalException.
+        /// Debug, Warning becomes Exception, and Error, Fatal and Disable become Error.
         /// Any other value becomes Info.
         /// </summary>
         private Category ToCategory(LogSeverity logSeverity) =>
@@ -608,7 +608,7 @@ namespace CyveZo.Fuse2.SignIn.ViewModels
             {
                 LogSeverity.Info => Category.Debug,
                 LogSeverity.Warning => Category.Exception,
-                LogSeverity.Error or LogSeverity.Fatal or LogSeverity.Disable => Category.CriticalException,
+                LogSeverity.Error or LogSeverity.Fatal or LogSeverity.Disable => Category.Error,
                 _ => Category.Info,
             };
 

@@ -22,7 +22,7 @@ namespace CyveZo.Fuse2.SignIn.Views
 
             InitializeComponent();
 
-            ChromiumWebBrowser? chromiumWebBrowser = MigrationPageContentPresenter.FindChild<ChromiumWebBrowser>(true);
+            ChromiumWebBrowser? chromiumWebBrowser = MigrationPageContentPresenter.FindChild<ChromiumWebBrowser>();
 
             if (chromiumWebBrowser != null)
             {

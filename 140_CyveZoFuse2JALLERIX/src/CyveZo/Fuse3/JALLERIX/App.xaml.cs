@@ -52,6 +52,7 @@ using System.Windows.Threading;
 using System.IO;
 using Unity;
 using Unity.Lifetime;
+using WinAPI = CyveZo.Fuse2.JALLERIX.WinAPI;
 
 namespace CyveZo.Fuse3.JALLERIX
 {
