@@ -25,6 +25,7 @@ namespace JALLERIX.Tests
             Assert.Equal(new[] { "Main" }, menu.Group);
             Assert.Equal(InitializationMode.WhenAvailable, menu.InitializationMode);
             Assert.StartsWith("CyveZo.Fuse2.Menu.MenuModule, CyveZo.Fuse2.Menu, Version=", menu.ModuleType);
+            Assert.Equal(new[] { "Main" }, modules["SignInModule"].Group);
             var patient = modules["PatientModule"];
             Assert.Equal(new[] { "Patient" }, patient.Group);
             Assert.Equal(InitializationMode.OnDemand, patient.InitializationMode);

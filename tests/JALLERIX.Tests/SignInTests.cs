@@ -1,0 +1,71 @@
+using System;
+using System.Threading.Tasks;
+using CyveZo.Fuse2.RemoteFineTuning;
+using CyveZo.Fuse2.SignIn;
+using CyveZo.Fuse2.SignIn.Caching;
+using CyveZo.Fuse2.SignIn.Events;
+using CyveZo.Fuse2.SignIn.ViewModels;
+using CyveZo.Fuse3.Logging;
+using CyveZo.Fuse3.Shared.Common;
+using CyveZo.XPlatform.CloudCommonData;
+using CyveZo.XPlatform.Encryption.Extensions;
+using Microsoft.Identity.Client;
+using Prism.Events;
+using Prism.Ioc;
+using Prism.Unity;
+using Xunit;
+using Fake = JALLERIX.Tests.LandingPageViewModelTests.Fake;
+
+namespace JALLERIX.Tests
+{
+    [Collection(nameof(ContainerLocator))]
+    public class SignInTests
+    {
+        private static IContainerExtension<Unity.IUnityContainer> NewContainer()
+        {
+            ContainerLocator.ResetContainer();
+            ContainerLocator.SetContainerExtension(() => new UnityContainerExtension());
+            JALLERIXBackgroundService.Initialize(null);
+            return (IContainerExtension<Unity.IUnityContainer>)ContainerLocator.Current;
+        }
+
+        [Fact]
+        public async Task TheSignInModuleRegistersTheCloudClientOnceTheStartHasRegisteredTheCloudServices()
+        {
+            var container = NewContainer();
+            var cloud = Fake.Of<ICloudServices>(new()
+            {
+                ["GetUri"] = args => Task.FromResult((CloudServicesUris)args[0] == CloudServicesUris.ClientId ? Guid.NewGuid().ToString().ToSecureString() : "https://login.example.com".ToSecureString()),
+            });
+            // What 310's RegistrationState registers in its phase, after the modules' own registrations.
+            JALLERIXBackgroundService.RegisterAction(() => Task.Run(() => container.RegisterInstance(cloud)), "RegisterCloudServices", Phase.Essential69);
+            new SignInModule(null, null, CyveZoLogger.Instance, null, null, container).RegisterTypes(container);
+
+            await JALLERIXBackgroundService.ExecutePendingPhases();
+            await JALLERIXBackgroundService.GetTask("SignInModule.RegisterTypes");
+
+            var client = container.Resolve<IPublicClientApplication>();
+            Assert.Same(client, container.Resolve<IPublicClientApplication>());
+            Assert.Same(client.UserTokenCache, container.Resolve<ITokenCache>());
+            Assert.IsType<FileTokenRepository>(container.Resolve<ITokenRepository>());
+        }
+
+        [Fact]
+        public async Task ASelectedStoreKeepsTheFittersTokenAndNameButNoStoreKeepsNothing()
+        {
+            var container = NewContainer();
+            string storedStore = null;
+            var auth = Fake.Of<IAuthenticationServices>(new() { ["SerializeToken"] = args => { storedStore = (string)args[2]; return Task.CompletedTask; } });
+            var signIn = new SignInBaseViewModel(null, null, auth, null, null, new EventAggregator(), CyveZoLogger.Instance, container.Instance, null);
+            var token = new SecureToken("access", "refresh") { FirstName = "Ann", LastName = "Lee" };
+
+            await signIn.SaveStoreIdAndToken(new SignInPayload { Token = token, StoreID = "" });
+            Assert.Null(storedStore);
+            Assert.Null(signIn.Name);
+
+            await signIn.SaveStoreIdAndToken(new SignInPayload { Token = token, StoreID = "7" });
+            Assert.Equal("7", storedStore);
+            Assert.Equal("Ann Lee", signIn.Name);
+        }
+    }
+}
