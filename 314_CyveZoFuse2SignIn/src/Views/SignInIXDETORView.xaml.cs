@@ -1,3 +1,4 @@
+using System.Windows;
 using System.Windows.Controls;
 using CyveZo.Fuse2.SignIn.ViewModels;
 
@@ -19,6 +20,17 @@ namespace CyveZo.Fuse2.SignIn.Views
                 DataContext = viewModel;
             }
             InitializeComponent();
+        }
+
+        /// <summary>
+        /// A password box cannot be bound, so its secure password is handed to the form as typed.
+        /// </summary>
+        private void OnPasswordChanged(object sender, RoutedEventArgs e)
+        {
+            if (DataContext is SignInIXDETORViewModel viewModel)
+            {
+                viewModel.SecurePassword = ((PasswordBox)sender).SecurePassword;
+            }
         }
     }
 }
