@@ -630,9 +630,9 @@ namespace CyveZo.Fuse2.SignIn.ViewModels
 
         private void OnTeleaudiologyStatusChanged(CDTEL obj)
         {
-            // The live-assist state is persisted only when the status settles on SiteActiveAndAssistSelected or
-            // Connected, not on intermediate statuses.
-            if (SessionHandler.TeleaudiologyStatus == CDTEL.SiteActiveAndAssistSelected || SessionHandler.TeleaudiologyStatus == CDTEL.Connected)
+            // The live-assist state is persisted only when the status settles on
+            // SiteActiveAndAssistSelected or Off, not on intermediate statuses.
+            if (SessionHandler.TeleaudiologyStatus == CDTEL.SiteActiveAndAssistSelected || SessionHandler.TeleaudiologyStatus == CDTEL.Off)
             {
                 SaveLiveAssistToggleValue().Await();
             }
