@@ -5,6 +5,7 @@ using CyveZo.Fuse2.SignIn;
 using CyveZo.Fuse2.SignIn.Caching;
 using CyveZo.Fuse2.SignIn.Events;
 using CyveZo.Fuse2.SignIn.ViewModels;
+using CyveZo.Fuse2.StringService;
 using CyveZo.Fuse3.Logging;
 using CyveZo.Fuse3.Shared.Common;
 using CyveZo.XPlatform.CloudCommonData;
@@ -12,6 +13,7 @@ using CyveZo.XPlatform.Encryption.Extensions;
 using Microsoft.Identity.Client;
 using Prism.Events;
 using Prism.Ioc;
+using Prism.Regions;
 using Prism.Unity;
 using Xunit;
 using Fake = JALLERIX.Tests.LandingPageViewModelTests.Fake;
@@ -66,6 +68,46 @@ namespace JALLERIX.Tests
             await signIn.SaveStoreIdAndToken(new SignInPayload { Token = token, StoreID = "7" });
             Assert.Equal("7", storedStore);
             Assert.Equal("Ann Lee", signIn.Name);
+        }
+
+        /// <summary>
+        /// The partner sign-in page as MSAL's web UI navigates to it, between the authorization
+        /// address and the redirect the sign-in client waits for.
+        /// </summary>
+        private static (SignInPartnerPageViewModel Page, TaskCompletionSource<Uri> Redirected) PartnerPage()
+        {
+            var container = NewContainer();
+            var page = new SignInPartnerPageViewModel(new StringServiceManager(), null, null, container.Instance, CyveZoLogger.Instance, null, new EventAggregator(), null, null);
+            var redirected = new TaskCompletionSource<Uri>();
+            page.OnNavigatedTo(new NavigationContext(null, new Uri("SignInPartnerPage", UriKind.Relative), new NavigationParameters
+            {
+                { "AuthorizationUri", new Uri("https://login.example.com/authorize") },
+                { "RedirectUri", new Uri("https://app.example.com/redirect") },
+                { "TaskCompletionSource", redirected },
+                { "Mode", "Save" },
+            }));
+            return (page, redirected);
+        }
+
+        [Fact]
+        public async Task ThePartnerPageHandsTheAuthorizationCodeBackToTheSignInClient()
+        {
+            var (page, redirected) = PartnerPage();
+
+            page.AddressUri = new Uri("https://login.example.com/mfa");
+            Assert.False(redirected.Task.IsCompleted);
+            page.AddressUri = new Uri("https://app.example.com/redirect?code=abc");
+            Assert.Equal(page.AddressUri, await redirected.Task);
+            Assert.False(page.HasSignInError);
+        }
+
+        [Fact]
+        public async Task CancellingAtThePartnerPageCancelsTheSignIn()
+        {
+            var (page, redirected) = PartnerPage();
+
+            page.AddressUri = new Uri("https://app.example.com/redirect?access_denied=AADB2C90091");
+            await Assert.ThrowsAsync<TaskCanceledException>(() => redirected.Task);
         }
     }
 }
