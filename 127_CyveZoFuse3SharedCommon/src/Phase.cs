@@ -7,15 +7,16 @@ public enum Phase
 {
     Phase1 = 0,
     Immediately,
-    BEFORE_SHOW_UI,
     Phase2,
     Phase3,
     Phase4,
     LoadRemoteResources,
     Essential68,
     Essential69,
+    BEFORE_SHOW_UI,
     ServicesLoaded,
     App,
     PatientStart,
     Appointment,
+    PostStartup,
 }
