@@ -27,9 +27,9 @@ public class DialogHandler : IDialogHandler
     /// </summary>
     public Task RaiseRequestCloseDialogAsync(DRANOZA.Fitting.MainNavigation.DialogResult dialogResult, string dialogId = null)
     {
-        var result = new Prism.Services.Dialogs.DialogResult(dialogResult, null);
+        var result = new Prism.Services.Dialogs.DialogResult((ButtonResult)dialogResult, null);
         
         // With no dialog id given, the partial web component dialog is the one closed.
-        return _DialogService.RaiseRequestCloseDialogAsync(dialogId: dialogId ?? CyveZoHubDialogs.PartialWebComponent, dialogResult: result);
+        return _DialogService.RaiseRequestCloseDialogAsync(dialogId: dialogId ?? CyveZo.Fuse2.UICommon.DialogNames.PartialWebComponent, dialogResult: result);
     }
 }

@@ -80,8 +80,8 @@ public class FittingStarter : IFittingStarter
             var sessionInformation = side == DomainEarSide.Left ? _HostHandler.LeftSessionInformation : _HostHandler.RightSessionInformation;
             // The receiver's power is used when the product has one, or 0 if that power is null.
             // Without a receiver, the side's session configuration is used, falling back to
-            // DeviceConfiguration.Power.
-            jallerixProduct.CurrentDeviceConfig = product?.CurrentReceiver is null ? sessionInformation?.DeviceInformation?.CurrentConfiguration ?? DeviceConfiguration.Power : product?.CurrentReceiver?.Power ?? 0;
+            // DeviceConfiguration.NormalPowerClosed.
+            jallerixProduct.CurrentDeviceConfig = product?.CurrentReceiver is null ? sessionInformation?.DeviceInformation?.CurrentConfiguration ?? DeviceConfiguration.NormalPowerClosed : product?.CurrentReceiver?.Power ?? 0;
         }
         return jallerixProduct;
     }

@@ -34,7 +34,7 @@ public static class PatientDataInitialization
         Func<DatabaseSuffix, string> keyNorm = suffix => suffix.ToDatabaseKey("StandaloneDatabase");
         Func<string, string> algoNorm = name => $"StandaloneDatabase_{name}";
 
-        var keyTask = db.GetSecureStringValueAsync(keyNorm(DatabaseSuffix.Key));
+        var keyTask = db.GetSecureStringValueAsync(keyNorm(DatabaseSuffix.Password));
         var saltTask = db.GetSecureStringValueAsync(keyNorm(DatabaseSuffix.Salt));
 
         var hmacTask = db.GetEnumValueAsync<CipherHmacAlgorithm>(algoNorm(nameof(CipherHmacAlgorithm)));

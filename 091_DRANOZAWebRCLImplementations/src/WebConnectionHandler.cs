@@ -128,7 +128,7 @@ internal class WebConnectionHandler : IWebConnectionHandler
             leftProduct.IsCrosTxSupported ^ rightProduct.IsCrosTxSupported)
         {
             EarSide crosTxSide = leftProduct.IsCrosTxSupported ? EarSide.Left : EarSide.Right;
-            parameters.Add("FittingType", FittingTypes.Cros);
+            parameters.Add("FittingType", FittingTypes.CROS);
             parameters.Add("CrosTxSide", crosTxSide);
         }
     }
@@ -198,7 +198,7 @@ internal class WebConnectionHandler : IWebConnectionHandler
         IMessageViewParameter content = new MessageViewParameter
         {
             Message = stringServiceManager.GetString(AutoFitLessHasThan3PointsWarning),
-            Thumbnail = ProgressStates.Info,
+            Thumbnail = ProgressStates.Information,
             PositiveLabel = stringServiceManager.GetString(Yes),
             NeutralLabel = stringServiceManager.GetString(No),
         };

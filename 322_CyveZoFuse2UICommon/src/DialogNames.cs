@@ -61,5 +61,6 @@ namespace CyveZo.Fuse2.UICommon
         public const string StoreView = nameof(StoreView);
         public const string MigrationPromptView = nameof(MigrationPromptView);
         public const string MigrationPageView = nameof(MigrationPageView);
+        public const string PartialWebComponent = nameof(PartialWebComponent);
     }
 }

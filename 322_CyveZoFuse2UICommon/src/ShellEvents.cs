@@ -86,6 +86,11 @@ namespace CyveZo.Fuse2.UICommon
     public class CriticalOperationInProcess : PubSubEvent<bool> { }
 
     /// <summary>
+    /// Published when the stand-alone window is asked to close.
+    /// </summary>
+    public class StandAloneCloseEvent : PubSubEvent { }
+
+    /// <summary>
     /// Published when the Noah host asks the program to disconnect.
     /// </summary>
     public class NoahDisconnectRequestedEvent : CyveZoFittingEvent<EventArgs> { }

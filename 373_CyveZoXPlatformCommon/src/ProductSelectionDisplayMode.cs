@@ -14,6 +14,8 @@ namespace CyveZo.XPlatform.Common
 		NotVisibleActive,
 		Normal,
 		NormalAstutica,
-		Remote
+		Remote,
+		SimulateToLegacy,
+		LegacyOnly
 	}
 }

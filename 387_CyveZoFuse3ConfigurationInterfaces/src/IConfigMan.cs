@@ -87,6 +87,8 @@ namespace CyveZo.Fuse3.Configuration.Interfaces
 
         bool IsProductUpdateEnabled();
 
+        bool HasLegacyProducts();
+
         List<string> GetRfuFolders(bool includeInstall = true, bool includeDownloaded = true);
 
         string GetRfuDownloadPath();

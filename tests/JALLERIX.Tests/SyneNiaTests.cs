@@ -81,6 +81,8 @@ namespace JALLERIX.Tests
 
             public bool IsProductUpdateEnabled() => false;
 
+            public bool HasLegacyProducts() => false;
+
             public System.Collections.Generic.List<string> GetRfuFolders(bool includeInstall = true, bool includeDownloaded = true) => null;
 
             public string GetRfuDownloadPath() => null;
