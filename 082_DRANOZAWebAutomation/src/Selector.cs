@@ -7,7 +7,7 @@ using CyveZo.XPlatform.Common;
 namespace DRANOZA.Web.Automation
 {
     [System.Diagnostics.DebuggerDisplay("WebAutomation")]
-    public static class ElementIds
+    public static class A
     {
         /// <summary>
         /// Builds "{page}-{element}-{id}" with whitespace removed and lowercased. A call from
@@ -133,6 +133,9 @@ namespace DRANOZA.Web.Automation
         Icon,
 
         [System.Runtime.Serialization.EnumMember(Value = "carousel")]
-        Carousel
+        Carousel,
+
+        [System.Runtime.Serialization.EnumMember(Value = "container")]
+        Container
     }
 }
