@@ -121,7 +121,7 @@ public class SideBar : BaseWebComponent
         builder.AddAttribute(1, "class", "d-flex w-auto ms-3 me-4");
         builder.AddAttribute(2, ScopeId);
         builder.OpenComponent<InputRadioGroup<string>>(3);
-        builder.AddAttribute(4, "id", A.Id(Element.Input, "SideBarNavigationRadioGroup", SourceFile));
+        builder.AddAttribute(4, "id", A.Id(Element.RadioButton, "SideBarNavigationRadioGroup", SourceFile));
         builder.AddAttribute(5, nameof(InputRadioGroup<string>.Name), "group");
         builder.AddAttribute(6, nameof(InputRadioGroup<string>.Value), _CurrentPage);
         builder.AddAttribute(7, nameof(InputRadioGroup<string>.ValueChanged), EventCallback.Factory.Create<string>(this, SetCurrentPage));
@@ -169,7 +169,7 @@ public class SideBar : BaseWebComponent
         builder.AddAttribute(10, "data-bs-toggle", "collapse");
         // The target must match the collapse div's id built below from the same A.Id arguments, or
         // the header button won't toggle its section.
-        builder.AddAttribute(11, "data-bs-target", "#" + A.Id(Element.Section, group.Id, SourceFile));
+        builder.AddAttribute(11, "data-bs-target", "#" + A.Id(Element.Collapse, group.Id, SourceFile));
         builder.AddAttribute(12, ScopeId);
         builder.AddContent(13, Lang[group.TextKey].Value);
         builder.CloseElement();
@@ -178,7 +178,7 @@ public class SideBar : BaseWebComponent
         builder.AddMarkupContent(14, "\n");
 
         builder.OpenElement(15, "div");
-        builder.AddAttribute(16, "id", A.Id(Element.Section, group.Id, SourceFile));
+        builder.AddAttribute(16, "id", A.Id(Element.Collapse, group.Id, SourceFile));
         // The class string always keeps a trailing space, and Show may append "show" after it.
         builder.AddAttribute(17, "class", "accordion-collapse collapse " + Show(group.Path));
         // Pointing every section at the same accordion parent means opening one section closes the
@@ -207,13 +207,13 @@ public class SideBar : BaseWebComponent
         // "btn-check" hides the radio input, and the label below, linked through "for", is what
         // shows as the button.
         builder.AddAttribute(2, "class", "btn-check");
-        builder.AddAttribute(3, "id", A.Id(Element.Input, item.Id, SourceFile));
+        builder.AddAttribute(3, "id", A.Id(Element.RadioButton, item.Id, SourceFile));
         builder.CloseComponent();
         builder.AddMarkupContent(4, "\n");
         builder.OpenElement(5, "label");
         builder.AddAttribute(6, "class", "btn label-navigation");
         // This id must match the radio's id above, or clicking the label won't select the page.
-        builder.AddAttribute(7, "for", A.Id(Element.Input, item.Id, SourceFile));
+        builder.AddAttribute(7, "for", A.Id(Element.RadioButton, item.Id, SourceFile));
         builder.AddAttribute(8, ScopeId);
         builder.AddContent(9, Lang[item.TextKey].Value);
         builder.CloseElement();

@@ -51,7 +51,7 @@ namespace CyveZo.Fuse3.WebHost
         }
         private Brand GetBrand()
         {
-            return Brand.AIC;
+            return Brand.Obrirex;
         }
     }
 }

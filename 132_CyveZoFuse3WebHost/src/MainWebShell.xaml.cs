@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using Microsoft.Extensions.DependencyInjection;
 using CyveZo.Fuse2.UICommon;
-using CyveZo.Fuse2.UICommon.Extensions;
 using System.Threading.Tasks;
 using System.Windows;
 using System.Windows.Controls;

@@ -1,5 +1,4 @@
 using System.Windows;
-using DRANOZA.Web.FirmwareUpdate.Services;
 using Prism.Modularity;
 using Prism.Regions;
 using CyveZo.Fuse2.UICommon.Interfaces;

@@ -24,12 +24,12 @@ public class AccessoryEntity
 
         switch (accessoryDevice.AccessoryType)
         {
-            case CyveZo.XPlatform.Common.FuseAccessoryType.Multimic:
+            case CyveZo.XPlatform.Common.FuseAccessoryType.Apollo_MultiMic:
                 // The path points at the static assets of this assembly, for example
                 // "./_content/<assembly name>/Images/Apollo11_MultiMic.svg".
                 Icon = "./_content/" + GetType().Assembly.GetName().Name + "/Images/" + _Apollo_MultiMic_Image;
                 break;
-            case CyveZo.XPlatform.Common.FuseAccessoryType.TvStreamer:
+            case CyveZo.XPlatform.Common.FuseAccessoryType.Apollo_TVStreamer:
                 Icon = "./_content/" + GetType().Assembly.GetName().Name + "/Images/" + _Apollo_TVStreamer_Image;
                 break;
 
