@@ -154,6 +154,7 @@ namespace Prism.Unity
         public UnityContainerExtension(IUnityContainer container)
         {
             Instance = container;
+            Instance.RegisterInstance<IContainerProvider>(this);
         }
 
         public IUnityContainer Instance { get; }

@@ -1,0 +1,78 @@
+using System.Collections.Generic;
+using System.Threading.Tasks;
+using CyveZo.Fuse2.Config;
+using CyveZo.Fuse2.FittingFrameWorkAPI.Interfaces;
+using CyveZo.Fuse2.UICommon.Interfaces;
+using CyveZo.Fuse3.Configuration.Interfaces;
+using CyveZo.Fuse3.Dialogs.Interfaces;
+using CyveZo.Fuse3.Logging;
+using CyveZo.Fuse3.Logging.Interfaces;
+using CyveZo.Fuse3.WebHost;
+using DRANOZA.Web.Interfaces;
+using DRANOZA.Web.RCLImplementations;
+using Microsoft.Extensions.DependencyInjection;
+using Prism.Events;
+using Prism.Ioc;
+using Prism.Regions;
+using Prism.Services.Dialogs;
+using Prism.Unity;
+using Unity;
+using Xunit;
+using Fake = JALLERIX.Tests.LandingPageViewModelTests.Fake;
+
+namespace JALLERIX.Tests
+{
+    [Collection(nameof(ContainerLocator))]
+    public class WebHostTests
+    {
+        private static IUnityContainer Container()
+        {
+            var extension = new UnityContainerExtension();
+            IContainerRegistry registry = extension;
+            registry.RegisterSingleton<IEventAggregator, EventAggregator>();
+            registry.RegisterInstance<ICyveZoLogger>(CyveZoLogger.Instance);
+            registry.RegisterInstance<IConfigMan>(ConfigMan.Instance);
+            registry.RegisterInstance(Fake.Of<IFittingAPIHostHandler>());
+            return extension.Instance;
+        }
+
+        [Fact]
+        public void PrismAndTheWebPagesShareOneWebpageActionRequest()
+        {
+            var container = Container();
+            container.RegisterInstance(Fake.Of<IRegionManager>());
+
+            var provider = new ServiceCollection().AddWebpageActionRequest(container).BuildServiceProvider();
+
+            Assert.Same(container.Resolve<IWebpageActionRequest>(), provider.GetService<IWebpageActionRequest>());
+        }
+
+        [Fact]
+        public void TheWebProviderHandsOutTheSingletonsUnityCreated()
+        {
+            var container = Container();
+            var services = new ServiceCollection().AddRCLImplementations(container);
+
+            var provider = services.BuildServiceProvider();
+
+            Assert.Same(container.Resolve<IFittingStarter>(), provider.GetService<IFittingStarter>());
+            Assert.Same(container.Resolve<IWebConnectionHandler>(), provider.GetService<IWebConnectionHandler>());
+        }
+
+        [Fact]
+        public async Task ClosingADialogWithNoIdClosesThePartialWebComponentWithItsButton()
+        {
+            string closed = null;
+            IDialogResult result = null;
+            var dialogs = Fake.Of<ICyveZoDialogService>(new()
+            {
+                ["RaiseRequestCloseDialogAsync"] = args => { closed = (string)args[0]; result = (IDialogResult)args[1]; return Task.CompletedTask; }
+            });
+
+            await new DialogHandler(dialogs).RaiseRequestCloseDialogAsync(DRANOZA.Fitting.MainNavigation.DialogResult.Yes);
+
+            Assert.Equal("PartialWebComponent", closed);
+            Assert.Equal(ButtonResult.Yes, result.Result);
+        }
+    }
+}
