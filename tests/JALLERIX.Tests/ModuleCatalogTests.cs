@@ -30,6 +30,7 @@ namespace JALLERIX.Tests
             Assert.Equal(InitializationMode.OnDemand, patient.InitializationMode);
             // A module whose assembly is not beside the program is left out.
             Assert.DoesNotContain("SandboxModule", modules.Keys);
+            Assert.Equal(new[] { "Main" }, modules["WebHostModule"].Group);
         }
     }
 }
