@@ -1,13 +1,19 @@
 using System.Collections.Generic;
 using System.Threading.Tasks;
 using CyveZo.Fuse2.Config;
+using CyveZo.Fuse2.ContextClient;
+using CyveZo.Fuse2.FittingAPI.Interfaces;
 using CyveZo.Fuse2.FittingFrameWorkAPI.Interfaces;
 using CyveZo.Fuse2.UICommon.Interfaces;
 using CyveZo.Fuse3.Configuration.Interfaces;
 using CyveZo.Fuse3.Dialogs.Interfaces;
+using CyveZo.Fuse3.DomainSupport.Interfaces;
 using CyveZo.Fuse3.Logging;
 using CyveZo.Fuse3.Logging.Interfaces;
+using CyveZo.Fuse3.Shared.Common;
 using CyveZo.Fuse3.WebHost;
+using CyveZo.XPlatform.BleIdentifier;
+using DRANOZA.Markets.Products;
 using DRANOZA.Web.Interfaces;
 using DRANOZA.Web.RCLImplementations;
 using Microsoft.Extensions.DependencyInjection;
@@ -73,6 +79,23 @@ namespace JALLERIX.Tests
 
             Assert.Equal("PartialWebComponent", closed);
             Assert.Equal(ButtonResult.Yes, result.Result);
+        }
+
+        [Fact]
+        public async Task ASimulatedProductTakesItsReceiversPowerElseItsSessionsConfiguration()
+        {
+            var configs = new List<DeviceConfiguration>();
+            var product = Fake.Of<IProduct>(new() { ["set_CurrentDeviceConfig"] = args => { configs.Add((DeviceConfiguration)args[0]); return null; } });
+            var configMan = Fake.Of<IConfigMan>(new() { ["GetProduct"] = _ => product });
+            var device = Fake.Of<IDeviceInformation>(new() { ["get_CurrentConfiguration"] = _ => DeviceConfiguration.MRD });
+            var session = Fake.Of<IExistingSessionInformation>(new() { ["get_DeviceInformation"] = _ => device });
+            var host = Fake.Of<IFittingAPIHostHandler>(new() { ["get_LeftSessionInformation"] = _ => session, ["get_RightSessionInformation"] = _ => session });
+            var container = new UnityContainer();
+            container.RegisterInstance(Fake.Of<ISimulationInvoker>());
+
+            await new FittingStarter(configMan, null, host, container).StartSimulation(new Product { CurrentReceiver = new Receiver { Power = DeviceConfiguration.RIE } }, new Product());
+
+            Assert.Equal(new[] { DeviceConfiguration.RIE, DeviceConfiguration.MRD }, configs);
         }
     }
 }
