@@ -74,7 +74,6 @@ namespace Prism
         protected virtual void RegisterRequiredTypes(IContainerRegistry containerRegistry)
         {
             containerRegistry.RegisterInstance(typeof(IContainerExtension), _containerExtension);
-            containerRegistry.RegisterInstance(typeof(IContainerProvider), _containerExtension);
             containerRegistry.RegisterInstance(typeof(IModuleCatalog), _moduleCatalog);
             containerRegistry.RegisterSingleton<IDialogService, DialogService>();
             containerRegistry.RegisterSingleton<IModuleInitializer, ModuleInitializer>();
