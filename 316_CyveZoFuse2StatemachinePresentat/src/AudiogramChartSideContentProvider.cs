@@ -1,8 +1,5 @@
 using System;
 using System.Threading.Tasks;
-using DRANOZA.Fitting.DataModel.Converters;
-using CyveZo.Fuse2.Domain.Enums;
-using CyveZo.Fuse2.Domain.TypeMapping;
 using CyveZo.Fuse2.StringService.Interfaces;
 using CyveZo.Fuse2.UICommon;
 using CyveZo.Fuse3.Component.Interfaces;

@@ -9,6 +9,7 @@ using Prism.Commands;
 using Prism.Events;
 using Prism.Services.Dialogs;
 using CyveZo.Fuse2.FittingFrameWorkAPI.Interfaces;
+using CyveZo.Fuse2.StringService.Interfaces;
 using CyveZo.Fuse2.UICommon;
 using CyveZo.Fuse3.Automation.Connection;
 using CyveZo.Fuse3.Component.Interfaces;
@@ -25,6 +26,7 @@ using CyveZo.Fuse3.Bindable.Interfaces;
 using CyveZo.XPlatform.Common;
 using CyveZo.XPlatform.HardwareExtensions;
 using CyveZo.XPlatform.OpenTok.Signals;
+using IProgressViewModel = CyveZo.Fuse3.Component.Interfaces.IProgressViewModel;
 
 namespace CyveZo.Fuse2.StatemachinePresentation.ViewModels
 {

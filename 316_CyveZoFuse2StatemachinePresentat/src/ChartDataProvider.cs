@@ -313,24 +313,24 @@ namespace CyveZo.Fuse2.StatemachinePresentation.ViewModels
 
                     // A null dictionary shows every level. A dictionary that lacks a key throws
                     // KeyNotFoundException instead of falling back to true.
-                    if (targetCurvesOptions?[InputLevel.Input80db] ?? true)
+                    if (targetCurvesOptions?[InputLevel.Loud] ?? true)
                     {
-                        gainChartViewModel.UpdateCurve(displayTargets!.GetCurveByInputLevel(InputLevel.Input80db));
+                        gainChartViewModel.UpdateCurve(displayTargets!.GetCurveByInputLevel(InputLevel.Loud));
                     }
 
                     // The 65 dB target is drawn only when the current power-band configuration has
                     // a mid band.
                     if (IsMediumBandAvailable())
                     {                        
-                        if (targetCurvesOptions?[InputLevel.Input65db] ?? true)
+                        if (targetCurvesOptions?[InputLevel.Medium] ?? true)
                         {
-                            gainChartViewModel.UpdateCurve(displayTargets!.GetCurveByInputLevel(InputLevel.Input65db));
+                            gainChartViewModel.UpdateCurve(displayTargets!.GetCurveByInputLevel(InputLevel.Medium));
                         }
                     }
 
-                    if (targetCurvesOptions?[InputLevel.Input50db] ?? true)
+                    if (targetCurvesOptions?[InputLevel.Soft] ?? true)
                     {
-                        gainChartViewModel.UpdateCurve(displayTargets!.GetCurveByInputLevel(InputLevel.Input50db));
+                        gainChartViewModel.UpdateCurve(displayTargets!.GetCurveByInputLevel(InputLevel.Soft));
                     }
                 }
             }
@@ -384,13 +384,13 @@ namespace CyveZo.Fuse2.StatemachinePresentation.ViewModels
         /// <param name="inputLevel">The input level curve to remove</param>
         public void RemoveTargetCurve(IMSGChartViewModel chartViewModel, InputLevel inputLevel)
         {
-            chartViewModel?.ClearCurve(CurveType.FittingRule, inputLevel);
+            chartViewModel?.ClearCurve(CurveType.Target, inputLevel);
         }
 
         /// <summary>
         /// True only for the MidLowHigh and Midlow configurations.
         /// </summary>
         private bool IsMediumBandAvailable() => 
-            _SessionPropertiesHandler.CurrentCurveConfiguration is PowerBands.MidLowHigh or PowerBands.Midlow;
+            _SessionPropertiesHandler.CurrentCurveConfiguration is PowerBands.ThreePowerBands_506580 or PowerBands.OnePowerBand_65;
     }
 }

@@ -11,9 +11,9 @@ namespace CyveZo.Fuse2.StatemachinePresentation.ViewModels
     {
         IChartDataProvider ChartDataProvider { get; }
 
-        IChartViewModel LeftChartViewModel { get; }
+        IChartViewModel LeftChartViewModel { get; set; }
 
-        IChartViewModel RightChartViewModel { get; }
+        IChartViewModel RightChartViewModel { get; set; }
 
         IChartViewModel GetSideChartViewModel(EarSide side);
     }

@@ -19,8 +19,6 @@ namespace CyveZo.Fuse2.StatemachinePresentation.ViewModels
     using CyveZo.Fuse3.DomainSupport.Interfaces;
     using CyveZo.Fuse3.Domain.Interfaces;
     using DRANOZA.Fitting.Preferences;
-    using CyveZo.Fuse2.Domain.Extensions;
-    using CyveZo.Fuse3.Support;
     using CyveZo.Fuse3.Component;
     using CyveZo.Fuse2.Domain;
     using CyveZo.Fuse3.Presentation.Interfaces;

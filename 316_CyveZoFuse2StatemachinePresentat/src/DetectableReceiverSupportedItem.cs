@@ -18,7 +18,6 @@ using CyveZo.Fuse3.Shared.Common;
 using CyveZo.Fuse3.Theme;
 using CyveZo.XPlatform.Common;
 using CyveZo.XPlatform.HardwareExtensions;
-using DeviceInformation = CyveZo.Fuse3.Shared.Common.DeviceInformation;
 
 namespace CyveZo.Fuse2.StatemachinePresentation.ViewModels;
 

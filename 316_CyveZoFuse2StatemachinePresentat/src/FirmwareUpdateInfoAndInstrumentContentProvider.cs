@@ -1,5 +1,6 @@
 using System.Threading.Tasks;
 using CyveZo.Fuse3.Component.Interfaces;
+using CyveZo.Fuse3.DomainSupport.Interfaces;
 using CyveZo.Fuse3.Shared.Common.Validation;
 using CyveZo.XPlatform.Common;
 
@@ -31,11 +32,17 @@ namespace CyveZo.Fuse2.StatemachinePresentation.ViewModels
         public IHearingInstrumentViewModel RightInstrumentViewModel =>
             _InstrumentContentProvider.RightInstrumentViewModel;
 
-        public IFirmwareUpdateInfoViewModel LeftFirmwareUpdateInfoViewModel =>
-            _FirmwareUpdateInfoContentProvider.LeftFirmwareUpdateInfoViewModel;
+        public IFirmwareUpdateInfoViewModel LeftFirmwareUpdateInfoViewModel
+        {
+            get => _FirmwareUpdateInfoContentProvider.LeftFirmwareUpdateInfoViewModel;
+            set => _FirmwareUpdateInfoContentProvider.LeftFirmwareUpdateInfoViewModel = value;
+        }
 
-        public IFirmwareUpdateInfoViewModel RightFirmwareUpdateInfoViewModel =>
-            _FirmwareUpdateInfoContentProvider.RightFirmwareUpdateInfoViewModel;
+        public IFirmwareUpdateInfoViewModel RightFirmwareUpdateInfoViewModel
+        {
+            get => _FirmwareUpdateInfoContentProvider.RightFirmwareUpdateInfoViewModel;
+            set => _FirmwareUpdateInfoContentProvider.RightFirmwareUpdateInfoViewModel = value;
+        }
 
         #endregion
 
@@ -57,6 +64,17 @@ namespace CyveZo.Fuse2.StatemachinePresentation.ViewModels
 
         #region Methods
 
+        public IHearingInstrumentViewModel GetInstrumentViewModel(EarSide side) =>
+            _InstrumentContentProvider.GetInstrumentViewModel(side);
+
+        public IFirmwareUpdateInfoViewModel GetFirmwareUpdateInfoViewModel(EarSide side) =>
+            _FirmwareUpdateInfoContentProvider.GetFirmwareUpdateInfoViewModel(side);
+
+        public void UpdateConfigurationForSide(EarSide side, IDeviceCalibration calibration) =>
+            _InstrumentContentProvider.UpdateConfigurationForSide(side, calibration);
+
+        public void UpdatePhysicalPropertiesForSide(EarSide side, PhysicalProperties physicalProperties) =>
+            _InstrumentContentProvider.UpdatePhysicalPropertiesForSide(side, physicalProperties);
 
         protected override void AddSideContents(EarSide side)
         {

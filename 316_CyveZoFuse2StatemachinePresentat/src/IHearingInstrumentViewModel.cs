@@ -1,3 +1,4 @@
+using System;
 using CyveZo.Fuse3.DomainSupport.Interfaces;
 using CyveZo.Fuse3.Presentation.Interfaces;
 using CyveZo.XPlatform.Common;
@@ -8,7 +9,7 @@ namespace CyveZo.Fuse2.StatemachinePresentation.ViewModels
    /// Extends the shared instrument view model with updates driven by calibration, product and
    /// physical properties.
    /// </summary>
-   public interface IHearingInstrumentViewModel : Fuse3.Component.Interfaces.IHearingInstrumentViewModel
+   public interface IHearingInstrumentViewModel : Fuse3.Component.Interfaces.IHearingInstrumentViewModel, IDisposable, ILazyInitializable
    {
       ProductInformation ProductInformation { get; set; }
       void UpdateByCalibration(IDeviceCalibration deviceCalibration);

@@ -116,13 +116,13 @@ namespace CyveZo.Fuse2.StatemachinePresentation.ViewModels
                         if (leftProdnfo == null)
                         {
                             LeftInstrumentViewModel.Clear();
-                            LeftInstrumentViewModel.SetCallanoDevice(CallanoTypes.OpusLeft, "Bimodal left instrument");
+                            LeftInstrumentViewModel.SetCallanoDevice(CallanoTypes.BimodalLeftInstrument, "Bimodal left instrument");
                         }
 
                         if (rightProdInfo == null)
                         {
                             RightInstrumentViewModel.Clear();
-                            RightInstrumentViewModel.SetCallanoDevice(CallanoTypes.OpusRight, "Bimodal right instrument");
+                            RightInstrumentViewModel.SetCallanoDevice(CallanoTypes.BimodalRightInstrument, "Bimodal right instrument");
                         }
                     }
                 }

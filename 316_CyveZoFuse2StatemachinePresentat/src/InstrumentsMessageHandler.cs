@@ -8,7 +8,7 @@ using CyveZo.Fuse3.FittingFrameworkAPI.Interfaces;
 using CyveZo.Fuse3.Shared.Common;
 using CyveZo.Fuse3.Theme;
 using CyveZo.XPlatform.Common;
-using static CyveZo.Fuse2.StatemachinePresentation.ViewModels.Discovery.Connection.DiscoveredListItem;
+using static CyveZo.Fuse2.StatemachinePresentation.ViewModels.DiscoveredListItem;
 
 namespace CyveZo.Fuse2.StatemachinePresentation.ViewModels;
 

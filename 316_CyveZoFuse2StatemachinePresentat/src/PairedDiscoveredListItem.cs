@@ -12,7 +12,7 @@ using CyveZo.Fuse3.Theme;
 using CyveZo.XPlatform.Common;
 using CyveZo.XPlatform.Logging.Interfaces;
 using CyveZo.Fuse3.Automation.Connection;
-using static CyveZo.Fuse2.StatemachinePresentation.ViewModels.Discovery.Connection.DiscoveredListItem;
+using static CyveZo.Fuse2.StatemachinePresentation.ViewModels.DiscoveredListItem;
 
 
 namespace CyveZo.Fuse2.StatemachinePresentation.ViewModels;

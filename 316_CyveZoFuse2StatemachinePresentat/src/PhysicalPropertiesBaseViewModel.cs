@@ -7,7 +7,6 @@ using Prism.Commands;
 using Prism.Events;
 using CyveZo.Fuse2.Domain.Interfaces;
 using CyveZo.Fuse2.FittingFrameWorkAPI.Interfaces;
-using CyveZo.Fuse2.StateMachine.Core.Common;
 using CyveZo.Fuse2.StatemachinePresentation.Interfaces;
 using CyveZo.Fuse2.StringService.Interfaces;
 using CyveZo.Fuse2.UICommon;

@@ -12,7 +12,6 @@ using CyveZo.Fuse3.Material;
 using CyveZo.Fuse3.Pattern.Interfaces;
 using CyveZo.Fuse3.Shared.Common;
 using CyveZo.Fuse3.Shared.Common.Validation;
-using CyveZo.Fuse3.Shared.Common.Extensions;
 using CyveZo.XPlatform.Common;
 using CyveZo.XPlatform.HardwareExtensions;
 using Prism.Events;

@@ -14,7 +14,6 @@ using CyveZo.XPlatform.Logging.Interfaces;
 
 namespace CyveZo.Fuse2.StatemachinePresentation.ViewModels;
 
-using DomainSupport;
 
 /// <summary>
 /// Per-ear instrument picture: device and dome images, plus the CROS transmitter overlay decision.

@@ -1,5 +1,3 @@
-using DRANOZA.Fitting.DataModel.Converters;
-using CyveZo.Fuse2.Domain.Enums;
 using CyveZo.Fuse2.StringService.Interfaces;
 using CyveZo.Fuse2.UICommon;
 using CyveZo.Fuse3.Shared.Common.Validation;

@@ -26,6 +26,8 @@ namespace CyveZo.XPlatform.Curves
 
         bool UsingHostAudiogram { get; set; }
 
+        bool HasConventionalData();
+
         IAudiogramCurve GetConventionalACCurve();
 
         IAudiogramCurve GetInSituACCurve();
