@@ -531,7 +531,7 @@ namespace CyveZo.Fuse2.StatemachinePresentation.ViewModels
 
             if (extendedProperties != null)
             {
-                ExtendedProperty extendedProperty = extendedProperties?.OfType<ExtendedProperty>()?.Where(property => (property.PropertyType == ExtendedPropertyType.MaximumTotalOutput))?.FirstOrDefault();
+                ExtendedProperty extendedProperty = extendedProperties?.OfType<ExtendedProperty>()?.Where(property => (property.PropertyType == ExtendedPropertyType.MaxOutput))?.FirstOrDefault();
 
                 if (extendedProperty is not null && extendedProperty?.PropertyValuesList is not null)
                 {
@@ -560,7 +560,7 @@ namespace CyveZo.Fuse2.StatemachinePresentation.ViewModels
 
             if (extendedProperties != null)
             {
-                ExtendedProperty extendedProperty = extendedProperties?.OfType<ExtendedProperty>()?.Where(property => (property.PropertyType == ExtendedPropertyType.MaximumGain))?.FirstOrDefault();
+                ExtendedProperty extendedProperty = extendedProperties?.OfType<ExtendedProperty>()?.Where(property => (property.PropertyType == ExtendedPropertyType.MaxGain))?.FirstOrDefault();
 
                 if (extendedProperty is not null && extendedProperty?.PropertyValuesList is not null)
                 {

@@ -14,6 +14,7 @@ using CyveZo.Fuse2.StringService.Interfaces;
 using CyveZo.XPlatform.Common;
 using CyveZo.XPlatform.Logging.Interfaces;
 using CyveZo.Fuse3.DomainSupport.Interfaces;
+using IProgressViewModel = CyveZo.Fuse3.Component.Interfaces.IProgressViewModel;
 
 namespace CyveZo.Fuse2.StatemachinePresentation.ViewModels
 {
@@ -64,7 +65,7 @@ namespace CyveZo.Fuse2.StatemachinePresentation.ViewModels
 
                 // Both branches below overwrite this value, so it never reaches
                 // OnReconfigurationCompleted unchanged.
-                CommunicationStatusMessage reconfigurationResult = CommunicationStatusMessage.SuccessfulSync;
+                CommunicationStatusMessage reconfigurationResult = CommunicationStatusMessage.Success;
                 bool isBilateralReconfigure = false;
                 // When detectable receivers are not supported, both sides are always reconfigured,
                 // whatever the receiver or side parameters say.
@@ -189,7 +190,7 @@ namespace CyveZo.Fuse2.StatemachinePresentation.ViewModels
             {
                 AddMPOInteractionContents(itemsViewModel);
             }
-            interactionContentsPerSide.Add(EarSide.Monaural, itemsViewModel);
+            interactionContentsPerSide.Add(EarSide.Both, itemsViewModel);
         }
 
         private async Task AddDisplayContentForOtherSide(IInteractionContentPerSide interactionContentsPerSide)

@@ -303,7 +303,7 @@ public sealed class SideViewModel : BaseViewModel, ISideViewModel
     {
         var activeProductStore = _SessionPropertiesHandler.GetActiveProduct(_SessionPropertiesHandler.GetSimulatedSide());
 
-        return activeProductStore?.ProductStore.IsMatchingProduct(_ProductInformation?.Product) == true;
+        return (activeProductStore?.ProductStore as Product)?.IsMatchingProduct(_ProductInformation?.Product) == true;
     }
 
     private void SetFullNameForSimulatedDevice()

@@ -155,6 +155,13 @@ namespace CyveZo.Fuse2.UICommon
     }
 
     /// <summary>
+    /// Notifies when the receiver of a side has lost its connection.
+    /// </summary>
+    public class ReceiverConnectionLostEvent : CyveZoFittingEvent<EarSide>
+    {
+    }
+
+    /// <summary>
     /// Event requesting a transition related to in-situ measurement.
     /// </summary>
     public class InsituTransitionEvent : PubSubEvent<string>

@@ -52,6 +52,7 @@ namespace CyveZo.XPlatform.Logging.Interfaces
         PhaseInversion,
         ProcessStep,
         DataError,
+        Workflow,
         Informational = Information,
         FittingApplication = FittingSoftware,
         InfoExtreme = Trace,
