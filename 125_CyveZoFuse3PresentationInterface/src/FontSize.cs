@@ -61,6 +61,7 @@ namespace CyveZo.Fuse3.Presentation.Interfaces
         H5,
         Normal,
         Footnote,
-        Xl
+        Xl,
+        FontSizeSecondaryLarge
     }
 }

@@ -58,7 +58,7 @@ public class DetectableReceiverSupportedItem : DiscoveredItem
     {
         get
         {
-            return ProgressStates.Info2;
+            return ProgressStates.Information;
         }
     }
 
@@ -324,7 +324,7 @@ public class DetectableReceiverSupportedItem : DiscoveredItem
         {
             // Clear all other errors first
             ClearError(DeviceError.Any);
-            SetCurrentError(deviceError: DeviceError.ReceiverNotDetected, titleId: RuntimeStrings.ReceiverNotDetectedTitle, toolTipId: RuntimeStrings.ReceiverNotDetectedMessage, progress: ProgressStates.Error1, isCritical: true, useTooltipAsMainTitle: true);
+            SetCurrentError(deviceError: DeviceError.ReceiverNotDetected, titleId: RuntimeStrings.ReceiverNotDetectedTitle, toolTipId: RuntimeStrings.ReceiverNotDetectedMessage, progress: ProgressStates.Error, isCritical: true, useTooltipAsMainTitle: true);
         }
         else if (IsCurrentError(DeviceError.ReceiverNotDetected) || IsDeviceNotCompatibleForReceiver())
         {
@@ -368,7 +368,7 @@ public class DetectableReceiverSupportedItem : DiscoveredItem
         {
             // Clear all other errors first
             ClearError(DeviceError.Any);
-            SetCurrentError(deviceError: DeviceError.NonCompatibleReceiver, titleId: GetDeviceNotCompatibleMessage(), toolTipId: null, progress: ProgressStates.Error1, isCritical: true);
+            SetCurrentError(deviceError: DeviceError.NonCompatibleReceiver, titleId: GetDeviceNotCompatibleMessage(), toolTipId: null, progress: ProgressStates.Error, isCritical: true);
         }
         else if (IsCurrentError(DeviceError.NonCompatibleReceiver))
         {
@@ -414,11 +414,11 @@ public class DetectableReceiverSupportedItem : DiscoveredItem
                     // assumes an OTC product is a SimpleProduct.
                     compatible = ((SimpleProduct)(Product as Product)).DevicePowerLevels.Any(dc => dc.DeviceConfig == DeviceInformation.CurrentConfiguration);
                 }
-                else if(receiverType == ReceiverType.Mfl)
+                else if(receiverType == ReceiverType.MaRIE)
                 {
                     compatible = Product.IsMaRIEReceiverSupported;
                 }
-                else if (receiverType == ReceiverType.M && DeviceInformation.ReceiverData.CurrentReceiverData.PowerLevel == PowerLevel.power_0)
+                else if (receiverType == ReceiverType.MIE && DeviceInformation.ReceiverData.CurrentReceiverData.PowerLevel == PowerLevel.Low)
                 {
                     compatible = !Product.IsCrosTxSupported;
                 }

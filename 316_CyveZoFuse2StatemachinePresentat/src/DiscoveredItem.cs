@@ -459,10 +459,10 @@ namespace CyveZo.Fuse2.StatemachinePresentation.ViewModels
             // Each side button is disabled while the connection handler already has a device on
             // that side, which prevents two devices from being assigned to the same ear.
             ICommand leftSideCommand = new DelegateCommand<EarSide?>(OnSideSelected, x => !ConnectionHandler.ConnectedSide.ContainsSide(EarSide.Left));
-            _LeftSideOption = PresentationFactory.CreateBindableButtonViewModel(leftSideCommand, EarSide.Left, GetString(RuntimeStrings.AssignLeft), EarSide.Left, showText: true);
+            _LeftSideOption = PresentationFactory.CreateBindableButtonViewModel(leftSideCommand, EarSide.Left, GetString(RuntimeStrings.AssignLeft), EarSide.Left);
 
             ICommand rightSideCommand = new DelegateCommand<EarSide?>(OnSideSelected, x => !ConnectionHandler.ConnectedSide.ContainsSide(EarSide.Right));
-            _RightSideOption = PresentationFactory.CreateBindableButtonViewModel(rightSideCommand, EarSide.Right, GetString(RuntimeStrings.AssignRight), EarSide.Right, showText: true);
+            _RightSideOption = PresentationFactory.CreateBindableButtonViewModel(rightSideCommand, EarSide.Right, GetString(RuntimeStrings.AssignRight), EarSide.Right);
 
             // The right option is added before the left, so the right button is listed first.
             SideOptions.AddItems(_RightSideOption, _LeftSideOption);

@@ -8,7 +8,7 @@ namespace CyveZo.Fuse2.StatemachinePresentation.ViewModels
     /// <summary>
     /// Holds the discovered item assigned to one ear and handles assigning and clearing it.
     /// </summary>
-    public interface ISelectedDeviceViewModel:IBaseViewModel
+    public interface ISelectedDeviceViewModel:IBaseViewModel, IDisposable, ILazyInitializable
     {
         EarSide Side { get; set; }
         DiscoveredItem DiscoveredItem { get; }

@@ -44,7 +44,7 @@ public sealed class InstrumentsMessageHandler : IInstrumentsMessageHandler
         _ConnectionValidator = connectionValidator;
         _StringService = stringService;
         _SessionHandler = sessionHandler;
-        // Built once because the mapping is fixed; every CanFitBinaural result other than CanFit
+        // Built once because the mapping is fixed; every CanFitBinaural result other than OK
         // must have an entry, or the lookup in EvaluateBinauralMismatch throws.
         _BinauralMismatchTypeStrings = GetBinauralMismatchTypeStrings();
     }
@@ -56,7 +56,7 @@ public sealed class InstrumentsMessageHandler : IInstrumentsMessageHandler
         _SelectedDeviceViewModels = selectedDeviceViewModels;
 
         // Shows the default pairing message at once, before any device is assigned.
-        SetInstrumentsMessage(RuntimeStrings.IPhonePairWarning, ProgressStates.Preparing);
+        SetInstrumentsMessage(RuntimeStrings.IPhonePairWarning, ProgressStates.Information);
     }
 
     public void EvaluateInstrumentsMessage()
@@ -89,7 +89,7 @@ public sealed class InstrumentsMessageHandler : IInstrumentsMessageHandler
         // Errors and warnings keep their own text; otherwise the banner falls back to the default
         // pairing message.
         if (!HasError && !_HasWarning)
-            SetInstrumentsMessage(RuntimeStrings.IPhonePairWarning, ProgressStates.Preparing);
+            SetInstrumentsMessage(RuntimeStrings.IPhonePairWarning, ProgressStates.Information);
     }
 
     private void EvaluateSideSwapForCrosTransmitters()
@@ -107,7 +107,7 @@ public sealed class InstrumentsMessageHandler : IInstrumentsMessageHandler
                 if (inputLeft?.DiscoveredItemError?.DeviceError == DeviceError.WrongSideReceiver
                     || inputRight?.DiscoveredItemError?.DeviceError == DeviceError.WrongSideReceiver)
                 {
-                    SetInstrumentsMessage(RuntimeStrings.CROSTransmitterSideChangeWarning, ProgressStates.Offline);
+                    SetInstrumentsMessage(RuntimeStrings.CROSTransmitterSideChangeWarning, ProgressStates.Error);
                     HasError = true;
                 }
             }
@@ -120,9 +120,9 @@ public sealed class InstrumentsMessageHandler : IInstrumentsMessageHandler
         {
             _InstrumentsMessageViewModel.Thumbnail.Content = progressState;
             _InstrumentsMessageViewModel.Title.Text = _StringService.GetString(messageId);
-            // Bold marks the neutral Preparing messages, and regular weight marks warnings and
+            // Bold marks the neutral Information messages, and regular weight marks warnings and
             // errors.
-            _InstrumentsMessageViewModel.Title.FontWeight = progressState == ProgressStates.Preparing ? Theme3.Typography.FontWeight.Bold : Theme3.Typography.FontWeight.Regular;
+            _InstrumentsMessageViewModel.Title.FontWeight = progressState == ProgressStates.Information ? CyveZo.Fuse3.Bindable.Interfaces.FontWeight.Bold : CyveZo.Fuse3.Bindable.Interfaces.FontWeight.Regular;
         }
     }
 
@@ -134,9 +134,9 @@ public sealed class InstrumentsMessageHandler : IInstrumentsMessageHandler
         {
             // Arguments go right first, then left.
             var incompatibleFittings = _ConnectionValidator.CanDevicesBeFitBinaurally(rightProduct, leftProduct);
-            if (incompatibleFittings != CanFitBinaural.CanFit)
+            if (incompatibleFittings != CanFitBinaural.OK)
             {
-                SetInstrumentsMessage(_BinauralMismatchTypeStrings[incompatibleFittings], ProgressStates.Offline);
+                SetInstrumentsMessage(_BinauralMismatchTypeStrings[incompatibleFittings], ProgressStates.Error);
                 HasError = true;
             }
         }
@@ -173,22 +173,22 @@ public sealed class InstrumentsMessageHandler : IInstrumentsMessageHandler
         }
 
         if (hasError)
-            SetInstrumentsMessage(RuntimeStrings.ReceiverSameSideMessage, ProgressStates.Offline);
+            SetInstrumentsMessage(RuntimeStrings.ReceiverSameSideMessage, ProgressStates.Error);
     }
 
     private Dictionary<CanFitBinaural, string> GetBinauralMismatchTypeStrings()
     {
         var ret = new Dictionary<CanFitBinaural, string>();
-        ret.Add(CanFitBinaural.AccessoriesNotMatching, RuntimeStrings.MisMatchAccessories);
-        ret.Add(CanFitBinaural.DifferentAlgorithmicStates, RuntimeStrings.MisMatchAlgo);
-        ret.Add(CanFitBinaural.DifferentFamilyGroups, RuntimeStrings.MisMatchFamilyGroup);
-        ret.Add(CanFitBinaural.DifferentMFI, RuntimeStrings.MisMatchMFI);
-        ret.Add(CanFitBinaural.DifferentWirelessTech, RuntimeStrings.MisMatchWireless);
-        ret.Add(CanFitBinaural.DifferentWirelessTechCieNeeded, RuntimeStrings.MisMatchCICWireless);
-        ret.Add(CanFitBinaural.IncompatibleReceivers, RuntimeStrings.IncompatibleReceiverWarning);
-        ret.Add(CanFitBinaural.CrosTransmitterOnBothSides, RuntimeStrings.CROSTransmitterOnBothSidesWarning);
-        ret.Add(CanFitBinaural.CrosMismatch, RuntimeStrings.CROSMismatchWarning);
-        ret.Add(CanFitBinaural.DedicatedBimodalOnBothSides, RuntimeStrings.DedicatedBimodalOnBothSidesWarning);
+        ret.Add(CanFitBinaural.MisMatchAccessories, RuntimeStrings.MisMatchAccessories);
+        ret.Add(CanFitBinaural.MisMatchAlgo, RuntimeStrings.MisMatchAlgo);
+        ret.Add(CanFitBinaural.MisMatchFamilyGroup, RuntimeStrings.MisMatchFamilyGroup);
+        ret.Add(CanFitBinaural.MisMatchMFI, RuntimeStrings.MisMatchMFI);
+        ret.Add(CanFitBinaural.MisMatchWireless, RuntimeStrings.MisMatchWireless);
+        ret.Add(CanFitBinaural.MisMatchCICWireless, RuntimeStrings.MisMatchCICWireless);
+        ret.Add(CanFitBinaural.MisMatchReceiverType, RuntimeStrings.IncompatibleReceiverWarning);
+        ret.Add(CanFitBinaural.MisMatchCROSTransmitters, RuntimeStrings.CROSTransmitterOnBothSidesWarning);
+        ret.Add(CanFitBinaural.MisMatchCROSFittingSupport, RuntimeStrings.CROSMismatchWarning);
+        ret.Add(CanFitBinaural.MisMatchDedicatedBimodal, RuntimeStrings.DedicatedBimodalOnBothSidesWarning);
 
         return ret;
     }
@@ -229,11 +229,11 @@ public sealed class InstrumentsMessageHandler : IInstrumentsMessageHandler
     {
         // Push-to-select text never replaces an error or a receiver warning.
         if(!HasError && !_HasWarning)
-            SetInstrumentsMessage(RuntimeStrings.PushToSelectWarning, ProgressStates.Preparing);
+            SetInstrumentsMessage(RuntimeStrings.PushToSelectWarning, ProgressStates.Information);
     }
     public void ClearushToSelectMessage()
     {
-        SetInstrumentsMessage(RuntimeStrings.IPhonePairWarning, ProgressStates.Preparing);
+        SetInstrumentsMessage(RuntimeStrings.IPhonePairWarning, ProgressStates.Information);
     }
 
     private static class RuntimeStrings

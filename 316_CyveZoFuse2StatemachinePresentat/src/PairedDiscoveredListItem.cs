@@ -73,7 +73,7 @@ public class PairedDiscoveredListItem : DiscoveredListItem
             OnAssignBoth,
             CanAssignBoth,
             WirelessAutomationIds.AssignBothAction,
-            Category.UserAction,
+            Category.UserInteraction,
             null,
             null).ObservesProperty(() => NoEarsIsConnected);
 

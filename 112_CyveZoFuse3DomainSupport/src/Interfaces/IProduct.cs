@@ -28,6 +28,8 @@ namespace CyveZo.Fuse3.DomainSupport.Interfaces
 
         bool IsCrosTxSupported { get; set; }
 
+        bool IsPushToSelectSupported { get; }
+
         bool IsDetectableReceiverSupported { get; }
 
         bool IsMFISupported { get; set; }
