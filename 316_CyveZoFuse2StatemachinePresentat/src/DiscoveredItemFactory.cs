@@ -102,17 +102,17 @@ namespace CyveZo.Fuse2.StatemachinePresentation.ViewModels
 
         public void SetReceiverStatusViewModel(IHearingInstrumentViewModel viewModel, DetectableReceiverData receiverData)
         {
-            var progressState = ProgressStates.Tick;
+            var progressState = ProgressStates.Good;
             string toolTip = string.Empty;
 
             // There is no branch for a detached receiver. When both inputs are present but
-            // IsReceiverAttached is not true, the state stays Tick and the tooltip key stays
+            // IsReceiverAttached is not true, the state stays Good and the tooltip key stays
             // empty.
             if (viewModel?.ReceiverStatusViewModel is not null && receiverData is not null)
             {
                 if (receiverData.ReceiverStatus?.IsReceiverAttached == true)
                 {
-                    progressState = ProgressStates.Tick;
+                    progressState = ProgressStates.Good;
                     toolTip = RuntimeStrings.ReceiverDetected;
                 }
             }
@@ -149,12 +149,12 @@ namespace CyveZo.Fuse2.StatemachinePresentation.ViewModels
                         // A product that matches more than one type gets only the first badge.
                         if (product.IsBimodalDedicatedProduct())
                         {
-                            var imageControl = _PresentationFactory.CreateDeviceIconViewModel(IconTypes.DevicePartBimidalPinkScaledMax, "BIMODAL", MaterialAllSizes.S, false);
+                            var imageControl = _PresentationFactory.CreateDeviceIconViewModel(IconTypes.Callano, "BIMODAL", MaterialAllSizes.Small, false);
                             imageControl.IsVisible = true;
 
                             var textAndIcon = _PresentationFactory.CreateObjectItemsViewModel();
                             textAndIcon.Orientation = ItemOrientation.Horizontal;
-                            textAndIcon.Spacing = MaterialAllSizes.XS;
+                            textAndIcon.Spacing = MaterialAllSizes.XSmall;
                             textAndIcon.AddContent(familyNameControl);
                             textAndIcon.AddContent(imageControl);
                             textAndIcon.Items.HorizontalAlignment = HorizontalAlignment.Center;
@@ -168,12 +168,12 @@ namespace CyveZo.Fuse2.StatemachinePresentation.ViewModels
                             // OTC icons below read deviceInformation.ConnectedSide directly.
                             // CreateDeviceInformation passes ConnectedSide as side, so the results
                             // agree there.
-                            var imageControl = _PresentationFactory.CreateDeviceIconViewModel(side == EarSide.Left ? IconTypes.DevicePartCrosLeftPinkScaledMax : IconTypes.DevicePartCrosRightPinkScaledMax, "CROS", MaterialAllSizes.S, false);
+                            var imageControl = _PresentationFactory.CreateDeviceIconViewModel(side == EarSide.Left ? IconTypes.CrosBiCrosLeftIconPerson : IconTypes.CrosBiCrosRightIconPerson, "CROS", MaterialAllSizes.Small, false);
                             imageControl.IsVisible = true;
 
                             var textAndIcon = _PresentationFactory.CreateObjectItemsViewModel();
                             textAndIcon.Orientation = ItemOrientation.Horizontal;
-                            textAndIcon.Spacing = MaterialAllSizes.XS;
+                            textAndIcon.Spacing = MaterialAllSizes.XSmall;
                             textAndIcon.AddContent(familyNameControl);
                             textAndIcon.AddContent(imageControl);
                             textAndIcon.Items.HorizontalAlignment = HorizontalAlignment.Center;
@@ -183,14 +183,14 @@ namespace CyveZo.Fuse2.StatemachinePresentation.ViewModels
                         }
                         else if (_Connectionhandler.IsFlexDevice(deviceInformation))
                         {
-                            var imageControl = _PresentationFactory.CreateDeviceIconViewModel(deviceInformation.ConnectedSide == EarSide.Left ? IconTypes.DevicePartFlexLeftScaledMax : IconTypes.DevicePartFlexRightScaledMax, "FLEX", MaterialAllSizes.S, false);
+                            var imageControl = _PresentationFactory.CreateDeviceIconViewModel(deviceInformation.ConnectedSide == EarSide.Left ? IconTypes.HiRieFlexLeft : IconTypes.HiRieFlexRight, "FLEX", MaterialAllSizes.Small, false);
                             imageControl.IsVisible = true;
 
                             var imageAndText = _PresentationFactory.CreateObjectItemsViewModel();
                             // Flex and OTC use a vertical, left-aligned layout. Bimodal and CROS
                             // place the text and icon horizontally and centered.
                             imageAndText.Orientation = ItemOrientation.VerticalReverse;
-                            imageAndText.Spacing = MaterialAllSizes.XS;
+                            imageAndText.Spacing = MaterialAllSizes.XSmall;
                             imageAndText.Items.HorizontalAlignment = HorizontalAlignment.Left;
                             imageAndText.AddContent(familyNameControl);
                             imageAndText.AddContent(imageControl);
@@ -200,12 +200,12 @@ namespace CyveZo.Fuse2.StatemachinePresentation.ViewModels
                         }
                         else if (product.IsOTCDevice())
                         {
-                            var imageControl = _PresentationFactory.CreateDeviceIconViewModel(deviceInformation.ConnectedSide == EarSide.Left ? IconTypes.DevicePartOTCLeftPinkScaledMax : IconTypes.DevicePartOTCRightPinkScaledMax, "OTC", MaterialAllSizes.S, false);
+                            var imageControl = _PresentationFactory.CreateDeviceIconViewModel(deviceInformation.ConnectedSide == EarSide.Left ? IconTypes.HiOTCLeft : IconTypes.HiOTCRight, "OTC", MaterialAllSizes.Small, false);
                             imageControl.IsVisible = true;
 
                             var imageAndText = _PresentationFactory.CreateObjectItemsViewModel();
                             imageAndText.Orientation = ItemOrientation.VerticalReverse; 
-                            imageAndText.Spacing = MaterialAllSizes.XS;
+                            imageAndText.Spacing = MaterialAllSizes.XSmall;
                             imageAndText.Items.HorizontalAlignment = HorizontalAlignment.Left;
                             imageAndText.AddContent(familyNameControl);
                             imageAndText.AddContent(imageControl);
@@ -368,7 +368,7 @@ namespace CyveZo.Fuse2.StatemachinePresentation.ViewModels
             // Open. Every other product falls back to its calibration name, which may be null.
             bool isStandard = product.IsLegacy
                               && product.IsLegacyOpenDevice
-                              && product.CurrentDeviceConfig == DeviceConfiguration.Open;
+                              && product.CurrentDeviceConfig == DeviceConfiguration.NormalPowerOpen;
 
             return isStandard ? _StringService.GetString(RuntimeStrings.Standard) : ProductDeviceCalibration(product)?.DeviceConfigName;
         }
