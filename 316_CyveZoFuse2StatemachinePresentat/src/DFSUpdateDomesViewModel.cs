@@ -195,8 +195,8 @@ namespace CyveZo.Fuse2.StatemachinePresentation.ViewModels
             DelegateCommand saveCommand = new DelegateCommand(() => { this.Save().Await(); }, () => this.IsDirty)
                                             .ObservesProperty(() => this.IsDirty);
             IList<IBindableUIElementViewModel> fottersItems = new List<IBindableUIElementViewModel>();
-            fottersItems.Add(this.PresentationFactory.CreateFooterItem(saveCommand, this.GetString(RunTimeStringIDs.Apply), null, null, "", FooterButtonType.Standard));
-            fottersItems.Add(this.PresentationFactory.CreateFooterItem(cancelCommand, this.GetString(RunTimeStringIDs.Cancel), null, null, "", FooterButtonType.Standard));
+            fottersItems.Add(this.PresentationFactory.CreateFooterItem(saveCommand, this.GetString(RunTimeStringIDs.Apply), null, null, "", FooterButtonType.Normal));
+            fottersItems.Add(this.PresentationFactory.CreateFooterItem(cancelCommand, this.GetString(RunTimeStringIDs.Cancel), null, null, "", FooterButtonType.Normal));
             return fottersItems;
         }
 
@@ -231,7 +231,7 @@ namespace CyveZo.Fuse2.StatemachinePresentation.ViewModels
                     }
                 }
 
-                CyveZoLogger.Instance.Log($"PhysicalProperties:: SelectedPhysicalProperties={selectedPhysdicalProperties} CurrentPhysicalProperties={currentPhysicalProperties} are equal={result}", Category.Debug_Info);
+                CyveZoLogger.Instance.Log($"PhysicalProperties:: SelectedPhysicalProperties={selectedPhysdicalProperties} CurrentPhysicalProperties={currentPhysicalProperties} are equal={result}", Category.Debug);
             }
 
             return result;

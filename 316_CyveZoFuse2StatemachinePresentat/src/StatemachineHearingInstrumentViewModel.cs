@@ -117,7 +117,7 @@ public class StatemachineHearingInstrumentViewModel : HearingInstrumentViewModel
         
         if (
             noProductConnected &&
-            (fittingType is FittingTypes.RTEForcedCros)  &&
+            (fittingType is FittingTypes.CROS)  &&
             ExistingSessionIsTxCros(side, product))
         {
             CyveZoLogger.Instance.Log($"Is Cros Tx Side for cros forced fitting");
@@ -155,7 +155,7 @@ public class StatemachineHearingInstrumentViewModel : HearingInstrumentViewModel
             }
             
             var isExistingSessionCrosTx = existingSessionInformation is
-                                                   { FittingType: FittingTypes.RTEForcedCros,
+                                                   { FittingType: FittingTypes.CROS,
                                                        CrosBiCrosMode: CrosBiCrosModes.Transmitter } && isCrosTxSupported &&
                                           _SessionPropertiesHandler.IsBinaural;
             return isExistingSessionCrosTx;
@@ -163,7 +163,7 @@ public class StatemachineHearingInstrumentViewModel : HearingInstrumentViewModel
 
         // Both connected products are Tx-capable, so the connection cannot decide; the saved
         // session decides instead.
-        if (productInstalledOnSide is null && bothProductsConnected && fittingType == FittingTypes.RTEForcedCros && currentOppositeSideProduct.IsCrosTxSupported && otherOppositeSideProduct.IsCrosTxSupported  && !IsCrosOverlayVisible)
+        if (productInstalledOnSide is null && bothProductsConnected && fittingType == FittingTypes.CROS && currentOppositeSideProduct.IsCrosTxSupported && otherOppositeSideProduct.IsCrosTxSupported  && !IsCrosOverlayVisible)
         {
             return IsSavedTxSide(side);
         }
@@ -177,7 +177,7 @@ public class StatemachineHearingInstrumentViewModel : HearingInstrumentViewModel
 
         if (!IsCrosOverlayVisible)
         {
-            if (fittingType == FittingTypes.RTEForcedCros && isCrosTxSupported)
+            if (fittingType == FittingTypes.CROS && isCrosTxSupported)
             {
                 return productInstalledOnSide?.CrosBiCrosMode == CrosBiCrosModes.Transmitter;
             }
@@ -214,7 +214,7 @@ public class StatemachineHearingInstrumentViewModel : HearingInstrumentViewModel
     private bool IsSavedTxSide(EarSide side)
     {
         var existingSessionInformation = GetExistingSessionInformation(side);
-        return existingSessionInformation?.Product != null && existingSessionInformation.FittingType == FittingTypes.RTEForcedCros &&
+        return existingSessionInformation?.Product != null && existingSessionInformation.FittingType == FittingTypes.CROS &&
                existingSessionInformation.CrosBiCrosMode == CrosBiCrosModes.Transmitter;
     }
 
@@ -237,7 +237,7 @@ public class StatemachineHearingInstrumentViewModel : HearingInstrumentViewModel
             return false;
         }
         return SameProducts(existingSessionInformation.Product, product) &&
-               existingSessionInformation.FittingType == FittingTypes.RTEForcedCros &&
+               existingSessionInformation.FittingType == FittingTypes.CROS &&
                existingSessionInformation.CrosBiCrosMode == CrosBiCrosModes.Transmitter &&
                product.IsCrosTxSupported;
     }
@@ -248,9 +248,9 @@ public class StatemachineHearingInstrumentViewModel : HearingInstrumentViewModel
 
         // Only vent-type domes carry a picture path; other dome values leave the current image
         // unchanged.
-        if (physicalProperties.Dome is IVentFeatureValue ventFeatureValue)
+        if (physicalProperties.Dome is CyveZo.Fuse3.DomainSupport.VentFeatureValue ventFeatureValue)
         {
-            AttachmentViewModel.SourcePath = ventFeatureValue.DomePicturePath;
+            AttachmentViewModel.SourcePath = ventFeatureValue.PicturePath;
         }
     }
 

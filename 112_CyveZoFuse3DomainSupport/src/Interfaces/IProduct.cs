@@ -82,6 +82,9 @@ namespace CyveZo.Fuse3.DomainSupport.Interfaces
 
         IUIDeviceImagePaths GetDeviceImagePaths(EarSide earSide = EarSide.None);
 
+        IUIDeviceImagePaths GetDeviceImagePaths(IDeviceCalibration deviceCalibration, DeviceConfiguration? configuration,
+            EarSide earSide = EarSide.None, bool setTubeAttachment = false);
+
         StringVersion GetLatestCDIForMajorVersion(int majorVersion);
 
         Version GetLatestCDIVersion();
