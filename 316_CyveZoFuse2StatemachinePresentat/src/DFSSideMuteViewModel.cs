@@ -97,7 +97,7 @@ namespace CyveZo.Fuse2.StatemachinePresentation.ViewModels
         {
             // Sends the current IsMuted value without inverting it, so the bound toggle is
             // expected to have flipped IsMuted already. The change is kept out of the undo list.
-            this._SessionHandler.SetIsMuted(side.Value, this.IsMuted, addToUndoList: false);
+            this._SessionHandler.SetIsMuted(side.Value, this.IsMuted, notifyChange: false);
         }
 
         private void OnMuteChanged(EventArgs<EarSide, bool> e)
