@@ -12,7 +12,6 @@ using CyveZo.Fuse3.Material;
 using CyveZo.Fuse3.Pattern.Interfaces;
 using CyveZo.Fuse3.Shared.Common;
 using CyveZo.Fuse3.Shared.Common.Validation;
-using CyveZo.Fuse3.Shared.Common.Extensions;
 using CyveZo.XPlatform.Common;
 using CyveZo.XPlatform.HardwareExtensions;
 using Prism.Events;
@@ -304,7 +303,7 @@ public sealed class SideViewModel : BaseViewModel, ISideViewModel
     {
         var activeProductStore = _SessionPropertiesHandler.GetActiveProduct(_SessionPropertiesHandler.GetSimulatedSide());
 
-        return activeProductStore?.ProductStore.IsMatchingProduct(_ProductInformation?.Product) == true;
+        return (activeProductStore?.ProductStore as Product)?.IsMatchingProduct(_ProductInformation?.Product) == true;
     }
 
     private void SetFullNameForSimulatedDevice()

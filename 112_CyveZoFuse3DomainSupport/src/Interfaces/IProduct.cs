@@ -28,6 +28,8 @@ namespace CyveZo.Fuse3.DomainSupport.Interfaces
 
         bool IsCrosTxSupported { get; set; }
 
+        bool IsPushToSelectSupported { get; }
+
         bool IsDetectableReceiverSupported { get; }
 
         bool IsMFISupported { get; set; }
@@ -79,6 +81,9 @@ namespace CyveZo.Fuse3.DomainSupport.Interfaces
         IList<IButtonPositions> GetButtonPositions();
 
         IUIDeviceImagePaths GetDeviceImagePaths(EarSide earSide = EarSide.None);
+
+        IUIDeviceImagePaths GetDeviceImagePaths(IDeviceCalibration deviceCalibration, DeviceConfiguration? configuration,
+            EarSide earSide = EarSide.None, bool setTubeAttachment = false);
 
         StringVersion GetLatestCDIForMajorVersion(int majorVersion);
 
