@@ -82,6 +82,16 @@ namespace JALLERIX.Tests
         }
 
         [Fact]
+        public void TheWebViewsHostPageShipsInTheWebHost()
+        {
+            var assembly = typeof(WebHostModule).Assembly;
+            var page = new CyveZo.Fuse3.WebHost.BlazorExtensions.CustomEmbeddedFileProvider(assembly, assembly.GetName().Name + ".wwwroot").GetFileInfo("index.html");
+
+            using var reader = new System.IO.StreamReader(page.CreateReadStream());
+            Assert.Contains("<div id=\"app\">", reader.ReadToEnd());
+        }
+
+        [Fact]
         public async Task ASimulatedProductTakesItsReceiversPowerElseItsSessionsConfiguration()
         {
             var configs = new List<DeviceConfiguration>();

@@ -6,8 +6,8 @@ using CyveZo.Fuse2.StatemachinePresentation.ViewModels;
 namespace CyveZo.Fuse2.StatemachinePresentation
 {
     /// <summary>
-    /// Prism module that registers the presentation factory and screen layout the state views are
-    /// built with; its initialization does nothing, it only takes the logger through its constructor.
+    /// Prism module that registers the presentation factory, screen layout and side content the state
+    /// views are built with; its initialization does nothing, it only takes the logger through its constructor.
     /// </summary>
     public class StatemachinePresentationModule : IModule
     {
@@ -23,6 +23,9 @@ namespace CyveZo.Fuse2.StatemachinePresentation
             containerRegistry.Register<IStatemachinePresentationFactory, StatemachinePresentationFactory>();
             containerRegistry.Register<IFullContentScreenLayout, FullContentScreenLayout>();
             containerRegistry.Register<IStateMachineScreenLayout, StateMachineScreenLayout>();
+            containerRegistry.Register<ISideViewModel, SideViewModel>();
+            containerRegistry.Register<IHearingInstrumentViewModel, StatemachineHearingInstrumentViewModel>();
+            containerRegistry.Register<IInstrumentSideContentProvider, InstrumentSideContentProvider>();
         }
 
         public void OnInitialized(IContainerProvider containerProvider)
