@@ -71,7 +71,7 @@ namespace JALLERIX.Tests
         /// <summary>
         /// The receiver-lost screen with the steps of its initialisation that need no WPF: the side
         /// panels and the screen's upper layout (a WPF snackbar) are left out, and so is the side
-        /// content provider, whose implementation is not in the build yet.
+        /// content provider, whose base creates a WPF snackbar.
         /// </summary>
         private sealed class LostScreen : ReceiverConnectionLostViewModel
         {
