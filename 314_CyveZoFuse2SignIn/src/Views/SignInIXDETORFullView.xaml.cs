@@ -1,11 +1,11 @@
-using System.Windows;
 using System.Windows.Controls;
 using CyveZo.Fuse2.SignIn.ViewModels;
 
 namespace CyveZo.Fuse2.SignIn.Views
 {
     /// <summary>
-    /// Shows the sign-in login form, shown full size in the save flow.
+    /// The sign-in login form (SignInIXDETORView, which takes this view's data context), shown
+    /// full size in the save flow.
     /// </summary>
     public partial class SignInIXDETORFullView : ContentPresenter
     {
@@ -20,17 +20,6 @@ namespace CyveZo.Fuse2.SignIn.Views
                 DataContext = viewModel;
             }
             InitializeComponent();
-        }
-
-        /// <summary>
-        /// A password box cannot be bound, so its secure password is handed to the form as typed.
-        /// </summary>
-        private void OnPasswordChanged(object sender, RoutedEventArgs e)
-        {
-            if (DataContext is SignInIXDETORViewModel viewModel)
-            {
-                viewModel.SecurePassword = ((PasswordBox)sender).SecurePassword;
-            }
         }
     }
 }
