@@ -26,6 +26,20 @@ namespace JALLERIX.Tests
             protected override object Invoke(MethodInfo targetMethod, object[] args) => null;
         }
 
+        /// <summary>
+        /// The Fuse3 layers' own registrations, as App.RegisterTypes makes them.
+        /// </summary>
+        internal static void RegisterFuse3Layers(IContainerRegistry registry)
+        {
+            CyveZo.Fuse3.IconPack.IconPack.PerformRegistration((from, to) => registry.Register(from, to));
+            CyveZo.Fuse3.Material.Material.PerformRegistration((from, to) => registry.Register(from, to));
+            CyveZo.Fuse3.Bindable.WPF.BindableWPF.PerformRegistration((from, to) => registry.Register(from, to));
+            CyveZo.Fuse3.Controls.Extended.ControlsExtended.PerformRegistration((from, to) => registry.Register(from, to));
+            CyveZo.Fuse3.Presentation.Presentation.PerformRegistration((from, to) => registry.Register(from, to));
+            CyveZo.Fuse3.Component.Component.PerformRegistration((from, to) => registry.Register(from, to));
+            CyveZo.Fuse3.Pattern.Pattern.PerformRegistration((from, to) => registry.Register(from, to));
+        }
+
         [Fact]
         public void TheStartsRegistrationsResolveTheShellsViewModelAndServices()
         {
@@ -37,13 +51,7 @@ namespace JALLERIX.Tests
             // What App.RegisterTypes registers from the parts, in its order.
             registry.RegisterInstance<ICyveZoLogger>(CyveZoLogger.Instance);
             Analytics.PerformRegistration((type, instance) => registry.RegisterInstance(type, instance));
-            CyveZo.Fuse3.IconPack.IconPack.PerformRegistration((from, to) => registry.Register(from, to));
-            CyveZo.Fuse3.Material.Material.PerformRegistration((from, to) => registry.Register(from, to));
-            CyveZo.Fuse3.Bindable.WPF.BindableWPF.PerformRegistration((from, to) => registry.Register(from, to));
-            CyveZo.Fuse3.Controls.Extended.ControlsExtended.PerformRegistration((from, to) => registry.Register(from, to));
-            CyveZo.Fuse3.Presentation.Presentation.PerformRegistration((from, to) => registry.Register(from, to));
-            CyveZo.Fuse3.Component.Component.PerformRegistration((from, to) => registry.Register(from, to));
-            CyveZo.Fuse3.Pattern.Pattern.PerformRegistration((from, to) => registry.Register(from, to));
+            RegisterFuse3Layers(registry);
             IConfigMan configMan = ConfigMan.Instance;
             registry.RegisterInstance(configMan);
             ConfigMan.Instance.RegisterServices((type, instance) => registry.RegisterInstance(type, instance), (service, implementation) => registry.Register(service, implementation));
