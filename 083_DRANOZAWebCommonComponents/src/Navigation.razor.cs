@@ -32,24 +32,34 @@ namespace DRANOZA.Web.CommonComponents
 
             builder.OpenElement(4, "ul");
             builder.AddAttribute(5, "class", "navbar-nav ms-auto");
+            AddLinks(builder, 6);
+            builder.CloseElement();
+            builder.CloseElement();
+        }
 
+        /// <summary>
+        /// The child content, then one NavigationLink for each of NavigationItems. All links share
+        /// one sequence inside the loop, so items are diffed by position, not identity.
+        /// </summary>
+        protected void AddLinks(RenderTreeBuilder builder, int sequence)
+        {
+            builder.OpenRegion(sequence);
             if (ChildContent != null)
             {
-                builder.AddContent(6, ChildContent);
+                builder.AddContent(0, ChildContent);
             }
 
             if (NavigationItems != null)
             {
                 foreach (NavigationItem item in NavigationItems)
                 {
-                    builder.OpenComponent<NavigationLink>(7);
-                    builder.AddComponentParameter(8, "Item", item);
+                    builder.OpenComponent<NavigationLink>(1);
+                    builder.AddComponentParameter(2, "Item", item);
                     builder.CloseComponent();
                 }
             }
 
-            builder.CloseElement();
-            builder.CloseElement();
+            builder.CloseRegion();
         }
     }
 }
