@@ -18,7 +18,6 @@ using System.Windows;
 using CyveZo.Fuse3.Theme.WPF.Controls;
 using System.Text;
 using CyveZo.XPlatform.Logging.Interfaces;
-using WinAPI = CyveZo.Fuse2.EllaTor.Support.WinAPI;
 
 namespace CyveZo.Fuse2.EllaTor
 {

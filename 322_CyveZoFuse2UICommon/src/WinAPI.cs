@@ -4,15 +4,20 @@ using System.Runtime.InteropServices;
 namespace CyveZo.Fuse2.UICommon
 {
     /// <summary>
-    /// The window messages the screens exchange with the other programs on the desktop.
+    /// The window messages the screens and the system exchange with the other programs on the desktop.
     /// </summary>
     public static class WinAPI
     {
+        public const int WM_CLOSE = 0x0010;
+
         [DllImport("user32.dll", CharSet = CharSet.Unicode, SetLastError = true)]
         public static extern int RegisterWindowMessage(string message);
 
         [DllImport("user32.dll", SetLastError = true)]
         [return: MarshalAs(UnmanagedType.Bool)]
         public static extern bool PostThreadMessage(uint threadId, uint msg, IntPtr wParam, IntPtr lParam);
+
+        [DllImport("user32.dll", SetLastError = true)]
+        public static extern bool PostMessage(IntPtr hWnd, uint msg, IntPtr wParam, IntPtr lParam);
     }
 }
