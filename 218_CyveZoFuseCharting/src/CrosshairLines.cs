@@ -162,7 +162,7 @@ namespace CyveZo.Fuse.Charting
             // Shifts the end by PointRadius along X, with the sign chosen by XOrientation.
             // GetXUpperFigure uses the opposite sign, so the two pieces leave 2 × PointRadius
             // between them, e.g. 8 for a radius of 4.
-            p2.X += (XOrientation == System.Windows.Controls.Orientation.Horizontal) ? -PointRadius : PointRadius;
+            p2.X += (XOrientation == AxisOrientation.LeftToRight) ? -PointRadius : PointRadius;
 
             return BuildFigure(p1, p2);
         }
@@ -172,7 +172,7 @@ namespace CyveZo.Fuse.Charting
             Point p1 = RemapPoint(XMaximum, Y);
             Point p2 = RemapPoint(X, Y);
 
-            p2.X += (XOrientation == System.Windows.Controls.Orientation.Horizontal) ? PointRadius : -PointRadius;
+            p2.X += (XOrientation == AxisOrientation.LeftToRight) ? PointRadius : -PointRadius;
 
             return BuildFigure(p1, p2);
         }

@@ -175,7 +175,7 @@ namespace CyveZo.Fuse.Charting
         return logical;
       }
 
-      if( ( value == 0.0 ) || ( LogicalMaximum == 0.0 ) || ( LogicalMinimum == 0.0 ) )
+      if( ( LogicalMaximum == 0.0 ) || ( LogicalMinimum == 0.0 ) )
       {
         return logical;
       }
