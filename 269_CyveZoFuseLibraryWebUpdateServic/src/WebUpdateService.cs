@@ -389,7 +389,7 @@ namespace CyveZo.Fuse.Library.WebUpdateService
             {
                 if (OnUpdateBegin != null)
                 {
-                    OnUpdateBegin(this, new WebUpdateArgs(thisNotice.GetProperty(NotificationProperty.UpdateID)));
+                    OnUpdateBegin(this, new WebUpdateArgs(thisNotice.GetProperty(NotificationProperty.NP_ID)));
                 }
             }
 
@@ -397,7 +397,7 @@ namespace CyveZo.Fuse.Library.WebUpdateService
             {
                 if (OnDownloadBegin != null)
                 {
-                    OnDownloadBegin(this, new WebUpdateArgs(thisNotice.GetProperty(NotificationProperty.UpdateID)));
+                    OnDownloadBegin(this, new WebUpdateArgs(thisNotice.GetProperty(NotificationProperty.NP_ID)));
                 }
             }
 
@@ -405,7 +405,7 @@ namespace CyveZo.Fuse.Library.WebUpdateService
             {
                 if (OnUpdateComplete != null)
                 {
-                    OnUpdateComplete(this, new WebUpdateCompleteArgs(thisNotice.GetProperty(NotificationProperty.UpdateID), nReturnCode));
+                    OnUpdateComplete(this, new WebUpdateCompleteArgs(thisNotice.GetProperty(NotificationProperty.NP_ID), nReturnCode));
                 }
             }
 
@@ -413,7 +413,7 @@ namespace CyveZo.Fuse.Library.WebUpdateService
             {
                 if (OnDownloadComplete != null)
                 {
-                    OnDownloadComplete(this, new WebUpdateCompleteArgs(thisNotice.GetProperty(NotificationProperty.UpdateID), nResultCode));
+                    OnDownloadComplete(this, new WebUpdateCompleteArgs(thisNotice.GetProperty(NotificationProperty.NP_ID), nResultCode));
                 }
             }
 
@@ -421,35 +421,35 @@ namespace CyveZo.Fuse.Library.WebUpdateService
             {
                 if (OnDownloadProgressChanged != null)
                 {
-                    OnDownloadProgressChanged(this, new WebUpdateProgressArgs(thisNotice.GetProperty(NotificationProperty.UpdateID), nBytes, nPercent, strTransferRate, strTimeRemaining));
+                    OnDownloadProgressChanged(this, new WebUpdateProgressArgs(thisNotice.GetProperty(NotificationProperty.NP_ID), nBytes, nPercent, strTransferRate, strTimeRemaining));
                 }
             }
 
-            public string AdditionalInfoURL { get { return thisNotice.GetProperty(NotificationProperty.AdditionalInfoURL); } }
-            public string Description { get { return thisNotice.GetProperty(NotificationProperty.UpdateShortDescription); } }
-            public string DownloadSize { get { return thisNotice.GetProperty(NotificationProperty.DownloadSize); } }
-            public string ID { get { return thisNotice.GetProperty(NotificationProperty.UpdateID); } }
-            public string Market { get { return thisNotice.GetProperty(NotificationProperty.TargetProductType); } }
-            public string NotificationType { get { return thisNotice.GetProperty(NotificationProperty.Type); } }
-            public string StartDate { get { return thisNotice.GetProperty(NotificationProperty.StartDate); } }
-            public string TargetProductName { get { return thisNotice.GetProperty(NotificationProperty.TargetProductName); } }
-            public string TargetProductVersion { get { return thisNotice.GetProperty(NotificationProperty.TargetProductVersion); } }
-            public string UpdateName { get { return thisNotice.GetProperty(NotificationProperty.UpdateTitle); } }
+            public string AdditionalInfoURL { get { return thisNotice.GetProperty(NotificationProperty.NP_ADDITIONAL_INFO_URL); } }
+            public string Description { get { return thisNotice.GetProperty(NotificationProperty.NP_DESCRIPTION); } }
+            public string DownloadSize { get { return thisNotice.GetProperty(NotificationProperty.NP_DOWNLOAD_SIZE); } }
+            public string ID { get { return thisNotice.GetProperty(NotificationProperty.NP_ID); } }
+            public string Market { get { return thisNotice.GetProperty(NotificationProperty.NP_CATEGORY); } }
+            public string NotificationType { get { return thisNotice.GetProperty(NotificationProperty.NP_TYPE); } }
+            public string StartDate { get { return thisNotice.GetProperty(NotificationProperty.NP_START_DATE); } }
+            public string TargetProductName { get { return thisNotice.GetProperty(NotificationProperty.NP_PRODUCT_NAME); } }
+            public string TargetProductVersion { get { return thisNotice.GetProperty(NotificationProperty.NP_PRODUCT_VERSION); } }
+            public string UpdateName { get { return thisNotice.GetProperty(NotificationProperty.NP_TITLE); } }
             /// <summary>
             /// Only the exact code "C" counts as critical.
             /// </summary>
-            public bool IsCritical { get { return thisNotice.GetProperty(NotificationProperty.UpdateSeverity) == SDK_SEVERITY_CRITICAL; } }
+            public bool IsCritical { get { return thisNotice.GetProperty(NotificationProperty.NP_SEVERITY) == SDK_SEVERITY_CRITICAL; } }
             /// <summary>
             /// Elevation is assumed unless the property is exactly "0", so an empty or missing
             /// value counts as requiring elevation.
             /// </summary>
-            public bool IsElevationRequired { get { return !(thisNotice.GetProperty(NotificationProperty.UpdateCommandRequiresPrivilegedExecution) == SDK_FALSE); } }
+            public bool IsElevationRequired { get { return !(thisNotice.GetProperty(NotificationProperty.NP_ELEVATION_REQUIRED) == SDK_FALSE); } }
             public bool IsUpdate { get { return thisNotice.IsUpdate(); } }
             public bool IsMessage { get { return thisNotice.IsMessage(); } }
             public string CommandLineArgs
             {
-                get { return thisNotice.GetProperty(NotificationProperty.UpdateCommandLineArgs); }
-                set { thisNotice.SetProperty(NotificationProperty.UpdateCommandLineArgs, value); }
+                get { return thisNotice.GetProperty(NotificationProperty.NP_COMMAND_LINE); }
+                set { thisNotice.SetProperty(NotificationProperty.NP_COMMAND_LINE, value); }
             }
 
             public bool IsDownloadComplete(out string filePath)
@@ -457,10 +457,10 @@ namespace CyveZo.Fuse.Library.WebUpdateService
                 // The download path comes from the notice itself; when the file does not exist, or
                 // DownloadSize is empty, the result is false and filePath still carries that path
                 // back to the caller.
-                filePath = thisNotice.GetProperty(NotificationProperty.DownloadDestinationPath);
+                filePath = thisNotice.GetProperty(NotificationProperty.NP_LOCAL_FILENAME);
                 if (File.Exists(filePath))
                 {
-                    string isize = thisNotice.GetProperty(NotificationProperty.DownloadSize);
+                    string isize = thisNotice.GetProperty(NotificationProperty.NP_DOWNLOAD_SIZE);
                     if (!string.IsNullOrEmpty(isize))
                     {
                         // IFuse-4165 and IFuse-4168 -- enforce English (US) convention for string to double conversion

@@ -1,0 +1,79 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using CyveZo.Fuse.Library.WebUpdateService;
+using Xunit;
+using static CyveZo.Fuse.Library.WebUpdateService.WebUpdateService;
+
+namespace Fuse.Devices.Tests
+{
+    /// <summary>
+    /// 269's web-update service registers the product with the update agent (stubs/UpdateAgent) and
+    /// lists and downloads the updates the local update server (stubs/WebUpdateServer) serves.
+    /// </summary>
+    public sealed class WebUpdateServiceTests : IDisposable
+    {
+        private readonly string _Folder = Directory.CreateTempSubdirectory("webupdates").FullName;
+
+        public void Dispose()
+        {
+            Directory.Delete(_Folder, true);
+        }
+
+        private static string FreeUrl()
+        {
+            var listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            int port = ((IPEndPoint)listener.LocalEndpoint).Port;
+            listener.Stop();
+            return "http://127.0.0.1:" + port + "/";
+        }
+
+        [Fact]
+        public void ListsAndDownloadsTheServedUpdates()
+        {
+            Directory.CreateDirectory(Path.Combine(_Folder, "FUSE-A", "downloads"));
+            File.WriteAllBytes(Path.Combine(_Folder, "FUSE-A", "FirmwarePack.exe"), Enumerable.Range(0, 5000).Select(i => (byte)i).ToArray());
+            File.WriteAllText(Path.Combine(_Folder, "FUSE-A", "FirmwarePack.exe.properties"), "NP_SEVERITY=C\nNP_DESCRIPTION=Firmware for the new instruments\n");
+            File.WriteAllText(Path.Combine(_Folder, "FUSE-A", "Languages.msi"), "language pack");
+            string url = FreeUrl();
+
+            using (var server = new WebUpdateServer.WebUpdateServer(url, _Folder))
+            {
+                server.Start();
+                var manager = new WebUpdateManager("FUSE-A", "4.2.0", url, LanguageEnum.German);
+
+                Assert.True(manager.IsRegistered);
+                Assert.Contains("Registration.Version=4.2.0", server.Profiles["FUSE-A"]);
+                var updates = manager.GetWebUpdates().ToList();
+                Assert.Equal(new[] { "FirmwarePack", "Languages" }, updates.Select(u => u.UpdateName));
+                Assert.True(updates[0].IsCritical && updates[0].IsUpdate);
+                Assert.Equal("Firmware for the new instruments", updates[0].Description);
+                Assert.False(updates[1].IsCritical);
+
+                string path;
+                Assert.False(updates[0].IsDownloadComplete(out path));
+                var completed = new List<int>();
+                updates[0].OnDownloadComplete += (sender, e) => completed.Add(e.Result);
+                updates[0].Download(true, false, Path.Combine(_Folder, "FUSE-A", "downloads"));
+
+                Assert.Equal(new[] { 0 }, completed);
+                Assert.True(updates[0].IsDownloadComplete(out path));
+                Assert.Equal(File.ReadAllBytes(Path.Combine(_Folder, "FUSE-A", "FirmwarePack.exe")), File.ReadAllBytes(path));
+            }
+        }
+
+        [Fact]
+        public void AnUnreachableServerGivesNoUpdates()
+        {
+            var manager = new WebUpdateManager("FUSE-B", "4.2.0", FreeUrl(), LanguageEnum.English);
+
+            Assert.True(manager.IsRegistered);
+            Assert.False(manager.IsConnected());
+            Assert.Null(manager.GetWebUpdates());
+        }
+    }
+}
