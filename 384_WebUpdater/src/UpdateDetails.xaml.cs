@@ -10,7 +10,7 @@ using System.Windows.Data;
 using System.Windows.Input;
 using System.Windows.Threading;
 using CyveZo.Fuse.Common;
-using CyveZo.Fuse.Library.WebUpdateService.WebUpdateService;
+using static CyveZo.Fuse.Library.WebUpdateService.WebUpdateService;
 
 
 namespace WebUpdater

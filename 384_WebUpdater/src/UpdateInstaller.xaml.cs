@@ -5,7 +5,7 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Documents;
 using System.Windows.Threading;
-using CyveZo.Fuse.Library.WebUpdateService.WebUpdateService;
+using static CyveZo.Fuse.Library.WebUpdateService.WebUpdateService;
 
 
 namespace WebUpdater

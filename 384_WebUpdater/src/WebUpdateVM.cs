@@ -3,7 +3,7 @@ using System.ComponentModel;
 using System.Globalization;
 using System.Windows;
 using System.Windows.Threading;
-using CyveZo.Fuse.Library.WebUpdateService.WebUpdateService;
+using static CyveZo.Fuse.Library.WebUpdateService.WebUpdateService;
 
 namespace WebUpdater
 {
