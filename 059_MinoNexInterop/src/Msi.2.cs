@@ -156,36 +156,5 @@ namespace MinoNex.Interop
 			}
 		}
 
-		public static IEnumerable<PatchContext> EnumPatches(string productCode, string userSid, InstallContext context, PatchState filter)
-		{
-			StringBuilder patchCode = new StringBuilder(39);
-			StringBuilder targetSid = new StringBuilder(32768);
-			int targetSidLen = targetSid.Capacity;
-			InstallContext targetCtx;
-			Error error = Error.Success;
-
-			// The index == 0 clause makes the first call run whatever error holds.
-			for (int index = 0; index == 0 || error == Error.Success ; ++index)
-			{
-				targetSidLen = targetSid.Capacity;
-				 error = NativeMethods.MsiEnumPatchesEx(productCode, userSid, context, filter, index,
-					patchCode, targetSid, out targetSidLen, out targetCtx);
-
-				// On UnknownProduct the buffers may not hold fresh data, yet an item is still
-				// yielded from them.
-				if (Error.Success == error || Error.UnknownProduct == error) // UnknownProduct is for consistency with EnumProducts since it typically is followed by NoMoreItems
-				{
-					yield return new PatchContext(patchCode.ToString(0, GuidLength),
-						targetSid.ToString(0, targetSidLen),
-						targetCtx);
-				}
-			}
-
-			// UnknownProduct ends the enumeration without raising an error.
-			if (Error.NoMoreItems != error && Error.UnknownProduct != error)
-			{
-				Check(error);
-			}
-		}
 	}
 }

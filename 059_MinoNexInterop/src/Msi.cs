@@ -123,21 +123,9 @@ namespace MinoNex.Interop
 			Check(NativeMethods.MsiEnableLog(logMode, logFile, logAttributes));
 		}
 
-		public static IEnumerable<string> EnumClients(string componentCode)
-		{
-			foreach (string clientProductCode in new ComponentClientsEnumerable(componentCode))
-				yield return clientProductCode;
-		}
-
 		public static string[] ListClients(string componentCode)
 		{
 			return new List<string>(EnumClients(componentCode)).ToArray();
-		}
-
-		public static IEnumerable<ComponentQualifier> EnumComponentQualifiers(string componentCode)
-		{
-			foreach (ComponentQualifier qualifier in new ComponentQualifiersEnumerable(componentCode))
-				yield return qualifier;
 		}
 
 		public static ComponentQualifier[] ListComponentQualifiers(string componentCode)
@@ -145,21 +133,9 @@ namespace MinoNex.Interop
 			return new List<ComponentQualifier>(EnumComponentQualifiers(componentCode)).ToArray();
 		}
 
-		public static IEnumerable<string> EnumComponents()
-		{
-			foreach (string component in new ComponentsEnumerable())
-				yield return component;
-		}
-
 		public static string[] ListComponents()
 		{
 			return new List<string>(EnumComponents()).ToArray();
-		}
-
-		public static IEnumerable<FeatureParent> EnumFeatures(string productCode)
-		{
-			foreach (FeatureParent feature in new FeaturesEnumerable(productCode))
-				yield return feature;
 		}
 
 		public static FeatureParent[] ListFeatures(string productCode)
@@ -168,44 +144,14 @@ namespace MinoNex.Interop
 		}
 
 		[MsiVersion("3.0")]
-		public static IEnumerable<PatchTransforms> EnumPatches(string productCode)
-		{
-			foreach (PatchTransforms patch in new PatchesEnumerable(productCode))
-				yield return patch;
-		}
-
-		[MsiVersion("3.0")]
 		public static PatchTransforms[] ListPatches(string productCode)
 		{
 			return new List<PatchTransforms>(EnumPatches(productCode)).ToArray();
 		}
 
-		public static IEnumerable<PatchContext> EnumPatchesEx(string productCode, string userSid, InstallContext context, PatchState filter)
-		{
-			foreach (PatchContext patch in new GroupPatchesEnumerable(productCode, userSid, context, filter))
-				yield return patch;
-		}
-
 		public static PatchContext[] ListPatchesEx(string productCode, string userSid, InstallContext context, PatchState filter)
 		{
 			return new List<PatchContext>(EnumPatchesEx(productCode, userSid, context, filter)).ToArray();
-		}
-
-		public static IEnumerable<string> EnumProducts()
-		{
-			// Enumeration runs by index until the installer reports no more items; any other
-			// failure throws part-way, after earlier items were already yielded.
-			for (int i = 0; ; i++)
-			{
-				StringBuilder builder = new StringBuilder(GuidBufferSize);
-				Error error = NativeMethods.MsiEnumProducts(i, builder);
-				if (error == Error.NoMoreItems)
-					break;
-				Check(error);
-				// GuidBufferSize leaves room for the terminating null after the 38-character
-				// braced GUID, so only the first GuidLength characters are returned.
-				yield return builder.ToString(0, GuidLength);
-			}
 		}
 
 		public static string[] ListProducts()
@@ -214,39 +160,9 @@ namespace MinoNex.Interop
 		}
 
 		[MsiVersion("3.0")]
-		public static IEnumerable<ProductContext> EnumProductsEx(string productCode, string userSid, InstallContext context)
-		{
-			for (int i = 0; ; i++)
-			{
-				StringBuilder productBuilder = new StringBuilder(GuidBufferSize);
-				StringBuilder userSidBuilder = new StringBuilder(GuidBufferSize);
-				InstallContext foundContext;
-				Error error = NativeMethods.MsiEnumProductsEx(productCode, userSid, context, i, productBuilder, out foundContext, userSidBuilder);
-				if (error == Error.NoMoreItems)
-					break;
-				Check(error);
-				yield return new ProductContext(productBuilder.ToString(0, GuidLength), foundContext, userSidBuilder.ToString());
-			}
-		}
-
-		[MsiVersion("3.0")]
 		public static ProductContext[] ListProductsEx(string productCode, string userSid, InstallContext context)
 		{
 			return new List<ProductContext>(EnumProductsEx(productCode, userSid, context)).ToArray();
-		}
-
-		[MsiVersion("1.1")]
-		public static IEnumerable<string> EnumRelatedProducts(string upgradeCode)
-		{
-			for (int i = 0;; i++)
-			{
-				StringBuilder builder = new StringBuilder(GuidBufferSize);
-				Error error = NativeMethods.MsiEnumRelatedProducts(upgradeCode, 0, i, builder);
-				if (error == Error.NoMoreItems)
-					break;
-				Check(error);
-				yield return builder.ToString(0, GuidLength);
-			}
 		}
 
 		[MsiVersion("1.1")]
@@ -415,7 +331,7 @@ namespace MinoNex.Interop
 			List<string> returnList = new List<string>();
 			foreach (int value in files)
 			{
-				Record record = new Record(value);
+				Record record = new Record((uint)value);
 				try
 				{
 					returnList.Add(record.GetString(0));

@@ -1,6 +1,5 @@
-using FuseCACSharp.Business;
 using FuseCACSharp.DataAccess;
-using MinoNex.Interop.Msi;
+using static MinoNex.Interop.Msi;
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -101,9 +100,9 @@ namespace FuseCACSharp
             }
             this.ProductCode = "";
 
-            this.IsDefered = _install.GetMode(RunMode.SCHEDULED)
-                || _install.GetMode(RunMode.ROLLBACK)
-                || _install.GetMode(RunMode.COMMIT);
+            this.IsDefered = _install.GetMode(RunMode.Scheduled)
+                || _install.GetMode(RunMode.Rollback)
+                || _install.GetMode(RunMode.Commit);
 
             LoadDeferedProperties();
 
@@ -356,7 +355,7 @@ namespace FuseCACSharp
                 record.SetString(1, key);
                 record.SetStream(2, market.Image);
 
-                view.Modify(ModifyMode.INSERT_TEMPORARY, record);
+                view.Modify(ModifyMode.InsertTemporary, record);
                 record.Dispose();
                 view.Dispose();
 
@@ -384,7 +383,7 @@ namespace FuseCACSharp
                 record.SetString(3, market.Id);
                 record.SetString(4, market.DisplayName);
 
-                view.Modify(ModifyMode.INSERT_TEMPORARY, record);
+                view.Modify(ModifyMode.InsertTemporary, record);
                 record.Dispose();
                 view.Dispose();
 
@@ -424,7 +423,7 @@ namespace FuseCACSharp
                 record1.SetString(11, "");
                 record1.SetString(12, "");
 
-                view.Modify(ModifyMode.INSERT_TEMPORARY, record1);
+                view.Modify(ModifyMode.InsertTemporary, record1);
                 record1.Dispose();
                 view.Dispose();
 
@@ -457,7 +456,7 @@ namespace FuseCACSharp
                 record1.SetString(2, value);
                 record1.SetString(3, "Show");
                 record1.SetString(4, action);
-                view.Modify(ModifyMode.INSERT_TEMPORARY, record1);
+                view.Modify(ModifyMode.InsertTemporary, record1);
 
                 action = "COUNTRY<>\"" + market.Id.ToString() + "\"";
                 log1 = "ControlCondition " + action;
@@ -469,7 +468,7 @@ namespace FuseCACSharp
                 record2.SetString(2, value);
                 record2.SetString(3, "Hide");
                 record2.SetString(4, action);
-                view.Modify(ModifyMode.INSERT_TEMPORARY, record2);
+                view.Modify(ModifyMode.InsertTemporary, record2);
 
                 record2.Dispose();
                 record1.Dispose();

@@ -5,7 +5,6 @@ using System.Linq;
 using System.Xml.Linq;
 using System.IO;
 using FuseCACSharp.BusinessObjects;
-using FuseCACSharp.BusinessObjects.Logging;
 
 namespace FuseCACSharp.DataAccess
 {
