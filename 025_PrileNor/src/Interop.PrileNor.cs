@@ -73,6 +73,8 @@ namespace PrileNor
         public virtual extern void LaunchIMC([MarshalAs(UnmanagedType.IDispatch), In] object pDispModuleServer, [In, MarshalAs(UnmanagedType.BStr)] string bstrServerName);
         [DispId(4), MethodImpl(MethodImplOptions.InternalCall, MethodCodeType=MethodCodeType.Runtime)]
         public virtual extern void StopServer();
+        public virtual extern event IMCClientEvents_ServerDataReadyEventHandler ServerDataReady;
+        public virtual extern event IMCClientEvents_IMCServerReadyEventHandler IMCServerReady;
     }
 
     [TypeLibType((short) 0x1080), ComImport, InterfaceType(ComInterfaceType.InterfaceIsIDispatch), Guid("6D5A7DB1-044A-11D3-9652-00C04F8305AC")]

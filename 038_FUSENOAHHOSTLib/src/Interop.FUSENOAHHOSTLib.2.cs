@@ -4,7 +4,7 @@ namespace FUSENOAHHOSTLib
     [System.Runtime.InteropServices.TypeLibTypeAttribute((System.Int16)((System.Runtime.InteropServices.TypeLibTypeFlags.FCanCreate | System.Runtime.InteropServices.TypeLibTypeFlags.FDispatchable)))]
     [System.Runtime.InteropServices.ComImport()]
     [System.Runtime.InteropServices.Guid("7C5DD261-5486-4058-9677-E4AB7B720B4C")]
-    public interface FuseNoahModuleHelper : FuseNoahModuleHelperCoClass
+    public interface FuseNoahModuleHelper : IFuseNoahModuleHelper, _IFuseNoahModuleHelperEvents_Event
     {
     }
 
@@ -16,148 +16,7 @@ namespace FUSENOAHHOSTLib
     {
     }
 
-    [System.Runtime.InteropServices.ComVisibleAttribute(false)]
-    [System.Runtime.InteropServices.InterfaceTypeAttribute(System.Runtime.InteropServices.ComInterfaceType.InterfaceIsIUnknown)]
-    [System.Runtime.InteropServices.TypeLibTypeAttribute((System.Int16)((System.Runtime.InteropServices.TypeLibTypeFlags.FHidden 
-                    | System.Runtime.InteropServices.TypeLibTypeFlags.FDispatchable)))]
-    [System.Runtime.InteropServices.ComImport()]
-    [System.Runtime.InteropServices.Guid("9B80712B-AEC2-48E6-8D7D-E38CC2925A0D")]
-    public interface _IFuseNoahModuleHelperEvents
-    {
-        [System.Runtime.InteropServices.DispId(1)]
-        void OnActionAdded([System.Runtime.InteropServices.In()] FuseMetadataClient.ITransaction action);
-
-        [System.Runtime.InteropServices.DispId(2)]
-        void OnActionRemoved([System.Runtime.InteropServices.In()] FuseMetadataClient.ITransaction parent, [System.Runtime.InteropServices.In()] FuseMetadataClient.ITransaction action);
-
-        [System.Runtime.InteropServices.DispId(3)]
-        void OnActionUpdated([System.Runtime.InteropServices.In()] FuseMetadataClient.ITransaction action);
-
-        [System.Runtime.InteropServices.DispId(4)]
-        void ActionRestored([System.Runtime.InteropServices.In()] FuseMetadataClient.ITransaction action);
-
-        [System.Runtime.InteropServices.DispId(5)]
-        void OnSessionAdded([System.Runtime.InteropServices.In()] FuseMetadataClient.ISession session);
-
-        [System.Runtime.InteropServices.DispId(6)]
-        void OnSessionRemoved([System.Runtime.InteropServices.In()] ref string sid);
-
-        [System.Runtime.InteropServices.DispId(7)]
-        void OnLanguageChanged([System.Runtime.InteropServices.In()] int langId);
-
-        [System.Runtime.InteropServices.DispId(8)]
-        void OnUserUpdated([System.Runtime.InteropServices.In()] string userGuid, [System.Runtime.InteropServices.In()] ref object user);
-
-        [System.Runtime.InteropServices.DispId(9)]
-        void OnDocumentClosing([System.Runtime.InteropServices.In()] string sid);
-
-        [System.Runtime.InteropServices.DispId(10)]
-        void OnApplicationClosed([System.Runtime.InteropServices.In()] string appId);
-    }
-
-    /// <summary>
-    /// Defines a SinkHelper class which is used to receive events from sources
-    /// that implement the ConnectionPoint mechanism.
-    /// </summary>
-    internal class _IFuseNoahModuleHelperEvents_SinkHelper : _IFuseNoahModuleHelperEvents
-    {
-        public int m_dwCookie;
-
-        public _IFuseNoahModuleHelperEvents_OnActionAddedEventHandler m_OnActionAddedDelegate;
-
-        public _IFuseNoahModuleHelperEvents_OnActionRemovedEventHandler m_OnActionRemovedDelegate;
-
-        public _IFuseNoahModuleHelperEvents_OnActionUpdatedEventHandler m_OnActionUpdatedDelegate;
-
-        public _IFuseNoahModuleHelperEvents_ActionRestoredEventHandler m_ActionRestoredDelegate;
-
-        public _IFuseNoahModuleHelperEvents_OnSessionAddedEventHandler m_OnSessionAddedDelegate;
-
-        public _IFuseNoahModuleHelperEvents_OnSessionRemovedEventHandler m_OnSessionRemovedDelegate;
-
-        public _IFuseNoahModuleHelperEvents_OnLanguageChangedEventHandler m_OnLanguageChangedDelegate;
-
-        public _IFuseNoahModuleHelperEvents_OnUserUpdatedEventHandler m_OnUserUpdatedDelegate;
-
-        public _IFuseNoahModuleHelperEvents_OnDocumentClosingEventHandler m_OnDocumentClosingDelegate;
-
-        public _IFuseNoahModuleHelperEvents_OnApplicationClosedEventHandler m_OnApplicationClosedDelegate;
-
-        #region _IFuseNoahModuleHelperEvents Members
-
-        public void OnActionAdded(FuseMetadataClient.ITransaction action)
-        {
-            this.m_OnActionAddedDelegate(action);
-        }
-
-        public void OnActionRemoved(FuseMetadataClient.ITransaction parent, FuseMetadataClient.ITransaction action)
-        {
-            this.m_OnActionRemovedDelegate(parent, action);
-        }
-
-        public void OnActionUpdated(FuseMetadataClient.ITransaction action)
-        {
-            this.m_OnActionUpdatedDelegate(action);
-        }
-
-        public void ActionRestored(FuseMetadataClient.ITransaction action)
-        {
-            this.m_ActionRestoredDelegate(action);
-        }
-
-        public void OnSessionAdded(FuseMetadataClient.ISession session)
-        {
-            this.m_OnSessionAddedDelegate(session);
-        }
-
-        public void OnSessionRemoved(ref string sid)
-        {
-            this.m_OnSessionRemovedDelegate(ref sid);
-        }
-
-        public void OnLanguageChanged(int langId)
-        {
-            this.m_OnLanguageChangedDelegate(langId);
-        }
-
-        public void OnUserUpdated(string userGuid, ref object user)
-        {
-            this.m_OnUserUpdatedDelegate(userGuid, ref user);
-        }
-
-        public void OnDocumentClosing(string sid)
-        {
-            this.m_OnDocumentClosingDelegate(sid);
-        }
-
-        public void OnApplicationClosed(string appId)
-        {
-            this.m_OnApplicationClosedDelegate(appId);
-        }
-
-        #endregion
-    }
-
-    public delegate void _IFuseNoahModuleHelperEvents_OnActionAddedEventHandler([System.Runtime.InteropServices.In()] FuseMetadataClient.ITransaction action);
-
-    public delegate void _IFuseNoahModuleHelperEvents_OnActionRemovedEventHandler([System.Runtime.InteropServices.In()] FuseMetadataClient.ITransaction parent, [System.Runtime.InteropServices.In()] FuseMetadataClient.ITransaction action);
-
-    public delegate void _IFuseNoahModuleHelperEvents_OnActionUpdatedEventHandler([System.Runtime.InteropServices.In()] FuseMetadataClient.ITransaction action);
-
-    public delegate void _IFuseNoahModuleHelperEvents_ActionRestoredEventHandler([System.Runtime.InteropServices.In()] FuseMetadataClient.ITransaction action);
-
-    public delegate void _IFuseNoahModuleHelperEvents_OnSessionAddedEventHandler([System.Runtime.InteropServices.In()] FuseMetadataClient.ISession session);
-
-    public delegate void _IFuseNoahModuleHelperEvents_OnSessionRemovedEventHandler([System.Runtime.InteropServices.In()] ref string sid);
-
-    public delegate void _IFuseNoahModuleHelperEvents_OnLanguageChangedEventHandler([System.Runtime.InteropServices.In()] int langId);
-
-    public delegate void _IFuseNoahModuleHelperEvents_OnUserUpdatedEventHandler([System.Runtime.InteropServices.In()] string userGuid, [System.Runtime.InteropServices.In()] ref object user);
-
-    public delegate void _IFuseNoahModuleHelperEvents_OnDocumentClosingEventHandler([System.Runtime.InteropServices.In()] string sid);
-
-    public delegate void _IFuseNoahModuleHelperEvents_OnApplicationClosedEventHandler([System.Runtime.InteropServices.In()] string appId);
-
+    [System.Runtime.InteropServices.ComEventInterfaceAttribute(typeof(FUSENOAHHOSTLib._IFuseNoahModuleHelperEvents), typeof(_IFuseNoahModuleHelperEvents_EventProvider))]
     public interface _IFuseNoahModuleHelperEvents_Event
     {
         event FUSENOAHHOSTLib._IFuseNoahModuleHelperEvents_OnActionAddedEventHandler OnActionAdded;

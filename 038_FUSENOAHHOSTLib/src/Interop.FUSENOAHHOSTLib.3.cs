@@ -108,6 +108,9 @@ namespace FUSENOAHHOSTLib
 		/// DispId 8 is not declared here; the numbering jumps from 7 to 9, and 9 and 10 must not be
 		/// renumbered to close the gap.
 		/// </summary>
+		[DispId(8)]
+		int AppCanClose { [MethodImpl(MethodImplOptions.InternalCall)] [DispId(8)] set; }
+
 		[MethodImpl(MethodImplOptions.InternalCall)]
 		[DispId(9)]
 		void CloseApplication();

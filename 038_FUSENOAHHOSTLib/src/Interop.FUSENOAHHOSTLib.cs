@@ -209,5 +209,17 @@ namespace FUSENOAHHOSTLib {
         [MethodImpl(MethodImplOptions.InternalCall)]
         [DispId(10)]
         public virtual extern int HasValidFittingSession();
+        [DispId(8)]
+        public virtual extern int AppCanClose { [MethodImpl(MethodImplOptions.InternalCall)] [DispId(8)] set; }
+        public virtual extern event _IFuseNoahModuleHelperEvents_OnActionAddedEventHandler OnActionAdded;
+        public virtual extern event _IFuseNoahModuleHelperEvents_OnActionRemovedEventHandler OnActionRemoved;
+        public virtual extern event _IFuseNoahModuleHelperEvents_OnActionUpdatedEventHandler OnActionUpdated;
+        public virtual extern event _IFuseNoahModuleHelperEvents_ActionRestoredEventHandler ActionRestored;
+        public virtual extern event _IFuseNoahModuleHelperEvents_OnSessionAddedEventHandler OnSessionAdded;
+        public virtual extern event _IFuseNoahModuleHelperEvents_OnSessionRemovedEventHandler OnSessionRemoved;
+        public virtual extern event _IFuseNoahModuleHelperEvents_OnLanguageChangedEventHandler OnLanguageChanged;
+        public virtual extern event _IFuseNoahModuleHelperEvents_OnUserUpdatedEventHandler OnUserUpdated;
+        public virtual extern event _IFuseNoahModuleHelperEvents_OnDocumentClosingEventHandler OnDocumentClosing;
+        public virtual extern event _IFuseNoahModuleHelperEvents_OnApplicationClosedEventHandler OnApplicationClosed;
     }
 }

@@ -52,5 +52,46 @@ namespace FuseNoahModule
 		[DispId(0x6003000F)]
 		[return: MarshalAs(UnmanagedType.Interface)]
 		public virtual extern Action GetJournalAction([In, Out] ref int refSessionID);
+
+		public virtual extern event __NoahClass_ActionAddedEventHandler ActionAdded;
+		public virtual extern event __NoahClass_ActionAddedIDEventHandler ActionAddedID;
+		public virtual extern event __NoahClass_ActionCategoriesUpdatedEventHandler ActionCategoriesUpdated;
+		public virtual extern event __NoahClass_ActionRemovedEventHandler ActionRemoved;
+		public virtual extern event __NoahClass_ActionRemovedIDEventHandler ActionRemovedID;
+		public virtual extern event __NoahClass_ActionRestoredEventHandler ActionRestored;
+		public virtual extern event __NoahClass_ActionRestoredIDEventHandler ActionRestoredID;
+		public virtual extern event __NoahClass_ActionUpdatedEventHandler ActionUpdated;
+		public virtual extern event __NoahClass_ActionUpdatedIDEventHandler ActionUpdatedID;
+		public virtual extern event __NoahClass_ClientUpdatedEventHandler ClientUpdated;
+		public virtual extern event __NoahClass_DocumentClosingEventHandler DocumentClosing;
+		public virtual extern event __NoahClass_EnableEtonaDeclinedEventHandler EnableEtonaDeclined;
+		public virtual extern event __NoahClass_EtonaDisabledEventHandler EtonaDisabled;
+		public virtual extern event __NoahClass_EtonaEnabledEventHandler EtonaEnabled;
+		public virtual extern event __NoahClass_LanguageChangedEventHandler LanguageChanged;
+		public virtual extern event __NoahClass_ManufacturersUpdatedEventHandler ManufacturersUpdated;
+		public virtual extern event __NoahClass_ModuleFilterChangedEventHandler ModuleFilterChanged;
+		public virtual extern event __NoahClass_ProductAddedEventHandler ProductAdded;
+		public virtual extern event __NoahClass_ProductFilterChangedEventHandler ProductFilterChanged;
+		public virtual extern event __NoahClass_ProductPurgedEventHandler ProductPurged;
+		public virtual extern event __NoahClass_ProductRemovedEventHandler ProductRemoved;
+		public virtual extern event __NoahClass_ProductRestoredEventHandler ProductRestored;
+		public virtual extern event __NoahClass_ProductUpdatedEventHandler ProductUpdated;
+		public virtual extern event __NoahClass_SafeToCloseEventHandler SafeToClose;
+		public virtual extern event __NoahClass_SessionAddedEventHandler SessionAdded;
+		public virtual extern event __NoahClass_SessionAddedIDEventHandler SessionAddedID;
+		public virtual extern event __NoahClass_SessionFilterChangedEventHandler SessionFilterChanged;
+		public virtual extern event __NoahClass_SessionRemovedEventHandler SessionRemoved;
+		public virtual extern event __NoahClass_SessionRemovedIDEventHandler SessionRemovedID;
+		public virtual extern event __NoahClass_UnBoundActionAddedEventHandler UnBoundActionAdded;
+		public virtual extern event __NoahClass_UnBoundActionAddedIDEventHandler UnBoundActionAddedID;
+		public virtual extern event __NoahClass_UnBoundActionPurgedEventHandler UnBoundActionPurged;
+		public virtual extern event __NoahClass_UnBoundActionPurgedIDEventHandler UnBoundActionPurgedID;
+		public virtual extern event __NoahClass_UnBoundActionRemovedEventHandler UnBoundActionRemoved;
+		public virtual extern event __NoahClass_UnBoundActionRemovedIDEventHandler UnBoundActionRemovedID;
+		public virtual extern event __NoahClass_UnBoundActionRestoredEventHandler UnBoundActionRestored;
+		public virtual extern event __NoahClass_UnBoundActionRestoredIDEventHandler UnBoundActionRestoredID;
+		public virtual extern event __NoahClass_UnBoundActionUpdatedEventHandler UnBoundActionUpdated;
+		public virtual extern event __NoahClass_UnBoundActionUpdatedIDEventHandler UnBoundActionUpdatedID;
+		public virtual extern event __NoahClass_UserUpdatedEventHandler UserUpdated;
 	}
 }
