@@ -427,11 +427,11 @@ namespace CyveZo.XPlatform.FittingRules.ThirdParty
             // normal and loud use increasing levels.
             var loudnessCorrection = CurveConfig == PowerBands.BCenter11 ? (short)150 : (short)200;
             double bcorr = 0d;
-            var inputs = Enum.GetValues(typeof(InputLevel));
+            var inputs = new[] { InputLevel.Soft, InputLevel.Normal, InputLevel.Loud };
             InputLevel inputLevels = 0;
 
-            // This relies on InputLevel values 1, 2 and 3 being Soft, Normal and Loud in ascending
-            // order, because lEQWeighted keeps growing across passes; zero is skipped.
+            // Soft, Normal and Loud once each, in ascending order, because lEQWeighted keeps
+            // growing across passes.
             foreach (int input in inputs)
             {
                 if (input > 0)
@@ -485,7 +485,7 @@ namespace CyveZo.XPlatform.FittingRules.ThirdParty
                 this._PureToneTargets.Clear();
             }
 
-            var inputs = Enum.GetValues(typeof(InputLevel));
+            var inputs = new[] { InputLevel.Soft, InputLevel.Normal, InputLevel.Loud };
             InputLevel inputLevels = 0;
 
             foreach (int input in inputs)
