@@ -12,7 +12,9 @@ namespace JALLERIX.Tests
         [Fact]
         public void CatalogReadsTheShippedConfigIntoGroups()
         {
-            // The program reads its own .config; here the shipped one is pointed at before first use.
+            // The program reads its own .config; here the shipped one is pointed at before first use,
+            // once ConfigMan has read its own settings file, as it does in the program.
+            _ = CyveZo.Fuse2.Config.ConfigMan.Instance;
             var dir = AppContext.BaseDirectory;
             AppDomain.CurrentDomain.SetData("APP_CONFIG_FILE", Path.Combine(dir, "CyveZo.Fuse2.JALLERIX.dll.config"));
             Environment.CurrentDirectory = dir;
