@@ -141,7 +141,14 @@ namespace JALLERIX.Tests
             registry.RegisterInstance(flow.Events);
             registry.RegisterInstance<ICyveZoLogger>(CyveZoLogger.Instance);
             registry.RegisterInstance<CyveZo.XPlatform.Logging.Interfaces.ILogger>(CyveZoLogger.Instance);
-            AppRegistrationTests.RegisterFuse3Layers(registry);
+            // The Fuse3 layers' own registrations, as App.RegisterTypes makes them.
+            CyveZo.Fuse3.IconPack.IconPack.PerformRegistration((from, to) => registry.Register(from, to));
+            CyveZo.Fuse3.Material.Material.PerformRegistration((from, to) => registry.Register(from, to));
+            CyveZo.Fuse3.Bindable.WPF.BindableWPF.PerformRegistration((from, to) => registry.Register(from, to));
+            CyveZo.Fuse3.Controls.Extended.ControlsExtended.PerformRegistration((from, to) => registry.Register(from, to));
+            CyveZo.Fuse3.Presentation.Presentation.PerformRegistration((from, to) => registry.Register(from, to));
+            CyveZo.Fuse3.Component.Component.PerformRegistration((from, to) => registry.Register(from, to));
+            CyveZo.Fuse3.Pattern.Pattern.PerformRegistration((from, to) => registry.Register(from, to));
             registry.RegisterInstance<IConfigMan>(ConfigMan.Instance);
             ConfigMan.Instance.RegisterServices((type, instance) => registry.RegisterInstance(type, instance), (service, implementation) => registry.Register(service, implementation));
             registry.RegisterInstance(Fake.Of<ICyveZoDialogService>());
