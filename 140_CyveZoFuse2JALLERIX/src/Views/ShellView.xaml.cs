@@ -4,15 +4,17 @@ using System.Windows;
 using CyveZo.Fuse2.JALLERIX.ViewModels;
 using CyveZo.Fuse2.UICommon;
 using CyveZo.Fuse3.Configuration.Interfaces;
+using CyveZo.Fuse3.Theme.WPF.Controls;
 using Prism.Ioc;
 
 namespace CyveZo.Fuse2.JALLERIX.Views
 {
     /// <summary>
     /// The main window: it holds the shell's content region, closes the splash once it shows, and
-    /// refuses to close while closing is disabled.
+    /// refuses to close while closing is disabled. It stays hidden until the start's states bring it
+    /// to the front.
     /// </summary>
-    public partial class ShellView : Window, ICyveZoWindow
+    public partial class ShellView : FlatWindow, ICyveZoWindow
     {
         private readonly IConfigMan _ConfigMan;
         private object _WindowTitle;

@@ -8,10 +8,13 @@ namespace CyveZo.Fuse3.Theme.WPF.Controls
     public class FlatWindow : Window
     {
         /// <summary>
-        /// Restores the window when minimized and brings it in front of the others.
+        /// Shows the window when it is still hidden, restores it when minimized and brings it in
+        /// front of the others.
         /// </summary>
         public void BringToFront()
         {
+            if (!IsVisible)
+                Show();
             if (WindowState == WindowState.Minimized)
                 WindowState = WindowState.Normal;
             Activate();
