@@ -388,8 +388,11 @@ namespace CyveZo.Fuse3.JALLERIX
 
             JALLERIXBackgroundService.RegisterAction(() => Task.Run(InitializeAnalytics), nameof(InitializeAnalytics));
 
+            // Phase 1 runs from OnStartup, before the queued base.OnStartup has run RegisterTypes; queued
+            // on the dispatcher behind it, this finds the container registry set, and sets up CefSharp
+            // on the UI thread.
             JALLERIXBackgroundService.RegisterAction(() =>
-            Task.Run(() =>
+            Dispatcher.InvokeAsync(() =>
             {
                 try
                 {
@@ -406,7 +409,7 @@ namespace CyveZo.Fuse3.JALLERIX
                 {
                     CyveZoLogger.Instance.LogException(ex);
                 }
-            }), "OpenTokInitRegistration");
+            }).Task, "OpenTokInitRegistration");
         }
 
         private void SetCurrentDirectory()
