@@ -34,6 +34,8 @@ namespace JALLERIX.Tests
             // A module whose assembly is not beside the program is left out.
             Assert.DoesNotContain("SandboxModule", modules.Keys);
             Assert.Equal(new[] { "Main" }, modules["WebHostModule"].Group);
+            // The web update start loads the module whose background view it opens.
+            Assert.Equal(new[] { "Main", "WebUpdate" }, modules["NotificationsModule"].Group);
         }
     }
 }
