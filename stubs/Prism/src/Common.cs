@@ -1,4 +1,4 @@
-// Stand-in for Prism (Prism.Core / Prism.Wpf): the Prism, Prism.Common and Prism.Navigation helpers the parts call.
+// Stand-in for Prism (Prism.Core / Prism.Wpf): the Prism and Prism.Common helpers the parts call.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -14,25 +14,6 @@ namespace Prism
         bool IsActive { get; set; }
 
         event EventHandler IsActiveChanged;
-    }
-}
-
-namespace Prism.Navigation
-{
-    /// <summary>An object that frees what it holds when its region drops it.</summary>
-    public interface IDestructible
-    {
-        void Destroy();
-    }
-}
-
-namespace Prism.Ioc.Internals
-{
-    /// <summary>Reads the registrations a container holds, for diagnostics.</summary>
-    public static class ContainerInfo
-    {
-        public static Type GetRegistrationType(this global::Unity.IUnityContainer container, string key) =>
-            container.Registrations.FirstOrDefault(r => r.Name == key)?.MappedToType;
     }
 }
 

@@ -201,17 +201,6 @@ namespace Prism.Modularity
         public string ModuleName { get; set; }
     }
 
-    /// <summary>The &lt;modules&gt; section of the application's configuration file.</summary>
-    public class ModulesConfigurationSection : ConfigurationSection
-    {
-        [ConfigurationProperty("", IsDefaultCollection = true, IsKey = false)]
-        public ModuleConfigurationElementCollection Modules
-        {
-            get => (ModuleConfigurationElementCollection)this[string.Empty];
-            set => this[string.Empty] = value;
-        }
-    }
-
     /// <summary>The &lt;module&gt; elements of the modules section.</summary>
     public class ModuleConfigurationElementCollection : ConfigurationElementCollection
     {
@@ -261,23 +250,10 @@ namespace Prism.Modularity
         public string ModuleName => (string)this["moduleName"];
     }
 
-    /// <summary>A catalog read from the modules section of the configuration file.</summary>
+    /// <summary>The base of a catalog read from the modules section of the configuration file; the program's
+    /// catalog reads its own section.</summary>
     public class ConfigurationModuleCatalog : ModuleCatalog
     {
-        protected override void InnerLoad()
-        {
-            if (!(ConfigurationManager.GetSection("modules") is ModulesConfigurationSection section))
-                return;
-            foreach (ModuleConfigurationElement element in section.Modules)
-            {
-                var dependencies = element.Dependencies.Cast<ModuleDependencyConfigurationElement>().Select(d => d.ModuleName).ToArray();
-                AddModule(new ModuleInfo(element.ModuleName, element.ModuleType, dependencies)
-                {
-                    Ref = new Uri(Path.GetFullPath(element.AssemblyFile)).AbsoluteUri,
-                    InitializationMode = element.StartupLoaded ? InitializationMode.WhenAvailable : InitializationMode.OnDemand
-                });
-            }
-        }
     }
 
     public class LoadModuleCompletedEventArgs : EventArgs
@@ -295,17 +271,8 @@ namespace Prism.Modularity
         public bool IsErrorHandled { get; set; }
     }
 
-    public interface IModuleTypeLoader
-    {
-        bool CanLoadModuleType(IModuleInfo moduleInfo);
-
-        void LoadModuleType(IModuleInfo moduleInfo);
-
-        event EventHandler<LoadModuleCompletedEventArgs> LoadModuleCompleted;
-    }
-
     /// <summary>Loads a module's assembly from the file its Ref names (file://...).</summary>
-    public class FileModuleTypeLoader : IModuleTypeLoader
+    public class FileModuleTypeLoader
     {
         private readonly HashSet<string> _loadedFiles = new HashSet<string>(StringComparer.OrdinalIgnoreCase);
 

@@ -281,12 +281,6 @@ namespace Prism.Regions
         }
     }
 
-    public static class RegionManagerExtensions
-    {
-        public static IRegionManager AddToRegion(this IRegionManager regionManager, string regionName, string targetName) =>
-            regionManager.AddToRegion(regionName, ContainerLocator.Container.Resolve(typeof(object), targetName));
-    }
-
     /// <summary>Something attached to a region that adds to what the region does.</summary>
     public interface IRegionBehavior
     {
@@ -658,12 +652,7 @@ namespace Prism.Regions.Behaviors
 
         private static bool KeepAlive(object view)
         {
-            var lifetime = MvvmHelpers.GetImplementerFromViewOrViewModel<IRegionMemberLifetime>(view);
-            if (lifetime != null)
-                return lifetime.KeepAlive;
-            var attribute = view.GetType().GetCustomAttributes(typeof(RegionMemberLifetimeAttribute), true).FirstOrDefault() as RegionMemberLifetimeAttribute
-                ?? ((view as FrameworkElement)?.DataContext?.GetType().GetCustomAttributes(typeof(RegionMemberLifetimeAttribute), true).FirstOrDefault() as RegionMemberLifetimeAttribute);
-            return attribute?.KeepAlive ?? true;
+            return MvvmHelpers.GetImplementerFromViewOrViewModel<IRegionMemberLifetime>(view)?.KeepAlive ?? true;
         }
     }
 

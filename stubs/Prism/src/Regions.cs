@@ -314,12 +314,6 @@ namespace Prism.Regions
         bool KeepAlive { get; }
     }
 
-    [AttributeUsage(AttributeTargets.Class, AllowMultiple = false)]
-    public sealed class RegionMemberLifetimeAttribute : Attribute
-    {
-        public bool KeepAlive { get; set; } = true;
-    }
-
     /// <summary>A view or view model told when it is navigated to and from.</summary>
     public interface INavigationAware
     {
@@ -334,11 +328,6 @@ namespace Prism.Regions
     public interface IConfirmNavigationRequest : INavigationAware
     {
         void ConfirmNavigationRequest(NavigationContext navigationContext, Action<bool> continuationCallback);
-    }
-
-    public interface IJournalAware
-    {
-        bool PersistInHistory();
     }
 
     /// <summary>The parameters of a navigation, also read from the target's query string.</summary>
@@ -676,8 +665,7 @@ namespace Prism.Regions
 
                 Region.Activate(view);
 
-                var persistInHistory = MvvmHelpers.GetImplementerFromViewOrViewModel<IJournalAware>(view)?.PersistInHistory() ?? true;
-                Journal.RecordNavigation(new RegionNavigationJournalEntry { Uri = navigationContext.Uri, Parameters = navigationContext.Parameters }, persistInHistory);
+                Journal.RecordNavigation(new RegionNavigationJournalEntry { Uri = navigationContext.Uri, Parameters = navigationContext.Parameters }, true);
 
                 MvvmHelpers.ViewAndViewModelAction<INavigationAware>(view, n => n.OnNavigatedTo(navigationContext));
 
