@@ -83,8 +83,7 @@ namespace CyveZo.Fuse.Common
                     break;
 
                 // These types use the right-ear circle whatever the ear or flags.
-                case CurveTypes.ULL:
-                case CurveTypes.Threshold:
+                case CurveTypes.LDL:
 
                     result = new Node_ACRight();
 
@@ -173,8 +172,7 @@ namespace CyveZo.Fuse.Common
                 case CurveTypes.BoneConduction:
                 case CurveTypes.UCL:
                 case CurveTypes.MCL:
-                case CurveTypes.ULL:
-                case CurveTypes.Threshold:
+                case CurveTypes.LDL:
                     return side == EarSide.LEFT_EAR ? Brushes.Blue : Brushes.Red;
             }
 

@@ -1,4 +1,3 @@
-using CyveZo.Fuse.Common.Psap;
 
 namespace CyveZo.Fuse.Common
 {

@@ -1,6 +1,5 @@
 using System;
 
-using CyveZo.Fuse.Common.Psap;
 
 namespace CyveZo.Fuse.Common
 {

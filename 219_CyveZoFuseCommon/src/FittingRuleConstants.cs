@@ -1,4 +1,3 @@
-using CyveZo.Shared;
 using System.Collections.Generic;
 
 namespace CyveZo.Fuse.Common

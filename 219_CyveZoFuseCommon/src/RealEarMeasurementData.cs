@@ -65,13 +65,12 @@ namespace CyveZo.Fuse.Common
 
                 if (value != RemDataType.Undefined)
                 {
-                    // Any defined type other than the NPF one maps the curves to the MCC curve
-                    // type.
+                    // Any defined type other than REUG maps the curves to the RECD curve type.
                     if (_CurveMeasured != null)
-                        _CurveMeasured.Type = (value == RemDataType.SplDbAgainstNPFCurveType) ? CurveTypes.SplDbAgainstNpfInputLevel : CurveTypes.SplDbAgainstMccCurveType;
+                        _CurveMeasured.Type = (value == RemDataType.REUG) ? CurveTypes.REUG : CurveTypes.RECD;
 
                     if (_CurveEstimated != null)
-                        _CurveEstimated.Type = (value == RemDataType.SplDbAgainstNPFCurveType) ? CurveTypes.SplDbAgainstNpfInputLevel : CurveTypes.SplDbAgainstMccCurveType;
+                        _CurveEstimated.Type = (value == RemDataType.REUG) ? CurveTypes.REUG : CurveTypes.RECD;
                 }
             }
         }
@@ -144,8 +143,8 @@ namespace CyveZo.Fuse.Common
             _DataType = dataType;
             if (dataType != RemDataType.Undefined)
             {
-                _CurveMeasured.Type = (dataType == RemDataType.SplDbAgainstNPFCurveType) ? CurveTypes.SplDbAgainstNpfInputLevel : CurveTypes.SplDbAgainstMccCurveType;
-                _CurveEstimated.Type = (dataType == RemDataType.SplDbAgainstNPFCurveType) ? CurveTypes.SplDbAgainstNpfInputLevel : CurveTypes.SplDbAgainstMccCurveType;
+                _CurveMeasured.Type = (dataType == RemDataType.REUG) ? CurveTypes.REUG : CurveTypes.RECD;
+                _CurveEstimated.Type = (dataType == RemDataType.REUG) ? CurveTypes.REUG : CurveTypes.RECD;
             }
             _Transducer = transducer;
         }

@@ -1,6 +1,5 @@
 using System;
 using System.Linq;
-using CyveZo.FDF;
 
 namespace CyveZo.Fuse.Common
 {

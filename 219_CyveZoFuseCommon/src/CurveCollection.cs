@@ -1,0 +1,44 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+
+namespace CyveZo.Fuse.Common
+{
+    /// <summary>
+    /// The curves of one kind, one per input level.
+    /// </summary>
+    public class CurveCollection : List<SysCurve>, ICloneable
+    {
+        public CurveCollection()
+        {
+        }
+
+        public CurveCollection(IEnumerable<SysCurve> curves) : base(curves)
+        {
+        }
+
+        /// <summary>
+        /// The first curve at the input level, or null.
+        /// </summary>
+        public SysCurve GetCurveByInputLevel(InputLevels inputLevel)
+        {
+            return this.FirstOrDefault(c => c != null && c.SoundInputLevel == inputLevel);
+        }
+
+        /// <summary>
+        /// The first curve of the type, or null.
+        /// </summary>
+        public SysCurve GetCurveByType(CurveTypes curveType)
+        {
+            return this.FirstOrDefault(c => c != null && c.Type == curveType);
+        }
+
+        /// <summary>
+        /// A copy holding a copy of each curve.
+        /// </summary>
+        public object Clone()
+        {
+            return new CurveCollection(this.Select(c => c?.Clone()));
+        }
+    }
+}
