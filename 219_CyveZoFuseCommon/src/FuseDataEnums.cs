@@ -207,7 +207,12 @@ namespace CyveZo.Fuse.Common
         DB65 = 65,
         DB70 = 70,
         DB80 = 80,
-        DB90 = 90
+        DB90 = 90,
+        InputLevel50 = DB50,
+        InputLevel65 = DB65,
+        InputLevel70 = DB70,
+        InputLevel80 = DB80,
+        InputLevel90 = DB90
     }
 
     /// <summary>
@@ -714,7 +719,8 @@ namespace CyveZo.Fuse.Common
         NotITE = 16,
         FullShell = 32,
         HalfShell = 64,
-        LowProfile = 128
+        LowProfile = 128,
+        Unknown = 0
     }
 
     public enum SignalStrength
@@ -777,7 +783,8 @@ namespace CyveZo.Fuse.Common
         Machine = 0x08,
         User = 0x10,
         Temp = 0x20,
-        Pediatrics = 0x40
+        Pediatrics = 0x40,
+        Application = Platform
     }
 
     /// <summary>

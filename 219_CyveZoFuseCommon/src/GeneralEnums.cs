@@ -49,7 +49,12 @@ namespace CyveZo.Fuse.Common
         DisplayMPO,
         InSituUCL,
         HearingArea,
-        SpeechWR
+        SpeechWR,
+        Unknown = Undefined,
+        AirConductionInSitu = InSituAirConduction,
+        LoudnessDiscomfort = LDL,
+        LoudnessDiscomfortInSitu = InSituUCL,
+        MostComfortable = MCL
     }
 
     /// <summary>
@@ -102,7 +107,12 @@ namespace CyveZo.Fuse.Common
         NO_EARS = 0,
         LEFT_EAR = 1,
         RIGHT_EAR = 2,
-        BOTH_EARS = 3
+        BOTH_EARS = 3,
+        None = NO_EARS,
+        Left = LEFT_EAR,
+        Right = RIGHT_EAR,
+        Both = BOTH_EARS,
+        Undefined = NO_EARS
     }
 
     public enum EnvironmentListType

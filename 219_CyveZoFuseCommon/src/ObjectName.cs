@@ -13,11 +13,17 @@ namespace CyveZo.Fuse.Common
         {
             StringID = stringID;
             StringValue = stringValue;
+            OriginalString = stringValue;
         }
 
         public long StringID { get; set; }
 
         public string StringValue { get; set; }
+
+        /// <summary>
+        /// The text as first read, before any translation.
+        /// </summary>
+        public string OriginalString { get; set; }
 
         public override string ToString()
         {

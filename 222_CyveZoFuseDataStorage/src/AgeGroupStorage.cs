@@ -118,7 +118,7 @@ namespace CyveZo.Fuse.DataStorage
         {
             switch (featureType)
             {
-                case Rs.PediatricHIFeatures.Beeps:
+                case Rs.PediatricHIFeatures.StandardBeeps:
                     this.StandardBeeps = value;
                     break;
                 case Rs.PediatricHIFeatures.WirelessBeeps:
@@ -130,7 +130,7 @@ namespace CyveZo.Fuse.DataStorage
                 case Rs.PediatricHIFeatures.ManualProgramSwitch:
                     this.ManualProgramSwitch = value;
                     break;
-                case Rs.PediatricHIFeatures.LEDStatus:
+                case Rs.PediatricHIFeatures.VisualIndications:
                     this.LEDStatus = value;
                     break;
             }
@@ -145,7 +145,7 @@ namespace CyveZo.Fuse.DataStorage
 
             switch (featureType)
             {
-                case Rs.PediatricHIFeatures.Beeps:
+                case Rs.PediatricHIFeatures.StandardBeeps:
                     toReturn = this.StandardBeeps;
                     break;
                 case Rs.PediatricHIFeatures.WirelessBeeps:
@@ -157,7 +157,7 @@ namespace CyveZo.Fuse.DataStorage
                 case Rs.PediatricHIFeatures.ManualProgramSwitch:
                     toReturn = this.ManualProgramSwitch;
                     break;
-                case Rs.PediatricHIFeatures.LEDStatus:
+                case Rs.PediatricHIFeatures.VisualIndications:
                     toReturn = this.LEDStatus;
                     break;
             }

@@ -11,15 +11,15 @@ namespace CyveZo.Fuse.DataStorage
         /// stored values instead.
         /// </summary>
         [DataMember]
-        public Common.EarSide Side = Common.EarSide.NotSpecified;
+        public Common.EarSide Side = Common.EarSide.None;
         [DataMember]
-        public Common.RemDataType DataType = Common.RemDataType.NotDefined;
+        public Common.RemDataType DataType = Common.RemDataType.Undefined;
         [DataMember]
         public DateTime CreationDate = DateTime.MinValue;
         [DataMember]
         public bool UsingMeasured;
         [DataMember]
-        public Common.Acoustic_Transform_Procedures Transducer = Common.Acoustic_Transform_Procedures.CYVEZONL2_05;
+        public Common.Acoustic_Transform_Procedures Transducer = Common.Acoustic_Transform_Procedures.DEFAULT;
         /// <summary>
         /// May be null; CurveStorageHelper converts null to null.
         /// </summary>

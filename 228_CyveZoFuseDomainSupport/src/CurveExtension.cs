@@ -58,29 +58,29 @@ namespace CyveZo.Fuse.DomainSupport
             // e.g. bands SoftSounds|LoudSounds with two curves gives 50 then 80.
             IEnumerator<SysCurve> curveEnumerator = curveCollection.GetEnumerator();
 
-            if ((bands & PowerBands.SoftSounds) != 0)
+            if ((bands & PowerBands.OnePowerBand_50) != 0)
             {
                 // If the collection has fewer curves than set bits, Current is read after MoveNext
                 // returned false.
                 moved = curveEnumerator.MoveNext();
                 curveEnumerator.Current.SoundInputLevel = InputLevels.InputLevel50;
             }
-            if ((bands & PowerBands.MidLevelSounds) != 0)
+            if ((bands & PowerBands.OnePowerBand_65) != 0)
             {
                 moved = curveEnumerator.MoveNext();
                 curveEnumerator.Current.SoundInputLevel = InputLevels.InputLevel65;
             }
-            if ((bands & PowerBands.ConversationalSounds) != 0)
+            if ((bands & PowerBands.OnePowerBand_70) != 0)
             {
                 moved = curveEnumerator.MoveNext();
                 curveEnumerator.Current.SoundInputLevel = InputLevels.InputLevel70;
             }
-            if ((bands & PowerBands.LoudSounds) != 0)
+            if ((bands & PowerBands.OnePowerBand_80) != 0)
             {
                 moved = curveEnumerator.MoveNext();
                 curveEnumerator.Current.SoundInputLevel = InputLevels.InputLevel80;
             }
-            if ((bands & PowerBands.NoisySounds) != 0)
+            if ((bands & PowerBands.OnePowerBand_90) != 0)
             {
                 moved = curveEnumerator.MoveNext();
                 curveEnumerator.Current.SoundInputLevel = InputLevels.InputLevel90;

@@ -63,8 +63,8 @@ namespace CyveZo.Fuse.DomainSupport
             this.lFF = this.lBR = this.lPP = 0;
             this.lEV = 0;
             this.DefaultEnvironments = new List<String>();
-            this.MFISupportLevel = MFISupportLevel.None;
-            this.DisplayMode = ProductSelectionDisplayMode.Normal;
+            this.MFISupportLevel = MFISupportLevel.NoSupport;
+            this.DisplayMode = ProductSelectionDisplayMode.Visible;
             this.SafeFitMPO = false;
             this.ShouldValidateVent = false;
             this.DisableDaiAutoJump = false;
@@ -439,8 +439,8 @@ namespace CyveZo.Fuse.DomainSupport
         {
             get
             {
-                // Unknown aid types are treated as custom.
-                return this.AidType == AidTypes.QMold || this.AidType == AidTypes.Unknown || this.AidType == AidTypes.CICInsert;
+                // Every in-the-ear type is made to the ear.
+                return this.AidType != AidTypes.BTE;
             }
         }
 
@@ -581,7 +581,7 @@ namespace CyveZo.Fuse.DomainSupport
             {
                 if (IsWireless && SupportedAccessories != null)
                 {
-                    return SupportedAccessories.Exists(a => (a.Type == FuseAccessoryType.Remote && a.IsValid));
+                    return SupportedAccessories.Exists(a => (a.Type == FuseAccessoryType.RemoteControl && a.IsValid));
                 }
 
                 return false;

@@ -15,7 +15,7 @@ namespace CyveZo.Fuse.DomainSupport
 		{ 
 			get 
 			{ 
-				return Type == FittingRuleTypes.PedV1 || Type == FittingRuleTypes.NALPed || Type == FittingRuleTypes.PedV1_1 || Type == FittingRuleTypes.npsPed;
+				return Type == FittingRuleTypes.DSLV5_Pediatric || Type == FittingRuleTypes.NAL_NL2_Pediatric;
 			} 
 		}
 

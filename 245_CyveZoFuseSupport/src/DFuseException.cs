@@ -19,6 +19,10 @@ namespace CyveZo.Fuse.Support
         {
         }
 
+        public DFuseException(string message, ExceptionSeverity severity, SupportLayers layer) : this(message, severity, (int)layer)
+        {
+        }
+
         public DFuseException(string message, ExceptionSeverity severity, int key, Exception innerException) : base(message, innerException)
         {
             Severity = severity;
@@ -37,6 +41,14 @@ namespace CyveZo.Fuse.Support
         {
             return new DFuseException(exception.Message, ExceptionSeverity.Unhandled, 0, exception);
         }
+    }
+
+    /// <summary>
+    /// The layer an exception was raised in; its number is the exception's key.
+    /// </summary>
+    public enum SupportLayers
+    {
+        BusinessLayer = 1
     }
 
     public static class ExceptionFactory

@@ -28,6 +28,14 @@ namespace CyveZo.Fuse.Support
 		/// <summary>
 		/// 警告
 		/// </summary>
-		Warning
+		Warning,
+
+		Info = Negligible,
+		Error = Intermediate,
+		LogicalError = Intermediate,
+		Normal = Intermediate,
+		Major = Critical,
+		Fatal = Critical,
+		FATAL = Critical
 	}
 }

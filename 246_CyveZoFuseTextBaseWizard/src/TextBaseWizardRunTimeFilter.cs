@@ -3,6 +3,8 @@ using CyveZo.Fuse.DomainSupport;
 namespace CyveZo.Fuse.TextBaseWizard {
     public class TextBaseWizardRunTimeFilter : DomainBase
     {
+        private int _RunTimeFilter;
+
         /// <summary>
         /// Flag indication run time values
         /// </summary>

@@ -1,0 +1,27 @@
+using CyveZo.Fuse.Common;
+
+namespace CyveZo.Fuse.DomainSupport
+{
+    /// <summary>
+    /// One choice of an enumerated preference.
+    /// </summary>
+    public class PreferenceValue
+    {
+        public PreferenceValue()
+        {
+        }
+
+        public PreferenceValue(SourcePreference source)
+        {
+            Source = source;
+        }
+
+        public string ID { get; set; }
+
+        public ObjectName Name { get; set; }
+
+        public ObjectName Description { get; set; }
+
+        public SourcePreference Source { get; set; }
+    }
+}
