@@ -27,10 +27,10 @@ namespace CyveZo.Fuse.ADL
             // below.
             switch (parameter.ClassifierHandleType)
             {
-                case Common.ClassifierHandleTypes.None:
-                case Common.ClassifierHandleTypes.ADLClassifierClassicc:
+                case Common.ClassifierHandleTypes.Undefined:
+                case Common.ClassifierHandleTypes.ClassifierHandle77:
                     return parameter;
-                case Common.ClassifierHandleTypes.ADLClassifierTruea:
+                case Common.ClassifierHandleTypes.ClassifierHandle75:
                     return Convert75(parameter, iStringServiceManager);
             }
             throw new ArgumentException("Unknown Classifier Enum Value");

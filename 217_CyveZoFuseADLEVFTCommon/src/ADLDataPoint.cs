@@ -19,9 +19,13 @@ namespace CyveZo.Fuse.ADLEVFTCommon
 
         public Color Color { get; set; }
 
+        public double Width { get; set; }
+
+        public double Height { get; set; }
+
         public static ADLDataPoint Copy(ADLDataPoint point)
         {
-            return new ADLDataPoint { ID = point.ID, Name = point.Name, XValue = point.XValue, YValue = point.YValue, Color = point.Color };
+            return new ADLDataPoint { ID = point.ID, Name = point.Name, XValue = point.XValue, YValue = point.YValue, Color = point.Color, Width = point.Width, Height = point.Height };
         }
 
         /// <summary>

@@ -89,7 +89,7 @@ namespace CyveZo.Fuse.DomainFeatures
                 if (!Equals(_Value, value))
                 {
                     _Value = value;
-                    OnPropertyChanged(nameof(Value));
+                    NotifyChange(nameof(Value));
                 }
             }
         }
@@ -102,7 +102,7 @@ namespace CyveZo.Fuse.DomainFeatures
                 if (_Enabled != value)
                 {
                     _Enabled = value;
-                    OnPropertyChanged(nameof(Enabled));
+                    NotifyChange(nameof(Enabled));
                 }
             }
         }
@@ -167,7 +167,7 @@ namespace CyveZo.Fuse.DomainFeatures
             return ID;
         }
 
-        protected void OnPropertyChanged(string propertyName)
+        protected void NotifyChange(string propertyName)
         {
             PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(propertyName));
         }
