@@ -34,9 +34,9 @@ namespace CyveZo.Fuse.Support
             try
             {
                 // Application.Current is null outside a WPF application, so this can throw; the
-                // catch lets Windows Forms hosts still initialize.
-                System.Windows.Application.Current.DispatcherUnhandledException +=
-                    HandleException;
+                // catch lets Windows Forms hosts still initialize. The hooks sit in their own
+                // methods so that a machine without WPF or Windows Forms throws inside the try.
+                HookWpf();
             }
             catch
             {
@@ -44,14 +44,25 @@ namespace CyveZo.Fuse.Support
 
             try
             {
-                System.Windows.Forms.Application.ThreadException +=
-                        Application_ThreadException;
+                HookWindowsForms();
             }
             catch
             {
             }
 
             initialized = true;
+        }
+
+        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
+        private static void HookWpf()
+        {
+            System.Windows.Application.Current.DispatcherUnhandledException += HandleException;
+        }
+
+        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
+        private static void HookWindowsForms()
+        {
+            System.Windows.Forms.Application.ThreadException += Application_ThreadException;
         }
 
         private static void Application_ThreadException(object sender, System.Threading.ThreadExceptionEventArgs e)

@@ -48,7 +48,10 @@ namespace CyveZo.Fuse.Support
             for (var e = exception; e != null; e = e.InnerException)
             {
                 text.AppendLine(e.GetType().FullName + ": " + e.Message);
-                text.AppendLine(e.StackTrace);
+                if (e.StackTrace != null)
+                {
+                    text.AppendLine(e.StackTrace);
+                }
             }
 
             return text.ToString();
