@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Collections.ObjectModel;
 using System.Linq;
 
 namespace CyveZo.Fuse.Common
@@ -7,13 +8,13 @@ namespace CyveZo.Fuse.Common
     /// <summary>
     /// The curves of one kind, one per input level.
     /// </summary>
-    public class CurveCollection : List<SysCurve>, ICloneable
+    public class CurveCollection : Collection<SysCurve>, ICloneable
     {
         public CurveCollection()
         {
         }
 
-        public CurveCollection(IEnumerable<SysCurve> curves) : base(curves)
+        public CurveCollection(IEnumerable<SysCurve> curves) : base(curves.ToList())
         {
         }
 

@@ -5,14 +5,14 @@ namespace CyveZo.Fuse.Common
     /// </summary>
     public enum ActiveProductState { None, Connected, Disconnected, Simulated, SimulatedAndOtherSideConnected }
     public enum AdultChild { Adult, Child } // per client/device: not a device feature !!!
-    public enum AidQuantities { Unilateral, Bilateral }
-    public enum AidTypes { CIC, ITC, ITE, BTE }
+    public enum AidQuantities { Unilateral, Bilateral, Mono = Unilateral, Binaural = Bilateral, Unknown = Unilateral }
+    public enum AidTypes { CIC, ITC, ITE, BTE, BTEAID = BTE, CICAID = CIC, ITCAID = ITC, ITEAID = ITE, Unassigned = CIC }
     public enum AudiogramCurves { AirConduction, BoneConduction, LoudnessDiscomfortLevel }
-    public enum AudiometerHeadPhones { TDH4950, InsertPhones }
+    public enum AudiometerHeadPhones { TDH4950, InsertPhones, HA1 = TDH4950, HAD200WI = InsertPhones, InsertPhone = InsertPhones, HL6cc2cc = TDH4950 }
     /// <summary>
     /// Undefined is -1 so that the first real unit keeps the value 0.
     /// </summary>
-    public enum AudiometricMeasurement { Undefined = -1, dbHL, dbeHL, dbnHL }
+    public enum AudiometricMeasurement { Undefined = -1, dbHL, dbeHL, dbnHL, NotMeasured = Undefined, dBHL = dbHL, HLabLTE = dbHL }
     public enum BackupRestoreStatusMessage
     {
         Success,
@@ -171,7 +171,8 @@ namespace CyveZo.Fuse.Common
         FirstTimeUser = 0,
         ComfortUser = 1,
         ExperienceLinear = 2,
-        ExperienceNonLinear = 3
+        ExperienceNonLinear = 3,
+        Unassigned = FirstTimeUser
     }
 
     public enum FactoryGainTypes { UnKnown, FOG, LIN18, LIN20, LIN10, RTG7, RTG14 }

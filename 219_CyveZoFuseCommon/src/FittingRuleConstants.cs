@@ -14,6 +14,12 @@ namespace CyveZo.Fuse.Common
 		/// </summary>
 		public const string FITTING_RULE_PREFERENCE = "TargetRule";
 		/// <summary>
+		/// The dB steps between neighbouring input levels of the power bands (50/65/80, 50/70/90).
+		/// </summary>
+		public const double FifteenDbInputDifference = 15;
+		public const double TwentyDbInputDifference = 20;
+		public const double ThirtyDbInputDifference = 30;
+		/// <summary>
 		/// Invalid Channel index returned. For Mono value '1' is Returned whereas
 		/// for Stereo value '2' is Returned
 		/// </summary>

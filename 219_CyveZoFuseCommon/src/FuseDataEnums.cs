@@ -18,7 +18,8 @@ namespace CyveZo.Fuse.Common
     {
         Standard,
         Deep,
-        Shallow
+        Shallow,
+        Unknown = Standard
     }
     public enum FittingDongleStatus
     {
@@ -134,7 +135,8 @@ namespace CyveZo.Fuse.Common
         REIG = 0,
         REAG,
         _2CCCoupler,
-        EarSimulator
+        EarSimulator,
+        FullOnGain = REIG
     }
 
     public enum GenderEnum : short
@@ -212,7 +214,28 @@ namespace CyveZo.Fuse.Common
         InputLevel65 = DB65,
         InputLevel70 = DB70,
         InputLevel80 = DB80,
-        InputLevel90 = DB90
+        InputLevel90 = DB90,
+        Soft = DB50,
+        Normal = DB65,
+        Moderate = DB70,
+        Loud = DB80,
+        LoudStrong = DB90,
+        In0 = Undefined,
+        In50 = DB50,
+        In65 = DB65,
+        In70 = DB70,
+        In80 = DB80,
+        In90 = DB90,
+        Input000_Runtime_dBSPL = Undefined,
+        Input050_Aided_dBSPL = DB50,
+        Input065_Aided_dBSPL = DB65,
+        Input070_Aided_dBSPL = DB70,
+        Input080_Aided_dBSPL = DB80,
+        Input090_Aided_dBSPL = DB90,
+        dbA = Undefined,
+        Overall = Undefined,
+        NotSpecified = Undefined,
+        Soft55 = DB50
     }
 
     /// <summary>
@@ -287,7 +310,8 @@ namespace CyveZo.Fuse.Common
     {
         Off = 0,
         WideBand,
-        MultiChannel
+        MultiChannel,
+        Soft = WideBand
     }
 
     public enum LinqActiveRecordState
@@ -308,7 +332,9 @@ namespace CyveZo.Fuse.Common
     public enum MPO_Type
     {
         RESR = 0,
-        SSPL = 1
+        SSPL = 1,
+        MPOPrimary = RESR,
+        MPOIN2CC = SSPL
     }
 
     public enum MeasurementMethod
@@ -360,7 +386,8 @@ namespace CyveZo.Fuse.Common
     {
         UndisturbedField = 0,
 
-        HeadSurface = 1
+        HeadSurface = 1,
+        BTE = HeadSurface
     }
 
     public enum MultiButtonTypes
@@ -389,13 +416,15 @@ namespace CyveZo.Fuse.Common
         _13,
         ThinTube,
         RITC,
-        NONE
+        NONE,
+        Slim_Tube_Open_Fit = ThinTube
     }
 
     public enum NL2Language
     {
         NonTonal,
-        Tonal
+        Tonal,
+        Unknown = NonTonal
     }
 
     /// <summary>
@@ -477,7 +506,8 @@ namespace CyveZo.Fuse.Common
     public enum Orientations
     {
         _0 = 0,
-        _45 = 1
+        _45 = 1,
+        ITE = _0
     }
 
     public enum PairedState
@@ -560,7 +590,12 @@ namespace CyveZo.Fuse.Common
         TwoPowerBands_5080 = 9,
         ThreePowerBands_507090 = 21,
         ThreePowerBands_506580 = 11,
-        Unknown = -1
+        Unknown = -1,
+        PowerBand110_115_And_130_135 = ThreePowerBands_506580,
+        PowerBand100_105_And_120_125 = ThreePowerBands_507090,
+        PowerBand120_125Single = TwoPowerBands_5080,
+        PowerBand125_130Single = OnePowerBand_65,
+        _96000 = OnePowerBand_65
     }
 
     public enum PreferenceDataType
@@ -626,7 +661,9 @@ namespace CyveZo.Fuse.Common
     {
         Undefined = -1,
         RECD = 0,
-        REUG
+        REUG,
+        Recd = RECD,
+        Reug = REUG
     }
 
     /// <summary>
@@ -807,7 +844,10 @@ namespace CyveZo.Fuse.Common
     {
         Speech,
         PureTone,
-        Undefined
+        Undefined,
+        SPL = PureTone,
+        Normal = Speech,
+        LowerDiscomfortLevels = PureTone
     }
     public enum TargetPercentage
     {
@@ -816,13 +856,20 @@ namespace CyveZo.Fuse.Common
         Ninety,
         Eighty,
         Seventy,
-        Sixty
+        Sixty,
+        Percentage60 = Sixty,
+        Percentage70 = Seventy,
+        Percentage80 = Eighty,
+        Percentage90 = Ninety,
+        PercentageDefault = Hundred,
+        PercentageUpperBounds = HunderedAnd10
     }
 
     public enum TargetTypes
     {
         REIG,
-        REAG
+        REAG,
+        Unassigned = REIG
     }
 
     /// <summary>
@@ -853,7 +900,10 @@ namespace CyveZo.Fuse.Common
 
         LOUDSPEAKER90DEGREE = 7,
 
-        REAL_EAR_SPL = 8
+        REAL_EAR_SPL = 8,
+        NotMeasured = Undefined,
+        Unknown = Undefined,
+        SoundField = LOUDSPEAKERZERODEGREE
     }
 
     /// <summary>
@@ -868,7 +918,8 @@ namespace CyveZo.Fuse.Common
         CFA3SteppedBore,
         _13,
         _6C5,
-        _6C10
+        _6C10,
+        L_18 = _13
     }
 
     /// <summary>
@@ -890,6 +941,7 @@ namespace CyveZo.Fuse.Common
         _1MM,
         _2MM,
         _3MM,
-        Open
+        Open,
+        Closed = Occluded
     }
 }

@@ -11,13 +11,14 @@ namespace CyveZo.Fuse.Common
 
     public enum CommunicationInterfaceType { Wired, Wireless }
 
-    public enum CouplerTypes { InsertionGain, TwoCCGain, Coupler_OES }
+    public enum CouplerTypes { InsertionGain, TwoCCGain, Coupler_OES, TwoCC = TwoCCGain, Coupler2cc = TwoCCGain, HA1 = TwoCCGain, DSL = Coupler_OES, RealEar = InsertionGain, Unknown = -1 }
 
     public enum CurveCompressionMode
     {
         WDRC,
         SemiLinear,
         Linear,
+        Nonlinear = WDRC
     }
 
     public enum CurveTypes
@@ -54,7 +55,35 @@ namespace CyveZo.Fuse.Common
         AirConductionInSitu = InSituAirConduction,
         LoudnessDiscomfort = LDL,
         LoudnessDiscomfortInSitu = InSituUCL,
-        MostComfortable = MCL
+        MostComfortable = MCL,
+        ACAudiogram = AirConduction,
+        BCAudiogram = BoneConduction,
+        THRESHOLD = AirConduction,
+        UNCOMFORTABLE = UCL,
+        ACTarget = Target,
+        Targets = Target,
+        REMTarget = Target,
+        NAL_NL2 = Target,
+        InsertionGain = Gain,
+        MPOCurve = MPO,
+        OutputCurve = Response,
+        RESPONSE_AFTER_REAR = Response,
+        RemAirCond = AirConduction,
+        RemBoneCond = BoneConduction,
+        MEASURED_RECD = RECD,
+        MEASURED_REUG = REUG,
+        None = Undefined,
+        HorizontalLine = Undefined,
+        Retspl = Offset,
+        BoneConductionReference = Offset,
+        PresentationLevel = Offset,
+        CaCouplerCorr = Offset,
+        CorfigCorrectionCurve = Offset,
+        NaturalEarInputPoint = Offset,
+        SoundOnMicrophoneOutputInputLevel50 = Response,
+        PureTone50dBInputLevelCurveForNAL = 100,
+        PureTone50dBInputLevelCurveForNL2 = 101,
+        SoundOnSoundPureToneCurveInputLevel50 = 102
     }
 
     /// <summary>

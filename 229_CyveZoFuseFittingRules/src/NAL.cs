@@ -267,7 +267,7 @@ public class NAL : FittingRule
     private void ProcessMPO()
     {
         // If the wrapper returns null, the earlier MPO is kept unchanged.
-        var nalnlMPO = _NALwrapper.GenerateMPO(MPO_Type.REAR); //REAR => NAL-NL2 MPO Curve
+        var nalnlMPO = _NALwrapper.GenerateMPO(MPO_Type.RESR); //REAR => NAL-NL2 MPO Curve
 
         var _MPOCurve = new SysCurve(CurveTypes.MPOCurve);
 
@@ -394,7 +394,7 @@ public class NAL : FittingRule
         _CouplerMPOOffsets = null;
         _CouplerMPOOffsets = new SysCurve(FittingRuleConstants.NALFrequencies, CurveTypes.MPOCurve, InputLevels.dbA, 0);
 
-        var couplerMPO = _NALwrapper.GenerateMPO(MPO_Type.TWO_CC_COUPLER);
+        var couplerMPO = _NALwrapper.GenerateMPO(MPO_Type.SSPL);
 
         //process couple mpo
         if (couplerMPO != null && couplerMPO.AssignedFrequencies.Count > 0)

@@ -65,7 +65,7 @@ namespace CyveZo.Fuse.FittingRules
             _NL2wrapper.REDDType = (int)REDDDataType.Default;
             _NL2wrapper.REUGType = (int)REUGDataType.Default;
             _NL2wrapper.RECDmeasType = (int)RECDmeasType.Default;
-            _NL2wrapper.EarPiece = (int)EarPiece.Tube;
+            _NL2wrapper.EarPiece = (int)EarPiece.FoamTip;
             _NL2wrapper.RefCoupler = (int)RefCoupler.Coupler2CC;
 
             if (RECD != null)
@@ -74,15 +74,15 @@ namespace CyveZo.Fuse.FittingRules
                 // RIC_OE variants use Insert, and the others use Tube.
                 switch (RECD.Transducer)
                 {
-                    case Acoustic_Transform_Procedures.RECD_Tube_2cc:
-                    case Acoustic_Transform_Procedures.RECD_Tube_RIC_OE:
+                    case Acoustic_Transform_Procedures.HA2_MOLD:
+                    case Acoustic_Transform_Procedures.HA1_MOLD:
                         _NL2wrapper.RefCoupler = (int)RefCoupler.CouplerOE;
-                        _NL2wrapper.EarPiece = RECD.Transducer == Acoustic_Transform_Procedures.RECD_Tube_RIC_OE? (int)EarPiece.Insert: (int)EarPiece.Tube;
+                        _NL2wrapper.EarPiece = RECD.Transducer == Acoustic_Transform_Procedures.HA1_MOLD? (int)EarPiece.OwnMold: (int)EarPiece.FoamTip;
                         break;
-                    case Acoustic_Transform_Procedures.RECD_Insert_2cc:
-                    case Acoustic_Transform_Procedures.RECD_Insert_RIC_OE:
+                    case Acoustic_Transform_Procedures.HA2_TIP:
+                    case Acoustic_Transform_Procedures.HA1_TIP:
                         _NL2wrapper.RefCoupler = (int)RefCoupler.Coupler2CC;
-                        _NL2wrapper.EarPiece = RECD.Transducer == Acoustic_Transform_Procedures.RECD_Insert_RIC_OE ? (int)EarPiece.Insert : (int)EarPiece.Tube; 
+                        _NL2wrapper.EarPiece = RECD.Transducer == Acoustic_Transform_Procedures.HA1_TIP ? (int)EarPiece.OwnMold : (int)EarPiece.FoamTip; 
                         break;
                 }
 
@@ -373,7 +373,7 @@ namespace CyveZo.Fuse.FittingRules
             // Ear-simulator targets use linear gain with the ISTS selection and the bandwidth of
             // the current stimulus type.
             _NL2wrapper.BandWidth = (int)_StimulsType;
-            _NL2wrapper.TargetType = (int)TargetType.Linear;  // Using Linear to get Gain
+            _NL2wrapper.TargetType = (int)NalNl2TargetType.EarSimulator;
             _NL2wrapper.Selection = (int)TargetApproach.ISTS;
             ApplySettingstoWrapper();
 
@@ -409,7 +409,7 @@ namespace CyveZo.Fuse.FittingRules
         }
         void ProcessTwoCCCouplerTargets()
         {
-            _NL2wrapper.TargetType = (int)TargetType.Linear;  // Using Linear to get Gain
+            _NL2wrapper.TargetType = (int)NalNl2TargetType.Coupler;
             _NL2wrapper.Selection = (int)TargetApproach.TwoCC;
             _NL2wrapper.BandWidth = (int)_StimulsType;
             ApplySettingstoWrapper();
@@ -429,7 +429,7 @@ namespace CyveZo.Fuse.FittingRules
 
         void ProcessRealEarInsertionGainForSpeechTargets()
         {
-            _NL2wrapper.TargetType = (int)TargetType.RealEar;
+            _NL2wrapper.TargetType = (int)NalNl2TargetType.RealEar;
             _NL2wrapper.Selection = (int)TargetApproach.RealEar;
             // Speech targets are requested with a BandWidth of 0, unlike the one-third-octave
             // setting used for the other real-ear passes.
@@ -511,13 +511,13 @@ namespace CyveZo.Fuse.FittingRules
             {
                 switch (ExperienceLevel)
                 {
-                    case Common.ExperienceLevels.New:
-                    case Common.ExperienceLevels.Few:
+                    case Common.ExperienceLevels.FirstTimeUser:
+                    case Common.ExperienceLevels.ComfortUser:
                         _NL2wrapper.Experience = 1;
                         break;
 
-                    case Common.ExperienceLevels.Moderate:
-                    case Common.ExperienceLevels.Established:
+                    case Common.ExperienceLevels.ExperienceLinear:
+                    case Common.ExperienceLevels.ExperienceNonLinear:
                         _NL2wrapper.Experience = 0;
                         break;
                 }
@@ -528,7 +528,7 @@ namespace CyveZo.Fuse.FittingRules
             }
 
 
-            _NL2wrapper.CompSpeed = (int)Speed.Fast;
+            _NL2wrapper.CompSpeed = (int)CompressionSpeed.Fast;
 
             _NL2wrapper.Gender = (int)_Gender;
 
@@ -582,11 +582,11 @@ namespace CyveZo.Fuse.FittingRules
         /// </summary>
         void ProcessSatisfyRealEarInsertion()
         {
-            _NL2wrapper.TargetType = (int)TargetType.RealEar;
-            _NL2wrapper.Target = (int)TargetType.RealEar;
+            _NL2wrapper.TargetType = (int)NalNl2TargetType.RealEar;
+            _NL2wrapper.Target = (int)NalNl2TargetType.RealEar;
             _NL2wrapper.Selection = (int)TargetApproach.RealEar;
             _NL2wrapper.BandWidth = (int)BandwidthType.OneThird;
-            ApplySettingstoWrapper((int)Common.ExperienceLevels.New);
+            ApplySettingstoWrapper(1); // the wrapper's new-user experience, as the switch sets it
 
             for (int iterate = 0; iterate < _SatisfyTargets.Count; iterate++)
             {
@@ -603,8 +603,8 @@ namespace CyveZo.Fuse.FittingRules
 
         void ProcessRealEarInsertion()
         {
-            _NL2wrapper.TargetType = (int)TargetType.RealEar;
-            _NL2wrapper.Target = (int)TargetType.RealEar;
+            _NL2wrapper.TargetType = (int)NalNl2TargetType.RealEar;
+            _NL2wrapper.Target = (int)NalNl2TargetType.RealEar;
             _NL2wrapper.Selection = (int)TargetApproach.RealEar;
             _NL2wrapper.BandWidth = (int)BandwidthType.OneThird;
             ApplySettingstoWrapper();
