@@ -330,6 +330,11 @@ namespace MitaRo
             [System.Runtime.CompilerServices.MethodImplAttribute(System.Runtime.CompilerServices.MethodImplOptions.InternalCall)]
             set;
         }
+        public virtual extern event _IUpdateEvents_OnDownloadBeginEventHandler OnDownloadBegin;
+        public virtual extern event _IUpdateEvents_OnProgressChangedEventHandler OnProgressChanged;
+        public virtual extern event _IUpdateEvents_OnDownloadCompleteEventHandler OnDownloadComplete;
+        public virtual extern event _IUpdateEvents_OnUpdateBeginEventHandler OnUpdateBegin;
+        public virtual extern event _IUpdateEvents_OnUpdateCompleteEventHandler OnUpdateComplete;
     }
 
     /// <summary>
@@ -356,6 +361,12 @@ namespace MitaRo
         [System.Runtime.InteropServices.DispIdAttribute(61)]
         [System.Runtime.CompilerServices.MethodImplAttribute(System.Runtime.CompilerServices.MethodImplOptions.InternalCall)]
         public virtual extern void IntializeEx(int reserved, [System.Runtime.InteropServices.MarshalAsAttribute(System.Runtime.InteropServices.UnmanagedType.BStr)] string inparam);
+        public virtual extern event _IUpdateEventsEx_OnDownloadBeginEventHandler OnDownloadBegin;
+        public virtual extern event _IUpdateEventsEx_OnProgressChangedEventHandler OnProgressChanged;
+        public virtual extern event _IUpdateEventsEx_OnDownloadCompleteEventHandler OnDownloadComplete;
+        public virtual extern event _IUpdateEventsEx_OnUpdateBeginEventHandler OnUpdateBegin;
+        public virtual extern event _IUpdateEventsEx_OnUpdateCompleteEventHandler OnUpdateComplete;
+        public virtual extern event _IUpdateEventsEx_OnUpdateNotificationEventHandler OnUpdateNotification;
     }
 
     /// <summary>

@@ -233,5 +233,10 @@ namespace MitaRo
         [MethodImpl(MethodImplOptions.InternalCall, MethodCodeType = MethodCodeType.Runtime)]
         [return: MarshalAs(UnmanagedType.BStr)]
         public virtual extern string GetErrorDescription(int LanguageID);
+        public virtual extern event _INotificationEvents6_OnDownloadBeginEventHandler OnDownloadBegin;
+        public virtual extern event _INotificationEvents6_OnProgressChangedEventHandler OnProgressChanged;
+        public virtual extern event _INotificationEvents6_OnDownloadCompleteEventHandler OnDownloadComplete;
+        public virtual extern event _INotificationEvents6_OnUpdateBeginEventHandler OnUpdateBegin;
+        public virtual extern event _INotificationEvents6_OnUpdateCompleteEventHandler OnUpdateComplete;
     }
 }

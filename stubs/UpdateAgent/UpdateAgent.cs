@@ -1,9 +1,10 @@
 // Stand-in for the update agent, the local COM server that the web-update service (269) reaches
-// through its coclasses (USAgentClass, ProfileMgrClass) and notifications; the first commit's interop
-// (010) holds none of them. It keeps each product's registration for the process, asks the update
-// server at the product's notification URL (stubs/WebUpdateServer) for the product's notifications,
-// downloads an update's file and starts it. An agent error carries the agent's code as ErrorCode
-// (13000: the product is not registered with the agent).
+// through its coclasses (USAgentClass, ProfileMgrClass, which the first commit's interop (010) lacks)
+// and the notifications it hands out (010's Notification and NotificationCollection). It keeps each
+// product's registration for the process, asks the update server at the product's notification URL
+// (stubs/WebUpdateServer) for the product's notifications, downloads an update's file and starts it.
+// An agent error carries the agent's code as ErrorCode (13000: the product is not registered with the
+// agent).
 using System;
 using System.Collections;
 using System.Collections.Concurrent;
@@ -19,15 +20,6 @@ using System.Threading.Tasks;
 
 namespace MitaRo
 {
-    public enum LanguageCode
-    {
-        LANG_BASQUE, LANG_BULGARIAN, LANG_CATALAN, LANG_CHINESE_SIMPLIFIED, LANG_CHINESE_TRADITIONAL, LANG_CROATIAN,
-        LANG_CZECH, LANG_DANISH, LANG_DUTCH, LANG_ENGLISH, LANG_FINNISH, LANG_FRENCH_CANADA, LANG_FRENCH_FRANCE,
-        LANG_GERMAN, LANG_GREEK, LANG_HUNGARIAN, LANG_INDONESIAN, LANG_ITALIAN, LANG_JAPANESE, LANG_KOREAN,
-        LANG_NORWEGIAN, LANG_POLISH, LANG_PORTUGUESE_BRAZIL, LANG_PORTUGUESE_PORTUGAL, LANG_ROMANIAN, LANG_RUSSIAN,
-        LANG_SERBIAN_CYRILLIC, LANG_SLOVAK, LANG_SLOVENIAN, LANG_SPANISH, LANG_SWEDISH, LANG_THAI, LANG_TURKISH
-    }
-
     public class USAgentClass
     {
         internal const int ProductNotRegisteredWithAgent = 13000;
@@ -131,7 +123,7 @@ namespace MitaRo
             var notices = new List<Notification>();
             foreach (var block in text.Replace("\r", string.Empty).Split(new[] { "\n\n" }, StringSplitOptions.RemoveEmptyEntries))
             {
-                var notice = new Notification(productCode);
+                var notice = new AgentNotification(productCode);
                 foreach (var line in block.Split('\n').Where(l => l.Contains('=')))
                 {
                     NotificationProperty property;
@@ -143,7 +135,7 @@ namespace MitaRo
                 notices.Add(notice);
             }
 
-            return new NotificationCollection(notices);
+            return new AgentNotificationCollection(notices);
         }
 
         internal static string ServerUrl(string productCode)
@@ -210,11 +202,11 @@ namespace MitaRo
         }
     }
 
-    public class NotificationCollection : IEnumerable
+    public class AgentNotificationCollection : NotificationCollection
     {
         private readonly List<Notification> _Notices;
 
-        internal NotificationCollection(List<Notification> notices)
+        internal AgentNotificationCollection(List<Notification> notices)
         {
             _Notices = notices;
         }
@@ -229,7 +221,7 @@ namespace MitaRo
     /// One update or message from the server. An update (type "1") is downloaded from its
     /// NP_DOWNLOAD_URL to NP_LOCAL_FILENAME and started with NP_COMMAND_LINE.
     /// </summary>
-    public class Notification
+    public class AgentNotification : Notification
     {
         private const string UpdateType = "1";
         private const int DownloadFailed = 1;
@@ -238,13 +230,13 @@ namespace MitaRo
         private readonly ConcurrentDictionary<NotificationProperty, string> _Properties = new ConcurrentDictionary<NotificationProperty, string>();
         private CancellationTokenSource _Download;
 
-        public event Action OnDownloadBegin;
-        public event Action<int, int, string, string> OnProgressChanged;
-        public event Action<int> OnDownloadComplete;
-        public event Action OnUpdateBegin;
-        public event Action<int> OnUpdateComplete;
+        public event _INotificationEvents6_OnDownloadBeginEventHandler OnDownloadBegin;
+        public event _INotificationEvents6_OnProgressChangedEventHandler OnProgressChanged;
+        public event _INotificationEvents6_OnDownloadCompleteEventHandler OnDownloadComplete;
+        public event _INotificationEvents6_OnUpdateBeginEventHandler OnUpdateBegin;
+        public event _INotificationEvents6_OnUpdateCompleteEventHandler OnUpdateComplete;
 
-        internal Notification(string productCode)
+        internal AgentNotification(string productCode)
         {
             _ProductCode = productCode;
         }
@@ -369,5 +361,15 @@ namespace MitaRo
             Download(true, false);
             Execute();
         }
+
+        // The agent's authentication, scheduling and launcher hooks, which no caller uses.
+        Array INotification6.GetAuthenticationParameters() { throw new NotSupportedException(); }
+        int INotification6.Authenticate(ref object saValues, ref object bstrResponse) { throw new NotSupportedException(); }
+        void INotification6.AutoAuthenticate() { throw new NotSupportedException(); }
+        bool INotification6.IsNextUse() { throw new NotSupportedException(); }
+        void INotification6.SetComplete(bool bDeleteLocalFile) { throw new NotSupportedException(); }
+        void INotification6.SetLauncherInterface(ILauncher pLauncher) { throw new NotSupportedException(); }
+        string INotification6.GetDownloadErrorDescription(int LanguageID) { throw new NotSupportedException(); }
+        bool INotification6.__ScheduleDownload() { throw new NotSupportedException(); }
     }
 }
