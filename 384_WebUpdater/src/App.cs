@@ -5,24 +5,16 @@ namespace WebUpdater
 {
     /// <summary>
     /// The web updater's start: <c>WebUpdater.exe &lt;x&gt;.dll.config [/language=...] [/silent|/autoinstall]</c>.
-    /// UpdaterSession reads the arguments and the settings file when the update list window first
-    /// asks for it; in the silent modes the window stays hidden and ends the application itself.
+    /// The running application opens the update list window, whose UpdaterSession reads the arguments
+    /// and the settings file; in the silent modes the window hides itself before it would be shown
+    /// and ends the application when its downloads or install are done.
     /// </summary>
     public class App : Application
     {
         [STAThread]
         public static void Main()
         {
-            var app = new App();
-            var window = new UpdateDetails();
-            if (UpdaterSession.Instance.Mode == AppMode.SilentDownload || UpdaterSession.Instance.Mode == AppMode.AutoInstall)
-            {
-                app.Run();
-            }
-            else
-            {
-                app.Run(window);
-            }
+            new App { StartupUri = new Uri("UpdateDetails.xaml", UriKind.Relative) }.Run();
         }
     }
 }

@@ -5,6 +5,7 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Documents;
 using System.Windows.Threading;
+using CyveZo.Fuse.Common;
 using static CyveZo.Fuse.Library.WebUpdateService.WebUpdateService;
 
 

@@ -1,4 +1,5 @@
 using CyveZo.Fuse.Common;
+using CyveZo.Fuse.Library.StringService;
 using System;
 using System.Collections.Generic;
 using System.Data;

@@ -25,6 +25,10 @@ namespace CyveZo.Fuse.Library.StringService
         bool SetDataPath(string path);
 
         string GetCurrentCultureID();
+
+        bool IsServiceValid();
+
+        bool IsRightToLeftLanguage(string cultureName);
     }
 
     /// <summary>
@@ -36,6 +40,7 @@ namespace CyveZo.Fuse.Library.StringService
         private readonly Dictionary<long, string> _Strings = new Dictionary<long, string>();
         private string _Language = string.Empty;
         private string _DataPath;
+        private bool _Loaded;
 
         public event EventHandler AfterLanguageChange;
 
@@ -86,9 +91,23 @@ namespace CyveZo.Fuse.Library.StringService
             return _Language;
         }
 
+        /// <summary>
+        /// Valid once the language's XLF file has been read from the data path.
+        /// </summary>
+        public bool IsServiceValid()
+        {
+            return _Loaded;
+        }
+
+        public bool IsRightToLeftLanguage(string cultureName)
+        {
+            return new CultureInfo(cultureName).TextInfo.IsRightToLeft;
+        }
+
         private void ReloadStrings()
         {
             _Strings.Clear();
+            _Loaded = false;
             if (string.IsNullOrEmpty(_DataPath) || string.IsNullOrEmpty(_Language))
             {
                 return;
@@ -106,6 +125,7 @@ namespace CyveZo.Fuse.Library.StringService
                         _Strings[id] = text?.Value ?? string.Empty;
                     }
                 }
+                _Loaded = true;
             }
 
             AfterLanguageChange?.Invoke(this, EventArgs.Empty);

@@ -2,7 +2,8 @@
 // through its coclasses (USAgentClass, ProfileMgrClass, which the first commit's interop (010) lacks)
 // and the notifications it hands out (010's Notification and NotificationCollection). It keeps each
 // product's registration for the process, asks the update server at the product's notification URL
-// (stubs/WebUpdateServer) for the product's notifications, downloads an update's file and starts it.
+// (stubs/WebUpdateServer) for the product's notifications, downloads an update's file (by default into
+// its own folder for the product, where a later listing finds the download again) and starts it.
 // An agent error carries the agent's code as ErrorCode (13000: the product is not registered with the
 // agent).
 using System;
@@ -132,6 +133,7 @@ namespace MitaRo
                         notice.SetProperty(property, line.Substring(line.IndexOf('=') + 1));
                     }
                 }
+                notice.FindDownload();
                 notices.Add(notice);
             }
 
@@ -241,6 +243,27 @@ namespace MitaRo
             _ProductCode = productCode;
         }
 
+        private string AgentFolder
+        {
+            get { return Path.Combine(Path.GetTempPath(), "UpdateAgent", _ProductCode); }
+        }
+
+        private string FileName
+        {
+            get { return Path.GetFileName(Uri.UnescapeDataString(new Uri(GetProperty(NotificationProperty.NP_DOWNLOAD_URL)).AbsolutePath)); }
+        }
+
+        /// <summary>
+        /// An update downloaded earlier into the agent's folder for the product is found there again.
+        /// </summary>
+        internal void FindDownload()
+        {
+            if (IsUpdate() && File.Exists(Path.Combine(AgentFolder, FileName)))
+            {
+                SetProperty(NotificationProperty.NP_LOCAL_FILENAME, Path.Combine(AgentFolder, FileName));
+            }
+        }
+
         public string GetProperty(NotificationProperty property)
         {
             string value;
@@ -279,7 +302,7 @@ namespace MitaRo
             }
 
             _Download = new CancellationTokenSource();
-            string folder = string.IsNullOrEmpty(destination) ? Path.Combine(Path.GetTempPath(), "UpdateAgent", _ProductCode) : destination;
+            string folder = string.IsNullOrEmpty(destination) ? AgentFolder : destination;
             var task = Task.Run(() => Transfer(folder, _Download.Token));
             if (!background)
             {
@@ -296,7 +319,7 @@ namespace MitaRo
             try
             {
                 var url = new Uri(GetProperty(NotificationProperty.NP_DOWNLOAD_URL));
-                string file = Path.Combine(folder, Path.GetFileName(Uri.UnescapeDataString(url.AbsolutePath)));
+                string file = Path.Combine(folder, FileName);
                 Directory.CreateDirectory(folder);
 
                 var started = Stopwatch.StartNew();
@@ -318,6 +341,10 @@ namespace MitaRo
                     }
                 }
 
+                if (!OperatingSystem.IsWindows())
+                {
+                    File.SetUnixFileMode(file, File.GetUnixFileMode(file) | UnixFileMode.UserExecute);
+                }
                 SetProperty(NotificationProperty.NP_LOCAL_FILENAME, file);
             }
             catch (Exception)

@@ -66,6 +66,46 @@ namespace Fuse.Devices.Tests
             }
         }
 
+        /// <summary>
+        /// The web updater's silent download (no destination: the agent's folder) is found again by
+        /// the next run's listing, which starts it queued as downloaded; its install runs the update
+        /// with its command line and reports the update's exit code.
+        /// </summary>
+        [Fact]
+        public void ADownloadIsFoundAgainAndInstalled()
+        {
+            string product = "FUSE-" + Guid.NewGuid().ToString("N");
+            Directory.CreateDirectory(Path.Combine(_Folder, product));
+            File.WriteAllText(Path.Combine(_Folder, product, "Setup.sh"), "#!/bin/sh\necho \"$1\" > \"$0.ran\"\nexit 3\n");
+            File.WriteAllText(Path.Combine(_Folder, product, "Setup.sh.properties"), "NP_COMMAND_LINE=/qn\n");
+            string url = FreeUrl();
+
+            using (var server = new WebUpdateServer.WebUpdateServer(url, _Folder))
+            {
+                server.Start();
+                string path;
+                var downloaded = new WebUpdateManager(product, "4.2.0", url, LanguageEnum.English).GetWebUpdates().Single();
+                downloaded.Download(true, false, string.Empty);
+                Assert.True(downloaded.IsDownloadComplete(out path));
+                try
+                {
+                    var listed = new WebUpdateManager(product, "4.2.0", url, LanguageEnum.English).GetWebUpdates().Single();
+                    string listedPath;
+                    Assert.True(listed.IsDownloadComplete(out listedPath));
+                    var completed = new List<int>();
+                    listed.OnUpdateComplete += (sender, e) => completed.Add(e.Result);
+
+                    Assert.True(listed.Execute());
+                    Assert.Equal(new[] { 3 }, completed);
+                    Assert.Equal("/qn", File.ReadAllText(listedPath + ".ran").Trim());
+                }
+                finally
+                {
+                    Directory.Delete(Path.GetDirectoryName(path), true);
+                }
+            }
+        }
+
         [Fact]
         public void AnUnreachableServerGivesNoUpdates()
         {
