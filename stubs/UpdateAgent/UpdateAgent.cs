@@ -292,7 +292,8 @@ namespace MitaRo
 
         /// <summary>
         /// Downloads into destination, or into the agent's folder for the product when none is given;
-        /// in the background the call returns at once.
+        /// in the background the call returns at once, else the download and its events run on the
+        /// caller's thread.
         /// </summary>
         public bool Download(bool silent, bool background, string destination = "")
         {
@@ -303,10 +304,14 @@ namespace MitaRo
 
             _Download = new CancellationTokenSource();
             string folder = string.IsNullOrEmpty(destination) ? AgentFolder : destination;
-            var task = Task.Run(() => Transfer(folder, _Download.Token));
-            if (!background)
+            var cancel = _Download.Token;
+            if (background)
             {
-                task.Wait();
+                Task.Run(() => Transfer(folder, cancel));
+            }
+            else
+            {
+                Transfer(folder, cancel);
             }
 
             return true;
@@ -315,7 +320,7 @@ namespace MitaRo
         private void Transfer(string folder, CancellationToken cancel)
         {
             int result = 0;
-            OnDownloadBegin?.Invoke();
+            Fire(() => OnDownloadBegin?.Invoke());
             try
             {
                 var url = new Uri(GetProperty(NotificationProperty.NP_DOWNLOAD_URL));
@@ -337,7 +342,8 @@ namespace MitaRo
                         double seconds = Math.Max(started.Elapsed.TotalSeconds, 0.001);
                         int percent = total > 0 ? (int)(target.Length * 100 / total) : 100;
                         double rate = target.Length / 1024.0 / seconds;
-                        OnProgressChanged?.Invoke((int)target.Length, percent, rate.ToString("0") + " KB/s", TimeSpan.FromSeconds(rate > 0 ? (total - target.Length) / 1024.0 / rate : 0).ToString(@"hh\:mm\:ss"));
+                        string remaining = TimeSpan.FromSeconds(rate > 0 ? (total - target.Length) / 1024.0 / rate : 0).ToString(@"hh\:mm\:ss");
+                        Fire(() => OnProgressChanged?.Invoke((int)target.Length, percent, rate.ToString("0") + " KB/s", remaining));
                     }
                 }
 
@@ -356,7 +362,7 @@ namespace MitaRo
                 _Download = null;
             }
 
-            OnDownloadComplete?.Invoke(result);
+            Fire(() => OnDownloadComplete?.Invoke(result));
         }
 
         public void CancelUpdate()
@@ -375,11 +381,25 @@ namespace MitaRo
                 throw new COMException("The update is not downloaded.");
             }
 
-            OnUpdateBegin?.Invoke();
+            Fire(() => OnUpdateBegin?.Invoke());
             using (var process = Process.Start(new ProcessStartInfo(file, GetProperty(NotificationProperty.NP_COMMAND_LINE)) { UseShellExecute = false }))
             {
                 process.WaitForExit();
-                OnUpdateComplete?.Invoke(process.ExitCode);
+                Fire(() => OnUpdateComplete?.Invoke(process.ExitCode));
+            }
+        }
+
+        /// <summary>
+        /// Tells one event's sinks; as with a COM event source, a sink's failure doesn't stop the agent.
+        /// </summary>
+        private static void Fire(Action raise)
+        {
+            try
+            {
+                raise();
+            }
+            catch (Exception)
+            {
             }
         }
 
