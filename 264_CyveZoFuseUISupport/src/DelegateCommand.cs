@@ -1,7 +1,6 @@
 using System;
 
 using System.Windows.Input;
-using CyveZo.Fuse.Support.DelegateCommands;
 
 
 namespace CyveZo.Fuse.UI.Support
