@@ -11,7 +11,6 @@ namespace MitaRo
     // it has none, and the upload's completion passes its result as a notification's download does.
     // The dispatch ids are in no file: the runtime numbers the methods in their order.
 
-
     /// <summary>
     /// The source interface of the agent coclass's update events.
     /// </summary>
