@@ -1,4 +1,3 @@
-using CyveZo.Fuse.Common.Psap;
 
 namespace CyveZo.Fuse.Common
 {
@@ -12,13 +11,14 @@ namespace CyveZo.Fuse.Common
 
     public enum CommunicationInterfaceType { Wired, Wireless }
 
-    public enum CouplerTypes { InsertionGain, TwoCCGain, Coupler_OES }
+    public enum CouplerTypes { InsertionGain, TwoCCGain, Coupler_OES, TwoCC = TwoCCGain, Coupler2cc = TwoCCGain, HA1 = TwoCCGain, DSL = Coupler_OES, RealEar = InsertionGain, Unknown = -1 }
 
     public enum CurveCompressionMode
     {
         WDRC,
         SemiLinear,
         Linear,
+        Nonlinear = WDRC
     }
 
     public enum CurveTypes
@@ -50,7 +50,40 @@ namespace CyveZo.Fuse.Common
         DisplayMPO,
         InSituUCL,
         HearingArea,
-        SpeechWR
+        SpeechWR,
+        Unknown = Undefined,
+        AirConductionInSitu = InSituAirConduction,
+        LoudnessDiscomfort = LDL,
+        LoudnessDiscomfortInSitu = InSituUCL,
+        MostComfortable = MCL,
+        ACAudiogram = AirConduction,
+        BCAudiogram = BoneConduction,
+        THRESHOLD = AirConduction,
+        UNCOMFORTABLE = UCL,
+        ACTarget = Target,
+        Targets = Target,
+        REMTarget = Target,
+        NAL_NL2 = Target,
+        InsertionGain = Gain,
+        MPOCurve = MPO,
+        OutputCurve = Response,
+        RESPONSE_AFTER_REAR = Response,
+        RemAirCond = AirConduction,
+        RemBoneCond = BoneConduction,
+        MEASURED_RECD = RECD,
+        MEASURED_REUG = REUG,
+        None = Undefined,
+        HorizontalLine = Undefined,
+        Retspl = Offset,
+        BoneConductionReference = Offset,
+        PresentationLevel = Offset,
+        CaCouplerCorr = Offset,
+        CorfigCorrectionCurve = Offset,
+        NaturalEarInputPoint = Offset,
+        SoundOnMicrophoneOutputInputLevel50 = Response,
+        PureTone50dBInputLevelCurveForNAL = 100,
+        PureTone50dBInputLevelCurveForNL2 = 101,
+        SoundOnSoundPureToneCurveInputLevel50 = 102
     }
 
     /// <summary>
@@ -103,7 +136,12 @@ namespace CyveZo.Fuse.Common
         NO_EARS = 0,
         LEFT_EAR = 1,
         RIGHT_EAR = 2,
-        BOTH_EARS = 3
+        BOTH_EARS = 3,
+        None = NO_EARS,
+        Left = LEFT_EAR,
+        Right = RIGHT_EAR,
+        Both = BOTH_EARS,
+        Undefined = NO_EARS
     }
 
     public enum EnvironmentListType

@@ -1,9 +1,11 @@
 // Stand-in for the update agent, the local COM server that the web-update service (269) reaches
-// through its coclasses (USAgentClass, ProfileMgrClass) and notifications; the first commit's interop
-// (010) holds none of them. It keeps each product's registration for the process, asks the update
-// server at the product's notification URL (stubs/WebUpdateServer) for the product's notifications,
-// downloads an update's file and starts it. An agent error carries the agent's code as ErrorCode
-// (13000: the product is not registered with the agent).
+// through its coclasses (USAgentClass, ProfileMgrClass, which the first commit's interop (010) lacks)
+// and the notifications it hands out (010's Notification and NotificationCollection). It keeps each
+// product's registration for the process, asks the update server at the product's notification URL
+// (stubs/WebUpdateServer) for the product's notifications, downloads an update's file (by default into
+// its own folder for the product, where a later listing finds the download again) and starts it.
+// An agent error carries the agent's code as ErrorCode (13000: the product is not registered with the
+// agent).
 using System;
 using System.Collections;
 using System.Collections.Concurrent;
@@ -19,15 +21,6 @@ using System.Threading.Tasks;
 
 namespace MitaRo
 {
-    public enum LanguageCode
-    {
-        LANG_BASQUE, LANG_BULGARIAN, LANG_CATALAN, LANG_CHINESE_SIMPLIFIED, LANG_CHINESE_TRADITIONAL, LANG_CROATIAN,
-        LANG_CZECH, LANG_DANISH, LANG_DUTCH, LANG_ENGLISH, LANG_FINNISH, LANG_FRENCH_CANADA, LANG_FRENCH_FRANCE,
-        LANG_GERMAN, LANG_GREEK, LANG_HUNGARIAN, LANG_INDONESIAN, LANG_ITALIAN, LANG_JAPANESE, LANG_KOREAN,
-        LANG_NORWEGIAN, LANG_POLISH, LANG_PORTUGUESE_BRAZIL, LANG_PORTUGUESE_PORTUGAL, LANG_ROMANIAN, LANG_RUSSIAN,
-        LANG_SERBIAN_CYRILLIC, LANG_SLOVAK, LANG_SLOVENIAN, LANG_SPANISH, LANG_SWEDISH, LANG_THAI, LANG_TURKISH
-    }
-
     public class USAgentClass
     {
         internal const int ProductNotRegisteredWithAgent = 13000;
@@ -131,7 +124,7 @@ namespace MitaRo
             var notices = new List<Notification>();
             foreach (var block in text.Replace("\r", string.Empty).Split(new[] { "\n\n" }, StringSplitOptions.RemoveEmptyEntries))
             {
-                var notice = new Notification(productCode);
+                var notice = new AgentNotification(productCode);
                 foreach (var line in block.Split('\n').Where(l => l.Contains('=')))
                 {
                     NotificationProperty property;
@@ -140,10 +133,11 @@ namespace MitaRo
                         notice.SetProperty(property, line.Substring(line.IndexOf('=') + 1));
                     }
                 }
+                notice.FindDownload();
                 notices.Add(notice);
             }
 
-            return new NotificationCollection(notices);
+            return new AgentNotificationCollection(notices);
         }
 
         internal static string ServerUrl(string productCode)
@@ -210,11 +204,11 @@ namespace MitaRo
         }
     }
 
-    public class NotificationCollection : IEnumerable
+    public class AgentNotificationCollection : NotificationCollection
     {
         private readonly List<Notification> _Notices;
 
-        internal NotificationCollection(List<Notification> notices)
+        internal AgentNotificationCollection(List<Notification> notices)
         {
             _Notices = notices;
         }
@@ -229,7 +223,7 @@ namespace MitaRo
     /// One update or message from the server. An update (type "1") is downloaded from its
     /// NP_DOWNLOAD_URL to NP_LOCAL_FILENAME and started with NP_COMMAND_LINE.
     /// </summary>
-    public class Notification
+    public class AgentNotification : Notification
     {
         private const string UpdateType = "1";
         private const int DownloadFailed = 1;
@@ -238,15 +232,36 @@ namespace MitaRo
         private readonly ConcurrentDictionary<NotificationProperty, string> _Properties = new ConcurrentDictionary<NotificationProperty, string>();
         private CancellationTokenSource _Download;
 
-        public event Action OnDownloadBegin;
-        public event Action<int, int, string, string> OnProgressChanged;
-        public event Action<int> OnDownloadComplete;
-        public event Action OnUpdateBegin;
-        public event Action<int> OnUpdateComplete;
+        public event _INotificationEvents6_OnDownloadBeginEventHandler OnDownloadBegin;
+        public event _INotificationEvents6_OnProgressChangedEventHandler OnProgressChanged;
+        public event _INotificationEvents6_OnDownloadCompleteEventHandler OnDownloadComplete;
+        public event _INotificationEvents6_OnUpdateBeginEventHandler OnUpdateBegin;
+        public event _INotificationEvents6_OnUpdateCompleteEventHandler OnUpdateComplete;
 
-        internal Notification(string productCode)
+        internal AgentNotification(string productCode)
         {
             _ProductCode = productCode;
+        }
+
+        private string AgentFolder
+        {
+            get { return Path.Combine(Path.GetTempPath(), "UpdateAgent", _ProductCode); }
+        }
+
+        private string FileName
+        {
+            get { return Path.GetFileName(Uri.UnescapeDataString(new Uri(GetProperty(NotificationProperty.NP_DOWNLOAD_URL)).AbsolutePath)); }
+        }
+
+        /// <summary>
+        /// An update downloaded earlier into the agent's folder for the product is found there again.
+        /// </summary>
+        internal void FindDownload()
+        {
+            if (IsUpdate() && File.Exists(Path.Combine(AgentFolder, FileName)))
+            {
+                SetProperty(NotificationProperty.NP_LOCAL_FILENAME, Path.Combine(AgentFolder, FileName));
+            }
         }
 
         public string GetProperty(NotificationProperty property)
@@ -277,7 +292,8 @@ namespace MitaRo
 
         /// <summary>
         /// Downloads into destination, or into the agent's folder for the product when none is given;
-        /// in the background the call returns at once.
+        /// in the background the call returns at once, else the download and its events run on the
+        /// caller's thread.
         /// </summary>
         public bool Download(bool silent, bool background, string destination = "")
         {
@@ -287,11 +303,15 @@ namespace MitaRo
             }
 
             _Download = new CancellationTokenSource();
-            string folder = string.IsNullOrEmpty(destination) ? Path.Combine(Path.GetTempPath(), "UpdateAgent", _ProductCode) : destination;
-            var task = Task.Run(() => Transfer(folder, _Download.Token));
-            if (!background)
+            string folder = string.IsNullOrEmpty(destination) ? AgentFolder : destination;
+            var cancel = _Download.Token;
+            if (background)
             {
-                task.Wait();
+                Task.Run(() => Transfer(folder, cancel));
+            }
+            else
+            {
+                Transfer(folder, cancel);
             }
 
             return true;
@@ -300,11 +320,11 @@ namespace MitaRo
         private void Transfer(string folder, CancellationToken cancel)
         {
             int result = 0;
-            OnDownloadBegin?.Invoke();
+            Fire(() => OnDownloadBegin?.Invoke());
             try
             {
                 var url = new Uri(GetProperty(NotificationProperty.NP_DOWNLOAD_URL));
-                string file = Path.Combine(folder, Path.GetFileName(Uri.UnescapeDataString(url.AbsolutePath)));
+                string file = Path.Combine(folder, FileName);
                 Directory.CreateDirectory(folder);
 
                 var started = Stopwatch.StartNew();
@@ -322,10 +342,15 @@ namespace MitaRo
                         double seconds = Math.Max(started.Elapsed.TotalSeconds, 0.001);
                         int percent = total > 0 ? (int)(target.Length * 100 / total) : 100;
                         double rate = target.Length / 1024.0 / seconds;
-                        OnProgressChanged?.Invoke((int)target.Length, percent, rate.ToString("0") + " KB/s", TimeSpan.FromSeconds(rate > 0 ? (total - target.Length) / 1024.0 / rate : 0).ToString(@"hh\:mm\:ss"));
+                        string remaining = TimeSpan.FromSeconds(rate > 0 ? (total - target.Length) / 1024.0 / rate : 0).ToString(@"hh\:mm\:ss");
+                        Fire(() => OnProgressChanged?.Invoke((int)target.Length, percent, rate.ToString("0") + " KB/s", remaining));
                     }
                 }
 
+                if (!OperatingSystem.IsWindows())
+                {
+                    File.SetUnixFileMode(file, File.GetUnixFileMode(file) | UnixFileMode.UserExecute);
+                }
                 SetProperty(NotificationProperty.NP_LOCAL_FILENAME, file);
             }
             catch (Exception)
@@ -337,7 +362,7 @@ namespace MitaRo
                 _Download = null;
             }
 
-            OnDownloadComplete?.Invoke(result);
+            Fire(() => OnDownloadComplete?.Invoke(result));
         }
 
         public void CancelUpdate()
@@ -356,11 +381,25 @@ namespace MitaRo
                 throw new COMException("The update is not downloaded.");
             }
 
-            OnUpdateBegin?.Invoke();
+            Fire(() => OnUpdateBegin?.Invoke());
             using (var process = Process.Start(new ProcessStartInfo(file, GetProperty(NotificationProperty.NP_COMMAND_LINE)) { UseShellExecute = false }))
             {
                 process.WaitForExit();
-                OnUpdateComplete?.Invoke(process.ExitCode);
+                Fire(() => OnUpdateComplete?.Invoke(process.ExitCode));
+            }
+        }
+
+        /// <summary>
+        /// Tells one event's sinks; as with a COM event source, a sink's failure doesn't stop the agent.
+        /// </summary>
+        private static void Fire(Action raise)
+        {
+            try
+            {
+                raise();
+            }
+            catch (Exception)
+            {
             }
         }
 
@@ -369,5 +408,15 @@ namespace MitaRo
             Download(true, false);
             Execute();
         }
+
+        // The agent's authentication, scheduling and launcher hooks, which no caller uses.
+        Array INotification6.GetAuthenticationParameters() { throw new NotSupportedException(); }
+        int INotification6.Authenticate(ref object saValues, ref object bstrResponse) { throw new NotSupportedException(); }
+        void INotification6.AutoAuthenticate() { throw new NotSupportedException(); }
+        bool INotification6.IsNextUse() { throw new NotSupportedException(); }
+        void INotification6.SetComplete(bool bDeleteLocalFile) { throw new NotSupportedException(); }
+        void INotification6.SetLauncherInterface(ILauncher pLauncher) { throw new NotSupportedException(); }
+        string INotification6.GetDownloadErrorDescription(int LanguageID) { throw new NotSupportedException(); }
+        bool INotification6.__ScheduleDownload() { throw new NotSupportedException(); }
     }
 }

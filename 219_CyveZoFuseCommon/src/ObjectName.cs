@@ -1,0 +1,33 @@
+namespace CyveZo.Fuse.Common
+{
+    /// <summary>
+    /// A display string with the string ID it was read under (-1 when it is plain text).
+    /// </summary>
+    public class ObjectName
+    {
+        public ObjectName()
+        {
+        }
+
+        public ObjectName(long stringID, string stringValue)
+        {
+            StringID = stringID;
+            StringValue = stringValue;
+            OriginalString = stringValue;
+        }
+
+        public long StringID { get; set; }
+
+        public string StringValue { get; set; }
+
+        /// <summary>
+        /// The text as first read, before any translation.
+        /// </summary>
+        public string OriginalString { get; set; }
+
+        public override string ToString()
+        {
+            return StringValue;
+        }
+    }
+}
