@@ -80,7 +80,7 @@ namespace CyveZo.Fuse.Common
         CaCouplerCorr = Offset,
         CorfigCorrectionCurve = Offset,
         NaturalEarInputPoint = Offset,
-        SoundOnMicrophoneOutputInputLevel50 = Response,
+        SoundOnMicrophoneOutputInputLevel50 = BoneConduction,
         PureTone50dBInputLevelCurveForNAL = 100,
         PureTone50dBInputLevelCurveForNL2 = 101,
         SoundOnSoundPureToneCurveInputLevel50 = 102

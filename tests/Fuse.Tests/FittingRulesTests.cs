@@ -1,0 +1,53 @@
+using System.Collections.Generic;
+using System.Linq;
+using CyveZo.Fuse.Common;
+using CyveZo.Fuse.DomainSupport;
+using CyveZo.Fuse.FittingRules;
+using Xunit;
+
+namespace Fuse.Tests
+{
+    public class FittingRulesTests
+    {
+        private static Audiogram Audiogram(double loss)
+        {
+            var audiogram = new Audiogram(EarSide.Right);
+            foreach (double frequency in audiogram.AirConduction.Pairs.Keys.ToList())
+            {
+                audiogram.AirConduction.Pairs[frequency] = new SysCurvePoint(frequency, loss + frequency / 500);
+            }
+
+            return audiogram;
+        }
+
+        private static CurveCollection Targets(System.Func<Audiogram, IFittingRule> create, double loss)
+        {
+            IFittingRule rule = create(Audiogram(loss));
+            rule.SetInputLevels(new List<InputLevels> { InputLevels.DB50, InputLevels.DB65, InputLevels.DB80 });
+            rule.Process();
+            return rule.Targets;
+        }
+
+        public static IEnumerable<object[]> Rules()
+        {
+            yield return new object[] { "NAL-RP", (System.Func<Audiogram, IFittingRule>)(a => new NAL_RP(a)) };
+            yield return new object[] { "NAL", (System.Func<Audiogram, IFittingRule>)(a => new NAL(a)) };
+            yield return new object[] { "NAL-NL2", (System.Func<Audiogram, IFittingRule>)(a => new NAL_NL2(a, a)) };
+            yield return new object[] { "DSL", (System.Func<Audiogram, IFittingRule>)(a => new DSL(a)) };
+            yield return new object[] { "DSL v5", (System.Func<Audiogram, IFittingRule>)(a => new DSLv5(a, AdultChild.Adult)) };
+        }
+
+        [Theory]
+        [MemberData(nameof(Rules))]
+        public void EachRuleGivesMoreGainForMoreLoss(string rule, System.Func<Audiogram, IFittingRule> create)
+        {
+            CurveCollection mild = Targets(create, 30);
+            CurveCollection severe = Targets(create, 60);
+
+            Assert.True(mild.Count > 0, rule);
+            SysCurve mildCurve = mild.First(c => c.AssignedFrequencies.Contains(2000));
+            SysCurve severeCurve = severe.GetCurveByInputLevel(mildCurve.SoundInputLevel);
+            Assert.True(severeCurve[2000] > mildCurve[2000], rule + ": " + mildCurve[2000] + " / " + severeCurve[2000]);
+        }
+    }
+}
