@@ -81,7 +81,7 @@ namespace CyveZo.Fuse.DomainFeatures
         public BigInteger lBR { get; set; }
 
         [DataMember]
-        public object Value
+        public virtual object Value
         {
             get { return _Value; }
             set
