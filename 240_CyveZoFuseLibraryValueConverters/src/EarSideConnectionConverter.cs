@@ -21,9 +21,9 @@ namespace CyveZo.Fuse.Library.ValueConverters
             // isn't an EarSide name makes Enum.Parse throw.
             var earside = activeProduct?.EarSide ?? (parameter != null ? (EarSide)Enum.Parse(typeof(EarSide), parameter.ToString()) : EarSide.None);
 
-            if (earside == EarSide.EarSideLeft)
+            if (earside == EarSide.Left)
                 return ConfigMan.Instance.StrServiceManager.GetString(LeftEar);
-            if (earside == EarSide.EarSideRight)
+            if (earside == EarSide.Right)
                 return ConfigMan.Instance.StrServiceManager.GetString(RightEar);
 
             // Neither ear: the bound value itself is used as the string key; a non-string value
