@@ -1,10 +1,12 @@
 using System.Collections.Generic;
 using System.Threading.Tasks;
 using CyveZo.Fuse3.Shared.Common;
+using Prism.Ioc;
 using Xunit;
 
 namespace JALLERIX.Tests
 {
+    [Collection(nameof(ContainerLocator))]
     public class BackgroundServiceTests
     {
         [Fact]

@@ -2,13 +2,18 @@ using System;
 using System.IO;
 using System.Linq;
 using CyveZo.Fuse2.Prism.PrismExtension;
+using Prism.Ioc;
 using Prism.Modularity;
 using Xunit;
 
 namespace JALLERIX.Tests
 {
-    public class ModuleCatalogTests
+    [Collection(nameof(ContainerLocator))]
+    public class ModuleCatalogTests : IDisposable
     {
+        // The program's config stays pointed at for this test only: a ConfigMan made afresh reads its own.
+        public void Dispose() => AppDomain.CurrentDomain.SetData("APP_CONFIG_FILE", null);
+
         [Fact]
         public void CatalogReadsTheShippedConfigIntoGroups()
         {

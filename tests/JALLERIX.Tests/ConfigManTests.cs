@@ -1,0 +1,33 @@
+using System;
+using System.Threading.Tasks;
+using CyveZo.Fuse2.Config;
+using CyveZo.Fuse3.Shared.Common;
+using Prism.Ioc;
+using Xunit;
+
+namespace JALLERIX.Tests
+{
+    // The start's background service is one for the process, so the tests that start it run one at a time.
+    [Collection(nameof(ContainerLocator))]
+    public class ConfigManTests
+    {
+        [Fact]
+        public async Task TheStartLoadsThePreferencesAndTheDataThatShipWithTheProgram()
+        {
+            // As the program starts: the data folder relative to its folder, ConfigMan registering its start-up
+            // actions (a fresh one, as the singleton may have registered into a service other tests restarted),
+            // then phase 1.
+            Environment.CurrentDirectory = AppContext.BaseDirectory;
+            JALLERIXBackgroundService.Initialize(null);
+            var configMan = (ConfigMan)Activator.CreateInstance(typeof(ConfigMan), nonPublic: true);
+            await JALLERIXBackgroundService.ExecutePhase1();
+
+            await JALLERIXBackgroundService.GetTask("LoadPreferences");
+            Assert.Equal("en-US", configMan.PreferenceServiceNew.GetValue<string>("Language"));
+            Assert.Equal("en-US", configMan.StrServiceManager.Language);
+
+            await JALLERIXBackgroundService.GetTask("InitializeConfigMan");
+            Assert.True(configMan.IsInitialized);
+        }
+    }
+}
