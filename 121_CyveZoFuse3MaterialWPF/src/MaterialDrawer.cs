@@ -14,7 +14,7 @@ public class MaterialDrawer : MaterialCard
 
     public static readonly DependencyProperty MaterialDrawerTypeProperty =
         DependencyProperty.Register(nameof(MaterialDrawerType), typeof(MaterialDrawerTypes), typeof(MaterialDrawer),
-            new PropertyMetadata(MaterialDrawerTypes.Modal, OnMaterialDrawerTypeChanged)
+            new PropertyMetadata(MaterialDrawerTypes.Permanent, OnMaterialDrawerTypeChanged)
         );
 
     public static readonly DependencyProperty MaterialDrawerSidesProperty =
@@ -180,7 +180,7 @@ public class MaterialDrawer : MaterialCard
     }
 
     /// <summary>
-    /// A Modal drawer cannot be closed: any false written to IsOpen is coerced back to true.
+    /// A Permanent drawer cannot be closed: any false written to IsOpen is coerced back to true.
     /// Because IsOpen binds two-way by default, a bound source that sets false reads true again.
     /// </summary>
     private static object CoerceIsOpen(DependencyObject d, object value)
@@ -189,7 +189,7 @@ public class MaterialDrawer : MaterialCard
 
         if (result == false)
         {
-            if (d is MaterialDrawer drawer && drawer.MaterialDrawerType == MaterialDrawerTypes.Modal)
+            if (d is MaterialDrawer drawer && drawer.MaterialDrawerType == MaterialDrawerTypes.Permanent)
             {
                 result = true;
             }
@@ -236,7 +236,7 @@ public class MaterialDrawer : MaterialCard
         // Layout changes wait until the control is loaded and connected to a presentation source.
         if (IsLoaded && PresentationSource.FromVisual(this) != null)
         {
-            if (oldType == MaterialDrawerTypes.Mini)
+            if (oldType == MaterialDrawerTypes.MiniVariant)
             {
                 // DrawerView must leave the mini grid before it is re-added to the drawer grid,
                 // because an element can have only one visual parent. The type is already no
@@ -249,7 +249,7 @@ public class MaterialDrawer : MaterialCard
                 Refresh(DrawerView, true);
             }
 
-            if (MaterialDrawerType == MaterialDrawerTypes.Mini)
+            if (MaterialDrawerType == MaterialDrawerTypes.MiniVariant)
             {
                 Refresh(MiniView, false);
                 InitializeMiniVariantChild(Child as DrawerGrid);
@@ -271,7 +271,7 @@ public class MaterialDrawer : MaterialCard
             // moves the other way.
             Grid.SetColumn(_ActualChild, GetChildColumn());
 
-            if (MaterialDrawerType == MaterialDrawerTypes.Mini)
+            if (MaterialDrawerType == MaterialDrawerTypes.MiniVariant)
             {
                 // In Mini mode the mini grid takes the drawer column, and both views sit in its
                 // column 0.
@@ -298,7 +298,7 @@ public class MaterialDrawer : MaterialCard
             {
                 RemoveLogicalChild(oldChild);
                 // In Mini mode the views live in the mini grid, not in the drawer grid.
-                if (_MiniVariantGrid != null && MaterialDrawerType == MaterialDrawerTypes.Mini)
+                if (_MiniVariantGrid != null && MaterialDrawerType == MaterialDrawerTypes.MiniVariant)
                 {
                     _MiniVariantGrid.Children?.Remove(oldChild);
                 }
@@ -314,7 +314,7 @@ public class MaterialDrawer : MaterialCard
                 Panel.SetZIndex(newChild, 1);
                 Refresh(newChild, isOpen);
 
-                if (_MiniVariantGrid != null && MaterialDrawerType == MaterialDrawerTypes.Mini)
+                if (_MiniVariantGrid != null && MaterialDrawerType == MaterialDrawerTypes.MiniVariant)
                 {
                     _MiniVariantGrid.Children.Add(newChild);
                 }
@@ -348,14 +348,14 @@ public class MaterialDrawer : MaterialCard
     {
         switch (MaterialDrawerType)
         {
-            case MaterialDrawerTypes.Mini:
+            case MaterialDrawerTypes.MiniVariant:
                 AnimateMiniVariant();
                 break;
             case MaterialDrawerTypes.Persistent:
                 AnimatePersistent();
                 break;
-            case MaterialDrawerTypes.Modal:
-                // Modal keeps the drawer visible on every change, since coercion holds IsOpen at
+            case MaterialDrawerTypes.Permanent:
+                // Permanent keeps the drawer visible on every change, since coercion holds IsOpen at
                 // true.
                 AnimateVisibility(DrawerView, Visibility.Visible);
                 break;
@@ -412,7 +412,7 @@ public class MaterialDrawer : MaterialCard
             // its mini grid already in place.
             if (isNewDrawerGrid)
             {
-                if (MaterialDrawerType == MaterialDrawerTypes.Mini)
+                if (MaterialDrawerType == MaterialDrawerTypes.MiniVariant)
                 {
                     InitializeMiniVariantChild(drawerGrid);
                 }
@@ -430,7 +430,7 @@ public class MaterialDrawer : MaterialCard
 
             switch (MaterialDrawerType)
             {
-                case MaterialDrawerTypes.Mini:
+                case MaterialDrawerTypes.MiniVariant:
 
                     newChild.HorizontalAlignment = HorizontalAlignment.Stretch;
                     newChild.RenderTransformOrigin = new Point(0, 0);
@@ -481,7 +481,7 @@ public class MaterialDrawer : MaterialCard
                     }
 
                     break;
-                case MaterialDrawerTypes.Modal:
+                case MaterialDrawerTypes.Permanent:
 
                     newChild.HorizontalAlignment = HorizontalAlignment.Stretch;
                     newChild.RenderTransformOrigin = new Point(0, 0);

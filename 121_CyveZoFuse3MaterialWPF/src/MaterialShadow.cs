@@ -19,7 +19,7 @@ namespace CyveZo.Fuse3.Material.WPF
 		Grid _ShadowGrid;
 		Grid _ContentGrid;
 
-		public static readonly DependencyProperty SizeProperty = DependencyProperty.Register("Size", typeof(MaterialAllSizes), typeof(MaterialShadow), new PropertyMetadata(MaterialAllSizes.Four, OnSizeOrDirectionChanged));
+		public static readonly DependencyProperty SizeProperty = DependencyProperty.Register("Size", typeof(MaterialAllSizes), typeof(MaterialShadow), new PropertyMetadata(MaterialAllSizes.XXSmall, OnSizeOrDirectionChanged));
 		public static readonly DependencyProperty DirectionProperty = DependencyProperty.Register("Direction", typeof(Directions), typeof(MaterialShadow), new PropertyMetadata(Directions.All, OnSizeOrDirectionChanged));
 
 		public MaterialAllSizes Size
@@ -316,7 +316,7 @@ namespace CyveZo.Fuse3.Material.WPF
 				Opacity = ShadowOpacity,
 				ShadowDepth = ShadowDepth,
 				Direction = ShadowDirection,
-				Color = ((null != ShadowColor) ? ShadowColor.Color : Colors.Transparent),
+				Color = ((null != ShadowColor) ? ShadowColor.Color : System.Windows.Media.Colors.Transparent),
 				RenderingBias = RenderingBias.Performance
 			};
 		}
@@ -343,46 +343,46 @@ namespace CyveZo.Fuse3.Material.WPF
 				case Directions.Bottom:
 					isBottom = true;
 					break;
-				case Directions.LeftAndRight:
+				case Directions.Horizontal:
 					isLeft = true;
 					isRight = true;
 					break;
-				case Directions.TopAndBottom:
+				case Directions.Vertical:
 					isTop = true;
 					isBottom = true;
 					break;
-				case Directions.LeftAndTop:
+				case Directions.TopLeft:
 					isTop = true;
 					isLeft = true;
 					break;
-				case Directions.TopAndRight:
+				case Directions.TopRight:
 					isTop = true;
 					isRight = true;
 					break;
-				case Directions.RightAndBottom:
+				case Directions.BottomRight:
 					isBottom = true;
 					isRight = true;
 					break;
-				case Directions.BottomAndLeft:
+				case Directions.BottomLeft:
 					isBottom = true;
 					isLeft = true;
 					break;
-				case Directions.LeftTopAndRight:
+				case Directions.AllButBottom:
 					isTop = true;
 					isRight = true;
 					isBottom = true;
 					break;
-				case Directions.RightBottomAndLeft:
+				case Directions.AllButTop:
 					isLeft = true;
 					isRight = true;
 					isBottom = true;
 					break;
-				case Directions.TopLeftAndBottom:
+				case Directions.AllButRight:
 					isLeft = true;
 					isTop = true;
 					isBottom = true;
 					break;
-				case Directions.BottomTopAndRight:
+				case Directions.AllButLeft:
 					isLeft = true;
 					isTop = true;
 					isRight = true;
@@ -405,35 +405,35 @@ namespace CyveZo.Fuse3.Material.WPF
 				switch (Size)
 				{
 					// Sizes not listed below also fall through to the starting 0.
-					case MaterialAllSizes.ExtraSmall:
-					case MaterialAllSizes.MinusOne:
+					case MaterialAllSizes.Auto:
+					case MaterialAllSizes.None:
 						size = 0;
 						break;
-					case MaterialAllSizes.Two:
+					case MaterialAllSizes.XXXSmall:
 						size = 2;
 						break;
-					case MaterialAllSizes.Four:
+					case MaterialAllSizes.XXSmall:
 						size = 4;
 						break;
-					case MaterialAllSizes.Eight:
+					case MaterialAllSizes.XSmall:
 						size = 8;
 						break;
-					case MaterialAllSizes.Sixteen:
+					case MaterialAllSizes.Small:
 						size = 16;
 						break;
-					case MaterialAllSizes.TwentyFour:
+					case MaterialAllSizes.Medium:
 						size = 24;
 						break;
-					case MaterialAllSizes.ThirtyTwo:
+					case MaterialAllSizes.Large:
 						size = 32;
 						break;
-					case MaterialAllSizes.FourtyEight:
+					case MaterialAllSizes.XLarge:
 						size = 40;
 						break;
-					case MaterialAllSizes.FiftySix:
+					case MaterialAllSizes.XXLarge:
 						size = 48;
 						break;
-					case MaterialAllSizes.Seventy:
+					case MaterialAllSizes.XXXLarge:
 						size = 56;
 						break;
 				}

@@ -572,14 +572,14 @@ public class MaterialSkeletonCard : Control, IMaterialAddChild
             {
                 // Ensure that a Background exists before the binding is read. A white brush set
                 // here counts as the placeholder and is cleared again below.
-                Background ??= new SolidColorBrush(Colors.White);
+                Background ??= new SolidColorBrush(System.Windows.Media.Colors.White);
 
                 _CachedBackgroundBinding = BindingOperations.GetBinding(this, BackgroundProperty);
                 _CachedBorderThicknessBinding = BindingOperations.GetBinding(this, BorderBrushProperty);
 
                 // Any white solid background is dropped, including one the caller set, so an
                 // unshadowed card shows no white fill.
-                if ((Background as SolidColorBrush)?.Color == Colors.White)
+                if ((Background as SolidColorBrush)?.Color == System.Windows.Media.Colors.White)
                     Background = null;
 
                 // _DefaultBorderThickness is never assigned, so it holds default(Thickness), which
@@ -787,7 +787,7 @@ public class MaterialSkeletonCard : Control, IMaterialAddChild
             Opacity = ShadowOpacity,
             ShadowDepth = ShadowDepth,
             Direction = ShadowDirection,
-            Color = ShadowColor is not null ? ShadowColor.Color : Colors.Transparent,
+            Color = ShadowColor is not null ? ShadowColor.Color : System.Windows.Media.Colors.Transparent,
             RenderingBias = RenderingBias.Quality
         };
     }
@@ -872,15 +872,15 @@ public class MaterialSkeletonCard : Control, IMaterialAddChild
             {
                 MaterialThickness? materialThickness = PaddingMaterialThicknesses?.FindMaterialThicknessOrDefault(materialSize);
 
-                // Built-in padding for each size when no override is found. Size One gets 24 and
-                // size Five gets 2 on each side. Any other size gets a default MaterialThickness.
+                // Built-in padding for each size when no override is found. XLarge gets 24 and
+                // XSmall gets 2 on each side. Any other size gets a default MaterialThickness.
                 materialThickness ??= materialSize switch
                 {
-                    MaterialSizes.Five => new MaterialThickness(materialSize, 2),
-                    MaterialSizes.Four => new MaterialThickness(materialSize, 4),
-                    MaterialSizes.Three => new MaterialThickness(materialSize, 8),
-                    MaterialSizes.Two => new MaterialThickness(materialSize, 16),
-                    MaterialSizes.One => new MaterialThickness(materialSize, 24),
+                    MaterialSizes.XSmall => new MaterialThickness(materialSize, 2),
+                    MaterialSizes.Small => new MaterialThickness(materialSize, 4),
+                    MaterialSizes.Medium => new MaterialThickness(materialSize, 8),
+                    MaterialSizes.Large => new MaterialThickness(materialSize, 16),
+                    MaterialSizes.XLarge => new MaterialThickness(materialSize, 24),
                     _ => new MaterialThickness()
                 };
 
