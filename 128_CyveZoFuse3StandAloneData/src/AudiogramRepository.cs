@@ -1,6 +1,5 @@
 using DRANOZA.Patients.StandAlone.SQL;
 using CyveZo.Fuse2.IStandAloneDataProvider;
-using Setup.Query;
 using System;
 using System.Collections.Generic;
 using System.Data;

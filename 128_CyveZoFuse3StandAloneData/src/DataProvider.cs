@@ -93,7 +93,7 @@ namespace CyveZo.Fuse3.StandAloneData
 				Func<string, string> saKey2 = (name) => "StandaloneDatabase" + "_" + name;
 				Func<DatabaseSuffix, string> seeKeySuffix = (suffix) => suffix.ToDatabaseKey("SQLiteSEE");
 				var saValueTask = steganographyDatabaseService.GetValueBase64Async(saKeySuffix.Invoke(DatabaseSuffix.Value));
-				var saKeyTask = steganographyDatabaseService.GetValueAsync(saKeySuffix.Invoke(DatabaseSuffix.Key));
+				var saKeyTask = steganographyDatabaseService.GetValueAsync(saKeySuffix.Invoke(DatabaseSuffix.Password));
 				var saSaltTask = steganographyDatabaseService.GetValueAsync(saKeySuffix.Invoke(DatabaseSuffix.Salt));
 
 				var hmacTask = steganographyDatabaseService.GetEnumValueAsync<CipherHmacAlgorithm>(saKey2.Invoke("CipherHmacAlgorithm"));
@@ -103,7 +103,7 @@ namespace CyveZo.Fuse3.StandAloneData
 
 				var seeidTask = steganographyDatabaseService.GetValueBase64Async(DatabaseSuffix.Value.ToDatabaseKey("SQLiteSEEId"));
 				var seeEntityTask = steganographyDatabaseService.GetValueBase64Async(DatabaseSuffix.Value.ToDatabaseKey("SQLiteSEEEntity"));
-				var seeKeyTask = steganographyDatabaseService.GetValueAsync(seeKeySuffix.Invoke(DatabaseSuffix.Key));
+				var seeKeyTask = steganographyDatabaseService.GetValueAsync(seeKeySuffix.Invoke(DatabaseSuffix.Password));
 				var seeSaltTask = steganographyDatabaseService.GetValueAsync(seeKeySuffix.Invoke(DatabaseSuffix.Salt));
 
 				// All eleven reads run at once and are awaited together, so the Result accesses
@@ -275,7 +275,7 @@ namespace CyveZo.Fuse3.StandAloneData
 
 		private async Task<bool> MigrateDataCoreAsync()
 		{
-			var result = Result.Faulted;
+			var result = Result.UnknownError;
 			var exePath = Path.Combine(AppContext.BaseDirectory, "Tools", "GN.Tools.SqlCeToSQLiteMigration", "GN.Tools.SqlCeToSQLiteMigration.exe");
 			// The options object is disposable and holds decrypted secrets; the using declaration
 			// keeps it alive until the method returns, after the tool has exited.
@@ -338,12 +338,12 @@ namespace CyveZo.Fuse3.StandAloneData
 			}
 			catch (Exception ex)
 			{
-				_Logger.LogException(TAG, ex);
-				result = Result.Faulted;
+				_Logger.LogException(ex);
+				result = Result.UnknownError;
 			}
 
-			_Logger.Log(TAG, $"Result: {result} (Code: {(int)result})", result == Result.Success ? Category.Info : Category.Error);
-			return result == Result.Success;
+			_Logger.Log(TAG, $"Result: {result} (Code: {(int)result})", result == Result.Ok ? Category.Info : Category.Error);
+			return result == Result.Ok;
 		}
 
 		private void CloseSqlitePools(string filename, bool shouldClearWal = true)

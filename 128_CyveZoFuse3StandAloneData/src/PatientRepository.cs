@@ -1,5 +1,6 @@
 using System;
 using System.Linq;
+using CyveZo.Fuse2.IStandAloneDataProvider;
 
 namespace CyveZo.Fuse3.StandAloneData;
 
@@ -192,7 +193,7 @@ internal class PatientRepository: CyveZo.Fuse2.IStandAloneDataProvider.IPatientR
     }
 
     /// <summary>
-    /// Maps a session row. The ModificationDate column becomes LastModifiedDate, which GetPatients
+    /// Maps a session row. Its LastModifiedDate is what GetPatients
     /// uses as the session date.
     /// </summary>
     private static CyveZo.Fuse2.IStandAloneDataProvider.Session CreateSessionFromReader(System.Data.IDataReader reader)
@@ -202,7 +203,7 @@ internal class PatientRepository: CyveZo.Fuse2.IStandAloneDataProvider.IPatientR
             ID = Convert.ToInt64(reader.ValueOf("ID")),
             PatientID = Convert.ToInt64(reader.ValueOf("PatientID")),
             CreateDate = Convert.ToDateTime(reader.ValueOf("CreateDate")),
-            LastModifiedDate = Convert.ToDateTime(reader.ValueOf("ModificationDate")),
+            LastModifiedDate = Convert.ToDateTime(reader.ValueOf("LastModifiedDate")),
             Name = reader.ValueOf("Name")?.ToString(),
             NotesSubject = reader.ValueOf("NotesSubject")?.ToString(),
             Notes = reader.ValueOf("Notes")?.ToString(),

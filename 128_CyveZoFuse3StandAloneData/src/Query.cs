@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using CyveZo.Fuse2;
+using IStandAloneDataProvider = CyveZo.Fuse2.IStandAloneDataProvider;
 using System.Runtime.InteropServices;
 using System.Text;
 

@@ -53,8 +53,8 @@ namespace CyveZo.Fuse3.StandAloneData
             {
                 var databaseService = _SteganographyService.SteganographyDatabaseService;
 
-                var keyTask = databaseService.GetValueAsync(DatabaseSuffix.ADiVEncryption.ToDatabaseKey("StandaloneDatabase"));
-                var saltTask = databaseService.GetValueAsync(DatabaseSuffix.ADiVSalt.ToDatabaseKey("StandaloneDatabase"));
+                var keyTask = databaseService.GetValueAsync(DatabaseSuffix.Password.ToDatabaseKey("StandaloneDatabase"));
+                var saltTask = databaseService.GetValueAsync(DatabaseSuffix.Salt.ToDatabaseKey("StandaloneDatabase"));
 
                 string ToDatabaseName(string name) => $"StandaloneDatabase_{name}";
                 var hmacTask = databaseService.GetEnumValueAsync<CipherHmacAlgorithm>(ToDatabaseName(nameof(CipherHmacAlgorithm)));

@@ -7,5 +7,13 @@ namespace CyveZo.Fuse2.IStandAloneDataProvider
         Task<bool> ShouldMigrateAsync();
 
         Task<bool> MigrateDataAsync();
+
+        IPatientRepository PatientRepository { get; }
+
+        ISessionRepository SessionRepository { get; }
+
+        IAudiogramRepository AudiogramRepository { get; }
+
+        IStandaloneSQLDataContext StandaloneSQLDataContext { get; }
     }
 }

@@ -93,7 +93,7 @@ namespace CyveZo.Fuse2.IStandAloneDataProvider
         [DataType(DataType.DateTime)]
         [NextVisitValidator()]
         public DateTime? NextVisitDate { get { return GetValue(() => NextVisitDate); } set { SetValue(() => NextVisitDate, value); } }
-        [EnumDataType(typeof(GenderEnum))]
+        [EnumDataType(typeof(XPlatform.FittingRules.Interfaces.GenderEnum))]
         public short? Gender { get { return GetValue(() => Gender); } set { SetValue(() => Gender, value); } }
         [DataType(DataType.DateTime)]
         [BirthDayValidator()]
@@ -101,7 +101,7 @@ namespace CyveZo.Fuse2.IStandAloneDataProvider
         [EmailAddressAttribute()]
         [MaxLength(100)]
         public string Email { get { return GetValue(() => Email); } set { SetValue(() => Email, string.IsNullOrWhiteSpace(value) ? null : value); } }
-        [EnumDataType(typeof(ExperienceLevelEnum))]
+        [EnumDataType(typeof(XPlatform.Common.ExperienceLevels))]
         public short? ExperienceLevel { get { return GetValue(() => ExperienceLevel); } set { SetValue(() => ExperienceLevel, value); } }
         [Required]
         [MaxLength(100)]

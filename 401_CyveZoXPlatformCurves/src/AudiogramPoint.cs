@@ -19,6 +19,13 @@ namespace CyveZo.XPlatform.Curves
         {
         }
 
+        public AudiogramPoint(short frequency, double intensity, bool isMasked, bool isNoResponse)
+            : base(frequency, intensity)
+        {
+            IsMasked = isMasked;
+            IsNoResponse = isNoResponse;
+        }
+
         /// <summary>
         /// The patient gave no response at the highest level tested.
         /// </summary>
