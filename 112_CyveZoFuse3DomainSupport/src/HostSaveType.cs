@@ -7,5 +7,7 @@ public enum HostSaveType
 {
     InOffice=0,
     RemoteFineTuning=1,
-    LiveAssist=2
+    LiveAssist=2,
+    TimeModified=3,
+    TimeCreated=4
 }

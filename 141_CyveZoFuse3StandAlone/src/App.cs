@@ -34,7 +34,6 @@ using Prism.Regions;
 using Prism.Unity;
 
 using CyveZo.Fuse2.Config;
-using CyveZo.Fuse2.DomainSupport;
 using CyveZo.Fuse2.FittingFrameWorkAPI;
 using CyveZo.Fuse2.FittingFrameWorkAPI.Interfaces;
 using CyveZo.Fuse2.JALLERIX;
@@ -76,8 +75,6 @@ using Unity;
 using Unity.Injection;
 using Unity.Lifetime;
 
-using static CyveZo.Fuse2.JALLERIX.WindowsHelper;
-using static CyveZo.XPlatform.Common.EnumExtensions;
 
 using static CyveZo.Fuse2.UICommon.RegionManagerExtension;
 
@@ -253,7 +250,7 @@ namespace CyveZo.Fuse3.StandAlone
             _ContainerRegistry.RegisterInstance(_ConfigMan);
             // ConfigMan registers its own services through two callbacks: the first for instances
             // and the second for type mappings.
-            _ConfigMan.RegisterServices((type, instance) => { containerRegistry.RegisterInstance(type, instance); }, (service, implementation) => { containerRegistry.Register(service, implementation); });
+            ConfigMan.Instance.RegisterServices((type, instance) => { containerRegistry.RegisterInstance(type, instance); }, (service, implementation) => { containerRegistry.Register(service, implementation); });
         }
 
         private Task RegisterFittingFramework()
@@ -379,7 +376,7 @@ namespace CyveZo.Fuse3.StandAlone
 
             var diff = DateTime.Now.Subtract(startLoad);
 
-            _Logger.Log("Workflow:: Open Standalone", Category.UserAction);
+            _Logger.Log("Workflow:: Open Standalone", Category.UserInteraction);
             _Logger.Log($@"OnStartup took {diff.TotalSeconds} Seconds", Category.Information);
 
             var eventAggregator = _ContainerRegistry.GetContainer().Resolve<IEventAggregator>();
@@ -424,7 +421,7 @@ namespace CyveZo.Fuse3.StandAlone
 
         private LogEnvironment GetLoggerEnvironment()
         {
-            var environment = LogEnvironment.None;
+            var environment = LogEnvironment.Unknown;
 
             // Analytics is used inside Logs.
             // Brand Var is no longer configurable to prd or tst.  It always targets prd.
@@ -449,7 +446,7 @@ namespace CyveZo.Fuse3.StandAlone
                 // The connection string is stored as Base64 text. A missing or blank value is
                 // passed on as null instead of throwing. This read is outside the try block, so a
                 // failure here faults the task without being logged.
-                var connectionStringValueBase64 = await steganographyService.SteganographyDatabaseService.GetStringValueAsync(DatabaseSuffix.Production.ToDatabaseKey("AzureEventHubAnalyticsConnectionString"));
+                var connectionStringValueBase64 = await steganographyService.SteganographyDatabaseService.GetStringValueAsync(DatabaseSuffix.NoExtension.ToDatabaseKey("AzureEventHubAnalyticsConnectionString"));
                 byte[] connectionStringValue = string.IsNullOrWhiteSpace(connectionStringValueBase64) ? null : Convert.FromBase64String(connectionStringValueBase64);
 
                 byte[] password = null;
@@ -457,10 +454,10 @@ namespace CyveZo.Fuse3.StandAlone
                 byte[] nameValue = null;
                 try
                 {
-                    var nameValueBase64 = await steganographyService.SteganographyDatabaseService.GetStringValueAsync(DatabaseSuffix.Production.ToDatabaseKey("AzureEventHubAnalyticsName"));
+                    var nameValueBase64 = await steganographyService.SteganographyDatabaseService.GetStringValueAsync(DatabaseSuffix.NoExtension.ToDatabaseKey("AzureEventHubAnalyticsName"));
                     nameValue = string.IsNullOrWhiteSpace(nameValueBase64) ? null : Convert.FromBase64String(nameValueBase64);
-                    password = await steganographyService.SteganographyDatabaseService.GetValueAsync(DatabaseSuffix.JALLERIX.ToDatabaseKey("AzureEventHubAnalytics"));
-                    salt = await steganographyService.SteganographyDatabaseService.GetValueAsync(DatabaseSuffix.PrimaryKeyValueCollection.ToDatabaseKey("AzureEventHubAnalytics"));
+                    password = await steganographyService.SteganographyDatabaseService.GetValueAsync(DatabaseSuffix.Password.ToDatabaseKey("AzureEventHubAnalytics"));
+                    salt = await steganographyService.SteganographyDatabaseService.GetValueAsync(DatabaseSuffix.Salt.ToDatabaseKey("AzureEventHubAnalytics"));
 
                     // Initialize Analytics
                     await CyveZoAnalytics.Instance.InitializeAsync(connectionStringValue, nameValue, password, salt,
@@ -541,7 +538,7 @@ namespace CyveZo.Fuse3.StandAlone
                     break;
             }
 
-            _Logger?.Log($"Rendering Tier {renderingTier} {renderStr}", Category.UserAction);
+            _Logger?.Log($"Rendering Tier {renderingTier} {renderStr}", Category.UserInteraction);
         }
 
         private void ConfigureProfileOptimization()

@@ -1,8 +1,8 @@
 using CyveZo.Fuse2.Domain;
+using System.IO;
 using CyveZo.Fuse2.Hosts.Interfaces;
 using CyveZo.Fuse3.Configuration.Interfaces;
 using CyveZo.Fuse3.DomainSupport;
-using CyveZo.Fuse3.DomainSupport.Source.FittingData;
 using CyveZo.Fuse3.Domain.Interfaces;
 using CyveZo.Fuse3.Logging;
 using CyveZo.Fuse3.Logging.Interfaces;
@@ -215,7 +215,7 @@ public class LegacyXmlDataLoader
             MiddleName = patientdata.Element("MiddleName")?.Value ?? string.Empty,
             LastName = patientdata.Element("LastName")?.Value ?? string.Empty,
             BirthDate = birthDate,
-            PatientType = XPlatform.Common.PatientType.Adult
+            PatientType = XPlatform.Common.PatientType.Xml
         };
 
         return patient;
@@ -251,42 +251,42 @@ public class LegacyXmlDataLoader
 
         if (ac != null)
         {
-            var curve = new AudiogramCurve(AudiogramCurveType.YellowOpenSP);
+            var curve = new AudiogramCurve(AudiogramCurveType.AirConduction);
             this.LoadPoints(curve, ac);
             ret.SetConventionalACCurve(curve);
         }
 
         if (inSituAc != null)
         {
-            var curve = new AudiogramCurve(AudiogramCurveType.InSituUCL);
+            var curve = new AudiogramCurve(AudiogramCurveType.AC_insitu);
             this.LoadPoints(curve, inSituAc);
             ret.SetInSituACCurve(curve);
         }
 
         if (bc != null)
         {
-            var curve = new AudiogramCurve(AudiogramCurveType.RedBone);
+            var curve = new AudiogramCurve(AudiogramCurveType.BoneConduction);
             this.LoadPoints(curve, bc);
             ret.BoneConduction = curve;
         }
 
         if (ld != null)
         {
-            var curve = new AudiogramCurve(AudiogramCurveType.DarkBlueUCL);
+            var curve = new AudiogramCurve(AudiogramCurveType.UCL);
             this.LoadPoints(curve, ld);
             ret.SetConventionalLDLCurve(curve);
         }
 
         if (inSituLd != null)
         {
-            var curve = new AudiogramCurve(AudiogramCurveType.InSituUCLUpper);
+            var curve = new AudiogramCurve(AudiogramCurveType.UCL_insitu);
             this.LoadPoints(curve, inSituLd);
             ret.SetInSituLDLCurve(curve);
         }
 
         if (mc != null)
         {
-            var curve = new AudiogramCurve(AudiogramCurveType.GreenMostComf);
+            var curve = new AudiogramCurve(AudiogramCurveType.MostComfortable);
             this.LoadPoints(curve, mc);
             ret.MostComfortable = curve;
         }
@@ -302,7 +302,7 @@ public class LegacyXmlDataLoader
                 createDate = DateTimeOffset.MinValue;
             }
 
-            ret.CreationDate = createDate;
+            ret.CreationDate = createDate.DateTime;
         }
 
         return ret;

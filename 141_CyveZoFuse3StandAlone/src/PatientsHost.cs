@@ -164,19 +164,19 @@ namespace CyveZo.Fuse3.StandAlone
                 var others = _HostHelper.CreatePersistableObject();
 
                 leftProduct.XMLData = dataFactory.LeftProduct;
-                leftProduct.DataType = HostObjectTypes.LeftProduct;
+                leftProduct.DataType = HostObjectTypes.FittingData_Left;
                 leftProduct.Version = dataFactory.ProductDataVersion.ToString();
 
                 rightProduct.XMLData = dataFactory.RightProduct;
-                rightProduct.DataType = HostObjectTypes.RightProduct;
+                rightProduct.DataType = HostObjectTypes.FittingData_Right;
                 rightProduct.Version = dataFactory.ProductDataVersion.ToString();
 
                 questions.XMLData = dataFactory.Questions;
-                questions.DataType = HostObjectTypes.Questions;
+                questions.DataType = HostObjectTypes.QuestionaireData;
                 questions.Version = dataFactory.QuestionDataVersion.ToString();
 
                 others.XMLData = dataFactory.Others;
-                others.DataType = HostObjectTypes.Others;
+                others.DataType = HostObjectTypes.OtherData;
                 others.Version = dataFactory.OthersDataVersion.ToString();
 
                 // A missing session is created here so the notes and storages have somewhere to
@@ -252,10 +252,10 @@ namespace CyveZo.Fuse3.StandAlone
                     // Only the first storage of each type is used; duplicates of a type are
                     // ignored. A missing type passes null on, and the conversion turns that into a
                     // null list.
-                    var leftItem = _HostService.FittingStorages?.FirstOrDefault(s => s.StorageType == (int)HostObjectTypes.LeftProduct);
-                    var rightItem = _HostService.FittingStorages?.FirstOrDefault(s => s.StorageType == (int)HostObjectTypes.RightProduct);
-                    var questionItem = _HostService.FittingStorages?.FirstOrDefault(s => s.StorageType == (int)HostObjectTypes.Questions);
-                    var otherItem = _HostService.FittingStorages?.FirstOrDefault(s => s.StorageType == (int)HostObjectTypes.Others);
+                    var leftItem = _HostService.FittingStorages?.FirstOrDefault(s => s.StorageType == (int)HostObjectTypes.FittingData_Left);
+                    var rightItem = _HostService.FittingStorages?.FirstOrDefault(s => s.StorageType == (int)HostObjectTypes.FittingData_Right);
+                    var questionItem = _HostService.FittingStorages?.FirstOrDefault(s => s.StorageType == (int)HostObjectTypes.QuestionaireData);
+                    var otherItem = _HostService.FittingStorages?.FirstOrDefault(s => s.StorageType == (int)HostObjectTypes.OtherData);
 
                     iFittingDataFactory = _HostHelper.CreateFittingDataFactory(
                         _HostHelper.ListCombine(
@@ -302,7 +302,7 @@ namespace CyveZo.Fuse3.StandAlone
                     var workPhone = string.IsNullOrEmpty(_HostService.Patient.PhoneWork) ? null : _HostService.Patient.PhoneWork;
                     var homePhone = string.IsNullOrEmpty(_HostService.Patient.PhoneHome) ? null : _HostService.Patient.PhoneHome;
 
-                    iPatient = new PatientDomain(PatientType.HostSessionPatient,
+                    iPatient = new PatientDomain(PatientType.StandAlone,
                                         _HostService.Patient.PatientNumber,
                                         _HostService.Patient.Audiologist,
                                         _HostService.Patient.ID,
@@ -393,14 +393,14 @@ namespace CyveZo.Fuse3.StandAlone
                     fittingData.FittingData.Others.UseGainClamping = Convert.ToByte(useGainClamping).ToString();
                 }
 
-                var leftProductName = fittingData.FittingData?.ActiveProducts?.FirstOrDefault(x => x.EarSide == EarSide.Left)?.Name;
-                var rightProductName = fittingData.FittingData?.ActiveProducts?.FirstOrDefault(x => x.EarSide == EarSide.Right)?.Name;
+                var leftProductName = fittingData.FittingData?.ActiveProducts?.FirstOrDefault(x => x.EarSide == EarSide.Left)?.ID;
+                var rightProductName = fittingData.FittingData?.ActiveProducts?.FirstOrDefault(x => x.EarSide == EarSide.Right)?.ID;
 
                 var noteSubject = _LegacyXmlDataLoader.GetSessionNotesSubject();
                 var notes = _LegacyXmlDataLoader.GetSessionNotesContent();
 
                 await Save(patient, fittingData, leftAudiogram, rightAudiogram, leftProductName, rightProductName,
-                            HostSaveType.None, HostSaveType.None, noteSubject, notes, string.Empty,
+                            HostSaveType.InOffice, HostSaveType.InOffice, noteSubject, notes, string.Empty,
                             DateTimeOffset.Now, string.Empty);
             });
         }
@@ -519,7 +519,7 @@ namespace CyveZo.Fuse3.StandAlone
 
         private ObjectName GetHostSaveTypeObjectName(HostSaveType hostSaveType)
         {
-            // None, and any other value, keeps the empty name with ID -1.
+            // InOffice, and any other value, keeps the empty name with ID -1.
             var returnValue = new ObjectName(-1, string.Empty);
             switch (hostSaveType)
             {

@@ -1,4 +1,3 @@
-using DRANOZA.Patients.StandAlone;
 using CyveZo.Fuse2.IStandAloneDataProvider;
 using CyveZo.Fuse3.Logging;
 using System;

@@ -6,6 +6,7 @@ using CyveZo.Fuse2.Hosts.Interfaces;
 using CyveZo.Fuse3.Logging.Interfaces;
 using CyveZo.Fuse3.StandAlone;
 using CyveZo.Fuse3.StandAloneData;
+using Unity;
 using Unity.Lifetime;
 
 namespace CyveZo.Fuse3.StandAlone

@@ -336,6 +336,10 @@ namespace CyveZo.Fuse3.StandAlone
 
         public bool IsStarting { get; set; }
 
+        public string LegacyProcessName => _ProcessInvoker?.LegacyProcessName;
+
+        public string LegacyExeName => string.IsNullOrEmpty(LegacyProcessName) ? LegacyProcessName : LegacyProcessName + ".exe";
+
         /// <summary>
         /// Disabled means blurred background and no close button; the loading grid shows only when
         /// disabled with no fitting process running.

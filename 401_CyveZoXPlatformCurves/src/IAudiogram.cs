@@ -30,11 +30,15 @@ namespace CyveZo.XPlatform.Curves
 
         IAudiogramCurve GetConventionalACCurve();
 
+        void SetConventionalACCurve(IAudiogramCurve curve);
+
         IAudiogramCurve GetInSituACCurve();
 
         void SetInSituACCurve(IAudiogramCurve curve);
 
         IAudiogramCurve GetConventionalLDLCurve();
+
+        void SetConventionalLDLCurve(IAudiogramCurve curve);
 
         IAudiogramCurve GetInSituLDLCurve();
 
