@@ -18,7 +18,20 @@ using DRANOZA.Steganography.Interfaces;
 using DRANOZA.Steganography.Services;
 using Microsoft.Data.Sqlite;
 using Microsoft.Extensions.DependencyInjection;
+using CyveZo.Fuse2.HostData;
+using CyveZo.Fuse2.Hosts.Interfaces;
+using CyveZo.Fuse2.StringService;
+using CyveZo.Fuse2.StringService.Interfaces;
+using CyveZo.Fuse3.Dialogs.Interfaces;
+using CyveZo.Fuse3.StandAlone;
+using CyveZo.Fuse3.StandAlone.Helper;
+using CyveZo.Fuse3.StandAlone.ViewModels;
+using DRANOZA.Web.Interfaces;
 using Prism.Ioc;
+using Prism.Regions;
+using Unity;
+using Unity.Injection;
+using Unity.Lifetime;
 using Prism.Unity;
 using Xunit;
 using Patient = CyveZo.Fuse2.IStandAloneDataProvider.Patient;
@@ -42,6 +55,17 @@ namespace Fuse3.Tests
 
         protected override object Invoke(MethodInfo targetMethod, object[] args) =>
             targetMethod.Name == nameof(IConfigMan.GetApplicationPreference) && Preferences.TryGetValue((string)args[0], out var value) ? value : null;
+    }
+
+    /// <summary>
+    /// A stand-in for a service the test does not follow: every call answers a default.
+    /// </summary>
+    public class Fake : DispatchProxy
+    {
+        public static T Of<T>() => DispatchProxy.Create<T, Fake>();
+
+        protected override object Invoke(MethodInfo targetMethod, object[] args) =>
+            targetMethod.ReturnType.IsValueType && targetMethod.ReturnType != typeof(void) ? Activator.CreateInstance(targetMethod.ReturnType) : null;
     }
 
     public class StandAloneDataTests : IDisposable
@@ -78,6 +102,38 @@ namespace Fuse3.Tests
             var secure = new SecureString();
             foreach (var c in text) secure.AppendChar(c);
             return secure;
+        }
+
+        [Fact]
+        public async Task StartRegistrations_ResolveTheWindowsViewModelAndThePatientHost()
+        {
+            // What App.RegisterTypes registers that the window's view model and the host take
+            // (ConfigMan's own services: the string service and the secret store; the dialog
+            // module's service and Prism's region manager are not followed here).
+            var extension = new UnityContainerExtension();
+            IContainerRegistry registry = extension;
+            var container = extension.Instance;
+            CyveZo.Fuse3.Logging.Logging.PerformRegistration((t1, t2) => registry.RegisterInstance(t1, t2));
+            registry.RegisterInstance(PreferencesConfig.Create(new() { ["StandaloneDatabasePath"] = _Folder, ["ProcessName"] = "Fitting", ["PreviousProcessName"] = "Previous", ["PreviousSWDataFilesPath"] = "/opt/previous/data/files.xml" }));
+            registry.RegisterInstance<IStringServiceManager>(new StringServiceManager());
+            registry.RegisterInstance(await CreateSecretStore());
+            registry.RegisterInstance(Fake.Of<ICyveZoDialogService>());
+            registry.RegisterInstance(Fake.Of<IRegionManager>());
+            ServiceRegistrations.RegisterStandAloneDataServices(registry);
+            container.RegisterType(typeof(IHostHelper), typeof(HostHelper), new ContainerControlledLifetimeManager());
+            container.RegisterType(typeof(PatientsHost), new ContainerControlledLifetimeManager());
+            container.RegisterType(typeof(PatientsHostService), new ContainerControlledLifetimeManager());
+            container.RegisterType(typeof(IProcessInvoker), typeof(ProcessInvoker), new InjectionMember[] { });
+            container.RegisterType(typeof(IWebJALLERIXProcessInvoker), typeof(WebJALLERIXProcessInvoker), new ContainerControlledLifetimeManager());
+
+            var viewModel = extension.Resolve<StandAloneMainWindowViewModel>();
+            var host = extension.Resolve<PatientsHost>();
+
+            Assert.NotNull(viewModel);
+            Assert.Same(host, extension.Resolve<PatientsHost>());
+            // The web pages' invoker hands the chosen patient to the host service the host reads.
+            Assert.NotNull(((WebJALLERIXProcessInvoker)extension.Resolve<IWebJALLERIXProcessInvoker>()).OldDatabaseActionForLegacyScenarios);
+            Assert.True(await host.InitializeHost());
         }
 
         [Fact]
