@@ -57,8 +57,6 @@ namespace CyveZo.Fuse3.Anonymization.Profiles
                    opt => opt.Ignore())
                    .ForPath(s => s.SourceDFS,
                    opt => opt.Ignore())
-                   .ForPath(s => s.MSGCurveOffsets,
-                   opt => opt.Ignore())
                    .ForPath(s => s.RecommendedFirstFitGainOffset,
                    opt => opt.Ignore())
                     .ForPath(s => s.VentOffsets,
@@ -72,8 +70,6 @@ namespace CyveZo.Fuse3.Anonymization.Profiles
                    .ForPath(s => s.ProductTargetOffsets,
                    opt => opt.Ignore())
                    .ForPath(s => s.FirmwareUpdateData,
-                   opt => opt.Ignore())
-                   .ForPath(s => s.RecommendedReceiverConfig,
                    opt => opt.Ignore())
                    .ForPath(s => s.CrosBiCrosMode,
                    opt => opt.Ignore())

@@ -30,6 +30,7 @@ using System.Security.Cryptography;
 using System.Security.Cryptography.X509Certificates;
 using System.Threading;
 using System.Threading.Tasks;
+using Patient = CyveZo.Fuse2.Domain.Patient;
 
 namespace CyveZo.Fuse3.Anonymization;
 
@@ -77,7 +78,7 @@ public class AnonymizationService : IDisposable
         }
         if (_Client != null)
         {
-            var versionHeader = await _CloudService.GetUri(CloudServicesUris.RemoteFittingDataAnonymization);
+            var versionHeader = await _CloudService.GetUri(CloudServicesUris.DataAnonymizationApiVersion);
             var correlationId = Guid.NewGuid().ToString();
             _CyveZoLogger?.Log($"DataAnonymization:: Starting\n" +
                                 $"x_GN_API_VersionHeader: {versionHeader.ToUnsecureString()}\n" +
@@ -124,8 +125,8 @@ public class AnonymizationService : IDisposable
             }
             else if (_CyveZoLogger != null)
             {
-                var environment = (await _CloudService.GetUri(CloudServicesUris.CyveZoCloudServiceEndpoint)).ToUnsecureString();
-                var uri = (await _CloudService.GetUri(CloudServicesUris.GetFittingData)).ToUnsecureString();
+                var environment = (await _CloudService.GetUri(CloudServicesUris.Environment)).ToUnsecureString();
+                var uri = (await _CloudService.GetUri(CloudServicesUris.BaseUri)).ToUnsecureString();
                 _CyveZoLogger.Log($"DataAnonymization:: Not Supported\nEnvironment: {environment}\nURI: {uri}", Category.Debug);
             }
         }
@@ -268,7 +269,7 @@ public class AnonymizationService : IDisposable
                 {
                     BleAddress = token?.BlueToothAddress != null ? ConversionHelpers.GetBase64StringFromBytes(token.BlueToothAddress) : null,
                     CDIVersion = _SessionHandler.GetCurrentCDIDisplayVersion(side),
-                    CreatedDate = ag.CreationDate.DateTime,
+                    CreatedDate = ag.CreationDate,
                     FDIVersion = _SessionHandler.GetProductVersion(side),
                     FittingSessionId = _SessionHandler.GetLastFittedId(side).ToString(),
                     HearingInstrumentId = token?.HIUniqueID != null ? ConversionHelpers.GetBase64StringFromBytes(token.HIUniqueID) : null,
