@@ -84,9 +84,14 @@ namespace CyveZo.Fuse3.Anonymization.Profiles
                     .ForPath(s => s.SpeechWeightedOffsetsOutput,
                    opt => opt.Ignore());
 
-            // The outbound map ignores nothing: every member the two types share by name is copied
-            // into the serializable form.
-            CreateMap<ActiveProduct, ActiveProductSerializable>();
+            // The outbound map copies every member the two types share by name into the
+            // serializable form; this version's ActiveProduct holds no firmware major/minor, driver or
+            // warranty members, so those stay unset.
+            CreateMap<ActiveProduct, ActiveProductSerializable>()
+                .ForMember(d => d.MajorVersion, opt => opt.Ignore())
+                .ForMember(d => d.MinorVersion, opt => opt.Ignore())
+                .ForMember(d => d.Driver, opt => opt.Ignore())
+                .ForMember(d => d.WarrantyEndDate, opt => opt.Ignore());
         }
     }
 }
