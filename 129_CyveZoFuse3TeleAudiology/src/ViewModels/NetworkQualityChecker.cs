@@ -420,7 +420,7 @@ public class NetworkQualityChecker : INetworkQualityChecker
                     $"{nameof(bytesSentReceived)} {bytesSentReceived}{Environment.NewLine}" +
                     $"{nameof(timeStamp)} {timeStamp}{Environment.NewLine}" +
                     $"{nameof(bandwidth)} {bandwidth}{Environment.NewLine}" +
-                    $"{nameof(isNetworkPoor)} {isNetworkPoor}");
+                    $"{nameof(isNetworkPoor)} {isNetworkPoor}", Category.Info);
             }
         }
         return isNetworkPoor;
