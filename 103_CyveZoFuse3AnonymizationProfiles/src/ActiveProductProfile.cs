@@ -57,8 +57,6 @@ namespace CyveZo.Fuse3.Anonymization.Profiles
                    opt => opt.Ignore())
                    .ForPath(s => s.SourceDFS,
                    opt => opt.Ignore())
-                   .ForPath(s => s.MSGCurveOffsets,
-                   opt => opt.Ignore())
                    .ForPath(s => s.RecommendedFirstFitGainOffset,
                    opt => opt.Ignore())
                     .ForPath(s => s.VentOffsets,
@@ -73,8 +71,6 @@ namespace CyveZo.Fuse3.Anonymization.Profiles
                    opt => opt.Ignore())
                    .ForPath(s => s.FirmwareUpdateData,
                    opt => opt.Ignore())
-                   .ForPath(s => s.RecommendedReceiverConfig,
-                   opt => opt.Ignore())
                    .ForPath(s => s.CrosBiCrosMode,
                    opt => opt.Ignore())
                     .ForPath(s => s.CallanoType,
@@ -88,9 +84,14 @@ namespace CyveZo.Fuse3.Anonymization.Profiles
                     .ForPath(s => s.SpeechWeightedOffsetsOutput,
                    opt => opt.Ignore());
 
-            // The outbound map ignores nothing: every member the two types share by name is copied
-            // into the serializable form.
-            CreateMap<ActiveProduct, ActiveProductSerializable>();
+            // The outbound map copies every member the two types share by name into the
+            // serializable form; this version's ActiveProduct holds no firmware major/minor, driver or
+            // warranty members, so those stay unset.
+            CreateMap<ActiveProduct, ActiveProductSerializable>()
+                .ForMember(d => d.MajorVersion, opt => opt.Ignore())
+                .ForMember(d => d.MinorVersion, opt => opt.Ignore())
+                .ForMember(d => d.Driver, opt => opt.Ignore())
+                .ForMember(d => d.WarrantyEndDate, opt => opt.Ignore());
         }
     }
 }
