@@ -160,10 +160,10 @@ namespace CyveZo.Fuse2.EarToEarCommunication
                             _Session.FittingType != FittingTypes.Bilateral &&
                             _Session.LeftActiveProduct != null &&
                             _Session.LeftActiveProduct.IsWireless &&
-                            _Session.LeftActiveProduct.State != ActiveProductState.Hidden &&
+                            _Session.LeftActiveProduct.State != ActiveProductState.Disabled &&
                             _Session.RightActiveProduct != null &&
                             _Session.RightActiveProduct.IsWireless &&
-                            _Session.RightActiveProduct.State != ActiveProductState.Hidden;
+                            _Session.RightActiveProduct.State != ActiveProductState.Disabled;
             return canEnable;
         }
 

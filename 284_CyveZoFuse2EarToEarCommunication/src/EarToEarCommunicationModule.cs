@@ -1,6 +1,8 @@
 using Prism.Ioc;
 using Prism.Modularity;
 
+using CyveZo.Fuse2.EarToEarCommunication.ViewModels;
+using CyveZo.Fuse2.EarToEarCommunication.Views;
 using CyveZo.Fuse3.DomainSupport;
 using CyveZo.Fuse3.Presentation;
 using CyveZo.Fuse3.Presentation.Interfaces;
@@ -26,9 +28,22 @@ namespace CyveZo.Fuse2.EarToEarCommunication
         /// <param name="logger">The logger.</param>
         public EarToEarCommunicationModule(IMenuProviderRegistry menuProviderRegistry, ICyveZoLogger logger)
         {
-            // The menu provider registry is stored but is not used anywhere in this class.
             this._MenuProviderRegistry = menuProviderRegistry;
             this._Logger = logger;
+        }
+
+        /// <summary>
+        /// Registers the two dialogs and their view models, and the menu provider with the menu
+        /// provider registry, which sets up its menu.
+        /// </summary>
+        public void RegisterTypes(IContainerRegistry containerRegistry)
+        {
+            containerRegistry.Register<IEarToEarCommunicationViewModel, EarToEarCommunicationViewModel>();
+            containerRegistry.Register<IEarToEarConfirmationViewModel, EarToEarConfirmationViewModel>();
+            containerRegistry.RegisterDialog<EarToEarCommunicationView>(nameof(EarToEarCommunicationView));
+            containerRegistry.RegisterDialog<EarToEarConfirmationView>(nameof(EarToEarConfirmationView));
+            containerRegistry.Register<IE2EMenuProvider, E2EMenuProvider>();
+            _MenuProviderRegistry.RegisterProvider<IE2EMenuProvider>();
         }
 
         /// <summary>

@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using System.Threading.Tasks;
 using CyveZo.Fuse2.ContextClient;
-using CyveZo.Fuse2.FittingFrameWorkAPI.Common;
 using CyveZo.Fuse2.HIFirmwareUpdate.Common;
 using CyveZo.Fuse2.StateMachineCore;
 using CyveZo.Fuse2.StatemachinePresentation.States;

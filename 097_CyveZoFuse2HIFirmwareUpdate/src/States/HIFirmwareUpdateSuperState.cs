@@ -2,14 +2,12 @@ using System;
 using System.Collections.Generic;
 using System.Threading.Tasks;
 using CyveZo.Fuse2.ContextClient;
-using CyveZo.Fuse2.FittingFrameWorkAPI.Common;
 using CyveZo.Fuse2.FittingFrameWorkAPI.Interfaces;
 using CyveZo.Fuse2.HIFirmwareUpdate.Common;
 using CyveZo.Fuse2.StateMachineCore;
 using CyveZo.Fuse2.UICommon;
 using CyveZo.Fuse3.Logging.Interfaces;
 using Prism.Regions;
-using CyveZo.Fuse3.DomainSupport.Interfaces.Dangerous;
 using CyveZo.XPlatform.Common;
 using CyveZo.Fuse3.FittingFrameworkAPI.Interfaces;
 

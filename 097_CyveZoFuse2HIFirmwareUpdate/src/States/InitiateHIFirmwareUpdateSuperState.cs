@@ -8,7 +8,6 @@ using CyveZo.Fuse2.UICommon;
 using CyveZo.Fuse3.Logging.Interfaces;
 using Prism.Regions;
 using CyveZo.XPlatform.Common;
-using CyveZo.Fuse2.StateMachineCore.Marshaling;
 using CyveZo.Fuse3.FittingFrameworkAPI.Interfaces;
 
 namespace CyveZo.Fuse2.HIFirmwareUpdate.States

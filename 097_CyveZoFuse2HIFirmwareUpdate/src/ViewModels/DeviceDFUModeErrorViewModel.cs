@@ -18,7 +18,6 @@ using CyveZo.Fuse3.Theme;
 using CyveZo.Fuse3.Logging.Interfaces;
 using CyveZo.XPlatform.Common;
 using CyveZo.XPlatform.Logging.Interfaces;
-using IRequestService = CyveZo.Fuse3.Configuration.Interfaces.IRequestService;
 
 namespace CyveZo.Fuse2.HIFirmwareUpdate.ViewModels
 {

@@ -44,7 +44,7 @@ namespace CyveZo.Fuse2.HIFirmwareUpdate.ViewModels
         private bool _IsReconnectFailed;
         private readonly ICyveZoWindow _CyveZoWindow;
         private ParameterCollection _Parameters;
-        private IProgressViewModel _ProgressViewModel;
+        private CyveZo.Fuse3.Component.Interfaces.IProgressViewModel _ProgressViewModel;
         private int _CurrentStep;
         private int _TotalSteps;
         private EarSide _ConnectedSideBeforeFWUpdate;

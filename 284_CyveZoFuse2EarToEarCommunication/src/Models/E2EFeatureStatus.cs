@@ -3,6 +3,7 @@ using CyveZo.Fuse2.StringService.Interfaces;
 using CyveZo.Fuse2.UICommon;
 using CyveZo.Fuse3.DomainSupport;
 using CyveZo.Fuse3.Dialogs.Interfaces;
+using CyveZo.Fuse3.Shared.Common;
 using CyveZo.XPlatform.Common;
 
 namespace CyveZo.Fuse2.EarToEarCommunication.Models
@@ -38,6 +39,21 @@ namespace CyveZo.Fuse2.EarToEarCommunication.Models
         }
 
         public string EarToEarFeatureName { get; set; }
+
+        /// <summary>
+        /// The feature names the view models compare EarToEarFeatureName with: the names the
+        /// fitting API's ear-to-ear handler gives its statuses.
+        /// </summary>
+        public const string Feature_ProgramSynchronization = EarToEarUIFeaturesNames.ProgramSynchronization;
+        public const string Feature_EVFTSynchronization = EarToEarUIFeaturesNames.EVFTSynchronization;
+        public const string Feature_BinauralDirectionality = EarToEarUIFeaturesNames.BinauralDirectionalityState;
+        public const string Feature_SoftSwitching = EarToEarUIFeaturesNames.SoftSwitchingState;
+        public const string Feature_SpatialHearingLite = EarToEarUIFeaturesNames.SpatialHearingLiteState;
+        public const string Feature_FrontOrUltraFocus = EarToEarUIFeaturesNames.FrontOrUltraFocusState;
+        public const string Feature_TSGState = EarToEarUIFeaturesNames.TSGState;
+        public const string Feature_AcousticPhone = EarToEarUIFeaturesNames.AcousticPhoneState;
+        public const string Feature_AcceptanceManager = EarToEarUIFeaturesNames.AcceptanceManagerState;
+        public const string Feature_VolumeState = EarToEarUIFeaturesNames.VolumeState;
 
         private ObjectName _DisplayName;
         public ObjectName DisplayName

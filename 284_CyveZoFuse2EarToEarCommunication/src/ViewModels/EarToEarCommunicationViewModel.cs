@@ -156,7 +156,7 @@ namespace CyveZo.Fuse2.EarToEarCommunication.ViewModels
 
         private bool IsCrosBiCrosMode()
         {
-            return _SessionHandler.FittingType == FittingTypes.CrosBiCros;
+            return _SessionHandler.FittingType == FittingTypes.CROS;
         }
 
         private bool CanExecuteE2EOnOff(object arg)
@@ -438,7 +438,7 @@ namespace CyveZo.Fuse2.EarToEarCommunication.ViewModels
                 return (isLeftAvailable && await IsTsgSyncFeatureAvailable(EarSide.Right));
             }
             
-            var features = await _FittingApiFeaturesHandler.GetCurrentProgramFeatures(side, UICategories.CurrentProgram);
+            var features = await _FittingApiFeaturesHandler.GetCurrentProgramFeatures(side, UICategories.TSG);
             // A null feature list counts as not available.
             return features?.Any(x => x.FeatureID == "E2E.TSG.EnvironmentalSynchronized")??false;
 

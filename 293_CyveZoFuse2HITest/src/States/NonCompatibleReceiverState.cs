@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using System.Threading.Tasks;
 using CyveZo.Fuse2.ContextClient;
 using CyveZo.Fuse3.Logging.Interfaces;
-using CyveZo.Fuse3.Pattern.Interfaces.StateMachine;
 using CyveZo.Fuse2.StateMachineCore;
 using CyveZo.Fuse2.StatemachinePresentation.States;
 using Prism.Regions;

@@ -8,7 +8,6 @@ using CyveZo.Fuse2.StateMachineCore;
 using CyveZo.Fuse2.StatemachinePresentation.States;
 using Prism.Regions;
 using CyveZo.Fuse2.UICommon;
-using CyveZo.Fuse3.Pattern.Interfaces.StateMachine;
 using CyveZo.Fuse2.FittingFrameWorkAPI.Interfaces;
 
 namespace CyveZo.Fuse2.HITest.States

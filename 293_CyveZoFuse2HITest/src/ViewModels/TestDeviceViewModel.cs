@@ -4,7 +4,6 @@ using System.Collections.ObjectModel;
 using System.Linq;
 using Fuse2.ContextClient;
 using Fuse2.FittingFrameWorkAPI.Interfaces;
-using Fuse2.HITest.Classes;
 using Fuse2.HITest.Common;
 using Fuse2.HITest.ViewModels.Interfaces;
 using Fuse2.StringService.Interfaces;

@@ -1,0 +1,9 @@
+namespace CyveZo.Fuse2.HIFirmwareUpdate.ViewModels.Interfaces
+{
+    /// <summary>
+    /// View model of the HIFirmwareUpdateReconnectionFailedView; the view takes it as its data context.
+    /// </summary>
+    public interface IHIFirmwareUpdateReconnectionFailedViewModel
+    {
+    }
+}

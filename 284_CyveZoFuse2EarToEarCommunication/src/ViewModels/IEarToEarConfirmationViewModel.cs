@@ -1,0 +1,9 @@
+namespace CyveZo.Fuse2.EarToEarCommunication.ViewModels
+{
+    /// <summary>
+    /// View model of the EarToEarConfirmationView; the view takes it as its data context.
+    /// </summary>
+    public interface IEarToEarConfirmationViewModel
+    {
+    }
+}

@@ -1,0 +1,9 @@
+namespace CyveZo.Fuse2.HITest.ViewModels.Interfaces
+{
+    /// <summary>
+    /// View model of the ExitWithoutRestoreWarningView; the view takes it as its data context.
+    /// </summary>
+    public interface IExitWithoutRestoreWarningViewModel
+    {
+    }
+}
