@@ -23,6 +23,7 @@ using System.Linq;
 using System.Windows;
 using System.Windows.Input;
 using EventArgs = System.EventArgs;
+using BaseViewModel = CyveZo.Fuse2.UICommon.BaseViewModel;
 
 namespace CyveZo.Fuse2.Instruments.ViewModels
 {

@@ -5,7 +5,6 @@ using System.Text;
 using CyveZo.Fuse2.StringService.Interfaces;
 using CyveZo.Fuse3.Dialogs.Interfaces;
 using CyveZo.XPlatform.Common;
-using CyveZo.Fuse2.Instruments.Constants;
 using CyveZo.Fuse3.DomainSupport.Interfaces;
 using CyveZo.Fuse3.Domain.Interfaces;
 
