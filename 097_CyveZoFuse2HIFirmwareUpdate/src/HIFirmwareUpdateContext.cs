@@ -94,7 +94,7 @@ namespace CyveZo.Fuse2.HIFirmwareUpdate
             this._UndoRedoService.Suspend(true);
             this._EventAggregator.GetEvent<PauseViewModelUpdatesEvent>().Publish(true);
 
-            return this.TransitionToState(new Transition(TransitionType.SimpleTransition)
+            return this.TransitionToState(new Transition()
             {
                 State = typeof(InitiateHIFirmwareUpdateSuperState),
                 TrailLog = "Begin HI Firmware Update",

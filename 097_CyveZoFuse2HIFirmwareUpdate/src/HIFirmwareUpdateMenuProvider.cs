@@ -160,8 +160,8 @@ namespace CyveZo.Fuse2.HIFirmwareUpdate
                     Command = new AnalyticsDelegateCommand(
                         () => this.OnHIFirmwareUpdateRequested().Await(),
                         () => this.CanPerformHIFirmwareUpdate(),
-                        InstrumentAutomationIds.FirmwareUpdateAction),
-                    AutomationId = InstrumentAutomationIds.FirmwareUpdateAction,
+                        CyveZo.Fuse3.Automation.Menu.InstrumentAutomationIds.FirmwareUpdateAction),
+                    AutomationId = CyveZo.Fuse3.Automation.Menu.InstrumentAutomationIds.FirmwareUpdateAction,
                 };
 
                 // The command's CanExecute runs CanPerformHIFirmwareUpdate, which blocks on device
@@ -259,9 +259,9 @@ namespace CyveZo.Fuse2.HIFirmwareUpdate
         {
             var isAvailable = false;
 
-            // Central is never a candidate for an update, so it reports false without querying the
+            // With no side there is nothing to update, so it reports false without querying the
             // handler.
-            if (side == EarSide.Central)
+            if (side == EarSide.None)
             {
                 return false;
             }

@@ -18,6 +18,10 @@ namespace CyveZo.XPlatform.Common
         BinauralSync = Both,
         BothEars = Both,
         NoSide = None,
-        Unknown = None
+        Unknown = None,
+        LeftSide = Left,
+        RightSide = Right,
+        BothSide = Both,
+        BiNoSide = Both
     }
 }

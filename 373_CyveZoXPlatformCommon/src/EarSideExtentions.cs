@@ -118,5 +118,13 @@ namespace CyveZo.XPlatform.Common
         {
             return condition().GetAwaiter().GetResult() ? side.Include(otherSide) : side;
         }
+
+        /// <summary>
+        /// Removes the ears of otherSide from side when condition holds.
+        /// </summary>
+        public static EarSide ExcludeIf(this ref EarSide side, Func<bool> condition, EarSide otherSide)
+        {
+            return condition() ? side.Exclude(otherSide) : side;
+        }
     }
 }

@@ -86,6 +86,9 @@ namespace CyveZo.Fuse2.StateMachineCore
         /// </summary>
         public Task RaiseActionPerformed(ParameterCollection parameters)
         {
+            // The action's parameters join the context's first, so a view state, which only moves
+            // on, leaves them for the super state's conditions to read.
+            Parameters.Merge(parameters);
             return CurrentState?.ActionPerformed(parameters) ?? Task.CompletedTask;
         }
 

@@ -79,6 +79,17 @@ namespace CyveZo.Fuse2.StateMachineCore
             return PerformCurrentActiveTransition();
         }
 
+        /// <summary>
+        /// Makes every transition of this state active again, so a retry can take any of them.
+        /// </summary>
+        protected void ResetState()
+        {
+            foreach (var transition in Transitions)
+            {
+                transition.IsActive = true;
+            }
+        }
+
         protected virtual Task OnExit()
         {
             return Task.CompletedTask;

@@ -31,6 +31,7 @@ namespace JALLERIX.Tests
     {
         [Theory]
         [InlineData("EarToEarCommunicationModule", "Fitting")]
+        [InlineData("HIFirmwareUpdateModule", "Connection")]
         public void TheModuleShipsAndTheCatalogFindsItInItsGroup(string moduleName, string group)
         {
             var dir = AppContext.BaseDirectory;

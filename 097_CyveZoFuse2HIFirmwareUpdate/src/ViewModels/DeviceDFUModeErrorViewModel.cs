@@ -148,13 +148,13 @@ namespace CyveZo.Fuse2.HIFirmwareUpdate.ViewModels
             {
                 // One list item built from a title, a failed-state thumbnail and a text list that
                 // holds the error message.
-                ILayoutContentViewModel<IItemsViewModel<ITextViewModel>> dfuModeErrorContentLayout = PresentationFactory.CreateLayoutContentViewModel<IItemsViewModel<ITextViewModel>>(Fuse2.StatemachinePresentation.LayoutTypes.ListItemMedium24);
+                ILayoutContentViewModel<IItemsViewModel<ITextViewModel>> dfuModeErrorContentLayout = PresentationFactory.CreateLayoutContentViewModel<IItemsViewModel<ITextViewModel>>(Fuse2.StatemachinePresentation.LayoutTypes.Information);
                 dfuModeErrorContentLayout.Title.Text = GetString(RuntimeStrings.FirmwareErrorMessageTitle);
                 // The Failed progress state is shown as the item's icon to mark the error.
-                dfuModeErrorContentLayout.Thumbnail.Content = ProgressStates.Failed;
+                dfuModeErrorContentLayout.Thumbnail.Content = ProgressStates.Error;
                 dfuModeErrorContentLayout.Content = _ComponentFactory.CreateItemsViewModel<ITextViewModel>();
-                dfuModeErrorContentLayout.Content.Spacing = MaterialAllSizes.Low;
-                ITextViewModel progressText = PresentationFactory.CreateTextViewModel(Fuse2.StatemachinePresentation.LayoutTypes.ListItemMediumText24);
+                dfuModeErrorContentLayout.Content.Spacing = MaterialAllSizes.Small;
+                ITextViewModel progressText = PresentationFactory.CreateTextViewModel(Fuse2.StatemachinePresentation.LayoutTypes.Information);
                 ObjectName updateDFUModeStepText = GetString(RuntimeStrings.FirmwareErrorMessage);
                 progressText.Text = updateDFUModeStepText;
                 dfuModeErrorContentLayout.Content.AddContent(progressText);

@@ -226,7 +226,7 @@ public class HIFirmwareUpdateAvailableViewModel : HIFirmwareUpdateBaseViewModel,
         bool flag = _FirmwareUpdateHandler.IsConnectedDevicesFirmwareMatching();
         // Only a full application shutdown triggers the disconnect. Matching firmware leaves the
         // devices connected.
-        if (shutdownRequest == ShutDownRequest.ShutdownApplication && !flag)
+        if (shutdownRequest == ShutDownRequest.ExplicitTermination && !flag)
         {
             _ConnectionHandler.DisconnectAsync(EarSide.BothSide, true, true, true).Await();
         }
@@ -239,9 +239,9 @@ public class HIFirmwareUpdateAvailableViewModel : HIFirmwareUpdateBaseViewModel,
 
     private void AddInteractionContents(IObjectItemsViewModel itemsViewModel)
     {
-        IBindableContentControlViewModel<ILayoutContentObjectItemsViewModel> bindableContentControlViewModel = base.PresentationFactory.CreateLayoutContentObjectItemsContentViewModel(LayoutTypes.OneSmallThumbnailRadioButtons);
+        IBindableContentControlViewModel<ILayoutContentObjectItemsViewModel> bindableContentControlViewModel = base.PresentationFactory.CreateLayoutContentObjectItemsContentViewModel(LayoutTypes.Title);
         bindableContentControlViewModel.Content.Title!.Text = GetString("10202");
-        bindableContentControlViewModel.Content.Thumbnail.Content = ProgressStates.alert;
+        bindableContentControlViewModel.Content.Thumbnail.Content = ProgressStates.Attention;
         // Selecting a radio item stores its key. OnContinue later switches on that same key
         // string, so the keys must match exactly.
         ICommand actionPerformer = new DelegateCommand<string>(delegate(string p)
@@ -280,16 +280,16 @@ public class HIFirmwareUpdateAvailableViewModel : HIFirmwareUpdateBaseViewModel,
     {
         if (itemsViewModel != null)
         {
-            ILayoutViewModel layoutViewModel = base.PresentationFactory.CreateLayoutViewModel(LayoutTypes.StandardThumbnailLayout);
+            ILayoutViewModel layoutViewModel = base.PresentationFactory.CreateLayoutViewModel(LayoutTypes.Title);
             if (CanUpdateFirmware())
             {
                 layoutViewModel.Title!.Text = GetString("10212");
-                layoutViewModel.Thumbnail.Content = ProgressStates.progress;
+                layoutViewModel.Thumbnail.Content = ProgressStates.Progress;
             }
             else
             {
                 layoutViewModel.Title!.Text = GetString("11428");
-                layoutViewModel.Thumbnail.Content = ProgressStates.alert;
+                layoutViewModel.Thumbnail.Content = ProgressStates.Attention;
             }
 
             IBindableContentControlViewModel<ILayoutViewModel> content = base.PresentationFactory.CreateBindableContentControlViewModel(layoutViewModel);

@@ -301,9 +301,9 @@ public abstract class HIFirmwareUpdateBaseViewModel : StateMachineBaseViewModel
     {
         if (itemsViewModel != null)
         {
-            ILayoutViewModel layoutViewModel = base.PresentationFactory.CreateLayoutViewModel(LayoutTypes.OnlyImageThumbnailLayout);
+            ILayoutViewModel layoutViewModel = base.PresentationFactory.CreateLayoutViewModel(LayoutTypes.Title);
             layoutViewModel.Title!.Text = GetString("10715");
-            layoutViewModel.Thumbnail.Content = ProgressStates.alert;
+            layoutViewModel.Thumbnail.Content = ProgressStates.Attention;
             IBindableContentControlViewModel<ILayoutViewModel> content = base.PresentationFactory.CreateBindableContentControlViewModel(layoutViewModel);
             itemsViewModel.AddContent(content);
         }

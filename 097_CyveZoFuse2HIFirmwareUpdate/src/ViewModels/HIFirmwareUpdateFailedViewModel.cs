@@ -123,7 +123,7 @@ public class HIFirmwareUpdateFailedViewModel : HIFirmwareUpdateBaseViewModel, IH
         IsBusy = true;
         if (_CurrentOption == DEFAULT_OPTION)
         {
-            await _ConnectionHandler.DisconnectAsync();
+            await _ConnectionHandler.DisconnectAsync(EarSide.Both);
         }
 
         CyveZoLogger.Instance.Log($"Workflow:: Continue with option: {_CurrentOption} from HIFirmwareUpdateFailedViewModel", Category.Info);
@@ -148,7 +148,7 @@ public class HIFirmwareUpdateFailedViewModel : HIFirmwareUpdateBaseViewModel, IH
     /// </summary>
     private async Task<IBindableContentControlViewModel<ILayoutViewModel>> CreateDisplayContentForGoodSide(EarSide side)
     {
-        ILayoutViewModel layoutViewModel = PresentationFactory.CreateLayoutViewModel(LayoutTypes.ThumbnailTitle);
+        ILayoutViewModel layoutViewModel = PresentationFactory.CreateLayoutViewModel(LayoutTypes.Title);
 
         if (IsFWUpdateNotNeeded(side))
         {
@@ -163,7 +163,7 @@ public class HIFirmwareUpdateFailedViewModel : HIFirmwareUpdateBaseViewModel, IH
             layoutViewModel.Title.Text = fwVersionMessage;
         }
 
-        layoutViewModel.Thumbnail.Content = ProgressStates.Cancelled;
+        layoutViewModel.Thumbnail.Content = ProgressStates.Error;
 
         var contentControlViewModel = PresentationFactory.CreateBindableContentControlViewModel(layoutViewModel);
 

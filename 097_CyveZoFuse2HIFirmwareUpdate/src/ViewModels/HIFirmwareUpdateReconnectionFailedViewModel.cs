@@ -137,7 +137,7 @@ public class HIFirmwareUpdateReconnectionFailedViewModel : HIFirmwareUpdateBaseV
     protected override async Task OnContinue()
     {
         IsBusy = true;
-        await _ConnectionHandler.DisconnectAsync().ConfigureAwait(false);
+        await _ConnectionHandler.DisconnectAsync(EarSide.Both).ConfigureAwait(false);
         SetDeviceInformationFromActiveProduct(EarSide.Both);
         // Add is used rather than an indexer. If Reconnect is already present, the result depends
         // on the ParameterCollection type.
@@ -224,11 +224,11 @@ public class HIFirmwareUpdateReconnectionFailedViewModel : HIFirmwareUpdateBaseV
         if (itemsViewModel != null)
         {
             var layoutContentViewModel =
-                PresentationFactory.CreateLayoutContentViewModel<ITextViewModel>(LayoutTypes.ThumbnailTitle);
+                PresentationFactory.CreateLayoutContentViewModel<ITextViewModel>(LayoutTypes.Title);
             layoutContentViewModel.Title.Text = GetString("10423");
             layoutContentViewModel.Thumbnail.Content = ProgressStates.Error;
 
-            var textViewModel = PresentationFactory.CreateTextViewModel(LayoutTypes.TextParagraphMedium);
+            var textViewModel = PresentationFactory.CreateTextViewModel(LayoutTypes.Information);
             ObjectName text = GetString("10424");
             textViewModel.Text = text;
             layoutContentViewModel.Content = textViewModel;
@@ -247,14 +247,14 @@ public class HIFirmwareUpdateReconnectionFailedViewModel : HIFirmwareUpdateBaseV
     /// </summary>
     private async Task AddStatusContents(EarSide side, IObjectItemsViewModel itemsViewModel)
     {
-        ILayoutViewModel layoutViewModel = PresentationFactory.CreateLayoutViewModel(LayoutTypes.ThumbnailTitle);
+        ILayoutViewModel layoutViewModel = PresentationFactory.CreateLayoutViewModel(LayoutTypes.Title);
 
         if (itemsViewModel != null)
         {
             if (IsFWUpdateNotNeeded(side))
             {
                 layoutViewModel.Title.Text = GetString("10213");
-                layoutViewModel.Thumbnail.Content = ProgressStates.Cancelled;
+                layoutViewModel.Thumbnail.Content = ProgressStates.Error;
             }
             else if (IsFailed(side))
             {
@@ -270,7 +270,7 @@ public class HIFirmwareUpdateReconnectionFailedViewModel : HIFirmwareUpdateBaseV
                 fwVersionMessage = GetString("10206").StringValue + " " + fwVersionMessage;
 
                 layoutViewModel.Title.Text = fwVersionMessage;
-                layoutViewModel.Thumbnail.Content = ProgressStates.Cancelled;
+                layoutViewModel.Thumbnail.Content = ProgressStates.Error;
             }
 
             itemsViewModel.AddContent(layoutViewModel);

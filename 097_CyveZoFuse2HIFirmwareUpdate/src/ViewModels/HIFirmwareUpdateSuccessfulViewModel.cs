@@ -182,7 +182,7 @@ namespace CyveZo.Fuse2.HIFirmwareUpdate.ViewModels
 
                 // The action is raised before the base continue runs, so listeners react while
                 // this screen is still the active step.
-                await Context.RaiseActionPerformed();
+                await Context.RaiseActionPerformed(null);
                 await base.OnContinue();
             }
             IsBusy = false;
@@ -239,9 +239,9 @@ namespace CyveZo.Fuse2.HIFirmwareUpdate.ViewModels
                 // If no version is returned, the title holds only the success text followed by a
                 // space.
                 firmwareVersionStr = GetString(RuntimeStrings.FirmwareSuccesfullyUpdated).StringValue + " " + firmwareVersionStr;
-                var layout = PresentationFactory.CreateLayoutViewModel(LayoutTypes.ContentControl);
+                var layout = PresentationFactory.CreateLayoutViewModel(LayoutTypes.Title);
                 layout.Title.Text = firmwareVersionStr;
-                layout.Thumbnail.Content = ProgressStates.Completed;
+                layout.Thumbnail.Content = ProgressStates.Good;
                 IBindableContentControlViewModel<ILayoutViewModel> content = PresentationFactory.CreateBindableContentControlViewModel(layout, true);
                 itemsViewModel.AddContent(content);
             }
@@ -249,8 +249,8 @@ namespace CyveZo.Fuse2.HIFirmwareUpdate.ViewModels
 
         private IBindableContentControlViewModel<ILayoutContentViewModel<ITextViewModel>> CreateDisplayContentForGoodSide()
         {
-            var layout = PresentationFactory.CreateLayoutContentViewModel<ITextViewModel>(LayoutTypes.ContentControl);
-            var text = PresentationFactory.CreateTextViewModel(LayoutTypes.PlainText);
+            var layout = PresentationFactory.CreateLayoutContentViewModel<ITextViewModel>(LayoutTypes.Title);
+            var text = PresentationFactory.CreateTextViewModel(LayoutTypes.Information);
             layout.Content = text;
 
             // Connection loss takes precedence. The ear is shown as disconnected with an exception
@@ -258,13 +258,13 @@ namespace CyveZo.Fuse2.HIFirmwareUpdate.ViewModels
             if (IsConnectionLost())
             {
                 layout.Title.Text = GetString(RuntimeStrings.Disconnected); // Disconnected
-                layout.Thumbnail.Content = ProgressStates.Exception; // !
+                layout.Thumbnail.Content = ProgressStates.Error; // !
                 text.Text = GetString(RuntimeStrings.DisconnectedMessage); // Please reconnect your devices and try again.
             }
             else
             {
                 layout.Title.Text = GetString(RuntimeStrings.FirmwareNotUpdated);
-                layout.Thumbnail.Content = ProgressStates.Completed; // tick 
+                layout.Thumbnail.Content = ProgressStates.Good; // tick 
             }
             return PresentationFactory.CreateBindableContentControlViewModel(layout, true);
         }

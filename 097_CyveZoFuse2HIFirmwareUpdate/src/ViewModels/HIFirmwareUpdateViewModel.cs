@@ -197,7 +197,7 @@ namespace CyveZo.Fuse2.HIFirmwareUpdate.ViewModels
                 itemsViewModel.Orientation = ItemOrientation.Vertical;
 
                 var bindableContentControl = PresentationFactory.CreateProgressViewModelContentViewModel();
-                _ProgressViewModel = PresentationFactory.CreateProgressViewModel(GetString(RuntimeStrings.UpdatingFirmware));
+                _ProgressViewModel = PresentationFactory.CreateProgressViewModel(GetString(RuntimeStrings.UpdatingFirmware), true);
                 bindableContentControl.Content = _ProgressViewModel;
                 itemsViewModel.AddContent(bindableContentControl);
 
@@ -231,7 +231,7 @@ namespace CyveZo.Fuse2.HIFirmwareUpdate.ViewModels
             {
                 var layoutViewModel = PresentationFactory.CreateLayoutViewModel(LayoutTypes.Information);
                 layoutViewModel.Title.Text = GetString(RuntimeStrings.DoNotDisconnect);
-                layoutViewModel.Thumbnail.Content = ProgressStates.Info;
+                layoutViewModel.Thumbnail.Content = ProgressStates.Information;
                 var control = PresentationFactory.CreateBindableContentControlViewModel(layoutViewModel, true);
                 itemsViewModel.AddContent(control);
             }
@@ -341,7 +341,7 @@ namespace CyveZo.Fuse2.HIFirmwareUpdate.ViewModels
         /// </summary>
         private async Task HandleFinalProgramming()
         {
-            CommunicationStatusMessage result = CommunicationStatusMessage.OK;
+            CommunicationStatusMessage result = CommunicationStatusMessage.Success;
             EarSide inDFUModeSide = _ConnectionHandler.GetConnectedDeviceInDFUModeSide();
 
             try
@@ -366,13 +366,13 @@ namespace CyveZo.Fuse2.HIFirmwareUpdate.ViewModels
             }
             catch (Exception ex)
             {
-                result = CommunicationStatusMessage.Failed;
+                result = CommunicationStatusMessage.Failure;
                 CyveZoLogger.Instance.LogException(ex);
             }
             finally
             {
                 await RestoreConnection(inDFUModeSide);
-                if (result != CommunicationStatusMessage.OK)
+                if (result != CommunicationStatusMessage.Success)
                 {
                     CyveZoLogger.Instance.Log($">>> HandleFinalProgramming: Handle final programming after a major FW update failed: {result}", Category.Warn);
                 }
@@ -385,7 +385,7 @@ namespace CyveZo.Fuse2.HIFirmwareUpdate.ViewModels
         /// </summary>
         private async Task ChangeConnectionForFinalProgramming(EarSide inDFUModeSide)
         {
-            CommunicationStatusMessage result = CommunicationStatusMessage.OK;
+            CommunicationStatusMessage result = CommunicationStatusMessage.Success;
 
             try
             {
@@ -400,7 +400,7 @@ namespace CyveZo.Fuse2.HIFirmwareUpdate.ViewModels
 
                     _ConnectionHandler.ClearDFUModeSide(inDFUModeSide);
                     result = await _ConnectionHandler.ReconnectAsync(false);
-                    if (result != CommunicationStatusMessage.OK)
+                    if (result != CommunicationStatusMessage.Success)
                     {
                         CyveZoLogger.Instance.Log($">>> ChangeConnectionForFinalProgramming: ReconnectAsync after clearing {inDFUModeSide} in DFU mode failed: {result}", Category.Warn);
                     }
@@ -408,12 +408,12 @@ namespace CyveZo.Fuse2.HIFirmwareUpdate.ViewModels
             }
             catch (Exception e)
             {
-                result = CommunicationStatusMessage.Failed;
+                result = CommunicationStatusMessage.Failure;
                 CyveZoLogger.Instance.LogException(e);
             }
             finally
             {
-                if (result != CommunicationStatusMessage.OK)
+                if (result != CommunicationStatusMessage.Success)
                 {
                     CyveZoLogger.Instance.Log($">>> ChangeConnectionForFinalProgramming: Change connection for final programming after a major FW update failed: {result}", Category.Warn);
                 }
@@ -426,7 +426,7 @@ namespace CyveZo.Fuse2.HIFirmwareUpdate.ViewModels
         /// </summary>
         private async Task RestoreConnection(EarSide inDFUModeSide)
         {
-            CommunicationStatusMessage result = CommunicationStatusMessage.OK;
+            CommunicationStatusMessage result = CommunicationStatusMessage.Success;
 
             try
             {
@@ -438,7 +438,7 @@ namespace CyveZo.Fuse2.HIFirmwareUpdate.ViewModels
 
                     _ConnectionHandler.RestoreCurrentItems();
                     result = await _ConnectionHandler.ReconnectAsync(false, true);
-                    if (result != CommunicationStatusMessage.OK)
+                    if (result != CommunicationStatusMessage.Success)
                     {
                         CyveZoLogger.Instance.Log($">>> RestoreConnection: ReconnectAsync after clearing {inDFUModeSide} in DFU mode failed: {result}", Category.Warn);
                     }
@@ -446,12 +446,12 @@ namespace CyveZo.Fuse2.HIFirmwareUpdate.ViewModels
             }
             catch (Exception e)
             {
-                result = CommunicationStatusMessage.Failed;
+                result = CommunicationStatusMessage.Failure;
                 CyveZoLogger.Instance.LogException(e);
             }
             finally
             {
-                if (result != CommunicationStatusMessage.OK)
+                if (result != CommunicationStatusMessage.Success)
                 {
                     CyveZoLogger.Instance.Log($">>> RestoreConnection: Restore connection after final programming after a major FW update failed: {result}", Category.Warn);
                 }
@@ -525,7 +525,7 @@ namespace CyveZo.Fuse2.HIFirmwareUpdate.ViewModels
             // The failed side comes from the handler, so on a binaural update it can be one side
             // or both.
             CommunicationStatusMessage result = await _FirmwareUpdateHandler.UpdateDeviceFirmware(side).ConfigureAwait(false);
-            if (result != CommunicationStatusMessage.OK)
+            if (result != CommunicationStatusMessage.Success)
             {
                 _FirmwareUpdateFailedSide = _FirmwareUpdateHandler.GetFirmwareUpdateFailedSide();
             }
@@ -540,7 +540,7 @@ namespace CyveZo.Fuse2.HIFirmwareUpdate.ViewModels
         private async Task<CommunicationStatusMessage> ReconnectAfterUpdate()
         {
             // This stays Failed only if no attempt runs.
-            CommunicationStatusMessage result = CommunicationStatusMessage.Failed;
+            CommunicationStatusMessage result = CommunicationStatusMessage.Failure;
             int maxReconnectRetries = 2;
 
             for (int reconnectCounter = 1; reconnectCounter <= maxReconnectRetries; reconnectCounter++)
@@ -557,7 +557,7 @@ namespace CyveZo.Fuse2.HIFirmwareUpdate.ViewModels
                 }
 
                 CyveZoLogger.Instance.Log($"FirmwareUpdate:: ReconnectAfterUpdate attempt {reconnectCounter} result={result}", Category.Info);
-                if (result == CommunicationStatusMessage.OK || result == CommunicationStatusMessage.FailedFirmwareInDFUMode)
+                if (result == CommunicationStatusMessage.Success || result == CommunicationStatusMessage.DeviceConnectedInDFUMode)
                 {
                     break;
                 }
@@ -582,8 +582,8 @@ namespace CyveZo.Fuse2.HIFirmwareUpdate.ViewModels
         /// </summary>
         private void SetIsReconnectFailed(CommunicationStatusMessage result)
         {
-            var connectedInDFUMode = result == CommunicationStatusMessage.FailedFirmwareInDFUMode;
-            _IsReconnectFailed = result != CommunicationStatusMessage.OK && !connectedInDFUMode;
+            var connectedInDFUMode = result == CommunicationStatusMessage.DeviceConnectedInDFUMode;
+            _IsReconnectFailed = result != CommunicationStatusMessage.Success && !connectedInDFUMode;
 
             if (connectedInDFUMode)
             {
@@ -656,7 +656,7 @@ namespace CyveZo.Fuse2.HIFirmwareUpdate.ViewModels
                                         _ProgressViewModel.Title.TextAlignment = TextAlignment.Center;
 
                                         // Add header
-                                        var headerViewModel = PresentationFactory.CreateRunViewModel(LayoutTypes.StepTitle);
+                                        var headerViewModel = PresentationFactory.CreateRunViewModel(LayoutTypes.SubTitle);
                                         const string steps = RuntimeStrings.Steps;
                                         string stepsText = GetString(steps).StringValue;
                                         // The localized steps text is used as a format string with
@@ -670,7 +670,7 @@ namespace CyveZo.Fuse2.HIFirmwareUpdate.ViewModels
                                             var mainContentEndOfLineViewModel = PresentationFactory.CreateNewLineBindableRunViewModel();
                                             _ProgressViewModel.Title.InlineCollection.Add(mainContentEndOfLineViewModel);
 
-                                            var mainContentViewModel = PresentationFactory.CreateRunViewModel(LayoutTypes.StepTitle);
+                                            var mainContentViewModel = PresentationFactory.CreateRunViewModel(LayoutTypes.SubTitle);
                                             mainContentViewModel.Text = message;
                                             _ProgressViewModel.Title.InlineCollection.Add(mainContentViewModel);
                                         }
