@@ -95,7 +95,7 @@ namespace CyveZo.Fuse2.IStandAloneDataProvider
             {
                 // The frequency is narrowed to short, so only values in short range come back
                 // unchanged.
-                point = new AudiogramPoint((short)Frequency, HearingLevel, MaskedPoint, NoResponse);
+                point = new AudiogramPoint((short)Frequency, HearingLevel) { IsMasked = MaskedPoint, IsNoResponse = NoResponse };
                 if (Mask != int.MinValue)
                 {
                     point.MaskingIntensity = Mask;

@@ -3,6 +3,8 @@ using CyveZo.Fuse2.IStandAloneDataProvider.Validation.CustomValidationAttributes
 using System;
 using System.Collections.Generic;
 using System.ComponentModel.DataAnnotations;
+using CyveZo.XPlatform.Common;
+using CyveZo.XPlatform.FittingRules.Interfaces;
 
 namespace CyveZo.Fuse2.IStandAloneDataProvider
 {
@@ -101,7 +103,7 @@ namespace CyveZo.Fuse2.IStandAloneDataProvider
         [EmailAddressAttribute()]
         [MaxLength(100)]
         public string Email { get { return GetValue(() => Email); } set { SetValue(() => Email, string.IsNullOrWhiteSpace(value) ? null : value); } }
-        [EnumDataType(typeof(ExperienceLevelEnum))]
+        [EnumDataType(typeof(ExperienceLevels))]
         public short? ExperienceLevel { get { return GetValue(() => ExperienceLevel); } set { SetValue(() => ExperienceLevel, value); } }
         [Required]
         [MaxLength(100)]
