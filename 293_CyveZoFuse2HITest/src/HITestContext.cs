@@ -78,7 +78,7 @@ namespace CyveZo.Fuse2.HITest
 
             SetParameters();
 
-            Transition transition = new Transition(TransitionType.StateEnter)
+            Transition transition = new Transition()
             {
                 State = typeof(States.InitiateHITestSuperState),
                 TrailLog = "Begin HI Test"
@@ -267,7 +267,7 @@ namespace CyveZo.Fuse2.HITest
                 this.MonitorReceiverConnectionLoss();
             }
 
-            var transition = new Transition(TransitionType.StateTransition)
+            var transition = new Transition()
             {
                 State = stateToNavigateTo, TrailLog = $"Back to {stateToNavigateTo.Name}"
             };
@@ -292,7 +292,7 @@ namespace CyveZo.Fuse2.HITest
             // active. If the key is already present, Add's behaviour decides the outcome.
             Parameters.Add("OrderOfCurrentState", CurrentState.ActivatingTransition.Order);
 
-            var transition = new Transition(TransitionType.StateEnter) { State = typeof(States.LostConnectionSuperState), TrailLog = "Lost Connection" };
+            var transition = new Transition() { State = typeof(States.LostConnectionSuperState), TrailLog = "Lost Connection" };
             TransitionToState(transition).Await();
         }
 
@@ -313,7 +313,7 @@ namespace CyveZo.Fuse2.HITest
             Parameters.Add("RightDeviceInformation", _ConnectionHandler.GetDeviceInformation(EarSide.Right));
             Parameters.Add("DetectedSide",GetTestHISides());
 
-            var transition = new Transition(TransitionType.StateEnter)
+            var transition = new Transition()
             {
                 State = typeof(States.InitiateReceiverConnectionLostSuperState),
                 TrailLog = "Lost Receiver Connection"
@@ -328,7 +328,7 @@ namespace CyveZo.Fuse2.HITest
             
             // In a binaural BiCross fitting, the side that IsTxSide reports is removed from the
             // sides to test. If neither side reports it, txSide is None and nothing is removed.
-            if (connectedSide.IsBinaural() &&  _SessionProperties.FittingType == FittingTypes.BiCross)
+            if (connectedSide.IsBinaural() &&  _SessionProperties.FittingType == FittingTypes.CROS)
             {
                 var txSide = _CrosHandler.IsTxSide(EarSide.Left) ? EarSide.Left : (_CrosHandler.IsTxSide(EarSide.Right) ? EarSide.Right : EarSide.None);
 
@@ -354,7 +354,7 @@ namespace CyveZo.Fuse2.HITest
                 this.Parameters.Add("OrderOfCurrentState", this.CurrentState.ActivatingTransition.Order);
             }
 
-            Transition transition = new Transition(TransitionType.StateEnter)
+            Transition transition = new Transition()
             {
                 State = typeof(States.TestExitWithoutRestoreWarningState),
                 TrailLog = "TestExitWithoutRestoreWarningState",

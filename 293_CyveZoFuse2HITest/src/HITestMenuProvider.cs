@@ -101,7 +101,7 @@ namespace CyveZo.Fuse2.HITest
                     ToolTip = this._StringService.GetString(RuntimeStrings.Tooltip),
                     ShowToolTipOnDisabled = true,
                     ShowToolTipOnEnabled = false,
-                    Location = HamburgerMenuLocation.BelowFitting,
+                    Location = HamburgerMenuLocation.Fitting,
                     SortIndex = 204,
                     Command = new AnalyticsDelegateCommand(() => this.OnLaunchTestMode().Await(), this.CanOpenHITestMode, CyveZo.Fuse3.Automation.HamburgerMenu.InstrumentAutomationIds.TestDeviceAction),
                     AutomationId = CyveZo.Fuse3.Automation.HamburgerMenu.InstrumentAutomationIds.TestDeviceAction
@@ -150,12 +150,12 @@ namespace CyveZo.Fuse2.HITest
         }
 
         /// <summary>
-        /// Returns Unknown for a non-monaural side, for a transmitter side, or when the active
+        /// Returns None for a non-monaural side, for a transmitter side, or when the active
         /// product is missing or not an ActiveProduct.
         /// </summary>
         private ActiveProductState GetActiveProductState(EarSide side)
         {
-            var state = ActiveProductState.Unknown;
+            var state = ActiveProductState.None;
             if (side.IsMonaural() && !_CrosHandler.IsTxSide(side))
             {
                 var activeProduct = _Session.GetActiveProduct(side) as ActiveProduct;

@@ -39,6 +39,7 @@ namespace CyveZo.XPlatform.Common
 		IsAssistRemote = 0x08000000,
 		MultipleVolumeControl = 0x10000000,
 		EnvironmentsAvailableAlways = 0x20000000,
-		SatisfyAvailable = 0x40000000
+		SatisfyAvailable = 0x40000000,
+		CapacityPlus = unchecked((int)0x80000000)
 	}
 }

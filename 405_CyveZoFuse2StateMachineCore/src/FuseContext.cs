@@ -35,6 +35,11 @@ namespace CyveZo.Fuse2.StateMachineCore
         public IFuseState PreviousState { get; protected set; }
 
         /// <summary>
+        /// The first state the machine entered since it was initialised.
+        /// </summary>
+        public IFuseState InitialState { get; private set; }
+
+        /// <summary>
         /// Starts afresh: no parameters and no states.
         /// </summary>
         public virtual void Initialize()
@@ -42,6 +47,7 @@ namespace CyveZo.Fuse2.StateMachineCore
             Parameters = new ParameterCollection();
             PreviousState = null;
             CurrentState = null;
+            InitialState = null;
         }
 
         public Task TransitionToState(Transition transition)
@@ -75,6 +81,7 @@ namespace CyveZo.Fuse2.StateMachineCore
 
             PreviousState = leaving;
             CurrentState = state;
+            InitialState ??= state;
             state.ActivatingTransition = transition;
 
             await state.Initialize().ConfigureAwait(false);

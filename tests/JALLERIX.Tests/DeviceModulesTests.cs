@@ -32,6 +32,7 @@ namespace JALLERIX.Tests
         [Theory]
         [InlineData("EarToEarCommunicationModule", "Fitting")]
         [InlineData("HIFirmwareUpdateModule", "Connection")]
+        [InlineData("HITestModeModule", "Fitting")]
         public void TheModuleShipsAndTheCatalogFindsItInItsGroup(string moduleName, string group)
         {
             var dir = AppContext.BaseDirectory;

@@ -7,5 +7,7 @@ namespace CyveZo.Fuse3.DomainSupport.Interfaces
         int ProgramIndex { get; set; }
 
         EarSide Side { get; set; }
+        string DisplayName { get; set; }
+        bool IsConfigured { get; set; }
     }
 }

@@ -22,7 +22,7 @@ namespace CyveZo.Fuse2.HITest.States
             SortedSet<Transition> transitions = new SortedSet<Transition>();
 
             // Start always leads to StartSuperState; no other trigger is handled here.
-            transitions.Add(new Transition((int)TriggerArgKey.Start) { Condition = Transition.Always, State = typeof(StartSuperState), TrailLog = "Going to DeviceTest StartSuperState" });
+            transitions.Add(new Transition() { Condition = Transition.Always, State = typeof(StartSuperState), TrailLog = "Going to DeviceTest StartSuperState" });
 
             return transitions;
         }

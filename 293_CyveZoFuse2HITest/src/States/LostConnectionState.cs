@@ -33,7 +33,7 @@ namespace CyveZo.Fuse2.HITest.States
         {
             var transitions = new SortedSet<Transition>();
             // Start always leads to LostConnectionSuperState.
-            transitions.Add(new Transition((int)TriggerArgKey.Start) { Condition = Transition.Always, State = typeof(LostConnectionSuperState), TrailLog = "Going to LostConnectionSuperState" });
+            transitions.Add(new Transition() { Condition = Transition.Always, State = typeof(LostConnectionSuperState), TrailLog = "Going to LostConnectionSuperState" });
 
             return transitions;
         }

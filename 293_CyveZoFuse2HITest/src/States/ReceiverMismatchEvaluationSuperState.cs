@@ -95,7 +95,7 @@ namespace CyveZo.Fuse2.HITest.States
             // A side without a valid attached receiver counts as compatible.
             if (_DeviceInfos[side]?.ReceiverData?.IsValidReceiverAttached() == true)
             {
-                var currentReceiver = _DeviceInfos[side].ReceiverData?.CurrentReceiverData?.ReceiverType ?? ReceiverType.None;
+                var currentReceiver = _DeviceInfos[side].ReceiverData?.CurrentReceiverData?.ReceiverType ?? ReceiverType.Undefined;
 
                 // OTC devices pass only if one of the product's power levels has a DeviceConfig
                 // equal to the current configuration.
@@ -103,15 +103,15 @@ namespace CyveZo.Fuse2.HITest.States
                 {
                     isCompetable = ((product as Fuse3.DomainSupport.Product).DevicePowerLevels.Any(dc => dc.DeviceConfig == _DeviceInfos[side].CurrentConfiguration));
                 }
-                else if(currentReceiver == ReceiverType.Mazzy)
+                else if(currentReceiver == ReceiverType.MaRIE)
                 {
-                    // A Mazzy receiver needs product support. A missing product counts as
+                    // A MaRIE receiver needs product support. A missing product counts as
                     // unsupported.
                     isCompetable = product?.IsMaRIEReceiverSupported == true;
                 }
-                else if(product?.IsCrosTxSupported == true && currentReceiver == ReceiverType.GN && _DeviceInfos[side].ReceiverData.CurrentReceiverData.PowerLevel == PowerLevel.PowerPlus)
+                else if(product?.IsCrosTxSupported == true && currentReceiver == ReceiverType.UniversalPower && _DeviceInfos[side].ReceiverData.CurrentReceiverData.PowerLevel == PowerLevel.Max)
                 {
-                    // A CROS-Tx capable product with a GN receiver at PowerPlus is rejected. Any
+                    // A CROS-Tx capable product with a universal receiver at Max power is rejected. Any
                     // other combination passes.
                     isCompetable = false;
                 }

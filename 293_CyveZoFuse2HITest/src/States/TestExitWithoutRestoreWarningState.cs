@@ -2,6 +2,7 @@
 using System.Collections.Generic;
 using System.Threading.Tasks;
 using Prism.Regions;
+using CyveZo.Fuse2.HITest.Views;
 using CyveZo.Fuse2.StateMachineCore;
 using CyveZo.Fuse2.StatemachinePresentation.States;
 using CyveZo.Fuse3.Logging.Interfaces;

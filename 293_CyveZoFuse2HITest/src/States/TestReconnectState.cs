@@ -1,5 +1,6 @@
 #nullable enable
 using Prism.Regions;
+using CyveZo.Fuse2.HITest.Views;
 using CyveZo.Fuse2.StateMachineCore;
 using CyveZo.Fuse2.StatemachinePresentation.States;
 using CyveZo.Fuse3.Logging.Interfaces;

@@ -59,7 +59,7 @@ namespace CyveZo.Fuse2.HITest.ViewModels
 
                 // The caution is shown once for both ears, under the combined key, not per
                 // instrument.
-                interactionContentsPerSide.Add(EarSide.BilateralOrCombined, itemsViewModel);
+                interactionContentsPerSide.Add(EarSide.Both, itemsViewModel);
             }
         }
                 
@@ -85,10 +85,10 @@ namespace CyveZo.Fuse2.HITest.ViewModels
         {
             if (itemsViewModel != null)
             {
-                ILayoutContentViewModel<ITextViewModel> layoutViewModel = PresentationFactory.CreateLayoutContentViewModel<ITextViewModel>(LayoutTypes.List);
+                ILayoutContentViewModel<ITextViewModel> layoutViewModel = PresentationFactory.CreateLayoutContentViewModel<ITextViewModel>(LayoutTypes.Information);
 
                 layoutViewModel.Title.Text = GetString(RuntimeStrings.Caution);
-                layoutViewModel.Thumbnail.Content = ProgressStates.Alert;
+                layoutViewModel.Thumbnail.Content = ProgressStates.Attention;
 
                 ITextViewModel messageViewModel = PresentationFactory.CreateTextViewModel(LayoutTypes.Information);
                 messageViewModel.Text =  GetString(RuntimeStrings.CautionMessage);
@@ -104,11 +104,11 @@ namespace CyveZo.Fuse2.HITest.ViewModels
             ScreenLayout.FooterViewModel.RemoveFooterItem("Continue");
 
             // Back Cancelled
-            IBindableUIElementViewModel backItem = PresentationFactory.CreateFooterItem(new DelegateCommand(() => OnCancel().Await()), GetString(RuntimeStrings.Back), null, RuntimeStrings.Back, TestDeviceAutomationIds.BackAction, FooterButtonType.Cancel);
+            IBindableUIElementViewModel backItem = PresentationFactory.CreateFooterItem(new DelegateCommand(() => OnCancel().Await()), GetString(RuntimeStrings.Back), null, RuntimeStrings.Back, TestDeviceAutomationIds.BackAction, FooterButtonType.Secondary);
             ScreenLayout.FooterViewModel.AddFooterItem(backItem);
 
             // I understand Accept
-            IBindableUIElementViewModel understand = PresentationFactory.CreateFooterItem(new DelegateCommand(() => OnContinue().Await()), GetString(RuntimeStrings.IUnderstand), null, RuntimeStrings.IUnderstand, TestDeviceAutomationIds.IUnderstandAction, FooterButtonType.BackPrimary);
+            IBindableUIElementViewModel understand = PresentationFactory.CreateFooterItem(new DelegateCommand(() => OnContinue().Await()), GetString(RuntimeStrings.IUnderstand), null, RuntimeStrings.IUnderstand, TestDeviceAutomationIds.IUnderstandAction, FooterButtonType.Primary);
             // Added with false so it is placed differently from the Back item; the flag's meaning
             // is defined by the footer view model.
             ScreenLayout.FooterViewModel.AddFooterItem(understand, false);

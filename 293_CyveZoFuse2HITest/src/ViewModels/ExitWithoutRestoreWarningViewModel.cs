@@ -98,11 +98,11 @@ namespace CyveZo.Fuse2.HITest.ViewModels
         private void InitializePackageWaringInformation()
         {
             IObjectItemsViewModel warningItemsViewModel = _PresentationFactory.CreateObjectItemsViewModel();
-            warningItemsViewModel.Spacing = MaterialAllSizes.CommandGap;
+            warningItemsViewModel.Spacing = MaterialAllSizes.Medium;
 
-            IBindableContentControlViewModel<ProgressStates> alertIconViewModel = _PresentationFactory.CreateBindableContentControlViewModel(ProgressStates.Alert);
+            IBindableContentControlViewModel<ProgressStates> alertIconViewModel = _PresentationFactory.CreateBindableContentControlViewModel(ProgressStates.Attention);
 
-            ITextViewModel warningMessage = _PresentationFactory.CreateTextViewModel(LayoutTypes.ListAction);
+            ITextViewModel warningMessage = _PresentationFactory.CreateTextViewModel(LayoutTypes.Information);
             warningMessage.Text = GetString(RuntimeStrings.ExitWarningMessage);
             warningMessage.TextAlignment = TextAlignment.Center;
 
@@ -115,11 +115,11 @@ namespace CyveZo.Fuse2.HITest.ViewModels
         private void SetUpFooter()
         {
             // Back
-            IBindableUIElementViewModel backItem = _PresentationFactory.CreateFooterItem(new DelegateCommand(() => OnBack().Await()), GetString(RuntimeStrings.Back), null, RuntimeStrings.Back, AutomationContractHITest.AlertExitWarninglCancelActionId, FooterButtonType.BackPrimary);
+            IBindableUIElementViewModel backItem = _PresentationFactory.CreateFooterItem(new DelegateCommand(() => OnBack().Await()), GetString(RuntimeStrings.Back), null, RuntimeStrings.Back, TestDeviceAutomationIds.BackAction, FooterButtonType.Primary);
             ScreenLayout.FooterViewModel.AddFooterItem(backItem);
 
             // Accept and exit
-            IBindableUIElementViewModel exitIt = _PresentationFactory.CreateFooterItem(new DelegateCommand(() => AcceptAndExit().Await()), GetString(RuntimeStrings.AcceptAndExit), null, RuntimeStrings.AcceptAndExit, AutomationContractHITest.AlertExitWarninglExitActionId, FooterButtonType.BackPrimary);
+            IBindableUIElementViewModel exitIt = _PresentationFactory.CreateFooterItem(new DelegateCommand(() => AcceptAndExit().Await()), GetString(RuntimeStrings.AcceptAndExit), null, RuntimeStrings.AcceptAndExit, TestDeviceAutomationIds.FinishTestingAction, FooterButtonType.Primary);
             ScreenLayout.FooterViewModel.AddFooterItem(exitIt, false);
         }
         #endregion

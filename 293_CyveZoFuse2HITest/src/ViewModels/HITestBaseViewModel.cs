@@ -124,8 +124,8 @@ namespace CyveZo.Fuse2.HITest.ViewModels
         {
             Task[] tasks =
             {
-                SideContentProvider.InitializeAsync(EarSide.LeftInstrument, GetString(BaseRuntimeStrings.LeftInstrument), LeftProductInformation, GetString(BaseRuntimeStrings.SerialNumber), GetString(BaseRuntimeStrings.FirmwareVersion)),
-                SideContentProvider.InitializeAsync(EarSide.RightInstrument, GetString(BaseRuntimeStrings.RightInstrument), RightProductInformation, GetString(BaseRuntimeStrings.SerialNumber), GetString(BaseRuntimeStrings.FirmwareVersion)),
+                SideContentProvider.InitializeAsync(EarSide.Left, GetString(BaseRuntimeStrings.LeftInstrument), LeftProductInformation, GetString(BaseRuntimeStrings.SerialNumber), GetString(BaseRuntimeStrings.FirmwareVersion)),
+                SideContentProvider.InitializeAsync(EarSide.Right, GetString(BaseRuntimeStrings.RightInstrument), RightProductInformation, GetString(BaseRuntimeStrings.SerialNumber), GetString(BaseRuntimeStrings.FirmwareVersion)),
             };
 
             return Task.WhenAll(tasks);

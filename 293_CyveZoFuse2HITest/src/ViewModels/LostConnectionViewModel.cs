@@ -118,7 +118,7 @@ namespace CyveZo.Fuse2.HITest.ViewModels
                 // && (connected side equals ConcernedSide). A true restore with only one of two
                 // concerned sides connected still shows the alert.
                 var anySideConnected = (restoreResult & _SessionProperties.GetConnectedSide() == base.ConcernedSide);
-                var state = anySideConnected ? ProgressStates.Completed : ProgressStates.Alert;
+                var state = anySideConnected ? ProgressStates.Good : ProgressStates.Attention;
                 var restorationComplete = anySideConnected ? GetString(RuntimeStrings.SettingsRestored) : GetString(RuntimeStrings.UnableToRestore);
                 var caution = anySideConnected ? RuntimeStrings.RestorationComplete : RuntimeStrings.Caution;
                 var viewModelParameters = new MessageViewParameter()
@@ -134,7 +134,7 @@ namespace CyveZo.Fuse2.HITest.ViewModels
                 };
                 // Awaited so cleanup does not finish until the user closes the result dialog.
                 // Shutdown paths rely on this before saving or terminating.
-                await CyveZoDialogService.ShowDialogAsync(nameof(MessageView), parameters);
+                await CyveZoDialogService.ShowDialogAsync(CyveZo.Fuse3.Dialogs.Interfaces.DialogNames.MessageView, parameters);
             }
 
         }
@@ -195,7 +195,7 @@ namespace CyveZo.Fuse2.HITest.ViewModels
 
         private IBindableContentControlViewModel<ILayoutViewModel> CreateDisplayContentForGoodSide(EarSide side)
         {
-            var layout = base.PresentationFactory.CreateLayoutViewModel(LayoutTypes.FixedTitle);
+            var layout = base.PresentationFactory.CreateLayoutViewModel(LayoutTypes.Title);
             layout.Title.Text = base.GetString(side == EarSide.Right ? "3760" : "3761");
             layout.IsThumbnailSizeRestrictedToTitle = true;
             layout.Thumbnail.SetWidthAndHeight(MaterialAllSizes.Large, MaterialAllSizes.Large);
@@ -250,7 +250,7 @@ namespace CyveZo.Fuse2.HITest.ViewModels
             // Marks the context so code that reads the parameters after saving can tell this came
             // from a shutdown.
             Context.Parameters.Add("ShutdownRequested", true);
-            await _SaveInvoker.BeginSave(SaveOptions.Normal, () =>
+            await _SaveInvoker.BeginSave(SaveOptions.Database | SaveOptions.Instrument, () =>
             {
                 return Context.RequestTermination();
             });
@@ -274,14 +274,14 @@ namespace CyveZo.Fuse2.HITest.ViewModels
 
         private void OnOtherSideConnectionLost(EarSide otherSide)
         {
-            SetConnectionProgress(otherSide, RuntimeStrings.Disconnected, ProgressStates.Alert);
+            SetConnectionProgress(otherSide, RuntimeStrings.Disconnected, ProgressStates.Attention);
         }
 
         private void AddInteractionContentForSide(EarSide side, IInteractionContentPerSide interactionContentsPerSide)
         {
             var itemsViewModel = this.PresentationFactory.CreateObjectItemsViewModel();
             itemsViewModel.Orientation = ItemOrientation.Horizontal;
-            var layout = base.PresentationFactory.CreateLayoutViewModel(LayoutTypes.NoTitle);
+            var layout = base.PresentationFactory.CreateLayoutViewModel(LayoutTypes.Information);
             var viewModel = base.PresentationFactory.CreateBindableContentControlViewModel(layout, true);
 
             if (side == EarSide.Left)
@@ -298,7 +298,7 @@ namespace CyveZo.Fuse2.HITest.ViewModels
             // state GetProgressState gives, which is NotIncluded when that side has no product.
             if (_ConnectionHandler.LostConnectionSide.ContainsSide(side))
             {
-                SetConnectionProgress(side, RuntimeStrings.Disconnected, ProgressStates.Alert);
+                SetConnectionProgress(side, RuntimeStrings.Disconnected, ProgressStates.Attention);
             }
             else
             {
@@ -312,13 +312,13 @@ namespace CyveZo.Fuse2.HITest.ViewModels
         private ProgressStates GetProgressState(EarSide side)
         {
             // A side with no product stays NotIncluded, even if the handler reports it connected.
-            var progresState = ProgressStates.NotIncluded;
+            var progresState = ProgressStates.None;
             if (HasProduct(side))
             {
                 if (_ConnectionHandler.LostConnectionSide.ContainsSide(side))
-                    progresState = ProgressStates.Alert;
+                    progresState = ProgressStates.Attention;
                 else if (_ConnectionHandler.ConnectedSide.ContainsSide(side))
-                    progresState = ProgressStates.Completed;
+                    progresState = ProgressStates.Good;
             }
 
             return progresState;
@@ -336,9 +336,9 @@ namespace CyveZo.Fuse2.HITest.ViewModels
 
         protected IBindableContentControlViewModel<ILayoutContentViewModel<ITextViewModel>> CreateConnectionLostInformation()
         {
-            var layoutContentViewModel = base.PresentationFactory.CreateLayoutContentViewModel<ITextViewModel>(LayoutTypes.NoTitle);
+            var layoutContentViewModel = base.PresentationFactory.CreateLayoutContentViewModel<ITextViewModel>(LayoutTypes.Information);
             layoutContentViewModel.Title.Text = GetString(RuntimeStrings.ConnectionToHILostMessage);
-            layoutContentViewModel.Thumbnail.Content = ProgressStates.Alert;
+            layoutContentViewModel.Thumbnail.Content = ProgressStates.Attention;
             var viewModel = base.PresentationFactory.CreateBindableContentControlViewModel(layoutContentViewModel, true);
             return viewModel;
         }
@@ -357,14 +357,14 @@ namespace CyveZo.Fuse2.HITest.ViewModels
             DisableAllControls();
             // Lost sides show a neutral reconnecting state while the handler works. Controls stay
             // disabled so the user cannot cancel or close mid-reconnect.
-            this.SetConnectionProgress(_ConnectionHandler.LostConnectionSide, RuntimeStrings.Reconnecting, ProgressStates.Undefined);
+            this.SetConnectionProgress(_ConnectionHandler.LostConnectionSide, RuntimeStrings.Reconnecting, ProgressStates.None);
 
             CommunicationStatusMessage status = await _TestDeviceHandler.ReconnectAsync(true).ConfigureAwait(continueOnCapturedContext: true);
 
             // Lost sides are refreshed first and connected sides second, so a side reported as
             // both ends up shown as connected.
-            SetConnectionProgress(_ConnectionHandler.LostConnectionSide, RuntimeStrings.Disconnected, ProgressStates.Alert);
-            SetConnectionProgress(_ConnectionHandler.ConnectedSide, RuntimeStrings.Connected, ProgressStates.Completed);
+            SetConnectionProgress(_ConnectionHandler.LostConnectionSide, RuntimeStrings.Disconnected, ProgressStates.Attention);
+            SetConnectionProgress(_ConnectionHandler.ConnectedSide, RuntimeStrings.Connected, ProgressStates.Good);
 
             if (status == CommunicationStatusMessage.Success)
             {
@@ -417,16 +417,16 @@ namespace CyveZo.Fuse2.HITest.ViewModels
             // EnableAllControls undoes exactly these four.
             RegionContext.CanExitAction?.Invoke(false);
             this._CyvezoWindow.IsCloseEnabled = false;
-            this.ScreenLayout.FooterViewModel.GetFooterItem(RuntimeStrings.ReconnectDevices).IsEnabled = false;
-            this.ScreenLayout.FooterViewModel.GetFooterItem(RuntimeStrings.Cancel).IsEnabled = false;
+            this.ScreenLayout.FooterViewModel.GetFooterItem(RuntimeStrings.ReconnectDevices, false).IsEnabled = false;
+            this.ScreenLayout.FooterViewModel.GetFooterItem(RuntimeStrings.Cancel, false).IsEnabled = false;
         }
 
         private void EnableAllControls()
         {
             RegionContext.CanExitAction?.Invoke(true);
             this._CyvezoWindow.IsCloseEnabled = true;
-            this.ScreenLayout.FooterViewModel.GetFooterItem(RuntimeStrings.ReconnectDevices).IsEnabled = true;
-            this.ScreenLayout.FooterViewModel.GetFooterItem(RuntimeStrings.Cancel).IsEnabled = true;
+            this.ScreenLayout.FooterViewModel.GetFooterItem(RuntimeStrings.ReconnectDevices, false).IsEnabled = true;
+            this.ScreenLayout.FooterViewModel.GetFooterItem(RuntimeStrings.Cancel, false).IsEnabled = true;
         }
 
         private static class RuntimeStrings

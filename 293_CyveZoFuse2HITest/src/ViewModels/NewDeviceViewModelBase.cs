@@ -93,7 +93,7 @@ namespace CyveZo.Fuse2.HITest.ViewModels
         protected IBindableContentControlViewModel<ILayoutContentObjectItemsViewModel> CreateAndCacheConnectionOptionViewModel()
         {
             IBindableContentControlViewModel<ILayoutContentObjectItemsViewModel> layout =
-                PresentationFactory.CreateLayoutContentObjectItemsContentViewModel(LayoutTypes.ObjectItemsLayout);
+                PresentationFactory.CreateLayoutContentObjectItemsContentViewModel(LayoutTypes.Title);
             
             layout.Content.Thumbnail.Kind.Default = IconResource.BluetoothIcon;
             layout.Content.Thumbnail.Content = ProgressStates.None;

@@ -69,10 +69,10 @@ namespace CyveZo.Fuse2.HITest.ViewModels
         {
             if (itemsViewModel != null)
             {
-                var contentViewModel = this.PresentationFactory.CreateLayoutContentViewModel<ITextViewModel>(LayoutTypes.NoHeaderTitle);
+                var contentViewModel = this.PresentationFactory.CreateLayoutContentViewModel<ITextViewModel>(LayoutTypes.Information);
                 contentViewModel.Title.Text = this.GetString(RuntimeStrings.Caution);
                 contentViewModel.Thumbnail.Content = ProgressStates.Information;
-                var contentText = this.PresentationFactory.CreateTextViewModel(LayoutTypes.NoTitle);
+                var contentText = this.PresentationFactory.CreateTextViewModel(LayoutTypes.Information);
                 contentText.Text = this.GetString(RuntimeStrings.CautionMessage);
                 contentViewModel.Content = contentText;
                 var viewmodel = this.PresentationFactory.CreateBindableContentControlViewModel(contentViewModel, true);

@@ -105,7 +105,7 @@ public class TestDeviceViewModel(
         // missing.
         _DefaultSpecificationType = _PreferenceService.GetPreference("SpecType") != null
             ? Enum.Parse<SpecificationType>(_PreferenceService.GetValue<string>("SpecType"))
-            : SpecificationType.Comp;
+            : SpecificationType.ANSI;
 
         // These dictionaries are keyed by ear side and filled once per side in
         // AddInteractionContents. Dictionary.Add throws on a duplicate side, so they must be
@@ -134,14 +134,14 @@ public class TestDeviceViewModel(
         // The test programs must exist in the handler before AddProgramBox runs, because
         // AddInteractionContents looks each one up by side and type.
         await CreateTestProgramsAsync();
-        var layoutViewModel = PresentationFactory!.CreateLayoutViewModel(LayoutTypes.Centered);
+        var layoutViewModel = PresentationFactory!.CreateLayoutViewModel(LayoutTypes.Information);
 
         layoutViewModel.Title.Text = GetString(RuntimeStrings.AutoStart);
-        layoutViewModel.Thumbnail.Content = ProgressStates.Wait;
-        layoutViewModel.ThumbnailTitleSpacing = MaterialAllSizes.M;
+        layoutViewModel.Thumbnail.Content = ProgressStates.Waiting;
+        layoutViewModel.ThumbnailTitleSpacing = MaterialAllSizes.Medium;
         layoutViewModel.Thumbnail.SetWidthAndHeight(MaterialAllSizes.L, MaterialAllSizes.L);
 
-        MaterialSnackbarItem info = new(layoutViewModel, SnackbarTypes.Default, false, false, ProgressStates.Wait);
+        MaterialSnackbarItem info = new(layoutViewModel, SnackbarTypes.KeepOpen, false, false, ProgressStates.Waiting);
 
         MaterialSnackbar centerSnack = new()
         {
@@ -187,7 +187,7 @@ public class TestDeviceViewModel(
             // failed.
             var sessionCompliance = isRestorationCompleted & (_SessionPropertiesHandler!.GetConnectedSide() == ConnectedSide);
 
-            var state = sessionCompliance ? ProgressStates.Ok : ProgressStates.Error;
+            var state = sessionCompliance ? ProgressStates.Good : ProgressStates.Error;
             var message = sessionCompliance ? RuntimeStrings.SettingsRestored : RuntimeStrings.UnableToRestore;
             var title = sessionCompliance ? RuntimeStrings.RestorationComplete : RuntimeStrings.Caution;
 
@@ -232,7 +232,7 @@ public class TestDeviceViewModel(
             // subscribes it again if the fitter cancels.
             _EventAggregator.GetEvent<ShutDownRequestedEvent>().Unsubscribe(OnShutdownRequested);
 
-            _SaveInvoker!.HandleSaveOnExit(RestoreAndSave, RestoreAndExit, ContinueTesting, ExitOptions.GoTo | ExitOptions.Exit | ExitOptions.Cancel).Await();
+            _SaveInvoker!.HandleSaveOnExit(RestoreAndSave, RestoreAndExit, ContinueTesting, ExitOptions.SaveAndExit | ExitOptions.ExitWithoutSaving | ExitOptions.ContinueFitting).Await();
         }
         else
         {
@@ -256,7 +256,7 @@ public class TestDeviceViewModel(
     /// </summary>
     private void OnLowBatteryWarning(EarSide side)
     {
-        if (side == EarSide.NotDefined)
+        if (side == EarSide.None)
         {
             return;
         }
@@ -292,7 +292,7 @@ public class TestDeviceViewModel(
         _IsShuttingDown = true;
         Context!.Parameters.Add("ShutdownRequested", true);
 
-        await _SaveInvoker!.BeginSave(SaveOptions.Exit, () => Context!.RequestTermination());
+        await _SaveInvoker!.BeginSave(SaveOptions.Database | SaveOptions.Instrument, () => Context!.RequestTermination());
     }
 
     private async Task RestoreAndExit()
@@ -335,7 +335,7 @@ public class TestDeviceViewModel(
             SetStatus(side, TestProgramType.None, TestDeviceStatus.NotConnected);
         }
 
-        var programBoxViewModel = PresentationFactory!.CreateLayoutContentObjectViewModel(LayoutTypes.StateObjectTile);
+        var programBoxViewModel = PresentationFactory!.CreateLayoutContentObjectViewModel(LayoutTypes.Title);
         programBoxViewModel.Title.Text = GetString(RuntimeStrings.SelectTestMode);
         programBoxViewModel.Title.HorizontalAlignment = Fuse3.Bindable.Interfaces.HorizontalAlignment.Stretch;
         programBoxViewModel.Title.IsEnabled = isProgramsEnabled;
@@ -356,23 +356,23 @@ public class TestDeviceViewModel(
         toggleSwitchViewModel.VerticalAlignment = default;
         // The telecoil switch is visible only when the active product on that side has the TCoil
         // option. With no active product it stays hidden.
-        toggleSwitchViewModel.IsVisible = _SessionPropertiesHandler!.GetActiveProduct(side)?.HasDeviceOption(DeviceOptions.TCoil) ?? false;
+        toggleSwitchViewModel.IsVisible = _SessionPropertiesHandler!.GetActiveProduct(side)?.HasDeviceOption(DeviceOptions.Telecoil) ?? false;
         toggleSwitchViewModel.IsEnabled = isProgramsEnabled;
         sideViewModel.TelecoilToggle = toggleSwitchViewModel;
     }
 
     private void CreateAlertSnackbar(ITestDeviceSideViewModel sideViewModel)
     {
-        var layoutViewModel = PresentationFactory!.CreateLayoutViewModel(LayoutTypes.Centered);
+        var layoutViewModel = PresentationFactory!.CreateLayoutViewModel(LayoutTypes.Information);
 
         // Any side other than Left gets the right-side message.
         var errorMessage = sideViewModel!.Side == EarSide.Left ? RuntimeStrings.LowBatteryLeft : RuntimeStrings.LowBatteryRight;
 
         layoutViewModel.Title.Text = GetString(errorMessage);
-        layoutViewModel.Title.FontSize = FontSize.L;
+        layoutViewModel.Title.FontSize = FontSize.H3;
         layoutViewModel.Thumbnail.Content = ProgressStates.Error;
         layoutViewModel.IsThumbnailSizeRestrictedToTitle = true;
-        sideViewModel!.SnackbarItem = new MaterialSnackbarItem(layoutViewModel, SnackbarTypes.Default, false, false, ProgressStates.Error);
+        sideViewModel!.SnackbarItem = new MaterialSnackbarItem(layoutViewModel, SnackbarTypes.KeepOpen, false, false, ProgressStates.Error);
     }
 
     private Task CreateTestProgramsAsync()
@@ -384,12 +384,12 @@ public class TestDeviceViewModel(
 
         return Task.WhenAll(
             _TestDeviceHandler.CreateTestProgramAsync(EarSide.Both, TestProgramType.Muted, GetString(RuntimeStrings.Muted).StringValue),
-            _TestDeviceHandler.CreateTestProgramAsync(EarSide.Both, TestProgramType.FittedOn, GetString(RuntimeStrings.FOG).StringValue),
-            _TestDeviceHandler.CreateTestProgramAsync(EarSide.Both, TestProgramType.ReferenceAnsi, GetString(RuntimeStrings.RefAnsi).StringValue),
-            _TestDeviceHandler.CreateTestProgramAsync(EarSide.Both, TestProgramType.FixediDirectionalOmnion, GetString(RuntimeStrings.FixedDirectional).StringValue),
-            _TestDeviceHandler.CreateTestProgramAsync(EarSide.Both, TestProgramType.OmniDirectionalOnion, GetString(RuntimeStrings.OmniDirectional).StringValue),
-            _TestDeviceHandler.CreateTestProgramAsync(EarSide.Both, TestProgramType.TelecoilFittedOn, GetString(RuntimeStrings.FOG).StringValue),
-            _TestDeviceHandler.CreateTestProgramAsync(EarSide.Both, TestProgramType.TelecoilReferenceAnsi, GetString(RuntimeStrings.RefAnsi).StringValue));
+            _TestDeviceHandler.CreateTestProgramAsync(EarSide.Both, TestProgramType.FullOnGain, GetString(RuntimeStrings.FOG).StringValue),
+            _TestDeviceHandler.CreateTestProgramAsync(EarSide.Both, TestProgramType.RefTestGain, GetString(RuntimeStrings.RefAnsi).StringValue),
+            _TestDeviceHandler.CreateTestProgramAsync(EarSide.Both, TestProgramType.FixedDirectional, GetString(RuntimeStrings.FixedDirectional).StringValue),
+            _TestDeviceHandler.CreateTestProgramAsync(EarSide.Both, TestProgramType.OmniDirectional, GetString(RuntimeStrings.OmniDirectional).StringValue),
+            _TestDeviceHandler.CreateTestProgramAsync(EarSide.Both, TestProgramType.FullOnGainTCoil, GetString(RuntimeStrings.FOG).StringValue),
+            _TestDeviceHandler.CreateTestProgramAsync(EarSide.Both, TestProgramType.RefTestGainTCoil, GetString(RuntimeStrings.RefAnsi).StringValue));
     }
 
     /// <summary>
@@ -462,26 +462,26 @@ public class TestDeviceViewModel(
         _ProgramList.Add(mutePrograms);
 
         var programFOG = _ControlsExtendedFactory.CreateSegmentedItemViewModel<ITestProgram>();
-        programFOG.Content = _TestDeviceHandler.GetTestProgram(side, TestProgramType.FittedOn)!;
+        programFOG.Content = _TestDeviceHandler.GetTestProgram(side, TestProgramType.FullOnGain)!;
         programFOG.DisplayContent = GetString(RuntimeStrings.FOG);
         programFOG.AutomationId = TestDeviceAutomationIds.GetTestDeviceProgramAutomationIds(side.ToString(), RuntimeStrings.FOG);
         _ProgramList.Add(programFOG);
 
         var programAnsi = _ControlsExtendedFactory.CreateSegmentedItemViewModel<ITestProgram>();
-        programAnsi.Content = _TestDeviceHandler.GetTestProgram(side, TestProgramType.ReferenceAnsi)!;
+        programAnsi.Content = _TestDeviceHandler.GetTestProgram(side, TestProgramType.RefTestGain)!;
         programAnsi.DisplayContent = GetString(RuntimeStrings.RefAnsi);
         programAnsi.AutomationId = TestDeviceAutomationIds.GetTestDeviceProgramAutomationIds(side.ToString(), RuntimeStrings.RefAnsi);
         _ProgramList.Add(programAnsi);
 
         var programFixedDirectionalOnion = _ControlsExtendedFactory.CreateSegmentedItemViewModel<ITestProgram>();
-        programFixedDirectionalOnion.Content = _TestDeviceHandler.GetTestProgram(side, TestProgramType.FixediDirectionalOmnion)!;
+        programFixedDirectionalOnion.Content = _TestDeviceHandler.GetTestProgram(side, TestProgramType.FixedDirectional)!;
         programFixedDirectionalOnion.DisplayContent = GetString(RuntimeStrings.FixedDirectional);
         programFixedDirectionalOnion.AutomationId = TestDeviceAutomationIds.GetTestDeviceProgramAutomationIds(side.ToString(), RuntimeStrings.FixedDirectional);
         _ProgramList.Add(programFixedDirectionalOnion);
         _FixedDirectionalItems!.Add(side, programFixedDirectionalOnion);
 
         var programOmniDirectionalOnion = _ControlsExtendedFactory.CreateSegmentedItemViewModel<ITestProgram>();
-        programOmniDirectionalOnion.Content = _TestDeviceHandler.GetTestProgram(side, TestProgramType.OmniDirectionalOnion)!;
+        programOmniDirectionalOnion.Content = _TestDeviceHandler.GetTestProgram(side, TestProgramType.OmniDirectional)!;
         programOmniDirectionalOnion.DisplayContent = GetString(RuntimeStrings.OmniDirectional);
         programOmniDirectionalOnion.AutomationId = TestDeviceAutomationIds.GetTestDeviceProgramAutomationIds(side.ToString(), RuntimeStrings.OmniDirectional);
         _ProgramList.Add(programOmniDirectionalOnion);
@@ -601,7 +601,7 @@ public class TestDeviceViewModel(
                 }
                 else
                 {
-                    SetTestDeviceStatus(side, ProgressStates.Info, RuntimeStrings.NotConnected);
+                    SetTestDeviceStatus(side, ProgressStates.Information, RuntimeStrings.NotConnected);
                 }
 
                 break;
@@ -619,10 +619,10 @@ public class TestDeviceViewModel(
         switch (deviceState)
         {
             case TestDeviceStatus.Loading:
-                SetTestDeviceStatus(side, ProgressStates.Info, RuntimeStrings.Loading);
+                SetTestDeviceStatus(side, ProgressStates.Information, RuntimeStrings.Loading);
                 break;
             case TestDeviceStatus.Testing:
-                SetTestDeviceStatus(side, ProgressStates.WaitingLine, RuntimeStrings.Testing);
+                SetTestDeviceStatus(side, ProgressStates.Waiting, RuntimeStrings.Testing);
                 break;
             case TestDeviceStatus.Error:
                 SetTestDeviceStatus(side, ProgressStates.Error, RuntimeStrings.Error);
@@ -634,7 +634,7 @@ public class TestDeviceViewModel(
     {
         // Status is shown only per ear. Both and NotDefined are ignored, so callers must pass a
         // single side.
-        if (side == EarSide.Both || side == EarSide.NotDefined)
+        if (side == EarSide.Both || side == EarSide.None)
         {
             return;
         }
@@ -762,7 +762,7 @@ public class TestDeviceViewModel(
         // OnCancel and OnContinue, so both leave through cleanup and restore.
         ScreenLayout!.FooterViewModel!.RemoveFooterItem("Continue", false);
 
-        var backButton = PresentationFactory!.CreateFooterItem(new DelegateCommand(() => OnCancel().Await()), GetString(RuntimeStrings.Back), null, RuntimeStrings.Back, string.Empty, FooterButtonType.Cancel);
+        var backButton = PresentationFactory!.CreateFooterItem(new DelegateCommand(() => OnCancel().Await()), GetString(RuntimeStrings.Back), null, RuntimeStrings.Back, string.Empty, FooterButtonType.Secondary);
         ScreenLayout.FooterViewModel.AddFooterItem(backButton, true);
 
         var continueButton = PresentationFactory!.CreateFooterItem(new DelegateCommand(() => OnContinue().Await()), GetString(RuntimeStrings.FinishTesting), null, RuntimeStrings.FinishTesting, string.Empty);

@@ -133,7 +133,7 @@ namespace CyveZo.Fuse2.HITest.ViewModels
 
          // This must run after CreateAndCacheContentViewModel, because it writes into the panel
          // that call has just stored for this side.
-         SetContentProgress(side, "8294", ProgressStates.TinyError);
+         SetContentProgress(side, "8294", ProgressStates.Error);
 
          var innerItemGroup = PresentationFactory.CreateObjectItemsViewModel();
          innerItemGroup.Orientation = ItemOrientation.Vertical;
@@ -153,7 +153,7 @@ namespace CyveZo.Fuse2.HITest.ViewModels
       /// </summary>
       private ILayoutContentViewModel<IObjectItemsViewModel> CreateAndCacheContentViewModel(EarSide side)
       {
-         var sideContent = PresentationFactory.CreateLayoutContentViewModel<IObjectItemsViewModel>(LayoutTypes.Value);
+         var sideContent = PresentationFactory.CreateLayoutContentViewModel<IObjectItemsViewModel>(LayoutTypes.ImportantInformation);
          if (side.ContainsSide(EarSide.Left))
             _LeftContentProgress = sideContent;
 
@@ -187,17 +187,17 @@ namespace CyveZo.Fuse2.HITest.ViewModels
          var subItemGroup = PresentationFactory.CreateObjectItemsViewModel();
          subItemGroup.Orientation = ItemOrientation.WrapLeftToRight;
 
-         var textViewModel1 = PresentationFactory.CreateTextViewModel(LayoutTypes.Value);
+         var textViewModel1 = PresentationFactory.CreateTextViewModel(LayoutTypes.ImportantInformation);
          textViewModel1.Text = GetString(testProgram.Id);
 
          subItemGroup.AddContent(textViewModel1);
 
-         var textViewModel2 = PresentationFactory.CreateTextViewModel(LayoutTypes.Value);
+         var textViewModel2 = PresentationFactory.CreateTextViewModel(LayoutTypes.ImportantInformation);
          textViewModel2.Text = ":    ";
 
          subItemGroup.AddContent(textViewModel2);
 
-         var textViewModel3 = PresentationFactory.CreateTextViewModel(LayoutTypes.Text);
+         var textViewModel3 = PresentationFactory.CreateTextViewModel(LayoutTypes.Information);
 
          ObjectName preferenceValueName = GetString(testProgram.Name);
          // Telecoil test values (TFOG, TRefANSI, TRefIEC) are shown under their non-telecoil names
@@ -221,14 +221,14 @@ namespace CyveZo.Fuse2.HITest.ViewModels
 
          interactionContent.AddContent(CreateReconnectDevicesInformation());
 
-         interactionContentsPerSide.Add(EarSide.Conjunction, interactionContent);
+         interactionContentsPerSide.Add(EarSide.Both, interactionContent);
       }
 
       protected IBindableContentControlViewModel<ILayoutContentViewModel<ITextViewModel>> CreateReconnectDevicesInformation()
       {
-         var layoutContentViewModel = PresentationFactory.CreateLayoutContentViewModel<ITextViewModel>(LayoutTypes.Text);
+         var layoutContentViewModel = PresentationFactory.CreateLayoutContentViewModel<ITextViewModel>(LayoutTypes.Information);
          layoutContentViewModel.Title.Text = GetString("8293");
-         layoutContentViewModel.Thumbnail.Content = ProgressStates.Control;
+         layoutContentViewModel.Thumbnail.Content = ProgressStates.Testing;
 
          var Content = PresentationFactory.CreateBindableContentControlViewModel(layoutContentViewModel, true);
 
@@ -265,7 +265,7 @@ namespace CyveZo.Fuse2.HITest.ViewModels
 
          // This sets both panels only when ConcernedSide covers both ears; for a single ear only
          // that ear's panel changes.
-         SetContentProgress(ConcernedSide, "8402", ProgressStates.InfoWait);
+         SetContentProgress(ConcernedSide, "8402", ProgressStates.Waiting);
          // ConfigureAwait(true) resumes on the captured context, so EnableAllControls and the
          // workflow step run on the UI thread that owns these view models.
          var communicationStatusMessage = await _TestDeviceHandler.ReconnectAsync(false).ConfigureAwait(true);
@@ -282,7 +282,7 @@ namespace CyveZo.Fuse2.HITest.ViewModels
       /// </summary>
       private void SetContentProgress(EarSide side, string title, ProgressStates progress)
       {
-         if (side == EarSide.Conjunction)
+         if (side == EarSide.Both)
          {
             SetContentProgress(EarSide.Left, title, progress);
             SetContentProgress(EarSide.Right, title, progress);

@@ -169,7 +169,7 @@ namespace CyveZo.Fuse2.HITest.ViewModels
         private void AddInteractionContents(EarSide side,  IObjectItemsViewModel itemsViewModel )
         {
             var programContentViewModel =
-                PresentationFactory.CreateLayoutContentObjectItemsContentViewModel(LayoutTypes.ObjectItemsLayout);
+                PresentationFactory.CreateLayoutContentObjectItemsContentViewModel(LayoutTypes.Title);
             
             programContentViewModel.Content.Title.Text = GetString("Select Test Program:");
             programContentViewModel.Content.Thumbnail.Content = ProgressStates.None;
@@ -225,7 +225,7 @@ namespace CyveZo.Fuse2.HITest.ViewModels
 
         protected IBindableContentControlViewModel<ILayoutContentViewModel<ITextViewModel>> CreateTestingInstructions()
         {
-            var instructionLayout = PresentationFactory.CreateLayoutContentViewModel<ITextViewModel>(LayoutTypes.Default);
+            var instructionLayout = PresentationFactory.CreateLayoutContentViewModel<ITextViewModel>(LayoutTypes.Title);
             instructionLayout.Title.Text = $"Selecting a test program will automatically start the program on the device(s)";
             instructionLayout.Thumbnail.Content = ProgressStates.None;
 
@@ -240,7 +240,7 @@ namespace CyveZo.Fuse2.HITest.ViewModels
             rightEarContent.Orientation = ItemOrientation.Vertical;
 
             var programTestingContentsLayout =
-                PresentationFactory.CreateLayoutContentObjectItemsContentViewModel(LayoutTypes.ObjectItemsLayout);
+                PresentationFactory.CreateLayoutContentObjectItemsContentViewModel(LayoutTypes.Title);
             programTestingContentsLayout.Content.Title.Text = GetString("Select Test Program:");
 
             ICommand programChangedCommand = new DelegateCommand<ProgramSelectionOption>(OnTestProgramSelected);
@@ -306,7 +306,7 @@ namespace CyveZo.Fuse2.HITest.ViewModels
 
         private ILayoutViewModel CreateAndCacheLayoutViewModel(EarSide side)
         {
-            var layout = PresentationFactory.CreateLayoutViewModel(LayoutTypes.ObjectItemsLayout);
+            var layout = PresentationFactory.CreateLayoutViewModel(LayoutTypes.Title);
             if (side == EarSide.Left)
             {
                 _LeftContentProgress = layout;
@@ -328,7 +328,7 @@ namespace CyveZo.Fuse2.HITest.ViewModels
 
             IBindableUIElementViewModel backButtonViewModel = PresentationFactory.CreateFooterItem(new DelegateCommand(() => OnBack().Await()), GetString(RuntimeStrings.Back), null, RuntimeStrings.Back);
             ScreenLayout.FooterViewModel.AddFooterItem(backButtonViewModel);
-            IBindableUIElementViewModel exitButtonViewModel = PresentationFactory.CreateFooterItem(new DelegateCommand(() => OnExit().Await()), GetString(RuntimeStrings.Exit), null, RuntimeStrings.Exit, "", FooterButtonType.Long);
+            IBindableUIElementViewModel exitButtonViewModel = PresentationFactory.CreateFooterItem(new DelegateCommand(() => OnExit().Await()), GetString(RuntimeStrings.Exit), null, RuntimeStrings.Exit, "", FooterButtonType.Primary);
             ScreenLayout.FooterViewModel.AddFooterItem(exitButtonViewModel, false);
         }
 

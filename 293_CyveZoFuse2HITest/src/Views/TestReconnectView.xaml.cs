@@ -1,0 +1,21 @@
+using System.Windows.Controls;
+using Prism.Regions;
+using CyveZo.Fuse2.HITest.ViewModels.Interfaces;
+
+namespace CyveZo.Fuse2.HITest.Views
+{
+    /// <summary>
+    /// A step of the test mode, shown in its main content region; its view model builds the
+    /// screen's content.
+    /// </summary>
+    public partial class TestReconnectView : ContentPresenter, IRegionMemberLifetime
+    {
+        public bool KeepAlive => false;
+
+        public TestReconnectView(ITestReconnectViewModel viewModel)
+        {
+            DataContext = viewModel;
+            InitializeComponent();
+        }
+    }
+}
