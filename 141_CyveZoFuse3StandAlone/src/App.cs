@@ -27,7 +27,6 @@ using DRANOZA.Web.Interfaces;
 using Microsoft.Extensions.Configuration;
 using Prism.Events;
 using Prism.Ioc;
-using Prism.Ioc.Internals;
 using Prism.Modularity;
 using Prism.Mvvm;
 using Prism.Regions;
