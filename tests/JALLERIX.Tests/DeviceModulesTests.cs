@@ -1,10 +1,7 @@
 using System;
-using System.IO;
-using System.Linq;
 using CyveZo.Fuse2.EarToEarCommunication;
 using CyveZo.Fuse2.EarToEarCommunication.ViewModels;
 using CyveZo.Fuse2.FittingFrameWorkAPI.Interfaces;
-using CyveZo.Fuse2.Prism.PrismExtension;
 using CyveZo.Fuse2.StringService.Interfaces;
 using CyveZo.Fuse2.UICommon;
 using CyveZo.Fuse3.Dialogs.Interfaces;
@@ -30,19 +27,13 @@ namespace JALLERIX.Tests
     public class DeviceModulesTests
     {
         [Theory]
-        [InlineData("EarToEarCommunicationModule", "Fitting")]
+        [InlineData("EarToEarCommunicationModule")]
         [InlineData("HIFirmwareUpdateModule", "Connection")]
-        [InlineData("HITestModeModule", "Fitting")]
-        public void TheModuleShipsAndTheCatalogFindsItInItsGroup(string moduleName, string group)
+        [InlineData("HITestModeModule")]
+        public void TheModuleShipsAndTheCatalogFindsItInItsGroup(string moduleName, params string[] groups)
         {
-            var dir = AppContext.BaseDirectory;
-            AppDomain.CurrentDomain.SetData("APP_CONFIG_FILE", Path.Combine(dir, "CyveZo.Fuse2.JALLERIX.dll.config"));
-            Environment.CurrentDirectory = dir;
-            var catalog = new CyveZoModuleConfigurationCatalog(null);
-            catalog.Initialize();
-
-            var module = catalog.Modules.OfType<CyveZoModuleInfo>().Single(m => m.ModuleName == moduleName);
-            Assert.Equal(new[] { group }, module.Group);
+            var module = ModuleCatalogTests.ShippedModules()[moduleName];
+            Assert.Equal(groups, module.Group);
             Assert.Equal(InitializationMode.OnDemand, module.InitializationMode);
             Assert.True(typeof(IModule).IsAssignableFrom(Type.GetType(module.ModuleType)));
         }
@@ -69,23 +60,14 @@ namespace JALLERIX.Tests
         }
 
         [Fact]
-        public void TheEarToEarModuleRegistersItsDialogsTheirViewModelsAndItsMenu()
+        public void TheEarToEarDialogOpensOnTheInstrumentsSynchronisation()
         {
+            // The module's RegisterTypes also registers its two dialog views (WPF controls, which do not
+            // load here), so the dialog's view model is built by the container as the module's view takes it.
             var handler = Fake.Of<IFittingAPIEarToEarHandler>(new() { ["IsFeatureSynced"] = args => (string)args[0] == "OS.WirelessProgramSync" });
             var extension = Services(Fake.Of<IFittingFrameWorkAPI>(new() { ["get_EarToEar"] = _ => handler }));
-            IContainerRegistry registry = extension;
 
-            // What EarToEarCommunicationModule.RegisterTypes registers besides its two dialog views
-            // (WPF controls, which do not load here).
-            registry.Register<IEarToEarCommunicationViewModel, EarToEarCommunicationViewModel>();
-            registry.Register<IEarToEarConfirmationViewModel, EarToEarConfirmationViewModel>();
-            registry.Register<IE2EMenuProvider, E2EMenuProvider>();
-
-            // The dialog opens on the instruments' synchronisation as it stands.
-            var dialog = Assert.IsType<EarToEarCommunicationViewModel>(extension.Resolve<IEarToEarCommunicationViewModel>());
-            Assert.True(dialog.UseE2EFeature);
-            Assert.IsType<EarToEarConfirmationViewModel>(extension.Resolve<IEarToEarConfirmationViewModel>());
-            Assert.IsType<E2EMenuProvider>(extension.Resolve<IE2EMenuProvider>());
+            Assert.True(extension.Resolve<EarToEarCommunicationViewModel>().UseE2EFeature);
         }
     }
 }

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using CyveZo.Fuse2.Prism.PrismExtension;
@@ -9,25 +10,35 @@ using Xunit;
 namespace JALLERIX.Tests
 {
     [Collection(nameof(ContainerLocator))]
-    public class ModuleCatalogTests : IDisposable
+    public class ModuleCatalogTests
     {
-        // The program's config stays pointed at for this test only: a ConfigMan made afresh reads its own.
-        public void Dispose() => AppDomain.CurrentDomain.SetData("APP_CONFIG_FILE", null);
+        /// <summary>
+        /// The modules of the shipped config as the program's catalog reads them; the program's config
+        /// is pointed at once ConfigMan has read its own settings file, as in the program, and only
+        /// while the catalog reads it.
+        /// </summary>
+        internal static Dictionary<string, CyveZoModuleInfo> ShippedModules()
+        {
+            _ = CyveZo.Fuse2.Config.ConfigMan.Instance;
+            var dir = AppContext.BaseDirectory;
+            AppDomain.CurrentDomain.SetData("APP_CONFIG_FILE", Path.Combine(dir, "CyveZo.Fuse2.JALLERIX.dll.config"));
+            try
+            {
+                Environment.CurrentDirectory = dir;
+                var catalog = new CyveZoModuleConfigurationCatalog(null);
+                catalog.Initialize();
+                return catalog.Modules.OfType<CyveZoModuleInfo>().ToDictionary(m => m.ModuleName);
+            }
+            finally
+            {
+                AppDomain.CurrentDomain.SetData("APP_CONFIG_FILE", null);
+            }
+        }
 
         [Fact]
         public void CatalogReadsTheShippedConfigIntoGroups()
         {
-            // The program reads its own .config; here the shipped one is pointed at before first use,
-            // once ConfigMan has read its own settings file, as it does in the program.
-            _ = CyveZo.Fuse2.Config.ConfigMan.Instance;
-            var dir = AppContext.BaseDirectory;
-            AppDomain.CurrentDomain.SetData("APP_CONFIG_FILE", Path.Combine(dir, "CyveZo.Fuse2.JALLERIX.dll.config"));
-            Environment.CurrentDirectory = dir;
-
-            var catalog = new CyveZoModuleConfigurationCatalog(null);
-            catalog.Initialize();
-
-            var modules = catalog.Modules.OfType<CyveZoModuleInfo>().ToDictionary(m => m.ModuleName);
+            var modules = ShippedModules();
             var menu = modules["MenuModule"];
             Assert.Equal(new[] { "Main" }, menu.Group);
             Assert.Equal(InitializationMode.WhenAvailable, menu.InitializationMode);
