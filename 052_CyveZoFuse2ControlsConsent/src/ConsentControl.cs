@@ -227,15 +227,15 @@ namespace CyveZo.Fuse2.Controls.Consent
                     // Consent.
                     switch (this.ConsentModel.Status)
                     {
-                        case Fuse3.Shared.Common.LegalConsentState.ConsentRequired:
-                        case Fuse3.Shared.Common.LegalConsentState.ConsentValid:
-                        case Fuse3.Shared.Common.LegalConsentState.ConsentRemind:
-                        case Fuse3.Shared.Common.LegalConsentState.ConsentExpiredNoNewVersion:
+                        case Fuse3.Shared.Common.LegalConsentState.Required:
+                        case Fuse3.Shared.Common.LegalConsentState.Accepted:
+                        case Fuse3.Shared.Common.LegalConsentState.UpdateRequired:
+                        case Fuse3.Shared.Common.LegalConsentState.Rejected:
                             this.Content = new Wizard(this);
                             break;
-                        case Fuse3.Shared.Common.LegalConsentState.ConsentExpiredWithNewVersion:
-                        case Fuse3.Shared.Common.LegalConsentState.ConsentValidUpdateOnline:
-                        case Fuse3.Shared.Common.LegalConsentState.ConsentRevoked:
+                        case Fuse3.Shared.Common.LegalConsentState.Expired:
+                        case Fuse3.Shared.Common.LegalConsentState.Renewed:
+                        case Fuse3.Shared.Common.LegalConsentState.Withdrawn:
                             this.Content = new SinglePageConsent(this);
                             break;
                     }

@@ -111,8 +111,8 @@ namespace CyveZo.Fuse2.Controls.Consent
         /// </summary>
         private bool CanWithdraw()
         {
-            return _ConsentCntrl?.ConsentModel?.Consent != null && (_ConsentCntrl.ConsentModel.Status == LegalConsentState.Valid 
-                || _ConsentCntrl.ConsentModel.Status == LegalConsentState.NearExpiration);
+            return _ConsentCntrl?.ConsentModel?.Consent != null && (_ConsentCntrl.ConsentModel.Status == LegalConsentState.Accepted 
+                || _ConsentCntrl.ConsentModel.Status == LegalConsentState.Renewed);
         }
 
         private Task Withdraw()

@@ -1,5 +1,6 @@
 using Prism.Events;
 using CyveZo.XPlatform.Common;
+using CyveZo.XPlatform.FittingRules.Interfaces;
 
 namespace CyveZo.Fuse2.FittingInfrastructure
 {

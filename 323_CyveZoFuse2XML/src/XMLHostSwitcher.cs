@@ -54,7 +54,7 @@ public class XMLHostSwitcher : IHostSwitcher
             {
                 _FittingFramework.HostHandler.PrepareNewToLegacy();
                 CommunicationStatusMessage saveResult = await _FittingFramework?.HostHandler?.SaveToHost(false, true, true)!;
-                if (saveResult == CommunicationStatusMessage.OK)
+                if (saveResult == CommunicationStatusMessage.Success)
                 {
                     retVal = _IsSwitched = true;
                     _Logger.Log(GetType().Name + " Saved to " + _XMLHost.GetType().Name + " successful", Category.Debug);
@@ -93,7 +93,7 @@ public class XMLHostSwitcher : IHostSwitcher
                 var loadResult = _FittingFramework?.HostHandler?.LoadFromHost();
                 if (loadResult != null)
                 {
-                    retVal = await loadResult == CommunicationStatusMessage.OK;
+                    retVal = await loadResult == CommunicationStatusMessage.Success;
                 }
 
                 // If no original host was remembered, the container's registered IHost is used
@@ -109,7 +109,7 @@ public class XMLHostSwitcher : IHostSwitcher
                 {
                     // Save using current host (should be the restored original host)
                     CommunicationStatusMessage saveResult = await _FittingFramework?.HostHandler?.SaveToHost(false, true, true)!;
-                    retVal = saveResult == CommunicationStatusMessage.OK;
+                    retVal = saveResult == CommunicationStatusMessage.Success;
                 }
             }
         }

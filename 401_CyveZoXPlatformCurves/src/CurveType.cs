@@ -71,6 +71,11 @@ namespace CyveZo.XPlatform.Curves
         MaximumOutputCurve = MPO,
         CompressionGainCurve = Gain,
         RecdDomainCurve = RECD,
-        ReugDomainCurve = REUG
+        ReugDomainCurve = REUG,
+        MaximumOutputRecd = CustomTargetDomainCurve + 1,
+        Endurance,
+        OTKneepointMap,
+        OTMaximumOutputMap,
+        OTKneepointVsMOMap
     }
 }

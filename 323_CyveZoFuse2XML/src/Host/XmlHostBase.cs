@@ -286,7 +286,7 @@ namespace CyveZo.Fuse2.XML.Host
         public Task<bool> Save(IPatient patient = null, IFittingDataFactory dataFactory = null,
             IAudiogram leftAudiogram = null, IAudiogram rightAudiogram = null,
             string leftProductName = null, string rightProductName = null,
-            HostSaveType leftHostSaveType = HostSaveType.None, HostSaveType rightHostSaveType = HostSaveType.None,
+            HostSaveType leftHostSaveType = HostSaveType.InOffice, HostSaveType rightHostSaveType = HostSaveType.InOffice,
             string noteSubject = null, string notes = null, string patientNotes = null,
             DateTimeOffset modificationDate = default(DateTimeOffset), string clinicianReportFile = null)
         {
@@ -362,9 +362,9 @@ namespace CyveZo.Fuse2.XML.Host
             patient.MiddleName = patientdata.Element(XmlTokens.MiddleName)?.Value ?? string.Empty;
             patient.LastName = patientdata.Element(XmlTokens.LastName)?.Value ?? string.Empty;
             patient.BirthDate = birthDate;
-            // Patients read from the file are always marked anonymous. PatientNumber is written on
+            // Patients read from the file are always marked as XML patients. PatientNumber is written on
             // save but not read back.
-            patient.PatientType = PatientType.Anonymous;
+            patient.PatientType = PatientType.Xml;
             return patient;
         }
 
@@ -406,7 +406,7 @@ namespace CyveZo.Fuse2.XML.Host
 
             if (insituAcCurveElement != null)
             {
-                var insituAcCurve = new AudiogramCurve(AudiogramCurveType.InSituAirConduction);
+                var insituAcCurve = new AudiogramCurve(AudiogramCurveType.InSituAirConductionThreshold);
                 LoadPoints(insituAcCurve, insituAcCurveElement);
                 daudiogram.SetInSituACCurve(insituAcCurve);
             }
@@ -420,14 +420,14 @@ namespace CyveZo.Fuse2.XML.Host
 
             if (ldlCurveElement != null)
             {
-                var ldlCurve = new AudiogramCurve(AudiogramCurveType.LoudnessDiscomfort);
+                var ldlCurve = new AudiogramCurve(AudiogramCurveType.LoudnessDiscomfortLevel);
                 LoadPoints(ldlCurve, ldlCurveElement);
                 daudiogram.SetConventionalLDLCurve(ldlCurve);
             }
 
             if (insituLdlCurveElement != null)
             {
-                var insituLdlCurve = new AudiogramCurve(AudiogramCurveType.InSituLoudnessDiscomfort);
+                var insituLdlCurve = new AudiogramCurve(AudiogramCurveType.InSituLoudnessDiscomfortLevel);
                 LoadPoints(insituLdlCurve, insituLdlCurveElement);
                 daudiogram.SetInSituLDLCurve(insituLdlCurve);
             }
@@ -453,7 +453,7 @@ namespace CyveZo.Fuse2.XML.Host
                     creationDate = DateTimeOffset.MinValue;
                 }
 
-                daudiogram.CreationDate = creationDate;
+                daudiogram.CreationDate = creationDate.DateTime;
             }
 
             return daudiogram;
