@@ -126,4 +126,11 @@ public partial class SandboxViewModel : BaseViewModel
         }
     }
     #endregion
+
+    /// <summary>
+    /// The sandbox shows no strings of its own.
+    /// </summary>
+    internal static class DesignTimeStringIDs
+    {
+    }
 }

@@ -132,13 +132,13 @@ namespace CyveZo.Fuse2.Sandbox.ViewModels.Components
             layoutViewModel.Title.VerticalAlignment      = VerticalAlignment.Center;
             // Every layout-based sample restricts the thumbnail size to the title. This keeps the
             // thumbnail column the same height across rows so the samples can be compared.
-            layoutViewModel.Thumbnail.Content            = ProgressStates.ActiveOnly;
+            layoutViewModel.Thumbnail.Content            = ProgressStates.Progress;
             layoutViewModel.IsThumbnailSizeRestrictedToTitle = true;
 
             var layoutViewModel2 = _ComponentFactory.CreateLayoutViewModel();
             layoutViewModel2.Title.Text                  = "Please inform the patient that the calibration tone may be load.";
             layoutViewModel2.Title.VerticalAlignment     = VerticalAlignment.Center;
-            layoutViewModel2.Thumbnail.Content           = ProgressStates.ActiveOnly;
+            layoutViewModel2.Thumbnail.Content           = ProgressStates.Progress;
             layoutViewModel2.IsThumbnailSizeRestrictedToTitle = true;
 
             // The first tuple element is the row label. Some labels use the interface name and
@@ -155,7 +155,7 @@ namespace CyveZo.Fuse2.Sandbox.ViewModels.Components
             layoutContentViewModel.Title.Text                   = "Title Text";
             layoutContentViewModel.Title.VerticalAlignment      = VerticalAlignment.Center;
             layoutContentViewModel.Content                       = "I am the content";
-            layoutContentViewModel.Thumbnail.Content            = ProgressStates.ActiveOnly;
+            layoutContentViewModel.Thumbnail.Content            = ProgressStates.Progress;
             layoutContentViewModel.IsThumbnailSizeRestrictedToTitle = true;
 
             var layoutContentViewModel2 = _ComponentFactory.CreateLayoutContentViewModel<string>();
@@ -163,10 +163,10 @@ namespace CyveZo.Fuse2.Sandbox.ViewModels.Components
             // The realistic sample changes font size and weight so that the title styling can be
             // seen next to the default in the plain sample.
             layoutContentViewModel2.Title.FontSize                   = FontSize.Small;
-            layoutContentViewModel2.Title.FontWeight                 = FontWeight.HeadingMedium;
+            layoutContentViewModel2.Title.FontWeight                 = FontWeight.Medium;
             layoutContentViewModel2.Title.VerticalAlignment          = VerticalAlignment.Center;
             layoutContentViewModel2.Content                          = "Cannot binaurally fit prodcuts with different major firmware versions.";
-            layoutContentViewModel2.Thumbnail.Content                = ProgressStates.WarningOnly;
+            layoutContentViewModel2.Thumbnail.Content                = ProgressStates.Warning;
             layoutContentViewModel2.IsThumbnailSizeRestrictedToTitle = true;
 
             var tuple = new Tuple<string, ILayoutContentViewModel<string>, ILayoutContentViewModel<string>>("ILayoutContentViewModel<string>", layoutContentViewModel, layoutContentViewModel2);
@@ -181,16 +181,16 @@ namespace CyveZo.Fuse2.Sandbox.ViewModels.Components
             layoutContentObjectViewModel.Title.Text                   = "Title Text";
             layoutContentObjectViewModel.Title.VerticalAlignment      = VerticalAlignment.Center;
             layoutContentObjectViewModel.Content                       = "I am the content";
-            layoutContentObjectViewModel.Thumbnail.Content            = ProgressStates.ActiveOnly;
+            layoutContentObjectViewModel.Thumbnail.Content            = ProgressStates.Progress;
             layoutContentObjectViewModel.IsThumbnailSizeRestrictedToTitle = true;
 
             var layoutContentObjectViewModel2 = _ComponentFactory.CreateLayoutContentObjectViewModel();
             layoutContentObjectViewModel2.Title.Text                       = "Product Mismatch";
             layoutContentObjectViewModel2.Title.FontSize                   = FontSize.Small;
-            layoutContentObjectViewModel2.Title.FontWeight                 = FontWeight.HeadingMedium;
+            layoutContentObjectViewModel2.Title.FontWeight                 = FontWeight.Medium;
             layoutContentObjectViewModel2.Title.VerticalAlignment          = VerticalAlignment.Center;
             layoutContentObjectViewModel2.Content                          = "Cannot binaurally fit prodcuts with different major firmware versions.";
-            layoutContentObjectViewModel2.Thumbnail.Content                = ProgressStates.WarningOnly;
+            layoutContentObjectViewModel2.Thumbnail.Content                = ProgressStates.Warning;
             layoutContentObjectViewModel2.IsThumbnailSizeRestrictedToTitle = true;
 
             var tuple = new Tuple<string, ILayoutContentObjectViewModel, ILayoutContentObjectViewModel>("ILayoutContentObjectViewModel", layoutContentObjectViewModel, layoutContentObjectViewModel2);
@@ -266,14 +266,14 @@ namespace CyveZo.Fuse2.Sandbox.ViewModels.Components
             // itself. They display in the order they are added.
             layoutContentItemsViewModel.Content.AddContent("I am content 1");
             layoutContentItemsViewModel.Content.AddContent("I am content 2");
-            layoutContentItemsViewModel.Thumbnail.Content           = ProgressStates.ActiveOnly;
+            layoutContentItemsViewModel.Thumbnail.Content           = ProgressStates.Progress;
             layoutContentItemsViewModel.IsThumbnailSizeRestrictedToTitle = true;
 
             var layoutContentItemsViewModel2 = _ComponentFactory.CreateLayoutContentItemsViewModel<IBindableSimpleRadioButtonViewModel<string>>();
             layoutContentItemsViewModel2.Title.Text              = "Available Conversions";
             layoutContentItemsViewModel2.Title.VerticalAlignment = VerticalAlignment.Center;
             layoutContentItemsViewModel2.Title.FontSize          = FontSize.Small;
-            layoutContentItemsViewModel2.Title.FontWeight        = FontWeight.HeadingMedium;
+            layoutContentItemsViewModel2.Title.FontWeight        = FontWeight.Medium;
 
             var alignmentToggleOption1 = _BindableFactory.CreateBindableSimpleRadioButtonViewModel<string>();
             // Sample3 keeps this row's radio pair independent from the other rows.
@@ -291,7 +291,7 @@ namespace CyveZo.Fuse2.Sandbox.ViewModels.Components
 
             // The thumbnail state is set after the items are added. This sample uses the completed
             // state, unlike the active state used in the plain sample.
-            layoutContentItemsViewModel2.Thumbnail.Content           = ProgressStates.CompletedOnly;
+            layoutContentItemsViewModel2.Thumbnail.Content           = ProgressStates.Good;
             layoutContentItemsViewModel2.IsThumbnailSizeRestrictedToTitle = true;
 
             var tuple = new Tuple<string, ILayoutContentItemsViewModel<string>, ILayoutContentItemsViewModel<IBindableSimpleRadioButtonViewModel<string>>>("ILayoutContentItemsViewModel<string>", layoutContentItemsViewModel, layoutContentItemsViewModel2);
@@ -305,14 +305,14 @@ namespace CyveZo.Fuse2.Sandbox.ViewModels.Components
             layoutContentObjectItemsViewModel.Title.VerticalAlignment = VerticalAlignment.Center;
             layoutContentObjectItemsViewModel.Content.AddContent("I am content 1");
             layoutContentObjectItemsViewModel.Content.AddContent("I am content 2");
-            layoutContentObjectItemsViewModel.Thumbnail.Content           = ProgressStates.ActiveOnly;
+            layoutContentObjectItemsViewModel.Thumbnail.Content           = ProgressStates.Progress;
             layoutContentObjectItemsViewModel.IsThumbnailSizeRestrictedToTitle = true;
 
             var layoutContentObjectItemsViewModel2 = _ComponentFactory.CreateLayoutContentObjectItemsViewModel();
             layoutContentObjectItemsViewModel2.Title.Text              = "Available Conversions";
             layoutContentObjectItemsViewModel2.Title.VerticalAlignment = VerticalAlignment.Center;
             layoutContentObjectItemsViewModel2.Title.FontSize          = FontSize.Small;
-            layoutContentObjectItemsViewModel2.Title.FontWeight        = FontWeight.HeadingMedium;
+            layoutContentObjectItemsViewModel2.Title.FontWeight        = FontWeight.Medium;
 
             var alignmentToggleOption1 = _BindableFactory.CreateBindableSimpleRadioButtonViewModel<string>();
             // Sample4 keeps this row's radio pair independent from the other rows.
@@ -328,7 +328,7 @@ namespace CyveZo.Fuse2.Sandbox.ViewModels.Components
             layoutContentObjectItemsViewModel2.Content.AddContent(alignmentToggleOption1);
             layoutContentObjectItemsViewModel2.Content.AddContent(alignmentToggleOption2);
 
-            layoutContentObjectItemsViewModel2.Thumbnail.Content           = ProgressStates.CompletedOnly;
+            layoutContentObjectItemsViewModel2.Thumbnail.Content           = ProgressStates.Good;
             layoutContentObjectItemsViewModel2.IsThumbnailSizeRestrictedToTitle = true;
 
             var tuple = new Tuple<string, ILayoutContentObjectItemsViewModel, ILayoutContentObjectItemsViewModel>("ILayoutContentObjectItemsViewModel", layoutContentObjectItemsViewModel, layoutContentObjectItemsViewModel2);
@@ -343,8 +343,8 @@ namespace CyveZo.Fuse2.Sandbox.ViewModels.Components
 
             actionItemViewModel.Title.Text                   = "Title Text";
             actionItemViewModel.Title.VerticalAlignment      = VerticalAlignment.Center;
-            actionItemViewModel.TitleThumbnail.Content = ProgressStates.ActiveOnly;
-            actionItemViewModel.ContentThumbnail.Content   = ProgressStates.ActiveOnly;
+            actionItemViewModel.TitleThumbnail.Content = ProgressStates.Progress;
+            actionItemViewModel.ContentThumbnail.Content   = ProgressStates.Progress;
             actionItemViewModel.IsTitleThumbnailSizeRestrictedToTitle   = true;
             actionItemViewModel.IsContentThumbnailSizeRestrictedToTitle = true;
 
@@ -359,10 +359,10 @@ namespace CyveZo.Fuse2.Sandbox.ViewModels.Components
             actionItemViewModel.Title.Text                   = "Title Text";
             actionItemViewModel.Title.VerticalAlignment      = VerticalAlignment.Center;
             actionItemViewModel.Content                       = "I am the content";
-            actionItemViewModel.TitleThumbnail.Content = ProgressStates.ActiveOnly;
+            actionItemViewModel.TitleThumbnail.Content = ProgressStates.Progress;
             // The content thumbnail uses the Default state, unlike the other action-item samples.
             // This shows the difference between the default and active states within one row.
-            actionItemViewModel.ContentThumbnail.Content   = ProgressStates.Default;
+            actionItemViewModel.ContentThumbnail.Content   = ProgressStates.None;
             actionItemViewModel.IsTitleThumbnailSizeRestrictedToTitle   = true;
             actionItemViewModel.IsContentThumbnailSizeRestrictedToTitle = true;
 
@@ -387,8 +387,8 @@ namespace CyveZo.Fuse2.Sandbox.ViewModels.Components
             // The combo box becomes the typed Content of the action item, which matches the
             // generic argument given at creation.
             actionItemViewModel2.Content = comboBoxViewModel;
-            actionItemViewModel2.TitleThumbnail.Content = ProgressStates.ActiveOnly;
-            actionItemViewModel2.ContentThumbnail.Content = ProgressStates.ActiveOnly;
+            actionItemViewModel2.TitleThumbnail.Content = ProgressStates.Progress;
+            actionItemViewModel2.ContentThumbnail.Content = ProgressStates.Progress;
             actionItemViewModel2.IsTitleThumbnailSizeRestrictedToTitle = true;
             actionItemViewModel2.IsContentThumbnailSizeRestrictedToTitle = true;
 
@@ -403,8 +403,8 @@ namespace CyveZo.Fuse2.Sandbox.ViewModels.Components
             actionItemViewModel.Title.Text                   = "Title Text";
             actionItemViewModel.Title.VerticalAlignment      = VerticalAlignment.Center;
             actionItemViewModel.Content                       = "I am the content";
-            actionItemViewModel.TitleThumbnail.Content = ProgressStates.ActiveOnly;
-            actionItemViewModel.ContentThumbnail.Content   = ProgressStates.ActiveOnly;
+            actionItemViewModel.TitleThumbnail.Content = ProgressStates.Progress;
+            actionItemViewModel.ContentThumbnail.Content   = ProgressStates.Progress;
             actionItemViewModel.IsTitleThumbnailSizeRestrictedToTitle   = true;
             actionItemViewModel.IsContentThumbnailSizeRestrictedToTitle = true;
 
@@ -472,7 +472,7 @@ namespace CyveZo.Fuse2.Sandbox.ViewModels.Components
 
             // Unlike the other rows, the receiver is configured through a single ReceiverData
             // object rather than through individual text properties.
-            detectableReceiverViewModel.SetReceiverData(new ReceiverData{ReceiverType = XPlatform.HardwareExtensions.ReceiverType.iDD1, Side = TransducerSide.Right, PowerLevel = PowerLevel.Max, TubeLength = 1});
+            detectableReceiverViewModel.SetReceiverData(new ReceiverData{ReceiverType = XPlatform.HardwareExtensions.ReceiverType.RIE, Side = TransducerSide.Right, PowerLevel = PowerLevel.Max, TubeLength = 1});
 
             // Two-element row with a single sample.
             var tuple = new Tuple<string, IDetectableReceiverViewModel>("detectableReceiverViewModel", detectableReceiverViewModel);
