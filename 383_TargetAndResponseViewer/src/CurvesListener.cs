@@ -202,21 +202,7 @@ namespace TargetAndResponseViewer
 
         private static Task EmitTargetRelatedCurves(EarSide side)
         {
-            return Emit(side,
-                TRV_CurveType.Target,
-                TRV_CurveType.Hard,
-                TRV_CurveType.SPTarget,
-                TRV_CurveType.SPHard,
-                TRV_CurveType.Soft,
-                TRV_CurveType.SPSoft,
-                TRV_CurveType.Calibration2cc,
-                TRV_CurveType.Calibration,
-                TRV_CurveType.RealEarAidedGainCurve,
-                TRV_CurveType.LinearGainRealEar_Telcoil,
-                TRV_CurveType.LinearGainRealEar_Microphone,
-                TRV_CurveType.LinearGainTargetDbSPL,
-                TRV_CurveType.TargetTelecoil
-            );  
+            return Emit(side, TRV_CurveType.TargetsFromFittingRule, TRV_CurveType.AidedGainTargets);  
         }
 
 
@@ -225,15 +211,7 @@ namespace TargetAndResponseViewer
         #endregion
         private static Task EmitInitialiGainsRelatedCurves(EarSide side)
         {
-            return Emit(side,
-                TRV_CurveType.LinearGain,
-                TRV_CurveType.LinearRetspl,
-                TRV_CurveType.RetSPL,
-                TRV_CurveType.Offset,
-                TRV_CurveType.RETSPLouput2cc,
-                TRV_CurveType.Calibration2ccFromProduct,
-                TRV_CurveType.Calibration_Atten_Range_ConvertedTodBSPLFromProduct
-                );
+            return Emit(side, TRV_CurveType.InitialGains);
         }
 
         #region Gains Sent to the Device
@@ -241,56 +219,27 @@ namespace TargetAndResponseViewer
 
         private static Task EmitGainsSentToDeviceRelatedCurves(EarSide side)
         {
-            return Emit(side,
-                TRV_CurveType.IdealGaindBSpl
-                );
+            return Emit(side, TRV_CurveType.GainsSentToDevice);
         }
         #region Gains Accepted by the Device
         #endregion
         private static Task EmitGainsAcceptedByDeviceRelatedCurves(EarSide side)
         {
-            return Emit(side,
-                TRV_CurveType.ProductRequestedGain,
-                TRV_CurveType.Response,
-                TRV_CurveType.GainFromHLToProduct
-                );
+            return Emit(side, TRV_CurveType.GainsAcceptedByDevice);
         }
 
         #region Responses from the Device
         #endregion
         private static Task EmitResponsesFromDeviceRelatedCurves(EarSide side)
         {
-            return Emit(side,
-                 TRV_CurveType.Response,
-                 TRV_CurveType.InputResponse50,
-                 TRV_CurveType.ResponseOutput,
-                 TRV_CurveType.ActualGainAidedREarSPL,
-                 TRV_CurveType.ActualGainInsertionGainSPL,
-                 TRV_CurveType.ActualGaindBSPL
-                );
+            return Emit(side, TRV_CurveType.ResponsesDevice);
         }
 
         #region Responses in Domain(dbHL, dbSPL)
         #endregion
         private static Task EmitDomainResponsesRelatedCurves(EarSide side)
         {
-            return Emit(side,
-                TRV_CurveType.ActualInsertionGaindbHL,
-                TRV_CurveType.AudiogramCurvedbSPL,
-                TRV_CurveType.ActualGainAidedREardbHL,
-                TRV_CurveType.ActualGaindbHL,
-                TRV_CurveType.ActualGaindbSPL,
-                TRV_CurveType.UCLCurve,
-                TRV_CurveType.UCLsentdb_ClampingSPFilter,
-                TRV_CurveType.Soft,
-                TRV_CurveType.SPLimit_NormalLimintingSPLFilter,
-                TRV_CurveType.ActualGainEstimatedReaer,
-                TRV_CurveType.AverageCurvedBSpl,
-                TRV_CurveType.AverageCurvedBsplClamping,
-                TRV_CurveType.RetSPLdbHL,
-                TRV_CurveType.TargetdbShl,
-                TRV_CurveType.CalibrationRetspldbSPL
-                );
+            return Emit(side, TRV_CurveType.ResponsesDomain, TRV_CurveType.GainsDomain);
         }
 
         #region Responses in Output Domain (db SPL)
@@ -326,13 +275,7 @@ namespace TargetAndResponseViewer
             var tasks = new List<Task>
             {
                 Emit(side, program=> program.DisplayTargets, nameof(Program.DisplayTargets)),
-                Emit(side, TRV_CurveType.Target),
-                Emit(side, TRV_CurveType.GainListeningheight),
-                Emit(side, TRV_CurveType.ActualGaindbSPL),
-                Emit(side, TRV_CurveType.AverageCurvedBSpl),
-                Emit(side, TRV_CurveType.AverageCurvedBsplClamping),
-                Emit(side, TRV_CurveType.AverageCurvedBsplOutDisplayNormalLimiting),
-                Emit(side, TRV_CurveType.IdealGaindBSpl)
+                Emit(side, TRV_CurveType.TargetsDisplay)
             };
 
 
@@ -345,20 +288,10 @@ namespace TargetAndResponseViewer
         {
             var tasks = new List<Task>
             {
-                Emit(side, TRV_CurveType.ActualGainEstimatedREar),
-                Emit(side, TRV_CurveType.MaxPO2cc),
-                Emit(side, TRV_CurveType.Gain),
-
-                Emit(side, TRV_CurveType.CalibrationRetspldbSPL),
-                Emit(side, TRV_CurveType.LinearRetspl),
-                Emit(side, TRV_CurveType.RetSPLdbHL),
-                Emit(side, TRV_CurveType.RetSPL),
-
-                Emit(side, TRV_CurveType.Atten),
-                Emit(side, TRV_CurveType.SPLimit_Normal_Limiting),
-                Emit(side, TRV_CurveType.SPRMSLimiter),
-
-                Emit(side, TRV_CurveType.Knee),
+                Emit(side, TRV_CurveType.DisplayMPO),
+                Emit(side, TRV_CurveType.MPOFromFittingRule),
+                Emit(side, TRV_CurveType.MPOSentToDevice),
+                Emit(side, TRV_CurveType.MPOAcceptedByDevice),
 
                 Emit(side, program=> new DomainCurve[] { program.DisplayMPO }, "DisplayMPOConvertedToInt"),
             };
@@ -383,7 +316,7 @@ namespace TargetAndResponseViewer
                     var fittingRuleName = GetFittingRuleName();
                     // Only the air-conduction curve of the audiogram is sent. The description
                     // embeds the rule name, which may be null if no rule handler is available.
-                    tasks.Add(Emit(side, new IAudiogramCurve[] { audiogram.AirConduction }, nameof(Program.Audiogram), $"{nameof(Program.Audiogram)} (AC) and Targets from Fitting Rule {fittingRuleName}"));
+                    tasks.Add(Emit(side, new IAudiogramCurve[] { audiogram.AirConduction }, "Audiogram", $"{"Audiogram"} (AC) and Targets from Fitting Rule {fittingRuleName}"));
                 }
 
   
@@ -397,7 +330,7 @@ namespace TargetAndResponseViewer
 
                 tasks.Add(Emit(side, fittingRule.PureToneTargets, "PureToneTargets"));
 
-                if (fittingRule.CanGenerateSpeechTargets)
+                if (fittingRule.CanFittingRuleSupportSpeechTargets)
                 {
                     tasks.Add(Emit(side, fittingRule.SpeechTargets, "SpeechTargets"));                  
                 }
@@ -409,26 +342,9 @@ namespace TargetAndResponseViewer
                     tasks.Add(Emit(side, (Func<Program, IEnumerable<IDomainCurve>>)null, "SpeechTargets")); 
                 }
 
-                if (fittingRule.CanGenerateCoupler2ccPureToneTargets)
-                {
-                    tasks.Add(Emit(side, fittingRule.Coupler2ccPureToneTargets, "Coupler2ccPureToneTargets"));
-                }
-                else
-                {
-                    tasks.Add(Emit(side, (Func<Program, IEnumerable<IDomainCurve>>)null, "Coupler2ccPureToneTargets"));                  
-
-                }
-
-                if (fittingRule.CanGenerateSpeechCouplerTargets)
-                {
-                    tasks.Add(Emit(side, fittingRule.Coupler2ccSpeechTargets, "Coupler2ccSpeechTargets"));
-
-                }
-                else
-                {                   
-                    tasks.Add(Emit(side, (Func<Program, IEnumerable<IDomainCurve>>)null, "Coupler2ccSpeechTargets"));
-
-                }
+                // This version's fitting rules give no 2cc coupler targets: their slots go out empty.
+                tasks.Add(Emit(side, (Func<Program, IEnumerable<IDomainCurve>>)null, "Coupler2ccPureToneTargets"));
+                tasks.Add(Emit(side, (Func<Program, IEnumerable<IDomainCurve>>)null, "Coupler2ccSpeechTargets"));
             }
 
             return Task.WhenAll(tasks);
@@ -514,7 +430,7 @@ namespace TargetAndResponseViewer
         {
             string description = string.Empty;
             // Only the Target type gets a description. Every other type is sent with an empty one.
-            if (curveType == TRV_CurveType.Target)
+            if (curveType == TRV_CurveType.TargetsFromFittingRule)
             {
                 var fittingRule = GetFittingRule(side);
                 var stimulusType = GetStimulusType(fittingRule);
@@ -638,10 +554,10 @@ namespace TargetAndResponseViewer
         /// </summary>
         static StimulusTypes GetStimulusType(IFittingRule fittingRule)
         {
-            StimulusTypes stimulusType = StimulusTypes.TypeHTL;
+            StimulusTypes stimulusType = StimulusTypes.PureTone;
             if (fittingRule != null && fittingRule.UsesSpeechTargets)
             {
-                 stimulusType = StimulusTypes.TypeSpeech;
+                 stimulusType = StimulusTypes.Speech;
             }
 
             return stimulusType;

@@ -2,6 +2,7 @@ using Prism.Ioc;
 using Prism.Modularity;
 
 using CyveZo.Fuse3.Logging.Interfaces;
+using System.Threading.Tasks;
 using CyveZo.XPlatform.Logging.Interfaces;
 
 using TargetAndResponseViewer.ViewModels;

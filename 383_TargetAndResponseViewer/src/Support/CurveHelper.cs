@@ -26,10 +26,10 @@ namespace TargetAndResponseViewer.Support
             List<CurveViewModel> lstCurves = new List<CurveViewModel>();
             if (curves != null)
             {
-                DomainCurve crv65 = curves.GetCurveByInputLevel(InputLevel.Input65) as DomainCurve;
-                DomainCurve crv80 = curves.GetCurveByInputLevel(InputLevel.Input80) as DomainCurve;
-                DomainCurve crv90 = curves.GetCurveByInputLevel(InputLevel.Input90) as DomainCurve;
-                DomainCurve crv50 = curves.GetCurveByInputLevel(InputLevel.Input50) as DomainCurve;
+                DomainCurve crv65 = curves.GetCurveByInputLevel(InputLevel.Medium) as DomainCurve;
+                DomainCurve crv80 = curves.GetCurveByInputLevel(InputLevel.Loud) as DomainCurve;
+                DomainCurve crv90 = curves.GetCurveByInputLevel(InputLevel.MPO) as DomainCurve;
+                DomainCurve crv50 = curves.GetCurveByInputLevel(InputLevel.Soft) as DomainCurve;
 
                 // Entries are added in the order 65, 80, 90, 50, not by ascending level, and each
                 // absent level is skipped without leaving a gap.

@@ -62,7 +62,7 @@ public class CurveCollectionSectionViewModel : BaseViewModel
     /// A null curveData yields an empty collection so bindings never see a null
     /// CurveCollectionData.
     /// </summary>
-    public CurveCollectionSectionViewModel(string header, CurveCollection root, string detailsHeader, List<CurveCollectionItemViewModel> curveData)
+    public CurveCollectionSectionViewModel(string header, CurveCollection root, string detailsHeader = null, List<CurveCollectionItemViewModel> curveData = null)
     {
         Header = header;
         GridData = CurveHelper.PopulateList(root);

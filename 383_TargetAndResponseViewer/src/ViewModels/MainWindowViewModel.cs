@@ -11,11 +11,13 @@ using CyveZo.Fuse3.Domain.Interfaces;
 using CyveZo.Fuse3.FittingFrameworkAPI.Interfaces;
 using CyveZo.Fuse3.Shared.Common;
 using CyveZo.XPlatform.Common;
+using CyveZo.XPlatform.FittingRules;
 using CyveZo.XPlatform.FittingRules.Interfaces;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Globalization;
 using System.Linq;
+using System.Threading.Tasks;
 using EventArgs = System.EventArgs;
 
 namespace TargetAndResponseViewer.ViewModels
@@ -109,7 +111,7 @@ namespace TargetAndResponseViewer.ViewModels
             // the page view models, because after that there is nothing left to read them from.
             IList<bool> leftIsExpanded = GetIsExpandedStates(EarSide.Left);
             IList<bool> rightIsExpanded = GetIsExpandedStates(EarSide.Right);
-            EarSide currentPage = this.SelectedPage?.EarSide ?? EarSide.NotSet;
+            EarSide currentPage = this.SelectedPage?.EarSide ?? EarSide.None;
 
             CleanUp();
             // Initialize selects the first page and subscribes again. CleanUp has just
@@ -189,7 +191,7 @@ namespace TargetAndResponseViewer.ViewModels
         {
             string experienceLevelString = string.Empty;
             // OnboardingNotSet is shown under its own label instead of the enum name.
-            if (experienceLevel == ExperienceLevels.OnboardingNotSet)
+            if (experienceLevel == ExperienceLevels.None)
             {
                 experienceLevelString = "FirstTimeUserOnboarding";
             }
@@ -224,7 +226,7 @@ namespace TargetAndResponseViewer.ViewModels
 
             if (program != null && program.FittingRule != null)
             {
-                output = program.FittingRule.AidQuantity.ToString();
+                output = ((FittingRule)program.FittingRule).AidQuantity.ToString();
             }
             return output;
         }
@@ -236,14 +238,14 @@ namespace TargetAndResponseViewer.ViewModels
 
             if (program != null && program.FittingRule != null)
             {
-                Transducer transducer = program.FittingRule.AudiogramTransducer;
+                Transducer transducer = ((FittingRule)program.FittingRule).AudiogramTransducer;
 
                 output = transducer.ToString();
                 // Only AC and BC audiograms add where they were measured, for example "AC in
                 // <MeasuredIn>". Other transducers show just their name.
-                if (transducer == Transducer.AC || transducer == Transducer.BC)
+                if (transducer == Transducer.Audiometer || transducer == Transducer.Bone_Vibrator)
                 {
-                    output = string.Format(_EnglishCultureInfo, "{0} in {1}", output, program.FittingRule.MeasuredIn);
+                    output = string.Format(_EnglishCultureInfo, "{0} in {1}", output, ((FittingRule)program.FittingRule).MeasuredIn);
                 }
             }
             return output;
@@ -311,7 +313,7 @@ namespace TargetAndResponseViewer.ViewModels
 
             if (program != null && program.FittingRule != null)
             {
-                output = string.Format(_EnglishCultureInfo, "Not set ({0})", program.FittingRule.AgeInMonths);
+                output = string.Format(_EnglishCultureInfo, "Not set ({0})", ((FittingRule)program.FittingRule).AgeInMonths);
             }
             return output;
         }

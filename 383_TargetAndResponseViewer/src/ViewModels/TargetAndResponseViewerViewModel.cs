@@ -254,10 +254,10 @@ namespace TargetAndResponseViewer.ViewModels
             var item = new CurveCollectionItemViewModel($"Targets From Fitting Rule (InsertionGain/{stimulusType})", _CurrentProgram.TRVProperties[TRV_CurveType.TargetsFromFittingRule]);
             this.Targets.CurveCollectionData.Add(item);
 
-            item = new CurveCollectionItemViewModel("Apply 3rd party CORFIG offsets", _CurrentProgram.TRVProperties[TRV_CurveType.ApplyCorfigOffsets], _CurrentProgram.TRVProperties[TRV_CurveType.CorfigOffsets]);
+            item = new CurveCollectionItemViewModel("Apply 3rd party CORFIG offsets", _CurrentProgram.TRVProperties[TRV_CurveType.Add3rdPartyCorfigOffsets], _CurrentProgram.TRVProperties[TRV_CurveType.ThirdPartyCorfigOffsets]);
             this.Targets.CurveCollectionData.Add(item);
 
-            item = new CurveCollectionItemViewModel("Apply speech conversion offsets", _CurrentProgram.TRVProperties[TRV_CurveType.ApplySpeechConversionOffsets], _CurrentProgram.TRVProperties[TRV_CurveType.SpeechConversionOffsets]);
+            item = new CurveCollectionItemViewModel("Apply speech conversion offsets", _CurrentProgram.TRVProperties[TRV_CurveType.AddSpeechConversionOffsets], _CurrentProgram.TRVProperties[TRV_CurveType.SpeechConversionOffsets]);
             this.Targets.CurveCollectionData.Add(item);
 
             item = new CurveCollectionItemViewModel("Add Environment Offsets", _CurrentProgram.TRVProperties[TRV_CurveType.AddEnvironmentOffsets], _CurrentProgram.TRVProperties[TRV_CurveType.EnvironmentOffsets]);
@@ -266,16 +266,16 @@ namespace TargetAndResponseViewer.ViewModels
             item = new CurveCollectionItemViewModel("Add Product Target Offsets (rare)", _CurrentProgram.TRVProperties[TRV_CurveType.AddProductTargetOffsets]);
             this.Targets.CurveCollectionData.Add(item);
 
-            item = new CurveCollectionItemViewModel("Convert to integers", _CurrentProgram.TRVProperties[TRV_CurveType.TargetsToIntegers]);
+            item = new CurveCollectionItemViewModel("Convert to integers", _CurrentProgram.TRVProperties[TRV_CurveType.ConvertToIntegers]);
             this.Targets.CurveCollectionData.Add(item);
 
-            item = new CurveCollectionItemViewModel("Check All Values (Min Value)", _CurrentProgram.TRVProperties[TRV_CurveType.CheckAllValuesMinimumValue]);
+            item = new CurveCollectionItemViewModel("Check All Values (Min Value)", _CurrentProgram.TRVProperties[TRV_CurveType.CheckAllValuesMinValue]);
             this.Targets.CurveCollectionData.Add(item);
 
             item = new CurveCollectionItemViewModel("Check All Values (MPO)", _CurrentProgram.TRVProperties[TRV_CurveType.CheckAllValuesMPO]);
             this.Targets.CurveCollectionData.Add(item);
 
-            item = new CurveCollectionItemViewModel("Check Initial Gain to not cross Max Curve", _CurrentProgram.TRVProperties[TRV_CurveType.CheckNotCrossMax]);
+            item = new CurveCollectionItemViewModel("Check Initial Gain to not cross Max Curve", _CurrentProgram.TRVProperties[TRV_CurveType.CheckAllValuesMPO]);
             this.Targets.CurveCollectionData.Add(item);
 
             item = new CurveCollectionItemViewModel("Enforce Compression Ratio Maximums", _CurrentProgram.TRVProperties[TRV_CurveType.EnforceCompressionRatioMaximums]);
@@ -291,13 +291,13 @@ namespace TargetAndResponseViewer.ViewModels
             var item = new CurveCollectionItemViewModel("Program gains", _CurrentProgram.TRVProperties[TRV_CurveType.ProgramGains]);
             this.InitialGains.CurveCollectionData.Add(item);
 
-            item = new CurveCollectionItemViewModel("Apply min max limits", _CurrentProgram.TRVProperties[TRV_CurveType.MinMaxLimitedProgramGains]);
+            item = new CurveCollectionItemViewModel("Apply min max limits", _CurrentProgram.TRVProperties[TRV_CurveType.ApplyMinMaxLimits]);
             this.InitialGains.CurveCollectionData.Add(item);
 
-            item = new CurveCollectionItemViewModel("Apply DFS gain clamping", _CurrentProgram.TRVProperties[TRV_CurveType.DFSMinMaxLimited]);
+            item = new CurveCollectionItemViewModel("Apply DFS gain clamping", _CurrentProgram.TRVProperties[TRV_CurveType.ApplyDfsGainClamping]);
             this.InitialGains.CurveCollectionData.Add(item);
 
-            item = new CurveCollectionItemViewModel("Make Curves as curve linear", _CurrentProgram.TRVProperties[TRV_CurveType.InitialGainsAsCurveLinear]);
+            item = new CurveCollectionItemViewModel("Make Curves as curve linear", _CurrentProgram.TRVProperties[TRV_CurveType.MakeCurvesAsCurveLinear]);
             this.InitialGains.CurveCollectionData.Add(item);
 
             item = new CurveCollectionItemViewModel("Add first fit offsets", _CurrentProgram.TRVProperties[TRV_CurveType.AddFirstFitOffsets], _CurrentProgram.TRVProperties[TRV_CurveType.FirstFitOffsets]);
@@ -309,18 +309,18 @@ namespace TargetAndResponseViewer.ViewModels
 
         private void CreateGainsDeviceSection()
         {
-            this.GainsToDevice = new CurveCollectionSectionViewModel("Gains (SentToDevice)", _CurrentProgram.TRVProperties[TRV_CurveType.GainsToDevice]);
+            this.GainsToDevice = new CurveCollectionSectionViewModel("Gains (SentToDevice)", _CurrentProgram.TRVProperties[TRV_CurveType.GainsSentToDevice]);
             this.CurveSectionData.Add(this.GainsToDevice);
 
-            this.GainsFromDevice = new CurveCollectionSectionViewModel("Gains (AcceptedByDevice)", _CurrentProgram.TRVProperties[TRV_CurveType.GainsFromDevice], "Steps to Responses(From Device)");
+            this.GainsFromDevice = new CurveCollectionSectionViewModel("Gains (AcceptedByDevice)", _CurrentProgram.TRVProperties[TRV_CurveType.GainsAcceptedByDevice], "Steps to Responses(From Device)");
             this.CurveSectionData.Add(this.GainsFromDevice);
 
-            var item = new CurveCollectionItemViewModel("Gains (AcceptedByDevice)", _CurrentProgram.TRVProperties[TRV_CurveType.GainsFromDevice]);
+            var item = new CurveCollectionItemViewModel("Gains (AcceptedByDevice)", _CurrentProgram.TRVProperties[TRV_CurveType.GainsAcceptedByDevice]);
             this.GainsFromDevice.CurveCollectionData.Add(item);
 
             // Item shows the responses from the device next to the responses curve set, so the two
             // can be compared.
-            item = new CurveCollectionItemViewModel("Updated Responses (AcceptedGains - Responses) includes smoothing and features active in Ratatosk", _CurrentProgram.TRVProperties[TRV_CurveType.ResponsesFromDevice], _CurrentProgram.TRVProperties[TRV_CurveType.Responses]);
+            item = new CurveCollectionItemViewModel("Updated Responses (AcceptedGains - Responses) includes smoothing and features active in Ratatosk", _CurrentProgram.TRVProperties[TRV_CurveType.ResponsesDevice], _CurrentProgram.TRVProperties[TRV_CurveType.ResponsesUIProgram]);
             this.GainsFromDevice.CurveCollectionData.Add(item);
         }
 
@@ -331,24 +331,24 @@ namespace TargetAndResponseViewer.ViewModels
         /// </summary>
         private void CreateResponsesDeviceSection()
         {
-            this.ResponsesDevice = new CurveCollectionSectionViewModel("Responses (From Device)", _CurrentProgram.TRVProperties[TRV_CurveType.ResponsesFromDevice], "Steps to Responses(Domain)");
+            this.ResponsesDevice = new CurveCollectionSectionViewModel("Responses (From Device)", _CurrentProgram.TRVProperties[TRV_CurveType.ResponsesDevice], "Steps to Responses(Domain)");
 
-            var item = new CurveCollectionItemViewModel("Responses (From Device)", _CurrentProgram.TRVProperties[TRV_CurveType.ResponsesFromDevice]);
+            var item = new CurveCollectionItemViewModel("Responses (From Device)", _CurrentProgram.TRVProperties[TRV_CurveType.ResponsesDevice]);
             this.ResponsesDevice.CurveCollectionData.Add(item);
 
-            item = new CurveCollectionItemViewModel("Remove first fit offsets", _CurrentProgram.TRVProperties[TRV_CurveType.RemoveFirstFitOffsets], _CurrentProgram.TRVProperties[TRV_CurveType.FirstFitOffsets]);
+            item = new CurveCollectionItemViewModel("Remove first fit offsets", _CurrentProgram.TRVProperties[TRV_CurveType.RemoveFirstFitOffsetFromResponses], _CurrentProgram.TRVProperties[TRV_CurveType.FirstFitOffsets]);
             this.ResponsesDevice.CurveCollectionData.Add(item);
 
-            item = new CurveCollectionItemViewModel("Remove excess frequencies", _CurrentProgram.TRVProperties[TRV_CurveType.RemovedExcess_800_900]);
+            item = new CurveCollectionItemViewModel("Remove excess frequencies", _CurrentProgram.TRVProperties[TRV_CurveType.RemoveExcessFrequencies]);
             this.ResponsesDevice.CurveCollectionData.Add(item);
 
-            item = new CurveCollectionItemViewModel("Apply max gain limit", _CurrentProgram.TRVProperties[TRV_CurveType.MaximumInsertionGainLimitedResponsesFromDevice]);
+            item = new CurveCollectionItemViewModel("Apply max gain limit", _CurrentProgram.TRVProperties[TRV_CurveType.ApplyMaxGainLimitsResponses]);
             this.ResponsesDevice.CurveCollectionData.Add(item);
 
-            item = new CurveCollectionItemViewModel("Convert to integers", _CurrentProgram.TRVProperties[TRV_CurveType.IntegersResponsesFromDevice]);
+            item = new CurveCollectionItemViewModel("Convert to integers", _CurrentProgram.TRVProperties[TRV_CurveType.ConvertToIntegersResponses]);
             this.ResponsesDevice.CurveCollectionData.Add(item);
 
-            item = new CurveCollectionItemViewModel("Apply min limits (if insertion gain)", _CurrentProgram.TRVProperties[TRV_CurveType.MinimumInsertionGainLimitedResponsesFromDevice]);
+            item = new CurveCollectionItemViewModel("Apply min limits (if insertion gain)", _CurrentProgram.TRVProperties[TRV_CurveType.ApplyMinLimitInsertionGainReponses]);
             this.ResponsesDevice.CurveCollectionData.Add(item);
 
             this.CurveSectionData.Add(this.ResponsesDevice);
@@ -361,9 +361,9 @@ namespace TargetAndResponseViewer.ViewModels
         /// </summary>
         private void CreateResponsesDomainSection()
         {
-            this.ResponsesDomain = new CurveCollectionSectionViewModel("Responses (Domain)", _CurrentProgram.TRVProperties[TRV_CurveType.ResponsesFromDomain], "Steps to DisplayReponses");
+            this.ResponsesDomain = new CurveCollectionSectionViewModel("Responses (Domain)", _CurrentProgram.TRVProperties[TRV_CurveType.ResponsesDomain], "Steps to DisplayReponses");
 
-            var item = new CurveCollectionItemViewModel("Responses (Domain)", _CurrentProgram.TRVProperties[TRV_CurveType.ResponsesFromDomain]);
+            var item = new CurveCollectionItemViewModel("Responses (Domain)", _CurrentProgram.TRVProperties[TRV_CurveType.ResponsesDomain]);
             this.ResponsesDomain.CurveCollectionData.Add(item);
 
             item = new CurveCollectionItemViewModel("Apply coupler offsets", _CurrentProgram.TRVProperties[TRV_CurveType.ApplyCouplerOffsets], _CurrentProgram.TRVProperties[TRV_CurveType.CouplerOffsets]);
@@ -372,28 +372,28 @@ namespace TargetAndResponseViewer.ViewModels
             item = new CurveCollectionItemViewModel("Apply speech weighted noise offsets", _CurrentProgram.TRVProperties[TRV_CurveType.ApplySpeechWeightedNoiseOffsets], _CurrentProgram.TRVProperties[TRV_CurveType.SpeechWeightedNoiseOffsets]);
             this.ResponsesDomain.CurveCollectionData.Add(item);
 
-            item = new CurveCollectionItemViewModel("Revert 3rd Party CORFIG offsets", _CurrentProgram.TRVProperties[TRV_CurveType.RevertCorfigOffsets], _CurrentProgram.TRVProperties[TRV_CurveType.CorfigOffsets]);
+            item = new CurveCollectionItemViewModel("Revert 3rd Party CORFIG offsets", _CurrentProgram.TRVProperties[TRV_CurveType.Remove3rdPartyCorfigOffsets], _CurrentProgram.TRVProperties[TRV_CurveType.ThirdPartyCorfigOffsets]);
             this.ResponsesDomain.CurveCollectionData.Add(item);
 
-            item = new CurveCollectionItemViewModel("Revert speech conversion offsets", _CurrentProgram.TRVProperties[TRV_CurveType.RevertSpeechConversionOffsets], _CurrentProgram.TRVProperties[TRV_CurveType.SpeechConversionOffsets]);
+            item = new CurveCollectionItemViewModel("Revert speech conversion offsets", _CurrentProgram.TRVProperties[TRV_CurveType.RemoveSpeechConversionOffsets], _CurrentProgram.TRVProperties[TRV_CurveType.SpeechConversionOffsets]);
             this.ResponsesDomain.CurveCollectionData.Add(item);
 
             item = new CurveCollectionItemViewModel("Apply product target offsets (rare)", _CurrentProgram.TRVProperties[TRV_CurveType.ApplyProductTargetOffsets]);
             this.ResponsesDomain.CurveCollectionData.Add(item);
 
-            item = new CurveCollectionItemViewModel("Apply vent correction", _CurrentProgram.TRVProperties[TRV_CurveType.ApplyVentCorrection], _CurrentProgram.TRVProperties[TRV_CurveType.VentCorrections]);
+            item = new CurveCollectionItemViewModel("Apply vent correction", _CurrentProgram.TRVProperties[TRV_CurveType.ApplyVentCorrections], _CurrentProgram.TRVProperties[TRV_CurveType.VentCorrectionsOffsets]);
             this.ResponsesDomain.CurveCollectionData.Add(item);
 
-            item = new CurveCollectionItemViewModel("Apply max gain limit", _CurrentProgram.TRVProperties[TRV_CurveType.MaximumInsertionGainLimitedResponsesFromDomain]);
+            item = new CurveCollectionItemViewModel("Apply max gain limit", _CurrentProgram.TRVProperties[TRV_CurveType.ApplyMaxGainLimits]);
             this.ResponsesDomain.CurveCollectionData.Add(item);
 
-            item = new CurveCollectionItemViewModel("Convert to integers", _CurrentProgram.TRVProperties[TRV_CurveType.IntegersResponsesFromDomain]);
+            item = new CurveCollectionItemViewModel("Convert to integers", _CurrentProgram.TRVProperties[TRV_CurveType.ConvertToIntegersDisplayResponses]);
             this.ResponsesDomain.CurveCollectionData.Add(item);
 
-            item = new CurveCollectionItemViewModel("Apply min limit (if insertion gain)", _CurrentProgram.TRVProperties[TRV_CurveType.MinimumInsertionGainLimitedResponsesFromDomain]);
+            item = new CurveCollectionItemViewModel("Apply min limit (if insertion gain)", _CurrentProgram.TRVProperties[TRV_CurveType.ApplyMinLimitInsertionGainDisplayResponses]);
             this.ResponsesDomain.CurveCollectionData.Add(item);
 
-            item = new CurveCollectionItemViewModel("Make curves as curve linear", _CurrentProgram.TRVProperties[TRV_CurveType.ResponsesAsCurveLinear]);
+            item = new CurveCollectionItemViewModel("Make curves as curve linear", _CurrentProgram.TRVProperties[TRV_CurveType.MakeCurvesAsCurveLinearReponses]);
             this.ResponsesDomain.CurveCollectionData.Add(item);
 
             this.CurveSectionData.Add(this.ResponsesDomain);
@@ -409,11 +409,11 @@ namespace TargetAndResponseViewer.ViewModels
         {
             // Section is added only when this curve set has curves. With an empty set,
             // AcceptanceManagerSection stays null and the section is left out of CurveSectionData.
-            var tempCollection = _CurrentProgram.TRVProperties[TRV_CurveType.GainsConsideredSatisfied];
+            var tempCollection = _CurrentProgram.TRVProperties[TRV_CurveType.SatisfyCurrentGains];
             if (tempCollection.Count > 0)
             {
                 this.AcceptanceManagerSection = new CurveCollectionSectionViewModel("Satisfy Current Responses SHOWN ON FITTING PAGE", tempCollection, "More...");
-                var item = new CurveCollectionItemViewModel("Satisfy Current Gains", _CurrentProgram.TRVProperties[TRV_CurveType.ResponsesConsideredSatisfied]);
+                var item = new CurveCollectionItemViewModel("Satisfy Current Gains", _CurrentProgram.TRVProperties[TRV_CurveType.SatisfyCurrentResponses]);
                 this.AcceptanceManagerSection.CurveCollectionData.Add(item);
                 this.CurveSectionData.Add(this.AcceptanceManagerSection);
             }
@@ -434,10 +434,10 @@ namespace TargetAndResponseViewer.ViewModels
             var item = new CurveCollectionItemViewModel($"Targets From Fitting Rule (InsertionGain/{stimulusType})", _CurrentProgram.TRVProperties[TRV_CurveType.TargetsFromFittingRule]);
             this.TargetsDisplay.CurveCollectionData.Add(item);
 
-            item = new CurveCollectionItemViewModel("Apply coupler offsets", _CurrentProgram.TRVProperties[TRV_CurveType.ApplyCouplerTargetOffsets], _CurrentProgram.TRVProperties[TRV_CurveType.CouplerOffsets]);
+            item = new CurveCollectionItemViewModel("Apply coupler offsets", _CurrentProgram.TRVProperties[TRV_CurveType.ApplyCouplerOffsets], _CurrentProgram.TRVProperties[TRV_CurveType.CouplerOffsets]);
             this.TargetsDisplay.CurveCollectionData.Add(item);
 
-            item = new CurveCollectionItemViewModel("Apply speech weighted offsets", _CurrentProgram.TRVProperties[TRV_CurveType.ApplySpeechWeightedTargetOffsets], _CurrentProgram.TRVProperties[TRV_CurveType.SpeechWeightedNoiseOffsets]);
+            item = new CurveCollectionItemViewModel("Apply speech weighted offsets", _CurrentProgram.TRVProperties[TRV_CurveType.ApplySpeechWeightedNoiseOffsets], _CurrentProgram.TRVProperties[TRV_CurveType.SpeechWeightedNoiseOffsets]);
             this.TargetsDisplay.CurveCollectionData.Add(item);
 
             this.CurveSectionData.Add(this.TargetsDisplay);
@@ -448,35 +448,35 @@ namespace TargetAndResponseViewer.ViewModels
         /// </summary>
         private void CreateMPODisplaySection()
         {
-            var mpoTargets = _CurrentProgram.TRVProperties[TRV_CurveType.MpoFromFittingRule];
+            var mpoTargets = _CurrentProgram.TRVProperties[TRV_CurveType.MPOFromFittingRule];
             // Converts the program's own MPO curve set to integers in place, not a copy. The same
             // object serves as the section's base curve and as the final "Convert to integers"
             // item.
             mpoTargets.ConvertToIntegers();
             this.MPODisplay = new CurveCollectionSectionViewModel("DisplayMPO SHOWN ON FITTING PAGE", mpoTargets, "Steps FROM MPO (Fitting Rule) To DisplayMPO");
 
-            var item = new CurveCollectionItemViewModel("MPO From Fitting Rule", _CurrentProgram.TRVProperties[TRV_CurveType.MpoTargetsFromFittingRule]);
+            var item = new CurveCollectionItemViewModel("MPO From Fitting Rule", _CurrentProgram.TRVProperties[TRV_CurveType.MPO]);
             this.MPODisplay.CurveCollectionData.Add(item);
 
-            item = new CurveCollectionItemViewModel("Apply 3rd party CORFIG MPO offsets", _CurrentProgram.TRVProperties[TRV_CurveType.ApplyMpoCorfigOffsets], _CurrentProgram.TRVProperties[TRV_CurveType.MpoCorfigOffsets]);
+            item = new CurveCollectionItemViewModel("Apply 3rd party CORFIG MPO offsets", _CurrentProgram.TRVProperties[TRV_CurveType.Add3rdPartyCorfigMPOOffsets], _CurrentProgram.TRVProperties[TRV_CurveType.ThirdPartyCorfigMPOOffsets]);
             this.MPODisplay.CurveCollectionData.Add(item);
 
-            item = new CurveCollectionItemViewModel("Initial MPO", _CurrentProgram.TRVProperties[TRV_CurveType.InitialMpo]);
+            item = new CurveCollectionItemViewModel("Initial MPO", _CurrentProgram.TRVProperties[TRV_CurveType.InitialMPO]);
             this.MPODisplay.CurveCollectionData.Add(item);
 
-            item = new CurveCollectionItemViewModel("MPO sent to device", _CurrentProgram.TRVProperties[TRV_CurveType.MpoToDevice]);
+            item = new CurveCollectionItemViewModel("MPO sent to device", _CurrentProgram.TRVProperties[TRV_CurveType.MPOSentToDevice]);
             this.MPODisplay.CurveCollectionData.Add(item);
 
-            item = new CurveCollectionItemViewModel("MPO accepted by device", _CurrentProgram.TRVProperties[TRV_CurveType.MpoFromDevice]);
+            item = new CurveCollectionItemViewModel("MPO accepted by device", _CurrentProgram.TRVProperties[TRV_CurveType.MPOAcceptedByDevice]);
             this.MPODisplay.CurveCollectionData.Add(item);
 
-            item = new CurveCollectionItemViewModel("MPO", _CurrentProgram.TRVProperties[TRV_CurveType.FinalMpoFromDevice]);
+            item = new CurveCollectionItemViewModel("MPO", _CurrentProgram.TRVProperties[TRV_CurveType.DisplayMPO]);
             this.MPODisplay.CurveCollectionData.Add(item);
 
-            item = new CurveCollectionItemViewModel("Revert 3rd party CORFIG MPO offsets", _CurrentProgram.TRVProperties[TRV_CurveType.RevertMpoCorfigOffsets], _CurrentProgram.TRVProperties[TRV_CurveType.MpoCorfigOffsets]);
+            item = new CurveCollectionItemViewModel("Revert 3rd party CORFIG MPO offsets", _CurrentProgram.TRVProperties[TRV_CurveType.Remove3rdPartyCorfigMPOOffsets], _CurrentProgram.TRVProperties[TRV_CurveType.ThirdPartyCorfigMPOOffsets]);
             this.MPODisplay.CurveCollectionData.Add(item);
 
-            item = new CurveCollectionItemViewModel("Apply coupler MPO offsets", _CurrentProgram.TRVProperties[TRV_CurveType.ApplyMpoCouplerOffsets], _CurrentProgram.TRVProperties[TRV_CurveType.CouplerMpoOffsets]);
+            item = new CurveCollectionItemViewModel("Apply coupler MPO offsets", _CurrentProgram.TRVProperties[TRV_CurveType.AddCouplerMPOOffset], _CurrentProgram.TRVProperties[TRV_CurveType.CouplerMPOOffsets]);
             this.MPODisplay.CurveCollectionData.Add(item);
 
             item = new CurveCollectionItemViewModel("Convert to integers", mpoTargets);
@@ -511,24 +511,13 @@ namespace TargetAndResponseViewer.ViewModels
             item = new CurveCollectionItemViewModel($"PureToneTargets (InsertionGain/PureTone)", this._CurrentProgram.FittingRule.PureToneTargets);
             this.AudiogramAndTargetsDisplay.CurveCollectionData.Add(item);
 
-            if (_CurrentProgram.FittingRule.CanGenerateSpeechTargets)
+            if (_CurrentProgram.FittingRule.CanFittingRuleSupportSpeechTargets)
             {
                 item = new CurveCollectionItemViewModel($"SpeechTargets (InsertionGain/Speech)", this._CurrentProgram.FittingRule.SpeechTargets);
                 this.AudiogramAndTargetsDisplay.CurveCollectionData.Add(item);
             }
 
-            if (_CurrentProgram.FittingRule.CanGenerateCoupler2ccPureToneTargets)
-            {
-                item = new CurveCollectionItemViewModel($"Coupler2ccTargets (2cc Coupler/PureTone)", this._CurrentProgram.FittingRule.Coupler2ccPureToneTargets);
-                this.AudiogramAndTargetsDisplay.CurveCollectionData.Add(item);
-            }
-
-            if (_CurrentProgram.FittingRule.CanGenerateSpeechCouplerTargets)
-            {
-                item = new CurveCollectionItemViewModel($"Coupler2ccSpeechTargets (2cc Coupler/Speech)", this._CurrentProgram.FittingRule.Coupler2ccSpeechTargets);
-                this.AudiogramAndTargetsDisplay.CurveCollectionData.Add(item);
-            }
-
+            // This version's fitting rules give no 2cc coupler targets.
             this.CurveSectionData.Add(this.AudiogramAndTargetsDisplay);
         }
 
@@ -633,10 +622,10 @@ namespace TargetAndResponseViewer.ViewModels
         /// </summary>
         private StimulusTypes GetStimulusType()
         {
-            StimulusTypes stimulusType = StimulusTypes.PURETONE;
+            StimulusTypes stimulusType = StimulusTypes.PureTone;
             if (this._CurrentProgram?.FittingRule?.UsesSpeechTargets == true)
             {
-                stimulusType = StimulusTypes.SPEECH;
+                stimulusType = StimulusTypes.Speech;
             }
 
             return stimulusType;
@@ -661,7 +650,7 @@ namespace TargetAndResponseViewer.ViewModels
             {
                 // Works on a copy of the session air-conduction curve, so the sort below never
                 // reorders the audiogram the session holds.
-                IAudiogramCurve audiogramAirConductionCurve = new AudiogramCurve(AudiogramCurveType.AcAudiogram);
+                IAudiogramCurve audiogramAirConductionCurve = new AudiogramCurve(AudiogramCurveType.AirConduction);
                 audiogramAirConductionCurve.CopyValues(audiogram.AirConduction);
 
                 // Snapshot of the sorted order. It is taken before any Move, so the loop below
@@ -687,7 +676,7 @@ namespace TargetAndResponseViewer.ViewModels
                 DomainCurve audiogramSorted = new DomainCurve(default(CurveType), default(InputLevel));
                 foreach (var point in audiogramAirConductionCurve.CurvePoints)
                 {
-                    audiogramSorted.CurvePoints.Add(point.Clone() as IPoint);
+                    audiogramSorted.CurvePoints.Add(new DomainPoint(point.Frequency, point.Intensity));
                 }
 
                 audiogramCurveCollection.Add(audiogramSorted);
