@@ -57,7 +57,9 @@ public static class NotificationListener
     {
         await Initialize();
 
-        await Task.Run(() => { return StartListeningForNotifications(); });
+        // The receive loop runs until the program ends, so it is started, not awaited: the
+        // caller goes on (CurvesListener then asks the viewer for a request).
+        _ = Task.Run(() => { return StartListeningForNotifications(); });
     }
 
     private static async Task StartListeningForNotifications()

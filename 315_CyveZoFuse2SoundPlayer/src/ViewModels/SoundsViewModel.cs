@@ -394,10 +394,10 @@ namespace CyveZo.Fuse2.SoundPlayer.ViewModels
             // Loads the sounds files
             _MediaSource.LoadSoundFiles();
 
-            // Rows come from the Group dimension and columns from Environment; CreateCategories
+            // Rows come from the Category dimension and columns from Intensity; CreateCategories
             // relies on both being set.
-            RowCategory = _MediaSource.GetDimensionById(Fuse3.MultiMedia.Interfaces.Common.SoundDimensionModes.Group);
-            ColumnCategory = _MediaSource.GetDimensionById(Fuse3.MultiMedia.Interfaces.Common.SoundDimensionModes.Environment);
+            RowCategory = _MediaSource.GetDimensionById(Fuse3.MultiMedia.Interfaces.Common.SoundDimensionModes.Category);
+            ColumnCategory = _MediaSource.GetDimensionById(Fuse3.MultiMedia.Interfaces.Common.SoundDimensionModes.Intensity);
         }
 
         private MediaWrapper[] CreateSounds()
