@@ -30,7 +30,7 @@ namespace JALLERIX.Tests
             Assert.Equal(new[] { "Patient" }, patient.Group);
             Assert.Equal(InitializationMode.OnDemand, patient.InitializationMode);
             // A module whose assembly is not beside the program is left out.
-            Assert.DoesNotContain("SandboxModule", modules.Keys);
+            Assert.DoesNotContain("SummaryModule", modules.Keys);
             Assert.Equal(new[] { "Main" }, modules["WebHostModule"].Group);
         }
     }
