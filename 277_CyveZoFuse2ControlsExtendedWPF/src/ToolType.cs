@@ -11,5 +11,6 @@ namespace CyveZo.Fuse2.Controls.Extended.WPF
         None,
         Pen,
         Ellipse,
+        Eraser,
     };
 }

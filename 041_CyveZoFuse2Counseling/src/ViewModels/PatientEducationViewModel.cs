@@ -5,6 +5,7 @@ using Prism.Commands;
 using Prism.Services.Dialogs;
 using CyveZo.Fuse2.ContextClient;
 using CyveZo.Fuse2.Counseling.Support;
+using CyveZo.XPlatform.Common;
 using CyveZo.Fuse2.StringService.Interfaces;
 using CyveZo.Fuse2.UICommon;
 using CyveZo.Fuse3.Dialogs.Interfaces;

@@ -443,7 +443,7 @@ public class HLSimPlayer : INotifyPropertyChanged, IDisposable
                     _InBuffer[i] = _WaveBuffer[i + offset];
 
                 // do the FFT
-                SfSound.fft_float((short)NUMSAMPLE, 0);
+                SfSound.fft_float((ushort)NUMSAMPLE, 0);
 
                 // fill the graph (only the first 64 of the 128 points are real)
 
