@@ -4,6 +4,7 @@ using Prism.Ioc;
 using Prism.Modularity;
 using Prism.Unity;
 
+using CyveZo.Fuse2.HostData;
 using CyveZo.Fuse2.Hosts.Interfaces;
 using CyveZo.Fuse3.Logging.Interfaces;
 using CyveZo.XPlatform.Logging.Interfaces;
@@ -28,6 +29,11 @@ public class XMLModule : IModule
     {
         // XMLHost is registered only when no other module has registered an IHost, so an existing
         // host is never replaced.
+        // The host reads and writes the fitting through the hosts' helper.
+        if (!containerRegistry.IsRegistered<IHostHelper>())
+        {
+            containerRegistry.RegisterSingleton<IHostHelper, HostHelper>();
+        }
         if (!containerRegistry.IsRegistered<IHost>())
         {
             // The container-controlled lifetime makes every resolve return the same instance,

@@ -101,9 +101,6 @@ namespace JALLERIX.Tests
         public void TheModulesRegistrationsResolveTheirViewModels()
         {
             var registry = ProgramRegistrations();
-            // The hosts' helper, as the stand-alone program's start registers it (140's start does
-            // not register it yet; the XML and Noah hosts take it).
-            registry.RegisterSingleton<IHostHelper, HostHelper>();
             new XMLModule(CyveZoLogger.Instance).RegisterTypes(registry);
             new XMLHostSwitcherModule(CyveZoLogger.Instance).RegisterTypes(registry);
             var container = ContainerLocator.Container;
@@ -111,6 +108,7 @@ namespace JALLERIX.Tests
             // XMLModule's host is the program's one host; the switcher is made on each resolve.
             Assert.IsType<XMLHost>(container.Resolve<IHost>());
             Assert.Same(container.Resolve<IHost>(), container.Resolve<IHost>());
+            Assert.IsType<HostHelper>(container.Resolve<IHostHelper>());
             Assert.IsType<XMLHostSwitcher>(container.Resolve<IHostSwitcher>());
             // The view models the patient-info, sandbox and viewer views take (their views and
             // the dialogs PatientInfoModule and TargetAndResponseViewerModule register are WPF, and
