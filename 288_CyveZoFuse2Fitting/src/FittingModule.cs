@@ -3,7 +3,6 @@ using Prism.Ioc;
 using Prism.Modularity;
 using Prism.Regions;
 using CyveZo.Fuse2.Fitting.Views;
-using CyveZo.Fuse2.FittingInfrastructure.Events;
 using CyveZo.Fuse2.FittingInfrastructure.Views;
 using CyveZo.Fuse2.UICommon;
 using CyveZo.Fuse3.Configuration.Interfaces;

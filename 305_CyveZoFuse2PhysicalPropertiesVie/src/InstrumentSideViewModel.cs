@@ -12,6 +12,7 @@ using CyveZo.Fuse3.Shared.Common;
 using CyveZo.XPlatform.BleIdentifier;
 using CyveZo.XPlatform.Common;
 using System;
+using BaseViewModel = CyveZo.Fuse3.Presentation.BaseViewModel;
 using System.Linq;
 
 namespace CyveZo.Fuse2.PhysicalProperties.ViewModels

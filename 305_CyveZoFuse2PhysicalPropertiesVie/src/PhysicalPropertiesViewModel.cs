@@ -17,19 +17,15 @@ using CyveZo.Fuse2.UICommon.Services;
 using CyveZo.Fuse3.Component.Interfaces;
 using CyveZo.Fuse3.Configuration.Interfaces;
 using CyveZo.Fuse3.Controls.Extended.Interfaces;
-using CyveZo.Fuse3.Dialogs.Documents.Interfaces;
 using CyveZo.Fuse3.Dialogs.Interfaces;
 using CyveZo.Fuse3.DomainSupport.Interfaces;
 using CyveZo.Fuse3.FittingFrameworkAPI.Interfaces;
-using CyveZo.Fuse3.Machines.State.Interfaces;
 using CyveZo.Fuse3.Pattern.Interfaces;
 using CyveZo.Fuse3.Presentation.Commands;
 using CyveZo.Fuse3.Presentation.Interfaces;
 using CyveZo.Fuse3.Shared.Common;
-using CyveZo.Fuse2.PhysicalProperties.UICommon;
 using CyveZo.Fuse3.Automation.Instruments;
 using CyveZo.XPlatform.Common;
-using CyveZo.XPlatform.HardwareExtensions.Hardware;
 using CyveZo.XPlatform.Logging.Interfaces;
 
 namespace CyveZo.Fuse2.PhysicalProperties.ViewModels

@@ -1,4 +1,5 @@
 using System;
+using BaseViewModel = CyveZo.Fuse2.UICommon.BaseViewModel;
 using CyveZo.Fuse2.ContextClient;
 using CyveZo.Fuse2.FittingFrameWorkAPI.Interfaces;
 using CyveZo.Fuse2.StringService.Interfaces;

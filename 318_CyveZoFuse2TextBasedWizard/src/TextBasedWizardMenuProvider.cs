@@ -93,7 +93,7 @@ namespace CyveZo.Fuse2.TextBasedWizard
                 ID = smartfitGuideString.StringValue,
                 Command = new CyveZo.Fuse3.Presentation.Commands.AnalyticsDelegateCommand(StartTextBasedWizard, CanStartTextBasedWizard, FittingAutomationIds.GuideAction, CyveZo.XPlatform.Logging.Interfaces.Category.Info),
                 CommandParameter = "TextBasedWizardView",
-                Location = HamburgerMenuLocation.RightPane,
+                Location = HamburgerMenuLocation.Fitting,
                 SortIndex = 308,
                 AutomationId = FittingAutomationIds.GuideAction
             });

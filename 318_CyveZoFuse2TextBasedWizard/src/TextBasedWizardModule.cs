@@ -18,7 +18,6 @@ using CyveZo.Fuse3.Presentation.Interfaces;
 using CyveZo.Fuse3.Theme.Interfaces;
 using CyveZo.XPlatform.Common;
 using CyveZo.XPlatform.Curves;
-using CyveZo.XPlatform.Curves.Interfaces;
 using CyveZo.XPlatform.Logging.Interfaces;
 
 namespace CyveZo.Fuse2.TextBasedWizard
@@ -51,7 +50,7 @@ namespace CyveZo.Fuse2.TextBasedWizard
             containerRegistry.Register<ITextBasedWizardMenuProvider, TextBasedWizardMenuProvider>();
             // The provider type must be registered in the container first, because the registry
             // resolves it through that interface.
-            _ = _MenuProviderRegistry.RegisterProvider<ITextBasedWizardMenuProvider>();
+            _MenuProviderRegistry.RegisterProvider<ITextBasedWizardMenuProvider>();
         }
 
         public void OnInitialized(IContainerProvider containerProvider)

@@ -22,7 +22,7 @@ namespace CyveZo.Fuse2.UI.FeaturesModels
         /// <summary>
         /// BeamWidth feature value names and image mapping.
         /// </summary>
-        readonly Dictionary<string, Geometries?> _BeamWidthValueAndImageMapping = new Dictionary<string, Geometries?> { { "Narrow", Geometries.BeamWidthNarrow }, { "Medium", Geometries.BeamWidthMedium }, { "Wide", Geometries.BeamWidthWide }, { "Automatic", Geometries.BeamWidthAuto } };
+        readonly Dictionary<string, Geometries?> _BeamWidthValueAndImageMapping = new Dictionary<string, Geometries?> { { "Narrow", Geometries.DirectionalityHigh }, { "Medium", Geometries.DirectionalityMedium }, { "Wide", Geometries.DirectionalityLow }, { "Automatic", Geometries.DirectionalityAuto } };
 
         /// <summary>
         /// Field corresponding to <see cref="HasImage"/>.
@@ -93,7 +93,7 @@ namespace CyveZo.Fuse2.UI.FeaturesModels
             // and image selection below are not written to the device.
             _IsInitialized = false;
 
-            if (feature == null || side == EarSide.None || side == EarSide.BiLat)
+            if (feature == null || side == EarSide.None || side == EarSide.Both)
             {
                 throw new ArgumentException("SingeSideComboFeatureImage is trying to constructed with wrong argument(s)");
             }

@@ -152,7 +152,7 @@ namespace CyveZo.Fuse2.UI.FeaturesModels
 
 			// On the transmitting side of a binaural CROS fitting, no recommended or default
 			// marker is shown.
-			if (SessionHandler.FittingType == FittingTypes.Binaural &&
+			if (SessionHandler.FittingType == FittingTypes.Bilateral &&
 				SessionHandler.GetCrosTxSide() == Side)
 			{
 				RecommendedValueIndex = -1;

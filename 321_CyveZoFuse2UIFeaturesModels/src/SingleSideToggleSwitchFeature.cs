@@ -9,7 +9,6 @@ using CyveZo.Fuse3.DomainSupport;
 using CyveZo.Fuse3.DomainSupport.Interfaces;
 using CyveZo.XPlatform.Common;
 
-using CyveZo.Fuse3.Shared.Common.Extensions;
 using System.Threading.Tasks;
 
 namespace CyveZo.Fuse2.UI.FeaturesModels

@@ -46,6 +46,8 @@ namespace CyveZo.XPlatform.Common
 		STREAM,
 		Choice,
 		CompressionIntArray,
+		StringWithIntermediateStates,
+		Character,
 		BOOLEAN = Boolean
 	}
 }

@@ -45,6 +45,7 @@ namespace CyveZo.XPlatform.HardwareExtensions
         ConstantAge = 9,
         TwinFlex = 10,
         Baha = 11,
-        UniversalPower = 12
+        UniversalPower = 12,
+        CIC = 13
     }
 }

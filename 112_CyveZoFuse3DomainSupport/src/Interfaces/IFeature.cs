@@ -15,5 +15,7 @@ namespace CyveZo.Fuse3.DomainSupport.Interfaces
         object DefaultFeatureValue { get; set; }
 
         object Clone();
+
+        string FeatureStringId { get; set; }
     }
 }

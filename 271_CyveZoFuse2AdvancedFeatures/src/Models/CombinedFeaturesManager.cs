@@ -10,7 +10,6 @@ using Prism.Services.Dialogs;
 using CyveZo.Fuse2.FittingInfrastructure.Models;
 using CyveZo.Fuse2.FittingFrameWorkAPI.Interfaces;
 using CyveZo.Fuse2.GainAdjustment.ViewModels;
-using CyveZo.Fuse2.UICommon.DataModels;
 using CyveZo.Fuse2.Domain.Interfaces;
 using CyveZo.Fuse3.Controls.Extended.Interfaces;
 using CyveZo.Fuse3.Dialogs.Interfaces;

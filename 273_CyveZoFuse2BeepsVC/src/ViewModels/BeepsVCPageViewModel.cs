@@ -14,7 +14,6 @@ using CyveZo.Fuse2.RemoteFineTuning;
 using CyveZo.Fuse2.StringService.Interfaces;
 using CyveZo.Fuse2.UICommon;
 using CyveZo.Fuse3.Dialogs.Interfaces;
-using CyveZo.Fuse3.DomainSupport.Interfaces.Ux;
 using CyveZo.Fuse3.FittingFrameworkAPI.Interfaces;
 using CyveZo.Fuse3.Logging;
 using CyveZo.Fuse3.Logging.Interfaces;

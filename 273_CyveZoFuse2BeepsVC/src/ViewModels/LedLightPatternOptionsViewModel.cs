@@ -1,5 +1,3 @@
-using CyveZo.Fuse2.BeepsVC.Interfaces;
-using CyveZo.Fuse2.ContextClient.WPF.Interfaces;
 using CyveZo.Fuse2.FittingFrameWorkAPI.Interfaces;
 using CyveZo.Fuse2.StringService.Interfaces;
 using CyveZo.Fuse2.UICommon;
@@ -31,7 +29,7 @@ namespace CyveZo.Fuse2.BeepsVC.ViewModels
         private IFittingAPIHostHandler _HostHandler;
         private IFittingAPISessionPropertiesHandler _Session;
 
-        private Prism.Events.IEventAggregator _EventAggregator;
+        private global::Prism.Events.IEventAggregator _EventAggregator;
 
         /// <summary>
         /// Ids passed to GetString to fetch the display text for each option.
@@ -73,7 +71,7 @@ namespace CyveZo.Fuse2.BeepsVC.ViewModels
             IBindableFactory bindableFactory,
             IFittingAPIFeaturesHandler fittingAPIFeatureHandler,
             IFittingAPIHostHandler fittingAPIHostHandler,
-            Prism.Events.IEventAggregator eventAggregator,
+            global::Prism.Events.IEventAggregator eventAggregator,
             IFittingAPISessionPropertiesHandler session) : base(stringServiceManager, (ICyveZoDialogService)null)
         {
             IsInitializing = true;

@@ -30,6 +30,7 @@ using CyveZo.Fuse3.DomainSupport;
 using CyveZo.Fuse3.DomainSupport.Interfaces;
 using CyveZo.Fuse3.Logging;
 using CyveZo.Fuse3.Logging.Interfaces;
+using CyveZo.Fuse3.FittingFrameworkAPI.Interfaces;
 using CyveZo.Fuse3.Pattern.Interfaces;
 using CyveZo.Fuse3.Shared.Common;
 using CyveZo.XPlatform.BleIdentifier;

@@ -17,7 +17,6 @@ using CyveZo.Fuse3.FittingFrameworkAPI.Interfaces;
 using CyveZo.Fuse2.UndoRedoService.Interfaces;
 using CyveZo.XPlatform.Common;
 using CyveZo.XPlatform.FittingRules.Interfaces;
-using CyveZo.Fuse2.UICommon.DataModels;
 
 namespace CyveZo.Fuse2.Fitting.ViewModels
 {

@@ -20,6 +20,7 @@ namespace CyveZo.Fuse2.Fitting.ViewModels
     using System.Collections.Generic;
     using System.Collections.ObjectModel;
     using System.Linq;
+    using BaseViewModel = CyveZo.Fuse3.Presentation.BaseViewModel;
 
     /// <summary>
     /// Drives the guided sidebar: five sections of pages, a Next link to the first unvisited page,

@@ -1,6 +1,5 @@
 using CyveZo.Fuse2.Fitting.ViewModels;
 using CyveZo.Fuse2.UICommon;
-using CyveZo.Fuse2.UICommon.ViewModels;
 using CyveZo.Fuse3.Dialogs.WPF;
 using CyveZo.XPlatform.CloudCommonData;
 using Prism.Ioc;

@@ -3,7 +3,6 @@ using System.Windows;
 using System.Windows.Controls;
 using CyveZo.Fuse2.Fitting.ViewModels;
 using CyveZo.Fuse2.UICommon;
-using CyveZo.Fuse2.UICommon.ViewModels;
 using CyveZo.Fuse3.Presentation.Interfaces;
 
 namespace CyveZo.Fuse2.Fitting.Views

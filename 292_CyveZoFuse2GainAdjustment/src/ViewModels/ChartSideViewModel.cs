@@ -30,9 +30,7 @@ using CyveZo.Fuse3.Presentation.Interfaces;
 using CyveZo.Fuse3.Shared.Common;
 using CyveZo.Fuse3.Theme;
 using CyveZo.XPlatform.Common;
-using CyveZo.XPlatform.Common.Extensions;
 using CyveZo.XPlatform.Curves;
-using CyveZo.XPlatform.Curves.Utils;
 using CyveZo.XPlatform.FittingRules.Interfaces;
 using CyveZo.XPlatform.Logging.Interfaces;
 
@@ -1529,7 +1527,7 @@ namespace CyveZo.Fuse2.GainAdjustment.ViewModels
             return new CurveCollection(workCurves);
         }
 
-        private void UpdateChartCurves(ObservableCollection<ICurve> curvesToUpdate, CurveCollection updatedCurves, CurveType destCurveType = CurveType.None)
+        private void UpdateChartCurves(ObservableCollection<ICurve> curvesToUpdate, CurveCollection updatedCurves, CurveType destCurveType = CurveType.Unknown)
         {
             foreach (IDomainCurve curve in updatedCurves)
             {
@@ -1537,7 +1535,7 @@ namespace CyveZo.Fuse2.GainAdjustment.ViewModels
             }
         }
 
-        private void UpdateChartPointsFromCurve(ObservableCollection<ICurve> chartCurves, IDomainCurve inCurve, CurveType destCurveType = CurveType.None)
+        private void UpdateChartPointsFromCurve(ObservableCollection<ICurve> chartCurves, IDomainCurve inCurve, CurveType destCurveType = CurveType.Unknown)
         {
             RunOnUIThread(() =>
             {
@@ -1546,7 +1544,7 @@ namespace CyveZo.Fuse2.GainAdjustment.ViewModels
                     // None means update the chart curve of the same type as the incoming curve.
                     // Callers pass an explicit type to write data into a different curve, such as
                     // Product responses into ProductDisabled while Satisfy is on.
-                    if (destCurveType == CurveType.None)
+                    if (destCurveType == CurveType.Unknown)
                     {
                         destCurveType = inCurve.CurveType;
                     }

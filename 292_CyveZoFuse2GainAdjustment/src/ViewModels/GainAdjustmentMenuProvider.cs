@@ -12,7 +12,6 @@ using Prism.Mvvm;
 using Prism.Regions;
 using Prism.Services.Dialogs;
 using CyveZo.Fuse2.Controls.Support;
-using CyveZo.Fuse2.Domain.Enums;
 using CyveZo.Fuse2.FittingFrameWorkAPI.Interfaces;
 using CyveZo.Fuse2.FittingInfrastructure;
 using CyveZo.Fuse2.FittingInfrastructure.Models;

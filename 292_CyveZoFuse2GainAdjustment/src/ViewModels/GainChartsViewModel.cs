@@ -16,7 +16,6 @@ using System.Collections.Generic;
 using System.ComponentModel;
 using System.Threading.Tasks;
 using System.Windows.Input;
-using EventArgs = CyveZo.Fuse3.Shared.Common.EventArgs;
 
 namespace CyveZo.Fuse2.GainAdjustment.ViewModels
 {

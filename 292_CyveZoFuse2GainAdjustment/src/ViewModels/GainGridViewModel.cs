@@ -2,15 +2,12 @@ using DRANOZA.Fitting.Preferences;
 using Prism.Commands;
 using Prism.Events;
 using Prism.Regions;
-using CyveZo.Fuse2.Controls.Cells;
 using CyveZo.Fuse2.CurveAdjustmentControl;
 using CyveZo.Fuse2.Domain;
 using CyveZo.Fuse2.Domain.Interfaces;
 using CyveZo.Fuse2.FittingFrameWorkAPI.Interfaces;
 using CyveZo.Fuse2.FittingInfrastructure;
-using CyveZo.Fuse2.FittingInfrastructure.EventArgumentTypes;
 using CyveZo.Fuse2.FittingInfrastructure.Models;
-using CyveZo.Fuse2.FittingInfrastructure.StringIDs;
 using CyveZo.Fuse2.GainAdjustment.Support;
 using CyveZo.Fuse2.GainAdjustment.ViewModels.Support;
 using CyveZo.Fuse2.StringService.Interfaces;
@@ -24,7 +21,6 @@ using CyveZo.Fuse3.FittingFrameworkAPI.Interfaces;
 using CyveZo.Fuse3.IconPack;
 using CyveZo.Fuse3.Logging.Interfaces;
 using CyveZo.Fuse3.Presentation.Commands;
-using CyveZo.Fuse3.Presentation.EventArgumentTypes;
 using CyveZo.Fuse3.Shared.Common;
 using CyveZo.XPlatform.Common;
 using CyveZo.XPlatform.Curves;
@@ -39,7 +35,6 @@ using System.Timers;
 using System.Windows;
 using System.Windows.Input;
 using System.Windows.Threading;
-using static CyveZo.Fuse2.FittingInfrastructure.Models.Constants;
 
 namespace CyveZo.Fuse2.GainAdjustment.ViewModels
 {
@@ -98,7 +93,20 @@ namespace CyveZo.Fuse2.GainAdjustment.ViewModels
       set => SetProperty(ref _DecrementButton, value);
     }
 
-    public FittingContext RegionContext => _RegionContext;
+    public FittingContext RegionContext
+    {
+      get => _RegionContext;
+      set
+      {
+        // The region hands its context in; its changes are followed until the view is closed.
+        StopListeningToObjectPropertyChanged(_RegionContext, OnRegionContextPropertyChanged);
+        _RegionContext = value;
+        if (_RegionContext != null)
+        {
+          _RegionContext.PropertyChanged += OnRegionContextPropertyChanged;
+        }
+      }
+    }
 
     public bool IsSatisfyEnabled
     {

@@ -1,4 +1,5 @@
 using Prism.Events;
+using CyveZo.XPlatform.FittingRules.Interfaces;
 using CyveZo.Fuse2.FittingFrameWorkAPI.Interfaces;
 using CyveZo.Fuse2.StringService.Interfaces;
 using CyveZo.Fuse2.UICommon;
@@ -238,18 +239,18 @@ public class TargetMultipliersViewModel : UICommon.BaseViewModel
     internal TargetPercentage GetTargetPercentage(int selectedPersentage)
     {
         //default is 100
-        TargetPercentage percentage = TargetPercentage.Percentage100;
+        TargetPercentage percentage = TargetPercentage.P100;
         switch (selectedPersentage)
         {
-            case 60: percentage = TargetPercentage.Percentage60;
+            case 60: percentage = TargetPercentage.P60;
                 break;
-            case 70: percentage = TargetPercentage.Percentage70;
+            case 70: percentage = TargetPercentage.P70;
                 break;
-            case 80: percentage = TargetPercentage.Percentage80;
+            case 80: percentage = TargetPercentage.P80;
                 break;
-            case 90: percentage = TargetPercentage.Percentage90;
+            case 90: percentage = TargetPercentage.P90;
                 break;
-            case 110: percentage = TargetPercentage.Percentage110;
+            case 110: percentage = TargetPercentage.P110;
                 break;
         }
 
@@ -264,12 +265,12 @@ public class TargetMultipliersViewModel : UICommon.BaseViewModel
         var percentage = 100;
         switch (targetPercentage)
         {
-            case TargetPercentage.Percentage110: percentage = 110; break;
-            case TargetPercentage.Percentage100: percentage = 100; break;
-            case TargetPercentage.Percentage90: percentage = 90; break;
-            case TargetPercentage.Percentage80: percentage = 80; break;
-            case TargetPercentage.Percentage70: percentage = 70; break;
-            case TargetPercentage.Percentage60: percentage = 60; break;
+            case TargetPercentage.P110: percentage = 110; break;
+            case TargetPercentage.P100: percentage = 100; break;
+            case TargetPercentage.P90: percentage = 90; break;
+            case TargetPercentage.P80: percentage = 80; break;
+            case TargetPercentage.P70: percentage = 70; break;
+            case TargetPercentage.P60: percentage = 60; break;
         }
 
         return percentage;

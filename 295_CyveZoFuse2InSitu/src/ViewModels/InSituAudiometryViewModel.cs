@@ -22,7 +22,6 @@ using CyveZo.Fuse2.FittingFrameWorkAPI.Interfaces;
 using CyveZo.Fuse2.FittingInfrastructure.Models;
 using CyveZo.Fuse2.InSitu.Models;
 using CyveZo.Fuse2.InSitu.Views;
-using CyveZo.Fuse2.InSitu.Views.Dialogs;
 using CyveZo.Fuse2.StringService.Interfaces;
 using CyveZo.Fuse2.UICommon;
 using CyveZo.Fuse2.UICommon.Interfaces;

@@ -2,7 +2,6 @@ namespace CyveZo.Fuse2.InSitu.ViewModels
 {
     using CyveZo.Fuse2.Controls.Chart.Support;
     using CyveZo.Fuse2.InSitu.Models;
-    using CyveZo.Fuse2.InSitu.Services;
     using CyveZo.Fuse2.UICommon;
     using CyveZo.Fuse2.FittingInfrastructure.Models;
 

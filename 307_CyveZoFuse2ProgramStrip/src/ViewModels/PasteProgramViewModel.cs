@@ -1,6 +1,7 @@
 using Prism.Commands;
 using Prism.Events;
 using Prism.Services.Dialogs;
+using CyveZo.Fuse2.ProgramStrip.Support;
 using CyveZo.Fuse2.FittingFrameWorkAPI.Interfaces;
 using CyveZo.Fuse2.ProgramStrip.Model;
 using CyveZo.Fuse2.StringService.Interfaces;

@@ -18,7 +18,6 @@ using CyveZo.Fuse3.Logging.Interfaces;
 using CyveZo.Fuse3.Theme;
 using CyveZo.XPlatform.Common;
 using CyveZo.XPlatform.Logging.Interfaces;
-using CyveZo.XPlatform.Logging.Interfaces.Mvvm;
 
 namespace CyveZo.Fuse2.ProgramStrip.ViewModels
 {

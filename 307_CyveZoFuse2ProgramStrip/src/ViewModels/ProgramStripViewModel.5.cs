@@ -4,36 +4,26 @@ using Prism.Ioc;
 using Prism.Navigation;
 using Prism.Regions;
 
-using CyveZo.Fuse2.Controls.FittingPageControls.RenameCustomVP;
 using CyveZo.Fuse2.Controls.Support;
 using CyveZo.Fuse2.Domain;
 using CyveZo.Fuse2.Domain.Interfaces;
 using CyveZo.Fuse2.UICommon;
 using CyveZo.Fuse2.FittingFrameWorkAPI.Interfaces;
-using CyveZo.Fuse2.Domain.API;
 using CyveZo.Fuse2.FittingInfrastructure;
-using CyveZo.Fuse2.FittingInfrastructure.Events;
 using CyveZo.Fuse2.FittingInfrastructure.Models;
-using CyveZo.Fuse2.PAC;
-using CyveZo.Fuse2.ProbeMic;
 using CyveZo.Fuse2.StringService.Interfaces;
 using CyveZo.Fuse2.UndoRedoService;
-using CyveZo.Fuse2.UndoRedoService.Actions;
 using CyveZo.Fuse2.UndoRedoService.Interfaces;
 using CyveZo.Fuse3.Bindable.Interfaces;
 using CyveZo.Fuse3.Configuration.Interfaces;
-using CyveZo.Fuse3.Configuration.Interfaces.Events;
-using CyveZo.Fuse3.Controls.Extended.Interfaces.Events;
 using CyveZo.Fuse3.Domain.Interfaces;
 using CyveZo.Fuse3.Dialogs;
-using CyveZo.Fuse3.Dialogs.Commands;
 using CyveZo.Fuse3.DomainSupport.Interfaces;
 using CyveZo.Fuse3.FittingFrameworkAPI.Interfaces;
 using CyveZo.Fuse3.Shared.Common;
 using CyveZo.Fuse3.Logging.Interfaces;
 using CyveZo.Fuse3.Presentation;
 using CyveZo.Fuse3.Presentation.Interfaces.Events;
-using CyveZo.Fuse3.Presentation.Interfaces.Managers;
 using CyveZo.XPlatform.Common;
 using CyveZo.XPlatform.Logging;
 using CyveZo.XPlatform.Logging.Interfaces;
@@ -44,12 +34,9 @@ using System.Linq;
 using System.Security.Cryptography;
 using System.Threading.Tasks;
 using System.Windows;
-using CyveZo.Fuse3.Configuration.Interfaces.Commands;
-using CyveZo.Fuse2.Domain.Data;
 using CyveZo.Fuse3.Automation.Fitting;
 using CyveZo.Fuse2.FittingFrameWorkAPI;
 using DRANOZA.Fitting.Preferences;
-using CyveZo.XPlatform.Common.Interfaces.Utilities;
 
 namespace CyveZo.Fuse2.ProgramStrip.ViewModels
 {
@@ -303,6 +290,15 @@ namespace CyveZo.Fuse2.ProgramStrip.ViewModels
         /// Currently DoUpdateProgramDisplayItems() is executed once at a time (not part of a group).
         /// It has been modified as a parameter in case in the future there arises a need to execute it within a group.       
         /// </param>
+        /// <summary>
+        /// Runs the scheduled updates: each batch rebuilds the program display items.
+        /// </summary>
+        protected override async Task<bool> DoUpdate(uint level)
+        {
+            await DoUpdateProgramDisplayItems();
+            return true;
+        }
+
         private Task DoUpdateProgramDisplayItems(bool isIndependant = true)
         {
             RaisePropertyChanged(nameof(IsOneSideConnectedOneSideSimulated));

@@ -23,7 +23,6 @@ using CyveZo.Fuse3.Presentation.Interfaces;
 using System.Windows.Data;
 using System.Linq;
 using CyveZo.Fuse2.Domain;
-using CyveZo.Fuse2.Eps.Interfaces;
 using CyveZo.Fuse2.FittingFrameWorkAPI.Interfaces;
 using CyveZo.Fuse2.FittingInfrastructure;
 using CyveZo.Fuse2.UndoRedoService.Interfaces;
@@ -35,12 +34,9 @@ using CyveZo.XPlatform.Common;
 using DRANOZA.Fitting.Preferences;
 using ILogger = CyveZo.Fuse3.Logging.Interfaces.ICyveZoLogger;
 using CyveZo.Fuse3.Controls.Extended.Interfaces;
-using PreferenceDefinitions;
 using CyveZo.Fuse3.Presentation;
-using CyveZo.XPlatform.Common.Updating.Interfaces;
 using CyveZo.Fuse3.Domain.Interfaces;
 using CyveZo.Fuse3.Theme.Interfaces;
-using UPRO = CyveZo.Fuse3.Automation.Access.UnitTest.CoreFitting_SubTab_ProgramStrip_Contexts.UnitTest_Core_Fitting_ProgramStrip_Context30976;
 
 namespace CyveZo.Fuse2.ProgramStrip.ViewModels
 {
@@ -475,7 +471,7 @@ namespace CyveZo.Fuse2.ProgramStrip.ViewModels
                 var itemForRemove = newContextMenu.FirstOrDefault(item => item?.ID == RemoveProgramID) as CyveZoToolTipMenuItem;
                 if (itemForRemove == null)
                 {
-                    var resourceName = ProgramStripAutomationIds.GetProgramSlotCommandsIds(ProgramStripAutomationIds.RemoveProgramSlot, programSlotViewModel.ProgramIndex.ToString(), UPRO._1);
+                    var resourceName = ProgramStripAutomationIds.GetProgramSlotCommandsIds(ProgramStripAutomationIds.RemoveProgramSlot, programSlotViewModel.ProgramIndex.ToString());
                     // The can-delete state and tooltip are computed once, when the item is
                     // created. Later state changes do not update this entry; Item1 enables the
                     // command and Item2 is the tooltip.

@@ -697,8 +697,8 @@ namespace CyveZo.Fuse2.TextBasedWizard.ViewModels
             // moderate and loud curves on matching frequencies.
             switch (_Session.GetCurveConfiguration())
             {
-                case PowerBands.Fixed2:
-                case PowerBands.Twochannel:
+                case PowerBands.TwoPowerBands_5080:
+                case PowerBands.Dual:
                     break;
                 default:
                     if (!CanOffsetsBeUsedForATwoCurveSolution(filteredOffsets))
@@ -857,7 +857,7 @@ namespace CyveZo.Fuse2.TextBasedWizard.ViewModels
                 IMessageViewParameter msgViewParameter = new MessageViewParameter
                 {
                     Message = warningMessage,
-                    Thumbnail = ProgressStates.Stop,
+                    Thumbnail = ProgressStates.Error,
                     PositiveLabel = GetString("2197")
                 };
 
@@ -891,9 +891,9 @@ namespace CyveZo.Fuse2.TextBasedWizard.ViewModels
 
         private bool CanOffsetsBeUsedForATwoCurveSolution(IEnumerable<IDomainCurve> offsets)
         {
-            var softOffset = offsets.FirstOrDefault(c => c.SoundInputLevel == InputLevel.SoundInputLow);
-            var moderateOffset = offsets.FirstOrDefault(c => c.SoundInputLevel == InputLevel.SoundInputMedium);
-            var loudOffset = offsets.FirstOrDefault(c => c.SoundInputLevel == InputLevel.SoundInputHigh);
+            var softOffset = offsets.FirstOrDefault(c => c.SoundInputLevel == InputLevel.Soft);
+            var moderateOffset = offsets.FirstOrDefault(c => c.SoundInputLevel == InputLevel.Medium);
+            var loudOffset = offsets.FirstOrDefault(c => c.SoundInputLevel == InputLevel.Loud);
 
             if (softOffset == null || moderateOffset == null || loudOffset == null)
             {
@@ -1154,7 +1154,7 @@ namespace CyveZo.Fuse2.TextBasedWizard.ViewModels
 
                 // For any fitting mode other than adult, only the pediatric exclusion flag
                 // decides; the per-feature rules below apply only to adults.
-                if (_Session != null && _Session.ClientFittingMode != ClientTypeFittingMode.AdultClient)
+                if (_Session != null && _Session.ClientFittingMode != ClientTypeFittingMode.Adult)
                 {
                     filterOut = filter.IsExcludedFromPediatricMode;
                 }

@@ -1,5 +1,4 @@
 using CyveZo.Fuse3.DomainSupport;
-using CyveZo.Fuse3.Presentation.Base;
 
 namespace CyveZo.Fuse2.TextBasedWizard.ViewModels
 {

@@ -13,7 +13,6 @@ using CyveZo.Fuse2.Domain.Interfaces;
 using CyveZo.Fuse2.FittingFrameWorkAPI.Interfaces;
 using CyveZo.Fuse2.FittingInfrastructure;
 using CyveZo.Fuse2.StringService.Interfaces;
-using CyveZo.Fuse2.TSG.Models;
 using CyveZo.Fuse2.UI.FeaturesModels;
 using CyveZo.Fuse2.UICommon;
 using CyveZo.Fuse3.Automation;

@@ -5,7 +5,6 @@ using CyveZo.Fuse2.StringService.Interfaces;
 using CyveZo.Fuse2.UICommon;
 using CyveZo.Fuse3.Dispatch.Interfaces;
 using CyveZo.Fuse3.Logging;
-using CyveZo.Fuse3.Material.Controls.Custom;
 using CyveZo.XPlatform.Common;
 using System;
 using System.Windows;

@@ -9,14 +9,11 @@ using CyveZo.XPlatform.Common;
 using System.Windows.Input;
 using CyveZo.Fuse2.StringService.Interfaces;
 using CyveZo.Fuse3.Dialogs.Interfaces;
-using CyveZo.Fuse3.FittingFrameworkAPI.Designer;
 using CyveZo.Fuse3.Logging.Interfaces;
 using CyveZo.Fuse3.Shared.Common;
-using CyveZo.XPlatform.Logging.Enums;
 using CyveZo.XPlatform.Logging.Interfaces;
 using System.Windows.Threading;
 using CyveZo.Fuse2.ContextClient;
-using CyveZo.Fuse3.FittingFrameworkAPI.Utils;
 using CyveZo.Fuse3.Logging;
 using CyveZo.Fuse3.FittingFrameworkAPI.Interfaces;
 

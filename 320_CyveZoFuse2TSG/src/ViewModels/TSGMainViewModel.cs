@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using DRANOZA.Fitting.Preferences;
 using Prism.Regions;
-using CyveZo.Fuse2.Common.Interfaces;
 using CyveZo.Fuse2.UICommon;
 using CyveZo.Fuse2.FittingInfrastructure.Models;
 using CyveZo.Fuse3.Material;

@@ -7,7 +7,6 @@ using CyveZo.Fuse2.UI.FeaturesModels;
 using CyveZo.Fuse2.UICommon;
 using CyveZo.Fuse3.Automation.TinnitusSoundGenerator;
 using CyveZo.Fuse3.Bindable.Interfaces;
-using CyveZo.Fuse3.Collections.Common;
 using CyveZo.Fuse3.Controls.Extended.Interfaces;
 using CyveZo.Fuse3.Dialogs;
 using CyveZo.Fuse3.Dialogs.Interfaces;

@@ -3,6 +3,7 @@ using CyveZo.Fuse3.FittingFrameworkAPI.Interfaces;
 using CyveZo.Fuse3.Logging.Interfaces;
 using CyveZo.XPlatform.Common;
 using System.Timers;
+using Timer = System.Timers.Timer;
 using System.Threading.Tasks;
 
 namespace CyveZo.Fuse2.BeepsVC.ViewModels.Common

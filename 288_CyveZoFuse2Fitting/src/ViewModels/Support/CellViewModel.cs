@@ -5,7 +5,7 @@ namespace CyveZo.Fuse2.Fitting.ViewModels.Support
     using CyveZo.Fuse2.CurveAdjustmentControl;
     using CyveZo.XPlatform.Common;
     using CyveZo.XPlatform.Curves;
-    using Prism.Mvvm;
+    using global::Prism.Mvvm;
     using CyveZo.Fuse3.Automation.Menu;
 
     internal class CellViewModel : BindableBase, ICurveCell, ICloneable

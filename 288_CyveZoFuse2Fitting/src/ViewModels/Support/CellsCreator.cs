@@ -62,7 +62,7 @@ namespace CyveZo.Fuse2.Fitting.ViewModels.Support
             var automationId = TargetRuleAutomationIds.GetItemsAutomationIds(new string[]
             {
                 row > 0 && column > 0 ? frequencyShort.ToString() : string.Empty,
-                inputLevel != InputLevel.Undefined ? inputLevel.ToString() : cellContent
+                inputLevel != InputLevel.None ? inputLevel.ToString() : cellContent
             });
             var cell = CreateCellItem(isHeader, row, column, cellContent, frequencyShort, inputLevel, automationId);
 
