@@ -1,0 +1,62 @@
+using System;
+using System.IO;
+using System.Linq;
+using Cyvezo.Fuse2.Menu;
+using CyveZo.Fuse2.Config;
+using CyveZo.Fuse2.FittingFrameWorkAPI.Interfaces;
+using CyveZo.Fuse2.Prism.PrismExtension;
+using CyveZo.Fuse2.TextBasedWizard;
+using CyveZo.Fuse2.UICommon;
+using CyveZo.Fuse3.Configuration.Interfaces;
+using CyveZo.Fuse3.FittingFrameworkAPI.Interfaces;
+using CyveZo.Fuse3.Logging;
+using CyveZo.Fuse3.Logging.Interfaces;
+using CyveZo.Fuse3.Presentation.Interfaces;
+using Prism.Events;
+using Prism.Ioc;
+using Prism.Modularity;
+using Prism.Regions;
+using Prism.Unity;
+using Unity;
+using Xunit;
+using static JALLERIX.Tests.LandingPageViewModelTests;
+
+namespace JALLERIX.Tests
+{
+    [Collection(nameof(ContainerLocator))]
+    public class TextBasedWizardTests
+    {
+        [Fact]
+        public void TheWizardsModuleShipsInTheFittingGroupAndItsRegistrationsResolveItsMenu()
+        {
+            var dir = AppContext.BaseDirectory;
+            AppDomain.CurrentDomain.SetData("APP_CONFIG_FILE", Path.Combine(dir, "CyveZo.Fuse2.JALLERIX.dll.config"));
+            Environment.CurrentDirectory = dir;
+            var catalog = new CyveZoModuleConfigurationCatalog(null);
+            catalog.Initialize();
+            var module = catalog.Modules.OfType<CyveZoModuleInfo>().Single(m => m.ModuleName == "TextBasedWizardModule");
+            Assert.Equal(new[] { "Fitting" }, module.Group);
+            Assert.Equal(InitializationMode.OnDemand, module.InitializationMode);
+
+            var extension = new UnityContainerExtension();
+            IContainerRegistry registry = extension;
+            IContainerProvider container = extension;
+            registry.RegisterSingleton<IEventAggregator, EventAggregator>();
+            registry.RegisterInstance<ICyveZoLogger>(CyveZoLogger.Instance);
+            registry.RegisterInstance<IConfigMan>(ConfigMan.Instance);
+            ConfigMan.Instance.RegisterServices((type, instance) => registry.RegisterInstance(type, instance), (service, implementation) => registry.Register(service, implementation));
+            // What MenuModule registers; the shell's regions, its menus and the session handler are the start's.
+            container.GetContainer().RegisterType<IMenuProviderRegistry, MenuProviderRegistry>(new Unity.Lifetime.ContainerControlledLifetimeManager());
+            registry.RegisterInstance(Fake.Of<IRegionManager>());
+            registry.RegisterInstance(Fake.Of<IMenuService>());
+            registry.RegisterInstance(Fake.Of<IFittingAPISessionPropertiesHandler>());
+
+            var wizard = container.Resolve<TextBasedWizardModule>();
+            wizard.RegisterTypes(registry);
+
+            // The menu provider the registry resolves; the view's TBWViewModel takes only the start's
+            // registrations (its commands take WPF's key events, so it is not built here).
+            Assert.IsType<TextBasedWizardMenuProvider>(container.Resolve<ITextBasedWizardMenuProvider>());
+        }
+    }
+}
