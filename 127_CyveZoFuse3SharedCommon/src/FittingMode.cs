@@ -15,6 +15,7 @@ namespace CyveZo.Fuse3.Shared.Common
         Counseling,
         New,
         Observation,
+        Calibration,
         Programming = ProgrammingMode
     }
 }

@@ -246,7 +246,7 @@ namespace CyveZo.Fuse2.StatemachinePresentation.ViewModels
 
         private void AddCalibrationProgress(IObjectItemsViewModel itemsViewModel)
         {
-            var progressViewModel = PresentationFactory.CreateProgressViewModel(value: 100, automationId: DFSCalibrationAutomationIds.CalibrateProgress);
+            var progressViewModel = PresentationFactory.CreateProgressViewModel(null, false, automationId: DFSCalibrationAutomationIds.CalibrateProgress);
             _ProgressViewModel = PresentationFactory.CreateProgressViewModelContentViewModel();
             _ProgressViewModel.Content = progressViewModel;
             itemsViewModel.AddContent(_ProgressViewModel);
@@ -265,8 +265,8 @@ namespace CyveZo.Fuse2.StatemachinePresentation.ViewModels
                 // The icon depends on which string was chosen. The neutral info text gets the
                 // attention icon, required or recommended texts get the wizard icon.
                 model.Thumbnail.Content = dfsInfoText.StringID.ToString(CultureInfo.InvariantCulture) == RuntimeStrings.DFSInfoText
-                    ? ProgressStates.AttentionModeNormal
-                    : ProgressStates.Wizard;
+                    ? ProgressStates.Attention
+                    : ProgressStates.Information;
                 _CalibrationStatusInfo = PresentationFactory.CreateBindableContentControlViewModel(model, true);
                 itemsViewModel.AddContent(_CalibrationStatusInfo);
             }
@@ -370,7 +370,7 @@ namespace CyveZo.Fuse2.StatemachinePresentation.ViewModels
                     {
                         return;
                     }
-                    await SessionHandler.SetIsMuted(side, false, muteAfterCalibration: false);
+                    await SessionHandler.SetIsMuted(side, false, notifyChange: false);
                 }
             }
         }
@@ -423,7 +423,7 @@ namespace CyveZo.Fuse2.StatemachinePresentation.ViewModels
             var model = PresentationFactory.CreateLayoutViewModel(LayoutTypes.Title);
             model.Title.Text = title;
             model.Title.AutomationId = $"{DFSCalibrationAutomationIds.CalibrateProgress}.{side}";
-            model.Thumbnail.Content = ProgressStates.NotStarted;
+            model.Thumbnail.Content = ProgressStates.None;
             var progressState = PresentationFactory.CreateBindableContentControlViewModel(model, false);
             return progressState;
         }
@@ -532,8 +532,8 @@ namespace CyveZo.Fuse2.StatemachinePresentation.ViewModels
         {
             if (SessionHandler.IsTAInSession)
             {
-                SendActionInfoMessageAsRemoteData(new ActionInfoMessage("jallerix", ActionInfoType.StateMachineFocus) { EarSide = side, Progress = 0 });
-                SendActionInfoMessageAsRemoteData(new ActionInfoMessage("jallerix", ActionInfoType.FineTuning) { EarSide = side, Progress = 0 });
+                SendActionInfoMessageAsRemoteData(new ActionInfoMessage("jallerix", ActionInfoType.CalibrationStarted) { EarSide = side, Progress = 0 });
+                SendActionInfoMessageAsRemoteData(new ActionInfoMessage("jallerix", ActionInfoType.CalibrationInProgress) { EarSide = side, Progress = 0 });
             }
         }
 
@@ -571,13 +571,13 @@ namespace CyveZo.Fuse2.StatemachinePresentation.ViewModels
                 {
                     _CurrentCalibrationValue = 1;
                 }
-                SendActionInfoMessageAsRemoteData(new ActionInfoMessage("jallerix", ActionInfoType.FineTuning) { EarSide = side, Progress = _CurrentCalibrationValue });
+                SendActionInfoMessageAsRemoteData(new ActionInfoMessage("jallerix", ActionInfoType.CalibrationInProgress) { EarSide = side, Progress = _CurrentCalibrationValue });
             }
         }
 
         private void SendActionInfoMessageAsRemoteData(ActionInfoMessage actionInfoMessage)
         {
-            _EventAggregator.GetEvent<TeleAudiologySendRemoteDataEvent>().Publish(new EventArgs<DataChannel, object>(DataChannel.IsaDataChannel, actionInfoMessage));
+            _EventAggregator.GetEvent<TeleAudiologySendRemoteDataEvent>().Publish(new EventArgs<DataChannel, object>(DataChannel.ActionInfoMessage, actionInfoMessage));
         }
 
         private void HandleControlsAccess(bool allowInteraction)
@@ -609,10 +609,10 @@ namespace CyveZo.Fuse2.StatemachinePresentation.ViewModels
 
                     UpdateCurves(_CalibratingSide);
                     ToggleCalibrateAndStopFooterItemsVisibility(false);
-                    SetSideProgressStatus(_CalibratingSide, ProgressStates.AttentionModeFailure);
+                    SetSideProgressStatus(_CalibratingSide, ProgressStates.Error);
                     _CalibrationStatusInfo.Content.Title.Text = GetString(RuntimeStrings.DFSStoppedMessage);
                     _CalibrationStatusInfo.Content.Title.AutomationId = DFSCalibrationAutomationIds.DFSStoppedMsg;
-                    _CalibrationStatusInfo.Content.Thumbnail.Content = ProgressStates.AttentionModeNormal;
+                    _CalibrationStatusInfo.Content.Thumbnail.Content = ProgressStates.Attention;
                     // Cleared so a later abort or curve update does not target the side that was
                     // stopped.
                     _CalibratingSide = EarSide.None;
@@ -622,8 +622,8 @@ namespace CyveZo.Fuse2.StatemachinePresentation.ViewModels
 
         private void ToggleCalibrateAndStopFooterItemsVisibility(bool isCalibrating)
         {
-            var calibrateItem = ScreenLayout.FooterViewModel.GetFooterItem(CalibrateFooterItem);
-            var cancelItem = ScreenLayout.FooterViewModel.GetFooterItem(StopCalibrationFooterItem);
+            var calibrateItem = ScreenLayout.FooterViewModel.GetFooterItem(CalibrateFooterItem, false);
+            var cancelItem = ScreenLayout.FooterViewModel.GetFooterItem(StopCalibrationFooterItem, false);
 
             calibrateItem.IsVisible = !isCalibrating;
             cancelItem.IsVisible = isCalibrating;
@@ -634,7 +634,7 @@ namespace CyveZo.Fuse2.StatemachinePresentation.ViewModels
             var isCalibrationSucceeded = false;
             _CalibratingSide = side;
             IsStopCalibrationEnabled = true;
-            SetSideProgressStatus(side, ProgressStates.InProgress);
+            SetSideProgressStatus(side, ProgressStates.Progress);
             var muteAfterCalibration = GetMuteAfterCalibrationSide(side);
             // The failure count for this side is passed to the handler. It only grows in
             // HandleCalibrationStatusForSide on a failed, unstopped run.
@@ -645,7 +645,7 @@ namespace CyveZo.Fuse2.StatemachinePresentation.ViewModels
             // progress-0 event.
             _Stopwatch?.Reset();
 
-            isCalibrationSucceeded = result == DFSStatusCodes.Success;
+            isCalibrationSucceeded = result == DFSStatusCodes.DFSInitSuccess;
             // After the right side of a two-side run the bar shows exactly half. Otherwise it
             // shows full.
             _ProgressViewModel.Content.ProgressBar.Value = (_NumberOfSides == 2 && _CalibratingSide == EarSide.Right) ? 50 : 100;
@@ -691,13 +691,13 @@ namespace CyveZo.Fuse2.StatemachinePresentation.ViewModels
             {
                 if (isCalibrationSucceeded)
                 {
-                    SetSideProgressStatus(side, ProgressStates.Done);
+                    SetSideProgressStatus(side, ProgressStates.Good);
                     UpdateMsgCurve(side);
                     SetCalibrationInfoStatus(isCalibrationSucceeded, displayMaRIEBenefitMessage);
                 }
                 else
                 {
-                    SetSideProgressStatus(side, ProgressStates.AttentionModeFailure);
+                    SetSideProgressStatus(side, ProgressStates.Error);
                     SetCalibrationInfoStatus(isCalibrationSuccessful: false);
                     // The count is kept per ear for the lifetime of this view model and is passed
                     // into the next calibration of that ear.
@@ -740,15 +740,15 @@ namespace CyveZo.Fuse2.StatemachinePresentation.ViewModels
             var infoText = GetDFSInfoText(isCalibrationSuccessful, displayMaRIEBenefitMessage);
             // Starts from the same icon rule as the initial text. A benefit message after success
             // gets the information icon, and any failure gets the attention icon.
-            object calibrationStatusContent = infoText.StringID.ToString(CultureInfo.InvariantCulture) == RuntimeStrings.DFSInfoText ? ProgressStates.AttentionModeNormal : ProgressStates.Wizard;
+            object calibrationStatusContent = infoText.StringID.ToString(CultureInfo.InvariantCulture) == RuntimeStrings.DFSInfoText ? ProgressStates.Attention : ProgressStates.Information;
 
             if (isCalibrationSuccessful && IsMaRIEBenefitMessage(infoText))
             {
-                calibrationStatusContent = IconTypes.Information;
+                calibrationStatusContent = IconTypes.InformationNotificationCircle;
             }
             else if (!isCalibrationSuccessful)
             {
-                calibrationStatusContent = ProgressStates.AttentionModeNormal;
+                calibrationStatusContent = ProgressStates.Attention;
             }
 
             _CalibrationStatusInfo.Content.Thumbnail.Content = calibrationStatusContent;
@@ -831,7 +831,7 @@ namespace CyveZo.Fuse2.StatemachinePresentation.ViewModels
                     // per percent instead of one per 100 ms tick.
                     if (SessionHandler.IsTAInSession && _CurrentCalibrationValue != cachedValue)
                     {
-                        SendActionInfoMessageAsRemoteData(new ActionInfoMessage("jallerix", ActionInfoType.FineTuning) { EarSide = _CalibratingSide, Progress = _CurrentCalibrationValue });
+                        SendActionInfoMessageAsRemoteData(new ActionInfoMessage("jallerix", ActionInfoType.CalibrationInProgress) { EarSide = _CalibratingSide, Progress = _CurrentCalibrationValue });
                     }
 
                     cachedValue = _CurrentCalibrationValue;
@@ -958,11 +958,11 @@ namespace CyveZo.Fuse2.StatemachinePresentation.ViewModels
                 // DFS data.
                 if (CalibrationHandler.DoesSessionHaveDFS(args.Value))
                 {
-                    SetSideProgressStatus(args.Value, ProgressStates.Done);
+                    SetSideProgressStatus(args.Value, ProgressStates.Good);
                 }
                 else
                 {
-                    SetSideProgressStatus(args.Value, ProgressStates.NotStarted);
+                    SetSideProgressStatus(args.Value, ProgressStates.None);
                 }
 
                 _DFSControlsViewModel.SetHasCalibrationData(CalibrationHandler.DoesSessionHaveDFS(EarSide.Left), CalibrationHandler.DoesSessionHaveDFS(EarSide.Right));

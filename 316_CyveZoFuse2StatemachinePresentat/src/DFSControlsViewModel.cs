@@ -94,13 +94,13 @@ namespace CyveZo.Fuse2.StatemachinePresentation.ViewModels
         public ICommand LegendCommand { get; }
         void InitializeMuteViewModel(IBindableToggleButtonViewModel<IBindableContentControlViewModel<ILayoutViewModel>> muteViewModel, EarSide side, string automationId)
         {
-            muteViewModel.Content.Content.Title.FontSize = CyveZo.Fuse3.Presentation.Interfaces.FontSize.XtraLarge;
-            muteViewModel.Content.Content.Title.FontForeground = PresentationBrush.Default;
+            muteViewModel.Content.Content.Title.FontSize = CyveZo.Fuse3.Presentation.Interfaces.FontSize.Xl;
+            muteViewModel.Content.Content.Title.FontForeground = PresentationBrush.Primary;
             muteViewModel.Content.Content.Title.TextTrimming = TextTrimming.CharacterEllipsis;
             muteViewModel.Content.Content.IsThumbnailSizeRestrictedToTitle = true;
             muteViewModel.Content.Content.TitleSharedSizeGroup = null;
-            muteViewModel.Content.Content.ThumbnailTitleSpacing = MaterialAllSizes.Double;
-            muteViewModel.Content.Content.Thumbnail.SetWidthAndHeight(MaterialAllSizes.Half, MaterialAllSizes.Half);
+            muteViewModel.Content.Content.ThumbnailTitleSpacing = MaterialAllSizes.Large;
+            muteViewModel.Content.Content.Thumbnail.SetWidthAndHeight(MaterialAllSizes.Small, MaterialAllSizes.Small);
             muteViewModel.IsVisible = true;
             muteViewModel.AutomationId = automationId;
             muteViewModel.Tag = side;
@@ -229,13 +229,13 @@ namespace CyveZo.Fuse2.StatemachinePresentation.ViewModels
             var command = new DelegateCommand<InputLevel?>(OnTargetPowerBandSelected);
 
             TargetsOptions.Title.Text = GetString(RuntimeStrings.TargetCurves);
-            ((IItemsViewModel)TargetsOptions.Content).Spacing = MaterialAllSizes.Single;
+            ((IItemsViewModel)TargetsOptions.Content).Spacing = MaterialAllSizes.Medium;
             ((IItemsViewModel)TargetsOptions.Content).Orientation = CyveZo.Fuse3.Component.Interfaces.ItemOrientation.Vertical;
             // In a four-band configuration the middle and loud labels use the _65 and _80 strings;
             // in every other configuration they use _70 and _90.
             var powerBands = _SessionHandler.CurrentCurveConfiguration;
-            var _65 = powerBands == PowerBands.Four ? RuntimeStrings._65 : RuntimeStrings._70;
-            var _90 = powerBands == PowerBands.Four ? RuntimeStrings._80 : RuntimeStrings._90;
+            var _65 = powerBands == PowerBands.ThreePowerBands_506580 ? RuntimeStrings._65 : RuntimeStrings._70;
+            var _90 = powerBands == PowerBands.ThreePowerBands_506580 ? RuntimeStrings._80 : RuntimeStrings._90;
             // The dictionary is rebuilt so it holds exactly the checkboxes added below, all
             // starting as shown. Soft and Loud are always present, and Conversation only for four
             // or five bands.
@@ -243,11 +243,11 @@ namespace CyveZo.Fuse2.StatemachinePresentation.ViewModels
             TargetsOptions.AddItem(_PresentationFactory.CreateCheckBoxActionItem(command, GetString(RuntimeStrings._50), InputLevel.Soft, true,
                  automationId: DFSCalibrationAutomationIds.GetCalibrateItemsAutomationIds(nameof(PowerBands) + "_" + InputLevel.Soft)));
             TargetCurvesOptions[InputLevel.Soft] = true;
-            if (powerBands == PowerBands.Four || powerBands == PowerBands.Five)
+            if (powerBands == PowerBands.ThreePowerBands_506580 || powerBands == PowerBands.ThreePowerBands_507090)
             {
-                TargetsOptions.AddItem(_PresentationFactory.CreateCheckBoxActionItem(command, GetString(_65), InputLevel.Conversation, true,
-                    automationId: DFSCalibrationAutomationIds.GetCalibrateItemsAutomationIds(nameof(PowerBands) + "_" + InputLevel.Conversation)));
-                TargetCurvesOptions[InputLevel.Conversation] = true;
+                TargetsOptions.AddItem(_PresentationFactory.CreateCheckBoxActionItem(command, GetString(_65), InputLevel.Medium, true,
+                    automationId: DFSCalibrationAutomationIds.GetCalibrateItemsAutomationIds(nameof(PowerBands) + "_" + InputLevel.Medium)));
+                TargetCurvesOptions[InputLevel.Medium] = true;
             }
             TargetsOptions.AddItem(_PresentationFactory.CreateCheckBoxActionItem(command, GetString(_90), InputLevel.Loud, true,
                  automationId: DFSCalibrationAutomationIds.GetCalibrateItemsAutomationIds(nameof(PowerBands) + "_" + InputLevel.Loud)));
@@ -300,7 +300,7 @@ namespace CyveZo.Fuse2.StatemachinePresentation.ViewModels
                     var isMuted = muteAction.IsChecked;
                     if (isMuted.HasValue)
                     {
-                        await _SessionHandler.SetIsMuted(side.Value, isMuted.GetValueOrDefault(), isMenuItem: false);
+                        await _SessionHandler.SetIsMuted(side.Value, isMuted.GetValueOrDefault(), notifyChange: false);
                     }
                 }
             }
@@ -374,12 +374,12 @@ namespace CyveZo.Fuse2.StatemachinePresentation.ViewModels
                     // than the current state.
                     if (isMuted.Value)
                     {
-                        content.Content.Thumbnail.Content = IconTypes.SoundOn;
+                        content.Content.Thumbnail.Content = IconTypes.VolumeOn;
                         content.Content.Title.Text = GetString(RuntimeStrings.Unmute);
                     }
                     else
                     {
-                        content.Content.Thumbnail.Content = IconTypes.Mute;
+                        content.Content.Thumbnail.Content = IconTypes.VolumeOff;
                         content.Content.Title.Text = GetString(RuntimeStrings.Mute);
                     }
                 }

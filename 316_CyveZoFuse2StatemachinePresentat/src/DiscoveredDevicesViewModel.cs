@@ -214,7 +214,7 @@ namespace CyveZo.Fuse2.StatemachinePresentation.ViewModels
                 }
                 else if (discoveredItem != null)
                 {
-                    CyveZoLogger.Instance.Log("DetectedDevice::" + deviceInformation.SerialNumber + " already shown on screen", Category.General);
+                    CyveZoLogger.Instance.Log("DetectedDevice::" + deviceInformation.SerialNumber + " already shown on screen", Category.Info);
 
                     if (IsDevicePairedToIphone(deviceInformation))
                     {
@@ -420,7 +420,7 @@ namespace CyveZo.Fuse2.StatemachinePresentation.ViewModels
         {
             Product product = _ConnectionHandler.GetProductFromDeviceInformation(deviceInformation, false) as Product;
             DiscoveredItem discoveredItemModel = await _DiscoveredItemFactory.CreateDiscoveredItem(deviceInformation, product, OnAssignSide);
-            CyveZoLogger.Instance.Log("DetectedDevice::" + deviceInformation.SerialNumber + " added to screen", Category.General);
+            CyveZoLogger.Instance.Log("DetectedDevice::" + deviceInformation.SerialNumber + " added to screen", Category.Info);
 
             discoveredItemModel.OnIphonePairStatusChanged += DiscoveredItem_OnIphonePairStatusChanged;
             // Push-to-select asks this view model whether the target side is still free.
@@ -517,7 +517,7 @@ namespace CyveZo.Fuse2.StatemachinePresentation.ViewModels
 
                                 if (sessionInformation?.Product != null && sessionInformation.Product.ProductID == discoveredItem.Product.ProductID)
                                 {
-                                    isCrosTx = sessionInformation.FittingType == FittingTypes.CrosBiCros && sessionInformation.CrosBiCrosMode == CrosBiCrosModes.Tx;
+                                    isCrosTx = sessionInformation.FittingType == FittingTypes.CROS && sessionInformation.CrosBiCrosMode == CrosBiCrosModes.Transmitter;
                                 }
                                 else if (OtherProductNotTxCapable(otherProduct))
                                 {
@@ -525,7 +525,7 @@ namespace CyveZo.Fuse2.StatemachinePresentation.ViewModels
                                     isCrosTx = true;
                                 }
                             }
-                            else if (_SessionHandler.FittingType == FittingTypes.CrosBiCros)
+                            else if (_SessionHandler.FittingType == FittingTypes.CROS)
                             {
                                 // When both sides are Tx-capable the stored session is the only
                                 // thing that can tell them apart.
@@ -576,7 +576,7 @@ namespace CyveZo.Fuse2.StatemachinePresentation.ViewModels
         private bool IsCrosSideInDBForPP1Products(EarSide side)
         {
             IExistingSessionInformation sessionInformation = side == EarSide.Right ? _HostHandler.RightSessionInformation : _HostHandler.LeftSessionInformation;
-            return sessionInformation?.Product != null && sessionInformation.FittingType == FittingTypes.CrosBiCros && sessionInformation.CrosBiCrosMode == CrosBiCrosModes.Tx;
+            return sessionInformation?.Product != null && sessionInformation.FittingType == FittingTypes.CROS && sessionInformation.CrosBiCrosMode == CrosBiCrosModes.Transmitter;
         }
 
         /// <summary>
@@ -618,7 +618,7 @@ namespace CyveZo.Fuse2.StatemachinePresentation.ViewModels
         {
             if (discoveredItem.DeviceInformation.IsPhonePairedNotConnectible)
             {
-                CyveZoLogger.Instance.Log("DetectedDevice::" + discoveredItem.DeviceInformation.SerialNumber + " just got paired to a mobile device and is being removed from screen", Category.General);
+                CyveZoLogger.Instance.Log("DetectedDevice::" + discoveredItem.DeviceInformation.SerialNumber + " just got paired to a mobile device and is being removed from screen", Category.Info);
                 RemovePhonePairedItem(discoveredItem);
             }
         }
@@ -771,7 +771,7 @@ namespace CyveZo.Fuse2.StatemachinePresentation.ViewModels
             // communications; unknown products count as paired.
             if (deviceInformation.IsPhonePairedNotConnectible)
             {
-                CyveZoLogger.Instance.Log("DetectedDevice::" + deviceInformation.SerialNumber + " is paired to a mobile device", Category.General);
+                CyveZoLogger.Instance.Log("DetectedDevice::" + deviceInformation.SerialNumber + " is paired to a mobile device", Category.Info);
                 IProduct product = _ConnectionHandler.GetProductFromDeviceInformation(deviceInformation, false);
                 // We will add these devices to the list if they are multiple comm supported.
                 if (product == null || !product.IsMultipleCommunicationsSupported)

@@ -9,7 +9,7 @@ namespace CyveZo.Fuse2.StatemachinePresentation.ViewModels;
 /// Controls for the calibration and fitting screens, tracking which ear is currently being
 /// calibrated.
 /// </summary>
-public interface IDFSControlsViewModel : IBaseViewModel
+public interface IDFSControlsViewModel : IBaseViewModel, System.IDisposable, ILazyInitializable
 {
    EarSide CurrentCalibrationSide { get; }
 

@@ -29,7 +29,7 @@ namespace CyveZo.Fuse2.StatemachinePresentation.ViewModels
             // Unlike the other item types, a null factory here is not guarded, and the font lines
             // below would then throw.
             this.Content = presentationFactory?.CreateTextViewModel();
-            this.Content.FontSize = FontSize.Size14;
+            this.Content.FontSize = FontSize.Body;
             this.Content.FontWeight = CyveZo.Fuse3.Bindable.Interfaces.FontWeight.SemiBold;
         }
     }

@@ -225,7 +225,7 @@ namespace CyveZo.Fuse2.StatemachinePresentation.ViewModels
 
         private Task _CurrentDetectionTask = Task.CompletedTask;
 
-        private CommunicationDeviceTypes _SelectedCommunicationDevice = CommunicationDeviceTypes.Undefined;
+        private CommunicationDeviceTypes _SelectedCommunicationDevice = CommunicationDeviceTypes.NotSet;
 
         private CancellationTokenSource? _CancellationTokenSource;
 
@@ -592,7 +592,7 @@ namespace CyveZo.Fuse2.StatemachinePresentation.ViewModels
             // source first, so a new search always gets a fresh source.
             _CancellationTokenSource ??= new CancellationTokenSource();
             EventAggregator.GetEvent<SearchForHiEvent>().Publish(true);
-            SearchProgress = ProgressStates.IsProgress;
+            SearchProgress = ProgressStates.Progress;
             try
             {
                 // Cancelling the source ends this wait early, and the empty catch swallows the
@@ -631,7 +631,7 @@ namespace CyveZo.Fuse2.StatemachinePresentation.ViewModels
 
         private int GetMinimumDetectionTime()
         {
-            if (ConnectionHandler.CurrentCommunicationDevice == CommunicationDeviceTypes.Audifon)
+            if (ConnectionHandler.CurrentCommunicationDevice == CommunicationDeviceTypes.WebLink)
             {
                 return _MinimumLiveAssistanceDetectionTime;
             }
@@ -643,7 +643,7 @@ namespace CyveZo.Fuse2.StatemachinePresentation.ViewModels
         {
             // Search is disabled while a window is in progress. ObservesProperty on SearchProgress
             // re-queries this check.
-            return SearchProgress != ProgressStates.IsProgress;
+            return SearchProgress != ProgressStates.Progress;
         }
 
         private async Task OnSearch()
@@ -695,7 +695,7 @@ namespace CyveZo.Fuse2.StatemachinePresentation.ViewModels
                 // with the Audifon device.
                 ShowAutoFitButton = !SystemStateService.IsInFittingSession
                                     && !SessionHandler.IsInAutoFit
-                                    && _SelectedCommunicationDevice != CommunicationDeviceTypes.Audifon;
+                                    && _SelectedCommunicationDevice != CommunicationDeviceTypes.WebLink;
             }
         }
 
@@ -901,10 +901,10 @@ namespace CyveZo.Fuse2.StatemachinePresentation.ViewModels
                                             .ObservesProperty(() => CanContinueWithSelection)
                                             .ObservesProperty(() => IsBusy),
                                         GetString(RuntimeStrings.Continue),
-                                        null, ContinueId, "", FooterButtonType.Confirmation);
+                                        null, ContinueId, "", FooterButtonType.Primary);
             primaryFooterItems.Add(footerItem);
             // GPS state is set to Enable each time the primary footer is built.
-            SessionHandler.GpsState = GpsState.Enable;
+            SessionHandler.GpsState = GpsState.Guided;
             return primaryFooterItems;
         }
 
@@ -919,7 +919,7 @@ namespace CyveZo.Fuse2.StatemachinePresentation.ViewModels
             IBindableUIElementViewModel footerItem = PresentationFactory.CreateFooterItem(new DelegateCommand(() => OnExit().Await(), CanExit)
                                         .ObservesProperty(() => IsBusy),
                                     GetString(RuntimeStrings.Back),
-                                    null, null, "", FooterButtonType.Back);
+                                    null, null, "", FooterButtonType.Secondary);
             secondaryFooterItems.Add(footerItem);
             return secondaryFooterItems;
         }

@@ -27,6 +27,7 @@ namespace CyveZo.XPlatform.Common
 		IOS = 12,
 		EarToEar = 13,
 		Measurement = 14,
-		eDoubleCros = 15
+		eDoubleCros = 15,
+		Pairing = 16
 	}
 }
