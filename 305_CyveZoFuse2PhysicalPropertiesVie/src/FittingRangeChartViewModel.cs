@@ -126,7 +126,7 @@ namespace CyveZo.Fuse2.PhysicalProperties.ViewModels
                     // one, so the in-situ curve is added even if it has no points of its own.
                     if (patientAudiogram.AirConduction?.CurvePoints?.Count > 0)
                     {
-                        Curves.Add(patientAudiogram.InsituAirConduction);
+                        Curves.Add(patientAudiogram.GetInSituACCurve());
                     }
                 }
                 else

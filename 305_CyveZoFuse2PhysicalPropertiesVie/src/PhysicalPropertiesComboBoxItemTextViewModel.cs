@@ -33,7 +33,7 @@ namespace CyveZo.Fuse2.PhysicalProperties.ViewModels
         {
             // The font settings below assume the factory returned a text view model.
             this.Content = presentationFactory?.CreateTextViewModel();
-            this.Content.FontSize = Fuse3.Presentation.Interfaces.FontSize.Size2;
+            this.Content.FontSize = Fuse3.Presentation.Interfaces.FontSize.Small;
             this.Content.FontWeight = Fuse3.Bindable.Interfaces.FontWeight.SemiBold;
         }
 
