@@ -194,7 +194,7 @@ namespace CyveZo.Fuse2.PhysicalProperties.ViewModels
             // disposed attachment.
             _EventAggregator?.GetEvent<VentDomeChangedEvent>().Unsubscribe(HandleVentDomeChangedEvent);
 
-            HearingInstrumentViewModel?.Dispose();
+            (HearingInstrumentViewModel as IDisposable)?.Dispose();
             this.FittingRangeChartViewModel?.Dispose();
 
             base.Dispose(disposing);
@@ -223,7 +223,7 @@ namespace CyveZo.Fuse2.PhysicalProperties.ViewModels
                 IUIDeviceImagePaths imagePaths = _Product.GetDeviceImagePaths(selectedCalibration, selectedCalibration?.DeviceConfig, Side);
 
                 HearingInstrumentViewModel?.SetHearingInstrumentViewModel(imagePaths, null, null,
-                    Side, false, CallanoTypes.CI24RE, "");
+                    Side, false, CallanoTypes.CI, "");
             }
             else
             {
@@ -240,7 +240,7 @@ namespace CyveZo.Fuse2.PhysicalProperties.ViewModels
                         // False when the opposite ear has no active product.
                         IsUIDedicatedBimodal = activeProduct != null && activeProduct.ProductStore.IsBimodalDedicatedProduct();
                         // The icon follows this view's ear, not the opposite one.
-                        BiModalIcon = Side == EarSide.Right ? IconTypes.RightBiModal : IconTypes.LeftBiModal;
+                        BiModalIcon = Side == EarSide.Right ? IconTypes.BiModalRightInstrument : IconTypes.BiModalLeftInstrument;
                     }
                     else
                     {
