@@ -45,7 +45,7 @@ namespace CyveZo.Fuse2.StatemachinePresentation.ViewModels
                 if (!IsUIDedicatedBimodal || !Side.IsMonaural())
                     return null;
 
-                return Side == EarSide.Left ? IconTypes.HearingInstrument_Left : IconTypes.HearingInstrument_Right;
+                return Side == EarSide.Left ? IconTypes.HiLeft : IconTypes.HiRight;
             }
         }
 
@@ -188,7 +188,7 @@ namespace CyveZo.Fuse2.StatemachinePresentation.ViewModels
         {
             // Only the two audio gateway types count as wireless. Any other device type, including
             // new ones, is treated as wired.
-            IsWiredCommunicationDeviceSelected = args.Value != CommunicationDeviceTypes.AudioGateway && args.Value != CommunicationDeviceTypes.AudioGatewayBC;
+            IsWiredCommunicationDeviceSelected = args.Value != CommunicationDeviceTypes.FittingDongle;
 
             //Need to update isBeepAvailable and CanBeep in the case that the wireless link already exist and someone changes between wireless and wired
             if (DiscoveredItem != null)
@@ -215,7 +215,7 @@ namespace CyveZo.Fuse2.StatemachinePresentation.ViewModels
             IsUIDedicatedBimodal = false;
             DiscoveredItem.Assign();
             DiscoveredItem.IsBeepAvailable = !IsTaInSession();
-            DiscoveredItem.HearingInstrumentViewModel.IsCrosOverlayVisible = _SessionHandler.FittingType == FittingTypes.CrosBiCros && _CrosBiCrosHandler.IsTxSide(Side);
+            DiscoveredItem.HearingInstrumentViewModel.IsCrosOverlayVisible = _SessionHandler.FittingType == FittingTypes.CROS && _CrosBiCrosHandler.IsTxSide(Side);
 
             SetupEventHandlingForDetectableReceiverItem();
             // Subscribe before EvaluateErrors so an error found during evaluation already raises
@@ -316,10 +316,10 @@ namespace CyveZo.Fuse2.StatemachinePresentation.ViewModels
             TitleViewModel = _ComponentFactory?.CreateLayoutViewModel();
             if (TitleViewModel != null)
             {
-                TitleViewModel.Title.FontSize = FontSize.Primary;
-                TitleViewModel.Thumbnail.Content = IconTypes.ProgrammingVersion_HearingDevice;
+                TitleViewModel.Title.FontSize = FontSize.H3;
+                TitleViewModel.Thumbnail.Content = IconTypes.HiInformation;
                 TitleViewModel.Thumbnail.SetWidth(MaterialAllSizes.Size5);
-                TitleViewModel.ThumbnailTitleSpacing = MaterialAllSizes.Size3;
+                TitleViewModel.ThumbnailTitleSpacing = MaterialAllSizes.Size2;
 
                 // A side that is not a single ear keeps an empty title.
                 if (Side.IsMonaural())
@@ -332,17 +332,17 @@ namespace CyveZo.Fuse2.StatemachinePresentation.ViewModels
         private async Task InitializeHearingInstrumentViewModelAsync()
         {
             // This placeholder is created once and is reused every time the slot is emptied.
-            _EmptyHearingInstrumentViewModel = _ComponentFactory.CreateHearingInstrumentViewModel();
+            _EmptyHearingInstrumentViewModel = _DiscoveredItemFactory.CreateHearingInstrumentViewModel(null, null);
 
             if (IsAlreadyConnected)
             {
                 var connectedDeviceInformation = _ConnectionHandler.GetDeviceInformation(Side);
                 // If the product is not a Product, null is passed on to the item factory.
                 var product = _ConnectionHandler.GetProductFromDeviceInformation(connectedDeviceInformation, false) as Product;
-                var discoveredItem = await _DiscoveredItemFactory.CreateDiscoveredItem(connectedDeviceInformation, product);
+                var discoveredItem = await _DiscoveredItemFactory.CreateDiscoveredItem(connectedDeviceInformation, product, null);
                 // This duplicates the overlay setting made in AssignDiscoveredItem, which sets it
                 // again with the same condition.
-                discoveredItem.HearingInstrumentViewModel.IsCrosOverlayVisible = _SessionHandler.FittingType == FittingTypes.CrosBiCros && _CrosBiCrosHandler.IsTxSide(Side);
+                discoveredItem.HearingInstrumentViewModel.IsCrosOverlayVisible = _SessionHandler.FittingType == FittingTypes.CROS && _CrosBiCrosHandler.IsTxSide(Side);
                 await AssignDiscoveredItem(discoveredItem);
             }
             else if (!_SessionHandler.IsBinaural && Side.IsMonaural())
@@ -392,7 +392,7 @@ namespace CyveZo.Fuse2.StatemachinePresentation.ViewModels
         {
             // The error state is passed along with the error so the snackbar can reflect its
             // severity.
-            MaterialSnackbarItem = new MaterialSnackbarItem(discoveredItemError, SnackbarTypes.Error, true, true, discoveredItemError.ErrorState);
+            MaterialSnackbarItem = new MaterialSnackbarItem(discoveredItemError, SnackbarTypes.KeepOpen, true, true, discoveredItemError.ErrorState);
         }
 
         private void CloseSnackbar()
