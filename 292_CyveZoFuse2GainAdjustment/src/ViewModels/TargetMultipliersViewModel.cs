@@ -177,7 +177,7 @@ public class TargetMultipliersViewModel : UICommon.BaseViewModel
         _EventAggregator.GetEvent<HostLoadCompletedEvent>().Subscribe(HandleHostLoadCompleted);
         // Set only after all subscriptions so events raised during setup do not trigger an apply.
         _bInitialized = true;
-        HandleConnectionStatus(EarSide.EarSideNotApplicable);
+        HandleConnectionStatus(EarSide.None);
     }
     internal void UnSuscribeToDomainEvents()
     {
@@ -223,7 +223,7 @@ public class TargetMultipliersViewModel : UICommon.BaseViewModel
                 return;
             }
             var percentage = GetTargetPercentage(SelectedValue);
-            await _FittingGainHandler.ApplyPercentageGain(percentage, EarSide.EarSideBoth);
+            await _FittingGainHandler.ApplyPercentageGain(percentage, EarSide.Both);
             await _Session.SynchronizeWithDevice();
             RaisePropertyChanged(LocalConstants.SelectedValue);
         }

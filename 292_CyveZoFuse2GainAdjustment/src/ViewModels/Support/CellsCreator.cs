@@ -216,7 +216,7 @@ namespace CyveZo.Fuse2.GainAdjustment.ViewModels.Support
             string content = GetCellContent(row, column, frequencyShort, frequencyString);
 
             var inputLevel = InputLevel.None;
-            var curveType = CurveType.Undefined;
+            var curveType = CurveType.Unknown;
 
             // Only rows 1 to InputLevels.Count get an input level. With the default six titles,
             // rows 1-3 get L, M and H, while rows 4 and 5 keep None and use the curve type in
@@ -292,8 +292,8 @@ namespace CyveZo.Fuse2.GainAdjustment.ViewModels.Support
                 InputLevel = inputLevel, 
                 IsReadOnly = isReadOnly, 
                 CurveType = curveType,
-                AncestorsGroup = curveType.Equals(CurveType.Mpo) || curveType.Equals(CurveType.MpoOutput) ? GroupMPO
-                                : curveType.Equals(CurveType.CR) ? GroupCR 
+                AncestorsGroup = curveType.Equals(CurveType.Mpo) || curveType.Equals(CurveType.MPO) ? GroupMPO
+                                : curveType.Equals(CurveType.CompressionRatio) ? GroupCR 
                                 : GroupMain,
             };
         }
@@ -327,7 +327,7 @@ namespace CyveZo.Fuse2.GainAdjustment.ViewModels.Support
 
                 var currentFrequencyGain = curve[frequencyShort];
                 
-                var numOfDecimalPoints = curve.CurveType == CurveType.CR ? 1 : 0;
+                var numOfDecimalPoints = curve.CurveType == CurveType.CompressionRatio ? 1 : 0;
                 var result = !double.IsNaN(currentFrequencyGain)
                            ? Math.Round(currentFrequencyGain, numOfDecimalPoints, MidpointRounding.AwayFromZero).ToString(CultureInfo.CurrentCulture)
                            : "NULL";
