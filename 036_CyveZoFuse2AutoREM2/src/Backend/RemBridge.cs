@@ -2,7 +2,6 @@ using DRANOZA.Fitting.Preferences;
 using Privevex.IMC2.DataDefinitions;
 using Prism.Ioc;
 using CyveZo.Fuse2.AutoREM2.Backend.Common;
-using CyveZo.Fuse2.AutoREM2.Configuration;
 using CyveZo.Fuse2.Config;
 using CyveZo.Fuse2.Domain.Interfaces;
 using CyveZo.Fuse2.FittingFrameWorkAPI.Interfaces;

@@ -1,4 +1,3 @@
-using CyveZo.Fuse2.ExpressFit.Resources;
 using CyveZo.Fuse2.ExpressFit.ViewModels.Interfaces;
 using CyveZo.Fuse3.Component;
 using CyveZo.Fuse3.Component.Interfaces;
@@ -8,11 +7,9 @@ using Unity;
 using CyveZo.XPlatform.Common;
 using CyveZo.Fuse2.UndoRedoService.Interfaces;
 using CyveZo.Fuse2.FittingFrameWorkAPI.Interfaces;
-using CyveZo.Fuse2.UICommon.Common;
 using CyveZo.Fuse3.Logging;
 using CyveZo.XPlatform.Curves;
 using CyveZo.Fuse3.Configuration;
-using CyveZo.Fuse2.UICommon.Common.Hints.Layout;
 
 namespace CyveZo.Fuse2.ExpressFit.ViewModels
 {

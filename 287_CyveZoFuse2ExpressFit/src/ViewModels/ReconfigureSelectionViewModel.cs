@@ -7,7 +7,6 @@ using CyveZo.Fuse2.ExpressFit.ViewModels.Interfaces;
 using CyveZo.Fuse2.FittingFrameWorkAPI.Interfaces;
 using CyveZo.Fuse2.StateMachineCore;
 using CyveZo.Fuse2.StatemachinePresentation;
-using CyveZo.Fuse2.StatemachinePresentation.Providers;
 using CyveZo.Fuse2.StatemachinePresentation.ViewModels;
 using CyveZo.Fuse2.StringService.Interfaces;
 using CyveZo.Fuse2.UICommon;

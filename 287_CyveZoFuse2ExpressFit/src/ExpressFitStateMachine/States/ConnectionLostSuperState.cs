@@ -1,4 +1,3 @@
-using CyveZo.Fuse2.ExpressFit.ExpressFitStateMachine.States.ConnectView;
 using CyveZo.Fuse2.StateMachineCore;
 using CyveZo.Fuse3.Logging.Interfaces;
 using System.Collections.Generic;

@@ -1,9 +1,5 @@
 using Prism.Ioc;
 using Prism.Regions;
-using CyveZo.Fuse2.ExpressFit.Views.ConnectionResult;
-using CyveZo.Fuse2.ExpressFit.Views.MoreSettings;
-using CyveZo.Fuse2.ExpressFit.Views.PinCodeValidationInformation;
-using CyveZo.Fuse2.ExpressFit.Views.ProductValidation;
 using CyveZo.Fuse2.FittingFrameWorkAPI.Interfaces;
 using CyveZo.Fuse2.StateMachineCore;
 using CyveZo.Fuse2.StatemachinePresentation.ViewModels;

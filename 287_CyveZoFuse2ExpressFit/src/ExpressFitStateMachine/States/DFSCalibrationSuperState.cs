@@ -1,6 +1,4 @@
 using DRANOZA.Fitting.Preferences;
-using CyveZo.Fuse2.ExpressFit.ExpressFitStateMachine.States.DfsCalibration;
-using CyveZo.Fuse2.ExpressFit.ExpressFitStateMachine.States.InsituAudiometry;
 using CyveZo.Fuse2.FittingFrameWorkAPI.Interfaces;
 using CyveZo.Fuse2.StateMachineCore;
 using CyveZo.Fuse3.Logging.Interfaces;

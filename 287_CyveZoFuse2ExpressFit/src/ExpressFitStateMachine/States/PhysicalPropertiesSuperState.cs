@@ -1,7 +1,5 @@
 using Prism.Ioc;
 using Prism.Regions;
-using CyveZo.Fuse2.ExpressFit.Views.FittingQuestionnaire;
-using CyveZo.Fuse2.ExpressFit.Views.MoreSettings;
 using CyveZo.Fuse2.FittingFrameWorkAPI.Interfaces;
 using CyveZo.Fuse2.StateMachineCore;
 using CyveZo.Fuse3.FittingFrameworkAPI.Interfaces;

@@ -1,4 +1,3 @@
-using CyveZo.Fuse2.ExpressFit.ExpressFitStateMachine.States.ReceiverReconnectView;
 using CyveZo.Fuse2.FittingFrameWorkAPI.Interfaces;
 using CyveZo.Fuse2.StateMachineCore;
 using CyveZo.Fuse3.Logging.Interfaces;
