@@ -132,6 +132,20 @@ namespace JALLERIX.Tests
         /// A connected left instrument's flow, on the registrations of the start and of the
         /// presentation module; the framework's handlers and the dialog service are fakes.
         /// </summary>
+        /// <summary>
+        /// The Fuse3 layers' own registrations, as App.RegisterTypes makes them.
+        /// </summary>
+        internal static void RegisterFuse3Layers(IContainerRegistry registry)
+        {
+            CyveZo.Fuse3.IconPack.IconPack.PerformRegistration((from, to) => registry.Register(from, to));
+            CyveZo.Fuse3.Material.Material.PerformRegistration((from, to) => registry.Register(from, to));
+            CyveZo.Fuse3.Bindable.WPF.BindableWPF.PerformRegistration((from, to) => registry.Register(from, to));
+            CyveZo.Fuse3.Controls.Extended.ControlsExtended.PerformRegistration((from, to) => registry.Register(from, to));
+            CyveZo.Fuse3.Presentation.Presentation.PerformRegistration((from, to) => registry.Register(from, to));
+            CyveZo.Fuse3.Component.Component.PerformRegistration((from, to) => registry.Register(from, to));
+            CyveZo.Fuse3.Pattern.Pattern.PerformRegistration((from, to) => registry.Register(from, to));
+        }
+
         private static Flow StartFlow(ParameterCollection parameters)
         {
             ContainerLocator.ResetContainer();
@@ -141,14 +155,7 @@ namespace JALLERIX.Tests
             registry.RegisterInstance(flow.Events);
             registry.RegisterInstance<ICyveZoLogger>(CyveZoLogger.Instance);
             registry.RegisterInstance<CyveZo.XPlatform.Logging.Interfaces.ILogger>(CyveZoLogger.Instance);
-            // The Fuse3 layers' own registrations, as App.RegisterTypes makes them.
-            CyveZo.Fuse3.IconPack.IconPack.PerformRegistration((from, to) => registry.Register(from, to));
-            CyveZo.Fuse3.Material.Material.PerformRegistration((from, to) => registry.Register(from, to));
-            CyveZo.Fuse3.Bindable.WPF.BindableWPF.PerformRegistration((from, to) => registry.Register(from, to));
-            CyveZo.Fuse3.Controls.Extended.ControlsExtended.PerformRegistration((from, to) => registry.Register(from, to));
-            CyveZo.Fuse3.Presentation.Presentation.PerformRegistration((from, to) => registry.Register(from, to));
-            CyveZo.Fuse3.Component.Component.PerformRegistration((from, to) => registry.Register(from, to));
-            CyveZo.Fuse3.Pattern.Pattern.PerformRegistration((from, to) => registry.Register(from, to));
+            RegisterFuse3Layers(registry);
             registry.RegisterInstance<IConfigMan>(ConfigMan.Instance);
             ConfigMan.Instance.RegisterServices((type, instance) => registry.RegisterInstance(type, instance), (service, implementation) => registry.Register(service, implementation));
             registry.RegisterInstance(Fake.Of<ICyveZoDialogService>());

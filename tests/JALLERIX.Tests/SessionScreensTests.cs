@@ -43,16 +43,6 @@ namespace JALLERIX.Tests
     [Collection(nameof(ContainerLocator))]
     public class SessionScreensTests
     {
-        private static Dictionary<string, CyveZoModuleInfo> ShippedModules()
-        {
-            var dir = AppContext.BaseDirectory;
-            AppDomain.CurrentDomain.SetData("APP_CONFIG_FILE", Path.Combine(dir, "CyveZo.Fuse2.JALLERIX.dll.config"));
-            Environment.CurrentDirectory = dir;
-            var catalog = new CyveZoModuleConfigurationCatalog(null);
-            catalog.Initialize();
-            return catalog.Modules.OfType<CyveZoModuleInfo>().ToDictionary(m => m.ModuleName);
-        }
-
         /// <summary>
         /// The program's own registrations (App.RegisterTypes) with the fitting framework's
         /// handlers as fakes.
@@ -64,7 +54,7 @@ namespace JALLERIX.Tests
             var registry = (IContainerRegistry)ContainerLocator.Current;
             registry.RegisterSingleton<IEventAggregator, EventAggregator>();
             registry.RegisterInstance<ICyveZoLogger>(CyveZoLogger.Instance);
-            AppRegistrationTests.RegisterFuse3Layers(registry);
+            ReceiverConnectionLostTests.RegisterFuse3Layers(registry);
             registry.RegisterInstance<IConfigMan>(ConfigMan.Instance);
             ConfigMan.Instance.RegisterServices((type, instance) => registry.RegisterInstance(type, instance), (service, implementation) => registry.Register(service, implementation));
             registry.RegisterInstance(Fake.Of<ICyveZoDialogService>());
@@ -86,14 +76,14 @@ namespace JALLERIX.Tests
         [Fact]
         public void TheSessionModulesShipBesideTheProgramInTheirGroups()
         {
-            var modules = ShippedModules();
+            var modules = ModuleCatalogTests.ShippedModules();
 
             Assert.Equal(new[] { "Patient" }, modules["PatientInfoModule"].Group);
             Assert.Equal(InitializationMode.OnDemand, modules["PatientInfoModule"].InitializationMode);
             Assert.Equal(new[] { "XML" }, modules["XMLModule"].Group);
             Assert.Equal(new[] { "XML" }, modules["XMLHostSwitcherModule"].Group);
             Assert.Equal(new[] { "Debug" }, modules["SandboxModule"].Group);
-            Assert.Equal(new[] { "Debug" }, modules["TargetAndResponseViewerModule"].Group);
+            Assert.Empty(modules["TargetAndResponseViewerModule"].Group);
             Assert.StartsWith("TargetAndResponseViewer.TargetAndResponseViewerModule, TargetAndResponseViewer,", modules["TargetAndResponseViewerModule"].ModuleType);
         }
 

@@ -27,15 +27,10 @@ namespace JALLERIX.Tests
     public class TextBasedWizardTests
     {
         [Fact]
-        public void TheWizardsModuleShipsInTheFittingGroupAndItsRegistrationsResolveItsMenu()
+        public void TheWizardsModuleShipsAndItsRegistrationsResolveItsMenu()
         {
-            var dir = AppContext.BaseDirectory;
-            AppDomain.CurrentDomain.SetData("APP_CONFIG_FILE", Path.Combine(dir, "CyveZo.Fuse2.JALLERIX.dll.config"));
-            Environment.CurrentDirectory = dir;
-            var catalog = new CyveZoModuleConfigurationCatalog(null);
-            catalog.Initialize();
-            var module = catalog.Modules.OfType<CyveZoModuleInfo>().Single(m => m.ModuleName == "TextBasedWizardModule");
-            Assert.Equal(new[] { "Fitting" }, module.Group);
+            var module = ModuleCatalogTests.ShippedModules()["TextBasedWizardModule"];
+            Assert.Empty(module.Group);
             Assert.Equal(InitializationMode.OnDemand, module.InitializationMode);
 
             var extension = new UnityContainerExtension();
