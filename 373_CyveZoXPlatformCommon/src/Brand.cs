@@ -18,6 +18,9 @@ namespace CyveZo.XPlatform.Common
         GARRADEX,
         CyveZo,
         Obrirex,
-        DorriDor
+        DorriDor,
+        Audio_Art,
+        Besencon,
+        Phonak
     }
 }

@@ -1,4 +1,5 @@
 using CyveZo.XPlatform.Common;
+using DRANOZA.Markets.Products;
 using System;
 using System.IO;
 
@@ -54,14 +55,14 @@ namespace DRANOZA.Web.CommonComponents.Data
                     else
                     {
                         var tubeType = product.GetTubeType(receiver);
-                        // Hook attachments apply only to Bass and BassPower tubes, and only when
+                        // Hook attachments apply only to Hook and HookM tubes, and only when
                         // showTubeAttachment is set.
-                        var hookAttachment = tubeType is (Tubes.Bass or Tubes.BassPower) && showTubeAttachment
+                        var hookAttachment = tubeType is (Tubes.Hook or Tubes.HookM) && showTubeAttachment
                             ? receiver?.EarPiece?.HookAttachment ?? HookAttachments.None
                             : HookAttachments.None;
-                        // A Power tube always gets the Power attachment, even when
+                        // An UP tube always gets the Power attachment, even when
                         // showTubeAttachment is false.
-                        var tubeAttachment = tubeType == Tubes.Power ? TubeAttachments.Power
+                        var tubeAttachment = tubeType == Tubes.UP ? TubeAttachments.Power
                             : receiver?.EarPiece?.TubeAttachment is TubeAttachments attachment && showTubeAttachment
                                 ? receiver.EarPiece.TubeAttachment
                                 : TubeAttachments.None;
@@ -103,11 +104,11 @@ namespace DRANOZA.Web.CommonComponents.Data
         {
             string? name = tubeAttachment switch
             {
-                TubeAttachments.AllFit => OPEN_ALLFIT,
-                TubeAttachments.TulipTerra => TULIP_ALLFIT,
-                TubeAttachments.VentedBeCurve => VENTED_ALLFIT,
-                TubeAttachments.SleevePure => SLEEVE_ALLFIT,
-                TubeAttachments.MiniPower => POWER_ALLFIT,
+                TubeAttachments.OpenAllFit => OPEN_ALLFIT,
+                TubeAttachments.TulipAllFit => TULIP_ALLFIT,
+                TubeAttachments.VentedAllFit => VENTED_ALLFIT,
+                TubeAttachments.SleeveAllFit => SLEEVE_ALLFIT,
+                TubeAttachments.PowerAllFit => POWER_ALLFIT,
                 TubeAttachments.None => null,
                 _ => Enum.GetName(tubeAttachment)
             };
@@ -143,10 +144,10 @@ namespace DRANOZA.Web.CommonComponents.Data
         {
             var side = Side == EarSide.Left ? "Left" : "Right";
 
-            // Only tube types ordered from Power up to, but not including, Bass get a sided image,
+            // Only tube types ordered from UP up to, but not including, Hook (the receivers) get a sided image,
             // so this relies on the Tubes enum order. Any side other than Left, including Unknown,
             // uses "Right".
-            return tubeType is >= Tubes.Power and < Tubes.Bass
+            return tubeType is >= Tubes.UP and < Tubes.Hook
                 ? $"{Enum.GetName(tubeType)} {side}"
                 : null;
         }
@@ -154,8 +155,8 @@ namespace DRANOZA.Web.CommonComponents.Data
         {
             return tubeType switch
             {
-                Tubes.Unknown => string.Empty,
-                Tubes.Push => "Volume",
+                Tubes.None => string.Empty,
+                Tubes.VC => "Volume",
                 _ => Enum.GetName(tubeType),
             };
         }

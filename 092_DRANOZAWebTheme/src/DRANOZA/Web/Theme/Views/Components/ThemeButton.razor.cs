@@ -29,7 +29,7 @@ namespace DRANOZA.Web.Theme.Views.Components
                 new KeyValuePair<string, string>(Brand.Audio_Art.ToString(),"gn-brand-gn"),
                 new KeyValuePair<string, string>(Brand.Prinovan.ToString(),"gn-brand-prinovan"),
                 new KeyValuePair<string, string>(Brand.Obrirex.ToString(),"gn-brand-obrirex"),
-                new KeyValuePair<string, string>(Brand.Gartavan.ToString(),"gn-brand-gartavan"),
+                new KeyValuePair<string, string>(Brand.GartaVan.ToString(),"gn-brand-gartavan"),
                 new KeyValuePair<string, string>(Brand.Besencon.ToString(),"gn-brand-gn"),
                 new KeyValuePair<string, string>(Brand.Bellera.ToString(),"gn-brand-bellera"),
                 new KeyValuePair<string, string>(Brand.TorviNor.ToString(),"gn-brand-torvinor"),
@@ -37,7 +37,7 @@ namespace DRANOZA.Web.Theme.Views.Components
                 new KeyValuePair<string, string>(Brand.Mitano.ToString(),"gn-brand-mitano"),
                 new KeyValuePair<string, string>(Brand.GARRADEX.ToString(),"gn-brand-garradex"),
                 new KeyValuePair<string, string>(Brand.Phonak.ToString(),"gn-brand-gn"),
-                new KeyValuePair<string, string>(Brand.Dorridor.ToString(),"gn-brand-dorridor")
+                new KeyValuePair<string, string>(Brand.DorriDor.ToString(),"gn-brand-dorridor")
             ];
 
             // Sorting by key puts the list in alphabetical order; the unbranded entry therefore
