@@ -50,6 +50,12 @@ namespace CyveZo.XPlatform.BleIdentifier
         Orange = 12,
 
         [BlePropertyInformation("P75", "Pega 75")]
-        Pega75 = 13
+        Pega75 = 13,
+
+        [BlePropertyInformation("Al4036", "Al4036")]
+        Al4036 = 14,
+
+        [BlePropertyInformation("Al3008", "Al3008")]
+        Al3008 = 15
     }
 }

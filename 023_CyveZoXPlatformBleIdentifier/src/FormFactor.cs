@@ -208,6 +208,36 @@ namespace CyveZo.XPlatform.BleIdentifier
         Unknown = 85,
 
         [BlePropertyInformation("InputHook", "Input Hook")]
-        InputHook = 86
+        InputHook = 86,
+
+        [BlePropertyInformation("OpenEar", "OpenEar")]
+        OpenEar = 87,
+
+        [BlePropertyInformation("Rechargeable", "Rechargeable")]
+        Rechargeable = 88,
+
+        [BlePropertyInformation("BatterySliver", "BatterySliver")]
+        BatterySliver = 89,
+
+        [BlePropertyInformation("LTE", "LTE")]
+        LTE = 90,
+
+        [BlePropertyInformation("Phone", "Phone")]
+        Phone = 91,
+
+        [BlePropertyInformation("CROS", "CROS")]
+        CROS = 92,
+
+        [BlePropertyInformation("BimodalNucleus", "BimodalNucleus")]
+        BimodalNucleus = 93,
+
+        [BlePropertyInformation("BimodalKanso", "BimodalKanso")]
+        BimodalKanso = 94,
+
+        [BlePropertyInformation("HeadPhone", "HeadPhone")]
+        HeadPhone = 95,
+
+        [BlePropertyInformation("RIEX", "RIEX")]
+        RIEX = 96
     }
 }

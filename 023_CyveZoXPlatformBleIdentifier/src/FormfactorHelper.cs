@@ -18,7 +18,7 @@ namespace CyveZo.XPlatform.BleIdentifier
         public static ReadOnlyDictionary<FormFactor, string> FormFactorsLookUp => _BlePropertyHandler.EnumToAbbreviationLookUp;
         public static ReadOnlyDictionary<FormFactor, string> FormFactorsDisplayLookUp => _BlePropertyHandler.EnumToDisplayNameLookUp;
 
-        public static string FormFactorEnumToAbbreviation(FormFactor formFactor)
+        public static string FormFactorEnumToAbbreviation(this FormFactor formFactor)
         {
             return _BlePropertyHandler.EnumToAbbreviation(formFactor);
         }

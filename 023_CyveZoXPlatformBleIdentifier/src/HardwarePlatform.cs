@@ -206,6 +206,12 @@ namespace CyveZo.XPlatform.BleIdentifier {
         Gallium_TX = 116,
 
         [BlePropertyInformation("HeO", "Hera Omnia")]
-        HeraOmnia = 117
+        HeraOmnia = 117,
+
+        [BlePropertyInformation("DaisyMinus", "DaisyMinus")]
+        DaisyMinus = 118,
+
+        [BlePropertyInformation("Dali2", "Dali2")]
+        Dali2 = 119
     }
 }

@@ -136,6 +136,12 @@ namespace DRANOZA.Web.Automation
         Carousel,
 
         [System.Runtime.Serialization.EnumMember(Value = "container")]
-        Container
+        Container,
+
+        [System.Runtime.Serialization.EnumMember(Value = "error-box")]
+        ErrorBox,
+
+        [System.Runtime.Serialization.EnumMember(Value = "error-boxes")]
+        ErrorBoxes
     }
 }

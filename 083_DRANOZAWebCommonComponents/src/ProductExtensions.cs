@@ -28,23 +28,23 @@ namespace DRANOZA.Web.CommonComponents
                 BleIdentifier id = product.IsLegacy() ? new BleIdentifier() : new BleIdentifier(product.ProductId);
 
                 // Open-ear maps to the rectangular variant for Al4036 batteries or DaisyMinus
-                // hardware; RITE maps to the implant key only for Dali2 hardware with Al3008
+                // hardware; RIE maps to the implant key only for Dali2 hardware with Al3008
                 // batteries.
                 suffix = product.FormFactor switch
                 {
                     FormFactor.OpenEar => !product.IsLegacy() && (product.Battery?.BatterySize == BatterySize.Al4036 || id.HWPlatform == HardwarePlatform.DaisyMinus) ? LocalizationKeys.OpenEarRectFormFactor : LocalizationKeys.OpenEarFormFactor,
                     FormFactor.Rechargeable => LocalizationKeys.RechargeableFormFactor,
                     FormFactor.BatterySliver => LocalizationKeys.BatterySliverFormFactorShort,
-                    FormFactor.CIC => LocalizationKeys.CICFormFactorShort,
-                    FormFactor.BTE => LocalizationKeys.BTEFormFactorShort,
+                    FormFactor.CompletelyInTheCanal => LocalizationKeys.CICFormFactorShort,
+                    FormFactor.BehindTheEar => LocalizationKeys.BTEFormFactorShort,
                     FormFactor.LTE => LocalizationKeys.LTEFormFactorShort,
-                    FormFactor.RITE => !product.IsLegacy() && id.HWPlatform == HardwarePlatform.Dali2 && id.BatterySize == BatterySize.Al3008 ? LocalizationKeys.RIEXImplantFormFactor : LocalizationKeys.RIEFormFactor,
-                    FormFactor.RIC => LocalizationKeys.RICFormFactor,
+                    FormFactor.RecieverInTheEar => !product.IsLegacy() && id.HWPlatform == HardwarePlatform.Dali2 && id.BatterySize == BatterySize.Al3008 ? LocalizationKeys.RIEXImplantFormFactor : LocalizationKeys.RIEFormFactor,
+                    FormFactor.RITC => LocalizationKeys.RICFormFactor,
                     FormFactor.Phone => LocalizationKeys.PhoneFormFactor,
                     FormFactor.CROS => LocalizationKeys.CROSFormFactorShort,
                     FormFactor.BimodalNucleus => LocalizationKeys.BimodalNucleusFormFactorShort,
                     FormFactor.BimodalKanso => LocalizationKeys.BimodalKansoFormFactorShort,
-                    FormFactor.BimodalBAHA => LocalizationKeys.BimodalBAHAFormFactorShort,
+                    FormFactor.BAHA => LocalizationKeys.BimodalBAHAFormFactorShort,
                     FormFactor.HeadPhone => LocalizationKeys.HeadPhoneFormFactorShort,
                     FormFactor.RIEX => LocalizationKeys.RIEXImplantFormFactor,
                     _ => product.FormFactor.FormFactorEnumToAbbreviation(),

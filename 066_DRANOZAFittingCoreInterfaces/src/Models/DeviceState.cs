@@ -13,5 +13,6 @@ public enum DeviceState
     Charging,
     Connected,
     ReadyForContinueFitting,
-    Idle
+    Idle,
+    UnpairingRequired
 }

@@ -261,7 +261,7 @@ public partial class DeviceList : BaseWebComponent, IAsyncDisposable
 
         bool IsCharging()
         {
-            return deviceEntity.HearingDevice.DeviceState == DeviceState.ChargingPresent;
+            return deviceEntity.HearingDevice.DeviceState == DeviceState.Charging;
         }
     }
     

@@ -118,7 +118,7 @@ namespace DRANOZA.Web.Discovery.Components
                 return null;
 
 
-            IconState iconState = IconState.Default;
+            IconState iconState = IconState.None;
 
             if(deviceEntity.Error!=null)
             {
@@ -130,10 +130,10 @@ namespace DRANOZA.Web.Discovery.Components
                     case ErrorType.MismatchReceivers:
                     case ErrorType.MismatchProgram:
                     case ErrorType.MismatchSoftwareVersion:
-                        iconState = IconState.Mismatch;
+                        iconState = IconState.Warning;
                         break;
                     default:
-                        iconState = IconState.Default;
+                        iconState = IconState.None;
                         break;
                 }
             }

@@ -140,13 +140,13 @@ namespace DRANOZA.Web.Discovery.Components
         private ProductImageInfo? GetImageInfo(EarSide side)
         {
             DeviceEntity? deviceEntity = (side == EarSide.Left) ? DetectionContext.LeftDeviceEntity : DetectionContext.RightDeviceEntity;
-            IconState iconState = IconState.Default;
+            IconState iconState = IconState.None;
 
             // Callers must only ask for a side that has a selected entity. The null-forgiving
             // operator means a missing entity throws.
             if (deviceEntity!.Error != null)
             {
-                iconState = (deviceEntity.Error.IsFatal) ? IconState.Fatal : IconState.Mismatch;
+                iconState = (deviceEntity.Error.IsFatal) ? IconState.Error : IconState.Warning;
             }
 
             return new ProductImageInfo(deviceEntity.HearingDevice.Product, side, null, false, false, iconState);

@@ -67,7 +67,7 @@ public partial class SingleDeviceItem : BaseWebComponent
 
         bool IsInDfuMode()
         {
-            return DeviceEntity.HearingDevice.DeviceState == DRANOZA.Fitting.Core.Interfaces.Models.DeviceState.DfuMode;
+            return DeviceEntity.HearingDevice.DeviceState == DRANOZA.Fitting.Core.Interfaces.Models.DeviceState.InDFUMode;
         }
 
     }
@@ -97,7 +97,7 @@ public partial class SingleDeviceItem : BaseWebComponent
             };
         }
 
-        return new ProductImageInfo(DeviceEntity?.HearingDevice?.Product, DeviceEntity?.HearingDevice?.Side ?? default, icon: icon);
+        return new ProductImageInfo(DeviceEntity?.HearingDevice?.Product, DeviceEntity?.HearingDevice?.Side ?? default, iconState: icon);
     }
 
     /// <summary>

@@ -18,7 +18,10 @@ public enum ErrorType
     ReceiverChanged,
     IncompatibleReceiver,
     MismatchReceivers,
-    MismatchProducts
+    MismatchProducts,
+    MismatchProgram,
+    MismatchSoftwareVersion,
+    UnsupportedDFUVersion
 }
 
 public enum DetectionState
@@ -28,5 +31,6 @@ public enum DetectionState
     CommunicationDeviceNotFound,
     CommunicationDeviceOutOfDate,
     DevicesDetected,
-    EmptyDeviceList
+    EmptyDeviceList,
+    AllDevicesSelected
 }

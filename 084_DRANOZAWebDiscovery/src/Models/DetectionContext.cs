@@ -79,7 +79,7 @@ public class DetectionContext: IAsyncDisposable
         DeviceSelected?.Invoke(deviceEntity);
     }
 
-    public void UnSelectDevice(EarSide side)
+    public void UnSelectDevice(EarSide side = EarSide.Both)
     {
         // Both is split into Left then Right, so each cleared device raises its own
         // DeviceUnSelected event.

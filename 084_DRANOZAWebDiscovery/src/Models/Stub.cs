@@ -29,7 +29,7 @@ public static class Stub
         // that name.
         var vivia = productCatalog.GetFamilies(null, null, "CyveZo Vivia").Result.First();
         var customVivia = GetHearingDevice(vivia.Products.FirstOrDefault(x => x.ModelName == "VI960S-DRWC"));
-        var os = GetHearingDevice(vivia.Products.FirstOrDefault(x => x.GetAidType() == AidTypes.OS));
+        var os = GetHearingDevice(vivia.Products.FirstOrDefault(x => x.GetAidType() == AidTypes.OpenFit));
         var custom = GetHearingDevice(vivia.Products.FirstOrDefault(x => x.IsCustom()));
         var rite = GetHearingDevice(vivia.Products.FirstOrDefault());
 

@@ -3,11 +3,11 @@ using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Rendering;
 using Microsoft.Extensions.Localization;
 
-namespace DRANOZA.Web.AccessoryUpdater.Views.Components;
+namespace DRANOZA.Web.CommonComponents;
 
 #pragma warning disable BL0006
 /// <summary>
-/// Static scanning panel shown while accessories are searched for; it holds no state and never
+/// Static scanning panel shown while accessories or devices are searched for; it holds no state and never
 /// rerenders by itself.
 /// </summary>
 public class ScanningMessage : ComponentBase
