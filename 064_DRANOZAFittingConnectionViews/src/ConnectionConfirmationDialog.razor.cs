@@ -200,7 +200,7 @@ namespace DRANOZA.Fitting.Connection.Views
             builder.AddAttribute(35, "type", "checkbox");
             // The label's "for" below must produce the same id so that clicking the label toggles
             // the checkbox.
-            builder.AddAttribute(36, "id", A.Id(Element.Checkbox, "do-not-show", SourcePath));
+            builder.AddAttribute(36, "id", A.Id(Element.CheckBox, "do-not-show", SourcePath));
             builder.AddAttribute(37, "checked", BindConverter.FormatValue(_DoNotShow));
             // Two-way binding: the change event writes the new checked state straight into
             // _DoNotShow, which OnClose then saves.
@@ -212,7 +212,7 @@ namespace DRANOZA.Fitting.Connection.Views
             builder.AddMarkupContent(39, "\n                    ");
             builder.OpenElement(40, "label");
             builder.AddAttribute(41, "class", "form-check-label");
-            builder.AddAttribute(42, "for", A.Id(Element.Checkbox, "do-not-show", SourcePath));
+            builder.AddAttribute(42, "for", A.Id(Element.CheckBox, "do-not-show", SourcePath));
             // The label comes from the localized resource, not from the DoNotShowAgainLabel
             // parameter.
             builder.AddContent(43, Lang["8892"]);

@@ -252,9 +252,9 @@ public partial class DeviceDiscoveryPage : ComponentBase, IAsyncDisposable
         if (result && SessionType == DiscoverySessionType.OneProgrammer && _DetectionContext.CommunicationInterface == CommunicationInterface.WebLink)
         {
             var continueResult = await _ConnectionConfirmationDialog.Show();
-            // Any answer other than Positive, including dismissing the dialog, skips connecting
+            // Any answer other than Ok (the positive button), including dismissing the dialog, skips connecting
             // and leaves the user on this page.
-            if (continueResult != DialogResult.Positive)
+            if (continueResult != DialogResult.Ok)
             {
                 showConnectionMessage = false;
             }
@@ -296,12 +296,12 @@ public partial class DeviceDiscoveryPage : ComponentBase, IAsyncDisposable
     {
         bool showMessageAgain = true;
 
-        var messageToBeAvoided = PreferenceService?.GetValue<string>(nameof(PreferenceDefinition.DoNotShowAgainMessages)) ?? String.Empty;
+        var messageToBeAvoided = PreferenceService?.GetValue<string>(nameof(PreferenceIds.DoNotShowAgainMessages)) ?? String.Empty;
 
         if (!string.IsNullOrEmpty(messageToBeAvoided))
         {
             var deserialize = JsonConvert.DeserializeObject<List<string>>(messageToBeAvoided) ?? new List<string>();
-            showMessageAgain = !deserialize.Contains(nameof(PreferenceDefinition.DoNotShowAgainConnectionMessage));
+            showMessageAgain = !deserialize.Contains(nameof(PreferenceIds.DoNotShowAgainConnectionMessage));
         }
 
         return showMessageAgain;
