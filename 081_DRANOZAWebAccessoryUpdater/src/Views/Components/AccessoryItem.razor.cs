@@ -43,12 +43,12 @@ namespace DRANOZA.Web.AccessoryUpdater.Views.Components
             string accessoryName = string.Empty;
             switch (accessoryType)
             {
-                case FuseAccessoryType.ComfortClip:
+                case FuseAccessoryType.Apollo_MultiMic:
                     {
                         accessoryName = Lang["10934"];
                         break;
                     }
-                case FuseAccessoryType.Remote:
+                case FuseAccessoryType.Apollo_TVStreamer:
                     {
                         accessoryName = Lang["10933"];
                         break;

@@ -66,7 +66,7 @@ namespace DRANOZA.Web.AccessoryUpdater.Views.Components
 
         protected override async Task OnAfterRenderAsync(bool firstRender)
         {
-            AccessoryUpdateStatus result = AccessoryUpdateStatus.UpdateSuccess;
+            AccessoryUpdateStatus result = AccessoryUpdateStatus.Success;
 
             // Without a selected device no update runs, and the critical flag raised in
             // OnInitialized is not cleared on this path.
@@ -77,13 +77,13 @@ namespace DRANOZA.Web.AccessoryUpdater.Views.Components
                 if (firstRender)
                 {
                     result = await AccessoryUpdateManager!.UpdateAccessory(UpdateContext.SelectedAccessoryEntity.AccessoryDevice);
-                    if (result == AccessoryUpdateStatus.UpdateSuccess)
+                    if (result == AccessoryUpdateStatus.Success)
                     {
                         UpdateContext.SetUpdateState(UpdateState.Success);
                     }
-                    else if (result == AccessoryUpdateStatus.FailedToVerify)
+                    else if (result == AccessoryUpdateStatus.CommandFailedNotPaired)
                     {
-                        // FailedToVerify maps to the not-paired state; every other non-success
+                        // CommandFailedNotPaired maps to the not-paired state; every other non-success
                         // status maps to the general CommandFailed.
                         UpdateContext.SetUpdateState(UpdateState.CommandFailedNotPaired);
                     }

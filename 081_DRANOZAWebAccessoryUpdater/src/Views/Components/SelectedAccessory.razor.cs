@@ -34,14 +34,14 @@ public class SelectedAccessory : BaseWebComponent, IDisposable
     private bool IsUpdateAvailable => UpdateContext?.SelectedAccessoryEntity?.AccessoryDevice.IsUpdateAvailable == true && UpdateContext.UpdateState != UpdateState.Success;
     private bool IsErrorState => UpdateContext?.UpdateState == UpdateState.CommandFailed || UpdateContext?.UpdateState == UpdateState.CommandFailedNotPaired;
     /// <summary>
-    /// Falls back to Unknown when nothing is selected, which makes the name lookup return an empty
+    /// Falls back to None when nothing is selected, which makes the name lookup return an empty
     /// string.
     /// </summary>
-    private FuseAccessoryType AccessoryType => UpdateContext?.SelectedAccessoryEntity?.AccessoryDevice.AccessoryType ?? FuseAccessoryType.Unknown;
+    private FuseAccessoryType AccessoryType => UpdateContext?.SelectedAccessoryEntity?.AccessoryDevice.AccessoryType ?? FuseAccessoryType.None;
     private string AccessoryName => GetBLEAccessoryName(AccessoryType);
 
     /// <summary>
-    /// Only Multimic and TvStreamer have a localized name; any other type, including Unknown,
+    /// Only the multi-mic and the TV streamer have a localized name; any other type, including None,
     /// yields an empty string.
     /// </summary>
     private string GetBLEAccessoryName(FuseAccessoryType accessoryType)
@@ -50,10 +50,10 @@ public class SelectedAccessory : BaseWebComponent, IDisposable
 
         switch (accessoryType)
         {
-            case FuseAccessoryType.Multimic:
+            case FuseAccessoryType.Apollo_MultiMic:
                 accessoryName = Lang["10934"];
                 break;
-            case FuseAccessoryType.TvStreamer:
+            case FuseAccessoryType.Apollo_TVStreamer:
                 accessoryName = Lang["10933"];
                 break;
         }
