@@ -142,6 +142,9 @@ namespace DRANOZA.Web.Automation
         ErrorBox,
 
         [System.Runtime.Serialization.EnumMember(Value = "error-boxes")]
-        ErrorBoxes
+        ErrorBoxes,
+
+        [System.Runtime.Serialization.EnumMember(Value = "input-file")]
+        InputFile
     }
 }

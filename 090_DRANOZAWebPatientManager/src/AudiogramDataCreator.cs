@@ -11,7 +11,7 @@ public static class AudiogramDataCreator
     {
         var cells = new List<CurveCell>();
 
-        var curveTypes = new List<(string CurveTypeLabel, AudiogramCurveType CurveType)> { (allText, AudiogramCurveType.All), ("AC", AudiogramCurveType.AirConduction), ("BC", AudiogramCurveType.BoneConduction), ("MCL", AudiogramCurveType.MostComfortableLevel), ("UCL", AudiogramCurveType.UnComfortableLevel) };
+        var curveTypes = new List<(string CurveTypeLabel, AudiogramCurveType CurveType)> { (allText, AudiogramCurveType.None), ("AC", AudiogramCurveType.AirConduction), ("BC", AudiogramCurveType.BoneConduction), ("MCL", AudiogramCurveType.MostComfortableLevel), ("UCL", AudiogramCurveType.UnComfortableLevel) };
 
         foreach (var (CurveTypeLabel, CurveType) in curveTypes)
         {
@@ -19,7 +19,7 @@ public static class AudiogramDataCreator
             // rows 1 to 4; duplicate entries in the list would share the first one's index.
             var cell = new CurveCell() { Row = curveTypes.FindIndex(a => a.Equals((CurveTypeLabel, CurveType))), IsHeader = true, Column = 0, Label = CurveTypeLabel, CurveType = CurveType };
 
-            cell.ChildCells.AddRange(GenerateCurveRow(curveTypes.FindIndex(a => a.Equals((CurveTypeLabel, CurveType))), audiogram, CurveType, useFrequencyAsLabel: CurveType == AudiogramCurveType.All));
+            cell.ChildCells.AddRange(GenerateCurveRow(curveTypes.FindIndex(a => a.Equals((CurveTypeLabel, CurveType))), audiogram, CurveType, useFrequencyAsLabel: CurveType == AudiogramCurveType.None));
 
             cells.Add(cell);
         }
@@ -47,7 +47,7 @@ public static class AudiogramDataCreator
             // The "All" row has no curve of its own, so its cells keep a null point.
             AudiogramPoint? point = default;
 
-            if (curveType != AudiogramCurveType.All)
+            if (curveType != AudiogramCurveType.None)
             {
                 var curve = GetCurve(audiogram, curveType);
                 // A frequency with no measured point on this curve gets an empty point whose level

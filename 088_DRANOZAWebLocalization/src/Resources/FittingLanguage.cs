@@ -17,5 +17,17 @@ namespace DRANOZA.Web.Localization.Resources {
                 return resourceMan;
             }
         }
+
+        public static string _9743 {
+            get {
+                return ResourceManager.GetString("9743", resourceCulture);
+            }
+        }
+
+        public static string _9744 {
+            get {
+                return ResourceManager.GetString("9744", resourceCulture);
+            }
+        }
     }
 }

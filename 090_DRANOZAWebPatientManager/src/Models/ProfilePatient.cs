@@ -3,6 +3,7 @@ using CyveZo.XPlatform.Common;
 using CyveZo.XPlatform.FittingRules.Interfaces;
 using DRANOZA.Web.Localization.Resources;
 using System.ComponentModel.DataAnnotations;
+using DataType = System.ComponentModel.DataAnnotations.DataType;
 
 namespace DRANOZA.Web.PatientManager.Models;
 

@@ -1,4 +1,5 @@
 using DRANOZA.Markets.Products;
+using DRANOZA.Patients.Interfaces;
 using DRANOZA.Patients.Interfaces.Data;
 using DRANOZA.Patients.Interfaces.Data.Serialization.Product;
 using DRANOZA.ProductCatalog.Interfaces;
@@ -40,16 +41,16 @@ public class SessionDataItem
     public bool IsValid => LeftProduct != null || RightProduct != null;
 
     /// <summary>
-    /// Both conditions must hold: a WL mode on an ear counts as a transmitter only in a wireless
+    /// Both conditions must hold: a transmitter mode on an ear counts only in a CROS
     /// fitting.
     /// </summary>
     public bool IsRightTransmitter
-        => this.OtherFittingData is { FittingType: FittingTypes.Wireless }
-           && this.OtherFittingData?.RightCrosBiCrosMode == CrosBiCrosModes.WL;
+        => this.OtherFittingData is { FittingType: FittingTypes.CROS }
+           && this.OtherFittingData?.RightCrosBiCrosMode == CrosBiCrosModes.Transmitter;
 
     public bool IsLeftTransmitter
-        => this.OtherFittingData is { FittingType: FittingTypes.Wireless }
-           && this.OtherFittingData?.LeftCrosBiCrosMode == CrosBiCrosModes.WL;
+        => this.OtherFittingData is { FittingType: FittingTypes.CROS }
+           && this.OtherFittingData?.LeftCrosBiCrosMode == CrosBiCrosModes.Transmitter;
 
     /// <summary>
     /// Every item is assumed to share one session, so the first item's id stands for all; with no
@@ -76,13 +77,13 @@ public class SessionDataItem
     public async Task InitializeAsync()
     {
         // Only the first item of each data type is used; later duplicates are ignored.
-        var fittingItem = FittingItems.FirstOrDefault(f => f.DataType == DataType.PersistentFittingItemLeft);
+        var fittingItem = FittingItems.FirstOrDefault(f => f.DataType == DataType.LeftFitting);
         if (fittingItem is not null)
             this.LeftFittedProduct = await fittingItem.GetParsedData();
-        fittingItem = FittingItems.FirstOrDefault(f => f.DataType == DataType.PersistentFittingItemRight);
+        fittingItem = FittingItems.FirstOrDefault(f => f.DataType == DataType.RightFitting);
         if (fittingItem is not null)
             this.RightFittedProduct = await fittingItem.GetParsedData();
-        fittingItem = FittingItems.FirstOrDefault(f => f.DataType == DataType.PersistentFittingItemOther);
+        fittingItem = FittingItems.FirstOrDefault(f => f.DataType == DataType.Other);
         if (fittingItem is not null)
             this.OtherFittingData = await fittingItem.GetParsedData() as OtherData;
     }

@@ -127,7 +127,7 @@ public class DetailsView : ComponentBase
             builder.AddAttribute(25, "class", "btn-check");
             // The shared name makes the two inputs a single radio group.
             builder.AddAttribute(26, "name", "btnradio");
-            builder.AddAttribute(27, "id", A.Id(Element.Radio, "session", SourceFile));
+            builder.AddAttribute(27, "id", A.Id(Element.RadioButton, "session", SourceFile));
             builder.AddAttribute(28, "onclick", EventCallback.Factory.Create<MouseEventArgs>(this, ShowSessions));
             builder.AddAttribute(29, "autocomplete", "off");
             // The checked state is derived from _DetailView on every render, so the radios follow
@@ -139,7 +139,7 @@ public class DetailsView : ComponentBase
             builder.AddAttribute(34, "class", "btn btn-both min-w-50");
             // The label is tied to its input through the same generated id, so both calls must use
             // the same arguments.
-            builder.AddAttribute(35, "for", A.Id(Element.Radio, "session", SourceFile));
+            builder.AddAttribute(35, "for", A.Id(Element.RadioButton, "session", SourceFile));
             builder.AddContent(37, Lang["11318"].Value);
             builder.CloseElement();
             builder.AddMarkupContent(38, "\n                ");
@@ -147,7 +147,7 @@ public class DetailsView : ComponentBase
             builder.AddAttribute(40, "type", "radio");
             builder.AddAttribute(41, "class", "btn-check");
             builder.AddAttribute(42, "name", "btnradio");
-            builder.AddAttribute(43, "id", A.Id(Element.Radio, "audiogram", SourceFile));
+            builder.AddAttribute(43, "id", A.Id(Element.RadioButton, "audiogram", SourceFile));
             builder.AddAttribute(44, "onclick", EventCallback.Factory.Create<MouseEventArgs>(this, ShowAudiogram));
             builder.AddAttribute(45, "autocomplete", "off");
             builder.AddAttribute(46, "checked", _DetailView == DetailView.Audiogram);
@@ -155,7 +155,7 @@ public class DetailsView : ComponentBase
             builder.AddMarkupContent(48, "\n                ");
             builder.OpenElement(49, "label");
             builder.AddAttribute(50, "class", "btn btn-both min-w-50");
-            builder.AddAttribute(51, "for", A.Id(Element.Radio, "audiogram", SourceFile));
+            builder.AddAttribute(51, "for", A.Id(Element.RadioButton, "audiogram", SourceFile));
             builder.AddContent(53, Lang["2925"].Value);
             builder.CloseElement();
             builder.CloseElement();

@@ -250,12 +250,12 @@ public class SessionItem : ComponentBase, IAsyncDisposable
     /// <returns>Product image info.</returns>
     private ProductImageInfo GetProductImageInfo(SessionDataItem sessionItem, Product product, EarSide side)
     {
-        // A product is drawn as a central aid only when the fitting type is Central1 and the
-        // CROS/BiCROS mode of this same side is ThruBiCros. The other side's mode is ignored. A
+        // A product is drawn as a central aid only when the fitting type is CROS and the
+        // CROS/BiCROS mode of this same side is Receiver. The other side's mode is ignored. A
         // null OtherFittingData gives false.
-        var isCentralAid = sessionItem.OtherFittingData?.FittingType == FittingTypes.Central1 && 
-                           ((side == EarSide.Right && sessionItem.OtherFittingData.RightCrosBiCrosMode == CrosBiCrosModes.ThruBiCros) ||
-                           (side == EarSide.Left && sessionItem.OtherFittingData.LeftCrosBiCrosMode == CrosBiCrosModes.ThruBiCros));
+        var isCentralAid = sessionItem.OtherFittingData?.FittingType == FittingTypes.CROS && 
+                           ((side == EarSide.Right && sessionItem.OtherFittingData.RightCrosBiCrosMode == CrosBiCrosModes.Receiver) ||
+                           (side == EarSide.Left && sessionItem.OtherFittingData.LeftCrosBiCrosMode == CrosBiCrosModes.Receiver));
 
         // The receiver chosen in SetReceiverAsync is handed to the image, so the picture follows
         // the saved receiver configuration.

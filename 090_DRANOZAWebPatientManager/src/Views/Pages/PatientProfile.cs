@@ -107,7 +107,7 @@ using Microsoft.Extensions.Localization;
 			__builder.AddComponentParameter(5, "class", "visible-but-hidden");
 			// The labels at lines 119 and 225 make the same call with the same arguments. Changing
 			// the element kind or the name here without changing them breaks the label link.
-			__builder.AddComponentParameter(6, "id", global::DRANOZA.Web.Automation.A.Id(global::DRANOZA.Web.Automation.Element.FileInput, "profile-picture", "/_/src/GN.Web.PatientManager/Views/Pages/PatientProfile.razor"));
+			__builder.AddComponentParameter(6, "id", global::DRANOZA.Web.Automation.A.Id(global::DRANOZA.Web.Automation.Element.InputFile, "profile-picture", "/_/src/GN.Web.PatientManager/Views/Pages/PatientProfile.razor"));
 			__builder.AddComponentParameter(7, "accept", "image/png, image/jpeg");
 			// Each change of the selected file calls LoadSelectedImage. Choosing the same file
 			// again may not raise the event in some browsers.
@@ -124,7 +124,7 @@ using Microsoft.Extensions.Localization;
 #line hidden
 #nullable disable
 			__builder.OpenElement(9, "label");
-			__builder.AddAttribute(10, "for", global::DRANOZA.Web.Automation.A.Id(global::DRANOZA.Web.Automation.Element.FileInput, "profile-picture", "/_/src/GN.Web.PatientManager/Views/Pages/PatientProfile.razor"));
+			__builder.AddAttribute(10, "for", global::DRANOZA.Web.Automation.A.Id(global::DRANOZA.Web.Automation.Element.InputFile, "profile-picture", "/_/src/GN.Web.PatientManager/Views/Pages/PatientProfile.razor"));
 			__builder.AddAttribute(11, "role", "button");
 			// This condition is evaluated inside the branch where Picture is non-null, so the
 			// empty-string side is the one applied here.
@@ -239,7 +239,7 @@ using Microsoft.Extensions.Localization;
 			__builder.CloseElement();
 			__builder.AddMarkupContent(26, "\n                ");
 			__builder.OpenElement(27, "label");
-			__builder.AddAttribute(28, "for", global::DRANOZA.Web.Automation.A.Id(global::DRANOZA.Web.Automation.Element.FileInput, "profile-picture", "/_/src/GN.Web.PatientManager/Views/Pages/PatientProfile.razor"));
+			__builder.AddAttribute(28, "for", global::DRANOZA.Web.Automation.A.Id(global::DRANOZA.Web.Automation.Element.InputFile, "profile-picture", "/_/src/GN.Web.PatientManager/Views/Pages/PatientProfile.razor"));
 			__builder.AddAttribute(29, "role", "button");
 			__builder.AddAttribute(30, "class", "d-flex btn btn-quaternary justify-content-center align-items-center gap-2");
 			__builder.OpenElement(31, "span");
@@ -305,7 +305,7 @@ using Microsoft.Extensions.Localization;
 			__builder.AddAttribute(52, "class", "flex-fill");
 			__builder.OpenElement(53, "label");
 			__builder.AddAttribute(54, "class");
-			__builder.AddAttribute(55, "for", global::DRANOZA.Web.Automation.A.Id(global::DRANOZA.Web.Automation.Element.TextInput, "first-name", "/_/src/GN.Web.PatientManager/Views/Pages/PatientProfile.razor"));
+			__builder.AddAttribute(55, "for", global::DRANOZA.Web.Automation.A.Id(global::DRANOZA.Web.Automation.Element.InputText, "first-name", "/_/src/GN.Web.PatientManager/Views/Pages/PatientProfile.razor"));
 			__builder.AddContent(56, 
 #nullable restore
 #line 118 "/_/src/GN.Web.PatientManager/Views/Pages/PatientProfile.razor"
@@ -325,7 +325,7 @@ using Microsoft.Extensions.Localization;
 			__builder.AddComponentParameter(61, "type", "text");
 			__builder.AddComponentParameter(62, "class", "form-control form-control-sm");
 			__builder.AddComponentParameter(63, "maxlength", "100");
-			__builder.AddComponentParameter(64, "id", global::DRANOZA.Web.Automation.A.Id(global::DRANOZA.Web.Automation.Element.TextInput, "first-name", "/_/src/GN.Web.PatientManager/Views/Pages/PatientProfile.razor"));
+			__builder.AddComponentParameter(64, "id", global::DRANOZA.Web.Automation.A.Id(global::DRANOZA.Web.Automation.Element.InputText, "first-name", "/_/src/GN.Web.PatientManager/Views/Pages/PatientProfile.razor"));
 			__builder.AddComponentParameter(65, "Value", global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<string>(
 #nullable restore
 #line 124 "/_/src/GN.Web.PatientManager/Views/Pages/PatientProfile.razor"
@@ -353,7 +353,7 @@ using Microsoft.Extensions.Localization;
 			__builder.AddAttribute(74, "class", "flex-fill");
 			__builder.OpenElement(75, "label");
 			__builder.AddAttribute(76, "class");
-			__builder.AddAttribute(77, "for", global::DRANOZA.Web.Automation.A.Id(global::DRANOZA.Web.Automation.Element.TextInput, "last-name", "/_/src/GN.Web.PatientManager/Views/Pages/PatientProfile.razor"));
+			__builder.AddAttribute(77, "for", global::DRANOZA.Web.Automation.A.Id(global::DRANOZA.Web.Automation.Element.InputText, "last-name", "/_/src/GN.Web.PatientManager/Views/Pages/PatientProfile.razor"));
 			__builder.AddContent(78, 
 #nullable restore
 #line 128 "/_/src/GN.Web.PatientManager/Views/Pages/PatientProfile.razor"
@@ -371,7 +371,7 @@ using Microsoft.Extensions.Localization;
 			__builder.AddComponentParameter(83, "type", "text");
 			__builder.AddComponentParameter(84, "class", "form-control form-control-sm");
 			__builder.AddComponentParameter(85, "maxlength", "100");
-			__builder.AddComponentParameter(86, "id", global::DRANOZA.Web.Automation.A.Id(global::DRANOZA.Web.Automation.Element.TextInput, "last-name", "/_/src/GN.Web.PatientManager/Views/Pages/PatientProfile.razor"));
+			__builder.AddComponentParameter(86, "id", global::DRANOZA.Web.Automation.A.Id(global::DRANOZA.Web.Automation.Element.InputText, "last-name", "/_/src/GN.Web.PatientManager/Views/Pages/PatientProfile.razor"));
 			__builder.AddComponentParameter(87, "Value", global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<string>(
 #nullable restore
 #line 134 "/_/src/GN.Web.PatientManager/Views/Pages/PatientProfile.razor"
@@ -392,7 +392,7 @@ using Microsoft.Extensions.Localization;
 			__builder.AddAttribute(96, "class", "flex-fill");
 			__builder.OpenElement(97, "label");
 			__builder.AddAttribute(98, "class");
-			__builder.AddAttribute(99, "for", global::DRANOZA.Web.Automation.A.Id(global::DRANOZA.Web.Automation.Element.TextInput, "middle-name", "/_/src/GN.Web.PatientManager/Views/Pages/PatientProfile.razor"));
+			__builder.AddAttribute(99, "for", global::DRANOZA.Web.Automation.A.Id(global::DRANOZA.Web.Automation.Element.InputText, "middle-name", "/_/src/GN.Web.PatientManager/Views/Pages/PatientProfile.razor"));
 			__builder.AddContent(100, 
 #nullable restore
 #line 139 "/_/src/GN.Web.PatientManager/Views/Pages/PatientProfile.razor"
@@ -408,7 +408,7 @@ using Microsoft.Extensions.Localization;
 			__builder.AddComponentParameter(103, "type", "text");
 			__builder.AddComponentParameter(104, "class", "form-control form-control-sm");
 			__builder.AddComponentParameter(105, "maxlength", "100");
-			__builder.AddComponentParameter(106, "id", global::DRANOZA.Web.Automation.A.Id(global::DRANOZA.Web.Automation.Element.TextInput, "middle-name", "/_/src/GN.Web.PatientManager/Views/Pages/PatientProfile.razor"));
+			__builder.AddComponentParameter(106, "id", global::DRANOZA.Web.Automation.A.Id(global::DRANOZA.Web.Automation.Element.InputText, "middle-name", "/_/src/GN.Web.PatientManager/Views/Pages/PatientProfile.razor"));
 			__builder.AddComponentParameter(107, "Value", global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<string>(
 #nullable restore
 #line 145 "/_/src/GN.Web.PatientManager/Views/Pages/PatientProfile.razor"
@@ -518,7 +518,7 @@ using Microsoft.Extensions.Localization;
 			__builder.AddAttribute(143, "class", "flex-fill");
 			__builder.OpenElement(144, "label");
 			__builder.AddAttribute(145, "class");
-			__builder.AddAttribute(146, "for", global::DRANOZA.Web.Automation.A.Id(global::DRANOZA.Web.Automation.Element.DateInput, "date-of-birth", "/_/src/GN.Web.PatientManager/Views/Pages/PatientProfile.razor"));
+			__builder.AddAttribute(146, "for", global::DRANOZA.Web.Automation.A.Id(global::DRANOZA.Web.Automation.Element.InputDate, "date-of-birth", "/_/src/GN.Web.PatientManager/Views/Pages/PatientProfile.razor"));
 			__builder.AddContent(147, 
 #nullable restore
 #line 167 "/_/src/GN.Web.PatientManager/Views/Pages/PatientProfile.razor"
@@ -566,7 +566,7 @@ using Microsoft.Extensions.Localization;
 #nullable disable
 			);
 			__builder.AddComponentParameter(153, "class", "form-control form-control-sm");
-			__builder.AddComponentParameter(154, "id", global::DRANOZA.Web.Automation.A.Id(global::DRANOZA.Web.Automation.Element.DateInput, "date-of-birth", "/_/src/GN.Web.PatientManager/Views/Pages/PatientProfile.razor"));
+			__builder.AddComponentParameter(154, "id", global::DRANOZA.Web.Automation.A.Id(global::DRANOZA.Web.Automation.Element.InputDate, "date-of-birth", "/_/src/GN.Web.PatientManager/Views/Pages/PatientProfile.razor"));
 			__builder.AddComponentParameter(155, "Value", global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<global::System.Nullable<global::System.DateTime>>(
 #nullable restore
 #line 178 "/_/src/GN.Web.PatientManager/Views/Pages/PatientProfile.razor"
@@ -606,7 +606,7 @@ using Microsoft.Extensions.Localization;
 			__builder.AddAttribute(172, "class", "flex-fill");
 			__builder.OpenElement(173, "label");
 			__builder.AddAttribute(174, "class");
-			__builder.AddAttribute(175, "for", global::DRANOZA.Web.Automation.A.Id(global::DRANOZA.Web.Automation.Element.TextInput, "address-1", "/_/src/GN.Web.PatientManager/Views/Pages/PatientProfile.razor"));
+			__builder.AddAttribute(175, "for", global::DRANOZA.Web.Automation.A.Id(global::DRANOZA.Web.Automation.Element.InputText, "address-1", "/_/src/GN.Web.PatientManager/Views/Pages/PatientProfile.razor"));
 			__builder.AddContent(176, 
 #nullable restore
 #line 187 "/_/src/GN.Web.PatientManager/Views/Pages/PatientProfile.razor"
@@ -622,7 +622,7 @@ using Microsoft.Extensions.Localization;
 			__builder.AddComponentParameter(179, "type", "text");
 			__builder.AddComponentParameter(180, "maxlength", "100");
 			__builder.AddComponentParameter(181, "class", "form-control form-control-sm");
-			__builder.AddComponentParameter(182, "id", global::DRANOZA.Web.Automation.A.Id(global::DRANOZA.Web.Automation.Element.TextInput, "address-1", "/_/src/GN.Web.PatientManager/Views/Pages/PatientProfile.razor"));
+			__builder.AddComponentParameter(182, "id", global::DRANOZA.Web.Automation.A.Id(global::DRANOZA.Web.Automation.Element.InputText, "address-1", "/_/src/GN.Web.PatientManager/Views/Pages/PatientProfile.razor"));
 			__builder.AddComponentParameter(183, "Value", global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<string>(
 #nullable restore
 #line 193 "/_/src/GN.Web.PatientManager/Views/Pages/PatientProfile.razor"
@@ -641,7 +641,7 @@ using Microsoft.Extensions.Localization;
 			__builder.AddAttribute(188, "class", "flex-fill");
 			__builder.OpenElement(189, "label");
 			__builder.AddAttribute(190, "class");
-			__builder.AddAttribute(191, "for", global::DRANOZA.Web.Automation.A.Id(global::DRANOZA.Web.Automation.Element.TextInput, "address-2", "/_/src/GN.Web.PatientManager/Views/Pages/PatientProfile.razor"));
+			__builder.AddAttribute(191, "for", global::DRANOZA.Web.Automation.A.Id(global::DRANOZA.Web.Automation.Element.InputText, "address-2", "/_/src/GN.Web.PatientManager/Views/Pages/PatientProfile.razor"));
 			__builder.AddContent(192, 
 #nullable restore
 #line 197 "/_/src/GN.Web.PatientManager/Views/Pages/PatientProfile.razor"
@@ -657,7 +657,7 @@ using Microsoft.Extensions.Localization;
 			__builder.AddComponentParameter(195, "type", "text");
 			__builder.AddComponentParameter(196, "maxlength", "100");
 			__builder.AddComponentParameter(197, "class", "form-control form-control-sm");
-			__builder.AddComponentParameter(198, "id", global::DRANOZA.Web.Automation.A.Id(global::DRANOZA.Web.Automation.Element.TextInput, "address-2", "/_/src/GN.Web.PatientManager/Views/Pages/PatientProfile.razor"));
+			__builder.AddComponentParameter(198, "id", global::DRANOZA.Web.Automation.A.Id(global::DRANOZA.Web.Automation.Element.InputText, "address-2", "/_/src/GN.Web.PatientManager/Views/Pages/PatientProfile.razor"));
 			__builder.AddComponentParameter(199, "Value", global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<string>(
 #nullable restore
 #line 203 "/_/src/GN.Web.PatientManager/Views/Pages/PatientProfile.razor"
@@ -676,7 +676,7 @@ using Microsoft.Extensions.Localization;
 			__builder.AddAttribute(204, "class", "flex-fill");
 			__builder.OpenElement(205, "label");
 			__builder.AddAttribute(206, "class");
-			__builder.AddAttribute(207, "for", global::DRANOZA.Web.Automation.A.Id(global::DRANOZA.Web.Automation.Element.TextInput, "address-3", "/_/src/GN.Web.PatientManager/Views/Pages/PatientProfile.razor"));
+			__builder.AddAttribute(207, "for", global::DRANOZA.Web.Automation.A.Id(global::DRANOZA.Web.Automation.Element.InputText, "address-3", "/_/src/GN.Web.PatientManager/Views/Pages/PatientProfile.razor"));
 			__builder.AddContent(208, 
 #nullable restore
 #line 207 "/_/src/GN.Web.PatientManager/Views/Pages/PatientProfile.razor"
@@ -692,7 +692,7 @@ using Microsoft.Extensions.Localization;
 			__builder.AddComponentParameter(211, "type", "text");
 			__builder.AddComponentParameter(212, "maxlength", "100");
 			__builder.AddComponentParameter(213, "class", "form-control form-control-sm");
-			__builder.AddComponentParameter(214, "id", global::DRANOZA.Web.Automation.A.Id(global::DRANOZA.Web.Automation.Element.TextInput, "address-3", "/_/src/GN.Web.PatientManager/Views/Pages/PatientProfile.razor"));
+			__builder.AddComponentParameter(214, "id", global::DRANOZA.Web.Automation.A.Id(global::DRANOZA.Web.Automation.Element.InputText, "address-3", "/_/src/GN.Web.PatientManager/Views/Pages/PatientProfile.razor"));
 			__builder.AddComponentParameter(215, "Value", global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<string>(
 #nullable restore
 #line 213 "/_/src/GN.Web.PatientManager/Views/Pages/PatientProfile.razor"
@@ -714,7 +714,7 @@ using Microsoft.Extensions.Localization;
 			__builder.AddAttribute(222, "class", "flex-fill");
 			__builder.OpenElement(223, "label");
 			__builder.AddAttribute(224, "class");
-			__builder.AddAttribute(225, "for", global::DRANOZA.Web.Automation.A.Id(global::DRANOZA.Web.Automation.Element.TextInput, "city", "/_/src/GN.Web.PatientManager/Views/Pages/PatientProfile.razor"));
+			__builder.AddAttribute(225, "for", global::DRANOZA.Web.Automation.A.Id(global::DRANOZA.Web.Automation.Element.InputText, "city", "/_/src/GN.Web.PatientManager/Views/Pages/PatientProfile.razor"));
 			__builder.AddContent(226, 
 #nullable restore
 #line 217 "/_/src/GN.Web.PatientManager/Views/Pages/PatientProfile.razor"
@@ -730,7 +730,7 @@ using Microsoft.Extensions.Localization;
 			__builder.AddComponentParameter(229, "type", "text");
 			__builder.AddComponentParameter(230, "maxlength", "60");
 			__builder.AddComponentParameter(231, "class", "form-control form-control-sm");
-			__builder.AddComponentParameter(232, "id", global::DRANOZA.Web.Automation.A.Id(global::DRANOZA.Web.Automation.Element.TextInput, "city", "/_/src/GN.Web.PatientManager/Views/Pages/PatientProfile.razor"));
+			__builder.AddComponentParameter(232, "id", global::DRANOZA.Web.Automation.A.Id(global::DRANOZA.Web.Automation.Element.InputText, "city", "/_/src/GN.Web.PatientManager/Views/Pages/PatientProfile.razor"));
 			__builder.AddComponentParameter(233, "Value", global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<string>(
 #nullable restore
 #line 223 "/_/src/GN.Web.PatientManager/Views/Pages/PatientProfile.razor"
@@ -749,7 +749,7 @@ using Microsoft.Extensions.Localization;
 			__builder.AddAttribute(238, "class", "flex-fill");
 			__builder.OpenElement(239, "label");
 			__builder.AddAttribute(240, "class");
-			__builder.AddAttribute(241, "for", global::DRANOZA.Web.Automation.A.Id(global::DRANOZA.Web.Automation.Element.TextInput, "state", "/_/src/GN.Web.PatientManager/Views/Pages/PatientProfile.razor"));
+			__builder.AddAttribute(241, "for", global::DRANOZA.Web.Automation.A.Id(global::DRANOZA.Web.Automation.Element.InputText, "state", "/_/src/GN.Web.PatientManager/Views/Pages/PatientProfile.razor"));
 			__builder.AddContent(242, 
 #nullable restore
 #line 227 "/_/src/GN.Web.PatientManager/Views/Pages/PatientProfile.razor"
@@ -765,7 +765,7 @@ using Microsoft.Extensions.Localization;
 			__builder.AddComponentParameter(245, "type", "text");
 			__builder.AddComponentParameter(246, "maxlength", "30");
 			__builder.AddComponentParameter(247, "class", "form-control form-control-sm");
-			__builder.AddComponentParameter(248, "id", global::DRANOZA.Web.Automation.A.Id(global::DRANOZA.Web.Automation.Element.TextInput, "state", "/_/src/GN.Web.PatientManager/Views/Pages/PatientProfile.razor"));
+			__builder.AddComponentParameter(248, "id", global::DRANOZA.Web.Automation.A.Id(global::DRANOZA.Web.Automation.Element.InputText, "state", "/_/src/GN.Web.PatientManager/Views/Pages/PatientProfile.razor"));
 			__builder.AddComponentParameter(249, "Value", global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<string>(
 #nullable restore
 #line 233 "/_/src/GN.Web.PatientManager/Views/Pages/PatientProfile.razor"
@@ -784,7 +784,7 @@ using Microsoft.Extensions.Localization;
 			__builder.AddAttribute(254, "class", "flex-fill");
 			__builder.OpenElement(255, "label");
 			__builder.AddAttribute(256, "class");
-			__builder.AddAttribute(257, "for", global::DRANOZA.Web.Automation.A.Id(global::DRANOZA.Web.Automation.Element.TextInput, "postal-code", "/_/src/GN.Web.PatientManager/Views/Pages/PatientProfile.razor"));
+			__builder.AddAttribute(257, "for", global::DRANOZA.Web.Automation.A.Id(global::DRANOZA.Web.Automation.Element.InputText, "postal-code", "/_/src/GN.Web.PatientManager/Views/Pages/PatientProfile.razor"));
 			__builder.AddContent(258, 
 #nullable restore
 #line 237 "/_/src/GN.Web.PatientManager/Views/Pages/PatientProfile.razor"
@@ -800,7 +800,7 @@ using Microsoft.Extensions.Localization;
 			__builder.AddComponentParameter(261, "type", "text");
 			__builder.AddComponentParameter(262, "maxlength", "10");
 			__builder.AddComponentParameter(263, "class", "form-control form-control-sm");
-			__builder.AddComponentParameter(264, "id", global::DRANOZA.Web.Automation.A.Id(global::DRANOZA.Web.Automation.Element.TextInput, "postal-code", "/_/src/GN.Web.PatientManager/Views/Pages/PatientProfile.razor"));
+			__builder.AddComponentParameter(264, "id", global::DRANOZA.Web.Automation.A.Id(global::DRANOZA.Web.Automation.Element.InputText, "postal-code", "/_/src/GN.Web.PatientManager/Views/Pages/PatientProfile.razor"));
 			__builder.AddComponentParameter(265, "Value", global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<string>(
 #nullable restore
 #line 243 "/_/src/GN.Web.PatientManager/Views/Pages/PatientProfile.razor"
@@ -822,7 +822,7 @@ using Microsoft.Extensions.Localization;
 			__builder.AddAttribute(272, "class", "flex-fill");
 			__builder.OpenElement(273, "label");
 			__builder.AddAttribute(274, "class");
-			__builder.AddAttribute(275, "for", global::DRANOZA.Web.Automation.A.Id(global::DRANOZA.Web.Automation.Element.TextInput, "phone", "/_/src/GN.Web.PatientManager/Views/Pages/PatientProfile.razor"));
+			__builder.AddAttribute(275, "for", global::DRANOZA.Web.Automation.A.Id(global::DRANOZA.Web.Automation.Element.InputText, "phone", "/_/src/GN.Web.PatientManager/Views/Pages/PatientProfile.razor"));
 			__builder.AddContent(276, 
 #nullable restore
 #line 247 "/_/src/GN.Web.PatientManager/Views/Pages/PatientProfile.razor"
@@ -840,7 +840,7 @@ using Microsoft.Extensions.Localization;
 			__builder.AddComponentParameter(279, "type", "tel");
 			__builder.AddComponentParameter(280, "maxlength", "45");
 			__builder.AddComponentParameter(281, "class", "form-control form-control-sm");
-			__builder.AddComponentParameter(282, "id", global::DRANOZA.Web.Automation.A.Id(global::DRANOZA.Web.Automation.Element.TextInput, "phone", "/_/src/GN.Web.PatientManager/Views/Pages/PatientProfile.razor"));
+			__builder.AddComponentParameter(282, "id", global::DRANOZA.Web.Automation.A.Id(global::DRANOZA.Web.Automation.Element.InputText, "phone", "/_/src/GN.Web.PatientManager/Views/Pages/PatientProfile.razor"));
 			__builder.AddComponentParameter(283, "Value", global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<string>(
 #nullable restore
 #line 253 "/_/src/GN.Web.PatientManager/Views/Pages/PatientProfile.razor"
@@ -861,7 +861,7 @@ using Microsoft.Extensions.Localization;
 			__builder.AddAttribute(292, "class", "flex-fill");
 			__builder.OpenElement(293, "label");
 			__builder.AddAttribute(294, "class");
-			__builder.AddAttribute(295, "for", global::DRANOZA.Web.Automation.A.Id(global::DRANOZA.Web.Automation.Element.TextInput, "email", "/_/src/GN.Web.PatientManager/Views/Pages/PatientProfile.razor"));
+			__builder.AddAttribute(295, "for", global::DRANOZA.Web.Automation.A.Id(global::DRANOZA.Web.Automation.Element.InputText, "email", "/_/src/GN.Web.PatientManager/Views/Pages/PatientProfile.razor"));
 			__builder.AddContent(296, 
 #nullable restore
 #line 257 "/_/src/GN.Web.PatientManager/Views/Pages/PatientProfile.razor"
@@ -878,7 +878,7 @@ using Microsoft.Extensions.Localization;
 			// type and from any model validation shown through the message below.
 			__builder.AddComponentParameter(299, "type", "email");
 			__builder.AddComponentParameter(300, "class", "form-control form-control-sm");
-			__builder.AddComponentParameter(301, "id", global::DRANOZA.Web.Automation.A.Id(global::DRANOZA.Web.Automation.Element.TextInput, "email", "/_/src/GN.Web.PatientManager/Views/Pages/PatientProfile.razor"));
+			__builder.AddComponentParameter(301, "id", global::DRANOZA.Web.Automation.A.Id(global::DRANOZA.Web.Automation.Element.InputText, "email", "/_/src/GN.Web.PatientManager/Views/Pages/PatientProfile.razor"));
 			__builder.AddComponentParameter(302, "Value", global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<string>(
 #nullable restore
 #line 263 "/_/src/GN.Web.PatientManager/Views/Pages/PatientProfile.razor"
@@ -918,7 +918,7 @@ using Microsoft.Extensions.Localization;
 			__builder.AddAttribute(319, "class", "flex-fill");
 			__builder.OpenElement(320, "label");
 			__builder.AddAttribute(321, "class");
-			__builder.AddAttribute(322, "for", global::DRANOZA.Web.Automation.A.Id(global::DRANOZA.Web.Automation.Element.TextInput, "patient-number", "/_/src/GN.Web.PatientManager/Views/Pages/PatientProfile.razor"));
+			__builder.AddAttribute(322, "for", global::DRANOZA.Web.Automation.A.Id(global::DRANOZA.Web.Automation.Element.InputText, "patient-number", "/_/src/GN.Web.PatientManager/Views/Pages/PatientProfile.razor"));
 			__builder.AddContent(323, 
 #nullable restore
 #line 272 "/_/src/GN.Web.PatientManager/Views/Pages/PatientProfile.razor"
@@ -934,7 +934,7 @@ using Microsoft.Extensions.Localization;
 			__builder.AddComponentParameter(326, "type", "text");
 			__builder.AddComponentParameter(327, "maxlength", "20");
 			__builder.AddComponentParameter(328, "class", "form-control form-control-sm");
-			__builder.AddComponentParameter(329, "id", global::DRANOZA.Web.Automation.A.Id(global::DRANOZA.Web.Automation.Element.TextInput, "patient-number", "/_/src/GN.Web.PatientManager/Views/Pages/PatientProfile.razor"));
+			__builder.AddComponentParameter(329, "id", global::DRANOZA.Web.Automation.A.Id(global::DRANOZA.Web.Automation.Element.InputText, "patient-number", "/_/src/GN.Web.PatientManager/Views/Pages/PatientProfile.razor"));
 			__builder.AddComponentParameter(330, "Value", global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<string>(
 #nullable restore
 #line 278 "/_/src/GN.Web.PatientManager/Views/Pages/PatientProfile.razor"
@@ -953,7 +953,7 @@ using Microsoft.Extensions.Localization;
 			__builder.AddAttribute(335, "class", "flex-fill");
 			__builder.OpenElement(336, "label");
 			__builder.AddAttribute(337, "class");
-			__builder.AddAttribute(338, "for", global::DRANOZA.Web.Automation.A.Id(global::DRANOZA.Web.Automation.Element.TextInput, "audiologist", "/_/src/GN.Web.PatientManager/Views/Pages/PatientProfile.razor"));
+			__builder.AddAttribute(338, "for", global::DRANOZA.Web.Automation.A.Id(global::DRANOZA.Web.Automation.Element.InputText, "audiologist", "/_/src/GN.Web.PatientManager/Views/Pages/PatientProfile.razor"));
 			__builder.AddContent(339, 
 #nullable restore
 #line 282 "/_/src/GN.Web.PatientManager/Views/Pages/PatientProfile.razor"
@@ -969,7 +969,7 @@ using Microsoft.Extensions.Localization;
 			__builder.AddComponentParameter(342, "type", "text");
 			__builder.AddComponentParameter(343, "maxlength", "100");
 			__builder.AddComponentParameter(344, "class", "form-control form-control-sm");
-			__builder.AddComponentParameter(345, "id", global::DRANOZA.Web.Automation.A.Id(global::DRANOZA.Web.Automation.Element.TextInput, "audiologist", "/_/src/GN.Web.PatientManager/Views/Pages/PatientProfile.razor"));
+			__builder.AddComponentParameter(345, "id", global::DRANOZA.Web.Automation.A.Id(global::DRANOZA.Web.Automation.Element.InputText, "audiologist", "/_/src/GN.Web.PatientManager/Views/Pages/PatientProfile.razor"));
 			__builder.AddComponentParameter(346, "Value", global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<string>(
 #nullable restore
 #line 288 "/_/src/GN.Web.PatientManager/Views/Pages/PatientProfile.razor"
@@ -991,7 +991,7 @@ using Microsoft.Extensions.Localization;
 			__builder.AddAttribute(353, "class", "flex-fill");
 			__builder.OpenElement(354, "label");
 			__builder.AddAttribute(355, "class");
-			__builder.AddAttribute(356, "for", global::DRANOZA.Web.Automation.A.Id(global::DRANOZA.Web.Automation.Element.DateInput, "registration-date", "/_/src/GN.Web.PatientManager/Views/Pages/PatientProfile.razor"));
+			__builder.AddAttribute(356, "for", global::DRANOZA.Web.Automation.A.Id(global::DRANOZA.Web.Automation.Element.InputDate, "registration-date", "/_/src/GN.Web.PatientManager/Views/Pages/PatientProfile.razor"));
 			__builder.AddContent(357, 
 #nullable restore
 #line 292 "/_/src/GN.Web.PatientManager/Views/Pages/PatientProfile.razor"
@@ -1011,7 +1011,7 @@ using Microsoft.Extensions.Localization;
 			__builder.AddComponentParameter(360, "readonly", true);
 			__builder.AddComponentParameter(361, "disabled", true);
 			__builder.AddComponentParameter(362, "class", "form-control form-control-sm");
-			__builder.AddComponentParameter(363, "id", global::DRANOZA.Web.Automation.A.Id(global::DRANOZA.Web.Automation.Element.DateInput, "registration-date", "/_/src/GN.Web.PatientManager/Views/Pages/PatientProfile.razor"));
+			__builder.AddComponentParameter(363, "id", global::DRANOZA.Web.Automation.A.Id(global::DRANOZA.Web.Automation.Element.InputDate, "registration-date", "/_/src/GN.Web.PatientManager/Views/Pages/PatientProfile.razor"));
 			__builder.AddComponentParameter(364, "Value", global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<global::System.DateTime>(
 #nullable restore
 #line 299 "/_/src/GN.Web.PatientManager/Views/Pages/PatientProfile.razor"
@@ -1030,7 +1030,7 @@ using Microsoft.Extensions.Localization;
 			__builder.AddAttribute(369, "class", "flex-fill");
 			__builder.OpenElement(370, "label");
 			__builder.AddAttribute(371, "class");
-			__builder.AddAttribute(372, "for", global::DRANOZA.Web.Automation.A.Id(global::DRANOZA.Web.Automation.Element.DateInput, "last-visit", "/_/src/GN.Web.PatientManager/Views/Pages/PatientProfile.razor"));
+			__builder.AddAttribute(372, "for", global::DRANOZA.Web.Automation.A.Id(global::DRANOZA.Web.Automation.Element.InputDate, "last-visit", "/_/src/GN.Web.PatientManager/Views/Pages/PatientProfile.razor"));
 			__builder.AddContent(373, 
 #nullable restore
 #line 301 "/_/src/GN.Web.PatientManager/Views/Pages/PatientProfile.razor"
@@ -1046,7 +1046,7 @@ using Microsoft.Extensions.Localization;
 			__builder.AddComponentParameter(376, "readonly", true);
 			__builder.AddComponentParameter(377, "disabled", true);
 			__builder.AddComponentParameter(378, "class", "form-control form-control-sm");
-			__builder.AddComponentParameter(379, "id", global::DRANOZA.Web.Automation.A.Id(global::DRANOZA.Web.Automation.Element.DateInput, "last-visit", "/_/src/GN.Web.PatientManager/Views/Pages/PatientProfile.razor"));
+			__builder.AddComponentParameter(379, "id", global::DRANOZA.Web.Automation.A.Id(global::DRANOZA.Web.Automation.Element.InputDate, "last-visit", "/_/src/GN.Web.PatientManager/Views/Pages/PatientProfile.razor"));
 			__builder.AddComponentParameter(380, "Value", global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<global::System.DateTime>(
 #nullable restore
 #line 308 "/_/src/GN.Web.PatientManager/Views/Pages/PatientProfile.razor"
@@ -1065,7 +1065,7 @@ using Microsoft.Extensions.Localization;
 			__builder.AddAttribute(385, "class", "flex-fill");
 			__builder.OpenElement(386, "label");
 			__builder.AddAttribute(387, "class");
-			__builder.AddAttribute(388, "for", global::DRANOZA.Web.Automation.A.Id(global::DRANOZA.Web.Automation.Element.DateInput, "next-visit", "/_/src/GN.Web.PatientManager/Views/Pages/PatientProfile.razor"));
+			__builder.AddAttribute(388, "for", global::DRANOZA.Web.Automation.A.Id(global::DRANOZA.Web.Automation.Element.InputDate, "next-visit", "/_/src/GN.Web.PatientManager/Views/Pages/PatientProfile.razor"));
 			__builder.AddContent(389, 
 #nullable restore
 #line 310 "/_/src/GN.Web.PatientManager/Views/Pages/PatientProfile.razor"
@@ -1100,7 +1100,7 @@ using Microsoft.Extensions.Localization;
 #nullable disable
 			);
 			__builder.AddComponentParameter(394, "class", "form-control form-control-sm");
-			__builder.AddComponentParameter(395, "id", global::DRANOZA.Web.Automation.A.Id(global::DRANOZA.Web.Automation.Element.DateInput, "next-visit", "/_/src/GN.Web.PatientManager/Views/Pages/PatientProfile.razor"));
+			__builder.AddComponentParameter(395, "id", global::DRANOZA.Web.Automation.A.Id(global::DRANOZA.Web.Automation.Element.InputDate, "next-visit", "/_/src/GN.Web.PatientManager/Views/Pages/PatientProfile.razor"));
 			__builder.AddComponentParameter(396, "Value", global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<global::System.Nullable<global::System.DateTime>>(
 #nullable restore
 #line 320 "/_/src/GN.Web.PatientManager/Views/Pages/PatientProfile.razor"
@@ -1124,7 +1124,7 @@ using Microsoft.Extensions.Localization;
 			__builder.AddAttribute(407, "class", "flex-fill");
 			__builder.OpenElement(408, "label");
 			__builder.AddAttribute(409, "class");
-			__builder.AddAttribute(410, "for", global::DRANOZA.Web.Automation.A.Id(global::DRANOZA.Web.Automation.Element.TextInput, "insurance-company", "/_/src/GN.Web.PatientManager/Views/Pages/PatientProfile.razor"));
+			__builder.AddAttribute(410, "for", global::DRANOZA.Web.Automation.A.Id(global::DRANOZA.Web.Automation.Element.InputText, "insurance-company", "/_/src/GN.Web.PatientManager/Views/Pages/PatientProfile.razor"));
 			__builder.AddContent(411, 
 #nullable restore
 #line 324 "/_/src/GN.Web.PatientManager/Views/Pages/PatientProfile.razor"
@@ -1140,7 +1140,7 @@ using Microsoft.Extensions.Localization;
 			__builder.AddComponentParameter(414, "type", "text");
 			__builder.AddComponentParameter(415, "maxlength", "50");
 			__builder.AddComponentParameter(416, "class", "form-control form-control-sm");
-			__builder.AddComponentParameter(417, "id", global::DRANOZA.Web.Automation.A.Id(global::DRANOZA.Web.Automation.Element.TextInput, "insurance-company", "/_/src/GN.Web.PatientManager/Views/Pages/PatientProfile.razor"));
+			__builder.AddComponentParameter(417, "id", global::DRANOZA.Web.Automation.A.Id(global::DRANOZA.Web.Automation.Element.InputText, "insurance-company", "/_/src/GN.Web.PatientManager/Views/Pages/PatientProfile.razor"));
 			__builder.AddComponentParameter(418, "Value", global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<string>(
 #nullable restore
 #line 330 "/_/src/GN.Web.PatientManager/Views/Pages/PatientProfile.razor"
@@ -1159,7 +1159,7 @@ using Microsoft.Extensions.Localization;
 			__builder.AddAttribute(423, "class", "flex-fill");
 			__builder.OpenElement(424, "label");
 			__builder.AddAttribute(425, "class");
-			__builder.AddAttribute(426, "for", global::DRANOZA.Web.Automation.A.Id(global::DRANOZA.Web.Automation.Element.TextInput, "insurance-number", "/_/src/GN.Web.PatientManager/Views/Pages/PatientProfile.razor"));
+			__builder.AddAttribute(426, "for", global::DRANOZA.Web.Automation.A.Id(global::DRANOZA.Web.Automation.Element.InputText, "insurance-number", "/_/src/GN.Web.PatientManager/Views/Pages/PatientProfile.razor"));
 			__builder.AddContent(427, 
 #nullable restore
 #line 334 "/_/src/GN.Web.PatientManager/Views/Pages/PatientProfile.razor"
@@ -1175,7 +1175,7 @@ using Microsoft.Extensions.Localization;
 			__builder.AddComponentParameter(430, "type", "text");
 			__builder.AddComponentParameter(431, "maxlength", "50");
 			__builder.AddComponentParameter(432, "class", "form-control form-control-sm");
-			__builder.AddComponentParameter(433, "id", global::DRANOZA.Web.Automation.A.Id(global::DRANOZA.Web.Automation.Element.TextInput, "insurance-number", "/_/src/GN.Web.PatientManager/Views/Pages/PatientProfile.razor"));
+			__builder.AddComponentParameter(433, "id", global::DRANOZA.Web.Automation.A.Id(global::DRANOZA.Web.Automation.Element.InputText, "insurance-number", "/_/src/GN.Web.PatientManager/Views/Pages/PatientProfile.razor"));
 			__builder.AddComponentParameter(434, "Value", global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<string>(
 #nullable restore
 #line 340 "/_/src/GN.Web.PatientManager/Views/Pages/PatientProfile.razor"
@@ -1197,7 +1197,7 @@ using Microsoft.Extensions.Localization;
 			__builder.AddAttribute(441, "class", "flex-fill");
 			__builder.OpenElement(442, "label");
 			__builder.AddAttribute(443, "class");
-			__builder.AddAttribute(444, "for", global::DRANOZA.Web.Automation.A.Id(global::DRANOZA.Web.Automation.Element.TextInput, "patient-notes", "/_/src/GN.Web.PatientManager/Views/Pages/PatientProfile.razor"));
+			__builder.AddAttribute(444, "for", global::DRANOZA.Web.Automation.A.Id(global::DRANOZA.Web.Automation.Element.InputText, "patient-notes", "/_/src/GN.Web.PatientManager/Views/Pages/PatientProfile.razor"));
 			__builder.AddContent(445, 
 #nullable restore
 #line 345 "/_/src/GN.Web.PatientManager/Views/Pages/PatientProfile.razor"
@@ -1212,7 +1212,7 @@ using Microsoft.Extensions.Localization;
 			// The notes field has no length limit on this page.
 			__builder.OpenComponent<global::Microsoft.AspNetCore.Components.Forms.InputTextArea>(447);
 			__builder.AddComponentParameter(448, "class", "form-control flex-fill");
-			__builder.AddComponentParameter(449, "id", global::DRANOZA.Web.Automation.A.Id(global::DRANOZA.Web.Automation.Element.TextInput, "patient-notes", "/_/src/GN.Web.PatientManager/Views/Pages/PatientProfile.razor"));
+			__builder.AddComponentParameter(449, "id", global::DRANOZA.Web.Automation.A.Id(global::DRANOZA.Web.Automation.Element.InputText, "patient-notes", "/_/src/GN.Web.PatientManager/Views/Pages/PatientProfile.razor"));
 			__builder.AddComponentParameter(450, "Value", global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<string>(
 #nullable restore
 #line 351 "/_/src/GN.Web.PatientManager/Views/Pages/PatientProfile.razor"
