@@ -80,7 +80,7 @@ namespace DRANOZA.Fitting.LaunchPad.Views.Components
                 rightFeatures = [.. new List<MarketingFeature>(features)];
             }
 
-            PopulateFeatureGroups(EarSide.right, rightFeatures, leftFeatures);
+            PopulateFeatureGroups(EarSide.Right, rightFeatures, leftFeatures);
         }
 
         private void PopulateFeatureGroups(EarSide side, List<MarketingFeature> rightFeatures, List<MarketingFeature> leftFeatures)

@@ -8,6 +8,7 @@ using Microsoft.AspNetCore.Components;
 using Microsoft.Extensions.Localization;
 using CyveZo.XPlatform.Common;
 using CyveZo.XPlatform.Curves;
+using Brand = CyveZo.XPlatform.Common.Brand;
 
 namespace DRANOZA.Fitting.LaunchPad.Views.Components;
 

@@ -2,7 +2,6 @@ using DRANOZA.Web.CommonComponents;
 using DRANOZA.Fitting.LaunchPad.Models;
 using DRANOZA.Fitting.Preferences;
 using DRANOZA.Markets.Products;
-using DRANOZA.Web.CommonComponents.Interfaces;
 using Microsoft.AspNetCore.Components;
 using Microsoft.Extensions.Localization;
 using Microsoft.JSInterop;
@@ -179,7 +178,7 @@ namespace DRANOZA.Fitting.LaunchPad.Views.Layouts
             {
                 var dialogResult = await _PreferenceChangesLost.Show();
 
-                if (dialogResult == DialogResult.PositiveAction)
+                if (dialogResult == DialogResult.Ok)
                 {                    
                     await PreferenceService.CancelEdit(_Context.Preferences.Values);
                 }

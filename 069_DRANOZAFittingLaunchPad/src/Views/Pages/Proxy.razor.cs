@@ -115,7 +115,7 @@ public class Proxy : ComponentBase
                 // unchecked.
                 builder.AddAttribute( 14, "checked", Preferences[preferenceId].EditValue == "1" );
                 builder.AddAttribute( 15, "onchange", onChange );
-                builder.AddAttribute( 16, "id", A.Id( Element.Radio, preferenceId ) );
+                builder.AddAttribute( 16, "id", A.Id( Element.RadioButton, preferenceId ) );
                 builder.CloseElement();
 
                 builder.CloseElement();
