@@ -116,6 +116,7 @@ namespace CyveZo.Fuse3.WebHost
                         options.RegisterCultureServiceAsSingleton = true;
                     }).
                     AddFirmwareUpdateServices();
+                services.AddScoped<DRANOZA.Fitting.MainNavigation.INavigationHandler, DRANOZA.Fitting.MainNavigation.NavigationHandler>();
 
                 // Stored in the application resources under "services" so that
                 // SystemInitializedEventHandler can find the provider later; the add runs on the

@@ -90,6 +90,7 @@ services.AddWebComponents().
     UseDeviceAccess(options => options.ServiceAsSingleton = true).
     UseLocalization(options => options.RegisterCultureServiceAsSingleton = true).
     AddFirmwareUpdateServices();
+services.AddScoped<DRANOZA.Fitting.MainNavigation.INavigationHandler, DRANOZA.Fitting.MainNavigation.NavigationHandler>();
 // WMI's USB events are Windows only.
 services.AddScoped<ICommunicationDeviceMonitor, NoUsbDeviceMonitor>();
 

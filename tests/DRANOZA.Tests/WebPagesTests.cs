@@ -1,0 +1,85 @@
+using System.Collections.Generic;
+using System.Linq;
+using Bunit;
+using DRANOZA.Fitting.MainNavigation;
+using DRANOZA.Patients.Interfaces;
+using DRANOZA.Updates.FW.Services;
+using DRANOZA.Updates.FW.Services.Interfaces.AccessoryFWUpdater.Models;
+using DRANOZA.Web.AccessoryUpdater.Models;
+using DRANOZA.Web.AccessoryUpdater.Views.Components;
+using DRANOZA.Web.Interfaces;
+using DRANOZA.Web.Theme.Views.Components;
+using Microsoft.AspNetCore.Components;
+using Microsoft.Extensions.Configuration;
+using Microsoft.Extensions.DependencyInjection;
+using Xunit;
+using static DRANOZA.Tests.ConnectionManagerTests;
+
+namespace DRANOZA.Tests
+{
+    /// <summary>
+    /// The web pages' jobs, each rendered with the registrations the web host makes.
+    /// </summary>
+    public class WebPagesTests
+    {
+        private static BunitContext Context()
+        {
+            var context = new BunitContext();
+            context.JSInterop.Mode = JSRuntimeMode.Loose;
+            context.Services.AddLogging().AddLocalization();
+            return context;
+        }
+
+        [Fact]
+        public void TheThemeButtonSwitchesTheBrand()
+        {
+            using var context = Context();
+            context.JSInterop.Setup<string>("getThemeBrand").SetResult("Obrirex");
+            var button = context.Render<ThemeButton>();
+            button.WaitForAssertion(() => Assert.Contains("Obrirex", button.Find("button.dropdown-toggle").TextContent));
+
+            button.FindAll("button.dropdown-item").Single(b => b.TextContent.Trim() == "Mitano").Click();
+
+            Assert.Equal("Mitano", context.JSInterop.VerifyInvoke("setThemeBrand").Arguments.Single());
+            Assert.Contains("Mitano", button.Find("button.dropdown-toggle").TextContent);
+        }
+
+        [Fact]
+        public void TheTopNavigationChangesThePage()
+        {
+            using var context = Context();
+            context.Services.AddSingleton(Answering<IPatientSessionService>.With((method, args) => null));
+            context.Services.AddScoped<INavigationHandler, NavigationHandler>();
+            var navigation = context.Render<TopNavigation>();
+
+            navigation.FindAll("a").Single(a => a.TextContent.Contains("11174")).Click();
+
+            Assert.EndsWith("/resources", context.Services.GetRequiredService<NavigationManager>().Uri);
+            Assert.Equal("/resources", context.Services.GetRequiredService<INavigationHandler>().GetCurrentPath());
+        }
+
+        [Fact]
+        public void TheAccessoryUpdateStepsFromUpdatingToItsResult()
+        {
+            using var context = Context();
+            context.Services.RegisterUpdatesFWServices(new ConfigurationBuilder().Build());
+            var critical = new List<bool>();
+            context.Services.AddSingleton(Answering<ICriticalOperationsHandler>.With((method, args) =>
+            {
+                critical.Add((bool)args[0]);
+                return null;
+            }));
+            var updater = new UpdaterContext();
+            var states = new List<UpdateState>();
+            updater.UpdateStateChanged += states.Add;
+            // An accessory the manager did not detect: its update fails.
+            updater.SelectDevice(new AccessoryEntity(new AccessoryDevice { SerialNumber = "2001", IsUpdateAvailable = true }));
+
+            var update = context.Render<AccessoryUpdate>(p => p.AddCascadingValue(updater));
+
+            update.WaitForAssertion(() => Assert.Contains("11338", update.Markup));
+            Assert.Equal(new[] { UpdateState.Updating, UpdateState.CommandFailed }, states);
+            Assert.Equal(new[] { true, false }, critical);
+        }
+    }
+}
