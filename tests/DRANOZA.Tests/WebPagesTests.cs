@@ -1,8 +1,16 @@
 using System.Collections.Generic;
+using System.ComponentModel.DataAnnotations;
+using System.IO;
 using System.Linq;
+using System.Threading.Tasks;
 using Bunit;
 using DRANOZA.Fitting.MainNavigation;
 using DRANOZA.Patients.Interfaces;
+using DRANOZA.Patients.StandAlone;
+using DRANOZA.SqlCeToSQLiteMigration.Core.Common;
+using DRANOZA.Web.PatientManager.Models;
+using DRANOZA.Web.PatientManager.Views.Components;
+using Microsoft.Data.Sqlite;
 using DRANOZA.Updates.FW.Services;
 using DRANOZA.Updates.FW.Services.Interfaces.AccessoryFWUpdater.Models;
 using DRANOZA.Web.AccessoryUpdater.Models;
@@ -80,6 +88,57 @@ namespace DRANOZA.Tests
             update.WaitForAssertion(() => Assert.Contains("11338", update.Markup));
             Assert.Equal(new[] { UpdateState.Updating, UpdateState.CommandFailed }, states);
             Assert.Equal(new[] { true, false }, critical);
+        }
+
+        [Fact]
+        public async Task ThePatientSearchFindsOneOfTwoPatientsAndOpensIt()
+        {
+            var folder = Directory.CreateTempSubdirectory("dranoza").FullName;
+            var connectionString = $"Data Source={Path.Combine(folder, "patients.db")}";
+            using (var connection = new SqliteConnection(connectionString))
+            {
+                connection.Open();
+                foreach (var sql in SQLiteSchemaConstants.TableCreationCommands)
+                {
+                    using var command = connection.CreateCommand();
+                    command.CommandText = sql;
+                    command.ExecuteNonQuery();
+                }
+            }
+            using (var context = Context())
+            {
+                context.Services.UseStandAlone();
+                context.Services.GetRequiredService<IPatientDataConfiguration>().ConnectionString = connectionString;
+                var manager = context.Services.GetRequiredService<IPatientManager>();
+                foreach (var (first, last) in new[] { ("Ada", "Lovelace"), ("Alan", "Turing") })
+                {
+                    var patient = context.Services.GetRequiredService<IPatientFactory>().CreatePatient();
+                    patient.FirstName = first;
+                    patient.LastName = last;
+                    await manager.AddNewPatient(patient);
+                }
+                IPatient opened = null;
+                var search = context.Render<PatientSearch>(p => p.Add(c => c.PatientSelected, patient => opened = patient));
+
+                search.Find("input").Input("Love");
+
+                search.WaitForAssertion(() => Assert.Single(search.FindAll("button.list-group-item")), System.TimeSpan.FromSeconds(5));
+                search.Find("button.list-group-item").Click();
+                Assert.Equal("Ada", opened.FirstName);
+            }
+            SqliteConnection.ClearAllPools();
+            Directory.Delete(folder, true);
+        }
+
+        [Fact]
+        public void AProfileWithoutAFirstNameIsRefused()
+        {
+            var services = new ServiceCollection().UseStandAlone().BuildServiceProvider();
+            var profile = new ProfilePatient(services.GetRequiredService<IPatientFactory>().CreatePatient()) { LastName = "Lovelace" };
+            var results = new List<ValidationResult>();
+
+            Assert.False(Validator.TryValidateObject(profile, new ValidationContext(profile), results, true));
+            Assert.Equal("First name cannot be empty", results.Single(r => r.MemberNames.Contains(nameof(ProfilePatient.FirstName))).ErrorMessage);
         }
     }
 }
