@@ -14,7 +14,7 @@ namespace DRANOZA.Web.Discovery.Components
     /// <summary>
     /// Represents an item selection on the detection grid.
     /// </summary>
-    public class PairedDeviceItem : BaseWebComponent
+    public partial class PairedDeviceItem : BaseWebComponent
     {
         //---------------------------------------------------------------------
         // Properties declaration (Public)
