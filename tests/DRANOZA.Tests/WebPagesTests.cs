@@ -4,6 +4,15 @@ using System.IO;
 using System.Linq;
 using System.Threading.Tasks;
 using Bunit;
+using CyveZo.Ratatosk;
+using CyveZo.Ratatosk.Communication;
+using DRANOZA.Fitting.Core;
+using DRANOZA.Fitting.Core.Interfaces.Models;
+using DRANOZA.Fitting.DeviceAccess;
+using DRANOZA.Fitting.Preferences;
+using DRANOZA.Markets.Products;
+using DRANOZA.ProductCatalog.Interfaces;
+using DRANOZA.Web.Discovery.Models;
 using DRANOZA.Fitting.MainNavigation;
 using DRANOZA.Patients.Interfaces;
 using DRANOZA.Patients.StandAlone;
@@ -137,8 +146,50 @@ namespace DRANOZA.Tests
             var profile = new ProfilePatient(services.GetRequiredService<IPatientFactory>().CreatePatient()) { LastName = "Lovelace" };
             var results = new List<ValidationResult>();
 
-            Assert.False(Validator.TryValidateObject(profile, new ValidationContext(profile), results, true));
+            Assert.False(System.ComponentModel.DataAnnotations.Validator.TryValidateObject(profile, new ValidationContext(profile), results, true));
             Assert.Equal("First name cannot be empty", results.Single(r => r.MemberNames.Contains(nameof(ProfilePatient.FirstName))).ErrorMessage);
+        }
+
+        [Fact]
+        public async Task DiscoveryListsTheDetectedDevicesOfASimulatedPair()
+        {
+            var fittingSession = new GNFittingSession();
+            fittingSession.Options.ShouldEnableFittingMode = false;
+            // A binaural pair: each instrument's proximity address is the other's partner address.
+            await using var communicator = new DeviceCommunicatorTests.SimulatedCommunicator(
+                new FittingNetworkNode { SerialNumber = "1001", Side = Side.Left, DetectedSide = Side.Left, Protocol = Protocols.Legacy, DeviceName = "Known", Mode = FittingNetworkNodeMode.Dfu,
+                    OwnProximityAddress = new NetworkAddress(1), OtherAddress = new NetworkAddress(2) },
+                new FittingNetworkNode { SerialNumber = "1002", Side = Side.Right, DetectedSide = Side.Right, Protocol = Protocols.Legacy, DeviceName = "Known", Mode = FittingNetworkNodeMode.Dfu,
+                    OwnProximityAddress = new NetworkAddress(2), OtherAddress = new NetworkAddress(1) });
+            await communicator.Initialize(fittingSession);
+            // The session on the simulated communication device: a connected, registered, current
+            // fitting dongle that detects the pair.
+            var deviceSession = Answering<IDeviceSession>.With((method, args) => method.Name switch
+            {
+                nameof(IDeviceSession.Detect) => communicator.Detect((System.Func<FittingNetworkNode, Task>)args[0], ((DetectionOptions)args[1]).ExpectedNodes, 1, false, null),
+                nameof(IDeviceSession.GetCurrentCommunicationDeviceId) => CommunicationInterface.NoahLinkWireless.DeviceId,
+                nameof(IDeviceSession.IsCommunicationDeviceConnected) or nameof(IDeviceSession.IsCommunicationDeviceRegistered) => true,
+                _ when method.ReturnType == typeof(Task) => Task.CompletedTask,
+                _ when method.ReturnType == typeof(Task<bool>) => Task.FromResult(false),
+                _ when method.ReturnType == typeof(Task<System.Version>) => Task.FromResult<System.Version>(null),
+                _ => null,
+            });
+            using var context = Context();
+            context.Services.AddSingleton(deviceSession)
+                .AddSingleton(Answering<IProductCatalog>.With((method, args) => method.Name == nameof(IProductCatalog.GetProduct)
+                    ? new Product { ProductId = "Known", ModelName = "Known", Receivers = { new Receiver { FullNameId = "RIE" } } }
+                    : null))
+                .AddSingleton(Answering<IPreferenceService>.With((method, args) => null))
+                .UseFittingEngine();
+
+            var list = context.Render<DRANOZA.Web.Discovery.Components.DeviceList>(p => p.AddCascadingValue(new DetectionContext()));
+
+            list.WaitForAssertion(() =>
+            {
+                Assert.Contains("1001", list.Markup);
+                Assert.Contains("1002", list.Markup);
+                Assert.Contains("10891", list.Markup);
+            }, System.TimeSpan.FromSeconds(10));
         }
     }
 }
