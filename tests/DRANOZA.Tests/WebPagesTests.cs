@@ -131,9 +131,9 @@ namespace DRANOZA.Tests
 
                 search.Find("input").Input("Love");
 
-                search.WaitForAssertion(() => Assert.Single(search.FindAll("button.list-group-item")), System.TimeSpan.FromSeconds(5));
+                search.WaitForAssertion(() => Assert.Contains("Lovelace", Assert.Single(search.FindAll("button.list-group-item")).TextContent), System.TimeSpan.FromSeconds(5));
                 search.Find("button.list-group-item").Click();
-                Assert.Equal("Ada", opened.FirstName);
+                search.WaitForAssertion(() => Assert.Equal("Ada", opened?.FirstName));
             }
             SqliteConnection.ClearAllPools();
             Directory.Delete(folder, true);
@@ -162,11 +162,17 @@ namespace DRANOZA.Tests
                 new FittingNetworkNode { SerialNumber = "1002", Side = Side.Right, DetectedSide = Side.Right, Protocol = Protocols.Legacy, DeviceName = "Known", Mode = FittingNetworkNodeMode.Dfu,
                     OwnProximityAddress = new NetworkAddress(2), OtherAddress = new NetworkAddress(1) });
             await communicator.Initialize(fittingSession);
+            // As DeviceSession detects: a cancelled scan stops the detection.
+            Task Detect(System.Func<FittingNetworkNode, Task> detected, DetectionOptions options)
+            {
+                options.CancellationToken.Register(() => communicator.StopDetection().Wait());
+                return communicator.Detect(detected, options.ExpectedNodes, options.DetectTimeout, options.ExactDetect, options.MultiDetectMaxRetryCount);
+            }
             // The session on the simulated communication device: a connected, registered, current
             // fitting dongle that detects the pair.
             var deviceSession = Answering<IDeviceSession>.With((method, args) => method.Name switch
             {
-                nameof(IDeviceSession.Detect) => communicator.Detect((System.Func<FittingNetworkNode, Task>)args[0], ((DetectionOptions)args[1]).ExpectedNodes, 1, false, null),
+                nameof(IDeviceSession.Detect) => Detect((System.Func<FittingNetworkNode, Task>)args[0], (DetectionOptions)args[1]),
                 nameof(IDeviceSession.GetCurrentCommunicationDeviceId) => CommunicationInterface.NoahLinkWireless.DeviceId,
                 nameof(IDeviceSession.IsCommunicationDeviceConnected) or nameof(IDeviceSession.IsCommunicationDeviceRegistered) => true,
                 _ when method.ReturnType == typeof(Task) => Task.CompletedTask,
@@ -190,6 +196,9 @@ namespace DRANOZA.Tests
                 Assert.Contains("1002", list.Markup);
                 Assert.Contains("10891", list.Markup);
             }, System.TimeSpan.FromSeconds(10));
+            // Stopping the scan ends the detection on the shared scheduler before the next test detects.
+            list.Find("button.btn-tertiary-dark").Click();
+            list.WaitForAssertion(() => Assert.Contains("11346", list.Find("button.btn-tertiary-dark").TextContent), System.TimeSpan.FromSeconds(10));
         }
     }
 }
