@@ -200,5 +200,31 @@ namespace DRANOZA.Tests
             list.Find("button.btn-tertiary-dark").Click();
             list.WaitForAssertion(() => Assert.Contains("11346", list.Find("button.btn-tertiary-dark").TextContent), System.TimeSpan.FromSeconds(10));
         }
+
+        [Fact]
+        public void TheLaunchPadShowsThePatientsSessionAndStartsItsFitting()
+        {
+            using var context = Context();
+            var calls = new List<string>();
+            context.Services.AddSingleton(Answering<IFittingStarter>.With((method, args) =>
+            {
+                calls.Add(method.Name);
+                return Task.CompletedTask;
+            }));
+            context.Services.AddSingleton(Answering<DRANOZA.Fitting.Core.Interfaces.IRemoteConnectionService>.With((method, args) => new PeerInfo("123456789", true)));
+            context.Services.AddSingleton(Answering<ILegacyHandler>.With((method, args) => null));
+            context.Services.AddSingleton(Answering<IPatientSessionService>.With((method, args) => null));
+            context.Services.UseStandAlone();
+            var patient = context.Services.GetRequiredService<IPatientFactory>().CreatePatient();
+            // A patient whose session is loaded, with neither ear connected.
+            var side = Answering<ISessionInfo>.With((method, args) => null);
+            var home = new DRANOZA.Web.Layouts.Models.HomeContext { Patient = patient, Session = Answering<IPatientSession>.With((method, args) => method.Name == "get_Item" ? side : null) };
+
+            var page = context.Render<DRANOZA.Fitting.LaunchPad.Views.Pages.FittingPath>(p => p.AddCascadingValue(home));
+
+            page.WaitForAssertion(() => Assert.Contains("123-456-789", page.Markup));
+            page.Find("button[id$='-button-connect']").Click();
+            Assert.Equal(new[] { nameof(IFittingStarter.StartConnection) }, calls);
+        }
     }
 }
