@@ -136,6 +136,15 @@ namespace DRANOZA.Web.Automation
         Carousel,
 
         [System.Runtime.Serialization.EnumMember(Value = "container")]
-        Container
+        Container,
+
+        [System.Runtime.Serialization.EnumMember(Value = "error-box")]
+        ErrorBox,
+
+        [System.Runtime.Serialization.EnumMember(Value = "error-boxes")]
+        ErrorBoxes,
+
+        [System.Runtime.Serialization.EnumMember(Value = "input-file")]
+        InputFile
     }
 }

@@ -1,0 +1,230 @@
+using System.Collections.Generic;
+using System.ComponentModel.DataAnnotations;
+using System.IO;
+using System.Linq;
+using System.Threading.Tasks;
+using Bunit;
+using CyveZo.Ratatosk;
+using CyveZo.Ratatosk.Communication;
+using DRANOZA.Fitting.Core;
+using DRANOZA.Fitting.Core.Interfaces.Models;
+using DRANOZA.Fitting.DeviceAccess;
+using DRANOZA.Fitting.Preferences;
+using DRANOZA.Markets.Products;
+using DRANOZA.ProductCatalog.Interfaces;
+using DRANOZA.Web.Discovery.Models;
+using DRANOZA.Fitting.MainNavigation;
+using DRANOZA.Patients.Interfaces;
+using DRANOZA.Patients.StandAlone;
+using DRANOZA.SqlCeToSQLiteMigration.Core.Common;
+using DRANOZA.Web.PatientManager.Models;
+using DRANOZA.Web.PatientManager.Views.Components;
+using Microsoft.Data.Sqlite;
+using DRANOZA.Updates.FW.Services;
+using DRANOZA.Updates.FW.Services.Interfaces.AccessoryFWUpdater.Models;
+using DRANOZA.Web.AccessoryUpdater.Models;
+using DRANOZA.Web.AccessoryUpdater.Views.Components;
+using DRANOZA.Web.Interfaces;
+using DRANOZA.Web.Theme.Views.Components;
+using Microsoft.AspNetCore.Components;
+using Microsoft.Extensions.Configuration;
+using Microsoft.Extensions.DependencyInjection;
+using Xunit;
+using static DRANOZA.Tests.ConnectionManagerTests;
+
+namespace DRANOZA.Tests
+{
+    /// <summary>
+    /// The web pages' jobs, each rendered with the registrations the web host makes.
+    /// </summary>
+    public class WebPagesTests
+    {
+        private static BunitContext Context()
+        {
+            var context = new BunitContext();
+            context.JSInterop.Mode = JSRuntimeMode.Loose;
+            context.Services.AddLogging().AddLocalization();
+            return context;
+        }
+
+        [Fact]
+        public void TheThemeButtonSwitchesTheBrand()
+        {
+            using var context = Context();
+            context.JSInterop.Setup<string>("getThemeBrand").SetResult("Obrirex");
+            var button = context.Render<ThemeButton>();
+            button.WaitForAssertion(() => Assert.Contains("Obrirex", button.Find("button.dropdown-toggle").TextContent));
+
+            button.FindAll("button.dropdown-item").Single(b => b.TextContent.Trim() == "Mitano").Click();
+
+            Assert.Equal("Mitano", context.JSInterop.VerifyInvoke("setThemeBrand").Arguments.Single());
+            Assert.Contains("Mitano", button.Find("button.dropdown-toggle").TextContent);
+        }
+
+        [Fact]
+        public void TheTopNavigationChangesThePage()
+        {
+            using var context = Context();
+            context.Services.AddSingleton(Answering<IPatientSessionService>.With((method, args) => null));
+            context.Services.AddScoped<INavigationHandler, NavigationHandler>();
+            var navigation = context.Render<TopNavigation>();
+
+            navigation.FindAll("a").Single(a => a.TextContent.Contains("11174")).Click();
+
+            Assert.EndsWith("/resources", context.Services.GetRequiredService<NavigationManager>().Uri);
+            Assert.Equal("/resources", context.Services.GetRequiredService<INavigationHandler>().GetCurrentPath());
+        }
+
+        [Fact]
+        public void TheAccessoryUpdateStepsFromUpdatingToItsResult()
+        {
+            using var context = Context();
+            context.Services.RegisterUpdatesFWServices(new ConfigurationBuilder().Build());
+            var critical = new List<bool>();
+            context.Services.AddSingleton(Answering<ICriticalOperationsHandler>.With((method, args) =>
+            {
+                critical.Add((bool)args[0]);
+                return null;
+            }));
+            var updater = new UpdaterContext();
+            var states = new List<UpdateState>();
+            updater.UpdateStateChanged += states.Add;
+            // An accessory the manager did not detect: its update fails.
+            updater.SelectDevice(new AccessoryEntity(new AccessoryDevice { SerialNumber = "2001", IsUpdateAvailable = true }));
+
+            var update = context.Render<AccessoryUpdate>(p => p.AddCascadingValue(updater));
+
+            update.WaitForAssertion(() => Assert.Contains("11338", update.Markup));
+            Assert.Equal(new[] { UpdateState.Updating, UpdateState.CommandFailed }, states);
+            Assert.Equal(new[] { true, false }, critical);
+        }
+
+        [Fact]
+        public async Task ThePatientSearchFindsOneOfTwoPatientsAndOpensIt()
+        {
+            var folder = Directory.CreateTempSubdirectory("dranoza").FullName;
+            var connectionString = $"Data Source={Path.Combine(folder, "patients.db")}";
+            using (var connection = new SqliteConnection(connectionString))
+            {
+                connection.Open();
+                foreach (var sql in SQLiteSchemaConstants.TableCreationCommands)
+                {
+                    using var command = connection.CreateCommand();
+                    command.CommandText = sql;
+                    command.ExecuteNonQuery();
+                }
+            }
+            using (var context = Context())
+            {
+                context.Services.UseStandAlone();
+                context.Services.GetRequiredService<IPatientDataConfiguration>().ConnectionString = connectionString;
+                var manager = context.Services.GetRequiredService<IPatientManager>();
+                foreach (var (first, last) in new[] { ("Ada", "Lovelace"), ("Alan", "Turing") })
+                {
+                    var patient = context.Services.GetRequiredService<IPatientFactory>().CreatePatient();
+                    patient.FirstName = first;
+                    patient.LastName = last;
+                    await manager.AddNewPatient(patient);
+                }
+                IPatient opened = null;
+                var search = context.Render<PatientSearch>(p => p.Add(c => c.PatientSelected, patient => opened = patient));
+
+                search.Find("input").Input("Love");
+
+                search.WaitForAssertion(() => Assert.Contains("Lovelace", Assert.Single(search.FindAll("button.list-group-item")).TextContent), System.TimeSpan.FromSeconds(5));
+                search.Find("button.list-group-item").Click();
+                search.WaitForAssertion(() => Assert.Equal("Ada", opened?.FirstName));
+            }
+            SqliteConnection.ClearAllPools();
+            Directory.Delete(folder, true);
+        }
+
+        [Fact]
+        public void AProfileWithoutAFirstNameIsRefused()
+        {
+            var services = new ServiceCollection().UseStandAlone().BuildServiceProvider();
+            var profile = new ProfilePatient(services.GetRequiredService<IPatientFactory>().CreatePatient()) { LastName = "Lovelace" };
+            var results = new List<ValidationResult>();
+
+            Assert.False(System.ComponentModel.DataAnnotations.Validator.TryValidateObject(profile, new ValidationContext(profile), results, true));
+            Assert.Equal("First name cannot be empty", results.Single(r => r.MemberNames.Contains(nameof(ProfilePatient.FirstName))).ErrorMessage);
+        }
+
+        [Fact]
+        public async Task DiscoveryListsTheDetectedDevicesOfASimulatedPair()
+        {
+            var fittingSession = new GNFittingSession();
+            fittingSession.Options.ShouldEnableFittingMode = false;
+            // A binaural pair: each instrument's proximity address is the other's partner address.
+            await using var communicator = new DeviceCommunicatorTests.SimulatedCommunicator(
+                new FittingNetworkNode { SerialNumber = "1001", Side = Side.Left, DetectedSide = Side.Left, Protocol = Protocols.Legacy, DeviceName = "Known", Mode = FittingNetworkNodeMode.Dfu,
+                    OwnProximityAddress = new NetworkAddress(1), OtherAddress = new NetworkAddress(2) },
+                new FittingNetworkNode { SerialNumber = "1002", Side = Side.Right, DetectedSide = Side.Right, Protocol = Protocols.Legacy, DeviceName = "Known", Mode = FittingNetworkNodeMode.Dfu,
+                    OwnProximityAddress = new NetworkAddress(2), OtherAddress = new NetworkAddress(1) });
+            await communicator.Initialize(fittingSession);
+            // As DeviceSession detects: a cancelled scan stops the detection.
+            Task Detect(System.Func<FittingNetworkNode, Task> detected, DetectionOptions options)
+            {
+                options.CancellationToken.Register(() => communicator.StopDetection().Wait());
+                return communicator.Detect(detected, options.ExpectedNodes, options.DetectTimeout, options.ExactDetect, options.MultiDetectMaxRetryCount);
+            }
+            // The session on the simulated communication device: a connected, registered, current
+            // fitting dongle that detects the pair.
+            var deviceSession = Answering<IDeviceSession>.With((method, args) => method.Name switch
+            {
+                nameof(IDeviceSession.Detect) => Detect((System.Func<FittingNetworkNode, Task>)args[0], (DetectionOptions)args[1]),
+                nameof(IDeviceSession.GetCurrentCommunicationDeviceId) => CommunicationInterface.NoahLinkWireless.DeviceId,
+                nameof(IDeviceSession.IsCommunicationDeviceConnected) or nameof(IDeviceSession.IsCommunicationDeviceRegistered) => true,
+                _ when method.ReturnType == typeof(Task) => Task.CompletedTask,
+                _ when method.ReturnType == typeof(Task<bool>) => Task.FromResult(false),
+                _ when method.ReturnType == typeof(Task<System.Version>) => Task.FromResult<System.Version>(null),
+                _ => null,
+            });
+            using var context = Context();
+            context.Services.AddSingleton(deviceSession)
+                .AddSingleton(Answering<IProductCatalog>.With((method, args) => method.Name == nameof(IProductCatalog.GetProduct)
+                    ? new Product { ProductId = "Known", ModelName = "Known", Receivers = { new Receiver { FullNameId = "RIE" } } }
+                    : null))
+                .AddSingleton(Answering<IPreferenceService>.With((method, args) => null))
+                .UseFittingEngine();
+
+            var list = context.Render<DRANOZA.Web.Discovery.Components.DeviceList>(p => p.AddCascadingValue(new DetectionContext()));
+
+            list.WaitForAssertion(() =>
+            {
+                Assert.Contains("1001", list.Markup);
+                Assert.Contains("1002", list.Markup);
+                Assert.Contains("10891", list.Markup);
+            }, System.TimeSpan.FromSeconds(10));
+            // Stopping the scan ends the detection on the shared scheduler before the next test detects.
+            list.Find("button.btn-tertiary-dark").Click();
+            list.WaitForAssertion(() => Assert.Contains("11346", list.Find("button.btn-tertiary-dark").TextContent), System.TimeSpan.FromSeconds(10));
+        }
+
+        [Fact]
+        public void TheLaunchPadShowsThePatientsSessionAndStartsItsFitting()
+        {
+            using var context = Context();
+            var calls = new List<string>();
+            context.Services.AddSingleton(Answering<IFittingStarter>.With((method, args) =>
+            {
+                calls.Add(method.Name);
+                return Task.CompletedTask;
+            }));
+            context.Services.AddSingleton(Answering<DRANOZA.Fitting.Core.Interfaces.IRemoteConnectionService>.With((method, args) => new PeerInfo("123456789", true)));
+            context.Services.AddSingleton(Answering<ILegacyHandler>.With((method, args) => null));
+            context.Services.AddSingleton(Answering<IPatientSessionService>.With((method, args) => null));
+            context.Services.UseStandAlone();
+            var patient = context.Services.GetRequiredService<IPatientFactory>().CreatePatient();
+            // A patient whose session is loaded, with neither ear connected.
+            var side = Answering<ISessionInfo>.With((method, args) => null);
+            var home = new DRANOZA.Web.Layouts.Models.HomeContext { Patient = patient, Session = Answering<IPatientSession>.With((method, args) => method.Name == "get_Item" ? side : null) };
+
+            var page = context.Render<DRANOZA.Fitting.LaunchPad.Views.Pages.FittingPath>(p => p.AddCascadingValue(home));
+
+            page.WaitForAssertion(() => Assert.Contains("123-456-789", page.Markup));
+            page.Find("button[id$='-button-connect']").Click();
+            Assert.Equal(new[] { nameof(IFittingStarter.StartConnection) }, calls);
+        }
+    }
+}
