@@ -693,7 +693,16 @@ namespace CyveZo.Fuse.Common
     {
         Start,
         Current,
-        EndNone
+        EndNone,
+        SatisfyStart = Start,
+        Default = Start,
+        SatisfyCurrent = Current,
+        Normal = EndNone,
+        Both,
+        Gain,
+        MPO,
+        EquateAllCurves,
+        SatisfyEarGain
     }
     /// <summary>
     /// Each value is the number of days: 0x0E is 14 for two weeks and 0xB6 is 182 for six months.

@@ -141,7 +141,8 @@ namespace CyveZo.Fuse.Common
         Left = LEFT_EAR,
         Right = RIGHT_EAR,
         Both = BOTH_EARS,
-        Undefined = NO_EARS
+        Undefined = NO_EARS,
+        NONE = NO_EARS
     }
 
     public enum EnvironmentListType
