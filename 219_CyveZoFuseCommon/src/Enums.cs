@@ -113,7 +113,9 @@ namespace CyveZo.Fuse.Common
     {
         None,
         LastOne,
-        LastTwo
+        LastTwo,
+        OneAndThree,
+        DAI_SLOTS_ACTIVE_PROGRAMS_PLUS_VIRTUAL
     }
     public enum DFSSource { None, Noah, HearingInstrument}
 

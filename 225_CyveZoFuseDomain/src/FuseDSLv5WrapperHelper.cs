@@ -132,7 +132,7 @@ namespace CyveZo.Fuse.Domain
         /// <param name="audiogram">audiogram</param>
         /// <param name="curveType">CurveType to look into</param>
         /// <returns>SysCurve</returns>
-        private FuseCommon.SysCurve GetCurveFromAudiogram(DomainSupport.Audiogram audiogram, FuseCommon.CurveTypes curveType)
+        private FuseCommon.SysCurve GetCurveFromAudiogram(Fuse.DomainSupport.Audiogram audiogram, FuseCommon.CurveTypes curveType)
         {
             FuseCommon.SysCurve resultCurve = new FuseCommon.SysCurve(FuseCommon.FittingRuleConstants.DSLFrequencies, curveType, FuseCommon.InputLevels.NotApplicable, NoPoint);
 
@@ -188,7 +188,7 @@ namespace CyveZo.Fuse.Domain
         /// </summary>
         /// <param name="audiogram">Audiogram from database</param>
         /// <param name="transducer">Audiometric measurement transducer</param>
-        private void InitializeWrapperMembers(DomainSupport.Audiogram audiogram, FuseCommon.Transducer transducer, FuseCommon.AidTypes hiStyle, Int16 ageInMonths, FuseCommon.AudiometricMeasurement measuredIn)
+        private void InitializeWrapperMembers(Fuse.DomainSupport.Audiogram audiogram, FuseCommon.Transducer transducer, FuseCommon.AidTypes hiStyle, Int16 ageInMonths, FuseCommon.AudiometricMeasurement measuredIn)
         {
             if (_DSLWrapper != null && audiogram != null)
             {
@@ -221,7 +221,7 @@ namespace CyveZo.Fuse.Domain
         /// <param name="audiogram">audiogram</param>
         /// <param name="curveType">CurveType to look into</param>
         /// <returns>Values of SPLs</returns>
-        public FuseCommon.SysCurve GetAdultEquivalentHearingLoss(DomainSupport.Audiogram audiogram, FuseCommon.CurveTypes curveType, FuseCommon.Transducer transducer, FuseCommon.AidTypes hiStyle, Int16 ageInMonths, FuseCommon.AudiometricMeasurement measuredIn)
+        public FuseCommon.SysCurve GetAdultEquivalentHearingLoss(Fuse.DomainSupport.Audiogram audiogram, FuseCommon.CurveTypes curveType, FuseCommon.Transducer transducer, FuseCommon.AidTypes hiStyle, Int16 ageInMonths, FuseCommon.AudiometricMeasurement measuredIn)
         {
             FuseCommon.SysCurve resultCurve = null;
             FuseCommon.SysCurve hlLevels = null;
@@ -314,7 +314,7 @@ namespace CyveZo.Fuse.Domain
         /// <param name="measuredIn">was audiometric data measured in hl or spl?</param>
         /// <param name="isFor2ccCoupler">flag to indicate whether the calculation should be based on 2cc curve or RECD</param>
         /// <returns>dsl wrapper values(curve)</returns>
-        public FuseCommon.SysCurve GetEstimatedUCL(DomainSupport.Audiogram audiogram, FuseCommon.Transducer transducer, FuseCommon.AidTypes hiStyle, Int16 ageInMonths, FuseCommon.AudiometricMeasurement measuredIn, Boolean isFor2ccCoupler)
+        public FuseCommon.SysCurve GetEstimatedUCL(Fuse.DomainSupport.Audiogram audiogram, FuseCommon.Transducer transducer, FuseCommon.AidTypes hiStyle, Int16 ageInMonths, FuseCommon.AudiometricMeasurement measuredIn, Boolean isFor2ccCoupler)
         {
             FuseCommon.SysCurve resultCurve = null;
 
@@ -339,7 +339,7 @@ namespace CyveZo.Fuse.Domain
         /// <param name="measuredIn">was audiometric data measured in hl or spl?</param>
         /// <param name="isFor2ccCoupler">flag to indicate whether the calculation should be based on 2cc curve or RECD</param>
         /// <returns>dsl wrapper values(curve)</returns>
-        public FuseCommon.SysCurve GetThreasoldsIndbSPL(DomainSupport.Audiogram audiogram, FuseCommon.Transducer transducer, FuseCommon.AidTypes hiStyle, Int16 ageInMonths, FuseCommon.AudiometricMeasurement measuredIn, Boolean isFor2ccCoupler)
+        public FuseCommon.SysCurve GetThreasoldsIndbSPL(Fuse.DomainSupport.Audiogram audiogram, FuseCommon.Transducer transducer, FuseCommon.AidTypes hiStyle, Int16 ageInMonths, FuseCommon.AudiometricMeasurement measuredIn, Boolean isFor2ccCoupler)
         {
             FuseCommon.SysCurve resultCurve = null;
 
@@ -366,7 +366,7 @@ namespace CyveZo.Fuse.Domain
         /// <param name="measuredIn">was audiometric data measured in hl or spl?</param>
         /// <param name="isFor2ccCoupler">flag to indicate whether the calculation should be based on 2cc curve or RECD</param>
         /// <returns>dsl wrapper values(curve)</returns>
-        public FuseCommon.SysCurve GetHearingLossLevelsIndbSPL(DomainSupport.Audiogram audiogram, FuseCommon.Transducer transducer, FuseCommon.AidTypes hiStyle, Int16 ageInMonths, FuseCommon.AudiometricMeasurement measuredIn, Boolean isFor2ccCoupler)
+        public FuseCommon.SysCurve GetHearingLossLevelsIndbSPL(Fuse.DomainSupport.Audiogram audiogram, FuseCommon.Transducer transducer, FuseCommon.AidTypes hiStyle, Int16 ageInMonths, FuseCommon.AudiometricMeasurement measuredIn, Boolean isFor2ccCoupler)
         {
             FuseCommon.SysCurve resultCurve = null;
 

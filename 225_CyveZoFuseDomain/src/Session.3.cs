@@ -6,7 +6,6 @@ using System.Reflection;
 using CyveZo.Fuse.Common;
 using CyveZo.Fuse.Domain.Interfaces;
 using CyveZo.Fuse.DomainSupport;
-using CyveZo.Fuse.DomainSupport.AFC;
 using CyveZo.Fuse.DomainSupport.Interfaces;
 using CyveZo.Fuse.FittingDataSerialization;
 using CyveZo.Fuse.FittingRules;

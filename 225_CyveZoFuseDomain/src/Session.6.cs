@@ -5,7 +5,6 @@ using CyveZo.Fuse.Common;
 using CyveZo.Fuse.Domain.Interfaces;
 using CyveZo.Fuse.DomainFeatures;
 using CyveZo.Fuse.DomainSupport;
-using CyveZo.Fuse.FittingRules.PreferenceSelectionRules;
 
 namespace CyveZo.Fuse.Domain
 {

@@ -17,15 +17,12 @@ using CyveZo.Fuse.FittingDataSerialization;
 using CyveZo.Fuse.FittingRules;
 
 using CyveZo.Fuse.Domain.DomainSupport;
-using CyveZo.Fuse.Library.UndoRedoManagement;
 
 using CyveZo.Fuse.TextBaseWizard;
 using CyveZo.Fuse.DomainFeature.Interfaces;
 using CyveZo.Fuse.Domain.Interfaces;
 using CyveZo.Fuse.Config;
 using CyveZo.Fuse.Library.StringService;
-using WR = CyveZo.Fuse.DataStorage.WebRequest;
-using CyveZoIntegrationConfig = CyveZo.Fuse.Support.IntegrationConfigurations;
 using CyveZo.Fuse.FrameWorkController.Interfaces;
 namespace CyveZo.Fuse.Domain
 {
@@ -89,9 +86,6 @@ namespace CyveZo.Fuse.Domain
 
 		private readonly IStringServiceManager _StringServiceManager;
 
-		DateTimeOffset? _TimestampHostData = null;
-		DateTimeOffset? _TimestampSave = null;
-		FuseAccessories _Accessories = null;
 		bool? _AlwaysPromptCalibration = null;
 		bool _IsInComparisonVirtualMode;
 		SortedDictionary<EarSide, RealEarMeasurementData> _RECDMap;
@@ -104,13 +98,8 @@ namespace CyveZo.Fuse.Domain
 		bool _HasWebConnection = false;
 		string _InstallVersion = null;
 		string _InstallMediaType = null;
-		bool _IsJALLERIXClosing = false;
 		bool _IsNordicMarket = false;
 		bool _IsProgramHandlingSuspended = false;
-		bool _IsTranslationModeEnabled = false;
-		bool _IsDFSLogEnabled = false;
-		bool _IsUILinked = false;
-		bool _IsUILinkSuspended = false;
 		string _Language;
 		bool _ShowWirelessDisabledNotification = false;
 		FittingMode _Mode;

@@ -5,6 +5,7 @@ using System.Numerics;
 using System.Runtime.Serialization;
 using CyveZo.Fuse.Common;
 using CyveZo.Fuse.DomainFeature.Interfaces;
+using CyveZo.Fuse.FrameWorkController.Interfaces;
 
 namespace CyveZo.Fuse.DomainFeatures
 {
@@ -75,6 +76,15 @@ namespace CyveZo.Fuse.DomainFeatures
         public EarSide Side { get; set; }
         public int ProgramIndex { get; set; }
         public FeatureTypes FeatureType { get; set; }
+        public string FeatureID { get { return ID; } }
+        /// <summary>
+        /// The controller a program's features write through (set by their program's Features).
+        /// </summary>
+        public IFrameWorkController FrameWorkController { get; set; }
+        /// <summary>
+        /// While set, assigning Value tells of the change even when the value is the same.
+        /// </summary>
+        public bool IsForcedUpdate { get; set; }
         public BigInteger lPP { get; set; }
         public BigInteger lFF { get; set; }
         public long lEV { get; set; }
@@ -86,7 +96,7 @@ namespace CyveZo.Fuse.DomainFeatures
             get { return _Value; }
             set
             {
-                if (!Equals(_Value, value))
+                if (!Equals(_Value, value) || IsForcedUpdate)
                 {
                     _Value = value;
                     NotifyChange(nameof(Value));
@@ -190,6 +200,7 @@ namespace CyveZo.Fuse.DomainFeatures
         public string RatatoskID { get; set; }
         public bool IsDefault { get; set; }
         public bool IsFactoryDefault { get; set; }
+        public bool NeedsBinaural { get; set; }
         public long lIsDefaultEV { get; set; }
         public long lIsFactoryDefaultEV { get; set; }
         public bool IsVisible { get; set; }

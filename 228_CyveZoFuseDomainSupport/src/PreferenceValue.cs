@@ -14,6 +14,7 @@ namespace CyveZo.Fuse.DomainSupport
         public PreferenceValue(SourcePreference source)
         {
             Source = source;
+            OriginalSource = source;
         }
 
         public string ID { get; set; }
@@ -23,5 +24,10 @@ namespace CyveZo.Fuse.DomainSupport
         public ObjectName Description { get; set; }
 
         public SourcePreference Source { get; set; }
+
+        /// <summary>
+        /// Where the value first came from (Source can change afterwards).
+        /// </summary>
+        public SourcePreference OriginalSource { get; set; }
     }
 }
