@@ -1,3 +1,4 @@
+using System;
 using System.Windows.Media;
 using CyveZo.Fuse.Common;
 
@@ -7,7 +8,7 @@ namespace CyveZo.Fuse.ADLEVFTCommon
     /// One bar of a logged-data chart: its id and name, where it stands (X) and the share or value
     /// logged for it (Y).
     /// </summary>
-    public class ADLDataPoint
+    public class ADLDataPoint : ICloneable
     {
         public string ID { get; set; }
 
@@ -23,9 +24,21 @@ namespace CyveZo.Fuse.ADLEVFTCommon
 
         public double Height { get; set; }
 
+        /// <summary>
+        /// Where the instrument logs this point.
+        /// </summary>
+        public int HIPosition { get; set; }
+
+        public string Description { get; set; }
+
+        public object Clone()
+        {
+            return Copy(this);
+        }
+
         public static ADLDataPoint Copy(ADLDataPoint point)
         {
-            return new ADLDataPoint { ID = point.ID, Name = point.Name, XValue = point.XValue, YValue = point.YValue, Color = point.Color, Width = point.Width, Height = point.Height };
+            return new ADLDataPoint { ID = point.ID, Name = point.Name, XValue = point.XValue, YValue = point.YValue, Color = point.Color, Width = point.Width, Height = point.Height, HIPosition = point.HIPosition, Description = point.Description };
         }
 
         /// <summary>
