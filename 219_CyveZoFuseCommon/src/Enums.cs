@@ -3,11 +3,11 @@ namespace CyveZo.Fuse.Common
     /// <summary>
     /// Simulated and connected states may be mixed per side, hence the combined value.
     /// </summary>
-    public enum ActiveProductState { None, Connected, Disconnected, Simulated, SimulatedAndOtherSideConnected }
+    public enum ActiveProductState { None, Connected, Disconnected, Simulated, SimulatedAndOtherSideConnected, CONNECTED = Connected, DISCONNECTED = Disconnected }
     public enum AdultChild { Adult, Child } // per client/device: not a device feature !!!
     public enum AidQuantities { Unilateral, Bilateral, Mono = Unilateral, Binaural = Bilateral, Unknown = Unilateral }
     public enum AidTypes { CIC, ITC, ITE, BTE, BTEAID = BTE, CICAID = CIC, ITCAID = ITC, ITEAID = ITE, Unassigned = CIC }
-    public enum AudiogramCurves { AirConduction, BoneConduction, LoudnessDiscomfortLevel }
+    public enum AudiogramCurves { AirConduction, BoneConduction, LoudnessDiscomfortLevel, LoudnessDiscomfort = LoudnessDiscomfortLevel }
     public enum AudiometerHeadPhones { TDH4950, InsertPhones, HA1 = TDH4950, HAD200WI = InsertPhones, InsertPhone = InsertPhones, HL6cc2cc = TDH4950 }
     /// <summary>
     /// Undefined is -1 so that the first real unit keeps the value 0.
@@ -75,7 +75,8 @@ namespace CyveZo.Fuse.Common
         ProductsCannotBeFitBinaurally,
         Aborted,
         DetectRetry,
-        DetectCancel
+        DetectCancel,
+        OK = Success
     }    
 
     public enum CompressionSpeed { Slow, Fast, Addaptive }
@@ -143,6 +144,7 @@ namespace CyveZo.Fuse.Common
         All,
         Host,
         HI,
+        HIDevice = HI
     }
 
     // these are the WHOLE fitting curves not the gain value
@@ -177,7 +179,7 @@ namespace CyveZo.Fuse.Common
         Unassigned = FirstTimeUser
     }
 
-    public enum FactoryGainTypes { UnKnown, FOG, LIN18, LIN20, LIN10, RTG7, RTG14 }
+    public enum FactoryGainTypes { UnKnown, FOG, LIN18, LIN20, LIN10, RTG7, RTG14, NONE = UnKnown, NFG10dB = LIN10, NFG18dB = LIN18, NFG20dB = LIN20 }
 
     public static class FeatureNames
     {

@@ -90,7 +90,8 @@ namespace CyveZo.Fuse.Common
         FinalProgramming = 1,
         DfsCalibration = 2,
         DeviceUpdate = 4,
-        IllegalValue = 8
+        IllegalValue = 8,
+        None = BootOk
     }
     /// <summary>
     /// Each value equals the number in its name, so a cast to int gives the handle size directly;
@@ -166,7 +167,9 @@ namespace CyveZo.Fuse.Common
         Options,
         PrivateLabel,
         NetworkAddress,
-        OtherNetworkAddress
+        OtherNetworkAddress,
+        DeviceOption = Options,
+        WirelessAddress = NetworkAddress
     }
 
     public enum InSituToneMode
@@ -235,7 +238,14 @@ namespace CyveZo.Fuse.Common
         dbA = Undefined,
         Overall = Undefined,
         NotSpecified = Undefined,
-        Soft55 = DB50
+        Soft55 = DB50,
+        FiftyDBSPL = DB50,
+        SixtyFiveDBSPL = DB65,
+        Sixtyfive = DB65,
+        SeventyDBSPL = DB70,
+        EightyDBSPL = DB80,
+        NintyDBSPL = DB90,
+        NotApplicable = Undefined
     }
 
     /// <summary>
@@ -326,7 +336,8 @@ namespace CyveZo.Fuse.Common
     }
     public enum MFISupportLevel
     {
-        NoSupport, LimitedSupport
+        NoSupport, LimitedSupport,
+        NONE = NoSupport
     }
 
     public enum MPO_Type
@@ -548,7 +559,8 @@ namespace CyveZo.Fuse.Common
         WirelessBeeps,
         ManualProgramSwitch,
         VolumeControl,
-        VisualIndications
+        VisualIndications,
+        PushButton = ManualProgramSwitch
     }
     public enum PopUpDialogResults
     {
@@ -603,7 +615,8 @@ namespace CyveZo.Fuse.Common
         ENUM,
         BOOL,
         STRING,
-        INT
+        INT,
+        Boolean = BOOL
     }
 
     public enum ProductSelectionDisplayMode
@@ -663,7 +676,8 @@ namespace CyveZo.Fuse.Common
         RECD = 0,
         REUG,
         Recd = RECD,
-        Reug = REUG
+        Reug = REUG,
+        None = Undefined
     }
 
     /// <summary>
@@ -681,7 +695,8 @@ namespace CyveZo.Fuse.Common
         NotAvailable = 0x00,
         Available = 1,
         LeftSideActive = 2,
-        RightSideActive = 3
+        RightSideActive = 3,
+        NoMeasurement = NotAvailable
     }
 
     public enum SPDEnumTypes
@@ -830,7 +845,8 @@ namespace CyveZo.Fuse.Common
         User = 0x10,
         Temp = 0x20,
         Pediatrics = 0x40,
-        Application = Platform
+        Application = Platform,
+        PediatricPreferences = Pediatrics
     }
 
     /// <summary>
@@ -856,7 +872,8 @@ namespace CyveZo.Fuse.Common
         Undefined,
         SPL = PureTone,
         Normal = Speech,
-        LowerDiscomfortLevels = PureTone
+        LowerDiscomfortLevels = PureTone,
+        SpeechWeightedNoise = Speech
     }
     public enum TargetPercentage
     {
@@ -871,7 +888,8 @@ namespace CyveZo.Fuse.Common
         Percentage80 = Eighty,
         Percentage90 = Ninety,
         PercentageDefault = Hundred,
-        PercentageUpperBounds = HunderedAnd10
+        PercentageUpperBounds = HunderedAnd10,
+        Original = Hundred
     }
 
     public enum TargetTypes
@@ -940,7 +958,11 @@ namespace CyveZo.Fuse.Common
         Undefined = -1,
         None = 0,
         Disabled,
-        Enabled
+        Enabled,
+        NotSet = Undefined,
+        NotAvailable = None,
+        Off = Disabled,
+        Active = Enabled
     }
 
     public enum Vents

@@ -11,14 +11,16 @@ namespace CyveZo.Fuse.Common
 
     public enum CommunicationInterfaceType { Wired, Wireless }
 
-    public enum CouplerTypes { InsertionGain, TwoCCGain, Coupler_OES, TwoCC = TwoCCGain, Coupler2cc = TwoCCGain, HA1 = TwoCCGain, DSL = Coupler_OES, RealEar = InsertionGain, Unknown = -1 }
+    public enum CouplerTypes { InsertionGain, TwoCCGain, Coupler_OES, TwoCC = TwoCCGain, Coupler2cc = TwoCCGain, HA1 = TwoCCGain, DSL = Coupler_OES, RealEar = InsertionGain, Unknown = -1, None = Unknown }
 
     public enum CurveCompressionMode
     {
         WDRC,
         SemiLinear,
         Linear,
-        Nonlinear = WDRC
+        Nonlinear = WDRC,
+        Compressed = WDRC,
+        LinearIO = Linear
     }
 
     public enum CurveTypes
@@ -114,7 +116,13 @@ namespace CyveZo.Fuse.Common
         /// <summary>
         /// All is the sum of every flag (0x030F); a new flag must be added here too.
         /// </summary>
-        All = PushButton + Telecoil + DAI + VC + TSG + AVC
+        All = PushButton + Telecoil + DAI + VC + TSG + AVC,
+        Dai = DAI,
+        DynamicAdaptiveImpulseNoiseReduction = DAI,
+        Tel = Telecoil,
+        VolumeControl = VC,
+        SupportsTSG = TSG,
+        AnalogVC = AVC
     }
 
     /// <summary>
@@ -142,13 +150,19 @@ namespace CyveZo.Fuse.Common
         Right = RIGHT_EAR,
         Both = BOTH_EARS,
         Undefined = NO_EARS,
-        NONE = NO_EARS
+        NONE = NO_EARS,
+        NoSide = NO_EARS,
+        NotSet = NO_EARS,
+        UnDefined = NO_EARS,
+        Unknown = NO_EARS,
+        Binaural = BOTH_EARS
     }
 
     public enum EnvironmentListType
     {
         INCLUDES,
-        EXCLUDES
+        EXCLUDES,
+        EnvironmentExclude = EXCLUDES
     }
 
     public enum ExpressFitWindowState

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using System.Reflection;
 using CyveZo.Fuse.Common;
 
@@ -92,6 +93,23 @@ namespace CyveZo.Fuse.Support
             }
 
             return CloneInstance(value, copies);
+        }
+
+        /// <summary>
+        /// The array's values joined as "1, 2, 3" (an EVFT feature's value as the fitting data
+        /// keeps it); null gives null.
+        /// </summary>
+        public static string ConvertArrayToString(Array values)
+        {
+            return values == null ? null : string.Join(", ", values.Cast<object>());
+        }
+
+        /// <summary>
+        /// Splits text written by ConvertArrayToString back into its values.
+        /// </summary>
+        public static string[] ConvertStringToArray(string value)
+        {
+            return value.Split(new[] { ',' }, StringSplitOptions.RemoveEmptyEntries).Select(v => v.Trim()).ToArray();
         }
     }
 }
