@@ -1,0 +1,220 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using CyveZo.Fuse.Common;
+using CyveZo.Fuse.DomainFeatures;
+using CyveZo.Fuse.DomainSupport;
+using CyveZo.Fuse.Domain.Interfaces;
+
+namespace CyveZo.Fuse.Domain
+{
+    /// <summary>
+    /// The session's products by ear (active and temporary), the notices that tell the screens of
+    /// them, and the feature values of an ear's current program.
+    /// </summary>
+    public sealed partial class Session : DomainBase, ISession
+    {
+        public ActiveProduct GetActiveProduct(EarSide et)
+        {
+            ActiveProduct product;
+            return ActiveProductsMap.TryGetValue(et, out product) ? product : null;
+        }
+
+        public ActiveProduct GetTempProduct(EarSide et)
+        {
+            return et == EarSide.Left ? TempActiveProductLeft : et == EarSide.Right ? TempActiveProductRight : null;
+        }
+
+        /// <summary>
+        /// The ears that have an active product (none, one, or both).
+        /// </summary>
+        public EarSide GetActivatedProductSide()
+        {
+            EarSide side = EarSide.NO_EARS;
+            if (GetActiveProduct(EarSide.Left) != null)
+            {
+                side |= EarSide.LEFT_EAR;
+            }
+            if (GetActiveProduct(EarSide.Right) != null)
+            {
+                side |= EarSide.RIGHT_EAR;
+            }
+            return side;
+        }
+
+        public DateTimeOffset? GetHITimestamp(EarSide side)
+        {
+            return side == EarSide.Left ? TimestampHIDataLeft : side == EarSide.Right ? TimestampHIDataRight : null;
+        }
+
+        /// <summary>
+        /// The ear's temporary product becomes its active one and the active one the temporary.
+        /// </summary>
+        public void SwitchActiveProduct(EarSide side)
+        {
+            ActiveProduct temp = GetTempProduct(side);
+            ActiveProduct active = GetActiveProduct(side);
+            ActiveProductsMap[side] = temp;
+            if (side == EarSide.Left)
+            {
+                TempActiveProductLeft = active;
+            }
+            else if (side == EarSide.Right)
+            {
+                TempActiveProductRight = active;
+            }
+        }
+
+        /// <summary>
+        /// Removes the products of the ears given, telling of each and of the last.
+        /// </summary>
+        public void ClearActiveProducts(EarSide side)
+        {
+            foreach (EarSide ear in new[] { EarSide.Left, EarSide.Right })
+            {
+                if (side.ContainsSide(ear) && ActiveProductsMap.ContainsKey(ear))
+                {
+                    ClearActiveProduct(ear);
+                    if (OnActiveProductCleared != null)
+                    {
+                        OnActiveProductCleared(this, new EventArgs<EarSide>(ear));
+                    }
+                }
+            }
+
+            if (ActiveProductsMap.Count == 0 && OnActiveProductsCleared != null)
+            {
+                OnActiveProductsCleared(this, EventArgs.Empty);
+            }
+            SendActiveProductNotifications(side);
+        }
+
+        public void SendActiveProductNotifications(EarSide side)
+        {
+            if (side.ContainsSide(EarSide.Left))
+            {
+                NotifyChange(PropertyNameKeys.ActiveProductLeft);
+                NotifyChange(_LeftProductActivated);
+            }
+            if (side.ContainsSide(EarSide.Right))
+            {
+                NotifyChange(PropertyNameKeys.ActiveProductRight);
+                NotifyChange(_RightProductActivated);
+            }
+        }
+
+        public void SendActiveProductModeandActivatedEvent(EarSide side)
+        {
+            SendActiveProductNotifications(side);
+            NotifyChange(_ModeArgs);
+            if (ProductActivated != null)
+            {
+                ProductActivated(this, EventArgs.Empty);
+            }
+        }
+
+        public void SendEnableUIRefreshEvent(EarSide side, bool fromInitialFit = false)
+        {
+            if (EnableUIRefreshEvent != null)
+            {
+                EnableUIRefreshEvent(this, new EventArgs<EarSide>(side));
+            }
+        }
+
+        public void SendDisableUIRefreshEvent(EarSide side, bool fromInitialFit = false)
+        {
+            if (DisableUIRefreshEvent != null)
+            {
+                DisableUIRefreshEvent(this, new EventArgs<EarSide>(side));
+            }
+        }
+
+        public void SendAutorelateCompleted()
+        {
+            if (AutorelateCompleted != null)
+            {
+                AutorelateCompleted(this, EventArgs.Empty);
+            }
+        }
+
+        public void SendSatisfyWindowClosed()
+        {
+            if (SatisfyWindowClosed != null)
+            {
+                SatisfyWindowClosed(this, EventArgs.Empty);
+            }
+        }
+
+        public void RaiseOrderOrNumberOfProgramsChangeEvent()
+        {
+            if (OrderOrNumberOfProgramsChanged != null)
+            {
+                OrderOrNumberOfProgramsChanged(this, EventArgs.Empty);
+            }
+        }
+
+        /// <summary>
+        /// The value of the feature in the ear's current program (its product's own feature where
+        /// the program has none); default where neither has it.
+        /// </summary>
+        public T GetFeatureValue<T>(EarSide side, string featureId)
+        {
+            Feature feature = FindFeature(side, featureId);
+            return feature != null && feature.Value is T ? (T)feature.Value : default(T);
+        }
+
+        public void SetFeatureValue<T>(EarSide side, string featureId, T value, bool applyToAllPrgs = false)
+        {
+            foreach (Feature feature in FindFeatures(side, featureId, applyToAllPrgs))
+            {
+                feature.Value = value;
+            }
+        }
+
+        /// <summary>
+        /// Sets the feature to its value of that id, in the current program or in all.
+        /// </summary>
+        public void SetFeatureToOneOfItsValues(EarSide side, string featureId, string featureValueId, bool applyToAllPrgs = false)
+        {
+            foreach (Feature feature in FindFeatures(side, featureId, applyToAllPrgs))
+            {
+                if (feature.Values != null && feature.Values.ContainsKey(featureValueId))
+                {
+                    feature.Value = feature.Values[featureValueId];
+                }
+            }
+        }
+
+        private Feature FindFeature(EarSide side, string featureId)
+        {
+            return FindFeatures(side, featureId, false).FirstOrDefault();
+        }
+
+        private IEnumerable<Feature> FindFeatures(EarSide side, string featureId, bool allPrograms)
+        {
+            foreach (EarSide ear in new[] { EarSide.Left, EarSide.Right })
+            {
+                ActiveProduct product = side.ContainsSide(ear) ? GetActiveProduct(ear) : null;
+                if (product == null)
+                {
+                    continue;
+                }
+
+                IEnumerable<Program> programs = allPrograms
+                    ? product.AvailablePrograms.Where(s => s.Program != null).Select(s => s.Program)
+                    : new[] { product.CurrentProgram };
+                bool found = false;
+                foreach (Program program in programs.Where(p => p != null && p.Environment != null && p.Environment.ContainsFeatureWithId(featureId)))
+                {
+                    found = true;
+                    yield return program.Environment.Features[featureId];
+                }
+
+                if (!found && product.HIFeatures != null && product.HIFeatures.ContainsKey(featureId))
+                {
+                    yield return product.HIFeatures[featureId];
+                }
+            }
+        }
+    }
+}
