@@ -607,7 +607,19 @@ namespace CyveZo.Fuse.Common
         PowerBand100_105_And_120_125 = ThreePowerBands_507090,
         PowerBand120_125Single = TwoPowerBands_5080,
         PowerBand125_130Single = OnePowerBand_65,
-        _96000 = OnePowerBand_65
+        _96000 = OnePowerBand_65,
+        Two50or80 = TwoPowerBands_5080,
+        Three70or90 = ThreePowerBands_507090,
+        Three65or80 = ThreePowerBands_506580,
+        _5 = OnePowerBand_50,
+        _6 = OnePowerBand_65,
+        _7 = OnePowerBand_70,
+        _8 = OnePowerBand_80,
+        _9 = OnePowerBand_90,
+        _5_8 = TwoPowerBands_5080,
+        _5_7_9 = ThreePowerBands_507090,
+        _5_6_8 = ThreePowerBands_506580,
+        UNKNOWN = Unknown
     }
 
     public enum PreferenceDataType

@@ -85,7 +85,12 @@ namespace CyveZo.Fuse.Common
         SoundOnMicrophoneOutputInputLevel50 = BoneConduction,
         PureTone50dBInputLevelCurveForNAL = 100,
         PureTone50dBInputLevelCurveForNL2 = 101,
-        SoundOnSoundPureToneCurveInputLevel50 = 102
+        SoundOnSoundPureToneCurveInputLevel50 = 102,
+        InSituAC = InSituAirConduction,
+        WR = SpeechWR,
+        RECDRaw = RECD,
+        REUGRaw = REUG,
+        FittingRuleOffsets = Offset
     }
 
     /// <summary>

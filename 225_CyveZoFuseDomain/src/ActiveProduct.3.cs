@@ -151,9 +151,9 @@ namespace CyveZo.Fuse.Domain
             // sequence while it is still being enumerated.
             foreach (Feature feature in AllFeatures.Values.ToList().Where(f => f.FeatureID == featureID))
                 feature.Value = newFeatureValue;
-            foreach (Feature feature in Environments.Values.SelectMany(e => e.Features, (e, f) => new { Env = e, Feature = f }).Where(t => t.Feature.FeatureID == featureID).Select(t => t.Feature).ToList())
+            foreach (Feature feature in Environments.Values.SelectMany(e => e.Features.Values, (e, f) => new { Env = e, Feature = f }).Where(t => t.Feature.FeatureID == featureID).Select(t => t.Feature).ToList())
                 feature.Value = newFeatureValue;
-            foreach (Feature feature in AvailablePrograms.SelectMany(ps => ps.Environments, (ps, Env) => new { PS = ps, Env = Env }).SelectMany(t => t.Env.Features, (a, b) => new { PS = a.PS, Env = a.Env, FeatureID = b }).Where(t => t.FeatureID.FeatureID == featureID).Select(t => t.FeatureID).ToList())
+            foreach (Feature feature in AvailablePrograms.SelectMany(ps => ps.Environments, (ps, Env) => new { PS = ps, Env = Env }).SelectMany(t => t.Env.Features.Values, (a, b) => new { PS = a.PS, Env = a.Env, FeatureID = b }).Where(t => t.FeatureID.FeatureID == featureID).Select(t => t.FeatureID).ToList())
                 feature.Value = newFeatureValue;
         }
 

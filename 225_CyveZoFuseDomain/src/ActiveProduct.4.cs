@@ -852,7 +852,7 @@ namespace CyveZo.Fuse.Domain
 
         public void SetPhysicalPropertyFeatures()
         {
-            foreach (DomainFeature feature in AllFeatures.Values.Where(x => x.ID == "VentConfiguration"
+            foreach (Feature feature in AllFeatures.Values.Where(x => x.ID == "VentConfiguration"
                 || x.ID == "JALLERIX.TubeSize" || x.ID == "JALLERIX.DomeSize"))
             {
                 var cachedFeature = Session.Instance.GetCachedPhysicalPropertyFeature(this.EarSide, feature.ID);

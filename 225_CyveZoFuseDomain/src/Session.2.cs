@@ -1364,7 +1364,7 @@ namespace CyveZo.Fuse.Domain
             set
             {
                 this._Mode = value;
-                NotifyChange(this._ModeArgs);
+                NotifyChange(_ModeArgs);
             }
         }
 
@@ -1377,7 +1377,7 @@ namespace CyveZo.Fuse.Domain
                 NotifyChange(this._CanConnectNotificationArgs);
                 // The Mode notification is raised too, so listeners reread Mode after
                 // connectability changes.
-                NotifyChange(this._ModeArgs);
+                NotifyChange(_ModeArgs);
             }
         }
 
@@ -1513,7 +1513,7 @@ namespace CyveZo.Fuse.Domain
                 {
                     // Assigning the current rule only notifies listeners. Targets are not
                     // regenerated.
-                    NotifyChange(this._TargetRuleArgs);
+                    NotifyChange(_TargetRuleArgs);
                 }
                 else
                 {
@@ -1530,7 +1530,7 @@ namespace CyveZo.Fuse.Domain
                         // manager.
                         Common.ThreadManager.MainThread.Invoke(TargetRuleChanged, new object[]{ this, new EventArgs() });
                     }
-                    NotifyChange(this._TargetRuleArgs);
+                    NotifyChange(_TargetRuleArgs);
                 }
             }
         }

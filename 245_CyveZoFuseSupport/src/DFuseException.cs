@@ -53,6 +53,11 @@ namespace CyveZo.Fuse.Support
 
     public static class ExceptionFactory
     {
+        public static DFuseException DFuseException(string message)
+        {
+            return new DFuseException(message);
+        }
+
         public static DFuseException DFuseException(string message, ExceptionSeverity severity, int key)
         {
             return new DFuseException(message, severity, key);
