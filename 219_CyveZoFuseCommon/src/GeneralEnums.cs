@@ -9,6 +9,20 @@ namespace CyveZo.Fuse.Common
         Teen
     }
 
+    /// <summary>
+    /// A device's calibration (its power and whether it is fitted open or closed), as the
+    /// product data names it.
+    /// </summary>
+    public enum CalibrationModes
+    {
+        NormalPowerOpen,
+        NormalPowerClosed,
+        HighPowerOpen,
+        HighPowerClosed,
+        LowPowerLowNoiseOpen,
+        LowPowerLowNoiseClosed
+    }
+
     public enum CommunicationInterfaceType { Wired, Wireless }
 
     public enum CouplerTypes { InsertionGain, TwoCCGain, Coupler_OES, TwoCC = TwoCCGain, Coupler2cc = TwoCCGain, HA1 = TwoCCGain, DSL = Coupler_OES, RealEar = InsertionGain, Unknown = -1, None = Unknown }

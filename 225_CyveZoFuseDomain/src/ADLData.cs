@@ -309,7 +309,7 @@ namespace CyveZo.Fuse.Domain
         {
             // The string id is formatted with InvariantCulture so the lookup key never depends on
             // the user's locale.
-            StringServiceString convertedString = _StringServiceMgr.GetString(stringId.ToString(System.Globalization.CultureInfo.InvariantCulture));
+            ObjectName convertedString = _StringServiceMgr.GetString(stringId.ToString(System.Globalization.CultureInfo.InvariantCulture));
 
             string programNameAppendix = convertedString.StringValue;
 

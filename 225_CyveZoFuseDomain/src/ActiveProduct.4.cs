@@ -547,9 +547,9 @@ namespace CyveZo.Fuse.Domain
                 IFeature globalFeature = FindGlobalProgramFeature(featureId);
                 if (!(globalFeature is EmptyFeature))
                 {
-                    // The cached object is a new DomainFeature built from a second lookup, so it
+                    // The cached object is a new Feature copied from a second lookup, so it
                     // is separate from the program's own feature object.
-                    _GlobalProgramFeatures[featureId] = new DomainFeature(FindGlobalProgramFeature(featureId));
+                    _GlobalProgramFeatures[featureId] = new Feature((Feature)FindGlobalProgramFeature(featureId));
                 }
                 else
                 {
@@ -677,9 +677,9 @@ namespace CyveZo.Fuse.Domain
         {
             get
             {
-                bool carProgramsAllWDRC = AllPrograms.Any(p => p.CurrentCompressionMode != Compression.WDRC);
+                bool carProgramsAllWDRC = AllPrograms.Any(p => p.CurrentCompressionMode != CurveCompressionMode.WDRC);
 
-                bool cvpProgramsAllWDRC = AllVirtualPrograms.Any(p => p.CurrentCompressionMode != Compression.WDRC);
+                bool cvpProgramsAllWDRC = AllVirtualPrograms.Any(p => p.CurrentCompressionMode != CurveCompressionMode.WDRC);
 
                 return !carProgramsAllWDRC && !cvpProgramsAllWDRC;
             }

@@ -1243,7 +1243,7 @@ namespace CyveZo.Fuse.Domain
                     this._Language = value;
                     this._StringServiceManager.Language = value;
                     this.SetCultureInfo(this._StringServiceManager.GetCurrentCultureID());
-                    this.NotifyChange(this._LanguageArgs);
+                    this.NotifyChange(_LanguageArgs);
                 }
                 catch (Exception ex)
                 {
@@ -1374,7 +1374,7 @@ namespace CyveZo.Fuse.Domain
             set
             {
                 _CanConnect = value;
-                NotifyChange(this._CanConnectNotificationArgs);
+                NotifyChange(_CanConnectNotificationArgs);
                 // The Mode notification is raised too, so listeners reread Mode after
                 // connectability changes.
                 NotifyChange(_ModeArgs);
@@ -1636,7 +1636,7 @@ namespace CyveZo.Fuse.Domain
             set
             {
                 this._AudiogramMeasuredIn = value;
-                this.NotifyChange(this._MeasuredInChangeArgs);
+                this.NotifyChange(_MeasuredInChangeArgs);
             }
         }
 
@@ -1659,7 +1659,7 @@ namespace CyveZo.Fuse.Domain
             set
             {
                 this._Transducer = value;
-                this.NotifyChange(this._TransducerChangeArgs);
+                this.NotifyChange(_TransducerChangeArgs);
             }
         }
 
@@ -1769,7 +1769,7 @@ namespace CyveZo.Fuse.Domain
                     ReGenerateTargets(false, false, true);
                 }
 
-                NotifyChange(this._UseBoneConductionArgs);
+                NotifyChange(_UseBoneConductionArgs);
             }
         }
 
