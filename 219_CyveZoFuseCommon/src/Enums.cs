@@ -3,7 +3,7 @@ namespace CyveZo.Fuse.Common
     /// <summary>
     /// Simulated and connected states may be mixed per side, hence the combined value.
     /// </summary>
-    public enum ActiveProductState { None, Connected, Disconnected, Simulated, SimulatedAndOtherSideConnected, CONNECTED = Connected, DISCONNECTED = Disconnected }
+    public enum ActiveProductState { None, Connected, Disconnected, Simulated, SimulatedAndOtherSideConnected, CONNECTED = Connected, DISCONNECTED = Disconnected, Active = 5, Calibrating = 6, DeviceInformationLoadedOnly = 7, Streaming = 8 }
     public enum AdultChild { Adult, Child } // per client/device: not a device feature !!!
     public enum AidQuantities { Unilateral, Bilateral, Mono = Unilateral, Binaural = Bilateral, Unknown = Unilateral }
     public enum AidTypes { CIC, ITC, ITE, BTE, BTEAID = BTE, CICAID = CIC, ITCAID = ITC, ITEAID = ITE, Unassigned = CIC }
@@ -118,7 +118,7 @@ namespace CyveZo.Fuse.Common
         OneAndThree,
         DAI_SLOTS_ACTIVE_PROGRAMS_PLUS_VIRTUAL
     }
-    public enum DFSSource { None, Noah, HearingInstrument}
+    public enum DFSSource { None, Noah, HearingInstrument, NDF, Download}
 
     public enum DFSStatusCodes
     {
@@ -144,7 +144,9 @@ namespace CyveZo.Fuse.Common
         All,
         Host,
         HI,
-        HIDevice = HI
+        HIDevice = HI,
+        Framework,
+        UnSaved
     }
 
     // these are the WHOLE fitting curves not the gain value
@@ -164,7 +166,8 @@ namespace CyveZo.Fuse.Common
         DF_RECD_BOTH = 2 + 4, // left or right 
         DF_REUG_LEFT = 8,
         DF_REUG_RIGHT = 16,
-        DF_REUG_BOTH = 8 + 16 // left or right 
+        DF_REUG_BOTH = 8 + 16, // left or right
+        CLEAN = DF_NONE
     };
 
     public enum ExperienceLevels
@@ -179,7 +182,7 @@ namespace CyveZo.Fuse.Common
         Unassigned = FirstTimeUser
     }
 
-    public enum FactoryGainTypes { UnKnown, FOG, LIN18, LIN20, LIN10, RTG7, RTG14, NONE = UnKnown, NFG10dB = LIN10, NFG18dB = LIN18, NFG20dB = LIN20 }
+    public enum FactoryGainTypes { UnKnown, FOG, LIN18, LIN20, LIN10, RTG7, RTG14, NONE = UnKnown, NFG10dB = LIN10, NFG18dB = LIN18, NFG20dB = LIN20, NFGOLO = 7, NFGOLOMP = 8 }
 
     public static class FeatureNames
     {
@@ -216,6 +219,7 @@ namespace CyveZo.Fuse.Common
         Instrument,
         PhysicalProperties,
         ProgramInfoSpace,
-        InstrumentInfoSpace
+        InstrumentInfoSpace,
+        EnvCluster
     }
 }

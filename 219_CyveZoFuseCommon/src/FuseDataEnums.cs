@@ -77,7 +77,9 @@ namespace CyveZo.Fuse.Common
         RemoteControl = 1,
         BTB = 2,
         SpouseMicrophone = 3,
-        BLE = 4
+        BLE = 4,
+        Hub = 5,
+        HEARING_TYPE = 6
     }
 
     /// <summary>
@@ -91,7 +93,10 @@ namespace CyveZo.Fuse.Common
         DfsCalibration = 2,
         DeviceUpdate = 4,
         IllegalValue = 8,
-        None = BootOk
+        None = BootOk,
+        DoNotBoot = 16,
+        Framework = 32,
+        DoNotBootAutoAdj = 64
     }
     /// <summary>
     /// Each value equals the number in its name, so a cast to int gives the handle size directly;
@@ -169,7 +174,11 @@ namespace CyveZo.Fuse.Common
         NetworkAddress,
         OtherNetworkAddress,
         DeviceOption = Options,
-        WirelessAddress = NetworkAddress
+        WirelessAddress = NetworkAddress,
+        ModelIdentifier = 12,
+        ProductString = 13,
+        ProgramPhase = 14,
+        WirelessProtocol = 15
     }
 
     public enum InSituToneMode
@@ -281,7 +290,10 @@ namespace CyveZo.Fuse.Common
         FreshInstrument = 1,
         DoNotBootFlagSet = 2,
         ClientMismatch = 4,
-        BinauralEnvironmentMisMatch = 8
+        BinauralEnvironmentMisMatch = 8,
+        FittedToUserSettings = 16,
+        SimulationActive = 32,
+        ConnectedReadSuccess = 64
     }
 
     public enum LEDTypes
@@ -635,7 +647,8 @@ namespace CyveZo.Fuse.Common
     {
         Visible,
         DisplayOnConnect,
-        DoNotConnect
+        DoNotConnect,
+        DoNotDisplay
     }
 
     public enum ProgramPresetMode
@@ -651,7 +664,10 @@ namespace CyveZo.Fuse.Common
         None = 0x00,
         MaxPrograms = 0x01,
         CurrentPrograms = 0x02,
-        AccessoryName = 0x04
+        AccessoryName = 0x04,
+        NumberOfProgramsAvailable = 0x08,
+        TypeOfProgramsAvailable = 0x10,
+        ReorderedPrograms = 0x20
     }
 
     public enum ReadOnConnectOverride : int
@@ -689,7 +705,9 @@ namespace CyveZo.Fuse.Common
         REUG,
         Recd = RECD,
         Reug = REUG,
-        None = Undefined
+        None = Undefined,
+        REDD = 2,
+        MEDD = 3
     }
 
     /// <summary>
@@ -708,7 +726,9 @@ namespace CyveZo.Fuse.Common
         Available = 1,
         LeftSideActive = 2,
         RightSideActive = 3,
-        NoMeasurement = NotAvailable
+        NoMeasurement = NotAvailable,
+        HA1On = 4,
+        HA2On = 5
     }
 
     public enum SPDEnumTypes
@@ -765,7 +785,8 @@ namespace CyveZo.Fuse.Common
     public enum SatisfySelectedDisplayCurves
     {
         Current,
-        End
+        End,
+        Original
     }
     public enum ServiceRunningStates
     {
@@ -885,7 +906,9 @@ namespace CyveZo.Fuse.Common
         SPL = PureTone,
         Normal = Speech,
         LowerDiscomfortLevels = PureTone,
-        SpeechWeightedNoise = Speech
+        SpeechWeightedNoise = Speech,
+        ITU = 3,
+        ANSI = 4
     }
     public enum TargetPercentage
     {
@@ -974,7 +997,9 @@ namespace CyveZo.Fuse.Common
         NotSet = Undefined,
         NotAvailable = None,
         Off = Disabled,
-        Active = Enabled
+        Active = Enabled,
+        Blended,
+        NoneBlended
     }
 
     public enum Vents

@@ -104,7 +104,20 @@ namespace CyveZo.Fuse.Common
         WR = SpeechWR,
         RECDRaw = RECD,
         REUGRaw = REUG,
-        FittingRuleOffsets = Offset
+        FittingRuleOffsets = Offset,
+        NotApplicable = Undefined,
+        MPOGain = 103,
+        OE86db,
+        TargetMPO,
+        Estimated,
+        Estimated_InSitu,
+        Compression,
+        DisplayMaxOutput,
+        FineTuning_nHLToeHL,
+        FrequencyGain,
+        MAX,
+        MaxSoundGainClamping,
+        NormalizationOffset
     }
 
     /// <summary>
@@ -141,7 +154,9 @@ namespace CyveZo.Fuse.Common
         Tel = Telecoil,
         VolumeControl = VC,
         SupportsTSG = TSG,
-        AnalogVC = AVC
+        AnalogVC = AVC,
+        HasDaiWires = 0x0400,
+        Isocoupler_Available = 0x0800
     }
 
     /// <summary>
@@ -174,7 +189,8 @@ namespace CyveZo.Fuse.Common
         NotSet = NO_EARS,
         UnDefined = NO_EARS,
         Unknown = NO_EARS,
-        Binaural = BOTH_EARS
+        Binaural = BOTH_EARS,
+        HardWire = 4
     }
 
     public enum EnvironmentListType

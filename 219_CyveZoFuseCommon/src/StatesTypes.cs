@@ -21,7 +21,12 @@ namespace CyveZo.Fuse.Common
         MisMatchWireless,
         MisMatchAlgo,
         MisMatchAccessories,
-        MisMatchMFI
+        MisMatchMFI,
+        CanBinaural = OK,
+        WirelessWired = MisMatchWireless,
+        DifferentAccessories = MisMatchAccessories,
+        DifferentMFISupportLevel = MisMatchMFI,
+        MonauralBothDeviceSelected
     }
 
     public enum DeviceStates

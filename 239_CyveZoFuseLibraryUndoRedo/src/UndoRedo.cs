@@ -45,7 +45,13 @@ namespace CyveZo.Fuse.Library.UndoRedo
             /// <summary>
             /// Identifies that both the Record and the Start/End Transactions are suspended
             /// </summary>
-            Suspend
+            Suspend,
+            Normal = Create,
+            None = Create,
+            CollapseNestedTransactions = Append,
+            DoOnly = Suspend,
+            TransactionOnly,
+            UndoOnly
         }
 
         #endregion enums
