@@ -34,7 +34,16 @@ namespace CyveZo.Fuse.Common
     {
         SimulationMode,
         ProgrammingMode,
-        ToolMode
+        ToolMode,
+        Catalog,
+        Binaural,
+        Monaural,
+        SingleSided,
+        Run,
+        Fitting,
+        Http,
+        NormalFittingMode,
+        StaggTarget
     }
 
     /// <summary>
@@ -572,7 +581,13 @@ namespace CyveZo.Fuse.Common
         ManualProgramSwitch,
         VolumeControl,
         VisualIndications,
-        PushButton = ManualProgramSwitch
+        PushButton = ManualProgramSwitch,
+        ITESolo = 5,
+        Premium,
+        OpenParent,
+        Essential,
+        Enhanced,
+        DefaultEnhanced
     }
     public enum PopUpDialogResults
     {
@@ -631,7 +646,14 @@ namespace CyveZo.Fuse.Common
         _5_8 = TwoPowerBands_5080,
         _5_7_9 = ThreePowerBands_507090,
         _5_6_8 = ThreePowerBands_506580,
-        UNKNOWN = Unknown
+        UNKNOWN = Unknown,
+        One = OnePowerBand_65,
+        All = 31,
+        FiveCyvezoPowerBands = All,
+        _6_7 = 6,
+        _7_8_9 = 28,
+        ThreePowerBands_50658085 = 64,
+        Configuration2 = 128
     }
 
     public enum PreferenceDataType

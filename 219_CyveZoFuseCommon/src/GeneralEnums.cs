@@ -6,7 +6,22 @@ namespace CyveZo.Fuse.Common
         Adult,
         Baby,
         School,
-        Teen
+        Teen,
+        None = 4,
+        NONE = None,
+        Off = None,
+        Classic = 5,
+        Advanced = 6,
+        SOLUS = 7,
+        BUILTUP_OPEN = 8,
+        BUILTUP_VENTED = 9,
+        BUILTUP_PROFORMA = 10,
+        Infant = 11,
+        Toddler = 12,
+        Preschool = 13,
+        EVFT = 14,
+        Pediatric = 15,
+        CyveZoGuideNaida = 16
     }
 
     /// <summary>
@@ -25,7 +40,7 @@ namespace CyveZo.Fuse.Common
 
     public enum CommunicationInterfaceType { Wired, Wireless }
 
-    public enum CouplerTypes { InsertionGain, TwoCCGain, Coupler_OES, TwoCC = TwoCCGain, Coupler2cc = TwoCCGain, HA1 = TwoCCGain, DSL = Coupler_OES, RealEar = InsertionGain, Unknown = -1, None = Unknown }
+    public enum CouplerTypes { InsertionGain, TwoCCGain, Coupler_OES, TwoCC = TwoCCGain, Coupler2cc = TwoCCGain, HA1 = TwoCCGain, DSL = Coupler_OES, RealEar = InsertionGain, Unknown = -1, None = Unknown, HardCase = 3, Clinical = 4, Standard = 5, MSG = 6, Muller = 7, TwoCC2553 = 8, HA7_HA1 = 9, HA2_ = 10 }
 
     public enum CurveCompressionMode
     {
@@ -34,7 +49,8 @@ namespace CyveZo.Fuse.Common
         Linear,
         Nonlinear = WDRC,
         Compressed = WDRC,
-        LinearIO = Linear
+        LinearIO = Linear,
+        Standard = WDRC
     }
 
     public enum CurveTypes
