@@ -94,7 +94,7 @@ namespace CyveZo.Fuse.Domain
                 if ((this._UseUCL == null) || (value != (bool)this._UseUCL))
                 {
                     this._UseUCL = value;
-                    this.ReGenerateTargets(forceMAPGeneration: false, isUCLChanged: true);
+                    this.ReGenerateTargets(false, true);
                 }
 
                 NotifyChange(_UseUCLArgs);

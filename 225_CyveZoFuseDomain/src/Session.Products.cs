@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using CyveZo.Fuse.Common;
+using CyveZo.Fuse.DomainFeature.Interfaces;
 using CyveZo.Fuse.DomainFeatures;
 using CyveZo.Fuse.DomainSupport;
 using CyveZo.Fuse.Domain.Interfaces;
@@ -10,7 +11,7 @@ namespace CyveZo.Fuse.Domain
 {
     /// <summary>
     /// The session's products by ear (active and temporary), the notices that tell the screens of
-    /// them, and the feature values of an ear's current program.
+    /// them, their targets, and the feature values of an ear's current program.
     /// </summary>
     public sealed partial class Session : DomainBase, ISession
     {
@@ -182,6 +183,95 @@ namespace CyveZo.Fuse.Domain
                 {
                     feature.Value = feature.Values[featureValueId];
                 }
+            }
+        }
+
+        /// <summary>
+        /// Makes each ear's rule anew (bCreateFittingRule) and gives it to the product and its
+        /// programs, or works the rules' targets out again; the UCL and bone-conduction choices
+        /// are passed to the rules where asked.
+        /// </summary>
+        public void ReGenerateTargets(bool bCreateFittingRule, bool validateUCL = false, bool validateBC = false)
+        {
+            foreach (EarSide side in new[] { EarSide.Left, EarSide.Right })
+            {
+                ActiveProduct product = GetActiveProduct(side);
+                if (product == null)
+                {
+                    continue;
+                }
+
+                if (bCreateFittingRule || product.FittingRule == null)
+                {
+                    product.FittingRule = FittingRuleManager.CreateFittingRule(side);
+                    foreach (Program program in product.AllPrograms.Where(p => p != null))
+                    {
+                        program.FittingRule = product.FittingRule;
+                    }
+                }
+                else
+                {
+                    if (validateUCL)
+                    {
+                        product.FittingRule.UseUCL = UseUCL;
+                    }
+                    if (validateBC)
+                    {
+                        product.FittingRule.UseBoneConduction = UseBoneConduction;
+                    }
+                    product.FittingRule.Process();
+                }
+            }
+        }
+
+        /// <summary>
+        /// Whether the product's instrument feature is set to one of the values of those ids.
+        /// </summary>
+        private static bool IsFeatureValueSelected(ActiveProduct product, string featureId, string[] featureValueIds)
+        {
+            IFeatureValue value = product != null && product.HIFeatures != null && product.HIFeatures.ContainsKey(featureId)
+                ? product.HIFeatures[featureId].Value as IFeatureValue : null;
+            return value != null && featureValueIds.Contains(value.FeatureValueId);
+        }
+
+        /// <summary>
+        /// Shows or hides the volume choices of the push button's short and long press.
+        /// </summary>
+        private static void ShowSinglePushButtonFeatureValues(ActiveProduct product, bool showVolumeValues)
+        {
+            foreach (string featureId in new[] { "Os.ButtonShortEvent", "Os.ButtonLongEvent" })
+            {
+                if (product == null || product.HIFeatures == null || !product.HIFeatures.ContainsKey(featureId))
+                {
+                    continue;
+                }
+                foreach (FeatureValue value in product.HIFeatures[featureId].Values.Values.OfType<FeatureValue>()
+                    .Where(v => v.FeatureValueId == "VolumeUp" || v.FeatureValueId == "VolumeDown" || v.FeatureValueId == "VolumeChange"))
+                {
+                    value.IsVisible = showVolumeValues;
+                }
+            }
+        }
+
+        /// <summary>
+        /// A feature set to a choice that is now hidden takes its default, or else its first
+        /// visible choice.
+        /// </summary>
+        private static void UpdateFeatureSelectionIfValueIsHidden(Feature feature)
+        {
+            IFeatureValue value = feature != null ? feature.Value as IFeatureValue : null;
+            if (value == null || value.IsVisible)
+            {
+                return;
+            }
+            IFeatureValue fallback = feature.DefaultFeatureValue as IFeatureValue;
+            if (fallback == null || !fallback.IsVisible)
+            {
+                fallback = feature.Values.Values.FirstOrDefault(v => v.IsVisible);
+            }
+            if (fallback != null)
+            {
+                feature.Value = fallback;
             }
         }
 
