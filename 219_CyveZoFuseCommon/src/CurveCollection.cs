@@ -18,6 +18,10 @@ namespace CyveZo.Fuse.Common
         {
         }
 
+        public CurveCollection(params SysCurve[] curves) : base(curves.ToList())
+        {
+        }
+
         /// <summary>
         /// The first curve at the input level, or null.
         /// </summary>
@@ -35,11 +39,32 @@ namespace CyveZo.Fuse.Common
         }
 
         /// <summary>
+        /// The first curve of the type at the input level, or null.
+        /// </summary>
+        public SysCurve GetCurveByType(CurveTypes curveType, InputLevels inputLevel)
+        {
+            return this.FirstOrDefault(c => c != null && c.Type == curveType && c.SoundInputLevel == inputLevel);
+        }
+
+        /// <summary>
+        /// The input levels of the curves, in their order.
+        /// </summary>
+        public List<InputLevels> GetInputLevels()
+        {
+            return this.Where(c => c != null).Select(c => c.SoundInputLevel).ToList();
+        }
+
+        /// <summary>
         /// A copy holding a copy of each curve.
         /// </summary>
-        public object Clone()
+        public CurveCollection Clone()
         {
             return new CurveCollection(this.Select(c => c?.Clone()));
+        }
+
+        object ICloneable.Clone()
+        {
+            return Clone();
         }
     }
 }

@@ -1,3 +1,5 @@
+using CyveZo.Fuse.Common;
+
 namespace CyveZo.Fuse.TextBaseWizard
 {
     /// <summary>
@@ -5,5 +7,8 @@ namespace CyveZo.Fuse.TextBaseWizard
     /// </summary>
     public class TextWizardCategory:TextBaseWizardRunTimeFilter
     {
+        public long ID { get; set; }
+        public ObjectName Name { get; set; }
+        public TextWizardProblems Problems { get; set; }
     }
 }

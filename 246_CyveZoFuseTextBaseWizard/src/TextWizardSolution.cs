@@ -1,3 +1,4 @@
+using CyveZo.Fuse.Common;
 using CyveZo.Fuse.DomainSupport;
 
 namespace CyveZo.Fuse.TextBaseWizard
@@ -7,5 +8,9 @@ namespace CyveZo.Fuse.TextBaseWizard
     /// </summary>
     public class TextWizardSolution:TextBaseWizardRunTimeFilter
     {
+        public long ID { get; set; }
+        public ObjectName Name { get; set; }
+        public TextWizardSolutionFeatureChanges FeatureChanges { get; set; }
+        public CurveCollection Offsets { get; set; }
     }
 }
