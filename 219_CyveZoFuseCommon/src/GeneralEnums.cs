@@ -38,6 +38,15 @@ namespace CyveZo.Fuse.Common
         LowPowerLowNoiseClosed
     }
 
+    /// <summary>
+    /// The form factor a product's data names (receiver-in-the-ear, as the reconfiguration
+    /// advice asks).
+    /// </summary>
+    public enum FormFactorTypes
+    {
+        RIE
+    }
+
     public enum CommunicationInterfaceType { Wired, Wireless }
 
     public enum CouplerTypes { InsertionGain, TwoCCGain, Coupler_OES, TwoCC = TwoCCGain, Coupler2cc = TwoCCGain, HA1 = TwoCCGain, DSL = Coupler_OES, RealEar = InsertionGain, Unknown = -1, None = Unknown, HardCase = 3, Clinical = 4, Standard = 5, MSG = 6, Muller = 7, TwoCC2553 = 8, HA7_HA1 = 9, HA2_ = 10 }

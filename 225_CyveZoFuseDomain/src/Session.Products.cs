@@ -275,6 +275,55 @@ namespace CyveZo.Fuse.Domain
             }
         }
 
+        /// <summary>
+        /// The rules that act on features as they change (iPhone microphone balance,
+        /// directionality).
+        /// </summary>
+        private void InitializeFeatureManagers()
+        {
+            FeatureManagers = new List<IFeatureManager> { new DomainSupport.IPhoneMicBalanceRule(), new DirectionalityRule() };
+        }
+
+        private void RaiseSessionReset()
+        {
+            if (SessionReset != null)
+            {
+                SessionReset();
+            }
+        }
+
+        /// <summary>
+        /// The programs of both ears read their responses again.
+        /// </summary>
+        private void ReloadResponses()
+        {
+            foreach (ActiveProduct product in ActiveProductsMap.Values.Where(p => p != null))
+            {
+                product.AllPrograms.Where(p => p != null).ToList().ForEach(p => p.ReloadResponses());
+            }
+        }
+
+        /// <summary>
+        /// The programs' gains are set again, so the clamping choice applies to them.
+        /// </summary>
+        private void ApplyGainClamping()
+        {
+            foreach (ActiveProduct product in ActiveProductsMap.Values.Where(p => p != null))
+            {
+                product.AllPrograms.Where(p => p != null).ToList().ForEach(p => p.ForceToReCalculateGains(SatisfyCurves.Normal));
+            }
+        }
+
+        /// <summary>
+        /// Both products have accessories of the same types.
+        /// </summary>
+        private static bool HasSameAccessories(ActiveProduct left, ActiveProduct right)
+        {
+            IEnumerable<FuseAccessoryType> leftTypes = left.Accessories != null ? left.Accessories.Select(a => a.Type) : Enumerable.Empty<FuseAccessoryType>();
+            IEnumerable<FuseAccessoryType> rightTypes = right.Accessories != null ? right.Accessories.Select(a => a.Type) : Enumerable.Empty<FuseAccessoryType>();
+            return new HashSet<FuseAccessoryType>(leftTypes).SetEquals(rightTypes);
+        }
+
         private Feature FindFeature(EarSide side, string featureId)
         {
             return FindFeatures(side, featureId, false).FirstOrDefault();
