@@ -315,13 +315,54 @@ namespace CyveZo.Fuse.Domain
         }
 
         /// <summary>
-        /// Both products have accessories of the same types.
+        /// Both products support accessories of the same types.
         /// </summary>
-        private static bool HasSameAccessories(ActiveProduct left, ActiveProduct right)
+        private static bool HasSameAccessories(Product left, Product right)
         {
-            IEnumerable<FuseAccessoryType> leftTypes = left.Accessories != null ? left.Accessories.Select(a => a.Type) : Enumerable.Empty<FuseAccessoryType>();
-            IEnumerable<FuseAccessoryType> rightTypes = right.Accessories != null ? right.Accessories.Select(a => a.Type) : Enumerable.Empty<FuseAccessoryType>();
+            IEnumerable<FuseAccessoryType> leftTypes = left.SupportedAccessories != null ? left.SupportedAccessories.Select(a => a.Type) : Enumerable.Empty<FuseAccessoryType>();
+            IEnumerable<FuseAccessoryType> rightTypes = right.SupportedAccessories != null ? right.SupportedAccessories.Select(a => a.Type) : Enumerable.Empty<FuseAccessoryType>();
             return new HashSet<FuseAccessoryType>(leftTypes).SetEquals(rightTypes);
+        }
+
+        /// <summary>
+        /// The stimulus type (from the preference until one is chosen) goes to each ear's rule.
+        /// </summary>
+        private void SetStimulusType()
+        {
+            SetStimulusData();
+        }
+
+        private void SetStimulusData()
+        {
+            foreach (EarSide side in ActiveProductsMap.Keys.ToList())
+            {
+                FittingRuleManager.SetStimulusType(side, StimulusType);
+            }
+        }
+
+        /// <summary>
+        /// The coupler chosen goes to each ear's rule (its preference id names the coupler).
+        /// </summary>
+        private void SetCouplerData()
+        {
+            CouplerTypes coupler;
+            if (CouplerType == null || !Enum.TryParse(CouplerType.ID, out coupler))
+            {
+                return;
+            }
+            foreach (EarSide side in ActiveProductsMap.Keys.ToList())
+            {
+                FittingRuleManager.SetCouplerType(side, coupler, true);
+            }
+        }
+
+        /// <summary>
+        /// One ear's current program is linear and the other's not.
+        /// </summary>
+        private bool IsOnlyOneCompModeLinear()
+        {
+            return (ActiveProductLeft.CurrentProgram.CurrentCompressionMode == CurveCompressionMode.Linear) !=
+                   (ActiveProductRight.CurrentProgram.CurrentCompressionMode == CurveCompressionMode.Linear);
         }
 
         private Feature FindFeature(EarSide side, string featureId)
