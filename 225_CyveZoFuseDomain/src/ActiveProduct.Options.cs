@@ -35,6 +35,71 @@ namespace CyveZo.Fuse.Domain
         }
 
         /// <summary>
+        /// Which Satisfy curves the screens show (the backing field is the product's own).
+        /// </summary>
+        public SatisfySelectedDisplayCurves SelectedSatisfyCurves
+        {
+            get { return _SelectedSatisfyCurves; }
+            set
+            {
+                _SelectedSatisfyCurves = value;
+                NotifyChange("SelectedSatisfyCurves");
+            }
+        }
+
+        /// <summary>
+        /// Buttons with their own volume and program events (the volume-down events with either the
+        /// push button's or the volume-up events), as the controller tests the instrument.
+        /// </summary>
+        public bool HasMultiButtonSupport()
+        {
+            return HasHIFeatures("Os.VolumeDownLongEvent", "Os.VolumeDownShortEvent", "Os.ButtonLongEvent", "Os.ButtonShortEvent") ||
+                   HasHIFeatures("Os.VolumeDownLongEvent", "Os.VolumeDownShortEvent", "Os.VolumeUpShortEvent", "Os.VolumeUpLongEvent");
+        }
+
+        /// <summary>
+        /// One push button with short- and long-press events, and no volume buttons.
+        /// </summary>
+        public bool HasSinglePushButtonWithMultiButtonSupport()
+        {
+            return !HasMultiButtonSupport() && HasHIFeatures("Os.ButtonShortEvent", "Os.ButtonLongEvent");
+        }
+
+        /// <summary>
+        /// The instrument's push button has neither its short nor its long press set to act.
+        /// </summary>
+        private bool HasMultiButtonControlDisabledPushButton()
+        {
+            return "None".Equals(_FrameWorkController.GetInstrumentFeature(EarSide, "Os.ButtonShortEvent")) &&
+                   (!_FrameWorkController.HasFeatureOnInstrument(EarSide, "Os.ButtonLongEvent") ||
+                    "None".Equals(_FrameWorkController.GetInstrumentFeature(EarSide, "Os.ButtonLongEvent")));
+        }
+
+        /// <summary>
+        /// A product with TSG features and the TSG option.
+        /// </summary>
+        private bool CanEnableTsgOnProgramOnInitialFit()
+        {
+            return IsTsgProduct() && HasDeviceOption(DeviceOptions.SupportsTSG);
+        }
+
+        /// <summary>
+        /// Fits each active program afresh.
+        /// </summary>
+        private void InitialFit()
+        {
+            foreach (ProgramSlot slot in AvailablePrograms.Where(s => s != null && s.IsActive).ToList())
+            {
+                slot.InitialFit();
+            }
+        }
+
+        private bool HasHIFeatures(params string[] featureIds)
+        {
+            return HIFeatures != null && featureIds.All(HIFeatures.ContainsKey);
+        }
+
+        /// <summary>
         /// The TSG features (UI category TSG) leave the instrument features, kept aside to come
         /// back when the option does.
         /// </summary>
