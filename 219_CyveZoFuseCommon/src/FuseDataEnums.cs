@@ -670,7 +670,10 @@ namespace CyveZo.Fuse.Common
         Visible,
         DisplayOnConnect,
         DoNotConnect,
-        DoNotDisplay
+        DoNotDisplay,
+        AllModes = Visible,
+        ProductFlowOnly = DisplayOnConnect,
+        List = 4
     }
 
     public enum ProgramPresetMode

@@ -74,7 +74,7 @@ namespace CyveZo.Fuse.Library.IOUtils
         /// <param name="marketFile">Market Configuration as XML Element, be aware this will not validate the XML as defined in the 'Market.xsd'</param>
         /// <returns></returns>
         /// <exception cref="ArgumentNullException">marketFile cannot be null</exception>
-        public static string GetMarketVersion(XElement marketFile)
+        public static string GetMarketVersion(this XElement marketFile)
         {
             string versionstring = string.Empty;
             if (marketFile == null) throw new ArgumentNullException(" marketFile cannot be null");
