@@ -768,7 +768,7 @@ namespace CyveZo.Fuse.Domain
         {
             get
             {
-                return ConversionExtensions.ToObjectName((SatisfyDurationDays)_SatisfyDurationPeriod, _StringServiceManager);
+                return DataConversions.ToObjectName((SatisfyDurationDays)_SatisfyDurationPeriod, _StringServiceManager);
             }
         }
         public short SatisfyPerDay { get; set; }

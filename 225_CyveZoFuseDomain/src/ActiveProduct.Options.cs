@@ -94,6 +94,14 @@ namespace CyveZo.Fuse.Domain
             }
         }
 
+        /// <summary>
+        /// The current program's environment is all-around soft switching.
+        /// </summary>
+        public bool IsSoftSwitchingActive()
+        {
+            return CurrentProgram != null && CurrentProgram.Environment != null && CurrentProgram.Environment.IsAllAroundSoftSwithching();
+        }
+
         private bool HasHIFeatures(params string[] featureIds)
         {
             return HIFeatures != null && featureIds.All(HIFeatures.ContainsKey);

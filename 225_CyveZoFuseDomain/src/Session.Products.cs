@@ -365,6 +365,182 @@ namespace CyveZo.Fuse.Domain
                    (ActiveProductRight.CurrentProgram.CurrentCompressionMode == CurveCompressionMode.Linear);
         }
 
+        /// <summary>
+        /// A product with several programs has no way (button or remote) to change between them.
+        /// </summary>
+        public bool ShowNoProgramChangeFunctionMessage()
+        {
+            return ActiveProductsMap.Values.Any(p => p != null && p.AvailablePrograms.ActiveCount > 1 && !p.HasAtLeastOnWayToChangeProgram());
+        }
+
+        /// <summary>
+        /// The two environments' BASS (natural directionality) values have the same instrument id.
+        /// </summary>
+        public bool SameRatatoskIdForBassValueOnSides(Environment rightEnvironment, Environment leftEnvironment)
+        {
+            IFeatureValue right = rightEnvironment != null && rightEnvironment.ContainsFeatureWithId("NaturalDirectionality")
+                ? rightEnvironment.Features["NaturalDirectionality"].Value as IFeatureValue : null;
+            IFeatureValue left = leftEnvironment != null && leftEnvironment.ContainsFeatureWithId("NaturalDirectionality")
+                ? leftEnvironment.Features["NaturalDirectionality"].Value as IFeatureValue : null;
+            return right != null && left != null && right.RatatoskID == left.RatatoskID;
+        }
+
+        /// <summary>
+        /// After real-ear measurements change: the targets again, then the ear's gains (all
+        /// programs, or the current one).
+        /// </summary>
+        public void ReCalculate(EarSide side, bool reCalculateAll)
+        {
+            ReGenerateTargets(false);
+            foreach (EarSide ear in new[] { EarSide.Left, EarSide.Right }.Where(e => side.ContainsSide(e)))
+            {
+                ActiveProduct product = GetActiveProduct(ear);
+                if (product == null)
+                {
+                    continue;
+                }
+                IEnumerable<Program> programs = reCalculateAll ? product.AllPrograms.Where(p => p != null) : new[] { product.CurrentProgram }.Where(p => p != null);
+                foreach (Program program in programs.ToList())
+                {
+                    program.ForceToReCalculateGains(SatisfyCurves.Normal);
+                }
+            }
+        }
+
+        /// <summary>
+        /// Some program is soft switching (all-around) on both ears.
+        /// </summary>
+        public bool IsSoftSwitchingSetOnBothSidesForAnyProgram()
+        {
+            ActiveProduct left = ActiveProductLeft;
+            ActiveProduct right = ActiveProductRight;
+            if (left == null || right == null)
+            {
+                return false;
+            }
+            int count = Math.Min(left.AvailablePrograms.Count, right.AvailablePrograms.Count);
+            for (int i = 0; i < count; i++)
+            {
+                Environment l = left.AvailablePrograms[i].CurrentEnvironment;
+                Environment r = right.AvailablePrograms[i].CurrentEnvironment;
+                if (l != null && r != null && l.IsAllAroundSoftSwithching() && r.IsAllAroundSoftSwithching())
+                {
+                    return true;
+                }
+            }
+            return false;
+        }
+
+        /// <summary>
+        /// Both ears have multi-button support and some button event is set differently.
+        /// </summary>
+        public bool HasMultiButtonPresentWithDifferentValuesSetEachSide()
+        {
+            return ButtonEventsDiffer(v => true);
+        }
+
+        /// <summary>
+        /// As above, where one of the two differing settings is a volume action.
+        /// </summary>
+        public bool HasMultiButtonPresentWithDifferentVolumeSetEachSide()
+        {
+            return ButtonEventsDiffer(v => v == "VolumeUp" || v == "VolumeDown" || v == "VolumeChange");
+        }
+
+        /// <summary>
+        /// Synchronized soft switching on both ears: their adaptive-directionality environments
+        /// steer together.
+        /// </summary>
+        public void EnableAutoSteeringInEnvironmentsForSyncSoftSwitching()
+        {
+            if (ActiveProductLeft != null && ActiveProductRight != null)
+            {
+                ActiveProductLeft.EnableAutoSteeringForAllEnvironmentsExceptBass();
+                ActiveProductRight.EnableAutoSteeringForAllEnvironmentsExceptBass();
+            }
+        }
+
+        /// <summary>
+        /// An audiogram or real-ear measurement changed since the last calculation.
+        /// </summary>
+        public bool DoesRecalculationInNeedForRealEarMeasurementDataChanges()
+        {
+            return MeasurementDataDirtyFlag != DirtyFlagMeasurementData.DF_NONE;
+        }
+
+        /// <summary>
+        /// The frequent environments' changes count as taken (what NeedRecalculateFrequentEnvironments
+        /// reports is cleared).
+        /// </summary>
+        public void ClearFrequentEnvironmentsChanges()
+        {
+            if (Patient != null && Patient.FrequentEnvironments != null)
+            {
+                Patient.FrequentEnvironments.Where(f => f != null).ToList().ForEach(f => f.OriginalSource = f.Source);
+            }
+        }
+
+        /// <summary>
+        /// The product is there and a frequent environment changed since it was taken.
+        /// </summary>
+        private bool NeedRecalculateFrequentEnvironments(ActiveProduct product)
+        {
+            return product != null && Patient != null && Patient.FrequentEnvironments != null &&
+                   Patient.FrequentEnvironments.Any(f => f != null && f.Source != f.OriginalSource);
+        }
+
+        private string GetInstallVersion()
+        {
+            VersionInfo version = GetExecutingAssemblyVersion();
+            return version != null ? version.Version : string.Empty;
+        }
+
+        private void GetVersionInfo()
+        {
+            VersionInfo version = GetExecutingAssemblyVersion();
+            if (version != null)
+            {
+                _VersionInfoColl.Add(version);
+            }
+        }
+
+        /// <summary>
+        /// Each program's environment takes the init-free setting again (after a load from the
+        /// host).
+        /// </summary>
+        private void UpdateInitFree()
+        {
+            foreach (ActiveProduct product in ActiveProductsMap.Values.Where(p => p != null))
+            {
+                foreach (Program program in product.AllPrograms.Where(p => p != null && p.Environment != null))
+                {
+                    DataConversions.SetInitFree(program.Environment, product, program.MSGCurve != null);
+                }
+            }
+        }
+
+        private bool ButtonEventsDiffer(Func<string, bool> counts)
+        {
+            ActiveProduct left = ActiveProductLeft;
+            ActiveProduct right = ActiveProductRight;
+            if (left == null || right == null || !left.HasMultiButtonSupport() || !right.HasMultiButtonSupport())
+            {
+                return false;
+            }
+            foreach (string featureId in left.HIFeatures.Keys.Where(k => k.StartsWith("Os.") && k.EndsWith("Event") && right.HIFeatures.ContainsKey(k)))
+            {
+                IFeatureValue l = left.HIFeatures[featureId].Value as IFeatureValue;
+                IFeatureValue r = right.HIFeatures[featureId].Value as IFeatureValue;
+                string lv = l != null ? l.FeatureValueId : null;
+                string rv = r != null ? r.FeatureValueId : null;
+                if (lv != rv && (counts(lv) || counts(rv)))
+                {
+                    return true;
+                }
+            }
+            return false;
+        }
+
         private Feature FindFeature(EarSide side, string featureId)
         {
             return FindFeatures(side, featureId, false).FirstOrDefault();
