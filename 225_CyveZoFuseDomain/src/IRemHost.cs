@@ -1,5 +1,4 @@
 using CyveZo.Fuse.Common;
-using CyveZo.Fuse.Common.XmlSerializable;
 
 namespace CyveZo.Fuse.Domain
 {

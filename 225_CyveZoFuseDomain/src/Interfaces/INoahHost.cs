@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using CyveZo.Fuse.Common;
-using CyveZo.Fuse.Common.XmlSerializable;
 
 namespace CyveZo.Fuse.Domain.Interfaces
 {
