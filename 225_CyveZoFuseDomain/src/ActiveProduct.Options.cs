@@ -102,6 +102,24 @@ namespace CyveZo.Fuse.Domain
             return CurrentProgram != null && CurrentProgram.Environment != null && CurrentProgram.Environment.IsAllAroundSoftSwithching();
         }
 
+        /// <summary>
+        /// The push button's short press acts (its default) or does nothing (None), as
+        /// IsPushButtonEnabled reads it.
+        /// </summary>
+        private void EnableDisablePushButton(bool enable)
+        {
+            if (HIFeatures == null || !HIFeatures.ContainsKey("Os.ButtonShortEvent"))
+            {
+                return;
+            }
+            Feature button = HIFeatures["Os.ButtonShortEvent"];
+            object value = enable ? button.DefaultFeatureValue : button.GetFeatureValueBasedOnID("None");
+            if (value != null)
+            {
+                button.Value = value;
+            }
+        }
+
         private bool HasHIFeatures(params string[] featureIds)
         {
             return HIFeatures != null && featureIds.All(HIFeatures.ContainsKey);

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using CyveZo.Fuse.Common;
+using CyveZo.Fuse.Config;
 using CyveZo.Fuse.DomainFeature.Interfaces;
 using CyveZo.Fuse.DomainFeatures;
 using CyveZo.Fuse.DomainSupport;
@@ -539,6 +540,51 @@ namespace CyveZo.Fuse.Domain
                 }
             }
             return false;
+        }
+
+        /// <summary>
+        /// The ear-to-ear features (program buttons and auto-steering synchronized) of both
+        /// products that support ear-to-ear, on or off.
+        /// </summary>
+        public void EnableOrDisableEarToEarFeatures(bool enable)
+        {
+            foreach (ActiveProduct product in ActiveProductsMap.Values.Where(p => p != null && p.ProductStore.E2ESupported))
+            {
+                product.SetHiFeatureOnAllPrograms<bool>("E2E.IsMSPBEnabled", enable);
+                product.SetHiFeatureOnAllPrograms<bool>("E2E.SynchronizedAutosteering", enable);
+            }
+        }
+
+        /// <summary>
+        /// The installed patches of the product (its product code from the application
+        /// preferences), as Windows Installer lists them; none where it cannot be asked.
+        /// </summary>
+        private Patches GetPatches()
+        {
+            Patches patches = new Patches();
+            string productCode = ConfigMan.Instance.GetAppPreference("ProductCode");
+            if (string.IsNullOrEmpty(productCode))
+            {
+                return patches;
+            }
+            try
+            {
+                for (int index = 0; ; index++)
+                {
+                    System.Text.StringBuilder patch = new System.Text.StringBuilder(39);
+                    System.Text.StringBuilder transforms = new System.Text.StringBuilder(256);
+                    int length = transforms.Capacity;
+                    if (MsiWrapper.MsiEnumPatches(productCode, index, patch, transforms, ref length) != 0)
+                    {
+                        break;
+                    }
+                    patches.Add(patch.ToString());
+                }
+            }
+            catch (DllNotFoundException)
+            {
+            }
+            return patches;
         }
 
         private Feature FindFeature(EarSide side, string featureId)
