@@ -3,11 +3,11 @@ namespace CyveZo.Fuse.Common
     /// <summary>
     /// Simulated and connected states may be mixed per side, hence the combined value.
     /// </summary>
-    public enum ActiveProductState { None, Connected, Disconnected, Simulated, SimulatedAndOtherSideConnected }
+    public enum ActiveProductState { None, Connected, Disconnected, Simulated, SimulatedAndOtherSideConnected, CONNECTED = Connected, DISCONNECTED = Disconnected, Active = 5, Calibrating = 6, DeviceInformationLoadedOnly = 7, Streaming = 8 }
     public enum AdultChild { Adult, Child } // per client/device: not a device feature !!!
     public enum AidQuantities { Unilateral, Bilateral, Mono = Unilateral, Binaural = Bilateral, Unknown = Unilateral }
     public enum AidTypes { CIC, ITC, ITE, BTE, BTEAID = BTE, CICAID = CIC, ITCAID = ITC, ITEAID = ITE, Unassigned = CIC }
-    public enum AudiogramCurves { AirConduction, BoneConduction, LoudnessDiscomfortLevel }
+    public enum AudiogramCurves { AirConduction, BoneConduction, LoudnessDiscomfortLevel, LoudnessDiscomfort = LoudnessDiscomfortLevel }
     public enum AudiometerHeadPhones { TDH4950, InsertPhones, HA1 = TDH4950, HAD200WI = InsertPhones, InsertPhone = InsertPhones, HL6cc2cc = TDH4950 }
     /// <summary>
     /// Undefined is -1 so that the first real unit keeps the value 0.
@@ -75,7 +75,8 @@ namespace CyveZo.Fuse.Common
         ProductsCannotBeFitBinaurally,
         Aborted,
         DetectRetry,
-        DetectCancel
+        DetectCancel,
+        OK = Success
     }    
 
     public enum CompressionSpeed { Slow, Fast, Addaptive }
@@ -113,9 +114,11 @@ namespace CyveZo.Fuse.Common
     {
         None,
         LastOne,
-        LastTwo
+        LastTwo,
+        OneAndThree,
+        DAI_SLOTS_ACTIVE_PROGRAMS_PLUS_VIRTUAL
     }
-    public enum DFSSource { None, Noah, HearingInstrument}
+    public enum DFSSource { None, Noah, HearingInstrument, NDF, Download}
 
     public enum DFSStatusCodes
     {
@@ -141,6 +144,9 @@ namespace CyveZo.Fuse.Common
         All,
         Host,
         HI,
+        HIDevice = HI,
+        Framework,
+        UnSaved
     }
 
     // these are the WHOLE fitting curves not the gain value
@@ -160,7 +166,8 @@ namespace CyveZo.Fuse.Common
         DF_RECD_BOTH = 2 + 4, // left or right 
         DF_REUG_LEFT = 8,
         DF_REUG_RIGHT = 16,
-        DF_REUG_BOTH = 8 + 16 // left or right 
+        DF_REUG_BOTH = 8 + 16, // left or right
+        CLEAN = DF_NONE
     };
 
     public enum ExperienceLevels
@@ -175,7 +182,7 @@ namespace CyveZo.Fuse.Common
         Unassigned = FirstTimeUser
     }
 
-    public enum FactoryGainTypes { UnKnown, FOG, LIN18, LIN20, LIN10, RTG7, RTG14 }
+    public enum FactoryGainTypes { UnKnown, FOG, LIN18, LIN20, LIN10, RTG7, RTG14, NONE = UnKnown, NFG10dB = LIN10, NFG18dB = LIN18, NFG20dB = LIN20, NFGOLO = 7, NFGOLOMP = 8 }
 
     public static class FeatureNames
     {
@@ -212,6 +219,7 @@ namespace CyveZo.Fuse.Common
         Instrument,
         PhysicalProperties,
         ProgramInfoSpace,
-        InstrumentInfoSpace
+        InstrumentInfoSpace,
+        EnvCluster
     }
 }

@@ -34,7 +34,16 @@ namespace CyveZo.Fuse.Common
     {
         SimulationMode,
         ProgrammingMode,
-        ToolMode
+        ToolMode,
+        Catalog,
+        Binaural,
+        Monaural,
+        SingleSided,
+        Run,
+        Fitting,
+        Http,
+        NormalFittingMode,
+        StaggTarget
     }
 
     /// <summary>
@@ -77,7 +86,9 @@ namespace CyveZo.Fuse.Common
         RemoteControl = 1,
         BTB = 2,
         SpouseMicrophone = 3,
-        BLE = 4
+        BLE = 4,
+        Hub = 5,
+        HEARING_TYPE = 6
     }
 
     /// <summary>
@@ -90,7 +101,11 @@ namespace CyveZo.Fuse.Common
         FinalProgramming = 1,
         DfsCalibration = 2,
         DeviceUpdate = 4,
-        IllegalValue = 8
+        IllegalValue = 8,
+        None = BootOk,
+        DoNotBoot = 16,
+        Framework = 32,
+        DoNotBootAutoAdj = 64
     }
     /// <summary>
     /// Each value equals the number in its name, so a cast to int gives the handle size directly;
@@ -166,7 +181,13 @@ namespace CyveZo.Fuse.Common
         Options,
         PrivateLabel,
         NetworkAddress,
-        OtherNetworkAddress
+        OtherNetworkAddress,
+        DeviceOption = Options,
+        WirelessAddress = NetworkAddress,
+        ModelIdentifier = 12,
+        ProductString = 13,
+        ProgramPhase = 14,
+        WirelessProtocol = 15
     }
 
     public enum InSituToneMode
@@ -235,7 +256,14 @@ namespace CyveZo.Fuse.Common
         dbA = Undefined,
         Overall = Undefined,
         NotSpecified = Undefined,
-        Soft55 = DB50
+        Soft55 = DB50,
+        FiftyDBSPL = DB50,
+        SixtyFiveDBSPL = DB65,
+        Sixtyfive = DB65,
+        SeventyDBSPL = DB70,
+        EightyDBSPL = DB80,
+        NintyDBSPL = DB90,
+        NotApplicable = Undefined
     }
 
     /// <summary>
@@ -271,7 +299,10 @@ namespace CyveZo.Fuse.Common
         FreshInstrument = 1,
         DoNotBootFlagSet = 2,
         ClientMismatch = 4,
-        BinauralEnvironmentMisMatch = 8
+        BinauralEnvironmentMisMatch = 8,
+        FittedToUserSettings = 16,
+        SimulationActive = 32,
+        ConnectedReadSuccess = 64
     }
 
     public enum LEDTypes
@@ -326,7 +357,8 @@ namespace CyveZo.Fuse.Common
     }
     public enum MFISupportLevel
     {
-        NoSupport, LimitedSupport
+        NoSupport, LimitedSupport,
+        NONE = NoSupport
     }
 
     public enum MPO_Type
@@ -548,7 +580,14 @@ namespace CyveZo.Fuse.Common
         WirelessBeeps,
         ManualProgramSwitch,
         VolumeControl,
-        VisualIndications
+        VisualIndications,
+        PushButton = ManualProgramSwitch,
+        ITESolo = 5,
+        Premium,
+        OpenParent,
+        Essential,
+        Enhanced,
+        DefaultEnhanced
     }
     public enum PopUpDialogResults
     {
@@ -595,7 +634,26 @@ namespace CyveZo.Fuse.Common
         PowerBand100_105_And_120_125 = ThreePowerBands_507090,
         PowerBand120_125Single = TwoPowerBands_5080,
         PowerBand125_130Single = OnePowerBand_65,
-        _96000 = OnePowerBand_65
+        _96000 = OnePowerBand_65,
+        Two50or80 = TwoPowerBands_5080,
+        Three70or90 = ThreePowerBands_507090,
+        Three65or80 = ThreePowerBands_506580,
+        _5 = OnePowerBand_50,
+        _6 = OnePowerBand_65,
+        _7 = OnePowerBand_70,
+        _8 = OnePowerBand_80,
+        _9 = OnePowerBand_90,
+        _5_8 = TwoPowerBands_5080,
+        _5_7_9 = ThreePowerBands_507090,
+        _5_6_8 = ThreePowerBands_506580,
+        UNKNOWN = Unknown,
+        One = OnePowerBand_65,
+        All = 31,
+        FiveCyvezoPowerBands = All,
+        _6_7 = 6,
+        _7_8_9 = 28,
+        ThreePowerBands_50658085 = 64,
+        Configuration2 = 128
     }
 
     public enum PreferenceDataType
@@ -603,14 +661,19 @@ namespace CyveZo.Fuse.Common
         ENUM,
         BOOL,
         STRING,
-        INT
+        INT,
+        Boolean = BOOL
     }
 
     public enum ProductSelectionDisplayMode
     {
         Visible,
         DisplayOnConnect,
-        DoNotConnect
+        DoNotConnect,
+        DoNotDisplay,
+        AllModes = Visible,
+        ProductFlowOnly = DisplayOnConnect,
+        List = 4
     }
 
     public enum ProgramPresetMode
@@ -626,7 +689,10 @@ namespace CyveZo.Fuse.Common
         None = 0x00,
         MaxPrograms = 0x01,
         CurrentPrograms = 0x02,
-        AccessoryName = 0x04
+        AccessoryName = 0x04,
+        NumberOfProgramsAvailable = 0x08,
+        TypeOfProgramsAvailable = 0x10,
+        ReorderedPrograms = 0x20
     }
 
     public enum ReadOnConnectOverride : int
@@ -663,7 +729,10 @@ namespace CyveZo.Fuse.Common
         RECD = 0,
         REUG,
         Recd = RECD,
-        Reug = REUG
+        Reug = REUG,
+        None = Undefined,
+        REDD = 2,
+        MEDD = 3
     }
 
     /// <summary>
@@ -681,7 +750,10 @@ namespace CyveZo.Fuse.Common
         NotAvailable = 0x00,
         Available = 1,
         LeftSideActive = 2,
-        RightSideActive = 3
+        RightSideActive = 3,
+        NoMeasurement = NotAvailable,
+        HA1On = 4,
+        HA2On = 5
     }
 
     public enum SPDEnumTypes
@@ -693,7 +765,16 @@ namespace CyveZo.Fuse.Common
     {
         Start,
         Current,
-        EndNone
+        EndNone,
+        SatisfyStart = Start,
+        Default = Start,
+        SatisfyCurrent = Current,
+        Normal = EndNone,
+        Both,
+        Gain,
+        MPO,
+        EquateAllCurves,
+        SatisfyEarGain
     }
     /// <summary>
     /// Each value is the number of days: 0x0E is 14 for two weeks and 0xB6 is 182 for six months.
@@ -729,7 +810,8 @@ namespace CyveZo.Fuse.Common
     public enum SatisfySelectedDisplayCurves
     {
         Current,
-        End
+        End,
+        Original
     }
     public enum ServiceRunningStates
     {
@@ -821,7 +903,8 @@ namespace CyveZo.Fuse.Common
         User = 0x10,
         Temp = 0x20,
         Pediatrics = 0x40,
-        Application = Platform
+        Application = Platform,
+        PediatricPreferences = Pediatrics
     }
 
     /// <summary>
@@ -847,7 +930,10 @@ namespace CyveZo.Fuse.Common
         Undefined,
         SPL = PureTone,
         Normal = Speech,
-        LowerDiscomfortLevels = PureTone
+        LowerDiscomfortLevels = PureTone,
+        SpeechWeightedNoise = Speech,
+        ITU = 3,
+        ANSI = 4
     }
     public enum TargetPercentage
     {
@@ -862,7 +948,8 @@ namespace CyveZo.Fuse.Common
         Percentage80 = Eighty,
         Percentage90 = Ninety,
         PercentageDefault = Hundred,
-        PercentageUpperBounds = HunderedAnd10
+        PercentageUpperBounds = HunderedAnd10,
+        Original = Hundred
     }
 
     public enum TargetTypes
@@ -931,7 +1018,13 @@ namespace CyveZo.Fuse.Common
         Undefined = -1,
         None = 0,
         Disabled,
-        Enabled
+        Enabled,
+        NotSet = Undefined,
+        NotAvailable = None,
+        Off = Disabled,
+        Active = Enabled,
+        Blended,
+        NoneBlended
     }
 
     public enum Vents

@@ -6,19 +6,60 @@ namespace CyveZo.Fuse.Common
         Adult,
         Baby,
         School,
-        Teen
+        Teen,
+        None = 4,
+        NONE = None,
+        Off = None,
+        Classic = 5,
+        Advanced = 6,
+        SOLUS = 7,
+        BUILTUP_OPEN = 8,
+        BUILTUP_VENTED = 9,
+        BUILTUP_PROFORMA = 10,
+        Infant = 11,
+        Toddler = 12,
+        Preschool = 13,
+        EVFT = 14,
+        Pediatric = 15,
+        CyveZoGuideNaida = 16
+    }
+
+    /// <summary>
+    /// A device's calibration (its power and whether it is fitted open or closed), as the
+    /// product data names it.
+    /// </summary>
+    public enum CalibrationModes
+    {
+        NormalPowerOpen,
+        NormalPowerClosed,
+        HighPowerOpen,
+        HighPowerClosed,
+        LowPowerLowNoiseOpen,
+        LowPowerLowNoiseClosed
+    }
+
+    /// <summary>
+    /// The form factor a product's data names (receiver-in-the-ear, as the reconfiguration
+    /// advice asks).
+    /// </summary>
+    public enum FormFactorTypes
+    {
+        RIE
     }
 
     public enum CommunicationInterfaceType { Wired, Wireless }
 
-    public enum CouplerTypes { InsertionGain, TwoCCGain, Coupler_OES, TwoCC = TwoCCGain, Coupler2cc = TwoCCGain, HA1 = TwoCCGain, DSL = Coupler_OES, RealEar = InsertionGain, Unknown = -1 }
+    public enum CouplerTypes { InsertionGain, TwoCCGain, Coupler_OES, TwoCC = TwoCCGain, Coupler2cc = TwoCCGain, HA1 = TwoCCGain, DSL = Coupler_OES, RealEar = InsertionGain, Unknown = -1, None = Unknown, HardCase = 3, Clinical = 4, Standard = 5, MSG = 6, Muller = 7, TwoCC2553 = 8, HA7_HA1 = 9, HA2_ = 10 }
 
     public enum CurveCompressionMode
     {
         WDRC,
         SemiLinear,
         Linear,
-        Nonlinear = WDRC
+        Nonlinear = WDRC,
+        Compressed = WDRC,
+        LinearIO = Linear,
+        Standard = WDRC
     }
 
     public enum CurveTypes
@@ -83,7 +124,25 @@ namespace CyveZo.Fuse.Common
         SoundOnMicrophoneOutputInputLevel50 = BoneConduction,
         PureTone50dBInputLevelCurveForNAL = 100,
         PureTone50dBInputLevelCurveForNL2 = 101,
-        SoundOnSoundPureToneCurveInputLevel50 = 102
+        SoundOnSoundPureToneCurveInputLevel50 = 102,
+        InSituAC = InSituAirConduction,
+        WR = SpeechWR,
+        RECDRaw = RECD,
+        REUGRaw = REUG,
+        FittingRuleOffsets = Offset,
+        NotApplicable = Undefined,
+        MPOGain = 103,
+        OE86db,
+        TargetMPO,
+        Estimated,
+        Estimated_InSitu,
+        Compression,
+        DisplayMaxOutput,
+        FineTuning_nHLToeHL,
+        FrequencyGain,
+        MAX,
+        MaxSoundGainClamping,
+        NormalizationOffset
     }
 
     /// <summary>
@@ -114,7 +173,15 @@ namespace CyveZo.Fuse.Common
         /// <summary>
         /// All is the sum of every flag (0x030F); a new flag must be added here too.
         /// </summary>
-        All = PushButton + Telecoil + DAI + VC + TSG + AVC
+        All = PushButton + Telecoil + DAI + VC + TSG + AVC,
+        Dai = DAI,
+        DynamicAdaptiveImpulseNoiseReduction = DAI,
+        Tel = Telecoil,
+        VolumeControl = VC,
+        SupportsTSG = TSG,
+        AnalogVC = AVC,
+        HasDaiWires = 0x0400,
+        Isocoupler_Available = 0x0800
     }
 
     /// <summary>
@@ -141,13 +208,21 @@ namespace CyveZo.Fuse.Common
         Left = LEFT_EAR,
         Right = RIGHT_EAR,
         Both = BOTH_EARS,
-        Undefined = NO_EARS
+        Undefined = NO_EARS,
+        NONE = NO_EARS,
+        NoSide = NO_EARS,
+        NotSet = NO_EARS,
+        UnDefined = NO_EARS,
+        Unknown = NO_EARS,
+        Binaural = BOTH_EARS,
+        HardWire = 4
     }
 
     public enum EnvironmentListType
     {
         INCLUDES,
-        EXCLUDES
+        EXCLUDES,
+        EnvironmentExclude = EXCLUDES
     }
 
     public enum ExpressFitWindowState

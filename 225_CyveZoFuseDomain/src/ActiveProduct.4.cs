@@ -547,9 +547,9 @@ namespace CyveZo.Fuse.Domain
                 IFeature globalFeature = FindGlobalProgramFeature(featureId);
                 if (!(globalFeature is EmptyFeature))
                 {
-                    // The cached object is a new DomainFeature built from a second lookup, so it
+                    // The cached object is a new Feature copied from a second lookup, so it
                     // is separate from the program's own feature object.
-                    _GlobalProgramFeatures[featureId] = new DomainFeature(FindGlobalProgramFeature(featureId));
+                    _GlobalProgramFeatures[featureId] = new Feature((Feature)FindGlobalProgramFeature(featureId));
                 }
                 else
                 {
@@ -677,9 +677,9 @@ namespace CyveZo.Fuse.Domain
         {
             get
             {
-                bool carProgramsAllWDRC = AllPrograms.Any(p => p.CurrentCompressionMode != Compression.WDRC);
+                bool carProgramsAllWDRC = AllPrograms.Any(p => p.CurrentCompressionMode != CurveCompressionMode.WDRC);
 
-                bool cvpProgramsAllWDRC = AllVirtualPrograms.Any(p => p.CurrentCompressionMode != Compression.WDRC);
+                bool cvpProgramsAllWDRC = AllVirtualPrograms.Any(p => p.CurrentCompressionMode != CurveCompressionMode.WDRC);
 
                 return !carProgramsAllWDRC && !cvpProgramsAllWDRC;
             }
@@ -768,7 +768,7 @@ namespace CyveZo.Fuse.Domain
         {
             get
             {
-                return ConversionExtensions.ToObjectName((SatisfyDurationDays)_SatisfyDurationPeriod, _StringServiceManager);
+                return DataConversions.ToObjectName((SatisfyDurationDays)_SatisfyDurationPeriod, _StringServiceManager);
             }
         }
         public short SatisfyPerDay { get; set; }
@@ -852,7 +852,7 @@ namespace CyveZo.Fuse.Domain
 
         public void SetPhysicalPropertyFeatures()
         {
-            foreach (DomainFeature feature in AllFeatures.Values.Where(x => x.ID == "VentConfiguration"
+            foreach (Feature feature in AllFeatures.Values.Where(x => x.ID == "VentConfiguration"
                 || x.ID == "JALLERIX.TubeSize" || x.ID == "JALLERIX.DomeSize"))
             {
                 var cachedFeature = Session.Instance.GetCachedPhysicalPropertyFeature(this.EarSide, feature.ID);

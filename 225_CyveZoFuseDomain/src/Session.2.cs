@@ -1243,7 +1243,7 @@ namespace CyveZo.Fuse.Domain
                     this._Language = value;
                     this._StringServiceManager.Language = value;
                     this.SetCultureInfo(this._StringServiceManager.GetCurrentCultureID());
-                    this.NotifyChange(this._LanguageArgs);
+                    this.NotifyChange(_LanguageArgs);
                 }
                 catch (Exception ex)
                 {
@@ -1364,7 +1364,7 @@ namespace CyveZo.Fuse.Domain
             set
             {
                 this._Mode = value;
-                NotifyChange(this._ModeArgs);
+                NotifyChange(_ModeArgs);
             }
         }
 
@@ -1374,10 +1374,10 @@ namespace CyveZo.Fuse.Domain
             set
             {
                 _CanConnect = value;
-                NotifyChange(this._CanConnectNotificationArgs);
+                NotifyChange(_CanConnectNotificationArgs);
                 // The Mode notification is raised too, so listeners reread Mode after
                 // connectability changes.
-                NotifyChange(this._ModeArgs);
+                NotifyChange(_ModeArgs);
             }
         }
 
@@ -1513,7 +1513,7 @@ namespace CyveZo.Fuse.Domain
                 {
                     // Assigning the current rule only notifies listeners. Targets are not
                     // regenerated.
-                    NotifyChange(this._TargetRuleArgs);
+                    NotifyChange(_TargetRuleArgs);
                 }
                 else
                 {
@@ -1530,7 +1530,7 @@ namespace CyveZo.Fuse.Domain
                         // manager.
                         Common.ThreadManager.MainThread.Invoke(TargetRuleChanged, new object[]{ this, new EventArgs() });
                     }
-                    NotifyChange(this._TargetRuleArgs);
+                    NotifyChange(_TargetRuleArgs);
                 }
             }
         }
@@ -1636,7 +1636,7 @@ namespace CyveZo.Fuse.Domain
             set
             {
                 this._AudiogramMeasuredIn = value;
-                this.NotifyChange(this._MeasuredInChangeArgs);
+                this.NotifyChange(_MeasuredInChangeArgs);
             }
         }
 
@@ -1659,7 +1659,7 @@ namespace CyveZo.Fuse.Domain
             set
             {
                 this._Transducer = value;
-                this.NotifyChange(this._TransducerChangeArgs);
+                this.NotifyChange(_TransducerChangeArgs);
             }
         }
 
@@ -1769,7 +1769,7 @@ namespace CyveZo.Fuse.Domain
                     ReGenerateTargets(false, false, true);
                 }
 
-                NotifyChange(this._UseBoneConductionArgs);
+                NotifyChange(_UseBoneConductionArgs);
             }
         }
 

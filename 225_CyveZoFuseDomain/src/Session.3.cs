@@ -6,7 +6,6 @@ using System.Reflection;
 using CyveZo.Fuse.Common;
 using CyveZo.Fuse.Domain.Interfaces;
 using CyveZo.Fuse.DomainSupport;
-using CyveZo.Fuse.DomainSupport.AFC;
 using CyveZo.Fuse.DomainSupport.Interfaces;
 using CyveZo.Fuse.FittingDataSerialization;
 using CyveZo.Fuse.FittingRules;
@@ -95,7 +94,7 @@ namespace CyveZo.Fuse.Domain
                 if ((this._UseUCL == null) || (value != (bool)this._UseUCL))
                 {
                     this._UseUCL = value;
-                    this.ReGenerateTargets(forceMAPGeneration: false, isUCLChanged: true);
+                    this.ReGenerateTargets(false, true);
                 }
 
                 NotifyChange(_UseUCLArgs);
