@@ -1,6 +1,9 @@
+using System;
 using System.Collections.Generic;
 using System.Linq;
 using CyveZo.Fuse.Common;
+using CyveZo.Fuse.Domain.DomainSupport;
+using CyveZo.Fuse.DomainSupport;
 using CyveZo.Fuse.DomainFeatures;
 
 namespace CyveZo.Fuse.Domain
@@ -151,6 +154,120 @@ namespace CyveZo.Fuse.Domain
             foreach (Feature feature in features.Where(f => !HIFeatures.ContainsKey(f.ID)))
             {
                 HIFeatures.Add(feature.ID, feature);
+            }
+        }
+            private static readonly string[] _VolumeButtonEvents = { "Os.VolumeUpShortEvent", "Os.VolumeDownShortEvent" };
+
+        /// <summary>
+        /// The volume control is on where the instrument's volume buttons act (a short press not
+        /// set to None); on an instrument without them, where the programs' VolumeControl is on
+        /// in most programs.
+        /// </summary>
+        public bool IsVolumeControlEnabled()
+        {
+            if (_FrameWorkController != null && _VolumeButtonEvents.Any(e => _FrameWorkController.HasFeatureOnInstrument(EarSide, e)))
+            {
+                return _VolumeButtonEvents.Any(e => _FrameWorkController.HasFeatureOnInstrument(EarSide, e) &&
+                                                    !"None".Equals(_FrameWorkController.GetInstrumentFeature(EarSide, e)));
+            }
+            return GetVCState() == VCState.Blended;
+        }
+
+        /// <summary>
+        /// The volume buttons' short presses act (their defaults) or do nothing (None); unless
+        /// the volume-control features are being removed, the programs' VolumeControl follows.
+        /// </summary>
+        private void EnableDisableVolumeControl(bool enable, bool removeFeatures = false)
+        {
+            foreach (string featureId in _VolumeButtonEvents.Where(e => HIFeatures != null && HIFeatures.ContainsKey(e)))
+            {
+                Feature button = HIFeatures[featureId];
+                object value = enable ? button.DefaultFeatureValue : button.GetFeatureValueBasedOnID("None");
+                if (value != null)
+                {
+                    button.Value = value;
+                }
+            }
+            if (!removeFeatures && HasFeature("VolumeControl"))
+            {
+                UpdateAllFeatureValues("VolumeControl", enable);
+            }
+        }
+
+        /// <summary>
+        /// Switches the instrument control the feature names: the volume control (with its
+        /// programs' VC state where bSoundLevel asks) or the push button; the other pediatric
+        /// options have no control on the instrument.
+        /// </summary>
+        public void EnableOrDisableHearingInstrumentControls(PediatricHIFeatures hiFeatureType, bool enableOrDisable, bool bSoundLevel = true)
+        {
+            switch (hiFeatureType)
+            {
+                case PediatricHIFeatures.VolumeControl:
+                    EnableDisableVolumeControl(enableOrDisable, removeFeatures: !bSoundLevel);
+                    break;
+                case PediatricHIFeatures.PushButton:
+                    EnableDisablePushButton(enableOrDisable);
+                    break;
+            }
+        }
+
+        /// <summary>
+        /// The hearing-instrument options of the client's age group (pediatric preferences) are
+        /// applied to the instrument's controls.
+        /// </summary>
+        public void ProcessHearingInstrumentOptionsForPediatrics()
+        {
+            PediatricsPreferences preferences = Session.Instance.PediatricsPreferences;
+            AgeGroupDefaults ageGroup = preferences != null ? preferences.GetAgeGroupDefaults(Session.Instance.ClientFittingMode) : null;
+            if (ageGroup == null || ageGroup.HearingInstrumentOptions == null)
+            {
+                return;
+            }
+            foreach (PreferenceBool option in ageGroup.HearingInstrumentOptions)
+            {
+                PediatricHIFeatures feature;
+                if (PediatricPreferencesConstants.HearingInstrumentNameStringIDs.TryGetValue(option.ID, out feature))
+                {
+                    EnableOrDisableHearingInstrumentControls(feature, option.Value, true);
+                }
+            }
+        }
+
+        /// <summary>
+        /// One pass over the frequent environments' default names from startFromIndex back to
+        /// slot 1: a non-DAI environment moves in front of a DAI one just before it.
+        /// </summary>
+        private void AdjustSlotsForDAI(int startFromIndex)
+        {
+            for (int i = Math.Min(startFromIndex, AvailablePrograms.Count - 1); i > 0; i--)
+            {
+                ProgramSlot slot = AvailablePrograms[i];
+                ProgramSlot previous = AvailablePrograms[i - 1];
+                if (slot != null && previous != null && slot.IsAvailable && previous.IsAvailable &&
+                    !string.IsNullOrEmpty(slot.DefaultEnvironmentName) && !IsDAIName(slot.DefaultEnvironmentName) &&
+                    IsDAIName(previous.DefaultEnvironmentName))
+                {
+                    string name = previous.DefaultEnvironmentName;
+                    previous.DefaultEnvironmentName = slot.DefaultEnvironmentName;
+                    slot.DefaultEnvironmentName = name;
+                }
+            }
+        }
+
+        /// <summary>
+        /// After a read of the logged data, the programs' views learn of the new ADL on the main
+        /// thread.
+        /// </summary>
+        private void SyncADLProgramsOnMain()
+        {
+            if (ThreadManager.MainThread != null && !ThreadManager.MainThread.CheckAccess())
+            {
+                ThreadManager.MainThread.Invoke(new System.Action(() => NotifyChange("ADL")));
+            }
+            else
+            {
+                NotifyChange("ADL");
             }
         }
     }

@@ -6,6 +6,7 @@ using CyveZo.Fuse.Config;
 using CyveZo.Fuse.DomainFeature.Interfaces;
 using CyveZo.Fuse.DomainFeatures;
 using CyveZo.Fuse.DomainSupport;
+using CyveZo.Fuse.Domain.DomainSupport;
 using CyveZo.Fuse.Domain.Interfaces;
 
 namespace CyveZo.Fuse.Domain
@@ -616,6 +617,180 @@ namespace CyveZo.Fuse.Domain
                 {
                     yield return product.HIFeatures[featureId];
                 }
+            }
+        }
+            /// <summary>
+        /// On two wireless products the auto-phone (the Magnet accessory program) is kept only
+        /// where both sides hold it: a side holding it alone has it cleared.
+        /// </summary>
+        public void ValidateAutoPhoneEnvironment()
+        {
+            ActiveProduct right = ActiveProductRight;
+            ActiveProduct left = ActiveProductLeft;
+            if (right == null || left == null || right.AccessoryPrograms == null || left.AccessoryPrograms == null ||
+                !(right.IsWireless && left.IsWireless))
+            {
+                return;
+            }
+            ProgramSlot phoneRight = right.AccessoryPrograms.FirstOrDefault(ps => ps != null && ps.AutoProgramType == "Magnet" && ps.IsAvailable && ps.Program != null);
+            ProgramSlot phoneLeft = left.AccessoryPrograms.FirstOrDefault(ps => ps != null && ps.AutoProgramType == "Magnet" && ps.IsAvailable && ps.Program != null);
+            if (phoneRight != null && phoneLeft == null)
+            {
+                phoneRight.ClearProgram();
+            }
+            else if (phoneLeft != null && phoneRight == null)
+            {
+                phoneLeft.ClearProgram();
+            }
+        }
+
+        // The soft-switching value's names: synchronized (ear to ear) and single-sided.
+        private const string _SynchronizedSoftSwitchingNameId = "6948";
+        private const string _SoftSwitchingNameId = "264";
+
+        /// <summary>
+        /// The programs of both products, paired by index, name their soft-switching value as
+        /// synchronized or not.
+        /// </summary>
+        public void SetSoftSwitchingNameOnCurrentEnvironments(bool sync)
+        {
+            ActiveProduct right = ActiveProductRight;
+            ActiveProduct left = ActiveProductLeft;
+            if (right == null || left == null || right.AllPrograms == null || left.AllPrograms == null)
+            {
+                return;
+            }
+            for (int i = 0; i < right.AllPrograms.Count && i < left.AllPrograms.Count; i++)
+            {
+                Program rightProgram = right.AllPrograms[i];
+                Program leftProgram = left.AllPrograms[i];
+                if (rightProgram != null && leftProgram != null)
+                {
+                    SetSoftSwitchingName(rightProgram.Environment, leftProgram.Environment, sync);
+                }
+            }
+        }
+
+        /// <summary>
+        /// The pair's soft-switching value is named synchronized where both environments have
+        /// synchronized auto-steering on.
+        /// </summary>
+        public void SetSoftSwitchingNameOnCurrentEnvironment(Environment rightEnvironment, Environment leftEnvironment)
+        {
+            SetSoftSwitchingName(rightEnvironment, leftEnvironment, IsAutoSteeringSynchronized(rightEnvironment) && IsAutoSteeringSynchronized(leftEnvironment));
+        }
+
+        private static bool IsAutoSteeringSynchronized(Environment environment)
+        {
+            return environment != null && environment.ContainsFeatureWithId("E2E.SynchronizedAutosteering") &&
+                   true.Equals(environment.Features["E2E.SynchronizedAutosteering"].Value);
+        }
+
+        /// <summary>
+        /// Only where both environments are set to SoftSwitching (adaptive or natural
+        /// directionality) is the value renamed, so the two names stay matched.
+        /// </summary>
+        private void SetSoftSwitchingName(Environment rightEnvironment, Environment leftEnvironment, bool sync)
+        {
+            IFeatureValue rightValue = GetSoftSwitchingValue(rightEnvironment);
+            IFeatureValue leftValue = GetSoftSwitchingValue(leftEnvironment);
+            if (rightValue == null || leftValue == null)
+            {
+                return;
+            }
+            string nameId = sync ? _SynchronizedSoftSwitchingNameId : _SoftSwitchingNameId;
+            foreach (IFeatureValue value in new[] { rightValue, leftValue })
+            {
+                value.FeatureValueName = _StringServiceManager.GetString(nameId);
+                value.FeatureValueDefaultName = _StringServiceManager.GetString(nameId);
+            }
+        }
+
+        private static IFeatureValue GetSoftSwitchingValue(Environment environment)
+        {
+            if (environment == null || environment.Features == null)
+            {
+                return null;
+            }
+            string featureId = environment.Features.ContainsKey("AdaptiveDirectionality") ? "AdaptiveDirectionality" :
+                               environment.Features.ContainsKey("NaturalDirectionality") ? "NaturalDirectionality" : null;
+            Feature feature = featureId != null ? environment.Features[featureId] : null;
+            return feature != null && feature.IsSetToFeatureValueWithId("SoftSwitching") ? feature.Value as IFeatureValue : null;
+        }
+
+        /// <summary>
+        /// Before an initial fit: the pediatric mode's availability and the client's fitting mode
+        /// (from the age), and the target rule the fit starts from: the age group's where one
+        /// applies, else the preference's (taken on the next read).
+        /// </summary>
+        public void InitializeDefaultsForInitialFit()
+        {
+            InitializePediatricModeAvaliabilty();
+            InitializeClientFittingMode();
+            AgeGroupDefaults ageGroup = IsInPediatricFittingMode && PediatricsPreferences != null ? PediatricsPreferences.GetAgeGroupDefaults(ClientFittingMode) : null;
+            RulePreferenceValue ageGroupRule = ageGroup != null && ageGroup.TargetRule != null ? ageGroup.TargetRule.Value as RulePreferenceValue : null;
+            if (ageGroupRule != null)
+            {
+                LoadTargetCurveCoefficients(ageGroupRule);
+            }
+            _RuleInfo = ageGroupRule;
+            NotifyChange(_TargetRuleArgs);
+        }
+
+        /// <summary>
+        /// The media the program was installed from, as the installer wrote it beside the brand's
+        /// registry key (DVD where it wrote none).
+        /// </summary>
+        private string GetInstallMediaType()
+        {
+            string key = ConfigMan.Instance.GetAppPreference("BrandRegistryKey");
+            object value = string.IsNullOrEmpty(key) ? null : Microsoft.Win32.Registry.GetValue("HKEY_LOCAL_MACHINE\\" + key, "MediaType", "DVD");
+            return value != null ? value.ToString() : "DVD";
+        }
+
+        /// <summary>
+        /// The rule's soft and loud target coefficients from the preferences' percentages (the
+        /// semi-linear targets lean on them).
+        /// </summary>
+        private void LoadTargetCurveCoefficients(RulePreferenceValue rule)
+        {
+            if (rule == null)
+            {
+                return;
+            }
+            Preference soft = FindPreference(SOFT_TARGET_CURVE_COEF);
+            Preference loud = FindPreference(LOUD_TARGET_CURVE_COEF);
+            if (soft != null && soft.Value != null)
+            {
+                rule.SoftTargetCoefficient = Convert.ToDouble(soft.Value, System.Globalization.CultureInfo.InvariantCulture) / 100.0;
+            }
+            if (loud != null && loud.Value != null)
+            {
+                rule.LoudTargetCoefficient = Convert.ToDouble(loud.Value, System.Globalization.CultureInfo.InvariantCulture) / 100.0;
+            }
+        }
+
+        /// <summary>
+        /// The client's fitting mode from the age: in pediatric mode the domain's three age groups
+        /// youngest first (the age bands 0-4, 5-8 and 9-16 years), else Adult.
+        /// </summary>
+        private void InitializeClientFittingMode()
+        {
+            if (!IsInPediatricFittingMode)
+            {
+                ClientFittingMode = ClientFittingMode.Adult;
+            }
+            else if (Patient.Age <= 4)
+            {
+                ClientFittingMode = ClientFittingMode.Infant;
+            }
+            else if (Patient.Age <= 8)
+            {
+                ClientFittingMode = ClientFittingMode.Toddler;
+            }
+            else
+            {
+                ClientFittingMode = ClientFittingMode.Preschool;
             }
         }
     }
