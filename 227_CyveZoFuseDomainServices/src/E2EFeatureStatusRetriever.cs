@@ -177,7 +177,7 @@ namespace CyveZo.Fuse.DomainServices
 				DisplayName = _StringService.GetString("6950"),
 				Tooltip = _StringService.GetString("6957"),
 				DisableWarningMsg = _StringService.GetString("6966"),
-				IsFeatureAvailable = IsTsgAvailable() && _DeviceOptionsService.ExistsBinaurally(DeviceOptions.EarToEar),
+				IsFeatureAvailable = IsTsgAvailable() && _BoolRetriever.IsFeatureAvailable("E2E.IsMSPBEnabled", EarSide.Both),
 				IsFeatureEnabled = IsTsgEnabled()
 			};
 		}

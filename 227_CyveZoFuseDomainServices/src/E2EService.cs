@@ -6,7 +6,6 @@ namespace CyveZo.Fuse.DomainServices
     using CyveZo.Fuse.Common;
     using CyveZo.Fuse.DomainFeature.Interfaces;
     using CyveZo.Fuse.DomainServices.Assembly;
-    using CyveZo.Fuse.DomainServices.Assembly.ControllerDataService;
 
     using Domain.Interfaces;
 
@@ -16,9 +15,7 @@ namespace CyveZo.Fuse.DomainServices
     using CyveZo.Fuse.Library.UndoRedo;
 
     using DomainServices.Common;
-    using DomainServices.EditorRestrictionService;
 
-    using Support.Configuration;
 
     using Config;
 

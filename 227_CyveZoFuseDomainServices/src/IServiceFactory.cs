@@ -1,5 +1,4 @@
 using CyveZo.Fuse.Common;
-using CyveZo.Fuse.Common.Retrieval;
 using CyveZo.Fuse.Domain.Interfaces;
 using CyveZo.Fuse.Library.StringService;
 using System;

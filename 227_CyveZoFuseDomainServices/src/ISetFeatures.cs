@@ -1,5 +1,4 @@
 using CyveZo.Fuse.Common;
-using CyveZo.Fuse.DomainServices.Retrieval;
 using System;
 using System.Linq;
 

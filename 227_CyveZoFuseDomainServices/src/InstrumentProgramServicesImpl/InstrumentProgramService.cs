@@ -1,12 +1,9 @@
 using System;
 using CyveZo.Fuse.Common;
-using CyveZo.Fuse.Common.CommunicationProtocol.CommandChannel;
 using CyveZo.Fuse.Common.Validation;
 using CyveZo.Fuse.Domain.Interfaces;
 using CyveZo.Fuse.DomainServices.Common;
 using CyveZo.Fuse.DomainServices.Repositories;
-using CyveZo.Fuse.DomainSupport.Frameworks.LibraryCommandFrame;
-using CyveZo.Library.Controller.Support;
 
 namespace CyveZo.Fuse.DomainServices.InstrumentProgramServicesImpl
 {

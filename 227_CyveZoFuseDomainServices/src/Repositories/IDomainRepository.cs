@@ -1,6 +1,5 @@
 using System;
 using CyveZo.Fuse.Common;
-using CyveZo.Fuse.Common.Utilities;
 
 namespace CyveZo.Fuse.DomainServices.Repositories
 {

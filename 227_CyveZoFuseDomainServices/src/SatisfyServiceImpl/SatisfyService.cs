@@ -1,11 +1,9 @@
 using CyveZo.Fuse.Common;
 using CyveZo.Fuse.Common.Validation;
+using CyveZo.Fuse.Domain;
 using CyveZo.Fuse.Domain.Interfaces;
 using CyveZo.Fuse.DomainServices.Assembly;
 using CyveZo.Fuse.DomainSupport;
-using CyveZo.Fuse.DomainSupport.Frameworks.LibraryCommandFrame;
-using CyveZo.Fuse.Library.StringResourceManager;
-using CyveZo.Library.Controller.Support;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -25,8 +23,8 @@ namespace CyveZo.Fuse.DomainServices.SatisfyServiceImpl
 		private readonly IFeatureService _FeatureService;
 		private readonly BooleanFeatureRetriever _BoolRetriever;
 
-		private const SatisfyDurationDays _DefaultDurationPeriod = SatisfyDurationDays.TwentyEight;
-		private const SatisfyPerDayHours _DefaultPerDay = SatisfyPerDayHours.Eight;
+		private const SatisfyDurationDays _DefaultDurationPeriod = SatisfyDurationDays.FourWeeks;
+		private const SatisfyPerDayHours _DefaultPerDay = SatisfyPerDayHours.EightHours;
 
 		public bool IsSynchEnabled { get; set; }
 		public int SatisfyProgress { get; set; }
@@ -100,7 +98,7 @@ namespace CyveZo.Fuse.DomainServices.SatisfyServiceImpl
 				// recalculation, because recalculation replaces the current gains.
 				Dictionary<int, CurveCollection> deltas = SetStartGains(ap, IsPreserveFineTuning);
 				ap.IsSatisfyEnabled = true;
-				_Session.ReCalculate(side);
+				_Session.ReCalculate(side, true);
 				// Deltas are re-added after ReCalculate so the fitter's adjustments sit on top of
 				// the new Satisfy gains.
 				ApplyPreserveFineTuning(ap, deltas);
@@ -154,7 +152,7 @@ namespace CyveZo.Fuse.DomainServices.SatisfyServiceImpl
 		/// </summary>
 		/// <param name="side">EarSide where want Disable Satisfy feature</param>
 		/// <param name="eCurves">SatisfyCurves for Disable Satisfy</param>
-		public void DisableSatisfy(EarSide side, SatisfyCurves eCurves = SatisfyCurves.FineTuningCurve)
+		public void DisableSatisfy(EarSide side, SatisfyCurves eCurves = SatisfyCurves.Normal)
 		{
 			if (side == EarSide.Binaural)
 			{
@@ -181,7 +179,7 @@ namespace CyveZo.Fuse.DomainServices.SatisfyServiceImpl
 			{
 				// PreviousCurve forces a recalculation first so SatisfyCurrentGains reflects the
 				// present state before ResetGains reads it.
-				if (eCurves == SatisfyCurves.PreviousCurve)
+				if (eCurves == SatisfyCurves.SatisfyCurrent)
 				{
 					foreach (Program p in ap.AllPrograms)
 					{
@@ -239,15 +237,15 @@ namespace CyveZo.Fuse.DomainServices.SatisfyServiceImpl
 			_Validator.VerifyNonNull(ap);
 			foreach (Program p in ap.AllPrograms)
 			{
-				if (eCurves == SatisfyCurves.InitialStartCurve)
+				if (eCurves == SatisfyCurves.SatisfyStart)
 				{
 					p.Gains = p.SatisfyInitialStartGains;
 				}
-				else if (eCurves == SatisfyCurves.PreviousCurve)
+				else if (eCurves == SatisfyCurves.SatisfyCurrent)
 				{
 					p.Gains = p.SatisfyCurrentGains;
 				}
-				else if (eCurves == SatisfyCurves.FineTuningCurve)
+				else if (eCurves == SatisfyCurves.Normal)
 				{
 					// FineTuningCurve keeps the present gains; reassigning them still runs the
 					// Gains setter.
@@ -436,8 +434,8 @@ namespace CyveZo.Fuse.DomainServices.SatisfyServiceImpl
 					var cc = p.SatisfyStartGains.Clone() as CurveCollection;
 					foreach (var c in cc)
 					{
-						c.ApplyMaxLimit();
-						c.ApplyMinLimit();
+						c.ApplyMaxLimit((ap as ActiveProduct).MSGClampingCurve);
+						c.ApplyMinLimit(0);
 					}
 					p.SatisfyStartGains = cc;
 				}
