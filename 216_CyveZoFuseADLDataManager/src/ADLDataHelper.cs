@@ -20,7 +20,7 @@ namespace CyveZo.Fuse.ADLDataManager
         {
             // Only a single ear can own a fitted product, so a binaural or unspecified side yields
             // no usage-log data at all.
-            if (side == EarSide.Unspecified || EarSide.Binaural == side)
+            if (side == EarSide.None || EarSide.Binaural == side)
             {
                 return null;
             }
@@ -116,7 +116,7 @@ namespace CyveZo.Fuse.ADLDataManager
                     {
                         // A wireless product with volume-control or beep features also qualifies
                         // when an HAA4 accessory is attached.
-                        if (null != product.Accessories && null != product.Accessories.FirstOrDefault(a => a.Type == FuseAccessoryType.HAA4))
+                        if (null != product.Accessories && null != product.Accessories.FirstOrDefault(a => a.Type == FuseAccessoryType.HEARING_TYPE))
                         {
                             return true;
                         }

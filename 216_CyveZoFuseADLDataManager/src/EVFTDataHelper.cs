@@ -8,6 +8,7 @@ using CyveZo.Fuse.DomainSupport;
 using CyveZo.Fuse.Library.UndoRedo;
 using CyveZo.Fuse.Library.StringService;
 using CyveZo.Fuse.Domain.Interfaces;
+using CyveZo.Fuse.DomainFeature.Interfaces;
 using CyveZo.Fuse.DomainFeatures;
 
 namespace CyveZo.Fuse.ADLDataManager
@@ -162,7 +163,7 @@ namespace CyveZo.Fuse.ADLDataManager
                     // The mode leads in this direction: with PNR active, NoiseTracker is forced to
                     // PerEnv, unless the fitting is pediatric and not in DelightedFamily mode.
                     if ((evftModeID == "PNR" || evftModeID == "VolumeAndPNR")
-                        && (!Session.Instance.IsInPediatricFittingMode || Session.Instance.ClientFittingMode == ClientFittingMode.DelightedFamily))
+                        && (!Session.Instance.IsInPediatricFittingMode || Session.Instance.ClientFittingMode == ClientFittingMode.Adult))
                     {
                         System.Collections.Generic.Dictionary<string, IFeatureValue> values = noiseTrackerToMatch.Values;
                         if (values != null && values.ContainsKey("PerEnv"))
@@ -210,7 +211,7 @@ namespace CyveZo.Fuse.ADLDataManager
         public static List<ClassifierData> GetClassifierData(Domain.Environment env, ClassifierHandleTypes handles, IStringServiceManager strgSvc, String featureID, EarSide side)
         {
             // Classifier data is built for one ear only, so a binaural or unspecified side throws.
-            if (side == EarSide.Binaural || side == EarSide.Unspecified)
+            if (side == EarSide.Binaural || side == EarSide.None)
             {
                 throw new ArgumentException();
             }
@@ -219,9 +220,9 @@ namespace CyveZo.Fuse.ADLDataManager
             {
                 // An undefined handle type falls back to the seven-handle view.
                 case ClassifierHandleTypes.Undefined:
-                case ClassifierHandleTypes.ClassifierSevenHandles:
+                case ClassifierHandleTypes.ClassifierHandle77:
                     return EVFTClassifierConverters.Get7Classifiers(env, featureID, side);
-                case ClassifierHandleTypes.ClassifierFiveHandles:
+                case ClassifierHandleTypes.ClassifierHandle75:
                     return EVFTClassifierConverters.Convert7to5(env, strgSvc, featureID, side);
                 default:
                     throw new ArgumentOutOfRangeException();
@@ -278,7 +279,7 @@ namespace CyveZo.Fuse.ADLDataManager
         public static bool ResetVolClassifiersToDefault(Audiogram ag, Domain.Environment env, String featureID)
         {
             // Callers that give no handle type get seven-handle defaults.
-            return ResetVolClassifiersToDefault(ag, env, featureID, ClassifierHandleTypes.ClassifierSevenHandles);
+            return ResetVolClassifiersToDefault(ag, env, featureID, ClassifierHandleTypes.ClassifierHandle77);
         }
 
         /// <summary>
@@ -298,7 +299,7 @@ namespace CyveZo.Fuse.ADLDataManager
             CyveZo.Fuse.Domain.Features features = env.Features;
             if (features != null && features.ContainsKey(featureID))
             {
-                (features[featureID] as EVFT).Initialize(ag, env.ID, features, Session.Instance.LoadFactoryPresets, handleType);
+                (features[featureID] as EVFT).Initialize(ag, env.ID, features, Session.Instance.LoadFactoryPresets);
                 return true;
             }
             return false;

@@ -1,6 +1,5 @@
 using CyveZo.Fuse.Common;
 using CyveZo.Fuse.Config;
-using CyveZo.Fuse.Config.Attributes;
 using CyveZo.Fuse.Domain;
 using CyveZo.Fuse.Support;
 using CyveZo.Fuse.DataAccessLayerInterface;

@@ -9,7 +9,7 @@ using System.Xml.Linq;
 using CyveZo.Fuse.Common;
 using CyveZo.Fuse.DataAccessLayerInterface;
 using CyveZo.Fuse.DomainSupport;
-using CyveZo.Fuse.DomainSupport.Animation;
+using static CyveZo.Fuse.DomainSupport.Animation;
 using CyveZo.Fuse.Support;
 
 namespace CyveZo.Fuse.DataAccessLayer

@@ -270,5 +270,13 @@ namespace CyveZo.Fuse.Domain
                 NotifyChange("ADL");
             }
         }
+            /// <summary>
+        /// The product has a volume control or the volume beeps (the melodies of a volume change
+        /// or limit).
+        /// </summary>
+        public bool HasVCOrBeepFeatures()
+        {
+            return HasFeature("VolumeControl") || HasFeature("MelodyPlayer.VolumeChangeLevel") || HasFeature("MelodyPlayer.VolumeLimitLevel");
+        }
     }
 }

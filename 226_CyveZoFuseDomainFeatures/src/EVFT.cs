@@ -41,6 +41,14 @@ namespace CyveZo.Fuse.DomainFeatures
             get { return Levels.DefaultIfEmpty(0).Max(); }
         }
 
+        /// <summary>
+        /// The step that leaves the classifiers' gain unchanged: 0, kept within the levels.
+        /// </summary>
+        public int ZeroValue
+        {
+            get { return Math.Max(MinLevel, Math.Min(0, MaxLevel)); }
+        }
+
         public override object Value
         {
             get { return base.Value; }

@@ -54,11 +54,11 @@ namespace CyveZo.Fuse.RealEarMeasurement
             {
                 return null;
             }
-            var curve50 = new SysCurve(CurveTypes.UCL, InputLevels.L50);
-            var curve65 = new SysCurve(CurveTypes.UCL, InputLevels.L65);
-            var curve70 = new SysCurve(CurveTypes.UCL, InputLevels.L70);
-            var curve80 = new SysCurve(CurveTypes.UCL, InputLevels.L80);
-            var curve90 = new SysCurve(CurveTypes.UCL, InputLevels.L90);
+            var curve50 = new SysCurve(CurveTypes.UCL, InputLevels.DB50);
+            var curve65 = new SysCurve(CurveTypes.UCL, InputLevels.DB65);
+            var curve70 = new SysCurve(CurveTypes.UCL, InputLevels.DB70);
+            var curve80 = new SysCurve(CurveTypes.UCL, InputLevels.DB80);
+            var curve90 = new SysCurve(CurveTypes.UCL, InputLevels.DB90);
             foreach (var scp in curveOffset.Pairs.Values)
             {
                 curve50.Pairs.Add(scp.Frequency, new SysCurvePoint(scp.Frequency, scp.Intensity));
@@ -86,52 +86,52 @@ namespace CyveZo.Fuse.RealEarMeasurement
                 return;
             }
             // Each power band configuration keeps only the input level curves it uses and removes
-            // the rest in place. For example, Low keeps only L50, and PowerLFC keeps L50, L70 and
-            // L90. A value not listed here leaves the collection unchanged.
+            // the rest in place. For example, OnePowerBand_50 keeps only DB50, and ThreePowerBands_507090 keeps DB50, DB70 and
+            // DB90. A value not listed here leaves the collection unchanged.
             switch (powerBands)
             {
-                case PowerBands.Low:
-                    RemoveCurveByInputLevel(gains, InputLevels.L65);
-                    RemoveCurveByInputLevel(gains, InputLevels.L70);
-                    RemoveCurveByInputLevel(gains, InputLevels.L80);
-                    RemoveCurveByInputLevel(gains, InputLevels.L90);
+                case PowerBands.OnePowerBand_50:
+                    RemoveCurveByInputLevel(gains, InputLevels.DB65);
+                    RemoveCurveByInputLevel(gains, InputLevels.DB70);
+                    RemoveCurveByInputLevel(gains, InputLevels.DB80);
+                    RemoveCurveByInputLevel(gains, InputLevels.DB90);
                     break;
-                case PowerBands.High:
-                    RemoveCurveByInputLevel(gains, InputLevels.L50);
-                    RemoveCurveByInputLevel(gains, InputLevels.L70);
-                    RemoveCurveByInputLevel(gains, InputLevels.L80);
-                    RemoveCurveByInputLevel(gains, InputLevels.L90);
+                case PowerBands.OnePowerBand_65:
+                    RemoveCurveByInputLevel(gains, InputLevels.DB50);
+                    RemoveCurveByInputLevel(gains, InputLevels.DB70);
+                    RemoveCurveByInputLevel(gains, InputLevels.DB80);
+                    RemoveCurveByInputLevel(gains, InputLevels.DB90);
                     break;
-                case PowerBands.Full:
-                    RemoveCurveByInputLevel(gains, InputLevels.L50);
-                    RemoveCurveByInputLevel(gains, InputLevels.L65);
-                    RemoveCurveByInputLevel(gains, InputLevels.L80);
-                    RemoveCurveByInputLevel(gains, InputLevels.L90);
+                case PowerBands.OnePowerBand_70:
+                    RemoveCurveByInputLevel(gains, InputLevels.DB50);
+                    RemoveCurveByInputLevel(gains, InputLevels.DB65);
+                    RemoveCurveByInputLevel(gains, InputLevels.DB80);
+                    RemoveCurveByInputLevel(gains, InputLevels.DB90);
                     break;
-                case PowerBands.Custom:
-                    RemoveCurveByInputLevel(gains, InputLevels.L50);
-                    RemoveCurveByInputLevel(gains, InputLevels.L65);
-                    RemoveCurveByInputLevel(gains, InputLevels.L70);
-                    RemoveCurveByInputLevel(gains, InputLevels.L90);
+                case PowerBands.OnePowerBand_80:
+                    RemoveCurveByInputLevel(gains, InputLevels.DB50);
+                    RemoveCurveByInputLevel(gains, InputLevels.DB65);
+                    RemoveCurveByInputLevel(gains, InputLevels.DB70);
+                    RemoveCurveByInputLevel(gains, InputLevels.DB90);
                     break;
-                case PowerBands.FullPower:
-                    RemoveCurveByInputLevel(gains, InputLevels.L50);
-                    RemoveCurveByInputLevel(gains, InputLevels.L65);
-                    RemoveCurveByInputLevel(gains, InputLevels.L70);
-                    RemoveCurveByInputLevel(gains, InputLevels.L80);
+                case PowerBands.OnePowerBand_90:
+                    RemoveCurveByInputLevel(gains, InputLevels.DB50);
+                    RemoveCurveByInputLevel(gains, InputLevels.DB65);
+                    RemoveCurveByInputLevel(gains, InputLevels.DB70);
+                    RemoveCurveByInputLevel(gains, InputLevels.DB80);
                     break;
-                case PowerBands.PowerLCustom:
-                    RemoveCurveByInputLevel(gains, InputLevels.L65);
-                    RemoveCurveByInputLevel(gains, InputLevels.L70);
-                    RemoveCurveByInputLevel(gains, InputLevels.L90);
+                case PowerBands.TwoPowerBands_5080:
+                    RemoveCurveByInputLevel(gains, InputLevels.DB65);
+                    RemoveCurveByInputLevel(gains, InputLevels.DB70);
+                    RemoveCurveByInputLevel(gains, InputLevels.DB90);
                     break;
-                case PowerBands.PowerLFC:
-                    RemoveCurveByInputLevel(gains, InputLevels.L65);
-                    RemoveCurveByInputLevel(gains, InputLevels.L80);
+                case PowerBands.ThreePowerBands_507090:
+                    RemoveCurveByInputLevel(gains, InputLevels.DB65);
+                    RemoveCurveByInputLevel(gains, InputLevels.DB80);
                     break;
-                case PowerBands.PowerLHC:
-                    RemoveCurveByInputLevel(gains, InputLevels.L70);
-                    RemoveCurveByInputLevel(gains, InputLevels.L90);
+                case PowerBands.ThreePowerBands_506580:
+                    RemoveCurveByInputLevel(gains, InputLevels.DB70);
+                    RemoveCurveByInputLevel(gains, InputLevels.DB90);
                     break;
             }
         }

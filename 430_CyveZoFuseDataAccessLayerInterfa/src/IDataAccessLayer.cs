@@ -35,9 +35,9 @@ namespace CyveZo.Fuse.DataAccessLayerInterface
         bool MarketingFeaturesAvailable { get; set; }
         GetPathHandler GetPath { get; set; }
 
-        void GetDataFiles(string dataPath);
+        bool GetDataFiles(string dataPath);
         void GetDataFilesVersionInfo();
-        void SavePreferenceData(object sourcepreference);
+        bool SavePreferenceData(object sourcepreference);
         void LoadPediatricPreferenceData();
         bool LoadPreferenceData();
         bool LoadPreferenceData(object sourcepreference);

@@ -1,0 +1,62 @@
+using System;
+using System.Collections.Generic;
+using System.ComponentModel;
+using System.Linq;
+using CyveZo.Fuse.Common;
+using CyveZo.Fuse.DomainFeatures;
+
+namespace CyveZo.Fuse.Domain
+{
+    /// <summary>
+    /// One handle of an EVFT's classifier view: a classifier, or a group of them moved together
+    /// under one name (the five-handle view's speech groups).
+    /// </summary>
+    public class ClassifierData : INotifyPropertyChanged
+    {
+        private readonly EVFTClassifier[] _Classifiers;
+
+        public ClassifierData(EVFT evft, EVFTClassifier classifier)
+            : this(evft, classifier.Name, new[] { classifier })
+        {
+        }
+
+        public ClassifierData(EVFT evft, ObjectName name, EVFTClassifier[] classifiers)
+        {
+            EVFT = evft;
+            Name = name;
+            _Classifiers = classifiers;
+            IDs = classifiers.Select(c => c.ID).ToList();
+        }
+
+        public event PropertyChangedEventHandler PropertyChanged;
+
+        public EVFT EVFT { get; private set; }
+        public ObjectName Name { get; private set; }
+        public List<string> IDs { get; private set; }
+        public EarSide Side { get; set; }
+
+        public bool Enabled
+        {
+            get { return EVFT.Enabled; }
+        }
+
+        /// <summary>
+        /// The first classifier's value; setting it sets every classifier of the handle.
+        /// </summary>
+        public double Value
+        {
+            get { return _Classifiers.Length > 0 && _Classifiers[0].Value != null ? Convert.ToDouble(_Classifiers[0].Value) : 0; }
+            set
+            {
+                foreach (EVFTClassifier classifier in _Classifiers)
+                {
+                    classifier.Value = value;
+                }
+                if (PropertyChanged != null)
+                {
+                    PropertyChanged(this, new PropertyChangedEventArgs("Value"));
+                }
+            }
+        }
+    }
+}
