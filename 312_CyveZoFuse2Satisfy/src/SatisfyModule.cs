@@ -1,6 +1,7 @@
 using Prism.Ioc;
 using Prism.Modularity;
 using Prism.Regions;
+using CyveZo.Fuse2.Satisfy.ViewModels;
 using CyveZo.Fuse2.Satisfy.Views;
 using CyveZo.Fuse3.Logging.Interfaces;
 using CyveZo.Fuse3.Presentation.Interfaces;
@@ -33,6 +34,13 @@ namespace CyveZo.Fuse2.Satisfy
             _Logger = logger;
             _MenuProviderRegistry = menuProviderRegistry;
             _SyneNia = syneNia;
+        }
+
+        public void RegisterTypes(IContainerRegistry containerRegistry)
+        {
+            containerRegistry.Register<ISatisfyMenuProvider, SatisfyMenuProvider>();
+            _MenuProviderRegistry.RegisterProvider<ISatisfyMenuProvider>();
+            containerRegistry.RegisterDialog<SatisfyDeactivateDialog>("SatisfyDeactivateDialog");
         }
 
         public void OnInitialized(IContainerProvider containerProvider)

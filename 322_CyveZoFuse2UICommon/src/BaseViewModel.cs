@@ -162,6 +162,11 @@ public class BaseViewModel :
 
         return true;
     }
+    /// <summary>
+    /// The property named by an expression (() => Property), as SetProperty with its name.
+    /// </summary>
+    protected bool SetProperty<T>(ref T storage, T value, System.Linq.Expressions.Expression<Func<T>> property) =>
+        SetProperty(ref storage, value, ((System.Linq.Expressions.MemberExpression)property.Body).Member.Name);
     protected void RaisePropertyValueChanged<T>(T oldValue, T newValue, [CallerMemberName] string propertyName = null)
     {
         OnPropertyChanged(new PropertyValueChangedEventArgs<T>(propertyName, oldValue, newValue));

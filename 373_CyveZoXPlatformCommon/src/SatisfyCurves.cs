@@ -11,6 +11,14 @@ namespace CyveZo.XPlatform.Common
 		Initial = Start,
 		CurrentCurves = Current,
 		Responses = EndNone,
-		Fold = EndNone
+		Fold = EndNone,
+		OriginalGain = Start,
+		StartPointValues = Start,
+		TooSoftCurve = Start,
+		CalculatedGain = Current,
+		CurrentValues = Current,
+		TargetGain = EndNone,
+		EndPointValues = EndNone,
+		TooLoudCurve = EndNone
 	}
 }

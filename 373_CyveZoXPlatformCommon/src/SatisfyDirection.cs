@@ -7,6 +7,8 @@ namespace CyveZo.XPlatform.Common
 	{
 		None,
 		StartToCurrent,
-		CurrentToEnd
+		CurrentToEnd,
+		TooSoft = StartToCurrent,
+		TooLoud = CurrentToEnd
 	}
 }

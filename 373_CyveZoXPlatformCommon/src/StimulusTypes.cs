@@ -12,6 +12,7 @@ namespace CyveZo.XPlatform.Common
         Tone,
         Noise65dB,
         Noise80dB,
-        Soft
+        Soft,
+        SpeechWeighted = Speech
     }
 }

@@ -76,6 +76,11 @@ namespace CyveZo.XPlatform.Curves
         Endurance,
         OTKneepointMap,
         OTMaximumOutputMap,
-        OTKneepointVsMOMap
+        OTKneepointVsMOMap,
+        SatisfyGains,
+        SatisfyTargetGains,
+        MSGClampingCurve,
+        PowerCurve,
+        DisplayMSGCurve = MSGCurve
     }
 }

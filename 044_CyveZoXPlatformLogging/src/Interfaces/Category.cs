@@ -58,5 +58,6 @@ namespace CyveZo.XPlatform.Logging.Interfaces
         InfoExtreme = Trace,
         Verbose = Trace,
         Issue = Warning,
+        Report = Info,
     }
 }

@@ -1,7 +1,6 @@
 using Prism.Commands;
 using Prism.Events;
 using Prism.Ioc;
-using Prism.Navigation;
 using Prism.Regions;
 
 using CyveZo.Fuse2.Controls.Support;

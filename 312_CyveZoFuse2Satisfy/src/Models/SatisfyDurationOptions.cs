@@ -12,6 +12,12 @@ namespace CyveZo.Fuse2.Satisfy.Models
     /// </summary>
     public static class SatisfyDurationOptions
     {
+        private static class StringIDs
+        {
+            public const string s7888 = "7888", s7889 = "7889", s7890 = "7890", s7891 = "7891", s7892 = "7892",
+                s7893 = "7893", s7894 = "7894", s7895 = "7895", s7896 = "7896";
+        }
+
         private static Dictionary<int, string> _DurationStrings;
 
         private static Dictionary<int, string> DurationStrings

@@ -110,7 +110,7 @@ namespace CyveZo.Fuse2.Satisfy.ViewModels
 
                 // If the dialog service is null, the method simply returns without showing
                 // anything.
-                await (_CyveZoDialogService?.ShowDialogAsync("MessageView", parameters, isModal: true) ?? Task.CompletedTask);
+                await (_CyveZoDialogService?.ShowDialogAsync("MessageView", parameters) ?? Task.CompletedTask);
 
                 return;
             }
