@@ -1,0 +1,68 @@
+using Cyvezo.Fuse2.Menu;
+using CyveZo.Fuse2.Config;
+using CyveZo.Fuse2.FittingFrameWorkAPI.Interfaces;
+using CyveZo.Fuse2.Satisfy;
+using CyveZo.Fuse2.Satisfy.ViewModels;
+using CyveZo.Fuse2.UICommon;
+using CyveZo.Fuse3.Configuration.Interfaces;
+using CyveZo.Fuse3.FittingFrameworkAPI.Interfaces;
+using CyveZo.Fuse3.Logging;
+using CyveZo.Fuse3.Logging.Interfaces;
+using CyveZo.Fuse3.Presentation.Interfaces;
+using Prism.Events;
+using Prism.Ioc;
+using Prism.Modularity;
+using Prism.Regions;
+using Prism.Unity;
+using Unity;
+using Xunit;
+using static JALLERIX.Tests.LandingPageViewModelTests;
+
+namespace JALLERIX.Tests
+{
+    /// <summary>
+    /// The fitting screens' modules (Satisfy ...): found in the program's module catalog, their
+    /// registrations resolving their view models, and their jobs.
+    /// </summary>
+    [Collection(nameof(ContainerLocator))]
+    public class FittingScreensTests
+    {
+        /// <summary>
+        /// The start's registrations a fitting module takes (the shell's regions, menus and SyneNia
+        /// are the start's), with the fitting framework's handlers as fakes.
+        /// </summary>
+        private static (IContainerRegistry, IContainerProvider) StartRegistrations()
+        {
+            var extension = new UnityContainerExtension();
+            IContainerRegistry registry = extension;
+            registry.RegisterSingleton<IEventAggregator, EventAggregator>();
+            registry.RegisterInstance<ICyveZoLogger>(CyveZoLogger.Instance);
+            registry.RegisterInstance<IConfigMan>(ConfigMan.Instance);
+            ConfigMan.Instance.RegisterServices((type, instance) => registry.RegisterInstance(type, instance), (service, implementation) => registry.Register(service, implementation));
+            extension.GetContainer().RegisterType<IMenuProviderRegistry, MenuProviderRegistry>(new Unity.Lifetime.ContainerControlledLifetimeManager());
+            registry.RegisterInstance(Fake.Of<IRegionManager>());
+            registry.RegisterInstance(Fake.Of<IMenuService>());
+            registry.RegisterInstance(Fake.Of<CyveZo.Fuse3.Dialogs.Interfaces.ICyveZoDialogService>());
+            registry.RegisterInstance(Fake.Of<ISyneNia>());
+            registry.RegisterInstance(Fake.Of<IFittingAPISessionPropertiesHandler>());
+            registry.RegisterInstance(Fake.Of<IFittingAPISatisfyHandler>());
+            return (registry, extension);
+        }
+
+        [Fact]
+        public void SatisfyShipsInTheFittingGroupAndTheStartsRegistrationsBuildItsModuleAndMenu()
+        {
+            var module = ModuleCatalogTests.ShippedModules()["SatisfyModule"];
+            Assert.Equal(new[] { "Fitting" }, module.Group);
+            Assert.Equal(InitializationMode.OnDemand, module.InitializationMode);
+            Assert.Equal(typeof(SatisfyModule), System.Type.GetType(module.ModuleType));
+
+            // RegisterTypes registers the menu provider and the deactivate dialog (a WPF view), and
+            // the views' view models take WPF's timer and design-mode check, so they are followed
+            // through the code; the module and its menu provider take only the start's registrations.
+            var (_, container) = StartRegistrations();
+            Assert.NotNull(container.Resolve<SatisfyModule>());
+            Assert.NotNull(container.Resolve<SatisfyMenuProvider>());
+        }
+    }
+}
