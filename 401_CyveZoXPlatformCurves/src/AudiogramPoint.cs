@@ -40,5 +40,10 @@ namespace CyveZo.XPlatform.Curves
         /// The masking level used on the other ear.
         /// </summary>
         public double MaskingIntensity { get; set; }
+
+        public AudiogramPoint Clone()
+        {
+            return (AudiogramPoint)MemberwiseClone();
+        }
     }
 }

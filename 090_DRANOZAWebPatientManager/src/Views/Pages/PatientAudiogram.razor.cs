@@ -37,13 +37,13 @@ public partial class PatientAudiogram : ComponentBase, IAsyncDisposable
 
     private string _CurrentCurveTypeIconSubText = "ac";
 
-    private AudiogramCurveType _CurrentCurveType = AudiogramCurveType.AC;
+    private AudiogramCurveType _CurrentCurveType = AudiogramCurveType.AirConduction;
 
     private string _CurrentCurveTypeText = "AC";
 
-    private string _LeftChartId = A.Id(Element.AudiogramChart, "audiogram", EarSide.Left);
+    private string _LeftChartId = A.Id(Element.Chart, "audiogram", EarSide.Left);
 
-    private string _RightChartId = A.Id(Element.AudiogramChart, "audiogram", EarSide.Right); 
+    private string _RightChartId = A.Id(Element.Chart, "audiogram", EarSide.Right); 
 
     private IEnumerable<CurveCell> _LeftCurveCells;
 
@@ -180,7 +180,7 @@ public partial class PatientAudiogram : ComponentBase, IAsyncDisposable
                     var dto = new AudiogramChartInfo()
                     {
                         Side = audiogram.Side,
-                        ElementId = A.Id(Element.AudiogramChart, "audiogram", audiogram.Side),
+                        ElementId = A.Id(Element.Chart, "audiogram", audiogram.Side),
                         DotNetObjectReference = this._DotNetObjectReference,
                         Audiograms = new List<AudiogramData>()
                         {
@@ -234,19 +234,19 @@ public partial class PatientAudiogram : ComponentBase, IAsyncDisposable
     {
         this._CurrentCurveType = curveType;
         // Any curve type other than the four listed falls back to the AC icon and text.
-        this._CurrentCurveTypeIconSubText = curveType == AudiogramCurveType.AC
+        this._CurrentCurveTypeIconSubText = curveType == AudiogramCurveType.AirConduction
             ? "ac"
-            : curveType == AudiogramCurveType.BC
+            : curveType == AudiogramCurveType.BoneConduction
                 ? "bc"
                 : curveType == AudiogramCurveType.UCL
                     ? "ucl"
-                    : curveType == AudiogramCurveType.MCL
+                    : curveType == AudiogramCurveType.MostComfortableLevel
                         ? "mcl"
                         : "ac";
         this._CurrentCurveTypeText = _CurrentCurveTypeIconSubText.ToUpper();
         // Masking is turned off for UCL and MCL, matching the markup that hides the masked
         // checkbox for these types; it stays off when switching back to AC or BC.
-        this._IsMasked = this._IsMasked && curveType != AudiogramCurveType.UCL && curveType != AudiogramCurveType.MCL;
+        this._IsMasked = this._IsMasked && curveType != AudiogramCurveType.UCL && curveType != AudiogramCurveType.MostComfortableLevel;
         await this._ComponentsJs.InvokeVoidAsync("setCurveType", _LeftChartId, curveType);
         await this._ComponentsJs.InvokeVoidAsync("setCurveType", _RightChartId, curveType);
     }
@@ -329,10 +329,10 @@ public partial class PatientAudiogram : ComponentBase, IAsyncDisposable
         // Unknown curve types throw rather than silently editing the wrong curve.
         IAudiogramCurve curveToModify = curveType switch
         {
-            AudiogramCurveType.AC => audiogram.AirConduction,
-            AudiogramCurveType.BC => audiogram.BoneConduction,
+            AudiogramCurveType.AirConduction => audiogram.AirConduction,
+            AudiogramCurveType.BoneConduction => audiogram.BoneConduction,
             AudiogramCurveType.UCL => audiogram.UnComfortableLevel,
-            AudiogramCurveType.MCL => audiogram.MostComfortable,
+            AudiogramCurveType.MostComfortableLevel => audiogram.MostComfortable,
             _ => throw new InvalidOperationException(),
         };
 
