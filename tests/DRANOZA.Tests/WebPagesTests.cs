@@ -150,13 +150,16 @@ namespace DRANOZA.Tests
             Assert.Equal("First name cannot be empty", results.Single(r => r.MemberNames.Contains(nameof(ProfilePatient.FirstName))).ErrorMessage);
         }
 
-        [Fact]
-        public async Task DiscoveryListsTheDetectedDevicesOfASimulatedPair()
+        /// <summary>
+        /// The fitting engine's services on a session whose simulated communication device detects
+        /// a binaural pair (1001 left, 1002 right).
+        /// </summary>
+        private static async Task<DeviceCommunicatorTests.SimulatedCommunicator> DetectingASimulatedPair(BunitContext context)
         {
             var fittingSession = new GNFittingSession();
             fittingSession.Options.ShouldEnableFittingMode = false;
             // A binaural pair: each instrument's proximity address is the other's partner address.
-            await using var communicator = new DeviceCommunicatorTests.SimulatedCommunicator(
+            var communicator = new DeviceCommunicatorTests.SimulatedCommunicator(
                 new FittingNetworkNode { SerialNumber = "1001", Side = Side.Left, DetectedSide = Side.Left, Protocol = Protocols.Legacy, DeviceName = "Known", Mode = FittingNetworkNodeMode.Dfu,
                     OwnProximityAddress = new NetworkAddress(1), OtherAddress = new NetworkAddress(2) },
                 new FittingNetworkNode { SerialNumber = "1002", Side = Side.Right, DetectedSide = Side.Right, Protocol = Protocols.Legacy, DeviceName = "Known", Mode = FittingNetworkNodeMode.Dfu,
@@ -180,13 +183,20 @@ namespace DRANOZA.Tests
                 _ when method.ReturnType == typeof(Task<System.Version>) => Task.FromResult<System.Version>(null),
                 _ => null,
             });
-            using var context = Context();
             context.Services.AddSingleton(deviceSession)
                 .AddSingleton(Answering<IProductCatalog>.With((method, args) => method.Name == nameof(IProductCatalog.GetProduct)
                     ? new Product { ProductId = "Known", ModelName = "Known", Receivers = { new Receiver { FullNameId = "RIE" } } }
                     : null))
                 .AddSingleton(Answering<IPreferenceService>.With((method, args) => null))
                 .UseFittingEngine();
+            return communicator;
+        }
+
+        [Fact]
+        public async Task DiscoveryListsTheDetectedDevicesOfASimulatedPair()
+        {
+            using var context = Context();
+            await using var communicator = await DetectingASimulatedPair(context);
 
             var list = context.Render<DRANOZA.Web.Discovery.Components.DeviceList>(p => p.AddCascadingValue(new DetectionContext()));
 
@@ -199,6 +209,28 @@ namespace DRANOZA.Tests
             // Stopping the scan ends the detection on the shared scheduler before the next test detects.
             list.Find("button.btn-tertiary-dark").Click();
             list.WaitForAssertion(() => Assert.Contains("11346", list.Find("button.btn-tertiary-dark").TextContent), System.TimeSpan.FromSeconds(10));
+        }
+
+        [Fact]
+        public async Task TheFirmwareUpdatesDeviceListOffersTheDetectedPairForTheUpdate()
+        {
+            var context = Context();
+            var communicator = await DetectingASimulatedPair(context);
+            var update = new DRANOZA.Web.FirmwareUpdate.Models.UpdateContext();
+
+            var list = context.Render<DRANOZA.Web.FirmwareUpdate.Views.Components.DeviceList>(p => p.AddCascadingValue(update));
+
+            // The two detected instruments are listed as one pair, chosen together.
+            list.WaitForAssertion(() => Assert.Contains("1002", list.Find("button.btn-secondary-light").Parent.TextContent), System.TimeSpan.FromSeconds(10));
+            Assert.Contains("1001", list.Find("button.btn-secondary-light").Parent.TextContent);
+            // Detection goes on re-rendering the list: the click is retried on a stale button.
+            list.WaitForAssertion(() => list.Find("button.btn-secondary-light").Click());
+
+            list.WaitForAssertion(() => Assert.Equal(new[] { "1001", "1002" }, update.Devices().Select(d => d.SerialNumber)));
+            Assert.DoesNotContain("1001", list.Markup);
+            // Leaving the page ends the detection before the next test detects.
+            await context.DisposeAsync();
+            await communicator.DisposeAsync();
         }
 
         [Fact]
@@ -225,6 +257,41 @@ namespace DRANOZA.Tests
             page.WaitForAssertion(() => Assert.Contains("123-456-789", page.Markup));
             page.Find("button[id$='-button-connect']").Click();
             Assert.Equal(new[] { nameof(IFittingStarter.StartConnection) }, calls);
+        }
+
+        [Fact]
+        public void TheLaunchPadsPatientButtonLoadsThePatientIntoTheHomePage()
+        {
+            using var context = Context();
+            context.Services.UseStandAlone();
+            IPatient patient = null;
+            var loads = 0;
+            context.Services.AddSingleton(Answering<IPatientSessionService>.With((method, args) =>
+            {
+                if (method.Name != nameof(IPatientSessionService.LoadPatient)) return null;
+                loads++;
+                return Task.FromResult(patient);
+            }));
+            context.Services.AddSingleton(Answering<DRANOZA.Updates.Services.Interfaces.IUpdateServices>.With((method, args) => null));
+            context.Services.AddSingleton(Answering<IFittingStarter>.With((method, args) => Task.CompletedTask));
+            context.Services.AddSingleton(Answering<DRANOZA.Fitting.Core.Interfaces.IRemoteConnectionService>.With((method, args) => new PeerInfo("123456789", true)));
+            context.Services.AddSingleton(Answering<ILegacyHandler>.With((method, args) => null));
+            patient = context.Services.GetRequiredService<IPatientFactory>().CreatePatient();
+            patient.FirstName = "Ada";
+            patient.LastName = "Lovelace";
+            // The home layout around the launch pad's page, as the router shows "/".
+            var home = context.Render<DRANOZA.Web.Layouts.HomeLayout>(p => p.Add(l => l.Body, b =>
+            {
+                b.OpenComponent<DRANOZA.Fitting.LaunchPad.Views.Pages.FittingPath>(0);
+                b.CloseComponent();
+            }));
+
+            home.Find("button[id$='-button-patient-database']").Click();
+
+            home.WaitForAssertion(() => Assert.Contains("Ada Lovelace", home.Markup));
+            Assert.Equal(1, loads);
+            Assert.Empty(home.FindAll("button[id$='-button-patient-database']"));
+            Assert.NotEmpty(home.FindAll("button[id$='-button-connect']"));
         }
     }
 }

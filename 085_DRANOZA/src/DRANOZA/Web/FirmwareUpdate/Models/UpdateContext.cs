@@ -31,7 +31,7 @@ public class UpdateContext : IDisposable
     public void SelectDevice(EarSide side, IDeviceEntity deviceEntity)
     {
         // A connected device on this side keeps its selection, and the call does nothing.
-        var device = GetDevice(side);
+        var device = side.IsMonaural() ? GetDevice(side) : null;
         if (device is not null && device.IsConnected())
         {
             return;

@@ -12,6 +12,7 @@ using DRANOZA.Web.Automation;
 using DRANOZA.Web.CommonComponents;
 using DRANOZA.Web.FirmwareUpdate.Models;
 using DRANOZA.Web.FirmwareUpdate.Views.Components;
+using DRANOZA.Web.Discovery.Components;
 using Microsoft.AspNetCore.Components.Web;
 
 namespace DRANOZA.Web.FirmwareUpdate.Views.Components;
