@@ -2,7 +2,8 @@
 // It registers the web services as WebJALLERIXInterfaceRegistration.InitializeWebServices does,
 // by calling the program's own registration methods, on the fitting framework the start registers
 // (whose simulation handler starts a simulated product), and serves the Razor App as the root at
-// http://127.0.0.1:5080.
+// http://127.0.0.1:5080. With the argument "standalone" it does the stand-alone patient program's
+// web view instead (141's App), whose pages are the patient manager's.
 using AutoMapper;
 using CyveZo.Fuse2.Config;
 using CyveZo.Fuse2.ContextClient;
@@ -12,6 +13,9 @@ using CyveZo.Fuse3.Configuration.Interfaces;
 using CyveZo.Fuse3.Logging;
 using CyveZo.Fuse3.Logging.Interfaces;
 using CyveZo.Fuse3.Shared.Common;
+using CyveZo.Fuse3.StandAlone;
+using CyveZo.Fuse3.StandAlone.Helper;
+using CyveZo.Fuse3.StandAloneData;
 using CyveZo.Fuse3.WebHost;
 using DRANOZA.Fitting.Core;
 using DRANOZA.Fitting.DeviceAccess;
@@ -26,6 +30,7 @@ using DRANOZA.Updates.Services;
 using DRANOZA.Web.AccessoryUpdater;
 using DRANOZA.Web.CommonComponents;
 using DRANOZA.Web.FirmwareUpdate;
+using DRANOZA.Web.Interfaces;
 using DRANOZA.Web.Localization;
 using DRANOZA.Web.RCLImplementations;
 using Microsoft.AspNetCore.Components.Web;
@@ -35,8 +40,13 @@ using Prism.Regions;
 using Prism.Unity;
 using System.IO.Abstractions;
 using Unity;
+using Unity.Injection;
 using Unity.Lifetime;
 
+// As the programs' starts: their folder is the current directory, where ConfigMan finds its data.
+Environment.CurrentDirectory = AppContext.BaseDirectory;
+var standAlone = args.Contains("standalone");
+RCLPackages.IsStandAlone = standAlone;
 var builder = WebApplication.CreateBuilder(args);
 
 var extension = new UnityContainerExtension();
@@ -54,6 +64,13 @@ IUnityContainer container = extension.Instance;
 SystemStateService.InitializeTypes((t1, t2) => container.RegisterType(t1, t2, new ContainerControlledLifetimeManager()));
 container.RegisterType<ISystemStateService, SystemStateService>(new ContainerControlledLifetimeManager());
 ConfigMan.Instance.RegisterServices((type, instance) => registry.RegisterInstance(type, instance), (service, implementation) => registry.Register(service, implementation));
+if (standAlone)
+{
+    // As 141's App.RegisterTypes: the stand-alone data services and the process invokers.
+    ServiceRegistrations.RegisterStandAloneDataServices(registry);
+    container.RegisterType(typeof(IProcessInvoker), typeof(ProcessInvoker), new InjectionMember[] { });
+    container.RegisterType(typeof(IWebJALLERIXProcessInvoker), typeof(WebJALLERIXProcessInvoker), new ContainerControlledLifetimeManager());
+}
 // The fitting framework and its handlers, as the start's RegistrationState registers them: each
 // under every interface it implements.
 var framework = container.Resolve<FittingFrameWorkAPI>();
@@ -98,6 +115,9 @@ services.AddScoped<ICommunicationDeviceMonitor, NoUsbDeviceMonitor>();
 _ = JALLERIXBackgroundService.ExecutePhase1().ContinueWith(t => JALLERIXBackgroundService.ExecutePendingPhases());
 
 var app = builder.Build();
+// As MainWebShell's view model once the web view has its provider: the patient data and updates
+// services' start-up actions (phases 2 and 3).
+await app.Services.InitializeRCLServicesAsync(extension);
 app.UseStaticFiles();
 app.UseAntiforgery();
 app.MapRazorComponents<Host>().AddInteractiveServerRenderMode().AddAdditionalAssemblies(RCLPackages.GetPackagesAssemblies().ToArray());
