@@ -13,6 +13,7 @@ using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
+using MessageType = CyveZo.Fuse2.MessageService.Support.MessageType;
 
 namespace CyveZo.Fuse2.MessageService
 {
@@ -112,7 +113,7 @@ namespace CyveZo.Fuse2.MessageService
                   var consentResult = new ConsentResultModel();
                   consentResult.Status = GetConsentState(result.Item3);
 
-                  if (consentResult.Status != LegalConsentState.Approved)
+                  if (consentResult.Status != LegalConsentState.Accepted)
                   {
                      failedMessageIDs.Add(message.RSRID);
                      _Logger?.Log($"The massage, id = {message.RSRID} not updated, Consent {consentResult.Status}", Category.Warning);
@@ -126,17 +127,17 @@ namespace CyveZo.Fuse2.MessageService
 
       /// <summary>
       /// Maps the first matching error key, checked in order "1" to "4", to a consent state.
-      /// Unmatched keys, and key "4", give UnableToProcess, which is never Approved, so any service
+      /// Unmatched keys, and key "4", give Error, which is never Accepted, so any service
       /// exception marks the message failed.
       /// </summary>
       private LegalConsentState GetConsentState(ServiceException ex)
       {
-         LegalConsentState result = LegalConsentState.UnableToProcess;
+         LegalConsentState result = LegalConsentState.Error;
 
          if (ex.Errors.Keys.Contains("1")) result = LegalConsentState.ExistingClientlyConsumerredException;
          else if (ex.Errors.Keys.Contains("2")) result = LegalConsentState.NoClientlyConsumerredException;
          else if (ex.Errors.Keys.Contains("3")) result = LegalConsentState.MemberHasNotBeenConsumerredException;
-         else if (ex.Errors.Keys.Contains("4")) result = LegalConsentState.UnableToProcess;
+         else if (ex.Errors.Keys.Contains("4")) result = LegalConsentState.Error;
 
          return result;
       }
@@ -158,21 +159,21 @@ namespace CyveZo.Fuse2.MessageService
                case "ToggleRead":
                   // A status that is neither NEW nor READ, such as HIDDEN, is left as is for
                   // ToggleRead.
-                  if (message.RSRVisibilityStatus.Equals(RSRVisibilityStatus.NEW))
+                  if (message.RSRVisibilityStatus.Equals(RSRVisibilityStatus.New))
                   {
-                     message.RSRVisibilityStatus = RSRVisibilityStatus.READ;
+                     message.RSRVisibilityStatus = RSRVisibilityStatus.Read;
                   }
-                  else if (message.RSRVisibilityStatus.Equals(RSRVisibilityStatus.READ))
+                  else if (message.RSRVisibilityStatus.Equals(RSRVisibilityStatus.Read))
                   {
-                     message.RSRVisibilityStatus = RSRVisibilityStatus.NEW;
+                     message.RSRVisibilityStatus = RSRVisibilityStatus.New;
                   }
                   break;
 
                case "ToggleHide":
-                  if (message.RSRVisibilityStatus.Equals(RSRVisibilityStatus.NEW) ||
-                      message.RSRVisibilityStatus.Equals(RSRVisibilityStatus.READ))
+                  if (message.RSRVisibilityStatus.Equals(RSRVisibilityStatus.New) ||
+                      message.RSRVisibilityStatus.Equals(RSRVisibilityStatus.Read))
                   {
-                     message.RSRVisibilityStatus = RSRVisibilityStatus.HIDDEN;
+                     message.RSRVisibilityStatus = RSRVisibilityStatus.Hidden;
                   }
                   else
                   {

@@ -437,6 +437,10 @@ public enum LegalConsentState
     Unknown,
     NotRequired,
     Error,
+    // The cloud's refusals of a remote service request's update (its error keys 1-3), as 060's updater reads them.
+    ExistingClientlyConsumerredException,
+    NoClientlyConsumerredException,
+    MemberHasNotBeenConsumerredException,
 }
 
 /// <summary>

@@ -1,6 +1,21 @@
+using System;
+using System.Collections.Generic;
 using System.IO;
+using System.Linq;
+using System.Net;
+using System.Threading.Tasks;
+using CyveZo.Fuse2.MessageService;
+using CyveZo.Fuse2.MessageService.Interfaces;
+using CyveZo.Fuse2.MessageService.Models;
+using CyveZo.Fuse2.MessageService.Support;
+using CyveZo.Fuse2.RemoteFineTuning;
+using CyveZo.XPlatform.CloudCommonData;
+using CyveZo.XPlatform.CloudCommonData.Models;
+using CyveZo.XPlatform.Helpers;
 using CyveZo.Fuse2.FSNotify.Support;
 using Xunit;
+using static JALLERIX.Tests.LandingPageViewModelTests;
+using MessageType = CyveZo.Fuse2.MessageService.Support.MessageType;
 
 namespace JALLERIX.Tests
 {
@@ -23,6 +38,43 @@ namespace JALLERIX.Tests
             Assert.Equal(15, PreferenceReader.GetBrandMarketPreferenceValue(brand, "Delay", null));
             Assert.Null(PreferenceReader.GetBrandMarketPreferenceValue(brand, "Unknown", null));
             Assert.Null(PreferenceReader.GetBrandMarketPreferenceValue(new Brand { BrandPath = Path.Combine(brandDir, "none", "x.exe") }, "Delay", null));
+        }
+
+        private sealed class Loader : IMessageLoader
+        {
+            public IEnumerable<Message> LoadedMessages { get; set; }
+
+            public Task<CloudStatus> LoadMessagesAsync(bool timeToPollforWebUpdates, List<WebUpdateInfo> brandWebUpdates) => Task.FromResult(default(CloudStatus));
+        }
+
+        [Fact]
+        public async Task TheNotifiersMessagesAreHiddenOnlyWhereTheCloudTakesTheChange()
+        {
+            var now = DateTimeOffset.Now;
+            Message Rsr(string id, int minutesAgo) => new() { MessageId = id, MessageDate = now.AddMinutes(-minutesAgo), NotificationType = MessageType.RSRNotification, CurrentMessageState = MessageVisualState.New, PatientFirstName = "Ann", PatientLastName = "Lee", JALLERIXPatientId = "7" };
+            var loader = new Loader { LoadedMessages = new[] { Rsr("a", 30), Rsr("b", 10), new Message { MessageId = "fw", MessageDate = now, NotificationType = MessageType.FirmwareUpdate, CurrentMessageState = MessageVisualState.Read } } };
+            // The cloud refuses the change of "b" (no consent: its error key 2).
+            var rsr = Fake.Of<IRemoteServiceRequestServices>(new()
+            {
+                ["UpdateRemoteServiceRequestStatus"] = args => Task.FromResult(Tuple.Create(true, true, ((RemoteServiceRequestDataModel)args[0]).RSRID == "b"
+                    ? new ServiceException(HttpStatusCode.Forbidden, "consent", new Dictionary<string, string> { ["2"] = "no consent" }) : null))
+            });
+            var updater = new MessageUpdater(Fake.Of<ICloudServices>(new() { ["get_RemoteServiceRequestServices"] = _ => rsr }), null);
+            updater.RSRNotHiddenList.Add(new RemoteServiceRequestDataModel { RSRID = "a", RSRVisibilityStatus = RSRVisibilityStatus.New });
+            updater.RSRNotHiddenList.Add(new RemoteServiceRequestDataModel { RSRID = "b", RSRVisibilityStatus = RSRVisibilityStatus.New });
+            var manager = new MessageManager(loader, updater, null);
+            var events = new List<MessageManagerEventArgs>();
+            manager.MessageManagerEvent += (_, e) => events.Add(e);
+
+            await manager.LoadMessages(false, new List<WebUpdateInfo>());
+            Assert.Equal(new[] { "fw", "b", "a" }, manager.GetAllNotHiddenMessages().Select(m => m.MessageId));
+            Assert.Equal(2, manager.GetNewMessageNumber());
+            Assert.Equal("Lee", Assert.Single(manager.Patients).LastName);
+
+            await manager.UpdateMessages(new() { new UpdateMessageLoad("a", MessageType.RSRNotification, "ToggleHide"), new UpdateMessageLoad("b", MessageType.RSRNotification, "ToggleHide") });
+            Assert.Equal(new[] { "fw", "b" }, manager.GetAllNotHiddenMessages().Select(m => m.MessageId));
+            Assert.Equal(new[] { "InitialLoadComplete", "MessagesUpdated" }, events.Select(e => e.Message));
+            Assert.True(events[1].AnyUpdateErrors);
         }
     }
 }
