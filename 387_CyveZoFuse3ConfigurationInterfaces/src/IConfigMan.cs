@@ -51,6 +51,8 @@ namespace CyveZo.Fuse3.Configuration.Interfaces
 
         void PopulateMarketingFeatures(ISimpleProduct simpleProduct);
 
+        List<MarketingFeature> GetAllMarketingFeatures();
+
         bool AllowWebUpdates { get; }
 
         int NoahModuleId { get; }

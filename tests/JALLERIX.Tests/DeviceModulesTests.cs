@@ -1,4 +1,9 @@
 using System;
+using System.Collections.Generic;
+using System.Threading.Tasks;
+using CyveZo.Fuse2.Cros.ViewModels;
+using CyveZo.Fuse3.Controls.Extended.Interfaces;
+using CyveZo.XPlatform.Common;
 using CyveZo.Fuse2.EarToEarCommunication;
 using CyveZo.Fuse2.EarToEarCommunication.ViewModels;
 using CyveZo.Fuse2.FittingFrameWorkAPI.Interfaces;
@@ -68,6 +73,45 @@ namespace JALLERIX.Tests
             var extension = Services(Fake.Of<IFittingFrameWorkAPI>(new() { ["get_EarToEar"] = _ => handler }));
 
             Assert.True(extension.Resolve<EarToEarCommunicationViewModel>().UseE2EFeature);
+        }
+
+        [Fact]
+        public async Task TheCrosPageShowsTheTransmitterSideAndMuteTheInstrumentsReportAndFollowsTheirChange()
+        {
+            var txSide = EarSide.Left;
+            EventHandler<CyveZo.Fuse3.Shared.Common.EventArgs<EarSide>> txSideChanged = null;
+            var balances = new List<int>();
+            var cros = Fake.Of<IFittingAPICrosBiCrosHandler>(new()
+            {
+                ["CrosBiCrosEnabled"] = _ => true,
+                ["get_TxSide"] = _ => txSide,
+                ["GetMicCrosBalance"] = _ => 2,
+                ["GetCrosMuteFeatureValue"] = _ => true,
+                ["SetMicCrosBalance"] = args => { balances.Add((int)args[0]); return Task.CompletedTask; }
+            });
+            var domainEvents = Fake.Of<IFittingAPIDomainEventHandler>(new() { ["add_TxSideChanged"] = args => txSideChanged = (EventHandler<CyveZo.Fuse3.Shared.Common.EventArgs<EarSide>>)args[0] });
+            object isChecked = null;
+            var muteToggle = Fake.Of<IObjectToggleSwitchViewModel>(new() { ["set_IsChecked"] = args => isChecked = args[0], ["get_IsChecked"] = _ => isChecked ?? false });
+            var extension = Services(Fake.Of<IFittingFrameWorkAPI>());
+            IContainerRegistry registry = extension;
+            registry.RegisterInstance(cros);
+            registry.RegisterInstance(domainEvents);
+            registry.RegisterInstance(Fake.Of<IControlsExtendedFactory>(new() { ["CreateObjectToggleSwitchViewModel"] = _ => muteToggle }));
+
+            var page = extension.Resolve<CrosViewModel>();
+            await page.InitializeAsync();
+            page.Initialize();
+            Assert.True(page.IsCrosEnabled);
+            Assert.Equal(EarSide.Left, page.TxSide);
+            // The switch shows the instruments' microphone active: on while the CROS mute is off.
+            Assert.Equal(false, isChecked);
+
+            // The transmitter moves to the right ear: the page reads it again.
+            txSide = EarSide.Right;
+            txSideChanged(null, new(EarSide.Right));
+            Assert.Equal(EarSide.Right, page.TxSide);
+            page.SliderValue = 5;
+            Assert.Equal(5, balances[^1]);
         }
     }
 }

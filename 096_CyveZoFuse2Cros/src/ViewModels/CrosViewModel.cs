@@ -194,7 +194,7 @@ namespace CyveZo.Fuse2.Cros.ViewModels
                 { "DialogContext", context }
             };
 
-            return CyveZoDialogService?.ShowDialogAsync("FeatureDemoPlayer", parameters, useCyvezoDialogView: true) ?? Task.CompletedTask;
+            return CyveZoDialogService?.ShowDialogAsync("FeatureDemoPlayer", parameters) ?? Task.CompletedTask;
         }
 
         private void SetMuteTuggleButton()
