@@ -160,7 +160,7 @@ namespace CyveZo.Fuse2.Instruments.ViewModels
         {
             if (itemsViewModel != null)
             {
-                var dfsOffView = PresentationFactory.CreateLayoutViewModel(LayoutTypes.Small);
+                var dfsOffView = PresentationFactory.CreateLayoutViewModel(LayoutTypes.Footnote);
                 dfsOffView.Title.Text = GetString(RuntimeStrings.SatisfyWarning);
                 dfsOffView.Thumbnail.Content = Fuse3.Theme.ProgressStates.Information;
                 _SatisfyWarningViewModel = PresentationFactory.CreateBindableContentControlViewModel(dfsOffView, true);
