@@ -154,7 +154,8 @@ namespace CyveZo.Fuse.ADLEVFTCommon
         On,       // ADL is activated, logging is active
         Off,      // ADL is not activated, logging is not active 
         Update,   // Indicates that an update of ADL data is available. 
-        Reset     // Indicates that ADL data is reset
+        Reset,    // Indicates that ADL data is reset
+        Disabled  // the product does not support ADL
     }
 
     public enum ADLSource

@@ -6,7 +6,7 @@ namespace CyveZo.Fuse.Common
     public enum ActiveProductState { None, Connected, Disconnected, Simulated, SimulatedAndOtherSideConnected, CONNECTED = Connected, DISCONNECTED = Disconnected, Active = 5, Calibrating = 6, DeviceInformationLoadedOnly = 7, Streaming = 8 }
     public enum AdultChild { Adult, Child } // per client/device: not a device feature !!!
     public enum AidQuantities { Unilateral, Bilateral, Mono = Unilateral, Binaural = Bilateral, Unknown = Unilateral }
-    public enum AidTypes { CIC, ITC, ITE, BTE, BTEAID = BTE, CICAID = CIC, ITCAID = ITC, ITEAID = ITE, Unassigned = CIC }
+    public enum AidTypes { CIC, ITC, ITE, BTE, BTEAID = BTE, CICAID = CIC, ITCAID = ITC, ITEAID = ITE, Unassigned = CIC, Serenity = 4 }
     public enum AudiogramCurves { AirConduction, BoneConduction, LoudnessDiscomfortLevel, LoudnessDiscomfort = LoudnessDiscomfortLevel }
     public enum AudiometerHeadPhones { TDH4950, InsertPhones, HA1 = TDH4950, HAD200WI = InsertPhones, InsertPhone = InsertPhones, HL6cc2cc = TDH4950 }
     /// <summary>
@@ -146,7 +146,8 @@ namespace CyveZo.Fuse.Common
         HI,
         HIDevice = HI,
         Framework,
-        UnSaved
+        UnSaved,
+        ProductUpgradeList
     }
 
     // these are the WHOLE fitting curves not the gain value
@@ -220,6 +221,9 @@ namespace CyveZo.Fuse.Common
         PhysicalProperties,
         ProgramInfoSpace,
         InstrumentInfoSpace,
-        EnvCluster
+        EnvCluster,
+        CoreJALLERIX,
+        ProgramJALLERIX,
+        VentConfiguration
     }
 }

@@ -43,7 +43,8 @@ namespace CyveZo.Fuse.Common
         Fitting,
         Http,
         NormalFittingMode,
-        StaggTarget
+        StaggTarget,
+        Industry
     }
 
     /// <summary>
@@ -904,7 +905,9 @@ namespace CyveZo.Fuse.Common
         Temp = 0x20,
         Pediatrics = 0x40,
         Application = Platform,
-        PediatricPreferences = Pediatrics
+        PediatricPreferences = Pediatrics,
+        Prescribing = 0x80,
+        Sales = 0x100
     }
 
     /// <summary>

@@ -142,7 +142,10 @@ namespace CyveZo.Fuse.Common
         FrequencyGain,
         MAX,
         MaxSoundGainClamping,
-        NormalizationOffset
+        NormalizationOffset,
+        Form,
+        FormSub,
+        FormFrames
     }
 
     /// <summary>
@@ -181,7 +184,8 @@ namespace CyveZo.Fuse.Common
         SupportsTSG = TSG,
         AnalogVC = AVC,
         HasDaiWires = 0x0400,
-        Isocoupler_Available = 0x0800
+        Isocoupler_Available = 0x0800,
+        Program4 = 0x1000
     }
 
     /// <summary>

@@ -440,6 +440,33 @@ namespace CyveZo.Fuse.DataAccessLayer
             }
             return xEleSounds;
         }
+
+        /// <summary>
+        /// One sound of a media file, as the next generation's loader reads it; its language and
+        /// environments are named in the sound's own media file (the Sounds element's parent).
+        /// </summary>
+        private Sound GetSound(XElement sound, XElement xEleCommonMediaRoot)
+        {
+            XElement xEleMediaRoot = sound.Parent.Parent;
+            return new Sound
+            {
+                ID = int.Parse(sound.Attribute("ID").Value, CultureInfo.InvariantCulture),
+                FilePath = Path.Combine(MultiMediaFilePath ?? string.Empty, sound.Element("SoundPath").Value),
+                Language = sound.Attribute("LN") == null ? string.Empty : MapEnumToString(sound.Attribute("LN").Value, "LN", "MultiMediaData", xEleMediaRoot),
+                PicturePath = Path.Combine(MultiMediaFilePath ?? string.Empty, sound.Element("PicturePath").Value),
+                MinimumIntensity = float.Parse(sound.Element("MinIntensity").Value, CultureInfo.InvariantCulture),
+                MaximumIntensity = float.Parse(sound.Element("MaxIntensity").Value, CultureInfo.InvariantCulture),
+                AverageIntensity = float.Parse(sound.Element("AvgIntensity").Value, CultureInfo.InvariantCulture),
+                Dimensions = GetDimEnums(sound.Attribute("SDM").Value, xEleCommonMediaRoot),
+                DimensionValues = GetDimValueEnums(sound.Attribute("SDMV").Value, xEleCommonMediaRoot),
+                Name = GetObjectName(sound.Element("StringId").Value),
+                RelatedSounds = sound.Element("RelatedSounds").Elements("SoundID").Select(related => int.Parse(related.Value, CultureInfo.InvariantCulture)).ToList(),
+                Dimension = (SoundDimensionEnum)int.Parse(sound.Attribute("SDM").Value, CultureInfo.InvariantCulture),
+                DimensionValue = (SoundDimensionValueEnum)int.Parse(sound.Attribute("SDMV").Value, CultureInfo.InvariantCulture),
+                Environments = sound.Attribute("EV") != null ? GetEnvironments("EV", sound.Attribute("EV").Value, xEleMediaRoot) : null
+            };
+        }
+
         private List<string> GetEnvironments(string attrib, string evFilter, XElement xEleMediaRoot)
         {
             List<string> strEnvironments = new List<string>();
@@ -821,7 +848,7 @@ namespace CyveZo.Fuse.DataAccessLayer
                         // IL must name an InputLevels member, after trimming. When IL is absent, a
                         // warning is raised above and then Value is read anyway, so the exception
                         // is caught below and the curves parsed so far are returned.
-                        SysCurve curve = new SysCurve() { Type = CurveTypes.TR, SoundInputLevel = (InputLevels)Enum.Parse(typeof(InputLevels), offset.Attribute("IL").Value.Trim()) };
+                        SysCurve curve = new SysCurve() { Type = CurveTypes.FittingRuleOffsets, SoundInputLevel = (InputLevels)Enum.Parse(typeof(InputLevels), offset.Attribute("IL").Value.Trim()) };
 
                         // Offsets are written as "(path dB)" pairs. Splitting on ')' and dropping
                         // '(' turns "(250 3)(500 -2)" into the points 250→3 and 500→-2. Values

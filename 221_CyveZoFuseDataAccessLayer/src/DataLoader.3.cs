@@ -44,7 +44,7 @@ namespace CyveZo.Fuse.DataAccessLayer
             RemoveApplicationClassAutoCreatedFolder();
             // All five layers are requested; the overload sorts them by enum value, so the order
             // they are applied in follows the SourcePreference values, not the order written here.
-            return LoadPreferenceData(SourcePreference.User | SourcePreference.Machine | SourcePreference.Market | SourcePreference.Brand | SourcePreference.Main);
+            return LoadPreferenceData(SourcePreference.User | SourcePreference.Machine | SourcePreference.Market | SourcePreference.Brand | SourcePreference.Platform);
         }
 
         /// <summary>
@@ -125,7 +125,7 @@ namespace CyveZo.Fuse.DataAccessLayer
 
                     switch (pref)
                     {
-                        case SourcePreference.Main:
+                        case SourcePreference.Platform:
                             filePath = string.Format(CultureInfo.InvariantCulture, "{0}{1}", XmlPath, "Preferences.pref");
                             break;
                         case SourcePreference.Brand:
@@ -143,7 +143,7 @@ namespace CyveZo.Fuse.DataAccessLayer
                             break;
                         // The combined Brand | Main value has no file of its own, so filePath
                         // keeps whatever the previous iteration set.
-                        case SourcePreference.Brand | SourcePreference.Main:
+                        case SourcePreference.Brand | SourcePreference.Platform:
                             break;
                         case SourcePreference.Market:
                             // The market file keeps the rest of the document loaded earlier from
@@ -233,7 +233,7 @@ namespace CyveZo.Fuse.DataAccessLayer
             {
                 switch (source)
                 {
-                    case SourcePreference.Main:
+                    case SourcePreference.Platform:
                         mandatory = true;
                         strPrefFile = Path.Combine(XmlPath, "Preferences.pref");
                         // The loaded element is kept in a field as well so a later save can reuse
@@ -277,7 +277,7 @@ namespace CyveZo.Fuse.DataAccessLayer
                             xPrefFile = xmlUserPref = XElement.Load(strPrefFile);
                         }
                         break;
-                    case SourcePreference.Brand | SourcePreference.Main:
+                    case SourcePreference.Brand | SourcePreference.Platform:
                         break;
                 }
 
@@ -356,16 +356,16 @@ namespace CyveZo.Fuse.DataAccessLayer
                     case "Boolean":
                         // A Boolean default is true only for the text "1"; any other value gives
                         // false.
-                        Session.Instance.Preferences.Add(new PreferenceBool { ID = strPrefID, Type = PreferenceDataType.Bool, Name = GetObjectNameNew(elePref, "Name"), DefaultValue = elePref.Attribute("DefaultValue").Value.ToString() == "1" ? true : false, Value = elePref.Attribute("DefaultValue").Value.ToString() == "1" ? true : false, Source = SourcePreference.Main });
+                        Session.Instance.Preferences.Add(new PreferenceBool { ID = strPrefID, Type = PreferenceDataType.BOOL, Name = GetObjectNameNew(elePref, "Name"), DefaultValue = elePref.Attribute("DefaultValue").Value.ToString() == "1" ? true : false, Value = elePref.Attribute("DefaultValue").Value.ToString() == "1" ? true : false, Source = SourcePreference.Platform });
                         break;
                     case "Int":
-                        Session.Instance.Preferences.Add(new PreferenceNumber { ID = strPrefID, Type = PreferenceDataType.Number, Name = GetObjectNameNew(elePref, "Name"), DefaultValue = Int64.Parse(elePref.Attribute("DefaultValue").Value.ToString(), CultureInfo.InvariantCulture), Value = Int64.Parse(elePref.Attribute("DefaultValue").Value.ToString(), CultureInfo.InvariantCulture), Source = SourcePreference.Main });
+                        Session.Instance.Preferences.Add(new PreferenceNumber { ID = strPrefID, Type = PreferenceDataType.INT, Name = GetObjectNameNew(elePref, "Name"), DefaultValue = Int64.Parse(elePref.Attribute("DefaultValue").Value.ToString(), CultureInfo.InvariantCulture), Value = Int64.Parse(elePref.Attribute("DefaultValue").Value.ToString(), CultureInfo.InvariantCulture), Source = SourcePreference.Platform });
                         break;
                     case "String":
-                        Session.Instance.Preferences.Add(new PreferenceString { ID = strPrefID, Type = PreferenceDataType.String, Name = GetObjectNameNew(elePref, "Name"), DefaultValue = elePref.Attribute("DefaultValue").Value.ToString(), Value = elePref.Attribute("DefaultValue").Value.ToString(), Source = SourcePreference.Main });
+                        Session.Instance.Preferences.Add(new PreferenceString { ID = strPrefID, Type = PreferenceDataType.STRING, Name = GetObjectNameNew(elePref, "Name"), DefaultValue = elePref.Attribute("DefaultValue").Value.ToString(), Value = elePref.Attribute("DefaultValue").Value.ToString(), Source = SourcePreference.Platform });
                         break;
                     case "Enum":
-                        Session.Instance.Preferences.Add(new PreferenceEnum { ID = strPrefID, Type = PreferenceDataType.Enum, Name = GetObjectNameNew(elePref, "Name"), Values = LoadNewPrefenceValues(elePref), Source = SourcePreference.Main });
+                        Session.Instance.Preferences.Add(new PreferenceEnum { ID = strPrefID, Type = PreferenceDataType.ENUM, Name = GetObjectNameNew(elePref, "Name"), Values = LoadNewPrefenceValues(elePref), Source = SourcePreference.Platform });
                         // Looks the preference up again by ID after adding it, so a duplicate ID
                         // already in the list would be found instead of the new entry.
                         PreferenceEnum enPref = (PreferenceEnum)Session.Instance.Preferences.Find(p => p.ID == strPrefID);
@@ -380,7 +380,7 @@ namespace CyveZo.Fuse.DataAccessLayer
                         }
                         break;
                     default:
-                        throw (new DFuseException("Preference Type Not defined in Preference.pref file.", ExceptionSeverity.Abort, ErrorCode.FileSchemaMissMatch));
+                        throw (new DFuseException("Preference Type Not defined in Preference.pref file.", ExceptionSeverity.Fatal, ErrorCode.FileSchemaMissMatch));
                 }
             }
             catch (Exception ex)
@@ -407,12 +407,12 @@ namespace CyveZo.Fuse.DataAccessLayer
                     // ignoring case; a bad value aborts the whole list through the catch, which
                     // returns only the options added before it.
                     foreach (RulePreferenceValue PrefVal in elePref.Element("Values").Elements("Value")
-                                .Select(pv => new RulePreferenceValue(SourcePreference.Main)
+                                .Select(pv => new RulePreferenceValue(SourcePreference.Platform)
                                 {
                                     ID = pv.Attribute("ID").Value,
                                     Type = (FittingRuleTypes)Enum.Parse(typeof(FittingRuleTypes),
                                                                            pv.Attribute("BaseType").Value, true),
-                                    Offsets = LoadTargetRuleOffsets(pv, SourcePreference.Main),
+                                    Offsets = LoadTargetRuleOffsets(pv, SourcePreference.Platform),
                                     Name = GetObjectNameNew(pv, "Name"),
                                     Description = GetObjectNameNew(pv, "Description")
                                 }).ToList())
@@ -423,7 +423,7 @@ namespace CyveZo.Fuse.DataAccessLayer
                 else if (elePref != null && elePref.Element("Values") != null && elePref.Element("Values").Elements("Value") != null)
                 {
                     PrefValues = elePref.Element("Values").Elements("Value")
-                                .Select(pv => new PreferenceValue(SourcePreference.Main)
+                                .Select(pv => new PreferenceValue(SourcePreference.Platform)
                                 {
                                     ID = pv.Attribute("ID").Value,
                                     Name = GetObjectNameNew(pv, "Name"),
@@ -462,7 +462,7 @@ namespace CyveZo.Fuse.DataAccessLayer
                         XElement ePref = ePrefenceEnum.Current;
                         if (ePref.Attribute("ID") == null || ePref.Attribute("DefaultValue") == null)
                         {
-                            throw new DFuseException("Preference ID or default value is missing", ExceptionSeverity.Abort, ErrorCode.FileSchemaMissMatch);
+                            throw new DFuseException("Preference ID or default value is missing", ExceptionSeverity.Fatal, ErrorCode.FileSchemaMissMatch);
                         }
                         // A Pref not yet in the session is created as a new entry; an existing one
                         // is updated by the current layer.
@@ -520,21 +520,21 @@ namespace CyveZo.Fuse.DataAccessLayer
 
 
             bool bTargetRule = (ElePref.Attribute("ID").Value == StrTargetRule) ? true : false;
-            if (Pref.Type == PreferenceDataType.Bool)
+            if (Pref.Type == PreferenceDataType.BOOL)
             {
                 Pref.DefaultValue = ((PreferenceBool)Pref).Value = ElePref.Attribute("DefaultValue").Value == "1" ? true : false;
             }
-            else if (Pref.Type == PreferenceDataType.Number)
+            else if (Pref.Type == PreferenceDataType.INT)
             {
                 // Later layers parse numbers as Int32 while new entries use Int64, so an
                 // overriding value outside the Int32 range throws here.
                 Pref.DefaultValue = ((PreferenceNumber)Pref).Value = Int32.Parse(ElePref.Attribute("DefaultValue").Value, CultureInfo.InvariantCulture);
             }
-            else if (Pref.Type == PreferenceDataType.String)
+            else if (Pref.Type == PreferenceDataType.STRING)
             {
                 Pref.DefaultValue = ((PreferenceString)Pref).Value = ElePref.Attribute("DefaultValue").Value;
             }
-            else if (Pref.Type == PreferenceDataType.Enum && ElePref.Element("Values") == null | bTargetRule)
+            else if (Pref.Type == PreferenceDataType.ENUM && ElePref.Element("Values") == null | bTargetRule)
             {
                 // A default naming an option that does not exist is ignored and the earlier
                 // default is kept.
@@ -544,7 +544,7 @@ namespace CyveZo.Fuse.DataAccessLayer
 
             try
             {
-                if (Pref.Type == PreferenceDataType.Enum && ElePref.Element("Values") != null && ElePref.Element("Values").Elements("Value") != null)
+                if (Pref.Type == PreferenceDataType.ENUM && ElePref.Element("Values") != null && ElePref.Element("Values").Elements("Value") != null)
                 {
                     using (IEnumerator<XElement> valueEnum = ElePref.Element("Values").Elements("Value").GetEnumerator())
                     {

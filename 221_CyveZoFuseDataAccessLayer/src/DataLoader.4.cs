@@ -28,7 +28,7 @@ namespace CyveZo.Fuse.DataAccessLayer
             // Takes a preference when it belongs to this source, has a source-specific default, or
             // is an enum with at least one value from this source. The cast assumes every
             // Enum-typed preference is a PreferenceEnum.
-            filteredPreferences = Session.Instance.Preferences.FindAll(pref => pref.Source == source || pref.DefaultValues.ContainsKey(source) || (pref.Type == PreferenceDataType.Enum && (pref as PreferenceEnum).Values.Find(prefv => prefv.Source == source) != null));
+            filteredPreferences = Session.Instance.Preferences.FindAll(pref => pref.Source == source || pref.DefaultValues.ContainsKey(source) || (pref.Type == PreferenceDataType.ENUM && (pref as PreferenceEnum).Values.Find(prefv => prefv.Source == source) != null));
 
             // The caller's element is cleared and refilled, so any earlier children and attributes
             // are lost. It is passed by ref, but the method never replaces the reference.
@@ -45,9 +45,9 @@ namespace CyveZo.Fuse.DataAccessLayer
                     // default. A type outside the four listed gives a null Type value, which makes
                     // the XAttribute constructor throw. A missing default or a non-PreferenceValue
                     // enum default throws NullReferenceException, which the catch below reports.
-                    XElement prefElem = new XElement("Pref", new XAttribute("ID", pref.ID), new XAttribute("Type", pref.Type == PreferenceDataType.Enum ? "Enum" : (pref.Type == PreferenceDataType.Boolean ? "Boolean" : (pref.Type == PreferenceDataType.Int ? "Int" : (pref.Type == PreferenceDataType.String ? "String" : null)))), pref.DefaultValues.ContainsKey(source) ? (new XAttribute("DefaultValue", (pref.Type == PreferenceDataType.Boolean ? Convert.ToBoolean(pref.DefaultValues[source] , System.Globalization.CultureInfo.InvariantCulture) ? "1" : "0" : pref.Type == PreferenceDataType.Enum ? (pref.DefaultValues[source] as PreferenceValue).ID : pref.DefaultValues[source].ToString()))) : new XAttribute("DefaultValue", (pref.Type == PreferenceDataType.Boolean ? Convert.ToBoolean(pref.DefaultValue , System.Globalization.CultureInfo.InvariantCulture) ? "1" : "0" : pref.Type == PreferenceDataType.Enum ? (pref.DefaultValue as PreferenceValue).ID : pref.DefaultValue.ToString())), !pref.DefaultValues.ContainsKey(SourcePreference.Prescribing) && !pref.DefaultValues.ContainsKey(SourcePreference.Sales) ? new XElement("Name", pref.Name.StringID > 0 ? new XAttribute("ID", pref.Name.StringID) : new XAttribute("DefaultValue", pref.Name.StringValue)) : null);
+                    XElement prefElem = new XElement("Pref", new XAttribute("ID", pref.ID), new XAttribute("Type", pref.Type == PreferenceDataType.ENUM ? "Enum" : (pref.Type == PreferenceDataType.Boolean ? "Boolean" : (pref.Type == PreferenceDataType.INT ? "Int" : (pref.Type == PreferenceDataType.STRING ? "String" : null)))), pref.DefaultValues.ContainsKey(source) ? (new XAttribute("DefaultValue", (pref.Type == PreferenceDataType.Boolean ? Convert.ToBoolean(pref.DefaultValues[source] , System.Globalization.CultureInfo.InvariantCulture) ? "1" : "0" : pref.Type == PreferenceDataType.ENUM ? (pref.DefaultValues[source] as PreferenceValue).ID : pref.DefaultValues[source].ToString()))) : new XAttribute("DefaultValue", (pref.Type == PreferenceDataType.Boolean ? Convert.ToBoolean(pref.DefaultValue , System.Globalization.CultureInfo.InvariantCulture) ? "1" : "0" : pref.Type == PreferenceDataType.ENUM ? (pref.DefaultValue as PreferenceValue).ID : pref.DefaultValue.ToString())), !pref.DefaultValues.ContainsKey(SourcePreference.Prescribing) && !pref.DefaultValues.ContainsKey(SourcePreference.Sales) ? new XElement("Name", pref.Name.StringID > 0 ? new XAttribute("ID", pref.Name.StringID) : new XAttribute("DefaultValue", pref.Name.StringValue)) : null);
 
-                    if (pref.Type == PreferenceDataType.Enum)
+                    if (pref.Type == PreferenceDataType.ENUM)
                     {
                         PreferenceEnum enumPref = pref as PreferenceEnum;
 

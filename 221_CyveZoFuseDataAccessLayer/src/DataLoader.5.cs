@@ -335,9 +335,9 @@ namespace CyveZo.Fuse.DataAccessLayer
                     // IndexOutOfRange, and the catch below then stops the whole loop, so later
                     // products keep their old filters.
                     var ppffbr = product.ProductID.Split('.');
-                    product.lPP = MapEnum(ppffbr[2], SPDEnumTypes.BehindTheEarProductLine.ToString(), "SuperProductData");
-                    product.lFF = MapEnum(ppffbr[3], SPDEnumTypes.FittingFormula.ToString(), "SuperProductData");
-                    product.lBR = MapEnum(ppffbr[0], SPDEnumTypes.BatteryType.ToString(), "SuperProductData");
+                    product.lPP = MapEnum(ppffbr[2], SPDEnumTypes.PP.ToString(), "SuperProductData");
+                    product.lFF = MapEnum(ppffbr[3], SPDEnumTypes.FF.ToString(), "SuperProductData");
+                    product.lBR = MapEnum(ppffbr[0], SPDEnumTypes.BR.ToString(), "SuperProductData");
                 }
             }
             catch (Exception ex)
@@ -742,19 +742,19 @@ namespace CyveZo.Fuse.DataAccessLayer
                     // Connection Animations
                     if (connectionAnimationsElement != null)
                     {
-                        SetProductAnimation(p, connectedAnimationElement, ConnectionAnimationTypes.Wired);
-                        SetProductAnimation(p, connectedStillAnimationElement, ConnectionAnimationTypes.WiredStill);
-                        SetProductAnimation(p, wirelessAnimationElement, ConnectionAnimationTypes.Wireless);
-                        SetProductAnimation(p, wirelessStillAnimationElement, ConnectionAnimationTypes.WirelessStill);
+                        SetProductAnimation(p, connectedAnimationElement, ConnectionAnimationTypes.WiredAnimation);
+                        SetProductAnimation(p, connectedStillAnimationElement, ConnectionAnimationTypes.WiredDisabledAnimation);
+                        SetProductAnimation(p, wirelessAnimationElement, ConnectionAnimationTypes.WirelessAnimation);
+                        SetProductAnimation(p, wirelessStillAnimationElement, ConnectionAnimationTypes.WirelessDisabledAnimation);
                     }
 
                     // MultiButton Animations
                     if (multiButtonAnimationsElement != null)
                     {
-                        SetMultiButtonAnimation(p, mButtonPressLongAnimationElement, MultiButtonAnimationTypes.ButtonPressLong, MultiButtonAnimationTypes.ButtonPressLongStill);
-                        SetMultiButtonAnimation(p, mButtonReleaseLongAnimationElement, MultiButtonAnimationTypes.ButtonReleaseLong, MultiButtonAnimationTypes.ButtonReleaseLongStill);
-                        SetMultiButtonAnimation(p, mButtonPressShortAnimationElement, MultiButtonAnimationTypes.ButtonPressShort, MultiButtonAnimationTypes.ButtonPressShortStill);
-                        SetMultiButtonAnimation(p, mButtonReleaseShortAnimationElement, MultiButtonAnimationTypes.ButtonReleaseShort, MultiButtonAnimationTypes.ButtonReleaseShortStill);
+                        SetMultiButtonAnimation(p, mButtonPressLongAnimationElement, MultiButtonAnimationTypes.LongDownAnimation, MultiButtonAnimationTypes.LongDownDisabledAnimation);
+                        SetMultiButtonAnimation(p, mButtonReleaseLongAnimationElement, MultiButtonAnimationTypes.LongUpAnimation, MultiButtonAnimationTypes.LongUpDisabledAnimation);
+                        SetMultiButtonAnimation(p, mButtonPressShortAnimationElement, MultiButtonAnimationTypes.ShortDownAnimation, MultiButtonAnimationTypes.ShortDownDisabledAnimation);
+                        SetMultiButtonAnimation(p, mButtonReleaseShortAnimationElement, MultiButtonAnimationTypes.ShortUpAnimation, MultiButtonAnimationTypes.ShortUpDisabledAnimation);
                     }
 
                     // Dome Animation( Reconfigure Menu )

@@ -137,7 +137,7 @@ namespace CyveZo.Fuse.DataAccessLayer
             {
                 // NVM dirty flags are cleared even after a failure or a null product. Values just
                 // loaded from the database therefore never count as unsaved device changes.
-                Session.Instance.ClearAllDirtyFlags(new DirtyFlag[] { DirtyFlag.NVM });
+                Session.Instance.ClearAllDirtyFlags(DirtyFlag.HI);
                 // Matches the start call: the time study was started only when the cast succeeded.
                 if (activeProductObj != null)
                 {
@@ -344,6 +344,23 @@ namespace CyveZo.Fuse.DataAccessLayer
         }
 
         /// <summary>
+        /// One feature change of a wizard solution, from the attributes the next generation's
+        /// wizard data names (ID, Type, Value, Limit, Indexes); the change is keyed by its feature.
+        /// </summary>
+        private static FeatureChange GetFeatureChangeFromElement(XElement element)
+        {
+            return new FeatureChange
+            {
+                ID = (string)element.Attribute("ID"),
+                FeatureID = (string)element.Attribute("ID"),
+                Type = (FeatureChangeType)Enum.Parse(typeof(FeatureChangeType), (string)element.Attribute("Type")),
+                Value = (string)element.Attribute("Value"),
+                Limit = (string)element.Attribute("Limit"),
+                Indexes = (string)element.Attribute("Indexes")
+            };
+        }
+
+        /// <summary>
         /// Loads the tool program data.
         /// </summary>
         /// <param name="activeProductObj">The active product obj.</param>
@@ -354,7 +371,7 @@ namespace CyveZo.Fuse.DataAccessLayer
                 UInt16 maxSlot = DomainConstants.MinimumSlotCount;
                 // The Program4 option raises the slot count from the minimum to the maximum
                 // constant.
-                if ((activeProductObj.ProductStore.AvailableOptions & (long)ProductAvailableOptions.Program4) > 0)
+                if ((activeProductObj.ProductStore.AvailableOptions & (long)DeviceOptions.Program4) > 0)
                 {
                     maxSlot = DomainConstants.MaximumSlotCount;
                 }
@@ -451,7 +468,7 @@ namespace CyveZo.Fuse.DataAccessLayer
                 // throw is caught and handled below, so the method itself still returns normally.
                 if (filterElements.Count() < 1)
                 {
-                    throw new CyveZo.Fuse.Support.DFuseException("Error Load SPD, check if Feature has invalid default value", ExceptionSeverity.NonRecoverable, 0);
+                    throw new CyveZo.Fuse.Support.DFuseException("Error Load SPD, check if Feature has invalid default value", ExceptionSeverity.Fatal, 0);
                 }
                 else if (filterElements.Count() == 1)
                 {
@@ -529,7 +546,7 @@ namespace CyveZo.Fuse.DataAccessLayer
                 // true is the per-environment FactoryGainType used.
                 bool useFilterTypes = preferenceBool == null || !preferenceBool.Value;
                 // NoneLin is the fallback when no ResetGain preference exists.
-                FactoryGainTypes filterFacGainTypeValue = FactoryGainTypes.NoneLin;
+                FactoryGainTypes filterFacGainTypeValue = FactoryGainTypes.NONE;
 
                 if (useFilterTypes)
                 {

@@ -328,7 +328,7 @@ namespace CyveZo.Fuse.DataAccessLayer
                         }
                         else
                         {
-                            featureObj.FeatureType = bIsProgramFeature ? FeatureTypes.Program : FeatureTypes.Core;
+                            featureObj.FeatureType = bIsProgramFeature ? FeatureTypes.Program : FeatureTypes.Instrument;
                         }
                     }
 

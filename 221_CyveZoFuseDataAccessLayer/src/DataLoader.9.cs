@@ -221,7 +221,7 @@ namespace CyveZo.Fuse.DataAccessLayer
                 SetCurrentAlgoPackage(activeProductObj.ProductStore.AlgoPackage);
 
                 // Gets a list of Program features from the data file.
-                List<XElement> listsPrograms = RootElement.Element("ProductData").Element("Programs").Elements().Where(e => this.MatchesPP(e, activeProductObj.ProductStore) && this.MatchesFF(e, activeProductObj.ProductStore)).ToList();
+                List<XElement> listsPrograms = RootElement.Element("ProductData").Element("Programs").Elements().Where(e => MatchesPP(e, activeProductObj.ProductStore) && MatchesFF(e, activeProductObj.ProductStore)).ToList();
 
                 // Program elements are matched by the suffix of their name, so slot index 0 looks
                 // for names ending in "1". Names ending in "11" also end in "1", and Find returns
@@ -270,14 +270,14 @@ namespace CyveZo.Fuse.DataAccessLayer
                     // Exactly one matching limit is expected.
                     if (currentProgramElements.Element("Limits").Elements().Count() > 0)
                     {
-                        IEnumerable<string> limits = currentProgramElements.Element("Limits").Elements().Where(e => this.MatchesPP(e, activeProductObj.ProductStore) && this.MatchesFF(e, activeProductObj.ProductStore) && this.ElementHasValue(e)).Select(e => e.Value);
+                        IEnumerable<string> limits = currentProgramElements.Element("Limits").Elements().Where(e => MatchesPP(e, activeProductObj.ProductStore) && MatchesFF(e, activeProductObj.ProductStore) && ElementHasValue(e)).Select(e => e.Value);
 
                         // After filtering by product and dropping empty values, zero or several
                         // remaining limits are treated as a data error. The throw is caught below,
                         // so the slot keeps its previous limit and the caller is not told.
                         if (limits.Count() != 1)
                         {
-                            throw new DFuseException(@"Program Limits from SPD file error", ExceptionSeverity.High, 0);
+                            throw new DFuseException(@"Program Limits from SPD file error", ExceptionSeverity.Major, 0);
                         }
 
                         if (programObj != null)
@@ -352,7 +352,7 @@ namespace CyveZo.Fuse.DataAccessLayer
                 // the rest of the categories while keeping those already added.
                 Ap.TBWCategories.Clear();
 
-                foreach (XElement xEleCategory in RootElement.Element("ProductData").Element("TBWCategories").Elements().Where(e => this.MatchesPP(e, Ap.ProductStore) && this.MatchesFF(e, Ap.ProductStore)))
+                foreach (XElement xEleCategory in RootElement.Element("ProductData").Element("TBWCategories").Elements().Where(e => MatchesPP(e, Ap.ProductStore) && MatchesFF(e, Ap.ProductStore)))
                 {
                     TextWizardCategory category = new TextWizardCategory
                     {
@@ -389,7 +389,7 @@ namespace CyveZo.Fuse.DataAccessLayer
 
             try
             {
-                foreach (XElement xEleProblem in xEleProblems.Elements("Prb").Where(e => this.MatchesFF(e, product) && this.MatchesPP(e, product)))
+                foreach (XElement xEleProblem in xEleProblems.Elements("Prb").Where(e => MatchesFF(e, product) && MatchesPP(e, product)))
                 {
                     TextWizardProblem problem = new TextWizardProblem
                     {
@@ -427,7 +427,7 @@ namespace CyveZo.Fuse.DataAccessLayer
             TextWizardSolutions solutions = new TextWizardSolutions();
             try
             {
-                foreach (XElement xEleSolution in xEleSolutions.Elements("Sol").Where(e => this.MatchesFF(e, product) && this.MatchesPP(e, product)))
+                foreach (XElement xEleSolution in xEleSolutions.Elements("Sol").Where(e => MatchesFF(e, product) && MatchesPP(e, product)))
                 {
                     TextWizardSolution solution = new TextWizardSolution
                     {
@@ -438,7 +438,7 @@ namespace CyveZo.Fuse.DataAccessLayer
                     solution.RunTimeFilter = this.GetTBWRunTimeFilterType(xEleSolution);
                     // Solutions without a FeatureChanges or Offsets element get null rather than
                     // an empty collection, so consumers must check for null.
-                    solution.FeatureChanges = xEleSolution.Element("FeatureChanges") == null ? null : this.GetFeatureChanges(xEleSolution, product);
+                    solution.FeatureChanges = xEleSolution.Element("FeatureChanges") == null ? null : GetFeatureChanges(xEleSolution, product);
                     // Wizard offsets are read as "SuperProductData", so their curves start Unknown
                     // and become sub or frame curves by input level.
                     solution.Offsets = xEleSolution.Element("Offsets") == null ? null : this.GetOffsets(xEleSolution.Element("Offsets"), "SuperProductData", product);
@@ -496,13 +496,13 @@ namespace CyveZo.Fuse.DataAccessLayer
                     else
                     {
                         //unknown values are converted to None
-                        curve.SoundInputLevel = InputLevels.None;
+                        curve.SoundInputLevel = InputLevels.Undefined;
                     }
 
                     //curves without a sound input level become sub curves, the others frame curves
                     if (curve.Type == CurveTypes.Unknown)
                     {
-                        if (curve.SoundInputLevel == InputLevels.None)
+                        if (curve.SoundInputLevel == InputLevels.Undefined)
                         {
                             curve.Type = CurveTypes.FormSub;
                         }
@@ -581,15 +581,15 @@ namespace CyveZo.Fuse.DataAccessLayer
 
                 // A disabled support level skips colours and parameters entirely, leaving them
                 // unset.
-                if (ap.ADL.SupportLevel == ADLSupportLevels.Disabled)
+                if (ap.ADL.SupportLevel == ADLSupportLevels.None)
                 {
                     ap.ADL.LoggingState = ADLLoggingStates.Disabled;
                 }
                 else
                 {
-                    ap.ADL.LoggingState = ADLLoggingStates.Inactive;
+                    ap.ADL.LoggingState = ADLLoggingStates.Off;
 
-                    IEnumerable<XElement> ieDataPointColors = ADLData.Element("ADLColors").Elements().Where(e => this.MatchesPP(e, ap.ProductStore) && this.MatchesFF(e, ap.ProductStore));
+                    IEnumerable<XElement> ieDataPointColors = ADLData.Element("ADLColors").Elements().Where(e => MatchesPP(e, ap.ProductStore) && MatchesFF(e, ap.ProductStore));
 
                     ap.ADL.DataPointColors = new List<System.Windows.Media.Color>();
 
@@ -598,7 +598,7 @@ namespace CyveZo.Fuse.DataAccessLayer
                         ap.ADL.DataPointColors.Add((System.Windows.Media.Color)System.Windows.Media.ColorConverter.ConvertFromString(xElement.Element("V").Value));
                     }
 
-                    IEnumerable<XElement> ieADLParameters = ADLData.Element("ADLParameters").Elements().Where(e => this.MatchesPP(e, ap.ProductStore) && this.MatchesFF(e, ap.ProductStore) && this.MatchesBR(e, ap.ProductStore));
+                    IEnumerable<XElement> ieADLParameters = ADLData.Element("ADLParameters").Elements().Where(e => MatchesPP(e, ap.ProductStore) && MatchesFF(e, ap.ProductStore) && MatchesBR(e, ap.ProductStore));
                     int i;
                     foreach (XElement parameterElement in ieADLParameters)
                     {
@@ -627,7 +627,7 @@ namespace CyveZo.Fuse.DataAccessLayer
 
 
                         // ADL DataPoint
-                        IEnumerable<XElement> ieADLDataPoints = parameterElement.Element("Points").Elements().Where(e => this.MatchesBR(e, ap.ProductStore));
+                        IEnumerable<XElement> ieADLDataPoints = parameterElement.Element("Points").Elements().Where(e => MatchesBR(e, ap.ProductStore));
 
                         // The colour index restarts for each parameter, so the nth point of every
                         // parameter gets the nth colour. Points beyond the colour list are drawn
@@ -713,7 +713,7 @@ namespace CyveZo.Fuse.DataAccessLayer
             if (element != null)
             {
                 // When no matching element is found, the path is left empty rather than null.
-                XElement pathElement = element.Elements().Where(e => this.MatchesPP(e, ap) && this.MatchesFF(e, ap)).FirstOrDefault();
+                XElement pathElement = element.Elements().Where(e => MatchesPP(e, ap) && MatchesFF(e, ap)).FirstOrDefault();
 
                 if (pathElement != null)
                 {
@@ -742,7 +742,7 @@ namespace CyveZo.Fuse.DataAccessLayer
                 XElement xEle = RootElement.Element("ProductData").Element("InSituDomeTypes");
                 // The dome section is optional. Without it, or when it does not match this
                 // product, ap.InSituDomeTypes is left as it was and the method still returns true.
-                if (xEle != null && MatchesFF(xEle, ap.ProductStore) && this.MatchesPP(xEle, ap.ProductStore))
+                if (xEle != null && MatchesFF(xEle, ap.ProductStore) && MatchesPP(xEle, ap.ProductStore))
                 {
                     CyveZo.Fuse.DomainSupport.InSituDomeTypes domeTypes = new InSituDomeTypes();
                     domeTypes.ID = xEle.Name.ToString();
@@ -752,7 +752,7 @@ namespace CyveZo.Fuse.DataAccessLayer
                     this.LoadObjectPropertyValue(ref dummyObject, xEle.Element("StringId"), "Name", "ObjectName", ap.ProductStore);
 
                     //Load Options for possible dome opening types
-                    IEnumerable<XElement> xEleCollection = xEle.Elements().Where(e => this.MatchesPP(e, ap.ProductStore) && this.MatchesFF(e, ap.ProductStore) && e.Attribute("T").Value.ToUpper() == "O");
+                    IEnumerable<XElement> xEleCollection = xEle.Elements().Where(e => MatchesPP(e, ap.ProductStore) && MatchesFF(e, ap.ProductStore) && e.Attribute("T").Value.ToUpper() == "O");
 
                     List<InSituDomeTypeValue> values = new List<InSituDomeTypeValue>();
                     // The same object variable is reused because LoadObjectPropertyValue takes it

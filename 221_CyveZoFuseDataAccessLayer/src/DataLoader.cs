@@ -967,7 +967,7 @@ namespace CyveZo.Fuse.DataAccessLayer
                             catch(System.Xml.XmlException xex)
                             {
                                 // Catch exception for corrupt file
-                                throw new DFuseException(String.Format(CultureInfo.InvariantCulture, "The file {0} did not load correctly{1}{2}", fileInfo.Name, Environment.NewLine, xex.Message), ExceptionSeverity.Warning, 0);
+                                throw new DFuseException(String.Format(CultureInfo.InvariantCulture, "The file {0} did not load correctly{1}{2}", fileInfo.Name, System.Environment.NewLine, xex.Message), ExceptionSeverity.Warning, 0);
                             }
                             
 

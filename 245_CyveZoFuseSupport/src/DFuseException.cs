@@ -23,6 +23,10 @@ namespace CyveZo.Fuse.Support
         {
         }
 
+        public DFuseException(string message, ExceptionSeverity severity, ErrorCode code) : this(message, severity, (int)code)
+        {
+        }
+
         public DFuseException(string message, ExceptionSeverity severity, int key, Exception innerException) : base(message, innerException)
         {
             Severity = severity;
@@ -49,6 +53,14 @@ namespace CyveZo.Fuse.Support
     public enum SupportLayers
     {
         BusinessLayer = 1
+    }
+
+    /// <summary>
+    /// The failure an exception names; its number is the exception's key (after the layers' keys).
+    /// </summary>
+    public enum ErrorCode
+    {
+        FileSchemaMissMatch = 2
     }
 
     public static class ExceptionFactory
