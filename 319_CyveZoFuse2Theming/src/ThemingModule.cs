@@ -5,7 +5,6 @@ using Prism.Regions;
 using CyveZo.Fuse2.Theming.Common;
 using CyveZo.Fuse2.Theming.Serializable.Configuration;
 using CyveZo.Fuse2.Theming.ViewModels.Fonts;
-using CyveZo.Fuse2.Theming.Views.Card;
 using CyveZo.Fuse2.Theming.Views.Colors;
 using CyveZo.Fuse2.Theming.Views.Fonts;
 using CyveZo.Fuse2.Theming.Views.Images;
@@ -20,6 +19,8 @@ using System.Windows.Resources;
 using System.Xml.Serialization;
 using CyveZo.Fuse2.Config;
 using CyveZo.Fuse2.Theming.Views;
+using CyveZo.Fuse2.Theming.MoveToDLL;
+using CyveZo.Fuse2.Theming.ViewModels.Support;
 using CyveZo.XPlatform.Logging.Interfaces;
 
 namespace CyveZo.Fuse2.Theming
@@ -50,8 +51,23 @@ namespace CyveZo.Fuse2.Theming
 
 
 
+		/// <summary>
+		/// What the theming pages take: the tool's one context, the application and imaging
+		/// services, and the configuration of the resources they edit.
+		/// </summary>
+		public void RegisterTypes(IContainerRegistry containerRegistry)
+		{
+			containerRegistry.RegisterSingleton<ThemingContext>();
+			containerRegistry.Register<IApplication, WPFApplication>();
+			containerRegistry.Register<IImaging, WPFImaging>();
+			containerRegistry.RegisterSingleton(typeof(ThemingConfiguration), _ => _ThemingConfiguration ??= LoadConfiguration());
+		}
+
 		public void OnInitialized(IContainerProvider containerProvider)
 		{
+			// The theming state opens the tool in the shell's content.
+			_RegionManager?.RegisterViewWithRegion("ShellContent", typeof(ThemingToolView));
+
 			// Only colour and style pages are registered here; the font and image registration
 			// methods exist below but are not called, so their menu entries never appear.
 			RegisterColorViews();

@@ -86,7 +86,7 @@ namespace CyveZo.Fuse2.Theming.Extensions
         /// </summary>
         /// <param name="type">Type of the class to generate Identifier for</param>
         /// <param name="format">The format of the string to create</param>
-        public static string UpdateTypeToCSharpString(Type type, string format)
+        public static string UpdateTypeToCSharpString(this Type type, string format)
         {
             var sb = new StringBuilder();
             // Selects fields that are public or static. GetValue(null) below reads them as static

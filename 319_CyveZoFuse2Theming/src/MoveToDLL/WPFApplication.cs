@@ -98,6 +98,18 @@ namespace CyveZo.Fuse2.Theming.MoveToDLL
             }
         }
 
+        public void SetResourceSolidColorBrush(string resourceKey, string value)
+        {
+            if (!string.IsNullOrWhiteSpace(value))
+            {
+                var color = System.Windows.Media.ColorConverter.ConvertFromString(value);
+                if (color != null && color is System.Windows.Media.Color)
+                {
+                    SetResource(resourceKey, new SolidColorBrush((System.Windows.Media.Color)color));
+                }
+            }
+        }
+
         public void SetResourceBitmapImage(string resourceKey, string value)
         {
             if (!string.IsNullOrWhiteSpace(value))

@@ -8,14 +8,12 @@ using System.Windows.Controls.Primitives;
 using System.Windows.Input;
 using CyveZo.Fuse3.Dialogs.Interfaces;
 using CyveZo.Fuse3.Dialogs.WPF;
-using CyveZo.Fuse3.Presentation.Interfaces.Constants;
 using CyveZo.Fuse3.Theme;
 using CyveZo.Fuse3.Theme.WPF;
 using CyveZo.Fuse2.UICommon;
 using Prism.Commands;
 using CyveZo.Fuse2.Theming.Common;
 using CyveZo.Fuse2.Theming.ViewModels;
-using CyveZo.Fuse2.Theming.Services;
 using System.Diagnostics.CodeAnalysis;
 
 namespace CyveZo.Fuse2.Theming.Views

@@ -1,6 +1,5 @@
 using Prism.Commands;
 using CyveZo.Fuse3.Dialogs.Interfaces;
-using CyveZo.Fuse2.Theming.Services;
 using CyveZo.Fuse2.Theming.ViewModels;
 using CyveZo.Fuse2.Theming.ViewModels.Support;
 using System;

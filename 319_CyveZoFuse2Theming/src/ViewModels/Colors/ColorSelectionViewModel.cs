@@ -12,7 +12,6 @@ using System.Windows.Input;
 using CyveZo.Fuse2.Theming.Extensions;
 using CyveZo.Fuse2.Theming.MoveToDLL;
 using CyveZo.Fuse2.Theming.Serializable.Configuration;
-using CyveZo.Fuse2.Theming.Utilities;
 using CyveZo.Fuse2.Theming.ViewModels.Support;
 using CyveZo.Fuse2.UICommon;
 using CyveZo.Fuse3.Theme;
@@ -254,8 +253,8 @@ namespace CyveZo.Fuse2.Theming.ViewModels.Colors
                 CreateViewModelsFromConfiguration();
                 // This must follow CreateViewModelsFromConfiguration, because visibility is
                 // computed over the lists and they are null until built. Without a region context,
-                // UserModes.None is used.
-                UserMode(RegionContext != null ? RegionContext.UserMode : UserModes.None);
+                // UserModes.Simple is used.
+                UserMode(RegionContext != null ? RegionContext.UserMode : UserModes.Simple);
 
                 IsInitialized = true;
             }
@@ -409,7 +408,7 @@ namespace CyveZo.Fuse3.JALLERIX.Theme
                 CreateViewModelsFromConfiguration();
                 // The lists were just replaced with new instances, so the visibility flags are
                 // recomputed against them.
-                UserMode(RegionContext != null ? RegionContext.UserMode : UserModes.None);
+                UserMode(RegionContext != null ? RegionContext.UserMode : UserModes.Simple);
             }
         }
 

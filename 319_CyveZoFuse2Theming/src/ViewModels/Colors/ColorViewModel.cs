@@ -2,6 +2,7 @@
 
 using CyveZo.Fuse2.Theming.ViewModels.Support;
 using CyveZo.Fuse2.UICommon;
+using NavigationBaseViewModel = CyveZo.Fuse2.Theming.ViewModels.Support.NavigationBaseViewModel;
 
 #endregion
 

@@ -16,10 +16,8 @@ using CyveZo.Fuse3.Theme;
 
 using CyveZo.Fuse2.Theming.Extensions;
 using CyveZo.Fuse2.Theming.MoveToDLL;
-using CyveZo.Fuse2.Theming.MoveToDLL.WPF.Resource;
 using CyveZo.Fuse2.Theming.Serializable.Configuration;
 using CyveZo.Fuse2.Theming.Serializable.Resource;
-using CyveZo.Fuse2.Theming.Serializable.Resource.WPF;
 using CyveZo.Fuse2.Theming.ViewModels.Support;
 
 using CyveZo.Fuse2.Config;
@@ -486,7 +484,7 @@ namespace CyveZo.Fuse3.JALLERIX.Theme
                 {
                     // Only the first valid entry of the FontFamily sub type decides the current
                     // font; later entries are ignored.
-                    if (fontViewModel != null && fontViewModel.IsValid() == true && fontViewModel.SubType == ResourceSubConfigurationType.FontFamily)
+                    if (fontViewModel != null && fontViewModel.IsValid() == true && fontViewModel.Type == ConfigurationTypes.FontFamily)
                     {
                         font = fontViewModel.Value;
                         break;

@@ -1,5 +1,6 @@
 using CyveZo.Fuse2.Theming.ViewModels.Support;
 using CyveZo.Fuse2.UICommon;
+using NavigationBaseViewModel = CyveZo.Fuse2.Theming.ViewModels.Support.NavigationBaseViewModel;
 
 namespace CyveZo.Fuse2.Theming.ViewModels.Fonts
 {
@@ -18,7 +19,7 @@ namespace CyveZo.Fuse2.Theming.ViewModels.Fonts
                 base.Initialize();
                 // With no region context the menu starts in None mode, which hides the font sizing
                 // item.
-                UserMode(RegionContext != null ? RegionContext.UserMode : Serializable.Configuration.UserModes.None);
+                UserMode(RegionContext != null ? RegionContext.UserMode : Serializable.Configuration.UserModes.Simple);
                 IsInitialized = true;
             }
         }
@@ -38,7 +39,7 @@ namespace CyveZo.Fuse2.Theming.ViewModels.Fonts
             {
                 // The FontSize item is shown only for user modes at CyveZoPartner or above,
                 // based on the order of the enum values.
-                SetNavigationItemVisibility("FontSize", userMode.Value >= Serializable.Configuration.UserModes.CyveZoPartner);
+                SetNavigationItemVisibility("FontSize", userMode.Value >= Serializable.Configuration.UserModes.Advanced);
             }
         }
         #endregion

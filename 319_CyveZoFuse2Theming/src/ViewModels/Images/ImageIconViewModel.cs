@@ -59,7 +59,7 @@ namespace CyveZo.Fuse2.Theming.ViewModels.Images
             {
                 messageViewModel = new MessageViewModel
                 {
-                    ProgressState = ProgressStates.Completed
+                    ProgressState = ProgressStates.Good
                 };
 
                 if (viewModel.SubType == SubConfigurationTypes.AccIcon || viewModel.SubType == SubConfigurationTypes.AppIcon || viewModel.SubType == SubConfigurationTypes.NoahIcon || viewModel.SubType == SubConfigurationTypes.TitleIcon)

@@ -1,4 +1,5 @@
 using CyveZo.Fuse2.UICommon;
+using NavigationBaseViewModel = CyveZo.Fuse2.Theming.ViewModels.Support.NavigationBaseViewModel;
 using CyveZo.Fuse2.Theming.ViewModels.Support;
 
 namespace CyveZo.Fuse2.Theming.ViewModels.Images

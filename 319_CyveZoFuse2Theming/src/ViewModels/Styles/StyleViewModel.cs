@@ -1,6 +1,7 @@
 using CyveZo.Fuse2.Theming.Serializable.Configuration;
 using CyveZo.Fuse2.Theming.ViewModels.Support;
 using CyveZo.Fuse2.UICommon;
+using NavigationBaseViewModel = CyveZo.Fuse2.Theming.ViewModels.Support.NavigationBaseViewModel;
 
 namespace CyveZo.Fuse2.Theming.ViewModels.Styles
 {

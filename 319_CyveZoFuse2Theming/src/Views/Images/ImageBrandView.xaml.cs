@@ -1,0 +1,21 @@
+using CyveZo.Fuse2.Theming.ViewModels.Images;
+
+namespace CyveZo.Fuse2.Theming.Views.Images
+{
+    /// <summary>
+    /// The theming tool's brand images page (its plainest form): each image's browse picks a file for it.
+    /// </summary>
+    public partial class ImageBrandView : ImageSelectionBaseView
+    {
+        public ImageBrandView(ImageBrandViewModel viewModel)
+        {
+            if (viewModel != null)
+            {
+                viewModel.BrowseCommand = new Prism.Commands.DelegateCommand<ViewModels.Support.StringResourceViewModel>(Browse);
+                DataContext = viewModel;
+            }
+
+            InitializeComponent();
+        }
+    }
+}
