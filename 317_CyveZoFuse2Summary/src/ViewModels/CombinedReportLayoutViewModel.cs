@@ -15,8 +15,6 @@ using System.Collections.Specialized;
 using CyveZo.Fuse2.Summary.Events;
 using CyveZo.Fuse2.Summary.Models;
 using System.Collections.Generic;
-using CyveZo.Fuse2.UICommon.Events;
-using CyveZo.Fuse2.UICommon.ViewModelInterfaces;
 using CyveZo.Fuse3.Automation.Fitting;
 
 namespace CyveZo.Fuse2.Summary.ViewModels;

@@ -5,7 +5,6 @@ using Prism.Regions;
 using CyveZo.Fuse2.StringService.Interfaces;
 using CyveZo.Fuse3.Component.Interfaces;
 using CyveZo.Fuse3.Dialogs.Interfaces;
-using CyveZo.Fuse3.Logging.Interfaces.Services;
 using CyveZo.Fuse2.Summary.Events;
 using CyveZo.Fuse2.Summary.Interfaces;
 using CyveZo.Fuse2.Summary.Models;

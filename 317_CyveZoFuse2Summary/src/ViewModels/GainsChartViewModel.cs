@@ -439,7 +439,7 @@ namespace CyveZo.Fuse2.Summary.ViewModels
         /// Works on a clone, so removing points and applying limits never alters the source curves.
         /// A null or empty source adds nothing.
         /// </summary>
-        private void AddCurvesForMainFrequencies(CurveCollection sourceCurves, CurveType newCurvesType = CurveType.UnknownCurve)
+        private void AddCurvesForMainFrequencies(CurveCollection sourceCurves, CurveType newCurvesType = CurveType.Unknown)
         {
             if (sourceCurves == null || sourceCurves.Count == 0)
             {
@@ -477,7 +477,7 @@ namespace CyveZo.Fuse2.Summary.ViewModels
                 curve.ApplyMinLimit(gainCurveMinLimit);
 
                 // With the default UnknownCurve, each clone keeps the type it had in the source.
-                if (newCurvesType != CurveType.UnknownCurve)
+                if (newCurvesType != CurveType.Unknown)
                 {
                     curve.CurveType = newCurvesType;
                 }

@@ -2,7 +2,6 @@ using CyveZo.Fuse2.Domain.Interfaces;
 using CyveZo.Fuse2.FittingFrameWorkAPI.Interfaces;
 using CyveZo.Fuse2.StringService.Interfaces;
 using CyveZo.Fuse2.Summary.Models;
-using CyveZo.Fuse3.Bindable.Interfaces.Base;
 using CyveZo.Fuse3.Configuration.Interfaces;
 using CyveZo.Fuse3.Dialogs.Interfaces;
 using CyveZo.Fuse3.DomainSupport;

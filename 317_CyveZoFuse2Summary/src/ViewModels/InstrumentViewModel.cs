@@ -24,6 +24,7 @@ using CyveZo.Fuse3.DomainSupport;
 using CyveZo.Fuse2.StringService.Interfaces;
 using CyveZo.XPlatform.Common;
 using CyveZo.Fuse2.StatemachinePresentation.ViewModels;
+using IHearingInstrumentViewModel = CyveZo.Fuse3.Component.Interfaces.IHearingInstrumentViewModel;
 using EventArgs = System.EventArgs;
 
 namespace CyveZo.Fuse2.Summary.ViewModels

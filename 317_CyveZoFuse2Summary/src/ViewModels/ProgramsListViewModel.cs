@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
 using DRANOZA.Fitting.Preferences;
-using CyveZo.Fuse2.Controls.Support.Extensions;
 using CyveZo.Fuse2.Domain.Interfaces;
 using CyveZo.Fuse2.FittingFrameWorkAPI.Interfaces;
 using CyveZo.Fuse2.Prism.PrismExtension;

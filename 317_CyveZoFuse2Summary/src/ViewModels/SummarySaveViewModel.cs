@@ -12,17 +12,16 @@ using CyveZo.Fuse3.Presentation;
 using CyveZo.Fuse3.Presentation.Commands;
 using CyveZo.Fuse2.StringService.Interfaces;
 using CyveZo.Fuse2.UICommon;
+using BaseViewModel = CyveZo.Fuse2.UICommon.BaseViewModel;
 using Prism.Commands;
 using Prism.Events;
 using CyveZo.Fuse3.Logging.Interfaces;
 using CyveZo.Fuse2.FittingFrameWorkAPI.Interfaces;
-using CyveZo.Fuse2.ContextClient.Models;
 using CyveZo.XPlatform.Logging.Interfaces;
 using CyveZo.Fuse3.Shared.Common;
 using CyveZo.XPlatform.CloudCommonData.Models;
 using CyveZo.XPlatform.Common;
 using static CyveZo.Fuse3.Shared.Common.FittingMode;
-using CyveZo.XPlatform.Common.Extensions;
 
 namespace CyveZo.Fuse2.Summary.ViewModels
 {
