@@ -19,5 +19,10 @@ public enum SectionType
     /// <summary>
     /// Both (clinician and patient) report sections
     /// </summary>
-    Both
+    Both,
+
+    /// <summary>
+    /// No section
+    /// </summary>
+    None
 }

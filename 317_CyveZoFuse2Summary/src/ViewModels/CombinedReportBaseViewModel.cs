@@ -166,17 +166,17 @@ public class CombinedReportBaseViewModel : BaseViewModel
                 .FirstOrDefault(rs => rs.SectionID == model.SectionID);
         }
 
-        var p = new Prism.Services.Dialogs.DialogParameters
+        var p = new global::Prism.Services.Dialogs.DialogParameters
         {
             { title, model.IsSectionEditable ? GetString(RunTimeStringIDs.EDIT) : GetString(RunTimeStringIDs.PREVIEW) },
             { dialogContext, model }
         };
 
-        Func<Prism.Services.Dialogs.IDialogResult, Task> dialogClosedFunc = x =>
+        Func<global::Prism.Services.Dialogs.IDialogResult, Task> dialogClosedFunc = x =>
         {
             // ButtonResult.None covers both a dismissed dialog and the fallback result used when
             // no dialog service exists. In either case the section's edits are discarded.
-            if (x.Result == Prism.Services.Dialogs.ButtonResult.None)
+            if (x.Result == global::Prism.Services.Dialogs.ButtonResult.None)
             {
                 // Publish that the changes of the section are not to be saved
                 EventAggregator?.GetEvent<CombinedReportSaveEvent>()?.Publish(new CombinedReportSaveEventData(model.SectionID, false));
@@ -190,7 +190,7 @@ public class CombinedReportBaseViewModel : BaseViewModel
         EventAggregator?.GetEvent<CombinedReportSectionEvent>()?.Publish(new CombinedReportSectionEventData(CombinedReportActionType.PreviewSection, model));
 
         var r = await (CyveZoDialogService?.ShowDialogAsync("CombinedReportSectionPreview", p)
-            ?? Task.FromResult<Prism.Services.Dialogs.IDialogResult>(new Prism.Services.Dialogs.DialogResult(Prism.Services.Dialogs.ButtonResult.None)));
+            ?? Task.FromResult<global::Prism.Services.Dialogs.IDialogResult>(new global::Prism.Services.Dialogs.DialogResult(global::Prism.Services.Dialogs.ButtonResult.None)));
 
         await dialogClosedFunc(r);
     }

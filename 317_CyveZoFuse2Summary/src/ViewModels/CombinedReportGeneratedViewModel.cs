@@ -359,7 +359,7 @@ namespace CyveZo.Fuse2.Summary.ViewModels
                                     if (!_IsPrintPreview)
                                     {
                                         SetLanguage(_SessionLanguage);
-                                        ReportStatus status = fixedDocument != null ? ReportStatus.SUCCESS : ReportStatus.FAILED;
+                                        ReportStatus status = fixedDocument != null ? ReportStatus.SUCCESS : ReportStatus.ERROR;
                                         IDialogParameters dialogParameters = new DialogParameters { { "Report", fd }, { "ReportStatus", status } };
 
                                         RaiseRequestClose(new DialogResult(status == ReportStatus.SUCCESS ? ButtonResult.Yes : ButtonResult.No, dialogParameters)).Await(

@@ -171,7 +171,7 @@ namespace CyveZo.Fuse2.Summary.ViewModels
                 EventAggregator.GetEvent<CombinedReportSectionEvent>().Subscribe(OnSelectAll, (x => x.ActionType == CombinedReportActionType.SelectAll && x.SectionType == SectionType.Patient));
                 // Every section type except Undefined causes a refresh, so changes made on other
                 // pages rebuild this list as well.
-                EventAggregator.GetEvent<CombinedReportRefreshEvent>().Subscribe(OnRefreshSelectionSection, (x => x.ActionType == CombinedReportActionType.RefreshSelections && x.SectionType != SectionType.Undefined));
+                EventAggregator.GetEvent<CombinedReportRefreshEvent>().Subscribe(OnRefreshSelectionSection, (x => x.ActionType == CombinedReportActionType.RefreshSelections && x.SectionType != SectionType.None));
             }
         }
 

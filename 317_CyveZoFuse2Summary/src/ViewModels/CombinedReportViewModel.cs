@@ -44,7 +44,7 @@ namespace CyveZo.Fuse2.Summary.ViewModels
         /// Every dependency stays null. Event subscription and snackbar creation are skipped when
         /// their fields are null.
         /// </summary>
-        public CombinedReportViewModel() : base(stringService: null, cyvezoDialogService: null)
+        public CombinedReportViewModel() : base(stringServiceManager: null, cyvezoDialogService: null)
         {
 
         }

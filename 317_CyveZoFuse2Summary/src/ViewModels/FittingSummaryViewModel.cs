@@ -27,7 +27,7 @@ namespace CyveZo.Fuse2.Summary.ViewModels
 
         }
 
-        public FittingSummaryViewModel(SummaryReportViewModel fittingSummaryReportViewModel) : base(stringService: null, 
+        public FittingSummaryViewModel(SummaryReportViewModel fittingSummaryReportViewModel) : base(stringServiceManager: null, 
                                                                                                     cyvezoDialogService: null)
         {
             this.SummaryReportViewModel = fittingSummaryReportViewModel;

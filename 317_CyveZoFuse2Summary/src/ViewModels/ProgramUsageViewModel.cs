@@ -90,7 +90,7 @@ namespace CyveZo.Fuse2.Summary.ViewModels
             IsChartDataValid = IsADLValid(aDLright) || IsADLValid(aDLleft);
             if (IsChartDataValid)
             {
-                ChartType = ChartType.HorizontalBar;
+                ChartType = ChartType.Bar;
                 InitializeYAxis();
                 InitializeCategories(aDLleft, aDLright);
                 InitializeChartSeries(aDLleft, aDLright);
