@@ -22,6 +22,8 @@ namespace CyveZo.Fuse3.DomainSupport.Interfaces
 
         GainHandleOptions GainHandleMid { get; set; }
 
+        bool IsTSGSupported { get; set; }
+
         bool IsTSGNatualSoundsSupported { get; set; }
 
         bool IsCrosBiCrosSupported { get; set; }

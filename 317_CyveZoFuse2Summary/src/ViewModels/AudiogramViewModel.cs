@@ -98,7 +98,7 @@ namespace CyveZo.Fuse2.Summary.ViewModels
                 // Only one air conduction curve is shown: the in-situ curve replaces the
                 // conventional one when the audiogram uses in-situ curves.
                 if (_Audiogram.UsingInSituCurves)
-                    AudiogramCurves.Add(CloneAudiogram(_Audiogram.InsituAirConduction, AudiogramCurveType.InSitu));
+                    AudiogramCurves.Add(CloneAudiogram(_Audiogram.GetInSituACCurve(), AudiogramCurveType.AC_insitu));
                 else
                     AudiogramCurves.Add(CloneAudiogram(_Audiogram.AirConduction, AudiogramCurveType.AirConduction));
 
@@ -106,7 +106,7 @@ namespace CyveZo.Fuse2.Summary.ViewModels
                 // entries; consumers and Dispose must tolerate them.
                 AudiogramCurves.Add(CloneAudiogram(_Audiogram.BoneConduction, AudiogramCurveType.BoneConduction));
                 AudiogramCurves.Add(CloneAudiogram(_Audiogram.MostComfortable, AudiogramCurveType.MostComfortable));
-                AudiogramCurves.Add(CloneAudiogram(_Audiogram.UnComfortableLevel, AudiogramCurveType.UnComfortableMeasured));
+                AudiogramCurves.Add(CloneAudiogram(_Audiogram.UnComfortableLevel, AudiogramCurveType.UnComfortableLevel));
             }
         }
 

@@ -133,12 +133,12 @@ public class DeviceControls : FeaturesTableViewModel
     private ObjectName GetLEDPatternObjectName()
     {
         // With no active product the pattern falls back to Off, which shows as Disabled.
-        var ledPattern = _ActiveProduct?.LEDLightPattern ?? LedLightPattern.Off;
+        var ledPattern = _ActiveProduct?.LEDLightPattern ?? LedLightPattern.Disable;
         // A pattern outside the three handled cases keeps this empty ID.
         string stringId = string.Empty;
         switch (ledPattern)
         {
-            case LedLightPattern.Off:
+            case LedLightPattern.Disable:
                 stringId = RunTimeStrings.Disabled;
                 break;
             case LedLightPattern.OperationalChange:
@@ -184,7 +184,7 @@ public class DeviceControls : FeaturesTableViewModel
         // Unlike the other lookups this handler is dereferenced without a null check, so it must
         // be supplied.
         List<IFeature> vcLimitFeatures = FittingAPIFeaturesHandler.GetHearingInstrumentLevelFeatures(
-                                             EarSide, FeatureDataType.ObjectIdCollection)?.
+                                             EarSide, FeatureDataType.EnumerationList)?.
                                          Where(feature => featureIDs.Contains(feature.FeatureID))?.
                                          Cast<IFeature>()?.ToList();
         if (vcLimitFeatures != null)

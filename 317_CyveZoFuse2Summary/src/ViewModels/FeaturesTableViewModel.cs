@@ -94,17 +94,17 @@ public abstract class FeaturesTableViewModel : TableSectionViewModel
                     objectName = GetString(StringIDs.Off);
                 }
             }
-            else if (feature.DataType == FeatureDataType.ObjectIdChoice)
+            else if (feature.DataType == FeatureDataType.Choice)
             {
                 // Object ID Feature - show the object's string ID (for example Std Nr 1)
                 objectName = GetString(((IFeatureValue)feature.FeatureValue).FeatureValueStringId);
             }
-            else if (feature.DataType == FeatureDataType.ObjectIdCollection)
+            else if (feature.DataType == FeatureDataType.EnumerationList)
             {
                 // Raw value - just show the number
                 objectName = new ObjectName((long)-1, feature.FeatureValue.ToString());
             }
-            else if (feature.DataType == FeatureDataType.Integer)
+            else if (feature.DataType == FeatureDataType.Int)
             {
                 objectName = new ObjectName((long)-1, feature.FeatureValue.ToString());
             }
