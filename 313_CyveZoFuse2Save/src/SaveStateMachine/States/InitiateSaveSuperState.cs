@@ -4,7 +4,7 @@ namespace CyveZo.Fuse2.Save.SaveStateMachine.States
   using System.Collections.Generic;
   using System.Linq;
   using System.Threading.Tasks;
-  using Prism.Regions;
+  using global::Prism.Regions;
   using CyveZo.Fuse2.ContextClient;
   using CyveZo.Fuse2.FittingFrameWorkAPI.Interfaces;
   using CyveZo.Fuse2.RemoteFineTuning;

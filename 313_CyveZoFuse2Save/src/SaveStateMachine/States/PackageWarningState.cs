@@ -1,7 +1,7 @@
 namespace CyveZo.Fuse2.Save.SaveStateMachine.States
 {
   using System.Collections.Generic;
-  using Prism.Regions;
+  using global::Prism.Regions;
   using CyveZo.Fuse2.StateMachineCore;
   using CyveZo.Fuse2.StatemachinePresentation.States;
   using CyveZo.Fuse3.Logging.Interfaces;

@@ -1,6 +1,6 @@
 namespace CyveZo.Fuse2.Save.SaveStateMachine.States
 {
-  using Prism.Regions;
+  using global::Prism.Regions;
   using CyveZo.Fuse2.StateMachineCore;
   using CyveZo.Fuse2.StatemachinePresentation.States;
   using CyveZo.Fuse2.UICommon;

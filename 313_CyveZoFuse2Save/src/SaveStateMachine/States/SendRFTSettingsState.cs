@@ -2,8 +2,8 @@ namespace CyveZo.Fuse2.Save.SaveStateMachine.States
 {
   using System.Collections.Generic;
   using System.Threading.Tasks;
-  using Prism.Events;
-  using Prism.Regions;
+  using global::Prism.Events;
+  using global::Prism.Regions;
   using CyveZo.Fuse2.StateMachineCore;
   using CyveZo.Fuse2.StatemachinePresentation.States;
   using CyveZo.Fuse3.Logging.Interfaces;

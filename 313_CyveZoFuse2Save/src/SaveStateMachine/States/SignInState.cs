@@ -3,8 +3,8 @@ namespace CyveZo.Fuse2.Save.SaveStateMachine.States
   using System.Collections.Generic;
   using System.Threading.Tasks;
   using DRANOZA.Fitting.Preferences;
-  using Prism.Events;
-  using Prism.Regions;
+  using global::Prism.Events;
+  using global::Prism.Regions;
   using CyveZo.Fuse2.StateMachineCore;
   using CyveZo.Fuse2.StatemachinePresentation.States;
   using CyveZo.Fuse2.UICommon;
