@@ -13,6 +13,7 @@ using CyveZo.Fuse3.Dialogs.Interfaces;
 using CyveZo.Fuse2.StatemachinePresentation.ViewModels;
 using CyveZo.Fuse2.Save.ViewModels.Interfaces;
 using CyveZo.Fuse3.Component.Interfaces;
+using IProgressViewModel = CyveZo.Fuse3.Component.Interfaces.IProgressViewModel;
 using CyveZo.Fuse2.StringService.Interfaces;
 using CyveZo.Fuse3.DomainSupport.Interfaces;
 using CyveZo.Fuse3.FittingFrameworkAPI.Interfaces;

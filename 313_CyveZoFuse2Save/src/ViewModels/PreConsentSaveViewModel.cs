@@ -7,7 +7,6 @@ using DRANOZA.Fitting.Preferences;
 using Prism.Events;
 using Prism.Regions;
 using CyveZo.Fuse2.Config;
-using CyveZo.Fuse2.Domain.Extensions;
 using CyveZo.Fuse2.FittingFrameWorkAPI.Interfaces;
 using CyveZo.Fuse2.Save.ViewModels.Interfaces;
 using CyveZo.Fuse2.StateMachineCore;

@@ -4,7 +4,6 @@ using System.Threading.Tasks;
 using Prism.Events;
 using Prism.Regions;
 using CyveZo.Fuse2.Config;
-using CyveZo.Fuse2.Domain.Extensions;
 using CyveZo.Fuse2.FittingFrameWorkAPI.Interfaces;
 using CyveZo.Fuse2.StateMachineCore;
 using CyveZo.Fuse2.StatemachinePresentation.ViewModels;
