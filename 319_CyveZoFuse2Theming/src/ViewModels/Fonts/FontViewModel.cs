@@ -17,7 +17,7 @@ namespace CyveZo.Fuse2.Theming.ViewModels.Fonts
             if (IsInitialized == false)
             {
                 base.Initialize();
-                // With no region context the menu starts in None mode, which hides the font sizing
+                // With no region context the menu starts in Simple mode, which hides the font sizing
                 // item.
                 UserMode(RegionContext != null ? RegionContext.UserMode : Serializable.Configuration.UserModes.Simple);
                 IsInitialized = true;
@@ -37,7 +37,7 @@ namespace CyveZo.Fuse2.Theming.ViewModels.Fonts
             base.UserMode(userMode);
             if (userMode.HasValue == true)
             {
-                // The FontSize item is shown only for user modes at CyveZoPartner or above,
+                // The FontSize item is shown only for user modes at Advanced or above,
                 // based on the order of the enum values.
                 SetNavigationItemVisibility("FontSize", userMode.Value >= Serializable.Configuration.UserModes.Advanced);
             }
