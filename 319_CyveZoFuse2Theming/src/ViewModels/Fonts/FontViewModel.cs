@@ -1,5 +1,6 @@
 using CyveZo.Fuse2.Theming.ViewModels.Support;
 using CyveZo.Fuse2.UICommon;
+using NavigationBaseViewModel = CyveZo.Fuse2.Theming.ViewModels.Support.NavigationBaseViewModel;
 
 namespace CyveZo.Fuse2.Theming.ViewModels.Fonts
 {
@@ -16,9 +17,9 @@ namespace CyveZo.Fuse2.Theming.ViewModels.Fonts
             if (IsInitialized == false)
             {
                 base.Initialize();
-                // With no region context the menu starts in None mode, which hides the font sizing
+                // With no region context the menu starts in Simple mode, which hides the font sizing
                 // item.
-                UserMode(RegionContext != null ? RegionContext.UserMode : Serializable.Configuration.UserModes.None);
+                UserMode(RegionContext != null ? RegionContext.UserMode : Serializable.Configuration.UserModes.Simple);
                 IsInitialized = true;
             }
         }
@@ -36,9 +37,9 @@ namespace CyveZo.Fuse2.Theming.ViewModels.Fonts
             base.UserMode(userMode);
             if (userMode.HasValue == true)
             {
-                // The FontSize item is shown only for user modes at CyveZoPartner or above,
+                // The FontSize item is shown only for user modes at Advanced or above,
                 // based on the order of the enum values.
-                SetNavigationItemVisibility("FontSize", userMode.Value >= Serializable.Configuration.UserModes.CyveZoPartner);
+                SetNavigationItemVisibility("FontSize", userMode.Value >= Serializable.Configuration.UserModes.Advanced);
             }
         }
         #endregion
