@@ -26,8 +26,6 @@ namespace CyveZo.Fuse3.DomainSupport.Interfaces
 
         bool IsTSGNatualSoundsSupported { get; set; }
 
-        bool IsTSGSupported { get; }
-
         bool IsCrosBiCrosSupported { get; set; }
 
         bool IsCrosTxSupported { get; set; }
