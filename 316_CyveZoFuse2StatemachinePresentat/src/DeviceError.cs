@@ -17,6 +17,9 @@ namespace CyveZo.Fuse2.StatemachinePresentation.ViewModels
         ReceiverChanged,
         NonCompatibleReceiver,
         ReceiverTypeMismatch,
-        Any
+        Any,
+        NotSupportedEarbudMode,
+        RemParameterViolationError,
+        RemRunningStoredComputationsError
     }
 }

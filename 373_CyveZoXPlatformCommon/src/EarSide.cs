@@ -22,6 +22,12 @@ namespace CyveZo.XPlatform.Common
         LeftSide = Left,
         RightSide = Right,
         BothSide = Both,
-        BiNoSide = Both
+        BiNoSide = Both,
+        Unspecified = Both,
+        BiLateral = Both,
+        NA = None,
+        No = None,
+        NotSet = None,
+        L = Left
     }
 }

@@ -65,6 +65,24 @@ namespace CyveZo.XPlatform.Common
         }
 
         /// <summary>
+        /// The ears of side that are in none of otherSides.
+        /// </summary>
+        public static EarSide ReturnExcluding(this EarSide side, params EarSide[] otherSides)
+        {
+            foreach (var otherSide in otherSides) side = side.ReturnExcluding(otherSide);
+            return side;
+        }
+
+        /// <summary>
+        /// The ears of side and of all otherSides together.
+        /// </summary>
+        public static EarSide ReturnIncluding(this EarSide side, params EarSide[] otherSides)
+        {
+            foreach (var otherSide in otherSides) side |= otherSide;
+            return side;
+        }
+
+        /// <summary>
         /// The other ear of a single ear; None for None and Both.
         /// </summary>
         public static EarSide ReturnOppositeSide(this EarSide side)
@@ -117,6 +135,14 @@ namespace CyveZo.XPlatform.Common
         public static EarSide IncludeIf(this ref EarSide side, Func<Task<bool>> condition, EarSide otherSide)
         {
             return condition().GetAwaiter().GetResult() ? side.Include(otherSide) : side;
+        }
+
+        /// <summary>
+        /// The ears of side, with those of otherSide when condition holds.
+        /// </summary>
+        public static EarSide ReturnIncludingIf(this EarSide side, Func<bool> condition, EarSide otherSide)
+        {
+            return condition() ? side | otherSide : side;
         }
 
         /// <summary>

@@ -10,6 +10,8 @@ namespace CyveZo.Fuse3.DomainSupport.Interfaces
     {
         DeviceConfiguration CurrentDeviceConfig { get; set; }
 
+        ProductSelectionDisplayMode DisplayMode { get; set; }
+
         string AlgoPackageName { get; set; }
 
         AlgoPackage AlgoPackage { get; set; }

@@ -48,7 +48,7 @@ namespace CyveZo.Fuse2.Connection.ConnectLostStateMachine
 			Initialize();
 			// Monitoring stops while this flow runs and restarts in RequestTermination.
 			_ReceiverConnectionMonitor.StopMonitoringReceiverConnectionLoss();
-			_SystemStateService.SetExitOptions(ExitOptions.MultiPanelsAll | ExitOptions.AllowDisplayChange);
+			_SystemStateService.SetExitOptions(ExitOptions.Ribbon | ExitOptions.SystemTop);
 			// Views in this flow read this key to find the region they show in.
 			Parameters.Add("MainRegionName", "MainConnectionContent");
 			// View model updates are paused for the whole flow.

@@ -138,8 +138,8 @@ namespace CyveZo.Fuse2.Connection.ConnectionStateMachine
 
             // A remote session hosts the connection view in MainSystemContent; otherwise it
             // replaces the shell content.
-            mainViewName = _SessionHandler.IsTAInSession ? MainRegions.MainSystemContent : MainRegions.ShellContent;
-            _RegionManager.NavigateTo(MainRegions.MainConnectionView).In(mainViewName);
+            mainViewName = _SessionHandler.IsTAInSession ? RegionNames.MainSystemContent : RegionNames.ShellContent;
+            _RegionManager.NavigateTo("MainConnectionView").In(mainViewName);
 
             Transition activationTransition = new(1)
             {
@@ -166,9 +166,9 @@ namespace CyveZo.Fuse2.Connection.ConnectionStateMachine
 
             // Reads back the value SetParameters just stored, which here equals IsTAInSession.
             bool isSessionDocked = Parameters["IsSessionDocked"].GetValueAs<bool>();
-            string mainViewName = isSessionDocked ? MainRegions.MainSystemContent : MainRegions.ShellContent;
+            string mainViewName = isSessionDocked ? RegionNames.MainSystemContent : RegionNames.ShellContent;
 
-            _RegionManager.NavigateTo(MainRegions.MainConnectionView).In(mainViewName);
+            _RegionManager.NavigateTo("MainConnectionView").In(mainViewName);
             
             Transition activationTransition = new(1)
             {

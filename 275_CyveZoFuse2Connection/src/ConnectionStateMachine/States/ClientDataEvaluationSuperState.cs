@@ -297,9 +297,9 @@ namespace CyveZo.Fuse2.Connection.ConnectionStateMachine.States
 
                     // The session Tx side is the ear whose session mode is Cros. Left is checked
                     // first, so if both are Cros, Left wins.
-                    if (_HostHandler.LeftSessionInformation?.CrosBiCrosMode == CrosBiCrosModes.Cros)
+                    if (_HostHandler.LeftSessionInformation?.CrosBiCrosMode == CrosBiCrosModes.Transmitter)
                         sessionTxSide = EarSide.Left;
-                    else if (_HostHandler.RightSessionInformation?.CrosBiCrosMode == CrosBiCrosModes.Cros)
+                    else if (_HostHandler.RightSessionInformation?.CrosBiCrosMode == CrosBiCrosModes.Transmitter)
                         sessionTxSide = EarSide.Right;
 
                     var productTxSide = _CrosBiCrosHandler.DetermineTxSide(rightProduct, leftProduct);
@@ -363,7 +363,7 @@ namespace CyveZo.Fuse2.Connection.ConnectionStateMachine.States
 
         private async Task<FittingTypes> GetFittingTypeAsync(IProduct leftProduct, IProduct rightProduct)
         {
-            var fittingType = FittingTypes.BinauralFitting;
+            var fittingType = FittingTypes.Bilateral;
 
             var hasFittingData = await _HostHandler.HasFittingData;
             var isLeftP1Device = leftProduct.IsCrosTxSupported;
@@ -386,7 +386,7 @@ namespace CyveZo.Fuse2.Connection.ConnectionStateMachine.States
                     }
                     else if (isLeftP1Device ^ isRightP1Device) // isLeftP1Device XOR isRightP1Device
                     {
-                        fittingType = FittingTypes.MixedFitting;
+                        fittingType = FittingTypes.CROS;
                     }
                 }
             }
@@ -396,17 +396,17 @@ namespace CyveZo.Fuse2.Connection.ConnectionStateMachine.States
                 // report CROS enabled. One P1 device is always Mixed.
                 if (AreBothPP1CrosDevices(isLeftP1Device, isRightP1Device))
                 {
-                    fittingType = FittingTypes.MixedFitting;
+                    fittingType = FittingTypes.CROS;
                 }
                 else if (isLeftP1Device ^ isRightP1Device) // isLeftP1Device XOR isRightP1Device
                 {
-                    fittingType = FittingTypes.MixedFitting;
+                    fittingType = FittingTypes.CROS;
                 }
             }
 
             // A Mixed fitting records InitialCrosTxSide only when the validator resolves exactly
             // one ear.
-            if (fittingType == FittingTypes.MixedFitting)
+            if (fittingType == FittingTypes.CROS)
             {
                 AddInitialCrosTxSideParameter();
             }

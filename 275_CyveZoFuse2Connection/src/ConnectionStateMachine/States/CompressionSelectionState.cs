@@ -1,5 +1,4 @@
 using CyveZo.Fuse2.ContextClient;
-using CyveZo.Fuse2.Domain.Model;
 using CyveZo.Fuse2.StateMachineCore;
 using CyveZo.Fuse3.Logging.Interfaces;
 using Prism.Regions;

@@ -5,12 +5,9 @@ using CyveZo.Fuse2.FittingFrameWorkAPI.Interfaces;
 using CyveZo.Fuse2.StatemachinePresentation.ViewModels;
 using CyveZo.Fuse2.StateMachineCore;
 using CyveZo.Fuse3.Logging.Interfaces;
-using Extension = CyveZo.Fuse2.StateMachineCore.Extension;
 using CyveZo.XPlatform.Common;
 using Task = System.Threading.Tasks.Task;
-using CyveZo.Fuse2.StatemachinePresentation.Common.States;
 using CyveZo.Fuse3.Configuration.Interfaces;
-using CyveZo.Fuse2.Domain.Extensions;
 
 namespace CyveZo.Fuse2.Connection.ConnectionStateMachine.States;
 

@@ -125,7 +125,7 @@ namespace CyveZo.Fuse2.Connection.ConnectionStateMachine.States
             else
             {
                 SessionHandler.CanModifySession = true;
-                RegionManager.NavigateTo(nameof(RegionsDefinitions.MainWebShell)).In("ShellContent");
+                RegionManager.NavigateTo("MainWebShell").In("ShellContent");
             }
 
             // The flag is cleared so that it only applies to one back request.

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Threading.Tasks;
 using CyveZo.Fuse2.ContextClient;
 using CyveZo.Fuse2.FittingFrameWorkAPI.Interfaces;
-using CyveZo.Fuse2.StatemachinePresentation.Common.States;
 using CyveZo.Fuse2.StatemachinePresentation.ViewModels;
 using CyveZo.Fuse2.StateMachineCore;
 using CyveZo.Fuse3.Configuration.Interfaces;
@@ -13,7 +12,6 @@ using CyveZo.Fuse3.FittingFrameworkAPI.Interfaces;
 using CyveZo.Fuse3.Logging.Interfaces;
 using CyveZo.Fuse3.Shared.Common;
 using CyveZo.XPlatform.Common;
-using Extension = CyveZo.Fuse2.StateMachineCore.Extension;
 using Transition = CyveZo.Fuse2.StateMachineCore.Transition;
 using Task = System.Threading.Tasks.Task;
 
@@ -154,7 +152,7 @@ public class DeviceEvaluationSuperState : FuseState<IConnectionContext>
             // Any result other than BinauralFitting counts as a mismatch, and its type is kept for
             // the mismatch state.
             var canFitBinaural = _ConnectionValidator.CanDevicesBeFitBinaurally(rightProduct, leftProduct);
-            isBinauralMismatch = canFitBinaural != CanFitBinaural.BinauralFitting;
+            isBinauralMismatch = canFitBinaural != CanFitBinaural.OK;
             if (isBinauralMismatch) Context.Parameters.Add("BinauralMismatchType", canFitBinaural);
         }
         return isBinauralMismatch;
@@ -194,14 +192,14 @@ public class DeviceEvaluationSuperState : FuseState<IConnectionContext>
         // A side is flagged for plain DisplayOnConnect, or for the session-plus variant only when
         // that product is not already fitted.
         if (leftProduct != null && leftProduct.DisplayMode == ProductSelectionDisplayMode.DisplayOnConnect
-            || leftProduct != null && leftProduct.DisplayMode == ProductSelectionDisplayMode.DisplaySessionPlusDisplayOnConnect
+            || leftProduct != null && leftProduct.DisplayMode == ProductSelectionDisplayMode.DisplayOnConnectPlus
             && !_ConfigMan.IsFittedDisplayOnConnectPlusProduct(leftProduct as Product))
         {
             displayOnConnectSide = EarSide.Left;
         }
 
         if (rightProduct != null && rightProduct.DisplayMode == ProductSelectionDisplayMode.DisplayOnConnect
-            || rightProduct != null && rightProduct.DisplayMode == ProductSelectionDisplayMode.DisplaySessionPlusDisplayOnConnect
+            || rightProduct != null && rightProduct.DisplayMode == ProductSelectionDisplayMode.DisplayOnConnectPlus
             && !_ConfigMan.IsFittedDisplayOnConnectPlusProduct(rightProduct as Product))
         {
             // Include adds Right to any Left already set, giving a combined value when both sides

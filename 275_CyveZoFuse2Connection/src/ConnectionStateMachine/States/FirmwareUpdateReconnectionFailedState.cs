@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using System.Threading.Tasks;
 using CyveZo.Fuse2.ContextClient;
-using CyveZo.Fuse2.Domain.Model;
 using CyveZo.Fuse2.StateMachineCore;
 using CyveZo.Fuse3.Logging.Interfaces;
 using Prism.Regions;

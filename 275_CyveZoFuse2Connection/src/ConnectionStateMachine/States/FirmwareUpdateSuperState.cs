@@ -1,12 +1,10 @@
 using System.Threading.Tasks;
 using CyveZo.Fuse2.UICommon;
 using System;
-using CyveZo.Fuse2.Connection.ConnectionStateMachine.States.OTAStates;
 using CyveZo.Fuse2.FittingFrameWorkAPI.Interfaces;
 using CyveZo.Fuse3.FittingFrameworkAPI.Interfaces;
 using CyveZo.Fuse3.Logging.Interfaces;
 using CyveZo.Fuse2.StateMachineCore;
-using CyveZo.Fuse3.Shared.Modules.OTA;
 using CyveZo.XPlatform.Common;
 using CyveZo.Fuse2.FittingAPI.Interfaces.Support;
 
@@ -112,7 +110,7 @@ namespace CyveZo.Fuse2.Connection.ConnectionStateMachine.States
             // Each firmware condition calls EvaluateFirmwareUpdateAction again instead of sharing
             // one result, so the action can be evaluated up to three times in a single pass.
             var result = await _FittingAPIFirmwareUpdateHandler.EvaluateFirmwareUpdateAction();
-            return                                                         result == FirmwareUpdateActionResult.NoFirmwareUpdate;
+            return                                                         result == FirmwareUpdateActionResult.ContinueToFitting;
         }
 
         private async Task<bool> IsFirmwareUpdateNeeded()
@@ -124,9 +122,8 @@ namespace CyveZo.Fuse2.Connection.ConnectionStateMachine.States
             {
                 // A device in DFU mode that has an update available is treated like a normal or
                 // major update and is offered the update, not the DFU error state.
-                case FirmwareUpdateActionResult.ConnectedDeviceInDFUModeWithFirmwareUpdateAvailable:
-                case FirmwareUpdateActionResult.NormalFirmwareUpdate:
-                case FirmwareUpdateActionResult.MajorFirmwareUpdate:
+                case FirmwareUpdateActionResult.ForceUpdate:
+                case FirmwareUpdateActionResult.AllowUpdate:
                     {
                         isFirmwareUpdateNeeded = true;
                         // The side parameters are filled only when an update is needed, so
@@ -166,7 +163,7 @@ namespace CyveZo.Fuse2.Connection.ConnectionStateMachine.States
         private async Task<bool> IsInDFUModeWithoutUpdate()
         {
             var result = await _FittingAPIFirmwareUpdateHandler.EvaluateFirmwareUpdateAction();
-            var isInDFUModeWithoutUpdate = result == FirmwareUpdateActionResult.ConnectedDeviceInDFUModeWithoutFirmwareUpdateAvailable;
+            var isInDFUModeWithoutUpdate = result == FirmwareUpdateActionResult.DFUModeWithoutUpdateError;
             if (isInDFUModeWithoutUpdate)
             {
                 var side = await _ConnectionValidator.ConnectedDeviceInDFUModeWithoutFirmwareUpdateAvailableSide();

@@ -105,9 +105,9 @@ namespace CyveZo.Fuse2.Connection.ConnectionStateMachine.States
 
             if (invalidAudiogramSide != EarSide.NotSet)
             {
-                // Removal also drops saved parameters, persists and rebuilds, so the fitting for
+                // Removal also clears the host time stamp and the loaded product, so the fitting for
                 // that side cannot be recovered from this session.
-                task = _SessionHandler.RemoveFittingForSideAsync(invalidAudiogramSide, removeSavedParameters: true, withPersist: true, withRebuild: true);
+                task = _SessionHandler.RemoveFittingForSideAsync(invalidAudiogramSide);
             }
 
             return task;

@@ -82,20 +82,20 @@ namespace CyveZo.Fuse2.Connection.ConnectionStateMachine.States
 
             if (deviceInformation?.ReceiverData?.IsValidReceiverAttached() == true)
             {
-                ReceiverType receiverType = deviceInformation.ReceiverData.CurrentReceiverData?.ReceiverType ?? ReceiverType.None;
+                ReceiverType receiverType = deviceInformation.ReceiverData.CurrentReceiverData?.ReceiverType ?? ReceiverType.Undefined;
                 // For OTC products, compatibility means the device's current configuration matches
                 // one of the product's power levels; receiver type is not checked.
                 if (product != null && product.IsOTCDevice())
                 {
                     result = ((SimpleProduct)product).DevicePowerLevels.Any(dc => dc.DeviceConfig == deviceInformation.CurrentConfiguration);
                 }
-                else if (receiverType == ReceiverType.ReceiverInputBeam)
+                else if (receiverType == ReceiverType.MaRIE)
                 {
                     // When no product is known, this receiver type is accepted.
                     result = product?.IsMaRIEReceiverSupported ?? true;
                 }
-                else if (receiverType == ReceiverType.ReceiverInputEar &&
-                    deviceInformation.ReceiverData.CurrentReceiverData.PowerLevel == PowerLevel.Level3)
+                else if (receiverType == ReceiverType.MIE &&
+                    deviceInformation.ReceiverData.CurrentReceiverData.PowerLevel == PowerLevel.Ultra)
                 {
                     // Here product is dereferenced without a null check, so a product is required
                     // for an ear receiver at power level 3.

@@ -2,16 +2,13 @@ using System;
 using System.Collections.Generic;
 using System.Threading.Tasks;
 using CyveZo.Fuse2.FittingFrameWorkAPI.Interfaces;
-using CyveZo.Fuse2.StatemachinePresentation.Common.States;
 using CyveZo.Fuse2.StatemachinePresentation.ViewModels;
 using CyveZo.Fuse2.StateMachineCore;
 using CyveZo.Fuse3.Configuration.Interfaces;
 using CyveZo.Fuse3.Logging.Interfaces;
-using Extension = CyveZo.Fuse2.StateMachineCore.Extension;
 using Transition = CyveZo.Fuse2.StateMachineCore.Transition;
 using Task = System.Threading.Tasks.Task;
 using CyveZo.Fuse2.ContextClient;
-using CyveZo.Fuse2.Domain.Extensions;
 using CyveZo.Fuse3.FittingFrameworkAPI.Interfaces;
 
 namespace CyveZo.Fuse2.Connection.ConnectionStateMachine.States;
