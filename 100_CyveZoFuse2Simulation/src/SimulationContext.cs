@@ -52,7 +52,7 @@ namespace CyveZo.Fuse2.Simulation
                 if (hearingInstrumentSideToRemove != EarSide.None) 
                 {
                     //Remove every sides needed.
-                    await _SessionHandler.RemoveFittingForSideAsync(hearingInstrumentSideToRemove, removeProduct: true, disconnect: true).ConfigureAwait(true);
+                    await _SessionHandler.RemoveFittingForSideAsync(hearingInstrumentSideToRemove).ConfigureAwait(true);
                 }
             }
             // "MainRegionName" is added before the caller's parameters, so a caller-supplied key
@@ -62,7 +62,7 @@ namespace CyveZo.Fuse2.Simulation
 
             // The transition runs only after removal has completed, so the states start from the
             // reduced session.
-            await TransitionToState(new Transition(StateEvents.Initialize)
+            await TransitionToState(new Transition(1)
             {
                 State = typeof(InitiateSimulationSuperState),
                 TrailLog = "Begin Simulation"
@@ -128,7 +128,7 @@ namespace CyveZo.Fuse2.Simulation
 
             _RegionManager.NavigateTo("MainConnectionView").In("ShellContent", null);
 
-            await TransitionToState(new Transition(StateEvents.Initialize)
+            await TransitionToState(new Transition(1)
             {
                 State = typeof(PreFittingSuperState),
                 TrailLog = "Begin Change Fitting Type through simulation flow"

@@ -28,6 +28,8 @@ namespace CyveZo.XPlatform.Common
         NA = None,
         No = None,
         NotSet = None,
-        L = Left
+        L = Left,
+        NoEars = None,
+        RightAndLeft = Both
     }
 }

@@ -155,8 +155,8 @@ namespace CyveZo.Fuse2.Simulation.States
                     ? _HostHandler.RightSessionInformation.FittingType : _HostHandler.LeftSessionInformation.FittingType;
                 // True only when one of the host and target fitting types is SparseCros and the
                 // other is not.
-                isFittingTypeChanged = (hostFittingType == FittingTypes.SparseCros && targetFittingType != FittingTypes.SparseCros)
-                    || (hostFittingType != FittingTypes.SparseCros && targetFittingType == FittingTypes.SparseCros);
+                isFittingTypeChanged = (hostFittingType == FittingTypes.CROS && targetFittingType != FittingTypes.CROS)
+                    || (hostFittingType != FittingTypes.CROS && targetFittingType == FittingTypes.CROS);
             }
             return isFittingTypeChanged;
         }
@@ -166,7 +166,7 @@ namespace CyveZo.Fuse2.Simulation.States
             var hasTxSideChanged = false;
             // A TX side only exists for SparseCros, so other fitting types always report no
             // change.
-            if (targetFittingType == FittingTypes.SparseCros)
+            if (targetFittingType == FittingTypes.CROS)
             {
                 // No null check here, so CrosTxSide must be set whenever the target is SparseCros.
                 var currentTxSide = Context.Parameters["CrosTxSide"].GetValueAs<EarSide>();

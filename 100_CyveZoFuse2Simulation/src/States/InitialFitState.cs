@@ -8,7 +8,6 @@ using CyveZo.Fuse2.StateMachineCore;
 using CyveZo.Fuse2.StatemachinePresentation.States;
 using CyveZo.Fuse2.UICommon;
 using CyveZo.Fuse2.UICommon.Interfaces;
-using CyveZo.Fuse2.UICommon.ViewModels;
 using CyveZo.Fuse3.Logging.Interfaces;
 
 namespace CyveZo.Fuse2.Simulation.States
@@ -60,8 +59,8 @@ namespace CyveZo.Fuse2.Simulation.States
                 else
                 {
                     // Reached from neither the launch pad nor a fitting session; the application
-                    // restarts without a backup.
-                    await SystemStateService.RequestShutDown(createBackup: false, restartApplication: true);
+                    // shuts down without a save prompt.
+                    await SystemStateService.RequestShutDown(showSavePrompt: false);
                 }
             }
         }

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Threading.Tasks;
 
+using CyveZo.Fuse2.Connection.Common;
 using CyveZo.Fuse2.Connection.Models;
 using CyveZo.Fuse2.ContextClient;
 using CyveZo.Fuse2.FittingAPI.Interfaces;
@@ -115,7 +116,7 @@ namespace CyveZo.Fuse2.Simulation.States
     {
       // A missing parameter counts as no change requested; the flag is read before the base
       // activation so every transition condition below sees it.
-      _IsFittingTypeChangeRequested = Context.Parameters[StateParameterConstants.IsChangeFittingTypeRequested]?.GetValueAs<bool>() ?? false;
+      _IsFittingTypeChangeRequested = Context.Parameters[ConnectionParameter.IsChangeFittingTypeRequested]?.GetValueAs<bool>() ?? false;
       await base.HandleStateActivation().ConfigureAwait(false);
       // Runs the first transition whose condition holds, so the checks below may add parameters
       // that the next state reads.
@@ -131,12 +132,12 @@ namespace CyveZo.Fuse2.Simulation.States
       if (!_IsFittingTypeChangeRequested)
       {
         // Cannot use Connection.LeftProductInformation/RightProductInformation as it store initial value when connection creation
-        SimulatedDeviceInformation leftSimulatedDeviceInfo = Context.Parameters.Has(StateParameterConstants.LeftDeviceInformation) ? Context.Parameters[StateParameterConstants.LeftDeviceInformation].Value as SimulatedDeviceInformation : null;
-        SimulatedDeviceInformation rightSimulatedDeviceInfo = Context.Parameters.Has(StateParameterConstants.RightDeviceInformation) ? Context.Parameters[StateParameterConstants.RightDeviceInformation].Value as SimulatedDeviceInformation : null;
+        SimulatedDeviceInformation leftSimulatedDeviceInfo = Context.Parameters.Has(ConnectionParameter.LeftDeviceInformation) ? Context.Parameters[ConnectionParameter.LeftDeviceInformation].Value as SimulatedDeviceInformation : null;
+        SimulatedDeviceInformation rightSimulatedDeviceInfo = Context.Parameters.Has(ConnectionParameter.RightDeviceInformation) ? Context.Parameters[ConnectionParameter.RightDeviceInformation].Value as SimulatedDeviceInformation : null;
      
         // Cannot use Connection.LeftProduct/RightProduct as it store initial value when connection creation
-        IProduct rightProduct = Context.Parameters.Has(StateParameterConstants.RightProduct) ? Context.Parameters[StateParameterConstants.RightProduct].Value as IProduct : null;
-        IProduct leftProduct = Context.Parameters.Has(StateParameterConstants.LeftProduct) ? Context.Parameters[StateParameterConstants.LeftProduct].Value as IProduct : null;
+        IProduct rightProduct = Context.Parameters.Has(ConnectionParameter.RightProduct) ? Context.Parameters[ConnectionParameter.RightProduct].Value as IProduct : null;
+        IProduct leftProduct = Context.Parameters.Has(ConnectionParameter.LeftProduct) ? Context.Parameters[ConnectionParameter.LeftProduct].Value as IProduct : null;
         mismatchingMarieReceiver = IsMARIEReceiverMismatching(rightProduct, rightSimulatedDeviceInfo) || IsMARIEReceiverMismatching(leftProduct, leftSimulatedDeviceInfo);
       }
       return mismatchingMarieReceiver;
@@ -158,12 +159,12 @@ namespace CyveZo.Fuse2.Simulation.States
         // Sides are dropped when no product was simulated for them, so a missing audiogram on an
         // unused ear does not block fitting.
         side = _ConnectionValidator.GetMissingAudiogramMinimumPointsSide(MinimumPoints);
-        side.ExcludeIf(() => !Context.Parameters.Has(StateParameterConstants.LeftProduct), EarSide.Left);
-        side.ExcludeIf(() => !Context.Parameters.Has(StateParameterConstants.RightProduct), EarSide.Right);
+        side.ExcludeIf(() => !Context.Parameters.Has(ConnectionParameter.LeftProduct), EarSide.Left);
+        side.ExcludeIf(() => !Context.Parameters.Has(ConnectionParameter.RightProduct), EarSide.Right);
         if (side != EarSide.NoEars)
         {
           // The invalid side is passed to InvalidAudiogramState through the context parameters.
-          Context.Parameters.Add(StateParameterConstants.InvalidAudiogramSide, side);
+          Context.Parameters.Add(ConnectionParameter.InvalidAudiogramSide, side);
         }
     }
       return side != EarSide.NoEars;
@@ -175,8 +176,8 @@ namespace CyveZo.Fuse2.Simulation.States
 
       if (!_IsFittingTypeChangeRequested)
       {
-        IProduct leftProduct = Context.Parameters[StateParameterConstants.LeftProduct]?.GetValueAs<IProduct>();
-        IProduct rightProduct = Context.Parameters[StateParameterConstants.RightProduct]?.GetValueAs<IProduct>();
+        IProduct leftProduct = Context.Parameters[ConnectionParameter.LeftProduct]?.GetValueAs<IProduct>();
+        IProduct rightProduct = Context.Parameters[ConnectionParameter.RightProduct]?.GetValueAs<IProduct>();
         // The product id check and the configuration check are combined, so a side that fails
         // either one is reported.
         var productsDifferentSide = _ConnectionValidator.WrongProductId(rightProduct, leftProduct, true);
@@ -187,8 +188,8 @@ namespace CyveZo.Fuse2.Simulation.States
         if (isFittingDataMismatched)
         {
           // The same side is stored under both keys so states reading either parameter see it.
-          Context.Parameters.Add(StateParameterConstants.DeviceDifferentSide, fittingDataMismatchSide);
-          Context.Parameters.Add(StateParameterConstants.FittingDataMismatchSide, fittingDataMismatchSide);
+          Context.Parameters.Add(ConnectionParameter.DeviceDifferentSide, fittingDataMismatchSide);
+          Context.Parameters.Add(ConnectionParameter.FittingDataMismatchSide, fittingDataMismatchSide);
         }
       }
 
@@ -222,7 +223,7 @@ namespace CyveZo.Fuse2.Simulation.States
       if (_ConnectionValidator.HasSessionOrSavedCROS())
       {
         valid = false;
-        var param = side == EarSide.Right ? StateParameterConstants.RightProduct : StateParameterConstants.LeftProduct;
+        var param = side == EarSide.Right ? ConnectionParameter.RightProduct : ConnectionParameter.LeftProduct;
         var product = Context.Parameters.Has(param) ? Context.Parameters[param].Value as IProduct : null;
 
         if (product != null)
@@ -233,8 +234,8 @@ namespace CyveZo.Fuse2.Simulation.States
       }
       else
       {
-        IProduct rightProduct = Context.Parameters.Has(StateParameterConstants.RightProduct) ? Context.Parameters[StateParameterConstants.RightProduct].Value as IProduct : null;
-        IProduct leftProduct = Context.Parameters.Has(StateParameterConstants.LeftProduct) ? Context.Parameters[StateParameterConstants.LeftProduct].Value as IProduct : null;
+        IProduct rightProduct = Context.Parameters.Has(ConnectionParameter.RightProduct) ? Context.Parameters[ConnectionParameter.RightProduct].Value as IProduct : null;
+        IProduct leftProduct = Context.Parameters.Has(ConnectionParameter.LeftProduct) ? Context.Parameters[ConnectionParameter.LeftProduct].Value as IProduct : null;
         if (rightProduct != null && leftProduct != null)
         {
           // Without a CROS session both products must agree on transmit support; with only one
@@ -251,11 +252,11 @@ namespace CyveZo.Fuse2.Simulation.States
       var shouldChangeFittingType = _IsFittingTypeChangeRequested;
       if (!_IsFittingTypeChangeRequested)
       {
-        IProduct leftProduct = Context.Parameters.Has(StateParameterConstants.LeftProduct) ? Context.Parameters[StateParameterConstants.LeftProduct].Value as IProduct : null;
-        IProduct rightProduct = Context.Parameters.Has(StateParameterConstants.RightProduct) ? Context.Parameters[StateParameterConstants.RightProduct].Value as IProduct : null;
+        IProduct leftProduct = Context.Parameters.Has(ConnectionParameter.LeftProduct) ? Context.Parameters[ConnectionParameter.LeftProduct].Value as IProduct : null;
+        IProduct rightProduct = Context.Parameters.Has(ConnectionParameter.RightProduct) ? Context.Parameters[ConnectionParameter.RightProduct].Value as IProduct : null;
         // Outside a fitting session the simulated side comes from the state parameters, defaulting
         // to NoEars when absent; inside, the session handler supplies it.
-        var simulateSide = !_SystemStateService.IsInFittingSession ? Context.Parameters[StateParameterConstants.SimulateSide]?.GetValueAs<EarSide>() ?? EarSide.NoEars
+        var simulateSide = !_SystemStateService.IsInFittingSession ? Context.Parameters[ConnectionParameter.SimulateSide]?.GetValueAs<EarSide>() ?? EarSide.NoEars
                                                                    : _SessionHandler.GetSimulatedSide();
         var hasFittingData = await _HostHandler.HasFittingData;
         var isNoneErExistingSession = _SessionHandler.Patient.ExtendedInfo?.LastFittedId == 0 && !hasFittingData;
@@ -275,7 +276,7 @@ namespace CyveZo.Fuse2.Simulation.States
           }
 
           var fittingType = await GetFittingTypeAsync(leftProduct, rightProduct);
-          Context.Parameters.Add(StateParameterConstants.FittingType, fittingType);
+          Context.Parameters.Add(ConnectionParameter.FittingType, fittingType);
 
           var crosTxSide = await GetInitialCrosTxSideAsync(leftP1Device && rightP1Device, leftProduct, rightProduct);
           // Only when at least one device is a P1 device is the transmit side treated as initial,
@@ -284,11 +285,11 @@ namespace CyveZo.Fuse2.Simulation.States
           shouldChangeFittingType = leftP1Device || rightP1Device;
           if (shouldChangeFittingType)
           {
-            Context.Parameters.Add(StateParameterConstants.InitialCrosTxSide, crosTxSide);
+            Context.Parameters.Add(ConnectionParameter.InitialCrosTxSide, crosTxSide);
           }
           else
           {
-            Context.Parameters.Add(StateParameterConstants.CrosTxSide, crosTxSide);
+            Context.Parameters.Add(ConnectionParameter.CrosTxSide, crosTxSide);
           }
         }
       }
@@ -299,8 +300,8 @@ namespace CyveZo.Fuse2.Simulation.States
     private async Task<bool> IsSimulatedDeviceAddedToSession()
     {
       var hasAddedDevice = false;
-      IProduct leftProduct = Context.Parameters.Has(StateParameterConstants.LeftProduct) ? Context.Parameters[StateParameterConstants.LeftProduct].Value as IProduct : null;
-      IProduct rightProduct = Context.Parameters.Has(StateParameterConstants.RightProduct) ? Context.Parameters[StateParameterConstants.RightProduct].Value as IProduct : null;
+      IProduct leftProduct = Context.Parameters.Has(ConnectionParameter.LeftProduct) ? Context.Parameters[ConnectionParameter.LeftProduct].Value as IProduct : null;
+      IProduct rightProduct = Context.Parameters.Has(ConnectionParameter.RightProduct) ? Context.Parameters[ConnectionParameter.RightProduct].Value as IProduct : null;
       var hasFittingData = await _HostHandler.HasFittingData;
       if (hasFittingData)
       {
@@ -335,11 +336,11 @@ namespace CyveZo.Fuse2.Simulation.States
         if (hasFittingData && !hasAddedDevice)
         {
           var sessionTxSide = EarSide.NoEars;
-          if (_HostHandler.LeftSessionInformation?.CrosBiCrosMode == CrosBiCrosModes.Cros)
+          if (_HostHandler.LeftSessionInformation?.CrosBiCrosMode == CrosBiCrosModes.Transmitter)
           {
             sessionTxSide = EarSide.Left;
           }
-          else if (_HostHandler.RightSessionInformation?.CrosBiCrosMode == CrosBiCrosModes.Cros)
+          else if (_HostHandler.RightSessionInformation?.CrosBiCrosMode == CrosBiCrosModes.Transmitter)
           {
             sessionTxSide = EarSide.Right;
           }
@@ -400,7 +401,7 @@ namespace CyveZo.Fuse2.Simulation.States
 
     private async Task<FittingTypes> GetFittingTypeAsync(IProduct leftProduct, IProduct rightProduct)
     {
-      var fittingType = FittingTypes.Simultaneous;
+      var fittingType = FittingTypes.Bilateral;
       var hasFittingData = await _HostHandler.HasFittingData;
       var hasAddedDevice = await IsSimulatedDeviceAddedToSession();
 
@@ -411,8 +412,8 @@ namespace CyveZo.Fuse2.Simulation.States
         // An exclusive-or is true when exactly one side supports CROS transmit, e.g. left true and
         // right false gives InSessionSequential; when both or neither support it, the session's
         // fitting type is kept only for CROS-supported devices.
-        fittingType = leftAcquiredTx ^ rightAcquiredTx ? FittingTypes.InSessionSequential :
-                      _CrosBiCrosHandler.AreCrosSupportedDevices(leftProduct, rightProduct) ? _SessionHandler.FittingType : FittingTypes.Simultaneous;
+        fittingType = leftAcquiredTx ^ rightAcquiredTx ? FittingTypes.CROS :
+                      _CrosBiCrosHandler.AreCrosSupportedDevices(leftProduct, rightProduct) ? _SessionHandler.FittingType : FittingTypes.Bilateral;
       }
       else if (hasFittingData && !hasAddedDevice)
       {
@@ -426,7 +427,7 @@ namespace CyveZo.Fuse2.Simulation.States
       }
       else if (leftAcquiredTx ^ rightAcquiredTx)
       {
-        fittingType = FittingTypes.InSessionSequential;
+        fittingType = FittingTypes.CROS;
       }
 
       return fittingType;

@@ -5,11 +5,9 @@ using System.Collections.Generic;
 using Prism.Regions;
 using CyveZo.Fuse2.ContextClient;
 using CyveZo.Fuse2.StateMachineCore;
-using CyveZo.Fuse2.StateMachineCore.Support;
 using CyveZo.Fuse2.StatemachinePresentation.States;
 using CyveZo.Fuse2.UICommon;
 using CyveZo.Fuse2.UICommon.Interfaces;
-using CyveZo.Fuse2.UICommon.ViewModels;
 using CyveZo.Fuse3.Logging.Interfaces;
 
 namespace CyveZo.Fuse2.Simulation.States

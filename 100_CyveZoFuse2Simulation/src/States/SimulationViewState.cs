@@ -6,7 +6,6 @@ using CyveZo.Fuse2.StateMachineCore;
 using CyveZo.Fuse2.StatemachinePresentation.States;
 using CyveZo.Fuse2.UICommon;
 using CyveZo.Fuse2.UICommon.Interfaces;
-using CyveZo.Fuse2.UICommon.ViewModels;
 using CyveZo.Fuse3.Logging.Interfaces;
 
 namespace CyveZo.Fuse2.Simulation.States

@@ -13,6 +13,10 @@ public static class ConnectionParameter
 
     public const string DeviceMissingSide = nameof(DeviceMissingSide);
     public const string SimulateSide = nameof(SimulateSide);
+    public const string LeftProduct = nameof(LeftProduct);
+    public const string RightProduct = nameof(RightProduct);
+    public const string LeftDeviceInformation = nameof(LeftDeviceInformation);
+    public const string RightDeviceInformation = nameof(RightDeviceInformation);
 
     public const string Simulate = nameof(Simulate);
     public const string SimulationFailed = nameof(SimulationFailed);

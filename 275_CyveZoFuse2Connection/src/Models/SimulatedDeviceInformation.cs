@@ -7,7 +7,7 @@ using System.ComponentModel;
 
 namespace CyveZo.Fuse2.Connection.Models;
 
-internal class SimulatedDeviceInformation : IDeviceInformation
+public class SimulatedDeviceInformation : IDeviceInformation
 {
   #region Properties
 

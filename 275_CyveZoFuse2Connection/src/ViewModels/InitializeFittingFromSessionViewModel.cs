@@ -4,7 +4,6 @@ using System.ComponentModel;
 using System.Threading.Tasks;
 using System.Timers;
 using Prism.Events;
-using CyveZo.Fuse2.Connection.StateHandlers;
 using CyveZo.Fuse2.ContextClient;
 using CyveZo.Fuse2.Domain;
 using CyveZo.Fuse2.Domain.Interfaces;
@@ -25,11 +24,10 @@ using CyveZo.Fuse3.Presentation.Interfaces;
 using CyveZo.Fuse3.Shared.Common;
 using CyveZo.Fuse3.Theme;
 using CyveZo.XPlatform.Common;
-using CyveZo.Fuse2.Connection.Handlers;
 using CyveZo.Fuse3.Logging;
-using CyveZo.Fuse2.Connection.Handlers.Interface;
 using CyveZo.Fuse2.Connection.ViewModels.Interfaces;
 using CyveZo.Fuse3.Dialogs.Interfaces;
+using IProgressViewModel = CyveZo.Fuse3.Component.Interfaces.IProgressViewModel;
 
 namespace CyveZo.Fuse2.Connection.ViewModels
 {

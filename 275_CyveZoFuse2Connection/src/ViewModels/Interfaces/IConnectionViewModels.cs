@@ -10,3 +10,7 @@ namespace CyveZo.Fuse2.Connection.ViewModels.Interfaces;
 public interface IMainConnectionViewModel : IBaseViewModel, IDisposable, ILazyInitializable, ICyveZoDialogAware, ILoading
 {
 }
+
+public interface IInitializeFittingFromSessionViewModel : IBaseViewModel, IDisposable, ILazyInitializable, ICyveZoDialogAware, ILoading
+{
+}
