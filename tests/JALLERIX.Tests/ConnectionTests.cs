@@ -1,0 +1,99 @@
+using System.Threading.Tasks;
+using CyveZo.Fuse2.Connection.ConnectionStateMachine;
+using CyveZo.Fuse2.Connection.ConnectionStateMachine.States;
+using CyveZo.Fuse2.ContextClient;
+using CyveZo.Fuse2.FittingAPI.Interfaces.Support;
+using CyveZo.Fuse2.FittingFrameWorkAPI.Interfaces;
+using CyveZo.Fuse2.StateMachineCore;
+using CyveZo.Fuse2.UICommon;
+using CyveZo.Fuse2.UICommon.Interfaces;
+using CyveZo.Fuse2.UndoRedoService.Interfaces;
+using CyveZo.Fuse3.Configuration.Interfaces;
+using CyveZo.Fuse3.FittingFrameworkAPI.Interfaces;
+using CyveZo.Fuse3.Logging;
+using CyveZo.Fuse3.Logging.Interfaces;
+using CyveZo.XPlatform.Common;
+using CyveZo.XPlatform.Logging.Analytics.Interfaces;
+using DRANOZA.Fitting.Preferences;
+using Prism.Events;
+using Prism.Ioc;
+using Prism.Regions;
+using Prism.Unity;
+using Xunit;
+using static JALLERIX.Tests.LandingPageViewModelTests;
+
+namespace JALLERIX.Tests
+{
+    [Collection(nameof(ContainerLocator))]
+    public class ConnectionTests
+    {
+        // The flow's first state with the window title left out (it is set on WPF's dispatcher).
+        private sealed class Initiate : InitiateConnectionSuperState
+        {
+            public Initiate(IConnectionContext context, ICyveZoLogger logger, IRegionManager regionManager, ICyveZoWindow window, IConfigMan configMan, ISystemStateService systemState)
+                : base(context, logger, regionManager, window, configMan, systemState) { }
+
+            public override Task Initialize() => Task.CompletedTask;
+        }
+
+        // The missing-devices screen with its view's navigation left out (the view is a WPF control).
+        private sealed class DevicesMissing : DetectedDevicesMissingState
+        {
+            public DevicesMissing(IConnectionContext context, ICyveZoLogger logger, IFittingAPIConnectionHandler connection, IFittingAPIHostHandler host, IRegionManager regionManager, ISystemStateService systemState, IFittingAPISessionPropertiesHandler session)
+                : base(context, logger, connection, host, regionManager, systemState, session) { }
+
+            protected override void HandleMainViewNavigation() { }
+        }
+
+        private static IConnectionContext ConnectionFlow(IFittingAPIConnectionHandler connection, EarSide sessionSide = EarSide.None)
+        {
+            ContainerLocator.ResetContainer();
+            ContainerLocator.SetContainerExtension(() => new UnityContainerExtension());
+            var registry = (IContainerRegistry)ContainerLocator.Current;
+            registry.RegisterInstance<ICyveZoLogger>(CyveZoLogger.Instance);
+            registry.RegisterInstance<IEventAggregator>(new EventAggregator());
+            registry.RegisterInstance(Fake.Of<IAnalyticsLogger>());
+            registry.RegisterInstance(Fake.Of<IRegionManager>());
+            registry.RegisterInstance(Fake.Of<ISystemStateService>());
+            registry.RegisterInstance(Fake.Of<IUndoRedoService>());
+            registry.RegisterInstance(Fake.Of<IConnectionMonitor>());
+            registry.RegisterInstance(Fake.Of<ICyveZoWindow>());
+            registry.RegisterInstance(Fake.Of<IConfigMan>());
+            registry.RegisterInstance(Fake.Of<IWebpageActionRequest>());
+            registry.RegisterInstance(Fake.Of<IFittingAPISessionPropertiesHandler>(new() { ["GetSessionOrHostProductSide"] = _ => sessionSide }));
+            registry.RegisterInstance(Fake.Of<IFittingAPIHostHandler>(new() { ["get_HasFittingData"] = _ => Task.FromResult(false) }));
+            registry.RegisterInstance(Fake.Of<IFittingAPISimulationHandler>());
+            registry.RegisterInstance(Fake.Of<IFittingAPIConnectionValidation>());
+            registry.RegisterInstance(connection);
+            registry.RegisterInstance(Fake.Of<IFittingAPIDeviceReadHandler>());
+            registry.RegisterInstance(Fake.Of<IFittingAPITransferSettingsHandler>());
+            registry.RegisterInstance(Fake.Of<IFittingAPICrosBiCrosHandler>());
+            registry.RegisterInstance(Fake.Of<IFittingAPISatisfyHandler>());
+            registry.RegisterInstance(Fake.Of<IPreferenceService>());
+            registry.RegisterInstance(Fake.Of<IConnectionInvoker>());
+            registry.RegisterInstance(Fake.Of<IFittingAPIFirmwareUpdateHandler>(new()
+            {
+                ["EvaluateFirmwareUpdateAction"] = _ => Task.FromResult(FirmwareUpdateActionResult.ContinueToFitting)
+            }));
+            registry.Register<IConnectionContext, ConnectionContext>();
+            registry.Register<InitiateConnectionSuperState, Initiate>();
+            registry.Register<DetectedDevicesMissingState, DevicesMissing>();
+            return ContainerLocator.Container.Resolve<IConnectionContext>();
+        }
+
+        [Fact]
+        public async Task NoInstrumentFoundForTheSessionsSidesGoesToTheMissingDevicesScreen()
+        {
+            var context = ConnectionFlow(Fake.Of<IFittingAPIConnectionHandler>(new() { ["get_IsConnected"] = _ => true }), EarSide.Both);
+
+            // The flow opens the wireless detection page; the user's choice of the instruments found
+            // (none here) brings it back to the evaluation of the detected devices.
+            await context.InitiateConnection();
+            Assert.IsType<DeviceDetectionWirelessState>(context.CurrentState);
+            await context.RaiseActionPerformed(new ParameterCollection());
+
+            Assert.IsType<DevicesMissing>(context.CurrentState);
+            Assert.Equal(EarSide.Both, context.Parameters["DeviceMissingSide"].GetValueAs<EarSide>());
+        }
+    }
+}
