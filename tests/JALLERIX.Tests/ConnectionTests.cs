@@ -11,6 +11,7 @@ using CyveZo.Fuse2.UndoRedoService.Interfaces;
 using CyveZo.Fuse3.Configuration.Interfaces;
 using CyveZo.Fuse3.FittingFrameworkAPI.Interfaces;
 using CyveZo.Fuse3.Logging;
+using CyveZo.Fuse3.Shared.Common;
 using CyveZo.Fuse3.Logging.Interfaces;
 using CyveZo.XPlatform.Common;
 using CyveZo.XPlatform.Logging.Analytics.Interfaces;
@@ -36,6 +37,33 @@ namespace JALLERIX.Tests
             public override Task Initialize() => Task.CompletedTask;
         }
 
+        // The screen that takes the session's settings into the connected instruments, its view's navigation left out.
+        private sealed class FromSession : InitializeFittingFromSessionState
+        {
+            public FromSession(IConnectionContext context, ICyveZoLogger logger, IFittingAPIConnectionHandler connection, IFittingAPIHostHandler host, IRegionManager regionManager, ISystemStateService systemState, IFittingAPISessionPropertiesHandler session)
+                : base(context, logger, connection, host, regionManager, systemState, session) { }
+
+            protected override void HandleMainViewNavigation() { }
+        }
+
+        // The screen that updates the session from the instruments, its view's navigation left out.
+        private sealed class UpdateFromDevice : SessionUpdateFromDeviceState
+        {
+            public UpdateFromDevice(IConnectionContext context, ICyveZoLogger logger, IFittingAPIConnectionHandler connection, IFittingAPIHostHandler host, IRegionManager regionManager, ISystemStateService systemState, IFittingAPISessionPropertiesHandler session)
+                : base(context, logger, connection, host, regionManager, systemState, session) { }
+
+            protected override void HandleMainViewNavigation() { }
+        }
+
+        // The instruments' calibration screen, its view's navigation left out.
+        private sealed class Calibration : DFSCalibrationState
+        {
+            public Calibration(IConnectionContext context, ICyveZoLogger logger, IFittingAPIConnectionHandler connection, IFittingAPIHostHandler host, IRegionManager regionManager, ISystemStateService systemState, IFittingAPISessionPropertiesHandler session)
+                : base(context, logger, connection, host, regionManager, systemState, session) { }
+
+            protected override void HandleMainViewNavigation() { }
+        }
+
         // The missing-devices screen with its view's navigation left out (the view is a WPF control).
         private sealed class DevicesMissing : DetectedDevicesMissingState
         {
@@ -45,7 +73,7 @@ namespace JALLERIX.Tests
             protected override void HandleMainViewNavigation() { }
         }
 
-        private static IConnectionContext ConnectionFlow(IFittingAPIConnectionHandler connection, EarSide sessionSide = EarSide.None)
+        private static IConnectionContext ConnectionFlow(IFittingAPIConnectionHandler connection, EarSide sessionSide = EarSide.None, ISystemStateService systemState = null)
         {
             ContainerLocator.ResetContainer();
             ContainerLocator.SetContainerExtension(() => new UnityContainerExtension());
@@ -54,7 +82,7 @@ namespace JALLERIX.Tests
             registry.RegisterInstance<IEventAggregator>(new EventAggregator());
             registry.RegisterInstance(Fake.Of<IAnalyticsLogger>());
             registry.RegisterInstance(Fake.Of<IRegionManager>());
-            registry.RegisterInstance(Fake.Of<ISystemStateService>());
+            registry.RegisterInstance(systemState ?? Fake.Of<ISystemStateService>());
             registry.RegisterInstance(Fake.Of<IUndoRedoService>());
             registry.RegisterInstance(Fake.Of<IConnectionMonitor>());
             registry.RegisterInstance(Fake.Of<ICyveZoWindow>());
@@ -68,7 +96,7 @@ namespace JALLERIX.Tests
             registry.RegisterInstance(Fake.Of<IFittingAPIDeviceReadHandler>());
             registry.RegisterInstance(Fake.Of<IFittingAPITransferSettingsHandler>());
             registry.RegisterInstance(Fake.Of<IFittingAPICrosBiCrosHandler>());
-            registry.RegisterInstance(Fake.Of<IFittingAPISatisfyHandler>());
+            registry.RegisterInstance(Fake.Of<IFittingAPISatisfyHandler>(new() { ["SatisfyCompletionCheck"] = _ => Task.FromResult(default(CommunicationStatusMessage)) }));
             registry.RegisterInstance(Fake.Of<IPreferenceService>());
             registry.RegisterInstance(Fake.Of<IConnectionInvoker>());
             registry.RegisterInstance(Fake.Of<IFittingAPIFirmwareUpdateHandler>(new()
@@ -78,6 +106,9 @@ namespace JALLERIX.Tests
             registry.Register<IConnectionContext, ConnectionContext>();
             registry.Register<InitiateConnectionSuperState, Initiate>();
             registry.Register<DetectedDevicesMissingState, DevicesMissing>();
+            registry.Register<InitializeFittingFromSessionState, FromSession>();
+            registry.Register<SessionUpdateFromDeviceState, UpdateFromDevice>();
+            registry.Register<DFSCalibrationState, Calibration>();
             return ContainerLocator.Container.Resolve<IConnectionContext>();
         }
 
@@ -94,6 +125,33 @@ namespace JALLERIX.Tests
 
             Assert.IsType<DevicesMissing>(context.CurrentState);
             Assert.Equal(EarSide.Both, context.Parameters["DeviceMissingSide"].GetValueAs<EarSide>());
+        }
+    
+        [Fact]
+        public async Task TheFlowDetectsConnectsAndCompletesIntoTheFittingSession()
+        {
+            var fittingSessionActivated = false;
+            var context = ConnectionFlow(Fake.Of<IFittingAPIConnectionHandler>(new()
+            {
+                ["get_DetectedSide"] = _ => EarSide.Both,
+                ["get_ConnectedSide"] = _ => EarSide.Both,
+                ["get_IsConnected"] = _ => true,
+            }), systemState: Fake.Of<ISystemStateService>(new() { ["ActivateFittingSession"] = _ => { fittingSessionActivated = true; return Task.CompletedTask; } }));
+
+            await context.InitiateConnection();
+            await context.RaiseActionPerformed(new ParameterCollection());
+            // Both instruments found and connected: the session's settings, the update from the instruments and their
+            // calibration, each a screen the user goes on from.
+            Assert.IsType<FromSession>(context.CurrentState);
+            await context.RaiseActionPerformed(new ParameterCollection());
+            Assert.IsType<UpdateFromDevice>(context.CurrentState);
+            await context.RaiseActionPerformed(new ParameterCollection());
+            Assert.IsType<Calibration>(context.CurrentState);
+            await context.RaiseActionPerformed(new ParameterCollection());
+
+            // The completed connection ends its flow and opens the fitting session.
+            Assert.Null(context.CurrentState);
+            Assert.True(fittingSessionActivated);
         }
     }
 }
