@@ -3,7 +3,7 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
     /// <summary>
     /// Frequencies (Hz) of the curves the fitting stores and measures.
     /// </summary>
-    internal static class CurveConstants
+    public static class CurveConstants
     {
         /// <summary>
         /// Audiogram frequencies of the legacy storage.

@@ -46,14 +46,14 @@ public class GainAdustmentModule : IModule
 
         // Ties the fine-tuning navigation item to Navigate, with the gain grid as the view it
         // targets.
-        _SyneNia.SetupNavigationItem(CyveZo.Fuse2.UICommon.NavigationNames.FINETUNING, Navigate, GainAdjustmentNames.GainGrid);
+        _SyneNia.SetupNavigationItem("FineTuning", Navigate, GainAdjustmentNames.GainGrid);
 
         // The same chart view is registered into three regions, so each region gets its own
         // instance.
-        _RegionManager.RegisterViewWithRegion(CyveZo.Fuse2.UICommon.RegionContentNames.ChartsContent, typeof(GainChartsView));
-        _RegionManager.RegisterViewWithRegion(CyveZo.Fuse2.UICommon.RegionContentNames.TextBasedWizardCharts, typeof(GainChartsView));
-        _RegionManager.RegisterViewWithRegion(CyveZo.Fuse2.UICommon.RegionContentNames.AdvancedFeaturesChartsContent, typeof(GainChartsView));
-        _RegionManager.RegisterViewWithRegion(CyveZo.Fuse2.UICommon.RegionContentNames.FittingAdjustments, typeof(GainGridView));
+        _RegionManager.RegisterViewWithRegion(FittingNames.Charts, typeof(GainChartsView));
+        _RegionManager.RegisterViewWithRegion(TextBasedWizardNames.Charts, typeof(GainChartsView));
+        _RegionManager.RegisterViewWithRegion(AdvancedFeaturesRegionNames.Charts, typeof(GainChartsView));
+        _RegionManager.RegisterViewWithRegion(FittingNames.FittingAdjustments, typeof(GainGridView));
         _Logger.Log("GainAdustmentModule loaded successfully", XPlatform.Logging.Interfaces.Category.InfoBusiness);
     }
 
@@ -66,18 +66,18 @@ public class GainAdustmentModule : IModule
     {
         // Deactivates "SatisfySettingsView" first when it is the active view in the fitting
         // content region, so the sections view can take that region.
-        if (_RegionManager.IsCurrentActiveViewInRegion(RegionContentNames.FittingContent, "SatisfySettingsView"))
+        if (_RegionManager.IsCurrentActiveViewInRegion(FittingNames.FittingContent, "SatisfySettingsView"))
         {
-            _RegionManager.DeactivateCurrentViewInRegion(RegionContentNames.FittingContent);
+            _RegionManager.DeactivateCurrentViewInRegion(FittingNames.FittingContent);
         }
 
-        _RegionManager.NavigateTo(RegionContentNames.FittingPageMainContent).
-                    In(RegionContentNames.FittingWholePage).
-                        ThenTo(RegionContentNames.FittingSectionsView).
-                        In(RegionContentNames.FittingContent).
+        _RegionManager.NavigateTo(FittingNames.FittingPageMainContentView).
+                    In(FittingNames.FittingWholePage).
+                        ThenTo(FittingNames.FittingSectionsView).
+                        In(FittingNames.FittingContent).
                             ThenTo(GainAdjustmentNames.GainCharts).
-                            In(RegionContentNames.ChartsContent).
+                            In(FittingNames.Charts).
                                 ThenTo(GainAdjustmentNames.GainGrid).
-                                In(RegionContentNames.FittingAdjustments);
+                                In(FittingNames.FittingAdjustments);
     }
 }

@@ -16,6 +16,7 @@ namespace CyveZo.XPlatform.Common
         Slow,
         Wide,
         Undefined,
-        EQF
+        EQF,
+        CrossOver
     }
 }

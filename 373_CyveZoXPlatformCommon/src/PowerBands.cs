@@ -30,6 +30,8 @@ namespace CyveZo.XPlatform.Common
         Single = 73,
         Dual = 74,
         Wl4Wi70_Class3 = 75,
-        Moderate2MP = 76
+        Moderate2MP = 76,
+        MPBFlex = 77,
+        HFC = 78
     }
 }

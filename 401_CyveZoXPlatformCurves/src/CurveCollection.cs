@@ -89,6 +89,29 @@ namespace CyveZo.XPlatform.Curves
         }
 
         /// <summary>
+        /// Sets the medium and loud curves to the values of the soft curve.
+        /// </summary>
+        public void CopyCurvesFromLowToMidAndHigh()
+        {
+            var soft = GetCurveByInputLevel(InputLevel.Soft);
+            if (soft == null)
+            {
+                return;
+            }
+
+            foreach (var level in new[] { InputLevel.Medium, InputLevel.Loud })
+            {
+                var curve = GetCurveByInputLevel(level);
+                if (curve != null)
+                {
+                    var copy = (IDomainCurve)soft.Clone();
+                    copy.SoundInputLevel = level;
+                    this[IndexOf(curve)] = copy;
+                }
+            }
+        }
+
+        /// <summary>
         /// A new collection: each curve of this one minus the curve of <paramref name="curves"/> at the same input level.
         /// Curves with no counterpart are copied unchanged.
         /// </summary>

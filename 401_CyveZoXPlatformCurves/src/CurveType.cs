@@ -76,6 +76,10 @@ namespace CyveZo.XPlatform.Curves
         Endurance,
         OTKneepointMap,
         OTMaximumOutputMap,
-        OTKneepointVsMOMap
+        OTKneepointVsMOMap,
+        ProductDisabled,
+        MSGClamping,
+        MSGClampingBase,
+        SatisfyGain
     }
 }

@@ -24,5 +24,7 @@ namespace CyveZo.Fuse3.Theme.Interfaces
         ObservableCollection<ICyveZoMenuItem> Children { get; set; }
 
         ICyveZoMenuItem Parent { get; set; }
+
+        bool IsChecked { get; set; }
     }
 }

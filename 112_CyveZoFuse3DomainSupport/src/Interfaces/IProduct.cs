@@ -22,6 +22,10 @@ namespace CyveZo.Fuse3.DomainSupport.Interfaces
 
         GainHandleOptions GainHandleMid { get; set; }
 
+        GainHandleOptions GainHandleMin { get; set; }
+
+        bool IsTSGSupported { get; set; }
+
         bool IsTSGNatualSoundsSupported { get; set; }
 
         bool IsCrosBiCrosSupported { get; set; }

@@ -404,7 +404,7 @@ namespace CyveZo.Fuse2.GainAdjustment.ViewModels
             AddCurve(curves, CloneOf(program.DisplayTargets.FirstOrDefault(x => x.SoundInputLevel == InputLevel.Loud)), CurveType.Target.ToString());
 
             // Product Curves
-            AddCurves(curves, GetCurvesForMainFrequencies(program.Responses), CurveType.Product.ToString());
+            AddCurves(curves, GetCurvesForMainFrequencies(program.Responses), CurveType.DisplayResponses.ToString());
 
             GainCurves = curves;
         }
@@ -428,7 +428,7 @@ namespace CyveZo.Fuse2.GainAdjustment.ViewModels
             AddCurves(OutputCurves, CloneOf(program.DisplayTargetsdbSPL), CurveType.Target + "dbSPL");
 
             // Product Curves
-            AddCurves(OutputCurves, CloneOf(GetCurvesForMainFrequencies(program.ResponsesdbSPL)), CurveType.Product + "dbSPL");
+            AddCurves(OutputCurves, CloneOf(GetCurvesForMainFrequencies(program.ResponsesdbSPL)), CurveType.DisplayResponses + "dbSPL");
 
             // DisplayMPO
             AddCurve(OutputCurves, CloneOf(program.DisplayMPO), nameof(program.DisplayMPO));
@@ -452,14 +452,14 @@ namespace CyveZo.Fuse2.GainAdjustment.ViewModels
         private void UpdateDummyCurves(ObservableCollection<ICurve> curves, CurveCollection responseCurves, int changeValue)
         {
             foreach (DomainCurve curve in curves.Where(
-                curve => curve is DomainCurve domainCurve && domainCurve.CurveType == CyveZo.XPlatform.Curves.CurveType.Product))
+                curve => curve is DomainCurve domainCurve && domainCurve.CurveType == CyveZo.XPlatform.Curves.CurveType.DisplayResponses))
             {
                 foreach (var point in curve.CurvePoints)
                 {
                     // Matches the Product response by input level and then the point by frequency.
                     // Points with no match keep their current intensity.
                     var changingPoint = responseCurves?
-                        .Where(responseCurve => responseCurve.CurveType == CyveZo.XPlatform.Curves.CurveType.Product)?
+                        .Where(responseCurve => responseCurve.CurveType == CyveZo.XPlatform.Curves.CurveType.DisplayResponses)?
                         .Where(c => c.SoundInputLevel == curve.SoundInputLevel)?
                         .FirstOrDefault()?.CurvePoints?
                         .Where(cp => cp.Frequency == point.Frequency)?
@@ -569,19 +569,19 @@ namespace CyveZo.Fuse2.GainAdjustment.ViewModels
                     // refreshes the MSG curves below.
                     var updateFeature = (UpdateFeatures)(int)level;
 
-                    if (updateFeature.HasFlag(UpdateFeatures.RefreshAllCurves) || updateFeature.HasFlag(UpdateFeatures.RefreshGainAndOutputCurves))
+                    if (updateFeature.HasFlag(UpdateFeatures.AllCurves) || updateFeature.HasFlag(UpdateFeatures.CompressionMode))
                     {
                         InitializeCurves();
                     }
-                    else if (updateFeature.HasFlag(UpdateFeatures.UpdateMPOCurves))
+                    else if (updateFeature.HasFlag(UpdateFeatures.MpoCurve))
                     {
                         UpdateMPOCurves();
                     }
-                    else if (updateFeature.HasFlag(UpdateFeatures.UpdateOutputCurves))
+                    else if (updateFeature.HasFlag(UpdateFeatures.ResponseCurves))
                     {
                         UpdateResponseCurves();
                     }
-                    else if (updateFeature.HasFlag(UpdateFeatures.UpdateTargetMultiplier))
+                    else if (updateFeature.HasFlag(UpdateFeatures.TargetCurves))
                     {
                         UpdateTargetCurves();
                     }
@@ -717,17 +717,17 @@ namespace CyveZo.Fuse2.GainAdjustment.ViewModels
 
         protected override void OnCurrentProgramFeatureChanged(string feature)
         {
-            var updateFeatures = UpdateFeatures.Empty;
+            var updateFeatures = UpdateFeatures.None;
 
             if (feature == "FreqLow.Level")
             {
                 RaisePropertyChanged(nameof(IsFrequencyLoweringVisible));
-                updateFeatures = UpdateFeatures.RefreshGainCurves;
+                updateFeatures = UpdateFeatures.FreqLoweringFeature;
             }
             else if (feature == "JALLERIX.CompressionMode")
             {
                 OnCompressionModeChanged();
-                updateFeatures = UpdateFeatures.RefreshGainAndOutputCurves;
+                updateFeatures = UpdateFeatures.CompressionMode;
             }
 
             // Other features schedule an update with no flags set.
@@ -807,8 +807,8 @@ namespace CyveZo.Fuse2.GainAdjustment.ViewModels
                 // Update Satisfy curves if enabled
                 if (isSatisfyEnabled)
                 {
-                    UpdateChartCurves(GainCurves, program.SatisfyCurrentResponses, CurveType.Product);
-                    UpdateChartCurves(OutputCurves, program.SatisfyCurrentdbSPL, CurveType.Product);
+                    UpdateChartCurves(GainCurves, program.SatisfyCurrentResponses, CurveType.DisplayResponses);
+                    UpdateChartCurves(OutputCurves, program.SatisfyCurrentdbSPL, CurveType.DisplayResponses);
                 }
 
                 // Either chart may have been cleared, for example on a transmitter side, so
@@ -816,10 +816,10 @@ namespace CyveZo.Fuse2.GainAdjustment.ViewModels
                 if (GainCurves != null && OutputCurves != null)
                 {
                     // gain curve update
-                    UpdateChartCurves(GainCurves, program.Responses, isSatisfyEnabled ? CurveType.ProductDisabled : CurveType.Product);
+                    UpdateChartCurves(GainCurves, program.Responses, isSatisfyEnabled ? CurveType.ProductDisabled : CurveType.DisplayResponses);
 
                     // output curves update
-                    UpdateChartCurves(OutputCurves, program.ResponsesdbSPL, isSatisfyEnabled ? CurveType.ProductDisabled : CurveType.Product);
+                    UpdateChartCurves(OutputCurves, program.ResponsesdbSPL, isSatisfyEnabled ? CurveType.ProductDisabled : CurveType.DisplayResponses);
 
                     // Only notify when the curves are found to be available for highlight.
                     if (this.HighLightedFrequencies?.Any() == true)
@@ -845,7 +845,7 @@ namespace CyveZo.Fuse2.GainAdjustment.ViewModels
             if (this.RequeryHasData() && this.GainCurves != null)
             {
                 //ADD ONLY FOR FIRST TIME
-                if (!GainCurves.OfType<IDomainCurve>().Any(x => x.CurveType == CurveType.GainsFromAPP))
+                if (!GainCurves.OfType<IDomainCurve>().Any(x => x.CurveType == CurveType.CalculatedUncomittedGains))
                 {
                     AddCurves(GainCurves, CloneCurrentProgramGainsFromApp(), "GainsFromAPP");
                 }
@@ -993,7 +993,7 @@ namespace CyveZo.Fuse2.GainAdjustment.ViewModels
         /// </summary>
         private bool FittingCrosTxSide()
         {
-            return _SessionProperties.FittingType == FittingTypes.FittingTypeCrosBiCros && IsTxSide;
+            return _SessionProperties.FittingType == FittingTypes.CROS && IsTxSide;
         }
 
         async private Task UpdateMSGCurveBasedOnDirectionality()
@@ -1089,7 +1089,7 @@ namespace CyveZo.Fuse2.GainAdjustment.ViewModels
                 {
                     // With Satisfy on, the Satisfy responses are drawn as Product and the regular
                     // responses as ProductDisabled.
-                    AddCurves(gainCurves, GetCurvesForMainFrequencies(CurrentProgram.SatisfyCurrentResponses), CurveType.Product.ToString());
+                    AddCurves(gainCurves, GetCurvesForMainFrequencies(CurrentProgram.SatisfyCurrentResponses), CurveType.DisplayResponses.ToString());
 
                     CurveType satisfyCurveType = CurveType.ProductDisabled;
                     CurveCollection productCurves = CloneOf(CurrentProgram.Responses);
@@ -1101,11 +1101,11 @@ namespace CyveZo.Fuse2.GainAdjustment.ViewModels
                 }
                 else
                 {
-                    AddCurves(gainCurves, GetCurvesForMainFrequencies(CurrentProgram.Responses), CurveType.Product.ToString());
+                    AddCurves(gainCurves, GetCurvesForMainFrequencies(CurrentProgram.Responses), CurveType.DisplayResponses.ToString());
                 }
 
                 // GainsFromAPP curves
-                AddCurves(gainCurves, CloneCurrentProgramGainsFromApp(), nameof(CurveType.GainsFromAPP));
+                AddCurves(gainCurves, CloneCurrentProgramGainsFromApp(), nameof(CurveType.CalculatedUncomittedGains));
 
                 AddCurves(gainCurves, CloneOf(CurrentProgram.DisplayTargets), CurveType.Target.ToString());
 
@@ -1165,7 +1165,7 @@ namespace CyveZo.Fuse2.GainAdjustment.ViewModels
                     AddCurve(destinationCurves, curve, nameof(InputLevel.Loud));
                 }
             }
-            else if (logLabel != nameof(CurveType.GainsFromAPP))
+            else if (logLabel != nameof(CurveType.CalculatedUncomittedGains))
             {
                 Logger.Log($"{displayName}, [{Side.ToString()}]: {logLabel} curves null or empty", Category.Exception);
             }
@@ -1238,7 +1238,7 @@ namespace CyveZo.Fuse2.GainAdjustment.ViewModels
             {
                 if (SatisfyHandler.IsSatisfyEnabled(Side))
                 {
-                    AddCurves(outputCurves, CloneOf(GetCurvesForMainFrequencies(CurrentProgram.SatisfyCurrentdbSPL)), CurveType.Product.ToString() + "dbSPL");
+                    AddCurves(outputCurves, CloneOf(GetCurvesForMainFrequencies(CurrentProgram.SatisfyCurrentdbSPL)), CurveType.DisplayResponses.ToString() + "dbSPL");
 
                     CurveType satisfyCurveType = CurveType.ProductDisabled;
                     CurveCollection productDisabledCurves = CloneOf(CurrentProgram.ResponsesdbSPL);
@@ -1249,7 +1249,7 @@ namespace CyveZo.Fuse2.GainAdjustment.ViewModels
                 }
                 else
                 {
-                    AddCurves(outputCurves, CloneOf(GetCurvesForMainFrequencies(CurrentProgram.ResponsesdbSPL)), CurveType.Product.ToString() + "dbSPL");
+                    AddCurves(outputCurves, CloneOf(GetCurvesForMainFrequencies(CurrentProgram.ResponsesdbSPL)), CurveType.DisplayResponses.ToString() + "dbSPL");
                 }
             }
         }
@@ -1307,7 +1307,7 @@ namespace CyveZo.Fuse2.GainAdjustment.ViewModels
             {
                 // Only TypeZero shows insertion gain; every other coupler type shows the 2cc
                 // coupler text.
-                case CouplerTypes.TypeZero:
+                case CouplerTypes.InsertionGain:
                     key = RuntimeStrings.InsertionGain;
                     break;
 
@@ -1635,12 +1635,12 @@ namespace CyveZo.Fuse2.GainAdjustment.ViewModels
         {
             if (this.MuteViewModel.IsChecked.GetValueOrDefault(false))
             {
-                this.MuteViewModel.Content.Content.Thumbnail.Content = IconTypes.Mute; //Mute
+                this.MuteViewModel.Content.Content.Thumbnail.Content = IconTypes.MicOff; //Mute
                 MuteViewModel.Content.Content.Title.Text = GetString(RuntimeStrings.Unmute);
             }
             else
             {
-                this.MuteViewModel.Content.Content.Thumbnail.Content = IconTypes.Unmute; //Unmute
+                this.MuteViewModel.Content.Content.Thumbnail.Content = IconTypes.MicOn; //Unmute
                 MuteViewModel.Content.Content.Title.Text = GetString(RuntimeStrings.Mute);
             }
         }

@@ -221,7 +221,7 @@ namespace CyveZo.Fuse2.GainAdjustment.ViewModels
             var currentPowerBandConfiguration = _SessionProperties.CurrentCurveConfiguration;
             // Only the LFC configuration uses the 70/90 level names; every other configuration
             // falls back to 65/80 for the medium and loud curves.
-            bool use3Bands = (currentPowerBandConfiguration == PowerBands.LFC);
+            bool use3Bands = (currentPowerBandConfiguration == PowerBands.ThreePowerBands_507090);
             bool use5Bands = (currentPowerBandConfiguration == PowerBands.MPBFlex);
             bool useHFC = (currentPowerBandConfiguration == PowerBands.HFC);
             // This must be set before the medium items are built, because their enabled state and

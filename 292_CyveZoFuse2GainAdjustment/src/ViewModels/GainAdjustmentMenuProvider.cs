@@ -13,6 +13,7 @@ using Prism.Regions;
 using Prism.Services.Dialogs;
 using CyveZo.Fuse2.Controls.Support;
 using CyveZo.Fuse2.FittingFrameWorkAPI.Interfaces;
+using CyveZo.Fuse2.FittingFrameWorkAPI;
 using CyveZo.Fuse2.FittingInfrastructure;
 using CyveZo.Fuse2.FittingInfrastructure.Models;
 using CyveZo.Fuse2.StringService.Interfaces;
@@ -37,6 +38,8 @@ using CyveZo.XPlatform.Curves;
 using CyveZo.XPlatform.FittingRules.Interfaces;
 using CyveZo.XPlatform.Logging.Interfaces;
 using Application = System.Windows.Application;
+using FittingAutomationIds = CyveZo.Fuse3.Automation.Menu.FittingAutomationIds;
+using InstrumentAutomationIds = CyveZo.Fuse3.Automation.HamburgerMenu.InstrumentAutomationIds;
 
 namespace CyveZo.Fuse2.GainAdjustment.ViewModels
 {
@@ -170,7 +173,7 @@ namespace CyveZo.Fuse2.GainAdjustment.ViewModels
             {
                 ID = "ApplyInitialFitMenu",
                 Title = _StringService.GetString(StringIDs.ResetToInitialFit),
-                Location = HamburgerMenuLocation.Auxiliary,
+                Location = HamburgerMenuLocation.Instrument,
                 SortIndex = 202,
                 Command = _ResetToInitialFitHamburgerCommand,
                 AutomationId = InstrumentAutomationIds.ResetToInitialFitAction
@@ -194,11 +197,11 @@ namespace CyveZo.Fuse2.GainAdjustment.ViewModels
             {
                 // The check mark is true only for BothAids. Any other aid quantity is shown
                 // unchecked and applied as OnlyOneAid.
-                var aidQuantities = _SessionHandler!.AidQuantity == AidQuantities.BothAids;
+                var aidQuantities = _SessionHandler!.AidQuantity == AidQuantities.Bilateral;
                 if (_SessionHandler.HasValidFittedProduct())
                 {
                     menuItem.IsChecked = aidQuantities;
-                    var aidQuantity = aidQuantities ? AidQuantities.BothAids : AidQuantities.OnlyOneAid;
+                    var aidQuantity = aidQuantities ? AidQuantities.Bilateral : AidQuantities.Unilateral;
                     // This call is not awaited, so the menu update returns before the correction
                     // is applied.
                     _SessionHandler.SetBinauralCorrectionAsync(aidQuantity, applyTargetsToGains);
@@ -240,10 +243,10 @@ namespace CyveZo.Fuse2.GainAdjustment.ViewModels
             // Its ID reuses the enum name.
             var initialFittingSeparatorMenuItem = new CyveZoMenuItem
             {
-                ID = MenuSortOrderEnum.FittingSeperatorInitialFitting.ToString(),
+                ID = MenuSortOrderEnum.Separator_RFDB_UBC.ToString(),
                 ParentID = "Fitting",
                 Title = null,
-                SortIndex = (int)MenuSortOrderEnum.FittingSeperatorInitialFitting,
+                SortIndex = (int)MenuSortOrderEnum.Separator_RFDB_UBC,
             };
             _MenuService.RegisterMenu(initialFittingSeparatorMenuItem);
 
@@ -254,7 +257,7 @@ namespace CyveZo.Fuse2.GainAdjustment.ViewModels
                 Title = _StringService.GetString(StringIDs.UseBoneConduction),
                 Command = new AnalyticsDelegateCommand<CyvezoMenuItemCommandWrapper>(OnUseBoneConductionSelected, CanExecuteUseBoneConduction, FittingAutomationIds.UseBoneConductionAction),
                 IsCheckable = true,
-                SortIndex = (int)MenuSortOrderEnum.FittingUseBoneConduction,
+                SortIndex = (int)MenuSortOrderEnum.UseBoneConduction,
                 IsChecked = _SessionHandler!.UseBoneConduction,
                 AutomationId = FittingAutomationIds.UseBoneConductionAction
             };
@@ -272,7 +275,7 @@ namespace CyveZo.Fuse2.GainAdjustment.ViewModels
                 Command = new AnalyticsDelegateCommand<CyvezoMenuItemCommandWrapper>(OnUseUCLSelected, CanExecuteUseUCL, FittingAutomationIds.UseUCLAction),
                 IsCheckable = true,
                 IsChecked = _SessionHandler!.UseUCL,
-                SortIndex = (int)MenuSortOrderEnum.FittingUseUCL,
+                SortIndex = (int)MenuSortOrderEnum.UseUCL,
                 AutomationId = FittingAutomationIds.UseUCLAction
             };
             useUclMenuItem.CommandParameter = new CyvezoMenuItemCommandWrapper(useUclMenuItem, _SessionHandler.UseUCL);
@@ -291,7 +294,7 @@ namespace CyveZo.Fuse2.GainAdjustment.ViewModels
                     Command = new AnalyticsDelegateCommand<CyvezoMenuItemCommandWrapper>(p => OnGainClampingSelected(p).Await(), CanExecuteGainClamping, FittingAutomationIds.EnableSafeFittingAction),
                     IsCheckable = true,
                     IsChecked = _SessionHandler.UseGainClamping,
-                    SortIndex = (int)MenuSortOrderEnum.FittingSafeFitting,
+                    SortIndex = (int)MenuSortOrderEnum.EnableSafeFitting,
                     AutomationId = FittingAutomationIds.EnableSafeFittingAction
                 };
                 useGainClampingMenuItem.CommandParameter = new CyvezoMenuItemCommandWrapper(useGainClampingMenuItem, _SessionHandler.UseGainClamping);
@@ -312,7 +315,7 @@ namespace CyveZo.Fuse2.GainAdjustment.ViewModels
                 ParentID = "Fitting",
                 Title = _StringService.GetString(StringIDs.ResetToInitialFit),
                 Command = _ResetToInitialFitMenuCommand,
-                SortIndex = (int)MenuSortOrderEnum.FittingResetToInitialFit,
+                SortIndex = (int)MenuSortOrderEnum.ResetToInitialFit,
                 AutomationId = ResetAutomationIds.InitialFitAction
             };
             _MenuService.RegisterMenu(resetInitialFitMenuItem);
@@ -565,7 +568,7 @@ namespace CyveZo.Fuse2.GainAdjustment.ViewModels
             var messageViewParameters = new MessageViewParameter
             {
                 Message = _StringService.GetString(StringIDs.InitialFitResetWarning),
-                Thumbnail = ProgressStates.Initial,
+                Thumbnail = ProgressStates.Warning,
                 PositiveLabel = _StringService.GetString(StringIDs.Continue),
                 NegativeLabel = _StringService.GetString(StringIDs.Cancel),
                 PositiveAction = () => AcceptInitialFit(isLeftInSitu, isRightInSitu, keepAccessories),
@@ -786,7 +789,7 @@ namespace CyveZo.Fuse2.GainAdjustment.ViewModels
         private Task ProcessBinauralCorrectionChange()
         {
             _UndorRedoService?.Clear();
-            _SessionHandler!.AidQuantity = _SessionHandler.AidQuantity == AidQuantities.BothAids ? AidQuantities.OnlyOneAid : AidQuantities.BothAids;
+            _SessionHandler!.AidQuantity = _SessionHandler.AidQuantity == AidQuantities.Bilateral ? AidQuantities.Unilateral : AidQuantities.Bilateral;
             return _SessionHandler.SynchronizeWithDevice();
         }
 
@@ -814,13 +817,13 @@ namespace CyveZo.Fuse2.GainAdjustment.ViewModels
                     DoNothing,
                     CanSelectCoupler,
                     ViewAutomationIds.CouplerAction),
-                SortIndex = (int)MenuSortOrderEnum.ViewCoupler,
+                SortIndex = (int)MenuSortOrderEnum.Coupler,
                 AutomationId = ViewAutomationIds.CouplerAction
             });
 
-            // The insertion gain entry stands for CouplerTypes.OESCoupler, and its automation ID
+            // The insertion gain entry stands for CouplerTypes.InsertionGain, and its automation ID
             // is derived from that enum name.
-            var insertionItemAutomationId = ViewAutomationIds.GetCouplerActionItemsAutomationIds(CouplerTypes.OESCoupler.ToString());
+            var insertionItemAutomationId = ViewAutomationIds.GetCouplerActionItemsAutomationIds(CouplerTypes.InsertionGain.ToString());
             var insertionMenuItem = new CyveZoMenuItem
             {
                 ID = "InsertionGain",
@@ -830,15 +833,15 @@ namespace CyveZo.Fuse2.GainAdjustment.ViewModels
                     OnCouplerSelected,
                     CheckCanModifySession,
                     insertionItemAutomationId),
-                SortIndex = (int)MenuSortOrderEnum.ViewCouplerInsertion,
+                SortIndex = (int)MenuSortOrderEnum.InsertionGain,
                 IsCheckable = true,
-                IsChecked = _SessionHandler!.CouplerType == CouplerTypes.OESCoupler,
+                IsChecked = _SessionHandler!.CouplerType == CouplerTypes.InsertionGain,
                 AutomationId = insertionItemAutomationId
             };
-            insertionMenuItem.CommandParameter = new CyvezoMenuItemCommandWrapper(insertionMenuItem, CouplerTypes.OESCoupler);
+            insertionMenuItem.CommandParameter = new CyvezoMenuItemCommandWrapper(insertionMenuItem, CouplerTypes.InsertionGain);
             _MenuService.RegisterMenu(insertionMenuItem);
 
-            var couplerItemAutomationId = ViewAutomationIds.GetCouplerActionItemsAutomationIds(CouplerTypes.TwoCCCoupler.ToString());
+            var couplerItemAutomationId = ViewAutomationIds.GetCouplerActionItemsAutomationIds(CouplerTypes._2CC.ToString());
             var couplerMenuItem = new CyveZoMenuItem
             {
                 ID = "2ccCouler",
@@ -848,12 +851,12 @@ namespace CyveZo.Fuse2.GainAdjustment.ViewModels
                     OnCouplerSelected,
                     CheckCanModifySession,
                     couplerItemAutomationId),
-                SortIndex = (int)MenuSortOrderEnum.ViewCoupler2CC,
+                SortIndex = (int)MenuSortOrderEnum.TwoCCCoupler,
                 IsCheckable = true,
-                IsChecked = _SessionHandler.CouplerType == CouplerTypes.TwoCCCoupler,
+                IsChecked = _SessionHandler.CouplerType == CouplerTypes._2CC,
                 AutomationId = couplerItemAutomationId
             };
-            couplerMenuItem.CommandParameter = new CyvezoMenuItemCommandWrapper(couplerMenuItem, CouplerTypes.TwoCCCoupler);
+            couplerMenuItem.CommandParameter = new CyvezoMenuItemCommandWrapper(couplerMenuItem, CouplerTypes._2CC);
             _MenuService.RegisterMenu(couplerMenuItem);
 
             //build the main Stimulus Type menu
@@ -862,11 +865,11 @@ namespace CyveZo.Fuse2.GainAdjustment.ViewModels
                 ID = "StimulusType",
                 ParentID = "View",
                 Title = _StringService.GetString(StringIDs.StimulusType),
-                SortIndex = (int)MenuSortOrderEnum.ViewStimulus,
+                SortIndex = (int)MenuSortOrderEnum.StimulusType,
                 AutomationId = ViewAutomationIds.StimulusAction
             });
 
-            var speechItemAutomationId = ViewAutomationIds.GetStimulusActionItemsAutomationIds(StimulusTypes.SpeechWeightedNoise.ToString());
+            var speechItemAutomationId = ViewAutomationIds.GetStimulusActionItemsAutomationIds(StimulusTypes.Speech.ToString());
             var speechMenuItem = new CyveZoMenuItem
             {
                 ID = "SpeechWeightedNoise",
@@ -876,12 +879,12 @@ namespace CyveZo.Fuse2.GainAdjustment.ViewModels
                     c => OnStimulusTypeSelected(c).Await(),
                     CheckCanModifySession,
                     speechItemAutomationId),
-                SortIndex = (int)MenuSortOrderEnum.ViewStimulusSpeech,
+                SortIndex = (int)MenuSortOrderEnum.SpeechWeightedNoise,
                 IsCheckable = true,
-                IsChecked = _SessionHandler.StimulusType == StimulusTypes.SpeechWeightedNoise,
+                IsChecked = _SessionHandler.StimulusType == StimulusTypes.Speech,
                 AutomationId = speechItemAutomationId
             };
-            speechMenuItem.CommandParameter = new CyvezoMenuItemCommandWrapper(speechMenuItem, StimulusTypes.SpeechWeightedNoise);
+            speechMenuItem.CommandParameter = new CyvezoMenuItemCommandWrapper(speechMenuItem, StimulusTypes.Speech);
             _MenuService.RegisterMenu(speechMenuItem);
 
             var pureItemAutomationId = ViewAutomationIds.GetStimulusActionItemsAutomationIds(StimulusTypes.PureTone.ToString());
@@ -894,7 +897,7 @@ namespace CyveZo.Fuse2.GainAdjustment.ViewModels
                     c => OnStimulusTypeSelected(c).Await(),
                     CheckCanModifySession,
                     pureItemAutomationId),
-                SortIndex = (int)MenuSortOrderEnum.ViewStimulusPure,
+                SortIndex = (int)MenuSortOrderEnum.PureTone,
                 IsCheckable = true,
                 IsChecked = _SessionHandler.StimulusType == StimulusTypes.PureTone,
                 AutomationId = pureItemAutomationId
@@ -1007,7 +1010,7 @@ namespace CyveZo.Fuse2.GainAdjustment.ViewModels
             if (coupler != null)
             {
                 // Any coupler type other than TwoCCCoupler marks the insertion gain entry.
-                var id = _SessionHandler!.CouplerType.Equals(CouplerTypes.TwoCCCoupler) ? "2ccCouler" : "InsertionGain";
+                var id = _SessionHandler!.CouplerType.Equals(CouplerTypes._2CC) ? "2ccCouler" : "InsertionGain";
                 var menuItem = _MenuService.GetMenuItemById(id, coupler.Children);
                 if (menuItem != null)
                 {
@@ -1019,7 +1022,7 @@ namespace CyveZo.Fuse2.GainAdjustment.ViewModels
             if (stimulus != null)
             {
                 // Any stimulus type other than SpeechWeightedNoise marks the pure tone entry.
-                var id = _SessionHandler!.StimulusType.Equals(StimulusTypes.SpeechWeightedNoise) ? "SpeechWeightedNoise" : "PureTone";
+                var id = _SessionHandler!.StimulusType.Equals(StimulusTypes.Speech) ? "SpeechWeightedNoise" : "PureTone";
                 var menuItem = _MenuService.GetMenuItemById(id, stimulus.Children);
                 if (menuItem != null)
                 {
@@ -1038,7 +1041,7 @@ namespace CyveZo.Fuse2.GainAdjustment.ViewModels
                 else if (_FittingRuleHandler!.CanApplyBinauralCorrection() && !_SessionHandler!.IsOneSideConnectedOneSideSimulated() && _SessionHandler.CanModifySession)
                 {
                     bool isBinauralCorrectionSet = _PreferenceService.GetValue<bool>("BinauralCorrection");
-                    var aidQuantity = isBinauralCorrectionSet ? AidQuantities.BothAids : AidQuantities.OnlyOneAid;
+                    var aidQuantity = isBinauralCorrectionSet ? AidQuantities.Bilateral : AidQuantities.Unilateral;
                     _SessionHandler.SetBinauralCorrectionAsync(aidQuantity, applyTargetsToGains);
                 }
             }

@@ -218,7 +218,7 @@ namespace CyveZo.Fuse2.GainAdjustment.ViewModels
 
             if (_UndoRedoService != null)
             {
-              _UndoRedoService.IsActive = true;
+              _UndoRedoService.Resume();
             }
 
             // Initialize stuff that relies on the side view models
@@ -263,14 +263,14 @@ namespace CyveZo.Fuse2.GainAdjustment.ViewModels
         }
         else
         {
-          GainHandleOptions leftHandleSize = LeftGridViewModel.SelectedGainHandle.HasValue? LeftGridViewModel.SelectedGainHandle.Value.HandleOptions  : GainHandleOptions.None ;
-          GainHandleOptions rightHandleSize = RightGridViewModel.SelectedGainHandle.HasValue? RightGridViewModel.SelectedGainHandle.Value.HandleOptions : GainHandleOptions.None;
+          GainHandleOptions leftHandleSize = LeftGridViewModel.SelectedGainHandle.HasValue? LeftGridViewModel.SelectedGainHandle.Value.HandleOptions  : GainHandleOptions.Undefined ;
+          GainHandleOptions rightHandleSize = RightGridViewModel.SelectedGainHandle.HasValue? RightGridViewModel.SelectedGainHandle.Value.HandleOptions : GainHandleOptions.Undefined;
 
 
           if (!leftHandleSize.Equals(rightHandleSize))
           {
             //choose the other size
-            if (rightHandleSize.Equals(GainHandleOptions.None))
+            if (rightHandleSize.Equals(GainHandleOptions.Undefined))
             {
               RightGridViewModel.SelectGainHandle(RightGridViewModel.GainHandles.FirstOrDefault(h => h.HandleOptions.Equals(leftHandleSize)));
             }
@@ -611,7 +611,7 @@ namespace CyveZo.Fuse2.GainAdjustment.ViewModels
       else
       {
         regionContext.IsLinkDisabledDueToCompression       = false;
-        regionContext.IsLinkHiddenDueToCROSS               = _SessionHandler.FittingType == FittingTypes.CROSS;
+        regionContext.IsLinkHiddenDueToCROSS               = _SessionHandler.FittingType == FittingTypes.CROS;
       }
     }
 
@@ -637,7 +637,7 @@ namespace CyveZo.Fuse2.GainAdjustment.ViewModels
       string incrementIconAutomationId = GainAutomationIds.GetAdjustmentItemsAutomationIds(ChangeType.Increase.ToString());
 
       IncrementButton              =  _BindableFactory.CreateBindableButtonViewModel<IconTypes>();
-      IncrementButton.Content      = IconTypes.Add;
+      IncrementButton.Content      = IconTypes.PlusSign;
       IncrementButton.Command = new AnalyticsDelegateCommand<ChangeType?>(OnRequestGainChange,
                                                     incrementIconAutomationId);
       IncrementButton.CommandParameter = ChangeType.Increase;
@@ -673,7 +673,7 @@ namespace CyveZo.Fuse2.GainAdjustment.ViewModels
       string decrementIconAutomationId = GainAutomationIds.GetAdjustmentItemsAutomationIds(ChangeType.Decrease.ToString());
 
       DecrementButton = _BindableFactory.CreateBindableButtonViewModel<IconTypes>();
-      DecrementButton.Content = IconTypes.Remove;
+      DecrementButton.Content = IconTypes.MinusSign;
       DecrementButton.Command = new AnalyticsDelegateCommand<ChangeType?>(OnRequestGainChange,
         decrementIconAutomationId);
       DecrementButton.CommandParameter = ChangeType.Decrease;

@@ -323,7 +323,7 @@ public class GridSideViewModel : BaseSideViewModel
         {
             return DeviceHasCompressionModes && CompressionMode != null
                 ? CompressionMode.CurveCompressionMode
-                : CurveCompressionMode.Normal;
+                : CurveCompressionMode.WDRC;
         }
         set
         {
@@ -371,9 +371,9 @@ public class GridSideViewModel : BaseSideViewModel
         set
         {
             var selectedHandleType = GainHandleType.Undefined;
-            var selectedHandleOptions = GainHandleOptions.None;
+            var selectedHandleOptions = GainHandleOptions.Undefined;
             var handleType = GainHandleType.Undefined;
-            var handleOptions = GainHandleOptions.None;
+            var handleOptions = GainHandleOptions.Undefined;
 
             if (_SelectedGainHandle != null)
             {
@@ -421,7 +421,7 @@ public class GridSideViewModel : BaseSideViewModel
         set
         {
             if (SetProperty(ref _IsInOutputMode, value))
-                ScheduleUpdate((uint)UpdateFeatures.Curves, nameof(IsInOutputMode));
+                ScheduleUpdate((uint)UpdateFeatures.AllCurves, nameof(IsInOutputMode));
         }
     }
 
@@ -582,7 +582,7 @@ public class GridSideViewModel : BaseSideViewModel
 
             // Updates are turned off while handles are rebuilt, because selecting a handle
             // schedules another update.
-            if (updateFeature.HasFlag(UpdateFeatures.Handles))
+            if (updateFeature.HasFlag(UpdateFeatures.GainHandles))
             {
                 UpdateEnabled = false;
                 InitializeHandles();
@@ -595,15 +595,15 @@ public class GridSideViewModel : BaseSideViewModel
             {
                 UpdateCompressionMode();
             }
-            else if (updateFeature.HasFlag(UpdateFeatures.Curves))
+            else if (updateFeature.HasFlag(UpdateFeatures.AllCurves))
             {
                 RegenerateData();
             }
-            else if (updateFeature.HasFlag(UpdateFeatures.MPO))
+            else if (updateFeature.HasFlag(UpdateFeatures.MpoCurve))
             {
                 UpdateMpoCells();
             }
-            else if (updateFeature.HasFlag(UpdateFeatures.Response))
+            else if (updateFeature.HasFlag(UpdateFeatures.ResponseCurves))
             {
                 UpdateResponseCells();
             }
@@ -657,7 +657,7 @@ public class GridSideViewModel : BaseSideViewModel
         // Power band W labels medium and loud with the 70 and 90 strings. Otherwise medium is
         // added only when available, which leaves two entries and turns on the soft and loud
         // averaging.
-        if (isMediumCurves == PowerBands.PowerBand_W)
+        if (isMediumCurves == PowerBands.ThreePowerBands_507090)
         {
             InputLevelStrings.Add(InputLevel.Medium, GetString(RunTimeStringIDs._70).StringValue);
             InputLevelStrings.Add(InputLevel.Loud, GetString(RunTimeStringIDs._90).StringValue);
@@ -683,7 +683,7 @@ public class GridSideViewModel : BaseSideViewModel
 
     protected override void OnSatisfyEnabledChanged()
     {
-        ScheduleUpdate((uint)UpdateFeatures.Curves, nameof(OnSatisfyEnabledChanged));
+        ScheduleUpdate((uint)UpdateFeatures.AllCurves, nameof(OnSatisfyEnabledChanged));
     }
     
     protected override void OnCompressionModeChanged()
@@ -713,7 +713,7 @@ public class GridSideViewModel : BaseSideViewModel
         }
         else
         {
-            ScheduleUpdate((uint)UpdateFeatures.Curves, nameof(OnCurrentProgramFeatureChanged));
+            ScheduleUpdate((uint)UpdateFeatures.AllCurves, nameof(OnCurrentProgramFeatureChanged));
         }
     }
 
@@ -751,7 +751,7 @@ public class GridSideViewModel : BaseSideViewModel
         DomainCurve curve = null;
         // Which curve type counts as gain depends on whether satisfy is active. RegenerateData
         // changes cell types to match.
-        if (cell.CurveType == (IsSatisfyActive ? CurveType.SatisfyGain : CurveType.Response))
+        if (cell.CurveType == (IsSatisfyActive ? CurveType.SatisfyGain : CurveType.DisplayResponses))
         {
             curve = curves.OfType<DomainCurve>().FirstOrDefault(x => x.SoundInputLevel == cell.InputLevel);
         }
@@ -790,7 +790,7 @@ public class GridSideViewModel : BaseSideViewModel
         var properties = new GainGridProperties
         {
             Frequencies = SelectedGainHandle != null ? Fuse2.UICommon.HandlesConstants.GetFrequencies(SelectedGainHandle.Value.HandleOptions) : null,
-            InputLevels = _Curves?.Where(x => x != null && x.CurveType == CurveType.Response).Select(x => x.SoundInputLevel)
+            InputLevels = _Curves?.Where(x => x != null && x.CurveType == CurveType.DisplayResponses).Select(x => x.SoundInputLevel)
                 .ToList(),
             Side = Side,
             RowTitles = GenerateRowTitles()
@@ -848,7 +848,7 @@ public class GridSideViewModel : BaseSideViewModel
                 {
                     foreach (GainCellViewModel cell in CurveCells)
                     {
-                        if (cell.CurveType == CurveType.Response)
+                        if (cell.CurveType == CurveType.DisplayResponses)
                         {
                             cell.CurveType = CurveType.SatisfyGain; 
                         }
@@ -871,7 +871,7 @@ public class GridSideViewModel : BaseSideViewModel
             foreach (GainCellViewModel cell in CurveCells)
             {
                 // Linear compression in output view makes every level-bound cell read-only.
-                if (cell.InputLevel != InputLevel.Undefined)
+                if (cell.InputLevel != InputLevel.None)
                 {
                     cell.IsReadOnly = true;
                 }
@@ -895,14 +895,14 @@ public class GridSideViewModel : BaseSideViewModel
             GainHandles = new List<GainHandle>();
 
             var handleOptions = Product.GainHandleMin;
-            if (!handleOptions.Equals(GainHandleOptions.None) &&
+            if (!handleOptions.Equals(GainHandleOptions.Undefined) &&
                 IsInGainHandleSizeRange(GainHandleType.Min, Product.GainHandleMin))
             {
                 GainHandles.Add(new GainHandle { HandleType = GainHandleType.Min, HandleOptions = Product.GainHandleMin });
             }
 
             handleOptions = Product.GainHandleMid;
-            if (!handleOptions.Equals(GainHandleOptions.None) &&
+            if (!handleOptions.Equals(GainHandleOptions.Undefined) &&
                 IsInGainHandleSizeRange(GainHandleType.Mid, Product.GainHandleMid))
             {
                 GainHandles.Add(new GainHandle { HandleType = GainHandleType.Mid, HandleOptions = Product.GainHandleMid });
@@ -914,7 +914,7 @@ public class GridSideViewModel : BaseSideViewModel
                 IsMarketSupportingThreeHandles()) // Market requested to have maximum two handles in all products
             {
                 handleOptions = Product.GainHandleMax;
-                if (!handleOptions.Equals(GainHandleOptions.None) &&
+                if (!handleOptions.Equals(GainHandleOptions.Undefined) &&
                     IsInGainHandleSizeRange(GainHandleType.Max, Product.GainHandleMax))
                 {
                     GainHandles.Add(new GainHandle
@@ -1210,7 +1210,7 @@ public class GridSideViewModel : BaseSideViewModel
                 bUpdate = true; // The content of the drop-down menu has changed and needs to be updated
             }
 
-            var compMode = CurveCompressionMode.Normal;
+            var compMode = CurveCompressionMode.WDRC;
             compMode = _FittingGainHandler.GetCurrentProgramCompressionMode(Side);
 
             // Assigning the same CompMode again will papulate the SelectedItem-value
@@ -1219,7 +1219,7 @@ public class GridSideViewModel : BaseSideViewModel
             // With satisfy active the selection is forced to Normal whatever mode the program
             // reports.
             CompressionMode = IsSatisfyActive 
-                ? CompressionModes?.FirstOrDefault(x => x.CurveCompressionMode == CurveCompressionMode.Normal) 
+                ? CompressionModes?.FirstOrDefault(x => x.CurveCompressionMode == CurveCompressionMode.WDRC) 
                 : CompressionModes?.FirstOrDefault(x => x.CurveCompressionMode == compMode);
         }
         else
@@ -1300,7 +1300,7 @@ public class GridSideViewModel : BaseSideViewModel
         }
 
         var handleOptions = SelectedGainHandle.Value.HandleOptions;
-        if (handleOptions.Equals(GainHandleOptions.None)) // case not possible, but precaution
+        if (handleOptions.Equals(GainHandleOptions.Undefined)) // case not possible, but precaution
         {
             return;
         }
@@ -1426,7 +1426,7 @@ public class GridSideViewModel : BaseSideViewModel
 
     public bool HasCurveCompressionMode(CurveCompressionMode curveCompressionMode)
     {
-        if (curveCompressionMode == CurveCompressionMode.Normal)
+        if (curveCompressionMode == CurveCompressionMode.WDRC)
         {
             // Normal counts as supported even on devices without compression modes.
             return true; // All instruments support 'Normal'-mode
@@ -1502,7 +1502,7 @@ public class GridSideViewModel : BaseSideViewModel
     {
         if (RequeryHasData())
         {            
-            var curveType = IsSatisfyActive ? CurveType.SatisfyGain : CurveType.Response;
+            var curveType = IsSatisfyActive ? CurveType.SatisfyGain : CurveType.DisplayResponses;
             var selectedResponseCells =
                 SelectedCells?.OfType<GainCellViewModel>()
                     .Where(x => x.IsSelected && x.CurveType == curveType).ToList();
@@ -1550,11 +1550,11 @@ public class GridSideViewModel : BaseSideViewModel
 
                     // With satisfy active the change is written twice, first to the current
                     // satisfy curves and then to the fitting curves, so both stay in step.
-                    await UpdateGains(changeValue, selectedResponseCells, SatisfyCurves.CurrentStart);
+                    await UpdateGains(changeValue, selectedResponseCells, SatisfyCurves.Current);
                 }
 
                 // This call always runs for a gain change, with or without satisfy.
-                await UpdateGains(changeValue, selectedResponseCells, SatisfyCurves.Fitting);
+                await UpdateGains(changeValue, selectedResponseCells, SatisfyCurves.EndNone);
             }
             else
             {
@@ -1574,7 +1574,7 @@ public class GridSideViewModel : BaseSideViewModel
         {
             gains = CurrentProgram.SatisfyStartGains.Clone() as CurveCollection;
         }
-        else if (eCurves == SatisfyCurves.Fitting)
+        else if (eCurves == SatisfyCurves.EndNone)
         {
             gains = CurrentProgram.Gains.Clone() as CurveCollection;
         }
@@ -1595,7 +1595,7 @@ public class GridSideViewModel : BaseSideViewModel
         
         // In Quiet mode the edited low-level curve is copied over the mid and high curves after
         // the step, so changes made to medium or loud cells are overwritten.
-        if (CurrentProgram != null &&  FittingProgramsHandler.CurrentCompressionMode(Side) == CurveCompressionMode.Quiet)
+        if (CurrentProgram != null &&  FittingProgramsHandler.CurrentCompressionMode(Side) == CurveCompressionMode.Linear)
         {
             gains.CopyCurvesFromLowToMidAndHigh();
         }

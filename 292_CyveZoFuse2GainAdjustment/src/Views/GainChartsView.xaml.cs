@@ -5,6 +5,7 @@ using System.Windows;
 using CyveZo.Fuse2.GainAdjustment.ViewModels;
 using System.Windows.Controls;
 using Prism.Regions;
+using CyveZo.Fuse2.UICommon;
 
 namespace CyveZo.Fuse2.GainAdjustment.Views;
 public partial class GainChartsView : ContentPresenter, IRegionsContainer
@@ -19,7 +20,7 @@ public partial class GainChartsView : ContentPresenter, IRegionsContainer
     /// <summary>
     /// Child regions for the left and right mute icons; a new list is built on every read.
     /// </summary>
-    public IList<string> Regions => new List<string>() { CyveZo.Fuse2.UICommon.RegionContentNames.IconMuteLeftRegionInGainChart, CyveZo.Fuse2.UICommon.RegionContentNames.IconMuteRightRegionInGainChart };
+    public IList<string> Regions => new List<string>() { FittingNames.IconMuteLeftRegionInGainChart, FittingNames.IconMuteRightRegionInGainChart };
     public bool NotAutoPopulate { get; set; }
     public bool IsPopulated { get; set; }
 

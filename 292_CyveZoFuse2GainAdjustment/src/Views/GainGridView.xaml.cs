@@ -1,4 +1,5 @@
 using Prism.Regions;
+using System.Threading.Tasks;
 
 
 using System.Windows;

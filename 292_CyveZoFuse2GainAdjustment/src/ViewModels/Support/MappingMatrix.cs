@@ -116,21 +116,21 @@ internal class MappingMatrix
 
         // Options standard10 down to standard5 all share one mapping instance, so a change to
         // standardHigherTo9Mapping affects all six.
-        _Matrix.Add(GainHandleOptions.standard10, new GainHandleData(_9FrequencyChannels, standardHigherTo9Mapping));
-        _Matrix.Add(GainHandleOptions.standard9, new GainHandleData(_9FrequencyChannels, standardHigherTo9Mapping));
-        _Matrix.Add(GainHandleOptions.standard8, new GainHandleData(_9FrequencyChannels, standardHigherTo9Mapping));
-        _Matrix.Add(GainHandleOptions.standard7, new GainHandleData(_9FrequencyChannels, standardHigherTo9Mapping));
-        _Matrix.Add(GainHandleOptions.standard6, new GainHandleData(_9FrequencyChannels, standardHigherTo9Mapping));
-        _Matrix.Add(GainHandleOptions.standard5, new GainHandleData(_9FrequencyChannels, standardHigherTo9Mapping));
+        _Matrix.Add(GainHandleOptions.Standard20, new GainHandleData(_9FrequencyChannels, standardHigherTo9Mapping));
+        _Matrix.Add(GainHandleOptions.Standard17, new GainHandleData(_9FrequencyChannels, standardHigherTo9Mapping));
+        _Matrix.Add(GainHandleOptions.Standard16, new GainHandleData(_9FrequencyChannels, standardHigherTo9Mapping));
+        _Matrix.Add(GainHandleOptions.Standard14, new GainHandleData(_9FrequencyChannels, standardHigherTo9Mapping));
+        _Matrix.Add(GainHandleOptions.Standard12, new GainHandleData(_9FrequencyChannels, standardHigherTo9Mapping));
+        _Matrix.Add(GainHandleOptions.Standard10, new GainHandleData(_9FrequencyChannels, standardHigherTo9Mapping));
         // From standard4 downward each option steps to a mapping with fewer handles, so handles
         // are grouped ever more coarsely onto the nine channels.
-        _Matrix.Add(GainHandleOptions.standard4, new GainHandleData(_9FrequencyChannels, standard9Mapping));
-        _Matrix.Add(GainHandleOptions.standard3, new GainHandleData(_9FrequencyChannels, standard8Mapping));
-        _Matrix.Add(GainHandleOptions.standard2, new GainHandleData(_9FrequencyChannels, standard7Mapping));
-        _Matrix.Add(GainHandleOptions.standard1, new GainHandleData(_9FrequencyChannels, standard6Mapping));
-        _Matrix.Add(GainHandleOptions.standard0, new GainHandleData(_9FrequencyChannels, standard4Mapping));
-        _Matrix.Add(GainHandleOptions.standard_1, new GainHandleData(_9FrequencyChannels, standard3Mapping));
-        _Matrix.Add(GainHandleOptions.standard_2, new GainHandleData(_9FrequencyChannels, standard2Mapping));
+        _Matrix.Add(GainHandleOptions.Standard9, new GainHandleData(_9FrequencyChannels, standard9Mapping));
+        _Matrix.Add(GainHandleOptions.Standard8, new GainHandleData(_9FrequencyChannels, standard8Mapping));
+        _Matrix.Add(GainHandleOptions.Standard7, new GainHandleData(_9FrequencyChannels, standard7Mapping));
+        _Matrix.Add(GainHandleOptions.Standard6, new GainHandleData(_9FrequencyChannels, standard6Mapping));
+        _Matrix.Add(GainHandleOptions.Standard4, new GainHandleData(_9FrequencyChannels, standard4Mapping));
+        _Matrix.Add(GainHandleOptions.Standard3, new GainHandleData(_9FrequencyChannels, standard3Mapping));
+        _Matrix.Add(GainHandleOptions.Standard2, new GainHandleData(_9FrequencyChannels, standard2Mapping));
     }
 
     /// <summary>
@@ -238,21 +238,21 @@ internal class MappingMatrix
         extended2Mapping.Grouping.Add(250, [250, 500, 750, 1000, 1500]);
         extended2Mapping.Grouping.Add(8000, [2000, 3000, 4000, 6000, 8000]);
 
-        _Matrix.Add(GainHandleOptions.extended20, new GainHandleData(_10ExtendedFrequencyChannels, extended20Mapping));
+        _Matrix.Add(GainHandleOptions.Extended20, new GainHandleData(_10ExtendedFrequencyChannels, extended20Mapping));
         // extended19 and extended17 share extendedHigherTo10Mapping, and extended18 uses the 16
         // handle mapping, so options and handle counts do not follow one another one for one.
-        _Matrix.Add(GainHandleOptions.extended19, new GainHandleData(_10ExtendedFrequencyChannels, extendedHigherTo10Mapping));
-        _Matrix.Add(GainHandleOptions.extended18, new GainHandleData(_10ExtendedFrequencyChannels, extended16Mapping));
-        _Matrix.Add(GainHandleOptions.extended17, new GainHandleData(_10ExtendedFrequencyChannels, extendedHigherTo10Mapping));
-        _Matrix.Add(GainHandleOptions.extended16, new GainHandleData(_10ExtendedFrequencyChannels, extended12Mapping));
-        _Matrix.Add(GainHandleOptions.extended15, new GainHandleData(_10ExtendedFrequencyChannels, extended10Mapping));
-        _Matrix.Add(GainHandleOptions.extended14, new GainHandleData(_10ExtendedFrequencyChannels, extended9Mapping));
-        _Matrix.Add(GainHandleOptions.extended13, new GainHandleData(_10ExtendedFrequencyChannels, extended8Mapping));
-        _Matrix.Add(GainHandleOptions.extended12, new GainHandleData(_10ExtendedFrequencyChannels, extended7Mapping));
-        _Matrix.Add(GainHandleOptions.extended11, new GainHandleData(_10ExtendedFrequencyChannels, extended6Mapping));
-        _Matrix.Add(GainHandleOptions.extended10, new GainHandleData(_10ExtendedFrequencyChannels, extended4Mapping));
-        _Matrix.Add(GainHandleOptions.extended9, new GainHandleData(_10ExtendedFrequencyChannels, extended3Mapping));
-        _Matrix.Add(GainHandleOptions.extended8, new GainHandleData(_10ExtendedFrequencyChannels, extended2Mapping));
+        _Matrix.Add(GainHandleOptions.Extended17, new GainHandleData(_10ExtendedFrequencyChannels, extendedHigherTo10Mapping));
+        _Matrix.Add(GainHandleOptions.Extended16, new GainHandleData(_10ExtendedFrequencyChannels, extended16Mapping));
+        _Matrix.Add(GainHandleOptions.Extended14, new GainHandleData(_10ExtendedFrequencyChannels, extendedHigherTo10Mapping));
+        _Matrix.Add(GainHandleOptions.Extended12, new GainHandleData(_10ExtendedFrequencyChannels, extended12Mapping));
+        _Matrix.Add(GainHandleOptions.Extended10, new GainHandleData(_10ExtendedFrequencyChannels, extended10Mapping));
+        _Matrix.Add(GainHandleOptions.Extended9, new GainHandleData(_10ExtendedFrequencyChannels, extended9Mapping));
+        _Matrix.Add(GainHandleOptions.Extended8, new GainHandleData(_10ExtendedFrequencyChannels, extended8Mapping));
+        _Matrix.Add(GainHandleOptions.Extended7, new GainHandleData(_10ExtendedFrequencyChannels, extended7Mapping));
+        _Matrix.Add(GainHandleOptions.Extended6, new GainHandleData(_10ExtendedFrequencyChannels, extended6Mapping));
+        _Matrix.Add(GainHandleOptions.Extended4, new GainHandleData(_10ExtendedFrequencyChannels, extended4Mapping));
+        _Matrix.Add(GainHandleOptions.Extended3, new GainHandleData(_10ExtendedFrequencyChannels, extended3Mapping));
+        _Matrix.Add(GainHandleOptions.Extended2, new GainHandleData(_10ExtendedFrequencyChannels, extended2Mapping));
     }
 
     private static GainHandleMapping GetExtended20Mapping()
@@ -429,17 +429,17 @@ internal class MappingMatrix
 
         // limited16 and limited15 share one mapping; limited17 differs from it only in where the
         // 6300 handle goes.
-        _Matrix.Add(GainHandleOptions.limited17, new GainHandleData(_10ExtendedFrequencyChannels, limited17Mapping));
-        _Matrix.Add(GainHandleOptions.limited16, new GainHandleData(_10ExtendedFrequencyChannels, limitedHigherMapping));
-        _Matrix.Add(GainHandleOptions.limited15, new GainHandleData(_10ExtendedFrequencyChannels, limitedHigherMapping));
-        _Matrix.Add(GainHandleOptions.limited14, new GainHandleData(_10ExtendedFrequencyChannels, limited10Mapping));
-        _Matrix.Add(GainHandleOptions.limited13, new GainHandleData(_10ExtendedFrequencyChannels, limited9Mapping));
-        _Matrix.Add(GainHandleOptions.limited12, new GainHandleData(_10ExtendedFrequencyChannels, limited8Mapping));
-        _Matrix.Add(GainHandleOptions.limited11, new GainHandleData(_10ExtendedFrequencyChannels, limited7Mapping));
-        _Matrix.Add(GainHandleOptions.limited10, new GainHandleData(_10ExtendedFrequencyChannels, limited6Mapping));
-        _Matrix.Add(GainHandleOptions.limited9, new GainHandleData(_10ExtendedFrequencyChannels, limited4Mapping));
-        _Matrix.Add(GainHandleOptions.limited8, new GainHandleData(_10ExtendedFrequencyChannels, limited3Mapping));
-        _Matrix.Add(GainHandleOptions.limited7, new GainHandleData(_10ExtendedFrequencyChannels, limited2Mapping));
+        _Matrix.Add(GainHandleOptions.Limited17, new GainHandleData(_10ExtendedFrequencyChannels, limited17Mapping));
+        _Matrix.Add(GainHandleOptions.Limited14, new GainHandleData(_10ExtendedFrequencyChannels, limitedHigherMapping));
+        _Matrix.Add(GainHandleOptions.Limited12, new GainHandleData(_10ExtendedFrequencyChannels, limitedHigherMapping));
+        _Matrix.Add(GainHandleOptions.Limited10, new GainHandleData(_10ExtendedFrequencyChannels, limited10Mapping));
+        _Matrix.Add(GainHandleOptions.Limited9, new GainHandleData(_10ExtendedFrequencyChannels, limited9Mapping));
+        _Matrix.Add(GainHandleOptions.Limited8, new GainHandleData(_10ExtendedFrequencyChannels, limited8Mapping));
+        _Matrix.Add(GainHandleOptions.Limited7, new GainHandleData(_10ExtendedFrequencyChannels, limited7Mapping));
+        _Matrix.Add(GainHandleOptions.Limited6, new GainHandleData(_10ExtendedFrequencyChannels, limited6Mapping));
+        _Matrix.Add(GainHandleOptions.Limited4, new GainHandleData(_10ExtendedFrequencyChannels, limited4Mapping));
+        _Matrix.Add(GainHandleOptions.Limited3, new GainHandleData(_10ExtendedFrequencyChannels, limited3Mapping));
+        _Matrix.Add(GainHandleOptions.Limited2, new GainHandleData(_10ExtendedFrequencyChannels, limited2Mapping));
     }
 
     private static GainHandleMapping GetLimited17Mapping()
