@@ -122,6 +122,9 @@ namespace CyveZo.XPlatform.BleIdentifier
         P3 = 27,
 
         [BlePropertyInformation("Shp", "Product Shipped")]
-        ProductShipped = 28
+        ProductShipped = 28,
+
+        [BlePropertyInformation("Imp", "Impress")]
+        Impress = 29
     }
 }

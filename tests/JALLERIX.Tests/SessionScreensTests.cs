@@ -47,7 +47,7 @@ namespace JALLERIX.Tests
         /// The program's own registrations (App.RegisterTypes) with the fitting framework's
         /// handlers as fakes.
         /// </summary>
-        private static IContainerRegistry ProgramRegistrations(IFittingAPISessionPropertiesHandler session = null, IFittingAPIProgramsHandler programs = null)
+        internal static IContainerRegistry ProgramRegistrations(IFittingAPISessionPropertiesHandler session = null, IFittingAPIProgramsHandler programs = null)
         {
             ContainerLocator.ResetContainer();
             ContainerLocator.SetContainerExtension(() => new UnityContainerExtension());

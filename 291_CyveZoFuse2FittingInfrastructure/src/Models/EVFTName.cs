@@ -73,7 +73,7 @@ namespace CyveZo.Fuse2.FittingInfrastructure.Models
                     {
                         evftName = null;    //To keep update the visibility of EVFT button at SingleWindowDetailedViewModel       
                     }
-                    else if (_Session.FittingType == FittingTypes.CrossFitting && _CrosBiCrosHandler != null) //BF-46695 FSII - EV FT not applied unless manually changing program
+                    else if (_Session.FittingType == FittingTypes.CROS && _CrosBiCrosHandler != null) //BF-46695 FSII - EV FT not applied unless manually changing program
                     {
                         // With a forced transmitter side, the receiver is the ear whose left store
                         // lacks CROS transmit support: left if the left store cannot transmit,
@@ -141,7 +141,7 @@ namespace CyveZo.Fuse2.FittingInfrastructure.Models
 
             try
             {
-                var currentFeature = await _FeaturesHandler.GetCurrentProgramFeatures(earSide, UICategories.ExternalVoiceFeedbackTermination);
+                var currentFeature = await _FeaturesHandler.GetCurrentProgramFeatures(earSide, UICategories.EVFT);
 
                 evftFeature = currentFeature?.FirstOrDefault(f => f.FeatureID == "JALLERIX.EVFT.Enabled");
             }

@@ -1,0 +1,56 @@
+using Cyvezo.Fuse2.Menu;
+using CyveZo.Fuse2.FittingFrameWorkAPI.Interfaces;
+using CyveZo.Fuse2.GainAdjustment;
+using CyveZo.Fuse2.GainAdjustment.ViewModels;
+using CyveZo.Fuse2.UICommon;
+using CyveZo.Fuse2.UndoRedoService;
+using CyveZo.Fuse2.UndoRedoService.Interfaces;
+using CyveZo.Fuse3.FittingFrameworkAPI.Interfaces;
+using CyveZo.Fuse3.Logging;
+using CyveZo.Fuse3.Presentation.Interfaces;
+using Prism.Ioc;
+using Prism.Modularity;
+using Prism.Regions;
+using Xunit;
+using static JALLERIX.Tests.LandingPageViewModelTests;
+
+namespace JALLERIX.Tests
+{
+    [Collection(nameof(ContainerLocator))]
+    public class GainAdjustmentTests
+    {
+        [Fact]
+        public void TheGainAdjustmentModuleShipsAndItsRegistrationsResolveItsViewModels()
+        {
+            var module = ModuleCatalogTests.ShippedModules()["GainAdustmentModule"];
+            Assert.Equal(new[] { "Fitting" }, module.Group);
+            Assert.Equal(InitializationMode.OnDemand, module.InitializationMode);
+
+            // The start's registrations: the fitting framework's handlers (fakes here), the undo
+            // service App registers, the menu registry MenuModule registers, the shell's regions.
+            var registry = SessionScreensTests.ProgramRegistrations();
+            registry.RegisterInstance(Fake.Of<IFittingAPIGainHandler>());
+            registry.RegisterInstance(Fake.Of<IFittingAPIFeaturesHandler>());
+            registry.RegisterInstance(Fake.Of<IFittingAPISatisfyHandler>());
+            registry.RegisterInstance(Fake.Of<IFittingAPIHostHandler>());
+            registry.RegisterInstance(Fake.Of<IFittingAPIPhysicalPropertiesHandler>());
+            registry.RegisterInstance(Fake.Of<IFittingAPICrosBiCrosHandler>());
+            registry.RegisterInstance(Fake.Of<IFittingAPIDfsCalibrationHandler>());
+            registry.RegisterSingleton<IUndoRedoService, UndoRedoService>();
+            registry.RegisterSingleton<IMenuProviderRegistry, MenuProviderRegistry>();
+            registry.RegisterInstance(Fake.Of<IRegionManager>());
+            registry.RegisterInstance(Fake.Of<IMenuService>());
+            registry.RegisterInstance(Fake.Of<ISyneNia>());
+            var container = ContainerLocator.Container;
+
+            container.Resolve<GainAdustmentModule>().RegisterTypes(registry);
+
+            Assert.IsType<GainAdjustmentMenuProvider>(container.Resolve<IGainAdjustmentMenuProvider>());
+            Assert.NotNull(container.Resolve<UndoRedoViewModel>());
+            // The view models GainGridView and GainChartsView take, each with its two sides.
+            var grid = container.Resolve<GainGridViewModel>();
+            Assert.NotSame(grid.LeftGridViewModel, grid.RightGridViewModel);
+            Assert.NotNull(container.Resolve<GainChartsViewModel>());
+        }
+    }
+}
