@@ -95,8 +95,8 @@ namespace CyveZo.Fuse2.Fitting
                 _RegionManager.NavigateToViewInRegion(nameof(FittingPage), "MainContent");
                 _RegionManager.NavigateToViewInRegion(nameof(FittingPageMainContent), "FittingWholePage"); 
                 _RegionManager.NavigateToViewInRegion(nameof(FittingSectionsView), "FittingContent");
-                _RegionManager.NavigateToViewInRegion(nameof(EllaTor.Fuse.GainCharts.Views.GainChartsView), "ChartsContent");
-                _RegionManager.NavigateToViewInRegion(nameof(EllaTor.Fuse.GainGridEditor.Views.GainGridView), "FittingAdjustments");
+                _RegionManager.NavigateToViewInRegion(FittingNames.GainChartsView, "ChartsContent");
+                _RegionManager.NavigateToViewInRegion(FittingNames.GainGrid, "FittingAdjustments");
             }
         }
     }

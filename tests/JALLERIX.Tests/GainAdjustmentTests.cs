@@ -29,6 +29,7 @@ namespace JALLERIX.Tests
             // The start's registrations: the fitting framework's handlers (fakes here), the undo
             // service App registers, the menu registry MenuModule registers, the shell's regions.
             var registry = SessionScreensTests.ProgramRegistrations();
+            registry.RegisterInstance<CyveZo.XPlatform.Logging.Interfaces.ILogger>(CyveZoLogger.Instance);
             registry.RegisterInstance(Fake.Of<IFittingAPIGainHandler>());
             registry.RegisterInstance(Fake.Of<IFittingAPIFeaturesHandler>());
             registry.RegisterInstance(Fake.Of<IFittingAPISatisfyHandler>());

@@ -495,7 +495,7 @@ public class FittingPageViewModel : LandingPageViewModel, IConfirmNavigationRequ
         if (!_SessionHandler.IsTAInSession)
         {
             string preferenceValue = _PreferenceService.GetValue<string>("NavigatingToFitting");
-            if (preferenceValue != null && _SessionHandler.Mode == FittingMode.Fitting && preferenceValue == "ConnectHI")
+            if (preferenceValue != null && _SessionHandler.Mode == FittingMode.Normal && preferenceValue == "ConnectHI")
             {
                 // While the host is still loading, the request is deferred to OnHostLoadCompleted.
                 if (_HostHandler.IsHostLoading)
@@ -608,10 +608,10 @@ public class FittingPageViewModel : LandingPageViewModel, IConfirmNavigationRequ
         CanOpenAccessories = _SessionHandler != null &&
                                 (_SessionHandler.LeftActiveProduct != null &&
                                 _SessionHandler.LeftActiveProduct.IsWireless &&
-                                _SessionHandler.LeftActiveProduct.State == ActiveProductState.Ready ||
+                                _SessionHandler.LeftActiveProduct.State == ActiveProductState.Connected ||
                                 _SessionHandler.RightActiveProduct != null &&
                                 _SessionHandler.RightActiveProduct.IsWireless &&
-                                _SessionHandler.RightActiveProduct.State == ActiveProductState.Ready) &&
+                                _SessionHandler.RightActiveProduct.State == ActiveProductState.Connected) &&
                                 _SessionHandler.CanModifySession;
     }
 
@@ -1012,8 +1012,8 @@ public class FittingPageViewModel : LandingPageViewModel, IConfirmNavigationRequ
         {
             var layoutViewModel = _ComponentFactory.CreateLayoutViewModel();
             layoutViewModel.Title.Text = GetString(RunTimeStringIDs.AudiogramChangesSaved);
-            layoutViewModel.Thumbnail.Content = ProgressStates.Success;
-            MaterialSnackbarItem = new MaterialSnackbarItem(layoutViewModel, SnackbarTypes.Note, false, false, ProgressStates.Success);
+            layoutViewModel.Thumbnail.Content = ProgressStates.Good;
+            MaterialSnackbarItem = new MaterialSnackbarItem(layoutViewModel, SnackbarTypes.Timer, false, false, ProgressStates.Good);
         }
     }
 
@@ -1031,13 +1031,11 @@ public class FittingPageViewModel : LandingPageViewModel, IConfirmNavigationRequ
         var titleText = GetString(RunTimeStringIDs.LowFrequencyGainRestrictionInformation);
         var layoutViewModel = _ComponentFactory.CreateLayoutViewModel();
         layoutViewModel.Title.Text = titleText;
-        layoutViewModel.Thumbnail.Content = ProgressStates.WarningSceondary;
+        layoutViewModel.Thumbnail.Content = ProgressStates.Warning;
         MaterialSnackbarItem = new MaterialSnackbarItem(
             layoutViewModel,
-            SnackbarTypes.Closeable,
-            persist: true,
-            pauseSnackbarTimerOnActivity: true,
-            progressState: ProgressStates.WarningSceondary);
+            SnackbarTypes.CloseButton,
+            tag: ProgressStates.Warning);
 
         // 20000 ms keeps this warning up for 20 seconds.
         SnackbarTimerMilliseconds = LowFrequencyGainRestrictionSnackbarTimerMilliseconds;

@@ -7,6 +7,7 @@ using System.Windows.Input;
 using Prism.Commands;
 using Prism.Events;
 using Prism.Services.Dialogs;
+using CyveZo.Fuse2.FittingFrameWorkAPI;
 using CyveZo.Fuse2.Domain.Interfaces;
 using CyveZo.Fuse2.FittingInfrastructure.Models;
 using CyveZo.Fuse2.UICommon;
@@ -140,7 +141,7 @@ namespace CyveZo.Fuse2.FittingInfrastructure.ViewModels
                     // the import command, since the requirement check depends on the selected
                     // curve.
                     RightAudiogramCurves = value?.AudiogramCurves;
-                    RightStarredFrequencies = StarImportedFrequencies(EarSide.EarRight);
+                    RightStarredFrequencies = StarImportedFrequencies(EarSide.Right);
                     ImportAndFitCommand?.RaiseCanExecuteChanged();
                 }
             }
@@ -154,7 +155,7 @@ namespace CyveZo.Fuse2.FittingInfrastructure.ViewModels
                 if (SetProperty(ref _LeftNamedAudiogramSelected, value))
                 {
                     LeftAudiogramCurves = value?.AudiogramCurves;
-                    LeftStarredFrequencies = StarImportedFrequencies(EarSide.EarLeft);
+                    LeftStarredFrequencies = StarImportedFrequencies(EarSide.Left);
                     ImportAndFitCommand?.RaiseCanExecuteChanged();
                 }
             }
@@ -165,7 +166,7 @@ namespace CyveZo.Fuse2.FittingInfrastructure.ViewModels
             // points takes place.
             if (IsAudiogramSelectMode || IsInExpressMode) return null;
             IAudiogramCurve importedAG = ReplaceMissingPoints(side);
-            var currentPoints = ((side == EarSide.EarRight) ?  CurrentRightInSituPoints : CurrentLeftInSituPoints);
+            var currentPoints = ((side == EarSide.Right) ?  CurrentRightInSituPoints : CurrentLeftInSituPoints);
             var tempCollection = new ObservableCollection<short>();
             // A point counts as new when the current in-situ points do not contain it, so the
             // starred frequencies are the ones the import would add. Equality here comes from
@@ -218,8 +219,8 @@ namespace CyveZo.Fuse2.FittingInfrastructure.ViewModels
 
             // An ear with no active product never blocks the import; only ears with a product have
             // to pass the check.
-            bool rightOk = _SessionHandler.RightActiveProduct is null || CanImportCurrentAudiogram(EarSide.EarRight);
-            bool leftOk = _SessionHandler.LeftActiveProduct is null || CanImportCurrentAudiogram(EarSide.EarLeft);
+            bool rightOk = _SessionHandler.RightActiveProduct is null || CanImportCurrentAudiogram(EarSide.Right);
+            bool leftOk = _SessionHandler.LeftActiveProduct is null || CanImportCurrentAudiogram(EarSide.Left);
 
             // In select and express mode only the ears with an available device count. If neither
             // is available, the import stays disabled.
@@ -255,7 +256,7 @@ namespace CyveZo.Fuse2.FittingInfrastructure.ViewModels
                 {
                     // The new points are wrapped in a one-curve collection for the chart. It is
                     // rebuilt only when a different collection instance is assigned.
-                    var curve = new AudiogramCurve(AudiogramCurveType.InSituAirConduction, AllowedFrequences, double.NaN)
+                    var curve = new AudiogramCurve(AudiogramCurveType.InSituAirConductionThreshold, AllowedFrequences, double.NaN)
                     {
                         CurvePoints = value
                     };
@@ -275,7 +276,7 @@ namespace CyveZo.Fuse2.FittingInfrastructure.ViewModels
             {
                 if(SetProperty(ref _CurrentLeftInSituPoints, value))
                 {
-                    var curve = new AudiogramCurve(AudiogramCurveType.InSituAirConduction, AllowedFrequences, double.NaN)
+                    var curve = new AudiogramCurve(AudiogramCurveType.InSituAirConductionThreshold, AllowedFrequences, double.NaN)
                     {
                         CurvePoints = value
                     };
@@ -382,8 +383,8 @@ namespace CyveZo.Fuse2.FittingInfrastructure.ViewModels
             IsInExpressMode = true;
             _EventAggregator.GetEvent<ConnectionStatusChangedEvent>()?.Subscribe(OnConnectionStatusChanged);
 
-            IsRightDeviceAvailable = IsDeviceAvailable(EarSide.EarRight);
-            IsLeftDeviceAvailable = IsDeviceAvailable(EarSide.EarLeft);
+            IsRightDeviceAvailable = IsDeviceAvailable(EarSide.Right);
+            IsLeftDeviceAvailable = IsDeviceAvailable(EarSide.Left);
 
             if (DialogContext is ModalDialogContext context)
             {
@@ -404,11 +405,11 @@ namespace CyveZo.Fuse2.FittingInfrastructure.ViewModels
 
             if (IsRightDeviceAvailable)
             {
-                InitializeAudiograms(EarSide.EarRight);
+                InitializeAudiograms(EarSide.Right);
             }
             if (IsLeftDeviceAvailable)
             {
-                InitializeAudiograms(EarSide.EarLeft);
+                InitializeAudiograms(EarSide.Left);
             }
             // The selection setters raise this too, but only when a selection exists. This call
             // refreshes the button even when nothing was selected.
@@ -427,8 +428,8 @@ namespace CyveZo.Fuse2.FittingInfrastructure.ViewModels
         private bool IsDeviceAvailable(EarSide side)
         {
             bool result = false;
-            var activeProduct = (side == EarSide.EarLeft) ? _SessionHandler?.LeftActiveProduct : _SessionHandler.RightActiveProduct;
-            var audiogram = (side == EarSide.EarLeft) ? _SessionHandler?.LeftAudiogram : _SessionHandler.RightAudiogram;
+            var activeProduct = (side == EarSide.Left) ? _SessionHandler?.LeftActiveProduct : _SessionHandler.RightActiveProduct;
+            var audiogram = (side == EarSide.Left) ? _SessionHandler?.LeftAudiogram : _SessionHandler.RightAudiogram;
             if (audiogram is not null)
             {
                 // An ear with an audiogram counts when it has a product or the dialog is in select
@@ -445,16 +446,16 @@ namespace CyveZo.Fuse2.FittingInfrastructure.ViewModels
 
         private void InitializeAudiograms(EarSide side)
         {
-            var named = (side == EarSide.EarRight) ? RightNamedAudiograms : LeftNamedAudiograms;
+            var named = (side == EarSide.Right) ? RightNamedAudiograms : LeftNamedAudiograms;
 
             // The current in-situ points are offered as the first choice only in express mode and
             // outside select mode, so they become the default selection.
             if (IsInExpressMode && !IsAudiogramSelectMode)
             {
-                var virtualPoints = side == EarSide.EarRight ? CurrentRightInSituPoints : CurrentLeftInSituPoints;
+                var virtualPoints = side == EarSide.Right ? CurrentRightInSituPoints : CurrentLeftInSituPoints;
                 if (virtualPoints is not null && virtualPoints.Any())
                 {
-                    var virtualCurve = new AudiogramCurve(AudiogramCurveType.InSituAirConduction);
+                    var virtualCurve = new AudiogramCurve(AudiogramCurveType.InSituAirConductionThreshold);
                     virtualCurve.CurvePoints = virtualPoints;
                     named.Add(new NamedAudiogram { ImportOptionName = GetString(RunTimeStringIDs.NoneInSitu), AudiogramCurves = new ObservableCollection<ICurve> { virtualCurve }, IsCurrentInSitu = true });
                 }
@@ -470,7 +471,7 @@ namespace CyveZo.Fuse2.FittingInfrastructure.ViewModels
             // The same stored in-situ curve is shown as current in select mode and as previous
             // otherwise.
             var modeString = IsAudiogramSelectMode ? RunTimeStringIDs.CurrentInSitu : RunTimeStringIDs.PreviousInSitu;
-            var audiogramInSitu = GetAudiogram(side, AudiogramCurveType.InSituAirConduction);
+            var audiogramInSitu = GetAudiogram(side, AudiogramCurveType.InSituAirConductionThreshold);
             if (audiogramInSitu?.AssignedFrequencies?.Any() == true )
             {
                 named.Add(new NamedAudiogram { ImportOptionName = GetString(modeString), AudiogramCurves = new ObservableCollection<ICurve> { audiogramInSitu } });
@@ -485,11 +486,11 @@ namespace CyveZo.Fuse2.FittingInfrastructure.ViewModels
             // in-situ, decides which one that is.
             if (named is not null && named.Any())
             {
-                if (side == EarSide.EarRight)
+                if (side == EarSide.Right)
                 {
                     RightNamedAudiogramSelected = named[0];
                 }
-                if (side == EarSide.EarLeft)
+                if (side == EarSide.Left)
                 {
                     LeftNamedAudiogramSelected = named[0];
                 }
@@ -515,11 +516,11 @@ namespace CyveZo.Fuse2.FittingInfrastructure.ViewModels
 
         public IAudiogramCurve GetAudiogram(EarSide side, AudiogramCurveType type)
         {
-            if (side == EarSide.EarRight)
+            if (side == EarSide.Right)
             {
                 return GetAudiogram(_SessionHandler.RightAudiogram, type);
             }
-            else if (side == EarSide.EarLeft)
+            else if (side == EarSide.Left)
             {
                 return GetAudiogram(_SessionHandler.LeftAudiogram, type);
             }
@@ -536,7 +537,7 @@ namespace CyveZo.Fuse2.FittingInfrastructure.ViewModels
             {
                 case AudiogramCurveType.AirConduction:
                     return audiogram.GetConventionalACCurve();
-                case AudiogramCurveType.InSituAirConduction:
+                case AudiogramCurveType.InSituAirConductionThreshold:
                     return audiogram.GetInSituACCurve();
                 default:
                     _Logger.Log($"Tried to get {type} audiogram when Audiogram Import can only support AirConduction or InSituAirConduction", Category.Error);
@@ -559,12 +560,12 @@ namespace CyveZo.Fuse2.FittingInfrastructure.ViewModels
             {
                 // The curve is taken from the selection only when that ear's device is available.
                 // Otherwise it is null and this ear fails the check.
-                IAudiogramCurve curve = side == EarSide.EarRight && IsRightDeviceAvailable? RightNamedAudiogramSelected?.AudiogramCurve : side == EarSide.EarLeft && IsLeftDeviceAvailable? LeftNamedAudiogramSelected?.AudiogramCurve : null;
+                IAudiogramCurve curve = side == EarSide.Right && IsRightDeviceAvailable? RightNamedAudiogramSelected?.AudiogramCurve : side == EarSide.Left && IsLeftDeviceAvailable? LeftNamedAudiogramSelected?.AudiogramCurve : null;
                 if (curve != null)
                 {
                     // An in-situ curve needs two frequencies between 1000 and 4000 Hz. Any other
                     // curve only needs two points whose intensity is not NaN.
-                    if (curve.Type == AudiogramCurveType.InSituAirConduction)
+                    if (curve.Type == AudiogramCurveType.InSituAirConductionThreshold)
                     {
                         result = DoesSideHaveRequiredFreqs(curve.CurvePoints);
                     }
@@ -635,12 +636,12 @@ namespace CyveZo.Fuse2.FittingInfrastructure.ViewModels
             if (_SessionHandler.LeftAudiogram is not null)
             {
                 //When we choose the current imported, we shouldn't want the session audiogram.
-                _SessionHandler.SetInSituAudiogramTypeToUse(EarSide.EarLeft, !(LeftNamedAudiogramSelected?.IsConventionalAudiogram ?? true), true);
+                _SessionHandler.SetInSituAudiogramTypeToUse(EarSide.Left, !(LeftNamedAudiogramSelected?.IsConventionalAudiogram ?? true), true);
             }
             if (_SessionHandler.RightAudiogram is not null)
             {
                 //When we choose the current imported, we shouldn't want the session audiogram.
-                _SessionHandler.SetInSituAudiogramTypeToUse(EarSide.EarRight, !(RightNamedAudiogramSelected?.IsConventionalAudiogram ?? true), true);
+                _SessionHandler.SetInSituAudiogramTypeToUse(EarSide.Right, !(RightNamedAudiogramSelected?.IsConventionalAudiogram ?? true), true);
             }
         }
 
@@ -660,7 +661,7 @@ namespace CyveZo.Fuse2.FittingInfrastructure.ViewModels
                 IAudiogramCurve bufferingCurve;
                 if (_SessionHandler.RightActiveProduct is not null)
                 {
-                    bufferingCurve = ReplaceMissingPoints(EarSide.EarRight);
+                    bufferingCurve = ReplaceMissingPoints(EarSide.Right);
                     if (bufferingCurve?.CurvePoints?.Any() == true)
                     {
                         // The context is rewritten only when the merged count differs from what it
@@ -684,7 +685,7 @@ namespace CyveZo.Fuse2.FittingInfrastructure.ViewModels
                 }
                 if (_SessionHandler.LeftActiveProduct is not null)
                 {
-                    bufferingCurve = ReplaceMissingPoints(EarSide.EarLeft);
+                    bufferingCurve = ReplaceMissingPoints(EarSide.Left);
                     if (bufferingCurve?.CurvePoints?.Any() == true)
                     {
                         if (bufferingCurve.CurvePoints.Count != ModalDialogContext.LeftCollection?.Count)
@@ -709,10 +710,10 @@ namespace CyveZo.Fuse2.FittingInfrastructure.ViewModels
             // treat as nothing to import.
             if (!es.IsMonaural()) return null;
 
-            IAudiogramCurve inputCurve = (es == EarSide.EarRight) ? RightNamedAudiogramSelected?.AudiogramCurve : LeftNamedAudiogramSelected?.AudiogramCurve;
+            IAudiogramCurve inputCurve = (es == EarSide.Right) ? RightNamedAudiogramSelected?.AudiogramCurve : LeftNamedAudiogramSelected?.AudiogramCurve;
             // The selected curve is copied into a fresh curve, so removing points below never
             // changes the curve held by the NamedAudiogram.
-            IAudiogramCurve mergeCurve = new AudiogramCurve(AudiogramCurveType.InSituAirConduction);
+            IAudiogramCurve mergeCurve = new AudiogramCurve(AudiogramCurveType.InSituAirConductionThreshold);
             if (inputCurve?.CurvePoints?.Any() == true)
             {
                 mergeCurve.CopyValues(inputCurve);
@@ -725,8 +726,8 @@ namespace CyveZo.Fuse2.FittingInfrastructure.ViewModels
                 mergeCurve.CurvePoints?.Where(p => !mergeCurve.AssignedFrequencies.Contains(p.Frequency)).ToList().ForEach(p => mergeCurve.CurvePoints.Remove(p));
             }
 
-            var currentPoints = (es == EarSide.EarRight) ? CurrentRightInSituPoints : CurrentLeftInSituPoints;
-            var bufferingCurve = new AudiogramCurve(AudiogramCurveType.InSituAirConduction);
+            var currentPoints = (es == EarSide.Right) ? CurrentRightInSituPoints : CurrentLeftInSituPoints;
+            var bufferingCurve = new AudiogramCurve(AudiogramCurveType.InSituAirConductionThreshold);
 
             // With no current in-situ points there is nothing to merge into, so the cleaned
             // imported curve is returned as is, without the frequency-range filter below.
