@@ -20,11 +20,14 @@ namespace JALLERIX.Tests
     public class GainAdjustmentTests
     {
         [Fact]
-        public void TheGainAdjustmentModuleShipsAndItsRegistrationsResolveItsViewModels()
+        public void TheFittingModulesShipAndTheirRegistrationsResolveTheirViewModels()
         {
-            var module = ModuleCatalogTests.ShippedModules()["GainAdustmentModule"];
-            Assert.Equal(new[] { "Fitting" }, module.Group);
-            Assert.Equal(InitializationMode.OnDemand, module.InitializationMode);
+            var modules = ModuleCatalogTests.ShippedModules();
+            foreach (var name in new[] { "FittingModule", "GainAdustmentModule" })
+            {
+                Assert.Equal(new[] { "Fitting" }, modules[name].Group);
+                Assert.Equal(InitializationMode.OnDemand, modules[name].InitializationMode);
+            }
 
             // The start's registrations: the fitting framework's handlers (fakes here), the undo
             // service App registers, the menu registry MenuModule registers, the shell's regions.
@@ -42,6 +45,10 @@ namespace JALLERIX.Tests
             registry.RegisterInstance(Fake.Of<IRegionManager>());
             registry.RegisterInstance(Fake.Of<IMenuService>());
             registry.RegisterInstance(Fake.Of<ISyneNia>());
+            registry.RegisterInstance(Fake.Of<CyveZo.Fuse2.ContextClient.ISystemStateService>());
+            registry.RegisterInstance(Fake.Of<IModuleCatalog>());
+            registry.RegisterInstance(Fake.Of<CyveZo.Fuse2.RemoteFineTuning.ICloudServices>());
+            registry.RegisterInstance(Fake.Of<CyveZo.Fuse2.UICommon.Interfaces.IWebpageActionRequest>());
             var container = ContainerLocator.Container;
 
             container.Resolve<GainAdustmentModule>().RegisterTypes(registry);
@@ -52,6 +59,12 @@ namespace JALLERIX.Tests
             var grid = container.Resolve<GainGridViewModel>();
             Assert.NotSame(grid.LeftGridViewModel, grid.RightGridViewModel);
             Assert.NotNull(container.Resolve<GainChartsViewModel>());
+            // FittingModule registers no types: the views it puts in regions take view models the
+            // start's registrations make (FittingPage, its main content and sections, the dialog).
+            Assert.NotNull(container.Resolve<CyveZo.Fuse2.Fitting.ViewModels.FittingPageViewModel>());
+            Assert.NotNull(container.Resolve<CyveZo.Fuse2.Fitting.ViewModels.FittingPageMainContentViewModel>());
+            Assert.NotNull(container.Resolve<CyveZo.Fuse2.Fitting.ViewModels.FittingSectionsViewModel>());
+            Assert.NotNull(container.Resolve<CyveZo.Fuse2.FittingInfrastructure.ViewModels.ImportThresholdsViewModel>());
         }
     }
 }

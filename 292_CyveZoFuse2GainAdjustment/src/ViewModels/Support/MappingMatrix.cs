@@ -114,7 +114,7 @@ internal class MappingMatrix
         standard2Mapping.Grouping.Add(250, [250, 500, 750, 1000, 1500]);
         standard2Mapping.Grouping.Add(6000, [2000, 3000, 4000, 6000]);
 
-        // Options standard10 down to standard5 all share one mapping instance, so a change to
+        // Options Standard20 down to Standard10 all share one mapping instance, so a change to
         // standardHigherTo9Mapping affects all six.
         _Matrix.Add(GainHandleOptions.Standard20, new GainHandleData(_9FrequencyChannels, standardHigherTo9Mapping));
         _Matrix.Add(GainHandleOptions.Standard17, new GainHandleData(_9FrequencyChannels, standardHigherTo9Mapping));
@@ -122,7 +122,7 @@ internal class MappingMatrix
         _Matrix.Add(GainHandleOptions.Standard14, new GainHandleData(_9FrequencyChannels, standardHigherTo9Mapping));
         _Matrix.Add(GainHandleOptions.Standard12, new GainHandleData(_9FrequencyChannels, standardHigherTo9Mapping));
         _Matrix.Add(GainHandleOptions.Standard10, new GainHandleData(_9FrequencyChannels, standardHigherTo9Mapping));
-        // From standard4 downward each option steps to a mapping with fewer handles, so handles
+        // From Standard9 downward each option steps to a mapping with fewer handles, so handles
         // are grouped ever more coarsely onto the nine channels.
         _Matrix.Add(GainHandleOptions.Standard9, new GainHandleData(_9FrequencyChannels, standard9Mapping));
         _Matrix.Add(GainHandleOptions.Standard8, new GainHandleData(_9FrequencyChannels, standard8Mapping));
@@ -239,8 +239,8 @@ internal class MappingMatrix
         extended2Mapping.Grouping.Add(8000, [2000, 3000, 4000, 6000, 8000]);
 
         _Matrix.Add(GainHandleOptions.Extended20, new GainHandleData(_10ExtendedFrequencyChannels, extended20Mapping));
-        // extended19 and extended17 share extendedHigherTo10Mapping, and extended18 uses the 16
-        // handle mapping, so options and handle counts do not follow one another one for one.
+        // Extended17 and Extended14 share extendedHigherTo10Mapping, and Extended16 uses the 16
+        // handle mapping.
         _Matrix.Add(GainHandleOptions.Extended17, new GainHandleData(_10ExtendedFrequencyChannels, extendedHigherTo10Mapping));
         _Matrix.Add(GainHandleOptions.Extended16, new GainHandleData(_10ExtendedFrequencyChannels, extended16Mapping));
         _Matrix.Add(GainHandleOptions.Extended14, new GainHandleData(_10ExtendedFrequencyChannels, extendedHigherTo10Mapping));
@@ -427,7 +427,7 @@ internal class MappingMatrix
         limited2Mapping.Grouping.Add(250, [250, 500, 750, 1000, 1500]);
         limited2Mapping.Grouping.Add(6000, [2000, 3000, 4000, 6000, 8000]);
 
-        // limited16 and limited15 share one mapping; limited17 differs from it only in where the
+        // Limited14 and Limited12 share one mapping; Limited17 differs from it only in where the
         // 6300 handle goes.
         _Matrix.Add(GainHandleOptions.Limited17, new GainHandleData(_10ExtendedFrequencyChannels, limited17Mapping));
         _Matrix.Add(GainHandleOptions.Limited14, new GainHandleData(_10ExtendedFrequencyChannels, limitedHigherMapping));
@@ -461,7 +461,7 @@ internal class MappingMatrix
         limited17Mapping.Grouping.Add(2500, [2000]);
         limited17Mapping.Grouping.Add(3100, [3000]);
         limited17Mapping.Grouping.Add(5000, [4000]);
-        // In limited17 the 6300 handle drives only 8000, leaving 6000 without a handle; the higher
+        // In Limited17 the 6300 handle drives only 8000, leaving 6000 without a handle; the higher
         // mapping below drives both.
         limited17Mapping.Grouping.Add(6300, [8000]);
 
