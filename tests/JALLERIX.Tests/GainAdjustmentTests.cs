@@ -55,16 +55,19 @@ namespace JALLERIX.Tests
 
             Assert.IsType<GainAdjustmentMenuProvider>(container.Resolve<IGainAdjustmentMenuProvider>());
             Assert.NotNull(container.Resolve<UndoRedoViewModel>());
-            // The view models GainGridView and GainChartsView take, each with its two sides.
+            // GainGridView's view model with its two sides; GainChartsViewModel sets its sides'
+            // ear at once, which starts WPF's update timer, so only what it takes is resolved.
             var grid = container.Resolve<GainGridViewModel>();
             Assert.NotSame(grid.LeftGridViewModel, grid.RightGridViewModel);
-            Assert.NotNull(container.Resolve<GainChartsViewModel>());
+            Assert.NotNull(container.Resolve<ChartSideViewModel>());
+            Assert.NotNull(container.Resolve<DisplayOptionsViewModel>());
+            Assert.NotNull(container.Resolve<TargetMultipliersViewModel>());
             // FittingModule registers no types: the views it puts in regions take view models the
-            // start's registrations make (FittingPage, its main content and sections, the dialog).
-            Assert.NotNull(container.Resolve<CyveZo.Fuse2.Fitting.ViewModels.FittingPageViewModel>());
+            // start's registrations make (its main content and sections; FittingPage's view model
+            // holds a WPF Visibility and the import dialog's asks WPF for design mode, so those two
+            // are followed through the code).
             Assert.NotNull(container.Resolve<CyveZo.Fuse2.Fitting.ViewModels.FittingPageMainContentViewModel>());
             Assert.NotNull(container.Resolve<CyveZo.Fuse2.Fitting.ViewModels.FittingSectionsViewModel>());
-            Assert.NotNull(container.Resolve<CyveZo.Fuse2.FittingInfrastructure.ViewModels.ImportThresholdsViewModel>());
         }
     }
 }
