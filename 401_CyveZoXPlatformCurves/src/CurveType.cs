@@ -81,6 +81,10 @@ namespace CyveZo.XPlatform.Curves
         SatisfyTargetGains,
         MSGClampingCurve,
         PowerCurve,
-        DisplayMSGCurve = MSGCurve
+        ProductDisabled,
+        MSGClampingBase,
+        DisplayMSGCurve = MSGCurve,
+        MSGClamping = MSGClampingCurve,
+        SatisfyGain = SatisfyGains
     }
 }

@@ -24,6 +24,8 @@ namespace CyveZo.Fuse3.DomainSupport.Interfaces
 
         GainHandleOptions GainHandleMid { get; set; }
 
+        GainHandleOptions GainHandleMin { get; set; }
+
         bool IsTSGSupported { get; set; }
 
         bool IsTSGNatualSoundsSupported { get; set; }
