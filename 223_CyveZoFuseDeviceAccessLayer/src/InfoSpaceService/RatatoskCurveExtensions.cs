@@ -18,7 +18,7 @@ namespace CyveZo.Fuse.DeviceAccessLayer.InfoSpaceService
         /// handled here and not rethrown. Every 200 point becomes NaN, the inverse of the writer's
         /// marker.
         /// </summary>
-        public static SysCurve ToSysCurve(this Ratatosk.Product.Utilities.Curve curve)
+        public static SysCurve ToSysCurve(this Ratatosk.Numeric.Curve curve)
         {
             if (curve == null)
                 return null;
@@ -51,15 +51,15 @@ namespace CyveZo.Fuse.DeviceAccessLayer.InfoSpaceService
         /// Null curves, or curves without pairs, are skipped, so the result can be shorter than the
         /// collection and indexes may not line up.
         /// </summary>
-        public static Ratatosk.Product.Utilities.Curve[] ToAlgoCurve(this CurveCollection curveCollection)
+        public static Ratatosk.Numeric.Curve[] ToAlgoCurve(this CurveCollection curveCollection)
         {
-            List<Ratatosk.Product.Utilities.Curve> curves = new List<Ratatosk.Product.Utilities.Curve>();
+            List<Ratatosk.Numeric.Curve> curves = new List<Ratatosk.Numeric.Curve>();
             foreach (SysCurve curve in curveCollection)
             {
                 if (curve != null && curve.Pairs != null)
                 {
                     var pairs = curve.Pairs.ToCurvePairs();
-                    Ratatosk.Product.Utilities.Curve newcurve = new Ratatosk.Product.Utilities.Curve(pairs);
+                    Ratatosk.Numeric.Curve newcurve = new Ratatosk.Numeric.Curve(pairs);
                     curves.Add(newcurve);
                 }
             }
@@ -70,7 +70,7 @@ namespace CyveZo.Fuse.DeviceAccessLayer.InfoSpaceService
         /// Every entry is added, including null results from ToSysCurve, so positions match the
         /// input array.
         /// </summary>
-        public static CurveCollection ToCurveCollection(this Ratatosk.Product.Utilities.Curve[] curveCollection)
+        public static CurveCollection ToCurveCollection(this Ratatosk.Numeric.Curve[] curveCollection)
         {
             var collection = new CurveCollection();
 
