@@ -439,7 +439,7 @@ namespace CyveZo.Fuse.RealEarMeasurement
         private CurveCollection GetInstrumentGains()
         {
             const string _layerName = "ReadCompressorGain";
-            var curves = _InstrumentProgram.GetPropertyObject(_layerName).Get() as Ratatosk.Product.Utilities.Curve[];
+            var curves = _InstrumentProgram.GetPropertyObject(_layerName).Get() as Ratatosk.Numeric.Curve[];
 
             if (curves != null)
             {
