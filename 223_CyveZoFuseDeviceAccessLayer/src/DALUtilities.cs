@@ -582,23 +582,4 @@ namespace CyveZo.Fuse.DeviceAccessLayer
       return isRetrySuccesful;
     }
   }
-
-  public class SignalStrengthEventArgs : EventArgs
-  {
-    public SignalStrengthEventArgs(EarSide side, int signalStrength)
-    {
-      // Only a single ear is accepted, because a signal strength belongs to one side.
-      if (EarSide.Undefined == side || EarSide.Binaural == side)
-      {
-        throw new ArgumentException(string.Format("Cannot pass {0} for side parameter.", side));
-      }
-
-      this.Side = side;
-      this.SignalStrength = signalStrength;
-    }
-
-    public EarSide Side { get; private set; }
-
-    public int SignalStrength { get; private set; }
-  }
 }

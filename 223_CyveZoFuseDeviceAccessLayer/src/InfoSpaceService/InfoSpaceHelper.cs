@@ -3,7 +3,7 @@ using CyveZo.Fuse.Support;
 using System;
 using System.Collections.Generic;
 using CyveZo.Fuse.DataStorage;
-using CyveZo.Ratatosk.Product.Utilities;
+using CyveZo.Ratatosk.Numeric;
 using System.Linq;
 
 namespace CyveZo.Fuse.DeviceAccessLayer.InfoSpaceService

@@ -2,7 +2,7 @@ using CyveZo.Fuse.Common;
 using CyveZo.Fuse.Support;
 using System;
 using System.Collections.Generic;
-using CyveZo.Ratatosk.Product.Utilities;
+using CyveZo.Ratatosk.Numeric;
 using System.Linq;
 
 namespace CyveZo.Fuse.DeviceAccessLayer.InfoSpaceService

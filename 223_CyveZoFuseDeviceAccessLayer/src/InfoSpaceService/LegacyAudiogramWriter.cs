@@ -109,7 +109,7 @@ namespace CyveZo.Fuse.DeviceAccessLayer.InfoSpaceService
 			if (curve == null)
 				return;
 
-			Ratatosk.Product.Utilities.Curve[] curves = GetAlgoCurves(curve);
+			Ratatosk.Numeric.Curve[] curves = GetAlgoCurves(curve);
 			AlgoInfoSpace.SetAudiogram(_Side, "FittingSoftwareData.AudiogramThr", curves);
 		}
 
@@ -142,7 +142,7 @@ namespace CyveZo.Fuse.DeviceAccessLayer.InfoSpaceService
             IRatatoskProperty property = GetPropertyObject(instrument, "FittingSoftwareData.AudiogramThr");
             if (property != null)
             {
-                Ratatosk.Product.Utilities.Curve[] curves = GetAlgoCurves(curve);
+                Ratatosk.Numeric.Curve[] curves = GetAlgoCurves(curve);
                 property.Set(curves);
             }
         }
@@ -152,7 +152,7 @@ namespace CyveZo.Fuse.DeviceAccessLayer.InfoSpaceService
             if (curve == null)
                 return;
 
-            Ratatosk.Product.Utilities.Curve[] curves = GetAlgoCurves(curve);
+            Ratatosk.Numeric.Curve[] curves = GetAlgoCurves(curve);
             AlgoInfoSpace.SetAudiogram(_Side, "FittingSoftwareData.AudiogramBCL", curves);
         }
 
@@ -170,7 +170,7 @@ namespace CyveZo.Fuse.DeviceAccessLayer.InfoSpaceService
             IRatatoskProperty property = GetPropertyObject(instrument, "FittingSoftwareData.AudiogramBCL");
             if (property != null)
             {
-                Ratatosk.Product.Utilities.Curve[] curves = GetAlgoCurves(curve);
+                Ratatosk.Numeric.Curve[] curves = GetAlgoCurves(curve);
                 property.Set(curves);
             }
         }
@@ -183,7 +183,7 @@ namespace CyveZo.Fuse.DeviceAccessLayer.InfoSpaceService
             if (curve == null)
                 return;
 
-            Ratatosk.Product.Utilities.Curve[] curves = GetCurve(curve);
+            Ratatosk.Numeric.Curve[] curves = GetCurve(curve);
             AlgoInfoSpace.SetAudiogram(side, "FittingSoftwareData.AudiogramLDL", curves);
         }
 
@@ -212,7 +212,7 @@ namespace CyveZo.Fuse.DeviceAccessLayer.InfoSpaceService
 			if (curve == null)
 				return;
 
-			Ratatosk.Product.Utilities.Curve[] curves = GetCurve(curve);
+			Ratatosk.Numeric.Curve[] curves = GetCurve(curve);
 			AlgoInfoSpace.SetAudiogram(side, "FittingSoftwareData.AudiogramMCL", curves);
 		}
 
@@ -241,9 +241,9 @@ namespace CyveZo.Fuse.DeviceAccessLayer.InfoSpaceService
         /// the masked ones. Both cover the full audiogram frequency grid. A point whose frequency
         /// is not on the grid is dropped.
         /// </summary>
-        private Ratatosk.Product.Utilities.Curve[] GetMaskedCurves(SysCurve curve)
+        private Ratatosk.Numeric.Curve[] GetMaskedCurves(SysCurve curve)
         {
-            Ratatosk.Product.Utilities.Curve[] curves = new Ratatosk.Product.Utilities.Curve[2];
+            Ratatosk.Numeric.Curve[] curves = new Ratatosk.Numeric.Curve[2];
 
             SysCurve c1 = new SysCurve(FittingRuleConstants.AudiogramFrequencies);
 
@@ -265,10 +265,10 @@ namespace CyveZo.Fuse.DeviceAccessLayer.InfoSpaceService
             MarkInvalidPoints(c2);
 
             var pairs1 = c1.Pairs.ToCurvePairs();
-            curves[0] = new Ratatosk.Product.Utilities.Curve(pairs1);
+            curves[0] = new Ratatosk.Numeric.Curve(pairs1);
 
             var pairs2 = c2.Pairs.ToCurvePairs();
-            curves[1] = new Ratatosk.Product.Utilities.Curve(pairs2);
+            curves[1] = new Ratatosk.Numeric.Curve(pairs2);
 
             return curves;
         }
@@ -277,14 +277,14 @@ namespace CyveZo.Fuse.DeviceAccessLayer.InfoSpaceService
 		/// Returns a one-element array holding the assigned values projected onto the fixed
 		/// audiogram frequency grid. Unassigned grid points carry the 200 marker.
 		/// </summary>
-		private Ratatosk.Product.Utilities.Curve[] GetCurve(SysCurve curve)
+		private Ratatosk.Numeric.Curve[] GetCurve(SysCurve curve)
 		{
-			Ratatosk.Product.Utilities.Curve[] curves = new Ratatosk.Product.Utilities.Curve[1];
+			Ratatosk.Numeric.Curve[] curves = new Ratatosk.Numeric.Curve[1];
 			SysCurve c1 = new SysCurve(FittingRuleConstants.AudiogramFrequencies);
 			c1.CopyAssignedValues(curve);
 			MarkInvalidPoints(c1);
 			var pairs1 = c1.Pairs.ToCurvePairs();
-			curves[0] = new Ratatosk.Product.Utilities.Curve(pairs1);
+			curves[0] = new Ratatosk.Numeric.Curve(pairs1);
 			return curves;
 		}
 
@@ -316,13 +316,13 @@ namespace CyveZo.Fuse.DeviceAccessLayer.InfoSpaceService
 			}
 		}
 
-		private Ratatosk.Product.Utilities.Curve[] GetAlgoCurves(SysCurve curve)
+		private Ratatosk.Numeric.Curve[] GetAlgoCurves(SysCurve curve)
 		{
 			// Points that are null or have a NaN intensity do not count as masked. Only a real
 			// masked measurement switches to the two-curve layout.
 			var hasMaskedPoints = curve.Pairs.Values.Where(n => n != null).Where(n => !double.IsNaN(n.Intensity)).Where(n => n.IsMasked).Count() > 0;
 
-			Ratatosk.Product.Utilities.Curve[] curves = null;
+			Ratatosk.Numeric.Curve[] curves = null;
 			if (hasMaskedPoints)
 				curves = GetMaskedCurves(curve);
 			else
