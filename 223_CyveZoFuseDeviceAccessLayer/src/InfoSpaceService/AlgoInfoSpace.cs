@@ -5,7 +5,7 @@ using System.Runtime.InteropServices;
 using CyveZo.Fuse.Common;
 using CyveZo.Fuse.Support;
 using CyveZo.Ratatosk.Product;
-using CyveZo.Ratatosk.Product.Utilities;
+using CyveZo.Ratatosk.Numeric;
 using MojLogger = CyveZo.Fuse.Support.Logger;
 
 namespace CyveZo.Fuse.DeviceAccessLayer.InfoSpaceService

@@ -4,7 +4,7 @@ using CyveZo.Fuse.Common;
 using CyveZo.Fuse.DataStorage;
 using CyveZo.Fuse.DomainSupport;
 using CyveZo.Fuse.Support;
-using CyveZo.Ratatosk.Product.Utilities;
+using CyveZo.Ratatosk.Numeric;
 
 namespace CyveZo.Fuse.DeviceAccessLayer.InfoSpaceService
 {
@@ -270,7 +270,7 @@ namespace CyveZo.Fuse.DeviceAccessLayer.InfoSpaceService
             {
                 switch (types)
                 {
-                    case InfoSpaceParameterTypes.UsingInSituCurves:
+                    case InfoSpaceParameterTypes.AudiogramUsingInsitu:
                         if (storage.Audiogram != null)
                             val = storage.Audiogram.UsingInSituCurves;
                         break;
@@ -291,52 +291,52 @@ namespace CyveZo.Fuse.DeviceAccessLayer.InfoSpaceService
             {
                 switch (types)
                 {
-                    case InfoSpaceParameterTypes.ClientType:
+                    case InfoSpaceParameterTypes.AdultChild:
                         val = storage.RuleParamClientType;
                         break;
-                    case InfoSpaceParameterTypes.AgeInMonth:
+                    case InfoSpaceParameterTypes.AgeInMoths:
                         val = storage.RuleParamAgeInMonth;
                         break;
-                    case InfoSpaceParameterTypes.FittingMode:
+                    case InfoSpaceParameterTypes.AidQuantities:
                         val = storage.RuleParamFitting;
                         break;
-                    case InfoSpaceParameterTypes.ChannelConfiguration:
+                    case InfoSpaceParameterTypes.Channel:
                         val = storage.RuleParamChannel;
                         break;
                     case InfoSpaceParameterTypes.ClientFittingMode:
                         val = storage.ClientFittingMode;
                         break;
-                    case InfoSpaceParameterTypes.DepthOfFitting:
+                    case InfoSpaceParameterTypes.FittingDepth:
                         val = storage.RuleParamDepth;
                         break;
-                    case InfoSpaceParameterTypes.LimitCurves:
+                    case InfoSpaceParameterTypes.Limits:
                         val = storage.RuleParamLimits;
                         break;
-                    case InfoSpaceParameterTypes.MicrophoneDirection:
+                    case InfoSpaceParameterTypes.MicPositions:
                         val = storage.RuleParamMicDirection;
                         break;
-                    case InfoSpaceParameterTypes.Gender:
+                    case InfoSpaceParameterTypes.NAL_NL2_Gender:
                         val = storage.RuleParamGender;
                         break;
-                    case InfoSpaceParameterTypes.NL2LanguageOption:
+                    case InfoSpaceParameterTypes.NL2Language:
                         val = storage.NL2LanguageOption;
                         break;
-                    case InfoSpaceParameterTypes.InstrumentOption:
+                    case InfoSpaceParameterTypes.Orientations:
                         val = storage.RuleParamOrientation;
                         break;
                     case InfoSpaceParameterTypes.PowerBands:
                         val = storage.PowerBands;
                         break;
-                    case InfoSpaceParameterTypes.PercentTarget:
+                    case InfoSpaceParameterTypes.TargetPercentage:
                         val = storage.TargetPercentage;
                         break;
-                    case InfoSpaceParameterTypes.DeviceAudiogramMeasurementMethod:
+                    case InfoSpaceParameterTypes.AudiogramMeasurementMethod:
                         val = storage.AudiogramMeasurementMethod;
                         break;
-                    case InfoSpaceParameterTypes.DeviceAudiogramVSInstrument:
+                    case InfoSpaceParameterTypes.AudiogramMeasuredIn:
                         val = storage.AudiogramMeasuredIn;
                         break;
-                    case InfoSpaceParameterTypes.DeviceAudiogramTransducer:
+                    case InfoSpaceParameterTypes.AudiogramTransducer:
                         val = storage.AudiogramTransducer;
                         break;
                     case InfoSpaceParameterTypes.SatisfyPerDay:
@@ -361,50 +361,50 @@ namespace CyveZo.Fuse.DeviceAccessLayer.InfoSpaceService
             {
                 switch (types)
                 {
-                    case InfoSpaceParameterTypes.ClientType:
+                    case InfoSpaceParameterTypes.AdultChild:
                         storage.RuleParamClientType = value;
                         break;
-                    case InfoSpaceParameterTypes.AgeInMonth:
+                    case InfoSpaceParameterTypes.AgeInMoths:
                         storage.RuleParamAgeInMonth = value;
                         break;
-                    case InfoSpaceParameterTypes.FittingMode:
+                    case InfoSpaceParameterTypes.AidQuantities:
                         storage.RuleParamFitting = value;
                         break;
-                    case InfoSpaceParameterTypes.ChannelConfiguration:
+                    case InfoSpaceParameterTypes.Channel:
                         storage.RuleParamChannel = value;
                         break;
                     case InfoSpaceParameterTypes.ClientFittingMode:
                         storage.ClientFittingMode = value;
                         break;
-                    case InfoSpaceParameterTypes.DepthOfFitting:
+                    case InfoSpaceParameterTypes.FittingDepth:
                         storage.RuleParamDepth = value;
                         break;
-                    case InfoSpaceParameterTypes.LimitCurves:
+                    case InfoSpaceParameterTypes.Limits:
                         storage.RuleParamLimits = value;
                         break;
-                    case InfoSpaceParameterTypes.MicrophoneDirection:
+                    case InfoSpaceParameterTypes.MicPositions:
                         storage.RuleParamMicDirection = value;
                         break;
-                    case InfoSpaceParameterTypes.Gender:
+                    case InfoSpaceParameterTypes.NAL_NL2_Gender:
                         storage.RuleParamGender = value;
                         break;
-                    case InfoSpaceParameterTypes.NL2LanguageOption:
+                    case InfoSpaceParameterTypes.NL2Language:
                         storage.NL2LanguageOption = value;
                         break;
-                    case InfoSpaceParameterTypes.InstrumentOption:
+                    case InfoSpaceParameterTypes.Orientations:
                         storage.RuleParamOrientation = value;
                         break;
                     case InfoSpaceParameterTypes.PowerBands:
                         storage.PowerBands = value;
                         break;
 
-                    case InfoSpaceParameterTypes.DeviceAudiogramMeasurementMethod:
+                    case InfoSpaceParameterTypes.AudiogramMeasurementMethod:
                         storage.AudiogramMeasurementMethod = value;
                         break;
-                    case InfoSpaceParameterTypes.DeviceAudiogramVSInstrument:
+                    case InfoSpaceParameterTypes.AudiogramMeasuredIn:
                         storage.AudiogramMeasuredIn = value;
                         break;
-                    case InfoSpaceParameterTypes.DeviceAudiogramTransducer:
+                    case InfoSpaceParameterTypes.AudiogramTransducer:
                         storage.AudiogramTransducer = value;
                         break;
                     case InfoSpaceParameterTypes.SatisfyPerDay:
@@ -413,7 +413,7 @@ namespace CyveZo.Fuse.DeviceAccessLayer.InfoSpaceService
                     case InfoSpaceParameterTypes.SatisfyDurationPeriod:
                         storage.SatisfyDurationPeriod = value;
                         break;
-                    case InfoSpaceParameterTypes.PercentTarget:
+                    case InfoSpaceParameterTypes.TargetPercentage:
                         storage.TargetPercentage = value;
                         break;
                 }
@@ -425,7 +425,7 @@ namespace CyveZo.Fuse.DeviceAccessLayer.InfoSpaceService
         /// </summary>
         public static void SetRealEarMeasurementsData(string serialNumber, RealEarMeasurementData data, RemDataType dataType)
         {
-            if (dataType == RemDataType.Both)
+            if (dataType == RemDataType.None)
                 return;
 
             CurveStorageHelper cHelper = null;
@@ -470,7 +470,7 @@ namespace CyveZo.Fuse.DeviceAccessLayer.InfoSpaceService
         /// </summary>
         public static RealEarMeasurementData GetRealEarMeasurementsData(string serialNumber, RemDataType dataType)
         {
-            if (dataType == RemDataType.Both)
+            if (dataType == RemDataType.None)
                 return null;
 
             RealEarMeasurementData remData = null;

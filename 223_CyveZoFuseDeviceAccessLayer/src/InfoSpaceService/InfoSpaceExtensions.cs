@@ -192,7 +192,7 @@ namespace CyveZo.Fuse.DeviceAccessLayer.InfoSpaceService
         /// The comparison ignores case, so "right" and "Right" both match. Any other value, or a
         /// value that is not a string, gives EarSide.None.
         /// </summary>
-        public static EarSide GetSide(IRatatoskProduct instrument)
+        public static EarSide GetSide(this IRatatoskProduct instrument)
         {
             if (instrument == null) return EarSide.None;
 
@@ -200,7 +200,7 @@ namespace CyveZo.Fuse.DeviceAccessLayer.InfoSpaceService
 
             try
             {
-                var sideObj = instrument.GetIdentificationField(IdentificationInfo.ProductUse);
+                var sideObj = instrument.GetIdentificationField(IdentificationInfo.FittingSide);
 
                 if (sideObj is string)
                 {

@@ -54,13 +54,13 @@ namespace CyveZo.Fuse.DeviceAccessLayer.InfoSpaceService
                             case "FittingSoftwareData.AudiogramThr":
                                 ConvertToCurrentSysCurve(InstrumentAudiograms["FittingSoftwareData.AudiogramThr"], ref curve, ref curveMasked);
                                 if (curve != null)
-                                    curve.Type = CurveTypes.AirConductionUnmasked;
+                                    curve.Type = CurveTypes.AirConduction;
                                 if (curveMasked != null)
-                                    curveMasked.Type = CurveTypes.AirConductionMasked;
+                                    curveMasked.Type = CurveTypes.AirConduction_Masked;
 
                                 // The merge reuses curve, so the merged result replaces the
                                 // unmasked curve that was stored from the first array entry.
-                                curve = MergeCurves(curveMasked, curve, CurveTypes.AirConductionUnmasked);
+                                curve = MergeCurves(curveMasked, curve, CurveTypes.AirConduction);
                                 break;
                             #endregion
 
@@ -69,11 +69,11 @@ namespace CyveZo.Fuse.DeviceAccessLayer.InfoSpaceService
                                 ConvertToCurrentSysCurve(InstrumentAudiograms["FittingSoftwareData.AudiogramBCL"], ref bcurve, ref bcurveMasked);
 
                                 if (bcurve != null)
-                                    bcurve.Type = CurveTypes.BoneConductionUnmasked;
+                                    bcurve.Type = CurveTypes.BoneConduction;
                                 if (bcurveMasked != null)
-                                    bcurveMasked.Type = CurveTypes.BoneConductionMasked;
+                                    bcurveMasked.Type = CurveTypes.BoneConduction_Masked;
 
-                                bcurve = MergeCurves(bcurveMasked, bcurve, CurveTypes.BoneConductionUnmasked);
+                                bcurve = MergeCurves(bcurveMasked, bcurve, CurveTypes.BoneConduction);
                                 break;
                             #endregion
 
@@ -86,7 +86,7 @@ namespace CyveZo.Fuse.DeviceAccessLayer.InfoSpaceService
 
                                 // wihout masked curves there is no need to merge them
                                 if (ldlCurve != null)
-                                    ldlCurve.Type = CurveTypes.EarTrumpetLDL;
+                                    ldlCurve.Type = CurveTypes.LDL;
                                 break;
 
                             #endregion

@@ -107,8 +107,8 @@ namespace CyveZo.Fuse.DeviceAccessLayer.InfoSpaceService
 
             // The masked curves are only merged into the unmasked ones and are not exposed
             // separately in the returned audiogram.
-            _AirConduction = MergeCurves(_AirConductionMasked, _AirConduction, CurveTypes.AirConductionUnmasked);
-            _BoneConduction = MergeCurves(_BoneConductionMasked, _BoneConduction, CurveTypes.BoneConductionUnmasked);
+            _AirConduction = MergeCurves(_AirConductionMasked, _AirConduction, CurveTypes.AirConduction);
+            _BoneConduction = MergeCurves(_BoneConductionMasked, _BoneConduction, CurveTypes.BoneConduction);
 
             return new DomainSupport.Audiogram(_Side) { UsingInSituCurves = false, AirConduction = _AirConduction, BoneConduction = _BoneConduction, LoudnessDiscomfort = _LDL, MostComfortable = _MCL };
         }
@@ -124,13 +124,13 @@ namespace CyveZo.Fuse.DeviceAccessLayer.InfoSpaceService
                     _AirConduction = curves[0].ToSysCurve();
                     // ToSysCurve is assumed to return non-null here. A null would throw, and the
                     // catch below would leave this curve unset.
-                    _AirConduction.Type = CurveTypes.AirConductionUnmasked;
+                    _AirConduction.Type = CurveTypes.AirConduction;
                     RefineSysCurves(ref _AirConduction);
                     
                     if (curves.Count() == 2)
                     {
                         _AirConductionMasked = curves[1].ToSysCurve();
-                        _AirConductionMasked.Type = CurveTypes.AirConductionMasked;
+                        _AirConductionMasked.Type = CurveTypes.AirConduction_Masked;
                         RefineSysCurves(ref _AirConductionMasked);
                     }
                 }
@@ -151,13 +151,13 @@ namespace CyveZo.Fuse.DeviceAccessLayer.InfoSpaceService
                 if (curves != null && curves.Count() > 0)
                 {
                     _BoneConduction = curves[0].ToSysCurve();
-                    _BoneConduction.Type = CurveTypes.BoneConductionUnmasked;
+                    _BoneConduction.Type = CurveTypes.BoneConduction;
                     RefineSysCurves(ref _BoneConduction);
 
                     if (curves.Count() == 2)
                     {
                         _BoneConductionMasked = curves[1].ToSysCurve();
-                        _BoneConductionMasked.Type = CurveTypes.BoneConductionMasked;
+                        _BoneConductionMasked.Type = CurveTypes.BoneConduction_Masked;
                         RefineSysCurves(ref _BoneConductionMasked);
                     }
                 }
@@ -178,7 +178,7 @@ namespace CyveZo.Fuse.DeviceAccessLayer.InfoSpaceService
                 if (curves != null && curves.Count() > 0)
                 {
                     _LDL = curves[0].ToSysCurve();
-                    _LDL.Type = CurveTypes.EarTrumpetLDL;
+                    _LDL.Type = CurveTypes.LDL;
                     RefineSysCurves(ref _LDL);
                 }
             }
@@ -252,7 +252,7 @@ namespace CyveZo.Fuse.DeviceAccessLayer.InfoSpaceService
             {
                 // The replacement keeps the original curve's Type, so the type set before this
                 // call is preserved.
-                SysCurve replaceCurve = new SysCurve(DefaultFrequencies, curve.Type, InputLevels.Level65, double.NaN);
+                SysCurve replaceCurve = new SysCurve(DefaultFrequencies, curve.Type, InputLevels.DB65, double.NaN);
                 curve = replaceCurve;
             }
 

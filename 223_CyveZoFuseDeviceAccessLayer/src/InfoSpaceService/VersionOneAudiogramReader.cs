@@ -153,7 +153,7 @@ namespace CyveZo.Fuse.DeviceAccessLayer.InfoSpaceService
                 SysCurve InSituLDL = GetSysCurve(storageAudiogram.InSituLDL);
                 if (InSituLDL != null)
                 {
-                    InSituLDL.Type = CurveTypes.InSituLDL;
+                    InSituLDL.Type = CurveTypes.InSituUCL;
                     audiogram.SetInSituLDLCurve(InSituLDL);
                 }
             }
