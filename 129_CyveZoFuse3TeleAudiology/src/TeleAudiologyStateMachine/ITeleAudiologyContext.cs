@@ -32,5 +32,10 @@ namespace CyveZo.Fuse3.TeleAudiology.TeleAudiologyStateMachine
         /// Activates fitting within the remote session.
         /// </summary>
         Task ActivateFittingSession();
+
+        /// <summary>
+        /// Hands an action to the current state; the views raise it with or without parameters.
+        /// </summary>
+        new Task RaiseActionPerformed(ParameterCollection parameters = null);
     }
 }

@@ -62,7 +62,7 @@ namespace CyveZo.Fuse3.TeleAudiology.TeleAudiologyStateMachine.States
         /// </summary>
         private bool IsSignInNeeded()
         {
-            var isNeeded = _SessionPropertiesHandler.TeleaudiologyStatus == TeleaudiologyStatus.SignedOut;
+            var isNeeded = _SessionPropertiesHandler.TeleaudiologyStatus == TeleaudiologyStatus.RequiresLogin;
             if (!isNeeded)
             {
                 Context.Parameters.Add("IsSignedIn", true);
