@@ -1,0 +1,125 @@
+using System;
+using System.Collections.Generic;
+using System.Reflection;
+using System.Threading.Tasks;
+using CyveZo.Fuse2.ContextClient;
+using CyveZo.Fuse2.OpenTokService.Interfaces;
+using CyveZo.Fuse2.StateMachineCore;
+using CyveZo.Fuse3.FittingFrameworkAPI.Interfaces;
+using CyveZo.Fuse3.Logging.Interfaces;
+using CyveZo.Fuse3.Shared.Common;
+using CyveZo.Fuse3.TeleAudiology.Interfaces;
+using CyveZo.Fuse3.TeleAudiology.TeleAudiologyStateMachine;
+using CyveZo.Fuse3.TeleAudiology.TeleAudiologyStateMachine.States;
+using CyveZo.XPlatform.Logging.Analytics.Interfaces;
+using DRANOZA.Fitting.Preferences;
+using Prism.Events;
+using Prism.Ioc;
+using Prism.Regions;
+using Prism.Unity;
+using Xunit;
+
+namespace Fuse3.Tests
+{
+    public class TeleAudiologyTests
+    {
+        /// <summary>The fitting session's handler, with a user who still has to sign in.</summary>
+        public class SignedOutSession : DispatchProxy
+        {
+            protected override object Invoke(MethodInfo targetMethod, object[] args) =>
+                targetMethod.Name == "get_TeleaudiologyStatus" ? TeleaudiologyStatus.RequiresLogin
+                : targetMethod.ReturnType.IsValueType && targetMethod.ReturnType != typeof(void) ? Activator.CreateInstance(targetMethod.ReturnType) : null;
+        }
+
+        // The views' states with their navigation left out (the region navigation needs WPF's
+        // dispatcher); the cleanup's and the start's own work is navigation's too.
+        private sealed class QuietVerifyInternetConnectionState : VerifyInternetConnectionState { public QuietVerifyInternetConnectionState(ITeleAudiologyContext c, ICyveZoLogger l, IRegionManager r) : base(c, l, r) { } protected override Task HandleStateActivation() => Task.CompletedTask; }
+        private sealed class QuietInitializationState : InitializationState { public QuietInitializationState(ITeleAudiologyContext c, ICyveZoLogger l, IRegionManager r) : base(c, l, r) { } protected override Task HandleStateActivation() => Task.CompletedTask; }
+        private sealed class QuietSignInState : SignInState { public QuietSignInState(ITeleAudiologyContext c, ICyveZoLogger l, IRegionManager r) : base(c, l, r) { } protected override Task HandleStateActivation() => Task.CompletedTask; }
+        private sealed class QuietCreateSessionState : CreateSessionState { public QuietCreateSessionState(ITeleAudiologyContext c, ICyveZoLogger l, IRegionManager r) : base(c, l, r) { } protected override Task HandleStateActivation() => Task.CompletedTask; }
+        private sealed class QuietConsentValidationState : ConsentValidationState { public QuietConsentValidationState(ITeleAudiologyContext c, ICyveZoLogger l, IRegionManager r) : base(c, l, r) { } protected override Task HandleStateActivation() => Task.CompletedTask; }
+        private sealed class QuietLoadWebBrowserState : LoadWebBrowserState { public QuietLoadWebBrowserState(ITeleAudiologyContext c, ICyveZoLogger l, IRegionManager r) : base(c, l, r) { } protected override Task HandleStateActivation() => Task.CompletedTask; }
+        private sealed class QuietDeviceSelectionState : DeviceSelectionState { public QuietDeviceSelectionState(ITeleAudiologyContext c, ICyveZoLogger l, IRegionManager r) : base(c, l, r) { } protected override Task HandleStateActivation() => Task.CompletedTask; }
+        private sealed class QuietSessionState : SessionState { public QuietSessionState(ITeleAudiologyContext c, ICyveZoLogger l, IRegionManager r) : base(c, l, r) { } protected override Task HandleStateActivation() => Task.CompletedTask; }
+        private sealed class QuietPublisherState : PublisherState { public QuietPublisherState(ITeleAudiologyContext c, ICyveZoLogger l, IRegionManager r) : base(c, l, r) { } protected override Task HandleStateActivation() => Task.CompletedTask; }
+        private sealed class QuietSubscriberState : SubscriberState { public QuietSubscriberState(ITeleAudiologyContext c, ICyveZoLogger l, IRegionManager r) : base(c, l, r) { } protected override Task HandleStateActivation() => Task.CompletedTask; }
+        private sealed class QuietConnectedState : ConnectedState { public QuietConnectedState(ITeleAudiologyContext c, ICyveZoLogger l, IRegionManager r) : base(c, l, r) { } protected override Task HandleStateActivation() => Task.CompletedTask; }
+        private sealed class QuietSubscriberCloudFailedState : SubscriberCloudFailedState { public QuietSubscriberCloudFailedState(ITeleAudiologyContext c, ICyveZoLogger l, IRegionManager r) : base(c, l, r) { } protected override Task HandleStateActivation() => Task.CompletedTask; }
+        private sealed class QuietCleanupState : CleanupState { public QuietCleanupState(ITeleAudiologyContext c, ICyveZoLogger l, IRegionManager r, IEventAggregator e) : base(c, l, r, e) { } protected override Task HandleStateActivation() => Task.CompletedTask; }
+        private sealed class QuietStartState : StartState { public QuietStartState(ITeleAudiologyContext c, ICyveZoLogger l, IRegionManager r) : base(c, l, r) { } protected override Task HandleStateActivation() => Task.CompletedTask; }
+
+        /// <summary>
+        /// A call started as the start button does, with the views' reports up to the one that
+        /// invites the patient; the OpenTok service, the browser and the fitting framework are fakes.
+        /// </summary>
+        private async Task<ITeleAudiologyContext> CallThePatient()
+        {
+            ContainerLocator.ResetContainer();
+            ContainerLocator.SetContainerExtension(() => new UnityContainerExtension());
+            var registry = (IContainerRegistry)ContainerLocator.Current;
+            registry.RegisterInstance(Fake.Of<ICyveZoLogger>());
+            registry.RegisterInstance(Fake.Of<IAnalyticsLogger>());
+            registry.RegisterInstance(Fake.Of<IRegionManager>());
+            registry.RegisterInstance<IEventAggregator>(new EventAggregator());
+            registry.RegisterInstance(Fake.Of<ISystemStateService>());
+            registry.RegisterInstance(Fake.Of<IPreferenceService>());
+            registry.RegisterInstance(Fake.Of<IOpenTokService>());
+            registry.RegisterInstance(Fake.Of<IOpenTokJSWrapperViewModel>());
+            registry.RegisterInstance(DispatchProxy.Create<IFittingAPISessionPropertiesHandler, SignedOutSession>());
+            registry.RegisterSingleton<ITeleAudiologyContext, TeleAudiologyContext>();
+            foreach (var quiet in typeof(TeleAudiologyTests).GetNestedTypes(BindingFlags.NonPublic))
+            {
+                registry.Register(quiet.BaseType, quiet);
+            }
+
+            var context = ContainerLocator.Container.Resolve<ITeleAudiologyContext>();
+            await context.InitiateTeleAudiology();
+            var steps = new (string Report, Type Next)[]
+            {
+                ("HasInternet", typeof(InitializationState)),
+                ("PatientName", typeof(SignInState)),
+                ("IsSignedIn", typeof(CreateSessionState)),
+                ("IsSessionCreated", typeof(ConsentValidationState)),
+                ("IsConsentValidated", typeof(LoadWebBrowserState)),
+                ("IsBrowserLoaded", typeof(DeviceSelectionState)),
+                ("VideoSelection", typeof(SessionState)),
+                ("IsOpenTokSessionCreated", typeof(PublisherState)),
+                ("IsPublisherCreated", typeof(SubscriberState)),
+            };
+            Assert.IsAssignableFrom<VerifyInternetConnectionState>(context.CurrentState);
+            foreach (var step in steps)
+            {
+                await context.RaiseActionPerformed(new ParameterCollection { { step.Report, true } });
+                Assert.IsAssignableFrom(step.Next, context.CurrentState);
+            }
+
+            return context;
+        }
+
+        [Fact]
+        public async Task ACallGoesFromTheInvitationToConnectedAndEndsBackAtTheStart()
+        {
+            var context = await CallThePatient();
+
+            await context.RaiseActionPerformed(new ParameterCollection { { "IsSubscriberCreated", true } });
+            Assert.IsAssignableFrom<ConnectedState>(context.CurrentState);
+
+            // The session ends: the cleanup, then back at the start.
+            await context.RaiseActionPerformed();
+            Assert.IsAssignableFrom<CleanupState>(context.CurrentState);
+            await context.RaiseActionPerformed();
+            Assert.IsAssignableFrom<StartState>(context.CurrentState);
+        }
+
+        [Fact]
+        public async Task AnInvitationThePatientDeclinesShowsWhyAndEndsTheCall()
+        {
+            var context = await CallThePatient();
+
+            await context.RaiseActionPerformed(new ParameterCollection { { "IsSubscriberCloudFailed", LiveAssistCallPatientStatus.Declined } });
+            Assert.IsAssignableFrom<SubscriberCloudFailedState>(context.CurrentState);
+            await context.RaiseActionPerformed();
+            Assert.IsAssignableFrom<CleanupState>(context.CurrentState);
+        }
+    }
+}
