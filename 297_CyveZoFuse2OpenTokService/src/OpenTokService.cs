@@ -79,7 +79,7 @@ namespace CyveZo.Fuse2.OpenTokService
         {
             // Without remote support the method returns false and reports no error, so ErrorStatus
             // keeps its earlier value.
-            if ( _SessionHandler.TeleaudiologyStatus == TeleaudiologyStatus.NotSupported )
+            if ( _SessionHandler.TeleaudiologyStatus == TeleaudiologyStatus.NotAvailable )
                 return false;
 
             bool isSignedIn = await IsSignedIn( false );
@@ -87,7 +87,7 @@ namespace CyveZo.Fuse2.OpenTokService
                 return true;
 
             // The sign-in dialog is shown only when remote support exists but is not yet Allowed.
-            if(_SessionHandler.TeleaudiologyStatus == TeleaudiologyStatus.Supported)
+            if(_SessionHandler.TeleaudiologyStatus == TeleaudiologyStatus.RequiresLogin)
             {
                 DialogParameters parameters = new DialogParameters();
                 parameters.Add("Title", StringService.GetString(RunTimeStringIDs.TeleaudiologySignIn));
@@ -100,11 +100,11 @@ namespace CyveZo.Fuse2.OpenTokService
             // ReportInitializationError always returns false, so this gives true only when the
             // status is Allowed after the dialog. Otherwise it sets ErrorStatus, sends the error
             // and yields false.
-            return _SessionHandler.TeleaudiologyStatus == TeleaudiologyStatus.Allowed || ReportInitializationError( RunTimeStringIDs.PatientNotAuthorized );
+            return _SessionHandler.TeleaudiologyStatus == TeleaudiologyStatus.Enabled || ReportInitializationError( RunTimeStringIDs.PatientNotAuthorized );
         }
         public async Task<bool> ValidateCreateSessionRequest() 
         {
-            if ( _SessionHandler.TeleaudiologyStatus == TeleaudiologyStatus.NotSupported )
+            if ( _SessionHandler.TeleaudiologyStatus == TeleaudiologyStatus.NotAvailable )
                 return false;
 
             bool isSignedIn = await IsSignedIn( true );
@@ -166,7 +166,7 @@ namespace CyveZo.Fuse2.OpenTokService
             Int64 ticks = Int64.MaxValue;
             if(planSettings.PlanType.HasValue)
             {
-                if(planSettings.PlanType.Value == TelekeyPlanType.OneTime )
+                if(planSettings.PlanType.Value == TelekeyPlanType.Calender )
                 {
                     if(planSettings.ExpirationDate.HasValue)
                     { 
@@ -174,7 +174,7 @@ namespace CyveZo.Fuse2.OpenTokService
                         ticks = sessionTime.Ticks;
                     }
                 }
-                else if(planSettings.PlanType.Value == TelekeyPlanType.Monthly )
+                else if(planSettings.PlanType.Value == TelekeyPlanType.CallTime )
                 { 
                     if(planSettings.RemainingTime.HasValue)
                     {
@@ -219,18 +219,18 @@ namespace CyveZo.Fuse2.OpenTokService
                 // Consent counts only when a consent record exists, its type is not Undefined and
                 // the status is Owner or Consented. Any other case picks an error text by status,
                 // and the method still returns false.
-                isConsentAccepted = consentInfo?.Consent != null && consentInfo.Consent.ConsentType != ConsentTypes.Undefined && ( consentInfo.Status == LegalConsentState.Owner || LegalConsentState.Consented == consentInfo.Status );
+                isConsentAccepted = consentInfo?.Consent != null && consentInfo.Consent.ConsentType != ConsentTypes.Undefined && ( consentInfo.Status == LegalConsentState.NotRequired || LegalConsentState.Accepted == consentInfo.Status );
                 if ( !isConsentAccepted )
                 {
                     switch ( consentInfo.Status )
                     {
-                        case LegalConsentState.UpdatedWithoutConsent:
+                        case LegalConsentState.UpdateRequired:
                             ReportInitializationError( RunTimeStringIDs.Reason3 );
                             break;
-                        case LegalConsentState.NotConsented:
+                        case LegalConsentState.Required:
                             ReportInitializationError( RunTimeStringIDs.Reason2 );
                             break;
-                        case LegalConsentState.Locked:
+                        case LegalConsentState.Rejected:
                             ReportInitializationError( RunTimeStringIDs.Reason1 );
                             break;
                         default:
@@ -349,43 +349,43 @@ namespace CyveZo.Fuse2.OpenTokService
             // its StoreId is read without a null check.
             ValidateHIDataModels();
             var response = await RendezvousAgent.GetLiveAssistanceSessionStatusAsync( SessionID, _SignInToken.StoreId, _RightHIDataModel, _LeftHIDataModel ).ConfigureAwait( true );
-            // Connecting is kept for any connection status that is not listed below.
-            LiveAssistCallPatientStatus status = LiveAssistCallPatientStatus.Connecting;
+            // Calling is kept for any connection status that is not listed below (the patient notified, the call received).
+            LiveAssistCallPatientStatus status = LiveAssistCallPatientStatus.Calling;
             switch ( response.PatientConnectionStatus)
             {
-                case TAAppConnectionStatus.Busy:
-                    status = LiveAssistCallPatientStatus.Busy;
+                case TAAppConnectionStatus.CallAccepted:
+                    status = LiveAssistCallPatientStatus.Accepted;
                     break;
-                case TAAppConnectionStatus.Dialing:
-                    status = LiveAssistCallPatientStatus.Dialing;
+                case TAAppConnectionStatus.Connected:
+                    status = LiveAssistCallPatientStatus.Connected;
                     break;
-                case TAAppConnectionStatus.Online:
-                    status = LiveAssistCallPatientStatus.Online;
+                case TAAppConnectionStatus.Disconnected:
+                    status = LiveAssistCallPatientStatus.Disconnected;
                     break;
-                case TAAppConnectionStatus.Rejected:
+                case TAAppConnectionStatus.Cancelled:
+                    status = LiveAssistCallPatientStatus.Cancelled;
+                    break;
+                case TAAppConnectionStatus.CallRejected:
                     // RejectedReason is a flag set and the checks run in this order, so the first
-                    // match wins. For example, AccesDenied | PatientNotRegistered maps to
-                    // AccesDenied. A set with none of these flags maps to UnderInitialization.
-                    if ( response.RejectedReason.HasFlag( TAAppRejectedReasonCode.AccesDenied ) )
-                        status = LiveAssistCallPatientStatus.AccesDenied;
-                    else if ( response.RejectedReason.HasFlag( TAAppRejectedReasonCode.MultiSessionNotSupported ) )
-                        status = LiveAssistCallPatientStatus.MultisessionNotSupported;
-                    else if ( response.RejectedReason.HasFlag( TAAppRejectedReasonCode.InvalidAuthenticationCode ) )
-                        status = LiveAssistCallPatientStatus.InvalidCode;
-                    else if ( response.RejectedReason.HasFlag( TAAppRejectedReasonCode.InvalidDeviceData ) )
-                        status = LiveAssistCallPatientStatus.InvalidDevice;
-                    else if ( response.RejectedReason.HasFlag( TAAppRejectedReasonCode.NeedsPatientUpdate ) )
-                        status = LiveAssistCallPatientStatus.NeedsFTSUpdate;
-                    else if ( response.RejectedReason.HasFlag( TAAppRejectedReasonCode.PatientNotRegistered ) )
-                        status = LiveAssistCallPatientStatus.NotRegistered;
+                    // match wins. For example, UserDeclined | Timedout maps to Declined. A set with
+                    // none of these flags maps to Unknown.
+                    if ( response.RejectedReason.HasFlag( TAAppRejectedReasonCode.UserDeclined ) )
+                        status = LiveAssistCallPatientStatus.Declined;
+                    else if ( response.RejectedReason.HasFlag( TAAppRejectedReasonCode.Timedout ) )
+                        status = LiveAssistCallPatientStatus.Timedout;
+                    else if ( response.RejectedReason.HasFlag( TAAppRejectedReasonCode.PermissionsDenied ) )
+                        status = LiveAssistCallPatientStatus.PermissionsDenied;
+                    else if ( response.RejectedReason.HasFlag( TAAppRejectedReasonCode.IsInActiveCall ) )
+                        status = LiveAssistCallPatientStatus.IsInActiveCall;
+                    else if ( response.RejectedReason.HasFlag( TAAppRejectedReasonCode.DoNotDisturb ) )
+                        status = LiveAssistCallPatientStatus.DoNotDisturb;
+                    else if ( response.RejectedReason.HasFlag( TAAppRejectedReasonCode.Error ) )
+                        status = LiveAssistCallPatientStatus.Error;
                     else
-                        status = LiveAssistCallPatientStatus.UnderInitialization;
+                        status = LiveAssistCallPatientStatus.Unknown;
                     break;
-                case TAAppConnectionStatus.Ringing:
-                    status = LiveAssistCallPatientStatus.Ringing;
-                    break;
-                case TAAppConnectionStatus.None:
-                    status = LiveAssistCallPatientStatus.UnderInitialization;
+                case TAAppConnectionStatus.UnKnown:
+                    status = LiveAssistCallPatientStatus.Unknown;
                     break;
             }
             if ( OpenTokServiceSettings.IsLogingEnabled )
