@@ -1,7 +1,5 @@
 using Prism.Events;
 using Prism.Regions;
-using CyveZo.Fuse3.OpenTok.Interfaces;
-using CyveZo.Fuse3.OpenTok.OpenTokStateMachine;
 using CyveZo.Fuse3.Presentation.Interfaces;
 using CyveZo.Fuse3.TeleAudiology.TeleAudiologyStateMachine;
 using System;

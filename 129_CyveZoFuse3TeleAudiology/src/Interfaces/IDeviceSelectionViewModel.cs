@@ -1,7 +1,6 @@
 using CyveZo.Fuse3.Bindable.Interfaces;
 using CyveZo.Fuse3.Component.Interfaces;
 using CyveZo.Fuse3.DomainSupport.Interfaces;
-using CyveZo.Fuse3.OpenTok.Interfaces;
 using CyveZo.Fuse3.OpenTok.Models;
 using CyveZo.Fuse3.Presentation.Interfaces;
 using CyveZo.XPlatform.Common;

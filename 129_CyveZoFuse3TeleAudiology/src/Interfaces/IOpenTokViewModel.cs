@@ -1,4 +1,4 @@
-using CyveZo.Fuse2.IOpenTokService;
+using CyveZo.Fuse2.OpenTokService.Interfaces;
 using CyveZo.Fuse3.Bindable.Interfaces;
 using CyveZo.Fuse3.Component.Interfaces;
 using CyveZo.Fuse3.Dialogs.Interfaces;

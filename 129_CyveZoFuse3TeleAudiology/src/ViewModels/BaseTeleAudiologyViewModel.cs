@@ -1,6 +1,7 @@
 using CyveZo.Fuse2.OpenTokService.Interfaces;
 using CyveZo.Fuse2.StateMachineCore;
 using CyveZo.Fuse2.UICommon;
+using BaseViewModel = CyveZo.Fuse3.Presentation.BaseViewModel;
 using CyveZo.Fuse3.Dialogs.Interfaces;
 using CyveZo.Fuse3.Presentation;
 using CyveZo.Fuse3.Presentation.Interfaces;

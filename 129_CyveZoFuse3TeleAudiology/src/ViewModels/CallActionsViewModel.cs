@@ -17,6 +17,7 @@ using CyveZo.Fuse3.Automation.TeleAudiology;
 using System.Threading.Tasks;
 using Prism.Services.Dialogs;
 using CyveZo.Fuse2.UICommon;
+using BaseViewModel = CyveZo.Fuse3.Presentation.BaseViewModel;
 
 namespace CyveZo.Fuse3.TeleAudiology.ViewModels
 {

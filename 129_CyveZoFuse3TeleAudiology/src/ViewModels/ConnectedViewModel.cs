@@ -26,7 +26,6 @@ using CyveZo.Fuse3.FittingFrameworkAPI.Interfaces;
 using CyveZo.Fuse3.Logging.Interfaces;
 using CyveZo.Fuse3.Material;
 using CyveZo.Fuse3.OpenTok.Common;
-using CyveZo.Fuse3.OpenTok.CommonInterfaces.Sessions;
 using CyveZo.Fuse3.OpenTok.Events;
 using CyveZo.Fuse3.OpenTok.Models;
 using CyveZo.Fuse3.Presentation.Commands;
@@ -40,6 +39,7 @@ using CyveZo.XPlatform.Common;
 using CyveZo.XPlatform.Logging.Interfaces;
 using CyveZo.XPlatform.OpenTok.Signals;
 using CyveZo.XPlatform.RemoteCommunication.Contracts;
+using DataReceivedEventArgs = CyveZo.XPlatform.RemoteCommunication.Contracts.DataReceivedEventArgs;
 
 using Unity.Resolution;
 

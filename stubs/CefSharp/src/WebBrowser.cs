@@ -55,6 +55,11 @@ namespace CefSharp
         public string? Source { get; set; }
         public int Line { get; set; }
     }
+
+    public class StatusMessageEventArgs : EventArgs
+    {
+        public string? Value { get; set; }
+    }
 }
 
 namespace CefSharp.Handler
@@ -88,6 +93,7 @@ namespace CefSharp.Wpf
         public event EventHandler<LoadErrorEventArgs>? LoadError;
         public event EventHandler<LoadingStateChangedEventArgs>? LoadingStateChanged;
         public event EventHandler<ConsoleMessageEventArgs>? ConsoleMessage;
+        public event EventHandler<StatusMessageEventArgs>? StatusMessage;
 
         public System.Threading.Tasks.Task<JavascriptResponse> EvaluateScriptAsync(string script, params object[] args)
         {

@@ -1,0 +1,9 @@
+namespace CyveZo.Fuse3.TeleAudiology.Interfaces
+{
+    /// <summary>
+    /// The view model of the screen Disconnected, as its state's view takes it.
+    /// </summary>
+    public interface IDisconnectedViewModel : IErrorViewModel
+    {
+    }
+}

@@ -1,0 +1,9 @@
+namespace CyveZo.Fuse3.TeleAudiology.Interfaces
+{
+    /// <summary>
+    /// The view model of the screen PublisherFailed, as its state's view takes it.
+    /// </summary>
+    public interface IPublisherFailedViewModel : IOpenTokErrorViewModel
+    {
+    }
+}
