@@ -71,7 +71,6 @@ namespace CefSharp
         event EventHandler<LoadErrorEventArgs>? LoadError;
         event EventHandler<LoadingStateChangedEventArgs>? LoadingStateChanged;
         event EventHandler<ConsoleMessageEventArgs>? ConsoleMessage;
-        event EventHandler<StatusMessageEventArgs>? StatusMessage;
     }
 
     public interface IResourceHandler { }

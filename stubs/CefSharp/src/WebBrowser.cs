@@ -55,11 +55,6 @@ namespace CefSharp
         public string? Source { get; set; }
         public int Line { get; set; }
     }
-
-    public class StatusMessageEventArgs : EventArgs
-    {
-        public string? Value { get; set; }
-    }
 }
 
 namespace CefSharp.Handler
@@ -93,7 +88,6 @@ namespace CefSharp.Wpf
         public event EventHandler<LoadErrorEventArgs>? LoadError;
         public event EventHandler<LoadingStateChangedEventArgs>? LoadingStateChanged;
         public event EventHandler<ConsoleMessageEventArgs>? ConsoleMessage;
-        public event EventHandler<StatusMessageEventArgs>? StatusMessage;
 
         public System.Threading.Tasks.Task<JavascriptResponse> EvaluateScriptAsync(string script, params object[] args)
         {
