@@ -22,14 +22,6 @@ namespace CyveZo.XPlatform.Common
         LeftSide = Left,
         RightSide = Right,
         BothSide = Both,
-        BiNoSide = Both,
-        Unspecified = Both,
-        BiLateral = Both,
-        NA = None,
-        No = None,
-        NotSet = None,
-        L = Left,
-        NoEars = None,
-        RightAndLeft = Both
+        BiNoSide = Both
     }
 }

@@ -153,7 +153,7 @@ namespace CyveZo.Fuse2.Simulation.States
 
     private bool IsAudiogramInvalid()
     {
-      var side = EarSide.NoEars;
+      var side = EarSide.None;
       if (!_IsFittingTypeChangeRequested)
       {
         // Sides are dropped when no product was simulated for them, so a missing audiogram on an
@@ -161,13 +161,13 @@ namespace CyveZo.Fuse2.Simulation.States
         side = _ConnectionValidator.GetMissingAudiogramMinimumPointsSide(MinimumPoints);
         side.ExcludeIf(() => !Context.Parameters.Has(ConnectionParameter.LeftProduct), EarSide.Left);
         side.ExcludeIf(() => !Context.Parameters.Has(ConnectionParameter.RightProduct), EarSide.Right);
-        if (side != EarSide.NoEars)
+        if (side != EarSide.None)
         {
           // The invalid side is passed to InvalidAudiogramState through the context parameters.
           Context.Parameters.Add(ConnectionParameter.InvalidAudiogramSide, side);
         }
     }
-      return side != EarSide.NoEars;
+      return side != EarSide.None;
     }
 
     private bool IsFittingDataMismatched()
@@ -184,7 +184,7 @@ namespace CyveZo.Fuse2.Simulation.States
         var configurationChangedSide = _ConnectionValidator.ConfigurationChangedinSimulation(leftProduct, rightProduct);
         var fittingDataMismatchSide = productsDifferentSide.ReturnIncluding(configurationChangedSide);
 
-        isFittingDataMismatched = fittingDataMismatchSide != EarSide.NoEars;
+        isFittingDataMismatched = fittingDataMismatchSide != EarSide.None;
         if (isFittingDataMismatched)
         {
           // The same side is stored under both keys so states reading either parameter see it.
@@ -198,7 +198,7 @@ namespace CyveZo.Fuse2.Simulation.States
 
     private EarSide GetUseSessionSide()
     {
-      var side = EarSide.NoEars;
+      var side = EarSide.None;
       // A side is included only when the session handler returns a product for it; with none the
       // result is NoEars.
       if (_SessionHandler.GetProduct(EarSide.Left) != null)
@@ -256,7 +256,7 @@ namespace CyveZo.Fuse2.Simulation.States
         IProduct rightProduct = Context.Parameters.Has(ConnectionParameter.RightProduct) ? Context.Parameters[ConnectionParameter.RightProduct].Value as IProduct : null;
         // Outside a fitting session the simulated side comes from the state parameters, defaulting
         // to NoEars when absent; inside, the session handler supplies it.
-        var simulateSide = !_SystemStateService.IsInFittingSession ? Context.Parameters[ConnectionParameter.SimulateSide]?.GetValueAs<EarSide>() ?? EarSide.NoEars
+        var simulateSide = !_SystemStateService.IsInFittingSession ? Context.Parameters[ConnectionParameter.SimulateSide]?.GetValueAs<EarSide>() ?? EarSide.None
                                                                    : _SessionHandler.GetSimulatedSide();
         var hasFittingData = await _HostHandler.HasFittingData;
         var isNoneErExistingSession = _SessionHandler.Patient.ExtendedInfo?.LastFittedId == 0 && !hasFittingData;
@@ -316,7 +316,7 @@ namespace CyveZo.Fuse2.Simulation.States
 
     private async Task<EarSide> GetInitialCrosTxSideAsync(bool bothAreP1Devices, IProduct leftProduct, IProduct rightProduct)
     {
-      EarSide initialTxSide = EarSide.NoEars;
+      EarSide initialTxSide = EarSide.None;
 
       if (_SystemStateService.IsInFittingSession)
       {
@@ -335,7 +335,7 @@ namespace CyveZo.Fuse2.Simulation.States
         // from the session's CROS mode, left checked before right.
         if (hasFittingData && !hasAddedDevice)
         {
-          var sessionTxSide = EarSide.NoEars;
+          var sessionTxSide = EarSide.None;
           if (_HostHandler.LeftSessionInformation?.CrosBiCrosMode == CrosBiCrosModes.Transmitter)
           {
             sessionTxSide = EarSide.Left;
@@ -353,7 +353,7 @@ namespace CyveZo.Fuse2.Simulation.States
         }
         else if (bothAreP1Devices)
         {
-          initialTxSide = EarSide.RightAndLeft;
+          initialTxSide = EarSide.Both;
         }
         else if (leftProduct.IsCrosTxSupported)
         {
@@ -370,10 +370,10 @@ namespace CyveZo.Fuse2.Simulation.States
 
     private EarSide GetInitialCrosTxSide(bool bothAreP1Devices, EarSide sessionTxSide, EarSide productTxSide, IProduct txProduct)
     {
-      EarSide initialTxSide = EarSide.NoEars;
+      EarSide initialTxSide = EarSide.None;
       // With no transmit side from the products and not both P1 devices, the result stays NoEars
       // whatever the session says.
-      if (productTxSide != EarSide.NoEars || bothAreP1Devices)
+      if (productTxSide != EarSide.None || bothAreP1Devices)
       {
         // Session and product agree, so that side is kept; this also covers both being NoEars when
         // both devices are P1.
@@ -383,17 +383,17 @@ namespace CyveZo.Fuse2.Simulation.States
         }
         else if (txProduct != null)
         {
-          initialTxSide = txProduct.IsCrosTxSupported ? productTxSide : EarSide.NoEars;
+          initialTxSide = txProduct.IsCrosTxSupported ? productTxSide : EarSide.None;
         }
         else if (bothAreP1Devices)
         {
           // Both devices can transmit and neither source picked a side, so both sides are offered,
           // e.g. session NoEars gives RightAndLeft.
-          initialTxSide = sessionTxSide != EarSide.NoEars ? sessionTxSide : EarSide.RightAndLeft;
+          initialTxSide = sessionTxSide != EarSide.None ? sessionTxSide : EarSide.Both;
         }
         else
         {
-          initialTxSide = EarSide.NoEars;
+          initialTxSide = EarSide.None;
         }
       }
       return initialTxSide;

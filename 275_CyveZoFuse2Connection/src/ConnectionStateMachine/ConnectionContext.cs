@@ -385,7 +385,7 @@ namespace CyveZo.Fuse2.Connection.ConnectionStateMachine
         private void ClearInstrumentConnectionStatus()
         {
             // Clears the Connected status on both sides.
-            _SessionHandler.ClearInstrumentConnectionStatus(EarSide.BiLateral, InstrumentConnectionStatus.Connected);
+            _SessionHandler.ClearInstrumentConnectionStatus(EarSide.Both, InstrumentConnectionStatus.Connected);
         }
 
         public void StartMonitorConnectionLoss()

@@ -81,7 +81,7 @@ namespace CyveZo.Fuse2.Connection.ViewModels
             await base.InitializeParametersAsync();
             // A missing TechnologyLevelUpgradeSide parameter defaults to NoEars, which keeps
             // CanExit unaffected.
-            _TechnologyLevelUpgradeSide = Context.Parameters["TechnologyLevelUpgradeSide"]?.GetValueAs<EarSide>() ?? EarSide.NoEars;
+            _TechnologyLevelUpgradeSide = Context.Parameters["TechnologyLevelUpgradeSide"]?.GetValueAs<EarSide>() ?? EarSide.None;
         }
 
         protected override Task OnExit()
@@ -146,7 +146,7 @@ namespace CyveZo.Fuse2.Connection.ViewModels
 
         private bool IsPPChangedInConnectionFromFittingPage()
         {
-            return _SystemStateService.IsInFittingSession && _TechnologyLevelUpgradeSide != EarSide.NoEars;
+            return _SystemStateService.IsInFittingSession && _TechnologyLevelUpgradeSide != EarSide.None;
         }
     }
 

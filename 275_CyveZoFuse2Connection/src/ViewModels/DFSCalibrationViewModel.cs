@@ -89,7 +89,7 @@ namespace CyveZo.Fuse2.Connection.ViewModels
 
             // The warning is placed only in the binaural entry, so the indexer here assumes the
             // base call has already added content under EarSide.Binaural.
-            if (interactionContentsPerSide != null && _SatisfyHandler.GetSatisfyEnabledSide( )!= EarSide.NoEars)
+            if (interactionContentsPerSide != null && _SatisfyHandler.GetSatisfyEnabledSide( )!= EarSide.None)
             {
                 IObjectItemsViewModel monauralItemsViewModel = interactionContentsPerSide[EarSide.Binaural];
                 monauralItemsViewModel.Orientation = ItemOrientation.Vertical;

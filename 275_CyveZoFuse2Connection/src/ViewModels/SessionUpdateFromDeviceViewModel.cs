@@ -122,7 +122,7 @@ public class SessionUpdateFromDeviceViewModel : ConnectionBaseViewModel, ISessio
             // The upgrade parameter is optional, so a missing entry falls back to no ears instead
             // of failing the lookup.
             var tlUpgradeSide = Context.Parameters["TechnologyLevelUpgradeSide"]
-                ?.GetValueAs<EarSide>() ?? EarSide.NoEars;
+                ?.GetValueAs<EarSide>() ?? EarSide.None;
 
             // For upgrades, if the device side (like left) is being updated the d/b values have to be applied as New Fit. For upgrades, this is like connecting a fresh device for that side.
             if (initialFitSide.ContainsSide(tlUpgradeSide) && !connectSide.ContainsSide(initialFitSide))
@@ -184,7 +184,7 @@ public class SessionUpdateFromDeviceViewModel : ConnectionBaseViewModel, ISessio
                 // comes neither from a new fit, the session nor a device read still need session
                 // values pushed to them.
                 var nonFittedSides = connectSide.ReturnExcluding(initialFitSide, useSessionSide, readSide);
-                if (nonFittedSides != EarSide.NoEars)
+                if (nonFittedSides != EarSide.None)
                 {
                     await _SessionHandler.SynchronizeDomainToInstruments();
                 }
@@ -247,9 +247,9 @@ public class SessionUpdateFromDeviceViewModel : ConnectionBaseViewModel, ISessio
                                                initialFitSide.ReturnIncluding(clearDfsSide, useSessionDfsSide);
                     var dfsDeviceDifferentSide = useSessionDfsSide.ReturnExcluding(deviceDifferentSide);
 
-                    if (activeProductDfsSide != EarSide.NoEars)
+                    if (activeProductDfsSide != EarSide.None)
                     {
-                        await _ProgramsHandler.ProcessDFSFeatures(activeProductDfsSide, _SessionHandler.IsTAInSession || dfsDeviceDifferentSide != EarSide.NoEars);
+                        await _ProgramsHandler.ProcessDFSFeatures(activeProductDfsSide, _SessionHandler.IsTAInSession || dfsDeviceDifferentSide != EarSide.None);
                     }
 
                     // The TA step is repeated after the DNR synchronization, presumably because
@@ -289,7 +289,7 @@ public class SessionUpdateFromDeviceViewModel : ConnectionBaseViewModel, ISessio
                     // Used to make sure that the device TL upgrade does not un-mute the product.
                     if (isTechnologyLevelChangedFromFitting)
                     {
-                        EarSide unMuteSide = EarSide.NoEars;
+                        EarSide unMuteSide = EarSide.None;
                         if (connectSide.ContainsSide(EarSide.Left) && !leftMuted)
                         {
                             unMuteSide.Include(EarSide.Left);
@@ -368,7 +368,7 @@ public class SessionUpdateFromDeviceViewModel : ConnectionBaseViewModel, ISessio
 
         if (productRight is not null || productLeft is not null)
         {
-            await _ReconfigurationHandler.Reconfigure(productRight, productLeft, true, EarSide.NoEars);
+            await _ReconfigurationHandler.Reconfigure(productRight, productLeft, true, EarSide.None);
         }
     }
 
@@ -402,7 +402,7 @@ public class SessionUpdateFromDeviceViewModel : ConnectionBaseViewModel, ISessio
 
     private async Task<EarSide> GetInitialFitDFSClearSide(EarSide initialFitSide)
     {
-        var dfsClearedSide = EarSide.NoEars;
+        var dfsClearedSide = EarSide.None;
 
         // A new-fit side is cleared if either the session or the device holds calibration; the
         // session check is tried first, so the async device query runs only when the session has

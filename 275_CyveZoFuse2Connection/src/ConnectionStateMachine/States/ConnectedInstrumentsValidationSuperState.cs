@@ -103,7 +103,7 @@ namespace CyveZo.Fuse2.Connection.ConnectionStateMachine.States
             var deviceOptionsMismatched = false;
 
             var deviceOptionsMismatchSide = _ConnectionValidator.GetMismatchedTelDAIOptionsSide();
-            deviceOptionsMismatched = deviceOptionsMismatchSide != EarSide.NA;
+            deviceOptionsMismatched = deviceOptionsMismatchSide != EarSide.None;
 
             if (deviceOptionsMismatched)
             {
@@ -140,16 +140,16 @@ namespace CyveZo.Fuse2.Connection.ConnectionStateMachine.States
 
         private async Task<bool> IsSatifyCompleted()
         {
-            // A missing "ConnectSide" parameter falls back to EarSide.NA, which is then passed to
+            // A missing "ConnectSide" parameter falls back to EarSide.None, which is then passed to
             // the completion check as is.
-            var side = Context.Parameters["ConnectSide"]?.GetValueAs<EarSide>() ?? EarSide.NA;
+            var side = Context.Parameters["ConnectSide"]?.GetValueAs<EarSide>() ?? EarSide.None;
 
             // The completion check is run only while no completed side is known yet; once the
             // handler reports a side, later evaluations reuse it without awaiting again.
-            if (_SatisfyHandler.SatisfyCompletedSide == EarSide.NA) {
+            if (_SatisfyHandler.SatisfyCompletedSide == EarSide.None) {
                 await _SatisfyHandler.SatisfyCompletionCheck(side);
             }
-            var satisfyCompleted = _SatisfyHandler.SatisfyCompletedSide != EarSide.NA;
+            var satisfyCompleted = _SatisfyHandler.SatisfyCompletedSide != EarSide.None;
             // A completed Satisfy on a side whose fitted serial number no longer matches the
             // session is ignored, so the warning is raised only for the same physical devices.
             if (satisfyCompleted && AreSerialNumbersMismatch(_SatisfyHandler.SatisfyCompletedSide))

@@ -76,9 +76,9 @@ namespace CyveZo.Fuse2.Connection.ConnectionStateMachine.States
                 var side = parameters?["RemoveFromFittingRequested"]?.GetValueAs<EarSide>() ?? default;
                 if (side != default(EarSide))
                 {
-                    // Any non-default side other than EarSide.L selects the right-side keys.
-                    string unAssignedkey = (side == EarSide.L) ? "LeftProduct" : "RightProduct"; // Key for the product to be removed from fitting 
-                    string detectionKey = (side == EarSide.L) ? "LeftDeviceInformation" : "RightDeviceInformation";
+                    // Any non-default side other than EarSide.Left selects the right-side keys.
+                    string unAssignedkey = (side == EarSide.Left) ? "LeftProduct" : "RightProduct"; // Key for the product to be removed from fitting 
+                    string detectionKey = (side == EarSide.Left) ? "LeftDeviceInformation" : "RightDeviceInformation";
 
                     //Resetting the selection context
                     parameters.Add(unAssignedkey, null);

@@ -102,7 +102,7 @@ public class DeviceEvaluationSuperState : FuseState<IConnectionContext>
         hasWirelessDeviceError.IncludeIf(() => HasWirelessDeviceError("LeftDiscoveredItemError"), EarSide.Left);
         hasWirelessDeviceError.IncludeIf(() => HasWirelessDeviceError("RightDiscoveredItemError"), EarSide.Right);
         // A receiver error is not tied to an ear and is recorded as Unspecified.
-        hasWirelessDeviceError.IncludeIf(() => HasWirelessDeviceError("NoReceiverError"), EarSide.Unspecified);
+        hasWirelessDeviceError.IncludeIf(() => HasWirelessDeviceError("NoReceiverError"), EarSide.Both);
         // The side is stored only when an error exists, so the error state can rely on it being
         // present.
         if (hasWirelessDeviceError != EarSide.None) Context.Parameters.Add("DiscoveredItemErrorSide", hasWirelessDeviceError);
@@ -218,9 +218,9 @@ public class DeviceEvaluationSuperState : FuseState<IConnectionContext>
     }
     
     /// <summary>
-    /// The default Unspecified is expanded into Left and Right through the binaural branch.
+    /// The default (both sides) is expanded into Left and Right through the binaural branch.
     /// </summary>
-    private void HandleProductForDeviceMissingSide(EarSide side = EarSide.Unspecified)
+    private void HandleProductForDeviceMissingSide(EarSide side = EarSide.Both)
     {
         if (side == EarSide.None) return;
         if (side.IsBinaural())

@@ -99,7 +99,7 @@ namespace CyveZo.Fuse2.Connection.ConnectionStateMachine.States
 
         private bool IsDeviceConfigurationSelectionRequired()
         {
-            EarSide side = EarSide.No;
+            EarSide side = EarSide.None;
             bool callingFromHearingXplore = Context.Parameters.Has("Reconnect");
 
             if (_SessionPropertiesHandler.CanModifySession)
@@ -111,14 +111,14 @@ namespace CyveZo.Fuse2.Connection.ConnectionStateMachine.States
                 // selection is asked for, and the side stays No.
                 if (!isDetectableReceiverSupported)
                 {
-                    var simulatingRequestSide = Context.Parameters["SimulateSide"]?.GetValueAs<EarSide>() ?? EarSide.No;
-                    var requestConnectSide = Context.Parameters["ConnectSide"]?.GetValueAs<EarSide>() ?? EarSide.No;
+                    var simulatingRequestSide = Context.Parameters["SimulateSide"]?.GetValueAs<EarSide>() ?? EarSide.None;
+                    var requestConnectSide = Context.Parameters["ConnectSide"]?.GetValueAs<EarSide>() ?? EarSide.None;
                     // The side to reconfigure drops the side being simulated and the side opposite
                     // the requested connect side. Example: the validator reports Both and
                     // ConnectSide is Left, so Right is removed and only Left stays.
                     side = ReconfigureRequiredSide().ReturnExcluding(simulatingRequestSide, requestConnectSide.ReturnOppositeSide());
 
-                    if (side != EarSide.No)
+                    if (side != EarSide.None)
                     {
                         Context.Parameters.Add("ReconfigureSelectionSide", side);
                     }
@@ -127,7 +127,7 @@ namespace CyveZo.Fuse2.Connection.ConnectionStateMachine.States
 
             // The selection side is stored even on a reconnect, yet the transition is then not
             // taken; the gain adjustment check still reads that stored side.
-            return !callingFromHearingXplore && side != EarSide.No;
+            return !callingFromHearingXplore && side != EarSide.None;
         }
 
         private EarSide ReconfigureRequiredSide()
@@ -140,12 +140,12 @@ namespace CyveZo.Fuse2.Connection.ConnectionStateMachine.States
         
         private bool ShouldReconfigureDevices()
         {
-           EarSide side = EarSide.No;
+           EarSide side = EarSide.None;
            // Both ears are checked on their own, so the result can be Left, Right or both
            // together.
            side.IncludeIf(() => { return ConfigurationChangedForSide(EarSide.Left); }, EarSide.Left);
            side.IncludeIf(() => { return ConfigurationChangedForSide(EarSide.Right); }, EarSide.Right);
-            bool shouldReconfigure = side != EarSide.No;
+            bool shouldReconfigure = side != EarSide.None;
             if (shouldReconfigure)
             {
                 Context.Parameters.Add("ReconfigureSide", side);
@@ -260,28 +260,28 @@ namespace CyveZo.Fuse2.Connection.ConnectionStateMachine.States
 
                     //When coming from module selection side might require for physical properties selection based on FU changes.
                     var newActiveProductSide = Context.Parameters["NewActiveProductSide"].GetValueAs<EarSide>();
-                    var technologyUpgradeSide = Context.Parameters["TechnologyLevelUpgradeSide"]?.GetValueAs<EarSide>() ?? EarSide.No;
+                    var technologyUpgradeSide = Context.Parameters["TechnologyLevelUpgradeSide"]?.GetValueAs<EarSide>() ?? EarSide.None;
                     EarSide physicalPropertyRequestSide = _ConnectionValidator.GetDatabaseToHiMismatchSide();
-                    var connectSide = Context.Parameters["ConnectSide"]?.GetValueAs<EarSide>() ?? EarSide.No;
+                    var connectSide = Context.Parameters["ConnectSide"]?.GetValueAs<EarSide>() ?? EarSide.None;
                     var isChangeFittingTypeRequested = Context.Parameters["IsChangeFittingTypeRequested"]?.GetValueAs<bool>() ?? false;
                     var FittingTypeChangedInSession = Context.Parameters["FittingTypeChangedInSession"]?.GetValueAs<bool>() ?? false;
                     // When a fitting type change was both requested and made in the session, both
                     // ears need physical properties, whatever sides the other checks found.
-                    EarSide fittingTypeChanged = isChangeFittingTypeRequested && FittingTypeChangedInSession ? EarSide.Both : EarSide.No;
+                    EarSide fittingTypeChanged = isChangeFittingTypeRequested && FittingTypeChangedInSession ? EarSide.Both : EarSide.None;
                     // With a connected flex device, a technology upgrade on the new active side is
                     // added to the mismatch side and the connect side is not used to filter;
                     // otherwise the opposite of the connect side is removed.
                     if (_ConnectionHandler.IsAnyConnectedFlexDevice() && newActiveProductSide.ContainsSide(technologyUpgradeSide))
                     {
                         physicalPropertyRequestSide.Include(technologyUpgradeSide);
-                        side = fittingTypeChanged == EarSide.No ? side.ReturnIncluding(physicalPropertyRequestSide) : EarSide.Both;
+                        side = fittingTypeChanged == EarSide.None ? side.ReturnIncluding(physicalPropertyRequestSide) : EarSide.Both;
                     }
                     else
                     {
-                        side = fittingTypeChanged == EarSide.No ? side.ReturnIncluding(physicalPropertyRequestSide).ReturnExcluding(connectSide.ReturnOppositeSide()) : EarSide.Both;
+                        side = fittingTypeChanged == EarSide.None ? side.ReturnIncluding(physicalPropertyRequestSide).ReturnExcluding(connectSide.ReturnOppositeSide()) : EarSide.Both;
                     }
 
-                    if (side != EarSide.No)
+                    if (side != EarSide.None)
                     {
                         Context.Parameters.Add("PhysicalPropertiesSide", side);
                     }
@@ -294,7 +294,7 @@ namespace CyveZo.Fuse2.Connection.ConnectionStateMachine.States
 
 			// A side of No yields false, so the step is skipped when nothing needs physical
 			// properties.
-			return !propertiesAlreadyAdded && side != EarSide.No;
+			return !propertiesAlreadyAdded && side != EarSide.None;
         }
 
         private EarSide PhysicalPropertiesSelectionRequiredSide()
@@ -311,9 +311,9 @@ namespace CyveZo.Fuse2.Connection.ConnectionStateMachine.States
             bool callingFromHearingXplore = Context.Parameters.Has("Reconnect");
             // This relies on the side stored by the device configuration check; without it, gain
             // adjustment is never offered.
-            EarSide side = Context.Parameters["ReconfigureSelectionSide"]?.GetValueAs<EarSide>() ?? EarSide.No;
+            EarSide side = Context.Parameters["ReconfigureSelectionSide"]?.GetValueAs<EarSide>() ?? EarSide.None;
 
-            if (_SessionPropertiesHandler.CanModifySession && side != EarSide.No)
+            if (_SessionPropertiesHandler.CanModifySession && side != EarSide.None)
             {
                 var leftProduct = Context.Parameters["LeftProduct"]?.GetValueAs<Fuse3.DomainSupport.Interfaces.IProduct>();
                 var rightProduct = Context.Parameters["RightProduct"]?.GetValueAs<Fuse3.DomainSupport.Interfaces.IProduct>();

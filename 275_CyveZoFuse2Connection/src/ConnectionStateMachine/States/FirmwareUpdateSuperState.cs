@@ -142,19 +142,19 @@ namespace CyveZo.Fuse2.Connection.ConnectionStateMachine.States
         private async Task CreateParameters()
         {
             var side = _ConnectionHandler.GetConnectedDeviceInDFUModeSide();
-            if (side != EarSide.NA)
+            if (side != EarSide.None)
             {
                 Context.Parameters.Add("DeviceInDFUModeSide", side);
             }
 
             var updateSide = await _FirmwareUpdateHandler.GetFirmwareUpdateAvailableSide();
-            if (updateSide != EarSide.NA)
+            if (updateSide != EarSide.None)
             {
                 Context.Parameters.Add("FirmwareUpdateAvailableSide", updateSide);
             }
 
             var majorUpdateSide = await _FirmwareUpdateHandler.GetMajorFirmwareUpdateAvailableSide();
-            if (majorUpdateSide != EarSide.NA)
+            if (majorUpdateSide != EarSide.None)
             {
                 Context.Parameters.Add("MajorFirmwareUpdateAvailableSide", majorUpdateSide);
             }

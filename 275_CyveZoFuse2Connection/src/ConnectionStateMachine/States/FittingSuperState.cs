@@ -97,7 +97,7 @@ namespace CyveZo.Fuse2.Connection.ConnectionStateMachine.States
                 var rightCalibration = Context.Parameters["RightDeviceCalibration"]?.GetValueAs<IDeviceCalibration>();
                 var compressionSelectionSide = _ConnectionValidator.GetCompressionSelectionAvailableSide(leftCalibration, rightCalibration);
 
-                selectCompression = compressionSelectionSide != EarSide.NA;
+                selectCompression = compressionSelectionSide != EarSide.None;
                 // Selection also requires an adult patient; with no patient in the session this is
                 // false, so selection is skipped.
                 selectCompression = selectCompression && IsPatientAdult();
@@ -120,7 +120,7 @@ namespace CyveZo.Fuse2.Connection.ConnectionStateMachine.States
             var satisfySide = _SatisfyHandler.GetSatisfyEnabledSide();
             var requestVerification = false;
             
-            if (satisfySide != EarSide.NA)
+            if (satisfySide != EarSide.None)
             {
                 // The completion check must finish before asking IsMonauralToBinauralSatisfy,
                 // which reads the result of that check.

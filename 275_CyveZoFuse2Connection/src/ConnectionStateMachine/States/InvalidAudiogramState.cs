@@ -103,7 +103,7 @@ namespace CyveZo.Fuse2.Connection.ConnectionStateMachine.States
 
             var invalidAudiogramSide = _ConnectionValidator.GetMissingAudiogramMinimumPointsSide(Minimum_Audiogram_Points);
 
-            if (invalidAudiogramSide != EarSide.NotSet)
+            if (invalidAudiogramSide != EarSide.None)
             {
                 // Removal also clears the host time stamp and the loaded product, so the fitting for
                 // that side cannot be recovered from this session.
