@@ -461,7 +461,7 @@ namespace CyveZo.Fuse2.Controls.Chart
             base.InitializeChartWithCurves();
 
             // MSG Clamping(max) gain range between MSG Clamping soft and loud
-            HandleMSGRangeVisible(CurveType.MSGClamping, IsMSGClampingVisible, MSG_CLAMPING);
+            HandleMSGRangeVisible(CurveType.MSGClampingCurve, IsMSGClampingVisible, MSG_CLAMPING);
 
             // mpo range between requested mf soft and loud curves
             HandleMSGRangeVisible(CurveType.MSF, IsMSGVisible, MSG);
@@ -482,7 +482,7 @@ namespace CyveZo.Fuse2.Controls.Chart
         internal override void OnNewCurvesAdded()
         {
             // MSG Clamping(max) gain range between MSG Clamping soft and loud
-            HandleMSGRangeVisible(CurveType.MSGClamping, IsMSGClampingVisible, MSG_CLAMPING);
+            HandleMSGRangeVisible(CurveType.MSGClampingCurve, IsMSGClampingVisible, MSG_CLAMPING);
 
             // mpo range between requested mf soft and loud curves
             HandleMSGRangeVisible(CurveType.MSF, IsMSGVisible, MSG);
@@ -509,7 +509,7 @@ namespace CyveZo.Fuse2.Controls.Chart
                 {
                     result = PlotModel?.Series.OfType<RangeSeries>()?.FirstOrDefault(x => x.RangeID.Equals(MSG));
                 }
-                else if (domainCurve.CurveType.Equals(CurveType.MSGClamping))
+                else if (domainCurve.CurveType.Equals(CurveType.MSGClampingCurve))
                 {
                     result = PlotModel?.Series.OfType<RangeSeries>().FirstOrDefault(x => x.RangeID.Equals(MSG_CLAMPING));
                 }
@@ -563,7 +563,7 @@ namespace CyveZo.Fuse2.Controls.Chart
                     return;
 
                 case nameof(IsMSGClampingVisible):
-                    HandleMSGRangeVisible(CurveType.MSGClamping, IsMSGClampingVisible, MSG_CLAMPING);
+                    HandleMSGRangeVisible(CurveType.MSGClampingCurve, IsMSGClampingVisible, MSG_CLAMPING);
                     return;
 
                 case nameof(IsAppGainVisible):

@@ -82,9 +82,6 @@ namespace CyveZo.XPlatform.Curves
         MSGClampingCurve,
         PowerCurve,
         ProductDisabled,
-        MSGClampingBase,
-        DisplayMSGCurve = MSGCurve,
-        MSGClamping = MSGClampingCurve,
-        SatisfyGain = SatisfyGains
+        MSGClampingBase
     }
 }

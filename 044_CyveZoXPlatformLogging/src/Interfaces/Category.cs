@@ -58,6 +58,5 @@ namespace CyveZo.XPlatform.Logging.Interfaces
         InfoExtreme = Trace,
         Verbose = Trace,
         Issue = Warning,
-        Report = Info,
     }
 }

@@ -1441,7 +1441,7 @@ namespace CyveZo.Fuse2.GainAdjustment.ViewModels
                 {
                     gainCurves = this.GainCurves;
                     var clampingCurves = gainCurves?.OfType<DomainCurve>().Where(c =>
-                    c.CurveType == CurveType.MSGClamping
+                    c.CurveType == CurveType.MSGClampingCurve
                     || c.CurveType == CurveType.MSGClampingBase)
                     .ToList();
 

@@ -751,7 +751,7 @@ public class GridSideViewModel : BaseSideViewModel
         DomainCurve curve = null;
         // Which curve type counts as gain depends on whether satisfy is active. RegenerateData
         // changes cell types to match.
-        if (cell.CurveType == (IsSatisfyActive ? CurveType.SatisfyGain : CurveType.DisplayResponses))
+        if (cell.CurveType == (IsSatisfyActive ? CurveType.SatisfyGains : CurveType.DisplayResponses))
         {
             curve = curves.OfType<DomainCurve>().FirstOrDefault(x => x.SoundInputLevel == cell.InputLevel);
         }
@@ -850,7 +850,7 @@ public class GridSideViewModel : BaseSideViewModel
                     {
                         if (cell.CurveType == CurveType.DisplayResponses)
                         {
-                            cell.CurveType = CurveType.SatisfyGain; 
+                            cell.CurveType = CurveType.SatisfyGains; 
                         }
                     }
                 }
@@ -1502,7 +1502,7 @@ public class GridSideViewModel : BaseSideViewModel
     {
         if (RequeryHasData())
         {            
-            var curveType = IsSatisfyActive ? CurveType.SatisfyGain : CurveType.DisplayResponses;
+            var curveType = IsSatisfyActive ? CurveType.SatisfyGains : CurveType.DisplayResponses;
             var selectedResponseCells =
                 SelectedCells?.OfType<GainCellViewModel>()
                     .Where(x => x.IsSelected && x.CurveType == curveType).ToList();

@@ -1234,7 +1234,7 @@ namespace CyveZo.Fuse2.Satisfy.ViewModels
         /// </summary>
         private void InitializeActivatedSatisfy()
         {
-            _Logger.Log("Satisfy:: Satisfy is active", Category.Report);
+            _Logger.Log("Satisfy:: Satisfy is active", Category.Info);
 
             if ((IsRightChartEnabled && _Satisfy.GetSatisfyDirection(EarSide.Right) == SatisfyDirection.TooSoft)
                         || (IsLeftChartEnabled && _Satisfy.GetSatisfyDirection(EarSide.Left) == SatisfyDirection.TooSoft))
@@ -1264,7 +1264,7 @@ namespace CyveZo.Fuse2.Satisfy.ViewModels
         /// </summary>
         private void InitializeDeactivatedSatisfy()
         {
-            _Logger.Log("Satisfy:: Satisfy is not active.", Category.Report);
+            _Logger.Log("Satisfy:: Satisfy is not active.", Category.Info);
             _Satisfy.InitializeSatisfySimulation();
             
             TooSoftSelectedValue = TOO_SOFT_DEFAULT_VALUE;
@@ -1534,7 +1534,7 @@ namespace CyveZo.Fuse2.Satisfy.ViewModels
         {
             if (_DeactivateContext?.Context != null)
             {
-                _Logger.Log("Satisfy Deactivating with option: " + _DeactivateContext?.Context?.Item2?.StringValue, Category.Report);
+                _Logger.Log("Satisfy Deactivating with option: " + _DeactivateContext?.Context?.Item2?.StringValue, Category.Info);
 
                 await _Satisfy.DisableSatisfyAsync(EarSide.Right, _DeactivateContext.Context.Item1);
                 await _Satisfy.DisableSatisfyAsync(EarSide.Left, _DeactivateContext.Context.Item1);
@@ -1550,7 +1550,7 @@ namespace CyveZo.Fuse2.Satisfy.ViewModels
 
         private void CancelToDeActivateOption()
         {
-            _Logger.Log("Satisfy Deactivation process canceled, returning to Satisfy Settings UI.", Category.Report);
+            _Logger.Log("Satisfy Deactivation process canceled, returning to Satisfy Settings UI.", Category.Info);
         }
 
         /// <summary>
@@ -1600,7 +1600,7 @@ namespace CyveZo.Fuse2.Satisfy.ViewModels
 
         private void LogSatisfyData()
         {
-            _Logger.Log("Activating Satisfy:", Category.Report);
+            _Logger.Log("Activating Satisfy:", Category.Info);
             _Logger.Log("Duration:" + SelectedDuration.Item1.StringValue, Category.Info);
             _Logger.Log("Right Ear audiograms", Category.Info);
             LogAudiogram(RightCurves);
@@ -1618,7 +1618,7 @@ namespace CyveZo.Fuse2.Satisfy.ViewModels
             {
                 foreach (var curve in curves)
                 {
-                    _Logger.Log("Curve Type:" + (curve as DomainCurve).CurveType.ToString(), Category.Report);
+                    _Logger.Log("Curve Type:" + (curve as DomainCurve).CurveType.ToString(), Category.Info);
                     foreach (var point in curve.CurvePoints)
                     {
                         _Logger.Log("Frequency:" + point.Frequency.ToString() + " Intensity:" + point.Intensity.ToString(), Category.Info);
@@ -1793,7 +1793,7 @@ namespace CyveZo.Fuse2.Satisfy.ViewModels
             if (satisfyCurves != null)
             {
                 curvesToDisplay = new ObservableCollection<ICurve>();
-                var msgCurves = curves.OfType<IDomainCurve>().Where(x => x.CurveType == CurveType.DisplayMSGCurve);
+                var msgCurves = curves.OfType<IDomainCurve>().Where(x => x.CurveType == CurveType.MSGCurve);
                 if (msgCurves != null)
                 {
                     curvesToDisplay.AddRange(msgCurves);
@@ -1902,7 +1902,7 @@ namespace CyveZo.Fuse2.Satisfy.ViewModels
         /// </summary>
         public async Task ConfirmNavigationRequestAsync(NavigationContext navigationContext, Action<bool> continuationCallback)
         {
-            _Logger.Log("Moving away from or to Satisfy Settings.", Category.Report);
+            _Logger.Log("Moving away from or to Satisfy Settings.", Category.Info);
 
             if (_IsSatisfySimulationEnabled)
             {
