@@ -6,6 +6,7 @@ using Xunit;
 
 namespace Fuse.Tests
 {
+    [Collection("Logger")]
     public class ConfigManTests
     {
         [Fact]
