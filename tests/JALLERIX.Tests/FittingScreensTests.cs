@@ -31,7 +31,7 @@ namespace JALLERIX.Tests
         /// The start's registrations a fitting module takes (the shell's regions, menus and SyneNia
         /// are the start's), with the fitting framework's handlers as fakes.
         /// </summary>
-        private static (IContainerRegistry, IContainerProvider) StartRegistrations()
+        internal static (IContainerRegistry, IContainerProvider) StartRegistrations()
         {
             var extension = new UnityContainerExtension();
             IContainerRegistry registry = extension;

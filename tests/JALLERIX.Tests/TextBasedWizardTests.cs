@@ -33,18 +33,8 @@ namespace JALLERIX.Tests
             Assert.Empty(module.Group);
             Assert.Equal(InitializationMode.OnDemand, module.InitializationMode);
 
-            var extension = new UnityContainerExtension();
-            IContainerRegistry registry = extension;
-            IContainerProvider container = extension;
-            registry.RegisterSingleton<IEventAggregator, EventAggregator>();
-            registry.RegisterInstance<ICyveZoLogger>(CyveZoLogger.Instance);
-            registry.RegisterInstance<IConfigMan>(ConfigMan.Instance);
-            ConfigMan.Instance.RegisterServices((type, instance) => registry.RegisterInstance(type, instance), (service, implementation) => registry.Register(service, implementation));
-            // What MenuModule registers; the shell's regions, its menus and the session handler are the start's.
-            container.GetContainer().RegisterType<IMenuProviderRegistry, MenuProviderRegistry>(new Unity.Lifetime.ContainerControlledLifetimeManager());
-            registry.RegisterInstance(Fake.Of<IRegionManager>());
-            registry.RegisterInstance(Fake.Of<IMenuService>());
-            registry.RegisterInstance(Fake.Of<IFittingAPISessionPropertiesHandler>());
+            // The start's registrations: the shell's regions, its menus and the session handler are the start's.
+            var (registry, container) = FittingScreensTests.StartRegistrations();
 
             var wizard = container.Resolve<TextBasedWizardModule>();
             wizard.RegisterTypes(registry);
