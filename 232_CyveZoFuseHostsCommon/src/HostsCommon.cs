@@ -714,14 +714,14 @@ namespace CyveZo.Fuse.Hosts.Common
 
                 if (loudnessDiscomfortData != null)
                 {
-                    SysCurve curve = new SysCurve(CurveTypes.LoudnessDiscomfortLevel);
+                    SysCurve curve = new SysCurve(CurveTypes.LoudnessDiscomfort);
                     LoadPoints(curve, loudnessDiscomfortData);
                     audiogram.SetConventionalLDLCurve(curve);
                 }
 
                 if (inSitueLoudnessDiscomfortData != null)
                 {
-                    SysCurve curve = new SysCurve(CurveTypes.InSituLoudnessDiscomfortLevel);
+                    SysCurve curve = new SysCurve(CurveTypes.LoudnessDiscomfortInSitu);
                     LoadPoints(curve, inSitueLoudnessDiscomfortData);
                     audiogram.SetInSituLDLCurve(curve);
                 }
