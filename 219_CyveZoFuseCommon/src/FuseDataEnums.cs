@@ -489,7 +489,8 @@ namespace CyveZo.Fuse.Common
         TSG = 19,
         BeepsAndVC = 20,
         Satisfy = 21,		
-        DataLogging = 22
+        DataLogging = 22,
+        Undefined = 23
     }
 
     public enum NavigationType

@@ -22,7 +22,7 @@ namespace CyveZo.Fuse.UI.Support
         /// <param name="drawingAlignment">Specify to use a predefinded drawing alignment.</param>
         /// <param name="data">The data to be associated to all points of the curve.</param>
         /// <returns>SeriesPoints</returns>
-        public static SeriesPoints CreateSeriesPointsBasedOnSysCurve(SysCurve curve, bool isConnected = true, DrawingAlignment drawingAlignment = DrawingAlignment.None, object data = null)
+        public static SeriesPoints CreateSeriesPointsBasedOnSysCurve(SysCurve curve, bool isConnected = true, DrawingAlignment drawingAlignment = DrawingAlignment.Center, object data = null)
         {
             SeriesPoints rtnValue = new SeriesPoints();
 
@@ -50,7 +50,7 @@ namespace CyveZo.Fuse.UI.Support
         /// <param name="drawingAlignment">Specify to use a predefinded drawing alignment.</param>
         /// <param name="data">The data to be associated to this point.</param>
         /// <returns>A series point for use in xaml.</returns>
-        public static SeriesPoint CreateSeriesPointBasedOnCurvePoint(SysCurvePoint curvePoint, bool isConnected = true, DrawingAlignment drawingAlignment = DrawingAlignment.None, object data = null)
+        public static SeriesPoint CreateSeriesPointBasedOnCurvePoint(SysCurvePoint curvePoint, bool isConnected = true, DrawingAlignment drawingAlignment = DrawingAlignment.Center, object data = null)
         {
             // A NaN intensity is charted at 0. The assignment goes to curvePoint itself, not only
             // to the new series point.

@@ -274,7 +274,7 @@ namespace CyveZo.Fuse.UI.Support
                     bool switchUserNav = false;
                     // A window-type item with no Window container takes the OnNavigate path
                     // instead of loading a container.
-                    if (value.NavigationType == NavigationType.Window && win == null) // the instances we check for are case switchuser from existing navigation and opening new instance.
+                    if (value.NavigationType == NavigationType.NavDialog && win == null) // the instances we check for are case switchuser from existing navigation and opening new instance.
                     {
                         switchUserNav = true;
                     }

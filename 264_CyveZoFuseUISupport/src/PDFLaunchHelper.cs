@@ -11,13 +11,13 @@ namespace CyveZo.Fuse.UI.Support
     public static class PDFLaunchHelper
     {
         /// <summary>
-        /// Any type other than Help or CableGuide returns GENERAL_ERRORS without touching the file
+        /// Any type other than UserGuide or CableGuide returns GENERAL_ERRORS without touching the file
         /// system.
         /// </summary>
         public static PDFOpenReturnCode OpenHelpFile(HelpFileType type)
         {
             string filesPath = string.Empty;
-            if (type == HelpFileType.Help)
+            if (type == HelpFileType.UserGuide)
                 filesPath = ConfigMan.Instance.GetAppPreference("UserHelpFilesPath");
             else if (type == HelpFileType.CableGuide)
                 filesPath = ConfigMan.Instance.GetAppPreference("CableHelpFilesPath");

@@ -170,8 +170,6 @@ namespace CyveZo.Fuse.UI.Support
             switch (_SysCurve.Type)
             {
                 
-                case CurveTypes.ModerateMPO:
-                case CurveTypes.LoudPleasantnessPreferenceBarMPO: 
                 case CurveTypes.MPO:
                     DisplayCurveLine = false;
                     break;

@@ -13,8 +13,8 @@ namespace CyveZo.Fuse.UI.Support
         {
             switch (inType)
             {
-                case CurveTypes.AC_UnmaskedThreshold: return CurveTypes.AC_Threshold;
-                case CurveTypes.BC_UnmaskedThreshold: return CurveTypes.BC_Threshold;
+                case CurveTypes.AirConduction_Masked: return CurveTypes.AirConduction;
+                case CurveTypes.BoneConduction_Masked: return CurveTypes.BoneConduction;
                 default: return inType;
             }
         }
@@ -24,12 +24,12 @@ namespace CyveZo.Fuse.UI.Support
         /// </summary>
         public static bool IsACCurveType(UICurve curve)
         {
-            if (curve != null && GetUnmaskedCurveType(curve.Type) == CurveTypes.AC_Threshold) return true; else return false;
+            if (curve != null && GetUnmaskedCurveType(curve.Type) == CurveTypes.AirConduction) return true; else return false;
         }
 
         public static bool IsBCCurveType(UICurve curve)
         {
-            if (curve != null && GetUnmaskedCurveType(curve.Type) == CurveTypes.BC_Threshold) return true; else return false;
+            if (curve != null && GetUnmaskedCurveType(curve.Type) == CurveTypes.BoneConduction) return true; else return false;
         }
 
     }
@@ -42,7 +42,7 @@ namespace CyveZo.Fuse.UI.Support
         /// </summary>
         public static bool IsACCurveType(this UICurve curve)
         {
-            if (curve != null && curve.Type == CurveTypes.AC_Threshold) return true; else return false;
+            if (curve != null && curve.Type == CurveTypes.AirConduction) return true; else return false;
         }
 
         /// <summary>
@@ -50,7 +50,7 @@ namespace CyveZo.Fuse.UI.Support
         /// </summary>
         public static bool IsBCCurveType(this UICurve curve)
         {
-            if (curve != null && curve.Type == CurveTypes.BC_Threshold) return true; else return false;
+            if (curve != null && curve.Type == CurveTypes.BoneConduction) return true; else return false;
         }
     }
 }

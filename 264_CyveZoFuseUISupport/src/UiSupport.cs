@@ -80,7 +80,7 @@ namespace CyveZo.Fuse.UI.Support
             ID = String.Empty;
             NameID = String.Empty;
             ImageID = String.Empty;
-            NavType = NavigationType.Item;
+            NavType = NavigationType.NavPage;
             Items = new ObservableCollection<NavigationData>();
         }
 

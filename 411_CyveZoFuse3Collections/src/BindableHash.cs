@@ -20,7 +20,19 @@ namespace CyveZo.Fuse3.Collections
 
         public event NotifyCollectionChangedEventHandler CollectionChanged;
 
-        public T this[string key]
+        public BindableHash()
+        {
+        }
+
+        public BindableHash(params Tuple<string, T>[] tuples)
+        {
+            foreach (var tuple in tuples ?? new Tuple<string, T>[0])
+            {
+                _Items[tuple.Item1] = tuple.Item2;
+            }
+        }
+
+        public virtual T this[string key]
         {
             get { return _Items.TryGetValue(key, out var value) ? value : default; }
             set

@@ -1,4 +1,5 @@
 using System;
+using CyveZo.Fuse3.Collections;
 using System.Windows;
 using System.Windows.Input;
 using CyveZo.Fuse.Common;

@@ -1,6 +1,7 @@
 namespace CyveZo.Fuse.UI.Support.ViewModelSupport
 {
 	using System;
+	using CyveZo.Fuse3.Collections;
 	using System.Windows.Input;
 	using CyveZo.Fuse.UI.Support.ViewModelSupport.Commands;
 

@@ -1,6 +1,7 @@
 namespace CyveZo.Fuse.UI.Support.ViewModelSupport
 {
 	using System;
+	using CyveZo.Fuse3.Collections;
 	using System.Collections.Generic;
 	using System.Linq;
 	using CyveZo.Fuse.Common;

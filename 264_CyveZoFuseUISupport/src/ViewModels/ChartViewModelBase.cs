@@ -1,4 +1,5 @@
 using System;
+using CyveZo.Fuse3.Collections;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.ComponentModel;

@@ -557,7 +557,7 @@ namespace CyveZo.Fuse.UI.Support.ViewModels
 			switch (mode)
 			{
 				case TSGViewMode.HLMode:
-					YOrientation = AxisOrientation.Right;
+					YOrientation = AxisOrientation.TopToBottom;
 					MajorYGridlines = _HLMajorGridLinesY;
 					YAxisTitle = _StringService.GetString(LocalStrings.HL);
 					YAxisLabels = _HLVerticalAxisLabels;
@@ -569,7 +569,7 @@ namespace CyveZo.Fuse.UI.Support.ViewModels
 					YMaximum = 125;
 					break;
 				case TSGViewMode.SPLMode:
-					YOrientation = AxisOrientation.Inverted;
+					YOrientation = AxisOrientation.BottomToTop;
 					MajorYGridlines = _DBSPLMajorGridLinesY;
 					YAxisTitle = _StringService.GetString(LocalStrings.DbSpl);
 					YAxisLabels = _DBSPLVerticalAxisLabels;

@@ -1,0 +1,97 @@
+namespace CyveZo.Fuse.UI.Support.ViewModelSupport
+{
+	using System;
+	using System.Collections.Generic;
+	using System.Windows.Input;
+	using CyveZo.Fuse.Common;
+	using CyveZo.Fuse3.Collections;
+	using CyveZo.Fuse.Library.StringService;
+	using CyveZo.Fuse.UI.Support.Interfaces;
+
+	/// <summary>
+	/// Base of the view models: the strings and commands the views bind to by key, the close command.
+	/// </summary>
+	public class ViewModelBase : PresentationBase, IBaseViewModel
+	{
+		private readonly ViewModelString _ViewModelString;
+		private readonly List<Type> _StringIDTypes = new List<Type>();
+
+		public ViewModelBase()
+			: this(null)
+		{
+		}
+
+		public ViewModelBase(IStringServiceManager stringService)
+			: this(stringService, null)
+		{
+		}
+
+		public ViewModelBase(IStringServiceManager stringService, DelegateCommand closeCommand)
+		{
+			CloseCommand = closeCommand;
+			_ViewModelString = new ViewModelString(stringService);
+			Commands = new BindableCommandHash();
+		}
+
+		public bool IsInDesignMode => DesignerUtility.IsInDesignMode;
+
+		public virtual IStringServiceManager StringService
+		{
+			get => _ViewModelString.StringService;
+			set => _ViewModelString.StringService = value;
+		}
+
+		public BindableHash<ObjectName> Strings => _ViewModelString.Strings;
+
+		public BindableCommandHash Commands { get; private set; }
+
+		public virtual DelegateCommand CloseCommand { get; set; }
+
+		protected virtual void AddCommand(string key, ICommand command)
+		{
+			Commands.Add(key, command);
+		}
+
+		public void AddStrings(Type constantClass)
+		{
+			_ViewModelString.AddStrings(constantClass);
+			_StringIDTypes.Add(constantClass);
+		}
+
+		public void RemoveStrings(Type constantClass)
+		{
+			_ViewModelString.RemoveStrings(constantClass);
+		}
+
+		public ObjectName GetString(string stringId)
+		{
+			return _ViewModelString.GetString(stringId);
+		}
+
+		public string GetPhysicalString(string stringId)
+		{
+			return _ViewModelString.GetPhysicalString(stringId);
+		}
+
+		public void CloseWindow(object parameter = null)
+		{
+			if (CloseCommand != null && CloseCommand.CanExecute(parameter))
+			{
+				CloseCommand.Execute(parameter);
+			}
+		}
+
+		public virtual void Dispose()
+		{
+			CloseCommand = null;
+			foreach (var type in _StringIDTypes)
+			{
+				RemoveStrings(type);
+			}
+
+			_StringIDTypes.Clear();
+			_ViewModelString.ClearStrings();
+			Commands.Clear();
+		}
+	}
+}
