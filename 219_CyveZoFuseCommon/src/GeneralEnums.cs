@@ -145,7 +145,9 @@ namespace CyveZo.Fuse.Common
         NormalizationOffset,
         Form,
         FormSub,
-        FormFrames
+        FormFrames,
+        AidedThreshold,
+        AidedMasked
     }
 
     /// <summary>

@@ -18,6 +18,23 @@ namespace CyveZo.Fuse.Common
         {
         }
 
+        /// <summary>Raised with each item added.</summary>
+        public event EventHandler<DEventArgs> ItemAdded;
+
+        protected override void InsertItem(int index, T item)
+        {
+            base.InsertItem(index, item);
+            if (ItemAdded != null)
+                ItemAdded(this, new DEventArgs(item));
+        }
+
+        public int RemoveAll(Predicate<T> match)
+        {
+            List<T> removed = this.Where(item => match(item)).ToList();
+            removed.ForEach(item => Remove(item));
+            return removed.Count;
+        }
+
         public void AddRange(IEnumerable<T> items)
         {
             foreach (T item in items.ToList())

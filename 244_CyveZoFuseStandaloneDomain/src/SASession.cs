@@ -4,7 +4,6 @@ using System.ComponentModel;
 using System.Data.Linq;
 using System.Data.Linq.Mapping;
 using System.Linq;
-using System.Data.Linq.SqlClient;
 using CyveZo.Fuse.Common;
 using CyveZo.Fuse.StandaloneDomain.Data;
 using CyveZo.Fuse.Hosts.Common;

@@ -3,10 +3,7 @@ using System.Collections.Generic;
 using System.Data.Linq;
 using System.Linq;
 using System.Reflection;
-using CyveZo.Fuse.Domain.Data;
 using CyveZo.Fuse.Support;
-using CyveZo.Fuse.Domain.Data.Support;
-using CyveZo.Fuse.StandaloneDomain.Data.Support;
 using System.Data.SqlServerCe;
 
 namespace CyveZo.Fuse.StandaloneDomain.Data
