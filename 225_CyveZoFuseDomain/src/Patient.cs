@@ -37,6 +37,38 @@ namespace CyveZo.Fuse.Domain
             get { return ExperienceLevels != null ? ExperienceLevels.Values : new List<PreferenceValue>(); }
         }
 
+        /// <summary>
+        /// The hearing-instrument experience values the preferences offer.
+        /// </summary>
+        public static List<PreferenceValue> HIExperienceValues
+        {
+            get
+            {
+                var experiences = Session.Instance.FindPreference(PreferenceIDs.HIExperience) as PreferenceEnum;
+                return experiences != null ? experiences.Values : new List<PreferenceValue>();
+            }
+        }
+
+        /// <summary>
+        /// Takes a host's patient record (written from the hosts' calls).
+        /// </summary>
+        public void InitializePatientData(string createdBy, string clientNumber, string firstName, string middleName, string lastName,
+            string address1, string address2, string city, string province, string postalCode, DateTime? birthDate, short gender)
+        {
+            CreatedBy = createdBy;
+            ClientNumber = clientNumber;
+            FirstName = firstName;
+            MiddleName = middleName;
+            LastName = lastName;
+            Address1 = address1;
+            Address2 = address2;
+            City = city;
+            Province = province;
+            PostalCode = postalCode;
+            BirthDate = birthDate;
+            Gender = gender;
+        }
+
         public int PatientID { get; set; }
         public string ClientNumber { get; set; }
         public string CreatedBy { get; set; }

@@ -144,19 +144,19 @@ namespace CyveZo.Fuse.Hosts
                 var fd = _Session.HostFittingData;
 
                 fh_Left.XMLData = fd.LeftProduct;
-                fh_Left.DataType = HostObjectTypes.LeftHearingInstrument;
+                fh_Left.DataType = HostObjectTypes.FittingData_Left;
                 fh_Left.Version = fd.ProductDataVersion.ToString();
 
                 fh_Right.XMLData = fd.RightProduct;
-                fh_Right.DataType = HostObjectTypes.RightHearingInstrument;
+                fh_Right.DataType = HostObjectTypes.FittingData_Right;
                 fh_Right.Version = fd.ProductDataVersion.ToString();
 
                 q.XMLData = fd.Questions;
-                q.DataType = HostObjectTypes.FittingQuestions;
+                q.DataType = HostObjectTypes.QuestionaireData;
                 q.Version = fd.QuestionDataVersion.ToString();
 
                 o.XMLData = fd.Others;
-                o.DataType = HostObjectTypes.HostData;
+                o.DataType = HostObjectTypes.OtherData;
                 o.Version = fd.OthersDataVersion.ToString();
 
                 #endregion
@@ -251,10 +251,10 @@ namespace CyveZo.Fuse.Hosts
                     var currentSession = _Patient.CurrentSession;
                     var groupedItems = currentSession.GetGroupedItems(storageItem.CreateDate.Value).ToList();
 
-                    leftItem = groupedItems.FirstOrDefault(i => i.StorageType == (int)HostObjectTypes.LeftHearingInstrument);
-                    rightItem = groupedItems.FirstOrDefault(i => i.StorageType == (int)HostObjectTypes.RightHearingInstrument);
-                    fitQuestions = groupedItems.FirstOrDefault(i => i.StorageType == (int)HostObjectTypes.FittingQuestions);
-                    otherHostData = groupedItems.FirstOrDefault(i => i.StorageType == (int)HostObjectTypes.HostData);
+                    leftItem = groupedItems.FirstOrDefault(i => i.StorageType == (int)HostObjectTypes.FittingData_Left);
+                    rightItem = groupedItems.FirstOrDefault(i => i.StorageType == (int)HostObjectTypes.FittingData_Right);
+                    fitQuestions = groupedItems.FirstOrDefault(i => i.StorageType == (int)HostObjectTypes.QuestionaireData);
+                    otherHostData = groupedItems.FirstOrDefault(i => i.StorageType == (int)HostObjectTypes.OtherData);
 
                     notes = currentSession.Notes;
                     subject = currentSession.NotesSubject;
@@ -265,8 +265,8 @@ namespace CyveZo.Fuse.Hosts
                     //  get the latest was plan A but may lead to mixed data since left and right might have different session id's
                     //  latest use of fittings
 
-                    leftItem = _Patient.GetLatestItem(HostObjectTypes.LeftHearingInstrument);
-                    rightItem = _Patient.GetLatestItem(HostObjectTypes.RightHearingInstrument);
+                    leftItem = _Patient.GetLatestItem(HostObjectTypes.FittingData_Left);
+                    rightItem = _Patient.GetLatestItem(HostObjectTypes.FittingData_Right);
                     // Without a current item the latest left and right fittings are read one by
                     // one. If their modified dates differ, a critical error is reported but
                     // loading goes on.
@@ -283,9 +283,9 @@ namespace CyveZo.Fuse.Hosts
                 // Questions and host data fall back to the latest stored item even when the ear
                 // items came from a group.
                 if (fitQuestions == null)
-                    fitQuestions = _Patient.GetLatestItem(HostObjectTypes.FittingQuestions);
+                    fitQuestions = _Patient.GetLatestItem(HostObjectTypes.QuestionaireData);
                 if (otherHostData == null)
-                    otherHostData = _Patient.GetLatestItem(HostObjectTypes.HostData);
+                    otherHostData = _Patient.GetLatestItem(HostObjectTypes.OtherData);
 
                 #endregion
 
@@ -330,15 +330,15 @@ namespace CyveZo.Fuse.Hosts
                 if (storageItem != null)
                 {
                     var groupedItems = _Patient.CurrentSession.GetGroupedItems(storageItem.CreateDate.Value).ToList();
-                    leftItem = groupedItems.FirstOrDefault(i => i.StorageType == (int)HostObjectTypes.LeftHearingInstrument);
-                    rightItem = groupedItems.FirstOrDefault(i => i.StorageType == (int)HostObjectTypes.RightHearingInstrument);
+                    leftItem = groupedItems.FirstOrDefault(i => i.StorageType == (int)HostObjectTypes.FittingData_Left);
+                    rightItem = groupedItems.FirstOrDefault(i => i.StorageType == (int)HostObjectTypes.FittingData_Right);
                 }
                 else
                 {
                     //  get the latest was plan A but may lead to mixed data since left and right might have different session id's
                     //  latest use of fittings
-                    leftItem = _Patient.GetLatestItem(HostObjectTypes.LeftHearingInstrument);
-                    rightItem = _Patient.GetLatestItem(HostObjectTypes.RightHearingInstrument);
+                    leftItem = _Patient.GetLatestItem(HostObjectTypes.FittingData_Left);
+                    rightItem = _Patient.GetLatestItem(HostObjectTypes.FittingData_Right);
                 }
 
                 if ((leftItem == null) && (rightItem == null))
@@ -464,11 +464,11 @@ namespace CyveZo.Fuse.Hosts
                 //  storageItem.DisplayString is a field that can be used to hold human-readable infomation
                 //  to be used by an external application
                 //  this is optional
-                //  HostObjectTypes.LeftHearingInstrument ==> instrumentProductSide = EarSide.Left
-                //  HostObjectTypes.RightHearingInstrument ==> instrumentProductSide = EarSide.Right
+                //  HostObjectTypes.FittingData_Left ==> instrumentProductSide = EarSide.Left
+                //  HostObjectTypes.FittingData_Right ==> instrumentProductSide = EarSide.Right
                 #endregion
 
-                if (hosttype == HostObjectTypes.LeftHearingInstrument)
+                if (hosttype == HostObjectTypes.FittingData_Left)
                 {
                     var instrumentProductName = GetProductNameForFitting(EarSide.Left);
                     if (!string.IsNullOrEmpty(instrumentProductName))
@@ -477,7 +477,7 @@ namespace CyveZo.Fuse.Hosts
                             _Brand, _StringServiceManager.GetString("3410"), instrumentProductName);
                     }
                 }
-                if (hosttype == HostObjectTypes.RightHearingInstrument)
+                if (hosttype == HostObjectTypes.FittingData_Right)
                 {
                     var instrumentProductName = GetProductNameForFitting(EarSide.Right);
                     if (!string.IsNullOrEmpty(instrumentProductName))
@@ -486,13 +486,13 @@ namespace CyveZo.Fuse.Hosts
                             _Brand, _StringServiceManager.GetString("3411"), instrumentProductName);
                     }
                 }
-                if (hosttype == HostObjectTypes.FittingQuestions)
+                if (hosttype == HostObjectTypes.QuestionaireData)
                 {
                     existingItem.DisplayString = string.Format("{0} {1}",
                         _Brand, _StringServiceManager.GetString("3412"));
                 }
 
-                if (hosttype == HostObjectTypes.HostData)
+                if (hosttype == HostObjectTypes.OtherData)
                 {
                     existingItem.DisplayString = string.Format("{0} {1}",
                         _Brand, _StringServiceManager.GetString("3413"));
@@ -798,27 +798,27 @@ namespace CyveZo.Fuse.Hosts
             l.CreationDate = saAudiogram.CreateDate.Value;
             var r = new Audiogram(EarSide.Right);
             r.CreationDate = saAudiogram.CreateDate.Value;
-            var lWC = saAudiogram.GetCurve(CurveTypes.Standard, EarSide.Left);
-            var lWCInSitu = saAudiogram.GetCurve(CurveTypes.InSitu, EarSide.Left);
+            var lWC = saAudiogram.GetCurve(CurveTypes.AirConduction, EarSide.Left);
+            var lWCInSitu = saAudiogram.GetCurve(CurveTypes.InSituAirConduction, EarSide.Left);
             var lBC = saAudiogram.GetCurve(CurveTypes.BoneConduction, EarSide.Left);
-            var lLDL = saAudiogram.GetCurve(CurveTypes.LoudnessDiscomfortLevel, EarSide.Left);
-            var lLDLInSitu = saAudiogram.GetCurve(CurveTypes.LoudnessDiscomfortLevelInSitu, EarSide.Left);
-            var lMCL = saAudiogram.GetCurve(CurveTypes.MinimalComfortableLevel, EarSide.Left);
-            var rWC = saAudiogram.GetCurve(CurveTypes.Standard, EarSide.Right);
-            var rWCInSitu = saAudiogram.GetCurve(CurveTypes.InSitu, EarSide.Right);
+            var lLDL = saAudiogram.GetCurve(CurveTypes.LDL, EarSide.Left);
+            var lLDLInSitu = saAudiogram.GetCurve(CurveTypes.InSituUCL, EarSide.Left);
+            var lMCL = saAudiogram.GetCurve(CurveTypes.MCL, EarSide.Left);
+            var rWC = saAudiogram.GetCurve(CurveTypes.AirConduction, EarSide.Right);
+            var rWCInSitu = saAudiogram.GetCurve(CurveTypes.InSituAirConduction, EarSide.Right);
             var rBC = saAudiogram.GetCurve(CurveTypes.BoneConduction, EarSide.Right);
-            var rLDL = saAudiogram.GetCurve(CurveTypes.LoudnessDiscomfortLevel, EarSide.Right);
-            var rLDLInSitu = saAudiogram.GetCurve(CurveTypes.LoudnessDiscomfortLevelInSitu, EarSide.Right);
-            var rMCL = saAudiogram.GetCurve(CurveTypes.MinimalComfortableLevel, EarSide.Right);
+            var rLDL = saAudiogram.GetCurve(CurveTypes.LDL, EarSide.Right);
+            var rLDLInSitu = saAudiogram.GetCurve(CurveTypes.InSituUCL, EarSide.Right);
+            var rMCL = saAudiogram.GetCurve(CurveTypes.MCL, EarSide.Right);
 
             if (lWC != null)
             {
-                var lWCSyn = ConvertSACurveToSysCurve(lWC, CurveTypes.Standard);
+                var lWCSyn = ConvertSACurveToSysCurve(lWC, CurveTypes.AirConduction);
                 l.SetConventionalACCurve(lWCSyn);
             }
             if(lWCInSitu != null)
             {
-                var lWCInSituSyn = ConvertSACurveToSysCurve(lWCInSitu, CurveTypes.InSitu);
+                var lWCInSituSyn = ConvertSACurveToSysCurve(lWCInSitu, CurveTypes.InSituAirConduction);
                 l.SetInSituACCurve(lWCInSituSyn);
             }
             if (lBC != null)
@@ -827,27 +827,27 @@ namespace CyveZo.Fuse.Hosts
             }
             if (lLDL != null)
             {
-                var lLDLSyn = ConvertSACurveToSysCurve(lLDL, CurveTypes.LoudnessDiscomfortLevel);
+                var lLDLSyn = ConvertSACurveToSysCurve(lLDL, CurveTypes.LDL);
                 l.SetConventionalLDLCurve(lLDLSyn);
             }
             if (lLDLInSitu != null)
             {
-                var lLDLInSituSyn = ConvertSACurveToSysCurve(lLDLInSitu, CurveTypes.LoudnessDiscomfortLevelInSitu);
+                var lLDLInSituSyn = ConvertSACurveToSysCurve(lLDLInSitu, CurveTypes.InSituUCL);
                 l.SetInSituLDLCurve(lLDLInSituSyn);
             }
             if (lMCL != null)
             {
-                l.MostComfortable = ConvertSACurveToSysCurve(lMCL, CurveTypes.MinimalComfortableLevel);
+                l.MostComfortable = ConvertSACurveToSysCurve(lMCL, CurveTypes.MCL);
             }
 
             if (rWC != null)
             {
-                var rWCSyn = ConvertSACurveToSysCurve(rWC, CurveTypes.Standard);
+                var rWCSyn = ConvertSACurveToSysCurve(rWC, CurveTypes.AirConduction);
                 r.SetConventionalACCurve(rWCSyn);
             }
             if (rWCInSitu != null)
             {
-                var rWCInSituSyn = ConvertSACurveToSysCurve(rWCInSitu, CurveTypes.InSitu);
+                var rWCInSituSyn = ConvertSACurveToSysCurve(rWCInSitu, CurveTypes.InSituAirConduction);
                 r.SetInSituACCurve(rWCInSituSyn);
             }
             if (rBC != null)
@@ -856,17 +856,17 @@ namespace CyveZo.Fuse.Hosts
             }
             if (rLDL != null)
             {
-                var rLDLSyn = ConvertSACurveToSysCurve(rLDL, CurveTypes.LoudnessDiscomfortLevel);
+                var rLDLSyn = ConvertSACurveToSysCurve(rLDL, CurveTypes.LDL);
                 r.SetConventionalLDLCurve(rLDLSyn);
             }
             if (rLDLInSitu != null)
             {
-                var rLDLInSituSyn = ConvertSACurveToSysCurve(rLDLInSitu, CurveTypes.LoudnessDiscomfortLevelInSitu);
+                var rLDLInSituSyn = ConvertSACurveToSysCurve(rLDLInSitu, CurveTypes.InSituUCL);
                 r.SetInSituLDLCurve(rLDLInSituSyn);
             }
             if (rMCL != null)
             {
-                r.MostComfortable = ConvertSACurveToSysCurve(rMCL, CurveTypes.MinimalComfortableLevel);
+                r.MostComfortable = ConvertSACurveToSysCurve(rMCL, CurveTypes.MCL);
             }
 
             l.UsingHostAudiogram = l.HasConventionalData();

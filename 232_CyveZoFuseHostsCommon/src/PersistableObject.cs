@@ -1,0 +1,21 @@
+using System;
+
+using CyveZo.Fuse.Common;
+
+namespace CyveZo.Fuse.Hosts.Common
+{
+    /// <summary>
+    /// A host object a host fills to store it (the stand-alone host's fittings, questions and host data), written from
+    /// its callers; like HostObject it is not read back from XML.
+    /// </summary>
+    public class PersistableObject : IPersistableHostObject
+    {
+        public string Version { get; set; }
+
+        public HostObjectTypes DataType { get; set; }
+
+        public string XMLData { get; set; }
+
+        public void Load(string xml) { throw new NotSupportedException(); }
+    }
+}
