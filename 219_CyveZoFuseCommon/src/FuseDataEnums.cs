@@ -744,6 +744,8 @@ namespace CyveZo.Fuse.Common
     {
         AuricalPlus = 1312722,
         FreeFitAurical = 6301107,
+        Audioscan = 6301108,
+        RemUsbDriver_v1_6_6 = 6301109,
     }
 
     public enum RemStates

@@ -1,5 +1,6 @@
 using CyveZo.Fuse.Common;
 using CyveZo.Fuse.Library.RealEarMeasurement.PublicApi;
+using CyveZo.Fuse.Library.RealEarMeasurement.PublicApi.Enums;
 using CyveZo.Fuse.Library.RealEarMeasurement.Interfaces;
 using CyveZo.Fuse.Domain;
 using CyveZo.Fuse.RealEarMeasurement;

@@ -271,7 +271,7 @@ namespace CyveZo.Fuse.Library.RealEarMeasurement
             if (_LeftSaveCurves.DoCurvesExist(19, 20) && _LeftRemProgram != null)
             {
                 var rear = _LeftRemProgram.DisplayTarget.Clone();
-                rear.Type = CurveTypes.REAR;
+                rear.Type = CurveTypes.Target;
                 rear.SoundInputLevel = _LeftRemProgram.TestInputLevel;
 
                 fullCurveCollection.Add(rear);
@@ -282,7 +282,7 @@ namespace CyveZo.Fuse.Library.RealEarMeasurement
             if (_RightSaveCurves.DoCurvesExist(19, 20) && _RightRemProgram != null)
             {
                 var rear = _RightRemProgram.DisplayTarget.Clone();
-                rear.Type = CurveTypes.REAR;
+                rear.Type = CurveTypes.Target;
                 rear.SoundInputLevel = _RightRemProgram.TestInputLevel;
 
                 fullCurveCollection.Add(rear);
@@ -292,13 +292,13 @@ namespace CyveZo.Fuse.Library.RealEarMeasurement
 
             if (_LeftSaveCurves.Curves.Any() && _RightSaveCurves.Curves.Any())
             {
-                _RemHostNoah.Save(fullCurveCollection, EarSide.BinauralPair);
+                _RemHostNoah.Save(fullCurveCollection, EarSide.Both);
             }
             else
             {
-                if (_LeftSaveCurves.Curves.Any()) _RemHostNoah.Save(fullCurveCollection, EarSide.LEFT);
+                if (_LeftSaveCurves.Curves.Any()) _RemHostNoah.Save(fullCurveCollection, EarSide.Left);
 
-                if (_RightSaveCurves.Curves.Any()) _RemHostNoah.Save(fullCurveCollection, EarSide.RIGHT);
+                if (_RightSaveCurves.Curves.Any()) _RemHostNoah.Save(fullCurveCollection, EarSide.Right);
             }
 
             // The module is stopped after saving. The result starts as UnspecifiedError and is
@@ -330,10 +330,10 @@ namespace CyveZo.Fuse.Library.RealEarMeasurement
                 {
                     // Without binaural support, a BinauralPair request is measured as LEFT first.
                     // The right ear is run when the left one completes.
-                    if (_EarSide == EarSide.BinauralPair && IsBinauralSupported == false)
+                    if (_EarSide == EarSide.Both && IsBinauralSupported == false)
                     {
                         _SimulatingBinaural = true;
-                        _EarSide = EarSide.LEFT;
+                        _EarSide = EarSide.Left;
                         _BinauralSimulationCompleted = false;
                     }
 
@@ -359,10 +359,10 @@ namespace CyveZo.Fuse.Library.RealEarMeasurement
                 }
                 else
                 {
-                    if (_EarSide == EarSide.BinauralPair && IsBinauralSupported == false)
+                    if (_EarSide == EarSide.Both && IsBinauralSupported == false)
                     {
                         _SimulatingBinaural = true;
-                        _EarSide = EarSide.LEFT;
+                        _EarSide = EarSide.Left;
                     }
 
                     remOperationResult = ExecuteREUG();
@@ -390,10 +390,10 @@ namespace CyveZo.Fuse.Library.RealEarMeasurement
                 }
                 else
                 {
-                    if (_EarSide == EarSide.BinauralPair && IsBinauralSupported == false)
+                    if (_EarSide == EarSide.Both && IsBinauralSupported == false)
                     {
                         _SimulatingBinaural = true;
-                        _EarSide = EarSide.LEFT;
+                        _EarSide = EarSide.Left;
                     }
 
                     remOperationResult = ExecuteAutoRem();
@@ -418,10 +418,10 @@ namespace CyveZo.Fuse.Library.RealEarMeasurement
                 }
                 else
                 {
-                    if (_EarSide == EarSide.BinauralPair && IsBinauralSupported == false)
+                    if (_EarSide == EarSide.Both && IsBinauralSupported == false)
                     {
                         _SimulatingBinaural = true;
-                        _EarSide = EarSide.LEFT;
+                        _EarSide = EarSide.Left;
                     }
 
                     remOperationResult = ExecuteREIG();
@@ -441,12 +441,12 @@ namespace CyveZo.Fuse.Library.RealEarMeasurement
 
             switch (side)
             {
-                case EarSide.BinauralPair:
+                case EarSide.Both:
                     break;
                 case EarSide.NONE:
                     break;
                 default:
-                    var targetCurveCollection = side == EarSide.LEFT ? _LeftSaveCurves : _RightSaveCurves;
+                    var targetCurveCollection = side == EarSide.Left ? _LeftSaveCurves : _RightSaveCurves;
 
                     if (targetCurveCollection != null && targetCurveCollection.DoCurvesExist(2, 3))
                     {
@@ -553,7 +553,7 @@ namespace CyveZo.Fuse.Library.RealEarMeasurement
             if (curve != null)
                 switch (side)
                 {
-                    case EarSide.LEFT:
+                    case EarSide.Left:
                         if (_LeftRemProgram != null)
                         {
                             _LeftRemProgram.ApplyResponse(curve);
@@ -561,7 +561,7 @@ namespace CyveZo.Fuse.Library.RealEarMeasurement
                         }
 
                         break;
-                    case EarSide.RIGHT:
+                    case EarSide.Right:
                         if (_RightRemProgram != null)
                         {
                             _RightRemProgram.ApplyResponse(curve);
@@ -569,7 +569,7 @@ namespace CyveZo.Fuse.Library.RealEarMeasurement
                         }
 
                         break;
-                    case EarSide.BinauralPair:
+                    case EarSide.Both:
                         if (_LeftRemProgram != null && _RightRemProgram != null)
                         {
                             _LeftRemProgram.ApplyResponse(curve);
@@ -596,7 +596,7 @@ namespace CyveZo.Fuse.Library.RealEarMeasurement
             {
                 var determination = DetermineEarSide();
 
-                var curveToUpdate = determination == EarSide.LEFT ? _RawLeftCurve : _RawRightCurve;
+                var curveToUpdate = determination == EarSide.Left ? _RawLeftCurve : _RawRightCurve;
 
                 PopulateCurveFromMeasurement(measurement, curveToUpdate);
 
@@ -607,19 +607,19 @@ namespace CyveZo.Fuse.Library.RealEarMeasurement
                 if ((_RemState == RemState.AutoRemReiring || _RemState == RemState.Reiring) && curveToUpdate.AssignedFrequencies.Count > 0)
                     switch (determination)
                     {
-                        case EarSide.LEFT:
+                        case EarSide.Left:
                             curveArmedForSubtraction.Subtract(_LeftSaveCurves[2]);
                             break;
-                        case EarSide.RIGHT:
+                        case EarSide.Right:
                             curveArmedForSubtraction.Subtract(_RightSaveCurves[2]);
                             break;
                     }
 
-                if (determination == EarSide.LEFT)
+                if (determination == EarSide.Left)
                 {
                     _LeftWorkingCurve = curveArmedForSubtraction;
                 }
-                else if (determination == EarSide.RIGHT)
+                else if (determination == EarSide.Right)
                 {
                     _RightWorkingCurve = curveArmedForSubtraction;
                 }
@@ -633,7 +633,7 @@ namespace CyveZo.Fuse.Library.RealEarMeasurement
         /// </summary>
         private void PopulateCurveFromMeasurement(Measurement measurement, SysCurve curve)
         {
-            foreach (var singleMeasurement in measurement)
+            foreach (MeasurementPoint singleMeasurement in measurement)
             {
                 var value = (double) Math.Round((double) singleMeasurement.Value / 10);
                 UpdateCurveValue(curve, singleMeasurement.Frequency, value);
@@ -677,20 +677,20 @@ namespace CyveZo.Fuse.Library.RealEarMeasurement
                 switch (_RemState)
                 {
                     case RemState.Calibrating:
-                        newCurve.Type = CurveTypes.TUBE;
+                        newCurve.Type = CurveTypes.TubeCalibration;
                         break;
                     case RemState.Reuring:
                         newCurve.Type = CurveTypes.REUG;
                         break;
                     case RemState.Reiring:
-                        newCurve.Type = CurveTypes.REIG;
+                        newCurve.Type = CurveTypes.REIR;
                         break;
                     case RemState.AutoRemReiring:
-                        newCurve.Type = CurveTypes.REIG;
+                        newCurve.Type = CurveTypes.REIR;
                         break;
 
                     default:
-                        newCurve.Type = CurveTypes.NONE;
+                        newCurve.Type = CurveTypes.Undefined;
                         break;
                 }
         }
@@ -709,7 +709,7 @@ namespace CyveZo.Fuse.Library.RealEarMeasurement
 
                 measurement.Reset();
 
-                foreach (var itrMeas in measurement)
+                foreach (MeasurementPoint itrMeas in measurement)
                     if (_DisplayFrequencies.Contains(itrMeas.Frequency))
                         newCurve.Pairs.Add(itrMeas.Frequency,
                             new SysCurvePoint(itrMeas.Frequency, itrMeas.Value / CENT_MULT));
@@ -770,7 +770,7 @@ namespace CyveZo.Fuse.Library.RealEarMeasurement
         /// </summary>
         private void ExecuteBinauralSimulation()
         {
-            _EarSide = EarSide.RIGHT;
+            _EarSide = EarSide.Right;
 
             switch (_LastRemOperation)
             {
@@ -1082,7 +1082,7 @@ namespace CyveZo.Fuse.Library.RealEarMeasurement
                         if (IsBinauralSupported == true)
                             eventArgs.EarSide = _EarSide;
                         else
-                            eventArgs.EarSide = _RemService.IsLeftSideMeasurement ? EarSide.LEFT : EarSide.RIGHT;
+                            eventArgs.EarSide = _RemService.IsLeftSideMeasurement ? EarSide.Left : EarSide.Right;
 
                         ReigDataReady(this, eventArgs);
                     }
@@ -1094,7 +1094,7 @@ namespace CyveZo.Fuse.Library.RealEarMeasurement
                         if (IsBinauralSupported == true)
                             eventArgs.EarSide = _EarSide;
                         else
-                            eventArgs.EarSide = _RemService.IsLeftSideMeasurement ? EarSide.LEFT : EarSide.RIGHT;
+                            eventArgs.EarSide = _RemService.IsLeftSideMeasurement ? EarSide.Left : EarSide.Right;
 
                         AutoRemReigDataReady(this, eventArgs);
                     }
@@ -1104,7 +1104,7 @@ namespace CyveZo.Fuse.Library.RealEarMeasurement
                     if (CalibrationDataReady != null)
                     {
                         if (IsBinauralSupported == true)
-                            eventArgs.EarSide = _RemService.IsLeftSideMeasurement ? EarSide.LEFT : EarSide.RIGHT;
+                            eventArgs.EarSide = _RemService.IsLeftSideMeasurement ? EarSide.Left : EarSide.Right;
                         else
                             eventArgs.EarSide = _EarSide;
 
@@ -1242,7 +1242,7 @@ namespace CyveZo.Fuse.Library.RealEarMeasurement
 
             switch (_EarSide)
             {
-                case EarSide.LEFT:
+                case EarSide.Left:
                     if (_LeftRemProgram != null)
                     {
                         _LeftRemProgram.ApplyResponse(LeftWorkingCurve);
@@ -1250,7 +1250,7 @@ namespace CyveZo.Fuse.Library.RealEarMeasurement
                     }
 
                     break;
-                case EarSide.RIGHT:
+                case EarSide.Right:
                     if (_RightRemProgram != null)
                     {
                         _RightRemProgram.ApplyResponse(RightWorkingCurve);
@@ -1258,7 +1258,7 @@ namespace CyveZo.Fuse.Library.RealEarMeasurement
                     }
 
                     break;
-                case EarSide.BinauralPair:
+                case EarSide.Both:
                     if (_LeftRemProgram != null && _RightRemProgram != null)
                     {
                         _LeftRemProgram.ApplyResponse(LeftWorkingCurve);
@@ -1284,17 +1284,17 @@ namespace CyveZo.Fuse.Library.RealEarMeasurement
 
             switch (_EarSide)
             {
-                case EarSide.LEFT:
+                case EarSide.Left:
                     if (_LeftRemProgram != null)
                         IsAcceptableREIRCurve = _LeftRemProgram.IsResponseInRange(LeftWorkingCurve);
 
                     break;
-                case EarSide.RIGHT:
+                case EarSide.Right:
                     if (_RightRemProgram != null)
                         IsAcceptableREIRCurve = _RightRemProgram.IsResponseInRange(RightWorkingCurve);
 
                     break;
-                case EarSide.BinauralPair:
+                case EarSide.Both:
                     if (_LeftRemProgram != null && _RightRemProgram != null)
                         IsAcceptableREIRCurve = _LeftRemProgram.IsResponseInRange(LeftWorkingCurve) &
                                                 _RightRemProgram.IsResponseInRange(RightWorkingCurve);
@@ -1319,7 +1319,7 @@ namespace CyveZo.Fuse.Library.RealEarMeasurement
             {
                 switch (_EarSide)
                 {
-                    case EarSide.LEFT:
+                    case EarSide.Left:
                         if (_LeftRemProgram != null)
                         {
                             _LeftRemProgram.ResetToInitialGains();
@@ -1328,7 +1328,7 @@ namespace CyveZo.Fuse.Library.RealEarMeasurement
                         }
 
                         break;
-                    case EarSide.RIGHT:
+                    case EarSide.Right:
                         if (_RightRemProgram != null)
                         {
                             _RightRemProgram.ResetToInitialGains();
@@ -1336,7 +1336,7 @@ namespace CyveZo.Fuse.Library.RealEarMeasurement
                         }
 
                         break;
-                    case EarSide.BinauralPair:
+                    case EarSide.Both:
                         if (_LeftRemProgram != null && _RightRemProgram != null)
                         {
                             _LeftRemProgram.ResetToInitialGains();
@@ -1363,8 +1363,8 @@ namespace CyveZo.Fuse.Library.RealEarMeasurement
         {
             var determinedEarSide = EarSide.NONE;
 
-            if (IsBinauralSupported == true && _OrigEarSide == EarSide.BinauralPair)
-                determinedEarSide = _RemService.IsLeftSideMeasurement ? EarSide.LEFT : EarSide.RIGHT;
+            if (IsBinauralSupported == true && _OrigEarSide == EarSide.Both)
+                determinedEarSide = _RemService.IsLeftSideMeasurement ? EarSide.Left : EarSide.Right;
             else
                 determinedEarSide = _EarSide;
             return determinedEarSide;
@@ -1415,7 +1415,7 @@ namespace CyveZo.Fuse.Library.RealEarMeasurement
                     ? 2
                     : 3);
 
-            if (_RemState == RemState.Calibrating || _EarSide == EarSide.LEFT || _EarSide == EarSide.RIGHT)
+            if (_RemState == RemState.Calibrating || _EarSide == EarSide.Left || _EarSide == EarSide.Right)
                 measurementData = _RemService.GetMeasurementData(mmode);
             else if (_RemService.IsLeftSideMeasurement)
                 measurementData = _RemService.GetLeftMeasurementData(mmode);

@@ -52,14 +52,14 @@ namespace CyveZo.Fuse.Library.RealEarMeasurement.AuricalPlusImpl
             // The driver fills in the device during setup, so it is only returned when setup
             // succeeds. Any other result gives a null-object device.
             var result = _Driver.PerformSetup(device, side);
-            if (result != RemOperationResult.Success)
+            if (result != RemOperationResult.SuccessOrReady)
             {
                 return new RemDevice { IsNullObject = true };
             }
 
             // The stimulus type follows what the device set up just now reports, so it is stale
             // until Initialize has succeeded at least once.
-            _MeasurementFactory.StimulusType = device.SupportsModulatedSpeechNoise() ? StimulusType.ModulatedSpeechNoise : StimulusType.Noise;
+            _MeasurementFactory.StimulusType = device.SupportsModulatedSpeechNoise() ? StimulusType.ModulatedSpeechNoise : StimulusType.SpeechNoise;
 
             return device;
         }
@@ -188,13 +188,13 @@ namespace CyveZo.Fuse.Library.RealEarMeasurement.AuricalPlusImpl
             // The loudness limit is set before calibration and start. Any failure stops the
             // sequence and is reported as UnspecifiedError, not as the driver's own result.
             var result = _Driver.SetUncomfortableLevel(parameters.UncomfortableLevel);
-            if (result != RemOperationResult.Success)
+            if (result != RemOperationResult.SuccessOrReady)
             {
                 return RemOperationResult.UnspecifiedError;
             }
 
             result = _Driver.SetCalibration(parameters);
-            if (result != RemOperationResult.Success)
+            if (result != RemOperationResult.SuccessOrReady)
             {
                 return RemOperationResult.UnspecifiedError;
             }

@@ -57,7 +57,7 @@ namespace CyveZo.Fuse.Library.RealEarMeasurement.FreeFitImpl
 			_SequenceProvider.Side = side;
 			return new RemDevice
 			{
-				DriverType = RemDriverType.FreeFit
+				DriverType = RemDriverType.FreeFitAurical
 			};
 		}
 

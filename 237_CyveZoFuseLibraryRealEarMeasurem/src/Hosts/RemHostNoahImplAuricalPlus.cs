@@ -63,12 +63,12 @@ namespace CyveZo.Fuse.Library.RealEarMeasurement.Hosts
 			// succeed; the right save still runs if the left one fails.
 			if (side == EarSide.Both)
 			{
-				status = _REMHost.SaveRemAction(remCurves, EarSide.Left, (int)RemDriverType.Auricalplus);
-				status &= _REMHost.SaveRemAction(remCurves, EarSide.Right, (int)RemDriverType.Auricalplus);
+				status = _REMHost.SaveRemAction(remCurves, EarSide.Left, (int)RemDriverType.AuricalPlus);
+				status &= _REMHost.SaveRemAction(remCurves, EarSide.Right, (int)RemDriverType.AuricalPlus);
 			}
 			else
 			{
-				status = _REMHost.SaveRemAction(remCurves, side, (int)RemDriverType.Auricalplus);
+				status = _REMHost.SaveRemAction(remCurves, side, (int)RemDriverType.AuricalPlus);
 			}
 
 			return status;

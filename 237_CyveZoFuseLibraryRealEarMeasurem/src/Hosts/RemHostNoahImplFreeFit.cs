@@ -36,7 +36,7 @@ namespace CyveZo.Fuse.Library.RealEarMeasurement.Hosts
 					"side");
             
 			// The four trailing zeros are passed unchanged to the host for this driver type.
-			return _REMHost.StartRemModule(RemDriverType.FreeFit, side, 0, 0, 0, 0);
+			return _REMHost.StartRemModule(RemDriverType.FreeFitAurical, side, 0, 0, 0, 0);
 		}
 
 		/// <summary>

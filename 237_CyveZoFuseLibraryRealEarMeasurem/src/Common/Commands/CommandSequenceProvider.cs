@@ -82,7 +82,7 @@ namespace CyveZo.Fuse.Library.RealEarMeasurement.Common.Commands
     /// </summary>
     private void SetEarSide(EarSide value)
     {
-      if (value == EarSide.Left || value == EarSide.Right || value == EarSide.BothEars)
+      if (value == EarSide.Left || value == EarSide.Right || value == EarSide.Both)
       {
         _Side = value;
         _MeasurementFactory.Side = value;

@@ -17,7 +17,7 @@ namespace CyveZo.Fuse.Library.RealEarMeasurement.Common.Commands
     {
       // NoEar is rejected here. Any other value is accepted, and an unrecognised side falls back
       // to the binaural aided measurement.
-      if (side == EarSide.NoEar)
+      if (side == EarSide.None)
       {
         throw new ArgumentException(
           "Ear side must be left, right or both for performing aided measurement in Free Fit.",
@@ -41,7 +41,7 @@ namespace CyveZo.Fuse.Library.RealEarMeasurement.Common.Commands
         case EarSide.Right:
           param = ImcCommandParameters.SetMeasurementToAidedRight;
           break;
-        case EarSide.BothEars: 
+        case EarSide.Both: 
           param = ImcCommandParameters.SetMeasurementToAidedBoth;
           break;
       }

@@ -92,7 +92,7 @@ namespace CyveZo.Fuse.Library.RealEarMeasurement.Common.Commands
     /// </summary>
     private bool SetEarSide(EarSide target)
     {
-      if (target != EarSide.NoEar)
+      if (target != EarSide.None)
       {
         _Side = target;
         return true;

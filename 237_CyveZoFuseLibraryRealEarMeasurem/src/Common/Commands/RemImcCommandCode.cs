@@ -11,6 +11,7 @@ namespace CyveZo.Fuse.Library.RealEarMeasurement.Common.Commands
         NoOp = 0,
         SetProtocolNumber = 1,
         ShowModule = 2,
+        GetStatusListIndex = 3,
 
         SetSignalLevel = 33,
         SetSignalType = 34,

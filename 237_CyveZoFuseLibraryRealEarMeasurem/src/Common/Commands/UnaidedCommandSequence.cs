@@ -17,7 +17,7 @@ namespace CyveZo.Fuse.Library.RealEarMeasurement.Common.Commands
     [System.Diagnostics.CodeAnalysis.SuppressMessage("Microsoft.Usage", "CA2208:InstantiateArgumentExceptionsCorrectly")]
     internal UnaidedCommandSequence(EarSide side, int signalLevel)
     {
-      if (side == EarSide.NoEar)
+      if (side == EarSide.None)
       {
         throw new ArgumentException("Ear side cannot be no ears for an unaided measurement.", "side");
       }
@@ -41,7 +41,7 @@ namespace CyveZo.Fuse.Library.RealEarMeasurement.Common.Commands
         case EarSide.Right:
           param = ImcCommandParameters.SetMeasurementToUnaidedRight;
           break;
-        case EarSide.BothEars:
+        case EarSide.Both:
           param = ImcCommandParameters.SetMeasurementToUnaidedBoth;
           break;
       }

@@ -40,9 +40,9 @@ namespace CyveZo.Fuse.Library.RealEarMeasurement.PublicApi.Assembly
 			// exception, so callers must check the result before use.
 			switch (type)
 			{
-				case RemDriverType.Auricalplus:
+				case RemDriverType.AuricalPlus:
 					return new RemHostNoahImplAuricalPlus(_REMHost);
-				case RemDriverType.FreeFit:
+				case RemDriverType.FreeFitAurical:
 					return new RemHostNoahImplFreeFit(_REMHost);
 				default:
 					return null;

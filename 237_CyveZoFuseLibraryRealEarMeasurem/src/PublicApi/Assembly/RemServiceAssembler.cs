@@ -57,9 +57,9 @@ namespace CyveZo.Fuse.Library.RealEarMeasurement.PublicApi.Assembly
 		{
 			switch (type)
 			{
-				case RemDriverType.Auricalplus:
+				case RemDriverType.AuricalPlus:
 					return BuildAuricalPlusDevice();
-				case RemDriverType.FreeFit:
+				case RemDriverType.FreeFitAurical:
 					return BuildFreeFitDevice();
 				default:
 					return null;
