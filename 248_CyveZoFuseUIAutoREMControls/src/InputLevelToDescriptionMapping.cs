@@ -25,27 +25,27 @@ namespace CyveZo.Fuse.UI.AutoREMControls
 
 		public ObjectName GetDescription(InputLevels soundInputLevel)
 		{
-			if (soundInputLevel == InputLevels.dB65)
+			if (soundInputLevel == InputLevels.DB65)
 			{
 				return _StringService.GetString(LocalStringIDs.Level65dB);
 			}
 
-			if (soundInputLevel == InputLevels.dB80)
+			if (soundInputLevel == InputLevels.DB80)
 			{
 				return _StringService.GetString(LocalStringIDs.Level80dB);
 			}
 
-			if (soundInputLevel == InputLevels.dB50)
+			if (soundInputLevel == InputLevels.DB50)
 			{
 				return _StringService.GetString(LocalStringIDs.Level50dB);
 			}
 
-			if (soundInputLevel == InputLevels.dB70)
+			if (soundInputLevel == InputLevels.DB70)
 			{
 				return _StringService.GetString(LocalStringIDs.Level70dB);
 			}
 
-			if (soundInputLevel == InputLevels.dB90)
+			if (soundInputLevel == InputLevels.DB90)
 			{
 				return _StringService.GetString(LocalStringIDs.Level90dB);
 			}

@@ -39,7 +39,7 @@ namespace CyveZo.Fuse.UI.AutoREMControls
 			    return result.Item2;
 		    }
 
-		    return InputLevels.NotSet;
+		    return InputLevels.Undefined;
 	    }
 
 	    private readonly List<Tuple<LevelCategory, InputLevels>> _Mapping = new List<Tuple<LevelCategory, InputLevels>>();

@@ -9,7 +9,7 @@ namespace CyveZo.Fuse.UI.AutoREMControls
     {
         public static string ConvertStatusToStringID(RemOperationResult result, bool isAutoRem)
         {
-            if (result == RemOperationResult.OK)
+            if (result == RemOperationResult.SuccessOrReady)
             {
                 // A successful auto REM run gets a message saying the fit was matched; a manual
                 // run only reports completion.
@@ -21,17 +21,17 @@ namespace CyveZo.Fuse.UI.AutoREMControls
                 return LocalStringIDs.REIRCompleted;
             }
 
-            if (result == RemOperationResult.FailedToObtainDeviceInfo)
+            if (result == RemOperationResult.ObtainingDeviceInfoFailed)
             {
                 return LocalStringIDs.ObtainingDeviceInfoFailed;
             }
 
-            if (result == RemOperationResult.FailedToLogin)
+            if (result == RemOperationResult.LoginFailed)
             {
                 return LocalStringIDs.DeviceLoginFailed;
             }
 
-            if (result == RemOperationResult.FailedToLogout)
+            if (result == RemOperationResult.LogoutFailed)
             {
                 return LocalStringIDs.DeviceLogoutFailed;
             }

@@ -10,22 +10,22 @@ namespace CyveZo.Fuse.UI.AutoREMControls
     {
         public static string ConvertStatusToStringID(RemOperationResult result)
         {
-            if (result == RemOperationResult.OK)
+            if (result == RemOperationResult.SuccessOrReady)
             {
                 return LocalStringIDs.TCCompleted;
             }
 
-            if (result == RemOperationResult.FailedToObtainDeviceInfo)
+            if (result == RemOperationResult.ObtainingDeviceInfoFailed)
             {
                 return LocalStringIDs.ObtainingDeviceInfoFailed;
             }
 
-            if (result == RemOperationResult.FailedToLogin)
+            if (result == RemOperationResult.LoginFailed)
             {
                 return LocalStringIDs.DeviceLoginFailed;
             }
 
-            if (result == RemOperationResult.FailedToLogout)
+            if (result == RemOperationResult.LogoutFailed)
             {
                 return LocalStringIDs.DeviceLogoutFailed;
             }
