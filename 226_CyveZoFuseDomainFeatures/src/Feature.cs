@@ -181,6 +181,14 @@ namespace CyveZo.Fuse.DomainFeatures
         {
             PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(propertyName));
         }
+
+        /// <summary>
+        /// Tells the bindings the property changed, even when its value is the same.
+        /// </summary>
+        public void ForcePropertyNotifyPropertyChanged(string propertyName)
+        {
+            NotifyChange(propertyName);
+        }
     }
 
     /// <summary>

@@ -1,4 +1,5 @@
 using System;
+using static CyveZo.Fuse3.Shared.Common.ListExtentions;
 using System.Collections.Generic;
 using System.Linq;
 using System.Windows;
@@ -517,7 +518,7 @@ namespace CyveZo.Fuse.UI.Popups.ViewModels
 
             switch (side)
             {
-                case EarSide.BothEars:
+                case EarSide.Both:
                     return CanAutoRelate(_Session.ActiveProductRight, EarSide.Right)
                            && CanAutoRelate(_Session.ActiveProductLeft, EarSide.Left);
                 case EarSide.Right:
@@ -538,7 +539,7 @@ namespace CyveZo.Fuse.UI.Popups.ViewModels
         /// </summary>
         private bool CanAutoRelate(ActiveProduct product, EarSide side)
         {
-            return product != null && (product != null && product.State != ActiveProductState.Off) &&
+            return product != null && (product != null && product.State != ActiveProductState.None) &&
                    (IsGainsIncluded || IsFrequencyLoweringIncluded || IsCompressionLimitModeIncluded || IsCompressionModeIncluded) && AutoRelatePrograms != null &&
                    (side == EarSide.Left && AutoRelatePrograms.FirstOrDefault(p => p.HasLeftProgram && p.IsDestinationProgram) != null &&
                    AutoRelatePrograms.FirstOrDefault(p => p.HasLeftProgram && p.IsSourceProgram) != null ||

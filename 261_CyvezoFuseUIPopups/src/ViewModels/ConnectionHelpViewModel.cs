@@ -237,7 +237,7 @@ namespace CyveZo.Fuse.UI.Popups.ViewModels
             // The value is used only when the preference is typed Integer. Any other type keeps
             // the default.
             Preference preference = _Session.FindPreference("DefaultDelayAnimation");
-            if (preference != null && preference.Type == PreferenceDataType.Integer)
+            if (preference != null && preference.Type == PreferenceDataType.INT)
                 delay = Convert.ToInt32(preference.Value);
 
             // Create the timer

@@ -9,7 +9,8 @@ using CyveZo.Fuse.Domain;
 using CyveZo.Fuse.Domain.DomainSupport;
 using CyveZo.Fuse.Domain.Interfaces;
 using CyveZo.Fuse.UI.Support;
-using static CyveZo.Fuse.UI.Support.ViewModelSupport.INotify;
+using CyveZo.Fuse.UI.Support.ViewModelSupport;
+using static CyveZo.Fuse3.Shared.Common.ListExtentions;
 using System.Windows;
 using CyveZo.Fuse.UI.GainGrid.Common;
 using Cyvezo.Fuse.UI.Popups.Common;
@@ -169,7 +170,7 @@ namespace Cyvezo.Fuse.UI.Popups.ViewModels
 
             if (product == null)
             {
-                product = _Session.GetActiveProduct(EarSide.MonauralRight);
+                product = _Session.GetActiveProduct(EarSide.Right);
             }
 
             ProgramNames = new ObservableCollection<NameEntry>();
@@ -199,7 +200,7 @@ namespace Cyvezo.Fuse.UI.Popups.ViewModels
                             // The entry count comes from the accessories in the session, not from
                             // the stored segments. Missing segments load as empty names and extra
                             // segments are dropped.
-                            entriesCount = _Session.Accessories.Where((accessory) => accessory.Type == FuseAccessoryType.BluetoothDevice).Count();
+                            entriesCount = _Session.Accessories.Where((accessory) => accessory.Type == FuseAccessoryType.BTB).Count();
                            if (product.IsMFISupported)
                             {
                                 entriesCount += 1; //iPhone
@@ -207,7 +208,7 @@ namespace Cyvezo.Fuse.UI.Popups.ViewModels
                         }
                         else
                         {
-                            entriesCount = _Session.Accessories.Where((accessory) => accessory.Type == FuseAccessoryType.BluetoothSmartDevice || accessory.Type == FuseAccessoryType.SAS).Count();
+                            entriesCount = _Session.Accessories.Where((accessory) => accessory.Type == FuseAccessoryType.BLE || accessory.Type == FuseAccessoryType.SAS).Count();
                         }
 
                         // Example: two Bluetooth devices on an MFi product give 3 BTP entries, the
@@ -394,7 +395,7 @@ namespace Cyvezo.Fuse.UI.Popups.ViewModels
             // Both products are written, and a null product is skipped inside. ProgramNames is
             // reused for each.
             SaveProductDisplayNames(_Session.GetActiveProduct(EarSide.Binaural));
-            SaveProductDisplayNames(_Session.GetActiveProduct(EarSide.MonauralRight));
+            SaveProductDisplayNames(_Session.GetActiveProduct(EarSide.Right));
 
             CloseWindow(PopUpDialogResults.OK);
         }
@@ -864,49 +865,49 @@ namespace Cyvezo.Fuse.UI.Popups.ViewModels
         public ObservableCollection<NameEntry> ProgramNames
         {
             get { return _ProgramNames; }
-            set { ChangeAndNotifyPropertyChanged(PropertyChanged, ref _ProgramNames, value, () => ProgramNames); }
+            set { INotify.ChangeAndNotifyPropertyChanged(PropertyChanged, ref _ProgramNames, value, () => ProgramNames); }
         }
 
         private ObservableCollection<NameEntry> _StreamerNames;
         public ObservableCollection<NameEntry> StreamerNames
         {
             get { return _StreamerNames; }
-            set { ChangeAndNotifyPropertyChanged(PropertyChanged, ref _StreamerNames, value, () => StreamerNames); }
+            set { INotify.ChangeAndNotifyPropertyChanged(PropertyChanged, ref _StreamerNames, value, () => StreamerNames); }
         }
 
         private ObservableCollection<NameEntry> _BluetoothNames;
         public ObservableCollection<NameEntry> BluetoothNames
         {
             get { return _BluetoothNames; }
-            set { ChangeAndNotifyPropertyChanged(PropertyChanged, ref _BluetoothNames, value, () => BluetoothNames); }
+            set { INotify.ChangeAndNotifyPropertyChanged(PropertyChanged, ref _BluetoothNames, value, () => BluetoothNames); }
         }
 
         private ObservableCollection<NameEntry> _PhoneNames;
         public ObservableCollection<NameEntry> PhoneNames
         {
             get { return _PhoneNames; }
-            set { ChangeAndNotifyPropertyChanged(PropertyChanged, ref _PhoneNames, value, () => PhoneNames); }
+            set { INotify.ChangeAndNotifyPropertyChanged(PropertyChanged, ref _PhoneNames, value, () => PhoneNames); }
         }
 
         private DelegateCommand _SaveCommand;
         public DelegateCommand SaveCommand
         {
             get { return _SaveCommand; }
-            set { ChangeAndNotifyPropertyChanged(PropertyChanged, ref _SaveCommand, value, () => SaveCommand); }
+            set { INotify.ChangeAndNotifyPropertyChanged(PropertyChanged, ref _SaveCommand, value, () => SaveCommand); }
         }
 
         private DelegateCommand _CancelCommand;
         public DelegateCommand CancelCommand
         {
             get { return _CancelCommand; }
-            set { ChangeAndNotifyPropertyChanged(PropertyChanged, ref _CancelCommand, value, () => CancelCommand); }
+            set { INotify.ChangeAndNotifyPropertyChanged(PropertyChanged, ref _CancelCommand, value, () => CancelCommand); }
         }
 
         private ObjectName _ProgramTitle;
         public ObjectName ProgramTitle
         {
             get { return _ProgramTitle; }
-            set { ChangeAndNotifyPropertyChanged(PropertyChanged, ref _ProgramTitle, value, () => ProgramTitle); }
+            set { INotify.ChangeAndNotifyPropertyChanged(PropertyChanged, ref _ProgramTitle, value, () => ProgramTitle); }
         }
         #endregion
 

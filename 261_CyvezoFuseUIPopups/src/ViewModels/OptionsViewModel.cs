@@ -1,4 +1,5 @@
 using System;
+using static CyveZo.Fuse3.Shared.Common.ListExtentions;
 using System.Collections.ObjectModel;
 using System.Linq;
 using System.Windows;
@@ -148,7 +149,7 @@ namespace CyveZo.Fuse.UI.Popups.ViewModels
         /// content to show.
         /// </summary>
         public OptionsViewModel()
-            : this(null, null, null, PopupDialogs.ConfirmExperienceLevel)
+            : this(null, null, null, PopupDialogs.ExperienceLevel)
         { }
 
         public OptionsViewModel(ISession session, IStringServiceManager stringService, DelegateCommand closeCommand, PopupDialogs popup)
@@ -177,16 +178,16 @@ namespace CyveZo.Fuse.UI.Popups.ViewModels
             // window with a null result straight from the constructor.
             switch (_CurrentPopupDialog)
             {
-                case PopupDialogs.ConfirmExperienceLevel:
+                case PopupDialogs.ExperienceLevel:
                     InitializeRunTimeExperienceLevel();
                     break;
-                case PopupDialogs.ConfirmInSitu:
+                case PopupDialogs.InSituRecalculate:
                     InitializeRunTimeInSitu();
                     break;
-                case PopupDialogs.ConfirmGainTargetMultiplyer:
+                case PopupDialogs.TargetMultiplyer:
                     InitializeRunTimeMultiplyer();
                     break;
-                case PopupDialogs.ApplyFrequentlyUsedEnvironments:
+                case PopupDialogs.FrequentEnvironments:
                     InitializeRunTimeFrequentEnvironments();
                     break;
                 default:
@@ -204,11 +205,11 @@ namespace CyveZo.Fuse.UI.Popups.ViewModels
             // frequent-environments dialog and unknown values show nothing.
             switch (_CurrentPopupDialog)
             {
-                case PopupDialogs.ConfirmExperienceLevel:
-                case PopupDialogs.ConfirmGainTargetMultiplyer:
+                case PopupDialogs.ExperienceLevel:
+                case PopupDialogs.TargetMultiplyer:
                     InitializeDesignExperienceLevel();
                     break;
-                case PopupDialogs.ConfirmInSitu:
+                case PopupDialogs.InSituRecalculate:
                     InitializeDesignInSitu();
                     break;
                 default:
@@ -223,7 +224,7 @@ namespace CyveZo.Fuse.UI.Popups.ViewModels
 
             // Only the frequent-environments dialog hides Cancel. There the "No" option already
             // stands for cancelling.
-            ShowCancelCommand = (_CurrentPopupDialog != PopupDialogs.ApplyFrequentlyUsedEnvironments);
+            ShowCancelCommand = (_CurrentPopupDialog != PopupDialogs.FrequentEnvironments);
         }
 
         private void InitializeRunTimeFrequentEnvironments()
@@ -233,10 +234,10 @@ namespace CyveZo.Fuse.UI.Popups.ViewModels
             // Question. A view that binds only Question would show this text empty.
             Description = GetString(RunTimeStringIDs.FrequemntEnvironmentsQuestion);
 
-            Options.Add(new Option(GetString(RunTimeStringIDs.YesApplySettingsAndRefit), PopUpDialogResults.RefitApply));
+            Options.Add(new Option(GetString(RunTimeStringIDs.YesApplySettingsAndRefit), PopUpDialogResults.YesApplySettingsAndRefit));
             // "No" is checked by default, so pressing OK without changing anything keeps the
             // current fitting.
-            Options.Add(new Option(GetString(RunTimeStringIDs.NoDoNotChangeFitting), PopUpDialogResults.RefitCancel) { IsChecked = true });
+            Options.Add(new Option(GetString(RunTimeStringIDs.NoDoNotChangeFitting), PopUpDialogResults.NoDoNotChangeFitting) { IsChecked = true });
         }
         
         private void InitializeDesignFrequentEnvironments()
@@ -244,8 +245,8 @@ namespace CyveZo.Fuse.UI.Popups.ViewModels
             WindowTitle = DesignTimeStringIDs.FrequemntEnvironmentsTitle.Item2;
             Question = DesignTimeStringIDs.FrequemntEnvironmentsQuestion.Item2;
 
-            Options.Add(new Option(DesignTimeStringIDs.YesApplySettingsAndRefit.Item2, PopUpDialogResults.RefitApply));
-            Options.Add(new Option(DesignTimeStringIDs.NoDoNotChangeFitting.Item2, PopUpDialogResults.RefitCancel) { IsChecked = true });
+            Options.Add(new Option(DesignTimeStringIDs.YesApplySettingsAndRefit.Item2, PopUpDialogResults.YesApplySettingsAndRefit));
+            Options.Add(new Option(DesignTimeStringIDs.NoDoNotChangeFitting.Item2, PopUpDialogResults.NoDoNotChangeFitting) { IsChecked = true });
         }
         
         private void InitializeRunTimeMultiplyer()
@@ -256,8 +257,8 @@ namespace CyveZo.Fuse.UI.Popups.ViewModels
 
             // These dialogs check "target and gains" by default. The same pair of options is used
             // in the experience-level and in-situ dialogs.
-            Options.Add(new Option(GetString(RunTimeStringIDs.TargetAndGains), PopUpDialogResults.TargetAndGains) { IsChecked = true });
-            Options.Add(new Option(GetString(RunTimeStringIDs.TargetOnly), PopUpDialogResults.TargetOnly));
+            Options.Add(new Option(GetString(RunTimeStringIDs.TargetAndGains), PopUpDialogResults.RecalculateTargetAndGains) { IsChecked = true });
+            Options.Add(new Option(GetString(RunTimeStringIDs.TargetOnly), PopUpDialogResults.RecalculateTarget));
         }
 
         private void InitializeRunTimeExperienceLevel()
@@ -266,8 +267,8 @@ namespace CyveZo.Fuse.UI.Popups.ViewModels
             Description = GetString(RunTimeStringIDs.ExperienceLevelDescription);
             Question = GetString(RunTimeStringIDs.RecalculateQuestion);
             
-            Options.Add(new Option(GetString(RunTimeStringIDs.TargetAndGains), PopUpDialogResults.TargetAndGains) { IsChecked = true });
-            Options.Add(new Option(GetString(RunTimeStringIDs.TargetOnly), PopUpDialogResults.TargetOnly));
+            Options.Add(new Option(GetString(RunTimeStringIDs.TargetAndGains), PopUpDialogResults.RecalculateTargetAndGains) { IsChecked = true });
+            Options.Add(new Option(GetString(RunTimeStringIDs.TargetOnly), PopUpDialogResults.RecalculateTarget));
         }
         
         private void InitializeDesignExperienceLevel()
@@ -276,8 +277,8 @@ namespace CyveZo.Fuse.UI.Popups.ViewModels
             Description = DesignTimeStringIDs.ExperienceLevelDescription.Item2;
             Question = DesignTimeStringIDs.RecalculateQuestion.Item2;
 
-            Options.Add(new Option(DesignTimeStringIDs.TargetAndGains.Item2, PopUpDialogResults.TargetAndGains) { IsChecked = true });
-            Options.Add( new Option(DesignTimeStringIDs.TargetOnly.Item2, PopUpDialogResults.TargetOnly));
+            Options.Add(new Option(DesignTimeStringIDs.TargetAndGains.Item2, PopUpDialogResults.RecalculateTargetAndGains) { IsChecked = true });
+            Options.Add( new Option(DesignTimeStringIDs.TargetOnly.Item2, PopUpDialogResults.RecalculateTarget));
         }
 
         private void InitializeRunTimeInSitu()
@@ -286,8 +287,8 @@ namespace CyveZo.Fuse.UI.Popups.ViewModels
             Description = GetString(RunTimeStringIDs.InsituDescription);
             Question = GetString(RunTimeStringIDs.RecalculateQuestion);
            
-            Options.Add(new Option(GetString(RunTimeStringIDs.TargetAndGains), PopUpDialogResults.TargetAndGains) { IsChecked = true });
-            Options.Add(new Option(GetString(RunTimeStringIDs.TargetOnly), PopUpDialogResults.TargetOnly));
+            Options.Add(new Option(GetString(RunTimeStringIDs.TargetAndGains), PopUpDialogResults.RecalculateTargetAndGains) { IsChecked = true });
+            Options.Add(new Option(GetString(RunTimeStringIDs.TargetOnly), PopUpDialogResults.RecalculateTarget));
         }
 
         private void InitializeDesignInSitu()
@@ -296,8 +297,8 @@ namespace CyveZo.Fuse.UI.Popups.ViewModels
             Description = DesignTimeStringIDs.InsituDescription.Item2;
             Question = DesignTimeStringIDs.RecalculateQuestion.Item2;
 
-            Options.Add(new Option(DesignTimeStringIDs.TargetAndGains.Item2, PopUpDialogResults.TargetAndGains) { IsChecked = true });
-            Options.Add(new Option(DesignTimeStringIDs.TargetOnly.Item2, PopUpDialogResults.TargetOnly));
+            Options.Add(new Option(DesignTimeStringIDs.TargetAndGains.Item2, PopUpDialogResults.RecalculateTargetAndGains) { IsChecked = true });
+            Options.Add(new Option(DesignTimeStringIDs.TargetOnly.Item2, PopUpDialogResults.RecalculateTarget));
         }
 
         /// <summary>

@@ -263,7 +263,7 @@ namespace CyveZo.Fuse.UI.Popups.ViewModels
         }
 
         /// <summary>
-        /// OKCancel is the result used when calibration is requested, an ear is connected and some
+        /// Calibrate is the result used when calibration is requested, an ear is connected and some
         /// ear changed since the snapshot.
         /// </summary>
         private void ExecuteOK()
@@ -272,7 +272,7 @@ namespace CyveZo.Fuse.UI.Popups.ViewModels
             {
                 if (IsCalibrate && DetectAnyChange())
                 {
-                    CloseWindow(PopUpDialogResults.OKCancel);
+                    CloseWindow(PopUpDialogResults.Calibrate);
                 }
             }
             CloseWindow(PopUpDialogResults.OK);

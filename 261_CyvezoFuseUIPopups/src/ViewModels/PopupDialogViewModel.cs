@@ -172,13 +172,13 @@ namespace CyveZo.Fuse.UI.Popups.ViewModels
 
                     CreateWindowTitleCallback(AutoRelateViewModel.WindowTitleProperty, typeof(AutoRelateViewModel));
                     break;
-                case PopupDialogs.Locate:
-                case PopupDialogs.Accessories:
-                case PopupDialogs.DMSuitePrograms:
-                case PopupDialogs.Compare:
+                case PopupDialogs.ExperienceLevel:
+                case PopupDialogs.InSituRecalculate:
+                case PopupDialogs.FrequentEnvironments:
+                case PopupDialogs.TargetMultiplyer:
                     // Of the four option popups only DMSuitePrograms gets just an OK button; the
                     // other three share OKCancel.
-                    ButtonMode = popup == PopupDialogs.DMSuitePrograms ? ButtonModes.OKOnly : ButtonModes.OKCancel;
+                    ButtonMode = popup == PopupDialogs.FrequentEnvironments ? ButtonModes.OKOnly : ButtonModes.OKCancel;
                     ResizeMode = ResizeModes.NoResize;
 
                     // One OptionsViewModel serves all four option popups; the popup value tells it
@@ -187,7 +187,7 @@ namespace CyveZo.Fuse.UI.Popups.ViewModels
 
                     CreateWindowTitleCallback(OptionsViewModel.WindowTitleProperty, typeof(OptionsViewModel));
                     break;
-                case PopupDialogs.Feedback:
+                case PopupDialogs.PhysicalProperties:
                     ButtonMode = ButtonModes.OKCancel;
                     ResizeMode = ResizeModes.NoResize;
 
@@ -199,7 +199,7 @@ namespace CyveZo.Fuse.UI.Popups.ViewModels
                     CreateWindowTitleCallback(PhysicalPropertiesViewModel.WindowTitleProperty,
                         typeof(PhysicalPropertiesViewModel));
                     break;
-                case PopupDialogs.ProgramNames:
+                case PopupDialogs.ManageProgramNames:
                     ButtonMode = ButtonModes.OKCancel;
                     ResizeMode = ResizeModes.NoResize;
 
@@ -260,18 +260,18 @@ namespace CyveZo.Fuse.UI.Popups.ViewModels
                     if (!(PopupBaseViewModel is AutoRelateViewModel autoRelateViewModel)) break;
                     WindowTitle = autoRelateViewModel.WindowTitle;
                     break;
-                case PopupDialogs.Locate:
-                case PopupDialogs.Accessories:
-                case PopupDialogs.Compare:
-                case PopupDialogs.DMSuitePrograms:
+                case PopupDialogs.ExperienceLevel:
+                case PopupDialogs.InSituRecalculate:
+                case PopupDialogs.TargetMultiplyer:
+                case PopupDialogs.FrequentEnvironments:
                     if (!(PopupBaseViewModel is OptionsViewModel optionsViewModel)) break;
                     WindowTitle = optionsViewModel.WindowTitle;
                     break;
-                case PopupDialogs.Feedback:
+                case PopupDialogs.PhysicalProperties:
                     if (!(PopupBaseViewModel is PhysicalPropertiesViewModel physicalPropertiesViewModel)) break;
                     WindowTitle = physicalPropertiesViewModel.WindowTitle;
                     break;
-                case PopupDialogs.ProgramNames:
+                case PopupDialogs.ManageProgramNames:
                     if (!(PopupBaseViewModel is ManageProgramNamesViewModel programNamesViewModel)) break;
                     WindowTitle = programNamesViewModel.WindowTitle;
                     break;

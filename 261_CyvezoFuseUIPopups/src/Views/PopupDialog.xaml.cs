@@ -167,8 +167,8 @@ namespace Cyvezo.Fuse.UI.Popups.Views
                 this.PopUpDialogResult = (PopUpDialogResults)this.DialogResult;
             }
 
-            // Any other result keeps the changes made in the popup; only these two revert them.
-            if (this.PopUpDialogResult == PopUpDialogResults.Close || this.PopUpDialogResult == PopUpDialogResults.Disconnect)
+            // Any other result keeps the changes made in the popup; only closing without one reverts them.
+            if (this.PopUpDialogResult == PopUpDialogResults.None)
             {
                 // Revert any changes made if 'x' is clicked
                 if (PopupDialogViewModel != null)
