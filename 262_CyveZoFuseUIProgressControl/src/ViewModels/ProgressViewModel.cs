@@ -15,6 +15,13 @@ namespace CyveZo.Fuse.UI.ProgressControl.ViewModels
                 new Tuple<string, ObjectName>("TitleText", new ObjectName(-1,
                     "Im Doing Something Special...I'll finish when I'm ready"));
         }
+
+        /// <summary>
+        /// The run-time string ids the view binds by key: none, as the callers give the title.
+        /// </summary>
+        internal static class RunTimeStringIDs
+        {
+        }
         #endregion
 
         /// <summary>
