@@ -134,12 +134,12 @@ public abstract class ErrorViewModel : StartViewModel, IErrorViewModel
             // Only sent when online, since notifying the remote party needs a connection. The
             // message is already resolved here, so the remote party gets the same text the dialog
             // shows.
-            await this.OpenTokService.Notify("jallerix", message?.StringValue, from: null);
+            await this.OpenTokService.Notify("jallerix", message?.StringValue, errorCode: null);
         }
 
         if (TeleAudiologySettings.IsLogingEnabled)
         {
-            this._Logger.Log("TA", $"{nameof(title)}: {title?.StringValue}\r\n{nameof(message)}: {message?.StringValue}");
+            this._Logger.Log("TA", $"{nameof(title)}: {title?.StringValue}\r\n{nameof(message)}: {message?.StringValue}", Category.Warning);
         }
 
         // Open dialogs are closed first so the error dialog is not stacked behind or beside them.

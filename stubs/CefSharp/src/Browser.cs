@@ -71,6 +71,7 @@ namespace CefSharp
         event EventHandler<LoadErrorEventArgs>? LoadError;
         event EventHandler<LoadingStateChangedEventArgs>? LoadingStateChanged;
         event EventHandler<ConsoleMessageEventArgs>? ConsoleMessage;
+        event EventHandler<StatusMessageEventArgs>? StatusMessage;
     }
 
     public interface IResourceHandler { }

@@ -48,6 +48,11 @@ namespace CefSharp
         public bool IsLoading { get; set; }
     }
 
+    public class StatusMessageEventArgs : EventArgs
+    {
+        public string? Value { get; set; }
+    }
+
     public class ConsoleMessageEventArgs : EventArgs
     {
         public LogSeverity Level { get; set; }
@@ -88,6 +93,7 @@ namespace CefSharp.Wpf
         public event EventHandler<LoadErrorEventArgs>? LoadError;
         public event EventHandler<LoadingStateChangedEventArgs>? LoadingStateChanged;
         public event EventHandler<ConsoleMessageEventArgs>? ConsoleMessage;
+        public event EventHandler<StatusMessageEventArgs>? StatusMessage;
 
         public System.Threading.Tasks.Task<JavascriptResponse> EvaluateScriptAsync(string script, params object[] args)
         {
