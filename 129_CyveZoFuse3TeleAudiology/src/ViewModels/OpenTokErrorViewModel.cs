@@ -175,7 +175,7 @@ public abstract class OpenTokErrorViewModel : StartViewModel, IOpenTokErrorViewM
 
             if (TeleAudiologySettings.IsLogingEnabled)
             {
-                this._Logger.Log("TA", opentokException);
+                this._Logger.Log("TA", opentokException, Category.Error);
             }
         }
 
@@ -190,7 +190,7 @@ public abstract class OpenTokErrorViewModel : StartViewModel, IOpenTokErrorViewM
 
             if (TeleAudiologySettings.IsLogingEnabled)
             {
-                this._Logger.Log("TA", opentokException);
+                this._Logger.Log("TA", opentokException, Category.Error);
             }
         }
     }
@@ -211,13 +211,13 @@ public abstract class OpenTokErrorViewModel : StartViewModel, IOpenTokErrorViewM
                 this._OpentokInnerException is OpenTokConnectExceptionEventArgs || this._OpentokInnerException is OpenTokSubscribeExceptionEventArgs ||
                 this._OpentokInnerException is OpenTokSignalExceptionEventArgs)
             {
-                title = new ObjectName(id: -1, this._OpentokException?.Title);
-                message = new ObjectName(id: -1, this._OpentokInnerException?.Message);
+                title = new ObjectName(stringID: -1, this._OpentokException?.Title);
+                message = new ObjectName(stringID: -1, this._OpentokInnerException?.Message);
             }
             else
             {
-                title = new ObjectName(id: -1, this._OpentokInnerException?.Title);
-                message = new ObjectName(id: -1, this._OpentokException?.Message);
+                title = new ObjectName(stringID: -1, this._OpentokInnerException?.Title);
+                message = new ObjectName(stringID: -1, this._OpentokException?.Message);
             }
         }
 

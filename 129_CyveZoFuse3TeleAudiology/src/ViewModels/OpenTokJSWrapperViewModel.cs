@@ -304,7 +304,7 @@ namespace CyveZo.Fuse3.TeleAudiology.ViewModels
         {
             Task task = Task.CompletedTask;
             
-            task = OpenTok.SetLogLevelAsync(OpenTokLogLevel.Error);
+            task = OpenTok.SetLogLevelAsync(OpenTokLogLevel.ERROR);
 
             return task;
         }

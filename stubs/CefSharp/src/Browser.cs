@@ -63,8 +63,10 @@ namespace CefSharp
         void Register(string name, object objectToBind, BindingOptions options);
     }
 
-    public interface IWebBrowser
+    public interface IWebBrowser : IDisposable
     {
+        bool IsDisposed { get; }
+        bool IsBrowserInitialized { get; }
         IJavascriptObjectRepository JavascriptObjectRepository { get; }
         bool CanExecuteJavascriptInMainFrame { get; }
         Task<JavascriptResponse> EvaluateScriptAsync(string script, params object[] args);
@@ -72,6 +74,23 @@ namespace CefSharp
         event EventHandler<LoadingStateChangedEventArgs>? LoadingStateChanged;
         event EventHandler<ConsoleMessageEventArgs>? ConsoleMessage;
         event EventHandler<StatusMessageEventArgs>? StatusMessage;
+    }
+
+    public static class WebBrowserExtensions
+    {
+        /// <summary>
+        /// With no engine there is no page to load again.
+        /// </summary>
+        public static void Reload(this IWebBrowser browser, bool ignoreCache = false)
+        {
+        }
+
+        /// <summary>
+        /// With no engine there are no developer tools to open.
+        /// </summary>
+        public static void ShowDevTools(this IWebBrowser browser)
+        {
+        }
     }
 
     public interface IResourceHandler { }

@@ -90,6 +90,10 @@ namespace CefSharp.Wpf
 
         public bool CanExecuteJavascriptInMainFrame => false;
 
+        public bool IsBrowserInitialized => false;
+
+        public bool IsDisposed { get; private set; }
+
         public event EventHandler<LoadErrorEventArgs>? LoadError;
         public event EventHandler<LoadingStateChangedEventArgs>? LoadingStateChanged;
         public event EventHandler<ConsoleMessageEventArgs>? ConsoleMessage;
@@ -102,6 +106,7 @@ namespace CefSharp.Wpf
 
         public void Dispose()
         {
+            IsDisposed = true;
             BrowserSettings?.Dispose();
         }
     }
