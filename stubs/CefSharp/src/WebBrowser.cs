@@ -48,6 +48,11 @@ namespace CefSharp
         public bool IsLoading { get; set; }
     }
 
+    public class StatusMessageEventArgs : EventArgs
+    {
+        public string? Value { get; set; }
+    }
+
     public class ConsoleMessageEventArgs : EventArgs
     {
         public LogSeverity Level { get; set; }
@@ -85,9 +90,14 @@ namespace CefSharp.Wpf
 
         public bool CanExecuteJavascriptInMainFrame => false;
 
+        public bool IsBrowserInitialized => false;
+
+        public bool IsDisposed { get; private set; }
+
         public event EventHandler<LoadErrorEventArgs>? LoadError;
         public event EventHandler<LoadingStateChangedEventArgs>? LoadingStateChanged;
         public event EventHandler<ConsoleMessageEventArgs>? ConsoleMessage;
+        public event EventHandler<StatusMessageEventArgs>? StatusMessage;
 
         public System.Threading.Tasks.Task<JavascriptResponse> EvaluateScriptAsync(string script, params object[] args)
         {
@@ -96,6 +106,7 @@ namespace CefSharp.Wpf
 
         public void Dispose()
         {
+            IsDisposed = true;
             BrowserSettings?.Dispose();
         }
     }
