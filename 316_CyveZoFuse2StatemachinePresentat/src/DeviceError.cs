@@ -20,6 +20,8 @@ namespace CyveZo.Fuse2.StatemachinePresentation.ViewModels
         Any,
         NotSupportedEarbudMode,
         RemParameterViolationError,
-        RemRunningStoredComputationsError
+        RemRunningStoredComputationsError,
+        BatteryLevelJALLERIXMinReq,
+        BatteryLevelJALLERIXMaxReq
     }
 }

@@ -30,6 +30,8 @@ namespace CyveZo.Fuse2.ExpressFit.Common
         public const string PhysicalPropertiesSide = "PhysicalPropertiesSide";
 
         public const string DetectedSide = "DetectedSide";
+        public const string LeftProduct = "LeftProduct";
+        public const string RightProduct = "RightProduct";
         public const string ExternalArg = "ExternalArg";
         /// <summary>
         /// ConnectionLostSuperState checks this key by presence only.

@@ -14,6 +14,7 @@ using CyveZo.Fuse3.IconPack;
 using CyveZo.Fuse3.Material;
 using CyveZo.Fuse3.Presentation;
 using CyveZo.Fuse3.Presentation.Interfaces;
+using BaseViewModel = CyveZo.Fuse3.Presentation.BaseViewModel;
 using CyveZo.XPlatform.Common;
 using CyveZo.XPlatform.Curves;
 

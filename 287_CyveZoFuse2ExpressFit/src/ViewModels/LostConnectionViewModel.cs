@@ -1,6 +1,6 @@
 namespace CyveZo.Fuse2.ExpressFit.ViewModels
 {
-    using Prism.Commands;
+    using global::Prism.Commands;
     using CyveZo.Fuse3.Presentation.Interfaces;
     using CyveZo.Fuse2.StatemachinePresentation;
     using CyveZo.Fuse2.StatemachinePresentation.ViewModels;

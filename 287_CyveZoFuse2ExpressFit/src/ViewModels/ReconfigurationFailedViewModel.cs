@@ -65,7 +65,7 @@ namespace CyveZo.Fuse2.ExpressFit.ViewModels
 		{
 			if (itemsViewModel != null)
 			{
-				var button1LayoutContentViewModel = PresentationFactory.CreateLayoutContentViewModel<ITextViewModel>(LayoutTypes.StackMedium);
+				var button1LayoutContentViewModel = PresentationFactory.CreateLayoutContentViewModel<ITextViewModel>(LayoutTypes.Information);
 				button1LayoutContentViewModel.Title.Text = GetString(RuntimeStrings.Title);
 
 				// The Error thumbnail marks this entry as a failure state in the shared

@@ -136,7 +136,7 @@ namespace CyveZo.Fuse2.ExpressFit.ViewModels
 		{
 			if (itemsViewModel != null)
 			{
-				var button1LayoutContentViewModel = PresentationFactory.CreateLayoutContentViewModel<ITextViewModel>(LayoutTypes.StackMedium);
+				var button1LayoutContentViewModel = PresentationFactory.CreateLayoutContentViewModel<ITextViewModel>(LayoutTypes.Information);
 				button1LayoutContentViewModel.Title.Text = GetString(RuntimeStrings.DbSplTitle);
 
 				button1LayoutContentViewModel.Thumbnail.Content = ProgressStates.Update;

@@ -50,7 +50,7 @@ namespace CyveZo.Fuse2.ExpressFit.ViewModels
 			_UserInteractionContent.Spacing = MaterialAllSizes.Size6;
 			// Any side other than Right, including Both or None, gets the left-instrument header.
 			var header = GetString(Side == EarSide.Right ? RuntimeStrings.RightInstrument : RuntimeStrings.LeftInstrument);
-			_UserInteractionContent.AddContent(CreateSaveProgress(header, ProgressStates.Waiting, LayoutTypes.StackMedium));
+			_UserInteractionContent.AddContent(CreateSaveProgress(header, ProgressStates.Waiting, LayoutTypes.Information));
 			// The database row is always created; instrument and cloud rows are created only when
 			// their flag is set in saveProgressType.
 			_DatabaseSaveProgress = CreateSaveProgress(GetString(RuntimeStrings.SaveToDatabase));
@@ -108,7 +108,7 @@ namespace CyveZo.Fuse2.ExpressFit.ViewModels
 			}
 		}
 
-		private IBindableContentControlViewModel<ILayoutViewModel> CreateSaveProgress(ObjectName title, ProgressStates progressState = ProgressStates.Waiting, LayoutTypes layoutTypes = LayoutTypes.StackSmall)
+		private IBindableContentControlViewModel<ILayoutViewModel> CreateSaveProgress(ObjectName title, ProgressStates progressState = ProgressStates.Waiting, LayoutTypes layoutTypes = LayoutTypes.Footnote)
 		{
 			var layoutViewModel = _PresentationFactory.CreateLayoutViewModel(layoutTypes);
 			layoutViewModel.Title.Text = title;

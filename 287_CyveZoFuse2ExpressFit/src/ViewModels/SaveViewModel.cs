@@ -63,7 +63,7 @@ namespace CyveZo.Fuse2.ExpressFit.ViewModels
 		private readonly IFittingAPIConnectionHandler _ConnectionHandler;
 		private readonly IFittingAPILockUnlockHandler _LockUnlockHandler;
 		private IFuseContext _Context;
-		private IBindableContentControlViewModel<IProgressViewModel> _MainProgressViewModel;
+		private IBindableContentControlViewModel<CyveZo.Fuse3.Component.Interfaces.IProgressViewModel> _MainProgressViewModel;
 		private readonly ISaveSideProgressViewModel _LeftSaveProgressViewModel;
 		private readonly ISaveSideProgressViewModel _RightSaveProgressViewModel;
 		private readonly IEventAggregator _EventAggregator;

@@ -3,8 +3,8 @@ namespace CyveZo.Fuse2.ExpressFit.ViewModels
     using System;
     using System.Threading.Tasks;
     using System.Windows;
-    using Prism.Commands;
-    using Prism.Services.Dialogs;
+    using global::Prism.Commands;
+    using global::Prism.Services.Dialogs;
     using CyveZo.Fuse2.ContextClient;
     using CyveZo.Fuse2.ExpressFit.ViewModels.Interfaces;
     using CyveZo.Fuse2.FittingFrameWorkAPI.Interfaces;
@@ -36,7 +36,7 @@ namespace CyveZo.Fuse2.ExpressFit.ViewModels
         #endregion
 
         #region Private Fields
-        private IBindableContentControlViewModel<IProgressViewModel> _ProgressViewModel;
+        private IBindableContentControlViewModel<CyveZo.Fuse3.Component.Interfaces.IProgressViewModel> _ProgressViewModel;
         #endregion
 
 

@@ -12,7 +12,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
-using static CyveZo.Fuse2.ExpressFit.Views.ProductValidation.InvalidProductView;
 
 namespace CyveZo.Fuse2.ExpressFit.ExpressFitStateMachine.States
 {
@@ -182,17 +181,17 @@ namespace CyveZo.Fuse2.ExpressFit.ExpressFitStateMachine.States
         private bool ShouldValidatePinCode()
         {
             // A missing DetectedSide is treated as NA.
-            var detectedSide = Context.Parameters["DetectedSide"]?.GetValueAs<EarSide>() ?? EarSide.NA;
-            var validateSide = _ConnectionValidator.GetValidatePinCodeSide(EarSide.NA, detectedSide);
+            var detectedSide = Context.Parameters["DetectedSide"]?.GetValueAs<EarSide>() ?? EarSide.None;
+            var validateSide = _ConnectionValidator.GetValidatePinCodeSide(EarSide.None, detectedSide);
 
             // ValidatePinCodeSide is recorded only when some side needs its PIN checked.
             // PinCodeValidationState reads it from the parameters.
-            if (validateSide != EarSide.NA)
+            if (validateSide != EarSide.None)
             {
                 Context.Parameters.Add("ValidatePinCodeSide", validateSide);
             }
 
-            return validateSide != EarSide.NA;
+            return validateSide != EarSide.None;
         }
 
         private bool IsBinauralMismatch()
@@ -223,14 +222,14 @@ namespace CyveZo.Fuse2.ExpressFit.ExpressFitStateMachine.States
         private bool IsInDFUMode()
         {
             var deviceInDFUModeSide = _ConnectionHandler.GetConnectedDeviceInDFUModeSide();
-            var deviceInDFUMode = deviceInDFUModeSide != EarSide.NA;
+            var deviceInDFUMode = deviceInDFUModeSide != EarSide.None;
 
             if (deviceInDFUMode)
             {
                 // DfuMode is stored as the connection result so that ConnectionFailedState can
                 // tell this case apart from an ordinary connection failure.
                 Context.Parameters.Add("DeviceInDFUModeSide", deviceInDFUModeSide);
-                Context.Parameters.Add("ConnectionResult", CommunicationStatusMessage.DfuMode);
+                Context.Parameters.Add("ConnectionResult", CommunicationStatusMessage.DeviceConnectedInDFUMode);
             }
 
             return deviceInDFUMode;
@@ -253,7 +252,7 @@ namespace CyveZo.Fuse2.ExpressFit.ExpressFitStateMachine.States
         {
             var detectedDeviceMajorVersionNotSupportedSide = _ConnectionHandler.GetDetectedDeviceMajorVersionNotSupportedSide();
             // NA means no side reported an unsupported major version.
-            var detectedDeviceMajorVersionIsSupported = detectedDeviceMajorVersionNotSupportedSide == EarSide.NA;
+            var detectedDeviceMajorVersionIsSupported = detectedDeviceMajorVersionNotSupportedSide == EarSide.None;
 
             if (!detectedDeviceMajorVersionIsSupported)
             {

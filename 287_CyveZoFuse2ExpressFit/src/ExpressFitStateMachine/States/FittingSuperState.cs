@@ -70,17 +70,17 @@ namespace CyveZo.Fuse2.ExpressFit.ExpressFitStateMachine.States
             // a single-ear fitting from being stopped by the audiogram of the absent ear.
             var invalidAudiogramSide = _ConnectionValidator.GetMissingAudiogramMinimumPointsSide(MinimumPoints);
 
-            invalidAudiogramSide.ExcludeIf(() => !Context.Parameters.Has("LeftProduct"), EarSide.L);
-            invalidAudiogramSide.ExcludeIf(() => !Context.Parameters.Has("RightProduct"), EarSide.R);
+            invalidAudiogramSide.ExcludeIf(() => !Context.Parameters.Has("LeftProduct"), EarSide.Left);
+            invalidAudiogramSide.ExcludeIf(() => !Context.Parameters.Has("RightProduct"), EarSide.Right);
 
             // InvalidAudiogramSide is added only when some side fails, and InvalidAudiogramState
             // reads it.
-            if (invalidAudiogramSide != EarSide.NA)
+            if (invalidAudiogramSide != EarSide.None)
             {
                 Context.Parameters.Add("InvalidAudiogramSide", invalidAudiogramSide);
             }
 
-            return invalidAudiogramSide != EarSide.NA;
+            return invalidAudiogramSide != EarSide.None;
         }
     }
 }

@@ -89,7 +89,7 @@ namespace CyveZo.Fuse2.ExpressFit.ExpressFitStateMachine.States
                 parameters = new ParameterCollection();
                 parameters.Add(Back, true);
             }
-            ActionPerformed?.Invoke(parameters).Await();
+            Context.RaiseActionPerformed(parameters).Await();
         }
     }
 }

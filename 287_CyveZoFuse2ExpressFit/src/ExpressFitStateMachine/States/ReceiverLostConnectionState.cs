@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Collections.Immutable;
 using System.Threading.Tasks;
-using static CyveZo.Fuse2.ExpressFit.ExpressFitIDs;
 using CyveZo.Fuse3.Shared.Common;
 using Prism.Regions;
 using CyveZo.Fuse2.StateMachineCore;

@@ -92,17 +92,17 @@ namespace CyveZo.Fuse2.ExpressFit.ExpressFitStateMachine.States
             // selection page is never shown.
             if (_SessionProperties.IsDetectableReceiverSupported)
             {
-                reconfigureSelectionSide = EarSide.NA;
+                reconfigureSelectionSide = EarSide.None;
             }
 
-            if (reconfigureSelectionSide != EarSide.NA)
+            if (reconfigureSelectionSide != EarSide.None)
             {
                 // ReconfigureSelectionState reads this side, and it is added only when the
                 // selection is shown.
                 Context.Parameters.Add("ReconfigureSelectionSide", reconfigureSelectionSide);
             }
 
-            return reconfigureSelectionSide != EarSide.NA;
+            return reconfigureSelectionSide != EarSide.None;
         }
 
         private bool IsMultipleCompressionModesAvailable()
@@ -113,7 +113,7 @@ namespace CyveZo.Fuse2.ExpressFit.ExpressFitStateMachine.States
             // A missing product passes a null calibration for that side.
             var compressionSelectionSide = _ConnectionValidator.GetCompressionSelectionAvailableSide(leftProduct?.CurrentDeviceCalibration, rightProduct?.CurrentDeviceCalibration);
 
-            hasMultipleCompressionModes = compressionSelectionSide!= EarSide.NA;
+            hasMultipleCompressionModes = compressionSelectionSide!= EarSide.None;
 
             if (hasMultipleCompressionModes)
             {

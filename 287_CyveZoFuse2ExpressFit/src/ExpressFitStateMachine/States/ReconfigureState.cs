@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using System.Collections.Immutable;
-using static CyveZo.Fuse2.ExpressFit.ExpressFitIDs;
 using CyveZo.Fuse3.Shared.Common;
 using Unity;
 using CyveZo.XPlatform.HardwareExtensions;

@@ -1,4 +1,5 @@
 using CyveZo.Fuse3.Presentation.Interfaces;
+using IBaseViewModel = CyveZo.Fuse3.Presentation.Interfaces.IBaseViewModel;
 using CyveZo.Fuse2.UICommon;
 using CyveZo.Fuse3.Bindable.Interfaces;
 using CyveZo.XPlatform.Common;
