@@ -521,5 +521,10 @@ namespace CyveZo.Fuse2.UICommon
     /// </summary>
     public class SaveCompletedEvent : CyveZoFittingEvent<EventArgs> { }
 
+    /// <summary>
+    /// A save to the instruments started or ended (its action info type), for the instruments' lock status.
+    /// </summary>
+    public class SaveToInstrumentEvent : CyveZoFittingEvent<EventArgs<object>> { }
+
     #endregion
 }

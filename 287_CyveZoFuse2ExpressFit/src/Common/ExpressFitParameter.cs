@@ -31,6 +31,8 @@ namespace CyveZo.Fuse2.ExpressFit.Common
 
         public const string DetectedSide = "DetectedSide";
         public const string LeftProduct = "LeftProduct";
+        public const string LeftDeviceInformation = "LeftDeviceInformation";
+        public const string RightDeviceInformation = "RightDeviceInformation";
         public const string RightProduct = "RightProduct";
         public const string ExternalArg = "ExternalArg";
         /// <summary>

@@ -93,11 +93,11 @@ namespace CyveZo.Fuse2.ExpressFit.ViewModels
 
         private void SetupSideLabel()
         {
-            var layoutViewModel = _PresentationFactory.CreateLayoutViewModel(LayoutTypes.Horizontal);
+            var layoutViewModel = _PresentationFactory.CreateLayoutViewModel(LayoutTypes.Information);
             layoutViewModel.Title.Text = Side == EarSide.Left ? GetString(RuntimeStrings.LeftEar) : GetString(RuntimeStrings.RightEar);
-            layoutViewModel.Title.FontSize = FontSize.Large;
+            layoutViewModel.Title.FontSize = FontSize.H3;
             layoutViewModel.Thumbnail.Content = IconTypes.EarRight;
-            layoutViewModel.Thumbnail.SetWidth(MaterialAllSizes.Thumb);
+            layoutViewModel.Thumbnail.SetWidth(MaterialAllSizes.Size6);
             SideLabel = _PresentationFactory.CreateBindableContentControlViewModel(layoutViewModel);
         }
 
@@ -141,7 +141,7 @@ namespace CyveZo.Fuse2.ExpressFit.ViewModels
                     audiogramOptions.Add(new AudiogramOptionViewModel(GetString(RuntimeStrings.SessionAudiogram), audiogram.GetConventionalACCurve()));
                 }
                 // A missing in-situ block counts as having no data, the same as an empty one.
-                if (audiogram.InsituAirConduction?.HasData() == true)
+                if (audiogram.GetInSituACCurve()?.HasData() == true)
                 {
                     audiogramOptions.Add(new AudiogramOptionViewModel(GetString(RuntimeStrings.InSitu), audiogram.GetInSituACCurve()));
                 }
@@ -183,7 +183,7 @@ namespace CyveZo.Fuse2.ExpressFit.ViewModels
             var selectedOption = AudiogramOptionsComboBoxViewModel.SelectedItem?.Content;
             // The result is false when there is no selection or the option has no curve, so "not
             // in-situ" also covers the empty case.
-            IsInsituSelected = selectedOption?.Curve?.Type == XPlatform.Curves.AudiogramCurveType.InSitu;
+            IsInsituSelected = selectedOption?.Curve?.Type == XPlatform.Curves.AudiogramCurveType.AC_insitu;
         }
     }
 }

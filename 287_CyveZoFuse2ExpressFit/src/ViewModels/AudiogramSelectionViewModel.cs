@@ -132,7 +132,7 @@ namespace CyveZo.Fuse2.ExpressFit.ViewModels
         private IObjectItemsViewModel AddInteractionContents()
         {
             var interactionContentViewModel = _PresentationFactory.CreateObjectItemsViewModel();
-            var instructionViewModel = _PresentationFactory.CreateLayoutViewModel(LayoutTypes.Primary);
+            var instructionViewModel = _PresentationFactory.CreateLayoutViewModel(LayoutTypes.Title);
             instructionViewModel.Title.Text = GetString(RuntimeStrings.ChooseAudiogram);
             var bindableInstructionViewModel = _PresentationFactory.CreateBindableContentControlViewModel(instructionViewModel, true);
             interactionContentViewModel.AddContent(bindableInstructionViewModel);

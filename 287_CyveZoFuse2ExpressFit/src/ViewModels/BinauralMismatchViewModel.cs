@@ -104,10 +104,10 @@ namespace CyveZo.Fuse2.ExpressFit.ViewModels
         {
             if (itemsViewModel != null)
             {
-                var instructionViewModel = PresentationFactory.CreateLayoutContentViewModel<ITextViewModel>(LayoutTypes.Secondary);
+                var instructionViewModel = PresentationFactory.CreateLayoutContentViewModel<ITextViewModel>(LayoutTypes.Information);
                 instructionViewModel.Title.Text = GetString(RuntimeStrings.Title);
-                instructionViewModel.Thumbnail.Content = ProgressStates.Secondary;
-                ITextViewModel supportingTextViewModel = PresentationFactory.CreateTextViewModel(LayoutTypes.Primary);
+                instructionViewModel.Thumbnail.Content = ProgressStates.Information;
+                ITextViewModel supportingTextViewModel = PresentationFactory.CreateTextViewModel(LayoutTypes.Title);
                 // The indexer throws KeyNotFoundException for any CanFitBinaural value that has no
                 // entry in the map.
                 supportingTextViewModel.Text = GetString(_MismatchTypeSupportingStrings[_BinauralMimatchType]);
@@ -141,16 +141,16 @@ namespace CyveZo.Fuse2.ExpressFit.ViewModels
             return new Dictionary<CanFitBinaural, string>
             {
                 { CanFitBinaural.OK, RuntimeStrings.SupportingTextOK },
-                { CanFitBinaural.MisMatchWithAccessories, RuntimeStrings.SupportingTextMisMatchAccessories },
+                { CanFitBinaural.MisMatchAccessories, RuntimeStrings.SupportingTextMisMatchAccessories },
                 { CanFitBinaural.MisMatchAlgo, RuntimeStrings.SupportingTextMisMatchAlgo },
                 { CanFitBinaural.MisMatchFamilyGroup, RuntimeStrings.SupportingTextMisMatchFamilyGroup },
                 { CanFitBinaural.MisMatchMFI, RuntimeStrings.SupportingTextMisMatchMFI },
                 { CanFitBinaural.MisMatchWireless, RuntimeStrings.SupportingTextMisMatchWireless },
-                { CanFitBinaural.OkWithCQCIC, RuntimeStrings.SupportingTextMisMatchCICWireless },
-                { CanFitBinaural.OkWithAccessories, RuntimeStrings.IncompatibleReceiverWarning },
-                { CanFitBinaural.OkWithCROSSTransmitter, RuntimeStrings.CROSTransmitterOnBothSidesWarning },
-                { CanFitBinaural.OkWithCROSS, RuntimeStrings.CROSMismatchWarning },
-                { CanFitBinaural.OkWithDedicatedBimodal, RuntimeStrings.DedicatedBimodalOnBothSidesWarning },
+                { CanFitBinaural.MisMatchCICWireless, RuntimeStrings.SupportingTextMisMatchCICWireless },
+                { CanFitBinaural.MisMatchReceiverType, RuntimeStrings.IncompatibleReceiverWarning },
+                { CanFitBinaural.MisMatchCROSTransmitters, RuntimeStrings.CROSTransmitterOnBothSidesWarning },
+                { CanFitBinaural.MisMatchCROSFittingSupport, RuntimeStrings.CROSMismatchWarning },
+                { CanFitBinaural.MisMatchDedicatedBimodal, RuntimeStrings.DedicatedBimodalOnBothSidesWarning },
             };
         }
     }

@@ -69,12 +69,12 @@ namespace CyveZo.Fuse2.ExpressFit.ViewModels
         private void AddInteractionContents(IObjectItemsViewModel itemsViewModel)
         {
             // item 1
-            IBindableContentControlViewModel<ILayoutContentObjectItemsViewModel> item1 = PresentationFactory.CreateLayoutContentObjectItemsContentViewModel(LayoutTypes.SingleWithContent);
+            IBindableContentControlViewModel<ILayoutContentObjectItemsViewModel> item1 = PresentationFactory.CreateLayoutContentObjectItemsContentViewModel(LayoutTypes.Information);
             item1.Content.Title.Text = GetString(RuntimeStrings.Title);
 
             // A null parameter maps to the enum's default value, not to DEFAULT_OPTION, so radio
             // items must always pass a mode.
-            var command = new Prism.Commands.DelegateCommand<CurveCompressionMode?>((p) => { _CurrentOption = p.GetValueOrDefault(); });
+            var command = new global::Prism.Commands.DelegateCommand<CurveCompressionMode?>((p) => { _CurrentOption = p.GetValueOrDefault(); });
             string groupName = GetGroupName(ConcernedSide);
             // For a binaural fitting only the right ear's feature is read, so both ears are
             // offered the options the right instrument lists.

@@ -111,11 +111,11 @@ namespace CyveZo.Fuse2.ExpressFit.ViewModels
                 return;
 
             // item 2
-            ILayoutContentViewModel<ITextViewModel> item2 = PresentationFactory.CreateLayoutContentViewModel<ITextViewModel>(LayoutTypes.ContainerWithBackgroundHorizontal);
+            ILayoutContentViewModel<ITextViewModel> item2 = PresentationFactory.CreateLayoutContentViewModel<ITextViewModel>(LayoutTypes.Information);
             item2.Title.Text = GetString(RuntimeStrings.DbSplTitle);
-            item2.Thumbnail.Content = ProgressStates.Info;
+            item2.Thumbnail.Content = ProgressStates.Information;
 
-            ITextViewModel item2Content = PresentationFactory.CreateTextViewModel(LayoutTypes.Container);
+            ITextViewModel item2Content = PresentationFactory.CreateTextViewModel(LayoutTypes.Information);
 
             item2Content.Text = GetString(RuntimeStrings.DbSplSupportingText);
             item2.Content = item2Content;

@@ -41,11 +41,11 @@ namespace CyveZo.Fuse2.ExpressFit.ViewModels
             if (itemsViewModel != null)
             {
                 // item 1
-                ILayoutContentViewModel<ITextViewModel> item1 = PresentationFactory.CreateLayoutContentViewModel<ITextViewModel>(LayoutTypes.ContainerWithBackgroundHorizontal);
+                ILayoutContentViewModel<ITextViewModel> item1 = PresentationFactory.CreateLayoutContentViewModel<ITextViewModel>(LayoutTypes.Information);
                 item1.Title.Text = GetString(RuntimeStrings.Title);
                 item1.Thumbnail.Content = ProgressStates.Error;
 
-                ITextViewModel item1Content = PresentationFactory.CreateTextViewModel(LayoutTypes.Container);
+                ITextViewModel item1Content = PresentationFactory.CreateTextViewModel(LayoutTypes.Information);
                 item1Content.Text = GetString(RuntimeStrings.SupportingText);
                 item1.Content = item1Content;
                 var item1ParentContent = PresentationFactory.CreateBindableContentControlViewModel(item1);

@@ -114,11 +114,11 @@ namespace CyveZo.Fuse2.ExpressFit.ViewModels
             // Cancel Footer Button
             ICommand homeCommand = new DelegateCommand(() => { OnCancel().Await(); });
             footerItems.Add(PresentationFactory.CreateFooterItem(homeCommand, 
-                GetString(RuntimeStrings.Cancel), null, null, "",FooterButtonType.TertiaryFooter));
+                GetString(RuntimeStrings.Cancel), null, null, "",FooterButtonType.Tertiary));
             
             // Back Footer button
             ICommand onExitCommand = new DelegateCommand(() => { this.OnExit().Await(); });
-            footerItems.Add(PresentationFactory.CreateFooterItem(onExitCommand, GetString(RuntimeStrings.Back), null, null, "",FooterButtonType.TertiaryFooter));
+            footerItems.Add(PresentationFactory.CreateFooterItem(onExitCommand, GetString(RuntimeStrings.Back), null, null, "",FooterButtonType.Tertiary));
 
             return footerItems;
         }
@@ -133,7 +133,7 @@ namespace CyveZo.Fuse2.ExpressFit.ViewModels
             IMessageViewParameter message = new MessageViewParameter
             {
                 Message = StringService.GetString(RuntimeStrings.CalibrationRequiredForMaRIEMessage),
-                Thumbnail = ProgressStates.FAILURE,
+                Thumbnail = ProgressStates.Error,
                 PositiveLabel = StringService.GetString("2197")
             };
 

@@ -72,11 +72,11 @@ namespace CyveZo.Fuse2.ExpressFit.ViewModels
         {
             if (itemsViewModel != null)
             {
-                ILayoutContentViewModel<ITextViewModel> item1 = PresentationFactory.CreateLayoutContentViewModel<ITextViewModel>(LayoutTypes.ContainerWithBackgroundHorizontal);
+                ILayoutContentViewModel<ITextViewModel> item1 = PresentationFactory.CreateLayoutContentViewModel<ITextViewModel>(LayoutTypes.Information);
                 item1.Title.Text = GetString(RuntimeStrings.Title);
                 item1.Thumbnail.Content = ProgressStates.Error;
 
-                ITextViewModel item1Content = PresentationFactory.CreateTextViewModel(LayoutTypes.Container);
+                ITextViewModel item1Content = PresentationFactory.CreateTextViewModel(LayoutTypes.Information);
                 // The text differs for one ear against both, so the wording matches how many
                 // instruments were rejected.
                 item1Content.Text = ConcernedSide.IsMonaural() ? GetString(RuntimeStrings.SupportingTextMonaural) : GetString(RuntimeStrings.SupportingTextBinaural);

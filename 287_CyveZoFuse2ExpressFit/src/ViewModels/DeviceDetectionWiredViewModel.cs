@@ -1,3 +1,4 @@
+using CyveZo.Fuse2.ExpressFit.Common;
 using Prism.Events;
 using CyveZo.Fuse2.ExpressFit.ViewModels.Interfaces;
 using CyveZo.Fuse2.FittingFrameWorkAPI.Interfaces;
@@ -86,11 +87,11 @@ namespace CyveZo.Fuse2.ExpressFit.ViewModels
                 // DetectionFailed; otherwise it gets the devices plus the detected side.
                 if (!_Parameters.Any())
                 {
-                    _Parameters.Add(StateMachineParameterNames.DetectionFailed, true);
+                    _Parameters.Add(ExpressFitParameter.DetectionFailed, true);
                 }
                 else
                 {
-                    _Parameters.Add(StateMachineParameterNames.DetectedSide, _ConnectionHandler.DetectedSide);
+                    _Parameters.Add(ExpressFitParameter.DetectedSide, _ConnectionHandler.DetectedSide);
                 }
 
                 await Context.RaiseActionPerformed(_Parameters);
@@ -127,12 +128,12 @@ namespace CyveZo.Fuse2.ExpressFit.ViewModels
                 IObjectItemsViewModel scrollViewContainersVM = PresentationFactory.CreateObjectItemsViewModel();
                 scrollViewContainersVM.Orientation = ItemOrientation.Vertical;
 
-                IBindableContentControlViewModel<IProgressViewModel> pvm = PresentationFactory.CreateProgressViewModelContentViewModel();
+                IBindableContentControlViewModel<CyveZo.Fuse3.Component.Interfaces.IProgressViewModel> pvm = PresentationFactory.CreateProgressViewModelContentViewModel();
                 pvm.Content = PresentationFactory.CreateProgressViewModel(GetString(RuntimeStrings.Detecting), true, 100);
 
                 scrollViewContainersVM.AddContent(pvm);
 
-                mainContentsPerSide.Add(EarSide.LeftRight, scrollViewContainersVM);
+                mainContentsPerSide.Add(EarSide.Both, scrollViewContainersVM);
             }
 
             return Task.CompletedTask;
@@ -148,13 +149,13 @@ namespace CyveZo.Fuse2.ExpressFit.ViewModels
         /// </summary>
         private void OnDeviceDetected(EventArgs<IDeviceInformation> args)
         {
-            if (args.Value.ConnectedSide.ContainsSide(EarSide.RightHIInstrument))
+            if (args.Value.ConnectedSide.ContainsSide(EarSide.Right))
             {
-                ProcessDetectedDevicesForSide(EarSide.RightHIInstrument, args.Value);
+                ProcessDetectedDevicesForSide(EarSide.Right, args.Value);
             }
-            else if (args.Value.ConnectedSide.ContainsSide(EarSide.LeftHIInstrument))
+            else if (args.Value.ConnectedSide.ContainsSide(EarSide.Left))
             {
-                ProcessDetectedDevicesForSide(EarSide.LeftHIInstrument, args.Value);
+                ProcessDetectedDevicesForSide(EarSide.Left, args.Value);
             }
         }
 
@@ -178,8 +179,8 @@ namespace CyveZo.Fuse2.ExpressFit.ViewModels
                 _ConnectionHandler.SetSelectedDeviceForConnection(deviceInformation, side);
                 // Adding the same side twice goes to ParameterCollection.Add, so a second event
                 // for one side depends on how that collection treats duplicate keys.
-                AddParameter(side == EarSide.RightHIInstrument ? StateMachineParameterNames.RightProduct : StateMachineParameterNames.LeftProduct, product);
-                AddParameter(side == EarSide.RightHIInstrument ? StateMachineParameterNames.RightDeviceInformation : StateMachineParameterNames.LeftDeviceInformation, deviceInformation);
+                AddParameter(side == EarSide.Right ? ExpressFitParameter.RightProduct : ExpressFitParameter.LeftProduct, product);
+                AddParameter(side == EarSide.Right ? ExpressFitParameter.RightDeviceInformation : ExpressFitParameter.LeftDeviceInformation, deviceInformation);
 
                 _HostHandler.SetHiTimeStamp(side);
 

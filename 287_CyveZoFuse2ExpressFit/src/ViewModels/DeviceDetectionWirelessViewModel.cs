@@ -1,3 +1,4 @@
+using CyveZo.Fuse2.ExpressFit.Common;
 using Prism.Commands;
 using Prism.Events;
 using Prism.Regions;
@@ -112,10 +113,10 @@ namespace CyveZo.Fuse2.ExpressFit.ViewModels
 
             // Left is processed before right; each side adds its parameters only when both a
             // product and device information are selected.
-            ProcessSelectedDeviceForSide(EarSide.LeftHIInstrument, paramCollection);
-            ProcessSelectedDeviceForSide(EarSide.RightHIInstrument, paramCollection);
+            ProcessSelectedDeviceForSide(EarSide.Left, paramCollection);
+            ProcessSelectedDeviceForSide(EarSide.Right, paramCollection);
             // DetectedSide is always sent, even when neither side had a selection.
-            paramCollection.Add(StateMachineParameterNames.DetectedSide, _ConnectionHandler.DetectedSide);
+            paramCollection.Add(ExpressFitParameter.DetectedSide, _ConnectionHandler.DetectedSide);
 
             return _Context.RaiseActionPerformed(paramCollection);
         }
@@ -133,8 +134,8 @@ namespace CyveZo.Fuse2.ExpressFit.ViewModels
 
         private void ProcessSelectedDeviceForSide(EarSide side, ParameterCollection parameters)
         {
-            string deviceInformationParameterName = (side == EarSide.LeftHIInstrument) ? StateMachineParameterNames.LeftDeviceInformation : StateMachineParameterNames.RightDeviceInformation;
-            string productParameterName = (side == EarSide.LeftHIInstrument) ? StateMachineParameterNames.LeftProduct : StateMachineParameterNames.RightProduct;
+            string deviceInformationParameterName = (side == EarSide.Left) ? ExpressFitParameter.LeftDeviceInformation : ExpressFitParameter.RightDeviceInformation;
+            string productParameterName = (side == EarSide.Left) ? ExpressFitParameter.LeftProduct : ExpressFitParameter.RightProduct;
 
             var product = DiscoveredDevicesViewModel.GetSelectedProductForSide(side);
             var deviceInformation = DiscoveredDevicesViewModel.GetDeviceInformationForSide(side);
@@ -149,7 +150,7 @@ namespace CyveZo.Fuse2.ExpressFit.ViewModels
                 bool crosTx = DiscoveredDevicesViewModel.IsCrosTxSide(side);
                 if (crosTx)
                 {
-                    parameters.Add(StateMachineParameterNames.CrosTxSide, side);
+                    parameters.Add(ExpressFitParameter.CrosTxSide, side);
                 }
                 HostHandler.SetHiTimeStamp(side);
 
@@ -182,8 +183,8 @@ namespace CyveZo.Fuse2.ExpressFit.ViewModels
 
         private bool HasDiscoveredItemErrors(ParameterCollection parameters)
         {
-            return parameters.HasAnyOfTheseParameters([StateMachineParameterNames.LeftDiscoveredItemError, 
-                StateMachineParameterNames.RightDiscoveredItemError, StateMachineParameterNames.NoReceiverError]);
+            return parameters.HasAnyOfTheseParameters([ExpressFitParameter.LeftDiscoveredItemError, 
+                ExpressFitParameter.RightDiscoveredItemError, ExpressFitParameter.NoReceiverError]);
         }
 
         /// <summary>
@@ -192,23 +193,23 @@ namespace CyveZo.Fuse2.ExpressFit.ViewModels
         /// </summary>
         private void AddAnyDiscoveredItemErrors(ParameterCollection parameters)
         {
-            var errorLeft = DiscoveredDevicesViewModel.GetDiscoveredItemErrorForSide(EarSide.LeftHIInstrument);
-            var errorRight = DiscoveredDevicesViewModel.GetDiscoveredItemErrorForSide(EarSide.RightHIInstrument);
+            var errorLeft = DiscoveredDevicesViewModel.GetDiscoveredItemErrorForSide(EarSide.Left);
+            var errorRight = DiscoveredDevicesViewModel.GetDiscoveredItemErrorForSide(EarSide.Right);
             var noReceivers = DiscoveredDevicesViewModel.GetDiscoveredItemErrorForSide(EarSide.None);
 
             if (errorLeft != null)
             {
-                parameters.Add(StateMachineParameterNames.LeftDiscoveredItemError, errorLeft);
+                parameters.Add(ExpressFitParameter.LeftDiscoveredItemError, errorLeft);
             }
 
             if (errorRight != null)
             {
-                parameters.Add(StateMachineParameterNames.RightDiscoveredItemError, errorRight);
+                parameters.Add(ExpressFitParameter.RightDiscoveredItemError, errorRight);
             }
 
             if (noReceivers != null)
             {
-                parameters.Add(StateMachineParameterNames.NoReceiverError, noReceivers);
+                parameters.Add(ExpressFitParameter.NoReceiverError, noReceivers);
             }
         }
         
@@ -222,7 +223,7 @@ namespace CyveZo.Fuse2.ExpressFit.ViewModels
             // The cancel task is awaited from a synchronous command delegate.
             ICommand onCancelCommand = new DelegateCommand(() => { OnCancel().Await(); });
             footerItems.Add(PresentationFactory.CreateFooterItem(onCancelCommand, 
-                GetString(RuntimeStrings.Cancel), null, null, "", FooterButtonType.SecondaryFooter));
+                GetString(RuntimeStrings.Cancel), null, null, "", FooterButtonType.Secondary));
 
             return footerItems;
         }

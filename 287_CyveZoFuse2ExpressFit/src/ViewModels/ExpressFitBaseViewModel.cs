@@ -117,7 +117,7 @@ namespace CyveZo.Fuse2.ExpressFit.ViewModels
                 ObservesProperty(() => IsBusy);
             // The button uses the localized Cancel text. The Cancel constant is passed separately
             // as the item key.
-            footerItems.Add(PresentationFactory.CreateFooterItem(footerCommand, GetString(RuntimeStrings.Cancel), null, Cancel, "", FooterButtonType.Previous));
+            footerItems.Add(PresentationFactory.CreateFooterItem(footerCommand, GetString(RuntimeStrings.Cancel), null, Cancel, "", FooterButtonType.Secondary));
             return footerItems;
         }
 

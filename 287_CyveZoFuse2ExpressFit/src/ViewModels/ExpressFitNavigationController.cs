@@ -133,7 +133,7 @@ namespace CyveZo.Fuse2.ExpressFit.ViewModels
 
         private async Task NavigateToConnection()
         {
-            await _SessionHandler.RemoveFittingForSideAsync(EarSide.EarSideBoth).ConfigureAwait(false);
+            await _SessionHandler.RemoveFittingForSideAsync(EarSide.Both).ConfigureAwait(false);
             await TransitionTo(typeof(ConnectionSuperState));
         }
 
@@ -238,7 +238,7 @@ namespace CyveZo.Fuse2.ExpressFit.ViewModels
             var result = _ConnectionValidator.ReconfigurationRecommendedExpressFit();
             // Any validation result other than Ok means reconfiguration is recommended and the
             // step is offered.
-            var isReconfigurationAvailable = result != ValidationResult.Ok;
+            var isReconfigurationAvailable = result != EarSide.None;
 
             if (isReconfigurationAvailable)
             {
@@ -302,7 +302,7 @@ namespace CyveZo.Fuse2.ExpressFit.ViewModels
 
         public bool SessionHasValidAudiogram()
         {
-            return _SessionHandler.HasAudiogramForSide(EarSide.EarSideLeft) || _SessionHandler.HasAudiogramForSide(EarSide.EarSideRight);
+            return _SessionHandler.HasAudiogramForSide(EarSide.Left) || _SessionHandler.HasAudiogramForSide(EarSide.Right);
         }
 
         private void RemoveNavigationItem(string navigationId)

@@ -61,7 +61,7 @@ namespace CyveZo.Fuse2.ExpressFit.ViewModels
             contents.Orientation = ItemOrientation.Vertical;
             AddInteractionContents(contents);
             // The notice is not side-specific, so one content set is registered for both ears.
-            mainContentsPerSide?.Add(XPlatform.Common.EarSide.EarSideBoth, contents);
+            mainContentsPerSide?.Add(XPlatform.Common.EarSide.Both, contents);
 
             return Task.CompletedTask;
         }
@@ -73,7 +73,7 @@ namespace CyveZo.Fuse2.ExpressFit.ViewModels
         {
             // Both sides are disconnected before termination is requested, so no device stays
             // connected after the session ends.
-            await _ConnectionHandler.DisconnectAsync(EarSide.EarSideBoth);
+            await _ConnectionHandler.DisconnectAsync(EarSide.Both);
             await Context.RequestTermination();
         }
         #endregion
@@ -84,13 +84,13 @@ namespace CyveZo.Fuse2.ExpressFit.ViewModels
         {
             if (itemsViewModel != null)
             {
-                var header = PresentationFactory.CreateLayoutContentViewModel<ITextViewModel>(LayoutTypes.WizardHeader);
+                var header = PresentationFactory.CreateLayoutContentViewModel<ITextViewModel>(LayoutTypes.Title);
 
                 header.Title.Text = GetString(RuntimeStrings.Title);
                 // The error thumbnail marks the header as a failure notice.
                 header.Thumbnail.Content = ProgressStates.Error;
 
-                ITextViewModel each = PresentationFactory.CreateTextViewModel(LayoutTypes.WizardPage);
+                ITextViewModel each = PresentationFactory.CreateTextViewModel(LayoutTypes.Information);
                 each.Text = GetString(RuntimeStrings.SupportingText);
                 header.Content = each;
 

@@ -63,17 +63,17 @@ namespace CyveZo.Fuse2.ExpressFit.ViewModels
             await base.OnContinue();
             var parameters = new ParameterCollection();
 
-            if (ConcernedSide.ContainsSide(EarSide.RIGHT))
+            if (ConcernedSide.ContainsSide(EarSide.Right))
             {
-                var gainAdjustmentProperties = GetGainAdjustmentProperties(EarSide.RIGHT);
-                await ApplySelectedGainAdjustmentPropertiesForSide(EarSide.RIGHT, gainAdjustmentProperties);
+                var gainAdjustmentProperties = GetGainAdjustmentProperties(EarSide.Right);
+                await ApplySelectedGainAdjustmentPropertiesForSide(EarSide.Right, gainAdjustmentProperties);
                 parameters.Add("RightGainAdjustmentProperties", gainAdjustmentProperties);
 
             }
-            if (ConcernedSide.ContainsSide(EarSide.LEFT))
+            if (ConcernedSide.ContainsSide(EarSide.Left))
             {
-                var gainAdjustmentProperties = GetGainAdjustmentProperties(EarSide.LEFT);
-                await ApplySelectedGainAdjustmentPropertiesForSide(EarSide.LEFT, gainAdjustmentProperties);
+                var gainAdjustmentProperties = GetGainAdjustmentProperties(EarSide.Left);
+                await ApplySelectedGainAdjustmentPropertiesForSide(EarSide.Left, gainAdjustmentProperties);
                 parameters.Add("LeftGainAdjustmentProperties", gainAdjustmentProperties);
             }
 

@@ -69,7 +69,7 @@ namespace CyveZo.Fuse2.ExpressFit.ViewModels
             {
                 await base.InitializeAsync();
                 IsInitializedAsync = true;
-                var mainContentsPerSide = SideContentProvider.GetSideViewModel(EarSide.RIGHT);
+                var mainContentsPerSide = SideContentProvider.GetSideViewModel(EarSide.Right);
                 // The simulation task is stored on the handler before it is awaited, so other code
                 // can await the same initialization instead of starting its own.
                 _SimulationHandler.ActiveProductsInitialized = Task.Run(async () => await _SimulationHandler.Simulate(RightProductInformation.Product, LeftProductInformation.Product));
@@ -79,13 +79,13 @@ namespace CyveZo.Fuse2.ExpressFit.ViewModels
                 // The prescribed first fit is applied to both ears before the fitting type is
                 // reconciled and before the detected side is used. The connected side steps that
                 // follow run in sequence and each awaits the previous one.
-                await _SessionHandler.ApplyPrescribedFirstFitOnInitialFit(EarSide.BOTH);
+                await _SessionHandler.ApplyPrescribedFirstFitOnInitialFit(EarSide.Both);
 
                 await ReconcileFittingTypeWithInstruments();
 
                 var initialFitSide = Context.Parameters["DetectedSide"].GetValueAs<EarSide>();
 
-                await _ConnectionHandler.SetConnectedProductInformation(initialFitSide, initialFitSide);
+                await _ConnectionHandler.SetConnectedProductInformation(initialFitSide, initialFitSide, EarSide.None);
 
                 _ConnectionHandler.SetCurrentProgramIndexPostConnect(initialFitSide);
 
@@ -101,7 +101,7 @@ namespace CyveZo.Fuse2.ExpressFit.ViewModels
 
                 // Raised with no parameters once setup completes; this is the only way the screen
                 // advances, because continue, cancel and exit are all disabled.
-                await Context.RaiseActionPerformed();
+                await Context.RaiseActionPerformed(null);
             }
         }
 
@@ -113,7 +113,7 @@ namespace CyveZo.Fuse2.ExpressFit.ViewModels
         {
             var txSide = _CrosBiCrosHandler.DetermineTxSide();
 
-            var targetFittingType = txSide.IsMonaural() ? FittingTypes.CROS : FittingTypes.BINAURAL;
+            var targetFittingType = txSide.IsMonaural() ? FittingTypes.CROS : FittingTypes.Bilateral;
 
             var targetRightProduct = RightProductInformation?.Product;
             var targetLeftProduct = LeftProductInformation?.Product;
@@ -125,14 +125,14 @@ namespace CyveZo.Fuse2.ExpressFit.ViewModels
                 if (_SessionHandler.FittingType == FittingTypes.CROS &&
                     !_CrosBiCrosHandler.IsCrosWithForcedTxSide())
                 {
-                    await _SessionHandler.SetSessionFittingType(FittingTypes.BINAURAL);
+                    await _SessionHandler.SetSessionFittingType(FittingTypes.Bilateral);
                 }
 
                 await _CrosBiCrosHandler.Reconcile(targetRightProduct, targetLeftProduct, targetFittingType, txSide);
             }
             else if (_SessionHandler.FittingType == FittingTypes.CROS)
             {
-                await _SessionHandler.SetSessionFittingType(FittingTypes.BINAURAL);
+                await _SessionHandler.SetSessionFittingType(FittingTypes.Bilateral);
             }
         }
 
@@ -148,8 +148,8 @@ namespace CyveZo.Fuse2.ExpressFit.ViewModels
             }
             else
             {
-                IProduct leftProduct = _SessionHandler.GetActiveProduct(EarSide.LEFT)?.ProductStore;
-                IProduct rightProduct = _SessionHandler.GetActiveProduct(EarSide.RIGHT)?.ProductStore;
+                IProduct leftProduct = _SessionHandler.GetActiveProduct(EarSide.Left)?.ProductStore;
+                IProduct rightProduct = _SessionHandler.GetActiveProduct(EarSide.Right)?.ProductStore;
 
                 // We do not need to reconcile Cros in the case that only one product is connected, hence we are asserting that
                 // both products must be detected before attempting.
@@ -172,9 +172,9 @@ namespace CyveZo.Fuse2.ExpressFit.ViewModels
         {
             if (itemsViewModel != null)
             {
-                var customLayoutContentViewModel = PresentationFactory.CreateLayoutContentViewModel<ITextViewModel>();
+                var customLayoutContentViewModel = PresentationFactory.CreateLayoutContentViewModel<ITextViewModel>(CyveZo.Fuse2.StatemachinePresentation.LayoutTypes.ImportantInformation);
                 customLayoutContentViewModel.Title.Text = GetString(RuntimeStrings.DbSplTitle);
-                customLayoutContentViewModel.Thumbnail.Content = ProgressStates.Critical;
+                customLayoutContentViewModel.Thumbnail.Content = ProgressStates.Error;
 
                 var customTextViewModel = PresentationFactory.CreateTextViewModel();
                 customTextViewModel.Text = GetString(RuntimeStrings.DbSplSupportingText);
@@ -212,7 +212,7 @@ namespace CyveZo.Fuse2.ExpressFit.ViewModels
 
             //Add the progress bar introduction.
             var progressObjectItemsViewModelLayoutContent = PresentationFactory.CreateProgressViewModelContentViewModel();
-            progressObjectItemsViewModelLayoutContent.Content = PresentationFactory.CreateProgressViewModel(GetString(RuntimeStrings.Initializing));
+            progressObjectItemsViewModelLayoutContent.Content = PresentationFactory.CreateProgressViewModel(GetString(RuntimeStrings.Initializing), true);
             interactionContents.AddContent(progressObjectItemsViewModelLayoutContent);
 
             // The warning appears if either side's calibration exceeds the limit. A missing side
@@ -226,7 +226,7 @@ namespace CyveZo.Fuse2.ExpressFit.ViewModels
             {
                 // The content is registered under BOTH, so a single panel covers both ears
                 // whatever side was detected.
-                mainContentsPerSide.Add(EarSide.BOTH, interactionContents);
+                mainContentsPerSide.Add(EarSide.Both, interactionContents);
             }
 
             return Task.CompletedTask;

@@ -51,7 +51,7 @@ namespace CyveZo.Fuse2.ExpressFit.ViewModels
         {
             var customLayoutContentViewModel = PresentationFactory.CreateLayoutContentObjectItemsContentViewModel();
             customLayoutContentViewModel.Content.Title.Text = GetString(RuntimeStrings.Title);
-            customLayoutContentViewModel.Content.Thumbnail.Content = ProgressStates.Critical;
+            customLayoutContentViewModel.Content.Thumbnail.Content = ProgressStates.Error;
 
             // The radio command stores the selected option value. That value becomes the parameter
             // key in OnContinue, with exit as the default.
@@ -99,7 +99,7 @@ namespace CyveZo.Fuse2.ExpressFit.ViewModels
         {
             // In a binaural case, both ears must support in-ear measurement; if either one fails,
             // the option is hidden.
-            var isInsituSupported = ConcernedSide.IsBinaural() ? IsInsituSupportedForSide(EarSide.LEFT) && IsInsituSupportedForSide(EarSide.RIGHT) : IsInsituSupportedForSide(ConcernedSide);
+            var isInsituSupported = ConcernedSide.IsBinaural() ? IsInsituSupportedForSide(EarSide.Left) && IsInsituSupportedForSide(EarSide.Right) : IsInsituSupportedForSide(ConcernedSide);
             return isInsituSupported;
         }
 

@@ -109,11 +109,11 @@ namespace CyveZo.Fuse2.ExpressFit.ViewModels
         {
             if (itemsViewModel != null)
             {
-                var textContentViewModel = this.PresentationFactory.CreateLayoutContentViewModel<ITextViewModel>(LayoutTypes.Item72);
+                var textContentViewModel = this.PresentationFactory.CreateLayoutContentViewModel<ITextViewModel>(LayoutTypes.Title);
                 textContentViewModel.Title.Text = this.GetString(RuntimeStrings.Disconnected);
-                textContentViewModel.Thumbnail.Content = ProgressStates.WarningSolid;
+                textContentViewModel.Thumbnail.Content = ProgressStates.Warning;
 
-                var itemViewModel = this.PresentationFactory.CreateTextViewModel(LayoutTypes.Item75);
+                var itemViewModel = this.PresentationFactory.CreateTextViewModel(LayoutTypes.Information);
                 itemViewModel.Text = this.GetString(RuntimeStrings.DisconnectedMessage);
                 textContentViewModel.Content = itemViewModel;
 
@@ -129,9 +129,9 @@ namespace CyveZo.Fuse2.ExpressFit.ViewModels
             // The id is also used as the item key, which OnReconnectRequested relies on to find
             // this button again.
             var reconnectItem = this.PresentationFactory.CreateFooterItem(new DelegateCommand(() => { this.OnReconnectRequested().Await(); }),
-                this.GetString(RuntimeStrings.Reconnect), null, RuntimeStrings.Reconnect, String.Empty, FooterButtonType.Button);
+                this.GetString(RuntimeStrings.Reconnect), null, RuntimeStrings.Reconnect, String.Empty, FooterButtonType.Default);
             var cancelItem = this.PresentationFactory.CreateFooterItem(new DelegateCommand(() => { this.OnExit().Await(); }),
-                this.GetString(RuntimeStrings.Cancel), null, RuntimeStrings.Cancel, String.Empty, FooterButtonType.Button);
+                this.GetString(RuntimeStrings.Cancel), null, RuntimeStrings.Cancel, String.Empty, FooterButtonType.Default);
 
             this.ScreenLayout.FooterViewModel.AddFooterItems(false, reconnectItem, cancelItem);
         }
@@ -143,8 +143,8 @@ namespace CyveZo.Fuse2.ExpressFit.ViewModels
         /// </summary>
         private Task OnReconnectRequested()
         {
-            this.ScreenLayout.FooterViewModel.GetFooterItem(RuntimeStrings.Reconnect).IsEnabled = false;
-            this.ScreenLayout.FooterViewModel.GetFooterItem(RuntimeStrings.Cancel).IsEnabled = false;
+            this.ScreenLayout.FooterViewModel.GetFooterItem(RuntimeStrings.Reconnect, false).IsEnabled = false;
+            this.ScreenLayout.FooterViewModel.GetFooterItem(RuntimeStrings.Cancel, false).IsEnabled = false;
             // The "Reconnect" key tells the state machine which transition to take. The name must
             // match what the state machine reads.
             return this.Context.RaiseActionPerformed(new ParameterCollection { { "Reconnect", true } });

@@ -55,11 +55,11 @@ namespace CyveZo.Fuse2.ExpressFit.ViewModels
         {
             if (itemsViewModel != null)
             {
-                var textContentViewModel = this.PresentationFactory.CreateLayoutContentViewModel<ITextViewModel>(LayoutTypes.Item72);
+                var textContentViewModel = this.PresentationFactory.CreateLayoutContentViewModel<ITextViewModel>(LayoutTypes.Title);
                 textContentViewModel.Title.Text = this.GetString(RuntimeStrings.Title);
-                textContentViewModel.Thumbnail.Content = ProgressStates.InformationSolid;
+                textContentViewModel.Thumbnail.Content = ProgressStates.Information;
 
-                var itemViewModel = this.PresentationFactory.CreateTextViewModel(LayoutTypes.Item75);
+                var itemViewModel = this.PresentationFactory.CreateTextViewModel(LayoutTypes.Information);
                 itemViewModel.Text = this.GetString(RuntimeStrings.SupportingText);
                 textContentViewModel.Content = itemViewModel;
 

@@ -126,20 +126,20 @@ namespace CyveZo.Fuse2.ExpressFit.ViewModels
             if (this.IsValidPin)
             {
                 toolTipItem.ToolTip = this.GetString(RuntimeStrings.Success);
-                toolTipItem.Content = ProgressStates.SuccessSolid;
+                toolTipItem.Content = ProgressStates.Good;
 
                 _PincodeInputItem.Content.IsEnabled = false;
             }
             else if (!_IsPinCodeEmpty)
             {
                 toolTipItem.ToolTip = this.GetString(RuntimeStrings.InvalidPin);
-                toolTipItem.Content = ProgressStates.WarningSolid;
+                toolTipItem.Content = ProgressStates.Warning;
             }
             else if (_IsPinCodeEmpty)
             {
                 // An id of -1 with empty text clears the tooltip.
                 toolTipItem.ToolTip = new ObjectName(-1, String.Empty);
-                toolTipItem.Content = ProgressStates.Empty;
+                toolTipItem.Content = ProgressStates.None;
             }
         }
 
@@ -162,7 +162,7 @@ namespace CyveZo.Fuse2.ExpressFit.ViewModels
         }
         private async Task AddInteractionContents(IObjectItemsViewModel itemsViewModel)
         {
-            var viewModel = this.PresentationFactory.CreateLayoutContentObjectItemsContentViewModel(LayoutTypes.Item71);
+            var viewModel = this.PresentationFactory.CreateLayoutContentObjectItemsContentViewModel(LayoutTypes.Information);
             viewModel.Content.Title.Text = this.GetString(RuntimeStrings.Title);
             viewModel.Content.Thumbnail.Content = ProgressStates.Information;
 

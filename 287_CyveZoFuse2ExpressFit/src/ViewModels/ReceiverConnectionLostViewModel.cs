@@ -91,7 +91,7 @@ namespace CyveZo.Fuse2.ExpressFit.ViewModels
 
         protected override Task OnContinue()
         {
-            return Context.RaiseActionPerformed();
+            return Context.RaiseActionPerformed(null);
         }
 
         protected override bool CanContinue()
@@ -153,14 +153,14 @@ namespace CyveZo.Fuse2.ExpressFit.ViewModels
         {
             IsContinueAllowed = true;
 
-            if (_ConnectionHandler.ConnectedSide.ContainsSide(EarSide.LeftEar))
+            if (_ConnectionHandler.ConnectedSide.ContainsSide(EarSide.Left))
             {
-                IsContinueAllowed = IsSameReceiverReattached(EarSide.LeftEar) || IsSimilarReceiverAttached(EarSide.LeftEar);
+                IsContinueAllowed = IsSameReceiverReattached(EarSide.Left) || IsSimilarReceiverAttached(EarSide.Left);
             }
 
-            if (_ConnectionHandler.ConnectedSide.ContainsSide(EarSide.RightEar))
+            if (_ConnectionHandler.ConnectedSide.ContainsSide(EarSide.Right))
             {
-                IsContinueAllowed &= IsSameReceiverReattached(EarSide.RightEar) || IsSimilarReceiverAttached(EarSide.RightEar);
+                IsContinueAllowed &= IsSameReceiverReattached(EarSide.Right) || IsSimilarReceiverAttached(EarSide.Right);
             }
         }
 
@@ -197,7 +197,7 @@ namespace CyveZo.Fuse2.ExpressFit.ViewModels
         private object GetNonCompatibleReceiverWarning()
         {
             ILayoutViewModel contentWarning =
-                PresentationFactory.CreateLayoutViewModel(LayoutTypes.MessageWithThumbnailLayout);
+                PresentationFactory.CreateLayoutViewModel(LayoutTypes.Title);
             contentWarning.Title.Text = GetString(RuntimeStrings.IncompatableReceiverAttached);
             contentWarning.Thumbnail.Content = ProgressStates.Warning;
             IBindableContentControlViewModel<ILayoutViewModel> contentControl =
@@ -236,14 +236,14 @@ namespace CyveZo.Fuse2.ExpressFit.ViewModels
         {
             if (interactionContentsPerSide != null)
             {
-                if (ConcernedSide.ContainsSide(EarSide.RightEar))
+                if (ConcernedSide.ContainsSide(EarSide.Right))
                 {
-                    AddInteractionContentForSide(EarSide.RightEar, interactionContentsPerSide);
+                    AddInteractionContentForSide(EarSide.Right, interactionContentsPerSide);
                 }
 
-                if (ConcernedSide.ContainsSide(EarSide.LeftEar))
+                if (ConcernedSide.ContainsSide(EarSide.Left))
                 {
-                    AddInteractionContentForSide(EarSide.LeftEar, interactionContentsPerSide);
+                    AddInteractionContentForSide(EarSide.Left, interactionContentsPerSide);
                 }
             }
 
@@ -291,9 +291,9 @@ namespace CyveZo.Fuse2.ExpressFit.ViewModels
         {
             ILayoutContentViewModel<IObjectItemsViewModel> warningContent =
                 PresentationFactory.CreateLayoutContentViewModel<IObjectItemsViewModel>(
-                    LayoutTypes.TextBlockWithThumbnailLayout);
+                    LayoutTypes.Title);
             warningContent.Title.Text = GetString(RuntimeStrings.ReceiverNotDetected);
-            warningContent.Thumbnail.Content = ProgressStates.Alert;
+            warningContent.Thumbnail.Content = ProgressStates.Warning;
             warningContent.Content = ComponentFactory.CreateObjectItemsViewModel();
             warningContent.Content.Orientation = ItemOrientation.Horizontal;
             ITextViewModel messageContent = PresentationComponentFactory.CreateTextViewModel();
@@ -323,7 +323,7 @@ namespace CyveZo.Fuse2.ExpressFit.ViewModels
         {
             var container = GetReceiverInformationContentForDisplay();
             var receiverInfo = GetOriginalReceiverInformation(side);
-            container.Content.Thumbnail.Content = ProgressStates.Completed;
+            container.Content.Thumbnail.Content = ProgressStates.Good;
             container.Content.Title.Text = receiverInfo.FullName;
             container.Content.Content = ComponentFactory.CreateObjectItemsViewModel();
             container.Content.Content.Orientation = ItemOrientation.Horizontal;
@@ -355,7 +355,7 @@ namespace CyveZo.Fuse2.ExpressFit.ViewModels
         {
             var container = GetReceiverInformationContentForDisplay();
             var receiverInfo = GetCurrentReceiverInformation(side);
-            container.Content.Thumbnail.Content = ProgressStates.Completed;
+            container.Content.Thumbnail.Content = ProgressStates.Good;
             container.Content.Title.Text = receiverInfo.FullName;
             var infoItemsContent = container.Content.Content;
             infoItemsContent.Orientation = ItemOrientation.Horizontal;
@@ -380,7 +380,7 @@ namespace CyveZo.Fuse2.ExpressFit.ViewModels
 
         protected IBindableContentControlViewModel<ILayoutContentViewModel<IObjectItemsViewModel>> GetReceiverChangedWarning()
         {
-            var warningContent = PresentationFactory.CreateLayoutContentViewModel<IObjectItemsViewModel>(LayoutTypes.MessageWithThumbnailLayout);
+            var warningContent = PresentationFactory.CreateLayoutContentViewModel<IObjectItemsViewModel>(LayoutTypes.Title);
             warningContent.Title.Text = GetString(RuntimeStrings.ReceiverChanged);
             warningContent.Thumbnail.Content = ProgressStates.Error;
             var content = ComponentFactory.CreateObjectItemsViewModel();
@@ -392,7 +392,7 @@ namespace CyveZo.Fuse2.ExpressFit.ViewModels
 
         protected IBindableContentControlViewModel<ILayoutContentViewModel<IObjectItemsViewModel>> GetReceiverSideChangedWarning()
         {
-            var warningContent = PresentationFactory.CreateLayoutContentViewModel<IObjectItemsViewModel>(LayoutTypes.MessageWithThumbnailLayout);
+            var warningContent = PresentationFactory.CreateLayoutContentViewModel<IObjectItemsViewModel>(LayoutTypes.Title);
             warningContent.Title.Text = GetString(RuntimeStrings.ReceiverConnectedWrongSide);
             warningContent.Thumbnail.Content = ProgressStates.Warning;
             var content = ComponentFactory.CreateObjectItemsViewModel();
@@ -464,8 +464,8 @@ namespace CyveZo.Fuse2.ExpressFit.ViewModels
         {
             EarSide notCompatibleSide = EarSide.NoSide;
 
-            notCompatibleSide.IncludeIf(() => !IsReceiverCompatible(EarSide.LeftEar), EarSide.LeftEar);
-            notCompatibleSide.IncludeIf(() => !IsReceiverCompatible(EarSide.RightEar), EarSide.RightEar);
+            notCompatibleSide.IncludeIf(() => !IsReceiverCompatible(EarSide.Left), EarSide.Left);
+            notCompatibleSide.IncludeIf(() => !IsReceiverCompatible(EarSide.Right), EarSide.Right);
 
             return notCompatibleSide;
         }
@@ -527,7 +527,7 @@ namespace CyveZo.Fuse2.ExpressFit.ViewModels
             if (productInformation?.DeviceInformation?.ReceiverData?.IsValidReceiverAttached() == true)
             {
                 ReceiverType receiverType = productInformation.DeviceInformation.ReceiverData.CurrentReceiverData?.ReceiverType
-                                            ?? ReceiverType.Invalid;
+                                            ?? ReceiverType.Undefined;
 
                 // For OTC devices, only the current configuration matters: it must appear among
                 // the product's power-level configurations. Receiver type is not checked in this
@@ -541,8 +541,8 @@ namespace CyveZo.Fuse2.ExpressFit.ViewModels
                     isCompatibleReceiver = productInformation.Product?.IsMaRIEReceiverSupported ?? false;
                 }
                 else if(productInformation.Product != null && 
-                        receiverType == ReceiverType.None &&
-                        productInformation.DeviceInformation.ReceiverData.CurrentReceiverData.PowerLevel == PowerLevel.Battery)
+                        receiverType == ReceiverType.VRIE &&
+                        productInformation.DeviceInformation.ReceiverData.CurrentReceiverData.PowerLevel == PowerLevel.High)
                 {
                     isCompatibleReceiver = !productInformation.Product.IsCrosTxSupported;
                 }
@@ -564,14 +564,14 @@ namespace CyveZo.Fuse2.ExpressFit.ViewModels
         {
             EarSide side = EarSide.NoSide;
 
-            if (IsChanged(EarSide.LeftEar, expression))
+            if (IsChanged(EarSide.Left, expression))
             {
-                side.Include(EarSide.LeftEar);
+                side.Include(EarSide.Left);
             }
 
-            if (IsChanged(EarSide.RightEar, expression))
+            if (IsChanged(EarSide.Right, expression))
             {
-                side.Include(EarSide.RightEar);
+                side.Include(EarSide.Right);
             }
 
             return side;
@@ -647,7 +647,7 @@ namespace CyveZo.Fuse2.ExpressFit.ViewModels
         {
             // Any side other than LeftEar, including a combined or empty side, gets the
             // right-instrument title.
-            string key = side == EarSide.LeftEar ? RuntimeStrings.LeftInstrument : RuntimeStrings.RightInstrument;
+            string key = side == EarSide.Left ? RuntimeStrings.LeftInstrument : RuntimeStrings.RightInstrument;
             return GetString(key);
         }
 
@@ -655,7 +655,7 @@ namespace CyveZo.Fuse2.ExpressFit.ViewModels
         {
             ILayoutContentViewModel<IObjectItemsViewModel> layoutContent =
                 PresentationFactory.CreateLayoutContentViewModel<IObjectItemsViewModel>(
-                    LayoutTypes.TextBlockWithThumbnailLayout);
+                    LayoutTypes.Title);
             IObjectItemsViewModel contentContainer = ComponentFactory.CreateObjectItemsViewModel();
             contentContainer.Orientation = ItemOrientation.Default;
             layoutContent.Content = contentContainer;
@@ -693,12 +693,12 @@ namespace CyveZo.Fuse2.ExpressFit.ViewModels
         {
             ILayoutContentViewModel<IObjectItemsViewModel> layoutContent =
                 PresentationFactory.CreateLayoutContentViewModel<IObjectItemsViewModel>(
-                    LayoutTypes.TextBlockWithThumbnailLayout);
+                    LayoutTypes.Title);
             layoutContent.Title.Text = GetSideTitleText(side);
-            layoutContent.Thumbnail.Content = ProgressStates.Completed;
+            layoutContent.Thumbnail.Content = ProgressStates.Good;
             IObjectItemsViewModel contentContainer = PresentationFactory.CreateObjectItemsViewModel();
             contentContainer.Orientation = ItemOrientation.Default;
-            contentContainer.Spacing = MaterialAllSizes.Dash;
+            contentContainer.Spacing = MaterialAllSizes.Size2;
             layoutContent.Content = contentContainer;
             IBindableContentControlViewModel<ILayoutContentViewModel<IObjectItemsViewModel>> contentControl =
                 PresentationFactory.CreateBindableContentControlViewModel(layoutContent, true);
@@ -710,12 +710,12 @@ namespace CyveZo.Fuse2.ExpressFit.ViewModels
         {
             ILayoutContentViewModel<IObjectItemsViewModel> contentWarning =
                 PresentationFactory.CreateLayoutContentViewModel<IObjectItemsViewModel>(
-                    LayoutTypes.MessageWithThumbnailLayout);
+                    LayoutTypes.Title);
             // When both a replace and a simulate request are set, the replace title is shown.
             contentWarning.Title.Text = GetString(_ReplaceRequestedSide != EarSide.NoSide
                 ? RuntimeStrings.ReplaceInstrument
                 : RuntimeStrings.SimulateInstrument);
-            contentWarning.Thumbnail.Content = ProgressStates.InProgress;
+            contentWarning.Thumbnail.Content = ProgressStates.Progress;
             IObjectItemsViewModel contentContainer = ComponentFactory.CreateObjectItemsViewModel();
             contentWarning.Content = contentContainer;
             IBindableContentControlViewModel<ILayoutContentViewModel<IObjectItemsViewModel>> contentControl =

@@ -59,7 +59,7 @@ namespace CyveZo.Fuse2.ExpressFit.ViewModels
 			CyveZoLogger.Instance.Log("Workflow:: Continue from Reconfiguration failed screen", Category.Debug);
 			// Continue only raises the action, with no parameters; the state machine decides where
 			// the workflow goes next.
-			return Context.RaiseActionPerformed();
+			return Context.RaiseActionPerformed(null);
 		}
 		private void AddInteractionContents(IObjectItemsViewModel itemsViewModel)
 		{
@@ -71,7 +71,7 @@ namespace CyveZo.Fuse2.ExpressFit.ViewModels
 				// The Error thumbnail marks this entry as a failure state in the shared
 				// progress-state visuals.
 				button1LayoutContentViewModel.Thumbnail.Content = ProgressStates.Error;
-				var buttonMainInfoViewModel = PresentationFactory.CreateTextViewModel(LayoutTypes.Vertical);
+				var buttonMainInfoViewModel = PresentationFactory.CreateTextViewModel(LayoutTypes.Information);
 				buttonMainInfoViewModel.Text = GetString(RuntimeStrings.SupportingText);
 				button1LayoutContentViewModel.Content = buttonMainInfoViewModel;
 

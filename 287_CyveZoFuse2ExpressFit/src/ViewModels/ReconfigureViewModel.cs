@@ -68,7 +68,7 @@ namespace CyveZo.Fuse2.ExpressFit.ViewModels
 				// screen stays and leaves it to the connection handling.
 				if (_ConnectionHandler.LostConnectionSide == EarSide.None)
 				{
-					await Context.RaiseActionPerformed();
+					await Context.RaiseActionPerformed(null);
 				}
 			}
 		}
@@ -139,8 +139,8 @@ namespace CyveZo.Fuse2.ExpressFit.ViewModels
 				var button1LayoutContentViewModel = PresentationFactory.CreateLayoutContentViewModel<ITextViewModel>(LayoutTypes.Information);
 				button1LayoutContentViewModel.Title.Text = GetString(RuntimeStrings.DbSplTitle);
 
-				button1LayoutContentViewModel.Thumbnail.Content = ProgressStates.Update;
-				var buttonMainInfoViewModel = PresentationFactory.CreateTextViewModel(LayoutTypes.Vertical);
+				button1LayoutContentViewModel.Thumbnail.Content = ProgressStates.Progress;
+				var buttonMainInfoViewModel = PresentationFactory.CreateTextViewModel(LayoutTypes.Information);
 				buttonMainInfoViewModel.Text = GetString(RuntimeStrings.DbSplSupportingText);
 				button1LayoutContentViewModel.Content = buttonMainInfoViewModel;
 

@@ -87,15 +87,15 @@ namespace CyveZo.Fuse2.ExpressFit.ViewModels
 					contentControlViewModel = _DatabaseSaveProgress;
 					// Only Done switches to the past-tense text; every other state shows the
 					// present-tense text.
-					progressKey =  progressState == ProgressStates.Done ? RuntimeStrings.SavedToDatabase : RuntimeStrings.SaveToDatabase;
+					progressKey =  progressState == ProgressStates.Good ? RuntimeStrings.SavedToDatabase : RuntimeStrings.SaveToDatabase;
 					break;
 				case SaveProgressTypes.Instrument:                    
 					contentControlViewModel = _InstrumentSaveProgress;
-					progressKey = progressState == ProgressStates.Done ? RuntimeStrings.SavedToInstrument : RuntimeStrings.SaveToInstrument;
+					progressKey = progressState == ProgressStates.Good ? RuntimeStrings.SavedToInstrument : RuntimeStrings.SaveToInstrument;
 					break;
 				case SaveProgressTypes.Cloud:
 					contentControlViewModel = _CloudSaveProgress;
-					progressKey = progressState == ProgressStates.Done ? RuntimeStrings.UploadedToCloud : RuntimeStrings.UploadToCloud;
+					progressKey = progressState == ProgressStates.Good ? RuntimeStrings.UploadedToCloud : RuntimeStrings.UploadToCloud;
 					break;
 				default:
 					throw new InvalidOperationException($"The given progress is not supported by this method");

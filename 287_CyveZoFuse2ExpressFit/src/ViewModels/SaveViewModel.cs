@@ -210,11 +210,11 @@ namespace CyveZo.Fuse2.ExpressFit.ViewModels
 			footerItems.Add(PresentationFactory.CreateFooterItem(new DelegateCommand(() => { OnExitFittingSoftwareRequested().Await(); },
 						() => !IsBusy).ObservesProperty(() => IsBusy), GetString(RuntimeStrings.ExitFittingSoftware), null,
 					null,
-					"", FooterButtonType.Next));
+					"", FooterButtonType.Primary));
 
 			footerItems.Add(PresentationFactory.CreateFooterItem(new DelegateCommand(() => { OnContinue().Await(); },
 						() => !IsBusy).ObservesProperty(() => IsBusy), GetString(RuntimeStrings.ContinueFitting), null, null,
-					"", FooterButtonType.Back));
+					"", FooterButtonType.Secondary));
 
 			return footerItems;
 		}
@@ -249,14 +249,14 @@ namespace CyveZo.Fuse2.ExpressFit.ViewModels
 		{
 			if (itemsViewModel != null)
 			{
-				ITextViewModel saveResultMessage = PresentationFactory.CreateTextViewModel(LayoutTypes.BodyText);
+				ITextViewModel saveResultMessage = PresentationFactory.CreateTextViewModel(LayoutTypes.Information);
 				saveResultMessage.Text = GetSaveResultMessage();
 
-				ILayoutContentViewModel<ITextViewModel> layout = PresentationFactory.CreateLayoutContentViewModel<ITextViewModel>(LayoutTypes.StatusMessage);
+				ILayoutContentViewModel<ITextViewModel> layout = PresentationFactory.CreateLayoutContentViewModel<ITextViewModel>(LayoutTypes.Information);
 				layout.Title.Text = GetSaveResultTitle();
 				// A failure in either stage shows the failed thumbnail even if the other stage
 				// succeeded.
-				layout.Thumbnail.Content = AnySaveTypeFailed() ? ProgressStates.Failed : ProgressStates.Done;
+				layout.Thumbnail.Content = AnySaveTypeFailed() ? ProgressStates.Error : ProgressStates.Good;
 				layout.Content = saveResultMessage;
 
 				IBindableContentControlViewModel<ILayoutContentViewModel<ITextViewModel>> resultContent =
@@ -335,7 +335,7 @@ namespace CyveZo.Fuse2.ExpressFit.ViewModels
 		private void ReplaceProgressWithSaveCompleteInformationContent(IObjectItemsViewModel interactionContent)
 		{
 			IInteractionContentPerSide sideContents = PresentationFactory.CreateInteractionContentsPerSide();
-			sideContents.Add(EarSide.Split, interactionContent);
+			sideContents.Add(EarSide.Both, interactionContent);
 
 			IStateMachineScreenLayout layout = ScreenLayout as IStateMachineScreenLayout;
 			// Assumes the last lower section is the main progress content; if there are no
@@ -388,17 +388,17 @@ namespace CyveZo.Fuse2.ExpressFit.ViewModels
 
 		private async Task<CommunicationStatusMessage> SaveToDatabase()
 		{
-			await UpdateSideProgress(SaveProgressTypes.Database, ProgressStates.Active).ConfigureAwait(false);
+			await UpdateSideProgress(SaveProgressTypes.Database, ProgressStates.Progress).ConfigureAwait(false);
 
 			// Stays SaveFailed if SaveToHost throws, so the finally block reports a failure.
-			CommunicationStatusMessage result = CommunicationStatusMessage.SaveFailed;
+			CommunicationStatusMessage result = CommunicationStatusMessage.Failure;
 			try
 			{
 				result = await _HostHandler.SaveToHost(false, false, true, "").ConfigureAwait(false);
 			}
 			catch (Exception e)
 			{
-				result = CommunicationStatusMessage.SaveFailed;
+				result = CommunicationStatusMessage.Failure;
 				CyveZoLogger.Instance.LogException(e);
 			}
 			finally
@@ -408,7 +408,7 @@ namespace CyveZo.Fuse2.ExpressFit.ViewModels
 				// property change off the UI thread here.
 				SaveResult = success ? SaveResults.DatabaseSuccessful : SaveResults.DatabaseFailed;
 
-				await UpdateSideProgress(SaveProgressTypes.Database, success ? ProgressStates.Done : ProgressStates.Failed).ConfigureAwait(false);
+				await UpdateSideProgress(SaveProgressTypes.Database, success ? ProgressStates.Good : ProgressStates.Error).ConfigureAwait(false);
 				await PostOnMainThread(() =>
 				 {
 					 // Database success leaves the bar at the halfway mark of 100; failure drops
@@ -431,14 +431,14 @@ namespace CyveZo.Fuse2.ExpressFit.ViewModels
 
 		private async Task<CommunicationStatusMessage> SaveToInstrument()
 		{
-			await UpdateSideProgress(SaveProgressTypes.Instrument, ProgressStates.Active).ConfigureAwait(false);
+			await UpdateSideProgress(SaveProgressTypes.Instrument, ProgressStates.Progress).ConfigureAwait(false);
 
 			// If the call throws, result stays SaveFailed, so the finally block records
 			// InstrumentFailed.
-			CommunicationStatusMessage result = CommunicationStatusMessage.SaveFailed;
+			CommunicationStatusMessage result = CommunicationStatusMessage.Failure;
 			try
 			{
-				result = await _SaveHandler.DoFinalProgrammingOnInstruments(writeConfigFiles: true, setStatusBits: true, selectFineTuneChannel: false).ConfigureAwait(false);
+				result = await _SaveHandler.DoFinalProgrammingOnInstruments().ConfigureAwait(false);
 			}
 			catch (Exception e)
 			{
@@ -449,7 +449,7 @@ namespace CyveZo.Fuse2.ExpressFit.ViewModels
 				bool success = result == CommunicationStatusMessage.Success;
 				// A failed instrument save is published as a completion with warning, not as an
 				// error; nothing is published unless lock/unlock is supported.
-				SendSaveToInstrumentNotification(success ? ActionInfoType.CompletedWithSuccess : ActionInfoType.CompletedWithWarning);
+				SendSaveToInstrumentNotification(success ? ActionInfoType.SaveSucceeded : ActionInfoType.SaveFailed);
 
 				await PostOnMainThread(() =>
 				{
@@ -458,7 +458,7 @@ namespace CyveZo.Fuse2.ExpressFit.ViewModels
 					SaveResult |= success ? SaveResults.InstrumentSuccessful : SaveResults.InstrumentFailed;
 				}).ConfigureAwait(false);
 
-				await UpdateSideProgress(SaveProgressTypes.Instrument, success ? ProgressStates.Done : ProgressStates.Failed).ConfigureAwait(false);
+				await UpdateSideProgress(SaveProgressTypes.Instrument, success ? ProgressStates.Good : ProgressStates.Error).ConfigureAwait(false);
 
 				var saveProgressValue = 100;
 				await PostOnMainThread(() =>
@@ -540,7 +540,7 @@ namespace CyveZo.Fuse2.ExpressFit.ViewModels
 			progressItems.Orientation = ItemOrientation.Vertical;
 			progressItems.AddContent(_MainProgressViewModel);
 
-			sideContents.Add(EarSide.Split, progressItems);
+			sideContents.Add(EarSide.Both, progressItems);
 
 			return sideContents;
 		}

@@ -87,13 +87,13 @@ namespace CyveZo.Fuse2.ExpressFit.ViewModels
         {
             // A monaural side reads the left error whenever one was stored and falls back to the
             // right error only when the left is null. With no errors at all, nothing is added.
-            bool isLeftEarSide = side == EarSide.Left || side == EarSide.Monaural && null != _LeftDiscoveredItemError;
+            bool isLeftEarSide = side == EarSide.Left || side == EarSide.Both && null != _LeftDiscoveredItemError;
             // When a no-receiver error is present it overrides both per-side errors, so every side
             // shows the same message.
             DiscoveredItemError discoveredItem = _NoReceiverError ?? (isLeftEarSide ? _LeftDiscoveredItemError : _RightDiscoveredItemError);
             if (discoveredItem != null)
             {
-                var layoutViewModel = PresentationFactory.CreateLayoutContentObjectItemsContentViewModel(LayoutTypes.Default);
+                var layoutViewModel = PresentationFactory.CreateLayoutContentObjectItemsContentViewModel(LayoutTypes.Information);
                 layoutViewModel.Content.Title.Text = discoveredItem.ErrorMessage;
                 layoutViewModel.Content.Thumbnail.Content = ProgressStates.Error;
                 layoutViewModel.ToolTip = discoveredItem.ErrorToolTip;
@@ -138,7 +138,7 @@ namespace CyveZo.Fuse2.ExpressFit.ViewModels
             {
                 // Only a single monaural column is built. Left versus right is chosen inside the
                 // side handler from whichever errors are present.
-                AddInteractionContentForSide(EarSide.Monaural, interactionContentsPerSide);
+                AddInteractionContentForSide(EarSide.Both, interactionContentsPerSide);
             }
 
             return Task.CompletedTask;
@@ -166,16 +166,16 @@ namespace CyveZo.Fuse2.ExpressFit.ViewModels
         {
             // Removing Continue without a property-changed notification avoids a footer refresh
             // between the removal and the add below, so both changes surface together.
-            ScreenLayout.FooterViewModel.RemoveFooterItem("Continue", raisePropertyChanged: false);
+            ScreenLayout.FooterViewModel.RemoveFooterItem("Continue");
             var tryAgainFooterItem = PresentationFactory.CreateFooterItem(
                 new DelegateCommand(async () => await OnTryAgainRequested()), 
                 GetString(RuntimeStrings.TryAgain), 
-                readAloudText: null, 
-                readAloudFilename: null,
-                readAloudFileExtension: "",
+                commandParameter: null, 
+                id: null,
+                automationId: "",
                 footerButtonType: FooterButtonType.Secondary);
 
-            ScreenLayout.FooterViewModel.AddFooterItem(tryAgainFooterItem, raisePropertyChanged: false);
+            ScreenLayout.FooterViewModel.AddFooterItem(tryAgainFooterItem);
         }
 
         /// <summary>

@@ -65,7 +65,7 @@ namespace CyveZo.Fuse2.ExpressFit.ViewModels
         protected override bool CanExit()
         {
             // Exit is blocked while the current device is Bluetooth.
-            if (_ConnectionHandler != null && _ConnectionHandler.CurrentCommunicationDevice == CommunicationDeviceTypes.Bluetooth)
+            if (_ConnectionHandler != null && _ConnectionHandler.CurrentCommunicationDevice == CommunicationDeviceTypes.FittingDongle)
             {
                 return false;
             }
@@ -86,7 +86,7 @@ namespace CyveZo.Fuse2.ExpressFit.ViewModels
 
                 itemsViewModel.AddContent(_ProgressViewModel);
                 
-                interactionContentsPerSide.Add(EarSide.Monaural, itemsViewModel);
+                interactionContentsPerSide.Add(EarSide.Both, itemsViewModel);
             }
 
             return Task.CompletedTask;
@@ -108,7 +108,7 @@ namespace CyveZo.Fuse2.ExpressFit.ViewModels
                 // work afterwards is marshalled back through the dispatcher.
                 await base.InitializeAsync().ConfigureAwait(false);
                 // Back is removed so the user cannot leave in the middle of the check.
-                ScreenLayout.FooterViewModel.RemoveFooterItem("Back", raisePropertyChanged: true);
+                ScreenLayout.FooterViewModel.RemoveFooterItem("Back");
                 bool isCommunicationDeviceAvailable = await _ConnectionHandler.IsSelectedCommunicationDeviceAvailable().ConfigureAwait(false);
                 bool isCommunicationDeviceSupported = await _ConnectionHandler.IsCommunicationDeviceUpdateAvailable().ConfigureAwait(false);
                 // Both checks must pass for the update dialog to appear; any other combination is

@@ -9,7 +9,7 @@ namespace CyveZo.Fuse2.ExpressFit.ViewModels.Interfaces
     /// <summary>
     /// Each instance serves one ear, given by Side.
     /// </summary>
-    public interface IAudiogramSelectionSideViewModel : IBaseViewModel, IStringServiceViewModel
+    public interface IAudiogramSelectionSideViewModel : IBaseViewModel, IStringServiceViewModel, ILazyInitializable
     {
         IAudiogramChartViewModel AudiogramChartViewModel { get; set; }
         IBindableSimpleComboBoxViewModel<AudiogramOptionViewModel> AudiogramOptionsComboBoxViewModel { get; set; }

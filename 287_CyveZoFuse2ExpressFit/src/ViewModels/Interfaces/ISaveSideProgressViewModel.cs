@@ -8,7 +8,7 @@ namespace CyveZo.Fuse2.ExpressFit.ViewModels.Interfaces
     /// <summary>
     /// One instance per ear shows progress for each save target.
     /// </summary>
-    public interface ISaveSideProgressViewModel : IBaseViewModel,IStringServiceViewModel
+    public interface ISaveSideProgressViewModel : IBaseViewModel,IStringServiceViewModel, ILazyInitializable
     {
         /// <summary>
         /// Builds the content for a single SaveProgressTypes target, which is expected to be one
