@@ -30,6 +30,10 @@ namespace CyveZo.Fuse2.ExpressFit.Common
         public const string PhysicalPropertiesSide = "PhysicalPropertiesSide";
 
         public const string DetectedSide = "DetectedSide";
+        public const string LeftProduct = "LeftProduct";
+        public const string LeftDeviceInformation = "LeftDeviceInformation";
+        public const string RightDeviceInformation = "RightDeviceInformation";
+        public const string RightProduct = "RightProduct";
         public const string ExternalArg = "ExternalArg";
         /// <summary>
         /// ConnectionLostSuperState checks this key by presence only.

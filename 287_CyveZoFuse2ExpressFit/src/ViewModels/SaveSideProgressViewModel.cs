@@ -50,7 +50,7 @@ namespace CyveZo.Fuse2.ExpressFit.ViewModels
 			_UserInteractionContent.Spacing = MaterialAllSizes.Size6;
 			// Any side other than Right, including Both or None, gets the left-instrument header.
 			var header = GetString(Side == EarSide.Right ? RuntimeStrings.RightInstrument : RuntimeStrings.LeftInstrument);
-			_UserInteractionContent.AddContent(CreateSaveProgress(header, ProgressStates.Waiting, LayoutTypes.StackMedium));
+			_UserInteractionContent.AddContent(CreateSaveProgress(header, ProgressStates.Waiting, LayoutTypes.Information));
 			// The database row is always created; instrument and cloud rows are created only when
 			// their flag is set in saveProgressType.
 			_DatabaseSaveProgress = CreateSaveProgress(GetString(RuntimeStrings.SaveToDatabase));
@@ -87,15 +87,15 @@ namespace CyveZo.Fuse2.ExpressFit.ViewModels
 					contentControlViewModel = _DatabaseSaveProgress;
 					// Only Done switches to the past-tense text; every other state shows the
 					// present-tense text.
-					progressKey =  progressState == ProgressStates.Done ? RuntimeStrings.SavedToDatabase : RuntimeStrings.SaveToDatabase;
+					progressKey =  progressState == ProgressStates.Good ? RuntimeStrings.SavedToDatabase : RuntimeStrings.SaveToDatabase;
 					break;
 				case SaveProgressTypes.Instrument:                    
 					contentControlViewModel = _InstrumentSaveProgress;
-					progressKey = progressState == ProgressStates.Done ? RuntimeStrings.SavedToInstrument : RuntimeStrings.SaveToInstrument;
+					progressKey = progressState == ProgressStates.Good ? RuntimeStrings.SavedToInstrument : RuntimeStrings.SaveToInstrument;
 					break;
 				case SaveProgressTypes.Cloud:
 					contentControlViewModel = _CloudSaveProgress;
-					progressKey = progressState == ProgressStates.Done ? RuntimeStrings.UploadedToCloud : RuntimeStrings.UploadToCloud;
+					progressKey = progressState == ProgressStates.Good ? RuntimeStrings.UploadedToCloud : RuntimeStrings.UploadToCloud;
 					break;
 				default:
 					throw new InvalidOperationException($"The given progress is not supported by this method");
@@ -108,7 +108,7 @@ namespace CyveZo.Fuse2.ExpressFit.ViewModels
 			}
 		}
 
-		private IBindableContentControlViewModel<ILayoutViewModel> CreateSaveProgress(ObjectName title, ProgressStates progressState = ProgressStates.Waiting, LayoutTypes layoutTypes = LayoutTypes.StackSmall)
+		private IBindableContentControlViewModel<ILayoutViewModel> CreateSaveProgress(ObjectName title, ProgressStates progressState = ProgressStates.Waiting, LayoutTypes layoutTypes = LayoutTypes.Footnote)
 		{
 			var layoutViewModel = _PresentationFactory.CreateLayoutViewModel(layoutTypes);
 			layoutViewModel.Title.Text = title;

@@ -1,4 +1,5 @@
 using CyveZo.Fuse3.Presentation.Interfaces;
+using IBaseViewModel = CyveZo.Fuse3.Presentation.Interfaces.IBaseViewModel;
 using CyveZo.Fuse2.UICommon;
 using CyveZo.Fuse3.Bindable.Interfaces;
 using CyveZo.XPlatform.Common;
@@ -8,7 +9,7 @@ namespace CyveZo.Fuse2.ExpressFit.ViewModels.Interfaces
     /// <summary>
     /// Each instance serves one ear, given by Side.
     /// </summary>
-    public interface IAudiogramSelectionSideViewModel : IBaseViewModel, IStringServiceViewModel
+    public interface IAudiogramSelectionSideViewModel : IBaseViewModel, IStringServiceViewModel, ILazyInitializable
     {
         IAudiogramChartViewModel AudiogramChartViewModel { get; set; }
         IBindableSimpleComboBoxViewModel<AudiogramOptionViewModel> AudiogramOptionsComboBoxViewModel { get; set; }
