@@ -1,4 +1,4 @@
-using Prism.IoC;
+using Prism.Ioc;
 using CyveZo.Fuse2.Connection.ViewModels.Interfaces;
 using CyveZo.Fuse2.ContextClient;
 using CyveZo.Fuse2.StateMachineCore;

@@ -15,12 +15,10 @@ using CyveZo.Fuse3.DomainSupport;
 using CyveZo.Fuse3.DomainSupport.Interfaces;
 using CyveZo.Fuse3.FittingFrameworkAPI.Interfaces;
 using CyveZo.Fuse3.Logging;
-using CyveZo.Fuse3.Material.EventArgs;
 using CyveZo.Fuse3.Presentation;
 using CyveZo.Fuse3.Presentation.Commands;
 using CyveZo.Fuse3.Presentation.Extensions;
 using CyveZo.Fuse3.Presentation.Interfaces;
-using CyveZo.Fuse3.Presentation.ModulePreferences;
 using CyveZo.Fuse3.Shared.Common;
 using CyveZo.XPlatform.Common;
 using CyveZo.XPlatform.Logging.Interfaces;
@@ -36,7 +34,7 @@ namespace CyveZo.Fuse2.Connection.ViewModels
     /// selected device in step with the list, and swaps the list to web link only while a
     /// tele-audiology session runs.
     /// </summary>
-    public class CommunicationInterfaceViewModel : BaseViewModel, ICommunicationInterfaceViewModel, INavigationAware
+    public class CommunicationInterfaceViewModel : CyveZo.Fuse3.Presentation.BaseViewModel, ICommunicationInterfaceViewModel, INavigationAware
     {
         private readonly IBindableFactory _BindableFactory;
         private readonly IFittingAPIConnectionHandler _ConnectionHandler;

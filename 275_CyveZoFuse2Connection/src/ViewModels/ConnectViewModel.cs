@@ -1,3 +1,4 @@
+using System;
 using Prism.Events;
 using CyveZo.Fuse2.Connection.ViewModels.Interfaces;
 using CyveZo.Fuse2.FittingFrameWorkAPI.Interfaces;

@@ -4,7 +4,7 @@ using CyveZo.Fuse2.ContextClient;
 using CyveZo.Fuse2.Connection.ViewModels.Interfaces;
 using CyveZo.Fuse2.FittingFrameWorkAPI.Interfaces;
 using CyveZo.Fuse2.StateMachineCore;
-using CyveZo.Fuse2.StatemachinePresentation.LayoutTypes;
+using CyveZo.Fuse2.StatemachinePresentation;
 using CyveZo.Fuse2.StatemachinePresentation.ViewModels;
 using CyveZo.Fuse2.StringService.Interfaces;
 using CyveZo.Fuse2.UICommon;

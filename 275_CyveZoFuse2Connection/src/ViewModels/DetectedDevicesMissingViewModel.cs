@@ -1,10 +1,9 @@
+using System.Threading.Tasks;
 using Prism.Commands;
-using CyveZo.Fuse2.Connection.Models.Interfaces;
 using CyveZo.Fuse2.Connection.ViewModels.Interfaces;
 using CyveZo.Fuse2.ContextClient;
 using CyveZo.Fuse2.Domain.Interfaces;
 using CyveZo.Fuse2.FittingFrameWorkAPI.Interfaces;
-using CyveZo.Fuse2.StateMachine;
 using CyveZo.Fuse2.StateMachineCore;
 using CyveZo.Fuse2.StatemachinePresentation;
 using CyveZo.Fuse2.StatemachinePresentation.ViewModels;

@@ -1,8 +1,8 @@
+using System.Threading.Tasks;
 using Prism.Commands;
 using CyveZo.Fuse2.Connection.ViewModels.Interfaces;
 using CyveZo.Fuse2.ContextClient;
 using CyveZo.Fuse2.FittingFrameWorkAPI.Interfaces;
-using CyveZo.Fuse2.StateMachine;
 using CyveZo.Fuse2.StateMachineCore;
 using CyveZo.Fuse2.StatemachinePresentation;
 using CyveZo.Fuse2.StatemachinePresentation.ViewModels;

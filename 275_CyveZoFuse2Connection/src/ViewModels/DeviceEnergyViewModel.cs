@@ -1,3 +1,5 @@
+using System;
+using System.Threading.Tasks;
 using Prism.Events;
 using Prism.Services.Dialogs;
 using CyveZo.Fuse2.Connection.Extensions;
@@ -21,7 +23,7 @@ namespace CyveZo.Fuse2.Connection.ViewModels
     /// events while IsConnected is true.
     /// </summary>
     public class DeviceEnergyViewModel
-        : BaseViewModel, IDeviceEnergyViewModel
+        : CyveZo.Fuse3.Presentation.BaseViewModel, IDeviceEnergyViewModel
     {
         #region Fields
 

@@ -8,7 +8,6 @@ using CyveZo.Fuse2.StatemachinePresentation;
 using CyveZo.Fuse2.StatemachinePresentation.ViewModels;
 using CyveZo.Fuse2.StateMachineCore;
 using CyveZo.Fuse2.StringService.Interfaces;
-using CyveZo.Fuse2.UndoRedoService;
 using CyveZo.Fuse3.Automation.Connection;
 using CyveZo.Fuse3.Bindable.Interfaces;
 using CyveZo.Fuse3.Component.Interfaces;

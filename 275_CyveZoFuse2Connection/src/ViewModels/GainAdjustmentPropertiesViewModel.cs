@@ -1,3 +1,4 @@
+using System.Threading.Tasks;
 using System.Diagnostics.CodeAnalysis;
 using CyveZo.Fuse2.Connection.ViewModels.Interfaces;
 using CyveZo.Fuse2.FittingFrameWorkAPI.Interfaces;

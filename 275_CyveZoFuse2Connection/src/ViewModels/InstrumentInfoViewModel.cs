@@ -24,7 +24,7 @@ namespace CyveZo.Fuse2.Connection.ViewModels
 
     using IHearingInstrumentViewModel = CyveZo.Fuse2.StatemachinePresentation.ViewModels.IHearingInstrumentViewModel;
 
-    public partial class InstrumentInfoViewModel : BaseViewModel, IInstrumentInfoViewModel
+    public partial class InstrumentInfoViewModel : CyveZo.Fuse3.Presentation.BaseViewModel, IInstrumentInfoViewModel
     {
         /// <summary>
         /// Arbitrary 4000ms delay between the ModelName event

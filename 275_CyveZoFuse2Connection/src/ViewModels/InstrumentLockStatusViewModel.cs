@@ -1,3 +1,4 @@
+using System;
 using Prism.Events;
 using DRANOZA.Fitting.Preferences;
 using CyveZo.Fuse2.FittingFrameWorkAPI.Interfaces;
@@ -12,7 +13,7 @@ using CyveZo.XPlatform.Common;
 
 namespace CyveZo.Fuse2.Connection.ViewModels
 {
-    public class InstrumentLockStatusViewModel : BaseViewModel, IInstrumentLockStatusViewModel
+    public class InstrumentLockStatusViewModel : CyveZo.Fuse3.Presentation.BaseViewModel, IInstrumentLockStatusViewModel
     {
         /// <summary>
         /// String ids registered with the string service through AddStrings in Initialize.

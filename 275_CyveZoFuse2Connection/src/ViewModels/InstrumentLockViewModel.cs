@@ -27,7 +27,7 @@ namespace CyveZo.Fuse2.Connection.ViewModels
     /// Refresh, which runs on connect, read, save, clear, host load and initial-fit events.
     /// </summary>
     public class InstrumentLockViewModel
-        : BaseViewModel, IInstrumentLockViewModel
+        : CyveZo.Fuse3.Presentation.BaseViewModel, IInstrumentLockViewModel
     {
         /// <summary>
         /// These IDs are registered through AddStrings and looked up with GetString, so each

@@ -1,7 +1,7 @@
 using System.Threading.Tasks;
 using System.Windows.Input;
 using Prism.Commands;
-using Prism.IoC;
+using Prism.Ioc;
 using CyveZo.Fuse2.Connection.ViewModels.Interfaces;
 using CyveZo.Fuse2.ContextClient;
 using CyveZo.Fuse2.FittingFrameWorkAPI.Interfaces;

@@ -1,5 +1,5 @@
 using System.Threading.Tasks;
-using Prism.IoC;
+using Prism.Ioc;
 using CyveZo.Fuse2.Connection.ViewModels.Interfaces;
 using CyveZo.Fuse2.ContextClient;
 using CyveZo.Fuse2.StateMachineCore;

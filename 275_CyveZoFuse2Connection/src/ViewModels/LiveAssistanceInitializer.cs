@@ -1,3 +1,5 @@
+using System;
+using System.Threading.Tasks;
 using Prism.Events;
 using CyveZo.Fuse2.Connection.ViewModels.Interfaces;
 using CyveZo.Fuse2.FittingFrameWorkAPI.Interfaces;

@@ -1,7 +1,7 @@
 using System;
 using System.Linq.Expressions;
 using System.Threading.Tasks;
-using Prism.IoC;
+using Prism.Ioc;
 using CyveZo.Fuse2.Connection.ViewModels.Interfaces;
 using CyveZo.Fuse2.ContextClient;
 using CyveZo.Fuse2.FittingFrameWorkAPI.Interfaces;
@@ -21,7 +21,6 @@ using CyveZo.XPlatform.Common;
 using CyveZo.XPlatform.Logging.Interfaces;
 using CyveZo.Fuse3.Shared.Common;
 using DRANOZA.Fitting.Preferences;
-using CyveZo.Fuse2.StatemachinePresentation.Extentions;
 
 namespace CyveZo.Fuse2.Connection.ViewModels;
 /// <summary>

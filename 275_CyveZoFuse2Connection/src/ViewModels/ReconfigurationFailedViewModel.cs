@@ -2,7 +2,6 @@ using CyveZo.Fuse2.Connection.ViewModels.Interfaces;
 using CyveZo.Fuse2.ContextClient;
 using CyveZo.Fuse2.StateMachineCore;
 using CyveZo.Fuse2.StatemachinePresentation;
-using CyveZo.Fuse2.StatemachinePresentation.RuntimeResources;
 using CyveZo.Fuse2.StatemachinePresentation.ViewModels;
 using CyveZo.Fuse2.StringService.Interfaces;
 using CyveZo.Fuse3.Bindable.Interfaces;

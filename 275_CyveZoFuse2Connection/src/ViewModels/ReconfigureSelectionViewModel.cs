@@ -3,7 +3,6 @@ using System.Threading.Tasks;
 using CyveZo.Fuse2.Connection.ViewModels.Interfaces;
 using CyveZo.Fuse2.StateMachineCore;
 using CyveZo.Fuse2.StatemachinePresentation;
-using CyveZo.Fuse2.StatemachinePresentation.RuntimeResources;
 using CyveZo.Fuse2.StatemachinePresentation.ViewModels;
 using CyveZo.Fuse2.StringService.Interfaces;
 using CyveZo.Fuse3.Bindable.Interfaces;

@@ -6,7 +6,6 @@ using CyveZo.Fuse2.Domain;
 using CyveZo.Fuse2.FittingFrameWorkAPI.Interfaces;
 using CyveZo.Fuse2.StateMachineCore;
 using CyveZo.Fuse2.StatemachinePresentation;
-using CyveZo.Fuse2.StatemachinePresentation.RuntimeResources;
 using CyveZo.Fuse2.StatemachinePresentation.ViewModels;
 using CyveZo.Fuse2.StringService.Interfaces;
 using CyveZo.Fuse3.Component;

@@ -14,7 +14,7 @@ using CyveZo.Fuse3.Dialogs.Interfaces;
 using CyveZo.Fuse3.Presentation.Interfaces;
 using CyveZo.Fuse3.Theme;
 using CyveZo.XPlatform.Common;
-using Extension = CyveZo.Fuse2.StateMachineCore.Extension;
+
 
 namespace CyveZo.Fuse2.Connection.ViewModels
 {
@@ -105,9 +105,9 @@ namespace CyveZo.Fuse2.Connection.ViewModels
 
             // All three errors are read here, before the content is built. The screen shows
             // whatever is present at this point and does not update later.
-            _LeftDiscoveredItemError = Extension.GetValueAs<DiscoveredItemError>(Context.Parameters[Parameters.LeftDiscoveredItemError]);
-            _RightDiscoveredItemError = Extension.GetValueAs<DiscoveredItemError>(Context.Parameters[Parameters.RightDiscoveredItemError]);
-            _NoReceiverError = Extension.GetValueAs<DiscoveredItemError>(Context.Parameters[Parameters.NoReceiverError]);
+            _LeftDiscoveredItemError = Context.Parameters[Parameters.LeftDiscoveredItemError].GetValueAs<DiscoveredItemError>();
+            _RightDiscoveredItemError = Context.Parameters[Parameters.RightDiscoveredItemError].GetValueAs<DiscoveredItemError>();
+            _NoReceiverError = Context.Parameters[Parameters.NoReceiverError].GetValueAs<DiscoveredItemError>();
         }
 
         private DiscoveredItemError _LeftDiscoveredItemError;

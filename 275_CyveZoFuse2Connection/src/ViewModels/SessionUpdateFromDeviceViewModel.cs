@@ -1,3 +1,4 @@
+using System.Threading.Tasks;
 using System.Diagnostics.CodeAnalysis;
 using System.Diagnostics.Contracts;
 using CyveZo.Fuse2.Connection.ConnectionStateMachine.States;

@@ -1,3 +1,4 @@
+using System;
 namespace CyveZo.Fuse2.Connection.ViewModels;
 
 using Prism.Events;
@@ -17,7 +18,7 @@ using CyveZo.XPlatform.Common;
 /// Drives the left and right sidebar icons, covering connection progress and mute, and refreshes
 /// them from connection, product, host-load and mute events.
 /// </summary>
-public class SideBarConnectionIconViewModel : BaseViewModel, ISideBarConnectionIconViewModel
+public class SideBarConnectionIconViewModel : CyveZo.Fuse3.Presentation.BaseViewModel, ISideBarConnectionIconViewModel
 {
     private IEventAggregator _EventAggregator;
 

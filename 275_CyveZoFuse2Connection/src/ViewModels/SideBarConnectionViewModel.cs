@@ -1,3 +1,4 @@
+using System;
 using Prism.Events;
 using CyveZo.Fuse2.Connection.ViewModels.Interfaces;
 using CyveZo.Fuse2.FittingFrameWorkAPI.Interfaces;
@@ -17,7 +18,7 @@ namespace CyveZo.Fuse2.Connection.ViewModels
     /// Sidebar container for both ears' info view models, the instrument lock and the connect
     /// control. It also places the CROS overlay on the transmitting side.
     /// </summary>
-    public class SideBarConnectionViewModel : BaseViewModel, ISideBarConnectionViewModel
+    public class SideBarConnectionViewModel : CyveZo.Fuse3.Presentation.BaseViewModel, ISideBarConnectionViewModel
     {
         private readonly IBindableFactory _BindableFactory;
         private readonly IFittingAPIConnectionHandler _ConnectionHandler;

@@ -39,7 +39,7 @@ namespace CyveZo.Fuse2.Connection.ViewModels
 
         private readonly IFittingAPIConnectionHandler _ConnectionHandler;
         private readonly ISystemStateService _SystemStateService;
-        private IBindableContentControlViewModel<IProgressViewModel> _ProgressViewModel;
+        private IBindableContentControlViewModel<CyveZo.Fuse3.Component.Interfaces.IProgressViewModel> _ProgressViewModel;
         private CommunicationDeviceType? _CommunicationDeviceTypeToVerify;
         #endregion
 

@@ -1,3 +1,4 @@
+using System.Threading.Tasks;
 using CyveZo.Fuse2.ContextClient;
 using CyveZo.Fuse2.Connection.ViewModels.Interfaces;
 using CyveZo.Fuse2.StateMachineCore;
