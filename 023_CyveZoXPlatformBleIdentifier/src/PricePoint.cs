@@ -125,6 +125,9 @@ namespace CyveZo.XPlatform.BleIdentifier
         ProductShipped = 28,
 
         [BlePropertyInformation("Imp", "Impress")]
-        Impress = 29
+        Impress = 29,
+
+        [BlePropertyInformation("P20", "Prestige20")]
+        Prestige20 = 30
     }
 }

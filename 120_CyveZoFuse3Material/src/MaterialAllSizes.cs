@@ -32,5 +32,7 @@ namespace CyveZo.Fuse3.Material
         Size8,
         Size10,
         L,
+        Size3,
+        Size4,
     }
 }

@@ -16,6 +16,8 @@ namespace CyveZo.Fuse3.Shared.Common
         VoiceCommandActivation,
         SasMode,
         TinnitusMaskerHalfIntensity,
-        VolumecontrolOnOff
+        VolumecontrolOnOff,
+        CrosVolumeUp,
+        CrosVolumeDown
     }
 }

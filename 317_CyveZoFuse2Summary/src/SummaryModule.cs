@@ -3,6 +3,7 @@ using Prism.Modularity;
 using Prism.Regions;
 using CyveZo.Fuse2.Prism.PrismExtension;
 using CyveZo.Fuse2.StringService.Interfaces;
+using CyveZo.Fuse2.Summary.Interfaces;
 using CyveZo.Fuse2.Summary.ViewModels;
 using CyveZo.Fuse2.Summary.Views;
 using CyveZo.Fuse2.UICommon;
@@ -52,6 +53,15 @@ public class SummaryModule : IModule
 		// Runs in the constructor, so the cached values are reset each time the module is
 		// constructed.
 		InitializeSettings();
+	}
+
+	/// <summary>
+	/// The report service the summary's section and combined-report view models and the save's
+	/// view models take: the summary report view model, one for the program.
+	/// </summary>
+	public void RegisterTypes(IContainerRegistry containerRegistry)
+	{
+		containerRegistry.RegisterSingleton<ISummaryReportService, SummaryReportViewModel>();
 	}
 
 	public void OnInitialized(IContainerProvider containerProvider)

@@ -18,6 +18,16 @@ namespace CyveZo.Fuse2.UICommon
     /// Rules for whether the wireless accessories can be used with the fitted product in the
     /// current session.
     /// </summary>
+    /// <summary>
+    /// The program indexes of the wireless accessory programs (289 sets them up at 6 and 7 for a
+    /// wireless product).
+    /// </summary>
+    public enum AccessoryProgram
+    {
+        AccessoryProgram1 = 6,
+        AccessoryProgram2 = 7
+    }
+
     public static class AccessoriesHelper
     {
         public static bool IsConnectedActiveSession(IFittingAPISessionPropertiesHandler sessionHandler)
@@ -56,9 +66,9 @@ namespace CyveZo.Fuse2.UICommon
             {
                 shouldCheckAccessorySupportCapability = IsAccessorySupportedByProduct(sessionHandler, accessory, sessionProduct);
 
-                // Algo5 and older products rely only on the per-accessory rule. Newer products in
+                // Farlander5 (the fifth algorithm package) products rely only on the per-accessory rule. Newer products in
                 // a monaural CROS setup replace that result.
-                if (sessionProduct.AlgoPackage <= AlgoPackage.Algo5)
+                if (sessionProduct.AlgoPackage == AlgoPackage.Farlander5)
                 {
                     return shouldCheckAccessorySupportCapability;
                 }
@@ -112,7 +122,7 @@ namespace CyveZo.Fuse2.UICommon
                     shouldCheckAccessorySupportCapability = sessionProduct.IsMFISupported;
                 }
             }
-            else if (accessory.Type == FuseAccessoryType.GenericMFI || accessory.Type == FuseAccessoryType.SpouseMic || IsSimpleBleType(accessory))
+            else if (accessory.Type == FuseAccessoryType.MFI || accessory.Type == FuseAccessoryType.SpouseMicrophone || IsSimpleBleType(accessory))
             {
                 shouldCheckAccessorySupportCapability = areProductSupportedAccessoriesEnabled;
             }
@@ -134,7 +144,7 @@ namespace CyveZo.Fuse2.UICommon
         {
             List<FuseAccessory> defaultSupportedAccessories =
                 GetActiveProduct(sessionHandler)?.ProductStore?.SupportedAccessories
-                    ?.Where(acc => acc.IsValid && acc.Type != FuseAccessoryType.GenericMFI &&
+                    ?.Where(acc => acc.IsValid && acc.Type != FuseAccessoryType.MFI &&
                                    !IsAccessorySpouseMicExtendedType(acc) && !IsBleTypeAccessory(acc) && acc.IsSupported)
                     .GroupBy(x => x.Type)
                     .Select(y => y.First()).ToList();
@@ -144,7 +154,7 @@ namespace CyveZo.Fuse2.UICommon
 
         private static bool IsAccessorySpouseMicExtendedType(FuseAccessory acc)
         {
-            return acc.Type == FuseAccessoryType.SpouseMicExtended || acc.Type == FuseAccessoryType.SpouseMicUltra;
+            return acc.Type == FuseAccessoryType.SpouseMicrophone2Pro || acc.Type == FuseAccessoryType.SpouseMicrophone2Micro;
         }
 
         /// <summary>
@@ -170,17 +180,17 @@ namespace CyveZo.Fuse2.UICommon
 
         public static bool IsPalpatine6ProductSession(IFittingAPISessionPropertiesHandler sessionHandler)
         {
-            return sessionHandler.GetActiveProduct(EarSide.Left)?.ProductStore?.AlgoPackage == AlgoPackage.Algo6 ||
-                   sessionHandler.GetActiveProduct(EarSide.Right)?.ProductStore?.AlgoPackage == AlgoPackage.Algo6;
+            return sessionHandler.GetActiveProduct(EarSide.Left)?.ProductStore?.AlgoPackage == AlgoPackage.Palpatine6 ||
+                   sessionHandler.GetActiveProduct(EarSide.Right)?.ProductStore?.AlgoPackage == AlgoPackage.Palpatine6;
         }
 
         public static bool IsBleTypeAccessory(FuseAccessory accessory)
         {
             // Accessory type BleDACType and Ble4Type are equal here:
             // Bluetooth LE type (AKA: DAC, BLE4)
-            return accessory.Type == FuseAccessoryType.Ble4Type ||
+            return accessory.Type == FuseAccessoryType.BLE ||
                    // Bluetooth LE Hybrid type (AKA: DAC+MFI)
-                   accessory.Type == FuseAccessoryType.BleHybridType;
+                   accessory.Type == FuseAccessoryType.BleGenericCentral;
         }
 
         public static bool IsSimpleBleType(FuseAccessory accessory)
@@ -191,8 +201,8 @@ namespace CyveZo.Fuse2.UICommon
 
         public static bool IsNewGenLETypeAccessory(FuseAccessory accessory)
         {
-            return accessory.Type == FuseAccessoryType.BleHybridAkaCrosType ||
-                   accessory.Type == FuseAccessoryType.Ble4AkaCrosType;
+            return accessory.Type == FuseAccessoryType.Apollo_TVStreamer ||
+                   accessory.Type == FuseAccessoryType.Apollo_MultiMic;
         }
 
         public static bool IsMixInStreamingSupportedInFamilies(IConfigMan configMan)
@@ -228,7 +238,7 @@ namespace CyveZo.Fuse2.UICommon
         private static IActiveProduct GetActiveProduct(IFittingAPISessionPropertiesHandler sessionHandler)
         {
             EarSide crosTxSide = sessionHandler.GetCrosTxSide();
-            EarSide earSide = crosTxSide == EarSide.noEar
+            EarSide earSide = crosTxSide == EarSide.None
                 ? sessionHandler.GetActiveProductSide()
                 : crosTxSide.ReturnOppositeSide();
             return !earSide.IsBinaural() ? sessionHandler.GetActiveProduct(earSide) : sessionHandler.GetActiveProduct(EarSide.Left);
@@ -238,10 +248,10 @@ namespace CyveZo.Fuse2.UICommon
         {
             // New Accessory type constants
             return accessory.Type == FuseAccessoryType.Streamer ||
-                   accessory.Type == FuseAccessoryType.TauStreamer ||
-                   accessory.Type == FuseAccessoryType.TauMultipoint ||
-                   accessory.Type == FuseAccessoryType.TauSpouseMic ||
-                   accessory.Type == FuseAccessoryType.TauCrossOverStream;
+                   accessory.Type == FuseAccessoryType.StreamerPlus ||
+                   accessory.Type == FuseAccessoryType.StreamerPro ||
+                   accessory.Type == FuseAccessoryType.LegacyStreamer ||
+                   accessory.Type == FuseAccessoryType.SASStreamer;
         }
     }
 }

@@ -17,5 +17,9 @@ namespace CyveZo.Fuse3.DomainSupport.Interfaces
         object Clone();
 
         string FeatureStringId { get; set; }
+
+        bool IsVisible { get; }
+
+        UICategories UICategory { get; set; }
     }
 }

@@ -170,7 +170,7 @@ namespace CyveZo.Fuse2.Summary.ViewModels
             foreach (string featureIDI in featureIDs)
             {
                 var featureI = _UIProgram?.Features?.Where(feature => feature.FeatureID == featureIDI).FirstOrDefault();
-                if (featureI != null && featureI.IsVisible && featureI.UICategory == UICategories.Advanced)
+                if (featureI != null && featureI.IsVisible && featureI.UICategory == UICategories.AdvancedFeature)
                 {
                     visibleFeatures.Add(featureI);
                 }
@@ -282,7 +282,7 @@ namespace CyveZo.Fuse2.Summary.ViewModels
                 case CouplerTypes.InsertionGain:
                     row.Values.Add(GetString(RunTimeStringIDs.INSERTION_GAIN));
                     break;
-                case CouplerTypes.Coupler:
+                case CouplerTypes.TwoCCGain:
                     row.Values.Add(GetString(RunTimeStringIDs.TWO_CCCOUPLER));
                     break;
             }
@@ -305,16 +305,16 @@ namespace CyveZo.Fuse2.Summary.ViewModels
 
             switch(_SessionProperties.StimulusType)
             {
-                case StimulusTypes.SPEECH:
+                case StimulusTypes.Speech:
                     row.Values.Add(GetString(RunTimeStringIDs.SPEECH));
                     break;
                     
-                case StimulusTypes.PURETONE:
+                case StimulusTypes.PureTone:
                     row.Values.Add(GetString(RunTimeStringIDs.PURE_TONE));
                     break;
                     
-                // NONE adds an empty placeholder value; any other value adds nothing.
-                case StimulusTypes.NONE:
+                // Undefined adds an empty placeholder value; any other value adds nothing.
+                case StimulusTypes.Undefined:
                     row.Values.Add(new ObjectName());
                     break;
             }

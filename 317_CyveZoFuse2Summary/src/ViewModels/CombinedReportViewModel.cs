@@ -157,7 +157,7 @@ namespace CyveZo.Fuse2.Summary.ViewModels
 
             // Set content, thumbnail, and title
             layoutViewModel.Thumbnail.Content = (status == ReportStatus.SUCCESS)
-                ? ProgressStates.Success
+                ? ProgressStates.Good
                 : ProgressStates.Error;
 
             layoutViewModel.Title.Text = (status == ReportStatus.SUCCESS)
@@ -165,16 +165,15 @@ namespace CyveZo.Fuse2.Summary.ViewModels
                 : RunTimeStringIDs.REPORT_ERROR;
 
             var state = (status == ReportStatus.SUCCESS)
-                ? ProgressStates.Success
+                ? ProgressStates.Good
                 : ProgressStates.Error;
 
-            // The user can dismiss the snackbar, and it also closes by itself.
+            // The user can dismiss the snackbar, and it also closes by itself; the state is the
+            // tag it carries.
             MaterialSnackbarItem = new MaterialSnackbarItem(
-                            content: layoutViewModel,
-                            snackbarType: SnackbarTypes.QuickAction,
-                            isDismissable: true,
-                            autoClose: true,
-                            state: state
+                            snackbarItem: layoutViewModel,
+                            snackbarType: SnackbarTypes.TimerAndCloseButton,
+                            tag: state
                         );
         }
 

@@ -8,6 +8,8 @@ using CyveZo.Fuse2.UICommon;
 using CyveZo.Fuse3.Configuration.Interfaces;
 using CyveZo.Fuse3.Dialogs.Interfaces;
 using CyveZo.Fuse3.DomainSupport;
+using CyveZo.Fuse3.DomainSupport.Interfaces;
+using CyveZo.Fuse3.Shared.Common;
 using CyveZo.Fuse3.FittingFrameworkAPI.Interfaces;
 using CyveZo.XPlatform.Common;
 using CyveZo.XPlatform.Curves;
@@ -275,8 +277,8 @@ namespace CyveZo.Fuse2.Summary.ViewModels
         /// </summary>
         private void UpdateLinearCompressionMode(Int32 programIndex)
         {
-            var feature = _FeaturesHandler.GetProgramFeatureById(EarSide, FeatureIDs.JALLERIX.CompressionMode, programIndex) as Feature;
-            IsLinearCompression = (feature?.FeatureValue as FeatureValue)?.FeatureValueId == CompressionModeFeatureValueIDs.Linear;
+            var feature = _FeaturesHandler.GetProgramFeatureById(EarSide, FeatureIDs.JALLERIX_CompressionMode, programIndex) as Feature;
+            IsLinearCompression = (feature?.FeatureValue as FeatureValue)?.FeatureValueId == FeatureValueIDs.Linear;
         }
 
         private void InitializeFrequiencyLoweringBar()
@@ -287,13 +289,13 @@ namespace CyveZo.Fuse2.Summary.ViewModels
             {
                 return;
             }
-            var feature = _UIProgram?.Features?.FirstOrDefault(f => f.FeatureID == FeatureIDs.FreqLow.Level);
+            var feature = _UIProgram?.Features?.FirstOrDefault(f => f.FeatureID == FeatureIDs.FreqLoweringLevel);
             if (feature != null && feature.FeatureValue != null)
             {
                 var featureValueObj = feature.FeatureValue as IFeatureValue;
                 // A null value id also differs from LevelOff, so such a value still queries the
                 // evaluation graph.
-                if (featureValueObj?.FeatureValueId != FeatureValueIDs.LevelOff)
+                if (featureValueObj?.FeatureValueId != FeatureValueIDs.FrequencyLoweringOffValue)
                 {
                     // Start and end default to 0. If the handler is null or returns null
                     // frequencies, GetValueOrDefault keeps the bar at 0 to 0.
@@ -388,24 +390,24 @@ namespace CyveZo.Fuse2.Summary.ViewModels
             if (AcceptanceManagerOn)
             {
                 //Let's organize a bit the difference between curves
-                SetSatisfyCurveType(satisfyCurrentResponses, CurveType.CurrLastAcceptanceGains);
+                SetSatisfyCurveType(satisfyCurrentResponses, CurveType.SatisfyGains);
                 //change from CurrLastAcceptanceGains to what it previous was to get gains table to look correct
                 //SatisfyCurrentResponses - Baseline of SatisfyTool - the satisfy tool is measured from the dotted line (which is the color it previously got based on the linear compression)
-                AddCurvesForMainFrequencies(satisfyCurrentResponses, CurveType.LastAcceptanceGains);
+                AddCurvesForMainFrequencies(satisfyCurrentResponses, CurveType.DisplayResponses);
                 // The current responses are retyped on the source and on the clones alike, so both
                 // carry CurrAcceptanceGains.
-                SetSatisfyCurveType(displayResponses, CurveType.CurrAcceptanceGains);
-                AddCurvesForMainFrequencies(displayResponses, CurveType.CurrAcceptanceGains);
+                SetSatisfyCurveType(displayResponses, CurveType.SatisfyGains);
+                AddCurvesForMainFrequencies(displayResponses, CurveType.SatisfyGains);
             }
             else
             {
                 // Outside acceptance mode only the current responses are shown, typed as
-                // LastAcceptanceGains.
-                AddCurvesForMainFrequencies(displayResponses, CurveType.LastAcceptanceGains);
+                // DisplayResponses.
+                AddCurvesForMainFrequencies(displayResponses, CurveType.DisplayResponses);
             }
 
             //Displaytargets should always be above responses
-            AddCurvesForMainFrequencies(displayTargets, CurveType.DefaultGainTargets);
+            AddCurvesForMainFrequencies(displayTargets, CurveType.Target);
         }
 
         /// <summary>

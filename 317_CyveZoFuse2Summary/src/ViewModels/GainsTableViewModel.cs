@@ -229,7 +229,7 @@ namespace CyveZo.Fuse2.Summary.ViewModels
                 // This property is read for every row, so it is recomputed and IsLimitedHandle is
                 // set again each time.
                 IsLimitedHandle = _Session.IsCICWireless(product.ProductStore);
-                List<short> frequencies = product.FittingRule.GainFrequencies.ToList();
+                List<short> frequencies = ((CyveZo.XPlatform.FittingRules.FittingRule)product.FittingRule).GainFrequencies.ToList();
                 if (IsLimitedHandle)
                 {
                     // For CIC wireless devices the 8000 Hz column is dropped. Because every row

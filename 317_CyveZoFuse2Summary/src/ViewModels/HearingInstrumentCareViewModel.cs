@@ -93,32 +93,32 @@ namespace CyveZo.Fuse2.Summary.ViewModels
             _formFactorToInstructionStepsDictionary = new Dictionary<FormFactor, Tuple<string, List<string>>>();
 
             //ITE
-            _formFactorToInstructionStepsDictionary.Add(FormFactor.ITE,
+            _formFactorToInstructionStepsDictionary.Add(FormFactor.InTheEar,
                                                         new Tuple<string, List<string>>(IN_THE_EAR,
                                                                                         new List<string> { "9073", "9074", "9075", "9076" }));
 
             //BTEs
-            _formFactorToInstructionStepsDictionary.Add(FormFactor.LongBTE,
+            _formFactorToInstructionStepsDictionary.Add(FormFactor.BehindTheEar,
                                                        new Tuple<string, List<string>>(BEHIND_THE_EAR,
                                                                              _BTE_Instructions));
 
-            _formFactorToInstructionStepsDictionary.Add(FormFactor.MiniBTE,
+            _formFactorToInstructionStepsDictionary.Add(FormFactor.MiniBehindTheEar,
                                                        new Tuple<string, List<string>>(
                                                            BEHIND_THE_EAR,
                                                            _BTE_Instructions));
 
-            _formFactorToInstructionStepsDictionary.Add(FormFactor.FineMiniBTE,
+            _formFactorToInstructionStepsDictionary.Add(FormFactor.PowerBehindTheEar,
                                                        new Tuple<string, List<string>>(
                                                            BEHIND_THE_EAR,
                                                            _BTE_Instructions));
 
-            _formFactorToInstructionStepsDictionary.Add(FormFactor.SlimTipBTE,
+            _formFactorToInstructionStepsDictionary.Add(FormFactor.HighPowerBehindTheEar,
                                                        new Tuple<string, List<string>>(
                                                            BEHIND_THE_EAR,
                                                            _BTE_Instructions));
 
             //RICs
-            _formFactorToInstructionStepsDictionary.Add(FormFactor.RIC,
+            _formFactorToInstructionStepsDictionary.Add(FormFactor.RecieverInTheEar,
                                                        new Tuple<string, List<string>>(
                                                            RECEIVER_IN_THE_EAR,
                                                            new List<string> { "9083", "9084", "9079" }));
@@ -126,7 +126,7 @@ namespace CyveZo.Fuse2.Summary.ViewModels
             _formFactorToInstructionStepsDictionary.Add(FormFactor.RIE,
                                                        new Tuple<string, List<string>>(RECEIVER_IN_THE_EAR,
                                                            new List<string> { "9083", "9084", "9079" }));
-            _formFactorToInstructionStepsDictionary.Add(FormFactor.DirectRoutRIC,
+            _formFactorToInstructionStepsDictionary.Add(FormFactor.MiniRecieverInTheEar,
                                                         new Tuple<string, List<string>>(RECEIVER_IN_THE_EAR,
                                                             new List<string> { "9083", "9084", "9079" }));
 

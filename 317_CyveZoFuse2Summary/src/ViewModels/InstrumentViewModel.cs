@@ -225,7 +225,7 @@ namespace CyveZo.Fuse2.Summary.ViewModels
 
             // The overlay needs both conditions: the new fitting type is CROS/BiCROS, and the
             // handler reports this ear as the transmitter.
-            HearingInstrumentViewModel.IsCrosOverlayVisible = eventArgs.Value == FittingTypes.CrosBiCros && _CrosBiCrosHandler.TxSide == EarSide;
+            HearingInstrumentViewModel.IsCrosOverlayVisible = eventArgs.Value == FittingTypes.CROS && _CrosBiCrosHandler.TxSide == EarSide;
             RefreshProduct(EarSide);
 
         }
@@ -377,7 +377,7 @@ namespace CyveZo.Fuse2.Summary.ViewModels
                         // The bimodal badge sits in a default-orientation container beside the
                         // family name. The FLEX and OTC badges use explicit horizontal rows.
                         var bimodalIcon = _PresentationFactory.CreateDeviceIconViewModel(
-                            IconTypes.BIMODAL, "BIMODAL",
+                            EarSide == EarSide.Left ? IconTypes.BiModalLeftInstrument : IconTypes.BiModalRightInstrument, "BIMODAL",
                             MaterialAllSizes.Size5, true);
                         bimodalIcon.IsVisible = true;
 
@@ -393,7 +393,7 @@ namespace CyveZo.Fuse2.Summary.ViewModels
                     {
                         var flexIcon =
                             _PresentationFactory.CreateDeviceIconViewModel(
-                                EarSide == EarSide.Left ? IconTypes.FLEXLeft : IconTypes.FLEXRight, "FLEX",
+                                EarSide == EarSide.Left ? IconTypes.HiRieFlexLeft : IconTypes.HiRieFlexRight, "FLEX",
                                 MaterialAllSizes.Size6, false);
                         flexIcon.IsVisible = true;
 
@@ -409,7 +409,7 @@ namespace CyveZo.Fuse2.Summary.ViewModels
                     else if (product.IsOTCDevice())
                     {
                         var otcIcon = _PresentationFactory.CreateDeviceIconViewModel(
-                            EarSide == EarSide.Left ? IconTypes.OTCLeft : IconTypes.OTCRight, "OTC",
+                            EarSide == EarSide.Left ? IconTypes.HiOTCLeft : IconTypes.HiOTCRight, "OTC",
                             MaterialAllSizes.Size6, false);
                         otcIcon.IsVisible = true;
 
@@ -596,7 +596,7 @@ namespace CyveZo.Fuse2.Summary.ViewModels
                     {
                         var flexIcon =
                             _PresentationFactory.CreateDeviceIconViewModel(
-                                EarSide == EarSide.Left ? IconTypes.FLEXLeft : IconTypes.FLEXRight, "FLEX",
+                                EarSide == EarSide.Left ? IconTypes.HiRieFlexLeft : IconTypes.HiRieFlexRight, "FLEX",
                                 MaterialAllSizes.Size6, false);
                         flexIcon.IsVisible = true;
 
@@ -613,7 +613,7 @@ namespace CyveZo.Fuse2.Summary.ViewModels
                     else if (product.IsOTCDevice())
                     {
                         var otcIcon = _PresentationFactory.CreateDeviceIconViewModel(
-                            EarSide == EarSide.Left ? IconTypes.OTCLeft : IconTypes.OTCRight, "OTC",
+                            EarSide == EarSide.Left ? IconTypes.HiOTCLeft : IconTypes.HiOTCRight, "OTC",
                             MaterialAllSizes.Size6, false);
                         otcIcon.IsVisible = true;
 
@@ -638,7 +638,7 @@ namespace CyveZo.Fuse2.Summary.ViewModels
                     if (IsBimodalFitting())
                     {
                         var bimodalIcon = _PresentationFactory.CreateDeviceIconViewModel(
-                            IconTypes.BIMODAL, "BIMODAL",
+                            EarSide == EarSide.Left ? IconTypes.BiModalLeftInstrument : IconTypes.BiModalRightInstrument, "BIMODAL",
                             MaterialAllSizes.Size5, true);
                         bimodalIcon.IsVisible = true;
 
@@ -740,7 +740,7 @@ namespace CyveZo.Fuse2.Summary.ViewModels
                 middleView.AddContent(CreateActionItemViewModel(GetString(RunTimeStringIDs.DetectableReceiver),
                     null,
                     null,
-                    Fuse3.Theme.ProgressStates.Success, GetString(RunTimeStringIDs.DetectableReceiverToolTip)));
+                    Fuse3.Theme.ProgressStates.Good, GetString(RunTimeStringIDs.DetectableReceiverToolTip)));
                 middleView.AddContent(CreateTextViewModel(GetString(RunTimeStringIDs.RECEIVER_SIZE),
                     receverView.Size.Text));
                 middleView.AddContent(CreateTextViewModel(GetString(RunTimeStringIDs.POWER_LEVEL),
@@ -799,13 +799,13 @@ namespace CyveZo.Fuse2.Summary.ViewModels
             var leftFlexline = _ComponentFactory.CreateObjectItemsViewModel();
             leftFlexline.Orientation = ItemOrientation.Horizontal;
             leftFlexline.Spacing = MaterialAllSizes.Size2;
-            leftFlexline.Background = PresentationBrush.Info;
+            leftFlexline.Background = PresentationBrush.Primary;
             leftFlexline.Items.HorizontalAlignment = Fuse3.Bindable.Interfaces.HorizontalAlignment.Left;
             leftFlexline.AddContent(spacingItem);
 
             var mi = new MaterialItem(true)
             {
-                Content = EarSide == EarSide.Left ? IconTypes.FLEXLeft : IconTypes.FLEXRight
+                Content = EarSide == EarSide.Left ? IconTypes.HiRieFlexLeft : IconTypes.HiRieFlexRight
             };
             mi.SetWidth(MaterialAllSizes.Size6);
             leftFlexline.AddContent(mi);
@@ -870,7 +870,7 @@ namespace CyveZo.Fuse2.Summary.ViewModels
             {
                 actionItemViewModel.Title.Text = text;
                 actionItemViewModel.Title.IsTextBoundToToolTip = true;
-                actionItemViewModel.Title.FontSize = Fuse3.Presentation.Interfaces.FontSize.Large;
+                actionItemViewModel.Title.FontSize = Fuse3.Presentation.Interfaces.FontSize.H3;
                 actionItemViewModel.Title.FontWeight = FontWeight.SemiBold;
                 actionItemViewModel.Title.TextWrapping = Fuse3.Bindable.Interfaces.TextWrapping.Wrap;
                 actionItemViewModel.Title.TextTrimming = Fuse3.Bindable.Interfaces.TextTrimming.CharacterEllipsis;
@@ -902,7 +902,7 @@ namespace CyveZo.Fuse2.Summary.ViewModels
         public override void Dispose()
         {
             UnsubscribeFromEvents();
-            HearingInstrumentViewModel?.Dispose();
+            (HearingInstrumentViewModel as IDisposable)?.Dispose();
             if (HearingInstrumentDetailsViewModel != null)
             {
                 HearingInstrumentDetailsViewModel.Items?.Clear();

@@ -38,9 +38,9 @@ public class LEDLightsSummaryViewModel : ReportSectionBase
     {
         // add the strings
         AddStrings(typeof(RunTimeStringIDs));
-        // Any pattern other than ContinuousFlash, including values added later, is shown as "Flash
+        // Any pattern other than ContinuousFeedback, including values added later, is shown as "Flash
         // once"; the option text is resolved once here and does not follow later pattern changes.
-        LedLightOptionValue = GetString(ledLightPattern == LedLightPattern.ContinuousFlash ? RunTimeStringIDs.ContinuousFlash : RunTimeStringIDs.FlashOnce);
+        LedLightOptionValue = GetString(ledLightPattern == LedLightPattern.ContinuousFeedback ? RunTimeStringIDs.ContinuousFlash : RunTimeStringIDs.FlashOnce);
         // Must run after AddStrings, since every title and row label below is looked up through
         // GetString.
         CreateLEDLightList();
@@ -64,32 +64,32 @@ public class LEDLightsSummaryViewModel : ReportSectionBase
         // define the lists for each list
         var startupSignalList = new List<Tuple<ObjectName, IconTypes>>
         {
-            new(GetString(RunTimeStringIDs.NormalStart),IconTypes.LEDLightStartup),
-            new(GetString(RunTimeStringIDs.FlightMode),IconTypes.LedLightStartupFlightMode),
+            new(GetString(RunTimeStringIDs.NormalStart),IconTypes.LEDNormalStart),
+            new(GetString(RunTimeStringIDs.FlightMode),IconTypes.LEDFlightMode),
         };
 
         // Five rows: programs 1 to 4 plus the FM streamer, each with its own icon. Adding a
         // program means adding both a string ID and an icon type.
         var programsList = new List<Tuple<ObjectName, IconTypes>>
         {
-            new(GetString(RunTimeStringIDs.ProgramOne),IconTypes.LEDLightProgram1 ),
-            new(GetString(RunTimeStringIDs.ProgramTwo),IconTypes.LEDLightProgram2),
-            new(GetString(RunTimeStringIDs.ProgramThree),IconTypes.LEDLightProgram3),
-            new(GetString(RunTimeStringIDs.ProgramFour),IconTypes.LEDLightProgram4),
-            new(GetString(RunTimeStringIDs.FMStreamer),IconTypes.LEDLightStreamer)
+            new(GetString(RunTimeStringIDs.ProgramOne),IconTypes.LEDProgram1 ),
+            new(GetString(RunTimeStringIDs.ProgramTwo),IconTypes.LEDProgram2),
+            new(GetString(RunTimeStringIDs.ProgramThree),IconTypes.LEDProgram3),
+            new(GetString(RunTimeStringIDs.ProgramFour),IconTypes.LEDProgram4),
+            new(GetString(RunTimeStringIDs.FMStreamer),IconTypes.LEDStreamer)
         };
 
         var volumeList = new List<Tuple<ObjectName, IconTypes>>
         {
-            new(GetString(RunTimeStringIDs.VolumeUpDown),IconTypes.LEDLightVolume),
-            new(GetString(RunTimeStringIDs.VolumeLimit),IconTypes.LEDLightVolumeLimit)
+            new(GetString(RunTimeStringIDs.VolumeUpDown),IconTypes.LEDVolumeUpDown),
+            new(GetString(RunTimeStringIDs.VolumeLimit),IconTypes.LEDVolumeLimit)
         };
 
 
         // A single-row group; it is still a list so every group binds the same way.
         var batteryList = new List<Tuple<ObjectName, IconTypes>>
         {
-            new(GetString(RunTimeStringIDs.LowBattery),IconTypes.LEDLightBatteryLow)
+            new(GetString(RunTimeStringIDs.LowBattery),IconTypes.LEDLowBattery)
         };
                         
         // add each list to a title

@@ -116,7 +116,7 @@ namespace CyveZo.Fuse2.Summary.ViewModels
                 return;
             // In a CROS fit with a monaural transmitter, the receiver side's product is validated.
             // Otherwise the right product is used, falling back to the left.
-            var activeProduct = _SessionProperties.FittingType == FittingTypes.CrossFit &&
+            var activeProduct = _SessionProperties.FittingType == FittingTypes.CROS &&
                              _CrosBiCrosHandler.TxSide.IsMonaural()
                 ? _SessionProperties.GetActiveProduct(_CrosBiCrosHandler.RxSide)
                 : _SessionProperties.RightActiveProduct != null
@@ -192,12 +192,12 @@ namespace CyveZo.Fuse2.Summary.ViewModels
                     bool addLeftSlot = i < leftUIProgramSlots.Count &&
                                        leftUIProgramSlots[i].HasProgramOnSlot &&
                                        leftUIProgramSlots[i].EnvironmentId > 0 &&
-                                       leftUIProgramSlots[i].SlotType == UIProgramSlotType.PreSetProgram;
+                                       leftUIProgramSlots[i].SlotType == UIProgramSlotType.Regular;
 
                     bool addRightSlot = i < rightUIProgramSlots.Count &&
                                         rightUIProgramSlots[i].HasProgramOnSlot &&
                                         rightUIProgramSlots[i].EnvironmentId > 0 &&
-                                        rightUIProgramSlots[i].SlotType == UIProgramSlotType.PreSetProgram;
+                                        rightUIProgramSlots[i].SlotType == UIProgramSlotType.Regular;
 
                     // Indexes where neither side qualifies add no row, so the row position can
                     // differ from ProgramNumber.
@@ -342,7 +342,7 @@ namespace CyveZo.Fuse2.Summary.ViewModels
                 }
                 else if (IsDefaultLanguage())
                 {
-                    returnValue = GetString(programName)?.StringValueInEdit ?? string.Empty;
+                    returnValue = GetString(programName)?.OriginalString ?? string.Empty;
                 }
                 else
                 {

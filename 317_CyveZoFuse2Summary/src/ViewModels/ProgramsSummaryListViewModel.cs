@@ -138,16 +138,16 @@ namespace CyveZo.Fuse2.Summary.ViewModels
                 for (int itr = 0; itr < count; itr++)
                 {
                     string leftEarData = string.Empty;
-                    // A name is shown only for Individual slots. Other slot types with a program
+                    // A name is shown only for Regular slots. Other slot types with a program
                     // still produce a row, but their side stays blank.
                     if (itr < listLeToProgram.Count && listLeToProgram[itr].HasProgramOnSlot && listLeToProgram[itr].EnvironmentId > 0 &&
-                        listLeToProgram[itr].SlotType == UIProgramSlotType.Individual)
+                        listLeToProgram[itr].SlotType == UIProgramSlotType.Regular)
                     {
                         leftEarData = GetProgramName(listLeToProgram[itr]).StringValue;
                     }
                     string rightEarData = string.Empty;
                     if (itr < listRightProgram.Count && listRightProgram[itr].HasProgramOnSlot && listRightProgram[itr].EnvironmentId > 0 &&
-                        listRightProgram[itr].SlotType == UIProgramSlotType.Individual)
+                        listRightProgram[itr].SlotType == UIProgramSlotType.Regular)
                     {
                         rightEarData = GetProgramName(listRightProgram[itr]).StringValue;
                     }
@@ -173,7 +173,7 @@ namespace CyveZo.Fuse2.Summary.ViewModels
             {
                 // When the display language equals the "Language" preference, the edited text
                 // replaces the shown name.
-                objNme.StringValue = objNme.StringValueInEdit;
+                objNme.StringValue = objNme.OriginalString;
             }
             return objNme;
         }

@@ -108,7 +108,7 @@ namespace CyveZo.Fuse2.Summary.ViewModels
                 case ButtonPressTypes.LongPressDown:
                     ObjectNameToReturn = GetString(LongPressDown);
                     break;
-                case ButtonPressTypes.VolumeControl:
+                case ButtonPressTypes.HIVC:
                     ObjectNameToReturn = GetString(VolumeControl);
                     break;
             }
@@ -130,13 +130,13 @@ namespace CyveZo.Fuse2.Summary.ViewModels
                 value = buttonEvent.Item1;
                 switch (buttonEvent.Item2)
                 {
-                    case ButtonEvents.None:
+                    case ButtonEvents.EventNone:
                         property = GetString(None);
                         break;
-                    case ButtonEvents.ProgramShift:
+                    case ButtonEvents.ProgramChange:
                         property = GetString(ProgramShift);
                         break;
-                    case ButtonEvents.Streamer:
+                    case ButtonEvents.StreamerActivation:
                         property = GetString(Streamer);
                         break;
                     case ButtonEvents.CrosVolumeUp:

@@ -188,14 +188,14 @@ namespace CyveZo.Fuse2.Summary.ViewModels
 
         private async Task InitializeEnableFlags()
         {
-            if (_FittingAPISessionPropertiesHandler.Mode == FittingMode.THRIVE)
+            if (_FittingAPISessionPropertiesHandler.Mode == FittingMode.Normal)
             {
                 bool mustCalFirst = _DfsCalibrationHandler.IsCalibrationRequired();
                 // The && binds tighter than ||, so calibration alone forces DB-only; otherwise it
                 // takes a monaural read from a binaurally paired device while the session is not
                 // binaural. The awaited device query only runs when calibration is not required.
                 bool unNamedPatientSystemMonaural = mustCalFirst || await _FittingAPISessionPropertiesHandler.IsMonauralReadFromBinaurallyPairedDevice() && !_FittingAPISessionPropertiesHandler.IsBinaural;
-                // In THRIVE mode, when neither this branch nor CanModifySession applies, the
+                // In Normal mode, when neither this branch nor CanModifySession applies, the
                 // enable and checked flags keep whatever values they already had.
                 if (unNamedPatientSystemMonaural)
                 {
@@ -212,9 +212,9 @@ namespace CyveZo.Fuse2.Summary.ViewModels
                 }
             }
 
-            // AdjustRIE always ends DB-only with both instrument options disabled, whatever ran
+            // A simulation always ends DB-only with both instrument options disabled, whatever ran
             // before in this method.
-            if (_FittingAPISessionPropertiesHandler.Mode == FittingMode.AdjustRIE)
+            if (_FittingAPISessionPropertiesHandler.Mode == FittingMode.SimulationMode)
             {
                 SaveToDbHiEnabled = SaveToHiEnabled = false;
 
@@ -363,11 +363,11 @@ namespace CyveZo.Fuse2.Summary.ViewModels
 
         private void UpdateAvailableSaveOptions()
         {
-            // CanModify holds only in THRIVE mode, with no calibration pending and a modifiable
+            // CanModify holds only in Normal mode, with no calibration pending and a modifiable
             // session; UpdateSelectedSaveMode uses it to choose between the combined default and
             // DB-only.
             CanModify = !_DfsCalibrationHandler.IsCalibrationRequired() && _FittingAPISessionPropertiesHandler.CanModifySession &&
-                _FittingAPISessionPropertiesHandler.Mode == FittingMode.THRIVE;            
+                _FittingAPISessionPropertiesHandler.Mode == FittingMode.Normal;            
 
             // The warnings follow the checked option, so OnPropertyChanged calls this on every
             // change to the three checked flags. The combined option never shows either warning.
@@ -378,9 +378,9 @@ namespace CyveZo.Fuse2.Summary.ViewModels
         private bool MustSaveToCloud()
         {
             var patient = _FittingAPISessionPropertiesHandler.Patient;
-            // Cloud saving applies in THRIVE mode or for a fresh cloud patient; a null patient
+            // Cloud saving applies in Normal mode or for a fresh cloud patient; a null patient
             // counts as not fresh. Even then it is required only when the RFT service is allowed.
-            if (_FittingAPISessionPropertiesHandler.Mode == FittingMode.THRIVE || (patient?.IsFreshCloudPatient ?? false))
+            if (_FittingAPISessionPropertiesHandler.Mode == FittingMode.Normal || (patient?.IsFreshCloudPatient ?? false))
                 return _FittingAPISessionPropertiesHandler.IsRftServiceAllowed();
             
             return false;
@@ -392,15 +392,15 @@ namespace CyveZo.Fuse2.Summary.ViewModels
 
             // The combined option sets both flags at once. The checks are OR-ed rather than
             // exclusive, so if several boxes were set the result is still the union, for example
-            // Db | Ihc.
+            // Database | Instrument.
             if (SaveToDbHiChecked)
-                saveOptions = saveOptions | SaveOptions.Db | SaveOptions.Ihc;
+                saveOptions = saveOptions | SaveOptions.Database | SaveOptions.Instrument;
 
             if (SaveToHiChecked)
-                saveOptions = saveOptions | SaveOptions.Ihc;
+                saveOptions = saveOptions | SaveOptions.Instrument;
 
             if (SaveToDbChecked)
-                saveOptions = saveOptions | SaveOptions.Db;
+                saveOptions = saveOptions | SaveOptions.Database;
 
             // With all three unchecked, SaveOptions.None is passed on. CanSave is what keeps Save
             // disabled in the unsupported-firmware case that clears all three.
@@ -466,8 +466,8 @@ namespace CyveZo.Fuse2.Summary.ViewModels
                     string _ = Environment.NewLine;
 
                     CloudMajorFirmwareVersionNotSupportedToolTip = GetString(GetString(RunTimeStringIDs.CloudMajorFirmwareVersionNotSupportedInfo), _, _,
-                        GetString(RunTimeStringIDs.NewFirmwareVersion), space, new ObjectName(value: $"{_FittingAPISessionPropertiesHandler.GetMaximumFirmwareVersion(currentHiFirmware, newHiFirmware)}"), _,
-                        GetString(RunTimeStringIDs.CurrentFirmwareVersion), space, new ObjectName(value: $"{_FittingAPISessionPropertiesHandler.GetMinimumFirmwareVersion(currentHiFirmware, newHiFirmware)}"));
+                        GetString(RunTimeStringIDs.NewFirmwareVersion), space, new ObjectName(0, $"{_FittingAPISessionPropertiesHandler.GetMaximumFirmwareVersion(currentHiFirmware, newHiFirmware)}"), _,
+                        GetString(RunTimeStringIDs.CurrentFirmwareVersion), space, new ObjectName(0, $"{_FittingAPISessionPropertiesHandler.GetMinimumFirmwareVersion(currentHiFirmware, newHiFirmware)}"));
                 }
                 else if (side.IsBinaural())
                 {

@@ -58,6 +58,8 @@ using Image = System.Windows.Controls.Image;
 using PrintDialog = System.Windows.Controls.PrintDialog;
 using Rectangle = System.Windows.Shapes.Rectangle;
 using Size = System.Windows.Size;
+using Stretch = System.Windows.Media.Stretch;
+using VerticalAlignment = System.Windows.VerticalAlignment;
 using System.Windows.Input;
 
 namespace CyveZo.Fuse2.Summary.ViewModels
@@ -1245,7 +1247,7 @@ namespace CyveZo.Fuse2.Summary.ViewModels
             if (sectionNameStringID == INSTRUMENTS)
             {
                 // Switch left and right (RX & TX) sides.
-                var isBurstReversed = this._FittingFrameWorkAPI?.SessionProperties?.FittingType == FittingTypes.CrosBiCros
+                var isBurstReversed = this._FittingFrameWorkAPI?.SessionProperties?.FittingType == FittingTypes.CROS
                     && this._CrosBiCrosHandler!.IsTxSide(earSide);
                 headeredContentViewModel = new InstrumentHeaderedContentViewModel(this._StringService,
                                                         this.CyveZoDialogService, this.SummaryReportType, earSide,
@@ -1315,7 +1317,7 @@ namespace CyveZo.Fuse2.Summary.ViewModels
                 bool isAdjustable = false;
                 // In CROS/BiCROS only the receiving side's product counts. Otherwise both sides
                 // need a product, and at least one of them must be other than Prestige20.
-                if (_FittingFrameWorkAPI.SessionProperties.FittingType == FittingTypes.CrosBiCros && _CrosBiCrosHandler != null)
+                if (_FittingFrameWorkAPI.SessionProperties.FittingType == FittingTypes.CROS && _CrosBiCrosHandler != null)
                 {
                     activeProduct = _FittingFrameWorkAPI.SessionProperties.GetActiveProduct(_CrosBiCrosHandler.RxSide);
                     isAdjustable =
@@ -1455,7 +1457,7 @@ namespace CyveZo.Fuse2.Summary.ViewModels
                     viewModelForStringID = new NoiseTrackerIIViewModel(this._StringService, this.CyveZoDialogService, this.SummaryReportType, earSide, this._FittingFrameWorkAPI.Programs, this._FittingFrameWorkAPI.Features, this._EventAggregator);
                     break;
                 case NEXT_APPOINTMENT:
-                    viewModelForStringID = new CyveZo.Fuse2.Summary.ViewModels.SectionViewModels.NextAppointmentViewModel(this._StringService, this.CyveZoDialogService, this.SummaryReportType, earSide, this._FittingFrameWorkAPI.SessionProperties, this._EventAggregator);
+                    viewModelForStringID = new CyveZo.Fuse2.Summary.ViewModels.NextAppointmentViewModel(this._StringService, this.CyveZoDialogService, this.SummaryReportType, earSide, this._FittingFrameWorkAPI.SessionProperties, this._EventAggregator);
                     break;
                 case NOTES:
                     viewModelForStringID = new NotesViewModel(this._StringService, this.CyveZoDialogService, this.SummaryReportType, earSide, this._FittingFrameWorkAPI.SessionProperties, this._EventAggregator);

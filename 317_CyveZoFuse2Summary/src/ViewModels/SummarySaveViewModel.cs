@@ -1,3 +1,4 @@
+using CyveZo.XPlatform.CloudCommonData;
 using System;
 using System.Collections.Generic;
 using System.Threading.Tasks;
@@ -327,7 +328,7 @@ namespace CyveZo.Fuse2.Summary.ViewModels
         /// </summary>
         private bool MustSaveToCloud()
         {
-            if (_FittingAPISessionPropertiesHandler.Mode == FittingMode.RemoteFitting ||
+            if (_FittingAPISessionPropertiesHandler.Mode == FittingMode.RemoteFineTuning ||
                 _FittingAPISessionPropertiesHandler.Patient?.IsFreshCloudPatient == true)
             {
                 return _FittingAPISessionPropertiesHandler.IsRftServiceAllowed();
@@ -344,7 +345,7 @@ namespace CyveZo.Fuse2.Summary.ViewModels
         {
             // Save always asks for both the tree save and the cloud save, whatever the session
             // type.
-            return _SaveInvoker.BeginSave(SaveOptions.SaveTree | SaveOptions.CloudSave, null);
+            return _SaveInvoker.BeginSave(SaveOptions.Database | SaveOptions.Instrument, null);
         }
         private bool SaveCommandCanEx()
         {

@@ -160,7 +160,7 @@ namespace CyveZo.Fuse2.Summary.ViewModels
                 // when updating the list type, also update the list element type in wirelessSummaryPage.xaml
                 var accListType = (acc.Type == FuseAccessoryType.PhoneClip ||
                                    acc.Type == FuseAccessoryType.RemoteControl) ?
-                                   AccessoryListType.Streamers : AccessoryListType.OtherAccessories;
+                                   AccessoryListType.UnNamedAccessory : AccessoryListType.NamedAccessory;
 
                 // Placeholder only; it is always replaced by the awaited name below.
                 Import_ObjectName accName = new Import_ObjectName(-1, string.Empty);
@@ -178,7 +178,7 @@ namespace CyveZo.Fuse2.Summary.ViewModels
 
                 // * Auto-streaming status (only next-gen LE accessories, if the active product supports auto-streaming)
                 Import_ObjectName autoStreamingStatus;
-                // Only StreamingDevice_v3 and v4 show On/Off; every other type shows the dash.
+                // Only Apollo_TVStreamer and Apollo_MultiMic show On/Off; every other type shows the dash.
                 if (IsNewGenLETypeAccessory(acc)
                     && IsAutoStreamSupportedForAccessory(acc))
                 {
@@ -205,9 +205,9 @@ namespace CyveZo.Fuse2.Summary.ViewModels
                 var prod = _SessionHandler.GetActiveProduct(activeSide).ProductStore as Product;
                 if (prod != null)
                 {
-                    // StreamingDevice_v4 checks the MM flag; every other type that reaches this
+                    // Apollo_MultiMic checks the MM flag; every other type that reaches this
                     // line checks the TV flag.
-                    isSupport = (acc.Type == FuseAccessoryType.StreamingDevice_v4) ? prod.IsAutoStreamingMMSupported : prod.IsAutoStreamingTVSupported;
+                    isSupport = (acc.Type == FuseAccessoryType.Apollo_MultiMic) ? prod.IsAutoStreamingMMSupported : prod.IsAutoStreamingTVSupported;
                 }
             }
 
@@ -222,17 +222,17 @@ namespace CyveZo.Fuse2.Summary.ViewModels
             Dictionary<FuseAccessoryType, Import_ObjectName> accessoryTypeToStringConversionDictionary = new Dictionary<FuseAccessoryType, Import_ObjectName>();
             accessoryTypeToStringConversionDictionary.Add(FuseAccessoryType.RemoteControl, GetString(StringIDs.RemoteControl));
             accessoryTypeToStringConversionDictionary.Add(FuseAccessoryType.PhoneClip, GetString(StringIDs.PhoneClip));
-            accessoryTypeToStringConversionDictionary.Add(FuseAccessoryType.TvStreamer, GetString(StringIDs.TvStreamer));
+            accessoryTypeToStringConversionDictionary.Add(FuseAccessoryType.TV, GetString(StringIDs.TvStreamer));
             accessoryTypeToStringConversionDictionary.Add(FuseAccessoryType.SpouseMicrophone, GetString(StringIDs.SpouseMicrophone));
-            accessoryTypeToStringConversionDictionary.Add(FuseAccessoryType.SpouseMicrophone_v2, GetString(StringIDs.SpouseMicrophone2));
-            accessoryTypeToStringConversionDictionary.Add(FuseAccessoryType.SmartDeviceControl, GetString(StringIDs.SmartDevice));
+            accessoryTypeToStringConversionDictionary.Add(FuseAccessoryType.SpouseMicrophone2, GetString(StringIDs.SpouseMicrophone2));
+            accessoryTypeToStringConversionDictionary.Add(FuseAccessoryType.BLE, GetString(StringIDs.SmartDevice));
             // All three smart-control variants share one display name.
-            accessoryTypeToStringConversionDictionary.Add(FuseAccessoryType.SmartControl_v1, GetString(StringIDs.SmartDevice));
-            accessoryTypeToStringConversionDictionary.Add(FuseAccessoryType.SmartControl_v2, GetString(StringIDs.SmartDevice));
-            accessoryTypeToStringConversionDictionary.Add(FuseAccessoryType.StreamingDevice_v1, GetString(StringIDs.SpouseMicPro));
-            accessoryTypeToStringConversionDictionary.Add(FuseAccessoryType.StreamingDevice_v2, GetString(StringIDs.SpouseMicMicro));
-            accessoryTypeToStringConversionDictionary.Add(FuseAccessoryType.StreamingDevice_v3, GetString(StringIDs.ApolloTVStreamer));
-            accessoryTypeToStringConversionDictionary.Add(FuseAccessoryType.StreamingDevice_v4, GetString(StringIDs.ApolloSpouseMic));
+            accessoryTypeToStringConversionDictionary.Add(FuseAccessoryType.SimpleBLE, GetString(StringIDs.SmartDevice));
+            accessoryTypeToStringConversionDictionary.Add(FuseAccessoryType.BleGenericCentral, GetString(StringIDs.SmartDevice));
+            accessoryTypeToStringConversionDictionary.Add(FuseAccessoryType.SpouseMicrophone2Pro, GetString(StringIDs.SpouseMicPro));
+            accessoryTypeToStringConversionDictionary.Add(FuseAccessoryType.SpouseMicrophone2Micro, GetString(StringIDs.SpouseMicMicro));
+            accessoryTypeToStringConversionDictionary.Add(FuseAccessoryType.Apollo_TVStreamer, GetString(StringIDs.ApolloTVStreamer));
+            accessoryTypeToStringConversionDictionary.Add(FuseAccessoryType.Apollo_MultiMic, GetString(StringIDs.ApolloSpouseMic));
             return accessoryTypeToStringConversionDictionary;
         }
 
@@ -274,23 +274,23 @@ namespace CyveZo.Fuse2.Summary.ViewModels
 
         /// <summary>
         /// True only when the active product is an ActiveProduct with a non-null, empty
-        /// AccessoryPrograms list. NONE or any other product gives false.
+        /// AccessoryPrograms list. None or any other product gives false.
         /// </summary>
-        public bool IsNextGenHI(Import_EarSide activeSide) => ((activeSide != Import_EarSide.NONE) && _SessionHandler.GetActiveProduct(activeSide) is ActiveProduct { AccessoryPrograms: not null } prod) ? !prod.AccessoryPrograms.Any() : false;
+        public bool IsNextGenHI(Import_EarSide activeSide) => ((activeSide != Import_EarSide.None) && _SessionHandler.GetActiveProduct(activeSide) is ActiveProduct { AccessoryPrograms: not null } prod) ? !prod.AccessoryPrograms.Any() : false;
 
         /// <summary>
         /// Keep this list in step with the channel counting in GenerateTable; both depend on it.
         /// </summary>
         private bool IsLegacyStreamer(FuseAccessory fAcc) => fAcc != null && _LegacyStreamerTypes.Contains(fAcc.Type);
-        private bool IsBleTypeAccessory(FuseAccessory accessory) => accessory.Type == FuseAccessoryType.SmartDeviceControl || accessory.Type == FuseAccessoryType.SmartControl_v1 || accessory.Type == FuseAccessoryType.SmartControl_v2;
-        private bool IsNewGenLETypeAccessory(FuseAccessory accessory) => accessory.Type == FuseAccessoryType.StreamingDevice_v3 || accessory.Type == FuseAccessoryType.StreamingDevice_v4;
+        private bool IsBleTypeAccessory(FuseAccessory accessory) => accessory.Type == FuseAccessoryType.BLE || accessory.Type == FuseAccessoryType.SimpleBLE || accessory.Type == FuseAccessoryType.BleGenericCentral;
+        private bool IsNewGenLETypeAccessory(FuseAccessory accessory) => accessory.Type == FuseAccessoryType.Apollo_TVStreamer || accessory.Type == FuseAccessoryType.Apollo_MultiMic;
         private static readonly List<FuseAccessoryType> _LegacyStreamerTypes = new List<FuseAccessoryType>()
         {
-            FuseAccessoryType.TvStreamer,
+            FuseAccessoryType.TV,
             FuseAccessoryType.SpouseMicrophone,
-            FuseAccessoryType.SpouseMicrophone_v2,
-            FuseAccessoryType.StreamingDevice_v1,
-            FuseAccessoryType.StreamingDevice_v2
+            FuseAccessoryType.SpouseMicrophone2,
+            FuseAccessoryType.SpouseMicrophone2Pro,
+            FuseAccessoryType.SpouseMicrophone2Micro
         };
 
         private void SubscribeToEvents()

@@ -1,0 +1,16 @@
+using System.Windows.Controls;
+using CyveZo.Fuse2.Summary.ViewModels;
+
+namespace CyveZo.Fuse2.Summary.Views;
+
+/// <summary>
+/// The combined report's layout settings, in its plainest form.
+/// </summary>
+public partial class CombinedReportLayoutView : ContentPresenter
+{
+	public CombinedReportLayoutView(CombinedReportLayoutViewModel viewModel)
+	{
+		DataContext = viewModel;
+		InitializeComponent();
+	}
+}
