@@ -90,16 +90,16 @@ namespace CyveZo.Fuse.UI.CustomControls
                 case FuseAccessoryType.RemoteControl:
                     accessoryName = GetString(LocalStrings.RemoteControl);
                     break;
-                case FuseAccessoryType.BluetoothBridge:
+                case FuseAccessoryType.BTB:
                     accessoryName = GetString(LocalStrings.BluetoothBridge);
                     break;
-                case FuseAccessoryType.Streamer:
+                case FuseAccessoryType.SAS:
                     accessoryName = GetString(LocalStrings.Streamers);
                     break;
-                case FuseAccessoryType.MiniMic:
+                case FuseAccessoryType.SpouseMicrophone:
                     accessoryName = GetString(LocalStrings.MiniMic);
                     break;
-                case FuseAccessoryType.BluetoothLowEnergyDevice:
+                case FuseAccessoryType.BLE:
                     accessoryName = GetString(LocalStrings.BLE);
                     break;
             }

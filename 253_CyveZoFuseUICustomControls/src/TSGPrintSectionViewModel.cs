@@ -272,7 +272,7 @@ namespace CyveZo.Fuse.UI.CustomControls
                        var featureValueId = natSoundFvId.Substring(lastDot + 1);
                         var strID = CyveZo.Fuse.Common.TsgProfileIds.NSIDsByFeatures[featureValueId];
                       // Single throws unless exactly one registered string matches the mapped ID.
-                      var nsObn = Strings.Where(obn => obn.StringID.ToString() == strID).Single();
+                      var nsObn = Strings.Values.Where(obn => obn.StringID.ToString() == strID).Single();
                       fv = nsObn.StringValue;
                       NatSoundSelected = fv;
                     }
