@@ -1,4 +1,5 @@
 using System;
+using System.ComponentModel;
 using System.Windows.Media;
 using CyveZo.Fuse.Common;
 
@@ -8,28 +9,43 @@ namespace CyveZo.Fuse.ADLEVFTCommon
     /// One bar of a logged-data chart: its id and name, where it stands (X) and the share or value
     /// logged for it (Y).
     /// </summary>
-    public class ADLDataPoint : ICloneable
+    public class ADLDataPoint : ICloneable, INotifyPropertyChanged
     {
-        public string ID { get; set; }
+        private string _ID;
+        private ObjectName _Name;
+        private int _XValue;
+        private int _YValue;
+        private Color _Color;
+        private double _Width;
+        private double _Height;
+        private int _HIPosition;
+        private string _Description;
 
-        public ObjectName Name { get; set; }
+        /// <summary>
+        /// Raised when a value changes, so a chart showing the point draws it again.
+        /// </summary>
+        public event PropertyChangedEventHandler PropertyChanged;
 
-        public int XValue { get; set; }
+        public string ID { get { return _ID; } set { _ID = value; PropertyChanged?.Invoke(this, new PropertyChangedEventArgs("ID")); } }
 
-        public int YValue { get; set; }
+        public ObjectName Name { get { return _Name; } set { _Name = value; PropertyChanged?.Invoke(this, new PropertyChangedEventArgs("Name")); } }
 
-        public Color Color { get; set; }
+        public int XValue { get { return _XValue; } set { _XValue = value; PropertyChanged?.Invoke(this, new PropertyChangedEventArgs("XValue")); } }
 
-        public double Width { get; set; }
+        public int YValue { get { return _YValue; } set { _YValue = value; PropertyChanged?.Invoke(this, new PropertyChangedEventArgs("YValue")); } }
 
-        public double Height { get; set; }
+        public Color Color { get { return _Color; } set { _Color = value; PropertyChanged?.Invoke(this, new PropertyChangedEventArgs("Color")); } }
+
+        public double Width { get { return _Width; } set { _Width = value; PropertyChanged?.Invoke(this, new PropertyChangedEventArgs("Width")); } }
+
+        public double Height { get { return _Height; } set { _Height = value; PropertyChanged?.Invoke(this, new PropertyChangedEventArgs("Height")); } }
 
         /// <summary>
         /// Where the instrument logs this point.
         /// </summary>
-        public int HIPosition { get; set; }
+        public int HIPosition { get { return _HIPosition; } set { _HIPosition = value; PropertyChanged?.Invoke(this, new PropertyChangedEventArgs("HIPosition")); } }
 
-        public string Description { get; set; }
+        public string Description { get { return _Description; } set { _Description = value; PropertyChanged?.Invoke(this, new PropertyChangedEventArgs("Description")); } }
 
         public object Clone()
         {

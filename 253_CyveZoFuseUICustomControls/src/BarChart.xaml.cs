@@ -5,10 +5,8 @@ using System.Windows.Controls;
 using System.Windows.Media;
 using System.Windows.Media.Effects;
 using CyveZo.Fuse.ADLEVFTCommon;
-using CyveZo.Fuse.ADLEVFTCommon.UI.Charts;
 using CyveZo.Fuse.Library.StringService;
 using CyveZo.Fuse.Config;
-using CyveZo.Fuse.Support.UIConfig;
 using System.Windows.Shapes;
 using System.Globalization;
 

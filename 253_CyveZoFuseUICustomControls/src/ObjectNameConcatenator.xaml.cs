@@ -1,4 +1,3 @@
-using CyveZo.Fuse.UI.AccessSystem;
 using CyveZo.Fuse.UI.CustomControls;
 using System.Windows;
 using System.Windows.Controls;
