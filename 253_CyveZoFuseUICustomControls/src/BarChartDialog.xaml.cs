@@ -34,7 +34,7 @@ namespace CyveZo.Fuse.UI.CustomControls
             InitializeComponent();
 
             // Default that hides the side label and separator unless the caller picks a side.
-            this.Side = EarSide.Neither;
+            this.Side = EarSide.None;
 
             // Side, Caption and Parameter are read only when the window loads, so they must be set
             // before it is shown; later changes are not applied.
