@@ -8,6 +8,7 @@ using CyveZo.Fuse.Charting;
 using CyveZo.Fuse.Common;
 using CyveZo.Fuse.DomainSupport;
 using CyveZo.Fuse.UI.Support.ViewModelSupport;
+using CyveZo.Fuse3.Collections;
 
 namespace CyveZo.Fuse.UI.Pediatrics
 {
