@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using System.Linq;
 using CyveZo.Fuse.Common;
-using CyveZo.Fuse.Common.Interfaces;
 using CyveZo.Fuse.Common.Validation;
 using CyveZo.Fuse.Domain.Interfaces;
 

@@ -388,7 +388,7 @@ namespace CyveZo.Fuse.UI.FittingControls.ViewModels
         /// </summary>
         /// <param name="sender">Left side viewmodel listener</param>
         /// <param name="e">Event argument</param>
-        private void LeftSideViewModel_ClassifierDataChanged(object sender, Common.EventArgs<ClassifierData> e)
+        private void LeftSideViewModel_ClassifierDataChanged(object sender, CyveZo.Fuse.Common.EventArgs<ClassifierData> e)
         {
             // Mirroring happens only while the UI is linked. The right side receives the left's
             // data through ChangeClassifierData.
@@ -406,7 +406,7 @@ namespace CyveZo.Fuse.UI.FittingControls.ViewModels
         /// </summary>
         /// <param name="sender">Right side viewmodel listener</param>
         /// <param name="e">Event argument</param>
-        private void RightSideViewModel_ClassifierDataChanged(object sender, Common.EventArgs<ClassifierData> e)
+        private void RightSideViewModel_ClassifierDataChanged(object sender, CyveZo.Fuse.Common.EventArgs<ClassifierData> e)
         {
             if (e != null && LeftSideViewModel != null && IsUILinked)
             {
@@ -422,7 +422,7 @@ namespace CyveZo.Fuse.UI.FittingControls.ViewModels
         /// </summary>
         /// <param name="sender"></param>
         /// <param name="e"></param>
-        private void LeftSideViewModel_PNRFeatureChanged(object sender, Common.EventArgs<DomainFeatures.Feature> e)
+        private void LeftSideViewModel_PNRFeatureChanged(object sender, CyveZo.Fuse.Common.EventArgs<DomainFeatures.Feature> e)
         {
             if (e != null && RightSideViewModel != null && IsUILinked)
             {
@@ -447,7 +447,7 @@ namespace CyveZo.Fuse.UI.FittingControls.ViewModels
         /// </summary>
         /// <param name="sender"></param>
         /// <param name="e"></param>
-        private void RightSideViewModel_PNRFeatureChanged(object sender, Common.EventArgs<DomainFeatures.Feature> e)
+        private void RightSideViewModel_PNRFeatureChanged(object sender, CyveZo.Fuse.Common.EventArgs<DomainFeatures.Feature> e)
         {
             if (e != null && LeftSideViewModel != null && IsUILinked)
             {
@@ -471,7 +471,7 @@ namespace CyveZo.Fuse.UI.FittingControls.ViewModels
         /// </summary>
         /// <param name="sender">Left side viewmodel listener</param>
         /// <param name="e">Event argument</param>
-        private void LeftSideViewModel_ClassifierResetChanged(object sender, Common.EventArgs<ResetOptions> e)
+        private void LeftSideViewModel_ClassifierResetChanged(object sender, CyveZo.Fuse.Common.EventArgs<ResetOptions> e)
         {
             // A reset is only mirrored when the receiving side itself allows per-environment
             // changes.
@@ -492,7 +492,7 @@ namespace CyveZo.Fuse.UI.FittingControls.ViewModels
         /// </summary>
         /// <param name="sender">Right side viewmodel listener</param>
         /// <param name="e">Event argument</param>
-        private void RightSideViewModel_ClassifierResetChanged(object sender, Common.EventArgs<ResetOptions> e)
+        private void RightSideViewModel_ClassifierResetChanged(object sender, CyveZo.Fuse.Common.EventArgs<ResetOptions> e)
         {
             if (e != null && IsUILinked && LeftSideViewModel != null && LeftSideViewModel.CanChangeDataPerEnvironment)
             {

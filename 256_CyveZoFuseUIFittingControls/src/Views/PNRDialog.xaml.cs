@@ -1,7 +1,6 @@
 using System.Windows;
 using CyveZo.Fuse.Library.StringService;
 using CyveZo.Fuse.UI.CustomWindows.DomainBase;
-using CyveZo.Fuse.UI.CustomWindows.DomainBase.Interfaces;
 using CyveZo.Fuse.UI.FittingControls.ViewModels;
 using CyveZo.Fuse.Domain.Interfaces;
 using CyveZo.Fuse.Common;

@@ -3,7 +3,6 @@ using CyveZo.Fuse.Domain.Interfaces;
 using CyveZo.Fuse.Library.StringService;
 using CyveZo.Fuse.DomainSupport.Interfaces;
 using CyveZo.Fuse.UI.CustomWindows.DomainBase;
-using CyveZo.Fuse.UI.CustomWindows.DomainBase.Interfaces;
 using CyveZo.Fuse.UI.FittingControls.ViewModels;
 
 namespace CyveZo.Fuse.UI.FittingControls.Views
