@@ -1,5 +1,5 @@
 // Stand-in for System.Windows.Forms (WinForms, part of the Windows desktop framework, not served off Windows): the
-// application's version and its per-user and per-machine data folders, made as WinForms makes them
+// application's product name and version and its per-user and per-machine data folders, made as WinForms makes them
 // (<folder>\<company>\<product>\<version>), from the program's (the entry assembly's) attributes.
 using System;
 using System.IO;
@@ -14,6 +14,9 @@ namespace System.Windows.Forms
         public static string ProductVersion =>
             Program.GetCustomAttribute<AssemblyInformationalVersionAttribute>()?.InformationalVersion
             ?? Program.GetName().Version.ToString();
+
+        public static string ProductName =>
+            Program.GetCustomAttribute<AssemblyProductAttribute>()?.Product ?? Program.GetName().Name;
 
         public static string UserAppDataPath => DataPath(Environment.SpecialFolder.ApplicationData);
 
