@@ -1,5 +1,4 @@
 using CyveZo.Fuse.Config;
-using CyveZo.Fuse.Common.Diagnostics;
 namespace CyveZo.Fuse.FrameWorkController
 {
     /// <summary>
