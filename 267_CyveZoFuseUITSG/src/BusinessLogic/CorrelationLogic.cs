@@ -1,9 +1,7 @@
 using System;
 using System.Linq;
-using CyveZo.Fuse.Common.Utility;
 using CyveZo.Fuse.Common.Validation;
 using CyveZo.Fuse.DomainFeature.Interfaces;
-using CyveZo.Fuse.UI.Support.CommonBusinessRules;
 using CyveZo.Fuse.Common;
 using CyveZo.Fuse.UI.Tsg.Models;
 

@@ -12,7 +12,6 @@ namespace CyveZo.Fuse.UI.Tsg.Models
     using CyveZo.Fuse.Domain;
     using CyveZo.Fuse.DomainServices;
     using CyveZo.Fuse.DomainServices.InstrumentProgramServicesImpl;
-    using CyveZo.Fuse.DomainServices.TSG;
     using System;
     using System.Collections.Generic;
     using System.ComponentModel;
@@ -375,7 +374,7 @@ namespace CyveZo.Fuse.UI.Tsg.Models
         /// </value>
         public bool IsEnabled
         {
-            get { return _ActiveProduct != null && _ActiveProduct.State != CommunicationStates.Offline; }
+            get { return _ActiveProduct != null && _ActiveProduct.State != ActiveProductState.Disconnected; }
         }
 
         public bool IsLodedFromDBorHI

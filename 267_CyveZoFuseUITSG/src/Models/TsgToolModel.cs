@@ -3,12 +3,10 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Windows;
 using CyveZo.Fuse.Common;
-using CyveZo.Fuse.Common.Utility;
 using CyveZo.Fuse.Common.Validation;
 using CyveZo.Fuse.Config;
 using CyveZo.Fuse.Domain.Interfaces;
 using CyveZo.Fuse.DomainFeature.Interfaces;
-using CyveZo.Fuse.UI.Support.CommonBusinessRules;
 using CyveZo.Fuse.UI.Support.Models;
 using CyveZo.Fuse.DomainServices;
 
