@@ -1,4 +1,6 @@
 using System.Threading.Tasks;
+using CyveZo.Fuse2.Connection;
+using CyveZo.Fuse2.Connection.ConnectLostStateMachine;
 using CyveZo.Fuse2.Connection.ConnectionStateMachine;
 using CyveZo.Fuse2.Connection.ConnectionStateMachine.States;
 using CyveZo.Fuse2.ContextClient;
@@ -84,7 +86,7 @@ namespace JALLERIX.Tests
             registry.RegisterInstance(Fake.Of<IRegionManager>());
             registry.RegisterInstance(systemState ?? Fake.Of<ISystemStateService>());
             registry.RegisterInstance(Fake.Of<IUndoRedoService>());
-            registry.RegisterInstance(Fake.Of<IConnectionMonitor>());
+            registry.RegisterSingleton<IConnectionMonitor, ConnectionMonitor>();
             registry.RegisterInstance(Fake.Of<ICyveZoWindow>());
             registry.RegisterInstance(Fake.Of<IConfigMan>());
             registry.RegisterInstance(Fake.Of<IWebpageActionRequest>());
@@ -98,7 +100,7 @@ namespace JALLERIX.Tests
             registry.RegisterInstance(Fake.Of<IFittingAPICrosBiCrosHandler>());
             registry.RegisterInstance(Fake.Of<IFittingAPISatisfyHandler>(new() { ["SatisfyCompletionCheck"] = _ => Task.FromResult(default(CommunicationStatusMessage)) }));
             registry.RegisterInstance(Fake.Of<IPreferenceService>());
-            registry.RegisterInstance(Fake.Of<IConnectionInvoker>());
+            registry.Register<IConnectionInvoker, ConnectionInvoker>();
             registry.RegisterInstance(Fake.Of<IFittingAPIFirmwareUpdateHandler>(new()
             {
                 ["EvaluateFirmwareUpdateAction"] = _ => Task.FromResult(FirmwareUpdateActionResult.ContinueToFitting)
@@ -152,6 +154,32 @@ namespace JALLERIX.Tests
             // The completed connection ends its flow and opens the fitting session.
             Assert.Null(context.CurrentState);
             Assert.True(fittingSessionActivated);
+        }
+
+        [Fact]
+        public async Task TheInvokerStartsTheFlowAndOnceItCompletesALostConnectionStartsTheConnectionLostFlow()
+        {
+            var losses = 0;
+            ConnectionFlow(Fake.Of<IFittingAPIConnectionHandler>(new()
+            {
+                ["get_DetectedSide"] = _ => EarSide.Both,
+                ["get_ConnectedSide"] = _ => EarSide.Both,
+                ["get_IsConnected"] = _ => true,
+            }));
+            ((IContainerRegistry)ContainerLocator.Current).RegisterInstance(Fake.Of<IConnectionLostContext>(new() { ["InitiateConnectionLoss"] = _ => { losses++; return Task.CompletedTask; } }));
+            var events = ContainerLocator.Container.Resolve<IEventAggregator>();
+
+            // The program's connect (the launch pad's button, a reconnection) hands back the flow it started.
+            IConnectionContext flow = await ContainerLocator.Container.Resolve<IConnectionInvoker>().BeginConnection();
+            Assert.IsType<DeviceDetectionWirelessState>(flow.CurrentState);
+
+            // While the flow runs, a lost connection is the flow's own; once it completes, the monitor takes it.
+            Assert.False(ContainerLocator.Container.Resolve<IConnectionMonitor>().IsMonitoringConnectionLoss);
+            for (var screen = 0; screen < 4; screen++)
+                await flow.RaiseActionPerformed(new ParameterCollection());
+            Assert.Null(flow.CurrentState);
+            events.GetEvent<ConnectionLostEvent>().Publish(EarSide.Left);
+            Assert.Equal(1, losses);
         }
     }
 }

@@ -300,6 +300,11 @@ namespace CyveZo.Fuse3.JALLERIX
             CyveZo.Fuse2.EllaTor.SystemStateService.InitializeTypes((t1, t2) => container.RegisterType(t1, t2, new ContainerControlledLifetimeManager()));
             container.RegisterType<ISystemStateService, CyveZo.Fuse2.EllaTor.SystemStateService>(new ContainerControlledLifetimeManager());
             container.RegisterType<CyveZo.Fuse2.UndoRedoService.Interfaces.IUndoRedoService, CyveZo.Fuse2.UndoRedoService.UndoRedoService>(new ContainerControlledLifetimeManager());
+            // The connection flow (275): its invoker and contexts, one a flow, and the one monitor of a lost connection.
+            container.RegisterType<IConnectionInvoker, CyveZo.Fuse2.Connection.ConnectionInvoker>();
+            container.RegisterType<CyveZo.Fuse2.Connection.ConnectionStateMachine.IConnectionContext, CyveZo.Fuse2.Connection.ConnectionStateMachine.ConnectionContext>();
+            container.RegisterType<CyveZo.Fuse2.Connection.ConnectLostStateMachine.IConnectionLostContext, CyveZo.Fuse2.Connection.ConnectLostStateMachine.ConnectionLostContext>();
+            container.RegisterType<IConnectionMonitor, CyveZo.Fuse2.Connection.ConnectionMonitor>(new ContainerControlledLifetimeManager());
 
             _Logger = Container.Resolve<ICyveZoLogger>();
             _EventAggregator = Container.Resolve<IEventAggregator>();
