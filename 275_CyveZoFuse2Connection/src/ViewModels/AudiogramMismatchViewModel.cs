@@ -114,14 +114,14 @@ namespace CyveZo.Fuse2.Connection.ViewModels
             // instrument test automatically.
             EarSide useInstrumentAudiogramSide = 0;
 
-            if (ConcernedSide.ContainsSide(EarSide.LEFT_EAR))
+            if (ConcernedSide.ContainsSide(EarSide.Left))
             {
-                useInstrumentAudiogramSide.Include(ShouldUseInstrumentAudiogram(EarSide.LEFT_EAR));
+                useInstrumentAudiogramSide.Include(ShouldUseInstrumentAudiogram(EarSide.Left));
             }
 
-            if (ConcernedSide.ContainsSide(EarSide.RIGHT_EAR))
+            if (ConcernedSide.ContainsSide(EarSide.Right))
             {
-                useInstrumentAudiogramSide.Include(ShouldUseInstrumentAudiogram(EarSide.RIGHT_EAR));
+                useInstrumentAudiogramSide.Include(ShouldUseInstrumentAudiogram(EarSide.Right));
             }
 
             // The screen is skipped with "UseInstrumentAudiogram" only when every concerned ear
@@ -180,7 +180,7 @@ namespace CyveZo.Fuse2.Connection.ViewModels
         {
             if (interactionContentsPerSide is not null)
             {
-                if (ConcernedSide.ContainsSide(EarSide.LEFT_EAR))
+                if (ConcernedSide.ContainsSide(EarSide.Left))
                 {
                     var leftItemsViewModel = PresentationFactory.CreateObjectItemsViewModel();
                     leftItemsViewModel.Orientation = ItemOrientation.BottomToTop;
@@ -192,11 +192,11 @@ namespace CyveZo.Fuse2.Connection.ViewModels
                         return option;
                     };
 
-                    AddInteractionContents(EarSide.LEFT_EAR, leftSideOptionAction, leftItemsViewModel);
+                    AddInteractionContents(EarSide.Left, leftSideOptionAction, leftItemsViewModel);
 
-                    interactionContentsPerSide.Add(EarSide.LEFT_EAR, leftItemsViewModel);
+                    interactionContentsPerSide.Add(EarSide.Left, leftItemsViewModel);
                 }
-                if (ConcernedSide.ContainsSide(EarSide.RIGHT_EAR))
+                if (ConcernedSide.ContainsSide(EarSide.Right))
                 {
                     var rightItemsViewModel = PresentationFactory.CreateObjectItemsViewModel();
                     rightItemsViewModel.Orientation = ItemOrientation.BottomToTop;
@@ -207,9 +207,9 @@ namespace CyveZo.Fuse2.Connection.ViewModels
                         return option;
                     };
 
-                    AddInteractionContents(EarSide.RIGHT_EAR, rightSideOptionAction, rightItemsViewModel);
+                    AddInteractionContents(EarSide.Right, rightSideOptionAction, rightItemsViewModel);
 
-                    interactionContentsPerSide.Add(EarSide.RIGHT_EAR, rightItemsViewModel);
+                    interactionContentsPerSide.Add(EarSide.Right, rightItemsViewModel);
                 }
             }
 
@@ -226,14 +226,14 @@ namespace CyveZo.Fuse2.Connection.ViewModels
 
             if (!string.IsNullOrEmpty(_LeftCurrentOption))
             {
-                contentObjectPerSide.Add(EarSide.LEFT_EAR, _LeftCurrentOption);
+                contentObjectPerSide.Add(EarSide.Left, _LeftCurrentOption);
 
                 CyveZoLogger.Instance.Log("Workflow:: Continue with Left: " + _LeftCurrentOption + " option selected on audiogram mismatch screen", Category.Info);
             }
 
             if (!string.IsNullOrEmpty(_RightCurrentOption))
             {
-                contentObjectPerSide.Add(EarSide.RIGHT_EAR, _RightCurrentOption);
+                contentObjectPerSide.Add(EarSide.Right, _RightCurrentOption);
 
                 CyveZoLogger.Instance.Log("Workflow:: Continue with Right: " + _RightCurrentOption + " option selected on audiogram mismatch screen", Category.Info);
             }
@@ -300,13 +300,13 @@ namespace CyveZo.Fuse2.Connection.ViewModels
             bool ignoreRightEarRule = false;
             EarSide readSide = Context.Parameters["ReadSide"].GetValueAs<EarSide>();
 
-            if (ConcernedSide != EarSide.NONE && readSide != EarSide.NONE)
+            if (ConcernedSide != EarSide.None && readSide != EarSide.None)
             {
-                if (readSide.ContainsSide(EarSide.RIGHT_EAR) && ConcernedSide.ContainsSide(EarSide.RIGHT_EAR))
+                if (readSide.ContainsSide(EarSide.Right) && ConcernedSide.ContainsSide(EarSide.Right))
                 {
                     return true;
                 }
-                if (readSide.ContainsSide(EarSide.LEFT_EAR) && ConcernedSide.ContainsSide(EarSide.LEFT_EAR))
+                if (readSide.ContainsSide(EarSide.Left) && ConcernedSide.ContainsSide(EarSide.Left))
                 {
                     return true;
                 }
@@ -401,14 +401,14 @@ namespace CyveZo.Fuse2.Connection.ViewModels
             {
                 if (side.Value.IsMonaural())
                 {
-                    if (side == EarSide.LEFT_EAR)
+                    if (side == EarSide.Left)
                     {
                         if (_LeftSessionRadioActionItemViewModel?.Content != null)
                         {
                             _LeftSessionRadioActionItemViewModel.Content.IsChecked = true;
                         }
                     }
-                    if (side == EarSide.RIGHT_EAR)
+                    if (side == EarSide.Right)
                     {
                         if (_RightSessionRadioActionItemViewModel?.Content != null)
                         {
@@ -456,11 +456,11 @@ namespace CyveZo.Fuse2.Connection.ViewModels
             collection.IsVisible = collection.ItemsSource.Any();
 
             // Kept per ear so that a selection change can find the matching combo box.
-            if (side == EarSide.LEFT_EAR)
+            if (side == EarSide.Left)
             {
                 _LeftComboboxCollection = collection;
             }
-            else if (side == EarSide.RIGHT_EAR)
+            else if (side == EarSide.Right)
             {
                 _RightComboboxCollection = collection;
             }
@@ -478,7 +478,7 @@ namespace CyveZo.Fuse2.Connection.ViewModels
             {
                 if (side.Value.IsMonaural())
                 {
-                    var contentControl = side == EarSide.LEFT_EAR ? _LeftComboboxCollection.SelectedItem : _RightComboboxCollection.SelectedItem;
+                    var contentControl = side == EarSide.Left ? _LeftComboboxCollection.SelectedItem : _RightComboboxCollection.SelectedItem;
 
                     var selectedAudiogram = contentControl.Content.Audiogram;
                     if (selectedAudiogram is not null)
@@ -520,7 +520,7 @@ namespace CyveZo.Fuse2.Connection.ViewModels
             {
                 var textViewModel = _PresentationFactory.CreateTextViewModel();
                 textViewModel.Text = legend;
-                textViewModel.FontForeground = side == EarSide.LEFT_EAR ? PresentationBrush.EarLeftBold : PresentationBrush.EarRightBold;
+                textViewModel.FontForeground = side == EarSide.Left ? PresentationBrush.EarLeftBold : PresentationBrush.EarRightBold;
                 leftItemViewModel.AddContent(textViewModel);
             }
 
@@ -538,12 +538,12 @@ namespace CyveZo.Fuse2.Connection.ViewModels
 
             // The history radio of each ear is kept so OnDropDownOpened can check it. Other radios
             // are not stored.
-            if (side == EarSide.RIGHT_EAR && nameStringId == RuntimeStrings.AudiogramHistory)
+            if (side == EarSide.Right && nameStringId == RuntimeStrings.AudiogramHistory)
             {
                 _RightSessionRadioActionItemViewModel = PresentationFactory.CreateRadioActionItem(command, optionParameter, sideOption, GetString(nameStringId), groupName, side, null, isEnabled, null, null, null);
                 itemViewModel_1.AddContent(_RightSessionRadioActionItemViewModel);
             }
-            else if (side == EarSide.LEFT_EAR && nameStringId == RuntimeStrings.AudiogramHistory)
+            else if (side == EarSide.Left && nameStringId == RuntimeStrings.AudiogramHistory)
             {
                 _LeftSessionRadioActionItemViewModel = PresentationFactory.CreateRadioActionItem(command, optionParameter, sideOption, GetString(nameStringId), groupName, side, null, isEnabled, null, null, null);
                 itemViewModel_1.AddContent(_LeftSessionRadioActionItemViewModel);
@@ -565,12 +565,12 @@ namespace CyveZo.Fuse2.Connection.ViewModels
 
         private ObjectName CombineObjectNameWithAudiogramDateTime(EarSide side)
         {
-            return _AudiogramInforProvider.CombineObjectNameWithAudiogramDateTime(side == EarSide.RIGHT_EAR, side == EarSide.LEFT_EAR, GetString(RuntimeStrings.RightEar), GetString(RuntimeStrings.LeftEar));
+            return _AudiogramInforProvider.CombineObjectNameWithAudiogramDateTime(side == EarSide.Right, side == EarSide.Left, GetString(RuntimeStrings.RightEar), GetString(RuntimeStrings.LeftEar));
         }
 
         private ObjectName CombineObjectNameWithInstrumentAudiogramDateTime(EarSide side)
         {
-            return _AudiogramInforProvider.CombineObjectNameWithInstrumentAudiogramDateTime(side == EarSide.RIGHT_EAR, side == EarSide.LEFT_EAR, GetString(RuntimeStrings.RightEar), GetString(RuntimeStrings.LeftEar));
+            return _AudiogramInforProvider.CombineObjectNameWithInstrumentAudiogramDateTime(side == EarSide.Right, side == EarSide.Left, GetString(RuntimeStrings.RightEar), GetString(RuntimeStrings.LeftEar));
         }
 
         /// <summary>
@@ -580,17 +580,17 @@ namespace CyveZo.Fuse2.Connection.ViewModels
         /// </summary>
         private EarSide GetIgnoreFittingRulesSide(EarSide sessionAudiogramSide)
         {
-            var ignoreParametersSide = EarSide.NONE;
+            var ignoreParametersSide = EarSide.None;
 
-            if (sessionAudiogramSide != EarSide.NONE && _UseSessionSide != EarSide.NONE)
+            if (sessionAudiogramSide != EarSide.None && _UseSessionSide != EarSide.None)
             {
-                if (_UseSessionSide.ContainsSide(EarSide.RIGHT_EAR) && sessionAudiogramSide.ContainsSide(EarSide.RIGHT_EAR))
+                if (_UseSessionSide.ContainsSide(EarSide.Right) && sessionAudiogramSide.ContainsSide(EarSide.Right))
                 {
-                    ignoreParametersSide = EarSide.RIGHT_EAR;
+                    ignoreParametersSide = EarSide.Right;
                 }
-                if (_UseSessionSide.ContainsSide(EarSide.LEFT_EAR) && sessionAudiogramSide.ContainsSide(EarSide.LEFT_EAR))
+                if (_UseSessionSide.ContainsSide(EarSide.Left) && sessionAudiogramSide.ContainsSide(EarSide.Left))
                 {
-                    ignoreParametersSide.Include(EarSide.LEFT_EAR);
+                    ignoreParametersSide.Include(EarSide.Left);
                 }
             }
             return ignoreParametersSide;

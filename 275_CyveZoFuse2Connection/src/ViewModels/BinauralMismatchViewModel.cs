@@ -123,7 +123,7 @@ namespace CyveZo.Fuse2.Connection.ViewModels
                 layoutTitle.Title.Text = GetString(RuntimeStrings.Title);
                 layoutTitle.Thumbnail.Content = ProgressStates.MismatchError;
  
-                var supportingText = PresentationFactory.CreateTextViewModel(LayoutTypes.WorkflowScreenLayoutTypeTextContent2);
+                var supportingText = PresentationFactory.CreateTextViewModel(LayoutTypes.Information);
  
                 // The dictionary indexer throws KeyNotFoundException for any mismatch type not
                 // registered in GetBinauralMismatchTypes. A new CanFitBinaural value must be added

@@ -62,7 +62,7 @@ public class ChangeFittingTypeInSessionViewModel : ConnectionBaseViewModel, ICha
             {
                 // With CROS/BiCROS already on and requested, the transmitter side is swapped; the
                 // argument is true when the type itself is unchanged.
-                if (_CrosBiCrosHandler.CrosBiCrosEnabled() && _TargetFittingType == FittingTypes.CrosBiCros)
+                if (_CrosBiCrosHandler.CrosBiCrosEnabled() && _TargetFittingType == FittingTypes.CROS)
                 {
                     await _SessionHandler.SwapCrosTxSide(!isFittingTypeChanged);
                 }

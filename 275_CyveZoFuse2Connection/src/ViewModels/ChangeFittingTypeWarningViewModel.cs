@@ -71,13 +71,13 @@ namespace CyveZo.Fuse2.Connection.ViewModels
 
         private Task OnChangeFittingType()
         {
-            _Logger.Log("Workflow:: OK on Change Fitting Type", Category.UserAction);
+            _Logger.Log("Workflow:: OK on Change Fitting Type", Category.UserInteraction);
             return RaiseRequestClose(new DialogResult(ButtonResult.OK));
         }
 
         private Task OnCancel()
         {
-            _Logger.Log("Workflow:: Cancel Change Fitting Type operation", Category.UserAction);
+            _Logger.Log("Workflow:: Cancel Change Fitting Type operation", Category.UserInteraction);
             return RaiseRequestClose(new DialogResult(ButtonResult.Cancel));
         }
 

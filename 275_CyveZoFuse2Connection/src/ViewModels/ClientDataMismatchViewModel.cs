@@ -135,7 +135,7 @@ namespace CyveZo.Fuse2.Connection.ViewModels
         {
             // An option outside the two known keys falls to the default case, which does nothing,
             // so the dialog performs no action.
-            CyveZoLogger.Instance.Log("Workflow:: Continue with " + _CurrentOption + " option selected on Data mismatch screen", Category.UserAction);
+            CyveZoLogger.Instance.Log("Workflow:: Continue with " + _CurrentOption + " option selected on Data mismatch screen", Category.UserInteraction);
             switch (_CurrentOption)
             {
                 case DefaultOption:

@@ -180,7 +180,7 @@ namespace CyveZo.Fuse2.Connection.ViewModels
             // reloaded from preferences when there is no host data or the device is Unknown.
             if (!_ConnectionHandler.IsConnected)
             {
-                if (noHostDataAvailable || _ConnectionHandler.CurrentCommunicationDevice == CommunicationDeviceTypes.Unknown)
+                if (noHostDataAvailable || _ConnectionHandler.CurrentCommunicationDevice == CommunicationDeviceTypes.NotSet)
                 {
                     _ConnectionHandler?.SetCommunicationDeviceFromPreference();
                 }
@@ -196,7 +196,7 @@ namespace CyveZo.Fuse2.Connection.ViewModels
                 CommunicationInterfaces.SelectedItem = CommunicationInterfaces.ItemsSource.FirstOrDefault();
 
                 CyveZoLogger.Instance.Log($"Could not find communication device in the list {_ConnectionHandler.CurrentCommunicationDevice}. " +
-                                           $"Setting to first available {CommunicationInterfaces.SelectedItem?.Content ?? CommunicationDeviceTypes.Unknown}.",
+                                           $"Setting to first available {CommunicationInterfaces.SelectedItem?.Content ?? CommunicationDeviceTypes.NotSet}.",
                                             Category.Warning);
             }
 

@@ -110,7 +110,7 @@ namespace CyveZo.Fuse2.Connection.ViewModels
 
         protected override async Task OnContinue()
         {
-            CyveZoLogger.Instance.Log("Workflow:: Continue from Compression selection screen", Category.UserAction);
+            CyveZoLogger.Instance.Log("Workflow:: Continue from Compression selection screen", Category.UserInteraction);
 
             // Only concerned sides are written; a side shown just for its current choice is never
             // sent to the gain handler.
@@ -185,7 +185,7 @@ namespace CyveZo.Fuse2.Connection.ViewModels
         {
             string experienceLevel = _PreferenceService.GetValue<string>(key: "ExperienceLevel");
             // Either the patient record or the stored preference is enough to make this true.
-            return _SessionHandler.Patient.ExperienceLevel == ExperienceLevels.Linear || experienceLevel == "ExperienceLinear";
+            return _SessionHandler.Patient.ExperienceLevel == ExperienceLevels.ExperienceLinear || experienceLevel == "ExperienceLinear";
         }
 
         private void AddInteractionContentForSide(EarSide side, IInteractionContentPerSide interactionContentsPerSide)

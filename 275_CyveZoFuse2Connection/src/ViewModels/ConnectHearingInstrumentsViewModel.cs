@@ -1,3 +1,4 @@
+using CyveZo.Fuse2.Connection.Common;
 using System;
 using System.Threading.Tasks;
 using Prism.Commands;
@@ -58,7 +59,7 @@ namespace CyveZo.Fuse2.Connection.ViewModels
         {
             if (itemsViewModel is not null)
             {
-                var titlePart = PresentationFactory.CreateLayoutContentViewModel<ITextViewModel>(LayoutTypes.Small);
+                var titlePart = PresentationFactory.CreateLayoutContentViewModel<ITextViewModel>(LayoutTypes.Footnote);
                 titlePart!.Title.Text = GetString(RuntimeStrings.DbSplTitle);
                 titlePart.Thumbnail.Content = ProgressStates.Warning;
 
@@ -108,7 +109,7 @@ namespace CyveZo.Fuse2.Connection.ViewModels
                 // Only the failure flag is recorded here. The action itself is raised once, by
                 // InitializeAsync, so the thrown-exception path and the failed-status path both
                 // end in the same raise.
-                _Parameters.Add(Parameters.ConnectionFailed, true);
+                _Parameters.Add(ConnectionParameter.ConnectionFailed, true);
             }
 
         }
@@ -130,7 +131,7 @@ namespace CyveZo.Fuse2.Connection.ViewModels
         {
             // NONE means both sides are real. Otherwise the opposite side gets its session status
             // set, and the simulated side is flagged as a session mismatch.
-            if (_SimulateSide != EarSide.NONE)
+            if (_SimulateSide != EarSide.None)
             {
                 await _ConnectionHandler.SetSessionConnectionStatus(EarSideExtentions.ReturnOppositeSide(_SimulateSide));
                 _SessionHandler.SetActiveProductsStateForSessionMisMatch(_SimulateSide);
@@ -190,7 +191,7 @@ namespace CyveZo.Fuse2.Connection.ViewModels
 
         protected override string GetConcernedSideParameter()
         {
-            return Parameters.ConnectSide;
+            return ConnectionParameter.ConnectSide;
         }
 
         protected override Task AddInteractionContentsForConcernedSide(IInteractionContentPerSide interactionContentsPerSide)
@@ -210,7 +211,7 @@ namespace CyveZo.Fuse2.Connection.ViewModels
                     AddMPOInteractionContents(connectionItemsViewModel);
                 }
 
-                interactionContentsPerSide.Add(EarSide.BE, connectionItemsViewModel);
+                interactionContentsPerSide.Add(EarSide.Both, connectionItemsViewModel);
             }
 
             return Task.CompletedTask;
@@ -219,7 +220,7 @@ namespace CyveZo.Fuse2.Connection.ViewModels
         protected async override Task InitializeParametersAsync()
         {
             await base.InitializeParametersAsync();
-            _SimulateSide = Extension.GetValueAs<EarSide>(Context.Parameters[Parameters.SimulateSide]);
+            _SimulateSide = Extension.GetValueAs<EarSide>(Context.Parameters[ConnectionParameter.SimulateSide]);
         }
 
         public override async Task InitializeAsync()
@@ -235,7 +236,7 @@ namespace CyveZo.Fuse2.Connection.ViewModels
                 }
                 catch
                 {
-                    _Parameters.Add(Parameters.ConnectionFailed, true);
+                    _Parameters.Add(ConnectionParameter.ConnectionFailed, true);
                 }
                 // This is raised whether the connect succeeded, failed or threw. An empty
                 // collection means success.

@@ -162,7 +162,7 @@ namespace CyveZo.Fuse2.Connection.ViewModels
             {
                 // An Unknown device is first resolved from the stored preference so the dialog
                 // opens on the device in use.
-                if (_ConnectionHandler.CurrentCommunicationDevice == Fuse3.Shared.Common.CommunicationDeviceTypes.Unknown)
+                if (_ConnectionHandler.CurrentCommunicationDevice == Fuse3.Shared.Common.CommunicationDeviceTypes.NotSet)
                 {
                     _ConnectionHandler.SetCommunicationDeviceFromPreference();
                 }

@@ -80,7 +80,7 @@ namespace CyveZo.Fuse2.Connection.ViewModels
 
         protected override Task OnContinue()
         {
-            CyveZoLogger.Instance.Log("Workflow:: Continue from Connection completed screen", Category.UserAction);
+            CyveZoLogger.Instance.Log("Workflow:: Continue from Connection completed screen", Category.UserInteraction);
             // Marks the screen busy before the action is raised, and it is not reset here.
             IsBusy = true;
             return Context.RaiseActionPerformed(null);
@@ -131,7 +131,7 @@ namespace CyveZo.Fuse2.Connection.ViewModels
             {
                 instrumentDetailsProgressViewModel = new InstrumentDetailsProgressViewModel()
                 {
-                    Thumbnail = ProgressStates.Completed, 
+                    Thumbnail = ProgressStates.Good, 
                     Formfactor     = GetFormFactorName(productInformation),
                     ModelName          = ((SimpleProduct)productInformation.Product).ModelName,
                     Receiver            = GetReceiverName(productInformation),
@@ -181,7 +181,7 @@ namespace CyveZo.Fuse2.Connection.ViewModels
             layoutViewModel.Title.Text = GetString(titleId);
             // Every progress row is created already in the completed state, because connection has
             // finished by this screen.
-            layoutViewModel.Thumbnail.Content = ProgressStates.Completed;
+            layoutViewModel.Thumbnail.Content = ProgressStates.Good;
 
             var viewmodel = PresentationFactory.CreateBindableContentControlViewModel(layoutViewModel, false);
             return viewmodel;

@@ -1,3 +1,4 @@
+using CyveZo.Fuse2.Connection.Common;
 using System.Collections.Generic;
 using System.Linq;
 using System.Runtime.CompilerServices;
@@ -63,7 +64,7 @@ namespace CyveZo.Fuse2.Connection.ViewModels
 
         protected override string GetConcernedSideParameter()
         {
-            return Parameters.ConnectSide;
+            return ConnectionParameter.ConnectSide;
         }
 
         protected override Task AddInteractionContentsForConcernedSide(IInteractionContentPerSide interactionContentsPerSide)
@@ -74,7 +75,7 @@ namespace CyveZo.Fuse2.Connection.ViewModels
                 errorItemsViewModel.Orientation = ItemOrientation.Vertical;
 
                 AddInteractionContents(errorItemsViewModel);
-                interactionContentsPerSide.Add(EarSide.BE, errorItemsViewModel);
+                interactionContentsPerSide.Add(EarSide.Both, errorItemsViewModel);
             }
 
             return Task.CompletedTask;
@@ -97,7 +98,7 @@ namespace CyveZo.Fuse2.Connection.ViewModels
             _SessionHandler.SetActiveProductsStateForSessionMisMatch(ConcernedSide);
             ParameterCollection parameterCollection = new()
             {
-                {Parameters.Simulate, true }
+                {ConnectionParameter.Simulate, true }
             };
             return Context.RaiseActionPerformed(parameterCollection);
         }
@@ -134,14 +135,14 @@ namespace CyveZo.Fuse2.Connection.ViewModels
         private Task OnTryAgainRequested()
         {
             CyveZoLogger.Instance.Log($"Workflow:: Try again on Connection failed screen", Category.Info);
-            return Context.RaiseActionPerformed(new() { { Parameters.RetryRequested, true } });
+            return Context.RaiseActionPerformed(new() { { ConnectionParameter.RetryRequested, true } });
         }
 
         private void AddInteractionContents(IObjectItemsViewModel itemsViewModel)
         {
             if (itemsViewModel is not null)
             {
-                var layoutPart = PresentationFactory.CreateLayoutContentViewModel<IItemsViewModel<ITextViewModel>>(LayoutTypes.Small);
+                var layoutPart = PresentationFactory.CreateLayoutContentViewModel<IItemsViewModel<ITextViewModel>>(LayoutTypes.Footnote);
                 layoutPart.Title.Text = GetString(RuntimeStrings.Title);
                 layoutPart.Title.AutomationId = ConnectionAutomationIds.ConnectHIErrorTitle;
                 layoutPart.Thumbnail.Content = ProgressStates.ConnectionError;

@@ -80,8 +80,8 @@ namespace CyveZo.Fuse2.Connection.ViewModels
             {
                 var layoutTitleVM = PresentationFactory.CreateLayoutContentViewModel<ITextViewModel>(LayoutTypes.Title);
                 layoutTitleVM.Title.Text = GetString(RuntimeStrings.Disconnected);
-                layoutTitleVM.Thumbnail.Content = ProgressStates.Red;
-                var layoutMessageVM = PresentationFactory.CreateTextViewModel(LayoutTypes.Content);
+                layoutTitleVM.Thumbnail.Content = ProgressStates.Error;
+                var layoutMessageVM = PresentationFactory.CreateTextViewModel(LayoutTypes.Information);
                 layoutMessageVM.Text = message;
                 layoutTitleVM.Content = layoutMessageVM;
                 var bindableVM = PresentationFactory.CreateBindableContentControlViewModel(layoutTitleVM, true);

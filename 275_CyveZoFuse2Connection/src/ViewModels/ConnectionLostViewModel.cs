@@ -92,7 +92,7 @@ namespace CyveZo.Fuse2.Connection.ViewModels
 
         protected async override Task OnExit()
         {
-            CyveZoLogger.Instance.Log("Workflow:: Cancel requested on connection lost screen", Category.UserAction);
+            CyveZoLogger.Instance.Log("Workflow:: Cancel requested on connection lost screen", Category.UserInteraction);
             UpdateSessionForDisconnectedSide();
             await _ConnectionHandler.StopCommunicationDeviceActivity();
             await base.OnExit();
@@ -145,7 +145,7 @@ namespace CyveZo.Fuse2.Connection.ViewModels
             {
                 this._LayoutContentViewModel = this.PresentationFactory.CreateLayoutContentViewModel<Fuse3.Presentation.Interfaces.ITextViewModel>(Fuse2.StatemachinePresentation.LayoutTypes.Smaller);
                 this._LayoutContentViewModel.Title.Text = this.GetString(RuntimeStrings.Disconnected);
-                this._LayoutContentViewModel.Thumbnail.Content = Fuse3.Theme.ProgressStates.ErrorBig;
+                this._LayoutContentViewModel.Thumbnail.Content = Fuse3.Theme.ProgressStates.Error;
 
                 var text = this.PresentationFactory.CreateTextViewModel(StatemachinePresentation.LayoutTypes.Smallest);
                 text.Text = this.GetString(RuntimeStrings.DisconnectedMessage);
@@ -247,7 +247,7 @@ namespace CyveZo.Fuse2.Connection.ViewModels
         /// </summary>
         private Task OnReplaceInstrumentRequested()
         {
-            CyveZoLogger.Instance.Log("Workflow:: Replace instrument requested on connection lost screen", Category.UserAction);
+            CyveZoLogger.Instance.Log("Workflow:: Replace instrument requested on connection lost screen", Category.UserInteraction);
             UpdateSessionForDisconnectedSide();
             this._SystemStateService.SetIsInstrumentChange();
             return base.Context.RaiseActionPerformed(new ParameterCollection() { { "ReplaceInstrument", true } });
@@ -266,7 +266,7 @@ namespace CyveZo.Fuse2.Connection.ViewModels
 
         private async Task OnReconnectRequested()
         {
-            CyveZoLogger.Instance.Log("Workflow:: Reconnect requested on connection lost screen", Category.UserAction);
+            CyveZoLogger.Instance.Log("Workflow:: Reconnect requested on connection lost screen", Category.UserInteraction);
             this.SetProgressForConcernedSide(ProgressStates.ProgressBig);
             // IsBusy disables all three footer commands until the attempt finishes.
             this.IsBusy = true;
@@ -311,7 +311,7 @@ namespace CyveZo.Fuse2.Connection.ViewModels
                         await TryAgainForNewlyLostConnectionSide();
                     else
                     {
-                        this.SetProgressForConcernedSide(ProgressStates.ErrorBig);
+                        this.SetProgressForConcernedSide(ProgressStates.Error);
                         // A patient-changed status means the instruments reached differ from the
                         // session's, so the receivers-changed warning replaces the message.
                         if (status == Fuse3.Shared.Common.CommunicationStatusMessage.CommunicationPatientChanged)
@@ -362,7 +362,7 @@ namespace CyveZo.Fuse2.Connection.ViewModels
             if (this.HasProduct(side))
             {
                 if (this.ConcernedSide.ContainsSide(side))
-                    state = ProgressStates.ErrorBig;
+                    state = ProgressStates.Error;
                 else if (this._ConnectionHandler.ConnectedSide.ContainsSide(side))
                     state = ProgressStates.Done;
             }

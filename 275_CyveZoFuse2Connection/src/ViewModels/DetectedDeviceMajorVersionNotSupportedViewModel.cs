@@ -1,3 +1,4 @@
+using CyveZo.Fuse2.Connection.Common;
 using CyveZo.Fuse2.ContextClient;
 using CyveZo.Fuse2.FittingFrameWorkAPI.Interfaces;
 using CyveZo.Fuse2.StatemachinePresentation.ViewModels;
@@ -90,7 +91,7 @@ namespace CyveZo.Fuse2.Connection.ViewModels
         {
             // The concerned side comes from the parameter raised by the detection workflow under
             // this name.
-            return Parameters.DetectedDeviceMajorVersionNotSupportedSide;
+            return ConnectionParameter.DetectedDeviceMajorVersionNotSupportedSide;
         }
         #endregion
         #endregion
@@ -103,9 +104,9 @@ namespace CyveZo.Fuse2.Connection.ViewModels
         {
             if (itemsViewModel != null)
             {
-                ILayoutContentViewModel<ITextViewModel> textLayout = PresentationFactory.CreateLayoutContentViewModel<ITextViewModel>();
+                ILayoutContentViewModel<ITextViewModel> textLayout = PresentationFactory.CreateLayoutContentViewModel<ITextViewModel>(CyveZo.Fuse2.StatemachinePresentation.LayoutTypes.Title);
                 textLayout.Title.Text = GetString(RuntimeStrings.Title);
-                textLayout.Thumbnail.Content = ProgressStates.Failed;
+                textLayout.Thumbnail.Content = ProgressStates.Error;
 
                 ITextViewModel supportingText = PresentationFactory.CreateTextViewModel();
 

@@ -153,7 +153,7 @@ namespace CyveZo.Fuse2.Connection.ViewModels
         {
             if (itemsViewModel != null)
             {
-                var layoutViewModel = PresentationFactory.CreateLayoutViewModel(LayoutTypes.WorkflowScreenLayoutTypeTextContent2);
+                var layoutViewModel = PresentationFactory.CreateLayoutViewModel(LayoutTypes.Information);
                 layoutViewModel.Title.Text = GetString(RuntimeStrings.SupportingText);
                 layoutViewModel.Thumbnail.Content = ProgressStates.DeviceDifferentError;
 

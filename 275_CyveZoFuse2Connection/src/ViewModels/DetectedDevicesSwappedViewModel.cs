@@ -91,8 +91,8 @@ namespace CyveZo.Fuse2.Connection.ViewModels
             {
                 var supportingText = PresentationFactory.CreateLayoutContentViewModel<ITextViewModel>(LayoutTypes.ContentLayout);
                 supportingText.Title.Text = GetString(RuntimeStrings.Title);
-                supportingText.Thumbnail.Content = ProgressStates.WarningIcon;
-                supportingText.Content = PresentationFactory.CreateTextViewModel(LayoutTypes.TextBlock);
+                supportingText.Thumbnail.Content = ProgressStates.Warning;
+                supportingText.Content = PresentationFactory.CreateTextViewModel(LayoutTypes.Information);
                 supportingText.Content.Text = GetString(RuntimeStrings.SupportingText);
                 // The container blocks navigation gestures, so swiping over the text does not
                 // change screens.

@@ -1,3 +1,4 @@
+using CyveZo.Fuse2.Connection.Common;
 using CyveZo.Fuse2.ContextClient;
 using CyveZo.Fuse2.Domain;
 using CyveZo.Fuse2.FittingFrameWorkAPI.Interfaces;
@@ -81,7 +82,7 @@ namespace CyveZo.Fuse2.Connection.ViewModels
         {
             // The concerned side is the value that the wired detection screen adds under this
             // parameter name.
-            return Parameters.DetectionFailedSide;
+            return ConnectionParameter.DetectionFailedSide;
         }
         #region Adds the interaction contents for the concerned side.
         /// <summary>
@@ -113,9 +114,9 @@ namespace CyveZo.Fuse2.Connection.ViewModels
         {
             if (itemsViewModel != null)
             {
-                ILayoutContentViewModel<ITextViewModel> textLayout = PresentationFactory.CreateLayoutContentViewModel<ITextViewModel>();
+                ILayoutContentViewModel<ITextViewModel> textLayout = PresentationFactory.CreateLayoutContentViewModel<ITextViewModel>(CyveZo.Fuse2.StatemachinePresentation.LayoutTypes.Title);
                 textLayout.Title.Text = GetString(RuntimeStrings.Title);
-                textLayout.Thumbnail.Content = ProgressStates.Failed;
+                textLayout.Thumbnail.Content = ProgressStates.Error;
 
                 ITextViewModel supportingText = PresentationFactory.CreateTextViewModel();
                 supportingText.Text = GetString(RuntimeStrings.SupportingText);

@@ -1,3 +1,4 @@
+using CyveZo.Fuse2.Connection.Common;
 using CyveZo.Fuse2.ContextClient;
 using CyveZo.Fuse2.FittingFrameWorkAPI.Interfaces;
 using CyveZo.Fuse2.StatemachinePresentation.ViewModels;
@@ -89,7 +90,7 @@ namespace CyveZo.Fuse2.Connection.ViewModels
                     // A None result adds nothing, so an empty collection is raised.
                     if (detectFailedSide != EarSide.None)
                     {
-                        _Parameters.Add(Parameters.DetectionFailedSide, detectFailedSide);
+                        _Parameters.Add(ConnectionParameter.DetectionFailedSide, detectFailedSide);
                     }
                 }
 
@@ -148,7 +149,7 @@ namespace CyveZo.Fuse2.Connection.ViewModels
                 IObjectItemsViewModel controlVertical = PresentationFactory.CreateObjectItemsViewModel();
                 controlVertical.Orientation = ItemOrientation.Vertical;
 
-                IBindableContentControlViewModel<IProgressViewModel> plw = PresentationFactory.CreateProgressViewModelContentViewModel();
+                IBindableContentControlViewModel<CyveZo.Fuse3.Component.Interfaces.IProgressViewModel> plw = PresentationFactory.CreateProgressViewModelContentViewModel();
                 plw.Content = PresentationFactory.CreateProgressViewModel(GetString(RuntimeStrings.Detecting), true);
 
                 controlVertical.AddContent(plw);                
@@ -205,8 +206,8 @@ namespace CyveZo.Fuse2.Connection.ViewModels
 
             // A second detection on the same ear adds the same parameter name again. How that
             // duplicate is handled depends on ParameterCollection.
-            AddParameter(side == EarSide.Right ? Parameters.RightProduct : Parameters.LeftProduct, product);
-            AddParameter(side == EarSide.Right ? Parameters.RightDeviceInformation : Parameters.LeftDeviceInformation, deviceInformation);
+            AddParameter(side == EarSide.Right ? ConnectionParameter.RightProduct : ConnectionParameter.LeftProduct, product);
+            AddParameter(side == EarSide.Right ? ConnectionParameter.RightDeviceInformation : ConnectionParameter.LeftDeviceInformation, deviceInformation);
 
             ProductInformation productInformation = GetProductInformation(side);
             productInformation.DeviceInformation = deviceInformation;

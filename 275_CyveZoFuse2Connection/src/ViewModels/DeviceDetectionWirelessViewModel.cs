@@ -137,7 +137,7 @@ namespace CyveZo.Fuse2.Connection.ViewModels
             if (leftProduct.IsCrosBiCrosSupported && rightProduct.IsCrosBiCrosSupported && leftProduct.IsCrosTxSupported ^ rightProduct.IsCrosTxSupported)
             {
                 var crosTxSide = leftProduct.IsCrosTxSupported ? EarSide.Left : EarSide.Right;
-                parameters.Add("FittingType", FittingTypes.CrosBiCros);
+                parameters.Add("FittingType", FittingTypes.CROS);
                 parameters.Add("CrosTxSide", crosTxSide);
             }
         }

@@ -194,15 +194,15 @@ namespace CyveZo.Fuse2.Connection.ViewModels
             {
                 // A side containing left reports the left strength only; right is used only when
                 // left is not included.
-                if (_Side.ContainsSide(EarSide.LEFT))
+                if (_Side.ContainsSide(EarSide.Left))
                 {
                     _ = CyveZoLogger.Instance.Log($"ShowBatteryLevelAndState: Side=LEFT_EAR, SignalStrength={e.LeftSignalStrength}", CyveZo.XPlatform.Logging.Interfaces.Category.INFO);
-                    _SignalStrengthChanged?.Invoke(arg1: e.LeftSignalStrength, arg2: EarSide.LEFT);
+                    _SignalStrengthChanged?.Invoke(arg1: e.LeftSignalStrength, arg2: EarSide.Left);
                 }
-                else if (_Side.ContainsSide(EarSide.RIGHT))
+                else if (_Side.ContainsSide(EarSide.Right))
                 {
                     _ = CyveZoLogger.Instance.Log($"ShowBatteryLevelAndState: Side=RIGHT_EAR, SignalStrength={e.RightSignalStrength}", CyveZo.XPlatform.Logging.Interfaces.Category.INFO);
-                    _SignalStrengthChanged?.Invoke(arg1: e.RightSignalStrength, arg2: EarSide.RIGHT);
+                    _SignalStrengthChanged?.Invoke(arg1: e.RightSignalStrength, arg2: EarSide.Right);
                 }
             }
         }

@@ -50,7 +50,7 @@ namespace CyveZo.Fuse2.Connection.ViewModels
         {
             if (itemsViewModel != null)
             {
-                var layout = base.PresentationFactory.CreateLayoutContentViewModel<ITextViewModel>(LayoutTypes.Info);
+                var layout = base.PresentationFactory.CreateLayoutContentViewModel<ITextViewModel>(LayoutTypes.Information);
                 layout.Title.Text = GetDeviceOptionsMismatchString();
                 layout.Thumbnail.Content = ProgressStates.Warning;
                 var warning = base.PresentationFactory.CreateTextViewModel(LayoutTypes.InfoItem);

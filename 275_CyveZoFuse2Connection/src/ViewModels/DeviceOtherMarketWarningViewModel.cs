@@ -41,7 +41,7 @@ namespace CyveZo.Fuse2.Connection.ViewModels
         {
             if (itemsViewModel is not null)
             {
-                var layoutContentViewModel = PresentationFactory.CreateLayoutViewModel(LayoutTypes.TextBlock);
+                var layoutContentViewModel = PresentationFactory.CreateLayoutViewModel(LayoutTypes.Information);
                 // The title is the side-specific warning. It is overwritten below when the notice
                 // is needed.
                 layoutContentViewModel.Title.Text = GetString(GetDisplayOnConnectStringId());
@@ -55,7 +55,7 @@ namespace CyveZo.Fuse2.Connection.ViewModels
                     layoutContentViewModel.Title.Text = StringService.GetString(GetString(GetDisplayOnConnectStringId()),
                         Environment.NewLine, GetString(RuntimeStrings.OTCRegulatoryText));
                 }
-                layoutContentViewModel.Thumbnail.Content = ProgressStates.WarningIcon;
+                layoutContentViewModel.Thumbnail.Content = ProgressStates.Warning;
                 var layoutContentViewModelContainer = PresentationFactory.CreateBindableContentControlViewModel<ILayoutViewModel>(layoutContentViewModel, blocksNavigationGestures: true);
                 itemsViewModel.AddContent(layoutContentViewModelContainer);
             }

@@ -204,7 +204,7 @@ namespace CyveZo.Fuse2.Connection.ViewModels
             var content = PresentationFactory.CreateLayoutContentObjectItemsContentViewModel(LayoutTypes.SmallInfoObject);
 
             content.Content.Title.Text = GetString(RuntimeStrings.Title);
-            content.Content.Thumbnail.Content = ProgressStates.InformationConnected;
+            content.Content.Thumbnail.Content = ProgressStates.Information;
 
             // The command fires the async handler without awaiting it; the radio selection and
             // warning refresh happen once it completes.
@@ -307,7 +307,7 @@ namespace CyveZo.Fuse2.Connection.ViewModels
 
             // Missing product parameters make this false. Otherwise it is true only for a CROS
             // fitting where both products support Tx.
-            return (_SessionHandler.FittingType == FittingTypes.Cros && leftDevice.IsCrosTxSupported && rightDevice.IsCrosTxSupported);
+            return (_SessionHandler.FittingType == FittingTypes.CROS && leftDevice.IsCrosTxSupported && rightDevice.IsCrosTxSupported);
         }
 
         private bool IsMonauralRxSide(EarSide fittingDataMismatchSide)
@@ -455,7 +455,7 @@ namespace CyveZo.Fuse2.Connection.ViewModels
             {
                 _LayoutViewModel = PresentationFactory.CreateLayoutViewModel(LayoutTypes.InformationObject);
                 _LayoutViewModel.Title.Text = await GetWarningText();
-                _LayoutViewModel.Thumbnail.Content = ProgressStates.InformationConnected;
+                _LayoutViewModel.Thumbnail.Content = ProgressStates.Information;
                 var binadableContentControl = PresentationFactory.CreateBindableContentControlViewModel<ILayoutViewModel>(_LayoutViewModel);
                 itemsViewModel.AddContent(binadableContentControl);
             }
@@ -572,7 +572,7 @@ namespace CyveZo.Fuse2.Connection.ViewModels
             if (_LayoutViewModel != null)
             {
                 _LayoutViewModel.Title.Text = await GetWarningText();
-                _LayoutViewModel.Thumbnail.Content = ProgressStates.InformationConnected;
+                _LayoutViewModel.Thumbnail.Content = ProgressStates.Information;
                 HandleVisibility(_LayoutViewModel);
             }
         }
@@ -710,7 +710,7 @@ namespace CyveZo.Fuse2.Connection.ViewModels
         /// </summary>
         private void HandleResetToInitialFit(ParameterCollection parameters)
         {
-            if (_SessionHandler.FittingType == FittingTypes.Cros && ConcernedSide.IsMonaural())
+            if (_SessionHandler.FittingType == FittingTypes.CROS && ConcernedSide.IsMonaural())
             {
                 ProcessCrosForSwap();
             }

@@ -66,18 +66,18 @@ namespace CyveZo.Fuse2.Connection.ViewModels
             {
                 await base.InitializeAsync().ConfigureAwait(false);
                 _InitialFitSide = Context.Parameters["NewActiveProductSide"]?.GetValueAs<EarSide>() ?? EarSide.None;
-                IProduct rightProduct = ConcernedSide.ContainsSide(EarSide.RIC_R) ? RightProductInformation.Product : null;
-                IProduct leftProduct = ConcernedSide.ContainsSide(EarSide.RIC_L) ? LeftProductInformation.Product : null;
+                IProduct rightProduct = ConcernedSide.ContainsSide(EarSide.Right) ? RightProductInformation.Product : null;
+                IProduct leftProduct = ConcernedSide.ContainsSide(EarSide.Left) ? LeftProductInformation.Product : null;
  
                 EarSide wrongProductIdSide = _ConnectionValidation.WrongProductId(rightProduct, leftProduct, true);
                 EarSide configurationChangedinSimulationSide = _ConnectionValidation.ConfigurationChangedinSimulation(leftProduct, rightProduct);
-                if (IsSessionProductSameAsProductToSimulate(leftProduct, EarSide.RIC_L, wrongProductIdSide, configurationChangedinSimulationSide)
-                    && !_InitialFitSide.ContainsSide(EarSide.RIC_L))
+                if (IsSessionProductSameAsProductToSimulate(leftProduct, EarSide.Left, wrongProductIdSide, configurationChangedinSimulationSide)
+                    && !_InitialFitSide.ContainsSide(EarSide.Left))
                 {
                     leftProduct = null;
                 }
-                if (IsSessionProductSameAsProductToSimulate(rightProduct, EarSide.RIC_R, wrongProductIdSide, configurationChangedinSimulationSide)
-                    && !_InitialFitSide.ContainsSide(EarSide.RIC_R))
+                if (IsSessionProductSameAsProductToSimulate(rightProduct, EarSide.Right, wrongProductIdSide, configurationChangedinSimulationSide)
+                    && !_InitialFitSide.ContainsSide(EarSide.Right))
                 {
                     rightProduct = null;
                 }
@@ -106,7 +106,7 @@ namespace CyveZo.Fuse2.Connection.ViewModels
 
                 if (_SessionHandler.IsMonauralToBinaural)
                 {
-                    EarSide side = rightProduct != null ? EarSide.RIC_R : EarSide.RIC_L;
+                    EarSide side = rightProduct != null ? EarSide.Right : EarSide.Left;
                     await _SessionHandler.ApplyPrescribedFirstFitOnInitialFit(side, -1);
                 }
 
@@ -157,13 +157,13 @@ namespace CyveZo.Fuse2.Connection.ViewModels
             bool settingsRequired = false;
             switch (_InitialFitSide)
             {
-                case EarSide.RIC_R:
+                case EarSide.Right:
                     settingsRequired = _SessionHandler.RightActiveProduct != null && leftProduct == null;
                     break;
-                case EarSide.RIC_L:
+                case EarSide.Left:
                     settingsRequired = _SessionHandler.LeftActiveProduct != null && rightProduct == null;
                     break;
-                case EarSide.RIC_B:
+                case EarSide.Both:
                     settingsRequired = _SessionHandler.IsBinaural;
                     break;
             }
@@ -179,11 +179,11 @@ namespace CyveZo.Fuse2.Connection.ViewModels
                     if (forcedCrosTxSide.IsMonaural())
                     {
                         targetCrosTxSide = forcedCrosTxSide;
-                        targetFittingType = FittingTypes.Cros;
+                        targetFittingType = FittingTypes.CROS;
                     }
                 }
 
-                if (targetFittingType == FittingTypes.Cros || _SessionHandler.FittingType == FittingTypes.Cros)
+                if (targetFittingType == FittingTypes.CROS || _SessionHandler.FittingType == FittingTypes.CROS)
                 {
                     bool initFitForCrosToNonCros = IsInitFitForCrosToNonCros(targetFittingType, removedEarSide);
 
@@ -192,7 +192,7 @@ namespace CyveZo.Fuse2.Connection.ViewModels
 
                     if (initFitForCrosToNonCros || InitialFitCrosWithTxSwap(targetFittingType, targetCrosTxSide))
                     {
-                        await _SessionHandler.ResetToInitialFitAsync(EarSide.RIC_B, null, true);
+                        await _SessionHandler.ResetToInitialFitAsync(EarSide.Both, null, true);
                     }
                 }
             }
@@ -211,7 +211,7 @@ namespace CyveZo.Fuse2.Connection.ViewModels
             }
             if (RightProductInformation.Product.IsCrosTxSupported != LeftProductInformation.Product.IsCrosTxSupported)
             {
-                txSide = RightProductInformation.Product.IsCrosTxSupported ? EarSide.RIC_R : EarSide.RIC_L;
+                txSide = RightProductInformation.Product.IsCrosTxSupported ? EarSide.Right : EarSide.Left;
             }
 
             return txSide;
@@ -219,15 +219,15 @@ namespace CyveZo.Fuse2.Connection.ViewModels
 
         private bool IsInitFitForCrosToNonCros(FittingTypes targetFittingType, EarSide removedEarSide)
         {
-            return targetFittingType != FittingTypes.Cros && _SessionHandler.FittingType == FittingTypes.Cros
-                && (_InitialFitSide == EarSide.RIC_B || (_InitialFitSide.IsMonaural() && _InitialFitSide == _CrosBiCrosHandler.TxSide 
+            return targetFittingType != FittingTypes.CROS && _SessionHandler.FittingType == FittingTypes.CROS
+                && (_InitialFitSide == EarSide.Both || (_InitialFitSide.IsMonaural() && _InitialFitSide == _CrosBiCrosHandler.TxSide 
                     && (RightProductInformation.Product == null || LeftProductInformation.Product == null)));
         }
 
         private bool InitialFitCrosWithTxSwap(FittingTypes targetFittingType, EarSide targetCrosTxSide)
         {
-            return targetCrosTxSide.IsMonaural() && _CrosBiCrosHandler.TxSide.IsMonaural() && targetFittingType == FittingTypes.Cros 
-                && _SessionHandler.FittingType == FittingTypes.Cros && targetCrosTxSide != _CrosBiCrosHandler.TxSide;
+            return targetCrosTxSide.IsMonaural() && _CrosBiCrosHandler.TxSide.IsMonaural() && targetFittingType == FittingTypes.CROS 
+                && _SessionHandler.FittingType == FittingTypes.CROS && targetCrosTxSide != _CrosBiCrosHandler.TxSide;
         }
 
         protected override ObjectName GetHeaderTitle()
@@ -257,7 +257,7 @@ namespace CyveZo.Fuse2.Connection.ViewModels
                 titleContent.Title.Text = GetString(RuntimeStrings.DbSplTitle);
                 titleContent.Thumbnail.Content = ProgressStates.Warning;
 
-                var supportingTextContent = PresentationFactory.CreateTextViewModel(LayoutTypes.SupportingText);
+                var supportingTextContent = PresentationFactory.CreateTextViewModel(LayoutTypes.Footnote);
                 supportingTextContent.Text = GetString(RuntimeStrings.DbSplSupportingText);
 
                 titleContent.Content = supportingTextContent;
@@ -299,7 +299,7 @@ namespace CyveZo.Fuse2.Connection.ViewModels
                 AddMPOInteractionContents(progressViewModelItems);
             }
 
-            interactionContentsPerSide?.Add(EarSide.RIC_B, progressViewModelItems);
+            interactionContentsPerSide?.Add(EarSide.Both, progressViewModelItems);
 
             return Task.CompletedTask;
         }

@@ -184,7 +184,7 @@ namespace CyveZo.Fuse2.Connection.ViewModels
                 ILayoutContentViewModel<ITextViewModel> layoutContentViewModel = PresentationFactory.CreateLayoutContentViewModel<ITextViewModel>(LayoutTypes.ValueLabel);
                 layoutContentViewModel.Title.Text = GetString(RuntimeStrings.DbSplTitle);
                 layoutContentViewModel.Thumbnail.Content = ProgressStates.Warning;
-                ITextViewModel content = PresentationFactory.CreateTextViewModel(LayoutTypes.Description);
+                ITextViewModel content = PresentationFactory.CreateTextViewModel(LayoutTypes.Information);
                 content.Text = GetString(RuntimeStrings.DbSplSupportingText);
                 layoutContentViewModel.Content = content;
                 IBindableContentControlViewModel<ILayoutContentViewModel<ITextViewModel>> bindableContentControlViewModel =
@@ -241,7 +241,7 @@ namespace CyveZo.Fuse2.Connection.ViewModels
             // Fitting type and Tx side are captured before any transfer, so the temporary products
             // are built from the routing that existed before this screen changed anything.
             FittingTypes originalFittingType = _SessionHandler.FittingType;
-            EarSide originalTxSide = originalFittingType == FittingTypes.CrosBiCros ? _CrosBiCrosHandler.TxSide : EarSide.None;
+            EarSide originalTxSide = originalFittingType == FittingTypes.CROS ? _CrosBiCrosHandler.TxSide : EarSide.None;
 
             IProduct targetLeftProduct = Context.Parameters["LeftProduct"]?.GetValueAs<IProduct>() as IProduct;
             IProduct targetRightProduct = Context.Parameters["RightProduct"]?.GetValueAs<IProduct>() as IProduct;
@@ -359,7 +359,7 @@ namespace CyveZo.Fuse2.Connection.ViewModels
                 }
                 else if (IsCrosWithForcedTxSide(targetLeftProduct, targetRightProduct))
                 {
-                    targetFittingType = FittingTypes.CrosBiCros;
+                    targetFittingType = FittingTypes.CROS;
                 }
                 else if (connectedProductCrosFittingCapable && hasFittingData)
                 {
@@ -439,7 +439,7 @@ namespace CyveZo.Fuse2.Connection.ViewModels
             // Any CROS on either the target or the current session counts as a move to or from
             // CROS. So does a single target Tx side, or a current Tx side set to both. Otherwise,
             // the session pair itself must support CROS.
-            if (targetFittingType == FittingTypes.CrosBiCros || _SessionHandler.FittingType == FittingTypes.CrosBiCros)
+            if (targetFittingType == FittingTypes.CROS || _SessionHandler.FittingType == FittingTypes.CROS)
             {
                 return true;
             }
@@ -459,7 +459,7 @@ namespace CyveZo.Fuse2.Connection.ViewModels
         {
             // The session is CROS, and at least one side has neither a target product nor a
             // session product.
-            return _SessionHandler.FittingType == FittingTypes.CrosBiCros
+            return _SessionHandler.FittingType == FittingTypes.CROS
                 && ((targetRightProduct is null && _SessionHandler.RightActiveProduct is null)
                 || (targetLeftProduct is null && _SessionHandler.LeftActiveProduct is null));
         }

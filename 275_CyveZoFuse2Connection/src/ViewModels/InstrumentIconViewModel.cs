@@ -17,7 +17,7 @@ public class InstrumentIconViewModel : BindableBase, IInstrumentIconViewModel
     private IconTypes _HearingInstrumentIcon = IconTypes.HearingInstrumentLarge;
     private IconTypes _MuteIcon = IconTypes.MuteLarge;
     private IconTypes _StatusIcon = IconTypes.Link;
-    private ProgressStates _Status = ProgressStates.Ready;
+    private ProgressStates _Status = ProgressStates.Good;
 
     #endregion Fields
 

@@ -128,7 +128,7 @@ public class InstrumentStatusViewModel : BaseViewModel, IInstrumentStatusViewMod
             // UpdateSignalStrength survives a repeated Connected update.
             case InstrumentState.Connected:
                 this.StatusLabel = this.GetString(RunTimeStrings.Connected);
-                this.InstrumentStatus = ProgressStates.Completed;
+                this.InstrumentStatus = ProgressStates.Good;
                 break;
             case InstrumentState.Simulated:
                 this.StatusLabel = this.GetString(RunTimeStrings.NotConnected);
@@ -170,7 +170,7 @@ public class InstrumentStatusViewModel : BaseViewModel, IInstrumentStatusViewMod
     /// </summary>
     public void UpdateSignalStrength(int signalStrength, EarSide side)
     {
-        if (this._ConnectionHandler.IsCommunicationDeviceWireless && side == this.Side && this.InstrumentStatus == ProgressStates.Completed)
+        if (this._ConnectionHandler.IsCommunicationDeviceWireless && side == this.Side && this.InstrumentStatus == ProgressStates.Good)
         {
             // Maps the raw strength to a WiFiStates index from 0 to 4. Negative values give 0,
             // otherwise the index is strength + 2, capped at 4. For example, -5 gives 0, 0 gives

@@ -73,9 +73,9 @@ public class InvalidAudiogramViewModel : ConnectionBaseViewModel,IInvalidAudiogr
     #region Private Methods
     private void AddUserActionOptions(IObjectItemsViewModel itemsViewModel)
     {
-        var optionsContentViewModel = PresentationFactory.CreateLayoutContentObjectItemsContentViewModel(LayoutTypes.DescriptionWithLayOutTextBox);
+        var optionsContentViewModel = PresentationFactory.CreateLayoutContentObjectItemsContentViewModel(LayoutTypes.Information);
         optionsContentViewModel.Content.Title.Text = GetString(RuntimeStrings.Title);
-        optionsContentViewModel.Content.Thumbnail.Content = ProgressStates.ConditionMet;
+        optionsContentViewModel.Content.Thumbnail.Content = ProgressStates.Good;
         // Both radio items share this command and one group, so the last clicked value wins.
         ICommand radioButtonSelectedCommand = new DelegateCommand<string>(p =>
         {

@@ -50,7 +50,7 @@ public class InvalidPermanentPinWarningViewModel : ConnectionBaseViewModel, IInv
             var contentsViewModel = PresentationFactory.CreateLayoutViewModel(LayoutTypes.DescriptionWithLayOutImageAndText);
             contentsViewModel.Title.Text = GetString(RuntimeStrings.Title);
 
-            contentsViewModel.Thumbnail.Content = ProgressStates.ConditionMet;
+            contentsViewModel.Thumbnail.Content = ProgressStates.Good;
 
             var content = PresentationFactory.CreateBindableContentControlViewModel(contentsViewModel, true);
 

@@ -64,7 +64,7 @@ namespace CyveZo.Fuse2.Connection.ViewModels
         public override void Initialize()
         {
             base.Initialize();
-            CyveZoLogger.Instance.Log("Workflow:: Low battery warning", Category.UserAction);
+            CyveZoLogger.Instance.Log("Workflow:: Low battery warning", Category.UserInteraction);
             AddStrings(typeof(RunTimeStringIDs));
 
             // The dialog context must be an EarSide; any other value makes this cast throw.
@@ -84,7 +84,7 @@ namespace CyveZo.Fuse2.Connection.ViewModels
 
         private Task OnOK()
         {
-            CyveZoLogger.Instance.Log("Workflow:: OK on Low battery warning", Category.UserAction);
+            CyveZoLogger.Instance.Log("Workflow:: OK on Low battery warning", Category.UserInteraction);
             // Closes the dialog with no result or parameters; the warning is only acknowledged.
             return this.RaiseRequestClose(null, null);
         }

@@ -54,11 +54,11 @@ namespace CyveZo.Fuse2.Connection.ViewModels
         {
             if (itemsViewModel != null)
             {
-                ILayoutContentViewModel<ITextViewModel> interactionContent = PresentationFactory.CreateLayoutContentViewModel<ITextViewModel>(LayoutTypes.Navigation);
+                ILayoutContentViewModel<ITextViewModel> interactionContent = PresentationFactory.CreateLayoutContentViewModel<ITextViewModel>(LayoutTypes.Title);
                 interactionContent.Title.Text = GetString(RuntimeStrings.Title);
-                interactionContent.Thumbnail.Content = ProgressStates.CrossCircle;
+                interactionContent.Thumbnail.Content = ProgressStates.Error;
 
-                ITextViewModel thumbnailBodyText = PresentationFactory.CreateTextViewModel(LayoutTypes.Text);
+                ITextViewModel thumbnailBodyText = PresentationFactory.CreateTextViewModel(LayoutTypes.Information);
                 // The LiveAssist device gets its own message, and every other device type shares
                 // the regular text.
                 thumbnailBodyText.Text = (MissingCommunicationDevice == CommunicationDeviceType.LiveAssistDevice) ? GetString(RuntimeStrings.LiveAssistDeviceMissingText) : GetString(RuntimeStrings.RegularDeviceMissingText);

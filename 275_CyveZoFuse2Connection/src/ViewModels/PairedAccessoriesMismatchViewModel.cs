@@ -57,7 +57,7 @@ namespace CyveZo.Fuse2.Connection.ViewModels
         {
             if (itemsViewModel != null)
             {
-                var layout = base.PresentationFactory.CreateLayoutViewModel(LayoutTypes.Info);
+                var layout = base.PresentationFactory.CreateLayoutViewModel(LayoutTypes.Information);
                 layout.Title.Text = GetAccessoriesMismatchString();
                 layout.Thumbnail.Content= ProgressStates.Hearing;
 

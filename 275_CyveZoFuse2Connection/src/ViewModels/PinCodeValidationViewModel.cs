@@ -164,10 +164,10 @@ public class PinCodeValidationViewModel : ConnectionBaseViewModel, IPinCodeValid
 
     private async Task AddInteractionContents(IObjectItemsViewModel itemsViewModel)
     {
-        var viewModel = PresentationFactory.CreateLayoutContentObjectItemsContentViewModel(LayoutTypes.DescriptionWithLayOutTextBox);
+        var viewModel = PresentationFactory.CreateLayoutContentObjectItemsContentViewModel(LayoutTypes.Information);
 
         viewModel.Content.Title.Text = GetString(RuntimeStrings.Title);
-        viewModel.Content.Thumbnail.Content = ProgressStates.Failed;
+        viewModel.Content.Thumbnail.Content = ProgressStates.Error;
 
         await InitializePinCodeInputItem();
 

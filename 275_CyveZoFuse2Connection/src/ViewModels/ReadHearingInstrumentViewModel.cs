@@ -28,7 +28,7 @@ namespace CyveZo.Fuse2.Connection.ViewModels
         /// Stays NONE until InitializeParametersAsync sets it; while NONE, neither product is
         /// looked up and both are passed to the simulation as null.
         /// </summary>
-        EarSide _ReadSide = EarSide.NONE;
+        EarSide _ReadSide = EarSide.None;
         EarSide _UseSessionSide;
 
         protected override ObjectName GetHeaderTitle()
@@ -69,11 +69,11 @@ namespace CyveZo.Fuse2.Connection.ViewModels
                 // are simulated.
                 var leftProduct = default(Fuse3.DomainSupport.Interfaces.IProduct);
                 var rightProduct = default(Fuse3.DomainSupport.Interfaces.IProduct);
-                if (_ReadSide.ContainsSide(EarSide.LEFT))
+                if (_ReadSide.ContainsSide(EarSide.Left))
                 {
                     leftProduct = Context.Parameters["LeftProduct"].GetValueAs<Fuse3.DomainSupport.Interfaces.IProduct>();
                 }
-                if (_ReadSide.ContainsSide(EarSide.RIGHT))
+                if (_ReadSide.ContainsSide(EarSide.Right))
                 {
                     rightProduct = Context.Parameters["RightProduct"].GetValueAs<Fuse3.DomainSupport.Interfaces.IProduct>();
                 }
@@ -106,10 +106,10 @@ namespace CyveZo.Fuse2.Connection.ViewModels
         {
             if (itemsViewModel != null)
             {
-                var ctrl = PresentationFactory.CreateLayoutContentViewModel<ITextViewModel>(LayoutTypes.Notification);
+                var ctrl = PresentationFactory.CreateLayoutContentViewModel<ITextViewModel>(LayoutTypes.ImportantInformation);
                 ctrl.Title.Text = GetString(RuntimeStrings.DbSplTitle);
                 ctrl.Thumbnail.Content = ProgressStates.Warning;
-                var text = PresentationFactory.CreateTextViewModel(LayoutTypes.Text);
+                var text = PresentationFactory.CreateTextViewModel(LayoutTypes.Information);
                 text.Text = GetString(RuntimeStrings.DbSplSupportingText);
                 ctrl.Content = text;
                 var controlVm2 = PresentationFactory.CreateBindableContentControlViewModel(ctrl, true);
@@ -164,7 +164,7 @@ namespace CyveZo.Fuse2.Connection.ViewModels
             // With no container the panel is built but not shown.
             if (interactionContentsPerSide != null)
             {
-                interactionContentsPerSide.Add(EarSide.BOTH, itemsViewModel);
+                interactionContentsPerSide.Add(EarSide.Both, itemsViewModel);
             }
 
 

@@ -93,7 +93,7 @@ namespace CyveZo.Fuse2.Connection.ViewModels
         protected override Task OnContinue()
         {
             // Uses the shared logger instance, since no logger is injected into this screen.
-            CyveZoLogger.Instance.Log("Workflow:: Continue from Reconfiguration failed screen", LogCategories.WorkflowActionLog);
+            CyveZoLogger.Instance.Log("Workflow:: Continue from Reconfiguration failed screen", CyveZo.XPlatform.Logging.Interfaces.Category.Workflow);
 
             // Navigating to the next screen in workflow
             return this.Context.RaiseActionPerformed(null);
@@ -108,11 +108,11 @@ namespace CyveZo.Fuse2.Connection.ViewModels
             if (itemsViewModel != null)
             {
                 // Title
-                var layout = this.PresentationFactory.CreateLayoutContentViewModel<ITextViewModel>(LayoutTypes.Property);
+                var layout = this.PresentationFactory.CreateLayoutContentViewModel<ITextViewModel>(LayoutTypes.Information);
                 layout.Title.Text = this.GetString(RuntimeStrings.Title);
                 // The error thumbnail marks the title as a failure state.
                 layout.Thumbnail.Content = ProgressStates.Error;
-                var text = this.PresentationFactory.CreateTextViewModel(LayoutTypes.TextInfo);
+                var text = this.PresentationFactory.CreateTextViewModel(LayoutTypes.Information);
                 text.Text = this.GetString(RuntimeStrings.SupportingText);
 
                 layout.Content = text;

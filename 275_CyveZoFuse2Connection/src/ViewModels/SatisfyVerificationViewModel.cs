@@ -72,7 +72,7 @@ namespace CyveZo.Fuse2.Connection.ViewModels
 
         private void AddSatisfyOptions(IObjectItemsViewModel itemsViewModel)
         {
-            var contentBlock = PresentationFactory.CreateLayoutContentObjectItemsContentViewModel(LayoutTypes.Description);
+            var contentBlock = PresentationFactory.CreateLayoutContentObjectItemsContentViewModel(LayoutTypes.Information);
 
             contentBlock.Content.Title.Text = GetString(RuntimeStrings.Title);
             contentBlock.Content.Thumbnail.Content = ProgressStates.Warning;

@@ -1,3 +1,4 @@
+using CyveZo.Fuse2.Connection.Common;
 using System;
 using System.Collections.Generic;
 using System.Threading.Tasks;
@@ -63,7 +64,7 @@ namespace CyveZo.Fuse2.Connection.ViewModels
 
                 if (summarizedError is not null)
                 {
-                    var titlePart = PresentationFactory.CreateLayoutContentViewModel<ITextViewModel>(LayoutTypes.Small);
+                    var titlePart = PresentationFactory.CreateLayoutContentViewModel<ITextViewModel>(LayoutTypes.Footnote);
                     titlePart!.Title.Text = summarizedError.ErrorMessage;
                     titlePart.Thumbnail.Content = ProgressStates.Error;
 
@@ -83,19 +84,19 @@ namespace CyveZo.Fuse2.Connection.ViewModels
         /// </summary>
         private void ClearDiscoveryErrors()
         {
-            if (Context.Parameters.Has(Parameters.LeftDiscoveredItemError))
+            if (Context.Parameters.Has(ConnectionParameter.LeftDiscoveredItemError))
             {
-                Context.Parameters.Remove(Parameters.LeftDiscoveredItemError);
+                Context.Parameters.Remove(ConnectionParameter.LeftDiscoveredItemError);
             }
 
-            if (Context.Parameters.Has(Parameters.RightDiscoveredItemError))
+            if (Context.Parameters.Has(ConnectionParameter.RightDiscoveredItemError))
             {
-                Context.Parameters.Remove(Parameters.RightDiscoveredItemError);
+                Context.Parameters.Remove(ConnectionParameter.RightDiscoveredItemError);
             }
 
-            if (Context.Parameters.Has(Parameters.NoReceiverError))
+            if (Context.Parameters.Has(ConnectionParameter.NoReceiverError))
             {
-                Context.Parameters.Remove(Parameters.NoReceiverError);
+                Context.Parameters.Remove(ConnectionParameter.NoReceiverError);
             }
         }
 
@@ -105,9 +106,9 @@ namespace CyveZo.Fuse2.Connection.ViewModels
 
             // All three errors are read here, before the content is built. The screen shows
             // whatever is present at this point and does not update later.
-            _LeftDiscoveredItemError = Context.Parameters[Parameters.LeftDiscoveredItemError].GetValueAs<DiscoveredItemError>();
-            _RightDiscoveredItemError = Context.Parameters[Parameters.RightDiscoveredItemError].GetValueAs<DiscoveredItemError>();
-            _NoReceiverError = Context.Parameters[Parameters.NoReceiverError].GetValueAs<DiscoveredItemError>();
+            _LeftDiscoveredItemError = Context.Parameters[ConnectionParameter.LeftDiscoveredItemError].GetValueAs<DiscoveredItemError>();
+            _RightDiscoveredItemError = Context.Parameters[ConnectionParameter.RightDiscoveredItemError].GetValueAs<DiscoveredItemError>();
+            _NoReceiverError = Context.Parameters[ConnectionParameter.NoReceiverError].GetValueAs<DiscoveredItemError>();
         }
 
         private DiscoveredItemError _LeftDiscoveredItemError;
@@ -124,7 +125,7 @@ namespace CyveZo.Fuse2.Connection.ViewModels
                 AddInteractionContents(errorItemsViewModel);
                 // The errors apply to the session as a whole, so they go under both ears (BE)
                 // rather than the concerned side.
-                interactionContentsPerSide.Add(EarSide.BE, errorItemsViewModel);
+                interactionContentsPerSide.Add(EarSide.Both, errorItemsViewModel);
             }
 
             return Task.CompletedTask;

@@ -321,12 +321,12 @@ public class SessionUpdateFromDeviceViewModel : ConnectionBaseViewModel, ISessio
 
     private bool IsCrosToMonaural()
     {
-        return _SessionHandler.FittingType == FittingTypes.Cros && _SessionHandler.RightActiveProduct == null ^ _SessionHandler.LeftActiveProduct == null;
+        return _SessionHandler.FittingType == FittingTypes.CROS && _SessionHandler.RightActiveProduct == null ^ _SessionHandler.LeftActiveProduct == null;
     }
 
     private bool IsToFromCrosFitting(FittingTypes targetFittingType, EarSide targetTxSide)
     {
-        if (targetFittingType == FittingTypes.Cros || _SessionHandler.FittingType == FittingTypes.Cros)
+        if (targetFittingType == FittingTypes.CROS || _SessionHandler.FittingType == FittingTypes.CROS)
         {
             return true;
         }
@@ -445,7 +445,7 @@ public class SessionUpdateFromDeviceViewModel : ConnectionBaseViewModel, ISessio
             levelHeadlineTextsViewModel.Thumbnail.Content = ProgressStates.Warning;
 
             // supporting text
-            var levelSupportTextViewModel = PresentationFactory.CreateTextViewModel(LayoutTypes.SupportingText);
+            var levelSupportTextViewModel = PresentationFactory.CreateTextViewModel(LayoutTypes.Footnote);
             levelSupportTextViewModel.Text = GetString(RuntimeStrings.DbSplSupportingText);
 
             levelHeadlineTextsViewModel.Content = levelSupportTextViewModel;

@@ -173,7 +173,7 @@ public class SideBarConnectionIconViewModel : CyveZo.Fuse3.Presentation.BaseView
         {
             // With an active product, the icon shows Completed when that side is connected and
             // Active when it is only simulated. With no product it shows NotCompleted.
-            viewModel.Status = this.IsSideConnected(side) ? ProgressStates.Completed : ProgressStates.Active;
+            viewModel.Status = this.IsSideConnected(side) ? ProgressStates.Good : ProgressStates.Active;
 
             viewModel.StatusIcon = IconTypes.TickRing;
         }
@@ -186,7 +186,7 @@ public class SideBarConnectionIconViewModel : CyveZo.Fuse3.Presentation.BaseView
 
         // The mute icon reflects the session's mute state only for a connected side. Every other
         // side shows the default icon.
-        if (viewModel.Status == ProgressStates.Completed)
+        if (viewModel.Status == ProgressStates.Good)
         {
             viewModel.MuteIcon = this._SessionHandler.GetIsMuted(side) ? IconTypes.IconMuteActive : IconTypes.IconMuteDefault;
         }

@@ -104,7 +104,7 @@ namespace CyveZo.Fuse2.Connection.ViewModels
 
         private void InitializeCrosOverlay()
         {
-            var isCrosFitting = this._SessionHandler.FittingType == FittingTypes.Cros;
+            var isCrosFitting = this._SessionHandler.FittingType == FittingTypes.CROS;
 
             if (isCrosFitting)
             {
@@ -167,7 +167,7 @@ namespace CyveZo.Fuse2.Connection.ViewModels
         {
             // The new fitting type is eventArgs.Value, while the transmitter side is read from the
             // session at the time of the event.
-            var isCrosFitting = eventArgs.Value == FittingTypes.Cros;
+            var isCrosFitting = eventArgs.Value == FittingTypes.CROS;
 
             var txSide = this._SessionHandler.GetCrosTxSide();
 
@@ -201,7 +201,7 @@ namespace CyveZo.Fuse2.Connection.ViewModels
         {
             // The new transmitter side comes from the event, while the fitting type is read from
             // the session.
-            var isCrosFitting = this._SessionHandler.FittingType == FittingTypes.Cros;
+            var isCrosFitting = this._SessionHandler.FittingType == FittingTypes.CROS;
 
             var txSide = eventArgs.Value;
 

@@ -171,7 +171,7 @@ namespace CyveZo.Fuse2.Connection.ViewModels
 
             var contentViewModel = _ComponentFactory.CreateObjectItemsViewModel();
 
-            var layoutContentViewModel = PresentationFactory.CreateLayoutContentObjectItemsContentViewModel(LayoutTypes.ShortDescription);
+            var layoutContentViewModel = PresentationFactory.CreateLayoutContentObjectItemsContentViewModel(LayoutTypes.SubTitle);
             layoutContentViewModel.Content.Title.Text = GetString(RuntimeStrings.ChangeTechnologyLevel);
 
             layoutContentViewModel.HorizontalAlignment = HorizontalAlignment.Center;
@@ -377,7 +377,7 @@ namespace CyveZo.Fuse2.Connection.ViewModels
                         else if ((selectedProduct != null) && IsPricePointMismatch(currentProduct, selectedProduct))
                         {
                             ILayoutContentViewModel<ILayoutContentViewModel> titleContentViewModel =
-                                PresentationFactory.CreateLayoutContentViewModel<ILayoutContentViewModel>(LayoutTypes.TitleOnly);
+                                PresentationFactory.CreateLayoutContentViewModel<ILayoutContentViewModel>(LayoutTypes.Title);
                             // The lock notice about the inherited price point appears only when
                             // the opposite side is fixed, actually connected, and not a fixed CROS
                             // transmitter.
@@ -395,7 +395,7 @@ namespace CyveZo.Fuse2.Connection.ViewModels
                                 }
                             }
 
-                            var containerViewModel = PresentationFactory.CreateLayoutContentViewModel<IObjectItemsViewModel>(LayoutTypes.TitleOnly);
+                            var containerViewModel = PresentationFactory.CreateLayoutContentViewModel<IObjectItemsViewModel>(LayoutTypes.Title);
                             containerViewModel.Title.Text = GetString(RuntimeStrings.UpdateTechnologyLevelNeeded);
                             containerViewModel.Title.FontForeground = PresentationBrush.Orange;
                             var valuesComponentViewModel = _ComponentFactory.CreateObjectItemsViewModel();
@@ -416,12 +416,12 @@ namespace CyveZo.Fuse2.Connection.ViewModels
                         else
                         {
                             ILayoutContentViewModel<IObjectItemsViewModel> titleContentViewModel =
-                                PresentationFactory.CreateLayoutContentViewModel<IObjectItemsViewModel>(LayoutTypes.TitleOnly);
+                                PresentationFactory.CreateLayoutContentViewModel<IObjectItemsViewModel>(LayoutTypes.Title);
                             titleContentViewModel.Title.Text = GetString(RuntimeStrings.NoChangesDiscovered);
                             titleContentViewModel.Title.FontForeground = PresentationBrush.Orange;
 
                             var valueComponentViewModel = _ComponentFactory.CreateObjectItemsViewModel();
-                            var emptyTextViewModel = PresentationFactory.CreateTextViewModel(LayoutTypes.ShortDescription);
+                            var emptyTextViewModel = PresentationFactory.CreateTextViewModel(LayoutTypes.SubTitle);
                             emptyTextViewModel.Text = new ObjectName(-1, string.Empty);
                             valueComponentViewModel.AddContent(emptyTextViewModel);
 
@@ -462,15 +462,15 @@ namespace CyveZo.Fuse2.Connection.ViewModels
 
         private void UpdateFixedAndCrosTxSideCard(IObjectItemsViewModel actionContentViewModel)
         {
-            var titleContentViewModel = PresentationFactory.CreateLayoutContentViewModel<IObjectItemsViewModel>(LayoutTypes.TitleOnly);
+            var titleContentViewModel = PresentationFactory.CreateLayoutContentViewModel<IObjectItemsViewModel>(LayoutTypes.Title);
             titleContentViewModel.Title.Text = GetString(RuntimeStrings.TechnologyLevelFixed);
             var valuesComponentViewModel = _ComponentFactory.CreateObjectItemsViewModel();
 
-            var flexTextViewModel = PresentationFactory.CreateTextViewModel(LayoutTypes.ShortDescription);
+            var flexTextViewModel = PresentationFactory.CreateTextViewModel(LayoutTypes.SubTitle);
             flexTextViewModel.Text = GetFormatedObjectName(RuntimeStrings.InheritingNotFlex, "FLEX");
             valuesComponentViewModel.AddContent(flexTextViewModel);
 
-            var fixedTextViewModel = PresentationFactory.CreateTextViewModel(LayoutTypes.ShortDescription);
+            var fixedTextViewModel = PresentationFactory.CreateTextViewModel(LayoutTypes.SubTitle);
             fixedTextViewModel.Text = GetString(RuntimeStrings.ModelChangeAccessibility);
             valuesComponentViewModel.AddContent(fixedTextViewModel);
 

@@ -70,7 +70,7 @@ namespace CyveZo.Fuse2.Connection.ViewModels
                 objectItemsViewModel.AddContent(priorityViewModel);
 
                 // One shared progress panel is shown for both ears rather than one per side.
-                interactionContentsPerSide.Add(EarSide.BINAURAL, objectItemsViewModel);
+                interactionContentsPerSide.Add(EarSide.Both, objectItemsViewModel);
             }
             return Task.CompletedTask;
         }
