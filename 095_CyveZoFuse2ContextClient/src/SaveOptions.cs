@@ -12,4 +12,13 @@ public enum SaveOptions
     None = 0,
     Database = 1,
     Instrument = 2,
+    /// <summary>
+    /// The save's DFS calibration step first (313's save invoker's default).
+    /// </summary>
+    SaveDfsCalibration = 4,
+    /// <summary>
+    /// A cloud save allowed with instruments connected, or without (313's save flow).
+    /// </summary>
+    SaveInstrumentCloud = 8,
+    SaveClientCloud = 16,
 }

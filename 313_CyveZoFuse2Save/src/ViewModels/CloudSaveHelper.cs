@@ -16,7 +16,7 @@ using CyveZo.Fuse3.Configuration.Interfaces;
 using CyveZo.Fuse3.Logging.Interfaces;
 using CyveZo.XPlatform.CloudCommonData;
 using CyveZo.XPlatform.CloudCommonData.Models;
-using GenderType = CyveZo.XPlatform.CloudCommonData.GenderType;
+using GenderType = CyveZo.XPlatform.CloudCommonData.Models.GenderType;
 using CyveZo.Fuse2.Save.ViewModels.Interfaces;
 
 namespace CyveZo.Fuse2.Save.ViewModels
@@ -155,7 +155,7 @@ namespace CyveZo.Fuse2.Save.ViewModels
                     }
                     // Negative maps to Unknown, 0 to Male and any positive value to Female; for
                     // example 2 gives Female.
-                    patientModel.Gender = _SessionHandler.Patient.Gender < 0 ? GenderType.Unknown : _SessionHandler.Patient.Gender == 0 ? GenderType.Male : GenderType.Female;
+                    patientModel.Gender = _SessionHandler.Patient.Gender < 0 ? GenderType.UnKnown : _SessionHandler.Patient.Gender == 0 ? GenderType.Male : GenderType.Female;
                     patientModel.UserExperienceLevel = _SessionHandler.Patient.ExperienceLevel;
                     patientModel.SNRLeft = _SessionHandler.Patient.SNRLeft;
                     patientModel.SNRRight = _SessionHandler.Patient.SNRRight;

@@ -58,8 +58,8 @@ namespace CyveZo.Fuse2.Save.ViewModels
         /// view renders.
         /// </summary>
         private IBindableContentControlViewModel<ILayoutViewModel> GetSaveProgress(ObjectName title, 
-                                                                                   ProgressStates progressState = ProgressStates.Fetching,
-                                                                                   LayoutTypes layoutTypes = LayoutTypes.LabeledIcon)
+                                                                                   ProgressStates progressState = ProgressStates.Progress,
+                                                                                   LayoutTypes layoutTypes = LayoutTypes.Information)
         {
             var progressThumbnail = _PresentationFactory.CreateLayoutViewModel(layoutTypes);
 

@@ -345,7 +345,7 @@ namespace CyveZo.Fuse2.Summary.ViewModels
         {
             // Save always asks for both the tree save and the cloud save, whatever the session
             // type.
-            return _SaveInvoker.BeginSave(SaveOptions.Database | SaveOptions.Instrument, null);
+            return _SaveInvoker.BeginSave(SaveOptions.Database | SaveOptions.Instrument | SaveOptions.SaveInstrumentCloud | SaveOptions.SaveClientCloud, null);
         }
         private bool SaveCommandCanEx()
         {
