@@ -133,7 +133,7 @@ namespace DRANOZA.Fitting.LaunchPad.Views.Pages
 
                 builder.OpenElement(12, "label");
                 builder.AddAttribute(13, "class", "w-20");
-                builder.AddAttribute(14, "for", A.Id(Element.Preference, "ClinicLogo"));
+                builder.AddAttribute(14, "for", A.Id(Element.InputFile, "ClinicLogo"));
                 builder.AddContent(15, Lang[Preferences["ClinicLogo"].Name].Value);
                 builder.CloseElement();
                 builder.AddMarkupContent(16, "\n");
@@ -143,7 +143,7 @@ namespace DRANOZA.Fitting.LaunchPad.Views.Pages
                 builder.AddComponentParameter(19, "class", "visible-but-hidden");
                 // The id matches both labels' "for". The input itself is visually hidden, so
                 // clicking the button-styled label opens the file picker.
-                builder.AddComponentParameter(20, "id", A.Id(Element.Preference, "ClinicLogo"));
+                builder.AddComponentParameter(20, "id", A.Id(Element.InputFile, "ClinicLogo"));
                 builder.AddComponentParameter(21, "accept", "image/*");
                 builder.AddComponentParameter(22, "OnChange", EventCallback.Factory.Create<InputFileChangeEventArgs>(this, UpdateLogoPath));
                 builder.CloseComponent();
@@ -152,7 +152,7 @@ namespace DRANOZA.Fitting.LaunchPad.Views.Pages
                 builder.OpenElement(24, "label");
                 builder.AddAttribute(25, "class", "btn btn-sm btn-secondary-light");
                 builder.AddAttribute(26, "role", "button");
-                builder.AddAttribute(27, "for", A.Id(Element.Preference, "ClinicLogo"));
+                builder.AddAttribute(27, "for", A.Id(Element.InputFile, "ClinicLogo"));
                 builder.AddContent(28, Lang["9660"].Value);
                 builder.CloseElement();
                 builder.AddMarkupContent(29, "\n");
@@ -183,7 +183,7 @@ namespace DRANOZA.Fitting.LaunchPad.Views.Pages
             builder.AddAttribute(1, "class", "pref-container");
 
             builder.OpenElement(2, "label");
-            builder.AddAttribute(3, "for", A.Id(Element.Preference, key));
+            builder.AddAttribute(3, "for", A.Id(Element.InputText, key));
             builder.AddAttribute(4, "class", "w-20");
             builder.AddContent(5, Lang[Preferences[key].Name].Value);
             builder.CloseElement();
@@ -193,7 +193,7 @@ namespace DRANOZA.Fitting.LaunchPad.Views.Pages
             builder.AddAttribute(8, attribute, attributeValue);
             builder.AddAttribute(9, "class", "form-control w-80");
             builder.AddAttribute(10, "maxlength", maxLength);
-            builder.AddAttribute(11, "id", A.Id(Element.Preference, key));
+            builder.AddAttribute(11, "id", A.Id(Element.InputText, key));
             builder.AddAttribute(12, "value", BindConverter.FormatValue(Preferences[key].EditValue));
             // The binder writes the typed text back to EditValue on change.
             // SetUpdatesAttributeName tells the renderer that the browser has already updated
