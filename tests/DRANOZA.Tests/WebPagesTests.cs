@@ -3,6 +3,7 @@ using System.ComponentModel.DataAnnotations;
 using System.IO;
 using System.Linq;
 using System.Threading.Tasks;
+using System.Xml.Linq;
 using Bunit;
 using CyveZo.Ratatosk;
 using CyveZo.Ratatosk.Communication;
@@ -292,6 +293,30 @@ namespace DRANOZA.Tests
             Assert.Equal(1, loads);
             Assert.Empty(home.FindAll("button[id$='-button-patient-database']"));
             Assert.NotEmpty(home.FindAll("button[id$='-button-connect']"));
+        }
+
+        [Fact]
+        public void TurningThePreferenceOptimizationOffClearsAndLocksTheSharedComputerSwitch()
+        {
+            using var context = Context();
+            context.Services.AddSingleton(Answering<IPreferenceConfiguration>.With((method, args) => method.ReturnType == typeof(bool) ? true : null));
+            context.Services.AddSingleton(Answering<IPreferenceService>.With((method, args) => null));
+            context.Services.AddSingleton(Answering<IDSLv5Handler>.With((method, args) => new ValueTask<IEnumerable<DSLv5Correction>>(new List<DSLv5Correction>())));
+            // The machine tab (string 3117) with its two switches, as the preferences layout cascades it.
+            var preferences = new DRANOZA.Fitting.LaunchPad.Models.PreferencesContext { Refresh = () => { } };
+            preferences.AddUIMap(XElement.Parse("<Tabs><Tab StringID='3117'><preferenceList><PreferenceID>PreferenceOptimization</PreferenceID><PreferenceID>SharedComputer</PreferenceID></preferenceList></Tab></Tabs>"));
+            preferences.AddPreferences(new List<Preference>
+            {
+                new() { Id = "PreferenceOptimization", Type = "Boolean", EditValue = "1" },
+                new() { Id = "SharedComputer", Type = "Boolean", EditValue = "1" },
+            });
+            var page = context.Render<DRANOZA.Fitting.LaunchPad.Views.Pages.MachinePreferences>(p => p.AddCascadingValue(preferences));
+            Assert.False(page.Find("#machinepreferences-check-box-sharedcomputer").HasAttribute("disabled"));
+
+            page.Find("#machinepreferences-check-box-preferenceoptimization").Change(false);
+
+            Assert.Equal("0", preferences.Preferences["SharedComputer"].EditValue);
+            Assert.True(page.Find("#machinepreferences-check-box-sharedcomputer").HasAttribute("disabled"));
         }
     }
 }
