@@ -193,7 +193,7 @@ namespace CyveZo.Fuse2.Save.ViewModels
             {
                 var rftPackageModel = new RftPackageModel
                 {
-                    RSRID = _SessionHandler.Mode == FittingMode.RemoteService ? _SessionHandler?.Patient?.RemoteServiceRequest?.Id : null,
+                    RSRID = _SessionHandler.Mode == FittingMode.Remote ? _SessionHandler?.Patient?.RemoteServiceRequest?.Id : null,
                     PatientInfoModel = GetPatientInfoModel(),
                     DispenserInfoModel = await GetDispenserInfoModel(),
                     FittingModel = GetRFTFittingModel(),
@@ -286,7 +286,7 @@ namespace CyveZo.Fuse2.Save.ViewModels
                     DeviceName = (_SessionHandler.GetActiveProduct(side) as ActiveProduct).ID,
                     IsRFTEnabled = _SessionHandler.IsRftServiceAllowed(),
                     IsRFUEnabled = _SessionHandler.IsRfuServiceAllowed(),
-                    IsFirstFit = _SessionHandler.Mode == FittingMode.FirstFit,
+                    IsFirstFit = _SessionHandler.Mode == FittingMode.New,
                     NetworkAddress = _SessionHandler.GetNetworkAddress(side),
                     OtherNetwworkAddress = _SessionHandler.GetOtherNetworkAddress(side),
                     PowerLevel = _SessionHandler.GetCurrentDeviceConfiguration(side),  
@@ -300,24 +300,24 @@ namespace CyveZo.Fuse2.Save.ViewModels
                     remoteFineTuningHIModel.ReceiverSerialNumber = _SessionHandler.GetReceiverSerialNumber(side);
                     remoteFineTuningHIModel.ReceiverType = _SessionHandler.GetReceiverType(side);
                 }
-                // Bicros is the default for CROS-capable products; only a CROS fitting with a
-                // known transmitter side changes it to CrosTx on that ear and CrosReceiver on the
+                // Normal is the default for CROS-capable products; only a CROS fitting with a
+                // known transmitter side changes it to Transmitter on that ear and Receiver on the
                 // other.
                 if (_SessionHandler.GetActiveProduct(side)?.ProductStore?.IsCrosBiCrosSupported == true)
                 {
-                    remoteFineTuningHIModel.DeviceFittingMode = DeviceFittingMode.Bicros;
-                    if (_SessionHandler.FittingType == FittingTypes.Cros)
+                    remoteFineTuningHIModel.DeviceFittingMode = DeviceFittingMode.Normal;
+                    if (_SessionHandler.FittingType == FittingTypes.CROS)
                     {
                         var txSide = _SessionHandler.GetCrosTxSide();
                         if (txSide != EarSide.None)
                         {
-                            remoteFineTuningHIModel.DeviceFittingMode = side == txSide ? DeviceFittingMode.CrosTx : DeviceFittingMode.CrosReceiver;
+                            remoteFineTuningHIModel.DeviceFittingMode = side == txSide ? DeviceFittingMode.Transmitter : DeviceFittingMode.Receiver;
                         }
                     }
                 }
                 else
                 {
-                    remoteFineTuningHIModel.DeviceFittingMode = DeviceFittingMode.Default;
+                    remoteFineTuningHIModel.DeviceFittingMode = DeviceFittingMode.Normal;
                 }
             }
             return remoteFineTuningHIModel;

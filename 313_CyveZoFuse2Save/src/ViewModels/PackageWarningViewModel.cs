@@ -84,12 +84,12 @@ namespace CyveZo.Fuse2.Save.ViewModels
 
         private void InitializePackageWaringInformation()
         {
-            ILayoutContentViewModel<IObjectItemsViewModel> layoutContent = _PresentationFactory.CreateLayoutContentViewModel<IObjectItemsViewModel>(LayoutTypes.GeneralContent);
+            ILayoutContentViewModel<IObjectItemsViewModel> layoutContent = _PresentationFactory.CreateLayoutContentViewModel<IObjectItemsViewModel>(LayoutTypes.Information);
             layoutContent.Title.Text = GetString(RuntimeStrings.PackageWarningTitle);
-            layoutContent.Thumbnail.Content = ProgressStates.Five;
+            layoutContent.Thumbnail.Content = ProgressStates.Warning;
 
             IObjectItemsViewModel restrictions = _PresentationFactory.CreateObjectItemsViewModel();
-            restrictions.Spacing = MaterialAllSizes.Standard;
+            restrictions.Spacing = MaterialAllSizes.Medium;
             layoutContent.Content = restrictions;
 
             // Order is important
@@ -101,21 +101,21 @@ namespace CyveZo.Fuse2.Save.ViewModels
                 // Each flag is checked independently and adds its text in this fixed order, gain
                 // then transient sound guard then feedback suppression, which is the order the
                 // lines appear on screen.
-                if (restriction.HasFlag(RftRestriction.MaxGain))
+                if (restriction.HasFlag(RftRestriction.GainChangedMoreThanSixdB))
                 {
                     ITextViewModel restrictionMax = _PresentationFactory.CreateTextViewModel();
                     restrictionMax.Text = GetString(RuntimeStrings.WarningOnGain);
                     layoutContent.Content.AddContent(restrictionMax);
                 }
 
-                if (restriction.HasFlag(RftRestriction.TransientSoundGuard))
+                if (restriction.HasFlag(RftRestriction.TSGFeatureChanged))
                 {
                     ITextViewModel restrictionTSG = _PresentationFactory.CreateTextViewModel();
                     restrictionTSG.Text = GetString(RuntimeStrings.WarningOnTSG);
                     layoutContent.Content.AddContent(restrictionTSG);
                 }
 
-                if (restriction.HasFlag(RftRestriction.DigitalFeedbackSuppression))
+                if (restriction.HasFlag(RftRestriction.DFSFeatureChanged))
                 {
                     ITextViewModel restrictionDFS = _PresentationFactory.CreateTextViewModel();
                     restrictionDFS.Text = GetString(RuntimeStrings.WarningOnDFS);
@@ -144,7 +144,7 @@ namespace CyveZo.Fuse2.Save.ViewModels
         {
             // Continue raises the action with no parameters, leaving the next step to the state
             // machine.
-            return _Context.RaiseActionPerformed();
+            return _Context.RaiseActionPerformed(null);
         }
 
         private Task OnReturnToFittingRequested()

@@ -97,7 +97,7 @@ namespace CyveZo.Fuse2.Save.ViewModels
             // Any side other than Left is shown with the right-instrument title.
             var sideText = Side == EarSide.Left ? leftTitle : rightTitle;
             // The side header comes first, ahead of the per-target rows.
-            _UserInteractionContent.AddContent(GetSaveProgress(sideText, ProgressStates.Start, LayoutTypes.Icon));
+            _UserInteractionContent.AddContent(GetSaveProgress(sideText, ProgressStates.Waiting, LayoutTypes.Title));
 
             AddSaveTypeProgressContent(saveProgressType);
 
@@ -116,23 +116,23 @@ namespace CyveZo.Fuse2.Save.ViewModels
                 case SaveProgressTypes.Database:
                     {
                         saveProgress = _DatabaseSaveProgress;
-                        // The caption switches to the past-tense text only for Complete; every
+                        // The caption switches to the past-tense text only for Good; every
                         // other state keeps the present-tense text.
-                        text = progressState == ProgressStates.Complete ? RuntimeStrings.SavedToDatabase 
+                        text = progressState == ProgressStates.Good ? RuntimeStrings.SavedToDatabase 
                                                                         : RuntimeStrings.SaveToDatabase;
                         break;
                     }
                 case SaveProgressTypes.Instrument:
                     {
                         saveProgress = _InstrumentSaveProgress;
-                        text = progressState == ProgressStates.Complete ? RuntimeStrings.SavedToInstrument 
+                        text = progressState == ProgressStates.Good ? RuntimeStrings.SavedToInstrument 
                                                                         : RuntimeStrings.SaveToInstrument;
                         break;
                     }
                 case SaveProgressTypes.Cloud:
                     {
                         saveProgress = _CloudSaveProgress;
-                        text = progressState == ProgressStates.Complete
+                        text = progressState == ProgressStates.Good
                             ? RuntimeStrings.UploadedToCloud
                             : RuntimeStrings.UploadToCloud;
                         break;
@@ -159,19 +159,19 @@ namespace CyveZo.Fuse2.Save.ViewModels
             // instrument, cloud.
             if (saveProgressType.HasFlag(SaveProgressTypes.Database))
             {
-                _DatabaseSaveProgress = GetSaveProgress(GetString(RuntimeStrings.SaveToDatabase), ProgressStates.Fetching, LayoutTypes.LabeledIcon);
+                _DatabaseSaveProgress = GetSaveProgress(GetString(RuntimeStrings.SaveToDatabase), ProgressStates.Progress, LayoutTypes.Information);
                 _UserInteractionContent.AddContent(_DatabaseSaveProgress);
             }
 
             if (saveProgressType.HasFlag(SaveProgressTypes.Instrument))
             {
-                _InstrumentSaveProgress = GetSaveProgress(GetString(RuntimeStrings.SaveToInstrument), ProgressStates.Fetching, LayoutTypes.LabeledIcon);
+                _InstrumentSaveProgress = GetSaveProgress(GetString(RuntimeStrings.SaveToInstrument), ProgressStates.Progress, LayoutTypes.Information);
                 _UserInteractionContent.AddContent(_InstrumentSaveProgress);
             }
 
             if (saveProgressType.HasFlag(SaveProgressTypes.Cloud))
             {
-                _CloudSaveProgress = GetSaveProgress(GetString(RuntimeStrings.UploadToCloud), ProgressStates.Fetching, LayoutTypes.LabeledIcon);
+                _CloudSaveProgress = GetSaveProgress(GetString(RuntimeStrings.UploadToCloud), ProgressStates.Progress, LayoutTypes.Information);
                 _UserInteractionContent.AddContent(_CloudSaveProgress);
             }
         }
