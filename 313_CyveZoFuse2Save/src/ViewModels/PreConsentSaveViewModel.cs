@@ -117,7 +117,7 @@ namespace CyveZo.Fuse2.Save.ViewModels
 
             // The state machine is advanced on every path, whether submission ran, was skipped or
             // failed, so the save flow never stops on this screen.
-            await _Context.RaiseActionPerformed();
+            await _Context.RaiseActionPerformed(null);
         }
 
         /// <inheritdoc/>
@@ -152,7 +152,7 @@ namespace CyveZo.Fuse2.Save.ViewModels
             {
                 if (_ConsentResultModel?.Consent != null)
                 {
-                    _Logger.Log("Calling _AuthenticationServices to register Patient for pre-consented devices", Category.Processing);
+                    _Logger.Log("Calling _AuthenticationServices to register Patient for pre-consented devices", Category.ProcessStep);
 
                     var modelRight = _SessionHandler.GetHearingInstrumentDataModel(EarSide.Right);
                     var modelLeft = _SessionHandler.GetHearingInstrumentDataModel(EarSide.Left);
@@ -178,7 +178,7 @@ namespace CyveZo.Fuse2.Save.ViewModels
                         _EventAggregator.GetEvent<UserConsentedEvent>().Publish(true);
                     }
 
-                    _Logger.Log("Back from _AuthenticationServices to register Patient with consentId:" + consentId, Category.Processing);
+                    _Logger.Log("Back from _AuthenticationServices to register Patient with consentId:" + consentId, Category.ProcessStep);
                 }
             }
             catch (ServiceException ex)
@@ -232,9 +232,9 @@ namespace CyveZo.Fuse2.Save.ViewModels
                     catch { }
                 }
 
-                // Negative maps to NotSet, 0 to Male and any positive value to Female; for example
-                // -1 gives NotSet and 2 gives Female.
-                model.Gender = _SessionHandler.Patient.Gender < 0 ? GenderType.NotSet : (_SessionHandler.Patient.Gender == 0 ? GenderType.Male : GenderType.Female);
+                // Negative maps to UnKnown, 0 to Male and any positive value to Female; for example
+                // -1 gives UnKnown and 2 gives Female.
+                model.Gender = _SessionHandler.Patient.Gender < 0 ? GenderType.UnKnown : (_SessionHandler.Patient.Gender == 0 ? GenderType.Male : GenderType.Female);
 
                 model.WRNLeft = _SessionHandler.Patient.WRNLeft;
                 model.WRNRight = _SessionHandler.Patient.WRNRight;

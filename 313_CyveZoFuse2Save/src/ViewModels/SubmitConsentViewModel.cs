@@ -94,7 +94,7 @@ namespace CyveZo.Fuse2.Save.ViewModels
             await SubmitConsentAsync();
             // The state machine advances even when submission was skipped or failed; errors are
             // only logged.
-            await _Context.RaiseActionPerformed();
+            await _Context.RaiseActionPerformed(null);
         }
 
         /// <inheritdoc/>
@@ -125,7 +125,7 @@ namespace CyveZo.Fuse2.Save.ViewModels
                 // any other status leaves the patient unchanged.
                 if (consent != null && consent.CloudStatus == ConsentCloudStatus.Downloaded)
                 {
-                    _Logger.Log("Patient consent has been downloaded but not submitted. Calling _AuthenticationServices to update Patient information.", Category.Processing);
+                    _Logger.Log("Patient consent has been downloaded but not submitted. Calling _AuthenticationServices to update Patient information.", Category.ProcessStep);
 
                     HearingInstrumentDataModel modelRight = _SessionHandler.GetHearingInstrumentDataModel(EarSide.Right);
                     HearingInstrumentDataModel modelLeft = _SessionHandler.GetHearingInstrumentDataModel(EarSide.Left);
@@ -142,7 +142,7 @@ namespace CyveZo.Fuse2.Save.ViewModels
                         _EventAggregator.GetEvent<UserConsentedEvent>().Publish(true);
                     }
 
-                    _Logger.Log("Back from _AuthenticationServices to submit consent with updated patient information.", Category.Processing);
+                    _Logger.Log("Back from _AuthenticationServices to submit consent with updated patient information.", Category.ProcessStep);
                 }
             }
             catch (ServiceException ex)
