@@ -1,10 +1,12 @@
 using System.Threading.Tasks;
 using CyveZo.Fuse2.ContextClient;
+using CyveZo.Fuse2.Controls.Support;
 using CyveZo.Fuse2.ExpressFit.ExpressFitStateMachine;
 using CyveZo.Fuse2.ExpressFit.ExpressFitStateMachine.States;
 using CyveZo.Fuse2.FittingFrameWorkAPI.Interfaces;
 using CyveZo.Fuse2.StateMachineCore;
 using CyveZo.Fuse2.UICommon;
+using CyveZo.Fuse2.UICommon.Interfaces;
 using CyveZo.Fuse3.Configuration.Interfaces;
 using CyveZo.Fuse3.FittingFrameworkAPI.Interfaces;
 using CyveZo.Fuse3.Logging;
@@ -26,7 +28,38 @@ namespace JALLERIX.Tests
     [Collection(nameof(ContainerLocator))]
     public class ExpressFitTests
     {
-        private static IExpressFitContext ExpressFit(ISystemStateService systemState, IFittingAPIConnectionHandler connection)
+        // The flow's first state with the window title left out (it is set on WPF's dispatcher).
+        private sealed class Initiate : InitiateExpressFitSuperState
+        {
+            public Initiate(IExpressFitContext context, ICyveZoLogger logger, IRegionManager regionManager, IFittingAPISessionPropertiesHandler session, ICyveZoWindow window, IConfigMan configMan, ISystemStateService systemState)
+                : base(context, logger, regionManager, session, window, configMan, systemState) { }
+
+            public override Task Initialize() => Task.CompletedTask;
+
+            // Its main view's navigation left out (WPF's regions).
+            protected override Task HandleStateActivation() => PerformCurrentActiveTransition();
+        }
+
+        // The connect and initial-fit screens with their views' navigation left out.
+        private sealed class Connect : ConnectHearingInstrumentsState
+        {
+            public Connect(IExpressFitContext context, ICyveZoLogger logger, IRegionManager regionManager, ISyneNia navigation)
+                : base(context, logger, regionManager, navigation) { }
+
+            protected override void HandleMainViewNavigation() { }
+        }
+
+        private sealed class InitialFit : InitialFitState
+        {
+            public InitialFit(IExpressFitContext context, ICyveZoLogger logger, IRegionManager regionManager, ISyneNia navigation)
+                : base(context, logger, regionManager, navigation) { }
+
+            protected override void HandleMainViewNavigation() { }
+        }
+
+        private readonly NavigationItem _Step = new();
+
+        private IExpressFitContext ExpressFit(ISystemStateService systemState, IFittingAPIConnectionHandler connection)
         {
             ContainerLocator.ResetContainer();
             ContainerLocator.SetContainerExtension(() => new UnityContainerExtension());
@@ -35,7 +68,7 @@ namespace JALLERIX.Tests
             registry.RegisterInstance<IEventAggregator>(new EventAggregator());
             registry.RegisterInstance(Fake.Of<IAnalyticsLogger>());
             registry.RegisterInstance(Fake.Of<IRegionManager>());
-            registry.RegisterInstance(Fake.Of<ISyneNia>());
+            registry.RegisterInstance(Fake.Of<ISyneNia>(new() { ["GetNavigationItem"] = _ => _Step }));
             registry.RegisterInstance(Fake.Of<ICyveZoWindow>());
             registry.RegisterInstance(Fake.Of<IConfigMan>());
             registry.RegisterInstance(Fake.Of<IWebpageActionRequest>());
@@ -47,6 +80,9 @@ namespace JALLERIX.Tests
             registry.RegisterInstance(Fake.Of<IFittingAPIConnectionValidation>());
             registry.RegisterInstance(Fake.Of<IFittingAPIFirmwareUpdateHandler>(new() { ["IsConnectedDevicesFirmwareMatching"] = _ => true }));
             registry.Register<IExpressFitContext, ExpressFitContext>();
+            registry.Register<InitiateExpressFitSuperState, Initiate>();
+            registry.Register<ConnectHearingInstrumentsState, Connect>();
+            registry.Register<InitialFitState, InitialFit>();
             return ContainerLocator.Container.Resolve<IExpressFitContext>();
         }
 
@@ -58,30 +94,28 @@ namespace JALLERIX.Tests
             await context.BeginExpressFit(false);
             Assert.IsType<DeviceDetectionWirelessState>(context.CurrentState);
             await context.RaiseActionPerformed(new ParameterCollection());
-            Assert.IsType<ConnectHearingInstrumentsState>(context.CurrentState);
+            Assert.IsType<Connect>(context.CurrentState);
             await context.RaiseActionPerformed(new ParameterCollection());
 
             // Connected with matching firmware and no PIN to check: the fitting's first screen.
-            Assert.IsType<InitialFitState>(context.CurrentState);
+            Assert.IsType<InitialFit>(context.CurrentState);
         }
 
         [Fact]
-        public async Task BackFromTheFirstMilestoneEndsTheExpressFitAtTheLaunchPad()
+        public async Task BackFromTheFittingGoesBackToTheConnectionMilestone()
         {
-            var launchPad = false;
-            var disconnected = EarSide.None;
-            var context = ExpressFit(
-                Fake.Of<ISystemStateService>(new() { ["RequestLaunchPad"] = _ => { launchPad = true; return Task.CompletedTask; } }),
-                Fake.Of<IFittingAPIConnectionHandler>(new() { ["DisconnectAsync"] = a => { disconnected = (EarSide)a[0]; return Task.CompletedTask; } }));
+            var context = ExpressFit(Fake.Of<ISystemStateService>(), Fake.Of<IFittingAPIConnectionHandler>());
 
             await context.BeginExpressFit(false);
-            await context.RaiseActionPerformed(new ParameterCollection { { "Back", true } });
+            await context.RaiseActionPerformed(new ParameterCollection());
+            await context.RaiseActionPerformed(new ParameterCollection());
+            Assert.IsType<InitialFit>(context.CurrentState);
 
-            // Back from the connection, the milestone after the start, leaves the flow: the instruments are
-            // disconnected and the launch pad shows.
-            Assert.Null(context.CurrentState);
-            Assert.Equal(EarSide.Both, disconnected);
-            Assert.True(launchPad);
+            // Back leaves the fitting milestone for the one before it, its step no longer offered in the navigation:
+            // the connection starts again at the detection.
+            await context.RaiseActionPerformed(new ParameterCollection { { "Back", true } });
+            Assert.False(_Step.IsEnabled);
+            Assert.IsType<DeviceDetectionWirelessState>(context.CurrentState);
         }
     }
 }
