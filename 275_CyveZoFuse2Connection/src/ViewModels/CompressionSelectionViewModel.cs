@@ -200,7 +200,7 @@ namespace CyveZo.Fuse2.Connection.ViewModels
 
         private void AddUserActionOptionsForSide(EarSide side, IObjectItemsViewModel itemsViewModel)
         {
-            var horComponent = PresentationFactory.CreateLayoutContentObjectItemsContentViewModel(LayoutTypes.Horizontal);
+            var horComponent = PresentationFactory.CreateLayoutContentObjectItemsContentViewModel(LayoutTypes.Title);
             horComponent.Content.Title.Text = GetString(RuntimeStrings.Title);
             CurveCompressionMode currentOption = side == EarSide.Left ? _CurrentOptionLeft : _CurrentOptionRight;
 

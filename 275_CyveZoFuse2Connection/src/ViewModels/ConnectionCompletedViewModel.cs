@@ -175,7 +175,7 @@ namespace CyveZo.Fuse2.Connection.ViewModels
         }
         private IBindableContentControlViewModel<ILayoutViewModel> GetProgressInformation(string titleId)
         {
-            ILayoutViewModel layoutViewModel = PresentationFactory.CreateLayoutViewModel(LayoutTypes.Horizontal);
+            ILayoutViewModel layoutViewModel = PresentationFactory.CreateLayoutViewModel(LayoutTypes.Title);
 
             //add title
             layoutViewModel.Title.Text = GetString(titleId);

@@ -106,7 +106,7 @@ namespace CyveZo.Fuse2.Connection.ViewModels
                 var reconnectFooterItem = PresentationFactory.CreateFooterItem(
                     new DelegateCommand(() => OnReconnectRequested().Await(), () => !IsBusy)
                         .ObservesProperty(() => IsBusy), GetString(RuntimeStrings.Reconnect), null, null,
-                    "", FooterButtonType.Button
+                    "", FooterButtonType.Default
                 );
                 ScreenLayout.FooterViewModel.AddFooterItem(reconnectFooterItem, false);
             }

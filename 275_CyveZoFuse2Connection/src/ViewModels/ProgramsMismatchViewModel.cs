@@ -51,7 +51,7 @@ namespace CyveZo.Fuse2.Connection.ViewModels
             {
                 var layout = base.PresentationFactory.CreateLayoutViewModel(LayoutTypes.Information);
                 layout.Title.Text = base.GetString(RuntimeStrings.Title);
-                layout.Thumbnail.Content= ProgressStates.Hearing;
+                layout.Thumbnail.Content= ProgressStates.Information;
 
                 var control = base.PresentationFactory.CreateBindableContentControlViewModel(layout);
                 itemsViewModel.AddContent(control);

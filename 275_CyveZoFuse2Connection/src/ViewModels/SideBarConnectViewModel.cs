@@ -35,7 +35,7 @@ public class SideBarConnectViewModel : ConnectViewModel, ISideBarConnectViewMode
         {
             ConnectButtonViewModel?.SetAutomationId(SidebarAutomationIds.ConnectAction);
             // Uses the largest title font size for the sidebar button.
-            this.ConnectButtonViewModel.ConnectAction.Content.Title.FontSize = FontSize.Huge;
+            this.ConnectButtonViewModel.ConnectAction.Content.Title.FontSize = FontSize.H1;
         }
     }
     #endregion
