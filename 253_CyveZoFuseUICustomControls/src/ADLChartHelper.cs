@@ -1,7 +1,7 @@
 using System;
 using System.Windows;
 using System.Windows.Controls;
-using System.Windows.Effects;
+using System.Windows.Media.Effects;
 using System.Windows.Media;
 using CyveZo.Fuse.ADL;
 using CyveZo.Fuse.ADLEVFTCommon;

@@ -96,9 +96,9 @@ namespace CyveZo.Fuse.UI.CustomControls
             // ThumbList and E2EChart empty.
             if (_RightProduct == null || _LeftProduct == null) { return; }
             ADLData leftAdlData = ADLDataHelper.GetADLData(EarSide.Left, _Session);
-            if (leftAdlData == null || leftAdlData.Parameters == null || !leftAdlData.Parameters.KeyList.Contains(bassParameter)) { return; }
+            if (leftAdlData == null || leftAdlData.Parameters == null || !leftAdlData.Parameters.ContainsKey(bassParameter)) { return; }
             ADLData rightAdlData = ADLDataHelper.GetADLData(EarSide.Right, _Session);
-            if (rightAdlData == null || rightAdlData.Parameters == null || !rightAdlData.Parameters.KeyList.Contains(bassParameter)) { return; }
+            if (rightAdlData == null || rightAdlData.Parameters == null || !rightAdlData.Parameters.ContainsKey(bassParameter)) { return; }
             var chartHelper = new ChartSingleContainer();
             CreateChart(bassParameter, leftAdlData, rightAdlData, chartHelper, _StringService.GetString(LocalStrings.BassE2E));
         }
@@ -120,8 +120,8 @@ namespace CyveZo.Fuse.UI.CustomControls
                 // first.
                 for (int i = 0; i < 4; i++)
                 {
-                    rightEarBassData[i] = rightAdlData.ADLDataPoints[i].YValue;
-                    leftEarBassData[i] = leftAdlData.ADLDataPoints[i].YValue;
+                    rightEarBassData[i] = rightAdlParameter.ADLDataPoints[i].YValue;
+                    leftEarBassData[i] = leftAdlParameter.ADLDataPoints[i].YValue;
                 }
 
                 if(!IsBassDataValid(rightEarBassData, leftEarBassData)){
