@@ -58,14 +58,14 @@ namespace CyveZo.Fuse.UI.CustomControls {
 				case EarSide.Binaural:
 					// Both ears are offered only when the session is binaural and each side
 					// separately passes the active-product check.
-					canRecalculate = this._Session.IsBinaural && this.CanRecalculateForSide(EarSide.LeftOnly) && this.CanRecalculateForSide(EarSide.RightOnly);
+					canRecalculate = this._Session.IsBinaural && this.CanRecalculateForSide(EarSide.Left) && this.CanRecalculateForSide(EarSide.Right);
 					break;
 
-				case EarSide.LeftOnly:
-					canRecalculate = this.CanRecalculateForSide(EarSide.LeftOnly);
+				case EarSide.Left:
+					canRecalculate = this.CanRecalculateForSide(EarSide.Left);
 					break;
-				case EarSide.RightOnly:
-					canRecalculate = this.CanRecalculateForSide(EarSide.RightOnly);
+				case EarSide.Right:
+					canRecalculate = this.CanRecalculateForSide(EarSide.Right);
 					break;
 
 				// Any other side value, including one meaning no ears, throws rather than
