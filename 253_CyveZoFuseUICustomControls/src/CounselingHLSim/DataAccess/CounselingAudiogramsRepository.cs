@@ -144,7 +144,7 @@ namespace CyveZo.Fuse.UI.CustomControls.CounselingHLSim.DataAccess
 
 			SysCurve sysCurve = new SysCurve(ReadPairsFromXML(points));
 
-			sysCurve.Type = CurveTypes.Conventional;
+			sysCurve.Type = CurveTypes.AirConduction;
 			return new CounselingAudiogram(description, sysCurve, _ConfigMan.StrServiceManager);
 		}
 
