@@ -115,8 +115,8 @@ namespace CyveZo.Fuse.UI.FittingControls
                 {
                     _SatisfyDisplayStateList = new Dictionary<ObjectName, SatisfySelectedDisplayCurves>
                                                 {
-                                                    {_StringServiceManager.GetString(LocalConstants.CurrentGains), SatisfySelectedDisplayCurves.CurrentGains},
-                                                    {_StringServiceManager.GetString(LocalConstants.EndGains), SatisfySelectedDisplayCurves.EndGains}
+                                                    {_StringServiceManager.GetString(LocalConstants.CurrentGains), SatisfySelectedDisplayCurves.Current},
+                                                    {_StringServiceManager.GetString(LocalConstants.EndGains), SatisfySelectedDisplayCurves.End}
                                                 };
                 }
 
@@ -341,7 +341,7 @@ namespace CyveZo.Fuse.UI.FittingControls
                         Logger.LogTimeStudyStart("RecalculatingGains");
                         // Recalculation runs under a wait cursor and is timed; commit follows only
                         // after the gains have been recalculated.
-                        program.ForceToReCalculateGains(SatisfyCurves.Satisfy);
+                        program.ForceToReCalculateGains(SatisfyCurves.SatisfyCurrent);
                         Logger.LogTimeStudyEnd("RecalculatingGains", "RecalculatingGains Time");
                         _ActiveProduct.FrameWorkController.CommitSatisfyProgress(Side);
                     }
