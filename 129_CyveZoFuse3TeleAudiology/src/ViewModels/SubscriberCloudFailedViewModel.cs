@@ -51,17 +51,17 @@ namespace CyveZo.Fuse3.TeleAudiology.ViewModels
 
             switch (_Status)
             {
-                case LiveAssistCallPatientStatus.Busy:
-                case LiveAssistCallPatientStatus.None:
-                case LiveAssistCallPatientStatus.Ringing:
-                case LiveAssistCallPatientStatus.DeclinedThisCall:
-                case LiveAssistCallPatientStatus.EndedTheCall:
-                case LiveAssistCallPatientStatus.Unavailable:
+                case LiveAssistCallPatientStatus.IsInActiveCall:
+                case LiveAssistCallPatientStatus.Unknown:
+                case LiveAssistCallPatientStatus.Calling:
+                case LiveAssistCallPatientStatus.Declined:
+                case LiveAssistCallPatientStatus.Disconnected:
+                case LiveAssistCallPatientStatus.DoNotDisturb:
                     errorMessages = GetString(RunTimeStringIDs.PatientUnavailable);
                     break;
 
-                // Disabled is shown as a calling error, not as the patient being unavailable.
-                case LiveAssistCallPatientStatus.Disabled:
+                // Error is shown as a calling error, not as the patient being unavailable.
+                case LiveAssistCallPatientStatus.Error:
                     errorMessages = GetString(RunTimeStringIDs.CallingError);
                     break;
                 
