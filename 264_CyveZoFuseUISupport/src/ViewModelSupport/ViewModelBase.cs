@@ -83,6 +83,7 @@ namespace CyveZo.Fuse.UI.Support.ViewModelSupport
 
 		public virtual void Dispose()
 		{
+			ReleaseManagedResources();
 			CloseCommand = null;
 			foreach (var type in _StringIDTypes)
 			{
@@ -92,6 +93,10 @@ namespace CyveZo.Fuse.UI.Support.ViewModelSupport
 			_StringIDTypes.Clear();
 			_ViewModelString.ClearStrings();
 			Commands.Clear();
+		}
+
+		protected virtual void ReleaseManagedResources()
+		{
 		}
 	}
 }
