@@ -500,6 +500,23 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
             return result;
         }
 
+        /// <summary>
+        /// A program's environment on the given side(s) takes that of the program it is combined with on the same
+        /// side; without one (0), both sides take the left side's environment of the program.
+        /// </summary>
+        public async Task<bool> SyncBinauralProgramEnvironments(int programIndex, EarSide side, int combineWithProgramIndex = 0)
+        {
+            bool result = true;
+            foreach (var sideToSet in new[] { EarSide.Left, EarSide.Right }.Where(s => side.ContainsSide(s)))
+            {
+                var source = combineWithProgramIndex > 0
+                    ? await GetProgramSlot(sideToSet, combineWithProgramIndex)
+                    : await GetProgramSlot(EarSide.Left, programIndex);
+                result &= source != null && await SetProgramEnvironment(sideToSet, programIndex, source.EnvironmentId);
+            }
+            return result;
+        }
+
         public async Task<bool> SetProgramEnvironment(EarSide side, int programIndex, short newEnvironmentId, bool fireEvent = true)
         {
             bool result = false;

@@ -76,6 +76,7 @@ public interface IFittingAPIProgramsHandler
     /// <param name="fireEvent"></param>
     /// <returns></returns>
     Task<bool> SetProgramEnvironment(EarSide side, int programIndex, short newEnvironmentId, bool fireEvent = true);
+    Task<bool> SyncBinauralProgramEnvironments(int programIndex, EarSide side, int combineWithProgramIndex = 0);
 
     /// <summary>
     /// bRaiseEvent defaults to true, so a bulk copy should pass false if listeners must not react

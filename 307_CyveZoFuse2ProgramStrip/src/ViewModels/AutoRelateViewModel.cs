@@ -309,7 +309,7 @@ namespace CyveZo.Fuse2.ProgramStrip.ViewModels
             {
                 // The current program's capabilities are checked first. Only if they lack the
                 // feature is every program of the product searched.
-                var capabilities = await _FeatureHandler.GetCurrentProgramFeatures(activeProduct.EarSide);
+                var capabilities = await _FeatureHandler.GetCurrentProgramFeatures(activeProduct.EarSide, UICategories.AdvancedFeature, false);
                 if (capabilities?.FirstOrDefault(x => x.FeatureID == featureId) != null)
                 {
                     hasFeature = true;

@@ -128,7 +128,7 @@ namespace CyveZo.Fuse2.ProgramStrip.ViewModels
                     // A removed smart-device slot is still listed as a phone entry when the
                     // product supports MFI; other removed slots only advance the shared slot
                     // index.
-                    if (slot.SlotType == UIProgramSlotType.BluetoothSmartDevice && activeProduct.ProductStore.IsMFISupported)
+                    if (slot.SlotType == UIProgramSlotType.BlueToothBridge && activeProduct.ProductStore.IsMFISupported)
                     {
                         isPhoneNowEntry = true;
                     }
@@ -153,10 +153,10 @@ namespace CyveZo.Fuse2.ProgramStrip.ViewModels
 
                 switch (slot.SlotType)
                 {
-                    case UIProgramSlotType.Program:
+                    case UIProgramSlotType.Regular:
                         nameEntries.ForEach(e => ProgramNames.Add(e));
                         break;
-                    case UIProgramSlotType.BluetoothSmartDevice:
+                    case UIProgramSlotType.BlueToothBridge:
                         if (!isPhoneNowEntry)
                         {
                             nameEntries.ForEach(e => BluetoothNames.Add(e));
@@ -224,7 +224,7 @@ namespace CyveZo.Fuse2.ProgramStrip.ViewModels
             if (!(_Session.RightActiveProduct?.ProductStore?.IsMixInStreamingSupported ?? true) || !(_Session.LeftActiveProduct?.ProductStore?.IsMixInStreamingSupported ?? true))
             {
                 // True only if both a removed phone slot and a removed accessory slot exist.
-                return programSlots?.FirstOrDefault(s => s.SlotType == UIProgramSlotType.Phone && s.EnvironmentId < 1) != null && programSlots?.FirstOrDefault(s => s.SlotType == UIProgramSlotType.Accessory && s.EnvironmentId < 1) != null;
+                return programSlots?.FirstOrDefault(s => s.SlotType == UIProgramSlotType.Phone && s.EnvironmentId < 1) != null && programSlots?.FirstOrDefault(s => s.SlotType == UIProgramSlotType.StreamingAccessory && s.EnvironmentId < 1) != null;
             }
 
             return true;
@@ -277,10 +277,10 @@ namespace CyveZo.Fuse2.ProgramStrip.ViewModels
             List<NameEntryViewModel> nameEntries = new List<NameEntryViewModel>();
             // Only accessory-type slots store several names in one string joined by ";"; program
             // and phone names are never split, so a ";" in them stays part of one name.
-            int separator = slot.SlotType == UIProgramSlotType.Program || slot.SlotType == UIProgramSlotType.Phone ? -1 : productDisplayName.IndexOf(ITEM_SEPARATOR);
+            int separator = slot.SlotType == UIProgramSlotType.Regular || slot.SlotType == UIProgramSlotType.Phone ? -1 : productDisplayName.IndexOf(ITEM_SEPARATOR);
             // A non-MFI smart-device slot with a single stored name starts at row 1, so it gets
             // the phone-clip title instead of the smart-device title.
-            int row = (!isMFI && separator < 0 && slot.SlotType == UIProgramSlotType.BluetoothSmartDevice) ? 1 : 0;
+            int row = (!isMFI && separator < 0 && slot.SlotType == UIProgramSlotType.BlueToothBridge) ? 1 : 0;
 
             // Each pass consumes one ";"-separated part, e.g. "TV;Radio" gives entries "TV" then
             // "Radio" with rows 0 and 1; an empty stored name gives no entries and the slot is
@@ -303,10 +303,10 @@ namespace CyveZo.Fuse2.ProgramStrip.ViewModels
             // becomes one entry holding the whole text.
             string displayName = separator > 0 ? productDisplayName.Substring(0, separator) : productDisplayName;
 
-            NameEntryViewModel entryModel = CreateNameEntry(slot.SlotType != UIProgramSlotType.Program, slot.SlotType,
-                    slot.SlotType == UIProgramSlotType.Program ? slot.ProgramIndex - 1 : accessoryIndex,
+            NameEntryViewModel entryModel = CreateNameEntry(slot.SlotType != UIProgramSlotType.Regular, slot.SlotType,
+                    slot.SlotType == UIProgramSlotType.Regular ? slot.ProgramIndex - 1 : accessoryIndex,
                     slot.EnvironmentId > 0 ? environments.Find(e => e.EnvironmentID == slot.EnvironmentId)?.EnvironmentName.ToString() : GetString(RunTimeStringIDs.NONE).StringValue,
-                    displayName, slot.SlotType != UIProgramSlotType.BluetoothSmartDevice);
+                    displayName, slot.SlotType != UIProgramSlotType.BlueToothBridge);
 
             nameEntries.Add(entryModel);
             AllNameEntries.Add(entryModel);
@@ -423,7 +423,7 @@ namespace CyveZo.Fuse2.ProgramStrip.ViewModels
             ObjectName prefix = null;
             switch (slotType)
             {
-                case UIProgramSlotType.BluetoothSmartDevice:
+                case UIProgramSlotType.BlueToothBridge:
                     // Row 0 is the smart-device title; any other row uses the phone-clip title.
                     prefix = GetString(index == 0 ? RunTimeStringIDs.BLUETOOTH_SMART_DEVICE : RunTimeStringIDs.PHONE_CLIP);
                     break;
@@ -502,7 +502,7 @@ namespace CyveZo.Fuse2.ProgramStrip.ViewModels
 
                     switch (slot.SlotType)
                     {
-                        case UIProgramSlotType.Program:
+                        case UIProgramSlotType.Regular:
                             // Relies on ProgramNames being in the same order as the saved
                             // product's program slots; for binaural both ears receive the same
                             // list.
@@ -511,7 +511,7 @@ namespace CyveZo.Fuse2.ProgramStrip.ViewModels
                             _ProgramsHandler.SetProgramDisplayName(side, slot.ProgramIndex, displayName);
                             index++;
                             break;
-                        case UIProgramSlotType.BluetoothSmartDevice:
+                        case UIProgramSlotType.BlueToothBridge:
                             displayName = string.Empty;
                             // All smart-device entries are joined back into one ";"-separated
                             // string, the reverse of the split on load, e.g. "TV" and "Radio" give

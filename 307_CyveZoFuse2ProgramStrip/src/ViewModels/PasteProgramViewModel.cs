@@ -229,9 +229,9 @@ namespace CyveZo.Fuse2.ProgramStrip.ViewModels
                 supportedEnv = side == EarSide.Right ? _SessionHandler.RightActiveProduct.SupportedEnvironments : _SessionHandler.LeftActiveProduct.SupportedEnvironments;
             }
 
-            // Only Normal and DataLogging slots are offered for paste.
+            // Only regular program slots are offered for paste.
             foreach (var (prog, ps) in _ProgramSlots.Cast<IUIProgramSlot>()
-                .Where(prog => prog.SlotType == UIProgramSlotType.Normal || prog.SlotType == UIProgramSlotType.DataLogging)
+                .Where(prog => prog.SlotType == UIProgramSlotType.Regular)
                 .Select(prog => new { prog, ps = new ProgramToPaste() })
                 .Select(c => (c.prog, c.ps)))
             {

@@ -238,6 +238,21 @@ namespace CyveZo.Fuse2.ProgramStrip.ViewModels
         /// PhoneNow counts only when the side's slot is at program index 5 with environment 5,
         /// whatever flag is passed in.
         /// </summary>
+        /// <summary>
+        /// Whether the side's program is offered for simulation (a second DAI program is not).
+        /// </summary>
+        public bool IsLeftSimulatedProgramSupported { get; private set; } = true;
+
+        public bool IsRightSimulatedProgramSupported { get; private set; } = true;
+
+        public void SetSimulatedProgramSupport(EarSide side, bool isSupported)
+        {
+            if (side.ContainsSide(EarSide.Left)) IsLeftSimulatedProgramSupported = isSupported;
+            if (side.ContainsSide(EarSide.Right)) IsRightSimulatedProgramSupported = isSupported;
+            RaisePropertyChanged(nameof(IsLeftSimulatedProgramSupported));
+            RaisePropertyChanged(nameof(IsRightSimulatedProgramSupported));
+        }
+
         public void SetPhoneNow(bool isLeftPhoneNow, bool isRightPhoneNow)
         {
             IsLeftSupportPhoneNow = isLeftPhoneNow && (LeftProgramSlot != null && LeftProgramSlot.ProgramIndex == 5 && LeftProgramSlot.EnvironmentId == 5);
@@ -426,7 +441,7 @@ namespace CyveZo.Fuse2.ProgramStrip.ViewModels
                 {
                     // When the preferred language matches the string service language, the edited
                     // form of the string is shown.
-                    environmentLabel = GetString(displayStringID)?.StringValueInEdit ?? string.Empty;
+                    environmentLabel = GetString(displayStringID)?.StringValue ?? string.Empty;
                 }
                 else
                 {

@@ -66,7 +66,7 @@ namespace CyveZo.Fuse2.ProgramStrip.ViewModels
             var ret = true;
 
             // Side Zero or an empty or null index list is a no-op that reports success.
-            if (side != EarSide.Zero && (programIndexes?.Any() ?? false))
+            if (side != EarSide.None && (programIndexes?.Any() ?? false))
             {
                 ret = await _ProgramsHandler.ReOrderPrograms(side, programIndexes);
                 if (ret)
@@ -151,9 +151,9 @@ namespace CyveZo.Fuse2.ProgramStrip.ViewModels
 
             var deleteSide = programSlotViewModel.HasLeftEnvironment
                 ? (programSlotViewModel.HasRightEnvironment ? EarSide.Both : EarSide.Left)
-                : (programSlotViewModel.HasRightEnvironment ? EarSide.Right : EarSide.Zero);
+                : (programSlotViewModel.HasRightEnvironment ? EarSide.Right : EarSide.None);
 
-            if (deleteSide.Equals(EarSide.Zero))
+            if (deleteSide.Equals(EarSide.None))
             {
                 return;
             }
@@ -475,7 +475,7 @@ namespace CyveZo.Fuse2.ProgramStrip.ViewModels
             // validation, since validation runs right after.
             if (_ManageProgramsCompleted)
             {
-                await DoUpdateProgramDisplayItems(skipDAIValidation: true);
+                await DoUpdateProgramDisplayItems();
                 _ManageProgramsCompleted = false;
             }
 

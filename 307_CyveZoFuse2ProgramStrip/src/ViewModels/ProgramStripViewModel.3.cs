@@ -124,7 +124,7 @@ namespace CyveZo.Fuse2.ProgramStrip.ViewModels
             }
         }
 
-        private void HandleFittingTypeChanged(Shared.EventArgs<FittingTypes> obj)
+        private void HandleFittingTypeChanged(Shared.EventArgs<FittingTypes, FittingTypes> obj)
         {
             InitializePrograms();
         }

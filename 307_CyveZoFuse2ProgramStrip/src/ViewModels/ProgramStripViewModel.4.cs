@@ -22,6 +22,7 @@ using CyveZo.Fuse3.Configuration.Interfaces;
 using CyveZo.Fuse3.Controls.Extended.Interfaces;
 using CyveZo.Fuse3.Dialogs.Interfaces;
 using CyveZo.Fuse3.FittingFrameworkAPI.Interfaces;
+using CyveZo.Fuse3.DomainSupport;
 using CyveZo.Fuse3.Logging.Interfaces;
 using CyveZo.Fuse3.Presentation.Interfaces;
 using CyveZo.Fuse3.Shared.Common;
@@ -51,7 +52,7 @@ namespace CyveZo.Fuse2.ProgramStrip.ViewModels
           var slotViewModel = ProgramSlotViewModels.FirstOrDefault(x => x.ProgramIndex == programSlot.ProgramIndex);
           if (slotViewModel == null)
           {
-            slotViewModel = new ProgramSlotViewModel(base.StringService, _PreferenceService, programSlot.SlotType == UIProgramSlotType.Program);
+            slotViewModel = new ProgramSlotViewModel(base.StringService, _PreferenceService, programSlot.SlotType == UIProgramSlotType.Regular);
             slotViewModel.SetSlotForSide(programSlot, earSide);
             slotViewModel.ProgramIndex = programSlot.ProgramIndex;
             // Repeats the lookup above, so an index is never added to ProgramSlotViewModels twice.
@@ -81,8 +82,8 @@ namespace CyveZo.Fuse2.ProgramStrip.ViewModels
         // The placeholder slot is added when the last user program position is occupied, or when
         // either host placeholder program is set for a side.
         if ((lastUserProgramIndex >= 0 && lastUserProgramIndex < programSlots.Count && (programSlots[lastUserProgramIndex]?.HasProgramOnSlot ?? false)) || 
-            (_HostHandler.RightDummyProgram != null && _HostHandler.RightDummyProgram.Side != EarSide.Neither) ||
-            (_HostHandler.LeftDummyProgram != null && _HostHandler.LeftDummyProgram.Side != EarSide.Neither))
+            (_HostHandler.RightDummyProgram != null && _HostHandler.RightDummyProgram.Side != EarSide.None) ||
+            (_HostHandler.LeftDummyProgram != null && _HostHandler.LeftDummyProgram.Side != EarSide.None))
         {
           CreateDummyProgramSlotViewModel(programSlots.FirstOrDefault(ps => ps.Side == EarSide.Left), programSlots.FirstOrDefault(ps => ps.Side == EarSide.Right));
         }
@@ -160,8 +161,8 @@ namespace CyveZo.Fuse2.ProgramStrip.ViewModels
       foreach (var slotViewModel in ProgramSlotViewModels.Where(p => !p.IsProgram))
       {
         // PhoneNow slots are hidden on a side whose product supports mix-in streaming.
-        if ((slotViewModel.LeftProgramSlot?.SlotType == UIProgramSlotType.PhoneNow && isMixInStreamingSupportedLeft) || 
-            (slotViewModel.RightProgramSlot?.SlotType == UIProgramSlotType.PhoneNow && isMixInStreamingSupportedRight))
+        if ((slotViewModel.LeftProgramSlot?.SlotType == UIProgramSlotType.Phone && isMixInStreamingSupportedLeft) || 
+            (slotViewModel.RightProgramSlot?.SlotType == UIProgramSlotType.Phone && isMixInStreamingSupportedRight))
         {
           continue;
         }
@@ -309,7 +310,6 @@ namespace CyveZo.Fuse2.ProgramStrip.ViewModels
         IsSelectable       = slotViewModel.HasRightEnvironment || slotViewModel.HasLeftEnvironment,
         DataType           = NavigationDataType.ObjectSegment,
         Data               = slotViewModel,
-        SubNavigationItems = new ObservableCollection<NavigationItem>()
       };
     }
 
@@ -361,7 +361,7 @@ namespace CyveZo.Fuse2.ProgramStrip.ViewModels
 
         switch (viewModel.Content)
         {
-          case EarSide.Neither:
+          case EarSide.None:
             continue;
 
           case EarSide.Right:
@@ -559,7 +559,7 @@ namespace CyveZo.Fuse2.ProgramStrip.ViewModels
       {
         if (slotViewModel.HasLeftEnvironment || slotViewModel.HasRightEnvironment)
         {
-          var earSide = EarSide.Neither;
+          var earSide = EarSide.None;
           // A binaural session always switches both ears. Otherwise the left side is preferred
           // when it has an environment.
           if (_SessionHandler.IsBinaural)
@@ -613,7 +613,7 @@ namespace CyveZo.Fuse2.ProgramStrip.ViewModels
       // Any side other than Left is read as the right product.
       var activeProduct = side == EarSide.Left ? _SessionHandler.LeftActiveProduct : _SessionHandler.RightActiveProduct;
 
-      var hasProgramChangeFeature = activeProduct?.HasDeviceOption(DeviceOptions.ProgramChange) ?? false;
+      var hasProgramChangeFeature = activeProduct?.HasDeviceOption(DeviceOptions.PushButton) ?? false;
 
       if (hasProgramChangeFeature)
       {

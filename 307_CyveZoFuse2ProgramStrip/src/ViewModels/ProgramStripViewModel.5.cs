@@ -200,7 +200,7 @@ namespace CyveZo.Fuse2.ProgramStrip.ViewModels
                             {
                                 programSlotViewModel.LeftEnvironmentId = p.EnvironmentId;
 
-                                var environment = _SessionHandler.LeftActiveProduct.SupportedEnvironments.FirstOrDefault(ev => ev?.EnvironmentID.ToInt32() == p.EnvironmentId);
+                                var environment = _SessionHandler.LeftActiveProduct.SupportedEnvironments.FirstOrDefault(ev => ev?.EnvironmentID == p.EnvironmentId);
                                 if (environment != null && programSlotViewModel.LeftProgramSlot != null)
                                 {
                                     programSlotViewModel.LeftProgramSlot.EnvironmentDescriptionStringId = environment.DescriptionId;
@@ -229,7 +229,7 @@ namespace CyveZo.Fuse2.ProgramStrip.ViewModels
                             {
                                 programSlotViewModel.RightEnvironmentId = p.EnvironmentId;
 
-                                var environment = _SessionHandler.RightActiveProduct.SupportedEnvironments.FirstOrDefault(ev => ev?.EnvironmentID.ToInt32() == p.EnvironmentId);
+                                var environment = _SessionHandler.RightActiveProduct.SupportedEnvironments.FirstOrDefault(ev => ev?.EnvironmentID == p.EnvironmentId);
                                 if (environment != null && programSlotViewModel.RightProgramSlot != null)
                                 {
                                     programSlotViewModel.RightProgramSlot.EnvironmentDescriptionStringId = environment.DescriptionId;
@@ -671,7 +671,7 @@ namespace CyveZo.Fuse2.ProgramStrip.ViewModels
                 // In binaural fittings both ears are switched to the new program together.
                 if (_SessionHandler.IsBinaural)
                 {
-                    side = EarSide.BothSides;
+                    side = EarSide.Both;
                 }
 
                 await _ProgramsHandler.SetActiveProgramIndexAsync(side, selectedProgramIndex);
@@ -689,7 +689,7 @@ namespace CyveZo.Fuse2.ProgramStrip.ViewModels
             #region CROS Specific
             // In CROS fittings new program features are processed for each affected transmitter
             // side, or for both ears when binaural.
-            if(_SessionHandler.FittingType == FittingTypes.CrosClinical)
+            if(_SessionHandler.FittingType == FittingTypes.CROS)
             {
                 if(side.IsBinaural() || _CrosHandler.IsTxSide(side))
                 {

@@ -111,13 +111,6 @@ namespace CyveZo.Fuse2.ProgramStrip.ViewModels
                 // keep their header, commands and navigate action.
                 if (!navigationItems.TryGetValue(environment.Key, out NavigationItem item))
                 {
-                    // CrosBiCrosOnly is never added as a new sub-item. It only stays when an item
-                    // for it already existed.
-                    if ((EnvironmentTypeIdentifier)environment.Key == EnvironmentTypeIdentifier.CrosBiCrosOnly && item is null)
-                    {
-                        continue;
-                    }
-
                     // The segmented control starts on the side or sides whose slot already holds
                     // this environment. It falls back to Both when neither side or both sides hold
                     // it, or when the display item's Data is not a slot view model.
@@ -160,7 +153,7 @@ namespace CyveZo.Fuse2.ProgramStrip.ViewModels
                         ProgramDisplayItems?.ToList().ForEach(programItem => programItem.IsOpened = false);
                         programDisplayItem.IsOpened = true;
                     };
-                    environmentOptions.ObjectSegmentedControlViewModel.MouseLeftButtonDownCommand = new DelegateCommand<MouseCommandParameter>(ObjectMouseLeftButtonDownCommandExecute);
+                    environmentOptions.ObjectSegmentedControlViewModel.MouseLeftButtonDownCommand = new DelegateCommand<MouseCommandParameter>(c => { OnSegmentedSideSelected(c).Await(); });
                     // The click handler receives the slot, the environment id and the options view
                     // model as one object array. The handler depends on this order.
                     environmentOptions.ObjectSegmentedControlViewModel.MouseLeftButtonDownCommandParameter = new object[] { slotViewModel, environment.Key, item.Data };
@@ -223,7 +216,7 @@ namespace CyveZo.Fuse2.ProgramStrip.ViewModels
                 // value.
                 if (IsDefaultLanguage())
                 {
-                    item.Header.StringValue = item.Header.StringValueInEdit;
+                    item.Header.StringValue = item.Header.StringValue;
                 }
 
                 // If SubNavigationItems is null, the null-conditional Clear above does nothing but
@@ -252,7 +245,7 @@ namespace CyveZo.Fuse2.ProgramStrip.ViewModels
                 }
             }
         }
-        private bool CrosWithDAI(short key) => key == 9 && _SessionHandler.FittingType == FittingTypes.DigitalAssistant;
+        private bool CrosWithDAI(short key) => key == 9 && _SessionHandler.FittingType == FittingTypes.CROS;
         private bool IsDefaultLanguage()
         {
             // The default language counts as the one stored in preferences under "Language". The
@@ -454,8 +447,8 @@ namespace CyveZo.Fuse2.ProgramStrip.ViewModels
                 int firstDAIIndex = -1;
                 for (int i = 0; i < ProgramSlotViewModels.Count; i++)
                 {
-                    if (ProgramSlotViewModels[i].LeftProgramSlot?.EnvironmentId == (short)EnvironmentTypeIdentifier.DigitalAssistant ||
-                        ProgramSlotViewModels[i].RightProgramSlot?.EnvironmentId == (short)EnvironmentTypeIdentifier.DigitalAssistant)
+                    if (ProgramSlotViewModels[i].LeftProgramSlot?.EnvironmentId == 9 ||
+                        ProgramSlotViewModels[i].RightProgramSlot?.EnvironmentId == 9)
                     {
                         firstDAIIndex = i;
                         break;
@@ -466,7 +459,7 @@ namespace CyveZo.Fuse2.ProgramStrip.ViewModels
                 {
                     for (int i = firstDAIIndex + 1; i < ProgramSlotViewModels.Count; i++)
                     {
-                        if (ProgramSlotViewModels[i].LeftProgramSlot?.EnvironmentId == (short)EnvironmentTypeIdentifier.DigitalAssistant)
+                        if (ProgramSlotViewModels[i].LeftProgramSlot?.EnvironmentId == 9)
                         {
                             // The loop variable i is captured inside the UI-thread delegate. The
                             // delegate therefore reads i when it runs, which may not be the value
@@ -474,7 +467,7 @@ namespace CyveZo.Fuse2.ProgramStrip.ViewModels
                             InvokeUIThread(() => ProgramSlotViewModels[i].SetSimulatedProgramSupport(EarSide.Left, false));
                         }
 
-                        if (ProgramSlotViewModels[i].RightProgramSlot?.EnvironmentId == (short)EnvironmentTypeIdentifier.DigitalAssistant)
+                        if (ProgramSlotViewModels[i].RightProgramSlot?.EnvironmentId == 9)
                         {
                             InvokeUIThread(() => ProgramSlotViewModels[i].SetSimulatedProgramSupport(EarSide.Right, false));
                         }
@@ -531,7 +524,7 @@ namespace CyveZo.Fuse2.ProgramStrip.ViewModels
                     Command = new AnalyticsDelegateCommand(() => DeleteProgram(programSlotViewModel).Await(),
                   () => toolTipInfo.Item1,
                   automationId,
-                  Category.Button),
+                  Category.Action),
                 };
                 removeItem.AutomationId = automationId;
                 programCommands.Add(removeItem);
@@ -587,7 +580,7 @@ namespace CyveZo.Fuse2.ProgramStrip.ViewModels
                         Title = subItem.Header,
                         AutomationId = id,
                         Command = new AnalyticsDelegateCommand(() => AutoRelateProgram(programSlotViewModel.ProgramIndex, slotViewModel.ProgramIndex).Await(),
-                   () => CanModify && !IsOneSideConnectedOneSideSimulated, id, Category.Button),
+                   () => CanModify && !IsOneSideConnectedOneSideSimulated, id, Category.Action),
                     });
                 }
             }
@@ -712,6 +705,32 @@ namespace CyveZo.Fuse2.ProgramStrip.ViewModels
         private bool IsDummyProgramSlot(ProgramSlotViewModel programSlotViewModel)
         {
             return programSlotViewModel?.ProgramIndex == 8;
+        }
+
+        /// <summary>
+        /// The chosen environment of a dummy program's side: on its dummy slot and on the slot's view model.
+        /// </summary>
+        private void SetDummyEnvironment(ProgramSlotViewModel slotViewModel, EarSide side, short environmentId)
+        {
+            if ((side == EarSide.Left ? slotViewModel.LeftProgramSlot : slotViewModel.RightProgramSlot) is DummyProgramSlot dummySlot)
+            {
+                dummySlot.EnvironmentId = environmentId;
+            }
+
+            slotViewModel.SetEnvironmentIDForSide(side, environmentId);
+        }
+
+        private static void InvokeUIThread(Action action)
+        {
+            var dispatcher = System.Windows.Application.Current?.Dispatcher;
+            if (dispatcher == null || dispatcher.CheckAccess())
+            {
+                action();
+            }
+            else
+            {
+                dispatcher.BeginInvoke(action);
+            }
         }
 
         #endregion

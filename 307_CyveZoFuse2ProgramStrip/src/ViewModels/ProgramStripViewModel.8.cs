@@ -91,7 +91,7 @@ namespace CyveZo.Fuse2.ProgramStrip.ViewModels
             // status is never published.
             EventAggregator.GetEvent<UIStatusChangedEvent>().Publish(true);
 
-            await DoSideSelected(slot, environmentId, SelectedTabSide);
+            await ChangeEnvironment(environmentId, slot, SelectedTabSide);
 
             EventAggregator.GetEvent<UIStatusChangedEvent>().Publish(false);
         }

@@ -35,6 +35,7 @@ public interface IFittingAPISessionPropertiesHandler
     IDummyUIProgram RightDummyUIProgram { get; set; }
     IDummyUIProgram LeftDummyUIProgram { get; set; }
     bool IsDummyProgramActive { get; }
+    bool CanDisplayDummyProgram { get; }
     bool IsInAutoFit { get; set; }
     bool CanPerformLiveAssist();
     Task SynchronizeE2EBeforeSave();

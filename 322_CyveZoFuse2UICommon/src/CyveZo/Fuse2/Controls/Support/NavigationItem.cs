@@ -17,6 +17,7 @@ namespace CyveZo.Fuse2.Controls.Support
         private bool _IsVisible = true;
         private bool _IsEnabled = true;
         private bool _IsSelected;
+        private bool _IsChecked;
         private bool _IsFeatureDisabled;
         private bool _IsOpened;
         private double _HorizontalOffset;
@@ -42,9 +43,9 @@ namespace CyveZo.Fuse2.Controls.Support
         /// <summary>
         /// A separator between items of a navigation bar; it navigates nowhere and is never selected.
         /// </summary>
-        public static NavigationItem SeparatorNavigationItem()
+        public static NavigationItem SeparatorNavigationItem(int position = 0)
         {
-            return new NavigationItem { DataType = NavigationDataType.SeparatorDefault, IsSelectable = false };
+            return new NavigationItem(position) { DataType = NavigationDataType.SeparatorDefault, IsSelectable = false };
         }
 
         public string NavigationID { get; set; }
@@ -151,6 +152,15 @@ namespace CyveZo.Fuse2.Controls.Support
         {
             get => _IsSelected;
             set => SetProperty(ref _IsSelected, value);
+        }
+
+        /// <summary>
+        /// Whether the item's entry shows as checked in its drop-down (the program strip's chosen environment).
+        /// </summary>
+        public bool IsChecked
+        {
+            get => _IsChecked;
+            set => SetProperty(ref _IsChecked, value);
         }
 
         public bool IsFeatureDisabled
