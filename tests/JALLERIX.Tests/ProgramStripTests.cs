@@ -44,6 +44,12 @@ namespace JALLERIX.Tests
             // The strip's program display items are synchronised through WPF's BindingOperations, so
             // an environment chosen on a slot (ChangeEnvironment) is followed through the code.
             Assert.NotNull(strip);
+
+            // 096's CROS page, which puts the strip and tool bar in its regions, ships beside it.
+            Assert.Empty(ModuleCatalogTests.ShippedModules()["CrosModule"].Group);
+            registry.RegisterInstance(Fake.Of<CyveZo.Fuse2.UICommon.ISyneNia>());
+            container.Resolve<CyveZo.Fuse2.Cros.CrosModule>().RegisterTypes(registry);
+            Assert.IsType<CyveZo.Fuse2.Cros.CrosMenuProvider>(container.Resolve<CyveZo.Fuse2.Cros.ICrosMenuProvider>());
         }
     }
 }
