@@ -180,7 +180,7 @@ namespace CyveZo.Fuse2.Save
                     messageViewParameter.PositiveLabel = _StringService.GetString(RuntimeStrings.ExitWithoutSaving);
                 }
 
-                if (exitOptions == ExitOptions.None || exitOptions.HasFlag(ExitOptions.SaveChangesAndExit))
+                if (exitOptions == ExitOptions.None || exitOptions.HasFlag(ExitOptions.SaveAndExit))
                 {
                     messageViewParameter.NegativeLabel = _StringService.GetString(RuntimeStrings.SaveAndExit);
                 }

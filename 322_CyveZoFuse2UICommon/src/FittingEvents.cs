@@ -33,6 +33,16 @@ namespace CyveZo.Fuse2.UICommon
     public class MajorFirmwareVersionChangedEvent : PubSubEvent { }
 
     /// <summary>
+    /// The programs were managed (renamed, reordered, pasted); the program strip and tool bar rebuild.
+    /// </summary>
+    public class ManageProgramsCompletedEvent : PubSubEvent<EventArgs> { }
+
+    /// <summary>
+    /// Auto relate finished: true when the programs were related, false when it was cancelled or failed.
+    /// </summary>
+    public class AutoRelateEvent : PubSubEvent<bool> { }
+
+    /// <summary>
     /// A remote-service item's read status changed: the sender, its count of unread items and a flag; the cloud
     /// services publish null as well.
     /// </summary>

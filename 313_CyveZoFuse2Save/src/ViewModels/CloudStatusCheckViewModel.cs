@@ -81,14 +81,14 @@ namespace CyveZo.Fuse2.Save.ViewModels
             {
                 // A lost internet connection is treated the same as an offline service, so the
                 // save can still continue without the cloud.
-                cloudStatus = CloudStatus.Offline;
+                cloudStatus = CloudStatus.Down;
             }
 
             ParameterCollection parameters = new ParameterCollection();
 
-            // ConsentNeeded still goes through the consent lookup; only the lookup result decides
+            // An up cloud (consent still needed or not) goes through the consent lookup; only the lookup result decides
             // whether UserConsented is sent.
-            if (cloudStatus == CloudStatus.Online || cloudStatus == CloudStatus.ConsentNeeded)
+            if (cloudStatus == CloudStatus.Up)
             {
               
                 bool consentAccepted = await ConsentAccepted().ConfigureAwait(true);
@@ -139,7 +139,7 @@ namespace CyveZo.Fuse2.Save.ViewModels
         {
             return new List<IBindableUIElementViewModel>()
             {
-                _PresentationFactory.CreateInformationFooterItem(GetString(RuntimeStrings.SkipWarning), ProgressStates.Five)
+                _PresentationFactory.CreateInformationFooterItem(GetString(RuntimeStrings.SkipWarning), ProgressStates.Warning)
             };
         }
 
@@ -177,7 +177,7 @@ namespace CyveZo.Fuse2.Save.ViewModels
 
                 if (consentResult?.Consent != null)
                 {
-                    if (consentResult.Consent.ConsentType == ConsentTypes.Full)
+                    if (consentResult.Consent.ConsentType == ConsentTypes.FittingSoftware)
                     {
                         acceptedUser = consentResult.Status == LegalConsentState.Accepted || consentResult.Status == LegalConsentState.Unknown;
                     }

@@ -171,13 +171,13 @@ namespace CyveZo.Fuse2.Save.ViewModels
             _LeftSaveProgressViewModel = leftProgressViewModel;
             if (_LeftSaveProgressViewModel != null)
             {
-                _LeftSaveProgressViewModel.Side = EarSide.L;
+                _LeftSaveProgressViewModel.Side = EarSide.Left;
             }
 
             _RightSaveProgressViewModel = rightProgressViewModel;
             if (_RightSaveProgressViewModel != null)
             {
-                _RightSaveProgressViewModel.Side = EarSide.R;
+                _RightSaveProgressViewModel.Side = EarSide.Right;
             }
         }
 
@@ -242,7 +242,7 @@ namespace CyveZo.Fuse2.Save.ViewModels
                             () => OnExitFittingSoftwareRequested().Await(),
                             CanInvokeFooterAction,
                             PerformSaveAutomationIds.ExitAction,
-                            Category.None,
+                            Category.Info,
                             null,
                             null)
                         .ObservesProperty(() => SaveResult)
@@ -256,7 +256,7 @@ namespace CyveZo.Fuse2.Save.ViewModels
                             () => OnTakeBackBLERequested().Await(),
                             CanInvokeFooterAction,
                             PerformSaveAutomationIds.TakeBackAction,
-                            Category.None,
+                            Category.Info,
                             null,
                             null)
                         .ObservesProperty(() => SaveResult)
@@ -268,7 +268,7 @@ namespace CyveZo.Fuse2.Save.ViewModels
                         () => OnSendRFTPackagedRequested().Await(),
                         CanInvokeFooterAction,
                         PerformSaveAutomationIds.SendPackage,
-                        Category.None,
+                        Category.Info,
                         null,
                         null)
                     .ObservesProperty(() => SaveResult)
@@ -281,7 +281,7 @@ namespace CyveZo.Fuse2.Save.ViewModels
                         () => OnContinue().Await(),
                         CanInvokeFooterAction,
                         PerformSaveAutomationIds.ContinueAction,
-                        Category.None,
+                        Category.Info,
                         null,
                         null)
                     .ObservesProperty(() => SaveResult)
@@ -321,7 +321,7 @@ namespace CyveZo.Fuse2.Save.ViewModels
             {
                 var result = await GetUserConsent();
                 // userconsent status checks if the consentstatus is Consented or ConsentedDeclined
-                _UserConsented = result?.Consent?.ConsentType == ConsentTypes.InMyHands && (result.Status == LegalConsentState.Consented || result.Status == LegalConsentState.ConsentedDecline);
+                _UserConsented = result?.Consent?.ConsentType == ConsentTypes.FittingSoftware && (result.Status == LegalConsentState.Accepted || result.Status == LegalConsentState.Rejected);
             }
             _CanSaveToCloud = _CanSaveToCloud && _UserConsented;
             _Logger.Log($"Final CanSaveToCloud: {_CanSaveToCloud}");
@@ -332,8 +332,8 @@ namespace CyveZo.Fuse2.Save.ViewModels
                 _SaveOption = SaveOptions.Database;
             }
 
-            SetProductInformation(EarSide.L, LeftProductInformation);
-            SetProductInformation(EarSide.R, RightProductInformation);
+            SetProductInformation(EarSide.Left, LeftProductInformation);
+            SetProductInformation(EarSide.Right, RightProductInformation);
         }
 
         private async Task<bool> CheckDeviceFittingMode(FittingSessionToken sessionToken, IActiveProduct activeProduct)
@@ -348,14 +348,14 @@ namespace CyveZo.Fuse2.Save.ViewModels
                     var deviceFittingMode = await CloudAgent.GetLastDeviceFittingMode(_SessionHandler.Patient.PatientCloudId, hiUniqueId);
                     if (deviceFittingMode != null)
                     {
-                        var crosBiCrosMode = CrosBiCrosModes.None;
+                        var crosBiCrosMode = CrosBiCrosModes.Off;
                         switch (deviceFittingMode.DeviceFittingMode)
                         {
-                            case DeviceFittingMode.Cros:
-                                crosBiCrosMode = CrosBiCrosModes.Cros;
+                            case DeviceFittingMode.Transmitter:
+                                crosBiCrosMode = CrosBiCrosModes.Transmitter;
                                 break;
-                            case DeviceFittingMode.BiCros:
-                                crosBiCrosMode = CrosBiCrosModes.BiCros;
+                            case DeviceFittingMode.Receiver:
+                                crosBiCrosMode = CrosBiCrosModes.Receiver;
                                 break;
                         }
                         result = crosBiCrosMode == activeProduct.CrosBiCrosMode;
@@ -400,9 +400,9 @@ namespace CyveZo.Fuse2.Save.ViewModels
 
         private async Task<ConsentResultModel> GetUserConsent()
         {
-            var hiidRight = _SessionHandler.GetSessionAuthenticationToken(EarSide.R)
+            var hiidRight = _SessionHandler.GetSessionAuthenticationToken(EarSide.Right)
                 .ToHearingInstrumentDataModel()?.HIID;
-            var hiidLeft = _SessionHandler.GetSessionAuthenticationToken(EarSide.L)
+            var hiidLeft = _SessionHandler.GetSessionAuthenticationToken(EarSide.Left)
                 .ToHearingInstrumentDataModel()?.HIID;
 
             var market = Context.Parameters["IXDETORCountryCode"]?.Value?.ToString() ?? _ConfigMan.GetApplicationPreference("Market");
@@ -531,11 +531,11 @@ namespace CyveZo.Fuse2.Save.ViewModels
 
             _SessionHandler.ResetMonauralOtherNetworkAddress();
 
-            if (_SaveSide.ContainsSide(EarSide.L))
+            if (_SaveSide.ContainsSide(EarSide.Left))
             {
                 _SessionHandler.ValidateRemoteControlDisplayNames(_SessionHandler.LeftActiveProduct);
             }
-            if (_SaveSide.ContainsSide(EarSide.R))
+            if (_SaveSide.ContainsSide(EarSide.Right))
             {
                 _SessionHandler.ValidateRemoteControlDisplayNames(_SessionHandler.RightActiveProduct);
             }
@@ -547,8 +547,8 @@ namespace CyveZo.Fuse2.Save.ViewModels
 
         private void LogCrosState()
         {
-            var right = _SessionHandler.GetActiveProduct(EarSide.R) as ActiveProduct;
-            var left = _SessionHandler.GetActiveProduct(EarSide.L) as ActiveProduct;
+            var right = _SessionHandler.GetActiveProduct(EarSide.Right) as ActiveProduct;
+            var left = _SessionHandler.GetActiveProduct(EarSide.Left) as ActiveProduct;
             _Logger.Log($"CROS:: Before Save. Cros State for Left = {left?.CrosBiCrosMode} and for Right = {right?.CrosBiCrosMode}");
         }
 
@@ -602,8 +602,8 @@ namespace CyveZo.Fuse2.Save.ViewModels
         {
             if (side.IsBinaural())
             {
-                LogDNRDataIfNeeded(EarSide.R);
-                LogDNRDataIfNeeded(EarSide.L);
+                LogDNRDataIfNeeded(EarSide.Right);
+                LogDNRDataIfNeeded(EarSide.Left);
             }
             if (side.IsMonaural())
             {
@@ -618,7 +618,7 @@ namespace CyveZo.Fuse2.Save.ViewModels
             SaveResult |= SaveResults.Complete;
 
             var hasBlockingIssue = SaveResult.HasFlag(SaveResults.DatabaseFailed) || SaveResult.HasFlag(SaveResults.InstrumentFailed) || SaveResult.HasFlag(SaveResults.CloudFailed);
-            CommunicationStatusMessage message = hasBlockingIssue ? CommunicationStatusMessage.GenericError : CommunicationStatusMessage.Ok;
+            CommunicationStatusMessage message = hasBlockingIssue ? CommunicationStatusMessage.GeneralError : CommunicationStatusMessage.Ok;
 
             _EventAggregator.GetEvent<SaveCompletedEvent>().Publish(new EventArgs<EarSide, CommunicationStatusMessage>(EarSide.Both, message));
 
@@ -645,15 +645,15 @@ namespace CyveZo.Fuse2.Save.ViewModels
 
         private async Task<CommunicationStatusMessage> SaveToDatabase()
         {
-            var signalMessage = CommunicationStatusMessage.GenericError;
+            var signalMessage = CommunicationStatusMessage.GeneralError;
 
-            await UpdateSideProgress(SaveProgressTypes.Database, ProgressStates.InProgress).ConfigureAwait(false);
+            await UpdateSideProgress(SaveProgressTypes.Database, ProgressStates.Progress).ConfigureAwait(false);
 
             try
             {
                 if (_SaveOption.HasFlag(SaveOptions.Database))
                 {
-                    var hasLastFittedValidSession = _SessionHandler?.Patient?.PatientType == PatientType.UserGenerated;
+                    var hasLastFittedValidSession = _SessionHandler?.Patient?.PatientType == PatientType.StandAlone;
                     var fastViewFileName = await GetFastViewFileName(hasLastFittedValidSession);
                     signalMessage = await _HostHandler.SaveToHost(_CanSaveToCloud, false, true, fastViewFileName).ConfigureAwait(false);
 
@@ -668,13 +668,13 @@ namespace CyveZo.Fuse2.Save.ViewModels
             }
             catch (Exception e)
             {
-                signalMessage = CommunicationStatusMessage.GenericError;
+                signalMessage = CommunicationStatusMessage.GeneralError;
                 CyveZoLogger.Instance.LogException(e);
             }
 
             var successful = signalMessage == CommunicationStatusMessage.Ok;
             await PostOnMainThread(() => SaveResult = successful ? SaveResults.DatabaseSuccessful : SaveResults.DatabaseFailed).ConfigureAwait(false);
-            await UpdateSideProgress(SaveProgressTypes.Database, successful ? ProgressStates.Completed : ProgressStates.Canceled).ConfigureAwait(false);
+            await UpdateSideProgress(SaveProgressTypes.Database, successful ? ProgressStates.Good : ProgressStates.Error).ConfigureAwait(false);
             await PostOnMainThread(() => _MainProgressViewModel.Content.ProgressBar.Value = successful ? 50 : 0).ConfigureAwait(false);
 
             return signalMessage;
@@ -691,7 +691,7 @@ namespace CyveZo.Fuse2.Save.ViewModels
 
                     if (await _SummaryReportService.HasReportData(printSection))
                     {
-                        fileName = await _SummaryReportService.GenerateReport(printSection, ReportGenerationType.Database, true);
+                        fileName = await _SummaryReportService.GenerateReport(printSection, ReportGenerationType.Downloading, true);
                     }
                 }
             }
@@ -712,9 +712,9 @@ namespace CyveZo.Fuse2.Save.ViewModels
             }
 
             SendSaveToInstrumentNotification(ActionInfoType.SaveStarted);
-            await UpdateSideProgress(SaveProgressTypes.Instrument, ProgressStates.InProgress).ConfigureAwait(false);
+            await UpdateSideProgress(SaveProgressTypes.Instrument, ProgressStates.Progress).ConfigureAwait(false);
 
-            var signalMessage = CommunicationStatusMessage.GenericError;
+            var signalMessage = CommunicationStatusMessage.GeneralError;
             var successful = false;
             try
             {
@@ -729,10 +729,10 @@ namespace CyveZo.Fuse2.Save.ViewModels
             {
                 CyveZoLogger.Instance.LogException(e);
             }
-            SendSaveToInstrumentNotification(successful ? ActionInfoType.SaveSuccessful : ActionInfoType.SaveFailed);
+            SendSaveToInstrumentNotification(successful ? ActionInfoType.SaveSucceeded : ActionInfoType.SaveFailed);
 
             await PostOnMainThread(() => SaveResult |= successful ? SaveResults.InstrumentSuccessful : SaveResults.InstrumentFailed).ConfigureAwait(false);
-            await UpdateSideProgress(SaveProgressTypes.Instrument, successful ? ProgressStates.Completed : ProgressStates.Canceled).ConfigureAwait(false);
+            await UpdateSideProgress(SaveProgressTypes.Instrument, successful ? ProgressStates.Good : ProgressStates.Error).ConfigureAwait(false);
             var saveProgressValue = _CanSaveToCloud ? 70 : 100;
             await PostOnMainThread(() => _MainProgressViewModel.Content.ProgressBar.Value = successful ? saveProgressValue : 0).ConfigureAwait(false);
 
@@ -749,13 +749,13 @@ namespace CyveZo.Fuse2.Save.ViewModels
         {
             if (_CanSaveToCloud)
             {
-                await UpdateSideProgress(SaveProgressTypes.Cloud, ProgressStates.InProgress).ConfigureAwait(false);
+                await UpdateSideProgress(SaveProgressTypes.Cloud, ProgressStates.Progress).ConfigureAwait(false);
                 await _SaveHandler.DoFinalProgrammingOfflineAsync().ConfigureAwait(false);
                 var id = await _CloudSaveHelper.SaveToCloud().ConfigureAwait(false);
                 _RemoteFineTuningId = id;
                 var successful = !String.IsNullOrEmpty(_RemoteFineTuningId);
                 await PostOnMainThread(() => SaveResult |= successful ? SaveResults.CloudSuccessful : SaveResults.CloudFailed).ConfigureAwait(false);
-                await UpdateSideProgress(SaveProgressTypes.Cloud, successful ? ProgressStates.Completed : ProgressStates.Canceled).ConfigureAwait(false);
+                await UpdateSideProgress(SaveProgressTypes.Cloud, successful ? ProgressStates.Good : ProgressStates.Error).ConfigureAwait(false);
                 await PostOnMainThread(() => _MainProgressViewModel.Content.ProgressBar.Value = successful ? 100 : 0).ConfigureAwait(false);
 
                 if (successful && _SaveOption == SaveOptions.Database)
@@ -780,9 +780,9 @@ namespace CyveZo.Fuse2.Save.ViewModels
         {
             return PostOnMainThread(() =>
             {
-                if (CanUpdateProgressForSide(EarSide.L, progress))
+                if (CanUpdateProgressForSide(EarSide.Left, progress))
                     _LeftSaveProgressViewModel.UpdateProgress(progress, progressState);
-                if (CanUpdateProgressForSide(EarSide.R, progress))
+                if (CanUpdateProgressForSide(EarSide.Right, progress))
                     _RightSaveProgressViewModel.UpdateProgress(progress, progressState);
             });
         }
@@ -807,8 +807,8 @@ namespace CyveZo.Fuse2.Save.ViewModels
         private EarSide GetSaveSide()
         {
             var result = EarSide.None;
-            result.IncludeIf(() => HasProduct(EarSide.L), EarSide.L);
-            result.IncludeIf(() => HasProduct(EarSide.R), EarSide.R);
+            result.IncludeIf(() => HasProduct(EarSide.Left), EarSide.Left);
+            result.IncludeIf(() => HasProduct(EarSide.Right), EarSide.Right);
 
             return result;
         }
@@ -854,7 +854,7 @@ namespace CyveZo.Fuse2.Save.ViewModels
             {
                 var resultMessageContent = PresentationFactory.CreateLayoutContentViewModel<ITextViewModel>(LayoutTypes.Title);
                 resultMessageContent.Title.Text = GetSaveResultTitle();
-                resultMessageContent.Thumbnail.Content = AnySaveTypeFailed() ? ProgressStates.Canceled : ProgressStates.Completed;
+                resultMessageContent.Thumbnail.Content = AnySaveTypeFailed() ? ProgressStates.Error : ProgressStates.Good;
                 var messageText = PresentationFactory.CreateTextViewModel(LayoutTypes.SubTitle);
                 messageText.Text = GetSaveResultMessage();
                 resultMessageContent.Content = messageText;
@@ -885,8 +885,8 @@ namespace CyveZo.Fuse2.Save.ViewModels
             var interactionContents = PresentationFactory.CreateInteractionContentsPerSide();
 
             var progressTypes = GetSaveProgressTypes();
-            interactionContents.Add(EarSide.R, _RightSaveProgressViewModel.CreateProgressContent(progressTypes));
-            interactionContents.Add(EarSide.L, _LeftSaveProgressViewModel.CreateProgressContent(progressTypes));
+            interactionContents.Add(EarSide.Right, _RightSaveProgressViewModel.CreateProgressContent(progressTypes));
+            interactionContents.Add(EarSide.Left, _LeftSaveProgressViewModel.CreateProgressContent(progressTypes));
 
             return interactionContents;
         }
@@ -897,7 +897,7 @@ namespace CyveZo.Fuse2.Save.ViewModels
 
             var resultMessageContent = PresentationFactory.CreateLayoutContentViewModel<ITextViewModel>(LayoutTypes.Title);
             resultMessageContent.Title.Text = new ObjectName(-1, "Patient Consent Not Available");
-            resultMessageContent.Thumbnail.Content = Geometries.MessageInformation;
+            resultMessageContent.Thumbnail.Content = Geometries.Information;
             var messageText = PresentationFactory.CreateTextViewModel(LayoutTypes.SubTitle);
             messageText.Text = new ObjectName(-1, "Unable to save to cloud. Patient consent has not been accepted");
             resultMessageContent.Content = messageText;
@@ -952,7 +952,7 @@ namespace CyveZo.Fuse2.Save.ViewModels
             if (!AnySaveTypeFailed())
             {
                 _EventAggregator.GetEvent<TAWrappedActionEvent>().Publish(true);
-                _EventAggregator.GetEvent<TeleAudiologySendRemoteDataEvent>().Publish(new EventArgs<DataChannel, object>(DataChannel.Command, CommandType.TaskCompleted));
+                _EventAggregator.GetEvent<TeleAudiologySendRemoteDataEvent>().Publish(new EventArgs<DataChannel, object>(DataChannel.CommandRq, CommandType.TakeBackBLEConnection));
             }
 
             return Context.RequestTermination();
@@ -977,11 +977,11 @@ namespace CyveZo.Fuse2.Save.ViewModels
         {
             var isLeftLow = _SessionHandler?.LeftActiveProduct?.IsRechargeable == true &&
                 _SessionHandler?.LeftActiveProduct?.IsConnected == true &&
-                _SessionHandler?.GetBatteryLevel(EarSide.L) <= _LowBatteryLevel;
+                _SessionHandler?.GetBatteryLevel(EarSide.Left) <= _LowBatteryLevel;
 
             var isRightLow = _SessionHandler?.RightActiveProduct?.IsRechargeable == true &&
                 _SessionHandler?.RightActiveProduct?.IsConnected == true &&
-                _SessionHandler?.GetBatteryLevel(EarSide.R) <= _LowBatteryLevel;
+                _SessionHandler?.GetBatteryLevel(EarSide.Right) <= _LowBatteryLevel;
 
             return isLeftLow || isRightLow;
         }
@@ -996,8 +996,8 @@ namespace CyveZo.Fuse2.Save.ViewModels
             }
             else
             {
-                var leftBatteryLevel = _SessionHandler.GetBatteryLevel(EarSide.L);
-                var rightBatteryLevel = _SessionHandler.GetBatteryLevel(EarSide.R);
+                var leftBatteryLevel = _SessionHandler.GetBatteryLevel(EarSide.Left);
+                var rightBatteryLevel = _SessionHandler.GetBatteryLevel(EarSide.Right);
 
                 if (leftBatteryLevel <= _LowBatteryLevel && rightBatteryLevel <= _LowBatteryLevel)
                 {
@@ -1082,11 +1082,11 @@ namespace CyveZo.Fuse2.Save.ViewModels
             SaveResult |= SaveResults.Complete;
 
             var hasBlockingIssue = SaveResult.HasFlag(SaveResults.DatabaseFailed) || SaveResult.HasFlag(SaveResults.InstrumentFailed) || SaveResult.HasFlag(SaveResults.CloudFailed);
-            CommunicationStatusMessage message = hasBlockingIssue ? CommunicationStatusMessage.GenericError : CommunicationStatusMessage.Ok;
+            CommunicationStatusMessage message = hasBlockingIssue ? CommunicationStatusMessage.GeneralError : CommunicationStatusMessage.Ok;
 
             _EventAggregator.GetEvent<SaveUICompletedEvent>().Publish(new EventArgs<EarSide, CommunicationStatusMessage>(EarSide.Both, message));
 
-            _SessionHandler.SetCachedCouplerType(CouplerTypes.None);
+            _SessionHandler.SetCachedCouplerType(CouplerTypes.NotSpecified);
             _PreferenceService.SetIsPreferenceOESCouplerConvertedToDefault();
             if (!hasBlockingIssue)
             {
@@ -1138,7 +1138,7 @@ namespace CyveZo.Fuse2.Save.ViewModels
 
             if (_SessionHandler.IsTAInSession)
             {
-                _EventAggregator.GetEvent<TeleAudiologySendRemoteDataEvent>().Publish(new EventArgs<DataChannel, object>(DataChannel.Control, actionInfoType));
+                _EventAggregator.GetEvent<TeleAudiologySendRemoteDataEvent>().Publish(new EventArgs<DataChannel, object>(DataChannel.ActionInfoMessage, actionInfoType));
             }
         }
         #endregion

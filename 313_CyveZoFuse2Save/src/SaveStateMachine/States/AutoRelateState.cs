@@ -61,7 +61,7 @@ namespace CyveZo.Fuse2.Save.SaveStateMachine.States
 
             // Always true, so completion of auto-relate leads to save handling whether or not
             // relating succeeded.
-            transitions.Add(new Transition(priority: 1)
+            transitions.Add(new Transition(1)
             {
                 Condition = Transition.Always,
                 State = typeof(SaveHandlingSuperState),

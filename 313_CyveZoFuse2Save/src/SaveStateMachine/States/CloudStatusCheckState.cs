@@ -37,7 +37,7 @@ namespace CyveZo.Fuse2.Save.SaveStateMachine.States
             SortedSet<Transition> transitions = new SortedSet<Transition>();
 
             //SaveHandlingSuperState remains the same is cloud is not available
-            transitions.Add(new Transition(priority: 1)
+            transitions.Add(new Transition(1)
             {
                 Condition = () => _IsCloudUnavailable,
                 State = typeof(SaveHandlingSuperState),
@@ -45,7 +45,7 @@ namespace CyveZo.Fuse2.Save.SaveStateMachine.States
             });
 
             // Fallback when the cloud is available: continue to remote service handling.
-            transitions.Add(new Transition(priority: 2)
+            transitions.Add(new Transition(2)
             {
                 Condition = Transition.Always,
                 State = typeof(RemoteServiceHandlingSuperState),

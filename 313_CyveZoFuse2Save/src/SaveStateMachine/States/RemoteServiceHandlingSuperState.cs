@@ -157,7 +157,7 @@ namespace CyveZo.Fuse2.Save.SaveStateMachine.States
         HearingInstrumentDataModel instrumentDataModel1 = propertiesHandler.GetSessionAuthenticationToken(EarSide.Right).ToHearingInstrumentDataModel();
         string rightHearingIID = instrumentDataModel1 != null ? instrumentDataModel1.HIID : (string) null;
         string deviceCountryCode;
-        if (this.Context.Parameters[SaveParameter.IXDETORCountryCode] is StateParameter ixdetorCountryCodeParam)
+        if (this.Context.Parameters[SaveParameter.IXDETORCountryCode] is Parameter ixdetorCountryCodeParam)
         {
           object obj = ixdetorCountryCodeParam.Value;
           deviceCountryCode = obj != null ? obj.ToString() : (string) null;
@@ -180,12 +180,12 @@ namespace CyveZo.Fuse2.Save.SaveStateMachine.States
         // otherwise the service's cached consent is used instead.
         if (string.IsNullOrEmpty(cloudPatientId))
         {
-          isCloudStatusAvailable = consentResult != null && consentResult.CloudStatus == ConsentCloudStatus.Available;
+          isCloudStatusAvailable = consentResult != null && consentResult.CloudStatus == ConsentCloudStatus.InCloud;
         }
         else
         {
           ConsentResultModel cachedConsent = this._AuthenticationService.CachedConsent;
-          isCloudStatusAvailable = cachedConsent != null && cachedConsent.CloudStatus == ConsentCloudStatus.Available;
+          isCloudStatusAvailable = cachedConsent != null && cachedConsent.CloudStatus == ConsentCloudStatus.InCloud;
         }
         if (!shouldSubmitConsent && this.Context.Parameters.Has(SaveParameter.UserConsented))
           this.Context.Parameters.Remove(SaveParameter.UserConsented);
@@ -210,7 +210,7 @@ namespace CyveZo.Fuse2.Save.SaveStateMachine.States
         HearingInstrumentDataModel instrumentDataModel1 = propertiesHandler.GetSessionAuthenticationToken(EarSide.Right).ToHearingInstrumentDataModel();
         string rightHearingIID = instrumentDataModel1 != null ? instrumentDataModel1.HIID : (string) null;
         string deviceCountryCode;
-        if (this.Context.Parameters[SaveParameter.IXDETORCountryCode] is StateParameter ixdetorCountryCodeParam)
+        if (this.Context.Parameters[SaveParameter.IXDETORCountryCode] is Parameter ixdetorCountryCodeParam)
         {
           object obj = ixdetorCountryCodeParam.Value;
           deviceCountryCode = obj != null ? obj.ToString() : (string) null;
@@ -238,7 +238,7 @@ namespace CyveZo.Fuse2.Save.SaveStateMachine.States
     }
 
     /// <summary>
-    /// Only a Legal consent whose status is Accepted or AcceptedPreviously counts; a null result or
+    /// Only a fitting-software (legal) consent whose status is Accepted or Renewed counts; a null result or
     /// any other consent type is false.
     /// </summary>
     private bool ConsentAccepted(ConsentResultModel? consentResult)
@@ -246,11 +246,11 @@ namespace CyveZo.Fuse2.Save.SaveStateMachine.States
       if (consentResult != null)
       {
         ConsentModel? consent = consentResult.Consent;
-        bool isLegalConsent = consent != null && consent.ConsentType == ConsentTypes.Legal;
+        bool isLegalConsent = consent != null && consent.ConsentType == ConsentTypes.FittingSoftware;
         if (isLegalConsent)
         {
           return consentResult.Status == LegalConsentState.Accepted
-            || consentResult.Status == LegalConsentState.AcceptedPreviously;
+            || consentResult.Status == LegalConsentState.Renewed;
         }
       }
       return false;
