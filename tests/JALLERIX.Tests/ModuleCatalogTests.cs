@@ -48,7 +48,7 @@ namespace JALLERIX.Tests
             Assert.Equal(new[] { "Patient" }, patient.Group);
             Assert.Equal(InitializationMode.OnDemand, patient.InitializationMode);
             // A module whose assembly is not beside the program is left out.
-            Assert.DoesNotContain("SaveModule", modules.Keys);
+            Assert.DoesNotContain("PediatricsModule", modules.Keys);
             Assert.Equal(new[] { "Main" }, modules["WebHostModule"].Group);
             // The web update start loads the module whose background view it opens.
             Assert.Equal(new[] { "Main", "WebUpdate" }, modules["NotificationsModule"].Group);
