@@ -1,12 +1,14 @@
 using CyveZo.Fuse2.ContextClient;
 using CyveZo.Fuse2.Save;
 using CyveZo.Fuse2.Save.SaveStateMachine;
+using CyveZo.Fuse2.FittingFrameWorkAPI.Interfaces;
 using CyveZo.Fuse3.FittingFrameworkAPI.Interfaces;
 using CyveZo.Fuse3.Logging;
 using CyveZo.XPlatform.Logging.Analytics.Interfaces;
 using Prism.Ioc;
 using Prism.Modularity;
 using Xunit;
+using static JALLERIX.Tests.LandingPageViewModelTests;
 
 namespace JALLERIX.Tests
 {
