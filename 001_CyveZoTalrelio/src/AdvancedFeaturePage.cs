@@ -125,12 +125,12 @@ namespace CyveZo.Talrelio
         }
 
         /// <summary>
-        /// Only these four property names trigger a refresh, and EarSide.None is ignored. PNR is
+        /// Only these four property names trigger a refresh, and EarSide.NO_EARS is ignored. PNR is
         /// synced to EVFT before the rebuild, so the rebuilt list sees the synced environment.
         /// </summary>
         public override void RefreshSide(EarSide side, string property)
         {
-            if (side == EarSide.None)
+            if (side == EarSide.NO_EARS)
                 return;
 
             if (property != "ActiveProduct" && property != "CurrentProgram"
@@ -249,7 +249,7 @@ namespace CyveZo.Talrelio
             // one side connected and the other simulated.
             return sxsfvm != null && sxsfvm.RightFeature != null && sxsfvm.RightFeature.Enabled &&
                     sxsfvm.LeftFeature != null && sxsfvm.LeftFeature.Enabled &&
-                    !_Session.IsOneSideConnectedOneSideSimulated(EarSide.Both);
+                    !_Session.IsOneSideConnectedOneSideSimulated(EarSide.BOTH_EARS);
         }
 
         public bool IsFeatureBassValue(IFeature feature)
@@ -317,7 +317,7 @@ namespace CyveZo.Talrelio
                 {
                     return;
                 }
-                if ((EarSide.Left == side) && (cf.LeftFeature.Equals(feature)))
+                if ((EarSide.LEFT_EAR == side) && (cf.LeftFeature.Equals(feature)))
                 {
                     var feat = cf.RightFeature;
                     // A hidden feature on the other ear is left unchanged.
@@ -331,9 +331,9 @@ namespace CyveZo.Talrelio
 
                     // Passes the changed feature with the target side, so EVFT mode follows on the
                     // ear that was just written.
-                    WinSession.Instance.CombinedFeatureManager.SyncEVFTMode(feature, EarSide.Right);
+                    WinSession.Instance.CombinedFeatureManager.SyncEVFTMode(feature, EarSide.RIGHT_EAR);
                 }
-                else if ((EarSide.Right == side) && (cf.RightFeature.Equals(feature)))
+                else if ((EarSide.RIGHT_EAR == side) && (cf.RightFeature.Equals(feature)))
                 {
                     var feat = cf.LeftFeature;
                     if (!feat.IsVisible) return;
@@ -342,7 +342,7 @@ namespace CyveZo.Talrelio
                         UndoRedo.Record(feat, "Value");
                     feat.Value = featSyncValue.Value;
 
-                    WinSession.Instance.CombinedFeatureManager.SyncEVFTMode(feature, EarSide.Left);
+                    WinSession.Instance.CombinedFeatureManager.SyncEVFTMode(feature, EarSide.LEFT_EAR);
                 }
             }
         }
@@ -371,8 +371,8 @@ namespace CyveZo.Talrelio
                         {
                             RefreshSideData();
 
-                            Program leftProgram = RetrieveCurrentProgram(EarSide.Right);
-                            Program rightProgram = RetrieveCurrentProgram(EarSide.Left);
+                            Program leftProgram = RetrieveCurrentProgram(EarSide.RIGHT_EAR);
+                            Program rightProgram = RetrieveCurrentProgram(EarSide.LEFT_EAR);
 
                             CyveZo.Fuse.Domain.Environment leftEnv = leftProgram == null ? null : leftProgram.Environment;
                             CyveZo.Fuse.Domain.Environment rightEnv = rightProgram == null ? null : rightProgram.Environment;
@@ -392,11 +392,11 @@ namespace CyveZo.Talrelio
             // ears.
             if (feature.ID == "AdaptiveDirectionality" || feature.ID == "NaturalDirectionality")
             {
-                WinSession.Instance.OnSuspendAudiogramDraw(true, EarSide.Both);
+                WinSession.Instance.OnSuspendAudiogramDraw(true, EarSide.BOTH_EARS);
 
                 RefreshSideData();
 
-                WinSession.Instance.OnSuspendAudiogramDraw(false, EarSide.Both);
+                WinSession.Instance.OnSuspendAudiogramDraw(false, EarSide.BOTH_EARS);
             }
         }
 
@@ -609,8 +609,8 @@ namespace CyveZo.Talrelio
                     // this drop-down since it opened.
                     if (IsEventHandled == false && ((FeatureValue)feature.Value).FeatureValueId == "PerEnv")
                     {
-                        Program leftProgram = RetrieveCurrentProgram(EarSide.Right);
-                        Program rightProgram = RetrieveCurrentProgram(EarSide.Left);
+                        Program leftProgram = RetrieveCurrentProgram(EarSide.RIGHT_EAR);
+                        Program rightProgram = RetrieveCurrentProgram(EarSide.LEFT_EAR);
 
                         CyveZo.Fuse.Domain.Environment leftEnv = leftProgram == null ? null : leftProgram.Environment;
                         CyveZo.Fuse.Domain.Environment rightEnv = rightProgram == null ? null : rightProgram.Environment;
@@ -728,13 +728,13 @@ namespace CyveZo.Talrelio
             Feature AutosteeringRightMic = null;
             // The right ear's autosteering value is applied to the pair. The left ear is consulted
             // only when the right program or its environment is missing.
-            if (RetrieveCurrentProgram(EarSide.Right) != null && RetrieveCurrentProgram(EarSide.Right).Environment != null)
+            if (RetrieveCurrentProgram(EarSide.RIGHT_EAR) != null && RetrieveCurrentProgram(EarSide.RIGHT_EAR).Environment != null)
             {
-                if (RetrieveCurrentProgram(EarSide.Right).Environment.Features.ToList().Count() > 1)
+                if (RetrieveCurrentProgram(EarSide.RIGHT_EAR).Environment.Features.ToList().Count() > 1)
                 {
-                    if (RetrieveCurrentProgram(EarSide.Right).Environment.Features.Values.ToList().Find(p => p.ID == "E2E.SynchronizedAutosteering") != null)
+                    if (RetrieveCurrentProgram(EarSide.RIGHT_EAR).Environment.Features.Values.ToList().Find(p => p.ID == "E2E.SynchronizedAutosteering") != null)
                     {
-                        AutosteeringRightMic = (RetrieveCurrentProgram(EarSide.Right).Environment.Features["E2E.SynchronizedAutosteering"]);
+                        AutosteeringRightMic = (RetrieveCurrentProgram(EarSide.RIGHT_EAR).Environment.Features["E2E.SynchronizedAutosteering"]);
                         if (AutosteeringRightMic != null)
                         {
                             // The autosteering value is cast straight to bool.
@@ -743,11 +743,11 @@ namespace CyveZo.Talrelio
                     }
                 }
             }
-            else if (RetrieveCurrentProgram(EarSide.Left) != null && RetrieveCurrentProgram(EarSide.Left).Environment != null && RetrieveCurrentProgram(EarSide.Left).Environment.Features.ToList().Count() > 1)
+            else if (RetrieveCurrentProgram(EarSide.LEFT_EAR) != null && RetrieveCurrentProgram(EarSide.LEFT_EAR).Environment != null && RetrieveCurrentProgram(EarSide.LEFT_EAR).Environment.Features.ToList().Count() > 1)
             {
-                if (RetrieveCurrentProgram(EarSide.Left).Environment.Features.Values.ToList().Find(p => p.ID == "E2E.SynchronizedAutosteering") != null)
+                if (RetrieveCurrentProgram(EarSide.LEFT_EAR).Environment.Features.Values.ToList().Find(p => p.ID == "E2E.SynchronizedAutosteering") != null)
                 {
-                    AutosteeringLeftMic = (RetrieveCurrentProgram(EarSide.Left).Environment.Features["E2E.SynchronizedAutosteering"]);
+                    AutosteeringLeftMic = (RetrieveCurrentProgram(EarSide.LEFT_EAR).Environment.Features["E2E.SynchronizedAutosteering"]);
                     if (AutosteeringLeftMic != null)
                     {
                         WirelessSyncFeatureManager.ProcessSyncFeaturePair("E2E.SynchronizedAutosteering", (bool)AutosteeringLeftMic.Value);

@@ -221,7 +221,7 @@ namespace CyveZo.Talrelio
         /// </summary>
         SideBySideFeaturesViewModel AddFeature(CyveZo.Fuse.Common.EarSide side, IFeature feature)
         {
-            ActiveProduct ap = side == CyveZo.Fuse.Common.EarSide.Left? Session.Instance.ActiveProductLeft : Session.Instance.ActiveProductRight;
+            ActiveProduct ap = side == CyveZo.Fuse.Common.EarSide.LEFT_EAR? Session.Instance.ActiveProductLeft : Session.Instance.ActiveProductRight;
 
             string featureID = feature.ID;
             string featureRole = string.Empty;
@@ -405,7 +405,7 @@ namespace CyveZo.Talrelio
             {
                 // Reuses the group model already stored on this side of the row, so the
                 // InputLevel, MicLevel and MicMute features fill one object.
-                MicBalanceFeaturesViewModel balanceFeatures = ((side == CyveZo.Fuse.Common.EarSide.Left) ? sxsFeatureViewModel.LeftFeatureViewModel : sxsFeatureViewModel.RightFeatureViewModel) as MicBalanceFeaturesViewModel;
+                MicBalanceFeaturesViewModel balanceFeatures = ((side == CyveZo.Fuse.Common.EarSide.LEFT_EAR) ? sxsFeatureViewModel.LeftFeatureViewModel : sxsFeatureViewModel.RightFeatureViewModel) as MicBalanceFeaturesViewModel;
                 if (balanceFeatures == null)
                 {
                     balanceFeatures = new MicBalanceFeaturesViewModel { Side = side };
@@ -481,7 +481,7 @@ namespace CyveZo.Talrelio
             
             // Assigning again overwrites the side's view model, which for balance groups is the
             // same shared object.
-            if (side == CyveZo.Fuse.Common.EarSide.Left)
+            if (side == CyveZo.Fuse.Common.EarSide.LEFT_EAR)
             {
                 sxsFeatureViewModel.LeftFeatureViewModel = featureViewModel;
                 sxsFeatureViewModel.LeftFeature = feature;
@@ -515,10 +515,10 @@ namespace CyveZo.Talrelio
             foreach (CombinedFeature cmbatFeat in combinedFeatureCollection.Where(c => c.IsVisible))
             {
                 if (cmbatFeat.RightFeature != null)
-                    AddFeature(CyveZo.Fuse.Common.EarSide.Right, cmbatFeat.RightFeature);
+                    AddFeature(CyveZo.Fuse.Common.EarSide.RIGHT_EAR, cmbatFeat.RightFeature);
 
                 if (cmbatFeat.LeftFeature != null)
-                    AddFeature(CyveZo.Fuse.Common.EarSide.Left, cmbatFeat.LeftFeature);
+                    AddFeature(CyveZo.Fuse.Common.EarSide.LEFT_EAR, cmbatFeat.LeftFeature);
             }
 
             // Remove-then-add keeps the relative order of the balance rows but moves them all

@@ -100,8 +100,8 @@ namespace CyveZo.Talrelio
         /// </summary>
         private void OnLoaded(object sender, RoutedEventArgs e)
         {
-            InitializeEVFTMode(EarSide.Both);
-            RefreshSide(EarSide.Both, "ActiveProductRight");
+            InitializeEVFTMode(EarSide.BOTH_EARS);
+            RefreshSide(EarSide.BOTH_EARS, "ActiveProductRight");
         }
         #endregion
 
@@ -109,11 +109,11 @@ namespace CyveZo.Talrelio
 
         private void InitializeEVFTMode(EarSide side)
         {
-            if(side == EarSide.None) return;
-            if (side == EarSide.Both)
+            if(side == EarSide.NO_EARS) return;
+            if (side == EarSide.BOTH_EARS)
             {
-                InitializeEVFTMode(EarSide.Right);
-                InitializeEVFTMode(EarSide.Left);
+                InitializeEVFTMode(EarSide.RIGHT_EAR);
+                InitializeEVFTMode(EarSide.LEFT_EAR);
                 return;
             }
             // The reset undo stack is cleared on initialisation, so undo cannot reach back into
@@ -139,13 +139,13 @@ namespace CyveZo.Talrelio
         private void SetHandles(EarSide side)
         {
            // Handles are stored per ear, so the caller must split Both into Left and Right first.
-           if(side == EarSide.None || side == EarSide.Both ) throw new ArgumentException("EVFT2Page SetHandles only Supports Left or Right Earside");
+           if(side == EarSide.NO_EARS || side == EarSide.BOTH_EARS ) throw new ArgumentException("EVFT2Page SetHandles only Supports Left or Right Earside");
             var product = Session.Instance.GetActiveProduct(side);
             // With no active product or product store, the handles set earlier for this ear are
             // kept.
             if (null == product) return;
             if (null == product.ProductStore) return;
-            if (side == EarSide.Right)
+            if (side == EarSide.RIGHT_EAR)
             {
                 RightHandles = product.ProductStore.ClassifierHandles;
             }
@@ -173,14 +173,14 @@ namespace CyveZo.Talrelio
 
             switch (side)
             {
-                case EarSide.None:
+                case EarSide.NO_EARS:
                     return;
-                case EarSide.Both:
-                    RefreshSide(EarSide.Right, property);
-                    RefreshSide(EarSide.Left, property);
+                case EarSide.BOTH_EARS:
+                    RefreshSide(EarSide.RIGHT_EAR, property);
+                    RefreshSide(EarSide.LEFT_EAR, property);
                     return;
-                case EarSide.Left:
-                case EarSide.Right :
+                case EarSide.LEFT_EAR:
+                case EarSide.RIGHT_EAR :
                     CreateClasifierData(side);
                     break;
             }
@@ -194,20 +194,20 @@ namespace CyveZo.Talrelio
         {
             // The noise reduction button is enabled when either ear's current program has EVFT
             // mode, PNR gain depths and an enabled NoiseTracker with a per-environment value.
-            EnablePNR = HasPerEnvironmentValue(EarSide.Both);
+            EnablePNR = HasPerEnvironmentValue(EarSide.BOTH_EARS);
         }
 
         private void CreateClasifierData(EarSide side)
         {
-            if(side == EarSide.None || side == EarSide.Both) throw new ArgumentException();
+            if(side == EarSide.NO_EARS || side == EarSide.BOTH_EARS) throw new ArgumentException();
 
             ObservableCollection<ClassifierData> classifiers = null;
             switch (side)
             {
-                case EarSide.Left:
+                case EarSide.LEFT_EAR:
                     classifiers = LeftClassifiers;
                     break;
-                case EarSide.Right:
+                case EarSide.RIGHT_EAR:
                     classifiers = RightClassifiers;
                     break;
             }
@@ -227,7 +227,7 @@ namespace CyveZo.Talrelio
             try
             {
                 SetHandles(side);
-                var handleType = side == EarSide.Right ? RightHandles : LeftHandles;
+                var handleType = side == EarSide.RIGHT_EAR ? RightHandles : LeftHandles;
 
                 var allClassifiers = EVFTDataHelper.GetClassifierData(program.Environment, handleType, ConfigMan.Instance.StrServiceManager, "EVFT.Volume.GainDepths", side);
 
@@ -250,14 +250,14 @@ namespace CyveZo.Talrelio
             ObservableCollection<ClassifierData> classifiers = null;
             switch (side)
             {
-                case EarSide.Both:
-                    ClearClassifiers(EarSide.Left);
-                    ClearClassifiers(EarSide.Right);
+                case EarSide.BOTH_EARS:
+                    ClearClassifiers(EarSide.LEFT_EAR);
+                    ClearClassifiers(EarSide.RIGHT_EAR);
                     return;
-                case EarSide.Left:
+                case EarSide.LEFT_EAR:
                     classifiers = LeftClassifiers;
                     break;
-                case EarSide.Right:
+                case EarSide.RIGHT_EAR:
                     classifiers = RightClassifiers;
                     break;
             }
@@ -277,8 +277,8 @@ namespace CyveZo.Talrelio
             if(false == AreSideSlidersEnabled(otherSide)) return;
             switch (otherSide)
             {
-                case EarSide.None:
-                case EarSide.Both:
+                case EarSide.NO_EARS:
+                case EarSide.BOTH_EARS:
                     return;
                 default:
                     if (null == source) return;
@@ -287,10 +287,10 @@ namespace CyveZo.Talrelio
             ObservableCollection<ClassifierData> classifiers = null;
             switch (otherSide)
             {
-                case EarSide.Left:
+                case EarSide.LEFT_EAR:
                     classifiers = LeftClassifiers;
                     break;
-                case EarSide.Right:
+                case EarSide.RIGHT_EAR:
                     classifiers = RightClassifiers;
                     break;
             }
@@ -311,9 +311,9 @@ namespace CyveZo.Talrelio
 
         private bool HasPerEnvironmentValue(EarSide curSide)
         {
-            if(EarSide.None == curSide) return false;
-            if(EarSide.Both == curSide)
-                return HasPerEnvironmentValue(EarSide.Left) || HasPerEnvironmentValue(EarSide.Right);
+            if(EarSide.NO_EARS == curSide) return false;
+            if(EarSide.BOTH_EARS == curSide)
+                return HasPerEnvironmentValue(EarSide.LEFT_EAR) || HasPerEnvironmentValue(EarSide.RIGHT_EAR);
             var currentProgram = RetrieveCurrentProgram(curSide);
             if (null != currentProgram &&
                  null != currentProgram.Environment &&
@@ -336,19 +336,19 @@ namespace CyveZo.Talrelio
             ComboBox box = null;
             switch (side)
             {
-                case EarSide.None:
+                case EarSide.NO_EARS:
                     return;
-                case EarSide.Both:
-                    SetNoDataResetVisibility(EarSide.Right);
-                    SetNoDataResetVisibility(EarSide.Left);
+                case EarSide.BOTH_EARS:
+                    SetNoDataResetVisibility(EarSide.RIGHT_EAR);
+                    SetNoDataResetVisibility(EarSide.LEFT_EAR);
                     // Both falls through to the null checks below, which end the method because no
                     // control was chosen.
                     break;
-                case EarSide.Left:
+                case EarSide.LEFT_EAR:
                     items = leftClassifiersList;
                     box = cboResetLeft;
                     break;
-                case EarSide.Right:
+                case EarSide.RIGHT_EAR:
                     items = rightClassifiersList;
                     box = cboResetRight;
                     break;
@@ -412,7 +412,7 @@ namespace CyveZo.Talrelio
             // A combo with no selection is treated as an invalid state and thrown, since every
             // reset item has a fixed index.
             if(-1 == source.SelectedIndex) throw new Exception("Invalid Combo. SelectedItem is empty");
-            EvaluateResetComboBox(source.SelectedIndex, EarSide.Right);
+            EvaluateResetComboBox(source.SelectedIndex, EarSide.RIGHT_EAR);
             // Setting the index back to "Reset to" raises SelectionChanged again with index 0,
             // which EvaluateResetComboBox ignores, so the combo acts as a one-shot command rather
             // than holding a selection.
@@ -424,7 +424,7 @@ namespace CyveZo.Talrelio
             if (false == IsLoaded) return;
             var source = sender as ComboBox;
             if (-1 == source.SelectedIndex) throw new Exception("Invalid Combo. SelectedItem is empty");
-            EvaluateResetComboBox(source.SelectedIndex, EarSide.Left);
+            EvaluateResetComboBox(source.SelectedIndex, EarSide.LEFT_EAR);
             source.SelectedIndex = (int)INDEX_RESETTO;
         }
 
@@ -476,7 +476,7 @@ namespace CyveZo.Talrelio
 
         private void ResetValues(EarSide side, ResetType resetType)
         {
-            if (side == EarSide.None || side == EarSide.Both) throw new ArgumentException();
+            if (side == EarSide.NO_EARS || side == EarSide.BOTH_EARS) throw new ArgumentException();
             UndoRedo.StackName = _UndoStackName;
             var inTransaction = false;
             try
@@ -522,17 +522,17 @@ namespace CyveZo.Talrelio
         {
             switch (side)
             {
-                case EarSide.Right:
+                case EarSide.RIGHT_EAR:
                     EVFTDataHelper.ResetClassifiersToZero(RightClassifiers);
                     break;
-                case EarSide.Left:
+                case EarSide.LEFT_EAR:
                     EVFTDataHelper.ResetClassifiersToZero(LeftClassifiers);
                     break;
-                case EarSide.Both:
-                    ResetToZeros(EarSide.Right);
-                    ResetToZeros(EarSide.Left);
+                case EarSide.BOTH_EARS:
+                    ResetToZeros(EarSide.RIGHT_EAR);
+                    ResetToZeros(EarSide.LEFT_EAR);
                     break;
-                case EarSide.None:
+                case EarSide.NO_EARS:
                     break;
             }
         }
@@ -541,11 +541,11 @@ namespace CyveZo.Talrelio
         {
             switch (side)
             {
-                case EarSide.Both:
-                    ResetToDefaults(EarSide.Right);
-                    ResetToDefaults(EarSide.Left);
+                case EarSide.BOTH_EARS:
+                    ResetToDefaults(EarSide.RIGHT_EAR);
+                    ResetToDefaults(EarSide.LEFT_EAR);
                     break;
-                case EarSide.None:
+                case EarSide.NO_EARS:
                     break;
                 default:
                     var program = RetrieveCurrentProgram(side);
@@ -559,7 +559,7 @@ namespace CyveZo.Talrelio
                             // to the other ear while the helper writes default values that slider
                             // bindings pass back in.
                             _IsSettingToDefaultValue = true;
-                            var handleList = (side == EarSide.Right) ? RightHandles : LeftHandles;
+                            var handleList = (side == EarSide.RIGHT_EAR) ? RightHandles : LeftHandles;
                             var isReset = EVFTDataHelper.ResetVolClassifiersToDefault(aChart, env, "EVFT.Volume.GainDepths", handleList);
                             _IsSettingToDefaultValue = false;
                             // The log line below is reached when the program, audiogram or
@@ -579,9 +579,9 @@ namespace CyveZo.Talrelio
         private bool AreSideSlidersEnabled(EarSide side)
         {
             ObservableCollection<ClassifierData> classifiers = null;
-            if (EarSide.Right == side)
+            if (EarSide.RIGHT_EAR == side)
                 classifiers = RightClassifiers;
-            else if (EarSide.Left == side)
+            else if (EarSide.LEFT_EAR == side)
                 classifiers = LeftClassifiers;
             if (null != classifiers)
                 return classifiers.Any(classifier => classifier.Enabled);
@@ -603,7 +603,7 @@ namespace CyveZo.Talrelio
             // Classifiers are disposed as well as cleared so they stop tracking the program
             // environment after the page closes.
             Loaded -= OnLoaded;
-            ClearClassifiers(EarSide.Both);
+            ClearClassifiers(EarSide.BOTH_EARS);
             base.Dispose();
         }
     }

@@ -212,12 +212,12 @@ namespace CyveZo.Talrelio
             // models, so both ears and both views share it.
             var frequencyLoweringModel = new FrequencyLoweringModel(WinSession.Instance.FrameWorkControllerInstance);
 
-            RightAudiogramGainVM = new GainChartViewModel(_Session, ConfigMan.Instance.StrServiceManager, WinSession.Instance.FrameWorkControllerInstance, chartBrandCustomization, frequencyLoweringModel, EarSide.Right);
-            LeftAudiogramGainVM = new GainChartViewModel(_Session, ConfigMan.Instance.StrServiceManager, WinSession.Instance.FrameWorkControllerInstance, chartBrandCustomization, frequencyLoweringModel, EarSide.Left);
-            RightAudiogramOutputVM = new OutputChartViewModel(_Session, ConfigMan.Instance.StrServiceManager, WinSession.Instance.FrameWorkControllerInstance, outputChartBrandCustomization, frequencyLoweringModel, EarSide.Right);
-            LeftAudiogramOutputVM = new OutputChartViewModel(_Session, ConfigMan.Instance.StrServiceManager, WinSession.Instance.FrameWorkControllerInstance, outputChartBrandCustomization, frequencyLoweringModel, EarSide.Left);
-            RightAudiogramTSGVM = new TSGChartViewModel(_Session, ConfigMan.Instance.StrServiceManager, WinSession.Instance.FrameWorkControllerInstance, EarSide.Right);
-            LeftAudiogramTSGVM = new TSGChartViewModel(_Session, ConfigMan.Instance.StrServiceManager, WinSession.Instance.FrameWorkControllerInstance, EarSide.Left);
+            RightAudiogramGainVM = new GainChartViewModel(_Session, ConfigMan.Instance.StrServiceManager, WinSession.Instance.FrameWorkControllerInstance, chartBrandCustomization, frequencyLoweringModel, EarSide.RIGHT_EAR);
+            LeftAudiogramGainVM = new GainChartViewModel(_Session, ConfigMan.Instance.StrServiceManager, WinSession.Instance.FrameWorkControllerInstance, chartBrandCustomization, frequencyLoweringModel, EarSide.LEFT_EAR);
+            RightAudiogramOutputVM = new OutputChartViewModel(_Session, ConfigMan.Instance.StrServiceManager, WinSession.Instance.FrameWorkControllerInstance, outputChartBrandCustomization, frequencyLoweringModel, EarSide.RIGHT_EAR);
+            LeftAudiogramOutputVM = new OutputChartViewModel(_Session, ConfigMan.Instance.StrServiceManager, WinSession.Instance.FrameWorkControllerInstance, outputChartBrandCustomization, frequencyLoweringModel, EarSide.LEFT_EAR);
+            RightAudiogramTSGVM = new TSGChartViewModel(_Session, ConfigMan.Instance.StrServiceManager, WinSession.Instance.FrameWorkControllerInstance, EarSide.RIGHT_EAR);
+            LeftAudiogramTSGVM = new TSGChartViewModel(_Session, ConfigMan.Instance.StrServiceManager, WinSession.Instance.FrameWorkControllerInstance, EarSide.LEFT_EAR);
             // Every NotifierTypes value raised by the WNRAndTSGManager and program-order handlers
             // needs an entry here. DisplayNotifier(NotifierTypes, bool) silently does nothing for
             // a type that has no entry.
@@ -319,7 +319,7 @@ namespace CyveZo.Talrelio
                 {
                     _IsShowingTsg = value;
                     HandleVisibility();
-                    RefreshAudiogram(EarSide.Both, true);
+                    RefreshAudiogram(EarSide.BOTH_EARS, true);
                 }
             }
         }
@@ -436,7 +436,7 @@ namespace CyveZo.Talrelio
             var fitPageAudiograms = d as FitPageAudiograms;
             if (fitPageAudiograms != null)
             {
-                fitPageAudiograms.RefreshAudiogram(EarSide.Both, true);
+                fitPageAudiograms.RefreshAudiogram(EarSide.BOTH_EARS, true);
 
                 switch (e.Property.Name)
                 {
@@ -639,7 +639,7 @@ namespace CyveZo.Talrelio
                     }
                 }
             }
-            RefreshAudiogram(EarSide.Both);
+            RefreshAudiogram(EarSide.BOTH_EARS);
         }
 
         /// <summary>
@@ -664,7 +664,7 @@ namespace CyveZo.Talrelio
             // _IsLoaded must be set before RefreshAudiogram. RefreshSide and the MSGClampingCurve
             // handler ignore most property changes until this flag is true.
             _IsLoaded = true;
-            RefreshAudiogram(EarSide.Both);
+            RefreshAudiogram(EarSide.BOTH_EARS);
 
             // set up the Target gain multiplier controls
             _targetGainsVM = new TargetMultipliersVM(WinSession.Instance.FrameWorkControllerInstance);
@@ -685,7 +685,7 @@ namespace CyveZo.Talrelio
                 if (e.PropertyName == PropertyNames.LeftState || e.PropertyName == PropertyNames.RightState)
                 {
                     HandleVisibility();
-                    RefreshAudiogram(EarSide.Both, true);
+                    RefreshAudiogram(EarSide.BOTH_EARS, true);
                 }
             }
         }
@@ -701,7 +701,7 @@ namespace CyveZo.Talrelio
                     HandleVisibility();
                 }
 
-                RefreshAudiogram(EarSide.Both);
+                RefreshAudiogram(EarSide.BOTH_EARS);
             }
 
             // When a product on either ear changes, the 65 dB gain and target toggles follow the
@@ -832,12 +832,12 @@ namespace CyveZo.Talrelio
 
         private void RtInfoPop_MouseEnter(object sender, MouseEventArgs e)
         {
-            RefreshInfoPop(EarSide.Right);
+            RefreshInfoPop(EarSide.RIGHT_EAR);
         }
 
         private void LtInfoPop_MouseEnter(object sender, MouseEventArgs e)
         {
-            RefreshInfoPop(EarSide.Left);
+            RefreshInfoPop(EarSide.LEFT_EAR);
         }
 
         private void OnEnableDisableAudiogramDraw(object sender, CyveZo.Fuse.Common.EventArgs<Tuple<bool, EarSide>> e)
@@ -889,9 +889,9 @@ namespace CyveZo.Talrelio
         {
             switch (side)
             {
-                case EarSide.Left:
+                case EarSide.LEFT_EAR:
                     return Brushes.Blue;
-                case EarSide.Right:
+                case EarSide.RIGHT_EAR:
                     return Brushes.Red;
                 default:
                     throw new InvalidOperationException("Ear side must always be left or right in AudiogramBuilders.");
@@ -904,15 +904,15 @@ namespace CyveZo.Talrelio
         /// </summary>
         public void RefreshAudiogram(EarSide side, bool disableHighlightRefresh)
         {
-            if (inRefresh || side == EarSide.None || !CanPerformRefresh())
+            if (inRefresh || side == EarSide.NO_EARS || !CanPerformRefresh())
             {
                 return;
             }
 
-            if (side == EarSide.Both)
+            if (side == EarSide.BOTH_EARS)
             {
-                RefreshAudiogram(EarSide.Right, disableHighlightRefresh);
-                RefreshAudiogram(EarSide.Left, disableHighlightRefresh);
+                RefreshAudiogram(EarSide.RIGHT_EAR, disableHighlightRefresh);
+                RefreshAudiogram(EarSide.LEFT_EAR, disableHighlightRefresh);
                 return;
             }
 
@@ -947,15 +947,15 @@ namespace CyveZo.Talrelio
         /// </summary>
         public void RefreshInfoPop(EarSide side)
         {
-            if (side == EarSide.None)
+            if (side == EarSide.NO_EARS)
             {
                 return;
             }
 
-            if (side == EarSide.Both)
+            if (side == EarSide.BOTH_EARS)
             {
-                RefreshInfoPop(EarSide.Right);
-                RefreshInfoPop(EarSide.Left);
+                RefreshInfoPop(EarSide.RIGHT_EAR);
+                RefreshInfoPop(EarSide.LEFT_EAR);
                 return;
             }
 
@@ -975,7 +975,7 @@ namespace CyveZo.Talrelio
             }
 
             infoPopup.Visibility = Visibility.Visible;
-            if (side == EarSide.Left)
+            if (side == EarSide.LEFT_EAR)
             {
                 PopupDesignLeft = GetPopupChild(activeProduct);
             }
@@ -990,7 +990,7 @@ namespace CyveZo.Talrelio
         /// the TSG chart, whose own input/output mode is set in ViewButton_Click. InputOutput hides
         /// all three charts. Any other mode throws.
         /// </summary>
-        private void SetChartVisibilities(FitPageViewMode mode, EarSide side = EarSide.Both)
+        private void SetChartVisibilities(FitPageViewMode mode, EarSide side = EarSide.BOTH_EARS)
         {
             bool gainChartVisibility;
             bool outputChartVisiblity;
@@ -1028,7 +1028,7 @@ namespace CyveZo.Talrelio
             }
 
             // ContainsSide lets the Both default update both ears in one call.
-            if (side.ContainsSide(EarSide.Left))
+            if (side.ContainsSide(EarSide.LEFT_EAR))
             {
                 if (LeftAudiogramGainVM != null)
                 {
@@ -1044,7 +1044,7 @@ namespace CyveZo.Talrelio
                 }
             }
 
-            if (side.ContainsSide(EarSide.Right))
+            if (side.ContainsSide(EarSide.RIGHT_EAR))
             {
                 if (RightAudiogramGainVM != null)
                 {
@@ -1079,7 +1079,7 @@ namespace CyveZo.Talrelio
                 LeftAudiogramTSGVM.ChartVisibility = false;
             }
 
-            var leftNoData = RetrieveNoData(EarSide.Left);
+            var leftNoData = RetrieveNoData(EarSide.LEFT_EAR);
 
             if (leftNoData != null)
             {
@@ -1102,7 +1102,7 @@ namespace CyveZo.Talrelio
                 RightAudiogramTSGVM.ChartVisibility = false;
             }
 
-            var rightNoData = RetrieveNoData(EarSide.Right);
+            var rightNoData = RetrieveNoData(EarSide.RIGHT_EAR);
 
             if (rightNoData != null)
             {
@@ -1115,11 +1115,11 @@ namespace CyveZo.Talrelio
         /// </summary>
         private void HideAllCharts(EarSide side)
         {
-            if (side.ContainsSide(EarSide.Left))
+            if (side.ContainsSide(EarSide.LEFT_EAR))
             {
                 HideLeftChart();
             }
-            if (side.ContainsSide(EarSide.Right))
+            if (side.ContainsSide(EarSide.RIGHT_EAR))
             {
                 HideRightChart();
             }
@@ -1175,11 +1175,11 @@ namespace CyveZo.Talrelio
         /// </summary>
         private ActiveProduct RetrieveProduct(EarSide side)
         {
-            if (side == EarSide.Left)
+            if (side == EarSide.LEFT_EAR)
             {
                 return _LeftProduct;
             }
-            if (side == EarSide.Right)
+            if (side == EarSide.RIGHT_EAR)
             {
                 return _RightProduct;
             }
@@ -1188,11 +1188,11 @@ namespace CyveZo.Talrelio
 
         private FrameworkElement RetrieveNoData(EarSide side)
         {
-            if (side == EarSide.Left)
+            if (side == EarSide.LEFT_EAR)
             {
                 return NoDataLeft;
             }
-            if (side == EarSide.Right)
+            if (side == EarSide.RIGHT_EAR)
             {
                 return NoDataRight;
             }
@@ -1201,11 +1201,11 @@ namespace CyveZo.Talrelio
 
         private InfoPopup RetrieveInfoPop(EarSide side)
         {
-            if (side == EarSide.Left)
+            if (side == EarSide.LEFT_EAR)
             {
                 return LtInfoPop;
             }
-            if (side == EarSide.Right)
+            if (side == EarSide.RIGHT_EAR)
             {
                 return RtInfoPop;
             }
@@ -1732,9 +1732,9 @@ namespace CyveZo.Talrelio
         {
             switch (side)
             {
-                case EarSide.Left:
+                case EarSide.LEFT_EAR:
                     return LeftProgramPropertyChanged;
-                case EarSide.Right:
+                case EarSide.RIGHT_EAR:
                     return RightProgramPropertyChanged;
                 default:
                     return null;
@@ -1820,7 +1820,7 @@ namespace CyveZo.Talrelio
                     _RightProgramHasChanged = false;
                 }
 
-                if (product.EarSide == EarSide.Left)
+                if (product.EarSide == EarSide.LEFT_EAR)
                 {
                     _LeftProgramHasChanged = true;
                 }
@@ -1901,10 +1901,10 @@ namespace CyveZo.Talrelio
             }
 
             // Temporarily suspend the drawing until all the side pieces are in place
-            SuspendAudiogramDrawByEar(true, EarSide.Left);
+            SuspendAudiogramDrawByEar(true, EarSide.LEFT_EAR);
             var parameters = sender as IFeature;
-            RefreshSide(EarSide.Left, e.PropertyName, parameters);
-            SuspendAudiogramDrawByEar(false, EarSide.Left);
+            RefreshSide(EarSide.LEFT_EAR, e.PropertyName, parameters);
+            SuspendAudiogramDrawByEar(false, EarSide.LEFT_EAR);
         }
 
         /// <summary>
@@ -2089,7 +2089,7 @@ namespace CyveZo.Talrelio
             }
 
             HandleVisibility();
-            RefreshAudiogram(EarSide.Both);
+            RefreshAudiogram(EarSide.BOTH_EARS);
         }
 
         private void RightProgramPropertyChanged(object sender, PropertyChangedEventArgs e)
@@ -2100,10 +2100,10 @@ namespace CyveZo.Talrelio
             }
 
             // Temporarily suspend the drawing until all the side pieces are in place
-            SuspendAudiogramDrawByEar(true, EarSide.Right);
+            SuspendAudiogramDrawByEar(true, EarSide.RIGHT_EAR);
             var parameters = sender as IFeature;
-            RefreshSide(EarSide.Right, e.PropertyName, parameters);
-            SuspendAudiogramDrawByEar(false, EarSide.Right);
+            RefreshSide(EarSide.RIGHT_EAR, e.PropertyName, parameters);
+            SuspendAudiogramDrawByEar(false, EarSide.RIGHT_EAR);
         }
 
         /// <summary>
@@ -2224,25 +2224,25 @@ namespace CyveZo.Talrelio
         /// <param name="frequencyCollection">The collection of frequencies to animate.</param>
         private void HighlightSelectedFrequencies(EarSide side, ReadOnlyCollection<double> frequencyCollection)
         {
-            if (side.ContainsSide(EarSide.Right) && RightAudiogramGainVM != null)
+            if (side.ContainsSide(EarSide.RIGHT_EAR) && RightAudiogramGainVM != null)
             {
                 RightAudiogramGainVM.LoadHighlightedPoints(frequencyCollection);
                 RightAudiogramGainVM.StartHighlightedFrequenciesAnimation();
             }
 
-            if (side.ContainsSide(EarSide.Right) && RightAudiogramOutputVM != null)
+            if (side.ContainsSide(EarSide.RIGHT_EAR) && RightAudiogramOutputVM != null)
             {
                 RightAudiogramOutputVM.LoadHighlightedPoints(frequencyCollection);
                 RightAudiogramOutputVM.StartHighlightedFrequenciesAnimation();
             }
 
-            if (side.ContainsSide(EarSide.Left) && LeftAudiogramGainVM != null)
+            if (side.ContainsSide(EarSide.LEFT_EAR) && LeftAudiogramGainVM != null)
             {
                 LeftAudiogramGainVM.LoadHighlightedPoints(frequencyCollection);
                 LeftAudiogramGainVM.StartHighlightedFrequenciesAnimation();
             }
 
-            if (side.ContainsSide(EarSide.Left) && LeftAudiogramOutputVM != null)
+            if (side.ContainsSide(EarSide.LEFT_EAR) && LeftAudiogramOutputVM != null)
             {
                 LeftAudiogramOutputVM.LoadHighlightedPoints(frequencyCollection);
                 LeftAudiogramOutputVM.StartHighlightedFrequenciesAnimation();
@@ -2383,8 +2383,8 @@ namespace CyveZo.Talrelio
 
         private void DetachListeners()
         {
-            DetachListeners(EarSide.Right);
-            DetachListeners(EarSide.Left);
+            DetachListeners(EarSide.RIGHT_EAR);
+            DetachListeners(EarSide.LEFT_EAR);
         }
 
         /// <summary>
@@ -2393,7 +2393,7 @@ namespace CyveZo.Talrelio
         /// </summary>
         private void DetachListeners(EarSide side)
         {
-            if (side != EarSide.Both && side != EarSide.None)
+            if (side != EarSide.BOTH_EARS && side != EarSide.NO_EARS)
             {
                 var ap = _Session.GetActiveProduct(side);
                 if (ap != null && ap.CurrentProgram != null)

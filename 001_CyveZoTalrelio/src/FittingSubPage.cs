@@ -105,8 +105,8 @@ namespace CyveZo.Talrelio
 
         protected virtual void SubscribeToEvents()
         {
-            SubscribeToEvents(EarSide.Left);
-            SubscribeToEvents(EarSide.Right);
+            SubscribeToEvents(EarSide.LEFT_EAR);
+            SubscribeToEvents(EarSide.RIGHT_EAR);
             Session.Instance.ProductActivated += this.OnProductActivated;
             // Removing before adding keeps this handler attached once, since SubscribeToEvents
             // also runs again on each enable-refresh and product activation.
@@ -137,14 +137,14 @@ namespace CyveZo.Talrelio
                 {
                     // The product's own EarSide picks the handler, so a program's events always
                     // refresh the ear that owns it, whichever side was asked for.
-                    if (curProduct.EarSide == EarSide.Left)
+                    if (curProduct.EarSide == EarSide.LEFT_EAR)
                     {
                         curProduct.CurrentProgram.PropertyChanged -= LeftProgramPropertyChanged;
                         curProduct.CurrentProgram.PropertyChanged += LeftProgramPropertyChanged;
                         curProduct.CurrentProgram.FittedEventHandler -= OnLeftProgramFittedEventHandler;
                         curProduct.CurrentProgram.FittedEventHandler += OnLeftProgramFittedEventHandler;
                     }
-                    if (curProduct.EarSide == EarSide.Right)
+                    if (curProduct.EarSide == EarSide.RIGHT_EAR)
                     {
                         curProduct.CurrentProgram.PropertyChanged -= RightProgramPropertyChanged;
                         curProduct.CurrentProgram.PropertyChanged += RightProgramPropertyChanged;
@@ -177,7 +177,7 @@ namespace CyveZo.Talrelio
             WinSession.Instance.ReadCompleted -= OnReadCompletedHandler;
             WinSession.Instance.ConnectCompleted -= OnConnectCompletedHandler;
             Session.Instance.HostLoaded -= OnHostLoaded;
-            DetachListeners(EarSide.Both);
+            DetachListeners(EarSide.BOTH_EARS);
         }
 
         /// <summary>
@@ -191,9 +191,9 @@ namespace CyveZo.Talrelio
             {
                 case EarSide.Any:
                     break;
-                case EarSide.Both:
-                    DetachListeners(EarSide.Left);
-                    DetachListeners(EarSide.Right);
+                case EarSide.BOTH_EARS:
+                    DetachListeners(EarSide.LEFT_EAR);
+                    DetachListeners(EarSide.RIGHT_EAR);
                     break;
                 default:
                     ActiveProduct curProduct = Session.Instance.GetActiveProduct(side);
@@ -203,12 +203,12 @@ namespace CyveZo.Talrelio
                         curProduct.PropertyChanged -= OnProductPropertyChanged;
                         if (curProduct.CurrentProgram != null)
                         {
-                            if (curProduct.EarSide == EarSide.Left)
+                            if (curProduct.EarSide == EarSide.LEFT_EAR)
                             {
                                 curProduct.CurrentProgram.PropertyChanged -= LeftProgramPropertyChanged;
                                 curProduct.CurrentProgram.FittedEventHandler -= OnLeftProgramFittedEventHandler;
                             }
-                            if (curProduct.EarSide == EarSide.Right)
+                            if (curProduct.EarSide == EarSide.RIGHT_EAR)
                             {
                                 curProduct.CurrentProgram.PropertyChanged -= RightProgramPropertyChanged;
                                 curProduct.CurrentProgram.FittedEventHandler -= OnRightProgramFittedEventHandler;
@@ -226,8 +226,8 @@ namespace CyveZo.Talrelio
         private void OnRefreshAllHandler(object sender, EventArgs e)
         {
             string propertyName = sender as string;
-            RefreshSide(EarSide.Right, propertyName);
-            RefreshSide(EarSide.Left, propertyName);
+            RefreshSide(EarSide.RIGHT_EAR, propertyName);
+            RefreshSide(EarSide.LEFT_EAR, propertyName);
         }
 
         /// <summary>
@@ -262,12 +262,12 @@ namespace CyveZo.Talrelio
             newProgram = RetrieveCurrentProgram(curProduct.EarSide);
             if (oldProgram != null)
             {
-                if (curProduct.EarSide == EarSide.Left)
+                if (curProduct.EarSide == EarSide.LEFT_EAR)
                 {
                     oldProgram.PropertyChanged -= LeftProgramPropertyChanged;
                     oldProgram.FittedEventHandler -= OnLeftProgramFittedEventHandler;
                 }
-                if (curProduct.EarSide == EarSide.Right)
+                if (curProduct.EarSide == EarSide.RIGHT_EAR)
                 {
                     oldProgram.PropertyChanged -= RightProgramPropertyChanged;
                     oldProgram.FittedEventHandler -= OnRightProgramFittedEventHandler;
@@ -275,7 +275,7 @@ namespace CyveZo.Talrelio
             }
             if (newProgram != null)
             {
-                if (curProduct.EarSide == EarSide.Left)
+                if (curProduct.EarSide == EarSide.LEFT_EAR)
                 {
                     // No removal before adding here. If a program is already wired on this side by
                     // SubscribeToEvents, its handlers are added a second time and each change then
@@ -283,7 +283,7 @@ namespace CyveZo.Talrelio
                     newProgram.PropertyChanged += LeftProgramPropertyChanged;
                     newProgram.FittedEventHandler += OnLeftProgramFittedEventHandler;
                 }
-                if (curProduct.EarSide == EarSide.Right)
+                if (curProduct.EarSide == EarSide.RIGHT_EAR)
                 {
                     newProgram.PropertyChanged += RightProgramPropertyChanged;
                     newProgram.FittedEventHandler += OnRightProgramFittedEventHandler;
@@ -299,25 +299,25 @@ namespace CyveZo.Talrelio
         private void OnLeftProgramFittedEventHandler(object sender, EventArgs e)
         {
             if (!CanPerformRefresh()) return;
-            RefreshSide(EarSide.Left, PropertyNameKeys.IsFitted);
+            RefreshSide(EarSide.LEFT_EAR, PropertyNameKeys.IsFitted);
         }
 
         private void OnRightProgramFittedEventHandler(object sender, EventArgs e)
         {
             if (!CanPerformRefresh()) return;
-            RefreshSide(EarSide.Right, PropertyNameKeys.IsFitted);
+            RefreshSide(EarSide.RIGHT_EAR, PropertyNameKeys.IsFitted);
         }
 
         private void LeftProgramPropertyChanged(object sender, PropertyChangedEventArgs e)
         {
             if (!CanPerformRefresh()) return;
-            RefreshSide(EarSide.Left, e.PropertyName);
+            RefreshSide(EarSide.LEFT_EAR, e.PropertyName);
         }
 
         private void RightProgramPropertyChanged(object sender, PropertyChangedEventArgs e)
         {
             if (!CanPerformRefresh()) return;
-            RefreshSide(EarSide.Right, e.PropertyName);
+            RefreshSide(EarSide.RIGHT_EAR, e.PropertyName);
         }
 
         /// <summary>
@@ -327,13 +327,13 @@ namespace CyveZo.Talrelio
         private void OnDisableUIRefreshEvent(object sender, EventArgs e)
         {
             EarSide side = (EarSide)sender;
-            if (side == EarSide.Both || side == EarSide.Right)
+            if (side == EarSide.BOTH_EARS || side == EarSide.RIGHT_EAR)
             {
-                DetachListeners(EarSide.Right);
+                DetachListeners(EarSide.RIGHT_EAR);
             }
-            if (side == EarSide.Both || side == EarSide.Left)
+            if (side == EarSide.BOTH_EARS || side == EarSide.LEFT_EAR)
             {
-                DetachListeners(EarSide.Left);
+                DetachListeners(EarSide.LEFT_EAR);
             }
         }
 
@@ -344,15 +344,15 @@ namespace CyveZo.Talrelio
         private void OnEnableUIRefreshEvent(object sender, EventArgs e)
         {
             EarSide side = (EarSide)sender;
-            if (side == EarSide.Both || side == EarSide.Right)
+            if (side == EarSide.BOTH_EARS || side == EarSide.RIGHT_EAR)
             {
-                SubscribeToEvents(EarSide.Right);
-                RefreshSide(EarSide.Right, PropertyNameKeys.CurrentProgram);
+                SubscribeToEvents(EarSide.RIGHT_EAR);
+                RefreshSide(EarSide.RIGHT_EAR, PropertyNameKeys.CurrentProgram);
             }
-            if (side == EarSide.Both || side == EarSide.Left)
+            if (side == EarSide.BOTH_EARS || side == EarSide.LEFT_EAR)
             {
-                SubscribeToEvents(EarSide.Left);
-                RefreshSide(EarSide.Left, PropertyNameKeys.CurrentProgram);
+                SubscribeToEvents(EarSide.LEFT_EAR);
+                RefreshSide(EarSide.LEFT_EAR, PropertyNameKeys.CurrentProgram);
             }
         }
 
@@ -363,13 +363,13 @@ namespace CyveZo.Talrelio
         private void OnProductActivated(object sender, EventArgs e)
         {
             EarSide side = (EarSide)sender;
-            if (side == EarSide.Both || side == EarSide.Right)
+            if (side == EarSide.BOTH_EARS || side == EarSide.RIGHT_EAR)
             {
-                SubscribeToEvents(EarSide.Right);
+                SubscribeToEvents(EarSide.RIGHT_EAR);
             }
-            if (side == EarSide.Both || side == EarSide.Left)
+            if (side == EarSide.BOTH_EARS || side == EarSide.LEFT_EAR)
             {
-                SubscribeToEvents(EarSide.Left);
+                SubscribeToEvents(EarSide.LEFT_EAR);
             }
             if (!CanPerformRefresh()) return;
             RefreshSide(side, PropertyNameKeys.ActiveProduct);
@@ -393,17 +393,17 @@ namespace CyveZo.Talrelio
 
         private void OnReadCompletedHandler(object sender, EventArgs<CommunicationStatusMessage> e)
         {
-            RefreshSide(EarSide.Both, FittingSubPage.PropertyNameKeys.ActiveProduct);
+            RefreshSide(EarSide.BOTH_EARS, FittingSubPage.PropertyNameKeys.ActiveProduct);
         }
 
         private void OnConnectCompletedHandler(object sender, EventArgs<CommunicationStatusMessage> e)
         {
-            RefreshSide(EarSide.Both, FittingSubPage.PropertyNameKeys.ActiveProduct);
+            RefreshSide(EarSide.BOTH_EARS, FittingSubPage.PropertyNameKeys.ActiveProduct);
         }
 
         private void OnHostLoaded(object sender, EventArgs e)
         {
-            RefreshSide(EarSide.Both, FittingSubPage.PropertyNameKeys.ActiveProduct);
+            RefreshSide(EarSide.BOTH_EARS, FittingSubPage.PropertyNameKeys.ActiveProduct);
         }
     }
 }

@@ -177,12 +177,12 @@ namespace CyveZo.Talrelio
 		private void InitAudiogramChart()
 		{
 			this._LeftTHR = new SysCurve(HLSimPlayer.AudiogramFrequencies, CurveTypes.Threshold);
-			this._LeftLDL = new SysCurve(HLSimPlayer.AudiogramFrequencies, CurveTypes.LoudnessDiscomfort);
+			this._LeftLDL = new SysCurve(HLSimPlayer.AudiogramFrequencies, CurveTypes.LDL);
 			this._RightTHR = new SysCurve(HLSimPlayer.AudiogramFrequencies, CurveTypes.Threshold);
-			this._RightLDL = new SysCurve(HLSimPlayer.AudiogramFrequencies, CurveTypes.LoudnessDiscomfort);
+			this._RightLDL = new SysCurve(HLSimPlayer.AudiogramFrequencies, CurveTypes.LDL);
 
-			this.GetThresholdAndLDL(EarSide.Left, this._LeftTHR, this._LeftLDL);
-			this.GetThresholdAndLDL(EarSide.Right, this._RightTHR, this._RightLDL);
+			this.GetThresholdAndLDL(EarSide.LEFT_EAR, this._LeftTHR, this._LeftLDL);
+			this.GetThresholdAndLDL(EarSide.RIGHT_EAR, this._RightTHR, this._RightLDL);
 		}
 
 		private void AddAudiogramCurves(EarSide side, SysCurve acCurve, SysCurve uclCurve)
@@ -201,16 +201,16 @@ namespace CyveZo.Talrelio
 		private void InitSpectrumChart()
 		{
 			this._SpectrumBar = new SysCurve();
-			this._SpectrumUIBar = new UICurve(this._SpectrumBar, EarSide.Unknown);
+			this._SpectrumUIBar = new UICurve(this._SpectrumBar, EarSide.NO_EARS);
 			this._SpectrumUIBar.DisplayAsBarChart = true;
 			this._SpectrumUIBar.CurveStroke = new SolidColorBrush(System.Windows.Media.Colors.Lime);
 
 			this._NormalCurve = new SysCurve(CurveTypes.SoundFileSpectrumNormal);
-			this._NormalUICurve = new UICurve(this._NormalCurve, EarSide.Unknown);
+			this._NormalUICurve = new UICurve(this._NormalCurve, EarSide.NO_EARS);
 			this._NormalUICurve.CurveStrokeThickness = 2;
 
 			this._SimulatedCurve = new SysCurve(CurveTypes.SoundFileSpectrumSimulated);
-			this._SimulatedUICurve = new UICurve(this._SimulatedCurve, EarSide.Unknown);
+			this._SimulatedUICurve = new UICurve(this._SimulatedCurve, EarSide.NO_EARS);
 			this._SimulatedUICurve.CurveStrokeThickness = 1;
 
 			this.spectrumChart.SetCurves(new UICurve[] { this._SpectrumUIBar, this._NormalUICurve, this._SimulatedUICurve });
@@ -354,8 +354,8 @@ namespace CyveZo.Talrelio
 			this.SetPlayerTHRAndLDL();
 			if (this.tabAudiogram.SelectedIndex == 0)
 			{
-				this.AddAudiogramCurves(EarSide.Right, this._RightTHR, this._RightLDL);
-				this.audiogramChart.InputAudiogramEarside = EarSide.Right;
+				this.AddAudiogramCurves(EarSide.RIGHT_EAR, this._RightTHR, this._RightLDL);
+				this.audiogramChart.InputAudiogramEarside = EarSide.RIGHT_EAR;
 				brush = new SolidColorBrush(System.Windows.Media.Colors.Red);
 
 				// A simulation for the other ear moves to this ear. Normal mode (None) is left
@@ -367,8 +367,8 @@ namespace CyveZo.Talrelio
 			}
 			else
 			{
-				this.AddAudiogramCurves(EarSide.Left, this._LeftTHR, this._LeftLDL);
-				this.audiogramChart.InputAudiogramEarside = EarSide.Left;
+				this.AddAudiogramCurves(EarSide.LEFT_EAR, this._LeftTHR, this._LeftLDL);
+				this.audiogramChart.InputAudiogramEarside = EarSide.LEFT_EAR;
 				brush = new SolidColorBrush(System.Windows.Media.Colors.Blue);
 				if (this._HLlSimPlayer.Mode == HLSimPlayer.Modes.RightEar)
 				{
@@ -406,13 +406,13 @@ namespace CyveZo.Talrelio
 		{
 			if (this.tabAudiogram.SelectedIndex == 0)
 			{
-				this.GetThresholdAndLDL(EarSide.Right, this._RightTHR, this._RightLDL);
-				this.AddAudiogramCurves(EarSide.Right, this._RightTHR, this._RightLDL);
+				this.GetThresholdAndLDL(EarSide.RIGHT_EAR, this._RightTHR, this._RightLDL);
+				this.AddAudiogramCurves(EarSide.RIGHT_EAR, this._RightTHR, this._RightLDL);
 			}
 			else
 			{
-				this.GetThresholdAndLDL(EarSide.Left, this._LeftTHR, this._LeftLDL);
-				this.AddAudiogramCurves(EarSide.Left, this._LeftTHR, this._LeftLDL);
+				this.GetThresholdAndLDL(EarSide.LEFT_EAR, this._LeftTHR, this._LeftLDL);
+				this.AddAudiogramCurves(EarSide.LEFT_EAR, this._LeftTHR, this._LeftLDL);
 			}
 		}
 

@@ -185,7 +185,7 @@ namespace CyveZo.Talrelio
                 // All four saved-curve getters return null once the dialog has been disposed.
                 if (this._ViewModel != null)
                 {
-                    return this._ViewModel.GetACReferenceCurve(EarSide.Right);
+                    return this._ViewModel.GetACReferenceCurve(EarSide.RIGHT_EAR);
                 }
 
                 return null;
@@ -201,7 +201,7 @@ namespace CyveZo.Talrelio
             {
                 if (this._ViewModel != null)
                 {
-                    return this._ViewModel.GetACReferenceCurve(EarSide.Left);
+                    return this._ViewModel.GetACReferenceCurve(EarSide.LEFT_EAR);
                 }
 
                 return null;
@@ -217,7 +217,7 @@ namespace CyveZo.Talrelio
             {
                 if (this._ViewModel != null)
                 {
-                    return this._ViewModel.GetUCLReferenceCurve(EarSide.Right);
+                    return this._ViewModel.GetUCLReferenceCurve(EarSide.RIGHT_EAR);
                 }
 
                 return null;
@@ -233,7 +233,7 @@ namespace CyveZo.Talrelio
             {
                 if (this._ViewModel != null)
                 {
-                    return this._ViewModel.GetUCLReferenceCurve(EarSide.Left);
+                    return this._ViewModel.GetUCLReferenceCurve(EarSide.LEFT_EAR);
                 }
 
                 return null;
@@ -590,12 +590,12 @@ namespace CyveZo.Talrelio
             SysCurve cLeft = null, cRight = null;
             if (leftCurve != null)
             {
-                cLeft = this.GetConventionalCurve(EarSide.Left);
+                cLeft = this.GetConventionalCurve(EarSide.LEFT_EAR);
             }
 
             if (rightCurve != null)
             {
-                cRight = this.GetConventionalCurve(EarSide.Right);
+                cRight = this.GetConventionalCurve(EarSide.RIGHT_EAR);
             }
 
             return cRight != null || cLeft != null;
@@ -634,16 +634,16 @@ namespace CyveZo.Talrelio
         /// </summary>
         private bool CanFit()
         {
-            var leftACCurve = this._ViewModel.GetACCurve(EarSide.Left);
-            var rightACCurve = this._ViewModel.GetACCurve(EarSide.Right);
+            var leftACCurve = this._ViewModel.GetACCurve(EarSide.LEFT_EAR);
+            var rightACCurve = this._ViewModel.GetACCurve(EarSide.RIGHT_EAR);
 
             if (this.ACCurvesHaveRequiredFrequencies(rightACCurve, leftACCurve))
             {
                 return true;
             }
 
-            var isRightOpenDevice = this.IsOpenDevice(EarSide.Right);
-            var isLeftOpenDevice = this.IsOpenDevice(EarSide.Left);
+            var isRightOpenDevice = this.IsOpenDevice(EarSide.RIGHT_EAR);
+            var isLeftOpenDevice = this.IsOpenDevice(EarSide.LEFT_EAR);
             if (Session.Instance.IsBinaural)
             {
                 // Only left or only right
@@ -705,7 +705,7 @@ namespace CyveZo.Talrelio
         /// </summary>
         private bool IsOpenDevice(EarSide side)
         {
-            if (side != EarSide.Right && side != EarSide.Left)
+            if (side != EarSide.RIGHT_EAR && side != EarSide.LEFT_EAR)
             {
                 return false;
             }
@@ -762,23 +762,23 @@ namespace CyveZo.Talrelio
                     // Check Left in situ dialog result
                     if (merges.HasFlag(InsituWarningDialogResults.MergeLeftAC))
                     {
-                        this.MergeThresholdValues(EarSide.Left, ImportThresholdsOptions.ConventionalThresholds);
+                        this.MergeThresholdValues(EarSide.LEFT_EAR, ImportThresholdsOptions.ConventionalThresholds);
                     }
 
                     if (merges.HasFlag(InsituWarningDialogResults.MergeLeftInsitu))
                     {
-                        this.MergeThresholdValues(EarSide.Left, ImportThresholdsOptions.InSituThresholds);
+                        this.MergeThresholdValues(EarSide.LEFT_EAR, ImportThresholdsOptions.InSituThresholds);
                     }
 
                     // Check right In situ dialog result
                     if (merges.HasFlag(InsituWarningDialogResults.MergeRightAC))
                     {
-                        this.MergeThresholdValues(EarSide.Right, ImportThresholdsOptions.ConventionalThresholds);
+                        this.MergeThresholdValues(EarSide.RIGHT_EAR, ImportThresholdsOptions.ConventionalThresholds);
                     }
 
                     if (merges.HasFlag(InsituWarningDialogResults.MergeRightInsitu))
                     {
-                        this.MergeThresholdValues(EarSide.Right, ImportThresholdsOptions.InSituThresholds);
+                        this.MergeThresholdValues(EarSide.RIGHT_EAR, ImportThresholdsOptions.InSituThresholds);
                     }
                 }
                 else
@@ -830,7 +830,7 @@ namespace CyveZo.Talrelio
         /// <returns>Is right refit needed</returns>
         private bool IsRightInitialFitNeeded()
         {
-            var curve = this._ViewModel.GetACCurve(EarSide.Right);
+            var curve = this._ViewModel.GetACCurve(EarSide.RIGHT_EAR);
             return InSituManager.ShouldShowRightRefitMessage(curve);
         }
 
@@ -840,7 +840,7 @@ namespace CyveZo.Talrelio
         /// <returns>Is left refit needed</returns>
         private bool IsLeftInitialFitNeeded()
         {
-            var curve = this._ViewModel.GetACCurve(EarSide.Left);
+            var curve = this._ViewModel.GetACCurve(EarSide.LEFT_EAR);
             return InSituManager.ShouldShowLeftRefitMessage(curve);
         }
 
@@ -910,16 +910,16 @@ namespace CyveZo.Talrelio
             // When neither flag is set, no audiogram flag is changed.
             if (clearRight && clearLeft)
             {
-                InSituManager.SetAudiogramInSituFlag(EarSide.Right, false);
-                InSituManager.SetAudiogramInSituFlag(EarSide.Left, false);
+                InSituManager.SetAudiogramInSituFlag(EarSide.RIGHT_EAR, false);
+                InSituManager.SetAudiogramInSituFlag(EarSide.LEFT_EAR, false);
             }
             else if (clearRight)
             {
-                InSituManager.SetAudiogramInSituFlag(EarSide.Right, false);
+                InSituManager.SetAudiogramInSituFlag(EarSide.RIGHT_EAR, false);
             }
             else if (clearLeft)
             {
-                InSituManager.SetAudiogramInSituFlag(EarSide.Left, false);
+                InSituManager.SetAudiogramInSituFlag(EarSide.LEFT_EAR, false);
             }
         }
 
@@ -958,8 +958,8 @@ namespace CyveZo.Talrelio
             this.CloseOwnedWindows();
 
             var hadAudiogramPointsOnLoad = false;
-            var audioL = Session.Instance.Audiograms[EarSide.Left];
-            var audioR = Session.Instance.Audiograms[EarSide.Right];
+            var audioL = Session.Instance.Audiograms[EarSide.LEFT_EAR];
+            var audioR = Session.Instance.Audiograms[EarSide.RIGHT_EAR];
 
             // This is true if either ear's session audiogram has the minimum number of points.
             hadAudiogramPointsOnLoad |= (audioL != null && audioL.HasMinimumPoints());
@@ -986,12 +986,12 @@ namespace CyveZo.Talrelio
                 {
                     // GetCombinedSide adds each side to the result, so a refit on both ears ends
                     // with both sides set.
-                    this.SideToShowWarning = this.SideToShowWarning.GetCombinedSide(EarSide.Right);
+                    this.SideToShowWarning = this.SideToShowWarning.GetCombinedSide(EarSide.RIGHT_EAR);
                 }
 
                 if (leftNeedsInitialFit)
                 {
-                    this.SideToShowWarning = this.SideToShowWarning.GetCombinedSide(EarSide.Left);
+                    this.SideToShowWarning = this.SideToShowWarning.GetCombinedSide(EarSide.LEFT_EAR);
                 }
 
                 this.ClearAudiogramInsituFlags(rightNeedsInitialFit, leftNeedsInitialFit);

@@ -101,7 +101,7 @@ namespace CyveZo.Talrelio
             {
                 ProductImageSource = prod.MainPicturePath;
                 InEarImageSource = prod.InEarPicturePath;
-                if (_side == CyveZo.Fuse.Common.EarSide.Left)
+                if (_side == CyveZo.Fuse.Common.EarSide.LEFT_EAR)
                 {
                     // The main image starts as the product picture. The stored left path is used
                     // only when it already equals that picture.
@@ -110,7 +110,7 @@ namespace CyveZo.Talrelio
                     // The XAML mirrors the main image with ScaleX=-1 for the left ear only.
                     IsImageFlipped = true;
                 }
-                else if (_side == CyveZo.Fuse.Common.EarSide.Right)
+                else if (_side == CyveZo.Fuse.Common.EarSide.RIGHT_EAR)
                 {
                     ImageSource = WinSession.Instance.RightSelectedImagePath == null || WinSession.Instance.RightSelectedImagePath != ProductImageSource ? ProductImageSource : WinSession.Instance.RightSelectedImagePath;
                     ProductName = _StringServiceManager.GetString("3379").StringValue;

@@ -503,7 +503,7 @@ namespace CyveZo.Talrelio
                 // The Right side gets the right handler, and any other side gets the left one. A
                 // new delegate still detaches an earlier one because delegates compare by target
                 // and method.
-                handler = gainGridViewModel.Side == EarSide.Right
+                handler = gainGridViewModel.Side == EarSide.RIGHT_EAR
                    ? new PropertyChangedEventHandler(this.RightSelectedFrequenciesAndGainsPropertyChanged)
                    : new PropertyChangedEventHandler(this.LeftSelectedFrequenciesAndGainsPropertyChanged);
             }
@@ -978,8 +978,8 @@ namespace CyveZo.Talrelio
                         // gets the initial fit.
                         EarSide sideToPerformInitialFit = dialog.SideToShowWarning;
 
-                        bool showLeftWarning = sideToPerformInitialFit.ContainsSide(EarSide.Left);
-                        bool showRightWarning = sideToPerformInitialFit.ContainsSide(EarSide.Right);
+                        bool showLeftWarning = sideToPerformInitialFit.ContainsSide(EarSide.LEFT_EAR);
+                        bool showRightWarning = sideToPerformInitialFit.ContainsSide(EarSide.RIGHT_EAR);
 
                         // The refit message is shown before the initial fit is posted. Note the
                         // argument order here is right, then left.
@@ -1069,7 +1069,7 @@ namespace CyveZo.Talrelio
                     {
                         // No keeps the active products and syncs the selected products for both
                         // ears. The return skips the fitting and summary checks below.
-                        WinSession.Instance.SyncSelectedProducts(EarSide.Both);
+                        WinSession.Instance.SyncSelectedProducts(EarSide.BOTH_EARS);
                         return;
                     }
                 }
@@ -2158,7 +2158,7 @@ namespace CyveZo.Talrelio
                             this._SessionReference.ReGenerateTargets(false, false, false);
                             if (result == PopUpDialogResults.Yes)
                             {
-                                this._SessionReference.ReCalculate(EarSide.Both, false);
+                                this._SessionReference.ReCalculate(EarSide.BOTH_EARS, false);
                                 this._SessionReference.TargetPercentageValue = TargetPercentage.Hundred;
                             }
                         }

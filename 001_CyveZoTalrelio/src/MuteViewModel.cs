@@ -25,7 +25,7 @@ namespace CyveZo.Talrelio
         /// With the default side of None, no product listener is ever attached, so IsSelected
         /// changes only through its setter.
         /// </summary>
-        public MuteViewModel(ObjectName name, ICommand command, ISession session, EarSide side = EarSide.None)
+        public MuteViewModel(ObjectName name, ICommand command, ISession session, EarSide side = EarSide.NO_EARS)
         {
             _Name = name;
             _Command = command;
@@ -76,19 +76,19 @@ namespace CyveZo.Talrelio
 
         private void Session_ProductActivated(object sender, EventArgs e)
         {
-            EarSide ear = EarSide.None;
+            EarSide ear = EarSide.NO_EARS;
             // The sender's string form is parsed as an EarSide name. Activations whose sender does
             // not parse are ignored.
             if (Enum.TryParse(sender.ToString(), out ear))
             {
-                if (_Side == EarSide.Right && ear.ContainsSide(EarSide.Right))
+                if (_Side == EarSide.RIGHT_EAR && ear.ContainsSide(EarSide.RIGHT_EAR))
                 {
                     // Removing before adding keeps a single subscription when the same product is
                     // activated again. Removing a handler that is not attached does nothing.
                     RemoveActiveProductProperyChanged();
                     AddActiveProductListeners();
                 }
-                else if (_Side == EarSide.Left && ear.ContainsSide(EarSide.Left))
+                else if (_Side == EarSide.LEFT_EAR && ear.ContainsSide(EarSide.LEFT_EAR))
                 {
                     RemoveActiveProductProperyChanged();
                     AddActiveProductListeners();
@@ -98,7 +98,7 @@ namespace CyveZo.Talrelio
 
         private void AddActiveProductListeners()
         {
-            if (_Side != EarSide.None && _Side != EarSide.None)
+            if (_Side != EarSide.NO_EARS && _Side != EarSide.NO_EARS)
             {
                 CyveZo.Fuse.Domain.ActiveProduct activeProduct = _Session.GetActiveProduct(_Side);
                 if (activeProduct != null)
@@ -110,7 +110,7 @@ namespace CyveZo.Talrelio
 
         private void RemoveActiveProductProperyChanged()
         {
-            if (_Side != EarSide.None && _Side != EarSide.None)
+            if (_Side != EarSide.NO_EARS && _Side != EarSide.NO_EARS)
             {
                 CyveZo.Fuse.Domain.ActiveProduct activeProduct = _Session.GetActiveProduct(_Side);
                 if (activeProduct != null)
@@ -125,7 +125,7 @@ namespace CyveZo.Talrelio
             // Only "Mute" is mirrored. Other product property changes are ignored.
             if (e.PropertyName == "Mute")
             {
-                if (_Side != EarSide.None && _Side != EarSide.None)
+                if (_Side != EarSide.NO_EARS && _Side != EarSide.NO_EARS)
                 {
                     CyveZo.Fuse.Domain.ActiveProduct activeProduct = _Session.GetActiveProduct(_Side);
                     if (activeProduct != null)

@@ -81,17 +81,17 @@ namespace CyveZo.Talrelio
         public void UpdateExclamationPoints()
         {
             // Hide exclamation point and show it if not enough main points
-            HandleExclamationPoint(EarSide.Right);
-            HandleExclamationPoint(EarSide.Left);
+            HandleExclamationPoint(EarSide.RIGHT_EAR);
+            HandleExclamationPoint(EarSide.LEFT_EAR);
         }
 
         private void HandleExclamationPoint(EarSide earSide)
         {
             // Null means no audiogram for this ear, and the exclamation state is then left
             // unchanged, not cleared.
-            Audiogram audiogram = earSide == EarSide.Right
-                ? _Session.Audiograms[EarSide.Right]
-                : _Session.Audiograms[EarSide.Left];
+            Audiogram audiogram = earSide == EarSide.RIGHT_EAR
+                ? _Session.Audiograms[EarSide.RIGHT_EAR]
+                : _Session.Audiograms[EarSide.LEFT_EAR];
 
             if (audiogram != null)
             {
@@ -120,11 +120,11 @@ namespace CyveZo.Talrelio
         {
             // Each ear maps to its own chart view model; any other side value touches neither
             // chart.
-            if (earSide == EarSide.Left && _ViewModel?.LeftChartViewModel != null)
+            if (earSide == EarSide.LEFT_EAR && _ViewModel?.LeftChartViewModel != null)
             {
                 _ViewModel.LeftChartViewModel.IsExclamationPointVisible = isVisible;
             }
-            if (earSide == EarSide.Right && _ViewModel?.RightChartViewModel != null)
+            if (earSide == EarSide.RIGHT_EAR && _ViewModel?.RightChartViewModel != null)
             {
                 _ViewModel.RightChartViewModel.IsExclamationPointVisible = isVisible;
             }
@@ -132,11 +132,11 @@ namespace CyveZo.Talrelio
 
         private void SetExclamationToolTip(EarSide earSide, string toolTip)
         {
-            if (earSide == EarSide.Left && _ViewModel?.LeftChartViewModel != null)
+            if (earSide == EarSide.LEFT_EAR && _ViewModel?.LeftChartViewModel != null)
             {
                 _ViewModel.LeftChartViewModel.ExclamationToolTip = toolTip;
             }
-            if (earSide == EarSide.Right && _ViewModel?.RightChartViewModel != null)
+            if (earSide == EarSide.RIGHT_EAR && _ViewModel?.RightChartViewModel != null)
             {
                 _ViewModel.RightChartViewModel.ExclamationToolTip = toolTip;
             }
@@ -249,7 +249,7 @@ namespace CyveZo.Talrelio
                 // The zoom window binds to the same side view model, so it shows the live data of
                 // the small chart.
                 wnd.DataContext = audiogramChartSideViewModel;
-                var title = audiogramChartSideViewModel.Side == EarSide.Right
+                var title = audiogramChartSideViewModel.Side == EarSide.RIGHT_EAR
                                 ? WinSession.Instance.GlobalStrings["RightEar"].StringValue
                                 : WinSession.Instance.GlobalStrings["LeftEar"].StringValue;
                 wnd.Title = title;
@@ -301,7 +301,7 @@ namespace CyveZo.Talrelio
             // side leaves its chart unchanged.
             if (_Session.ShouldShowNoahAudiogramLeft)
             {
-                var audiogramLeft = _Session.NoahAudiograms[EarSide.Left];
+                var audiogramLeft = _Session.NoahAudiograms[EarSide.LEFT_EAR];
                 if (audiogramLeft != null && _ViewModel != null && _ViewModel.LeftChartViewModel != null)
                 {
                     _ViewModel.LeftChartViewModel.LoadNoahAudiogram(audiogramLeft);
@@ -310,7 +310,7 @@ namespace CyveZo.Talrelio
 
             if (_Session.ShouldShowNoahAudiogramRight)
             {
-                var audiogramRight = _Session.NoahAudiograms[EarSide.Right];
+                var audiogramRight = _Session.NoahAudiograms[EarSide.RIGHT_EAR];
                 if (audiogramRight != null && _ViewModel != null && _ViewModel.RightChartViewModel != null)
                 {
                     _ViewModel.RightChartViewModel.LoadNoahAudiogram(audiogramRight);
@@ -352,7 +352,7 @@ namespace CyveZo.Talrelio
         private void InitializeFittingRanges(EarSide side, List<FittingRangeValue> fittingRangeValues, bool isClosed)
         {
             // Only a single ear can take a range; AllDevices and None are ignored.
-            if (side != EarSide.AllDevices && side != EarSide.None && _ViewModel != null)
+            if (side != EarSide.AllDevices && side != EarSide.NO_EARS && _ViewModel != null)
             {
                 if (isClosed)
                 {
@@ -371,10 +371,10 @@ namespace CyveZo.Talrelio
             // product gets its ranges cleared.
             Product productLeft = WinSession.Instance.SelectedProductLeft;
             Product productRight = WinSession.Instance.SelectedProductRight;
-            InitializeFittingRanges(EarSide.Left, productLeft?.ClosedFittingRangeValues, true);
-            InitializeFittingRanges(EarSide.Left, productLeft?.OpenFittingRangeValues, false);
-            InitializeFittingRanges(EarSide.Right, productRight?.ClosedFittingRangeValues, true);
-            InitializeFittingRanges(EarSide.Right, productRight?.OpenFittingRangeValues, false);
+            InitializeFittingRanges(EarSide.LEFT_EAR, productLeft?.ClosedFittingRangeValues, true);
+            InitializeFittingRanges(EarSide.LEFT_EAR, productLeft?.OpenFittingRangeValues, false);
+            InitializeFittingRanges(EarSide.RIGHT_EAR, productRight?.ClosedFittingRangeValues, true);
+            InitializeFittingRanges(EarSide.RIGHT_EAR, productRight?.OpenFittingRangeValues, false);
         }
 
         /// <summary>

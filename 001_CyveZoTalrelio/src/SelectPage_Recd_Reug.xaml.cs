@@ -34,7 +34,7 @@ namespace CyveZo.Talrelio
         /// Required dependency property.
         /// </summary>
         public static readonly DependencyProperty RemTypeProperty =
-            DependencyProperty.Register("RemType", typeof(CyveZo.Fuse.Common.RemDataType), typeof(SelectPageRecdReug), new PropertyMetadata(CyveZo.Fuse.Common.RemDataType.None));
+            DependencyProperty.Register("RemType", typeof(CyveZo.Fuse.Common.RemDataType), typeof(SelectPageRecdReug), new PropertyMetadata(CyveZo.Fuse.Common.RemDataType.Undefined));
 
         // Define string resources defined elsewhere (with the string resource editor). This allows localization in the future, after launch.
         private static class LocalStrings
@@ -97,8 +97,8 @@ namespace CyveZo.Talrelio
                     _IsRefreshing = true;
 
                     //Refresh Audiogram graphs
-                    AddCurvesToAGControl(Common.EarSide.Right, RightAudiogram);
-                    AddCurvesToAGControl(Common.EarSide.Left, LeftAudiogram);
+                    AddCurvesToAGControl(Common.EarSide.RIGHT_EAR, RightAudiogram);
+                    AddCurvesToAGControl(Common.EarSide.LEFT_EAR, LeftAudiogram);
                 }
             }
             finally
@@ -124,13 +124,13 @@ namespace CyveZo.Talrelio
             {
                 if (ViewModel.IsPredictedChecked)
                 {
-                    var predictedCurve = new UICurve(earSide == Common.EarSide.Left ? ViewModel.EstimatedLeft : ViewModel.EstimatedRight, earSide);
+                    var predictedCurve = new UICurve(earSide == Common.EarSide.LEFT_EAR ? ViewModel.EstimatedLeft : ViewModel.EstimatedRight, earSide);
                     predictedCurve.CurveStroke = System.Windows.Media.Brushes.Gray;
                     curveList.Add(predictedCurve);
                 }
                 if (ViewModel.IsMeasuredChecked)
                 {
-                    var measuredCurve = new UICurve(earSide == Common.EarSide.Left ? ViewModel.MeasuredLeft : ViewModel.MeasuredRight, earSide);
+                    var measuredCurve = new UICurve(earSide == Common.EarSide.LEFT_EAR ? ViewModel.MeasuredLeft : ViewModel.MeasuredRight, earSide);
 
                     // For None or any other type the measured curve keeps the UICurve default
                     // stroke.
@@ -164,7 +164,7 @@ namespace CyveZo.Talrelio
             {
                 switch (RemType)
                 {
-                    case Common.RemDataType.None:
+                    case Common.RemDataType.Undefined:
                         // RemType must be set, usually from XAML, before the page loads; None is
                         // rejected here.
                         throw new ArgumentNullException("You must provide a valid RemDataType.");

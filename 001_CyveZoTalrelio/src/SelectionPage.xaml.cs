@@ -104,7 +104,7 @@ namespace CyveZo.Talrelio
 			}
 
 			// Products are synced for both ears before any device or fit step reads them.
-			WinSession.Instance.SyncSelectedProducts(EarSide.Both);
+			WinSession.Instance.SyncSelectedProducts(EarSide.BOTH_EARS);
 			if (InSituManager.DevicesAreConnected() && InSituManager.ShouldLaunchInSitu())
 			{
 				// The finally block clears InSituInProgress even if the dialog or any follow-up

@@ -259,15 +259,15 @@ namespace CyveZo.Talrelio
 
             // One row per program index of the longer side, e.g. 4 left and 2 right programs give
             // 4 rows, and the right's rows 3 and 4 get a null slot.
-            for (int i = 0; i < Math.Max(GetSlotsCount(EarSide.Left), GetSlotsCount(EarSide.Right)); i++)
+            for (int i = 0; i < Math.Max(GetSlotsCount(EarSide.LEFT_EAR), GetSlotsCount(EarSide.RIGHT_EAR)); i++)
             {
-                HeaderSide leftSide = new HeaderSide(GetSlot(EarSide.Left, i));
-                HeaderSide rightSide = new HeaderSide(GetSlot(EarSide.Right, i));
+                HeaderSide leftSide = new HeaderSide(GetSlot(EarSide.LEFT_EAR, i));
+                HeaderSide rightSide = new HeaderSide(GetSlot(EarSide.RIGHT_EAR, i));
                 // Each row index shares one header builder between the left and right binders.
                 HeaderBuilder header = new HeaderBuilder(leftSide, rightSide, _ConfigMan.StrServiceManager);
-                ProgramDataListLeft.Add(new ProgramRowBinder(header, EarSide.Left) { Location = string.Format("P{0}:", i + 1) });
+                ProgramDataListLeft.Add(new ProgramRowBinder(header, EarSide.LEFT_EAR) { Location = string.Format("P{0}:", i + 1) });
                 // Location is one-based: index 0 shows "P1:".
-                ProgramDataListRight.Add(new ProgramRowBinder(header, EarSide.Right) { Location = string.Format("P{0}:", i + 1) });
+                ProgramDataListRight.Add(new ProgramRowBinder(header, EarSide.RIGHT_EAR) { Location = string.Format("P{0}:", i + 1) });
             }
         }
 
@@ -353,7 +353,7 @@ namespace CyveZo.Talrelio
             catch (Exception ex)
             {
                 // Failures here are reported, and the save options below are still evaluated.
-                ExceptionHandler.HandleException(new DFuseException("Summary screen: Itemsource error: " + ex.Message, ExceptionSeverity.Error, 0, ex));
+                ExceptionHandler.HandleException(new DFuseException("Summary screen: Itemsource error: " + ex.Message, ExceptionSeverity.Intermediate, 0, ex));
             }
 
             EvaluateCanSave();
@@ -384,9 +384,9 @@ namespace CyveZo.Talrelio
             // Soft, medium and loud map to the 50, 65 and 80 dB series names.
             ChartBrandCustomization levels = new ChartBrandCustomization()
             {
-                SoftLevel = InputLevels.Soft,
+                SoftLevel = InputLevels.DB50,
                 MediumLevel = InputLevels.Medium,
-                LoudLevel = InputLevels.Loud,
+                LoudLevel = InputLevels.DB80,
 
                 SoftResponseString = SeriesNames.DB50Response,
                 MediumResponseString = SeriesNames.DB65Response,
@@ -559,7 +559,7 @@ namespace CyveZo.Talrelio
         private void EvaluateCanSave()
         {
             //SHIP-5275
-            if (_Session.IsOneSideConnectedOneSideSimulated(EarSide.Both))
+            if (_Session.IsOneSideConnectedOneSideSimulated(EarSide.BOTH_EARS))
             {
                 // Mixed connected and simulated sides: database-only is not offered; the default
                 // is both.

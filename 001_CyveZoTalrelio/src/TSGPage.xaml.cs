@@ -55,7 +55,7 @@ namespace CyveZo.Talrelio
 
         internal void InForceCorrelationLogic()
         {
-            MainTsg.InForceCorrelationLogic(EarSide.Both);
+            MainTsg.InForceCorrelationLogic(EarSide.BOTH_EARS);
         }
 
         private void AttachListeners()
@@ -101,7 +101,7 @@ namespace CyveZo.Talrelio
             }
 
             // Any side other than Right, including Both, falls through to the left chart.
-            CyveZo.Fuse.Charting.Chart chartTsg = side == EarSide.Right ? OwnerPage.FP_AGs.rtAGTSGCtrl : OwnerPage.FP_AGs.ltAGTSGCtrl;
+            CyveZo.Fuse.Charting.Chart chartTsg = side == EarSide.RIGHT_EAR ? OwnerPage.FP_AGs.rtAGTSGCtrl : OwnerPage.FP_AGs.ltAGTSGCtrl;
             if (chartTsg != null)
             {
                 // The ear's chart stays disabled while natural sounds are selected and comes back

@@ -185,8 +185,8 @@ namespace CyveZo.Talrelio
             CommandViewModel cmdReset = new CommandViewModel(ssMan.GetString("2951"), _Commands.Instrument_ResetFactory);
             CommandViewModel cmdUpdateInstrumentFimware = new CommandViewModel(ssMan.GetString("6980"), _Commands.Instrument_UpdateInstrument);
             CommandViewModel cmdE2EMasterControl = new CommandViewModel(ssMan.GetString("6943"), _Commands.Instrument_E2EMasterControl);
-            MuteViewModel muteRightCmdVM = new MuteViewModel(ssMan.GetString("2958"), this._Commands.Instrument_MuteRight, this._Session, EarSide.Right);
-            MuteViewModel muteLeftCmdVM = new MuteViewModel(ssMan.GetString("2959"), this._Commands.Instrument_MuteLeft, this._Session, EarSide.Left);
+            MuteViewModel muteRightCmdVM = new MuteViewModel(ssMan.GetString("2958"), this._Commands.Instrument_MuteRight, this._Session, EarSide.RIGHT_EAR);
+            MuteViewModel muteLeftCmdVM = new MuteViewModel(ssMan.GetString("2959"), this._Commands.Instrument_MuteLeft, this._Session, EarSide.LEFT_EAR);
             
             this.ViewModels.Add("InstrumentConnect", cmdConnect);
             this.ViewModels.Add("InstrumentRead", cmdRead);

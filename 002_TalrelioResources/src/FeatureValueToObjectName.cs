@@ -41,10 +41,10 @@ namespace Talrelio.Resources
             var objectName = value as ObjectName;
             if (objectName != null)
             {
-                var featureValue = FindValue(objectName, EarSide.Left);
+                var featureValue = FindValue(objectName, EarSide.LEFT_EAR);
                 // Left is searched first; when both sides hold the name, the left device's value
                 // wins.
-                featureValue = featureValue ?? FindValue (objectName, EarSide.Right);
+                featureValue = featureValue ?? FindValue (objectName, EarSide.RIGHT_EAR);
                 // Null when neither active product has a matching value.
                 return featureValue;
             }

@@ -139,7 +139,7 @@ namespace CyveZo.Hybrid.Dooku2.Controls.Shared
                 throw new ArgumentNullException("channel");
             }
 
-            if (channel.CurrentProtocol.HasFlag(Protocols.BLE))
+            if (channel.CurrentProtocol.HasFlag(Protocols.Ble))
             {
                 // The last packet must be acknowledged with status 0x0001, RequestNextData, in
                 // bytes 2 and 3.
@@ -159,7 +159,7 @@ namespace CyveZo.Hybrid.Dooku2.Controls.Shared
 
         private void ResetDevice(Channel channel)
         {
-            if (channel.CurrentProtocol.HasFlag(Protocols.BLE))
+            if (channel.CurrentProtocol.HasFlag(Protocols.Ble))
             {
                 // Over BLE the restart is sent without waiting for an acknowledgement, since the
                 // link drops with the device.
@@ -175,7 +175,7 @@ namespace CyveZo.Hybrid.Dooku2.Controls.Shared
 
         private void WriteChunk(Channel channel, DeviceUpdateChunk chunk)
         {
-            if (channel.CurrentProtocol.HasFlag(Protocols.BLE))
+            if (channel.CurrentProtocol.HasFlag(Protocols.Ble))
             {
                 BleWrite(channel,  HdiServiceCharacteristics.HdiFlashWrite, chunk.Data,
                     new byte[] { 0x20, 0x00, 0x01, 0x00 });//DSP_OS_DATATRANSFERRED is expected
@@ -238,7 +238,7 @@ namespace CyveZo.Hybrid.Dooku2.Controls.Shared
 
         private void CheckImageAgainstCertificate(Channel channel)
         {
-            if (channel.CurrentProtocol.HasFlag(Protocols.BLE))
+            if (channel.CurrentProtocol.HasFlag(Protocols.Ble))
             {
                 Logger.Trace("H  CheckImageAgainstCertificate => channel.WriteGattAndAwait()");
                 channel.WriteGattAndAwait(HdiServiceCharacteristics.HdiCommand,

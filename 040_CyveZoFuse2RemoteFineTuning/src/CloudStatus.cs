@@ -32,12 +32,5 @@ namespace CyveZo.Fuse2.RemoteFineTuning
         ServicesDisabled,
 
         // The names the timeline uses for the states above.
-        CloudUp = Up,
-        Ok = Up,
-        CloudDown = Down,
-        EndpointDown = Down,
-        NotReachable = Unknown,
-        UserNotSignedIn = AuthenticationRequired,
-        SignInRequired = AuthenticationRequired,
     }
 }

@@ -84,7 +84,7 @@ internal abstract class WeblinkCommunicator : DeviceCommunicator
 		return shouldUpdate;
 	});
 
-	protected override BootType GetBootType() => BootType.WebLink;
+	protected override BootType GetBootType() => BootType.CoyoteAppBoot;
 
     protected override void ConnectDevices(IEnumerable<FittingNetworkNode> networkNodes, FittingSessionOptions? options = null)
     {

@@ -229,7 +229,7 @@ namespace DRANOZA.Patients.StandAlone
                         case AudiogramCurveType.MostComfortable:
                             audiogram.MostComfortable = audiogramCurve;
                             break;
-                        case AudiogramCurveType.UnComfortableLevel:
+                        case AudiogramCurveType.UCL:
                             audiogram.UnComfortableLevel = audiogramCurve;
                             break;
                     }

@@ -11,7 +11,7 @@ public static class AudiogramDataCreator
     {
         var cells = new List<CurveCell>();
 
-        var curveTypes = new List<(string CurveTypeLabel, AudiogramCurveType CurveType)> { (allText, AudiogramCurveType.None), ("AC", AudiogramCurveType.AirConduction), ("BC", AudiogramCurveType.BoneConduction), ("MCL", AudiogramCurveType.MostComfortableLevel), ("UCL", AudiogramCurveType.UnComfortableLevel) };
+        var curveTypes = new List<(string CurveTypeLabel, AudiogramCurveType CurveType)> { (allText, AudiogramCurveType.None), ("AC", AudiogramCurveType.AirConduction), ("BC", AudiogramCurveType.BoneConduction), ("MCL", AudiogramCurveType.MostComfortable), ("UCL", AudiogramCurveType.UCL) };
 
         foreach (var (CurveTypeLabel, CurveType) in curveTypes)
         {
@@ -67,8 +67,8 @@ public static class AudiogramDataCreator
         {
             AudiogramCurveType.AirConduction => audiogram.AirConduction,
             AudiogramCurveType.BoneConduction => audiogram.BoneConduction,
-            AudiogramCurveType.UnComfortableLevel => audiogram.UnComfortableLevel,
-            AudiogramCurveType.MostComfortableLevel => audiogram.MostComfortable,
+            AudiogramCurveType.UCL => audiogram.UnComfortableLevel,
+            AudiogramCurveType.MostComfortable => audiogram.MostComfortable,
             _ => throw new InvalidOperationException()
         };
     }

@@ -167,20 +167,20 @@ namespace CyveZo.Fuse3.DomainSupport
             */
             switch (decibels)
             {
-                case InputLevelDecibels.Quiet:
+                case InputLevelDecibels.DB50:
                     {
                         inputLevel = InputLevel.Quiet; // HA3Preset and HA3Preset + HA3NC
                         break;
                     }
                 // Two decibel levels map to one input level, so converting back picks only one of
                 // them, based on the power band.
-                case InputLevelDecibels.Soft:
+                case InputLevelDecibels.DB65:
                 case InputLevelDecibels.Medium:
                     {
                         inputLevel = InputLevel.Soft; //65 and 70 are basically the same curve             
                         break;
                     }
-                case InputLevelDecibels.Loud:
+                case InputLevelDecibels.DB80:
                 case InputLevelDecibels.VeryLoud:
                     {
                         inputLevel = InputLevel.Loud; //80 and 90 are basically the same curve
@@ -196,7 +196,7 @@ namespace CyveZo.Fuse3.DomainSupport
         {
             // When the power band is not listed for the level, None is returned rather than a
             // fallback value.
-            InputLevelDecibels inputLevel = InputLevelDecibels.None;
+            InputLevelDecibels inputLevel = InputLevelDecibels.Undefined;
             switch (level)
             {
                 case InputLevel.Quiet:
@@ -207,7 +207,7 @@ namespace CyveZo.Fuse3.DomainSupport
                             || (curveConfig == PowerBands.HA3Preset)
                             || (curveConfig == PowerBands.BTE))
                         {
-                            inputLevel = InputLevelDecibels.Quiet;
+                            inputLevel = InputLevelDecibels.DB50;
                         }
                         break;
                     }
@@ -218,7 +218,7 @@ namespace CyveZo.Fuse3.DomainSupport
                             || (curveConfig == PowerBands.HA4Final) 
                             || (curveConfig == PowerBands.HA3P_NC))
                         {
-                            inputLevel = InputLevelDecibels.Soft;
+                            inputLevel = InputLevelDecibels.DB65;
                         }
                         else if ((curveConfig == PowerBands.HA3Preset) || (curveConfig == PowerBands.HA4Preset))
                         {
@@ -231,7 +231,7 @@ namespace CyveZo.Fuse3.DomainSupport
                     {
                         if ((curveConfig == PowerBands.HA3Final) || (curveConfig == PowerBands.HA4Final) || (curveConfig == PowerBands.HA3NC))
                         {
-                            inputLevel = InputLevelDecibels.Loud;
+                            inputLevel = InputLevelDecibels.DB80;
                         }
                         else if ((curveConfig == PowerBands.HA3Preset) || (curveConfig == PowerBands.HA4NC))
                         {

@@ -40,7 +40,7 @@ namespace CyveZo.Fuse3.DomainSupport
             // An explicit default so that a new instance says no MSG data and no known side until
             // it is filled in.
             HasMSGData = false;
-            Side = EarSide.Undefined;
+            Side = EarSide.None;
         }
     }
 }

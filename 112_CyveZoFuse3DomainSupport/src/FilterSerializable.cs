@@ -96,7 +96,7 @@ public class FilterSerializable : IFiltersSerializable
         return result;
     }
 
-    public bool IsExcludedFromLinearMode => RuntimeFilter is TBWRunTimeFilter.DisabledInLinearMode or TBWRunTimeFilter.DisabledInBothPediatricAndLinearMode;
+    public bool IsExcludedFromLinearMode => RuntimeFilter is TBWRunTimeFilter.ExcludeFromLinearMode or TBWRunTimeFilter.ExcludeFromPediatricAndLienar;
 
-    public bool IsExcludedFromPediatricMode => RuntimeFilter is TBWRunTimeFilter.DisabledInPediatricMode or TBWRunTimeFilter.DisabledInBothPediatricAndLinearMode;
+    public bool IsExcludedFromPediatricMode => RuntimeFilter is TBWRunTimeFilter.ExcludeFromPediatricMode or TBWRunTimeFilter.ExcludeFromPediatricAndLienar;
 }

@@ -27,7 +27,7 @@ namespace CyveZo.Fuse3.DomainSupport
         public TubeFeatureValue()
         {
             // A value with no Side attribute in the XML applies to both ears.
-            this.Side = EarSide.Binaural;
+            this.Side = EarSide.Both;
         }
 
         /// <summary>

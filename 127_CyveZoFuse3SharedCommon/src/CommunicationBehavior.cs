@@ -47,10 +47,6 @@ namespace CyveZo.Fuse3.Shared.Common
         OnlySoftware = 64,
         NoiOS = 128,
         HelixNfmi = 256,
-        Airlink = FittingDongle,
-        Speedlink = SpeedLink,
-        Noahlink = NoahLink,
-        Weblink = WebLink
     }
     /// <summary>
     /// Members take implicit values in order, so inserting one renumbers every later status; add
@@ -154,13 +150,6 @@ namespace CyveZo.Fuse3.Shared.Common
         FirmwareUpdateFailed,
         ConnectionUnavailable,
         ValidationInterruptedByUnknownError,
-        Undefined = None,
-        Default = None,
-        Uninitialized = None,
-        Ok = Success,
-        Completed = Success,
-        Unsuccessful = Failure,
-        FittingDeviceNotConnected = NoCommunicationDeviceAttached,
     }
 
     /// <summary>

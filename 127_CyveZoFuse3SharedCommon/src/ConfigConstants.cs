@@ -6,7 +6,7 @@ namespace CyveZo.Fuse3.Shared.Common
         /// <summary>
         /// Coupler types used by default and for OES conversion.
         /// </summary>
-        public const CouplerTypes DefaultCouplerType = CouplerTypes.IEC711;
+        public const CouplerTypes DefaultCouplerType = CouplerTypes.EarSimulator;
         public const CouplerTypes OESConversionCouplerType = CouplerTypes.Illumigear;
 
         /// <summary>

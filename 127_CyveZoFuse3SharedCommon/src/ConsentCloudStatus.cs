@@ -17,6 +17,5 @@ namespace CyveZo.Fuse3.Shared.Common
         /// Consent page has been submitted.  If Downloaded and then Submitted later on, close of fitting window should update this value
         /// </summary>
         Submitted = 2,
-        InCloud = Submitted,
     }
 }

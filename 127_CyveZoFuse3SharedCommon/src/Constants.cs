@@ -347,7 +347,6 @@ public enum InstrumentConnectionStatus
     DeviceDifferentMismatch = 1 << 7,
     ClearDFSAfterTransfer = 1 << 8,
     FirmwareVersionMismatch = 1 << 9,
-    Unknown = None,
     Disconnected = 1 << 10,
     Connected = 1 << 11,
     Undetermined = 1 << 12,
@@ -496,9 +495,6 @@ public enum PairedState
     Left,
     Unassigned,
     Paired,
-    Unpaired = Unassigned,
-    PairedWithLeft = Left,
-    PairedWithRight = Right
 }
 
 /// <summary>

@@ -16,6 +16,5 @@ namespace CyveZo.Fuse3.Shared.Common
         New,
         Observation,
         Calibration,
-        Programming = ProgrammingMode
     }
 }

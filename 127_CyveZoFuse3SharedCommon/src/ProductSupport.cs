@@ -68,6 +68,5 @@ namespace CyveZo.Fuse3.Shared.Common
         AutoProgram = 2, // Automatic program selection performed.
         Online = 3, // Applied in online mode - If not active need to activate.
         Preset = 4,
-        Accessory = AutoProgram // Accessory (streaming) programs, in the automatic presets.
     }
 }

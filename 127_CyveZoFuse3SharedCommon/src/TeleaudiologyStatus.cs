@@ -25,15 +25,5 @@ namespace CyveZo.Fuse3.Shared.Common
     InvalidHI,
     SiteActiveAndAssistSelected,
     ConnectedNoTlg,
-    NA = NotAvailable,
-    NotEnabled = Disabled,
-    Unknown = UnknownState,
-    Enabled = On,
-    Standby = Off,
-    InSession = Connected,
-    AccessExpired = Expired,
-    AccessRevoked = Revoked,
-    AccessUndefined = Undefined,
-    TeleaudioNotLicensed = InvalidLicensePLink,
   }
 }

@@ -228,7 +228,7 @@ namespace CyveZo.XPlatform.FittingRules
                 {
                     switch (FrequencySet)
                     {
-                        case FrequencySet.Normal:
+                        case FrequencySet.Basic:
                             {
                                 _GainFrequencies = FittingRuleConstants.DefaultGainFrequencies;
                             } break;
@@ -264,7 +264,7 @@ namespace CyveZo.XPlatform.FittingRules
                 {
                     switch (FrequencySet)
                     {
-                        case FrequencySet.Normal:
+                        case FrequencySet.Basic:
                             {
                                 _TargetFrequencies = FittingRuleConstants.TargetFrequencies;
                             } break;
@@ -317,7 +317,7 @@ namespace CyveZo.XPlatform.FittingRules
                 {
                     switch (FrequencySet)
                     {
-                        case FrequencySet.Normal:
+                        case FrequencySet.Basic:
                             {
                                 var couplerMPO711To2CCOffsets = FittingRuleConstants.CouplerMPO711To2CCOffsetsExtended.ToList();
                                 // Normal uses the Extended offsets with the last entry removed.
@@ -815,14 +815,14 @@ namespace CyveZo.XPlatform.FittingRules
             AidType = AidTypes.Custom;
             GainType = GainTypes.LowGain;
             TargetType = TargetTypes.Normal;
-            ExperienceLevel = ExperienceLevels.Normal;
-            AidQuantity = AidQuantities.Single;
-            CurveConfig = PowerBands.Conversational;
-            AudiogramTransducer = Transducer.Audiometer;
+            ExperienceLevel = ExperienceLevels.Standard;
+            AidQuantity = AidQuantities.Unilateral;
+            CurveConfig = PowerBands.ThreePowerBands_507090;
+            AudiogramTransducer = Transducer.TDH_HEADPHONE;
             MeasuredIn = AudiometricMeasurement.HL;
             PrescribeSafeMPO = false;
             Percentage = TargetPercentage.P100;
-            FrequencySet = Common.FrequencySet.Normal;
+            FrequencySet = Common.FrequencySet.Basic;
         }
 
         protected void InitializeCouplerMPOOffsets()
@@ -869,13 +869,13 @@ namespace CyveZo.XPlatform.FittingRules
 
             switch (compMode)
             {
-                case CurveCompressionMode.InfFront:
+                case CurveCompressionMode.Linear:
                     result = Utils.Clone(LinearTargets) as CurveCollection;
                     break;
                 case CurveCompressionMode.SemiLinear:
                     result = Utils.Clone(SemiLinearTargets) as CurveCollection;
                     break;
-                case CurveCompressionMode.None:
+                case CurveCompressionMode.WDRC:
                     // Modes not listed here return null.
                     result = Utils.Clone(GetTargets()) as CurveCollection;
                     break;
@@ -1263,7 +1263,7 @@ namespace CyveZo.XPlatform.FittingRules
             // The Count > 0 test is implied by Count == 2.
             if (curves.Count > 0 && curves.Count == 2)
             {
-                configToUse = PowerBands.Conversational;
+                configToUse = PowerBands.ThreePowerBands_507090;
             }
 
             return configToUse;
@@ -1821,13 +1821,13 @@ namespace CyveZo.XPlatform.FittingRules
 
                 case InputLevel.Medium:
                     // Medium is 65 dB for ConversationalUnaided and 70 dB for every other band.
-                    decibels = CurveConfig == PowerBands.ConversationalUnaided ? 65 : 70;
+                    decibels = CurveConfig == PowerBands.ThreePowerBands_506580 ? 65 : 70;
                     break;
 
                 case InputLevel.Loud:
                     // Loud is 80 dB for ConversationalUnaided and 90 dB otherwise. Soft and
                     // unknown levels are always 50 dB.
-                    decibels = CurveConfig == PowerBands.ConversationalUnaided ? 80 : 90;
+                    decibels = CurveConfig == PowerBands.ThreePowerBands_506580 ? 80 : 90;
                     break;
             }
 

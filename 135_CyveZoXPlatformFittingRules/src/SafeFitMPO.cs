@@ -19,7 +19,7 @@ namespace CyveZo.XPlatform.FittingRules
         {
             if (_SafeMPOConstants == null)
             {
-                if (frequencySet == FrequencySet.Standard)
+                if (frequencySet == FrequencySet.Basic)
                 {
                     _SafeMPOConstants = new Dictionary<int, double[]>();
                     _SafeMPOConstants.Add(0, new double[] { 95, 96, 95, 98, 100, 100 });
@@ -88,7 +88,7 @@ namespace CyveZo.XPlatform.FittingRules
 
         internal static short[] GetTargetFrequencies(FrequencySet frequencySet)
         {
-            if (frequencySet == FrequencySet.Standard)
+            if (frequencySet == FrequencySet.Basic)
             {
                 return FittingRuleConstants.TargetFrequencies;
             }
@@ -104,7 +104,7 @@ namespace CyveZo.XPlatform.FittingRules
 
         internal static short[] GetSafeMPOFrequencies(FrequencySet frequencySet)
         {
-            if (frequencySet == FrequencySet.Standard)
+            if (frequencySet == FrequencySet.Basic)
             {
                 return FittingRuleConstants.SafeMPOFrequencies;
             }

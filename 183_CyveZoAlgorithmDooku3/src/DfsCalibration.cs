@@ -23,15 +23,15 @@ namespace CyveZo.Algorithm.Dooku3
         /// </summary>
         private readonly Dictionary<DfsType, DfsType> _modeDirectory = new Dictionary<DfsType, DfsType>
         {
-            { DfsType.BCT_MODE1, DfsType.BCT_MODE1 },
-            { DfsType.BCT_MODE2, DfsType.BCT_MODE2 },
-            { DfsType.BCT_MODE3, DfsType.BCT_MODE3 },
-            { DfsType.BCT_MODE4, DfsType.BCT_MODE4 },
-            { DfsType.BCT_MODE5, DfsType.BCT_MODE5 },
-            { DfsType.BCT_MODE_M1, DfsType.BCT_MODE2 },
-            { DfsType.BCT_MODE_M2, DfsType.BCT_MODE3 },
-            { DfsType.BCT_MODE_M5, DfsType.BCT_MODE_M5 },
-            { DfsType.BCT_MODE_M6, DfsType.BCT_MODE1 },
+            { DfsType.TypeEmpty, DfsType.TypeEmpty },
+            { DfsType.TypeOmni, DfsType.TypeOmni },
+            { DfsType.TypeOmniAndDual, DfsType.TypeOmniAndDual },
+            { DfsType.TypeOmniAndTriple, DfsType.TypeOmniAndTriple },
+            { DfsType.TypeOmniAndDualAndTriple, DfsType.TypeOmniAndDualAndTriple },
+            { DfsType.TypeTeleCoil, DfsType.TypeOmni },
+            { DfsType.TypeAocc, DfsType.TypeOmniAndDual },
+            { DfsType.TypeOmniAndAocc, DfsType.TypeOmniAndAocc },
+            { DfsType.TypeDualAndAocc, DfsType.TypeEmpty },
         };
 
         #region Function

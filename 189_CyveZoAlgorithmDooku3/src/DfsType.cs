@@ -28,14 +28,5 @@ namespace CyveZo.Algorithm.Dooku3
 
         // The mode numbers the calibration record stores, in the firmware's order: the same
         // values as the types above.
-        BCT_MODE1 = TypeEmpty,
-        BCT_MODE2 = TypeOmni,
-        BCT_MODE3 = TypeOmniAndDual,
-        BCT_MODE4 = TypeOmniAndTriple,
-        BCT_MODE5 = TypeOmniAndDualAndTriple,
-        BCT_MODE_M1 = TypeTeleCoil,
-        BCT_MODE_M2 = TypeAocc,
-        BCT_MODE_M5 = TypeOmniAndAocc,
-        BCT_MODE_M6 = TypeDualAndAocc
     }
 }

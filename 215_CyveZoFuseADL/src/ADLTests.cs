@@ -83,7 +83,7 @@ namespace CyveZo.Fuse.ADL
                 {
                     // Both branches add the same observation, so the side does not change the
                     // result.
-                    if (side != EarSide.Left)
+                    if (side != EarSide.LEFT_EAR)
                     {
                         observations.Add(1902, new ADLObservation(1902, stringServiceMgr));
                     }

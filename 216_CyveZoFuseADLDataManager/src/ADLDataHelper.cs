@@ -20,7 +20,7 @@ namespace CyveZo.Fuse.ADLDataManager
         {
             // Only a single ear can own a fitted product, so a binaural or unspecified side yields
             // no usage-log data at all.
-            if (side == EarSide.None || EarSide.Binaural == side)
+            if (side == EarSide.NO_EARS || EarSide.BOTH_EARS == side)
             {
                 return null;
             }
@@ -91,7 +91,7 @@ namespace CyveZo.Fuse.ADLDataManager
                         {
                             // The mirror-service feature is queried binaurally, so the answer does
                             // not depend on the side that was passed in.
-                            return new BooleanFeatureRetriever(featureService).IsFeatureAvailable("Os.IsMirrorServiceEnabled", EarSide.Binaural);
+                            return new BooleanFeatureRetriever(featureService).IsFeatureAvailable("Os.IsMirrorServiceEnabled", EarSide.BOTH_EARS);
                         }
                     }
 

@@ -211,7 +211,7 @@ namespace CyveZo.Fuse.ADLDataManager
         public static List<ClassifierData> GetClassifierData(Domain.Environment env, ClassifierHandleTypes handles, IStringServiceManager strgSvc, String featureID, EarSide side)
         {
             // Classifier data is built for one ear only, so a binaural or unspecified side throws.
-            if (side == EarSide.Binaural || side == EarSide.None)
+            if (side == EarSide.BOTH_EARS || side == EarSide.NO_EARS)
             {
                 throw new ArgumentException();
             }

@@ -10,7 +10,7 @@ namespace CyveZo.Fuse.Common
         /// </summary>
         public static bool ContainsSide(this EarSide side, EarSide otherSide)
         {
-            return otherSide != EarSide.None && (side & otherSide) == otherSide;
+            return otherSide != EarSide.NO_EARS && (side & otherSide) == otherSide;
         }
 
         public static EarSide GetCombinedSide(this EarSide side, EarSide otherSide)
@@ -31,17 +31,17 @@ namespace CyveZo.Fuse.Common
         /// </summary>
         public static EarSide GetOppositeSide(this EarSide side)
         {
-            return side == EarSide.Left ? EarSide.Right : side == EarSide.Right ? EarSide.Left : EarSide.None;
+            return side == EarSide.LEFT_EAR ? EarSide.RIGHT_EAR : side == EarSide.RIGHT_EAR ? EarSide.LEFT_EAR : EarSide.NO_EARS;
         }
 
         public static bool IsMonaural(this EarSide side)
         {
-            return side == EarSide.Left || side == EarSide.Right;
+            return side == EarSide.LEFT_EAR || side == EarSide.RIGHT_EAR;
         }
 
         public static bool IsBinaural(this EarSide side)
         {
-            return side == EarSide.Both;
+            return side == EarSide.BOTH_EARS;
         }
     }
 }

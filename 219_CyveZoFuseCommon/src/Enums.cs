@@ -3,16 +3,16 @@ namespace CyveZo.Fuse.Common
     /// <summary>
     /// Simulated and connected states may be mixed per side, hence the combined value.
     /// </summary>
-    public enum ActiveProductState { None, Connected, Disconnected, Simulated, SimulatedAndOtherSideConnected, CONNECTED = Connected, DISCONNECTED = Disconnected, Active = 5, Calibrating = 6, DeviceInformationLoadedOnly = 7, Streaming = 8 }
+    public enum ActiveProductState { None, Connected, Disconnected, Simulated, SimulatedAndOtherSideConnected, Active = 5, Calibrating = 6, DeviceInformationLoadedOnly = 7, Streaming = 8 }
     public enum AdultChild { Adult, Child } // per client/device: not a device feature !!!
-    public enum AidQuantities { Unilateral, Bilateral, Mono = Unilateral, Binaural = Bilateral, Unknown = Unilateral }
-    public enum AidTypes { CIC, ITC, ITE, BTE, BTEAID = BTE, CICAID = CIC, ITCAID = ITC, ITEAID = ITE, Unassigned = CIC, Serenity = 4 }
-    public enum AudiogramCurves { AirConduction, BoneConduction, LoudnessDiscomfortLevel, LoudnessDiscomfort = LoudnessDiscomfortLevel }
-    public enum AudiometerHeadPhones { TDH4950, InsertPhones, HA1 = TDH4950, HAD200WI = InsertPhones, InsertPhone = InsertPhones, HL6cc2cc = TDH4950 }
+    public enum AidQuantities { Unilateral, Bilateral }
+    public enum AidTypes { CIC, ITC, ITE, BTE, Serenity = 4 }
+    public enum AudiogramCurves { AirConduction, BoneConduction, LoudnessDiscomfortLevel }
+    public enum AudiometerHeadPhones { TDH4950, InsertPhones }
     /// <summary>
     /// Undefined is -1 so that the first real unit keeps the value 0.
     /// </summary>
-    public enum AudiometricMeasurement { Undefined = -1, dbHL, dbeHL, dbnHL, NotMeasured = Undefined, dBHL = dbHL, HLabLTE = dbHL }
+    public enum AudiometricMeasurement { Undefined = -1, dbHL, dbeHL, dbnHL }
     public enum BackupRestoreStatusMessage
     {
         Success,
@@ -76,7 +76,6 @@ namespace CyveZo.Fuse.Common
         Aborted,
         DetectRetry,
         DetectCancel,
-        OK = Success
     }    
 
     public enum CompressionSpeed { Slow, Fast, Addaptive }
@@ -144,7 +143,6 @@ namespace CyveZo.Fuse.Common
         All,
         Host,
         HI,
-        HIDevice = HI,
         Framework,
         UnSaved,
         ProductUpgradeList
@@ -168,7 +166,6 @@ namespace CyveZo.Fuse.Common
         DF_REUG_LEFT = 8,
         DF_REUG_RIGHT = 16,
         DF_REUG_BOTH = 8 + 16, // left or right
-        CLEAN = DF_NONE
     };
 
     public enum ExperienceLevels
@@ -180,10 +177,9 @@ namespace CyveZo.Fuse.Common
         ComfortUser = 1,
         ExperienceLinear = 2,
         ExperienceNonLinear = 3,
-        Unassigned = FirstTimeUser
     }
 
-    public enum FactoryGainTypes { UnKnown, FOG, LIN18, LIN20, LIN10, RTG7, RTG14, NONE = UnKnown, NFG10dB = LIN10, NFG18dB = LIN18, NFG20dB = LIN20, NFGOLO = 7, NFGOLOMP = 8 }
+    public enum FactoryGainTypes { UnKnown, FOG, LIN18, LIN20, LIN10, RTG7, RTG14, NFGOLO = 7, NFGOLOMP = 8 }
 
     public static class FeatureNames
     {

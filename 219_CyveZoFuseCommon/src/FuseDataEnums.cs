@@ -19,7 +19,6 @@ namespace CyveZo.Fuse.Common
         Standard,
         Deep,
         Shallow,
-        Unknown = Standard
     }
     public enum FittingDongleStatus
     {
@@ -103,7 +102,6 @@ namespace CyveZo.Fuse.Common
         DfsCalibration = 2,
         DeviceUpdate = 4,
         IllegalValue = 8,
-        None = BootOk,
         DoNotBoot = 16,
         Framework = 32,
         DoNotBootAutoAdj = 64
@@ -152,7 +150,6 @@ namespace CyveZo.Fuse.Common
         REAG,
         _2CCCoupler,
         EarSimulator,
-        FullOnGain = REIG
     }
 
     public enum GenderEnum : short
@@ -183,8 +180,6 @@ namespace CyveZo.Fuse.Common
         PrivateLabel,
         NetworkAddress,
         OtherNetworkAddress,
-        DeviceOption = Options,
-        WirelessAddress = NetworkAddress,
         ModelIdentifier = 12,
         ProductString = 13,
         ProgramPhase = 14,
@@ -232,39 +227,6 @@ namespace CyveZo.Fuse.Common
         DB70 = 70,
         DB80 = 80,
         DB90 = 90,
-        InputLevel50 = DB50,
-        InputLevel65 = DB65,
-        InputLevel70 = DB70,
-        InputLevel80 = DB80,
-        InputLevel90 = DB90,
-        Soft = DB50,
-        Normal = DB65,
-        Moderate = DB70,
-        Loud = DB80,
-        LoudStrong = DB90,
-        In0 = Undefined,
-        In50 = DB50,
-        In65 = DB65,
-        In70 = DB70,
-        In80 = DB80,
-        In90 = DB90,
-        Input000_Runtime_dBSPL = Undefined,
-        Input050_Aided_dBSPL = DB50,
-        Input065_Aided_dBSPL = DB65,
-        Input070_Aided_dBSPL = DB70,
-        Input080_Aided_dBSPL = DB80,
-        Input090_Aided_dBSPL = DB90,
-        dbA = Undefined,
-        Overall = Undefined,
-        NotSpecified = Undefined,
-        Soft55 = DB50,
-        FiftyDBSPL = DB50,
-        SixtyFiveDBSPL = DB65,
-        Sixtyfive = DB65,
-        SeventyDBSPL = DB70,
-        EightyDBSPL = DB80,
-        NintyDBSPL = DB90,
-        NotApplicable = Undefined
     }
 
     /// <summary>
@@ -343,7 +305,6 @@ namespace CyveZo.Fuse.Common
         Off = 0,
         WideBand,
         MultiChannel,
-        Soft = WideBand
     }
 
     public enum LinqActiveRecordState
@@ -359,15 +320,12 @@ namespace CyveZo.Fuse.Common
     public enum MFISupportLevel
     {
         NoSupport, LimitedSupport,
-        NONE = NoSupport
     }
 
     public enum MPO_Type
     {
         RESR = 0,
         SSPL = 1,
-        MPOPrimary = RESR,
-        MPOIN2CC = SSPL
     }
 
     public enum MeasurementMethod
@@ -420,7 +378,6 @@ namespace CyveZo.Fuse.Common
         UndisturbedField = 0,
 
         HeadSurface = 1,
-        BTE = HeadSurface
     }
 
     public enum MultiButtonTypes
@@ -450,14 +407,12 @@ namespace CyveZo.Fuse.Common
         ThinTube,
         RITC,
         NONE,
-        Slim_Tube_Open_Fit = ThinTube
     }
 
     public enum NL2Language
     {
         NonTonal,
         Tonal,
-        Unknown = NonTonal
     }
 
     /// <summary>
@@ -541,7 +496,6 @@ namespace CyveZo.Fuse.Common
     {
         _0 = 0,
         _45 = 1,
-        ITE = _0
     }
 
     public enum PairedState
@@ -583,7 +537,6 @@ namespace CyveZo.Fuse.Common
         ManualProgramSwitch,
         VolumeControl,
         VisualIndications,
-        PushButton = ManualProgramSwitch,
         ITESolo = 5,
         Premium,
         OpenParent,
@@ -632,26 +585,7 @@ namespace CyveZo.Fuse.Common
         ThreePowerBands_507090 = 21,
         ThreePowerBands_506580 = 11,
         Unknown = -1,
-        PowerBand110_115_And_130_135 = ThreePowerBands_506580,
-        PowerBand100_105_And_120_125 = ThreePowerBands_507090,
-        PowerBand120_125Single = TwoPowerBands_5080,
-        PowerBand125_130Single = OnePowerBand_65,
-        _96000 = OnePowerBand_65,
-        Two50or80 = TwoPowerBands_5080,
-        Three70or90 = ThreePowerBands_507090,
-        Three65or80 = ThreePowerBands_506580,
-        _5 = OnePowerBand_50,
-        _6 = OnePowerBand_65,
-        _7 = OnePowerBand_70,
-        _8 = OnePowerBand_80,
-        _9 = OnePowerBand_90,
-        _5_8 = TwoPowerBands_5080,
-        _5_7_9 = ThreePowerBands_507090,
-        _5_6_8 = ThreePowerBands_506580,
-        UNKNOWN = Unknown,
-        One = OnePowerBand_65,
         All = 31,
-        FiveCyvezoPowerBands = All,
         _6_7 = 6,
         _7_8_9 = 28,
         ThreePowerBands_50658085 = 64,
@@ -664,7 +598,6 @@ namespace CyveZo.Fuse.Common
         BOOL,
         STRING,
         INT,
-        Boolean = BOOL
     }
 
     public enum ProductSelectionDisplayMode
@@ -673,8 +606,6 @@ namespace CyveZo.Fuse.Common
         DisplayOnConnect,
         DoNotConnect,
         DoNotDisplay,
-        AllModes = Visible,
-        ProductFlowOnly = DisplayOnConnect,
         List = 4
     }
 
@@ -730,9 +661,6 @@ namespace CyveZo.Fuse.Common
         Undefined = -1,
         RECD = 0,
         REUG,
-        Recd = RECD,
-        Reug = REUG,
-        None = Undefined,
         REDD = 2,
         MEDD = 3
     }
@@ -755,7 +683,6 @@ namespace CyveZo.Fuse.Common
         Available = 1,
         LeftSideActive = 2,
         RightSideActive = 3,
-        NoMeasurement = NotAvailable,
         HA1On = 4,
         HA2On = 5
     }
@@ -770,10 +697,6 @@ namespace CyveZo.Fuse.Common
         Start,
         Current,
         EndNone,
-        SatisfyStart = Start,
-        Default = Start,
-        SatisfyCurrent = Current,
-        Normal = EndNone,
         Both,
         Gain,
         MPO,
@@ -907,8 +830,6 @@ namespace CyveZo.Fuse.Common
         User = 0x10,
         Temp = 0x20,
         Pediatrics = 0x40,
-        Application = Platform,
-        PediatricPreferences = Pediatrics,
         Prescribing = 0x80,
         Sales = 0x100
     }
@@ -934,10 +855,6 @@ namespace CyveZo.Fuse.Common
         Speech,
         PureTone,
         Undefined,
-        SPL = PureTone,
-        Normal = Speech,
-        LowerDiscomfortLevels = PureTone,
-        SpeechWeightedNoise = Speech,
         ITU = 3,
         ANSI = 4
     }
@@ -949,20 +866,12 @@ namespace CyveZo.Fuse.Common
         Eighty,
         Seventy,
         Sixty,
-        Percentage60 = Sixty,
-        Percentage70 = Seventy,
-        Percentage80 = Eighty,
-        Percentage90 = Ninety,
-        PercentageDefault = Hundred,
-        PercentageUpperBounds = HunderedAnd10,
-        Original = Hundred
     }
 
     public enum TargetTypes
     {
         REIG,
         REAG,
-        Unassigned = REIG
     }
 
     /// <summary>
@@ -994,9 +903,6 @@ namespace CyveZo.Fuse.Common
         LOUDSPEAKER90DEGREE = 7,
 
         REAL_EAR_SPL = 8,
-        NotMeasured = Undefined,
-        Unknown = Undefined,
-        SoundField = LOUDSPEAKERZERODEGREE
     }
 
     /// <summary>
@@ -1012,7 +918,6 @@ namespace CyveZo.Fuse.Common
         _13,
         _6C5,
         _6C10,
-        L_18 = _13
     }
 
     /// <summary>
@@ -1025,10 +930,6 @@ namespace CyveZo.Fuse.Common
         None = 0,
         Disabled,
         Enabled,
-        NotSet = Undefined,
-        NotAvailable = None,
-        Off = Disabled,
-        Active = Enabled,
         Blended,
         NoneBlended
     }
@@ -1041,6 +942,5 @@ namespace CyveZo.Fuse.Common
         _2MM,
         _3MM,
         Open,
-        Closed = Occluded
     }
 }

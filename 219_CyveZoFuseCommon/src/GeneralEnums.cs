@@ -8,8 +8,6 @@ namespace CyveZo.Fuse.Common
         School,
         Teen,
         None = 4,
-        NONE = None,
-        Off = None,
         Classic = 5,
         Advanced = 6,
         SOLUS = 7,
@@ -49,17 +47,13 @@ namespace CyveZo.Fuse.Common
 
     public enum CommunicationInterfaceType { Wired, Wireless }
 
-    public enum CouplerTypes { InsertionGain, TwoCCGain, Coupler_OES, TwoCC = TwoCCGain, Coupler2cc = TwoCCGain, HA1 = TwoCCGain, DSL = Coupler_OES, RealEar = InsertionGain, Unknown = -1, None = Unknown, HardCase = 3, Clinical = 4, Standard = 5, MSG = 6, Muller = 7, TwoCC2553 = 8, HA7_HA1 = 9, HA2_ = 10 }
+    public enum CouplerTypes { InsertionGain, TwoCCGain, Coupler_OES, Unknown = -1, HardCase = 3, Clinical = 4, Standard = 5, MSG = 6, Muller = 7, TwoCC2553 = 8, HA7_HA1 = 9, HA2_ = 10 }
 
     public enum CurveCompressionMode
     {
         WDRC,
         SemiLinear,
         Linear,
-        Nonlinear = WDRC,
-        Compressed = WDRC,
-        LinearIO = Linear,
-        Standard = WDRC
     }
 
     public enum CurveTypes
@@ -92,45 +86,9 @@ namespace CyveZo.Fuse.Common
         InSituUCL,
         HearingArea,
         SpeechWR,
-        Unknown = Undefined,
-        AirConductionInSitu = InSituAirConduction,
-        LoudnessDiscomfort = LDL,
-        LoudnessDiscomfortInSitu = InSituUCL,
-        MostComfortable = MCL,
-        ACAudiogram = AirConduction,
-        BCAudiogram = BoneConduction,
-        THRESHOLD = AirConduction,
-        UNCOMFORTABLE = UCL,
-        ACTarget = Target,
-        Targets = Target,
-        REMTarget = Target,
-        NAL_NL2 = Target,
-        InsertionGain = Gain,
-        MPOCurve = MPO,
-        OutputCurve = Response,
-        RESPONSE_AFTER_REAR = Response,
-        RemAirCond = AirConduction,
-        RemBoneCond = BoneConduction,
-        MEASURED_RECD = RECD,
-        MEASURED_REUG = REUG,
-        None = Undefined,
-        HorizontalLine = Undefined,
-        Retspl = Offset,
-        BoneConductionReference = Offset,
-        PresentationLevel = Offset,
-        CaCouplerCorr = Offset,
-        CorfigCorrectionCurve = Offset,
-        NaturalEarInputPoint = Offset,
-        SoundOnMicrophoneOutputInputLevel50 = BoneConduction,
         PureTone50dBInputLevelCurveForNAL = 100,
         PureTone50dBInputLevelCurveForNL2 = 101,
         SoundOnSoundPureToneCurveInputLevel50 = 102,
-        InSituAC = InSituAirConduction,
-        WR = SpeechWR,
-        RECDRaw = RECD,
-        REUGRaw = REUG,
-        FittingRuleOffsets = Offset,
-        NotApplicable = Undefined,
         MPOGain = 103,
         OE86db,
         TargetMPO,
@@ -179,12 +137,6 @@ namespace CyveZo.Fuse.Common
         /// All is the sum of every flag (0x030F); a new flag must be added here too.
         /// </summary>
         All = PushButton + Telecoil + DAI + VC + TSG + AVC,
-        Dai = DAI,
-        DynamicAdaptiveImpulseNoiseReduction = DAI,
-        Tel = Telecoil,
-        VolumeControl = VC,
-        SupportsTSG = TSG,
-        AnalogVC = AVC,
         HasDaiWires = 0x0400,
         Isocoupler_Available = 0x0800,
         Program4 = 0x1000
@@ -210,17 +162,6 @@ namespace CyveZo.Fuse.Common
         LEFT_EAR = 1,
         RIGHT_EAR = 2,
         BOTH_EARS = 3,
-        None = NO_EARS,
-        Left = LEFT_EAR,
-        Right = RIGHT_EAR,
-        Both = BOTH_EARS,
-        Undefined = NO_EARS,
-        NONE = NO_EARS,
-        NoSide = NO_EARS,
-        NotSet = NO_EARS,
-        UnDefined = NO_EARS,
-        Unknown = NO_EARS,
-        Binaural = BOTH_EARS,
         HardWire = 4
     }
 
@@ -228,7 +169,6 @@ namespace CyveZo.Fuse.Common
     {
         INCLUDES,
         EXCLUDES,
-        EnvironmentExclude = EXCLUDES
     }
 
     public enum ExpressFitWindowState

@@ -22,10 +22,6 @@ namespace CyveZo.Fuse.Common
         MisMatchAlgo,
         MisMatchAccessories,
         MisMatchMFI,
-        CanBinaural = OK,
-        WirelessWired = MisMatchWireless,
-        DifferentAccessories = MisMatchAccessories,
-        DifferentMFISupportLevel = MisMatchMFI,
         MonauralBothDeviceSelected
     }
 

@@ -276,7 +276,7 @@ namespace CyveZo.Fuse.DataAccessLayer
                     xEleMediaRoot = LoadMediaSoundsXml(elementFileName);
                     if (xEleMediaRoot == null)
                     {
-                        throw new DFuseException("Multimedia File load error", ExceptionSeverity.Error, 0);
+                        throw new DFuseException("Multimedia File load error", ExceptionSeverity.Intermediate, 0);
                     }
                 }
                 else
@@ -284,7 +284,7 @@ namespace CyveZo.Fuse.DataAccessLayer
                     // Resetting the common count here means a later language load trims the whole
                     // sound list, not just the previous language block.
                     _TotalCommonSounds = 0;
-                    throw new DFuseException("Common Sound File missing error!", ExceptionSeverity.Error, 0);
+                    throw new DFuseException("Common Sound File missing error!", ExceptionSeverity.Intermediate, 0);
                 }
             }
             catch (Exception err)
@@ -588,7 +588,7 @@ namespace CyveZo.Fuse.DataAccessLayer
                 // throw, and an empty string is returned.
                 if (listMatch.Count() != 1)
                 {
-                    throw new DFuseException("Media file error, check the Enum element from media file: " + strEnumType, ExceptionSeverity.Error, 0);
+                    throw new DFuseException("Media file error, check the Enum element from media file: " + strEnumType, ExceptionSeverity.Intermediate, 0);
                 }
                 strMapped = listMatch.First();
             }
@@ -848,7 +848,7 @@ namespace CyveZo.Fuse.DataAccessLayer
                         // IL must name an InputLevels member, after trimming. When IL is absent, a
                         // warning is raised above and then Value is read anyway, so the exception
                         // is caught below and the curves parsed so far are returned.
-                        SysCurve curve = new SysCurve() { Type = CurveTypes.FittingRuleOffsets, SoundInputLevel = (InputLevels)Enum.Parse(typeof(InputLevels), offset.Attribute("IL").Value.Trim()) };
+                        SysCurve curve = new SysCurve() { Type = CurveTypes.Offset, SoundInputLevel = (InputLevels)Enum.Parse(typeof(InputLevels), offset.Attribute("IL").Value.Trim()) };
 
                         // Offsets are written as "(path dB)" pairs. Splitting on ')' and dropping
                         // '(' turns "(250 3)(500 -2)" into the points 250→3 and 500→-2. Values

@@ -380,7 +380,7 @@ namespace CyveZo.Fuse.DataAccessLayer
                         }
                         break;
                     default:
-                        throw (new DFuseException("Preference Type Not defined in Preference.pref file.", ExceptionSeverity.Fatal, ErrorCode.FileSchemaMissMatch));
+                        throw (new DFuseException("Preference Type Not defined in Preference.pref file.", ExceptionSeverity.Critical, ErrorCode.FileSchemaMissMatch));
                 }
             }
             catch (Exception ex)
@@ -462,7 +462,7 @@ namespace CyveZo.Fuse.DataAccessLayer
                         XElement ePref = ePrefenceEnum.Current;
                         if (ePref.Attribute("ID") == null || ePref.Attribute("DefaultValue") == null)
                         {
-                            throw new DFuseException("Preference ID or default value is missing", ExceptionSeverity.Fatal, ErrorCode.FileSchemaMissMatch);
+                            throw new DFuseException("Preference ID or default value is missing", ExceptionSeverity.Critical, ErrorCode.FileSchemaMissMatch);
                         }
                         // A Pref not yet in the session is created as a new entry; an existing one
                         // is updated by the current layer.

@@ -45,7 +45,7 @@ namespace CyveZo.Fuse.DataAccessLayer
                     // default. A type outside the four listed gives a null Type value, which makes
                     // the XAttribute constructor throw. A missing default or a non-PreferenceValue
                     // enum default throws NullReferenceException, which the catch below reports.
-                    XElement prefElem = new XElement("Pref", new XAttribute("ID", pref.ID), new XAttribute("Type", pref.Type == PreferenceDataType.ENUM ? "Enum" : (pref.Type == PreferenceDataType.Boolean ? "Boolean" : (pref.Type == PreferenceDataType.INT ? "Int" : (pref.Type == PreferenceDataType.STRING ? "String" : null)))), pref.DefaultValues.ContainsKey(source) ? (new XAttribute("DefaultValue", (pref.Type == PreferenceDataType.Boolean ? Convert.ToBoolean(pref.DefaultValues[source] , System.Globalization.CultureInfo.InvariantCulture) ? "1" : "0" : pref.Type == PreferenceDataType.ENUM ? (pref.DefaultValues[source] as PreferenceValue).ID : pref.DefaultValues[source].ToString()))) : new XAttribute("DefaultValue", (pref.Type == PreferenceDataType.Boolean ? Convert.ToBoolean(pref.DefaultValue , System.Globalization.CultureInfo.InvariantCulture) ? "1" : "0" : pref.Type == PreferenceDataType.ENUM ? (pref.DefaultValue as PreferenceValue).ID : pref.DefaultValue.ToString())), !pref.DefaultValues.ContainsKey(SourcePreference.Prescribing) && !pref.DefaultValues.ContainsKey(SourcePreference.Sales) ? new XElement("Name", pref.Name.StringID > 0 ? new XAttribute("ID", pref.Name.StringID) : new XAttribute("DefaultValue", pref.Name.StringValue)) : null);
+                    XElement prefElem = new XElement("Pref", new XAttribute("ID", pref.ID), new XAttribute("Type", pref.Type == PreferenceDataType.ENUM ? "Enum" : (pref.Type == PreferenceDataType.BOOL ? "Boolean" : (pref.Type == PreferenceDataType.INT ? "Int" : (pref.Type == PreferenceDataType.STRING ? "String" : null)))), pref.DefaultValues.ContainsKey(source) ? (new XAttribute("DefaultValue", (pref.Type == PreferenceDataType.BOOL ? Convert.ToBoolean(pref.DefaultValues[source] , System.Globalization.CultureInfo.InvariantCulture) ? "1" : "0" : pref.Type == PreferenceDataType.ENUM ? (pref.DefaultValues[source] as PreferenceValue).ID : pref.DefaultValues[source].ToString()))) : new XAttribute("DefaultValue", (pref.Type == PreferenceDataType.BOOL ? Convert.ToBoolean(pref.DefaultValue , System.Globalization.CultureInfo.InvariantCulture) ? "1" : "0" : pref.Type == PreferenceDataType.ENUM ? (pref.DefaultValue as PreferenceValue).ID : pref.DefaultValue.ToString())), !pref.DefaultValues.ContainsKey(SourcePreference.Prescribing) && !pref.DefaultValues.ContainsKey(SourcePreference.Sales) ? new XElement("Name", pref.Name.StringID > 0 ? new XAttribute("ID", pref.Name.StringID) : new XAttribute("DefaultValue", pref.Name.StringValue)) : null);
 
                     if (pref.Type == PreferenceDataType.ENUM)
                     {
@@ -164,7 +164,7 @@ namespace CyveZo.Fuse.DataAccessLayer
                 }
                 else
                 {
-                    throw new DFuseException("Response Offset file missing", ExceptionSeverity.Error);
+                    throw new DFuseException("Response Offset file missing", ExceptionSeverity.Intermediate);
                 }
                 result = true;
             }
@@ -190,7 +190,7 @@ namespace CyveZo.Fuse.DataAccessLayer
                 // ResponseOffset is returned.
                 if (brandRelated.Count() != 1)
                 {
-                    throw new DFuseException("ResponseOffset file error, more than one set of data exist for the current brand", ExceptionSeverity.Error);
+                    throw new DFuseException("ResponseOffset file error, more than one set of data exist for the current brand", ExceptionSeverity.Intermediate);
                 }
                 return brandRelated.First();
             }
@@ -452,7 +452,7 @@ namespace CyveZo.Fuse.DataAccessLayer
                 if (RootElement == null)
                 {
                     throw new DFuseException(string.Format("Unable to Find the SuperData Element for the " +
-                                                           "specified algo package [{0}]", name), ExceptionSeverity.Error);
+                                                           "specified algo package [{0}]", name), ExceptionSeverity.Intermediate);
                 }
             }
         }

@@ -111,7 +111,7 @@ namespace CyveZo.Fuse.DataAccessLayer
                 {
                     // The key joins the left or right side so that both ears can be timed apart.
                     // The same key must reach LogTimeStudyEnd.
-                    timeStudyName = this.NoSpaces("Active product data load time") + (activeProductObj.EarSide == EarSide.Left ? "Left Side" : "Right Side");
+                    timeStudyName = this.NoSpaces("Active product data load time") + (activeProductObj.EarSide == EarSide.LEFT_EAR ? "Left Side" : "Right Side");
                     Logger.LogTimeStudyStart(timeStudyName);
                     // The order matters because later loaders read what earlier ones set. Slot
                     // configuration and input levels come first, and environments come before
@@ -468,7 +468,7 @@ namespace CyveZo.Fuse.DataAccessLayer
                 // throw is caught and handled below, so the method itself still returns normally.
                 if (filterElements.Count() < 1)
                 {
-                    throw new CyveZo.Fuse.Support.DFuseException("Error Load SPD, check if Feature has invalid default value", ExceptionSeverity.Fatal, 0);
+                    throw new CyveZo.Fuse.Support.DFuseException("Error Load SPD, check if Feature has invalid default value", ExceptionSeverity.Critical, 0);
                 }
                 else if (filterElements.Count() == 1)
                 {
@@ -546,7 +546,7 @@ namespace CyveZo.Fuse.DataAccessLayer
                 // true is the per-environment FactoryGainType used.
                 bool useFilterTypes = preferenceBool == null || !preferenceBool.Value;
                 // NoneLin is the fallback when no ResetGain preference exists.
-                FactoryGainTypes filterFacGainTypeValue = FactoryGainTypes.NONE;
+                FactoryGainTypes filterFacGainTypeValue = FactoryGainTypes.UnKnown;
 
                 if (useFilterTypes)
                 {

@@ -55,8 +55,8 @@ namespace CyveZo.Fuse.DataAccessLayer
 
             // For a left-side feature, prefix is "Left" and otherPrefix is "Right", and the
             // reverse for the right side.
-            string prefix = featureObj.Side == EarSide.Left ? "Left" : "Right";
-            string otherPrefix = featureObj.Side == EarSide.Right ? "Left" : "Right";
+            string prefix = featureObj.Side == EarSide.LEFT_EAR ? "Left" : "Right";
+            string otherPrefix = featureObj.Side == EarSide.RIGHT_EAR ? "Left" : "Right";
 
             // The part after the first dot is kept, so "Right.Music" becomes "Music". With no dot,
             // IndexOf returns -1 and the whole ID is kept.

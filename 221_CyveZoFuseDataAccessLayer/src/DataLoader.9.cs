@@ -97,7 +97,7 @@ namespace CyveZo.Fuse.DataAccessLayer
             string eventName = string.Empty;
             try
             {
-                eventName = activeProductObj.EarSide == EarSide.Right ? "NewMarketProgramLoadTimeRight" : "NewMarketProgramLoadTimeLeft";
+                eventName = activeProductObj.EarSide == EarSide.RIGHT_EAR ? "NewMarketProgramLoadTimeRight" : "NewMarketProgramLoadTimeLeft";
                 Logger.LogTimeStudyStart(eventName);
 
                 string baseID;
@@ -277,7 +277,7 @@ namespace CyveZo.Fuse.DataAccessLayer
                         // so the slot keeps its previous limit and the caller is not told.
                         if (limits.Count() != 1)
                         {
-                            throw new DFuseException(@"Program Limits from SPD file error", ExceptionSeverity.Major, 0);
+                            throw new DFuseException(@"Program Limits from SPD file error", ExceptionSeverity.Critical, 0);
                         }
 
                         if (programObj != null)
@@ -472,7 +472,7 @@ namespace CyveZo.Fuse.DataAccessLayer
             CurveCollection curves = new CurveCollection();
 
             //determine the curve type
-            CurveTypes type = (strFileType == "ResponseOffsetData" ? CurveTypes.Form : CurveTypes.Unknown);
+            CurveTypes type = (strFileType == "ResponseOffsetData" ? CurveTypes.Form : CurveTypes.Undefined);
             try
             {
                 IEnumerable<XElement> xEleCollection = xEleOffsets.Elements().Where(e => MatchesBR(e, product) && MatchesPP(e, product) && MatchesFF(e, product));
@@ -500,7 +500,7 @@ namespace CyveZo.Fuse.DataAccessLayer
                     }
 
                     //curves without a sound input level become sub curves, the others frame curves
-                    if (curve.Type == CurveTypes.Unknown)
+                    if (curve.Type == CurveTypes.Undefined)
                     {
                         if (curve.SoundInputLevel == InputLevels.Undefined)
                         {

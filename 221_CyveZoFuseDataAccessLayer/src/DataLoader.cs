@@ -515,7 +515,7 @@ namespace CyveZo.Fuse.DataAccessLayer
                 // Check for no algo package loaded
                 if (!_AlgoPackages.Any())
                 {
-                    throw new DFuseException("No algo package loaded", ExceptionSeverity.Error, 1);
+                    throw new DFuseException("No algo package loaded", ExceptionSeverity.Intermediate, 1);
                 }
 
                 // The upgrade list is loaded before the market data is created, and after all
@@ -937,7 +937,7 @@ namespace CyveZo.Fuse.DataAccessLayer
             {
                 if (string.IsNullOrEmpty(this.XmlPath))
                 {
-                    throw new DFuseException("GetDataFileVersionInfo: Xml file path cannnot be null.", ExceptionSeverity.Error, 0);
+                    throw new DFuseException("GetDataFileVersionInfo: Xml file path cannnot be null.", ExceptionSeverity.Intermediate, 0);
                 }
 
                 VersionInfoCollection versionInfoColl = Session.Instance.VersionInfoColl;

@@ -492,7 +492,7 @@ namespace CyveZo.Fuse.DeviceAccessLayer
                 try
                 {
                     // Any side other than Right is treated as Left.
-                    EarSide side = hi.StorageLayout.ProductIdentificationItem.Side == Side.Right ? EarSide.Right : EarSide.Left;
+                    EarSide side = hi.StorageLayout.ProductIdentificationItem.Side == Side.Right ? EarSide.RIGHT_EAR : EarSide.LEFT_EAR;
                     DateTime date = hi.StorageLayout.ProductIdentificationItem.DateModified.Date;
 
                     Dictionary<string, Curve[]> propCurves = new Dictionary<string, Curve[]>();
@@ -526,7 +526,7 @@ namespace CyveZo.Fuse.DeviceAccessLayer
             bool isRaw = false;
             double TaskCount = 0;
             double TotalTasks = 18;
-            string Message = side == EarSide.Left ? "Restoring the left ear instrument ..." : "Restoring the right ear instrument ...";
+            string Message = side == EarSide.LEFT_EAR ? "Restoring the left ear instrument ..." : "Restoring the right ear instrument ...";
             UpdateProgress(++TaskCount, TotalTasks, Message);
             Channel channel = null;
             BackupRestoreStatusMessage retMsg = BackupRestoreStatusMessage.Success;
@@ -773,7 +773,7 @@ namespace CyveZo.Fuse.DeviceAccessLayer
         public BackupRestoreStatusMessage ROCRestoreDeviceFromFileAsync(EarSide side, string FileName, bool RestoreSerialNumber = false)
         {
             BackupRestoreStatusMessage res = BackupRestoreStatusMessage.InProgress;
-            if (!string.IsNullOrWhiteSpace(FileName) && (side == EarSide.Right || side == EarSide.Left))
+            if (!string.IsNullOrWhiteSpace(FileName) && (side == EarSide.RIGHT_EAR || side == EarSide.LEFT_EAR))
             {
                 AsyncManager.Run(
                     new DoWorkEventHandler(ROCPerformRestoreDeviceFromFile),

@@ -88,7 +88,7 @@ namespace CyveZo.Fuse.DeviceAccessLayer
                 // DetectedSide is mapped to the opposite EarSide: a detected Left gives
                 // ConnectedSide Right. GetFullDetectedData and the discovery-completed handler use
                 // the same inverted mapping, so all three must change together.
-                deviceInfo.ConnectedSide = productId.DetectedSide == Side.Left ? EarSide.Right : EarSide.Left;
+                deviceInfo.ConnectedSide = productId.DetectedSide == Side.Left ? EarSide.RIGHT_EAR : EarSide.LEFT_EAR;
             }
             else if (_CommunicationDevice.IsWireless && _DevicesToLookFor != null)
             {
@@ -130,7 +130,7 @@ namespace CyveZo.Fuse.DeviceAccessLayer
             DetectedDevices.Add(device);                       // Add the new renamed device to the detected devices list.
 
             // Update the interface detected device properties.
-            if (device.ConnectedSide.Value == EarSide.Right)
+            if (device.ConnectedSide.Value == EarSide.RIGHT_EAR)
             {
                 RightFullDetectedDevice = device;
             }
@@ -243,7 +243,7 @@ namespace CyveZo.Fuse.DeviceAccessLayer
                         if (e.NetworkNode.DetectedSide != null)
                         {
                             Logger.LogData("-- Device detected on " + (
-                                             (deviceInformation.Value.ConnectedSide == EarSide.Right) ? "right" : "left")  + " ear");
+                                             (deviceInformation.Value.ConnectedSide == EarSide.RIGHT_EAR) ? "right" : "left")  + " ear");
                         }
                         else
                         {
@@ -325,7 +325,7 @@ namespace CyveZo.Fuse.DeviceAccessLayer
                         // device not detected on the other side
                         if (_NodesDiscovered.Count(p => p.DetectedSide == side) == 0)
                         {
-                            var earSide = (side == Side.Left) ? EarSide.Right : EarSide.Left;
+                            var earSide = (side == Side.Left) ? EarSide.RIGHT_EAR : EarSide.LEFT_EAR;
 
                             FuseDoNotBootFlag fuseDoNotBootFlag = FuseDoNotBootFlag.NoFlag;
                             var opositeSideProdId = GetProdIdForDoNotBootFlagDeviceUpdate(earSide, ref fuseDoNotBootFlag);
@@ -343,7 +343,7 @@ namespace CyveZo.Fuse.DeviceAccessLayer
 
                 if (_CommunicationDevice.IsWireless) // for wireless set back platino socket status 
                 {
-                    FittingDongleSetLedStatus(EarSide.Both, FittingDongleStatus.NotConnected);
+                    FittingDongleSetLedStatus(EarSide.BOTH_EARS, FittingDongleStatus.NotConnected);
                 }
 
                 if (e.Canceled)
@@ -411,7 +411,7 @@ namespace CyveZo.Fuse.DeviceAccessLayer
                 // Link the channels of the connected devices before reading the ProductIdentificationData
                 if (_NodesDiscovered != null && _NodesDiscovered.Count() > 0 && _NodesDiscovered.FirstOrDefault(i => i.SerialNumber == serialNumber) != null)
                 {
-                    if (detectedDevice.ConnectedSide == EarSide.Right)
+                    if (detectedDevice.ConnectedSide == EarSide.RIGHT_EAR)
                     {
                         leftProductidentifier = _NodesDiscovered.FirstOrDefault(i => i.SerialNumber == serialNumber);
                     }
@@ -430,11 +430,11 @@ namespace CyveZo.Fuse.DeviceAccessLayer
             detectedDevice.OptionsForDevice = productIdentificationItem.OptionsForDevice;
             if (productIdentificationItem.DetectedSide != null)
             {
-                detectedDevice.ConnectedSide = productIdentificationItem.DetectedSide.Value == Side.Left ? EarSide.Right : EarSide.Left;
+                detectedDevice.ConnectedSide = productIdentificationItem.DetectedSide.Value == Side.Left ? EarSide.RIGHT_EAR : EarSide.LEFT_EAR;
             }
             else
             {
-                detectedDevice.ConnectedSide = productIdentificationItem.Side == Side.Left ? EarSide.Right : EarSide.Left;
+                detectedDevice.ConnectedSide = productIdentificationItem.Side == Side.Left ? EarSide.RIGHT_EAR : EarSide.LEFT_EAR;
             }
 
             detectedDevice.NetworkAddress = productIdentificationItem.NetworkAddress.Address;
@@ -500,7 +500,7 @@ namespace CyveZo.Fuse.DeviceAccessLayer
 
                 if (!File.Exists(fdiFileName))
                 {
-                    throw new DFuseException(String.Format("WriteFDI failed due to File Not Found {0}", fdiFileName), ExceptionSeverity.Major, -1);
+                    throw new DFuseException(String.Format("WriteFDI failed due to File Not Found {0}", fdiFileName), ExceptionSeverity.Critical, -1);
                 }
 
                 xmlReader = StorageLayout.CreateXmlReader(fdiFileName);
@@ -574,11 +574,11 @@ namespace CyveZo.Fuse.DeviceAccessLayer
                             // item at 0x80 throws.
                             if (item.StartAddress < _PageSize)
                             {
-                                throw new DFuseException(String.Format("WriteFDI Error: Layout item {0} is in exclusion list but resides in page Zero and cannot be removed.", exl), ExceptionSeverity.Major, -1);
+                                throw new DFuseException(String.Format("WriteFDI Error: Layout item {0} is in exclusion list but resides in page Zero and cannot be removed.", exl), ExceptionSeverity.Critical, -1);
                             }
                             if (deviceLayout != null && deviceLayout.LayoutItems.ContainsKey(exl) && (deviceLayout.LayoutItems[exl].StartAddress != item.StartAddress))
                             {
-                                throw new DFuseException(String.Format("WriteFDI Error: Layout Item {0} is in exclusion list but is dissimilar from original.", exl), ExceptionSeverity.Major, -1);
+                                throw new DFuseException(String.Format("WriteFDI Error: Layout Item {0} is in exclusion list but is dissimilar from original.", exl), ExceptionSeverity.Critical, -1);
                             }
                             layout.Remove(item);
                         }

@@ -138,7 +138,7 @@ namespace CyveZo.Fuse.DeviceAccessLayer
                 // refuse to boot the application, so this is treated as fatal.
                 if (CheckDoNotBootFlag(channel, doNotBootFlag.StartAddress))
                 {
-                    throw new DFuseException("DoNotBootFlag still set! Lowbat is the probable cause.", ExceptionSeverity.Fatal);
+                    throw new DFuseException("DoNotBootFlag still set! Lowbat is the probable cause.", ExceptionSeverity.Critical);
                 }
 
                 channel.Boot(BootType.Application);
@@ -493,7 +493,7 @@ namespace CyveZo.Fuse.DeviceAccessLayer
             }
             finally
             {
-                Support.Logger.LogTimeStudyEnd("ReadInfoSpace", $"Reading Info Space Time on {(side == EarSide.Right ? "Right" : "Left")} Side");
+                Support.Logger.LogTimeStudyEnd("ReadInfoSpace", $"Reading Info Space Time on {(side == EarSide.RIGHT_EAR ? "Right" : "Left")} Side");
             }
 
             return result;
@@ -524,15 +524,15 @@ namespace CyveZo.Fuse.DeviceAccessLayer
         {
             CommunicationStatusMessage status = CommunicationStatusMessage.Success;
 
-            if (side.ContainsSide(EarSide.Right))
+            if (side.ContainsSide(EarSide.RIGHT_EAR))
             {
-                status = ReadInfoSpace(RightFullDetectedDevice, EarSide.Right);
+                status = ReadInfoSpace(RightFullDetectedDevice, EarSide.RIGHT_EAR);
             }
 
             // The left side is read only if the right side succeeded or was not requested.
-            if (side.ContainsSide(EarSide.Left) && status == CommunicationStatusMessage.Success)
+            if (side.ContainsSide(EarSide.LEFT_EAR) && status == CommunicationStatusMessage.Success)
             {
-                status = ReadInfoSpace(LeftFullDetectedDevice, EarSide.Left);
+                status = ReadInfoSpace(LeftFullDetectedDevice, EarSide.LEFT_EAR);
             }
 
             return new FuseWorkerResult { Result = status };
@@ -713,7 +713,7 @@ namespace CyveZo.Fuse.DeviceAccessLayer
                 {
                     if (CyveZo.Fuse.DomainSupport.Product.GetProductByDeviceName(RightFullDetectedDevice.Value, true).ProductID != rightReconfigureProduct.ProductID)
                     {
-                        result = ReconfigureDevice(EarSide.Right, rightReconfigureProduct, rightNewDeviceName, date, 20, msg);
+                        result = ReconfigureDevice(EarSide.RIGHT_EAR, rightReconfigureProduct, rightNewDeviceName, date, 20, msg);
                     }
                     else
                     {
@@ -731,7 +731,7 @@ namespace CyveZo.Fuse.DeviceAccessLayer
                     // fresh instrument keeps the minimum value, so it is still seen as fresh.
                     if (date != DateTimeOffset.MinValue && _RightProductIdentificationItem.DateModified != DateTimeOffset.MinValue)
                     {
-                        SetDateInDevice(EarSide.Right,date);
+                        SetDateInDevice(EarSide.RIGHT_EAR,date);
                     }
                 }
             }
@@ -745,7 +745,7 @@ namespace CyveZo.Fuse.DeviceAccessLayer
                 {
                     if (CyveZo.Fuse.DomainSupport.Product.GetProductByDeviceName(LeftFullDetectedDevice.Value, true).ProductID != leftReconfigureProduct.ProductID)
                     {
-                        result = ReconfigureDevice(EarSide.Left, leftReconfigureProduct, leftNewDeviceName, date,40, msg);
+                        result = ReconfigureDevice(EarSide.LEFT_EAR, leftReconfigureProduct, leftNewDeviceName, date,40, msg);
                     }
                     else
                     {
@@ -761,7 +761,7 @@ namespace CyveZo.Fuse.DeviceAccessLayer
                 {
                     if (date != DateTimeOffset.MinValue && _LeftProductIdentificationItem.DateModified != DateTimeOffset.MinValue)
                     {
-                        SetDateInDevice(EarSide.Left, date);
+                        SetDateInDevice(EarSide.LEFT_EAR, date);
                     }
                 }
             }
@@ -793,7 +793,7 @@ namespace CyveZo.Fuse.DeviceAccessLayer
             CommunicationStatusMessage result = CommunicationStatusMessage.DriverException;
 
             //Validate side.
-            if (side != EarSide.Right && side != EarSide.Left)
+            if (side != EarSide.RIGHT_EAR && side != EarSide.LEFT_EAR)
             {
                 return result;
             }
@@ -975,11 +975,11 @@ namespace CyveZo.Fuse.DeviceAccessLayer
                 RenameDetectedDeviceName(productIdentificationItem.SerialNumber, newDeviceName, productIdentificationItem.DateModified);
                 // The cached detected device is rebuilt with the new name and a Normal flag, so
                 // later calls see the reconfigured product.
-                if (side == EarSide.Right)
+                if (side == EarSide.RIGHT_EAR)
                 {
                     RightFullDetectedDevice = this.GetFullDeviceInformation(productIdentificationItem, FuseDoNotBootFlag.Normal);
                 }
-                else if (side == EarSide.Left)
+                else if (side == EarSide.LEFT_EAR)
                 {
                     LeftFullDetectedDevice = GetFullDeviceInformation(productIdentificationItem, FuseDoNotBootFlag.Normal);
                 }

@@ -131,12 +131,12 @@ namespace CyveZo.Fuse.DeviceAccessLayer
             // picks the right or left backup made by BackUpDevice.
             switch (side)
             {
-                case EarSide.None:
-                case EarSide.Both:
+                case EarSide.NO_EARS:
+                case EarSide.BOTH_EARS:
                     //Do nothing
                     break;
                 default:
-                    _rawData = (side == EarSide.Right) ? _RAWDfsDataRightUpdated : _RAWDfsDataLeftUpdated;
+                    _rawData = (side == EarSide.RIGHT_EAR) ? _RAWDfsDataRightUpdated : _RAWDfsDataLeftUpdated;
                     break;
             }
             return _rawData;
@@ -148,9 +148,9 @@ namespace CyveZo.Fuse.DeviceAccessLayer
         internal static void ResetUpdatedRawDFSData(EarSide side)
         {
             // Both clears the two sides; Right or Left clears only its own.
-            if(side == EarSide.Both || side == EarSide.Right)
+            if(side == EarSide.BOTH_EARS || side == EarSide.RIGHT_EAR)
                 _RAWDfsDataRightUpdated = string.Empty;
-            if (side == EarSide.Both || side == EarSide.Left)
+            if (side == EarSide.BOTH_EARS || side == EarSide.LEFT_EAR)
                 _RAWDfsDataLeftUpdated = string.Empty;
         }
 
@@ -217,14 +217,14 @@ namespace CyveZo.Fuse.DeviceAccessLayer
         public EarSide DevicesNeedsDeviceUpdate(ref bool deviceUpdateRequired)
         {
             deviceUpdateRequired = false;
-            EarSide sidedevice = EarSide.None;
+            EarSide sidedevice = EarSide.NO_EARS;
 
             if (RightFullDetectedDevice != null)
             {
                 if ((RightFullDetectedDevice.Value.DoNotBootFlag & FuseDoNotBootFlag.DFSVersionIncompatible) == FuseDoNotBootFlag.DFSVersionIncompatible)
                 {
                     deviceUpdateRequired = true;
-                    sidedevice = sidedevice.GetCombinedSide(EarSide.Right);
+                    sidedevice = sidedevice.GetCombinedSide(EarSide.RIGHT_EAR);
                 }
             }
             if (LeftFullDetectedDevice != null)
@@ -232,25 +232,25 @@ namespace CyveZo.Fuse.DeviceAccessLayer
                 if ((LeftFullDetectedDevice.Value.DoNotBootFlag & FuseDoNotBootFlag.DFSVersionIncompatible) == FuseDoNotBootFlag.DFSVersionIncompatible)
                 {
                     deviceUpdateRequired = true;
-                    sidedevice = sidedevice.GetCombinedSide(EarSide.Left);
+                    sidedevice = sidedevice.GetCombinedSide(EarSide.LEFT_EAR);
                 }
             }
             // A value cannot equal both Both and Right, so this condition is always true and the
             // replacement check always runs; GetCombinedSide merges the result into the sides
             // already found.
-            if (sidedevice != EarSide.Both || sidedevice != EarSide.Right)
+            if (sidedevice != EarSide.BOTH_EARS || sidedevice != EarSide.RIGHT_EAR)
             {
                 if (CheckForDeviceUpdate(RightFullDetectedDevice) is Product)
                 {
-                    sidedevice = sidedevice.GetCombinedSide(EarSide.Right);
+                    sidedevice = sidedevice.GetCombinedSide(EarSide.RIGHT_EAR);
                 }
             }
             // As above, always true; the left side is always checked for a replacement product.
-            if (sidedevice != EarSide.Both || sidedevice != EarSide.Left)
+            if (sidedevice != EarSide.BOTH_EARS || sidedevice != EarSide.LEFT_EAR)
             {
                 if (CheckForDeviceUpdate(LeftFullDetectedDevice) is Product)
                 {
-                    sidedevice = sidedevice.GetCombinedSide(EarSide.Left);
+                    sidedevice = sidedevice.GetCombinedSide(EarSide.LEFT_EAR);
                 }
             }
             return sidedevice;
@@ -262,12 +262,12 @@ namespace CyveZo.Fuse.DeviceAccessLayer
         /// </summary>
         public EarSide DevicesNeedsFactoryUpdate()
         {
-            EarSide deviceside = EarSide.None;
+            EarSide deviceside = EarSide.NO_EARS;
             if (RightFullDetectedDevice != null)
             {
                 if ((RightFullDetectedDevice.Value.DoNotBootFlag & FuseDoNotBootFlag.DFSVersionIncompatible) == FuseDoNotBootFlag.DFSVersionIncompatible)
                 {
-                    deviceside = deviceside.GetCombinedSide(EarSide.Right);
+                    deviceside = deviceside.GetCombinedSide(EarSide.RIGHT_EAR);
 
                 }
             }
@@ -275,23 +275,23 @@ namespace CyveZo.Fuse.DeviceAccessLayer
             {
                 if ((LeftFullDetectedDevice.Value.DoNotBootFlag & FuseDoNotBootFlag.DFSVersionIncompatible) == FuseDoNotBootFlag.DFSVersionIncompatible)
                 {
-                    deviceside = deviceside.GetCombinedSide(EarSide.Left);
+                    deviceside = deviceside.GetCombinedSide(EarSide.LEFT_EAR);
                 }
             }
             // Always true, as on the device check. A platform upgrade found here is applied
             // through GetFilteredSide, not GetCombinedSide as in DevicesNeedsDeviceUpdate.
-            if (deviceside != EarSide.Both || deviceside != EarSide.Right)
+            if (deviceside != EarSide.BOTH_EARS || deviceside != EarSide.RIGHT_EAR)
             {
                 if (CheckForPlatformUpdate(RightFullDetectedDevice) is Product)
                 {
-                    deviceside = deviceside.GetFilteredSide(EarSide.Right);
+                    deviceside = deviceside.GetFilteredSide(EarSide.RIGHT_EAR);
                 }
             }
-            if (deviceside != EarSide.Both || deviceside != EarSide.Left)
+            if (deviceside != EarSide.BOTH_EARS || deviceside != EarSide.LEFT_EAR)
             {
                 if (CheckForPlatformUpdate(LeftFullDetectedDevice) is Product)
                 {
-                    deviceside = deviceside.GetFilteredSide(EarSide.Left);
+                    deviceside = deviceside.GetFilteredSide(EarSide.LEFT_EAR);
                 }
             }
 
@@ -353,7 +353,7 @@ namespace CyveZo.Fuse.DeviceAccessLayer
         /// </summary>
         public CommunicationStatusMessage BackUpDevice(EarSide side, DeviceUpdateDataBySide deviceUpdateData)
         {
-            _CurrentDeviceUpdateMessage = side == EarSide.Left ? GetString("5947").StringValue : GetString("5930").StringValue;
+            _CurrentDeviceUpdateMessage = side == EarSide.LEFT_EAR ? GetString("5947").StringValue : GetString("5930").StringValue;
             CommunicationStatusMessage msg = CommunicationStatusMessage.Success;
             // Step 1: Call Associate(HI, null) on the HI object in memory to associate it with the right ear. 
             //Step 2: Call Connect(Communication device Object) on the HI object to instantiate the connection objects 
@@ -395,7 +395,7 @@ namespace CyveZo.Fuse.DeviceAccessLayer
                     if (_NodesDiscovered != null && _NodesDiscovered.Count() > 0 &&
                         _NodesDiscovered.FirstOrDefault(i => i.SerialNumber == deviceUpdateData.DeviceDetected.Value.SerialNumber) != null)
                     {
-                        if (side == EarSide.Right)
+                        if (side == EarSide.RIGHT_EAR)
                         {
                             rightPeerNode = _NodesDiscovered.FirstOrDefault(i => i.SerialNumber == deviceUpdateData.DeviceDetected.Value.SerialNumber);
                         }
@@ -412,7 +412,7 @@ namespace CyveZo.Fuse.DeviceAccessLayer
                     HearingInstrument.ConnectChannels(_CommunicationDevice, rightPeerNode, leftPeerNode);
                     UpdateProgress(taskCount += 1, totalTasks);
 
-                    if (side == EarSide.Right)
+                    if (side == EarSide.RIGHT_EAR)
                     {
                         HearingInstrument.Associate(_CommunicationDevice, _HearingInstrument, null);
                     }
@@ -550,7 +550,7 @@ namespace CyveZo.Fuse.DeviceAccessLayer
                                     _HearingInstrumentProgramTemp.Commands["DfsInitialization.SetInitializationData"].Execute(rawData);
 
                                     //Replacing the currentRawData from Old RAW Data for Restore Device
-                                    if (side == EarSide.Right)
+                                    if (side == EarSide.RIGHT_EAR)
                                         _RAWDfsDataRightUpdated = rawData;
                                     else
                                         _RAWDfsDataLeftUpdated = rawData;
@@ -718,7 +718,7 @@ namespace CyveZo.Fuse.DeviceAccessLayer
         /// </summary>
         public CommunicationStatusMessage RestoreDevice(EarSide side, DeviceUpdateDataBySide deviceUpdateData)
         {
-            _CurrentDeviceUpdateMessage = side == EarSide.Left ? GetString("5948").StringValue : GetString("5942").StringValue;
+            _CurrentDeviceUpdateMessage = side == EarSide.LEFT_EAR ? GetString("5948").StringValue : GetString("5942").StringValue;
             CommunicationStatusMessage msg = CommunicationStatusMessage.Success;
 
             try

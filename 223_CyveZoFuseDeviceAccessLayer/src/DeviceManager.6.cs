@@ -25,7 +25,7 @@ namespace CyveZo.Fuse.DeviceAccessLayer
         {
             // None and Both are ignored because one instrument can be bound to exactly one ear
             // field.
-            if (instrument != null && side != EarSide.None && side != EarSide.Both)
+            if (instrument != null && side != EarSide.NO_EARS && side != EarSide.BOTH_EARS)
             {
                 HearingInstrument hearingInstrument = ((RatatoskProduct)instrument).HearingInstrument;
                 if (hearingInstrument != null)
@@ -33,12 +33,12 @@ namespace CyveZo.Fuse.DeviceAccessLayer
                     ((RatatoskProduct)instrument).InstrumentSide = side;
                     // Only the product's own HearingInstrument is stored, replacing any instrument
                     // already held for that ear.
-                    if (side == EarSide.Right)
+                    if (side == EarSide.RIGHT_EAR)
                     {
                         _RightHearingInstrument = null;
                         _RightHearingInstrument = hearingInstrument;
                     }
-                    else if (side == EarSide.Left)
+                    else if (side == EarSide.LEFT_EAR)
                     {
                         _LeftHearingInstrument = null;
                         _LeftHearingInstrument = hearingInstrument;
@@ -55,12 +55,12 @@ namespace CyveZo.Fuse.DeviceAccessLayer
         public void DestroyHI(EarSide side)
         {
             // ContainsSide lets Both clear each ear in turn.
-            if (side.ContainsSide(EarSide.Right))
+            if (side.ContainsSide(EarSide.RIGHT_EAR))
             {
                 _RightHearingInstrument = null;
             }
 
-            if (side.ContainsSide(EarSide.Left))
+            if (side.ContainsSide(EarSide.LEFT_EAR))
             {
                 _LeftHearingInstrument = null;
             }
@@ -72,16 +72,16 @@ namespace CyveZo.Fuse.DeviceAccessLayer
             // Each side removes its own detected entry and identification; the LED update below
             // runs even when nothing was found.
             DetectedDeviceInformation? detectedDeviceInformation = null;
-            if (side.ContainsSide(EarSide.Right))
+            if (side.ContainsSide(EarSide.RIGHT_EAR))
             {
-                detectedDeviceInformation = GetDetectedDevice(EarSide.Right);
+                detectedDeviceInformation = GetDetectedDevice(EarSide.RIGHT_EAR);
                 if (detectedDeviceInformation.HasValue) DetectedDevices.Remove(detectedDeviceInformation.Value);
                 RightFullDetectedDevice = null;
                 _RightProductIdentificationItem = null;
             }
-            if (side.ContainsSide(EarSide.Left))
+            if (side.ContainsSide(EarSide.LEFT_EAR))
             {
-                detectedDeviceInformation = GetDetectedDevice(EarSide.Left);
+                detectedDeviceInformation = GetDetectedDevice(EarSide.LEFT_EAR);
                 if (detectedDeviceInformation.HasValue) DetectedDevices.Remove(detectedDeviceInformation.Value);
                 LeftFullDetectedDevice = null;
                 _LeftProductIdentificationItem = null;
@@ -92,23 +92,23 @@ namespace CyveZo.Fuse.DeviceAccessLayer
         /// <summary>  Gets the detected side  </summary>
         public EarSide GetDetectedSide()
         {
-            EarSide side = EarSide.None;
+            EarSide side = EarSide.NO_EARS;
             // Starts from None and adds each side that has a full detected device, so both present
             // gives the combined side.
             if (RightFullDetectedDevice != null)
-                side = side.GetCombinedSide(EarSide.Right);
+                side = side.GetCombinedSide(EarSide.RIGHT_EAR);
             if (LeftFullDetectedDevice != null)
-                side = side.GetCombinedSide(EarSide.Left);
+                side = side.GetCombinedSide(EarSide.LEFT_EAR);
             return side;
         }
 
         private HearingInstrument GetHearingInstrument(EarSide side)
         {
-            if (side == EarSide.Right)
+            if (side == EarSide.RIGHT_EAR)
             {
                 return _RightHearingInstrument;
             }
-            if (side == EarSide.Left)
+            if (side == EarSide.LEFT_EAR)
             {
                 return _LeftHearingInstrument;
             }
@@ -162,7 +162,7 @@ namespace CyveZo.Fuse.DeviceAccessLayer
             HearingInstrument hearingInstrument = CreateHearingInstrument(driver);
             if (hearingInstrument != null)
             {
-                return (IRatatoskProduct)new RatatoskProduct(EarSide.None, hearingInstrument, driver);
+                return (IRatatoskProduct)new RatatoskProduct(EarSide.NO_EARS, hearingInstrument, driver);
             }
             return null;
         }
@@ -174,11 +174,11 @@ namespace CyveZo.Fuse.DeviceAccessLayer
         private IRatatoskProduct CreateRatatoskProduct(EarSide side, string driver)
         {
             HearingInstrument instrument = CreateHearingInstrument(driver);
-            if (side == EarSide.Right)
+            if (side == EarSide.RIGHT_EAR)
             {
                 _RightHearingInstrument = instrument;
             }
-            else if (side == EarSide.Left)
+            else if (side == EarSide.LEFT_EAR)
             {
                 _LeftHearingInstrument = instrument;
             }
@@ -197,11 +197,11 @@ namespace CyveZo.Fuse.DeviceAccessLayer
         private IRatatoskProduct CreateRatatoskProduct(EarSide side, Guid cdiID)
         {
             HearingInstrument instrument = CreateHearingInstrument(cdiID);
-            if (side == EarSide.Right)
+            if (side == EarSide.RIGHT_EAR)
             {
                 _RightHearingInstrument = instrument;
             }
-            else if (side == EarSide.Left)
+            else if (side == EarSide.LEFT_EAR)
             {
                 _LeftHearingInstrument = instrument;
             }
@@ -222,10 +222,10 @@ namespace CyveZo.Fuse.DeviceAccessLayer
         {
             // Both is split into two single-side calls so one ear's failure is handled without
             // skipping the other.
-            if (side == EarSide.Both)
+            if (side == EarSide.BOTH_EARS)
             {
-                StopBeeping(EarSide.Right);
-                StopBeeping(EarSide.Left);
+                StopBeeping(EarSide.RIGHT_EAR);
+                StopBeeping(EarSide.LEFT_EAR);
             }
             else
             {
@@ -334,7 +334,7 @@ namespace CyveZo.Fuse.DeviceAccessLayer
 
         private FuseDoNotBootFlag DetectDoNotBootFlag(EarSide side)
         {
-            FuseDoNotBootFlag doNotBootFlag = FuseDoNotBootFlag.None;
+            FuseDoNotBootFlag doNotBootFlag = FuseDoNotBootFlag.BootOk;
             var channel = RatatoskProduct.CreateChannel(_CommunicationDevice, side);
             doNotBootFlag = (FuseDoNotBootFlag)ReadDoNotBootFlagLayoutItem(channel).GetInt16(0);
             // Any stored value at or above REASON_MAX is out of range and is forced to
@@ -353,7 +353,7 @@ namespace CyveZo.Fuse.DeviceAccessLayer
             byte[] data = new byte[2];
             channel.Read(_NvramName, address, data);
             // Any non-zero 16-bit value counts as set; only None reads as clear.
-            return BitConverter.ToInt16(data, 0) != (int)FuseDoNotBootFlag.None;
+            return BitConverter.ToInt16(data, 0) != (int)FuseDoNotBootFlag.BootOk;
         }
         #endregion
 
@@ -719,7 +719,7 @@ namespace CyveZo.Fuse.DeviceAccessLayer
                             {
                                 // Change setting to tell dongle is not opened
                                 _FittingDongleOpened = false;
-                                FittingDongleSetLedStatus(EarSide.Both, FittingDongleStatus.ConnectedHicHip);
+                                FittingDongleSetLedStatus(EarSide.BOTH_EARS, FittingDongleStatus.ConnectedHicHip);
                             }//if
                         }//if
                         _PreviousUsedCommunicatonDeviceName = _CommunicationDevice.CommunicationDeviceId.Name;
@@ -738,7 +738,7 @@ namespace CyveZo.Fuse.DeviceAccessLayer
         {
             // Each call reboots one ear; Both and None are rejected here and split by
             // RebootDevices.
-            if (side == EarSide.Both || side == EarSide.None)
+            if (side == EarSide.BOTH_EARS || side == EarSide.NO_EARS)
                 return;
             Logger.LogTimeStudyStart("booting Device");
             try
@@ -753,7 +753,7 @@ namespace CyveZo.Fuse.DeviceAccessLayer
             }
             finally
             {
-                Logger.LogTimeStudyEnd("booting Device", string.Format("Booting Device on {0} Side", side == EarSide.Right ? "Right" : "Left"));
+                Logger.LogTimeStudyEnd("booting Device", string.Format("Booting Device on {0} Side", side == EarSide.RIGHT_EAR ? "Right" : "Left"));
             }
         }
 
@@ -779,14 +779,14 @@ namespace CyveZo.Fuse.DeviceAccessLayer
                 }
 
                 // The left ear is rebooted before the right.
-                if (side.ContainsSide(EarSide.Left))
+                if (side.ContainsSide(EarSide.LEFT_EAR))
                 {
-                    RebootDevice(EarSide.Left, bootType);
+                    RebootDevice(EarSide.LEFT_EAR, bootType);
                 }
 
-                if (side.ContainsSide(EarSide.Right))
+                if (side.ContainsSide(EarSide.RIGHT_EAR))
                 {
-                    RebootDevice(EarSide.Right, bootType);
+                    RebootDevice(EarSide.RIGHT_EAR, bootType);
                 }
                 FittingDongleSetLedStatus(side, FittingDongleStatus.ConnectedHicHip);
             }//try
@@ -890,7 +890,7 @@ namespace CyveZo.Fuse.DeviceAccessLayer
         /// <param name="status">new status</param>
         public void FittingDongleSetLedStatus(EarSide earSide, FittingDongleStatus status)
         {
-            if (earSide == EarSide.None)
+            if (earSide == EarSide.NO_EARS)
                 return;
             // LEDs are left alone while a device refresh is pending, since the current device may
             // be stale.
@@ -898,10 +898,10 @@ namespace CyveZo.Fuse.DeviceAccessLayer
                 return;
             // Idle with Both is not split, because its signal is sent without a side and applies
             // to the whole dongle.
-            if (earSide == EarSide.Both && status != FittingDongleStatus.Idle)
+            if (earSide == EarSide.BOTH_EARS && status != FittingDongleStatus.Idle)
             {
-                FittingDongleSetLedStatus(EarSide.Right, status);
-                FittingDongleSetLedStatus(EarSide.Left, status);
+                FittingDongleSetLedStatus(EarSide.RIGHT_EAR, status);
+                FittingDongleSetLedStatus(EarSide.LEFT_EAR, status);
                 return;
             }
 
@@ -914,7 +914,7 @@ namespace CyveZo.Fuse.DeviceAccessLayer
 
                     // Anything other than Right, including Both with Idle, maps to the left side
                     // value, which the side-less Idle call ignores.
-                    if (earSide == EarSide.Right)
+                    if (earSide == EarSide.RIGHT_EAR)
                         side = Side.Right;
                     else
                         side = Side.Left;

@@ -27,15 +27,15 @@ namespace CyveZo.Fuse.DeviceAccessLayer
             if (Hi == null || channel == null)
                 return BackupRestoreStatusMessage.Unknown;
 
-            IProductIdentifier productIdentifierRight = side == EarSide.Right ? productIdentification : null;
-            IProductIdentifier productIdentifierLeft = side == EarSide.Left ? productIdentification : null;
+            IProductIdentifier productIdentifierRight = side == EarSide.RIGHT_EAR ? productIdentification : null;
+            IProductIdentifier productIdentifierLeft = side == EarSide.LEFT_EAR ? productIdentification : null;
 
             // The identification is passed only for the side being backed up; the other side gets
             // null.
             UpdateProgress(++TaskCount, TotalTask, "Conecting channel");
             HearingInstrument.ConnectChannels(_CommunicationDevice, productIdentifierRight, productIdentifierLeft);
             UpdateProgress(++TaskCount, TotalTask, "Associating channel");
-            if (side == EarSide.Right)
+            if (side == EarSide.RIGHT_EAR)
                 HearingInstrument.Associate(_CommunicationDevice, Hi, null);
             else
                 HearingInstrument.Associate(_CommunicationDevice, null, Hi);
@@ -46,7 +46,7 @@ namespace CyveZo.Fuse.DeviceAccessLayer
                 return BackupRestoreStatusMessage.Failed;
 
             // check battery
-            if(CheckLowBat(channel, Hi) != CommunicationStatusMessage.OK)
+            if(CheckLowBat(channel, Hi) != CommunicationStatusMessage.Success)
                 return BackupRestoreStatusMessage.LowBat;
             UpdateProgress(TaskCount, TotalTask, "Battery OK");
 
@@ -54,7 +54,7 @@ namespace CyveZo.Fuse.DeviceAccessLayer
             if (CheckBootFlag)
             {
                 FuseDoNotBootFlag bootFlag = DetectDoNotBootFlag(side);
-                if (bootFlag != FuseDoNotBootFlag.None)
+                if (bootFlag != FuseDoNotBootFlag.BootOk)
                 {
                     UpdateProgress(TaskCount, TotalTask, "BootFlag not OK" + bootFlag.ToString());
                     return BackupRestoreStatusMessage.BootFlag;
@@ -202,7 +202,7 @@ namespace CyveZo.Fuse.DeviceAccessLayer
         {
             ProductIdentificationItem productIdentification = null;
 
-            Ratatosk.Side detectedSide = side == EarSide.Right ? CyveZo.Ratatosk.Side.Right : CyveZo.Ratatosk.Side.Left;
+            Ratatosk.Side detectedSide = side == EarSide.RIGHT_EAR ? CyveZo.Ratatosk.Side.Right : CyveZo.Ratatosk.Side.Left;
 
             if (channel != null)
             {
@@ -220,7 +220,7 @@ namespace CyveZo.Fuse.DeviceAccessLayer
             // The communication device is set even for None or Both, in which case no channel is
             // made and null is returned.
             SetCommunicationDevice("SpeedLink:0");
-            if (side != EarSide.None && side != EarSide.Both)
+            if (side != EarSide.NO_EARS && side != EarSide.BOTH_EARS)
             {
                 channel = RatatoskProduct.CreateChannel(_CommunicationDevice, side);
                 if (channel != null)
@@ -235,7 +235,7 @@ namespace CyveZo.Fuse.DeviceAccessLayer
         private BackupRestoreStatusMessage ROCBackUpDeviceToFile(EarSide side, string FileName)
         {
             BackupRestoreStatusMessage BackupRestoreStatus = BackupRestoreStatusMessage.OK;
-            string ProcesssString = side == EarSide.Left ? "Backing up the left ear instrument ..." : "Backing up the right ear instrument ...";
+            string ProcesssString = side == EarSide.LEFT_EAR ? "Backing up the left ear instrument ..." : "Backing up the right ear instrument ...";
             HearingInstrument HearingInstrument = null;
 
             // TotalTask is fixed, so adding or removing UpdateProgress increments requires
@@ -458,7 +458,7 @@ namespace CyveZo.Fuse.DeviceAccessLayer
             if (string.IsNullOrWhiteSpace(FileName))
                 return BackupRestoreStatusMessage.NoFileName;
 
-            if (side == EarSide.Left || side == EarSide.Right)
+            if (side == EarSide.LEFT_EAR || side == EarSide.RIGHT_EAR)
             {
                 if (File.Exists(FileName))
                     return BackupRestoreStatusMessage.FileExisting;

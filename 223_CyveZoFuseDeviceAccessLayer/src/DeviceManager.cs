@@ -138,9 +138,9 @@ namespace CyveZo.Fuse.DeviceAccessLayer
 
             try
             {
-                if((earSide != null) && (earSide == EarSide.Left || earSide == EarSide.Right))
+                if((earSide != null) && (earSide == EarSide.LEFT_EAR || earSide == EarSide.RIGHT_EAR))
                 {
-                    CyveZo.Ratatosk.Side side = (earSide == EarSide.Right) ? Side.Right : Side.Left;
+                    CyveZo.Ratatosk.Side side = (earSide == EarSide.RIGHT_EAR) ? Side.Right : Side.Left;
                     accessories = HearingInstrument.ReadPairingTable(side);
                 }
                 else
@@ -163,12 +163,12 @@ namespace CyveZo.Fuse.DeviceAccessLayer
             CyveZo.Ratatosk.Side side = CyveZo.Ratatosk.Side.Right; // setting default Side.
             HearingInstrument hearingInstrument = null;
 
-            if (earSide == EarSide.Right)
+            if (earSide == EarSide.RIGHT_EAR)
             {
                 hearingInstrument = HearingInstrument.Right;
                 side = CyveZo.Ratatosk.Side.Right;
             }
-            else if (earSide == EarSide.Left)
+            else if (earSide == EarSide.LEFT_EAR)
             {
                 hearingInstrument = HearingInstrument.Left;
                 side = CyveZo.Ratatosk.Side.Left;
@@ -177,9 +177,9 @@ namespace CyveZo.Fuse.DeviceAccessLayer
             // Passing on only when earSide has the None flag set. HasFlag(None) is true only if
             // None is the zero value, so an unexpected side still leaves hearingInstrument null
             // and side Right, and the table that gets written is an empty list.
-            if (!earSide.HasFlag(EarSide.None))
+            if (!earSide.HasFlag(EarSide.NO_EARS))
             {
-                throw new DFuseException("ResetPairingTable - Illegal Accessory side", ExceptionSeverity.Error, -1);
+                throw new DFuseException("ResetPairingTable - Illegal Accessory side", ExceptionSeverity.Intermediate, -1);
             }
 
             IEnumerable<Accessory> accessories = null;
@@ -243,7 +243,7 @@ namespace CyveZo.Fuse.DeviceAccessLayer
                 // passes that exception to the handler, so nothing is written and the caller gets
                 // no error.
                 accessories = ConvertDomainAccessoriesToRatoatoskList(Accessories);
-                HearingInstrumentProgram ActiveProgram = ((side == EarSide.Right) ? _RightHearingInstrument?.Program : _LeftHearingInstrument?.Program);
+                HearingInstrumentProgram ActiveProgram = ((side == EarSide.RIGHT_EAR) ? _RightHearingInstrument?.Program : _LeftHearingInstrument?.Program);
                 // The command is run only when the active program for that side exists and exposes
                 // the accessory layout command. Otherwise the call does nothing at all.
                 if ((ActiveProgram != null) && (ActiveProgram.Commands[_CmdWirelessConfigurationAccessoryUpdate] != null))

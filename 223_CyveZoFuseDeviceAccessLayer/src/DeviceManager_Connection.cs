@@ -17,7 +17,7 @@ namespace CyveZo.Fuse.DeviceAccessLayer
     {
         #region Public Methods
 
-        public CommunicationStatusMessage AssociateDevices(EarSide simulateSide = EarSide.None)
+        public CommunicationStatusMessage AssociateDevices(EarSide simulateSide = EarSide.NO_EARS)
         {
             CommunicationStatusMessage result = CommunicationStatusMessage.ErrorAttachingDevice;
 
@@ -46,16 +46,16 @@ namespace CyveZo.Fuse.DeviceAccessLayer
                 else
                 {
                     // A monaural simulation of one side skips linking that side's instrument.
-                    if (_LeftProductIdentificationItem != null && _LeftHearingInstrument != null && simulateSide != EarSide.Left)
+                    if (_LeftProductIdentificationItem != null && _LeftHearingInstrument != null && simulateSide != EarSide.LEFT_EAR)
                     {
                         HearingInstrument.Associate(_CommunicationDevice, null, _LeftHearingInstrument);
                     }
-                    if (_RightProductIdentificationItem != null && _RightHearingInstrument != null && simulateSide != EarSide.Right)
+                    if (_RightProductIdentificationItem != null && _RightHearingInstrument != null && simulateSide != EarSide.RIGHT_EAR)
                     {
                         HearingInstrument.Associate(_CommunicationDevice, _RightHearingInstrument, null);
                     }
                 }
-                result = CommunicationStatusMessage.OK;
+                result = CommunicationStatusMessage.Success;
             }
             return result;
         }
@@ -70,7 +70,7 @@ namespace CyveZo.Fuse.DeviceAccessLayer
         /// Used to reconnect back to the logged devices.  Will be mainly used for wireless devices.
         /// </summary>
         /// <param name="side">Option ear side to reconnect.  Default is both.</param>
-        public void ReconnectAsync(EarSide side = EarSide.None)
+        public void ReconnectAsync(EarSide side = EarSide.NO_EARS)
         {
             // The flag must be set before the connection runs, because ConnectChannels reads it on
             // failure to decide whether to keep the detected devices.
@@ -122,7 +122,7 @@ namespace CyveZo.Fuse.DeviceAccessLayer
         /// <returns></returns>
         private CommunicationStatusMessage ConnectChannels(List<DetectedDeviceInformation?> listDevices)
         {
-            var result = CommunicationStatusMessage.OK;
+            var result = CommunicationStatusMessage.Success;
             // Cleared before connecting so the boot state is established afresh for this
             // connection attempt.
             DeviceBooted = false;
@@ -155,11 +155,11 @@ namespace CyveZo.Fuse.DeviceAccessLayer
                     rightSerial = rightProduct?.SerialNumber;
                 }
 
-                EarSide connectedSide = EarSide.None;
+                EarSide connectedSide = EarSide.NO_EARS;
                 var productSet = HearingInstrument.ConnectChannels(_CommunicationDevice, rightProduct, leftProduct);
 
-                var doNotBootFlagRight = FuseDoNotBootFlag.None;
-                var doNotBootFlagLeft = FuseDoNotBootFlag.None;
+                var doNotBootFlagRight = FuseDoNotBootFlag.BootOk;
+                var doNotBootFlagLeft = FuseDoNotBootFlag.BootOk;
 
                 // Connect the Right side product if it is present
                 if (!string.IsNullOrEmpty(rightSerial) && rightProduct != null)
@@ -176,7 +176,7 @@ namespace CyveZo.Fuse.DeviceAccessLayer
                     }
                     else
                     {
-                        var detectedProductIdentification = HearingInstrument.DetectProductIdentification(RatatoskProduct.CreateChannel(_CommunicationDevice, EarSide.Right));
+                        var detectedProductIdentification = HearingInstrument.DetectProductIdentification(RatatoskProduct.CreateChannel(_CommunicationDevice, EarSide.RIGHT_EAR));
 
                         if (detectedProductIdentification.SerialNumber == productIdentification.SerialNumber)
                         {
@@ -191,8 +191,8 @@ namespace CyveZo.Fuse.DeviceAccessLayer
 
                     if (_RightProductIdentificationItem != null)
                     {
-                        doNotBootFlagRight = DetectDoNotBootFlag(EarSide.Right);
-                        connectedSide = connectedSide.GetCombinedSide(EarSide.Right);
+                        doNotBootFlagRight = DetectDoNotBootFlag(EarSide.RIGHT_EAR);
+                        connectedSide = connectedSide.GetCombinedSide(EarSide.RIGHT_EAR);
                     }
                 }
                 else
@@ -213,7 +213,7 @@ namespace CyveZo.Fuse.DeviceAccessLayer
                     }
                     else
                     {
-                        var detectedProductIdentification = HearingInstrument.DetectProductIdentification(RatatoskProduct.CreateChannel(_CommunicationDevice, EarSide.Left));
+                        var detectedProductIdentification = HearingInstrument.DetectProductIdentification(RatatoskProduct.CreateChannel(_CommunicationDevice, EarSide.LEFT_EAR));
 
                         if (detectedProductIdentification.SerialNumber == productIdentification.SerialNumber)
                         {
@@ -228,8 +228,8 @@ namespace CyveZo.Fuse.DeviceAccessLayer
 
                     if (_LeftProductIdentificationItem != null)
                     {
-                        doNotBootFlagLeft = DetectDoNotBootFlag(EarSide.Left);
-                        connectedSide = connectedSide.GetCombinedSide(EarSide.Left);
+                        doNotBootFlagLeft = DetectDoNotBootFlag(EarSide.LEFT_EAR);
+                        connectedSide = connectedSide.GetCombinedSide(EarSide.LEFT_EAR);
                     }
                 }
                 else
@@ -285,7 +285,7 @@ namespace CyveZo.Fuse.DeviceAccessLayer
             // wired channel of each side.
             if (_CommunicationDevice.IsWireless)
             {
-                return CommunicationStatusMessage.OK;
+                return CommunicationStatusMessage.Success;
             }
 
             var result = true;
@@ -293,17 +293,17 @@ namespace CyveZo.Fuse.DeviceAccessLayer
             // combined with AND, so any mismatch gives an error.
             var sideToCheck = GetDetectedSide().GetFilteredSide(connectedSide);
 
-            if (sideToCheck.ContainsSide(EarSide.Right))
+            if (sideToCheck.ContainsSide(EarSide.RIGHT_EAR))
             {
-                result &= VerifyDevice(EarSide.Right);
+                result &= VerifyDevice(EarSide.RIGHT_EAR);
             }
 
-            if (sideToCheck.ContainsSide(EarSide.Left))
+            if (sideToCheck.ContainsSide(EarSide.LEFT_EAR))
             {
-                result &= VerifyDevice(EarSide.Left);
+                result &= VerifyDevice(EarSide.LEFT_EAR);
             }
 
-            return result ? CommunicationStatusMessage.OK : CommunicationStatusMessage.ErrorAttachingDevice;
+            return result ? CommunicationStatusMessage.Success : CommunicationStatusMessage.ErrorAttachingDevice;
         }
 
         private bool VerifyDevice(EarSide side)
@@ -354,7 +354,7 @@ namespace CyveZo.Fuse.DeviceAccessLayer
                 return CommunicationStatusMessage.ErrorAttachingDevice;
             }
 
-            var result = CommunicationStatusMessage.OK;
+            var result = CommunicationStatusMessage.Success;
             // Starts as true and is ANDed with each side's CheckConnection result; if a check
             // throws, it is set to false, which forces the wireless link to be re-established
             // below.
@@ -364,12 +364,12 @@ namespace CyveZo.Fuse.DeviceAccessLayer
             {
                 if (isCommunicationDown && HearingInstrument.Right != null)
                 {
-                    Channel channel = RatatoskProduct.CreateChannel(_CommunicationDevice, EarSide.Right);
+                    Channel channel = RatatoskProduct.CreateChannel(_CommunicationDevice, EarSide.RIGHT_EAR);
                     isCommunicationDown &= channel.CheckConnection();
                 }
                 if (isCommunicationDown && HearingInstrument.Left != null)
                 {
-                    Channel channel = RatatoskProduct.CreateChannel(_CommunicationDevice, EarSide.Left);
+                    Channel channel = RatatoskProduct.CreateChannel(_CommunicationDevice, EarSide.LEFT_EAR);
                     isCommunicationDown &= channel.CheckConnection();
                 }
             }
@@ -390,9 +390,9 @@ namespace CyveZo.Fuse.DeviceAccessLayer
                 // I don't want to lose or redetect the left and right hearing instruments if the serial numbers are the same
                 CheckDetectedDeviceValues();
 
-                RatatoskInstrumentPrograms.ResetRunningProgramField(EarSide.Both);
+                RatatoskInstrumentPrograms.ResetRunningProgramField(EarSide.BOTH_EARS);
 
-                StopBeeping(EarSide.Both);
+                StopBeeping(EarSide.BOTH_EARS);
             }
             catch (CommunicationException)
             {
@@ -413,9 +413,9 @@ namespace CyveZo.Fuse.DeviceAccessLayer
             return result;
         }
 
-        private void CheckDetectedDeviceValues(EarSide side = EarSide.Both)
+        private void CheckDetectedDeviceValues(EarSide side = EarSide.BOTH_EARS)
         {
-            if (side.ContainsSide(EarSide.Right))
+            if (side.ContainsSide(EarSide.RIGHT_EAR))
             {
                 if (RightFullDetectedDevice == null && HearingInstrument.Right != null && HearingInstrument.Right.IsConnected)
                 {
@@ -430,7 +430,7 @@ namespace CyveZo.Fuse.DeviceAccessLayer
                     }
                 }
             }
-            if (side.ContainsSide(EarSide.Left))
+            if (side.ContainsSide(EarSide.LEFT_EAR))
             {
                 if (LeftFullDetectedDevice == null && HearingInstrument.Left != null && HearingInstrument.Left.IsConnected)
                 {
@@ -465,7 +465,7 @@ namespace CyveZo.Fuse.DeviceAccessLayer
         /// when that flag is set.</param>
         /// <returns></returns>
         private DetectedDeviceInformation? GetFullDeviceInformation(ProductIdentificationItem productIdentification,
-                                                                FuseDoNotBootFlag doNotBootFlag = FuseDoNotBootFlag.None)
+                                                                FuseDoNotBootFlag doNotBootFlag = FuseDoNotBootFlag.BootOk)
         {
             // A missing identification yields null, which callers use to mean that no device is
             // present on that side.
@@ -486,11 +486,11 @@ namespace CyveZo.Fuse.DeviceAccessLayer
             // the aid.
             if (productIdentification.DetectedSide != null)
             {
-                fullProductIdentification.ConnectedSide = (productIdentification.DetectedSide.Value == Side.Right) ? EarSide.Right : EarSide.Left;
+                fullProductIdentification.ConnectedSide = (productIdentification.DetectedSide.Value == Side.Right) ? EarSide.RIGHT_EAR : EarSide.LEFT_EAR;
             }
             else
             {
-                fullProductIdentification.ConnectedSide = (productIdentification.Side == Side.Right) ? EarSide.Right : EarSide.Left;
+                fullProductIdentification.ConnectedSide = (productIdentification.Side == Side.Right) ? EarSide.RIGHT_EAR : EarSide.LEFT_EAR;
             }
 
             // An other-network address of zero means the aid is not paired; otherwise the pairing
@@ -519,9 +519,9 @@ namespace CyveZo.Fuse.DeviceAccessLayer
             ProductIdentificationItem item = null;
 
             // Both and None do not name a single ear, so they return null.
-            if (side != EarSide.Both && side != EarSide.None)
+            if (side != EarSide.BOTH_EARS && side != EarSide.NO_EARS)
             {
-                item = side == EarSide.Right ? _RightProductIdentificationItem : _LeftProductIdentificationItem;
+                item = side == EarSide.RIGHT_EAR ? _RightProductIdentificationItem : _LeftProductIdentificationItem;
             }
             
             return item;
@@ -570,11 +570,11 @@ namespace CyveZo.Fuse.DeviceAccessLayer
         }
 
         public CommunicationStatusMessage DetectAsync(List<DetectedDeviceInformation> devicesToLookFor, int? discoveryTime = null,
-                                                      EarSide connectedSide = EarSide.None, bool clearDevices = true)
+                                                      EarSide connectedSide = EarSide.NO_EARS, bool clearDevices = true)
         {
             _DevicesToLookFor = devicesToLookFor;
 
-            var result = CommunicationStatusMessage.OK;
+            var result = CommunicationStatusMessage.Success;
 
             var timeout = DiscoveryTime;
 
@@ -586,11 +586,11 @@ namespace CyveZo.Fuse.DeviceAccessLayer
                     // searching for specific devices.
                     if (devicesToLookFor == null || devicesToLookFor.Count == 0)
                     {
-                        FittingDongleSetLedStatus(EarSide.Both, FittingDongleStatus.Purple);
+                        FittingDongleSetLedStatus(EarSide.BOTH_EARS, FittingDongleStatus.Purple);
                     }
                     else
                     {
-                        FittingDongleSetLedStatus(EarSide.Both, FittingDongleStatus.BlinkingPurpleA);
+                        FittingDongleSetLedStatus(EarSide.BOTH_EARS, FittingDongleStatus.BlinkingPurpleA);
                     }
 
                     if (discoveryTime != null)
@@ -615,8 +615,8 @@ namespace CyveZo.Fuse.DeviceAccessLayer
                     }
                     else
                     {
-                        RatatoskInstrumentPrograms.ResetRunningProgramField(EarSide.Right);
-                        RatatoskInstrumentPrograms.ResetRunningProgramField(EarSide.Left);
+                        RatatoskInstrumentPrograms.ResetRunningProgramField(EarSide.RIGHT_EAR);
+                        RatatoskInstrumentPrograms.ResetRunningProgramField(EarSide.LEFT_EAR);
                         HearingInstrument.Detect(_CommunicationDevice);
                     }
                 }
@@ -656,18 +656,18 @@ namespace CyveZo.Fuse.DeviceAccessLayer
             IProductIdentifier rightNode = null;
             IProductIdentifier leftNode = null;
 
-            if (connectedSide.ContainsSide(EarSide.Right))
+            if (connectedSide.ContainsSide(EarSide.RIGHT_EAR))
             {
-                rightDdi = GetDetectedDevice(EarSide.Right);
+                rightDdi = GetDetectedDevice(EarSide.RIGHT_EAR);
                 if (rightDdi != null)
                 {
                     rightNode = _NodesDiscovered.FirstOrDefault(p => p.SerialNumber == rightDdi.Value.SerialNumber);
                 }
             }
             
-            if (connectedSide.ContainsSide(EarSide.Left))
+            if (connectedSide.ContainsSide(EarSide.LEFT_EAR))
             {
-                leftDdi = GetDetectedDevice(EarSide.Left);
+                leftDdi = GetDetectedDevice(EarSide.LEFT_EAR);
                 if (leftDdi != null)
                 {
                     leftNode = _NodesDiscovered.FirstOrDefault(p => p.SerialNumber == leftDdi.Value.SerialNumber);
@@ -706,11 +706,11 @@ namespace CyveZo.Fuse.DeviceAccessLayer
                 if (HearingInstrument.IsDetectBusy)
                 {
                     HearingInstrument.CancbrilaNixt();
-                    FittingDongleSetLedStatus(EarSide.Both, FittingDongleStatus.BlueDefault);
+                    FittingDongleSetLedStatus(EarSide.BOTH_EARS, FittingDongleStatus.BlueDefault);
                 }
 
                 // Indicate that the communication device is no longer attempting to detect hearing instruments
-                FittingDongleSetLedStatus(EarSide.Both, FittingDongleStatus.BlueDefault);
+                FittingDongleSetLedStatus(EarSide.BOTH_EARS, FittingDongleStatus.BlueDefault);
             }
             catch (Exception ex)
             {

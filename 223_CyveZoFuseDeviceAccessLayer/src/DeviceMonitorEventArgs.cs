@@ -53,7 +53,7 @@ namespace CyveZo.Fuse.DeviceAccessLayer
         public SignalStrengthEventArgs(EarSide side, int signalStrength)
         {
             // Only a single ear is accepted, because a signal strength belongs to one side.
-            if (EarSide.Undefined == side || EarSide.Binaural == side)
+            if (EarSide.NO_EARS == side || EarSide.BOTH_EARS == side)
             {
                 throw new ArgumentException(string.Format("Cannot pass {0} for side parameter.", side));
             }

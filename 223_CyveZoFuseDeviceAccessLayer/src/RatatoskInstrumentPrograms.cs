@@ -47,7 +47,7 @@ namespace CyveZo.Fuse.DeviceAccessLayer
         /// </summary>
         private static HearingInstrumentProgram _RunningProgramLeft = null;
         private static HearingInstrumentProgram _RunningProgramRight = null;
-        private static EarSide _SyncBlockedSide = EarSide.None;
+        private static EarSide _SyncBlockedSide = EarSide.NO_EARS;
         /// <summary>
         /// Arguments of the last debounced Synchronize call, consumed when the timer elapses.
         /// </summary>
@@ -83,7 +83,7 @@ namespace CyveZo.Fuse.DeviceAccessLayer
         /// </summary>
         public static void BlockSynchronization()
         {
-            BlockSynchronization(EarSide.Both);
+            BlockSynchronization(EarSide.BOTH_EARS);
         }
 
         /// <summary>
@@ -92,19 +92,19 @@ namespace CyveZo.Fuse.DeviceAccessLayer
         /// </summary>
         public static void BlockSynchronization(EarSide side)
         {
-            if (side.ContainsSide(EarSide.Right))
+            if (side.ContainsSide(EarSide.RIGHT_EAR))
             {
                 lock (SyncLockRight)
                 {
-                    _SyncBlockedSide = _SyncBlockedSide.GetCombinedSide(EarSide.Right);
+                    _SyncBlockedSide = _SyncBlockedSide.GetCombinedSide(EarSide.RIGHT_EAR);
                 }
             }
 
-            if (side.ContainsSide(EarSide.Left))
+            if (side.ContainsSide(EarSide.LEFT_EAR))
             {
                 lock (SyncLockLeft)
                 {
-                    _SyncBlockedSide = _SyncBlockedSide.GetCombinedSide(EarSide.Left);
+                    _SyncBlockedSide = _SyncBlockedSide.GetCombinedSide(EarSide.LEFT_EAR);
                 }
             }
 
@@ -113,7 +113,7 @@ namespace CyveZo.Fuse.DeviceAccessLayer
 
         public static void UnblockSynchronization()
         {
-            UnblockSynchronization(EarSide.Both);
+            UnblockSynchronization(EarSide.BOTH_EARS);
         }
 
         /// <summary>
@@ -122,7 +122,7 @@ namespace CyveZo.Fuse.DeviceAccessLayer
         /// </summary>
         public static void UnblockSynchronization(EarSide side)
         {
-            if (_SyncBlockedSide != EarSide.None)
+            if (_SyncBlockedSide != EarSide.NO_EARS)
             {
                 Logger.LogDebugData("Unblocking Synchronization " + side.ToString(), false);
                 _SyncBlockedSide = _SyncBlockedSide.GetFilteredSide(side);
@@ -153,7 +153,7 @@ namespace CyveZo.Fuse.DeviceAccessLayer
             {
                 // Any side other than Right counts as Left, the same mapping used throughout this
                 // class.
-                EarSide side = channel.Side == Side.Right ? EarSide.Right : EarSide.Left;
+                EarSide side = channel.Side == Side.Right ? EarSide.RIGHT_EAR : EarSide.LEFT_EAR;
 
                 if (_SyncBlockedSide.ContainsSide(side))
                 {
@@ -206,12 +206,12 @@ namespace CyveZo.Fuse.DeviceAccessLayer
         /// </summary>
         internal static void ResetRunningProgramField(EarSide side)
         {
-            if (side.ContainsSide(EarSide.Right))
+            if (side.ContainsSide(EarSide.RIGHT_EAR))
             {
                 _RunningProgramRight = null;
             }
 
-            if (side.ContainsSide(EarSide.Left))
+            if (side.ContainsSide(EarSide.LEFT_EAR))
             {
                 _RunningProgramLeft = null;
             }
@@ -568,7 +568,7 @@ namespace CyveZo.Fuse.DeviceAccessLayer
             {
                 // Errors are reported and never rethrown, so timer and background callers do not
                 // fail.
-                ExceptionHandler.HandleException(new DFuseException(string.Format("Failed to Synchronize the {1} Program: [{0}]", ex.Message, channel.Side.ToString()), ExceptionSeverity.Normal, ExceptionImpact.Setup, ex));
+                ExceptionHandler.HandleException(new DFuseException(string.Format("Failed to Synchronize the {1} Program: [{0}]", ex.Message, channel.Side.ToString()), ExceptionSeverity.Intermediate, ExceptionImpact.Setup, ex));
             }
             finally
             {
@@ -610,7 +610,7 @@ namespace CyveZo.Fuse.DeviceAccessLayer
             {
                 if (program.Commands.ContainsKey(CommandName) == false)
                 {
-                    throw new DFuseException("Failed to execute the command " + CommandName + ". It does not exist on the program", ExceptionSeverity.Normal, ExceptionImpact.Setup);
+                    throw new DFuseException("Failed to execute the command " + CommandName + ". It does not exist on the program", ExceptionSeverity.Intermediate, ExceptionImpact.Setup);
                 }
                 else
                 {
@@ -635,7 +635,7 @@ namespace CyveZo.Fuse.DeviceAccessLayer
                         }
                         catch (Exception commandException)
                         {
-                            throw new DFuseException("Unable to execute command " + CommandName + " on program.", ExceptionSeverity.Normal, ExceptionImpact.Setup, commandException);
+                            throw new DFuseException("Unable to execute command " + CommandName + " on program.", ExceptionSeverity.Intermediate, ExceptionImpact.Setup, commandException);
                         }
                     }
                     else
@@ -646,7 +646,7 @@ namespace CyveZo.Fuse.DeviceAccessLayer
                         }
                         catch (Exception commandException)
                         {
-                            throw new DFuseException("Unable to execute command " + CommandName + " on program.", ExceptionSeverity.Normal, ExceptionImpact.Setup, commandException);
+                            throw new DFuseException("Unable to execute command " + CommandName + " on program.", ExceptionSeverity.Intermediate, ExceptionImpact.Setup, commandException);
                         }
                     }
                 }
@@ -691,11 +691,11 @@ namespace CyveZo.Fuse.DeviceAccessLayer
         /// </summary>
         private EarSide GetEarSideFromChannel(Channel channel)
         {
-            EarSide side = EarSide.None;
+            EarSide side = EarSide.NO_EARS;
 
             if (channel != null)
             {
-                side = channel.Side == Side.Right ? EarSide.Right : EarSide.Left;
+                side = channel.Side == Side.Right ? EarSide.RIGHT_EAR : EarSide.LEFT_EAR;
             }
 
             return side;
@@ -703,13 +703,13 @@ namespace CyveZo.Fuse.DeviceAccessLayer
 
         private void SetRunningProgram(EarSide side, HearingInstrumentProgram program)
         {
-            if (side == EarSide.Right)
+            if (side == EarSide.RIGHT_EAR)
             {
                 _RunningProgramRight = program;
                 return;
             }
 
-            if (side == EarSide.Left)
+            if (side == EarSide.LEFT_EAR)
             {
                 _RunningProgramLeft = program;
             }
@@ -719,11 +719,11 @@ namespace CyveZo.Fuse.DeviceAccessLayer
         {
             HearingInstrumentProgram program = null;
 
-            if (side == EarSide.Right)
+            if (side == EarSide.RIGHT_EAR)
             {
                 program = _RunningProgramRight;
             }
-            else if (side == EarSide.Left)
+            else if (side == EarSide.LEFT_EAR)
             {
                 program = _RunningProgramLeft;
             }

@@ -55,7 +55,7 @@ namespace CyveZo.Fuse.DeviceAccessLayer
             catch (Exception)
             {
                 ExceptionHandler.HandleException(ExceptionFactory.DFuseException("Unable to create feature property '" + propertyID + "'.  HI property not valid for this product.", 
-                    ExceptionSeverity.Normal, ExceptionImpact.Setup));
+                    ExceptionSeverity.Intermediate, ExceptionImpact.Setup));
 
                 return null;
             }

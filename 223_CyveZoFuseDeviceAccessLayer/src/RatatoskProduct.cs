@@ -1464,7 +1464,7 @@ namespace CyveZo.Fuse.DeviceAccessLayer
             try
             {
                 if (!this._HearingInstrument.Commands.ContainsKey(CommandName))
-                    throw new CyveZo.Fuse.Support.DFuseException(string.Format("Failed to execute the command {0}. It does not exist on the hearing Instrument.", CommandName), CyveZo.Fuse.Support.ExceptionSeverity.Error, 0);
+                    throw new CyveZo.Fuse.Support.DFuseException(string.Format("Failed to execute the command {0}. It does not exist on the hearing Instrument.", CommandName), CyveZo.Fuse.Support.ExceptionSeverity.Intermediate, 0);
 
                 if (this._Channel != null)
                 {
@@ -1503,7 +1503,7 @@ namespace CyveZo.Fuse.DeviceAccessLayer
                         // raising an error.
                         if (CommandName == "LowBatHandler.IsBatteryOk")//PSYD Low Bat bug (see 110146, 111058). 
                             return true;//Ignore it - assume battery is Ok. This can also occur in Nike DFS, but we can ignore because InitData is the only command used.
-                        throw new CyveZo.Fuse.Support.DFuseException(string.Format("Unable to execute command {0} on hearing instrument - side: {1}.", CommandName, _Channel.Side.ToString()), CyveZo.Fuse.Support.ExceptionSeverity.Error, 0, ex);
+                        throw new CyveZo.Fuse.Support.DFuseException(string.Format("Unable to execute command {0} on hearing instrument - side: {1}.", CommandName, _Channel.Side.ToString()), CyveZo.Fuse.Support.ExceptionSeverity.Intermediate, 0, ex);
                     }
                     finally
                     {
@@ -1560,7 +1560,7 @@ namespace CyveZo.Fuse.DeviceAccessLayer
 
         static internal CyveZo.Ratatosk.Channel CreateChannel(CyveZo.Ratatosk.Communication.CommunicationDevice CommDevice, CyveZo.Fuse.Common.EarSide side)
         {
-            return CyveZo.Ratatosk.Channel.CreateChannel(CommDevice, (side == CyveZo.Fuse.Common.EarSide.Right) ? CyveZo.Ratatosk.Side.Right : CyveZo.Ratatosk.Side.Left);
+            return CyveZo.Ratatosk.Channel.CreateChannel(CommDevice, (side == CyveZo.Fuse.Common.EarSide.RIGHT_EAR) ? CyveZo.Ratatosk.Side.Right : CyveZo.Ratatosk.Side.Left);
         }
 
         private CyveZo.Fuse.Common.CommunicationStatusMessage SetupChannel()

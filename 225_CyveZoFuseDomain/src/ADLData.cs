@@ -211,7 +211,7 @@ namespace CyveZo.Fuse.Domain
             {
                 // Only one ear per call is accepted, because the product lookups and the per-ear
                 // observation keys depend on a single side.
-                if (side == EarSide.NotSet || side == EarSide.Binaural)
+                if (side == EarSide.NO_EARS || side == EarSide.BOTH_EARS)
                     throw new ArgumentException("CalculateObservations only accepts Left or Right ear values");
 
                 Side = side;
@@ -443,18 +443,18 @@ namespace CyveZo.Fuse.Domain
             {
                 // Needs both ears fitted; for a single device there is nothing to compare, so the
                 // test is silent.
-                if (_Session.GetActiveProduct(EarSide.Right) != null
-                    && _Session.GetActiveProduct(EarSide.Left) != null)
+                if (_Session.GetActiveProduct(EarSide.RIGHT_EAR) != null
+                    && _Session.GetActiveProduct(EarSide.LEFT_EAR) != null)
                 {                    
-                    ADLData adlDatRight = GetADLData(EarSide.Right);
-                    ADLData adlDatLeft = GetADLData(EarSide.Left);
+                    ADLData adlDatRight = GetADLData(EarSide.RIGHT_EAR);
+                    ADLData adlDatLeft = GetADLData(EarSide.LEFT_EAR);
 
                     // Data that is missing for one side counts as zero hours of use.
                     int usageTimeRight = (adlDatRight != null) ? adlDatRight.TotalUsageHours : 0;
                     int usageTimeLeft = (adlDatLeft != null) ? adlDatLeft.TotalUsageHours : 0;
 
                     //Right HI is OpenDevice
-                    if (side == EarSide.Right)
+                    if (side == EarSide.RIGHT_EAR)
                     {
                        // Runs twice with the open-device flag inverted, so exactly one of the two
                        // string ids applies for a given device type. The order of the two usage
@@ -477,7 +477,7 @@ namespace CyveZo.Fuse.Domain
                     }
                     //---------------------------------------------------------------
                     //Left HI is OpenDevice
-                    if (side == EarSide.Left)
+                    if (side == EarSide.LEFT_EAR)
                     {
                         ADLTests.TestFirstSideUsedMoreThanTheSecond(this.Observations, 
                                                                      this.Parameters, 

@@ -103,7 +103,7 @@ namespace CyveZo.Fuse.Domain
                             // keeps the previous session value for that ear.
                             if (thresolds != null)
                             {
-                                if (EarSide == EarSide.Left)
+                                if (EarSide == EarSide.LEFT_EAR)
                                 {
                                     // The Type is set on the session's old curve object, which is
                                     // then replaced by thresolds, so the new curve does not get
@@ -120,7 +120,7 @@ namespace CyveZo.Fuse.Domain
 
                             if (ucl != null)
                             {
-                                if (EarSide == EarSide.Left)
+                                if (EarSide == EarSide.LEFT_EAR)
                                 {
                                     Session.Instance.LeftEstimatedUCL = ucl;
                                 }
@@ -132,7 +132,7 @@ namespace CyveZo.Fuse.Domain
 
                             if (hlList != null)
                             {
-                                if (EarSide == EarSide.Left)
+                                if (EarSide == EarSide.LEFT_EAR)
                                 {
                                     Session.Instance.LeftHearingLossLevelInDBSPL = hlList;
                                 }
@@ -263,7 +263,7 @@ namespace CyveZo.Fuse.Domain
                 {
                     // The environment is reset only for accessory slots or when a client fitting
                     // mode is active. Inactive slots always get a new program.
-                    if (isAccessoryReset || Session.Instance.ClientFittingMode != ClientFittingMode.NONE)
+                    if (isAccessoryReset || Session.Instance.ClientFittingMode != ClientFittingMode.None)
                     {
                         ps.ResetEnvironment();
                     }
@@ -942,7 +942,7 @@ namespace CyveZo.Fuse.Domain
             bool returnValue = true;
             if(_FrameWorkController != null)
             {
-                if(side != EarSide.None && side != EarSide.HardWire)
+                if(side != EarSide.NO_EARS && side != EarSide.HardWire)
                 {
                     returnValue = _FrameWorkController.IsHIFresh(EarSide);
                 }

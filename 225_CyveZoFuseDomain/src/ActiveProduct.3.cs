@@ -115,7 +115,7 @@ namespace CyveZo.Fuse.Domain
             // program. Programs still in initial fit, or lacking the feature, are skipped. A tie
             // counts as NoneBlended: for example, 2 on and 2 off gives NoneBlended, while 3 on and
             // 2 off gives Blended. A product without VolumeControl returns None.
-            VCState vcs = VCState.NotAvailable;
+            VCState vcs = VCState.None;
             int nrVCOn = 0;
             int nrVCOff = 0;
             if (HasFeature("VolumeControl"))
@@ -613,9 +613,9 @@ namespace CyveZo.Fuse.Domain
         {
             if (slots != null)
             {
-                bool hasDAI = HasDeviceOption(DeviceOptions.Dai);
+                bool hasDAI = HasDeviceOption(DeviceOptions.DAI);
                 bool hasTel = HasDeviceOption(DeviceOptions.Telecoil);
-                bool hasVol = HasDeviceOption(DeviceOptions.VolumeControl);
+                bool hasVol = HasDeviceOption(DeviceOptions.VC);
                 foreach (ProgramSlot ps in slots)
                 {
                     foreach (Environment env in ps.Environments)

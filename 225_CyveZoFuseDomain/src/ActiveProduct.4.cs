@@ -56,7 +56,7 @@ namespace CyveZo.Fuse.Domain
         /// </summary>
         public PowerBands GetCurveConfiguration()
         {
-            var curveConfiguration = PowerBands.Two50or80;
+            var curveConfiguration = PowerBands.TwoPowerBands_5080;
 
             if (InputLevels.Count == 3)
             {
@@ -67,29 +67,29 @@ namespace CyveZo.Fuse.Domain
                     var powerLevel = InputLevels[i];
                     switch (powerLevel)
                     {
-                        case CyveZo.Fuse.Common.InputLevels.SixtyFiveDBSPL:
-                        case CyveZo.Fuse.Common.InputLevels.EightyDBSPL:
+                        case CyveZo.Fuse.Common.InputLevels.DB65:
+                        case CyveZo.Fuse.Common.InputLevels.DB80:
                             // 65 or 80 MC's
-                            curveConfiguration = PowerBands.Three65or80;
+                            curveConfiguration = PowerBands.ThreePowerBands_506580;
                             break;
-                        case CyveZo.Fuse.Common.InputLevels.SeventyDBSPL:
-                        case CyveZo.Fuse.Common.InputLevels.NintyDBSPL:
+                        case CyveZo.Fuse.Common.InputLevels.DB70:
+                        case CyveZo.Fuse.Common.InputLevels.DB90:
                             // 70 or 90 MC's
-                            curveConfiguration = PowerBands.Three70or90;
+                            curveConfiguration = PowerBands.ThreePowerBands_507090;
                             break;
                         default:
-                            curveConfiguration = PowerBands.Three70or90;
+                            curveConfiguration = PowerBands.ThreePowerBands_507090;
                             break;
                     }
                 }
             }
             else if (InputLevels.Count == 2)
             {
-                curveConfiguration = PowerBands.Two50or80;
+                curveConfiguration = PowerBands.TwoPowerBands_5080;
             }
             else
             {
-                curveConfiguration = PowerBands.One;
+                curveConfiguration = PowerBands.OnePowerBand_65;
             }
             return curveConfiguration;
         }
@@ -150,14 +150,14 @@ namespace CyveZo.Fuse.Domain
                 var driverOptions = ProductStore.AvailableOptions;
                 var deviceType = ProductStore.ShellType;
 
-                this._FrameWorkController.SetIdentificationField(this.EarSide, Common.IdentificationInfo.DeviceOption, ProductStore.AvailableOptions);
+                this._FrameWorkController.SetIdentificationField(this.EarSide, Common.IdentificationInfo.Options, ProductStore.AvailableOptions);
                 // A random non-negative value, from 0 to Int32.MaxValue-1, is written as the model
                 // identifier each time this runs.
                 var modelIdentifier = new Random().Next(Int32.MaxValue);
                 this._FrameWorkController.SetIdentificationField(this.EarSide, Common.IdentificationInfo.ModelIdentifier, modelIdentifier.ToString());
                 if (ProductStore.IsWireless)
                 {
-                    this._FrameWorkController.SetIdentificationField(this.EarSide, Common.IdentificationInfo.WirelessAddress, null);
+                    this._FrameWorkController.SetIdentificationField(this.EarSide, Common.IdentificationInfo.NetworkAddress, null);
                     this._FrameWorkController.SetIdentificationField(this.EarSide, Common.IdentificationInfo.WirelessProtocol, 0);
                 }
                 // ProgramPhase is written last, after the other identification fields.
@@ -221,7 +221,7 @@ namespace CyveZo.Fuse.Domain
                 SysCurve curve90DB = null;
                 SysCurve curve80DB = null;
 
-                curve50DB = Session.Instance.SpeechWeightedOffsets.SpeechWeightedNoise.Offsets.GetCurveByInputLevel(CyveZo.Fuse.Common.InputLevels.FiftyDBSPL);
+                curve50DB = Session.Instance.SpeechWeightedOffsets.SpeechWeightedNoise.Offsets.GetCurveByInputLevel(CyveZo.Fuse.Common.InputLevels.DB50);
                 if (curve50DB == null)
                 {
                     Logger.LogData("Speech Weighted Offsets curve for 50dbSPL Input Curve was not loaded for the product");
@@ -232,17 +232,17 @@ namespace CyveZo.Fuse.Domain
                 // changed. Otherwise the method returns without a partial update.
                 switch (CurveConfig)
                 {
-                    case PowerBands.Two50or80:
-                    case PowerBands.Three65or80:
-                        curve80DB = Session.Instance.SpeechWeightedOffsets.SpeechWeightedNoise.Offsets.GetCurveByInputLevel(CyveZo.Fuse.Common.InputLevels.EightyDBSPL);
+                    case PowerBands.TwoPowerBands_5080:
+                    case PowerBands.ThreePowerBands_506580:
+                        curve80DB = Session.Instance.SpeechWeightedOffsets.SpeechWeightedNoise.Offsets.GetCurveByInputLevel(CyveZo.Fuse.Common.InputLevels.DB80);
                         if (curve80DB == null)
                         {
                             Logger.LogData("Speech Weighted Offsets curve for 80dbSPL Input Curve was not loaded for the product");
                             return;
                         }
-                        if (CurveConfig == PowerBands.Three65or80)
+                        if (CurveConfig == PowerBands.ThreePowerBands_506580)
                         {
-                            curve65DB = Session.Instance.SpeechWeightedOffsets.SpeechWeightedNoise.Offsets.GetCurveByInputLevel(CyveZo.Fuse.Common.InputLevels.SixtyFiveDBSPL);
+                            curve65DB = Session.Instance.SpeechWeightedOffsets.SpeechWeightedNoise.Offsets.GetCurveByInputLevel(CyveZo.Fuse.Common.InputLevels.DB65);
                             if (curve65DB == null)
                             {
                                 Logger.LogData("Speech Weighted Offsets curve for 65dbSPL Input Curve was not loaded for the product");
@@ -250,9 +250,9 @@ namespace CyveZo.Fuse.Domain
                             }
                         }
                         break;
-                    case PowerBands.Three70or90:
-                        curve70DB = Session.Instance.SpeechWeightedOffsets.SpeechWeightedNoise.Offsets.GetCurveByInputLevel(CyveZo.Fuse.Common.InputLevels.SeventyDBSPL);
-                        curve90DB = Session.Instance.SpeechWeightedOffsets.SpeechWeightedNoise.Offsets.GetCurveByInputLevel(CyveZo.Fuse.Common.InputLevels.NintyDBSPL);
+                    case PowerBands.ThreePowerBands_507090:
+                        curve70DB = Session.Instance.SpeechWeightedOffsets.SpeechWeightedNoise.Offsets.GetCurveByInputLevel(CyveZo.Fuse.Common.InputLevels.DB70);
+                        curve90DB = Session.Instance.SpeechWeightedOffsets.SpeechWeightedNoise.Offsets.GetCurveByInputLevel(CyveZo.Fuse.Common.InputLevels.DB90);
                         if (curve70DB == null || curve90DB == null)
                         {
                             Logger.LogData("Speech Weighted Offsets curve for 70dbSPL or 90dbSPL Input Curve was not loaded for the product");
@@ -261,12 +261,12 @@ namespace CyveZo.Fuse.Domain
                         break;
                     // A single band has no second input level to build a slope from, so the
                     // collection is left unchanged.
-                    case PowerBands.One:
+                    case PowerBands.OnePowerBand_65:
                         Logger.LogData("Puretone to Speech cannot be possible for One Power Band(65 dbSPL Input) Products at this time");
                         return;
                 }
                 CurveTypes referenceCurveType = CurveTypes.FrequencyGain;
-                SysCurve curve50 = curve.GetCurveByInputLevel(CyveZo.Fuse.Common.InputLevels.FiftyDBSPL);
+                SysCurve curve50 = curve.GetCurveByInputLevel(CyveZo.Fuse.Common.InputLevels.DB50);
                 SysCurve diffCurve = null;
                 if (curve50 != null)
                 {
@@ -305,25 +305,25 @@ namespace CyveZo.Fuse.Domain
                     double gainValue90DB = 0;
                     double diffValue = 0;
 
-                    gainValue50DB = curve.GetCurveByInputLevel(CyveZo.Fuse.Common.InputLevels.FiftyDBSPL)[freq];
+                    gainValue50DB = curve.GetCurveByInputLevel(CyveZo.Fuse.Common.InputLevels.DB50)[freq];
 
-                    if (CurveConfig == PowerBands.Three70or90)
+                    if (CurveConfig == PowerBands.ThreePowerBands_507090)
                     {
-                        gainValue70DB = curve.GetCurveByInputLevel(CyveZo.Fuse.Common.InputLevels.SeventyDBSPL)[freq];
-                        gainValue90DB = curve.GetCurveByInputLevel(CyveZo.Fuse.Common.InputLevels.NintyDBSPL)[freq];
+                        gainValue70DB = curve.GetCurveByInputLevel(CyveZo.Fuse.Common.InputLevels.DB70)[freq];
+                        gainValue90DB = curve.GetCurveByInputLevel(CyveZo.Fuse.Common.InputLevels.DB90)[freq];
                         // Three-band case with the 70 and 90 dB SPL curves: the 20 dB gap between
                         // the 50 and 70 inputs sets the slope. Each offset scales the gain
                         // difference between the lower input and this one. For example, 50 dB gain
                         // 30 and 70 dB gain 24 give a difference of 6. An offset of 10 then gives
                         // 24 - 6*10/20 = 21 at 70 dB.
-                        curve.GetCurveByInputLevel(CyveZo.Fuse.Common.InputLevels.SeventyDBSPL)[freq] = gainValue70DB - (gainValue50DB - gainValue70DB) * curve70DB[freq] / 20;
+                        curve.GetCurveByInputLevel(CyveZo.Fuse.Common.InputLevels.DB70)[freq] = gainValue70DB - (gainValue50DB - gainValue70DB) * curve70DB[freq] / 20;
                         // The 90 dB curve uses the 70/90 slope. gainValue70DB still holds the
                         // value read before the line above overwrote the curve, so the original
                         // gains drive every step.
-                        curve.GetCurveByInputLevel(CyveZo.Fuse.Common.InputLevels.NintyDBSPL)[freq] = gainValue90DB - (gainValue70DB - gainValue90DB) * curve90DB[freq] / 20;
+                        curve.GetCurveByInputLevel(CyveZo.Fuse.Common.InputLevels.DB90)[freq] = gainValue90DB - (gainValue70DB - gainValue90DB) * curve90DB[freq] / 20;
                         // The 50 dB curve is rewritten last, because the two lines above still
                         // need its original value through gainValue50DB.
-                        curve.GetCurveByInputLevel(CyveZo.Fuse.Common.InputLevels.FiftyDBSPL)[freq] = gainValue50DB - (gainValue50DB - gainValue70DB) * curve50DB[freq] / 20;
+                        curve.GetCurveByInputLevel(CyveZo.Fuse.Common.InputLevels.DB50)[freq] = gainValue50DB - (gainValue50DB - gainValue70DB) * curve50DB[freq] / 20;
                         if (diffCurve != null)
                         {
                             // This repeats the new 50 dB value minus the original, so the curve
@@ -335,17 +335,17 @@ namespace CyveZo.Fuse.Domain
                             diffCurve.Pairs.Add(freq, new SysCurvePoint(freq, diffValue));
                         }
                     }
-                    else if (CurveConfig == PowerBands.Three65or80)
+                    else if (CurveConfig == PowerBands.ThreePowerBands_506580)
                     {
-                        gainValue65DB = curve.GetCurveByInputLevel(CyveZo.Fuse.Common.InputLevels.SixtyFiveDBSPL)[freq];
-                        gainValue80DB = curve.GetCurveByInputLevel(CyveZo.Fuse.Common.InputLevels.EightyDBSPL)[freq];
+                        gainValue65DB = curve.GetCurveByInputLevel(CyveZo.Fuse.Common.InputLevels.DB65)[freq];
+                        gainValue80DB = curve.GetCurveByInputLevel(CyveZo.Fuse.Common.InputLevels.DB80)[freq];
                         // This is the 65/80 layout, so the 50 to 65 gap is 15 dB and the divisor
                         // changes to match.
-                        curve.GetCurveByInputLevel(CyveZo.Fuse.Common.InputLevels.SixtyFiveDBSPL)[freq] = gainValue65DB - (gainValue50DB - gainValue65DB) * curve65DB[freq] / 15;
+                        curve.GetCurveByInputLevel(CyveZo.Fuse.Common.InputLevels.DB65)[freq] = gainValue65DB - (gainValue50DB - gainValue65DB) * curve65DB[freq] / 15;
                         // The 80 dB curve uses the original 65 dB gain, read before the line above
                         // changed it.
-                        curve.GetCurveByInputLevel(CyveZo.Fuse.Common.InputLevels.EightyDBSPL)[freq] = gainValue80DB - (gainValue65DB - gainValue80DB) * curve80DB[freq] / 15;
-                        curve.GetCurveByInputLevel(CyveZo.Fuse.Common.InputLevels.FiftyDBSPL)[freq] = gainValue50DB - (gainValue50DB - gainValue65DB) * curve50DB[freq] / 15;
+                        curve.GetCurveByInputLevel(CyveZo.Fuse.Common.InputLevels.DB80)[freq] = gainValue80DB - (gainValue65DB - gainValue80DB) * curve80DB[freq] / 15;
+                        curve.GetCurveByInputLevel(CyveZo.Fuse.Common.InputLevels.DB50)[freq] = gainValue50DB - (gainValue50DB - gainValue65DB) * curve50DB[freq] / 15;
                         if (diffCurve != null)
                         {
                             diffValue = (gainValue50DB - (gainValue50DB - gainValue65DB) * curve50DB[freq] / 15) - gainValue50DB;
@@ -354,12 +354,12 @@ namespace CyveZo.Fuse.Domain
                     }
                     else
                     {
-                        gainValue80DB = curve.GetCurveByInputLevel(CyveZo.Fuse.Common.InputLevels.EightyDBSPL)[freq];
+                        gainValue80DB = curve.GetCurveByInputLevel(CyveZo.Fuse.Common.InputLevels.DB80)[freq];
                         // Two-band case with 50 and 80: the 30 dB gap gives the divisor. For
                         // example, gains of 30 and 18 give a difference of 12, and an offset of 6
                         // gives 18 - 12*6/30 = 15.6.
-                        curve.GetCurveByInputLevel(CyveZo.Fuse.Common.InputLevels.EightyDBSPL)[freq] = gainValue80DB - (gainValue50DB - gainValue80DB) * curve80DB[freq] / 30;
-                        curve.GetCurveByInputLevel(CyveZo.Fuse.Common.InputLevels.FiftyDBSPL)[freq] = gainValue50DB - (gainValue50DB - gainValue80DB) * curve50DB[freq] / 30;
+                        curve.GetCurveByInputLevel(CyveZo.Fuse.Common.InputLevels.DB80)[freq] = gainValue80DB - (gainValue50DB - gainValue80DB) * curve80DB[freq] / 30;
+                        curve.GetCurveByInputLevel(CyveZo.Fuse.Common.InputLevels.DB50)[freq] = gainValue50DB - (gainValue50DB - gainValue80DB) * curve50DB[freq] / 30;
                         if (diffCurve != null)
                         {
                             diffValue = (gainValue50DB - (gainValue50DB - gainValue80DB) * curve50DB[freq] / 30) - gainValue50DB;
@@ -387,7 +387,7 @@ namespace CyveZo.Fuse.Domain
 
             if (_MSGClampingCurve != null && CurrentProgram != null && CurrentProgram.IsGainClampingEnabled() && CurrentProgram.Gains != null && CurrentProgram.Gains.Count > 0)
             {
-                var gainCurve = CurrentProgram.Gains.GetCurveByInputLevel(Common.InputLevels.FiftyDBSPL);
+                var gainCurve = CurrentProgram.Gains.GetCurveByInputLevel(Common.InputLevels.DB50);
                 if (gainCurve != null)
                 {
                     bool clampingNeeded = false;
@@ -511,9 +511,9 @@ namespace CyveZo.Fuse.Domain
             //Special Case for 65dbSPL input curves
             //Backup profiles of the older versions will have all the 4 curves even if DisplayInputLevels is set as 50/80 dbSPL(Two power bands).
             //This is made use here to display to see if all the curves are actually avaialble or not.
-            if ((powerBands == PowerBands.Three65or80) && !Session.Instance.ShowInputLevel65)
+            if ((powerBands == PowerBands.ThreePowerBands_506580) && !Session.Instance.ShowInputLevel65)
             {
-                powerBands = PowerBands.Two50or80;
+                powerBands = PowerBands.TwoPowerBands_5080;
             }
             return powerBands;
         }

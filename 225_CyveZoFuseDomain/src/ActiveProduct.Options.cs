@@ -83,7 +83,7 @@ namespace CyveZo.Fuse.Domain
         /// </summary>
         private bool CanEnableTsgOnProgramOnInitialFit()
         {
-            return IsTsgProduct() && HasDeviceOption(DeviceOptions.SupportsTSG);
+            return IsTsgProduct() && HasDeviceOption(DeviceOptions.TSG);
         }
 
         /// <summary>
@@ -206,7 +206,7 @@ namespace CyveZo.Fuse.Domain
                 case PediatricHIFeatures.VolumeControl:
                     EnableDisableVolumeControl(enableOrDisable, removeFeatures: !bSoundLevel);
                     break;
-                case PediatricHIFeatures.PushButton:
+                case PediatricHIFeatures.ManualProgramSwitch:
                     EnableDisablePushButton(enableOrDisable);
                     break;
             }

@@ -56,7 +56,7 @@ namespace CyveZo.Fuse.Domain
         private double[,] _UICalibrationData;
         private bool _IsInitialFitInProgress;
         private bool _IsDFSCorruptedDataCleared;
-        private FuseDoNotBootFlag _IsDoNotBootFlagSet = FuseDoNotBootFlag.None;
+        private FuseDoNotBootFlag _IsDoNotBootFlagSet = FuseDoNotBootFlag.BootOk;
         private Dictionary<string, int> _BandSplitCutOffFrequencies;
         private SatisfySelectedDisplayCurves _SelectedSatisfyCurves;
         private readonly string[] _ButtonEventFeatures = new string[]
@@ -80,7 +80,7 @@ namespace CyveZo.Fuse.Domain
         private string _SerialNumber = string.Empty;
         private DateTime _WarrantyEndDate = DateTime.MinValue;
         private short _SatisfyDurationPeriod = 28;
-        private ActiveProductState _State = ActiveProductState.DISCONNECTED;
+        private ActiveProductState _State = ActiveProductState.Disconnected;
         private string _RawData = String.Empty;
 
         public event ActiveProductHandler ActiveProductEvent;
@@ -335,7 +335,7 @@ namespace CyveZo.Fuse.Domain
 
         public bool IsMFISupported
         {
-            get { return ProductStore != null && ProductStore.MFISupportLevel != MFISupportLevel.NONE; }
+            get { return ProductStore != null && ProductStore.MFISupportLevel != MFISupportLevel.NoSupport; }
         }
 
         public bool IsBLEDevice
@@ -381,10 +381,10 @@ namespace CyveZo.Fuse.Domain
                 if (!_Options.HasValue || _Options.Value != newOptions)
                 {
                     _Options = newOptions;
-                    var tsgActive = HasDeviceOption(DeviceOptions.SupportsTSG);
+                    var tsgActive = HasDeviceOption(DeviceOptions.TSG);
                     var dai = HasDeviceOption(DeviceOptions.DAI);
-                    var tel = HasDeviceOption(DeviceOptions.Tel);
-                    var analogVC = HasDeviceOption(DeviceOptions.AnalogVC);
+                    var tel = HasDeviceOption(DeviceOptions.Telecoil);
+                    var analogVC = HasDeviceOption(DeviceOptions.AVC);
                     var pushButton = HasDeviceOption(DeviceOptions.PushButton);
                     var hasHearingType = Accessories.FirstOrDefault(a => a.Type == FuseAccessoryType.HEARING_TYPE) != null;
                     if (!pushButton)
@@ -591,7 +591,7 @@ namespace CyveZo.Fuse.Domain
             }
         }
 
-        public bool IsConnected { get { return this.State == ActiveProductState.CONNECTED; } }
+        public bool IsConnected { get { return this.State == ActiveProductState.Connected; } }
 
         public bool UserSelectedMuteState
         {
@@ -696,7 +696,7 @@ namespace CyveZo.Fuse.Domain
                      CouplerCorfig != null)
                         Session.Instance.FittingRuleManager.ApplyCouplerCorrection(EarSide, ref retVal, CouplerCorfig);
                     // Make sure that the curves update when Speech Weighted Noise is selected.
-                    if (Session.Instance.StimulusType == StimulusTypes.SpeechWeightedNoise)
+                    if (Session.Instance.StimulusType == StimulusTypes.Speech)
                     {
                         Session.Instance.FittingRuleManager.ApplySpeechWeightedNoiseOffsets(EarSide, ref retVal);
                     }
@@ -732,7 +732,7 @@ namespace CyveZo.Fuse.Domain
                         CouplerCorfig != null)
                         tempMcl.Add(CouplerCorfig);
                     // Make sure that the data changes when Speech Weighted Noise is selected.
-                    if (Session.Instance.StimulusType == StimulusTypes.SpeechWeightedNoise)
+                    if (Session.Instance.StimulusType == StimulusTypes.Speech)
                     {
                         this.ApplySpeechWeightedOffsetsToMsg(ref tempMcl);
                     }
@@ -815,9 +815,9 @@ namespace CyveZo.Fuse.Domain
         /// </summary>
         public bool GetIsDoNotBootFlag(FuseDoNotBootFlag value)
         {
-            if (value == FuseDoNotBootFlag.None)
+            if (value == FuseDoNotBootFlag.BootOk)
             {
-                return IsDoNotBootFlagSet == FuseDoNotBootFlag.None;
+                return IsDoNotBootFlagSet == FuseDoNotBootFlag.BootOk;
             }
             return (IsDoNotBootFlagSet & value) == value;
         }
@@ -897,9 +897,9 @@ namespace CyveZo.Fuse.Domain
                 if (frameWorkController == null)
                     throw new Exception("Can't create an active product from if frameworkcontroller instance is null");
                 // An active product represents exactly one ear.
-                if (side == EarSide.Both || side == EarSide.None)
+                if (side == EarSide.BOTH_EARS || side == EarSide.NO_EARS)
                     throw new Exception("Can't create an active product for ear side with no ears or both ears");
-                logGroup = side == EarSide.Right ? "ActiveProduct create Right" : "ActiveProduct create Left";
+                logGroup = side == EarSide.RIGHT_EAR ? "ActiveProduct create Right" : "ActiveProduct create Left";
                 Logger.LogTimeStudyStart(logGroup);
                 CurrentDriver = product.Driver;
                 EarSide = side;
@@ -922,7 +922,7 @@ namespace CyveZo.Fuse.Domain
         }
         private void Initialize(Product product)
         {
-            State = ActiveProductState.DISCONNECTED;
+            State = ActiveProductState.Disconnected;
             Environments = new SortedList<string, Environment>();
             _Product = product;
             // Starts with every option the product supports, so the first Options assignment

@@ -38,7 +38,7 @@ namespace CyveZo.Fuse.Domain
         {
             get
             {
-                return _Session.GetActiveProduct(EarSide.Left);
+                return _Session.GetActiveProduct(EarSide.LEFT_EAR);
             }
         }
 
@@ -46,7 +46,7 @@ namespace CyveZo.Fuse.Domain
         {
             get
             {
-                return _Session.GetActiveProduct(EarSide.Right);
+                return _Session.GetActiveProduct(EarSide.RIGHT_EAR);
             }
         }
 
@@ -108,15 +108,15 @@ namespace CyveZo.Fuse.Domain
         /// An ear qualifies only when it has a current program, at least two programs and no active
         /// virtual programs. Both qualifies if either ear does; None never qualifies.
         /// </summary>
-        public bool CanAutoRelate(EarSide side = EarSide.Both)
+        public bool CanAutoRelate(EarSide side = EarSide.BOTH_EARS)
         {
-            if (side == EarSide.None)
+            if (side == EarSide.NO_EARS)
             {
                 return false;
             }
-            else if (side == EarSide.Both)
+            else if (side == EarSide.BOTH_EARS)
             {
-                return CanAutoRelate(EarSide.Left) || CanAutoRelate(EarSide.Right);
+                return CanAutoRelate(EarSide.LEFT_EAR) || CanAutoRelate(EarSide.RIGHT_EAR);
             }
             else
             {
@@ -144,19 +144,19 @@ namespace CyveZo.Fuse.Domain
             var startTransaction = false;
 
             // start a transaction only if no transaction was started already and no transaction is in progress 
-            if (this.Side != EarSide.None && 
+            if (this.Side != EarSide.NO_EARS && 
                 this.IsFrequencyLoweringIncluded && 
                 !UndoRedo.HasCurrentTransaction)
             {
                 startTransaction = UndoRedo.StartTransaction("Changes from AutoRelate");
                 // Collapses the nested records made by the feature setters into this single undo
                 // step.
-                UndoRedo.Instance.Mode = UndoRedo.TransactionModes.CollapseNestedTransactions;
+                UndoRedo.Instance.Mode = UndoRedo.TransactionModes.Append;
             }
             
             switch (Side)
             {
-                case EarSide.Both:
+                case EarSide.BOTH_EARS:
                     ApplyRelativeChange(RightProduct, referenceProgramIndexRight, programIndecesRight);
                     ApplyRelativeChange(LeftProduct, referenceProgramIndexLeft, programIndecesLeft);
                     // Handlers are subscribed again after applying, since OnGainsChanged
@@ -165,12 +165,12 @@ namespace CyveZo.Fuse.Domain
                     Initialize(LeftProduct);
                     break;
 
-                case EarSide.Right:
+                case EarSide.RIGHT_EAR:
                     ApplyRelativeChange(RightProduct, referenceProgramIndexRight, programIndecesRight);
                     Initialize(RightProduct);
                     break;
 
-                case EarSide.Left:
+                case EarSide.LEFT_EAR:
                     ApplyRelativeChange(LeftProduct, referenceProgramIndexLeft, programIndecesLeft);
                     Initialize(LeftProduct);
                     break;
@@ -179,7 +179,7 @@ namespace CyveZo.Fuse.Domain
             UndoRedo.EndTransaction(startTransaction);
             // The mode is reset even when no transaction was opened here, so it always ends up as
             // None.
-            UndoRedo.Instance.Mode = UndoRedo.TransactionModes.None;
+            UndoRedo.Instance.Mode = UndoRedo.TransactionModes.Create;
         }
 
         /// <summary>
@@ -383,7 +383,7 @@ namespace CyveZo.Fuse.Domain
                     break;
 
                 default:
-                    compMgr.SetCompressionMode(CurveCompressionMode.Standard, false);
+                    compMgr.SetCompressionMode(CurveCompressionMode.WDRC, false);
                     break;
             }
         }

@@ -25,12 +25,12 @@ namespace CyveZo.Fuse.Domain
 
 		private static ActiveProduct LeftProduct
 		{
-			get { return _Session.GetActiveProduct(EarSide.Left); }
+			get { return _Session.GetActiveProduct(EarSide.LEFT_EAR); }
 		}
 
 		private static ActiveProduct RightProduct
 		{
-			get { return _Session.GetActiveProduct(EarSide.Right); }
+			get { return _Session.GetActiveProduct(EarSide.RIGHT_EAR); }
 		}
 
         public EarSide FocusedEar { get; private set; }
@@ -123,10 +123,10 @@ namespace CyveZo.Fuse.Domain
 			AttachHandlers(slot);
 			// A slot is treated as left only when the left product's real or virtual programs hold
 			// it. Otherwise it counts as right.
-			EarSide ownerSide = EarSide.Right;
+			EarSide ownerSide = EarSide.RIGHT_EAR;
 			if ((LeftProduct != null) && ((LeftProduct.AvailablePrograms.Contains(slot)) || (LeftProduct.VirtualPrograms.Contains(slot))))
 			{
-				ownerSide = EarSide.Left;
+				ownerSide = EarSide.LEFT_EAR;
 			}
 			// The ear that owns the slot decides the plain value: the focus ear gets "FocusEar"
 			// and the other ear "MonitorEar". The advanced branches below may replace this with
@@ -197,7 +197,7 @@ namespace CyveZo.Fuse.Domain
 			// While this flag is set, Initialize(slot) skips the default values, so saved settings
 			// survive a recalculation of the focus ear.
 			_IsSavedSessionReCalculating = true;
-			Initialize(EarSide.Both, true);
+			Initialize(EarSide.BOTH_EARS, true);
 			if (CalculateEventHandler != null)
 				CalculateEventHandler(this, null);
 			_IsSavedSessionReCalculating = false;
@@ -206,13 +206,13 @@ namespace CyveZo.Fuse.Domain
 		/// <summary>
 		/// Does the calculation of focus and available slots.
 		/// </summary>
-		public void Initialize(EarSide side = EarSide.Both, Boolean bEnForceInit = true)
+		public void Initialize(EarSide side = EarSide.BOTH_EARS, Boolean bEnForceInit = true)
 		{
 			// The bandsplit defaults must exist before the slots are initialized, because
 			// InitializeDefaultBandsplitValue reads them.
 			CalculateDefaultBandsplitOnFocus(side);
 
-			if ((LeftProduct != null) && side.ContainsSide(EarSide.Left))
+			if ((LeftProduct != null) && side.ContainsSide(EarSide.LEFT_EAR))
 			{
 				foreach (ProgramSlot slot in LeftProduct.AvailablePrograms)
 				{
@@ -223,7 +223,7 @@ namespace CyveZo.Fuse.Domain
 					Initialize(slot, bEnForceInit);
 				}
 			}
-			if ((RightProduct != null) && side.ContainsSide(EarSide.Right))
+			if ((RightProduct != null) && side.ContainsSide(EarSide.RIGHT_EAR))
 			{
 				foreach (ProgramSlot slot in RightProduct.AvailablePrograms)
 				{
@@ -288,7 +288,7 @@ namespace CyveZo.Fuse.Domain
 			Boolean retVal = false;
 			if (_Session.IsBinaural)
 			{
-				if (IsBassEnvironment(EarSide.Right, 0) && IsBassEnvironment(EarSide.Left, 0))
+				if (IsBassEnvironment(EarSide.RIGHT_EAR, 0) && IsBassEnvironment(EarSide.LEFT_EAR, 0))
 				{
 					Environment rightEnv = (RightProduct.CurrentProgram != null) ? RightProduct.CurrentProgram.Environment : null;
 					Environment leftEnv = (LeftProduct.CurrentProgram != null) ? LeftProduct.CurrentProgram.Environment : null;
@@ -450,11 +450,11 @@ namespace CyveZo.Fuse.Domain
 		private Boolean IsBassEnvironment(EarSide side, int slotIndex)
 		{
 			Boolean retVal = false;
-			if ((side != EarSide.Both) && (side != EarSide.None))
+			if ((side != EarSide.BOTH_EARS) && (side != EarSide.NO_EARS))
 			{
 				Environment env = null;
 
-				if ((side == EarSide.Left) && (LeftProduct != null))
+				if ((side == EarSide.LEFT_EAR) && (LeftProduct != null))
 				{
 					// The index is not bounds-checked here. The callers pass 0 once binaural
 					// products exist.
@@ -463,7 +463,7 @@ namespace CyveZo.Fuse.Domain
 						env = LeftProduct.AvailablePrograms[slotIndex].CurrentEnvironment;
 					}
 				}
-				if ((side == EarSide.Right) && (RightProduct != null))
+				if ((side == EarSide.RIGHT_EAR) && (RightProduct != null))
 				{
 					if (RightProduct.AvailablePrograms[slotIndex] != null)
 					{
@@ -536,7 +536,7 @@ namespace CyveZo.Fuse.Domain
                     // Right is the default focus. It stays right when the speech data is
                     // incomplete, or when neither ear clears its threshold. It also stays right
                     // when no WRN band applies.
-                    FocusedEar = EarSide.Right;
+                    FocusedEar = EarSide.RIGHT_EAR;
 
                     if (_Session.Patient.SpeechTestPreference.Value.ID == "SNR" && !Double.IsNaN(_Session.Patient.SNRLeft) && !Double.IsNaN(_Session.Patient.SNRRight))
                     {
@@ -544,7 +544,7 @@ namespace CyveZo.Fuse.Domain
                         // only when its SNR is at least 3 lower than the right's. For example,
                         // left 2 and right 6 give -4, so the left ear is the focus. A difference
                         // of -3 also picks left; -2.9 keeps the right.
-                        FocusedEar = ((_Session.Patient.SNRLeft - _Session.Patient.SNRRight) <= -3) ? EarSide.Left : EarSide.Right;
+                        FocusedEar = ((_Session.Patient.SNRLeft - _Session.Patient.SNRRight) <= -3) ? EarSide.LEFT_EAR : EarSide.RIGHT_EAR;
                     }
                     else if (!Double.IsNaN(_Session.Patient.WRNLeft) && !Double.IsNaN(_Session.Patient.WRNRight))
                     {
@@ -563,37 +563,37 @@ namespace CyveZo.Fuse.Domain
                         {
                             //Ideal diagram SNR-UCL (1)
                             //* Rule: Edge = 28%
-                            FocusedEar = (delta > 28) ? EarSide.Left : EarSide.Right;
+                            FocusedEar = (delta > 28) ? EarSide.LEFT_EAR : EarSide.RIGHT_EAR;
                         }
                         else if ((nonSymetricRegionBandwith >= _Session.Patient.WRNLeft || nonSymetricRegionBandwith >= _Session.Patient.WRNRight))
                         {
                             //Ideal diagram SNR-UCL (2)
                             //* Rule: Edge = Lowest (WRNR or WRNL)
                             Double percent = Math.Min(_Session.Patient.WRNRight, _Session.Patient.WRNLeft);
-                            FocusedEar = (delta > percent) ? EarSide.Left : EarSide.Right;
+                            FocusedEar = (delta > percent) ? EarSide.LEFT_EAR : EarSide.RIGHT_EAR;
                         }
                         else if ((_Session.Patient.WRNLeft >= validSnrRegionLimit || _Session.Patient.WRNRight >= validSnrRegionLimit))
                         {
                             //Ideal diagram SNR-UCL (3)
                             //* Rule: Edge = 100% - Highest (WRNR or WRNL)
                             Double percent = 100 - Math.Max(_Session.Patient.WRNRight, _Session.Patient.WRNLeft);
-                            FocusedEar = (delta > percent) ? EarSide.Left : EarSide.Right;
+                            FocusedEar = (delta > percent) ? EarSide.LEFT_EAR : EarSide.RIGHT_EAR;
                         }
                     }
                     else
                     {
-                        Double valueLeft = CalculateFocusValueFromAudiogram(EarSide.Left);
-                        Double valueRight = CalculateFocusValueFromAudiogram(EarSide.Right);
+                        Double valueLeft = CalculateFocusValueFromAudiogram(EarSide.LEFT_EAR);
+                        Double valueRight = CalculateFocusValueFromAudiogram(EarSide.RIGHT_EAR);
                         // Audiogram fallback. The left ear is the focus only when its weighted
                         // value is at least 10 below the right's. For example, left 30 and right
                         // 42 give -12, which picks left. Any smaller gap, or a higher left value,
                         // keeps the right ear as the focus.
-                        FocusedEar = ((valueLeft - valueRight) <= -10) ? EarSide.Left : EarSide.Right;
+                        FocusedEar = ((valueLeft - valueRight) <= -10) ? EarSide.LEFT_EAR : EarSide.RIGHT_EAR;
                     }
 
                     // The monitor ear is always the opposite of the focus ear, so the two never
                     // match.
-                    MonitorEar = (FocusedEar == EarSide.Right) ? EarSide.Left : EarSide.Right;
+                    MonitorEar = (FocusedEar == EarSide.RIGHT_EAR) ? EarSide.LEFT_EAR : EarSide.RIGHT_EAR;
 
                     // The flag is set only after a run without an exception. If the calculation
                     // throws, it is retried on the next call.
@@ -608,17 +608,17 @@ namespace CyveZo.Fuse.Domain
 
 		private void CalculateDefaultBandsplitOnFocus(EarSide side)
 		{
-			if (side == EarSide.None)
+			if (side == EarSide.NO_EARS)
 			{
 				return;
 			}
 
 			// Right is handled before left. Each side stores its own pair of properties, so the
 			// order does not affect the result.
-			if (side == EarSide.Both)
+			if (side == EarSide.BOTH_EARS)
 			{
-				CalculateDefaultBandsplitOnFocus(EarSide.Right);
-				CalculateDefaultBandsplitOnFocus(EarSide.Left);
+				CalculateDefaultBandsplitOnFocus(EarSide.RIGHT_EAR);
+				CalculateDefaultBandsplitOnFocus(EarSide.LEFT_EAR);
 				return;
 			}
 
@@ -627,7 +627,7 @@ namespace CyveZo.Fuse.Domain
 			String calDefaultBandSplit = "Low";
 			String nonBassBandSplitDefaultValueId = "Low";
 
-			EarSide otherEar = (side == EarSide.Right ? EarSide.Left : EarSide.Right);
+			EarSide otherEar = (side == EarSide.RIGHT_EAR ? EarSide.LEFT_EAR : EarSide.RIGHT_EAR);
 			ActiveProduct ap = _Session.GetActiveProduct(side);
 
 			Audiogram audiogram = _Session.Audiograms.ContainsKey(side)? _Session.Audiograms[side]: null;
@@ -656,12 +656,12 @@ namespace CyveZo.Fuse.Domain
 				// the non-bass level.
 				if (!ap.HasFeature("AdaptiveDirectionality"))
 				{
-					if (side == EarSide.Left)
+					if (side == EarSide.LEFT_EAR)
 					{
 						BandsplitDefaultLevelIdLeft = calDefaultBandSplit;
 						BandsplitDefaultLevelIdLeftNonBass = nonBassBandSplitDefaultValueId;
 					}
-					if (side == EarSide.Right)
+					if (side == EarSide.RIGHT_EAR)
 					{
 						BandsplitDefaultLevelIdRight = calDefaultBandSplit;
 						BandsplitDefaultLevelIdRightNonBass = nonBassBandSplitDefaultValueId;
@@ -713,7 +713,7 @@ namespace CyveZo.Fuse.Domain
 				}
 				else
 				{
-					throw new DFuseException("Error: BandSplit cannot be Calculated for selected product's form factor type.", ExceptionSeverity.Error, 0);
+					throw new DFuseException("Error: BandSplit cannot be Calculated for selected product's form factor type.", ExceptionSeverity.Intermediate, 0);
 				}
 
 				// Ranges: 40 or less uses values[0]. Above 40 and below 55 uses values[1]. 55 and
@@ -753,12 +753,12 @@ namespace CyveZo.Fuse.Domain
 			}
 			finally
 			{
-				if (side == EarSide.Left)
+				if (side == EarSide.LEFT_EAR)
 				{
 					BandsplitDefaultLevelIdLeft = calDefaultBandSplit;
 					BandsplitDefaultLevelIdLeftNonBass = nonBassBandSplitDefaultValueId;
 				}
-				if (side == EarSide.Right)
+				if (side == EarSide.RIGHT_EAR)
 				{
 					BandsplitDefaultLevelIdRight = calDefaultBandSplit;
 					BandsplitDefaultLevelIdRightNonBass = nonBassBandSplitDefaultValueId;
@@ -775,10 +775,10 @@ namespace CyveZo.Fuse.Domain
 
 		private void InitializeDefaultValue(ProgramSlot slot, Boolean bEnForceInit)
 		{
-			EarSide ownerSide = EarSide.Right;
+			EarSide ownerSide = EarSide.RIGHT_EAR;
 			if ((LeftProduct != null) && ((LeftProduct.AvailablePrograms.Contains(slot)) || (LeftProduct.VirtualPrograms.Contains(slot))))
 			{
-				ownerSide = EarSide.Left;
+				ownerSide = EarSide.LEFT_EAR;
 			}
 			String bassValue = (FocusedEar == ownerSide) ? "FocusEar"
 				: "MonitorEar";
@@ -841,16 +841,16 @@ namespace CyveZo.Fuse.Domain
 
 		private void InitializeDefaultBandsplitValue(ProgramSlot slot, Boolean bEnForceInit)
 		{
-			EarSide ownerSide = EarSide.Right;
+			EarSide ownerSide = EarSide.RIGHT_EAR;
 
 			if ((LeftProduct != null) && ((LeftProduct.AvailablePrograms.Contains(slot)) || (LeftProduct.VirtualPrograms.Contains(slot))))
 			{
-				ownerSide = EarSide.Left;
+				ownerSide = EarSide.LEFT_EAR;
 			}
 
 
-			String defBandsplitValueIdBass = (ownerSide == EarSide.Right ? BandsplitDefaultLevelIdRight : ownerSide == EarSide.Left ? BandsplitDefaultLevelIdLeft : String.Empty);
-			String defBandsplitValueIdNonBass = (ownerSide == EarSide.Right ? BandsplitDefaultLevelIdRightNonBass : ownerSide == EarSide.Left ? BandsplitDefaultLevelIdLeftNonBass : String.Empty);
+			String defBandsplitValueIdBass = (ownerSide == EarSide.RIGHT_EAR ? BandsplitDefaultLevelIdRight : ownerSide == EarSide.LEFT_EAR ? BandsplitDefaultLevelIdLeft : String.Empty);
+			String defBandsplitValueIdNonBass = (ownerSide == EarSide.RIGHT_EAR ? BandsplitDefaultLevelIdRightNonBass : ownerSide == EarSide.LEFT_EAR ? BandsplitDefaultLevelIdLeftNonBass : String.Empty);
 			foreach (Environment env in slot.Environments)
 			{
 
@@ -983,7 +983,7 @@ namespace CyveZo.Fuse.Domain
 		private void EvaluateBassAvailability(ProgramSlot slot)
 		{
 			// Nothing is adjusted when one side is connected and the other is simulated.
-			if (_Session.IsOneSideConnectedOneSideSimulated(EarSide.Both))
+			if (_Session.IsOneSideConnectedOneSideSimulated(EarSide.BOTH_EARS))
 			{
 				return;
 			}
@@ -1156,7 +1156,7 @@ namespace CyveZo.Fuse.Domain
                         return;
                     }
 
-                    bool isRight = (feature.Side == EarSide.Right);
+                    bool isRight = (feature.Side == EarSide.RIGHT_EAR);
                     Environment envMain = isRight ? masterSlot.CurrentEnvironment : slaveSlot.CurrentEnvironment;
                     // Synchronized autosteering follows the value on both ears, on only when the
                     // changed value is an advanced one.

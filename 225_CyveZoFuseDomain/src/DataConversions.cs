@@ -379,12 +379,12 @@ namespace CyveZo.Fuse.Domain
             others.InSituSettings.Clear();
 
             InSituSetting leftInSituSettings = new InSituSetting();
-            leftInSituSettings.EarSide = EarSide.Left;
+            leftInSituSettings.EarSide = EarSide.LEFT_EAR;
             SetInsituSettings(leftInSituSettings, session);
             others.InSituSettings.Add(leftInSituSettings);
 
             InSituSetting rightInSituSettings = new InSituSetting();
-            rightInSituSettings.EarSide = EarSide.Right;
+            rightInSituSettings.EarSide = EarSide.RIGHT_EAR;
             SetInsituSettings(rightInSituSettings, session);
             others.InSituSettings.Add(rightInSituSettings);
 
@@ -678,7 +678,7 @@ namespace CyveZo.Fuse.Domain
                     if (!activeProduct.HasMultiButtonSupport() && !activeProduct.HasSinglePushButtonWithMultiButtonSupport())
                     {
                         activeProduct.EnableOrDisableHearingInstrumentControls(PediatricHIFeatures.VolumeControl, activeProductElement.VCEnabled, true);
-                        activeProduct.EnableOrDisableHearingInstrumentControls(PediatricHIFeatures.PushButton, activeProductElement.PBEnabled, true);
+                        activeProduct.EnableOrDisableHearingInstrumentControls(PediatricHIFeatures.ManualProgramSwitch, activeProductElement.PBEnabled, true);
                     }
 
                     activeProduct.RawData = activeProductElement.RawDFSData;
@@ -844,7 +844,7 @@ namespace CyveZo.Fuse.Domain
         /// <param name="dataType">RemDataType.</param>
         public static void SetRecdReugData(this ObservableCollection<RECDREUG> recdReugData, CyveZo.Fuse.Domain.Interfaces.ISession session, RemDataType dataType)
         {
-            if (session != null && dataType != RemDataType.None)
+            if (session != null && dataType != RemDataType.Undefined)
             {
                 SortedDictionary<EarSide, RealEarMeasurementData> map = dataType == RemDataType.RECD ? session.RECDMap : session.REUGMap;
 
@@ -882,18 +882,18 @@ namespace CyveZo.Fuse.Domain
         /// <param name="dataType">RemDataType.</param>
         public static void SetRecdReugData(this CyveZo.Fuse.Domain.Interfaces.ISession session, ObservableCollection<RECDREUG> recdReugData, RemDataType dataType)
         {
-            if (recdReugData != null && dataType != RemDataType.None)
+            if (recdReugData != null && dataType != RemDataType.Undefined)
             {
                 foreach (RECDREUG data in recdReugData)
                 {
                     RealEarMeasurementData measurementData = null;
                     if (dataType == RemDataType.RECD)
                     {
-                        measurementData = data.EarSide == EarSide.Right ? Session.Instance.RECDRight : Session.Instance.RECDLeft;
+                        measurementData = data.EarSide == EarSide.RIGHT_EAR ? Session.Instance.RECDRight : Session.Instance.RECDLeft;
                     }
                     else
                     {
-                        measurementData = data.EarSide == EarSide.Right ? Session.Instance.REUGRight : Session.Instance.REUGLeft;
+                        measurementData = data.EarSide == EarSide.RIGHT_EAR ? Session.Instance.REUGRight : Session.Instance.REUGLeft;
                     }
 
                     if (measurementData != null)
@@ -913,7 +913,7 @@ namespace CyveZo.Fuse.Domain
                         // a saved curve flagged as unused is dropped.
                         if (data.UsingMeasured && data.MeasuredCurve != null)
                         {
-                            CurveTypes curveType = dataType == RemDataType.RECD ? CurveTypes.RECDRaw : CurveTypes.REUGRaw;
+                            CurveTypes curveType = dataType == RemDataType.RECD ? CurveTypes.RECD : CurveTypes.REUG;
                             SysCurve curve = new SysCurve(curveType);
 
                             foreach (Pair pair in data.MeasuredCurve)
@@ -940,16 +940,16 @@ namespace CyveZo.Fuse.Domain
             {
                 switch (insituSetting.EarSide)
                 {
-                    case EarSide.Left:
-                        Audiogram leftAudiogram = session.Audiograms[EarSide.Left];
+                    case EarSide.LEFT_EAR:
+                        Audiogram leftAudiogram = session.Audiograms[EarSide.LEFT_EAR];
                         if (leftAudiogram != null)
                         {
                             insituSetting.UsingInSituAC = leftAudiogram.UsingInSituCurves;
                         }
 
                         break;
-                    case EarSide.Right:
-                        Audiogram rightAudiogram = session.Audiograms[EarSide.Right];
+                    case EarSide.RIGHT_EAR:
+                        Audiogram rightAudiogram = session.Audiograms[EarSide.RIGHT_EAR];
                         if (rightAudiogram != null)
                         {
                             insituSetting.UsingInSituAC = rightAudiogram.UsingInSituCurves;
@@ -976,8 +976,8 @@ namespace CyveZo.Fuse.Domain
 
                 switch (insituSetting.EarSide)
                 {
-                    case EarSide.Left:
-                        Audiogram leftAudiogram = session.Audiograms[EarSide.Left];
+                    case EarSide.LEFT_EAR:
+                        Audiogram leftAudiogram = session.Audiograms[EarSide.LEFT_EAR];
                         if (leftAudiogram != null)
                         {
                             // The in-situ flag is honoured only if an in-situ AC curve with data
@@ -991,8 +991,8 @@ namespace CyveZo.Fuse.Domain
                         }
 
                         break;
-                    case EarSide.Right:
-                        Audiogram rightAudiogram = session.Audiograms[EarSide.Right];
+                    case EarSide.RIGHT_EAR:
+                        Audiogram rightAudiogram = session.Audiograms[EarSide.RIGHT_EAR];
                         if (rightAudiogram != null)
                         {
                             useInSituCurveInLoad = rightAudiogram.GetInSituACCurve().HasData() ? insituSetting.UsingInSituAC : false;
@@ -1230,7 +1230,7 @@ namespace CyveZo.Fuse.Domain
                     foreach (DBLevel dbLevelData in fittingRuleData.Offsets.DBLevel)
                     {
                         string inputLevel = dbLevelData.Level;
-                        SysCurve fittingRuleCurve = new SysCurve(CurveTypes.FittingRuleOffsets);
+                        SysCurve fittingRuleCurve = new SysCurve(CurveTypes.Offset);
                         fittingRuleCurve.SoundInputLevel = (InputLevels)Enum.Parse(typeof(InputLevels), inputLevel);
 
                         foreach (Pair pair in dbLevelData.Pairs)

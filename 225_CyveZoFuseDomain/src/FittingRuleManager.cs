@@ -151,7 +151,7 @@ namespace CyveZo.Fuse.Domain
 
             RulePreferenceValue info = _Session.TargetRule;
             Audiogram audiogram = _Session.Audiograms != null ? _Session.Audiograms[side] : null;
-            Audiogram other = _Session.Audiograms != null ? _Session.Audiograms[side == EarSide.Left ? EarSide.Right : EarSide.Left] : null;
+            Audiogram other = _Session.Audiograms != null ? _Session.Audiograms[side == EarSide.LEFT_EAR ? EarSide.RIGHT_EAR : EarSide.LEFT_EAR] : null;
             if (info == null || audiogram == null)
             {
                 return null;
@@ -218,7 +218,7 @@ namespace CyveZo.Fuse.Domain
             FittingRule rule;
             if (_FittingRules.TryGetValue(side, out rule) && rule != null)
             {
-                CurveCollection all = rule.GetTargets(CurveCompressionMode.Nonlinear);
+                CurveCollection all = rule.GetTargets(CurveCompressionMode.WDRC);
                 foreach (InputLevels level in inputLevels)
                 {
                     SysCurve curve = all != null ? all.GetCurveByInputLevel(level) : null;
@@ -306,7 +306,7 @@ namespace CyveZo.Fuse.Domain
 
         private void RaiseTargetUpdated(EarSide side)
         {
-            EventHandler handler = side == EarSide.Left ? TargetLeftUpdated : TargetRightUpdated;
+            EventHandler handler = side == EarSide.LEFT_EAR ? TargetLeftUpdated : TargetRightUpdated;
             if (!SuspendTargetUpdates && handler != null)
             {
                 handler(this, EventArgs.Empty);
@@ -315,7 +315,7 @@ namespace CyveZo.Fuse.Domain
 
         private void RaiseDisplayTargetUpdated(EarSide side)
         {
-            EventHandler handler = side == EarSide.Left ? DisplayTargetLeftUpdated : DisplayTargetRightUpdated;
+            EventHandler handler = side == EarSide.LEFT_EAR ? DisplayTargetLeftUpdated : DisplayTargetRightUpdated;
             if (!SuspendTargetUpdates && handler != null)
             {
                 handler(this, EventArgs.Empty);

@@ -55,7 +55,7 @@ namespace CyveZo.Fuse.Domain
             {
                 // The full DSL frequency grid filled with NoPoint, so the wrapper always gets a
                 // list of the same length even if the curve is null or empty.
-                FuseCommon.SysCurve fromDatabaseFormatHigh = new FuseCommon.SysCurve(FuseCommon.FittingRuleConstants.DSLFrequencies, FuseCommon.CurveTypes.NotApplicable, FuseCommon.InputLevels.NotApplicable, NoPoint);
+                FuseCommon.SysCurve fromDatabaseFormatHigh = new FuseCommon.SysCurve(FuseCommon.FittingRuleConstants.DSLFrequencies, FuseCommon.CurveTypes.Undefined, FuseCommon.InputLevels.Undefined, NoPoint);
 
                 if (curveMeasured != null && curveMeasured.AssignedFrequencies.Count() > 0)
                 {
@@ -93,12 +93,12 @@ namespace CyveZo.Fuse.Domain
         {
             // Without a definite left or right side, the RECD, REUG and transducer values already
             // in the wrapper are not changed.
-            if (side != FuseCommon.EarSide.None && side != FuseCommon.EarSide.Unknown && _DSLWrapper != null)
+            if (side != FuseCommon.EarSide.NO_EARS && side != FuseCommon.EarSide.NO_EARS && _DSLWrapper != null)
             {
                 //extract the recd/reug measurement.
-                FuseCommon.RealEarMeasurementData recdMeasurment = (side == FuseCommon.EarSide.Right) ? Session.Instance.RECDRight : Session.Instance.RECDLeft;
+                FuseCommon.RealEarMeasurementData recdMeasurment = (side == FuseCommon.EarSide.RIGHT_EAR) ? Session.Instance.RECDRight : Session.Instance.RECDLeft;
 
-                FuseCommon.RealEarMeasurementData reugMeasurment = (side == FuseCommon.EarSide.Right) ? Session.Instance.REUGRight : Session.Instance.REUGLeft;
+                FuseCommon.RealEarMeasurementData reugMeasurment = (side == FuseCommon.EarSide.RIGHT_EAR) ? Session.Instance.REUGRight : Session.Instance.REUGLeft;
 
                 //Sets the values into the variable.
                 if (recdMeasurment != null)
@@ -134,9 +134,9 @@ namespace CyveZo.Fuse.Domain
         /// <returns>SysCurve</returns>
         private FuseCommon.SysCurve GetCurveFromAudiogram(Fuse.DomainSupport.Audiogram audiogram, FuseCommon.CurveTypes curveType)
         {
-            FuseCommon.SysCurve resultCurve = new FuseCommon.SysCurve(FuseCommon.FittingRuleConstants.DSLFrequencies, curveType, FuseCommon.InputLevels.NotApplicable, NoPoint);
+            FuseCommon.SysCurve resultCurve = new FuseCommon.SysCurve(FuseCommon.FittingRuleConstants.DSLFrequencies, curveType, FuseCommon.InputLevels.Undefined, NoPoint);
 
-            if (curveType == FuseCommon.CurveTypes.AirConduction || curveType == FuseCommon.CurveTypes.InSituAC || curveType == FuseCommon.CurveTypes.BoneConduction || curveType == FuseCommon.CurveTypes.UCL)
+            if (curveType == FuseCommon.CurveTypes.AirConduction || curveType == FuseCommon.CurveTypes.InSituAirConduction || curveType == FuseCommon.CurveTypes.BoneConduction || curveType == FuseCommon.CurveTypes.UCL)
             {
                 FuseCommon.SysCurve curveRead = null;
 
@@ -146,7 +146,7 @@ namespace CyveZo.Fuse.Domain
                         if (audiogram.GetConventionalACCurve() != null)
                             curveRead = audiogram.GetConventionalACCurve().Clone();
                         break;
-                    case FuseCommon.CurveTypes.InSituAC:
+                    case FuseCommon.CurveTypes.InSituAirConduction:
                         if (audiogram.GetInSituACCurve() != null)
                             curveRead = audiogram.GetInSituACCurve().Clone();
                         break;
@@ -194,7 +194,7 @@ namespace CyveZo.Fuse.Domain
             {
                 // In-situ and conventional air conduction go into the same AirConduction slot, so
                 // _UsingInsitu has to be set before this runs.
-                FuseCommon.SysCurve AsVAC = _UsingInsitu ? GetCurveFromAudiogram(audiogram, FuseCommon.CurveTypes.InSituAC) : GetCurveFromAudiogram(audiogram, FuseCommon.CurveTypes.AirConduction);
+                FuseCommon.SysCurve AsVAC = _UsingInsitu ? GetCurveFromAudiogram(audiogram, FuseCommon.CurveTypes.InSituAirConduction) : GetCurveFromAudiogram(audiogram, FuseCommon.CurveTypes.AirConduction);
                 FuseCommon.SysCurve BC = GetCurveFromAudiogram(audiogram, FuseCommon.CurveTypes.BoneConduction);
                 FuseCommon.SysCurve UCL = GetCurveFromAudiogram(audiogram, FuseCommon.CurveTypes.UCL);
 
@@ -227,11 +227,11 @@ namespace CyveZo.Fuse.Domain
             FuseCommon.SysCurve hlLevels = null;
             // Has to be set before InitializeWrapperMembers, which picks the air-conduction curve
             // from it.
-            _UsingInsitu = curveType == FuseCommon.CurveTypes.InSituAC;
+            _UsingInsitu = curveType == FuseCommon.CurveTypes.InSituAirConduction;
             InitializeWrapperMembers(audiogram, transducer, hiStyle, ageInMonths, measuredIn);
             FuseCommon.SysCurve readCurve = GetCurveFromAudiogram(audiogram, curveType);
 
-            if ((curveType == FuseCommon.CurveTypes.AirConduction || curveType == FuseCommon.CurveTypes.InSituAC))
+            if ((curveType == FuseCommon.CurveTypes.AirConduction || curveType == FuseCommon.CurveTypes.InSituAirConduction))
             {
                 // Always computed with the RECD-based path (false), not the 2cc coupler.
                 hlLevels = _DSLWrapper.GetThreasoldsIndbSPL(false);

@@ -374,14 +374,14 @@ namespace CyveZo.Fuse.Domain
         /// </summary>
         public void ClearAdultPresetsBackup(EarSide side)
         {
-            if (side == EarSide.Left || side == EarSide.Both)
+            if (side == EarSide.LEFT_EAR || side == EarSide.BOTH_EARS)
             {
                 LeftPresetEnvironmentIncludes.Clear();
                 LeftPresetEnvironmentExcludes.Clear();
                 LeftPresetEnvironmentIDS.Clear();
                 LeftEnvironmentNameStringIds.Clear();
             }
-            if (side == EarSide.Right || side == EarSide.Both)
+            if (side == EarSide.RIGHT_EAR || side == EarSide.BOTH_EARS)
             {
                 RightPresetEnvironmentIncludes.Clear();
                 RightPresetEnvironmentExcludes.Clear();
@@ -397,9 +397,9 @@ namespace CyveZo.Fuse.Domain
         public bool IsAdultPresetsBackedUpAlready(EarSide side)
         {
             bool isBackedUp = false;
-            if (side != EarSide.Both && side != EarSide.UnDefined)
+            if (side != EarSide.BOTH_EARS && side != EarSide.NO_EARS)
             {
-                if (side == EarSide.Left)
+                if (side == EarSide.LEFT_EAR)
                 {
                     isBackedUp = (LeftPresetEnvironmentIncludes.Count > 0 || LeftPresetEnvironmentExcludes.Count > 0) && (LeftPresetEnvironmentIDS.Count > 0);
                 }

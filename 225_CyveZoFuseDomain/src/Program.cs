@@ -180,7 +180,7 @@ namespace CyveZo.Fuse.Domain
             }
             else
             {
-                throw new DFuseException("SetMPOToMax: Active Product PopulateMaxMpo Values was not loaded properly.", ExceptionSeverity.Error, -1);
+                throw new DFuseException("SetMPOToMax: Active Product PopulateMaxMpo Values was not loaded properly.", ExceptionSeverity.Intermediate, -1);
             }
         }
 
@@ -325,7 +325,7 @@ namespace CyveZo.Fuse.Domain
             }
             set
             {
-                if (SetGain(ref _Gains, value, SatisfyCurves.Normal))
+                if (SetGain(ref _Gains, value, SatisfyCurves.EndNone))
                 {
                     NotifyChange("Gains");
                 }
@@ -343,7 +343,7 @@ namespace CyveZo.Fuse.Domain
             }
             set
             {
-                if (SetGain(ref _SatisfyStartGains, value, SatisfyCurves.SatisfyStart))
+                if (SetGain(ref _SatisfyStartGains, value, SatisfyCurves.Start))
                 {
                     NotifyChange("SatisfyStartGains");
                 }
@@ -358,7 +358,7 @@ namespace CyveZo.Fuse.Domain
             }
             set
             {
-                if (SetGain(ref _SatisfyCurrentGains, value, SatisfyCurves.SatisfyCurrent))
+                if (SetGain(ref _SatisfyCurrentGains, value, SatisfyCurves.Current))
                 {
                     NotifyChange("SatisfyCurrentGains");
                 }
@@ -422,7 +422,7 @@ namespace CyveZo.Fuse.Domain
                     gain = newTempGain;
                     // SatisfyCurrent gains are kept locally and never written to the device. An
                     // empty result is not written either.
-                    if (_FrameWorkController != null && !_FrameWorkController.IsTempProductCreationInProgress && newTempGain.Any() && eCurves != SatisfyCurves.SatisfyCurrent)
+                    if (_FrameWorkController != null && !_FrameWorkController.IsTempProductCreationInProgress && newTempGain.Any() && eCurves != SatisfyCurves.Current)
                     {
                         _FrameWorkController.SetGain(_Side, ProgramIndex, newTempGain, eCurves);
                     }
@@ -1340,7 +1340,7 @@ namespace CyveZo.Fuse.Domain
                         ApplyExtremeFeatureChange(feature, featureChange, featureChangeLimits);
                         break;
                     default:
-                        throw new DFuseException("Unknown feature change type: " + featureChange.Type.ToString(), ExceptionSeverity.Error);
+                        throw new DFuseException("Unknown feature change type: " + featureChange.Type.ToString(), ExceptionSeverity.Intermediate);
                 }
             }
         }
@@ -1474,7 +1474,7 @@ namespace CyveZo.Fuse.Domain
 
                 if (String.IsNullOrEmpty(featureChange.Indexes))
                 {
-                    throw new DFuseException("feature change indexes is missing or empty", ExceptionSeverity.Error);
+                    throw new DFuseException("feature change indexes is missing or empty", ExceptionSeverity.Intermediate);
                 }
 
                 if (featureChange.Indexes == "All")
@@ -1493,7 +1493,7 @@ namespace CyveZo.Fuse.Domain
 
                     if (strIndexes.Length == 0)
                     {
-                        throw new DFuseException("feature change indexes is invalid", ExceptionSeverity.Error);
+                        throw new DFuseException("feature change indexes is invalid", ExceptionSeverity.Intermediate);
                     }
 
                     indexes = new int[strIndexes.Length];
@@ -1503,7 +1503,7 @@ namespace CyveZo.Fuse.Domain
                         indexes[i] = Int32.Parse(strIndexes[i], CultureInfo.InvariantCulture);
                         if (indexes[i] < 0 || indexes[i] >= ((int[])evft.Value).Length)
                         {
-                            throw new DFuseException("feature change index is out of range ", ExceptionSeverity.Error);
+                            throw new DFuseException("feature change index is out of range ", ExceptionSeverity.Intermediate);
                         }
                     }
                 }
@@ -1558,7 +1558,7 @@ namespace CyveZo.Fuse.Domain
                             }
                             break;
                         default:
-                            throw new DFuseException("Unknown feature change type: " + featureChange.Type.ToString(), ExceptionSeverity.Error);
+                            throw new DFuseException("Unknown feature change type: " + featureChange.Type.ToString(), ExceptionSeverity.Intermediate);
                     }
 
                     tmpArray.SetValue(val, index);
@@ -1601,9 +1601,9 @@ namespace CyveZo.Fuse.Domain
                     // first and then to the normal gains.
                     if (_Product != null && _Product.IsSatisfyEnabled)
                     {
-                        ApplyGainsOffsets(Offsets, SatisfyCurves.SatisfyStart);
+                        ApplyGainsOffsets(Offsets, SatisfyCurves.Start);
                     }
-                    ApplyGainsOffsets(Offsets, SatisfyCurves.Normal);
+                    ApplyGainsOffsets(Offsets, SatisfyCurves.EndNone);
                 }
 
                 if (Offsets.FirstOrDefault(c => c.Type == CurveTypes.MPOGain) != null)
@@ -1630,9 +1630,9 @@ namespace CyveZo.Fuse.Domain
             }
         }
 
-        private void ApplyGainsOffsets(CurveCollection offsets, SatisfyCurves eCurves = SatisfyCurves.Normal)
+        private void ApplyGainsOffsets(CurveCollection offsets, SatisfyCurves eCurves = SatisfyCurves.EndNone)
         {
-            if (eCurves == SatisfyCurves.SatisfyCurrent)
+            if (eCurves == SatisfyCurves.Current)
             {
                 // The current Satisfy gains come from the device and are not offset here, so this
                 // call is reported and ignored.
@@ -1640,7 +1640,7 @@ namespace CyveZo.Fuse.Domain
                 return;
             }
             CurveCollection offsetApppliedGains;
-            if (eCurves == SatisfyCurves.SatisfyStart)
+            if (eCurves == SatisfyCurves.Start)
             {
                 offsetApppliedGains = SatisfyStartGains.Clone() as CurveCollection;
             }
@@ -1662,7 +1662,7 @@ namespace CyveZo.Fuse.Domain
                         convertedCurves.GetCurveByType(CurveTypes.Gain, curve.SoundInputLevel).Add(curve);
                 }
 
-                if (eCurves == SatisfyCurves.SatisfyStart)
+                if (eCurves == SatisfyCurves.Start)
                 {
                     SatisfyStartGains = convertedCurves;
                 }
@@ -1687,7 +1687,7 @@ namespace CyveZo.Fuse.Domain
             }
         }
 
-        public void CalculateCR(SatisfyCurves eCurves = SatisfyCurves.Normal)
+        public void CalculateCR(SatisfyCurves eCurves = SatisfyCurves.EndNone)
         {
             // When the preference is absent or false, ratios are computed from measured responses.
             // When it is true, they are computed from the compensation gains, and the curve type
@@ -1702,7 +1702,7 @@ namespace CyveZo.Fuse.Domain
             }
 
             CurveCollection crCurveCollection;
-            if (eCurves == SatisfyCurves.SatisfyStart)
+            if (eCurves == SatisfyCurves.Start)
             {
                 // An empty source set returns without touching the stored CR, so the previous
                 // ratios stay visible.
@@ -1719,7 +1719,7 @@ namespace CyveZo.Fuse.Domain
 
                 crCurveCollection = usingCompGains ? SatisfyStartGains : SatisfyStartResponses;
             }
-            else if (eCurves == SatisfyCurves.SatisfyCurrent)
+            else if (eCurves == SatisfyCurves.Current)
             {
                 if (usingCompGains)
                 {
@@ -1817,11 +1817,11 @@ namespace CyveZo.Fuse.Domain
 
             // The result goes to the CR set that matches the curves it was computed from, so
             // normal and Satisfy ratios never overwrite each other.
-            if (eCurves == SatisfyCurves.SatisfyStart)
+            if (eCurves == SatisfyCurves.Start)
             {
                 SatisfyStartCR = compentsationRatios;
             }
-            else if (eCurves == SatisfyCurves.SatisfyCurrent)
+            else if (eCurves == SatisfyCurves.Current)
             {
                 SatisfyCurrentCR = compentsationRatios;
             }
@@ -2000,7 +2000,7 @@ namespace CyveZo.Fuse.Domain
             return program;
         }
 
-        public void ForceToReCalculateGains(SatisfyCurves eCurves = SatisfyCurves.Normal)
+        public void ForceToReCalculateGains(SatisfyCurves eCurves = SatisfyCurves.EndNone)
         {
             try
             {
@@ -2008,7 +2008,7 @@ namespace CyveZo.Fuse.Domain
                 // pushes them to the device. The flag is always cleared afterwards.
                 _IsForcedUpdate = true;
 
-                if (eCurves == SatisfyCurves.SatisfyCurrent)
+                if (eCurves == SatisfyCurves.Current)
                 {
                     if (_FrameWorkController == null)
                     {
@@ -2025,7 +2025,7 @@ namespace CyveZo.Fuse.Domain
                         SatisfyCurrentGains = latestSatisfyCurrentGains;
                     }
                 }
-                else if (eCurves == SatisfyCurves.SatisfyStart)
+                else if (eCurves == SatisfyCurves.Start)
                 {
                     ExceptionHandler.HandleException(new Exception("ForceToReCalculateGains called with Start option"));
                 }
@@ -2312,7 +2312,7 @@ namespace CyveZo.Fuse.Domain
             return curves;
         }
 
-        public void ReloadResponses(SatisfyCurves eCurves = SatisfyCurves.Normal)
+        public void ReloadResponses(SatisfyCurves eCurves = SatisfyCurves.EndNone)
         {
             if (_FrameWorkController == null || _FrameWorkController.IsTempProductCreationInProgress)
             {
@@ -2326,9 +2326,9 @@ namespace CyveZo.Fuse.Domain
             {
                 // Responses are replaced only when the matching gain set is populated. Otherwise
                 // the old responses stay, but the ratios are still recalculated below.
-                if ((eCurves == SatisfyCurves.Normal && Gains.Any())
-                        || (eCurves == SatisfyCurves.SatisfyStart && SatisfyStartGains.Any())
-                        || (eCurves == SatisfyCurves.SatisfyCurrent && SatisfyCurrentGains.Any()))
+                if ((eCurves == SatisfyCurves.EndNone && Gains.Any())
+                        || (eCurves == SatisfyCurves.Start && SatisfyStartGains.Any())
+                        || (eCurves == SatisfyCurves.Current && SatisfyCurrentGains.Any()))
                 {
                     if (ShouldApplyCouplerCorrections() && _Product.CouplerCorfig != null)
                     {
@@ -2342,12 +2342,12 @@ namespace CyveZo.Fuse.Domain
                     }
 
                     CurveCollection newResponses = MakeCurvesAsCurveLinear(responses);
-                    if (eCurves == SatisfyCurves.SatisfyStart)
+                    if (eCurves == SatisfyCurves.Start)
                     {
                         SetResponses(SatisfyStartResponses, newResponses, true);
                         NotifyChange("SatisfyStartResponses");
                     }
-                    else if (eCurves == SatisfyCurves.SatisfyCurrent)
+                    else if (eCurves == SatisfyCurves.Current)
                     {
                         SetResponses(SatisfyCurrentResponses, newResponses, true);
                         NotifyChange("SatisfyCurrentResponses");
@@ -2408,7 +2408,7 @@ namespace CyveZo.Fuse.Domain
         private void InitializeCompGainsForFactorySettings()
         {
             // NONE falls back to the rule-based compensation gains.
-            if (Environment.FactoryGainType == FactoryGainTypes.NONE)
+            if (Environment.FactoryGainType == FactoryGainTypes.UnKnown)
             {
                 InitializeCompGains();
                 return;
@@ -2446,22 +2446,22 @@ namespace CyveZo.Fuse.Domain
                                 newCurve.Add(outputcurve);
                                 break;
                             }
-                        case FactoryGainTypes.NFG18dB:
+                        case FactoryGainTypes.LIN18:
                             {
                                 newCurve.ApplyMaxLimit(18);
                                 break;
                             }
-                        case FactoryGainTypes.NFG10dB:
+                        case FactoryGainTypes.LIN10:
                             {
                                 newCurve.ApplyMaxLimit(POWERBAND_506580_INPUTLEVELS_GAIN_DIFF);
                                 break;
                             }
-                        case FactoryGainTypes.NFG20dB:
+                        case FactoryGainTypes.LIN20:
                             {
                                 newCurve.ApplyMaxLimit(POWERBAND_5080_INPUTLEVELS_GAIN_DIFF);
                                 break;
                             }
-                        case FactoryGainTypes.NONE:
+                        case FactoryGainTypes.UnKnown:
                             {
                                 break;
                             }
@@ -2485,7 +2485,7 @@ namespace CyveZo.Fuse.Domain
         {
             // Each input level sets one bit, so the result is the bitwise OR of the levels
             // present. A level seen twice throws, and any level outside 50/65/70/80/90 throws.
-            PowerBands eBand = PowerBands.UNKNOWN;
+            PowerBands eBand = PowerBands.Unknown;
             int bandId = 0;
             if (curves != null && curves.Any())
             {
@@ -2495,9 +2495,9 @@ namespace CyveZo.Fuse.Domain
                     {
                         case InputLevels.DB50:
                             {
-                                if ((bandId & (int)PowerBands._5) == 0)
+                                if ((bandId & (int)PowerBands.OnePowerBand_50) == 0)
                                 {
-                                    bandId |= (int)PowerBands._5;
+                                    bandId |= (int)PowerBands.OnePowerBand_50;
                                 }
                                 else
                                 {
@@ -2507,9 +2507,9 @@ namespace CyveZo.Fuse.Domain
                             }
                         case InputLevels.DB65:
                             {
-                                if ((bandId & (int)PowerBands._6) == 0)
+                                if ((bandId & (int)PowerBands.OnePowerBand_65) == 0)
                                 {
-                                    bandId |= (int)PowerBands._6;
+                                    bandId |= (int)PowerBands.OnePowerBand_65;
                                 }
                                 else
                                 {
@@ -2519,9 +2519,9 @@ namespace CyveZo.Fuse.Domain
                             }
                         case InputLevels.DB70:
                             {
-                                if ((bandId & (int)PowerBands._7) == 0)
+                                if ((bandId & (int)PowerBands.OnePowerBand_70) == 0)
                                 {
-                                    bandId |= (int)PowerBands._7;
+                                    bandId |= (int)PowerBands.OnePowerBand_70;
                                 }
                                 else
                                 {
@@ -2531,9 +2531,9 @@ namespace CyveZo.Fuse.Domain
                             }
                         case InputLevels.DB80:
                             {
-                                if ((bandId & (int)PowerBands._8) == 0)
+                                if ((bandId & (int)PowerBands.OnePowerBand_80) == 0)
                                 {
-                                    bandId |= (int)PowerBands._8;
+                                    bandId |= (int)PowerBands.OnePowerBand_80;
                                 }
                                 else
                                 {
@@ -2543,9 +2543,9 @@ namespace CyveZo.Fuse.Domain
                             }
                         case InputLevels.DB90:
                             {
-                                if ((bandId & (int)PowerBands._9) == 0)
+                                if ((bandId & (int)PowerBands.OnePowerBand_90) == 0)
                                 {
-                                    bandId |= (int)PowerBands._9;
+                                    bandId |= (int)PowerBands.OnePowerBand_90;
                                 }
                                 else
                                 {
@@ -2568,7 +2568,7 @@ namespace CyveZo.Fuse.Domain
                 }
                 else
                 {
-                    eBand = PowerBands.UNKNOWN;
+                    eBand = PowerBands.Unknown;
                 }
             }
             return eBand;
@@ -2595,7 +2595,7 @@ namespace CyveZo.Fuse.Domain
                         {
                             break;
                         }
-                    case PowerBands._5_8: // 50/80
+                    case PowerBands.TwoPowerBands_5080: // 50/80
                         {
                             curveMinIL = curves.GetCurveByInputLevel(InputLevels.DB50);
                             curveMaxIL = curves.GetCurveByInputLevel(InputLevels.DB80);
@@ -2603,7 +2603,7 @@ namespace CyveZo.Fuse.Domain
                             curveMidIL = null;
                             break;
                         }
-                    case PowerBands._5_6_8: // 50/65/80
+                    case PowerBands.ThreePowerBands_506580: // 50/65/80
                         {
                             curveMinIL = curves.GetCurveByInputLevel(InputLevels.DB50);
                             curveMidIL = curves.GetCurveByInputLevel(InputLevels.DB65);
@@ -2611,7 +2611,7 @@ namespace CyveZo.Fuse.Domain
                             intensityDifference = POWERBAND_506580_INPUTLEVELS_GAIN_DIFF;
                             break;
                         }
-                    case PowerBands._5_7_9: // 50/70/90
+                    case PowerBands.ThreePowerBands_507090: // 50/70/90
                         {
                             curveMinIL = curves.GetCurveByInputLevel(InputLevels.DB50);
                             curveMidIL = curves.GetCurveByInputLevel(InputLevels.DB70);
@@ -2777,7 +2777,7 @@ namespace CyveZo.Fuse.Domain
                 && (InitialGains.Clone() as CurveCollection).Any())
             {
                 _Gains.Clear();
-                SetGain(ref _Gains, InitialGains, SatisfyCurves.Normal, shouldReapplyDSL5Offsets: true);
+                SetGain(ref _Gains, InitialGains, SatisfyCurves.EndNone, shouldReapplyDSL5Offsets: true);
             }
         }
 
@@ -2868,7 +2868,7 @@ namespace CyveZo.Fuse.Domain
 
         public CommunicationStatusMessage Start()
         {
-            CommunicationStatusMessage returnValue = CommunicationStatusMessage.OK;
+            CommunicationStatusMessage returnValue = CommunicationStatusMessage.Success;
 
             {
                 // Nothing is started while offline, while framework boot is off or while the
@@ -2877,7 +2877,7 @@ namespace CyveZo.Fuse.Domain
                     GetActiveProduct().GetIsDoNotBootFlag(FuseDoNotBootFlag.Framework) == false ||
                     Session.Instance.IsReadingFromDevice == true)
                 {
-                    returnValue = CommunicationStatusMessage.OK;
+                    returnValue = CommunicationStatusMessage.Success;
                 }
                 else if (_FrameWorkController != null)
                 {
@@ -3017,7 +3017,7 @@ namespace CyveZo.Fuse.Domain
             {
                 if (bEnable)
                 {
-                    if (_Side == EarSide.Left)
+                    if (_Side == EarSide.LEFT_EAR)
                     {
                         _Session.FittingRuleManager.TargetLeftUpdated += OnFittingRuleTargetUpdated;
                         _Session.FittingRuleManager.DisplayTargetLeftUpdated += OnFittingRuleDisplayTargetUpdated;
@@ -3030,7 +3030,7 @@ namespace CyveZo.Fuse.Domain
                 }
                 else
                 {
-                    if (_Side == EarSide.Left)
+                    if (_Side == EarSide.LEFT_EAR)
                     {
                         _Session.FittingRuleManager.TargetLeftUpdated -= OnFittingRuleTargetUpdated;
                         _Session.FittingRuleManager.DisplayTargetLeftUpdated -= OnFittingRuleDisplayTargetUpdated;
@@ -3055,7 +3055,7 @@ namespace CyveZo.Fuse.Domain
             ReloadResponses();
             if (_Product != null && _Product.IsSatisfyEnabled)
             {
-                ReloadResponses(SatisfyCurves.SatisfyCurrent);
+                ReloadResponses(SatisfyCurves.Current);
             }
         }
 

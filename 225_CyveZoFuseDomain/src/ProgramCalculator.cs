@@ -425,7 +425,7 @@ namespace CyveZo.Fuse.Domain
                 }
 
                 //If the device has DAI then we need to do some advanced stuff
-                if(_CurrentActiveProduct.HasDeviceOption(DeviceOptions.DynamicAdaptiveImpulseNoiseReduction) && Slots.DAISlotConfig != DAILimit.None)
+                if(_CurrentActiveProduct.HasDeviceOption(DeviceOptions.DAI) && Slots.DAISlotConfig != DAILimit.None)
                 {
                     //Get the list of slots deemed to be active, this is our base list
                     //It is uncertain if we need any inactive slots in our list

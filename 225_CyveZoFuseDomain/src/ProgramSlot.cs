@@ -329,7 +329,7 @@ namespace CyveZo.Fuse.Domain
             {
                 foreach (var environmentID in environmentIncludesExcludes)
                 {
-                    if (listType == EnvironmentListType.EnvironmentExclude)
+                    if (listType == EnvironmentListType.EXCLUDES)
                     {
                         // Duplicates are skipped. A null target list is ignored silently.
                         if (this.EnvironmentExcludes != null && !this.EnvironmentExcludes.Contains(environmentID))
@@ -499,7 +499,7 @@ namespace CyveZo.Fuse.Domain
                 // CanSetCompressionMode allows it.
                 if (!Session.Instance.LoadFactoryPresets && !Session.Instance.ShouldApplyDSL5PediatricAgeCorrection())
                 {
-                    if (Session.Instance.IsRecalculatingSide == EarSide.Binaural || Session.Instance.IsRecalculatingSide == Program.Side)
+                    if (Session.Instance.IsRecalculatingSide == EarSide.BOTH_EARS || Session.Instance.IsRecalculatingSide == Program.Side)
                     {
                         this.Program.CurrentCompressionMode = Program.CurrentCompressionMode;
                     }
@@ -576,7 +576,7 @@ namespace CyveZo.Fuse.Domain
 
                 // The compression-mode feature keeps its value while any side is recalculating, so
                 // InitialFit can restore the mode itself.
-                if (fv.ID == "JALLERIX.CompressionMode" && Session.Instance.IsRecalculatingSide != EarSide.None)
+                if (fv.ID == "JALLERIX.CompressionMode" && Session.Instance.IsRecalculatingSide != EarSide.NO_EARS)
                 {
                     continue;
                 }
@@ -607,11 +607,11 @@ namespace CyveZo.Fuse.Domain
                             if (ap != null && !ap.IsInitialFitInProgress)       // Need to keep user's VC setting in Refit.
                             {
                                 var state = ap.GetVCState();
-                                if (state == VCState.NotSet || state == VCState.Off)
+                                if (state == VCState.Undefined || state == VCState.Disabled)
                                     fv.Value = fv.DefaultFeatureValue;          // Set the default value.
                                 else
                                 {
-                                    var isOn = (state == VCState.Active);
+                                    var isOn = (state == VCState.Enabled);
                                     fv.Value = isOn;
                                 }
                             }
@@ -1056,7 +1056,7 @@ namespace CyveZo.Fuse.Domain
         {
             get
             {
-                return Session.Instance.Patient.ExperienceLevel.ID == "ExperienceLinear" ? CurveCompressionMode.LinearIO : CurveCompressionMode.Compressed;
+                return Session.Instance.Patient.ExperienceLevel.ID == "ExperienceLinear" ? CurveCompressionMode.Linear : CurveCompressionMode.WDRC;
             }
         }
 

@@ -24,8 +24,8 @@ namespace CyveZo.Fuse.Domain
         private bool IsFittedSameAsLoaded(EarSide side)
         {
             bool result = true;
-            ActiveProduct activeProduct = side == EarSide.Right ? this.ActiveProductRight : this.ActiveProductLeft;
-            string implFittingDataId = side == EarSide.Right ? this.HostFittingData.RightProductID : this.HostFittingData.LeftProductID;
+            ActiveProduct activeProduct = side == EarSide.RIGHT_EAR ? this.ActiveProductRight : this.ActiveProductLeft;
+            string implFittingDataId = side == EarSide.RIGHT_EAR ? this.HostFittingData.RightProductID : this.HostFittingData.LeftProductID;
             if (activeProduct != null)
             {
                 if (string.IsNullOrEmpty(implFittingDataId))
@@ -72,8 +72,8 @@ namespace CyveZo.Fuse.Domain
         /// </summary>
         public bool IsFittedSameAsLoaded()
         {
-            bool leftResult = this.IsFittedSameAsLoaded(EarSide.Left);
-            bool rightResult = this.IsFittedSameAsLoaded(EarSide.Right);
+            bool leftResult = this.IsFittedSameAsLoaded(EarSide.LEFT_EAR);
+            bool rightResult = this.IsFittedSameAsLoaded(EarSide.RIGHT_EAR);
             return (leftResult && rightResult);
         }
 
@@ -586,7 +586,7 @@ namespace CyveZo.Fuse.Domain
                 // side has no entry.
                 if (this._RECDMap != null)
                 {
-                    return this._RECDMap[EarSide.Left];
+                    return this._RECDMap[EarSide.LEFT_EAR];
                 }
                 else
                 {
@@ -605,7 +605,7 @@ namespace CyveZo.Fuse.Domain
             {
                 if (this._RECDMap != null)
                 {
-                    return this._RECDMap[EarSide.Right];
+                    return this._RECDMap[EarSide.RIGHT_EAR];
                 }
                 else
                 {
@@ -626,7 +626,7 @@ namespace CyveZo.Fuse.Domain
                 // when the side is missing from an existing map.
                 if (this._REUGMap != null)
                 {
-                    return this._REUGMap[EarSide.Left];
+                    return this._REUGMap[EarSide.LEFT_EAR];
                 }
                 else
                 {
@@ -645,7 +645,7 @@ namespace CyveZo.Fuse.Domain
             {
                 if (this._REUGMap != null)
                 {
-                    return this._REUGMap[EarSide.Right];
+                    return this._REUGMap[EarSide.RIGHT_EAR];
                 }
                 else
                 {
@@ -977,13 +977,13 @@ namespace CyveZo.Fuse.Domain
                 // The assigned value is ignored. The flag is always recomputed from the active
                 // products, and it is true when either side has the do-not-boot flag set.
                 _DoNotBootFlagSet = false;
-                if (GetActiveProduct(EarSide.Right) != null)
+                if (GetActiveProduct(EarSide.RIGHT_EAR) != null)
                 {
-                    _DoNotBootFlagSet |= (GetActiveProduct(EarSide.Right).GetIsDoNotBootFlag(FuseDoNotBootFlag.DoNotBoot));
+                    _DoNotBootFlagSet |= (GetActiveProduct(EarSide.RIGHT_EAR).GetIsDoNotBootFlag(FuseDoNotBootFlag.DoNotBoot));
                 }
-                if (GetActiveProduct(EarSide.Left) != null)
+                if (GetActiveProduct(EarSide.LEFT_EAR) != null)
                 {
-                    _DoNotBootFlagSet |= (GetActiveProduct(EarSide.Left).GetIsDoNotBootFlag(FuseDoNotBootFlag.DoNotBoot));
+                    _DoNotBootFlagSet |= (GetActiveProduct(EarSide.LEFT_EAR).GetIsDoNotBootFlag(FuseDoNotBootFlag.DoNotBoot));
 
                 }
                 NotifyChange(_DoNotBootFlagSetArgs);

@@ -347,8 +347,8 @@ namespace CyveZo.Fuse.Domain
                 {
                     return true;
                 }
-                else if ( (this.ActiveProductLeft != null && !this.ActiveProductLeft.InputLevels.Contains(InputLevels.Sixtyfive)) ||
-                          (this.ActiveProductRight != null && !this.ActiveProductRight.InputLevels.Contains(InputLevels.Sixtyfive)) ||
+                else if ( (this.ActiveProductLeft != null && !this.ActiveProductLeft.InputLevels.Contains(InputLevels.DB65)) ||
+                          (this.ActiveProductRight != null && !this.ActiveProductRight.InputLevels.Contains(InputLevels.DB65)) ||
                           Instance.LoadFactoryPresets)
                 {
                     // Active products that do not have IP65 inputlevel eventually disables 65 capability.
@@ -360,16 +360,16 @@ namespace CyveZo.Fuse.Domain
                     // When neither product lacks 65 dB, a five-band product on either side shows
                     // it. Otherwise it depends on the initial preference and, if any product is
                     // present, on at least one of them offering 65 dB.
-                    if ( (this.ActiveProductLeft != null && this.ActiveProductLeft.PowerBands == PowerBands.FiveCyvezoPowerBands) ||
-                         (this.ActiveProductRight != null && this.ActiveProductRight.PowerBands == PowerBands.FiveCyvezoPowerBands) )
+                    if ( (this.ActiveProductLeft != null && this.ActiveProductLeft.PowerBands == PowerBands.All) ||
+                         (this.ActiveProductRight != null && this.ActiveProductRight.PowerBands == PowerBands.All) )
                     {
                         showInputLevel65 = true;
                     }
                     else if (this._DidInitialPreferenceHas65InputLevel.HasValue && this._DidInitialPreferenceHas65InputLevel == true)
                     {
                         showInputLevel65 = this._DidInitialPreferenceHas65InputLevel.Value;
-                        bool isInputLevel65Connected = (this.ActiveProductLeft != null && this.ActiveProductLeft.InputLevels.Contains(InputLevels.Sixtyfive)) ||
-                                                       (this.ActiveProductRight != null && this.ActiveProductRight.InputLevels.Contains(InputLevels.Sixtyfive));
+                        bool isInputLevel65Connected = (this.ActiveProductLeft != null && this.ActiveProductLeft.InputLevels.Contains(InputLevels.DB65)) ||
+                                                       (this.ActiveProductRight != null && this.ActiveProductRight.InputLevels.Contains(InputLevels.DB65));
 
                         // There should be connected device if this is an actual fitting. If FL, there will be one connected product and another null
                         // This is to consider the Fitting launch and disconnect at the beginning.
@@ -412,7 +412,7 @@ namespace CyveZo.Fuse.Domain
         {
             get
             {
-                return GetActiveProduct(EarSide.Left);
+                return GetActiveProduct(EarSide.LEFT_EAR);
             }
         }
 
@@ -420,7 +420,7 @@ namespace CyveZo.Fuse.Domain
         {
             get
             {
-                return GetActiveProduct(EarSide.Right);
+                return GetActiveProduct(EarSide.RIGHT_EAR);
             }
         }
 
@@ -428,7 +428,7 @@ namespace CyveZo.Fuse.Domain
         {
             get
             {
-                return ActiveProductsMap.ContainsKey(EarSide.Right) && ActiveProductsMap[EarSide.Right] != null;
+                return ActiveProductsMap.ContainsKey(EarSide.RIGHT_EAR) && ActiveProductsMap[EarSide.RIGHT_EAR] != null;
             }
             set
             {
@@ -440,7 +440,7 @@ namespace CyveZo.Fuse.Domain
         {
             get
             {
-                return ActiveProductsMap.ContainsKey(EarSide.Left) && ActiveProductsMap[EarSide.Left] != null;
+                return ActiveProductsMap.ContainsKey(EarSide.LEFT_EAR) && ActiveProductsMap[EarSide.LEFT_EAR] != null;
             }
             set
             {
@@ -527,7 +527,7 @@ namespace CyveZo.Fuse.Domain
                     case AudiogramCurves.BoneConduction:
                         sysCurve = Audiograms [earSide].BoneConduction;
                         break;
-                    case AudiogramCurves.LoudnessDiscomfort:
+                    case AudiogramCurves.LoudnessDiscomfortLevel:
                         sysCurve = Audiograms [earSide].LoudnessDiscomfort;
                         break;
                 }
@@ -565,7 +565,7 @@ namespace CyveZo.Fuse.Domain
         {
             get
             {
-                return HasValidAudiogramPoints (EarSide.Left, AudiogramCurves.LoudnessDiscomfort);
+                return HasValidAudiogramPoints (EarSide.LEFT_EAR, AudiogramCurves.LoudnessDiscomfortLevel);
             }
         }
 
@@ -576,7 +576,7 @@ namespace CyveZo.Fuse.Domain
         {
             get
             {
-                return HasValidAudiogramPoints(EarSide.Right, AudiogramCurves.LoudnessDiscomfort);
+                return HasValidAudiogramPoints(EarSide.RIGHT_EAR, AudiogramCurves.LoudnessDiscomfortLevel);
             }
         }
 
@@ -587,7 +587,7 @@ namespace CyveZo.Fuse.Domain
         {
             get
             {
-                return HasValidAudiogramPoints (EarSide.Left, AudiogramCurves.BoneConduction);
+                return HasValidAudiogramPoints (EarSide.LEFT_EAR, AudiogramCurves.BoneConduction);
             }
         }
 
@@ -598,7 +598,7 @@ namespace CyveZo.Fuse.Domain
         {
             get
             {
-                return HasValidAudiogramPoints(EarSide.Right, AudiogramCurves.BoneConduction);
+                return HasValidAudiogramPoints(EarSide.RIGHT_EAR, AudiogramCurves.BoneConduction);
             }
         }
 
@@ -718,8 +718,8 @@ namespace CyveZo.Fuse.Domain
             if (this.Host.LoadAudiograms())
             {
                 // The audiogram data are clean after Load.
-                ((DirtyFlagImpl)this.Audiograms[EarSide.Left]).IsHostDirty = false;
-                ((DirtyFlagImpl)this.Audiograms[EarSide.Right]).IsHostDirty = false;
+                ((DirtyFlagImpl)this.Audiograms[EarSide.LEFT_EAR]).IsHostDirty = false;
+                ((DirtyFlagImpl)this.Audiograms[EarSide.RIGHT_EAR]).IsHostDirty = false;
             }
 
             this.ToggleAudiogramEventListeners(false);
@@ -867,7 +867,7 @@ namespace CyveZo.Fuse.Domain
                         this.HostLoaded.Invoke(this, null);
                     }
                     base.ClearAllDirtyFlags(DirtyFlag.UnSaved);
-                    this.MeasurementDataDirtyFlag = DirtyFlagMeasurementData.CLEAN;
+                    this.MeasurementDataDirtyFlag = DirtyFlagMeasurementData.DF_NONE;
                 }
             }
         }
@@ -973,7 +973,7 @@ namespace CyveZo.Fuse.Domain
                 }
                 SetCachedUsingInSituCurves(side, value);
             }
-            else if (side == EarSide.Both)
+            else if (side == EarSide.BOTH_EARS)
             {
                 CachedUsingInSituCurves.Clear();
             }
@@ -987,22 +987,22 @@ namespace CyveZo.Fuse.Domain
                 // avoids that.
                 CachedUsingInSituCurves.Add(side, value);
             }
-            else if (side == EarSide.Both)
+            else if (side == EarSide.BOTH_EARS)
             {
-                SetCachedUsingInSituCurves(EarSide.Left, value);
-                SetCachedUsingInSituCurves(EarSide.Right, value);
+                SetCachedUsingInSituCurves(EarSide.LEFT_EAR, value);
+                SetCachedUsingInSituCurves(EarSide.RIGHT_EAR, value);
             }
         }
 
         public void GetCachedUsingInSituCurves()
         {
-            if (Audiograms[EarSide.Right] != null && CachedUsingInSituCurves.ContainsKey(EarSide.Right))
+            if (Audiograms[EarSide.RIGHT_EAR] != null && CachedUsingInSituCurves.ContainsKey(EarSide.RIGHT_EAR))
             {
-                Audiograms[EarSide.Right].UsingInSituCurves = CachedUsingInSituCurves[EarSide.Right];
+                Audiograms[EarSide.RIGHT_EAR].UsingInSituCurves = CachedUsingInSituCurves[EarSide.RIGHT_EAR];
             }
-            if (Audiograms[EarSide.Left] != null && CachedUsingInSituCurves.ContainsKey(EarSide.Left))
+            if (Audiograms[EarSide.LEFT_EAR] != null && CachedUsingInSituCurves.ContainsKey(EarSide.LEFT_EAR))
             {
-                Audiograms[EarSide.Left].UsingInSituCurves = CachedUsingInSituCurves[EarSide.Left];
+                Audiograms[EarSide.LEFT_EAR].UsingInSituCurves = CachedUsingInSituCurves[EarSide.LEFT_EAR];
             }
         }
         /// <summary>
@@ -1035,7 +1035,7 @@ namespace CyveZo.Fuse.Domain
             string RecommendedReconfig = String.Empty;
             Product fuseproduct = (Product)product;
 
-            if (side != EarSide.Both && side != EarSide.NoSide && fuseproduct != null)
+            if (side != EarSide.BOTH_EARS && side != EarSide.NO_EARS && fuseproduct != null)
             {
                 // A missing, empty or all-zero audiogram gives no recommendation, so the band
                 // averages below are never computed from absent thresholds.
@@ -1134,16 +1134,16 @@ namespace CyveZo.Fuse.Domain
         /// <returns> The EarSide of the values that are connected.</returns>
         public EarSide GetConnectedSide()
         {
-            EarSide connectedSide = EarSide.NoSide;
+            EarSide connectedSide = EarSide.NO_EARS;
 
             if (this.RightProductActivated && this.ActiveProductRight.IsConnected)
             {
-                connectedSide = connectedSide.GetCombinedSide(EarSide.Right);
+                connectedSide = connectedSide.GetCombinedSide(EarSide.RIGHT_EAR);
             }
 
             if (this.LeftProductActivated && this.ActiveProductLeft.IsConnected)
             {
-                connectedSide = connectedSide.GetCombinedSide(EarSide.Left);
+                connectedSide = connectedSide.GetCombinedSide(EarSide.LEFT_EAR);
             }
 
             return connectedSide;
@@ -1155,19 +1155,19 @@ namespace CyveZo.Fuse.Domain
         /// <returns>The EarSide of values that are disconnected</returns>
         public EarSide GetDisconnectedSide()
         {
-            EarSide disconnectedSide = EarSide.NoSide;
+            EarSide disconnectedSide = EarSide.NO_EARS;
 
             // Sides that hold only device information do not count as disconnected.
             if (this.RightProductActivated && !this.ActiveProductRight.IsConnected
                 && this.ActiveProductRight.State != ActiveProductState.DeviceInformationLoadedOnly)
             {
-                disconnectedSide = disconnectedSide.GetCombinedSide(EarSide.Right);
+                disconnectedSide = disconnectedSide.GetCombinedSide(EarSide.RIGHT_EAR);
             }
 
             if (this.LeftProductActivated && !this.ActiveProductLeft.IsConnected
                 && this.ActiveProductLeft.State != ActiveProductState.DeviceInformationLoadedOnly)
             {
-                disconnectedSide = disconnectedSide.GetCombinedSide(EarSide.Left);
+                disconnectedSide = disconnectedSide.GetCombinedSide(EarSide.LEFT_EAR);
             }
 
             return disconnectedSide;
@@ -1181,7 +1181,7 @@ namespace CyveZo.Fuse.Domain
         /// <returns>CanFitBinaural value which represents compatibility level</returns>
         public CanFitBinaural CanDevicesBeFitBinaurally(Product productLeft, Product productRight)
         {
-            CyveZo.Fuse.Common.CanFitBinaural canFitBinaural = CyveZo.Fuse.Common.CanFitBinaural.CanBinaural;
+            CyveZo.Fuse.Common.CanFitBinaural canFitBinaural = CyveZo.Fuse.Common.CanFitBinaural.OK;
 
             if (productLeft != null && productRight != null)
             {
@@ -1200,17 +1200,17 @@ namespace CyveZo.Fuse.Domain
                     // support-level mismatch outweighs accessory and wireless differences.
                     if ((productLeft.IsWireless && !productRight.IsWireless) || (productRight.IsWireless && !productLeft.IsWireless))
                     {
-                        canFitBinaural = CyveZo.Fuse.Common.CanFitBinaural.WirelessWired;
+                        canFitBinaural = CyveZo.Fuse.Common.CanFitBinaural.MisMatchWireless;
                     }
 
                     if (productLeft.IsWireless && productRight.IsWireless && (!HasSameAccessories(productLeft, productRight)))
                     {
-                        canFitBinaural = CyveZo.Fuse.Common.CanFitBinaural.DifferentAccessories;
+                        canFitBinaural = CyveZo.Fuse.Common.CanFitBinaural.MisMatchAccessories;
                     }
 
                     if (productLeft.MFISupportLevel != productRight.MFISupportLevel)
                     {
-                        canFitBinaural = CyveZo.Fuse.Common.CanFitBinaural.DifferentMFISupportLevel;
+                        canFitBinaural = CyveZo.Fuse.Common.CanFitBinaural.MisMatchMFI;
                     }
                 }
             }
@@ -1246,7 +1246,7 @@ namespace CyveZo.Fuse.Domain
             bool canRead = false;
             // Reading needs at least one connected side and is refused when one side is connected
             // and the other simulated.
-            if ((GetConnectedSide() != EarSide.NoSide) && !IsOneSideConnectedOneSideSimulated(EarSide.Both))
+            if ((GetConnectedSide() != EarSide.NO_EARS) && !IsOneSideConnectedOneSideSimulated(EarSide.BOTH_EARS))
             {
                 canRead = true;
             }

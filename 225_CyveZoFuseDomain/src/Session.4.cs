@@ -39,11 +39,11 @@ namespace CyveZo.Fuse.Domain
 				_CommDevicePreference = new PreferenceEnum();
 				var srcPref = (PreferenceEnum)Instance.FindPreference("CommDevices");
 				if (srcPref == null)
-					throw new DFuseException("No CommDevice Preference", ExceptionSeverity.FATAL, 0);
+					throw new DFuseException("No CommDevice Preference", ExceptionSeverity.Critical, 0);
 
 				_CommDevicePreference = (Utils.Clone(srcPref) as PreferenceEnum);
 				if (_CommDevicePreference == null)
-					throw new DFuseException("No CommDevice Preference cloned", ExceptionSeverity.FATAL, 0);
+					throw new DFuseException("No CommDevice Preference cloned", ExceptionSeverity.Critical, 0);
 
 				// Find the default value otherwise choose the first one
 				PreferenceValue prefDefaultValue = null;
@@ -392,7 +392,7 @@ namespace CyveZo.Fuse.Domain
 			{
 				IsProgramSyncInProgress = true;
 
-				var otherSide = addedSide == EarSide.Left ? EarSide.Right : EarSide.Left;
+				var otherSide = addedSide == EarSide.LEFT_EAR ? EarSide.RIGHT_EAR : EarSide.LEFT_EAR;
 				if (ActiveProductRight != null &&
 					ActiveProductLeft != null)
 				{
@@ -407,7 +407,7 @@ namespace CyveZo.Fuse.Domain
 							// When the longer side is the one that was already present, the newly
 							// added side gains programs to match instead of the existing side
 							// being trimmed.
-							if (otherSide == EarSide.Right)
+							if (otherSide == EarSide.RIGHT_EAR)
 							{
 								SynchronizeToExistingPrograms(ActiveProductRight, ActiveProductLeft);
 							}
@@ -427,7 +427,7 @@ namespace CyveZo.Fuse.Domain
 						}
 						else if (ActiveProductRight.AvailablePrograms.ActiveCount < ActiveProductLeft.AvailablePrograms.ActiveCount)
 						{
-							if (otherSide == EarSide.Left)
+							if (otherSide == EarSide.LEFT_EAR)
 							{
 								SynchronizeToExistingPrograms(ActiveProductLeft, ActiveProductRight);
 							}
@@ -743,7 +743,7 @@ namespace CyveZo.Fuse.Domain
 			{
 				if (ActiveProductsMap[currentSide] != null)
 				{
-					sb.AppendLine(String.Format(CultureInfo.InvariantCulture, "[{0}]", currentSide == EarSide.Left ? "Left" : "Right"));
+					sb.AppendLine(String.Format(CultureInfo.InvariantCulture, "[{0}]", currentSide == EarSide.LEFT_EAR ? "Left" : "Right"));
 
 					var currentProgram = ActiveProductsMap[currentSide].CurrentProgram;
 
@@ -828,18 +828,18 @@ namespace CyveZo.Fuse.Domain
 		/// <returns>
 		/// 	<c>true</c> if [is one side connected and other side simulated]; otherwise, <c>false</c>.
 		/// </returns>
-		public bool IsOneSideConnectedOneSideSimulated(EarSide side = EarSide.Both)
+		public bool IsOneSideConnectedOneSideSimulated(EarSide side = EarSide.BOTH_EARS)
 		{
             bool returnValue = false;
 
-			// Both sides are checked for EarSide.Both, and the result is true if either side is
+			// Both sides are checked for EarSide.BOTH_EARS, and the result is true if either side is
 			// simulated.
-			if (side.ContainsSide(EarSide.Right))
+			if (side.ContainsSide(EarSide.RIGHT_EAR))
 			{
 				returnValue |= IsOneSideConnectedOneSideSimulated(this.ActiveProductRight);
 			}
 
-			if (side.ContainsSide(EarSide.Left))
+			if (side.ContainsSide(EarSide.LEFT_EAR))
 			{
 				returnValue |= IsOneSideConnectedOneSideSimulated(this.ActiveProductLeft);
 			}

@@ -20,12 +20,12 @@ namespace CyveZo.Fuse.Domain
         /// </summary>
         public void ClearActiveProducts()
         {
-            ClearActiveProducts(EarSide.Both);
+            ClearActiveProducts(EarSide.BOTH_EARS);
 
             if (FittingRuleManager != null)
             {
-                FittingRuleManager.ClearFittingRule(EarSide.Right);
-                FittingRuleManager.ClearFittingRule(EarSide.Left);
+                FittingRuleManager.ClearFittingRule(EarSide.RIGHT_EAR);
+                FittingRuleManager.ClearFittingRule(EarSide.LEFT_EAR);
             }
         }
 
@@ -45,12 +45,12 @@ namespace CyveZo.Fuse.Domain
 
             ActiveProductsMap.Remove(side);
 
-            if (side == EarSide.Left)
+            if (side == EarSide.LEFT_EAR)
             {
                 TimestampHIDataLeft = null;
             }
 
-            if (side == EarSide.Right)
+            if (side == EarSide.RIGHT_EAR)
             {
                 TimestampHIDataRight = null;
             }
@@ -73,9 +73,9 @@ namespace CyveZo.Fuse.Domain
         /// as the active product on that side is only released, not disposed, because the session
         /// still owns it through the active slot.
         /// </summary>
-        public void ClearTempProducts(EarSide side = EarSide.Both)
+        public void ClearTempProducts(EarSide side = EarSide.BOTH_EARS)
         {
-            if (side.ContainsSide(EarSide.Right))
+            if (side.ContainsSide(EarSide.RIGHT_EAR))
             {
                 if (TempActiveProductRight != null && TempActiveProductRight != ActiveProductRight)
                 {
@@ -85,7 +85,7 @@ namespace CyveZo.Fuse.Domain
                 TempActiveProductRight = null;
             }
 
-            if (side.ContainsSide(EarSide.Left))
+            if (side.ContainsSide(EarSide.LEFT_EAR))
             {
                 if (TempActiveProductLeft != null && TempActiveProductLeft != ActiveProductLeft)
                 {
@@ -506,7 +506,7 @@ namespace CyveZo.Fuse.Domain
         /// </summary>
         public void UpdateBinauralFeatures(EarSide newlyAddedSide, bool preserveE2EState = false)
         {
-            if (newlyAddedSide == EarSide.None || !IsBinaural)
+            if (newlyAddedSide == EarSide.NO_EARS || !IsBinaural)
             {
                 return;
             }
@@ -514,20 +514,20 @@ namespace CyveZo.Fuse.Domain
             ActiveProduct productInSession;
             ActiveProduct productAddedNew;
 
-            if (newlyAddedSide == EarSide.Both)
+            if (newlyAddedSide == EarSide.BOTH_EARS)
             {
-                productInSession = GetActiveProduct(EarSide.Left);
-                productAddedNew = GetActiveProduct(EarSide.Right);
+                productInSession = GetActiveProduct(EarSide.LEFT_EAR);
+                productAddedNew = GetActiveProduct(EarSide.RIGHT_EAR);
             }
-            else if (newlyAddedSide == EarSide.Right)
+            else if (newlyAddedSide == EarSide.RIGHT_EAR)
             {
-                productInSession = GetActiveProduct(EarSide.Left);
-                productAddedNew = GetActiveProduct(EarSide.Right);
+                productInSession = GetActiveProduct(EarSide.LEFT_EAR);
+                productAddedNew = GetActiveProduct(EarSide.RIGHT_EAR);
             }
             else
             {
-                productInSession = GetActiveProduct(EarSide.Right);
-                productAddedNew = GetActiveProduct(EarSide.Left);
+                productInSession = GetActiveProduct(EarSide.RIGHT_EAR);
+                productAddedNew = GetActiveProduct(EarSide.LEFT_EAR);
             }
 
             UpdateBinauralFeatures(productInSession, productAddedNew, preserveE2EState);
@@ -729,8 +729,8 @@ namespace CyveZo.Fuse.Domain
 
             // The bass controller must know the ear roles before the bass recommendations are
             // made, because those depend on the monitor and focus ears.
-            BassController.Initialize(EarSide.Both, true);
-            if (ClientFittingMode == ClientFittingMode.Off || ClientFittingMode == ClientFittingMode.Classic)
+            BassController.Initialize(EarSide.BOTH_EARS, true);
+            if (ClientFittingMode == ClientFittingMode.None || ClientFittingMode == ClientFittingMode.Classic)
             {
                 UpdateBinauralBassFeatures(productInSession, productAddedNew);
             }
@@ -745,7 +745,7 @@ namespace CyveZo.Fuse.Domain
         {
             FeatureValue defaultFeatureValue = null;
 
-            if (IsInPediatricFittingMode && ClientFittingMode != ClientFittingMode.Off)
+            if (IsInPediatricFittingMode && ClientFittingMode != ClientFittingMode.None)
             {
                 var agegroupdefault = PediatricsPreferences.GetAgeGroupDefaults(Instance.ClientFittingMode);
                 Feature target = null;
@@ -844,12 +844,12 @@ namespace CyveZo.Fuse.Domain
 
                     if (ActiveProductLeft != null)
                     {
-                        FittingRuleManager.SetCouplerType(EarSide.Left, couplertype, true);
+                        FittingRuleManager.SetCouplerType(EarSide.LEFT_EAR, couplertype, true);
                     }
 
                     if (ActiveProductRight != null)
                     {
-                        FittingRuleManager.SetCouplerType(EarSide.Right, couplertype, true);
+                        FittingRuleManager.SetCouplerType(EarSide.RIGHT_EAR, couplertype, true);
                     }
                 }
             }
@@ -857,7 +857,7 @@ namespace CyveZo.Fuse.Domain
 
         public bool IsBassCurrentEnvironmentForP1()
         {
-            return (IsBassEnvironment(EarSide.Left) && IsBassEnvironment(EarSide.Right));
+            return (IsBassEnvironment(EarSide.LEFT_EAR) && IsBassEnvironment(EarSide.RIGHT_EAR));
         }
 
         /// <summary>
@@ -867,15 +867,15 @@ namespace CyveZo.Fuse.Domain
         private bool IsBassEnvironment(EarSide side, int slotIndex = 0)
         {
             bool isBass = false;
-            if (side != EarSide.Both && side != EarSide.None)
+            if (side != EarSide.BOTH_EARS && side != EarSide.NO_EARS)
             {
                 Environment currentEnvironment = null;
-                if (side == EarSide.Left && ActiveProductLeft != null && ActiveProductLeft.AvailablePrograms[slotIndex] != null)
+                if (side == EarSide.LEFT_EAR && ActiveProductLeft != null && ActiveProductLeft.AvailablePrograms[slotIndex] != null)
                 {
                     currentEnvironment = ActiveProductLeft.AvailablePrograms[slotIndex].CurrentEnvironment;
                 }
 
-                if (side == EarSide.Right && ActiveProductRight != null && ActiveProductRight.AvailablePrograms[slotIndex] != null)
+                if (side == EarSide.RIGHT_EAR && ActiveProductRight != null && ActiveProductRight.AvailablePrograms[slotIndex] != null)
                 {
                     currentEnvironment = ActiveProductRight.AvailablePrograms[slotIndex].CurrentEnvironment;
                 }

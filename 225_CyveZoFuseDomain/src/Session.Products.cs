@@ -25,7 +25,7 @@ namespace CyveZo.Fuse.Domain
 
         public ActiveProduct GetTempProduct(EarSide et)
         {
-            return et == EarSide.Left ? TempActiveProductLeft : et == EarSide.Right ? TempActiveProductRight : null;
+            return et == EarSide.LEFT_EAR ? TempActiveProductLeft : et == EarSide.RIGHT_EAR ? TempActiveProductRight : null;
         }
 
         /// <summary>
@@ -34,11 +34,11 @@ namespace CyveZo.Fuse.Domain
         public EarSide GetActivatedProductSide()
         {
             EarSide side = EarSide.NO_EARS;
-            if (GetActiveProduct(EarSide.Left) != null)
+            if (GetActiveProduct(EarSide.LEFT_EAR) != null)
             {
                 side |= EarSide.LEFT_EAR;
             }
-            if (GetActiveProduct(EarSide.Right) != null)
+            if (GetActiveProduct(EarSide.RIGHT_EAR) != null)
             {
                 side |= EarSide.RIGHT_EAR;
             }
@@ -47,7 +47,7 @@ namespace CyveZo.Fuse.Domain
 
         public DateTimeOffset? GetHITimestamp(EarSide side)
         {
-            return side == EarSide.Left ? TimestampHIDataLeft : side == EarSide.Right ? TimestampHIDataRight : null;
+            return side == EarSide.LEFT_EAR ? TimestampHIDataLeft : side == EarSide.RIGHT_EAR ? TimestampHIDataRight : null;
         }
 
         /// <summary>
@@ -58,11 +58,11 @@ namespace CyveZo.Fuse.Domain
             ActiveProduct temp = GetTempProduct(side);
             ActiveProduct active = GetActiveProduct(side);
             ActiveProductsMap[side] = temp;
-            if (side == EarSide.Left)
+            if (side == EarSide.LEFT_EAR)
             {
                 TempActiveProductLeft = active;
             }
-            else if (side == EarSide.Right)
+            else if (side == EarSide.RIGHT_EAR)
             {
                 TempActiveProductRight = active;
             }
@@ -73,7 +73,7 @@ namespace CyveZo.Fuse.Domain
         /// </summary>
         public void ClearActiveProducts(EarSide side)
         {
-            foreach (EarSide ear in new[] { EarSide.Left, EarSide.Right })
+            foreach (EarSide ear in new[] { EarSide.LEFT_EAR, EarSide.RIGHT_EAR })
             {
                 if (side.ContainsSide(ear) && ActiveProductsMap.ContainsKey(ear))
                 {
@@ -94,12 +94,12 @@ namespace CyveZo.Fuse.Domain
 
         public void SendActiveProductNotifications(EarSide side)
         {
-            if (side.ContainsSide(EarSide.Left))
+            if (side.ContainsSide(EarSide.LEFT_EAR))
             {
                 NotifyChange(PropertyNameKeys.ActiveProductLeft);
                 NotifyChange(_LeftProductActivated);
             }
-            if (side.ContainsSide(EarSide.Right))
+            if (side.ContainsSide(EarSide.RIGHT_EAR))
             {
                 NotifyChange(PropertyNameKeys.ActiveProductRight);
                 NotifyChange(_RightProductActivated);
@@ -195,7 +195,7 @@ namespace CyveZo.Fuse.Domain
         /// </summary>
         public void ReGenerateTargets(bool bCreateFittingRule, bool validateUCL = false, bool validateBC = false)
         {
-            foreach (EarSide side in new[] { EarSide.Left, EarSide.Right })
+            foreach (EarSide side in new[] { EarSide.LEFT_EAR, EarSide.RIGHT_EAR })
             {
                 ActiveProduct product = GetActiveProduct(side);
                 if (product == null)
@@ -312,7 +312,7 @@ namespace CyveZo.Fuse.Domain
         {
             foreach (ActiveProduct product in ActiveProductsMap.Values.Where(p => p != null))
             {
-                product.AllPrograms.Where(p => p != null).ToList().ForEach(p => p.ForceToReCalculateGains(SatisfyCurves.Normal));
+                product.AllPrograms.Where(p => p != null).ToList().ForEach(p => p.ForceToReCalculateGains(SatisfyCurves.EndNone));
             }
         }
 
@@ -394,7 +394,7 @@ namespace CyveZo.Fuse.Domain
         public void ReCalculate(EarSide side, bool reCalculateAll)
         {
             ReGenerateTargets(false);
-            foreach (EarSide ear in new[] { EarSide.Left, EarSide.Right }.Where(e => side.ContainsSide(e)))
+            foreach (EarSide ear in new[] { EarSide.LEFT_EAR, EarSide.RIGHT_EAR }.Where(e => side.ContainsSide(e)))
             {
                 ActiveProduct product = GetActiveProduct(ear);
                 if (product == null)
@@ -404,7 +404,7 @@ namespace CyveZo.Fuse.Domain
                 IEnumerable<Program> programs = reCalculateAll ? product.AllPrograms.Where(p => p != null) : new[] { product.CurrentProgram }.Where(p => p != null);
                 foreach (Program program in programs.ToList())
                 {
-                    program.ForceToReCalculateGains(SatisfyCurves.Normal);
+                    program.ForceToReCalculateGains(SatisfyCurves.EndNone);
                 }
             }
         }
@@ -595,7 +595,7 @@ namespace CyveZo.Fuse.Domain
 
         private IEnumerable<Feature> FindFeatures(EarSide side, string featureId, bool allPrograms)
         {
-            foreach (EarSide ear in new[] { EarSide.Left, EarSide.Right })
+            foreach (EarSide ear in new[] { EarSide.LEFT_EAR, EarSide.RIGHT_EAR })
             {
                 ActiveProduct product = side.ContainsSide(ear) ? GetActiveProduct(ear) : null;
                 if (product == null)

@@ -124,25 +124,25 @@ namespace CyveZo.Fuse.Domain
 		int _AssistAppVersion = 0;
 		bool? _DidInitialPreferenceHas65InputLevel = null;
 		FitPageViewMode _CurrentFitPageMode;
-		TargetPercentage _TargetPercentage = TargetPercentage.Original;
+		TargetPercentage _TargetPercentage = TargetPercentage.Hundred;
 		Audiograms _Audiograms = new Audiograms();
 		Audiograms _NoahAudiograms = new Audiograms();
 		Audiograms _AudiogramsCorrected = new Audiograms();
 		private SysCurve _LeftEstimatedUCL = new SysCurve(CurveTypes.UCL);
 		private SysCurve _RightEstimatedUCL = new SysCurve(CurveTypes.UCL);
-		private SysCurve _LeftThresoldsInDBSPL = new SysCurve(CurveTypes.THRESHOLD);
-		private SysCurve _RightThresoldsInDBSPL = new SysCurve(CurveTypes.THRESHOLD);
-		private SysCurve _LeftHearingLossLevelInDBSPL = new SysCurve(CurveTypes.THRESHOLD);
-		private SysCurve _RightHearingLossLevelInDBSPL = new SysCurve(CurveTypes.THRESHOLD);
+		private SysCurve _LeftThresoldsInDBSPL = new SysCurve(CurveTypes.AirConduction);
+		private SysCurve _RightThresoldsInDBSPL = new SysCurve(CurveTypes.AirConduction);
+		private SysCurve _LeftHearingLossLevelInDBSPL = new SysCurve(CurveTypes.AirConduction);
+		private SysCurve _RightHearingLossLevelInDBSPL = new SysCurve(CurveTypes.AirConduction);
 		private ActiveProduct _TempActiveProductLeft = null;
 		private ActiveProduct _TempActiveProductRight = null;
 		private DirtyFlagMeasurementData _MeasurementDataDirtyFlag;
 
-		SysCurve _WRRight = new SysCurve(CurveTypes.WR);
-		SysCurve _WRLeft = new SysCurve(CurveTypes.WR);
-		SysCurve _WRBinaural = new SysCurve(CurveTypes.WR);
-		SysCurve _WRNRight = new SysCurve(CurveTypes.WR);
-		SysCurve _WRNLeft = new SysCurve(CurveTypes.WR);
+		SysCurve _WRRight = new SysCurve(CurveTypes.SpeechWR);
+		SysCurve _WRLeft = new SysCurve(CurveTypes.SpeechWR);
+		SysCurve _WRBinaural = new SysCurve(CurveTypes.SpeechWR);
+		SysCurve _WRNRight = new SysCurve(CurveTypes.SpeechWR);
+		SysCurve _WRNLeft = new SysCurve(CurveTypes.SpeechWR);
 		Preferences _Preferences = new Preferences();
 		PediatricsPreferences _PediatricsPreferences = new PediatricsPreferences();
 		VersionInfoCollection _VersionInfoColl = new VersionInfoCollection();
@@ -196,19 +196,19 @@ namespace CyveZo.Fuse.Domain
 		/// </summary>
 		public void ClearAndInitializePhysicalPropertiesCache()
 		{
-			ClearAndInitializePhysicalPropertiesCache(EarSide.Both);
+			ClearAndInitializePhysicalPropertiesCache(EarSide.BOTH_EARS);
 		}
 
 		public void ClearAndInitializePhysicalPropertiesCache(EarSide side)
 		{
 			// None is a no-op. Both empties the whole cache, and a single side removes only that
 			// side's list. Each path then adds a fresh empty list.
-			if (side == EarSide.None)
+			if (side == EarSide.NO_EARS)
 			{
 				return;
 			}
 
-			if (side == EarSide.Both)
+			if (side == EarSide.BOTH_EARS)
 			{
 				CachedPhysicalPropertiesFeatures.Clear();
 			}
@@ -226,16 +226,16 @@ namespace CyveZo.Fuse.Domain
 		#region Init Physical Properties Cache
 		private void InitializePhysicalPropertiesCache(EarSide side)
 		{
-			if (side == EarSide.None)
+			if (side == EarSide.NO_EARS)
 			{
 				return;
 			}
 
 			// Both is split into Left and Right, so the cache never holds a Both key.
-			if (side == EarSide.Both)
+			if (side == EarSide.BOTH_EARS)
 			{
-				InitializePhysicalPropertiesCache(EarSide.Left);
-				InitializePhysicalPropertiesCache(EarSide.Right);
+				InitializePhysicalPropertiesCache(EarSide.LEFT_EAR);
+				InitializePhysicalPropertiesCache(EarSide.RIGHT_EAR);
 			}
 			else
 			{
@@ -271,7 +271,7 @@ namespace CyveZo.Fuse.Domain
 			if (args.dirtyFlag == DirtyFlag.All || args.dirtyFlag == DirtyFlag.Host)				
 				base.IsHostDirty = false;
 
-			if (args.dirtyFlag == DirtyFlag.All || args.dirtyFlag == DirtyFlag.HIDevice)
+			if (args.dirtyFlag == DirtyFlag.All || args.dirtyFlag == DirtyFlag.HI)
 				base.IsHIDirty = false;
 		}
 		#endregion
@@ -352,7 +352,7 @@ namespace CyveZo.Fuse.Domain
 				_NotesSubject = null;
 				ProductFitOnActivate = true;
 				ShowWirelessDisabledNotification = true;
-				RemState = RemStates.NoMeasurement;
+				RemState = RemStates.NotAvailable;
 				SpeechWeightedOffsets = null;
 				TimestampHIDataLeft = null;
 				TimestampHIDataRight = null;
@@ -387,7 +387,7 @@ namespace CyveZo.Fuse.Domain
 				ToggleFittingRulePropEventListeners(false);
 				FittingRuleProperties = null;
 
-				TargetPercentageValue = TargetPercentage.Original;
+				TargetPercentageValue = TargetPercentage.Hundred;
 
 				BassController = new BASSController();
 				// FittingRuleManager is given this session, so it must be created after the fields
@@ -425,7 +425,7 @@ namespace CyveZo.Fuse.Domain
 				CachedUsingInSituCurves = new Dictionary<EarSide, bool>();
 				MediaPlayerManager = new DomainSupport.MediaPlayerManager();
 				_ApplyVentCorrections = false;
-				IsRecalculatingSide = EarSide.None;
+				IsRecalculatingSide = EarSide.NO_EARS;
 			}
 		} // InitializeSession
 		#endregion
@@ -477,7 +477,7 @@ namespace CyveZo.Fuse.Domain
 			_NotesSubject = null;
 			ProductFitOnActivate = true;
 			ShowWirelessDisabledNotification = true;
-			RemState = RemStates.NoMeasurement;
+			RemState = RemStates.NotAvailable;
 			SpeechWeightedOffsets = null;
 			TimestampHIDataLeft = null;
 			TimestampHIDataRight = null;
@@ -509,7 +509,7 @@ namespace CyveZo.Fuse.Domain
 			IsProgramSyncInProgress = false;
 			IsPasteInProgress = false;
 
-			TargetPercentageValue = TargetPercentage.Original;
+			TargetPercentageValue = TargetPercentage.Hundred;
 
 			// Reset IgnorePLCheck
 			InitializeIgnorePLCheck();
@@ -588,7 +588,7 @@ namespace CyveZo.Fuse.Domain
 		{
             // MEDD data and the Both and None sides are ignored, so each call updates exactly one
             // ear of RECD or REUG.
-            if (dataType != RemDataType.MEDD && side != EarSide.Both && side != EarSide.None)
+            if (dataType != RemDataType.MEDD && side != EarSide.BOTH_EARS && side != EarSide.NO_EARS)
             {
                 // A null argument resets that ear to a new empty measurement instead of leaving a
                 // null entry in the map.
@@ -601,7 +601,7 @@ namespace CyveZo.Fuse.Domain
                 {
                     if (dataType == RemDataType.REDD)
                     {
-                        if (side == EarSide.Left)
+                        if (side == EarSide.LEFT_EAR)
                         {
                             // The data is copied into the object already held in the map, so the
                             // map entry keeps the same reference.
@@ -614,7 +614,7 @@ namespace CyveZo.Fuse.Domain
                     }
                     else
                     {
-                        if (side == EarSide.Left)
+                        if (side == EarSide.LEFT_EAR)
                         {
                             this.REUGLeft.CopyFrom(data);
                         }
@@ -633,54 +633,54 @@ namespace CyveZo.Fuse.Domain
 		{
 			// Entries are disposed and then set to null, but their keys are kept. The matching
 			// initialise call must follow before the maps are read again.
-			if (dataType == RemDataType.MEDD || side == EarSide.None) return;
+			if (dataType == RemDataType.MEDD || side == EarSide.NO_EARS) return;
 
 			if (dataType == RemDataType.REDD)
 			{
-				if (side == EarSide.Both || side == EarSide.Left)
+				if (side == EarSide.BOTH_EARS || side == EarSide.LEFT_EAR)
 				{
-					if (this.RECDMap.ContainsKey(EarSide.Left))
+					if (this.RECDMap.ContainsKey(EarSide.LEFT_EAR))
 					{
-						if (this.RECDMap[EarSide.Left] != null)
+						if (this.RECDMap[EarSide.LEFT_EAR] != null)
 						{
-							this.RECDMap[EarSide.Left].Dispose();
-							this.RECDMap[EarSide.Left] = null;
+							this.RECDMap[EarSide.LEFT_EAR].Dispose();
+							this.RECDMap[EarSide.LEFT_EAR] = null;
 						}
 					}
 				}
-				if (side == EarSide.Both || side == EarSide.Right)
+				if (side == EarSide.BOTH_EARS || side == EarSide.RIGHT_EAR)
 				{
-					if (this.RECDMap.ContainsKey(EarSide.Right))
+					if (this.RECDMap.ContainsKey(EarSide.RIGHT_EAR))
 					{
-						if (this.RECDMap[EarSide.Right] != null)
+						if (this.RECDMap[EarSide.RIGHT_EAR] != null)
 						{
-							this.RECDMap[EarSide.Right].Dispose();
-							this.RECDMap[EarSide.Right] = null;
+							this.RECDMap[EarSide.RIGHT_EAR].Dispose();
+							this.RECDMap[EarSide.RIGHT_EAR] = null;
 						}
 					}
 				}
 			}
 			else
 			{
-				if (side == EarSide.Both || side == EarSide.Left)
+				if (side == EarSide.BOTH_EARS || side == EarSide.LEFT_EAR)
 				{
-					if (this.REUGMap.ContainsKey(EarSide.Left))
+					if (this.REUGMap.ContainsKey(EarSide.LEFT_EAR))
 					{
-						if (this.REUGMap[EarSide.Left] != null)
+						if (this.REUGMap[EarSide.LEFT_EAR] != null)
 						{
-							this.REUGMap[EarSide.Left].Dispose();
-							this.REUGMap[EarSide.Left] = null;
+							this.REUGMap[EarSide.LEFT_EAR].Dispose();
+							this.REUGMap[EarSide.LEFT_EAR] = null;
 						}
 					}
 				}
-				if (side == EarSide.Both || side == EarSide.Right)
+				if (side == EarSide.BOTH_EARS || side == EarSide.RIGHT_EAR)
 				{
-					if (this.REUGMap.ContainsKey(EarSide.Right))
+					if (this.REUGMap.ContainsKey(EarSide.RIGHT_EAR))
 					{
-						if (this.REUGMap[EarSide.Right] != null)
+						if (this.REUGMap[EarSide.RIGHT_EAR] != null)
 						{
-							this.REUGMap[EarSide.Right].Dispose();
-							this.REUGMap[EarSide.Right] = null;
+							this.REUGMap[EarSide.RIGHT_EAR].Dispose();
+							this.REUGMap[EarSide.RIGHT_EAR] = null;
 						}
 					}
 				}
@@ -693,28 +693,28 @@ namespace CyveZo.Fuse.Domain
 		{
 			// This overwrites the map entries without disposing them. Callers clear first so that
 			// old measurement objects are disposed.
-			if (side == EarSide.None || dataType == RemDataType.MEDD) return;
+			if (side == EarSide.NO_EARS || dataType == RemDataType.MEDD) return;
 
 			if (dataType == RemDataType.REDD)
 			{
-				if (side == EarSide.Both || side == EarSide.Left)
+				if (side == EarSide.BOTH_EARS || side == EarSide.LEFT_EAR)
 				{
-					this.RECDMap[EarSide.Left] = new RealEarMeasurementData(EarSide.Left, RemDataType.REDD);
+					this.RECDMap[EarSide.LEFT_EAR] = new RealEarMeasurementData(EarSide.LEFT_EAR, RemDataType.REDD);
 				}
-				if (side == EarSide.Both || side == EarSide.Right)
+				if (side == EarSide.BOTH_EARS || side == EarSide.RIGHT_EAR)
 				{
-					this.RECDMap[EarSide.Right] = new RealEarMeasurementData(EarSide.Right, RemDataType.REDD);
+					this.RECDMap[EarSide.RIGHT_EAR] = new RealEarMeasurementData(EarSide.RIGHT_EAR, RemDataType.REDD);
 				}
 			}
 			else
 			{
-				if (side == EarSide.Both || side == EarSide.Left)
+				if (side == EarSide.BOTH_EARS || side == EarSide.LEFT_EAR)
 				{
-					this.REUGMap[EarSide.Left] = new RealEarMeasurementData(EarSide.Left, RemDataType.REUG);
+					this.REUGMap[EarSide.LEFT_EAR] = new RealEarMeasurementData(EarSide.LEFT_EAR, RemDataType.REUG);
 				}
-				if (side == EarSide.Both || side == EarSide.Right)
+				if (side == EarSide.BOTH_EARS || side == EarSide.RIGHT_EAR)
 				{
-					this.REUGMap[EarSide.Right] = new RealEarMeasurementData(EarSide.Right, RemDataType.REUG);
+					this.REUGMap[EarSide.RIGHT_EAR] = new RealEarMeasurementData(EarSide.RIGHT_EAR, RemDataType.REUG);
 				}
 			}
 		}
@@ -723,11 +723,11 @@ namespace CyveZo.Fuse.Domain
 		#region InitializeRealEarMeasurementData
 		private void InitializeRealEarMeasurementData()
 		{
-			ClearRealEarMeasurementData(EarSide.Both, RemDataType.REDD);
-			ClearRealEarMeasurementData(EarSide.Both, RemDataType.REUG);
+			ClearRealEarMeasurementData(EarSide.BOTH_EARS, RemDataType.REDD);
+			ClearRealEarMeasurementData(EarSide.BOTH_EARS, RemDataType.REUG);
 
-			InitializeRealEarMeasurementData(EarSide.Both, RemDataType.REDD);
-			InitializeRealEarMeasurementData(EarSide.Both, RemDataType.REUG);
+			InitializeRealEarMeasurementData(EarSide.BOTH_EARS, RemDataType.REDD);
+			InitializeRealEarMeasurementData(EarSide.BOTH_EARS, RemDataType.REUG);
 		}
 		#endregion
 
@@ -757,18 +757,18 @@ namespace CyveZo.Fuse.Domain
 			// both ears always hold a new empty audiogram.
 			if (NoahAudiograms != null)
 			{
-				if (NoahAudiograms.ContainsKey(EarSide.Left))
+				if (NoahAudiograms.ContainsKey(EarSide.LEFT_EAR))
 				{
-					NoahAudiograms.Remove(EarSide.Left);
+					NoahAudiograms.Remove(EarSide.LEFT_EAR);
 				}
 
-				if (NoahAudiograms.ContainsKey(EarSide.Right))
+				if (NoahAudiograms.ContainsKey(EarSide.RIGHT_EAR))
 				{
-					NoahAudiograms.Remove(EarSide.Right);
+					NoahAudiograms.Remove(EarSide.RIGHT_EAR);
 				}
 
-				NoahAudiograms.Add(EarSide.Left, new Audiogram(EarSide.Left));
-				NoahAudiograms.Add(EarSide.Right, new Audiogram(EarSide.Right));
+				NoahAudiograms.Add(EarSide.LEFT_EAR, new Audiogram(EarSide.LEFT_EAR));
+				NoahAudiograms.Add(EarSide.RIGHT_EAR, new Audiogram(EarSide.RIGHT_EAR));
 			}
 		}
 		#endregion
@@ -785,21 +785,21 @@ namespace CyveZo.Fuse.Domain
 		{
 			// After this runs, Audiograms and AudiogramsCorrected each hold exactly one new empty
 			// audiogram per ear.
-			if (Audiograms.ContainsKey(EarSide.Left))
-				Audiograms.Remove(EarSide.Left);
-			if (AudiogramsCorrected.ContainsKey(EarSide.Left))
-				AudiogramsCorrected.Remove(EarSide.Left);
+			if (Audiograms.ContainsKey(EarSide.LEFT_EAR))
+				Audiograms.Remove(EarSide.LEFT_EAR);
+			if (AudiogramsCorrected.ContainsKey(EarSide.LEFT_EAR))
+				AudiogramsCorrected.Remove(EarSide.LEFT_EAR);
 
-			if (Audiograms.ContainsKey(EarSide.Right))
-				Audiograms.Remove(EarSide.Right);
-			if (AudiogramsCorrected.ContainsKey(EarSide.Right))
-				AudiogramsCorrected.Remove(EarSide.Right);
+			if (Audiograms.ContainsKey(EarSide.RIGHT_EAR))
+				Audiograms.Remove(EarSide.RIGHT_EAR);
+			if (AudiogramsCorrected.ContainsKey(EarSide.RIGHT_EAR))
+				AudiogramsCorrected.Remove(EarSide.RIGHT_EAR);
 
-			Audiograms.Add(EarSide.Left, new Audiogram(EarSide.Left));
-			Audiograms.Add(EarSide.Right, new Audiogram(EarSide.Right));
+			Audiograms.Add(EarSide.LEFT_EAR, new Audiogram(EarSide.LEFT_EAR));
+			Audiograms.Add(EarSide.RIGHT_EAR, new Audiogram(EarSide.RIGHT_EAR));
 
-			AudiogramsCorrected.Add(EarSide.Left, new Audiogram(EarSide.Left));
-			AudiogramsCorrected.Add(EarSide.Right, new Audiogram(EarSide.Right));
+			AudiogramsCorrected.Add(EarSide.LEFT_EAR, new Audiogram(EarSide.LEFT_EAR));
+			AudiogramsCorrected.Add(EarSide.RIGHT_EAR, new Audiogram(EarSide.RIGHT_EAR));
 		}
 		#endregion
 

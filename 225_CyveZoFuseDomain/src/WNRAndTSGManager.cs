@@ -349,7 +349,7 @@ namespace CyveZo.Fuse.Domain
         private static bool RecordPreviousFeatureValue<IFeatureValue>(ISession session, Program program, string featureId)
         {
             bool changeValueRegistered = false;
-            if (UndoRedo.Instance.Mode != UndoRedo.TransactionModes.DoOnly)
+            if (UndoRedo.Instance.Mode != UndoRedo.TransactionModes.Suspend)
             {
                 if (program != null && program.Environment != null)
                 {
@@ -384,7 +384,7 @@ namespace CyveZo.Fuse.Domain
         private static bool RecordPreviousFeatureValue(ISession session, Program program, string featureId)
         {
             bool changeValueRegistered = false;
-            if (UndoRedo.Instance.Mode != UndoRedo.TransactionModes.DoOnly)
+            if (UndoRedo.Instance.Mode != UndoRedo.TransactionModes.Suspend)
             {
                 if (program != null && program.Environment != null)
                 {
@@ -424,7 +424,7 @@ namespace CyveZo.Fuse.Domain
         private static bool RecordPreviousFeatureIsEnabled(ISession session, Program program, string featureId)
         {
             bool changeValueRegistered = false;
-            if (UndoRedo.Instance.Mode != UndoRedo.TransactionModes.DoOnly)
+            if (UndoRedo.Instance.Mode != UndoRedo.TransactionModes.Suspend)
             {
                 if (program != null && program.Environment != null)
                 {
@@ -720,7 +720,7 @@ namespace CyveZo.Fuse.Domain
             // A transaction is opened only when none is running and the mode is Normal. Inside an
             // outer transaction the steps recorded here join that one, and undoChange stays false
             // so the caller does not close it.
-            if (!UndoRedo.HasCurrentTransaction && UndoRedo.Instance.Mode == UndoRedo.TransactionModes.Normal)
+            if (!UndoRedo.HasCurrentTransaction && UndoRedo.Instance.Mode == UndoRedo.TransactionModes.Create)
             {
                 undoChange = true;
                 isStarted = UndoRedo.StartTransaction("Feature change from WNRAndTSGManager");
@@ -736,7 +736,7 @@ namespace CyveZo.Fuse.Domain
         {
             // The mode must go back to Normal before the transaction ends; otherwise later feature
             // changes would keep running in UndoOnly mode.
-            UndoRedo.Instance.Mode = UndoRedo.TransactionModes.Normal;
+            UndoRedo.Instance.Mode = UndoRedo.TransactionModes.Create;
             CyveZo.Fuse.Library.UndoRedo.UndoRedo.EndTransaction(isStarted);
             
             // This is true when nothing was recorded, so the transaction just closed is removed
@@ -753,16 +753,16 @@ namespace CyveZo.Fuse.Domain
             // or Right.
             switch (side)
             {
-                case EarSide.None:
-                    return EarSide.Both;
-                case EarSide.Both:
-                    return EarSide.None;
-                case EarSide.Left:
-                    return EarSide.Right;
-                case EarSide.Right:
-                    return EarSide.Left;
+                case EarSide.NO_EARS:
+                    return EarSide.BOTH_EARS;
+                case EarSide.BOTH_EARS:
+                    return EarSide.NO_EARS;
+                case EarSide.LEFT_EAR:
+                    return EarSide.RIGHT_EAR;
+                case EarSide.RIGHT_EAR:
+                    return EarSide.LEFT_EAR;
                 default:
-                    return EarSide.None;
+                    return EarSide.NO_EARS;
             }
         }
 
@@ -778,8 +778,8 @@ namespace CyveZo.Fuse.Domain
             // current program counts as in step.
             if (session != null && session.IsBinaural)
             {
-                ActiveProduct leftActiveProduct = session.GetActiveProduct(EarSide.Left);
-                ActiveProduct rightActiveProduct = session.GetActiveProduct(EarSide.Right);
+                ActiveProduct leftActiveProduct = session.GetActiveProduct(EarSide.LEFT_EAR);
+                ActiveProduct rightActiveProduct = session.GetActiveProduct(EarSide.RIGHT_EAR);
 
                 if (leftActiveProduct != null && rightActiveProduct != null && leftActiveProduct.CurrentProgram != null && rightActiveProduct.CurrentProgram != null)
                 {
@@ -800,7 +800,7 @@ namespace CyveZo.Fuse.Domain
 
         private static bool CheckForErrorInTSG(ISession session, EarSide side, bool showError)
         {
-            if (session == null || side == EarSide.None || side == EarSide.Both)
+            if (session == null || side == EarSide.NO_EARS || side == EarSide.BOTH_EARS)
             {
                 return false;
             }
@@ -1002,7 +1002,7 @@ namespace CyveZo.Fuse.Domain
                 {
                     // The other ear is changed only when the session is not recalculating a single
                     // ear, that is when IsRecalculatingSide is Both or None.
-                    if ((session.IsRecalculatingSide == EarSide.Both) || (session.IsRecalculatingSide == EarSide.None))
+                    if ((session.IsRecalculatingSide == EarSide.BOTH_EARS) || (session.IsRecalculatingSide == EarSide.NO_EARS))
                     {
                         valueChanged |= SetFrequencyLoweringOffForSide(session, GetOtherEarSide(side));
                     }
@@ -1063,7 +1063,7 @@ namespace CyveZo.Fuse.Domain
         private static bool RecordPreviousFeatureValue(ISession session, EarSide side, string featureId, bool isBoolean = false)
         {
             bool changeValueRegistered = false;
-            if (UndoRedo.Instance.Mode != UndoRedo.TransactionModes.DoOnly)
+            if (UndoRedo.Instance.Mode != UndoRedo.TransactionModes.Suspend)
             {
                 Features features = GetFeaturesByEar(session, side);
                 if (features != null)
@@ -1138,7 +1138,7 @@ namespace CyveZo.Fuse.Domain
         private static bool CheckIfCorrectPalpatinePackage(ISession session, EarSide side)
         {
             // Both and None always give false, because a package is read from one ear's product.
-            if (session != null && side != EarSide.Both && side != EarSide.None)
+            if (session != null && side != EarSide.BOTH_EARS && side != EarSide.NO_EARS)
             {
                 ActiveProduct activeProduct = session.GetActiveProduct(side);
                 // A package missing from the old list, or a different name, gives true; that means

@@ -262,8 +262,8 @@ namespace CyveZo.Fuse.Domain
         {
             // Also sets LeftProductID and RightProductID as a side effect. Both become an empty
             // string when no product exists for that ear.
-            this.LeftProductElement = this.GetProductElement(EarSide.Left);
-            this.RightProductElement = this.GetProductElement(EarSide.Right);
+            this.LeftProductElement = this.GetProductElement(EarSide.LEFT_EAR);
+            this.RightProductElement = this.GetProductElement(EarSide.RIGHT_EAR);
             this.OthersElement = this.GetOthersElement();
             this.QuestionsElement = this.GetQuestionsElement();
         }
@@ -283,7 +283,7 @@ namespace CyveZo.Fuse.Domain
             // Left side: 'L' becomes 'B' for a product that is not upgraded, and 'B' becomes 'L'
             // for an upgraded one, e.g. "L2" gives "B2". Right side swaps 'R' and 'A' the same
             // way.
-            if (side == EarSide.Left)
+            if (side == EarSide.LEFT_EAR)
             {
                 newTubeSize = tubeSize.Replace(isProductUpgraded ? B : L, isProductUpgraded ? L : B);
             }
@@ -432,7 +432,7 @@ namespace CyveZo.Fuse.Domain
                 {
                     productElement = activeProduct.ToXElement(XFittingData.ActiveProductElementName);
                 }
-                if (ear == EarSide.Left)
+                if (ear == EarSide.LEFT_EAR)
                 {
                     this.LeftProductID = activeProduct != null ? activeProduct.ID : String.Empty;
                 }
@@ -468,7 +468,7 @@ namespace CyveZo.Fuse.Domain
                 others = this._FittingData.Others.ToXElement();
                 // Audiograms are built from Session rather than FittingData, and are always
                 // written left then right.
-                others.Add(new XElement("Audiograms", this.CreateAudiogramElement(EarSide.Left), this.CreateAudiogramElement(EarSide.Right)));
+                others.Add(new XElement("Audiograms", this.CreateAudiogramElement(EarSide.LEFT_EAR), this.CreateAudiogramElement(EarSide.RIGHT_EAR)));
             }
             return others;
         }

@@ -27,11 +27,11 @@ namespace CyveZo.Fuse.DomainServices
 		public virtual void SetFeatureValue(string featureId, bool value, EarSide side)
 		{
 			if (string.IsNullOrEmpty(featureId)) { throw new ArgumentNullException(); }
-			if (side == EarSide.Undefined) { throw new ArgumentException("No EarSide Specified For Value"); }
-			if (side == EarSide.Both)
+			if (side == EarSide.NO_EARS) { throw new ArgumentException("No EarSide Specified For Value"); }
+			if (side == EarSide.BOTH_EARS)
 			{
-				SetFeatureValue(featureId, value, EarSide.Right);
-				SetFeatureValue(featureId, value, EarSide.Left);
+				SetFeatureValue(featureId, value, EarSide.RIGHT_EAR);
+				SetFeatureValue(featureId, value, EarSide.LEFT_EAR);
 				return;
 			}
 			((ISetFeatures)_FeatureService).SetFeatureValue(featureId, side, value);
@@ -43,10 +43,10 @@ namespace CyveZo.Fuse.DomainServices
 		public virtual bool GetFeatureValue(string featureId, EarSide side)
 		{
 			if (string.IsNullOrEmpty(featureId)) { throw new ArgumentNullException(); }
-			if (side == EarSide.Undefined) { return false; }
-			if (side == EarSide.Both)
+			if (side == EarSide.NO_EARS) { return false; }
+			if (side == EarSide.BOTH_EARS)
 			{
-				return GetFeatureValue(featureId, EarSide.Right) && GetFeatureValue(featureId, EarSide.Left);
+				return GetFeatureValue(featureId, EarSide.RIGHT_EAR) && GetFeatureValue(featureId, EarSide.LEFT_EAR);
 			}
 			return _FeatureService.GetFeatureValue<bool>(featureId, side);
 		}
@@ -57,8 +57,8 @@ namespace CyveZo.Fuse.DomainServices
 		public virtual bool IsFeatureAvailable(string featureId, EarSide side)
 		{
 			if (string.IsNullOrEmpty(featureId)) { throw new ArgumentNullException();}
-			if (side == EarSide.Undefined) { return false; }
-			if (side == EarSide.Both) { return IsFeatureAvailable(featureId, EarSide.Right) && IsFeatureAvailable(featureId, EarSide.Left); }
+			if (side == EarSide.NO_EARS) { return false; }
+			if (side == EarSide.BOTH_EARS) { return IsFeatureAvailable(featureId, EarSide.RIGHT_EAR) && IsFeatureAvailable(featureId, EarSide.LEFT_EAR); }
 			return _FeatureService.IsFeatureAvailable(featureId, side);
 		}
 	}

@@ -96,8 +96,8 @@ namespace CyveZo.Fuse.DomainServices
 				DisplayName = _StringService.GetString("6945"),
 				Tooltip = _StringService.GetString("6951"),
 				DisableWarningMsg = _StringService.GetString("6960"),
-				IsFeatureAvailable = _BoolRetriever.IsFeatureAvailable("E2E.IsMSPBEnabled", EarSide.Both),
-				IsFeatureEnabled = _BoolRetriever.GetFeatureValue("E2E.IsMSPBEnabled", EarSide.Both)
+				IsFeatureAvailable = _BoolRetriever.IsFeatureAvailable("E2E.IsMSPBEnabled", EarSide.BOTH_EARS),
+				IsFeatureEnabled = _BoolRetriever.GetFeatureValue("E2E.IsMSPBEnabled", EarSide.BOTH_EARS)
 			};
 		}
 
@@ -109,8 +109,8 @@ namespace CyveZo.Fuse.DomainServices
 				DisplayName = _StringService.GetString("6944"),
 				Tooltip = _StringService.GetString("6952"),
 				DisableWarningMsg = _StringService.GetString("6961"),
-				IsFeatureAvailable = _BoolRetriever.IsFeatureAvailable("E2E.EVFT.Synchronized", EarSide.Both),
-				IsFeatureEnabled = _BoolRetriever.GetFeatureValue("E2E.EVFT.Synchronized", EarSide.Both)
+				IsFeatureAvailable = _BoolRetriever.IsFeatureAvailable("E2E.EVFT.Synchronized", EarSide.BOTH_EARS),
+				IsFeatureEnabled = _BoolRetriever.GetFeatureValue("E2E.EVFT.Synchronized", EarSide.BOTH_EARS)
 			};
 		}
 
@@ -160,8 +160,8 @@ namespace CyveZo.Fuse.DomainServices
 				DisplayName = _StringService.GetString("6947"),
 				Tooltip = _StringService.GetString("6954"),
 				DisableWarningMsg = _StringService.GetString("6963"),
-				IsFeatureAvailable = _BoolRetriever.IsFeatureAvailable("E2E.IsMSVCEnabled", EarSide.Both),
-				IsFeatureEnabled = _BoolRetriever.GetFeatureValue("E2E.IsMSVCEnabled", EarSide.Both)
+				IsFeatureAvailable = _BoolRetriever.IsFeatureAvailable("E2E.IsMSVCEnabled", EarSide.BOTH_EARS),
+				IsFeatureEnabled = _BoolRetriever.GetFeatureValue("E2E.IsMSVCEnabled", EarSide.BOTH_EARS)
 			};
 		}
 
@@ -177,7 +177,7 @@ namespace CyveZo.Fuse.DomainServices
 				DisplayName = _StringService.GetString("6950"),
 				Tooltip = _StringService.GetString("6957"),
 				DisableWarningMsg = _StringService.GetString("6966"),
-				IsFeatureAvailable = IsTsgAvailable() && _BoolRetriever.IsFeatureAvailable("E2E.IsMSPBEnabled", EarSide.Both),
+				IsFeatureAvailable = IsTsgAvailable() && _BoolRetriever.IsFeatureAvailable("E2E.IsMSPBEnabled", EarSide.BOTH_EARS),
 				IsFeatureEnabled = IsTsgEnabled()
 			};
 		}
@@ -220,10 +220,10 @@ namespace CyveZo.Fuse.DomainServices
 				DisplayName = _StringService.GetString("8049"),
 				Tooltip = _StringService.GetString("8050"),
 				DisableWarningMsg = _StringService.GetString("8051"),
-				IsFeatureAvailable = _SatisfyService.IsSatisfyAvailable(EarSide.Both)
-					&& _BoolRetriever.IsFeatureAvailable("Satisfy.SyncEnabled", EarSide.Both),
-				IsFeatureEnabled = _SatisfyService.IsSatisfyEnabled(EarSide.Both)
-					&& _BoolRetriever.GetFeatureValue("Satisfy.SyncEnabled", EarSide.Both)
+				IsFeatureAvailable = _SatisfyService.IsSatisfyAvailable(EarSide.BOTH_EARS)
+					&& _BoolRetriever.IsFeatureAvailable("Satisfy.SyncEnabled", EarSide.BOTH_EARS),
+				IsFeatureEnabled = _SatisfyService.IsSatisfyEnabled(EarSide.BOTH_EARS)
+					&& _BoolRetriever.GetFeatureValue("Satisfy.SyncEnabled", EarSide.BOTH_EARS)
 			};
 		}
 
@@ -252,10 +252,10 @@ namespace CyveZo.Fuse.DomainServices
 		/// </summary>
 		private bool IsBassSyncEnabled()
 		{
-			return _AllProgramsFeatureService.IsTrueForAny(EarSide.Left,
+			return _AllProgramsFeatureService.IsTrueForAny(EarSide.LEFT_EAR,
 					fea => IsFeatureBassSyncAndTurnedOn(fea),
 					fea => fea.ID == "NaturalDirectionality" && IsFeatureSetToBass3OrBass4(fea))
-				&& _AllProgramsFeatureService.IsTrueForAny(EarSide.Right,
+				&& _AllProgramsFeatureService.IsTrueForAny(EarSide.RIGHT_EAR,
 					fea => IsFeatureBassSyncAndTurnedOn(fea),
 					fea => fea.ID == "NaturalDirectionality" && IsFeatureSetToBass3OrBass4(fea));
 		}
@@ -266,10 +266,10 @@ namespace CyveZo.Fuse.DomainServices
 		/// </summary>
 		private bool IsSpatialHearingLiteEnabled()
 		{
-			return _AllProgramsFeatureService.IsTrueForAny(EarSide.Left,
+			return _AllProgramsFeatureService.IsTrueForAny(EarSide.LEFT_EAR,
 					fea => IsFeatureBassSyncAndTurnedOn(fea),
 					fea => fea.ID == "NaturalDirectionality" && IsFeatureSetToSpatialHearingLite(fea))
-				&& _AllProgramsFeatureService.IsTrueForAny(EarSide.Right,
+				&& _AllProgramsFeatureService.IsTrueForAny(EarSide.RIGHT_EAR,
 					fea => IsFeatureBassSyncAndTurnedOn(fea),
 					fea => fea.ID == "NaturalDirectionality" && IsFeatureSetToSpatialHearingLite(fea));
 		}
@@ -280,10 +280,10 @@ namespace CyveZo.Fuse.DomainServices
 		/// </summary>
 		private bool IsSoftswitchingAvailable()
 		{
-			return _AllProgramsFeatureService.IsTrueForAny(EarSide.Left,
+			return _AllProgramsFeatureService.IsTrueForAny(EarSide.LEFT_EAR,
 					fea => IsFeatureASoftswitchingFeature(fea),
 					fea => fea.ID == "E2E.SynchronizedAutosteering")
-				&& _AllProgramsFeatureService.IsTrueForAny(EarSide.Right,
+				&& _AllProgramsFeatureService.IsTrueForAny(EarSide.RIGHT_EAR,
 					fea => IsFeatureASoftswitchingFeature(fea),
 					fea => fea.ID == "E2E.SynchronizedAutosteering");
 		}
@@ -295,10 +295,10 @@ namespace CyveZo.Fuse.DomainServices
 
 		private bool IsTsgAvailable()
 		{
-			return _AllProgramsFeatureService.IsTrueForAny(EarSide.Left,
+			return _AllProgramsFeatureService.IsTrueForAny(EarSide.LEFT_EAR,
 					fea => fea.ID == "E2E.TSG.EnvironmentalSynchronized",
 					fea => fea.ID == "TSG.Enabled")
-				&& _AllProgramsFeatureService.IsTrueForAny(EarSide.Right,
+				&& _AllProgramsFeatureService.IsTrueForAny(EarSide.RIGHT_EAR,
 					fea => fea.ID == "E2E.TSG.EnvironmentalSynchronized",
 					fea => fea.ID == "TSG.Enabled");
 		}
@@ -324,8 +324,8 @@ namespace CyveZo.Fuse.DomainServices
 			{
 				return false;
 			}
-			bool leftEnabled = _AllProgramsFeatureService.IsTrueForAny(EarSide.Left, fea => IsFeatureAutoPhoneEnabled(fea));
-			bool rightEnabled = _AllProgramsFeatureService.IsTrueForAny(EarSide.Right, fea => IsFeatureAutoPhoneEnabled(fea));
+			bool leftEnabled = _AllProgramsFeatureService.IsTrueForAny(EarSide.LEFT_EAR, fea => IsFeatureAutoPhoneEnabled(fea));
+			bool rightEnabled = _AllProgramsFeatureService.IsTrueForAny(EarSide.RIGHT_EAR, fea => IsFeatureAutoPhoneEnabled(fea));
 			return leftEnabled && rightEnabled;
 		}
 
@@ -337,7 +337,7 @@ namespace CyveZo.Fuse.DomainServices
 		{
 			return IsPhoneSlotProgramActive(_Session.ActiveProductLeft)
 				&& IsPhoneSlotProgramActive(_Session.ActiveProductRight)
-				&& _BoolRetriever.GetFeatureValue("E2E.IsMSPBEnabled", EarSide.Both);
+				&& _BoolRetriever.GetFeatureValue("E2E.IsMSPBEnabled", EarSide.BOTH_EARS);
 		}
 
 		/// <summary>

@@ -54,8 +54,8 @@ namespace CyveZo.Fuse.DomainServices
         public void EnableE2E()
         {
             this.TSGApplyE2E(true);
-            this._BoolRetriever.SetFeatureValue("E2E.IsMSPBEnabled", true, EarSide.Both);
-            this._BoolRetriever.SetFeatureValue("E2E.IsMSVCEnabled", true, EarSide.Both);
+            this._BoolRetriever.SetFeatureValue("E2E.IsMSPBEnabled", true, EarSide.BOTH_EARS);
+            this._BoolRetriever.SetFeatureValue("E2E.IsMSVCEnabled", true, EarSide.BOTH_EARS);
             this.EnableClassifierSync();
             this.ValidateAutoPhoneEnvironment();
             this.EnableAutoSteeringForAllEnvironmentsExceptBass();
@@ -73,7 +73,7 @@ namespace CyveZo.Fuse.DomainServices
 
         public void EnableClassifierSync()
         {
-            this._BoolRetriever.SetFeatureValue("E2E.EVFT.Synchronized", true, EarSide.Both);
+            this._BoolRetriever.SetFeatureValue("E2E.EVFT.Synchronized", true, EarSide.BOTH_EARS);
         }
 
         /// <summary>
@@ -109,13 +109,13 @@ namespace CyveZo.Fuse.DomainServices
                 this.TurnOffFeature(featureId);
             }
 
-            this.SetBassFeatureToBass2Values(EarSide.Right, EarSide.Left);
-            this.TurnOffFeatureInAllPrograms("E2E.SynchronizedAutosteering", EarSide.Right, EarSide.Left);
+            this.SetBassFeatureToBass2Values(EarSide.RIGHT_EAR, EarSide.LEFT_EAR);
+            this.TurnOffFeatureInAllPrograms("E2E.SynchronizedAutosteering", EarSide.RIGHT_EAR, EarSide.LEFT_EAR);
 
-            this.TurnOffFeatureInAllPrograms("E2E.TSG.EnvironmentalSynchronized", EarSide.Right, EarSide.Left);
-            this.TurnOffFeatureInAllPrograms("E2E.TSG.AmplitudeSynchronized", EarSide.Right, EarSide.Left);
+            this.TurnOffFeatureInAllPrograms("E2E.TSG.EnvironmentalSynchronized", EarSide.RIGHT_EAR, EarSide.LEFT_EAR);
+            this.TurnOffFeatureInAllPrograms("E2E.TSG.AmplitudeSynchronized", EarSide.RIGHT_EAR, EarSide.LEFT_EAR);
 
-            this.SetSatisfySynch(EarSide.Both, false);
+            this.SetSatisfySynch(EarSide.BOTH_EARS, false);
 
             if (this.IsSoftSwitchingEnvironmentSet())
             {
@@ -144,7 +144,7 @@ namespace CyveZo.Fuse.DomainServices
 
         public bool IsE2EAvailable()
         {
-            return this._BoolRetriever.IsFeatureAvailable("E2E.IsMSPBEnabled", EarSide.Both);
+            return this._BoolRetriever.IsFeatureAvailable("E2E.IsMSPBEnabled", EarSide.BOTH_EARS);
         }
 
         /// <summary>
@@ -153,8 +153,8 @@ namespace CyveZo.Fuse.DomainServices
         /// </summary>
         public bool IsFeatureSynced(string featureId)
         {
-            return this._BoolRetriever.IsFeatureAvailable(featureId, EarSide.Both) &&
-                   this._BoolRetriever.GetFeatureValue(featureId, EarSide.Both);
+            return this._BoolRetriever.IsFeatureAvailable(featureId, EarSide.BOTH_EARS) &&
+                   this._BoolRetriever.GetFeatureValue(featureId, EarSide.BOTH_EARS);
         }
 
         /// <summary>
@@ -195,13 +195,13 @@ namespace CyveZo.Fuse.DomainServices
         /// </summary>
         public bool IsTsgEnabled()
         {
-            if (_AllProgramsSettingService.IsTrueForAny(EarSide.Right, fea =>IsTsgEnabledAndSetToOn(fea)))
+            if (_AllProgramsSettingService.IsTrueForAny(EarSide.RIGHT_EAR, fea =>IsTsgEnabledAndSetToOn(fea)))
             {
-                if (_AllProgramsSettingService.IsTrueForAny(EarSide.Left, fea => IsTsgEnabledAndSetToOn(fea)))
+                if (_AllProgramsSettingService.IsTrueForAny(EarSide.LEFT_EAR, fea => IsTsgEnabledAndSetToOn(fea)))
                 {
-                    if (_AllProgramsSettingService.IsTrueForAny(EarSide.Right, fea => IsFeatureTsgSyncAndSetToOn(fea)))
+                    if (_AllProgramsSettingService.IsTrueForAny(EarSide.RIGHT_EAR, fea => IsFeatureTsgSyncAndSetToOn(fea)))
                     {
-                        return this._AllProgramsSettingService.IsTrueForAny(EarSide.Left, fea => IsFeatureTsgSyncAndSetToOn(fea));
+                        return this._AllProgramsSettingService.IsTrueForAny(EarSide.LEFT_EAR, fea => IsFeatureTsgSyncAndSetToOn(fea));
                     }
                     
                 }
@@ -212,7 +212,7 @@ namespace CyveZo.Fuse.DomainServices
 
         public bool IsSatisfyEnabled()
         {
-            return this._SatisfyService.IsSatisfyEnabled(EarSide.Both);
+            return this._SatisfyService.IsSatisfyEnabled(EarSide.BOTH_EARS);
         }
 
         private static bool IsFeatureTsgSyncAndSetToOn(IFeature feature)
@@ -252,8 +252,8 @@ namespace CyveZo.Fuse.DomainServices
 
         private void TurnOffFeature(string featureId)
         {
-            this._FeatureService.SetFeatureValue(featureId, EarSide.Right, false);
-            this._FeatureService.SetFeatureValue(featureId, EarSide.Left, false);
+            this._FeatureService.SetFeatureValue(featureId, EarSide.RIGHT_EAR, false);
+            this._FeatureService.SetFeatureValue(featureId, EarSide.LEFT_EAR, false);
         }
 
         /// <summary>
@@ -342,12 +342,12 @@ namespace CyveZo.Fuse.DomainServices
         public bool IsSpatialHearingLiteEnabled()
         {
             return this._AllProgramsSettingService.IsTrueForAny(
-                                       EarSide.Right,
+                                       EarSide.RIGHT_EAR,
                                        fea => IsFeatureBassSyncAndTurnedOn(fea),
                                        fea =>  fea.ID == "NaturalDirectionality" &&
                                                IsFeatureSetToSpatialHearingLite(fea)) &&
                 this._AllProgramsSettingService.IsTrueForAny(
-                                                EarSide.Left,
+                                                EarSide.LEFT_EAR,
                                                 fea => IsFeatureBassSyncAndTurnedOn(fea),
                                                 fea => fea.ID == "NaturalDirectionality" &&
                                                 IsFeatureSetToSpatialHearingLite(fea));

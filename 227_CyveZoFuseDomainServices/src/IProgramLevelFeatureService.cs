@@ -13,7 +13,7 @@ namespace CyveZo.Fuse.DomainServices
         /// <summary>
         /// Checks if a criteria is true for one of the program-level features which is visible and enabled on a (single) side is a given value
         /// </summary>
-        /// <param name="side">EarSide.Left/Right</param>
+        /// <param name="side">EarSide.LEFT_EAR/Right</param>
         /// <param name="criteria">a parameterized set of predicates/lambdas to be evaluated against one of the program-level enabled and editable features on a (single) device side</param>
         /// <returns>true if at least one of the criteria is true</returns>
         bool IsTrueForAny(EarSide side, params Predicate<IFeature>[] criteria);

@@ -25,55 +25,55 @@ namespace CyveZo.Fuse.DomainServices
         /// <summary>
         /// Disables satisfy on a given device side
         /// </summary>
-        /// <param name="side">EarSide.Left/Right</param>
+        /// <param name="side">EarSide.LEFT_EAR/Right</param>
         /// <param name="eCurves">Enum determining which curves to be disabled in a satisfy transaction</param>
         void DisableSatisfy(EarSide side, SatisfyCurves eCurves = SatisfyCurves.Both);
         /// <summary>
         /// Checks if satisfy transaction is available on a given device side
         /// </summary>
-        /// <param name="side">EarSide.Left/Right</param>
+        /// <param name="side">EarSide.LEFT_EAR/Right</param>
         /// <returns>true if available</returns>
 		bool IsSatisfyAvailable(EarSide side);
         /// <summary>
         /// Checks if satisfy transaction is enabled on a given device side
         /// </summary>
-        /// <param name="side">EarSide.Left/Right</param>
+        /// <param name="side">EarSide.LEFT_EAR/Right</param>
         /// <returns>true if enabled</returns>
 		bool IsSatisfyEnabled(EarSide side);
         /// <summary>
         /// Retrieves the remaining satisfy days on a given device side
         /// </summary>
-        /// <param name="side">EarSide.Left/Right</param>
+        /// <param name="side">EarSide.LEFT_EAR/Right</param>
         /// <returns>satisfy duration days</returns>
 		int GetSatisfyRemainingDuration(EarSide side);
         /// <summary>
         /// Retrieves the satisfy duration period days on a given device side
         /// </summary>
-        /// <param name="side">EarSide.Left/Right</param>
+        /// <param name="side">EarSide.LEFT_EAR/Right</param>
         /// <returns>satisfy duration period days</returns>
         short GetSatisfyDurationPeriod(EarSide side);
         /// <summary>
         /// Retrieves the per-day satisfy hours on a given device side
         /// </summary>
-        /// <param name="side">EarSide.Left/Right</param>
+        /// <param name="side">EarSide.LEFT_EAR/Right</param>
         /// <returns>per-day satisfy hours</returns>
         short GetSatisfyPerDayHours(EarSide side);
         /// <summary>
         /// Retrieves the satisfy duration days on a given device side
         /// </summary>
-        /// <param name="side">EarSide.Left/Right</param>
+        /// <param name="side">EarSide.LEFT_EAR/Right</param>
         /// <returns>satisfy duration days</returns>
 		int GetSatisfyDuration(EarSide side);
         /// <summary>
         /// Determines whether left and right device sides are synched as far as satisfy transaction
         /// </summary>
-        /// <param name="side">EarSide.Left/Right</param>
+        /// <param name="side">EarSide.LEFT_EAR/Right</param>
         /// <returns>true if a user can satisfy both of his devices at once</returns>
         bool GetSatisfySynch(EarSide side);
         /// <summary>
         /// Retrieves the value of some side's satisfy progress
         /// </summary>
-        /// <param name="side">EarSide.Left/Right</param>
+        /// <param name="side">EarSide.LEFT_EAR/Right</param>
         /// <returns>satisfy progress</returns>
 		int GetSatisfyProgress(EarSide side);
         /// <summary>

@@ -28,13 +28,13 @@ namespace CyveZo.Fuse.DomainServices
         /// <summary>
         /// Provides an <see cref="ILedDemoService"/> which enables or disables LED Demos specific to a Device's side.
         /// </summary>
-        /// <param name="side">A value of either EarSide.Left or EarSide.Right</param>
+        /// <param name="side">A value of either EarSide.LEFT_EAR or EarSide.RIGHT_EAR</param>
         /// <returns>A new Instance of LedDemoService</returns>
         ILedDemoService GetLedDemoService(EarSide side);
 
         /// <summary>
-        /// Provides the <see cref="MelodyPlayingService" /> for <see cref="EarSide.Left" /> or
-        /// <see cref="EarSide.Right" />
+        /// Provides the <see cref="MelodyPlayingService" /> for <see cref="EarSide.LEFT_EAR" /> or
+        /// <see cref="EarSide.RIGHT_EAR" />
         /// </summary>
         /// <param name="side">The observed side of the device to play melodies on.</param>
         /// <returns>An <see cref="MelodyPlayingService" /> object.</returns>

@@ -21,7 +21,7 @@ namespace CyveZo.Fuse.DomainServices
         bool IsTsgLinked { get; }
         /// <summary>
         /// Determines if TSG link is possible between devices, e.g. the device has two sides or it is full-fix. 
-        /// NOTE: if this returns false, EarSide.Left and EarSide.Right are the same DeviceEarSide instance
+        /// NOTE: if this returns false, EarSide.LEFT_EAR and EarSide.RIGHT_EAR are the same DeviceEarSide instance
         /// </summary>
         bool IsTsgLinkAvailable { get; }
         /// <summary>

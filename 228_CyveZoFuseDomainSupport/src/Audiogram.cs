@@ -21,7 +21,7 @@ namespace CyveZo.Fuse.DomainSupport
 		/// functional use.
 		/// </summary>
 		Audiogram()
-			: this(EarSide.Undefined, FittingRuleConstants.AudiogramFrequencies)
+			: this(EarSide.NO_EARS, FittingRuleConstants.AudiogramFrequencies)
 		{
 
 		}
@@ -55,11 +55,11 @@ namespace CyveZo.Fuse.DomainSupport
 			// in this list as well as a case in SetCurve.
 			_Curves.Add(new SysCurve(frequencies, CurveTypes.AirConduction));
 			_Curves.Add(new SysCurve(frequencies, CurveTypes.BoneConduction));
-			_Curves.Add(new SysCurve(frequencies, CurveTypes.LoudnessDiscomfort));
-			_Curves.Add(new SysCurve(frequencies, CurveTypes.MostComfortable));
+			_Curves.Add(new SysCurve(frequencies, CurveTypes.LDL));
+			_Curves.Add(new SysCurve(frequencies, CurveTypes.MCL));
 			// These new curve types are added: In situ and user set selection capabilities.
-			_Curves.Add(new SysCurve(frequencies, CurveTypes.AirConductionInSitu));
-			_Curves.Add(new SysCurve(frequencies, CurveTypes.LoudnessDiscomfortInSitu));
+			_Curves.Add(new SysCurve(frequencies, CurveTypes.InSituAirConduction));
+			_Curves.Add(new SysCurve(frequencies, CurveTypes.InSituUCL));
 		}
 
 		/// <summary>
@@ -157,11 +157,11 @@ namespace CyveZo.Fuse.DomainSupport
 		{
 			// The curve returned depends on UsingInSituCurves. In in-situ mode, setting a
 			// conventional-type curve here throws a type mismatch in SetCurve.
-			get { return UsingInSituCurves ? this[CurveTypes.AirConductionInSitu] : this[CurveTypes.AirConduction]; }
+			get { return UsingInSituCurves ? this[CurveTypes.InSituAirConduction] : this[CurveTypes.AirConduction]; }
 			set
 			{
 				if (UsingInSituCurves)
-					SetCurve(CurveTypes.AirConductionInSitu, value);
+					SetCurve(CurveTypes.InSituAirConduction, value);
 				else
 					SetCurve(CurveTypes.AirConduction, value);
 				NotifyChange(PropertyNames.AirConduction);
@@ -190,19 +190,19 @@ namespace CyveZo.Fuse.DomainSupport
 		[DataMember]
 		public SysCurve LoudnessDiscomfort
 		{
-			get { return UsingInSituCurves ? this[CurveTypes.LoudnessDiscomfortInSitu] : this[CurveTypes.LoudnessDiscomfort]; }
+			get { return UsingInSituCurves ? this[CurveTypes.InSituUCL] : this[CurveTypes.LDL]; }
 			set
 			{
 				// Unlike AirConduction, an in-situ value is used only when its type is also
 				// in-situ. Otherwise the value goes to the conventional curve. A null value throws
 				// here, because of the value.Type check.
-				if (UsingInSituCurves && value.Type == CurveTypes.LoudnessDiscomfortInSitu)
+				if (UsingInSituCurves && value.Type == CurveTypes.InSituUCL)
 				{
-					SetCurve(CurveTypes.LoudnessDiscomfortInSitu, value);
+					SetCurve(CurveTypes.InSituUCL, value);
 				}
 				else
 				{
-					SetCurve(CurveTypes.LoudnessDiscomfort, value);
+					SetCurve(CurveTypes.LDL, value);
 				}
 				NotifyChange(PropertyNames.LoudnessDiscomfort);
 			}
@@ -215,10 +215,10 @@ namespace CyveZo.Fuse.DomainSupport
 		[DataMember]
 		public SysCurve MostComfortable
 		{
-			get { return this[CurveTypes.MostComfortable]; }
+			get { return this[CurveTypes.MCL]; }
 			set
 			{
-				SetCurve(CurveTypes.MostComfortable, value);
+				SetCurve(CurveTypes.MCL, value);
 				NotifyChange(PropertyNames.MostComfortable);
 			}
 		}
@@ -242,7 +242,7 @@ namespace CyveZo.Fuse.DomainSupport
 		/// <returns></returns>
 		public SysCurve GetInSituACCurve()
 		{
-			return this[CurveTypes.AirConductionInSitu];
+			return this[CurveTypes.InSituAirConduction];
 		}
 
 		/// <summary>
@@ -253,7 +253,7 @@ namespace CyveZo.Fuse.DomainSupport
 		{
 			// A notification for the AirConduction property is raised only when the in-situ curve
 			// is the one that property currently shows.
-			SetCurve(CurveTypes.AirConductionInSitu, value);
+			SetCurve(CurveTypes.InSituAirConduction, value);
 			if (_UsingInSituCurves)
 				NotifyChange(PropertyNames.AirConduction);
 		}
@@ -284,7 +284,7 @@ namespace CyveZo.Fuse.DomainSupport
 		/// <returns></returns>
 		public SysCurve GetInSituLDLCurve()
 		{
-			return this[CurveTypes.LoudnessDiscomfortInSitu];
+			return this[CurveTypes.InSituUCL];
 		}
 
 		/// <summary>
@@ -293,7 +293,7 @@ namespace CyveZo.Fuse.DomainSupport
 		/// <param name="value"></param>
 		public void SetInSituLDLCurve(SysCurve value)
 		{
-			SetCurve(CurveTypes.LoudnessDiscomfortInSitu, value);
+			SetCurve(CurveTypes.InSituUCL, value);
 			if (_UsingInSituCurves)
 				NotifyChange(PropertyNames.LoudnessDiscomfort);
 		}
@@ -304,7 +304,7 @@ namespace CyveZo.Fuse.DomainSupport
 		/// <returns></returns>
 		public SysCurve GetConventionalLDLCurve()
 		{
-			return this[CurveTypes.LoudnessDiscomfort];
+			return this[CurveTypes.LDL];
 		}
 
 		/// <summary>
@@ -313,7 +313,7 @@ namespace CyveZo.Fuse.DomainSupport
 		/// <param name="value"></param>
 		public void SetConventionalLDLCurve(SysCurve value)
 		{
-			SetCurve(CurveTypes.LoudnessDiscomfort, value);
+			SetCurve(CurveTypes.LDL, value);
 			if (!_UsingInSituCurves)
 				NotifyChange(PropertyNames.LoudnessDiscomfort);
 		}
@@ -343,10 +343,10 @@ namespace CyveZo.Fuse.DomainSupport
 			{
 				case CurveTypes.AirConduction:
 				case CurveTypes.BoneConduction:
-				case CurveTypes.LoudnessDiscomfort:
-				case CurveTypes.MostComfortable:
-				case CurveTypes.AirConductionInSitu:
-				case CurveTypes.LoudnessDiscomfortInSitu:
+				case CurveTypes.LDL:
+				case CurveTypes.MCL:
+				case CurveTypes.InSituAirConduction:
+				case CurveTypes.InSituUCL:
 					break;
 				default:
 					throw new ArgumentException(string.Format("Unsupported curve type - the Audiogram class cannot use curves of type {0}."
@@ -417,9 +417,9 @@ namespace CyveZo.Fuse.DomainSupport
 			// properties, so that both the conventional and in-situ curves are copied whatever the
 			// mode is.
 			this[CurveTypes.AirConduction].CopyAssignedValues(source[CurveTypes.AirConduction]);
-			this[CurveTypes.AirConductionInSitu].CopyAssignedValues(source[CurveTypes.AirConductionInSitu]);
-			this[CurveTypes.LoudnessDiscomfort].CopyAssignedValues(source[CurveTypes.LoudnessDiscomfort]);
-			this[CurveTypes.LoudnessDiscomfortInSitu].CopyAssignedValues(source[CurveTypes.LoudnessDiscomfortInSitu]);
+			this[CurveTypes.InSituAirConduction].CopyAssignedValues(source[CurveTypes.InSituAirConduction]);
+			this[CurveTypes.LDL].CopyAssignedValues(source[CurveTypes.LDL]);
+			this[CurveTypes.InSituUCL].CopyAssignedValues(source[CurveTypes.InSituUCL]);
 			_UsingInSituCurves = source._UsingInSituCurves;
 		}
 
@@ -432,9 +432,9 @@ namespace CyveZo.Fuse.DomainSupport
 			BoneConduction.CopyValues(source.BoneConduction);
 			MostComfortable.CopyValues(source.MostComfortable);
 			this[CurveTypes.AirConduction].CopyValues(source[CurveTypes.AirConduction]);
-			this[CurveTypes.AirConductionInSitu].CopyValues(source[CurveTypes.AirConductionInSitu]);
-			this[CurveTypes.LoudnessDiscomfort].CopyValues(source[CurveTypes.LoudnessDiscomfort]);
-			this[CurveTypes.LoudnessDiscomfortInSitu].CopyValues(source[CurveTypes.LoudnessDiscomfortInSitu]);
+			this[CurveTypes.InSituAirConduction].CopyValues(source[CurveTypes.InSituAirConduction]);
+			this[CurveTypes.LDL].CopyValues(source[CurveTypes.LDL]);
+			this[CurveTypes.InSituUCL].CopyValues(source[CurveTypes.InSituUCL]);
 			_UsingInSituCurves = source._UsingInSituCurves;
 		}
 
@@ -558,11 +558,11 @@ namespace CyveZo.Fuse.DomainSupport
 			if (UsingInSituCurves != audiogram.UsingInSituCurves) return false;
 
 			if (!this[CurveTypes.AirConduction].Equals(audiogram[CurveTypes.AirConduction])) return false;
-			if (!this[CurveTypes.AirConductionInSitu].Equals(audiogram[CurveTypes.AirConductionInSitu])) return false;
-			if (!this[CurveTypes.LoudnessDiscomfort].Equals(audiogram[CurveTypes.LoudnessDiscomfort])) return false;
-			if (!this[CurveTypes.LoudnessDiscomfortInSitu].Equals(audiogram[CurveTypes.LoudnessDiscomfortInSitu])) return false;
+			if (!this[CurveTypes.InSituAirConduction].Equals(audiogram[CurveTypes.InSituAirConduction])) return false;
+			if (!this[CurveTypes.LDL].Equals(audiogram[CurveTypes.LDL])) return false;
+			if (!this[CurveTypes.InSituUCL].Equals(audiogram[CurveTypes.InSituUCL])) return false;
 			if (!this[CurveTypes.BoneConduction].Equals(audiogram[CurveTypes.BoneConduction])) return false;
-			if (!this[CurveTypes.MostComfortable].Equals(audiogram[CurveTypes.MostComfortable])) return false;
+			if (!this[CurveTypes.MCL].Equals(audiogram[CurveTypes.MCL])) return false;
 			
 			return true;
 		}

@@ -32,22 +32,22 @@ namespace CyveZo.Fuse.DomainSupport
 			{
 				switch (side)
 				{
-					case EarSide.Left:
+					case EarSide.LEFT_EAR:
 						return _LeftAudiogram;
-					case EarSide.Right:
+					case EarSide.RIGHT_EAR:
 						return _RightAudiogram;
 					default:
 						// Every side other than Left and Right gives null here. The setter ignores
 						// such sides.
-						return null;		// Not expected to reach this code value for EarSide.Both.
+						return null;		// Not expected to reach this code value for EarSide.BOTH_EARS.
 				}
 			}
 			set
 			{
-				if (side != EarSide.Left && side != EarSide.Right)
+				if (side != EarSide.LEFT_EAR && side != EarSide.RIGHT_EAR)
 					return;
 
-				if (side == EarSide.Left)
+				if (side == EarSide.LEFT_EAR)
 				{
 					// The handler is moved from the old audiogram to the new one, so a replaced
 					// audiogram no longer raises events through this collection.
@@ -60,7 +60,7 @@ namespace CyveZo.Fuse.DomainSupport
 						_LeftAudiogram.CurveChanged += LeftAudiogramCurveChanged;
 				}
 
-				if (side == EarSide.Right)
+				if (side == EarSide.RIGHT_EAR)
 				{
 					if (_RightAudiogram != null)
 						_RightAudiogram.CurveChanged -= RightAudiogramCurveChanged;
@@ -74,9 +74,9 @@ namespace CyveZo.Fuse.DomainSupport
 				// Setting null is reported as Remove even if the slot was already empty. A value
 				// is always reported as Add, even when it replaces another audiogram.
 				if (value != null)
-					OnAudiogramChanged(side, CollectionChangeAction.Add, CurveTypes.Unknown);
+					OnAudiogramChanged(side, CollectionChangeAction.Add, CurveTypes.Undefined);
 				else
-					OnAudiogramChanged(side, CollectionChangeAction.Remove, CurveTypes.Unknown);
+					OnAudiogramChanged(side, CollectionChangeAction.Remove, CurveTypes.Undefined);
 			}
 		}
 		#endregion
@@ -99,7 +99,7 @@ namespace CyveZo.Fuse.DomainSupport
 		/// <returns></returns>
 		public bool ContainsKey(EarSide key)
 		{
-			return (key == EarSide.Left || key == EarSide.Right) &&
+			return (key == EarSide.LEFT_EAR || key == EarSide.RIGHT_EAR) &&
 				this[key] != null;
 		}
 
@@ -176,12 +176,12 @@ namespace CyveZo.Fuse.DomainSupport
 		/// </summary>
 		void LeftAudiogramCurveChanged(object sender, CurveChangeEventArgs e)
 		{
-			OnAudiogramChanged(EarSide.Left, CollectionChangeAction.Refresh, e.CurveType);
+			OnAudiogramChanged(EarSide.LEFT_EAR, CollectionChangeAction.Refresh, e.CurveType);
 		}
 
 		void RightAudiogramCurveChanged(object sender, CurveChangeEventArgs e)
 		{
-			OnAudiogramChanged(EarSide.Right, CollectionChangeAction.Refresh, e.CurveType);
+			OnAudiogramChanged(EarSide.RIGHT_EAR, CollectionChangeAction.Refresh, e.CurveType);
 		}
 		#endregion
 	}

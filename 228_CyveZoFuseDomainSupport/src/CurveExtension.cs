@@ -51,7 +51,7 @@ namespace CyveZo.Fuse.DomainSupport
             // Unknown must be rejected because no band bit could be matched and the count check
             // below would fail.
             if (bands == PowerBands.Unknown)
-                throw new DFuseException("Extension.ToCurveCollection: This can't be called with unknown power bands", ExceptionSeverity.Fatal, SupportLayers.BusinessLayer);
+                throw new DFuseException("Extension.ToCurveCollection: This can't be called with unknown power bands", ExceptionSeverity.Critical, SupportLayers.BusinessLayer);
 
             bool moved = false;
             // Curves are assigned to levels in enumeration order, lowest requested band first;
@@ -63,33 +63,33 @@ namespace CyveZo.Fuse.DomainSupport
                 // If the collection has fewer curves than set bits, Current is read after MoveNext
                 // returned false.
                 moved = curveEnumerator.MoveNext();
-                curveEnumerator.Current.SoundInputLevel = InputLevels.InputLevel50;
+                curveEnumerator.Current.SoundInputLevel = InputLevels.DB50;
             }
             if ((bands & PowerBands.OnePowerBand_65) != 0)
             {
                 moved = curveEnumerator.MoveNext();
-                curveEnumerator.Current.SoundInputLevel = InputLevels.InputLevel65;
+                curveEnumerator.Current.SoundInputLevel = InputLevels.DB65;
             }
             if ((bands & PowerBands.OnePowerBand_70) != 0)
             {
                 moved = curveEnumerator.MoveNext();
-                curveEnumerator.Current.SoundInputLevel = InputLevels.InputLevel70;
+                curveEnumerator.Current.SoundInputLevel = InputLevels.DB70;
             }
             if ((bands & PowerBands.OnePowerBand_80) != 0)
             {
                 moved = curveEnumerator.MoveNext();
-                curveEnumerator.Current.SoundInputLevel = InputLevels.InputLevel80;
+                curveEnumerator.Current.SoundInputLevel = InputLevels.DB80;
             }
             if ((bands & PowerBands.OnePowerBand_90) != 0)
             {
                 moved = curveEnumerator.MoveNext();
-                curveEnumerator.Current.SoundInputLevel = InputLevels.InputLevel90;
+                curveEnumerator.Current.SoundInputLevel = InputLevels.DB90;
             }
 
             // The curve count must equal the number of set bits exactly: none assigned, or curves
             // left over, is fatal.
             if (!moved || curveEnumerator.MoveNext())
-                throw new DFuseException("Extension.ToCurveCollection: Algo curve did not have the correct number of bands", ExceptionSeverity.Fatal, SupportLayers.BusinessLayer);
+                throw new DFuseException("Extension.ToCurveCollection: Algo curve did not have the correct number of bands", ExceptionSeverity.Critical, SupportLayers.BusinessLayer);
 
             return curveCollection;
         }
@@ -154,9 +154,9 @@ namespace CyveZo.Fuse.DomainSupport
         {
             if (curves == null) return;
 
-            SysCurve curve50 = curves.FirstOrDefault(p => p.SoundInputLevel == InputLevels.InputLevel50);
-            SysCurve curve65 = curves.FirstOrDefault(p => p.SoundInputLevel == InputLevels.InputLevel65);
-            SysCurve curve80 = curves.FirstOrDefault(p => p.SoundInputLevel == InputLevels.InputLevel80);
+            SysCurve curve50 = curves.FirstOrDefault(p => p.SoundInputLevel == InputLevels.DB50);
+            SysCurve curve65 = curves.FirstOrDefault(p => p.SoundInputLevel == InputLevels.DB65);
+            SysCurve curve80 = curves.FirstOrDefault(p => p.SoundInputLevel == InputLevels.DB80);
 
             if (curve65 != null)
             {
@@ -179,12 +179,12 @@ namespace CyveZo.Fuse.DomainSupport
         public static void CopyCurvesFromMidToLowAndHigh(this CurveCollection curves)
         {
             // The first curve at 65 or 70 is the source; both 65 and 70 curves are left unchanged.
-            SysCurve curveMid = curves.FirstOrDefault(p => p.SoundInputLevel == InputLevels.InputLevel65 || p.SoundInputLevel == InputLevels.InputLevel70);
+            SysCurve curveMid = curves.FirstOrDefault(p => p.SoundInputLevel == InputLevels.DB65 || p.SoundInputLevel == InputLevels.DB70);
             if (curveMid != null)
             {
                 foreach (SysCurve item in curves)
                 {
-                    if (item.SoundInputLevel != InputLevels.InputLevel65 && item.SoundInputLevel != InputLevels.InputLevel70)
+                    if (item.SoundInputLevel != InputLevels.DB65 && item.SoundInputLevel != InputLevels.DB70)
                         item.CopyValues(curveMid);
                 }
             }
@@ -194,12 +194,12 @@ namespace CyveZo.Fuse.DomainSupport
         {
             // Every curve other than the 50 one takes its values; no change if there is no 50
             // curve.
-            SysCurve curveLow = curves.FirstOrDefault(p => p.SoundInputLevel == InputLevels.InputLevel50);
+            SysCurve curveLow = curves.FirstOrDefault(p => p.SoundInputLevel == InputLevels.DB50);
             if (curveLow != null)
             {
                 foreach (SysCurve item in curves)
                 {
-                    if (item.SoundInputLevel != InputLevels.InputLevel50)
+                    if (item.SoundInputLevel != InputLevels.DB50)
                         item.CopyValues(curveLow);
                 }
             }

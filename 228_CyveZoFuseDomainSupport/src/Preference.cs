@@ -17,7 +17,7 @@ namespace CyveZo.Fuse.DomainSupport
         {
             this.ID = String.Empty;
             this.Name = null;
-            this.Source = SourcePreference.Application;
+            this.Source = SourcePreference.Platform;
         }
 
         public String ID { get; set; }

@@ -28,7 +28,7 @@ namespace CyveZo.Fuse.DomainSupport
 				{
 					// Reading this.Value.Name here throws a NullReferenceException instead when no
 					// value has been set yet.
-					throw new DFuseException("Preference value '" + this.Value.Name + "' set to null", ExceptionSeverity.LogicalError, -1);
+					throw new DFuseException("Preference value '" + this.Value.Name + "' set to null", ExceptionSeverity.Intermediate, -1);
 				}
 
 				// The stored value is replaced by the entry with the same ID from Values, so the

@@ -25,12 +25,12 @@ namespace CyveZo.Fuse.FittingRules
         private CyveZo.Fuse.DomainSupport.Audiogram LocalCopy;
         private double THR2KFac;
         private CurveCollection localTargets;
-        private Vents Vent = Vents.Closed;
+        private Vents Vent = Vents.Occluded;
         private SysCurve GenLDLData = new SysCurve(FittingRuleConstants.BAFAFrequencies);
 
-        private InputLevels Soft = InputLevels.Soft;
-        private InputLevels Normal = InputLevels.Normal;
-        private InputLevels Loud = InputLevels.Loud;
+        private InputLevels Soft = InputLevels.DB50;
+        private InputLevels Normal = InputLevels.DB65;
+        private InputLevels Loud = InputLevels.DB80;
 
         #region BAFA Aided Parameters
 
@@ -141,20 +141,20 @@ namespace CyveZo.Fuse.FittingRules
             {
                 switch (selectedInputLevel)
                 {
-                    case InputLevels.Soft:
+                    case InputLevels.DB50:
                         experinceValues = experinceValues50;
                         break;
 
-                    case InputLevels.Normal:
+                    case InputLevels.DB65:
                         experinceValues = experinceValues70;
                         break;
 
-                    case InputLevels.Loud:
+                    case InputLevels.DB80:
                         experinceValues = experinceValues90;
                         break;
                 }
 
-                if (selectedInputLevel != InputLevels.NotSpecified && experinceValues != null)
+                if (selectedInputLevel != InputLevels.Undefined && experinceValues != null)
                 {
                     foreach (double freq in FittingRuleConstants.BAFAFrequencies)
                     {
@@ -221,10 +221,10 @@ namespace CyveZo.Fuse.FittingRules
             {
                 switch (this.Source.HeadPhone)
                 {
-                    case AudiometerHeadPhones.HL6cc2cc:
+                    case AudiometerHeadPhones.TDH4950:
                         LocalCopy.AirConduction[assignedFreq] += BAFAParams.HL6cc2cc[assignedFreq];
                         break;
-                    case AudiometerHeadPhones.InsertPhone:
+                    case AudiometerHeadPhones.InsertPhones:
                         LocalCopy.AirConduction[assignedFreq] += BAFAParams.InsPhThr[assignedFreq];
                         break;
                 }
@@ -365,10 +365,10 @@ namespace CyveZo.Fuse.FittingRules
 
                     switch (this.Source.HeadPhone)
                     {
-                        case AudiometerHeadPhones.HL6cc2cc:
+                        case AudiometerHeadPhones.TDH4950:
                             this.LocalCopy.LoudnessDiscomfort[key] += BAFAParams.HL6cc2cc[i] + 8;
                             break;
-                        case AudiometerHeadPhones.InsertPhone:
+                        case AudiometerHeadPhones.InsertPhones:
                             this.LocalCopy.LoudnessDiscomfort[key] += BAFAParams.InsPhThr[i] + 8;
                             break;
                     }
@@ -426,9 +426,9 @@ namespace CyveZo.Fuse.FittingRules
             this.localTargets = new CurveCollection();
 
             this.localTargets.Add(new SysCurve(FittingRuleConstants.BAFAFrequencies,
-                                             CurveTypes.Targets, this.Soft));
+                                             CurveTypes.Target, this.Soft));
             this.localTargets.Add(new SysCurve(FittingRuleConstants.BAFAFrequencies,
-                                               CurveTypes.Targets, this.Loud));
+                                               CurveTypes.Target, this.Loud));
 
             double t_loud = 0;
             double t_soft = 0;
@@ -499,7 +499,7 @@ namespace CyveZo.Fuse.FittingRules
             this.localTargets.GetCurveByInputLevel(Loud).ApplyMaxLimit(this.localTargets.GetCurveByInputLevel(Soft));
 
             this.localTargets.Add(new SysCurve(FittingRuleConstants.BAFAFrequencies,
-                                                         CurveTypes.Targets, this.Normal));
+                                                         CurveTypes.Target, this.Normal));
 
             foreach (double frequency in FittingRuleConstants.BAFAFrequencies)
             {
@@ -649,13 +649,13 @@ namespace CyveZo.Fuse.FittingRules
             if (this._StimulsType == StimulusTypes.Speech && this.SpeechWeightedOffsets != null && this.SpeechWeightedOffsets.SpeechWeightedNoise != null)
             {
                 SysCurve speechWeightedOffset50 =
-                    this.SpeechWeightedOffsets.SpeechWeightedNoise.Offsets.GetCurveByInputLevel(InputLevels.Soft);
+                    this.SpeechWeightedOffsets.SpeechWeightedNoise.Offsets.GetCurveByInputLevel(InputLevels.DB50);
 
                 SysCurve speechWeightedOffset70 =
-                    this.SpeechWeightedOffsets.SpeechWeightedNoise.Offsets.GetCurveByInputLevel(InputLevels.Normal);
+                    this.SpeechWeightedOffsets.SpeechWeightedNoise.Offsets.GetCurveByInputLevel(InputLevels.DB65);
 
                 SysCurve speechWeightedOffset90 =
-                    this.SpeechWeightedOffsets.SpeechWeightedNoise.Offsets.GetCurveByInputLevel(InputLevels.Loud);
+                    this.SpeechWeightedOffsets.SpeechWeightedNoise.Offsets.GetCurveByInputLevel(InputLevels.DB80);
 
                 // Speech weighting is skipped unless all three offset curves exist and exactly
                 // three target curves are present.
@@ -672,19 +672,19 @@ namespace CyveZo.Fuse.FittingRules
 
                     // All three values are read before any write, so each level is adjusted from
                     // the unadjusted ones.
-                    Soft = this.localTargets.GetCurveByInputLevel(InputLevels.Soft)[frequency];
-                    Normal = this.localTargets.GetCurveByInputLevel(InputLevels.Normal)[frequency];
-                    Loud = this.localTargets.GetCurveByInputLevel(InputLevels.Loud)[frequency];
+                    Soft = this.localTargets.GetCurveByInputLevel(InputLevels.DB50)[frequency];
+                    Normal = this.localTargets.GetCurveByInputLevel(InputLevels.DB65)[frequency];
+                    Loud = this.localTargets.GetCurveByInputLevel(InputLevels.DB80)[frequency];
 
-                    this.localTargets.GetCurveByInputLevel(InputLevels.Normal)[frequency] = Normal +
+                    this.localTargets.GetCurveByInputLevel(InputLevels.DB65)[frequency] = Normal +
                     ((Soft - Normal) *
                                                               speechWeightedOffset70[frequency] / 20);
 
-                    this.localTargets.GetCurveByInputLevel(InputLevels.Loud)[frequency] = Loud +
+                    this.localTargets.GetCurveByInputLevel(InputLevels.DB80)[frequency] = Loud +
                     ((Normal - Loud) *
                                                               speechWeightedOffset90[frequency] / 20);
 
-                    this.localTargets.GetCurveByInputLevel(InputLevels.Soft)[frequency] = Soft +
+                    this.localTargets.GetCurveByInputLevel(InputLevels.DB50)[frequency] = Soft +
                     ((Soft - Normal) *
                                                               speechWeightedOffset50[frequency] / 20);
                 }
@@ -710,20 +710,20 @@ namespace CyveZo.Fuse.FittingRules
                 foreach (InputLevels selectedInputLevel in this.InputLevel)
                 {
                     // Moderate never gets its own curve, and a level listed twice is added once.
-                    if (selectedInputLevel != InputLevels.NotSpecified && this._SpeechTargets.GetCurveByInputLevel(selectedInputLevel) == null && selectedInputLevel != InputLevels.Moderate)
+                    if (selectedInputLevel != InputLevels.Undefined && this._SpeechTargets.GetCurveByInputLevel(selectedInputLevel) == null && selectedInputLevel != InputLevels.DB70)
                     {
-                        this._SpeechTargets.Add(new SysCurve(FittingRuleConstants.BAFAFrequencies, CurveTypes.Targets, selectedInputLevel));
+                        this._SpeechTargets.Add(new SysCurve(FittingRuleConstants.BAFAFrequencies, CurveTypes.Target, selectedInputLevel));
                     }
                 }
                      //Calculation for speechweighted noise
                     SysCurve speechWeightedOffset50 =
-                        this.SpeechWeightedOffsets.SpeechWeightedNoise.Offsets.GetCurveByInputLevel(InputLevels.Soft);
+                        this.SpeechWeightedOffsets.SpeechWeightedNoise.Offsets.GetCurveByInputLevel(InputLevels.DB50);
 
                     SysCurve speechWeightedOffset70 =
-                        this.SpeechWeightedOffsets.SpeechWeightedNoise.Offsets.GetCurveByInputLevel(InputLevels.Normal);
+                        this.SpeechWeightedOffsets.SpeechWeightedNoise.Offsets.GetCurveByInputLevel(InputLevels.DB65);
 
                     SysCurve speechWeightedOffset90 =
-                        this.SpeechWeightedOffsets.SpeechWeightedNoise.Offsets.GetCurveByInputLevel(InputLevels.Loud);
+                        this.SpeechWeightedOffsets.SpeechWeightedNoise.Offsets.GetCurveByInputLevel(InputLevels.DB80);
 
                     // Returns with the speech collection left holding empty curves when an offset
                     // curve is missing.
@@ -738,17 +738,17 @@ namespace CyveZo.Fuse.FittingRules
                         double Normal = 0;
                         double Loud = 0;
 
-                        Soft = this._Targets.GetCurveByInputLevel(InputLevels.Soft)[frequency];
-                        Normal = this._Targets.GetCurveByInputLevel(InputLevels.Normal)[frequency];
-                        Loud = this._Targets.GetCurveByInputLevel(InputLevels.Loud)[frequency];
+                        Soft = this._Targets.GetCurveByInputLevel(InputLevels.DB50)[frequency];
+                        Normal = this._Targets.GetCurveByInputLevel(InputLevels.DB65)[frequency];
+                        Loud = this._Targets.GetCurveByInputLevel(InputLevels.DB80)[frequency];
 
-                        this._SpeechTargets.GetCurveByInputLevel(InputLevels.Normal)[frequency] = Normal - ((Soft - Normal) *
+                        this._SpeechTargets.GetCurveByInputLevel(InputLevels.DB65)[frequency] = Normal - ((Soft - Normal) *
                                                                       speechWeightedOffset70[frequency] / 20);
 
-                        this._SpeechTargets.GetCurveByInputLevel(InputLevels.Loud)[frequency] = Loud - ((Normal - Loud) *
+                        this._SpeechTargets.GetCurveByInputLevel(InputLevels.DB80)[frequency] = Loud - ((Normal - Loud) *
                                                                   speechWeightedOffset90[frequency] / 20);
 
-                        this._SpeechTargets.GetCurveByInputLevel(InputLevels.Soft)[frequency] = Soft - ((Soft - Normal) *
+                        this._SpeechTargets.GetCurveByInputLevel(InputLevels.DB50)[frequency] = Soft - ((Soft - Normal) *
                                                                   speechWeightedOffset50[frequency] / 20);
 
                     }               
@@ -774,21 +774,21 @@ namespace CyveZo.Fuse.FittingRules
             {
                 // slope is the gain change per dB across 30 dB between the soft-leaning and
                 // loud-leaning blends of the local targets.
-                double slope = (((2 * this.localTargets.GetCurveByInputLevel(InputLevels.Soft)[frequency]) + this.localTargets.GetCurveByInputLevel(InputLevels.Normal)[frequency]) / 3 - (this.localTargets.GetCurveByInputLevel(InputLevels.Normal)[frequency] + 2 * this.localTargets.GetCurveByInputLevel(InputLevels.Loud)[frequency]) / 3) / 30;
+                double slope = (((2 * this.localTargets.GetCurveByInputLevel(InputLevels.DB50)[frequency]) + this.localTargets.GetCurveByInputLevel(InputLevels.DB65)[frequency]) / 3 - (this.localTargets.GetCurveByInputLevel(InputLevels.DB65)[frequency] + 2 * this.localTargets.GetCurveByInputLevel(InputLevels.DB80)[frequency]) / 3) / 30;
 
                 foreach (InputLevels selectedInputLevel in this.InputLevel)
                 {
-                    if (selectedInputLevel != InputLevels.NotSpecified)
+                    if (selectedInputLevel != InputLevels.Undefined)
                     {
-                        if (this._Targets.GetCurveByInputLevel(selectedInputLevel) == null && selectedInputLevel != InputLevels.Moderate)
+                        if (this._Targets.GetCurveByInputLevel(selectedInputLevel) == null && selectedInputLevel != InputLevels.DB70)
                         {
-                            this._Targets.Add(new SysCurve(FittingRuleConstants.BAFAFrequencies, CurveTypes.Targets, selectedInputLevel));
+                            this._Targets.Add(new SysCurve(FittingRuleConstants.BAFAFrequencies, CurveTypes.Target, selectedInputLevel));
                         }
                         switch (selectedInputLevel)
                         {
                             //Linear 50dB
-                            case InputLevels.Soft:
-                                this._Targets.GetCurveByInputLevel(selectedInputLevel)[frequency] = this.localTargets.GetCurveByInputLevel(InputLevels.Soft)[frequency];
+                            case InputLevels.DB50:
+                                this._Targets.GetCurveByInputLevel(selectedInputLevel)[frequency] = this.localTargets.GetCurveByInputLevel(InputLevels.DB50)[frequency];
                                 // With a 50/50 vent the soft target mixes soft with a
                                 // normal-leaning blend, with the soft share falling at higher
                                 // bands; the weights always add to 3.
@@ -818,7 +818,7 @@ namespace CyveZo.Fuse.FittingRules
                                         throw new ArgumentOutOfRangeException(String.Format(CultureInfo.InvariantCulture, "Selected frequency [{0}] is out of range.", frequency));
 
                                     }
-                                    this._Targets.GetCurveByInputLevel(selectedInputLevel)[frequency] = (w1 * this.localTargets.GetCurveByInputLevel(InputLevels.Soft)[frequency] + w2 * ((3 * this.localTargets.GetCurveByInputLevel(InputLevels.Normal)[frequency] + this.localTargets.GetCurveByInputLevel(InputLevels.Loud)[frequency]) / 4)) / 3;
+                                    this._Targets.GetCurveByInputLevel(selectedInputLevel)[frequency] = (w1 * this.localTargets.GetCurveByInputLevel(InputLevels.DB50)[frequency] + w2 * ((3 * this.localTargets.GetCurveByInputLevel(InputLevels.DB65)[frequency] + this.localTargets.GetCurveByInputLevel(InputLevels.DB80)[frequency]) / 4)) / 3;
                                 }
                                 // The slope adjustment below applies only when exactly two input
                                 // levels are requested; otherwise the soft value stays as set
@@ -832,9 +832,9 @@ namespace CyveZo.Fuse.FittingRules
 
                                 this._Targets.GetCurveByInputLevel(selectedInputLevel)[frequency] =
                                     this.Vent == Vents.FiftyFiftyOpen
-                                        ? (0.5 * this.localTargets.GetCurveByInputLevel(InputLevels.Soft)[frequency] + 2.5 * ((3 * this.localTargets.GetCurveByInputLevel(InputLevels.Normal)[frequency] + this.localTargets.GetCurveByInputLevel(InputLevels.Loud)[frequency]) / 4)) / 3
-                                        : (2 * this.localTargets.GetCurveByInputLevel(InputLevels.Soft)[frequency] +
-                                           this.localTargets.GetCurveByInputLevel(InputLevels.Normal)[frequency]) / 3;
+                                        ? (0.5 * this.localTargets.GetCurveByInputLevel(InputLevels.DB50)[frequency] + 2.5 * ((3 * this.localTargets.GetCurveByInputLevel(InputLevels.DB65)[frequency] + this.localTargets.GetCurveByInputLevel(InputLevels.DB80)[frequency]) / 4)) / 3
+                                        : (2 * this.localTargets.GetCurveByInputLevel(InputLevels.DB50)[frequency] +
+                                           this.localTargets.GetCurveByInputLevel(InputLevels.DB65)[frequency]) / 3;
 
                                 this._Targets.GetCurveByInputLevel(selectedInputLevel)[frequency] +=
                                     OneAHrLevelTemp * slope;
@@ -842,11 +842,11 @@ namespace CyveZo.Fuse.FittingRules
                                 break;
 
                             //Linear 70dB
-                            case InputLevels.Normal:
+                            case InputLevels.DB65:
 
                                 this._Targets.GetCurveByInputLevel(selectedInputLevel)[frequency] = (this.Vent == Vents.FiftyFiftyOpen && frequency > 1000)
-                                    ? (3 * this.localTargets.GetCurveByInputLevel(InputLevels.Normal)[frequency] + this.localTargets.GetCurveByInputLevel(InputLevels.Loud)[frequency]) / 4
-                                    : this.localTargets.GetCurveByInputLevel(InputLevels.Normal)[frequency];
+                                    ? (3 * this.localTargets.GetCurveByInputLevel(InputLevels.DB65)[frequency] + this.localTargets.GetCurveByInputLevel(InputLevels.DB80)[frequency]) / 4
+                                    : this.localTargets.GetCurveByInputLevel(InputLevels.DB65)[frequency];
 
                                 break;
 
@@ -856,8 +856,8 @@ namespace CyveZo.Fuse.FittingRules
                                 // With a 50/50 vent, or above 1000 Hz, the FHL target leans less
                                 // toward loud.
                                 this._Targets.GetCurveByInputLevel(selectedInputLevel)[frequency] = (this.Vent != Vents.FiftyFiftyOpen && frequency <= 1000)
-                                    ? (this.localTargets.GetCurveByInputLevel(InputLevels.Normal)[frequency] + 2 * this.localTargets.GetCurveByInputLevel(InputLevels.Loud)[frequency]) / 3
-                                    : (1.25 * this.localTargets.GetCurveByInputLevel(InputLevels.Normal)[frequency] + 1.75 * this.localTargets.GetCurveByInputLevel(InputLevels.Loud)[frequency]) / 3;
+                                    ? (this.localTargets.GetCurveByInputLevel(InputLevels.DB65)[frequency] + 2 * this.localTargets.GetCurveByInputLevel(InputLevels.DB80)[frequency]) / 3
+                                    : (1.25 * this.localTargets.GetCurveByInputLevel(InputLevels.DB65)[frequency] + 1.75 * this.localTargets.GetCurveByInputLevel(InputLevels.DB80)[frequency]) / 3;
 
                                 this._Targets.GetCurveByInputLevel(selectedInputLevel)[frequency] +=
                                     BAFAParams.Dsp[frequency] * slope;
@@ -865,13 +865,13 @@ namespace CyveZo.Fuse.FittingRules
                                 break;
 
                             //Desired
-                            case InputLevels.Loud:
+                            case InputLevels.DB80:
 
                                 // Any vent other than closed blends a quarter of the normal target
                                 // into loud above 1000 Hz.
-                                this._Targets.GetCurveByInputLevel(selectedInputLevel)[frequency] = (this.Vent != Vents.Closed && frequency > 1000)
-                                    ? (this.localTargets.GetCurveByInputLevel(InputLevels.Normal)[frequency] + 3 * this.localTargets.GetCurveByInputLevel(InputLevels.Loud)[frequency]) / 4
-                                    : this.localTargets.GetCurveByInputLevel(InputLevels.Loud)[frequency];
+                                this._Targets.GetCurveByInputLevel(selectedInputLevel)[frequency] = (this.Vent != Vents.Occluded && frequency > 1000)
+                                    ? (this.localTargets.GetCurveByInputLevel(InputLevels.DB65)[frequency] + 3 * this.localTargets.GetCurveByInputLevel(InputLevels.DB80)[frequency]) / 4
+                                    : this.localTargets.GetCurveByInputLevel(InputLevels.DB80)[frequency];
                                 break;
                         }
                     }
@@ -904,9 +904,9 @@ namespace CyveZo.Fuse.FittingRules
         {
             if (this._Targets != null && this._Targets.Any() == true)
             {
-                SysCurve soft_gains = this._Targets.GetCurveByInputLevel(InputLevels.Soft);
-                SysCurve normal_gains = this._Targets.GetCurveByInputLevel(InputLevels.Normal);
-                SysCurve loud_gains = this._Targets.GetCurveByInputLevel(InputLevels.Loud);
+                SysCurve soft_gains = this._Targets.GetCurveByInputLevel(InputLevels.DB50);
+                SysCurve normal_gains = this._Targets.GetCurveByInputLevel(InputLevels.DB65);
+                SysCurve loud_gains = this._Targets.GetCurveByInputLevel(InputLevels.DB80);
 
                 double thr_plus_cr_gain_db = POWERBAND_507080_INPUTLEVELS_GAIN_DIFF;
                 if (soft_gains != null && loud_gains != null && thr_plus_cr_gain_db != 0 )

@@ -136,12 +136,12 @@ namespace CyveZo.Fuse.FittingRules
       {
         switch (Source.HeadPhone)
         {
-          case AudiometerHeadPhones.HA1:
+          case AudiometerHeadPhones.TDH4950:
           {
             LocalCopy.AirConduction[(double) freq] += DSLParams.HL6cc2cc[(double) freq];
             break;
           }
-          case AudiometerHeadPhones.HAD200WI:
+          case AudiometerHeadPhones.InsertPhones:
           {
             LocalCopy.AirConduction[(double) freq] += DSLParams.InsPhThr[(double) freq];
             break;
@@ -214,13 +214,13 @@ namespace CyveZo.Fuse.FittingRules
 
         switch(Source.HeadPhone)
         {
-          case AudiometerHeadPhones.HA1:
+          case AudiometerHeadPhones.TDH4950:
           {
             LocalCopy.LoudnessDiscomfort[(double) currFreq] += DSLParams.HL6cc2cc[index];
             break;
           }
 
-          case AudiometerHeadPhones.HAD200WI:
+          case AudiometerHeadPhones.InsertPhones:
           {
             LocalCopy.LoudnessDiscomfort[(double) currFreq] += DSLParams.InsPhThr[index];
             break;
@@ -315,22 +315,22 @@ namespace CyveZo.Fuse.FittingRules
 	      short AidPosition = 0;
         switch(AidType)
         {
-          case AidTypes.BTEAID:
+          case AidTypes.BTE:
           {
             AidPosition = 0;
             break;
 		      }
-          case AidTypes.CICAID:
+          case AidTypes.CIC:
           {
             AidPosition = 1;
             break;
           }
-          case AidTypes.ITCAID:
+          case AidTypes.ITC:
           {
             AidPosition = 2;
             break;
           }
-          case AidTypes.ITEAID:
+          case AidTypes.ITE:
           {
             AidPosition = 3;
             break;
@@ -338,9 +338,9 @@ namespace CyveZo.Fuse.FittingRules
         }
 	    
         // Headphone type
-        short HeadPhoneCondition = (Source.HeadPhone == AudiometerHeadPhones.HA1)
+        short HeadPhoneCondition = (Source.HeadPhone == AudiometerHeadPhones.TDH4950)
                                     ? (short) 1
-                                    : ((Source.HeadPhone == AudiometerHeadPhones.HAD200WI) ? (short) 0 : (short) -1);
+                                    : ((Source.HeadPhone == AudiometerHeadPhones.InsertPhones) ? (short) 0 : (short) -1);
         // Only HA1 and HAD200WI are supported; any other headphone stops processing.
         if (HeadPhoneCondition == -1)
         {
@@ -416,9 +416,9 @@ namespace CyveZo.Fuse.FittingRules
         // 30.
         if(InputLevel != null && InputLevel.Count > 0)
         {
-          if(InputLevel.Contains(InputLevels.Normal))
+          if(InputLevel.Contains(InputLevels.DB65))
             ProgIncr = 200;
-          else if(InputLevel.Contains(InputLevels.Moderate))
+          else if(InputLevel.Contains(InputLevels.DB70))
             ProgIncr = 150;
           else
             ProgIncr = 300;//recommended also for Soft
@@ -477,21 +477,21 @@ namespace CyveZo.Fuse.FittingRules
         {
           switch (inputLevel)
           {
-            case InputLevels.Soft:
+            case InputLevels.DB50:
             {
               _Targets.GetCurveByInputLevel(inputLevel)[freq] = 
                       localTargets.GetCurveByInputLevel(inputLevel)[freq] + DSLParams.DSLmodOffsetsSoft[freq];
               break;
             }
-            case InputLevels.Moderate:
-            case InputLevels.Normal:
+            case InputLevels.DB70:
+            case InputLevels.DB65:
             {
               _Targets.GetCurveByInputLevel(inputLevel)[freq] = 
                       localTargets.GetCurveByInputLevel(inputLevel)[freq] + DSLParams.DSLmodOffsetsNorm[freq];        
               break;
             }
-            case InputLevels.Loud:
-            case InputLevels.LoudStrong:
+            case InputLevels.DB80:
+            case InputLevels.DB90:
             {
               _Targets.GetCurveByInputLevel(inputLevel)[freq] = 
                       localTargets.GetCurveByInputLevel(inputLevel)[freq] + DSLParams.DSLmodOffsetsLoud[freq];

@@ -55,13 +55,13 @@ namespace CyveZo.Fuse.FittingRules
             // The offsets are rebuilt as zeros on every call. They become nonzero only for the HA1
             // coupler, where they equal coupler MPO minus ear MPO.
             _CouplerMPOOffsets = null;
-            _CouplerMPOOffsets = new SysCurve(FittingRuleConstants.DSLFrequencies, CurveTypes.MPO, InputLevels.Input000_Runtime_dBSPL, 0);
+            _CouplerMPOOffsets = new SysCurve(FittingRuleConstants.DSLFrequencies, CurveTypes.MPO, InputLevels.Undefined, 0);
             SysCurve couplerMPO = _DSL5Wrapper.Generate2ccCouplerMPO();
 
             if (couplerMPO != null && couplerMPO.AssignedFrequencies.Count > 0)
             {
                 couplerMPO.ConvertToIntegers();
-                if (_CouplerType == CouplerTypes.HA1)
+                if (_CouplerType == CouplerTypes.TwoCCGain)
                 {
                     _CouplerMPOOffsets.Add(couplerMPO);
                     // MPO must already be set by ProcessMPO, which is why Process calls ProcessMPO
@@ -75,7 +75,7 @@ namespace CyveZo.Fuse.FittingRules
         {
             // The runtime level is not a target input level, so it is removed before per-level
             // curves are created.
-            InputLevel.Remove(InputLevels.Input000_Runtime_dBSPL);
+            InputLevel.Remove(InputLevels.Undefined);
             InputLevel.Sort();
 
             _Targets.Clear();
@@ -89,27 +89,27 @@ namespace CyveZo.Fuse.FittingRules
             {
                 if (_Targets.GetCurveByInputLevel(inputLevel) == null)
                 {
-                    _Targets.Add(new SysCurve(CurveTypes.InsertionGain, inputLevel));
+                    _Targets.Add(new SysCurve(CurveTypes.Gain, inputLevel));
                 }
 
                 if (_SpeechTargets.GetCurveByInputLevel(inputLevel) == null)
                 {
-                    _SpeechTargets.Add(new SysCurve(CurveTypes.InsertionGain, inputLevel));
+                    _SpeechTargets.Add(new SysCurve(CurveTypes.Gain, inputLevel));
                 }
 
                 if (_CouplerTargets.GetCurveByInputLevel(inputLevel) == null)
                 {
-                    _CouplerTargets.Add(new SysCurve(CurveTypes.InsertionGain, inputLevel));
+                    _CouplerTargets.Add(new SysCurve(CurveTypes.Gain, inputLevel));
                 }
 
                 if (_CorfigCorrection.GetCurveByInputLevel(inputLevel) == null)
                 {
-                    _CorfigCorrection.Add(new SysCurve(CurveTypes.InsertionGain, inputLevel));
+                    _CorfigCorrection.Add(new SysCurve(CurveTypes.Gain, inputLevel));
                 }
 
                 if (_SatisfyTargets.GetCurveByInputLevel(inputLevel) == null)
                 {
-                    _SatisfyTargets.Add(new SysCurve(CurveTypes.InsertionGain, inputLevel));
+                    _SatisfyTargets.Add(new SysCurve(CurveTypes.Gain, inputLevel));
                 }
             }
 
@@ -123,7 +123,7 @@ namespace CyveZo.Fuse.FittingRules
             _DSL5Wrapper.BinauralCorrection = false;
             // Binaural correction is turned on only for adult binaural fittings. It is reset
             // first, so a previous call cannot leave it on.
-            if (_ClientType == DSLv5ClientType.Adult && AidQuantity == AidQuantities.Binaural)
+            if (_ClientType == DSLv5ClientType.Adult && AidQuantity == AidQuantities.Bilateral)
             {
                 _DSL5Wrapper.BinauralCorrection = true;
             }
@@ -169,16 +169,16 @@ namespace CyveZo.Fuse.FittingRules
             CurveCollection clonedCurved = curves.Clone() as CurveCollection;
             if (SpeechWeightedOffsets != null && SpeechWeightedOffsets.SpeechWeightedNoise != null && SpeechWeightedOffsets.SpeechWeightedNoise.Offsets != null)
             {
-                InputLevels quiet = InputLevels.Input050_Aided_dBSPL;
-                InputLevels moderate = InputLevels.Input065_Aided_dBSPL;
-                InputLevels loud = InputLevels.Input080_Aided_dBSPL;
+                InputLevels quiet = InputLevels.DB50;
+                InputLevels moderate = InputLevels.DB65;
+                InputLevels loud = InputLevels.DB80;
                 // The divisor is the distance in dB between the quiet and loud inputs: 80-50 = 30
                 // here, and 90-50 = 40 for the 96000 band layout.
                 int divideBy = 30;
-                if (powerBands== PowerBands._96000)
+                if (powerBands== PowerBands.OnePowerBand_65)
                 {
-                    moderate = InputLevels.Input070_Aided_dBSPL;
-                    loud = InputLevels.Input090_Aided_dBSPL;
+                    moderate = InputLevels.DB70;
+                    loud = InputLevels.DB90;
                     divideBy = 40;
                 }
                 SysCurve quietCurve = SpeechWeightedOffsets.SpeechWeightedNoise.Offsets.GetCurveByInputLevel(quiet);
@@ -227,7 +227,7 @@ namespace CyveZo.Fuse.FittingRules
         }
         private void SethnHLToeHLCorrections(SysCurve curveCorrection)
         {
-            SysCurve measuredCurve = new SysCurve(FittingRuleConstants.ExtendedTargetFrequencies, CurveTypes.HorizontalLine, InputLevels.Input000_Runtime_dBSPL, -999.9);
+            SysCurve measuredCurve = new SysCurve(FittingRuleConstants.ExtendedTargetFrequencies, CurveTypes.Undefined, InputLevels.Undefined, -999.9);
             if (curveCorrection != null && curveCorrection.AssignedFrequencies.Count() > 0)
             {
                 foreach (double frequency in FittingRuleConstants.ExtendedTargetFrequencies)
@@ -248,7 +248,7 @@ namespace CyveZo.Fuse.FittingRules
         {
             // -999.9 fills every frequency that gets no value below, so the wrapper receives one
             // entry per DSL frequency.
-            SysCurve measuredCurve = new SysCurve(FittingRuleConstants.DSLFrequencies, CurveTypes.HorizontalLine, InputLevels.Input000_Runtime_dBSPL, -999.9);
+            SysCurve measuredCurve = new SysCurve(FittingRuleConstants.DSLFrequencies, CurveTypes.Undefined, InputLevels.Undefined, -999.9);
             if (curveMeasured != null && curveMeasured.AssignedFrequencies.Count() > 0)
             {
                 foreach (double frequency in FittingRuleConstants.DSLFrequencies)
@@ -278,16 +278,16 @@ namespace CyveZo.Fuse.FittingRules
         {
             // Speech targets are switched off for the 96000 band layout. CurveConfig is read at
             // construction time.
-            CanGenerateSpeechTargets = !(CurveConfig == PowerBands._96000);
+            CanGenerateSpeechTargets = !(CurveConfig == PowerBands.OnePowerBand_65);
             CanGenerateCouplerTargets = true;
             CanGenerateEarSimulatorTargets = false;
         }
 
         private void SetAudiograms()
         {
-            SysCurve airConductionCurve = new SysCurve(FittingRuleConstants.DSLFrequencies, CurveTypes.Retspl, InputLevels.Input000_Runtime_dBSPL, -999.9);
-            SysCurve boneConductionCurve = new SysCurve(FittingRuleConstants.DSLFrequencies, CurveTypes.BoneConductionReference, InputLevels.Input000_Runtime_dBSPL, -999.9);
-            SysCurve loudnessDiscomfortCurve = new SysCurve(FittingRuleConstants.DSLFrequencies, CurveTypes.PresentationLevel, InputLevels.Input000_Runtime_dBSPL, -999.9);
+            SysCurve airConductionCurve = new SysCurve(FittingRuleConstants.DSLFrequencies, CurveTypes.Offset, InputLevels.Undefined, -999.9);
+            SysCurve boneConductionCurve = new SysCurve(FittingRuleConstants.DSLFrequencies, CurveTypes.Offset, InputLevels.Undefined, -999.9);
+            SysCurve loudnessDiscomfortCurve = new SysCurve(FittingRuleConstants.DSLFrequencies, CurveTypes.Offset, InputLevels.Undefined, -999.9);
             if (Source != null)
             {
                 if (Source.AirConduction.AssignedFrequencies.Count() > 0)
@@ -392,7 +392,7 @@ namespace CyveZo.Fuse.FittingRules
                 // For HA1 the offset is 2cc output minus coupler target. For any other coupler it
                 // is output SPL minus insertion-gain target. Any level where the wrapper returns
                 // null is left out.
-                if (_CouplerType == CouplerTypes.HA1)
+                if (_CouplerType == CouplerTypes.TwoCCGain)
                 {
                     SysCurve couplerCurve = _CouplerTargets.GetCurveByInputLevel(curve.SoundInputLevel);
                     SysCurve rearCurve = _DSL5Wrapper.Generate2ccOutputTargetsinDBSPL(inputLevel, StimulusTypeToVerificationSignal(_StimulsType));
@@ -428,11 +428,11 @@ namespace CyveZo.Fuse.FittingRules
         {
             // Any stimulus type other than Normal maps to pure tone.
             FuseDsl5Wrapper.VerificationSignal verificationSignal = FuseDsl5Wrapper.VerificationSignal.PURETONE;
-            if (stimulusType == StimulusTypes.LowerDiscomfortLevels)
+            if (stimulusType == StimulusTypes.PureTone)
             {
                 verificationSignal = FuseDsl5Wrapper.VerificationSignal.PURETONE;
             }
-            else if (stimulusType == StimulusTypes.Normal)
+            else if (stimulusType == StimulusTypes.Speech)
             {
                 verificationSignal = FuseDsl5Wrapper.VerificationSignal.SPEECH_NOISE;
             }

@@ -11,7 +11,7 @@ namespace CyveZo.Fuse.FittingRules
     public abstract class FittingRule : IFittingRule, IDisposable
     {
         #region Fields
-        protected StimulusTypes _StimulsType = StimulusTypes.SPL;
+        protected StimulusTypes _StimulsType = StimulusTypes.PureTone;
         protected CouplerTypes _CouplerType;
         protected CurveCollection _CustomOffsets;
         protected SysCurve NaturalEarOffsets;
@@ -339,19 +339,19 @@ namespace CyveZo.Fuse.FittingRules
             UseBoneConduction = false;
             UseUCL = false;
             AgeInMonths = -1;
-            AidType = AidTypes.Unassigned;
-            GainType = GainTypes.FullOnGain;
-            TargetType = TargetTypes.Unassigned;
-            ExperienceLevel = ExperienceLevels.Unassigned;
-            AidQuantity = AidQuantities.Unknown;
-            CurveConfig = PowerBands.PowerBand120_125Single;
-            AudiogramTransducer = Transducer.Unknown;
-            MeasuredIn = AudiometricMeasurement.HLabLTE;
+            AidType = AidTypes.CIC;
+            GainType = GainTypes.REIG;
+            TargetType = TargetTypes.REIG;
+            ExperienceLevel = ExperienceLevels.FirstTimeUser;
+            AidQuantity = AidQuantities.Unilateral;
+            CurveConfig = PowerBands.TwoPowerBands_5080;
+            AudiogramTransducer = Transducer.Undefined;
+            MeasuredIn = AudiometricMeasurement.dbHL;
             Gender = NAL_NL2_Gender.Unknown;
-            Depth = FittingDepth.Unknown;
-            LanguageOption = NL2Language.Unknown;
+            Depth = FittingDepth.Standard;
+            LanguageOption = NL2Language.NonTonal;
             PrescribeSafeMPO = false;
-            Percentage = TargetPercentage.PercentageDefault;
+            Percentage = TargetPercentage.Hundred;
         }
 
         private void InitializeCouplerOffsets()
@@ -359,11 +359,11 @@ namespace CyveZo.Fuse.FittingRules
             _CouplerMPOOffsets = null;
             // This starts from zero on the DSL frequencies. The 711-to-2cc MPO offsets are added
             // only for a 2cc coupler.
-            _CouplerMPOOffsets = new SysCurve(FittingRuleConstants.DSLFrequencies, CurveTypes.OutputCurve, InputLevels.In0, 0);
+            _CouplerMPOOffsets = new SysCurve(FittingRuleConstants.DSLFrequencies, CurveTypes.Response, InputLevels.Undefined, 0);
 
             if (_TwoCCMPOOffsets != null)
             {
-                if (_TwoCCMPOOffsets.AssignedFrequencies.Count > 0 && _CouplerType == CouplerTypes.Coupler2cc)
+                if (_TwoCCMPOOffsets.AssignedFrequencies.Count > 0 && _CouplerType == CouplerTypes.TwoCCGain)
                 {
                     _CouplerMPOOffsets.Add(_TwoCCMPOOffsets);
                 }
@@ -377,7 +377,7 @@ namespace CyveZo.Fuse.FittingRules
         /// </summary>
         protected void InitializeCommonParams()
         {
-            _TwoCCMPOOffsets = new SysCurve(CurveTypes.OutputCurve);
+            _TwoCCMPOOffsets = new SysCurve(CurveTypes.Response);
             int i = 0;
             foreach (double freq in FittingRuleConstants.TargetFrequencies)
             {
@@ -385,7 +385,7 @@ namespace CyveZo.Fuse.FittingRules
                 _TwoCCMPOOffsets.Pairs.Add(freq, couplerMPOPoint);
             }
 
-            NaturalEarOffsets = new SysCurve(CurveTypes.NaturalEarInputPoint);
+            NaturalEarOffsets = new SysCurve(CurveTypes.Offset);
             i = 0;
             foreach (double freq in FittingRuleConstants.TargetFrequencies)
             {
@@ -413,7 +413,7 @@ namespace CyveZo.Fuse.FittingRules
                     targets = SemiLinearTargets;
                     break;
 
-                case CurveCompressionMode.Nonlinear:
+                case CurveCompressionMode.WDRC:
                     targets = _Targets;
                     break;
             }
@@ -573,7 +573,7 @@ namespace CyveZo.Fuse.FittingRules
 
         protected static double BinauralCorrection(AidQuantities type, int i)
         {
-            if (type == AidQuantities.Binaural)
+            if (type == AidQuantities.Bilateral)
             {
                 // Binaural fitting lowers gain by 4 dB minus (i+1)/8, so the cut shrinks as i
                 // grows: i=0 gives -3.875, i=7 gives -3.0. Any other aid quantity adds nothing.
@@ -642,7 +642,7 @@ namespace CyveZo.Fuse.FittingRules
             // CurveConfig says. The Count > 0 test adds nothing beyond Count == 2.
             if (curves.Count > 0 && curves.Count == 2)
             {
-                retval = PowerBands.PowerBand120_125Single;
+                retval = PowerBands.TwoPowerBands_5080;
             }
 
             return retval;
@@ -661,7 +661,7 @@ namespace CyveZo.Fuse.FittingRules
                 SysCurve crv80 = null;
                 SysCurve crv90 = null;
 
-                crv50 = SpeechWeightedOffsets.SpeechWeightedNoise.Offsets.GetCurveByInputLevel(InputLevels.In50);
+                crv50 = SpeechWeightedOffsets.SpeechWeightedNoise.Offsets.GetCurveByInputLevel(InputLevels.DB50);
 
                 if (crv50 == null)
                 {
@@ -670,18 +670,18 @@ namespace CyveZo.Fuse.FittingRules
 
                 switch (powerBands)
                 {
-                    case PowerBands.PowerBand110_115_And_130_135:
-                    case PowerBands.PowerBand120_125Single:
-                        crv80 = SpeechWeightedOffsets.SpeechWeightedNoise.Offsets.GetCurveByInputLevel(InputLevels.In80);
+                    case PowerBands.ThreePowerBands_506580:
+                    case PowerBands.TwoPowerBands_5080:
+                        crv80 = SpeechWeightedOffsets.SpeechWeightedNoise.Offsets.GetCurveByInputLevel(InputLevels.DB80);
 
                         if (crv80 == null)
                         {
                             throw new Exception("Speech Weighted Offsets curve for 80dbSPL Input Curve was not loaded for the product");
                         }
 
-                        if (powerBands == PowerBands.PowerBand110_115_And_130_135)
+                        if (powerBands == PowerBands.ThreePowerBands_506580)
                         {
-                            crv65 = SpeechWeightedOffsets.SpeechWeightedNoise.Offsets.GetCurveByInputLevel(InputLevels.In65);
+                            crv65 = SpeechWeightedOffsets.SpeechWeightedNoise.Offsets.GetCurveByInputLevel(InputLevels.DB65);
 
                             if (crv65 == null)
                             {
@@ -691,9 +691,9 @@ namespace CyveZo.Fuse.FittingRules
 
                         break;
 
-                    case PowerBands.PowerBand100_105_And_120_125:
-                        crv70 = SpeechWeightedOffsets.SpeechWeightedNoise.Offsets.GetCurveByInputLevel(InputLevels.In70);
-                        crv90 = SpeechWeightedOffsets.SpeechWeightedNoise.Offsets.GetCurveByInputLevel(InputLevels.In90);
+                    case PowerBands.ThreePowerBands_507090:
+                        crv70 = SpeechWeightedOffsets.SpeechWeightedNoise.Offsets.GetCurveByInputLevel(InputLevels.DB70);
+                        crv90 = SpeechWeightedOffsets.SpeechWeightedNoise.Offsets.GetCurveByInputLevel(InputLevels.DB90);
 
                         if (crv70 == null || crv90 == null)
                         {
@@ -701,15 +701,15 @@ namespace CyveZo.Fuse.FittingRules
                         }
 
                         break;
-                    case PowerBands.PowerBand125_130Single:
+                    case PowerBands.OnePowerBand_65:
                         // One-band products have no second curve to take a slope from, so the
                         // conversion refuses them outright.
                         throw new Exception("Puretone to Speech cannot be possible for One Power Band(65 dbSPL Input) Products at this time");
                 }
 
-                CurveTypes curveType = CurveTypes.Unknown;
+                CurveTypes curveType = CurveTypes.Undefined;
 
-                SysCurve sessionCurveCrv50 = curve.GetCurveByInputLevel(InputLevels.In50);
+                SysCurve sessionCurveCrv50 = curve.GetCurveByInputLevel(InputLevels.DB50);
 
                 SysCurve fitCorfigCurve = null;
 
@@ -719,7 +719,7 @@ namespace CyveZo.Fuse.FittingRules
 
                     if (curveType == CurveTypes.SoundOnSoundPureToneCurveInputLevel50)
                     {
-                        fitCorfigCurve = new SysCurve(CurveTypes.CorfigCorrectionCurve);
+                        fitCorfigCurve = new SysCurve(CurveTypes.Offset);
                     }
                 }
 
@@ -748,22 +748,22 @@ namespace CyveZo.Fuse.FittingRules
                     double output90 = 0;
                     double corfigCorrVal50 = 0;
 
-                    output50 = curve.GetCurveByInputLevel(InputLevels.In50)[freq];
+                    output50 = curve.GetCurveByInputLevel(InputLevels.DB50)[freq];
 
-                    if (powerBands == PowerBands.PowerBand100_105_And_120_125)
+                    if (powerBands == PowerBands.ThreePowerBands_507090)
                     {
-                        output70 = curve.GetCurveByInputLevel(InputLevels.In70)[freq];
-                        output90 = curve.GetCurveByInputLevel(InputLevels.In90)[freq];
+                        output70 = curve.GetCurveByInputLevel(InputLevels.DB70)[freq];
+                        output90 = curve.GetCurveByInputLevel(InputLevels.DB90)[freq];
 
                         // Each higher-level output is moved by the compression slope between
                         // neighbouring curves times the speech offset over the 20 dB level gap.
                         // For example, outputs 80 and 70 with an offset of 2 move the 70 dB curve
                         // by (80-70)*2/20 = 1 dB, giving 69.
-                        curve.GetCurveByInputLevel(InputLevels.In70)[freq] = output70 - ((output50 - output70) * crv70[freq] / (FittingRuleConstants.TwentyDbInputDifference));
-                        curve.GetCurveByInputLevel(InputLevels.In90)[freq] = output90 - ((output70 - output90) * crv90[freq] / (FittingRuleConstants.TwentyDbInputDifference));
+                        curve.GetCurveByInputLevel(InputLevels.DB70)[freq] = output70 - ((output50 - output70) * crv70[freq] / (FittingRuleConstants.TwentyDbInputDifference));
+                        curve.GetCurveByInputLevel(InputLevels.DB90)[freq] = output90 - ((output70 - output90) * crv90[freq] / (FittingRuleConstants.TwentyDbInputDifference));
 
                         // using lower power band
-                        curve.GetCurveByInputLevel(InputLevels.In50)[freq] = output50 - ((output50 - output70) * crv50[freq] / (FittingRuleConstants.TwentyDbInputDifference));
+                        curve.GetCurveByInputLevel(InputLevels.DB50)[freq] = output50 - ((output50 - output70) * crv50[freq] / (FittingRuleConstants.TwentyDbInputDifference));
 
                         if (fitCorfigCurve != null)
                         {
@@ -774,19 +774,19 @@ namespace CyveZo.Fuse.FittingRules
                             fitCorfigCurve.Pairs.Add(freq, new SysCurvePoint(freq, corfigCorrVal50));
                         }
                     }
-                    else if (powerBands == PowerBands.PowerBand110_115_And_130_135)
+                    else if (powerBands == PowerBands.ThreePowerBands_506580)
                     {
-                        output65 = curve.GetCurveByInputLevel(InputLevels.In65)[freq];
-                        output80 = curve.GetCurveByInputLevel(InputLevels.In80)[freq];
+                        output65 = curve.GetCurveByInputLevel(InputLevels.DB65)[freq];
+                        output80 = curve.GetCurveByInputLevel(InputLevels.DB80)[freq];
 
                         // These are the same slope corrections across a 15 dB gap between 50, 65
                         // and 80. Each one reads the captured pre-correction outputs, not the
                         // values just written.
-                        curve.GetCurveByInputLevel(InputLevels.In65)[freq] = output65 - ((output50 - output65) * crv65[freq] / (FittingRuleConstants.FifteenDbInputDifference));
-                        curve.GetCurveByInputLevel(InputLevels.In80)[freq] = output80 - ((output65 - output80) * crv80[freq] / (FittingRuleConstants.FifteenDbInputDifference));
+                        curve.GetCurveByInputLevel(InputLevels.DB65)[freq] = output65 - ((output50 - output65) * crv65[freq] / (FittingRuleConstants.FifteenDbInputDifference));
+                        curve.GetCurveByInputLevel(InputLevels.DB80)[freq] = output80 - ((output65 - output80) * crv80[freq] / (FittingRuleConstants.FifteenDbInputDifference));
 
                         // using lower power band
-                        curve.GetCurveByInputLevel(InputLevels.In50)[freq] = output50 - ((output50 - output65) * crv50[freq] / (FittingRuleConstants.FifteenDbInputDifference));
+                        curve.GetCurveByInputLevel(InputLevels.DB50)[freq] = output50 - ((output50 - output65) * crv50[freq] / (FittingRuleConstants.FifteenDbInputDifference));
 
                         if (fitCorfigCurve != null)
                         {
@@ -796,12 +796,12 @@ namespace CyveZo.Fuse.FittingRules
                     }
                     else
                     {
-                        output80 = curve.GetCurveByInputLevel(InputLevels.In80)[freq];
+                        output80 = curve.GetCurveByInputLevel(InputLevels.DB80)[freq];
 
                         // With only 50 and 80 dB curves, both corrections use the single 30 dB
                         // slope between them.
-                        curve.GetCurveByInputLevel(InputLevels.In80)[freq] = output80 - ((output50 - output80) * crv80[freq] / (FittingRuleConstants.ThirtyDbInputDifference));
-                        curve.GetCurveByInputLevel(InputLevels.In50)[freq] = output50 - ((output50 - output80) * crv50[freq] / (FittingRuleConstants.ThirtyDbInputDifference));
+                        curve.GetCurveByInputLevel(InputLevels.DB80)[freq] = output80 - ((output50 - output80) * crv80[freq] / (FittingRuleConstants.ThirtyDbInputDifference));
+                        curve.GetCurveByInputLevel(InputLevels.DB50)[freq] = output50 - ((output50 - output80) * crv50[freq] / (FittingRuleConstants.ThirtyDbInputDifference));
 
                         if (fitCorfigCurve != null)
                         {
@@ -830,7 +830,7 @@ namespace CyveZo.Fuse.FittingRules
 
             foreach (var level in InputLevel)
             {
-                var curve = new SysCurve(CurveTypes.NaturalEarInputPoint, level);
+                var curve = new SysCurve(CurveTypes.Offset, level);
                 curve.CopyPairs(deviceCorfig);
                 ((Collection<SysCurve>)correction).Add(curve);
             }
@@ -845,14 +845,14 @@ namespace CyveZo.Fuse.FittingRules
 
                     if (originalTarget != null)
                     {
-                        if (_CouplerType == CouplerTypes.DSL && CanGenerateEarSimulatorTargets)
+                        if (_CouplerType == CouplerTypes.Coupler_OES && CanGenerateEarSimulatorTargets)
                         {
                             // This requires _EarSimulatorTargets to hold a curve for every level
                             // in InputLevel, because the result is cloned without a null check.
                             correctionSpeceficCurve = _EarSimulatorTargets.GetCurveByInputLevel(level).Clone();
                             correctionSpeceficCurve.Subtract(originalTarget);
                         }
-                        else if (_CouplerType == CouplerTypes.Coupler2cc && CanGenerateCouplerTargets)
+                        else if (_CouplerType == CouplerTypes.TwoCCGain && CanGenerateCouplerTargets)
                         {
                             correctionSpeceficCurve = _CouplerTargets.GetCurveByInputLevel(level).Clone();
                             correctionSpeceficCurve.Subtract(originalTarget);
@@ -919,9 +919,9 @@ namespace CyveZo.Fuse.FittingRules
             _CouplerTargets = new CurveCollection();
             _EarSimulatorTargets = new CurveCollection();
             _SatisfyTargets = new CurveCollection();
-            _MPO = new SysCurve(CurveTypes.OutputCurve);
-            _MSGCurveOffsets = new SysCurve(CurveTypes.CorfigCorrectionCurve);
-            _CouplerMPOOffsets = new SysCurve(CurveTypes.OutputCurve);
+            _MPO = new SysCurve(CurveTypes.Response);
+            _MSGCurveOffsets = new SysCurve(CurveTypes.Offset);
+            _CouplerMPOOffsets = new SysCurve(CurveTypes.Response);
             _RearOrOSPLTargetsOffsets = new CurveCollection();
             _CorfigCorrection = new CurveCollection();
         }
@@ -1032,22 +1032,22 @@ namespace CyveZo.Fuse.FittingRules
 
             switch (targetPercentage)
             {
-                case TargetPercentage.PercentageUpperBounds: //110
+                case TargetPercentage.HunderedAnd10: //110
                     val = 1.1;
                     break;
-                case TargetPercentage.PercentageDefault: //100
+                case TargetPercentage.Hundred: //100
                     val = 1;
                     break;
-                case TargetPercentage.Percentage90: //90
+                case TargetPercentage.Ninety: //90
                     val = 0.9;
                     break;
-                case TargetPercentage.Percentage80: //80
+                case TargetPercentage.Eighty: //80
                     val = 0.8;
                     break;
-                case TargetPercentage.Percentage70: //70
+                case TargetPercentage.Seventy: //70
                     val = 0.7;
                     break;
-                case TargetPercentage.Percentage60: //60
+                case TargetPercentage.Sixty: //60
                     val = 0.6;
                     break;
             }
@@ -1099,7 +1099,7 @@ namespace CyveZo.Fuse.FittingRules
 
             if (audiogram != null)
             {
-                boneConductionRepresentationCurve = new SysCurve(CurveTypes.SoundOnMicrophoneOutputInputLevel50);
+                boneConductionRepresentationCurve = new SysCurve(CurveTypes.BoneConduction);
                 SysCurve airConductionCurve = audiogram.AirConduction;
                 SysCurve boneConductionCurve = audiogram.BoneConduction;
 

@@ -75,8 +75,8 @@ namespace CyveZo.Fuse.FittingRules
         /// </summary>
         private bool _IsNhlToeHLInitialized;
 
-        public CyveZo.Fuse.Common.Transducer AudiometricTransducer = Transducer.NotMeasured;
-        public CyveZo.Fuse.Common.AudiometricMeasurement MeasuredIn = AudiometricMeasurement.NotMeasured;
+        public CyveZo.Fuse.Common.Transducer AudiometricTransducer = Transducer.Undefined;
+        public CyveZo.Fuse.Common.AudiometricMeasurement MeasuredIn = AudiometricMeasurement.Undefined;
         public int AidQuantity;
         public CyveZo.Fuse.Common.AidTypes AidType;
         public int ClientType;
@@ -324,7 +324,7 @@ namespace CyveZo.Fuse.FittingRules
         public SysCurve GetAdjustedThreasolds()
         {
             // Every frequency starts at 0, so frequencies that come back as -999 read as 0.
-            SysCurve hearingLevel = new SysCurve(FittingRuleConstants.DSLFrequencies, CurveTypes.THRESHOLD, 0);
+            SysCurve hearingLevel = new SysCurve(FittingRuleConstants.DSLFrequencies, CurveTypes.AirConduction, 0);
             double[] hearingData = new double[9];
             // Settings are pushed first so the adjusted thresholds reflect the current fields.
             ApplySettings();
@@ -340,7 +340,7 @@ namespace CyveZo.Fuse.FittingRules
         /// <returns>RECD</returns>
         public SysCurve GetEstimatedRecd(Acoustic_Transform_Procedures transducer)
         {
-            SysCurve recd = new SysCurve(FittingRuleConstants.ExtendedTargetFrequencies, CurveTypes.MEASURED_RECD, 0);
+            SysCurve recd = new SysCurve(FittingRuleConstants.ExtendedTargetFrequencies, CurveTypes.RECD, 0);
             // The RECD and REUG buffers hold 10 entries to match the extended frequency set, while
             // threshold buffers hold 9.
             double[] recdData = new double[10];
@@ -357,7 +357,7 @@ namespace CyveZo.Fuse.FittingRules
         /// <returns>Thresholds</returns>
         public SysCurve GetThreasoldsIndbSPL(bool isfor2ccCoupler)
         {
-            SysCurve thresholds = new SysCurve(FittingRuleConstants.TargetFrequencies, CurveTypes.THRESHOLD, 0);
+            SysCurve thresholds = new SysCurve(FittingRuleConstants.TargetFrequencies, CurveTypes.AirConduction, 0);
             double[] hearingLevelData = new double[9];
 
             ApplySettings();
@@ -384,7 +384,7 @@ namespace CyveZo.Fuse.FittingRules
         {
             // This curve is built without an initial value, unlike the RECD curve, so missing
             // frequencies keep the curve's default.
-            SysCurve reug = new SysCurve(FittingRuleConstants.ExtendedTargetFrequencies, CurveTypes.MEASURED_REUG);
+            SysCurve reug = new SysCurve(FittingRuleConstants.ExtendedTargetFrequencies, CurveTypes.REUG);
             double[] reugData = new double[10];
             ApplySettings();
             GetEstimatedREUG(reugData, (short)transducer);
@@ -399,7 +399,7 @@ namespace CyveZo.Fuse.FittingRules
         /// <returns>UCL</returns>
         public SysCurve GetEstimatedUCL(bool isfor2ccCoupler)
         {
-            SysCurve ucl = new SysCurve(FittingRuleConstants.TargetFrequencies, CurveTypes.UNCOMFORTABLE, 0);
+            SysCurve ucl = new SysCurve(FittingRuleConstants.TargetFrequencies, CurveTypes.UCL, 0);
             double[] loudnessData = new double[9];
             ApplySettings();
             if (isfor2ccCoupler)
@@ -457,9 +457,9 @@ namespace CyveZo.Fuse.FittingRules
             SetClientType(ClientType);
             // NotMeasured is replaced with SoundField on the field itself. The block below then
             // sees SoundField and forces dBHL.
-            if (AudiometricTransducer == Transducer.NotMeasured)
+            if (AudiometricTransducer == Transducer.Undefined)
             {
-                AudiometricTransducer = Transducer.SoundField;
+                AudiometricTransducer = Transducer.LOUDSPEAKERZERODEGREE;
             }
             SetTransducerType((int)AudiometricTransducer);
             SetHearingAidStyle();
@@ -472,9 +472,9 @@ namespace CyveZo.Fuse.FittingRules
             // The measurement unit is forced to dBHL for sound-field testing and for an unset
             // value. This overwrites the public field, so the caller's setting is lost after the
             // first call.
-            if (MeasuredIn == AudiometricMeasurement.NotMeasured || (AudiometricTransducer == Transducer.SoundField))
+            if (MeasuredIn == AudiometricMeasurement.Undefined || (AudiometricTransducer == Transducer.LOUDSPEAKERZERODEGREE))
             {
-                MeasuredIn = AudiometricMeasurement.dBHL;
+                MeasuredIn = AudiometricMeasurement.dbHL;
             }
             SetMeasuredIn((short)MeasuredIn);
             SetRECDProcedureType((short)RecdTransducer);
@@ -501,7 +501,7 @@ namespace CyveZo.Fuse.FittingRules
 
         public SysCurve GenerateOutputTargetsinDBSPL(short inputLevel, VerificationSignal signal)
         {
-            SysCurve rearTargets = new SysCurve(FittingRuleConstants.DSLFrequencies, CurveTypes.RESPONSE_AFTER_REAR);
+            SysCurve rearTargets = new SysCurve(FittingRuleConstants.DSLFrequencies, CurveTypes.Response);
             double[] rearData = new double[9];
             // ApplySettings is not called here. The targets come from whatever state the native
             // library holds from the last ApplySettings call.
@@ -515,7 +515,7 @@ namespace CyveZo.Fuse.FittingRules
         }
         public SysCurve Generate2ccOutputTargetsinDBSPL(short inputLevel, VerificationSignal signal)
         {
-            SysCurve cplTargets = new SysCurve(FittingRuleConstants.DSLFrequencies, CurveTypes.RESPONSE_AFTER_REAR);
+            SysCurve cplTargets = new SysCurve(FittingRuleConstants.DSLFrequencies, CurveTypes.Response);
             double[] data = new double[9];
             // The output format is native state. Setting COUPLER_SPL here also affects any later
             // GenerateTargetCurvesByInputLevel call until another format is set.
@@ -536,7 +536,7 @@ namespace CyveZo.Fuse.FittingRules
         /// <returns>Target Curve</returns>
         public SysCurve GenerateTargetCurves(short inputLevel, VerificationSignal vsSignal)
         {
-            SysCurve targetCurve = new SysCurve(FittingRuleConstants.DSLFrequencies, CurveTypes.RESPONSE_AFTER_REAR);
+            SysCurve targetCurve = new SysCurve(FittingRuleConstants.DSLFrequencies, CurveTypes.Response);
             double[] targetData = new double[9];
             // Set Verification Format to get targets
             SetVerificationOutputFormat((short)Verification_Format.REIG);
@@ -556,7 +556,7 @@ namespace CyveZo.Fuse.FittingRules
         /// <returns>Target Curve</returns>
         public SysCurve GenerateCouplerTargetCurves(short inputLevel, VerificationSignal vsSignal)
         {
-            SysCurve targetCurve = new SysCurve(FittingRuleConstants.DSLFrequencies, CurveTypes.RESPONSE_AFTER_REAR);
+            SysCurve targetCurve = new SysCurve(FittingRuleConstants.DSLFrequencies, CurveTypes.Response);
             double[] targetData = new double[9];
             // ApplySettings is not called here either. The coupler gain depends on the settings
             // last pushed to the native library.

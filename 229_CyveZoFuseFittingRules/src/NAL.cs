@@ -31,11 +31,11 @@ public class NAL : FittingRule
     public NAL(Audiogram source) : base(source)
     {
         Channels = _Channels;
-        Tubing = Tubings.L_18;
+        Tubing = Tubings._13;
         VentType = Vents.Open;
-        MicPosition = MicPositions.BTE;
-        Orientation = Orientations.ITE;
-        Limiting = Limits.Soft;
+        MicPosition = MicPositions.HeadSurface;
+        Orientation = Orientations._0;
+        Limiting = Limits.WideBand;
         CanGenerateSpeechTargets = true;
         CanGenerateCouplerTargets = true;
         CanGenerateEarSimulatorTargets = true;
@@ -75,7 +75,7 @@ public class NAL : FittingRule
         _NALwrapper.Level = 0;
 
         // The dbA level is removed so that only the numeric input levels are passed to GainAt.
-        InputLevel.Remove(InputLevels.dbA); //db SPL Allows to 45,65,85
+        InputLevel.Remove(InputLevels.Undefined); //db SPL Allows to 45,65,85
         InputLevel.Sort(); //db SPL Allows to 45,65,85
 
         //Clear previous
@@ -90,16 +90,16 @@ public class NAL : FittingRule
         foreach (var inputLevel in InputLevel)
         {
             if (_Targets.GetCurveByInputLevel(inputLevel) == null)
-                _Targets.Add(new SysCurve(CurveTypes.ACTarget, inputLevel));
+                _Targets.Add(new SysCurve(CurveTypes.Target, inputLevel));
 
             if (_SpeechTargets.GetCurveByInputLevel(inputLevel) == null)
-                _SpeechTargets.Add(new SysCurve(CurveTypes.ACTarget, inputLevel));
+                _SpeechTargets.Add(new SysCurve(CurveTypes.Target, inputLevel));
 
             if (_CouplerTargets.GetCurveByInputLevel(inputLevel) == null)
-                _CouplerTargets.Add(new SysCurve(CurveTypes.ACTarget, inputLevel));
+                _CouplerTargets.Add(new SysCurve(CurveTypes.Target, inputLevel));
 
             if (_EarSimulatorTargets.GetCurveByInputLevel(inputLevel) == null)
-                _EarSimulatorTargets.Add(new SysCurve(CurveTypes.ACTarget, inputLevel));
+                _EarSimulatorTargets.Add(new SysCurve(CurveTypes.Target, inputLevel));
         }
 
         #endregion
@@ -147,9 +147,9 @@ public class NAL : FittingRule
     {
         #region Prepare Audiogram Data
 
-        var curveAC = GetAudiogramCurve(CurveTypes.ACAudiogram);
-        var curveBC = GetAudiogramCurve(CurveTypes.BCAudiogram);
-        var curveACOther = GetAudiogramCurve(CurveTypes.ACAudiogram, true);
+        var curveAC = GetAudiogramCurve(CurveTypes.AirConduction);
+        var curveBC = GetAudiogramCurve(CurveTypes.BoneConduction);
+        var curveACOther = GetAudiogramCurve(CurveTypes.AirConduction, true);
 
         if (curveAC != null)
             _NALwrapper.AirConduction = curveAC.GetIntensitiesAsIntegers().ToList();
@@ -231,9 +231,9 @@ public class NAL : FittingRule
     {
         SysCurve curve = null;
 
-        if (curveType == CurveTypes.ACAudiogram || curveType == CurveTypes.BCAudiogram)
+        if (curveType == CurveTypes.AirConduction || curveType == CurveTypes.BoneConduction)
         {
-            curve = new SysCurve(FittingRuleConstants.NALInputFrequencies, curveType, InputLevels.dbA, 999);
+            curve = new SysCurve(FittingRuleConstants.NALInputFrequencies, curveType, InputLevels.Undefined, 999);
             var tempAudiogram = bUseOther ? OtherSideSource : Source;
 
             if (tempAudiogram != null)
@@ -242,7 +242,7 @@ public class NAL : FittingRule
 
                 // For bone conduction, falls back to air conduction when bone data is missing or
                 // empty.
-                if (curveType == CurveTypes.BCAudiogram && UseBoneConduction)
+                if (curveType == CurveTypes.BoneConduction && UseBoneConduction)
                 {
                     acCurve = GetBoneConductionCurve(tempAudiogram);
 
@@ -269,7 +269,7 @@ public class NAL : FittingRule
         // If the wrapper returns null, the earlier MPO is kept unchanged.
         var nalnlMPO = _NALwrapper.GenerateMPO(MPO_Type.RESR); //REAR => NAL-NL2 MPO Curve
 
-        var _MPOCurve = new SysCurve(CurveTypes.MPOCurve);
+        var _MPOCurve = new SysCurve(CurveTypes.MPO);
 
         if (nalnlMPO != null)
         {
@@ -392,7 +392,7 @@ public class NAL : FittingRule
     private void Process2ccCouplerMPO()
     {
         _CouplerMPOOffsets = null;
-        _CouplerMPOOffsets = new SysCurve(FittingRuleConstants.NALFrequencies, CurveTypes.MPOCurve, InputLevels.dbA, 0);
+        _CouplerMPOOffsets = new SysCurve(FittingRuleConstants.NALFrequencies, CurveTypes.MPO, InputLevels.Undefined, 0);
 
         var couplerMPO = _NALwrapper.GenerateMPO(MPO_Type.SSPL);
 
@@ -401,7 +401,7 @@ public class NAL : FittingRule
         {
             couplerMPO.ConvertToIntegers();
 
-            if (_CouplerType == CouplerTypes.TwoCC)
+            if (_CouplerType == CouplerTypes.TwoCCGain)
             {
                 _CouplerMPOOffsets.Add(couplerMPO);
                 _CouplerMPOOffsets.Subtract(MPO);
@@ -452,7 +452,7 @@ public class NAL : FittingRule
     /// </summary>
     protected override void PostProcess()
     {
-        if (_CouplerType == CouplerTypes.RealEar)
+        if (_CouplerType == CouplerTypes.InsertionGain)
         {
             InputLevel.Sort();
 

@@ -19,7 +19,7 @@ namespace CyveZo.Fuse.FittingRules
         NAL_NL2_Gender _Gender;
         AdultChild _ClientType;
         Vents _Vent;
-        NAL_NL2_Tubing _Tubing = NAL_NL2_Tubing.Slim_Tube_Open_Fit;
+        NAL_NL2_Tubing _Tubing = NAL_NL2_Tubing.ThinTube;
         NAL_NL2Wrapper _NL2wrapper = new NAL_NL2Wrapper();
 
         int _WideBandCompressionThreshold = 52;
@@ -54,7 +54,7 @@ namespace CyveZo.Fuse.FittingRules
             CanGenerateEarSimulatorTargets = true;
 
             AgeInMonths = _AgeInMonths;
-            AidQuantity = AidQuantities.Mono;
+            AidQuantity = AidQuantities.Unilateral;
             Channels = _Channels;
         }
 
@@ -93,14 +93,14 @@ namespace CyveZo.Fuse.FittingRules
                     _NL2wrapper.RECDtType = (int)RECDDataType.Measured;
                     _NL2wrapper.RECDmeasType = (int)RECDmeasType.Measured;
                     _NL2wrapper.RECDhType = (int)RECDDataType.Measured;
-                    SetMeasuredCurveValues(RECD.Measured, RemDataType.Recd);
+                    SetMeasuredCurveValues(RECD.Measured, RemDataType.RECD);
                 }
             }
 
             if (REUG != null && REUG.UsingMeasured && REUG.Measured != null && REUG.Measured.AssignedFrequencies.Count > 0)
             {
                 _NL2wrapper.REUGType = (int)REUGDataType.Measured;
-                SetMeasuredCurveValues(REUG.Measured, RemDataType.Reug);
+                SetMeasuredCurveValues(REUG.Measured, RemDataType.REUG);
             }
         }
         void ApplySettings()
@@ -124,7 +124,7 @@ namespace CyveZo.Fuse.FittingRules
 
             // Overall is not a per-level input, so it is dropped before the target curves are
             // built. The list is then sorted so curves are created in ascending level order.
-            InputLevel.Remove(InputLevels.Overall);
+            InputLevel.Remove(InputLevels.Undefined);
             InputLevel.Sort();
 
             // _EarSimulatorTargets is not cleared here, but the existence check below prevents a
@@ -141,28 +141,28 @@ namespace CyveZo.Fuse.FittingRules
             {
                 if(_Targets.GetCurveByInputLevel(input) == null)
                 {
-                    _Targets.Add(new SysCurve(CurveTypes.REMTarget, input));
+                    _Targets.Add(new SysCurve(CurveTypes.Target, input));
                 }
 
                 if (_SpeechTargets.GetCurveByInputLevel(input) == null)
                 {
-                    _SpeechTargets.Add(new SysCurve(CurveTypes.REMTarget, input));
+                    _SpeechTargets.Add(new SysCurve(CurveTypes.Target, input));
                 }
                 if (_CouplerTargets.GetCurveByInputLevel(input) == null)
                 {
-                    _CouplerTargets.Add(new SysCurve(CurveTypes.REMTarget, input));
+                    _CouplerTargets.Add(new SysCurve(CurveTypes.Target, input));
                 }
                 if (_EarSimulatorTargets.GetCurveByInputLevel(input) == null)
                 {
-                    _EarSimulatorTargets.Add(new SysCurve(CurveTypes.REMTarget, input));
+                    _EarSimulatorTargets.Add(new SysCurve(CurveTypes.Target, input));
                 }
                 if (_CorfigCorrection.GetCurveByInputLevel(input) == null)
                 {
-                    _CorfigCorrection.Add(new SysCurve(CurveTypes.REMTarget, input));
+                    _CorfigCorrection.Add(new SysCurve(CurveTypes.Target, input));
                 }
                 if (_SatisfyTargets.GetCurveByInputLevel(input) == null)
                 {
-                    _SatisfyTargets.Add(new SysCurve(CurveTypes.REMTarget, input));
+                    _SatisfyTargets.Add(new SysCurve(CurveTypes.Target, input));
                 }
             }
 
@@ -170,20 +170,20 @@ namespace CyveZo.Fuse.FittingRules
         SysCurve GetAudiogramCurve(CurveTypes curveType, bool bUseOther)
         {
 			SysCurve ret = null;
-			if(curveType == CurveTypes.RemAirCond || curveType == CurveTypes.RemBoneCond)
+			if(curveType == CurveTypes.AirConduction || curveType == CurveTypes.BoneConduction)
 			{
 
                 // Every NAL input frequency starts at 999, which the wrapper reads as undefined.
                 // Only frequencies filled in below carry real thresholds.
-                ret = new SysCurve(FittingRuleConstants.NALInputFrequencies, curveType, InputLevels.Overall, 999d);
+                ret = new SysCurve(FittingRuleConstants.NALInputFrequencies, curveType, InputLevels.Undefined, 999d);
 
                 Audiogram audiogram = bUseOther ? OtherSideSource : Source;
 
                 if (audiogram != null)
                 {
-                    SysCurve tmpAudiogram = (curveType == CurveTypes.RemAirCond) ? audiogram.AirConduction : GetBoneConductionCurve(audiogram);
+                    SysCurve tmpAudiogram = (curveType == CurveTypes.AirConduction) ? audiogram.AirConduction : GetBoneConductionCurve(audiogram);
 
-                    if ((curveType == CurveTypes.RemBoneCond && UseBoneConduction) || curveType == CurveTypes.RemAirCond)
+                    if ((curveType == CurveTypes.BoneConduction && UseBoneConduction) || curveType == CurveTypes.AirConduction)
                     {
                         if (tmpAudiogram != null && tmpAudiogram.AssignedFrequencies.Count > 0)
                         {
@@ -234,9 +234,9 @@ namespace CyveZo.Fuse.FittingRules
 
         void InititalizeAudiograms()
         {
-            SysCurve audiogramAirConductionCurve = GetAudiogramCurve(CurveTypes.RemAirCond, false);
-            SysCurve audiogramBoneConductionCurve = GetAudiogramCurve(CurveTypes.RemBoneCond, false);
-            SysCurve audiogramAirConductionOtherSideCurve = GetAudiogramCurve(CurveTypes.RemAirCond, true);
+            SysCurve audiogramAirConductionCurve = GetAudiogramCurve(CurveTypes.AirConduction, false);
+            SysCurve audiogramBoneConductionCurve = GetAudiogramCurve(CurveTypes.BoneConduction, false);
+            SysCurve audiogramAirConductionOtherSideCurve = GetAudiogramCurve(CurveTypes.AirConduction, true);
 
             if (audiogramAirConductionCurve != null)
             {
@@ -287,14 +287,14 @@ namespace CyveZo.Fuse.FittingRules
         void Process2ccCouplerMPO()
         {
             _CouplerMPOOffsets = null;
-            _CouplerMPOOffsets = new SysCurve(FittingRuleConstants.DSLFrequencies, CurveTypes.CaCouplerCorr, InputLevels.Overall,0);
-            SysCurve mpo2cc = _NL2wrapper.GenerateMPO(MPO_Type.MPOIN2CC);
+            _CouplerMPOOffsets = new SysCurve(FittingRuleConstants.DSLFrequencies, CurveTypes.Offset, InputLevels.Undefined,0);
+            SysCurve mpo2cc = _NL2wrapper.GenerateMPO(MPO_Type.SSPL);
             if (mpo2cc != null && mpo2cc.AssignedFrequencies.Count > 0)
             {
                 // The 2cc MPO is rounded to integers before the subtraction, so the offsets are
                 // computed from whole-dB values.
                 mpo2cc.ConvertToIntegers();
-                if (_CouplerType == CouplerTypes.TwoCC)
+                if (_CouplerType == CouplerTypes.TwoCCGain)
                 {
                     _CouplerMPOOffsets.Add(mpo2cc);
                     _CouplerMPOOffsets.Subtract(MPO);
@@ -396,10 +396,10 @@ namespace CyveZo.Fuse.FittingRules
         /// </summary>
         void ProcessMPO()
         {
-            SysCurve mpo = _NL2wrapper.GenerateMPO(MPO_Type.MPOPrimary);
+            SysCurve mpo = _NL2wrapper.GenerateMPO(MPO_Type.RESR);
             if (mpo != null)
             {
-                SysCurve targetCurve = new SysCurve(FittingRuleConstants.TargetFrequencies, CurveTypes.CaCouplerCorr);
+                SysCurve targetCurve = new SysCurve(FittingRuleConstants.TargetFrequencies, CurveTypes.Offset);
                 foreach (double freq in FittingRuleConstants.TargetFrequencies)
                 {
                     targetCurve[freq] = mpo[freq];
@@ -457,9 +457,9 @@ namespace CyveZo.Fuse.FittingRules
             }
 
             SysCurve curveTmp = curveMeasured.Clone();
-            curveTmp.Type = CurveTypes.RemAirCond; //Hack for issue 909
+            curveTmp.Type = CurveTypes.AirConduction; //Hack for issue 909
 
-            SysCurve targetCurve = new SysCurve(FittingRuleConstants.TargetFrequencies, CurveTypes.None, InputLevels.Overall);
+            SysCurve targetCurve = new SysCurve(FittingRuleConstants.TargetFrequencies, CurveTypes.Undefined, InputLevels.Undefined);
 
             if (curveTmp != null && curveTmp.AssignedFrequencies.Count() > 0)
             {
@@ -485,10 +485,10 @@ namespace CyveZo.Fuse.FittingRules
             if (targetCurve.AssignedFrequencies.Count == 0)
             {
                 targetCurve = new SysCurve(FittingRuleConstants.TargetFrequencies,
-                    CurveTypes.None, InputLevels.Overall, 999d);
+                    CurveTypes.Undefined, InputLevels.Undefined, 999d);
             }
 
-            if (dataType == RemDataType.Recd)
+            if (dataType == RemDataType.RECD)
             {
                 _NL2wrapper.MeasuredRECD = new List<double>(targetCurve.GetIntensities());
             }

@@ -390,7 +390,7 @@ namespace CyveZo.Fuse.FittingRules
 				targets[freq] = TargetValueForFrequency;
 			}
 
-			return CreateCurveFromDoubleArray(targets, CurveTypes.NAL_NL2);
+			return CreateCurveFromDoubleArray(targets, CurveTypes.Target);
 		}
 
 		/// <summary>
@@ -402,7 +402,7 @@ namespace CyveZo.Fuse.FittingRules
 
 			RealEarInsertionGain_NL2(targets, _AirConduction, _BoneConduction, InputLevel, Limiting, Channels, Direction, Mic, _AirConductionOther, AidQuantity);
 
-			return CreateCurveFromDoubleArray(targets, CurveTypes.NAL_NL2);
+			return CreateCurveFromDoubleArray(targets, CurveTypes.Target);
 		}
 
 		private void logarray(string name, double[] DataArray)
@@ -420,7 +420,7 @@ namespace CyveZo.Fuse.FittingRules
 
 			EarSimulatorGain_NL2(targets, _AirConduction, _BoneConduction, InputLevel, Limiting, Channels, Direction, Mic, TargetType, AidType, _AirConductionOther, AidQuantity, Tubing, Vent, RECDmeasType, lineType);
 
-			return CreateCurveFromDoubleArray(targets, CurveTypes.NAL_NL2);
+			return CreateCurveFromDoubleArray(targets, CurveTypes.Target);
 		}
 
 		public SysCurve GenerateMPO(MPO_Type mpoType)
@@ -439,7 +439,7 @@ namespace CyveZo.Fuse.FittingRules
 
 			TccCouplerGain_NL2(targets, _AirConduction, _BoneConduction, InputLevel, Limiting, Channels, Direction, Mic, TargetType, AidType, _AirConductionOther, AidQuantity, Tubing, Vent, RECDmeasType, lineType);
 
-			return CreateCurveFromDoubleArray(targets, CurveTypes.NAL_NL2);
+			return CreateCurveFromDoubleArray(targets, CurveTypes.Target);
 		}
 
 		/// <summary>

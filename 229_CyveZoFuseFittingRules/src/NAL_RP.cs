@@ -40,7 +40,7 @@ public class NAL_RP : FittingRule
         //AddMissingCurves
         foreach (var sys_predefined_input_level in InputLevel)
         if (_Targets.GetCurveByInputLevel(sys_predefined_input_level) == null)
-            _Targets.Add(new SysCurve(CurveTypes.ACTarget, sys_predefined_input_level));
+            _Targets.Add(new SysCurve(CurveTypes.Target, sys_predefined_input_level));
 
         // Thresholds measured at frequencies outside the formula's own grid are added as extra
         // points, so a gain is computed for them as well.

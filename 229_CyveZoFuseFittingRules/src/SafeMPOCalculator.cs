@@ -140,7 +140,7 @@ namespace CyveZo.Fuse.FittingRules
 				{
 					// Points start at 100 and each target frequency is then overwritten from the
 					// table.
-					safeMpoLimitationCurve = new SysCurve(FittingRuleConstants.TargetFrequencies, CurveTypes.MPO, InputLevels.Soft55, 100);
+					safeMpoLimitationCurve = new SysCurve(FittingRuleConstants.TargetFrequencies, CurveTypes.MPO, InputLevels.DB50, 100);
 					SysCurve ac = audiogram.AirConduction.Clone();
 					foreach (double freq in FittingRuleConstants.TargetFrequencies)
 					{

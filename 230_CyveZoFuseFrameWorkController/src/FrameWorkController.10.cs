@@ -41,7 +41,7 @@ namespace CyveZo.Fuse.FrameWorkController
             {
                 // Check if trying to reset a different product
                 //right
-                if (_Side.ContainsSide(EarSide.Right) && _ResetDeviceRight != null)
+                if (_Side.ContainsSide(EarSide.RIGHT_EAR) && _ResetDeviceRight != null)
                 {
                     Product product = Product.GetProductByDeviceName(_ResetDeviceRight.Value, true);
 
@@ -52,7 +52,7 @@ namespace CyveZo.Fuse.FrameWorkController
                 }
 
                 //left
-                if (_Side.ContainsSide(EarSide.Left) && _ResetDeviceLeft != null)
+                if (_Side.ContainsSide(EarSide.LEFT_EAR) && _ResetDeviceLeft != null)
                 {
                     Product product = Product.GetProductByDeviceName(_ResetDeviceLeft.Value, true);
 
@@ -110,7 +110,7 @@ namespace CyveZo.Fuse.FrameWorkController
                     // The right device is passed only when _Side is exactly Right. Any other side
                     // value passes the left device.
                     AsyncManager.Run(OnFactoryReset, ProgressChanged,
-                                     ResetProcessCompleted, (_Side == EarSide.Right) ? _ResetDeviceRight : _ResetDeviceLeft);
+                                     ResetProcessCompleted, (_Side == EarSide.RIGHT_EAR) ? _ResetDeviceRight : _ResetDeviceLeft);
                 }
                 else //failure connection
                 {
@@ -222,12 +222,12 @@ namespace CyveZo.Fuse.FrameWorkController
                 {
                     // Left connects before right. Right is skipped once left has returned an
                     // error.
-                    if (_Side.ContainsSide(EarSide.Left) && _ResetDeviceLeft != null)
+                    if (_Side.ContainsSide(EarSide.LEFT_EAR) && _ResetDeviceLeft != null)
                     {
                        returnValue = ActivateConnectForResetDevice(_ResetDeviceLeft);
                     }
 
-                    if ((returnValue == CommunicationStatusMessage.NoErrorInformation) && _Side.ContainsSide(EarSide.Right) && _ResetDeviceRight != null)
+                    if ((returnValue == CommunicationStatusMessage.NoErrorInformation) && _Side.ContainsSide(EarSide.RIGHT_EAR) && _ResetDeviceRight != null)
                     {
                         returnValue = ActivateConnectForResetDevice(_ResetDeviceRight);
                     }
@@ -313,7 +313,7 @@ namespace CyveZo.Fuse.FrameWorkController
                     UpdateResetProgress(GetString("3956"));
                     // Association is requested with EarSide.None. The side to connect is taken
                     // from the detected device afterwards.
-                    result = this.DeviceManager.AssociateDevices(EarSide.None);								
+                    result = this.DeviceManager.AssociateDevices(EarSide.NO_EARS);								
 
                     UpdateResetProgress(GetString("3956"));
                     if (result == CommunicationStatusMessage.NoErrorInformation)
@@ -365,7 +365,7 @@ namespace CyveZo.Fuse.FrameWorkController
                 // separator.
                 String pathTemp = Path.GetTempPath();
 
-                if (_Side.ContainsSide(EarSide.Left) && _ResetDeviceLeft != null)
+                if (_Side.ContainsSide(EarSide.LEFT_EAR) && _ResetDeviceLeft != null)
                 {
                     String fileNameLeft = String.Format("{0}{1}.FDI", pathTemp,_ResetDeviceLeft.Value.SerialNumber);
                     // The left device goes in the second constructor argument. The right device
@@ -376,7 +376,7 @@ namespace CyveZo.Fuse.FrameWorkController
 
                 // Right is written only if the left write succeeded or was not requested.
                 if (returnValue == CommunicationStatusMessage.NoErrorInformation &&
-                    _Side.ContainsSide(EarSide.Right) && _ResetDeviceRight != null)
+                    _Side.ContainsSide(EarSide.RIGHT_EAR) && _ResetDeviceRight != null)
                 {
                     String fileNameRight = String.Format("{0}{1}.FDI", pathTemp, _ResetDeviceRight.Value.SerialNumber);
                     WriteFDIData fdiLeftData = new WriteFDIData(_ResetDeviceRight, null, null, fileNameRight, true, true);
@@ -408,8 +408,8 @@ namespace CyveZo.Fuse.FrameWorkController
 
         public void BackupAudiograms()
         {
-            _RightAudiogram = _Session.Audiograms[EarSide.Right];
-            _LeftAudiogram = _Session.Audiograms[EarSide.Left];
+            _RightAudiogram = _Session.Audiograms[EarSide.RIGHT_EAR];
+            _LeftAudiogram = _Session.Audiograms[EarSide.LEFT_EAR];
         }
 
         /// <summary>
@@ -418,8 +418,8 @@ namespace CyveZo.Fuse.FrameWorkController
         /// </summary>
         public void RestoreAudiograms()
         {
-            _Session.Audiograms[EarSide.Right] = _RightAudiogram;
-            _Session.Audiograms[EarSide.Left] = _LeftAudiogram;
+            _Session.Audiograms[EarSide.RIGHT_EAR] = _RightAudiogram;
+            _Session.Audiograms[EarSide.LEFT_EAR] = _LeftAudiogram;
         }
         #endregion Audiogram Handling
 
@@ -446,7 +446,7 @@ namespace CyveZo.Fuse.FrameWorkController
                 _CurrentResetStep = 0;
                 _ResetDeviceRight = null;
                 _ResetDeviceLeft = null;
-                _Side = EarSide.None;
+                _Side = EarSide.NO_EARS;
             }
         }
 
@@ -722,7 +722,7 @@ namespace CyveZo.Fuse.FrameWorkController
             // Early returns report FittingToolInternalError unless device reconfiguration set
             // another status.
             CommunicationStatusMessage returnValue = CommunicationStatusMessage.FittingToolInternalError;
-            var sideToReboot = EarSide.None;
+            var sideToReboot = EarSide.NO_EARS;
             var rebootDelay = false;
             var previousApplyVentCorrectionsStatus = _Session.ApplyVentCorrections;
 
@@ -752,9 +752,9 @@ namespace CyveZo.Fuse.FrameWorkController
 
                 // Backups are taken before the devices or products change, so they can be restored
                 // afterwards.
-                ActiveProductElement rightActiveProductBackup = this.GetActiveProductBackup(EarSide.Right, newRightProduct, configureDevices);
+                ActiveProductElement rightActiveProductBackup = this.GetActiveProductBackup(EarSide.RIGHT_EAR, newRightProduct, configureDevices);
 
-                ActiveProductElement leftActiveProductBackup = this.GetActiveProductBackup(EarSide.Left, newLeftProduct, configureDevices);
+                ActiveProductElement leftActiveProductBackup = this.GetActiveProductBackup(EarSide.LEFT_EAR, newLeftProduct, configureDevices);
 
                 AsyncManager.IgnoreIntermediateProgressUpdate = false;
 
@@ -763,7 +763,7 @@ namespace CyveZo.Fuse.FrameWorkController
                 DateTimeOffset timestampDateTimeOffset = DateTimeOffset.MinValue;
                 // A MinValue timestamp makes SetDeviceInfoAndSave do nothing. With no backups, the
                 // previous save time is kept.
-                if (_Session.CanLoadFromHost() && _Session.GetActivatedProductSide() != EarSide.None)
+                if (_Session.CanLoadFromHost() && _Session.GetActivatedProductSide() != EarSide.NO_EARS)
                 {
                     if (rightActiveProductBackup == null && leftActiveProductBackup == null && _Session.TimestampSave != null)
                     {
@@ -781,12 +781,12 @@ namespace CyveZo.Fuse.FrameWorkController
                     // reboots them even if reconfiguring fails.
                     if (newRightProduct != null)
                     {
-                        sideToReboot = EarSide.Right;
+                        sideToReboot = EarSide.RIGHT_EAR;
                     }
 
                     if (newLeftProduct != null)
                     {
-                        sideToReboot = sideToReboot.GetCombinedSide(EarSide.Left);
+                        sideToReboot = sideToReboot.GetCombinedSide(EarSide.LEFT_EAR);
                     }
 
                     // The 500 ms wait after rebooting applies when either new product uses the
@@ -832,7 +832,7 @@ namespace CyveZo.Fuse.FrameWorkController
             }
             finally
             {
-                if (sideToReboot != EarSide.None)
+                if (sideToReboot != EarSide.NO_EARS)
                 {
                     // The reboot is asked to run with its second argument set to true, unlike the
                     // reset cleanup.
@@ -855,8 +855,8 @@ namespace CyveZo.Fuse.FrameWorkController
             // Only binaural sessions are changed.
             if (!_Session.IsBinaural) return;
 
-            this.SetE2EOnSide(EarSide.Right, value);
-            this.SetE2EOnSide(EarSide.Left, value);
+            this.SetE2EOnSide(EarSide.RIGHT_EAR, value);
+            this.SetE2EOnSide(EarSide.LEFT_EAR, value);
         }
 
         private void SetE2EOnSide(EarSide side, bool value)

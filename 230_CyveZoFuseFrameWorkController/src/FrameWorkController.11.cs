@@ -38,7 +38,7 @@ namespace CyveZo.Fuse.FrameWorkController
         /// <param name="rightProduct">The right product.</param>
         /// <param name="leftProduct">The left product.</param>
         /// <param name="forcedSide">To force a different side, use this otherwise keep the default value</param>
-        public void Simulate(DomainSupport.Product rightProduct, DomainSupport.Product leftProduct, EarSide forcedSide = EarSide.NONE)
+        public void Simulate(DomainSupport.Product rightProduct, DomainSupport.Product leftProduct, EarSide forcedSide = EarSide.NO_EARS)
         {
             // Either side may stay null, so a simulation can cover one ear or both.
             DetectedDeviceInformation? right = null;
@@ -48,14 +48,14 @@ namespace CyveZo.Fuse.FrameWorkController
                 right = new DetectedDeviceInformation()
                 {
                     DeviceName = rightProduct.GetDeviceName(),
-                    ConnectedSide = EarSide.Right
+                    ConnectedSide = EarSide.RIGHT_EAR
                 };
 
             if (leftProduct != null)
                 left = new DetectedDeviceInformation()
                 {
                     DeviceName = leftProduct.GetDeviceName(),
-                    ConnectedSide = EarSide.Left
+                    ConnectedSide = EarSide.LEFT_EAR
                 };
 
             // The product names are carried over into device descriptors so both overloads share
@@ -69,7 +69,7 @@ namespace CyveZo.Fuse.FrameWorkController
         /// <param name="rightDevice">The right device.</param>
         /// <param name="leftDevice">The left device.</param>
         /// <param name="forcedSide">To force a different side, use this otherwise keep the default value</param>
-        public void Simulate(DetectedDeviceInformation? rightDevice, DetectedDeviceInformation? leftDevice, EarSide forcedSide = EarSide.NONE)
+        public void Simulate(DetectedDeviceInformation? rightDevice, DetectedDeviceInformation? leftDevice, EarSide forcedSide = EarSide.NO_EARS)
         {
             // The argument list order is right, left, forced side; the worker reads it back by
             // position, so the order must not change.
@@ -118,7 +118,7 @@ namespace CyveZo.Fuse.FrameWorkController
             lock (_SyncSimulationLock)
             {
                 // Any side other than Left gets the right-side label, including BINAURAL and NONE.
-                string msg = string.Format(_StringServiceManager.GetString("6001").StringValue, side == EarSide.Left ? this.GetString("329") : this.GetString("330"));
+                string msg = string.Format(_StringServiceManager.GetString("6001").StringValue, side == EarSide.LEFT_EAR ? this.GetString("329") : this.GetString("330"));
                 if (progressMsg != null)
                 {
                     // A caller-supplied message replaces the default wholesale, even when it is
@@ -203,10 +203,10 @@ namespace CyveZo.Fuse.FrameWorkController
                 // Progress from the nested activation is suppressed so the overall bar does not
                 // jump back to the inner 5 to 100 range.
                 AsyncManager.IgnoreIntermediateProgressUpdate = true;
-                SetActiveProduct(EarSide.Right, rightReconfigureProduct);
+                SetActiveProduct(EarSide.RIGHT_EAR, rightReconfigureProduct);
                 // True when every backed-up program has room in the new device's active slots, for
                 // example 4 saved programs into 5 slots.
-                programsFit = apElementRight.Programs.Count() <= _Session.GetActiveProduct(EarSide.Right).AvailablePrograms.ActiveCount;
+                programsFit = apElementRight.Programs.Count() <= _Session.GetActiveProduct(EarSide.RIGHT_EAR).AvailablePrograms.ActiveCount;
                 AsyncManager.IgnoreIntermediateProgressUpdate = false;
             }
 
@@ -215,16 +215,16 @@ namespace CyveZo.Fuse.FrameWorkController
             if (apElementLeft != null)
             {
                 AsyncManager.IgnoreIntermediateProgressUpdate = true;
-                SetActiveProduct(EarSide.Left, leftReconfigureProduct);
+                SetActiveProduct(EarSide.LEFT_EAR, leftReconfigureProduct);
                 if (apElementRight == null)
                 {
-                    programsFit = apElementLeft.Programs.Count() <= _Session.GetActiveProduct(EarSide.Left).AvailablePrograms.ActiveCount;
+                    programsFit = apElementLeft.Programs.Count() <= _Session.GetActiveProduct(EarSide.LEFT_EAR).AvailablePrograms.ActiveCount;
                 }
                 else
                 {
                     // With both sides present this is an OR, so the programs are treated as
                     // fitting when either side fits.
-                    programsFit |= apElementLeft.Programs.Count() <= _Session.GetActiveProduct(EarSide.Left).AvailablePrograms.ActiveCount;
+                    programsFit |= apElementLeft.Programs.Count() <= _Session.GetActiveProduct(EarSide.LEFT_EAR).AvailablePrograms.ActiveCount;
                 }
                 AsyncManager.IgnoreIntermediateProgressUpdate = false;
             }
@@ -244,7 +244,7 @@ namespace CyveZo.Fuse.FrameWorkController
             // If neither product is set, this falls through to Left.
             EarSide updatedSide = rightReconfigureProduct != null && leftReconfigureProduct != null
                 ? EarSide.BINAURAL
-                : rightReconfigureProduct != null ? EarSide.Right : EarSide.Left;
+                : rightReconfigureProduct != null ? EarSide.RIGHT_EAR : EarSide.LEFT_EAR;
             _Session.UpdateBinauralFeatures(updatedSide, true);
         }
 
@@ -280,8 +280,8 @@ namespace CyveZo.Fuse.FrameWorkController
         private CommunicationStatusMessage ReconfigureDevices(string msg, DomainSupport.Product rightReconfigureProduct, DomainSupport.Product leftReconfigureProduct, ref DateTimeOffset date)
         {
             var status = CommunicationStatusMessage.NoError;
-            string rightDeviceName = GetNewReconfigureDeviceName(EarSide.Right, rightReconfigureProduct);
-            string leftDeviceName = GetNewReconfigureDeviceName(EarSide.Left, leftReconfigureProduct);
+            string rightDeviceName = GetNewReconfigureDeviceName(EarSide.RIGHT_EAR, rightReconfigureProduct);
+            string leftDeviceName = GetNewReconfigureDeviceName(EarSide.LEFT_EAR, leftReconfigureProduct);
 
             // Both sides are disconnected before reconfiguring, even when only one side changes.
             Disconnect(EarSide.BINAURAL);
@@ -297,7 +297,7 @@ namespace CyveZo.Fuse.FrameWorkController
             IRatatoskProduct instrument;
             if (rightReconfigureProduct != null)
             {
-                instrument = GetInstrumentObject(EarSide.Right);
+                instrument = GetInstrumentObject(EarSide.RIGHT_EAR);
                 if (instrument != null)
                 {
                     instrument.SetIdentificationField(IdentificationInfo.DeviceName, rightDeviceName);
@@ -309,7 +309,7 @@ namespace CyveZo.Fuse.FrameWorkController
 
             if (leftReconfigureProduct != null)
             {
-                instrument = GetInstrumentObject(EarSide.Left);
+                instrument = GetInstrumentObject(EarSide.LEFT_EAR);
                 if (instrument != null)
                 {
                     instrument.SetIdentificationField(IdentificationInfo.DeviceName, leftDeviceName);
@@ -421,13 +421,13 @@ namespace CyveZo.Fuse.FrameWorkController
         {
             // Only connected, activated products are disconnected, so calling this on an idle side
             // does nothing.
-            if (side.ContainsSide(EarSide.Right) && _Session.RightProductActivated && _Session.ActiveProductRight.IsConnected)
+            if (side.ContainsSide(EarSide.RIGHT_EAR) && _Session.RightProductActivated && _Session.ActiveProductRight.IsConnected)
             {
                 InstrumentRight.Disconnect();
                 _Session.ActiveProductRight.Disconnect();
             }
 
-            if (side.ContainsSide(EarSide.Left) && _Session.LeftProductActivated && _Session.ActiveProductLeft.IsConnected)
+            if (side.ContainsSide(EarSide.LEFT_EAR) && _Session.LeftProductActivated && _Session.ActiveProductLeft.IsConnected)
             {
                 InstrumentLeft.Disconnect();
                 _Session.ActiveProductLeft.Disconnect();
@@ -628,12 +628,12 @@ namespace CyveZo.Fuse.FrameWorkController
 
                     switch (side)
                     {
-                        case EarSide.NONE:
+                        case EarSide.NO_EARS:
                             // Returning here still runs the inner finally, so hold is released and
                             // UI refresh is re-enabled.
                             return;
                         case EarSide.BINAURAL:
-                        case EarSide.Right:
+                        case EarSide.RIGHT_EAR:
                             if (_Session.ActiveProductRight != null)
                             {
                                 msg = string.Format(_StringServiceManager.GetString("6001").StringValue, _StringServiceManager.GetString("330"));
@@ -648,7 +648,7 @@ namespace CyveZo.Fuse.FrameWorkController
                     switch (side)
                     {
                         case EarSide.BINAURAL:
-                        case EarSide.Left:
+                        case EarSide.LEFT_EAR:
                             if (_Session.ActiveProductLeft != null)
                             {
                                 msg = string.Format(_StringServiceManager.GetString("6001").StringValue, _StringServiceManager.GetString("329"));

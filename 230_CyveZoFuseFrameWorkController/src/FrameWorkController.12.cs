@@ -151,7 +151,7 @@ namespace CyveZo.Fuse.FrameWorkController
 
                 Product rightProduct = null;
                 Product leftProduct = null;
-                EarSide touchSide = EarSide.NONE;
+                EarSide touchSide = EarSide.NO_EARS;
 
                 //This is for when a user unpairs a devices and ticks 'use simulated devices' 
                 //in this scenario, the session will still contain a left and right product, however we want to clear these before 
@@ -203,12 +203,12 @@ namespace CyveZo.Fuse.FrameWorkController
                 // holds both before events are raised and programs are synchronized.
                 WaitForTasksAndClear(ref taskRight, ref taskLeft);
 
-                if (touchSide != EarSide.NONE)
+                if (touchSide != EarSide.NO_EARS)
                 {
                     this._Session.SendActiveProductModeandActivatedEvent(touchSide);
                 }
 
-                if (this.ReadDeviceNeededSide == EarSide.NONE)
+                if (this.ReadDeviceNeededSide == EarSide.NO_EARS)
                 {
                     // Only a session that was monaural before this call, and gained exactly one
                     // side, copies programs from the existing side to the new one; all other cases
@@ -409,7 +409,7 @@ namespace CyveZo.Fuse.FrameWorkController
         {
             try
             {
-                if ((newlyAddedSide == EarSide.NONE) || (newlyAddedSide == EarSide.BOTH) || !this._Session.IsBinaural)
+                if ((newlyAddedSide == EarSide.NO_EARS) || (newlyAddedSide == EarSide.BOTH) || !this._Session.IsBinaural)
                 {
                     return;
                 }
@@ -653,11 +653,11 @@ namespace CyveZo.Fuse.FrameWorkController
 
             return isHIFresh;
         }
-        public CommunicationStatusMessage ReadHearingInstruments(EarSide side, EarSide satisfyUseSessionSide = EarSide.NONE, bool isInTestMode = false)
+        public CommunicationStatusMessage ReadHearingInstruments(EarSide side, EarSide satisfyUseSessionSide = EarSide.NO_EARS, bool isInTestMode = false)
         {
             CommunicationStatusMessage result = CommunicationStatusMessage.NONE;
 
-            if (side != EarSide.NONE)
+            if (side != EarSide.NO_EARS)
             {
                 try
                 {
@@ -670,7 +670,7 @@ namespace CyveZo.Fuse.FrameWorkController
                         temporarySide = this.GetValidReadSide(side);
                     }
 
-                    if (temporarySide != EarSide.NONE)
+                    if (temporarySide != EarSide.NO_EARS)
                     {
                         AsyncManager.Run(OnReadHearingInstruments, ProgressChanged, this.ReadProcessCompleted,
                             new List<object> { new List<EarSide> { temporarySide, satisfyUseSessionSide }, isInTestMode }, false);
@@ -703,7 +703,7 @@ namespace CyveZo.Fuse.FrameWorkController
             // A fitting with one connected and one simulated side is never read.
             if (this._Session.IsOneSideConnectedOneSideSimulated(EarSide.BOTH))
             {
-                return EarSide.NONE;
+                return EarSide.NO_EARS;
             }
 
           
@@ -724,7 +724,7 @@ namespace CyveZo.Fuse.FrameWorkController
 
         private void ReadInstrumentPrograms(EarSide side)
         {
-            if (side != EarSide.BOTH && side != EarSide.NONE)
+            if (side != EarSide.BOTH && side != EarSide.NO_EARS)
             {
                 Dictionary<int, IRatatoskProgram> programs = side == EarSide.RIGHT
                                                                  ? this.RightPrograms

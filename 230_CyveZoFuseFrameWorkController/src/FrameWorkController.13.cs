@@ -44,12 +44,12 @@ namespace CyveZo.Fuse.FrameWorkController
             // Only a single ear can be synchronized. None and Both return before the try block, so
             // the finally block does not run and IsReadingFromDevice is left unchanged on this
             // path.
-            if (side == EarSide.None || side == EarSide.Both) return;
+            if (side == EarSide.NO_EARS || side == EarSide.BOTH_EARS) return;
 
             // The migration flag is captured once, before any program is visited, so every program
             // of this ear is treated the same way. OnReadHearingInstruments resets both flags to
             // false before each read.
-            bool needsMigrationLegacy =  (side == EarSide.Right ? _NeedsMigrationToAllAroundRight : _NeedsMigrationToAllAroundLeft);
+            bool needsMigrationLegacy =  (side == EarSide.RIGHT_EAR ? _NeedsMigrationToAllAroundRight : _NeedsMigrationToAllAroundLeft);
 
             #endregion
 
@@ -57,8 +57,8 @@ namespace CyveZo.Fuse.FrameWorkController
             {
                 switch (side)
                 {
-                    case EarSide.Right:
-                    case EarSide.Left:
+                    case EarSide.RIGHT_EAR:
+                    case EarSide.LEFT_EAR:
                         #region Left/Right
 
                         ActiveProduct activeProduct = _Session.GetActiveProduct(side);
@@ -121,8 +121,8 @@ namespace CyveZo.Fuse.FrameWorkController
                                             // IsBinauralEnvironment flag decides.
                                             if (_Session.IsBinaural)
                                             {
-                                                if ((ReadDeviceNeededSide == CyveZo.Fuse.Common.EarSide.Right) ||
-                                                   (ReadDeviceNeededSide == CyveZo.Fuse.Common.EarSide.Left))
+                                                if ((ReadDeviceNeededSide == CyveZo.Fuse.Common.EarSide.RIGHT_EAR) ||
+                                                   (ReadDeviceNeededSide == CyveZo.Fuse.Common.EarSide.LEFT_EAR))
                                                 {
                                                     if (!_Session.IsFittedSameAsLoaded())
                                                     {
@@ -287,7 +287,7 @@ namespace CyveZo.Fuse.FrameWorkController
             CommunicationStatusMessage status = CommunicationStatusMessage.Connected;
 
             // jump out if neither side
-            if (side == EarSide.None || side == EarSide.Both) return status;
+            if (side == EarSide.NO_EARS || side == EarSide.BOTH_EARS) return status;
 
             try
             {
@@ -298,13 +298,13 @@ namespace CyveZo.Fuse.FrameWorkController
 
                     string message = string.Empty;
 
-                    if (side == EarSide.Right)
+                    if (side == EarSide.RIGHT_EAR)
                     {
-                        message = String.Format(GetStringValueByID("4072"), GetEarSideString(EarSide.Right));
+                        message = String.Format(GetStringValueByID("4072"), GetEarSideString(EarSide.RIGHT_EAR));
                     }
-                    else if (side == EarSide.Left)
+                    else if (side == EarSide.LEFT_EAR)
                     {
-                        message = String.Format(GetStringValueByID("4072"), GetEarSideString(EarSide.Left));
+                        message = String.Format(GetStringValueByID("4072"), GetEarSideString(EarSide.LEFT_EAR));
                     }
 
                     // ----------------------------------
@@ -365,7 +365,7 @@ namespace CyveZo.Fuse.FrameWorkController
         /// </summary>
         private void SetLegacyIfNeeded(EarSide side)
         {
-            if (side == CyveZo.Fuse.Common.EarSide.None || side == CyveZo.Fuse.Common.EarSide.Both)
+            if (side == CyveZo.Fuse.Common.EarSide.NO_EARS || side == CyveZo.Fuse.Common.EarSide.BOTH_EARS)
             {
                 return;
             }
@@ -426,7 +426,7 @@ namespace CyveZo.Fuse.FrameWorkController
         /// </summary>
         private void SetFeaturesUsingRatatoskID(CyveZo.Fuse.Domain.Program program, CyveZo.Fuse.Common.EarSide side)
         {
-            if (side == CyveZo.Fuse.Common.EarSide.None || side == CyveZo.Fuse.Common.EarSide.Both)
+            if (side == CyveZo.Fuse.Common.EarSide.NO_EARS || side == CyveZo.Fuse.Common.EarSide.BOTH_EARS)
             {
                 return;
             }
@@ -484,16 +484,16 @@ namespace CyveZo.Fuse.FrameWorkController
         private void ReadInstrumentLegacyProgram(EarSide side, int programIndex)
         {
             // jump out if neither side
-            if (side == EarSide.None || side == EarSide.Both) return;
+            if (side == EarSide.NO_EARS || side == EarSide.BOTH_EARS) return;
 
             switch (side)
             {
-                case EarSide.Right:
+                case EarSide.RIGHT_EAR:
                     MarkProgramsPresetMode(side, ProgramPresetMode.Legacy);
                     RightPrograms[programIndex].Read();
                     MarkProgramsPresetMode(side, ProgramPresetMode.NoPresets);
                     break;
-                case EarSide.Left:
+                case EarSide.LEFT_EAR:
                     MarkProgramsPresetMode(side, ProgramPresetMode.Legacy);
                     LeftPrograms[programIndex].Read();
                     MarkProgramsPresetMode(side, ProgramPresetMode.NoPresets);
@@ -519,13 +519,13 @@ namespace CyveZo.Fuse.FrameWorkController
 
             try
             {
-                FittingDongleSetFastBlinkLedSide(EarSide.Both);
+                FittingDongleSetFastBlinkLedSide(EarSide.BOTH_EARS);
                 // The hold taken here is released in the finally block, together with
                 // communication monitoring and the UI refresh, on both the success path and the
                 // error path.
                 SynchronizeHold(side);
 
-                _Session.SendDisableUIRefreshEvent(EarSide.Both, false);
+                _Session.SendDisableUIRefreshEvent(EarSide.BOTH_EARS, false);
 
                 #region Statics
 
@@ -533,7 +533,7 @@ namespace CyveZo.Fuse.FrameWorkController
                 // here and in ReadRatatoskHearingInstrument. Overshooting the total only changes
                 // what the progress bar shows.
                 int maxProgressCount = 10;
-                if (side == EarSide.Both)
+                if (side == EarSide.BOTH_EARS)
                     maxProgressCount = maxProgressCount + 4;
 
                 int progressCounter = 0;
@@ -552,23 +552,23 @@ namespace CyveZo.Fuse.FrameWorkController
                 #region Start async reads
 
                 progressCounter++;
-                if (EarSideExtentions.ContainsSide(side, EarSide.Right))
+                if (EarSideExtentions.ContainsSide(side, EarSide.RIGHT_EAR))
                 {
-                    message = String.Format(GetStringValueByID("4072"), GetEarSideString(EarSide.Right));
+                    message = String.Format(GetStringValueByID("4072"), GetEarSideString(EarSide.RIGHT_EAR));
                     AsyncManager.UpdateProgress(progressCounter, maxProgressCount, message);
 
                     // Program counts for the two ears are synchronized in parallel. The wait below
                     // must finish before the sequential device reads begin.
-                    _TskStartReadAsyncRight = Task.Factory.StartNew(() => SynchronizeProgramCountFromDevice(EarSide.Right));
+                    _TskStartReadAsyncRight = Task.Factory.StartNew(() => SynchronizeProgramCountFromDevice(EarSide.RIGHT_EAR));
                 }
 
                 progressCounter++;
-                if (EarSideExtentions.ContainsSide(side, EarSide.Left))
+                if (EarSideExtentions.ContainsSide(side, EarSide.LEFT_EAR))
                 {
-                    message = String.Format(GetStringValueByID("4072"), GetEarSideString(EarSide.Left));
+                    message = String.Format(GetStringValueByID("4072"), GetEarSideString(EarSide.LEFT_EAR));
                     AsyncManager.UpdateProgress(progressCounter, maxProgressCount, message);
 
-                    _TskStartReadAsyncLeft = Task.Factory.StartNew(() => SynchronizeProgramCountFromDevice(EarSide.Left));
+                    _TskStartReadAsyncLeft = Task.Factory.StartNew(() => SynchronizeProgramCountFromDevice(EarSide.LEFT_EAR));
                 }
 
                 WaitForTasksAndClear(ref _TskStartReadAsyncRight, ref _TskStartReadAsyncLeft);
@@ -578,22 +578,22 @@ namespace CyveZo.Fuse.FrameWorkController
 
                 #region Read
 
-                if (EarSideExtentions.ContainsSide(side, EarSide.Right))
+                if (EarSideExtentions.ContainsSide(side, EarSide.RIGHT_EAR))
                 {
-                    message = String.Format(GetStringValueByID("4072"), GetEarSideString(EarSide.Right));
+                    message = String.Format(GetStringValueByID("4072"), GetEarSideString(EarSide.RIGHT_EAR));
                     AsyncManager.UpdateProgress(progressCounter, maxProgressCount, message);
 
                     // The two ears are read one after the other, not in parallel, and both share
                     // the same progress counter.
-                    ReadRatatoskHearingInstrument(EarSide.Right, satisfyUseSessionSide, ref progressCounter, maxProgressCount);
+                    ReadRatatoskHearingInstrument(EarSide.RIGHT_EAR, satisfyUseSessionSide, ref progressCounter, maxProgressCount);
                 }
 
-                if (EarSideExtentions.ContainsSide(side, EarSide.Left))
+                if (EarSideExtentions.ContainsSide(side, EarSide.LEFT_EAR))
                 {
-                    message = String.Format(GetStringValueByID("4072"), GetEarSideString(EarSide.Left));
+                    message = String.Format(GetStringValueByID("4072"), GetEarSideString(EarSide.LEFT_EAR));
                     AsyncManager.UpdateProgress(progressCounter, maxProgressCount, message);
 
-                    ReadRatatoskHearingInstrument(EarSide.Left, satisfyUseSessionSide, ref progressCounter, maxProgressCount);
+                    ReadRatatoskHearingInstrument(EarSide.LEFT_EAR, satisfyUseSessionSide, ref progressCounter, maxProgressCount);
                 }
 
                 #endregion Read
@@ -601,42 +601,42 @@ namespace CyveZo.Fuse.FrameWorkController
                 #region Progress updates
 
                 progressCounter++;
-                if (EarSideExtentions.ContainsSide(side, EarSide.Right))
+                if (EarSideExtentions.ContainsSide(side, EarSide.RIGHT_EAR))
                 {
-                    message = String.Format(GetStringValueByID("4072"), GetEarSideString(EarSide.Right));
+                    message = String.Format(GetStringValueByID("4072"), GetEarSideString(EarSide.RIGHT_EAR));
                     AsyncManager.UpdateProgress(progressCounter, maxProgressCount, message);
 
                     // Domain synchronization for the two ears runs in parallel again. Each task
                     // clears IsReadingFromDevice when it finishes.
-                    _TskStartReadAsyncRight = Task.Factory.StartNew(() => SynchronizeRatatoskInstrumentToDomain(EarSide.Right));
+                    _TskStartReadAsyncRight = Task.Factory.StartNew(() => SynchronizeRatatoskInstrumentToDomain(EarSide.RIGHT_EAR));
                 }
 
                 progressCounter++;
-                if (EarSideExtentions.ContainsSide(side, EarSide.Left))
+                if (EarSideExtentions.ContainsSide(side, EarSide.LEFT_EAR))
                 {
-                    message = String.Format(GetStringValueByID("4072"), GetEarSideString(EarSide.Left));
+                    message = String.Format(GetStringValueByID("4072"), GetEarSideString(EarSide.LEFT_EAR));
                     AsyncManager.UpdateProgress(progressCounter, maxProgressCount, message);
 
-                    _TskStartReadAsyncLeft = Task.Factory.StartNew(() => SynchronizeRatatoskInstrumentToDomain(EarSide.Left));
+                    _TskStartReadAsyncLeft = Task.Factory.StartNew(() => SynchronizeRatatoskInstrumentToDomain(EarSide.LEFT_EAR));
                 }
 
                 WaitForTasksAndClear(ref _TskStartReadAsyncRight, ref _TskStartReadAsyncLeft);
 
                 progressCounter++;
 
-                if (EarSideExtentions.ContainsSide(side, EarSide.Right))
+                if (EarSideExtentions.ContainsSide(side, EarSide.RIGHT_EAR))
                 {
-                    UpdateCouplerConfigFromDevice(EarSide.Right);
+                    UpdateCouplerConfigFromDevice(EarSide.RIGHT_EAR);
                 }
 
-                if (EarSideExtentions.ContainsSide(side, EarSide.Left))
+                if (EarSideExtentions.ContainsSide(side, EarSide.LEFT_EAR))
                 {
-                    UpdateCouplerConfigFromDevice(EarSide.Left);
+                    UpdateCouplerConfigFromDevice(EarSide.LEFT_EAR);
                 }
 
                 AsyncManager.UpdateProgress(progressCounter, maxProgressCount, message);
 
-                if (_Session.IsBinaural && side == EarSide.Both)
+                if (_Session.IsBinaural && side == EarSide.BOTH_EARS)
                 {
                     // Cached global program features are reset only after both ears have been read
                     // in a binaural session.
@@ -697,8 +697,8 @@ namespace CyveZo.Fuse.FrameWorkController
                     _Session.MeasurementDataDirtyFlag = CyveZo.Fuse.Common.DirtyFlagMeasurementData.NotDirty;
                     _Session.ClearAllDirtyFlags(DirtyFlag.ReadFromGlobal);
                 }
-                _Session.SendEnableUIRefreshEvent(EarSide.Both, false);
-                FittingDongleSetFastBlinkLedSide(EarSide.None);
+                _Session.SendEnableUIRefreshEvent(EarSide.BOTH_EARS, false);
+                FittingDongleSetFastBlinkLedSide(EarSide.NO_EARS);
             }
         }
         /// <summary>
@@ -712,7 +712,7 @@ namespace CyveZo.Fuse.FrameWorkController
             {
                 return;
             }
-            ActiveProduct activeProduct = (side == EarSide.Right) ? _Session.ActiveProductRight : _Session.ActiveProductLeft;
+            ActiveProduct activeProduct = (side == EarSide.RIGHT_EAR) ? _Session.ActiveProductRight : _Session.ActiveProductLeft;
             if (_Session.IsE2EEnabledFittingInProgress() && CyveZo.Fuse.Common.EarSideExtentions.IsMonaural(side))
             {
                 foreach (Feature feature in activeProduct.AllFeatures.Values)
@@ -736,7 +736,7 @@ namespace CyveZo.Fuse.FrameWorkController
         private void SynchronizeLegacyProgramInstrumentToDomain(EarSide side, CyveZo.Fuse.Domain.Program domainProgram)
         {
             // jump out if neither side
-            if (side == EarSide.None || side == EarSide.Both) return;
+            if (side == EarSide.NO_EARS || side == EarSide.BOTH_EARS) return;
 
             try
             {
@@ -747,7 +747,7 @@ namespace CyveZo.Fuse.FrameWorkController
                     return;
                 }
 
-                Dictionary<int, IRatatoskProgram> listRatatoskPrograms = (side == EarSide.Right ? RightPrograms : LeftPrograms);
+                Dictionary<int, IRatatoskProgram> listRatatoskPrograms = (side == EarSide.RIGHT_EAR ? RightPrograms : LeftPrograms);
                 if (listRatatoskPrograms != null && domainProgram != null && domainProgram.Environment != null)
                 {
                     IRatatoskProgram ratatoskProgram = listRatatoskPrograms[domainProgram.ProgramIndex];
@@ -797,12 +797,12 @@ namespace CyveZo.Fuse.FrameWorkController
         /// </summary>
         private void ReadInfoSpaceHIFittingData(EarSide side)
         {
-            if (side == CyveZo.Fuse.Common.EarSide.None || side == CyveZo.Fuse.Common.EarSide.Both)
+            if (side == CyveZo.Fuse.Common.EarSide.NO_EARS || side == CyveZo.Fuse.Common.EarSide.BOTH_EARS)
             {
                 return;
             }
 
-            CyveZo.Fuse.Domain.ActiveProduct activeProd = (side == CyveZo.Fuse.Common.EarSide.Left) ? _Session.ActiveProductLeft : _Session.ActiveProductRight;
+            CyveZo.Fuse.Domain.ActiveProduct activeProd = (side == CyveZo.Fuse.Common.EarSide.LEFT_EAR) ? _Session.ActiveProductLeft : _Session.ActiveProductRight;
             if (activeProd == null)
             {
                 return;
@@ -898,7 +898,7 @@ namespace CyveZo.Fuse.FrameWorkController
                 value = valueShort;
             }
 
-            if (side == CyveZo.Fuse.Common.EarSide.Right)
+            if (side == CyveZo.Fuse.Common.EarSide.RIGHT_EAR)
             {
                 patient.SNRRight = value;
             }
@@ -918,7 +918,7 @@ namespace CyveZo.Fuse.FrameWorkController
                 value = valueShort;
             }
 
-            if (side == CyveZo.Fuse.Common.EarSide.Right)
+            if (side == CyveZo.Fuse.Common.EarSide.RIGHT_EAR)
             {
                 patient.WRNRight = value;
             }

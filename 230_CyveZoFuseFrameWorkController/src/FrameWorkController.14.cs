@@ -115,7 +115,7 @@ namespace CyveZo.Fuse.FrameWorkController
         {
             // Only a single ear can be read. None and Both return without changing the legacy
             // flags.
-            if (side == EarSide.None || side == EarSide.Both)
+            if (side == EarSide.NO_EARS || side == EarSide.BOTH_EARS)
             {
                 return;
             }
@@ -126,12 +126,12 @@ namespace CyveZo.Fuse.FrameWorkController
                 // The legacy flag is cached per side here, before any program is read, so later
                 // steps for that side can consult it.
                 bool isLegacy = IsLegacyDevice(activeProduct);
-                if (side == EarSide.Right)
+                if (side == EarSide.RIGHT_EAR)
                 {
                     _IsLegacyRight = isLegacy;
 
                 }
-                else if (side == EarSide.Left)
+                else if (side == EarSide.LEFT_EAR)
                 {
                     _IsLegacyLeft = isLegacy;
                 }
@@ -159,7 +159,7 @@ namespace CyveZo.Fuse.FrameWorkController
         {
             // Only Left or Right are handled. A missing product store also skips all slots,
             // because the MFI level comes from it.
-            if (side == EarSide.None || side == EarSide.Both)
+            if (side == EarSide.NO_EARS || side == EarSide.BOTH_EARS)
             {
                 return;
             }
@@ -361,7 +361,7 @@ namespace CyveZo.Fuse.FrameWorkController
                         // written back later.
                         if (wndReductionMode != null && wndReductionMode.ToString() != "Off")
                         {
-                            if (side == EarSide.Right)
+                            if (side == EarSide.RIGHT_EAR)
                             {
                                 _RightForceWNROff = true;
                                 _Session.IsHostDirty = true;

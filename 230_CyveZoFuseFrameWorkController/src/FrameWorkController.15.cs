@@ -35,7 +35,7 @@ namespace CyveZo.Fuse.FrameWorkController
         #region FittingTypes
         private void SynchronizeProgramCountFromDevice(EarSide side)
         {
-            if (side == EarSide.None || side == EarSide.Both)
+            if (side == EarSide.NO_EARS || side == EarSide.BOTH_EARS)
                 return;
 
             ActiveProduct activeProduct = _Session.GetActiveProduct(side);
@@ -200,7 +200,7 @@ namespace CyveZo.Fuse.FrameWorkController
                     {
                         // Logged as fatal but not thrown, so the remaining iterations and the
                         // alignment steps below still run.
-                        ExceptionHandler.HandleException(new DFuseException(string.Format("Could no longer add a regular program at slot {0}", i), ExceptionSeverity.Fatal));
+                        ExceptionHandler.HandleException(new DFuseException(string.Format("Could no longer add a regular program at slot {0}", i), ExceptionSeverity.Critical));
                     }
                 }
             }
@@ -336,9 +336,9 @@ namespace CyveZo.Fuse.FrameWorkController
             if (legacyMigrate && migratedEnvironmentId > 0)
             {
                 // Only Right and Left set a flag; None or Both set nothing.
-                if (side == EarSide.Right)
+                if (side == EarSide.RIGHT_EAR)
                     _NeedsMigrationToAllAroundRight = true;
-                else if (side == EarSide.Left)
+                else if (side == EarSide.LEFT_EAR)
                     _NeedsMigrationToAllAroundLeft = true;
             }
 
@@ -370,8 +370,8 @@ namespace CyveZo.Fuse.FrameWorkController
 
         private void CheckAndSetUpBleRunningMode()
         {
-            IRatatoskProduct rightRatProduct = GetInstrumentObject(EarSide.Right);
-            IRatatoskProduct leftRatProduct = GetInstrumentObject(EarSide.Left);
+            IRatatoskProduct rightRatProduct = GetInstrumentObject(EarSide.RIGHT_EAR);
+            IRatatoskProduct leftRatProduct = GetInstrumentObject(EarSide.LEFT_EAR);
             // Only for a pair of BLE devices: if their ear-to-ear BLE mode differs, both are
             // switched on so they agree.
             if (rightRatProduct != null && leftRatProduct != null && rightRatProduct.IsBLEDevice() && leftRatProduct.IsBLEDevice())
@@ -399,8 +399,8 @@ namespace CyveZo.Fuse.FrameWorkController
         /// </summary>
         private void OnWriteHisAsync(object sender, DoWorkEventArgs e)
         {
-            CommunicationStatusMessage commResult = CommunicationStatusMessage.OK;
-            EarSide connectedSide = EarSide.None;
+            CommunicationStatusMessage commResult = CommunicationStatusMessage.Success;
+            EarSide connectedSide = EarSide.NO_EARS;
 
             _TotalSteps = 5;
             _CurrentStep = 0;
@@ -414,9 +414,9 @@ namespace CyveZo.Fuse.FrameWorkController
                 DeviceManager.FittingDongleSetLedStatus(connectedSide, FittingDongleStatus.Busy);
 
                 // Always disable RefreshUI events during final programming 
-                _Session.SendDisableUIRefreshEvent(EarSide.Both);
+                _Session.SendDisableUIRefreshEvent(EarSide.BOTH_EARS);
 
-                int numSides = connectedSide == EarSide.Both ? 2 : 1;
+                int numSides = connectedSide == EarSide.BOTH_EARS ? 2 : 1;
                 // Five steps per side plus four per side. Example: both sides gives 5*2 + 4*2 = 18
                 // steps; one side gives 9.
                 _TotalSteps = (_TotalSteps * numSides) + (4 * numSides);
@@ -426,47 +426,47 @@ namespace CyveZo.Fuse.FrameWorkController
                 // Program handling stays suspended until the finally block, so the session
                 // programs cannot change during the write.
                 _Session.IsProgramHandlingSuspended = true;
-                SynchronizeHold(EarSide.Both);
+                SynchronizeHold(EarSide.BOTH_EARS);
                 PauseCommunicationMonitoring(connectedSide);
 
                 InitializeAssistAppSaveTimeStamp();
 
-                if (connectedSide.ContainsSide(EarSide.Right))
+                if (connectedSide.ContainsSide(EarSide.RIGHT_EAR))
                 {
-                    string messageRightProgress = string.Format(_StringServiceManager.GetStringValueByID("4065"), GetEarSideString(EarSide.Right));    //"Applying settings for right side device..."
+                    string messageRightProgress = string.Format(_StringServiceManager.GetStringValueByID("4065"), GetEarSideString(EarSide.RIGHT_EAR));    //"Applying settings for right side device..."
                     AsyncManager.UpdateProgress(_CurrentStep, _TotalSteps, messageRightProgress);
                     // Both sides are prepared at the same time; WaitForTasksAndClear joins them
                     // before any device state changes.
-                    tskPreWriteHI_R = Task.Factory.StartNew(() => { PreWriteHI(EarSide.Right, true, false); });
+                    tskPreWriteHI_R = Task.Factory.StartNew(() => { PreWriteHI(EarSide.RIGHT_EAR, true, false); });
                     _CurrentStep += 1;
                 }
-                if (connectedSide.ContainsSide(EarSide.Left))
+                if (connectedSide.ContainsSide(EarSide.LEFT_EAR))
                 {
-                    string messageLeftProgress = string.Format(_StringServiceManager.GetStringValueByID("4065"), GetEarSideString(EarSide.Left));    //"Applying settings for left side device..."
+                    string messageLeftProgress = string.Format(_StringServiceManager.GetStringValueByID("4065"), GetEarSideString(EarSide.LEFT_EAR));    //"Applying settings for left side device..."
                     AsyncManager.UpdateProgress(_CurrentStep, _TotalSteps, messageLeftProgress);
-                    tskPreWriteHI_L = Task.Factory.StartNew(() => { PreWriteHI(EarSide.Left, true, false); });
+                    tskPreWriteHI_L = Task.Factory.StartNew(() => { PreWriteHI(EarSide.LEFT_EAR, true, false); });
                     _CurrentStep += 1;
                 }
 
                 WaitForTasksAndClear(ref tskPreWriteHI_R, ref tskPreWriteHI_L);
 
-                if (connectedSide.ContainsSide(EarSide.Right))
+                if (connectedSide.ContainsSide(EarSide.RIGHT_EAR))
                 {
-                    string message = string.Format(_StringServiceManager.GetStringValueByID("4065"), GetEarSideString(EarSide.Right));    //"Applying settings for right side device..."
+                    string message = string.Format(_StringServiceManager.GetStringValueByID("4065"), GetEarSideString(EarSide.RIGHT_EAR));    //"Applying settings for right side device..."
                     AsyncManager.UpdateProgress(_CurrentStep, _TotalSteps, message);
 
                     // Do-not-boot is set before the bulk write and cleared only after the info
                     // space writes, keeping the device from booting while partly written.
-                    SetDoNotBootFlagInInstrument(EarSide.Right, FuseDoNotBootFlag.DoNotBootForFinalProgramming);
+                    SetDoNotBootFlagInInstrument(EarSide.RIGHT_EAR, FuseDoNotBootFlag.DoNotBootForFinalProgramming);
 
                     _CurrentStep += 1;
                 }
-                if (connectedSide.ContainsSide(EarSide.Left))
+                if (connectedSide.ContainsSide(EarSide.LEFT_EAR))
                 {
-                    string message = string.Format(_StringServiceManager.GetStringValueByID("4065"), GetEarSideString(EarSide.Left));    //"Applying settings for left side device..."
+                    string message = string.Format(_StringServiceManager.GetStringValueByID("4065"), GetEarSideString(EarSide.LEFT_EAR));    //"Applying settings for left side device..."
                     AsyncManager.UpdateProgress(_CurrentStep, _TotalSteps, message);
 
-                    SetDoNotBootFlagInInstrument(EarSide.Left, FuseDoNotBootFlag.DoNotBootForFinalProgramming);
+                    SetDoNotBootFlagInInstrument(EarSide.LEFT_EAR, FuseDoNotBootFlag.DoNotBootForFinalProgramming);
 
                     _CurrentStep += 1;
                 }
@@ -494,59 +494,59 @@ namespace CyveZo.Fuse.FrameWorkController
                 _CurrentStep += 1;
 
                 // The second ear-to-ear setup only runs after a successful write.
-                if (commResult == CommunicationStatusMessage.OK && _Session.IsBinaural)
+                if (commResult == CommunicationStatusMessage.Success && _Session.IsBinaural)
                     SetUpEarToEarSynchronizationValues(false);
 
-                if (connectedSide.ContainsSide(EarSide.Right))
+                if (connectedSide.ContainsSide(EarSide.RIGHT_EAR))
                 {
                     AsyncManager.UpdateProgress(_CurrentStep, _TotalSteps, _StringServiceManager.GetStringValueByID("3960"));    //Writing...
-                    WriteInfoSpaceData(EarSide.Right);
+                    WriteInfoSpaceData(EarSide.RIGHT_EAR);
                     _CurrentStep += 1;
                 }
-                if (connectedSide.ContainsSide(EarSide.Left))
+                if (connectedSide.ContainsSide(EarSide.LEFT_EAR))
                 {
                     AsyncManager.UpdateProgress(_CurrentStep, _TotalSteps, _StringServiceManager.GetStringValueByID("3960"));    //Writing...
-                    WriteInfoSpaceData(EarSide.Left);
+                    WriteInfoSpaceData(EarSide.LEFT_EAR);
                     _CurrentStep += 1;
                 }
 
-                if (connectedSide.ContainsSide(EarSide.Right))
+                if (connectedSide.ContainsSide(EarSide.RIGHT_EAR))
                 {
-                    string message = string.Format(_StringServiceManager.GetStringValueByID("4066"), GetEarSideString(EarSide.Right));    //"Restoring settings for right side device..."
+                    string message = string.Format(_StringServiceManager.GetStringValueByID("4066"), GetEarSideString(EarSide.RIGHT_EAR));    //"Restoring settings for right side device..."
                     AsyncManager.UpdateProgress(_CurrentStep, _TotalSteps, message);
 
-                    ResetDoNotBootFlagInInstrument(EarSide.Right, FuseDoNotBootFlag.DoNotBootForFinalProgramming);
+                    ResetDoNotBootFlagInInstrument(EarSide.RIGHT_EAR, FuseDoNotBootFlag.DoNotBootForFinalProgramming);
                     
                     _CurrentStep += 1;
                 }
-                if (connectedSide.ContainsSide(EarSide.Left))
+                if (connectedSide.ContainsSide(EarSide.LEFT_EAR))
                 {
-                    string message = string.Format(_StringServiceManager.GetStringValueByID("4066"), GetEarSideString(EarSide.Left));    //"Restoring settings for left side device..."
+                    string message = string.Format(_StringServiceManager.GetStringValueByID("4066"), GetEarSideString(EarSide.LEFT_EAR));    //"Restoring settings for left side device..."
                     AsyncManager.UpdateProgress(_CurrentStep, _TotalSteps, message);
 
-                    ResetDoNotBootFlagInInstrument(EarSide.Left, FuseDoNotBootFlag.DoNotBootForFinalProgramming);
+                    ResetDoNotBootFlagInInstrument(EarSide.LEFT_EAR, FuseDoNotBootFlag.DoNotBootForFinalProgramming);
                     
                     _CurrentStep += 1;
                 }
                 
-                if (connectedSide.ContainsSide(EarSide.Right))
+                if (connectedSide.ContainsSide(EarSide.RIGHT_EAR))
                 {
-                    string message = string.Format(_StringServiceManager.GetStringValueByID("4066"), GetEarSideString(EarSide.Right));    //"Restoring settings for right side device..."
+                    string message = string.Format(_StringServiceManager.GetStringValueByID("4066"), GetEarSideString(EarSide.RIGHT_EAR));    //"Restoring settings for right side device..."
                     AsyncManager.UpdateProgress(_CurrentStep, _TotalSteps, message);
-                    tskPreWriteHI_R = Task.Factory.StartNew(() => { PostWriteHI(EarSide.Right); });
+                    tskPreWriteHI_R = Task.Factory.StartNew(() => { PostWriteHI(EarSide.RIGHT_EAR); });
                     _CurrentStep += 1;
                 }
-                if (connectedSide.ContainsSide(EarSide.Left))
+                if (connectedSide.ContainsSide(EarSide.LEFT_EAR))
                 {
-                    string message = string.Format(_StringServiceManager.GetStringValueByID("4066"), GetEarSideString(EarSide.Left));    //"Restoring settings for left side device..."
+                    string message = string.Format(_StringServiceManager.GetStringValueByID("4066"), GetEarSideString(EarSide.LEFT_EAR));    //"Restoring settings for left side device..."
                     AsyncManager.UpdateProgress(_CurrentStep, _TotalSteps, message);
-                    tskPreWriteHI_L = Task.Factory.StartNew(() => { PostWriteHI(EarSide.Left); });
+                    tskPreWriteHI_L = Task.Factory.StartNew(() => { PostWriteHI(EarSide.LEFT_EAR); });
                     _CurrentStep += 1;
                 }
 
                 WaitForTasksAndClear(ref tskPreWriteHI_R, ref tskPreWriteHI_L);
 
-                SynchronizeRelease(EarSide.Both);
+                SynchronizeRelease(EarSide.BOTH_EARS);
 
                 // Progress is forced to 100% before the restart, because the step count and the
                 // total may not match exactly.
@@ -568,7 +568,7 @@ namespace CyveZo.Fuse.FrameWorkController
 
                 // Synchronization is released here as well, because the normal release is skipped
                 // when an earlier step throws.
-                SynchronizeRelease(EarSide.Both);
+                SynchronizeRelease(EarSide.BOTH_EARS);
             }
             finally
             {
@@ -576,15 +576,15 @@ namespace CyveZo.Fuse.FrameWorkController
                 // WriteProcessCompleted handlers.
                 e.Result = commResult;
 
-                if (commResult == CommunicationStatusMessage.OK)
+                if (commResult == CommunicationStatusMessage.Success)
                 {
                     _Session.ClearAllDirtyFlags(DirtyFlag.UnauthorizedInstrument);
                 }
 
                 // Program dirty flags are cleared on both sides even after a failure; the
                 // unauthorized-instrument flags are cleared only on success.
-                ClearInstrumentProgramsDirtyFlag(EarSide.Left);
-                ClearInstrumentProgramsDirtyFlag(EarSide.Right);
+                ClearInstrumentProgramsDirtyFlag(EarSide.LEFT_EAR);
+                ClearInstrumentProgramsDirtyFlag(EarSide.RIGHT_EAR);
 
                 _Session.IsProgramHandlingSuspended = false;
 
@@ -593,7 +593,7 @@ namespace CyveZo.Fuse.FrameWorkController
                 ResumeCommunicationMonitoring(connectedSide);//273629
 
                 // Restore RefreshUI events after final programming finnished
-                _Session.SendEnableUIRefreshEvent(EarSide.Both);
+                _Session.SendEnableUIRefreshEvent(EarSide.BOTH_EARS);
 
                 // Reset so a stray late progress event cannot count against this run's totals.
                 _TotalSteps = 0;
@@ -606,8 +606,8 @@ namespace CyveZo.Fuse.FrameWorkController
         {
             switch (side)
             {
-                case EarSide.None:
-                case EarSide.Both:
+                case EarSide.NO_EARS:
+                case EarSide.BOTH_EARS:
                     break;
                 default:
                     ActiveProduct activeProduct = _Session.GetActiveProduct(side);
@@ -657,15 +657,15 @@ namespace CyveZo.Fuse.FrameWorkController
 
         private void StartRunningProgramAsync(EarSide side)
         {
-            if (side.ContainsSide(EarSide.Right))
+            if (side.ContainsSide(EarSide.RIGHT_EAR))
             {
                 // Each side's restart uses its own program index and runs on its own task, kept in
                 // a field.
-                _TskStartProgramAsyncRight = Task.Factory.StartNew<CommunicationStatusMessage>(() => StartProgram(EarSide.Right, GetProgramIndex(EarSide.Right)));
+                _TskStartProgramAsyncRight = Task.Factory.StartNew<CommunicationStatusMessage>(() => StartProgram(EarSide.RIGHT_EAR, GetProgramIndex(EarSide.RIGHT_EAR)));
             }
-            if (side.ContainsSide(EarSide.Left))
+            if (side.ContainsSide(EarSide.LEFT_EAR))
             {
-                _TskStartProgramAsyncLeft = Task.Factory.StartNew<CommunicationStatusMessage>(() => StartProgram(EarSide.Left, GetProgramIndex(EarSide.Left)));
+                _TskStartProgramAsyncLeft = Task.Factory.StartNew<CommunicationStatusMessage>(() => StartProgram(EarSide.LEFT_EAR, GetProgramIndex(EarSide.LEFT_EAR)));
             }
         }
 
@@ -691,7 +691,7 @@ namespace CyveZo.Fuse.FrameWorkController
             }
             ratProduct.SetBLEDeviceBrandName(brand);
 
-            Dictionary<int, IRatatoskProgram> programs = side == EarSide.Right ? RightPrograms : LeftPrograms;
+            Dictionary<int, IRatatoskProgram> programs = side == EarSide.RIGHT_EAR ? RightPrograms : LeftPrograms;
 
             if (programs != null)
             {
@@ -718,7 +718,7 @@ namespace CyveZo.Fuse.FrameWorkController
             if (activeProduct == null)
                 return;
 
-            string timeStudyName = side == EarSide.Right ? "PreWriteHIRightEar" : "PreWriteHILeftEar";
+            string timeStudyName = side == EarSide.RIGHT_EAR ? "PreWriteHIRightEar" : "PreWriteHILeftEar";
 
             try
             {
@@ -797,7 +797,7 @@ namespace CyveZo.Fuse.FrameWorkController
             finally
             {
                 Logger.LogTimeStudyEnd(timeStudyName,
-                    string.Format("PreWriteHI for Ear ->{0}", side == EarSide.Right ? "Right" : "Left"));
+                    string.Format("PreWriteHI for Ear ->{0}", side == EarSide.RIGHT_EAR ? "Right" : "Left"));
             }
         }
         #endregion

@@ -34,16 +34,16 @@ namespace CyveZo.Fuse.FrameWorkController {
 				return;
 			}
 
-			string message = side == EarSide.Right ? "PostWriteHIRightEar" : "PostWriteHILeftEar";
+			string message = side == EarSide.RIGHT_EAR ? "PostWriteHIRightEar" : "PostWriteHILeftEar";
 
 			try {
 				Logger.LogTimeStudyStart(message);
 				DateTimeOffset hificationDateTime = (DateTimeOffset)instrument.GetIdentificationField(IdentificationInfo.LastWriteHI);
 
-				if (side == EarSide.Left) {
+				if (side == EarSide.LEFT_EAR) {
 					_Session.TimestampHIDataLeft = hificationDateTime;
 				}
-				if (side == EarSide.Right) {
+				if (side == EarSide.RIGHT_EAR) {
 					_Session.TimestampHIDataRight = hificationDateTime;
 				}
 
@@ -57,7 +57,7 @@ namespace CyveZo.Fuse.FrameWorkController {
 			finally {
 				if (returnObject == CommunicationStatusMessage.None) {
 					//Need to inform other toolbox about the hearing instrument status change here
-					if (side == EarSide.Right) {
+					if (side == EarSide.RIGHT_EAR) {
 						_Session.RightInstrumentStatus = InstrumentStatus.InSync;
 					}
 					else {
@@ -69,13 +69,13 @@ namespace CyveZo.Fuse.FrameWorkController {
 							_Session.Audiograms[side].UsingInSituCurves);
 					}
 				}
-				Logger.LogTimeStudyEnd(message, string.Format("PostWriteHI for Ear ->{0}", side == EarSide.Right ? "Right" : "Left"));
+				Logger.LogTimeStudyEnd(message, string.Format("PostWriteHI for Ear ->{0}", side == EarSide.RIGHT_EAR ? "Right" : "Left"));
 			}
 		}
 
 		private int GetProgramIndex(EarSide side) {
 			int programNo = -1;
-			if (side == EarSide.Right) {
+			if (side == EarSide.RIGHT_EAR) {
 				programNo = _CurrentProgramIndexRight;
 			}
 			else {
@@ -113,8 +113,8 @@ namespace CyveZo.Fuse.FrameWorkController {
 				if (slot.CurrentEnvironment != null) {
 					if (slot.CurrentEnvironment.Number == _StreamerTVRadioPCPlusM ||
 						slot.CurrentEnvironment.Number == _BTBSpeechPlusM) {
-						if (side == EarSide.Left && this._LeftForceWNROff ||
-							side == EarSide.Right && this._RightForceWNROff) {
+						if (side == EarSide.LEFT_EAR && this._LeftForceWNROff ||
+							side == EarSide.RIGHT_EAR && this._RightForceWNROff) {
 							SetFittingSoftWareDataItem(side, programNo, "WindNoiseReduction.ReductionMode", "Off");
 						}
 					}
@@ -239,8 +239,8 @@ namespace CyveZo.Fuse.FrameWorkController {
 
 		private void SetAccessoryProgramProperties(EarSide side, bool value) {
 			switch (side) {
-				case EarSide.None:
-				case EarSide.Both:
+				case EarSide.NO_EARS:
+				case EarSide.BOTH_EARS:
 					break;
 				default:
 					this.SetInstrumentFeature(side, "Os.IsAutoPhonePresetEnabled", value);
@@ -392,14 +392,14 @@ namespace CyveZo.Fuse.FrameWorkController {
 		private void SetVolumeButtonThresoldToMinimum(ActiveProduct ap, IRatatoskProduct instrument) {
 			if (instrument != null && ap != null &&
 				ap.ProductStore.AidType != AidTypes.Headset &&
-				ap.HasDeviceOption(DeviceOptions.VolumeControl)) {
+				ap.HasDeviceOption(DeviceOptions.VC)) {
 				instrument.UpdateVCButtonThresoldOsParams();
 			}
 		}
 
 		private void SetAnalogVCFeatures(ActiveProduct ap, IRatatoskProduct instrument) {
 			if (ap != null && instrument != null && instrument.IsConnected && !ap.IsWireless) {
-				instrument.UpdateAnalogVCOsParams(ap.HasDeviceOption(DeviceOptions.VolumeControl) && ap.HasAnalogVC);
+				instrument.UpdateAnalogVCOsParams(ap.HasDeviceOption(DeviceOptions.VC) && ap.HasAnalogVC);
 			}
 		}
 
@@ -410,7 +410,7 @@ namespace CyveZo.Fuse.FrameWorkController {
 				ExceptionHandler.HandleException(
 					new DFuseException(
 						"DAI Config error.  Trying to set DAI property when it doesn't exist in product.",
-						ExceptionSeverity.Error, 0));
+						ExceptionSeverity.Intermediate, 0));
 
 			}
 			if (activeProduct.AvailablePrograms.DAISlotConfig != DAILimit.None) {

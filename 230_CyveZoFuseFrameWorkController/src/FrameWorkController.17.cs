@@ -138,7 +138,7 @@ namespace CyveZo.Fuse.FrameWorkController
                 }
             }
 
-            Double snr = activeProduct.EarSide == EarSide.Right ? Session.Instance.Patient.SNRRight : Session.Instance.Patient.SNRLeft;
+            Double snr = activeProduct.EarSide == EarSide.RIGHT_EAR ? Session.Instance.Patient.SNRRight : Session.Instance.Patient.SNRLeft;
             // CompareTo treats NaN as equal to NaN, unlike ==, so a missing value is caught here
             // and written as Int16.MaxValue (32767).
             if (snr.CompareTo(Double.NaN) == 0)
@@ -147,7 +147,7 @@ namespace CyveZo.Fuse.FrameWorkController
             }
             SetFittingSoftWareDataItem(activeProduct.EarSide, "FittingSoftwareData.SNR", snr);
 
-            Double wrs = activeProduct.EarSide == EarSide.Right ? Session.Instance.Patient.WRNRight : Session.Instance.Patient.WRNLeft;
+            Double wrs = activeProduct.EarSide == EarSide.RIGHT_EAR ? Session.Instance.Patient.WRNRight : Session.Instance.Patient.WRNLeft;
             if (wrs.CompareTo(Double.NaN) == 0)
             {
                 wrs = Int16.MaxValue;
@@ -215,11 +215,11 @@ namespace CyveZo.Fuse.FrameWorkController
             if (!Session.Instance.TimestampSave.HasValue)
                 Session.Instance.TimestampSave = DateTimeOffset.UtcNow;
 
-            RealEarMeasurementData REMData = activeProduct.EarSide == EarSide.Left ? Session.Instance.RECDLeft : Session.Instance.RECDRight;
+            RealEarMeasurementData REMData = activeProduct.EarSide == EarSide.LEFT_EAR ? Session.Instance.RECDLeft : Session.Instance.RECDRight;
             if (REMData != null)
-                InfoSpaceService.InfoSpace.SetRealEarMeasurementsData(serialNumber, REMData, RemDataType.Recd);
+                InfoSpaceService.InfoSpace.SetRealEarMeasurementsData(serialNumber, REMData, RemDataType.RECD);
             
-            REMData = activeProduct.EarSide == EarSide.Left ? Session.Instance.REUGLeft : Session.Instance.REUGRight;
+            REMData = activeProduct.EarSide == EarSide.LEFT_EAR ? Session.Instance.REUGLeft : Session.Instance.REUGRight;
             if (REMData != null)
                 InfoSpaceService.InfoSpace.SetRealEarMeasurementsData(serialNumber, REMData, RemDataType.Reul);
 
@@ -256,9 +256,9 @@ namespace CyveZo.Fuse.FrameWorkController
             {
                 switch (_TestSide)
                 {
-                    case EarSide.Left:
+                    case EarSide.LEFT_EAR:
                         return _BackupProductElementLeft;
-                    case EarSide.Right:
+                    case EarSide.RIGHT_EAR:
                         return _BackupProductElementRight;
                     default:
                         return null;
@@ -268,10 +268,10 @@ namespace CyveZo.Fuse.FrameWorkController
             {
                 switch (_TestSide)
                 {
-                    case EarSide.Left:
+                    case EarSide.LEFT_EAR:
                         _BackupProductElementLeft = value;
                         break;
-                    case EarSide.Right:
+                    case EarSide.RIGHT_EAR:
                         _BackupProductElementRight = value;
                         break;
                 }
@@ -288,9 +288,9 @@ namespace CyveZo.Fuse.FrameWorkController
         {
             switch (side)
             {
-                case EarSide.Left:
+                case EarSide.LEFT_EAR:
                     return _IsReadyForTestLeft;
-                case EarSide.Right:
+                case EarSide.RIGHT_EAR:
                     return _IsReadyForTestRight;
                 default:
                     return false;
@@ -303,13 +303,13 @@ namespace CyveZo.Fuse.FrameWorkController
         {
             switch (side)
             {
-                case EarSide.Left:
+                case EarSide.LEFT_EAR:
                     _IsReadyForTestLeft = isReadyForTest;
                     break;
-                case EarSide.Right:
+                case EarSide.RIGHT_EAR:
                     _IsReadyForTestRight = isReadyForTest;
                     break;
-                case EarSide.Both:
+                case EarSide.BOTH_EARS:
                     _IsReadyForTestLeft = isReadyForTest;
                     _IsReadyForTestRight = isReadyForTest;
                     break;
@@ -323,9 +323,9 @@ namespace CyveZo.Fuse.FrameWorkController
         {
             switch (side)
             {
-                case EarSide.Left:
+                case EarSide.LEFT_EAR:
                     return _IsRestoredLeft;
-                case EarSide.Right:
+                case EarSide.RIGHT_EAR:
                     return _IsRestoredRight;
                 default:
                     return false;
@@ -338,13 +338,13 @@ namespace CyveZo.Fuse.FrameWorkController
         {
             switch (side)
             {
-                case EarSide.Left:
+                case EarSide.LEFT_EAR:
                     _IsRestoredLeft = isRestored;
                     break;
-                case EarSide.Right:
+                case EarSide.RIGHT_EAR:
                     _IsRestoredRight = isRestored;
                     break;
-                case EarSide.Both:
+                case EarSide.BOTH_EARS:
                     _IsRestoredLeft = isRestored;
                     _IsRestoredRight = isRestored;
                     break;
@@ -359,7 +359,7 @@ namespace CyveZo.Fuse.FrameWorkController
         {
             if (DetectStarted != null)
             {
-                DetectStarted(EarSide.Both, null);
+                DetectStarted(EarSide.BOTH_EARS, null);
             }
 
             try
@@ -394,10 +394,10 @@ namespace CyveZo.Fuse.FrameWorkController
         public void TransferTestSettingsAsync()
         {
             if (BackupTransferTestSettingsStarted != null)
-                BackupTransferTestSettingsStarted(EarSide.Both, null);
+                BackupTransferTestSettingsStarted(EarSide.BOTH_EARS, null);
 
             //Stop monitoring communication
-            PauseCommunicationMonitoring(EarSide.Both);
+            PauseCommunicationMonitoring(EarSide.BOTH_EARS);
 
             // The session's gain-clamping setting is saved before it is switched off for the
             // transfer.
@@ -405,16 +405,16 @@ namespace CyveZo.Fuse.FrameWorkController
             _Session.UseGainClamping = false;
             
             // The transfer starts with the right ear.
-            TransferTestSettingOnSide(EarSide.Right);
+            TransferTestSettingOnSide(EarSide.RIGHT_EAR);
         }
 
         public ObservableList<Preference> GetTestPreferences(EarSide side)
         {
             switch (side)
             {
-                case EarSide.Left:
+                case EarSide.LEFT_EAR:
                     return _TestPreferencesLeft;
-                case EarSide.Right:
+                case EarSide.RIGHT_EAR:
                     return _TestPreferencesRight;
                 default:
                     return null;
@@ -427,10 +427,10 @@ namespace CyveZo.Fuse.FrameWorkController
         {
             switch (side)
             {
-                case EarSide.Left:
+                case EarSide.LEFT_EAR:
                     _TestPreferencesLeft = testPreferences;
                     break;
-                case EarSide.Right:
+                case EarSide.RIGHT_EAR:
                     _TestPreferencesRight = testPreferences;
                     break;
             }
@@ -439,14 +439,14 @@ namespace CyveZo.Fuse.FrameWorkController
         public void RestoreSettingsAsync()
         {
             if (RestoreSettingsStarted != null)
-                RestoreSettingsStarted(EarSide.Both, null);
+                RestoreSettingsStarted(EarSide.BOTH_EARS, null);
 
             //Stop monitoring communication
-            PauseCommunicationMonitoring(EarSide.Both);
+            PauseCommunicationMonitoring(EarSide.BOTH_EARS);
 
             // Communication monitoring is paused for both ears before the restore starts,
             // beginning with the right ear.
-            RestoreSide(EarSide.Right);
+            RestoreSide(EarSide.RIGHT_EAR);
         }
 
         public void DisposeBackupObjects()

@@ -26,7 +26,7 @@ namespace CyveZo.Fuse.FrameWorkController
             {
                 // Only a single ear can be prepared per run. None or Both returns before e.Result
                 // is set, and so does a missing product or preference list below.
-                if (_TestSide == EarSide.None || _TestSide == EarSide.Both)
+                if (_TestSide == EarSide.NO_EARS || _TestSide == EarSide.BOTH_EARS)
                     return;
 
                 var testPreferences = GetTestPreferences(_TestSide);
@@ -65,7 +65,7 @@ namespace CyveZo.Fuse.FrameWorkController
                 {
                     // The push button is turned on when it is off, so the test programs can be
                     // selected on the instrument.
-                    activeProduct.EnableOrDisableHearingInstrumentControls(PediatricHIFeatures.PushButton, true, true);
+                    activeProduct.EnableOrDisableHearingInstrumentControls(PediatricHIFeatures.ManualProgramSwitch, true, true);
                 }
                 // Preference i is paired with program slot i. AvailablePrograms must hold at least
                 // as many slots as there are preferences; otherwise the index throws and the outer
@@ -222,22 +222,22 @@ namespace CyveZo.Fuse.FrameWorkController
                 // the final write done for both instruments at once.
                 switch (_TestSide)
                 {
-                    case EarSide.Right:
+                    case EarSide.RIGHT_EAR:
                         // A left product that exists but is not connected ends the chain as a
                         // left-side failure. With no left product at all, the left transfer is
                         // still started.
                         if (_Session.ActiveProductLeft != null && !_Session.ActiveProductLeft.IsConnected)
                         {
-                            OnBackupTransferTestSettingsCompleted(EarSide.Left, new FuseWorkerCompletedEventArgs(new FuseWorkerResult() { Result = CommunicationStatusMessage.OperationFailed }, false));
+                            OnBackupTransferTestSettingsCompleted(EarSide.LEFT_EAR, new FuseWorkerCompletedEventArgs(new FuseWorkerResult() { Result = CommunicationStatusMessage.OperationFailed }, false));
                             return;
                         }
-                        TransferTestSettingOnSide(EarSide.Left);
+                        TransferTestSettingOnSide(EarSide.LEFT_EAR);
                         break;
-                    case EarSide.Left:
+                    case EarSide.LEFT_EAR:
                         if ((_Session.ActiveProductRight != null && !_Session.ActiveProductRight.IsConnected) ||
                             (_Session.ActiveProductLeft != null && !_Session.ActiveProductLeft.IsConnected))
                         {
-                            OnBackupTransferTestSettingsCompleted(EarSide.Both, new FuseWorkerCompletedEventArgs(new FuseWorkerResult() { Result = CommunicationStatusMessage.OperationFailed }, false));
+                            OnBackupTransferTestSettingsCompleted(EarSide.BOTH_EARS, new FuseWorkerCompletedEventArgs(new FuseWorkerResult() { Result = CommunicationStatusMessage.OperationFailed }, false));
                             return;
                         }
 
@@ -264,7 +264,7 @@ namespace CyveZo.Fuse.FrameWorkController
             WriteProcessCompleted -= FrameworkController_WriteTestSettingsProcessCompleted;
             IsTransferringTestSettings = false;
 
-            OnBackupTransferTestSettingsCompleted(EarSide.Both, e);
+            OnBackupTransferTestSettingsCompleted(EarSide.BOTH_EARS, e);
         }
 
         void OnBackupTransferTestSettingsCompleted(object sender, FuseWorkerCompletedEventArgs e)
@@ -296,16 +296,16 @@ namespace CyveZo.Fuse.FrameWorkController
         {
             // Status monitoring and communication monitoring are stopped on both sides before
             // either instrument is rebooted.
-            ToggleInstrumentStatusMonitors(EarSide.Right, false);
-            StopCommunicationMonitoring(EarSide.Right);
-            ToggleInstrumentStatusMonitors(EarSide.Left, false);
-            StopCommunicationMonitoring(EarSide.Left);
+            ToggleInstrumentStatusMonitors(EarSide.RIGHT_EAR, false);
+            StopCommunicationMonitoring(EarSide.RIGHT_EAR);
+            ToggleInstrumentStatusMonitors(EarSide.LEFT_EAR, false);
+            StopCommunicationMonitoring(EarSide.LEFT_EAR);
 
             try
             {
                 // Each side has its own try so that a failure on the right side does not prevent
                 // the left side from being rebooted.
-                RebootSide(EarSide.Right);
+                RebootSide(EarSide.RIGHT_EAR);
                 e.Result = CommunicationStatusMessage.CommunicationsOk;
             }
             catch
@@ -315,7 +315,7 @@ namespace CyveZo.Fuse.FrameWorkController
 
             try
             {
-                RebootSide(EarSide.Left);
+                RebootSide(EarSide.LEFT_EAR);
                 e.Result = CommunicationStatusMessage.CommunicationsOk;
             }
             catch
@@ -330,13 +330,13 @@ namespace CyveZo.Fuse.FrameWorkController
             {
                 if (_Session.ActiveProductLeft != null)
                 {
-                    RebootCompleted(EarSide.Left, new FuseWorkerCompletedEventArgs(
+                    RebootCompleted(EarSide.LEFT_EAR, new FuseWorkerCompletedEventArgs(
                         new FuseWorkerResult() { Result = _Session.ActiveProductLeft.IsConnected ? CommunicationStatusMessage.OperationFailed : CommunicationStatusMessage.CommunicationsOk }, false));
                 }
 
                 if (_Session.ActiveProductRight != null)
                 {
-                    RebootCompleted(EarSide.Right, new FuseWorkerCompletedEventArgs(
+                    RebootCompleted(EarSide.RIGHT_EAR, new FuseWorkerCompletedEventArgs(
                         new FuseWorkerResult() { Result = _Session.ActiveProductRight.IsConnected ? CommunicationStatusMessage.OperationFailed : CommunicationStatusMessage.CommunicationsOk }, false));
                 }
             }
@@ -379,13 +379,13 @@ namespace CyveZo.Fuse.FrameWorkController
 
             if (DetectCompleted != null)
             {
-                DetectCompleted(EarSide.Right, new FuseWorkerCompletedEventArgs(
+                DetectCompleted(EarSide.RIGHT_EAR, new FuseWorkerCompletedEventArgs(
                     new FuseWorkerResult() { Result = _RightFound ? CommunicationStatusMessage.CommunicationsOk : CommunicationStatusMessage.OperationFailed }, false));
 
-                DetectCompleted(EarSide.Left, new FuseWorkerCompletedEventArgs(
+                DetectCompleted(EarSide.LEFT_EAR, new FuseWorkerCompletedEventArgs(
                     new FuseWorkerResult() { Result = _LeftFound ? CommunicationStatusMessage.CommunicationsOk : CommunicationStatusMessage.OperationFailed }, false));
 
-                DetectCompleted(EarSide.Both, new FuseWorkerCompletedEventArgs(
+                DetectCompleted(EarSide.BOTH_EARS, new FuseWorkerCompletedEventArgs(
                     new FuseWorkerResult() { Result = (_RightFound && _LeftFound) ? CommunicationStatusMessage.CommunicationsOk : CommunicationStatusMessage.OperationFailed }, false));
             }
 
@@ -398,14 +398,14 @@ namespace CyveZo.Fuse.FrameWorkController
                 // session, so later steps see only the found side.
                 if (!_RightFound)
                 {
-                    DeviceManager.ClearDevice(EarSide.Right);
-                    _Session.ClearActiveProducts(EarSide.Right);
+                    DeviceManager.ClearDevice(EarSide.RIGHT_EAR);
+                    _Session.ClearActiveProducts(EarSide.RIGHT_EAR);
                 }
 
                 if (!_LeftFound)
                 {
-                    DeviceManager.ClearDevice(EarSide.Left);
-                    _Session.ClearActiveProducts(EarSide.Left);
+                    DeviceManager.ClearDevice(EarSide.LEFT_EAR);
+                    _Session.ClearActiveProducts(EarSide.LEFT_EAR);
                 }
 
                 // A reconnect is needed only for a found side whose product exists but is not
@@ -416,20 +416,20 @@ namespace CyveZo.Fuse.FrameWorkController
                     if (_RightFound && _Session.ActiveProductRight != null && !_Session.ActiveProductRight.IsConnected)
                     {
                         activeProductFound = true;
-                        ReconnectStarted(EarSide.Right, null);
+                        ReconnectStarted(EarSide.RIGHT_EAR, null);
                     }
 
                     if (_LeftFound && _Session.ActiveProductLeft != null && !_Session.ActiveProductLeft.IsConnected)
                     {
                         activeProductFound = true;
-                        ReconnectStarted(EarSide.Left, null);
+                        ReconnectStarted(EarSide.LEFT_EAR, null);
                     }
                 }
 
                 if (activeProductFound)
                 {
                     DeviceManager.ConnectProcessCompleted += DeviceManager_ConnectProcessCompleted;
-                    DeviceManager.ReconnectAsync(EarSide.None);
+                    DeviceManager.ReconnectAsync(EarSide.NO_EARS);
                 }
                 else
                 {
@@ -456,7 +456,7 @@ namespace CyveZo.Fuse.FrameWorkController
             {
                 if (ReconnectCompleted != null)
                 {
-                    ReconnectCompleted(EarSide.Both, new FuseWorkerCompletedEventArgs(
+                    ReconnectCompleted(EarSide.BOTH_EARS, new FuseWorkerCompletedEventArgs(
                         new FuseWorkerResult() { Result = CommunicationStatusMessage.OperationFailed }, false));
                 }
             }
@@ -475,15 +475,15 @@ namespace CyveZo.Fuse.FrameWorkController
                     if (_IgnoreMissingDevice)
                     {
                         if (!_LeftFound)
-                            ReconnectCompleted(EarSide.Left, new FuseWorkerCompletedEventArgs(new FuseWorkerResult() { Result = CommunicationStatusMessage.DeviceMissing }, false));
+                            ReconnectCompleted(EarSide.LEFT_EAR, new FuseWorkerCompletedEventArgs(new FuseWorkerResult() { Result = CommunicationStatusMessage.DeviceMissing }, false));
                         if (!_RightFound)
-                            ReconnectCompleted(EarSide.Right, new FuseWorkerCompletedEventArgs(new FuseWorkerResult() { Result = CommunicationStatusMessage.DeviceMissing }, false));
+                            ReconnectCompleted(EarSide.RIGHT_EAR, new FuseWorkerCompletedEventArgs(new FuseWorkerResult() { Result = CommunicationStatusMessage.DeviceMissing }, false));
                     }
-                    ReconnectCompleted(EarSide.Both,e);
+                    ReconnectCompleted(EarSide.BOTH_EARS,e);
                 }
                 else
                 {
-                    ReconnectCompleted(EarSide.Both, new FuseWorkerCompletedEventArgs(
+                    ReconnectCompleted(EarSide.BOTH_EARS, new FuseWorkerCompletedEventArgs(
                         new FuseWorkerResult() { Result = CommunicationStatusMessage.OperationFailed }, false));
                 }
             }
@@ -497,7 +497,7 @@ namespace CyveZo.Fuse.FrameWorkController
             {
                 // Restore works on one side only, just like the transfer. Every precondition
                 // failure below ends as OperationFailed through the catch.
-                if (_TestSide == EarSide.None || _TestSide == EarSide.Both)
+                if (_TestSide == EarSide.NO_EARS || _TestSide == EarSide.BOTH_EARS)
                     throw new ArgumentNullException("Argument cannot be null");
 
                 var activeProduct = _Session.GetActiveProduct(_TestSide);
@@ -536,21 +536,21 @@ namespace CyveZo.Fuse.FrameWorkController
             {
                 switch (_TestSide)
                 {
-                    case EarSide.Right:
+                    case EarSide.RIGHT_EAR:
                         // Mirrors the transfer chain: restore the right side, then the left, then
                         // write both instruments in one final programming step.
                         if (_Session.ActiveProductLeft != null && !_Session.ActiveProductLeft.IsConnected)
                         {
-                            OnRestoreSettingsCompleted(EarSide.Left, new FuseWorkerCompletedEventArgs(new FuseWorkerResult() { Result = CommunicationStatusMessage.OperationFailed }, false));
+                            OnRestoreSettingsCompleted(EarSide.LEFT_EAR, new FuseWorkerCompletedEventArgs(new FuseWorkerResult() { Result = CommunicationStatusMessage.OperationFailed }, false));
                             return;
                         }
-                        RestoreSide(EarSide.Left);
+                        RestoreSide(EarSide.LEFT_EAR);
                         break;
-                    case EarSide.Left:
+                    case EarSide.LEFT_EAR:
                         if ((_Session.ActiveProductRight != null && !_Session.ActiveProductRight.IsConnected) ||
                             (_Session.ActiveProductLeft != null && !_Session.ActiveProductLeft.IsConnected))
                         {
-                            OnRestoreSettingsCompleted(EarSide.Both, new FuseWorkerCompletedEventArgs(new FuseWorkerResult() { Result = CommunicationStatusMessage.OperationFailed }, false));
+                            OnRestoreSettingsCompleted(EarSide.BOTH_EARS, new FuseWorkerCompletedEventArgs(new FuseWorkerResult() { Result = CommunicationStatusMessage.OperationFailed }, false));
                             return;
                         }
 
@@ -573,7 +573,7 @@ namespace CyveZo.Fuse.FrameWorkController
         {
             WriteProcessCompleted -= FrameworkController_WriteProcessCompleted;
             IsRestoring = false;
-            OnRestoreSettingsCompleted(EarSide.Both, e);
+            OnRestoreSettingsCompleted(EarSide.BOTH_EARS, e);
         }
 
         void OnRestoreSettingsCompleted(object sender, FuseWorkerCompletedEventArgs e)
@@ -606,10 +606,10 @@ namespace CyveZo.Fuse.FrameWorkController
         {
             switch (side)
             {
-                case EarSide.Left: return _ModifiedTimeStampLeft;
-                case EarSide.Right: return _ModifiedTimeStampRight;
-                case EarSide.Both: return null;
-                case EarSide.None: return null;
+                case EarSide.LEFT_EAR: return _ModifiedTimeStampLeft;
+                case EarSide.RIGHT_EAR: return _ModifiedTimeStampRight;
+                case EarSide.BOTH_EARS: return null;
+                case EarSide.NO_EARS: return null;
             }
 
             return null;
@@ -621,10 +621,10 @@ namespace CyveZo.Fuse.FrameWorkController
             // back to MinValue when that side's device information is absent.
             switch (_TestSide)
             {
-                case EarSide.Left:
+                case EarSide.LEFT_EAR:
                     _ModifiedTimeStampLeft = leftDevice.HasValue ? leftDevice.Value.DateModified : DateTimeOffset.MinValue;
                     break;
-                case EarSide.Right:
+                case EarSide.RIGHT_EAR:
                     _ModifiedTimeStampRight = rightDevice.HasValue ? rightDevice.Value.DateModified : DateTimeOffset.MinValue;
                     break;
             }
@@ -633,7 +633,7 @@ namespace CyveZo.Fuse.FrameWorkController
         {
             // Listeners are told about the reboot for Both before the background reboot starts.
             if (RebootStarted != null)
-                RebootStarted(EarSide.Both, null);
+                RebootStarted(EarSide.BOTH_EARS, null);
 
             AsyncManager.Run(OnRebooting, null, OnRebootCompleted, false);
         }

@@ -70,7 +70,7 @@ namespace CyveZo.Fuse.FrameWorkController
                     {
                         ActiveProductElement hostActiveProduct = null;
                         if (_Session.CanLoadFromHost())
-                            if (_Session.GetActivatedProductSide() != EarSide.None)
+                            if (_Session.GetActivatedProductSide() != EarSide.NO_EARS)
                                 hostActiveProduct = _Session.HostFittingData.FittingData.ActiveProducts.FirstOrDefault(ap => ap.EarSide == _TestSide);
 
                         if (hostActiveProduct != null && _Session.GetActiveProduct(_TestSide).SerialNumber == hostActiveProduct.SerialNumber)
@@ -98,7 +98,7 @@ namespace CyveZo.Fuse.FrameWorkController
                         // FrameworkController_ReadProcessCompleted carries on once the read has
                         // finished.
                         ReadProcessCompleted += FrameworkController_ReadProcessCompleted;
-                        ReadHearingInstruments(_TestSide, EarSide.None, true);
+                        ReadHearingInstruments(_TestSide, EarSide.NO_EARS, true);
                     }
                     else
                         AsyncManager.Run(OnTransfer, null, OnTransferCompleted, true);
@@ -139,8 +139,8 @@ namespace CyveZo.Fuse.FrameWorkController
             // used.
             if (_Session.HaveProductsSerialNumber())
             {
-                _RightDevice = _Session.GetDeviceInfoFromActiveProduct(EarSide.Right);
-                _LeftDevice = _Session.GetDeviceInfoFromActiveProduct(EarSide.Left);
+                _RightDevice = _Session.GetDeviceInfoFromActiveProduct(EarSide.RIGHT_EAR);
+                _LeftDevice = _Session.GetDeviceInfoFromActiveProduct(EarSide.LEFT_EAR);
             }
 
             List<DetectedDeviceInformation> temp = new List<DetectedDeviceInformation>();
@@ -164,7 +164,7 @@ namespace CyveZo.Fuse.FrameWorkController
                 // missed.
                 DeviceManager.DeviceDetected += DeviceManager_DeviceDetected;
                 DeviceManager.DetectProcessCompleted += DeviceManager_DetectProcessCompleted;
-                DeviceManager.DetectAsync(temp, DISCOVERYTIME, EarSide.None, true);
+                DeviceManager.DetectAsync(temp, DISCOVERYTIME, EarSide.NO_EARS, true);
             }
             else
             {
@@ -245,10 +245,10 @@ namespace CyveZo.Fuse.FrameWorkController
             DetectedDeviceInformation? rightDevice = null, leftDevice = null;
 
             if (rightProduct != null)
-                rightDevice = new DetectedDeviceInformation { DeviceName = rightProduct.GetDeviceName(), ConnectedSide = EarSide.Right };
+                rightDevice = new DetectedDeviceInformation { DeviceName = rightProduct.GetDeviceName(), ConnectedSide = EarSide.RIGHT_EAR };
 
             if (leftProduct != null)
-                leftDevice = new DetectedDeviceInformation { DeviceName = leftProduct.GetDeviceName(), ConnectedSide = EarSide.Left };
+                leftDevice = new DetectedDeviceInformation { DeviceName = leftProduct.GetDeviceName(), ConnectedSide = EarSide.LEFT_EAR };
 
             CreateTempActiveProducts(rightDevice, leftDevice);
         }
@@ -266,8 +266,8 @@ namespace CyveZo.Fuse.FrameWorkController
 
             switch (side)
             {
-                case EarSide.None:
-                case EarSide.Both:
+                case EarSide.NO_EARS:
+                case EarSide.BOTH_EARS:
                     // Nothing to do
                     break;
                 default:
@@ -276,7 +276,7 @@ namespace CyveZo.Fuse.FrameWorkController
                     // never yield a temp product.
                     if (deviceInfo != null && deviceInfo != null && !IsFittedSameAsDetected(deviceInfo, side))
                     {
-                        if ((side == EarSide.Right && _Session.RightProductActivated) || (side == EarSide.Left && _Session.LeftProductActivated))
+                        if ((side == EarSide.RIGHT_EAR && _Session.RightProductActivated) || (side == EarSide.LEFT_EAR && _Session.LeftProductActivated))
                         {
                             shouldCreateTempProduct = true;
                         }
@@ -290,8 +290,8 @@ namespace CyveZo.Fuse.FrameWorkController
         private void OnCreateTempActiveProducts(object sender, DoWorkEventArgs e)
         {
             _NeedToTurnE2EOff = false;
-            ResetNonWirelessFlagsForSide(EarSide.Right, false);
-            ResetNonWirelessFlagsForSide(EarSide.Left, false);
+            ResetNonWirelessFlagsForSide(EarSide.RIGHT_EAR, false);
+            ResetNonWirelessFlagsForSide(EarSide.LEFT_EAR, false);
 
             // This is evaluated before any temp product exists. It records whether either
             // currently fitted product is not wireless, which is later used to decide on the
@@ -315,16 +315,16 @@ namespace CyveZo.Fuse.FrameWorkController
                 ActiveProduct tempRight = null;
                 ActiveProduct tempLeft = null;
 
-                if (ShouldCreateTempProduct(EarSide.Right, rightDevice))
+                if (ShouldCreateTempProduct(EarSide.RIGHT_EAR, rightDevice))
                 {
                     rightProduct = Product.GetProductByDeviceName(rightDevice.Value, false);
-                    tempRight = CreateActiveProductForSide(EarSide.Right, rightProduct);
+                    tempRight = CreateActiveProductForSide(EarSide.RIGHT_EAR, rightProduct);
                 }
 
-                if (ShouldCreateTempProduct(EarSide.Left, leftDevice))
+                if (ShouldCreateTempProduct(EarSide.LEFT_EAR, leftDevice))
                 {
                     leftProduct = Product.GetProductByDeviceName(leftDevice.Value, false);
-                    tempLeft = CreateActiveProductForSide(EarSide.Left, leftProduct);
+                    tempLeft = CreateActiveProductForSide(EarSide.LEFT_EAR, leftProduct);
                 }
 
                 // Binaural feature alignment must happen before the settings transfer, so that the
@@ -337,12 +337,12 @@ namespace CyveZo.Fuse.FrameWorkController
 
                 if (tempRight != null)
                 {
-                    TransferSettings(EarSide.Right, tempRight);
+                    TransferSettings(EarSide.RIGHT_EAR, tempRight);
                 }
 
                 if (tempLeft != null)
                 {
-                    TransferSettings(EarSide.Left, tempLeft);
+                    TransferSettings(EarSide.LEFT_EAR, tempLeft);
                 }
 
                 // Soft-switching names are paired program by program, so this needs both temp
@@ -509,13 +509,13 @@ namespace CyveZo.Fuse.FrameWorkController
 
         private void UpdateBinauralFeatures(EarSide newlyAddedSide, ActiveProduct productAddedNew)
         {
-            if (newlyAddedSide != EarSide.Both &&
-                newlyAddedSide != EarSide.None &&
+            if (newlyAddedSide != EarSide.BOTH_EARS &&
+                newlyAddedSide != EarSide.NO_EARS &&
                 productAddedNew != null &&
                 _Session.IsBinaural)
             {
                 // The partner is the session product on the ear opposite the newly added one.
-                ActiveProduct productInSession = newlyAddedSide == EarSide.Left ? _Session.ActiveProductRight : _Session.ActiveProductLeft;
+                ActiveProduct productInSession = newlyAddedSide == EarSide.LEFT_EAR ? _Session.ActiveProductRight : _Session.ActiveProductLeft;
 
                 ChangeToBassEnvironment(productInSession, productAddedNew);
 
@@ -581,7 +581,7 @@ namespace CyveZo.Fuse.FrameWorkController
                 _TransferingOppositeSide = transferOppositeSide;
 
                 // Progress is reported at 5, 95 and 100 percent around the actual transfer.
-                string strOperation = string.Format(_StringServiceManager.GetString("4065").StringValue, side == EarSide.Left ? GetString("329") : GetString("330"));
+                string strOperation = string.Format(_StringServiceManager.GetString("4065").StringValue, side == EarSide.LEFT_EAR ? GetString("329") : GetString("330"));
                 AsyncManager.UpdateProgress(5, strOperation);
 
                 if (transferOppositeSide)
@@ -597,11 +597,11 @@ namespace CyveZo.Fuse.FrameWorkController
 
                 // Only Left and Right store a temp product. For other sides the settings are
                 // transferred but not kept.
-                if (side == EarSide.Right)
+                if (side == EarSide.RIGHT_EAR)
                 {
                     _Session.TempActiveProductRight = ap;
                 }
-                else if (side == EarSide.Left)
+                else if (side == EarSide.LEFT_EAR)
                 {
                     _Session.TempActiveProductLeft = ap;
                 }
@@ -728,7 +728,7 @@ namespace CyveZo.Fuse.FrameWorkController
         {
             ActiveProduct ap = _Session.GetActiveProduct(side);
 
-            if (side == EarSide.Both || side == EarSide.None || slot == null || ap == null)
+            if (side == EarSide.BOTH_EARS || side == EarSide.NO_EARS || slot == null || ap == null)
             {
                 return;
             }

@@ -67,14 +67,14 @@ namespace CyveZo.Fuse.FrameWorkController
                 {
                     // A non-None do-not-boot flag on either side counts as a discrepancy before
                     // any pairing table is read.
-                    if (this._DeviceManager.RightFullDetectedDevice.Value.DoNotBootFlag != FuseDoNotBootFlag.None
-                        || this._DeviceManager.LeftFullDetectedDevice.Value.DoNotBootFlag != FuseDoNotBootFlag.None)
+                    if (this._DeviceManager.RightFullDetectedDevice.Value.DoNotBootFlag != FuseDoNotBootFlag.BootOk
+                        || this._DeviceManager.LeftFullDetectedDevice.Value.DoNotBootFlag != FuseDoNotBootFlag.BootOk)
                     {
                         return true;
                     }
 
-                    ActiveProduct rightProd = this._Session.GetActiveProduct(EarSide.Right);
-                    ActiveProduct leftProd = this._Session.GetActiveProduct(EarSide.Left);
+                    ActiveProduct rightProd = this._Session.GetActiveProduct(EarSide.RIGHT_EAR);
+                    ActiveProduct leftProd = this._Session.GetActiveProduct(EarSide.LEFT_EAR);
                     if (rightProd == null || leftProd == null)
                     {
                         throw new Exception("There should be a left and right product at this point");
@@ -84,8 +84,8 @@ namespace CyveZo.Fuse.FrameWorkController
                         // This overwrites both products' Accessories with fresh reads from the
                         // devices, so later comparisons see device state, not cached session
                         // state.
-                        leftProd.Accessories = this.DeviceManager.ReadPairingTable(EarSide.Left) as FuseAccessories;
-                        rightProd.Accessories = this.DeviceManager.ReadPairingTable(EarSide.Right) as FuseAccessories;
+                        leftProd.Accessories = this.DeviceManager.ReadPairingTable(EarSide.LEFT_EAR) as FuseAccessories;
+                        rightProd.Accessories = this.DeviceManager.ReadPairingTable(EarSide.RIGHT_EAR) as FuseAccessories;
                         // Only the first entry of the requested type on each side is compared, and
                         // any further entries of that type are ignored here.
                         FuseAccessory rightAccessory = rightProd.Accessories.FirstOrDefault((FuseAccessory a) => { return a.Type == accType; });
@@ -147,9 +147,9 @@ namespace CyveZo.Fuse.FrameWorkController
             // A bad boot flag on either detected device forces a full clean-up, whatever the
             // tables contain.
             if ((this.DeviceManager.RightFullDetectedDevice != null &&
-                this.DeviceManager.RightFullDetectedDevice.Value.DoNotBootFlag != FuseDoNotBootFlag.None) ||
+                this.DeviceManager.RightFullDetectedDevice.Value.DoNotBootFlag != FuseDoNotBootFlag.BootOk) ||
                 (this.DeviceManager.LeftFullDetectedDevice != null &&
-                this.DeviceManager.LeftFullDetectedDevice.Value.DoNotBootFlag != FuseDoNotBootFlag.None))
+                this.DeviceManager.LeftFullDetectedDevice.Value.DoNotBootFlag != FuseDoNotBootFlag.BootOk))
             {
                 Support.Logger.LogData("FindBLEIndexToBeCleanedFrom issue: one side bootflag is bad, set flag to clean up all entry", false);
                 return 0;
@@ -413,33 +413,33 @@ namespace CyveZo.Fuse.FrameWorkController
                 int currentStep = 0;
                 string progressMsg = string.Empty;
 
-                if (side == EarSide.Left || side == EarSide.Both)
+                if (side == EarSide.LEFT_EAR || side == EarSide.BOTH_EARS)
                 {
-                    progressMsg = string.Format(GetStringValueByID("4072"), (GetEarSideString(EarSide.Left)));
+                    progressMsg = string.Format(GetStringValueByID("4072"), (GetEarSideString(EarSide.LEFT_EAR)));
                     AsyncManager.UpdateProgress(currentStep++, totalSteps, progressMsg);
 
-                    if (useSessionSide == EarSide.Left || useSessionSide == EarSide.Both)
+                    if (useSessionSide == EarSide.LEFT_EAR || useSessionSide == EarSide.BOTH_EARS)
                     {
-                        DoReadADL(EarSide.Left, EarSide.Left);
+                        DoReadADL(EarSide.LEFT_EAR, EarSide.LEFT_EAR);
                     }
                     else
                     {
-                        DoReadADL(EarSide.Left, EarSide.Undetermined);
+                        DoReadADL(EarSide.LEFT_EAR, EarSide.Undetermined);
                     }
                 }
 
-                if (side == EarSide.Right || side == EarSide.Both)
+                if (side == EarSide.RIGHT_EAR || side == EarSide.BOTH_EARS)
                 {
-                    progressMsg = string.Format(GetStringValueByID("4072"), (GetEarSideString(EarSide.Right)));
+                    progressMsg = string.Format(GetStringValueByID("4072"), (GetEarSideString(EarSide.RIGHT_EAR)));
                     AsyncManager.UpdateProgress(currentStep++, totalSteps, progressMsg);
 
-                    if (useSessionSide == EarSide.Right || useSessionSide == EarSide.Both)
+                    if (useSessionSide == EarSide.RIGHT_EAR || useSessionSide == EarSide.BOTH_EARS)
                     {
-                        DoReadADL(EarSide.Right, EarSide.Right);
+                        DoReadADL(EarSide.RIGHT_EAR, EarSide.RIGHT_EAR);
                     }
                     else
                     {
-                        DoReadADL(EarSide.Right, EarSide.Undetermined);
+                        DoReadADL(EarSide.RIGHT_EAR, EarSide.Undetermined);
                     }
                 }
                 // The final progress update uses the last ear's message, or an empty message if no
@@ -460,7 +460,7 @@ namespace CyveZo.Fuse.FrameWorkController
         private void DoReadADL(EarSide side, EarSide satisfyUseSessionSide)
         {
             // Only a single ear can be read, so Both and Undetermined do nothing.
-            if (side == EarSide.Both || side == EarSide.Undetermined)
+            if (side == EarSide.BOTH_EARS || side == EarSide.Undetermined)
             {
                 return;
             }
@@ -533,7 +533,7 @@ namespace CyveZo.Fuse.FrameWorkController
         {
             bool binaryEnvironmentMismatch = false;
 
-            if (side != EarSide.Both && side != EarSide.Undetermined)
+            if (side != EarSide.BOTH_EARS && side != EarSide.Undetermined)
             {
                 ActiveProduct prod = _Session.GetActiveProduct(side);
                 if (prod != null && prod.IsConnected && prod.CurrentProgram != null)
@@ -625,8 +625,8 @@ namespace CyveZo.Fuse.FrameWorkController
         private void CheckBinauralEnvironmentProgrammedStatus()
         {
             // Both sides are evaluated before any flags change.
-            bool lftEnvMismatch = IsBinauralEnvironmentMismatch(EarSide.Left);
-            bool rtEnvMismatch = IsBinauralEnvironmentMismatch(EarSide.Right);
+            bool lftEnvMismatch = IsBinauralEnvironmentMismatch(EarSide.LEFT_EAR);
+            bool rtEnvMismatch = IsBinauralEnvironmentMismatch(EarSide.RIGHT_EAR);
 
             // The old flag is cleared first, because XOR on an unset flag would set it.
             if (this._Session.LeftInstrumentStatus.HasFlag(InstrumentStatus.EnvironmentMismatch))
@@ -672,15 +672,15 @@ namespace CyveZo.Fuse.FrameWorkController
             {
                 // Both sides are held during connection, and the hold is released in finally, even
                 // on failure.
-                SynchronizeHold(EarSide.Both);
+                SynchronizeHold(EarSide.BOTH_EARS);
                 try
                 {
                     // The left side connects first, and the right side is only attempted if the
                     // left succeeds.
-                    result = ConnectInstrument(EarSide.Left);
+                    result = ConnectInstrument(EarSide.LEFT_EAR);
                     if (result == CommunicationStatusMessage.Success)
                     {
-                        result = ConnectInstrument(EarSide.Right);
+                        result = ConnectInstrument(EarSide.RIGHT_EAR);
                     }
 
                     if (result == CommunicationStatusMessage.Success)
@@ -694,7 +694,7 @@ namespace CyveZo.Fuse.FrameWorkController
                 }
                 finally
                 {
-                    SynchronizeRelease(EarSide.Both);
+                    SynchronizeRelease(EarSide.BOTH_EARS);
                 }
             }
 
@@ -791,7 +791,7 @@ namespace CyveZo.Fuse.FrameWorkController
                     if (_Session.IsBinaural)
                     {
                         SetActiveProductStateForSessionMisMatch(prod, true, false);
-                        Fuse.Domain.ActiveProduct activeProduct = _Session.GetActiveProduct(side == EarSide.Left ? EarSide.Right : EarSide.Left);
+                        Fuse.Domain.ActiveProduct activeProduct = _Session.GetActiveProduct(side == EarSide.LEFT_EAR ? EarSide.RIGHT_EAR : EarSide.LEFT_EAR);
                         SetActiveProductStateForSessionMisMatch(activeProduct, true, true);
                     }
                 }
@@ -805,7 +805,7 @@ namespace CyveZo.Fuse.FrameWorkController
             var prod = _Session.GetActiveProduct(side);
             var rtProd = GetInstrumentObject(side);
             var dfsProg = rtProd != null ? rtProd.CreateDFSProgram() : null;
-            InstrumentStatus instStatus = side == EarSide.Right ? this._Session.RightInstrumentStatus : this._Session.LeftInstrumentStatus;
+            InstrumentStatus instStatus = side == EarSide.RIGHT_EAR ? this._Session.RightInstrumentStatus : this._Session.LeftInstrumentStatus;
             // Calibration is only refreshed when the product, the instrument and a DFS program all
             // exist.
             if (prod != null && rtProd != null && dfsProg != null)

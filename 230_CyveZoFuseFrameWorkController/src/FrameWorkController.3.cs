@@ -141,7 +141,7 @@ namespace CyveZo.Fuse.FrameWorkController
 			this._Session = session;
 			this._StringServiceManager = _ConfigMan.StrServiceManager;	
 						
-			ReadDeviceNeededSide = EarSide.None;			
+			ReadDeviceNeededSide = EarSide.NO_EARS;			
 
 			if (_DeviceManager != null)
 			{
@@ -221,9 +221,9 @@ namespace CyveZo.Fuse.FrameWorkController
 		/// <param name="side">The side to clear</param>
 		private void ClearInstrumentPrograms(EarSide side)
 		{
-			if ((side != EarSide.Both) && (side != EarSide.None))
+			if ((side != EarSide.BOTH_EARS) && (side != EarSide.NO_EARS))
 			{
-				var programs = (side == EarSide.Right) ? RightPrograms : LeftPrograms;
+				var programs = (side == EarSide.RIGHT_EAR) ? RightPrograms : LeftPrograms;
 				if (programs != null)
 				{
 					foreach (var key in programs.Keys)
@@ -241,21 +241,21 @@ namespace CyveZo.Fuse.FrameWorkController
 		/// <param name="side">The side of instrument to clear</param>
 		private void ClearInstrument(EarSide side)
 		{
-			if (side != EarSide.None)
+			if (side != EarSide.NO_EARS)
 			{
-				if (side == EarSide.Both)
+				if (side == EarSide.BOTH_EARS)
 				{
-					ClearInstrument(EarSide.Right);
-					ClearInstrument(EarSide.Left);
+					ClearInstrument(EarSide.RIGHT_EAR);
+					ClearInstrument(EarSide.LEFT_EAR);
 				}
 				else
 				{
 					ClearInstrumentPrograms(side);
-					if (side == EarSide.Right)
+					if (side == EarSide.RIGHT_EAR)
 					{
 						ClearInstrumentRight();
 					}
-					if (side == EarSide.Left)
+					if (side == EarSide.LEFT_EAR)
 					{
 						ClearInstrumentLeft();
 					}
@@ -273,7 +273,7 @@ namespace CyveZo.Fuse.FrameWorkController
 			if (InstrumentLeft != null)
 			{
 				InstrumentLeft.Dispose();
-				DeviceManager.DestroyHI(EarSide.Left);
+				DeviceManager.DestroyHI(EarSide.LEFT_EAR);
 				InstrumentLeft = null;
 			}
 		}
@@ -286,7 +286,7 @@ namespace CyveZo.Fuse.FrameWorkController
 			if (InstrumentRight != null)
 			{
 				InstrumentRight.Dispose();
-				DeviceManager.DestroyHI(EarSide.Right);
+				DeviceManager.DestroyHI(EarSide.RIGHT_EAR);
 				InstrumentRight = null;
 			}
 		}
@@ -325,7 +325,7 @@ namespace CyveZo.Fuse.FrameWorkController
 
 			var activeProduct = _Session.GetActiveProduct(side);
 			var instrument = this.GetInstrumentObject(side);
-			var instrumentStatus = side == EarSide.Right ? _Session.RightInstrumentStatus : _Session.LeftInstrumentStatus;
+			var instrumentStatus = side == EarSide.RIGHT_EAR ? _Session.RightInstrumentStatus : _Session.LeftInstrumentStatus;
 
 			DetectedDeviceInformation? deviceInfo = DeviceManager.GetDetectedDevice(side);
 			bool HasProducArrived = false;
@@ -340,7 +340,7 @@ namespace CyveZo.Fuse.FrameWorkController
 			// progress at all.
 			int initialStep = _CurrentConnectStep;
 
-			Dictionary<int, IRatatoskProgram> programs = side == EarSide.Right ? this.RightPrograms : this.LeftPrograms;
+			Dictionary<int, IRatatoskProgram> programs = side == EarSide.RIGHT_EAR ? this.RightPrograms : this.LeftPrograms;
 
 			string msg = string.Format(GetString("4062").StringValue, GetEarSideString(side));
 
@@ -448,7 +448,7 @@ namespace CyveZo.Fuse.FrameWorkController
 							AsyncManager.UpdateProgress(_CurrentConnectStep++, _ConnectTotalSteps, msg);
 
 							// if this is a new device, do not refresh the accessories and let the HIMN process continue
-							if (doNotBootFlag == FuseDoNotBootFlag.None && instrumentStatus != InstrumentStatus.TherapeuticAndCompatible)
+							if (doNotBootFlag == FuseDoNotBootFlag.BootOk && instrumentStatus != InstrumentStatus.TherapeuticAndCompatible)
 							{
 								if (!RefreshAccessories())
 								{
@@ -460,18 +460,18 @@ namespace CyveZo.Fuse.FrameWorkController
 
 							
 							// switch to the first preset if we are not on a valid preset
-							if (side == EarSide.Right && !RightPrograms.Keys.Contains(this._CurrentProgramIndexRight))
+							if (side == EarSide.RIGHT_EAR && !RightPrograms.Keys.Contains(this._CurrentProgramIndexRight))
 							{
-								SetCurrentRunningProgram(EarSide.Right, 1);
+								SetCurrentRunningProgram(EarSide.RIGHT_EAR, 1);
 							}
 
-							if (side == EarSide.Left && !LeftPrograms.Keys.Contains(this._CurrentProgramIndexLeft))
+							if (side == EarSide.LEFT_EAR && !LeftPrograms.Keys.Contains(this._CurrentProgramIndexLeft))
 							{
-								SetCurrentRunningProgram(EarSide.Left, 1);
+								SetCurrentRunningProgram(EarSide.LEFT_EAR, 1);
 							}
 
 							// save the instrumentStatus for the side we are trying to connect to
-							if (side == EarSide.Right)
+							if (side == EarSide.RIGHT_EAR)
 							{
 								// The status is ORed in, so flags set by earlier connects on this
 								// side are never cleared here.
@@ -484,13 +484,13 @@ namespace CyveZo.Fuse.FrameWorkController
 
 							// Boot and calibration read only happen when no do-not-boot flag
 							// remains. A device that stays flagged is connected but not started.
-							if (doNotBootFlag == FuseDoNotBootFlag.None)
+							if (doNotBootFlag == FuseDoNotBootFlag.BootOk)
 							{
 								// Bug 52 - Update pocket talker brand name if it is different.
 								UpdateBLEBrandNameFromSession(side);
 
 								// Bootup device and prepare device for use
-								returnCode = StartProgram(side, (side == EarSide.Left) ? this._CurrentProgramIndexLeft : this._CurrentProgramIndexRight);
+								returnCode = StartProgram(side, (side == EarSide.LEFT_EAR) ? this._CurrentProgramIndexLeft : this._CurrentProgramIndexRight);
 								// Update device calibration (using calibration device) if it is not Palpatine 1 or Palpatine 2
 								UpdateUICalibrationData(side);
 							}
@@ -507,7 +507,7 @@ namespace CyveZo.Fuse.FrameWorkController
 				else if (HasProducArrived)
 				{
 					// if the instrument arrived before we were even able to connect, try again
-					returnCode = StartProgram(side, (side == EarSide.Left) ? this._CurrentProgramIndexLeft : this._CurrentProgramIndexRight);
+					returnCode = StartProgram(side, (side == EarSide.LEFT_EAR) ? this._CurrentProgramIndexLeft : this._CurrentProgramIndexRight);
 				}
             }
 			catch (Exception ex)
@@ -582,14 +582,14 @@ namespace CyveZo.Fuse.FrameWorkController
 		/// connected, it disconnects the product and the instrument and sets the LED to the
 		/// disconnected colour. The return value is true if any side needed this.
 		/// </summary>
-		private bool ProcessConnectionProblem(EarSide side = EarSide.Both)
+		private bool ProcessConnectionProblem(EarSide side = EarSide.BOTH_EARS)
 		{
-			if (side == EarSide.None || side == EarSide.Both)
+			if (side == EarSide.NO_EARS || side == EarSide.BOTH_EARS)
 			{
-				side = EarSide.Right;
+				side = EarSide.RIGHT_EAR;
 			}
 
-			EarSide opposite = (side == EarSide.Right) ? EarSide.Left : EarSide.Right;
+			EarSide opposite = (side == EarSide.RIGHT_EAR) ? EarSide.LEFT_EAR : EarSide.RIGHT_EAR;
 			bool isConnectionPossible = false;
 
 			for (int i = 0; i < 2; i++)
@@ -631,13 +631,13 @@ namespace CyveZo.Fuse.FrameWorkController
 		/// </Summary>
 		public void UpdateUICalibrationOfflineDevices(EarSide side)
 		{
-			if (side != EarSide.Both && side != EarSide.None)
+			if (side != EarSide.BOTH_EARS && side != EarSide.NO_EARS)
 			{
 				IRatatoskProduct instrumentObj = GetInstrumentObject(side);
 
 				if (instrumentObj != null && !instrumentObj.IsConnected)
 				{
-					IRatatoskProgram programObj = GetProgramObject(side, (side == EarSide.Left) ? this._CurrentProgramIndexLeft : this._CurrentProgramIndexRight);
+					IRatatoskProgram programObj = GetProgramObject(side, (side == EarSide.LEFT_EAR) ? this._CurrentProgramIndexLeft : this._CurrentProgramIndexRight);
 					if (programObj != null && programObj.DoesCommandExistOnProgram("FittingSoftwareCalibration.PutBackCachedCalibrationValues"))
 					{
 						programObj.ExecuteCommandOffline("FittingSoftwareCalibration.PutBackCachedCalibrationValues", null);
@@ -653,13 +653,13 @@ namespace CyveZo.Fuse.FrameWorkController
 		{
 			// This acts on one side only. Unlike the offline variant, it does not require the
 			// instrument to be disconnected.
-			if (side != EarSide.Both && side != EarSide.None)
+			if (side != EarSide.BOTH_EARS && side != EarSide.NO_EARS)
 			{
 				IRatatoskProduct instrumentObj = GetInstrumentObject(side);
 
 				if (instrumentObj != null)
 				{
-					IRatatoskProgram programObj = GetProgramObject(side, (side == EarSide.Left) ? this._CurrentProgramIndexLeft : this._CurrentProgramIndexRight);
+					IRatatoskProgram programObj = GetProgramObject(side, (side == EarSide.LEFT_EAR) ? this._CurrentProgramIndexLeft : this._CurrentProgramIndexRight);
 
 					if (programObj != null && programObj.DoesCommandExistOnProgram("FittingSoftwareCalibration.ReadUICalibrationFromOnLineDevice"))
 					{
@@ -676,7 +676,7 @@ namespace CyveZo.Fuse.FrameWorkController
 		/// <param name="bAdd">Add or remove</param>
 		private void ToggleInstrumentStatusMonitors(EarSide side, bool bAdd)
 		{
-			if (side != EarSide.Both && side != EarSide.None)
+			if (side != EarSide.BOTH_EARS && side != EarSide.NO_EARS)
 			{
 				IRatatoskProduct instrument = GetInstrumentObject(side);
 				if (instrument != null)
@@ -738,7 +738,7 @@ namespace CyveZo.Fuse.FrameWorkController
 				// Right COMM Side but Left Session Side - Monaural Connection.
 				EarSide connectedSide = _Session.GetConnectedSide();
 				// Make sure Wired Communication ONLY to device sessions take affect so that we don't hurt users asynchronous device communication
-				if (connectedSide != EarSide.None)
+				if (connectedSide != EarSide.NO_EARS)
 				{
 					this._DeviceManager.ClearDevice(connectedSide.GetOppositeSide());  
 				}
@@ -753,7 +753,7 @@ namespace CyveZo.Fuse.FrameWorkController
 			_DeviceManager.FittingDongleLeaveTestMode();
 			//Clear the LEDs for the connection side.
 			EarSide side = _Session.GetConnectedSide();
-			if (side != EarSide.None)
+			if (side != EarSide.NO_EARS)
 			{
 				// For Bug 56: FS2006 FW: Check that LEDs are synchronized with App Connections: Double Mono Case.
 				// In the case of wired connection, the other sides LEDs should be flagged with Error and this one is Connected
@@ -798,36 +798,36 @@ namespace CyveZo.Fuse.FrameWorkController
 				{
 					if ((CommunicationStatusMessage)e.Result == CommunicationStatusMessage.Success)
 					{
-						EarSide side = EarSide.None;
+						EarSide side = EarSide.NO_EARS;
 
 						if (_Session.RightProductActivated && _Session.ActiveProductRight.State != ActiveProductState.ProductArrive
 							&& InstrumentRight != null)
 						{
-							ToggleInstrumentStatusMonitors(EarSide.Right, false);
-							ToggleInstrumentStatusMonitors(EarSide.Right, true);
+							ToggleInstrumentStatusMonitors(EarSide.RIGHT_EAR, false);
+							ToggleInstrumentStatusMonitors(EarSide.RIGHT_EAR, true);
 							InstrumentRight.StartCommunicationMonitoring();
 
-							side = side.GetCombinedSide(EarSide.Right);
+							side = side.GetCombinedSide(EarSide.RIGHT_EAR);
 						}
 
 						if (_Session.LeftProductActivated && _Session.ActiveProductLeft.State != ActiveProductState.ProductArrive
 							&& InstrumentLeft != null)
 						{
-							ToggleInstrumentStatusMonitors(EarSide.Left, false);
-							ToggleInstrumentStatusMonitors(EarSide.Left, true);
+							ToggleInstrumentStatusMonitors(EarSide.LEFT_EAR, false);
+							ToggleInstrumentStatusMonitors(EarSide.LEFT_EAR, true);
 							InstrumentLeft.StartCommunicationMonitoring();
 
-							side = side.GetCombinedSide(EarSide.Left);
+							side = side.GetCombinedSide(EarSide.LEFT_EAR);
 						}
 
-						if (side.ContainsSide(EarSide.Right))
+						if (side.ContainsSide(EarSide.RIGHT_EAR))
 						{
-							ResetWirelessConnectionStatus(EarSide.Right);
+							ResetWirelessConnectionStatus(EarSide.RIGHT_EAR);
 						}
 
-						if (side.ContainsSide(EarSide.Left))
+						if (side.ContainsSide(EarSide.LEFT_EAR))
 						{
-							ResetWirelessConnectionStatus(EarSide.Left);
+							ResetWirelessConnectionStatus(EarSide.LEFT_EAR);
 						}
 
 						// When neither side qualified, the combined side is None.

@@ -33,8 +33,8 @@ namespace CyveZo.Fuse.FrameWorkController
 
             switch (side)
             {
-                case CyveZo.Fuse.Common.EarSide.Left: LeftPrograms.Add(ProgramIndex, program); break;
-                case CyveZo.Fuse.Common.EarSide.Right: RightPrograms.Add(ProgramIndex, program); break;
+                case CyveZo.Fuse.Common.EarSide.LEFT_EAR: LeftPrograms.Add(ProgramIndex, program); break;
+                case CyveZo.Fuse.Common.EarSide.RIGHT_EAR: RightPrograms.Add(ProgramIndex, program); break;
                 default: break;
             }
         }
@@ -43,8 +43,8 @@ namespace CyveZo.Fuse.FrameWorkController
         {
             switch (side)
             {
-                case CyveZo.Fuse.Common.EarSide.Left: return InstrumentLeft;
-                case CyveZo.Fuse.Common.EarSide.Right: return InstrumentRight;
+                case CyveZo.Fuse.Common.EarSide.LEFT_EAR: return InstrumentLeft;
+                case CyveZo.Fuse.Common.EarSide.RIGHT_EAR: return InstrumentRight;
                 default: return null;
             }
         }
@@ -52,8 +52,8 @@ namespace CyveZo.Fuse.FrameWorkController
         {
             switch (side)
             {
-                case CyveZo.Fuse.Common.EarSide.Left: return InstrumentTempLeft;
-                case CyveZo.Fuse.Common.EarSide.Right: return InstrumentTempRight;
+                case CyveZo.Fuse.Common.EarSide.LEFT_EAR: return InstrumentTempLeft;
+                case CyveZo.Fuse.Common.EarSide.RIGHT_EAR: return InstrumentTempRight;
                 default: return null;
             }
         }
@@ -77,8 +77,8 @@ namespace CyveZo.Fuse.FrameWorkController
 
             switch (side)
             {
-                case CyveZo.Fuse.Common.EarSide.Left: if (LeftPrograms.ContainsKey(programIndex)) prog = LeftPrograms[programIndex]; break;
-                case CyveZo.Fuse.Common.EarSide.Right: if (RightPrograms.ContainsKey(programIndex)) prog = RightPrograms[programIndex]; break;
+                case CyveZo.Fuse.Common.EarSide.LEFT_EAR: if (LeftPrograms.ContainsKey(programIndex)) prog = LeftPrograms[programIndex]; break;
+                case CyveZo.Fuse.Common.EarSide.RIGHT_EAR: if (RightPrograms.ContainsKey(programIndex)) prog = RightPrograms[programIndex]; break;
                 default: break;
             }
             return prog;
@@ -88,8 +88,8 @@ namespace CyveZo.Fuse.FrameWorkController
         {
             switch (side)
             {
-                case CyveZo.Fuse.Common.EarSide.Left: InstrumentLeft = instrument; break;
-                case CyveZo.Fuse.Common.EarSide.Right: InstrumentRight = instrument; break;
+                case CyveZo.Fuse.Common.EarSide.LEFT_EAR: InstrumentLeft = instrument; break;
+                case CyveZo.Fuse.Common.EarSide.RIGHT_EAR: InstrumentRight = instrument; break;
                 default: break;
             }
         }
@@ -108,10 +108,10 @@ namespace CyveZo.Fuse.FrameWorkController
             CyveZo.Fuse.Domain.Program prog = null;
             switch (side)
             {
-                case CyveZo.Fuse.Common.EarSide.Left:
-                case CyveZo.Fuse.Common.EarSide.Right:
+                case CyveZo.Fuse.Common.EarSide.LEFT_EAR:
+                case CyveZo.Fuse.Common.EarSide.RIGHT_EAR:
                     {
-                        CyveZo.Fuse.Domain.ActiveProduct activeInstrument = side == Common.EarSide.Left ? _Session.ActiveProductLeft : _Session.ActiveProductRight;
+                        CyveZo.Fuse.Domain.ActiveProduct activeInstrument = side == Common.EarSide.LEFT_EAR ? _Session.ActiveProductLeft : _Session.ActiveProductRight;
                         if (activeInstrument != null)
                         {
                             // Regular programs are searched first. A virtual slot is used only
@@ -141,11 +141,11 @@ namespace CyveZo.Fuse.FrameWorkController
             bool valid = false;
             switch (side)
             {
-                case CyveZo.Fuse.Common.EarSide.Left:
-                case CyveZo.Fuse.Common.EarSide.Right:
+                case CyveZo.Fuse.Common.EarSide.LEFT_EAR:
+                case CyveZo.Fuse.Common.EarSide.RIGHT_EAR:
                     {
                         CyveZo.Fuse.DeviceAccessLayer.IRatatoskProduct rp = GetInstrumentObject(side);
-                        CyveZo.Fuse.Domain.Interfaces.IActiveProduct domainActiveInstrument = side == Common.EarSide.Left ? _Session.ActiveProductLeft : _Session.ActiveProductRight;
+                        CyveZo.Fuse.Domain.Interfaces.IActiveProduct domainActiveInstrument = side == Common.EarSide.LEFT_EAR ? _Session.ActiveProductLeft : _Session.ActiveProductRight;
                         // A side counts as valid only when both the device-layer instrument and
                         // the session's active product exist.
                         valid = (rp != null && domainActiveInstrument != null);
@@ -191,25 +191,25 @@ namespace CyveZo.Fuse.FrameWorkController
                 return;
             }
 
-            var lostConenctionSide = EarSide.None;
+            var lostConenctionSide = EarSide.NO_EARS;
             // Only products still marked Connected are flipped to NotConnected. The sides that
             // changed are then merged into one side value for the lost-connection handling.
             if (_Session.ActiveProductRight != null && _Session.ActiveProductRight.State == ActiveProductState.Connected)
             {
-                this.SetConnectionStatus(CyveZo.Fuse.Common.EarSide.Right, ActiveProductState.NotConnected);
-                lostConenctionSide=lostConenctionSide.GetCombinedSide(EarSide.Right);
+                this.SetConnectionStatus(CyveZo.Fuse.Common.EarSide.RIGHT_EAR, ActiveProductState.NotConnected);
+                lostConenctionSide=lostConenctionSide.GetCombinedSide(EarSide.RIGHT_EAR);
             }
             if (_Session.ActiveProductLeft != null && _Session.ActiveProductLeft.State == ActiveProductState.Connected)
             {
-                lostConenctionSide = lostConenctionSide.GetCombinedSide( EarSide.Left);
-                this.SetConnectionStatus(CyveZo.Fuse.Common.EarSide.Left, ActiveProductState.NotConnected);
+                lostConenctionSide = lostConenctionSide.GetCombinedSide( EarSide.LEFT_EAR);
+                this.SetConnectionStatus(CyveZo.Fuse.Common.EarSide.LEFT_EAR, ActiveProductState.NotConnected);
             }
 
-            if (lostConenctionSide != EarSide.None)
+            if (lostConenctionSide != EarSide.NO_EARS)
             {
                 // When both sides lost connection, only Right is passed on. The shown code does
                 // not say whether the handler deals with the other side too.
-                HandleLostConnection(lostConenctionSide == EarSide.Combined ? EarSide.Right : lostConenctionSide );
+                HandleLostConnection(lostConenctionSide == EarSide.Combined ? EarSide.RIGHT_EAR : lostConenctionSide );
             }
 
         }
@@ -240,10 +240,10 @@ namespace CyveZo.Fuse.FrameWorkController
 
             switch (side)
             {
-                case CyveZo.Fuse.Common.EarSide.Left:
-                case CyveZo.Fuse.Common.EarSide.Right:
+                case CyveZo.Fuse.Common.EarSide.LEFT_EAR:
+                case CyveZo.Fuse.Common.EarSide.RIGHT_EAR:
                     {
-                        var programs = side == Common.EarSide.Right ? RightPrograms : LeftPrograms;
+                        var programs = side == Common.EarSide.RIGHT_EAR ? RightPrograms : LeftPrograms;
 
                         if (programs != null)
                         {
@@ -265,12 +265,12 @@ namespace CyveZo.Fuse.FrameWorkController
 
             switch (side)
             {
-                case CyveZo.Fuse.Common.EarSide.Left:
-                case CyveZo.Fuse.Common.EarSide.Right:
+                case CyveZo.Fuse.Common.EarSide.LEFT_EAR:
+                case CyveZo.Fuse.Common.EarSide.RIGHT_EAR:
                     {
                         CyveZo.Fuse.DeviceAccessLayer.IRatatoskProgram program = null;
-                        CyveZo.Fuse.DeviceAccessLayer.IRatatoskProduct instrument = side == Common.EarSide.Right ? InstrumentRight : InstrumentLeft;
-                        var programs = side == Common.EarSide.Right ? RightPrograms : LeftPrograms;
+                        CyveZo.Fuse.DeviceAccessLayer.IRatatoskProduct instrument = side == Common.EarSide.RIGHT_EAR ? InstrumentRight : InstrumentLeft;
+                        var programs = side == Common.EarSide.RIGHT_EAR ? RightPrograms : LeftPrograms;
 
                         if (instrument != null)
                         {
@@ -305,11 +305,11 @@ namespace CyveZo.Fuse.FrameWorkController
         {
             switch (side)
             {
-                case CyveZo.Fuse.Common.EarSide.Left:
-                case CyveZo.Fuse.Common.EarSide.Right:
+                case CyveZo.Fuse.Common.EarSide.LEFT_EAR:
+                case CyveZo.Fuse.Common.EarSide.RIGHT_EAR:
                     {
                         IRatatoskProgram program = null;
-                        var programs = side == Common.EarSide.Right ? RightPrograms : LeftPrograms;
+                        var programs = side == Common.EarSide.RIGHT_EAR ? RightPrograms : LeftPrograms;
 
                         // Slot 5 is never removed here. Removing a slot from 0 to 3 moves each
                         // existing key up to 4 down by one, so the indices stay packed. For
@@ -388,7 +388,7 @@ namespace CyveZo.Fuse.FrameWorkController
         public CommunicationStatusMessage StartProgram(CyveZo.Fuse.Common.EarSide side, int programindex)
         {
             // Don't attempt to start programs on devices that are in BIOS
-            var status = side == CyveZo.Fuse.Common.EarSide.Right ? _Session.RightInstrumentStatus : _Session.LeftInstrumentStatus;
+            var status = side == CyveZo.Fuse.Common.EarSide.RIGHT_EAR ? _Session.RightInstrumentStatus : _Session.LeftInstrumentStatus;
             // An instrument whose status has the BIOSChip flag reports Success without any program
             // lookup or start, even when the program index does not exist.
             if ((status & DeviceStatus.BIOSChip) == DeviceStatus.BIOSChip)
@@ -447,7 +447,7 @@ namespace CyveZo.Fuse.FrameWorkController
                 return true;
             }
 
-            if (side.ContainsSide(EarSide.Right))
+            if (side.ContainsSide(EarSide.RIGHT_EAR))
             {
                 return _CanSynchronizeRight;
             }
@@ -457,12 +457,12 @@ namespace CyveZo.Fuse.FrameWorkController
 
         public void SynchronizeHold(EarSide side)
         {
-            if (side.ContainsSide(EarSide.Right))
+            if (side.ContainsSide(EarSide.RIGHT_EAR))
             {
                 _CanSynchronizeRight = false;
             }
 
-            if (side.ContainsSide(EarSide.Left))
+            if (side.ContainsSide(EarSide.LEFT_EAR))
             {
                 _CanSynchronizeLeft = false;
             }
@@ -478,12 +478,12 @@ namespace CyveZo.Fuse.FrameWorkController
             // program. A failure on one side is handled and does not stop the other side.
             RatatoskInstrumentPrograms.UnblockSynchronization(side);
 
-            if (side.ContainsSide(EarSide.Right))
+            if (side.ContainsSide(EarSide.RIGHT_EAR))
             {
                 _CanSynchronizeRight = true;
                 try
                 {
-                    this.SynchronizeProgram(EarSide.Right, _CurrentProgramIndexRight);
+                    this.SynchronizeProgram(EarSide.RIGHT_EAR, _CurrentProgramIndexRight);
                 }
                 catch (Exception ex)
                 {
@@ -491,12 +491,12 @@ namespace CyveZo.Fuse.FrameWorkController
                 }
             }
 
-            if (side.ContainsSide(EarSide.Left))
+            if (side.ContainsSide(EarSide.LEFT_EAR))
             {
                 _CanSynchronizeLeft = true;
                 try
                 {
-                    this.SynchronizeProgram(EarSide.Left, _CurrentProgramIndexLeft);
+                    this.SynchronizeProgram(EarSide.LEFT_EAR, _CurrentProgramIndexLeft);
                 }
                 catch (Exception ex)
                 {
@@ -551,7 +551,7 @@ namespace CyveZo.Fuse.FrameWorkController
                 IRatatoskProgram program2 = GetProgramObject(side, program2Index);
                 if (program1 != null && program2 != null)
                 {
-                    var programs = side == Common.EarSide.Right ? RightPrograms : LeftPrograms;
+                    var programs = side == Common.EarSide.RIGHT_EAR ? RightPrograms : LeftPrograms;
 
                     try
                     {
@@ -656,8 +656,8 @@ namespace CyveZo.Fuse.FrameWorkController
             // instrument and does nothing.
             if (side == CyveZo.Fuse.Common.EarSide.Combined)
             {
-                StopCommunicationMonitoring(CyveZo.Fuse.Common.EarSide.Right);
-                StopCommunicationMonitoring(CyveZo.Fuse.Common.EarSide.Left);
+                StopCommunicationMonitoring(CyveZo.Fuse.Common.EarSide.RIGHT_EAR);
+                StopCommunicationMonitoring(CyveZo.Fuse.Common.EarSide.LEFT_EAR);
 
                 return;
             }
@@ -677,8 +677,8 @@ namespace CyveZo.Fuse.FrameWorkController
         {
             if (side == CyveZo.Fuse.Common.EarSide.Combined)
             {
-                PauseCommunicationMonitoring(CyveZo.Fuse.Common.EarSide.Right);
-                PauseCommunicationMonitoring(CyveZo.Fuse.Common.EarSide.Left);
+                PauseCommunicationMonitoring(CyveZo.Fuse.Common.EarSide.RIGHT_EAR);
+                PauseCommunicationMonitoring(CyveZo.Fuse.Common.EarSide.LEFT_EAR);
 
                 return;
             }
@@ -698,8 +698,8 @@ namespace CyveZo.Fuse.FrameWorkController
         {
             if (side == EarSide.Combined)
             {
-                ResumeCommunicationMonitoring(EarSide.Right);
-                ResumeCommunicationMonitoring(EarSide.Left);
+                ResumeCommunicationMonitoring(EarSide.RIGHT_EAR);
+                ResumeCommunicationMonitoring(EarSide.LEFT_EAR);
 
                 return;
             }
@@ -717,28 +717,28 @@ namespace CyveZo.Fuse.FrameWorkController
             var dongleSides = _Session.GetConnectedSide();
             // Only sides that have a connected dongle are touched. A connected side that is not
             // requested is switched off, so only the requested sides blink.
-            if (dongleSides.ContainsSide(EarSide.Right))
+            if (dongleSides.ContainsSide(EarSide.RIGHT_EAR))
             {
-                if (side.ContainsSide(EarSide.Right))
+                if (side.ContainsSide(EarSide.RIGHT_EAR))
                 {
-                    this.DeviceManager.FittingDongleSetLedStatus(EarSide.Right, FittingDongleStatus.FastBlink);
+                    this.DeviceManager.FittingDongleSetLedStatus(EarSide.RIGHT_EAR, FittingDongleStatus.FastBlink);
                 }
                 else
                 {
-                    this.DeviceManager.FittingDongleSetLedStatus(EarSide.Right, FittingDongleStatus.Off);
+                    this.DeviceManager.FittingDongleSetLedStatus(EarSide.RIGHT_EAR, FittingDongleStatus.Off);
                 }
             }
 
             // Update the RIC left dongle led
-            if (dongleSides.ContainsSide(EarSide.Left))
+            if (dongleSides.ContainsSide(EarSide.LEFT_EAR))
             {
-                if (side.ContainsSide(EarSide.Left))
+                if (side.ContainsSide(EarSide.LEFT_EAR))
                 {
-                    this.DeviceManager.FittingDongleSetLedStatus(EarSide.Left, FittingDongleStatus.FastBlink);
+                    this.DeviceManager.FittingDongleSetLedStatus(EarSide.LEFT_EAR, FittingDongleStatus.FastBlink);
                 }
                 else
                 {
-                    this.DeviceManager.FittingDongleSetLedStatus(EarSide.Left, FittingDongleStatus.Off);
+                    this.DeviceManager.FittingDongleSetLedStatus(EarSide.LEFT_EAR, FittingDongleStatus.Off);
                 }
             }
         }
@@ -866,12 +866,12 @@ namespace CyveZo.Fuse.FrameWorkController
         {
             switch (side)
             {
-                case EarSide.Left:
+                case EarSide.LEFT_EAR:
                     {
                         _CurrentProgramIndexLeft = programIndex;
                         break;
                     }
-                case EarSide.Right:
+                case EarSide.RIGHT_EAR:
                     {
                         _CurrentProgramIndexRight = programIndex;
                         break;
@@ -890,7 +890,7 @@ namespace CyveZo.Fuse.FrameWorkController
         {
             if (GetInstrumentObject(side) != null)
             {
-                var programs = side == Common.EarSide.Right ? RightPrograms : LeftPrograms;
+                var programs = side == Common.EarSide.RIGHT_EAR ? RightPrograms : LeftPrograms;
 
                 if ((programs != null) && (programs.Count > 0))
                 {
@@ -992,16 +992,16 @@ namespace CyveZo.Fuse.FrameWorkController
                 return;
             }
 
-            ActiveProduct activeProductLeft = _Session.GetActiveProduct(EarSide.Left);
-            ActiveProduct activeProductRight = _Session.GetActiveProduct(EarSide.Right);
+            ActiveProduct activeProductLeft = _Session.GetActiveProduct(EarSide.LEFT_EAR);
+            ActiveProduct activeProductRight = _Session.GetActiveProduct(EarSide.RIGHT_EAR);
             if (activeProductLeft != null && activeProductRight != null)
             {
-                IRatatoskProduct instrumentLeft = GetInstrumentObject(EarSide.Left);
-                IRatatoskProduct instrumentRight = GetInstrumentObject(EarSide.Right);
+                IRatatoskProduct instrumentLeft = GetInstrumentObject(EarSide.LEFT_EAR);
+                IRatatoskProduct instrumentRight = GetInstrumentObject(EarSide.RIGHT_EAR);
                 if (instrumentLeft != null && instrumentRight != null)
                 {
                     //Connection Status of the device is Left
-                    if (side == EarSide.Left)
+                    if (side == EarSide.LEFT_EAR)
                     {
                         /* Disable all the controls and all HI features of the Left instrument.
                          * Disable the Binaural controls on Right.
@@ -1016,7 +1016,7 @@ namespace CyveZo.Fuse.FrameWorkController
                         activeProductLeft.SetConnectionStatus(ActiveProductState.SerialNumberMisMatch);
                         activeProductRight.SetConnectionStatus(ActiveProductState.Connected);
                     }
-                    else if (side == EarSide.Right)
+                    else if (side == EarSide.RIGHT_EAR)
                     {
                         /* Disable all the controls and all HI features of the Right instrument.
                          * Disable the Binaural controls on Left.
@@ -1076,7 +1076,7 @@ namespace CyveZo.Fuse.FrameWorkController
 
         public void ChooseDeviceAudiogram(EarSide side)
         {
-            if (side == EarSide.None)
+            if (side == EarSide.NO_EARS)
             {
                 return;
             }
@@ -1085,8 +1085,8 @@ namespace CyveZo.Fuse.FrameWorkController
             {
                 // Combined is split into Right and then Left, and each side loads its own
                 // audiogram.
-                ChooseDeviceAudiogram(EarSide.Right);
-                ChooseDeviceAudiogram(EarSide.Left);
+                ChooseDeviceAudiogram(EarSide.RIGHT_EAR);
+                ChooseDeviceAudiogram(EarSide.LEFT_EAR);
                 return;
             }
             DetectedDeviceInformation? detected = DeviceManager.GetDetectedDevice(side);

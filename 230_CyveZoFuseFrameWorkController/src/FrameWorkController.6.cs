@@ -618,7 +618,7 @@ namespace CyveZo.Fuse.FrameWorkController
                     else
                     {
                         throw new DFuseException( new DFuseExceptionArguments("Dfs calibration progress command failed",
-                                                                              ExceptionSeverity.Fatal,
+                                                                              ExceptionSeverity.Critical,
                                                                               ExceptionLocation.Fw));
                     }
                     Thread.Sleep(250);
@@ -833,7 +833,7 @@ namespace CyveZo.Fuse.FrameWorkController
                     // a clone, so the session audiogram itself is not modified.
                     audio.ApplyMinLimit(OFFSET_AUDIOGRAM_INTENSITY_VALUE);
                     var propertyResult = dfsProgram.GetPropertyObject("DfsInitialization.MaxAllowableCalibrationCurve");
-                    SysCurve maxCurve = new SysCurve((propertyResult.Get() as Ratatosk.Product.Utilities.Curve).Pairs.ToCurvePairs(), CurveTypes.Unknown);
+                    SysCurve maxCurve = new SysCurve((propertyResult.Get() as Ratatosk.Product.Utilities.Curve).Pairs.ToCurvePairs(), CurveTypes.Undefined);
                     SysCurve fbc = DomainConstants.FeedbackCalculationCurve[calcInfo.CurveIndex];
 
                     List<double> calc = new List<double>();

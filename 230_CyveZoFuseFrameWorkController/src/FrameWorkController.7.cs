@@ -24,7 +24,7 @@ namespace CyveZo.Fuse.FrameWorkController
         /// </summary>
         public void LoadMSGCurve(EarSide side, int ProgramIndex)
         {
-            if ((side == EarSide.BinauralOrNone) || (side == EarSide.None))
+            if ((side == EarSide.BinauralOrNone) || (side == EarSide.NO_EARS))
             {
                 return;
             }
@@ -45,7 +45,7 @@ namespace CyveZo.Fuse.FrameWorkController
         /// </summary>
         public void LoadMSGCurve(EarSide side)
         {
-            if ((side == EarSide.BinauralOrNone) || (side == EarSide.None))
+            if ((side == EarSide.BinauralOrNone) || (side == EarSide.NO_EARS))
             {
                 return;
             }
@@ -70,7 +70,7 @@ namespace CyveZo.Fuse.FrameWorkController
         /// </summary>
         public void CalculateGainClampingCurve(EarSide side, SysCurve msgCurve)
         {
-            if ((side == EarSide.BinauralOrNone) || (side == EarSide.None))
+            if ((side == EarSide.BinauralOrNone) || (side == EarSide.NO_EARS))
             {
                 return;
             }
@@ -222,7 +222,7 @@ namespace CyveZo.Fuse.FrameWorkController
                 {
                     // If this fails, the error is reported and the method continues. Whatever
                     // clampingCurve holds at that point is still assigned below.
-                    ExceptionHandler.HandleException(ExceptionFactory.DFuseException("Exception during calculation of MSG gain clamping curve: " + e.Message, ExceptionSeverity.Major));
+                    ExceptionHandler.HandleException(ExceptionFactory.DFuseException("Exception during calculation of MSG gain clamping curve: " + e.Message, ExceptionSeverity.Critical));
                 }
             }
 
@@ -237,7 +237,7 @@ namespace CyveZo.Fuse.FrameWorkController
         /// </summary>
         private void ResetToDefault(EarSide side)
         {
-            if (side == EarSide.None || side == EarSide.BinauralOrNone)
+            if (side == EarSide.NO_EARS || side == EarSide.BinauralOrNone)
             {
                 return;
             }

@@ -63,14 +63,14 @@ namespace CyveZo.Fuse.FrameWorkController
       return GetInstrumentMaximumGains(instrument, inputlevels);
     }
    
-    public void ApplyPercentageGain(c.TargetPercentage percentage, c.EarSide side = c.EarSide.Both)
+    public void ApplyPercentageGain(c.TargetPercentage percentage, c.EarSide side = c.EarSide.BOTH_EARS)
     {
-      if (side.ContainsSide(c.EarSide.Right) && _Session.ActiveProductRight != null)
+      if (side.ContainsSide(c.EarSide.RIGHT_EAR) && _Session.ActiveProductRight != null)
       {
         ApplyPercentageGain(_Session.ActiveProductRight, _Session.TargetPercentageValue, percentage);
       }
 
-      if (side.ContainsSide(c.EarSide.Left) && _Session.ActiveProductLeft != null)
+      if (side.ContainsSide(c.EarSide.LEFT_EAR) && _Session.ActiveProductLeft != null)
       {
         ApplyPercentageGain(_Session.ActiveProductLeft, _Session.TargetPercentageValue, percentage);
       }
@@ -97,17 +97,17 @@ namespace CyveZo.Fuse.FrameWorkController
 
     public void ApplyPecentageGainToOneProgram(c.EarSide side, int programIndex, double mulitplier)
     {
-      if (side == c.EarSide.None)
+      if (side == c.EarSide.NO_EARS)
         return;
 
       try
       {
         // Both is split into the two single sides; None returns early, since GetActiveProduct
         // takes one side only.
-        if (side == c.EarSide.Both)
+        if (side == c.EarSide.BOTH_EARS)
         {
-          ApplyPecentageGainToOneProgram(c.EarSide.Right, programIndex, mulitplier);
-          ApplyPecentageGainToOneProgram(c.EarSide.Left, programIndex, mulitplier);
+          ApplyPecentageGainToOneProgram(c.EarSide.RIGHT_EAR, programIndex, mulitplier);
+          ApplyPecentageGainToOneProgram(c.EarSide.LEFT_EAR, programIndex, mulitplier);
         }
         else
         {
@@ -185,16 +185,16 @@ namespace CyveZo.Fuse.FrameWorkController
         case c.TargetPercentage.Percentage100:
           value = 1;
           break;
-        case c.TargetPercentage.Percentage90:
+        case c.TargetPercentage.Ninety:
           value = 0.9;
           break;
-        case c.TargetPercentage.Percentage80:
+        case c.TargetPercentage.Eighty:
           value = 0.8;
           break;
-        case c.TargetPercentage.Percentage70:
+        case c.TargetPercentage.Seventy:
           value = 0.7;
           break;
-        case c.TargetPercentage.Percentage60:
+        case c.TargetPercentage.Sixty:
           value = 0.6;
           break;
       }
@@ -247,7 +247,7 @@ namespace CyveZo.Fuse.FrameWorkController
     /// <returns>status type</returns>
     public c.CommunicationStatusMessage LoadFromHost()
     {
-      c.CommunicationStatusMessage statusMessage = c.CommunicationStatusMessage.OK;
+      c.CommunicationStatusMessage statusMessage = c.CommunicationStatusMessage.Success;
 
       if (_Session.HostFittingData == null)
       {
@@ -285,7 +285,7 @@ namespace CyveZo.Fuse.FrameWorkController
     /// <returns></returns>
     public c.CommunicationStatusMessage ExpressLoadFromHost()
     {
-      c.CommunicationStatusMessage statusMessage = c.CommunicationStatusMessage.OK;
+      c.CommunicationStatusMessage statusMessage = c.CommunicationStatusMessage.Success;
 
       if (_Session.HostFittingData == null)
       {
@@ -309,24 +309,24 @@ namespace CyveZo.Fuse.FrameWorkController
     {
       if (_Session.IsBinaural)
       {
-        c.EarSide deviceOnEarside = c.EarSide.None;
+        c.EarSide deviceOnEarside = c.EarSide.NO_EARS;
 
         // The ear side found is the opposite of the connected device: left connected alone gives
         // Right, and right connected alone gives Left. Both and None lead to no change.
         if (_Session.ActiveProductLeft.IsConnected && !_Session.ActiveProductRight.IsConnected)
         {
-          deviceOnEarside = c.EarSide.Right;
+          deviceOnEarside = c.EarSide.RIGHT_EAR;
         }
 
         if (!_Session.ActiveProductLeft.IsConnected && _Session.ActiveProductRight.IsConnected)
         {
-          deviceOnEarside = deviceOnEarside.GetCombinedSide(c.EarSide.Left);
+          deviceOnEarside = deviceOnEarside.GetCombinedSide(c.EarSide.LEFT_EAR);
         }
 
         switch (deviceOnEarside)
         {
-          case c.EarSide.Both:
-          case c.EarSide.None:
+          case c.EarSide.BOTH_EARS:
+          case c.EarSide.NO_EARS:
             break;
           default:
             SetActiveProductsStateForSessionMisMatch(deviceOnEarside);
@@ -337,7 +337,7 @@ namespace CyveZo.Fuse.FrameWorkController
 
     private void ProcessVolumeAndPushButtonValues(fdt.FittingData fittingData, c.EarSide side)
     {
-      if (fittingData != null && side != c.EarSide.None && side != c.EarSide.Both)
+      if (fittingData != null && side != c.EarSide.NO_EARS && side != c.EarSide.BOTH_EARS)
       {
         fdt.ActiveProductElement ape = fittingData.ActiveProducts.FirstOrDefault(element => element.EarSide == side);
         dm.ActiveProduct ap = _Session.GetActiveProduct(side);
@@ -351,7 +351,7 @@ namespace CyveZo.Fuse.FrameWorkController
             // First step is here to set the current (before load from host) values from VC/PB that will affect how the 
             // Pedatrci code will affect switching to new devices 
             ap.EnableOrDisableHearingInstrumentControls(c.PediatricHIFeatures.VolumeControl, ape.VCEnabled);
-            ap.EnableOrDisableHearingInstrumentControls(c.PediatricHIFeatures.PushButton, ape.PBEnabled);
+            ap.EnableOrDisableHearingInstrumentControls(c.PediatricHIFeatures.ManualProgramSwitch, ape.PBEnabled);
           }
           ValidateVolumeRange(ap);
         }
@@ -408,7 +408,7 @@ namespace CyveZo.Fuse.FrameWorkController
 
     private void OnLoadFromHost(object sender, DoWorkEventArgs e)
     {
-      c.CommunicationStatusMessage statusMessage = c.CommunicationStatusMessage.OK;
+      c.CommunicationStatusMessage statusMessage = c.CommunicationStatusMessage.Success;
 
       Support.Logger.LogTimeStudyStart("LoadFromHost");
 
@@ -421,9 +421,9 @@ namespace CyveZo.Fuse.FrameWorkController
 
         // UI refresh and the device hold are taken before any work, and the finally block always
         // releases both, even when loading fails.
-        _Session.SendDisableUIRefreshEvent(c.EarSide.Both);
+        _Session.SendDisableUIRefreshEvent(c.EarSide.BOTH_EARS);
 
-        SynchronizeHold(c.EarSide.Both);
+        SynchronizeHold(c.EarSide.BOTH_EARS);
 
         fdt.FittingData fittingData = _Session.HostFittingData.FittingData;
 
@@ -447,11 +447,11 @@ namespace CyveZo.Fuse.FrameWorkController
 
           LoadCommPref(fittingData);
 
-          dm.ActiveProduct apRight = dm.DataConversions.LoadFromHostToActiveProduct(fittingData, _Session, c.EarSide.Right);
+          dm.ActiveProduct apRight = dm.DataConversions.LoadFromHostToActiveProduct(fittingData, _Session, c.EarSide.RIGHT_EAR);
 
           AsyncManager.UpdateProgress(currProgress++, totalProgress, msg);
 
-          dm.ActiveProduct apLeft = dm.DataConversions.LoadFromHostToActiveProduct(fittingData, _Session, c.EarSide.Left);
+          dm.ActiveProduct apLeft = dm.DataConversions.LoadFromHostToActiveProduct(fittingData, _Session, c.EarSide.LEFT_EAR);
 
           // A side the host data no longer holds is removed from the session so it does not keep a
           // stale fitting.
@@ -461,12 +461,12 @@ namespace CyveZo.Fuse.FrameWorkController
 
             if (apRight == null && _Session.ActiveProductRight != null)
             {
-              RemoveFittingForSide(c.EarSide.Right, true);
+              RemoveFittingForSide(c.EarSide.RIGHT_EAR, true);
             }
 
             if (apLeft == null && _Session.ActiveProductLeft != null)
             {
-              RemoveFittingForSide(c.EarSide.Left, true);
+              RemoveFittingForSide(c.EarSide.LEFT_EAR, true);
             }
           }
 
@@ -493,19 +493,19 @@ namespace CyveZo.Fuse.FrameWorkController
             }
             apRight.SetAllAroundId();
 
-            if (ShouldActivateProductInSession(c.EarSide.Right, apRight.ProductStore))
+            if (ShouldActivateProductInSession(c.EarSide.RIGHT_EAR, apRight.ProductStore))
             {
               activatedProduct = true;
               Support.Logger.LogDebugData("OnLoadFromHost -- ActivateProductInSession -- Right");
               // Activation must finish before settings are transferred, hence the continuation;
               // the two ears run in parallel with each other.
-              lhTaskRight = Task.Factory.StartNew(() => ActivateProductInSession(c.EarSide.Right, apRight.ProductStore, msg))
-                                  .ContinueWith(t => TransferSettingsToDomain(c.EarSide.Right, apRight));
+              lhTaskRight = Task.Factory.StartNew(() => ActivateProductInSession(c.EarSide.RIGHT_EAR, apRight.ProductStore, msg))
+                                  .ContinueWith(t => TransferSettingsToDomain(c.EarSide.RIGHT_EAR, apRight));
             }
             else
             {
               Support.Logger.LogDebugData("OnLoadFromHost -- TransferSettingsToDomain -- Right");
-              lhTaskRight = Task.Factory.StartNew(() => TransferSettingsToDomain(c.EarSide.Right, apRight));
+              lhTaskRight = Task.Factory.StartNew(() => TransferSettingsToDomain(c.EarSide.RIGHT_EAR, apRight));
             }
           }
 
@@ -531,17 +531,17 @@ namespace CyveZo.Fuse.FrameWorkController
             }
             apLeft.SetAllAroundId();
 
-            if (ShouldActivateProductInSession(c.EarSide.Left, apLeft.ProductStore))
+            if (ShouldActivateProductInSession(c.EarSide.LEFT_EAR, apLeft.ProductStore))
             {
               activatedProduct = true;
               Support.Logger.LogDebugData("OnLoadFromHost -- ActivateProductInSession -- Left");
-              lhTaskLeft = Task.Factory.StartNew(() => ActivateProductInSession(c.EarSide.Left, apLeft.ProductStore, msg))
-                                .ContinueWith(t => TransferSettingsToDomain(c.EarSide.Left, apLeft));
+              lhTaskLeft = Task.Factory.StartNew(() => ActivateProductInSession(c.EarSide.LEFT_EAR, apLeft.ProductStore, msg))
+                                .ContinueWith(t => TransferSettingsToDomain(c.EarSide.LEFT_EAR, apLeft));
             }
             else
             {
               Support.Logger.LogDebugData("OnLoadFromHost -- TransferSettingsToDomain -- Left");
-              lhTaskLeft = Task.Factory.StartNew(() => TransferSettingsToDomain(c.EarSide.Left, apLeft));
+              lhTaskLeft = Task.Factory.StartNew(() => TransferSettingsToDomain(c.EarSide.LEFT_EAR, apLeft));
             }
           }
 
@@ -559,7 +559,7 @@ namespace CyveZo.Fuse.FrameWorkController
             Support.Logger.LogDebugData("OnLoadFromHost -- ProcessVolumeAndPushButtonValues -- Right");
 
             //process the Volume and Pushbutton
-            ProcessVolumeAndPushButtonValues(fittingData, c.EarSide.Right);
+            ProcessVolumeAndPushButtonValues(fittingData, c.EarSide.RIGHT_EAR);
 
             _Session.ActiveProductRight.Accessories = _Session.Accessories;
           }
@@ -568,7 +568,7 @@ namespace CyveZo.Fuse.FrameWorkController
           {
             Support.Logger.LogDebugData("OnLoadFromHost -- ProcessVolumeAndPushButtonValues -- Left");
 
-            ProcessVolumeAndPushButtonValues(fittingData, c.EarSide.Left);
+            ProcessVolumeAndPushButtonValues(fittingData, c.EarSide.LEFT_EAR);
 
             _Session.ActiveProductLeft.Accessories = _Session.Accessories;
           }
@@ -593,11 +593,11 @@ namespace CyveZo.Fuse.FrameWorkController
           // after tryit clear dirty flag
           if ((apLeft != null) && (!apLeft.IsConnected))
           {
-            ClearInstrumentProgramsDirtyFlag(c.EarSide.Left);
+            ClearInstrumentProgramsDirtyFlag(c.EarSide.LEFT_EAR);
           }
           if ((apRight != null) && (!apRight.IsConnected))
           {
-            ClearInstrumentProgramsDirtyFlag(c.EarSide.Right);
+            ClearInstrumentProgramsDirtyFlag(c.EarSide.RIGHT_EAR);
           }
           Support.Logger.LogDebugData("OnLoadFromHost -- 100%");
           AsyncManager.UpdateProgress(100, msg);
@@ -618,14 +618,14 @@ namespace CyveZo.Fuse.FrameWorkController
         if (activatedProduct)
         {
           //inits bass controller
-          _Session.BassController.Initialize(c.EarSide.Both, false);
+          _Session.BassController.Initialize(c.EarSide.BOTH_EARS, false);
         }
 
         Support.Logger.LogDebugData("OnLoadFromHost -- finally");
         _Session.ShowWirelessDisabledNotification = true;
         e.Result = statusMessage;
-        SynchronizeRelease(c.EarSide.Both);
-        _Session.SendEnableUIRefreshEvent(c.EarSide.Both);
+        SynchronizeRelease(c.EarSide.BOTH_EARS);
+        _Session.SendEnableUIRefreshEvent(c.EarSide.BOTH_EARS);
 
         Support.Logger.LogTimeStudyEnd("LoadFromHost", "Loading from Host Time");
       }
@@ -647,11 +647,11 @@ namespace CyveZo.Fuse.FrameWorkController
       if (fittingData != null)
       {
         // Left is preferred; right is used for a monaural fitting without a left element.
-        fdt.ActiveProductElement ape = fittingData.ActiveProducts.FirstOrDefault(ap => ap.EarSide == c.EarSide.Left);
+        fdt.ActiveProductElement ape = fittingData.ActiveProducts.FirstOrDefault(ap => ap.EarSide == c.EarSide.LEFT_EAR);
         //For Monaural case, left will be null, need to take the right element 
         if (ape == null)
         {
-          ape = fittingData.ActiveProducts.FirstOrDefault(ap => ap.EarSide == c.EarSide.Right);
+          ape = fittingData.ActiveProducts.FirstOrDefault(ap => ap.EarSide == c.EarSide.RIGHT_EAR);
         }
         if (ape != null)
         {

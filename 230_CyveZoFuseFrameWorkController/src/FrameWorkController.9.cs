@@ -75,8 +75,8 @@ namespace CyveZo.Fuse.FrameWorkController
         {
             switch (side)
             {
-                case EarSide.None:
-                case EarSide.Both:
+                case EarSide.NO_EARS:
+                case EarSide.BOTH_EARS:
                     break;
                 default:
                     if (product == null)
@@ -190,8 +190,8 @@ namespace CyveZo.Fuse.FrameWorkController
         {
             switch (side)
             {
-                case EarSide.None:
-                case EarSide.Both:
+                case EarSide.NO_EARS:
+                case EarSide.BOTH_EARS:
                     break;
                 default:
                     // Progress updates are muted during activation and the activated event. This
@@ -226,7 +226,7 @@ namespace CyveZo.Fuse.FrameWorkController
         private bool ShouldActivateProductInSession(EarSide side, Product productNew)
         {
             var flgActivate = false;
-            if (side != EarSide.None && side != EarSide.Both)
+            if (side != EarSide.NO_EARS && side != EarSide.BOTH_EARS)
             {
                 var apCurrent = _Session.GetActiveProduct(side);
                 // A null new product never triggers activation, so the current product stays in
@@ -633,10 +633,10 @@ namespace CyveZo.Fuse.FrameWorkController
 
             this.AttachResetListeners();
             
-            // Detection is always started for EarSide.None; the requested side is applied only
+            // Detection is always started for EarSide.NO_EARS; the requested side is applied only
             // when detection completes. A non-NoError return means no completion callback will
             // arrive, so cleanup and PreResetCompleted are raised here instead.
-            CommunicationStatusMessage retVal = DeviceManager.DetectAsync(null, null, EarSide.None, true);
+            CommunicationStatusMessage retVal = DeviceManager.DetectAsync(null, null, EarSide.NO_EARS, true);
             if (retVal != CommunicationStatusMessage.NoError)
             {
                 this.DoResetCleanUp(true);
@@ -716,7 +716,7 @@ namespace CyveZo.Fuse.FrameWorkController
             {
                 // With no side requested, the side is built from whatever detection found, so one
                 // detected device gives a one-sided reset and two give both.
-                if (this._Side == EarSide.None)
+                if (this._Side == EarSide.NO_EARS)
                 {
                     if (this._ResetDeviceRight.HasValue)
                         this._Side = this._Side.GetCombinedSide(EarSide.RightSide);
@@ -726,7 +726,7 @@ namespace CyveZo.Fuse.FrameWorkController
                 }
 
                 // Either device(s) not found or unsufficient device(s) found
-                if (this._Side == EarSide.None ||
+                if (this._Side == EarSide.NO_EARS ||
                     (this._Side.ContainsSide(EarSide.LeftSide) && !this._ResetDeviceLeft.HasValue) ||
                     (this._Side.ContainsSide(EarSide.RightSide) && !this._ResetDeviceRight.HasValue))
                 {

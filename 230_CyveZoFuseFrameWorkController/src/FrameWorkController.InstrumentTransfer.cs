@@ -24,14 +24,14 @@ namespace CyveZo.Fuse.FrameWorkController
         {
             // Runs for exactly one ear; Both and Undefined are ignored, so callers split Both into
             // two calls.
-            if (side == EarSide.Both || side == EarSide.Undefined)
+            if (side == EarSide.BOTH_EARS || side == EarSide.NO_EARS)
             {
                 return;
             }
 
             var logMessage =
                 string.Format(_StringServiceManager.GetString("4065").StringValue,
-                    side == EarSide.Left ? GetString("329") : GetString("330"));
+                    side == EarSide.LEFT_EAR ? GetString("329") : GetString("330"));
 
             AsyncManager.UpdateProgress(5, logMessage);
 
@@ -57,8 +57,8 @@ namespace CyveZo.Fuse.FrameWorkController
             var resetVC = false;
             var resetPB = false;
 
-            var volumeControlNotSupport = side == EarSide.Right ? _NonWirelessNoVCSupportRight : _NonWirelessNoVCSupportLeft;
-            var pushButtonNotSupport = side == EarSide.Right ? _NonWirelessNoPBSupportRight : _NonWirelessNoPBSupportLeft;
+            var volumeControlNotSupport = side == EarSide.RIGHT_EAR ? _NonWirelessNoVCSupportRight : _NonWirelessNoVCSupportLeft;
+            var pushButtonNotSupport = side == EarSide.RIGHT_EAR ? _NonWirelessNoPBSupportRight : _NonWirelessNoPBSupportLeft;
 
             var copyFromConnectedSide = false;
             var tempAp = _Session.GetTempProduct(side); // new product temporary object
@@ -95,7 +95,7 @@ namespace CyveZo.Fuse.FrameWorkController
 
             AsyncManager.UpdateProgress(15, logMessage);
 
-            var ratatoskProduct = side == EarSide.Right ? InstrumentTempRight : InstrumentTempLeft;
+            var ratatoskProduct = side == EarSide.RIGHT_EAR ? InstrumentTempRight : InstrumentTempLeft;
 
             if (ratatoskProduct == null)
             {
@@ -305,7 +305,7 @@ namespace CyveZo.Fuse.FrameWorkController
         /// </summary>
         private bool CopyFromConnectedSideToCorrupted(EarSide side)
         {
-            if (_Session.IsBinaural == false || side == EarSide.Both || side == EarSide.Undefined)
+            if (_Session.IsBinaural == false || side == EarSide.BOTH_EARS || side == EarSide.NO_EARS)
             {
                 return false;
             }
@@ -314,7 +314,7 @@ namespace CyveZo.Fuse.FrameWorkController
             ActiveProduct apConnected = null;
             ActiveProduct apCorrupted = null;
 
-            if (side == EarSide.Right)
+            if (side == EarSide.RIGHT_EAR)
             {
                 apConnected = _Session.ActiveProductRight;
                 apCorrupted = _Session.ActiveProductLeft;
@@ -348,7 +348,7 @@ namespace CyveZo.Fuse.FrameWorkController
 
         private void SetGain(EarSide side, int programIndex, CurveCollection programGains, PowerBands powerBand, SatisfyCurves eCurves = SatisfyCurves.SatisfyMax)
         {
-            if (side == EarSide.Both || side == EarSide.Undefined || programGains == null)
+            if (side == EarSide.BOTH_EARS || side == EarSide.NO_EARS || programGains == null)
             {
                 return;
             }
@@ -392,22 +392,22 @@ namespace CyveZo.Fuse.FrameWorkController
 
         private void UpdateSatisfyProgress(EarSide side)
         {
-            if (side == EarSide.Undefined)
+            if (side == EarSide.NO_EARS)
             {
                 return;
             }
 
-            if (side == EarSide.Both)
+            if (side == EarSide.BOTH_EARS)
             {
-                UpdateSatisfyProgress(EarSide.Right);
-                UpdateSatisfyProgress(EarSide.Left);
+                UpdateSatisfyProgress(EarSide.RIGHT_EAR);
+                UpdateSatisfyProgress(EarSide.LEFT_EAR);
 
                 return;
             }
 
             ActiveProduct apSingle = null;
 
-            if (side == EarSide.Right)
+            if (side == EarSide.RIGHT_EAR)
             {
                 apSingle = _Session.ActiveProductRight;
             }
@@ -445,16 +445,16 @@ namespace CyveZo.Fuse.FrameWorkController
 
                 // Monitoring stays paused for both ears through the whole transfer and is always
                 // resumed in finally, even on failure.
-                PauseCommunicationMonitoring(EarSide.Both);
+                PauseCommunicationMonitoring(EarSide.BOTH_EARS);
 
-                if (side.ContainsSide(EarSide.Right))
+                if (side.ContainsSide(EarSide.RIGHT_EAR))
                 {
-                    SynchronizeDomainToRatatoskInstrument(EarSide.Right);
+                    SynchronizeDomainToRatatoskInstrument(EarSide.RIGHT_EAR);
                 }
 
-                if (side.ContainsSide(EarSide.Left))
+                if (side.ContainsSide(EarSide.LEFT_EAR))
                 {
-                    SynchronizeDomainToRatatoskInstrument(EarSide.Left);
+                    SynchronizeDomainToRatatoskInstrument(EarSide.LEFT_EAR);
                 }
 
                 IE2EService e2eService = new ServiceFactoryBasicImpl(_Session, null).GetE2EService();
@@ -494,7 +494,7 @@ namespace CyveZo.Fuse.FrameWorkController
             finally
             {
                 e.Result = result;
-                ResumeCommunicationMonitoring(EarSide.Both);
+                ResumeCommunicationMonitoring(EarSide.BOTH_EARS);
                 // No need to call SynchronizeTempToInstrumentCompleted. It will be triggered by AsyncManger.RunWorkerAsync
             }
         }
@@ -825,12 +825,12 @@ namespace CyveZo.Fuse.FrameWorkController
 
         private void ResetNonWirelessFlagsForSide(EarSide side, bool value)
         {
-            if (side == EarSide.Right)
+            if (side == EarSide.RIGHT_EAR)
             {
                 _NonWirelessNoPBSupportRight = value;
                 _NonWirelessNoVCSupportRight = value;
             }
-            else if (side == EarSide.Left)
+            else if (side == EarSide.LEFT_EAR)
             {
                 _NonWirelessNoPBSupportLeft = value;
                 _NonWirelessNoVCSupportLeft = value;
@@ -839,11 +839,11 @@ namespace CyveZo.Fuse.FrameWorkController
 
         private void SetNonWirelessNoVCSupport(EarSide side, bool value)
         {
-            if (side == EarSide.Right)
+            if (side == EarSide.RIGHT_EAR)
             {
                 _NonWirelessNoVCSupportRight = value;
             }
-            else if ( side == EarSide.Left)
+            else if ( side == EarSide.LEFT_EAR)
             {
                 _NonWirelessNoVCSupportLeft = value;
             }
@@ -851,11 +851,11 @@ namespace CyveZo.Fuse.FrameWorkController
 
         private void SetNonWirelessNoPBSupport(EarSide side, bool value)
         {
-            if (side == EarSide.Right)
+            if (side == EarSide.RIGHT_EAR)
             {
                 _NonWirelessNoPBSupportRight = value;
             }
-            else if (side == EarSide.Left)
+            else if (side == EarSide.LEFT_EAR)
             {
                 _NonWirelessNoPBSupportLeft = value;
             }

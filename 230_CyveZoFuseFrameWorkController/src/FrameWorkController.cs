@@ -134,7 +134,7 @@ namespace CyveZo.Fuse.FrameWorkController
         /// </summary>
         public event FuseWorkerCompletedEventHandler SatisfyCompletionCheckCompleted;
 
-        private EarSide _SatisfyCompletedSide = EarSide.None;
+        private EarSide _SatisfyCompletedSide = EarSide.NO_EARS;
         public EarSide SatisfyCompletedSide
         {
             get { return _SatisfyCompletedSide; }
@@ -149,7 +149,7 @@ namespace CyveZo.Fuse.FrameWorkController
             CommunicationStatusMessage communicationStatus = CommunicationStatusMessage.Success;
             try
             {
-                _SatisfyCompletedSide = EarSide.None;
+                _SatisfyCompletedSide = EarSide.NO_EARS;
                 //Call the async method to update the progress bar
                 AsyncManager.Run(new DoWorkEventHandler(OnSatisfyCompletionCheck), ProgressChanged, SatisfyCompletionCheckCompleted, side, true);
             }
@@ -170,7 +170,7 @@ namespace CyveZo.Fuse.FrameWorkController
         {
             try
             {
-                if (side == EarSide.Both || side == EarSide.None)
+                if (side == EarSide.BOTH_EARS || side == EarSide.NO_EARS)
                 {
                     throw new Exception("Only single Side is allowed with SetADLProgressProperties");
                 }
@@ -202,7 +202,7 @@ namespace CyveZo.Fuse.FrameWorkController
         {
             try
             {
-                if (side == EarSide.Both || side == EarSide.None)
+                if (side == EarSide.BOTH_EARS || side == EarSide.NO_EARS)
                 {
                     throw new Exception("Only single Side is allowed with CommitSatisfyProgress");
                 }
@@ -273,7 +273,7 @@ namespace CyveZo.Fuse.FrameWorkController
             {
                 // satisfyUseSessionSide may be None, meaning no session side; Both is rejected
                 // because it cannot match a single ear.
-                if (side == EarSide.Both || side == EarSide.None || satisfyUseSessionSide == EarSide.Both)
+                if (side == EarSide.BOTH_EARS || side == EarSide.NO_EARS || satisfyUseSessionSide == EarSide.BOTH_EARS)
                 {
                     throw new Exception("Invalid EarSide value");
                 }
@@ -355,7 +355,7 @@ namespace CyveZo.Fuse.FrameWorkController
 
         private bool IsSatisfyComplete(EarSide side)
         {
-            if (side == EarSide.Both || side == EarSide.None)
+            if (side == EarSide.BOTH_EARS || side == EarSide.NO_EARS)
             {
                 throw new Exception("Only single Side is allowed");
             }
@@ -386,19 +386,19 @@ namespace CyveZo.Fuse.FrameWorkController
                 int i = 0;
                 string progressMessage = String.Empty;
 
-                if (side == EarSide.Left || side == EarSide.Both)
+                if (side == EarSide.LEFT_EAR || side == EarSide.BOTH_EARS)
                 {
-                    progressMessage = String.Format(GetStringValueByID("4072"), GetEarSideString(EarSide.Left));
+                    progressMessage = String.Format(GetStringValueByID("4072"), GetEarSideString(EarSide.LEFT_EAR));
                     Common.AsyncManager.UpdateProgress(i++, maxSteps, progressMessage);
                     // Once any side completes, retVal stays true; a later side that is not
                     // complete does not reset it to false.
-                    retVal = DoSatisfyCompletionCheck(EarSide.Left) ? true : retVal;
+                    retVal = DoSatisfyCompletionCheck(EarSide.LEFT_EAR) ? true : retVal;
                 }
-                if (side == EarSide.Right || side == EarSide.Both)
+                if (side == EarSide.RIGHT_EAR || side == EarSide.BOTH_EARS)
                 {
-                    progressMessage = String.Format(GetStringValueByID("4072"), GetEarSideString(EarSide.Right));
+                    progressMessage = String.Format(GetStringValueByID("4072"), GetEarSideString(EarSide.RIGHT_EAR));
                     Common.AsyncManager.UpdateProgress(i++, maxSteps, progressMessage);
-                    retVal = DoSatisfyCompletionCheck(EarSide.Right) ? true : retVal;
+                    retVal = DoSatisfyCompletionCheck(EarSide.RIGHT_EAR) ? true : retVal;
                 }
                 // Forces the bar to 100 percent even when a single side was checked, using the
                 // last side's message.
@@ -421,7 +421,7 @@ namespace CyveZo.Fuse.FrameWorkController
         {
             try
             {
-                if (side == EarSide.Both || side == EarSide.None)
+                if (side == EarSide.BOTH_EARS || side == EarSide.NO_EARS)
                 {
                     throw new Exception("Only single Side is allowed");
                 }
@@ -452,7 +452,7 @@ namespace CyveZo.Fuse.FrameWorkController
                     // First completed side is recorded as that side; a second completion on the
                     // same check turns it into Both. Reset to None at the start of
                     // SatisfyCompletionCheck, so it only reflects the latest run.
-                    _SatisfyCompletedSide = (_SatisfyCompletedSide == EarSide.None) ? side : EarSide.Both;
+                    _SatisfyCompletedSide = (_SatisfyCompletedSide == EarSide.NO_EARS) ? side : EarSide.BOTH_EARS;
                     return true;
                 }
             }
@@ -573,7 +573,7 @@ namespace CyveZo.Fuse.FrameWorkController
         private void ClearPairing(EarSide side)
         {
             // Single ears only; ClearPairing() calls this once per side.
-            if (side == EarSide.Both || side == EarSide.None)
+            if (side == EarSide.BOTH_EARS || side == EarSide.NO_EARS)
                 return;
 
             ActiveProduct ap = _Session.GetActiveProduct(side);
@@ -593,8 +593,8 @@ namespace CyveZo.Fuse.FrameWorkController
                 return;
             try
             {
-                ClearPairing(EarSide.Right);
-                ClearPairing(EarSide.Left);
+                ClearPairing(EarSide.RIGHT_EAR);
+                ClearPairing(EarSide.LEFT_EAR);
             }
             catch (Exception ex)
             {

@@ -797,7 +797,7 @@ namespace CyveZo.Fuse.FrameWorkController
             bool ret = false;
             // Both and None never count as BLE, because only a single ear has an instrument
             // object.
-            if (side != EarSide.Both && side != EarSide.None)
+            if (side != EarSide.BOTH_EARS && side != EarSide.NO_EARS)
             {
                 IRatatoskProduct instrumentObjcet = GetInstrumentObject(side);
                 if (instrumentObjcet != null)

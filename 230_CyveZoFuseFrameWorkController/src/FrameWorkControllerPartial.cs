@@ -271,7 +271,7 @@ namespace CyveZo.Fuse.FrameWorkController
                 string reponseCurveIdentifier;
                 switch (eCurves)
                 {
-                        case SatisfyCurves.Default:
+                        case SatisfyCurves.Start:
                         reponseCurveIdentifier = "InitialResponseCurve";
                         break;
                         case SatisfyCurves.Current:
@@ -391,7 +391,7 @@ namespace CyveZo.Fuse.FrameWorkController
                     string readCompressorIdentifier;
                     string compressorIdentifier;
 
-                    if (eCurves == SatisfyCurves.Default)
+                    if (eCurves == SatisfyCurves.Start)
                     {
                         readCompressorIdentifier = "ReadInitialCompressorGain";
                         compressorIdentifier = "InitialCompressorGain";
@@ -447,7 +447,7 @@ namespace CyveZo.Fuse.FrameWorkController
             if (programCommunication != null)
             {
                 string compressorIdentifier = "CompressorGain";
-                if (eCurves == SatisfyCurves.Default)
+                if (eCurves == SatisfyCurves.Start)
                 {
                     compressorIdentifier = "InitialCompressorGain";
                 }
@@ -574,7 +574,7 @@ namespace CyveZo.Fuse.FrameWorkController
                 GetDomainProgram(side, programIndex);
             if (program != null)
             {
-                if (eCurves == SatisfyCurves.Default)
+                if (eCurves == SatisfyCurves.Start)
                 {
                     // Start gains that change also refresh the satisfy current gains, since those
                     // depend on the start gains.
@@ -632,7 +632,7 @@ namespace CyveZo.Fuse.FrameWorkController
             else
             {
                 string compressorIdentifier;
-                if (eCurves == SatisfyCurves.Default)
+                if (eCurves == SatisfyCurves.Start)
                 {
                     compressorIdentifier = "InitialCompressorGain";
                 }
@@ -668,7 +668,7 @@ namespace CyveZo.Fuse.FrameWorkController
 
         private void RefreshSatisfyStartGains(CurveCollection newGains, IRatatoskProgram programCommunication, Program program)
         {
-            CurveCollection readActualGains = GetActualGains(programCommunication, newGains, SatisfyCurves.Default);
+            CurveCollection readActualGains = GetActualGains(programCommunication, newGains, SatisfyCurves.Start);
             if (program.SatisfyStartGains.Equals(readActualGains) == false)
             {
                 program.SatisfyStartGains = readActualGains;

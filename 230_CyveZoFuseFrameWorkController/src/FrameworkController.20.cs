@@ -58,7 +58,7 @@ namespace CyveZo.Fuse.FrameWorkController
         private CurveCollection GetOffsetedAudiogramCurves(EarSide side, bool isReset)
         {
             // Curves exist only for a single ear, so NONE and BOTH return null.
-            if (side == EarSide.NONE || side == EarSide.BOTH)
+            if (side == EarSide.NO_EARS || side == EarSide.BOTH)
             {
                 return null;
             }
@@ -147,7 +147,7 @@ namespace CyveZo.Fuse.FrameWorkController
         {
 
             // Only a single ear has its own curves, so NONE and BOTH return null.
-            if (side == EarSide.NONE || side == EarSide.BOTH)
+            if (side == EarSide.NO_EARS || side == EarSide.BOTH)
             {
                 return null;
             }

@@ -66,13 +66,13 @@ namespace CyveZo.Fuse.Hosts
             var returnValue = new ObservableCollection<AudiogramData>();
             if (_RightAudiogram != null)
             {
-                var data = _RightAudiogram.CreateAudiogramData(EarSide.Right);
+                var data = _RightAudiogram.CreateAudiogramData(EarSide.RIGHT_EAR);
                 returnValue.Add(data);
             }
 
             if (_LeftAudiogram != null)
             {
-                var data = _LeftAudiogram.CreateAudiogramData( EarSide.Left);
+                var data = _LeftAudiogram.CreateAudiogramData( EarSide.LEFT_EAR);
                 returnValue.Add(data);
             }
 

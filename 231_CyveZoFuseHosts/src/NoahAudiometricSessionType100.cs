@@ -33,8 +33,8 @@ namespace CyveZo.Fuse.Hosts
             {
                 _TAudioSession = byteArray.ToTAudioSession100();
 
-                Audiogram leftAudiogram = new Audiogram(EarSide.Left);
-                Audiogram rightAudiogram = new Audiogram(EarSide.Right);
+                Audiogram leftAudiogram = new Audiogram(EarSide.LEFT_EAR);
+                Audiogram rightAudiogram = new Audiogram(EarSide.RIGHT_EAR);
 
                 // Read the Tone Audiogram
                 GetToneAudiograms(ref leftAudiogram, ref rightAudiogram);
@@ -148,7 +148,7 @@ namespace CyveZo.Fuse.Hosts
                     continue;
                 }
 
-                curve.Type = CurveTypes.MostComfortable;
+                curve.Type = CurveTypes.MCL;
 
                 switch (transducer)
                 {
@@ -190,7 +190,7 @@ namespace CyveZo.Fuse.Hosts
                     continue;
                 }
 
-                curve.Type = CurveTypes.LoudnessDiscomfort;
+                curve.Type = CurveTypes.LDL;
                 switch (transducer)
                 {
                     case TSignalOutput.so_ACL:

@@ -35,8 +35,8 @@ namespace CyveZo.Fuse.Hosts
             {
                 _TAudioSession = byteArray.ToTAudioSession200();
 
-                Audiogram leftAudiogram = new Audiogram(EarSide.Left);
-                Audiogram rightAudiogram = new Audiogram(EarSide.Right);
+                Audiogram leftAudiogram = new Audiogram(EarSide.LEFT_EAR);
+                Audiogram rightAudiogram = new Audiogram(EarSide.RIGHT_EAR);
 
                 // Read the Tone Audiogram
                 GetToneAudiograms(ref leftAudiogram, ref rightAudiogram);
@@ -172,7 +172,7 @@ namespace CyveZo.Fuse.Hosts
                     continue;
                 }
 
-                curve.Type = CurveTypes.MostComfortable;
+                curve.Type = CurveTypes.MCL;
 
                 // Free-field, air and insert outputs all provide the comfortable level for their
                 // ear.
@@ -232,13 +232,13 @@ namespace CyveZo.Fuse.Hosts
                         }
                         else
                         {
-                            curve.Type = CurveTypes.LoudnessDiscomfort;
+                            curve.Type = CurveTypes.LDL;
                             leftAudiogram.SetConventionalLDLCurve(curve);
                         }
                         break;
                     case TSignalOutput.so_FFL:
                     case TSignalOutput.so_ACL:
-                        curve.Type = CurveTypes.LoudnessDiscomfort;
+                        curve.Type = CurveTypes.LDL;
                         leftAudiogram.SetConventionalLDLCurve(curve);
                         break;
                     case TSignalOutput.so_IPR:
@@ -249,13 +249,13 @@ namespace CyveZo.Fuse.Hosts
                         }
                         else
                         {
-                            curve.Type = CurveTypes.LoudnessDiscomfort;
+                            curve.Type = CurveTypes.LDL;
                             rightAudiogram.SetConventionalLDLCurve(curve);
                         }
                         break;
                     case TSignalOutput.so_FFR:
                     case TSignalOutput.so_ACR:
-                        curve.Type = CurveTypes.LoudnessDiscomfort;
+                        curve.Type = CurveTypes.LDL;
                         rightAudiogram.SetConventionalLDLCurve(curve);
                         break;
                     default:

@@ -217,7 +217,7 @@ namespace CyveZo.Fuse.Hosts
                 return false;
             }
 
-            if (!SaveSelectionData(EarSide.Left))
+            if (!SaveSelectionData(EarSide.LEFT_EAR))
             {
                 return false;
             }
@@ -227,7 +227,7 @@ namespace CyveZo.Fuse.Hosts
                 return false;
             }
 
-            if (!SaveSelectionData(EarSide.Right))
+            if (!SaveSelectionData(EarSide.RIGHT_EAR))
             {
                 return false;
             }
@@ -284,8 +284,8 @@ namespace CyveZo.Fuse.Hosts
                     ? _LatestOtherActionDate : DateTime.MinValue;
 
                 var fittingAudiograms = new List<Audiogram>();
-                AddFittingDataAudiogram(EarSide.Left, ref fittingAudiograms, latestActionDate);
-                AddFittingDataAudiogram(EarSide.Right, ref fittingAudiograms, latestActionDate);
+                AddFittingDataAudiogram(EarSide.LEFT_EAR, ref fittingAudiograms, latestActionDate);
+                AddFittingDataAudiogram(EarSide.RIGHT_EAR, ref fittingAudiograms, latestActionDate);
 
                 ReconsileAudiograms(fittingAudiograms, noahAudiograms);
             } 
@@ -518,7 +518,7 @@ namespace CyveZo.Fuse.Hosts
 
         private void LoadRealEarMeasurementData(ref List<RealEarMeasurementData> remData, EarSide side)
         {
-            var remAction = side == EarSide.Right ? _REMDataR : _REMDataL;
+            var remAction = side == EarSide.RIGHT_EAR ? _REMDataR : _REMDataL;
 
             if (null != remAction)
             {
@@ -547,8 +547,8 @@ namespace CyveZo.Fuse.Hosts
         {
             var remData = new List<RealEarMeasurementData>();
             ReadREMData();
-            LoadRealEarMeasurementData(ref remData, EarSide.Left);
-            LoadRealEarMeasurementData(ref remData, EarSide.Right);
+            LoadRealEarMeasurementData(ref remData, EarSide.LEFT_EAR);
+            LoadRealEarMeasurementData(ref remData, EarSide.RIGHT_EAR);
 
             return remData;
         }
@@ -615,10 +615,10 @@ namespace CyveZo.Fuse.Hosts
                         action.ActionGroup = _TimeStampSave;
                         action.CreateDate = _TimeStampSave;
                         action.LastModifiedDate = _TimeStampSave;
-                        action.DataType.Code = es == EarSide.Left ? (short)NoahStorageIndex.LeftSelection : (short)NoahStorageIndex.RightSelection;
+                        action.DataType.Code = es == EarSide.LEFT_EAR ? (short)NoahStorageIndex.LeftSelection : (short)NoahStorageIndex.RightSelection;
                         action.DataType.Format = (short)100;
 
-                        var earSide = es == EarSide.Left ? _StringServiceManager.GetStringValueByID(LeftEar)
+                        var earSide = es == EarSide.LEFT_EAR ? _StringServiceManager.GetStringValueByID(LeftEar)
                             : _StringServiceManager.GetStringValueByID(RightEar);
                         action.Description = string.Format(_StringServiceManager.GetStringValueByID(NOAH_SELECTION_ACTION_DESC_STRING),
                             _Brand, ap.ProductStore.ProductName, earSide);
@@ -714,14 +714,14 @@ namespace CyveZo.Fuse.Hosts
                 if (hosttype == HostObjectTypes.LeftProduct)
                 {
                     action.DataType.Code = (int)NoahStorageIndex.LeftProductData;
-                    string pName = GetProductNameForFitting(EarSide.Left);
+                    string pName = GetProductNameForFitting(EarSide.LEFT_EAR);
                     action.Description = string.Format("{0} {1} {2}", _Brand, _StringServiceManager.GetString("3410"), pName);
                 }
 
                 if (hosttype == HostObjectTypes.RightProduct)
                 {
                     action.DataType.Code = (int)NoahStorageIndex.RightProductData;
-                    string pName = GetProductNameForFitting(EarSide.Right);
+                    string pName = GetProductNameForFitting(EarSide.RIGHT_EAR);
                     action.Description = string.Format("{0} {1} {2}", _Brand, _StringServiceManager.GetString("3411"), pName);
                 }
 
@@ -1161,7 +1161,7 @@ namespace CyveZo.Fuse.Hosts
                 {
                     SetRemProperties(side, left, top, right, bottom);
                                       
-                    _Session.RemState = side == EarSide.Left ? RemStates.LeftAvailable : RemStates.RightAvailable;
+                    _Session.RemState = side == EarSide.LEFT_EAR ? RemStates.LeftAvailable : RemStates.RightAvailable;
 
                     return true;
                 }
@@ -1268,13 +1268,13 @@ namespace CyveZo.Fuse.Hosts
                     GNZalrivioConstants.TIGCurveTypeCode EarType;
                     switch (side)
                     {
-                        case EarSide.Left:
+                        case EarSide.LEFT_EAR:
                             EarType = GNZalrivioConstants.TIGCurveTypeCode.CurveTypeCode_REUR_L;
                             break;
-                        case EarSide.Right:
+                        case EarSide.RIGHT_EAR:
                             EarType = GNZalrivioConstants.TIGCurveTypeCode.CurveTypeCode_REUR_R;
                             break;
-                        case EarSide.Binaural:
+                        case EarSide.BOTH_EARS:
                             EarType = GNZalrivioConstants.TIGCurveTypeCode.CurveTypeCode_BOTHEARS;
                             break;
                         default:
@@ -1385,7 +1385,7 @@ namespace CyveZo.Fuse.Hosts
         /// </summary>
         public bool SaveRemAction(CurveCollection REMCurves, EarSide Side, int ModuleId)
         {
-            if (Side == EarSide.Left || Side == EarSide.Right)
+            if (Side == EarSide.LEFT_EAR || Side == EarSide.RIGHT_EAR)
             {
                 _REMModuleId = ModuleId;
                 if (null != REMCurves)
@@ -1426,12 +1426,12 @@ namespace CyveZo.Fuse.Hosts
                         action.ActionGroup = timestamp;
                         action.CreateDate = timestamp;
                         action.LastModifiedDate = timestamp;
-                        action.DataType.Code = Side == EarSide.Left ? (short)NoahStorageIndex.RemData : (short)NoahStorageIndex.RemDataRight;
+                        action.DataType.Code = Side == EarSide.LEFT_EAR ? (short)NoahStorageIndex.RemData : (short)NoahStorageIndex.RemDataRight;
                         // REM actions use format 200 and write to separate left and right storage
                         // codes, matching what ReadREMData reads back.
                         action.DataType.Format = (short)200;
                         
-                        var sideString = Side == EarSide.Left ? _StringServiceManager.GetStringValueByID(Left_Ear) : _StringServiceManager.GetStringValueByID(Right_Ear);
+                        var sideString = Side == EarSide.LEFT_EAR ? _StringServiceManager.GetStringValueByID(Left_Ear) : _StringServiceManager.GetStringValueByID(Right_Ear);
 
                         action.Description = string.Format("{0} - {1}", _StringServiceManager.GetString(NOAH_REM_ACTION_DESC_STRING), sideString);
                         action.PublicData = ba;

@@ -72,7 +72,7 @@ namespace CyveZo.Fuse.Hosts
         /// </summary>
         private void InitAuricalPlus(CurveCollection REMCurves)
         {
-            if (_Side == EarSide.Left || _Side == EarSide.Right)
+            if (_Side == EarSide.LEFT_EAR || _Side == EarSide.RIGHT_EAR)
             {
                 if (REMCurves != null)
                 {
@@ -92,7 +92,7 @@ namespace CyveZo.Fuse.Hosts
                             _REURMeasCond.Measurement = TMeasurement_REM.meas_UnAided;
                             // The device type code depends only on the ear: 3 for left and 4 for
                             // right.
-                            _REURMeasCond.DevTypeCode = _Side == EarSide.Left ? (short)0x0003 : (short)0x0004;
+                            _REURMeasCond.DevTypeCode = _Side == EarSide.LEFT_EAR ? (short)0x0003 : (short)0x0004;
                             _REURMeasCond.SignalType = TSignalType_REM.st_SpeechNoise;
                             _REURMeasCond.SignalOutput = TSignalOutput_REM.so_FF;
                             // Levels are stored as shorts in tenths of a dB, so an input of 65 dB
@@ -111,7 +111,7 @@ namespace CyveZo.Fuse.Hosts
                             REIRMeasCond.ManufCode = ManufCode;
                             REIRMeasCond.MeasMode = TMeasMode_REM.mm_FFT;
                             REIRMeasCond.Measurement = TMeasurement_REM.meas_InsertGain_C;
-                            REIRMeasCond.DevTypeCode = _Side == EarSide.Left ? (short)0x0003 : (short)0x0004;
+                            REIRMeasCond.DevTypeCode = _Side == EarSide.LEFT_EAR ? (short)0x0003 : (short)0x0004;
                             REIRMeasCond.SignalType = TSignalType_REM.st_SpeechNoise;
                             REIRMeasCond.SignalOutput = TSignalOutput_REM.so_FF;
                             REIRMeasCond.SignalLevel = (short)(Curve.GetInputLevel() * 10);
@@ -126,7 +126,7 @@ namespace CyveZo.Fuse.Hosts
                             // TGT curve's input level is applied to every target slot.
                             _TargetCond.ManufCode = ManufCode;
                             _TargetCond.CouplerType = TCouplerType_REM.ct_RealEar;
-                            _TargetCond.DevTypeCode = _Side == EarSide.Left ? (short)0x0003 : (short)0x0004;
+                            _TargetCond.DevTypeCode = _Side == EarSide.LEFT_EAR ? (short)0x0003 : (short)0x0004;
                             _TargetCond.SignalLevel = (short)(Curve.GetInputLevel() * 10);
                             _TargetCond.HIType = THIType_REM.hit_BTE;
                             _TargetCond.FittingRule = TFittingRule_REM.fr_User1;

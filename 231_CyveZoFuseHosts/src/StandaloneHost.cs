@@ -464,13 +464,13 @@ namespace CyveZo.Fuse.Hosts
                 //  storageItem.DisplayString is a field that can be used to hold human-readable infomation
                 //  to be used by an external application
                 //  this is optional
-                //  HostObjectTypes.FittingData_Left ==> instrumentProductSide = EarSide.Left
-                //  HostObjectTypes.FittingData_Right ==> instrumentProductSide = EarSide.Right
+                //  HostObjectTypes.FittingData_Left ==> instrumentProductSide = EarSide.LEFT_EAR
+                //  HostObjectTypes.FittingData_Right ==> instrumentProductSide = EarSide.RIGHT_EAR
                 #endregion
 
                 if (hosttype == HostObjectTypes.FittingData_Left)
                 {
-                    var instrumentProductName = GetProductNameForFitting(EarSide.Left);
+                    var instrumentProductName = GetProductNameForFitting(EarSide.LEFT_EAR);
                     if (!string.IsNullOrEmpty(instrumentProductName))
                     {
                         existingItem.DisplayString = string.Format("{0} {1} {2}",
@@ -479,7 +479,7 @@ namespace CyveZo.Fuse.Hosts
                 }
                 if (hosttype == HostObjectTypes.FittingData_Right)
                 {
-                    var instrumentProductName = GetProductNameForFitting(EarSide.Right);
+                    var instrumentProductName = GetProductNameForFitting(EarSide.RIGHT_EAR);
                     if (!string.IsNullOrEmpty(instrumentProductName))
                     {
                         existingItem.DisplayString = string.Format("{0} {1} {2}",
@@ -533,7 +533,7 @@ namespace CyveZo.Fuse.Hosts
         {
             bool retVal = false;
 
-            if (!ShouldSaveAudiogram(EarSide.Left) && !ShouldSaveAudiogram(EarSide.Right))
+            if (!ShouldSaveAudiogram(EarSide.LEFT_EAR) && !ShouldSaveAudiogram(EarSide.RIGHT_EAR))
                 return true;
 
             try
@@ -592,8 +592,8 @@ namespace CyveZo.Fuse.Hosts
                 #endregion create a new audiogram
 
                 //  save the audiograms from fuse to the patient audiogram
-                var left = _Session.Audiograms[EarSide.Left]; // host Left
-                var right = _Session.Audiograms[EarSide.Right]; // host right
+                var left = _Session.Audiograms[EarSide.LEFT_EAR]; // host Left
+                var right = _Session.Audiograms[EarSide.RIGHT_EAR]; // host right
 
                 if ((left != null) || (right != null))
                 {
@@ -604,14 +604,14 @@ namespace CyveZo.Fuse.Hosts
                         // Changing CreationDate on the live session audiograms before cloning
                         // means the clones, which become _PreviousAudiograms, carry the same date.
                         left.CreationDate = timestamp;
-                        var leftClone = this.GetSessionAudiogramClone(EarSide.Left);
+                        var leftClone = this.GetSessionAudiogramClone(EarSide.LEFT_EAR);
                         audList.Add(leftClone);
                     }
                     if (right != null)
                     {
                         right.CreationDate = timestamp;
 
-                        var rightClone = this.GetSessionAudiogramClone(EarSide.Right);
+                        var rightClone = this.GetSessionAudiogramClone(EarSide.RIGHT_EAR);
                         audList.Add(rightClone);
                     }
 
@@ -634,7 +634,7 @@ namespace CyveZo.Fuse.Hosts
 
         private Audiogram GetSessionAudiogramClone(EarSide side)
         {
-            if (side == EarSide.Both || side == EarSide.None)
+            if (side == EarSide.BOTH_EARS || side == EarSide.NO_EARS)
                 throw new InvalidOperationException("StandAloneHost.GetSessionAudiogramClone: Only handles calls to left or right");
             var aud = ((DomainBase)_Session.Audiograms[side]).Clone() as Audiogram;
             if (aud == null)
@@ -689,8 +689,8 @@ namespace CyveZo.Fuse.Hosts
             if (_Patient.CurrentAudiogram == null)
                 throw new NullReferenceException("Patient audiogram cannot be null!");
 
-            var l = audiograms.FirstOrDefault(p => p.EarSide == EarSide.Left);
-            var r = audiograms.FirstOrDefault(p => p.EarSide == EarSide.Right);
+            var l = audiograms.FirstOrDefault(p => p.EarSide == EarSide.LEFT_EAR);
+            var r = audiograms.FirstOrDefault(p => p.EarSide == EarSide.RIGHT_EAR);
 
             //  clear any existing curves and start fresh
             ((SAAudiogram)_Patient.CurrentAudiogram).Curves.Clear();
@@ -794,22 +794,22 @@ namespace CyveZo.Fuse.Hosts
                 return null;
 
             var retAudiograms = new List<Audiogram>();
-            var l = new Audiogram(EarSide.Left);  // ConventionalData
+            var l = new Audiogram(EarSide.LEFT_EAR);  // ConventionalData
             l.CreationDate = saAudiogram.CreateDate.Value;
-            var r = new Audiogram(EarSide.Right);
+            var r = new Audiogram(EarSide.RIGHT_EAR);
             r.CreationDate = saAudiogram.CreateDate.Value;
-            var lWC = saAudiogram.GetCurve(CurveTypes.AirConduction, EarSide.Left);
-            var lWCInSitu = saAudiogram.GetCurve(CurveTypes.InSituAirConduction, EarSide.Left);
-            var lBC = saAudiogram.GetCurve(CurveTypes.BoneConduction, EarSide.Left);
-            var lLDL = saAudiogram.GetCurve(CurveTypes.LDL, EarSide.Left);
-            var lLDLInSitu = saAudiogram.GetCurve(CurveTypes.InSituUCL, EarSide.Left);
-            var lMCL = saAudiogram.GetCurve(CurveTypes.MCL, EarSide.Left);
-            var rWC = saAudiogram.GetCurve(CurveTypes.AirConduction, EarSide.Right);
-            var rWCInSitu = saAudiogram.GetCurve(CurveTypes.InSituAirConduction, EarSide.Right);
-            var rBC = saAudiogram.GetCurve(CurveTypes.BoneConduction, EarSide.Right);
-            var rLDL = saAudiogram.GetCurve(CurveTypes.LDL, EarSide.Right);
-            var rLDLInSitu = saAudiogram.GetCurve(CurveTypes.InSituUCL, EarSide.Right);
-            var rMCL = saAudiogram.GetCurve(CurveTypes.MCL, EarSide.Right);
+            var lWC = saAudiogram.GetCurve(CurveTypes.AirConduction, EarSide.LEFT_EAR);
+            var lWCInSitu = saAudiogram.GetCurve(CurveTypes.InSituAirConduction, EarSide.LEFT_EAR);
+            var lBC = saAudiogram.GetCurve(CurveTypes.BoneConduction, EarSide.LEFT_EAR);
+            var lLDL = saAudiogram.GetCurve(CurveTypes.LDL, EarSide.LEFT_EAR);
+            var lLDLInSitu = saAudiogram.GetCurve(CurveTypes.InSituUCL, EarSide.LEFT_EAR);
+            var lMCL = saAudiogram.GetCurve(CurveTypes.MCL, EarSide.LEFT_EAR);
+            var rWC = saAudiogram.GetCurve(CurveTypes.AirConduction, EarSide.RIGHT_EAR);
+            var rWCInSitu = saAudiogram.GetCurve(CurveTypes.InSituAirConduction, EarSide.RIGHT_EAR);
+            var rBC = saAudiogram.GetCurve(CurveTypes.BoneConduction, EarSide.RIGHT_EAR);
+            var rLDL = saAudiogram.GetCurve(CurveTypes.LDL, EarSide.RIGHT_EAR);
+            var rLDLInSitu = saAudiogram.GetCurve(CurveTypes.InSituUCL, EarSide.RIGHT_EAR);
+            var rMCL = saAudiogram.GetCurve(CurveTypes.MCL, EarSide.RIGHT_EAR);
 
             if (lWC != null)
             {

@@ -31,13 +31,13 @@ namespace CyveZo.Fuse.Hosts.Common
             if (dateTime == DateTime.MinValue)
                 return false;
 
-            if (Session.Instance.Audiograms[EarSide.Right] != null)
-                if (Session.Instance.Audiograms[EarSide.Right].CreationDate != DateTime.MinValue)
-                    return dateTime >= Session.Instance.Audiograms[EarSide.Right].CreationDate;
+            if (Session.Instance.Audiograms[EarSide.RIGHT_EAR] != null)
+                if (Session.Instance.Audiograms[EarSide.RIGHT_EAR].CreationDate != DateTime.MinValue)
+                    return dateTime >= Session.Instance.Audiograms[EarSide.RIGHT_EAR].CreationDate;
 
-            if (Session.Instance.Audiograms[EarSide.Left] != null)
-                if (Session.Instance.Audiograms[EarSide.Left].CreationDate != DateTime.MinValue)
-                    return dateTime >= Session.Instance.Audiograms[EarSide.Left].CreationDate;
+            if (Session.Instance.Audiograms[EarSide.LEFT_EAR] != null)
+                if (Session.Instance.Audiograms[EarSide.LEFT_EAR].CreationDate != DateTime.MinValue)
+                    return dateTime >= Session.Instance.Audiograms[EarSide.LEFT_EAR].CreationDate;
 
             return true;
         }
@@ -143,9 +143,9 @@ namespace CyveZo.Fuse.Hosts.Common
 
                         // add completed audiogram to ear pairs
                         Session.Instance.NoahAudiograms.Add(ear, newAudiogram);
-                        if (ear == EarSide.Right)
+                        if (ear == EarSide.RIGHT_EAR)
                             Session.Instance.ShouldShowNoahAudiogramRight = true;
-                        else if (ear == EarSide.Left)
+                        else if (ear == EarSide.LEFT_EAR)
                             Session.Instance.ShouldShowNoahAudiogramLeft = true;
                     } // newAudiogram 
                 }// Noahaudigram
@@ -454,8 +454,8 @@ namespace CyveZo.Fuse.Hosts.Common
                 return;
             }
 
-            Audiogram audinPrivateRight = Session.Instance.Audiograms[EarSide.Right];
-            Audiogram audinPrivateLeft = Session.Instance.Audiograms[EarSide.Left];
+            Audiogram audinPrivateRight = Session.Instance.Audiograms[EarSide.RIGHT_EAR];
+            Audiogram audinPrivateLeft = Session.Instance.Audiograms[EarSide.LEFT_EAR];
 
             if (audinPrivateRight != null)
             {
@@ -714,21 +714,21 @@ namespace CyveZo.Fuse.Hosts.Common
 
                 if (loudnessDiscomfortData != null)
                 {
-                    SysCurve curve = new SysCurve(CurveTypes.LoudnessDiscomfort);
+                    SysCurve curve = new SysCurve(CurveTypes.LDL);
                     LoadPoints(curve, loudnessDiscomfortData);
                     audiogram.SetConventionalLDLCurve(curve);
                 }
 
                 if (inSitueLoudnessDiscomfortData != null)
                 {
-                    SysCurve curve = new SysCurve(CurveTypes.LoudnessDiscomfortInSitu);
+                    SysCurve curve = new SysCurve(CurveTypes.InSituUCL);
                     LoadPoints(curve, inSitueLoudnessDiscomfortData);
                     audiogram.SetInSituLDLCurve(curve);
                 }
 
                 if (mostComfortableData != null)
                 {
-                    SysCurve curve = new SysCurve(CurveTypes.MostComfortable);
+                    SysCurve curve = new SysCurve(CurveTypes.MCL);
                     LoadPoints(curve, mostComfortableData);
                     audiogram.MostComfortable = curve;
                 }

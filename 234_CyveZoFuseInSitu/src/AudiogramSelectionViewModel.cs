@@ -306,7 +306,7 @@ namespace CyveZo.Fuse.InSitu
         /// </summary>
         private static bool HasCurveChoices(EarSide side)
         {
-            if (EarSide.BOTH_EARS == side || side == EarSide.NONE)
+            if (EarSide.BOTH_EARS == side || side == EarSide.NO_EARS)
             {
                 throw new ArgumentException("This method only works for EarSide.RIGHT_EAR or EarSide.LEFT_EAR.");
             }
@@ -322,7 +322,7 @@ namespace CyveZo.Fuse.InSitu
         /// </summary>
         public static SysCurve GetConventionalCurve(EarSide side)
         {
-            if (side == EarSide.NONE || EarSide.BOTH_EARS == side)
+            if (side == EarSide.NO_EARS || EarSide.BOTH_EARS == side)
             {
                 return null;
             }
@@ -338,7 +338,7 @@ namespace CyveZo.Fuse.InSitu
 
         public static SysCurve GetInSituACCurve(EarSide side)
         {
-            if (side == EarSide.NONE || EarSide.BOTH_EARS == side)
+            if (side == EarSide.NO_EARS || EarSide.BOTH_EARS == side)
             {
                 return null;
             }

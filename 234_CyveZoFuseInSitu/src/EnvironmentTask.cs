@@ -203,7 +203,7 @@ namespace CyveZo.Fuse.InSitu
             IActiveProduct product = null;
             switch (side)
             {
-                case EarSide.Right:
+                case EarSide.RIGHT_EAR:
                     product = _RightProduct;
                     // The feature is checked again here, so a side without ambient-noise support
                     // keeps a null program and is never read.
@@ -212,16 +212,16 @@ namespace CyveZo.Fuse.InSitu
                         _RightProgram = new AmbientNoiseProgram(product);
                     }
                     break;
-                case EarSide.Left:
+                case EarSide.LEFT_EAR:
                     product = _LeftProduct;
                     if (product != null && product.GetFeatures("AmbientNoise").Count() > 0)
                     {
                         _LeftProgram = new AmbientNoiseProgram(product);
                     }
                     break;
-                case EarSide.Both:
-                    InitializeProgram(EarSide.Right);
-                    InitializeProgram(EarSide.Left);
+                case EarSide.BOTH_EARS:
+                    InitializeProgram(EarSide.RIGHT_EAR);
+                    InitializeProgram(EarSide.LEFT_EAR);
                     break;
             }
         }
@@ -237,7 +237,7 @@ namespace CyveZo.Fuse.InSitu
             try
             {
                 // Any side other than Right, including Both and None, reads the left program.
-                if (_SideToRead == EarSide.Right)
+                if (_SideToRead == EarSide.RIGHT_EAR)
                 {
                     program = _RightProgram;
                 }
@@ -257,8 +257,8 @@ namespace CyveZo.Fuse.InSitu
                 }
                 // This alternates between sides. If the other side has no program, the read stays
                 // on the current side.
-                EarSide nextSideToRead = _SideToRead == EarSide.Right ? EarSide.Left : EarSide.Right;
-                if (nextSideToRead == EarSide.Right)
+                EarSide nextSideToRead = _SideToRead == EarSide.RIGHT_EAR ? EarSide.LEFT_EAR : EarSide.RIGHT_EAR;
+                if (nextSideToRead == EarSide.RIGHT_EAR)
                 {
                     if (_RightProgram != null)
                     {
@@ -266,10 +266,10 @@ namespace CyveZo.Fuse.InSitu
                     }
                     else
                     {
-                        _SideToRead = EarSide.Left;
+                        _SideToRead = EarSide.LEFT_EAR;
                     }
                 }
-                if (nextSideToRead == EarSide.Left)
+                if (nextSideToRead == EarSide.LEFT_EAR)
                 {
                     if (_LeftProgram != null)
                     {
@@ -277,7 +277,7 @@ namespace CyveZo.Fuse.InSitu
                     }
                     else
                     {
-                        _SideToRead = EarSide.Right;
+                        _SideToRead = EarSide.RIGHT_EAR;
                     }
                 }
                 result = CommunicationStatusMessage.Success;
@@ -378,16 +378,16 @@ namespace CyveZo.Fuse.InSitu
                     // The timer is stopped while work is done on the tick, so slow device setup
                     // cannot cause overlapping ticks.
                     this._Timer.Stop();
-                    InitializeProgram(EarSide.Both);
+                    InitializeProgram(EarSide.BOTH_EARS);
                     if (_RightProgram != null)
                     {
                         // Reading starts on the right side when it has a program, otherwise on the
                         // left.
-                        _SideToRead = EarSide.Right;
+                        _SideToRead = EarSide.RIGHT_EAR;
                     }
                     else
                     {
-                        _SideToRead = EarSide.Left;
+                        _SideToRead = EarSide.LEFT_EAR;
                     }
                     _NormalizedNoise = new NormalizedAmbientNoise();
                     _Start = DateTime.Now;
@@ -461,7 +461,7 @@ namespace CyveZo.Fuse.InSitu
         /// <summary>
         /// This value is overwritten in OnInitializePrograms before the first read.
         /// </summary>
-        private EarSide _SideToRead = EarSide.Right;
+        private EarSide _SideToRead = EarSide.RIGHT_EAR;
         private DateTime _Start = DateTime.MinValue;
         #endregion VARIABLES:
 

@@ -333,14 +333,14 @@ namespace CyveZo.Fuse.InSitu
             // right ear.
             switch (side)
             {
-                case EarSide.None:
-                case EarSide.Binaural:
+                case EarSide.NO_EARS:
+                case EarSide.BOTH_EARS:
                     return null;
 
-                case EarSide.Left:
+                case EarSide.LEFT_EAR:
                     return this._ViewModel.LeftChartData;
 
-                case EarSide.Right:
+                case EarSide.RIGHT_EAR:
                 default:
                     return this._ViewModel.RightChartData;
             }

@@ -397,8 +397,8 @@ namespace CyveZo.Fuse.InSitu
 
         private void InitializeOptionsList()
         {
-            InitializeOptionsList(EarSide.Right);
-            InitializeOptionsList(EarSide.Left);
+            InitializeOptionsList(EarSide.RIGHT_EAR);
+            InitializeOptionsList(EarSide.LEFT_EAR);
         }
 
         private void InitializeDesignFields()
@@ -414,12 +414,12 @@ namespace CyveZo.Fuse.InSitu
         private void InitializeOptionsList(EarSide side)
         {
             // Only a single ear has its own option list, so Binaural and None are ignored.
-            if (EarSide.Binaural == side || side == EarSide.None)
+            if (EarSide.BOTH_EARS == side || side == EarSide.NO_EARS)
             {
                 return;
             }
 
-            ObservableCollection<ImportThresholdsOptionItem> options = EarSide.Right == side ? this.RightOptions : this.LeftOptions;
+            ObservableCollection<ImportThresholdsOptionItem> options = EarSide.RIGHT_EAR == side ? this.RightOptions : this.LeftOptions;
             // The list is rebuilt from scratch on each call, so repeated calls do not duplicate
             // options.
             options.Clear();
@@ -436,11 +436,11 @@ namespace CyveZo.Fuse.InSitu
             // therefore defaults to an import source if one exists.
             if (insituEnabled)
             {
-                if (side == EarSide.Left && _LeftEarWorkingInsituCurve.AssignedFrequencies.Count > 0)
+                if (side == EarSide.LEFT_EAR && _LeftEarWorkingInsituCurve.AssignedFrequencies.Count > 0)
                 {
                     options.Add(new ImportThresholdsOptionItem(this.GetString(RunTimeStringIDs.NoAudiogram), ImportThresholdsOptions.None));
                 }
-                if(side == EarSide.Right && _RightEarWorkingInsituCurve.AssignedFrequencies.Count > 0)
+                if(side == EarSide.RIGHT_EAR && _RightEarWorkingInsituCurve.AssignedFrequencies.Count > 0)
                 {
                     options.Add(new ImportThresholdsOptionItem(this.GetString(RunTimeStringIDs.NoAudiogram), ImportThresholdsOptions.None));
                 }
@@ -465,13 +465,13 @@ namespace CyveZo.Fuse.InSitu
             // untouched, so they stay null and false on the first build.
             if (options.Count > 0)
             {
-                if (EarSide.Right == side)
+                if (EarSide.RIGHT_EAR == side)
                 {
                     this.SelectedRightOption = options[0];
                     this.RightOptionsEnabled = options.Count > 1;
                 }
 
-                if (EarSide.Left == side)
+                if (EarSide.LEFT_EAR == side)
                 {
                     this.SelectedLeftOption = options[0];
                     this.LeftOptionsEnabled = options.Count > 1;
@@ -502,11 +502,11 @@ namespace CyveZo.Fuse.InSitu
 
         private void GetCurves()
         {
-            LeftEarConventionalCurve = GetConventionalCurve(EarSide.Left);
-            LeftEarInsituCurve = GetInSituACCurve(EarSide.Left);
+            LeftEarConventionalCurve = GetConventionalCurve(EarSide.LEFT_EAR);
+            LeftEarInsituCurve = GetInSituACCurve(EarSide.LEFT_EAR);
 
-            RightEarConventionalCurve = GetConventionalCurve(EarSide.Right);
-            RightEarInsituCurve = GetInSituACCurve(EarSide.Right);
+            RightEarConventionalCurve = GetConventionalCurve(EarSide.RIGHT_EAR);
+            RightEarInsituCurve = GetInSituACCurve(EarSide.RIGHT_EAR);
         }
 
         /// <summary>
@@ -517,10 +517,10 @@ namespace CyveZo.Fuse.InSitu
         /// </summary>
         private bool AreSameAudiogramCurves(EarSide side, SysCurve curve)
         {
-            if (curve == null || side == EarSide.Binaural || side == EarSide.None)
+            if (curve == null || side == EarSide.BOTH_EARS || side == EarSide.NO_EARS)
                 return false;
 
-            SysCurve workingInsitu = (side == EarSide.Left) ? _LeftEarWorkingInsituCurve : _RightEarWorkingInsituCurve;
+            SysCurve workingInsitu = (side == EarSide.LEFT_EAR) ? _LeftEarWorkingInsituCurve : _RightEarWorkingInsituCurve;
             if (workingInsitu == null)
                 return false;
 
@@ -546,7 +546,7 @@ namespace CyveZo.Fuse.InSitu
         /// </summary>
         public static SysCurve GetConventionalCurve(EarSide side)
         {
-            if (side == EarSide.None || EarSide.Binaural == side)
+            if (side == EarSide.NO_EARS || EarSide.BOTH_EARS == side)
                 return null;
 
             Audiogram ag = Session.Instance.Audiograms[side];
@@ -558,7 +558,7 @@ namespace CyveZo.Fuse.InSitu
 
         public static SysCurve GetInSituACCurve(EarSide side)
         {
-            if (side == EarSide.None || EarSide.Binaural == side)
+            if (side == EarSide.NO_EARS || EarSide.BOTH_EARS == side)
                 return null;
 
             Audiogram ag = Session.Instance.Audiograms[side];
@@ -610,7 +610,7 @@ namespace CyveZo.Fuse.InSitu
             switch (SelectedRightOption.Option)
             {
                 case ImportThresholdsOptions.Conventional:
-                    curve = GetConventionalCurve(EarSide.Right);
+                    curve = GetConventionalCurve(EarSide.RIGHT_EAR);
                     if (curve != null)
                     {
                         foreach (var frequency in curve.AssignedFrequencies)
@@ -624,7 +624,7 @@ namespace CyveZo.Fuse.InSitu
 
                     break;
                 case ImportThresholdsOptions.PreviousInSitu:
-                    curve = GetInSituACCurve(EarSide.Right);
+                    curve = GetInSituACCurve(EarSide.RIGHT_EAR);
                     if (curve != null)
                     {
                         foreach (var frequency in curve.AssignedFrequencies)
@@ -659,7 +659,7 @@ namespace CyveZo.Fuse.InSitu
             switch (SelectedLeftOption.Option)
             {
                 case ImportThresholdsOptions.Conventional:
-                    curve = GetConventionalCurve(EarSide.Left);
+                    curve = GetConventionalCurve(EarSide.LEFT_EAR);
                     if (curve != null)
                     {
                         foreach (var frequency in curve.AssignedFrequencies)
@@ -673,7 +673,7 @@ namespace CyveZo.Fuse.InSitu
 
                     break;
                 case ImportThresholdsOptions.PreviousInSitu:
-                    curve = GetInSituACCurve(EarSide.Left);
+                    curve = GetInSituACCurve(EarSide.LEFT_EAR);
                     if (curve != null)
                     {
                         foreach (var frequency in curve.AssignedFrequencies)

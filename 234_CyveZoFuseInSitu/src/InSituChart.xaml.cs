@@ -76,7 +76,7 @@ namespace CyveZo.Fuse.InSitu
             get { return (EarSide)base.GetValue(InSituChart.ChartEarSideProperty); }
             set { base.SetValue(InSituChart.ChartEarSideProperty, value); }
         }
-        public static readonly DependencyProperty ChartEarSideProperty = DependencyProperty.Register("ChartEarSide", typeof(EarSide), typeof(InSituChart), new FrameworkPropertyMetadata(EarSide.Both, new PropertyChangedCallback(InSituChart.OnDependencyPropertyChanged)));
+        public static readonly DependencyProperty ChartEarSideProperty = DependencyProperty.Register("ChartEarSide", typeof(EarSide), typeof(InSituChart), new FrameworkPropertyMetadata(EarSide.BOTH_EARS, new PropertyChangedCallback(InSituChart.OnDependencyPropertyChanged)));
 
         public bool DisplayTextArea
         {
@@ -936,7 +936,7 @@ namespace CyveZo.Fuse.InSitu
 
             if (this.DisplayInSituACCurve == true)
             {
-                DataTemplate insituIcon = ChartEarSide == EarSide.Left ?
+                DataTemplate insituIcon = ChartEarSide == EarSide.LEFT_EAR ?
                     this.TryFindResource("InsituAudiogramLeftLegendIcon") as DataTemplate :
                     this.TryFindResource("InsituAudiogramRightLegendIcon") as DataTemplate;
 
@@ -952,7 +952,7 @@ namespace CyveZo.Fuse.InSitu
 
             if (this.DisplayConventionalACCurve == true)
             {
-                DataTemplate conventionalIcon = ChartEarSide == EarSide.Left ?
+                DataTemplate conventionalIcon = ChartEarSide == EarSide.LEFT_EAR ?
                     this.TryFindResource("ConventAudiogramLeftLegendIcon") as DataTemplate :
                     this.TryFindResource("ConventAudiogramRightLegendIcon") as DataTemplate;
 

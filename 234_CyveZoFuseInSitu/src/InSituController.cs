@@ -28,7 +28,7 @@ namespace CyveZo.Fuse.InSitu
             if (null == strSvcMgr)          { throw new ArgumentNullException("IStringServiceManager"); }
             // One ear only, because frequencies and level limits come from the product active on
             // that side.
-            if ((EarSide.Both == side) || (EarSide.None == side)) { throw new ArgumentException(string.Format("{0} is not a valid value for the 'side' parameter.", side)); }
+            if ((EarSide.BOTH_EARS == side) || (EarSide.NO_EARS == side)) { throw new ArgumentException(string.Format("{0} is not a valid value for the 'side' parameter.", side)); }
 
             _Program   = program;
             _Session   = session;

@@ -1206,7 +1206,7 @@ namespace CyveZo.Fuse.InSitu
         /// </summary>
         private void CreateInSituProgram(EarSide side)
         {
-            if (side == EarSide.Both || side == EarSide.Multiple)
+            if (side == EarSide.BOTH_EARS || side == EarSide.Multiple)
                 return;
 
             ActiveProduct ap = side == EarSide.LeftEar ? _Session.ActiveProductLeft : _Session.ActiveProductRight;
@@ -1276,7 +1276,7 @@ namespace CyveZo.Fuse.InSitu
         /// </summary>
         public void DestroyInSituProgram(EarSide side)
         {
-            if (side == EarSide.Both || side == EarSide.Multiple)
+            if (side == EarSide.BOTH_EARS || side == EarSide.Multiple)
                 return;
 
             IInSituCommunication program = GetProgram(side);
@@ -1297,7 +1297,7 @@ namespace CyveZo.Fuse.InSitu
 
         private void GetTestableFrequencies(EarSide side)
         {
-            if (side == EarSide.Both || side == EarSide.Multiple)
+            if (side == EarSide.BOTH_EARS || side == EarSide.Multiple)
                 return;
 
             IInSituController controller = GetController(side);
@@ -1373,7 +1373,7 @@ namespace CyveZo.Fuse.InSitu
         /// </summary>
         private InSituChartData GetChartData(EarSide side)
         {
-            if (side == EarSide.Both || side == EarSide.Multiple)
+            if (side == EarSide.BOTH_EARS || side == EarSide.Multiple)
                 return null;
 
             return side == EarSide.LeftEar ? LeftChartData : RightChartData;
@@ -1381,7 +1381,7 @@ namespace CyveZo.Fuse.InSitu
 
         private IInSituController GetController(EarSide side)
         {
-            if (side == EarSide.Both || side == EarSide.Multiple)
+            if (side == EarSide.BOTH_EARS || side == EarSide.Multiple)
                 return null;
 
             return side == EarSide.LeftEar ? _LeftController : _RightController;
@@ -1390,7 +1390,7 @@ namespace CyveZo.Fuse.InSitu
 
         private IInSituCommunication GetProgram(EarSide side)
         {
-            if (side == EarSide.Both || side == EarSide.Multiple)
+            if (side == EarSide.BOTH_EARS || side == EarSide.Multiple)
                 return null;
 
             return side == EarSide.LeftEar ? LeftProgram : RightProgram;
@@ -1407,7 +1407,7 @@ namespace CyveZo.Fuse.InSitu
         /// </summary>
         private void ChangeSide(EarSide side)
         {
-            if (side == EarSide.Both || side == EarSide.Multiple)
+            if (side == EarSide.BOTH_EARS || side == EarSide.Multiple)
                 return;
 
             // Only two ears are handled, so the previous side is always the opposite of the new
@@ -1617,7 +1617,7 @@ namespace CyveZo.Fuse.InSitu
             if (curve == null)
                 return;
 
-            if (EarSide.Both == side || EarSide.Multiple == side)
+            if (EarSide.BOTH_EARS == side || EarSide.Multiple == side)
                 return;
 
             InSituChartData chartData = GetChartData(side);

@@ -50,8 +50,8 @@ namespace CyveZo.Fuse.InSitu
             this.State = TaskStates.Running;
             this.Result = null;
             // Each side is judged on its own, and a side with no date never warns.
-            bool buildUp_L = this.IsBuildUpPossible(EarSide.Left);
-            bool buildUp_R = this.IsBuildUpPossible(EarSide.Right);
+            bool buildUp_L = this.IsBuildUpPossible(EarSide.LEFT_EAR);
+            bool buildUp_R = this.IsBuildUpPossible(EarSide.RIGHT_EAR);
             // Both sides old gives the binaural warning, one side gives the monaural warning. If
             // neither side is old, Result stays null.
             if (buildUp_R && buildUp_L)
@@ -108,9 +108,9 @@ namespace CyveZo.Fuse.InSitu
         {
             bool result = false;
             // Only Right or Left are evaluated. Both and None always return false.
-            if (side != EarSide.Both && side != EarSide.None)
+            if (side != EarSide.BOTH_EARS && side != EarSide.NO_EARS)
             {
-                DateTime? age = side == EarSide.Right ? _RightDeviceAge : _LeftDeviceAge;
+                DateTime? age = side == EarSide.RIGHT_EAR ? _RightDeviceAge : _LeftDeviceAge;
                 if (age.HasValue == true)
                 {
                     // More than 730 days, about two years, counts as old. An instrument exactly

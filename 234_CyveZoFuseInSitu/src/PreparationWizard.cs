@@ -372,8 +372,8 @@ namespace CyveZo.Fuse.InSitu
     /// </summary>
     private void InitializeTasks()
     {
-      ActiveProduct activeProductLeft = Session.Instance.GetActiveProduct(EarSide.Left);
-      ActiveProduct activeProductRight = Session.Instance.GetActiveProduct(EarSide.Right);
+      ActiveProduct activeProductLeft = Session.Instance.GetActiveProduct(EarSide.LEFT_EAR);
+      ActiveProduct activeProductRight = Session.Instance.GetActiveProduct(EarSide.RIGHT_EAR);
 
       // Add the tasks.
       List<IPreparationWizardTask> tasks = new List<IPreparationWizardTask>();

@@ -77,7 +77,7 @@ namespace CyveZo.Fuse.Library.RealEarMeasurement
         {
             // Neither ear is never a valid target, so this throws instead of returning null as the
             // missing-services case does.
-            if (earSide == EarSide.None)
+            if (earSide == EarSide.NO_EARS)
             {
                 throw new Exception("Ear side cannot be set to no ears");
             }
@@ -109,7 +109,7 @@ namespace CyveZo.Fuse.Library.RealEarMeasurement
         /// <returns>Returns true if host environment is set correctly, otherwise default is false</returns>
         public bool Initialize(RemDriverType remDriver, EarSide side, ProbeConfiguration probe, OutputPort outputType)
         {
-            if (side == EarSide.None)
+            if (side == EarSide.NO_EARS)
             {
                 throw new Exception("Ear side cannot be set to no ears");
             }

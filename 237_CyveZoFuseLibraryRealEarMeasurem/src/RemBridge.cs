@@ -292,13 +292,13 @@ namespace CyveZo.Fuse.Library.RealEarMeasurement
 
             if (_LeftSaveCurves.Curves.Any() && _RightSaveCurves.Curves.Any())
             {
-                _RemHostNoah.Save(fullCurveCollection, EarSide.Both);
+                _RemHostNoah.Save(fullCurveCollection, EarSide.BOTH_EARS);
             }
             else
             {
-                if (_LeftSaveCurves.Curves.Any()) _RemHostNoah.Save(fullCurveCollection, EarSide.Left);
+                if (_LeftSaveCurves.Curves.Any()) _RemHostNoah.Save(fullCurveCollection, EarSide.LEFT_EAR);
 
-                if (_RightSaveCurves.Curves.Any()) _RemHostNoah.Save(fullCurveCollection, EarSide.Right);
+                if (_RightSaveCurves.Curves.Any()) _RemHostNoah.Save(fullCurveCollection, EarSide.RIGHT_EAR);
             }
 
             // The module is stopped after saving. The result starts as UnspecifiedError and is
@@ -330,10 +330,10 @@ namespace CyveZo.Fuse.Library.RealEarMeasurement
                 {
                     // Without binaural support, a BinauralPair request is measured as LEFT first.
                     // The right ear is run when the left one completes.
-                    if (_EarSide == EarSide.Both && IsBinauralSupported == false)
+                    if (_EarSide == EarSide.BOTH_EARS && IsBinauralSupported == false)
                     {
                         _SimulatingBinaural = true;
-                        _EarSide = EarSide.Left;
+                        _EarSide = EarSide.LEFT_EAR;
                         _BinauralSimulationCompleted = false;
                     }
 
@@ -359,10 +359,10 @@ namespace CyveZo.Fuse.Library.RealEarMeasurement
                 }
                 else
                 {
-                    if (_EarSide == EarSide.Both && IsBinauralSupported == false)
+                    if (_EarSide == EarSide.BOTH_EARS && IsBinauralSupported == false)
                     {
                         _SimulatingBinaural = true;
-                        _EarSide = EarSide.Left;
+                        _EarSide = EarSide.LEFT_EAR;
                     }
 
                     remOperationResult = ExecuteREUG();
@@ -390,10 +390,10 @@ namespace CyveZo.Fuse.Library.RealEarMeasurement
                 }
                 else
                 {
-                    if (_EarSide == EarSide.Both && IsBinauralSupported == false)
+                    if (_EarSide == EarSide.BOTH_EARS && IsBinauralSupported == false)
                     {
                         _SimulatingBinaural = true;
-                        _EarSide = EarSide.Left;
+                        _EarSide = EarSide.LEFT_EAR;
                     }
 
                     remOperationResult = ExecuteAutoRem();
@@ -418,10 +418,10 @@ namespace CyveZo.Fuse.Library.RealEarMeasurement
                 }
                 else
                 {
-                    if (_EarSide == EarSide.Both && IsBinauralSupported == false)
+                    if (_EarSide == EarSide.BOTH_EARS && IsBinauralSupported == false)
                     {
                         _SimulatingBinaural = true;
-                        _EarSide = EarSide.Left;
+                        _EarSide = EarSide.LEFT_EAR;
                     }
 
                     remOperationResult = ExecuteREIG();
@@ -441,12 +441,12 @@ namespace CyveZo.Fuse.Library.RealEarMeasurement
 
             switch (side)
             {
-                case EarSide.Both:
+                case EarSide.BOTH_EARS:
                     break;
-                case EarSide.NONE:
+                case EarSide.NO_EARS:
                     break;
                 default:
-                    var targetCurveCollection = side == EarSide.Left ? _LeftSaveCurves : _RightSaveCurves;
+                    var targetCurveCollection = side == EarSide.LEFT_EAR ? _LeftSaveCurves : _RightSaveCurves;
 
                     if (targetCurveCollection != null && targetCurveCollection.DoCurvesExist(2, 3))
                     {
@@ -553,7 +553,7 @@ namespace CyveZo.Fuse.Library.RealEarMeasurement
             if (curve != null)
                 switch (side)
                 {
-                    case EarSide.Left:
+                    case EarSide.LEFT_EAR:
                         if (_LeftRemProgram != null)
                         {
                             _LeftRemProgram.ApplyResponse(curve);
@@ -561,7 +561,7 @@ namespace CyveZo.Fuse.Library.RealEarMeasurement
                         }
 
                         break;
-                    case EarSide.Right:
+                    case EarSide.RIGHT_EAR:
                         if (_RightRemProgram != null)
                         {
                             _RightRemProgram.ApplyResponse(curve);
@@ -569,7 +569,7 @@ namespace CyveZo.Fuse.Library.RealEarMeasurement
                         }
 
                         break;
-                    case EarSide.Both:
+                    case EarSide.BOTH_EARS:
                         if (_LeftRemProgram != null && _RightRemProgram != null)
                         {
                             _LeftRemProgram.ApplyResponse(curve);
@@ -592,11 +592,11 @@ namespace CyveZo.Fuse.Library.RealEarMeasurement
         /// </summary>
         private void UpdateMeasurement(Measurement measurement)
         {
-            if (_EarSide != EarSide.NONE && measurement != null)
+            if (_EarSide != EarSide.NO_EARS && measurement != null)
             {
                 var determination = DetermineEarSide();
 
-                var curveToUpdate = determination == EarSide.Left ? _RawLeftCurve : _RawRightCurve;
+                var curveToUpdate = determination == EarSide.LEFT_EAR ? _RawLeftCurve : _RawRightCurve;
 
                 PopulateCurveFromMeasurement(measurement, curveToUpdate);
 
@@ -607,19 +607,19 @@ namespace CyveZo.Fuse.Library.RealEarMeasurement
                 if ((_RemState == RemState.AutoRemReiring || _RemState == RemState.Reiring) && curveToUpdate.AssignedFrequencies.Count > 0)
                     switch (determination)
                     {
-                        case EarSide.Left:
+                        case EarSide.LEFT_EAR:
                             curveArmedForSubtraction.Subtract(_LeftSaveCurves[2]);
                             break;
-                        case EarSide.Right:
+                        case EarSide.RIGHT_EAR:
                             curveArmedForSubtraction.Subtract(_RightSaveCurves[2]);
                             break;
                     }
 
-                if (determination == EarSide.Left)
+                if (determination == EarSide.LEFT_EAR)
                 {
                     _LeftWorkingCurve = curveArmedForSubtraction;
                 }
-                else if (determination == EarSide.Right)
+                else if (determination == EarSide.RIGHT_EAR)
                 {
                     _RightWorkingCurve = curveArmedForSubtraction;
                 }
@@ -770,7 +770,7 @@ namespace CyveZo.Fuse.Library.RealEarMeasurement
         /// </summary>
         private void ExecuteBinauralSimulation()
         {
-            _EarSide = EarSide.Right;
+            _EarSide = EarSide.RIGHT_EAR;
 
             switch (_LastRemOperation)
             {
@@ -1082,7 +1082,7 @@ namespace CyveZo.Fuse.Library.RealEarMeasurement
                         if (IsBinauralSupported == true)
                             eventArgs.EarSide = _EarSide;
                         else
-                            eventArgs.EarSide = _RemService.IsLeftSideMeasurement ? EarSide.Left : EarSide.Right;
+                            eventArgs.EarSide = _RemService.IsLeftSideMeasurement ? EarSide.LEFT_EAR : EarSide.RIGHT_EAR;
 
                         ReigDataReady(this, eventArgs);
                     }
@@ -1094,7 +1094,7 @@ namespace CyveZo.Fuse.Library.RealEarMeasurement
                         if (IsBinauralSupported == true)
                             eventArgs.EarSide = _EarSide;
                         else
-                            eventArgs.EarSide = _RemService.IsLeftSideMeasurement ? EarSide.Left : EarSide.Right;
+                            eventArgs.EarSide = _RemService.IsLeftSideMeasurement ? EarSide.LEFT_EAR : EarSide.RIGHT_EAR;
 
                         AutoRemReigDataReady(this, eventArgs);
                     }
@@ -1104,7 +1104,7 @@ namespace CyveZo.Fuse.Library.RealEarMeasurement
                     if (CalibrationDataReady != null)
                     {
                         if (IsBinauralSupported == true)
-                            eventArgs.EarSide = _RemService.IsLeftSideMeasurement ? EarSide.Left : EarSide.Right;
+                            eventArgs.EarSide = _RemService.IsLeftSideMeasurement ? EarSide.LEFT_EAR : EarSide.RIGHT_EAR;
                         else
                             eventArgs.EarSide = _EarSide;
 
@@ -1190,7 +1190,7 @@ namespace CyveZo.Fuse.Library.RealEarMeasurement
 
         private void NotifyRemError(RemState remState, RemOperationResult remResult)
         {
-            if (RemError != null) RemError(this, new RemOperationEventArgs(remState, remResult, EarSide.NONE));
+            if (RemError != null) RemError(this, new RemOperationEventArgs(remState, remResult, EarSide.NO_EARS));
         }
 
         #region Helpers
@@ -1242,7 +1242,7 @@ namespace CyveZo.Fuse.Library.RealEarMeasurement
 
             switch (_EarSide)
             {
-                case EarSide.Left:
+                case EarSide.LEFT_EAR:
                     if (_LeftRemProgram != null)
                     {
                         _LeftRemProgram.ApplyResponse(LeftWorkingCurve);
@@ -1250,7 +1250,7 @@ namespace CyveZo.Fuse.Library.RealEarMeasurement
                     }
 
                     break;
-                case EarSide.Right:
+                case EarSide.RIGHT_EAR:
                     if (_RightRemProgram != null)
                     {
                         _RightRemProgram.ApplyResponse(RightWorkingCurve);
@@ -1258,7 +1258,7 @@ namespace CyveZo.Fuse.Library.RealEarMeasurement
                     }
 
                     break;
-                case EarSide.Both:
+                case EarSide.BOTH_EARS:
                     if (_LeftRemProgram != null && _RightRemProgram != null)
                     {
                         _LeftRemProgram.ApplyResponse(LeftWorkingCurve);
@@ -1284,17 +1284,17 @@ namespace CyveZo.Fuse.Library.RealEarMeasurement
 
             switch (_EarSide)
             {
-                case EarSide.Left:
+                case EarSide.LEFT_EAR:
                     if (_LeftRemProgram != null)
                         IsAcceptableREIRCurve = _LeftRemProgram.IsResponseInRange(LeftWorkingCurve);
 
                     break;
-                case EarSide.Right:
+                case EarSide.RIGHT_EAR:
                     if (_RightRemProgram != null)
                         IsAcceptableREIRCurve = _RightRemProgram.IsResponseInRange(RightWorkingCurve);
 
                     break;
-                case EarSide.Both:
+                case EarSide.BOTH_EARS:
                     if (_LeftRemProgram != null && _RightRemProgram != null)
                         IsAcceptableREIRCurve = _LeftRemProgram.IsResponseInRange(LeftWorkingCurve) &
                                                 _RightRemProgram.IsResponseInRange(RightWorkingCurve);
@@ -1319,7 +1319,7 @@ namespace CyveZo.Fuse.Library.RealEarMeasurement
             {
                 switch (_EarSide)
                 {
-                    case EarSide.Left:
+                    case EarSide.LEFT_EAR:
                         if (_LeftRemProgram != null)
                         {
                             _LeftRemProgram.ResetToInitialGains();
@@ -1328,7 +1328,7 @@ namespace CyveZo.Fuse.Library.RealEarMeasurement
                         }
 
                         break;
-                    case EarSide.Right:
+                    case EarSide.RIGHT_EAR:
                         if (_RightRemProgram != null)
                         {
                             _RightRemProgram.ResetToInitialGains();
@@ -1336,7 +1336,7 @@ namespace CyveZo.Fuse.Library.RealEarMeasurement
                         }
 
                         break;
-                    case EarSide.Both:
+                    case EarSide.BOTH_EARS:
                         if (_LeftRemProgram != null && _RightRemProgram != null)
                         {
                             _LeftRemProgram.ResetToInitialGains();
@@ -1361,10 +1361,10 @@ namespace CyveZo.Fuse.Library.RealEarMeasurement
         /// </summary>
         private EarSide DetermineEarSide()
         {
-            var determinedEarSide = EarSide.NONE;
+            var determinedEarSide = EarSide.NO_EARS;
 
-            if (IsBinauralSupported == true && _OrigEarSide == EarSide.Both)
-                determinedEarSide = _RemService.IsLeftSideMeasurement ? EarSide.Left : EarSide.Right;
+            if (IsBinauralSupported == true && _OrigEarSide == EarSide.BOTH_EARS)
+                determinedEarSide = _RemService.IsLeftSideMeasurement ? EarSide.LEFT_EAR : EarSide.RIGHT_EAR;
             else
                 determinedEarSide = _EarSide;
             return determinedEarSide;
@@ -1415,7 +1415,7 @@ namespace CyveZo.Fuse.Library.RealEarMeasurement
                     ? 2
                     : 3);
 
-            if (_RemState == RemState.Calibrating || _EarSide == EarSide.Left || _EarSide == EarSide.Right)
+            if (_RemState == RemState.Calibrating || _EarSide == EarSide.LEFT_EAR || _EarSide == EarSide.RIGHT_EAR)
                 measurementData = _RemService.GetMeasurementData(mmode);
             else if (_RemService.IsLeftSideMeasurement)
                 measurementData = _RemService.GetLeftMeasurementData(mmode);

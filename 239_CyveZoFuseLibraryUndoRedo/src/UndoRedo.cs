@@ -46,10 +46,6 @@ namespace CyveZo.Fuse.Library.UndoRedo
             /// Identifies that both the Record and the Start/End Transactions are suspended
             /// </summary>
             Suspend,
-            Normal = Create,
-            None = Create,
-            CollapseNestedTransactions = Append,
-            DoOnly = Suspend,
             TransactionOnly,
             UndoOnly
         }

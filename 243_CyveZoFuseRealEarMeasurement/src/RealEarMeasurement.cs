@@ -153,7 +153,7 @@ namespace CyveZo.Fuse.RealEarMeasurement
         {
             if (targetCurve == null || targetCurve.Pairs == null || actualCurve == null || actualCurve.Pairs == null)
             {
-                throw new DFuseException("RemCurveHandler.GetSysCurveOffset: null initialCurve or finalCurve.", ExceptionSeverity.Error);
+                throw new DFuseException("RemCurveHandler.GetSysCurveOffset: null initialCurve or finalCurve.", ExceptionSeverity.Intermediate);
             }
             // The target is cloned so that subtracting the actual curve never changes the caller's
             // target.
@@ -172,7 +172,7 @@ namespace CyveZo.Fuse.RealEarMeasurement
             if (normalizedTargets == null)
             {
                 throw new DFuseException("RemCurveHandler.GetNormalizedTargets: normalizedTargets clone is null",
-                                                                ExceptionSeverity.Error);
+                                                                ExceptionSeverity.Intermediate);
             }
             // Gains are brought within the compression ratio limits on a clone, leaving the
             // display targets as they were.
@@ -185,7 +185,7 @@ namespace CyveZo.Fuse.RealEarMeasurement
             // A delta with fewer than two points is rejected along with null input.
             if (gains == null || curveDelta == null || curveDelta.Pairs.Count < 2)
             {
-                throw new DFuseException("RemCurveHandler.ApplyOffsetToGains: gains or curveDelta is null.", ExceptionSeverity.Error);
+                throw new DFuseException("RemCurveHandler.ApplyOffsetToGains: gains or curveDelta is null.", ExceptionSeverity.Intermediate);
             }
             var outputGains = gains.Clone() as CurveCollection;
             foreach (var curve in outputGains)
@@ -207,7 +207,7 @@ namespace CyveZo.Fuse.RealEarMeasurement
         {
             if (variance == null || variance.Pairs == null)
             {
-                throw new DFuseException("RemCurveHandler.EvaluateCurveResult: variance curve null or empty.", ExceptionSeverity.Error);
+                throw new DFuseException("RemCurveHandler.EvaluateCurveResult: variance curve null or empty.", ExceptionSeverity.Intermediate);
             }
             // An empty Pairs collection passes, because no test frequency is found to fail.
             foreach (var scp in variance.Pairs.Values)
@@ -230,9 +230,9 @@ namespace CyveZo.Fuse.RealEarMeasurement
         public virtual CurveCollection GetRemTargets(EarSide side)
         {
             // Targets are fitted per ear, so a single side is required.
-            if (side == EarSide.None || side == EarSide.Both)
+            if (side == EarSide.NO_EARS || side == EarSide.BOTH_EARS)
             {
-                throw new DFuseException("RemCurveHandler.GetRemTargets: Ear side can't be none or both.", ExceptionSeverity.Error);
+                throw new DFuseException("RemCurveHandler.GetRemTargets: Ear side can't be none or both.", ExceptionSeverity.Intermediate);
             }
             // The level list is copied so the fitting rule manager cannot alter
             // FittingRuleInputLevels.
@@ -308,7 +308,7 @@ namespace CyveZo.Fuse.RealEarMeasurement
             if (!_InstrumentProgram.DoesPropertyExistOnProgram("CompressorGain") ||
                 !_InstrumentProgram.DoesPropertyExistOnProgram("ReadCompressorGain")) 
             {
-                throw new DFuseException("RemProgram.Constructor: Instrument does not support a necessary property", ExceptionSeverity.Error);
+                throw new DFuseException("RemProgram.Constructor: Instrument does not support a necessary property", ExceptionSeverity.Intermediate);
             }
         }
         
@@ -321,7 +321,7 @@ namespace CyveZo.Fuse.RealEarMeasurement
         {
             if (response == null || response.Pairs == null)
             {
-                throw new DFuseException("RemProgram.IsResponseInRange: Response gains or targetsCurve is null", ExceptionSeverity.Error);
+                throw new DFuseException("RemProgram.IsResponseInRange: Response gains or targetsCurve is null", ExceptionSeverity.Intermediate);
             }
 
             Logger.LogDebugData("RemProgram.IsResponseInRange:", false);
@@ -333,7 +333,7 @@ namespace CyveZo.Fuse.RealEarMeasurement
 
             if (variance == null || variance.Pairs == null)
             {
-                throw new DFuseException("RemProgram.IsResponseInRange: variance curve null or empty.", ExceptionSeverity.Error);
+                throw new DFuseException("RemProgram.IsResponseInRange: variance curve null or empty.", ExceptionSeverity.Intermediate);
             }
 
             Logger.LogDebugData("Varainces: " + variance.ToString(), false);
@@ -346,7 +346,7 @@ namespace CyveZo.Fuse.RealEarMeasurement
         {
             if (response == null || response.Pairs == null)
             {
-                throw new DFuseException("RemProgram.IsResponseInRange: Response gains or targetsCurve is null", ExceptionSeverity.Error);
+                throw new DFuseException("RemProgram.IsResponseInRange: Response gains or targetsCurve is null", ExceptionSeverity.Intermediate);
             }
 
             Logger.LogDebugData("RemProgram.ApplyResponse:", false);
@@ -388,7 +388,7 @@ namespace CyveZo.Fuse.RealEarMeasurement
         public SysCurve GetTargetCurve(InputLevels inputLevel)
         {
             SysCurve targetCurve = null;
-            if (_ActiveProduct != null && EarSide != EarSide.None && EarSide != EarSide.Both)
+            if (_ActiveProduct != null && EarSide != EarSide.NO_EARS && EarSide != EarSide.BOTH_EARS)
             {
                 var targets = _CurveHandler.GetRemTargets(EarSide);
                 var curveConfiguration = Domain.Program.GetCurveConfiguration(targets);
@@ -451,7 +451,7 @@ namespace CyveZo.Fuse.RealEarMeasurement
             }
             throw new DFuseException(
                 "RemProgram.GetInstrumentGains: Did not get gains from the instrument.",
-                                            ExceptionSeverity.Error);
+                                            ExceptionSeverity.Intermediate);
         }
 
         private void InitializeCurves(IActiveProduct product)
@@ -467,7 +467,7 @@ namespace CyveZo.Fuse.RealEarMeasurement
             var displayTarget = _SpeechTargets.GetCurveByInputLevel(TestInputLevel);
             if (displayTarget == null)
             {
-                throw new DFuseException("RemProgram.InitializeCurves: system curve can't be null", ExceptionSeverity.Error);
+                throw new DFuseException("RemProgram.InitializeCurves: system curve can't be null", ExceptionSeverity.Intermediate);
             }
             DisplayTarget = displayTarget.Clone();
             var assignedFrequencies = displayTarget.AssignedFrequencies.ToArray();
@@ -482,21 +482,21 @@ namespace CyveZo.Fuse.RealEarMeasurement
             _NormalizedTargets = _CurveHandler.GetNormalizedTargets(targets);
             if (_NormalizedTargets == null)
             {
-                throw new DFuseException("RemProgram.InitializeCurves: Normalized Targets can not be null.", ExceptionSeverity.Error);
+                throw new DFuseException("RemProgram.InitializeCurves: Normalized Targets can not be null.", ExceptionSeverity.Intermediate);
             }
             _NormalizedTarget = _NormalizedTargets.GetCurveByInputLevel(TestInputLevel);
             if (_NormalizedTarget == null)
             {
-                throw new DFuseException("RemProgram.InitializeCurves: Normalized Target SysCurve can not be null.", ExceptionSeverity.Error);
+                throw new DFuseException("RemProgram.InitializeCurves: Normalized Target SysCurve can not be null.", ExceptionSeverity.Intermediate);
             }
             if (_SpeechTargets == null)
             {
-                throw new DFuseException("RemProgram.InitializeCurves: SpeechTargets Targets can not be null.", ExceptionSeverity.Error);
+                throw new DFuseException("RemProgram.InitializeCurves: SpeechTargets Targets can not be null.", ExceptionSeverity.Intermediate);
             }
             _SpeechTarget = _SpeechTargets.GetCurveByInputLevel(TestInputLevel);
             if (_SpeechTarget == null)
             {
-                throw new DFuseException("RemProgram.InitializeCurves: Normalized SpeechTarget SysCurve can not be null.", ExceptionSeverity.Error);
+                throw new DFuseException("RemProgram.InitializeCurves: Normalized SpeechTarget SysCurve can not be null.", ExceptionSeverity.Intermediate);
             }
             // Initial gains are written only after all curves are validated, so a failure above
             // leaves the instrument gains untouched.

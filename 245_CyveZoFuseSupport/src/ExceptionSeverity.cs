@@ -30,12 +30,5 @@ namespace CyveZo.Fuse.Support
 		/// </summary>
 		Warning,
 
-		Info = Negligible,
-		Error = Intermediate,
-		LogicalError = Intermediate,
-		Normal = Intermediate,
-		Major = Critical,
-		Fatal = Critical,
-		FATAL = Critical
 	}
 }

@@ -60,7 +60,7 @@ namespace CyveZo.Fuse.UI.CustomChartBase
 			if(this._UICurve.CurveStroke == null)
 			{
 				polyline.Stroke = ChartSymbols.GetDefaultCurveStroke(this._UICurve.Type,
-					this._UICurve.SoundInputLevel, EarSide.Both);
+					this._UICurve.SoundInputLevel, EarSide.BOTH_EARS);
 				polyline.StrokeThickness = 2;
       }
       else

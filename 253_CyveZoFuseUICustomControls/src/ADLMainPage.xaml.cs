@@ -290,8 +290,8 @@ namespace CyveZo.Fuse.UI.CustomControls
           string side = rb.Tag.ToString();
           // The Tag comes from the parent ItemsControl ("Right" or "Left"). Any other value maps
           // to None and the click is ignored.
-          EarSide esSide = (side== "Right") ? EarSide.RightEar : (side== "Left") ? EarSide.LeftEar : EarSide.None;
-          if (esSide != EarSide.None)
+          EarSide esSide = (side== "Right") ? EarSide.RightEar : (side== "Left") ? EarSide.LeftEar : EarSide.NO_EARS;
+          if (esSide != EarSide.NO_EARS)
           {
             ActiveProduct ap = _Session.GetActiveProduct(esSide);
             if (ap != null)
@@ -349,7 +349,7 @@ namespace CyveZo.Fuse.UI.CustomControls
 		private void HandleCleare2erbuttonclick()
 		{
 
-			ActiveProduct ap = _Session.GetActiveProduct(EarSide.Binaural);
+			ActiveProduct ap = _Session.GetActiveProduct(EarSide.BOTH_EARS);
 			if (ap != null)
 			{
 				Domain.ADL adl = ap.ADL;
@@ -749,7 +749,7 @@ namespace CyveZo.Fuse.UI.CustomControls
       WinADLObservation existingObservation = _lsObservations.Find(p => p.AdlObservation.ID == adlo.ID);
 
 
-      existingObservation.Side = EarSide.Binaural;
+      existingObservation.Side = EarSide.BOTH_EARS;
       existingObservation.OnSide = _StringService.GetString(LocalStrings.BothSide);
 
       List<ADLParameter> lsADLs = new List<ADLParameter>();

@@ -133,10 +133,10 @@ namespace CyveZo.Fuse.UI.CustomControls
 
 
             // Setup the data for the right side summary
-            GetADLData(barChartADLParameterID, EarSide.Right, AvgVolAdjustmentRight, barChartRight, RightSideSummary);
+            GetADLData(barChartADLParameterID, EarSide.RIGHT_EAR, AvgVolAdjustmentRight, barChartRight, RightSideSummary);
 
             // Setup the data for the left side summary
-            GetADLData(barChartADLParameterID, EarSide.Left, AvgVolAdjustmentLeft, barChartLeft, LeftSideSummary);
+            GetADLData(barChartADLParameterID, EarSide.LEFT_EAR, AvgVolAdjustmentLeft, barChartLeft, LeftSideSummary);
         }
 
         /// <summary>

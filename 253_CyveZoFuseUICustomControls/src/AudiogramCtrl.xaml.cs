@@ -457,7 +457,7 @@ namespace CyveZo.Fuse.UI.CustomControls
         /// <summary>Identifies the InputAudiogramEarside dependency property.
         public static readonly DependencyProperty InputAudiogramEarsideProperty =
             DependencyProperty.Register("InputAudiogramEarside", typeof(EarSide), typeof(AudiogramCtrl), 
-            new FrameworkPropertyMetadata(EarSide.Left, OnDependencyPropertyChanged));
+            new FrameworkPropertyMetadata(EarSide.LEFT_EAR, OnDependencyPropertyChanged));
 
         public EarSide InputAudiogramEarside
         {
@@ -860,7 +860,7 @@ namespace CyveZo.Fuse.UI.CustomControls
         /// </summary>
         public void SetCurves(IEnumerable<UICurve> newCurves, bool clearWorkingCurve)
         {
-            SetCurves(newCurves, EarSide.Left, clearWorkingCurve);
+            SetCurves(newCurves, EarSide.LEFT_EAR, clearWorkingCurve);
         }
         
         /// <summary>

@@ -34,7 +34,7 @@ namespace CyveZo.Fuse.UI.CustomControls
             InitializeComponent();
 
             // Default that hides the side label and separator unless the caller picks a side.
-            this.Side = EarSide.None;
+            this.Side = EarSide.NO_EARS;
 
             // Side, Caption and Parameter are read only when the window loads, so they must be set
             // before it is shown; later changes are not applied.
@@ -44,15 +44,15 @@ namespace CyveZo.Fuse.UI.CustomControls
         private void BarChartDialogLoaded(object sender, RoutedEventArgs e)
         {
             closeButton.Content = _ConfigMan.StrServiceManager.GetString(LocalStrings.Close);
-            if (Side == EarSide.Both)
+            if (Side == EarSide.BOTH_EARS)
             {
                 sideText.Content = _ConfigMan.StrServiceManager.GetString(LocalStrings.BothSide);
             }
-            else if (Side == EarSide.Left)
+            else if (Side == EarSide.LEFT_EAR)
             {
                 sideText.Content = _ConfigMan.StrServiceManager.GetString(LocalStrings.LeftSide);
             }
-            else if (Side == EarSide.Right)
+            else if (Side == EarSide.RIGHT_EAR)
             {
                 sideText.Content = _ConfigMan.StrServiceManager.GetString(LocalStrings.RightSide);
             }

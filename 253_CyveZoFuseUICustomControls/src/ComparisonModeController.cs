@@ -127,7 +127,7 @@ namespace CyveZo.Fuse.UI.CustomControls
             // Old feature values are recorded for undo before CopyProgram overwrites the real
             // program, so undo can restore the state before the comparison.
             LeaveComparisonModeForFeatures(normalModeCoupler, true);
-            _ControllerReal.CopyProgram(normalModeCoupler, comparisonModeCoupler, EarSide.Both);
+            _ControllerReal.CopyProgram(normalModeCoupler, comparisonModeCoupler, EarSide.BOTH_EARS);
         }
 
         private void RecordOldValue(Feature feature)
@@ -186,12 +186,12 @@ namespace CyveZo.Fuse.UI.CustomControls
         /// Both ears are handled by calling once per side; Both and None are never passed to
         /// GetActiveProduct.
         /// </summary>
-        private void PrepareInitFreeForVirtualMode(EarSide side = EarSide.Both)
+        private void PrepareInitFreeForVirtualMode(EarSide side = EarSide.BOTH_EARS)
         {
-            if (side == EarSide.Both)
+            if (side == EarSide.BOTH_EARS)
             {
-                PrepareInitFreeForVirtualMode(EarSide.Left);
-                PrepareInitFreeForVirtualMode(EarSide.Right);
+                PrepareInitFreeForVirtualMode(EarSide.LEFT_EAR);
+                PrepareInitFreeForVirtualMode(EarSide.RIGHT_EAR);
             }
             else
             {
@@ -207,12 +207,12 @@ namespace CyveZo.Fuse.UI.CustomControls
             }
         }
 
-        private void LeaveComparisonModeForFeatures(ProgramCoupler normalModeCoupler, bool isSaved, EarSide side = EarSide.Both)
+        private void LeaveComparisonModeForFeatures(ProgramCoupler normalModeCoupler, bool isSaved, EarSide side = EarSide.BOTH_EARS)
         {
-            if (side == EarSide.Both)
+            if (side == EarSide.BOTH_EARS)
             {
-                LeaveComparisonModeForFeatures(normalModeCoupler, isSaved, EarSide.Left);
-                LeaveComparisonModeForFeatures(normalModeCoupler, isSaved, EarSide.Right);
+                LeaveComparisonModeForFeatures(normalModeCoupler, isSaved, EarSide.LEFT_EAR);
+                LeaveComparisonModeForFeatures(normalModeCoupler, isSaved, EarSide.RIGHT_EAR);
             }
             else
             {
@@ -278,8 +278,8 @@ namespace CyveZo.Fuse.UI.CustomControls
                 isBinaural = environments.Count() == BINAURAL_COUNT;
                 if (isBinaural)
                 {
-                    isRightNonTop = IsNonTop(EarSide.Right);
-                    isLeftNonTop = IsNonTop(EarSide.Left);
+                    isRightNonTop = IsNonTop(EarSide.RIGHT_EAR);
+                    isLeftNonTop = IsNonTop(EarSide.LEFT_EAR);
                 }
 
                 //data fetching process
@@ -290,11 +290,11 @@ namespace CyveZo.Fuse.UI.CustomControls
                         Feature f = envt.Features["AdaptiveDirectionality"];
                         if (f != null && f.Values != null && f.Values.ContainsKey("SoftSwitching"))
                         {
-                            if (f.Side == EarSide.Right)
+                            if (f.Side == EarSide.RIGHT_EAR)
                             {
                                 sendingValueRight = f.Values["SoftSwitching"] as FeatureValue;
                             }
-                            else if (f.Side == EarSide.Left)
+                            else if (f.Side == EarSide.LEFT_EAR)
                             {
                                 sendingValueLeft = f.Values["SoftSwitching"] as FeatureValue;
                             }
@@ -377,7 +377,7 @@ namespace CyveZo.Fuse.UI.CustomControls
             const int TopValue = 3;
             bool isNonTopFitting = false;
 
-            ActiveProduct activeProd = ((side == EarSide.Left) ? _Session.ActiveProductLeft : _Session.ActiveProductRight);
+            ActiveProduct activeProd = ((side == EarSide.LEFT_EAR) ? _Session.ActiveProductLeft : _Session.ActiveProductRight);
             if (activeProd.ProductStore != null && ((TopValue & activeProd.ProductStore.lPP) == 0))
             {
                 isNonTopFitting = true;
@@ -474,12 +474,12 @@ namespace CyveZo.Fuse.UI.CustomControls
         private Features GetFeaturesFromCoupler(ProgramCoupler coupler, EarSide side)
         {
             // Works per ear only; Both or None gives null.
-            if (coupler == null || side == EarSide.Both || side == EarSide.None)
+            if (coupler == null || side == EarSide.BOTH_EARS || side == EarSide.NO_EARS)
             {
                 return null;
             }
 
-            ProgramSlot slot = side == EarSide.Left ? coupler.LeftSlot : coupler.RightSlot;
+            ProgramSlot slot = side == EarSide.LEFT_EAR ? coupler.LeftSlot : coupler.RightSlot;
             if (slot != null && slot.CurrentEnvironment != null && slot.CurrentEnvironment.Features != null)
             {
                 return slot.CurrentEnvironment.Features;
@@ -492,7 +492,7 @@ namespace CyveZo.Fuse.UI.CustomControls
         {
             // Returns null when the virtual controller is not set, for Both or None, or when no
             // coupler is active.
-            if (_ControllerVirtual == null || _ControllerVirtual.Couplers == null || side == EarSide.Both || side == EarSide.None)
+            if (_ControllerVirtual == null || _ControllerVirtual.Couplers == null || side == EarSide.BOTH_EARS || side == EarSide.NO_EARS)
             {
                 return null;
             }
@@ -503,7 +503,7 @@ namespace CyveZo.Fuse.UI.CustomControls
                 return null;
             }
 
-            ProgramSlot slot = side == EarSide.Left ? coupler.LeftSlot : coupler.RightSlot;
+            ProgramSlot slot = side == EarSide.LEFT_EAR ? coupler.LeftSlot : coupler.RightSlot;
             if (slot != null && slot.CurrentEnvironment != null && slot.CurrentEnvironment.Features != null
                 && slot.CurrentEnvironment.Features.ContainsKey(featureID))
             {

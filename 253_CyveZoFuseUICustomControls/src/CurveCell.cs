@@ -114,7 +114,7 @@ namespace CyveZo.Fuse.UI.CustomControls
         {
             this.IsEnabled = true;
             this.DisplayType = typeof(int);
-            this.CellInputLevel = InputLevels.Soft;
+            this.CellInputLevel = InputLevels.DB50;
             this.CellCurveType = CurveTypes.Gain;
         }
 

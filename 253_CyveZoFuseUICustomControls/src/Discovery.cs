@@ -67,11 +67,11 @@ namespace CyveZo.Fuse.UI.CustomControls
             {
                 case PairedState.PairedLeft:
                     {
-                        return EarSide.Left;
+                        return EarSide.LEFT_EAR;
                     }
                 case PairedState.PairedRight:
                     {
-                        return EarSide.Right;
+                        return EarSide.RIGHT_EAR;
                     }
                 // Any paired state other than left or right, including unpaired, is reported as
                 // both ears.

@@ -51,8 +51,8 @@ namespace CyveZo.Fuse.UI.CustomControls
 
             if (DoesProductSupportLEDPlayback())
             {
-                var leftSideEnabled = _FeatureService.GetFeatureValue<bool>("Os.IsLedPlayerEnabled", EarSide.Left);
-                var rightSideEnabled = _FeatureService.GetFeatureValue<bool>("Os.IsLedPlayerEnabled", EarSide.Right);
+                var leftSideEnabled = _FeatureService.GetFeatureValue<bool>("Os.IsLedPlayerEnabled", EarSide.LEFT_EAR);
+                var rightSideEnabled = _FeatureService.GetFeatureValue<bool>("Os.IsLedPlayerEnabled", EarSide.RIGHT_EAR);
 
                 if (leftSideEnabled || rightSideEnabled)
                 {
@@ -70,8 +70,8 @@ namespace CyveZo.Fuse.UI.CustomControls
         public bool DoesProductSupportLEDPlayback()
         {
             // The product supports LED playback if either ear side makes the feature available.
-            return _FeatureService.IsFeatureAvailable("Os.IsLedPlayerEnabled", EarSide.Left) ||
-                _FeatureService.IsFeatureAvailable("Os.IsLedPlayerEnabled", EarSide.Right);
+            return _FeatureService.IsFeatureAvailable("Os.IsLedPlayerEnabled", EarSide.LEFT_EAR) ||
+                _FeatureService.IsFeatureAvailable("Os.IsLedPlayerEnabled", EarSide.RIGHT_EAR);
         }
 
         #endregion

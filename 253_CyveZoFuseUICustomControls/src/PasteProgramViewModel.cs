@@ -213,9 +213,9 @@ namespace CyveZo.Fuse.UI.CustomControls
 				this.PreventNonDaiAfterDai();
 
 			// Initialize Commands
-			this.PasteRightOnlyCommand = new DelegateCommand(o => DoPaste(EarSide.Right), o => this.CanRightOnly);
-			this.PasteBothCommand = new DelegateCommand(o => DoPaste(EarSide.Both), o => this.CanBothEars);
-			this.PasteLeftOnlyCommand = new DelegateCommand(o => DoPaste(EarSide.Left), o => this.CanLeftOnly);
+			this.PasteRightOnlyCommand = new DelegateCommand(o => DoPaste(EarSide.RIGHT_EAR), o => this.CanRightOnly);
+			this.PasteBothCommand = new DelegateCommand(o => DoPaste(EarSide.BOTH_EARS), o => this.CanBothEars);
+			this.PasteLeftOnlyCommand = new DelegateCommand(o => DoPaste(EarSide.LEFT_EAR), o => this.CanLeftOnly);
 			this.CloseDialogCommand = new DelegateCommand(o => this.PerformCancel(), o => this.CanCancel);
 
 			// The source label is the location reference followed by the program name. The target
@@ -257,14 +257,14 @@ namespace CyveZo.Fuse.UI.CustomControls
 			bool hasLeftSlot = _TargetProgramCoupler.LeftSlot != null;
 			// Order - 1 is the slot just ahead of the target. A side without a slot counts as
 			// having no DAI before it.
-			bool hasDaiRight = hasRightSlot && _TargetProgramCoupler.RightSlot.IsPreviousProgramDAI(_Session.GetActiveProduct(EarSide.Right), _TargetProgramCoupler.Order - 1);
-			bool hasDaiLeft = hasLeftSlot && _TargetProgramCoupler.LeftSlot.IsPreviousProgramDAI(_Session.GetActiveProduct(EarSide.Left), _TargetProgramCoupler.Order - 1);
+			bool hasDaiRight = hasRightSlot && _TargetProgramCoupler.RightSlot.IsPreviousProgramDAI(_Session.GetActiveProduct(EarSide.RIGHT_EAR), _TargetProgramCoupler.Order - 1);
+			bool hasDaiLeft = hasLeftSlot && _TargetProgramCoupler.LeftSlot.IsPreviousProgramDAI(_Session.GetActiveProduct(EarSide.LEFT_EAR), _TargetProgramCoupler.Order - 1);
 
 			// Now this may need to be a None DAI is after a DAI condition, which presents a problem
 			if ((hasDaiRight || hasDaiLeft) && (_SourceProgramCoupler.Order < _TargetProgramCoupler.Order && hasDaiLeft || hasDaiRight))
 			{
-				bool canSupportDaiRight = _ProgramCouplerController.CanSupportDAI(_SourceProgramCoupler, EarSide.Right);
-				bool canSupportDaiLeft = _ProgramCouplerController.CanSupportDAI(_SourceProgramCoupler, EarSide.Left);
+				bool canSupportDaiRight = _ProgramCouplerController.CanSupportDAI(_SourceProgramCoupler, EarSide.RIGHT_EAR);
+				bool canSupportDaiLeft = _ProgramCouplerController.CanSupportDAI(_SourceProgramCoupler, EarSide.LEFT_EAR);
 
 				// A DAI on both sides only blocks the paste when the source can support DAI on
 				// neither ear. Then all three choices are disabled.
@@ -350,11 +350,11 @@ namespace CyveZo.Fuse.UI.CustomControls
 		private bool ConfirmChangeToEnvironment(EarSide side)
 		{
 			// Only a single ear is valid here, because the prompt names one side.
-			if (side == EarSide.Both || side == EarSide.NoSide)
+			if (side == EarSide.BOTH_EARS || side == EarSide.NO_EARS)
 				throw new InvalidEnumArgumentException("You must pass only right / left ear side");
 
 			string sideName = "2328";
-			if (side == EarSide.Right)
+			if (side == EarSide.RIGHT_EAR)
 				sideName = "2329";
 
 			// Returns true only when the user presses OK. Any other button cancels the paste.
@@ -373,7 +373,7 @@ namespace CyveZo.Fuse.UI.CustomControls
 		private void DoPaste(EarSide sideToCopy)
 		{
 			// NoSide is ignored silently, with no prompt and no progress.
-			if (sideToCopy == EarSide.NoSide)
+			if (sideToCopy == EarSide.NO_EARS)
 				return;
 
 			if (!ConfirmPaste(sideToCopy))
@@ -407,7 +407,7 @@ namespace CyveZo.Fuse.UI.CustomControls
 		{
 			// The environment prompt applies only to single-side pastes. A paste to both ears
 			// never asks.
-			if (sideToCopy == EarSide.Left || sideToCopy == EarSide.Right)
+			if (sideToCopy == EarSide.LEFT_EAR || sideToCopy == EarSide.RIGHT_EAR)
 			{
 				IProgramSlot otherTargetSlot = this.GetOtherTargetSlot(sideToCopy);
 
@@ -432,11 +432,11 @@ namespace CyveZo.Fuse.UI.CustomControls
 
 		private IProgramSlot GetOtherTargetSlot(EarSide side)
 		{
-			if (side == EarSide.Both || side == EarSide.NoSide)
+			if (side == EarSide.BOTH_EARS || side == EarSide.NO_EARS)
 				throw new InvalidEnumArgumentException("You must pass only right / left ear side");
 
 			// Returns the slot of the other ear, which may be null.
-			if (side == EarSide.Left)
+			if (side == EarSide.LEFT_EAR)
 				return _TargetProgramCoupler.RightSlot;
 			else
 				return _TargetProgramCoupler.LeftSlot;

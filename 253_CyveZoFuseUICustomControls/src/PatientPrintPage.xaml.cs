@@ -55,8 +55,8 @@ namespace CyveZo.Fuse.UI.CustomControls
             _Session = session; 
             _StringServiceManager = strManager;
 
-            _Validators[EarSide.Left] = new RecursiveSessionValidator(_Session, EarSide.Left);
-            _Validators[EarSide.Right] = new RecursiveSessionValidator(_Session, EarSide.Right);
+            _Validators[EarSide.LEFT_EAR] = new RecursiveSessionValidator(_Session, EarSide.LEFT_EAR);
+            _Validators[EarSide.RIGHT_EAR] = new RecursiveSessionValidator(_Session, EarSide.RIGHT_EAR);
 
             InitializeComponent();
             this.Loaded += PatientPrintPage_Loaded;
@@ -259,7 +259,7 @@ namespace CyveZo.Fuse.UI.CustomControls
             _PrintPrograms.Clear();
             // An ear with no valid programs counts as -1, so the loop runs to the larger ear's
             // count. If neither ear is valid, the loop runs zero times.
-            for (int i = 0; i < Math.Max(GetSlotsCount(EarSide.Left), GetSlotsCount(EarSide.Right)); i++)
+            for (int i = 0; i < Math.Max(GetSlotsCount(EarSide.LEFT_EAR), GetSlotsCount(EarSide.RIGHT_EAR)); i++)
                 _PrintPrograms.Add(BuildGuiObject(i));
         }
 
@@ -268,8 +268,8 @@ namespace CyveZo.Fuse.UI.CustomControls
         /// </summary>
         private PrintProgram BuildGuiObject(int index)
         {
-            Domain.ProgramSlot myLeftSlot = GetSlot(EarSide.Left, index);
-            Domain.ProgramSlot myRightSlot = GetSlot(EarSide.Right, index);
+            Domain.ProgramSlot myLeftSlot = GetSlot(EarSide.LEFT_EAR, index);
+            Domain.ProgramSlot myRightSlot = GetSlot(EarSide.RIGHT_EAR, index);
 
             HeaderSide myLeftSide = new HeaderSide(myLeftSlot);
             HeaderSide myRightSide = new HeaderSide(myRightSlot);

@@ -1374,7 +1374,7 @@ namespace CyveZo.Fuse.UI.CustomControls
                     // Unlike EnvironmentIsSupported, a hidden environment is accepted here only
                     // when no telecoil restriction applies to this side at this position.
                     if (false == targetCoupler.LeftSlot.Environments.Exists(e => e.ID == sourceCoupler.LeftSlot.CurrentEnvironment.ID 
-                                                                              && (e.IsVisible || !HasTelecoilRestrictions(e.ID, sourceCoupler, targetIndex, EarSide.Left))))
+                                                                              && (e.IsVisible || !HasTelecoilRestrictions(e.ID, sourceCoupler, targetIndex, EarSide.LEFT_EAR))))
                     {
                         details = _StringServiceManager.GetString(string.Format(
                                                     _StringServiceManager.GetString(RunTimeStringIDs.NotSupportedEnvironment).StringValue
@@ -1392,7 +1392,7 @@ namespace CyveZo.Fuse.UI.CustomControls
                 if (null != sourceCoupler.RightSlot && sourceCoupler.RightSlot.IsActive)
                 {
                     if (false == targetCoupler.RightSlot.Environments.Exists(e => e.ID == sourceCoupler.RightSlot.CurrentEnvironment.ID
-                                                                              && (e.IsVisible || !HasTelecoilRestrictions(e.ID, sourceCoupler, targetIndex, EarSide.Right))))
+                                                                              && (e.IsVisible || !HasTelecoilRestrictions(e.ID, sourceCoupler, targetIndex, EarSide.RIGHT_EAR))))
                     {
                         details = _StringServiceManager.GetString(string.Format(
                                                     _StringServiceManager.GetString(RunTimeStringIDs.NotSupportedEnvironment).StringValue
@@ -1424,7 +1424,7 @@ namespace CyveZo.Fuse.UI.CustomControls
 
             bool restricted = false;
 
-            if (side == EarSide.Right)
+            if (side == EarSide.RIGHT_EAR)
             {
                 restricted = ProgramItems[targetIndex].RightSlotHasTelecoilRestriction;
             }

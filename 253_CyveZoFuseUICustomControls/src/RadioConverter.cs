@@ -26,11 +26,11 @@ namespace CyveZo.Fuse.UI.CustomControls
                 switch (values[0].ToString())
                 {
                     case "Right":
-                        ADLstate = GetADLState(EarSide.Right);
+                        ADLstate = GetADLState(EarSide.RIGHT_EAR);
                         break;
 
                     case "Left":
-                        ADLstate = GetADLState(EarSide.Left);
+                        ADLstate = GetADLState(EarSide.LEFT_EAR);
                         break;
                 }
                 // If the second value is not a WinADLLoggingState, the next line throws; the catch

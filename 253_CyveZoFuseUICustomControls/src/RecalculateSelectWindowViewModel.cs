@@ -55,7 +55,7 @@ namespace CyveZo.Fuse.UI.CustomControls {
 		private bool CanRecalculate(EarSide side) {
 			var canRecalculate = false;
 			switch (side) {
-				case EarSide.Binaural:
+				case EarSide.BOTH_EARS:
 					// Both ears are offered only when the session is binaural and each side
 					// separately passes the active-product check.
 					canRecalculate = this._Session.IsBinaural && this.CanRecalculateForSide(EarSide.LeftOnly) && this.CanRecalculateForSide(EarSide.RightOnly);

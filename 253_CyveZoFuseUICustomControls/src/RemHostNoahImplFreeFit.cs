@@ -33,7 +33,7 @@ namespace CyveZo.Fuse.UI.CustomControls
 		{
 			// Only one ear is measured at a time, so Both and None are refused before any call
 			// reaches the host.
-			if (side == EarSide.Both || side == EarSide.None){
+			if (side == EarSide.BOTH_EARS || side == EarSide.NO_EARS){
 				throw new ArgumentException("Ear side must be either left or right for FreeFit RemHost Noah implementation.", "side");
 			}
 

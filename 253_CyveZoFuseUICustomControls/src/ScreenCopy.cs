@@ -20,10 +20,10 @@ namespace CyveZo.Fuse.UI.CustomControls
         {
             get
             {
-                return (Session.Instance.GetActiveProduct(EarSide.Right) != null &&
-                        Session.Instance.GetActiveProduct(EarSide.Left) != null &&
-                        Session.Instance.GetActiveProduct(EarSide.Right).ProductStore.ProductID ==
-                        Session.Instance.GetActiveProduct(EarSide.Left).ProductStore.ProductID);
+                return (Session.Instance.GetActiveProduct(EarSide.RIGHT_EAR) != null &&
+                        Session.Instance.GetActiveProduct(EarSide.LEFT_EAR) != null &&
+                        Session.Instance.GetActiveProduct(EarSide.RIGHT_EAR).ProductStore.ProductID ==
+                        Session.Instance.GetActiveProduct(EarSide.LEFT_EAR).ProductStore.ProductID);
             }
         }
 
@@ -63,7 +63,7 @@ namespace CyveZo.Fuse.UI.CustomControls
             }
             catch (Exception ee)
             {
-                ExceptionHandler.HandleException(new DFuseException("Copy side screen control error: " + ee.Message, ExceptionSeverity.Info, 0, ee));
+                ExceptionHandler.HandleException(new DFuseException("Copy side screen control error: " + ee.Message, ExceptionSeverity.Negligible, 0, ee));
             }
 
             return true;

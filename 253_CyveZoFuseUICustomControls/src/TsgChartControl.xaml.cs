@@ -129,8 +129,8 @@ namespace CyveZo.Fuse.UI.CustomControls
         {
             _Validator.VerifyNonNull(_Session);
 
-            _LeftChartSide = BuildChartSide(EarSide.Left, _LeftAudiogramCtrl);
-            _RightChartSide = BuildChartSide(EarSide.Right, _RightAudiogramCtrl);
+            _LeftChartSide = BuildChartSide(EarSide.LEFT_EAR, _LeftAudiogramCtrl);
+            _RightChartSide = BuildChartSide(EarSide.RIGHT_EAR, _RightAudiogramCtrl);
 
             var viewModel = new TsgChartViewModel(_ConfigMan.StrServiceManager, _LeftChartSide, _RightChartSide);
 

@@ -317,7 +317,7 @@ namespace CyveZo.Fuse.UI.CustomControls
                         {
                             var msg = String.Format("Beep Command Failed: {0}", status);
 
-                            throw new DFuseException(msg, ExceptionSeverity.Major);
+                            throw new DFuseException(msg, ExceptionSeverity.Critical);
                         }
                     }
                 }
@@ -343,17 +343,17 @@ namespace CyveZo.Fuse.UI.CustomControls
             DiscoveredInstrument instrument = e.Parameter as DiscoveredInstrument;
             if (instrument != null)
             {
-                var side = EarSide.None;
+                var side = EarSide.NO_EARS;
                 if (instrument.DeviceInfo.NetworkPairedState == PairedState.Left)
                 {
-                    side = EarSide.Left;
+                    side = EarSide.LEFT_EAR;
                 }
                 if (instrument.DeviceInfo.NetworkPairedState == PairedState.Right)
                 {
-                    side = EarSide.Right;
+                    side = EarSide.RIGHT_EAR;
                 }
                 
-                e.CanExecute = CommIsWireless && instrument.CanBeep && side != EarSide.None && !_Session.IsOneSideConnectedOneSideSimulated(side);
+                e.CanExecute = CommIsWireless && instrument.CanBeep && side != EarSide.NO_EARS && !_Session.IsOneSideConnectedOneSideSimulated(side);
             }
         }
 
@@ -910,7 +910,7 @@ namespace CyveZo.Fuse.UI.CustomControls
                 return null;
             }
             
-            if (EarSide.Undetermined == activeProduct.EarSide || activeProduct.EarSide == EarSide.None)
+            if (EarSide.Undetermined == activeProduct.EarSide || activeProduct.EarSide == EarSide.NO_EARS)
             {
                 return null;
             }
@@ -925,7 +925,7 @@ namespace CyveZo.Fuse.UI.CustomControls
                         NetworkAddress = Convert.ToInt32(activeProduct.NetworkAddress),
                         OtherNetworkAddress = string.IsNullOrEmpty(activeProduct.OtherNetworkAddress) ? 0 : Convert.ToInt32(activeProduct.OtherNetworkAddress),
                         SerialNumber = activeProduct.SerialNumber,
-                        NetworkPairedState = activeProduct.EarSide == EarSide.Right ? PairedState.Right : PairedState.Left,
+                        NetworkPairedState = activeProduct.EarSide == EarSide.RIGHT_EAR ? PairedState.Right : PairedState.Left,
                         DeviceName = activeProduct.GetDeviceName()
                     };
                     // For an upgraded product the entry shows the replaced product and its name,
@@ -1192,7 +1192,7 @@ namespace CyveZo.Fuse.UI.CustomControls
                     BluetoothLowEngDevices.Accessories.Clear();
 
                     AddRemoteControls();
-                    if (!IsCorrupted(EarSide.Right) && !IsCorrupted(EarSide.Left))
+                    if (!IsCorrupted(EarSide.RIGHT_EAR) && !IsCorrupted(EarSide.LEFT_EAR))
                     {
                         AddBluetoothBridges();
                         AddStreamers();
@@ -1374,25 +1374,25 @@ namespace CyveZo.Fuse.UI.CustomControls
                     // tolerates a null store, but this path does not.
                     if (_ActiveProductRight != null && _ActiveProductRight.ProductStore.IsWireless && !string.IsNullOrEmpty(_ActiveProductRight.SerialNumber)) 
                     {
-                        _Session.ClearActiveProducts(EarSide.Right);
+                        _Session.ClearActiveProducts(EarSide.RIGHT_EAR);
                     }
                     if (_ActiveProductLeft != null && _ActiveProductLeft.ProductStore.IsWireless && !string.IsNullOrEmpty(_ActiveProductLeft.SerialNumber))
                     {
-                        _Session.ClearActiveProducts(EarSide.Left);
+                        _Session.ClearActiveProducts(EarSide.LEFT_EAR);
                     }                    
                 }
                 else if (RightInstrument != null && LeftInstrument == null) //only right is assigned
                 {
                     if (_ActiveProductLeft != null && _ActiveProductLeft.ProductStore.IsWireless && !string.IsNullOrEmpty(_ActiveProductLeft.SerialNumber))
                     {
-                        _Session.ClearActiveProducts(EarSide.Left);
+                        _Session.ClearActiveProducts(EarSide.LEFT_EAR);
                     } 
                 }
                 else if (LeftInstrument != null && RightInstrument == null) //only left is assigned
                 {
                     if (_ActiveProductRight != null && _ActiveProductRight.ProductStore.IsWireless && !string.IsNullOrEmpty(_ActiveProductRight.SerialNumber))
                     {
-                        _Session.ClearActiveProducts(EarSide.Right);
+                        _Session.ClearActiveProducts(EarSide.RIGHT_EAR);
                     }
                 }
 
@@ -1563,7 +1563,7 @@ namespace CyveZo.Fuse.UI.CustomControls
             {
                 return false;
             }
-            if (IsDetectedAssigned(EarSide.Right, serialNumber))
+            if (IsDetectedAssigned(EarSide.RIGHT_EAR, serialNumber))
             {
                 var product = _Session.ActiveProductRight;
                 if (product != null && product.ProductStore.IsUpgraded)
@@ -1572,7 +1572,7 @@ namespace CyveZo.Fuse.UI.CustomControls
                 }
                 return false;
             }
-            if (IsDetectedAssigned(EarSide.Left, serialNumber))
+            if (IsDetectedAssigned(EarSide.LEFT_EAR, serialNumber))
             {
                 var product = _Session.ActiveProductLeft;
                 if (product != null && product.ProductStore.IsUpgraded)
@@ -1590,12 +1590,12 @@ namespace CyveZo.Fuse.UI.CustomControls
         /// </summary>
         private bool IsDetectedAssigned(EarSide earSide, string serialNumber)
         {
-            if ((earSide == EarSide.None) || (earSide == EarSide.Undetermined))
+            if ((earSide == EarSide.NO_EARS) || (earSide == EarSide.Undetermined))
             {
                 return false;
             }
 
-            var currentInstrument = earSide == EarSide.Right ? RightInstrument : LeftInstrument;
+            var currentInstrument = earSide == EarSide.RIGHT_EAR ? RightInstrument : LeftInstrument;
             if (currentInstrument != null)
             {
                 if (currentInstrument.DeviceInfo.SerialNumber != null)

@@ -69,8 +69,8 @@ namespace CyveZo.Fuse.UI.CustomViews.DomainViewer
          this.trvDomain.Items.Clear();
 
          // Get the left and right active products.
-         ActiveProduct apL = Session.Instance.GetActiveProduct(EarSide.Left);
-         ActiveProduct apR = Session.Instance.GetActiveProduct(EarSide.Right);
+         ActiveProduct apL = Session.Instance.GetActiveProduct(EarSide.LEFT_EAR);
+         ActiveProduct apR = Session.Instance.GetActiveProduct(EarSide.RIGHT_EAR);
 
          // Create the session tree item and grid children.
          AdvancedTag tagSession = new AdvancedTag(SESSION_HEADER, NodeType.Standard, Session.Instance, null, null);

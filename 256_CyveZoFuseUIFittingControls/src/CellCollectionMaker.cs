@@ -267,7 +267,7 @@ namespace CyveZo.Fuse.UI.FittingControls
                 switch (soundLevel)
                 {
                     case SoundLevel.Soft:
-                        inputLevel = InputLevels.Soft;
+                        inputLevel = InputLevels.DB50;
                         break;
                     case SoundLevel.Medium:
                         // When a level is missing, falls back to a neighbouring level: Medium
@@ -276,7 +276,7 @@ namespace CyveZo.Fuse.UI.FittingControls
                         inputLevel = _GainGridProperties.InputLevels.Contains(InputLevels.Medium) ? InputLevels.Medium : InputLevels.Average;
                         break;
                     case SoundLevel.Loud:
-                        inputLevel = _GainGridProperties.InputLevels.Contains(InputLevels.Loud) ? InputLevels.Loud : InputLevels.VeryLoud;
+                        inputLevel = _GainGridProperties.InputLevels.Contains(InputLevels.DB80) ? InputLevels.DB80 : InputLevels.VeryLoud;
                         break;
                 }
             }

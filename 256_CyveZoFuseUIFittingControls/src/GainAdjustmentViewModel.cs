@@ -37,8 +37,8 @@ namespace CyveZo.Fuse.UI.FittingControls
             {
                 // in DesignModeWindow, an empty constructor is required to 
                 // view the VisualDesign. Dummy data is created to fill the screen.
-                RightGainGridVM = new GainGridViewModel(null, null, EarSide.Right, false);
-                LeftGainGridVM = new GainGridViewModel(null, null, EarSide.Left, false);
+                RightGainGridVM = new GainGridViewModel(null, null, EarSide.RIGHT_EAR, false);
+                LeftGainGridVM = new GainGridViewModel(null, null, EarSide.LEFT_EAR, false);
             }
         }
 
@@ -152,10 +152,10 @@ namespace CyveZo.Fuse.UI.FittingControls
 
             switch (activatedSide)
             {
-                case EarSide.Left:
+                case EarSide.LEFT_EAR:
                     LeftGainGridVM = vm;
                     break;
-                case EarSide.Right:
+                case EarSide.RIGHT_EAR:
                     RightGainGridVM = vm;
                     break;
             }
@@ -192,8 +192,8 @@ namespace CyveZo.Fuse.UI.FittingControls
         /// </summary>
         private void SetupSideVMs(bool canToggleCRandMPO)
         {
-            RightGainGridVM = new GainGridViewModel(_Session, StringService, EarSide.Right, canToggleCRandMPO);
-            LeftGainGridVM = new GainGridViewModel(_Session, StringService, EarSide.Left, canToggleCRandMPO);
+            RightGainGridVM = new GainGridViewModel(_Session, StringService, EarSide.RIGHT_EAR, canToggleCRandMPO);
+            LeftGainGridVM = new GainGridViewModel(_Session, StringService, EarSide.LEFT_EAR, canToggleCRandMPO);
             AssignGainGridVMsEventHandlers();
         }
         
@@ -275,7 +275,7 @@ namespace CyveZo.Fuse.UI.FittingControls
 
         private void OnCrMpoToggled(GainGridViewModel sourceGainGridViewModel)
         {
-            if (_Session.IsUILinked && !_Session.IsOneSideConnectedOneSideSimulated(EarSide.Binaural) && sourceGainGridViewModel != null)
+            if (_Session.IsUILinked && !_Session.IsOneSideConnectedOneSideSimulated(EarSide.BOTH_EARS) && sourceGainGridViewModel != null)
             {
                 var destinationGainGridVM = GetOtherSideGainGridVM(sourceGainGridViewModel);
 
@@ -307,7 +307,7 @@ namespace CyveZo.Fuse.UI.FittingControls
         private bool CanSyncSatisfy()
         {
             return _Session.IsUILinked
-                && !_Session.IsOneSideConnectedOneSideSimulated(EarSide.Binaural)
+                && !_Session.IsOneSideConnectedOneSideSimulated(EarSide.BOTH_EARS)
                 && !_Session.IsUILinkSuspended
                 && !_Session.IsReadingFromDevice
                 && !_Session.IsLoadingFromHost;
@@ -335,7 +335,7 @@ namespace CyveZo.Fuse.UI.FittingControls
         /// </summary>
         private void OnHandleChanged(GainGridViewModel sourceSideVM)
         {
-            if (_Session.IsUILinked && sourceSideVM != null && !_Session.IsOneSideConnectedOneSideSimulated(EarSide.Binaural))
+            if (_Session.IsUILinked && sourceSideVM != null && !_Session.IsOneSideConnectedOneSideSimulated(EarSide.BOTH_EARS))
             {
                 var destinationGainGridVM = GetOtherSideGainGridVM(sourceSideVM);
                 if (destinationGainGridVM != null)
@@ -356,7 +356,7 @@ namespace CyveZo.Fuse.UI.FittingControls
         private GainGridViewModel GetOtherSideGainGridVM(GainGridViewModel sourceSideVM)
         {
             _Validator.VerifyParamsNonNull(sourceSideVM);
-            return (sourceSideVM.Side == EarSide.Left) ? RightGainGridVM : LeftGainGridVM;
+            return (sourceSideVM.Side == EarSide.LEFT_EAR) ? RightGainGridVM : LeftGainGridVM;
         }
 
         /// <summary>
@@ -369,7 +369,7 @@ namespace CyveZo.Fuse.UI.FittingControls
             // ear is selected.
             if (!e.IsNull() && !_IsInGainModificationProcess && e.PropertyName ==
                 nameof(GainGridViewModel.SelectedCells) && _Session.IsNotNull() &&
-                !_Session.IsOneSideConnectedOneSideSimulated(EarSide.Binaural))
+                !_Session.IsOneSideConnectedOneSideSimulated(EarSide.BOTH_EARS))
             {
                 if (_Session.IsUILinked) SyncSelectedCells(sender);
                 else

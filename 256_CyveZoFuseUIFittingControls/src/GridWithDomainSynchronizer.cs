@@ -91,7 +91,7 @@ namespace CyveZo.Fuse.UI.FittingControls
             if (_CurrentProgram != null && _CurrentProgram.CurrentCompressionMode == CurveCompressionMode.Split)
             {
                 var redundantCurves =
-                    programGainMpoClonedCurves.Where(c => c.SoundInputLevel != InputLevels.InputLevel50 &&
+                    programGainMpoClonedCurves.Where(c => c.SoundInputLevel != InputLevels.DB50 &&
                                                           c.Type == CurveTypes.Gain).ToList();
                 foreach (SysCurve curve in redundantCurves)
                 {
@@ -105,7 +105,7 @@ namespace CyveZo.Fuse.UI.FittingControls
             if (programGainMpoClonedCurves != null & levels != null)
             {
                 // Assumes the 50 level curve exists; if it is missing, Clone is called on null.
-                SysCurve lowLevelCurve = programGainMpoClonedCurves.GetCurveByInputLevel(InputLevels.InputLevel50);
+                SysCurve lowLevelCurve = programGainMpoClonedCurves.GetCurveByInputLevel(InputLevels.DB50);
                 foreach (InputLevels newLevel in levels)
                 {
                     // Should not re-add existing input levels
@@ -175,7 +175,7 @@ namespace CyveZo.Fuse.UI.FittingControls
             {
                 var sourceCurveType = this.GetSourceCurveType(targetCurve.Type);
 
-                if (sourceCurveType != CurveTypes.None)
+                if (sourceCurveType != CurveTypes.Undefined)
                 {
                     result = this._GainGridVM.SelectedCells.Cast<GainCellViewModel>().Where(c => c.CurveType ==
                         sourceCurveType && c.InputLevel == targetCurve.SoundInputLevel && c.BoundPoint != null)
@@ -247,7 +247,7 @@ namespace CyveZo.Fuse.UI.FittingControls
 
         private CurveTypes GetSourceCurveType(CurveTypes targetCurveType)
         {
-            CurveTypes result = CurveTypes.None;
+            CurveTypes result = CurveTypes.Undefined;
             if (targetCurveType == CurveTypes.Gain)
             {
                 result = CurveTypes.GainWithUserGain;

@@ -683,7 +683,7 @@ namespace CyveZo.Fuse.UI.Pediatrics
         public void AddWorkingPoint(EarSide side, SysCurvePoint point)
         {
             // Only a single ear is accepted. Both, Neither and a null point are ignored.
-            if (point == null || side == EarSide.Neither || side == EarSide.Both)
+            if (point == null || side == EarSide.Neither || side == EarSide.BOTH_EARS)
             {
                 return;
             }
@@ -695,7 +695,7 @@ namespace CyveZo.Fuse.UI.Pediatrics
         // This function does the removing of changes made by the users from the curve
         public void RemoveWorkingPoint(EarSide side, double freq)
         {
-            if (side == EarSide.Neither || side == EarSide.Both)
+            if (side == EarSide.Neither || side == EarSide.BOTH_EARS)
             {
                 return;
             }
@@ -715,7 +715,7 @@ namespace CyveZo.Fuse.UI.Pediatrics
             // Reloads triggered by those events pass false and do not attach them again.
             if (isInitial && !_IsInEditMode)
             {
-                ToggleDataChangeEventListeners(EarSide.Both, true);
+                ToggleDataChangeEventListeners(EarSide.BOTH_EARS, true);
             }
 
             if (_MeasuredDataRight != null)
@@ -825,7 +825,7 @@ namespace CyveZo.Fuse.UI.Pediatrics
         // This function updates the measured data changes of the curve
         public void UpdateMeasuredDataChanges()
         {
-            this.AddMeasuredCurvesToChartControl(EarSide.Both);
+            this.AddMeasuredCurvesToChartControl(EarSide.BOTH_EARS);
             this.OnCurveChanged();
         }
 
@@ -893,7 +893,7 @@ namespace CyveZo.Fuse.UI.Pediatrics
                     this.Initialize(false); //  Re-Initialize the default values
                     // The charts are redrawn because Initialize replaced the working curve objects
                     // the charts were showing.
-                    this.AddCurvesToChartControl(EarSide.Both); // Draw graphs
+                    this.AddCurvesToChartControl(EarSide.BOTH_EARS); // Draw graphs
                 }              
          }
 
@@ -903,7 +903,7 @@ namespace CyveZo.Fuse.UI.Pediatrics
             Acoustic_Transform_Procedures transDucer = default(Acoustic_Transform_Procedures);
 
              //Left ear has the PreferenceValue_LeftEarTransducer populated first and provides the Transducer value for the Estimate value call
-             if (side == EarSide.Both || side == EarSide.LEFT)
+             if (side == EarSide.BOTH_EARS || side == EarSide.LEFT)
              {
                  PreferenceValue _PreferenceValue_LeftEarTransducer = _TransducerLeft.Value;
 
@@ -924,7 +924,7 @@ namespace CyveZo.Fuse.UI.Pediatrics
              }
 
             // Right ear has the PreferenceValue_RightEarTransducer populated first and provides the Transducer value for the Estimate value call
-             if (side == EarSide.Both || side == EarSide.RIGHT)
+             if (side == EarSide.BOTH_EARS || side == EarSide.RIGHT)
              {
                  PreferenceValue _PreferenceValue_RightEarTransducer = _TransducerRight.Value;
 
@@ -1129,7 +1129,7 @@ namespace CyveZo.Fuse.UI.Pediatrics
             switch (side)
             {
                 case EarSide.Neither:
-                case EarSide.Both:
+                case EarSide.BOTH_EARS:
                     break;
                 default:
                     SysCurve c = this.GetWorkingCurve(side);
@@ -1211,7 +1211,7 @@ namespace CyveZo.Fuse.UI.Pediatrics
 
         private void AddPointToWorkingCurve(EarSide side, SysCurvePoint point)
         {
-            if (point == null || side == EarSide.Neither || side == EarSide.Both)
+            if (point == null || side == EarSide.Neither || side == EarSide.BOTH_EARS)
             {
                 return;
             }
@@ -1246,7 +1246,7 @@ namespace CyveZo.Fuse.UI.Pediatrics
 
         private SysCurve GetWorkingCurve(EarSide side)
         {
-            if (side == EarSide.Neither || side == EarSide.Both)
+            if (side == EarSide.Neither || side == EarSide.BOTH_EARS)
             {
                 return null;
             }
@@ -1280,7 +1280,7 @@ namespace CyveZo.Fuse.UI.Pediatrics
         private void CopyMeasuredParamsValue(EarSide side)
         {
 
-            if (side == EarSide.Both || side == EarSide.Neither) return;
+            if (side == EarSide.BOTH_EARS || side == EarSide.Neither) return;
             else if (side == EarSide.LEFT)
             {
                 // Only left-to-right or right-to-left copies are handled. Both and Neither return
@@ -1302,7 +1302,7 @@ namespace CyveZo.Fuse.UI.Pediatrics
         /// </summary>
         private void CopyParamsFromOneSidetoOther(EarSide side)
         {
-            if (side != EarSide.Both && side != EarSide.Neither)
+            if (side != EarSide.BOTH_EARS && side != EarSide.Neither)
             {
                 CopyMeasuredParamsValue(side);
 
@@ -1341,7 +1341,7 @@ namespace CyveZo.Fuse.UI.Pediatrics
                     preference = Utils.Clone(sourcePreference) as PreferenceEnum;
                     if (preference == null)
                     {
-                        throw new DFuseException("No " + remDataType + " Preference cloned", ExceptionSeverity.Error);
+                        throw new DFuseException("No " + remDataType + " Preference cloned", ExceptionSeverity.Intermediate);
                     }
 
                     PreferenceValue defaultPreferenceValue = null;
@@ -1404,7 +1404,7 @@ namespace CyveZo.Fuse.UI.Pediatrics
         /// </summary>
         private void AddMeasuredCurvesToChartControl(EarSide earSide)
         {
-            if (earSide == EarSide.Both || earSide == EarSide.LEFT)
+            if (earSide == EarSide.BOTH_EARS || earSide == EarSide.LEFT)
             {
                 if (this._ChartLeft != null)
                 {
@@ -1412,7 +1412,7 @@ namespace CyveZo.Fuse.UI.Pediatrics
                 }
             }
 
-            if (earSide == EarSide.Both || earSide == EarSide.RIGHT)
+            if (earSide == EarSide.BOTH_EARS || earSide == EarSide.RIGHT)
             {
                 if (this._ChartRight != null)
                 {
@@ -1423,7 +1423,7 @@ namespace CyveZo.Fuse.UI.Pediatrics
 
         protected void AddPredictedCurvesToChartControl(EarSide earSide)
         {
-            if (earSide == EarSide.Both || earSide == EarSide.LEFT)
+            if (earSide == EarSide.BOTH_EARS || earSide == EarSide.LEFT)
             {
                 if (this._ChartLeft != null)
                 {
@@ -1431,7 +1431,7 @@ namespace CyveZo.Fuse.UI.Pediatrics
                 }
             }
 
-            if (earSide == EarSide.Both || earSide == EarSide.RIGHT)
+            if (earSide == EarSide.BOTH_EARS || earSide == EarSide.RIGHT)
             {
                 if (this._ChartRight != null)
                 {
@@ -1605,8 +1605,8 @@ namespace CyveZo.Fuse.UI.Pediatrics
 
             // Chart listeners are detached only in edit mode and data listeners only in notebook
             // mode. Each call is a no-op in the other mode.
-            this.ToggleChartEventListeners(EarSide.Both, false);
-            this.ToggleDataChangeEventListeners(EarSide.Both, false);
+            this.ToggleChartEventListeners(EarSide.BOTH_EARS, false);
+            this.ToggleDataChangeEventListeners(EarSide.BOTH_EARS, false);
             this.RightReferenceCurve = null;
             this.LeftReferenceCurve = null;
             this.RightWorkingCurve = null;

@@ -342,7 +342,7 @@ namespace CyveZo.Fuse.UI.Pediatrics
                 ViewModelAudiograms = new AudiogramViewModel(_Session, _StringServiceManager, true);
                 IsDisplayingAudiogram = true;
             }
-            else if (_RemDataTypeSelected == RemDataType.Recd)
+            else if (_RemDataTypeSelected == RemDataType.RECD)
             {
                 TabControlSelectedIndex = 1;
             }
@@ -412,9 +412,9 @@ namespace CyveZo.Fuse.UI.Pediatrics
                 // wins.
                 foreach (RealEarMeasurementData remDatum in remData)
                 {
-                    if (remDatum.DataType == RemDataType.Recd)
+                    if (remDatum.DataType == RemDataType.RECD)
                     {
-                        if (remDatum.EarSide == EarSide.Left)
+                        if (remDatum.EarSide == EarSide.LEFT_EAR)
                         {
                             ViewModelRecd.LeftWorkingCurve = remDatum.Measured;
                             ViewModelRecd.LeftCreationDate = remDatum.CreationDate;
@@ -431,7 +431,7 @@ namespace CyveZo.Fuse.UI.Pediatrics
                     }
                     else
                     {
-                        if (remDatum.EarSide == EarSide.Left)
+                        if (remDatum.EarSide == EarSide.LEFT_EAR)
                         {
                             ViewModelReug.LeftWorkingCurve = remDatum.Measured;
                             ViewModelReug.LeftCreationDate = remDatum.CreationDate;
@@ -580,15 +580,15 @@ namespace CyveZo.Fuse.UI.Pediatrics
         /// </summary>
         public void UpdateExclamationPoints()
         {
-            HandleExclamationPoint(EarSide.Right);
-            HandleExclamationPoint(EarSide.Left);
+            HandleExclamationPoint(EarSide.RIGHT_EAR);
+            HandleExclamationPoint(EarSide.LEFT_EAR);
         }
 
         private void HandleExclamationPoint(EarSide earSide)
         {
             // Picks the audiogram for the requested side; a side with no audiogram gets no change
             // at all, so any earlier exclamation state on that chart stays as it was.
-            Audiogram audiogram = earSide == EarSide.Right ? _Session.Audiograms[EarSide.Right] : _Session.Audiograms[EarSide.Left];
+            Audiogram audiogram = earSide == EarSide.RIGHT_EAR ? _Session.Audiograms[EarSide.RIGHT_EAR] : _Session.Audiograms[EarSide.LEFT_EAR];
 
             if (audiogram != null)
             {
@@ -625,12 +625,12 @@ namespace CyveZo.Fuse.UI.Pediatrics
         {
             if (ViewModelAudiograms != null)
             {
-                if (earSide == EarSide.Left && ViewModelAudiograms.LeftChartViewModel != null)
+                if (earSide == EarSide.LEFT_EAR && ViewModelAudiograms.LeftChartViewModel != null)
                 {
                     ViewModelAudiograms.LeftChartViewModel.IsExclamationPointVisible = isVisible;
                 }
 
-                if (earSide == EarSide.Right && ViewModelAudiograms.RightChartViewModel != null)
+                if (earSide == EarSide.RIGHT_EAR && ViewModelAudiograms.RightChartViewModel != null)
                 {
                     ViewModelAudiograms.RightChartViewModel.IsExclamationPointVisible = isVisible;
                 }
@@ -641,12 +641,12 @@ namespace CyveZo.Fuse.UI.Pediatrics
         {
             if (ViewModelAudiograms != null)
             {
-                if (earSide == EarSide.Left && ViewModelAudiograms.LeftChartViewModel != null)
+                if (earSide == EarSide.LEFT_EAR && ViewModelAudiograms.LeftChartViewModel != null)
                 {
                     ViewModelAudiograms.LeftChartViewModel.ExclamationToolTip = toolTip;
                 }
 
-                if (earSide == EarSide.Right && ViewModelAudiograms.RightChartViewModel != null)
+                if (earSide == EarSide.RIGHT_EAR && ViewModelAudiograms.RightChartViewModel != null)
                 {
                     ViewModelAudiograms.RightChartViewModel.ExclamationToolTip = toolTip;
                 }

@@ -24,7 +24,7 @@ namespace CyveZo.Fuse.UI.Pediatrics
 
         public static readonly DependencyProperty ChartEarSideProperty = DependencyProperty.Register("ChartEarSide",
             typeof(EarSide), typeof(RecdReugChart),
-            new FrameworkPropertyMetadata(EarSide.Right, RecdReugChart.OnDependencyPropertyChanged));
+            new FrameworkPropertyMetadata(EarSide.RIGHT_EAR, RecdReugChart.OnDependencyPropertyChanged));
 
         public static readonly DependencyProperty RemTypeProperty = DependencyProperty.Register("RemTypeProperty",
             typeof(RemDataType), typeof(RecdReugChart),
@@ -36,7 +36,7 @@ namespace CyveZo.Fuse.UI.Pediatrics
 
         public static readonly DependencyProperty PredictedCurveProperty = DependencyProperty
             .Register("PredictedCurve", typeof(SysCurve), typeof(RecdReugChart),
-                new UIPropertyMetadata(new SysCurve(CurveTypes.Unknown), RecdReugChart.OnDependencyPropertyChanged));
+                new UIPropertyMetadata(new SysCurve(CurveTypes.Undefined), RecdReugChart.OnDependencyPropertyChanged));
 
         public static readonly DependencyProperty DisplayPredictedCurveProperty = DependencyProperty
             .Register("DisplayPredictedCurve", typeof(bool), typeof(RecdReugChart),
@@ -48,7 +48,7 @@ namespace CyveZo.Fuse.UI.Pediatrics
 
         public static readonly DependencyProperty MeasuredCurveProperty = DependencyProperty
             .Register("MeasuredCurve", typeof(SysCurve), typeof(RecdReugChart),
-                new UIPropertyMetadata(new SysCurve(CurveTypes.Unknown), RecdReugChart.OnDependencyPropertyChanged));
+                new UIPropertyMetadata(new SysCurve(CurveTypes.Undefined), RecdReugChart.OnDependencyPropertyChanged));
 
         public static readonly DependencyProperty RecdReugReticuleCenterTargetDiameterProperty = DependencyProperty
                     .Register("RecdReugReticuleCenterTargetDiameter", typeof(double), typeof(RecdReugChart),
@@ -1033,7 +1033,7 @@ namespace CyveZo.Fuse.UI.Pediatrics
             if (this.DisplayMeasuredCurve)
             {
 
-                DataTemplate measuredLegendIconTemplate = ChartEarSide == EarSide.Left
+                DataTemplate measuredLegendIconTemplate = ChartEarSide == EarSide.LEFT_EAR
                                                           ? this.TryFindResource("MeasuredLeftLegendIcon") as DataTemplate
                                                           : this.TryFindResource("MeasuredRightLegendIcon") as DataTemplate;
 
@@ -1311,7 +1311,7 @@ namespace CyveZo.Fuse.UI.Pediatrics
                     TextBox tbox = this.Textbox(this.xTicks[i].Value, text);
                     // Each ear gets its own tab range, 201 to 210 for left and 401 to 410 for
                     // right, so tabbing stays within one ear's boxes in frequency order.
-                    tbox.TabIndex = this.ChartEarSide == EarSide.Left ? _LeftSideTextBoxStartTabIndex + i + 1 : _RightSideTextBoxStartTabIndex + i + 1;
+                    tbox.TabIndex = this.ChartEarSide == EarSide.LEFT_EAR ? _LeftSideTextBoxStartTabIndex + i + 1 : _RightSideTextBoxStartTabIndex + i + 1;
                     tbox.Measure(new Size(Double.PositiveInfinity, Double.PositiveInfinity));
 
                     textBoxTicks.Children.Add(tbox);

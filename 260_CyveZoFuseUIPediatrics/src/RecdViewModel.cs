@@ -98,8 +98,8 @@ namespace CyveZo.Fuse.UI.Pediatrics
                 // reuse the cached value.
                 if (_TransducerRight == null)
                 {
-                    _TransducerRight = GetTransducerPreference(EarSide.Right);
-                    PopulateEstimatedValues(RemType, EarSide.Right, true);
+                    _TransducerRight = GetTransducerPreference(EarSide.RIGHT_EAR);
+                    PopulateEstimatedValues(RemType, EarSide.RIGHT_EAR, true);
                 }
                 return _TransducerRight;
             }
@@ -109,7 +109,7 @@ namespace CyveZo.Fuse.UI.Pediatrics
                 // the new transducer; the change event then lets the dialog recompute its save
                 // state.
                 _TransducerRight = value;
-                PopulateEstimatedValues(RemType, EarSide.Right, false);
+                PopulateEstimatedValues(RemType, EarSide.RIGHT_EAR, false);
                 OnPropertyChanged(TransducerRightChangedArgs);
             }
         }
@@ -124,15 +124,15 @@ namespace CyveZo.Fuse.UI.Pediatrics
             {
                 if (_TransducerLeft == null)
                 {
-                    _TransducerLeft = GetTransducerPreference(EarSide.Left);
-                    PopulateEstimatedValues(RemType, EarSide.Left, true);
+                    _TransducerLeft = GetTransducerPreference(EarSide.LEFT_EAR);
+                    PopulateEstimatedValues(RemType, EarSide.LEFT_EAR, true);
                 }
                 return _TransducerLeft;
             }
             set
             {
                 _TransducerLeft = value;
-                PopulateEstimatedValues(RemType, EarSide.Left, false);
+                PopulateEstimatedValues(RemType, EarSide.LEFT_EAR, false);
                 OnPropertyChanged(TransducerLeftChangedArgs);
             }
         }
@@ -180,8 +180,8 @@ namespace CyveZo.Fuse.UI.Pediatrics
                 // The flag is reset in finally, so an exception thrown while recomputing cannot
                 // leave later updates suppressed.
                 _IsInternalUpdate = true;
-                PopulateEstimatedValues(RemType, EarSide.Left, false);
-                AddPredictedCurvesToChartControl(EarSide.Left);
+                PopulateEstimatedValues(RemType, EarSide.LEFT_EAR, false);
+                AddPredictedCurvesToChartControl(EarSide.LEFT_EAR);
                 // Marks the predicted curve as changed so HaveChanges reports it, and the event
                 // that follows makes the dialog enable save.
                 _HasPredictedValueLeftChanged = true;
@@ -206,8 +206,8 @@ namespace CyveZo.Fuse.UI.Pediatrics
             try
             {
                 _IsInternalUpdate = true;
-                PopulateEstimatedValues(RemType, EarSide.Right, false);
-                AddPredictedCurvesToChartControl(EarSide.Right);
+                PopulateEstimatedValues(RemType, EarSide.RIGHT_EAR, false);
+                AddPredictedCurvesToChartControl(EarSide.RIGHT_EAR);
                 _HasPredictedValueRightChanged = true;
                 OnPropertyChanged(TransducerRightChangedArgs);
             }

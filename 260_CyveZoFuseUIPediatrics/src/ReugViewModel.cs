@@ -15,7 +15,7 @@ namespace CyveZo.Fuse.UI.Pediatrics
     {
         public static readonly PropertyChangedEventArgs TransducerRightChangedArgs = new PropertyChangedEventArgs("TransducerRight");
         public static readonly PropertyChangedEventArgs TransducerLeftChangedArgs = new PropertyChangedEventArgs("TransducerLeft");
-        private readonly RemDataType _RemType = RemDataType.Reug;
+        private readonly RemDataType _RemType = RemDataType.REUG;
 
         private readonly DirtyFlagMeasurementData _DirtyFlagMeasurementDataLeft = DirtyFlagMeasurementData.ReugLeft;
 
@@ -53,7 +53,7 @@ namespace CyveZo.Fuse.UI.Pediatrics
                 // A new transducer changes the estimates, so they are filled again before
                 // listeners are told about the change.
                 this._TransducerRight = value;
-                PopulateEstimatedValues(RemDataType.Reug, EarSide.ES_Right, false);
+                PopulateEstimatedValues(RemDataType.REUG, EarSide.ES_Right, false);
 
                 OnPropertyChanged(TransducerRightChangedArgs);
             }

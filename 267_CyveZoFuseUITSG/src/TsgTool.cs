@@ -539,19 +539,19 @@ namespace CyveZo.Fuse.UI.TSG
         /// Inforce Correlation Logic method which can be called from the Parent window
         /// </summary>
         /// <param name="side">EarSide specification.</param>
-        public void InForceCorrelationLogic(EarSide side = EarSide.Both)
+        public void InForceCorrelationLogic(EarSide side = EarSide.BOTH_EARS)
         {
             // Both means right first, then left, each through the single-side path below.
-            if (side == EarSide.Both)
+            if (side == EarSide.BOTH_EARS)
             {
-                InForceCorrelationLogic(EarSide.Right);
-                InForceCorrelationLogic(EarSide.Left);
+                InForceCorrelationLogic(EarSide.RIGHT_EAR);
+                InForceCorrelationLogic(EarSide.LEFT_EAR);
                 return;
             }
 
             // Any side other than Right, including a value that is neither Right nor Left, selects
             // the left model.
-            SideTsgModel sideModel = (side == EarSide.Right) ? _ToolModel.RightSideModel : _ToolModel.LeftSideModel;
+            SideTsgModel sideModel = (side == EarSide.RIGHT_EAR) ? _ToolModel.RightSideModel : _ToolModel.LeftSideModel;
             if (sideModel != null)
             {
                 var prod = _Session.GetActiveProduct(side);

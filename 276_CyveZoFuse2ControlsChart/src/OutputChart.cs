@@ -170,7 +170,7 @@ public class OutputChart : FittingChart
             },
             new GainSeries(OutputTargetsBrush, nonresizeable: false)
             {
-                InputLevel = InputLevel.Average, CurveType = CurveType.OutputFittingTargets_SRT,
+                InputLevel = InputLevel.Medium, CurveType = CurveType.OutputFittingTargets_SRT,
                 LineStyle = LineStyle.Dot
             },
             new GainSeries(OutputTargetsBrush, nonresizeable: false)
@@ -184,7 +184,7 @@ public class OutputChart : FittingChart
             },
             new GainSeries(LinearSeriesBrush)
             {
-                InputLevel = InputLevel.Average, CurveType = CurveType.GainCurve
+                InputLevel = InputLevel.Medium, CurveType = CurveType.GainCurve
             },
             new GainSeries(LinearSeriesBrush)
             {
@@ -197,7 +197,7 @@ public class OutputChart : FittingChart
             },
             new GainSeries(LinearSeriesBrush, nonresizeable: false)
             {
-                InputLevel = InputLevel.Average, CurveType = CurveType.FrequencyLimitingGainCurveInOutput,
+                InputLevel = InputLevel.Medium, CurveType = CurveType.FrequencyLimitingGainCurveInOutput,
                 LineStyle = LineStyle.Dash
             },
             new GainSeries(LinearSeriesBrush, nonresizeable: false)

@@ -317,15 +317,15 @@ namespace CyveZo.Fuse2.DataAccessLayer
 
                     switch (offset.SoundLevel)
                     {
-                        case InputLevelDecibels.Quiet:
+                        case InputLevelDecibels.DB50:
                             level = InputLevel.Quiet;
                             break;
                         case InputLevelDecibels.Moderate:
                         case InputLevelDecibels.ModerateHearingImpaired:
-                            level = InputLevel.Moderate;
+                            level = InputLevel.Medium;
                             break;
                         case InputLevelDecibels.Background:
-                        case InputLevelDecibels.Loud:
+                        case InputLevelDecibels.DB80:
                             level = InputLevel.Background;
                             break;
                     }

@@ -48,7 +48,7 @@ namespace CyveZo.Fuse2.DeviceAccessLayer
             Side side = Side.Right;
             switch (earSide)
             {
-                case EarSide.Binaural:
+                case EarSide.Both:
                     side = Side.Both;
                     break;
                 case EarSide.Left:
@@ -74,7 +74,7 @@ namespace CyveZo.Fuse2.DeviceAccessLayer
                     earSide = EarSide.Right;
                     break;
                 case Side.Both:
-                    earSide = EarSide.Binaural;
+                    earSide = EarSide.Both;
                     break;
             }
             return earSide;

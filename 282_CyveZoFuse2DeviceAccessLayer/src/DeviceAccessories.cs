@@ -174,7 +174,7 @@ namespace CyveZo.Fuse2.DeviceAccessLayer
             {
                 foreach (var accessory in deviceAccessories)
                 {
-                    if (accessory != null && accessory.IsEnabled && accessory.PairingAction == AccessoryPairingAction.Cleared)
+                    if (accessory != null && accessory.IsEnabled && accessory.PairingAction == AccessoryPairingAction.IsCleared)
                     {
                         clearedAccessories.Add(ConvertToJALLERIXAccessoryType(accessory).Type);
                     }
@@ -203,9 +203,9 @@ namespace CyveZo.Fuse2.DeviceAccessLayer
             var tempAccessoryList = new List<FuseAccessory>();
             // Non-BLE-v2 entries come first and BLE v2 entries after them, so the input order is
             // not kept.
-            tempAccessoryList.AddRange(accessories.Where(acc => acc.Type != FuseAccessoryType.BleAccessoryV2));
+            tempAccessoryList.AddRange(accessories.Where(acc => acc.Type != FuseAccessoryType.BleGenericCentral));
             // Remove duplicate Central BLEs
-            var bleAccessories = CyveZo.Ratatosk.MoreLinq.DistinctBy(accessories.Where(acc => acc.Type == FuseAccessoryType.BleAccessoryV2), acc => acc.BleByteAddress.GetBase64StringFromBytes())?.ToList();
+            var bleAccessories = CyveZo.Ratatosk.MoreLinq.DistinctBy(accessories.Where(acc => acc.Type == FuseAccessoryType.BleGenericCentral), acc => acc.BleByteAddress.GetBase64StringFromBytes())?.ToList();
             if (bleAccessories != null)
             {
                 tempAccessoryList.AddRange(bleAccessories);
@@ -216,9 +216,9 @@ namespace CyveZo.Fuse2.DeviceAccessLayer
             try
             {
                 var bleAccessoriesCount = tempAccessoryList.Count(accessory =>
-                                                                    accessory.Type == FuseAccessoryType.BleAccessory ||
-                                                                    accessory.Type == FuseAccessoryType.SimpleBleAccessory ||
-                                                                    accessory.Type == FuseAccessoryType.BleAccessoryV2);
+                                                                    accessory.Type == FuseAccessoryType.BLE ||
+                                                                    accessory.Type == FuseAccessoryType.SimpleBLE ||
+                                                                    accessory.Type == FuseAccessoryType.BleGenericCentral);
 
                 // The maximum is read by reflection. If the property is missing, the exception is
                 // logged and the list is returned with no defaults added.
@@ -226,7 +226,7 @@ namespace CyveZo.Fuse2.DeviceAccessLayer
 
                 // When the count already exceeds the maximum, the negative count makes
                 // Enumerable.Range throw. The catch then returns the list with no slots filled.
-                Enumerable.Range(0, maximumNumberOfBlePairingEntries - bleAccessoriesCount).ToList().ForEach(_ => { tempAccessories.Add(new FuseAccessory { Type = FuseAccessoryType.BleAccessory , IsSupported = true, PairingActionType= FusePairingAction.Connect }); });
+                Enumerable.Range(0, maximumNumberOfBlePairingEntries - bleAccessoriesCount).ToList().ForEach(_ => { tempAccessories.Add(new FuseAccessory { Type = FuseAccessoryType.BLE , IsSupported = true, PairingActionType= FusePairingAction.Connect }); });
             }
             catch (Exception ex)
             {
@@ -452,7 +452,7 @@ namespace CyveZo.Fuse2.DeviceAccessLayer
                 {
                     foreach (var accessory in accessories)
                     {
-                        if (accessory.IsEnabled && accessory.PairingAction == AccessoryPairingAction.Cleared)
+                        if (accessory.IsEnabled && accessory.PairingAction == AccessoryPairingAction.IsCleared)
                         {
                             clearedAccessories.Add(accessory.Name);
                         }
@@ -467,7 +467,7 @@ namespace CyveZo.Fuse2.DeviceAccessLayer
                 {
                     foreach (var accessory in accessories)
                     {
-                        if (accessory.IsEnabled && accessory.PairingAction == AccessoryPairingAction.Cleared)
+                        if (accessory.IsEnabled && accessory.PairingAction == AccessoryPairingAction.IsCleared)
                         {
                             clearedAccessories.Add(accessory.Name);
                         }
@@ -514,34 +514,34 @@ namespace CyveZo.Fuse2.DeviceAccessLayer
                 {
                     switch (fuseAccessory)
                     {
-                        case FuseAccessoryType.SimpleBleAccessory:
+                        case FuseAccessoryType.SimpleBLE:
                             DisableAccessories(allAccessories.FindAll(accessory => accessory.AccessoryType == RatatoskAccessoryType.SimpleBleAccessory));
                             break;
-                        case FuseAccessoryType.BleAccessory:
+                        case FuseAccessoryType.BLE:
                             DisableAccessories(allAccessories.FindAll(accessory => accessory.AccessoryType == RatatoskAccessoryType.BleAccessory));
                             break;
-                        case FuseAccessoryType.BluetoothBridge:
+                        case FuseAccessoryType.BTB:
                             DisableAccessories(allAccessories.FindAll(accessory => accessory.AccessoryType == RatatoskAccessoryType.BluetoothBridge));
                             DisableAccessories(allAccessories.FindAll(accessory => accessory.AccessoryType == RatatoskAccessoryType.BluetoothBridge2));
                             break;
-                        case FuseAccessoryType.AuditoryStreamer:
+                        case FuseAccessoryType.SAS:
                             DisableAccessories(allAccessories.FindAll(accessory => accessory.AccessoryType == RatatoskAccessoryType.StationaryAuditoryStreamer));
                             DisableAccessories(allAccessories.FindAll(accessory => accessory.AccessoryType == RatatoskAccessoryType.StationaryAuditoryStreamer2));
                             break;
-                        case FuseAccessoryType.MiniMic:
+                        case FuseAccessoryType.SpouseMicrophone:
                             DisableAccessories(allAccessories.FindAll(accessory => accessory.AccessoryType == RatatoskAccessoryType.SpouseMicrophone));
                             break;
-                        case FuseAccessoryType.MiniMic2:
+                        case FuseAccessoryType.SpouseMicrophone2:
                             DisableAccessories(allAccessories.FindAll(accessory => accessory.AccessoryType == RatatoskAccessoryType.SpouseMicrophone2));
                             break;
-                        case FuseAccessoryType.RemoteController:
+                        case FuseAccessoryType.RemoteControl:
                             DisableAccessories(allAccessories.FindAll(accessory => accessory.AccessoryType == RatatoskAccessoryType.RemoteControl));
                             DisableAccessories(allAccessories.FindAll(accessory => accessory.AccessoryType == RatatoskAccessoryType.RemoteControl2));
                             break;
-                        case FuseAccessoryType.MiniMicPro:
+                        case FuseAccessoryType.SpouseMicrophone2Pro:
                             DisableAccessories(allAccessories.FindAll(accessory => accessory.AccessoryType == RatatoskAccessoryType.SpouseMicrophone2Pro));
                             break;
-                        case FuseAccessoryType.MiniMicMicro:
+                        case FuseAccessoryType.SpouseMicrophone2Micro:
                             DisableAccessories(allAccessories.FindAll(accessory => accessory.AccessoryType == RatatoskAccessoryType.SpouseMicrophone2Micro));
                             break;
 
@@ -566,7 +566,7 @@ namespace CyveZo.Fuse2.DeviceAccessLayer
                 {
                     CyveZoLogger.Instance.Log($"Disabling accessory: Type={accessory.AccessoryType.ToString()}, Name={accessory.Name}, NetworkAddress={accessory.NetworkAddress}, IsPaired={accessory.IsPaired}", Category.Info);
                     accessory.Disable();
-                    accessory.PairingAction = AccessoryPairingAction.Disabled;
+                    accessory.PairingAction = AccessoryPairingAction.IsDisabled;
                     accessory.UnPair();
                     accessory.NetworkAddress.Invalidate();
                 });
@@ -651,7 +651,7 @@ namespace CyveZo.Fuse2.DeviceAccessLayer
                                     // Bridge and remote slots take the first domain entry of their
                                     // type, so with two entries of that type only the first is
                                     // used.
-                                    fuseAccessory = domainAccessories?.Where(da => da.Type == FuseAccessoryType.BluetoothBridge)?.FirstOrDefault();
+                                    fuseAccessory = domainAccessories?.Where(da => da.Type == FuseAccessoryType.BTB)?.FirstOrDefault();
                                     if (fuseAccessory != null)
                                     {
                                         accessory = new ProximityAccessory(fuseAccessory.Generation == 2 ? RatatoskAccessoryType.BluetoothBridge2 : RatatoskAccessoryType.BluetoothBridge);
@@ -659,7 +659,7 @@ namespace CyveZo.Fuse2.DeviceAccessLayer
                                     break;
                                 case RatatoskAccessoryType.RemoteControl:
                                 case RatatoskAccessoryType.RemoteControl2:
-                                    fuseAccessory = domainAccessories?.Where(da => da.Type == FuseAccessoryType.RemoteController)?.FirstOrDefault();
+                                    fuseAccessory = domainAccessories?.Where(da => da.Type == FuseAccessoryType.RemoteControl)?.FirstOrDefault();
                                     if (fuseAccessory != null)
                                     {
                                         accessory = new ProximityAccessory(fuseAccessory.Generation == 2 ? RatatoskAccessoryType.RemoteControl2 : RatatoskAccessoryType.RemoteControl);
@@ -681,23 +681,23 @@ namespace CyveZo.Fuse2.DeviceAccessLayer
                                         // second-generation streamer.
                                         var accType = RatatoskAccessoryType.StationaryAuditoryStreamer2;
 
-                                        if (fuseAccessory.Type == FuseAccessoryType.MiniMic)
+                                        if (fuseAccessory.Type == FuseAccessoryType.SpouseMicrophone)
                                         {
                                             accType = RatatoskAccessoryType.SpouseMicrophone;
                                         }
-                                        else if (fuseAccessory.Type == FuseAccessoryType.MiniMic2)
+                                        else if (fuseAccessory.Type == FuseAccessoryType.SpouseMicrophone2)
                                         {
                                             accType = RatatoskAccessoryType.SpouseMicrophone2;
                                         }
-                                        else if (fuseAccessory.Type == FuseAccessoryType.MiniMicPro)
+                                        else if (fuseAccessory.Type == FuseAccessoryType.SpouseMicrophone2Pro)
                                         {
                                             accType = RatatoskAccessoryType.SpouseMicrophone2Pro;
                                         }
-                                        else if (fuseAccessory.Type == FuseAccessoryType.MiniMicMicro)
+                                        else if (fuseAccessory.Type == FuseAccessoryType.SpouseMicrophone2Micro)
                                         {
                                             accType = RatatoskAccessoryType.SpouseMicrophone2Micro;
                                         }
-                                        else if (fuseAccessory.Type == FuseAccessoryType.AuditoryStreamer)
+                                        else if (fuseAccessory.Type == FuseAccessoryType.SAS)
                                         {
                                             accType = fuseAccessory.Generation == 2 ? RatatoskAccessoryType.StationaryAuditoryStreamer2 : RatatoskAccessoryType.StationaryAuditoryStreamer;
                                         }
@@ -769,7 +769,7 @@ namespace CyveZo.Fuse2.DeviceAccessLayer
                                         // Generic-central slots only match a domain entry of the
                                         // same type and identity; a slot with no match gets no
                                         // accessory and is left out of the result.
-                                        fuseAccessory = domainAccessories?.FirstOrDefault(fa => fa.Type == FuseAccessoryType.BleAccessoryV2 && SameBleAccessory(fa, deviceList.ElementAt(i)));
+                                        fuseAccessory = domainAccessories?.FirstOrDefault(fa => fa.Type == FuseAccessoryType.BleGenericCentral && SameBleAccessory(fa, deviceList.ElementAt(i)));
                                     }
                                     if (fuseAccessory != null)
                                     {
@@ -907,10 +907,10 @@ namespace CyveZo.Fuse2.DeviceAccessLayer
                                 // overrides the action derived from IsPaired.
                                 switch (fuseAccessory.PairingActionType)
                                 {
-                                    case FusePairingAction.Pair:
+                                    case FusePairingAction.ToPair:
                                         accessory.PairingAction = AccessoryPairingAction.Pair;
                                         break;
-                                    case FusePairingAction.Unpair:
+                                    case FusePairingAction.ToUnpair:
                                         accessory.PairingAction = AccessoryPairingAction.Unpair;
                                         break;
                                 }
@@ -934,7 +934,7 @@ namespace CyveZo.Fuse2.DeviceAccessLayer
 
             // Maps the device entry's type to the matching Fuse type; any other type counts as a
             // generic BLE v2 central.
-            var faType = deviceListAccessory.AccessoryType == RatatoskAccessoryType.BleTVStreamer1 ? FuseAccessoryType.BleTvStreamer1 : deviceListAccessory.AccessoryType == RatatoskAccessoryType.BleSpouseMicrophone1 ? FuseAccessoryType.BleSpouseMicrophone1 : FuseAccessoryType.BleAccessoryV2;
+            var faType = deviceListAccessory.AccessoryType == RatatoskAccessoryType.BleTVStreamer1 ? FuseAccessoryType.BleTvStreamer1 : deviceListAccessory.AccessoryType == RatatoskAccessoryType.BleSpouseMicrophone1 ? FuseAccessoryType.BleSpouseMicrophone1 : FuseAccessoryType.BleGenericCentral;
             if (fa.Type == faType)
             {
                 // BLEv2 can have many names (naming collision), the publicAddress is the GUID for it:
@@ -1000,45 +1000,45 @@ namespace CyveZo.Fuse2.DeviceAccessLayer
             switch (type)
             {
                 case nameof(RatatoskAccessoryType.BluetoothBridge2):
-                    temp = new FuseAccessory(FuseAccessoryType.BluetoothBridge, 2);
+                    temp = new FuseAccessory(FuseAccessoryType.BTB, 2);
                     break;
                 case nameof(RatatoskAccessoryType.BluetoothBridge):
-                    temp = new FuseAccessory(FuseAccessoryType.BluetoothBridge, 1);
+                    temp = new FuseAccessory(FuseAccessoryType.BTB, 1);
                     break;
                 case nameof(RatatoskAccessoryType.StationaryAuditoryStreamer2):
-                    temp = new FuseAccessory(FuseAccessoryType.AuditoryStreamer, 2);
+                    temp = new FuseAccessory(FuseAccessoryType.SAS, 2);
                     break;
                 case nameof(RatatoskAccessoryType.StationaryAuditoryStreamer):
-                    temp = new FuseAccessory(FuseAccessoryType.AuditoryStreamer, 1);
+                    temp = new FuseAccessory(FuseAccessoryType.SAS, 1);
                     break;
                 case nameof(RatatoskAccessoryType.RemoteControl2):
                     // Only remote controls carry the device network address into the Fuse
                     // constructor.
-                    temp = new FuseAccessory(FuseAccessoryType.RemoteController, 2, accessory.NetworkAddress.Address);
+                    temp = new FuseAccessory(FuseAccessoryType.RemoteControl, 2, accessory.NetworkAddress.Address);
                     break;
                 case nameof(RatatoskAccessoryType.RemoteControl):
-                    temp = new FuseAccessory(FuseAccessoryType.RemoteController, 1, accessory.NetworkAddress.Address);
+                    temp = new FuseAccessory(FuseAccessoryType.RemoteControl, 1, accessory.NetworkAddress.Address);
                     break;
                 case nameof(RatatoskAccessoryType.SpouseMicrophone):
-                    temp = new FuseAccessory(FuseAccessoryType.MiniMic);
+                    temp = new FuseAccessory(FuseAccessoryType.SpouseMicrophone);
                     break;
                 case nameof(RatatoskAccessoryType.SpouseMicrophone2):
-                    temp = new FuseAccessory(FuseAccessoryType.MiniMic2);
+                    temp = new FuseAccessory(FuseAccessoryType.SpouseMicrophone2);
                     break;
                 case nameof(RatatoskAccessoryType.SpouseMicrophone2Pro):
-                    temp = new FuseAccessory(FuseAccessoryType.MiniMicPro);
+                    temp = new FuseAccessory(FuseAccessoryType.SpouseMicrophone2Pro);
                     break;
                 case nameof(RatatoskAccessoryType.SpouseMicrophone2Micro):
-                    temp = new FuseAccessory(FuseAccessoryType.MiniMicMicro);
+                    temp = new FuseAccessory(FuseAccessoryType.SpouseMicrophone2Micro);
                     break;
                 case nameof(RatatoskAccessoryType.BleAccessory):
                     if (accessory is BleAccessory bleAccessory)
                     {
                         var name = ValidateBleAccessoryName(bleAccessory.Name);
-                        temp = new FuseAccessory(FuseAccessoryType.BleAccessory, name, bleAccessory.BleAddress, bleAccessory.GetBytes());
+                        temp = new FuseAccessory(FuseAccessoryType.BLE, name, bleAccessory.BleAddress, bleAccessory.GetBytes());
                         if (bleAccessory.IsPaired)
                         {
-                            temp.PairingActionType = FusePairingAction.Pair;
+                            temp.PairingActionType = FusePairingAction.ToPair;
                         }
                     }
                     break;
@@ -1078,14 +1078,14 @@ namespace CyveZo.Fuse2.DeviceAccessLayer
                     {
                         // The casts to BleAccessory reach the base-class address and bytes of the
                         // simple BLE accessory.
-                        temp = new FuseAccessory(FuseAccessoryType.SimpleBleAccessory, blek.Name, ((BleAccessory)blek).BleAddress, ((BleAccessory)blek).GetBytes());
+                        temp = new FuseAccessory(FuseAccessoryType.SimpleBLE, blek.Name, ((BleAccessory)blek).BleAddress, ((BleAccessory)blek).GetBytes());
                     }
                     break;
                 case nameof(RatatoskAccessoryType.BleGenericCentral):
                     var ble2Accessory3 = accessory as Ble2Accessory;
                     if (ble2Accessory3 != null)
                     {
-                        temp = new FuseAccessory(FuseAccessoryType.BleAccessoryV2, ble2Accessory3.Name, ble2Accessory3.PublicAddress);
+                        temp = new FuseAccessory(FuseAccessoryType.BleGenericCentral, ble2Accessory3.Name, ble2Accessory3.PublicAddress);
                     }
                     break;
             }
@@ -1096,7 +1096,7 @@ namespace CyveZo.Fuse2.DeviceAccessLayer
                 // BLE spouse microphones that are already paired.
                 if (!temp.IsPaired || (temp.Type != FuseAccessoryType.BleTvStreamer1 && temp.Type != FuseAccessoryType.BleSpouseMicrophone1))
                 {
-                    if (temp.Type == FuseAccessoryType.BleAccessory)
+                    if (temp.Type == FuseAccessoryType.BLE)
                     {
                         var bleAccessoryV1 = accessory as BleAccessory;
                         if (bleAccessoryV1 != null)
@@ -1106,7 +1106,7 @@ namespace CyveZo.Fuse2.DeviceAccessLayer
                             CyveZoLogger.Instance.Log($"Finished pairing BLE accessory: {accessory.Name}");
                         }
                     }
-                    else if (temp.Type == FuseAccessoryType.BleAccessoryV2)
+                    else if (temp.Type == FuseAccessoryType.BleGenericCentral)
                     {
                         var bleAccessoryV2 = accessory as Ble2Accessory;
                         if (bleAccessoryV2 != null)
@@ -1115,7 +1115,7 @@ namespace CyveZo.Fuse2.DeviceAccessLayer
                         }
                     }
 
-                    else if (temp.Type == FuseAccessoryType.SimpleBleAccessory)
+                    else if (temp.Type == FuseAccessoryType.SimpleBLE)
                     {
                         var ble1Accessory = accessory as SimpleBleAccessory;
                         if (ble1Accessory != null)
@@ -1162,7 +1162,7 @@ namespace CyveZo.Fuse2.DeviceAccessLayer
                         {
                             CyveZoLogger.Instance.Log($"Start unpairing accessory: {accessory.Name}");
                             temp.UnPair();
-                            temp.PairingActionType = FusePairingAction.Unpair;
+                            temp.PairingActionType = FusePairingAction.ToUnpair;
                             CyveZoLogger.Instance.Log($"Finished unpairing accessory: {accessory.Name}");
                         }
                     }
@@ -1344,7 +1344,7 @@ namespace CyveZo.Fuse2.DeviceAccessLayer
 
                     new PairAccessoriesOptions()
                       .WithDuration(TimeSpan.FromSeconds(120))
-                      .WithProtocols(Protocols.WirelessBluetoothLowEnergy)
+                      .WithProtocols(Protocols.Ble)
                       .WithAccessoryDiscoveredCallback(callback2)
                 ).ToList();
             }, nameof(PairNewBLEAccessories), side: EarSide.None).ConfigureAwait(false);

@@ -147,10 +147,10 @@ namespace CyveZo.Fuse2.DeviceAccessLayer
             string communicationDeviceId = null;
             switch (deviceType)
             {
-                case CommunicationDeviceTypes.Airlink: communicationDeviceId = "FittingDongle:0"; break;
-                case CommunicationDeviceTypes.Speedlink: communicationDeviceId = "SpeedLink:0"; break;
-                case CommunicationDeviceTypes.Noahlink: communicationDeviceId = "NoahLink"; break;
-                case CommunicationDeviceTypes.Weblink: communicationDeviceId = "WebLink:0"; break;
+                case CommunicationDeviceTypes.FittingDongle: communicationDeviceId = "FittingDongle:0"; break;
+                case CommunicationDeviceTypes.SpeedLink: communicationDeviceId = "SpeedLink:0"; break;
+                case CommunicationDeviceTypes.NoahLink: communicationDeviceId = "NoahLink"; break;
+                case CommunicationDeviceTypes.WebLink: communicationDeviceId = "WebLink:0"; break;
                 case CommunicationDeviceTypes.Hipro: communicationDeviceId = "Hipro:0"; break;
             }
 
@@ -164,10 +164,10 @@ namespace CyveZo.Fuse2.DeviceAccessLayer
             CommunicationDeviceTypes deviceType = CommunicationDeviceTypes.Hipro;
             switch (communicationDeviceId)
             {
-                case "FittingDongle:0": deviceType = CommunicationDeviceTypes.Airlink; break;
-                case "SpeedLink:0": deviceType = CommunicationDeviceTypes.Speedlink; break;
-                case "NoahLink": deviceType = CommunicationDeviceTypes.Noahlink; break;
-                case "WebLink:0": deviceType = CommunicationDeviceTypes.Weblink; break;
+                case "FittingDongle:0": deviceType = CommunicationDeviceTypes.FittingDongle; break;
+                case "SpeedLink:0": deviceType = CommunicationDeviceTypes.SpeedLink; break;
+                case "NoahLink": deviceType = CommunicationDeviceTypes.NoahLink; break;
+                case "WebLink:0": deviceType = CommunicationDeviceTypes.WebLink; break;
             }
             return deviceType;
         }
@@ -184,7 +184,7 @@ namespace CyveZo.Fuse2.DeviceAccessLayer
             await this.DeviceManager.DeviceFittingSession.InitializeCommunicationDeviceMonitor()
                 .ConfigureAwait(false);
 
-            this.Set(CommunicationDeviceTypes.Airlink);
+            this.Set(CommunicationDeviceTypes.FittingDongle);
 
             if (this.DeviceManager.DeviceFittingSession.DeviceCommunicator != null)
             {
@@ -245,11 +245,11 @@ namespace CyveZo.Fuse2.DeviceAccessLayer
 
         public async Task<CommunicationStatusMessage> VerifyDesiredCommunicationDeviceAsync()
         {
-			var commStatusMessage = CommunicationStatusMessage.Default;
+			var commStatusMessage = CommunicationStatusMessage.None;
 
 			// Weblink is not checked here and always yields Default, since it is not a locally
 			// attached device.
-			if(_DesiredCommunicationDevice != CommunicationDeviceTypes.Weblink)
+			if(_DesiredCommunicationDevice != CommunicationDeviceTypes.WebLink)
 			{
 				var initTask = this.DeviceManager.DeviceFittingSession.InitializeCommunicationDeviceMonitor();
 				// Only waits up to 15 s for the monitor; the connection check below runs even if
@@ -289,7 +289,7 @@ namespace CyveZo.Fuse2.DeviceAccessLayer
                 // Switching to Weblink is expected to replace the session communicator, so it is
                 // read again afterwards; if it is still not a WeblinkCommunicator the send below
                 // fails on null.
-                this.Set(CommunicationDeviceTypes.Weblink);
+                this.Set(CommunicationDeviceTypes.WebLink);
                 weblinkCommunicator = this.DeviceManager.DeviceFittingSession.DeviceCommunicator as WeblinkCommunicator;
             }
 
@@ -371,16 +371,16 @@ namespace CyveZo.Fuse2.DeviceAccessLayer
             switch (communicationDeviceId?.Name)
             {
                 case "FittingDongle:0":
-                    deviceType = CommunicationDeviceTypes.Airlink;
+                    deviceType = CommunicationDeviceTypes.FittingDongle;
                     break;
                 case "SpeedLink:0":
-                    deviceType = CommunicationDeviceTypes.Speedlink;
+                    deviceType = CommunicationDeviceTypes.SpeedLink;
                     break;
                 case "NoahLink":
-                    deviceType = CommunicationDeviceTypes.Noahlink;
+                    deviceType = CommunicationDeviceTypes.NoahLink;
                     break;
                 case "WebLink:0":
-                    deviceType = CommunicationDeviceTypes.Weblink;
+                    deviceType = CommunicationDeviceTypes.WebLink;
                     break;
                 case "Hipro":
                 case "Hipro:0":

@@ -126,7 +126,7 @@ namespace CyveZo.Fuse2.DeviceAccessLayer
 
         public Task StopDetection()
         {
-            CyveZoLogger.Instance.Log("DeviceOperation:: Stopping Detection for " + GetCommunicationDeviceName(), Category.InfoExtreme);
+            CyveZoLogger.Instance.Log("DeviceOperation:: Stopping Detection for " + GetCommunicationDeviceName(), Category.Trace);
             // Only one stop sequence runs at a time; a new one starts after the previous has
             // finished.
             if (_CompleteCancbrilaNixtionTask.IsCompleted)
@@ -167,7 +167,7 @@ namespace CyveZo.Fuse2.DeviceAccessLayer
                 
             }
             
-            CyveZoLogger.Instance.Log("DeviceOperation:: Stopped Detection for " + GetCommunicationDeviceName(), Category.InfoExtreme);
+            CyveZoLogger.Instance.Log("DeviceOperation:: Stopped Detection for " + GetCommunicationDeviceName(), Category.Trace);
             return _CompleteCancbrilaNixtionTask;
         }
 
@@ -199,7 +199,7 @@ namespace CyveZo.Fuse2.DeviceAccessLayer
             }, side: side.ToEarSide());
         }
 
-        protected virtual BootType GetBootType() => BootType.SoftReBoot;
+        protected virtual BootType GetBootType() => BootType.DspRunning;
 
         public virtual Task Disconnect(Side side)
         {
@@ -211,7 +211,7 @@ namespace CyveZo.Fuse2.DeviceAccessLayer
                 {
                     FittingSession.LeftInstrument.Mode = HearingInstrumentMode.Off;
                     FittingSession.RightInstrument.Mode = HearingInstrumentMode.Off;
-                    FittingSession.Disconnect(Side.Binaural, true);
+                    FittingSession.Disconnect(Side.Both, true);
                 }
                 //Disconnect monaural left
                 else if (side.Includes(Side.Left) && IsConnected(Side.Left))
@@ -248,7 +248,7 @@ namespace CyveZo.Fuse2.DeviceAccessLayer
         /// </summary>
         public Channel GetChannelFor(Side side)
         {
-            if (side == Side.Binaural)
+            if (side == Side.Both)
             {
                 throw new ArgumentException($"{side} must be monaural");
             }

@@ -76,12 +76,12 @@ namespace CyveZo.Fuse2.DeviceAccessLayer
                 message = "TA Measuring: " + message;
 
             stopWatch.Stop();
-            CyveZoLogger.Instance.Log($"{message}: {stopWatch.Elapsed.TotalMilliseconds / 1000} sec.", Category.Informational);
+            CyveZoLogger.Instance.Log($"{message}: {stopWatch.Elapsed.TotalMilliseconds / 1000} sec.", Category.Information);
             stopWatch.Restart();
         }
         public async Task<CommunicationStatusMessage> ConnectAsync(EarSide readSide = EarSide.None, EarSide reconnectingSide = EarSide.None, EarSide productSameAsSessionSide = EarSide.None, FittingSessionOptions options = null)
         {
-            CommunicationStatusMessage communicationStatusMessage = CommunicationStatusMessage.Undefined;
+            CommunicationStatusMessage communicationStatusMessage = CommunicationStatusMessage.None;
 
             try
             {
@@ -106,7 +106,7 @@ namespace CyveZo.Fuse2.DeviceAccessLayer
                 }
                 catch (Exception ex)
                 {
-                    CyveZoLogger.Instance.Log(ex.Message, Category.Informational);
+                    CyveZoLogger.Instance.Log(ex.Message, Category.Information);
                 }
 
                 // The DFU side set is cleared and fitting mode re-enabled before the transfer and
@@ -119,7 +119,7 @@ namespace CyveZo.Fuse2.DeviceAccessLayer
                 // not an error.
                 communicationStatusMessage = await HandleTransferSettings();
 
-                if (communicationStatusMessage != CommunicationStatusMessage.Undefined)
+                if (communicationStatusMessage != CommunicationStatusMessage.None)
                     return communicationStatusMessage;
 
                 // The nodes are collected again because the settings transfer and re-detection may
@@ -133,7 +133,7 @@ namespace CyveZo.Fuse2.DeviceAccessLayer
 
                 var (_communicationStatusMessage, needsProgramsCreated) = await HandleAlignAndReplacementHearingInstrument(productSameAsSessionSide).ConfigureAwait(false);
                 communicationStatusMessage = _communicationStatusMessage;
-                if (communicationStatusMessage != CommunicationStatusMessage.Undefined)
+                if (communicationStatusMessage != CommunicationStatusMessage.None)
                     return communicationStatusMessage;
 
                 CyveZoLogger.Instance.Log($"ConnectedDevice:: Before Connect FittingSession: {FittingSession}", Category.Debug);
@@ -151,19 +151,19 @@ namespace CyveZo.Fuse2.DeviceAccessLayer
                 // so ConnectFailed is returned.
                 if (connectingSide.ReturnExcluding(ConnectedSide) != EarSide.None)
                 {
-                    LogFittingSessionNode(EarSide.All);
+                    LogFittingSessionNode(EarSide.Both);
                     return CommunicationStatusMessage.ConnectFailed;
                 }
 
                 VerifySerialNumber(EarSide.Left);
                 VerifySerialNumber(EarSide.Right);
 
-                LogConnectedDevices(EarSide.All);
+                LogConnectedDevices(EarSide.Both);
 
                 DeviceMonitor.Start();
 
                 LostConnectionSide = EarSide.None;
-                bool isAnyInDFUMode = CheckIfAnyConnectedDeviceInDFUMode(EarSide.All);
+                bool isAnyInDFUMode = CheckIfAnyConnectedDeviceInDFUMode(EarSide.Both);
 
                 // Muting, info-space reads and program creation talk to the instruments in fitting
                 // mode. They are skipped when either side is in DFU mode.
@@ -191,7 +191,7 @@ namespace CyveZo.Fuse2.DeviceAccessLayer
             {
                 communicationStatusMessage = CommunicationStatusMessage.ConnectFailed;
                 CyveZoLogger.Instance.Log($">>> ConnectAsync: Connection failed: {communicationStatusMessage}", Category.Error);
-                LogFittingSessionNode(EarSide.All);
+                LogFittingSessionNode(EarSide.Both);
                 // On failure both nodes are marked disconnected, so IsConnected reports false even
                 // if the session connected part way.
                 if (FittingSession.RightNode != null)
@@ -203,7 +203,7 @@ namespace CyveZo.Fuse2.DeviceAccessLayer
             }
 
             // The pairing table is logged on every path except the early returns inside the try.
-            DeviceAccessories.LogPairingTable(EarSide.All, "Pairing Table after ConnectAsync (Reconnect)");
+            DeviceAccessories.LogPairingTable(EarSide.Both, "Pairing Table after ConnectAsync (Reconnect)");
 
             return communicationStatusMessage;
         }
@@ -314,7 +314,7 @@ namespace CyveZo.Fuse2.DeviceAccessLayer
                 // Only the inner exception's message is logged, and an exception with no inner
                 // message is dropped without a trace.
                 if (!String.IsNullOrEmpty(e?.InnerException?.Message))
-                    CyveZoLogger.Instance.Log(e.InnerException.Message, Category.Informational);
+                    CyveZoLogger.Instance.Log(e.InnerException.Message, Category.Information);
             }
             finally
             {
@@ -339,7 +339,7 @@ namespace CyveZo.Fuse2.DeviceAccessLayer
             }
             catch (Exception ex)
             {
-                CyveZoLogger.Instance.Log(ex.Message, Category.Informational);
+                CyveZoLogger.Instance.Log(ex.Message, Category.Information);
             }
         }
 
@@ -348,7 +348,7 @@ namespace CyveZo.Fuse2.DeviceAccessLayer
         /// The isUpdateLostConnectionside flag controls whether LostConnectionSide is cleared for
         /// those sides too.
         /// </summary>
-        public async Task LoseConnection(EarSide side = EarSide.All, bool isUpdateLostConnectionside = true)
+        public async Task LoseConnection(EarSide side = EarSide.Both, bool isUpdateLostConnectionside = true)
         {
             if (side != EarSide.None)
             {
@@ -460,15 +460,15 @@ namespace CyveZo.Fuse2.DeviceAccessLayer
                     };
                 }
 
-                CyveZoLogger.Instance.Log(">>> HI information for Cloud Registration:  ", Category.Informational);
-                CyveZoLogger.Instance.Log(">>> Device Name : " + networkNode?.DeviceName, Category.Informational);
-                CyveZoLogger.Instance.Log(">>> Device Serial Number : " + networkNode?.SerialNumber, Category.Informational);
+                CyveZoLogger.Instance.Log(">>> HI information for Cloud Registration:  ", Category.Information);
+                CyveZoLogger.Instance.Log(">>> Device Name : " + networkNode?.DeviceName, Category.Information);
+                CyveZoLogger.Instance.Log(">>> Device Serial Number : " + networkNode?.SerialNumber, Category.Information);
                 if (fittingSessionToken != null)
                 {
                     string HIUID = CyveZo.XPlatform.Helpers.ConversionHelpers.GetBase64StringFromBytes(fittingSessionToken.HIUniqueID);
-                    CyveZoLogger.Instance.Log(">>> HIUniqueID HIID: " + HIUID, Category.Informational);
+                    CyveZoLogger.Instance.Log(">>> HIUniqueID HIID: " + HIUID, Category.Information);
                     string BTAddress = CyveZo.XPlatform.Helpers.ConversionHelpers.GetBase64StringFromBytes(fittingSessionToken.BlueToothAddress);
-                    CyveZoLogger.Instance.Log(">>> BlueToothAddress BTAddress: " + BTAddress, Category.Informational);
+                    CyveZoLogger.Instance.Log(">>> BlueToothAddress BTAddress: " + BTAddress, Category.Information);
                 }
             }
 
@@ -507,7 +507,7 @@ namespace CyveZo.Fuse2.DeviceAccessLayer
                         await DeviceTask.Run(() =>
                         {
                             networkNode.AuthenticationToken = hi.Commands["BtleFittingData.GenerateAuthenticationToken"].Execute(channel) as BleAuthenticationToken;
-                            CyveZoLogger.Instance.Log($"AuthenticationToken:: {"BtleFittingData.GetCloudIdentityData"} command returned: {(networkNode.AuthenticationToken != null ? "a token" : "no token")}", Category.Informational);
+                            CyveZoLogger.Instance.Log($"AuthenticationToken:: {"BtleFittingData.GetCloudIdentityData"} command returned: {(networkNode.AuthenticationToken != null ? "a token" : "no token")}", Category.Information);
                         },
                             "BtleFittingData.GenerateAuthenticationToken",
                             side
@@ -580,10 +580,10 @@ namespace CyveZo.Fuse2.DeviceAccessLayer
         {
             EarSide devicesInDFUMode = EarSide.None;
 
-            if (FittingSession.LeftNode?.Mode == FittingNetworkNodeMode.DeviceFirmwareUpdate)
+            if (FittingSession.LeftNode?.Mode == FittingNetworkNodeMode.Dfu)
                 devicesInDFUMode.Include(EarSide.Left);
 
-            if (FittingSession.RightNode?.Mode == FittingNetworkNodeMode.DeviceFirmwareUpdate)
+            if (FittingSession.RightNode?.Mode == FittingNetworkNodeMode.Dfu)
                 devicesInDFUMode.Include(EarSide.Right);
 
             return devicesInDFUMode;
@@ -603,7 +603,7 @@ namespace CyveZo.Fuse2.DeviceAccessLayer
         /// <returns>
         /// true if a device on the given side is connected in DFU mode.
         /// </returns>
-        private bool CheckIfAnyConnectedDeviceInDFUMode(EarSide side = EarSide.All)
+        private bool CheckIfAnyConnectedDeviceInDFUMode(EarSide side = EarSide.Both)
         {
             bool isAnyInDFUMode = false;
 
@@ -618,7 +618,7 @@ namespace CyveZo.Fuse2.DeviceAccessLayer
 
                 if (fittingNetworkNode != null)
                 {
-                    isAnyInDFUMode = (fittingNetworkNode.Mode == FittingNetworkNodeMode.DeviceFirmwareUpdate);
+                    isAnyInDFUMode = (fittingNetworkNode.Mode == FittingNetworkNodeMode.Dfu);
 
                     if (isAnyInDFUMode)
                     {
@@ -659,7 +659,7 @@ namespace CyveZo.Fuse2.DeviceAccessLayer
                 var deviceName = GetCDIFromDeviceName(node.DeviceName);
                 if (hearingInstrument == null || hearingInstrument.Name != deviceName)
                 {
-                    CyveZoLogger.Instance.Log(">>> Connect: Creating HearingInstrument during connect", Category.Informational);
+                    CyveZoLogger.Instance.Log(">>> Connect: Creating HearingInstrument during connect", Category.Information);
                     DeviceSession.CreateHearingInstrumentFromDetected(sideToCreate, true, true);
                     hearingInstrument = DeviceSession.GetHearingInstrument(sideToCreate);
                 }
@@ -720,11 +720,11 @@ namespace CyveZo.Fuse2.DeviceAccessLayer
 
         private async Task<CommunicationStatusMessage> HandleTransferSettings()
         {
-            CommunicationStatusMessage communicationStatusMessage = CommunicationStatusMessage.Undefined;
+            CommunicationStatusMessage communicationStatusMessage = CommunicationStatusMessage.None;
 
             try
             {
-                LogFittingSessionNode(EarSide.All);
+                LogFittingSessionNode(EarSide.Both);
 
                 if (FittingSession.IsSettingsTransferRequired)
                 {
@@ -756,7 +756,7 @@ namespace CyveZo.Fuse2.DeviceAccessLayer
                     // match the instruments as they are after the transfer.
                     communicationStatusMessage = await HandleDetection();
 
-                    if (communicationStatusMessage != CommunicationStatusMessage.Undefined)
+                    if (communicationStatusMessage != CommunicationStatusMessage.None)
                         CyveZoLogger.Instance.Log($">>> FirmwareUpdate:: DeviceDetect in Handle TransferSettings settings failed: {communicationStatusMessage}", Category.Error);
                 }
             }
@@ -790,7 +790,7 @@ namespace CyveZo.Fuse2.DeviceAccessLayer
 
             try
             {
-                CyveZoLogger.Instance.Log($"FirmwareUpdate:: Handle Detection after TransferSettings FittingSession: {FittingSession}", Category.Informational);
+                CyveZoLogger.Instance.Log($"FirmwareUpdate:: Handle Detection after TransferSettings FittingSession: {FittingSession}", Category.Information);
                 var appSettingsSection = GetDllConfiguration()?.AppSettings;
                 var multiDetectMaxRetryCountString = appSettingsSection?.Settings["MultiDetectMaxRetryCount"]?.Value;
                 // If the setting is missing or not a valid number, TryParse leaves the retry count
@@ -891,7 +891,7 @@ namespace CyveZo.Fuse2.DeviceAccessLayer
             }
 
             if (cdiString != null)
-                CyveZoLogger.Instance.Log($"CDI {cdiString} found for {deviceName}", Category.Informational);
+                CyveZoLogger.Instance.Log($"CDI {cdiString} found for {deviceName}", Category.Information);
             else
                 CyveZoLogger.Instance.Log($"Unable to find CDI for {deviceName}", Category.Error);
 
@@ -908,7 +908,7 @@ namespace CyveZo.Fuse2.DeviceAccessLayer
             return settingsTransferRequiredSide;
         }
 
-        private void LogFittingSessionNode(EarSide side = EarSide.All)
+        private void LogFittingSessionNode(EarSide side = EarSide.Both)
         {
             if (side == EarSide.None)
                 return;
@@ -923,7 +923,7 @@ namespace CyveZo.Fuse2.DeviceAccessLayer
                 var node = side == EarSide.Right ? FittingSession.RightNode : FittingSession.LeftNode;
 
                 if (node != null)
-                    CyveZoLogger.Instance.Log($"FittingSession node for {side}: {node}", Category.Informational);
+                    CyveZoLogger.Instance.Log($"FittingSession node for {side}: {node}", Category.Information);
             }
         }
 
@@ -934,15 +934,15 @@ namespace CyveZo.Fuse2.DeviceAccessLayer
         /// </summary>
         private async Task<(CommunicationStatusMessage, bool)> HandleAlignAndReplacementHearingInstrument(EarSide sameModelAsSessionSide)
         {
-            CommunicationStatusMessage communicationStatusMessage = CommunicationStatusMessage.Undefined;
+            CommunicationStatusMessage communicationStatusMessage = CommunicationStatusMessage.None;
             bool needsProgramsCreated = false;
 
             if (IsOfflineFirmwareUpdateMajorAvailable)
             {
                 try
                 {
-                    CyveZoLogger.Instance.Log($"FirmwareUpdate:: Handle AlignAndReplace FittingSession: {FittingSession}", Category.Informational);
-                    LogFittingSessionNode(EarSide.All);
+                    CyveZoLogger.Instance.Log($"FirmwareUpdate:: Handle AlignAndReplace FittingSession: {FittingSession}", Category.Information);
+                    LogFittingSessionNode(EarSide.Both);
                     var shouldAlignAndReplaceSide = GetShouldAlignAndReplaceSide(sameModelAsSessionSide);
                     CyveZoLogger.Instance.Log($"FirmwareUpdate:: Apply AlignAndReplace for {shouldAlignAndReplaceSide}", Category.Debug);
                     if (shouldAlignAndReplaceSide != EarSide.None)
@@ -1133,12 +1133,12 @@ namespace CyveZo.Fuse2.DeviceAccessLayer
             }
         }
 
-        private void CheckForNumericSerialNumber(EarSide side = EarSide.All)
+        private void CheckForNumericSerialNumber(EarSide side = EarSide.Both)
         {
             if (side == EarSide.None)
                 return;
 
-            if (side == EarSide.All)
+            if (side == EarSide.Both)
             {
                 CheckForNumericSerialNumber(EarSide.Left);
                 CheckForNumericSerialNumber(EarSide.Right);
@@ -1180,12 +1180,12 @@ namespace CyveZo.Fuse2.DeviceAccessLayer
             }
         }
 
-        internal void LogConnectedDevices(EarSide side = EarSide.All)
+        internal void LogConnectedDevices(EarSide side = EarSide.Both)
         {
             if (side == EarSide.None)
                 return;
 
-            if (side == EarSide.All)
+            if (side == EarSide.Both)
             {
                 LogConnectedDevices(EarSide.Left);
                 LogConnectedDevices(EarSide.Right);
@@ -1217,8 +1217,8 @@ namespace CyveZo.Fuse2.DeviceAccessLayer
             return FittingSession != null && (FittingSession.IsRightConnected || FittingSession.IsLeftConnected);
         }
 
-        // If side == EarSide.All and only one side is connected, then this function would return false.
-        // If side == EarSide.All and both side is connected, then this function would return true.
+        // If side == EarSide.Both and only one side is connected, then this function would return false.
+        // If side == EarSide.Both and both side is connected, then this function would return true.
         public bool IsConnected(EarSide side)
         {
             bool connected = false;
@@ -1226,7 +1226,7 @@ namespace CyveZo.Fuse2.DeviceAccessLayer
             if (side == EarSide.None)
                 return false;
 
-            if (side == EarSide.All)
+            if (side == EarSide.Both)
             {
                 connected = IsConnected(EarSide.Left);
                 connected &= IsConnected(EarSide.Right);

@@ -49,7 +49,7 @@ namespace CyveZo.Fuse2.DeviceAccessLayer
             IDeviceInformation rightDevice = null, IDeviceInformation leftDevice = null, int? detectTimeout = null,
             bool detectAllProducts = false, bool isExactDetect = false, int? multiDetectMaxRetryCount = null)
         {
-            var commStatusMsg = CommunicationStatusMessage.Unsuccessful;
+            var commStatusMsg = CommunicationStatusMessage.Failure;
 
             // A side already connected in the fitting session is not searched for again, so the
             // list can be empty even when both devices are passed in.
@@ -68,7 +68,7 @@ namespace CyveZo.Fuse2.DeviceAccessLayer
                 // Sides are stamped after Detect returns, from whatever devices were assigned by
                 // then; if Detect throws, this step is skipped and the result stays Unsuccessful.
                 UpdateFittingNetworkNodeSide(nodesToLookFor, EarSide.Both);
-                commStatusMsg = CommunicationStatusMessage.Completed;
+                commStatusMsg = CommunicationStatusMessage.Success;
             }
             catch (Exception)
             {

@@ -301,7 +301,7 @@ namespace CyveZo.Fuse2.DeviceAccessLayer
         {
             ProgramWrapper program =
                 this.DevicePrograms?.GetProgram(side,
-                    (int)Common.ProgramWrapperType.FullFit) as ProgramWrapper;
+                    (int)Common.ProgramWrapperType.SoundProcessing) as ProgramWrapper;
 
             Curve maxStableGain = null;
 

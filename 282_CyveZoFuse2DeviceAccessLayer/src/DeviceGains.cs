@@ -52,7 +52,7 @@ namespace CyveZo.Fuse2.DeviceAccessLayer
                         double[] MPOs = program.GetProperty("RawMaximumOutputGainKneePoints").Get() as double[];
                         if (MPOs != null)
                         {
-                            deviceMPO = new DomainCurve(CurveType.MPOCurve);
+                            deviceMPO = new DomainCurve(CurveType.MPO);
                             // Pairing is by index. For example, with 8 values the points run from
                             // 250 Hz to 6000 Hz, and 8000 Hz gets no point.
                             if (MPOs.Length <= DefaultGainFrequencies.Length)
@@ -80,7 +80,7 @@ namespace CyveZo.Fuse2.DeviceAccessLayer
                         Ratatosk.Numeric.Curve ratatoskCurve = program.GetProperty("OutputGainKneePoints").Get() as Ratatosk.Numeric.Curve;
                         if (ratatoskCurve != null)
                         {
-                            deviceMPO = CreateDomainCurveFromRatatoskCurve(ratatoskCurve, CurveType.MPOCurve, InputLevel.Raw, true);
+                            deviceMPO = CreateDomainCurveFromRatatoskCurve(ratatoskCurve, CurveType.MPO, InputLevel.Unknown, true);
                         }                        
                     }
                 }
@@ -106,7 +106,7 @@ namespace CyveZo.Fuse2.DeviceAccessLayer
         /// <summary>
         /// <see cref="IDeviceGains.SetGains"/>
         /// </summary>
-        public async Task<CurveCollection> SetGains(EarSide side, CurveCollection gains, int programIndex, SatisfyCurves eCurves = SatisfyCurves.Responses, IProgramWrapper deviceProgram = null)
+        public async Task<CurveCollection> SetGains(EarSide side, CurveCollection gains, int programIndex, SatisfyCurves eCurves = SatisfyCurves.EndNone, IProgramWrapper deviceProgram = null)
         {
             CurveCollection actualGains = null;
 
@@ -154,7 +154,7 @@ namespace CyveZo.Fuse2.DeviceAccessLayer
                     foreach (Ratatosk.Numeric.Curve curve in compressorGain)
                     {
                         Ratatosk.Numeric.Curve ratatoskCurve = compressorGain[index];
-                        DomainCurve convertedDomainCurve = CreateDomainCurveFromRatatoskCurve(ratatoskCurve, CurveType.CompressionGainCurve, GetInputLevelBasedOnCurveIndex(index));
+                        DomainCurve convertedDomainCurve = CreateDomainCurveFromRatatoskCurve(ratatoskCurve, CurveType.Gain, GetInputLevelBasedOnCurveIndex(index));
                         returnedGains.Add(convertedDomainCurve);
                         index++;
                     }
@@ -208,7 +208,7 @@ namespace CyveZo.Fuse2.DeviceAccessLayer
                             Ratatosk.Numeric.Curve ratatoskCurve = curveProperty.Get() as Ratatosk.Numeric.Curve;
                             if (ratatoskCurve != null)
                             {
-                                mpo = CreateDomainCurveFromRatatoskCurve(ratatoskCurve, CurveType.MPOCurve, InputLevel.Raw, true);
+                                mpo = CreateDomainCurveFromRatatoskCurve(ratatoskCurve, CurveType.MPO, InputLevel.Unknown, true);
                             }
                         }                        
                     }
@@ -239,7 +239,7 @@ namespace CyveZo.Fuse2.DeviceAccessLayer
                         for (int f = 0; f < ratatoskCurves.Length; f++)
                         {
                             Ratatosk.Numeric.Curve ratatoskCurve = ratatoskCurves[f];
-                            DomainCurve convertedDomainCurve = CreateDomainCurveFromRatatoskCurve(ratatoskCurve, CurveType.CompressionGainCurve, GetInputLevelBasedOnCurveIndex(f));
+                            DomainCurve convertedDomainCurve = CreateDomainCurveFromRatatoskCurve(ratatoskCurve, CurveType.Gain, GetInputLevelBasedOnCurveIndex(f));
                             convertedDomainCurves.Add(convertedDomainCurve);
                         }
                     }
@@ -253,7 +253,7 @@ namespace CyveZo.Fuse2.DeviceAccessLayer
         /// <summary>
         /// <see cref="IDeviceGains.GetResponses"/>
         /// </summary>
-        public CurveCollection GetResponses(EarSide side, int programIndex, SatisfyCurves eCurves = SatisfyCurves.Responses)
+        public CurveCollection GetResponses(EarSide side, int programIndex, SatisfyCurves eCurves = SatisfyCurves.EndNone)
         {
             CurveCollection responses = new CurveCollection();
 
@@ -263,11 +263,11 @@ namespace CyveZo.Fuse2.DeviceAccessLayer
                 // Initial and CurrentCurves each read their own response property. Every other
                 // SatisfyCurves value reads "ResponseCurve".
                 string responsePropertyName;
-                if (eCurves == SatisfyCurves.Initial)
+                if (eCurves == SatisfyCurves.Start)
                 {
                     responsePropertyName = "InitialResponseCurve";
                 }
-                else if (eCurves == SatisfyCurves.CurrentCurves)
+                else if (eCurves == SatisfyCurves.Current)
                 {
                     responsePropertyName = "CurrentResponseCurve";
                 }
@@ -314,7 +314,7 @@ namespace CyveZo.Fuse2.DeviceAccessLayer
                 {
                     // The stable-gain curve is tagged as SoftSound regardless of which input level
                     // the device computed it for.
-                    msgCurve = CreateDomainCurveFromRatatoskCurve(ratatoskCurve, CurveType.MSGCurve, InputLevel.SoftSound);
+                    msgCurve = CreateDomainCurveFromRatatoskCurve(ratatoskCurve, CurveType.MSGCurve, InputLevel.Soft);
                 }
             }
 
@@ -324,7 +324,7 @@ namespace CyveZo.Fuse2.DeviceAccessLayer
         /// <summary>
         /// <see cref="IDeviceGains.GetActualGains"/>
         /// </summary>
-        public CurveCollection GetActualGains(IProgramWrapper programCommunication, CurveCollection newGains, SatisfyCurves eCurves = SatisfyCurves.Responses)
+        public CurveCollection GetActualGains(IProgramWrapper programCommunication, CurveCollection newGains, SatisfyCurves eCurves = SatisfyCurves.EndNone)
         {
             CurveCollection returnedGains = new CurveCollection();
 
@@ -333,7 +333,7 @@ namespace CyveZo.Fuse2.DeviceAccessLayer
                 Ratatosk.Numeric.Curve[] ratatoskCurves = null;
                 Ratatosk.Numeric.Curve[] compressorGain = null;
                 // Current curves are read once, with no write-back or retry loop.
-                if (eCurves == SatisfyCurves.CurrentCurves)
+                if (eCurves == SatisfyCurves.Current)
                 {
                     compressorGain = programCommunication.GetProperty("ReadCurrentCompressorGain").Get() as Ratatosk.Numeric.Curve[];
                 }
@@ -342,7 +342,7 @@ namespace CyveZo.Fuse2.DeviceAccessLayer
                     string compressorGainPropertyNameStr;
                     string readCompressorGainPropertyNameStr;
 
-                    if(eCurves == SatisfyCurves.Initial)
+                    if(eCurves == SatisfyCurves.Start)
                     {
                         readCompressorGainPropertyNameStr = "ReadInitialCompressorGain";
                         compressorGainPropertyNameStr = "InitialCompressorGain";
@@ -385,7 +385,7 @@ namespace CyveZo.Fuse2.DeviceAccessLayer
                 foreach (DomainCurve domainCurve in newGains)
                 {
                     Ratatosk.Numeric.Curve ratatoskCurve = compressorGain[j];
-                    DomainCurve convertedDomainCurve = CreateDomainCurveFromRatatoskCurve(ratatoskCurve, CurveType.CompressionGainCurve, GetInputLevelBasedOnCurveIndex(j));
+                    DomainCurve convertedDomainCurve = CreateDomainCurveFromRatatoskCurve(ratatoskCurve, CurveType.Gain, GetInputLevelBasedOnCurveIndex(j));
                     returnedGains.Add(convertedDomainCurve);
                     j++;
                 }
@@ -413,7 +413,7 @@ namespace CyveZo.Fuse2.DeviceAccessLayer
                     foreach (Ratatosk.Numeric.Curve curve in ratatoskCurves)
                     {
                         Ratatosk.Numeric.Curve ratatoskCurve = ratatoskCurves[index];
-                        DomainCurve convertedDomainCurve = CreateDomainCurveFromRatatoskCurve(ratatoskCurve, CurveType.CompressionGainCurve, GetInputLevelBasedOnCurveIndex(index));
+                        DomainCurve convertedDomainCurve = CreateDomainCurveFromRatatoskCurve(ratatoskCurve, CurveType.Gain, GetInputLevelBasedOnCurveIndex(index));
                         returnedGains.Add(convertedDomainCurve);
                         index++;
                     }
@@ -431,7 +431,7 @@ namespace CyveZo.Fuse2.DeviceAccessLayer
             // A missing main program or property gives a null curve, and the converter then
             // returns null.
             Ratatosk.Numeric.Curve ratatoskCurve = DevicePrograms.GetMainProgram(side)?.GetProperty("CorfigCorrectionCurve")?.Get() as Ratatosk.Numeric.Curve;
-            return CreateDomainCurveFromRatatoskCurve(ratatoskCurve, CurveType.CorrectionMeasuredCurve, InputLevel.Raw);
+            return CreateDomainCurveFromRatatoskCurve(ratatoskCurve, CurveType.CorrectionMeasuredCurve, InputLevel.Unknown);
        
         }
         /// <summary>
@@ -455,10 +455,10 @@ namespace CyveZo.Fuse2.DeviceAccessLayer
                     {
                         for (int i = 0; i < ratatoskCurves.Length; i++)
                         {
-                            DomainCurve convertedDomainCurve = CreateDomainCurveFromRatatoskCurve(ratatoskCurves[i], CurveType.MaximumOutputCurve, GetInputLevelBasedOnCurveIndex(i));
+                            DomainCurve convertedDomainCurve = CreateDomainCurveFromRatatoskCurve(ratatoskCurves[i], CurveType.MPO, GetInputLevelBasedOnCurveIndex(i));
                             // The curve type is set again after conversion, although the converter
                             // already received the same type.
-                            convertedDomainCurve.CurveType = CurveType.MaximumOutputCurve;
+                            convertedDomainCurve.CurveType = CurveType.MPO;
                             maximumGains.Add(convertedDomainCurve);
                         }
                     }
@@ -554,7 +554,7 @@ namespace CyveZo.Fuse2.DeviceAccessLayer
         /// <returns>
         /// The converted curve.
         /// </returns>
-        internal DomainCurve CreateDomainCurveFromRatatoskCurve(Ratatosk.Numeric.Curve ratatoskCurve, CurveType type, InputLevel level = InputLevel.Raw, bool convertToIntegers = true)
+        internal DomainCurve CreateDomainCurveFromRatatoskCurve(Ratatosk.Numeric.Curve ratatoskCurve, CurveType type, InputLevel level = InputLevel.Unknown, bool convertToIntegers = true)
         {
             DomainCurve domainCurves = null;
             
@@ -621,7 +621,7 @@ namespace CyveZo.Fuse2.DeviceAccessLayer
             // Convert to ratatosk curves and assign
             Ratatosk.Numeric.Curve[] curves = GetDesiredGainCurves(newGains);
 
-            if (eCurves == SatisfyCurves.CurrentCurves)
+            if (eCurves == SatisfyCurves.Current)
             {
                 CurveCollection gains = GetProgramSatisfyCurrentGains(side, programIndex);
                 // The write is skipped when the current gains already equal the new gains. It is
@@ -637,7 +637,7 @@ namespace CyveZo.Fuse2.DeviceAccessLayer
             else
             {
                 string propertyName;
-                if (eCurves == SatisfyCurves.Initial)
+                if (eCurves == SatisfyCurves.Start)
                 {
                     propertyName = "InitialCompressorGain";
                 }
@@ -681,18 +681,18 @@ namespace CyveZo.Fuse2.DeviceAccessLayer
         /// <returns></returns>
         private InputLevel GetInputLevelBasedOnCurveIndex(int index)
         {
-            InputLevel inputLevel = InputLevel.Raw;
+            InputLevel inputLevel = InputLevel.Unknown;
 
             switch (index)
             {
                 case 0:
-                    inputLevel = InputLevel.SoftSound;
+                    inputLevel = InputLevel.Soft;
                     break;
                 case 1:
-                    inputLevel = InputLevel.MediumSound;
+                    inputLevel = InputLevel.Medium;
                     break;
                 case 2:
-                    inputLevel = InputLevel.LoudSound;
+                    inputLevel = InputLevel.Loud;
                     break;
             }
 

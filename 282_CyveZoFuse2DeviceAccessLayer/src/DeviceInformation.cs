@@ -122,7 +122,7 @@ namespace CyveZo.Fuse2.DeviceAccessLayer
         public DeviceInformation(
             FittingNetworkNode fittingNetworkNode,
             bool isDetectedWireless,
-            EarSide knownSide = EarSide.NotAssigned,
+            EarSide knownSide = EarSide.None,
             ReceiverData initialReceiverData = null
         )
         {
@@ -130,7 +130,7 @@ namespace CyveZo.Fuse2.DeviceAccessLayer
             _IsDetectedWirelessly = isDetectedWireless;
             // Any assigned side passed in marks the device as known, which exempts it from the
             // timed-out state.
-            _KnownDevice = knownSide != EarSide.NotAssigned;
+            _KnownDevice = knownSide != EarSide.None;
             SetValuesFromFittingNetworkNode();
 
             // In DFU mode the side passed in overrides the side read from the node.
@@ -200,7 +200,7 @@ namespace CyveZo.Fuse2.DeviceAccessLayer
                         case PowerLevel.Low:
                             configuration = DeviceConfiguration.OneLowPower;
                             break;
-                        case PowerLevel.Medium:
+                        case PowerLevel.Normal:
                             configuration = DeviceConfiguration.TwoReceivers;
                             break;
                         default:
@@ -267,7 +267,7 @@ namespace CyveZo.Fuse2.DeviceAccessLayer
             // A fitted receiver counts as valid only with a side other than Neither and a non-zero
             // serial number; non-null data that fails this is logged as an error.
             var result = fittedReceiverData != null
-                && fittedReceiverData.Side != TransducerSide.Neither
+                && fittedReceiverData.Side != TransducerSide.Unassigned
                 && fittedReceiverData.SerialNumber != 0;
             if(fittedReceiverData != null && !result)
             {
@@ -321,7 +321,7 @@ namespace CyveZo.Fuse2.DeviceAccessLayer
             }
             else
             {
-                ConnectedSide = EarSide.NotAssigned;
+                ConnectedSide = EarSide.None;
             }
 
             SetPairedState();
@@ -332,15 +332,15 @@ namespace CyveZo.Fuse2.DeviceAccessLayer
             // An OtherAddress of "0" or none means no partner, so the device is unpaired.
             if (OtherNetworkAddress == "0" || OtherNetworkAddress == null)
             {
-                NetworkPairedState = PairedState.Unpaired;
+                NetworkPairedState = PairedState.Unassigned;
             }
             else
             {
                 // When paired, any node side other than Left is reported as paired with right.
                 NetworkPairedState =
                     FittingNetworkNode.Side == Side.Left
-                        ? PairedState.PairedWithLeft
-                        : PairedState.PairedWithRight;
+                        ? PairedState.Left
+                        : PairedState.Right;
             }
         }
 

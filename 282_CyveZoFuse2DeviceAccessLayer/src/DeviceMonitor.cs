@@ -150,7 +150,7 @@ internal class DeviceMonitor : DeviceHandler, IDeviceMonitor
 
         if (MonitorSide == EarSide.None)
         {
-            FittingSession.StopMonitoring(Side.Binaural);
+            FittingSession.StopMonitoring(Side.Both);
         }
         else if (side.IsMonaural() && MonitorSide.IsMonaural())
         {
@@ -195,7 +195,7 @@ internal class DeviceMonitor : DeviceHandler, IDeviceMonitor
 
         if (FittingSession.MonitorResult is not null)
         {
-            CyveZoLogger.Instance.Log($"ShowBatteryLevelAndState: ***** MonitorSide={side} ***** RightIsConnected={DeviceConnect.IsConnected(EarSide.Right)} LeftIsConnected={DeviceConnect.IsConnected(EarSide.Left)}", Category.Issue);
+            CyveZoLogger.Instance.Log($"ShowBatteryLevelAndState: ***** MonitorSide={side} ***** RightIsConnected={DeviceConnect.IsConnected(EarSide.Right)} LeftIsConnected={DeviceConnect.IsConnected(EarSide.Left)}", Category.Warning);
 
             // A level is reported only for a connected side that supports the fitting-allowed
             // command; otherwise the arguments carry a null level for that side.
@@ -203,7 +203,7 @@ internal class DeviceMonitor : DeviceHandler, IDeviceMonitor
                 DeviceSession.SideWhichSupportsCommand("HiStateHandler.IsFittingCurrentlyAllowed").ContainsSide(side.ToEarSide()))            
             {
                 rightBatteryLevel = FittingSession.MonitorResult[side]?.BatteryLevel;
-                CyveZoLogger.Instance.Log($"ShowBatteryLevelAndState: FittingSession.MonitorResult rightBatteryLevel=" + (rightBatteryLevel.HasValue ? rightBatteryLevel.ToString() : "NULL"), Category.Issue);
+                CyveZoLogger.Instance.Log($"ShowBatteryLevelAndState: FittingSession.MonitorResult rightBatteryLevel=" + (rightBatteryLevel.HasValue ? rightBatteryLevel.ToString() : "NULL"), Category.Warning);
             }
 
         }
@@ -563,7 +563,7 @@ internal class DeviceMonitor : DeviceHandler, IDeviceMonitor
 
     private bool IsDeviceAvailable(MonitorResultValueChangedEventArgs e)
     {
-        if (e.Side != Side.Binaural)
+        if (e.Side != Side.Both)
         {
             return e.Side == Side.Right
                        ? FittingSession.RightInstrument is not null
@@ -577,7 +577,7 @@ internal class DeviceMonitor : DeviceHandler, IDeviceMonitor
     {
         if (e is not null)
         {
-            CyveZoLogger.Instance.Log($"ShowBatteryLevelAndState: OldValue: side={e.Side}, state={e.OldValue.HearingInstrumentState}, batteryOK={e.OldValue.IsBatteryOK}, batteryLevel={e.OldValue.BatteryLevel} connected={e.OldValue.IsConnected}, signal={e.OldValue.SignalStrength} {Environment.NewLine}NewValue: side={e.Side}, state={e.NewValue.HearingInstrumentState}, batteryOK={e.NewValue.IsBatteryOK}, batteryLevel={e.NewValue.BatteryLevel} connected={e.NewValue.IsConnected}, signal={e.NewValue.SignalStrength}", Category.Issue);
+            CyveZoLogger.Instance.Log($"ShowBatteryLevelAndState: OldValue: side={e.Side}, state={e.OldValue.HearingInstrumentState}, batteryOK={e.OldValue.IsBatteryOK}, batteryLevel={e.OldValue.BatteryLevel} connected={e.OldValue.IsConnected}, signal={e.OldValue.SignalStrength} {Environment.NewLine}NewValue: side={e.Side}, state={e.NewValue.HearingInstrumentState}, batteryOK={e.NewValue.IsBatteryOK}, batteryLevel={e.NewValue.BatteryLevel} connected={e.NewValue.IsConnected}, signal={e.NewValue.SignalStrength}", Category.Warning);
         }
     }
 

@@ -119,7 +119,7 @@ namespace CyveZo.Fuse2.DeviceAccessLayer
                         DeviceManager.DeviceFittingSession.DeviceCommunicator.BeginDataTransfer(DeviceConnect.ConnectedSide.ToRatatoskSide());
 
                         // Write info space data to device
-                        DeviceInfoSpace.WriteInfoSpaceData(EarSide.Bilateral);
+                        DeviceInfoSpace.WriteInfoSpaceData(EarSide.Both);
 
                         // Write patient consent data to device
                         DevicePatientConsent.WriteConsentData();
@@ -144,7 +144,7 @@ namespace CyveZo.Fuse2.DeviceAccessLayer
         /// Reads the programs from the device and pupulates
         /// the program collection.
         /// </summary>
-        public Task<bool> ReadProgramsAsync(EarSide side = EarSide.Bilateral)
+        public Task<bool> ReadProgramsAsync(EarSide side = EarSide.Both)
         {
             return Task.Run(async () =>
             {
@@ -182,7 +182,7 @@ namespace CyveZo.Fuse2.DeviceAccessLayer
         /// Starts the sound processing programs with the given 1-based indices. An index of 0 or
         /// less skips that ear.
         /// </summary>
-        public async Task<bool> StartProgramsAsync(EarSide side = EarSide.Bilateral,
+        public async Task<bool> StartProgramsAsync(EarSide side = EarSide.Both,
             int rightIndex = 1, int leftIndex = 1)
         {
             bool startProgramResult = true;
@@ -204,7 +204,7 @@ namespace CyveZo.Fuse2.DeviceAccessLayer
 
                     // The side is narrowed to the ears that actually have a matching program. If
                     // neither does, nothing is started and the result stays true.
-                    side = rightHiProgram != null ? (leftHiProgram != null ? EarSide.Bilateral : EarSide.Right) :
+                    side = rightHiProgram != null ? (leftHiProgram != null ? EarSide.Both : EarSide.Right) :
                                 (leftHiProgram != null ? EarSide.Left : EarSide.None);
 
                     if (side != EarSide.None)
@@ -229,7 +229,7 @@ namespace CyveZo.Fuse2.DeviceAccessLayer
                                         RightHearingInstrumentProgram = rightHiProgram,
                                         LeftHearingInstrumentProgram = leftHiProgram
                                     });
-                                }, "StartProgramsAsync", EarSide.Bilateral).ConfigureAwait(false);
+                                }, "StartProgramsAsync", EarSide.Both).ConfigureAwait(false);
                             }
                             catch (Exception ex)
                             {
@@ -288,7 +288,7 @@ namespace CyveZo.Fuse2.DeviceAccessLayer
                     leftHiProgram = GetProgramCollection(EarSide.Left).FirstOrDefault(p => p.Program.ProgramType == ratatoskProgramType)?.Program;
                 }
 
-                side = rightHiProgram != null ? (leftHiProgram != null ? EarSide.Bilateral : EarSide.Right) :
+                side = rightHiProgram != null ? (leftHiProgram != null ? EarSide.Both : EarSide.Right) :
                             (leftHiProgram != null ? EarSide.Left : EarSide.None);
 
                 if (side != EarSide.None)
@@ -314,7 +314,7 @@ namespace CyveZo.Fuse2.DeviceAccessLayer
                                     LeftHearingInstrumentProgram = leftHiProgram
                                 });
                                 CyveZoLogger.Instance.Log($"StartProgram: started {ratatoskProgramType} for {side}", Category.Debug);
-                            }, "StartProgramsAsync", EarSide.Bilateral).ConfigureAwait(false);
+                            }, "StartProgramsAsync", EarSide.Both).ConfigureAwait(false);
                         }
                         catch (Exception ex)
                         {
@@ -404,7 +404,7 @@ namespace CyveZo.Fuse2.DeviceAccessLayer
                     {
                         ret = _RightPersistedNormalProgramCount;
                     }
-                    else if (presetMode == ProgramPresetMode.Accessory)
+                    else if (presetMode == ProgramPresetMode.AutoProgram)
                     {
                         ret = _RightPersistedAccessoryProgramCount;
                     }
@@ -418,7 +418,7 @@ namespace CyveZo.Fuse2.DeviceAccessLayer
                     {
                         ret = _LeftPersistedNormalProgramCount;
                     }
-                    else if (presetMode == ProgramPresetMode.Accessory)
+                    else if (presetMode == ProgramPresetMode.AutoProgram)
                     {
                         ret = _LeftPersistedAccessoryProgramCount;
                     }
@@ -436,7 +436,7 @@ namespace CyveZo.Fuse2.DeviceAccessLayer
         {
             if (side.IsMonaural())
             {
-                if (type == ProgramPresetMode.Accessory)
+                if (type == ProgramPresetMode.AutoProgram)
                 {
                     RemoveExtraAccessoryPrograms(side);
                 }
@@ -794,7 +794,7 @@ namespace CyveZo.Fuse2.DeviceAccessLayer
         {
             // Bilateral and None are rejected because the brand cache and the program collection
             // are kept per side.
-            if (side == EarSide.Bilateral || side == EarSide.None)
+            if (side == EarSide.Both || side == EarSide.None)
             {
                 throw new Exception("GetBrandNameFromGatt method only handles monaural client call");
             }
@@ -911,8 +911,8 @@ namespace CyveZo.Fuse2.DeviceAccessLayer
             // This order matters. Presets are marked online so that only JALLERIX preset programs
             // survive the cleanup. Final programming then persists them, the slot counts are read
             // from what was persisted, and the presets go offline again.
-            ResetRunningProgram(EarSide.Bilateral);
-            MarkProgramsPresetModeOnLine(EarSide.Bilateral);
+            ResetRunningProgram(EarSide.Both);
+            MarkProgramsPresetModeOnLine(EarSide.Both);
 
             if (DeviceSession.GetFittingSessionHearingInstrument(EarSide.Right) != null)
             {
@@ -940,8 +940,8 @@ namespace CyveZo.Fuse2.DeviceAccessLayer
                 CyveZoLogger.Instance.LogException(ex);
             }
 
-            ReadPersistedSlotCount(EarSide.Bilateral);
-            MarkProgramsPresetModeOffline(EarSide.Bilateral);
+            ReadPersistedSlotCount(EarSide.Both);
+            MarkProgramsPresetModeOffline(EarSide.Both);
         }
 
         /// <summary>
@@ -969,14 +969,14 @@ namespace CyveZo.Fuse2.DeviceAccessLayer
         /// Reads the number of persisted normal and accessory slots of the specified sides.
         /// </summary>
         /// <param name="side">The side.</param>
-        internal void ReadPersistedSlotCount(EarSide side = EarSide.Bilateral)
+        internal void ReadPersistedSlotCount(EarSide side = EarSide.Both)
         {
             if (side.ContainsSide(EarSide.Right))
             {
                 lock (_rightLockObject)
                 {
                     _RightPersistedNormalProgramCount = ReadPersistedSlotCount(EarSide.Right, ProgramPresetMode.Normal);
-                    _RightPersistedAccessoryProgramCount = ReadPersistedSlotCount(EarSide.Right, ProgramPresetMode.Accessory);
+                    _RightPersistedAccessoryProgramCount = ReadPersistedSlotCount(EarSide.Right, ProgramPresetMode.AutoProgram);
                 }
             }
 
@@ -985,7 +985,7 @@ namespace CyveZo.Fuse2.DeviceAccessLayer
                 lock (_leftLockObject)
                 {
                     _LeftPersistedNormalProgramCount = ReadPersistedSlotCount(EarSide.Left, ProgramPresetMode.Normal);
-                    _LeftPersistedAccessoryProgramCount = ReadPersistedSlotCount(EarSide.Left, ProgramPresetMode.Accessory);
+                    _LeftPersistedAccessoryProgramCount = ReadPersistedSlotCount(EarSide.Left, ProgramPresetMode.AutoProgram);
                 }
             }
         }
@@ -1002,7 +1002,7 @@ namespace CyveZo.Fuse2.DeviceAccessLayer
                 RemoveExtraPrograms(EarSide.Right, ProgramPresetMode.Normal);
                 if (removeStreamingPrograms)
                 {
-                    RemoveExtraPrograms(EarSide.Right, ProgramPresetMode.Accessory);
+                    RemoveExtraPrograms(EarSide.Right, ProgramPresetMode.AutoProgram);
                 }
             }
 
@@ -1011,7 +1011,7 @@ namespace CyveZo.Fuse2.DeviceAccessLayer
                 RemoveExtraPrograms(EarSide.Left, ProgramPresetMode.Normal);
                 if (removeStreamingPrograms)
                 {
-                    RemoveExtraPrograms(EarSide.Left, ProgramPresetMode.Accessory);
+                    RemoveExtraPrograms(EarSide.Left, ProgramPresetMode.AutoProgram);
                 }
             }
         }
@@ -1023,7 +1023,7 @@ namespace CyveZo.Fuse2.DeviceAccessLayer
         internal void CreateProgramWrappersFromHearingInstrumentPrograms(EarSide readSide)
         {
             EarSide connectedSide = DeviceConnect.ConnectedSide;
-            if (connectedSide == EarSide.Bilateral)
+            if (connectedSide == EarSide.Both)
             {
                 CreateProgramWrappersFromHearingInstrumentPrograms(EarSide.Right, null, readSide.ContainsSide(EarSide.Right));
                 CreateProgramWrappersFromHearingInstrumentPrograms(EarSide.Left, null, readSide.ContainsSide(EarSide.Left));
@@ -1539,7 +1539,7 @@ namespace CyveZo.Fuse2.DeviceAccessLayer
                     {
                         ret = hi.ProgramsForPreset.Count(p => p.CanReadProgram);
                     }
-                    else if (presetMode == ProgramPresetMode.Accessory)
+                    else if (presetMode == ProgramPresetMode.AutoProgram)
                     {
                         ret = hi.AutoPrograms.Count(p => p.CanReadProgram);
                     }
@@ -2159,7 +2159,7 @@ namespace CyveZo.Fuse2.DeviceAccessLayer
                                 program.IsJallerixPresetProgram = true;
                                 // Indices 5 to 8 are accessory presets, and 1 to 4 are normal
                                 // presets.
-                                ProgramPresetMode presetType = (program.ProgramIndex >= 5) ? ProgramPresetMode.Accessory : ProgramPresetMode.Normal;
+                                ProgramPresetMode presetType = (program.ProgramIndex >= 5) ? ProgramPresetMode.AutoProgram : ProgramPresetMode.Normal;
                                 if (program.ProgramPresetType != presetType)
                                 {
                                     try
@@ -2293,7 +2293,7 @@ namespace CyveZo.Fuse2.DeviceAccessLayer
         public override void Dispose()
         {
             // Disposing clears both program collections and the cached running programs.
-            this.ClearProgramCollection(EarSide.Bilateral);
+            this.ClearProgramCollection(EarSide.Both);
         }
         #endregion
 
@@ -2329,7 +2329,7 @@ namespace CyveZo.Fuse2.DeviceAccessLayer
                                     try
                                     {
                                         // Syncronize the right hi program with the left one
-                                        SynchronizationHelper.SideToSideSynchronization(leftFittingSessionHearingInstrument, rightFittingSessionHearingInstrument, Ratatosk.Side.Binaural);
+                                        SynchronizationHelper.SideToSideSynchronization(leftFittingSessionHearingInstrument, rightFittingSessionHearingInstrument, Ratatosk.Side.Both);
                                     }
                                     catch (Exception ex)
                                     {

@@ -38,7 +38,7 @@ namespace CyveZo.Fuse2.DeviceAccessLayer
                 // ear is chosen below.
                 DeviceConfiguration rightDeviceConfiguration = rightProduct?.ReconfigureDeviceConfig ?? default(DeviceConfiguration);
                 DeviceConfiguration leftDeviceConfiguration = leftProduct?.ReconfigureDeviceConfig ?? default(DeviceConfiguration);
-                EarSide side = EarSide.Undefined;
+                EarSide side = EarSide.None;
                 // An ear is chosen only when it has a product, is detected, and its current
                 // configuration differs from the requested one.
                 if (rightProduct != null &&
@@ -66,7 +66,7 @@ namespace CyveZo.Fuse2.DeviceAccessLayer
                 }
 
                 // When neither ear needs a change, nothing is sent and the result stays true.
-                if (side != EarSide.Undefined)
+                if (side != EarSide.None)
                 {
                     if (side.ContainsSide(EarSide.Right))
                         allSuccessful = await Reconfigure(EarSide.Right, rightProductId, rightDeviceConfiguration).ConfigureAwait(false);

@@ -85,7 +85,7 @@ namespace CyveZo.Fuse2.DeviceAccessLayer
 
         public async Task<CommunicationStatusMessage> ConnectForResetToFactorySettingsAsync(EarSide sideToDetect, string wirelessOnlySerialLeft = null, string wirelessOnlySerialRight = null, string authenticationTokenLeft = null, string authenticationTokenRight = null)
         {
-            CyveZoLogger.Instance.Log("ConnectForResetToFactorySettingsAsync Started}", Category.FittingApplication);
+            CyveZoLogger.Instance.Log("ConnectForResetToFactorySettingsAsync Started}", Category.FittingSoftware);
             CommunicationStatusMessage rc = CommunicationStatusMessage.DeviceInformationValidating;
 
             try
@@ -126,13 +126,13 @@ namespace CyveZo.Fuse2.DeviceAccessLayer
                 // connected side.
                 if (rc == CommunicationStatusMessage.DeviceInformationValidating)
                 {
-                    CyveZoLogger.Instance.Log("Restore connected successfully}", Category.FittingApplication);
+                    CyveZoLogger.Instance.Log("Restore connected successfully}", Category.FittingSoftware);
                     ResetConnectedSide = sideToDetect;
                 }
                 else
                 {
                     ResetConnectedSide = EarSide.None;
-                    CyveZoLogger.Instance.Log("Restore connection failed}", Category.FittingApplication);
+                    CyveZoLogger.Instance.Log("Restore connection failed}", Category.FittingSoftware);
                 }
             }
             return rc;
@@ -194,7 +194,7 @@ namespace CyveZo.Fuse2.DeviceAccessLayer
 
         public async Task<bool> ResetToFactorySettingsResetConnectedAsync(bool isDfuMode)
         {
-            CyveZoLogger.Instance.Log($"ResetToFactorySettingsResetConnectedAsync Started -- Is in DFU Mode {isDfuMode}", Category.FittingApplication);
+            CyveZoLogger.Instance.Log($"ResetToFactorySettingsResetConnectedAsync Started -- Is in DFU Mode {isDfuMode}", Category.FittingSoftware);
             // A reset is only allowed after ConnectForResetToFactorySettingsAsync has recorded a
             // connected side. Otherwise nothing is touched and false is returned.
             if (ResetConnectedSide == EarSide.None)
@@ -224,25 +224,25 @@ namespace CyveZo.Fuse2.DeviceAccessLayer
                 // Set the top price point for flex devices on left and right
                 await ResetPricePoint(ResetConnectedSide);
 
-                DeviceAccessories.LogPairingTable(EarSide.BinauralSync, "Reset to Factory - BEFORE FinalProgram");
+                DeviceAccessories.LogPairingTable(EarSide.Both, "Reset to Factory - BEFORE FinalProgram");
 
                 // Do FinalProgram
                 await DevicePrograms.FinalProgramAsync().ConfigureAwait(false);
 
-                DeviceAccessories.LogPairingTable(EarSide.BinauralSync, "Reset to Factory - AFTER FinalProgram");
+                DeviceAccessories.LogPairingTable(EarSide.Both, "Reset to Factory - AFTER FinalProgram");
 
                 // Disconnect and clear the hearing instrument
                 await ResetCleanup(ResetConnectedSide).ConfigureAwait(false);
             }
             catch(Exception ex)
             {
-                CyveZoLogger.Instance.Log("ResetToFactorySettingsResetConnectedAsync completed with exception}", Category.FittingApplication);
-                CyveZoLogger.Instance.Log("ResetToFactorySettings: " + (ex.InnerException?.Message ?? ex.Message), Category.FittingApplication);
+                CyveZoLogger.Instance.Log("ResetToFactorySettingsResetConnectedAsync completed with exception}", Category.FittingSoftware);
+                CyveZoLogger.Instance.Log("ResetToFactorySettings: " + (ex.InnerException?.Message ?? ex.Message), Category.FittingSoftware);
                 rc = false;
             }
             finally
             {
-                CyveZoLogger.Instance.Log("ResetToFactorySettingsResetConnectedAsync completed}", Category.FittingApplication);
+                CyveZoLogger.Instance.Log("ResetToFactorySettingsResetConnectedAsync completed}", Category.FittingSoftware);
             }
 
             return rc;
@@ -256,7 +256,7 @@ namespace CyveZo.Fuse2.DeviceAccessLayer
                 return;
             }
 
-            if (side == EarSide.BinauralSync)
+            if (side == EarSide.Both)
             {
                 ChangeToHighestPricePoint(EarSide.Left);
                 ChangeToHighestPricePoint(EarSide.Right);
@@ -281,14 +281,14 @@ namespace CyveZo.Fuse2.DeviceAccessLayer
         }
 
         // Prepare device price point for upgrading to latest version
-        private async Task ResetPricePoint(EarSide side = EarSide.BinauralSync)
+        private async Task ResetPricePoint(EarSide side = EarSide.Both)
         {
             if (side == EarSide.None)
             {
                 return;
             }
 
-            if (side == EarSide.BinauralSync)
+            if (side == EarSide.Both)
             {
                 await ResetPricePoint(EarSide.Left);
                 await ResetPricePoint(EarSide.Right);
@@ -416,7 +416,7 @@ namespace CyveZo.Fuse2.DeviceAccessLayer
 
             // Every boolean feature is included, along with the two melody-player delay features,
             // which are not boolean but need their template defaults restored.
-            List<Feature> allSoundEnabledFeatures = featureTemplateFeatures?.Where(featureI => (featureI.DataType == FeatureDataType.BOOLEAN || featureI.FeatureID == "MelodyPlayer.DelayedActivationLength" || featureI.FeatureID == "MelodyPlayer.DelayedActivation")).ToList();
+            List<Feature> allSoundEnabledFeatures = featureTemplateFeatures?.Where(featureI => (featureI.DataType == FeatureDataType.Boolean || featureI.FeatureID == "MelodyPlayer.DelayedActivationLength" || featureI.FeatureID == "MelodyPlayer.DelayedActivation")).ToList();
 
             if (allSoundEnabledFeatures != null)
             {
@@ -477,7 +477,7 @@ namespace CyveZo.Fuse2.DeviceAccessLayer
         /// <summary>
         /// Resets accessories from GATT table to default state
         /// </summary>
-        public async Task ResetAccessoryToDefault(EarSide side = EarSide.BinauralSync)
+        public async Task ResetAccessoryToDefault(EarSide side = EarSide.Both)
         {
             List<FuseAccessory> accessoriesToReset = null;
             // For a binaural side, the left device information is used if it exists, otherwise the
@@ -687,7 +687,7 @@ namespace CyveZo.Fuse2.DeviceAccessLayer
                 // The factory offset is added as a flat curve over the chosen frequencies. This
                 // happens only when the offset is non-zero, so a zero offset leaves the existing
                 // MPO untouched.
-                mpo.Add(new DomainCurve(CurveType.MaximumPowerOutputCurve, mpoFrequencies, default(InputLevel), factoryProgram.MPOOffset));
+                mpo.Add(new DomainCurve(CurveType.MPO, mpoFrequencies, default(InputLevel), factoryProgram.MPOOffset));
                 DeviceGains.SetProgramMPO(side, mpo, programIndexToCreate);
             }
 
@@ -695,12 +695,12 @@ namespace CyveZo.Fuse2.DeviceAccessLayer
             CurveCollection curveCollection = null;
             // Soft, medium and loud targets all use the same intensity, which is 12 by default,
             // giving a flat target at every input level.
-            curves.Add(new DomainCurve(CurveType.TargetGainCurve, GainFrequencies, InputLevel.Soft, intensity));
-            curves.Add(new DomainCurve(CurveType.TargetGainCurve, GainFrequencies, InputLevel.Medium, intensity));
-            curves.Add(new DomainCurve(CurveType.TargetGainCurve, GainFrequencies, InputLevel.Loud, intensity));
+            curves.Add(new DomainCurve(CurveType.Target, GainFrequencies, InputLevel.Soft, intensity));
+            curves.Add(new DomainCurve(CurveType.Target, GainFrequencies, InputLevel.Medium, intensity));
+            curves.Add(new DomainCurve(CurveType.Target, GainFrequencies, InputLevel.Loud, intensity));
             curveCollection = new CurveCollection(curves);
             CyveZoLogger.Instance.Log($"Reset Programs to Intensity {intensity}", Category.Debug);
-            await DeviceGains.SetGains(side, curveCollection, programIndexToCreate, SatisfyCurves.Fold);
+            await DeviceGains.SetGains(side, curveCollection, programIndexToCreate, SatisfyCurves.EndNone);
 
             if (factoryProgram.Features != null)
             {

@@ -561,7 +561,7 @@ namespace CyveZo.Fuse2.DeviceAccessLayer
             var otherSideConnectedInDFU = DeviceConnect.GetConnectedDeviceInDFUModeSide();
 
             // Do not do anything for connected device in DFU mode
-            if (otherSideConnectedInDFU != EarSide.NoSide)
+            if (otherSideConnectedInDFU != EarSide.None)
 	            return Task.CompletedTask;
 
             return DeviceTask.Run(() =>
@@ -971,7 +971,7 @@ namespace CyveZo.Fuse2.DeviceAccessLayer
         public async Task ResetAdl(EarSide side, bool resetBassOnly)
         {
             // No EarSide has been selected return;
-            if (side == EarSide.NoSide)
+            if (side == EarSide.None)
             {
                 return;
             }
@@ -1021,7 +1021,7 @@ namespace CyveZo.Fuse2.DeviceAccessLayer
                     var ventCurve = ventDictionary[featureValueId];
                     if (ventCurve != null)
                     {
-                        curve = DeviceGains.CreateDomainCurveFromRatatoskCurve(ventCurve, XPlatform.Curves.CurveType.Calculated, InputLevel.Mild, true);
+                        curve = DeviceGains.CreateDomainCurveFromRatatoskCurve(ventCurve, XPlatform.Curves.CurveType.Calculated, InputLevel.Soft, true);
                     }
                 }
                     // fall back to the tulip dome curve when no closed dome curve is present
@@ -1030,7 +1030,7 @@ namespace CyveZo.Fuse2.DeviceAccessLayer
                     var ventCurve = ventDictionary[_TulipDome];
                     if (ventCurve != null)
                     {
-                        curve = DeviceGains.CreateDomainCurveFromRatatoskCurve(ventCurve, XPlatform.Curves.CurveType.Calculated, InputLevel.Mild, true);
+                        curve = DeviceGains.CreateDomainCurveFromRatatoskCurve(ventCurve, XPlatform.Curves.CurveType.Calculated, InputLevel.Soft, true);
                     }
                 }
             }
@@ -1060,7 +1060,7 @@ namespace CyveZo.Fuse2.DeviceAccessLayer
                     var corfigCurve = corfigDictionary[calibrationKey];
                     if (corfigCurve != null)
                     {
-                        curve = DeviceGains.CreateDomainCurveFromRatatoskCurve(corfigCurve, XPlatform.Curves.CurveType.Calculated, InputLevel.Mild, true);
+                        curve = DeviceGains.CreateDomainCurveFromRatatoskCurve(corfigCurve, XPlatform.Curves.CurveType.Calculated, InputLevel.Soft, true);
                     }
 
                     CyveZoLogger.Instance.Log($"DeviceConfiguration:: {side} CouplerType={couplerType} DeviceConfiguration={configuration} Calibration={calibrationKey} {Environment.NewLine}CouplerCorfigCurve={corfigCurve} {Environment.NewLine}CouplerOffsetCurve={curve}", Category.Debug);
@@ -1303,7 +1303,7 @@ namespace CyveZo.Fuse2.DeviceAccessLayer
                 {
                     // Each option maps to its own property; a missing property is skipped.
                     var prop = program.GetProperty("AccelerometerCallControl.Allowed");
-                    prop?.Set(accelerometerOptions.HasFlag(AccelerometerOptions.AccelerometerCallControlAllowed));
+                    prop?.Set(accelerometerOptions.HasFlag(AccelerometerOptions.CallControlAllowed));
                     prop = program.GetProperty("AccelerometerCallControl.Enabled");
                     prop?.Set(accelerometerOptions.HasFlag(AccelerometerOptions.CallControlEnabled));
                 }
@@ -1346,12 +1346,12 @@ namespace CyveZo.Fuse2.DeviceAccessLayer
             var calibrationKey = "None";
             switch (couplerType)
             {
-                case CouplerTypes.couplerBTE:
+                case CouplerTypes._2CC:
                     // BTE keys are matched on "2CC" without regard to case. ITE keys must contain
                     // "711". When no key matches, or the list is null, the key stays "None".
                     calibrationKey = calibrationKeys?.Find(k => k.ToUpper().Contains("2CC")) ?? calibrationKey;
                     break;
-                case CouplerTypes.couplerITE:
+                case CouplerTypes.EarSimulator:
                     calibrationKey = calibrationKeys?.Find(k => k.Contains("711")) ?? calibrationKey;
                     break;
                 default:
@@ -1442,7 +1442,7 @@ namespace CyveZo.Fuse2.DeviceAccessLayer
 
         internal EarSide GetHearingInstrumentSide()
         {
-            var side = EarSide.NoSide;
+            var side = EarSide.None;
 
             if (RightHearingInstrument != null)
                 side.Include(EarSide.Right);
@@ -1473,7 +1473,7 @@ namespace CyveZo.Fuse2.DeviceAccessLayer
         /// <returns>Either EarSide.Both, EarSide.Left, EarSide.Right or EarSide.NoSide.  Both member commands are not implemented in firmware and therefore do not perform as expected</returns>
         internal EarSide SideWhichSupportsCommand(string commandName)
         {
-            var sideSupported = EarSide.NoSide;
+            var sideSupported = EarSide.None;
 
             // Both is reported only when each fitting session instrument lists the command.
             // Otherwise the left side is checked before the right.
@@ -1728,7 +1728,7 @@ namespace CyveZo.Fuse2.DeviceAccessLayer
                         // The channel is booted only on a wired link.
                         if (!DeviceCommunication.IsWireless)
                         {
-                            channel.Boot(BootType.Default);
+                            channel.Boot(BootType.Normal);
                         }
                         // The do-not-boot flag stays set for the whole write and is cleared in the
                         // finally block, even after a failure. A failure to clear it is ignored.
@@ -2291,7 +2291,7 @@ namespace CyveZo.Fuse2.DeviceAccessLayer
         public void SetUseSpeechTargets(EarSide side, bool useSpeechTargets)
         {
             // Both is split into Left and then Right. No side does nothing.
-            if (side == EarSide.NoSide) return;
+            if (side == EarSide.None) return;
             if (side == EarSide.Both)
             {
                 this.SetUseSpeechTargets(EarSide.Left, useSpeechTargets);

@@ -17,14 +17,14 @@ namespace CyveZo.Fuse2.DeviceAccessLayer
     /// </summary>
     public static class DeviceTask
     {
-        private static SideOperation _SideAgnosticOperation = new SideOperation(EarSide.Binaural);
+        private static SideOperation _SideAgnosticOperation = new SideOperation(EarSide.Both);
 
         /// <summary>
         /// None and Binaural map to the same instance, so requests for either side run one
         /// after another on a single queue.
         /// </summary>
         private static Dictionary<EarSide, SideOperation> _SideOperations = new(){ { EarSide.None, _SideAgnosticOperation},
-                                                                                   { EarSide.Binaural, _SideAgnosticOperation } };
+                                                                                   { EarSide.Both, _SideAgnosticOperation } };
 
         private static FittingSession _FittingSession;
 
@@ -87,7 +87,7 @@ namespace CyveZo.Fuse2.DeviceAccessLayer
 
             if (workItem.IsWorkflowItem)
             {
-                _SideOperations[EarSide.Binaural].EnqueueWorkItem(workItem);
+                _SideOperations[EarSide.Both].EnqueueWorkItem(workItem);
             }
             else
             {

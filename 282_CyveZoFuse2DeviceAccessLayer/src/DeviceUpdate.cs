@@ -52,19 +52,19 @@ namespace CyveZo.Fuse2.DeviceAccessLayer
 		{
 			// Preconditions: a single side must be connected, and Binaural needs both Right and
 			// Left connected.
-			if (side.IsMonaural() && !this.DeviceConnect.ConnectedSide.ContainsSide(side)) return CommunicationStatusMessage.FittingDeviceNotConnected;
-			if (side.IsBinaural() && (!this.DeviceConnect.ConnectedSide.ContainsSide(EarSide.Right) || !this.DeviceConnect.ConnectedSide.ContainsSide(EarSide.Left))) return CommunicationStatusMessage.FittingDeviceNotConnected;
+			if (side.IsMonaural() && !this.DeviceConnect.ConnectedSide.ContainsSide(side)) return CommunicationStatusMessage.NoCommunicationDeviceAttached;
+			if (side.IsBinaural() && (!this.DeviceConnect.ConnectedSide.ContainsSide(EarSide.Right) || !this.DeviceConnect.ConnectedSide.ContainsSide(EarSide.Left))) return CommunicationStatusMessage.NoCommunicationDeviceAttached;
 
-			CommunicationStatusMessage communicationStatusMessage = CommunicationStatusMessage.Ok;
+			CommunicationStatusMessage communicationStatusMessage = CommunicationStatusMessage.Success;
 			WriteImagePackageConfiguration writeImagePackageConfigurationRight = null;
 			WriteImagePackageConfiguration writeImagePackageConfigurationLeft = null;
 
 			switch (side)
 			{
-				case EarSide.Binaural:
+				case EarSide.Both:
 					// This case writes only when ConnectedSide is exactly Binaural. Otherwise
 					// nothing is written and the status stays Ok.
-					if (this.DeviceConnect.ConnectedSide == EarSide.Binaural)
+					if (this.DeviceConnect.ConnectedSide == EarSide.Both)
 					{
 						DeviceUpdatePackage packageDataRight = await this.GetDeviceUpdatePackage(EarSide.Right);
 						DeviceUpdatePackage packageDataLeft = await this.GetDeviceUpdatePackage(EarSide.Left);
@@ -80,7 +80,7 @@ namespace CyveZo.Fuse2.DeviceAccessLayer
 
 						// Both ears must be in Device mode. A mixed pair fails as a whole rather
 						// than updating one side.
-						if (rightInfo != null && leftInfo != null && rightInfo.FittingNetworkNode.Mode == FittingNetworkNodeMode.Device && leftInfo.FittingNetworkNode.Mode == FittingNetworkNodeMode.Device)
+						if (rightInfo != null && leftInfo != null && rightInfo.FittingNetworkNode.Mode == FittingNetworkNodeMode.Normal && leftInfo.FittingNetworkNode.Mode == FittingNetworkNodeMode.Normal)
 						{
 							writeImagePackageConfigurationRight = new WriteImagePackageConfiguration(Side.Right, packageDataRight);
 							writeImagePackageConfigurationLeft = new WriteImagePackageConfiguration(Side.Left, packageDataLeft);
@@ -98,11 +98,11 @@ namespace CyveZo.Fuse2.DeviceAccessLayer
 				case EarSide.Right:
 					// Right may be updated while both ears are connected. Only the right image is
 					// written in that case.
-					if (this.DeviceConnect.ConnectedSide == EarSide.Right || this.DeviceConnect.ConnectedSide == EarSide.Binaural)
+					if (this.DeviceConnect.ConnectedSide == EarSide.Right || this.DeviceConnect.ConnectedSide == EarSide.Both)
 					{
 						var deviceInformation = this.DeviceDetect.GetDeviceInformation(EarSide.Right) as DeviceInformation;
 
-						if (deviceInformation != null && (deviceInformation.FittingNetworkNode.Mode == FittingNetworkNodeMode.Device))
+						if (deviceInformation != null && (deviceInformation.FittingNetworkNode.Mode == FittingNetworkNodeMode.Normal))
 						{
 							var packageData = await GetDeviceUpdatePackage(EarSide.Right);
 							if (packageData == null)
@@ -128,11 +128,11 @@ namespace CyveZo.Fuse2.DeviceAccessLayer
 					}
 					break;
 				case EarSide.Left:
-					if (this.DeviceConnect.ConnectedSide == EarSide.Left || this.DeviceConnect.ConnectedSide == EarSide.Binaural)
+					if (this.DeviceConnect.ConnectedSide == EarSide.Left || this.DeviceConnect.ConnectedSide == EarSide.Both)
 					{
 						var deviceInformation = this.DeviceDetect.GetDeviceInformation(EarSide.Left) as DeviceInformation;
 
-						if (deviceInformation != null && (deviceInformation.FittingNetworkNode.Mode == FittingNetworkNodeMode.Device))
+						if (deviceInformation != null && (deviceInformation.FittingNetworkNode.Mode == FittingNetworkNodeMode.Normal))
 						{
 							var packageData = await GetDeviceUpdatePackage(EarSide.Left);
 							if (packageData == null)
@@ -306,17 +306,17 @@ namespace CyveZo.Fuse2.DeviceAccessLayer
 		/// </summary>
 		private CommunicationStatusMessage DeviceConnectedStatus(EarSide side)
 		{
-			CommunicationStatusMessage communicationStatus = CommunicationStatusMessage.Ok;
+			CommunicationStatusMessage communicationStatus = CommunicationStatusMessage.Success;
 			if (side.IsMonaural() && !this.DeviceConnect.ConnectedSide.ContainsSide(side))
 			{
-				communicationStatus = CommunicationStatusMessage.FittingDeviceNotConnected;
+				communicationStatus = CommunicationStatusMessage.NoCommunicationDeviceAttached;
 				return communicationStatus;
 			}
 			if (side.IsBinaural())
 			{
 				if (!this.DeviceConnect.ConnectedSide.ContainsSide(EarSide.Right) || !this.DeviceConnect.ConnectedSide.ContainsSide(EarSide.Left))
 				{
-					communicationStatus = CommunicationStatusMessage.FittingDeviceNotConnected;
+					communicationStatus = CommunicationStatusMessage.NoCommunicationDeviceAttached;
 					return communicationStatus;
 				}
 			}
@@ -387,7 +387,7 @@ namespace CyveZo.Fuse2.DeviceAccessLayer
 
 					// The blackboard is read only when the node is not in Device mode. In Device
 					// mode the version comes from the device name instead, and this returns null.
-					if (deviceInformation1 == null || (deviceInformation1.FittingNetworkNode.Mode != FittingNetworkNodeMode.Device))
+					if (deviceInformation1 == null || (deviceInformation1.FittingNetworkNode.Mode != FittingNetworkNodeMode.Normal))
 					{
 						string deviceOSString = GetDeviceOSString(deviceInformation);
 						Channel channel = this.DeviceCommunication.GetChannel(side);
@@ -432,7 +432,7 @@ namespace CyveZo.Fuse2.DeviceAccessLayer
 			var deviceInformation = this.DeviceDetect.GetDeviceInformation(side) as DeviceInformation;
 
 			// if BTLE return early with version determined from the device name, otherwise get it from the blackboard
-			if (deviceInformation != null && (deviceInformation.FittingNetworkNode.Mode == FittingNetworkNodeMode.Device))
+			if (deviceInformation != null && (deviceInformation.FittingNetworkNode.Mode == FittingNetworkNodeMode.Normal))
 			{
 				version = new Version(deviceInformation.DeviceName.Version.Major, deviceInformation.DeviceName.Version.Minor);
 			}

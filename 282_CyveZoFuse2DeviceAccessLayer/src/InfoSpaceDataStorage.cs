@@ -104,14 +104,14 @@ public class InfoSpaceDataStorage : IInfoSpaceDataStorage
         // Assigning Audiogram also writes the creation date, the offset and all curves into the
         // data block.
         this.Audiogram = new Audiogram(this.Side, DateTime.MinValue);
-        this.RECD = new DomainCurve(CurveType.RecdDomainCurve, InputLevel.NA);
+        this.RECD = new DomainCurve(CurveType.RECD, InputLevel.None);
         this.UsingMeasuredRECDData = false;
-        this.REUG = new DomainCurve(CurveType.ReugDomainCurve, InputLevel.NA);
+        this.REUG = new DomainCurve(CurveType.REUG, InputLevel.None);
         this.UsingMeasuredREUGData = false;
         // Passing null still writes a full 30-byte block with every byte set to 10, so the offsets
         // read back as zero.
         this.CustomTargetOffsets = null;
-        this.TargetPercentage = TargetPercentage.OneHundred;
+        this.TargetPercentage = TargetPercentage.P100;
         this.CouplerConfiguration = 0;
         this.VentConfiguration = 0;
 
@@ -1417,22 +1417,22 @@ public class InfoSpaceDataStorage : IInfoSpaceDataStorage
                     value = this._Data.AudiogramCreationDateOffset;
                     break;
                 case InfoSpaceParameterTypes.AirConduction:
-                    value = new AudiogramCurve(AudiogramCurveType.Air, this._Data.AirConduction);
+                    value = new AudiogramCurve(AudiogramCurveType.AirConduction, this._Data.AirConduction);
                     break;
                 case InfoSpaceParameterTypes.BoneConduction:
-                    value = new AudiogramCurve(AudiogramCurveType.Bone, this._Data.BoneConduction);
+                    value = new AudiogramCurve(AudiogramCurveType.BoneConduction, this._Data.BoneConduction);
                     break;
                 case InfoSpaceParameterTypes.MostComfortableLevel:
-                    value = new AudiogramCurve(AudiogramCurveType.MostComfortableLevel, this._Data.MostComfortableLevel);
+                    value = new AudiogramCurve(AudiogramCurveType.MostComfortable, this._Data.MostComfortableLevel);
                     break;
                 case InfoSpaceParameterTypes.UncomfortableLevel:
-                    value = new AudiogramCurve(AudiogramCurveType.UnComfortableLevel, this._Data.UncomfortableLevel);
+                    value = new AudiogramCurve(AudiogramCurveType.UCL, this._Data.UncomfortableLevel);
                     break;
                 case InfoSpaceParameterTypes.InsituAirConduction:
-                    value = new AudiogramCurve(AudiogramCurveType.InsituAir, this._Data.InsituAirConduction);
+                    value = new AudiogramCurve(AudiogramCurveType.AC_insitu, this._Data.InsituAirConduction);
                     break;
                 case InfoSpaceParameterTypes.InsituUncomfortableLevel:
-                    value = new AudiogramCurve(AudiogramCurveType.InsituUnComfortableLevel, this._Data.InsituUncomfortableLevel);
+                    value = new AudiogramCurve(AudiogramCurveType.UCL_insitu, this._Data.InsituUncomfortableLevel);
                     break;
                 case InfoSpaceParameterTypes.AudiogramIsUsingInsitu:
                     value = this._Data.AudiogramIsUsingInsitu;
@@ -1440,7 +1440,7 @@ public class InfoSpaceDataStorage : IInfoSpaceDataStorage
                 #endregion
                 #region RECD
                 case InfoSpaceParameterTypes.RECD:
-                    value = new DomainCurve(CurveType.RecdDomainCurve, this._Data.RECD);
+                    value = new DomainCurve(CurveType.RECD, this._Data.RECD);
                     break;
                 case InfoSpaceParameterTypes.UsingMeasuredRECDData:
                     value = this._Data.UsingMeasuredRECDData;
@@ -1448,7 +1448,7 @@ public class InfoSpaceDataStorage : IInfoSpaceDataStorage
                 #endregion
                 #region REUG
                 case InfoSpaceParameterTypes.REUG:
-                    value = new DomainCurve(CurveType.ReugDomainCurve, this._Data.REUG);
+                    value = new DomainCurve(CurveType.REUG, this._Data.REUG);
                     break;
                 case InfoSpaceParameterTypes.UsingMeasuredREUGData:
                     value = this._Data.UsingMeasuredREUGData;
@@ -1590,7 +1590,7 @@ public class InfoSpaceDataStorage : IInfoSpaceDataStorage
             byte[] data = new byte[offsetslength];
             System.Array.Copy(this._Data.CustomTargetOffsets, i * offsetslength, data, 0, offsetslength);
             // Index 0 is the H level, index 1 is M, and index 2 is L.
-            var il = i switch { 0 => InputLevel.H, 1 => InputLevel.M, _ => InputLevel.L };
+            var il = i switch { 0 => InputLevel.Loud, 1 => InputLevel.Medium, _ => InputLevel.Soft };
             DomainCurve dc = new DomainCurve(CurveType.CustomTargetDomainCurve, data) { SoundInputLevel = il };
             // The shift applied here comes from the stored header byte, not the constant. A block
             // whose header is 0 is read back unshifted, while the usual header of 10 turns a
@@ -1631,7 +1631,7 @@ public class InfoSpaceDataStorage : IInfoSpaceDataStorage
         {
             for (int i = 0; i < 3; i++)
             {
-                var il = i switch { 0 => InputLevel.H, 1 => InputLevel.M, _ => InputLevel.L };
+                var il = i switch { 0 => InputLevel.Loud, 1 => InputLevel.Medium, _ => InputLevel.Soft };
                 // The curve is cloned before its points are shifted, so the caller's collection
                 // keeps its unshifted values. Without the clone, each save would add another 10 to
                 // the caller's curves.

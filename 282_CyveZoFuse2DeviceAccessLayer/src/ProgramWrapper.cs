@@ -53,7 +53,7 @@ namespace CyveZo.Fuse2.DeviceAccessLayer
                     case PresetType.NormalPreset:
                         return ProgramPresetMode.Normal;
                     case PresetType.AutoPreset:
-                        return ProgramPresetMode.Accessory;
+                        return ProgramPresetMode.AutoProgram;
                     default:
                         return ProgramPresetMode.Offline;
                 }
@@ -65,7 +65,7 @@ namespace CyveZo.Fuse2.DeviceAccessLayer
                     case ProgramPresetMode.Normal:
                         Program.PresetType = PresetType.NormalPreset;
                         break;
-                    case ProgramPresetMode.Accessory:
+                    case ProgramPresetMode.AutoProgram:
                         Program.PresetType = PresetType.AutoPreset;
                         break;
                     case ProgramPresetMode.Offline:

@@ -162,7 +162,7 @@ namespace CyveZo.Fuse2.DeviceAccessLayer
 
         protected override BootType GetBootType()
         {
-            return BootType.Forced;
+            return BootType.ColdStart;
         }
 
         protected override void ConnectDevices(IEnumerable<FittingNetworkNode> networkNodes, FittingSessionOptions options = null)

@@ -1540,7 +1540,7 @@ namespace CyveZo.Fuse2.Domain
             {
                 // With compression off, the middle curve is copied to the low and high curves, so
                 // gain is the same at every input level.
-                if (!changingCompressionMode && CurrentCompressionMode == CurveCompressionMode.Off)
+                if (!changingCompressionMode && CurrentCompressionMode == CurveCompressionMode.Linear)
                 {
                     // Unlimited setting should have gains as a trapeze.
                     collection.CopyCurvesFromMidToLowAndHigh();

@@ -1331,7 +1331,7 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
         private bool CanSetFromDevice(EarSide side)
         {
             return ConnectedSide.ContainsSide(side) && !SessionsHandler.IsInAutoFit && !ConnectionValidation.IsFreshInstrumentOnSide(side)
-                   && (SessionsHandler.GetInstrumentConnectionStatus(side) == InstrumentConnectionStatus.Unknown
+                   && (SessionsHandler.GetInstrumentConnectionStatus(side) == InstrumentConnectionStatus.None
                        || SessionsHandler.GetInstrumentConnectionStatus(side).HasFlag(InstrumentConnectionStatus.SameDevice));
         }
 

@@ -811,7 +811,7 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
                             // any other input level keeps the capped copy unchanged.
                             switch (gainCurve.SoundInputLevel)
                             {
-                                case InputLevel.Normal:
+                                case InputLevel.Medium:
                                     firstFitOffset[3000] = normalOffset;
                                     break;
 

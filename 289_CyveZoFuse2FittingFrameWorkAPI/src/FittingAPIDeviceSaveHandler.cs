@@ -171,7 +171,7 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
             CultureInfo.CurrentCulture = CultureInfo.InvariantCulture;
             CommunicationStatusMessage communicationResult = CommunicationStatusMessage.Success;
 
-            DeviceAccessories.LogPairingTable(EarSide.Undefined, "DoFinalProgrammingOnInstruments");
+            DeviceAccessories.LogPairingTable(EarSide.None, "DoFinalProgrammingOnInstruments");
 
             var finalProgramResult = true;
             var exceptionThrown = false;
@@ -217,14 +217,14 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
                 SetBleAudioEnableFlagOnDevices();
 
                 // Set the price point on the flex device
-                await SetPricePointForFlexDevice(EarSide.Undefined);
+                await SetPricePointForFlexDevice(EarSide.None);
 
                 // Set the MultipleConnectionsConfig for LED and Buzzer settings
-                await SetMultipleConnectionsConfigOnDevice(EarSide.Undefined);
+                await SetMultipleConnectionsConfigOnDevice(EarSide.None);
 
                 ConnectionHandler.WriteStreamerNames();
 
-                DeviceAccessories.LogPairingTable(EarSide.Undefined, "Saving - BEFORE FinalProgram");
+                DeviceAccessories.LogPairingTable(EarSide.None, "Saving - BEFORE FinalProgram");
                 // Save final program
                 finalProgramResult = await DevicePrograms.FinalProgramAsync().ConfigureAwait(false);
 
@@ -232,7 +232,7 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
                 // the already saved accessories.
                 await GetAccessories();
 
-                DeviceAccessories.LogPairingTable(EarSide.Undefined, "Saving - AFTER FinalProgram");
+                DeviceAccessories.LogPairingTable(EarSide.None, "Saving - AFTER FinalProgram");
 
                 // Programs are only restarted when no connected device is in DFU mode.
                 if (!IsAnyConnectedDeviceInDFUMode)
@@ -264,7 +264,7 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
                 communicationResult = finalProgramResult ? CommunicationStatusMessage.Success : CommunicationStatusMessage.INSTRUMENT_DATA_TRANSFER_ERROR;
             }
 
-            DeviceAccessories.LogPairingTable(EarSide.Undefined, "DoFinalProgrammingOnInstruments");
+            DeviceAccessories.LogPairingTable(EarSide.None, "DoFinalProgrammingOnInstruments");
 
             CultureInfo.CurrentCulture = culture;
 
@@ -276,7 +276,7 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
                 // programming leaves the connection open.
                 if (exceptionThrown && DeviceConnection.IsConnected())
                 {
-                    await ConnectionHandler.DisconnectAsync(EarSide.Undefined);
+                    await ConnectionHandler.DisconnectAsync(EarSide.None);
                 }
             }
             catch (Exception ex)
@@ -300,8 +300,8 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
             if (AccessoriesHandler != null && AccessoriesHandler.AreAccessoriesAvailable())
             {
                 // Save after final program to new hearing aid so the device will be saved to the already saved accessories.
-                await AccessoriesHandler.ResetAccessories(EarSide.Undefined, false).ConfigureAwait(true);
-                DeviceAccessories.LogRatatoskAccessoriesPairingTable(EarSide.Undefined, "Ratatosk Pairing Table after Final Programming");
+                await AccessoriesHandler.ResetAccessories(EarSide.None, false).ConfigureAwait(true);
+                DeviceAccessories.LogRatatoskAccessoriesPairingTable(EarSide.None, "Ratatosk Pairing Table after Final Programming");
             }
         }
 
@@ -336,7 +336,7 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
             SyncCrosModeIfNeeded();
             // Offline synchronisation is only needed for a binaural session with one side
             // connected.
-            if (SessionHandler.IsBinaural && SessionHandler.GetConnectedSide() != EarSide.Undefined)
+            if (SessionHandler.IsBinaural && SessionHandler.GetConnectedSide() != EarSide.None)
             {
                 await DevicePrograms.SynchronizeOffline();
             }
@@ -561,7 +561,7 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
 
         private Task DefeatureAutoPhonePresetIfNeeded()
         {
-            return ConnectionHandler.DefeatureAutoPhonePresetIfNeeded(EarSide.Undefined);
+            return ConnectionHandler.DefeatureAutoPhonePresetIfNeeded(EarSide.None);
         }
 
         private void SetLEDLightPatternOnDevices()
@@ -649,7 +649,7 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
         // ECR 2745 -- QCODES-5274
         // To support LED and Buzzer features in GN2 and HP aids
         */
-        private async Task SetMultipleConnectionsConfigOnDevice(EarSide side = EarSide.Undefined)
+        private async Task SetMultipleConnectionsConfigOnDevice(EarSide side = EarSide.None)
         {
             // Undefined or binaural sides recurse into right then left. Anything else not monaural
             // is ignored.
@@ -691,7 +691,7 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
         }
 
         //Set the price point on the flex device
-        private async Task SetPricePointForFlexDevice(EarSide side = EarSide.Undefined)
+        private async Task SetPricePointForFlexDevice(EarSide side = EarSide.None)
         {
             if (side.IsBinaural())
             {
@@ -915,7 +915,7 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
 
                 if(Session.FittingType == FittingTypes.ThirdPartyCros)
                 {
-                    DeviceSession.EnableE2EMirrorServiceforCROS(EarSide.Undefined);
+                    DeviceSession.EnableE2EMirrorServiceforCROS(EarSide.None);
                 }
             }
         }
@@ -1995,7 +1995,7 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
             // For Undefined or All nothing is written. The device keeps its configured defaults.
             switch (side)
             {
-                case EarSide.Undefined:
+                case EarSide.None:
                 case EarSide.Both:
                     /*
                     SWAT-8565 No need to explicitly enable/disable POST SAVE of autophone/sas/btb features. 
@@ -2062,7 +2062,7 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
         {
             // Valid IDs of 14 and 15 for RECD and REUG are not being sent to Ratatosk. Only audiogram IDs should be sent.
             
-            if ((side == EarSide.Undefined) || (side == EarSide.Both))
+            if ((side == EarSide.None) || (side == EarSide.Both))
             {
                 // A side must be Left or Right. Otherwise null is returned, not an empty
                 // collection.
@@ -2130,7 +2130,7 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
 
         private CurveCollection GetWordRecognitionScores(EarSide side, bool isReset)
         {
-            if ((side == EarSide.Undefined) || (side == EarSide.Both))
+            if ((side == EarSide.None) || (side == EarSide.Both))
             {
                 return null;
             }

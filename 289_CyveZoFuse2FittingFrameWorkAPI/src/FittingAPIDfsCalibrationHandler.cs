@@ -650,7 +650,7 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
                         }
                     }
 
-                    mscClampingCurve = new DomainCurve(CurveType.MaximumOutput, msgCurve.SoundInputLevel); // "MaximumOutput" is used for MaximumGain as the results are measured in dB SPL
+                    mscClampingCurve = new DomainCurve(CurveType.MPO, msgCurve.SoundInputLevel); // "MaximumOutput" is used for MaximumGain as the results are measured in dB SPL
                     // Begins each search for the minimum at 132, above any value expected, so the
                     // first real intensity replaces it.
                     double lowestValue = InitialLowestValue;

@@ -182,7 +182,7 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
             EventHandler.CurrentProgramChanged -= OnCurrentProgramChanged;
             // Binaural changes use the right ear's current program index for both ears. The left
             // program is looked up at that same index.
-            if (e.Value == EarSide.Binaural)
+            if (e.Value == EarSide.Both)
             {
                 int programIndex = GetCurrentProgramIndex(EarSide.Right);
                 Program rightProgram = GetRegularOrAutoPhonePerSide(EarSide.Right, programIndex);
@@ -269,7 +269,7 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
         /// For a monaural side, the given side counts as the changed side and the opposite ear as
         /// passive. For Binaural, right is treated as the changed side and left as passive.
         /// </summary>
-        private async Task InitializeDirectionalityOnProgram(int programindex, EarSide side = EarSide.Binaural)
+        private async Task InitializeDirectionalityOnProgram(int programindex, EarSide side = EarSide.Both)
         {
             Program programChangedSide = side.IsMonaural() ? GetRegularOrAutoPhonePerSide(side, programindex) : GetRegularOrAutoPhonePerSide(EarSide.Right, programindex);
             Program passiveProgram = side.IsMonaural() ? GetRegularOrAutoPhonePerSide(side.ReturnOppositeSide(), programindex) : GetRegularOrAutoPhonePerSide(EarSide.Left, programindex);

@@ -370,7 +370,7 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
 
                     if (program != null)
                     {
-                        curveTsgOutPutCurveAfter.CurveType = CurveType.TsgOutput;
+                        curveTsgOutPutCurveAfter.CurveType = CurveType.TsgCurve;
                         program.SetupTsgOutputCurve(curveTsgOutPutCurveAfter);
 
                         // Turning TSG.Enabled on or off raises the event even when the curve did
@@ -790,7 +790,7 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
             startingFrequency = 0;
             endingFrequency = 0;
 
-            if (side != EarSide.Undefined && side != EarSide.Binaural)
+            if (side != EarSide.None && side != EarSide.Both)
             {
                 if (programIndex == -1)
                 {
@@ -974,7 +974,7 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
 
             await this.SessionPropertiesHandler.SynchronizeWithDevice();
 
-            if (side != EarSide.Undefined)
+            if (side != EarSide.None)
             {
                 EventHandler.RaiseSolutionApplied(this, new EventArgs<EarSide, string>(side, null));
             }
@@ -1887,7 +1887,7 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
 
             if (featureIDsWithValues is not null && featureIDsWithValues.Any())
             {
-                if (side == EarSide.Binaural)
+                if (side == EarSide.Both)
                 {
                     result = this.AreBoolFeaturesEnabled(EarSide.Right, programIndex, areAllTrue, featureIDsWithValues);
                     if (result is null || result == false)
@@ -1895,7 +1895,7 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
                         result = this.AreBoolFeaturesEnabled(EarSide.Left, programIndex, areAllTrue, featureIDsWithValues);
                     }
                 }
-                else if (side != EarSide.Undefined)
+                else if (side != EarSide.None)
                 {
                     result = null;
                     var ap = this.Session.GetActiveProduct(side) as ActiveProduct;
@@ -2838,7 +2838,7 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
             }
 
             IProgram program = null;
-            if (side != EarSide.Undefined && side != EarSide.Binaural)
+            if (side != EarSide.None && side != EarSide.Both)
             {
                 if (this.Session.GetActiveProduct(side) is ActiveProduct ap)
                 {

@@ -222,7 +222,7 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
                     ExperienceLevels experienceLevels = Session.Patient.ExperienceLevel;
                     // Only wearers with earlier aid experience get Linear (or SemiLinear if Linear
                     // is missing). Everyone else, and products with a single mode, keep WDRC.
-                    if (experienceLevels == ExperienceLevels.Experienced)
+                    if (experienceLevels == ExperienceLevels.ExperienceLinear)
                     {
                         if (isCompressionModeLinearAvailable)
                         {

@@ -189,7 +189,7 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
         private bool HasRecommendedDome(IProduct product, DeviceConfiguration deviceConfiguration)
         {
             var aidType = Session.GetAidTypeFromFormFactor(product.AidType);
-            return aidType == AidTypes.Receiver || (aidType == AidTypes.BTE && product.GetTubeType(deviceConfiguration) == Tubes.Sleeve16);
+            return aidType == AidTypes.Receiver_in_the_Ear || (aidType == AidTypes.BTE && product.GetTubeType(deviceConfiguration) == Tubes.Sleeve16);
         }
 
 	    public List<ExtendedProperty> GetExtendedPhysicalProperties(CyveZo.XPlatform.Common.EarSide side, IProduct product)

@@ -624,7 +624,7 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
 					// coupler type.
 					ap.TwoccCouplerCorfig =
 						DeviceSession.GetCurrentConfigCouplerOffsetCurve(side,
-							CouplerTypes.TwoCC);
+							CouplerTypes._2CC);
 					ap.CouplerCorfig =
 						DeviceSession.GetCurrentConfigCouplerOffsetCurve(side,
 							Session.CouplerType);

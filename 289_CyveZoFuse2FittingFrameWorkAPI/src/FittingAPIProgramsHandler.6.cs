@@ -478,7 +478,7 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
                 if ((rightCurrentProgram != leftCurrentProgram) || (rightCurrentProgram != 1))
                 {
                     //LastProgram used will always be 1
-                    this.SetCurrentProgramIndex(EarSide.Binaural, 1);
+                    this.SetCurrentProgramIndex(EarSide.Both, 1);
                 }
             }
         }

@@ -261,7 +261,7 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
                 && ap != null
                 && ap.SupportsMultipleCompressionModes
                 && ap.SupportsMultipleCompressionModesInCurrentConfiguration
-                && this.Session?.Patient?.ExperienceLevel == ExperienceLevels.Experienced
+                && this.Session?.Patient?.ExperienceLevel == ExperienceLevels.ExperienceLinear
                 && !SessionPropertiesHandler.IsSideRestrictedByFittingType(side))
             {
                 var linearCompressionMode = CurveCompressionMode.Linear.ToString();

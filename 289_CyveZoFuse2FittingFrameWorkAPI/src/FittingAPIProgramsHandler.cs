@@ -672,7 +672,7 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
 
                 // Gains are set up once here, without compression, before any loaded host values
                 // are processed.
-                await SetupGainsAndMPOAsync(program, CurveCompressionMode.None, ap.FittingRule, shouldLoadSavedValues);
+                await SetupGainsAndMPOAsync(program, CurveCompressionMode.WDRC, ap.FittingRule, shouldLoadSavedValues);
               
                 if (shouldLoadSavedValues)
                 {                   

@@ -366,7 +366,7 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
         /// The binaural default, or any side other than left or right, reports true if either side
         /// is being reconfigured.
         /// </summary>
-        public bool GetIsReconfiguring(EarSide side = EarSide.Binaural)
+        public bool GetIsReconfiguring(EarSide side = EarSide.Both)
         {
             switch (side)
             {

@@ -596,7 +596,7 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
         {
             // Binaural is split inside DisableSatisfyAsync, which syncs with the device once for
             // both sides; a single side syncs here.
-            if (side == EarSide.Binaural)
+            if (side == EarSide.Both)
             {
                 await DisableSatisfyAsync(satisfyCurveType).ConfigureAwait(false);
             }
@@ -771,7 +771,7 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
         public bool IsSatisfyEnabled(EarSide side)
         {
             bool result = false;
-            if (side == EarSide.Binaural)
+            if (side == EarSide.Both)
             {
                 return IsSatisfyEnabled(EarSide.Right) || IsSatisfyEnabled(EarSide.Left);
             }
@@ -791,7 +791,7 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
         public bool IsSatisfyComplete(EarSide side)
         {
 
-            if (side == EarSide.Binaural)
+            if (side == EarSide.Both)
             {
                 return IsSatisfyComplete(EarSide.Right) && IsSatisfyComplete(EarSide.Left);
             }
@@ -1199,14 +1199,14 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
         {
             try
             {
-                if (side == EarSide.Binaural || side == EarSide.None)
+                if (side == EarSide.Both || side == EarSide.None)
                     throw new Exception("Only single Side is allowed");
                 if (IsSatisfyComplete(side))
                 {
 
                     await DisableSatisfyAsync(side, SatisfyCurves.EndNone);
                     //Set the combined value
-                    SatisfyCompletedSide = (SatisfyCompletedSide == EarSide.None ? side : EarSide.Binaural);
+                    SatisfyCompletedSide = (SatisfyCompletedSide == EarSide.None ? side : EarSide.Both);
                     EventHandler.RaiseSatisfyProgressCompleted(this, new CyveZo.Fuse3.Shared.Common.EventArgs<EarSide>(side));
                 }
 
@@ -1225,7 +1225,7 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
         {
             try
             {
-                if ((side == EarSide.Binaural || side == EarSide.None))
+                if ((side == EarSide.Both || side == EarSide.None))
                     throw new Exception("Only single Side is allowed with SetADLProgressProperties");
                 if (!DeviceConnect.ConnectedSide.ContainsSide(side))
                 {
@@ -1445,7 +1445,7 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
             {
                 return;
             }
-            if (side == EarSide.Binaural)
+            if (side == EarSide.Both)
             {
                 // The per-side calls keep the captured context, unlike most awaits in this class.
                 await RefreshGainsAsync(EarSide.Right, online, satisfyUseSessionSide, satisfyUseLastSavedProgress).ConfigureAwait(true);

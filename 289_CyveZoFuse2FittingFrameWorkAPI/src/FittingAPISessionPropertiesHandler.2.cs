@@ -395,7 +395,7 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
                         SetConnectionStatusOnActiveProduct(leftActiveProduct, ActiveProductState.Connected);
                         SetConnectionStatusOnActiveProduct(rightActiveProduct, ActiveProductState.Simulated);
                     }
-                    else if (side == EarSide.Binaural)
+                    else if (side == EarSide.Both)
                     {
                         // A side that was already Simulated keeps its distinct third argument when
                         // the session moves to Mixed.
@@ -425,7 +425,7 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
                     {
                         _UndoRedoService?.Clear();
                     }
-                    EventHandler.RaiseConnectionStatusChangedEvent(this, EarSide.Binaural);
+                    EventHandler.RaiseConnectionStatusChangedEvent(this, EarSide.Both);
                 }
             }
         }

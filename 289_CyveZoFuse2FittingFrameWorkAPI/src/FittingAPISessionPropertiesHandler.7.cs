@@ -240,7 +240,7 @@ internal partial class FittingAPISessionPropertiesHandler : FittingAPIBase, IFit
                 // Only in-situ pure-tone and UCL curves are stored; other curve types are ignored.
                 switch (curve.Type)
                 {
-                    case AudiogramCurveType.PTauditory:
+                    case AudiogramCurveType.AirConduction:
                         audiogram.SetInSituACCurve(curve);
                         break;
                     case AudiogramCurveType.UCL:
@@ -585,7 +585,7 @@ internal partial class FittingAPISessionPropertiesHandler : FittingAPIBase, IFit
         return this.ConnectionHandler.GetDetectedReceiver(side);
     }
 
-    public async Task ApplyPrescribedFirstFitOnInitialFit(EarSide side = EarSide.Binaural, int programIndex = -1)
+    public async Task ApplyPrescribedFirstFitOnInitialFit(EarSide side = EarSide.Both, int programIndex = -1)
     {
         if (!FittingFramework.IsInitialized)
         {

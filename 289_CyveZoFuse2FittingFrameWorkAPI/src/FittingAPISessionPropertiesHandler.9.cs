@@ -31,7 +31,7 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
             CyveZoLogger.Instance.Log($"SessionHandler.UpdateTeleaudiologyStatus({telekeyStatus})", CyveZo.XPlatform.Logging.Interfaces.Category.Info);
             // NA means teleaudiology does not apply to this session, so incoming telekey events
             // must not move the status away from NA.
-            if (TeleaudiologyStatus == TeleaudiologyStatus.NA)
+            if (TeleaudiologyStatus == TeleaudiologyStatus.NotAvailable)
             {
                 return;
             }
@@ -176,7 +176,7 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
 
             // Binaural is restricted only when CROS-specific features are in use; any other side
             // value returns false.
-            return side == EarSide.Binaural && (FittingType == FittingTypes.CROS && CrosBiCrosHandler.HasRestrictedByCrosFeatures());
+            return side == EarSide.Both && (FittingType == FittingTypes.CROS && CrosBiCrosHandler.HasRestrictedByCrosFeatures());
         }
 
         public async Task SetSessionFittingType(FittingTypes fittingType)
@@ -212,7 +212,7 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
                 // the old configuration and the swap is not undone afterwards.
                 if (performInitialFit)
                 {
-                    await ResetToInitialFitAsync(EarSide.Binaural);
+                    await ResetToInitialFitAsync(EarSide.Both);
                 }
 
                 await CrosBiCrosHandler.SwapTxRxSides();
@@ -253,7 +253,7 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
         internal bool IsLinearGainEnabled(EarSide side)
         {
             var enabled = false;
-            if (side == EarSide.Binaural)
+            if (side == EarSide.Both)
             {
                 // Binaural counts as enabled when either ear has it; this recursion reaches the
                 // monaural branch.
@@ -289,7 +289,7 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
         internal bool IsFreqLowEnabled(EarSide side)
         {
             var enabled = false;
-            if (side == EarSide.Binaural)
+            if (side == EarSide.Both)
             {
                 return IsFreqLowEnabled(EarSide.Right) || IsFreqLowEnabled(EarSide.Left);
             }

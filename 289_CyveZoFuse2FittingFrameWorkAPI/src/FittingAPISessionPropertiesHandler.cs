@@ -875,7 +875,7 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
 
         public TeleaudiologyStatus TeleaudiologyStatus
         {
-            get => Session?.TeleaudiologyStatus ?? TeleaudiologyStatus.Unknown;
+            get => Session?.TeleaudiologyStatus ?? TeleaudiologyStatus.UnknownState;
             set
             {
                 if (Session.TeleaudiologyStatus != value)

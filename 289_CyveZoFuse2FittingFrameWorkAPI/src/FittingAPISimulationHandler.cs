@@ -247,7 +247,7 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
             // The frequency set comes before the fitting rule, which is built for it; environments
             // and features are those of the product's latest CDI, ready for the initial fit.
             var domainProduct = product as global::CyveZo.Fuse3.DomainSupport.Product;
-            Session.FittingRuleManager.SetFrequencySet(side, domainProduct?.FrequencySet ?? FrequencySet.Standard);
+            Session.FittingRuleManager.SetFrequencySet(side, domainProduct?.FrequencySet ?? FrequencySet.Basic);
 
             var activeProduct = new ActiveProduct(Session, product, side);
             if (string.IsNullOrEmpty(activeProduct.CurrentCDIName))

@@ -570,11 +570,11 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
             // bc = 1 for Monaural and bc = 2 for Binaural.
             if (_LegacyFittingData.Others?.BinauralCorrection == 1)
             {
-                this.Session.SetAidQuantity(AidQuantities.Monaural);
+                this.Session.SetAidQuantity(AidQuantities.Unilateral);
             }
             else
             {
-                this.Session.SetAidQuantity(AidQuantities.Binaural);
+                this.Session.SetAidQuantity(AidQuantities.Bilateral);
             }
         }
 

@@ -389,7 +389,7 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
                 return true;
             }
 
-            return env.Type != EnvironmentType.Special || env.EnvironmentID != (short)CyveZo.XPlatform.Common.Environments.Phone;
+            return env.Type != EnvironmentType.Special || env.EnvironmentID != (short)CyveZo.XPlatform.Common.Environments.AutoPhone;
         }
 
         private async Task TransferProgramToTemp(IActiveProduct apSrc, IActiveProduct apDest, IProgram programSrc, IProgram programDest, bool satisfyEnabled, bool copyProgramDisplayName)

@@ -107,7 +107,7 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
                 // The frequency set must be set before the fitting rule is created, since the rule
                 // is built for that side's set; Standard is used when the store is not a
                 // DomainSupport product.
-                this.Session.FittingRuleManager.SetFrequencySet(ap.EarSide, product?.FrequencySet ?? FrequencySet.Standard);
+                this.Session.FittingRuleManager.SetFrequencySet(ap.EarSide, product?.FrequencySet ?? FrequencySet.Basic);
                 CreateFittingRule(ap.EarSide);
 
                 ap.FittingRule = ap.EarSide == EarSide.Right ? FittingRuleRight : FittingRuleLeft;

@@ -280,7 +280,7 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
                 Session.FittingRuleManager.ClearFittingRule(side);
                 // If the product store gives no frequency set, the profile-combination default is
                 // used so the rule can still be created.
-                Session.FittingRuleManager.SetFrequencySet(side, activeProduct.ProductStore?.FrequencySet ?? FrequencySet.Standard);
+                Session.FittingRuleManager.SetFrequencySet(side, activeProduct.ProductStore?.FrequencySet ?? FrequencySet.Basic);
                 CreateFittingRule(side);
                 
                 // Targets are regenerated only when the session handler is the concrete

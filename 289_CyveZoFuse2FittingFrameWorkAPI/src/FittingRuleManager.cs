@@ -117,7 +117,7 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
 
             _Session.Audiograms.TryGetValue(side, out Audiogram source);
             _Session.Audiograms.TryGetValue(side.ReturnOppositeSide(), out Audiogram otherSide);
-            IFittingRule rule = CreateRule(_SessionTargetRule.GetBaseTypeEnum(), source, otherSide, _FrequencySets.TryGetValue(side, out var frequencySet) ? frequencySet : FrequencySet.Standard);
+            IFittingRule rule = CreateRule(_SessionTargetRule.GetBaseTypeEnum(), source, otherSide, _FrequencySets.TryGetValue(side, out var frequencySet) ? frequencySet : FrequencySet.Basic);
 
             if (rule is FittingRule fittingRule)
             {
@@ -302,7 +302,7 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
             if (targetRule?.BaseType == null)
                 return false;
 
-            var rule = CreateRule(targetRule.GetBaseTypeEnum(), null, null, FrequencySet.Standard);
+            var rule = CreateRule(targetRule.GetBaseTypeEnum(), null, null, FrequencySet.Basic);
             bool canSupport = rule.CanFittingRuleSupportSpeechTargets;
             (rule as IDisposable)?.Dispose();
             return canSupport;

@@ -212,37 +212,37 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
 			}
 			if(airElement != null)
 			{
-				IAudiogramCurve airCurve = new AudiogramCurve(AudiogramCurveType.AirConductionThreshold);
+				IAudiogramCurve airCurve = new AudiogramCurve(AudiogramCurveType.AirConduction);
 				LoadPoints(airCurve, airElement);
 				audiogram.SetConventionalACCurve(airCurve);
 			}
 			if(inSituAirElement != null)
 			{
-				IAudiogramCurve inSituAirCurve = new AudiogramCurve(AudiogramCurveType.InSituAirConductionThreshold);
+				IAudiogramCurve inSituAirCurve = new AudiogramCurve(AudiogramCurveType.AC_insitu);
 				LoadPoints(inSituAirCurve, inSituAirElement);
 				audiogram.SetInSituACCurve(inSituAirCurve);
 			}
 			if(boneElement != null)
 			{
-				IAudiogramCurve boneCurve = new AudiogramCurve(AudiogramCurveType.BoneConductionThreshold);
+				IAudiogramCurve boneCurve = new AudiogramCurve(AudiogramCurveType.BoneConduction);
 				LoadPoints(boneCurve, boneElement);
 				audiogram.BoneConduction = boneCurve;
 			}
 			if(ldlElement != null)
 			{
-				IAudiogramCurve ldlCurve = new AudiogramCurve(AudiogramCurveType.LoudnessDiscomfortLevel);
+				IAudiogramCurve ldlCurve = new AudiogramCurve(AudiogramCurveType.UCL);
 				LoadPoints(ldlCurve, ldlElement);
 				audiogram.SetConventionalLDLCurve(ldlCurve);
 			}
 			if(inSituLdlElement != null)
 			{
-				IAudiogramCurve inSituLdlCurve = new AudiogramCurve(AudiogramCurveType.InSituLoudnessDiscomfortLevel);
+				IAudiogramCurve inSituLdlCurve = new AudiogramCurve(AudiogramCurveType.UCL_insitu);
 				LoadPoints(inSituLdlCurve, inSituLdlElement);
 				audiogram.SetInSituLDLCurve(inSituLdlCurve);
 			}
 			if(mostComfyElement != null)
 			{
-				IAudiogramCurve mostComfyCurve = new AudiogramCurve(AudiogramCurveType.MostComfortableLevel);
+				IAudiogramCurve mostComfyCurve = new AudiogramCurve(AudiogramCurveType.MostComfortable);
 				LoadPoints(mostComfyCurve, mostComfyElement);
 				audiogram.MostComfortable = mostComfyCurve;		
 			}

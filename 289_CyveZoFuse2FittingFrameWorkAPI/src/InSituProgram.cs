@@ -220,8 +220,8 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
 
 		private void BuildAmplitudeCurves()
 		{
-			MaxToneAmplitudeCurve = new DomainCurve { CurveType = CurveType.MaxToneAmplitudeCurve };
-			MinToneAmplitudeCurve = new DomainCurve { CurveType = CurveType.MinToneAmplitudeCurve };
+			MaxToneAmplitudeCurve = new DomainCurve { CurveType = CurveType.MaximumToneAmplitude };
+			MinToneAmplitudeCurve = new DomainCurve { CurveType = CurveType.MinimumToneAmplitude };
 			foreach (int frequency in DefaultFrequencies)
 			{
 				// Safe narrowing, since every listed frequency fits in a short.

@@ -241,7 +241,7 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
         /// </summary>
         private bool IsExcludedEnvironment(Domain.Program? program, string? featureID = null)
         {
-            return program == null || program?.EnvironmentId == ((int)Environments.Phone) ||
+            return program == null || program?.EnvironmentId == ((int)Environments.AutoPhone) ||
                                         program?.EnvironmentId == ((int)Environments.Chat) ||
                                         program?.EnvironmentId == ((int)Environments.Phone_client_side) ||
                                         ExcludeForDNRDirectionality(program, featureID);
@@ -257,7 +257,7 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
             /// <summary>
             /// If DNR not supported, or the feature is not NT or Impulse Noise Reduction
             /// </summary>
-            if (program?.EnvironmentId != ((int)Environments.BabblyNoise))
+            if (program?.EnvironmentId != ((int)Environments.SpeechInNoise))
             {
                 return false;
             }

@@ -740,7 +740,7 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
         /// </summary>
         public CurveCompressionMode GetInitialCompressionMode(EarSide side)
         {
-            var result = CurveCompressionMode.None;
+            var result = CurveCompressionMode.WDRC;
 
             if (!side.IsMonaural())
             {
@@ -937,11 +937,11 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
                 var binaural = _PreferenceService.GetValue<bool>("BinauralCorrection");
                 if (binaural)
                 {
-                    SetAidQuantity(AidQuantities.Two);
+                    SetAidQuantity(AidQuantities.Bilateral);
                 }
                 else
                 {
-                    SetAidQuantity(AidQuantities.One);
+                    SetAidQuantity(AidQuantities.Unilateral);
                 }
             }
 
@@ -1389,7 +1389,7 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
                         case AudiogramCurveType.BoneConduction:
                             curve = Audiograms[earSide].BoneConduction;
                             break;
-                        case AudiogramCurveType.LDL:
+                        case AudiogramCurveType.UCL:
                             curve = Audiograms[earSide].UnComfortableLevel;
                             break;
                     }
@@ -1420,7 +1420,7 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
             // leaves any earlier value in place.
             if (binauralCorrection)
             {
-                SetAidQuantity(binauralCorrection ? AidQuantities.Two : AidQuantities.One);
+                SetAidQuantity(binauralCorrection ? AidQuantities.Bilateral : AidQuantities.Unilateral);
             }
 
             string limitStr = GetTargetRuleParameterValue("Limiting");
@@ -1668,7 +1668,7 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
         {
             // Two is kept only when a target rule is set and its base type supports binaural
             // correction. Otherwise the quantity is One.
-            AidQuantity = aidQuantity == AidQuantities.Two && TargetRule != null && CanApplyBinauralCorrection(TargetRule.GetBaseTypeEnum()) ? aidQuantity : AidQuantities.One;
+            AidQuantity = aidQuantity == AidQuantities.Bilateral && TargetRule != null && CanApplyBinauralCorrection(TargetRule.GetBaseTypeEnum()) ? aidQuantity : AidQuantities.Unilateral;
         }
 
         /// <summary>
@@ -1948,7 +1948,7 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
                 case FormFactor.RIE:
                 case FormFactor.RecieverInTheEar:
                     found = true;
-                    aidType = AidTypes.RIE;
+                    aidType = AidTypes.Receiver_in_the_Ear;
                     break;
                 case FormFactor.InvisibleInTheCanal:
                 case FormFactor.CompletelyInTheCanal:
@@ -2073,8 +2073,8 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
         public bool HasBoneConductionRight => HasValidAudiogramPoints(EarSide.Right, AudiogramCurveType.BoneConduction);
         
         public bool HasLoudnessDiscomfort => this.HasLoudnessDiscomfortRight || HasLoudnessDiscomfortLeft;
-        public bool HasLoudnessDiscomfortLeft => HasValidAudiogramPoints(EarSide.Left, AudiogramCurveType.LDL);
-        public bool HasLoudnessDiscomfortRight => HasValidAudiogramPoints(EarSide.Right, AudiogramCurveType.LDL);
+        public bool HasLoudnessDiscomfortLeft => HasValidAudiogramPoints(EarSide.Left, AudiogramCurveType.UCL);
+        public bool HasLoudnessDiscomfortRight => HasValidAudiogramPoints(EarSide.Right, AudiogramCurveType.UCL);
 
         public string Brand { get; private set; }
 
@@ -2156,7 +2156,7 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
                 }
                 else
                 {
-                    _TeleaudiologyStatus = TeleaudiologyStatus.NotEnabled;
+                    _TeleaudiologyStatus = TeleaudiologyStatus.Disabled;
                 }
 
                 return _TeleaudiologyStatus.Value;

@@ -1404,7 +1404,7 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
                                 session_measurementData.UsingMeasured = dataCurve.UsingMeasured;
                                 if (dataCurve.MeasuredCurve != null)
                                 {
-                                    var measuredCurve = new DomainCurve(dataType == RemDataType.RECD ? CurveType.MeasuredRECD : CurveType.MeasuredREUG);
+                                    var measuredCurve = new DomainCurve(dataType == RemDataType.RECD ? CurveType.RECD : CurveType.REUG);
                                     foreach (Pair pair in dataCurve.MeasuredCurve)
                                     {
                                         var point = new DomainPoint((short)pair.Frequency, pair.Db);

@@ -54,7 +54,7 @@ public interface IFittingAPIProgramsHandler
     /// </summary>
     /// <param name="side"></param>
     /// <returns></returns>
-    Task RemReset(EarSide side = EarSide.Binaural);
+    Task RemReset(EarSide side = EarSide.Both);
 
     IUIProgram GetCurrentUIProgram(EarSide side);
     IUIProgram GetUIProgram(EarSide side, int programIndex);

@@ -31,7 +31,7 @@ public interface IFittingAPITestDeviceHandler
     /// <summary>
     /// By default this disconnects both sides and clears the devices.
     /// </summary>
-    Task DisconnectAsync(EarSide side = EarSide.Binaural, bool clearDevices = true);
+    Task DisconnectAsync(EarSide side = EarSide.Both, bool clearDevices = true);
     void ValidateCurrentProgram();
     Task SetDetectableReceiverDataOnDevices();
     List<Preference> GetTestPreferences(EarSide side);

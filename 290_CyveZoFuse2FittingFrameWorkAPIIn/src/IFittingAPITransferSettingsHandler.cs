@@ -25,7 +25,7 @@ public interface IFittingAPITransferSettingsHandler
     /// <summary>
     /// With no side given, the temporary products of both sides are cleared.
     /// </summary>
-    void ClearTempProducts(EarSide side = EarSide.Binaural);
+    void ClearTempProducts(EarSide side = EarSide.Both);
     EarSide GetTempActiveProductSide();
     /// <summary>
     /// The action is called with a message and a double, and synchronizeAccessories defaults to

@@ -141,7 +141,7 @@ namespace CyveZo.Fuse2.HITest
             var leftSideState = GetActiveProductState(EarSide.Left);
             var rightSideState = GetActiveProductState(EarSide.Right);
             var isOneSideConnectedOneSideSimulated = _Session.IsOneSideConnectedOneSideSimulated();
-            var isBinauralSimulated = _Session.GetConnectedSide() == EarSide.Binaural;
+            var isBinauralSimulated = _Session.GetConnectedSide() == EarSide.Both;
            var isMonauralConnected = _Session.GetConnectedSide() == EarSide.Left || _Session.GetConnectedSide() == EarSide.Right;
 
 			return (isOneSideConnectedOneSideSimulated

@@ -100,7 +100,7 @@ namespace CyveZo.Fuse2.OpenTokService
             // ReportInitializationError always returns false, so this gives true only when the
             // status is Allowed after the dialog. Otherwise it sets ErrorStatus, sends the error
             // and yields false.
-            return _SessionHandler.TeleaudiologyStatus == TeleaudiologyStatus.Enabled || ReportInitializationError( RunTimeStringIDs.PatientNotAuthorized );
+            return _SessionHandler.TeleaudiologyStatus == TeleaudiologyStatus.On || ReportInitializationError( RunTimeStringIDs.PatientNotAuthorized );
         }
         public async Task<bool> ValidateCreateSessionRequest() 
         {

@@ -216,13 +216,13 @@ namespace CyveZo.Fuse2.Noah4Host
 						}
 						else
 						{
-							curve.Type = AudiogramCurveType.LDL;
+							curve.Type = AudiogramCurveType.UCL;
 							leftAudiogram.SetConventionalLDLCurve(curve);
 						}
 						break;
 					case TSignalOutput.so_ACL:
 					case TSignalOutput.so_FFL:
-						curve.Type = AudiogramCurveType.LDL;
+						curve.Type = AudiogramCurveType.UCL;
 						leftAudiogram.SetConventionalLDLCurve(curve);
 						break;
 					case TSignalOutput.so_IPR:
@@ -233,13 +233,13 @@ namespace CyveZo.Fuse2.Noah4Host
 						}
 						else
 						{
-							curve.Type = AudiogramCurveType.LDL;
+							curve.Type = AudiogramCurveType.UCL;
 							rightAudiogram.SetConventionalLDLCurve(curve);
 						}
 						break;
 					case TSignalOutput.so_ACR:
 					case TSignalOutput.so_FFR:
-						curve.Type = AudiogramCurveType.LDL;
+						curve.Type = AudiogramCurveType.UCL;
 						rightAudiogram.SetConventionalLDLCurve(curve);
 						break;
 				}

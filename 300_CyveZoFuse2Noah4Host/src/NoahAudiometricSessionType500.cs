@@ -125,7 +125,7 @@ namespace CyveZo.Fuse2.Noah4Host
                                 leftAudiogram.SetConventionalACCurve(curve);
                                 break;
                             case SignalOutput_Type.BoneConductorLeft:
-                                curve.Type = AudiogramCurveType.BoneConductionThreshold;
+                                curve.Type = AudiogramCurveType.BoneConduction;
                                 // Bone conduction is assigned directly, so if several left bone
                                 // sessions exist the last one in the file wins.
                                 leftAudiogram.BoneConduction = curve;
@@ -154,7 +154,7 @@ namespace CyveZo.Fuse2.Noah4Host
                                 rightAudiogram.SetConventionalACCurve(curve);
                                 break;
                             case SignalOutput_Type.BoneConductorRight:
-                                curve.Type = AudiogramCurveType.BoneConductionThreshold;
+                                curve.Type = AudiogramCurveType.BoneConduction;
                                 rightAudiogram.BoneConduction = curve;
                                 break;
                             default:
@@ -195,7 +195,7 @@ namespace CyveZo.Fuse2.Noah4Host
                         // The type is set once before routing because every accepted channel gets
                         // the same MCL type. Binaural channels fall to the default branch and are
                         // dropped.
-                        curve.Type = AudiogramCurveType.MostComfortableLevel;
+                        curve.Type = AudiogramCurveType.MostComfortable;
                         switch (source)
                         {
                             case SignalOutput_Type.AirConductorLeft:

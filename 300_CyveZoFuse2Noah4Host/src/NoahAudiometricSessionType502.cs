@@ -254,14 +254,14 @@ namespace CyveZo.Fuse2.Noah4Host
                             }
                             else
                             {
-                                curve.Type = AudiogramCurveType.LDL;
+                                curve.Type = AudiogramCurveType.UCL;
                                 leftAudiogram.SetConventionalLDLCurve(curve);
                             }
                             break;
 
                         case SignalOutput_Type.AirConductorLeft:
                         case SignalOutput_Type.FreeFieldLeft:
-                            curve.Type = AudiogramCurveType.LDL;
+                            curve.Type = AudiogramCurveType.UCL;
                             leftAudiogram.SetConventionalLDLCurve(curve);
                             break;
 
@@ -274,14 +274,14 @@ namespace CyveZo.Fuse2.Noah4Host
                             }
                             else
                             {
-                                curve.Type = AudiogramCurveType.LDL;
+                                curve.Type = AudiogramCurveType.UCL;
                                 rightAudiogram.SetConventionalLDLCurve(curve);
                             }
                             break;
 
                         case SignalOutput_Type.AirConductorRight:
                         case SignalOutput_Type.FreeFieldRight:
-                            curve.Type = AudiogramCurveType.LDL;
+                            curve.Type = AudiogramCurveType.UCL;
                             rightAudiogram.SetConventionalLDLCurve(curve);
                             break;
 

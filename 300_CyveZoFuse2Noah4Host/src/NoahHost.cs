@@ -1867,7 +1867,7 @@ public class NoahHost : INoahHost, IRemHost
                     // for.
                     if (patientId.HasValue && patientId.Value > 0)
                     {
-                        _LastModuleApiExceptionType = NoahExceptionType.PATIENT_NOT_SELECTED;
+                        _LastModuleApiExceptionType = NoahExceptionType.PatientNotFound;
                     }
                     _Logger.Log("Patient not available. Disconnecting", Category.Debug);
                     await Disconnect();
@@ -1903,8 +1903,8 @@ public class NoahHost : INoahHost, IRemHost
             try
             {
                 _LastModuleApiConnectRes = await ModuleAPI.Connect(_ConfigMan.NoahModuleId, false, false);
-                _Logger.Log($"Noah Connection {(_LastModuleApiConnectRes == ConnectRes.OK ? "SUCCEEDED" : $"FAILED. Error: {_LastModuleApiConnectRes}")}", Category.Info);
-                _Connected = _LastModuleApiConnectRes == ConnectRes.OK;
+                _Logger.Log($"Noah Connection {(_LastModuleApiConnectRes == ConnectRes.Ok ? "SUCCEEDED" : $"FAILED. Error: {_LastModuleApiConnectRes}")}", Category.Info);
+                _Connected = _LastModuleApiConnectRes == ConnectRes.Ok;
             }
             catch (ModuleApiException mEx)
             {

@@ -241,7 +241,7 @@ namespace CyveZo.Fuse2.StatemachinePresentation.ViewModels
             itemsViewModel.Orientation = ItemOrientation.Vertical;
             AddCalibrationInformation(itemsViewModel);
             AddCalibrationProgress(itemsViewModel);
-            interactionContentsPerSide?.Add(EarSide.Binaural, itemsViewModel);
+            interactionContentsPerSide?.Add(EarSide.Both, itemsViewModel);
         }
 
         private void AddCalibrationProgress(IObjectItemsViewModel itemsViewModel)
@@ -413,7 +413,7 @@ namespace CyveZo.Fuse2.StatemachinePresentation.ViewModels
             // changed.
             if (dialogContext.DomesChanged)
             {
-                _EventAggregator.GetEvent<VentDomeChangedEvent>().Publish(new EventArgs<string, EarSide>(null, EarSide.Binaural));
+                _EventAggregator.GetEvent<VentDomeChangedEvent>().Publish(new EventArgs<string, EarSide>(null, EarSide.Both));
             }
         }
         #endregion
@@ -491,7 +491,7 @@ namespace CyveZo.Fuse2.StatemachinePresentation.ViewModels
                 EarSide side = EarSide.None;
                 if (_NumberOfSides == 2)
                 {
-                    side = EarSide.Binaural;
+                    side = EarSide.Both;
                 }
                 else
                 {
@@ -927,14 +927,14 @@ namespace CyveZo.Fuse2.StatemachinePresentation.ViewModels
             await ProgramsHandler.ProcessDFSFeatures(sessionSide, true);
         }
 
-        private void InstrumentReadCompleted(EventArgs obj) => UpdateCurves(EarSide.Binaural);
+        private void InstrumentReadCompleted(EventArgs obj) => UpdateCurves(EarSide.Both);
 
         private void UpdateCurves(EarSide side)
         {
             // None is ignored so callers can pass a cleared _CalibratingSide.
             if (side == EarSide.None) return;
 
-            if (side == EarSide.Binaural)
+            if (side == EarSide.Both)
             {
                 UpdateCurves(EarSide.Left);
                 UpdateCurves(EarSide.Right);

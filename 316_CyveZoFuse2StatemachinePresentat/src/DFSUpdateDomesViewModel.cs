@@ -211,7 +211,7 @@ namespace CyveZo.Fuse2.StatemachinePresentation.ViewModels
         /// Returns true (equal) for an ear outside ConcernedSide, when no selection exists, or when
         /// the current value has no Dome, so such ears never make the screen dirty.
         /// </summary>
-        private bool ComparePhysicalProperties2CurrentValues(EarSide side = EarSide.Binaural)
+        private bool ComparePhysicalProperties2CurrentValues(EarSide side = EarSide.Both)
         {
             bool result = true;
 

@@ -352,9 +352,9 @@ namespace CyveZo.Fuse2.StatemachinePresentation.ViewModels
         /// Sets the gain adjustment properties.
         /// </summary>
         /// <param name="side">Side for which to get the gain adjustment properties.</param>
-        protected void SetGainAdjustmentProperties(EarSide side = EarSide.All)
+        protected void SetGainAdjustmentProperties(EarSide side = EarSide.Both)
         {
-            // EarSide.All is split into Left and Right, so each ear gets its own dictionary entry
+            // EarSide.Both is split into Left and Right, so each ear gets its own dictionary entry
             // and the entry for either side can be looked up.
             if (side.IsBinaural())
             {

@@ -64,12 +64,12 @@ public class StatemachineHearingInstrumentViewModel : HearingInstrumentViewModel
     {
         // Throws through the validator when there is no ProductInformation or product, because
         // product must be non-null.
-        SetImagesByCalibration(deviceCalibration, ProductInformation?.Product, ProductInformation?.Side ?? EarSide.Undefined);
+        SetImagesByCalibration(deviceCalibration, ProductInformation?.Product, ProductInformation?.Side ?? EarSide.None);
     }
 
     public void UpdateByCalibration(IDeviceCalibration deviceCalibration, IProduct product, bool setTubeAttachment = false)
     {
-        SetImagesByCalibration(deviceCalibration, product, ProductInformation?.Side ?? EarSide.Undefined, setTubeAttachment);
+        SetImagesByCalibration(deviceCalibration, product, ProductInformation?.Side ?? EarSide.None, setTubeAttachment);
     }
 
     public void UpdateByProductAndSide(IProduct product, EarSide side)

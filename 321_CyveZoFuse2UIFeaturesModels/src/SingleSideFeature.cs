@@ -208,7 +208,7 @@ namespace CyveZo.Fuse2.UI.FeaturesModels
 									IStringServiceManager stringService)
 		{
 			// A model serves exactly one ear; All and None are rejected before any state is set.
-			if ((side == EarSide.All) || (side == EarSide.None))
+			if ((side == EarSide.Both) || (side == EarSide.None))
 			{
 				logger?.Log($"Ear side for single side feature {feature.FeatureID} is wrong.", Category.Exception);
 				throw new ArgumentException("Can only accept mono ear");

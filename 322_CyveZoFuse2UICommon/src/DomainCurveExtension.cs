@@ -13,7 +13,7 @@ namespace CyveZo.Fuse2.UICommon
 
             if (curve != null)
             {
-                if (curve.CurveType == CurveType.MaximumOutput ||
+                if (curve.CurveType == CurveType.MPO ||
                     curve.CurveType == CurveType.MaximumOutputRecd ||
                     curve.CurveType == CurveType.Endurance ||
                     curve.CurveType == CurveType.OTKneepointMap ||

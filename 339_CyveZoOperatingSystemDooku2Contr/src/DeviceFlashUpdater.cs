@@ -277,7 +277,7 @@ namespace CyveZo.OperatingSystem.Dooku2.Controls
 			// The flag is written over the current link before booting, so the device comes up in
 			// DFU mode.
 			SetBootModeFlag(channel, enable: true);
-			channel.Boot(BootType.Dfu);
+			channel.Boot(BootType.DfuMode);
 			DeviceFlashUpdater.Logger.Trace("C  Booted into the DFU mode.");
 		}
 

@@ -244,7 +244,7 @@ namespace CyveZo.OperatingSystem.Dooku2.Controls
 
         public void SetDiscoverabilityStatus(Channel channel, bool onOff)
         {
-            if (channel.CurrentProtocol == Protocols.BLE)
+            if (channel.CurrentProtocol == Protocols.Ble)
             {
                 if (onOff)
                 {

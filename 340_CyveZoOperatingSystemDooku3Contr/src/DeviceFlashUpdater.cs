@@ -130,7 +130,7 @@ namespace CyveZo.OperatingSystem.Dooku3.Controls
 
         private void ResetDevice(Channel channel)
         {
-            if (channel.CurrentProtocol.HasFlag(Protocols.BLE))
+            if (channel.CurrentProtocol.HasFlag(Protocols.Ble))
             {
                 channel.WriteGatt(BleDfuCharacteristics.DfuCommand, BitConverter.GetBytes(DfuCmdRestart));
             }
@@ -154,7 +154,7 @@ namespace CyveZo.OperatingSystem.Dooku3.Controls
 
         private void WriteCertificate(Channel channel, DeviceUpdateChunk certificate)
         {
-            if (channel.CurrentProtocol.HasFlag(Protocols.BLE))
+            if (channel.CurrentProtocol.HasFlag(Protocols.Ble))
             {
                 // The last packet must be answered on DfuNotify with these four bytes before the
                 // next write starts.
@@ -171,7 +171,7 @@ namespace CyveZo.OperatingSystem.Dooku3.Controls
 
         private void WriteChunk(Channel channel, DeviceUpdateChunk chunk)
         {
-            if (channel.CurrentProtocol.HasFlag(Protocols.BLE))
+            if (channel.CurrentProtocol.HasFlag(Protocols.Ble))
             {
                 BleWrite(channel, BleDfuCharacteristics.DfuFlashWrite, chunk.Data, new byte[] { 0x20, 0x00, 0x01, 0x00 });
             }
@@ -183,7 +183,7 @@ namespace CyveZo.OperatingSystem.Dooku3.Controls
 
         private void CheckImageAgainstCertificate(Channel channel)
         {
-            if (channel.CurrentProtocol.HasFlag(Protocols.BLE))
+            if (channel.CurrentProtocol.HasFlag(Protocols.Ble))
             {
                 channel.WriteGattAndAwait(
                     BleDfuCharacteristics.DfuCommand,
@@ -297,14 +297,14 @@ namespace CyveZo.OperatingSystem.Dooku3.Controls
             // The flag is written before booting so the device starts in update mode.
             SetBootModeFlag(channel, true);
 
-            channel.Boot(BootType.Dfu);
+            channel.Boot(BootType.DfuMode);
 
             Logger.Trace("C  Booted into the DFU mode.");
         }
 
         private void SetBootModeFlag(Channel channel, bool enable)
         {
-            if (channel.CurrentProtocol.HasFlag(Protocols.BLE))
+            if (channel.CurrentProtocol.HasFlag(Protocols.Ble))
                 BleSetBootModeFlag(channel, enable);
             else
                 I2CSetBootModeFlag(channel, enable);

@@ -294,8 +294,6 @@ namespace CyveZo.Ratatosk
         CoyoteMpapp,
         CoyoteDfu,
         PhonePairedProtected,
-        Device = Normal,
-        DeviceFirmwareUpdate = Dfu
     }
 
     namespace Communication
@@ -368,16 +366,9 @@ namespace CyveZo.Ratatosk
         // The Coyote 4 ARM boots over BLE: into its DFU loader, and back into its application.
         CoyoteDfu,
         CoyoteAppBoot,
-        Host = DspRunning,
         // A restart of the instrument without a power cycle: it ends with the DSP running.
-        SoftBoot = DspRunning,
-        Dfu = DfuMode,
         // The boot the WebLink communicator ends a session with: back into the application.
-        WebLink = CoyoteAppBoot,
         // The boot a written image ends with unless another is asked for.
-        Default = Normal,
-        SoftReBoot = SoftBoot,
-        Forced = ColdStart
     }
 
 /// <summary>
@@ -478,9 +469,7 @@ public enum
 
     HiPro = 0x1000,
 
-    BLE = Ble,
 
-    WirelessBluetoothLowEnergy = Ble,
 
     // The protocols the fitting session's workflows name.
     Zircon = 0x2000,

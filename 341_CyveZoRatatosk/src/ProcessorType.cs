@@ -27,10 +27,5 @@ namespace CyveZo.Ratatosk
         Arm,
         ArmChunk,
         Nordic_nRF52810,
-        R21 = C4,
-        M21 = C5,
-        M3Xa = C6,
-        T4 = C7,
-        ARM = Arm
     }
 }

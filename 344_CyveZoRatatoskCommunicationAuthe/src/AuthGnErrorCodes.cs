@@ -8,7 +8,6 @@ namespace CyveZo.Ratatosk.Communication.Authentication
     public enum AuthGnErrorCodes
     {
         Ok = 0x00,
-        NoError = Ok,
         TokenNeeded = 0x0A,
         TokenNotAccepted = 0x0C,
         SharedIndexNotSupported = 0x14,

@@ -16,7 +16,6 @@ namespace CyveZo.Ratatosk.Communication.Authentication
     public enum MicModeType : byte
     {
         NoMic = 0,
-        NotSupported = NoMic,
         Optional = 1,
         Required = 2
     }

@@ -48,7 +48,7 @@ namespace CyveZo.Ratatosk.Communication.Authentication
         /// <summary>
         /// Gets a value indicating whether it is allowed to transfer messages without MIC.
         /// </summary>
-        public bool IsNoMicSupported => MicMode == MicModeType.NotSupported || MicMode == MicModeType.Optional;
+        public bool IsNoMicSupported => MicMode == MicModeType.NoMic || MicMode == MicModeType.Optional;
 
         /// <summary>
         /// Gets a value indicating whether it is allowed to transfer messages with MIC.

@@ -409,8 +409,8 @@ namespace CyveZo.Ratatosk.Communication
             // Power is switched on and both sides are set to medium speed only after any firmware
             // download, because the download reopens the handle.
             this.ControlPower(PowerControl.On);
-            this.SetI2CSpeed(Side.Left, I2CSpeed.Medium);
-            this.SetI2CSpeed(Side.Right, I2CSpeed.Medium);
+            this.SetI2CSpeed(Side.Left, I2CSpeed.Speed100Khz);
+            this.SetI2CSpeed(Side.Right, I2CSpeed.Speed100Khz);
           }
           catch (Exception ex)
           {
@@ -572,8 +572,8 @@ namespace CyveZo.Ratatosk.Communication
         this.ValidateOpen();
         this.ValidateSide(side);
 
-        if (speed != I2CSpeed.Fast
-            && speed != I2CSpeed.Medium
+        if (speed != I2CSpeed.Speed400Khz
+            && speed != I2CSpeed.Speed100Khz
             && speed != I2CSpeed.Slow)
         {
           throw new ArgumentOutOfRangeException("speed", speed, Resources.InvalidI2CSpeed);
@@ -585,7 +585,7 @@ namespace CyveZo.Ratatosk.Communication
         {
           vendorDeviceRequest.value = 3;
         }
-        else if (speed == I2CSpeed.Medium)
+        else if (speed == I2CSpeed.Speed100Khz)
         {
           vendorDeviceRequest.value = 0;
         }

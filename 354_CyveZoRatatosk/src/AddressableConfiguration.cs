@@ -30,7 +30,7 @@ namespace CyveZo.Ratatosk
                 // including the server type and prefix, while the type is still NA. The discard
                 // keeps the read, so do not remove it. The same guard is repeated in the members
                 // below.
-                if (SqlDataPopulator.SqlServerType == SqlServerType.NA)
+                if (SqlDataPopulator.SqlServerType == SqlServerType.Unknown)
                     _ = ConnectionString;
 
                 return SqlDataPopulator.DatabaseTablePrefix;
@@ -40,7 +40,7 @@ namespace CyveZo.Ratatosk
         {
             get
             {
-                if (SqlDataPopulator.SqlServerType == SqlServerType.NA)
+                if (SqlDataPopulator.SqlServerType == SqlServerType.Unknown)
                     _ = ConnectionString;
 
                 return SqlDataPopulator.SqlServerType;
@@ -50,7 +50,7 @@ namespace CyveZo.Ratatosk
         {
             get
             {
-                if (SqlDataPopulator.SqlServerType == SqlServerType.NA)
+                if (SqlDataPopulator.SqlServerType == SqlServerType.Unknown)
                     _ = ConnectionString;
 
                 return MetaDataHandler.MetaDataCache;
@@ -58,7 +58,7 @@ namespace CyveZo.Ratatosk
         }
         public static string FullyQualifyTableName(string typeName)
         {
-            if (SqlDataPopulator.SqlServerType == SqlServerType.NA)
+            if (SqlDataPopulator.SqlServerType == SqlServerType.Unknown)
                 _ = ConnectionString;
 
             return SqlDataPopulator.FullyQualifyTableName(typeName);

@@ -18,7 +18,7 @@ namespace CyveZo.Ratatosk
             {
                 // As Configuration's members do: reading the connection string first loads the
                 // configured database and, with it, this cache.
-                if (SqlDataPopulator.SqlServerType == SqlServerType.NA)
+                if (SqlDataPopulator.SqlServerType == SqlServerType.Unknown)
                     _ = SqlDataPopulator.ConnectionString;
 
                 return metaDataCache;

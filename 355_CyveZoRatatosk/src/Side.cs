@@ -14,6 +14,5 @@ namespace CyveZo.Ratatosk
         Unspecified = 5,
         Other = 6,
         Paired = 7,
-        Binaural = Both
     }
 }

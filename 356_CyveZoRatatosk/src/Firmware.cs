@@ -210,16 +210,16 @@ namespace CyveZo.Ratatosk
                 switch (this._firmwareParser.MachineName)
                 {
                     case "C4":
-                        return ProcessorType.R21;
+                        return ProcessorType.C4;
                     case "C5":
-                        return ProcessorType.M21;
+                        return ProcessorType.C5;
                     case "Arm":
-                        return ProcessorType.ARM;
+                        return ProcessorType.Arm;
 
                     case "C6":
-                        return ProcessorType.M3Xa;
+                        return ProcessorType.C6;
                     case "C7":
-                        return ProcessorType.T4;
+                        return ProcessorType.C7;
 
                     default:
                         return ProcessorType.Unknown;

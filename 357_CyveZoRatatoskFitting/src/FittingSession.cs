@@ -690,7 +690,7 @@ namespace CyveZo.Ratatosk.Fitting
 					// in the detection process is necessarily what the user wishes. Specifically, we would otherwise not
 					// establish a secure BLE link during Connect(), which would stop the correct functioning of e.g.
 					// programming, replacement, wireless monitoring, et cetera.
-					node.Protocol = CommunicationDevice.SupportedProtocols & (Protocols.Zircon | Protocols.BLE);
+					node.Protocol = CommunicationDevice.SupportedProtocols & (Protocols.Zircon | Protocols.Ble);
 				}
 
 				yield return node;
@@ -1385,8 +1385,8 @@ namespace CyveZo.Ratatosk.Fitting
 		/// not set.</exception>
 		public void WriteImage(DeviceUpdatePackage package)
 		{
-			// Boots into BootType.Default after writing.
-			WriteImage(package, BootType.Default);
+			// Boots into BootType.Normal after writing.
+			WriteImage(package, BootType.Normal);
 		}
 
 		/// <summary>

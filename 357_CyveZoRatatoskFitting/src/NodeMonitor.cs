@@ -243,7 +243,7 @@ namespace CyveZo.Ratatosk.Fitting
 	{
 		public IEnumerable<NodeMonitor> Create(FittingSession session, FittingNetworkNode node)
 		{
-			if (node.Protocol.HasFlag(Protocols.BLE) && session.CommunicationDevice is IBluetoothLowEnergyDevice)
+			if (node.Protocol.HasFlag(Protocols.Ble) && session.CommunicationDevice is IBluetoothLowEnergyDevice)
 			{
 				return new NodeMonitor[] { new BleNodeMonitor(session, node) };
 			}

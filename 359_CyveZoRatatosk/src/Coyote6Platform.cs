@@ -347,7 +347,7 @@ namespace CyveZo.Ratatosk
             }
 
             // Speed is forced to standard before the reset command is sent.
-            device.SetI2CSpeed(side, I2CSpeed.Standard);
+            device.SetI2CSpeed(side, I2CSpeed.Speed100Khz);
 
             try
             {
@@ -433,7 +433,7 @@ namespace CyveZo.Ratatosk
         public void ClearI2CFastMode(I2CCommunicationDevice device, Side side = Side.Both)
         {
             HostI2CMaxMessageSize = 0;
-            device?.SetI2CSpeed(side, I2CSpeed.Fast);
+            device?.SetI2CSpeed(side, I2CSpeed.Speed400Khz);
         }
 
         /// <inheritdoc/>

@@ -306,7 +306,7 @@ namespace CyveZo.Ratatosk.Platforms.OperatingSystem.Dooku1
         {
             this.SetDfuModeFlag(channel, true);
 
-            channel.Boot(BootType.Dfu);
+            channel.Boot(BootType.DfuMode);
             Logger.Trace("I Booted into the DFU mode.");
         }
 

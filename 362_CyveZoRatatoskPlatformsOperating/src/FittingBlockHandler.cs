@@ -52,7 +52,7 @@ namespace CyveZo.Ratatosk.Platforms.OperatingSystem.Dooku1
         {
             if (channel == null)
                 throw new ArgumentNullException(nameof(channel));
-            if (channel.CurrentProtocol.HasFlag(Protocols.BLE))
+            if (channel.CurrentProtocol.HasFlag(Protocols.Ble))
                 return;
             if ((channel.CurrentProtocol & Protocols.I2C) != 0)
                 LegacyReadFittingBlock(channel);
@@ -78,7 +78,7 @@ namespace CyveZo.Ratatosk.Platforms.OperatingSystem.Dooku1
             if (channel == null)
                 throw new ArgumentNullException(nameof(channel));
 
-            if (channel.CurrentProtocol != Protocols.BLE)
+            if (channel.CurrentProtocol != Protocols.Ble)
                 throw new ArgumentException("Not a BLE device.");
 
             // Throws NullReferenceException rather than ProductException if the storage layout has
@@ -138,7 +138,7 @@ namespace CyveZo.Ratatosk.Platforms.OperatingSystem.Dooku1
 
         [Hidden]
         [Override("FittingBlockHandler.WriteFittingBlock")]
-        [Protocols(Protocols.BLE)]
+        [Protocols(Protocols.Ble)]
         public void BleWriteFittingBlock(Channel channel)
         {
             if (channel == null)

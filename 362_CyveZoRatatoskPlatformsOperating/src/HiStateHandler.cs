@@ -41,7 +41,7 @@ namespace CyveZo.Ratatosk.Platforms.OperatingSystem.Dooku1
 
             // Wired links cannot read this state, so they are always reported as fitting allowed
             // and committed.
-            if (channel.CurrentProtocol == Protocols.BLE)
+            if (channel.CurrentProtocol == Protocols.Ble)
             {
                 channel.ReadGatt(BleFitCharacteristics.HiState, fitHiStateRaw);
             }

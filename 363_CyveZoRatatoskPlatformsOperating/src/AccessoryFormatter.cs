@@ -44,8 +44,8 @@ namespace CyveZo.Ratatosk.Platforms.OperatingSystem.Palpatine6
       }
 
       sr.AddRange(new ProximityAccessory[] 
-        { new ProximityAccessory(AccessoryType.None), 
-          new ProximityAccessory(AccessoryType.None) }); 
+        { new ProximityAccessory(AccessoryType.Unknown), 
+          new ProximityAccessory(AccessoryType.Unknown) }); 
 
       return sr;
     }
@@ -131,7 +131,7 @@ namespace CyveZo.Ratatosk.Platforms.OperatingSystem.Palpatine6
       }
 
       // A zero or unknown nibble keeps the slot's own super type instead of None.
-      if (t == AccessoryType.None)
+      if (t == AccessoryType.Unknown)
       {
         t = superType;
       }
@@ -268,7 +268,7 @@ namespace CyveZo.Ratatosk.Platforms.OperatingSystem.Palpatine6
         12 => AccessoryType.Remote,
         13 => AccessoryType.Tweeter,
 
-        _ => AccessoryType.None,
+        _ => AccessoryType.Unknown,
       };
     }
 
@@ -305,7 +305,7 @@ namespace CyveZo.Ratatosk.Platforms.OperatingSystem.Palpatine6
       var networkAddress = new NetworkAddress(ExConversions.SwapUpperAndLower16Bits(BitConverter.ToInt32(array, 0)));
       var type = BitsToType(array[4]);
 
-      if (type == AccessoryType.None)
+      if (type == AccessoryType.Unknown)
       {
         type = defaultType;
       }

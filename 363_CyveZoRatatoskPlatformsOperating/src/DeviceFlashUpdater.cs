@@ -256,7 +256,7 @@ namespace CyveZo.Ratatosk.Platforms.OperatingSystem.Palpatine6
         {
             // The flag is written before booting so that the boot into DFU mode finds it set.
             this.SetDfuModeFlag(channel, true);
-            channel.Boot(BootType.Dfu);
+            channel.Boot(BootType.DfuMode);
             Logger.Trace("I Booted into the DFU mode.");
         }
 

@@ -43,9 +43,7 @@ namespace CyveZo.Ratatosk.Product
         /// </summary>
         IsDisabled,
 
-        Cleared = IsCleared,
 
-        Disabled = IsDisabled,
 
         Keep
     }

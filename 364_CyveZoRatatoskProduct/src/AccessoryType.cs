@@ -53,6 +53,5 @@ namespace CyveZo.Ratatosk.Product
         BleSpouseMicrophone1 = 19,
         BleRemoteControl1 = 20,
 
-        None = Unknown,
     }
 }

@@ -136,7 +136,7 @@ namespace CyveZo.Ratatosk.Product
             { // BTE-FW9.0
                 this.SynchronizeWithNotifications(channel, synchronizationType, null);
             }
-            else if (channel.CurrentProtocol.HasFlag(Protocols.BLE))
+            else if (channel.CurrentProtocol.HasFlag(Protocols.Ble))
             {
                 // BLE in program mode always goes through GATT. Outside program mode, direct
                 // memory access is used when it is granted.

@@ -15,8 +15,6 @@ namespace CyveZo.Ratatosk.Product
         /// </summary>
         Proximity3,
 
-        Generation1 = Proximity2,
 
-        Generation2 = Proximity3,
     }
 }

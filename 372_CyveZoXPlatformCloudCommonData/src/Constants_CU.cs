@@ -15,7 +15,6 @@ namespace CyveZo.XPlatform.CloudCommonData
         OnHold,
         Rejected,
         Stopped,
-        Closed = ClosedByDispenser
     }
     #endregion
     #region enum ProcessingStatus
@@ -59,19 +58,6 @@ namespace CyveZo.XPlatform.CloudCommonData
         DPSExportError,
 
         // The names the timeline uses for the states above.
-        Unknown = Undefined,
-        New = SavedInCloud,
-        OpenUnRead = SavedInCloud,
-        InProgress = SentToApp,
-        OpenRead = DownloadedByApp,
-        TuningActionProcessing = DownloadedByApp,
-        Installed = AcceptedAndAppliedByApp,
-        CompletedUnackdByClient = AcceptedAndAppliedByApp,
-        CompletedActionReqrdByClient = AcceptedAndAppliedByApp,
-        Closed = DeletedByDispenser,
-        ClosedSessionNoAction = DeletedByDispenser,
-        Obsolete = DeletedByDispenser,
-        Rejected = ReJectedByApp
     }
     #endregion
 
@@ -88,9 +74,6 @@ namespace CyveZo.XPlatform.CloudCommonData
         DeclinedToRating,
         Cancelled,
         Updated,
-        Submitted = Rated,
-        Accepted = Rated,
-        Expired = Cancelled
     }
     #endregion
 
@@ -118,7 +101,6 @@ namespace CyveZo.XPlatform.CloudCommonData
         Undefined = 0,
         LiveFitting,
         RSR,
-        LiveAssist = LiveFitting,
     }
     #endregion
 }

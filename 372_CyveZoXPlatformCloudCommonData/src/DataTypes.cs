@@ -12,8 +12,6 @@ namespace CyveZo.XPlatform.CloudCommonData
         RSRQuestionaire = 0,
         RSRSettings = 1,
         RSRMessage = 2,
-        Questionare = RSRQuestionaire,
-        Settings = RSRSettings
     }
 
     public enum RemotePackageDataTypeRFT : short
@@ -25,7 +23,6 @@ namespace CyveZo.XPlatform.CloudCommonData
         RFTSettings = 3,
         Audiogram = 4,
         SelfFitting = 5,
-        RFT = RFTDispenser,
     }
 
     public enum RemotePackageDataTypeRFU : short
@@ -45,7 +42,6 @@ namespace CyveZo.XPlatform.CloudCommonData
         New = 100,
         Read = 101,
         Hidden = 102,
-        Viewed = Read
     }
 
     public enum VisibilityStatus : short
@@ -54,8 +50,6 @@ namespace CyveZo.XPlatform.CloudCommonData
         New = 100,
         Read = 101,
         Hidden = 102,
-        View = Read,
-        Viewed = Read
     }
 
     public enum RemotePackageDataTypeContent : short

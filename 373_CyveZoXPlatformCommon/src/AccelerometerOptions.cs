@@ -17,6 +17,5 @@ namespace CyveZo.XPlatform.Common
         SupportsLeft = 0x00000020,
         SupportsRight = 0x00000040,
         SupportsTap = 0x00000080,
-        AccelerometerCallControlAllowed = CallControlAllowed
     }
 }

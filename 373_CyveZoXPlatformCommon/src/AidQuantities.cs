@@ -7,10 +7,5 @@ namespace CyveZo.XPlatform.Common
     {
         Unilateral,
         Bilateral,
-        Single = Unilateral,
-        Binaural = Bilateral,
-        Monaural = Unilateral,
-        One = Unilateral,
-        Two = Bilateral
     }
 }

@@ -17,9 +17,6 @@ namespace CyveZo.XPlatform.Common
         Receiver_in_the_Ear,
         OpenFit,
         // Names the NAL-NL3 rule uses
-        Receiver_in_the_ear_RITE = Receiver_in_the_Ear,
-        Behind_the_ear_BTE = BTE,
-        In_the_ear_ITE = ITE,
         Unknown = OpenFit + 1,
         ReferenceAid,
         ImplantableMiddleEar,
@@ -28,7 +25,5 @@ namespace CyveZo.XPlatform.Common
         LegacyNHRightFile,
         NHLeft,
         NHRight,
-        Receiver = Receiver_in_the_Ear,
-        RIE = Receiver_in_the_Ear
     }
 }

@@ -10,7 +10,5 @@ namespace CyveZo.XPlatform.Common
         ClassifierHandle75 = 2,
         HPowerEscape = 3,
         // Seven environments, all shown; or seven with two of them combined, five shown.
-        TenEnvs = ClassifierHandle77,
-        SevenEnvs = ClassifierHandle75
     }
 }

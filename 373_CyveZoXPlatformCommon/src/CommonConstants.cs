@@ -9,7 +9,7 @@ namespace CyveZo.XPlatform.Common
 	{
 		public const string SERIALIZED_TOKEN_NAME = "SerializedToken.jalvivik";
 
-		public const FrequencySet DefaultFrequencySet = FrequencySet.IEC48;
+		public const FrequencySet DefaultFrequencySet = FrequencySet.Extended;
 
 		/// <summary>
 		/// The v2 name sits beside the v1 name, so both files can exist side by side.

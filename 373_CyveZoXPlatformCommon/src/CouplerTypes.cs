@@ -10,12 +10,8 @@ namespace CyveZo.XPlatform.Common
         Coupler_OES,
         _1CC,
         _2CC,
-        CC_2 = _2CC,
         EarSimulator,
-        IEC711 = EarSimulator,
-        Standard_2cc = _2CC,
         Flat_2cc,
-        TwoCC = _2CC,
         HA2Comply = Flat_2cc + 1,
         Oes,
         Illumigear,
@@ -26,7 +22,5 @@ namespace CyveZo.XPlatform.Common
         CouplerUponInitialhit,
         Auto,
         Real,
-        couplerBTE = _2CC,
-        couplerITE = EarSimulator
     }
 }

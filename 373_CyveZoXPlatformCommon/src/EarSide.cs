@@ -9,19 +9,5 @@ namespace CyveZo.XPlatform.Common
         Left = 1,
         Right = 2,
         Both = 3,
-        Left_Ear = Left,
-        Binaural = Both,
-        Undefined = None,
-        NotAssigned = None,
-        All = Both,
-        Bilateral = Both,
-        BinauralSync = Both,
-        BothEars = Both,
-        NoSide = None,
-        Unknown = None,
-        LeftSide = Left,
-        RightSide = Right,
-        BothSide = Both,
-        BiNoSide = Both
     }
 }

@@ -14,12 +14,6 @@ namespace CyveZo.XPlatform.Common
         None = -1,
 
         // Names the fitting rules use
-        FirstTime = FirstTimeUser,
-        New = FirstTimeUser,
-        Normal = Standard,
-        Experienced = ExperienceLinear,
-        Inexperienced = FirstTimeUser,
-        Moderately_Experienced = ComfortUser,
         First_Time = 6,
         Returning = 7,
         Pro = 8,

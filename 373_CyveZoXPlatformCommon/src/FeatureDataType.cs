@@ -48,6 +48,5 @@ namespace CyveZo.XPlatform.Common
 		CompressionIntArray,
 		StringWithIntermediateStates,
 		Character,
-		BOOLEAN = Boolean
 	}
 }

@@ -13,8 +13,6 @@ namespace CyveZo.XPlatform.Common
 		/// <summary>
 		/// Names the fitting rules use for the basic set
 		/// </summary>
-		Normal = Basic,
-		Standard = Basic,
 
 		/// <summary>
 		/// Extended frequency set, e.g. when hearing aid does not support warping
@@ -24,8 +22,6 @@ namespace CyveZo.XPlatform.Common
 		/// <summary>
 		/// Name a fitting rule uses for the extended set
 		/// </summary>
-		Syris = Extended,
-		IEC48 = Extended,
 
 		/// <summary>
 		/// Warp frequency set, e.g. when hearing aid supports warping

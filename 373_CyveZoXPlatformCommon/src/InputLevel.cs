@@ -9,10 +9,6 @@ namespace CyveZo.XPlatform.Common
         Unknown = 0,
         Soft = 1,
         Medium = 2,
-        Moderate = Medium,
-        Average = Medium,
-        Normal = Medium,
-        RMS = Medium,
         Loud = 3,
         Seventy_dB = 4,
         Aggregated = 5,
@@ -21,14 +17,5 @@ namespace CyveZo.XPlatform.Common
         UserLevel,
         Background,
         Ltass65,
-        NA = None,
-        Raw = Unknown,
-        SoftSound = Soft,
-        MediumSound = Medium,
-        LoudSound = Loud,
-        Mild = Soft,
-        L = Soft,
-        M = Medium,
-        H = Loud
     }
 }

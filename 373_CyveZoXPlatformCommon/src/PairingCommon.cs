@@ -55,16 +55,6 @@ namespace CyveZo.XPlatform.Common
 		BleTvStreamer1,
 		BleSpouseMicrophone1,
 		// The names the device access layer gives the types it converts from the instrument's accessories.
-		BleAccessory = BLE,
-		SimpleBleAccessory = SimpleBLE,
-		BleAccessoryV2 = BleGenericCentral,
-		RemoteController = RemoteControl,
-		BluetoothBridge = BTB,
-		AuditoryStreamer = SAS,
-		MiniMic = SpouseMicrophone,
-		MiniMic2 = SpouseMicrophone2,
-		MiniMicPro = SpouseMicrophone2Pro,
-		MiniMicMicro = SpouseMicrophone2Micro
 	}
 
 	/// <summary>
@@ -75,8 +65,6 @@ namespace CyveZo.XPlatform.Common
 		Ignore,
 		ToPair,
 		ToUnpair,
-		Pair = ToPair,
-		Unpair = ToUnpair,
 		Connect
 	}
 }

@@ -13,8 +13,6 @@ namespace CyveZo.XPlatform.Common
         TwoPowerBands_5080 = 9,
         ThreePowerBands_507090 = 21,
         ThreePowerBands_506580 = 11,
-        Conversational = ThreePowerBands_507090,
-        ConversationalUnaided = ThreePowerBands_506580,
         Musical = 22,
         BCenter11 = 32,
         Unknown = -1,

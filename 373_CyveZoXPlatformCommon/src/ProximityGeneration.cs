@@ -10,7 +10,5 @@ namespace CyveZo.XPlatform.Common
 		/// </summary>
 		Proximity2,
 		Proximity3,
-		Generation1 = Proximity2,
-		Generation2 = Proximity3,
 	}
 }

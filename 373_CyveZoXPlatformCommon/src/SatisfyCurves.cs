@@ -8,17 +8,5 @@ namespace CyveZo.XPlatform.Common
 		Start,
 		Current,
 		EndNone,
-		Initial = Start,
-		CurrentCurves = Current,
-		Responses = EndNone,
-		Fold = EndNone,
-		OriginalGain = Start,
-		StartPointValues = Start,
-		TooSoftCurve = Start,
-		CalculatedGain = Current,
-		CurrentValues = Current,
-		TargetGain = EndNone,
-		EndPointValues = EndNone,
-		TooLoudCurve = EndNone
 	}
 }

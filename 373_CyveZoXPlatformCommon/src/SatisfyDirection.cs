@@ -8,7 +8,5 @@ namespace CyveZo.XPlatform.Common
 		None,
 		StartToCurrent,
 		CurrentToEnd,
-		TooSoft = StartToCurrent,
-		TooLoud = CurrentToEnd
 	}
 }

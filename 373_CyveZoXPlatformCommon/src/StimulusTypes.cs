@@ -13,6 +13,5 @@ namespace CyveZo.XPlatform.Common
         Noise65dB,
         Noise80dB,
         Soft,
-        SpeechWeighted = Speech
     }
 }

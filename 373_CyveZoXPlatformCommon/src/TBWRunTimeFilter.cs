@@ -12,8 +12,5 @@ namespace CyveZo.XPlatform.Common
 		/// 3 = ExcludeFromLinearMode | ExcludeFromPediatricMode, both bits together.
 		/// </summary>
 		ExcludeFromPediatricAndLienar = 0x00000003,
-		DisabledInBothPediatricAndLinearMode = ExcludeFromPediatricAndLienar,
-		DisabledInLinearMode = ExcludeFromLinearMode,
-		DisabledInPediatricMode = ExcludeFromPediatricMode
 	}
 }

@@ -23,7 +23,6 @@ namespace CyveZo.XPlatform.Common
         RadioEar_DD450 = 14,
         RadioEar_B71 = 15,
         Bone_Vibrator = 16,
-        Audiometer = TDH_HEADPHONE,
         Unknown = Bone_Vibrator + 1
     }
 }

@@ -11,7 +11,6 @@ namespace CyveZo.XPlatform.Common
         _2MM,
         _3MM,
         Open,
-        Closed = Occluded,
         // Names the NAL-NL3 rule uses
         CroM = Open + 1,
         CroS,

@@ -32,7 +32,7 @@ namespace CyveZo.XPlatform.FittingRules.Proprietary
         {
         }
 
-        public AudiogramPlus(Audiogram audiogram, FrequencySet frequencySet = FrequencySet.Normal)
+        public AudiogramPlus(Audiogram audiogram, FrequencySet frequencySet = FrequencySet.Basic)
             : base(audiogram, frequencySet)
         {
             this.UseFirstFitOffsets = true;
@@ -65,7 +65,7 @@ namespace CyveZo.XPlatform.FittingRules.Proprietary
             var hasChanged = couplerType != this._CouplerType;
 
             // 2cc powerlink curve is never used as MPO
-            _CouplerType = CouplerTypes.CC_2;
+            _CouplerType = CouplerTypes._2CC;
             this.InitializeCouplerMPOOffsets();
 
             // Rear-target offsets use the requested coupler type, not the CC_2 value stored just
@@ -111,7 +111,7 @@ namespace CyveZo.XPlatform.FittingRules.Proprietary
 
             this.localTargets = new CurveCollection();
             this.localTargets.Add(new DomainCurve(CurveType.Target, InputFrequencies.ToArray(), InputLevel.Soft, Double.NaN));
-            this.localTargets.Add(new DomainCurve(CurveType.Target, InputFrequencies.ToArray(), InputLevel.Average, Double.NaN));
+            this.localTargets.Add(new DomainCurve(CurveType.Target, InputFrequencies.ToArray(), InputLevel.Medium, Double.NaN));
             this.localTargets.Add(new DomainCurve(CurveType.Target, InputFrequencies.ToArray(), InputLevel.Loud, Double.NaN));
 
             foreach (DomainCurve target in this.localTargets)
@@ -384,7 +384,7 @@ namespace CyveZo.XPlatform.FittingRules.Proprietary
 
         private void ApplyCorrections()
         {
-            if (this.AidQuantity == AidQuantities.Binaural)
+            if (this.AidQuantity == AidQuantities.Bilateral)
             {
                 List<short> temFreqList = new List<short>(InputFrequencies);
                 double binoCorrection;
@@ -399,8 +399,8 @@ namespace CyveZo.XPlatform.FittingRules.Proprietary
                     this.localTargets.GetCurveByInputLevel(InputLevel.Soft)[freq] += binoCorrection;
                     this.localTargets.GetCurveByInputLevel(InputLevel.Soft)[freq] = Math.Max(this.localTargets.GetCurveByInputLevel(InputLevel.Soft)[freq], 0);
 
-                    this.localTargets.GetCurveByInputLevel(InputLevel.Average)[freq] += binoCorrection;
-                    this.localTargets.GetCurveByInputLevel(InputLevel.Average)[freq] = Math.Max(this.localTargets.GetCurveByInputLevel(InputLevel.Average)[freq], 0);
+                    this.localTargets.GetCurveByInputLevel(InputLevel.Medium)[freq] += binoCorrection;
+                    this.localTargets.GetCurveByInputLevel(InputLevel.Medium)[freq] = Math.Max(this.localTargets.GetCurveByInputLevel(InputLevel.Medium)[freq], 0);
 
                     this.localTargets.GetCurveByInputLevel(InputLevel.Loud)[freq] += binoCorrection;
                     this.localTargets.GetCurveByInputLevel(InputLevel.Loud)[freq] = Math.Max(this.localTargets.GetCurveByInputLevel(InputLevel.Loud)[freq], 0);
@@ -434,7 +434,7 @@ namespace CyveZo.XPlatform.FittingRules.Proprietary
 
             // Linear tables apply only to experienced users outside satisfy generation; everyone
             // else gets the nonlinear tables.
-            if (this.ExperienceLevel == ExperienceLevels.Experienced && !generateSatisfy)
+            if (this.ExperienceLevel == ExperienceLevels.ExperienceLinear && !generateSatisfy)
             {
                 _A = AudiogramPlusConstants.ALowLinear;
                 _B = AudiogramPlusConstants.BLowLinear;
@@ -502,7 +502,7 @@ namespace CyveZo.XPlatform.FittingRules.Proprietary
                         switch (ExperienceLevel)
                         {
                             case ExperienceLevels.Unaided:
-                            case ExperienceLevels.New:
+                            case ExperienceLevels.FirstTimeUser:
                                 // New and unaided users lose a share of their threshold, taken
                                 // from the soft or high table; with the high table at 2000 Hz and
                                 // ac = 60, that is 0.07 * 60 = 4.2 dB.
@@ -585,7 +585,7 @@ namespace CyveZo.XPlatform.FittingRules.Proprietary
             DomainCurve loudCurve = new DomainCurve(CurveType.Target, OutputFrequencies.ToArray(), InputLevel.Loud, double.NaN);
             loudCurve.CopyValues(this.localTargets.GetCurveByInputLevel(InputLevel.Loud) as DomainCurve);
 
-            DomainCurve averageCurve = new DomainCurve(CurveType.Target, OutputFrequencies.ToArray(), InputLevel.Average, double.NaN);
+            DomainCurve averageCurve = new DomainCurve(CurveType.Target, OutputFrequencies.ToArray(), InputLevel.Medium, double.NaN);
 
             List<short> tempFreqList = new List<short>(OutputFrequencies);
 

@@ -30,7 +30,7 @@ namespace CyveZo.XPlatform.FittingRules.Proprietary
         /// Always Closed here, so the open-vent branches in InstallTargets never run and the loud
         /// target is never blended.
         /// </summary>
-        private readonly Vents Vent = Vents.Closed;
+        private readonly Vents Vent = Vents.Occluded;
 
         #endregion Static Data
 
@@ -74,7 +74,7 @@ namespace CyveZo.XPlatform.FittingRules.Proprietary
         /// </summary>
         /// <param name="source">The source.</param>
         /// <param name="frequencySet">FrequencySet to operate on, Standard by default.</param>
-        public BAFA(Audiogram source, FrequencySet frequencySet = FrequencySet.Standard)
+        public BAFA(Audiogram source, FrequencySet frequencySet = FrequencySet.Basic)
             : base(source, frequencySet)
         {
             // The generic LDL curve uses the rule's own frequency list, which depends on the
@@ -93,12 +93,12 @@ namespace CyveZo.XPlatform.FittingRules.Proprietary
         {
             get
             {
-                if (this.FrequencySet == FrequencySet.Standard)
+                if (this.FrequencySet == FrequencySet.Basic)
                 {
                     return BAFAFittingRuleConstants.BAFAFrequenciesNormal;
                 }
 
-                if (this.FrequencySet == FrequencySet.Syris)
+                if (this.FrequencySet == FrequencySet.Extended)
                 {
                     return BAFAFittingRuleConstants.BAFAFrequencies;
                 }
@@ -119,7 +119,7 @@ namespace CyveZo.XPlatform.FittingRules.Proprietary
         public override void SetCouplerType(CouplerTypes couplerType, bool forceRefresh = false)
         {
             var diffmpo = couplerType != this._CouplerType;
-            this._CouplerType = CouplerTypes.IEC711;
+            this._CouplerType = CouplerTypes.EarSimulator;
             this.InitializeCouplerMPOOffsets();
 
             this.InitializeRearTargetsOffsets(couplerType);
@@ -140,7 +140,7 @@ namespace CyveZo.XPlatform.FittingRules.Proprietary
         {
             List<short> frequencies = new List<short>(new short[] { 250, 500, 750, 1000, 1500, 2000, 3000, 4000, 6000 });
 
-            if (this.FrequencySet == FrequencySet.Syris)
+            if (this.FrequencySet == FrequencySet.Extended)
             {
                 frequencies.Add(8000);
             }
@@ -184,7 +184,7 @@ namespace CyveZo.XPlatform.FittingRules.Proprietary
 
             switch (this.ExperienceLevel)
             {
-                case ExperienceLevels.FirstTime:
+                case ExperienceLevels.FirstTimeUser:
                 case ExperienceLevels.Standard:
                     {
                         exp50 = BAFAFittingRuleConstants.FirstTimeUser50;
@@ -193,7 +193,7 @@ namespace CyveZo.XPlatform.FittingRules.Proprietary
                         break;
                     }
 
-                case ExperienceLevels.Experienced:
+                case ExperienceLevels.ExperienceLinear:
                     {
                         exp50 = BAFAFittingRuleConstants.PrevLin50;
                         exp70 = BAFAFittingRuleConstants.PrevLin70;
@@ -213,7 +213,7 @@ namespace CyveZo.XPlatform.FittingRules.Proprietary
                     case InputLevel.Soft:
                         expCorrection = exp50;
                         break;
-                    case InputLevel.Moderate:
+                    case InputLevel.Medium:
                         expCorrection = exp70;
                         break;
 
@@ -497,7 +497,7 @@ namespace CyveZo.XPlatform.FittingRules.Proprietary
 
             DomainCurve softCurve = new DomainCurve(CurveType.Target, this.BAFAFrequencies, InputLevel.Soft, double.NaN);
             DomainCurve loudCurve = new DomainCurve(CurveType.Target, this.BAFAFrequencies, InputLevel.Loud, double.NaN);
-            DomainCurve moderateCurve = new DomainCurve(CurveType.Target, this.BAFAFrequencies, InputLevel.Moderate, double.NaN);
+            DomainCurve moderateCurve = new DomainCurve(CurveType.Target, this.BAFAFrequencies, InputLevel.Medium, double.NaN);
 
             this.localTargets.Add(softCurve);
             this.localTargets.Add(moderateCurve);
@@ -582,7 +582,7 @@ namespace CyveZo.XPlatform.FittingRules.Proprietary
                 // average correction
                 var softToModerateCorrection = (base.Source.AirConduction[f] - 60.0) / 60.0 *
                                             (this.localTargets.GetCurveByInputLevel(InputLevel.Soft)[f] -
-                                             this.localTargets.GetCurveByInputLevel(InputLevel.Moderate)[f]);
+                                             this.localTargets.GetCurveByInputLevel(InputLevel.Medium)[f]);
                 if (softToModerateCorrection < 0)
                 {
                     softToModerateCorrection = 0;
@@ -599,7 +599,7 @@ namespace CyveZo.XPlatform.FittingRules.Proprietary
                 }
 
                 var moderateToLoudCorrection = (40.0 - base.Source.AirConduction[f]) / 45.0 *
-                                            (this.localTargets.GetCurveByInputLevel(InputLevel.Moderate)[f] -
+                                            (this.localTargets.GetCurveByInputLevel(InputLevel.Medium)[f] -
                                              this.localTargets.GetCurveByInputLevel(InputLevel.Loud)[f]);
                 if (moderateToLoudCorrection < 0)
                 {
@@ -607,12 +607,12 @@ namespace CyveZo.XPlatform.FittingRules.Proprietary
                 }
 
                 // correction curve for Moderate level
-                if (this.localTargets.GetCurveByInputLevel(InputLevel.Moderate)[f] > 0.0)
+                if (this.localTargets.GetCurveByInputLevel(InputLevel.Medium)[f] > 0.0)
                 {
-                    this.localTargets.GetCurveByInputLevel(InputLevel.Moderate)[f] -= moderateToLoudCorrection;
-                    this.localTargets.GetCurveByInputLevel(InputLevel.Moderate)[f] =
+                    this.localTargets.GetCurveByInputLevel(InputLevel.Medium)[f] -= moderateToLoudCorrection;
+                    this.localTargets.GetCurveByInputLevel(InputLevel.Medium)[f] =
                         Math.Max(
-                            this.localTargets.GetCurveByInputLevel(InputLevel.Moderate)[f],
+                            this.localTargets.GetCurveByInputLevel(InputLevel.Medium)[f],
                             0.0);
                 }
 
@@ -644,9 +644,9 @@ namespace CyveZo.XPlatform.FittingRules.Proprietary
                     0.0);
 
                 // correction for Moderate level
-                this.localTargets.GetCurveByInputLevel(InputLevel.Moderate)[f] += 0.4 * outputLimitingCorrection + binauralCorrection;
-                this.localTargets.GetCurveByInputLevel(InputLevel.Moderate)[f] = Math.Max(
-                    this.localTargets.GetCurveByInputLevel(InputLevel.Moderate)[f],
+                this.localTargets.GetCurveByInputLevel(InputLevel.Medium)[f] += 0.4 * outputLimitingCorrection + binauralCorrection;
+                this.localTargets.GetCurveByInputLevel(InputLevel.Medium)[f] = Math.Max(
+                    this.localTargets.GetCurveByInputLevel(InputLevel.Medium)[f],
                     0.0);
 
                 // correction for Loud level
@@ -722,7 +722,7 @@ namespace CyveZo.XPlatform.FittingRules.Proprietary
             if (this.SpeechWeightedOffsets != null && this.SpeechWeightedOffsets.Count > 0)
             {
                 DomainCurve weightedOffsetsSoft = this.SpeechWeightedOffsets.GetCurveByInputLevel(InputLevel.Soft) as DomainCurve;
-                DomainCurve weightedOffsetsMod = this.SpeechWeightedOffsets.GetCurveByInputLevel(InputLevel.Moderate) as DomainCurve;
+                DomainCurve weightedOffsetsMod = this.SpeechWeightedOffsets.GetCurveByInputLevel(InputLevel.Medium) as DomainCurve;
                 DomainCurve weightedOffsetsLoud = this.SpeechWeightedOffsets.GetCurveByInputLevel(InputLevel.Loud) as DomainCurve;
 
                 if (weightedOffsetsSoft == null || weightedOffsetsMod == null || weightedOffsetsLoud == null || this.localTargets.Count != 3)
@@ -740,10 +740,10 @@ namespace CyveZo.XPlatform.FittingRules.Proprietary
                     double loudPTTarget = 0;
 
                     softPTTarget = this.localTargets.GetCurveByInputLevel(InputLevel.Soft)[f];
-                    modPTTarget = this.localTargets.GetCurveByInputLevel(InputLevel.Moderate)[f];
+                    modPTTarget = this.localTargets.GetCurveByInputLevel(InputLevel.Medium)[f];
                     loudPTTarget = this.localTargets.GetCurveByInputLevel(InputLevel.Loud)[f];
 
-                    this.localTargets.GetCurveByInputLevel(InputLevel.Moderate)[f] = modPTTarget + (softPTTarget - modPTTarget) * weightedOffsetsMod[f] / 20;
+                    this.localTargets.GetCurveByInputLevel(InputLevel.Medium)[f] = modPTTarget + (softPTTarget - modPTTarget) * weightedOffsetsMod[f] / 20;
                     this.localTargets.GetCurveByInputLevel(InputLevel.Loud)[f] = loudPTTarget + (modPTTarget - loudPTTarget) * weightedOffsetsLoud[f] / 20;
                     this.localTargets.GetCurveByInputLevel(InputLevel.Soft)[f] = softPTTarget + (softPTTarget - modPTTarget) * weightedOffsetsSoft[f] / 20;
                 }
@@ -756,7 +756,7 @@ namespace CyveZo.XPlatform.FittingRules.Proprietary
         /// </summary>
         private void ApplyExtendedBandWidthCorrection()
         {
-            if (this.FrequencySet != FrequencySet.Syris)
+            if (this.FrequencySet != FrequencySet.Extended)
             {
                 return;
             }
@@ -825,7 +825,7 @@ namespace CyveZo.XPlatform.FittingRules.Proprietary
                             break;
 
                         case 2:
-                            key = InputLevel.Moderate;
+                            key = InputLevel.Medium;
                             break;
 
                         case 3:
@@ -845,7 +845,7 @@ namespace CyveZo.XPlatform.FittingRules.Proprietary
             if (this.SpeechWeightedOffsets != null && this.SpeechWeightedOffsets.Count > 0)
             {
                 DomainCurve weightedOffsetsSoft = this.SpeechWeightedOffsets.GetCurveByInputLevel(InputLevel.Soft) as DomainCurve;
-                DomainCurve weightedOffsetsMod = this.SpeechWeightedOffsets.GetCurveByInputLevel(InputLevel.Moderate) as DomainCurve;
+                DomainCurve weightedOffsetsMod = this.SpeechWeightedOffsets.GetCurveByInputLevel(InputLevel.Medium) as DomainCurve;
                 DomainCurve weightedOffsetsLoud = this.SpeechWeightedOffsets.GetCurveByInputLevel(InputLevel.Loud) as DomainCurve;
 
                 // Without the weighting data, the speech curves stay filled with NaN.
@@ -862,10 +862,10 @@ namespace CyveZo.XPlatform.FittingRules.Proprietary
                     double loudPTTarget = 0;
 
                     softPTTarget = this._PureToneTargets.GetCurveByInputLevel(InputLevel.Soft)[f];
-                    modPTTarget = this._PureToneTargets.GetCurveByInputLevel(InputLevel.Moderate)[f];
+                    modPTTarget = this._PureToneTargets.GetCurveByInputLevel(InputLevel.Medium)[f];
                     loudPTTarget = this._PureToneTargets.GetCurveByInputLevel(InputLevel.Loud)[f];
 
-                    this._SpeechTargets.GetCurveByInputLevel(InputLevel.Moderate)[f] = modPTTarget - (softPTTarget - modPTTarget) * weightedOffsetsMod[f] / 20;
+                    this._SpeechTargets.GetCurveByInputLevel(InputLevel.Medium)[f] = modPTTarget - (softPTTarget - modPTTarget) * weightedOffsetsMod[f] / 20;
                     this._SpeechTargets.GetCurveByInputLevel(InputLevel.Loud)[f] = loudPTTarget - (modPTTarget - loudPTTarget) * weightedOffsetsLoud[f] / 20;
                     this._SpeechTargets.GetCurveByInputLevel(InputLevel.Soft)[f] = softPTTarget - (softPTTarget - modPTTarget) * weightedOffsetsSoft[f] / 20;
                 }
@@ -904,7 +904,7 @@ namespace CyveZo.XPlatform.FittingRules.Proprietary
                                 break;
 
                             case 2:
-                                key = InputLevel.Moderate;
+                                key = InputLevel.Medium;
                                 break;
 
                             case 3:
@@ -956,23 +956,23 @@ namespace CyveZo.XPlatform.FittingRules.Proprietary
                                         }
 
                                         this._PureToneTargets.GetCurveByInputLevel(key)[f] = (inVentSoftCorrection * this.localTargets.GetCurveByInputLevel(InputLevel.Soft)[f]
-                                                                                              + outVentSoftCorrection * ((3.0 * this.localTargets.GetCurveByInputLevel(InputLevel.Moderate)[f] + this.localTargets.GetCurveByInputLevel(InputLevel.Loud)[f]) / 4)) / 3;
+                                                                                              + outVentSoftCorrection * ((3.0 * this.localTargets.GetCurveByInputLevel(InputLevel.Medium)[f] + this.localTargets.GetCurveByInputLevel(InputLevel.Loud)[f]) / 4)) / 3;
                                     }
 
                                     break;
                                 }
 
-                            case InputLevel.Moderate:
+                            case InputLevel.Medium:
                                 {
-                                    this._PureToneTargets.GetCurveByInputLevel(key)[f] = this.Vent != Vents.Open || f <= 1000 ? this.localTargets.GetCurveByInputLevel(InputLevel.Moderate)[f] :
-                                     (3.0 * this.localTargets.GetCurveByInputLevel(InputLevel.Moderate)[f] + this.localTargets.GetCurveByInputLevel(InputLevel.Loud)[f]) / 4.0;
+                                    this._PureToneTargets.GetCurveByInputLevel(key)[f] = this.Vent != Vents.Open || f <= 1000 ? this.localTargets.GetCurveByInputLevel(InputLevel.Medium)[f] :
+                                     (3.0 * this.localTargets.GetCurveByInputLevel(InputLevel.Medium)[f] + this.localTargets.GetCurveByInputLevel(InputLevel.Loud)[f]) / 4.0;
 
                                     break;
                                 }
 
                             case InputLevel.Loud:
-                                this._PureToneTargets.GetCurveByInputLevel(key)[f] = this.Vent == Vents.Closed || f <= 1000 ? this.localTargets.GetCurveByInputLevel(InputLevel.Loud)[f] :
-                                  (this.localTargets.GetCurveByInputLevel(InputLevel.Moderate)[f] + 3.0 * this.localTargets.GetCurveByInputLevel(InputLevel.Loud)[f]) / 4.0;
+                                this._PureToneTargets.GetCurveByInputLevel(key)[f] = this.Vent == Vents.Occluded || f <= 1000 ? this.localTargets.GetCurveByInputLevel(InputLevel.Loud)[f] :
+                                  (this.localTargets.GetCurveByInputLevel(InputLevel.Medium)[f] + 3.0 * this.localTargets.GetCurveByInputLevel(InputLevel.Loud)[f]) / 4.0;
 
                                 break;
                         }
@@ -991,7 +991,7 @@ namespace CyveZo.XPlatform.FittingRules.Proprietary
             if (this._PureToneTargets != null && this._PureToneTargets.Any())
             {
                 DomainCurve soft = this._PureToneTargets.GetCurveByInputLevel(InputLevel.Soft) as DomainCurve;
-                DomainCurve moderate = this._PureToneTargets.GetCurveByInputLevel(InputLevel.Moderate) as DomainCurve;
+                DomainCurve moderate = this._PureToneTargets.GetCurveByInputLevel(InputLevel.Medium) as DomainCurve;
                 DomainCurve loud = this._PureToneTargets.GetCurveByInputLevel(InputLevel.Loud) as DomainCurve;
 
                 var maxRange = POWERBAND_507080_INPUTLEVELS_GAIN_DIFF;

@@ -51,7 +51,7 @@ namespace CyveZo.XPlatform.FittingRules.ThirdParty
         /// Constructor for DSL fitting rule workflow
         /// </summary>
         /// <param name="source">Audiogram object input (pre-populated with attributes)</param>
-        public DSL(Audiogram source, FrequencySet frequencySet = FrequencySet.Standard)
+        public DSL(Audiogram source, FrequencySet frequencySet = FrequencySet.Basic)
             : base(source, frequencySet)
         {
             // Overrides the field initializer so every per-frequency loop matches the active
@@ -90,7 +90,7 @@ namespace CyveZo.XPlatform.FittingRules.ThirdParty
         {
             get
             {
-                if (this.FrequencySet == FrequencySet.Standard)
+                if (this.FrequencySet == FrequencySet.Basic)
                 {
                     return FittingRuleDSLConstants.DSLFrequencies;
                 }
@@ -427,7 +427,7 @@ namespace CyveZo.XPlatform.FittingRules.ThirdParty
             // normal and loud use increasing levels.
             var loudnessCorrection = CurveConfig == PowerBands.BCenter11 ? (short)150 : (short)200;
             double bcorr = 0d;
-            var inputs = new[] { InputLevel.Soft, InputLevel.Normal, InputLevel.Loud };
+            var inputs = new[] { InputLevel.Soft, InputLevel.Medium, InputLevel.Loud };
             InputLevel inputLevels = 0;
 
             // Soft, Normal and Loud once each, in ascending order, because lEQWeighted keeps
@@ -442,7 +442,7 @@ namespace CyveZo.XPlatform.FittingRules.ThirdParty
                             inputLevels = InputLevel.Soft;
                             break;
                         case 2:
-                            inputLevels = InputLevel.Normal;
+                            inputLevels = InputLevel.Medium;
                             break;
                         case 3:
                             inputLevels = InputLevel.Loud;
@@ -485,7 +485,7 @@ namespace CyveZo.XPlatform.FittingRules.ThirdParty
                 this._PureToneTargets.Clear();
             }
 
-            var inputs = new[] { InputLevel.Soft, InputLevel.Normal, InputLevel.Loud };
+            var inputs = new[] { InputLevel.Soft, InputLevel.Medium, InputLevel.Loud };
             InputLevel inputLevels = 0;
 
             foreach (int input in inputs)
@@ -498,7 +498,7 @@ namespace CyveZo.XPlatform.FittingRules.ThirdParty
                             inputLevels = InputLevel.Soft;
                             break;
                         case 2:
-                            inputLevels = InputLevel.Normal;
+                            inputLevels = InputLevel.Medium;
                             break;
                         case 3:
                             inputLevels = InputLevel.Loud;
@@ -517,7 +517,7 @@ namespace CyveZo.XPlatform.FittingRules.ThirdParty
                                 // target.
                                 this._PureToneTargets.GetCurveByInputLevel(inputLevels)[frequency] = this.localTargets.GetCurveByInputLevel(inputLevels)[frequency] + FittingRuleDSLConstants.DSLmodOffsetsSoft[frequency];
                                 break;
-                            case InputLevel.Normal:
+                            case InputLevel.Medium:
                                 this._PureToneTargets.GetCurveByInputLevel(inputLevels)[frequency] = this.localTargets.GetCurveByInputLevel(inputLevels)[frequency] + FittingRuleDSLConstants.DSLmodOffsetsNorm[frequency];
                                 break;
                             case InputLevel.Loud:

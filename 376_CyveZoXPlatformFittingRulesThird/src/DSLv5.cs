@@ -246,7 +246,7 @@ namespace CyveZo.XPlatform.FittingRules.ThirdParty
             _DSL5Wrapper.BinauralCorrection = false;
             // Binaural correction is applied only to clients who are not children and wear two
             // aids; in every other case it stays off.
-            if (ClientType != AdultChild.Child && AidQuantity == AidQuantities.Binaural)
+            if (ClientType != AdultChild.Child && AidQuantity == AidQuantities.Bilateral)
             {
                 _DSL5Wrapper.BinauralCorrection = true;
             }
@@ -465,7 +465,7 @@ namespace CyveZo.XPlatform.FittingRules.ThirdParty
                 // A standard coupler offset is the wrapper's 2cc output target for the
                 // verification signal minus the stored 2cc pure-tone target. A 2cc coupler needs
                 // no conversion, so it gets a flat curve at the input level.
-                if (_CouplerType == CouplerTypes.Standard_2cc)
+                if (_CouplerType == CouplerTypes._2CC)
                 {
                     if (UseFlatRearTargetOffsetCurve(pureTargetOffset))
                     {
@@ -526,7 +526,7 @@ namespace CyveZo.XPlatform.FittingRules.ThirdParty
             bool flatRearTargetOffset = false;
             if (_StimulsType == StimulusTypes.Speech)
             {
-                if (_CouplerType == CouplerTypes.Standard_2cc || _CouplerType == CouplerTypes.NotSpecified)
+                if (_CouplerType == CouplerTypes._2CC || _CouplerType == CouplerTypes.NotSpecified)
                 {
                     // A flat offset is used only for the speech stimulus at the 80 dB input with
                     // extended bandwidth, on a standard or unspecified coupler.

@@ -130,7 +130,7 @@ namespace CyveZo.XPlatform.FittingRules.ThirdParty
         {
             // Real-ear data is kept per ear; Unknown and Binaural sides leave the native RECD/REUG
             // settings as they were from the last call.
-            if (side != EarSide.None && side != EarSide.Binaural && null != _DslWrapperNative)
+            if (side != EarSide.None && side != EarSide.Both && null != _DslWrapperNative)
             {
                 // Reads the static ear properties, which callers must set before requesting values
                 // for that side.

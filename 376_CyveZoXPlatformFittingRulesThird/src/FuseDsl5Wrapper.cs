@@ -94,7 +94,7 @@ namespace CyveZo.XPlatform.FittingRules.ThirdParty
         private double[] _CorrectionnHLtoeHL = new double[FittingRuleDSLConstants.DSLAudiometricFrequenciesTotal];
         private bool _IsNhlToeHLInitialized = false;
 
-        private readonly FrequencySet _FrequencySet = FrequencySet.Standard;
+        private readonly FrequencySet _FrequencySet = FrequencySet.Basic;
         private readonly int MPOInputLevel = 90;
         private bool _IsUsingMeasuredRECD = false;
         private bool _IsUsingMeasuredREUG = false;
@@ -111,7 +111,7 @@ namespace CyveZo.XPlatform.FittingRules.ThirdParty
         internal FuseDsl5Wrapper(FrequencySet frequencySet)
         {
             _FrequencySet = frequencySet;
-            if (_FrequencySet == FrequencySet.Standard)
+            if (_FrequencySet == FrequencySet.Basic)
             {
                 _DSLFrequencies = FittingRuleDSLConstants.DSLFrequencies;
                 _TargetFrequencies = FittingRuleConstants.TargetFrequencies;
@@ -477,7 +477,7 @@ namespace CyveZo.XPlatform.FittingRules.ThirdParty
         private double[] ConvertToNonExtended(double[] input)
         {
             double[] output;
-            if (_FrequencySet == FrequencySet.Standard)
+            if (_FrequencySet == FrequencySet.Basic)
             {
                 output = new double[input.Length - 1];
                 Array.Copy(input, output, output.Length);
@@ -500,7 +500,7 @@ namespace CyveZo.XPlatform.FittingRules.ThirdParty
         private double[] ConvertToExtended(double[] input)
         {
             double[] output;
-            if (_FrequencySet == FrequencySet.Standard)
+            if (_FrequencySet == FrequencySet.Basic)
             {
                 output = new double[input.Length + 1];
                 Array.Copy(input, output, input.Length);

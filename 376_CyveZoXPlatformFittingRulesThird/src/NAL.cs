@@ -36,18 +36,18 @@ public class NAL : ThirdPartyFittingRule
     #region Constructor
 
     public NAL()
-        : this(null, FrequencySet.Standard, "")
+        : this(null, FrequencySet.Basic, "")
     {
     }
 
-    public NAL(Audiogram source = null, FrequencySet frequencySet = FrequencySet.Standard, string path = "")
+    public NAL(Audiogram source = null, FrequencySet frequencySet = FrequencySet.Basic, string path = "")
         : base(source, frequencySet)
     {
         _NALwrapper = new NALWrapper();
 
         Channels = _Channels;
         Tubing = Tubings.V13;
-        VentType = Vents.Closed;
+        VentType = Vents.Occluded;
         MicPosition = MicPositions.Front;
         Orientation = Orientations.Earpiece;
         Limiting = Limits.OfHearingAid;
@@ -623,7 +623,7 @@ public class NAL : ThirdPartyFittingRule
     protected override void PostProcess()
     {
         //For 2cc coupler, gain can't go below 0
-        if (_CouplerType == CouplerTypes.Standard_2cc)
+        if (_CouplerType == CouplerTypes._2CC)
             for (var i = 0; i < _PureToneTargets.Count; i++)
             {
                 // The floor is applied before the cap from the previous level, so the capped value

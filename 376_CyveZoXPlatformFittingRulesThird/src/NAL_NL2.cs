@@ -28,12 +28,12 @@ namespace CyveZo.XPlatform.FittingRules.ThirdParty
         private readonly int _BandWidth = 1;
         public string DllPath { get; private set; }
 
-        public NAL_NL2() : this(null, null, AdultChild.Adult, FrequencySet.IEC48, "")
+        public NAL_NL2() : this(null, null, AdultChild.Adult, FrequencySet.Extended, "")
         {
 
         }
 
-        public NAL_NL2(Audiogram audiogram = null, Audiogram otherSideAudiogram = null, AdultChild clientType = AdultChild.Adult, FrequencySet frequencySet = FrequencySet.IEC48, string path = "") : base(audiogram, otherSideAudiogram, frequencySet)
+        public NAL_NL2(Audiogram audiogram = null, Audiogram otherSideAudiogram = null, AdultChild clientType = AdultChild.Adult, FrequencySet frequencySet = FrequencySet.Extended, string path = "") : base(audiogram, otherSideAudiogram, frequencySet)
         {
             _NL2wrapper = new NAL_NL2Wrapper();
 
@@ -377,7 +377,7 @@ namespace CyveZo.XPlatform.FittingRules.ThirdParty
             if (MPO != null && MPO.AssignedFrequencies.Count > 0)
             {
                 MPO.ConvertToIntegers();
-                if (_CouplerType == CouplerTypes.TwoCC)
+                if (_CouplerType == CouplerTypes._2CC)
                 {
                     _CouplerMPOOffsets.Add(MPO);
                     // Offsets are second-MPO minus standard MPO, rounded to integers, and are
@@ -563,11 +563,11 @@ namespace CyveZo.XPlatform.FittingRules.ThirdParty
                 switch (ExperienceLevel)
                 {
                     case ExperienceLevels.None:
-                    case ExperienceLevels.Inexperienced:
+                    case ExperienceLevels.FirstTimeUser:
                         _NL2wrapper.Experience = (int)Experience.Inexperienced;
                         break;
-                    case ExperienceLevels.Moderately_Experienced:
-                    case ExperienceLevels.Experienced:
+                    case ExperienceLevels.ComfortUser:
+                    case ExperienceLevels.ExperienceLinear:
                         _NL2wrapper.Experience = (int)Experience.Experienced;
                         break;
                     default:

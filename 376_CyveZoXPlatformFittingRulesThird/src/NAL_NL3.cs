@@ -72,7 +72,7 @@ namespace CyveZo.XPlatform.FittingRules.ThirdParty
             UseFirstFitOffsets = false;
             AgeInMonths = _AgeInMonths;
             Channels = _Channels;
-            AidQuantity = AidQuantities.Monaural;
+            AidQuantity = AidQuantities.Unilateral;
             Tubing = Tubings.StandardSlimTip;
         }
 
@@ -92,7 +92,7 @@ namespace CyveZo.XPlatform.FittingRules.ThirdParty
         {
             AudiogramCurve curve = null;
 
-            if (curveType == AudiogramCurveType.AirConduction || curveType == AudiogramCurveType.BoneConductionVibrator)
+            if (curveType == AudiogramCurveType.AirConduction || curveType == AudiogramCurveType.BoneConduction)
             {
                 // Every NAL input frequency starts at 999, so a missing source, a bone curve while
                 // bone conduction is off, or an empty source curve still yields a full curve of
@@ -104,7 +104,7 @@ namespace CyveZo.XPlatform.FittingRules.ThirdParty
                     IAudiogramCurve inCurve = curveType == AudiogramCurveType.AirConduction ? source.AirConduction : GetBoneConductionCurve(source);
                     // Bone conduction values are copied only when UseBoneConduction is set; air
                     // conduction is always copied when present.
-                    if ((curveType == AudiogramCurveType.BoneConductionVibrator && UseBoneConduction) ||
+                    if ((curveType == AudiogramCurveType.BoneConduction && UseBoneConduction) ||
                         curveType == AudiogramCurveType.AirConduction)
                     {
                         if (inCurve != null && inCurve.AssignedFrequencies.Count > 0)
@@ -183,7 +183,7 @@ namespace CyveZo.XPlatform.FittingRules.ThirdParty
             // while binaural fits both, which can change the prescribed gain.
             NALNL3.Device hearingAidLeft = new NALNL3.NoDevice();
             NALNL3.Device hearingAidRight = new NALNL3.NoDevice();
-            if (AidQuantity == AidQuantities.Binaural)
+            if (AidQuantity == AidQuantities.Bilateral)
             {
                 hearingAidLeft = new NALNL3.HearingAid(limiting, channels);
                 hearingAidRight = new NALNL3.HearingAid(limiting, channels);
@@ -375,7 +375,7 @@ namespace CyveZo.XPlatform.FittingRules.ThirdParty
 
         private double[] GetLevels()
         {
-            var levelRMS = GetInputLevelDecibels(InputLevel.RMS);
+            var levelRMS = GetInputLevelDecibels(InputLevel.Medium);
             var levelSoft = GetInputLevelDecibels(InputLevel.Soft);
             var levelLoud = GetInputLevelDecibels(InputLevel.Loud);
 
@@ -403,7 +403,7 @@ namespace CyveZo.XPlatform.FittingRules.ThirdParty
             double[] boneConductionFrequencies = Array.Empty<double>();
             double[] boneConductionIntensities = Array.Empty<double>();
 
-            var boneConductionSource = GetAudiogramCurve(AudiogramCurveType.BoneConductionVibrator, fromOtherSide);
+            var boneConductionSource = GetAudiogramCurve(AudiogramCurveType.BoneConduction, fromOtherSide);
 
             if (boneConductionSource != null)
             {

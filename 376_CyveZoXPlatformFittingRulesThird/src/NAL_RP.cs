@@ -9,7 +9,7 @@ namespace CyveZo.XPlatform.FittingRules.ThirdParty
     {
         public NAL_RP() { }
 
-        public NAL_RP(Audiogram audiogram, FrequencySet frequencySet = FrequencySet.Normal) :
+        public NAL_RP(Audiogram audiogram, FrequencySet frequencySet = FrequencySet.Basic) :
             base(audiogram, frequencySet)
         { }
 
@@ -19,7 +19,7 @@ namespace CyveZo.XPlatform.FittingRules.ThirdParty
             {
                 return FrequencySet switch
                 {
-                    FrequencySet.Normal => FittingRuleNALConstants.NAL_RP_FrequenciesNormal,
+                    FrequencySet.Basic => FittingRuleNALConstants.NAL_RP_FrequenciesNormal,
                     FrequencySet.Extended => FittingRuleNALConstants.NAL_RP_Frequencies,
                     _ => throw new NotSupportedException($"Fitting Rule does not support Frequency Set: {FrequencySet}"),
                 };

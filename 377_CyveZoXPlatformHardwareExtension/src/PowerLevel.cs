@@ -29,9 +29,6 @@ namespace CyveZo.XPlatform.HardwareExtensions
         /// </summary>
         Full = 4,
 
-        Standard = Normal,
-        Medium = Normal,
-        Max = Full,
 
         Unknown = 0xFF
     }

@@ -19,6 +19,5 @@ namespace CyveZo.XPlatform.HardwareExtensions
         /// Transducer which is not assigned to a side
         /// </summary>
         Unassigned = 2,
-        Neither = Unassigned
     }
 }

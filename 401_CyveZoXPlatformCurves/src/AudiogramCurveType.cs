@@ -14,22 +14,8 @@ namespace CyveZo.XPlatform.Curves
         UCL_insitu,
         AdjustedThresholds,
         MostComfortable,
-        UnComfortableLevel = UCL,
-        BoneConductionVibrator = BoneConduction,
         Output = MostComfortable + 1,
         None,
-        AirConductionThreshold = AirConduction,
-        PTauditory = AirConduction,
-        InSituAirConductionThreshold = AC_insitu,
-        BoneConductionThreshold = BoneConduction,
-        LoudnessDiscomfortLevel = UCL,
-        LDL = UCL,
-        InSituLoudnessDiscomfortLevel = UCL_insitu,
-        MostComfortableLevel = MostComfortable,
         WRCurveRight = None + 1,
-        Air = AirConduction,
-        Bone = BoneConduction,
-        InsituAir = AC_insitu,
-        InsituUnComfortableLevel = UCL_insitu
     }
 }

@@ -7,6 +7,5 @@ namespace CyveZo.XPlatform.FittingRules.Interfaces
     {
         Experience,
         FirstTimeAid,
-        InexperiencedUser = FirstTimeAid
     }
 }

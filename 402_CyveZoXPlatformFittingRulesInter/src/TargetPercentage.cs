@@ -11,6 +11,5 @@ namespace CyveZo.XPlatform.FittingRules.Interfaces
         P90,
         P100,
         P110,
-        OneHundred = P100
     }
 }

@@ -361,7 +361,6 @@ namespace CyveZo.Ratatosk
     public enum SqlServerType
     {
         Unknown = 0,
-        NA = Unknown,
         Server,
         Sqlite,
         MsSqlite,

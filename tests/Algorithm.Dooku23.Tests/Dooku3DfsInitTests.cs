@@ -32,8 +32,8 @@ namespace Algorithm.Dooku23.Tests
             var empty = new DfsCalibration().DeSerialization(new DfsCalibration().Serialization());
             Assert.Equal(DfsType.TypeEmpty, empty.Mode);
 
-            Assert.Equal(DfsType.BCT_MODE2, new DfsCalibration { Mode = DfsType.BCT_MODE_M1 }.Mode);
-            Assert.Equal(DfsType.BCT_MODE1, new DfsCalibration { Mode = DfsType.BCT_MODE_M6 }.Mode);
+            Assert.Equal(DfsType.TypeOmni, new DfsCalibration { Mode = DfsType.TypeTeleCoil }.Mode);
+            Assert.Equal(DfsType.TypeEmpty, new DfsCalibration { Mode = DfsType.TypeDualAndAocc }.Mode);
         }
 
         [Fact]

@@ -58,7 +58,7 @@ namespace Fuse.Devices.Tests
         public void UnaidedThenAidedMeasurementOfTheLeftEarReadsTheEarsGains()
         {
             var equipment = Ear();
-            var service = Initialize(equipment, EarSide.Left);
+            var service = Initialize(equipment, EarSide.LEFT_EAR);
 
             Assert.Equal(RemOperationResult.SuccessOrReady, service.PerformMeasurement(MeasurementMode.Fourier, 700, 1100));
             Assert.Equal((1, 7, 700), (equipment.Measurement, equipment.SignalType, equipment.SignalLevel));
@@ -78,7 +78,7 @@ namespace Fuse.Devices.Tests
         [Fact]
         public void ABinauralMeasurementSplitsAtTheFrequencyDropIntoLeftAndRight()
         {
-            var service = Initialize(Ear(), EarSide.Both);
+            var service = Initialize(Ear(), EarSide.BOTH_EARS);
 
             service.PerformMeasurement(MeasurementMode.Insertion, 650, 1100);
 
@@ -91,7 +91,7 @@ namespace Fuse.Devices.Tests
         public void ALevelOutside40To90DbKeepsThePreviousLevel()
         {
             var equipment = Ear();
-            var service = Initialize(equipment, EarSide.Right);
+            var service = Initialize(equipment, EarSide.RIGHT_EAR);
 
             service.PerformMeasurement(MeasurementMode.Fourier, 950, 1100);
 

@@ -22,12 +22,12 @@ namespace Fuse.Tests
             var env = new Environment(1) { ID = "Basic", Features = new CyveZo.Fuse.Domain.Features() };
             env.Features.Add(evft.ID, evft);
 
-            var handles = EVFTDataHelper.GetClassifierData(env, ClassifierHandleTypes.ClassifierHandle75, new StringServiceManager(), evft.ID, EarSide.Left);
+            var handles = EVFTDataHelper.GetClassifierData(env, ClassifierHandleTypes.ClassifierHandle75, new StringServiceManager(), evft.ID, EarSide.LEFT_EAR);
 
             Assert.Equal(new[] { 1, 2, 2, 1, 1 }, handles.Select(h => h.IDs.Count));
             handles[1].Value = 3;
             Assert.Equal(new[] { 0, 3, 3, 0, 0, 0, 0 }, evft.Classifiers.Select(c => System.Convert.ToInt32(c.Value)));
-            Assert.Equal(7, EVFTDataHelper.GetClassifierData(env, ClassifierHandleTypes.ClassifierHandle77, new StringServiceManager(), evft.ID, EarSide.Left).Count);
+            Assert.Equal(7, EVFTDataHelper.GetClassifierData(env, ClassifierHandleTypes.ClassifierHandle77, new StringServiceManager(), evft.ID, EarSide.LEFT_EAR).Count);
         }
     }
 }

@@ -11,7 +11,7 @@ namespace Fuse.Tests
     {
         private static Audiogram Audiogram(double loss)
         {
-            var audiogram = new Audiogram(EarSide.Right);
+            var audiogram = new Audiogram(EarSide.RIGHT_EAR);
             foreach (double frequency in audiogram.AirConduction.Pairs.Keys.ToList())
             {
                 audiogram.AirConduction.Pairs[frequency] = new SysCurvePoint(frequency, loss + frequency / 500);

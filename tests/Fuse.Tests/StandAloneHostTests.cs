@@ -53,7 +53,7 @@ namespace Fuse.Tests
             SAAudiogram audiogram = patient.CurrentSession.CreateAudiogram(stamp, false);
             patient.CurrentAudiogram = audiogram;
             patient.Save();
-            var threshold = new SAAudiogramCurve { CurveType = (int)CurveTypes.AirConduction, EarSide = (int)EarSide.Left };
+            var threshold = new SAAudiogramCurve { CurveType = (int)CurveTypes.AirConduction, EarSide = (int)EarSide.LEFT_EAR };
             audiogram.Curves.Add(threshold);
             threshold.CurvePoints.Add(new SAAudiogramCurvePoint { Frequency = 1000, HearingLevel = 45 });
 
@@ -72,7 +72,7 @@ namespace Fuse.Tests
             SAPatient stored = SAPatient.GetPatients().Single(p => p.LastName == "Lovelace");
             Assert.NotSame(patient, stored);
             Assert.Equal("Ada", stored.FirstName);
-            SAAudiogramCurve curve = stored.GetLatestAudiogram().GetCurve(CurveTypes.AirConduction, EarSide.Left);
+            SAAudiogramCurve curve = stored.GetLatestAudiogram().GetCurve(CurveTypes.AirConduction, EarSide.LEFT_EAR);
             Assert.Equal(45, curve.CurvePoints.Single(p => p.Frequency == 1000).HearingLevel);
             SAStorageItem fitting = stored.GetLatestItem(HostObjectTypes.FittingData_Left);
             Assert.Equal("<Product ID=\"P1\" />", HostsCommon.GZipByteArrayToObject(fitting.FittingStorageValue.ToArray()));

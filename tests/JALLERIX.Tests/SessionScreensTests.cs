@@ -125,7 +125,7 @@ namespace JALLERIX.Tests
             airConduction.CurvePoints.Add(new AudiogramPoint(1000, 40));
             airConduction.CurvePoints.Add(new AudiogramPoint(4000, 65));
             left.SetConventionalACCurve(airConduction);
-            left.SetInSituACCurve(new AudiogramCurve(AudiogramCurveType.InSituAirConductionThreshold));
+            left.SetInSituACCurve(new AudiogramCurve(AudiogramCurveType.AC_insitu));
             left.SetConventionalLDLCurve(new AudiogramCurve(AudiogramCurveType.UCL));
             left.SetInSituLDLCurve(new AudiogramCurve(AudiogramCurveType.UCL_insitu));
             var fitting = helper.CreateFittingDataFactory(System.Xml.Linq.XElement.Parse("<FittingData><Product ID=\"P-1\" EarSide=\"Left\" MajorVersion=\"5\" MinorVersion=\"2\" /></FittingData>"));

@@ -33,7 +33,7 @@ namespace Ratatosk.Product.Tests
             var loaded = new Firmware(path);
 
             Assert.EndsWith(extension, path);
-            Assert.Equal(ProcessorType.T4, loaded.ProcessorType);
+            Assert.Equal(ProcessorType.C7, loaded.ProcessorType);
             Assert.Equal(0x123, loaded.EntryPoint);
             Assert.Equal(elf.ElfVersion, loaded.ElfVersion);
             Assert.Equal(new[] { 0x10, 0x11 }, new[] { loaded.Variables["gain"].Address, loaded.Variables["level"].Address });

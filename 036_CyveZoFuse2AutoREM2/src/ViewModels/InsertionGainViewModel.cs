@@ -551,7 +551,7 @@ namespace CyveZo.Fuse2.AutoREM2.ViewModels
 
                   RegionContext.CachedUIValues.ResetAdjustGainValues();
                   RegionContext.CachedUIValues.ResetCurveValues(InputLevel.INPUT_LEVEL_UNKNOWN);
-                  RegionContext.ResetChartValuesFromCache(InputLevel.INPUT_LEVEL_UNKNOWN, EarSide.Unknown);
+                  RegionContext.ResetChartValuesFromCache(InputLevel.INPUT_LEVEL_UNKNOWN, EarSide.None);
                 }
 
                 StatusViewModel statusViewModel = new StatusViewModel { Status = ProgressStates.Indeterminate, Message = GetString(RunTimeStringIDs.Measuring) };
@@ -576,7 +576,7 @@ namespace CyveZo.Fuse2.AutoREM2.ViewModels
           if (RegionContext?.RemBridge != null && e?.Curve != null)
           {
             var side = e.DataReady.Side.ToEarSide();
-            if (side == EarSide.Binaural)
+            if (side == EarSide.Both)
             {
               var rightViewModel = RegionContext.GetChartViewModel(EarSide.Right);
               this.SetChartCurve(rightViewModel, e.Curve);
@@ -710,7 +710,7 @@ namespace CyveZo.Fuse2.AutoREM2.ViewModels
             if (RegionContext != null) {
                 RegionContext.CachedUIValues.ResetAdjustGainValues();
                 RegionContext.CachedUIValues.ResetCurveValues(InputLevelBeingMeasured);
-                RegionContext.ResetChartValuesFromCache(InputLevelBeingMeasured, EarSide.Unknown);
+                RegionContext.ResetChartValuesFromCache(InputLevelBeingMeasured, EarSide.None);
 
                 StatusViewModel statusViewModel = new StatusViewModel { Status = ProgressStates.Error, Message = GetString(RunTimeStringIDs.Canceled) };
                 RegionContext.MaterialSnackbarItem = new MaterialSnackbarItem(statusViewModel, SnackbarTypes.SnackbarWithDetailsContent, true, false);
@@ -882,7 +882,7 @@ namespace CyveZo.Fuse2.AutoREM2.ViewModels
 
                 if (right != null && right.Count > 0 && left != null && left.Count > 0)
                 {
-                    EarSide primarySymmetricProgramSide = EarSide.Unknown;
+                    EarSide primarySymmetricProgramSide = EarSide.None;
                     IList<IntDoubleItemViewModel> largerCollection;
                     IList<IntDoubleItemViewModel> smallerCollection;
                     // On a tie the right ear is treated as primary.
@@ -1381,7 +1381,7 @@ namespace CyveZo.Fuse2.AutoREM2.ViewModels
         /// </summary>
         private async Task<bool> SetDisplaySpeechWeightNoiseWarning(CyveZo.XPlatform.Common.EarSide connectedSide)
         {
-          if (connectedSide != CyveZo.XPlatform.Common.EarSide.Unknown && ProgramItemViewModel != null)
+          if (connectedSide != CyveZo.XPlatform.Common.EarSide.None && ProgramItemViewModel != null)
           {
             const int commanderOrCustomHearingControl = 8;
             if (connectedSide.IsMonaural())

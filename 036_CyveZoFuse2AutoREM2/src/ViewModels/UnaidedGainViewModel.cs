@@ -277,7 +277,7 @@ namespace CyveZo.Fuse2.AutoREM2.ViewModels
                 AttachEvents();
                 _EventAggregator?.GetEvent<RefreshNavigationStateEvent>().Publish();
 
-                DisplayProbeTubeAnimations(EarSide.Bilateral, true);
+                DisplayProbeTubeAnimations(EarSide.Both, true);
 
                 IsInitialized = true;
             }
@@ -333,7 +333,7 @@ namespace CyveZo.Fuse2.AutoREM2.ViewModels
 
                 _SafeSingleSemaphoreSlim?.Dispose();
 
-                DisplayProbeTubeAnimations(EarSide.Bilateral, false);
+                DisplayProbeTubeAnimations(EarSide.Both, false);
 
                 IsInitialized = false;
                 base.Dispose();
@@ -406,7 +406,7 @@ namespace CyveZo.Fuse2.AutoREM2.ViewModels
         /// </summary>
         private async Task CancelMeasurement()
         {
-            SetProbeTubeAnimation(EarSide.Bilateral, animate: false);
+            SetProbeTubeAnimation(EarSide.Both, animate: false);
 
             if (RegionContext?.RemBridge != null)
             {
@@ -453,7 +453,7 @@ namespace CyveZo.Fuse2.AutoREM2.ViewModels
             await RegionContext.UpdateMuteStates(true, true);
             _IsInError = false;
 
-            SetProbeTubeAnimation(EarSide.Bilateral, animate: true);
+            SetProbeTubeAnimation(EarSide.Both, animate: true);
 
             if (_SafeSingleSemaphoreSlim != null)
             {
@@ -470,7 +470,7 @@ namespace CyveZo.Fuse2.AutoREM2.ViewModels
             {
                 EarSide side = ImcUtility.ToEarSide(e.DataReady.Side);
 
-                if (side == EarSide.Bilateral)
+                if (side == EarSide.Both)
                 {
                     SetUIForReugData(EarSide.Right, e.Curve);
                     SetUIForReugData(EarSide.Left, e.Curve);
@@ -534,7 +534,7 @@ namespace CyveZo.Fuse2.AutoREM2.ViewModels
             // The lock is released before the animation stops, with the status message shown.
             _SafeSingleSemaphoreSlim?.Unlock();
 
-            SetProbeTubeAnimation(EarSide.Bilateral, animate: false, showStatusMessage: true);
+            SetProbeTubeAnimation(EarSide.Both, animate: false, showStatusMessage: true);
         }
 
         private async void OnReugCancelled(object sender, EventArgs e)
@@ -568,7 +568,7 @@ namespace CyveZo.Fuse2.AutoREM2.ViewModels
 
             _IsInError = false;
 
-            SetProbeTubeAnimation(EarSide.Bilateral, animate: false);
+            SetProbeTubeAnimation(EarSide.Both, animate: false);
 
             _SafeSingleSemaphoreSlim?.Unlock();
         }
@@ -586,7 +586,7 @@ namespace CyveZo.Fuse2.AutoREM2.ViewModels
 
             _IsInError = true;
             _SafeSingleSemaphoreSlim?.Unlock();
-            SetProbeTubeAnimation(EarSide.Bilateral, animate: false);
+            SetProbeTubeAnimation(EarSide.Both, animate: false);
         }
 
         private void SetUnaidedGainType()
@@ -691,7 +691,7 @@ namespace CyveZo.Fuse2.AutoREM2.ViewModels
         /// </summary>
         private void SetProbeTubeAnimation(EarSide side, bool animate, bool showStatusMessage = false)
         {
-            if (side == EarSide.Bilateral)
+            if (side == EarSide.Both)
             {
                 SetProbeTubeAnimation(EarSide.Left, animate, showStatusMessage);
                 SetProbeTubeAnimation(EarSide.Right, animate, showStatusMessage);
@@ -760,7 +760,7 @@ namespace CyveZo.Fuse2.AutoREM2.ViewModels
         {
             isAvailable &= RegionContext.IsProbTubeAnimationAvailable();
 
-            if (side == EarSide.Bilateral)
+            if (side == EarSide.Both)
             {
                 DisplayProbeTubeAnimations(EarSide.Left, isAvailable);
                 DisplayProbeTubeAnimations(EarSide.Right, isAvailable);

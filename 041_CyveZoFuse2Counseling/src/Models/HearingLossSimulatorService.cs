@@ -170,7 +170,7 @@ namespace CyveZo.Fuse2.Counseling.Models
                 this._THRCurve.CurvePoints.Add(new AudiogramPoint((short)frex, 0));
             }
 
-            this._LDLCurve = new AudiogramCurve(AudiogramCurveType.LDL);
+            this._LDLCurve = new AudiogramCurve(AudiogramCurveType.UCL);
 
             foreach (double frex in HearingLossSimulator.HLSimPlayer.AudiogramFrequencies)
             {
@@ -281,7 +281,7 @@ namespace CyveZo.Fuse2.Counseling.Models
         private void ChangeEarSide(EarSide side)
         {
             // Only a single ear is accepted. The Side setter throws for Both and Unknown.
-            if (side == EarSide.Both || side == EarSide.Unknown)
+            if (side == EarSide.Both || side == EarSide.None)
             {
                 throw new ArgumentException("Ear side is wrong");
             }

@@ -458,7 +458,7 @@ namespace CyveZo.Fuse2.Counseling.ViewModels
                     curves.Add(curve);
                     UpdateCurveMinimum(curve);
 
-                    curve = CloneAudiogram(_FittingRuleHandler.GetAdultEquivalentHearingLoss(patientAudiogram, AudiogramCurveType.InsituUnComfortableLevel, _SessionHandler.GetFirstAidTypeFromActiveProduct()), AudiogramCurveType.AdultEquivalentInsituUnComfortableLevel);
+                    curve = CloneAudiogram(_FittingRuleHandler.GetAdultEquivalentHearingLoss(patientAudiogram, AudiogramCurveType.UCL_insitu, _SessionHandler.GetFirstAidTypeFromActiveProduct()), AudiogramCurveType.AdultEquivalentInsituUnComfortableLevel);
                     if (curve?.CurvePoints?.Any() == true)
                     {
                         status |= AudiogramStatus.AdultEquivalentInSituUnComfortableLevel;
@@ -474,7 +474,7 @@ namespace CyveZo.Fuse2.Counseling.ViewModels
                     curves.Add(curve);
                     UpdateCurveMinimum(curve);
 
-                    curve = CloneAudiogram(_FittingRuleHandler.GetAdultEquivalentHearingLoss(patientAudiogram, AudiogramCurveType.UnComfortableLevel, _SessionHandler.GetFirstAidTypeFromActiveProduct()), AudiogramCurveType.AdultEquivalentUncomfortableLevel);
+                    curve = CloneAudiogram(_FittingRuleHandler.GetAdultEquivalentHearingLoss(patientAudiogram, AudiogramCurveType.UCL, _SessionHandler.GetFirstAidTypeFromActiveProduct()), AudiogramCurveType.AdultEquivalentUncomfortableLevel);
                     if (curve?.CurvePoints?.Any() == true)
                     {
                         status |= AudiogramStatus.AdultEquivalentUnComfortableLevel;

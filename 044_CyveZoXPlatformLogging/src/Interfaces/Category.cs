@@ -53,10 +53,5 @@ namespace CyveZo.XPlatform.Logging.Interfaces
         ProcessStep,
         DataError,
         Workflow,
-        Informational = Information,
-        FittingApplication = FittingSoftware,
-        InfoExtreme = Trace,
-        Verbose = Trace,
-        Issue = Warning,
     }
 }

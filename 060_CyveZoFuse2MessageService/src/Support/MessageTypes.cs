@@ -20,6 +20,5 @@ namespace CyveZo.Fuse2.MessageService.Support
       New,
       Read,
       Hidden,
-      Unread = New
    }
 }

@@ -846,7 +846,7 @@ namespace CyveZo.Fuse2.FSNotify.ViewModels
             {
                 // Only unread messages that support a read status are toggled. If none qualify, no
                 // server call is made and the list is rebuilt from the current data.
-                if (message.CurrentMessageState.Equals(MessageVisualState.Unread) && 
+                if (message.CurrentMessageState.Equals(MessageVisualState.New) && 
                                                        message.IsReadStatusSupported)
                 {
                     list.Add(new UpdateMessageLoad(message.MessageId, message.MessageType, "ToggleRead"));

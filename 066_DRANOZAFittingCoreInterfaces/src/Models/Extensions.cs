@@ -42,7 +42,7 @@ public static class Extensions
                 ? DeviceConfiguration.MRD
                 : data.CurrentReceiver.PowerLevel switch
                 {
-                    PowerLevel.Standard => DeviceConfiguration.RIE,
+                    PowerLevel.Normal => DeviceConfiguration.RIE,
                     PowerLevel.Unknown => DeviceConfiguration.BTE,
                     PowerLevel.High => DeviceConfiguration.CIC,
                     _ => currentConfiguration,

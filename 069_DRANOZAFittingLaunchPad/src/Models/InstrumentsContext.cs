@@ -118,7 +118,7 @@ public class InstrumentsContext
                 break;
             // Binaural assigns the same instance to both sides, and each side records its own
             // previous product.
-            case EarSide.Binaural:
+            case EarSide.Both:
                 LeftProduct = product;
                 RightProduct = product;
                 break;

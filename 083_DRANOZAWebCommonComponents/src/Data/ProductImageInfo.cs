@@ -32,7 +32,7 @@ namespace DRANOZA.Web.CommonComponents.Data
         public IconState IconState { get; }
         public ProductImageInfo(
             DRANOZA.Markets.Products.Product product,
-            EarSide side = EarSide.Unknown,
+            EarSide side = EarSide.None,
             DRANOZA.Markets.Products.Receiver receiver = null,
             bool showTubeAttachment = false,
             bool displayCrosOverlay = false,

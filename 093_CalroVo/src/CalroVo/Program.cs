@@ -534,7 +534,7 @@ namespace CalroVo
                         System.Console.WriteLine("Connected.....");
 
 
-                        if (Program.BootDevice(side, BootType.SoftBoot))
+                        if (Program.BootDevice(side, BootType.DspRunning))
                         {
                             System.Console.WriteLine("Device was rebooted Successfully");
                         }

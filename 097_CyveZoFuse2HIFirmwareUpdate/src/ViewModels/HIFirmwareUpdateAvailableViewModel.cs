@@ -126,7 +126,7 @@ public class HIFirmwareUpdateAvailableViewModel : HIFirmwareUpdateBaseViewModel,
         IObjectItemsViewModel objectItemsViewModel = base.PresentationFactory.CreateObjectItemsViewModel();
         objectItemsViewModel.Orientation = ItemOrientation.Horizontal;
         AddInformationContents(objectItemsViewModel);
-        ((IDictionary<EarSide, IObjectItemsViewModel>)bothSide).Add(EarSide.BothSide, objectItemsViewModel);
+        ((IDictionary<EarSide, IObjectItemsViewModel>)bothSide).Add(EarSide.Both, objectItemsViewModel);
         list.Add(bothSide);
         return list;
     }
@@ -160,7 +160,7 @@ public class HIFirmwareUpdateAvailableViewModel : HIFirmwareUpdateBaseViewModel,
                 if (IsAnyConnectedDeviceInDFUMode)
                 {
                     await _ConnectionHandler
-                        .DisconnectAsync(EarSide.BothSide, true, true, true)
+                        .DisconnectAsync(EarSide.Both, true, true, true)
                         .ConfigureAwait(continueOnCapturedContext: false);
                     parameters = new ParameterCollection { { "FirmwareUpdateSimulate", true } };
                 }
@@ -173,7 +173,7 @@ public class HIFirmwareUpdateAvailableViewModel : HIFirmwareUpdateBaseViewModel,
                     // released first.
                     await CleanSessionAndConnection(invalidAudiogramSide).ConfigureAwait(continueOnCapturedContext: false);
                     // NoSide means every audiogram is complete, so simulation can proceed.
-                    string key = ((invalidAudiogramSide != EarSide.NoSide) ? "Back" : "FirmwareUpdateSimulate");
+                    string key = ((invalidAudiogramSide != EarSide.None) ? "Back" : "FirmwareUpdateSimulate");
                     parameters = new ParameterCollection { { key, true } };
                 }
                 break;
@@ -192,7 +192,7 @@ public class HIFirmwareUpdateAvailableViewModel : HIFirmwareUpdateBaseViewModel,
         await _ConnectionHandler
             .DisconnectAsync(_ConnectionHandler.ConnectedSide, true, true, true)
             .ConfigureAwait(continueOnCapturedContext: false);
-        if (invalidAudiogramSide != EarSide.NoSide)
+        if (invalidAudiogramSide != EarSide.None)
         {
             await _SessionHandler
                 .RemoveFittingForSideAsync(invalidAudiogramSide)
@@ -200,7 +200,7 @@ public class HIFirmwareUpdateAvailableViewModel : HIFirmwareUpdateBaseViewModel,
         }
     }
 
-    private bool IsAnyConnectedDeviceInDFUMode => _ConnectionHandler.GetConnectedDeviceInDFUModeSide() != EarSide.NoSide;
+    private bool IsAnyConnectedDeviceInDFUMode => _ConnectionHandler.GetConnectedDeviceInDFUModeSide() != EarSide.None;
 
     protected override async Task OnExit()
     {
@@ -209,7 +209,7 @@ public class HIFirmwareUpdateAvailableViewModel : HIFirmwareUpdateBaseViewModel,
         if (IsFirmwareMismatched() || IsAnyConnectedDeviceInDFUMode)
         {
             await _ConnectionHandler
-                .DisconnectAsync(EarSide.BothSide, true, true, true)
+                .DisconnectAsync(EarSide.Both, true, true, true)
                 .ConfigureAwait(continueOnCapturedContext: false);
         }
 
@@ -228,7 +228,7 @@ public class HIFirmwareUpdateAvailableViewModel : HIFirmwareUpdateBaseViewModel,
         // devices connected.
         if (shutdownRequest == ShutDownRequest.ExplicitTermination && !flag)
         {
-            _ConnectionHandler.DisconnectAsync(EarSide.BothSide, true, true, true).Await();
+            _ConnectionHandler.DisconnectAsync(EarSide.Both, true, true, true).Await();
         }
     }
 
@@ -310,9 +310,9 @@ public class HIFirmwareUpdateAvailableViewModel : HIFirmwareUpdateBaseViewModel,
     private bool IsAnyAudiogramInvalid()
     {
         EarSide invalidAudiogramSide = GetInvalidAudiogramSide();
-        invalidAudiogramSide.ExcludeIf(() => !base.Context.Parameters.Has("LeftProduct"), EarSide.LeftSide);
-        invalidAudiogramSide.ExcludeIf(() => !base.Context.Parameters.Has("RightProduct"), EarSide.RightSide);
-        return invalidAudiogramSide != EarSide.NoSide;
+        invalidAudiogramSide.ExcludeIf(() => !base.Context.Parameters.Has("LeftProduct"), EarSide.Left);
+        invalidAudiogramSide.ExcludeIf(() => !base.Context.Parameters.Has("RightProduct"), EarSide.Right);
+        return invalidAudiogramSide != EarSide.None;
     }
 
     private bool IsFirmwareMismatched()

@@ -86,7 +86,7 @@ public abstract class HIFirmwareUpdateBaseViewModel : StateMachineBaseViewModel
     {
         await base.InitializeParametersAsync();
         // A missing parameter falls back to NoSide, which lets CanExit allow exiting.
-        _TechnologyLevelUpgradeSide = base.Context.Parameters["TechnologyLevelUpgradeSide"]?.GetValueAs<EarSide>() ?? EarSide.NoSide;
+        _TechnologyLevelUpgradeSide = base.Context.Parameters["TechnologyLevelUpgradeSide"]?.GetValueAs<EarSide>() ?? EarSide.None;
     }
 
     protected override bool CanExit()
@@ -222,7 +222,7 @@ public abstract class HIFirmwareUpdateBaseViewModel : StateMachineBaseViewModel
             .DisconnectAsync(ConnectionHandler.ConnectedSide, true, true, true)
             .ConfigureAwait(continueOnCapturedContext: false);
         EarSide invalidAudiogramSide = GetInvalidAudiogramSide();
-        if (invalidAudiogramSide != EarSide.NoSide)
+        if (invalidAudiogramSide != EarSide.None)
         {
             await SessionHandler
                 .RemoveFittingForSideAsync(invalidAudiogramSide)
@@ -243,7 +243,7 @@ public abstract class HIFirmwareUpdateBaseViewModel : StateMachineBaseViewModel
             // disconnecting it.
             SessionHandler.SetActiveProductsStateForSessionMisMatch(base.ConcernedSide);
             EarSide invalidAudiogramSide = GetInvalidAudiogramSide();
-            if (invalidAudiogramSide != EarSide.NoSide)
+            if (invalidAudiogramSide != EarSide.None)
             {
                 await SessionHandler
                     .RemoveFittingForSideAsync(invalidAudiogramSide)
@@ -281,7 +281,7 @@ public abstract class HIFirmwareUpdateBaseViewModel : StateMachineBaseViewModel
 
     private bool IsPPChangedInConnectionFromFittingPage()
     {
-        return _SystemStateService.IsInFittingSession && _TechnologyLevelUpgradeSide != EarSide.NoSide;
+        return _SystemStateService.IsInFittingSession && _TechnologyLevelUpgradeSide != EarSide.None;
     }
 
     protected void AddSaveInformation(IList<IInteractionContentPerSide> interactionContentCollection)
@@ -292,7 +292,7 @@ public abstract class HIFirmwareUpdateBaseViewModel : StateMachineBaseViewModel
             IObjectItemsViewModel objectItemsViewModel = base.PresentationFactory.CreateObjectItemsViewModel();
             objectItemsViewModel.Orientation = ItemOrientation.Horizontal;
             AddSaveInformationContents(objectItemsViewModel);
-            ((IDictionary<EarSide, IObjectItemsViewModel>)bothSide).Add(EarSide.BothSide, objectItemsViewModel);
+            ((IDictionary<EarSide, IObjectItemsViewModel>)bothSide).Add(EarSide.Both, objectItemsViewModel);
             interactionContentCollection.Add(bothSide);
         }
     }

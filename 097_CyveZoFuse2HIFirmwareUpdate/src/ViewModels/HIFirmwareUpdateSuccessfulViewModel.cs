@@ -157,13 +157,13 @@ namespace CyveZo.Fuse2.HIFirmwareUpdate.ViewModels
                 // Detected sides disagree with the sides the session was built for. Tear down both
                 // connections and drop the fitting so no product state from the old side
                 // assignment carries over.
-                await _ConnectionHandler.DisconnectAsync(EarSide.Binaural).ConfigureAwait(false);
-                await _SessionHandler.RemoveFittingForSideAsync(EarSide.Binaural);
+                await _ConnectionHandler.DisconnectAsync(EarSide.Both).ConfigureAwait(false);
+                await _SessionHandler.RemoveFittingForSideAsync(EarSide.Both);
                 // Reloading only happens when the host actually holds fitting data. Otherwise the
                 // session is left empty for both ears.
                 if (await _HostHandler.HasFittingData)
                 {
-                    await _HostHandler.LoadFittingDataToSession(EarSide.Binaural).ConfigureAwait(false);
+                    await _HostHandler.LoadFittingDataToSession(EarSide.Both).ConfigureAwait(false);
                 }
                 // After a reload the workflow is exited rather than continued, so the flow does
                 // not go on with a fitting that was just replaced.
@@ -285,7 +285,7 @@ namespace CyveZo.Fuse2.HIFirmwareUpdate.ViewModels
 
         private bool IsConnectionLost()
         {
-            return _ConnectionLostSide != EarSide.Undefined;
+            return _ConnectionLostSide != EarSide.None;
         }
 
         private void RemoveUnusedParameters()
@@ -303,7 +303,7 @@ namespace CyveZo.Fuse2.HIFirmwareUpdate.ViewModels
             EarSide isDeviceInDFUModeSide = _ConnectionHandler.GetConnectedDeviceInDFUModeSide();
             // With no device in DFU mode, the DFU-related parameters are dropped so the base
             // screen does not build content for sides that are no longer in that mode.
-            if (isDeviceInDFUModeSide == EarSide.Undefined)
+            if (isDeviceInDFUModeSide == EarSide.None)
             {
                 Context.Parameters.Remove("DeviceInDFUModeSide");
                 Context.Parameters.Remove("DeviceInDFUModeWithoutUpdateSide");
@@ -311,7 +311,7 @@ namespace CyveZo.Fuse2.HIFirmwareUpdate.ViewModels
             }
         }
 
-        private bool HasSideMismatch(EarSide side = EarSide.Binaural)
+        private bool HasSideMismatch(EarSide side = EarSide.Both)
         {
             bool hasSideMisMatch = false;
 

@@ -114,7 +114,7 @@ namespace CyveZo.Fuse2.HIFirmwareUpdate.ViewModels
             // "LostConnectionSide", so the parameter checks below must come after it.
             await UpdateFirmware().ConfigureAwait(false);
 
-            if (_FirmwareUpdateFailedSide != EarSide.NoSide)
+            if (_FirmwareUpdateFailedSide != EarSide.None)
             {
                 _Parameters.Add("FirmwareUpdateFailedSide", _FirmwareUpdateFailedSide);
             }
@@ -203,7 +203,7 @@ namespace CyveZo.Fuse2.HIFirmwareUpdate.ViewModels
 
                 AddUpdateInformationContents(itemsViewModel);
 
-                interactionContentsPerSide.Add(EarSide.BiNoSide, itemsViewModel);
+                interactionContentsPerSide.Add(EarSide.Both, itemsViewModel);
             }
         }
 
@@ -256,15 +256,15 @@ namespace CyveZo.Fuse2.HIFirmwareUpdate.ViewModels
                 CacheConnectedSide();
 
                 // 1. update the firmware for the side;
-                if (ConcernedSide == EarSide.BiNoSide)
+                if (ConcernedSide == EarSide.Both)
                 {
                     await DisplayProgressMessage(GetString(RuntimeStrings.UpdatingFirmwareBothSides));
                 }
-                else if (ConcernedSide == EarSide.LeftSide)
+                else if (ConcernedSide == EarSide.Left)
                 {
                     await DisplayProgressMessage(GetString(RuntimeStrings.UpdatingFirmwareLeftSide));
                 }
-                else if (ConcernedSide == EarSide.RightSide)
+                else if (ConcernedSide == EarSide.Right)
                 {
                     await DisplayProgressMessage(GetString(RuntimeStrings.UpdatingFirmwareRightSide));
                 }
@@ -272,7 +272,7 @@ namespace CyveZo.Fuse2.HIFirmwareUpdate.ViewModels
                 await UpdateFirmwareForSide(ConcernedSide).ConfigureAwait(false);
 
                 //client to handle disconnection on failed side
-                if (_FirmwareUpdateFailedSide != EarSide.NoSide)
+                if (_FirmwareUpdateFailedSide != EarSide.None)
                 {
                     await HandleConnectionForFailedSide(_FirmwareUpdateFailedSide).ConfigureAwait(false);
                 }
@@ -282,7 +282,7 @@ namespace CyveZo.Fuse2.HIFirmwareUpdate.ViewModels
                 // When nothing succeeded, the disconnecting and reconnecting progress steps are
                 // skipped. Adding 2 keeps the numbering aligned: the next message would show 5
                 // instead of 3.
-                if(firmwareUpdateSuccessSide != EarSide.NoSide)
+                if(firmwareUpdateSuccessSide != EarSide.None)
                 {
                     connectionForFinalProgrammingResult = await HandleConnectionAfterFirmwareUpdate().ConfigureAwait(false);
                     reconnectionResult = connectionForFinalProgrammingResult;
@@ -295,15 +295,15 @@ namespace CyveZo.Fuse2.HIFirmwareUpdate.ViewModels
                 }
 
                 // 3 Final programming of the new firmware for both sides must be done timely before boot.
-                var updatedAndConnectedSide = EarSide.NoSide;
-                updatedAndConnectedSide.IncludeIf(() => _ConnectionHandler.ConnectedSide.ContainsSide(EarSide.LeftSide) 
-                                               && firmwareUpdateSuccessSide.ContainsSide(EarSide.LeftSide), EarSide.LeftSide);
-                updatedAndConnectedSide.IncludeIf(() => _ConnectionHandler.ConnectedSide.ContainsSide(EarSide.RightSide) 
-                                               && firmwareUpdateSuccessSide.ContainsSide(EarSide.RightSide), EarSide.RightSide);
+                var updatedAndConnectedSide = EarSide.None;
+                updatedAndConnectedSide.IncludeIf(() => _ConnectionHandler.ConnectedSide.ContainsSide(EarSide.Left) 
+                                               && firmwareUpdateSuccessSide.ContainsSide(EarSide.Left), EarSide.Left);
+                updatedAndConnectedSide.IncludeIf(() => _ConnectionHandler.ConnectedSide.ContainsSide(EarSide.Right) 
+                                               && firmwareUpdateSuccessSide.ContainsSide(EarSide.Right), EarSide.Right);
 
                 // Final programming is skipped when every concerned side is still in DFU mode, as
                 // decided by IsFinalProgrammingNeeded.
-                if (updatedAndConnectedSide != EarSide.NoSide && IsFinalProgrammingNeeded())
+                if (updatedAndConnectedSide != EarSide.None && IsFinalProgrammingNeeded())
                 {
                     await DisplayProgressMessage(GetString(RuntimeStrings.FinalProgrammingAfterFirmwareUpdate));
 
@@ -389,14 +389,14 @@ namespace CyveZo.Fuse2.HIFirmwareUpdate.ViewModels
 
             try
             {
-                if (inDFUModeSide != EarSide.NoSide)
+                if (inDFUModeSide != EarSide.None)
                 {
                     CyveZoLogger.Instance.Log($"FirmwareUpdate:: Change connection for final programming after a major FW update. {inDFUModeSide} is in DFU mode", Category.Info);
 
                     _ConnectionHandler.SaveCurrentItems(inDFUModeSide);
                     // Both sides are disconnected before the DFU state is cleared and the
                     // reconnect is made.
-                    await _ConnectionHandler.DisconnectAsync(EarSide.BiNoSide, true, true, true).ConfigureAwait(false);
+                    await _ConnectionHandler.DisconnectAsync(EarSide.Both, true, true, true).ConfigureAwait(false);
 
                     _ConnectionHandler.ClearDFUModeSide(inDFUModeSide);
                     result = await _ConnectionHandler.ReconnectAsync(false);
@@ -430,11 +430,11 @@ namespace CyveZo.Fuse2.HIFirmwareUpdate.ViewModels
 
             try
             {
-                if (inDFUModeSide != EarSide.NoSide)
+                if (inDFUModeSide != EarSide.None)
                 {
                     CyveZoLogger.Instance.Log($"FirmwareUpdate:: Restore connection for final programming after a major FW update. {inDFUModeSide} is in DFU mode", Category.Info);
 
-                    await _ConnectionHandler.DisconnectAsync(EarSide.BiNoSide, true, true, true).ConfigureAwait(false);
+                    await _ConnectionHandler.DisconnectAsync(EarSide.Both, true, true, true).ConfigureAwait(false);
 
                     _ConnectionHandler.RestoreCurrentItems();
                     result = await _ConnectionHandler.ReconnectAsync(false, true);
@@ -479,7 +479,7 @@ namespace CyveZo.Fuse2.HIFirmwareUpdate.ViewModels
             var sideInDFU = _ConnectionHandler.GetConnectedDeviceInDFUModeSide();
             var concernedSideOutOfDFU = ConcernedSide.ReturnExcluding(sideInDFU);
 
-            if (concernedSideOutOfDFU == EarSide.NoSide)
+            if (concernedSideOutOfDFU == EarSide.None)
             {
                 CyveZoLogger.Instance.Log($"FirmwareUpdate:: Final Programming is not needed. Concerned side {ConcernedSide} - {sideInDFU} in DFU mode", Category.Info);
                 isProgrammingNeeded = false;
@@ -518,7 +518,7 @@ namespace CyveZo.Fuse2.HIFirmwareUpdate.ViewModels
             CyveZoLogger.Instance.Log($"FirmwareUpdate:: Handle connection after a FW update for failed {side} result={result}", Category.Info);
         }
 
-        private bool IsAnyConnectedDeviceInDFUMode => _ConnectionHandler.GetConnectedDeviceInDFUModeSide() != EarSide.NoSide;
+        private bool IsAnyConnectedDeviceInDFUMode => _ConnectionHandler.GetConnectedDeviceInDFUModeSide() != EarSide.None;
 
         private async Task UpdateFirmwareForSide(EarSide side)
         {
@@ -568,7 +568,7 @@ namespace CyveZo.Fuse2.HIFirmwareUpdate.ViewModels
 
             // Whatever side is still disconnected after the attempts is reported to the next
             // screen.
-            if (_ConnectionHandler.DisconnectedSide != EarSide.NoSide)
+            if (_ConnectionHandler.DisconnectedSide != EarSide.None)
             {
                 _Parameters.Add("LostConnectionSide", _ConnectionHandler.DisconnectedSide);
             }
@@ -616,7 +616,7 @@ namespace CyveZo.Fuse2.HIFirmwareUpdate.ViewModels
 
             // A binaural session with only one side connected is logged as a warning only. The
             // update still proceeds.
-            bool isILDwillBeLost = SessionHandler.IsBinaural && ConnectionHandler.ConnectedSide != EarSide.BiNoSide;
+            bool isILDwillBeLost = SessionHandler.IsBinaural && ConnectionHandler.ConnectedSide != EarSide.Both;
             if (isILDwillBeLost)
             {
                 CyveZoLogger.Instance.Log($"FirmwareUpdate:: A binaural session with {ConnectionHandler.ConnectedSide} connected before FW update", Category.Warn);
@@ -628,7 +628,7 @@ namespace CyveZo.Fuse2.HIFirmwareUpdate.ViewModels
             // Any side connected before the update but not now counts as a failed reconnect. Sides
             // that were not connected before are ignored.
             var notConnectedSide = _ConnectedSideBeforeFWUpdate.ReturnExcluding(ConnectionHandler.ConnectedSide);
-            bool isILDlost = notConnectedSide != EarSide.NoSide;
+            bool isILDlost = notConnectedSide != EarSide.None;
             if (isILDlost)
             {
                 CyveZoLogger.Instance.Log($"FirmwareUpdate:: {notConnectedSide} could not be reconnected", Category.Info);

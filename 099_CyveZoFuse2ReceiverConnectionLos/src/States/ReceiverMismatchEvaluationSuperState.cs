@@ -152,7 +152,7 @@ namespace CyveZo.Fuse2.ReceiverConnectionLost.States
             {
                 var receiverData = _DeviceInfos[side].ReceiverData;
                 var receiverType = receiverData?.CurrentReceiverData?.ReceiverType ?? ReceiverType.Undefined;
-                if (receiverType == ReceiverType.UniversalPower && receiverData.CurrentReceiverData.PowerLevel == CyveZo.XPlatform.HardwareExtensions.PowerLevel.Max)
+                if (receiverType == ReceiverType.UniversalPower && receiverData.CurrentReceiverData.PowerLevel == CyveZo.XPlatform.HardwareExtensions.PowerLevel.Full)
                 {
                     isIncompatible = product?.IsCrosTxSupported == true;
                 }

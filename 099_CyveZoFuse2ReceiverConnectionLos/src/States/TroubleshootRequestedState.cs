@@ -54,9 +54,9 @@ public class TroubleshootRequestedState : BaseViewState<IReceiverConnectionLostC
         {
             // A missing parameter or a null value counts as NoSide, so absent keys fall through to
             // the later branches.
-            EarSide simulateSide = parameters["SimulateSide"]?.GetValueAs<EarSide>() ?? EarSide.NoSide;
-            EarSide replaceRequestedSide = parameters["ReplaceRequestedSide"]?.GetValueAs<EarSide>() ?? EarSide.NoSide;
-            EarSide proceedSide = parameters["ProceedSide"]?.GetValueAs<EarSide>() ?? EarSide.NoSide;
+            EarSide simulateSide = parameters["SimulateSide"]?.GetValueAs<EarSide>() ?? EarSide.None;
+            EarSide replaceRequestedSide = parameters["ReplaceRequestedSide"]?.GetValueAs<EarSide>() ?? EarSide.None;
+            EarSide proceedSide = parameters["ProceedSide"]?.GetValueAs<EarSide>() ?? EarSide.None;
 
             // Checked before any side parameter, so these actions win even when side values are
             // also present.
@@ -84,19 +84,19 @@ public class TroubleshootRequestedState : BaseViewState<IReceiverConnectionLostC
                 await Context.RequestTermination();
                 await _ConnectionInvoker.BeginConnection();
             }
-            else if (proceedSide != EarSide.NoSide)
+            else if (proceedSide != EarSide.None)
             {
                 // Set before calling the base handler so that transition 1 is already true when it
                 // runs.
                 _ShouldContinue = true;
                 await base.OnExternalActionPerformed(parameters);
             }
-            else if (replaceRequestedSide != EarSide.NoSide)
+            else if (replaceRequestedSide != EarSide.None)
             {
                 await Context.RequestTermination();
                 await _ConnectionInvoker.BeginConnection();
             }
-            else if (simulateSide != EarSide.NoSide)
+            else if (simulateSide != EarSide.None)
             {
                 await Context.RequestTermination();
                 await _SystemStateService.ActivateFittingSession();

@@ -79,7 +79,7 @@ public class MismatchingMarieReceiversViewModel : ReceiverBaseViewModel, IMismat
         objectGroupItemsIleft.Orientation = ItemOrientation.Vertical;
         AddInteractionContents(objectGroupItemsIleft);
         // Registered under Bilateral, so it shows once for both ears rather than per side.
-        contentPerSide.Add(EarSide.Bilateral, objectGroupItemsIleft);
+        contentPerSide.Add(EarSide.Both, objectGroupItemsIleft);
         collection.Add(contentPerSide);
         return collection;
     }

@@ -61,7 +61,7 @@ public class MissingReceiverViewModel : ReceiverBaseViewModel, IMissingReceiverV
         IObjectItemsViewModel objectGroupItemsIleft = PresentationFactory.CreateObjectItemsViewModel();
         objectGroupItemsIleft.Orientation = ItemOrientation.Vertical;
         this.AddInteractionContents(objectGroupItemsIleft);
-        contentPerSide.Add(EarSide.Bilateral, objectGroupItemsIleft);
+        contentPerSide.Add(EarSide.Both, objectGroupItemsIleft);
         collection.Add(contentPerSide);
         return collection;
     }

@@ -90,7 +90,7 @@ namespace CyveZo.Fuse2.ReceiverConnectionLost.ViewModels
             IObjectItemsViewModel allContents = PresentationFactory.CreateObjectItemsViewModel();
             allContents.Orientation = ItemOrientation.Vertical;
             allContents.AddContent(bcTitleMessage);
-            bothSideInteractionContent.Add(EarSide.Binaural, allContents);
+            bothSideInteractionContent.Add(EarSide.Both, allContents);
             ret.Add(bothSideInteractionContent);
             return ret;
         }
@@ -465,7 +465,7 @@ namespace CyveZo.Fuse2.ReceiverConnectionLost.ViewModels
         /// </summary>
         private bool ReceiverTypeChangedToMaRIE(EarSide side)
         {
-            if (side == EarSide.Binaural)
+            if (side == EarSide.Both)
             {
                 return ReceiverTypeChangedToMaRIE(EarSide.Left) || ReceiverTypeChangedToMaRIE(EarSide.Right);
             }

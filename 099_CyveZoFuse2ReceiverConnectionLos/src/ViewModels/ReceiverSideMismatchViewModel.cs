@@ -117,7 +117,7 @@ namespace CyveZo.Fuse2.ReceiverConnectionLost.ViewModels
 
             AddInteractionContents(monauralItemsViewModel);
 
-            monauralContentPerSides.Add(EarSide.Bilateral, monauralItemsViewModel);
+            monauralContentPerSides.Add(EarSide.Both, monauralItemsViewModel);
             collection.Add(monauralContentPerSides);
 
             return collection;

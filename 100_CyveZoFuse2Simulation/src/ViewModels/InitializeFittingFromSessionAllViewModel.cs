@@ -97,7 +97,7 @@ namespace CyveZo.Fuse2.Simulation.ViewModels
             // DFS is cleared before the session's DFS is applied so that no stale data is left
             // behind.
             await this._DFSHandler.ClearDFS(newActiveProductSide);
-            await this._DFSHandler.UseDFSFromSession(initializeFittingFromSessionSide, EarSide.Undefined);
+            await this._DFSHandler.UseDFSFromSession(initializeFittingFromSessionSide, EarSide.None);
             // DFS features are processed for both sides combined, so every side touched above gets
             // processed.
             await this._ProgramsHandler.ProcessDFSFeatures(newActiveProductSide.ReturnIncluding(initializeFittingFromSessionSide), true);

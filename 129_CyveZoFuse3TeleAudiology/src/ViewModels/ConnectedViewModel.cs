@@ -1303,7 +1303,7 @@ namespace CyveZo.Fuse3.TeleAudiology.ViewModels
                 // and swallowed, so session teardown continues.
                 if (_ConnectionHandler.IsConnected == true)
                 {
-                    await _ConnectionHandler.DisconnectAsync(EarSide.All, true, true, ischarging).ConfigureAwait(false);
+                    await _ConnectionHandler.DisconnectAsync(EarSide.Both, true, true, ischarging).ConfigureAwait(false);
                 }
             }
             catch (Exception ex)
@@ -1431,7 +1431,7 @@ namespace CyveZo.Fuse3.TeleAudiology.ViewModels
                         Context.Parameters.Add("IsRebootDevices", true);
                     }
 
-                    await _ConnectionHandler.DisconnectAsync(EarSide.All, true, true, true, awaitReboot).ConfigureAwait(false);
+                    await _ConnectionHandler.DisconnectAsync(EarSide.Both, true, true, true, awaitReboot).ConfigureAwait(false);
                 }
                 else
                 {

@@ -364,11 +364,11 @@ namespace CyveZo.Fuse2.JALLERIX.ViewModels
             await this.ClearSessionForInvalidAudiogramSide().ConfigureAwait(true);
 
             // With a valid fitted product left, listeners are told the audiogram changed.
-            // EarSide.Undefined is passed as the side. Otherwise the launch pad is requested
+            // EarSide.None is passed as the side. Otherwise the launch pad is requested
             // instead.
             if (sessionHandler.HasValidFittedProduct())
             {
-                _EventAggregator.GetEvent<SessionAudiogramChangedEvent>().Publish(new EventArgs<EarSide>(EarSide.Undefined));
+                _EventAggregator.GetEvent<SessionAudiogramChangedEvent>().Publish(new EventArgs<EarSide>(EarSide.None));
             }
             else
             {
@@ -390,7 +390,7 @@ namespace CyveZo.Fuse2.JALLERIX.ViewModels
             // reported as missing.
             EarSide missingEar = fittingAPIConnection.GetMissingAudiogramMinimumPointsSide(Minimum_Audiogram_Points);
 
-            if (missingEar != EarSide.Undefined)
+            if (missingEar != EarSide.None)
             {
                 task = sessionHandler.RemoveFittingForSideAsync(missingEar);
             }

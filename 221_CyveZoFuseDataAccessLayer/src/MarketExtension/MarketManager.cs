@@ -135,7 +135,7 @@ namespace CyveZo.Fuse.DataAccessLayer.MarketExtension
                 product = new Product(mkproduct.ID);
                 product.DisplayMode = mkproduct.DisplayMode;
                 // Only AllModes products start visible.
-                product.IsVisible = mkproduct.DisplayMode == ProductSelectionDisplayMode.AllModes;
+                product.IsVisible = mkproduct.DisplayMode == ProductSelectionDisplayMode.Visible;
                 product.FamilyName = family.Name;
                 product.ProductName = mkproduct.Name;
                 product.IsPrivateLabel = isPL;
@@ -211,7 +211,7 @@ namespace CyveZo.Fuse.DataAccessLayer.MarketExtension
 
                         // ProductFlowOnly products enter the master list but never a family's
                         // product list.
-                        if (newProduct.DisplayMode != ProductSelectionDisplayMode.ProductFlowOnly
+                        if (newProduct.DisplayMode != ProductSelectionDisplayMode.DisplayOnConnect
                             && !productFamily.Products.Exists(p => p.ProductID == newProduct.ProductID))
                         {
                             productFamily.Products.Add(newProduct);
@@ -251,7 +251,7 @@ namespace CyveZo.Fuse.DataAccessLayer.MarketExtension
                     {
                         Product newProduct = MarketManager.AddMarketProductToMasterCatalog(ref catalog, product, family);
 
-                        if (newProduct.DisplayMode != ProductSelectionDisplayMode.ProductFlowOnly
+                        if (newProduct.DisplayMode != ProductSelectionDisplayMode.DisplayOnConnect
                             && !productFamily.Products.Exists(p => p.ProductID == newProduct.ProductID))
                         {
                             productFamily.Products.Add(newProduct);

@@ -133,7 +133,7 @@ namespace CyveZo.Fuse.DeviceAccessLayer.InfoSpaceService
            actualProgramCount = 0;
            accessoryProgramCount = 0;
 
-           if (side != EarSide.Binaural && side != EarSide.None)
+           if (side != EarSide.BOTH_EARS && side != EarSide.NO_EARS)
            {
                AlgoInfoSpaceStorage infoSpaceStorage = AlgoInfoSpace.GetStorage(side);
                if (infoSpaceStorage != null)
@@ -214,7 +214,7 @@ namespace CyveZo.Fuse.DeviceAccessLayer.InfoSpaceService
        public static void InitializeNewStorage(EarSide side)
        {
            // Only single ears get storage. None and Binaural are ignored.
-           if (side != EarSide.None && side != EarSide.Binaural)
+           if (side != EarSide.NO_EARS && side != EarSide.BOTH_EARS)
            {
                // generate a big enough blank byte buffer to store all the data
                byte[] itemData = new byte[4096];
@@ -237,7 +237,7 @@ namespace CyveZo.Fuse.DeviceAccessLayer.InfoSpaceService
            AlgoInfoSpaceStorage algoInfoSpaceStorage = null;
            try
            {
-               if (side != EarSide.None || side != EarSide.Binaural)
+               if (side != EarSide.NO_EARS || side != EarSide.BOTH_EARS)
                {
                    if (_Repository.ContainsKey(side))
                    {

@@ -425,7 +425,7 @@ namespace CyveZo.Fuse.DeviceAccessLayer.InfoSpaceService
         /// </summary>
         public static void SetRealEarMeasurementsData(string serialNumber, RealEarMeasurementData data, RemDataType dataType)
         {
-            if (dataType == RemDataType.None)
+            if (dataType == RemDataType.Undefined)
                 return;
 
             CurveStorageHelper cHelper = null;
@@ -435,7 +435,7 @@ namespace CyveZo.Fuse.DeviceAccessLayer.InfoSpaceService
                 if (storage != null)
                 {
                     // Recd selects the RECD slot, and every other single type selects REUG.
-                    RemDataStorage remDataStorage = (dataType == RemDataType.Recd) ? storage.RECD : storage.REUG;
+                    RemDataStorage remDataStorage = (dataType == RemDataType.RECD) ? storage.RECD : storage.REUG;
 
                     if (remDataStorage == null)
                         remDataStorage = new RemDataStorage();
@@ -470,7 +470,7 @@ namespace CyveZo.Fuse.DeviceAccessLayer.InfoSpaceService
         /// </summary>
         public static RealEarMeasurementData GetRealEarMeasurementsData(string serialNumber, RemDataType dataType)
         {
-            if (dataType == RemDataType.None)
+            if (dataType == RemDataType.Undefined)
                 return null;
 
             RealEarMeasurementData remData = null;
@@ -480,9 +480,9 @@ namespace CyveZo.Fuse.DeviceAccessLayer.InfoSpaceService
                 var storage = GetStorage(serialNumber);
                 if (storage != null)
                 {
-                    RemDataStorage remDataStorage = (dataType == RemDataType.Recd) ? storage.RECD : storage.REUG;
+                    RemDataStorage remDataStorage = (dataType == RemDataType.RECD) ? storage.RECD : storage.REUG;
 
-                    if (remDataStorage != null && remDataStorage.Side != EarSide.None)
+                    if (remDataStorage != null && remDataStorage.Side != EarSide.NO_EARS)
                     {
                         cHelper = new CurveStorageHelper();                        
                         remData = new RealEarMeasurementData(remDataStorage.Side, remDataStorage.DataType);

@@ -190,13 +190,13 @@ namespace CyveZo.Fuse.DeviceAccessLayer.InfoSpaceService
 
         /// <summary>
         /// The comparison ignores case, so "right" and "Right" both match. Any other value, or a
-        /// value that is not a string, gives EarSide.None.
+        /// value that is not a string, gives EarSide.NO_EARS.
         /// </summary>
         public static EarSide GetSide(this IRatatoskProduct instrument)
         {
-            if (instrument == null) return EarSide.None;
+            if (instrument == null) return EarSide.NO_EARS;
 
-            EarSide side = EarSide.None;
+            EarSide side = EarSide.NO_EARS;
 
             try
             {
@@ -206,9 +206,9 @@ namespace CyveZo.Fuse.DeviceAccessLayer.InfoSpaceService
                 {
                     var value = sideObj as string;
                     if (value != null && value.ToUpper() == "RIGHT")
-                        side = EarSide.Right;
+                        side = EarSide.RIGHT_EAR;
                     else if (value != null && value.ToUpper() == "LEFT")
-                        side = EarSide.Left;
+                        side = EarSide.LEFT_EAR;
                 }
             }
             catch (Exception e)

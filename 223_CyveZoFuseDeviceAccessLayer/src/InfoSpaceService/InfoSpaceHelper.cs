@@ -34,7 +34,7 @@ namespace CyveZo.Fuse.DeviceAccessLayer.InfoSpaceService
 
             // Only a single ear can be stored, so Both and None are rejected before any work is
             // done.
-            if (side == EarSide.Both || side == EarSide.None) return null;
+            if (side == EarSide.BOTH_EARS || side == EarSide.NO_EARS) return null;
 
             CurveStorageHelper curveStorageHelper = new CurveStorageHelper();
 
@@ -97,7 +97,7 @@ namespace CyveZo.Fuse.DeviceAccessLayer.InfoSpaceService
 
                                 // wihout masked curves there is no need to merge them
                                 if (mclCurve != null)
-                                    mclCurve.Type = CurveTypes.MostComfortable;
+                                    mclCurve.Type = CurveTypes.MCL;
 
                                 break;
                                 #endregion

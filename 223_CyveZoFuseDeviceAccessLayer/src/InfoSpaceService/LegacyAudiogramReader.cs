@@ -26,7 +26,7 @@ namespace CyveZo.Fuse.DeviceAccessLayer.InfoSpaceService
         private SysCurve _LDL = null;
         private SysCurve _MCL = null;
 
-        private EarSide _Side = EarSide.None;
+        private EarSide _Side = EarSide.NO_EARS;
 
         #endregion
 
@@ -198,7 +198,7 @@ namespace CyveZo.Fuse.DeviceAccessLayer.InfoSpaceService
                 if (curves != null && curves.Count() > 0)
                 {
                     _MCL = curves[0].ToSysCurve();
-                    _MCL.Type = CurveTypes.MostComfortable;
+                    _MCL.Type = CurveTypes.MCL;
                     RefineSysCurves(ref _MCL);
                 }
             }

@@ -123,7 +123,7 @@ namespace CyveZo.Fuse.DeviceAccessLayer.InfoSpaceService
                 SysCurve InSituAC = GetSysCurve(storageAudiogram.InSituAirConduction);
                 if (InSituAC != null)
                 {
-                    InSituAC.Type = CurveTypes.InSituAC;
+                    InSituAC.Type = CurveTypes.InSituAirConduction;
                     audiogram.SetInSituACCurve(InSituAC);
                 }
             }
@@ -133,7 +133,7 @@ namespace CyveZo.Fuse.DeviceAccessLayer.InfoSpaceService
                 SysCurve MCL = GetSysCurve(storageAudiogram.MCL);
                 if (MCL != null)
                 {
-                    MCL.Type = CurveTypes.MostComfortable;
+                    MCL.Type = CurveTypes.MCL;
                     audiogram.MostComfortable = MCL;
                 }
             }
@@ -143,7 +143,7 @@ namespace CyveZo.Fuse.DeviceAccessLayer.InfoSpaceService
                 SysCurve LDL = GetSysCurve(storageAudiogram.LDL);
                 if (LDL != null)
                 {
-                    LDL.Type = CurveTypes.LoudnessDiscomfort;
+                    LDL.Type = CurveTypes.LDL;
                     audiogram.SetConventionalLDLCurve(LDL);
                 }
             }

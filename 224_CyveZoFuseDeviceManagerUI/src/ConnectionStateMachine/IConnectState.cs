@@ -104,17 +104,17 @@ namespace CyveZo.Fuse.DeviceManager.UI.ConnectionStateMachine
         /// <summary>
         /// Intialize the connection warning state
         /// </summary>
-        protected virtual void InitializeWarning(WarningStates connectionState, CyveZo.Fuse.Common.EarSide side = CyveZo.Fuse.Common.EarSide.Undefined)
+        protected virtual void InitializeWarning(WarningStates connectionState, CyveZo.Fuse.Common.EarSide side = CyveZo.Fuse.Common.EarSide.NO_EARS)
         {
             // Without a warning view model or state machine the warning is silently not set up, so
             // the caller still switches view but shows stale values.
             if (ConnectionWarningViewModel != null && this.StateMachine != null)
             {
                 ConnectionWarningViewModel.Side = side;
-                ConnectionWarningViewModel.RightProductPicturePath = this.StateMachine.GetProductImage(CyveZo.Fuse.Common.EarSide.Right);
-                ConnectionWarningViewModel.LeftProductPicturePath = this.StateMachine.GetProductImage(CyveZo.Fuse.Common.EarSide.Left);
-                ConnectionWarningViewModel.RightProductName = this.StateMachine.GetProductName(CyveZo.Fuse.Common.EarSide.Right);
-                ConnectionWarningViewModel.LeftProductName = this.StateMachine.GetProductName(CyveZo.Fuse.Common.EarSide.Left);
+                ConnectionWarningViewModel.RightProductPicturePath = this.StateMachine.GetProductImage(CyveZo.Fuse.Common.EarSide.RIGHT_EAR);
+                ConnectionWarningViewModel.LeftProductPicturePath = this.StateMachine.GetProductImage(CyveZo.Fuse.Common.EarSide.LEFT_EAR);
+                ConnectionWarningViewModel.RightProductName = this.StateMachine.GetProductName(CyveZo.Fuse.Common.EarSide.RIGHT_EAR);
+                ConnectionWarningViewModel.LeftProductName = this.StateMachine.GetProductName(CyveZo.Fuse.Common.EarSide.LEFT_EAR);
                 // WarningState is set last, after both sides' images and names, so anything
                 // reacting to it sees complete product data.
                 ConnectionWarningViewModel.WarningState = connectionState;
@@ -135,7 +135,7 @@ namespace CyveZo.Fuse.DeviceManager.UI.ConnectionStateMachine
                 if (this.StateMachine != null && this.StateMachine.IsInExpressFitMode)
                 {
                     // In express fit mode both sides are removed, whichever side failed.
-                    FrameworkController.RemoveFittingForSide(CyveZo.Fuse.Common.EarSide.Both, true);
+                    FrameworkController.RemoveFittingForSide(CyveZo.Fuse.Common.EarSide.BOTH_EARS, true);
                 }
                 else
                 {
@@ -148,11 +148,11 @@ namespace CyveZo.Fuse.DeviceManager.UI.ConnectionStateMachine
                         // The device is cleared in the manager and in the view model so the dialog
                         // no longer shows the lost side as connected.
                         FrameworkController.DeviceManager.ClearDevice(disconnectedSide);
-                        if(disconnectedSide == CyveZo.Fuse.Common.EarSide.Right)
+                        if(disconnectedSide == CyveZo.Fuse.Common.EarSide.RIGHT_EAR)
                         {
                             ConnectionViewModel.RightDevice = null;
                         }
-                        else if (disconnectedSide == CyveZo.Fuse.Common.EarSide.Left)
+                        else if (disconnectedSide == CyveZo.Fuse.Common.EarSide.LEFT_EAR)
                         {
                             ConnectionViewModel.LeftDevice = null;
                         }
@@ -163,7 +163,7 @@ namespace CyveZo.Fuse.DeviceManager.UI.ConnectionStateMachine
                 // dialog stays open to handle the missing side.
                 if (defaultNextState == ConnectionStates.CloseDialog)
                 {
-                    FrameworkController.UpdateCanConnect(CyveZo.Fuse.Common.EarSide.Both);
+                    FrameworkController.UpdateCanConnect(CyveZo.Fuse.Common.EarSide.BOTH_EARS);
                 }
             }
             return defaultNextState;

@@ -105,13 +105,13 @@ namespace CyveZo.Fuse.DeviceManager.UI.ConnectionStateMachine
 
         #region Error flags
 
-        internal EarSide LostConnectionSide { get; set; } = EarSide.None;
+        internal EarSide LostConnectionSide { get; set; } = EarSide.NO_EARS;
 
-        internal EarSide ReconnectingSide { get; set; } = EarSide.None;
+        internal EarSide ReconnectingSide { get; set; } = EarSide.NO_EARS;
 
-        internal EarSide DeviceCorruptSide { get; set; } = EarSide.None;
+        internal EarSide DeviceCorruptSide { get; set; } = EarSide.NO_EARS;
 
-        private EarSide _ReadDeviceNeededSide = EarSide.None;
+        private EarSide _ReadDeviceNeededSide = EarSide.NO_EARS;
         internal EarSide ReadDeviceNeededSide
         {
             get { return _ReadDeviceNeededSide; }
@@ -126,43 +126,43 @@ namespace CyveZo.Fuse.DeviceManager.UI.ConnectionStateMachine
             }
         }
 
-        internal EarSide InitialFitNeededSide { get; set; } = EarSide.None;
+        internal EarSide InitialFitNeededSide { get; set; } = EarSide.NO_EARS;
 
-        internal EarSide SaveNeededSide { get; set; } = EarSide.None;
+        internal EarSide SaveNeededSide { get; set; } = EarSide.NO_EARS;
 
-        internal EarSide TempProductsNeededSide { get; set; } = EarSide.None;
+        internal EarSide TempProductsNeededSide { get; set; } = EarSide.NO_EARS;
 
-        internal EarSide TempProductsNeededToSide { get; set; } = EarSide.None;
+        internal EarSide TempProductsNeededToSide { get; set; } = EarSide.NO_EARS;
 
-        internal EarSide BinauralToMonauralNeededSide { get; set; } = EarSide.None;
+        internal EarSide BinauralToMonauralNeededSide { get; set; } = EarSide.NO_EARS;
 
-        internal EarSide WrongSerialSide { get; set; } = EarSide.None;
+        internal EarSide WrongSerialSide { get; set; } = EarSide.NO_EARS;
 
-        internal EarSide UseConnectedSide { get; set; } = EarSide.None;
+        internal EarSide UseConnectedSide { get; set; } = EarSide.NO_EARS;
 
-        internal EarSide SimulatingOneSide { get; set; } = EarSide.None;
+        internal EarSide SimulatingOneSide { get; set; } = EarSide.NO_EARS;
 
-        internal EarSide ReconfigureCheckSide { get; set; } = EarSide.None;
+        internal EarSide ReconfigureCheckSide { get; set; } = EarSide.NO_EARS;
 
-        internal EarSide ReconfigurationNeededSide { get; set; } = EarSide.None;
+        internal EarSide ReconfigurationNeededSide { get; set; } = EarSide.NO_EARS;
 
-        internal EarSide DeviceDifferentSide { get; set; } = EarSide.None;
+        internal EarSide DeviceDifferentSide { get; set; } = EarSide.NO_EARS;
 
-        internal EarSide FilterSide { get; set; } = EarSide.None;
+        internal EarSide FilterSide { get; set; } = EarSide.NO_EARS;
 
-        internal EarSide ReplaceWirelessSide { get; set; } = EarSide.None;
+        internal EarSide ReplaceWirelessSide { get; set; } = EarSide.NO_EARS;
 
-        internal EarSide UseDeviceAudiogramSide { get; set; } = EarSide.None;
+        internal EarSide UseDeviceAudiogramSide { get; set; } = EarSide.NO_EARS;
 
-        internal EarSide RecalculateGainSide { get; set; } = EarSide.None;
+        internal EarSide RecalculateGainSide { get; set; } = EarSide.NO_EARS;
 
-        internal EarSide DateMismatchUseSessionSide { get; set; } = EarSide.None;
+        internal EarSide DateMismatchUseSessionSide { get; set; } = EarSide.NO_EARS;
 
-        internal EarSide MissingTelDAISide { get; set; } = EarSide.None;
+        internal EarSide MissingTelDAISide { get; set; } = EarSide.NO_EARS;
 
-        internal EarSide MonauralToBinauralSide { get; set; } = EarSide.None;
+        internal EarSide MonauralToBinauralSide { get; set; } = EarSide.NO_EARS;
 
-        internal EarSide ClientDataMismatchSide { get; set; } = EarSide.None;
+        internal EarSide ClientDataMismatchSide { get; set; } = EarSide.NO_EARS;
 
         internal bool SetZeroDbAudiogram { get; set; } = false;
 
@@ -188,9 +188,9 @@ namespace CyveZo.Fuse.DeviceManager.UI.ConnectionStateMachine
 
         internal bool ResetToFactoryStart { get; set; } = false;
 
-        public EarSide RestoreSide { get; set; } = EarSide.None;
+        public EarSide RestoreSide { get; set; } = EarSide.NO_EARS;
 
-        public EarSide FirmwareCorruptedSide { get; set; } = EarSide.None;
+        public EarSide FirmwareCorruptedSide { get; set; } = EarSide.NO_EARS;
 
         public ReadStates ExplicitReadState { get; set; } = ReadStates.Unknown;
         #endregion Error flags
@@ -243,7 +243,7 @@ namespace CyveZo.Fuse.DeviceManager.UI.ConnectionStateMachine
                 {
                     case ConnectionWindowState.NewClient:
                         SetProductsToActiveProducts();
-                        if (_Session.IsOneSideConnectedOneSideSimulated(EarSide.Both))
+                        if (_Session.IsOneSideConnectedOneSideSimulated(EarSide.BOTH_EARS))
                         {
                             ReconnectingSide = EarSideExtentions.GetCombinedSide(ReconnectingSide, _Session.GetDisconnectedSide());
                         }
@@ -304,11 +304,11 @@ namespace CyveZo.Fuse.DeviceManager.UI.ConnectionStateMachine
             // A side that is already connected is not simulated, so its product is cleared. When
             // neither side is left to simulate, the dialog closes.
             EarSide connectedSide = _Session.GetConnectedSide();
-            if (connectedSide.ContainsSide(EarSide.Right))
+            if (connectedSide.ContainsSide(EarSide.RIGHT_EAR))
             {
                 rightProduct = null;
             }
-            if (connectedSide.ContainsSide(EarSide.Left))
+            if (connectedSide.ContainsSide(EarSide.LEFT_EAR))
             {
                 leftProduct = null;
             }
@@ -355,7 +355,7 @@ namespace CyveZo.Fuse.DeviceManager.UI.ConnectionStateMachine
                 // A loss recorded in LostConnectionSide while an operation was running takes
                 // priority over the requested event. This check runs only when a lost-connection
                 // state is not already showing, so the lost screen is not entered twice.
-                if (LostConnectionSide != EarSide.None && ConnectionState != ConnectionStates.LostConnection && ConnectionState != ConnectionStates.LostConnectionExpressFit)
+                if (LostConnectionSide != EarSide.NO_EARS && ConnectionState != ConnectionStates.LostConnection && ConnectionState != ConnectionStates.LostConnectionExpressFit)
                 {
                     _ConnectionViewModel.ClearProgressData();
                     if (IsInExpressFitMode)
@@ -499,7 +499,7 @@ namespace CyveZo.Fuse.DeviceManager.UI.ConnectionStateMachine
         {
             Support.Logger.NLogMethodEnd("Connection");
             // Temporary products are cleared for both ears before closing, whatever the result.
-            _Session.ClearTempProducts(EarSide.Both);
+            _Session.ClearTempProducts(EarSide.BOTH_EARS);
             FrameworkController.VerifyConnectionState();
             if (_CloseCommand.CanExecute(connectionWindowResults))
             {
@@ -541,21 +541,21 @@ namespace CyveZo.Fuse.DeviceManager.UI.ConnectionStateMachine
             {
                 if (this.RightProduct == null || this.LeftProduct == null)
                 {
-                    EarSide remove = EarSide.None;
+                    EarSide remove = EarSide.NO_EARS;
                     if (this.RightProduct == null && this.LeftProduct == null)
                     {
-                        remove = EarSide.Both;
+                        remove = EarSide.BOTH_EARS;
                         Logger.LogData("ConnectionStateMachine.ValidateSessionProductsBeforeTransfer: both selected products are missing; Invalid state");
                     }
                     else if (this.RightProduct == null)
                     {
-                        remove = EarSide.Right;
+                        remove = EarSide.RIGHT_EAR;
                     }
                     else if (this.LeftProduct == null)
                     {
-                        remove = EarSide.Left;
+                        remove = EarSide.LEFT_EAR;
                     }
-                    if (remove != EarSide.None)
+                    if (remove != EarSide.NO_EARS)
                     {
                         this.FrameworkController.RemoveFittingForSide(remove, true);
                     }
@@ -578,15 +578,15 @@ namespace CyveZo.Fuse.DeviceManager.UI.ConnectionStateMachine
                 {
                     bool rightSame = false;
                     bool leftSame = false;
-                    EarSide remove = EarSide.None;
+                    EarSide remove = EarSide.NO_EARS;
                     if (this.RightProduct == null && this.LeftProduct == null)
                     {
-                        remove = EarSide.Both;
+                        remove = EarSide.BOTH_EARS;
                         Logger.LogData("ConnectionStateMachine.SameProductOneRemoved: both selected products are missing; Invalid state");
                     }
                     else if (this.RightProduct == null)
                     {
-                        remove = EarSide.Right;
+                        remove = EarSide.RIGHT_EAR;
                         if (this._Session.ActiveProductLeft.GetDeviceName() == this.LeftProduct.GetDeviceName())
                         {
                             leftSame = true;
@@ -594,7 +594,7 @@ namespace CyveZo.Fuse.DeviceManager.UI.ConnectionStateMachine
                     }
                     else if (this.LeftProduct == null)
                     {
-                        remove = EarSide.Left;
+                        remove = EarSide.LEFT_EAR;
                         if (this._Session.ActiveProductRight.GetDeviceName() == this.RightProduct.GetDeviceName())
                         {
                             rightSame = true;
@@ -617,25 +617,25 @@ namespace CyveZo.Fuse.DeviceManager.UI.ConnectionStateMachine
         /// </summary>
         internal void ResetProperties()
         {
-            this.DeviceCorruptSide = EarSide.None;
-            this.ReadDeviceNeededSide = EarSide.None;
-            this.InitialFitNeededSide = EarSide.None;
-            this.SaveNeededSide = EarSide.None;
-            this.TempProductsNeededSide = EarSide.None;
-            this.TempProductsNeededToSide = EarSide.None;
-            this.BinauralToMonauralNeededSide = EarSide.None;
-            this.UseConnectedSide = EarSide.None;
-            this.SimulatingOneSide = EarSide.None;
-            this.ReconfigureCheckSide = EarSide.None;
-            this.ReconfigurationNeededSide = EarSide.None;
-            this.WrongSerialSide = EarSide.None;
-            this.DeviceDifferentSide = EarSide.None;
-            this.FilterSide = EarSide.None;
-            this.ReplaceWirelessSide = EarSide.None;
-            this.UseDeviceAudiogramSide = EarSide.None;
-            this.DateMismatchUseSessionSide = EarSide.None;
-            this.MissingTelDAISide = EarSide.None;
-            this.ClientDataMismatchSide = EarSide.None;
+            this.DeviceCorruptSide = EarSide.NO_EARS;
+            this.ReadDeviceNeededSide = EarSide.NO_EARS;
+            this.InitialFitNeededSide = EarSide.NO_EARS;
+            this.SaveNeededSide = EarSide.NO_EARS;
+            this.TempProductsNeededSide = EarSide.NO_EARS;
+            this.TempProductsNeededToSide = EarSide.NO_EARS;
+            this.BinauralToMonauralNeededSide = EarSide.NO_EARS;
+            this.UseConnectedSide = EarSide.NO_EARS;
+            this.SimulatingOneSide = EarSide.NO_EARS;
+            this.ReconfigureCheckSide = EarSide.NO_EARS;
+            this.ReconfigurationNeededSide = EarSide.NO_EARS;
+            this.WrongSerialSide = EarSide.NO_EARS;
+            this.DeviceDifferentSide = EarSide.NO_EARS;
+            this.FilterSide = EarSide.NO_EARS;
+            this.ReplaceWirelessSide = EarSide.NO_EARS;
+            this.UseDeviceAudiogramSide = EarSide.NO_EARS;
+            this.DateMismatchUseSessionSide = EarSide.NO_EARS;
+            this.MissingTelDAISide = EarSide.NO_EARS;
+            this.ClientDataMismatchSide = EarSide.NO_EARS;
             this.SetZeroDbAudiogram = false;
             this.IsReconfiguring = false;
             this.IsReconfigurationCompleted = false;
@@ -646,20 +646,20 @@ namespace CyveZo.Fuse.DeviceManager.UI.ConnectionStateMachine
             this.ShowSatisfyCompletion = false;
             this.ShowAccessoryMismatch = false;
             this.FirstFit = false;
-            this.RecalculateGainSide = EarSide.None;
-            this.MonauralToBinauralSide = EarSide.None;
+            this.RecalculateGainSide = EarSide.NO_EARS;
+            this.MonauralToBinauralSide = EarSide.NO_EARS;
             this.InsituStart = false;
             this.ResetToFactoryStart = false;
-            this.FirmwareCorruptedSide = EarSide.None;
-            this.RestoreSide = EarSide.None;
+            this.FirmwareCorruptedSide = EarSide.NO_EARS;
+            this.RestoreSide = EarSide.NO_EARS;
 
             this._ConnectionViewModel.Reset();
             // Detected devices are cleared only for sides that are not connected. This happens
             // outside Detect mode and only when no reconnect is pending. For example, with Right
             // connected, only Left is cleared.
             if (this.InitialState != ConnectionWindowState.Detect &&
-                       this.LostConnectionSide == EarSide.None &&
-                       this.ReconnectingSide == EarSide.None)
+                       this.LostConnectionSide == EarSide.NO_EARS &&
+                       this.ReconnectingSide == EarSide.NO_EARS)
             {
                 this.FrameworkController.DeviceManager.ClearDevice(EarSide.Both.GetFilteredSide(_Session.GetConnectedSide()));
             }
@@ -694,33 +694,33 @@ namespace CyveZo.Fuse.DeviceManager.UI.ConnectionStateMachine
         {
             // Only a single side with a product updates the view. Both, None or a null product are
             // ignored.
-            if (side != EarSide.Both && side != EarSide.None && product != null)
+            if (side != EarSide.BOTH_EARS && side != EarSide.NO_EARS && product != null)
             {
-                if (side == EarSide.Left)
+                if (side == EarSide.LEFT_EAR)
                 {
                     _ConnectionViewModel.LeftProduct = product;
                     _ConnectionViewModel.LeftFittingRange = ChartingHelper.CreatePointCollectionFromFittingRangeValues((product.IsOpenDevice) ? product.OpenFittingRangeValues : product.ClosedFittingRangeValues);
-                    _ConnectionViewModel.LeftACCurve = ChartingHelper.CreateSeriesPointsBasedOnSysCurve(_Session.Audiograms[EarSide.Left].AirConduction, true);
+                    _ConnectionViewModel.LeftACCurve = ChartingHelper.CreateSeriesPointsBasedOnSysCurve(_Session.Audiograms[EarSide.LEFT_EAR].AirConduction, true);
                 }
                 else
                 {
                     _ConnectionViewModel.RightProduct = product;
                     _ConnectionViewModel.RightFittingRange = ChartingHelper.CreatePointCollectionFromFittingRangeValues((product.IsOpenDevice) ? product.OpenFittingRangeValues : product.ClosedFittingRangeValues);
-                    _ConnectionViewModel.RightACCurve = ChartingHelper.CreateSeriesPointsBasedOnSysCurve(_Session.Audiograms[EarSide.Right].AirConduction, true);
+                    _ConnectionViewModel.RightACCurve = ChartingHelper.CreateSeriesPointsBasedOnSysCurve(_Session.Audiograms[EarSide.RIGHT_EAR].AirConduction, true);
                 }
             }
         }
 
         internal EarSide GetDetectedSide()
         {
-            EarSide detectedSide = EarSide.None;
+            EarSide detectedSide = EarSide.NO_EARS;
             if (RightDevice != null)
             {
-                detectedSide = detectedSide.GetCombinedSide(EarSide.Right);
+                detectedSide = detectedSide.GetCombinedSide(EarSide.RIGHT_EAR);
             }
             if (LeftDevice != null)
             {
-                detectedSide = detectedSide.GetCombinedSide(EarSide.Left);
+                detectedSide = detectedSide.GetCombinedSide(EarSide.LEFT_EAR);
             }
             return detectedSide;
         }
@@ -728,11 +728,11 @@ namespace CyveZo.Fuse.DeviceManager.UI.ConnectionStateMachine
         internal DetectedDeviceInformation? GetDetectedDevice(EarSide side)
         {
             DetectedDeviceInformation? info = null;
-            if (side == EarSide.Right)
+            if (side == EarSide.RIGHT_EAR)
             {
                 info = this.RightDevice;
             }
-            else if (side == EarSide.Left)
+            else if (side == EarSide.LEFT_EAR)
             {
                 info = this.LeftDevice;
             }
@@ -770,17 +770,17 @@ namespace CyveZo.Fuse.DeviceManager.UI.ConnectionStateMachine
                         // products are used. A save is requested only if the session can load from
                         // the host, and every side saved in this call shares the same UtcNow
                         // timestamp.
-                        TempProductsNeededSide = TempProductsNeededSide.GetCombinedSide(EarSide.Right);
+                        TempProductsNeededSide = TempProductsNeededSide.GetCombinedSide(EarSide.RIGHT_EAR);
                         _ConnectionViewModel.RightReconfigureProduct = null;
                         if (canSaveDevice)
                         {
                             _Session.TimestampSave = now;
-                            SaveNeededSide = SaveNeededSide.GetCombinedSide(EarSide.Right);
+                            SaveNeededSide = SaveNeededSide.GetCombinedSide(EarSide.RIGHT_EAR);
                         }
                     }
                     else
                     {
-                        ReconfigurationNeededSide = ReconfigurationNeededSide.GetCombinedSide(EarSide.Right);
+                        ReconfigurationNeededSide = ReconfigurationNeededSide.GetCombinedSide(EarSide.RIGHT_EAR);
                     }
                 }
                 if (_ConnectionViewModel.LeftReconfigureProduct != null && _Session.LeftProductActivated == true)
@@ -794,17 +794,17 @@ namespace CyveZo.Fuse.DeviceManager.UI.ConnectionStateMachine
                     }
                     else if (reconfiguredProduct.ProductID == LeftProduct.ProductID)
                     {
-                        TempProductsNeededSide = TempProductsNeededSide.GetCombinedSide(EarSide.Left);
+                        TempProductsNeededSide = TempProductsNeededSide.GetCombinedSide(EarSide.LEFT_EAR);
                         _ConnectionViewModel.LeftReconfigureProduct = null;
                         if (canSaveDevice)
                         {
                             _Session.TimestampSave = now;
-                            SaveNeededSide = SaveNeededSide.GetCombinedSide(EarSide.Left);
+                            SaveNeededSide = SaveNeededSide.GetCombinedSide(EarSide.LEFT_EAR);
                         }
                     }
                     else
                     {
-                        ReconfigurationNeededSide = ReconfigurationNeededSide.GetCombinedSide(EarSide.Left);
+                        ReconfigurationNeededSide = ReconfigurationNeededSide.GetCombinedSide(EarSide.LEFT_EAR);
                     }
                 }
                 if (performedReconfigure)
@@ -826,7 +826,7 @@ namespace CyveZo.Fuse.DeviceManager.UI.ConnectionStateMachine
                         // check here to see if the settings are different and reconfigure
                         if (reconfiguredProduct.ProductID != this.RightProduct.ProductID)
                         {
-                            ReconfigurationNeededSide = ReconfigurationNeededSide.GetCombinedSide(EarSide.Right);
+                            ReconfigurationNeededSide = ReconfigurationNeededSide.GetCombinedSide(EarSide.RIGHT_EAR);
 
                             _ConnectionViewModel.SetProducts(reconfiguredProduct, null, false);
                         }
@@ -835,18 +835,18 @@ namespace CyveZo.Fuse.DeviceManager.UI.ConnectionStateMachine
                     {
                         if (reconfiguredProduct.ProductID != _Session.ActiveProductRight.ProductStore.ProductID)
                         {
-                            TempProductsNeededSide = TempProductsNeededSide.GetCombinedSide(EarSide.Right);
+                            TempProductsNeededSide = TempProductsNeededSide.GetCombinedSide(EarSide.RIGHT_EAR);
                             _ConnectionViewModel.RightReconfigureProduct = null;
                             if (canSaveDevice)
                             {
                                 _Session.TimestampSave = now;
-                                SaveNeededSide = SaveNeededSide.GetCombinedSide(EarSide.Right);
+                                SaveNeededSide = SaveNeededSide.GetCombinedSide(EarSide.RIGHT_EAR);
                             }
                         }
                     }
                     else
                     {
-                        ReconfigurationNeededSide = ReconfigurationNeededSide.GetCombinedSide(EarSide.Right);
+                        ReconfigurationNeededSide = ReconfigurationNeededSide.GetCombinedSide(EarSide.RIGHT_EAR);
                     }
                 }
 
@@ -861,7 +861,7 @@ namespace CyveZo.Fuse.DeviceManager.UI.ConnectionStateMachine
                         // check here to see if the settings are different and reconfigure
                         if (reconfiguredProduct.ProductID != this.LeftProduct.ProductID)
                         {
-                            ReconfigurationNeededSide = ReconfigurationNeededSide.GetCombinedSide(EarSide.Left);
+                            ReconfigurationNeededSide = ReconfigurationNeededSide.GetCombinedSide(EarSide.LEFT_EAR);
                             _ConnectionViewModel.SetProducts(null, reconfiguredProduct, false);
                         }
                     }
@@ -869,18 +869,18 @@ namespace CyveZo.Fuse.DeviceManager.UI.ConnectionStateMachine
                     {
                         if (reconfiguredProduct.ProductID != _Session.ActiveProductLeft.ProductStore.ProductID)
                         {
-                            TempProductsNeededSide = TempProductsNeededSide.GetCombinedSide(EarSide.Left);
+                            TempProductsNeededSide = TempProductsNeededSide.GetCombinedSide(EarSide.LEFT_EAR);
                             _ConnectionViewModel.LeftReconfigureProduct = null;
                             if (canSaveDevice)
                             {
                                 _Session.TimestampSave = now;
-                                SaveNeededSide = SaveNeededSide.GetCombinedSide(EarSide.Left);
+                                SaveNeededSide = SaveNeededSide.GetCombinedSide(EarSide.LEFT_EAR);
                             }
                         }
                     }
                     else
                     {
-                        ReconfigurationNeededSide = ReconfigurationNeededSide.GetCombinedSide(EarSide.Left);
+                        ReconfigurationNeededSide = ReconfigurationNeededSide.GetCombinedSide(EarSide.LEFT_EAR);
                     }
                 }
                 #endregion Left Side
@@ -896,14 +896,14 @@ namespace CyveZo.Fuse.DeviceManager.UI.ConnectionStateMachine
             string imagePath = string.Empty;
             if (_ConnectionViewModel != null)
             {
-                if (side == EarSide.Right)
+                if (side == EarSide.RIGHT_EAR)
                 {
                     if (_ConnectionViewModel.RightProduct != null)
                     {
                         imagePath = _ConnectionViewModel.RightProduct.MainPicturePath;
                     }
                 }
-                else if (side == EarSide.Left)
+                else if (side == EarSide.LEFT_EAR)
                 {
                     if (_ConnectionViewModel.LeftProduct != null)
                     {
@@ -915,7 +915,7 @@ namespace CyveZo.Fuse.DeviceManager.UI.ConnectionStateMachine
             {
                 if (imagePath == null || imagePath.Equals(string.Empty))
                 {
-                    if (side == EarSide.Right)
+                    if (side == EarSide.RIGHT_EAR)
                     {
                         if ((_Session.ActiveProductRight != null) &&
                             (_Session.ActiveProductRight.ProductStore != null))
@@ -923,7 +923,7 @@ namespace CyveZo.Fuse.DeviceManager.UI.ConnectionStateMachine
                             imagePath = _Session.ActiveProductRight.ProductStore.MainPicturePath;
                         }
                     }
-                    else if (side == EarSide.Left)
+                    else if (side == EarSide.LEFT_EAR)
                     {
                         if ((_Session.ActiveProductLeft != null) &&
                             (_Session.ActiveProductLeft.ProductStore != null))
@@ -941,14 +941,14 @@ namespace CyveZo.Fuse.DeviceManager.UI.ConnectionStateMachine
             string name = string.Empty;
             if (_ConnectionViewModel != null)
             {
-                if (side == EarSide.Right)
+                if (side == EarSide.RIGHT_EAR)
                 {
                     if (_ConnectionViewModel.RightProduct != null)
                     {
                         name = _ConnectionViewModel.RightProduct.ProductName;
                     }
                 }
-                else if (side == EarSide.Left)
+                else if (side == EarSide.LEFT_EAR)
                 {
                     if (_ConnectionViewModel.LeftProduct != null)
                     {
@@ -960,7 +960,7 @@ namespace CyveZo.Fuse.DeviceManager.UI.ConnectionStateMachine
             {
                 if (name == null || name.Equals(string.Empty))
                 {
-                    if (side == EarSide.Right)
+                    if (side == EarSide.RIGHT_EAR)
                     {
                         if ((_Session.ActiveProductRight != null) &&
                             (_Session.ActiveProductRight.ProductStore != null))
@@ -968,7 +968,7 @@ namespace CyveZo.Fuse.DeviceManager.UI.ConnectionStateMachine
                             name = _Session.ActiveProductRight.ProductStore.ProductName;
                         }
                     }
-                    else if (side == EarSide.Left)
+                    else if (side == EarSide.LEFT_EAR)
                     {
                         if ((_Session.ActiveProductLeft != null) &&
                             (_Session.ActiveProductLeft.ProductStore != null))
@@ -983,7 +983,7 @@ namespace CyveZo.Fuse.DeviceManager.UI.ConnectionStateMachine
 
         internal bool HasLostConnection()
         {
-            return LostConnectionSide != EarSide.None;
+            return LostConnectionSide != EarSide.NO_EARS;
         }
 
         /// <summary>
@@ -992,29 +992,29 @@ namespace CyveZo.Fuse.DeviceManager.UI.ConnectionStateMachine
         /// </summary>
         internal EarSide GetPinValidationSide()
         {
-            EarSide side = EarSide.None;
+            EarSide side = EarSide.NO_EARS;
             if (_Session.IsPinValidRight == false)
             {
-                side = side.GetCombinedSide(EarSide.Right);
+                side = side.GetCombinedSide(EarSide.RIGHT_EAR);
             }
             if (_Session.IsPinValidLeft == false)
             {
-                side = side.GetCombinedSide(EarSide.Left);
+                side = side.GetCombinedSide(EarSide.LEFT_EAR);
             }
             if (this.FrameworkController != null && this.FrameworkController.DeviceManager != null)
             {
-                if (side.ContainsSide(EarSide.Right))
+                if (side.ContainsSide(EarSide.RIGHT_EAR))
                 {
                     if (this.FrameworkController.DeviceManager.RightFullDetectedDevice == null)
                     {
-                        side = side.GetFilteredSide(EarSide.Right);
+                        side = side.GetFilteredSide(EarSide.RIGHT_EAR);
                     }
                 }
-                if (side.ContainsSide(EarSide.Left))
+                if (side.ContainsSide(EarSide.LEFT_EAR))
                 {
                     if (this.FrameworkController.DeviceManager.LeftFullDetectedDevice == null)
                     {
-                        side = side.GetFilteredSide(EarSide.Left);
+                        side = side.GetFilteredSide(EarSide.LEFT_EAR);
                     }
                 }
             }

@@ -40,7 +40,7 @@ namespace CyveZo.Fuse.DeviceManager.UI.Models
         /// <summary>
         /// Leaves the option blank: no ear side, no label, disabled and unchecked.
         /// </summary>
-        public DFSSelection() : this(EarSide.None, null, false, false)
+        public DFSSelection() : this(EarSide.NO_EARS, null, false, false)
         { }
         public DFSSelection(EarSide earSide, ObjectName earSideText, bool isEnabled, bool isChecked)
         {

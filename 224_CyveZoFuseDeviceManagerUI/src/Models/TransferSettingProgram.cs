@@ -315,8 +315,8 @@ namespace CyveZo.Fuse.DeviceManager.UI.Models
 				return result;
 
 			//get the mpo source and target curves
-			var sourceMPOCurve = sourceProgram.DisplayMaxMPO.GetCurveByType(CurveTypes.MPOCurve);
-			var targetMPOCurve = targetProgram.DisplayMaxMPO.GetCurveByType(CurveTypes.MPOCurve);
+			var sourceMPOCurve = sourceProgram.DisplayMaxMPO.GetCurveByType(CurveTypes.MPO);
+			var targetMPOCurve = targetProgram.DisplayMaxMPO.GetCurveByType(CurveTypes.MPO);
 
 			if (sourceMPOCurve == null || targetMPOCurve == null)
 				return result;

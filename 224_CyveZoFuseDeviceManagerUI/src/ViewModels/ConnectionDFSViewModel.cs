@@ -24,8 +24,8 @@ namespace CyveZo.Fuse.DeviceManager.UI.ViewModels
     public class ConnectionDFSViewModel : ConnectionBaseViewModel
     {
         private readonly ISession _Session;
-        private EarSide _CurrentSide = EarSide.None;
-        private EarSide _CalibrationSide = EarSide.None;
+        private EarSide _CurrentSide = EarSide.NO_EARS;
+        private EarSide _CalibrationSide = EarSide.NO_EARS;
         private Dictionary<EarSide, int> _CalibrationFailureCount = new Dictionary<EarSide, int>(); // dictionary key = side, value = failure count
         private Queue<EarSide> _CalibrationQueue = new Queue<EarSide>();
         private bool _IsStoppping = false;
@@ -51,22 +51,22 @@ namespace CyveZo.Fuse.DeviceManager.UI.ViewModels
         {
             AddStrings(typeof(RunTimeStringIDs));
             CalibrationSides = new ObservableCollection<DFSSelection>();
-            CalibrationSides.Add(new DFSSelection(EarSide.Both, GetString(RunTimeStringIDs.BothEars), true, true));
-            CalibrationSides.Add(new DFSSelection(EarSide.Right, GetString(RunTimeStringIDs.RightEar), true));
-            CalibrationSides.Add(new DFSSelection(EarSide.Left, GetString(RunTimeStringIDs.LeftEar), true));
+            CalibrationSides.Add(new DFSSelection(EarSide.BOTH_EARS, GetString(RunTimeStringIDs.BothEars), true, true));
+            CalibrationSides.Add(new DFSSelection(EarSide.RIGHT_EAR, GetString(RunTimeStringIDs.RightEar), true));
+            CalibrationSides.Add(new DFSSelection(EarSide.LEFT_EAR, GetString(RunTimeStringIDs.LeftEar), true));
         }
         private void InitializeDesignFields()
         {
             AddStrings(typeof(DesignTimeStringIDs));
-            SetStatus(EarSide.Right, ConnectionProgressStates.Waiting);
-            SetStatus(EarSide.Left, ConnectionProgressStates.Error);
+            SetStatus(EarSide.RIGHT_EAR, ConnectionProgressStates.Waiting);
+            SetStatus(EarSide.LEFT_EAR, ConnectionProgressStates.Error);
             ProgressViewModel.Progress = 0;
             IsDfsCalibrating = false;
             
             CalibrationSides = new ObservableCollection<DFSSelection>();
-            CalibrationSides.Add(new DFSSelection(EarSide.Both, DesignTimeStringIDs.BothEars.Item2, true, true));
-            CalibrationSides.Add(new DFSSelection(EarSide.Right, DesignTimeStringIDs.RightEar.Item2, true));
-            CalibrationSides.Add(new DFSSelection(EarSide.Left, DesignTimeStringIDs.LeftEar.Item2, true));
+            CalibrationSides.Add(new DFSSelection(EarSide.BOTH_EARS, DesignTimeStringIDs.BothEars.Item2, true, true));
+            CalibrationSides.Add(new DFSSelection(EarSide.RIGHT_EAR, DesignTimeStringIDs.RightEar.Item2, true));
+            CalibrationSides.Add(new DFSSelection(EarSide.LEFT_EAR, DesignTimeStringIDs.LeftEar.Item2, true));
 
             // A flat sample curve for the designer only, at 30 on the right and 50 on the left so
             // the two charts can be told apart.
@@ -210,7 +210,7 @@ namespace CyveZo.Fuse.DeviceManager.UI.ViewModels
         {
             if (d != null && d is ConnectionDFSViewModel)
             {
-                ((ConnectionDFSViewModel)d).UpdateMute(EarSide.Right);
+                ((ConnectionDFSViewModel)d).UpdateMute(EarSide.RIGHT_EAR);
             }
         }
 
@@ -234,7 +234,7 @@ namespace CyveZo.Fuse.DeviceManager.UI.ViewModels
         {
             if (d != null && d is ConnectionDFSViewModel)
             {
-                ((ConnectionDFSViewModel)d).UpdateMute(EarSide.Left);
+                ((ConnectionDFSViewModel)d).UpdateMute(EarSide.LEFT_EAR);
             }
         }
 
@@ -466,7 +466,7 @@ namespace CyveZo.Fuse.DeviceManager.UI.ViewModels
             if (!IsDfsCalibrating)
             {
                 bool? unifiedMuteValue = null;
-                if (_Session.ActiveProductRight != null && side.ContainsSide(EarSide.Right))
+                if (_Session.ActiveProductRight != null && side.ContainsSide(EarSide.RIGHT_EAR))
                 {
                     // The instrument is written only when it differs, so values that came from the
                     // instrument's own PropertyChanged are not sent back to it.
@@ -476,7 +476,7 @@ namespace CyveZo.Fuse.DeviceManager.UI.ViewModels
                     }
                     unifiedMuteValue = IsRightMuted;
                 }
-                if (_Session.ActiveProductLeft != null && side.ContainsSide(EarSide.Left))
+                if (_Session.ActiveProductLeft != null && side.ContainsSide(EarSide.LEFT_EAR))
                 {
                     if (_Session.ActiveProductLeft.Mute != IsLeftMuted)
                     {
@@ -527,7 +527,7 @@ namespace CyveZo.Fuse.DeviceManager.UI.ViewModels
             IsCanceled = true;           
             //Resets logging enabling property when calibration is re-run.
             ExecuteDFSLogging(_Session.IsDFSLogEnabled);
-            SetStatus(EarSide.Both, ConnectionProgressStates.Waiting);
+            SetStatus(EarSide.BOTH_EARS, ConnectionProgressStates.Waiting);
             RightDFSCurve = new SeriesPoints();
             LeftDFSCurve = new SeriesPoints();
             if (ProgressViewModel != null)
@@ -585,21 +585,21 @@ namespace CyveZo.Fuse.DeviceManager.UI.ViewModels
             // Failure counts start at zero for each connected side only. Counts therefore persist
             // across retries within one dialog session, but not across preparations.
             _CalibrationFailureCount.Clear();
-            if (connectedSide.ContainsSide(EarSide.Right))
+            if (connectedSide.ContainsSide(EarSide.RIGHT_EAR))
             {
-                UpdateMsgCurve(EarSide.Right);
-                _CalibrationFailureCount.Add(EarSide.Right, 0);
+                UpdateMsgCurve(EarSide.RIGHT_EAR);
+                _CalibrationFailureCount.Add(EarSide.RIGHT_EAR, 0);
             }
-            if (connectedSide.ContainsSide(EarSide.Left))
+            if (connectedSide.ContainsSide(EarSide.LEFT_EAR))
             {
-                UpdateMsgCurve(EarSide.Left);
-                _CalibrationFailureCount.Add(EarSide.Left, 0);
+                UpdateMsgCurve(EarSide.LEFT_EAR);
+                _CalibrationFailureCount.Add(EarSide.LEFT_EAR, 0);
             }
             EarSide side = StateMachine.FrameworkController.NeedDfsCalibrationSide;
 
             // The side requested by the framework controller is used only if it is actually
             // connected. Otherwise the selection falls back to whatever is connected.
-            if (side == EarSide.None ||
+            if (side == EarSide.NO_EARS ||
                     !connectedSide.ContainsSide(side))
                 side = connectedSide;
 
@@ -645,10 +645,10 @@ namespace CyveZo.Fuse.DeviceManager.UI.ViewModels
             DFSSelection selection = GetCalibrationSide();
             if (selection != null)
             {
-                if (selection.EarSide.ContainsSide(EarSide.Right))
-                    _CalibrationQueue.Enqueue(EarSide.Right);
-                if (selection.EarSide.ContainsSide(EarSide.Left))
-                    _CalibrationQueue.Enqueue(EarSide.Left);
+                if (selection.EarSide.ContainsSide(EarSide.RIGHT_EAR))
+                    _CalibrationQueue.Enqueue(EarSide.RIGHT_EAR);
+                if (selection.EarSide.ContainsSide(EarSide.LEFT_EAR))
+                    _CalibrationQueue.Enqueue(EarSide.LEFT_EAR);
             }
 
             _CalibrationSide = selection.EarSide;
@@ -726,11 +726,11 @@ namespace CyveZo.Fuse.DeviceManager.UI.ViewModels
         }
         private void SetStatus(EarSide side, ConnectionProgressStates state)
         {
-            if (side.ContainsSide(EarSide.Right))
+            if (side.ContainsSide(EarSide.RIGHT_EAR))
             {
                 RightCalibrateState = state;
             }
-            if (side.ContainsSide(EarSide.Left))
+            if (side.ContainsSide(EarSide.LEFT_EAR))
             {
                 LeftCalibrateState = state;
             }
@@ -760,14 +760,14 @@ namespace CyveZo.Fuse.DeviceManager.UI.ViewModels
         /// </summary>
         private void SetCalibrationIsChecked(EarSide earSide, bool isChecked)
         {
-            if (CalibrationSides != null && earSide != EarSide.None)
+            if (CalibrationSides != null && earSide != EarSide.NO_EARS)
             {
                 // Both cannot be selected with only one instrument present. It is narrowed to that
                 // instrument's side, preferring Right.
-                if (earSide == EarSide.Both)
+                if (earSide == EarSide.BOTH_EARS)
                 {
                     if (_Session.ActiveProductRight == null || _Session.ActiveProductLeft == null)
-                        earSide = (_Session.ActiveProductRight != null) ? EarSide.Right : EarSide.Left;
+                        earSide = (_Session.ActiveProductRight != null) ? EarSide.RIGHT_EAR : EarSide.LEFT_EAR;
                 }
 
                 foreach (DFSSelection item in CalibrationSides)
@@ -788,7 +788,7 @@ namespace CyveZo.Fuse.DeviceManager.UI.ViewModels
         /// </summary>
         private void UpdateMsgCurve(EarSide side)
         {
-            if (side != EarSide.None && side != EarSide.None)
+            if (side != EarSide.NO_EARS && side != EarSide.NO_EARS)
             {
                 IActiveProduct activeProduct = _Session.GetActiveProduct(side);
                 if (activeProduct != null)
@@ -796,7 +796,7 @@ namespace CyveZo.Fuse.DeviceManager.UI.ViewModels
                     SysCurve msgCurve = activeProduct.GetMsgCurve();
                     if (msgCurve != null)
                     {
-                        if (side == EarSide.Right)
+                        if (side == EarSide.RIGHT_EAR)
                         {
                             RightDFSCurve = ChartingHelper.CreateSeriesPointsBasedOnSysCurve(msgCurve, true, DrawingAlignment.None);
                             RightCalibrateState = ConnectionProgressStates.Good;
@@ -809,7 +809,7 @@ namespace CyveZo.Fuse.DeviceManager.UI.ViewModels
                     }
                     else
                     {
-                        if (side == EarSide.Right)
+                        if (side == EarSide.RIGHT_EAR)
                         {
                             RightCalibrateState = ConnectionProgressStates.Waiting;
                         }
@@ -843,11 +843,11 @@ namespace CyveZo.Fuse.DeviceManager.UI.ViewModels
         private void UpdateChartIsEnabledState()
         {
             EarSide connectedSide = _Session.GetConnectedSide();
-            if (connectedSide.ContainsSide(EarSide.Right))
+            if (connectedSide.ContainsSide(EarSide.RIGHT_EAR))
                 this.IsRightChartEnabled = true;
             else
                 this.IsRightChartEnabled = false;
-            if (connectedSide.ContainsSide(EarSide.Left))
+            if (connectedSide.ContainsSide(EarSide.LEFT_EAR))
                 this.IsLeftChartEnabled = true;
             else
                 this.IsLeftChartEnabled = false;
@@ -967,25 +967,25 @@ namespace CyveZo.Fuse.DeviceManager.UI.ViewModels
         {
             if (e.PropertyName == "Mute")
             {
-                UpdateMute(sender as IActiveProduct,EarSide.Right);
+                UpdateMute(sender as IActiveProduct,EarSide.RIGHT_EAR);
             }
         }
         private void ActiveProductLeft_PropertyChanged(object sender, PropertyChangedEventArgs e)
         {
             if (e.PropertyName == "Mute")
             {
-                UpdateMute(sender as IActiveProduct, EarSide.Left);
+                UpdateMute(sender as IActiveProduct, EarSide.LEFT_EAR);
             }
         }
         void UpdateMute(IActiveProduct activeProduct, EarSide side)
         {
             if (activeProduct != null)
             {
-                if (side.ContainsSide(EarSide.Right))
+                if (side.ContainsSide(EarSide.RIGHT_EAR))
                 {
                     IsRightMuted = activeProduct.Mute;
                 }
-                if (side.ContainsSide(EarSide.Left))
+                if (side.ContainsSide(EarSide.LEFT_EAR))
                 {
                     IsLeftMuted = activeProduct.Mute;
                 }

@@ -1044,7 +1044,7 @@ namespace CyveZo.Fuse.DeviceManager.UI.ViewModels
             if (ConnectionDFSViewModel != null && ConnectionDFSViewModel.IsInExpressMode && ConnectionDFSViewModel.IsCanceled)
             {
                 // delete all fittings if the cancel button is pressed during DFS in express mode
-                StateMachine.FrameworkController.RemoveFittingForSide(EarSide.Both, true);
+                StateMachine.FrameworkController.RemoveFittingForSide(EarSide.BOTH_EARS, true);
             }
 
             // Each child is disposed and then cleared, so the bound dependency property no longer

@@ -140,7 +140,7 @@ namespace CyveZo.Fuse.DeviceManager.UI.ViewModels
         private void InitializeDesignFields()
         {
             AddStrings(typeof(DesignTimeStringIDs));
-            FocusEar = EarSide.Right;
+            FocusEar = EarSide.RIGHT_EAR;
             IsMessageSuppressed = true;
             IsBasic = false;
             ShowBassResetWarning = true;
@@ -182,11 +182,11 @@ namespace CyveZo.Fuse.DeviceManager.UI.ViewModels
         /// </summary>
         internal void SetUpDirectionalityProps()
         {
-            FocusEar = EarSide.Right;
+            FocusEar = EarSide.RIGHT_EAR;
 
-            // The warning shows when the combined needed side is anything other than EarSide.None,
+            // The warning shows when the combined needed side is anything other than EarSide.NO_EARS,
             // meaning at least one side's Program 1 will be reset.
-            if (StateMachine != null && StateMachine.TempProductsNeededSide.GetCombinedSide(StateMachine.TempProductsNeededToSide) != EarSide.None)
+            if (StateMachine != null && StateMachine.TempProductsNeededSide.GetCombinedSide(StateMachine.TempProductsNeededToSide) != EarSide.NO_EARS)
                 ShowBassResetWarning = true;
 
         }

@@ -41,11 +41,11 @@ namespace CyveZo.Fuse.DeviceManager.UI.ViewModels
                     return RightConnectionMonauralToBinauralViewModel.IsConfirmed ||
                            LeftConnectionMonauralToBinauralViewModel.IsConfirmed;
                 }
-                else if (EarSideVisible == EarSide.Left)
+                else if (EarSideVisible == EarSide.LEFT_EAR)
                 {
                     return LeftConnectionMonauralToBinauralViewModel.IsConfirmed;
                 }
-                else if (EarSideVisible == EarSide.Right)
+                else if (EarSideVisible == EarSide.RIGHT_EAR)
                 {
                     return RightConnectionMonauralToBinauralViewModel.IsConfirmed;
                 }
@@ -82,7 +82,7 @@ namespace CyveZo.Fuse.DeviceManager.UI.ViewModels
         #region ctors and dtor
 
         public ConnectionMonauralToBinauralManagerViewModel()
-            : this(null, null, null, EarSide.None)
+            : this(null, null, null, EarSide.NO_EARS)
         {
         }
 
@@ -99,18 +99,18 @@ namespace CyveZo.Fuse.DeviceManager.UI.ViewModels
             
             // A side view model is created only for a side contained in EarSideVisible. The Stop
             // and SearchAgain commands are shared with it.
-            if (EarSideExtentions.ContainsSide(EarSideVisible, EarSide.Right))
+            if (EarSideExtentions.ContainsSide(EarSideVisible, EarSide.RIGHT_EAR))
             {
                 RightConnectionMonauralToBinauralViewModel =
                     new ConnectionMonauralToBinauralViewModel(session, stringService, connectionStateMachine,
-                        EarSide.Right, SearchAgainCommand, StopCommand);
+                        EarSide.RIGHT_EAR, SearchAgainCommand, StopCommand);
             }
             
-            if (EarSideExtentions.ContainsSide(EarSideVisible, EarSide.Left))
+            if (EarSideExtentions.ContainsSide(EarSideVisible, EarSide.LEFT_EAR))
             {
                 LeftConnectionMonauralToBinauralViewModel =
                     new ConnectionMonauralToBinauralViewModel(session, stringService, connectionStateMachine,
-                        EarSide.Left, SearchAgainCommand, StopCommand);
+                        EarSide.LEFT_EAR, SearchAgainCommand, StopCommand);
             }
 
             // Confirmation changes are watched only when both sides exist, since keeping them
@@ -216,11 +216,11 @@ namespace CyveZo.Fuse.DeviceManager.UI.ViewModels
         /// </summary>
         internal DetectedDeviceInformation? GetSelectedDevice(EarSide side)
         {
-            if (side == EarSide.Right)
+            if (side == EarSide.RIGHT_EAR)
             {
                 return RightConnectionMonauralToBinauralViewModel.GetSelectedDevice();
             }
-            if (side == EarSide.Left)
+            if (side == EarSide.LEFT_EAR)
             {
                 return LeftConnectionMonauralToBinauralViewModel.GetSelectedDevice();
             }
@@ -250,7 +250,7 @@ namespace CyveZo.Fuse.DeviceManager.UI.ViewModels
                         string serial = GetSerial(cm);
                         if (serial != string.Empty)
                         {
-                            if (side == EarSide.Right)
+                            if (side == EarSide.RIGHT_EAR)
                             {
                                 if (serial == GetSerial(LeftConnectionMonauralToBinauralViewModel) ||
                                     cm.IsConfirmed == false)
@@ -262,7 +262,7 @@ namespace CyveZo.Fuse.DeviceManager.UI.ViewModels
                                     _IsSelecting = false;
                                 }
                             }
-                            if (side == EarSide.Left)
+                            if (side == EarSide.LEFT_EAR)
                             {
                                 if (serial == GetSerial(RightConnectionMonauralToBinauralViewModel) ||
                                     cm.IsConfirmed == false)

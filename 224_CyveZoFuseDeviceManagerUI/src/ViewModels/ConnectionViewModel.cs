@@ -189,7 +189,7 @@ namespace CyveZo.Fuse.DeviceManager.UI.ViewModels
         }
 
         // this variable holds the side that is requested for detection
-        private EarSide _DetectSide = EarSide.Both; 
+        private EarSide _DetectSide = EarSide.BOTH_EARS; 
         private IntPtr HWND_BROADCAST = new IntPtr(0xffff);
         uint L_RETURN = (uint)Win32.RegisterWindowMessage(LEGACY_RETURN);
         private const string LEGACY_RETURN = "LEGACY_RETURN";
@@ -472,7 +472,7 @@ namespace CyveZo.Fuse.DeviceManager.UI.ViewModels
             get
             {
                 // An unset value reads as None.
-                return this.GetValue(MonauralToBinauralVisibleProperty) as EarSide? ?? EarSide.None;
+                return this.GetValue(MonauralToBinauralVisibleProperty) as EarSide? ?? EarSide.NO_EARS;
             }
 
             set
@@ -707,7 +707,7 @@ namespace CyveZo.Fuse.DeviceManager.UI.ViewModels
         public void Reset()
         {
             this.ClearViewModels();
-            this.RemoveSide(EarSide.Both);
+            this.RemoveSide(EarSide.BOTH_EARS);
         }
 
         private bool CanBack()
@@ -804,17 +804,17 @@ namespace CyveZo.Fuse.DeviceManager.UI.ViewModels
             // Both result sides are cleared first and then built up per ear. For example,
             // Right=Instrument and Left=Database reads the right device and uses session data for
             // the left.
-            this.IsReadNeededSide = EarSide.None;
-            this.StateMachine.DateMismatchUseSessionSide = EarSide.None;
+            this.IsReadNeededSide = EarSide.NO_EARS;
+            this.StateMachine.DateMismatchUseSessionSide = EarSide.NO_EARS;
             if (this.RightConnectionFittingDataMismatchViewModel != null)
             {
                 if (this.RightConnectionFittingDataMismatchViewModel.FittingDataMismatchState == FittingDataMismatchStates.Instrument)
                 {
-                    this.IsReadNeededSide = this.IsReadNeededSide.GetCombinedSide(EarSide.Right);
+                    this.IsReadNeededSide = this.IsReadNeededSide.GetCombinedSide(EarSide.RIGHT_EAR);
                 }
                 else if (this.RightConnectionFittingDataMismatchViewModel.FittingDataMismatchState == FittingDataMismatchStates.Database)
                 {
-                    this.StateMachine.DateMismatchUseSessionSide = this.StateMachine.DateMismatchUseSessionSide.GetCombinedSide(EarSide.Right);
+                    this.StateMachine.DateMismatchUseSessionSide = this.StateMachine.DateMismatchUseSessionSide.GetCombinedSide(EarSide.RIGHT_EAR);
                 }
             }
 
@@ -822,11 +822,11 @@ namespace CyveZo.Fuse.DeviceManager.UI.ViewModels
             {
                 if (this.LeftConnectionFittingDataMismatchViewModel.FittingDataMismatchState == FittingDataMismatchStates.Instrument)
                 {
-                    this.IsReadNeededSide = this.IsReadNeededSide.GetCombinedSide(EarSide.Left);
+                    this.IsReadNeededSide = this.IsReadNeededSide.GetCombinedSide(EarSide.LEFT_EAR);
                 }
                 else if (this.LeftConnectionFittingDataMismatchViewModel.FittingDataMismatchState == FittingDataMismatchStates.Database)
                 {
-                    this.StateMachine.DateMismatchUseSessionSide = this.StateMachine.DateMismatchUseSessionSide.GetCombinedSide(EarSide.Left);
+                    this.StateMachine.DateMismatchUseSessionSide = this.StateMachine.DateMismatchUseSessionSide.GetCombinedSide(EarSide.LEFT_EAR);
                 }
             }
 
@@ -838,18 +838,18 @@ namespace CyveZo.Fuse.DeviceManager.UI.ViewModels
         {
             this.ConnectionMonauralToBinauralManagerViewModel.StopDetectingDevices();
             EarSide earSideVisible = this.ConnectionMonauralToBinauralManagerViewModel.EarSideVisible;
-            if (earSideVisible.ContainsSide(EarSide.Left) && this.ConnectionMonauralToBinauralManagerViewModel.LeftConnectionMonauralToBinauralViewModel.IsConfirmed)
+            if (earSideVisible.ContainsSide(EarSide.LEFT_EAR) && this.ConnectionMonauralToBinauralManagerViewModel.LeftConnectionMonauralToBinauralViewModel.IsConfirmed)
             {
-                this.LeftDevice = this.ConnectionMonauralToBinauralManagerViewModel.GetSelectedDevice(EarSide.Left);
+                this.LeftDevice = this.ConnectionMonauralToBinauralManagerViewModel.GetSelectedDevice(EarSide.LEFT_EAR);
             }
 
-            if (earSideVisible.ContainsSide(EarSide.Right) && this.ConnectionMonauralToBinauralManagerViewModel.RightConnectionMonauralToBinauralViewModel.IsConfirmed)
+            if (earSideVisible.ContainsSide(EarSide.RIGHT_EAR) && this.ConnectionMonauralToBinauralManagerViewModel.RightConnectionMonauralToBinauralViewModel.IsConfirmed)
             {
-                this.RightDevice = this.ConnectionMonauralToBinauralManagerViewModel.GetSelectedDevice(EarSide.Right);
+                this.RightDevice = this.ConnectionMonauralToBinauralManagerViewModel.GetSelectedDevice(EarSide.RIGHT_EAR);
             }
 
             this.ClearMonauralToBinaural();
-            this.SetProductsFromDetected(EarSide.Both);
+            this.SetProductsFromDetected(EarSide.BOTH_EARS);
             this.StateMachine.SetNextState(ConnectionStateEvents.DevicesDetected);
         }
 
@@ -866,7 +866,7 @@ namespace CyveZo.Fuse.DeviceManager.UI.ViewModels
                 // and only one ear is shown.
                 if (this._Session.IsBinaural)
                 {
-                    if (this.ConnectionUseConnectedViewModel.EarSideVisible == EarSide.Both)
+                    if (this.ConnectionUseConnectedViewModel.EarSideVisible == EarSide.BOTH_EARS)
                     {
                         this._Session.IsCompModeSelected = false;
                     }
@@ -898,7 +898,7 @@ namespace CyveZo.Fuse.DeviceManager.UI.ViewModels
                 // With Database chosen, no transfer side means the session data is used as is; a
                 // transfer side copies it to the instrument.
                 case FittingDataCorruptedStates.Database:
-                    if (this.ConnectionFittingDataCorruptedViewModel.TransferFromSideForSessionChoice == EarSide.None)
+                    if (this.ConnectionFittingDataCorruptedViewModel.TransferFromSideForSessionChoice == EarSide.NO_EARS)
                     {
                         nextState = ConnectionStateEvents.UseSession;
                     }
@@ -963,14 +963,14 @@ namespace CyveZo.Fuse.DeviceManager.UI.ViewModels
             {
                 // The original product is restored before comparing, so the ID checks below
                 // compare the choice against what the ear started with.
-                this.RightProduct = this.GetOriginalReconfigureProduct(EarSide.Right);
-                this.RightReconfigureProduct = this.GetReconfigureProduct(EarSide.Right);
+                this.RightProduct = this.GetOriginalReconfigureProduct(EarSide.RIGHT_EAR);
+                this.RightReconfigureProduct = this.GetReconfigureProduct(EarSide.RIGHT_EAR);
             }
 
             if (this.LeftConnectionReconfigureViewModel != null)
             {
-                this.LeftProduct = this.GetOriginalReconfigureProduct(EarSide.Left);
-                this.LeftReconfigureProduct = this.GetReconfigureProduct(EarSide.Left);
+                this.LeftProduct = this.GetOriginalReconfigureProduct(EarSide.LEFT_EAR);
+                this.LeftReconfigureProduct = this.GetReconfigureProduct(EarSide.LEFT_EAR);
             }
 
             // A chosen product with the same ID as the current one is dropped, unless the session
@@ -1030,7 +1030,7 @@ namespace CyveZo.Fuse.DeviceManager.UI.ViewModels
         {
             // Reset so that a no-audiogram choice does not carry over a recalculation side from an
             // earlier mismatch.
-            this.StateMachine.RecalculateGainSide = EarSide.None;
+            this.StateMachine.RecalculateGainSide = EarSide.NO_EARS;
             ConnectionStateEvents nextState;
             if (this.ConnectionAudiogramMismatchManagerViewModel.GetIsNoAudiogramState())
             {
@@ -1077,7 +1077,7 @@ namespace CyveZo.Fuse.DeviceManager.UI.ViewModels
             {
                 // Accessories needs Continue enabled, at least one active product, and not one ear
                 // connected while the other is simulated.
-                if ((this._Session.ActiveProductRight != null || this._Session.ActiveProductLeft != null) && !this._Session.IsOneSideConnectedOneSideSimulated(EarSide.Both))
+                if ((this._Session.ActiveProductRight != null || this._Session.ActiveProductLeft != null) && !this._Session.IsOneSideConnectedOneSideSimulated(EarSide.BOTH_EARS))
                 {
                     return true;
                 }
@@ -1120,13 +1120,13 @@ namespace CyveZo.Fuse.DeviceManager.UI.ViewModels
                 }
                 else
                 {
-                    this.MonauralToBinauralVisible = EarSide.None;
+                    this.MonauralToBinauralVisible = EarSide.NO_EARS;
                     this.StateMachine.SetNextState(ConnectionStateEvents.DetectNormally);
                 }
             }
             else
             {
-                this.MonauralToBinauralVisible = EarSide.None;
+                this.MonauralToBinauralVisible = EarSide.NO_EARS;
                 this.StateMachine.SetNextState(ConnectionStateEvents.DetectNormally);
             }
         }
@@ -1298,7 +1298,7 @@ namespace CyveZo.Fuse.DeviceManager.UI.ViewModels
 
         private void ClearMonauralToBinaural()
         {
-            this.MonauralToBinauralVisible = EarSide.None;
+            this.MonauralToBinauralVisible = EarSide.NO_EARS;
             if (this.ConnectionMonauralToBinauralManagerViewModel != null)
             {
                 this.ConnectionMonauralToBinauralManagerViewModel.Dispose();
@@ -1359,12 +1359,12 @@ namespace CyveZo.Fuse.DeviceManager.UI.ViewModels
                     totalCount++;
                 }
 
-                if (this.StateMachine.ReadDeviceNeededSide.ContainsSide(EarSide.Right))
+                if (this.StateMachine.ReadDeviceNeededSide.ContainsSide(EarSide.RIGHT_EAR))
                 {
                     totalCount++;
                 }
 
-                if (this.StateMachine.ReadDeviceNeededSide.ContainsSide(EarSide.Left))
+                if (this.StateMachine.ReadDeviceNeededSide.ContainsSide(EarSide.LEFT_EAR))
                 {
                     totalCount++;
                 }
@@ -1413,9 +1413,9 @@ namespace CyveZo.Fuse.DeviceManager.UI.ViewModels
         /// None is a no-op. The side is remembered in `_DetectSide` so the detection callbacks can
         /// filter devices and judge the result for the requested ears only.
         /// </summary>
-        internal void DetectDevices(EarSide side = EarSide.Both, bool ignoreSession = false)
+        internal void DetectDevices(EarSide side = EarSide.BOTH_EARS, bool ignoreSession = false)
         {
-            if (side == EarSide.None)
+            if (side == EarSide.NO_EARS)
                 return;
 
             this._DetectSide = side;
@@ -1439,10 +1439,10 @@ namespace CyveZo.Fuse.DeviceManager.UI.ViewModels
                 timeout = WIRELESS_DISC_TIME;
                 // Requested sides that are already connected are counted up front;
                 // `AddDetectedDevice` skips them when their serial reappears.
-                if (side.ContainsSide(EarSide.Right) && connectedSide.ContainsSide(EarSide.Right))
+                if (side.ContainsSide(EarSide.RIGHT_EAR) && connectedSide.ContainsSide(EarSide.RIGHT_EAR))
                     this._NumDevicesFound++;
 
-                if (side.ContainsSide(EarSide.Left) && connectedSide.ContainsSide(EarSide.Left))
+                if (side.ContainsSide(EarSide.LEFT_EAR) && connectedSide.ContainsSide(EarSide.LEFT_EAR))
                     this._NumDevicesFound++;
             }
 
@@ -1464,13 +1464,13 @@ namespace CyveZo.Fuse.DeviceManager.UI.ViewModels
         /// </summary>
         private void SetDetectDeviceInfo(ref List<DetectedDeviceInformation> devices, EarSide side, EarSide alreadyConnectedSide, bool ignoreSession)
         {
-            if (side == EarSide.None)
+            if (side == EarSide.NO_EARS)
                 return;
 
-            if (side == EarSide.Both)
+            if (side == EarSide.BOTH_EARS)
             {
-                this.SetDetectDeviceInfo(ref devices, EarSide.Left, alreadyConnectedSide, ignoreSession);
-                this.SetDetectDeviceInfo(ref devices, EarSide.Right, alreadyConnectedSide, ignoreSession);
+                this.SetDetectDeviceInfo(ref devices, EarSide.LEFT_EAR, alreadyConnectedSide, ignoreSession);
+                this.SetDetectDeviceInfo(ref devices, EarSide.RIGHT_EAR, alreadyConnectedSide, ignoreSession);
                 return;
             }
 
@@ -1479,7 +1479,7 @@ namespace CyveZo.Fuse.DeviceManager.UI.ViewModels
             // if it has a serial number.
             if (String.IsNullOrWhiteSpace(this._Session.GetSerialNumber(side)) || ignoreSession)
             {
-                this.SetDeviceInfo(side, side == EarSide.Right ? this.StateMachine.FrameworkController.DeviceManager.RightFullDetectedDevice : this.StateMachine.FrameworkController.DeviceManager.LeftFullDetectedDevice);
+                this.SetDeviceInfo(side, side == EarSide.RIGHT_EAR ? this.StateMachine.FrameworkController.DeviceManager.RightFullDetectedDevice : this.StateMachine.FrameworkController.DeviceManager.LeftFullDetectedDevice);
                 this.SetProductsFromDetected(side);
                 if (this.GetDeviceInfo(side) != null)
                 {
@@ -1517,11 +1517,11 @@ namespace CyveZo.Fuse.DeviceManager.UI.ViewModels
         private DetectedDeviceInformation? GetDeviceInfo(EarSide side)
         {
             DetectedDeviceInformation? result = null;
-            if (side == EarSide.Right)
+            if (side == EarSide.RIGHT_EAR)
             {
                 result = this.RightDevice;
             }
-            else if (side == EarSide.Left)
+            else if (side == EarSide.LEFT_EAR)
             {
                 result = this.LeftDevice;
             }
@@ -1531,11 +1531,11 @@ namespace CyveZo.Fuse.DeviceManager.UI.ViewModels
 
         private void SetDeviceInfo(EarSide side, DetectedDeviceInformation? value)
         {
-            if (side == EarSide.Right)
+            if (side == EarSide.RIGHT_EAR)
             {
                 this.RightDevice = value;
             }
-            else if (side == EarSide.Left)
+            else if (side == EarSide.LEFT_EAR)
             {
                 this.LeftDevice = value;
             }
@@ -1556,12 +1556,12 @@ namespace CyveZo.Fuse.DeviceManager.UI.ViewModels
                     {
                         // An already-connected side was counted when detection started, so
                         // counting it again here would stop the scan too early.
-                        if (!alreadyConnectedSide.ContainsSide(EarSide.Right))
+                        if (!alreadyConnectedSide.ContainsSide(EarSide.RIGHT_EAR))
                             this._NumDevicesFound++;
 
-                        if (alreadyConnectedSide != EarSide.Left)
+                        if (alreadyConnectedSide != EarSide.LEFT_EAR)
                         {
-                            this.SetDeviceDetectionState(EarSide.None, EarSide.Right, ConnectionProgressStates.Good, true);
+                            this.SetDeviceDetectionState(EarSide.NO_EARS, EarSide.RIGHT_EAR, ConnectionProgressStates.Good, true);
                         }
                     }
                 }
@@ -1571,11 +1571,11 @@ namespace CyveZo.Fuse.DeviceManager.UI.ViewModels
                     availableDevices++;
                     if (deviceInfo.SerialNumber == this.LeftDevice.Value.SerialNumber)
                     {
-                        if (!alreadyConnectedSide.ContainsSide(EarSide.Left))
+                        if (!alreadyConnectedSide.ContainsSide(EarSide.LEFT_EAR))
                             this._NumDevicesFound++;
-                        if (alreadyConnectedSide != EarSide.Right)
+                        if (alreadyConnectedSide != EarSide.RIGHT_EAR)
                         {
-                            this.SetDeviceDetectionState(EarSide.None, EarSide.Left, ConnectionProgressStates.Good, true);
+                            this.SetDeviceDetectionState(EarSide.NO_EARS, EarSide.LEFT_EAR, ConnectionProgressStates.Good, true);
                         }
                     }
                 }
@@ -1595,25 +1595,25 @@ namespace CyveZo.Fuse.DeviceManager.UI.ViewModels
             {
                 // On a non-dongle connection the device's reported side decides which ear it
                 // fills. Any value other than Right is stored as Left.
-                if (deviceInfo.ConnectedSide == EarSide.Right)
+                if (deviceInfo.ConnectedSide == EarSide.RIGHT_EAR)
                 {
                     this.RightDevice = deviceInfo;
-                    if (alreadyConnectedSide != EarSide.Left)
+                    if (alreadyConnectedSide != EarSide.LEFT_EAR)
                     {
-                        this.SetDeviceDetectionState(EarSide.None, EarSide.Right, ConnectionProgressStates.Good, true);
+                        this.SetDeviceDetectionState(EarSide.NO_EARS, EarSide.RIGHT_EAR, ConnectionProgressStates.Good, true);
                     }
                 }
                 else
                 {
                     this.LeftDevice = deviceInfo;
-                    if (alreadyConnectedSide != EarSide.Right)
+                    if (alreadyConnectedSide != EarSide.RIGHT_EAR)
                     {
-                        this.SetDeviceDetectionState(EarSide.None, EarSide.Left, ConnectionProgressStates.Good, true);
+                        this.SetDeviceDetectionState(EarSide.NO_EARS, EarSide.LEFT_EAR, ConnectionProgressStates.Good, true);
                     }
                 }
             }
 
-            this.SetProductsFromDetected(EarSide.Both);
+            this.SetProductsFromDetected(EarSide.BOTH_EARS);
         }
 
         private void DeviceDetectionCompleted(CommunicationStatusMessage result)
@@ -1632,18 +1632,18 @@ namespace CyveZo.Fuse.DeviceManager.UI.ViewModels
 
             // `_DetectSide` goes back to Both after every detection, so a later completion without
             // a new request treats both ears as requested.
-            this._DetectSide = EarSide.Both;
+            this._DetectSide = EarSide.BOTH_EARS;
             this.IsDetectingWirelessDevices = false;
         }
 
         internal void ShowFailedDeviceDetection()
         {
-            this.SetFailedDeviceDetectionState(EarSide.Both);
+            this.SetFailedDeviceDetectionState(EarSide.BOTH_EARS);
             this.UpdateCanContinue(true);
             this.UpdateCanBack(true);
         }
 
-        private void SetFailedDeviceDetectionState(EarSide side = EarSide.Both)
+        private void SetFailedDeviceDetectionState(EarSide side = EarSide.BOTH_EARS)
         {
             this.SetProgresState(ConnectionProgressStates.Waiting, side);
             
@@ -1658,20 +1658,20 @@ namespace CyveZo.Fuse.DeviceManager.UI.ViewModels
             {
                 if (this._Session.RightProductActivated)
                 {
-                    this.SetDeviceDetectionState(alreadyConnectedSide, EarSide.Right, ConnectionProgressStates.Error, true);
+                    this.SetDeviceDetectionState(alreadyConnectedSide, EarSide.RIGHT_EAR, ConnectionProgressStates.Error, true);
                 }
                 else
                 {
-                    this.SetDeviceDetectionState(alreadyConnectedSide, EarSide.Right, ConnectionProgressStates.Waiting, true);
+                    this.SetDeviceDetectionState(alreadyConnectedSide, EarSide.RIGHT_EAR, ConnectionProgressStates.Waiting, true);
                 }
 
                 if (this._Session.LeftProductActivated)
                 {
-                    this.SetDeviceDetectionState(alreadyConnectedSide, EarSide.Left, ConnectionProgressStates.Error, true);
+                    this.SetDeviceDetectionState(alreadyConnectedSide, EarSide.LEFT_EAR, ConnectionProgressStates.Error, true);
                 }
                 else
                 {
-                    this.SetDeviceDetectionState(alreadyConnectedSide, EarSide.Left, ConnectionProgressStates.Waiting, true);
+                    this.SetDeviceDetectionState(alreadyConnectedSide, EarSide.LEFT_EAR, ConnectionProgressStates.Waiting, true);
                 }
             }
 
@@ -1685,7 +1685,7 @@ namespace CyveZo.Fuse.DeviceManager.UI.ViewModels
             // Continue but shows no panel.
             this.SetProgresState(ConnectionProgressStates.Good);
 
-            if (side != EarSide.None)
+            if (side != EarSide.NO_EARS)
             {
                 this.ConnectionNotFoundViewModel = new ConnectionNotFoundViewModel(this._Session, this.StringService, this.StateMachine);
                 this.ConnectionNotFoundViewModel.InitializeMissingDevice(side);
@@ -1697,9 +1697,9 @@ namespace CyveZo.Fuse.DeviceManager.UI.ViewModels
 
         internal void PrepareMonauralToBinaural()
         {
-            RightDevice = this._Session.GetDeviceInfoFromActiveProduct(EarSide.Right);
-            LeftDevice = this._Session.GetDeviceInfoFromActiveProduct(EarSide.Left);
-            this.SetProductsFromDetected(EarSide.Both);
+            RightDevice = this._Session.GetDeviceInfoFromActiveProduct(EarSide.RIGHT_EAR);
+            LeftDevice = this._Session.GetDeviceInfoFromActiveProduct(EarSide.LEFT_EAR);
+            this.SetProductsFromDetected(EarSide.BOTH_EARS);
             this.SetProgresState(ConnectionProgressStates.Good);
             // The ear to add is the opposite of the one already connected. It is stored in both
             // the state machine and the visible property.
@@ -1726,7 +1726,7 @@ namespace CyveZo.Fuse.DeviceManager.UI.ViewModels
             this.UpdateCanBack(false);
             this.RightDevice = rightDevice;
             this.LeftDevice = leftDevice;
-            this.SetProductsFromDetected(EarSide.Both);
+            this.SetProductsFromDetected(EarSide.BOTH_EARS);
         }
 
         /// <summary>
@@ -1759,7 +1759,7 @@ namespace CyveZo.Fuse.DeviceManager.UI.ViewModels
             {
                 if (this.LeftDevice == null && leftDevice != null)
                 {
-                    this.RightDevice = this._Session.GetDeviceInfoFromActiveProduct(EarSide.Right);
+                    this.RightDevice = this._Session.GetDeviceInfoFromActiveProduct(EarSide.RIGHT_EAR);
                     this.LeftDevice = leftDevice;
                 }
             }
@@ -1774,10 +1774,10 @@ namespace CyveZo.Fuse.DeviceManager.UI.ViewModels
             // Simulated ears are removed from the ears to connect, and their device info is
             // cleared so `ConnectAsync` gets null for them.
             sideToConnect = sideToConnect.GetFilteredSide(this.StateMachine.SimulatingOneSide);
-            if (this.StateMachine.SimulatingOneSide.ContainsSide(EarSide.Right))
+            if (this.StateMachine.SimulatingOneSide.ContainsSide(EarSide.RIGHT_EAR))
                 this.RightDevice = null;
 
-            if (this.StateMachine.SimulatingOneSide.ContainsSide(EarSide.Left))
+            if (this.StateMachine.SimulatingOneSide.ContainsSide(EarSide.LEFT_EAR))
                 this.LeftDevice = null;
             
             // If every ear that is left is already connected there is nothing to open, so the step
@@ -1808,7 +1808,7 @@ namespace CyveZo.Fuse.DeviceManager.UI.ViewModels
             this.RightDevice = this.StateMachine.FrameworkController.DeviceManager.RightFullDetectedDevice;
             this.LeftDevice = this.StateMachine.FrameworkController.DeviceManager.LeftFullDetectedDevice;
 
-            this.SetProductsFromDetected(EarSide.Both);
+            this.SetProductsFromDetected(EarSide.BOTH_EARS);
             this.SetProgresState(ConnectionProgressStates.Good);
             if (result == CommunicationStatusMessage.NoError)
             {
@@ -1830,7 +1830,7 @@ namespace CyveZo.Fuse.DeviceManager.UI.ViewModels
             }
             else
             {
-                this.StateMachine.FrameworkController.DeviceManager.FittingDongleSetLedStatus(EarSide.Both, FittingDongleStatus.Error);
+                this.StateMachine.FrameworkController.DeviceManager.FittingDongleSetLedStatus(EarSide.BOTH_EARS, FittingDongleStatus.Error);
                 this.StateMachine.SetNextState(ConnectionStateEvents.Failed);
             }
         }
@@ -1851,7 +1851,7 @@ namespace CyveZo.Fuse.DeviceManager.UI.ViewModels
             // Precondition: the device for `tempTransferSide` must be set; `.Value` throws on a
             // null nullable. Any side other than Right is treated as Left.
             DetectedDeviceInformation tempTranferDevice;
-            if (tempTransferSide == EarSide.Right)
+            if (tempTransferSide == EarSide.RIGHT_EAR)
             {
                 tempTranferDevice = this.RightDevice.Value;
             }
@@ -1880,21 +1880,21 @@ namespace CyveZo.Fuse.DeviceManager.UI.ViewModels
 
         internal void SetProducts(Product rightProduct, Product leftProduct, bool setConnectionState = true)
         {
-            EarSide side = EarSide.None;
+            EarSide side = EarSide.NO_EARS;
             // True only when both devices are present and exactly one ear already has an active
             // product in the session. In that case the existing device info is kept rather than
             // replaced by the name-only devices built below.
             bool useSessionDevices = this.LeftDevice != null
                                      && this.RightDevice != null
-                                     && (this._Session.ActiveProductsMap[EarSide.Left] != null
-                                         && this._Session.ActiveProductsMap[EarSide.Right] == null
-                                         || this._Session.ActiveProductsMap[EarSide.Left] == null
-                                         && this._Session.ActiveProductsMap[EarSide.Right] != null);
+                                     && (this._Session.ActiveProductsMap[EarSide.LEFT_EAR] != null
+                                         && this._Session.ActiveProductsMap[EarSide.RIGHT_EAR] == null
+                                         || this._Session.ActiveProductsMap[EarSide.LEFT_EAR] == null
+                                         && this._Session.ActiveProductsMap[EarSide.RIGHT_EAR] != null);
             if (rightProduct != null)
             {
                 DetectedDeviceInformation rightDevice = new DetectedDeviceInformation();
                 rightDevice.DeviceName = rightProduct.GetDeviceName();
-                rightDevice.ConnectedSide = EarSide.Right;
+                rightDevice.ConnectedSide = EarSide.RIGHT_EAR;
                 // The session serial is reused only when the chosen product is the same product
                 // already active on that ear. A different product gets an empty serial.
                 if (this._Session.RightProductActivated && rightProduct.ProductID == this._Session.ActiveProductRight.ProductStore.ProductID)
@@ -1912,14 +1912,14 @@ namespace CyveZo.Fuse.DeviceManager.UI.ViewModels
                 }
 
                 RightProduct = rightProduct;
-                side = side.GetCombinedSide(EarSide.Right);
+                side = side.GetCombinedSide(EarSide.RIGHT_EAR);
             }
 
             if (leftProduct != null)
             {
                 DetectedDeviceInformation leftDevice = new DetectedDeviceInformation();
                 leftDevice.DeviceName = leftProduct.GetDeviceName();
-                leftDevice.ConnectedSide = EarSide.Left;
+                leftDevice.ConnectedSide = EarSide.LEFT_EAR;
                 if (this._Session.LeftProductActivated && leftProduct.ProductID == this._Session.ActiveProductLeft.ProductStore.ProductID)
                 {
                     leftDevice.SerialNumber = this._Session.ActiveProductLeft.SerialNumber;
@@ -1935,7 +1935,7 @@ namespace CyveZo.Fuse.DeviceManager.UI.ViewModels
                 }
 
                 LeftProduct = leftProduct;
-                side = side.GetCombinedSide(EarSide.Left);
+                side = side.GetCombinedSide(EarSide.LEFT_EAR);
             }
 
             if (setConnectionState)
@@ -2004,19 +2004,19 @@ namespace CyveZo.Fuse.DeviceManager.UI.ViewModels
             this.SetProgresState(ConnectionProgressStates.Good);
             bool isLeftReconfigure = false;
             bool isRightReconfigure = false;
-            if (this.RightDevice != null && side.ContainsSide(EarSide.Right))
+            if (this.RightDevice != null && side.ContainsSide(EarSide.RIGHT_EAR))
             {
                 this.RightConnectionReconfigureViewModel = new ConnectionReconfigureViewModel(this._Session, this.StringService, this.StateMachine);
-                this.RightConnectionReconfigureViewModel.Initialize(EarSide.Right, this.RightProduct, rightDesiredConversion);
+                this.RightConnectionReconfigureViewModel.Initialize(EarSide.RIGHT_EAR, this.RightProduct, rightDesiredConversion);
                 // Continue is enabled only if the state machine's product for that ear lists
                 // conversions. An ear with no device gets no panel.
                 isRightReconfigure = this.StateMachine.RightProduct.Conversions.Count > 0;
             }
 
-            if (this.LeftDevice != null && side.ContainsSide(EarSide.Left))
+            if (this.LeftDevice != null && side.ContainsSide(EarSide.LEFT_EAR))
             {
                 this.LeftConnectionReconfigureViewModel = new ConnectionReconfigureViewModel(this._Session, this.StringService, this.StateMachine);
-                this.LeftConnectionReconfigureViewModel.Initialize(EarSide.Left, this.LeftProduct, leftDesiredConversion);
+                this.LeftConnectionReconfigureViewModel.Initialize(EarSide.LEFT_EAR, this.LeftProduct, leftDesiredConversion);
                 isLeftReconfigure = this.StateMachine.LeftProduct.Conversions.Count > 0;
             }
 
@@ -2028,16 +2028,16 @@ namespace CyveZo.Fuse.DeviceManager.UI.ViewModels
         {
             this.ClearReconfigureData();
             this.SetProgresState(ConnectionProgressStates.Good);
-            if (reconfigurationRecommendedSide.ContainsSide(EarSide.Right))
+            if (reconfigurationRecommendedSide.ContainsSide(EarSide.RIGHT_EAR))
             {
                 this.RightConnectionReconfigureViewModel = new ConnectionReconfigureViewModel(this._Session, this.StringService, this.StateMachine);
-                this.RightConnectionReconfigureViewModel.Initialize(EarSide.Right, this.RightProduct);
+                this.RightConnectionReconfigureViewModel.Initialize(EarSide.RIGHT_EAR, this.RightProduct);
             }
 
-            if (reconfigurationRecommendedSide.ContainsSide(EarSide.Left))
+            if (reconfigurationRecommendedSide.ContainsSide(EarSide.LEFT_EAR))
             {
                 this.LeftConnectionReconfigureViewModel = new ConnectionReconfigureViewModel(this._Session, this.StringService, this.StateMachine);
-                this.LeftConnectionReconfigureViewModel.Initialize(EarSide.Left, this.LeftProduct);
+                this.LeftConnectionReconfigureViewModel.Initialize(EarSide.LEFT_EAR, this.LeftProduct);
             }
 
             this.UpdateCanContinue(true);
@@ -2093,7 +2093,7 @@ namespace CyveZo.Fuse.DeviceManager.UI.ViewModels
                 this.LeftDevice = this.StateMachine.FrameworkController.DeviceManager.LeftFullDetectedDevice;
             }
 
-            this.SetProductsFromDetected(EarSide.Both);
+            this.SetProductsFromDetected(EarSide.BOTH_EARS);
             this.SetProgresState(ConnectionProgressStates.Good);
         }
 
@@ -2130,14 +2130,14 @@ namespace CyveZo.Fuse.DeviceManager.UI.ViewModels
                 timeStampHostData = this._Session.TimestampHostData.Value.LocalDateTime;
             }
 
-            if (side == EarSide.Both || side == EarSide.Right)
+            if (side == EarSide.BOTH_EARS || side == EarSide.RIGHT_EAR)
             {
                 this.RightConnectionFittingDataMismatchViewModel = new ConnectionFittingDataMismatchViewModel(this._Session, this.StringService, this.StateMachine);
-                this.RightConnectionFittingDataMismatchViewModel.EarSideVisible = EarSide.Right;
+                this.RightConnectionFittingDataMismatchViewModel.EarSideVisible = EarSide.RIGHT_EAR;
                 // Precondition: `TimestampHIDataRight` and `TimestampHIDataLeft` must be set for
                 // the ears shown, or `.Value` throws. A missing host timestamp is passed as
                 // `DateTime.MinValue`.
-                this.RightConnectionFittingDataMismatchViewModel.Initialize(timeStampHostData, this._Session.TimestampHIDataRight.Value.LocalDateTime, this.IsSatisfyMismatch(EarSide.Right));
+                this.RightConnectionFittingDataMismatchViewModel.Initialize(timeStampHostData, this._Session.TimestampHIDataRight.Value.LocalDateTime, this.IsSatisfyMismatch(EarSide.RIGHT_EAR));
                 // Reading from the instrument is offered only when `canRead` is true; the database
                 // choice is always offered.
                 if (canRead)
@@ -2150,11 +2150,11 @@ namespace CyveZo.Fuse.DeviceManager.UI.ViewModels
                 }
             }
 
-            if (side == EarSide.Both || side == EarSide.Left)
+            if (side == EarSide.BOTH_EARS || side == EarSide.LEFT_EAR)
             {
                 this.LeftConnectionFittingDataMismatchViewModel = new ConnectionFittingDataMismatchViewModel(this._Session, this.StringService, this.StateMachine);
-                this.LeftConnectionFittingDataMismatchViewModel.EarSideVisible = EarSide.Left;
-                this.LeftConnectionFittingDataMismatchViewModel.Initialize(timeStampHostData, this._Session.TimestampHIDataLeft.Value.LocalDateTime, this.IsSatisfyMismatch(EarSide.Left));
+                this.LeftConnectionFittingDataMismatchViewModel.EarSideVisible = EarSide.LEFT_EAR;
+                this.LeftConnectionFittingDataMismatchViewModel.Initialize(timeStampHostData, this._Session.TimestampHIDataLeft.Value.LocalDateTime, this.IsSatisfyMismatch(EarSide.LEFT_EAR));
                 if (canRead)
                 {
                     this.LeftConnectionFittingDataMismatchViewModel.SetMismatchedStates(FittingDataMismatchStates.Database, FittingDataMismatchStates.Instrument);
@@ -2178,22 +2178,22 @@ namespace CyveZo.Fuse.DeviceManager.UI.ViewModels
         private bool IsSatisfyMismatch(EarSide side)
         {
             bool isSatisfyMatched = false;
-            if (side != EarSide.None)
+            if (side != EarSide.NO_EARS)
             {
                 IActiveProduct product = null;
-                if (side == EarSide.Both)
+                if (side == EarSide.BOTH_EARS)
                 {
-                    isSatisfyMatched = this.IsSatisfyMismatch(EarSide.Right);
+                    isSatisfyMatched = this.IsSatisfyMismatch(EarSide.RIGHT_EAR);
                     if (!isSatisfyMatched)
                     {
-                        isSatisfyMatched = this.IsSatisfyMismatch(EarSide.Left);
+                        isSatisfyMatched = this.IsSatisfyMismatch(EarSide.LEFT_EAR);
                     }
                 }
-                else if (side == EarSide.Right)
+                else if (side == EarSide.RIGHT_EAR)
                 {
                     product = this._Session.ActiveProductRight;
                 }
-                else if (side == EarSide.Left)
+                else if (side == EarSide.LEFT_EAR)
                 {
                     product = this._Session.ActiveProductLeft;
                 }
@@ -2238,7 +2238,7 @@ namespace CyveZo.Fuse.DeviceManager.UI.ViewModels
             // Initial fit is never offered in simulation mode. Any detected device whose
             // DoNotBootFlag is set also disables it, as below.
             bool isInitialFitEnabled = !this.StateMachine.IsSimulationMode;
-            if (side == EarSide.Both || side == EarSide.Right)
+            if (side == EarSide.BOTH_EARS || side == EarSide.RIGHT_EAR)
             {
                 DateTime timeStampInstrument = DateTime.MinValue;
                 if (this._Session.TimestampHIDataRight != null && this._Session.TimestampHIDataRight != null)
@@ -2257,7 +2257,7 @@ namespace CyveZo.Fuse.DeviceManager.UI.ViewModels
 
                 this.ConnectionUseConnectedViewModel.Initialize(timeStampHostData, timeStampInstrument, false);
             }
-            else if (side == EarSide.Left)
+            else if (side == EarSide.LEFT_EAR)
             {
                 DateTime timeStampInstrument = DateTime.MinValue;
                 if (this._Session.TimestampHIDataLeft != null && this._Session.TimestampHIDataLeft != null)
@@ -2275,7 +2275,7 @@ namespace CyveZo.Fuse.DeviceManager.UI.ViewModels
                 this.ConnectionUseConnectedViewModel.Initialize(timeStampHostData, timeStampInstrument, false);
             }
 
-            if (side.ContainsSide(EarSide.Right))
+            if (side.ContainsSide(EarSide.RIGHT_EAR))
             {
                 if (this.StateMachine.FrameworkController.DeviceManager.RightFullDetectedDevice != null)
                 {
@@ -2286,7 +2286,7 @@ namespace CyveZo.Fuse.DeviceManager.UI.ViewModels
                 }
             }
 
-            if (side.ContainsSide(EarSide.Left))
+            if (side.ContainsSide(EarSide.LEFT_EAR))
             {
                 if (this.StateMachine.FrameworkController.DeviceManager.LeftFullDetectedDevice != null)
                 {
@@ -2417,7 +2417,7 @@ namespace CyveZo.Fuse.DeviceManager.UI.ViewModels
 
             // For a single-side detection, the outcome is reported as DeviceNotFound when that
             // side has no device info, even if the device manager reported success.
-            if (_DetectSide == EarSide.Right || _DetectSide == EarSide.Left)
+            if (_DetectSide == EarSide.RIGHT_EAR || _DetectSide == EarSide.LEFT_EAR)
             {
                 if (this.GetDeviceInfo(_DetectSide) == null)
                 {
@@ -2465,11 +2465,11 @@ namespace CyveZo.Fuse.DeviceManager.UI.ViewModels
         private Product GetReconfigureProduct(EarSide earSide)
         {
             Product result = null;
-            if (earSide == EarSide.Right && this.RightConnectionReconfigureViewModel != null)
+            if (earSide == EarSide.RIGHT_EAR && this.RightConnectionReconfigureViewModel != null)
             {
                 result = this.RightConnectionReconfigureViewModel.GetReconfigureProduct();
             }
-            else if (earSide == EarSide.Left && this.LeftConnectionReconfigureViewModel != null)
+            else if (earSide == EarSide.LEFT_EAR && this.LeftConnectionReconfigureViewModel != null)
             {
                 result = this.LeftConnectionReconfigureViewModel.GetReconfigureProduct();
             }
@@ -2480,11 +2480,11 @@ namespace CyveZo.Fuse.DeviceManager.UI.ViewModels
         private Product GetOriginalReconfigureProduct(EarSide earSide)
         {
             Product result = null;
-            if (earSide == EarSide.Right && this.RightConnectionReconfigureViewModel != null)
+            if (earSide == EarSide.RIGHT_EAR && this.RightConnectionReconfigureViewModel != null)
             {
                 result = this.RightConnectionReconfigureViewModel.GetOriginalProduct();
             }
-            else if (earSide == EarSide.Left && this.LeftConnectionReconfigureViewModel != null)
+            else if (earSide == EarSide.LEFT_EAR && this.LeftConnectionReconfigureViewModel != null)
             {
                 result = this.LeftConnectionReconfigureViewModel.GetOriginalProduct();
             }
@@ -2492,15 +2492,15 @@ namespace CyveZo.Fuse.DeviceManager.UI.ViewModels
             return result;
         }
 
-        private void SetProductsFromDetected(EarSide side = EarSide.Both)
+        private void SetProductsFromDetected(EarSide side = EarSide.BOTH_EARS)
         {
-            if (side == EarSide.None)
+            if (side == EarSide.NO_EARS)
                 return;
 
-            if (side == EarSide.Both)
+            if (side == EarSide.BOTH_EARS)
             {
-                this.SetProductsFromDetected(EarSide.Right);
-                this.SetProductsFromDetected(EarSide.Left);
+                this.SetProductsFromDetected(EarSide.RIGHT_EAR);
+                this.SetProductsFromDetected(EarSide.LEFT_EAR);
                 return;
             }
             
@@ -2525,11 +2525,11 @@ namespace CyveZo.Fuse.DeviceManager.UI.ViewModels
         private Product GetProduct(EarSide side)
         {
             Product result = null;
-            if (side == EarSide.Right)
+            if (side == EarSide.RIGHT_EAR)
             {
                 result = this.RightProduct;
             }
-            else if (side == EarSide.Left)
+            else if (side == EarSide.LEFT_EAR)
             {
                 result = this.LeftProduct;
             }
@@ -2539,11 +2539,11 @@ namespace CyveZo.Fuse.DeviceManager.UI.ViewModels
 
         private void SetProduct(EarSide side, Product value)
         {
-            if (side == EarSide.Right)
+            if (side == EarSide.RIGHT_EAR)
             {
                 this.RightProduct = value;
             }
-            else if (side == EarSide.Left)
+            else if (side == EarSide.LEFT_EAR)
             {
                 this.LeftProduct = value;
             }
@@ -2551,13 +2551,13 @@ namespace CyveZo.Fuse.DeviceManager.UI.ViewModels
 
         internal void RemoveSide(EarSide removeSide)
         {
-            if (removeSide.ContainsSide(EarSide.Right))
+            if (removeSide.ContainsSide(EarSide.RIGHT_EAR))
             {
                 this.RightProduct = null;
                 this.RightDevice = null;
             }
 
-            if (removeSide.ContainsSide(EarSide.Left))
+            if (removeSide.ContainsSide(EarSide.LEFT_EAR))
             {
                 this.LeftProduct = null;
                 this.LeftDevice = null;
@@ -2580,9 +2580,9 @@ namespace CyveZo.Fuse.DeviceManager.UI.ViewModels
         internal void LostConnection()
         {
             this.ClearViewModels();
-            this.RightDevice = this._Session.GetDeviceInfoFromActiveProduct(EarSide.Right);
-            this.LeftDevice = this._Session.GetDeviceInfoFromActiveProduct(EarSide.Left);
-            this.SetProductsFromDetected(EarSide.Both);
+            this.RightDevice = this._Session.GetDeviceInfoFromActiveProduct(EarSide.RIGHT_EAR);
+            this.LeftDevice = this._Session.GetDeviceInfoFromActiveProduct(EarSide.LEFT_EAR);
+            this.SetProductsFromDetected(EarSide.BOTH_EARS);
             this.SetProgresState(ConnectionProgressStates.Good);
         }
 
@@ -2593,7 +2593,7 @@ namespace CyveZo.Fuse.DeviceManager.UI.ViewModels
         /// Good, audiogram Progress and fitting Waiting. Any stage above 3 marks every row Good
         /// whatever `state` is.
         /// </summary>
-        private void SetProgresState(ConnectionProgressStates state, EarSide side = EarSide.Both)
+        private void SetProgresState(ConnectionProgressStates state, EarSide side = EarSide.BOTH_EARS)
         {
             EarSide alreadyConnectedSide = this._Session.GetConnectedSide();
             if (this._ProgressStage == 0)
@@ -2654,13 +2654,13 @@ namespace CyveZo.Fuse.DeviceManager.UI.ViewModels
         /// </summary>
         private void SetDeviceDetectionState(EarSide connectedSide, EarSide side, ConnectionProgressStates state, bool ignoreDevice = true, bool setWaitStateNoDevice = false)
         {
-            if (side.ContainsSide(EarSide.Right) && connectedSide.ContainsSide(EarSide.Right))
+            if (side.ContainsSide(EarSide.RIGHT_EAR) && connectedSide.ContainsSide(EarSide.RIGHT_EAR))
             {
                 this.RightConnectionProgress.InstrumentState = ConnectionProgressStates.Good;
             }
             else
             {
-                if (side.ContainsSide(EarSide.Right) && (ignoreDevice || this.RightDevice != null))
+                if (side.ContainsSide(EarSide.RIGHT_EAR) && (ignoreDevice || this.RightDevice != null))
                 {
                     this.RightConnectionProgress.InstrumentState = state;
                 }
@@ -2673,13 +2673,13 @@ namespace CyveZo.Fuse.DeviceManager.UI.ViewModels
                 }
             }
 
-            if (side.ContainsSide(EarSide.Left) && connectedSide.ContainsSide(EarSide.Left))
+            if (side.ContainsSide(EarSide.LEFT_EAR) && connectedSide.ContainsSide(EarSide.LEFT_EAR))
             {
                 this.LeftConnectionProgress.InstrumentState = ConnectionProgressStates.Good;
             }
             else
             {
-                if (side.ContainsSide(EarSide.Left) && (ignoreDevice || this.LeftDevice != null))
+                if (side.ContainsSide(EarSide.LEFT_EAR) && (ignoreDevice || this.LeftDevice != null))
                 {
                     this.LeftConnectionProgress.InstrumentState = state;
                 }
@@ -2695,13 +2695,13 @@ namespace CyveZo.Fuse.DeviceManager.UI.ViewModels
 
         private void SetConnectChannelsState(EarSide connectedSide, EarSide side, ConnectionProgressStates state, bool ignoreDevice = true, bool setWaitStateNoDevice = false)
         {
-            if (side.ContainsSide(EarSide.Right) && connectedSide.ContainsSide(EarSide.Right))
+            if (side.ContainsSide(EarSide.RIGHT_EAR) && connectedSide.ContainsSide(EarSide.RIGHT_EAR))
             {
                 this.RightConnectionProgress.InstrumentInfoState = ConnectionProgressStates.Good;
             }
             else
             {
-                if (side.ContainsSide(EarSide.Right) && (ignoreDevice || this.RightDevice != null))
+                if (side.ContainsSide(EarSide.RIGHT_EAR) && (ignoreDevice || this.RightDevice != null))
                 {
                     this.RightConnectionProgress.InstrumentInfoState = state;
                 }
@@ -2714,13 +2714,13 @@ namespace CyveZo.Fuse.DeviceManager.UI.ViewModels
                 }
             }
 
-            if (side.ContainsSide(EarSide.Left) && connectedSide.ContainsSide(EarSide.Left))
+            if (side.ContainsSide(EarSide.LEFT_EAR) && connectedSide.ContainsSide(EarSide.LEFT_EAR))
             {
                 this.LeftConnectionProgress.InstrumentInfoState = ConnectionProgressStates.Good;
             }
             else
             {
-                if (side.ContainsSide(EarSide.Left) && (ignoreDevice || this.LeftDevice != null))
+                if (side.ContainsSide(EarSide.LEFT_EAR) && (ignoreDevice || this.LeftDevice != null))
                 {
                     this.LeftConnectionProgress.InstrumentInfoState = state;
                 }
@@ -2736,13 +2736,13 @@ namespace CyveZo.Fuse.DeviceManager.UI.ViewModels
 
         private void SetAudiogramState(EarSide connectedSide, EarSide side, ConnectionProgressStates state, bool ignoreDevice = true, bool setWaitStateNoDevice = false)
         {
-            if (side.ContainsSide(EarSide.Right) && connectedSide.ContainsSide(EarSide.Right))
+            if (side.ContainsSide(EarSide.RIGHT_EAR) && connectedSide.ContainsSide(EarSide.RIGHT_EAR))
             {
                 this.RightConnectionProgress.AudiogramState = ConnectionProgressStates.Good;
             }
             else
             {
-                if (side.ContainsSide(EarSide.Right) && (ignoreDevice || this.RightDevice != null))
+                if (side.ContainsSide(EarSide.RIGHT_EAR) && (ignoreDevice || this.RightDevice != null))
                 {
                     this.RightConnectionProgress.AudiogramState = state;
                 }
@@ -2755,13 +2755,13 @@ namespace CyveZo.Fuse.DeviceManager.UI.ViewModels
                 }
             }
 
-            if (side.ContainsSide(EarSide.Left) && connectedSide.ContainsSide(EarSide.Left))
+            if (side.ContainsSide(EarSide.LEFT_EAR) && connectedSide.ContainsSide(EarSide.LEFT_EAR))
             {
                 this.LeftConnectionProgress.AudiogramState = ConnectionProgressStates.Good;
             }
             else
             {
-                if (side.ContainsSide(EarSide.Left) && (ignoreDevice || this.LeftDevice != null))
+                if (side.ContainsSide(EarSide.LEFT_EAR) && (ignoreDevice || this.LeftDevice != null))
                 {
                     this.LeftConnectionProgress.AudiogramState = state;
                 }
@@ -2777,13 +2777,13 @@ namespace CyveZo.Fuse.DeviceManager.UI.ViewModels
 
         private void SetFittingState(EarSide connectedSide, EarSide side, ConnectionProgressStates state, bool ignoreDevice = true, bool setWaitStateNoDevice = false)
         {
-            if (side.ContainsSide(EarSide.Right) && connectedSide.ContainsSide(EarSide.Right))
+            if (side.ContainsSide(EarSide.RIGHT_EAR) && connectedSide.ContainsSide(EarSide.RIGHT_EAR))
             {
                 this.RightConnectionProgress.FittingDataState = ConnectionProgressStates.Good;
             }
             else
             {
-                if (side.ContainsSide(EarSide.Right) && (ignoreDevice || this.RightDevice != null))
+                if (side.ContainsSide(EarSide.RIGHT_EAR) && (ignoreDevice || this.RightDevice != null))
                 {
                     this.RightConnectionProgress.FittingDataState = state;
                 }
@@ -2796,13 +2796,13 @@ namespace CyveZo.Fuse.DeviceManager.UI.ViewModels
                 }
             }
 
-            if (side.ContainsSide(EarSide.Left) && connectedSide.ContainsSide(EarSide.Left))
+            if (side.ContainsSide(EarSide.LEFT_EAR) && connectedSide.ContainsSide(EarSide.LEFT_EAR))
             {
                 this.LeftConnectionProgress.FittingDataState = ConnectionProgressStates.Good;
             }
             else
             {
-                if (side.ContainsSide(EarSide.Left) && (ignoreDevice || this.LeftDevice != null))
+                if (side.ContainsSide(EarSide.LEFT_EAR) && (ignoreDevice || this.LeftDevice != null))
                 {
                     this.LeftConnectionProgress.FittingDataState = state;
                 }

@@ -374,11 +374,11 @@ namespace CyveZo.Fuse.DeviceManager.UI.ViewModels
             {
                 List<DetectedDeviceInformation> deviceInfos = new List<DetectedDeviceInformation>(StateMachine.FrameworkController.DeviceManager.DetectedDevices);
 
-                var activeProductRight = _Session.GetActiveProduct(EarSide.Right);
-                var activeProductLeft = _Session.GetActiveProduct(EarSide.Left);
+                var activeProductRight = _Session.GetActiveProduct(EarSide.RIGHT_EAR);
+                var activeProductLeft = _Session.GetActiveProduct(EarSide.LEFT_EAR);
 
-                DetectedDeviceInformation? connectedRightInfo = _Session.GetDeviceInfoFromActiveProduct(EarSide.Right);
-                DetectedDeviceInformation? connectedLeftInfo = _Session.GetDeviceInfoFromActiveProduct(EarSide.Left);
+                DetectedDeviceInformation? connectedRightInfo = _Session.GetDeviceInfoFromActiveProduct(EarSide.RIGHT_EAR);
+                DetectedDeviceInformation? connectedLeftInfo = _Session.GetDeviceInfoFromActiveProduct(EarSide.LEFT_EAR);
 
                 if (connectedRightInfo != null)
                 {
@@ -654,7 +654,7 @@ namespace CyveZo.Fuse.DeviceManager.UI.ViewModels
 
             // A device with no preprogrammed side that belongs to no group loses its side, so it
             // is placed afresh on the next selection.
-            if (discoveredInstrument.PreProgrammedSide == EarSide.None && GetInstrumentPair(discoveredInstrument) == null)
+            if (discoveredInstrument.PreProgrammedSide == EarSide.NO_EARS && GetInstrumentPair(discoveredInstrument) == null)
             {
                 discoveredInstrument.IsRightSelected = null;
             }
@@ -937,12 +937,12 @@ namespace CyveZo.Fuse.DeviceManager.UI.ViewModels
 
         private Boolean CanAssignRight(DiscoveredInstrumentViewModel discoveredInstrument)
         {
-            return CanAssignInstrument(discoveredInstrument, RightInstrument, EarSide.Right);
+            return CanAssignInstrument(discoveredInstrument, RightInstrument, EarSide.RIGHT_EAR);
         }
 
         private Boolean CanAssignLeft(DiscoveredInstrumentViewModel discoveredInstrument)
         {
-            return CanAssignInstrument(discoveredInstrument, LeftInstrument, EarSide.Left);
+            return CanAssignInstrument(discoveredInstrument, LeftInstrument, EarSide.LEFT_EAR);
         }
 
         /// <summary>

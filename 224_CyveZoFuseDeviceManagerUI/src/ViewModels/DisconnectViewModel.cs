@@ -378,7 +378,7 @@ namespace CyveZo.Fuse.DeviceManager.UI.ViewModels
             // still connected.
             return window != null
                 && (!_Session.IsHIDirty && !_Session.IsHostDirty
-                || _Session.GetConnectedSide() == EarSide.None);
+                || _Session.GetConnectedSide() == EarSide.NO_EARS);
         }
 
         private void ExecuteExit(Window window)
@@ -411,7 +411,7 @@ namespace CyveZo.Fuse.DeviceManager.UI.ViewModels
             SetCanPressButton(true);
             DisconnectState = ConnectionProgressStates.Error;
 
-            if (lostConnectionSide.ContainsSide(EarSide.Right))
+            if (lostConnectionSide.ContainsSide(EarSide.RIGHT_EAR))
             {
                 RightInstrumentState = ConnectionProgressStates.Error;
             }
@@ -424,7 +424,7 @@ namespace CyveZo.Fuse.DeviceManager.UI.ViewModels
                 RightInstrumentState = ConnectionProgressStates.Waiting;
             }
 
-            if (lostConnectionSide.ContainsSide(EarSide.Left))
+            if (lostConnectionSide.ContainsSide(EarSide.LEFT_EAR))
             {
                 LeftInstrumentState = ConnectionProgressStates.Error;
             }
@@ -575,8 +575,8 @@ namespace CyveZo.Fuse.DeviceManager.UI.ViewModels
                 _RightFound = true;
                 _LeftFound = true;
 
-                RightDevice = _Session.GetDeviceInfoFromActiveProduct(EarSide.Right);
-                LeftDevice = _Session.GetDeviceInfoFromActiveProduct(EarSide.Left);
+                RightDevice = _Session.GetDeviceInfoFromActiveProduct(EarSide.RIGHT_EAR);
+                LeftDevice = _Session.GetDeviceInfoFromActiveProduct(EarSide.LEFT_EAR);
             }
 
 
@@ -600,7 +600,7 @@ namespace CyveZo.Fuse.DeviceManager.UI.ViewModels
             // Only the non-simulated sides with known device info are sent to the scan, and their
             // found flags were cleared above, so a side not sent counts as already found and never
             // holds up StopDetect.
-            StateMachine.FrameworkController.DeviceManager.DetectAsync(deviceInformation, 30, EarSide.None, true);
+            StateMachine.FrameworkController.DeviceManager.DetectAsync(deviceInformation, 30, EarSide.NO_EARS, true);
         }
         void DeviceManager_DeviceDetected(DetectedDeviceInformation deviceInfo)
         {
@@ -612,7 +612,7 @@ namespace CyveZo.Fuse.DeviceManager.UI.ViewModels
                 DetectedDeviceInformation rd = RightDevice.Value;
                 if (rd.SerialNumber == deviceInfo.SerialNumber)
                 {
-                    if (isWirelessCommunication || deviceInfo.ConnectedSide == EarSide.Right)
+                    if (isWirelessCommunication || deviceInfo.ConnectedSide == EarSide.RIGHT_EAR)
                     {
                         _RightFound = true;
                     }
@@ -623,7 +623,7 @@ namespace CyveZo.Fuse.DeviceManager.UI.ViewModels
                 DetectedDeviceInformation ld = LeftDevice.Value;
                 if (ld.SerialNumber == deviceInfo.SerialNumber)
                 {
-                    if (isWirelessCommunication || deviceInfo.ConnectedSide == EarSide.Left)
+                    if (isWirelessCommunication || deviceInfo.ConnectedSide == EarSide.LEFT_EAR)
                     {
                         _LeftFound = true;
                     }
@@ -673,14 +673,14 @@ namespace CyveZo.Fuse.DeviceManager.UI.ViewModels
 
             // Sides are merged with GetCombinedSide, so when both ears are real the request covers
             // both; if both are simulated or unknown the side stays None.
-            EarSide side = EarSide.None;
+            EarSide side = EarSide.NO_EARS;
             if (RightDevice.HasValue && _Session.ActiveProductRight != null && _Session.ActiveProductRight.State != ActiveProductState.ProductIsSimulated)
             {
-                side = EarSide.Right;
+                side = EarSide.RIGHT_EAR;
             }
             if (LeftDevice.HasValue && _Session.ActiveProductLeft != null && _Session.ActiveProductLeft.State != ActiveProductState.ProductIsSimulated)
             {
-                side = side.GetCombinedSide(EarSide.Left);
+                side = side.GetCombinedSide(EarSide.LEFT_EAR);
             }
 
             StateMachine.FrameworkController.DeviceManager.ReconnectAsync(side);
@@ -688,10 +688,10 @@ namespace CyveZo.Fuse.DeviceManager.UI.ViewModels
 
         private void ResetProducts()
         {
-            RightProductPicturePath = StateMachine.GetProductImage(EarSide.Right);
-            LeftProductPicturePath = StateMachine.GetProductImage(EarSide.Left);
-            RightProductName = StateMachine.GetProductName(EarSide.Right);
-            LeftProductName = StateMachine.GetProductName(EarSide.Left);
+            RightProductPicturePath = StateMachine.GetProductImage(EarSide.RIGHT_EAR);
+            LeftProductPicturePath = StateMachine.GetProductImage(EarSide.LEFT_EAR);
+            RightProductName = StateMachine.GetProductName(EarSide.RIGHT_EAR);
+            LeftProductName = StateMachine.GetProductName(EarSide.LEFT_EAR);
         }
 
         /// <summary>

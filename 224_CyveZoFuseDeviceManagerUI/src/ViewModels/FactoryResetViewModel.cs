@@ -221,7 +221,7 @@ namespace CyveZo.Fuse.DeviceManager.UI.ViewModels
         {
             // Any side other than Right, not just Left, gets the left-side message. SelectedSide
             // must be non-null here, or this throws.
-            return this.SelectedSide.ID != EarSide.Right
+            return this.SelectedSide.ID != EarSide.RIGHT_EAR
                    ? this.GetString(FactoryResetViewModel.RunTimeStringIDs.SuccessFactoryResetLeft)
                    : this.GetString(FactoryResetViewModel.RunTimeStringIDs.SuccessFactoryResetRight);
         }
@@ -348,8 +348,8 @@ namespace CyveZo.Fuse.DeviceManager.UI.ViewModels
         {
             this.EarSides = new ObservableCollection<EarSideObject>
             {
-                new EarSideObject { ID = EarSide.Left, Name = this.GetString(FactoryResetViewModel.RunTimeStringIDs.LeftOnly) },
-                new EarSideObject { ID = EarSide.Right, Name = this.GetString(FactoryResetViewModel.RunTimeStringIDs.RightOnly) }
+                new EarSideObject { ID = EarSide.LEFT_EAR, Name = this.GetString(FactoryResetViewModel.RunTimeStringIDs.LeftOnly) },
+                new EarSideObject { ID = EarSide.RIGHT_EAR, Name = this.GetString(FactoryResetViewModel.RunTimeStringIDs.RightOnly) }
             };
             // Index 1 is the Right entry, so Right is the default side. Setting it raises
             // OnSelectedSideChanged, which resets the status to NotReady and may restart the state

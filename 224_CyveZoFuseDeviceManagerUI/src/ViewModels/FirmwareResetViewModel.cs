@@ -413,20 +413,20 @@ namespace CyveZo.Fuse.DeviceManager.UI.ViewModels
                                 // update status computed from the detected device, so a corrupted
                                 // side is offered for reset even when its version would count as
                                 // current.
-                                if (corruptSide.ContainsSide(EarSide.Right))
+                                if (corruptSide.ContainsSide(EarSide.RIGHT_EAR))
                                 {
                                     RightDevice.UpdateStatus = FirmwareUpdateStatus.Corrupted;
                                 }
 
-                                if (corruptSide.ContainsSide(EarSide.Left))
+                                if (corruptSide.ContainsSide(EarSide.LEFT_EAR))
                                 {
                                     LeftDevice.UpdateStatus = FirmwareUpdateStatus.Corrupted;
                                 }
 
                                 //Set Restore Combined Side
                                 StateMachine.RestoreSide = EarSideExtentions.GetCombinedSide(
-                                    (RightDevice != null && RightDevice.UpdateStatus == FirmwareUpdateStatus.UpdateAvailable || RightDevice.UpdateStatus == FirmwareUpdateStatus.Corrupted) ? EarSide.Right : EarSide.None,
-                                    (LeftDevice != null && LeftDevice.UpdateStatus == FirmwareUpdateStatus.UpdateAvailable || LeftDevice.UpdateStatus == FirmwareUpdateStatus.Corrupted) ? EarSide.Left : EarSide.None);
+                                    (RightDevice != null && RightDevice.UpdateStatus == FirmwareUpdateStatus.UpdateAvailable || RightDevice.UpdateStatus == FirmwareUpdateStatus.Corrupted) ? EarSide.RIGHT_EAR : EarSide.NO_EARS,
+                                    (LeftDevice != null && LeftDevice.UpdateStatus == FirmwareUpdateStatus.UpdateAvailable || LeftDevice.UpdateStatus == FirmwareUpdateStatus.Corrupted) ? EarSide.LEFT_EAR : EarSide.NO_EARS);
 
                                 ResetVisibilityAndStatus();
 

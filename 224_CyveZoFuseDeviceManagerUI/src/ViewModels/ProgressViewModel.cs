@@ -330,7 +330,7 @@ namespace CyveZo.Fuse.DeviceManager.UI.ViewModels
         /// <summary>
         /// Reads the hearing instruments from the back end
         /// </summary>
-        public void ReadDevices(EarSide side, EarSide satisfyUseSessionSide = EarSide.None)
+        public void ReadDevices(EarSide side, EarSide satisfyUseSessionSide = EarSide.NO_EARS)
         {
             // Progress is reset only when not doing multiple steps, so a running multi-step total
             // survives a read step.
@@ -660,7 +660,7 @@ namespace CyveZo.Fuse.DeviceManager.UI.ViewModels
             {
                 _FrameWorkController.ProgressChanged += ProgressViewModel_ProgressChanged;
                 _FrameWorkController.ReadProcessCompleted += FrameWorkcontroller_ReadProcessCompleted;
-                _FrameWorkController.ReadHearingInstruments(side, EarSide.None, false);
+                _FrameWorkController.ReadHearingInstruments(side, EarSide.NO_EARS, false);
             }
         }
 

@@ -77,7 +77,7 @@ namespace CyveZo.Fuse.DeviceManager.UI.ViewModels
         /// The parameterless constructor serves the designer. It passes null services and defaults
         /// to a left-side restore.
         /// </summary>
-        public ResetInstrumentDialogViewModel() : this(null, null, null, null, EarSide.Left, ConnectionWindowState.Restore) { }
+        public ResetInstrumentDialogViewModel() : this(null, null, null, null, EarSide.LEFT_EAR, ConnectionWindowState.Restore) { }
 
         public ResetInstrumentDialogViewModel(ISession session, IFrameWorkController frameworkController ,IStringServiceManager stringService, DelegateCommand closeCommand, EarSide fullRestoreSide, ConnectionWindowState state) : base(stringService, closeCommand)
         {

@@ -333,10 +333,10 @@ namespace CyveZo.Fuse.DeviceManager.UI.ViewModels
                 // Takes a snapshot of the device manager's list. An active product can beep only
                 // if its serial number is among the detected devices.
                 List<DetectedDeviceInformation> detectedDevices = new List<DetectedDeviceInformation>(StateMachine.FrameworkController.DeviceManager.DetectedDevices);
-                ActiveProduct apRight = this._Session.GetActiveProduct(EarSide.Right);
-                ActiveProduct apLeft = this._Session.GetActiveProduct(EarSide.Left);
-                DetectedDeviceInformation? rightDeviceInfo = this._Session.GetDeviceInfoFromActiveProduct(EarSide.Right);
-                DetectedDeviceInformation? leftDeviceInfo = this._Session.GetDeviceInfoFromActiveProduct(EarSide.Left);
+                ActiveProduct apRight = this._Session.GetActiveProduct(EarSide.RIGHT_EAR);
+                ActiveProduct apLeft = this._Session.GetActiveProduct(EarSide.LEFT_EAR);
+                DetectedDeviceInformation? rightDeviceInfo = this._Session.GetDeviceInfoFromActiveProduct(EarSide.RIGHT_EAR);
+                DetectedDeviceInformation? leftDeviceInfo = this._Session.GetDeviceInfoFromActiveProduct(EarSide.LEFT_EAR);
 
                 if (rightDeviceInfo != null)
                 {

@@ -72,7 +72,7 @@ namespace CyveZo.Fuse.DeviceManager.UI.Views
         /// <param name="frameWorkController">The current framework controller</param>
         /// <param name="operation">The operation to perform when the dialog loads</param>
         /// <param name="side">The side to perform the operation on</param>
-        public ProgressDialog(ISession session, IStringServiceManager stringService, IFrameWorkController frameWorkController, OperationEnums operation, EarSide side = EarSide.None)
+        public ProgressDialog(ISession session, IStringServiceManager stringService, IFrameWorkController frameWorkController, OperationEnums operation, EarSide side = EarSide.NO_EARS)
             : base(true, true)
         {
             this.InitializeComponent();

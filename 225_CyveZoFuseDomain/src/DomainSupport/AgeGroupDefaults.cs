@@ -185,7 +185,7 @@ namespace CyveZo.Fuse.Domain.DomainSupport
         /// <returns></returns>
         PreferenceValue CreateNoEnvionmentPrefValue()
         {
-            PreferenceValue val = new PreferenceValue(SourcePreference.PediatricPreferences)
+            PreferenceValue val = new PreferenceValue(SourcePreference.Pediatrics)
             {
                 ID = "None",
                 Name = _StringServiceManager.GetString("2861")
@@ -324,10 +324,10 @@ namespace CyveZo.Fuse.Domain.DomainSupport
                 {
                     ID = hearingInstrumentOptionName,
                     Name = stringName,
-                    Type = PreferenceDataType.Boolean,
+                    Type = PreferenceDataType.BOOL,
                     DefaultValue = false,
                     Value = false,
-                    Source = SourcePreference.PediatricPreferences
+                    Source = SourcePreference.Pediatrics
                 };
 
                 // Rules: outside EVFT, only ITESolo starts on. In EVFT, every option except
@@ -429,7 +429,7 @@ namespace CyveZo.Fuse.Domain.DomainSupport
                         {
                             if (!DataConversions.IsAllAroundBinaural(env) && CanAddEnvironmenttoProgramList(env.ID, i))
                             {
-                                PreferenceValue val = new PreferenceValue(SourcePreference.PediatricPreferences)
+                                PreferenceValue val = new PreferenceValue(SourcePreference.Pediatrics)
                                 {
                                     ID = env.ID
                                 };

@@ -108,7 +108,7 @@ namespace CyveZo.Fuse.Domain.DomainSupport
 
 			if (started && !isUndoTransactionStarted)
 			{
-				UndoRedo.Instance.Mode = UndoRedo.TransactionModes.Normal;
+				UndoRedo.Instance.Mode = UndoRedo.TransactionModes.Create;
 				UndoRedo.EndTransaction(started);
 
 				// If no feature actually changed, the empty transaction is undone again so it does
@@ -349,12 +349,12 @@ namespace CyveZo.Fuse.Domain.DomainSupport
 
 		private void ChangeValuesInVirtualPrograms(EarSide side, bool value)
 		{
-			if ((side == EarSide.None) || (side == EarSide.Both))
+			if ((side == EarSide.NO_EARS) || (side == EarSide.BOTH_EARS))
 			{
 				throw new ArgumentException("Wrong Ear side value");
 			}
 
-			if (side == EarSide.Right && _RightVirtualSlot != null)
+			if (side == EarSide.RIGHT_EAR && _RightVirtualSlot != null)
 			{
 				Feature initFreeFeature = GetFeature(_RightVirtualSlot.CurrentEnvironment, "AfxdfsInitFree");
 				if (initFreeFeature != null && initFreeFeature.Enabled)
@@ -363,7 +363,7 @@ namespace CyveZo.Fuse.Domain.DomainSupport
 				}
 			}
 
-			if (side == EarSide.Left && _LeftVirtualSlot != null)
+			if (side == EarSide.LEFT_EAR && _LeftVirtualSlot != null)
 			{
 				Feature initFreeFeature = GetFeature(_LeftVirtualSlot.CurrentEnvironment, "AfxdfsInitFree");
 				if (initFreeFeature != null && initFreeFeature.Enabled)

@@ -18,7 +18,7 @@ namespace CyveZo.Fuse.Domain.DomainSupport
 		private ISession _Session;
 		public EarSide EarSide { get; set; }
 
-		public RCProgramNamesValidation(ISession session) : this(session, EarSide.None)
+		public RCProgramNamesValidation(ISession session) : this(session, EarSide.NO_EARS)
 		{
 		}
 		public RCProgramNamesValidation(ISession session, EarSide earSide)

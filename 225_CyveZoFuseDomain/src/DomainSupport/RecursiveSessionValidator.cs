@@ -23,7 +23,7 @@ namespace CyveZo.Fuse.Domain.DomainSupport
 		/// <summary>
 		/// Initializes a new instance of the RecursiveSessionValidator class.
 		/// </summary>
-		public RecursiveSessionValidator(ISession session) : this(session, EarSide.None) { }
+		public RecursiveSessionValidator(ISession session) : this(session, EarSide.NO_EARS) { }
 
 		/// <summary>
 		/// Initializes a new instance of the RecursiveSessionValidator class, with specific ear side.
@@ -35,8 +35,8 @@ namespace CyveZo.Fuse.Domain.DomainSupport
 				throw new System.ArgumentNullException("Cannot instantiate a session validator with null session.");
 			}
 			// A validator needs a single ear; Both and None are both rejected here, so the
-			// EarSide.None checks below can only fail if the property is set later.
-			if (earSide == EarSide.Both || earSide == EarSide.None)
+			// EarSide.NO_EARS checks below can only fail if the property is set later.
+			if (earSide == EarSide.BOTH_EARS || earSide == EarSide.NO_EARS)
 			{
 				throw new System.ArgumentNullException("Cannot instantiate validator for Both Ears or NO Ears");
 			}
@@ -64,7 +64,7 @@ namespace CyveZo.Fuse.Domain.DomainSupport
 		/// </summary>
 		public bool IsActiveProductValid()
 		{
-			if (EarSide == EarSide.None)
+			if (EarSide == EarSide.NO_EARS)
 			{
 				throw new InvalidOperationException("Cannot check active product with no ear side.");
 			}
@@ -78,7 +78,7 @@ namespace CyveZo.Fuse.Domain.DomainSupport
 		/// </summary>
 		public bool IsAllFeaturesValid()
 		{
-			if (EarSide == EarSide.None)
+			if (EarSide == EarSide.NO_EARS)
 			{
 				throw new InvalidOperationException("Cannot check all features with no ear side.");
 			}
@@ -90,7 +90,7 @@ namespace CyveZo.Fuse.Domain.DomainSupport
 		/// </summary>
 		public bool IsCurrentProgramValid()
 		{
-			if (EarSide == EarSide.None)
+			if (EarSide == EarSide.NO_EARS)
 			{
 				throw new InvalidOperationException("Cannot check current program with no ear side.");
 			}
@@ -102,7 +102,7 @@ namespace CyveZo.Fuse.Domain.DomainSupport
 		/// </summary>
 		public bool IsEnvironmentValid()
 		{
-			if (EarSide == EarSide.None)
+			if (EarSide == EarSide.NO_EARS)
 			{
 				throw new InvalidOperationException("Cannot check environment with no ear side.");
 			}
@@ -114,7 +114,7 @@ namespace CyveZo.Fuse.Domain.DomainSupport
 		/// </summary>
 		public bool IsFeaturesValid()
 		{
-			if (EarSide == EarSide.None)
+			if (EarSide == EarSide.NO_EARS)
 			{
 				throw new InvalidOperationException("Cannot check features with no ear side.");
 			}

@@ -66,10 +66,10 @@ namespace CyveZo.Fuse.Domain.Interfaces
         void ClearActiveProducts();
         void ClearActiveProducts(EarSide side);
         /// <summary>
-        /// EarSide.Both is the default, so a call without an argument clears the temporary products
+        /// EarSide.BOTH_EARS is the default, so a call without an argument clears the temporary products
         /// of both sides.
         /// </summary>
-        void ClearTempProducts(EarSide side = EarSide.Both);
+        void ClearTempProducts(EarSide side = EarSide.BOTH_EARS);
         void CloseLogWatcher();
         PreferenceEnum CommDevicePreference { get; }
         PreferenceValue CouplerType { get; set; }
@@ -346,7 +346,7 @@ namespace CyveZo.Fuse.Domain.Interfaces
         /// <summary>
         /// The EarSide overload defaults to Both; the other checks a single product.
         /// </summary>
-        bool IsOneSideConnectedOneSideSimulated(EarSide side = EarSide.Both);
+        bool IsOneSideConnectedOneSideSimulated(EarSide side = EarSide.BOTH_EARS);
         bool IsOneSideConnectedOneSideSimulated(IActiveProduct product);
         string GetSerialNumber(EarSide side);
         void InitializeParamsAfterLoadFromHost();

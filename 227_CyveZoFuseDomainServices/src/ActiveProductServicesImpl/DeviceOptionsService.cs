@@ -35,15 +35,15 @@ namespace CyveZo.Fuse.DomainServices.ActiveProductServicesImpl
         public virtual bool ExistsBinaurally(DeviceOptions option)
         {
             // Exists throws for None or Both, so each ear is checked on its own.
-            var rightResult = this.Exists(EarSide.Right, option);
-            var leftResult = this.Exists(EarSide.Left, option);
+            var rightResult = this.Exists(EarSide.RIGHT_EAR, option);
+            var leftResult = this.Exists(EarSide.LEFT_EAR, option);
 
             // For the push button, having it is not enough: it must be enabled, and these results
             // replace the ones above.
             if (option == DeviceOptions.PushButton)
             {
-                rightResult = this.EvaluateActiveProduct(EarSide.Right, ap => ap.IsPushButtonEnabled());
-                leftResult = this.EvaluateActiveProduct(EarSide.Left, ap => ap.IsPushButtonEnabled());
+                rightResult = this.EvaluateActiveProduct(EarSide.RIGHT_EAR, ap => ap.IsPushButtonEnabled());
+                leftResult = this.EvaluateActiveProduct(EarSide.LEFT_EAR, ap => ap.IsPushButtonEnabled());
             }
 
             return rightResult && leftResult;

@@ -87,7 +87,7 @@ namespace CyveZo.Fuse.DomainServices.Common
             // Left and Right are the only sides searched; None and Both return an empty feature
             // rather than reaching the validator, which would throw for them.
             IFeature feature = null;
-            if (side == EarSide.Left || side == EarSide.Right)
+            if (side == EarSide.LEFT_EAR || side == EarSide.RIGHT_EAR)
             {
                 // Hi-connect features come before program features, so when both hold the ID the
                 // hi-connect one wins.
@@ -112,7 +112,7 @@ namespace CyveZo.Fuse.DomainServices.Common
         {
             // Returns an empty sequence for None and Both. The result is lazy, so the session is
             // read when it is enumerated.
-            if (side == EarSide.Left || side == EarSide.Right)
+            if (side == EarSide.LEFT_EAR || side == EarSide.RIGHT_EAR)
             {
                 return (FindHiFeatures(criteria, side)).Concat(
                             FindProgramFeatures(criteria, side)
@@ -135,7 +135,7 @@ namespace CyveZo.Fuse.DomainServices.Common
             // The side is checked before the validator, because IsActiveProductValid throws for
             // None or Both.
             if (_FauxHiLevelFeatures.Contains(featureId) &&
-                (side != EarSide.None && side != EarSide.Both) &&
+                (side != EarSide.NO_EARS && side != EarSide.BOTH_EARS) &&
                 _SessionValidator.IsActiveProductValid(side) && 
                 _Session.GetActiveProduct(side).AllPrograms != null)
             {

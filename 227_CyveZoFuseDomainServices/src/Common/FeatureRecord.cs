@@ -42,7 +42,7 @@ namespace CyveZo.Fuse.DomainServices.Common
             {
                 return (!this.IsNullObject) && 
                     (!String.IsNullOrEmpty(this._FeatureId)) &&
-                    (this._Side == EarSide.Left || this._Side == EarSide.Right);
+                    (this._Side == EarSide.LEFT_EAR || this._Side == EarSide.RIGHT_EAR);
             }
         }
 

@@ -15,7 +15,7 @@ namespace CyveZo.Fuse.DomainServices.Common
         /// <summary>
         /// Analyzes a predicated (LINQ) where condition against parameters from a feature's less vital requirements in the program's persistence state
         /// </summary>
-        /// <param name="side">EarSide.Left or EarSide.Right, respectively</param>
+        /// <param name="side">EarSide.LEFT_EAR or EarSide.RIGHT_EAR, respectively</param>
         /// <param name="criteria">(optional) an explicitly typed LINQ IFeature predicate</param>
         /// <returns>an enumerable list of filtered IFeature's for inspection</returns>
         IEnumerable<IFeature> FindFeatures(EarSide side, Func<IFeature, bool> criteria = null);

@@ -107,7 +107,7 @@ namespace CyveZo.Fuse.DomainServices.Common
 
         private static void VerifyEarSideOrThrow(EarSide side)
         {
-            if (side == EarSide.None || side == EarSide.Both)
+            if (side == EarSide.NO_EARS || side == EarSide.BOTH_EARS)
                 throw new ArgumentException("side");
         }
     }

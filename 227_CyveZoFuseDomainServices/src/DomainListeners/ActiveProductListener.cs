@@ -30,8 +30,8 @@ namespace CyveZo.Fuse.DomainServices.DomainListeners
         {
             base.Attach();
 
-            Attach(EarSide.Left);
-            Attach(EarSide.Right);
+            Attach(EarSide.LEFT_EAR);
+            Attach(EarSide.RIGHT_EAR);
         }
 
         /// <remark>Removes ALL the delegates.</remark>
@@ -39,8 +39,8 @@ namespace CyveZo.Fuse.DomainServices.DomainListeners
         {
             base.Detach();
 
-            Detach(EarSide.Left);
-            Detach(EarSide.Right);
+            Detach(EarSide.LEFT_EAR);
+            Detach(EarSide.RIGHT_EAR);
         }
 
         private void Attach(EarSide side)
@@ -68,7 +68,7 @@ namespace CyveZo.Fuse.DomainServices.DomainListeners
             {
                 // Every session property change reaches both handlers; only the property matching
                 // this ear's product raises the event.
-                if ((propertyName == "ActiveProductLeft" && side == EarSide.Left) || (propertyName == "ActiveProductRight" && side == EarSide.Right))
+                if ((propertyName == "ActiveProductLeft" && side == EarSide.LEFT_EAR) || (propertyName == "ActiveProductRight" && side == EarSide.RIGHT_EAR))
                 {
                     handler(side);
                 }

@@ -35,15 +35,15 @@ namespace CyveZo.Fuse.DomainServices.DomainListeners
 			base.Attach();
 			// base.Attach runs first and calls Detach, so every ear starts unsubscribed before it
 			// is attached again.
-			Attach(EarSide.Left);
-			Attach(EarSide.Right);
+			Attach(EarSide.LEFT_EAR);
+			Attach(EarSide.RIGHT_EAR);
 		}
 
 		public override void Detach()
 		{
 			base.Detach();
-			Detach(EarSide.Left);
-			Detach(EarSide.Right);
+			Detach(EarSide.LEFT_EAR);
+			Detach(EarSide.RIGHT_EAR);
 		}
 
 		// ----

@@ -28,15 +28,15 @@ namespace CyveZo.Fuse.DomainServices.DomainListeners
 		public override void Attach()
 		{
 			base.Attach();
-			Attach(EarSide.Left);
-			Attach(EarSide.Right);
+			Attach(EarSide.LEFT_EAR);
+			Attach(EarSide.RIGHT_EAR);
 		}
 
 		public override void Detach()
 		{
 			base.Detach();
-			Detach(EarSide.Left);
-			Detach(EarSide.Right);
+			Detach(EarSide.LEFT_EAR);
+			Detach(EarSide.RIGHT_EAR);
 		}
 
 		public bool IsFeaturesValid(EarSide side)

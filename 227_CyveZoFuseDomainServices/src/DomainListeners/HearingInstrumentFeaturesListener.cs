@@ -28,15 +28,15 @@ namespace CyveZo.Fuse.DomainServices.DomainListeners
 		public override void Attach()
 		{
 			base.Attach();
-			Attach(EarSide.Left);
-			Attach(EarSide.Right);
+			Attach(EarSide.LEFT_EAR);
+			Attach(EarSide.RIGHT_EAR);
 		}
 
 		public override void Detach()
 		{
 			base.Detach();
-			Detach(EarSide.Left);
-			Detach(EarSide.Right);
+			Detach(EarSide.LEFT_EAR);
+			Detach(EarSide.RIGHT_EAR);
 		}
 
 		public virtual bool IsHiFeaturesValid(EarSide side)
@@ -49,13 +49,13 @@ namespace CyveZo.Fuse.DomainServices.DomainListeners
 		// ----
 		private readonly Dictionary<EarSide, Dictionary<string, PropertyChangedEventHandler>> _Handlers = new Dictionary<EarSide, Dictionary<string, PropertyChangedEventHandler>>
 		{
-			{ EarSide.Left, new Dictionary<string, PropertyChangedEventHandler>() },
-			{ EarSide.Right, new Dictionary<string, PropertyChangedEventHandler>() }
+			{ EarSide.LEFT_EAR, new Dictionary<string, PropertyChangedEventHandler>() },
+			{ EarSide.RIGHT_EAR, new Dictionary<string, PropertyChangedEventHandler>() }
 		};
 		private readonly Dictionary<EarSide, Dictionary<string, DomainFeatures.Feature>> _HiFeaturesCache = new Dictionary<EarSide, Dictionary<string, DomainFeatures.Feature>>
 		{
-			{ EarSide.Left, new Dictionary<string, DomainFeatures.Feature>() },
-			{ EarSide.Right, new Dictionary<string, DomainFeatures.Feature>() }
+			{ EarSide.LEFT_EAR, new Dictionary<string, DomainFeatures.Feature>() },
+			{ EarSide.RIGHT_EAR, new Dictionary<string, DomainFeatures.Feature>() }
 		};
 
 		private void Attach(EarSide side)

@@ -63,7 +63,7 @@ namespace CyveZo.Fuse.DomainServices.FeatureServicesImpl
 		private void ValidateResetParametersOrThrow(EarSide side, string[] featureIds)
 		{
 			// A reset targets exactly one ear, so None and Both are rejected.
-			if (side == EarSide.None || side == EarSide.Both) throw new ArgumentException();
+			if (side == EarSide.NO_EARS || side == EarSide.BOTH_EARS) throw new ArgumentException();
 
 			_Validator.VerifyNonNull(featureIds);
 		}

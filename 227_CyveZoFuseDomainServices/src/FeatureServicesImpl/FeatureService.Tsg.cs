@@ -122,7 +122,7 @@ namespace CyveZo.Fuse.DomainServices.FeatureServicesImpl
             : base(session, recordingService, locator)
         {
             _SessionValidator = new SessionValidator(session);
-            _BothSides = new[] { EarSide.Left, EarSide.Right };
+            _BothSides = new[] { EarSide.LEFT_EAR, EarSide.RIGHT_EAR };
             // Listens for changes to the MSPB flag, which DoesTsgLinkExist also requires on both
             // sides.
             SubscribeToFeatures("E2E.IsMSPBEnabled");
@@ -143,8 +143,8 @@ namespace CyveZo.Fuse.DomainServices.FeatureServicesImpl
                 {
                     // Linked only when both ears report environmental sync. If one ear is true and
                     // the other false, the result is false.
-                    return this.GetFeatureValue<bool>("E2E.TSG.EnvironmentalSynchronized", EarSide.Left)
-                        && this.GetFeatureValue<bool>("E2E.TSG.EnvironmentalSynchronized", EarSide.Right);
+                    return this.GetFeatureValue<bool>("E2E.TSG.EnvironmentalSynchronized", EarSide.LEFT_EAR)
+                        && this.GetFeatureValue<bool>("E2E.TSG.EnvironmentalSynchronized", EarSide.RIGHT_EAR);
                 }
                 else
                 {
@@ -162,8 +162,8 @@ namespace CyveZo.Fuse.DomainServices.FeatureServicesImpl
                 {
                     // Needs TSG switched on in both ears, on top of all three features being
                     // present.
-                    return this.GetFeatureValue<bool>("TSG.Enabled", EarSide.Left)
-                        &&  this.GetFeatureValue<bool>("TSG.Enabled", EarSide.Right);
+                    return this.GetFeatureValue<bool>("TSG.Enabled", EarSide.LEFT_EAR)
+                        &&  this.GetFeatureValue<bool>("TSG.Enabled", EarSide.RIGHT_EAR);
                 }
                 else
                 {
@@ -215,12 +215,12 @@ namespace CyveZo.Fuse.DomainServices.FeatureServicesImpl
             try
             {
                 // set the E2E.TSG.EnvironmentalSynchronized stuff
-                this.SetFeatureValue<bool>("E2E.TSG.EnvironmentalSynchronized", EarSide.Right, isTsgLinked && IsTsgLinkAvailable);
-                this.SetFeatureValue<bool>("E2E.TSG.EnvironmentalSynchronized", EarSide.Left, isTsgLinked && IsTsgLinkAvailable);
+                this.SetFeatureValue<bool>("E2E.TSG.EnvironmentalSynchronized", EarSide.RIGHT_EAR, isTsgLinked && IsTsgLinkAvailable);
+                this.SetFeatureValue<bool>("E2E.TSG.EnvironmentalSynchronized", EarSide.LEFT_EAR, isTsgLinked && IsTsgLinkAvailable);
 
                 // set the E2E.TSG.AmplitudeSynchronized stuff 
-                this.SetFeatureValue<bool>("E2E.TSG.AmplitudeSynchronized", EarSide.Right, isTsgLinked && IsTsgLinkAvailable);
-                this.SetFeatureValue<bool>("E2E.TSG.AmplitudeSynchronized", EarSide.Left, isTsgLinked && IsTsgLinkAvailable);
+                this.SetFeatureValue<bool>("E2E.TSG.AmplitudeSynchronized", EarSide.RIGHT_EAR, isTsgLinked && IsTsgLinkAvailable);
+                this.SetFeatureValue<bool>("E2E.TSG.AmplitudeSynchronized", EarSide.LEFT_EAR, isTsgLinked && IsTsgLinkAvailable);
             }
             finally
             {
@@ -240,15 +240,15 @@ namespace CyveZo.Fuse.DomainServices.FeatureServicesImpl
         {
             if (_SessionValidator.IsBinaural())
             {
-                int leftProgramCount = GetProgramCount(EarSide.Left),
-                rightProgramCount = GetProgramCount(EarSide.Right);
+                int leftProgramCount = GetProgramCount(EarSide.LEFT_EAR),
+                rightProgramCount = GetProgramCount(EarSide.RIGHT_EAR);
 
                 int minimumProgramCount = (leftProgramCount < rightProgramCount) ? leftProgramCount : rightProgramCount;
 
                 for (int index = 0; index < minimumProgramCount; index++)
                 {
-                    var leftFeatures = GetProgramFeatures(index, EarSide.Left);
-                    var rightFeatures = GetProgramFeatures(index, EarSide.Right);
+                    var leftFeatures = GetProgramFeatures(index, EarSide.LEFT_EAR);
+                    var rightFeatures = GetProgramFeatures(index, EarSide.RIGHT_EAR);
 
                     // A program is skipped when either side has no active slot or environment,
                     // when TSG is off in either ear, or when any linkable value differs.
@@ -340,8 +340,8 @@ namespace CyveZo.Fuse.DomainServices.FeatureServicesImpl
             {
                 // Uses a non-short-circuit & so the right ear is still set when the left fails.
                 // The result is true only if both changed.
-                return SetFeatureToOneOfItsValues(featureId, EarSide.Left, featureValueId) &
-                   SetFeatureToOneOfItsValues(featureId, EarSide.Right, featureValueId);
+                return SetFeatureToOneOfItsValues(featureId, EarSide.LEFT_EAR, featureValueId) &
+                   SetFeatureToOneOfItsValues(featureId, EarSide.RIGHT_EAR, featureValueId);
             }
             finally
             {
@@ -363,8 +363,8 @@ namespace CyveZo.Fuse.DomainServices.FeatureServicesImpl
             try
             {
                 // set the feature to these values
-                SetFeatureValue<T>(featureId, EarSide.Left, value);
-                SetFeatureValue<T>(featureId, EarSide.Right, value);
+                SetFeatureValue<T>(featureId, EarSide.LEFT_EAR, value);
+                SetFeatureValue<T>(featureId, EarSide.RIGHT_EAR, value);
             }
             finally
             {
@@ -435,7 +435,7 @@ namespace CyveZo.Fuse.DomainServices.FeatureServicesImpl
             // index.
             var programCount = 0;
 
-            var activeProduct = (side == EarSide.Right)
+            var activeProduct = (side == EarSide.RIGHT_EAR)
                 ? Session.ActiveProductRight
                 : Session.ActiveProductLeft;
 
@@ -456,7 +456,7 @@ namespace CyveZo.Fuse.DomainServices.FeatureServicesImpl
         private Features GetProgramFeatures(int index, EarSide side)
         {
             // Any side that is not Right is treated as Left.
-            var activeProduct = (side == EarSide.Right)
+            var activeProduct = (side == EarSide.RIGHT_EAR)
                 ? Session.ActiveProductRight
                 : Session.ActiveProductLeft;
 

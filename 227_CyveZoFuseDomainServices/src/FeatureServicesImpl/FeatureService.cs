@@ -402,8 +402,8 @@ namespace CyveZo.Fuse.DomainServices.FeatureServicesImpl
         {
             // The locator may return null for either side. The comparer decides what that means.
             IFeature left, right;
-            left = Locator.FindFeature(featureId, EarSide.Left, programIndex);
-            right = Locator.FindFeature(featureId, EarSide.Right, programIndex);
+            left = Locator.FindFeature(featureId, EarSide.LEFT_EAR, programIndex);
+            right = Locator.FindFeature(featureId, EarSide.RIGHT_EAR, programIndex);
             var result = _FeatureValueComparer.AreFeatureValuesEqual(left, right);
             return result;
         }

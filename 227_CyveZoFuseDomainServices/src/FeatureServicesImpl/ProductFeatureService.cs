@@ -151,10 +151,10 @@ namespace CyveZo.Fuse.DomainServices.FeatureServicesImpl {
         private void HandleSessionPropertyChanged(object sender, PropertyChangedEventArgs e) {
             switch(e.PropertyName) {
                 case "ActiveProductLeft":
-                    RaiseAllChanged(EarSide.Left);
+                    RaiseAllChanged(EarSide.LEFT_EAR);
                     break;
                 case "ActiveProductRight":
-                    RaiseAllChanged(EarSide.Right);
+                    RaiseAllChanged(EarSide.RIGHT_EAR);
                     break;
             }
         }

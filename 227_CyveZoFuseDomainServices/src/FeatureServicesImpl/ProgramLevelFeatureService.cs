@@ -39,10 +39,10 @@ namespace CyveZo.Fuse.DomainServices.FeatureServicesImpl {
         private void HandleSessionPropertyChanged(object sender, PropertyChangedEventArgs e) {
             switch(e.PropertyName) {
                 case "ActiveProductLeft":
-                    RaiseAllChanged(EarSide.Left);
+                    RaiseAllChanged(EarSide.LEFT_EAR);
                     break;
                 case "ActiveProductRight":
-                    RaiseAllChanged(EarSide.Right);
+                    RaiseAllChanged(EarSide.RIGHT_EAR);
                     break;
             }
         }
@@ -137,11 +137,11 @@ namespace CyveZo.Fuse.DomainServices.FeatureServicesImpl {
         /// <returns>Whether or not all supplied <paramref name="criteria"/> are true for a program on both sides</returns>
         public bool IsTrueOnBothSides(params System.Predicate<IFeature>[] criteria) {
             // Both ears must have valid programs; a single fitted ear always yields false.
-            if(!_SessionValidator.IsAllProgramsValid(EarSide.Right) || !_SessionValidator.IsAllProgramsValid(EarSide.Left)) { return false; }
+            if(!_SessionValidator.IsAllProgramsValid(EarSide.RIGHT_EAR) || !_SessionValidator.IsAllProgramsValid(EarSide.LEFT_EAR)) { return false; }
 
             var isTrue = false;
-            const EarSide firstEarSide = EarSide.Right;  // arbitrary choice
-            const EarSide secondEarSide = EarSide.Left;  // arbitrary choice
+            const EarSide firstEarSide = EarSide.RIGHT_EAR;  // arbitrary choice
+            const EarSide secondEarSide = EarSide.LEFT_EAR;  // arbitrary choice
             var firstProduct = _Session.GetActiveProduct(firstEarSide);  // Right
             var secondProduct = _Session.GetActiveProduct(secondEarSide);  // Left
             for(var firstProgramNo = 0; firstProgramNo < firstProduct.AllPrograms.Count; firstProgramNo++) {// Check for true on either product

@@ -46,7 +46,7 @@ namespace CyveZo.Fuse.DomainServices.SatisfyServiceImpl
 			_BoolRetriever = new BooleanFeatureRetriever(_FeatureService);
 			// Initialized from the binaural feature value so a later EnableSatisfy writes back the
 			// current setting unless the caller changes it.
-			IsSynchEnabled = _BoolRetriever.GetFeatureValue("Satisfy.SyncEnabled",EarSide.Binaural);
+			IsSynchEnabled = _BoolRetriever.GetFeatureValue("Satisfy.SyncEnabled",EarSide.BOTH_EARS);
 		}
 
 		/// <summary>
@@ -56,13 +56,13 @@ namespace CyveZo.Fuse.DomainServices.SatisfyServiceImpl
 		public void EnableSatisfy(EarSide side)
 		{
 			// Binaural is split into Right then Left; if Right throws, Left is never enabled.
-			if (side == EarSide.Binaural)
+			if (side == EarSide.BOTH_EARS)
 			{
-				EnableSatisfy(EarSide.Right);
-				EnableSatisfy(EarSide.Left);
+				EnableSatisfy(EarSide.RIGHT_EAR);
+				EnableSatisfy(EarSide.LEFT_EAR);
 				return;
 			}
-			if (EarSide.None == side)
+			if (EarSide.NO_EARS == side)
 			{
 				return;
 			}
@@ -152,15 +152,15 @@ namespace CyveZo.Fuse.DomainServices.SatisfyServiceImpl
 		/// </summary>
 		/// <param name="side">EarSide where want Disable Satisfy feature</param>
 		/// <param name="eCurves">SatisfyCurves for Disable Satisfy</param>
-		public void DisableSatisfy(EarSide side, SatisfyCurves eCurves = SatisfyCurves.Normal)
+		public void DisableSatisfy(EarSide side, SatisfyCurves eCurves = SatisfyCurves.EndNone)
 		{
-			if (side == EarSide.Binaural)
+			if (side == EarSide.BOTH_EARS)
 			{
-				DisableSatisfy(EarSide.Right, eCurves);
-				DisableSatisfy(EarSide.Left, eCurves);
+				DisableSatisfy(EarSide.RIGHT_EAR, eCurves);
+				DisableSatisfy(EarSide.LEFT_EAR, eCurves);
 				return;
 			}
-			if (EarSide.None == side)
+			if (EarSide.NO_EARS == side)
 			{
 				return;
 			}
@@ -179,7 +179,7 @@ namespace CyveZo.Fuse.DomainServices.SatisfyServiceImpl
 			{
 				// PreviousCurve forces a recalculation first so SatisfyCurrentGains reflects the
 				// present state before ResetGains reads it.
-				if (eCurves == SatisfyCurves.SatisfyCurrent)
+				if (eCurves == SatisfyCurves.Current)
 				{
 					foreach (Program p in ap.AllPrograms)
 					{
@@ -237,15 +237,15 @@ namespace CyveZo.Fuse.DomainServices.SatisfyServiceImpl
 			_Validator.VerifyNonNull(ap);
 			foreach (Program p in ap.AllPrograms)
 			{
-				if (eCurves == SatisfyCurves.SatisfyStart)
+				if (eCurves == SatisfyCurves.Start)
 				{
 					p.Gains = p.SatisfyInitialStartGains;
 				}
-				else if (eCurves == SatisfyCurves.SatisfyCurrent)
+				else if (eCurves == SatisfyCurves.Current)
 				{
 					p.Gains = p.SatisfyCurrentGains;
 				}
-				else if (eCurves == SatisfyCurves.Normal)
+				else if (eCurves == SatisfyCurves.EndNone)
 				{
 					// FineTuningCurve keeps the present gains; reassigning them still runs the
 					// Gains setter.
@@ -262,14 +262,14 @@ namespace CyveZo.Fuse.DomainServices.SatisfyServiceImpl
 		/// <returns>True or False.</returns>
 		public bool IsSatisfyAvailable(EarSide side)
 		{
-			if (side == EarSide.None)
+			if (side == EarSide.NO_EARS)
 			{
 				return false;
 			}
-			if (side == EarSide.Binaural)
+			if (side == EarSide.BOTH_EARS)
 			{
 				// Binaural counts as available if either ear supports it.
-				return (IsSatisfyAvailable(EarSide.Left) || IsSatisfyAvailable(EarSide.Right));
+				return (IsSatisfyAvailable(EarSide.LEFT_EAR) || IsSatisfyAvailable(EarSide.RIGHT_EAR));
 			}
 			IActiveProduct ap = _Session.GetActiveProduct(side);
 			if (ap == null)
@@ -286,14 +286,14 @@ namespace CyveZo.Fuse.DomainServices.SatisfyServiceImpl
 		/// <returns>True or False</returns>
 		public bool IsSatisfyEnabled(EarSide side)
 		{
-			if (side == EarSide.None)
+			if (side == EarSide.NO_EARS)
 			{
 				return false;
 			}
-			if (side == EarSide.Binaural)
+			if (side == EarSide.BOTH_EARS)
 			{
 				// Binaural counts as enabled if either ear has it on.
-				return (IsSatisfyEnabled(EarSide.Left) || IsSatisfyEnabled(EarSide.Right));
+				return (IsSatisfyEnabled(EarSide.LEFT_EAR) || IsSatisfyEnabled(EarSide.RIGHT_EAR));
 			}
 			IActiveProduct ap = _Session.GetActiveProduct(side);
 			if (ap == null)
@@ -482,11 +482,11 @@ namespace CyveZo.Fuse.DomainServices.SatisfyServiceImpl
 		private IActiveProduct GetActiveProduct(EarSide side)
 		{
 			// Only a single ear maps to one product; None and Binaural yield null.
-			if (EarSide.None == side || EarSide.Binaural == side)
+			if (EarSide.NO_EARS == side || EarSide.BOTH_EARS == side)
 			{
 				return null;
 			}
-			return side == EarSide.Left ? _Session.ActiveProductLeft : _Session.ActiveProductRight;
+			return side == EarSide.LEFT_EAR ? _Session.ActiveProductLeft : _Session.ActiveProductRight;
 		}
 	}
 }

@@ -220,7 +220,7 @@ namespace CyveZo.Fuse.Library.RealEarMeasurement.AuricalPlusImpl
             if (
                 !SetSystemInfo(device) ||
                 !SetDeviceStatus(device) ||
-                !_RemDriver.SetProbe(side == EarSide.Right ? RightProbe : LeftProbe))
+                !_RemDriver.SetProbe(side == EarSide.RIGHT_EAR ? RightProbe : LeftProbe))
             {
                 return RemOperationResult.ObtainingDeviceInfoFailed;
             }

@@ -213,7 +213,7 @@ namespace CyveZo.Fuse.Library.RealEarMeasurement.AuricalPlusImpl
         private int GetProbeNumber(EarSide side)
         {
             // Only a single ear maps to a probe.
-            if (side == EarSide.Both || side == EarSide.NotSet)
+            if (side == EarSide.BOTH_EARS || side == EarSide.NO_EARS)
             {
                 throw new ArgumentException("side must be left or right", "side");
             }
@@ -223,7 +223,7 @@ namespace CyveZo.Fuse.Library.RealEarMeasurement.AuricalPlusImpl
                 case ProbeConfiguration.LeftAndRightProbesPresent:
                     // With two probes, left always uses probe 1 and right uses probe 2. A
                     // single-probe setup uses its one probe for either ear.
-                    return (side == EarSide.Left ? 1 : 2);
+                    return (side == EarSide.LEFT_EAR ? 1 : 2);
                 case ProbeConfiguration.Probe1Only:
                     return 1;
                 case ProbeConfiguration.Probe2Only:

@@ -50,7 +50,7 @@ namespace CyveZo.Fuse.Library.RealEarMeasurement.Hosts
 		/// <exception cref="System.ArgumentException">side cannot be No Ears;side</exception>
 		public bool Save(CurveCollection remCurves, EarSide side)
 		{
-			if (side == EarSide.None)
+			if (side == EarSide.NO_EARS)
 				throw new ArgumentException("side cannot be No Ears", "side");
 
 			// Unreachable after a successful construction, because the constructor rejects null.
@@ -61,10 +61,10 @@ namespace CyveZo.Fuse.Library.RealEarMeasurement.Hosts
 
 			// Both is saved as two separate host calls, and the result is true only when both
 			// succeed; the right save still runs if the left one fails.
-			if (side == EarSide.Both)
+			if (side == EarSide.BOTH_EARS)
 			{
-				status = _REMHost.SaveRemAction(remCurves, EarSide.Left, (int)RemDriverType.AuricalPlus);
-				status &= _REMHost.SaveRemAction(remCurves, EarSide.Right, (int)RemDriverType.AuricalPlus);
+				status = _REMHost.SaveRemAction(remCurves, EarSide.LEFT_EAR, (int)RemDriverType.AuricalPlus);
+				status &= _REMHost.SaveRemAction(remCurves, EarSide.RIGHT_EAR, (int)RemDriverType.AuricalPlus);
 			}
 			else
 			{

@@ -30,7 +30,7 @@ namespace CyveZo.Fuse.Library.RealEarMeasurement.Hosts
 		public bool StartRemModule(EarSide side)
 		{
 			// None is rejected here, while Save accepts any side without checking.
-			if (side == EarSide.None )
+			if (side == EarSide.NO_EARS )
 				throw new ArgumentException(
 					"Ear side must be either left or right or both for FreeFit RemHost Noah implementation.",
 					"side");

@@ -232,11 +232,11 @@ namespace Noah4Host
                 // actions already added stay in the current session.
                 if (!SaveAction(HostsCommon.IPersistToString(product), HostObjectTypes.Product))
                     return false;
-                if (!SaveSelectionData(EarSide.Left))
+                if (!SaveSelectionData(EarSide.LEFT_EAR))
                     return false;
                 if (!SaveAction(HostsCommon.IPersistToString(productR), HostObjectTypes.ProductRight))
                     return false;
-                if (!SaveSelectionData(EarSide.Right))
+                if (!SaveSelectionData(EarSide.RIGHT_EAR))
                     return false;
                 if (!SaveAction(HostsCommon.IPersistToString(question), HostObjectTypes.Question))
                     return false;
@@ -286,8 +286,8 @@ namespace Noah4Host
                 // there is none.
                 var otherDataActionCreateDate = otherAction != null ? otherAction.CreateDate : DateTime.MinValue;
                 var fittingDataAudiograms = new List<Audiogram>();
-                AddFittingDataAudiogram(EarSide.Left, ref fittingDataAudiograms, otherDataActionCreateDate);
-                AddFittingDataAudiogram(EarSide.Right, ref fittingDataAudiograms, otherDataActionCreateDate);
+                AddFittingDataAudiogram(EarSide.LEFT_EAR, ref fittingDataAudiograms, otherDataActionCreateDate);
+                AddFittingDataAudiogram(EarSide.RIGHT_EAR, ref fittingDataAudiograms, otherDataActionCreateDate);
                 // Audiograms stored inside the fitting are merged with the Noah audiograms; with
                 // no Noah audiograms the fitting ones are used alone.
                 ReconsileAudiograms(fittingDataAudiograms, audiograms);
@@ -620,8 +620,8 @@ namespace Noah4Host
         {
             switch (side)
             {
-                case EarSide.Both:
-                case EarSide.None:
+                case EarSide.BOTH_EARS:
+                case EarSide.NO_EARS:
                     break;
 
                 default:
@@ -635,7 +635,7 @@ namespace Noah4Host
                             // Right ear reads action type 4 and left ear type 3; GetRemAction
                             // accepts only the REMRealEar and REMCoupler codes and returns null
                             // for anything else.
-                            remAction = side == EarSide.Right ? GetRemAction(4) : GetRemAction(3);
+                            remAction = side == EarSide.RIGHT_EAR ? GetRemAction(4) : GetRemAction(3);
                             DateTime creationDate = DateTime.MinValue;
                             if (remAction != null)
                             {
@@ -702,8 +702,8 @@ namespace Noah4Host
         {
             List<RealEarMeasurementData> remData = new List<RealEarMeasurementData>();
 
-            LoadRealEarMeasurementData(EarSide.Left, ref remData);
-            LoadRealEarMeasurementData(EarSide.Right, ref remData);
+            LoadRealEarMeasurementData(EarSide.LEFT_EAR, ref remData);
+            LoadRealEarMeasurementData(EarSide.RIGHT_EAR, ref remData);
 
             return remData;
         }
@@ -1360,11 +1360,11 @@ namespace Noah4Host
                     Byte[] data = hifitDevData.ToByteArray();
                     // Get the generic description and insert the brand and product names
                     String strActionDesc = GetString(LocalStrings.SelectionActionDesc);
-                    String strEar = side == EarSide.Left ? GetString(LocalStrings.Left) : GetString(LocalStrings.Right);
+                    String strEar = side == EarSide.LEFT_EAR ? GetString(LocalStrings.Left) : GetString(LocalStrings.Right);
                     String temp = string.Format(strActionDesc, _Brand, hifitSelection.ProductStore.ProductName, strEar);
 
                     Int16 format = (Int16)DataTypeFormat.Format100;
-                    Int16 code = (side == EarSide.Left) ? Constants.SelectionDataLeft : Constants.SelectionDataRight;
+                    Int16 code = (side == EarSide.LEFT_EAR) ? Constants.SelectionDataLeft : Constants.SelectionDataRight;
 
                     Action selectionAction = new Action()
                     {
@@ -1428,7 +1428,7 @@ namespace Noah4Host
                         Code = (Int16)DataTypeEnum.Product
                     };
 
-                    action.Description = string.Format("{0} {1} {2}", _Brand, GetString(LocalStrings.LeftFitting), GetProductNameForFitting(EarSide.Left));
+                    action.Description = string.Format("{0} {1} {2}", _Brand, GetString(LocalStrings.LeftFitting), GetProductNameForFitting(EarSide.LEFT_EAR));
                     break;
 
                     // Set-up the Hi-Fit right data
@@ -1441,7 +1441,7 @@ namespace Noah4Host
                         Code = (Int16)DataTypeEnum.ProductRight
                     };
 
-                    action.Description = string.Format("{0} {1} {2}", _Brand, GetString(LocalStrings.RightFitting), GetProductNameForFitting(EarSide.Right));
+                    action.Description = string.Format("{0} {1} {2}", _Brand, GetString(LocalStrings.RightFitting), GetProductNameForFitting(EarSide.RIGHT_EAR));
                     break;
 
                     // Set-up the Hi-Fit questions
@@ -1681,7 +1681,7 @@ namespace Noah4Host
                    
                     SetRemProperties(side, left, top, right, bottom);
                     // Start either REUR Left (2) or REUR Right (3)
-                    _Session.RemState = (side == EarSide.Left) ? RemStates.ReadyREULActive : RemStates.ReadyREURActive;
+                    _Session.RemState = (side == EarSide.LEFT_EAR) ? RemStates.ReadyREULActive : RemStates.ReadyREURActive;
                     return true;
                 }
                 else
@@ -1716,7 +1716,7 @@ namespace Noah4Host
 
         public bool SaveRemAction(CurveCollection REMCurves, EarSide Side, Int32 ModuleId)
         {
-            if (Side == EarSide.Left || Side == EarSide.Right)
+            if (Side == EarSide.LEFT_EAR || Side == EarSide.RIGHT_EAR)
             {
                 REMModuleId = ModuleId;
                 if (REMCurves != null)
@@ -1765,10 +1765,10 @@ namespace Noah4Host
                                 ActionGroup = timestamp,
                                 DataType = new DataType()
                                     {
-                                        Code = Side == EarSide.Left ? (Int16)DataTypeEnum.REMRealEar : (Int16)DataTypeEnum.REMCoupler,
+                                        Code = Side == EarSide.LEFT_EAR ? (Int16)DataTypeEnum.REMRealEar : (Int16)DataTypeEnum.REMCoupler,
                                         Format = (Int16)DataTypeFormat.Format200
                                     },
-                                Description = String.Format("{0} - {1}", _StringServiceManager.GetString(NOAH_REM_ACTION_DESC_STRING), Side == EarSide.Left ? _StringServiceManager.GetStringValueByID(Left_Ear) : _StringServiceManager.GetStringValueByID(Right_Ear))
+                                Description = String.Format("{0} - {1}", _StringServiceManager.GetString(NOAH_REM_ACTION_DESC_STRING), Side == EarSide.LEFT_EAR ? _StringServiceManager.GetStringValueByID(Left_Ear) : _StringServiceManager.GetStringValueByID(Right_Ear))
                             };
                         noahAction.SetPublicData(data);
                         result = SaveAction(noahAction);
@@ -1820,7 +1820,7 @@ namespace Noah4Host
         {
             if (String.IsNullOrEmpty(driverId))
             {
-                throw new DFuseException("NoahHost.GetRemDriver: driver id was null or empty", ExceptionSeverity.Fatal, 1);
+                throw new DFuseException("NoahHost.GetRemDriver: driver id was null or empty", ExceptionSeverity.Critical, 1);
             }
             RemDriverType result;
             try
@@ -1850,7 +1850,7 @@ namespace Noah4Host
             // if there are no drivers in noah throw an exception
             if (!IsRemAvailable(result))
             {
-                throw new DFuseException("GetRemDriver: was not able to find an available driver.", ExceptionSeverity.Fatal, 1);
+                throw new DFuseException("GetRemDriver: was not able to find an available driver.", ExceptionSeverity.Critical, 1);
             }
 
             return result;
@@ -1927,7 +1927,7 @@ namespace Noah4Host
                         }
                 }
                 // Start measurement
-                _ImcClient.IMCCmd((int)TIGCmdCodes.HG_IC_FUNCCODE_E_STARTMEAS, side == EarSide.Left ? (int)TIGMeasInitVals.HG_IC_STARTMEAS_REULEFT : (int)TIGMeasInitVals.HG_IC_STARTMEAS_REUREAR, ref saveVal, ref saveReturn);
+                _ImcClient.IMCCmd((int)TIGCmdCodes.HG_IC_FUNCCODE_E_STARTMEAS, side == EarSide.LEFT_EAR ? (int)TIGMeasInitVals.HG_IC_STARTMEAS_REULEFT : (int)TIGMeasInitVals.HG_IC_STARTMEAS_REUREAR, ref saveVal, ref saveReturn);
                 // Only these curve-type codes count as a started measurement; any other result
                 // aborts before the analysis parameters are sent.
                 switch ((GNZalrivioConstants.TIGCurveTypeCode)saveReturn)

@@ -162,23 +162,23 @@ namespace CyveZo.Fuse.StandaloneDomain.Data
                     while (reader != null && (reader.Read() == true && success == true))
                     {
                         // Convert "Aided Mask right" into "Aided right"
-                        success = ConvertMaskedCurve(connection, (int)reader["ID"], EarSide.Right, CurveTypes.AidedThreshold, CurveTypes.AidedMasked);
+                        success = ConvertMaskedCurve(connection, (int)reader["ID"], EarSide.RIGHT_EAR, CurveTypes.AidedThreshold, CurveTypes.AidedMasked);
                         // Convert "Aided Mask left"  into "Aided left"
                         if (success)
                         {
-                            success = ConvertMaskedCurve(connection, (int)reader["ID"], EarSide.Left, CurveTypes.AidedThreshold, CurveTypes.AidedMasked);
+                            success = ConvertMaskedCurve(connection, (int)reader["ID"], EarSide.LEFT_EAR, CurveTypes.AidedThreshold, CurveTypes.AidedMasked);
                         }
 
                         // Convert "Unaided Mask right" into "Unaided right"
                         if (success)
                         {
-                            success = ConvertMaskedCurve(connection, (int)reader["ID"], EarSide.Right, CurveTypes.AirConduction, CurveTypes.AirConduction_Masked);
+                            success = ConvertMaskedCurve(connection, (int)reader["ID"], EarSide.RIGHT_EAR, CurveTypes.AirConduction, CurveTypes.AirConduction_Masked);
                         }
 
                         // Convert "Unaided Mask left"  into "Unaided left"
                         if (success)
                         {
-                            success = ConvertMaskedCurve(connection, (int)reader["ID"], EarSide.Left, CurveTypes.AirConduction, CurveTypes.AirConduction_Masked);
+                            success = ConvertMaskedCurve(connection, (int)reader["ID"], EarSide.LEFT_EAR, CurveTypes.AirConduction, CurveTypes.AirConduction_Masked);
                         }
                     }
 

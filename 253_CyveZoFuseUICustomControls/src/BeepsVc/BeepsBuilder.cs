@@ -46,8 +46,8 @@ using CyveZo.Fuse.UI.Support.ViewModelSupport;
             // One melody service per ear is created here and shared by every beep view model, so
             // both ears' players are resolved once for the builder's lifetime rather than per
             // screen section.
-            _melodyServices[EarSide.Left] = _factory.GetMelodyPlayingService(EarSide.Left);
-            _melodyServices[EarSide.Right] = _factory.GetMelodyPlayingService(EarSide.Right);
+            _melodyServices[EarSide.LEFT_EAR] = _factory.GetMelodyPlayingService(EarSide.LEFT_EAR);
+            _melodyServices[EarSide.RIGHT_EAR] = _factory.GetMelodyPlayingService(EarSide.RIGHT_EAR);
         }
 
         public FeaturesListViewModel BuildListViewModel(EarSide side, IFeatureModelFactory featureFactory = null, DomainServices.IFeatureService featureService = null)
@@ -64,8 +64,8 @@ using CyveZo.Fuse.UI.Support.ViewModelSupport;
         {
             // The right list is built before the left one when neither is supplied, so services
             // are requested in that order.
-            var actualright = right ?? BuildListViewModel(EarSide.Right);
-            var actualLeft = left ?? BuildListViewModel(EarSide.Left);
+            var actualright = right ?? BuildListViewModel(EarSide.RIGHT_EAR);
+            var actualLeft = left ?? BuildListViewModel(EarSide.LEFT_EAR);
             // Both lists get the same filter delegate, so the two ears always show the same
             // feature subset; a null filterCriteria overwrites any filter that caller-supplied
             // lists already had.
@@ -102,8 +102,8 @@ using CyveZo.Fuse.UI.Support.ViewModelSupport;
 
         private void AddLedViewModels(BeepsViewModel mainViewModel)
         {
-            var leftLedViewModel = new LedViewModel(_factory.GetFeatureService(),_factory.GetLedDemoService(EarSide.Left), _factory.GetStringService(),EarSide.Left);
-            var rightLedViewModel = new LedViewModel(_factory.GetFeatureService(), _factory.GetLedDemoService(EarSide.Right), _factory.GetStringService(),EarSide.Right);
+            var leftLedViewModel = new LedViewModel(_factory.GetFeatureService(),_factory.GetLedDemoService(EarSide.LEFT_EAR), _factory.GetStringService(),EarSide.LEFT_EAR);
+            var rightLedViewModel = new LedViewModel(_factory.GetFeatureService(), _factory.GetLedDemoService(EarSide.RIGHT_EAR), _factory.GetStringService(),EarSide.RIGHT_EAR);
             mainViewModel.AddChildViewModel(LeftLedViewModelKey, leftLedViewModel);
             mainViewModel.AddChildViewModel(RightLedViewModelKey, rightLedViewModel);
         }

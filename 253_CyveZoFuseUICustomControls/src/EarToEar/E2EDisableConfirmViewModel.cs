@@ -163,7 +163,7 @@ public class E2EDisableConfirmViewModel : BaseViewModel
 
     private bool IsMultiButtonSupportedOnBothSides()
     {
-        return (HasMultibuttonFeatures(EarSide.Right) && HasMultibuttonFeatures(EarSide.Left));
+        return (HasMultibuttonFeatures(EarSide.RIGHT_EAR) && HasMultibuttonFeatures(EarSide.LEFT_EAR));
     }
 
     private bool HasMultibuttonFeatures(EarSide side)

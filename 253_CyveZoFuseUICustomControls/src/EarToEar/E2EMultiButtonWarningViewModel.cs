@@ -88,7 +88,7 @@ namespace CyveZo.Fuse.UI.CustomControls.EarToEar
             // Monaural sessions never warn, because there is no second device to differ from.
             if (!_Session.IsBinaural)
                 return false;
-            if (!_BoolRetriever.IsFeatureAvailable("E2E.IsMSPBEnabled", EarSide.Both))
+            if (!_BoolRetriever.IsFeatureAvailable("E2E.IsMSPBEnabled", EarSide.BOTH_EARS))
                 return false;
             return true;
         }
@@ -140,7 +140,7 @@ namespace CyveZo.Fuse.UI.CustomControls.EarToEar
             // volume difference warns, and only while shared volume is off.
             if (!_Session.IsE2EEnabledFittingInProgress() && _Session.HasMultiButtonPresentWithDifferentValuesSetEachSide())
                 return true;
-            if (_Session.IsE2EEnabledFittingInProgress() && !_BoolRetriever.GetFeatureValue("E2E.IsMSVCEnabled", EarSide.Both)
+            if (_Session.IsE2EEnabledFittingInProgress() && !_BoolRetriever.GetFeatureValue("E2E.IsMSVCEnabled", EarSide.BOTH_EARS)
                  && _Session.HasMultiButtonPresentWithDifferentVolumeSetEachSide())
                 return true;
             return false;
@@ -149,7 +149,7 @@ namespace CyveZo.Fuse.UI.CustomControls.EarToEar
         public bool IsMultibuttonPresentOnBothSidesAndDifferent()
         {
             return
-                HasMultibuttonFeatures(EarSide.Left, EarSide.Right) &&
+                HasMultibuttonFeatures(EarSide.LEFT_EAR, EarSide.RIGHT_EAR) &&
                 !_FeatureService.CompareFeatureValues(E2EFeatureStatusRetriever.MultiButtonFeatureIds);
         }
 
@@ -169,7 +169,7 @@ namespace CyveZo.Fuse.UI.CustomControls.EarToEar
         private bool HasMultiButtonPushDisabled()
         {
             bool disabled = false;
-            if (_Session.IsBinaural && HasMultibuttonFeatures(EarSide.Left, EarSide.Right))
+            if (_Session.IsBinaural && HasMultibuttonFeatures(EarSide.LEFT_EAR, EarSide.RIGHT_EAR))
                 disabled = !_Session.ActiveProductLeft.IsPushButtonEnabled() || !_Session.ActiveProductRight.IsPushButtonEnabled();
             return disabled;
         }
@@ -184,7 +184,7 @@ namespace CyveZo.Fuse.UI.CustomControls.EarToEar
             // so the setter never gets null.
             if (!_Session.IsE2EEnabledFittingInProgress() && _Session.HasMultiButtonPresentWithDifferentValuesSetEachSide())
                 return GetString("6421") ?? new ObjectName();
-            if (_Session.IsE2EEnabledFittingInProgress() && !_BoolRetriever.GetFeatureValue("E2E.IsMSVCEnabled", EarSide.Both))
+            if (_Session.IsE2EEnabledFittingInProgress() && !_BoolRetriever.GetFeatureValue("E2E.IsMSVCEnabled", EarSide.BOTH_EARS))
                 return GetString("6422") ?? new ObjectName();
             return new ObjectName();
         }

@@ -75,15 +75,15 @@ namespace CyveZo.Fuse.UI.CustomControls.EarToEar
             {
                 // Reports off whenever the flag is unavailable or the session is monaural, even if
                 // the stored value is true.
-                var result = _BoolRetriever.IsFeatureAvailable("E2E.IsMSVCEnabled", EarSide.Both)
-                    && _BoolRetriever.GetFeatureValue("E2E.IsMSVCEnabled", EarSide.Both);
+                var result = _BoolRetriever.IsFeatureAvailable("E2E.IsMSVCEnabled", EarSide.BOTH_EARS)
+                    && _BoolRetriever.GetFeatureValue("E2E.IsMSVCEnabled", EarSide.BOTH_EARS);
                 return result && _Session.IsBinaural;
             }
             // Raises a change notification on every set, including when the value is unchanged,
             // because the session's push-button view is updated as well.
             set
             {
-                _BoolRetriever.SetFeatureValue("E2E.IsMSVCEnabled", value, EarSide.Both);
+                _BoolRetriever.SetFeatureValue("E2E.IsMSVCEnabled", value, EarSide.BOTH_EARS);
                 _Session.ShowSinglePushButtonFeatureValuesBasedOnE2E(value);
                 RaisePropertyChanged(() => IsVolumeSyncOn);
             }
@@ -129,8 +129,8 @@ namespace CyveZo.Fuse.UI.CustomControls.EarToEar
             // available and switched on.
             if (!DoesFeatureExistBinaurally("E2E.IsMSPBEnabled"))
                 return false;
-            var isFeatureAvailable = _BoolRetriever.IsFeatureAvailable("E2E.IsMSPBEnabled", EarSide.Both);
-            var isFeatureEnabled = _BoolRetriever.GetFeatureValue("E2E.IsMSPBEnabled", EarSide.Both);
+            var isFeatureAvailable = _BoolRetriever.IsFeatureAvailable("E2E.IsMSPBEnabled", EarSide.BOTH_EARS);
+            var isFeatureEnabled = _BoolRetriever.GetFeatureValue("E2E.IsMSPBEnabled", EarSide.BOTH_EARS);
             return isFeatureAvailable && isFeatureEnabled;
         }
 
@@ -138,7 +138,7 @@ namespace CyveZo.Fuse.UI.CustomControls.EarToEar
         {
             if (!DoesFeatureExistBinaurally("E2E.IsMSVCEnabled"))
                 return false;
-            var isFeatureAvailable = _BoolRetriever.IsFeatureAvailable("E2E.IsMSVCEnabled", EarSide.Both);
+            var isFeatureAvailable = _BoolRetriever.IsFeatureAvailable("E2E.IsMSVCEnabled", EarSide.BOTH_EARS);
             return isFeatureAvailable && _Session.IsBinaural;
         }
 
@@ -147,8 +147,8 @@ namespace CyveZo.Fuse.UI.CustomControls.EarToEar
             if (string.IsNullOrEmpty(featureID))
                 return false;
             // A feature missing on either ear, or not a DomainFeatures.Feature, counts as absent.
-            var feature = _FeatureRetrievalService.GetById(EarSide.Right, featureID) as DomainFeatures.Feature;
-            var feature2 = _FeatureRetrievalService.GetById(EarSide.Left, featureID) as DomainFeatures.Feature;
+            var feature = _FeatureRetrievalService.GetById(EarSide.RIGHT_EAR, featureID) as DomainFeatures.Feature;
+            var feature2 = _FeatureRetrievalService.GetById(EarSide.LEFT_EAR, featureID) as DomainFeatures.Feature;
             if (feature == null || feature2 == null)
                 return false;
             return true;

@@ -37,8 +37,8 @@ namespace CyveZo.Fuse.UI.CustomControls.TsgChart
 
             _Session = session;
 
-            InitializeValidator(EarSide.Right);
-            InitializeValidator(EarSide.Left);
+            InitializeValidator(EarSide.RIGHT_EAR);
+            InitializeValidator(EarSide.LEFT_EAR);
         }
 
         #endregion
@@ -54,13 +54,13 @@ namespace CyveZo.Fuse.UI.CustomControls.TsgChart
         {
             if (isTsgVisible)
             {
-                ShowTsg(EarSide.Left);
-                ShowTsg(EarSide.Right);
+                ShowTsg(EarSide.LEFT_EAR);
+                ShowTsg(EarSide.RIGHT_EAR);
             }
             else
             {
-                HideTsg(EarSide.Left);
-                HideTsg(EarSide.Right);
+                HideTsg(EarSide.LEFT_EAR);
+                HideTsg(EarSide.RIGHT_EAR);
             }
             IsShowingTsg = isTsgVisible;
         }
@@ -210,7 +210,7 @@ namespace CyveZo.Fuse.UI.CustomControls.TsgChart
         /// </summary>
         private void InitializeValidator(EarSide ear)
         {
-            if (ear != EarSide.Right && ear != EarSide.Left)
+            if (ear != EarSide.RIGHT_EAR && ear != EarSide.LEFT_EAR)
             {
                 throw new ArgumentException("Ear side must always be left or right.");
             }

@@ -29,7 +29,7 @@ namespace CyveZo.Fuse.UI.FittingControls.Common
       {
          // Only Left or Right is accepted, because the linked-ear check swaps one single ear for
          // the other; null arguments also give ArgumentException.
-         if (session == null || side == EarSide.None || side == EarSide.Binaural || stringService == null)
+         if (session == null || side == EarSide.NO_EARS || side == EarSide.BOTH_EARS || stringService == null)
          {
             throw new ArgumentException(" passed arguments to CompressionChangeValidator are not valid!");
          }
@@ -62,7 +62,7 @@ namespace CyveZo.Fuse.UI.FittingControls.Common
             if(_Session.IsUILinked)
             {
                // This is safe only because the constructor rules out None and Binaural.
-               EarSide otherEar = (_Side == EarSide.Left) ? EarSide.Right : EarSide.Left;
+               EarSide otherEar = (_Side == EarSide.LEFT_EAR) ? EarSide.RIGHT_EAR : EarSide.LEFT_EAR;
 
                if(IsSatisfyInProgress(otherEar))
                {

@@ -74,7 +74,7 @@ namespace CyveZo.Fuse.UI.FittingControls.ViewModels
     /// ONLY USED FOR THE SAKE OF XAML DESIGNER
     /// </summary>
     public EVFTPNRSideViewModel()
-      : this(EarSide.Right, EVFTType.PNR, null, null)
+      : this(EarSide.RIGHT_EAR, EVFTType.PNR, null, null)
     {
     }
 
@@ -93,7 +93,7 @@ namespace CyveZo.Fuse.UI.FittingControls.ViewModels
       {
         // Each instance handles exactly one ear. Both and None are rejected. These checks are
         // skipped in design mode, where the session and string service are null.
-        if (side == EarSide.LeftAndRight || side == EarSide.None)
+        if (side == EarSide.LeftAndRight || side == EarSide.NO_EARS)
         {
           throw new ArgumentException("EVFTPNRSideViewModel only accepts the EarSide as either EarSide.LeftEar or EarSide.RightEar");
         }
@@ -124,13 +124,13 @@ namespace CyveZo.Fuse.UI.FittingControls.ViewModels
         if (_EvftType == EVFTType.PNR)
         {
           _CurrentFeatureID = "EVFT.PNR.GainDepths";
-          _TransactionName = _Side == EarSide.Right ? "Change Right EVFT2PNR" : "Change Left EVFT2PNR";
+          _TransactionName = _Side == EarSide.RIGHT_EAR ? "Change Right EVFT2PNR" : "Change Left EVFT2PNR";
           _UndoStackName = "EVFT2PNR Undo Stack";
         }
         else
         {
           _CurrentFeatureID = "EVFT.Volume.GainDepths";
-          _TransactionName = _Side == EarSide.Right ? "Change Right EVFT" : "Change Left EVFT";
+          _TransactionName = _Side == EarSide.RIGHT_EAR ? "Change Right EVFT" : "Change Left EVFT";
           _UndoStackName = "EVFT Undo Stack";
         }
       }

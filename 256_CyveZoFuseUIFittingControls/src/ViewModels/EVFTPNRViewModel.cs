@@ -231,7 +231,7 @@ namespace CyveZo.Fuse.UI.FittingControls.ViewModels
         public void RollBackChanges()
         {
             // Need to disable all listeners to make sure we don't undo what we are rolling back to
-            ToggleEventListners(EarSide.Both, false);
+            ToggleEventListners(EarSide.BOTH_EARS, false);
 
             RightSideViewModel?.RollBackChanges();
             LeftSideViewModel?.RollBackChanges();
@@ -324,13 +324,13 @@ namespace CyveZo.Fuse.UI.FittingControls.ViewModels
         /// <param name="bAdd">Add or remove the event listeners</param>
         private void ToggleEventListners(EarSide side, bool bAdd)
         {
-            // ContainsSide lets EarSide.Both toggle both ears in one call.
-            if (side.ContainsSide(EarSide.Right))
+            // ContainsSide lets EarSide.BOTH_EARS toggle both ears in one call.
+            if (side.ContainsSide(EarSide.RIGHT_EAR))
             {
                 ToggleEventListnersForRightEar(bAdd);
             }
 
-            if (side.ContainsSide(EarSide.Left))
+            if (side.ContainsSide(EarSide.LEFT_EAR))
             {
                 ToggleEventListnersForLeftEar(bAdd);
             }
@@ -344,7 +344,7 @@ namespace CyveZo.Fuse.UI.FittingControls.ViewModels
             // Initialize right if possible
             if (_Session.ActiveProductRight != null && RightSideViewModel == null)
             {
-                RightSideViewModel = new EVFTPNRSideViewModel(EarSide.Right, _EvftType, _Session, _StrSvcMgr);
+                RightSideViewModel = new EVFTPNRSideViewModel(EarSide.RIGHT_EAR, _EvftType, _Session, _StrSvcMgr);
                 // The advanced configuration type counts as having data even when the side has no
                 // PNR feature. Other types need a non-null PNRFeature.
                 HasRightDataAvailable = _EvftType == EVFTType.ADVANCED_CONFIGURATION || (RightSideViewModel != null && RightSideViewModel.PNRFeature != null);
@@ -358,7 +358,7 @@ namespace CyveZo.Fuse.UI.FittingControls.ViewModels
             // Initialize left if possible
             if (_Session.ActiveProductLeft != null && LeftSideViewModel == null)
             {
-                LeftSideViewModel = new EVFTPNRSideViewModel(EarSide.Left, _EvftType, _Session, _StrSvcMgr);
+                LeftSideViewModel = new EVFTPNRSideViewModel(EarSide.LEFT_EAR, _EvftType, _Session, _StrSvcMgr);
                 // Same rule as the right side: advanced configuration always has data, other types
                 // only with a PNR feature.
                 HasLeftDataAvailable = _EvftType == EVFTType.ADVANCED_CONFIGURATION || (LeftSideViewModel != null && LeftSideViewModel.PNRFeature != null);
@@ -376,7 +376,7 @@ namespace CyveZo.Fuse.UI.FittingControls.ViewModels
                 IsUILinkVisible = true;
                 // Linking is offered but disabled when one side is connected and the other
                 // simulated, or when the session is in comparison mode.
-                UILinkedEnabled = !_Session.IsOneSideConnectedOneSideSimulated(EarSide.Both) && !_Session.IsInComparisonMode;
+                UILinkedEnabled = !_Session.IsOneSideConnectedOneSideSimulated(EarSide.BOTH_EARS) && !_Session.IsInComparisonMode;
                 // The linked state can only be true while linking is enabled, so every mirroring
                 // handler below is inert whenever UILinkedEnabled is false.
                 IsUILinked = UILinkedEnabled && _Session.IsUILinked;
@@ -518,7 +518,7 @@ namespace CyveZo.Fuse.UI.FittingControls.ViewModels
             {
                 // Listeners must come off while the side view model is still set, because the
                 // toggle methods do nothing once the property is null.
-                ToggleEventListners(EarSide.Right, false);
+                ToggleEventListners(EarSide.RIGHT_EAR, false);
 
                 // Call Dispose method on right side
                 RightSideViewModel.Dispose();
@@ -528,7 +528,7 @@ namespace CyveZo.Fuse.UI.FittingControls.ViewModels
 
             if (LeftSideViewModel != null)
             {
-                ToggleEventListners(EarSide.Left, false);
+                ToggleEventListners(EarSide.LEFT_EAR, false);
 
                 // Call Dispose method on left side
                 LeftSideViewModel.Dispose();

@@ -176,7 +176,7 @@ namespace CyveZo.Fuse.UI.FittingControls.ViewModels
                 // Any failure while filtering is passed to the shared exception handler rather
                 // than thrown, so a bad specification never breaks construction or a preference
                 // change.
-                ExceptionHandler.HandleException(new DFuseException("Product Spec load Error: " + exc.Message, ExceptionSeverity.Error, 0, exc));
+                ExceptionHandler.HandleException(new DFuseException("Product Spec load Error: " + exc.Message, ExceptionSeverity.Intermediate, 0, exc));
             }
         }
         #endregion

@@ -270,7 +270,7 @@ namespace CyveZo.Fuse.UI.FittingControls.ViewModels
 
             // Subscribes to both ears' current products, so a program change on either ear
             // triggers Refresh.
-            SubscribeToEvents(EarSide.Both);
+            SubscribeToEvents(EarSide.BOTH_EARS);
 
             if (_Session != null)
             {
@@ -282,7 +282,7 @@ namespace CyveZo.Fuse.UI.FittingControls.ViewModels
             // JALLERIX.LFBassboost feature. A missing product or program leaves that ear without one.
             if (_CreateLowFrequencyBassBoostViewModel)
             {
-                CreateLowFrequencyBassBoostViewModel(EarSide.Both);
+                CreateLowFrequencyBassBoostViewModel(EarSide.BOTH_EARS);
             }
         }
 
@@ -291,20 +291,20 @@ namespace CyveZo.Fuse.UI.FittingControls.ViewModels
         /// </summary>
         private void CreateLowFrequencyBassBoostViewModel(EarSide side)
         {
-            if (side == EarSide.None)
+            if (side == EarSide.NO_EARS)
             {
                 return;
             }
-            else if (side == EarSide.Both)
+            else if (side == EarSide.BOTH_EARS)
             {
-                CreateLowFrequencyBassBoostViewModel(EarSide.Right);
-                CreateLowFrequencyBassBoostViewModel(EarSide.Left);
+                CreateLowFrequencyBassBoostViewModel(EarSide.RIGHT_EAR);
+                CreateLowFrequencyBassBoostViewModel(EarSide.LEFT_EAR);
             }
             else
             {
                 ActiveProduct activeProduct = null;
 
-                if (side == EarSide.Right)
+                if (side == EarSide.RIGHT_EAR)
                 {
                     activeProduct = _Session.ActiveProductRight;
                 }
@@ -321,7 +321,7 @@ namespace CyveZo.Fuse.UI.FittingControls.ViewModels
                 {
                     IFeature feature = activeProduct.CurrentProgram.Environment.Features["JALLERIX.LFBassboost"];
 
-                    if (side == EarSide.Right)
+                    if (side == EarSide.RIGHT_EAR)
                     {
                         _RightLowFrequencyBassBoostViewModel = new LowFrequencyBassBoostViewModel(feature, activeProduct.CurrentProgram, _Session, side);
                     }
@@ -343,14 +343,14 @@ namespace CyveZo.Fuse.UI.FittingControls.ViewModels
         /// </summary>
         private void SubscribeToEvents(EarSide side)
         {
-            if (side == EarSide.None)
+            if (side == EarSide.NO_EARS)
             {
                 return;
             }
-            else if (side == EarSide.Both)
+            else if (side == EarSide.BOTH_EARS)
             {
-                SubscribeToEvents(EarSide.Left);
-                SubscribeToEvents(EarSide.Right);
+                SubscribeToEvents(EarSide.LEFT_EAR);
+                SubscribeToEvents(EarSide.RIGHT_EAR);
             }
             else
             {
@@ -365,14 +365,14 @@ namespace CyveZo.Fuse.UI.FittingControls.ViewModels
 
         private void UnsubscribeToEvents(EarSide side)
         {
-            if (side == EarSide.None)
+            if (side == EarSide.NO_EARS)
             {
                 return;
             }
-            else if (side == EarSide.Both)
+            else if (side == EarSide.BOTH_EARS)
             {
-                UnsubscribeToEvents(EarSide.Left);
-                UnsubscribeToEvents(EarSide.Right);
+                UnsubscribeToEvents(EarSide.LEFT_EAR);
+                UnsubscribeToEvents(EarSide.RIGHT_EAR);
             }
             else
             {
@@ -472,21 +472,21 @@ namespace CyveZo.Fuse.UI.FittingControls.ViewModels
             // called with those values.
             var activeProduct = _Session.GetActiveProduct(side);
 
-            if (side == EarSide.None)
+            if (side == EarSide.NO_EARS)
             {
                 return false;
             }
-            else if (side == EarSide.Both)
+            else if (side == EarSide.BOTH_EARS)
             {
-                return CanApply(EarSide.Right) && CanApply(EarSide.Left);
+                return CanApply(EarSide.RIGHT_EAR) && CanApply(EarSide.LEFT_EAR);
             }
             else
             {
-                if (side == EarSide.Left)
+                if (side == EarSide.LEFT_EAR)
                 {
                     IsLeftSideVisible = IsSideAvailable(activeProduct);
                 }
-                else if (side == EarSide.Right)
+                else if (side == EarSide.RIGHT_EAR)
                 {
                     IsRightSideVisible = IsSideAvailable(activeProduct);
                 }
@@ -570,17 +570,17 @@ namespace CyveZo.Fuse.UI.FittingControls.ViewModels
             {
                 switch (side)
                 {
-                    case EarSide.Both:
+                    case EarSide.BOTH_EARS:
                         // Both ears must pass the compression check before either one is changed.
                         // This stops a half-applied result.
-                        if (IsSolutionPossible(EarSide.Right) && IsSolutionPossible(EarSide.Left))
+                        if (IsSolutionPossible(EarSide.RIGHT_EAR) && IsSolutionPossible(EarSide.LEFT_EAR))
                         {
-                            ApplySolution(EarSide.Right);
-                            ApplySolution(EarSide.Left);
+                            ApplySolution(EarSide.RIGHT_EAR);
+                            ApplySolution(EarSide.LEFT_EAR);
                         }
                         break;
-                    case EarSide.Left:
-                    case EarSide.Right:
+                    case EarSide.LEFT_EAR:
+                    case EarSide.RIGHT_EAR:
                         if (IsSolutionPossible(side))
                         {
                             var activeProduct = _Session.GetActiveProduct(side);
@@ -713,8 +713,8 @@ namespace CyveZo.Fuse.UI.FittingControls.ViewModels
 
             // The left ear is loaded first. A category, problem or solution also found on the
             // right is then marked Both instead of being added twice.
-            AddCategories(_Session.ActiveProductLeft, EarSide.Left);
-            AddCategories(_Session.ActiveProductRight, EarSide.Right);
+            AddCategories(_Session.ActiveProductLeft, EarSide.LEFT_EAR);
+            AddCategories(_Session.ActiveProductRight, EarSide.RIGHT_EAR);
 
             _SearchResultsCategory = new TBWCategory();
             _SearchResultsCategory.FuseCategory = new TextWizardCategory();
@@ -771,7 +771,7 @@ namespace CyveZo.Fuse.UI.FittingControls.ViewModels
                                 // A category already added for the other ear is shared. Its side
                                 // becomes Both, and this ear's problems are merged into it.
                                 category = Categories[fuseCategory.ID];
-                                category.Side = EarSide.Both;
+                                category.Side = EarSide.BOTH_EARS;
                             }
 
                             AddProblems(activeProduct, fuseCategory, category, side);
@@ -801,7 +801,7 @@ namespace CyveZo.Fuse.UI.FittingControls.ViewModels
                         else
                         {
                             problem = category.Problems[fuseProblem.ID];
-                            problem.Side = EarSide.Both;
+                            problem.Side = EarSide.BOTH_EARS;
                         }
 
                         AddSolutions(activeProduct, fuseProblem, problem, side);
@@ -833,7 +833,7 @@ namespace CyveZo.Fuse.UI.FittingControls.ViewModels
                         else
                         {
                             solution = problem.Solutions[fuseSolution.ID];
-                            solution.Side = EarSide.Both;
+                            solution.Side = EarSide.BOTH_EARS;
                         }
                     }
                 }
@@ -885,7 +885,7 @@ namespace CyveZo.Fuse.UI.FittingControls.ViewModels
         /// </summary>
         public void Dispose()
         {
-            UnsubscribeToEvents(EarSide.Both);
+            UnsubscribeToEvents(EarSide.BOTH_EARS);
 
             if (_Session != null)
             {

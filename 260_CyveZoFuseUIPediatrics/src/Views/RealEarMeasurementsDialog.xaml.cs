@@ -222,14 +222,14 @@ namespace CyveZo.Fuse.UI.Pediatrics.Views
             {
                 if (rem.EarSide == EarSide.ES_Left)
                 {
-                    if (rem.DataType == RemDataType.Recd)
+                    if (rem.DataType == RemDataType.RECD)
                         recdData = recdData == EarSide.ES_None ? EarSide.ES_Left : EarSide.ES_Both;
                     else
                         reugData = reugData == EarSide.ES_None ? EarSide.ES_Left : EarSide.ES_Both;
                 }
                 else
                 {
-                    if (rem.DataType == RemDataType.Recd)
+                    if (rem.DataType == RemDataType.RECD)
                         recdData = recdData == EarSide.ES_None ? EarSide.ES_Right : EarSide.ES_Both;
                     else
                         reugData = reugData == EarSide.ES_None ? EarSide.ES_Right : EarSide.ES_Both;

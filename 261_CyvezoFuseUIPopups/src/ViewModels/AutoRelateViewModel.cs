@@ -472,8 +472,8 @@ namespace CyveZo.Fuse.UI.Popups.ViewModels
                 // Determine whether CompressionLimitMode should be disabled
                 if(program.IsSourceProgram)
                 {
-                    if(IsSourceProgramNotNoneAndLinearOnSide(EarSide.Left, program)
-                        || IsSourceProgramNotNoneAndLinearOnSide(EarSide.Right, program))
+                    if(IsSourceProgramNotNoneAndLinearOnSide(EarSide.LEFT_EAR, program)
+                        || IsSourceProgramNotNoneAndLinearOnSide(EarSide.RIGHT_EAR, program))
                     {
                         IsCompressionLimitModeEnabled = true;
                     }
@@ -493,13 +493,13 @@ namespace CyveZo.Fuse.UI.Popups.ViewModels
         private bool IsSourceProgramNotNoneAndLinearOnSide(EarSide side, AutoRelateProgram program)
         {
             var value = false;
-            if(program.IsNotNull() && side == EarSide.Left
+            if(program.IsNotNull() && side == EarSide.LEFT_EAR
                 && program.HasLeftProgram && _Session.ActiveProductLeft.IsNotNull() && _Session.ActiveProductLeft.AllPrograms.IsNotNull())
             {
                 var index = GetProgramLocation(_Session.ActiveProductLeft, program);
                 value = _Session.ActiveProductLeft.AllPrograms[index].CurrentCompressionMode.ToString() == "Linear";
             }
-            else if(program.IsNotNull() && side == EarSide.Right
+            else if(program.IsNotNull() && side == EarSide.RIGHT_EAR
                 && program.HasRightProgram && _Session.ActiveProductRight.IsNotNull() && _Session.ActiveProductRight.AllPrograms.IsNotNull())
             {
                 var index = GetProgramLocation(_Session.ActiveProductRight, program);
@@ -518,14 +518,14 @@ namespace CyveZo.Fuse.UI.Popups.ViewModels
 
             switch (side)
             {
-                case EarSide.Both:
-                    return CanAutoRelate(_Session.ActiveProductRight, EarSide.Right)
-                           && CanAutoRelate(_Session.ActiveProductLeft, EarSide.Left);
-                case EarSide.Right:
+                case EarSide.BOTH_EARS:
+                    return CanAutoRelate(_Session.ActiveProductRight, EarSide.RIGHT_EAR)
+                           && CanAutoRelate(_Session.ActiveProductLeft, EarSide.LEFT_EAR);
+                case EarSide.RIGHT_EAR:
                     return CanAutoRelate(_Session.ActiveProductRight, side);
-                case EarSide.Left:
+                case EarSide.LEFT_EAR:
                     return CanAutoRelate(_Session.ActiveProductLeft, side);
-                case EarSide.None:
+                case EarSide.NO_EARS:
                     return true;
             }
 
@@ -541,15 +541,15 @@ namespace CyveZo.Fuse.UI.Popups.ViewModels
         {
             return product != null && (product != null && product.State != ActiveProductState.None) &&
                    (IsGainsIncluded || IsFrequencyLoweringIncluded || IsCompressionLimitModeIncluded || IsCompressionModeIncluded) && AutoRelatePrograms != null &&
-                   (side == EarSide.Left && AutoRelatePrograms.FirstOrDefault(p => p.HasLeftProgram && p.IsDestinationProgram) != null &&
+                   (side == EarSide.LEFT_EAR && AutoRelatePrograms.FirstOrDefault(p => p.HasLeftProgram && p.IsDestinationProgram) != null &&
                    AutoRelatePrograms.FirstOrDefault(p => p.HasLeftProgram && p.IsSourceProgram) != null ||
-                   side == EarSide.Right && AutoRelatePrograms.FirstOrDefault(p => p.HasRightProgram && p.IsDestinationProgram) != null &&
+                   side == EarSide.RIGHT_EAR && AutoRelatePrograms.FirstOrDefault(p => p.HasRightProgram && p.IsDestinationProgram) != null &&
                    AutoRelatePrograms.FirstOrDefault(p => p.HasRightProgram && p.IsSourceProgram) != null);
         }
 
         /// <summary>
         /// Copies the chosen options into the shared AutoRelateManager, then applies them from the
-        /// source program to every destination program. With EarSide.None, no transfer happens and
+        /// source program to every destination program. With EarSide.NO_EARS, no transfer happens and
         /// the dialog only closes or reports completion. The options are written to the manager
         /// before the side check, so they are set even when nothing is applied.
         /// </summary>
@@ -563,7 +563,7 @@ namespace CyveZo.Fuse.UI.Popups.ViewModels
             AutoRelateManager.Instance.IsCompressionLimitModeIncluded = IsCompressionLimitModeIncluded;
                     
             //execute from this program, to the other program on the selected side
-            if (AutoRelatePrograms != null && side != EarSide.None)
+            if (AutoRelatePrograms != null && side != EarSide.NO_EARS)
             {
                 Mouse.SetCursor(Cursors.Wait);
 

@@ -166,11 +166,11 @@ namespace Cyvezo.Fuse.UI.Popups.ViewModels
             ValidateProgramNames();
 
             // A binaural product is preferred and the right-side product is the fallback.
-            ActiveProduct product = _Session.GetActiveProduct(EarSide.Binaural);
+            ActiveProduct product = _Session.GetActiveProduct(EarSide.BOTH_EARS);
 
             if (product == null)
             {
-                product = _Session.GetActiveProduct(EarSide.Right);
+                product = _Session.GetActiveProduct(EarSide.RIGHT_EAR);
             }
 
             ProgramNames = new ObservableCollection<NameEntry>();
@@ -394,8 +394,8 @@ namespace Cyvezo.Fuse.UI.Popups.ViewModels
         {
             // Both products are written, and a null product is skipped inside. ProgramNames is
             // reused for each.
-            SaveProductDisplayNames(_Session.GetActiveProduct(EarSide.Binaural));
-            SaveProductDisplayNames(_Session.GetActiveProduct(EarSide.Right));
+            SaveProductDisplayNames(_Session.GetActiveProduct(EarSide.BOTH_EARS));
+            SaveProductDisplayNames(_Session.GetActiveProduct(EarSide.RIGHT_EAR));
 
             CloseWindow(PopUpDialogResults.OK);
         }

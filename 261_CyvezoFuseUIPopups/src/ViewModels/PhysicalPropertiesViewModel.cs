@@ -104,8 +104,8 @@ namespace CyveZo.Fuse.UI.Popups.ViewModels
             InitializeCommands();
             // Both ear models are built before the mode branch, so the run-time path can read
             // their FeatureCollection when it takes the snapshot.
-            RightSinglePhysicalProperties = new SinglePhysicalProperties(_Session, stringService, EarSide.Right, rightProduct);
-            LeftSinglePhysicalProperties = new SinglePhysicalProperties(_Session, stringService, EarSide.Left, leftProduct);
+            RightSinglePhysicalProperties = new SinglePhysicalProperties(_Session, stringService, EarSide.RIGHT_EAR, rightProduct);
+            LeftSinglePhysicalProperties = new SinglePhysicalProperties(_Session, stringService, EarSide.LEFT_EAR, leftProduct);
             if (IsInDesignMode)
             {
                 InitializeDesignFields(session, stringService, closeCommand);
@@ -121,24 +121,24 @@ namespace CyveZo.Fuse.UI.Popups.ViewModels
             AddStrings(typeof(RunTimeStringIDs));
             WindowTitle = GetString(RunTimeStringIDs.Title);
             // Calibration is offered and pre-selected when at least one ear is connected.
-            bool isCalibrate = IsConnected(EarSide.Right) || IsConnected(EarSide.Left);
+            bool isCalibrate = IsConnected(EarSide.RIGHT_EAR) || IsConnected(EarSide.LEFT_EAR);
             IsCalibrateEnabled = isCalibrate;
             IsCalibrate = isCalibrate;
             // Vent visibility is refreshed before the snapshot is taken, so the snapshot sees the
             // same features the user sees.
-            RefreshSide(EarSide.Both);
+            RefreshSide(EarSide.BOTH_EARS);
             // The snapshot is taken last, after every initialisation step that could change
             // values, so later edits compare against the values the dialog opened with.
-            _LeftFeatureValueCache = CacheCurrentFeatureValues(EarSide.Left, LeftSinglePhysicalProperties != null ? LeftSinglePhysicalProperties.FeatureCollection : null);
-            _RightFeatureValueCache = CacheCurrentFeatureValues(EarSide.Right, RightSinglePhysicalProperties != null ? RightSinglePhysicalProperties.FeatureCollection : null);
+            _LeftFeatureValueCache = CacheCurrentFeatureValues(EarSide.LEFT_EAR, LeftSinglePhysicalProperties != null ? LeftSinglePhysicalProperties.FeatureCollection : null);
+            _RightFeatureValueCache = CacheCurrentFeatureValues(EarSide.RIGHT_EAR, RightSinglePhysicalProperties != null ? RightSinglePhysicalProperties.FeatureCollection : null);
         }
 
         private void InitializeDesignFields(ISession session, IStringServiceManager stringService, DelegateCommand closeCommand)
         {
             AddStrings(typeof(DesignTimeStringIDs));
             WindowTitle = GetString(RunTimeStringIDs.Title);
-            RightSinglePhysicalProperties = new SinglePhysicalProperties(session, stringService, EarSide.Right, null);
-            LeftSinglePhysicalProperties = new SinglePhysicalProperties(session, stringService, EarSide.Left, null);
+            RightSinglePhysicalProperties = new SinglePhysicalProperties(session, stringService, EarSide.RIGHT_EAR, null);
+            LeftSinglePhysicalProperties = new SinglePhysicalProperties(session, stringService, EarSide.LEFT_EAR, null);
             IsCalibrateEnabled = true;
         }
 
@@ -156,12 +156,12 @@ namespace CyveZo.Fuse.UI.Popups.ViewModels
         /// </summary>
         private void RefreshSide(EarSide side)
         {
-            if (side != EarSide.None && _Session != null)
+            if (side != EarSide.NO_EARS && _Session != null)
             {
-                if (side == EarSide.Both)
+                if (side == EarSide.BOTH_EARS)
                 {
-                    RefreshSide(EarSide.Right);
-                    RefreshSide(EarSide.Left);
+                    RefreshSide(EarSide.RIGHT_EAR);
+                    RefreshSide(EarSide.LEFT_EAR);
                 }
                 else
                 {
@@ -180,7 +180,7 @@ namespace CyveZo.Fuse.UI.Popups.ViewModels
             Dictionary<string, object> ret = new Dictionary<string, object>();
             if (featureCollection != null)
             {
-                if (side == EarSide.Right || side == EarSide.Left)
+                if (side == EarSide.RIGHT_EAR || side == EarSide.LEFT_EAR)
                 {
                     foreach (var feature in featureCollection)
                     {
@@ -210,7 +210,7 @@ namespace CyveZo.Fuse.UI.Popups.ViewModels
             {
                 ObservableCollection<Feature> source = null;
                 ObservableCollection<Feature> destination = null;
-                if (side == EarSide.Right)
+                if (side == EarSide.RIGHT_EAR)
                 {
                     source = RightSinglePhysicalProperties.FeatureCollection;
                     destination = LeftSinglePhysicalProperties.FeatureCollection;
@@ -268,7 +268,7 @@ namespace CyveZo.Fuse.UI.Popups.ViewModels
         /// </summary>
         private void ExecuteOK()
         {
-            if (IsConnected(EarSide.Right) || IsConnected(EarSide.Left))
+            if (IsConnected(EarSide.RIGHT_EAR) || IsConnected(EarSide.LEFT_EAR))
             {
                 if (IsCalibrate && DetectAnyChange())
                 {
@@ -366,13 +366,13 @@ namespace CyveZo.Fuse.UI.Popups.ViewModels
         /// </summary>
         private bool IsConnected(EarSide side)
         {
-            if (side == EarSide.None)
+            if (side == EarSide.NO_EARS)
             {
                 return false;
             }
-            else if (side == EarSide.Both)
+            else if (side == EarSide.BOTH_EARS)
             {
-                return IsConnected(EarSide.Right) && IsConnected(EarSide.Left);
+                return IsConnected(EarSide.RIGHT_EAR) && IsConnected(EarSide.LEFT_EAR);
             }
             else
             {

@@ -33,7 +33,7 @@ namespace CyveZo.Fuse.UI.Popups.ViewModels
 
         public static readonly DependencyProperty ButtonModeProperty = DependencyProperty.Register(
             nameof(ButtonMode), typeof(ButtonModes), typeof(PopupBaseViewModel),
-            new PropertyMetadata(ButtonModes.NoButtons));
+            new PropertyMetadata(ButtonModes.None));
 
         public static readonly DependencyProperty ResizeModeProperty = DependencyProperty.Register(
             nameof(ResizeMode), typeof(ResizeModes), typeof(PopupBaseViewModel),
@@ -178,7 +178,7 @@ namespace CyveZo.Fuse.UI.Popups.ViewModels
                 case PopupDialogs.TargetMultiplyer:
                     // Of the four option popups only DMSuitePrograms gets just an OK button; the
                     // other three share OKCancel.
-                    ButtonMode = popup == PopupDialogs.FrequentEnvironments ? ButtonModes.OKOnly : ButtonModes.OKCancel;
+                    ButtonMode = popup == PopupDialogs.FrequentEnvironments ? ButtonModes.Ok : ButtonModes.OKCancel;
                     ResizeMode = ResizeModes.NoResize;
 
                     // One OptionsViewModel serves all four option popups; the popup value tells it

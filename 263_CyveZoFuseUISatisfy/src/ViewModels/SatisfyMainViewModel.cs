@@ -276,7 +276,7 @@ namespace CyveZo.Fuse.UI.Satisfy.ViewModels
             RightSatisfyViewModel = new SatisfyEarSideViewModel(
                 session,
                 StringService,
-                EarSide.Right,
+                EarSide.RIGHT_EAR,
                 (b) =>
                     {
                         SetChangesFromEarViewModels(b);
@@ -284,7 +284,7 @@ namespace CyveZo.Fuse.UI.Satisfy.ViewModels
             LeftSatisfyViewModel = new SatisfyEarSideViewModel(
                 session,
                 StringService,
-                EarSide.Left,
+                EarSide.LEFT_EAR,
                 (b) =>
                 {
                     SetChangesFromEarViewModels(b);
@@ -361,7 +361,7 @@ namespace CyveZo.Fuse.UI.Satisfy.ViewModels
             PrepareSyncProgress();
             // Linking is offered only when both sides support adaptation, both sides are either
             // connected or both simulated, and comparison mode is off.
-            UILinkedEnabled = LeftSatisfyViewModel.IsSatisfyAvailable && RightSatisfyViewModel.IsSatisfyAvailable && !_Session.IsOneSideConnectedOneSideSimulated(EarSide.Both) && !_Session.IsInComparisonMode;
+            UILinkedEnabled = LeftSatisfyViewModel.IsSatisfyAvailable && RightSatisfyViewModel.IsSatisfyAvailable && !_Session.IsOneSideConnectedOneSideSimulated(EarSide.BOTH_EARS) && !_Session.IsInComparisonMode;
             // The session's link setting is honoured only when linking is allowed; otherwise it is
             // forced off.
             UILinked = UILinkedEnabled && _Session.IsUILinked;

@@ -38,7 +38,7 @@ namespace CyveZo.Fuse.UI.Support.ViewModels
 
             // ContainsSide implies EarSide can name more than one ear, but a chart serves exactly
             // one, so only Left and Right are accepted.
-            if (side != EarSide.Left && side != EarSide.Right)
+            if (side != EarSide.LEFT_EAR && side != EarSide.RIGHT_EAR)
             {
                 throw new ArgumentOutOfRangeException("side", "Only Left and Right Ear are valid configurations");
             }

@@ -31,11 +31,11 @@ namespace CyveZo.Fuse.UI.Support.ViewModels
 
             // Each list must belong to its named ear, otherwise the copy commands would copy in
             // the wrong direction.
-            if (left.Side != EarSide.Left)
+            if (left.Side != EarSide.LEFT_EAR)
             {
                 throw new ArgumentException(nameof(left));
             }
-            if (right.Side != EarSide.Right)
+            if (right.Side != EarSide.RIGHT_EAR)
             {
                 throw new ArgumentException(nameof(right));
             }
@@ -44,8 +44,8 @@ namespace CyveZo.Fuse.UI.Support.ViewModels
             LeftViewModel = left;
             RightViewModel = right;
 
-            AddCommand(CommandKeys.CopyRightToLeft, new DelegateCommand(o => Copy(EarSide.Right)));
-            AddCommand(CommandKeys.CopyLeftToRight, new DelegateCommand(o => Copy(EarSide.Left)));
+            AddCommand(CommandKeys.CopyRightToLeft, new DelegateCommand(o => Copy(EarSide.RIGHT_EAR)));
+            AddCommand(CommandKeys.CopyLeftToRight, new DelegateCommand(o => Copy(EarSide.LEFT_EAR)));
         }
 
         #endregion Constructor
@@ -54,13 +54,13 @@ namespace CyveZo.Fuse.UI.Support.ViewModels
 
         /// <summary>
         /// The side given is the source ear; the opposite list is overwritten from it. For example,
-        /// Copy(EarSide.Left) makes the right list take the left list's settings.
+        /// Copy(EarSide.LEFT_EAR) makes the right list take the left list's settings.
         /// </summary>
         public void Copy(EarSide side)
         {
             _Validator.VerifySingleEarSide(side);
 
-            if (side == EarSide.Left)
+            if (side == EarSide.LEFT_EAR)
             {
                 RightViewModel.CopyFrom(LeftViewModel);
             }

@@ -49,7 +49,7 @@ namespace CyveZo.Fuse.UI.Support.ViewModels
 
             // Each instance reads the active product for exactly one side, so Unknown and Both are
             // rejected here instead of failing later on a lookup.
-            if (side == EarSide.Unknown || EarSide.Both == side)
+            if (side == EarSide.NO_EARS || EarSide.BOTH_EARS == side)
             {
                 throw new ArgumentException("Only Left and Right Ear are valid configurations", "side");
             }

@@ -84,7 +84,7 @@ namespace CyveZo.Fuse.UI.Support.ViewModels
             if (session == null)
                 throw new ArgumentNullException("session");
 
-            if(side == EarSide.None || EarSide.Both == side)
+            if(side == EarSide.NO_EARS || EarSide.BOTH_EARS == side)
                 throw new ArgumentException(string.Format("The 'side' parameter cannot be {0}.", side));
 
             // The chart starts hidden. The base class controls when it becomes visible.
@@ -519,7 +519,7 @@ namespace CyveZo.Fuse.UI.Support.ViewModels
         /// </summary>
         private SysCurve GetNormalHearingLossCurve()
         {
-            return (EarSide.Right != _Side) ? _Session.LeftHearingLossLevelInDBSPL : _Session.RightHearingLossLevelInDBSPL;
+            return (EarSide.RIGHT_EAR != _Side) ? _Session.LeftHearingLossLevelInDBSPL : _Session.RightHearingLossLevelInDBSPL;
         }
 
         private bool ShouldShowHearingThreshold()
@@ -529,7 +529,7 @@ namespace CyveZo.Fuse.UI.Support.ViewModels
 
         private SysCurve GetHearingThresholdCurve()
         {
-            return (EarSide.Right != _Side) ? _Session.LeftThresoldsInDBSPL : _Session.RightThresoldsInDBSPL;
+            return (EarSide.RIGHT_EAR != _Side) ? _Session.LeftThresoldsInDBSPL : _Session.RightThresoldsInDBSPL;
         }
         #endregion
 
@@ -550,7 +550,7 @@ namespace CyveZo.Fuse.UI.Support.ViewModels
         /// </summary>
         private SysCurve GetUCLCurve()
         {
-            return (EarSide.Left != _Side) ? _Session.RightEstimatedUCL : _Session.LeftEstimatedUCL;
+            return (EarSide.LEFT_EAR != _Side) ? _Session.RightEstimatedUCL : _Session.LeftEstimatedUCL;
         }
 
         private void LoadTargetMPO(IProgram curProgram)

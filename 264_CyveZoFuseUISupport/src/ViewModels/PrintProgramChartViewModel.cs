@@ -469,7 +469,7 @@ namespace CyveZo.Fuse.UI.Support.ViewModels
                 LoadMPO(_Program.DisplayMaxMPO, CurveTypes.OutKnee, SeriesNames.DeviceMPO);
 
                 // Right ear uses the right session data; any other side uses the left.
-                if (_Side.Equals(EarSide.Right))
+                if (_Side.Equals(EarSide.RIGHT_EAR))
                 {
                     // The hearing-loss level curve is written into the NormalHearing series and
                     // spread over the full X range. Thresholds are plotted only at their own

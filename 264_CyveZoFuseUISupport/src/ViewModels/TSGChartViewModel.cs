@@ -227,7 +227,7 @@ namespace CyveZo.Fuse.UI.Support.ViewModels
 			}
 
 			// Only Left or Right is accepted. Any other EarSide value is rejected.
-			if (side != EarSide.Right && side != EarSide.Left)
+			if (side != EarSide.RIGHT_EAR && side != EarSide.LEFT_EAR)
 			{
 				throw new ArgumentOutOfRangeException("side", "Earside must be either Left or Right");
 			}
@@ -422,7 +422,7 @@ namespace CyveZo.Fuse.UI.Support.ViewModels
 			if (activeProduct.HasTsg)
 			{
 				// The audiogram is chosen by the product's own EarSide.
-				CyveZo.Fuse.DomainSupport.Audiogram audiogram = activeProduct.EarSide == EarSide.Left ? _Session.Audiograms[EarSide.Left] : _Session.Audiograms[EarSide.Right];
+				CyveZo.Fuse.DomainSupport.Audiogram audiogram = activeProduct.EarSide == EarSide.LEFT_EAR ? _Session.Audiograms[EarSide.LEFT_EAR] : _Session.Audiograms[EarSide.RIGHT_EAR];
 				if (audiogram != null && audiogram.AirConduction != null)
 				{
 					AddAirConduction(audiogram.AirConduction);

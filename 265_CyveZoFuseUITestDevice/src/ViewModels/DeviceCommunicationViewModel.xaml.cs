@@ -155,7 +155,7 @@ namespace CyveZo.Fuse.UI.TestDevice.ViewModels
             // Both applies to either ear.
             if(sender is EarSide)
             {
-                if((EarSide)sender == EarSide.Both || (EarSide)sender == _Product.EarSide)
+                if((EarSide)sender == EarSide.BOTH_EARS || (EarSide)sender == _Product.EarSide)
                 {
                     ShowTestPreferences = false;
                     DeviceState = DeviceCommunicationState.Processing;
@@ -167,7 +167,7 @@ namespace CyveZo.Fuse.UI.TestDevice.ViewModels
         {
             if (sender is EarSide)
             {
-                if ((EarSide)sender == EarSide.Both || (EarSide)sender == _Product.EarSide)
+                if ((EarSide)sender == EarSide.BOTH_EARS || (EarSide)sender == _Product.EarSide)
                 {
                     // after test settings sent, just make sure user exit properly to save information
                     ShowWarningIfExit = true;
@@ -193,7 +193,7 @@ namespace CyveZo.Fuse.UI.TestDevice.ViewModels
         {
             if (sender is EarSide)
             {
-                if ((EarSide)sender == EarSide.Both || (EarSide)sender == _Product.EarSide)
+                if ((EarSide)sender == EarSide.BOTH_EARS || (EarSide)sender == _Product.EarSide)
                 {
                     DeviceState = DeviceCommunicationState.Rebooting;
                 }
@@ -204,7 +204,7 @@ namespace CyveZo.Fuse.UI.TestDevice.ViewModels
         {
             if (sender is EarSide)
             {
-                if ((EarSide)sender == EarSide.Both || (EarSide)sender == _Product.EarSide)
+                if ((EarSide)sender == EarSide.BOTH_EARS || (EarSide)sender == _Product.EarSide)
                 {
                     switch ((CommunicationStatusMessage)e.Result)
                     {
@@ -225,7 +225,7 @@ namespace CyveZo.Fuse.UI.TestDevice.ViewModels
         {
             if (sender is EarSide)
             {
-                if ((EarSide)sender == EarSide.Both || (EarSide)sender == _Product.EarSide)
+                if ((EarSide)sender == EarSide.BOTH_EARS || (EarSide)sender == _Product.EarSide)
                 {
                     // Preferences stay visible during a restore and after a failed one; only a
                     // successful restore hides them.
@@ -239,7 +239,7 @@ namespace CyveZo.Fuse.UI.TestDevice.ViewModels
         {
             if (sender is EarSide)
             {
-                if ((EarSide)sender == EarSide.Both || (EarSide)sender == _Product.EarSide)
+                if ((EarSide)sender == EarSide.BOTH_EARS || (EarSide)sender == _Product.EarSide)
                 {
                     switch ((CommunicationStatusMessage)e.Result)
                     {
@@ -261,7 +261,7 @@ namespace CyveZo.Fuse.UI.TestDevice.ViewModels
         {
             if (sender is EarSide)
             {
-                if ((EarSide)sender == EarSide.Both || (EarSide)sender == _Product.EarSide)
+                if ((EarSide)sender == EarSide.BOTH_EARS || (EarSide)sender == _Product.EarSide)
                 {
                     DeviceState = DeviceCommunicationState.Detecting;
                 }
@@ -300,7 +300,7 @@ namespace CyveZo.Fuse.UI.TestDevice.ViewModels
         {
             if (sender is EarSide)
             {
-                if ((EarSide)sender == EarSide.Both || (EarSide)sender == _Product.EarSide)
+                if ((EarSide)sender == EarSide.BOTH_EARS || (EarSide)sender == _Product.EarSide)
                 {
                     // The Reconnecting state is shown only when the product is not already
                     // connected, so a reconnect on a live instrument leaves the state unchanged.
@@ -316,7 +316,7 @@ namespace CyveZo.Fuse.UI.TestDevice.ViewModels
         {
             if (sender is EarSide)
             {
-                if ((EarSide)sender == EarSide.Both || (EarSide)sender == _Product.EarSide)
+                if ((EarSide)sender == EarSide.BOTH_EARS || (EarSide)sender == _Product.EarSide)
                 {
                     switch ((CommunicationStatusMessage)e.Result)
                     {
@@ -339,7 +339,7 @@ namespace CyveZo.Fuse.UI.TestDevice.ViewModels
 
         private void FrameworkController_ConnectionLostEventOverride(EarSide side)
         {
-            if (side == EarSide.Both || side == _Product.EarSide)
+            if (side == EarSide.BOTH_EARS || side == _Product.EarSide)
             {
                 DeviceState = DeviceCommunicationState.Disconnected;
             }

@@ -137,12 +137,12 @@ namespace CyveZo.Fuse.UI.TestDevice.ViewModels
             if (StateMachine != null)
             {
                 if (RightDevice != null)
-                    StateMachine.FrameworkController.SetTestPreferences(EarSide.Right, RightDevice.Preferences);
+                    StateMachine.FrameworkController.SetTestPreferences(EarSide.RIGHT_EAR, RightDevice.Preferences);
 
                 if (LeftDevice != null)
-                    StateMachine.FrameworkController.SetTestPreferences(EarSide.Left, LeftDevice.Preferences);
+                    StateMachine.FrameworkController.SetTestPreferences(EarSide.LEFT_EAR, LeftDevice.Preferences);
 
-                StateMachine.FrameworkController.SetIsReadyForTest(EarSide.Both, false);
+                StateMachine.FrameworkController.SetIsReadyForTest(EarSide.BOTH_EARS, false);
                 StateMachine.SetNextState(ConnectionStateEvents.NoEvent);
             }
             else

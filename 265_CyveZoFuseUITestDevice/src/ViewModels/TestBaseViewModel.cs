@@ -157,14 +157,14 @@ namespace CyveZo.Fuse.UI.TestDevice.ViewModels
 
                 switch(lossEarSide)
                 {
-                    case EarSide.Left:
+                    case EarSide.LEFT_EAR:
                     {
                         LeftDevice.Dispose();
                         LeftDevice = null;
                         break;
                     }
 
-                    case EarSide.Right:
+                    case EarSide.RIGHT_EAR:
                     {
                         RightDevice.Dispose();
                         RightDevice = null;
@@ -213,8 +213,8 @@ namespace CyveZo.Fuse.UI.TestDevice.ViewModels
         /// </summary>
         public void Dispose()
         {
-            StateMachine.FrameworkController.SetIsReadyForTest(EarSide.Both, false);
-            StateMachine.FrameworkController.SetIsRestored(EarSide.Both, false);
+            StateMachine.FrameworkController.SetIsReadyForTest(EarSide.BOTH_EARS, false);
+            StateMachine.FrameworkController.SetIsRestored(EarSide.BOTH_EARS, false);
             StateMachine.FrameworkController.DisposeBackupObjects();
             StateMachine.FrameworkController.ReconnectCompleted -= FrameworkController_ReconnectCompleted;
 

@@ -57,7 +57,7 @@ namespace CyveZo.Fuse.UI.Tsg.Models
         /// <summary>
         /// None means no side is currently enabling; only one side may hold it at a time.
         /// </summary>
-        private static EarSide _EnablingTSGSide = EarSide.None;
+        private static EarSide _EnablingTSGSide = EarSide.NO_EARS;
 
         private bool _bLodedFromDBorHI = false;
 
@@ -106,7 +106,7 @@ namespace CyveZo.Fuse.UI.Tsg.Models
         /// </summary>
         internal static bool StartTSGEnabling(EarSide side)
         {
-            if (_EnablingTSGSide != EarSide.None)
+            if (_EnablingTSGSide != EarSide.NO_EARS)
                 return false;
 
             _EnablingTSGSide = side;
@@ -123,7 +123,7 @@ namespace CyveZo.Fuse.UI.Tsg.Models
             if (side != _EnablingTSGSide)
                 return;
 
-            _EnablingTSGSide = EarSide.None;
+            _EnablingTSGSide = EarSide.NO_EARS;
             IsEnablingTSG = false;
         }
 
@@ -644,7 +644,7 @@ namespace CyveZo.Fuse.UI.Tsg.Models
             // cast.
             var side = (EarSide)sender;
 
-            if (side == EarSide.Both || side == _Side)
+            if (side == EarSide.BOTH_EARS || side == _Side)
                 _IsUIRefreshEnabled = false;
         }
 
@@ -652,7 +652,7 @@ namespace CyveZo.Fuse.UI.Tsg.Models
         {
             var side = (EarSide)sender;
 
-            if (side == EarSide.Both || side == _Side)
+            if (side == EarSide.BOTH_EARS || side == _Side)
                 _IsUIRefreshEnabled = true;
         }
 

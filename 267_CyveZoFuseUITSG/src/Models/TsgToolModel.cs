@@ -32,7 +32,7 @@ namespace CyveZo.Fuse.UI.Tsg.Models
                                                              };
 
         private readonly ArgumentValidator _Validator = new ArgumentValidator();
-        private readonly EarSide[] _BothSides = new[] { EarSide.Left, EarSide.Right };
+        private readonly EarSide[] _BothSides = new[] { EarSide.LEFT_EAR, EarSide.RIGHT_EAR };
         private bool _IsSynchronizing;
         private bool _IsDisposed;
         private ISession _Session;
@@ -57,12 +57,12 @@ namespace CyveZo.Fuse.UI.Tsg.Models
             // Lets the feature service tell every side model when an E2E apply starts and stops.
             _FeatureService.ApplyE2E = ApplyE2E;
 
-            _RightSideTsgModel = new SideTsgModel(_Session, _FeatureService, this, EarSide.Right);
-            _LeftSideTsgModel = new SideTsgModel(_Session, _FeatureService, this, EarSide.Left);
+            _RightSideTsgModel = new SideTsgModel(_Session, _FeatureService, this, EarSide.RIGHT_EAR);
+            _LeftSideTsgModel = new SideTsgModel(_Session, _FeatureService, this, EarSide.LEFT_EAR);
 
             // Side models must be initialized before AllDirty is hooked, so a dirty event never
             // reaches an uninitialized model.
-            Initialize(EarSide.Both);
+            Initialize(EarSide.BOTH_EARS);
 
             // Removing before adding keeps a single subscription if this line ever runs twice.
             _FeatureService.AllDirty -= OnFeatureServiceAllDirty;
@@ -109,9 +109,9 @@ namespace CyveZo.Fuse.UI.Tsg.Models
             {
                 _IsSynchronizing = true;
 
-                var sourceModel = side == EarSide.Right ? RightSideModel : LeftSideModel;
+                var sourceModel = side == EarSide.RIGHT_EAR ? RightSideModel : LeftSideModel;
                 // A disabled target ear is left untouched, but the flag is still cleared below.
-                var targetModel = side.GetOppositeSide() == EarSide.Right ? RightSideModel : LeftSideModel;
+                var targetModel = side.GetOppositeSide() == EarSide.RIGHT_EAR ? RightSideModel : LeftSideModel;
                 if (targetModel.IsEnabled)
                 {
                     switch (featureId)
@@ -184,11 +184,11 @@ namespace CyveZo.Fuse.UI.Tsg.Models
 
         private void Initialize(EarSide side)
         {
-            if (side == EarSide.Left || side == EarSide.Both)
+            if (side == EarSide.LEFT_EAR || side == EarSide.BOTH_EARS)
             {
                 _LeftSideTsgModel.Initialize();
             }
-            if (side == EarSide.Right || side == EarSide.Both)
+            if (side == EarSide.RIGHT_EAR || side == EarSide.BOTH_EARS)
             {
                 _RightSideTsgModel.Initialize();
             }

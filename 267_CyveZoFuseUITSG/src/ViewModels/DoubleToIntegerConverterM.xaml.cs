@@ -40,8 +40,8 @@ namespace CyveZo.Fuse.UI.TSG.ViewModels
             // sliderNatSounds ends up twice in m_noiseSliders; the list is only used here to size
             // the dictionaries.
             m_noiseSliders.AddRange(m_baseLevelSliders);
-            m_slidersBySide[EarSide.Right] = new Dictionary<string, bool>(m_noiseSliders.Count);
-            m_slidersBySide[EarSide.Left] = new Dictionary<string, bool>(m_noiseSliders.Count);
+            m_slidersBySide[EarSide.RIGHT_EAR] = new Dictionary<string, bool>(m_noiseSliders.Count);
+            m_slidersBySide[EarSide.LEFT_EAR] = new Dictionary<string, bool>(m_noiseSliders.Count);
         }
         /// <summary>
         /// Method to convert double to rounded up integer values.

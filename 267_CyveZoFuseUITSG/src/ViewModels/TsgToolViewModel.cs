@@ -44,7 +44,7 @@ namespace CyveZo.Fuse.UI.Tsg.ViewModels
             _Model.AllFeatureDirty += OnAllFeatureDirty;
             // Both child view models must exist before the copy commands, CopyNatSoundCanExecute
             // and RaiseStereoEnable dereference them.
-            BuildChildViewModel(EarSide.Both);
+            BuildChildViewModel(EarSide.BOTH_EARS);
 
             AddStrings(typeof(LocalStringIDs));
 
@@ -67,7 +67,7 @@ namespace CyveZo.Fuse.UI.Tsg.ViewModels
         /// </summary>
         private void DisposeChildViewModel(EarSide side)
         {
-            if (side == EarSide.Right || side == EarSide.Both)
+            if (side == EarSide.RIGHT_EAR || side == EarSide.BOTH_EARS)
             {
                 if (RightSideViewModel != null)
                 {
@@ -76,7 +76,7 @@ namespace CyveZo.Fuse.UI.Tsg.ViewModels
                 }
             }
 
-            if (side == EarSide.Left || side == EarSide.Both)
+            if (side == EarSide.LEFT_EAR || side == EarSide.BOTH_EARS)
             {
                 if (LeftSideViewModel != null)
                 {
@@ -91,12 +91,12 @@ namespace CyveZo.Fuse.UI.Tsg.ViewModels
         /// </summary>
         private void BuildChildViewModel(EarSide side)
         {
-            if (side == EarSide.Right || side == EarSide.Both)
+            if (side == EarSide.RIGHT_EAR || side == EarSide.BOTH_EARS)
             {
                 RightSideViewModel = new SideTsgViewModel(StringService, _Model.RightSideModel);
             }
 
-            if (side == EarSide.Left || side == EarSide.Both)
+            if (side == EarSide.LEFT_EAR || side == EarSide.BOTH_EARS)
             {
                 LeftSideViewModel = new SideTsgViewModel(StringService, _Model.LeftSideModel);
             }
@@ -108,12 +108,12 @@ namespace CyveZo.Fuse.UI.Tsg.ViewModels
         /// </summary>
         private void OnAllFeatureDirty(EarSide side)
         {
-            if (side == EarSide.Right || side == EarSide.Both)
+            if (side == EarSide.RIGHT_EAR || side == EarSide.BOTH_EARS)
             {
                 RightSideViewModel.Initialize();
             }
 
-            if (side == EarSide.Left || side == EarSide.Both)
+            if (side == EarSide.LEFT_EAR || side == EarSide.BOTH_EARS)
             {
                 LeftSideViewModel.Initialize();
             }
@@ -314,7 +314,7 @@ namespace CyveZo.Fuse.UI.Tsg.ViewModels
         {
             _Model.AllFeatureDirty -= OnAllFeatureDirty;
             _Model.Dispose();
-            DisposeChildViewModel(EarSide.Both);
+            DisposeChildViewModel(EarSide.BOTH_EARS);
         }
 
         /// <summary>

@@ -303,7 +303,7 @@ namespace CyveZo.Fuse2.AccessoryPairing.ViewModels
                 // The groups are created once and reused. Later loads only replace their
                 // Accessories collections.
                 RemoteControls ??= new WirelessAccessories(FuseAccessoryType.Remote, _StringServiceManager);
-                BluetoothBridges ??= new WirelessAccessories(FuseAccessoryType.BluetoothBridge, _StringServiceManager);
+                BluetoothBridges ??= new WirelessAccessories(FuseAccessoryType.BTB, _StringServiceManager);
                 Streamers ??= new WirelessAccessories(FuseAccessoryType.Streamer, _StringServiceManager);
                 GetConnectionState();
                 UpdateMessageBanners();
@@ -370,7 +370,7 @@ namespace CyveZo.Fuse2.AccessoryPairing.ViewModels
             // A plain Streamer is always listed. The other streamer types are listed only when
             // already paired or marked for pairing. Channels are numbered in list order, starting
             // at 1.
-            foreach (var acc in _Session.Accessories.Where(a => a.IsValid && (a.Type == FuseAccessoryType.Streamer || (IsStreamerAccessory(a) && (a.IsPaired || a.PairingActionType == FusePairingAction.Pair)))))
+            foreach (var acc in _Session.Accessories.Where(a => a.IsValid && (a.Type == FuseAccessoryType.Streamer || (IsStreamerAccessory(a) && (a.IsPaired || a.PairingActionType == FusePairingAction.ToPair)))))
             {
                 // GetStreamerChannelName covers channels 1 to 3 only. A fourth streamer gets a
                 // null title.
@@ -404,13 +404,13 @@ namespace CyveZo.Fuse2.AccessoryPairing.ViewModels
         private void AddBluetoothBridges()
         {
             var bnb = new ObservableCollection<WirelessAccessory>();
-            foreach (var acc in _Session.Accessories.Where(a => a.Type == FuseAccessoryType.BluetoothBridge && a.IsValid))
+            foreach (var acc in _Session.Accessories.Where(a => a.Type == FuseAccessoryType.BTB && a.IsValid))
             {
                 bnb.Add(new WirelessAccessory(acc, _StringServiceManager));
                 _Logger.Log("AccessoriesPairingViewModel: Adding BluetoothBridge to Accessories", Category.Info);
             }
             BluetoothBridges.Accessories = bnb;
-            IsBTBVisible = IsAccessoriesSupported(FuseAccessoryType.BluetoothBridge);
+            IsBTBVisible = IsAccessoriesSupported(FuseAccessoryType.BTB);
         }
 
         private void AddBluetoothLowEngDevices()
@@ -653,7 +653,7 @@ namespace CyveZo.Fuse2.AccessoryPairing.ViewModels
                 case FuseAccessoryType.COCODevice:
                     accessories = BluetoothLowEngDevices;
                     break;
-                case FuseAccessoryType.BluetoothBridge:
+                case FuseAccessoryType.BTB:
                     accessories = BluetoothBridges;
                     break;
                 case FuseAccessoryType.Remote:
@@ -756,7 +756,7 @@ namespace CyveZo.Fuse2.AccessoryPairing.ViewModels
                 InitializePairingStateVisuals();
                 switch (wa.Accessory.Type)
                 {
-                    case FuseAccessoryType.BluetoothBridge:
+                    case FuseAccessoryType.BTB:
                         await ShowSearchingDialog(StringIDs.SearchingBTB);
                         // Single throws if the row is not in the group. The exception is caught
                         // below and the pairing is skipped.
@@ -985,7 +985,7 @@ namespace CyveZo.Fuse2.AccessoryPairing.ViewModels
                     // fall through to the cleared banners at the end.
                     switch ((SelectedWirelessAccessories.Type))
                     {
-                        case FuseAccessoryType.BluetoothBridge:
+                        case FuseAccessoryType.BTB:
                             UpperAccessoriesMessage = emptyName;
                             SearchingDialogMessage = GetString(StringIDs.PairingBTB);
                             return;
@@ -1007,7 +1007,7 @@ namespace CyveZo.Fuse2.AccessoryPairing.ViewModels
                     ShowPairingIcon = true;
                     switch ((SelectedWirelessAccessories.Type))
                     {
-                        case FuseAccessoryType.BluetoothBridge:
+                        case FuseAccessoryType.BTB:
                             UpperAccessoriesMessage = emptyName;
                             SearchingDialogMessage = GetString(StringIDs.BTBNotFound);
                             return;

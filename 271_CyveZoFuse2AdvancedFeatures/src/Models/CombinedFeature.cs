@@ -157,7 +157,7 @@ namespace CyveZo.Fuse2.AdvancedFeatures.Models
         /// bindings to it are not notified when a side is replaced.
         /// </summary>
         public EarSide AvailableSide => RightFeature == null && LeftFeature == null
-            ? EarSide.Undefined
+            ? EarSide.None
             : RightFeature != null && LeftFeature != null
                 ? EarSide.Both
                 : RightFeature != null

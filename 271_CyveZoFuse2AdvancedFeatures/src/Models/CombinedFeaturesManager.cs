@@ -132,12 +132,12 @@ namespace CyveZo.Fuse2.AdvancedFeatures.Models
 
             TieWithFeatureDemo();
 
-            await CheckForDNRAvailability(EarSide.Undefined);
+            await CheckForDNRAvailability(EarSide.None);
             DisplayFeatureSpecificCurves();
-            await CheckTSGCompatibility(EarSide.Undefined);
-            await CheckForCompressionMode(EarSide.Undefined);
-            await CheckForInitFree(EarSide.Undefined);
-            CheckFreqLoweringRecommendedValue(EarSide.Undefined);
+            await CheckTSGCompatibility(EarSide.None);
+            await CheckForCompressionMode(EarSide.None);
+            await CheckForInitFree(EarSide.None);
+            CheckFreqLoweringRecommendedValue(EarSide.None);
 
             foreach (var combinedFeature in CombinedFeatures)
             {
@@ -150,12 +150,12 @@ namespace CyveZo.Fuse2.AdvancedFeatures.Models
 
         private async Task CheckForDNRAvailability(EarSide side)
         {
-            if (side == EarSide.NotAssigned)
+            if (side == EarSide.None)
             {
                 return;
             }
 
-            if (side == EarSide.Undefined)
+            if (side == EarSide.None)
             {
                 await CheckForDNRAvailability(EarSide.Right);
                 await CheckForDNRAvailability(EarSide.Left);
@@ -785,7 +785,7 @@ namespace CyveZo.Fuse2.AdvancedFeatures.Models
         {
             try
             {
-                if (isProgramAvailable && features != null && side != EarSide.NotAssigned)
+                if (isProgramAvailable && features != null && side != EarSide.None)
                 {
                     foreach (var feature in features)
                     {
@@ -885,12 +885,12 @@ namespace CyveZo.Fuse2.AdvancedFeatures.Models
 
         private async Task CheckForCompressionMode(EarSide side)
         {
-            if (side == EarSide.NotAssigned)
+            if (side == EarSide.None)
             {
                 return;
             }
 
-            if (side == EarSide.Undefined)
+            if (side == EarSide.None)
             {
                 await CheckForCompressionMode(EarSide.Right);
                 await CheckForCompressionMode(EarSide.Left);
@@ -1013,14 +1013,14 @@ namespace CyveZo.Fuse2.AdvancedFeatures.Models
             }
         }
 
-        private async Task CheckTSGCompatibility(EarSide side = EarSide.Undefined)
+        private async Task CheckTSGCompatibility(EarSide side = EarSide.None)
         {
-            if (side == EarSide.NotAssigned)
+            if (side == EarSide.None)
             {
                 return;
             }
 
-            if (side == EarSide.Undefined)
+            if (side == EarSide.None)
             {
                 await CheckTSGCompatibility(EarSide.Right);
                 await CheckTSGCompatibility(EarSide.Left);
@@ -1155,7 +1155,7 @@ namespace CyveZo.Fuse2.AdvancedFeatures.Models
         private void ReloadFeature(EarSide side, string featureId, object featureValue)
         {
             // Only a single concrete side is reloaded. A null value is ignored.
-            if (featureValue == null || side == EarSide.NotAssigned || side == EarSide.Undefined)
+            if (featureValue == null || side == EarSide.None || side == EarSide.None)
             {
                 return;
             }
@@ -1201,7 +1201,7 @@ namespace CyveZo.Fuse2.AdvancedFeatures.Models
 
         private async Task CheckForInitFree(EarSide side)
         {
-            if (side == EarSide.Undefined)
+            if (side == EarSide.None)
             {
                 await CheckForInitFree(EarSide.Right);
                 await CheckForInitFree(EarSide.Left);
@@ -1229,7 +1229,7 @@ namespace CyveZo.Fuse2.AdvancedFeatures.Models
 
         private void CheckFreqLoweringRecommendedValue(EarSide side)
         {
-            if (side == EarSide.Undefined)
+            if (side == EarSide.None)
             {
                 CheckFreqLoweringRecommendedValue(EarSide.Right);
                 CheckFreqLoweringRecommendedValue(EarSide.Left);

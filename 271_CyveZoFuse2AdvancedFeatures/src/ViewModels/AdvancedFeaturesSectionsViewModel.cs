@@ -55,7 +55,7 @@ namespace CyveZo.Fuse2.AdvancedFeatures.ViewModels
             bool isUILinked = false;
             // Linking is only offered for a binaural session, and only when both ears run the same
             // compression mode in the current program; otherwise the UI starts unlinked.
-            if (_SessionHandler.GetActiveProductSide() == EarSide.Binaural)
+            if (_SessionHandler.GetActiveProductSide() == EarSide.Both)
             {
                 var isLeftSameWithRight = _FittingGainHandler.GetCurrentProgramCompressionMode(EarSide.Left) ==
                          _FittingGainHandler.GetCurrentProgramCompressionMode(EarSide.Right);

@@ -884,7 +884,7 @@ namespace CyveZo.Fuse2.AdvancedFeatures.ViewModels
             // Binaural when both sides have a program, otherwise whichever side has one, and None
             // when neither does. OnSolutionApplied uses this to ignore changes for sides not
             // shown.
-            AvailableSide = _FeaturesManager.IsRightProgramAvailable && _FeaturesManager.IsLeftProgramAvailable ? EarSide.Binaural
+            AvailableSide = _FeaturesManager.IsRightProgramAvailable && _FeaturesManager.IsLeftProgramAvailable ? EarSide.Both
                                    : _FeaturesManager.IsRightProgramAvailable ? EarSide.Right
                                    : _FeaturesManager.IsLeftProgramAvailable ? EarSide.Left : EarSide.None;
         }
@@ -1252,7 +1252,7 @@ namespace CyveZo.Fuse2.AdvancedFeatures.ViewModels
             }
             else
             {
-                _SessionProperties.ResetToInitialFitAsync(EarSide.Binaural).Await(() =>
+                _SessionProperties.ResetToInitialFitAsync(EarSide.Both).Await(() =>
                 {
                     ScheduleUpdate();
                 });

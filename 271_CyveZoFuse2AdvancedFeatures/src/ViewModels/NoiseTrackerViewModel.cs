@@ -480,7 +480,7 @@ namespace CyveZo.Fuse2.AdvancedFeatures.ViewModels
         private void Sf_OnFeatureIndexChanged(SingleSideClassifierFeature sender, EarSide side, int newValue)
         {
             // Only a single concrete ear can drive a change; Binaural and None are ignored.
-            if (side == EarSide.None || side == EarSide.Binaural)
+            if (side == EarSide.None || side == EarSide.Both)
             { return; }
 
             ChangeFrameworkClassifier(side).Await();
@@ -531,7 +531,7 @@ namespace CyveZo.Fuse2.AdvancedFeatures.ViewModels
 
             // Binaural or None is only logged; such a side then falls through to the left model
             // below.
-            if (side == EarSide.Binaural || side == EarSide.None)
+            if (side == EarSide.Both || side == EarSide.None)
             {
                 _Logger.Log($"Ear Side is set to {side}in NoiseTracker_FeatureValueChanged event", Category.Info);
             }

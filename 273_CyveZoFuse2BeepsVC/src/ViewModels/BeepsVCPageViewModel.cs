@@ -304,7 +304,7 @@ namespace CyveZo.Fuse2.BeepsVC.ViewModels
         /// Right is checked only when Left returns false. A side with no active product counts as
         /// false.
         /// </summary>
-        private async Task<bool> HiHasManualControlFeatures(EarSide side = EarSide.Binaural)
+        private async Task<bool> HiHasManualControlFeatures(EarSide side = EarSide.Both)
         {
             if(side.IsBinaural())
             {

@@ -216,7 +216,7 @@ namespace CyveZo.Fuse2.BeepsVC.ViewModels
         {
             await base.InitializeAsync();
             // Starts with Bilateral, so both ears are read at start-up.
-            await InitTapControlFeature(EarSide.Bilateral);
+            await InitTapControlFeature(EarSide.Both);
         }
 
         /// <summary>
@@ -360,7 +360,7 @@ namespace CyveZo.Fuse2.BeepsVC.ViewModels
         /// </summary>
         private async Task InitTapControlFeature(EarSide side)
         {
-            if (side.ContainsSide(EarSide.Bilateral))
+            if (side.ContainsSide(EarSide.Both))
             {
                 await InitTapControlFeature(EarSide.Left);
                 await InitTapControlFeature(EarSide.Right);

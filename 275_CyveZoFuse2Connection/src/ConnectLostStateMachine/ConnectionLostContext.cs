@@ -102,7 +102,7 @@ namespace CyveZo.Fuse2.Connection.ConnectLostStateMachine
 			Task clearSessionTask = Task.CompletedTask;
 			var invalidSide = _ConnectionValidator.GetMissingAudiogramMinimumPointsSide(Minimum_Audiogram_Points);
 			// Undefined means no side is short of points and nothing is removed.
-			if (invalidSide != EarSide.Undefined)
+			if (invalidSide != EarSide.None)
 			{
 				clearSessionTask = _SessionHandler.RemoveFittingForSideAsync(invalidSide, true, true, true);
 			}

@@ -159,13 +159,13 @@ namespace CyveZo.Fuse2.Connection.Extensions
 		{
 			var isValid = false;
 
-			if (side == EarSide.Binaural)
+			if (side == EarSide.Both)
 			{
 				isValid = CheckIfIsValidSessionAudiogram(EarSide.Right);
 				// Binaural is valid only when both ears are valid; Undefined is always invalid.
 				isValid &= CheckIfIsValidSessionAudiogram(EarSide.Left);
 			}
-			else if (side != EarSide.Undefined)
+			else if (side != EarSide.None)
 			{
 				IAudiogram audiogram = null;
 

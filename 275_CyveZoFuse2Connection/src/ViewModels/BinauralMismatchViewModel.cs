@@ -101,7 +101,7 @@ namespace CyveZo.Fuse2.Connection.ViewModels
  
                 // The explanation is not specific to one ear, so it is placed once as bilateral
                 // content.
-                interactionContentsPerSide.Add(EarSide.Bilateral, itemsViewModel);
+                interactionContentsPerSide.Add(EarSide.Both, itemsViewModel);
             }
             return Task.CompletedTask;
         }

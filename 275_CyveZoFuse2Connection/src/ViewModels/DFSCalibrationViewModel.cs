@@ -91,7 +91,7 @@ namespace CyveZo.Fuse2.Connection.ViewModels
             // base call has already added content under EarSide.Binaural.
             if (interactionContentsPerSide != null && _SatisfyHandler.GetSatisfyEnabledSide( )!= EarSide.None)
             {
-                IObjectItemsViewModel monauralItemsViewModel = interactionContentsPerSide[EarSide.Binaural];
+                IObjectItemsViewModel monauralItemsViewModel = interactionContentsPerSide[EarSide.Both];
                 monauralItemsViewModel.Orientation = ItemOrientation.Vertical;
                 AddSatisfyInteractionContents(monauralItemsViewModel);
             }

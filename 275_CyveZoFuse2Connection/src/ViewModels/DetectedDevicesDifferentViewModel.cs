@@ -104,7 +104,7 @@ namespace CyveZo.Fuse2.Connection.ViewModels
 
             // The general explanation applies to both ears and is added as bilateral content
             // alongside the per-side options.
-            userAction.Add(EarSide.Bilateral, itemsViewModel);
+            userAction.Add(EarSide.Both, itemsViewModel);
             interactionContents.Add(userAction);
             return interactionContents;
         }
@@ -221,9 +221,9 @@ namespace CyveZo.Fuse2.Connection.ViewModels
             var rightProduct = GetProduct(EarSide.Right);
 
             var wrongProductID = _ConnectionValidation.WrongProductId(rightProduct, leftProduct);
-            // WrongProductIDSide is added only when the validation reports a side; EarSide.NoSide
+            // WrongProductIDSide is added only when the validation reports a side; EarSide.None
             // means no such parameter is written.
-            if (wrongProductID != EarSide.NoSide)
+            if (wrongProductID != EarSide.None)
             {
                 Context.Parameters.Add("WrongProductIDSide", wrongProductID);
             }

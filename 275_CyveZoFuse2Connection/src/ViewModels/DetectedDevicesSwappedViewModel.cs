@@ -114,7 +114,7 @@ namespace CyveZo.Fuse2.Connection.ViewModels
                 objectItemsViewModel = PresentationFactory.CreateObjectItemsViewModel();
                 objectItemsViewModel.Orientation = ItemOrientation.Vertical;
                 AddInteractionContents(objectItemsViewModel);
-                interactionContentsPerSide.Add(EarSide.Binaural, objectItemsViewModel);
+                interactionContentsPerSide.Add(EarSide.Both, objectItemsViewModel);
             }
 
             return Task.CompletedTask;

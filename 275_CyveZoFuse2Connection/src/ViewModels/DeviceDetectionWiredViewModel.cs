@@ -72,7 +72,7 @@ namespace CyveZo.Fuse2.Connection.ViewModels
                 // The subscription happens before detection starts, so devices reported during
                 // DetectHearingInstrumentsAsync reach OnDeviceDetected.
                 _EventAggregator.GetEvent<DeviceDetectedEvent>()?.Subscribe(OnDeviceDetected);
-                CyveZoLogger.Instance.Log("Workflow:: Wired detection screen", Category.Informational);
+                CyveZoLogger.Instance.Log("Workflow:: Wired detection screen", Category.Information);
 
                 await _ConnectionHandler.DetectHearingInstrumentsAsync().ConfigureAwait(true);
                 // The failure side is only computed when no device event added a parameter.

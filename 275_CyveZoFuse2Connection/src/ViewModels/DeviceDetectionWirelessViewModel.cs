@@ -198,7 +198,7 @@ namespace CyveZo.Fuse2.Connection.ViewModels
         {
             var discoveredItemErrorForLeft = DiscoveredDevicesViewModel.GetDiscoveredItemErrorForSide(EarSide.Left);
             var discoveredItemErrorForRight = DiscoveredDevicesViewModel.GetDiscoveredItemErrorForSide(EarSide.Right);
-            var discoveredItemError = DiscoveredDevicesViewModel.GetDiscoveredItemErrorForSide(EarSide.Unknown);
+            var discoveredItemError = DiscoveredDevicesViewModel.GetDiscoveredItemErrorForSide(EarSide.None);
 
             if (discoveredItemErrorForLeft != null) parameters.Add("LeftDiscoveredItemError", discoveredItemErrorForLeft);
             if (discoveredItemErrorForRight != null) parameters.Add("RightDiscoveredItemError", discoveredItemErrorForRight);
@@ -208,7 +208,7 @@ namespace CyveZo.Fuse2.Connection.ViewModels
 
         private void HandleOneSideSimulation(EarSide simulateSide)
         {
-            if (simulateSide != EarSide.Unknown)
+            if (simulateSide != EarSide.None)
                 SessionHandler.SetActiveProductsStateForSessionMisMatch(simulateSide);
         }
         #endregion

@@ -143,7 +143,7 @@ namespace CyveZo.Fuse2.Connection.ViewModels
 
         #region "Override"
         /// <summary>
-        /// All content goes under EarSide.Unknown, so one shared panel covers both sides rather
+        /// All content goes under EarSide.None, so one shared panel covers both sides rather
         /// than a panel per ear.
         /// </summary>
         protected override Task AddInteractionContentsForConcernedSide(IInteractionContentPerSide interactionContentsPerSide)
@@ -153,7 +153,7 @@ namespace CyveZo.Fuse2.Connection.ViewModels
                 var itemsViewModel = PresentationFactory.CreateObjectItemsViewModel();
                 itemsViewModel.Orientation = ItemOrientation.Vertical;
                 AddInteractionContents(itemsViewModel);
-                interactionContentsPerSide.Add(EarSide.Unknown, itemsViewModel);
+                interactionContentsPerSide.Add(EarSide.None, itemsViewModel);
             }
             return Task.CompletedTask;
         }

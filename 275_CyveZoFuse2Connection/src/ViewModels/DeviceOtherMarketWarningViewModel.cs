@@ -96,7 +96,7 @@ namespace CyveZo.Fuse2.Connection.ViewModels
                 objectItemsViewModel = PresentationFactory.CreateObjectItemsViewModel();
                 objectItemsViewModel.Orientation = ItemOrientation.Vertical;
                 AddInteractionContents(objectItemsViewModel);
-                interactionContentsPerSide.Add(EarSide.Binaural, objectItemsViewModel);
+                interactionContentsPerSide.Add(EarSide.Both, objectItemsViewModel);
             }
 
             return Task.CompletedTask;
@@ -110,7 +110,7 @@ namespace CyveZo.Fuse2.Connection.ViewModels
         {
             await base.InitializeParametersAsync();
             // If the parameter collection is null, the side falls back to Undefined.
-            _DisplayOnConnectSide = Context.Parameters?["DisplayOnConnectSide"].GetValueAs<EarSide>() ?? EarSide.Undefined;
+            _DisplayOnConnectSide = Context.Parameters?["DisplayOnConnectSide"].GetValueAs<EarSide>() ?? EarSide.None;
             _LeftProduct = Context.Parameters?["LeftProduct"].GetValueAs<Product>();
             _RightProduct = Context.Parameters?["RightProduct"].GetValueAs<Product>();
         }

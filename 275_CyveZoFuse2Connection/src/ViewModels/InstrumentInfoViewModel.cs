@@ -471,10 +471,10 @@ namespace CyveZo.Fuse2.Connection.ViewModels
         /// With BothEars, the method returns true when either monaural side has a connected active
         /// product. A side that is neither monaural nor BothEars yields false.
         /// </summary>
-        private bool IsAnyDeviceConnected(EarSide side = EarSide.BothEars)
+        private bool IsAnyDeviceConnected(EarSide side = EarSide.Both)
         {
             bool result = false;
-            if (side == EarSide.BothEars)
+            if (side == EarSide.Both)
             {
                 result = IsAnyDeviceConnected(EarSide.Left) || IsAnyDeviceConnected(EarSide.Right);
             }

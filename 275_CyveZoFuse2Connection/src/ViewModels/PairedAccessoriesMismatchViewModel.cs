@@ -101,7 +101,7 @@ namespace CyveZo.Fuse2.Connection.ViewModels
         private bool IsSASType(FuseAccessoryType accessoryType) =>
                             accessoryType == FuseAccessoryType.BLE ||
                             accessoryType == FuseAccessoryType.TvStreamer ||
-                            accessoryType == FuseAccessoryType.MiniMic ||
+                            accessoryType == FuseAccessoryType.SpouseMicrophone ||
                             accessoryType == FuseAccessoryType.MicroMic ||
                             accessoryType == FuseAccessoryType.MultiMic;
 
@@ -131,7 +131,7 @@ namespace CyveZo.Fuse2.Connection.ViewModels
                 var itemsViewModel = PresentationFactory.CreateObjectItemsViewModel();
                 itemsViewModel.Orientation = ItemOrientation.Vertical;
                 AddInteractionContents(itemsViewModel);
-                interactionContentsPerSide.Add(EarSide.Unknown, itemsViewModel);
+                interactionContentsPerSide.Add(EarSide.None, itemsViewModel);
             }
             return Task.CompletedTask;
         }

@@ -101,10 +101,10 @@ namespace CyveZo.Fuse2.Connection.ViewModels
         protected override bool CanExit()
         {
             // A missing parameter counts as Unknown, which allows Back.
-            var technologyLevelUpgradeSide = this.Context.Parameters["TechnologyLevelUpgradeSide"]?.GetValueAs<EarSide>() ?? EarSide.Unknown;
+            var technologyLevelUpgradeSide = this.Context.Parameters["TechnologyLevelUpgradeSide"]?.GetValueAs<EarSide>() ?? EarSide.None;
 
             // If PP is changed from the PhysicalProperties page in the fitting, going back is not allowed
-            if (this._SystemStateService.IsInFittingSession && technologyLevelUpgradeSide != EarSide.Unknown)
+            if (this._SystemStateService.IsInFittingSession && technologyLevelUpgradeSide != EarSide.None)
             {
                 return false;
             }

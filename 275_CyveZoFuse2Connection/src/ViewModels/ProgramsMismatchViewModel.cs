@@ -72,8 +72,8 @@ namespace CyveZo.Fuse2.Connection.ViewModels
             AddInteractionContents(itemsViewModel);
             if (interactionContentsPerSide != null)
             {
-                // Single shared panel under EarSide.Unknown, matching the other mismatch screens.
-                interactionContentsPerSide.Add(EarSide.Unknown, itemsViewModel);
+                // Single shared panel under EarSide.None, matching the other mismatch screens.
+                interactionContentsPerSide.Add(EarSide.None, itemsViewModel);
             }
             return Task.CompletedTask;
         }

@@ -81,7 +81,7 @@ namespace CyveZo.Fuse2.Connection.ViewModels
 
                 // The message is not side specific, so it is added once under Binaural rather than
                 // per ear.
-                interactionContentsPerSide.Add(EarSide.Binaural, itemsViewModel);
+                interactionContentsPerSide.Add(EarSide.Both, itemsViewModel);
             }
 
             return Task.CompletedTask;

@@ -89,7 +89,7 @@ namespace CyveZo.Fuse2.Connection.ViewModels
             _InitialFitSide = this.Context.Parameters["InitialFitSide"].GetValueAs<EarSide>();
 
             // A missing parameter becomes Unknown, which leaves Back allowed.
-            this._TechnologyLevelUpgradeSide = this.Context.Parameters["TechnologyLevelUpgradeSide"]?.GetValueAs<EarSide>() ?? EarSide.Unknown;
+            this._TechnologyLevelUpgradeSide = this.Context.Parameters["TechnologyLevelUpgradeSide"]?.GetValueAs<EarSide>() ?? EarSide.None;
         }
 
         protected override ObjectName GetHeaderTitle()
@@ -224,7 +224,7 @@ namespace CyveZo.Fuse2.Connection.ViewModels
         /// <returns>True if it is triggered from PP page in the fitting flow; Otherwise, false.</returns>
         private bool IsPPChangedInConnectionFromFittingPage()
         {
-            return this._SystemStateService.IsInFittingSession && this._TechnologyLevelUpgradeSide != EarSide.Unknown;
+            return this._SystemStateService.IsInFittingSession && this._TechnologyLevelUpgradeSide != EarSide.None;
         }
     }
 }

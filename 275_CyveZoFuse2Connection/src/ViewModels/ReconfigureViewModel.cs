@@ -72,7 +72,7 @@ namespace CyveZo.Fuse2.Connection.ViewModels
         {
             // A missing satisfy handler counts as satisfy disabled, so compression may still be
             // updated.
-            bool isNeeded = !(_SatisfyHandler?.IsSatisfyEnabled(EarSide.Binaural) ?? false);
+            bool isNeeded = !(_SatisfyHandler?.IsSatisfyEnabled(EarSide.Both) ?? false);
             if (isNeeded)
             {
                 // Compression is not updated when it was chosen earlier in this flow, nor when

@@ -90,7 +90,7 @@ namespace CyveZo.Fuse2.Connection.ViewModels
             return "SatisfyCompletedSide";
         }
         /// <summary>
-        /// Content goes under EarSide.Unknown, since the side is already expressed in the message
+        /// Content goes under EarSide.None, since the side is already expressed in the message
         /// text.
         /// </summary>
         protected override Task AddInteractionContentsForConcernedSide(IInteractionContentPerSide interactionContentsPerSide)
@@ -100,7 +100,7 @@ namespace CyveZo.Fuse2.Connection.ViewModels
                 var itemsViewModel = PresentationFactory.CreateObjectItemsViewModel();
                 itemsViewModel.Orientation = ItemOrientation.Vertical;
                 AddInteractionContents(itemsViewModel);
-                interactionContentsPerSide.Add(EarSide.Unknown, itemsViewModel);
+                interactionContentsPerSide.Add(EarSide.None, itemsViewModel);
             }
             return Task.CompletedTask;
         }

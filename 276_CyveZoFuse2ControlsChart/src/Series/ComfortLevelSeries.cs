@@ -12,7 +12,7 @@ namespace CyveZo.Fuse2.Controls.Chart.Series
     {
       CurveType = curveType;
       // Only LDL is joined by a solid line; other comfort curves show markers only.
-      LineStyle = CurveType.Equals(AudiogramCurveType.LDL) ? LineStyle.Solid : LineStyle.None;
+      LineStyle = CurveType.Equals(AudiogramCurveType.UCL) ? LineStyle.Solid : LineStyle.None;
     }
   }
 }

@@ -145,7 +145,7 @@ namespace CyveZo.Fuse2.Controls.Chart.Support
       string directionKey = string.Empty;
       // Comfort-level curves have no masking or direction variants, so masking is dropped,
       // no-response is kept, and the direction part of the key stays empty.
-      if ((curveType == AudiogramCurveType.UCL) || (curveType == AudiogramCurveType.LDL) ||
+      if ((curveType == AudiogramCurveType.UCL) || (curveType == AudiogramCurveType.UCL) ||
           (curveType == AudiogramCurveType.UCL_insitu))
       {
         if (mode == MaskingMode.MaskedAndNoResponse)

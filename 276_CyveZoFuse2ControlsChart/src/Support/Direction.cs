@@ -7,7 +7,5 @@ namespace CyveZo.Fuse2.Controls.Chart.Support
     {
         Left,
         Right,
-        Negative = Left,
-        Positive = Right
     }
 }

@@ -46,7 +46,7 @@ namespace CyveZo.Fuse2.DeviceAccessLayer.Common
         {
             try
             {
-                await DeviceTask.Run(() => { DoMe("B"); }, "DoMe", EarSide.BothEars);
+                await DeviceTask.Run(() => { DoMe("B"); }, "DoMe", EarSide.Both);
 
             }
             catch (Exception)
@@ -58,7 +58,7 @@ namespace CyveZo.Fuse2.DeviceAccessLayer.Common
         {
             try
             {
-                await DeviceTask.Run(() => { DoMe("A"); }, "DoMe", EarSide.BothEars);
+                await DeviceTask.Run(() => { DoMe("A"); }, "DoMe", EarSide.Both);
 
             }
             catch (Exception)
@@ -83,7 +83,7 @@ namespace CyveZo.Fuse2.DeviceAccessLayer.Common
 
         public static Task SynchronizeMonaural()
         {
-            return DeviceTask.Run(TestSynchronize, "TestSynchronize", CyveZo.XPlatform.Common.EarSide.BothEars);
+            return DeviceTask.Run(TestSynchronize, "TestSynchronize", CyveZo.XPlatform.Common.EarSide.Both);
         }
 
         public static Task StartProgramMonaural()

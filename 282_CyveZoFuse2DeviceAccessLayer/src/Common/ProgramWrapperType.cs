@@ -8,5 +8,4 @@ public enum ProgramWrapperType
 	SoundProcessing = 1,
 	DfsInitialization,
 	InSituAudiometry,
-	FullFit = SoundProcessing
 }

@@ -428,7 +428,7 @@ namespace CyveZo.Fuse2.EarToEarCommunication.ViewModels
         /// Is TSG feature available for side?
         /// If not, TSG cannot be shared across E2E
         /// </summary>
-        private async Task<bool> IsTsgSyncFeatureAvailable(EarSide side = EarSide.Binaural)
+        private async Task<bool> IsTsgSyncFeatureAvailable(EarSide side = EarSide.Both)
         {
             // Binaural is resolved as left AND right. The right side is not queried when the left
             // already returns false.

@@ -200,7 +200,7 @@ namespace CyveZo.Fuse2.EarToEarCommunication.ViewModels
         /// Binaural means available on both sides; the right ear is queried first, and the left is
         /// not queried when the right lacks the feature.
         /// </summary>
-        private async Task<bool> IsTsgSyncFeatureAvailable(EarSide side = EarSide.Binaural)
+        private async Task<bool> IsTsgSyncFeatureAvailable(EarSide side = EarSide.Both)
         {
             if (side.IsBinaural())
             {

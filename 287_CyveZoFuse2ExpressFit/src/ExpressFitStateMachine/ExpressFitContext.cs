@@ -85,7 +85,7 @@ namespace CyveZo.Fuse2.ExpressFit.ExpressFitStateMachine
         public async Task BeginExpressFit (bool isRequestedFromInsitu)
         {
             Initialize();
-            await _SessionHandler.RemoveFittingForSideAsync(EarSide.Bilateral, true, true, true);
+            await _SessionHandler.RemoveFittingForSideAsync(EarSide.Both, true, true, true);
             // This expects "IsAutoFitFromConnection" to already be in Parameters, for example
             // merged in by the ParameterCollection overload.
             if (Parameters["IsAutoFitFromConnection"].GetValueAs<bool>())
@@ -311,7 +311,7 @@ namespace CyveZo.Fuse2.ExpressFit.ExpressFitStateMachine
             // This removes the fitting for the active side before disconnecting, then returns to
             // the launch pad.
             await _SessionHandler.RemoveFittingForSideAsync(_SessionHandler.GetActiveProductSide(), true, true, true).ConfigureAwait(false);
-            await _ConnectionHandler.DisconnectAsync(EarSide.Bilateral, true, true, true, false).ConfigureAwait(false);
+            await _ConnectionHandler.DisconnectAsync(EarSide.Both, true, true, true, false).ConfigureAwait(false);
             await _SystemStateService.RequestLaunchPad().ConfigureAwait(false);
         }
 

@@ -92,7 +92,7 @@ namespace CyveZo.Fuse2.ExpressFit.ViewModels
                 _RightSideViewModel.Initialize();
                 _ScreenLayout.InitializeHeader(GetString(RuntimeStrings.AutoFit), new DelegateCommand(() => OnExit()), GetString(RuntimeStrings.Exit));
                 // The Undefined slot holds the shared instruction, which belongs to neither ear.
-                _ScreenLayout.AddInteractionContentForSide(AddInteractionContents(), EarSide.Undefined);
+                _ScreenLayout.AddInteractionContentForSide(AddInteractionContents(), EarSide.None);
                 _ScreenLayout.AddInteractionContentForSide(GetInteractionContentForSide(EarSide.Right), EarSide.Right);
                 _ScreenLayout.AddInteractionContentForSide(GetInteractionContentForSide(EarSide.Left), EarSide.Left);
                 _ScreenLayout.InitializePrimaryFooter(GetPrimaryFooterItems(), -1);

@@ -87,7 +87,7 @@ namespace CyveZo.Fuse2.ExpressFit.ViewModels
                 AddInteractionContents(itemsViewModel);
                 // There is a single Undefined entry because the message concerns both ears
                 // together rather than one side.
-                interactionContentsPerSide.Add(EarSide.Undefined, itemsViewModel);
+                interactionContentsPerSide.Add(EarSide.None, itemsViewModel);
             }
             return Task.CompletedTask;
         }

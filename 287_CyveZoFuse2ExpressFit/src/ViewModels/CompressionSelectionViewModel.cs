@@ -180,7 +180,7 @@ namespace CyveZo.Fuse2.ExpressFit.ViewModels
         public override Task InitializeAsync()
         {
             ExperienceLevels experienceLevel = _SessionHandler.Patient.ExperienceLevel;
-            if (experienceLevel == ExperienceLevels.Experienced && CurveCompressionMode.Linear != _CurrentOption)
+            if (experienceLevel == ExperienceLevels.ExperienceLinear && CurveCompressionMode.Linear != _CurrentOption)
             {
                 _CurrentOption = CurveCompressionMode.Linear;
             }

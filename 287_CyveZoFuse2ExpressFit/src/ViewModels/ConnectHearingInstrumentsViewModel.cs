@@ -99,7 +99,7 @@ namespace CyveZo.Fuse2.ExpressFit.ViewModels
             {
                 // One shared panel for both ears, so the screen is keyed by Undefined rather than
                 // by a side.
-                mainContentsPerSide.Add(EarSide.Undefined, itemsViewModel1);
+                mainContentsPerSide.Add(EarSide.None, itemsViewModel1);
             }
 
             return Task.CompletedTask;

@@ -63,7 +63,7 @@ namespace CyveZo.Fuse2.ExpressFit.ViewModels
             AddInteractionContents(itemsViewModel1);
 
             // Unlike its siblings, a null argument here throws rather than being skipped.
-            mainContentsPerSide.Add(EarSide.Undefined, itemsViewModel1);
+            mainContentsPerSide.Add(EarSide.None, itemsViewModel1);
             return Task.CompletedTask;
         }
 

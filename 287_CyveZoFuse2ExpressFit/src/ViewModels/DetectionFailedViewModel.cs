@@ -73,7 +73,7 @@ namespace CyveZo.Fuse2.ExpressFit.ViewModels
             {
                 // A single panel for both ears. A null container is skipped, but the content is
                 // still built.
-                mainContentsPerSide.Add(EarSide.Undefined, itemsViewModel1);
+                mainContentsPerSide.Add(EarSide.None, itemsViewModel1);
             }
             return Task.CompletedTask;
         }

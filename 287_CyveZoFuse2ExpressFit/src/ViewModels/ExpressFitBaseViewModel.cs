@@ -65,7 +65,7 @@ namespace CyveZo.Fuse2.ExpressFit.ViewModels
         private Task HandleExit()
         {
             // Disconnects both ears. The boolean flags go straight to the connection handler.
-            return _ConnectionHandler.DisconnectAsync(EarSide.Binaural, true, true, true, false);
+            return _ConnectionHandler.DisconnectAsync(EarSide.Both, true, true, true, false);
         }
 
         protected override string GetConcernedSideParameter()

@@ -462,7 +462,7 @@ namespace CyveZo.Fuse2.ExpressFit.ViewModels
         /// </summary>
         protected EarSide GetReceiverNotCompatibleSide()
         {
-            EarSide notCompatibleSide = EarSide.NoSide;
+            EarSide notCompatibleSide = EarSide.None;
 
             notCompatibleSide.IncludeIf(() => !IsReceiverCompatible(EarSide.Left), EarSide.Left);
             notCompatibleSide.IncludeIf(() => !IsReceiverCompatible(EarSide.Right), EarSide.Right);
@@ -562,7 +562,7 @@ namespace CyveZo.Fuse2.ExpressFit.ViewModels
 
         private EarSide SideWhere(System.Func<DetectableReceiverData, bool> expression)
         {
-            EarSide side = EarSide.NoSide;
+            EarSide side = EarSide.None;
 
             if (IsChanged(EarSide.Left, expression))
             {
@@ -712,7 +712,7 @@ namespace CyveZo.Fuse2.ExpressFit.ViewModels
                 PresentationFactory.CreateLayoutContentViewModel<IObjectItemsViewModel>(
                     LayoutTypes.Title);
             // When both a replace and a simulate request are set, the replace title is shown.
-            contentWarning.Title.Text = GetString(_ReplaceRequestedSide != EarSide.NoSide
+            contentWarning.Title.Text = GetString(_ReplaceRequestedSide != EarSide.None
                 ? RuntimeStrings.ReplaceInstrument
                 : RuntimeStrings.SimulateInstrument);
             contentWarning.Thumbnail.Content = ProgressStates.Progress;

@@ -300,7 +300,7 @@ public class FittingPageViewModel : LandingPageViewModel, IConfirmNavigationRequ
         AddStrings(typeof(RunTimeStringIDs));
         // The extra tooltip part is empty when teleaudiology is not enabled; otherwise it adds the
         // teleaudiology-specific text.
-        var autoremEnabled = _SessionHandler.TeleaudiologyStatus == TeleaudiologyStatus.NotEnabled ? new ObjectName(0, string.Empty) : _StringServiceManager.GetString(RunTimeStringIDs.AutoREMDisabledLATooltip);
+        var autoremEnabled = _SessionHandler.TeleaudiologyStatus == TeleaudiologyStatus.Disabled ? new ObjectName(0, string.Empty) : _StringServiceManager.GetString(RunTimeStringIDs.AutoREMDisabledLATooltip);
         _ToolTipAutoREMDisabled = _StringServiceManager.GetString(
             _StringServiceManager.GetString(RunTimeStringIDs.AutoREMDisabledTooltip), NoahConstants.MinimumNoahAutoREMVersion.ToString(), _AutoREMConfiguration?.GetUniqueModuleConfigurationsString(), autoremEnabled);
     }

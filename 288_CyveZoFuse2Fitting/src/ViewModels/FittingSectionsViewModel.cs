@@ -65,7 +65,7 @@ namespace CyveZo.Fuse2.Fitting.ViewModels
             // compression mode; one-sided fittings are never linked.
             var state = false;
 
-            if (_SessionHandler.GetActiveProductSide() == EarSide.Binaural)
+            if (_SessionHandler.GetActiveProductSide() == EarSide.Both)
             {
                 var left = _FittingGainHandler.GetCurrentProgramCompressionMode(EarSide.Left);
                 var right = _FittingGainHandler.GetCurrentProgramCompressionMode(EarSide.Right);

@@ -256,7 +256,7 @@ namespace CyveZo.Fuse2.FittingInfrastructure.ViewModels
                 {
                     // The new points are wrapped in a one-curve collection for the chart. It is
                     // rebuilt only when a different collection instance is assigned.
-                    var curve = new AudiogramCurve(AudiogramCurveType.InSituAirConductionThreshold, AllowedFrequences, double.NaN)
+                    var curve = new AudiogramCurve(AudiogramCurveType.AC_insitu, AllowedFrequences, double.NaN)
                     {
                         CurvePoints = value
                     };
@@ -276,7 +276,7 @@ namespace CyveZo.Fuse2.FittingInfrastructure.ViewModels
             {
                 if(SetProperty(ref _CurrentLeftInSituPoints, value))
                 {
-                    var curve = new AudiogramCurve(AudiogramCurveType.InSituAirConductionThreshold, AllowedFrequences, double.NaN)
+                    var curve = new AudiogramCurve(AudiogramCurveType.AC_insitu, AllowedFrequences, double.NaN)
                     {
                         CurvePoints = value
                     };
@@ -455,7 +455,7 @@ namespace CyveZo.Fuse2.FittingInfrastructure.ViewModels
                 var virtualPoints = side == EarSide.Right ? CurrentRightInSituPoints : CurrentLeftInSituPoints;
                 if (virtualPoints is not null && virtualPoints.Any())
                 {
-                    var virtualCurve = new AudiogramCurve(AudiogramCurveType.InSituAirConductionThreshold);
+                    var virtualCurve = new AudiogramCurve(AudiogramCurveType.AC_insitu);
                     virtualCurve.CurvePoints = virtualPoints;
                     named.Add(new NamedAudiogram { ImportOptionName = GetString(RunTimeStringIDs.NoneInSitu), AudiogramCurves = new ObservableCollection<ICurve> { virtualCurve }, IsCurrentInSitu = true });
                 }
@@ -471,7 +471,7 @@ namespace CyveZo.Fuse2.FittingInfrastructure.ViewModels
             // The same stored in-situ curve is shown as current in select mode and as previous
             // otherwise.
             var modeString = IsAudiogramSelectMode ? RunTimeStringIDs.CurrentInSitu : RunTimeStringIDs.PreviousInSitu;
-            var audiogramInSitu = GetAudiogram(side, AudiogramCurveType.InSituAirConductionThreshold);
+            var audiogramInSitu = GetAudiogram(side, AudiogramCurveType.AC_insitu);
             if (audiogramInSitu?.AssignedFrequencies?.Any() == true )
             {
                 named.Add(new NamedAudiogram { ImportOptionName = GetString(modeString), AudiogramCurves = new ObservableCollection<ICurve> { audiogramInSitu } });
@@ -537,7 +537,7 @@ namespace CyveZo.Fuse2.FittingInfrastructure.ViewModels
             {
                 case AudiogramCurveType.AirConduction:
                     return audiogram.GetConventionalACCurve();
-                case AudiogramCurveType.InSituAirConductionThreshold:
+                case AudiogramCurveType.AC_insitu:
                     return audiogram.GetInSituACCurve();
                 default:
                     _Logger.Log($"Tried to get {type} audiogram when Audiogram Import can only support AirConduction or InSituAirConduction", Category.Error);
@@ -565,7 +565,7 @@ namespace CyveZo.Fuse2.FittingInfrastructure.ViewModels
                 {
                     // An in-situ curve needs two frequencies between 1000 and 4000 Hz. Any other
                     // curve only needs two points whose intensity is not NaN.
-                    if (curve.Type == AudiogramCurveType.InSituAirConductionThreshold)
+                    if (curve.Type == AudiogramCurveType.AC_insitu)
                     {
                         result = DoesSideHaveRequiredFreqs(curve.CurvePoints);
                     }
@@ -713,7 +713,7 @@ namespace CyveZo.Fuse2.FittingInfrastructure.ViewModels
             IAudiogramCurve inputCurve = (es == EarSide.Right) ? RightNamedAudiogramSelected?.AudiogramCurve : LeftNamedAudiogramSelected?.AudiogramCurve;
             // The selected curve is copied into a fresh curve, so removing points below never
             // changes the curve held by the NamedAudiogram.
-            IAudiogramCurve mergeCurve = new AudiogramCurve(AudiogramCurveType.InSituAirConductionThreshold);
+            IAudiogramCurve mergeCurve = new AudiogramCurve(AudiogramCurveType.AC_insitu);
             if (inputCurve?.CurvePoints?.Any() == true)
             {
                 mergeCurve.CopyValues(inputCurve);
@@ -727,7 +727,7 @@ namespace CyveZo.Fuse2.FittingInfrastructure.ViewModels
             }
 
             var currentPoints = (es == EarSide.Right) ? CurrentRightInSituPoints : CurrentLeftInSituPoints;
-            var bufferingCurve = new AudiogramCurve(AudiogramCurveType.InSituAirConductionThreshold);
+            var bufferingCurve = new AudiogramCurve(AudiogramCurveType.AC_insitu);
 
             // With no current in-situ points there is nothing to merge into, so the cleaned
             // imported curve is returned as is, without the frequency-range filter below.

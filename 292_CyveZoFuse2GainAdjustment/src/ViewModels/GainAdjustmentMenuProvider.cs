@@ -419,7 +419,7 @@ namespace CyveZo.Fuse2.GainAdjustment.ViewModels
 
             // Satisfy is checked for EarSide.Binaural. An enabled state on either side takes the
             // Satisfy branch only if the handler reports it for Binaural.
-            if (_SatisfyHandler!.IsSatisfyEnabled(EarSide.Binaural))
+            if (_SatisfyHandler!.IsSatisfyEnabled(EarSide.Both))
             {
                 var messageViewParameters = new MessageViewParameter
                 {
@@ -432,9 +432,9 @@ namespace CyveZo.Fuse2.GainAdjustment.ViewModels
                         // The order is disable Satisfy, then apply the change, then publish.
                         // Listeners of SatisfyEnabledChangedEvent therefore see both changes
                         // already made.
-                        await _SatisfyHandler.DisableSatisfyAsync(EarSide.Binaural);
+                        await _SatisfyHandler.DisableSatisfyAsync(EarSide.Both);
                         await ProcessBinauralCorrectionChange();
-                        _EventAggregator?.GetEvent<SatisfyEnabledChangedEvent>().Publish(new EventArgs<EarSide>(EarSide.Binaural));
+                        _EventAggregator?.GetEvent<SatisfyEnabledChangedEvent>().Publish(new EventArgs<EarSide>(EarSide.Both));
                     },
                     NeutralAction = () =>
                     {
@@ -627,7 +627,7 @@ namespace CyveZo.Fuse2.GainAdjustment.ViewModels
                 _EventAggregator?.GetEvent<SessionAudiogramChangedEvent>().Publish(new EventArgs<EarSide>(earSide));
             }
 
-            await (_SessionHandler?.ResetToInitialFitAsync(EarSide.Binaural, null, keepAccessories) ?? Task.CompletedTask);
+            await (_SessionHandler?.ResetToInitialFitAsync(EarSide.Both, null, keepAccessories) ?? Task.CompletedTask);
             // The frequency lowering graph is evaluated and published for each ear after the
             // reset, right ear first.
             EvaluateFrequencyLoweringGraph(EarSide.Right);

@@ -109,7 +109,7 @@ namespace CyveZo.Fuse2.HITest.States
                     // unsupported.
                     isCompetable = product?.IsMaRIEReceiverSupported == true;
                 }
-                else if(product?.IsCrosTxSupported == true && currentReceiver == ReceiverType.UniversalPower && _DeviceInfos[side].ReceiverData.CurrentReceiverData.PowerLevel == PowerLevel.Max)
+                else if(product?.IsCrosTxSupported == true && currentReceiver == ReceiverType.UniversalPower && _DeviceInfos[side].ReceiverData.CurrentReceiverData.PowerLevel == PowerLevel.Full)
                 {
                     // A CROS-Tx capable product with a universal receiver at Max power is rejected. Any
                     // other combination passes.

@@ -76,8 +76,8 @@ namespace CyveZo.Fuse2.HITest.ViewModels
         protected override Task InitializeParametersAsync()
         {
             // A missing parameter falls back to Unknown instead of throwing.
-            ConnectedSide = Context.Parameters.Has("ConnectedSide") ? Context.Parameters["ConnectedSide"].GetValueAs<EarSide>() : EarSide.Unknown;
-            SimulatedSide = Context.Parameters.Has("SimulatedSide") ? Context.Parameters["SimulatedSide"].GetValueAs<EarSide>() : EarSide.Unknown;
+            ConnectedSide = Context.Parameters.Has("ConnectedSide") ? Context.Parameters["ConnectedSide"].GetValueAs<EarSide>() : EarSide.None;
+            SimulatedSide = Context.Parameters.Has("SimulatedSide") ? Context.Parameters["SimulatedSide"].GetValueAs<EarSide>() : EarSide.None;
 
             return base.InitializeParametersAsync();
         }

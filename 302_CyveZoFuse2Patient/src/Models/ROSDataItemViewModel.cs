@@ -640,7 +640,7 @@ public class ROSDataItemViewModel : BindableBase
     private void SetCloudMajorFirmwareVersionNotSupportedTooltip(Version deviceVersion)
     {
         var earSide = _SessionProperties.GetCloudMajorFirmwareVersionNotSupportedSide();
-        EarSide sideToBeChecked = EarSide.Unknown;
+        EarSide sideToBeChecked = EarSide.None;
 
         // For a binaural result, the left side's cloud version stands for both ears. An unknown
         // side leaves the tooltip unchanged.
@@ -649,7 +649,7 @@ public class ROSDataItemViewModel : BindableBase
         else if (earSide.IsBinaural())
             sideToBeChecked = EarSide.Left;
 
-        if (sideToBeChecked != EarSide.Unknown)
+        if (sideToBeChecked != EarSide.None)
         {
             var cloudVersion = _SessionProperties.GetCloudHIFirmwareVersion(sideToBeChecked);
 

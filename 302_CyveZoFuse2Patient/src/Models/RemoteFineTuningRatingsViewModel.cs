@@ -200,14 +200,14 @@ namespace CyveZo.Fuse2.Patient.Models
 
         public bool IsUnread
         {
-            get { return DataModel.Visibility != VisibilityStatus.Viewed; }
+            get { return DataModel.Visibility != VisibilityStatus.Read; }
             set
             {
                 // Only the unread-to-read transition acts; the item cannot be set back to unread,
                 // and the cloud call and parent refresh happen once per transition.
                 if (IsUnread && !value)
                 {
-                    DataModel.Visibility = VisibilityStatus.Viewed;
+                    DataModel.Visibility = VisibilityStatus.Read;
 
                     _TimelineCloudServices.ChangeItemReadStatus(this);
 

@@ -130,14 +130,14 @@ namespace CyveZo.Fuse2.Patient.Models
         public bool IsUnread
         {
             // A closed request never counts as unread, whatever its visibility.
-            get { return IsRsrNew() && RSRStatus != RSRStatus.Closed; }
+            get { return IsRsrNew() && RSRStatus != RSRStatus.ClosedByDispenser; }
             set
             {
                 // Only the new-to-viewed transition writes the visibility, notifies the cloud
                 // service and refreshes the parent.
                 if (IsRsrNew() && !value)
                 {
-                    DataModel.RSRVisibilityStatus = RSRVisibilityStatus.Viewed;
+                    DataModel.RSRVisibilityStatus = RSRVisibilityStatus.Read;
 
                     _TimelineCloudServices.ChangeItemReadStatus(this);
 
@@ -220,14 +220,14 @@ namespace CyveZo.Fuse2.Patient.Models
             private set;
         }
 
-        public bool IsClosedSession => RSRStatus == RSRStatus.Closed;
+        public bool IsClosedSession => RSRStatus == RSRStatus.ClosedByDispenser;
 
         public bool HasSettingsPackage
         {
             get
             {
                 // A null package-type list counts as having no package.
-                return DataModel.RSRPackageTypes?.Any(x => x.RSRType == RemotePackageDataTypeRSR.Settings) == true;
+                return DataModel.RSRPackageTypes?.Any(x => x.RSRType == RemotePackageDataTypeRSR.RSRSettings) == true;
             }
         }
 
@@ -235,7 +235,7 @@ namespace CyveZo.Fuse2.Patient.Models
         {
             get
             {
-                return DataModel.RSRPackageTypes?.Any(x => x.RSRType == RemotePackageDataTypeRSR.Questionare) == true;
+                return DataModel.RSRPackageTypes?.Any(x => x.RSRType == RemotePackageDataTypeRSR.RSRQuestionaire) == true;
             }
         }
 

@@ -114,7 +114,7 @@ namespace CyveZo.Fuse2.Patient.Support
             SetClassifierType();
             CreateCharts();
             CreatePrograms();
-            UpdateProduct(EarSide.Binaural);
+            UpdateProduct(EarSide.Both);
 
             // Side events can be hooked only after UpdateProduct has created the side view models.
             // Sides created later are not subscribed here.
@@ -164,7 +164,7 @@ namespace CyveZo.Fuse2.Patient.Support
         /// </summary>
         private void LoadData()
         {
-            UpdateProduct(EarSide.Binaural);
+            UpdateProduct(EarSide.Both);
 
             if (_ADLViewModel != null)
             {
@@ -320,13 +320,13 @@ namespace CyveZo.Fuse2.Patient.Support
 
         private void OnHostLoadCompleted(EventArgs obj)
         {
-            UpdateProduct(EarSide.Binaural);
+            UpdateProduct(EarSide.Both);
             ADLChanged(ADLSourceType.Host);
         }
 
         private void OnInstrumentReadCompleted(EventArgs obj)
         {
-            UpdateProduct(EarSide.Binaural);
+            UpdateProduct(EarSide.Both);
             ADLChanged(ADLSourceType.HI);
         }
 
@@ -1011,7 +1011,7 @@ namespace CyveZo.Fuse2.Patient.Support
         /// </summary>
         private void UpdateConnectionState(EarSide side, bool isConnected)
         {
-            if (side == EarSide.Binaural)
+            if (side == EarSide.Both)
             {
                 UpdateConnectionState(EarSide.Right, isConnected);
                 UpdateConnectionState(EarSide.Left, isConnected);
@@ -1045,7 +1045,7 @@ namespace CyveZo.Fuse2.Patient.Support
                 _HIADLData.SourceType = rightADL.SourceType;
                 _HIADLData.RightProperties = rightADL.Properties;
                 // Becomes Binaural only when the left side was also accepted in this pass.
-                _HIADLData.Side = _HIADLData.Side == EarSide.Left ? EarSide.Binaural : EarSide.Right;
+                _HIADLData.Side = _HIADLData.Side == EarSide.Left ? EarSide.Both : EarSide.Right;
             }
         }
 
@@ -1356,7 +1356,7 @@ namespace CyveZo.Fuse2.Patient.Support
             {
                 var points = new Points
                 {
-                    Direction = dataLoggingSide.Side == EarSide.Left ? Direction.Negative : Direction.Positive,
+                    Direction = dataLoggingSide.Side == EarSide.Left ? Direction.Left : Direction.Right,
                     Color = color,
                     LabelFormatString = "{0:0.0}%",
                 };
@@ -1459,7 +1459,7 @@ namespace CyveZo.Fuse2.Patient.Support
 
             var points = new Points
             {
-                Direction = dataLoggingSide.Side == EarSide.Left ? Direction.Negative : Direction.Positive,
+                Direction = dataLoggingSide.Side == EarSide.Left ? Direction.Left : Direction.Right,
                 Color = color,
                 LabelFormatString = "{0:0}",
             };
@@ -1585,7 +1585,7 @@ namespace CyveZo.Fuse2.Patient.Support
             {
                 var points = new Points
                 {
-                    Direction = dataLoggingSide.Side == EarSide.Left ? Direction.Negative : Direction.Positive,
+                    Direction = dataLoggingSide.Side == EarSide.Left ? Direction.Left : Direction.Right,
                     MarkerSize = markerSize,
                     StrokeThickness = strokeThickness,
                     Color = color,
@@ -1642,7 +1642,7 @@ namespace CyveZo.Fuse2.Patient.Support
             {
                 var points = new Points
                 {
-                    Direction = dataLoggingSide.Side == EarSide.Left ? Direction.Negative : Direction.Positive,
+                    Direction = dataLoggingSide.Side == EarSide.Left ? Direction.Left : Direction.Right,
                     Color = color,
                     LabelFormatString = "{0:0}",
                 };
@@ -1715,7 +1715,7 @@ namespace CyveZo.Fuse2.Patient.Support
                 {
                     var points = new Points
                     {
-                        Direction = dataLoggingSide.Side == EarSide.Left ? Direction.Negative : Direction.Positive,
+                        Direction = dataLoggingSide.Side == EarSide.Left ? Direction.Left : Direction.Right,
                         Color = color,
                         LabelFormatString = "{0:0}",
                     };

@@ -154,7 +154,7 @@ public class ObservationHelper
             for (int j = 0; j < 7; j++)
             {
                 // With the combined classifier two of the seven environments are not shown
-                if (_ClassifierHandleType == ClassifierHandleTypes.SevenEnvs)
+                if (_ClassifierHandleType == ClassifierHandleTypes.ClassifierHandle75)
                 {
                     // Columns 1 and 3 are dropped, leaving five points to match the five
                     // categories built for SevenEnvs.
@@ -187,7 +187,7 @@ public class ObservationHelper
         // Category order must match the histogram columns that are kept: 0, then 1 and 3 or 1 to
         // 4, then 5 and 6.
         categoryAxes.Add(new ChartAxis(_StringServiceManager.GetString("3472")));
-        if (_ClassifierHandleType == ClassifierHandleTypes.SevenEnvs)
+        if (_ClassifierHandleType == ClassifierHandleTypes.ClassifierHandle75)
         {
             // In SevenEnvs the two kept middle columns take their names from the features handler.
             categoryAxes.Add(new ChartAxis(_StringServiceManager.GetString(_FeaturesHandler.GetCombinedClassifierName(1))));
@@ -209,7 +209,7 @@ public class ObservationHelper
     /// <summary>
     /// Assigned in the constructor, so this default only stands until that assignment runs.
     /// </summary>
-    private CyveZo.XPlatform.Common.ClassifierHandleTypes _ClassifierHandleType = ClassifierHandleTypes.TenEnvs;
+    private CyveZo.XPlatform.Common.ClassifierHandleTypes _ClassifierHandleType = ClassifierHandleTypes.ClassifierHandle77;
 
     /// <summary>
     /// Add a Chart object that is associated with its respective Observation prior to sending the data to

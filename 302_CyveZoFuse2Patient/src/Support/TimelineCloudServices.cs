@@ -558,7 +558,7 @@ namespace CyveZo.Fuse2.Patient.Support
          try
          {
             // An already closed request counts as success without contacting the cloud.
-            if (rsr.RSRStatus == RSRStatus.Closed)
+            if (rsr.RSRStatus == RSRStatus.ClosedByDispenser)
             {
                updatedRSR = true;
                return updatedRSR; //no status change needed
@@ -566,12 +566,12 @@ namespace CyveZo.Fuse2.Patient.Support
 
             var cloudStatus = await CheckCloudStatus(hideException: false).ConfigureAwait(true);
 
-            if (cloudStatus == CloudStatus.CloudUp)
+            if (cloudStatus == CloudStatus.Up)
             {
                _Logger.Log($"Close RSR ID: {rsr.ID}, RSR Status: {rsr.RSRStatus}");
                // The status is changed before the call because DataModel is what gets sent to the
                // cloud.
-               rsr.RSRStatus = RSRStatus.Closed;
+               rsr.RSRStatus = RSRStatus.ClosedByDispenser;
 
                var sucess = await _CloudServices.RemoteServiceRequestServices.UpdateRemoteServiceRequestStatus(rsr.DataModel).ConfigureAwait(true);
 
@@ -590,7 +590,7 @@ namespace CyveZo.Fuse2.Patient.Support
                   // The audit entry goes in at index 0 so the newest change is listed first.
                   rsr.Parent.Items.Insert(0, new HistoryAuditViewModel(new RSRAuditHistory()
                   {
-                     RSRStatus = RSRStatus.Closed,
+                     RSRStatus = RSRStatus.ClosedByDispenser,
                      StatusChangeDate = DateTimeOffset.UtcNow,
                      ModifiedUserFirstName = dispenserFirstName,
                      ModifiedUserLastName = dispenserlastName
@@ -671,7 +671,7 @@ namespace CyveZo.Fuse2.Patient.Support
 
             var cloudStatus = await CheckCloudStatus(hideException: false).ConfigureAwait(true);
 
-            if (cloudStatus == CloudStatus.CloudUp)
+            if (cloudStatus == CloudStatus.Up)
             {
                _Logger.Log($"RFT ID: {rftId}, RFT Status: {rft?.RFTStatus ?? RFTStatus.Unknown}, Change status to: {status}");
 
@@ -774,10 +774,10 @@ namespace CyveZo.Fuse2.Patient.Support
 
          if (!hasUser)
          {
-            return CloudStatus.UserNotSignedIn;
+            return CloudStatus.AuthenticationRequired;
          }
 
-         var cloudStatus = CloudStatus.CloudDown;
+         var cloudStatus = CloudStatus.Down;
 
          try
          {
@@ -787,14 +787,14 @@ namespace CyveZo.Fuse2.Patient.Support
 
             // When hideException is false, a CloudDown result goes through the exception path.
             // Both paths still return CloudDown.
-            if (cloudStatus == CloudStatus.CloudDown && !hideException)
+            if (cloudStatus == CloudStatus.Down && !hideException)
             {
                throw new InternetConnectionException();
             }
          }
          catch (InternetConnectionException)
          {
-            cloudStatus = CloudStatus.CloudDown;
+            cloudStatus = CloudStatus.Down;
          }
 
          return cloudStatus;
@@ -811,10 +811,10 @@ namespace CyveZo.Fuse2.Patient.Support
 
          if (!hasUser)
          {
-            return CloudStatus.UserNotSignedIn;
+            return CloudStatus.AuthenticationRequired;
          }
 
-         var cloudStatus = CloudStatus.CloudDown;
+         var cloudStatus = CloudStatus.Down;
 
          try
          {
@@ -822,14 +822,14 @@ namespace CyveZo.Fuse2.Patient.Support
 
             cloudStatus = result;
 
-            if (cloudStatus == CloudStatus.CloudDown && !hideException)
+            if (cloudStatus == CloudStatus.Down && !hideException)
             {
                throw new InternetConnectionException();
             }
          }
          catch (InternetConnectionException)
          {
-            cloudStatus = CloudStatus.CloudDown;
+            cloudStatus = CloudStatus.Down;
          }
 
          return cloudStatus;
@@ -849,7 +849,7 @@ namespace CyveZo.Fuse2.Patient.Support
             var cloudStatus = await CheckCloudStatus(hideException: true)
                .ConfigureAwait(true);
 
-            if (cloudStatus == CloudStatus.CloudUp)
+            if (cloudStatus == CloudStatus.Up)
             {
                //user is signed in
                result = true;
@@ -868,7 +868,7 @@ namespace CyveZo.Fuse2.Patient.Support
             // undefined status is left as it is.
             if (!result && _SessionProperties.TeleaudiologyStatus != TeleaudiologyStatus.Undefined)
             {
-               _SessionProperties.TeleaudiologyStatus = TeleaudiologyStatus.TeleaudioNotLicensed;
+               _SessionProperties.TeleaudiologyStatus = TeleaudiologyStatus.InvalidLicensePLink;
             }
 
             // UserSignedInEvent is published even when sign-in fails. This service's own
@@ -923,7 +923,7 @@ namespace CyveZo.Fuse2.Patient.Support
 
             // Only when neither check reports CloudUp is the whole load given up as
             // CloudServicesDisabled.
-            if (rftSvcCloudStatus != CloudStatus.CloudUp && rfuSvcCloudStatus != CloudStatus.CloudUp)
+            if (rftSvcCloudStatus != CloudStatus.Up && rfuSvcCloudStatus != CloudStatus.Up)
             {
                status = CloudResponseStatus.CloudServicesDisabled;
                return status;
@@ -944,13 +944,13 @@ namespace CyveZo.Fuse2.Patient.Support
                // succeeds, RFT is skipped for this pass and the next reload picks it up.
                switch (rfuSvcCloudStatus)
                {
-                  case CloudStatus.UserNotSignedIn:
+                  case CloudStatus.AuthenticationRequired:
                      status = CloudResponseStatus.SignInRequired;
                      return status;
 
                   case CloudStatus.ServicesDisabled:
                      _Logger.Log("PopulateCloudDataAsync: RFT cloud service not available");
-                     if (rftSvcCloudStatus != CloudStatus.CloudUp && !rfuSvcAllowed)
+                     if (rftSvcCloudStatus != CloudStatus.Up && !rfuSvcAllowed)
                      {
                         status = CloudResponseStatus.CloudServicesDown;
                         return status;
@@ -959,7 +959,7 @@ namespace CyveZo.Fuse2.Patient.Support
                      rftSvcAllowed = false;
                      break;
 
-                  case CloudStatus.CloudDown:
+                  case CloudStatus.Down:
                      //Attempt to sign in silently
                      var result = await TrySignInSilently().ConfigureAwait(true);
                      if (result)
@@ -985,7 +985,7 @@ namespace CyveZo.Fuse2.Patient.Support
                // status variable.
                switch (rftSvcCloudStatus)
                {
-                  case CloudStatus.UserNotSignedIn:
+                  case CloudStatus.AuthenticationRequired:
                      status = CloudResponseStatus.SignInRequired;
                      return status;
 
@@ -1000,7 +1000,7 @@ namespace CyveZo.Fuse2.Patient.Support
                      rfuSvcAllowed = false;
                      break;
 
-                  case CloudStatus.CloudDown:
+                  case CloudStatus.Down:
                      //Attempt to sign in silently
                      var result = await TrySignInSilently().ConfigureAwait(true);
                      if (result)
@@ -1110,7 +1110,7 @@ namespace CyveZo.Fuse2.Patient.Support
 
                   if (rfts?.Any() ?? false)
                   {
-                     remoteOptimizationItems.AddRange(rfts.Select(rft => (rft.RFTType == RemotePackageDataTypeRFT.RFT)
+                     remoteOptimizationItems.AddRange(rfts.Select(rft => (rft.RFTType == RemotePackageDataTypeRFT.RFTDispenser)
                         ? (FineTuningViewModel)new RemoteFineTuningViewModel(_StringManager, rft)
                         : new InOfficeTuningViewModel(_StringManager, rft)));
                   }
@@ -1280,7 +1280,7 @@ namespace CyveZo.Fuse2.Patient.Support
          {
             var cloudStatus = await CheckCloudStatus().ConfigureAwait(true);
 
-            if (cloudStatus != CloudStatus.CloudUp)
+            if (cloudStatus != CloudStatus.Up)
             {
                return false;
             }
@@ -1293,7 +1293,7 @@ namespace CyveZo.Fuse2.Patient.Support
             }
             else if (item is RemoteFineTuningRatingsViewModel vmRating)
             {
-               var updateRatings = await _CloudServices.RemoteFineTuningServices.UpdateFittingRatingVisibilityAsync(vmRating.ID, VisibilityStatus.View).ConfigureAwait(true);
+               var updateRatings = await _CloudServices.RemoteFineTuningServices.UpdateFittingRatingVisibilityAsync(vmRating.ID, VisibilityStatus.Read).ConfigureAwait(true);
                updatedRsr = updateRatings;
             }
 
@@ -1608,7 +1608,7 @@ namespace CyveZo.Fuse2.Patient.Support
       /// <returns></returns>
       private FineTuningViewModel CreateRFTViewModel(RemoteFineTuningDataModel rft)
       {
-         return rft.RFTType == RemotePackageDataTypeRFT.RFT
+         return rft.RFTType == RemotePackageDataTypeRFT.RFTDispenser
             ? new RemoteFineTuningViewModel(_StringManager, rft)
             : (FineTuningViewModel)new InOfficeTuningViewModel(_StringManager, rft);
       }

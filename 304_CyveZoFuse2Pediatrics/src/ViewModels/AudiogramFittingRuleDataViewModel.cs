@@ -544,7 +544,7 @@ namespace CyveZo.Fuse2.Pediatrics.ViewModels
                         await _ProgramsHandler.ReCalculateAllPrograms(EarSide.Right, false, false);
                     }
                     else
-                        await _ProgramsHandler.ResetGainAndMPOForProgramsAsync(EarSide.Undefined);
+                        await _ProgramsHandler.ResetGainAndMPOForProgramsAsync(EarSide.None);
                 }
             }
         }

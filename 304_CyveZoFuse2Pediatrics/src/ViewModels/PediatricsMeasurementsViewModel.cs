@@ -455,7 +455,7 @@ namespace CyveZo.Fuse2.Pediatrics.ViewModels
                 if (_ProgramsHandler != null && _FittingRuleHandler != null)
                 {
                     // Apply Measured to DSL
-                    _FittingRuleHandler.ApplyRealEarMeasurement( EarSide.Unknown);
+                    _FittingRuleHandler.ApplyRealEarMeasurement( EarSide.None);
 
                     if (_RecalculateDialogContext?.RecalculateOption == FittingRuleResetRecalculateOption.Recalculate)
                     {
@@ -467,7 +467,7 @@ namespace CyveZo.Fuse2.Pediatrics.ViewModels
                     {
                         // This branch also runs for DontRecalculate, so confirming the dialog
                         // always changes the programs one way or the other.
-                        await _ProgramsHandler.ResetGainAndMPOForProgramsAsync(EarSide.Unknown); // Reset Targets
+                        await _ProgramsHandler.ResetGainAndMPOForProgramsAsync(EarSide.None); // Reset Targets
                     }
                 }
             }

@@ -102,7 +102,7 @@ namespace CyveZo.Fuse2.ProgramStrip.ViewModels
             int index = 0;
 
             // When switching from a non-wireless to a wireless product, transfer the names to the wireless product programs
-            CheckTransferSettingsFromNonWirelessToWireless(environments, _Session.IsBinaural ? EarSide.Binaural : activeProduct.EarSide);
+            CheckTransferSettingsFromNonWirelessToWireless(environments, _Session.IsBinaural ? EarSide.Both : activeProduct.EarSide);
             _Session.ValidateRemoteControlDisplayNames(activeProduct);
 
             // A binaural session always loads the right ear's slots; the left ear is assumed to
@@ -175,9 +175,9 @@ namespace CyveZo.Fuse2.ProgramStrip.ViewModels
                 }
             }
         }
-        private void CheckTransferSettingsFromNonWirelessToWireless(List<DomainEnvironment> environments, EarSide side = EarSide.Binaural)
+        private void CheckTransferSettingsFromNonWirelessToWireless(List<DomainEnvironment> environments, EarSide side = EarSide.Both)
         {
-            if (side == EarSide.Undefined)
+            if (side == EarSide.None)
             {
                 return;
             }

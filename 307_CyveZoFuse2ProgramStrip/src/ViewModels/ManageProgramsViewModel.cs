@@ -378,7 +378,7 @@ namespace CyveZo.Fuse2.ProgramStrip.ViewModels
             }
 
             // The last DAI row stays pinned and never moves up.
-            return SelectedSlot != LastDAISlot(EarSide.Binaural);
+            return SelectedSlot != LastDAISlot(EarSide.Both);
         }
 
         private bool CanMoveDown()
@@ -422,7 +422,7 @@ namespace CyveZo.Fuse2.ProgramStrip.ViewModels
             }
 
             // can't move out of slots setting if there is only one slot
-            return index != lastActiveIndex - 1 || LastDAISlot(EarSide.Binaural) == null;
+            return index != lastActiveIndex - 1 || LastDAISlot(EarSide.Both) == null;
         }
 
         private void MoveSelectedSlot(int direction)
@@ -655,7 +655,7 @@ namespace CyveZo.Fuse2.ProgramStrip.ViewModels
 
             var side = left != null
                 ? right != null
-                    ? EarSide.Binaural
+                    ? EarSide.Both
                     : EarSide.Left
                 : EarSide.Right;
 
@@ -670,7 +670,7 @@ namespace CyveZo.Fuse2.ProgramStrip.ViewModels
             if (monaural)
             {
                 var fromIndex = SlotIndex(left != null ? left : right);
-                MoveProgramSlot(EarSide.Binaural, fromIndex, toIndex);
+                MoveProgramSlot(EarSide.Both, fromIndex, toIndex);
 
                 return;
             }
@@ -738,7 +738,7 @@ namespace CyveZo.Fuse2.ProgramStrip.ViewModels
             // goes to. Equal counts send it binaurally.
             var side = leftCount == count
                 ? rightCount == count
-                    ? EarSide.Binaural
+                    ? EarSide.Both
                     : EarSide.Left
                 : EarSide.Right;
             var deletedIndexes = new List<int>();
@@ -780,7 +780,7 @@ namespace CyveZo.Fuse2.ProgramStrip.ViewModels
                 var right = _ProgramsHandler.GetCurrentUIProgram(EarSide.Right)?.ProgramIndex ?? 0;
                 if (left != right)
                 {
-                    await _ProgramsHandler.SetActiveProgramIndexAsync(EarSide.Binaural, 1, true);
+                    await _ProgramsHandler.SetActiveProgramIndexAsync(EarSide.Both, 1, true);
                 }
             }
         }
@@ -830,7 +830,7 @@ namespace CyveZo.Fuse2.ProgramStrip.ViewModels
             {
                 if (IsProgramListModified(leftPrgIndexes))
                 {
-                    var binauralResult = await _ProgramsHandler.ReOrderPrograms(EarSide.Binaural, leftPrgIndexes);
+                    var binauralResult = await _ProgramsHandler.ReOrderPrograms(EarSide.Both, leftPrgIndexes);
                     leftResult = binauralResult;
                 }
             }
@@ -857,7 +857,7 @@ namespace CyveZo.Fuse2.ProgramStrip.ViewModels
 
             // Apply is enabled after any delete, or when any slot sits at a position other than
             // its original one.
-            CanApplyChanges = IsProgramDeleted || IsOrderChanged(EarSide.Binaural);
+            CanApplyChanges = IsProgramDeleted || IsOrderChanged(EarSide.Both);
 
             MoveUpCommand.RaiseCanExecuteChanged();
             MoveDownCommand.RaiseCanExecuteChanged();
@@ -884,7 +884,7 @@ namespace CyveZo.Fuse2.ProgramStrip.ViewModels
             }
             else
             {
-                var last = LastDAISlot(EarSide.Binaural);
+                var last = LastDAISlot(EarSide.Both);
                 if (last != null)
                 {
                     var lastIndex = SlotIndex(last);

@@ -187,7 +187,7 @@ namespace CyveZo.Fuse2.ProgramStrip.ViewModels
         /// <summary>
         /// With no session handler the side is Undefined.
         /// </summary>
-        private EarSide ConnectedSide => _SessionHandler?.GetConnectedSide() ?? EarSide.Undefined;
+        private EarSide ConnectedSide => _SessionHandler?.GetConnectedSide() ?? EarSide.None;
 
         /// <summary>
         /// Currently selected item
@@ -315,7 +315,7 @@ namespace CyveZo.Fuse2.ProgramStrip.ViewModels
             // only when a stored dummy program with a defined side exists.
             IDummyUIProgram dummyUIProgram = new DummyUIProgram(programToCopy, false);
 
-            if (databaseDummyProgram != null && databaseDummyProgram.Side != EarSide.Undefined)
+            if (databaseDummyProgram != null && databaseDummyProgram.Side != EarSide.None)
             {
                 // A stored dummy with features is read in and cached on the session for its side.
                 // Without features, the cached session dummy for that side is reused, so the

@@ -44,7 +44,7 @@ namespace CyveZo.Fuse2.Satisfy.Models
 
             // Every handler call is made per ear, so only Left or Right is accepted; the error is
             // logged before throwing.
-            if (EarSide == EarSide.Undefined || EarSide == EarSide.Both)
+            if (EarSide == EarSide.None || EarSide == EarSide.Both)
             {
                 _Logger.Log("Wrong Ear Side is given to Satisfy Curves helper class", Category.Exception);
                 throw new System.ArgumentException("You can only give Left or Right ear to the SatisfyCurves.cs");
@@ -87,15 +87,15 @@ namespace CyveZo.Fuse2.Satisfy.Models
             // Any SatisfyCurves value not listed here yields null.
             switch (curveType)
             {
-                case SatisfyCurves.OriginalGain:
+                case SatisfyCurves.Start:
                     curves = SatisfyStartGain;
                     break;
 
-                case SatisfyCurves.CalculatedGain:
+                case SatisfyCurves.Current:
                     curves = SatisfyCurrentGain;
                     break;
 
-                case SatisfyCurves.TargetGain:
+                case SatisfyCurves.EndNone:
                     curves = SatisfyTargetedGains;
                     break;
             }
@@ -109,12 +109,12 @@ namespace CyveZo.Fuse2.Satisfy.Models
             CurveCollection response = GetMaxGainCurvesFromFramework();
             // Only the normal input-level curve is kept. If the framework returns nothing, the
             // collection is built from a null curve.
-            MaxGainCurve = new CurveCollection(response?.FirstOrDefault(x => x.SoundInputLevel == InputLevel.Normal));
+            MaxGainCurve = new CurveCollection(response?.FirstOrDefault(x => x.SoundInputLevel == InputLevel.Medium));
 
             // Get Satify gains curves from framework
-            SatisfyStartGain = GetSatisfyResponseCurvesFromFramework(SatisfyCurves.CalculatedGain, CurveType.SatisfyGains);
-            SatisfyCurrentGain = GetSatisfyCurvesFromFramework(SatisfyCurves.CalculatedGain, CurveType.SatisfyGains);
-            SatisfyTargetedGains = GetSatisfyCurvesFromFramework(SatisfyCurves.TargetGain, CurveType.SatisfyTargetGains);
+            SatisfyStartGain = GetSatisfyResponseCurvesFromFramework(SatisfyCurves.Current, CurveType.SatisfyGains);
+            SatisfyCurrentGain = GetSatisfyCurvesFromFramework(SatisfyCurves.Current, CurveType.SatisfyGains);
+            SatisfyTargetedGains = GetSatisfyCurvesFromFramework(SatisfyCurves.EndNone, CurveType.SatisfyTargetGains);
 
             // Apply correct offsets to ensure gains sets the correct input netto basis
             CurveCollection offsets = GetCalculatedDisplayResponsesToGainsOffsetsFromFramework();

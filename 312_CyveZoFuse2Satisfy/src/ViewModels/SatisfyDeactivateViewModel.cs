@@ -98,10 +98,10 @@ public class SatisfyDeactivateViewModel : BaseViewModel
     /// </summary>
     private void InitializeDeactivateOptions()
     {
-        var currentValues = new Tuple<SatisfyCurves, ObjectName>(SatisfyCurves.CurrentValues, GetString(RunTimeStringIDs.CurrentValuesText));
+        var currentValues = new Tuple<SatisfyCurves, ObjectName>(SatisfyCurves.Current, GetString(RunTimeStringIDs.CurrentValuesText));
         SatisfyDeactivateOptions.Add(currentValues);
-        SatisfyDeactivateOptions.Add(new Tuple<SatisfyCurves, ObjectName>(SatisfyCurves.EndPointValues, GetString(RunTimeStringIDs.EndPointValuesText)));
-        SatisfyDeactivateOptions.Add(new Tuple<SatisfyCurves, ObjectName>(SatisfyCurves.StartPointValues, GetString(RunTimeStringIDs.StartPointValuesText)));
+        SatisfyDeactivateOptions.Add(new Tuple<SatisfyCurves, ObjectName>(SatisfyCurves.EndNone, GetString(RunTimeStringIDs.EndPointValuesText)));
+        SatisfyDeactivateOptions.Add(new Tuple<SatisfyCurves, ObjectName>(SatisfyCurves.Start, GetString(RunTimeStringIDs.StartPointValuesText)));
         DefaultSatisfyDeactivateOption = currentValues;
 
         _Logger.Log("Opening Satisfy deactivate dialog.", Category.Debug);

@@ -959,7 +959,7 @@ namespace CyveZo.Fuse2.Satisfy.ViewModels
                 Header2 = string.Empty;
             }
 
-            var sType = _Session.StimulusType.Equals(StimulusTypes.SpeechWeighted) ? RunTimeStringIDs.SpeechWeight : RunTimeStringIDs.PureTone;
+            var sType = _Session.StimulusType.Equals(StimulusTypes.Speech) ? RunTimeStringIDs.SpeechWeight : RunTimeStringIDs.PureTone;
 
             UpdateChartInfo(side, InfoItem("5299", string.Empty, false), InfoItem(string.Empty, GetString(sType).StringValue, false), true);
 
@@ -1236,8 +1236,8 @@ namespace CyveZo.Fuse2.Satisfy.ViewModels
         {
             _Logger.Log("Satisfy:: Satisfy is active", Category.Info);
 
-            if ((IsRightChartEnabled && _Satisfy.GetSatisfyDirection(EarSide.Right) == SatisfyDirection.TooSoft)
-                        || (IsLeftChartEnabled && _Satisfy.GetSatisfyDirection(EarSide.Left) == SatisfyDirection.TooSoft))
+            if ((IsRightChartEnabled && _Satisfy.GetSatisfyDirection(EarSide.Right) == SatisfyDirection.StartToCurrent)
+                        || (IsLeftChartEnabled && _Satisfy.GetSatisfyDirection(EarSide.Left) == SatisfyDirection.StartToCurrent))
             {
                 TooSoft = true;
             }
@@ -1435,14 +1435,14 @@ namespace CyveZo.Fuse2.Satisfy.ViewModels
                     if (satisfyCurves.SatisfyStartGain?.Any() ?? false)
                     {
                         curves.AddRange(satisfyCurves.SatisfyStartGain);
-                        curves.AddRange(satisfyCurves.GetSatisfyCurveWithPercentageChange(TooSoftSelectedValue, SatisfyCurves.TooSoftCurve));
+                        curves.AddRange(satisfyCurves.GetSatisfyCurveWithPercentageChange(TooSoftSelectedValue, SatisfyCurves.Start));
                     }
                 }
                 else
                 {
                     if (satisfyCurves.SatisfyTargetedGains?.Any() ?? false)
                     {
-                        curves.AddRange(satisfyCurves.GetSatisfyCurveWithPercentageChange(TooLoudSelectedValue, SatisfyCurves.TooLoudCurve));
+                        curves.AddRange(satisfyCurves.GetSatisfyCurveWithPercentageChange(TooLoudSelectedValue, SatisfyCurves.EndNone));
                         curves.AddRange(satisfyCurves.SatisfyTargetedGains);
                     }
                 }
@@ -1494,7 +1494,7 @@ namespace CyveZo.Fuse2.Satisfy.ViewModels
             }
             else
             {
-                await _Satisfy.DisableSatisfyAsync(EarSide.Both, TooSoft ? SatisfyCurves.TooLoudCurve : SatisfyCurves.TooSoftCurve).ConfigureAwait(true);
+                await _Satisfy.DisableSatisfyAsync(EarSide.Both, TooSoft ? SatisfyCurves.EndNone : SatisfyCurves.Start).ConfigureAwait(true);
                 InitializeDeactivatedSatisfy();
                 await InitializeSatisfyAndGainCurves();
 
@@ -1586,7 +1586,7 @@ namespace CyveZo.Fuse2.Satisfy.ViewModels
             // The value is sent as a short. This is within range because the sliders span 50 to
             // 125.
             await _Satisfy.EnableSatisfyAsync(SelectedDuration.Item2, (short)_CurrentPercentage,
-                TooSoft ? SatisfyDirection.TooSoft : SatisfyDirection.TooLoud).ConfigureAwait(false);
+                TooSoft ? SatisfyDirection.StartToCurrent : SatisfyDirection.CurrentToEnd).ConfigureAwait(false);
 
             // After ConfigureAwait(false), this may run off the UI thread. For that reason, the
             // event is published through the dispatcher at background priority.
@@ -1808,7 +1808,7 @@ namespace CyveZo.Fuse2.Satisfy.ViewModels
                 if (satisfyCurves.SatisfyStartGain?.Any() ?? false)
                 {
                     //Display simulation values on the progress bar
-                    curvesToDisplay.AddRange(satisfyCurves.GetSatisfyCurveWithPercentageChange((int)progress, SatisfyCurves.TooLoudCurve));
+                    curvesToDisplay.AddRange(satisfyCurves.GetSatisfyCurveWithPercentageChange((int)progress, SatisfyCurves.EndNone));
 
                     var powerCurves = curves.OfType<IDomainCurve>().Where(x => x.CurveType == CurveType.PowerCurve);
                     if (powerCurves != null)

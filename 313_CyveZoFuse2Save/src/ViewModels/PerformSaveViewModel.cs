@@ -453,7 +453,7 @@ namespace CyveZo.Fuse2.Save.ViewModels
                     { "UseUCL", _SessionHandler.UseUCL.ToString() },
                     { "UseBoneConduction", _SessionHandler.UseBoneConduction.ToString() },
                     { "DFSGainClampingEnabled", _SessionHandler.UseGainClamping.ToString() },
-                    { "BinauralCorrection", (_SessionHandler.AidQuantity == AidQuantities.Binaural).ToString() },
+                    { "BinauralCorrection", (_SessionHandler.AidQuantity == AidQuantities.Bilateral).ToString() },
                     { "PatientFineTuneInitialStatus", _SessionHandler.Patient.AllowRemoteFineTuning.ToString() },
                 };
             return automatedPreferences;
@@ -618,7 +618,7 @@ namespace CyveZo.Fuse2.Save.ViewModels
             SaveResult |= SaveResults.Complete;
 
             var hasBlockingIssue = SaveResult.HasFlag(SaveResults.DatabaseFailed) || SaveResult.HasFlag(SaveResults.InstrumentFailed) || SaveResult.HasFlag(SaveResults.CloudFailed);
-            CommunicationStatusMessage message = hasBlockingIssue ? CommunicationStatusMessage.GenericError : CommunicationStatusMessage.Ok;
+            CommunicationStatusMessage message = hasBlockingIssue ? CommunicationStatusMessage.GenericError : CommunicationStatusMessage.Success;
 
             _EventAggregator.GetEvent<SaveCompletedEvent>().Publish(new EventArgs<EarSide, CommunicationStatusMessage>(EarSide.Both, message));
 
@@ -633,7 +633,7 @@ namespace CyveZo.Fuse2.Save.ViewModels
             var successful = true;
             if (_SaveOption.HasFlag(SaveOptions.Database))
             {
-                successful = await SaveToDatabase().ConfigureAwait(false) == CommunicationStatusMessage.Ok;
+                successful = await SaveToDatabase().ConfigureAwait(false) == CommunicationStatusMessage.Success;
             }
             return successful;
         }
@@ -663,7 +663,7 @@ namespace CyveZo.Fuse2.Save.ViewModels
                 else
                 {
                     _HostHandler.SetTimeStampSave();
-                    signalMessage = CommunicationStatusMessage.Ok;
+                    signalMessage = CommunicationStatusMessage.Success;
                 }
             }
             catch (Exception e)
@@ -672,7 +672,7 @@ namespace CyveZo.Fuse2.Save.ViewModels
                 CyveZoLogger.Instance.LogException(e);
             }
 
-            var successful = signalMessage == CommunicationStatusMessage.Ok;
+            var successful = signalMessage == CommunicationStatusMessage.Success;
             await PostOnMainThread(() => SaveResult = successful ? SaveResults.DatabaseSuccessful : SaveResults.DatabaseFailed).ConfigureAwait(false);
             await UpdateSideProgress(SaveProgressTypes.Database, successful ? ProgressStates.Completed : ProgressStates.Canceled).ConfigureAwait(false);
             await PostOnMainThread(() => _MainProgressViewModel.Content.ProgressBar.Value = successful ? 50 : 0).ConfigureAwait(false);
@@ -719,7 +719,7 @@ namespace CyveZo.Fuse2.Save.ViewModels
             try
             {
                 signalMessage = await _SaveHandler.DoFinalProgrammingOnInstruments(synchronizeHostAndHiTimeStamps, saveLockUnlockData, false).ConfigureAwait(false);
-                successful = signalMessage == CommunicationStatusMessage.Ok;
+                successful = signalMessage == CommunicationStatusMessage.Success;
                 if (successful == true && isSaveToDatabaseSuccessful == true)
                 {
                     await _HostHandler.SaveLastFittedSessionInfo(_SaveSide);
@@ -1082,7 +1082,7 @@ namespace CyveZo.Fuse2.Save.ViewModels
             SaveResult |= SaveResults.Complete;
 
             var hasBlockingIssue = SaveResult.HasFlag(SaveResults.DatabaseFailed) || SaveResult.HasFlag(SaveResults.InstrumentFailed) || SaveResult.HasFlag(SaveResults.CloudFailed);
-            CommunicationStatusMessage message = hasBlockingIssue ? CommunicationStatusMessage.GenericError : CommunicationStatusMessage.Ok;
+            CommunicationStatusMessage message = hasBlockingIssue ? CommunicationStatusMessage.GenericError : CommunicationStatusMessage.Success;
 
             _EventAggregator.GetEvent<SaveUICompletedEvent>().Publish(new EventArgs<EarSide, CommunicationStatusMessage>(EarSide.Both, message));
 

@@ -106,7 +106,7 @@ namespace CyveZo.Fuse2.Summary.ViewModels
                 // entries; consumers and Dispose must tolerate them.
                 AudiogramCurves.Add(CloneAudiogram(_Audiogram.BoneConduction, AudiogramCurveType.BoneConduction));
                 AudiogramCurves.Add(CloneAudiogram(_Audiogram.MostComfortable, AudiogramCurveType.MostComfortable));
-                AudiogramCurves.Add(CloneAudiogram(_Audiogram.UnComfortableLevel, AudiogramCurveType.UnComfortableLevel));
+                AudiogramCurves.Add(CloneAudiogram(_Audiogram.UnComfortableLevel, AudiogramCurveType.UCL));
             }
         }
 

@@ -496,7 +496,7 @@ namespace CyveZo.Fuse2.Summary.ViewModels
             {
                 return GetString(RunTimeStringIDs.SOFT);
             }
-            else if (gainCurveI.SoundInputLevel == InputLevel.Average)
+            else if (gainCurveI.SoundInputLevel == InputLevel.Medium)
             {
                 return GetString(RunTimeStringIDs.AVERAGE);
             }

@@ -351,7 +351,7 @@ namespace CyveZo.Fuse2.Summary.ViewModels
                 return this.GetString(RunTimeStringIDs.SOFT);
             }
 
-            if (gainCurveI.SoundInputLevel == InputLevel.Average)
+            if (gainCurveI.SoundInputLevel == InputLevel.Medium)
             {
                 return this.GetString(RunTimeStringIDs.AVERAGE);
             }

@@ -1195,13 +1195,13 @@ namespace CyveZo.Fuse2.Summary.ViewModels
         {
             object resultViewModel;
 
-            // Only EarSide.None and EarSide.All produce content. Any other side gives null
+            // Only EarSide.None and EarSide.Both produce content. Any other side gives null
             // content.
             if (earSide == EarSide.None)
             {
                 resultViewModel = this.GetViewModelFromStringID(sectionNameStringID, EarSide.None);
             }
-            else if (earSide == EarSide.All)
+            else if (earSide == EarSide.Both)
             {
                 LeftRightCenterSectionViewModel leftCenteredRightViewModel = new LeftRightCenterSectionViewModel();
                 leftCenteredRightViewModel.ReportType = this.SummaryReportType;
@@ -1359,7 +1359,7 @@ namespace CyveZo.Fuse2.Summary.ViewModels
             }
             else if (section.SectionContent is LeftRightCenterSectionViewModel)
             {
-                side = EarSide.All;
+                side = EarSide.Both;
             }
             resultXElement.Add(new XAttribute(EAR_SIDE_STRING, side.ToString()));
             resultXElement.Add(new XAttribute(IS_EDITABLE_STRING, section.IsSectionEditable.ToString()));

@@ -406,7 +406,7 @@ namespace CyveZo.Fuse2.XML.Host
 
             if (insituAcCurveElement != null)
             {
-                var insituAcCurve = new AudiogramCurve(AudiogramCurveType.InSituAirConductionThreshold);
+                var insituAcCurve = new AudiogramCurve(AudiogramCurveType.AC_insitu);
                 LoadPoints(insituAcCurve, insituAcCurveElement);
                 daudiogram.SetInSituACCurve(insituAcCurve);
             }
@@ -420,14 +420,14 @@ namespace CyveZo.Fuse2.XML.Host
 
             if (ldlCurveElement != null)
             {
-                var ldlCurve = new AudiogramCurve(AudiogramCurveType.LoudnessDiscomfortLevel);
+                var ldlCurve = new AudiogramCurve(AudiogramCurveType.UCL);
                 LoadPoints(ldlCurve, ldlCurveElement);
                 daudiogram.SetConventionalLDLCurve(ldlCurve);
             }
 
             if (insituLdlCurveElement != null)
             {
-                var insituLdlCurve = new AudiogramCurve(AudiogramCurveType.InSituLoudnessDiscomfortLevel);
+                var insituLdlCurve = new AudiogramCurve(AudiogramCurveType.UCL_insitu);
                 LoadPoints(insituLdlCurve, insituLdlCurveElement);
                 daudiogram.SetInSituLDLCurve(insituLdlCurve);
             }

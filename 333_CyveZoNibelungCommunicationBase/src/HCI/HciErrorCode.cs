@@ -23,7 +23,6 @@ namespace CyveZo.Nibelung.Communication.Base.HCI
         UnsupportedFeatureOrParameterValue = 0x11,
         InvalidHciCommandParameters = 0x12,
         RemoteUserTerminatedConnection = 0x13,
-        RemoteTerminationByLocalHost = RemoteUserTerminatedConnection,
         RemoteDeviceTerminatedConnectionDueToLowResources = 0x14,
         RemoteDeviceTerminatedConnectionDueToPowerOff = 0x15,
         ConnectionTerminatedByLocalHost = 0x16,

@@ -221,22 +221,17 @@ namespace CyveZo.Ratatosk.Communication
         Low = 7,
         High = 8,
         Slow = 9,
-        Medium = Speed100Khz,
-        Fast = Speed400Khz,
         LowSpeed = 12,
         HighSpeed = 13,
         MediumHighSpeed = 14,
         UltraSpeed = 15,
         ClassicSpeed = 16,
         NormalSpeed = 17,
-        Standard = Speed100Khz,
         Half = 19,
         I2C = 20,
-        I2CFast = Speed400Khz,
         Fast35 = 22,
         SlowMode = 23,
         Super = 24,
-        Ultra = Speed400Khz
     }
 
     /// <summary>
@@ -256,9 +251,6 @@ namespace CyveZo.Ratatosk.Communication
         Inotana = 6,
         Bootloader = 7,
         // The names the chip platforms' boot strategies use.
-        None = Unknown,
-        ServiceMode = Service,
-        Host = Normal
     }
 
     /// <summary>

@@ -109,7 +109,7 @@ namespace CyveZo.Ratatosk.Communication.Cpd.Authentication
 					try
 					{
 						Logger.Info("MicMonitor: Disconnecting device");
-						_connection.Disconnect(HciErrorCode.RemoteTerminationByLocalHost, false);
+						_connection.Disconnect(HciErrorCode.RemoteUserTerminatedConnection, false);
 					}
 					catch (Exception ex)
 					{

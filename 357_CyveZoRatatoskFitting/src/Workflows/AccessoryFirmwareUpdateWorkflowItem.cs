@@ -36,7 +36,7 @@ namespace CyveZo.Ratatosk.Fitting.Workflows
 		public AccessoryFirmwareUpdateWorkflowItem(FittingSession session)
 			: base(session)
 		{
-			Protocols = Protocols.BLE;
+			Protocols = Protocols.Ble;
 			// Sequential and Monaural: one accessory node at a time.
 			ExecutionType = WorkFlowExecutionTypes.Sequential | WorkFlowExecutionTypes.Monaural;
 
@@ -70,7 +70,7 @@ namespace CyveZo.Ratatosk.Fitting.Workflows
 
 		private async Task CreateWriteImageAction(AccessoryUpdatePackage package)
 		{
-			if (Node.Protocol != Protocols.BLE)
+			if (Node.Protocol != Protocols.Ble)
 			{
 				throw new InvalidOperationException("Node must be of BLE type");
 			}

@@ -68,14 +68,14 @@ namespace CyveZo.Ratatosk.Fitting.Workflows
 
 		public AccessoryPairingWorkFlowItem(FittingSession session) : base(session)
 		{
-			Protocols = Protocols.BLE;
+			Protocols = Protocols.Ble;
 			// Monaural and Binaural flags are both set.
 			ExecutionType = WorkFlowExecutionTypes.Sequential | WorkFlowExecutionTypes.Monaural | WorkFlowExecutionTypes.Binaural;
 		}
 
 		protected override void InnerExecute()
 		{
-			if (PairingProtocol == Protocols.BLE)
+			if (PairingProtocol == Protocols.Ble)
 			{
 				_item = new BleAccessoryPairingWorkFlow(FittingSession, Duration, this);
 			}

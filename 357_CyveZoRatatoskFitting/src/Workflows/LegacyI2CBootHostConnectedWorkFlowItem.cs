@@ -72,7 +72,7 @@ namespace CyveZo.Ratatosk.Fitting.Workflows
 
          try
          {
-            channel.Boot(BootType.Host);
+            channel.Boot(BootType.DspRunning);
          }
          catch (Exception e)
          {
@@ -89,7 +89,7 @@ namespace CyveZo.Ratatosk.Fitting.Workflows
             throw new BootDeviceWorkFlowItemException(side, BootDeviceWorkFlowItemErrorCode.BootDeviceException, e);
          }
 
-         FittingSession.LogTrace($"Side {side} is booted to be {BootType.Host}");
+         FittingSession.LogTrace($"Side {side} is booted to be {BootType.DspRunning}");
       }
    }
 }

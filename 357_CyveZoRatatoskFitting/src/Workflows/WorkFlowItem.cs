@@ -75,7 +75,7 @@ namespace CyveZo.Ratatosk.Fitting.Workflows
 						}
 						yield return new LegacyCreateHearingInstrumentsWorkFlowItem(session);
 					}
-					else if (session.CurrentProtocol.HasFlag(Protocols.BLE))
+					else if (session.CurrentProtocol.HasFlag(Protocols.Ble))
 					{
 						yield return new BleConnectDeviceWorkFlowItem(session);
 						yield return new BleAuthenticateWorkFlowItem(session);
@@ -110,7 +110,7 @@ namespace CyveZo.Ratatosk.Fitting.Workflows
 				case WorkFlowItemType.Synchronization:
 					// Compared with equality rather than HasFlag, so any protocol value other than
 					// exactly BLE, including combined flags, gets the Legacy step.
-					if (session.CurrentProtocol != Protocols.BLE)
+					if (session.CurrentProtocol != Protocols.Ble)
 					{
 						yield return new LegacySynchronizationWorkFlowItem(session);
 					}
@@ -121,7 +121,7 @@ namespace CyveZo.Ratatosk.Fitting.Workflows
 					break;
 
 				case WorkFlowItemType.FinalProgramming:
-					if (session.CurrentProtocol != Protocols.BLE)
+					if (session.CurrentProtocol != Protocols.Ble)
 					{
 						yield return new LegacyFinalProgrammingWorkFlowItem(session);
 					}
@@ -133,7 +133,7 @@ namespace CyveZo.Ratatosk.Fitting.Workflows
 
 				case WorkFlowItemType.WriteImage:
 					// Accepts any value that has the BLE or Legacy flag set.
-					if (!session.CurrentProtocol.HasFlag(Protocols.BLE) && !session.CurrentProtocol.HasFlag(Protocols.Legacy))
+					if (!session.CurrentProtocol.HasFlag(Protocols.Ble) && !session.CurrentProtocol.HasFlag(Protocols.Legacy))
 					{
 						throw new NotSupportedException($"Write Image is only supported over BLE or I2C but not {session.CurrentProtocol}");
 					}
@@ -142,7 +142,7 @@ namespace CyveZo.Ratatosk.Fitting.Workflows
 					break;
 
 				case WorkFlowItemType.WriteImageAccessory:
-					if (!session.CurrentProtocol.HasFlag(Protocols.BLE))
+					if (!session.CurrentProtocol.HasFlag(Protocols.Ble))
 					{
 						throw new NotSupportedException(
 							$"Write Image Accessory is only supported over BLE but not {session.CurrentProtocol}");
@@ -154,7 +154,7 @@ namespace CyveZo.Ratatosk.Fitting.Workflows
 					break;
 
 				case WorkFlowItemType.Reconfigure:
-					if (session.CurrentProtocol != Protocols.BLE)
+					if (session.CurrentProtocol != Protocols.Ble)
 					{
 						yield return new LegacyReconfigurationWorkFlowItem(session);
 					}
@@ -165,7 +165,7 @@ namespace CyveZo.Ratatosk.Fitting.Workflows
 					break;
 
 				case WorkFlowItemType.StartProgram:
-					if (session.CurrentProtocol == Protocols.BLE)
+					if (session.CurrentProtocol == Protocols.Ble)
 					{
 						yield return new BleStartProgramWorkItem(session);
 					}
@@ -177,7 +177,7 @@ namespace CyveZo.Ratatosk.Fitting.Workflows
 					break;
 
 				case WorkFlowItemType.StopProgram:
-					if (session.CurrentProtocol == Protocols.BLE)
+					if (session.CurrentProtocol == Protocols.Ble)
 					{
 						yield return new BleStopProgramWorkFlowItem(session);
 					}
@@ -200,7 +200,7 @@ namespace CyveZo.Ratatosk.Fitting.Workflows
 						// BLE path ends with BootDeviceWorkFlowItem instead.
 						yield return new LegacyI2CBootHostConnectedWorkFlowItem(session);
 					}
-					else if (session.CurrentProtocol.HasFlag(Protocols.BLE))
+					else if (session.CurrentProtocol.HasFlag(Protocols.Ble))
 					{
 						yield return new BleConnectDeviceWorkFlowItem(session);
 						yield return new BleAuthenticateWorkFlowItem(session);

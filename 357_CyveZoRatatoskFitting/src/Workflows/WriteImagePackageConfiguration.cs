@@ -38,7 +38,7 @@ namespace CyveZo.Ratatosk.Fitting.Workflows {
 		/// <param name="mode">The boot mode.</param>
 		/// <exception cref="ArgumentException">Side must be either left or right. </exception>
 		/// <exception cref="ArgumentNullException">DeviceUpdatePackage  is null!</exception>
-		public WriteImagePackageConfiguration(Side side, DeviceUpdatePackage deviceUpdatePackage , BootType mode = BootType.Default) {
+		public WriteImagePackageConfiguration(Side side, DeviceUpdatePackage deviceUpdatePackage , BootType mode = BootType.Normal) {
 			// Both is rejected because the configuration targets one device only.
 			if (side == Side.Both)
 				throw new ArgumentException("Side must be either left or right. ");

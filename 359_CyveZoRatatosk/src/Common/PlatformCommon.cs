@@ -96,7 +96,7 @@ namespace CyveZo.Ratatosk.Common
         public void ClearI2CFastMode(I2CCommunicationDevice device, Side side = Side.Both)
         {
             HostI2CMaxMessageSize = 0;
-            device?.SetI2CSpeed(side, I2CSpeed.Standard);
+            device?.SetI2CSpeed(side, I2CSpeed.Speed100Khz);
         }
 
         public void UpdateFlashInfo(IFlashInfoCommon flashInfo)

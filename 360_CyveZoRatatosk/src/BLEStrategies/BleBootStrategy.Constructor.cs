@@ -24,7 +24,7 @@ namespace CyveZo.Ratatosk.BLEStrategies
             BootCommandParameters = new Dictionary<BootType, byte[]>
             {
                 { BootType.Normal, new byte[] { 0x00, 0x00, 0x00 } },
-                { BootType.Dfu, new byte[] { 0x01, 0x00, 0x00 } },
+                { BootType.DfuMode, new byte[] { 0x01, 0x00, 0x00 } },
                 { BootType.ServiceMode, new byte[] { 0x02, 0x00, 0x00 } }
             };
             _bootTypesSupported = BootCommandParameters.Keys.ToArray();

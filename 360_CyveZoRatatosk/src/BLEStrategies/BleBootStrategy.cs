@@ -69,7 +69,7 @@ namespace CyveZo.Ratatosk.BLEStrategies
             var fittingNetworkNode = bleDevice.GetConnectedNode(side);
             if (fittingNetworkNode == null)
             {
-                return DetectedMode.None;
+                return DetectedMode.Unknown;
             }
             switch (fittingNetworkNode.Mode)
             {
@@ -80,7 +80,7 @@ namespace CyveZo.Ratatosk.BLEStrategies
                 case FittingNetworkNodeMode.Dfu:
                     return DetectedMode.Dfu;
             }
-            return DetectedMode.None;
+            return DetectedMode.Unknown;
         }
 
         /// <summary>

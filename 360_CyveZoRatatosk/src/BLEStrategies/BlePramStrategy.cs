@@ -10,13 +10,13 @@ namespace CyveZo.Ratatosk.BLEStrategies
     ///     Implements PRAM <c>communication strategy</c> for BLE Coyote 5, Coyote 6 and C7 platforms.
     /// </summary>
     [ImplementsCommunicationStrategy(typeof (BluetoothCommunicationDevice),
-        typeof (Coyote5Platform), Protocols.BLE,
+        typeof (Coyote5Platform), Protocols.Ble,
         SpaceName = "Pram")]
     [ImplementsCommunicationStrategy(typeof (BluetoothCommunicationDevice),
-        typeof (Coyote6Platform), Protocols.BLE,
+        typeof (Coyote6Platform), Protocols.Ble,
         SpaceName = "Pram")]
     [ImplementsCommunicationStrategy(typeof (BluetoothCommunicationDevice),
-        typeof (C7Platform), Protocols.BLE,
+        typeof (C7Platform), Protocols.Ble,
         SpaceName = "Pram")]
     public class BlePramStrategy : MemorySpace32Strategy
     {

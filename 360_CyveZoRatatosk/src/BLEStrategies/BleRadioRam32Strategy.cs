@@ -10,10 +10,10 @@ namespace CyveZo.Ratatosk.BLEStrategies
     ///     Implements RADIORAM 32 bit wide <c>communication strategy</c> for BLE Coyote 5 and Coyote 6 platforms!
     /// </summary>
     [ImplementsCommunicationStrategy(typeof (BluetoothCommunicationDevice),
-        typeof (Coyote5Platform), Protocols.BLE,
+        typeof (Coyote5Platform), Protocols.Ble,
         SpaceName = "RadioRam32")]
     [ImplementsCommunicationStrategy(typeof (BluetoothCommunicationDevice),
-        typeof (Coyote6Platform), Protocols.BLE,
+        typeof (Coyote6Platform), Protocols.Ble,
         SpaceName = "RadioRam32")]
     public class BleRadioRam32Strategy : MemorySpace32Strategy
     {

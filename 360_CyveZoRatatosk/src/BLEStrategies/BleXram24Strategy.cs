@@ -8,10 +8,10 @@ namespace CyveZo.Ratatosk.BLEStrategies
     ///     Implements XRAM 24 bit wide <c>communication strategy</c> for BLE Coyote 5, Coyote 6 platforms.
     /// </summary>
     [ImplementsCommunicationStrategy(typeof (BluetoothCommunicationDevice),
-        typeof (Coyote5Platform), Protocols.BLE,
+        typeof (Coyote5Platform), Protocols.Ble,
         SpaceName = "Xram24")]
     [ImplementsCommunicationStrategy(typeof (BluetoothCommunicationDevice),
-        typeof (Coyote6Platform), Protocols.BLE,
+        typeof (Coyote6Platform), Protocols.Ble,
         SpaceName = "Xram24")]
     public class BleXram24Strategy : BleXramYram24BaseStrategy
     {

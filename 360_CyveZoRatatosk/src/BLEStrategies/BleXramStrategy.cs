@@ -8,10 +8,10 @@ namespace CyveZo.Ratatosk.BLEStrategies
     ///     Implements XRAM <c>communication strategy</c> for BLE Coyote 5 and Coyote 6 platforms.
     /// </summary>
     [ImplementsCommunicationStrategy(typeof (BluetoothCommunicationDevice),
-        typeof (Coyote5Platform), Protocols.BLE,
+        typeof (Coyote5Platform), Protocols.Ble,
         SpaceName = "Xram")]
     [ImplementsCommunicationStrategy(typeof (BluetoothCommunicationDevice),
-        typeof (Coyote6Platform), Protocols.BLE,
+        typeof (Coyote6Platform), Protocols.Ble,
         SpaceName = "Xram")]
     public class BleXramStrategy : BleXramYramBaseStrategy
     {

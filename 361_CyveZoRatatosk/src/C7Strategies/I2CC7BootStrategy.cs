@@ -61,9 +61,9 @@ namespace CyveZo.Ratatosk.C7Strategies
         /// </summary>
         private static readonly Dictionary<BootType, short> SupportedBootIndicatorValues = new Dictionary<BootType, short>
         {
-            { BootType.Host, BootIndicatorOsRunning },
+            { BootType.DspRunning, BootIndicatorOsRunning },
             { BootType.ServiceMode, BootIndicatorServiceMode },
-            {BootType.Dfu, BootIndicatorDfuMode }
+            {BootType.DfuMode, BootIndicatorDfuMode }
         };
 
         /// <summary>
@@ -72,7 +72,7 @@ namespace CyveZo.Ratatosk.C7Strategies
         /// </summary>
         private static readonly BootType[] BootTypesSupported =
         {
-            BootType.Host, BootType.ServiceMode // C7 does not support DFU boot right now
+            BootType.DspRunning, BootType.ServiceMode // C7 does not support DFU boot right now
         };
 
         /// <summary>
@@ -80,9 +80,9 @@ namespace CyveZo.Ratatosk.C7Strategies
         /// </summary>
         private static readonly Dictionary<BootType, short> TestRegisterMagicValues = new Dictionary<BootType, short>
         {
-            {BootType.Dfu, (short) - 8653},
+            {BootType.DfuMode, (short) - 8653},
             {BootType.ServiceMode, (short) - 8652},
-            {BootType.Host, (short) - 8651}
+            {BootType.DspRunning, (short) - 8651}
         };
 
         /// <summary>
@@ -156,7 +156,7 @@ namespace CyveZo.Ratatosk.C7Strategies
             // Throws KeyNotFoundException for boot types missing from
             // SupportedBootIndicatorValues. This is why Usb returns before this line.
             short bootIndicatorValue = SupportedBootIndicatorValues[bootType];
-            int timeout = bootType == BootType.Host ? BootRunningTimeout : BootNotHostTimeout;
+            int timeout = bootType == BootType.DspRunning ? BootRunningTimeout : BootNotHostTimeout;
 
             var timeNow = DateTime.Now;
             // Counts failed reads in total, not in a row. The eleventh CommunicationException is
@@ -234,7 +234,7 @@ namespace CyveZo.Ratatosk.C7Strategies
 
             // Auto and Usb boots skip detection, so the cleared fast-mode state from ResetDsp
             // remains.
-            if (bootType == BootType.ServiceMode || bootType == BootType.Host)
+            if (bootType == BootType.ServiceMode || bootType == BootType.DspRunning)
             {
                 I2CC7CommandBasedStrategy.DetectI2CFastMode(Platform, Device, side);
             }
@@ -277,11 +277,11 @@ namespace CyveZo.Ratatosk.C7Strategies
                 case BootIndicatorDfuMode:
                     return DetectedMode.Dfu;
                 case BootIndicatorServiceMode:
-                    return DetectedMode.ServiceMode;
+                    return DetectedMode.Service;
                 case BootIndicatorOsRunning:
-                    return DetectedMode.Host;
+                    return DetectedMode.Normal;
                 default:
-                    return DetectedMode.None;
+                    return DetectedMode.Unknown;
             }
         }
         /// <summary>

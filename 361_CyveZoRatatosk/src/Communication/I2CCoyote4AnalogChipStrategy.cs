@@ -33,7 +33,7 @@ namespace CyveZo.Ratatosk.Communication
 
                 using (I2CCommunicationDeviceBatch batch = new I2CCommunicationDeviceBatch(device, side))
                 {
-                    batch.SetSpeed(I2CSpeed.Standard);
+                    batch.SetSpeed(I2CSpeed.Speed100Khz);
                     var sendBuffer = new byte[] { (byte)(address & 0xFF) };
                     batch.Send(0x2B, sendBuffer);
 
@@ -63,7 +63,7 @@ namespace CyveZo.Ratatosk.Communication
                 {
                     // Each batch runs at Standard speed and then sets the bus back to Fast35
                     // before executing, so the bus is left in Fast35.
-                    batch.SetSpeed(I2CSpeed.Standard);
+                    batch.SetSpeed(I2CSpeed.Speed100Khz);
 
                     var receiveBuffer = new byte[8];
                     batch.Receive(0x2A, receiveBuffer);
@@ -94,7 +94,7 @@ namespace CyveZo.Ratatosk.Communication
             {
                 using (I2CCommunicationDeviceBatch batch = new I2CCommunicationDeviceBatch(device, side))
                 {
-                    batch.SetSpeed(I2CSpeed.Standard);
+                    batch.SetSpeed(I2CSpeed.Speed100Khz);
 
                     byte[] sendBuffer;
                     // The byte order of the 16-bit value matches the read path: low byte first for
@@ -127,7 +127,7 @@ namespace CyveZo.Ratatosk.Communication
             {
                 using (I2CCommunicationDeviceBatch batch = new I2CCommunicationDeviceBatch(device, side))
                 {
-                    batch.SetSpeed(I2CSpeed.Standard);
+                    batch.SetSpeed(I2CSpeed.Speed100Khz);
 
                     var sendBuffer = new byte[8];
                     // The value is split into bytes little-endian, the inverse of the AD2 read.
@@ -175,7 +175,7 @@ namespace CyveZo.Ratatosk.Communication
             {
                 using (I2CCommunicationDeviceBatch batch = new I2CCommunicationDeviceBatch(device, side))
                 {
-                    batch.SetSpeed(I2CSpeed.Standard);
+                    batch.SetSpeed(I2CSpeed.Speed100Khz);
 
                     byte[] sendBuffer = new byte[] { ADVersionRegisterAddress };
                     batch.Send(0x2B, sendBuffer);

@@ -32,7 +32,7 @@ namespace CyveZo.Ratatosk.Communication
             {unchecked((short)0x8028), "BootIndicatorTlLibInit"}
         };
 
-        private static readonly BootType[] _bootTypesSupported = {BootType.Normal, BootType.ArmBootloader, BootType.Timeout, BootType.Dfu};
+        private static readonly BootType[] _bootTypesSupported = {BootType.Normal, BootType.ArmBootloader, BootType.Timeout, BootType.DfuMode};
 
         public override IReadOnlyCollection<BootType> SupportedBootTypes => _bootTypesSupported;
 
@@ -79,7 +79,7 @@ namespace CyveZo.Ratatosk.Communication
                     waitingBootStatus = BootIndicatorOsRunning;
                     break;
 
-                case BootType.Dfu:
+                case BootType.DfuMode:
                     waitingBootStatus = BootIndicatorDfuMode;
                     break;
 
@@ -194,12 +194,12 @@ namespace CyveZo.Ratatosk.Communication
             switch (bootRunStatus[0])
             {
                 case BootIndicatorOsRunning :
-                    return DetectedMode.Host;
+                    return DetectedMode.Normal;
                 case BootIndicatorDfuMode :
                     return DetectedMode.Dfu;
             }
 
-            return DetectedMode.None;
+            return DetectedMode.Unknown;
         }
 
         /// <summary>

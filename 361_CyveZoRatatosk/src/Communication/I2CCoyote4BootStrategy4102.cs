@@ -68,7 +68,7 @@ namespace CyveZo.Ratatosk.Communication
 
             // After a normal boot this override leaves the bus at Standard speed, unlike the base
             // Boot.
-            device.SetI2CSpeed(side, I2CSpeed.Standard);
+            device.SetI2CSpeed(side, I2CSpeed.Speed100Khz);
         }
     }
 }

@@ -36,7 +36,7 @@ namespace CyveZo.Ratatosk.Communication
             I2CCoyote4PeripheralStrategy strategy = new I2CCoyote4PeripheralStrategy(device);
             strategy.Read(side, CommonCoyote4Constants.TestRegister);
 
-            device.SetI2CSpeed(side, I2CSpeed.Fast);
+            device.SetI2CSpeed(side, I2CSpeed.Speed400Khz);
 
             // Both values are cast to byte, so only their low eight bits are kept.
             Coyote4ArmPlatform platform = new Coyote4ArmPlatform((byte)dspVersion.Version, (byte)dspVersion.TapeOutVersion);

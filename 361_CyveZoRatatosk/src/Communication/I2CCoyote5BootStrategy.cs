@@ -45,13 +45,13 @@ namespace CyveZo.Ratatosk.Communication
 
         static readonly Dictionary<BootType, short> TestRegisterMagicValues = new Dictionary<BootType, short>
             {
-                {BootType.Dfu, BootIndicatorDfuMode},
+                {BootType.DfuMode, BootIndicatorDfuMode},
                 {BootType.ServiceMode, BootIndicatorServiceMode},
             };
 
         static readonly Dictionary<BootType, short> SupportedBootIndicatorValues = new Dictionary<BootType, short>
             {
-                {BootType.Dfu, BootIndicatorDfuMode},
+                {BootType.DfuMode, BootIndicatorDfuMode},
                 {BootType.ServiceMode, BootIndicatorServiceMode}
             };
 
@@ -62,7 +62,7 @@ namespace CyveZo.Ratatosk.Communication
 
         static readonly BootType[] _bootTypesSupported = new[]
             {
-                BootType.Dfu,
+                BootType.DfuMode,
                 BootType.ServiceMode
             };
 
@@ -128,7 +128,7 @@ namespace CyveZo.Ratatosk.Communication
             short expectedReplyValue = SupportedBootIndicatorValues[bootType];
 
             // Boot monitoring
-            int bootTimeout = (bootType == BootType.Dfu) ?
+            int bootTimeout = (bootType == BootType.DfuMode) ?
                                                          BootRunningTimeout :
                                                          BootNotHostTimeout;
 
@@ -224,7 +224,7 @@ namespace CyveZo.Ratatosk.Communication
                 pramStrategy.Read(side, 0x18, instruction, 0, instruction.Length);
                 pramStrategy.Write(side, 0x3F, instruction, 0, instruction.Length);
             }
-            if (bootType == BootType.Dfu || bootType == BootType.ServiceMode)
+            if (bootType == BootType.DfuMode || bootType == BootType.ServiceMode)
             {
                 // Use non-DMA access when checking for magic value
                 I2CCoyote5CommandBasedStrategy.DetectI2CFastMode(platform, device, side);
@@ -252,7 +252,7 @@ namespace CyveZo.Ratatosk.Communication
                 case BootIndicatorServiceMode:
                     return DetectedMode.Service;
                 case BootIndicatorOsRunning:
-                    return DetectedMode.Host;
+                    return DetectedMode.Normal;
                 default:
                     return DetectedMode.Unknown;
             }

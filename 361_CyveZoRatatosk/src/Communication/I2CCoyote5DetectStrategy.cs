@@ -27,7 +27,7 @@ namespace CyveZo.Ratatosk.Communication
 
 			// Fast speed applies only while probing, and the bus is returned to normal speed
 			// before the method returns.
-			device.SetI2CSpeed( side, I2CSpeed.I2CFast);
+			device.SetI2CSpeed( side, I2CSpeed.Speed400Khz);
 			var cap = new Coyote5Platform(
 				(byte)((reading & 0xF000) >> 8 | (byte)((reading >> 4) & 0x0F)),
 				(byte)(reading & 0x0F));

@@ -71,7 +71,7 @@ namespace CyveZo.Ratatosk.Coyote6Strategies
 
             // Falls back to Ultra when fast mode is not supported; the configured maximum is used
             // only when it is.
-            _device.SetI2CSpeed(side, platform.IsI2CFastModeSupported ? _i2CMaxSpeed : I2CSpeed.Ultra);
+            _device.SetI2CSpeed(side, platform.IsI2CFastModeSupported ? _i2CMaxSpeed : I2CSpeed.Speed400Khz);
 
             return new DetectPlatformResult(platform);
         }

@@ -45,8 +45,8 @@ namespace CyveZo.Ratatosk.Coyote6Strategies
 
         private static readonly Dictionary<BootType, short> SupportedBootIndicatorValues = new Dictionary<BootType, short>
         {
-            { BootType.Host, BootIndicatorOsRunning },
-            { BootType.Dfu, BootIndicatorDfuMode },
+            { BootType.DspRunning, BootIndicatorOsRunning },
+            { BootType.DfuMode, BootIndicatorDfuMode },
             { BootType.ServiceMode, BootIndicatorServiceMode },
             // A stopped DSP is Coyote6's service mode: waiting for a boot from the host.
             { BootType.DspStopped, BootIndicatorServiceMode },
@@ -54,9 +54,9 @@ namespace CyveZo.Ratatosk.Coyote6Strategies
 
         private static readonly BootType[] BootTypesSupported = new BootType[]
         {
-            BootType.Dfu,
+            BootType.DfuMode,
             BootType.ServiceMode,
-            BootType.Host,
+            BootType.DspRunning,
             BootType.DspStopped
         };
 
@@ -66,8 +66,8 @@ namespace CyveZo.Ratatosk.Coyote6Strategies
         /// </summary>
         private static readonly Dictionary<BootType, short> TestRegisterMagicValues = new Dictionary<BootType, short>
         {
-            { BootType.Host, 0x5151 },
-            { BootType.Dfu, unchecked((short)0x9531) },
+            { BootType.DspRunning, 0x5151 },
+            { BootType.DfuMode, unchecked((short)0x9531) },
             { BootType.ServiceMode, 0x5311 },
             { BootType.DspStopped, 0x5311 },
         };
@@ -138,7 +138,7 @@ namespace CyveZo.Ratatosk.Coyote6Strategies
             // already returned above.
             var expectedBootIndicator = SupportedBootIndicatorValues[bootType];
             // OS boot uses the running timeout; DFU and service use the not-host timeout.
-            var timeout = bootType == BootType.Host ? BootRunningTimeout : BootNotHostTimeout;
+            var timeout = bootType == BootType.DspRunning ? BootRunningTimeout : BootNotHostTimeout;
 
             var startTime = DateTime.Now;
 
@@ -249,13 +249,13 @@ namespace CyveZo.Ratatosk.Coyote6Strategies
                 PramStrategy.Write(side, 0x3F, buffer, 0, buffer.Length);
             }
 
-            if (bootType == BootType.Dfu || bootType == BootType.Host) //This was not performed previously in the OS boot part, hence, we didnt run i2c fastmode and communicated with low speed - now we start this mode directly to speed up comm time
+            if (bootType == BootType.DfuMode || bootType == BootType.DspRunning) //This was not performed previously in the OS boot part, hence, we didnt run i2c fastmode and communicated with low speed - now we start this mode directly to speed up comm time
             {
                 I2CCoyote6CommandBasedStrategy.DetectI2CFastMode(Platform, device, side);
             }
 
             // The speed is forced to Ultra last, after fast-mode detection for DFU and OS.
-            device.SetI2CSpeed(side, I2CSpeed.Ultra);
+            device.SetI2CSpeed(side, I2CSpeed.Speed400Khz);
         }
 
         public override DetectedMode DetectDeviceMode(Side side)
@@ -268,7 +268,7 @@ namespace CyveZo.Ratatosk.Coyote6Strategies
             switch (bootIndicator)
             {
                 case BootIndicatorOsRunning:
-                    return DetectedMode.Host;
+                    return DetectedMode.Normal;
 
                 case BootIndicatorDfuMode:
                     return DetectedMode.Dfu;
@@ -295,7 +295,7 @@ namespace CyveZo.Ratatosk.Coyote6Strategies
 
             //Always set high I2C frequency after reset - this will be the same as as after the bootstrapping
             //On reset it will always be set to slow speed.
-            device.SetI2CSpeed(side, I2CSpeed.Ultra);
+            device.SetI2CSpeed(side, I2CSpeed.Speed400Khz);
         }
         private static short GetTestRegisterMagicValue(BootType bootType)
         {

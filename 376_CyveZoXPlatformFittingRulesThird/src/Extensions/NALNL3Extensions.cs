@@ -76,10 +76,10 @@ internal static class NALNL3Extensions
             case ExperienceLevels.First_Time:
                 toReturn = NALNL3.Experience.New;
                 break;
-            case ExperienceLevels.New:
+            case ExperienceLevels.FirstTimeUser:
                 toReturn = NALNL3.Experience.New;
                 break;
-            case ExperienceLevels.Experienced:
+            case ExperienceLevels.ExperienceLinear:
                 toReturn = NALNL3.Experience.Experienced;
                 break;
             case ExperienceLevels.Returning:
@@ -258,7 +258,7 @@ internal static class NALNL3Extensions
             case Vents.Open:
                 toReturn = NALNL3.Vent.Open;
                 break;
-            case Vents.Closed:
+            case Vents.Occluded:
                 toReturn = NALNL3.Vent.Closed;
                 break;
             case Vents.CroM:
@@ -319,13 +319,13 @@ internal static class NALNL3Extensions
 
         switch (aid)
         {
-            case AidTypes.Receiver_in_the_ear_RITE:
+            case AidTypes.Receiver_in_the_Ear:
                 toReturn = NALNL3.AidType.Receiver_in_the_ear_RITE;
                 break;
-            case AidTypes.Behind_the_ear_BTE:
+            case AidTypes.BTE:
                 toReturn = NALNL3.AidType.Behind_the_ear_BTE;
                 break;
-            case AidTypes.In_the_ear_ITE:
+            case AidTypes.ITE:
                 toReturn = NALNL3.AidType.In_the_ear_ITE;
                 break;
             case AidTypes.Unknown:
@@ -381,11 +381,11 @@ internal static class NALNL3Extensions
     {
         var returnValue = new CurveCollection();
 
-        var realEarTargets = side == EarSide.Left_Ear ? realEarResults.RealEarTargetsLeft : realEarResults.RealEarTargetsRight;
+        var realEarTargets = side == EarSide.Left ? realEarResults.RealEarTargetsLeft : realEarResults.RealEarTargetsRight;
 
         // Levels are assumed to come back in soft, moderate, loud order; more than three levels
         // throws IndexOutOfRangeException here.
-        InputLevel[] levelsEnums = { InputLevel.Soft, InputLevel.Moderate, InputLevel.Loud };
+        InputLevel[] levelsEnums = { InputLevel.Soft, InputLevel.Medium, InputLevel.Loud };
         
         for (var i = 0; i < realEarTargets.Levels.Length; i++) //number of levels
         {
@@ -419,9 +419,9 @@ internal static class NALNL3Extensions
     {
         var returnValue = new CurveCollection();
 
-        var realEarTargets = side == EarSide.Left_Ear ? realEarResults.RealEarTargetsLeft : realEarResults.RealEarTargetsRight;
+        var realEarTargets = side == EarSide.Left ? realEarResults.RealEarTargetsLeft : realEarResults.RealEarTargetsRight;
 
-        InputLevel[] levelsEnums = { InputLevel.Soft, InputLevel.Moderate, InputLevel.Loud };
+        InputLevel[] levelsEnums = { InputLevel.Soft, InputLevel.Medium, InputLevel.Loud };
 
         for (var i = 0; i < realEarTargets.Levels.Length; i++) //number of levels
         {
@@ -450,9 +450,9 @@ internal static class NALNL3Extensions
     {
         var returnValue = new CurveCollection();
 
-        var realEarTargets = side == EarSide.Left_Ear ? couplerResults.CouplerTargetsLeft : couplerResults.CouplerTargetsRight;
+        var realEarTargets = side == EarSide.Left ? couplerResults.CouplerTargetsLeft : couplerResults.CouplerTargetsRight;
 
-        InputLevel[] levelsEnums = { InputLevel.Soft, InputLevel.Moderate, InputLevel.Loud };
+        InputLevel[] levelsEnums = { InputLevel.Soft, InputLevel.Medium, InputLevel.Loud };
 
         for (var i = 0; i < realEarTargets.Levels.Length; i++) //number of levels
         {
@@ -480,7 +480,7 @@ internal static class NALNL3Extensions
     internal static DomainCurve GetMPO(this RealEarResults realEarResults, EarSide side, short[] targetFrequencies)
     {
         var returnValue = new DomainCurve(CurveType.OUT);
-        var realEarTargets = side == EarSide.Left_Ear ? realEarResults.RealEarTargetsLeft : realEarResults.RealEarTargetsRight;
+        var realEarTargets = side == EarSide.Left ? realEarResults.RealEarTargetsLeft : realEarResults.RealEarTargetsRight;
 
         for (var f = 0; f < realEarTargets.Frequencies.Length; f++) //number of frequencies
         {
@@ -501,7 +501,7 @@ internal static class NALNL3Extensions
     internal static DomainCurve GetSSPL(this CouplerResults couplerResults, EarSide side, short[] targetFrequencies)
     {
         var returnValue = new DomainCurve(CurveType.OUT);
-        var couplerTargets = side == EarSide.Left_Ear ? couplerResults.CouplerTargetsLeft : couplerResults.CouplerTargetsRight;
+        var couplerTargets = side == EarSide.Left ? couplerResults.CouplerTargetsLeft : couplerResults.CouplerTargetsRight;
 
         for (var f = 0; f < couplerTargets.Frequencies.Length; f++) //number of frequencies
         {

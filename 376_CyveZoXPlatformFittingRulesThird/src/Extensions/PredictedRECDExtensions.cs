@@ -11,7 +11,7 @@ internal static class PredictedRECDExtensions
     /// configured; the earpiece is always Standard.
     /// </summary>
     internal static NALNL3.PredictedRECD CreatePredictedRecd(this IMapper mapper, NALNL3.User user,
-        NAL_Tubing tubing = NAL_Tubing.Custom, Vents vent = Vents.Closed, FittingDepth fittingDepth = FittingDepth.Normal,
+        NAL_Tubing tubing = NAL_Tubing.Custom, Vents vent = Vents.Occluded, FittingDepth fittingDepth = FittingDepth.Normal,
         AidTypes aidType = AidTypes.Unknown)
     {
         return new NALNL3.PredictedRECD(user, mapper.Map<NALNL3.Tubing>(tubing), mapper.Map<NALNL3.Vent>(vent),

@@ -16,12 +16,12 @@ namespace CyveZo.XPlatform.FittingRules.ThirdParty.Extensions
         /// Defaults give a male, inexperienced, English-speaking profile when only the child flag
         /// is known.
         /// </summary>
-        internal static User CreateUser(this IMapper mapper, bool isChild = false, NAL_Gender gender = NAL_Gender.Male, NAL_Experience experience = NAL_Experience.InexperiencedUser, NAL_Language language = NAL_Language.English)
+        internal static User CreateUser(this IMapper mapper, bool isChild = false, NAL_Gender gender = NAL_Gender.Male, NAL_Experience experience = NAL_Experience.FirstTimeAid, NAL_Language language = NAL_Language.English)
         {
             return new User(isChild, mapper.Map<Gender>(gender), mapper.Map<Experience>(experience), mapper.Map<Language>(language));
         }
 
-        internal static User CreateUser(this IMapper mapper, AdultChild ageGroup, NAL_Gender gender = NAL_Gender.Male, NAL_Experience experience = NAL_Experience.InexperiencedUser, NAL_Language language = NAL_Language.English)
+        internal static User CreateUser(this IMapper mapper, AdultChild ageGroup, NAL_Gender gender = NAL_Gender.Male, NAL_Experience experience = NAL_Experience.FirstTimeAid, NAL_Language language = NAL_Language.English)
         {
             return new User(mapper.Map<AgeGroup>(ageGroup), mapper.Map<Gender>(gender), mapper.Map<Experience>(experience), mapper.Map<Language>(language));
         }
@@ -30,7 +30,7 @@ namespace CyveZo.XPlatform.FittingRules.ThirdParty.Extensions
         /// Age is passed straight through as years plus months, so 5 years 6 months is (5, 6);
         /// months default to zero.
         /// </summary>
-        internal static User CreateUser(this IMapper mapper, int ageYears, int ageMonths = 0, NAL_Gender gender = NAL_Gender.Male, NAL_Experience experience = NAL_Experience.InexperiencedUser, NAL_Language language = NAL_Language.English)
+        internal static User CreateUser(this IMapper mapper, int ageYears, int ageMonths = 0, NAL_Gender gender = NAL_Gender.Male, NAL_Experience experience = NAL_Experience.FirstTimeAid, NAL_Language language = NAL_Language.English)
         {
             return new User(ageYears, ageMonths, mapper.Map<Gender>(gender), mapper.Map<Experience>(experience), mapper.Map<Language>(language));
         }
@@ -38,7 +38,7 @@ namespace CyveZo.XPlatform.FittingRules.ThirdParty.Extensions
         /// <summary>
         /// Uses the birth date in place of an age.
         /// </summary>
-        internal static User CreateUser(this IMapper mapper, DateTime dateOfBirth, NAL_Gender gender = NAL_Gender.Male, NAL_Experience experience = NAL_Experience.InexperiencedUser, NAL_Language language = NAL_Language.English)
+        internal static User CreateUser(this IMapper mapper, DateTime dateOfBirth, NAL_Gender gender = NAL_Gender.Male, NAL_Experience experience = NAL_Experience.FirstTimeAid, NAL_Language language = NAL_Language.English)
         {
             return new User(dateOfBirth, mapper.Map<Gender>(gender), mapper.Map<Experience>(experience), mapper.Map<Language>(language));
         }

@@ -15,8 +15,8 @@ namespace CyveZo.XPlatform.FittingRules.ThirdParty.Profiles
             CreateMap<AidQuantities, NAL.FittingType>()
             .ConvertUsing((src, _) => src switch
             {
-                AidQuantities.Monaural => NAL.FittingType.Monoaural,
-                AidQuantities.Binaural => NAL.FittingType.Binaural,
+                AidQuantities.Unilateral => NAL.FittingType.Monoaural,
+                AidQuantities.Bilateral => NAL.FittingType.Binaural,
                 _ => throw new AutoMapperMappingException($"Unsupported mapping: AidQuantities.{src}")
             });
             // The reverse direction also throws on any library value not listed, so new library
@@ -24,8 +24,8 @@ namespace CyveZo.XPlatform.FittingRules.ThirdParty.Profiles
             CreateMap<NAL.FittingType, AidQuantities>()
             .ConvertUsing((src, _) => src switch
             {
-                NAL.FittingType.Monoaural => AidQuantities.Monaural,
-                NAL.FittingType.Binaural => AidQuantities.Binaural,
+                NAL.FittingType.Monoaural => AidQuantities.Unilateral,
+                NAL.FittingType.Binaural => AidQuantities.Bilateral,
                 _ => throw new AutoMapperMappingException($"Unsupported mapping: FittingType.{src}")
             });
         }

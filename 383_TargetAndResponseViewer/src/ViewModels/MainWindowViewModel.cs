@@ -243,7 +243,7 @@ namespace TargetAndResponseViewer.ViewModels
                 output = transducer.ToString();
                 // Only AC and BC audiograms add where they were measured, for example "AC in
                 // <MeasuredIn>". Other transducers show just their name.
-                if (transducer == Transducer.Audiometer || transducer == Transducer.Bone_Vibrator)
+                if (transducer == Transducer.TDH_HEADPHONE || transducer == Transducer.Bone_Vibrator)
                 {
                     output = string.Format(_EnglishCultureInfo, "{0} in {1}", output, ((FittingRule)program.FittingRule).MeasuredIn);
                 }

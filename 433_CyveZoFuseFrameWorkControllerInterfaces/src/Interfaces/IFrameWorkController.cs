@@ -16,7 +16,7 @@ namespace CyveZo.Fuse.FrameWorkController.Interfaces
         /// <param name="rightProduct">The right product.</param>
         /// <param name="leftProduct">The left product.</param>
         /// <param name="forcedSide">To force a different side, use this otherwise keep the default value</param>
-        void Simulate(CyveZo.Fuse.DomainSupport.Product rightProduct, CyveZo.Fuse.DomainSupport.Product leftProduct, EarSide forcedSide = EarSide.NONE);
+        void Simulate(CyveZo.Fuse.DomainSupport.Product rightProduct, CyveZo.Fuse.DomainSupport.Product leftProduct, EarSide forcedSide = EarSide.NO_EARS);
 
         /// <summary>
         /// Simulates the specified right device.
@@ -24,7 +24,7 @@ namespace CyveZo.Fuse.FrameWorkController.Interfaces
         /// <param name="rightDevice">The right device.</param>
         /// <param name="leftDevice">The left device.</param>
         /// <param name="forcedSide">To force a different side, use this otherwise keep the default value</param>
-        void Simulate(DetectedDeviceInformation? rightDevice, DetectedDeviceInformation? leftDevice, EarSide forcedSide = EarSide.NONE);
+        void Simulate(DetectedDeviceInformation? rightDevice, DetectedDeviceInformation? leftDevice, EarSide forcedSide = EarSide.NO_EARS);
 
         /// <summary>
         /// Does the ignore device update.

@@ -7,9 +7,7 @@ namespace CyveZo.Fuse.UI.CustomWindows.DomainBase.Common
     public enum ButtonModes
     {
         None,
-        NoButtons = None,
         Ok,
-        OKOnly = Ok,
         OKCancel
     }
 }

@@ -8,7 +8,6 @@ namespace ModuleApiProxyLib
     public enum ConnectRes
     {
         Ok,
-        OK = Ok
     }
 }
 
@@ -21,7 +20,6 @@ namespace SharedLib.Models
     {
         PatientNotFound,
         // The patient asked for could not be selected: a patient the office system doesn't find.
-        PATIENT_NOT_SELECTED = PatientNotFound,
         ProfileDataDeleted
     }
 }

@@ -79,7 +79,7 @@ public class DualAudiogram : ComponentBase, IAsyncDisposable
 
             var chartInfo = new AudiogramChartInfo
             {
-                Side = EarSide.Binaural,
+                Side = EarSide.Both,
                 ElementId = A.Id(Element.Chart, "dualaudiogram"),
                 XLabel = Lang["2836"],
                 YLabel = Lang["9893"]

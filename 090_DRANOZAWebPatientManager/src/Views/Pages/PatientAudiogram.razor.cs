@@ -240,13 +240,13 @@ public partial class PatientAudiogram : ComponentBase, IAsyncDisposable
                 ? "bc"
                 : curveType == AudiogramCurveType.UCL
                     ? "ucl"
-                    : curveType == AudiogramCurveType.MostComfortableLevel
+                    : curveType == AudiogramCurveType.MostComfortable
                         ? "mcl"
                         : "ac";
         this._CurrentCurveTypeText = _CurrentCurveTypeIconSubText.ToUpper();
         // Masking is turned off for UCL and MCL, matching the markup that hides the masked
         // checkbox for these types; it stays off when switching back to AC or BC.
-        this._IsMasked = this._IsMasked && curveType != AudiogramCurveType.UCL && curveType != AudiogramCurveType.MostComfortableLevel;
+        this._IsMasked = this._IsMasked && curveType != AudiogramCurveType.UCL && curveType != AudiogramCurveType.MostComfortable;
         await this._ComponentsJs.InvokeVoidAsync("setCurveType", _LeftChartId, curveType);
         await this._ComponentsJs.InvokeVoidAsync("setCurveType", _RightChartId, curveType);
     }
@@ -332,7 +332,7 @@ public partial class PatientAudiogram : ComponentBase, IAsyncDisposable
             AudiogramCurveType.AirConduction => audiogram.AirConduction,
             AudiogramCurveType.BoneConduction => audiogram.BoneConduction,
             AudiogramCurveType.UCL => audiogram.UnComfortableLevel,
-            AudiogramCurveType.MostComfortableLevel => audiogram.MostComfortable,
+            AudiogramCurveType.MostComfortable => audiogram.MostComfortable,
             _ => throw new InvalidOperationException(),
         };
 

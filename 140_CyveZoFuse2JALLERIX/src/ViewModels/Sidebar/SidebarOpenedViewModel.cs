@@ -227,17 +227,17 @@ namespace CyveZo.Fuse2.JALLERIX.ViewModels.Sidebar
             // result is queried as Binaural, and any side that is neither monaural nor
             // binaural leaves the tooltip untouched.
             var unsupportedSide = _SessionHandler.GetCloudMajorFirmwareVersionNotSupportedSide();
-            var monoUnsupportedSide = EarSide.Undefined; // Initial value
+            var monoUnsupportedSide = EarSide.None; // Initial value
             if (unsupportedSide.IsMonaural())
             {
                 monoUnsupportedSide = unsupportedSide;
             }
             else if (unsupportedSide.IsBinaural())
             {
-                monoUnsupportedSide = EarSide.Binaural;
+                monoUnsupportedSide = EarSide.Both;
             }
 
-            if (monoUnsupportedSide != EarSide.Undefined)
+            if (monoUnsupportedSide != EarSide.None)
             {
                 Version cloudMajorFirmwareVersionNotSupported = _SessionHandler.GetCloudHIFirmwareVersion(monoUnsupportedSide);
                 Version deviceMajorFirmwareVersionNotSupported = _SessionHandler.GetDeviceFirmwareVersion(monoUnsupportedSide);
@@ -333,7 +333,7 @@ namespace CyveZo.Fuse2.JALLERIX.ViewModels.Sidebar
                     // before the weblink status is considered.
                     var activeSide = _SessionHandler.GetActiveProductSide();
 
-                    if (activeSide == EarSide.Undefined)
+                    if (activeSide == EarSide.None)
                     {
                         IsEnabled = false;
                         return;
@@ -348,7 +348,7 @@ namespace CyveZo.Fuse2.JALLERIX.ViewModels.Sidebar
                         case WeblinkStatus.Connected:
                             // In a monaural session the sidebar stays usable only when no side
                             // reports as connected.
-                            IsEnabled = connectedSide == EarSide.Undefined;
+                            IsEnabled = connectedSide == EarSide.None;
                             break;
 
                         // Binaural session

@@ -34,7 +34,7 @@ namespace CyveZo.Fuse.DeviceManager.UI.ConnectionStateMachine.ConnectStates
             // side is left after filtering.
             _AudiogramMismatchedSide = _AudiogramMismatchedSide.GetFilteredSide(StateMachine.ClientDataMismatchSide);
 
-            return _AudiogramMismatchedSide != EarSide.None;
+            return _AudiogramMismatchedSide != EarSide.NO_EARS;
         }
 
         public override ConnectionViewModelStates GetViewModelState()
@@ -56,7 +56,7 @@ namespace CyveZo.Fuse.DeviceManager.UI.ConnectionStateMachine.ConnectStates
 
             // The device audiogram is chosen only for the sides held in UseDeviceAudiogramSide.
             // None makes no call. The transition is always the default.
-            if (StateMachine.UseDeviceAudiogramSide != EarSide.None)
+            if (StateMachine.UseDeviceAudiogramSide != EarSide.NO_EARS)
             {
                 FrameworkController.ChooseDeviceAudiogram(StateMachine.UseDeviceAudiogramSide);
             }

@@ -27,7 +27,7 @@ namespace CyveZo.Fuse.DeviceManager.UI.ConnectionStateMachine.ConnectStates
             // must run first for the stored side to be current.
             _AudiogramMissingSide = Validator.AudiogramMissing();
 
-            return _AudiogramMissingSide != EarSide.None;
+            return _AudiogramMissingSide != EarSide.NO_EARS;
         }
 
         public override ConnectionViewModelStates GetViewModelState()

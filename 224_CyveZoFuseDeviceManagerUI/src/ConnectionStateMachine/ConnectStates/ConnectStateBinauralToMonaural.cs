@@ -19,7 +19,7 @@ namespace CyveZo.Fuse.DeviceManager.UI.ConnectionStateMachine.ConnectStates
 
         public override bool ShouldExecute()
         {
-            return (this.StateMachine.BinauralToMonauralNeededSide != EarSide.None);
+            return (this.StateMachine.BinauralToMonauralNeededSide != EarSide.NO_EARS);
         }
 
         public override ConnectionViewModelStates GetViewModelState()
@@ -36,7 +36,7 @@ namespace CyveZo.Fuse.DeviceManager.UI.ConnectionStateMachine.ConnectStates
             ConnectionViewModel.RemoveSide(binauralSideToErase);
             // Closes the dialog in simulation mode or while an aid is still connected. Otherwise
             // it continues.
-            if (this.StateMachine.IsSimulationMode || Session.GetConnectedSide() != EarSide.None)
+            if (this.StateMachine.IsSimulationMode || Session.GetConnectedSide() != EarSide.NO_EARS)
                 this.StateMachine.SetNextState(ConnectionStateEvents.CloseDialog);
             else
                 this.StateMachine.SetNextState(ConnectionStateEvents.Continue);
@@ -46,7 +46,7 @@ namespace CyveZo.Fuse.DeviceManager.UI.ConnectionStateMachine.ConnectStates
         {
             // The needed side is cleared on every event, so ShouldExecute is false on the next
             // pass and the side is not removed twice.
-            this.StateMachine.BinauralToMonauralNeededSide = EarSide.None;
+            this.StateMachine.BinauralToMonauralNeededSide = EarSide.NO_EARS;
             return defaultNextState;
         }
     }

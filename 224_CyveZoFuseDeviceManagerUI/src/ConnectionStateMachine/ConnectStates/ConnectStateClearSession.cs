@@ -96,7 +96,7 @@ namespace CyveZo.Fuse.DeviceManager.UI.ConnectionStateMachine.ConnectStates
                                                     DialogImages.Warning) == MessageBoxButtonOptions.OK)
             {
                 // Clear the fittings out
-                FrameworkController.RemoveFittingForSide(EarSide.Both, true);
+                FrameworkController.RemoveFittingForSide(EarSide.BOTH_EARS, true);
                 // Fittings are removed before the active products are cleared, so the next state
                 // sees an empty session.
                 Session.ClearActiveProducts();

@@ -36,7 +36,7 @@ namespace CyveZo.Fuse.DeviceManager.UI.ConnectionStateMachine.ConnectStates
             // The mismatch side is kept in a field because ExecuteAction and HandleStateEvent
             // reuse it, so ShouldExecute must run before either of them.
             _ClientDataMismatchSide = _ClientDataMismatchSide.GetFilteredSide(StateMachine.DeviceCorruptSide);
-            return _ClientDataMismatchSide != Fuse.Common.EarSide.NONE;
+            return _ClientDataMismatchSide != Fuse.Common.EarSide.NO_EARS;
         }
 
         public override Common.ConnectionViewModelStates GetViewModelState()
@@ -106,7 +106,7 @@ namespace CyveZo.Fuse.DeviceManager.UI.ConnectionStateMachine.ConnectStates
 
                 StateMachine.ClientDataMismatchSide = _ClientDataMismatchSide;
                 // FirstFit is set whenever at least one side is mismatched.
-                StateMachine.FirstFit = _ClientDataMismatchSide != Fuse.Common.EarSide.NONE;
+                StateMachine.FirstFit = _ClientDataMismatchSide != Fuse.Common.EarSide.NO_EARS;
             }
             return nextState;
         }

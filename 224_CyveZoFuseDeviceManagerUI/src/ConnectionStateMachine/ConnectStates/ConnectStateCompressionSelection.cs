@@ -91,13 +91,13 @@ namespace CyveZo.Fuse.DeviceManager.UI.ConnectionStateMachine.ConnectStates {
     private bool IsFirstFit() {
       var isFirstFit = false;
       if (Session.IsBinaural) {
-        if (Validator.GetIsFreshInstrument(EarSide.Right, true) &&
-            Validator.GetIsFreshInstrument(EarSide.Left, true)) {
+        if (Validator.GetIsFreshInstrument(EarSide.RIGHT_EAR, true) &&
+            Validator.GetIsFreshInstrument(EarSide.LEFT_EAR, true)) {
           isFirstFit = true;
         }
       } else {
-        if ((Session.ActiveProductLeft == null && Validator.GetIsFreshInstrument(EarSide.Right, true)) ||
-          (Session.ActiveProductRight == null && Validator.GetIsFreshInstrument(EarSide.Left, true))) {
+        if ((Session.ActiveProductLeft == null && Validator.GetIsFreshInstrument(EarSide.RIGHT_EAR, true)) ||
+          (Session.ActiveProductRight == null && Validator.GetIsFreshInstrument(EarSide.LEFT_EAR, true))) {
           isFirstFit = true;
         }
       }

@@ -15,7 +15,7 @@ namespace CyveZo.Fuse.DeviceManager.UI.ConnectionStateMachine.ConnectStates
         {
             // Runs only when the detected side, filtered by the connected side and then by
             // SimulatingOneSide, is not None.
-            return (((this.StateMachine.GetDetectedSide().GetFilteredSide(Session.GetConnectedSide())).GetFilteredSide(this.StateMachine.SimulatingOneSide)) != EarSide.None);
+            return (((this.StateMachine.GetDetectedSide().GetFilteredSide(Session.GetConnectedSide())).GetFilteredSide(this.StateMachine.SimulatingOneSide)) != EarSide.NO_EARS);
         }
 
         public override ConnectionViewModelStates GetViewModelState()

@@ -18,7 +18,7 @@ namespace CyveZo.Fuse.DeviceManager.UI.ConnectionStateMachine.ConnectStates
 
         public override bool ShouldExecute()
         {
-            return this.StateMachine.TempProductsNeededToSide != EarSide.None;
+            return this.StateMachine.TempProductsNeededToSide != EarSide.NO_EARS;
         }
 
         public override ConnectionViewModelStates GetViewModelState()

@@ -19,7 +19,7 @@ namespace CyveZo.Fuse.DeviceManager.UI.ConnectionStateMachine.ConnectStates
         public override bool ShouldExecute()
         {
             // None means no side needs temporary products, so the state is skipped.
-            return this.StateMachine.TempProductsNeededSide!=EarSide.None;
+            return this.StateMachine.TempProductsNeededSide!=EarSide.NO_EARS;
         }
 
         public override ConnectionViewModelStates GetViewModelState()

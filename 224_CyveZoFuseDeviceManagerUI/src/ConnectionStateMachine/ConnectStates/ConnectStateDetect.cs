@@ -30,7 +30,7 @@ namespace CyveZo.Fuse.DeviceManager.UI.ConnectionStateMachine.ConnectStates
         public override void ExecuteAction()
         {
             base.ExecuteAction();
-            ConnectionViewModel.DetectDevices(EarSide.Both, StateMachine.DetectIgnoreSession);
+            ConnectionViewModel.DetectDevices(EarSide.BOTH_EARS, StateMachine.DetectIgnoreSession);
         }
 
         public override ConnectionStates HandleStateEvent(ConnectionStates defaultNextState, ConnectionStateEvents connectionStateEvent)
@@ -49,7 +49,7 @@ namespace CyveZo.Fuse.DeviceManager.UI.ConnectionStateMachine.ConnectStates
 
         private bool IsDeviceMissing()
         {
-            EarSide earSide = EarSide.None;
+            EarSide earSide = EarSide.NO_EARS;
             
             // The wireless check is used only for the "FittingDongle:0" device, the same ID that
             // makes ConnectStateDetectWireless run.
@@ -61,7 +61,7 @@ namespace CyveZo.Fuse.DeviceManager.UI.ConnectionStateMachine.ConnectStates
             {
                 earSide = Validator.DeviceMissing();
             }
-            return earSide != EarSide.None;
+            return earSide != EarSide.NO_EARS;
         }   
     }
 }

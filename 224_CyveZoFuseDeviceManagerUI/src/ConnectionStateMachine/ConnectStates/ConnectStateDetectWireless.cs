@@ -45,12 +45,12 @@ namespace CyveZo.Fuse.DeviceManager.UI.ConnectionStateMachine.ConnectStates
             ConnectionStates retVal = ConnectionStates.DetectDone;
             if (connectionStateEvent == ConnectionStateEvents.Back)
             {
-                if (this.StateMachine.ReconnectingSide != EarSide.None)
+                if (this.StateMachine.ReconnectingSide != EarSide.NO_EARS)
                 {
                     // A side being reconnected is added back to LostConnectionSide and then
                     // cleared. Example: left already lost and right reconnecting gives both lost.
                     this.StateMachine.LostConnectionSide = this.StateMachine.LostConnectionSide.GetCombinedSide(this.StateMachine.ReconnectingSide);
-                    this.StateMachine.ReconnectingSide = EarSide.None;
+                    this.StateMachine.ReconnectingSide = EarSide.NO_EARS;
                     if (this.StateMachine.IsInExpressFitMode)
                     {
                         retVal = ConnectionStates.LostConnectionExpressFit;
@@ -76,11 +76,11 @@ namespace CyveZo.Fuse.DeviceManager.UI.ConnectionStateMachine.ConnectStates
                 DetectedDeviceInformation? rightInfo = ConnectionWirelessViewModel.RightDeviceInfo;
                 DetectedDeviceInformation? leftInfo = ConnectionWirelessViewModel.LeftDeviceInfo;
                 //Preserve this info if already connected.
-                if (connectedSide.ContainsSide(EarSide.Right))
+                if (connectedSide.ContainsSide(EarSide.RIGHT_EAR))
                 {
                     rightInfo = ConnectionViewModel.RightDevice;
                 }
-                if (connectedSide.ContainsSide(EarSide.Left))
+                if (connectedSide.ContainsSide(EarSide.LEFT_EAR))
                 {
                     leftInfo = ConnectionViewModel.LeftDevice;
                 }

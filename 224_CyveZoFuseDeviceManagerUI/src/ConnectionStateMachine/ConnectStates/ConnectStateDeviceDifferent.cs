@@ -25,7 +25,7 @@ namespace CyveZo.Fuse.DeviceManager.UI.ConnectionStateMachine.ConnectStates
 
         public override bool ShouldExecute()
         {
-            return this.StateMachine.DeviceDifferentSide != EarSide.None;
+            return this.StateMachine.DeviceDifferentSide != EarSide.NO_EARS;
         }
 
         public override ConnectionViewModelStates GetViewModelState()
@@ -68,7 +68,7 @@ namespace CyveZo.Fuse.DeviceManager.UI.ConnectionStateMachine.ConnectStates
             }
             // The switch cases read DeviceDifferentSide, so it is cleared only after them.
             // Clearing it makes ShouldExecute false until the side is set again.
-            this.StateMachine.DeviceDifferentSide = EarSide.None;
+            this.StateMachine.DeviceDifferentSide = EarSide.NO_EARS;
             return stateEvent;
         }
     }

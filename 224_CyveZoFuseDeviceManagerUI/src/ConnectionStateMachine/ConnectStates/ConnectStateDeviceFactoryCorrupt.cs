@@ -25,7 +25,7 @@ namespace CyveZo.Fuse.DeviceManager.UI.ConnectionStateMachine.ConnectStates
         {
             _DeviceFactoryCorruptSide = Validator.GetFactoryCorruptside();
 
-            return _DeviceFactoryCorruptSide != EarSide.None;
+            return _DeviceFactoryCorruptSide != EarSide.NO_EARS;
         }
 
         public override ConnectionViewModelStates GetViewModelState()

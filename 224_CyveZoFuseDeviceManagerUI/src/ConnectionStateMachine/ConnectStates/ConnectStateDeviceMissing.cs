@@ -38,7 +38,7 @@ namespace CyveZo.Fuse.DeviceManager.UI.ConnectionStateMachine.ConnectStates
                 _DeviceMissingSide = Validator.DeviceMissing();
             }
                 
-            return _DeviceMissingSide != EarSide.None;
+            return _DeviceMissingSide != EarSide.NO_EARS;
         }
 
         public override ConnectionViewModelStates GetViewModelState()
@@ -54,12 +54,12 @@ namespace CyveZo.Fuse.DeviceManager.UI.ConnectionStateMachine.ConnectStates
             this.ConnectionViewModel.PrepareDeviceMissing(_DeviceMissingSide, connectedSide);
 
             // Update reconnect side to make sure that the ready sign is shown on the right instrument
-            if (this.StateMachine.ReconnectingSide != EarSide.None)
+            if (this.StateMachine.ReconnectingSide != EarSide.NO_EARS)
             {
                 this.FrameworkController.DeviceManager.FittingDongleSetLedStatus(connectedSide, FittingDongleStatus.NotReady);
                 this.FrameworkController.DeviceManager.FittingDongleSetLedStatus(this.StateMachine.ReconnectingSide, FittingDongleStatus.ReadyForReconnect);
             }
-            else if (connectedSide != EarSide.None)
+            else if (connectedSide != EarSide.NO_EARS)
             {
                 this.FrameworkController.DeviceManager.FittingDongleSetLedStatus(connectedSide, FittingDongleStatus.NotReady);
                 this.FrameworkController.DeviceManager.FittingDongleSetLedStatus(connectedSide.GetOppositeSide(), FittingDongleStatus.ReadyForNoCommand);
@@ -96,14 +96,14 @@ namespace CyveZo.Fuse.DeviceManager.UI.ConnectionStateMachine.ConnectStates
                     // Simulating is allowed only if some side other than the missing one is
                     // activated or detected. Otherwise every product is marked for a session
                     // mismatch and the dialog closes.
-                    if (Session.GetActivatedProductSide().GetCombinedSide(this.StateMachine.GetDetectedSide()).GetFilteredSide(_DeviceMissingSide) != EarSide.None)
+                    if (Session.GetActivatedProductSide().GetCombinedSide(this.StateMachine.GetDetectedSide()).GetFilteredSide(_DeviceMissingSide) != EarSide.NO_EARS)
                     {
                         this.StateMachine.SimulatingOneSide = _DeviceMissingSide;
                         this.FrameworkController.DeviceManager.ClearDevice(_DeviceMissingSide);
                     }
                     else
                     {
-                        this.StateMachine.FrameworkController.SetActiveProductsStateForSessionMisMatch(EarSide.Both);
+                        this.StateMachine.FrameworkController.SetActiveProductsStateForSessionMisMatch(EarSide.BOTH_EARS);
                         stateEvent = ConnectionStates.CloseDialog;
                     }
                     break;
@@ -117,11 +117,11 @@ namespace CyveZo.Fuse.DeviceManager.UI.ConnectionStateMachine.ConnectStates
                     // simulated closes first, then a reconnect returns to LostConnection. A
                     // session with any connected product closes; with none, the user goes back to
                     // choosing the comm device.
-                    if (Session.IsOneSideConnectedOneSideSimulated(EarSide.Both))
+                    if (Session.IsOneSideConnectedOneSideSimulated(EarSide.BOTH_EARS))
                     {
                         stateEvent = ConnectionStates.CloseDialog;
                     }
-                    else if (this.StateMachine.ReconnectingSide != EarSide.None)
+                    else if (this.StateMachine.ReconnectingSide != EarSide.NO_EARS)
                     {
                         stateEvent = ConnectionStates.LostConnection;
                     }

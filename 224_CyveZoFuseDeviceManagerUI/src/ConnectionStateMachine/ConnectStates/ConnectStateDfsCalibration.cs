@@ -24,18 +24,18 @@ namespace CyveZo.Fuse.DeviceManager.UI.ConnectionStateMachine.ConnectStates
         {
             EarSide connectedSide = Session.GetConnectedSide();
             bool retVal = false;
-            if (connectedSide != EarSide.None)
+            if (connectedSide != EarSide.NO_EARS)
             {
                 retVal = this.StateMachine.IsInExpressFitMode ||
                          this.StateMachine.IsDfsCalibrationMode ||
-                         FrameworkController.NeedDfsCalibrationSide != EarSide.None;
+                         FrameworkController.NeedDfsCalibrationSide != EarSide.NO_EARS;
 
                 if (!retVal && this.StateMachine.IsReconfigurationCompleted)
                 {
                     // && binds tighter than ||, so a side is checked only if it is connected.
                     // Example: right connected and not fresh, left fresh gives true.
-                    if (connectedSide.ContainsSide(EarSide.Right) && !Validator.GetIsFreshInstrument(EarSide.Right, false) ||
-                        connectedSide.ContainsSide(EarSide.Left) && !Validator.GetIsFreshInstrument(EarSide.Left, false))
+                    if (connectedSide.ContainsSide(EarSide.RIGHT_EAR) && !Validator.GetIsFreshInstrument(EarSide.RIGHT_EAR, false) ||
+                        connectedSide.ContainsSide(EarSide.LEFT_EAR) && !Validator.GetIsFreshInstrument(EarSide.LEFT_EAR, false))
                     {
                         retVal = true;
                     }

@@ -28,7 +28,7 @@ namespace CyveZo.Fuse.DeviceManager.UI.ConnectionStateMachine.ConnectStates
 
         public override ConnectionViewModelStates GetViewModelState()
         {
-            this.InitializeWarning(WarningStates.FailedConnection, CyveZo.Fuse.Common.EarSide.None);
+            this.InitializeWarning(WarningStates.FailedConnection, CyveZo.Fuse.Common.EarSide.NO_EARS);
             return ConnectionViewModelStates.Warning;
         }
 

@@ -25,8 +25,8 @@ namespace CyveZo.Fuse.DeviceManager.UI.ConnectionStateMachine.ConnectStates
         }
 		public override ConnectionViewModelStates GetViewModelState()
 		{		
-			// EarSide.None: the warning is not tied to one ear.
-			InitializeWarning(WarningStates.FailedDeviceUpdate, EarSide.None);
+			// EarSide.NO_EARS: the warning is not tied to one ear.
+			InitializeWarning(WarningStates.FailedDeviceUpdate, EarSide.NO_EARS);
 			return ConnectionViewModelStates.Warning;
 		}
 		public override void ExecuteAction()

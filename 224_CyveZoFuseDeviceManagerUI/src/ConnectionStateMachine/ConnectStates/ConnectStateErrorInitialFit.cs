@@ -25,7 +25,7 @@ namespace CyveZo.Fuse.DeviceManager.UI.ConnectionStateMachine.ConnectStates
 		public override ConnectionViewModelStates GetViewModelState()		
 		{		
 			// The warning covers both ears, hence EarSide.None.
-			InitializeWarning(WarningStates.FailedConnection, EarSide.None);
+			InitializeWarning(WarningStates.FailedConnection, EarSide.NO_EARS);
 			return ConnectionViewModelStates.Warning;
 		}
 		public override void ExecuteAction()

@@ -24,8 +24,8 @@ namespace CyveZo.Fuse.DeviceManager.UI.ConnectionStateMachine.ConnectStates
         }
         public override ConnectionViewModelStates GetViewModelState()
         {
-            // EarSide.None: the read warning is not given for a single ear.
-            InitializeWarning(WarningStates.FailedRead, EarSide.None);
+            // EarSide.NO_EARS: the read warning is not given for a single ear.
+            InitializeWarning(WarningStates.FailedRead, EarSide.NO_EARS);
             return ConnectionViewModelStates.Warning;
         }
         public override void ExecuteAction()

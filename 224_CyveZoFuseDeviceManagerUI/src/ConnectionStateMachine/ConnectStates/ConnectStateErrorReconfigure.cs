@@ -25,8 +25,8 @@ namespace CyveZo.Fuse.DeviceManager.UI.ConnectionStateMachine.ConnectStates
 		}
 		public override ConnectionViewModelStates GetViewModelState()
 		{		
-			// EarSide.None: the warning applies to the whole connection, not one ear.
-			InitializeWarning(WarningStates.FailedReconfigure, EarSide.None);
+			// EarSide.NO_EARS: the warning applies to the whole connection, not one ear.
+			InitializeWarning(WarningStates.FailedReconfigure, EarSide.NO_EARS);
 			return ConnectionViewModelStates.Warning;
 		}
 		public override void ExecuteAction()

@@ -26,7 +26,7 @@ namespace CyveZo.Fuse.DeviceManager.UI.ConnectionStateMachine.ConnectStates
 		public override ConnectionViewModelStates GetViewModelState()
 		{
 			// Shows the FailedConnection warning with no ear side.
-			InitializeWarning(WarningStates.FailedConnection, EarSide.None);
+			InitializeWarning(WarningStates.FailedConnection, EarSide.NO_EARS);
 			return ConnectionViewModelStates.Warning;
 		}
 		public override void ExecuteAction()

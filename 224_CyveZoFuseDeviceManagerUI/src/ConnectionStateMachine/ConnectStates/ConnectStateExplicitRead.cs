@@ -35,7 +35,7 @@ namespace CyveZo.Fuse.DeviceManager.UI.ConnectionStateMachine.ConnectStates
         {
             base.ExecuteAction();
             // All connected sides are read; the result comes back as an event to HandleStateEvent.
-            FrameworkController.ReadHearingInstruments(Session.GetConnectedSide(), Fuse.Common.EarSide.NONE, false);
+            FrameworkController.ReadHearingInstruments(Session.GetConnectedSide(), Fuse.Common.EarSide.NO_EARS, false);
         }
 
         public override Common.ConnectionStates HandleStateEvent(Common.ConnectionStates defaultNextState, Common.ConnectionStateEvents connectionStateEvent)

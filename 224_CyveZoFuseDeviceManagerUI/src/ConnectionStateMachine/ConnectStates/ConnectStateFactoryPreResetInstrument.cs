@@ -33,7 +33,7 @@ namespace CyveZo.Fuse.DeviceManager.UI.ConnectionStateMachine.ConnectStates
             base.ExecuteAction();
             // The second argument is true only when FirmwareCorruptedSide is neither None nor
             // Both. For example, Left gives true, while None and Both give false.
-            StateMachine.FrameworkController.DoPreReset(StateMachine.RestoreSide, StateMachine.FirmwareCorruptedSide != EarSide.None && StateMachine.FirmwareCorruptedSide != EarSide.Both);
+            StateMachine.FrameworkController.DoPreReset(StateMachine.RestoreSide, StateMachine.FirmwareCorruptedSide != EarSide.NO_EARS && StateMachine.FirmwareCorruptedSide != EarSide.BOTH_EARS);
         }
 
         public override ConnectionStates HandleStateEvent(ConnectionStates defaultNextState, ConnectionStateEvents connectionStateEvent)

@@ -29,7 +29,7 @@ namespace CyveZo.Fuse.DeviceManager.UI.ConnectionStateMachine.ConnectStates
             _FittingDateNeededSide = _FittingDateNeededSide.GetFilteredSide(StateMachine.FilterSide);
             _FittingDateNeededSide = _FittingDateNeededSide.GetFilteredSide(StateMachine.UseConnectedSide);
             _FittingDateNeededSide = _FittingDateNeededSide.GetFilteredSide(StateMachine.ReconnectingSide);
-            return _FittingDateNeededSide != EarSide.None;
+            return _FittingDateNeededSide != EarSide.NO_EARS;
         }
         public override ConnectionViewModelStates GetViewModelState()
         {

@@ -26,7 +26,7 @@ namespace CyveZo.Fuse.DeviceManager.UI.ConnectionStateMachine.ConnectStates
             // The result is merged into the stored value, so a side marked in an earlier pass
             // stays marked; nothing here clears it.
             StateMachine.InitialFitNeededSide = StateMachine.InitialFitNeededSide.GetCombinedSide(initialFitNeededSide);
-            return StateMachine.InitialFitNeededSide != CyveZo.Fuse.Common.EarSide.None;
+            return StateMachine.InitialFitNeededSide != CyveZo.Fuse.Common.EarSide.NO_EARS;
         }
         public override ConnectionViewModelStates GetViewModelState()
         {

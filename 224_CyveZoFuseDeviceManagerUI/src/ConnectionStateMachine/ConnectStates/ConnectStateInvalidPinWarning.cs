@@ -27,7 +27,7 @@ namespace CyveZo.Fuse.DeviceManager.UI.ConnectionStateMachine.ConnectStates
             // The checks stop early: the warning is skipped when PIN validation is switched off,
             // when no side needs validation, or when the sides are factory corrupt. It shows only
             // for devices locked by a PIN code whose client PIN is not valid.
-            return !StateMachine.SkipPinValidation && sides != Fuse.Common.EarSide.NONE
+            return !StateMachine.SkipPinValidation && sides != Fuse.Common.EarSide.NO_EARS
                     && !Validator.GetFactoryCorruptside().ContainsSide(sides)
                     && Validator.IsDeviceLockedByPinCode(sides)
                     && !Validator.IsClientPinCodeValid(sides);

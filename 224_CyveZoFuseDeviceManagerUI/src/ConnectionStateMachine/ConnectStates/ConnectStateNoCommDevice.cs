@@ -81,7 +81,7 @@ namespace CyveZo.Fuse.DeviceManager.UI.ConnectionStateMachine.ConnectStates
         public override ConnectionViewModelStates GetViewModelState()
         {
             // Uses the state chosen by the last ShouldExecute call, so that call must come first.
-            InitializeWarning(_WarningState, EarSide.None);
+            InitializeWarning(_WarningState, EarSide.NO_EARS);
             return ConnectionViewModelStates.Warning;
         }
 
@@ -97,7 +97,7 @@ namespace CyveZo.Fuse.DeviceManager.UI.ConnectionStateMachine.ConnectStates
             ConnectionStates state = ConnectionStates.SelectCommDevice;
 
             //If this is called as a result of a FIT lost connection, change the state to return to
-            if (connectionStateEvent == ConnectionStateEvents.Back && StateMachine.ReconnectingSide != EarSide.None)
+            if (connectionStateEvent == ConnectionStateEvents.Back && StateMachine.ReconnectingSide != EarSide.NO_EARS)
             {
                 if (StateMachine.IsInExpressFitMode)
                 {

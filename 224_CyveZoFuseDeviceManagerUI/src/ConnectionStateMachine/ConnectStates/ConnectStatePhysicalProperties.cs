@@ -29,7 +29,7 @@ namespace CyveZo.Fuse.DeviceManager.UI.ConnectionStateMachine.ConnectStates
                                    Session.HasNoActiveProducts() ||
                                    Session.TempActiveProductLeft != null ||
                                    Session.TempActiveProductRight != null) &&
-                                   !Session.ReadOnConnect && StateMachine.ReadDeviceNeededSide==EarSide.None;
+                                   !Session.ReadOnConnect && StateMachine.ReadDeviceNeededSide==EarSide.NO_EARS;
 
         }
 
@@ -53,7 +53,7 @@ namespace CyveZo.Fuse.DeviceManager.UI.ConnectionStateMachine.ConnectStates
 
             // Reconfiguration flags and progress data are cleared for every event, including
             // Failed, before the next state is chosen.
-            StateMachine.ReconfigurationNeededSide = EarSide.None;
+            StateMachine.ReconfigurationNeededSide = EarSide.NO_EARS;
             StateMachine.IsReconfiguring = false;
             ConnectionViewModel.ClearProgressData();
             ConnectionViewModel.HandlePhysicalPropertiesCompleted();

@@ -18,7 +18,7 @@ namespace CyveZo.Fuse.DeviceManager.UI.ConnectionStateMachine.ConnectStates
 
         public override bool ShouldExecute()
         {
-            return StateMachine.ReadDeviceNeededSide != CyveZo.Fuse.Common.EarSide.None;
+            return StateMachine.ReadDeviceNeededSide != CyveZo.Fuse.Common.EarSide.NO_EARS;
         }
         public override ConnectionViewModelStates GetViewModelState()
         {

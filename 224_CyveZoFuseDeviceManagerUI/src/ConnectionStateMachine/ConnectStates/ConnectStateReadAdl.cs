@@ -27,23 +27,23 @@ namespace CyveZo.Fuse.DeviceManager.UI.ConnectionStateMachine.ConnectStates
         {
             // Reset on every check. In simulation mode the side stays None, so this step is
             // skipped.
-            _ReadAdlSide = EarSide.None;
+            _ReadAdlSide = EarSide.NO_EARS;
             if (!StateMachine.IsSimulationMode)
             {
                 _ReadAdlSide = this.Session.GetConnectedSide();
 
                 // if not fitting then we shouldnt be reading the adl
-                if (_ReadAdlSide.ContainsSide(EarSide.Right) && Session.RightInstrumentStatus.HasFlag(InstrumentStatus.FittingLocked))
+                if (_ReadAdlSide.ContainsSide(EarSide.RIGHT_EAR) && Session.RightInstrumentStatus.HasFlag(InstrumentStatus.FittingLocked))
                 {
-                    _ReadAdlSide = _ReadAdlSide.GetFilteredSide(EarSide.Right);
+                    _ReadAdlSide = _ReadAdlSide.GetFilteredSide(EarSide.RIGHT_EAR);
                 }
-                if (_ReadAdlSide.ContainsSide(EarSide.Left) && Session.LeftInstrumentStatus.HasFlag(InstrumentStatus.FittingLocked))
+                if (_ReadAdlSide.ContainsSide(EarSide.LEFT_EAR) && Session.LeftInstrumentStatus.HasFlag(InstrumentStatus.FittingLocked))
                 {
-                    _ReadAdlSide = _ReadAdlSide.GetFilteredSide(EarSide.Left);
+                    _ReadAdlSide = _ReadAdlSide.GetFilteredSide(EarSide.LEFT_EAR);
                 }
 
                 // adjust which sides to read adl for
-                if (_ReadAdlSide != EarSide.None)
+                if (_ReadAdlSide != EarSide.NO_EARS)
                 {
                     // When a monaural session is being made binaural, the side opposite
                     // MonauralToBinauralSide is left out of the read.
@@ -58,7 +58,7 @@ namespace CyveZo.Fuse.DeviceManager.UI.ConnectionStateMachine.ConnectStates
                 }
             }
 
-            return _ReadAdlSide != EarSide.None;
+            return _ReadAdlSide != EarSide.NO_EARS;
         }
 
         public override ConnectionViewModelStates GetViewModelState()

@@ -38,12 +38,12 @@ namespace CyveZo.Fuse.DeviceManager.UI.ConnectionStateMachine.ConnectStates
         {
             // Reset on every check so a side from an earlier pass is never read again. In
             // simulation mode the step never runs.
-            _InfoSpaceReadNeededSide = EarSide.None;
+            _InfoSpaceReadNeededSide = EarSide.NO_EARS;
             if (!StateMachine.IsSimulationMode)
             {
                 _InfoSpaceReadNeededSide = Validator.InfoSpaceReadNeeded();
             }
-            return (_InfoSpaceReadNeededSide != EarSide.None);
+            return (_InfoSpaceReadNeededSide != EarSide.NO_EARS);
         }
 
         public override ConnectionViewModelStates GetViewModelState()

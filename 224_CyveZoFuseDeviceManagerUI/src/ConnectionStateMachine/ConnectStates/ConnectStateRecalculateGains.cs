@@ -24,7 +24,7 @@ namespace CyveZo.Fuse.DeviceManager.UI.ConnectionStateMachine.ConnectStates
         public override bool ShouldExecute()
         {
             // Runs only when an earlier step has set RecalculateGainSide.
-            return this.StateMachine.RecalculateGainSide != CyveZo.Fuse.Common.EarSide.None;
+            return this.StateMachine.RecalculateGainSide != CyveZo.Fuse.Common.EarSide.NO_EARS;
         }
 
         public override ConnectionViewModelStates GetViewModelState()

@@ -16,7 +16,7 @@ namespace CyveZo.Fuse.DeviceManager.UI.ConnectionStateMachine.ConnectStates
 
         public override bool ShouldExecute()
         {
-            return StateMachine.ReconfigurationNeededSide != CyveZo.Fuse.Common.EarSide.None;
+            return StateMachine.ReconfigurationNeededSide != CyveZo.Fuse.Common.EarSide.NO_EARS;
         }
         public override ConnectionViewModelStates GetViewModelState()
         {
@@ -33,7 +33,7 @@ namespace CyveZo.Fuse.DeviceManager.UI.ConnectionStateMachine.ConnectStates
         {
             // Reset before branching, so ShouldExecute returns false afterwards for both success
             // and failure.
-            StateMachine.ReconfigurationNeededSide = CyveZo.Fuse.Common.EarSide.None;
+            StateMachine.ReconfigurationNeededSide = CyveZo.Fuse.Common.EarSide.NO_EARS;
             StateMachine.IsReconfiguring = false;
             ConnectionViewModel.ClearProgressData();
             // Completion handling runs for every event, including Failed.

@@ -17,7 +17,7 @@ namespace CyveZo.Fuse.DeviceManager.UI.ConnectionStateMachine.ConnectStates
 
         public override bool ShouldExecute()
         {
-            return StateMachine.ReconfigureCheckSide != EarSide.None;			
+            return StateMachine.ReconfigureCheckSide != EarSide.NO_EARS;			
         }
         public override ConnectionViewModelStates GetViewModelState()
         {

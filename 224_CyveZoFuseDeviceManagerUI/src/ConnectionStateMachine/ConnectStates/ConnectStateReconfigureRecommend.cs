@@ -26,7 +26,7 @@ namespace CyveZo.Fuse.DeviceManager.UI.ConnectionStateMachine.ConnectStates
 
         public override bool ShouldExecute()
         {
-            _ReconfigureSide = EarSide.None;
+            _ReconfigureSide = EarSide.NO_EARS;
             // Skipped once reconfiguration is done or already in progress.
             if (!StateMachine.IsReconfigurationCompleted && !StateMachine.IsReconfigurationMode)
             {
@@ -47,7 +47,7 @@ namespace CyveZo.Fuse.DeviceManager.UI.ConnectionStateMachine.ConnectStates
                 StateMachine.FilterSide = StateMachine.FilterSide.GetCombinedSide(_ReconfigureSide);
             }
 
-            return _ReconfigureSide != EarSide.None;
+            return _ReconfigureSide != EarSide.NO_EARS;
         }
 
         public override ConnectionViewModelStates GetViewModelState()

@@ -44,7 +44,7 @@ namespace CyveZo.Fuse.DeviceManager.UI.ConnectionStateMachine.ConnectStates
                 // that side. Otherwise, existing connected products close the dialog. With nothing
                 // connected, the user returns to comm-device selection.
                 case ConnectionStateEvents.Back:
-                    if (StateMachine.ReconnectingSide != EarSide.None)
+                    if (StateMachine.ReconnectingSide != EarSide.NO_EARS)
                     {
                         StateMachine.LostConnectionSide = StateMachine.ReconnectingSide;
                         retState = ConnectionStates.LostConnection;

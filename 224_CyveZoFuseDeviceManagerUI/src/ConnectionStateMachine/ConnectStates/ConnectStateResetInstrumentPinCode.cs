@@ -24,7 +24,7 @@ namespace CyveZo.Fuse.DeviceManager.UI.ConnectionStateMachine.ConnectStates
             // Any firmware-corrupted side skips this step. Because of the short-circuit, the base
             // check and its side effects on the session PIN flags and SkipPinValidation also do
             // not happen then.
-            return StateMachine.FirmwareCorruptedSide == EarSide.None && base.ShouldExecute(); ;
+            return StateMachine.FirmwareCorruptedSide == EarSide.NO_EARS && base.ShouldExecute(); ;
         }
 
         public override ConnectionViewModelStates GetViewModelState()
@@ -34,7 +34,7 @@ namespace CyveZo.Fuse.DeviceManager.UI.ConnectionStateMachine.ConnectStates
                 this.ConnectionDialogViewModel.ConnectionValidatePinCodeViewModel.Initialize();
                 // The trial-PIN flag is read for both ears here, while the base step uses the PIN
                 // validation side.
-                this.ConnectionDialogViewModel.ConnectionValidatePinCodeViewModel.IsTrialPin = Validator.IsDeviceLockedByTrialPin(EarSide.Both);
+                this.ConnectionDialogViewModel.ConnectionValidatePinCodeViewModel.IsTrialPin = Validator.IsDeviceLockedByTrialPin(EarSide.BOTH_EARS);
             }
             return ConnectionViewModelStates.ResetInstrumentPinCode;
         }

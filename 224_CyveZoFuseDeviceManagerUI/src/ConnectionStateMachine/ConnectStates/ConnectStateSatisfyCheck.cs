@@ -29,28 +29,28 @@ namespace CyveZo.Fuse.DeviceManager.UI.ConnectionStateMachine.ConnectStates {
       // Both values are reset on every evaluation, so a side or completion flag from an earlier
       // pass does not carry over.
       StateMachine.ShowSatisfyCompletion = false;
-      _SatisfyCheckNeededSide = EarSide.None;
+      _SatisfyCheckNeededSide = EarSide.NO_EARS;
 
       // While a date mismatch side is set, no side is checked and the state is skipped.
-      if (StateMachine.DateMismatchUseSessionSide == EarSide.None) {
+      if (StateMachine.DateMismatchUseSessionSide == EarSide.NO_EARS) {
         var connectedSide = Session.GetConnectedSide();
 
-        if (connectedSide.ContainsSide(EarSide.Right)) {
+        if (connectedSide.ContainsSide(EarSide.RIGHT_EAR)) {
           // This relies on the right product being set whenever the right side is connected. The
           // left side below relies on the same.
           if (Session.ActiveProductRight.IsSatisfyEnabled) {
-            _SatisfyCheckNeededSide = _SatisfyCheckNeededSide.GetCombinedSide(EarSide.Right);
+            _SatisfyCheckNeededSide = _SatisfyCheckNeededSide.GetCombinedSide(EarSide.RIGHT_EAR);
           }
         }
 
-        if (connectedSide.ContainsSide(EarSide.Left)) {
+        if (connectedSide.ContainsSide(EarSide.LEFT_EAR)) {
           if (Session.ActiveProductLeft.IsSatisfyEnabled) {
-            _SatisfyCheckNeededSide = _SatisfyCheckNeededSide.GetCombinedSide(EarSide.Left);
+            _SatisfyCheckNeededSide = _SatisfyCheckNeededSide.GetCombinedSide(EarSide.LEFT_EAR);
           }
         }
       }
 
-      return _SatisfyCheckNeededSide != EarSide.None;
+      return _SatisfyCheckNeededSide != EarSide.NO_EARS;
     }
 
     public override ConnectionViewModelStates GetViewModelState() {

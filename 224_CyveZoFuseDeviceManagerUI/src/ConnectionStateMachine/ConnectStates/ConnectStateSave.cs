@@ -33,7 +33,7 @@ namespace CyveZo.Fuse.DeviceManager.UI.ConnectionStateMachine.ConnectStates
         public override bool ShouldExecute()
         {
             // Runs when some side needs saving or in express fit mode.
-            return (StateMachine.SaveNeededSide != EarSide.None || StateMachine.IsInExpressFitMode);
+            return (StateMachine.SaveNeededSide != EarSide.NO_EARS || StateMachine.IsInExpressFitMode);
         }
 
         public override ConnectionViewModelStates GetViewModelState()
@@ -57,7 +57,7 @@ namespace CyveZo.Fuse.DeviceManager.UI.ConnectionStateMachine.ConnectStates
                 }
                 SaveViewModel.StartSave(saveOption);
             }
-            else if (Session.GetConnectedSide() != EarSide.None)
+            else if (Session.GetConnectedSide() != EarSide.NO_EARS)
             {
                 // Both devices are saved when the host can load settings or in express fit;
                 // otherwise only the connected one.

@@ -46,13 +46,13 @@ namespace CyveZo.Fuse.DeviceManager.UI.ConnectionStateMachine.ConnectStates {
         StateMachine.FilterSide = StateMachine.FilterSide.GetCombinedSide(StateMachine.DeviceCorruptSide);
 
         // When any side is corrupt, FirstFit keeps its earlier value.
-        if (StateMachine.DeviceCorruptSide == EarSide.None) {
+        if (StateMachine.DeviceCorruptSide == EarSide.NO_EARS) {
           StateMachine.FirstFit = Validator.FirstFit();
         }
       }
 
       // These are reset before recomputing, so conversions from an earlier pass do not remain.
-      StateMachine.ReconfigureCheckSide = EarSide.None;
+      StateMachine.ReconfigureCheckSide = EarSide.NO_EARS;
       StateMachine.RightDesiredConversion = null;
       StateMachine.LeftDesiredConversion = null;
       if (!StateMachine.IsReconfigurationCompleted) {
@@ -74,10 +74,10 @@ namespace CyveZo.Fuse.DeviceManager.UI.ConnectionStateMachine.ConnectStates {
         StateMachine.FilterSide = StateMachine.FilterSide.GetCombinedSide(StateMachine.ReconfigureCheckSide);
 
         // A conversion is kept only for the sides that remain after filtering.
-        if (StateMachine.ReconfigureCheckSide.ContainsSide(EarSide.Right)) {
+        if (StateMachine.ReconfigureCheckSide.ContainsSide(EarSide.RIGHT_EAR)) {
           StateMachine.RightDesiredConversion = rightconversion;
         }
-        if (StateMachine.ReconfigureCheckSide.ContainsSide(EarSide.Left)) {
+        if (StateMachine.ReconfigureCheckSide.ContainsSide(EarSide.LEFT_EAR)) {
           StateMachine.LeftDesiredConversion = leftconversion;
         }
       }
@@ -118,7 +118,7 @@ namespace CyveZo.Fuse.DeviceManager.UI.ConnectionStateMachine.ConnectStates {
               // DateTime.MinValue.
               if (Session.TimestampHIDataRight != null) {
                 if (Session.TimestampHIDataRight.Value.DateTime != DateTime.MinValue) {
-                  StateMachine.ReadDeviceNeededSide = StateMachine.ReadDeviceNeededSide.GetCombinedSide(EarSide.Right);
+                  StateMachine.ReadDeviceNeededSide = StateMachine.ReadDeviceNeededSide.GetCombinedSide(EarSide.RIGHT_EAR);
                 }
               }
             }
@@ -126,7 +126,7 @@ namespace CyveZo.Fuse.DeviceManager.UI.ConnectionStateMachine.ConnectStates {
             if (sessionIsNew || !Session.LeftProductActivated) {
               if (Session.TimestampHIDataLeft != null) {
                 if (Session.TimestampHIDataLeft.Value.DateTime != DateTime.MinValue) {
-                  StateMachine.ReadDeviceNeededSide = StateMachine.ReadDeviceNeededSide.GetCombinedSide(EarSide.Left);
+                  StateMachine.ReadDeviceNeededSide = StateMachine.ReadDeviceNeededSide.GetCombinedSide(EarSide.LEFT_EAR);
                 }
               }
             }

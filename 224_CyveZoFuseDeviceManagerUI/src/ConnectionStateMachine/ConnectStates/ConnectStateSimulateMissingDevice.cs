@@ -25,7 +25,7 @@ namespace CyveZo.Fuse.DeviceManager.UI.ConnectionStateMachine.ConnectStates
         {
             // SimulatingOneSide is set by the DeviceMissing and DeviceDifferent steps when the
             // user picks SimulateMissingDevice.
-            return this.StateMachine.SimulatingOneSide != CyveZo.Fuse.Common.EarSide.None;
+            return this.StateMachine.SimulatingOneSide != CyveZo.Fuse.Common.EarSide.NO_EARS;
         }
 
         public override ConnectionViewModelStates GetViewModelState()

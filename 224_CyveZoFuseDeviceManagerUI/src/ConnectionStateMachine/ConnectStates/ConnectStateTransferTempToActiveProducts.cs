@@ -26,7 +26,7 @@ namespace CyveZo.Fuse.DeviceManager.UI.ConnectionStateMachine.ConnectStates
         {
             // Both the sides that need temporary products and the sides they go to are included.
             _TransferSide = EarSideExtentions.GetCombinedSide(StateMachine.TempProductsNeededSide, StateMachine.TempProductsNeededToSide);
-            return _TransferSide != EarSide.None;
+            return _TransferSide != EarSide.NO_EARS;
         }
 
         public override ConnectionViewModelStates GetViewModelState()
@@ -48,7 +48,7 @@ namespace CyveZo.Fuse.DeviceManager.UI.ConnectionStateMachine.ConnectStates
             var right = StateMachine.RightProduct;
             var left = StateMachine.LeftProduct;
             // A side is updated only if its product is activated and it was part of the transfer.
-            if (Session.RightProductActivated && _TransferSide.ContainsSide(EarSide.Right))
+            if (Session.RightProductActivated && _TransferSide.ContainsSide(EarSide.RIGHT_EAR))
             {
                 //Gets instrumet serial
                 if (FrameworkController.DeviceManager.RightFullDetectedDevice != null) {
@@ -62,7 +62,7 @@ namespace CyveZo.Fuse.DeviceManager.UI.ConnectionStateMachine.ConnectStates
                 // serial was not copied.
                 right = Session.ActiveProductRight.ProductStore;
             }
-            if (Session.LeftProductActivated && _TransferSide.ContainsSide(EarSide.Left))
+            if (Session.LeftProductActivated && _TransferSide.ContainsSide(EarSide.LEFT_EAR))
             {
                 //Gets instrumet serial
                 if (FrameworkController.DeviceManager.LeftFullDetectedDevice != null)

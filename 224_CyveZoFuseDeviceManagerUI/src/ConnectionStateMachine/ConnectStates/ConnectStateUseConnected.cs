@@ -34,7 +34,7 @@ namespace CyveZo.Fuse.DeviceManager.UI.ConnectionStateMachine.ConnectStates
         #region Methods
         public override bool ShouldExecute()
         {
-            if ( StateMachine.UseConnectedSide == EarSide.None)
+            if ( StateMachine.UseConnectedSide == EarSide.NO_EARS)
             {
                 return false;
             }
@@ -42,7 +42,7 @@ namespace CyveZo.Fuse.DeviceManager.UI.ConnectionStateMachine.ConnectStates
             // A product-id mismatch on both sides, or on the side in use, always shows the step. A
             // mismatch only on the other side falls through to the fresh-instrument check.
             EarSide wrongProduct = Validator.WrongProductId(StateMachine.RightProduct, StateMachine.LeftProduct);
-            if (  (wrongProduct == EarSide.Both)
+            if (  (wrongProduct == EarSide.BOTH_EARS)
                 ||(wrongProduct == StateMachine.UseConnectedSide) 
                 )
             {
@@ -50,10 +50,10 @@ namespace CyveZo.Fuse.DeviceManager.UI.ConnectionStateMachine.ConnectStates
             }
 
             // With both sides in use, one non-fresh instrument is enough to show the step.
-            if ( StateMachine.UseConnectedSide == EarSide.Both)
+            if ( StateMachine.UseConnectedSide == EarSide.BOTH_EARS)
             {
-                return !Validator.GetIsFreshInstrument(EarSide.Right, true) ||
-                       !Validator.GetIsFreshInstrument(EarSide.Left, true);
+                return !Validator.GetIsFreshInstrument(EarSide.RIGHT_EAR, true) ||
+                       !Validator.GetIsFreshInstrument(EarSide.LEFT_EAR, true);
             }
             else
             {

@@ -37,14 +37,14 @@ namespace CyveZo.Fuse.DeviceManager.UI.ConnectionStateMachine.ConnectStates
 
             var pinSide = StateMachine.GetPinValidationSide();
             // A PIN needed on both ears always overrides an earlier skip.
-            if (pinSide == EarSide.Both)
+            if (pinSide == EarSide.BOTH_EARS)
             {
                 StateMachine.SkipPinValidation = false;
             }
 
             // The prompt appears only for a side that is locked, has no valid client PIN and is
             // not factory-corrupt. Every other case marks the check as skipped for later passes.
-            if (!StateMachine.SkipPinValidation && pinSide != EarSide.None &&
+            if (!StateMachine.SkipPinValidation && pinSide != EarSide.NO_EARS &&
                 !Validator.GetFactoryCorruptside().ContainsSide(pinSide) &&
                 Validator.IsDeviceLockedByPinCode(pinSide) && !Validator.IsClientPinCodeValid(pinSide))
             {
@@ -75,10 +75,10 @@ namespace CyveZo.Fuse.DeviceManager.UI.ConnectionStateMachine.ConnectStates
             if (ConnectionDialogViewModel != null && ConnectionDialogViewModel.ConnectionValidatePinCodeViewModel != null)
             {
                 this.ConnectionDialogViewModel.ConnectionValidatePinCodeViewModel.Initialize();
-                this.ConnectionDialogViewModel.ConnectionValidatePinCodeViewModel.RightProductPicturePath = StateMachine.GetProductImage(EarSide.Right);
-                this.ConnectionDialogViewModel.ConnectionValidatePinCodeViewModel.LeftProductPicturePath = StateMachine.GetProductImage(EarSide.Left);
-                this.ConnectionDialogViewModel.ConnectionValidatePinCodeViewModel.RightProductName = StateMachine.GetProductName(EarSide.Right);
-                this.ConnectionDialogViewModel.ConnectionValidatePinCodeViewModel.LeftProductName = StateMachine.GetProductName(EarSide.Left);
+                this.ConnectionDialogViewModel.ConnectionValidatePinCodeViewModel.RightProductPicturePath = StateMachine.GetProductImage(EarSide.RIGHT_EAR);
+                this.ConnectionDialogViewModel.ConnectionValidatePinCodeViewModel.LeftProductPicturePath = StateMachine.GetProductImage(EarSide.LEFT_EAR);
+                this.ConnectionDialogViewModel.ConnectionValidatePinCodeViewModel.RightProductName = StateMachine.GetProductName(EarSide.RIGHT_EAR);
+                this.ConnectionDialogViewModel.ConnectionValidatePinCodeViewModel.LeftProductName = StateMachine.GetProductName(EarSide.LEFT_EAR);
                 this.ConnectionDialogViewModel.ConnectionValidatePinCodeViewModel.IsTrialPin = Validator.IsDeviceLockedByTrialPin(StateMachine.GetPinValidationSide());
 
             }

@@ -32,7 +32,7 @@ namespace CyveZo.Fuse.DeviceManager.UI.ConnectionStateMachine.ConnectStates
             ConnectionStateEvents connectionStateEvent = ConnectionStateEvents.Continue;
             // Any status other than OK counts as a failure, so every non-OK status takes the same
             // failure path in HandleStateEvent.
-            if (verificationStatus != CommunicationStatusMessage.OK)
+            if (verificationStatus != CommunicationStatusMessage.Success)
             {
                 connectionStateEvent = ConnectionStateEvents.Failed;
             }

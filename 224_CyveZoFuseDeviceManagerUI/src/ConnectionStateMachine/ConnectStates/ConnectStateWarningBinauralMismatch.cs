@@ -40,16 +40,16 @@ namespace CyveZo.Fuse.DeviceManager.UI.ConnectionStateMachine.ConnectStates
             switch (_CanFitBinaurally)
             {
                 case CanFitBinaural.AccessoryMismatch:
-                    this.InitializeWarning(WarningStates.AccessoryMismatch, EarSide.None);
+                    this.InitializeWarning(WarningStates.AccessoryMismatch, EarSide.NO_EARS);
                     break;
                 case CanFitBinaural.AlgoMismatch:
-                    this.InitializeWarning(WarningStates.AlgoMismatch, EarSide.None);
+                    this.InitializeWarning(WarningStates.AlgoMismatch, EarSide.NO_EARS);
                     break;
                 case CanFitBinaural.MFINonMFI:
-                    this.InitializeWarning(WarningStates.MFINonMFI, EarSide.None);
+                    this.InitializeWarning(WarningStates.MFINonMFI, EarSide.NO_EARS);
                     break;
-                case CanFitBinaural.WirelessWired:
-                    this.InitializeWarning(WarningStates.WirelessWired, EarSide.None);
+                case CanFitBinaural.MisMatchWireless:
+                    this.InitializeWarning(WarningStates.WirelessWired, EarSide.NO_EARS);
                     break;
                 default:
                     throw new Exception("ViewModel State handling not defined for SetViewModelStateBinauralError: " + _CanFitBinaurally);
@@ -67,7 +67,7 @@ namespace CyveZo.Fuse.DeviceManager.UI.ConnectionStateMachine.ConnectStates
             // The default next state and the event are ignored. Only a reconnect of exactly Right
             // or exactly Left goes back to LostConnection; None or Both closes the dialog.
             var stateEvent = ConnectionStates.CloseDialog;
-            if (StateMachine.ReconnectingSide == EarSide.Right || StateMachine.ReconnectingSide == EarSide.Left)
+            if (StateMachine.ReconnectingSide == EarSide.RIGHT_EAR || StateMachine.ReconnectingSide == EarSide.LEFT_EAR)
             {
                 stateEvent = ConnectionStates.LostConnection;
             }

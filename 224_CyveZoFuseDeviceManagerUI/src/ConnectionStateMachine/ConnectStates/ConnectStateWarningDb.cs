@@ -51,7 +51,7 @@ namespace CyveZo.Fuse.DeviceManager.UI.ConnectionStateMachine.ConnectStates
                 // Even when the limit is exceeded, no warning is shown if the detected side,
                 // filtered by the simulated side and then by the session's connected side, comes
                 // to None.
-                if (FrameworkController.DeviceManager.GetDetectedSide().GetFilteredSide(StateMachine.SimulatingOneSide).GetFilteredSide(Session.GetConnectedSide()) == EarSide.None)
+                if (FrameworkController.DeviceManager.GetDetectedSide().GetFilteredSide(StateMachine.SimulatingOneSide).GetFilteredSide(Session.GetConnectedSide()) == EarSide.NO_EARS)
                 {
                     exceedsDB = false;
                 }

@@ -41,8 +41,8 @@ namespace CyveZo.Fuse.DeviceManager.UI.ConnectionStateMachine.ConnectStates
         public override ConnectionViewModelStates GetViewModelState()
         {
             WarningStates warningState = WarningStates.WrongSide;
-            var rightProductName = this.StateMachine.GetProductImage(CyveZo.Fuse.Common.EarSide.Right);
-            var leftProductName = this.StateMachine.GetProductImage(CyveZo.Fuse.Common.EarSide.Left);
+            var rightProductName = this.StateMachine.GetProductImage(CyveZo.Fuse.Common.EarSide.RIGHT_EAR);
+            var leftProductName = this.StateMachine.GetProductImage(CyveZo.Fuse.Common.EarSide.LEFT_EAR);
             // The generic WrongSide warning is replaced by a swapped-devices warning only when
             // neither side has a product image.
             if ((rightProductName == null || string.IsNullOrWhiteSpace(rightProductName)) && (leftProductName == null || string.IsNullOrWhiteSpace(leftProductName)))
@@ -59,7 +59,7 @@ namespace CyveZo.Fuse.DeviceManager.UI.ConnectionStateMachine.ConnectStates
                     warningState = WarningStates.DevicesSwapped;
                 }
             }
-            this.InitializeWarning(warningState, CyveZo.Fuse.Common.EarSide.None);
+            this.InitializeWarning(warningState, CyveZo.Fuse.Common.EarSide.NO_EARS);
             return ConnectionViewModelStates.Warning;
         }
 

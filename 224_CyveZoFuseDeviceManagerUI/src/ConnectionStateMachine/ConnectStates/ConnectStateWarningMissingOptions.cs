@@ -35,12 +35,12 @@ namespace CyveZo.Fuse.DeviceManager.UI.ConnectionStateMachine.ConnectStates
             // The ref arguments let the validator rewrite the state machine's missing-option
             // fields, so each call of ShouldExecute can change them.
             EarSide sideInNeed = Validator.MissingTelDAIOptions(ref StateMachine.RightHIMissingOptions, ref StateMachine.LeftHIMissingOptions);
-            if ( sideInNeed == EarSide.None)
+            if ( sideInNeed == EarSide.NO_EARS)
             {
                 return false;
             }
 
-            if ( StateMachine.MonauralToBinauralSide == EarSide.None)
+            if ( StateMachine.MonauralToBinauralSide == EarSide.NO_EARS)
             {
                 return true; // no mono
             }

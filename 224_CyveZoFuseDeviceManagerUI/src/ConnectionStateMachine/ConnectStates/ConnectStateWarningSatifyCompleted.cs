@@ -25,9 +25,9 @@ namespace CyveZo.Fuse.DeviceManager.UI.ConnectionStateMachine.ConnectStates
 
         public override ConnectionViewModelStates GetViewModelState()
         {
-            // The warning is set up here, when the view state is requested, with EarSide.None
+            // The warning is set up here, when the view state is requested, with EarSide.NO_EARS
             // rather than a specific side.
-            InitializeWarning(WarningStates.SatisfyCompletion, EarSide.None);
+            InitializeWarning(WarningStates.SatisfyCompletion, EarSide.NO_EARS);
             return ConnectionViewModelStates.Warning;
         }
 

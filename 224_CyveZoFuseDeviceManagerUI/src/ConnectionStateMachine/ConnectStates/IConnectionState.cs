@@ -39,7 +39,7 @@ namespace CyveZo.Fuse.DeviceManager.UI.ConnectionStateMachine.ConnectStates
         //Overrides of the Base class
         public override bool ShouldExecute()
         {
-            return StateMachine.DeviceCorruptSide != EarSide.None && !StateMachine.IsReconfigurationCompleted;
+            return StateMachine.DeviceCorruptSide != EarSide.NO_EARS && !StateMachine.IsReconfigurationCompleted;
         }
 
         public override ConnectionViewModelStates GetViewModelState()
@@ -69,7 +69,7 @@ namespace CyveZo.Fuse.DeviceManager.UI.ConnectionStateMachine.ConnectStates
                     // products. The corrupted side, filtered by the activated side and then by the
                     // wrong side, is queued for an initial fit. When the wrong side covers the
                     // corrupted side, the corrupted side gets temp products.
-                    if (wrongSide != EarSide.None)
+                    if (wrongSide != EarSide.NO_EARS)
                     {
                         if (StateMachine.DeviceCorruptSide.ContainsSide(wrongSide))
                         {
@@ -290,7 +290,7 @@ namespace CyveZo.Fuse.DeviceManager.UI.ConnectionStateMachine.ConnectStates
             _DeviceUpdateSide = Validator.DeviceUpdateNeeded(out _DeviceUpdateRequired);
             // Runs when some side needs an update; in reconfiguration mode only once
             // reconfiguration is completed. DeviceCorrupt runs only while it is not completed.
-            return _DeviceUpdateSide != EarSide.None &&
+            return _DeviceUpdateSide != EarSide.NO_EARS &&
                    (!StateMachine.IsReconfigurationMode || StateMachine.IsReconfigurationMode && StateMachine.IsReconfigurationCompleted);
         }
 
@@ -350,8 +350,8 @@ namespace CyveZo.Fuse.DeviceManager.UI.ConnectionStateMachine.ConnectStates
         {
             // The prompt appears only when the validator asks for it, no side is reconnecting and
             // some side needs an initial fit. It is also skipped when both sides need to be read.
-            return Validator.ShouldPromptForBassChange() && StateMachine.ReconnectingSide == EarSide.None && StateMachine.InitialFitNeededSide != EarSide.None &&
-                   StateMachine.ReadDeviceNeededSide != EarSide.Binaural;
+            return Validator.ShouldPromptForBassChange() && StateMachine.ReconnectingSide == EarSide.NO_EARS && StateMachine.InitialFitNeededSide != EarSide.NO_EARS &&
+                   StateMachine.ReadDeviceNeededSide != EarSide.BOTH_EARS;
         }
 
         public override ConnectionViewModelStates GetViewModelState()
@@ -492,16 +492,16 @@ namespace CyveZo.Fuse.DeviceManager.UI.ConnectionStateMachine.ConnectStates
             // The disconnected side is read here and stored. ShouldExecute therefore changes state
             // even when it returns false, and then leaves None.
             StateMachine.LostConnectionSide = Session.GetDisconnectedSide();
-            return StateMachine.LostConnectionSide != EarSide.None;
+            return StateMachine.LostConnectionSide != EarSide.NO_EARS;
         }
 
         public override ConnectionViewModelStates GetViewModelState()
         {
             // Pictures and names are filled for both ears regardless of which side was lost.
-            DisconnectViewModel.RightProductPicturePath = StateMachine.GetProductImage(EarSide.Right);
-            DisconnectViewModel.LeftProductPicturePath = StateMachine.GetProductImage(EarSide.Left);
-            DisconnectViewModel.RightProductName = StateMachine.GetProductName(EarSide.Right);
-            DisconnectViewModel.LeftProductName = StateMachine.GetProductName(EarSide.Left);
+            DisconnectViewModel.RightProductPicturePath = StateMachine.GetProductImage(EarSide.RIGHT_EAR);
+            DisconnectViewModel.LeftProductPicturePath = StateMachine.GetProductImage(EarSide.LEFT_EAR);
+            DisconnectViewModel.RightProductName = StateMachine.GetProductName(EarSide.RIGHT_EAR);
+            DisconnectViewModel.LeftProductName = StateMachine.GetProductName(EarSide.LEFT_EAR);
             return ConnectionViewModelStates.Disconnect;
         }
 
@@ -512,16 +512,16 @@ namespace CyveZo.Fuse.DeviceManager.UI.ConnectionStateMachine.ConnectStates
             // steps below use the session's current lost side whatever ResetProperties does to it.
             StateMachine.ResetProperties();
             StateMachine.LostConnectionSide = Session.GetDisconnectedSide();
-            StateMachine.ReconnectingSide = EarSide.None;
+            StateMachine.ReconnectingSide = EarSide.NO_EARS;
             StateMachine.InitialState = ConnectionWindowState.Connect;
             ConnectionViewModel.LostConnection();
             // When only one ear is lost, the other ear's light is set first: green when the
             // filtered connected side is not None, off otherwise. The lost side is then set to
             // orange in every case, binaural included.
-            if (StateMachine.LostConnectionSide != EarSide.Binaural)
+            if (StateMachine.LostConnectionSide != EarSide.BOTH_EARS)
             {
                 var con = Session.GetConnectedSide().GetFilteredSide(StateMachine.LostConnectionSide);
-                if (con != EarSide.None)
+                if (con != EarSide.NO_EARS)
                 {
                     FrameworkController.DeviceManager.FittingDongleSetLedStatus(con, FittingDongleStatus.Green);
                 }
@@ -559,11 +559,11 @@ namespace CyveZo.Fuse.DeviceManager.UI.ConnectionStateMachine.ConnectStates
                     // The lost device is dropped from the device manager and from the view model,
                     // per ear contained in the lost side.
                     FrameworkController.DeviceManager.ClearDevice(StateMachine.LostConnectionSide);
-                    if (StateMachine.LostConnectionSide.ContainsSide(EarSide.Right))
+                    if (StateMachine.LostConnectionSide.ContainsSide(EarSide.RIGHT_EAR))
                     {
                         ConnectionViewModel.RightDevice = null;
                     }
-                    if (StateMachine.LostConnectionSide.ContainsSide(EarSide.Left))
+                    if (StateMachine.LostConnectionSide.ContainsSide(EarSide.LEFT_EAR))
                     {
                         ConnectionViewModel.LeftDevice = null;
                     }
@@ -576,9 +576,9 @@ namespace CyveZo.Fuse.DeviceManager.UI.ConnectionStateMachine.ConnectStates
                     }
                     else
                     {
-                        if (Session.IsOneSideConnectedOneSideSimulated(EarSide.Binaural))
+                        if (Session.IsOneSideConnectedOneSideSimulated(EarSide.BOTH_EARS))
                         {
-                            FrameworkController.SetActiveProductsStateForSessionMisMatch(EarSide.Binaural);
+                            FrameworkController.SetActiveProductsStateForSessionMisMatch(EarSide.BOTH_EARS);
                         }
                         nextState = ConnectionStates.CloseDialog;
                     }
@@ -605,9 +605,9 @@ namespace CyveZo.Fuse.DeviceManager.UI.ConnectionStateMachine.ConnectStates
             // comm-device refresh clears it instead. LostConnectionSide is reset on every event,
             // so each loss is handled once.
             StateMachine.ReconnectingSide = connectionStateEvent == ConnectionStateEvents.ComDeviceRefreshReconnectFailed
-                            ? EarSide.None
+                            ? EarSide.NO_EARS
                             : StateMachine.LostConnectionSide;
-            StateMachine.LostConnectionSide = EarSide.None;
+            StateMachine.LostConnectionSide = EarSide.NO_EARS;
             return nextState;
         }
         #endregion
@@ -636,7 +636,7 @@ namespace CyveZo.Fuse.DeviceManager.UI.ConnectionStateMachine.ConnectStates
             // Same side lookup as LostConnection, so the express fit variant runs under the same
             // condition.
             StateMachine.LostConnectionSide = Session.GetDisconnectedSide();
-            return StateMachine.LostConnectionSide != EarSide.None;
+            return StateMachine.LostConnectionSide != EarSide.NO_EARS;
         }
 
         public override ConnectionViewModelStates GetViewModelState()

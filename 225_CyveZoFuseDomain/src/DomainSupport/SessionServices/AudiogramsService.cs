@@ -27,7 +27,7 @@ namespace CyveZo.Fuse.Domain.DomainSupport.SessionServices
 
         /// <summary>
         /// Returns the side which this AudiogramsService instance is responsible for.
-        /// this will only ever be EarSide.Left or EarSide.Right
+        /// this will only ever be EarSide.LEFT_EAR or EarSide.RIGHT_EAR
         /// </summary>
         protected EarSide Side
         {
@@ -68,7 +68,7 @@ namespace CyveZo.Fuse.Domain.DomainSupport.SessionServices
             }
             // Rejects any side other than Left or Right, so an event for any other side never
             // passes the match in OnAudiogramChanged.
-            if (side != EarSide.Left && side != EarSide.Right)
+            if (side != EarSide.LEFT_EAR && side != EarSide.RIGHT_EAR)
             {
                 throw new ArgumentException(
                     "Ear side must be left or right for AudiogramsService");

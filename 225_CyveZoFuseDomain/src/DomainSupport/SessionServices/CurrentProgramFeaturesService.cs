@@ -143,7 +143,7 @@ namespace CyveZo.Fuse.Domain.DomainSupport.SessionServices
             }
             // Only the two physical sides are accepted; any other EarSide value would make the
             // ActiveProductLeft/ActiveProductRight filter in the change handler match nothing.
-            if (earSide != EarSide.Left && earSide != EarSide.Right)
+            if (earSide != EarSide.LEFT_EAR && earSide != EarSide.RIGHT_EAR)
             {
                 throw new ArgumentException("Ear side must be left or right.");
             }
@@ -333,8 +333,8 @@ namespace CyveZo.Fuse.Domain.DomainSupport.SessionServices
             // Only a replacement of the active product for this service's own side, or of the
             // program or environment under it, counts as a whole-set change; any other property
             // name is ignored.
-            if ((Side == EarSide.Left && sender is ISession && e.PropertyName == "ActiveProductLeft") ||
-               (Side == EarSide.Right && sender is ISession && e.PropertyName == "ActiveProductRight") ||
+            if ((Side == EarSide.LEFT_EAR && sender is ISession && e.PropertyName == "ActiveProductLeft") ||
+               (Side == EarSide.RIGHT_EAR && sender is ISession && e.PropertyName == "ActiveProductRight") ||
                (sender is ActiveProduct && e.PropertyName == "CurrentProgram") ||
                (sender is Program && e.PropertyName == "Environment"))
             {

@@ -82,7 +82,7 @@ namespace CyveZo.Fuse.Library.RealEarMeasurement.Common.Commands
     /// </summary>
     private void SetEarSide(EarSide value)
     {
-      if (value == EarSide.Left || value == EarSide.Right || value == EarSide.Both)
+      if (value == EarSide.LEFT_EAR || value == EarSide.RIGHT_EAR || value == EarSide.BOTH_EARS)
       {
         _Side = value;
         _MeasurementFactory.Side = value;

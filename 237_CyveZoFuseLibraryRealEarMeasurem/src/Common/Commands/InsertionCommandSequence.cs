@@ -17,7 +17,7 @@ namespace CyveZo.Fuse.Library.RealEarMeasurement.Common.Commands
     {
       // NoEar is rejected here. Any other value is accepted, and an unrecognised side falls back
       // to the binaural aided measurement.
-      if (side == EarSide.None)
+      if (side == EarSide.NO_EARS)
       {
         throw new ArgumentException(
           "Ear side must be left, right or both for performing aided measurement in Free Fit.",
@@ -35,13 +35,13 @@ namespace CyveZo.Fuse.Library.RealEarMeasurement.Common.Commands
 
       switch (_Side)
       {
-        case EarSide.Left:
+        case EarSide.LEFT_EAR:
           param = ImcCommandParameters.SetMeasurementToAidedLeft;
           break;
-        case EarSide.Right:
+        case EarSide.RIGHT_EAR:
           param = ImcCommandParameters.SetMeasurementToAidedRight;
           break;
-        case EarSide.Both: 
+        case EarSide.BOTH_EARS: 
           param = ImcCommandParameters.SetMeasurementToAidedBoth;
           break;
       }

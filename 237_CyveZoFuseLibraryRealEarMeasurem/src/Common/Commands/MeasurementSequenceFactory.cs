@@ -46,7 +46,7 @@ namespace CyveZo.Fuse.Library.RealEarMeasurement.Common.Commands
       }
     }
     
-    internal MeasurementSequenceFactory() : this(EarSide.Left)
+    internal MeasurementSequenceFactory() : this(EarSide.LEFT_EAR)
     {
     }
 
@@ -92,7 +92,7 @@ namespace CyveZo.Fuse.Library.RealEarMeasurement.Common.Commands
     /// </summary>
     private bool SetEarSide(EarSide target)
     {
-      if (target != EarSide.None)
+      if (target != EarSide.NO_EARS)
       {
         _Side = target;
         return true;

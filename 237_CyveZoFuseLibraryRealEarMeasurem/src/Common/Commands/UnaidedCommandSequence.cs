@@ -17,7 +17,7 @@ namespace CyveZo.Fuse.Library.RealEarMeasurement.Common.Commands
     [System.Diagnostics.CodeAnalysis.SuppressMessage("Microsoft.Usage", "CA2208:InstantiateArgumentExceptionsCorrectly")]
     internal UnaidedCommandSequence(EarSide side, int signalLevel)
     {
-      if (side == EarSide.None)
+      if (side == EarSide.NO_EARS)
       {
         throw new ArgumentException("Ear side cannot be no ears for an unaided measurement.", "side");
       }
@@ -35,13 +35,13 @@ namespace CyveZo.Fuse.Library.RealEarMeasurement.Common.Commands
 
       switch (_Side)
       {
-        case EarSide.Left:
+        case EarSide.LEFT_EAR:
           param = ImcCommandParameters.SetMeasurementToUnaidedLeft;
           break;
-        case EarSide.Right:
+        case EarSide.RIGHT_EAR:
           param = ImcCommandParameters.SetMeasurementToUnaidedRight;
           break;
-        case EarSide.Both:
+        case EarSide.BOTH_EARS:
           param = ImcCommandParameters.SetMeasurementToUnaidedBoth;
           break;
       }

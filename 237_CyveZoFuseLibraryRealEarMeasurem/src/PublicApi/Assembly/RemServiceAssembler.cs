@@ -27,7 +27,7 @@ namespace CyveZo.Fuse.Library.RealEarMeasurement.PublicApi.Assembly
 		/// <summary>
 		/// Defaults to Left; the Side setter ignores None, so Side is always Left, Right or Both.
 		/// </summary>
-		private EarSide _Side = EarSide.Left;
+		private EarSide _Side = EarSide.LEFT_EAR;
 		public EarSide Side
 		{
 			get { return _Side; }
@@ -76,13 +76,13 @@ namespace CyveZo.Fuse.Library.RealEarMeasurement.PublicApi.Assembly
 			string freeFitKey;
 			switch (Side)
 			{
-				case EarSide.Left:
+				case EarSide.LEFT_EAR:
 					freeFitKey = FREE_FIT_LEFT_TAG;
 					break;
-				case EarSide.Right:
+				case EarSide.RIGHT_EAR:
 					freeFitKey = FREE_FIT_RIGHT_TAG;
 					break;
-				case EarSide.Both:
+				case EarSide.BOTH_EARS:
 					freeFitKey = FREE_FIT_CAL_TAG;
 					break;
 				default:
@@ -116,7 +116,7 @@ namespace CyveZo.Fuse.Library.RealEarMeasurement.PublicApi.Assembly
 				// Only Left selects the left-ear file; Right and Both both use the right-ear file.
 				return new AuricalServiceImpl(
 					new AuricalDataRepository(
-						new AuricalFileDao(new FileInfo(Side == EarSide.Left ?
+						new AuricalFileDao(new FileInfo(Side == EarSide.LEFT_EAR ?
 							_Configuration.AuricalLeftEarFile :
 							_Configuration.AuricalRightEarFile))), driver);
 			}
@@ -132,7 +132,7 @@ namespace CyveZo.Fuse.Library.RealEarMeasurement.PublicApi.Assembly
 		/// <param name="target">The target.</param>
 		private void SetEarPath(EarSide target)
 		{
-			if (target != EarSide.None)
+			if (target != EarSide.NO_EARS)
 				_Side = target;
 		}
 

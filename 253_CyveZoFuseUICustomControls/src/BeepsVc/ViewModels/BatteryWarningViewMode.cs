@@ -132,9 +132,9 @@ namespace CyveZo.Fuse.UI.CustomControls.BeepsVc.ViewModels
         FeatureModel GetSideModel(FeatureModel model, CombinedModel header)
         {
             FeatureModel sideModel = null;
-            if (model.Side == EarSide.Right)
+            if (model.Side == EarSide.RIGHT_EAR)
                 sideModel = header.RightFeature;
-            else if (model.Side == EarSide.Left)
+            else if (model.Side == EarSide.LEFT_EAR)
                 sideModel = header.LeftFeature;
 
             return sideModel;
@@ -146,9 +146,9 @@ namespace CyveZo.Fuse.UI.CustomControls.BeepsVc.ViewModels
         FeatureModel GetSideChildModel(FeatureModel model, CombinedModel header)
         {
             FeatureModel sideModel = null;
-            if (model.Side == EarSide.Right)
+            if (model.Side == EarSide.RIGHT_EAR)
                 sideModel = header.Child.RightFeature;
-            else if (model.Side == EarSide.Left)
+            else if (model.Side == EarSide.LEFT_EAR)
                 sideModel = header.Child.LeftFeature;
 
             return sideModel;

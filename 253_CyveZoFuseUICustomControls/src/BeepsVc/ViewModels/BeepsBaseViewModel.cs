@@ -138,8 +138,8 @@ namespace CyveZo.Fuse.UI.CustomControls.BeepsVc.ViewModels
             var combinedFeatures = new ObservableCollection<CombinedModel>();
             var featureNames = new List<ObjectName>();
 
-            var leftModels = GetModels(EarSide.Left, filter);
-            var rightModels = GetModels(EarSide.Right, filter);
+            var leftModels = GetModels(EarSide.LEFT_EAR, filter);
+            var rightModels = GetModels(EarSide.RIGHT_EAR, filter);
 
             AddNames(featureNames,leftModels);
             AddNames(featureNames,rightModels);
@@ -161,15 +161,15 @@ namespace CyveZo.Fuse.UI.CustomControls.BeepsVc.ViewModels
             var combinedFeatures = new ObservableCollection<CombinedModel>();
             foreach (var name in featureNames)
             {
-                var right = GetFeatureModel(rightModels, name, melodyMode, EarSide.Right); ;
-                var left = GetFeatureModel(leftModels, name, melodyMode, EarSide.Left); ;
+                var right = GetFeatureModel(rightModels, name, melodyMode, EarSide.RIGHT_EAR); ;
+                var left = GetFeatureModel(leftModels, name, melodyMode, EarSide.LEFT_EAR); ;
                 var combinedFeature = new CombinedModel(left, right);
                 combinedFeatures.Add(combinedFeature);
             }
             return combinedFeatures;
         }
 
-        protected virtual FeatureModel GetFeatureModel(IEnumerable<FeatureModel> models, ObjectName featureName, MelodyUIPresenter melodyMode, EarSide side = EarSide.None)
+        protected virtual FeatureModel GetFeatureModel(IEnumerable<FeatureModel> models, ObjectName featureName, MelodyUIPresenter melodyMode, EarSide side = EarSide.NO_EARS)
         {
             var model = models.FirstOrDefault(m => m.Name == featureName);
 
@@ -347,13 +347,13 @@ namespace CyveZo.Fuse.UI.CustomControls.BeepsVc.ViewModels
             {
                 var targetSideModel = new FeatureModel(new EmptyFeature()); ;
                 var sourceSideModel = new FeatureModel(new EmptyFeature()); ;
-                if (side == EarSide.Right)
+                if (side == EarSide.RIGHT_EAR)
                 {
                     targetSideModel = cf.LeftFeature;
                     sourceSideModel = cf.RightFeature;
 
                 }
-                else if (side == EarSide.Left)
+                else if (side == EarSide.LEFT_EAR)
                 {
                     targetSideModel = cf.RightFeature;
                     sourceSideModel = cf.LeftFeature;
@@ -391,8 +391,8 @@ namespace CyveZo.Fuse.UI.CustomControls.BeepsVc.ViewModels
             {
                 return;
             }
-            var sourceSideModel = targetSide == EarSide.Right ? combinedFeature.LeftFeature : combinedFeature.RightFeature;
-            var targetSideModel = targetSide == EarSide.Right ? combinedFeature.RightFeature : combinedFeature.LeftFeature;
+            var sourceSideModel = targetSide == EarSide.RIGHT_EAR ? combinedFeature.LeftFeature : combinedFeature.RightFeature;
+            var targetSideModel = targetSide == EarSide.RIGHT_EAR ? combinedFeature.RightFeature : combinedFeature.LeftFeature;
             CopySideToSide(sourceSideModel, targetSideModel);
 
             if (combinedFeature.Child != null)

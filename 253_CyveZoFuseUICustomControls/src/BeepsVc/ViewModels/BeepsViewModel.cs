@@ -27,8 +27,8 @@ namespace CyveZo.Fuse.UI.CustomControls.BeepsVc.ViewModels
         /// </summary>
         private readonly Dictionary<EarSide, Dictionary<string, object>> _MultibuttonValues = new Dictionary<EarSide, Dictionary<string, object>>
         {
-            {EarSide.Left, new Dictionary<string, object>() },
-            {EarSide.Right, new Dictionary<string, object>() },
+            {EarSide.LEFT_EAR, new Dictionary<string, object>() },
+            {EarSide.RIGHT_EAR, new Dictionary<string, object>() },
         };
         private readonly IDeviceOptionsService _DeviceOptionsService;
         private readonly IFeatureRetrievalService _RetrievalService;
@@ -70,14 +70,14 @@ namespace CyveZo.Fuse.UI.CustomControls.BeepsVc.ViewModels
         public bool HasManualVolumeControl => HasManualVolumeControlOnLeft || HasManualVolumeControlOnRight;
         public bool HasPushButton => HasPushButtonOnLeft || HasPushButtonOnRight;
 
-        public bool IsRightWireless => _DeviceOptionsService.IsWireless(EarSide.Right);
-        public bool IsLeftWireless => _DeviceOptionsService.IsWireless(EarSide.Left);
+        public bool IsRightWireless => _DeviceOptionsService.IsWireless(EarSide.RIGHT_EAR);
+        public bool IsLeftWireless => _DeviceOptionsService.IsWireless(EarSide.LEFT_EAR);
 
-        public bool HasManualVolumeControlOnRight => HasOption(EarSide.Right, DeviceOptions.ManualVolumeControl);
-        public bool HasManualVolumeControlOnLeft => HasOption(EarSide.Left, DeviceOptions.ManualVolumeControl);
+        public bool HasManualVolumeControlOnRight => HasOption(EarSide.RIGHT_EAR, DeviceOptions.ManualVolumeControl);
+        public bool HasManualVolumeControlOnLeft => HasOption(EarSide.LEFT_EAR, DeviceOptions.ManualVolumeControl);
 
-        public bool HasPushButtonOnRight => HasOption(EarSide.Right, DeviceOptions.PushButton);
-        public bool HasPushButtonOnLeft => HasOption(EarSide.Left, DeviceOptions.PushButton);
+        public bool HasPushButtonOnRight => HasOption(EarSide.RIGHT_EAR, DeviceOptions.PushButton);
+        public bool HasPushButtonOnLeft => HasOption(EarSide.LEFT_EAR, DeviceOptions.PushButton);
 
         #endregion
 
@@ -108,11 +108,11 @@ namespace CyveZo.Fuse.UI.CustomControls.BeepsVc.ViewModels
 
             AddCommand("CopyRightToLeft", new DelegateCommand(p =>
                                                       {
-                                                          OnBeepsCopyToSide(EarSide.Left);
+                                                          OnBeepsCopyToSide(EarSide.LEFT_EAR);
                                                       }, p => CanRunCommand(p)));
             AddCommand("CopyLeftToRight", new DelegateCommand(p =>
                                                       {
-                                                          OnBeepsCopyToSide(EarSide.Right);
+                                                          OnBeepsCopyToSide(EarSide.RIGHT_EAR);
                                                       }, p => CanRunCommand(p)));
         }
 
@@ -191,8 +191,8 @@ namespace CyveZo.Fuse.UI.CustomControls.BeepsVc.ViewModels
         /// </summary>
         public void RevertToSnapshot()
         {
-            RevertMultibuttonFeatures(EarSide.Left);
-            RevertMultibuttonFeatures(EarSide.Right);
+            RevertMultibuttonFeatures(EarSide.LEFT_EAR);
+            RevertMultibuttonFeatures(EarSide.RIGHT_EAR);
 
             BeepFrequencyModel.Value = _BeepFrequencySnapshotValue;
             PerformSnapshotActionOnChildren(snapshottable => { snapshottable.RevertToSnapshot(); });
@@ -204,8 +204,8 @@ namespace CyveZo.Fuse.UI.CustomControls.BeepsVc.ViewModels
         /// </summary>
         public void TakeSnapshot()
         {
-            CacheMultibuttonFeatures(EarSide.Left);
-            CacheMultibuttonFeatures(EarSide.Right);
+            CacheMultibuttonFeatures(EarSide.LEFT_EAR);
+            CacheMultibuttonFeatures(EarSide.RIGHT_EAR);
 
             _BeepFrequencySnapshotValue = BeepFrequencyModel.Value as IFeatureValue;
 
@@ -229,7 +229,7 @@ namespace CyveZo.Fuse.UI.CustomControls.BeepsVc.ViewModels
             // ignored.
             if (IsSenderModelWithValuePropertyChanged(senderAsModel, e))
             {
-                SetTheme(senderAsModel.Value as IFeatureValue, EarSide.Left, EarSide.Right);
+                SetTheme(senderAsModel.Value as IFeatureValue, EarSide.LEFT_EAR, EarSide.RIGHT_EAR);
             }
         }
 
@@ -295,11 +295,11 @@ namespace CyveZo.Fuse.UI.CustomControls.BeepsVc.ViewModels
 
         private IFeature GetFeature(string featureId)
         {
-            IFeature feature = _RetrievalService.GetById(EarSide.Left, featureId);
+            IFeature feature = _RetrievalService.GetById(EarSide.LEFT_EAR, featureId);
 
             // Prefers the left ear and falls back to the right. If neither has the feature, an
             // EmptyFeature is returned instead of null.
-            return feature != null && !(feature is EmptyFeature) ? feature : _RetrievalService.GetById(EarSide.Right, featureId) ?? new EmptyFeature();
+            return feature != null && !(feature is EmptyFeature) ? feature : _RetrievalService.GetById(EarSide.RIGHT_EAR, featureId) ?? new EmptyFeature();
         }
         public void Dispose()
         {

@@ -56,8 +56,8 @@ namespace CyveZo.Fuse.UI.CustomControls.BeepsVc.ViewModels
 
             // Right is created before Left. Each call re-evaluates the warning icon, so after the
             // first call only one side exists as a child.
-            AssingChild(factory, melodyServices, EarSide.Right);
-            AssingChild(factory, melodyServices, EarSide.Left);
+            AssingChild(factory, melodyServices, EarSide.RIGHT_EAR);
+            AssingChild(factory, melodyServices, EarSide.LEFT_EAR);
         }
 
         public bool HasManualControl
@@ -72,7 +72,7 @@ namespace CyveZo.Fuse.UI.CustomControls.BeepsVc.ViewModels
         {
             get
             {
-                return CheckManualControlOptions(EarSide.Left);
+                return CheckManualControlOptions(EarSide.LEFT_EAR);
             }
         }
 
@@ -80,7 +80,7 @@ namespace CyveZo.Fuse.UI.CustomControls.BeepsVc.ViewModels
         {
             get
             {
-                return CheckManualControlOptions(EarSide.Right);
+                return CheckManualControlOptions(EarSide.RIGHT_EAR);
             }
         }
 
@@ -96,7 +96,7 @@ namespace CyveZo.Fuse.UI.CustomControls.BeepsVc.ViewModels
         {
             get
             {
-                return HasMultibuttonFeatures(EarSide.Left);
+                return HasMultibuttonFeatures(EarSide.LEFT_EAR);
             }
         }
 
@@ -104,7 +104,7 @@ namespace CyveZo.Fuse.UI.CustomControls.BeepsVc.ViewModels
         {
             get
             {
-                return HasMultibuttonFeatures(EarSide.Right);
+                return HasMultibuttonFeatures(EarSide.RIGHT_EAR);
             }
         }
 
@@ -112,7 +112,7 @@ namespace CyveZo.Fuse.UI.CustomControls.BeepsVc.ViewModels
         {
             get
             {
-                return HasLongPushDownButtonFeature(EarSide.Left);
+                return HasLongPushDownButtonFeature(EarSide.LEFT_EAR);
             }
         }
 
@@ -120,7 +120,7 @@ namespace CyveZo.Fuse.UI.CustomControls.BeepsVc.ViewModels
         {
             get
             {
-                return HasLongPushDownButtonFeature(EarSide.Right);
+                return HasLongPushDownButtonFeature(EarSide.RIGHT_EAR);
             }
         }
 
@@ -203,7 +203,7 @@ namespace CyveZo.Fuse.UI.CustomControls.BeepsVc.ViewModels
         private bool CheckManualControlOptions(EarSide side)
         {
             bool result = false;
-            bool flag = (side == EarSide.Right) ? IsRightMultibuttonAvailable : IsLeftMultibuttonAvailable;
+            bool flag = (side == EarSide.RIGHT_EAR) ? IsRightMultibuttonAvailable : IsLeftMultibuttonAvailable;
             if (!flag)
             {
                 result = (_DeviceOptionsService.IsWireless(side) || HasOption(side, DeviceOptions.BTE) || HasOption(side, DeviceOptions.Reciever));
@@ -308,7 +308,7 @@ namespace CyveZo.Fuse.UI.CustomControls.BeepsVc.ViewModels
                 if (e2EVolumeSyncViewModel.IsVolumeSyncOn)
                 {
                     // Right maps to Left; any other value, including None, maps to Right.
-                    EarSide sss = (sourceSide == EarSide.Right) ? EarSide.Left : EarSide.Right;
+                    EarSide sss = (sourceSide == EarSide.RIGHT_EAR) ? EarSide.LEFT_EAR : EarSide.RIGHT_EAR;
                     CopyAction(sss, delegate(MultiButtonViewModel src, MultiButtonViewModel target)
                     {
                         target.CopyVolumeRanges(src);
@@ -323,11 +323,11 @@ namespace CyveZo.Fuse.UI.CustomControls.BeepsVc.ViewModels
             // parsing fails, earSide stays None, the source becomes Right, and the lookup for
             // "None" runs next.
             string text = targetSide.ToString();
-            EarSide earSide = EarSide.None;
+            EarSide earSide = EarSide.NO_EARS;
             Enum.TryParse<EarSide>(text, out earSide);
             // The source is always the opposite ear of the target: a Right target copies from
             // Left, and anything else copies from Right.
-            string key = (earSide == EarSide.Right) ? EarSide.Left.ToString() : EarSide.Right.ToString();
+            string key = (earSide == EarSide.RIGHT_EAR) ? EarSide.Left.ToString() : EarSide.Right.ToString();
             MultiButtonViewModel src = ChildViewModels[key] as MultiButtonViewModel;
             MultiButtonViewModel target = ChildViewModels[earSide.ToString()] as MultiButtonViewModel;
             action.Invoke(src, target);
@@ -354,8 +354,8 @@ namespace CyveZo.Fuse.UI.CustomControls.BeepsVc.ViewModels
             ISession session = Factory.GetSession();
             if (!(session == null))
             {
-                bool isProgramChangeRightFunctionMissed = IsProgramChangeFunctionMissed(session, session.GetActiveProduct(EarSide.Right));
-                bool isProgramChangeLeftFunctionMissed = IsProgramChangeFunctionMissed(session, session.GetActiveProduct(EarSide.Left));
+                bool isProgramChangeRightFunctionMissed = IsProgramChangeFunctionMissed(session, session.GetActiveProduct(EarSide.RIGHT_EAR));
+                bool isProgramChangeLeftFunctionMissed = IsProgramChangeFunctionMissed(session, session.GetActiveProduct(EarSide.LEFT_EAR));
                 // In a binaural fitting without E2E, a missing program change on either ear shows
                 // the warning. Otherwise both ears must lack it.
                 bool flag = session.IsBinaural && !session.IsE2EEnabledFittingInProgress();

@@ -31,7 +31,7 @@ namespace CyveZo.Fuse.UI.CustomControls.BeepsVc.ViewModels
         public MultiButtonViewModel(IServiceFactory factory, Dictionary<EarSide, IMelodyPlayingService> melodyServices, EarSide side)
             : base(factory, melodyServices)
         {
-            if (side == EarSide.Neither || side == EarSide.Undefined)
+            if (side == EarSide.Neither || side == EarSide.NO_EARS)
             {
                 throw new ArgumentException("Invalid ear side");
             }
@@ -67,7 +67,7 @@ namespace CyveZo.Fuse.UI.CustomControls.BeepsVc.ViewModels
         /// </summary>
         private ObjectName GetLongButtonLabel()
         {
-            if (HasLongPushDownButtonFeature(EarSide.Right) || HasLongPushDownButtonFeature(EarSide.Left))
+            if (HasLongPushDownButtonFeature(EarSide.RIGHT_EAR) || HasLongPushDownButtonFeature(EarSide.LEFT_EAR))
             {
                 return StringService.GetString("8576"); //Long Up/Push or Down
             }
@@ -368,7 +368,7 @@ namespace CyveZo.Fuse.UI.CustomControls.BeepsVc.ViewModels
             }
             set
             {
-                EnableDisableFeatures(PediatricHIFeatures.PushButton, value);
+                EnableDisableFeatures(PediatricHIFeatures.ManualProgramSwitch, value);
                 RaisePropertyChanged(() => IsPushButtonEnabled);
                 RaiseButtonFunctionChanged();
             }
@@ -394,12 +394,12 @@ namespace CyveZo.Fuse.UI.CustomControls.BeepsVc.ViewModels
         
         public bool IsLeftLongPushDownButtonAvailable
         {
-            get { return HasLongPushDownButtonFeature(EarSide.Left); }
+            get { return HasLongPushDownButtonFeature(EarSide.LEFT_EAR); }
         }
 
         public bool IsRightLongPushDownButtonAvailable
         {
-            get { return HasLongPushDownButtonFeature(EarSide.Right); }
+            get { return HasLongPushDownButtonFeature(EarSide.RIGHT_EAR); }
         }
 
         public bool IsShortUpEnabled
@@ -498,7 +498,7 @@ namespace CyveZo.Fuse.UI.CustomControls.BeepsVc.ViewModels
         /// </summary>
         void OnVolumeRangeChanged(EarSide side)
         {
-            if (_DeviceOptionsService.IsWireless(EarSide.Right) && _DeviceOptionsService.IsWireless(EarSide.Left) && VolumeRangeChanged != null)
+            if (_DeviceOptionsService.IsWireless(EarSide.RIGHT_EAR) && _DeviceOptionsService.IsWireless(EarSide.LEFT_EAR) && VolumeRangeChanged != null)
             {
                 VolumeRangeChanged(side);
             }

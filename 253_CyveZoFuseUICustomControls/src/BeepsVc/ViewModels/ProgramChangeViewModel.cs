@@ -118,9 +118,9 @@ namespace CyveZo.Fuse.UI.CustomControls.BeepsVc.ViewModels
         /// features, or a side of None, fall through to the base. The side is not passed on to the
         /// base.
         /// </summary>
-        protected override FeatureModel GetFeatureModel(IEnumerable<FeatureModel> models, ObjectName featureName, MelodyUIPresenter melodyMode, EarSide side = EarSide.None)
+        protected override FeatureModel GetFeatureModel(IEnumerable<FeatureModel> models, ObjectName featureName, MelodyUIPresenter melodyMode, EarSide side = EarSide.NO_EARS)
         {
-            if((side == EarSide.Left || side == EarSide.Right)
+            if((side == EarSide.LEFT_EAR || side == EarSide.RIGHT_EAR)
                 && IsProgramChangeFeature(featureName)
                 && !IsAbleToChangeProgram(side))
             {

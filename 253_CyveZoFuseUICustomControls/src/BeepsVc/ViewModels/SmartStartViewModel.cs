@@ -25,17 +25,17 @@ namespace CyveZo.Fuse.UI.CustomControls.BeepsVc.ViewModels
             header.Child = GetCombinedFeatureFromService("MelodyPlayer.DelayedActivationLength", MelodyUIPresenter.DurationMenu);
             if (header.Child != null)
             {
-                RegisterToLengthChange(EarSide.Right);
-                RegisterToLengthChange(EarSide.Left);
+                RegisterToLengthChange(EarSide.RIGHT_EAR);
+                RegisterToLengthChange(EarSide.LEFT_EAR);
 
                 // The child length control follows the enabled state of the level control on the
                 // same ear.
-                SetChildFeatureEnabled(header, EarSide.Right);
-                SetChildFeatureEnabled(header, EarSide.Left);
+                SetChildFeatureEnabled(header, EarSide.RIGHT_EAR);
+                SetChildFeatureEnabled(header, EarSide.LEFT_EAR);
                 // Sets the demo command from the current length so the demo matches the chosen
                 // delay before any change is made.
-                SetCommandForDelayedActivationDemo(EarSide.Right);
-                SetCommandForDelayedActivationDemo(EarSide.Left);
+                SetCommandForDelayedActivationDemo(EarSide.RIGHT_EAR);
+                SetCommandForDelayedActivationDemo(EarSide.LEFT_EAR);
             }
             return header;
         }
@@ -130,11 +130,11 @@ namespace CyveZo.Fuse.UI.CustomControls.BeepsVc.ViewModels
                 if (childFeatureModel != null)
                 {
                     bool childStatus = false;
-                    if (side == EarSide.Left)
+                    if (side == EarSide.LEFT_EAR)
                     {
                         childStatus = model.LeftFeature != null && model.LeftFeature.IsEnabled;
                     }
-                    else if (side == EarSide.Right)
+                    else if (side == EarSide.RIGHT_EAR)
                     {
                         childStatus = model.RightFeature != null && model.RightFeature.IsEnabled;
                     }
@@ -149,8 +149,8 @@ namespace CyveZo.Fuse.UI.CustomControls.BeepsVc.ViewModels
         /// </summary>
         private void OnLengthPropertyChanged(object sender, PropertyChangedEventArgs e)
         {
-            SetCommandForDelayedActivationDemo(EarSide.Right);
-            SetCommandForDelayedActivationDemo(EarSide.Left);
+            SetCommandForDelayedActivationDemo(EarSide.RIGHT_EAR);
+            SetCommandForDelayedActivationDemo(EarSide.LEFT_EAR);
         }
 
         /// <summary>
@@ -191,8 +191,8 @@ namespace CyveZo.Fuse.UI.CustomControls.BeepsVc.ViewModels
         {
             // Handlers are removed before base cleanup so a length change cannot reach a disposed
             // view model.
-            UnregisterFromLengthChange(EarSide.Right);
-            UnregisterFromLengthChange(EarSide.Left);
+            UnregisterFromLengthChange(EarSide.RIGHT_EAR);
+            UnregisterFromLengthChange(EarSide.LEFT_EAR);
             base.ReleaseManagedResources();
         }
     }

@@ -67,8 +67,8 @@ namespace CyveZo.Fuse.UI.CustomControls.BeepsVc.ViewModels
             // No tone features means no masters, which leaves the collection empty.
             if (CombinedFeatures.Any())
             {
-                CreateMaster(EarSide.Left, result);
-                CreateMaster(EarSide.Right, result);
+                CreateMaster(EarSide.LEFT_EAR, result);
+                CreateMaster(EarSide.RIGHT_EAR, result);
             }
 
             return result;
@@ -231,13 +231,13 @@ namespace CyveZo.Fuse.UI.CustomControls.BeepsVc.ViewModels
             var source = new FeatureModel(new EmptyFeature());
             var target = new FeatureModel(new EmptyFeature());
 
-            if (side == EarSide.Right)
+            if (side == EarSide.RIGHT_EAR)
             {
                 // The other ear's master is copied onto the target ear's master.
                 source = Masters[_LeftSide];
                 target = Masters[_RightSide];
             }
-            else if (side == EarSide.Left)
+            else if (side == EarSide.LEFT_EAR)
             {
                 source = Masters[_RightSide];
                 target = Masters[_LeftSide];

@@ -127,7 +127,7 @@ namespace CyveZo.Fuse.UI.CustomControls.BeepsVc.Views
             MainPanel.DataContext = ViewModel;
             // Only a Tag whose text is exactly "Left" selects the left ear; a null or any other
             // Tag means right.
-            this._Side = this.Tag != null && this.Tag.ToString() == "Left" ? EarSide.Left : EarSide.Right;
+            this._Side = this.Tag != null && this.Tag.ToString() == "Left" ? EarSide.LEFT_EAR : EarSide.RIGHT_EAR;
 
             ViewModel.InitializeFeatures();
             // Starts on the rest picture. Hovering a press area swaps in that action's picture,

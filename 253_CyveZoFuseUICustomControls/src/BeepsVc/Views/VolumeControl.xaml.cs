@@ -97,7 +97,7 @@ namespace CyveZo.Fuse.UI.CustomControls.BeepsVc.Views
         {
             // Only the Tag text "Left" selects the left ear; anything else, including null, means
             // right.
-            this._Side = this.Tag != null && this.Tag.ToString() == "Left" ? EarSide.Left : EarSide.Right;
+            this._Side = this.Tag != null && this.Tag.ToString() == "Left" ? EarSide.LEFT_EAR : EarSide.RIGHT_EAR;
             MainPanel.DataContext = ViewModel;
             ViewModel.InitializeFeatures();
             ViewModel.ActionImage = this.RestStateImage;

@@ -43,11 +43,11 @@ namespace CyveZo.Fuse.UI.CustomControls.CounselingHLSim.Services
             List<UICurve> curves = new List<UICurve>();
             // Unknown or Both matches neither branch, so the chart gets an empty list and is
             // cleared of curves.
-            if (Side == EarSide.Left)
-                curves.AddRange(_UICurves[EarSide.Left]);
+            if (Side == EarSide.LEFT_EAR)
+                curves.AddRange(_UICurves[EarSide.LEFT_EAR]);
 
-            if (Side == EarSide.Right)
-                curves.AddRange(_UICurves[EarSide.Right]);
+            if (Side == EarSide.RIGHT_EAR)
+                curves.AddRange(_UICurves[EarSide.RIGHT_EAR]);
 
             _AudiogramChart.SetCurves(curves);
         }
@@ -74,8 +74,8 @@ namespace CyveZo.Fuse.UI.CustomControls.CounselingHLSim.Services
         {
             _AudiogramChart.ClearCurves();
             _UICurves.Clear();
-            _UICurves.Add(EarSide.Left, new List<UICurve>());
-            _UICurves.Add(EarSide.Right, new List<UICurve>());
+            _UICurves.Add(EarSide.LEFT_EAR, new List<UICurve>());
+            _UICurves.Add(EarSide.RIGHT_EAR, new List<UICurve>());
         }
 
         /// <summary>
@@ -90,8 +90,8 @@ namespace CyveZo.Fuse.UI.CustomControls.CounselingHLSim.Services
             // Stored before the curves are built because DisplayHearingAreaHighlight reads
             // _CounselingAudiogram.
             _CounselingAudiogram = counselingAudiogram;
-            _UICurves[EarSide.Left].Add(CreateUICurve(counselingAudiogram, EarSide.Left));
-            _UICurves[EarSide.Right].Add(CreateUICurve(counselingAudiogram, EarSide.Right));
+            _UICurves[EarSide.LEFT_EAR].Add(CreateUICurve(counselingAudiogram, EarSide.LEFT_EAR));
+            _UICurves[EarSide.RIGHT_EAR].Add(CreateUICurve(counselingAudiogram, EarSide.RIGHT_EAR));
 
         }
 
@@ -112,7 +112,7 @@ namespace CyveZo.Fuse.UI.CustomControls.CounselingHLSim.Services
 
         private void DisplayHearingAreaHighlight()
         {
-            if (Side == EarSide.Unknown || Side == EarSide.Both)
+            if (Side == EarSide.NO_EARS || Side == EarSide.BOTH_EARS)
                 return;
 
             // A clone is retyped as HearingArea so the audiogram curve itself keeps its type.

@@ -20,17 +20,17 @@ namespace CyveZo.Fuse.UI.CustomControls.CounselingHLSim.Services
         private EarSide _Side;
         private Dictionary<EarSide, DrawingCanvas> _DrawingCanvases = new Dictionary<EarSide, DrawingCanvas>();
 
-        public DrawingCanvasService(DrawingCanvas leftCanvas, DrawingCanvas rightCanvas, EarSide side = EarSide.Right)
+        public DrawingCanvasService(DrawingCanvas leftCanvas, DrawingCanvas rightCanvas, EarSide side = EarSide.RIGHT_EAR)
         {
             if (rightCanvas == null || leftCanvas == null)
                 throw new System.ArgumentNullException("Canvas cannot be null");
 
-            _DrawingCanvases.Add(EarSide.Right, rightCanvas);
-            _DrawingCanvases.Add(EarSide.Left, leftCanvas);
+            _DrawingCanvases.Add(EarSide.RIGHT_EAR, rightCanvas);
+            _DrawingCanvases.Add(EarSide.LEFT_EAR, leftCanvas);
             // Goes through ChangeSide so only the starting side's canvas is visible.
             Side = side;
-            SetCanvasCursor(EarSide.Left);
-            SetCanvasCursor(EarSide.Right);
+            SetCanvasCursor(EarSide.LEFT_EAR);
+            SetCanvasCursor(EarSide.RIGHT_EAR);
         }
 
         /// <summary>
@@ -52,8 +52,8 @@ namespace CyveZo.Fuse.UI.CustomControls.CounselingHLSim.Services
         /// </summary>
         public void ChangeToolType()
         {
-            ChangeToolType(EarSide.Right);
-            ChangeToolType(EarSide.Left);
+            ChangeToolType(EarSide.RIGHT_EAR);
+            ChangeToolType(EarSide.LEFT_EAR);
         }
 
         private void ChangeToolType(EarSide side)
@@ -73,13 +73,13 @@ namespace CyveZo.Fuse.UI.CustomControls.CounselingHLSim.Services
         private void ChangeSide(EarSide side)
         {
             // Both and Unknown are ignored, keeping the previous side and visibility.
-            if (side == EarSide.Both || side == EarSide.Unknown)
+            if (side == EarSide.BOTH_EARS || side == EarSide.NO_EARS)
                 return;
 
             _Side = side;
             _DrawingCanvases[Side].Visibility = Visibility.Visible;
             // Hidden rather than Collapsed, so the inactive canvas keeps its layout size.
-            _DrawingCanvases[(_Side == EarSide.Left ? EarSide.Right : EarSide.Left)].Visibility = Visibility.Hidden;
+            _DrawingCanvases[(_Side == EarSide.LEFT_EAR ? EarSide.RIGHT_EAR : EarSide.LEFT_EAR)].Visibility = Visibility.Hidden;
         }
 
         /// <summary>

@@ -175,7 +175,7 @@ namespace CyveZo.Fuse.UI.CustomControls.CounselingHLSim.Services
         {
             // Only Left or Right are allowed; other values throw rather than leaving the player
             // without curves.
-            if (side == EarSide.Unknown || side == EarSide.Both)
+            if (side == EarSide.NO_EARS || side == EarSide.BOTH_EARS)
                 throw new System.ArgumentException("Ear side is wrong");
 
             // Same side returns early, so the chart curves are set only on a real change.
@@ -257,12 +257,12 @@ namespace CyveZo.Fuse.UI.CustomControls.CounselingHLSim.Services
 
         private void SetPlayerTHRAndLDL()
         {
-            if (_Side == EarSide.Right)
+            if (_Side == EarSide.RIGHT_EAR)
             {
                 _HLSimPlayer.RightTHR = _THRCurve;
                 _HLSimPlayer.RightLDL = _LDLCurve;
             }
-            else if (_Side == EarSide.Left)
+            else if (_Side == EarSide.LEFT_EAR)
             {
                 _HLSimPlayer.LeftTHR = _THRCurve;
                 _HLSimPlayer.LeftLDL = _LDLCurve;

@@ -26,7 +26,7 @@ namespace CyveZo.Fuse.UI.CustomControls.CounselingHLSim.ValueConverters
             // The value must be a bool: true gives the right-ear colour, false the left; null or
             // any other type throws.
             bool isChecked = (bool)value;
-            EarSide currentSide = isChecked ? EarSide.Right : EarSide.Left;
+            EarSide currentSide = isChecked ? EarSide.RIGHT_EAR : EarSide.LEFT_EAR;
             return Common.ChartSymbols.GetDefaultTextColor(currentSide);
         }
 

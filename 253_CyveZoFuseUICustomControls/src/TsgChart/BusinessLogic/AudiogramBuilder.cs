@@ -36,7 +36,7 @@ namespace CyveZo.Fuse.UI.CustomControls.TsgChart.BusinessLogic
                 throw new ArgumentNullException("Constructor arguments to AudiogramBuilder classes cannot be null.");
             }
 
-            if (earSide != EarSide.Right && earSide != EarSide.Left)
+            if (earSide != EarSide.RIGHT_EAR && earSide != EarSide.LEFT_EAR)
             {
                 throw new ArgumentException("Ear side argument to audiogram builder must be left or right.");
             }
@@ -122,10 +122,10 @@ namespace CyveZo.Fuse.UI.CustomControls.TsgChart.BusinessLogic
         {
             switch (Ear)
             {
-                case EarSide.Left:
+                case EarSide.LEFT_EAR:
                     return Brushes.Blue;
 
-                case EarSide.Right:
+                case EarSide.RIGHT_EAR:
                     return Brushes.Red;
             }
 

@@ -34,8 +34,8 @@ namespace CyveZo.Fuse.UI.CustomControls.TsgChart.ViewModels
             base(manager)
         {
             _Validator.VerifyParamsNonNull(leftSide, rightSide);
-            _Sides[EarSide.Left] = leftSide;
-            _Sides[EarSide.Right] = rightSide;
+            _Sides[EarSide.LEFT_EAR] = leftSide;
+            _Sides[EarSide.RIGHT_EAR] = rightSide;
         }
 
         #endregion
@@ -54,12 +54,12 @@ namespace CyveZo.Fuse.UI.CustomControls.TsgChart.ViewModels
 
         public TsgChartSide Left
         {
-            get { return _Sides == null ? null : _Sides[EarSide.Left]; }
+            get { return _Sides == null ? null : _Sides[EarSide.LEFT_EAR]; }
         }
 
         public TsgChartSide Right
         {
-            get { return _Sides == null ? null : _Sides[EarSide.Right]; }
+            get { return _Sides == null ? null : _Sides[EarSide.RIGHT_EAR]; }
         }
 
         public CurveViews CurveView
@@ -91,8 +91,8 @@ namespace CyveZo.Fuse.UI.CustomControls.TsgChart.ViewModels
             if (newView != _CurveView && _Sides != null)
             {
                 _CurveView = newView;
-                UpdateSideView(EarSide.Left);
-                UpdateSideView(EarSide.Right);
+                UpdateSideView(EarSide.LEFT_EAR);
+                UpdateSideView(EarSide.RIGHT_EAR);
 
                 RaisePropertyChanged(() => CurveView);
             }

@@ -91,9 +91,9 @@ namespace CyveZo.Fuse2.ExpressFit.ExpressFitStateMachine.States
         private Task ClearSessionForInvalidAudiogramSide()
         {
             Task resultTask = Task.CompletedTask;
-            // EarSide.Unknown means no side is missing points, and nothing is removed.
+            // EarSide.None means no side is missing points, and nothing is removed.
             EarSide invalidSide = _ConnectionValidator.GetMissingAudiogramMinimumPointsSide(Minimum_Audiogram_Points);
-            if (invalidSide != EarSide.Unknown)
+            if (invalidSide != EarSide.None)
                 resultTask = _SessionHandler.RemoveFittingForSideAsync(invalidSide, true, true, true);
             return resultTask;
         }

@@ -93,7 +93,7 @@ namespace CyveZo.Fuse2.GainAdjustment.ViewModels.Support
             get; set;
         } = new List<InputLevel>
         {
-            InputLevel.L, InputLevel.M, InputLevel.H,
+            InputLevel.Soft, InputLevel.Medium, InputLevel.Loud,
         };
 
         public int HandleSize

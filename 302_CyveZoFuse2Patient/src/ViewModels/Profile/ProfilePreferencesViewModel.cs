@@ -406,7 +406,7 @@ public class ProfilePreferencesViewModel : BaseViewModel
 
             // With Satisfy on, the level change is always rolled back after the message, and the
             // fitting-rule dialog is skipped.
-            if (_SatisfyHandler.IsSatisfyEnabled(EarSide.Binaural))
+            if (_SatisfyHandler.IsSatisfyEnabled(EarSide.Both))
             {
                 //if Satisfy is enabled, Satisfy will be turned off
                 var messageViewParams = new MessageViewParameter
@@ -533,7 +533,7 @@ public class ProfilePreferencesViewModel : BaseViewModel
             || (leftSideState == ActiveProductState.Simulated && rightSideState == ActiveProductState.None)
             || (rightSideState == ActiveProductState.Simulated && leftSideState == ActiveProductState.None))
         {
-            var isFirstFit = _SessionHandler.IsFirstFit(EarSide.Binaural);
+            var isFirstFit = _SessionHandler.IsFirstFit(EarSide.Both);
             return isFirstFit || await _HostHandler.CanLoadFromHost() == HostLoadData.NoDataToLoad;
         }
 
@@ -555,7 +555,7 @@ public class ProfilePreferencesViewModel : BaseViewModel
         // Otherwise editable only when an ear is Virgin and the session is a first fit; every
         // other state combination returns false.
         return (leftSideState == ActiveProductState.Virgin || rightSideState == ActiveProductState.Virgin) &&
-               _SessionHandler.IsFirstFit(EarSide.Binaural);
+               _SessionHandler.IsFirstFit(EarSide.Both);
     }
 
     private async Task UpdateFrequentEnvironmentsDisabledState()
@@ -584,7 +584,7 @@ public class ProfilePreferencesViewModel : BaseViewModel
     /// The binaural call checks the left ear and then the right; the right ear is read only when
     /// the left reports no TSG program.
     /// </summary>
-    private async Task<bool> IsTsgEnabled(EarSide side = EarSide.Binaural)
+    private async Task<bool> IsTsgEnabled(EarSide side = EarSide.Both)
     {
         var tsgEnabled = false;
 

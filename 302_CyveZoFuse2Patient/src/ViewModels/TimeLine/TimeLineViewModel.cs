@@ -156,7 +156,7 @@ namespace CyveZo.Fuse2.Patient.ViewModels.TimeLine
 
                 LiveAssistCommand = new DelegateCommand(OnLiveAssistCommandExecuted);
                 LiveAssistToggleSwitch = new ObjectToggleSwitchItemViewModel(_ControlsExtendedFactory);
-                LiveAssistToggleSwitch.ToggleSwitch.IsChecked = _SessionHandler?.TeleaudiologyStatus == TeleaudiologyStatus.InSession;
+                LiveAssistToggleSwitch.ToggleSwitch.IsChecked = _SessionHandler?.TeleaudiologyStatus == TeleaudiologyStatus.Connected;
                 LiveAssistToggleSwitch.Title = GetString(RunTimeStringIDs.LiveAssist);
                 LiveAssistToggleSwitch.ToggleSwitch.ToolTip = GetString(RunTimeStringIDs.LiveAssistInfo);
                 LiveAssistToggleSwitch.ToggleSwitch.Command = LiveAssistCommand;
@@ -744,7 +744,7 @@ namespace CyveZo.Fuse2.Patient.ViewModels.TimeLine
 
                     // The patient's cloud id and consent status are copied into the session only
                     // when the cloud reports the patient as present there.
-                    if (consentResultModel.CloudStatus == ConsentCloudStatus.InCloud)
+                    if (consentResultModel.CloudStatus == ConsentCloudStatus.Submitted)
                     {
                         _SessionHandler.Patient.PatientCloudId = consentResultModel.PatientModel?.PatientID;
                         _SessionHandler.Patient.ConsentStatus = consentResultModel.Status;
@@ -1478,7 +1478,7 @@ namespace CyveZo.Fuse2.Patient.ViewModels.TimeLine
 
         private async Task<bool> LoadFittingDataProgress(FineTuningViewModel remoteFineTuning, RemoteServiceRequestViewModel rsr)
         {
-            var messageResult = CommunicationStatusMessage.Uninitialized;
+            var messageResult = CommunicationStatusMessage.None;
             uint? lastFittedId = null;
 
             if (remoteFineTuning != null)
@@ -1517,7 +1517,7 @@ namespace CyveZo.Fuse2.Patient.ViewModels.TimeLine
 
             // The request is launched, the firmware version brought up to date and the fitting
             // page opened only when the load succeeded.
-            if (messageResult == CommunicationStatusMessage.Ok)
+            if (messageResult == CommunicationStatusMessage.Success)
             {
                 _SessionHandler.LaunchRemoteServiceRequest(rsrn);
                 await _SessionHandler.UpdateSessionToCurrentMajorFWVersion().ConfigureAwait(true);
@@ -1526,7 +1526,7 @@ namespace CyveZo.Fuse2.Patient.ViewModels.TimeLine
             // Any status other than Uninitialized counts as success for the caller, including
             // failure statuses. Only a load that never reported a result triggers the launch-error
             // dialog.
-            return messageResult != CommunicationStatusMessage.Uninitialized;
+            return messageResult != CommunicationStatusMessage.None;
         }
 
         private void NavigateToFitting()
@@ -1620,8 +1620,8 @@ namespace CyveZo.Fuse2.Patient.ViewModels.TimeLine
             // screen needs both services down; one healthy service is enough to carry on.
             if (isEnabled && cloudRFTStatus.HasValue && cloudRFUStatus.HasValue)
             {
-                var rftDown = cloudRFTStatus.Value == CloudStatus.EndpointDown;
-                var rfuDown = cloudRFUStatus.Value == CloudStatus.EndpointDown;
+                var rftDown = cloudRFTStatus.Value == CloudStatus.Down;
+                var rfuDown = cloudRFUStatus.Value == CloudStatus.Down;
                 if (rftDown && rfuDown)
                 {
                     _IsCloudDisabled = true;
@@ -1630,7 +1630,7 @@ namespace CyveZo.Fuse2.Patient.ViewModels.TimeLine
                 }
                 else
                 {
-                    var signInRequired = cloudRFTStatus.Value == CloudStatus.SignInRequired || cloudRFUStatus.Value == CloudStatus.SignInRequired;
+                    var signInRequired = cloudRFTStatus.Value == CloudStatus.AuthenticationRequired || cloudRFUStatus.Value == CloudStatus.AuthenticationRequired;
                     if (signInRequired)
                     {
                         if (_IsUserSignedIn)
@@ -1643,7 +1643,7 @@ namespace CyveZo.Fuse2.Patient.ViewModels.TimeLine
                     }
                     else
                     {
-                        var noInternet = cloudRFTStatus.Value == CloudStatus.NotReachable || cloudRFUStatus.Value == CloudStatus.NotReachable;
+                        var noInternet = cloudRFTStatus.Value == CloudStatus.Unknown || cloudRFUStatus.Value == CloudStatus.Unknown;
                         if (noInternet)
                         {
                             await DisplayResponseState(CloudResponseStatus.NoInternetConnection).ConfigureAwait(true);
@@ -1665,30 +1665,30 @@ namespace CyveZo.Fuse2.Patient.ViewModels.TimeLine
         /// </summary>
         public async Task UpdateLiveAssist()
         {
-            IsLiveAssistSupported = (_SessionHandler.TeleaudiologyStatus != TeleaudiologyStatus.Disabled) && (_SessionHandler.TeleaudiologyStatus != TeleaudiologyStatus.Standby);
+            IsLiveAssistSupported = (_SessionHandler.TeleaudiologyStatus != TeleaudiologyStatus.Disabled) && (_SessionHandler.TeleaudiologyStatus != TeleaudiologyStatus.Off);
 
             if (IsLiveAssistSupported)
             {
                 LiveAssistToggleSwitch.ToggleSwitch.IsEnabled = _SessionHandler.IsUserSignedIn;
-                LiveAssistToggleSwitch.ToggleSwitch.IsChecked = LiveAssistToggleSwitch.ToggleSwitch.IsEnabled && _SessionHandler.TeleaudiologyStatus == TeleaudiologyStatus.InSession;
+                LiveAssistToggleSwitch.ToggleSwitch.IsChecked = LiveAssistToggleSwitch.ToggleSwitch.IsEnabled && _SessionHandler.TeleaudiologyStatus == TeleaudiologyStatus.Connected;
 
                 string tooltipID = null;
                 switch (_SessionHandler.TeleaudiologyStatus)
                 {
-                    case TeleaudiologyStatus.AccessExpired:
+                    case TeleaudiologyStatus.Expired:
                         tooltipID = RunTimeStringIDs.LiveAssistAccessExpired;
                         LiveAssistToggleSwitch.ToggleSwitch.IsEnabled = false;
                         break;
-                    case TeleaudiologyStatus.AccessRevoked:
+                    case TeleaudiologyStatus.Revoked:
                         tooltipID = RunTimeStringIDs.LiveAssistAccessRevoked;
                         LiveAssistToggleSwitch.ToggleSwitch.IsEnabled = false;
                         break;
-                    case TeleaudiologyStatus.AccessUndefined:
+                    case TeleaudiologyStatus.Undefined:
                         tooltipID = RunTimeStringIDs.LiveAssistAccessUndefined;
                         LiveAssistToggleSwitch.ToggleSwitch.IsEnabled = false;
                         break;
-                    case TeleaudiologyStatus.Enabled:
-                    case TeleaudiologyStatus.InSession:
+                    case TeleaudiologyStatus.On:
+                    case TeleaudiologyStatus.Connected:
                         tooltipID = RunTimeStringIDs.LiveAssistInfo;
                         break;
                 }
@@ -1764,11 +1764,11 @@ namespace CyveZo.Fuse2.Patient.ViewModels.TimeLine
                 isEnabled = isEnabled && IsRemoteFineTuningSupported() && CanModify && IsSessionInProgrammingMode();
                 if (isEnabled)
                 {
-                    isEnabled = cloudStatus == CloudStatus.Ok;
+                    isEnabled = cloudStatus == CloudStatus.Up;
                 }
 
                 var consentModel = await GetConsentResultModel();
-                RunOnGuiThread(UpdateRemoteFineTuningToggleSwitchItem, isEnabled, cloudStatus == CloudStatus.EndpointDown, consentModel);
+                RunOnGuiThread(UpdateRemoteFineTuningToggleSwitchItem, isEnabled, cloudStatus == CloudStatus.Down, consentModel);
             }
             return cloudStatus;
         }
@@ -1793,7 +1793,7 @@ namespace CyveZo.Fuse2.Patient.ViewModels.TimeLine
 
         private bool IsSessionInProgrammingMode()
         {
-            return _SessionHandler != null && _SessionHandler.Mode == FittingMode.Programming;
+            return _SessionHandler != null && _SessionHandler.Mode == FittingMode.ProgrammingMode;
         }
 
         private void OnTurnOnCommandExecuted()
@@ -1849,7 +1849,7 @@ namespace CyveZo.Fuse2.Patient.ViewModels.TimeLine
             {
                 // The toggle has already flipped here too. Switching it off returns the status to
                 // Enabled rather than Disabled.
-                _SessionHandler.TeleaudiologyStatus = LiveAssistToggleSwitch.ToggleSwitch.IsChecked ? TeleaudiologyStatus.InSession : TeleaudiologyStatus.Enabled;
+                _SessionHandler.TeleaudiologyStatus = LiveAssistToggleSwitch.ToggleSwitch.IsChecked ? TeleaudiologyStatus.Connected : TeleaudiologyStatus.On;
                 RefreshPatientConsentAsync(cloudRefresh: false).Await(true);
             }
         }

@@ -472,7 +472,7 @@ namespace CyveZo.Fuse2.Sandbox.ViewModels.Components
 
             // Unlike the other rows, the receiver is configured through a single ReceiverData
             // object rather than through individual text properties.
-            detectableReceiverViewModel.SetReceiverData(new ReceiverData{ReceiverType = XPlatform.HardwareExtensions.ReceiverType.RIE, Side = TransducerSide.Right, PowerLevel = PowerLevel.Max, TubeLength = 1});
+            detectableReceiverViewModel.SetReceiverData(new ReceiverData{ReceiverType = XPlatform.HardwareExtensions.ReceiverType.RIE, Side = TransducerSide.Right, PowerLevel = PowerLevel.Full, TubeLength = 1});
 
             // Two-element row with a single sample.
             var tuple = new Tuple<string, IDetectableReceiverViewModel>("detectableReceiverViewModel", detectableReceiverViewModel);

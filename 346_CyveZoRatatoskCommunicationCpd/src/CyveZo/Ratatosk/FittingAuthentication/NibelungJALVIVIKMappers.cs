@@ -16,7 +16,7 @@ namespace CyveZo.Ratatosk.FittingAuthentication
         private static readonly Dictionary<AuthGnErrorCodes, GNAuthErrorCodes> ErrorCodeMap =
             new Dictionary<AuthGnErrorCodes, GNAuthErrorCodes>
             {
-                {AuthGnErrorCodes.NoError,GNAuthErrorCodes.NoError},
+                {AuthGnErrorCodes.Ok,GNAuthErrorCodes.NoError},
                 {AuthGnErrorCodes.NoLocalRole,GNAuthErrorCodes.NoLocalRole},
                 {AuthGnErrorCodes.GenericFailure,GNAuthErrorCodes.GenericFailure},
                 {AuthGnErrorCodes.HiidMismatch,GNAuthErrorCodes.HiidMismatch},

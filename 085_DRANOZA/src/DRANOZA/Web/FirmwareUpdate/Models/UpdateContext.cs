@@ -49,7 +49,7 @@ public class UpdateContext : IDisposable
             case EarSide.Right:
                 RightDeviceEntity = deviceEntity as DeviceEntity;
                 break;
-            case EarSide.Binaural:
+            case EarSide.Both:
                 LeftDeviceEntity = (deviceEntity as DeviceEntityPair).Left;
                 RightDeviceEntity = (deviceEntity as DeviceEntityPair).Right;
                 break;

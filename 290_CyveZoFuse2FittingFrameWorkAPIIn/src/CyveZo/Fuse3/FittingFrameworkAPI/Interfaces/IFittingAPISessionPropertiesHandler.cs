@@ -162,7 +162,7 @@ public interface IFittingAPISessionPropertiesHandler
     List<HearingInstrumentDataModel> GetLastFittedHearingInstrumentDataModels(bool checkLastFittedId = true);
     HearingInstrumentDataModel GetHearingInstrumentDataModel(EarSide side);
     DetectableReceiverData GetReceiverData(EarSide side);
-    Task ApplyPrescribedFirstFitOnInitialFit(EarSide side = EarSide.Binaural, int programIndex = -1);
+    Task ApplyPrescribedFirstFitOnInitialFit(EarSide side = EarSide.Both, int programIndex = -1);
     Task ApplyPFFExperienceLevelOnAdvancedFeatures(ExperienceLevels experienceLevel, EarSide side = EarSide.Both, int programIndex = -1);
     Task ApplyPFFAudiogramOnAdvancedFeatures(EarSide side = EarSide.Both, int programIndex = -1);
     Version LeftCloudHIFirmwareVersion { get; }

@@ -65,7 +65,7 @@ namespace CyveZo.Fuse2.StatemachinePresentation.Models
             string powerLevel = null;
             // An SR receiver at power level M is reported as "MP" rather than following the
             // general rule below.
-            if (receiverData.ReceiverType == ReceiverType.RIE && receiverData.PowerLevel == CyveZo.XPlatform.HardwareExtensions.PowerLevel.Medium)
+            if (receiverData.ReceiverType == ReceiverType.RIE && receiverData.PowerLevel == CyveZo.XPlatform.HardwareExtensions.PowerLevel.Normal)
             {
                 powerLevel = RECEIVER_MP;
             }
