@@ -636,9 +636,9 @@ namespace CyveZo.Fuse2.DeviceAccessLayer
                         // None slots are always copied through as empty placeholders, so the
                         // output has one entry for each non-None slot that found a match plus one
                         // for each None slot.
-                        if (deviceList.ElementAt(i).AccessoryType == RatatoskAccessoryType.None)
+                        if (deviceList.ElementAt(i).AccessoryType == RatatoskAccessoryType.Unknown)
                         {
-                            accessory = new RatatoskAccessory(RatatoskAccessoryType.None);
+                            accessory = new RatatoskAccessory(RatatoskAccessoryType.Unknown);
                             shift++;
                             accessories.Add(accessory);
                         }
@@ -1133,11 +1133,11 @@ namespace CyveZo.Fuse2.DeviceAccessLayer
                             {
                                 switch (pr.Generation)
                                 {
-                                    case RatatoskProximityGeneration.Generation1:
-                                        temp.ProximityGenerationProp = FuseProximityGeneration.Generation1;
+                                    case RatatoskProximityGeneration.Proximity2:
+                                        temp.ProximityGenerationProp = FuseProximityGeneration.Proximity2;
                                         break;
-                                    case RatatoskProximityGeneration.Generation2:
-                                        temp.ProximityGenerationProp = FuseProximityGeneration.Generation2;
+                                    case RatatoskProximityGeneration.Proximity3:
+                                        temp.ProximityGenerationProp = FuseProximityGeneration.Proximity3;
                                         break;
                                 }
 
@@ -1228,7 +1228,7 @@ namespace CyveZo.Fuse2.DeviceAccessLayer
         /// </summary>
         private void HearingInstrument_AccessoryDiscoveredHandler(object sender, AccessoryDiscoveredEventArgs e)
         {
-            if (e.Accessory.AccessoryType != RatatoskAccessoryType.None)
+            if (e.Accessory.AccessoryType != RatatoskAccessoryType.Unknown)
             {
                 var accessory = ConvertToJALLERIXAccessoryType(e.Accessory);
                 if (accessory.Type == FuseAccessoryType.BleTvStreamer1 || accessory.Type == FuseAccessoryType.BleSpouseMicrophone1)

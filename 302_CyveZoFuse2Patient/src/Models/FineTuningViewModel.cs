@@ -137,11 +137,11 @@ public class FineTuningViewModel : BindableBase, IExpanderViewOptimizationViewMo
 			}
 		}
 	}
-    public bool IsClosedSession => RFTStatus == RFTStatus.Closed;
+    public bool IsClosedSession => RFTStatus == RFTStatus.DeletedByDispenser;
     /// <summary>
     /// Only the three open states count; Closed and any other status are neither open nor closed.
     /// </summary>
-    public bool IsOpenSession => !IsClosedSession && (RFTStatus == RFTStatus.OpenUnRead || RFTStatus == RFTStatus.OpenRead || RFTStatus == RFTStatus.OpenArchived);
+    public bool IsOpenSession => !IsClosedSession && (RFTStatus == RFTStatus.SavedInCloud || RFTStatus == RFTStatus.DownloadedByApp || RFTStatus == RFTStatus.OpenArchived);
 
     public ROSDataItemViewModel? Parent { get; set; }
     public bool IsVisible
@@ -161,9 +161,9 @@ public class FineTuningViewModel : BindableBase, IExpanderViewOptimizationViewMo
     public string ChangedBy { get; private set; }
     public ObjectName? Title { get; protected set; }
     public ROSStatus Status => RFTStatus.ToROSStatus();
-    public bool IsReadyToSend => RFTStatus == RFTStatus.OpenUnRead;
+    public bool IsReadyToSend => RFTStatus == RFTStatus.SavedInCloud;
 
-    public ROSStatus InitialStatus => RFTStatus.OpenUnRead.ToROSStatus();
+    public ROSStatus InitialStatus => RFTStatus.SavedInCloud.ToROSStatus();
     public DateTimeOffset LastModifiedData { get; private set; }
 
     public bool IsUnread

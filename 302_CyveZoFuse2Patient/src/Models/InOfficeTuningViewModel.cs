@@ -13,7 +13,7 @@ public class InOfficeTuningViewModel : FineTuningViewModel
     public InOfficeTuningViewModel(IStringServiceManager stringManager, RemoteFineTuningDataModel rft) : base(rft)
     {
         // With no string manager the title stays null.
-        Title = stringManager?.GetString(rft.RFTSubType == RFTSubType.LiveAssist ? RunTimeStringIDs.LiveAssistSession : RunTimeStringIDs.InOfficeSession);
+        Title = stringManager?.GetString(rft.RFTSubType == RFTSubType.LiveFitting ? RunTimeStringIDs.LiveAssistSession : RunTimeStringIDs.InOfficeSession);
     }
     #endregion
 

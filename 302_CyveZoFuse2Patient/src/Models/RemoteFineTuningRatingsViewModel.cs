@@ -64,7 +64,7 @@ namespace CyveZo.Fuse2.Patient.Models
             }
         }
 
-        public bool IsClosedSession { get { return RatingsStatus == RFTRatingsStatus.Expired || RatingsStatus == RFTRatingsStatus.Accepted; } }
+        public bool IsClosedSession { get { return RatingsStatus == RFTRatingsStatus.Cancelled || RatingsStatus == RFTRatingsStatus.Rated; } }
         public bool IsExpanded
         {
             get { return _IsExpanded; }

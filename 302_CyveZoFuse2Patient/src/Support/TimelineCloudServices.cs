@@ -673,7 +673,7 @@ namespace CyveZo.Fuse2.Patient.Support
 
             if (cloudStatus == CloudStatus.Up)
             {
-               _Logger.Log($"RFT ID: {rftId}, RFT Status: {rft?.RFTStatus ?? RFTStatus.Unknown}, Change status to: {status}");
+               _Logger.Log($"RFT ID: {rftId}, RFT Status: {rft?.RFTStatus ?? RFTStatus.Undefined}, Change status to: {status}");
 
                updatedFT = await _CloudServices.RemoteFineTuningServices.UpdateRemoteFineTuningStatus(rftId, notes, status).ConfigureAwait(true);
 
@@ -1102,7 +1102,7 @@ namespace CyveZo.Fuse2.Patient.Support
                   {
                      // Only submitted ratings are kept. Any other rating status is dropped from
                      // the item before its view model is built.
-                     if (rft?.RFTRating != null && rft.RFTRating.Status != RFTRatingsStatus.Submitted)
+                     if (rft?.RFTRating != null && rft.RFTRating.Status != RFTRatingsStatus.Rated)
                      {
                         rft.RFTRating = null;
                      }
@@ -1225,7 +1225,7 @@ namespace CyveZo.Fuse2.Patient.Support
 
                   // The installed callout is set only on a current date with a current RFT in
                   // Installed status.
-                  rosItem.HasInstalledRFT = rfturDataItems?.Any(x => x.IsCurrent && x.RFTStatus == RFTStatus.Installed) == true;
+                  rosItem.HasInstalledRFT = rfturDataItems?.Any(x => x.IsCurrent && x.RFTStatus == RFTStatus.AcceptedAndAppliedByApp) == true;
 
                   if (rosItem.HasInstalledRFT)
                   {

@@ -250,7 +250,7 @@ namespace CyveZo.Fuse2.Patient.ViewModels.TimeLine
 
                     // Notes is passed as typed, including null or empty when no message was added.
                     // On success the package is marked InProgress in the cloud.
-                    result = await _TimelineCloudServices.ChangeRFTStatus(sendRftDataModel.RFTID, Notes, CyveZo.XPlatform.CloudCommonData.RFTStatus.InProgress, token?.FirstName, token?.LastName).ConfigureAwait(true);
+                    result = await _TimelineCloudServices.ChangeRFTStatus(sendRftDataModel.RFTID, Notes, CyveZo.XPlatform.CloudCommonData.RFTStatus.SentToApp, token?.FirstName, token?.LastName).ConfigureAwait(true);
                 }
                 catch
                 {

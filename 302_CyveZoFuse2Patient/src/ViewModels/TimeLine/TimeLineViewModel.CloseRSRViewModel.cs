@@ -151,9 +151,9 @@ namespace CyveZo.Fuse2.Patient.ViewModels.TimeLine
                             var rft = item as RemoteFineTuningViewModel;
                             // Fine-tunings in the completed or processing states are left alone,
                             // and only the rest get closed.
-                            if (rft.RFTStatus != RFTStatus.CompletedUnackdByClient
-                                && rft.RFTStatus != RFTStatus.CompletedActionReqrdByClient
-                                && rft.RFTStatus != RFTStatus.TuningActionProcessing)
+                            if (rft.RFTStatus != RFTStatus.AcceptedAndAppliedByApp
+                                && rft.RFTStatus != RFTStatus.AcceptedAndAppliedByApp
+                                && rft.RFTStatus != RFTStatus.DownloadedByApp)
                             {
                                 rfts.Add(rft);
                             }
@@ -205,7 +205,7 @@ namespace CyveZo.Fuse2.Patient.ViewModels.TimeLine
                             success = await _TimelineCloudServices.ChangeRFTStatus(
                                           rft.ID,
                                           rft.Description,
-                                          RFTStatus.ClosedSessionNoAction,
+                                          RFTStatus.DeletedByDispenser,
                                           token?.FirstName,
                                           token?.LastName)
                                       .ConfigureAwait(true);

@@ -1142,7 +1142,7 @@ namespace CyveZo.Fuse2.Patient.ViewModels.TimeLine
         {
             SecureToken token = await _TimelineCloudServices.GetToken();
 
-            await _TimelineCloudServices.ChangeRFTStatus(ros.ID, (ros as RemoteFineTuningViewModel).Description, RFTStatus.Obsolete, token?.FirstName, token?.LastName);
+            await _TimelineCloudServices.ChangeRFTStatus(ros.ID, (ros as RemoteFineTuningViewModel).Description, RFTStatus.DeletedByDispenser, token?.FirstName, token?.LastName);
         }
 
         private bool CanExecuteCloseSession(object obj)
@@ -1154,8 +1154,8 @@ namespace CyveZo.Fuse2.Patient.ViewModels.TimeLine
             if (canExecute)
             {
                 var rft = obj as FineTuningViewModel;
-                var rftStatus = rft?.RFTStatus ?? RFTStatus.New;
-                if (rftStatus == RFTStatus.Closed || rftStatus == RFTStatus.Rejected)
+                var rftStatus = rft?.RFTStatus ?? RFTStatus.SavedInCloud;
+                if (rftStatus == RFTStatus.DeletedByDispenser || rftStatus == RFTStatus.ReJectedByApp)
                 {
                     canExecute = false;
                 }
