@@ -177,7 +177,7 @@ namespace CyveZo.Fuse3.StandAloneData
 			{
 				// Markers are checked in order with a leading space, so "warning:" is caught by
 				// the warn branch and the first marker found wins.
-				if (logLine.Contains(" trace:", StringComparison.OrdinalIgnoreCase)) logCategory = Category.Verbose;
+				if (logLine.Contains(" trace:", StringComparison.OrdinalIgnoreCase)) logCategory = Category.Trace;
 				else if (logLine.Contains(" debug:", StringComparison.OrdinalIgnoreCase)) logCategory = Category.Debug;
 				else if (logLine.Contains(" info:", StringComparison.OrdinalIgnoreCase)) logCategory = Category.Info;
 				else if (logLine.Contains(" warn:", StringComparison.OrdinalIgnoreCase) || logLine.Contains(" warning:", StringComparison.OrdinalIgnoreCase)) logCategory = Category.Warning;
