@@ -211,7 +211,7 @@ namespace CyveZo.Ratatosk.Communication
         Speed800KHz = 5,
         Speed1000KHz = 6,
         // The names the programmer drivers and the chip platforms use. Where the code or the I2C
-        // bus's own standard gives a name's rate, the name is an alias of that rate's code:
+        // bus's own standard gives a name's rate, callers name that rate's code:
         // Standard is Standard-mode (100 kHz); Fast and I2CFast are Fast-mode (400 kHz, the rate
         // Coyote6's "Fast mode(400KHz)" device mode names). Ultra is the "high I2C frequency"
         // Coyote6 sets after a reset, the one after its bootstrapping: its fast device mode, so
