@@ -76,8 +76,8 @@ namespace CyveZo.Fuse.UI.CustomControls
             _Session = session;
             _ConfigMan = configMan;
             _StringService = _ConfigMan.StrServiceManager;
-            _RightProduct = _Session.GetActiveProduct(EarSide.Right);
-            _LeftProduct = _Session.GetActiveProduct(EarSide.Left);
+            _RightProduct = _Session.GetActiveProduct(EarSide.RIGHT_EAR);
+            _LeftProduct = _Session.GetActiveProduct(EarSide.LEFT_EAR);
             BuildBassChartData();
         }
 
@@ -95,9 +95,9 @@ namespace CyveZo.Fuse.UI.CustomControls
             // A missing product, data set or parameter on either ear leaves ChartContainers,
             // ThumbList and E2EChart empty.
             if (_RightProduct == null || _LeftProduct == null) { return; }
-            ADLData leftAdlData = ADLDataHelper.GetADLData(EarSide.Left, _Session);
+            ADLData leftAdlData = ADLDataHelper.GetADLData(EarSide.LEFT_EAR, _Session);
             if (leftAdlData == null || leftAdlData.Parameters == null || !leftAdlData.Parameters.ContainsKey(bassParameter)) { return; }
-            ADLData rightAdlData = ADLDataHelper.GetADLData(EarSide.Right, _Session);
+            ADLData rightAdlData = ADLDataHelper.GetADLData(EarSide.RIGHT_EAR, _Session);
             if (rightAdlData == null || rightAdlData.Parameters == null || !rightAdlData.Parameters.ContainsKey(bassParameter)) { return; }
             var chartHelper = new ChartSingleContainer();
             CreateChart(bassParameter, leftAdlData, rightAdlData, chartHelper, _StringService.GetString(LocalStrings.BassE2E));
@@ -109,7 +109,7 @@ namespace CyveZo.Fuse.UI.CustomControls
             var leftAdlParameter = leftAdlData.Parameters.ToList().Find(p => p.Key == ADLParameter).Value;
             var rightAdlParameter = rightAdlData.Parameters.ToList().Find(p => p.Key == ADLParameter).Value;
 
-            if ((rightAdlParameter != null) && (leftAdlParameter != null) && ADLDataHelper.IsParamValidForThisProduct(rightAdlParameter, EarSide.Right, _Session) && ADLDataHelper.IsParamValidForThisProduct(leftAdlParameter, EarSide.Left, _Session))
+            if ((rightAdlParameter != null) && (leftAdlParameter != null) && ADLDataHelper.IsParamValidForThisProduct(rightAdlParameter, EarSide.RIGHT_EAR, _Session) && ADLDataHelper.IsParamValidForThisProduct(leftAdlParameter, EarSide.LEFT_EAR, _Session))
             {
                 ADLChartBase thumbChart = null;
                 ADLChartBase detailedChart = null;

@@ -58,14 +58,14 @@ namespace CyveZo.Fuse.UI.CustomControls {
 				case EarSide.BOTH_EARS:
 					// Both ears are offered only when the session is binaural and each side
 					// separately passes the active-product check.
-					canRecalculate = this._Session.IsBinaural && this.CanRecalculateForSide(EarSide.Left) && this.CanRecalculateForSide(EarSide.Right);
+					canRecalculate = this._Session.IsBinaural && this.CanRecalculateForSide(EarSide.LEFT_EAR) && this.CanRecalculateForSide(EarSide.RIGHT_EAR);
 					break;
 
-				case EarSide.Left:
-					canRecalculate = this.CanRecalculateForSide(EarSide.Left);
+				case EarSide.LEFT_EAR:
+					canRecalculate = this.CanRecalculateForSide(EarSide.LEFT_EAR);
 					break;
-				case EarSide.Right:
-					canRecalculate = this.CanRecalculateForSide(EarSide.Right);
+				case EarSide.RIGHT_EAR:
+					canRecalculate = this.CanRecalculateForSide(EarSide.RIGHT_EAR);
 					break;
 
 				// Any other side value, including one meaning no ears, throws rather than

@@ -341,7 +341,7 @@ namespace CyveZo.Fuse.UI.FittingControls
                         Logger.LogTimeStudyStart("RecalculatingGains");
                         // Recalculation runs under a wait cursor and is timed; commit follows only
                         // after the gains have been recalculated.
-                        program.ForceToReCalculateGains(SatisfyCurves.SatisfyCurrent);
+                        program.ForceToReCalculateGains(SatisfyCurves.Current);
                         Logger.LogTimeStudyEnd("RecalculatingGains", "RecalculatingGains Time");
                         _ActiveProduct.FrameWorkController.CommitSatisfyProgress(Side);
                     }

@@ -11,7 +11,7 @@ namespace Fuse.Tests
         [Fact]
         public void MelodyOffWritesZeroAndOnRestoresTheLastValue()
         {
-            var feature = new Feature { ID = "Melody", Value = 3, Enabled = true, Side = EarSide.Left };
+            var feature = new Feature { ID = "Melody", Value = 3, Enabled = true, Side = EarSide.LEFT_EAR };
             var melody = new MelodyFeatureModel(feature, null, 2);
             var written = new List<object>();
             melody.ValueChanged += m => written.Add(m.Value);

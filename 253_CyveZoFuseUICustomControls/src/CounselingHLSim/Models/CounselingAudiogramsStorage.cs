@@ -134,7 +134,7 @@ namespace CyveZo.Fuse.UI.CustomControls.CounselingHLSim.Models
 			// The in-situ LDL points are rewrapped with the Discomfort type so they draw like a
 			// conventional UCL.
 			var pairs = audiogram.GetInSituLDLCurve().Pairs;
-			return new SysCurve(pairs, CurveTypes.LoudnessDiscomfort);
+			return new SysCurve(pairs, CurveTypes.LDL);
 		}
 		#endregion
 	}
