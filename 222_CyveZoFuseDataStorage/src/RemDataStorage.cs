@@ -11,7 +11,7 @@ namespace CyveZo.Fuse.DataStorage
         /// stored values instead.
         /// </summary>
         [DataMember]
-        public Common.EarSide Side = Common.EarSide.None;
+        public Common.EarSide Side = Common.EarSide.NO_EARS;
         [DataMember]
         public Common.RemDataType DataType = Common.RemDataType.Undefined;
         [DataMember]

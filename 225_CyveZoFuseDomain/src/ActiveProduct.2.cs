@@ -845,7 +845,7 @@ namespace CyveZo.Fuse.Domain
                 if(couplerType != null)
                 {
                     string AlgoCorfigValue = "None";
-                    if(couplerType.ID == CouplerTypes.None.ToString())
+                    if(couplerType.ID == CouplerTypes.Unknown.ToString())
                     {
                         AlgoCorfigValue = "None";
                     }

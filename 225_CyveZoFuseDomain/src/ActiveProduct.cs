@@ -692,7 +692,7 @@ namespace CyveZo.Fuse.Domain
                     }
                     // Coupler correction applies only when a coupler other than None is selected
                     // and this product has a coupler config.
-                    if (Session.Instance.CouplerType != null && Session.Instance.CouplerType.ID != CouplerTypes.None.ToString() &&
+                    if (Session.Instance.CouplerType != null && Session.Instance.CouplerType.ID != CouplerTypes.Unknown.ToString() &&
                      CouplerCorfig != null)
                         Session.Instance.FittingRuleManager.ApplyCouplerCorrection(EarSide, ref retVal, CouplerCorfig);
                     // Make sure that the curves update when Speech Weighted Noise is selected.
@@ -728,7 +728,7 @@ namespace CyveZo.Fuse.Domain
                 {
                     SysCurve tempMcl = new SysCurve(MSGClampingCurve.Pairs, CurveTypes.MaxSoundGainClamping);
 
-                    if (Session.Instance.CouplerType != null && Session.Instance.CouplerType.ID != CouplerTypes.None.ToString() &&
+                    if (Session.Instance.CouplerType != null && Session.Instance.CouplerType.ID != CouplerTypes.Unknown.ToString() &&
                         CouplerCorfig != null)
                         tempMcl.Add(CouplerCorfig);
                     // Make sure that the data changes when Speech Weighted Noise is selected.

@@ -19,11 +19,11 @@ namespace CyveZo.Fuse.Library.ValueConverters
 
             // An ActiveProduct's own ear side takes priority over the parameter. A parameter that
             // isn't an EarSide name makes Enum.Parse throw.
-            var earside = activeProduct?.EarSide ?? (parameter != null ? (EarSide)Enum.Parse(typeof(EarSide), parameter.ToString()) : EarSide.None);
+            var earside = activeProduct?.EarSide ?? (parameter != null ? (EarSide)Enum.Parse(typeof(EarSide), parameter.ToString()) : EarSide.NO_EARS);
 
-            if (earside == EarSide.Left)
+            if (earside == EarSide.LEFT_EAR)
                 return ConfigMan.Instance.StrServiceManager.GetString(LeftEar);
-            if (earside == EarSide.Right)
+            if (earside == EarSide.RIGHT_EAR)
                 return ConfigMan.Instance.StrServiceManager.GetString(RightEar);
 
             // Neither ear: the bound value itself is used as the string key; a non-string value

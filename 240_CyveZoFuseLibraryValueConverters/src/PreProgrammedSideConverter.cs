@@ -16,7 +16,7 @@ namespace CyveZo.Fuse.Library.ValueConverters
             // Parameter must name an EarSide value or Enum.Parse throws; only left or right can
             // ever match.
             var earsideParam = (EarSide) Enum.Parse(typeof (EarSide), parameter.ToString());
-            if (earsideParam != EarSide.Left && earsideParam != EarSide.Right)
+            if (earsideParam != EarSide.LEFT_EAR && earsideParam != EarSide.RIGHT_EAR)
                 return false;
 
             // The value is parsed from its text, so both an EarSide and its name string work.
