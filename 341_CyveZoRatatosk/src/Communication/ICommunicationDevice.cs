@@ -211,7 +211,7 @@ namespace CyveZo.Ratatosk.Communication
         Speed800KHz = 5,
         Speed1000KHz = 6,
         // The names the programmer drivers and the chip platforms use. Where the code or the I2C
-        // bus's own standard gives a name's rate, the name is an alias of that rate's code:
+        // bus's own standard gives a name's rate, callers name that rate's code:
         // Standard is Standard-mode (100 kHz); Fast and I2CFast are Fast-mode (400 kHz, the rate
         // Coyote6's "Fast mode(400KHz)" device mode names). Ultra is the "high I2C frequency"
         // Coyote6 sets after a reset, the one after its bootstrapping: its fast device mode, so
@@ -221,22 +221,17 @@ namespace CyveZo.Ratatosk.Communication
         Low = 7,
         High = 8,
         Slow = 9,
-        Medium = Speed100Khz,
-        Fast = Speed400Khz,
         LowSpeed = 12,
         HighSpeed = 13,
         MediumHighSpeed = 14,
         UltraSpeed = 15,
         ClassicSpeed = 16,
         NormalSpeed = 17,
-        Standard = Speed100Khz,
         Half = 19,
         I2C = 20,
-        I2CFast = Speed400Khz,
         Fast35 = 22,
         SlowMode = 23,
         Super = 24,
-        Ultra = Speed400Khz
     }
 
     /// <summary>
@@ -256,9 +251,6 @@ namespace CyveZo.Ratatosk.Communication
         Inotana = 6,
         Bootloader = 7,
         // The names the chip platforms' boot strategies use.
-        None = Unknown,
-        ServiceMode = Service,
-        Host = Normal
     }
 
     /// <summary>
