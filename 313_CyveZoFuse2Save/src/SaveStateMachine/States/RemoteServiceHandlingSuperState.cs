@@ -180,12 +180,12 @@ namespace CyveZo.Fuse2.Save.SaveStateMachine.States
         // otherwise the service's cached consent is used instead.
         if (string.IsNullOrEmpty(cloudPatientId))
         {
-          isCloudStatusAvailable = consentResult != null && consentResult.CloudStatus == ConsentCloudStatus.InCloud;
+          isCloudStatusAvailable = consentResult != null && consentResult.CloudStatus == ConsentCloudStatus.Submitted;
         }
         else
         {
           ConsentResultModel cachedConsent = this._AuthenticationService.CachedConsent;
-          isCloudStatusAvailable = cachedConsent != null && cachedConsent.CloudStatus == ConsentCloudStatus.InCloud;
+          isCloudStatusAvailable = cachedConsent != null && cachedConsent.CloudStatus == ConsentCloudStatus.Submitted;
         }
         if (!shouldSubmitConsent && this.Context.Parameters.Has(SaveParameter.UserConsented))
           this.Context.Parameters.Remove(SaveParameter.UserConsented);
