@@ -437,14 +437,15 @@ namespace CyveZo.Fuse2.ProgramStrip.ViewModels
 
         /// <summary>
         /// Only the first slot using the DigitalAssistant environment keeps simulated support.
-        /// Every later slot loses it on each side that uses that environment. This always returns
-        /// true.
+        /// Every later slot loses it on each side that uses that environment. Returns whether one
+        /// did.
         /// </summary>
         private async Task<bool> ValidateDAIEnvironments()
         {
             return await Task.Run(() =>
             {
                 int firstDAIIndex = -1;
+                bool changed = false;
                 for (int i = 0; i < ProgramSlotViewModels.Count; i++)
                 {
                     if (ProgramSlotViewModels[i].LeftProgramSlot?.EnvironmentId == 9 ||
@@ -459,22 +460,22 @@ namespace CyveZo.Fuse2.ProgramStrip.ViewModels
                 {
                     for (int i = firstDAIIndex + 1; i < ProgramSlotViewModels.Count; i++)
                     {
-                        if (ProgramSlotViewModels[i].LeftProgramSlot?.EnvironmentId == 9)
+                        var slot = ProgramSlotViewModels[i];
+                        if (slot.LeftProgramSlot?.EnvironmentId == 9)
                         {
-                            // The loop variable i is captured inside the UI-thread delegate. The
-                            // delegate therefore reads i when it runs, which may not be the value
-                            // from this iteration.
-                            InvokeUIThread(() => ProgramSlotViewModels[i].SetSimulatedProgramSupport(EarSide.Left, false));
+                            changed = true;
+                            InvokeUIThread(() => slot.SetSimulatedProgramSupport(EarSide.Left, false));
                         }
 
-                        if (ProgramSlotViewModels[i].RightProgramSlot?.EnvironmentId == 9)
+                        if (slot.RightProgramSlot?.EnvironmentId == 9)
                         {
-                            InvokeUIThread(() => ProgramSlotViewModels[i].SetSimulatedProgramSupport(EarSide.Right, false));
+                            changed = true;
+                            InvokeUIThread(() => slot.SetSimulatedProgramSupport(EarSide.Right, false));
                         }
                     }
                 }
 
-                return true;
+                return changed;
             });
         }
 
