@@ -7,14 +7,10 @@ using CyveZo.Fuse.Common;
 using CyveZo.Fuse.Config;
 using CyveZo.Fuse.Support;
 using CyveZo.Ratatosk.Communication;
+using CyveZo.Ratatosk;
 using CyveZo.Ratatosk.Core;
-using CyveZo.Ratatosk.Firmware;
 using CyveZo.Ratatosk.NvramLayout;
 using CyveZo.Ratatosk.Product;
-using CyveZo.Ratatosk.Product.NetworkObject.Processes;
-using CyveZo.Ratatosk.Product.NetworkObject.ProgFunk;
-using CyveZo.Ratatosk.Product.NetworkObject.RWD;
-using CyveZo.Ratatosk.Product.Utilities;
 using System.Windows;
 using CyveZo.Fuse.DomainSupport;
 

@@ -8,20 +8,14 @@ using System.Xml.Linq;
 
 using CyveZo.Fuse.Common;
 using CyveZo.Fuse.DataStorage;
-using CyveZo.Fuse.DeviceAccessLayer.DBStorageService;
 using CyveZo.Fuse.DeviceAccessLayer.InfoSpaceService;
 using CyveZo.Fuse.DeviceAccessLayer.Interfaces;
-using CyveZo.Fuse.DeviceAccessLayer.TargetFittingService.Interfaces;
 using CyveZo.Fuse.DomainSupport;
 using CyveZo.Fuse.Support;
 using CyveZo.Ratatosk;
 using CyveZo.Ratatosk.Communication;
-using CyveZo.Ratatosk.ConfigurationManagement;
-using CyveZo.Ratatosk.Firmware;
-using CyveZo.Ratatosk.Logging;
 using CyveZo.Ratatosk.NvramLayout;
 using CyveZo.Ratatosk.Product;
-using CyveZo.Ratatosk.Product.Utilities;
 
 namespace CyveZo.Fuse.DeviceAccessLayer
 {

@@ -9,8 +9,6 @@ using CyveZo.Ratatosk;
 using CyveZo.Ratatosk.Communication;
 using CyveZo.Ratatosk.NvramLayout;
 using CyveZo.Ratatosk.Product;
-using CyveZo.Ratatosk.Product.HearingInstrument;
-using CyveZo.Ratatosk.Product.Utilities;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;

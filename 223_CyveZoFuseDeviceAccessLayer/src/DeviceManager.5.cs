@@ -6,21 +6,17 @@ using System.Linq;
 using System.Xml.Linq;
 using CyveZo.Ratatosk;
 using CyveZo.Ratatosk.Communication;
-using CyveZo.Ratatosk.DeviceDiscovery;
-using CyveZo.Ratatosk.Firmware;
+using CyveZo.Ratatosk.Communication.Windows.DeviceChangeNotification;
 using CyveZo.Ratatosk.Helpers;
 using CyveZo.Ratatosk.Product;
-using CyveZo.Ratatosk.Product.Utilities;
 using CyveZo.Fuse.Config;
 using CyveZo.Fuse.Common;
 using CyveZo.Fuse.DataStorage;
 using CyveZo.Fuse.DeviceAccessLayer.InfoSpaceService;
 using CyveZo.Fuse.DomainSupport;
 using CyveZo.Fuse.DomainSupport.Interfaces;
-using CyveZo.Fuse.Library.StringService.DotNet;
 using CyveZo.Fuse.Support;
 using CyveZo.Fuse.DeviceAccessLayer.Interfaces;
-using CyveZo.Ratatosk.Logging;
 
 namespace CyveZo.Fuse.DeviceAccessLayer
 {

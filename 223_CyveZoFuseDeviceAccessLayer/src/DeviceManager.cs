@@ -2,16 +2,15 @@ using CyveZo.Fuse.Common;
 using CyveZo.Fuse.DataStorage;
 using CyveZo.Fuse.DeviceAccessLayer.InfoSpaceService;
 using CyveZo.Fuse.DeviceAccessLayer.Interfaces;
-using CyveZo.Fuse.DeviceAccessLayer.TransportStream;
 using CyveZo.Fuse.DomainSupport;
 using CyveZo.Fuse.Library.StringService;
 using CyveZo.Fuse.Support;
 using CyveZo.Ratatosk;
 using CyveZo.Ratatosk.Communication;
+using CyveZo.Ratatosk.Communication.Windows.DeviceChangeNotification;
 using CyveZo.Ratatosk.Helpers;
 using CyveZo.Ratatosk.NvramLayout;
 using CyveZo.Ratatosk.Product;
-using CyveZo.Ratatosk.Product.Utilities;
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -23,7 +22,6 @@ using System.Reflection;
 using System.Text;
 using System.Xml;
 using System.Xml.Linq;
-using FuseWCF = CyveZo.Fuse.Config.Wcf;
 
 namespace CyveZo.Fuse.DeviceAccessLayer
 {

@@ -8,7 +8,6 @@ namespace CyveZo.Fuse.DeviceAccessLayer
     using CyveZo.Ratatosk.Core;
     using CyveZo.Ratatosk.Helpers;
     using CyveZo.Ratatosk.Product;
-    using CyveZo.Ratatosk.Product.Utilities;
     using System;
     using System.Collections.Generic;
     using System.IO;

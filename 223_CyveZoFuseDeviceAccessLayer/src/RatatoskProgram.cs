@@ -1,9 +1,7 @@
 using System;
 using CyveZo.Ratatosk.Product;
-using CyveZo.Ratatosk.Configuration;
 using CyveZo.Fuse.Common;
 using CyveZo.Fuse.Support;
-using CyveZo.Ratatosk.Product.Utilities;
 using CyveZo.Ratatosk.Communication;
 using CyveZo.Ratatosk.Core;
 using CyveZo.Fuse.Library.StringService;
