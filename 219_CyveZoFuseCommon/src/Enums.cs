@@ -42,7 +42,17 @@ namespace CyveZo.Fuse.Common
         RestoreAbortedDeviceNotFound, 
         RestoreAbortedBadData,
         RestoreInvalidParameters,
-        RestoreInvalidDeviceCalibrationSetup
+        RestoreInvalidDeviceCalibrationSetup,
+        Failed,
+        RestoreFailed,
+        RestoreDataFailed,
+        RestoreRoutinesFailed,
+        NoData,
+        NoFileName,
+        DateModified,
+        BootFlag,
+        WriteFail,
+        Unknown
     }
 
     public enum CommunicationStatusMessage
@@ -76,6 +86,16 @@ namespace CyveZo.Fuse.Common
         Aborted,
         DetectRetry,
         DetectCancel,
+        GeneralFailure,
+        DriverException,
+        ErrorAttachingDevice,
+        DeviceCommunicationFail,
+        DeviceInBadStateCantRead,
+        DeviceMismatch,
+        DfsInitIntegrity,
+        PairAccessoriesFailed,
+        PortError,
+        WriteFailed,
     }    
 
     public enum CompressionSpeed { Slow, Fast, Addaptive }

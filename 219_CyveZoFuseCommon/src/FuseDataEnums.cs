@@ -26,7 +26,16 @@ namespace CyveZo.Fuse.Common
         GreenSlowBlink,
         GreenFastBlink,
         RedBlink,
-        LedOff
+        LedOff,
+        Idle,
+        NotConnected,
+        DetectingNahDspo,
+        DetectedDevice,
+        FirmwareReadWriteAction,
+        ConnectedHicHip,
+        BlueDefault,
+        Purple,
+        BlinkingPurpleA
     }
 
     public enum FittingMode
@@ -104,7 +113,12 @@ namespace CyveZo.Fuse.Common
         IllegalValue = 8,
         DoNotBoot = 16,
         Framework = 32,
-        DoNotBootAutoAdj = 64
+        DoNotBootAutoAdj = 64,
+        DFSVersionIncompatible = 128,
+        LowBat = 256,
+        CorruptGattDB = 512,
+        BootToBootloader = 1024,
+        REASON_MAX = 2048
     }
     /// <summary>
     /// Each value equals the number in its name, so a cast to int gives the handle size directly;
@@ -183,7 +197,9 @@ namespace CyveZo.Fuse.Common
         ModelIdentifier = 12,
         ProductString = 13,
         ProgramPhase = 14,
-        WirelessProtocol = 15
+        WirelessProtocol = 15,
+        MasterId = 16,
+        DateCommissioned = 17
     }
 
     public enum InSituToneMode
@@ -614,7 +630,11 @@ namespace CyveZo.Fuse.Common
         Offline = 0,
         Normal,
         AutoProgram,
-        Online
+        Online,
+        Custom,
+        OmniCustom,
+        Accessory,
+        Unknown
     }
 
     public enum ProgramRestrictionType

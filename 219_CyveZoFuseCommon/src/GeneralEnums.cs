@@ -47,7 +47,7 @@ namespace CyveZo.Fuse.Common
 
     public enum CommunicationInterfaceType { Wired, Wireless }
 
-    public enum CouplerTypes { InsertionGain, TwoCCGain, Coupler_OES, Unknown = -1, HardCase = 3, Clinical = 4, Standard = 5, MSG = 6, Muller = 7, TwoCC2553 = 8, HA7_HA1 = 9, HA2_ = 10 }
+    public enum CouplerTypes { InsertionGain, TwoCCGain, Coupler_OES, Unknown = -1, HardCase = 3, Clinical = 4, Standard = 5, MSG = 6, Muller = 7, TwoCC2553 = 8, HA7_HA1 = 9, HA2_ = 10, CouplerOpen = 11, CouplerClosed = 12 }
 
     public enum CurveCompressionMode
     {
@@ -185,6 +185,8 @@ namespace CyveZo.Fuse.Common
         Minor,
         Major,
         NotSupported,
+        DeviceUpgrade,
+        DeviceDowngrade,
     }
 
     public enum EVFTType { Undefined, Volume, PNR }

@@ -10,6 +10,7 @@ using CyveZo.Ratatosk.Communication;
 using CyveZo.Ratatosk;
 using CyveZo.Ratatosk.Core;
 using CyveZo.Ratatosk.NvramLayout;
+using CyveZo.Ratatosk.Numeric;
 using CyveZo.Ratatosk.Product;
 using System.Windows;
 using CyveZo.Fuse.DomainSupport;
@@ -29,40 +30,40 @@ namespace CyveZo.Fuse.DeviceAccessLayer
       object retVal = null;
       switch (HIInfoID)
       {
-        case IdentificationInfo.CDI_ID:
+        case IdentificationInfo.CDIId:
           retVal = this.ProductIdentification.CdiId;
           break;
-        case IdentificationInfo.MASTER_ID:
+        case IdentificationInfo.MasterId:
           retVal = this.ProductIdentification.MasterId;
           break;
-        case IdentificationInfo.PRODUCT_ID:
+        case IdentificationInfo.ProductId:
           retVal = this.ProductIdentification.ProductId;
           break;
-        case IdentificationInfo.DEVICE_NAME:
+        case IdentificationInfo.DeviceName:
           retVal = this.ProductIdentification.DeviceName;
           break;
-        case IdentificationInfo.SERIAL_NUMBER:
+        case IdentificationInfo.SerialNumber:
           retVal = this.ProductIdentification.SerialNumber;
           break;
-        case IdentificationInfo.OPTIONS_FOR_DEVICE:
+        case IdentificationInfo.Options:
           retVal = this.ProductIdentification.OptionsForDevice.ToString(CultureInfo.InvariantCulture);
           break;
-        case IdentificationInfo.SIDE:
+        case IdentificationInfo.FittingSide:
           retVal = this.ProductIdentification.Side.ToString();
           break;
-        case IdentificationInfo.DETECTED_SIDE:
+        case IdentificationInfo.DetectedSide:
           retVal = this.ProductIdentification.DetectedSide.ToString();
           break;
-        case IdentificationInfo.DATE_MODIFIED:
+        case IdentificationInfo.DateModified:
           retVal = this.ProductIdentification.DateModified;
           break;
-        case IdentificationInfo.PRIVATE_LABEL:
+        case IdentificationInfo.PrivateLabel:
           retVal = this.ProductIdentification.PrivateLabel.ToString(CultureInfo.InvariantCulture);
           break;
-        case IdentificationInfo.NETWORK_ADDR:
+        case IdentificationInfo.NetworkAddress:
           retVal = this.ProductIdentification.NetworkAddress.Address;
           break;
-        case IdentificationInfo.OTHERNETWORK_ADDR:
+        case IdentificationInfo.OtherNetworkAddress:
           retVal = this.ProductIdentification.OtherNetworkAddress.Address;
           break;
 
@@ -74,25 +75,25 @@ namespace CyveZo.Fuse.DeviceAccessLayer
     {
       switch (HIInfoID)
       {
-        case IdentificationInfo.CDI_ID:
+        case IdentificationInfo.CDIId:
           this.ProductIdentification.CdiId = (System.Guid)NewValue;
           break;
-        case IdentificationInfo.MASTER_ID:
+        case IdentificationInfo.MasterId:
           this.ProductIdentification.MasterId = (System.Guid)NewValue;
           break;
-        case IdentificationInfo.PRODUCT_ID:
+        case IdentificationInfo.ProductId:
           this.ProductIdentification.ProductId = (System.Guid)NewValue;
           break;
-        case IdentificationInfo.DEVICE_NAME:
+        case IdentificationInfo.DeviceName:
           this.ProductIdentification.DeviceName = NewValue.ToString();
           break;
-        case IdentificationInfo.SERIAL_NUMBER:
+        case IdentificationInfo.SerialNumber:
           this.ProductIdentification.SerialNumber = NewValue.ToString();
           break;
-        case IdentificationInfo.OPTIONS_FOR_DEVICE:
+        case IdentificationInfo.Options:
           this.ProductIdentification.OptionsForDevice = Convert.ToInt32(NewValue, CultureInfo.InvariantCulture);
           break;
-        case IdentificationInfo.SIDE:
+        case IdentificationInfo.FittingSide:
           // Any value other than exactly "Left" sets Right, including "left".
           if (NewValue.ToString() == "Left")
           {
@@ -103,7 +104,7 @@ namespace CyveZo.Fuse.DeviceAccessLayer
             this.ProductIdentification.Side = CyveZo.Ratatosk.Side.Right;
           }
           break;
-        case IdentificationInfo.DATE_MODIFIED:
+        case IdentificationInfo.DateModified:
           // "Reset" stores DateTimeOffset.MinValue, which IsFreshInstrument treats as a fresh
           // instrument. Any other value that is not a DateTimeOffset stores the current UTC time.
           if (NewValue.ToString() == "Reset")
@@ -123,19 +124,19 @@ namespace CyveZo.Fuse.DeviceAccessLayer
             }
           }
           break;
-        case IdentificationInfo.PRIVATE_LABEL:
+        case IdentificationInfo.PrivateLabel:
           this.ProductIdentification.PrivateLabel = Convert.ToInt16(NewValue, CultureInfo.InvariantCulture);
           break;
-        case IdentificationInfo.NETWORK_ADDR:
+        case IdentificationInfo.NetworkAddress:
           // Replaces the address object, while OTHERNETWORK_ADDR below changes the existing object
           // in place.
           this.ProductIdentification.NetworkAddress = new CyveZo.Ratatosk.NetworkAddress(Convert.ToInt32(NewValue, CultureInfo.InvariantCulture));
           break;
-        case IdentificationInfo.OTHERNETWORK_ADDR:
+        case IdentificationInfo.OtherNetworkAddress:
           this.ProductIdentification.OtherNetworkAddress.Address = Convert.ToInt32(NewValue, CultureInfo.InvariantCulture);
           break;
         // The detected side is read-only here, so setting it is ignored.
-        case IdentificationInfo.DETECTED_SIDE:
+        case IdentificationInfo.DetectedSide:
           break;
         default:
           break;
@@ -184,7 +185,7 @@ namespace CyveZo.Fuse.DeviceAccessLayer
     {
       if (newProperty == null)
       {
-        ExceptionHandler.HandleException(ExceptionFactory.DFuseException("Attempting to create a null feature value.", ExceptionSeverity.High, 0));
+        ExceptionHandler.HandleException(ExceptionFactory.DFuseException("Attempting to create a null feature value.", ExceptionSeverity.Critical, 0));
       }
       _Property = newProperty;
     }
@@ -295,7 +296,7 @@ namespace CyveZo.Fuse.DeviceAccessLayer
       }
       catch (Exception ex)
       {
-        ExceptionHandler.HandleException(ExceptionFactory.DFuseException("Unable to set feature property '" + _Property.Name + "' to '" + newValue.ToString() + "'.  Property not valid for this product.", ExceptionSeverity.High, 0, ex));
+        ExceptionHandler.HandleException(ExceptionFactory.DFuseException("Unable to set feature property '" + _Property.Name + "' to '" + newValue.ToString() + "'.  Property not valid for this product.", ExceptionSeverity.Critical, 0, ex));
       }
       return false;
     }

@@ -15,6 +15,7 @@ using CyveZo.Fuse.Support;
 using CyveZo.Ratatosk;
 using CyveZo.Ratatosk.Communication;
 using CyveZo.Ratatosk.NvramLayout;
+using CyveZo.Ratatosk.Numeric;
 using CyveZo.Ratatosk.Product;
 
 namespace CyveZo.Fuse.DeviceAccessLayer
@@ -213,7 +214,7 @@ namespace CyveZo.Fuse.DeviceAccessLayer
                     // element fails the whole preset restore.
                     ProgramType programType =
                         (ProgramType)Enum.Parse(typeof(ProgramType), xHiProgram.Element("ProgramType").Value.ToString());
-                    if (programType != ProgramType.Basic) return BackupRestoreStatusMessage.RestoreFailed;
+                    if (programType != ProgramType.GlobalPropertiesProgram) return BackupRestoreStatusMessage.RestoreFailed;
                     // If CreateProgram returns null, the program is skipped silently and the
                     // restore continues.
                     HearingInstrumentProgram desProgram = HiDest.Programs.CreateProgram(programType);
@@ -290,13 +291,13 @@ namespace CyveZo.Fuse.DeviceAccessLayer
                 retMsg = ROCSetPropertyValue(hiDest.Program.Properties["DeviceCalibrationSetup"], xHiProperties);
                 // A calibration failure is reported with its own status, so the caller can tell it
                 // apart from a DFS failure.
-                if (retMsg != BackupRestoreStatusMessage.Success) return BackupRestoreStatusMessage.RestoreCalibrationSetupFailed; 
+                if (retMsg != BackupRestoreStatusMessage.Success) return BackupRestoreStatusMessage.RestoreInvalidDeviceCalibrationSetup; 
                 if (MsgData != null)
                 {
 
                     string strInitDfsData = MsgData.Value.ToString();
                     //create another program to commit the DFS Calibration data, the Algo program is used since the Os program is readonly
-                    HearingInstrumentProgram programDSS = hiDest.Programs.CreateProgram(ProgramType.Algo);
+                    HearingInstrumentProgram programDSS = hiDest.Programs.CreateProgram(ProgramType.SoundProcessing);
                     if (programDSS != null)
                     {
                         if (!string.IsNullOrEmpty(strInitDfsData) && strInitDfsData.Length > 0)
@@ -398,7 +399,7 @@ namespace CyveZo.Fuse.DeviceAccessLayer
                     {
                         if ((ROCIsP2(dnComponents.Platform) || ROCIsPPrime(dnComponents.Platform) || ROCIsP1(dnComponents.Platform)))
                         {
-                            if (HasDeviceOption(HI.StorageLayout.ProductIdentificationItem.OptionsForDevice, DeviceOptions.SupportsHwButton) || HasMultiButtonSupport(HI))
+                            if (HasDeviceOption(HI.StorageLayout.ProductIdentificationItem.OptionsForDevice, DeviceOptions.PushButton) || HasMultiButtonSupport(HI))
                                 mode = "FlightModeButtonInitiated";
                         }
                     }
@@ -532,11 +533,11 @@ namespace CyveZo.Fuse.DeviceAccessLayer
                 if (File.Exists(FileName))
                     xBackup = XElement.Load(FileName);
                 else
-                    return BackupRestoreStatusMessage.FileDoesNotExist;
+                    return BackupRestoreStatusMessage.RestoreAbortedFileNotFound;
             }
             catch
             {
-                return BackupRestoreStatusMessage.UnknownFile;
+                return BackupRestoreStatusMessage.RestoreAbortedFileFormat;
             }
 
             try
@@ -550,7 +551,7 @@ namespace CyveZo.Fuse.DeviceAccessLayer
                 {
                     xIdentity = xBackup.Element("CyveZo.Ratatosk.Platforms.OperatingSystem.Palpatine4.ProductIdentificationItem");
                     if (xIdentity == null)
-                        return BackupRestoreStatusMessage.UnknownFile;
+                        return BackupRestoreStatusMessage.RestoreAbortedFileFormat;
                     isRaw = true;
                 }
 
@@ -566,11 +567,11 @@ namespace CyveZo.Fuse.DeviceAccessLayer
                 channel = SetupChannel(side);
                 // The channel and the product identification must both be available before the
                 // instrument can be created, because creation needs pi.CdiId.
-                if (channel == null) return BackupRestoreStatusMessage.ChannelNotSetup;
+                if (channel == null) return BackupRestoreStatusMessage.ChannelNotCreated;
                 // Identify the HI
                 pi = DetectProductIdentification(side, channel);
                 if (pi == null)
-                    return BackupRestoreStatusMessage.HiNotFound;
+                    return BackupRestoreStatusMessage.NoDeviceAttached;
                 // Creates an instance of the HI from the HI Library
                 retMsg = ROCCreateHearingInstrument(xBackup, pi.CdiId, out hiDestination);
                 if (retMsg != BackupRestoreStatusMessage.Success) return retMsg;
@@ -766,7 +767,7 @@ namespace CyveZo.Fuse.DeviceAccessLayer
         /// </summary>
         public BackupRestoreStatusMessage ROCRestoreDeviceFromFileAsync(EarSide side, string FileName, bool RestoreSerialNumber = false)
         {
-            BackupRestoreStatusMessage res = BackupRestoreStatusMessage.InProgress;
+            BackupRestoreStatusMessage res = BackupRestoreStatusMessage.BackupStarted;
             if (!string.IsNullOrWhiteSpace(FileName) && (side == EarSide.RIGHT_EAR || side == EarSide.LEFT_EAR))
             {
                 AsyncManager.Run(
@@ -782,7 +783,7 @@ namespace CyveZo.Fuse.DeviceAccessLayer
                     false);
             }
             else
-                res = BackupRestoreStatusMessage.InvalidParameters;
+                res = BackupRestoreStatusMessage.RestoreInvalidParameters;
             return res;
         }
 

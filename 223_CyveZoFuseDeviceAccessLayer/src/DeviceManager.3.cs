@@ -103,7 +103,7 @@ namespace CyveZo.Fuse.DeviceAccessLayer
             // other address is zero.
             if (productId.OtherNetworkAddress.Address == 0 && _CommunicationDevice.IsWireless == false)
             {
-                deviceInfo.NetworkPairedState = PairedState.NotPaired;  // The product will be considered not paired if the other Network Address is 0.
+                deviceInfo.NetworkPairedState = PairedState.Unassigned;  // The product will be considered not paired if the other Network Address is 0.
             }
             else
             {
@@ -288,7 +288,7 @@ namespace CyveZo.Fuse.DeviceAccessLayer
             if (DetectProcessCompleted == null)
                 return;
 
-            CommunicationStatusMessage communicationStatusMessage = CommunicationStatusMessage.CommunicationSuccess;
+            CommunicationStatusMessage communicationStatusMessage = CommunicationStatusMessage.Success;
             FuseWorkerCompletedEventArgs fuseWorkerCompletedEventArgs;
             try
             {
@@ -325,9 +325,9 @@ namespace CyveZo.Fuse.DeviceAccessLayer
                         {
                             var earSide = (side == Side.Left) ? EarSide.RIGHT_EAR : EarSide.LEFT_EAR;
 
-                            FuseDoNotBootFlag fuseDoNotBootFlag = FuseDoNotBootFlag.NoFlag;
+                            FuseDoNotBootFlag fuseDoNotBootFlag = FuseDoNotBootFlag.BootOk;
                             var opositeSideProdId = GetProdIdForDoNotBootFlagDeviceUpdate(earSide, ref fuseDoNotBootFlag);
-                            if(opositeSideProdId != null && ((fuseDoNotBootFlag & FuseDoNotBootFlag.Flag4)== FuseDoNotBootFlag.Flag4))
+                            if(opositeSideProdId != null && ((fuseDoNotBootFlag & FuseDoNotBootFlag.DeviceUpdate)== FuseDoNotBootFlag.DeviceUpdate))
                             {
                                 // This goes through the same handler as real discovery, so the
                                 // injected node is cached, logged, checked for product
@@ -346,12 +346,12 @@ namespace CyveZo.Fuse.DeviceAccessLayer
 
                 if (e.Canceled)
                 {
-                    communicationStatusMessage = CommunicationStatusMessage.DiscoverOperationCanceled;
+                    communicationStatusMessage = CommunicationStatusMessage.DetectCancel;
                 }
                 //No devices detected by search
                 else if (DetectedDevices.Count() == 0)
                 {
-                    communicationStatusMessage = CommunicationStatusMessage.DeviceNotFound;
+                    communicationStatusMessage = CommunicationStatusMessage.NoDeviceAttached;
                 }
             }
             catch (Exception exception)
@@ -359,12 +359,12 @@ namespace CyveZo.Fuse.DeviceAccessLayer
                 ExceptionHandler.HandleException(exception);
                 // Any failure while completing discovery is reported as cancelled, so the event
                 // arguments carry the cancelled flag as true.
-                communicationStatusMessage = CommunicationStatusMessage.DiscoverOperationCanceled;
+                communicationStatusMessage = CommunicationStatusMessage.DetectCancel;
             }
 
             fuseWorkerCompletedEventArgs = new FuseWorkerCompletedEventArgs(communicationStatusMessage,
                 null,
-                 communicationStatusMessage == CommunicationStatusMessage.DiscoverOperationCanceled);
+                 communicationStatusMessage == CommunicationStatusMessage.DetectCancel);
 
             DetectProcessCompleted(this, fuseWorkerCompletedEventArgs);
         }
@@ -397,7 +397,7 @@ namespace CyveZo.Fuse.DeviceAccessLayer
 
         public CommunicationStatusMessage GetFullDetectedData(ref DetectedDeviceInformation detectedDevice)
         {
-            var statusMessage = CommunicationStatusMessage.CommunicationSuccess;
+            var statusMessage = CommunicationStatusMessage.Success;
 
             if (_CommunicationDevice.IsWireless)
             {
@@ -439,7 +439,7 @@ namespace CyveZo.Fuse.DeviceAccessLayer
             // Unlike discovery, zero means not paired here on wired and wireless links alike.
             if (productIdentificationItem.OtherNetworkAddress.Address == 0)
             {
-                detectedDevice.NetworkPairedState = PairedState.NotPaired;  // The product will be considered not paired if the other Network Address is 0.
+                detectedDevice.NetworkPairedState = PairedState.Unassigned;  // The product will be considered not paired if the other Network Address is 0.
             }
             else
             {
@@ -476,7 +476,7 @@ namespace CyveZo.Fuse.DeviceAccessLayer
         {
             // Any exception, including a missing file or a rejected exclusion, is logged and
             // returned as PortError rather than thrown.
-            var communicationStatusMessage = CommunicationStatusMessage.CommunicationSuccess;
+            var communicationStatusMessage = CommunicationStatusMessage.Success;
             System.Xml.XmlReader xmlReader = null;
 
             try
@@ -530,17 +530,17 @@ namespace CyveZo.Fuse.DeviceAccessLayer
                     {
                         if (bootDSPRunningWired)
                         {
-                            channel.Boot(BootType.DSP);
+                            channel.Boot(BootType.DspRunning);
                         }
                         else
                         {
-                            channel.Boot(BootType.PalpatineOnly);
+                            channel.Boot(BootType.DspStopped);
                         }
                         nvramSourceGuid = StorageIdentifier.FastRead(channel);
                     }
                     catch
                     {
-                        channel.Boot(BootType.PalpatineOnly);
+                        channel.Boot(BootType.DspStopped);
                     }
                 }
                 StorageLayout deviceLayout = null;

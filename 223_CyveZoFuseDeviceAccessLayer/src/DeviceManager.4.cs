@@ -137,7 +137,7 @@ namespace CyveZo.Fuse.DeviceAccessLayer
                     throw new DFuseException("DoNotBootFlag still set! Lowbat is the probable cause.", ExceptionSeverity.Critical);
                 }
 
-                channel.Boot(BootType.Application);
+                channel.Boot(BootType.Normal);
 
                 // Gives the device time to boot the application before the wireless link is
                 // rebuilt.
@@ -378,8 +378,8 @@ namespace CyveZo.Fuse.DeviceAccessLayer
                     _LeftProductIdentificationItem = null;
                 }
 
-                RightFullDetectedDevice = this.GetFullDeviceInformation(_RightProductIdentificationItem, FuseDoNotBootFlag.Normal);
-                LeftFullDetectedDevice = this.GetFullDeviceInformation(_LeftProductIdentificationItem, FuseDoNotBootFlag.Normal);
+                RightFullDetectedDevice = this.GetFullDeviceInformation(_RightProductIdentificationItem, FuseDoNotBootFlag.BootOk);
+                LeftFullDetectedDevice = this.GetFullDeviceInformation(_LeftProductIdentificationItem, FuseDoNotBootFlag.BootOk);
 
                 CorrectDetectedDevices(LeftFullDetectedDevice, RightFullDetectedDevice); 
 
@@ -404,7 +404,7 @@ namespace CyveZo.Fuse.DeviceAccessLayer
                 // This runs on success and on failure alike, so the communication device is always
                 // unlocked and the running-program state reset.
                 UnlockCommunicationDevice();
-                RatatoskInstrumentPrograms.ResetRunningProgramField(EarSide.UnKnown);
+                RatatoskInstrumentPrograms.ResetRunningProgramField(EarSide.NO_EARS);
                 CyveZo.Fuse.Support.Logger.LogTimeStudyEnd("HearingInstrument FinalProgramming Execution Time", "HearingInstrument Execution Time.");
             }
 
@@ -806,7 +806,7 @@ namespace CyveZo.Fuse.DeviceAccessLayer
             {
                 isLowBatReconfigure = true;
             }
-            else if (detectedDevice.Value.DoNotBootFlag != FuseDoNotBootFlag.Normal)
+            else if (detectedDevice.Value.DoNotBootFlag != FuseDoNotBootFlag.BootOk)
             {
                 return result;
             }
@@ -847,7 +847,7 @@ namespace CyveZo.Fuse.DeviceAccessLayer
                 //Initialize new program if lowbat reconfigure.
                 if (isLowBatReconfigure)
                 {
-                    HearingInstrumentProgram newProgram = hearingInstrument.Programs.CreateProgram(Ratatosk.Product.ProgramType.Initialization);
+                    HearingInstrumentProgram newProgram = hearingInstrument.Programs.CreateProgram(Ratatosk.Product.ProgramType.DfsInitialization);
                     if (newProgram != null)
                     {
                         // The init program resets the device's init data and is then discarded. It
@@ -973,11 +973,11 @@ namespace CyveZo.Fuse.DeviceAccessLayer
                 // later calls see the reconfigured product.
                 if (side == EarSide.RIGHT_EAR)
                 {
-                    RightFullDetectedDevice = this.GetFullDeviceInformation(productIdentificationItem, FuseDoNotBootFlag.Normal);
+                    RightFullDetectedDevice = this.GetFullDeviceInformation(productIdentificationItem, FuseDoNotBootFlag.BootOk);
                 }
                 else if (side == EarSide.LEFT_EAR)
                 {
-                    LeftFullDetectedDevice = GetFullDeviceInformation(productIdentificationItem, FuseDoNotBootFlag.Normal);
+                    LeftFullDetectedDevice = GetFullDeviceInformation(productIdentificationItem, FuseDoNotBootFlag.BootOk);
                 }
 
                 result = CommunicationStatusMessage.Success;

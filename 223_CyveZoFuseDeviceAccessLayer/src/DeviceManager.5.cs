@@ -9,6 +9,7 @@ using CyveZo.Ratatosk.Communication;
 using CyveZo.Ratatosk.Communication.Windows.DeviceChangeNotification;
 using CyveZo.Ratatosk.Helpers;
 using CyveZo.Ratatosk.Product;
+using CyveZo.Ratatosk.Numeric;
 using CyveZo.Fuse.Config;
 using CyveZo.Fuse.Common;
 using CyveZo.Fuse.DataStorage;
@@ -186,7 +187,7 @@ namespace CyveZo.Fuse.DeviceAccessLayer
                             // Do Not Support Instrument
                             else if (device.Value.DeviceName.Version.Major < productDataSupported.Driver.Version.Major)
                             {
-                                retVal = DeviceUpdateNeeded.DoNotSupport;
+                                retVal = DeviceUpdateNeeded.NotSupported;
                             }
                             //Upgrade Device
                             else if (device.Value.DeviceName.Version.Minor < productDataSupported.Driver.Version.Minor)
@@ -376,7 +377,7 @@ namespace CyveZo.Fuse.DeviceAccessLayer
                 Channel channel = RatatoskProduct.CreateChannel(_CommunicationDevice, side);
                 if (channel == null)
                 {
-                    msg = CommunicationStatusMessage.ChannelNotAvailable;
+                    msg = CommunicationStatusMessage.ChannelNotCreated;
                     return msg;
                 }
 
@@ -424,14 +425,14 @@ namespace CyveZo.Fuse.DeviceAccessLayer
                     // status.
                     if (!_HearingInstrument.IsConnected)
                     {
-                        return CommunicationStatusMessage.CantConnectToInstrument;
+                        return CommunicationStatusMessage.DeviceNotConnected;
                     }
                     //Check For the LowBat Condition.
                     msg = CheckLowBat(channel, _HearingInstrument);
                     if (msg != CommunicationStatusMessage.Success)
                         return msg;
 
-                    if (DetectDoNotBootFlag(side) != FuseDoNotBootFlag.Success)
+                    if (DetectDoNotBootFlag(side) != FuseDoNotBootFlag.BootOk)
                     {
                         return CommunicationStatusMessage.DeviceInBadStateCantRead; ;
                     }
@@ -509,7 +510,7 @@ namespace CyveZo.Fuse.DeviceAccessLayer
                         if (!isFreshInstrument)
                         {
                             HearingInstrumentProgram _HearingInstrumentProgramTemp =
-                                _HearingInstrument.Programs.CreateProgram(ProgramType.Temporary);
+                                _HearingInstrument.Programs.CreateProgram(ProgramType.SoundProcessing);
                             if (_HearingInstrumentProgramTemp != null)
                             {
                                 // get dfs from tempoary prog
@@ -535,7 +536,7 @@ namespace CyveZo.Fuse.DeviceAccessLayer
                             if (!string.IsNullOrEmpty(rawData))
                             {
                                 HearingInstrumentProgram _HearingInstrumentProgramTemp =
-                                _DeviceUpdateHICurrent.Programs.CreateProgram(ProgramType.Temporary);
+                                _DeviceUpdateHICurrent.Programs.CreateProgram(ProgramType.SoundProcessing);
                                 if (_HearingInstrumentProgramTemp != null)
                                 {
                                     // If you have ols raw data convert it
@@ -698,7 +699,7 @@ namespace CyveZo.Fuse.DeviceAccessLayer
             {
                 _DeviceUpdateHICurrent = null;
                 ExceptionHandler.HandleException(exception);
-                msg = CommunicationStatusMessage.NoDeviceFound;
+                msg = CommunicationStatusMessage.NoDeviceAttached;
             }
             finally
             {
@@ -750,7 +751,7 @@ namespace CyveZo.Fuse.DeviceAccessLayer
             catch (Exception exception)
             {
                 ExceptionHandler.HandleException(exception);
-                msg = CommunicationStatusMessage.NoDeviceFound;
+                msg = CommunicationStatusMessage.NoDeviceAttached;
             }
             finally
             {
@@ -834,14 +835,14 @@ namespace CyveZo.Fuse.DeviceAccessLayer
                 {
                     {
                         Logger.LogData("Beep Command failed.");
-                        msg = CommunicationStatusMessage.NoDeviceFound;
+                        msg = CommunicationStatusMessage.NoDeviceAttached;
                     }
                 }
 
                 catch (Exception exception)
                 {
                     ExceptionHandler.HandleException(exception);
-                    msg = CommunicationStatusMessage.NoDeviceFound;
+                    msg = CommunicationStatusMessage.NoDeviceAttached;
                 }
             }
             return msg;

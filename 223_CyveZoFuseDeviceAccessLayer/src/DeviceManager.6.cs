@@ -133,7 +133,7 @@ namespace CyveZo.Fuse.DeviceAccessLayer
                 Logger.LogData("/n Ratatosk returned message: Source = " + ex.Source, false);
                 Logger.LogData("/n Ratatosk returned message: Data = " + ex.Data, false);
                 ExceptionHandler.HandleException(ExceptionFactory.DFuseException(
-                    "Failed to create " + driver + " instrument.", ExceptionSeverity.Shutdown));
+                    "Failed to create " + driver + " instrument.", ExceptionSeverity.Critical));
             }
             return instrument;
         }
@@ -152,7 +152,7 @@ namespace CyveZo.Fuse.DeviceAccessLayer
                 Logger.LogData("/n Ratatosk returned message: Source = " + ex.Source, false);
                 Logger.LogData("/n Ratatosk returned message: Data = " + ex.Data, false);
 
-                ExceptionHandler.HandleException(ExceptionFactory.DFuseException("Failed to create " + cdiID.ToString() + " instrument.", ExceptionSeverity.Shutdown));
+                ExceptionHandler.HandleException(ExceptionFactory.DFuseException("Failed to create " + cdiID.ToString() + " instrument.", ExceptionSeverity.Critical));
             }
             return instrument;
         }
@@ -184,7 +184,7 @@ namespace CyveZo.Fuse.DeviceAccessLayer
             }
             else
             {
-                ExceptionHandler.HandleException(ExceptionFactory.DFuseException("Unexpected EarSide Value", ExceptionSeverity.Shutdown));
+                ExceptionHandler.HandleException(ExceptionFactory.DFuseException("Unexpected EarSide Value", ExceptionSeverity.Critical));
             }
 
             return (IRatatoskProduct)new RatatoskProduct(side, instrument, driver);
@@ -207,7 +207,7 @@ namespace CyveZo.Fuse.DeviceAccessLayer
             }
             else
             {
-                ExceptionHandler.HandleException(ExceptionFactory.DFuseException("Unexpected EarSide Value", ExceptionSeverity.Shutdown));
+                ExceptionHandler.HandleException(ExceptionFactory.DFuseException("Unexpected EarSide Value", ExceptionSeverity.Critical));
             }
             if (instrument != null)
             {
@@ -249,7 +249,7 @@ namespace CyveZo.Fuse.DeviceAccessLayer
 
         private void StopBeeping(Channel channel, HearingInstrument hi)
         {
-            HearingInstrumentProgram instrumentProgram = hi.Programs.FirstOrDefault<HearingInstrumentProgram>((Func<HearingInstrumentProgram, bool>)(p => p.ProgramType == ProgramType.Diagnostic));
+            HearingInstrumentProgram instrumentProgram = hi.Programs.FirstOrDefault<HearingInstrumentProgram>((Func<HearingInstrumentProgram, bool>)(p => p.ProgramType == ProgramType.VerificationProgram));
 
             if (instrumentProgram != null)
             {
@@ -477,7 +477,7 @@ namespace CyveZo.Fuse.DeviceAccessLayer
 
         private CommunicationStatusMessage CheckLowBat(Channel channel, HearingInstrument hearingInstrument)
         {
-            CommunicationStatusMessage status = CommunicationStatusMessage.DeviceCommunicationOk;
+            CommunicationStatusMessage status = CommunicationStatusMessage.Success;
             // Any failure during the check is swallowed and the status stays Ok, so a failed check
             // never reports a low battery.
             try
@@ -488,7 +488,7 @@ namespace CyveZo.Fuse.DeviceAccessLayer
                     bool IsBatteryOk = (bool)hearingInstrument.Commands["LowBatHandler.IsBatteryOk"].Execute(channel);
                     if (!IsBatteryOk)
                     {
-                        status = CommunicationStatusMessage.DeviceBatteryLow;
+                        status = CommunicationStatusMessage.BatteryLow;
                         Logger.LogData("Warning: Battery is low!", false);
                     }
                     else
@@ -554,7 +554,7 @@ namespace CyveZo.Fuse.DeviceAccessLayer
             {
                 return CommunicationStatusMessage.DeviceCommunicationFail;
             }//catch
-            return CommunicationStatusMessage.DeviceCommunicationOk;
+            return CommunicationStatusMessage.Success;
         }//func
 
         /// <summary>
@@ -583,7 +583,7 @@ namespace CyveZo.Fuse.DeviceAccessLayer
                 return CommunicationStatusMessage.DeviceCommunicationFail;
             }//catch
 
-            return CommunicationStatusMessage.DeviceCommunicationOk;
+            return CommunicationStatusMessage.Success;
         }//func
 
         public CommunicationStatusMessage UnlockCommunicationDevice()
@@ -769,7 +769,7 @@ namespace CyveZo.Fuse.DeviceAccessLayer
                 // DeviceBooted is true only while the reboot runs and is reset in finally even if
                 // a reboot throws.
                 DeviceBooted = true;
-                BootType bootType = BootType.DspOff;
+                BootType bootType = BootType.DspStopped;
 
                 // Wireless devices always boot with the DSP running; the non-short-circuit OR
                 // evaluates both operands.
@@ -938,7 +938,7 @@ namespace CyveZo.Fuse.DeviceAccessLayer
                             signal = Airlink2LedSignal.EarMarkOn;
                             break;
                         default:
-                            throw new DFuseException("Unknown fitting dongle status.", ExceptionSeverity.NonFatal);
+                            throw new DFuseException("Unknown fitting dongle status.", ExceptionSeverity.Negligible);
                     }//switch
                     // The dongle is opened once and the flag keeps later calls from opening it
                     // again.

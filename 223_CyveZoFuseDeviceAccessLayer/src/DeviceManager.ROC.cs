@@ -47,7 +47,7 @@ namespace CyveZo.Fuse.DeviceAccessLayer
 
             // check battery
             if(CheckLowBat(channel, Hi) != CommunicationStatusMessage.Success)
-                return BackupRestoreStatusMessage.LowBat;
+                return BackupRestoreStatusMessage.BatteryLow;
             UpdateProgress(TaskCount, TotalTask, "Battery OK");
 
             // check bootflag
@@ -62,7 +62,7 @@ namespace CyveZo.Fuse.DeviceAccessLayer
                 UpdateProgress(TaskCount, TotalTask, "BootFlag OK");
             }
 
-            return BackupRestoreStatusMessage.OK;
+            return BackupRestoreStatusMessage.Success;
         }
 
         /// <summary>
@@ -226,7 +226,7 @@ namespace CyveZo.Fuse.DeviceAccessLayer
                 if (channel != null)
                 {
                     // A complete boot is done before any identification is read from the channel.
-                    channel.Boot(Ratatosk.BootType.Complete);
+                    channel.Boot(Ratatosk.BootType.Normal);
                 }
             }
             return channel;
@@ -234,7 +234,7 @@ namespace CyveZo.Fuse.DeviceAccessLayer
 
         private BackupRestoreStatusMessage ROCBackUpDeviceToFile(EarSide side, string FileName)
         {
-            BackupRestoreStatusMessage BackupRestoreStatus = BackupRestoreStatusMessage.OK;
+            BackupRestoreStatusMessage BackupRestoreStatus = BackupRestoreStatusMessage.Success;
             string ProcesssString = side == EarSide.LEFT_EAR ? "Backing up the left ear instrument ..." : "Backing up the right ear instrument ...";
             HearingInstrument HearingInstrument = null;
 
@@ -281,14 +281,14 @@ namespace CyveZo.Fuse.DeviceAccessLayer
                 Guid origHIGuid = this.DetermineDeviceID(side, productIdentification);
                 UpdateProgress(++TaskCount, TotalTask, "Creating the Hearing Instrument : " + origHIGuid.ToString() + "-- original ID : " + productIdentification.CdiId.ToString());
                 if (Guid.Empty == origHIGuid)
-                    return BackupRestoreStatusMessage.NoMatchingCDI;
+                    return BackupRestoreStatusMessage.UnknownInstrument;
 
                 HearingInstrument = HearingInstrument.CreateHearingInstrument(origHIGuid);
                 if (HearingInstrument == null)
-                    return BackupRestoreStatusMessage.NoMatchingCDI;
+                    return BackupRestoreStatusMessage.UnknownInstrument;
 
                 BackupRestoreStatus = ROCBackupRestoreConnect(ref TaskCount, TotalTask, side, productIdentification, HearingInstrument, true, channel);
-                if (BackupRestoreStatus != BackupRestoreStatusMessage.OK)
+                if (BackupRestoreStatus != BackupRestoreStatusMessage.Success)
                     return BackupRestoreStatus;
 
                 //read productIdentification 
@@ -390,7 +390,7 @@ namespace CyveZo.Fuse.DeviceAccessLayer
             }
             catch (Exception)
             {
-                BackupRestoreStatus = BackupRestoreStatusMessage.Error;
+                BackupRestoreStatus = BackupRestoreStatusMessage.Failed;
             }
             finally
             {
@@ -412,7 +412,7 @@ namespace CyveZo.Fuse.DeviceAccessLayer
 
         public BackupRestoreStatusMessage ROCGetSoftwareDetails(EarSide side, ref string softwareName, ref string softwareVersion)
         {
-            BackupRestoreStatusMessage BackupRestoreStatus = BackupRestoreStatusMessage.OK;
+            BackupRestoreStatusMessage BackupRestoreStatus = BackupRestoreStatusMessage.Success;
             Channel channel = null;
             ProductIdentificationItem productIdentification = null;
 
@@ -440,7 +440,7 @@ namespace CyveZo.Fuse.DeviceAccessLayer
             }
             catch
             {
-                BackupRestoreStatus = BackupRestoreStatusMessage.Error;
+                BackupRestoreStatus = BackupRestoreStatusMessage.Failed;
             }
             return BackupRestoreStatus;
         }
@@ -453,7 +453,7 @@ namespace CyveZo.Fuse.DeviceAccessLayer
         /// </summary>
         public BackupRestoreStatusMessage ROCBackUpDeviceToFileAsync(EarSide side, string FileName)
         {
-            BackupRestoreStatusMessage BackupRestoreStatus = BackupRestoreStatusMessage.Started;
+            BackupRestoreStatusMessage BackupRestoreStatus = BackupRestoreStatusMessage.BackupStarted;
 
             if (string.IsNullOrWhiteSpace(FileName))
                 return BackupRestoreStatusMessage.NoFileName;
@@ -461,7 +461,7 @@ namespace CyveZo.Fuse.DeviceAccessLayer
             if (side == EarSide.LEFT_EAR || side == EarSide.RIGHT_EAR)
             {
                 if (File.Exists(FileName))
-                    return BackupRestoreStatusMessage.FileExisting;
+                    return BackupRestoreStatusMessage.BackupAbortedFileExists;
 
                 AsyncManager.Run(new System.ComponentModel.DoWorkEventHandler(ROCPerformBackUpDeviceToFile), ProgressChanged, ROCBackupProcessCompleted, new List<object>() { side, FileName }, false);
             }
@@ -541,17 +541,17 @@ namespace CyveZo.Fuse.DeviceAccessLayer
         private BackupRestoreStatusMessage ROCCreateHearingInstrument(XElement DeviceInfo, Guid DeviceId, out HearingInstrument HI)
         {
             HI = null;
-            BackupRestoreStatusMessage BackupRestoreStatus = BackupRestoreStatusMessage.OK;
+            BackupRestoreStatusMessage BackupRestoreStatus = BackupRestoreStatusMessage.Success;
             try
             {
                 HI = HearingInstrument.CreateHearingInstrument(DeviceId);
                 if (HI == null)
-                    return BackupRestoreStatusMessage.NoMatchingCDI;
+                    return BackupRestoreStatusMessage.UnknownInstrument;
             }
             catch (Exception)
             {
                 HI = null;
-                return BackupRestoreStatusMessage.NoMatchingCDI;
+                return BackupRestoreStatusMessage.UnknownInstrument;
             }
             return BackupRestoreStatus;
         }
@@ -712,7 +712,7 @@ namespace CyveZo.Fuse.DeviceAccessLayer
         private BackupRestoreStatusMessage ROCRestoreProductIdentification(HearingInstrument HI, XElement DeviceInfo, ProductIdentificationItem productIdentification, bool RestoreSerialNumber)
         {
             if (DeviceInfo == null || HI == null)
-                return BackupRestoreStatusMessage.General;
+                return BackupRestoreStatusMessage.Failed;
 
             try
             {
@@ -740,9 +740,9 @@ namespace CyveZo.Fuse.DeviceAccessLayer
             }
             catch
             {
-                return BackupRestoreStatusMessage.General;
+                return BackupRestoreStatusMessage.Failed;
             }
-            return BackupRestoreStatusMessage.OK;
+            return BackupRestoreStatusMessage.Success;
         }
     }
 }

@@ -10,6 +10,7 @@ using CyveZo.Ratatosk.Communication;
 using CyveZo.Ratatosk.Communication.Windows.DeviceChangeNotification;
 using CyveZo.Ratatosk.Helpers;
 using CyveZo.Ratatosk.NvramLayout;
+using CyveZo.Ratatosk.Numeric;
 using CyveZo.Ratatosk.Product;
 using System;
 using System.Collections;
@@ -80,6 +81,7 @@ namespace CyveZo.Fuse.DeviceAccessLayer
         private static string _PreviousUsedCommunicatonDeviceName;
         private bool _WasRefreshedCommunicationDevices;
         private bool _FittingDongleOpened;
+        private CommunicationDevice _CommunicationDevice;
 
         #region accessory
         public event AccessoryDiscoveredHandler AccessoryDiscovered;
@@ -293,13 +295,13 @@ namespace CyveZo.Fuse.DeviceAccessLayer
             {
                 switch (deviceIDs.Type)
                 {
-                    case FuseAccessoryType.BluetoothBridge:
+                    case FuseAccessoryType.BTB:
                         // Generation 2 maps to the "2" device types, and any other generation,
                         // including 0, maps to the first-generation type.
                         accessory = new ProximityAccessory(deviceIDs.Generation == 2 ? AccessoryType.BluetoothBridge2 : AccessoryType.BluetoothBridge);
                         break;
 
-                    case FuseAccessoryType.StationaryAuditoryStreamer:
+                    case FuseAccessoryType.SAS:
                         accessory = new ProximityAccessory(deviceIDs.Generation == 2 ? AccessoryType.StationaryAuditoryStreamer2 : AccessoryType.StationaryAuditoryStreamer);
                         break;
 
@@ -311,7 +313,7 @@ namespace CyveZo.Fuse.DeviceAccessLayer
                         accessory = new ProximityAccessory(AccessoryType.SpouseMicrophone);
                         break;
 
-                    case FuseAccessoryType.BleAccessory:
+                    case FuseAccessoryType.BLE:
                         // If either the BLE name or the BLE info is missing, an empty placeholder
                         // BLE accessory is built. A valid entry still gets its serial number as
                         // its address further down.
@@ -373,19 +375,19 @@ namespace CyveZo.Fuse.DeviceAccessLayer
             // matter because Equals needs an exact match.
             if (type.Equals(_BluetoothBridge2))
             {
-                convertedAccessory = new FuseAccessory(FuseAccessoryType.BluetoothBridge, 2 /* generation */);
+                convertedAccessory = new FuseAccessory(FuseAccessoryType.BTB, 2 /* generation */);
             }
             else if (type.Equals(_BluetoothBridge))
             {
-                convertedAccessory = new FuseAccessory(FuseAccessoryType.BluetoothBridge, 1 /* generation */);
+                convertedAccessory = new FuseAccessory(FuseAccessoryType.BTB, 1 /* generation */);
             }
             else if (type.Equals(_StationaryAuditoryStream2))
             {
-                convertedAccessory = new FuseAccessory(FuseAccessoryType.StationaryAuditoryStreamer, 2 /* generation */);
+                convertedAccessory = new FuseAccessory(FuseAccessoryType.SAS, 2 /* generation */);
             }
             else if (type.Equals(_StationaryAuditoryStream))
             {
-                convertedAccessory = new FuseAccessory(FuseAccessoryType.StationaryAuditoryStreamer, 1 /* generation */);
+                convertedAccessory = new FuseAccessory(FuseAccessoryType.SAS, 1 /* generation */);
             }
             else if (type.Equals(_RemoteControl2))
             {
@@ -409,14 +411,14 @@ namespace CyveZo.Fuse.DeviceAccessLayer
                 if (bleAccessory != null)
                 {
                     bleInfo = bleAccessory.GetBytes();
-                    convertedAccessory = new FuseAccessory(FuseAccessoryType.BleAccessory, accessory.Name, bleAccessory.BleAddress, bleInfo);
+                    convertedAccessory = new FuseAccessory(FuseAccessoryType.BLE, accessory.Name, bleAccessory.BleAddress, bleInfo);
                 }
             }
 
             if (convertedAccessory != null)
             {
  
-                if (convertedAccessory.Type == FuseAccessoryType.BleAccessory)
+                if (convertedAccessory.Type == FuseAccessoryType.BLE)
                 {
                     // this is a BLE device
                     BleAccessory bleAccessory = accessory as BleAccessory;

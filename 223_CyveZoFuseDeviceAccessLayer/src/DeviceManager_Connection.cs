@@ -497,11 +497,11 @@ namespace CyveZo.Fuse.DeviceAccessLayer
             // direction is derived from this aid's stored side.
             if (productIdentification.OtherNetworkAddress.Address == 0)
             {
-                fullProductIdentification.NetworkPairedState = PairedState.None;
+                fullProductIdentification.NetworkPairedState = PairedState.Unassigned;
             }
             else
             {
-                fullProductIdentification.NetworkPairedState = (productIdentification.Side == Side.Right) ? PairedState.LeftPairedToRight : PairedState.RightPairedToLeft;
+                fullProductIdentification.NetworkPairedState = (productIdentification.Side == Side.Right) ? PairedState.Right : PairedState.Left;
             }
 
             if (productIdentification.OtherNetworkAddress != null)
@@ -631,7 +631,7 @@ namespace CyveZo.Fuse.DeviceAccessLayer
                 ExceptionHandler.HandleException(ex);
                 // A failed start is reported through the completion event as well, so listeners
                 // waiting for detection to finish are not left waiting.
-                RaiseDetectProcessCompleted(new FuseWorkerCompletedEventArgs(CommunicationStatusMessage.CommunicationDeviceError, ex, true));
+                RaiseDetectProcessCompleted(new FuseWorkerCompletedEventArgs(CommunicationStatusMessage.NoCommunicationDeviceAttached, ex, true));
             }
             finally
             {

@@ -182,7 +182,7 @@ namespace CyveZo.Fuse.DeviceAccessLayer
 
             if (_Programs != null)
             {
-                retVal = _Programs.GetNumberOfFreePresetsOfPresetType(PresetType.Auto);
+                retVal = _Programs.GetNumberOfFreePresetsOfPresetType(PresetType.AutoPreset);
             }
 
             return retVal;
@@ -190,7 +190,7 @@ namespace CyveZo.Fuse.DeviceAccessLayer
 
         public HearingInstrumentProgram CreateProgram()
         {
-            return CreateProgram(ProgramType.Normal);
+            return CreateProgram(ProgramType.SoundProcessing);
         }
 
         public HearingInstrumentProgram CreateProgram(ProgramType type)
@@ -269,7 +269,7 @@ namespace CyveZo.Fuse.DeviceAccessLayer
 
                 if (CurrProgram == null || program.Equals(CurrProgram) == false)
                 {
-                    if (program.ProgramType == ProgramType.Normal)
+                    if (program.ProgramType == ProgramType.SoundProcessing)
                     {
                         // Mute state is applied only before starting Normal programs.
                         _Product.ExecuteCommand("VolumeControl.SetMuteEnable", Muted);
@@ -324,7 +324,7 @@ namespace CyveZo.Fuse.DeviceAccessLayer
             {
                 ExceptionHandler.HandleException(ex);
 
-                status = CommunicationStatusMessage.Error;
+                status = CommunicationStatusMessage.GeneralFailure;
             }
             finally
             {
@@ -583,8 +583,8 @@ namespace CyveZo.Fuse.DeviceAccessLayer
         {
             if (program == null) { throw new ArgumentNullException("You must provide a valid HearingInstrumentProgram."); }
 
-            // Any mode other than Manual or Automatic maps to PresetType.None.
-            program.PresetType = presetMode == ProgramPresetMode.Manual ? PresetType.Manual : presetMode == ProgramPresetMode.Automatic ? PresetType.Auto : PresetType.None;
+            // Any mode other than Manual or Automatic maps to PresetType.NoPreset.
+            program.PresetType = presetMode == ProgramPresetMode.Normal ? PresetType.NormalPreset : presetMode == ProgramPresetMode.AutoProgram ? PresetType.AutoPreset : PresetType.NoPreset;
         }
 
         public static bool DoesPropertyExistOnProgram(HearingInstrumentProgram program, string propertyID)

@@ -8,6 +8,7 @@ namespace CyveZo.Fuse.DeviceAccessLayer
     using CyveZo.Ratatosk.Core;
     using CyveZo.Ratatosk.Helpers;
     using CyveZo.Ratatosk.Product;
+    using CyveZo.Ratatosk.Numeric;
     using System;
     using System.Collections.Generic;
     using System.IO;
@@ -114,15 +115,15 @@ namespace CyveZo.Fuse.DeviceAccessLayer
 
             if (_DfsProgram == null)
             {
-                _DfsProgram = CreateProgram(CyveZo.Ratatosk.Product.ProgramType.Dfs);
+                _DfsProgram = CreateProgram(CyveZo.Ratatosk.Product.ProgramType.DfsInitialization);
             }
         }
 
         public CyveZo.Fuse.Common.CommunicationStatusMessage Connect()
         {
-            CyveZo.Fuse.Common.CommunicationStatusMessage result = CyveZo.Fuse.Common.CommunicationStatusMessage.ConnectOk;
+            CyveZo.Fuse.Common.CommunicationStatusMessage result = CyveZo.Fuse.Common.CommunicationStatusMessage.Success;
             result = SetupChannel();
-            if (result != Common.CommunicationStatusMessage.ConnectOk)
+            if (result != Common.CommunicationStatusMessage.Success)
             {
                 return result;
             }
@@ -131,7 +132,7 @@ namespace CyveZo.Fuse.DeviceAccessLayer
                 //try to recover from a failed connect
                 if (_FailedConnect && !_CommDevice.IsWireless)
                 {
-                    _Channel.Boot(CyveZo.Ratatosk.BootType.Defragment);
+                    _Channel.Boot(CyveZo.Ratatosk.BootType.ColdStart);
                 }
               
                 try
@@ -156,7 +157,7 @@ namespace CyveZo.Fuse.DeviceAccessLayer
                     throw new Exception("Connect Failed");
 
                 //Stop the melody when connecting in the middle of playing the melody.
-                CyveZo.Ratatosk.Product.HearingInstrumentProgram dfsProgram = HearingInstrument.Programs.FirstOrDefault(p => p.ProgramType == CyveZo.Ratatosk.Product.ProgramType.UserProgram);
+                CyveZo.Ratatosk.Product.HearingInstrumentProgram dfsProgram = HearingInstrument.Programs.FirstOrDefault(p => p.ProgramType == CyveZo.Ratatosk.Product.ProgramType.SoundProcessing);
                 if (dfsProgram != null)
                 {
                     // When the IsDone command is missing, the melody counts as finished, so Abort
@@ -190,7 +191,7 @@ namespace CyveZo.Fuse.DeviceAccessLayer
                 // result is always ConnectOk at this point, because every failure path above
                 // returned or threw. So a connect that reaches this line always sets _IsConnected
                 // to true.
-                _IsConnected = (result == Common.CommunicationStatusMessage.ConnectOk);
+                _IsConnected = (result == Common.CommunicationStatusMessage.Success);
 
                 ReadProgrammedSlotCount();
 
@@ -235,16 +236,16 @@ namespace CyveZo.Fuse.DeviceAccessLayer
             CyveZo.Fuse.Support.Logger.LogData("--" + this._Channel.Side.ToString() + " device connected",false);
 
             //Use ToString() or CyveZo.Fuse.Support.Logger.LogData will break
-            CyveZo.Fuse.Support.Logger.LogData("- Device ID:          " + _ProductProperties.GetProductInfo(CyveZo.Fuse.Common.IdentificationInfo.DeviceModelName).ToString(), false);
+            CyveZo.Fuse.Support.Logger.LogData("- Device ID:          " + _ProductProperties.GetProductInfo(CyveZo.Fuse.Common.IdentificationInfo.ModelIdentifier).ToString(), false);
             CyveZo.Fuse.Support.Logger.LogData("- Serial Number:      " + _ProductProperties.GetProductInfo(CyveZo.Fuse.Common.IdentificationInfo.SerialNumber).ToString(), false);
-            CyveZo.Fuse.Support.Logger.LogData("- Private Label:      " + _ProductProperties.GetProductInfo(CyveZo.Fuse.Common.IdentificationInfo.Privatelabel).ToString(), false);
+            CyveZo.Fuse.Support.Logger.LogData("- Private Label:      " + _ProductProperties.GetProductInfo(CyveZo.Fuse.Common.IdentificationInfo.PrivateLabel).ToString(), false);
             CyveZo.Fuse.Support.Logger.LogData("- Options:            " + _ProductProperties.GetProductInfo(CyveZo.Fuse.Common.IdentificationInfo.Options).ToString(), false);
-            CyveZo.Fuse.Support.Logger.LogData("- Fitted Side:        " + _ProductProperties.GetProductInfo(CyveZo.Fuse.Common.IdentificationInfo.FittedSide).ToString(), false);
+            CyveZo.Fuse.Support.Logger.LogData("- Fitted Side:        " + _ProductProperties.GetProductInfo(CyveZo.Fuse.Common.IdentificationInfo.FittingSide).ToString(), false);
             CyveZo.Fuse.Support.Logger.LogData("- Network Addr:       " + _ProductProperties.GetProductInfo(CyveZo.Fuse.Common.IdentificationInfo.NetworkAddress).ToString(), false);
             CyveZo.Fuse.Support.Logger.LogData("- Other Network Addr: " + _ProductProperties.GetProductInfo(CyveZo.Fuse.Common.IdentificationInfo.OtherNetworkAddress).ToString(), false);
             CyveZo.Fuse.Support.Logger.LogData("- Modify Date:        " + _ProductProperties.GetProductInfo(CyveZo.Fuse.Common.IdentificationInfo.DateCommissioned).ToString(), false);
-            CyveZo.Fuse.Support.Logger.LogData("- CDI:                " + _ProductProperties.GetProductInfo(CyveZo.Fuse.Common.IdentificationInfo.CoreDriverIdentification).ToString(), false);
-            CyveZo.Fuse.Support.Logger.LogData("- TDI:                " + _ProductProperties.GetProductInfo(CyveZo.Fuse.Common.IdentificationInfo.TargetDriverIdentification).ToString(), false);
+            CyveZo.Fuse.Support.Logger.LogData("- CDI:                " + _ProductProperties.GetProductInfo(CyveZo.Fuse.Common.IdentificationInfo.CDIId).ToString(), false);
+            CyveZo.Fuse.Support.Logger.LogData("- TDI:                " + _ProductProperties.GetProductInfo(CyveZo.Fuse.Common.IdentificationInfo.TDIId).ToString(), false);
         }
 
         public short ReadPinCode()
@@ -309,21 +310,21 @@ namespace CyveZo.Fuse.DeviceAccessLayer
                     cnt = hiCDI.Programs.GetNumberOfFreePresetsOfPresetType(PresetType.NormalPreset);
                     for (int i = 0; i < cnt; i++)
                     {
-                        CyveZo.Ratatosk.Product.HearingInstrumentProgram prog1 = hiCDI.Programs.CreateProgram(CyveZo.Ratatosk.Product.ProgramType.UserProgram);
+                        CyveZo.Ratatosk.Product.HearingInstrumentProgram prog1 = hiCDI.Programs.CreateProgram(CyveZo.Ratatosk.Product.ProgramType.SoundProcessing);
                         prog1.PresetType = CyveZo.Ratatosk.Product.PresetType.NormalPreset;
                     }
 
                     cnt = hiCDI.Programs.GetNumberOfFreePresetsOfPresetType(PresetType.AutoPreset);
                     for (int i = 0; i < cnt; i++)
                     {
-                        CyveZo.Ratatosk.Product.HearingInstrumentProgram prog1 = hiCDI.Programs.CreateProgram(CyveZo.Ratatosk.Product.ProgramType.UserProgram);
+                        CyveZo.Ratatosk.Product.HearingInstrumentProgram prog1 = hiCDI.Programs.CreateProgram(CyveZo.Ratatosk.Product.ProgramType.SoundProcessing);
                         prog1.PresetType = CyveZo.Ratatosk.Product.PresetType.AutoPreset;
                     }
                     foreach (CyveZo.Ratatosk.Product.ProgramType programType in hiCDI.SupportedProgramTypes)
                     {
                         // UserProgram is left out here because user programs were already created
                         // above for the preset slots.
-                        if (programType != CyveZo.Ratatosk.Product.ProgramType.None && programType != CyveZo.Ratatosk.Product.ProgramType.UserProgram)
+                        if (programType != CyveZo.Ratatosk.Product.ProgramType.Invalid && programType != CyveZo.Ratatosk.Product.ProgramType.SoundProcessing)
                         {
                             hiCDI.Programs.CreateProgram(programType).PresetType = CyveZo.Ratatosk.Product.PresetType.Auxiliary;
                         }
@@ -544,8 +545,8 @@ namespace CyveZo.Fuse.DeviceAccessLayer
         {
             if (rawData != null && rawData.Length > 0)
             {
-                IRatatoskProgram dfsProgram = CreateProgram(CyveZo.Ratatosk.Product.ProgramType.Dfs);
-                string deviceModel = this._ProductProperties.GetProductInfo(CyveZo.Fuse.Common.IdentificationInfo.DeviceModelName).ToString();
+                IRatatoskProgram dfsProgram = CreateProgram(CyveZo.Ratatosk.Product.ProgramType.DfsInitialization);
+                string deviceModel = this._ProductProperties.GetProductInfo(CyveZo.Fuse.Common.IdentificationInfo.ModelIdentifier).ToString();
 
                 // Raw DFS data has 1266 characters in the current format. Shorter data is
                 // converted up for newer devices, and exactly 1266 characters is converted down
@@ -583,7 +584,7 @@ namespace CyveZo.Fuse.DeviceAccessLayer
 
         public IRatatoskProgram CalibrateDFS(double length, double intensity, string type, bool autoLevelEnabled, bool logIsEnabled, string logFileName)
         {
-            IRatatoskProgram dfsProgram = CreateProgram(CyveZo.Ratatosk.Product.ProgramType.Dfs);
+            IRatatoskProgram dfsProgram = CreateProgram(CyveZo.Ratatosk.Product.ProgramType.DfsInitialization);
             dfsProgram.GetPropertyObject("DfsInitialization.NoiseAmplitude").Set(intensity);
             dfsProgram.GetPropertyObject("DfsInitialization.NoiseDuration").Set(length);
             dfsProgram.GetPropertyObject("DfsInitialization.DfsType").Set(type);
@@ -619,17 +620,17 @@ namespace CyveZo.Fuse.DeviceAccessLayer
         }
         public IRatatoskProgram CreateDFSProgram()
         {
-            return CreateProgram(CyveZo.Ratatosk.Product.ProgramType.Dfs);
+            return CreateProgram(CyveZo.Ratatosk.Product.ProgramType.DfsInitialization);
         }
 
         public IRatatoskProgram CreateInSituProgram()
         {
-            return CreateProgram(CyveZo.Ratatosk.Product.ProgramType.InSitu);
+            return CreateProgram(CyveZo.Ratatosk.Product.ProgramType.InSituAudiometry);
         }
 
         public IRatatoskProgram CreateProgram()
         {
-            return CreateProgram(CyveZo.Ratatosk.Product.ProgramType.UserProgram);
+            return CreateProgram(CyveZo.Ratatosk.Product.ProgramType.SoundProcessing);
         }
 
 
@@ -640,7 +641,7 @@ namespace CyveZo.Fuse.DeviceAccessLayer
         private IRatatoskProgram CreateProgram(CyveZo.Ratatosk.Product.ProgramType type)
         {
             IRatatoskProgram Program = null;
-            if (type == CyveZo.Ratatosk.Product.ProgramType.Dfs)
+            if (type == CyveZo.Ratatosk.Product.ProgramType.DfsInitialization)
             {
                 if (_DfsProgram == null)
                 {
@@ -740,7 +741,7 @@ namespace CyveZo.Fuse.DeviceAccessLayer
             _Channel = CreateChannel(_CommDevice, _Side);
             if (_Channel == null)
             {
-                return CyveZo.Fuse.Common.CommunicationStatusMessage.ChannelFailed;
+                return CyveZo.Fuse.Common.CommunicationStatusMessage.ChannelNotCreated;
             }
 
             try
@@ -751,7 +752,7 @@ namespace CyveZo.Fuse.DeviceAccessLayer
             {
                 return CyveZo.Fuse.Common.CommunicationStatusMessage.WriteFailed;
             }
-            return CyveZo.Fuse.Common.CommunicationStatusMessage.ConnectOk;
+            return CyveZo.Fuse.Common.CommunicationStatusMessage.Success;
         }
 
         /// <summary>
@@ -828,7 +829,7 @@ namespace CyveZo.Fuse.DeviceAccessLayer
 
         public CyveZo.Fuse.Common.FuseDoNotBootFlag SetDoNotBootFlag(CyveZo.Fuse.Common.FuseDoNotBootFlag flag)
         {
-            CyveZo.Fuse.Common.FuseDoNotBootFlag newFlag = CyveZo.Fuse.Common.FuseDoNotBootFlag.NoBootFlagSet;
+            CyveZo.Fuse.Common.FuseDoNotBootFlag newFlag = CyveZo.Fuse.Common.FuseDoNotBootFlag.BootOk;
 
             try
             {
@@ -836,7 +837,7 @@ namespace CyveZo.Fuse.DeviceAccessLayer
 
                 // For NoBootFlagSet nothing is read and newFlag stays NoBootFlagSet, so the write
                 // below clears every flag at once.
-                if (flag != CyveZo.Fuse.Common.FuseDoNotBootFlag.NoBootFlagSet)
+                if (flag != CyveZo.Fuse.Common.FuseDoNotBootFlag.BootOk)
                 {
                     ushort DoNotBootFlagValue = (ushort)_HearingInstrument.GetDoNotBootFlag(_Channel);
 
@@ -862,13 +863,13 @@ namespace CyveZo.Fuse.DeviceAccessLayer
 
         public CyveZo.Fuse.Common.FuseDoNotBootFlag ResetDoNotBootFlag(CyveZo.Fuse.Common.FuseDoNotBootFlag flag)
         {
-            CyveZo.Fuse.Common.FuseDoNotBootFlag newFlag = CyveZo.Fuse.Common.FuseDoNotBootFlag.NoBootFlagSet;
+            CyveZo.Fuse.Common.FuseDoNotBootFlag newFlag = CyveZo.Fuse.Common.FuseDoNotBootFlag.BootOk;
             try
             {
                 CyveZo.Fuse.Support.Logger.LogTimeStudyStart("ResetDoNotBootFlag");
                 // For NoBootFlagSet nothing is read and the write below stores NoBootFlagSet, the
                 // same as SetDoNotBootFlag with that value.
-                if (flag != CyveZo.Fuse.Common.FuseDoNotBootFlag.NoBootFlagSet)
+                if (flag != CyveZo.Fuse.Common.FuseDoNotBootFlag.BootOk)
                 {
 
                     ushort DoNotBootFlagValue = (ushort)_HearingInstrument.GetDoNotBootFlag(_Channel);
@@ -898,7 +899,7 @@ namespace CyveZo.Fuse.DeviceAccessLayer
 
         public void ClearDFS()
         {
-            IRatatoskProgram dfsProgram = CreateProgram(CyveZo.Ratatosk.Product.ProgramType.Dfs);
+            IRatatoskProgram dfsProgram = CreateProgram(CyveZo.Ratatosk.Product.ProgramType.DfsInitialization);
             if (dfsProgram != null)
                 dfsProgram.ExecuteCommand("DfsInitialization.ResetInitData", HearingInstrument);
         }
@@ -944,7 +945,7 @@ namespace CyveZo.Fuse.DeviceAccessLayer
 
         public void UpdateTelDFSData()
         {
-            IRatatoskProgram dfsProgram = CreateProgram(CyveZo.Ratatosk.Product.ProgramType.Dfs);
+            IRatatoskProgram dfsProgram = CreateProgram(CyveZo.Ratatosk.Product.ProgramType.DfsInitialization);
 
             if (dfsProgram != null && dfsProgram.DoesCommandExistOnProgram("DfsInitialization.UpdateTelecoilDfsData"))
                 dfsProgram.ExecuteCommand("DfsInitialization.UpdateTelecoilDfsData", HearingInstrument);
@@ -1043,7 +1044,7 @@ namespace CyveZo.Fuse.DeviceAccessLayer
             Dictionary<string, int> bandsplitCutoff = new Dictionary<string, int>();
             if( HearingInstrument != null)
             {
-                CyveZo.Ratatosk.Product.HearingInstrumentProgram dfsProgram = this.HearingInstrument.Programs.FirstOrDefault(p => p.ProgramType == ProgramType.UserProgram);
+                CyveZo.Ratatosk.Product.HearingInstrumentProgram dfsProgram = this.HearingInstrument.Programs.FirstOrDefault(p => p.ProgramType == ProgramType.SoundProcessing);
                 CyveZo.Ratatosk.Product.BlackboardProperty bandSplitCutofffreq;
 
                 if (dfsProgram != null && dfsProgram.Blackboard.Properties.TryGetValue("Directionality.BandSplitCutOffFrequency", out bandSplitCutofffreq))
@@ -1117,7 +1118,7 @@ namespace CyveZo.Fuse.DeviceAccessLayer
 					// is always set to false when disabling.
 					foreach( CyveZo.Ratatosk.Product.HearingInstrumentProgram hp in _HearingInstrument.Programs)
 					{
-						 if (hp.ProgramType == CyveZo.Ratatosk.Product.ProgramType.UserProgram)
+						 if (hp.ProgramType == CyveZo.Ratatosk.Product.ProgramType.SoundProcessing)
 						 {
 							 bool yPb = false;
 							 if( hp.Properties.ContainsKey("MirrorServicePresetBasedPB.Enable"))
@@ -1570,7 +1571,7 @@ namespace CyveZo.Fuse.DeviceAccessLayer
                 // id. Changing the device rebuilds both the channel and the monitor.
                 if (_Channel != null && _CommDevice != null && _CommDevice.CommunicationDeviceId.Name == DeviceManager.GetCommunicationDeviceId())
                 {
-                    return CyveZo.Fuse.Common.CommunicationStatusMessage.ConnectOk;
+                    return CyveZo.Fuse.Common.CommunicationStatusMessage.Success;
                 }
 
                 // The old monitor is removed before the device changes, so it never reports for a
@@ -1591,9 +1592,9 @@ namespace CyveZo.Fuse.DeviceAccessLayer
                 CyveZo.Fuse.Support.ExceptionHandler.HandleException(ex);
                 RemoveDeviceMonitoring();
                 _Channel = null;
-                return CyveZo.Fuse.Common.CommunicationStatusMessage.ConnectFailed;
+                return CyveZo.Fuse.Common.CommunicationStatusMessage.DeviceNotConnected;
             }
-            return CyveZo.Fuse.Common.CommunicationStatusMessage.ConnectOk;
+            return CyveZo.Fuse.Common.CommunicationStatusMessage.Success;
         }
 
         private void SetupDeviceMonitoring()

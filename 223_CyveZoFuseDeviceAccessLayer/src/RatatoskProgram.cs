@@ -30,7 +30,7 @@ namespace CyveZo.Fuse.DeviceAccessLayer
         }
 
         public RatatoskProgram(RatatoskProduct instrumentOnSide)
-            : this(instrumentOnSide, ProgramType.Custom)
+            : this(instrumentOnSide, ProgramType.SoundProcessing)
         {
         }
 

@@ -29,6 +29,14 @@ namespace CyveZo.Ratatosk.Product
         /// <summary>
         /// Every preset, normal and auto.
         /// </summary>
-        All = 3
+        All = 3,
+
+        Omni = 4,
+
+        Directional = 5,
+
+        Auxiliary = 6,
+
+        Unknown = 7
     }
 }

@@ -60,5 +60,7 @@ namespace CyveZo.Ratatosk.Product
         /// The operating system, which runs from its own code slot
         /// </summary>
         OperatingSystem = 8,
+
+        FactoryDataHidden = 9,
     };
 }
