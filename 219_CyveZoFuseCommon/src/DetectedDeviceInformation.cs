@@ -26,6 +26,13 @@ namespace CyveZo.Fuse.Common
 
         public FuseDoNotBootFlag DoNotBootFlag { get; set; }
 
-        public EarSide ConnectedSide { get; set; }
+        /// <summary>
+        /// Null until detection or connection sets the side.
+        /// </summary>
+        public EarSide? ConnectedSide { get; set; }
+
+        public Guid ProductID { get; set; }
+
+        public Guid CdiID { get; set; }
     }
 }

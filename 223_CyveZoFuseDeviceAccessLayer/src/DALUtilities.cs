@@ -296,7 +296,7 @@ namespace CyveZo.Fuse.DeviceAccessLayer
       }
       catch (Exception ex)
       {
-        ExceptionHandler.HandleException(ExceptionFactory.DFuseException("Unable to set feature property '" + _Property.Name + "' to '" + newValue.ToString() + "'.  Property not valid for this product.", ExceptionSeverity.Critical, 0, ex));
+        ExceptionHandler.HandleException(new DFuseException("Unable to set feature property '" + _Property.Name + "' to '" + newValue.ToString() + "'.  Property not valid for this product.", ExceptionSeverity.Critical, 0, ex));
       }
       return false;
     }

@@ -128,7 +128,7 @@ namespace CyveZo.Fuse.DeviceAccessLayer
             DetectedDevices.Add(device);                       // Add the new renamed device to the detected devices list.
 
             // Update the interface detected device properties.
-            if (device.ConnectedSide.Value == EarSide.RIGHT_EAR)
+            if (device.ConnectedSide == EarSide.RIGHT_EAR)
             {
                 RightFullDetectedDevice = device;
             }
@@ -418,7 +418,7 @@ namespace CyveZo.Fuse.DeviceAccessLayer
                         rightProductidentifier = _NodesDiscovered.FirstOrDefault(i => i.SerialNumber == serialNumber);
                     }
                 }
-                HearingInstrument.ConnectChannels(_CommunicationDevice, leftProductidentifier, rightProductidentifier);
+                ConnectChannels(_CommunicationDevice, rightProductidentifier, leftProductidentifier);
             }
 
             // ConnectedSide must already be set, since .Value throws on null. The returned side

@@ -360,18 +360,18 @@ namespace CyveZo.Fuse.DeviceAccessLayer
                 // layouts. A missing side is stored as null, so it reads as not detected.
                 CyveZo.Ratatosk.Product.HearingInstrument.FinalProgramming(_CommunicationDevice);
 
-                if (HearingInstrument.Right != null)
+                if (_RightHearingInstrument != null)
                 {
-                    _RightProductIdentificationItem = HearingInstrument.Right.StorageLayout.ProductIdentificationItem;
+                    _RightProductIdentificationItem = _RightHearingInstrument.StorageLayout.ProductIdentificationItem;
                 }
                 else
                 {
                     _RightProductIdentificationItem = null;
                 }
 
-                if (HearingInstrument.Left != null)
+                if (_LeftHearingInstrument != null)
                 {
-                    _LeftProductIdentificationItem = HearingInstrument.Left.StorageLayout.ProductIdentificationItem;
+                    _LeftProductIdentificationItem = _LeftHearingInstrument.StorageLayout.ProductIdentificationItem;
                 }
                 else
                 {

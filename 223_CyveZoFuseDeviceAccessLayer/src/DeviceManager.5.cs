@@ -81,7 +81,7 @@ namespace CyveZo.Fuse.DeviceAccessLayer
                                 _IsCommunicationRefreshNeeded = true;
                             }
                         }
-                        else if ((HearingInstrument.Right == null) && (HearingInstrument.Left == null))
+                        else if ((_RightHearingInstrument == null) && (_LeftHearingInstrument == null))
                         {
                             RefreshCommunicationDevices(false);
                         }
@@ -406,7 +406,7 @@ namespace CyveZo.Fuse.DeviceAccessLayer
                     _HearingInstrument = HearingInstrument.CreateHearingInstrument(deviceUpdateData.SrcInstrumentDriver);
                     UpdateProgress(taskCount += 1, totalTasks);
                     // connect channels and  Call Associate(HI, null) on the HI object in memory to associate it with the right ear.
-                    HearingInstrument.ConnectChannels(_CommunicationDevice, rightPeerNode, leftPeerNode);
+                    ConnectChannels(_CommunicationDevice, rightPeerNode, leftPeerNode);
                     UpdateProgress(taskCount += 1, totalTasks);
 
                     if (side == EarSide.RIGHT_EAR)
@@ -619,7 +619,7 @@ namespace CyveZo.Fuse.DeviceAccessLayer
                                         // A value is copied only when the property exists and is
                                         // enabled on the new program as well; anything else is
                                         // logged and dropped.
-                                        if (_NewHearingInstrumentProgram.Properties.Contains(hipprop.Name) && (_NewHearingInstrumentProgram.Properties[hipprop.Name]).IsEnabled)
+                                        if (_NewHearingInstrumentProgram.Properties.ContainsKey(hipprop.Name) && (_NewHearingInstrumentProgram.Properties[hipprop.Name]).IsEnabled)
                                         {
                                             _NewHearingInstrumentProgram.Properties[hipprop.Name].Value = hipprop.Value;
                                         }

@@ -133,7 +133,7 @@ namespace CyveZo.Fuse.DeviceAccessLayer
                 Logger.LogData("/n Ratatosk returned message: Source = " + ex.Source, false);
                 Logger.LogData("/n Ratatosk returned message: Data = " + ex.Data, false);
                 ExceptionHandler.HandleException(ExceptionFactory.DFuseException(
-                    "Failed to create " + driver + " instrument.", ExceptionSeverity.Critical));
+                    "Failed to create " + driver + " instrument.", ExceptionSeverity.Critical, 0));
             }
             return instrument;
         }
@@ -143,7 +143,7 @@ namespace CyveZo.Fuse.DeviceAccessLayer
             HearingInstrument instrument = null;
             try
             {
-                instrument = HearingInstrument.CreateHearingInstrument(cdiID);
+                instrument = HearingInstrument.CreateHearingInstrument(Configuration.FindNameFromId<HearingInstrument>(cdiID));
             }
             catch (UnknownHearingInstrumentException ex)
             {
@@ -152,7 +152,7 @@ namespace CyveZo.Fuse.DeviceAccessLayer
                 Logger.LogData("/n Ratatosk returned message: Source = " + ex.Source, false);
                 Logger.LogData("/n Ratatosk returned message: Data = " + ex.Data, false);
 
-                ExceptionHandler.HandleException(ExceptionFactory.DFuseException("Failed to create " + cdiID.ToString() + " instrument.", ExceptionSeverity.Critical));
+                ExceptionHandler.HandleException(ExceptionFactory.DFuseException("Failed to create " + cdiID.ToString() + " instrument.", ExceptionSeverity.Critical, 0));
             }
             return instrument;
         }
@@ -184,7 +184,7 @@ namespace CyveZo.Fuse.DeviceAccessLayer
             }
             else
             {
-                ExceptionHandler.HandleException(ExceptionFactory.DFuseException("Unexpected EarSide Value", ExceptionSeverity.Critical));
+                ExceptionHandler.HandleException(ExceptionFactory.DFuseException("Unexpected EarSide Value", ExceptionSeverity.Critical, 0));
             }
 
             return (IRatatoskProduct)new RatatoskProduct(side, instrument, driver);
@@ -207,7 +207,7 @@ namespace CyveZo.Fuse.DeviceAccessLayer
             }
             else
             {
-                ExceptionHandler.HandleException(ExceptionFactory.DFuseException("Unexpected EarSide Value", ExceptionSeverity.Critical));
+                ExceptionHandler.HandleException(ExceptionFactory.DFuseException("Unexpected EarSide Value", ExceptionSeverity.Critical, 0));
             }
             if (instrument != null)
             {
@@ -712,6 +712,10 @@ namespace CyveZo.Fuse.DeviceAccessLayer
                     {
                         Logger.LogData("Creating Communication Device: " + communicationDeviceName, false);
                         _CommunicationDevice = CommunicationDevice.CreateDevice(comId);
+                        // The discovery events are the communication device's own in this version.
+                        _CommunicationDevice.NetworkNodeDiscoveredHandler += HearingInstrument_NetworkNodeDiscoveredHandler;
+                        _CommunicationDevice.NetworkDiscoveryProgressHandler += HearingInstrument_NetworkDiscoveryProgressHandler;
+                        _CommunicationDevice.NetworkDiscoveryCompletedHandler += HearingInstrument_NetworkDiscoveryCompletedHandler;
                         if (_WasRefreshedCommunicationDevices)
                         {
                             _WasRefreshedCommunicationDevices = false;
@@ -798,6 +802,14 @@ namespace CyveZo.Fuse.DeviceAccessLayer
         #endregion
 
         #region public
+        /// <summary>
+        /// The fitting dongle, when it is the communication device in use.
+        /// </summary>
+        private static FittingDongle GetFittingDongle()
+        {
+            return _CommunicationDevice as FittingDongle;
+        }
+
         /// <summary>
         /// Sets the state of the connect LED.
         /// </summary>

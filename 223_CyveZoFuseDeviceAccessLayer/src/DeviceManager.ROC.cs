@@ -33,7 +33,7 @@ namespace CyveZo.Fuse.DeviceAccessLayer
             // The identification is passed only for the side being backed up; the other side gets
             // null.
             UpdateProgress(++TaskCount, TotalTask, "Conecting channel");
-            HearingInstrument.ConnectChannels(_CommunicationDevice, productIdentifierRight, productIdentifierLeft);
+            ConnectChannels(_CommunicationDevice, productIdentifierRight, productIdentifierLeft);
             UpdateProgress(++TaskCount, TotalTask, "Associating channel");
             if (side == EarSide.RIGHT_EAR)
                 HearingInstrument.Associate(_CommunicationDevice, Hi, null);
@@ -283,7 +283,7 @@ namespace CyveZo.Fuse.DeviceAccessLayer
                 if (Guid.Empty == origHIGuid)
                     return BackupRestoreStatusMessage.UnknownInstrument;
 
-                HearingInstrument = HearingInstrument.CreateHearingInstrument(origHIGuid);
+                HearingInstrument = HearingInstrument.CreateHearingInstrument(Configuration.FindNameFromId<HearingInstrument>(origHIGuid));
                 if (HearingInstrument == null)
                     return BackupRestoreStatusMessage.UnknownInstrument;
 
@@ -544,7 +544,7 @@ namespace CyveZo.Fuse.DeviceAccessLayer
             BackupRestoreStatusMessage BackupRestoreStatus = BackupRestoreStatusMessage.Success;
             try
             {
-                HI = HearingInstrument.CreateHearingInstrument(DeviceId);
+                HI = HearingInstrument.CreateHearingInstrument(Configuration.FindNameFromId<HearingInstrument>(DeviceId));
                 if (HI == null)
                     return BackupRestoreStatusMessage.UnknownInstrument;
             }

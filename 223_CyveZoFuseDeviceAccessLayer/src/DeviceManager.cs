@@ -81,7 +81,7 @@ namespace CyveZo.Fuse.DeviceAccessLayer
         private static string _PreviousUsedCommunicatonDeviceName;
         private bool _WasRefreshedCommunicationDevices;
         private bool _FittingDongleOpened;
-        private CommunicationDevice _CommunicationDevice;
+        private static CommunicationDevice _CommunicationDevice;
 
         #region accessory
         public event AccessoryDiscoveredHandler AccessoryDiscovered;
@@ -165,12 +165,12 @@ namespace CyveZo.Fuse.DeviceAccessLayer
 
             if (earSide == EarSide.RIGHT_EAR)
             {
-                hearingInstrument = HearingInstrument.Right;
+                hearingInstrument = _RightHearingInstrument;
                 side = CyveZo.Ratatosk.Side.Right;
             }
             else if (earSide == EarSide.LEFT_EAR)
             {
-                hearingInstrument = HearingInstrument.Left;
+                hearingInstrument = _LeftHearingInstrument;
                 side = CyveZo.Ratatosk.Side.Left;
             }
 

@@ -107,6 +107,31 @@ namespace CyveZo.Fuse.DeviceAccessLayer
             }
         }
 
+        /// <summary>
+        /// Connects the channels of the given products (a command-based, wireless device connects to
+        /// their nodes; a wired device's channels need no connecting) and returns the product
+        /// identifications read on the sides given.
+        /// </summary>
+        private static List<IProductIdentifier> ConnectChannels(CommunicationDevice device, IProductIdentifier right, IProductIdentifier left)
+        {
+            var commandBasedDevice = device as CommandBasedCommunicationDevice;
+            if (commandBasedDevice != null)
+            {
+                commandBasedDevice.ConnectChannels(right == null ? null : new FittingNetworkNode(right), left == null ? null : new FittingNetworkNode(left));
+            }
+
+            var products = new List<IProductIdentifier>();
+            if (right != null)
+            {
+                products.Add(HearingInstrument.DetectProductIdentification(RatatoskProduct.CreateChannel(device, EarSide.RIGHT_EAR)));
+            }
+            if (left != null)
+            {
+                products.Add(HearingInstrument.DetectProductIdentification(RatatoskProduct.CreateChannel(device, EarSide.LEFT_EAR)));
+            }
+            return products;
+        }
+
         private CommunicationStatusMessage ConnectChannels()
         {
             var argument = new List<DetectedDeviceInformation?> { RightFullDetectedDevice, LeftFullDetectedDevice };
@@ -156,7 +181,7 @@ namespace CyveZo.Fuse.DeviceAccessLayer
                 }
 
                 EarSide connectedSide = EarSide.NO_EARS;
-                var productSet = HearingInstrument.ConnectChannels(_CommunicationDevice, rightProduct, leftProduct);
+                var productSet = ConnectChannels(_CommunicationDevice, rightProduct, leftProduct);
 
                 var doNotBootFlagRight = FuseDoNotBootFlag.BootOk;
                 var doNotBootFlagLeft = FuseDoNotBootFlag.BootOk;
@@ -362,12 +387,12 @@ namespace CyveZo.Fuse.DeviceAccessLayer
 
             try
             {
-                if (isCommunicationDown && HearingInstrument.Right != null)
+                if (isCommunicationDown && _RightHearingInstrument != null)
                 {
                     Channel channel = RatatoskProduct.CreateChannel(_CommunicationDevice, EarSide.RIGHT_EAR);
                     isCommunicationDown &= channel.CheckConnection();
                 }
-                if (isCommunicationDown && HearingInstrument.Left != null)
+                if (isCommunicationDown && _LeftHearingInstrument != null)
                 {
                     Channel channel = RatatoskProduct.CreateChannel(_CommunicationDevice, EarSide.LEFT_EAR);
                     isCommunicationDown &= channel.CheckConnection();
@@ -417,11 +442,11 @@ namespace CyveZo.Fuse.DeviceAccessLayer
         {
             if (side.ContainsSide(EarSide.RIGHT_EAR))
             {
-                if (RightFullDetectedDevice == null && HearingInstrument.Right != null && HearingInstrument.Right.IsConnected)
+                if (RightFullDetectedDevice == null && _RightHearingInstrument != null && _RightHearingInstrument.IsConnected)
                 {
                     if (_RightProductIdentificationItem == null)
                     {
-                        _RightProductIdentificationItem = HearingInstrument.Right.StorageLayout.ProductIdentificationItem;
+                        _RightProductIdentificationItem = _RightHearingInstrument.StorageLayout.ProductIdentificationItem;
                     }
                     RightFullDetectedDevice = GetFullDeviceInformation(_RightProductIdentificationItem);
                     if (GetDetectedDevice(_RightProductIdentificationItem.SerialNumber) == null)
@@ -432,11 +457,11 @@ namespace CyveZo.Fuse.DeviceAccessLayer
             }
             if (side.ContainsSide(EarSide.LEFT_EAR))
             {
-                if (LeftFullDetectedDevice == null && HearingInstrument.Left != null && HearingInstrument.Left.IsConnected)
+                if (LeftFullDetectedDevice == null && _LeftHearingInstrument != null && _LeftHearingInstrument.IsConnected)
                 {
                     if (_LeftProductIdentificationItem == null)
                     {
-                        _LeftProductIdentificationItem = HearingInstrument.Left.StorageLayout.ProductIdentificationItem;
+                        _LeftProductIdentificationItem = _LeftHearingInstrument.StorageLayout.ProductIdentificationItem;
                     }
                     LeftFullDetectedDevice = GetFullDeviceInformation(_LeftProductIdentificationItem);
                     if (GetDetectedDevice(_LeftProductIdentificationItem.SerialNumber) == null)
@@ -564,9 +589,6 @@ namespace CyveZo.Fuse.DeviceAccessLayer
             WirelessStrengthEnabled = true;
             DetectedDevices = new ObservableCollection<DetectedDeviceInformation>();
 
-            HearingInstrument.NetworkNodeDiscoveredHandler += HearingInstrument_NetworkNodeDiscoveredHandler;
-            HearingInstrument.NetworkDiscoveryProgressHandler += HearingInstrument_NetworkDiscoveryProgressHandler;
-            HearingInstrument.NetworkDiscoveryCompletedHandler += HearingInstrument_NetworkDiscoveryCompletedHandler;
         }
 
         public CommunicationStatusMessage DetectAsync(List<DetectedDeviceInformation> devicesToLookFor, int? discoveryTime = null,
@@ -611,13 +633,13 @@ namespace CyveZo.Fuse.DeviceAccessLayer
                     if (_CommunicationDevice.IsWireless)
                     {
                         UpdateNodeCache(_DevicesToLookFor);
-                        HearingInstrument.Detect(_CommunicationDevice, timeout, _NodeCache);
+                        _CommunicationDevice.Detect(timeout, _NodeCache);
                     }
                     else
                     {
                         RatatoskInstrumentPrograms.ResetRunningProgramField(EarSide.RIGHT_EAR);
                         RatatoskInstrumentPrograms.ResetRunningProgramField(EarSide.LEFT_EAR);
-                        HearingInstrument.Detect(_CommunicationDevice);
+                        _CommunicationDevice.Detect();
                     }
                 }
                 else
@@ -703,9 +725,9 @@ namespace CyveZo.Fuse.DeviceAccessLayer
         {
             try
             {
-                if (HearingInstrument.IsDetectBusy)
+                if (_CommunicationDevice.IsDetectBusy)
                 {
-                    HearingInstrument.CancbrilaNixt();
+                    _CommunicationDevice.CancbrilaNixt();
                     FittingDongleSetLedStatus(EarSide.BOTH_EARS, FittingDongleStatus.BlueDefault);
                 }
 

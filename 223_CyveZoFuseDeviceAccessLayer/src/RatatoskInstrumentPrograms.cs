@@ -568,7 +568,7 @@ namespace CyveZo.Fuse.DeviceAccessLayer
             {
                 // Errors are reported and never rethrown, so timer and background callers do not
                 // fail.
-                ExceptionHandler.HandleException(new DFuseException(string.Format("Failed to Synchronize the {1} Program: [{0}]", ex.Message, channel.Side.ToString()), ExceptionSeverity.Intermediate, ExceptionImpact.Setup, ex));
+                ExceptionHandler.HandleException(new DFuseException(string.Format("Failed to Synchronize the {1} Program: [{0}]", ex.Message, channel.Side.ToString()), ExceptionSeverity.Intermediate, 0, ex));
             }
             finally
             {
@@ -592,7 +592,7 @@ namespace CyveZo.Fuse.DeviceAccessLayer
             if (program == null) { throw new ArgumentNullException("You must provide a valid HearingInstrumentProgram."); }
             if (propertyID == null) { throw new ArgumentNullException("You must provide a valid property ID."); }
 
-            return program.Properties.Contains(propertyID);
+            return program.Properties.ContainsKey(propertyID);
         }
 
         /// <summary>
@@ -610,7 +610,7 @@ namespace CyveZo.Fuse.DeviceAccessLayer
             {
                 if (program.Commands.ContainsKey(CommandName) == false)
                 {
-                    throw new DFuseException("Failed to execute the command " + CommandName + ". It does not exist on the program", ExceptionSeverity.Intermediate, ExceptionImpact.Setup);
+                    throw new DFuseException("Failed to execute the command " + CommandName + ". It does not exist on the program", ExceptionSeverity.Intermediate, 0);
                 }
                 else
                 {
@@ -635,7 +635,7 @@ namespace CyveZo.Fuse.DeviceAccessLayer
                         }
                         catch (Exception commandException)
                         {
-                            throw new DFuseException("Unable to execute command " + CommandName + " on program.", ExceptionSeverity.Intermediate, ExceptionImpact.Setup, commandException);
+                            throw new DFuseException("Unable to execute command " + CommandName + " on program.", ExceptionSeverity.Intermediate, 0, commandException);
                         }
                     }
                     else
@@ -646,7 +646,7 @@ namespace CyveZo.Fuse.DeviceAccessLayer
                         }
                         catch (Exception commandException)
                         {
-                            throw new DFuseException("Unable to execute command " + CommandName + " on program.", ExceptionSeverity.Intermediate, ExceptionImpact.Setup, commandException);
+                            throw new DFuseException("Unable to execute command " + CommandName + " on program.", ExceptionSeverity.Intermediate, 0, commandException);
                         }
                     }
                 }

@@ -55,7 +55,7 @@ namespace CyveZo.Fuse.DeviceAccessLayer
             catch (Exception)
             {
                 ExceptionHandler.HandleException(ExceptionFactory.DFuseException("Unable to create feature property '" + propertyID + "'.  HI property not valid for this product.", 
-                    ExceptionSeverity.Intermediate, ExceptionImpact.Setup));
+                    ExceptionSeverity.Intermediate, 0));
 
                 return null;
             }
@@ -68,7 +68,7 @@ namespace CyveZo.Fuse.DeviceAccessLayer
         /// </summary>
         public bool DoesPropertyExistOnHI(string propertyID)
         {
-            return _HearingInstrument.HearingInstrumentProperties.Contains(propertyID);
+            return _HearingInstrument.HearingInstrumentProperties.ContainsKey(propertyID);
         }
 
         #endregion

@@ -1,4 +1,5 @@
 using System;
+using System.Linq;
 using CyveZo.Ratatosk.Product;
 using CyveZo.Fuse.Common;
 using CyveZo.Fuse.Support;
@@ -46,7 +47,7 @@ namespace CyveZo.Fuse.DeviceAccessLayer
         {
             _FittingInstrument = instrumentOnSide;
             // Wraps a program already on the instrument, selected by its position in Programs.
-            _Program = _FittingInstrument.HearingInstrument.Programs[indexOfProgram];
+            _Program = _FittingInstrument.HearingInstrument.Programs.ElementAt(indexOfProgram);
         }
 
         #endregion
@@ -291,7 +292,7 @@ namespace CyveZo.Fuse.DeviceAccessLayer
         /// <returns>Returns true if the command exists on the Program, otherwise false.</returns>
         public bool DoesCommandExistOnProgram(string CommandName)
         {
-            return _Program.Commands.Contains(CommandName);
+            return _Program.Commands.ContainsKey(CommandName);
         }
 
 
