@@ -195,18 +195,20 @@ namespace CyveZo.Fuse.DeviceAccessLayer
 
     public void ClearEventBinding()
     {
-      _Property.PropertyChanged -= this.PropertyChangedMainThread;
-      _Property.IsEnabledChanged -= Property_IsEnabledChanged;
+      _Property.HiPropertyChanged -= this.PropertyChangedMainThread;
+      _Property.HiPropertyChanged -= Property_IsEnabledChanged;
     }
 
     public void SetEventBinding()
     {
       // Removing before adding keeps a handler from being attached twice when SetEventBinding is
       // called repeatedly.
-      _Property.PropertyChanged -= this.PropertyChangedMainThread;
-      _Property.PropertyChanged += this.PropertyChangedMainThread;
-      _Property.IsEnabledChanged -= Property_IsEnabledChanged;
-      _Property.IsEnabledChanged += Property_IsEnabledChanged;
+      _Property.HiPropertyChanged -= this.PropertyChangedMainThread;
+      _Property.HiPropertyChanged += this.PropertyChangedMainThread;
+      // This version's property raises no event of its own when its enabled state changes: the
+      // state is read again each time the property changes.
+      _Property.HiPropertyChanged -= Property_IsEnabledChanged;
+      _Property.HiPropertyChanged += Property_IsEnabledChanged;
     }
 
     public object Get()
@@ -240,10 +242,10 @@ namespace CyveZo.Fuse.DeviceAccessLayer
               }
               Logger.LogData("Setting property '" + _Property.Name + "' to '" + valueString + "'");
             }
-            else if (newValue.GetType().ToString() == "CyveZo.Ratatosk.Product.Utilities.Curve[]")
+            else if (newValue.GetType().ToString() == "CyveZo.Ratatosk.Numeric.Curve[]")
             {
               string valueString = string.Empty;
-              foreach (Curve curve in (CyveZo.Ratatosk.Product.Utilities.Curve[])newValue)
+              foreach (Curve curve in (CyveZo.Ratatosk.Numeric.Curve[])newValue)
               {
                 valueString += "[";
                 foreach (var pair in curve.Pairs)
@@ -323,8 +325,9 @@ namespace CyveZo.Fuse.DeviceAccessLayer
     
     #endregion
 
-    void PropertyChangedMainThread(object sender, System.ComponentModel.PropertyChangedEventArgs e)
+    void PropertyChangedMainThread(object sender, HearingInstrumentPropertyChangedEventArgs hiEvent)
     {
+      var e = new System.ComponentModel.PropertyChangedEventArgs(hiEvent.Property.Name);
       // Property changes may arrive on another thread. Listeners are run on the main thread, as UI
       // code needs.
       ThreadManager.MainThread.Invoke(new System.ComponentModel.PropertyChangedEventHandler(this.Property_PropertyChanged), sender, e);
@@ -341,11 +344,11 @@ namespace CyveZo.Fuse.DeviceAccessLayer
       }
     }
 
-    private void Property_IsEnabledChanged(object sender, Ratatosk.Product.IsEnabledChangedEventArgs e)
+    private void Property_IsEnabledChanged(object sender, HearingInstrumentPropertyChangedEventArgs e)
     {
       if (this.InstrumentPropertyEnable != null)
       {
-        ThreadManager.MainThread.Invoke(new InstrumentPropertyDelegate(this.InstrumentPropertyEnable), e.PropertyName, e.IsEnabled);
+        ThreadManager.MainThread.Invoke(new InstrumentPropertyDelegate(this.InstrumentPropertyEnable), e.Property.Name, e.Property.IsEnabled);
       }
     }
   }

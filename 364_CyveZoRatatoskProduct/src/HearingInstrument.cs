@@ -346,6 +346,59 @@ namespace CyveZo.Ratatosk.Product
         }
 
         /// <summary>
+        /// Each associated instrument's final programming progress, with its side.
+        /// </summary>
+        public static event EventHandler<BinauralHearingInstrumentFinalProgrammingProgressEventArgs> BinauralHearingInstrumentFinalProgrammingProgressHandler;
+
+        /// <summary>
+        /// Final programming of the instruments associated with the device, right then left.
+        /// </summary>
+        public static void FinalProgramming(Communication.CommunicationDevice device)
+        {
+            foreach (var (instrument, side) in new[] { (associatedRight, Side.Right), (associatedLeft, Side.Left) })
+            {
+                if (instrument == null)
+                    continue;
+                EventHandler<HearingInstrumentFinalProgrammingProgressEventArgs> relay = (sender, e) =>
+                    BinauralHearingInstrumentFinalProgrammingProgressHandler?.Invoke(instrument, new BinauralHearingInstrumentFinalProgrammingProgressEventArgs(side, e));
+                instrument.OnFinalProgrammingProgress += relay;
+                try
+                {
+                    instrument.FinalProgramming(instrument.Channel ?? Channel.CreateChannel(device, side));
+                }
+                finally
+                {
+                    instrument.OnFinalProgrammingProgress -= relay;
+                }
+            }
+        }
+
+        private static AccessoryPairer pairer;
+
+        public static event EventHandler<AccessoryDiscoveredEventArgs> AccessoryDiscoveredHandler;
+        public static event EventHandler<AccessoryPairingCompletedEventArgs> AccessoryPairingCompletedHandler;
+        public static event EventHandler<AccessoryPairingProgressEventArgs> AccessoryPairingProgressHandler;
+
+        public static bool IsPairerBusy => pairer != null && pairer.IsBusy;
+
+        /// <summary>
+        /// Pairs accessories with the associated instruments for the duration (seconds).
+        /// </summary>
+        public static void PairAccessories(int duration)
+        {
+            pairer = AccessoryPairer.Create(associatedDevice);
+            pairer.AccessoryDiscoveredHandler += (sender, e) => AccessoryDiscoveredHandler?.Invoke(sender, e);
+            pairer.AccessoryPairingCompletedHandler += (sender, e) => AccessoryPairingCompletedHandler?.Invoke(sender, e);
+            pairer.AccessoryPairingProgressHandler += (sender, e) => AccessoryPairingProgressHandler?.Invoke(sender, e);
+            pairer.DoPairing(duration, associatedRight, associatedLeft);
+        }
+
+        public static void CancelPairing()
+        {
+            pairer?.Cancel();
+        }
+
+        /// <summary>
         /// The accessories of both associated instruments, each once; read from the instruments'
         /// memory when readFromHI, else the common table.
         /// </summary>

@@ -111,4 +111,16 @@ namespace CyveZo.Fuse.DeviceAccessLayer.InfoSpaceService
         public static void WriteLayoutItem(Channel channel, StorageLayout layout) { _Handler.WriteLayoutItem(channel, layout); }
         public static byte[] ReadInfoSpaceData(EarSide side) { return _Handler.ReadInfoSpaceData(side); }
     }
+
+    /// <summary>
+    /// The instrument's ADL (data-logging) layout item, named "ADL" (no file names it).
+    /// </summary>
+    public static class ADLLayoutDataHandler
+    {
+        private static readonly FittingSoftwareLayoutItemHandler _Handler = new FittingSoftwareLayoutItemHandler("ADL");
+
+        public static void SetData(StorageLayout layout, byte[] data) { _Handler.SetData(layout, data); }
+        public static void WriteLayoutItem(Channel channel, StorageLayout layout) { _Handler.WriteLayoutItem(channel, layout); }
+        public static byte[] ReadADLData(EarSide side) { return _Handler.ReadInfoSpaceData(side) ?? new byte[0]; }
+    }
 }
