@@ -7,14 +7,10 @@ using CyveZo.Fuse.Config;
 using CyveZo.Fuse.Support;
 using CyveZo.Fuse.DeviceAccessLayer.InfoSpaceService;
 using CyveZo.Ratatosk;
-using CyveZo.Ratatosk.DataModel;
 using CyveZo.Ratatosk.NvramLayout;
 using CyveZo.Ratatosk.Product;
-using CyveZo.Ratatosk.Product.Exceptions;
-using CyveZo.Ratatosk.Product.Utilities;
 using CyveZo.Ratatosk.Communication;
 using CyveZo.Ratatosk.Helpers;
-using CyveZo.Ratatosk.Platforms.OperatingSystem.Palpatine4;
 using CyveZo.Fuse.DomainSupport;
 using GattDatabaseLayoutItem = CyveZo.Ratatosk.Product.GattDatabaseLayoutItem;
 using GattEntrySerializer = CyveZo.Ratatosk.Product.GattEntrySerializer;
@@ -141,7 +137,7 @@ namespace CyveZo.Fuse.DeviceAccessLayer
                     throw new DFuseException("DoNotBootFlag still set! Lowbat is the probable cause.", ExceptionSeverity.Critical);
                 }
 
-                channel.Boot(BootType.Application);
+                channel.Boot(BootType.Normal);
 
                 // Gives the device time to boot the application before the wireless link is
                 // rebuilt.
@@ -364,26 +360,26 @@ namespace CyveZo.Fuse.DeviceAccessLayer
                 // layouts. A missing side is stored as null, so it reads as not detected.
                 CyveZo.Ratatosk.Product.HearingInstrument.FinalProgramming(_CommunicationDevice);
 
-                if (HearingInstrument.Right != null)
+                if (_RightHearingInstrument != null)
                 {
-                    _RightProductIdentificationItem = HearingInstrument.Right.StorageLayout.ProductIdentificationItem;
+                    _RightProductIdentificationItem = _RightHearingInstrument.StorageLayout.ProductIdentificationItem;
                 }
                 else
                 {
                     _RightProductIdentificationItem = null;
                 }
 
-                if (HearingInstrument.Left != null)
+                if (_LeftHearingInstrument != null)
                 {
-                    _LeftProductIdentificationItem = HearingInstrument.Left.StorageLayout.ProductIdentificationItem;
+                    _LeftProductIdentificationItem = _LeftHearingInstrument.StorageLayout.ProductIdentificationItem;
                 }
                 else
                 {
                     _LeftProductIdentificationItem = null;
                 }
 
-                RightFullDetectedDevice = this.GetFullDeviceInformation(_RightProductIdentificationItem, FuseDoNotBootFlag.Normal);
-                LeftFullDetectedDevice = this.GetFullDeviceInformation(_LeftProductIdentificationItem, FuseDoNotBootFlag.Normal);
+                RightFullDetectedDevice = this.GetFullDeviceInformation(_RightProductIdentificationItem, FuseDoNotBootFlag.BootOk);
+                LeftFullDetectedDevice = this.GetFullDeviceInformation(_LeftProductIdentificationItem, FuseDoNotBootFlag.BootOk);
 
                 CorrectDetectedDevices(LeftFullDetectedDevice, RightFullDetectedDevice); 
 
@@ -408,7 +404,7 @@ namespace CyveZo.Fuse.DeviceAccessLayer
                 // This runs on success and on failure alike, so the communication device is always
                 // unlocked and the running-program state reset.
                 UnlockCommunicationDevice();
-                RatatoskInstrumentPrograms.ResetRunningProgramField(EarSide.UnKnown);
+                RatatoskInstrumentPrograms.ResetRunningProgramField(EarSide.NO_EARS);
                 CyveZo.Fuse.Support.Logger.LogTimeStudyEnd("HearingInstrument FinalProgramming Execution Time", "HearingInstrument Execution Time.");
             }
 
@@ -810,7 +806,7 @@ namespace CyveZo.Fuse.DeviceAccessLayer
             {
                 isLowBatReconfigure = true;
             }
-            else if (detectedDevice.Value.DoNotBootFlag != FuseDoNotBootFlag.Normal)
+            else if (detectedDevice.Value.DoNotBootFlag != FuseDoNotBootFlag.BootOk)
             {
                 return result;
             }
@@ -851,7 +847,7 @@ namespace CyveZo.Fuse.DeviceAccessLayer
                 //Initialize new program if lowbat reconfigure.
                 if (isLowBatReconfigure)
                 {
-                    HearingInstrumentProgram newProgram = hearingInstrument.Programs.CreateProgram(Ratatosk.Product.ProgramType.Initialization);
+                    HearingInstrumentProgram newProgram = hearingInstrument.Programs.CreateProgram(Ratatosk.Product.ProgramType.DfsInitialization);
                     if (newProgram != null)
                     {
                         // The init program resets the device's init data and is then discarded. It
@@ -977,11 +973,11 @@ namespace CyveZo.Fuse.DeviceAccessLayer
                 // later calls see the reconfigured product.
                 if (side == EarSide.RIGHT_EAR)
                 {
-                    RightFullDetectedDevice = this.GetFullDeviceInformation(productIdentificationItem, FuseDoNotBootFlag.Normal);
+                    RightFullDetectedDevice = this.GetFullDeviceInformation(productIdentificationItem, FuseDoNotBootFlag.BootOk);
                 }
                 else if (side == EarSide.LEFT_EAR)
                 {
-                    LeftFullDetectedDevice = GetFullDeviceInformation(productIdentificationItem, FuseDoNotBootFlag.Normal);
+                    LeftFullDetectedDevice = GetFullDeviceInformation(productIdentificationItem, FuseDoNotBootFlag.BootOk);
                 }
 
                 result = CommunicationStatusMessage.Success;
