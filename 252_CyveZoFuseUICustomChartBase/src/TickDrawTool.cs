@@ -31,7 +31,7 @@ namespace CyveZo.Fuse.UI.CustomChartBase
                     xPos = ChartMathLib.ConvertHzToX(xTicks[i].Value, props);
 
                     // if the tick should display in this axis line draw it (And a text)
-                    if (xTicks[i].Display == ChartAxisTick.DisplayType.Text)
+                    if (xTicks[i].Display == ChartAxisTick.DisplayType.Solid)
                     {
                         TextBlock txt = new TextBlock();
                         txt.TextAlignment = TextAlignment.Center;

@@ -6,8 +6,6 @@ using System.Windows.Shapes;
 using System.Windows.Input;
 using System.Linq;
 using CyveZo.Fuse.Common;
-using CyveZo.Fuse.Common.SysProps;
-using CyveZo.Fuse.Common.Utils;
 using CyveZo.Fuse.Support;
 using CyveZo.Fuse.UI.Support;
 using System.Windows.Media;
@@ -446,7 +444,7 @@ namespace CyveZo.Fuse.UI.CustomControls
         /// <summary>Identifies the InputAudiogramCurveType dependency property.
         public static readonly DependencyProperty InputAudiogramCurveTypeProperty =
             DependencyProperty.Register("InputAudiogramCurveType", typeof(CurveTypes), typeof(AudiogramCtrl),
-            new FrameworkPropertyMetadata(CurveTypes.AC, OnDependencyPropertyChanged));
+            new FrameworkPropertyMetadata(CurveTypes.AirConduction, OnDependencyPropertyChanged));
 
         public CurveTypes InputAudiogramCurveType
         {
@@ -1156,12 +1154,12 @@ namespace CyveZo.Fuse.UI.CustomControls
                 //X Axis
                 switch (this.XAxisLabelSide)
                 {
-                    case XAxisDisplay.Up:
+                    case XAxisDisplay.Top:
                         this.rowUpXLabel.MinHeight = this.rowUpXLabel.MaxHeight = this.RowLabelHeight;
                         this.rowUpXTick.MinHeight = this.rowUpXTick.MaxHeight = this.RowTickHeight;
                         this.xLabelUp.Visibility = Visibility.Visible;
                         break;
-                    case XAxisDisplay.Down:
+                    case XAxisDisplay.Bottom:
                         this.rowDownXLabel.MinHeight = this.rowDownXLabel.MaxHeight = this.RowLabelHeight;
                         this.rowDownXTick.MinHeight = this.rowDownXTick.MaxHeight = this.RowTickHeight;
                         this.xLabelDown.Visibility = Visibility.Visible;
@@ -1422,7 +1420,7 @@ namespace CyveZo.Fuse.UI.CustomControls
 
             for (int i = 1; i < xTicks.Length; i++)
             {
-                if (xTicks[i].Display != ChartAxisTick.DisplayType.NoTick && xTicks[i].Value > xHz)
+                if (xTicks[i].Display != ChartAxisTick.DisplayType.None && xTicks[i].Value > xHz)
                 {
                     double xRight = ChartMathLib.ConvertHzToX(xTicks[i].Value, propr);
                     double xLeft = ChartMathLib.ConvertHzToX(xTicks[i - 1].Value, propr);
@@ -1644,7 +1642,7 @@ namespace CyveZo.Fuse.UI.CustomControls
                     this.ChartRightColumnMargin = new GridLength(1, GridUnitType.Star);
                 }
 
-                if (this.XAxisLabelSide == XAxisDisplay.Up)
+                if (this.XAxisLabelSide == XAxisDisplay.Top)
                 {
                     this.ChartUpRowMargin = new GridLength(margin, GridUnitType.Pixel);
                     this.ChartDownRowMargin = new GridLength(margin + rowUpXLabel.ActualHeight, GridUnitType.Pixel);
@@ -1730,7 +1728,7 @@ namespace CyveZo.Fuse.UI.CustomControls
             int regions = 0;
             for (int i = 0; i < xTicks.Length; i++)
             {
-                if (xTicks[i].Display == ChartAxisTick.DisplayType.Greater)
+                if (xTicks[i].Display == ChartAxisTick.DisplayType.Solid)
                     regions++;
             }
 
@@ -1739,10 +1737,10 @@ namespace CyveZo.Fuse.UI.CustomControls
             else
                 regions = 1;
 
-            if (xTicks[0].Display == ChartAxisTick.DisplayType.Lesser)
+            if (xTicks[0].Display == ChartAxisTick.DisplayType.Dashed)
                 regions++;
 
-            if (xTicks[xTicks.Length - 1].Display == ChartAxisTick.DisplayType.Lesser)
+            if (xTicks[xTicks.Length - 1].Display == ChartAxisTick.DisplayType.Dashed)
                 regions++;
 
             if (regions == 0)
@@ -1878,7 +1876,7 @@ namespace CyveZo.Fuse.UI.CustomControls
             if (mainChartCanvas.ActualWidth == 0)
                 return;
 
-            Canvas tickCanvas = (this.XAxisLabelSide == XAxisDisplay.Up) ? this.xTickScaleUp : this.xTickScaleDown;
+            Canvas tickCanvas = (this.XAxisLabelSide == XAxisDisplay.Top) ? this.xTickScaleUp : this.xTickScaleDown;
             ChartCtrlProperties ctrlProps = GetControlProps();
 
             if (this.DisplayXYAxisTicks)
@@ -1927,25 +1925,25 @@ namespace CyveZo.Fuse.UI.CustomControls
             xLbl.Text = this.XAxisUnitOfMeasureLabel;
             yLbl.Text = this.YAxisUnitOfMeasureLabel;
 
-            if (this.XAxisLabelSide == XAxisDisplay.Down && this.YAxisLabelSide == YAxisDisplay.Right)
+            if (this.XAxisLabelSide == XAxisDisplay.Bottom && this.YAxisLabelSide == YAxisDisplay.Right)
             {
                 CornerTopRight.Children.Add(yLbl);
                 CornerBottomLeft.Children.Add(xLbl);
             }
 
-            if (this.XAxisLabelSide == XAxisDisplay.Up && this.YAxisLabelSide == YAxisDisplay.Left)
+            if (this.XAxisLabelSide == XAxisDisplay.Top && this.YAxisLabelSide == YAxisDisplay.Left)
             {
                 CornerBottomLeft.Children.Add(yLbl);
                 CornerTopRight.Children.Add(xLbl);
             }
 
-            if (this.XAxisLabelSide == XAxisDisplay.Down && this.YAxisLabelSide == YAxisDisplay.Left)
+            if (this.XAxisLabelSide == XAxisDisplay.Bottom && this.YAxisLabelSide == YAxisDisplay.Left)
             {
                 CornerTopLeft.Children.Add(yLbl);
                 CornerBottomRight.Children.Add(xLbl);
             }
 
-            if (this.XAxisLabelSide == XAxisDisplay.Up && this.YAxisLabelSide == YAxisDisplay.Right)
+            if (this.XAxisLabelSide == XAxisDisplay.Top && this.YAxisLabelSide == YAxisDisplay.Right)
             {
                 CornerTopLeft.Children.Add(xLbl);
                 CornerBottomRight.Children.Add(yLbl);
@@ -1961,39 +1959,26 @@ namespace CyveZo.Fuse.UI.CustomControls
         /// <param name="uiCurve"></param>
         private void DrawCurve(UICurve uiCurve)
         {
-            // Null curves are ignored. Raw, Verified and the Prefs and Flexible MPO types are
-            // hidden in Input mode. Each shaded type replaces its previous canvas.
+            // Null curves are ignored. Each shaded type replaces its previous canvas.
             if (uiCurve == null)
                 return;
 
             switch (uiCurve.Type)
             {
-                case CurveTypes.Raw:
-                case CurveTypes.Verified:
-                case CurveTypes.PrefsRHLevel:
-                case CurveTypes.PrefsTRHLevel:
-                case CurveTypes.PrefsMPOLevel:
-                case CurveTypes.FlexibleMPOLevel:
-                case CurveTypes.FlexibleMPOLevelInactive:
-                    // these curves are not displayed in Input Mode
-                    if (this.ChartDisplayMode == DisplayMode.Input)
-                        return;
-                    DrawStandardCurve(uiCurve);
-                    break;
-                case CurveTypes.MAXGAIN:
+                case CurveTypes.MaxGain:
                     DrawMaxGainCurve(uiCurve);
                     break;
                 case CurveTypes.DFS:
                     DrawDFSCurve(uiCurve);
                     break;
-                case CurveTypes.HEARINGAREA:
+                case CurveTypes.HearingArea:
                     DrawHearingAreaCurve(uiCurve);
                     break;
-                case CurveTypes.TSG:
+                case CurveTypes.Tsg:
                     // The old TSG canvas is removed before the new one is made; in Input mode,
                     // DrawSpecialityCurve then declines to add it.
                     this.RemoveChildFromMainCanvas(_TsgCanvas);
-                    _TsgCanvas = new TsgCurve(uiCurve, ShadeDirection.Above, this.TsgCanvasProperties)
+                    _TsgCanvas = new TsgCurve(uiCurve, ShadeDirection.ShadeToMaxIntensity, this.TsgCanvasProperties)
                     {
                         IsDisplayed = DisplayTsg,
                         Opacity = TsgOpacity
@@ -2079,7 +2064,7 @@ namespace CyveZo.Fuse.UI.CustomControls
 
             // HearingAreaCanvasProperties and HearingAreaOpacity are plain properties, so changing
             // them shows only at the next Draw.
-            _HearingAreaCurve = new HearingAreaCurve(uiCurve, ShadeDirection.Below, this.HearingAreaCanvasProperties)
+            _HearingAreaCurve = new HearingAreaCurve(uiCurve, ShadeDirection.ShadeToMinIntensity, this.HearingAreaCanvasProperties)
             {
                 Opacity = this.HearingAreaOpacity
             }; 
@@ -2095,7 +2080,7 @@ namespace CyveZo.Fuse.UI.CustomControls
             if (this.ChartDisplayMode == DisplayMode.Input)
                 return;
 
-            _MaxGainCanvas = new MaxGainCurve(uiCurve, ShadeDirection.Below, this.MaxGainCanvasProperties)
+            _MaxGainCanvas = new MaxGainCurve(uiCurve, ShadeDirection.ShadeToMinIntensity, this.MaxGainCanvasProperties)
             {
                 IsDisplayed = this.DisplayMaxGain,
                 Opacity = this.MaxGainOpacity

@@ -102,7 +102,7 @@ namespace CyveZo.Fuse.UI.CustomControls.AudiogramCanvases
             if (curveArea != null && curveArea.Points != null)
             {
                 double baseValue = ChartMathLib.ConvertdBToY(
-                                        direction == ShadeDirection.Up
+                                        direction == ShadeDirection.ShadeToMaxIntensity
                                             ? props.MaxIntensity
                                             : props.MinIntensity, props);
 
@@ -160,7 +160,7 @@ namespace CyveZo.Fuse.UI.CustomControls.AudiogramCanvases
 
             _HorizontalCover.Points.Clear();
 
-            if (_Direction == ShadeDirection.Up)
+            if (_Direction == ShadeDirection.ShadeToMaxIntensity)
             {
                 _HorizontalCover.Points.Add(new Point(XMin(parentPoints), YMax(parentPoints)));
                 _HorizontalCover.Points.Add(new Point(XMax(parentPoints), YMax(parentPoints)));
