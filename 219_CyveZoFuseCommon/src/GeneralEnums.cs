@@ -105,7 +105,8 @@ namespace CyveZo.Fuse.Common
         FormSub,
         FormFrames,
         AidedThreshold,
-        AidedMasked
+        AidedMasked,
+        BoneConductionDB
     }
 
     /// <summary>

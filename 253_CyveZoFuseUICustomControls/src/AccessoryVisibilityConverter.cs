@@ -26,18 +26,6 @@ namespace CyveZo.Fuse.UI.CustomControls
                 return retVal;
             }
 
-            // A Streamer request is also satisfied by a valid StreamerPro.
-            if (accessoryType == FuseAccessoryType.Streamer)
-            {
-                accessoryType = FuseAccessoryType.StreamerPro;
-                result = accessories.Cast<FuseAccessory>().Where((a) => { return a.IsValid && a.Type == accessoryType; }).ToList();
-                retVal = result.Count() > 0;
-            }
-            if (retVal)
-            {
-                return retVal;
-            }
-
             // enable if wireless - bypass test for accessory types, check whether the active left / right HIs are wireless
             retVal = (Session.Instance.ActiveProductRight != null && Session.Instance.ActiveProductRight.ProductStore.IsWireless)
                         || (Session.Instance.ActiveProductLeft != null && Session.Instance.ActiveProductLeft.ProductStore.IsWireless);

@@ -65,11 +65,11 @@ namespace CyveZo.Fuse.UI.CustomControls
             DetectedDeviceInformation deviceInfo = DeviceInfo;
             switch (deviceInfo.NetworkPairedState)
             {
-                case PairedState.PairedLeft:
+                case PairedState.Left:
                     {
                         return EarSide.LEFT_EAR;
                     }
-                case PairedState.PairedRight:
+                case PairedState.Right:
                     {
                         return EarSide.RIGHT_EAR;
                     }
@@ -77,7 +77,7 @@ namespace CyveZo.Fuse.UI.CustomControls
                 // both ears.
                 default:
                     {
-                        return EarSide.BothEars;
+                        return EarSide.BOTH_EARS;
                     }
             }
         }

@@ -106,12 +106,12 @@ namespace CyveZo.Fuse.UI.CustomControls {
 			// Every layout shares this one nine-frequency array as its reference set, so each
 			// mapping is read against the same nine columns. Only the sizes added here exist as
 			// keys; indexing Matrix with any other size throws KeyNotFoundException.
-			_Matrix.Add(GainHandleSizes.Nine, new GainHandleData(_9FrequencyHandle, _Mapping9));
-			_Matrix.Add(GainHandleSizes.Seven, new GainHandleData(_9FrequencyHandle, _Mapping7));
-			_Matrix.Add(GainHandleSizes.Six, new GainHandleData(_9FrequencyHandle, _Mapping6));
-			_Matrix.Add(GainHandleSizes.Four, new GainHandleData(_9FrequencyHandle, _Mapping4));
-			_Matrix.Add(GainHandleSizes.Three, new GainHandleData(_9FrequencyHandle, _Mapping3));
-			_Matrix.Add(GainHandleSizes.Two, new GainHandleData(_9FrequencyHandle, _Mapping2));
+			_Matrix.Add(GainHandleSizes.GainHandle9, new GainHandleData(_9FrequencyHandle, _Mapping9));
+			_Matrix.Add(GainHandleSizes.GainHandle7, new GainHandleData(_9FrequencyHandle, _Mapping7));
+			_Matrix.Add(GainHandleSizes.GainHandle6, new GainHandleData(_9FrequencyHandle, _Mapping6));
+			_Matrix.Add(GainHandleSizes.GainHandle4, new GainHandleData(_9FrequencyHandle, _Mapping4));
+			_Matrix.Add(GainHandleSizes.GainHandle3, new GainHandleData(_9FrequencyHandle, _Mapping3));
+			_Matrix.Add(GainHandleSizes.GainHandle2, new GainHandleData(_9FrequencyHandle, _Mapping2));
 		}
 	}
 

@@ -20,13 +20,12 @@ namespace CyveZo.Fuse.UI.CustomControls
                 FuseAccessoryType accessoryType = (FuseAccessoryType)item;
                 switch (accessoryType)
                 {
-                    case FuseAccessoryType.BTBridge:
+                    case FuseAccessoryType.BTB:
                         return BTBIcon;
-                    case FuseAccessoryType.RCU:
+                    case FuseAccessoryType.RemoteControl:
                         return RemoteIcon;
-                    case FuseAccessoryType.TV:
-                    // TV and spouse microphone accessories both use the streamer icon.
-                    case FuseAccessoryType.SpouseMic:
+                    // Spouse microphone accessories use the streamer icon.
+                    case FuseAccessoryType.SpouseMicrophone:
                         return StreamerIcon;
                 }
             }

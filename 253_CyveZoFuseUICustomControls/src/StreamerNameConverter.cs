@@ -29,7 +29,7 @@ namespace CyveZo.Fuse.UI.CustomControls
                 // The names string holds one entry per valid streamer, in the session's order,
                 // separated by ';'. For example, "Left;Right" shows "Right" for the second valid
                 // streamer.
-                List<FuseAccessory> localStreamers = Session.Instance.Accessories.Where((a) => { return (a.Type == FuseAccessoryType.Streamer || a.Type == FuseAccessoryType.StreamerPro) && a.IsValid; }).ToList();
+                List<FuseAccessory> localStreamers = Session.Instance.Accessories.Where((a) => { return a.Type == FuseAccessoryType.SAS && a.IsValid; }).ToList();
                 _CurrentDisplayName = val != null ? val.ToString() : string.Empty;
                 List<string> names = _CurrentDisplayName.Split(';').ToList();
                 int position = localStreamers.IndexOf(RelatedAccessory);
@@ -51,7 +51,7 @@ namespace CyveZo.Fuse.UI.CustomControls
             }
 
             // Get current Streamer
-            List<FuseAccessory> localStreamers = Session.Instance.Accessories.Where((a) => { return a.Type == FuseAccessoryType.Streamer || a.Type == FuseAccessoryType.StreamerPro; }).ToList();
+            List<FuseAccessory> localStreamers = Session.Instance.Accessories.Where((a) => { return a.Type == FuseAccessoryType.SAS; }).ToList();
             int position = localStreamers.IndexOf(RelatedAccessory);
             List<string> names = _CurrentDisplayName.Split(';').ToList();
             // The list is padded so the position exists. For example, "A" with position 2 becomes

@@ -98,7 +98,7 @@ namespace CyveZo.Fuse.UI.CustomControls.TsgChart.BusinessLogic
 
             Control.XAxisUnitOfMeasureLabel = "Hz";
             Control.XAxisLabelSide = CustomChartBase.XAxisDisplay.Bottom;
-            Control.XAxisContent = CustomChartBase.XAxisContentType.Frequency;
+            Control.XAxisContent = CustomChartBase.XAxisContentType.Frequencies;
 
             Control.ChartBorderColor = Brushes.Transparent;
             Control.ChartLinesThickness = 0.7;

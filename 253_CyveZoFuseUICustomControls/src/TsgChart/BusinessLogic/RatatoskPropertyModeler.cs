@@ -37,7 +37,7 @@ namespace CyveZo.Fuse.UI.CustomControls.TsgChart.BusinessLogic
             /// </summary>
             private static SysCurve ConvertToSysCurve(object curvesObject)
             {
-                var curve = curvesObject as Ratatosk.Product.Utilities.Curve;
+                var curve = curvesObject as Ratatosk.Numeric.Curve;
                 return (curve != null ? new SysCurve(curve.Pairs.ToCurvePairs()) : null);
             }
 
