@@ -62,7 +62,7 @@ namespace CyveZo.Fuse.UI.CustomControls
         /// </summary>
         public ADLLoggingStates GetADLState(EarSide side)
         {
-            ActiveProduct ap = Domain.Session.Instance.GetActiveProduct(side);
+            Domain.ActiveProduct ap = Domain.Session.Instance.GetActiveProduct(side);
             if (ap != null && ap.ADL != null)
             {
                 return ap.ADL.LoggingState;

@@ -6,35 +6,34 @@ namespace CyveZo.Fuse.UI.CustomControls.CounselingHLSim.Print
     public class AudiogramSymbolGetter
     {
 		/// <summary>
-		/// Symbols carry the ear's stroke at input level 55; null is passed through when no symbol
+		/// Symbols carry the ear's stroke (input level plays no part for them); null is passed through when no symbol
 		/// exists.
 		/// </summary>
 		public static NodeShape GetACSymbol(EarSide side)
 		{
-			return GetSymbol(side, CurveTypes.Conventional);
+			return GetSymbol(side, CurveTypes.AirConduction);
 		}
 
 		public static NodeShape GetBCSymbol(EarSide side)
 		{
-			return GetSymbol(side, CurveTypes.Bone);
+			return GetSymbol(side, CurveTypes.BoneConduction);
 		}
 
 		public static NodeShape GetUCLSymbol(EarSide side)
 		{
-			return GetSymbol(side, CurveTypes.Discomfort);
+			return GetSymbol(side, CurveTypes.UCL);
 		}
 
 		public static NodeShape GetInsituACSymbol(EarSide side)
 		{
-			// In-situ AC is drawn with the SpeechInNoise curve type's symbol.
-			return GetSymbol(side, CurveTypes.SpeechInNoise);
+			return GetSymbol(side, CurveTypes.InSituAirConduction);
 		}
 
 		public static NodeShape GetInSituUCLSymbol(EarSide side)
 		{
-			// Shares the Discomfort curve type, so in-situ UCL prints with the same symbol as
+			// Shares the UCL curve type, so in-situ UCL prints with the same symbol as
 			// conventional UCL.
-			return GetSymbol(side, CurveTypes.Discomfort);
+			return GetSymbol(side, CurveTypes.UCL);
 		}
 
         public static Brush GetEarSideColor(EarSide side)
@@ -49,7 +48,7 @@ namespace CyveZo.Fuse.UI.CustomControls.CounselingHLSim.Print
 
 			if (symbol != null)
 			{
-				symbol.Stroke = ChartSymbols.GetDefaultCurveStroke(type, InputLevels.Level_55, side);
+				symbol.Stroke = ChartSymbols.GetDefaultCurveStroke(type, InputLevels.Undefined, side);
 			}
 
 			return symbol;

@@ -62,7 +62,7 @@ namespace CyveZo.Fuse.UI.CustomControls.CounselingHLSim.Services
         public void DisplayBoneConduction(SysCurve curve)
         {
             UICurve uICurve = new UICurve(curve, Side);
-            uICurve.CurveStroke = ChartSymbols.GetDefaultCurveStroke(CurveTypes.BoneTHR, InputLevels.Undefined, Side);
+            uICurve.CurveStroke = ChartSymbols.GetDefaultCurveStroke(CurveTypes.BoneConduction, InputLevels.Undefined, Side);
             _UICurves[Side].Add(uICurve);
         }
 
