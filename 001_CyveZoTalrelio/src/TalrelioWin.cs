@@ -182,7 +182,7 @@ namespace CyveZo.Talrelio
 			{
 				ConfigMan.Instance.LoadPreferenceData();
 			}
-			if (launchStyle == LaunchMethodEnum.SMART_APPS)
+			if (launchStyle == LaunchMethodEnum.Standalone)
 			{
 				if (_SAContainerPage == null)
 				{
@@ -338,7 +338,7 @@ namespace CyveZo.Talrelio
 			bool flag = false;
 			// Only true on the first host load, outside launcher mode, for a fitting with existing
 			// products, and when at least one simulated ID was given.
-			if (_FirstSmartLauncherLoadFromHost && App.LaunchMethod != LaunchMethodEnum.SMART_APPS && !WinSession.Instance.IsFirstFitting && (!string.IsNullOrEmpty(_SimulatedLeftProductID) || !string.IsNullOrEmpty(_SimulatedRightProductID)))
+			if (_FirstSmartLauncherLoadFromHost && App.LaunchMethod != LaunchMethodEnum.Standalone && !WinSession.Instance.IsFirstFitting && (!string.IsNullOrEmpty(_SimulatedLeftProductID) || !string.IsNullOrEmpty(_SimulatedRightProductID)))
 			{
 				flag = WinSession.Instance.MismatchedProductId(_SimulatedRightProductID, _SimulatedLeftProductID);
 				Logger.LogData("  Fitted not Same as Selected from Smart Launcher = " + flag);
@@ -348,7 +348,7 @@ namespace CyveZo.Talrelio
 
 		private void LaunchStandAloneMode()
 		{
-			SetWindowMode(LaunchMethodEnum.SMART_APPS);
+			SetWindowMode(LaunchMethodEnum.Standalone);
 		}
 
 		private void TalrelioWin_Loaded(object sender, RoutedEventArgs e)
@@ -395,7 +395,7 @@ namespace CyveZo.Talrelio
 			// path reads it through IsSmartLauncherTransfer. InitAfterHostLoad clears it, so it
 			// only holds for the first host load.
 			_FirstSmartLauncherLoadFromHost = true;
-			if (App.LaunchMethod != LaunchMethodEnum.SMART_APPS)
+			if (App.LaunchMethod != LaunchMethodEnum.Standalone)
 			{
 				// Must also run before SetWindowMode: IsSmartLauncherTransfer compares the fitted
 				// products against the IDs stored here.
@@ -407,7 +407,7 @@ namespace CyveZo.Talrelio
 				ShowExperienceImprovementDialog();
 			}
 			Thread.Sleep(3000);
-			if (App.LaunchMethod != LaunchMethodEnum.SMART_APPS)
+			if (App.LaunchMethod != LaunchMethodEnum.Standalone)
 			{
 				SetupReturnToMainJALLERIX();
 				HandleSmartFitArgs();
@@ -701,7 +701,7 @@ namespace CyveZo.Talrelio
 			ConfigMan.Instance.SavePreferences(SourcePreference.TALRELIO);
 			if (!WinSession.Instance.HostLost)
 			{
-				if (App.LaunchMethod != LaunchMethodEnum.SMART_APPS)
+				if (App.LaunchMethod != LaunchMethodEnum.Standalone)
 				{
 					e.Cancel = CancelClose();
 				}
@@ -746,7 +746,7 @@ namespace CyveZo.Talrelio
 
 		private void saContainerPage_SALaunchJALLERIX(object sender, EventArgs e)
 		{
-			SetWindowMode(LaunchMethodEnum.NOAH);
+			SetWindowMode(LaunchMethodEnum.Noah);
 		}
 
 		private void ExecuteCommand(object sender, ExecutedRoutedEventArgs e)

@@ -1,0 +1,49 @@
+using System;
+using System.Linq;
+using System.Windows;
+using CyveZo.Fuse.Common;
+using CyveZo.Fuse.Config;
+using CyveZo.Fuse.Domain;
+using CyveZo.Fuse.Support;
+
+namespace CyveZo.Talrelio
+{
+	/// <summary>
+	/// The Talrelio program's start: <c>CyveZo.Talrelio.exe ["-noah;PatientID=..;Connect|Simulate;Products=;Left=..;Right=..;..."]</c>.
+	/// Started by the fitting program with its products argument, the window opens the fitting pages
+	/// (the Noah launch); started with none, it opens the smart launcher's page.
+	/// </summary>
+	public class App : Application
+	{
+		public static LaunchMethodEnum LaunchMethod { get; set; }
+
+		public static MainPage MainPage { get; set; }
+
+		public static MenuCommands Commands { get; private set; }
+
+		public static TalrelioMenuViewModel MenuViewModel { get; private set; }
+
+		[STAThread]
+		public static void Main(string[] args)
+		{
+			Logger.Initialize("Talrelio");
+			// ConfigMan's settings name their data folders relative to the program's folder.
+			Environment.CurrentDirectory = AppDomain.CurrentDomain.BaseDirectory;
+			LaunchMethod = GetLaunchMethod(args);
+			App app = new App();
+			app.Properties["MainWindowTitle"] = ConfigMan.Instance.GetAppPreference("ProcessName");
+			Commands = new MenuCommands();
+			MenuViewModel = new TalrelioMenuViewModel(Session.Instance, ConfigMan.Instance, Commands);
+			app.Run(new TalrelioWin());
+		}
+
+		/// <summary>
+		/// The fitting program passes its products argument (TalrelioWin reads it again); without one
+		/// the program was started on its own.
+		/// </summary>
+		public static LaunchMethodEnum GetLaunchMethod(string[] args)
+		{
+			return args.Any((string x) => x.ToLower().Contains("products")) ? LaunchMethodEnum.Noah : LaunchMethodEnum.Standalone;
+		}
+	}
+}
