@@ -126,7 +126,7 @@ namespace DomainViewer
             // Session.Patient is dereferenced here before the null check below, so the null branch
             // only helps if PatientType is reachable; the patient node is shown only for a real
             // patient with the host available.
-            if (available && Session.Patient.PatientType == CyveZo.XPlatform.Common.PatientType.Real)
+            if (available && Session.Patient.PatientType is not (CyveZo.XPlatform.Common.PatientType.Undefined or CyveZo.XPlatform.Common.PatientType.TrialKit))
             {
                 // The patient node has no tag, so selecting it shows an empty grid and ExpandNode
                 // gets a null tag and swallows the resulting exception.

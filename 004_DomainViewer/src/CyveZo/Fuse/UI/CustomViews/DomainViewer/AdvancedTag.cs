@@ -37,7 +37,7 @@ namespace CyveZo.Fuse.UI.CustomViews.DomainViewer
         /// <param name="currentObject">The value of the property</param>
         /// <param name="parentObject">The Tag's parent</param>
         /// <param name="propInfo">The property information</param>
-        public AdvancedTag(string name, NodeType type, object currentObject, object parentObject, PropertyInfo propInfo)
+        public AdvancedTag(string name, NodeType type, object currentObject, object parentObject, PropertyInfo propInfo = null)
         {
             // SuggestedName and Header are not set here; callers fill them later and both stay
             // null until then.
