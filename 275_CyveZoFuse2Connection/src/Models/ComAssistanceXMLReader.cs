@@ -78,8 +78,8 @@ public class ComAssistanceXMLReader
 					ID = comInterfaceImageElement.Attribute("ID").Value,
 					ComInterfaceType =
 						comInterfaceImageElement.Attribute("Type").Value == "Wired"
-							? ComInterfaceType.ReceiverWire
-							: ComInterfaceType.ReceiverWireless,
+							? ComInterfaceType.Wired
+							: ComInterfaceType.Wireless,
 					Name = _StringService.GetString(comInterfaceImageElement.Attribute("NameID").Value),
 					InstructionalText = _StringService.GetString(comInterfaceImageElement.Attribute("InstructionalTextID").Value),
 					ImageName = comInterfaceImageElement.Attribute("ImageName").Value
@@ -116,8 +116,8 @@ public class ComAssistanceXMLReader
 				FormFactorAnimation formFactorAnimation = new FormFactorAnimation
 				{
 					ComInterfaceType = comInterfaceImageElement.Attribute("Type").Value == "Wired"
-						? ComInterfaceType.ReceiverWire
-						: ComInterfaceType.ReceiverWireless,
+						? ComInterfaceType.Wired
+						: ComInterfaceType.Wireless,
 					DeviceDisplayText =
 						_StringService.GetString(comInterfaceImageElement.Attribute("DeviceDisplayTextID").Value),
 					FileName = comInterfaceImageElement.Attribute("FileName").Value,

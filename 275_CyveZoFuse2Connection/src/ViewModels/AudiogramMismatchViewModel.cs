@@ -435,7 +435,7 @@ namespace CyveZo.Fuse2.Connection.ViewModels
                     contentControl.Content = new AudiogramsComboBoxItemViewModel(audiogram);
 
                     // The stored offset is added to the converted creation time before display.
-                    var creationTime = audiogram.CreationDate.ToUInt32().ToDateTimeOffset().Add(audiogram.CreationDate.Offset);
+                    var creationTime = (DateTimeOffset)audiogram.CreationDate;
                     contentControl.DisplayContent = new ObjectName(-1, creationTime.DateTime.ToString());
 
                     audiogramsItemCollection.Add(contentControl);
@@ -520,7 +520,7 @@ namespace CyveZo.Fuse2.Connection.ViewModels
             {
                 var textViewModel = _PresentationFactory.CreateTextViewModel();
                 textViewModel.Text = legend;
-                textViewModel.FontForeground = side == EarSide.Left ? PresentationBrush.EarLeftBold : PresentationBrush.EarRightBold;
+                textViewModel.FontForeground = side == EarSide.Left ? PresentationBrush.LeftEar : PresentationBrush.RightEar;
                 leftItemViewModel.AddContent(textViewModel);
             }
 

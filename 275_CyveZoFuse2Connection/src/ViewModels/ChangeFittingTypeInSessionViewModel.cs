@@ -123,7 +123,7 @@ public class ChangeFittingTypeInSessionViewModel : ConnectionBaseViewModel, ICha
         itemsViewModel.AddContent(item);
         if (interactionContentsPerSide != null)
         {
-            interactionContentsPerSide.Add(EarSide.InSitu, itemsViewModel);
+            interactionContentsPerSide.Add(EarSide.None, itemsViewModel);
         }
 
         return Task.CompletedTask;

@@ -312,7 +312,7 @@ namespace CyveZo.Fuse2.Connection.ViewModels
 
         private void RemoteChannelStatusChanged(RemoteChannelStatus status)
         {
-            if (status == RemoteChannelStatus.Started)
+            if (status == RemoteChannelStatus.Initialized)
             {
                 // Only the Started status triggers a refresh; other statuses leave IsEnabled
                 // untouched.

@@ -98,7 +98,7 @@ namespace CyveZo.Fuse2.Connection.ViewModels
             // an icon set earlier stays when a recheck turns the flag off.
             if (IsPotentialUpgrade)
             {
-                ConnectAction.Content.Thumbnail.Content = IconTypes.NoahLink;
+                ConnectAction.Content.Thumbnail.Content = IconTypes.Bluetooth;
                 ConnectAction.Content.Title.Text = GetString(RuntimeStrings.UpgradeConnect);
             }
             else

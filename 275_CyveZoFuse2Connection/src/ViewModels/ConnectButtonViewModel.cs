@@ -164,9 +164,9 @@ namespace CyveZo.Fuse2.Connection.ViewModels
         {
             ConnectAction.Content = _ComponentFactory.CreateLayoutViewModel();
             ConnectAction.Content.IsThumbnailSizeRestrictedToTitle = true;
-            ConnectAction.Content.ThumbnailTitleSpacing = MaterialAllSizes.small;
+            ConnectAction.Content.ThumbnailTitleSpacing = MaterialAllSizes.Small;
             ConnectAction.Content.Title.Text = GetString(RuntimeStrings.Connect);
-            ConnectAction.Content.Title.FontForeground = PresentationBrush.JapaneseIndigo;
+            ConnectAction.Content.Title.FontForeground = PresentationBrush.Primary;
             ConnectAction.Content.Title.TextTrimming = TextTrimming.None;
             ConnectAction.Content.Title.TextWrapping = TextWrapping.Wrap;
             ConnectAction.IsContentBoundToToolTip = true;
@@ -175,7 +175,7 @@ namespace CyveZo.Fuse2.Connection.ViewModels
             // time.
             ConnectAction.Command = new AnalyticsDelegateCommand(OnConnectionRequested,
                 () => CanConnect, ConnectionAutomationIds.ConnectAction, Category.Workflow,
-                parameters: null, dynamicParameters: AnalyticsExtensions.CreateParametersFunction(() => _ConnectionHandler?.CurrentCommunicationDevice.ToString())).ObservesProperty(() => CanConnect);
+                parameters: null, parametersFunction: AnalyticsExtensions.CreateParametersFunction(() => _ConnectionHandler?.CurrentCommunicationDevice.ToString())).ObservesProperty(() => CanConnect);
             ConnectAction.AutomationId = ConnectionAutomationIds.ConnectAction;
         }
         #endregion

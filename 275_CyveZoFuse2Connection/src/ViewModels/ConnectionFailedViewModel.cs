@@ -59,7 +59,7 @@ namespace CyveZo.Fuse2.Connection.ViewModels
             await base.InitializeAsync().ConfigureAwait(false);
             // Validated information is kept on disconnect, so a retry or a simulated continue can
             // still use it.
-            await _ConnectionHandler.DisconnectAsync(base.ConcernedSide, toRemoveValidatedInformation: false).ConfigureAwait(false);
+            await _ConnectionHandler.DisconnectAsync(base.ConcernedSide).ConfigureAwait(false);
         }
 
         protected override string GetConcernedSideParameter()
@@ -88,7 +88,7 @@ namespace CyveZo.Fuse2.Connection.ViewModels
             // switching to simulation. A null session handler counts as not in session.
             if (_SessionHandler?.IsTAInSession ?? false)
             {
-                _EventAggregator?.GetEvent<RemoteChannelStatusChangedEvent>().Publish(RemoteChannelStatus.ConnectionFailed);
+                _EventAggregator?.GetEvent<RemoteChannelStatusChangedEvent>().Publish(RemoteChannelStatus.Failed);
             }
 
             // The order matters here. Device information is simulated first, then the side is
@@ -118,7 +118,7 @@ namespace CyveZo.Fuse2.Connection.ViewModels
             {
                 // The command is synchronous, so the returned task is awaited through the Await
                 // extension.
-                var footerTryAgainButton = PresentationFactory.CreateFooterItem(new DelegateCommand(() => OnTryAgainRequested().Await()), GetString(RuntimeStrings.TryAgain), displayName: "");
+                var footerTryAgainButton = PresentationFactory.CreateFooterItem(new DelegateCommand(() => OnTryAgainRequested().Await()), GetString(RuntimeStrings.TryAgain));
                 // Inserting at index 0 puts Try again before the base footer items.
                 footerItems.Insert(0, footerTryAgainButton);
             }
@@ -145,7 +145,7 @@ namespace CyveZo.Fuse2.Connection.ViewModels
                 var layoutPart = PresentationFactory.CreateLayoutContentViewModel<IItemsViewModel<ITextViewModel>>(LayoutTypes.Footnote);
                 layoutPart.Title.Text = GetString(RuntimeStrings.Title);
                 layoutPart.Title.AutomationId = ConnectionAutomationIds.ConnectHIErrorTitle;
-                layoutPart.Thumbnail.Content = ProgressStates.ConnectionError;
+                layoutPart.Thumbnail.Content = ProgressStates.Error;
                 layoutPart.Content = _ComponentFactory.CreateItemsViewModel<ITextViewModel>();
                 layoutPart.Content.Spacing = Fuse3.Material.MaterialAllSizes.Size012;
 

@@ -237,7 +237,7 @@ namespace CyveZo.Fuse2.Connection.ViewModels
             if (this._SessionHandler.IsBinaural && this.ConcernedSide.IsMonaural())
                 await _ConnectionHandler.DisconnectAsync(this.ConcernedSide.ReturnOppositeSide(), true, true, true, false).ConfigureAwait(false);
 
-            this._EventAggregator.GetEvent<Fuse2.UICommon.RemoteChannelStatusChangedEvent>().Publish(Fuse3.Shared.Common.RemoteChannelStatus.LostConnectionLiveAssistanceMode);
+            this._EventAggregator.GetEvent<Fuse2.UICommon.RemoteChannelStatusChangedEvent>().Publish(Fuse3.Shared.Common.RemoteChannelStatus.Disconnect);
             await OnExit();
         }
 

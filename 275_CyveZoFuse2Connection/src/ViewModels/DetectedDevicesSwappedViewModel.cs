@@ -11,6 +11,7 @@ using CyveZo.Fuse3.Bindable.Interfaces;
 using CyveZo.Fuse3.Component.Interfaces;
 using CyveZo.Fuse3.Dialogs.Interfaces;
 using CyveZo.Fuse3.Logging;
+using CyveZo.XPlatform.Logging.Interfaces;
 using CyveZo.Fuse3.Presentation.Interfaces;
 using CyveZo.Fuse3.Theme;
 using CyveZo.XPlatform.Common;
@@ -56,7 +57,7 @@ namespace CyveZo.Fuse2.Connection.ViewModels
         private void AddTryAgainButtonToFooter()
         {
             ScreenLayout.FooterViewModel.RemoveFooterItem("Continue", false);
-            var tryAgainButton = PresentationFactory.CreateFooterItem(new DelegateCommand(() => OnTryAgainRequested()), GetString(RuntimeStrings.TryAgain), null, null, string.Empty, FooterButtonType.Previous);
+            var tryAgainButton = PresentationFactory.CreateFooterItem(new DelegateCommand(() => OnTryAgainRequested()), GetString(RuntimeStrings.TryAgain), null, null, string.Empty, FooterButtonType.Secondary);
             ScreenLayout.FooterViewModel.AddFooterItem(tryAgainButton, false);
         }
 
@@ -89,14 +90,14 @@ namespace CyveZo.Fuse2.Connection.ViewModels
         {
             if (itemsViewModel != null)
             {
-                var supportingText = PresentationFactory.CreateLayoutContentViewModel<ITextViewModel>(LayoutTypes.ContentLayout);
+                var supportingText = PresentationFactory.CreateLayoutContentViewModel<ITextViewModel>(LayoutTypes.Information);
                 supportingText.Title.Text = GetString(RuntimeStrings.Title);
                 supportingText.Thumbnail.Content = ProgressStates.Warning;
                 supportingText.Content = PresentationFactory.CreateTextViewModel(LayoutTypes.Information);
                 supportingText.Content.Text = GetString(RuntimeStrings.SupportingText);
                 // The container blocks navigation gestures, so swiping over the text does not
                 // change screens.
-                var supportingTextContainer = PresentationFactory.CreateBindableContentControlViewModel(supportingText, blocksNavigationGestures: true);
+                var supportingTextContainer = PresentationFactory.CreateBindableContentControlViewModel(supportingText);
                 itemsViewModel.AddContent(supportingTextContainer);
             }
         }

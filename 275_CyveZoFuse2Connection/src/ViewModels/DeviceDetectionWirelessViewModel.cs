@@ -149,7 +149,7 @@ namespace CyveZo.Fuse2.Connection.ViewModels
             var isTAInSession = SessionHandler?.IsTAInSession ?? false;
 
             if (isTAInSession)
-                EventAggregator.GetEvent<RemoteChannelStatusChangedEvent>().Publish(RemoteChannelStatus.RemoteChannelServerIsReady);
+                EventAggregator.GetEvent<RemoteChannelStatusChangedEvent>().Publish(RemoteChannelStatus.Initialized);
             else
                 HandleOneSideSimulation(_LostConnectionSide);
 
@@ -159,7 +159,7 @@ namespace CyveZo.Fuse2.Connection.ViewModels
         private void OnCommunicationDeviceChanged(EventArgs<CommunicationDeviceTypes> args)
         {
             // Auto-fit is offered for every communication device except the LiveAssist device.
-            ShowAutoFitButton = args.Value != CommunicationDeviceTypes.LiveAssistDevice;
+            ShowAutoFitButton = args.Value != CommunicationDeviceTypes.FittingDongle;
         }
 
         private void ProcessSelectedDeviceForSide(EarSide side, ParameterCollection parameters)

@@ -1,3 +1,4 @@
+using System;
 using System.Threading.Tasks;
 using Prism.Commands;
 using CyveZo.Fuse2.Connection.ViewModels.Interfaces;
@@ -11,6 +12,7 @@ using CyveZo.Fuse3.Component.Interfaces;
 using CyveZo.Fuse3.Dialogs.Interfaces;
 using CyveZo.Fuse3.DomainSupport;
 using CyveZo.Fuse3.Logging;
+using CyveZo.XPlatform.Logging.Interfaces;
 using CyveZo.Fuse3.Presentation.Interfaces;
 using CyveZo.Fuse3.Theme;
 using CyveZo.XPlatform.Common;
@@ -56,7 +58,7 @@ namespace CyveZo.Fuse2.Connection.ViewModels
                         Environment.NewLine, GetString(RuntimeStrings.OTCRegulatoryText));
                 }
                 layoutContentViewModel.Thumbnail.Content = ProgressStates.Warning;
-                var layoutContentViewModelContainer = PresentationFactory.CreateBindableContentControlViewModel<ILayoutViewModel>(layoutContentViewModel, blocksNavigationGestures: true);
+                var layoutContentViewModelContainer = PresentationFactory.CreateBindableContentControlViewModel<ILayoutViewModel>(layoutContentViewModel);
                 itemsViewModel.AddContent(layoutContentViewModelContainer);
             }
         }
@@ -81,7 +83,7 @@ namespace CyveZo.Fuse2.Connection.ViewModels
         protected override Task OnContinue()
         {
             CyveZoLogger.Instance.Log("Workflow:: Continue on other market screen", Category.Workflow);
-            return Context.RaiseActionPerformed();
+            return Context.RaiseActionPerformed(null);
         }
 
         /// <summary>

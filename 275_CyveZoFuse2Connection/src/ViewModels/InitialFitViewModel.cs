@@ -170,7 +170,7 @@ namespace CyveZo.Fuse2.Connection.ViewModels
 
             if (settingsRequired)
             {
-                FittingTypes targetFittingType = Context.Parameters["FittingType"]?.GetValueAs<FittingTypes>() ?? FittingTypes.Normal;
+                FittingTypes targetFittingType = Context.Parameters["FittingType"]?.GetValueAs<FittingTypes>() ?? FittingTypes.Bilateral;
                 EarSide targetCrosTxSide = Context.Parameters["CrosTxSide"]?.GetValueAs<EarSide>() ?? EarSide.None;
                 EarSide removedEarSide = Context.Parameters["RemoveFromFittingRequested"]?.GetValueAs<EarSide>() ?? EarSide.None;
                 if (removedEarSide == EarSide.None && targetCrosTxSide == EarSide.None && Context.Parameters["FittingType"] == null && Context.Parameters["CrosTxSide"] == null)
@@ -253,7 +253,7 @@ namespace CyveZo.Fuse2.Connection.ViewModels
         {
             if (itemsViewModel != null)
             {
-                var titleContent = PresentationFactory.CreateLayoutContentViewModel<ITextViewModel>(LayoutTypes.Standard);
+                var titleContent = PresentationFactory.CreateLayoutContentViewModel<ITextViewModel>(LayoutTypes.Title);
                 titleContent.Title.Text = GetString(RuntimeStrings.DbSplTitle);
                 titleContent.Thumbnail.Content = ProgressStates.Warning;
 
@@ -290,7 +290,7 @@ namespace CyveZo.Fuse2.Connection.ViewModels
             IObjectItemsViewModel progressViewModelItems = PresentationFactory.CreateObjectItemsViewModel();
             progressViewModelItems.Orientation = ItemOrientation.Vertical;
 
-            IBindableContentControlViewModel<IProgressViewModel> progressViewModelContent = PresentationFactory.CreateProgressViewModelContentViewModel();
+            IBindableContentControlViewModel<CyveZo.Fuse3.Component.Interfaces.IProgressViewModel> progressViewModelContent = PresentationFactory.CreateProgressViewModelContentViewModel();
             progressViewModelContent.Content = PresentationFactory.CreateProgressViewModel(GetString(RuntimeStrings.Initializing), true, 100, "");
             progressViewModelItems.AddContent(progressViewModelContent);
 
@@ -307,7 +307,7 @@ namespace CyveZo.Fuse2.Connection.ViewModels
         protected override Task InitializeParametersAsync()
         {
             //It could have busted before let's leave things in a good state:
-            _InitialFittingType = Context.Parameters.Has("FittingType") ? Context.Parameters["FittingType"].GetValueAs<FittingTypes>() : FittingTypes.Normal;
+            _InitialFittingType = Context.Parameters.Has("FittingType") ? Context.Parameters["FittingType"].GetValueAs<FittingTypes>() : FittingTypes.Bilateral;
             _InitialFitCrosTxSide = Context.Parameters.Has("CrosTxSide") ? Context.Parameters["CrosTxSide"].GetValueAs<EarSide>() : EarSide.None;
 
             return base.InitializeParametersAsync();

@@ -14,9 +14,9 @@ public class InstrumentIconViewModel : BindableBase, IInstrumentIconViewModel
 {
     #region Fields
 
-    private IconTypes _HearingInstrumentIcon = IconTypes.HearingInstrumentLarge;
-    private IconTypes _MuteIcon = IconTypes.MuteLarge;
-    private IconTypes _StatusIcon = IconTypes.Link;
+    private IconTypes _HearingInstrumentIcon = IconTypes.HiFilled;
+    private IconTypes _MuteIcon = IconTypes.VolumeOff;
+    private IconTypes _StatusIcon = IconTypes.Linked;
     private ProgressStates _Status = ProgressStates.Good;
 
     #endregion Fields

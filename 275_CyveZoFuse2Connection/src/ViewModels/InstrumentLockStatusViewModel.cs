@@ -167,9 +167,9 @@ namespace CyveZo.Fuse2.Connection.ViewModels
 
         private void HandleSaveToInstrumentEvent(EventArgs<object> obj)
         {
-            // Reacts only to a payload that unboxes to ActionInfoType.Saved. A null event, a null
+            // Reacts only to a payload that unboxes to ActionInfoType.SaveSucceeded. A null event, a null
             // value or any other action type is ignored.
-            if (obj?.Value as XPlatform.OpenTok.Signals.ActionInfoType? != XPlatform.OpenTok.Signals.ActionInfoType.Saved)
+            if (obj?.Value as XPlatform.OpenTok.Signals.ActionInfoType? != XPlatform.OpenTok.Signals.ActionInfoType.SaveSucceeded)
                 return;
 
             UpdateLockUnLock();

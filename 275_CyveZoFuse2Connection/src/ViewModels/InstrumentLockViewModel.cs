@@ -252,7 +252,7 @@ namespace CyveZo.Fuse2.Connection.ViewModels
             if (!(obj?.Value is ActionInfoType))
                 return;
 
-            if ((ActionInfoType) obj.Value != ActionInfoType.SaveSuccessful)
+            if ((ActionInfoType) obj.Value != ActionInfoType.SaveSucceeded)
                 return;
 
             Refresh();

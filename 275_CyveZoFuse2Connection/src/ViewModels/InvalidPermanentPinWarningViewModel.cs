@@ -47,7 +47,7 @@ public class InvalidPermanentPinWarningViewModel : ConnectionBaseViewModel, IInv
     {
         if (itemsViewModel != null)
         {
-            var contentsViewModel = PresentationFactory.CreateLayoutViewModel(LayoutTypes.DescriptionWithLayOutImageAndText);
+            var contentsViewModel = PresentationFactory.CreateLayoutViewModel(LayoutTypes.Information);
             contentsViewModel.Title.Text = GetString(RuntimeStrings.Title);
 
             contentsViewModel.Thumbnail.Content = ProgressStates.Good;
@@ -79,7 +79,7 @@ public class InvalidPermanentPinWarningViewModel : ConnectionBaseViewModel, IInv
 
             // Content is registered under InSitu instead of the concerned side, so the warning is
             // not tied to one ear.
-            interactionContentsPerSide.Add(EarSide.InSitu, itemsViewModel);
+            interactionContentsPerSide.Add(EarSide.None, itemsViewModel);
         }
 
         return Task.CompletedTask;
@@ -96,11 +96,11 @@ public class InvalidPermanentPinWarningViewModel : ConnectionBaseViewModel, IInv
             // mismatch; e.g. mismatch Left and read Binaural marks only Left.
             if (_ClientDataMismatchSide.ContainsSide(EarSide.Left) && _ReadSide.ContainsSide(EarSide.Left))
             {
-                _SessionHandler.SetInstrumentStatus(EarSide.Left, InstrumentStatus.NotFit);
+                _SessionHandler.SetInstrumentStatus(EarSide.Left, InstrumentStatus.ClientMismatch);
             }
             if (_ClientDataMismatchSide.ContainsSide(EarSide.Right) && _ReadSide.ContainsSide(EarSide.Right))
             {
-                _SessionHandler.SetInstrumentStatus(EarSide.Right, InstrumentStatus.NotFit);
+                _SessionHandler.SetInstrumentStatus(EarSide.Right, InstrumentStatus.ClientMismatch);
             }
         }
         // Removed before raising the action so a later screen does not act on this read side

@@ -61,7 +61,7 @@ namespace CyveZo.Fuse2.Connection.ViewModels
                 ITextViewModel thumbnailBodyText = PresentationFactory.CreateTextViewModel(LayoutTypes.Information);
                 // The LiveAssist device gets its own message, and every other device type shares
                 // the regular text.
-                thumbnailBodyText.Text = (MissingCommunicationDevice == CommunicationDeviceType.LiveAssistDevice) ? GetString(RuntimeStrings.LiveAssistDeviceMissingText) : GetString(RuntimeStrings.RegularDeviceMissingText);
+                thumbnailBodyText.Text = (MissingCommunicationDevice == CommunicationDeviceType.PreWeblinkDevice) ? GetString(RuntimeStrings.LiveAssistDeviceMissingText) : GetString(RuntimeStrings.RegularDeviceMissingText);
                 interactionContent.Content = thumbnailBodyText;
                 var contentViewModel = PresentationFactory.CreateBindableContentControlViewModel(interactionContent, true);
                 itemsViewModel.AddContent(contentViewModel);

@@ -139,7 +139,7 @@ public class PinCodeValidationViewModel : ConnectionBaseViewModel, IPinCodeValid
         if (IsValidPin)
         {
             toolTip.ToolTip = GetString(RuntimeStrings.Success);
-            toolTip.Content = ProgressStates.ToleranceLow;
+            toolTip.Content = ProgressStates.Warning;
 
             // Once valid, the box is disabled, so the accepted PIN cannot be edited afterwards.
             _PincodeInputItem.Content.IsEnabled = false;
@@ -147,13 +147,13 @@ public class PinCodeValidationViewModel : ConnectionBaseViewModel, IPinCodeValid
         else if (!_IsPinCodeEmpty)
         {
             toolTip.ToolTip = GetString(RuntimeStrings.InvalidPin);
-            toolTip.Content = ProgressStates.ToleranceHigh;
+            toolTip.Content = ProgressStates.Warning;
         }
         else if (_IsPinCodeEmpty)
         {
             // Empty input clears the tooltip and shows the not-checked state.
             toolTip.ToolTip = new ObjectName(-1, string.Empty);
-            toolTip.Content = ProgressStates.NotChecked;
+            toolTip.Content = ProgressStates.Waiting;
         }
     }
 
@@ -248,7 +248,7 @@ public class PinCodeValidationViewModel : ConnectionBaseViewModel, IPinCodeValid
             itemsViewModel.Orientation = ItemOrientation.Vertical;
             await AddInteractionContents(itemsViewModel);
 
-            interactionContentsPerSide.Add(EarSide.InSitu, itemsViewModel);
+            interactionContentsPerSide.Add(EarSide.None, itemsViewModel);
         }
     }
 

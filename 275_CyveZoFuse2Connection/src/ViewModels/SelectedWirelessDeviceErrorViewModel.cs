@@ -40,7 +40,7 @@ namespace CyveZo.Fuse2.Connection.ViewModels
         private void AddTryAgainButtonToFooter()
         {
             ScreenLayout.FooterViewModel.RemoveFooterItem("Continue");
-            var footerItem = PresentationFactory.CreateFooterItem(new DelegateCommand(() => OnTryAgainRequested()), GetString(RuntimeStrings.TryAgain), displayName: "");
+            var footerItem = PresentationFactory.CreateFooterItem(new DelegateCommand(() => OnTryAgainRequested()), GetString(RuntimeStrings.TryAgain));
             ScreenLayout.FooterViewModel.AddFooterItem(footerItem);
         }
 

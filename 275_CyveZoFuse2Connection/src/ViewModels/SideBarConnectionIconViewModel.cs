@@ -175,24 +175,24 @@ public class SideBarConnectionIconViewModel : CyveZo.Fuse3.Presentation.BaseView
             // Active when it is only simulated. With no product it shows NotCompleted.
             viewModel.Status = this.IsSideConnected(side) ? ProgressStates.Good : ProgressStates.Active;
 
-            viewModel.StatusIcon = IconTypes.TickRing;
+            viewModel.StatusIcon = IconTypes.CheckMarkInCircle;
         }
         else 
         {
             viewModel.Status = ProgressStates.NotCompleted;
 
-            viewModel.StatusIcon = IconTypes.TickRing;
+            viewModel.StatusIcon = IconTypes.CheckMarkInCircle;
         }
 
         // The mute icon reflects the session's mute state only for a connected side. Every other
         // side shows the default icon.
         if (viewModel.Status == ProgressStates.Good)
         {
-            viewModel.MuteIcon = this._SessionHandler.GetIsMuted(side) ? IconTypes.IconMuteActive : IconTypes.IconMuteDefault;
+            viewModel.MuteIcon = this._SessionHandler.GetIsMuted(side) ? IconTypes.VolumeOffFilled : IconTypes.VolumeOff;
         }
         else
         {
-            viewModel.MuteIcon = IconTypes.IconMuteDefault;
+            viewModel.MuteIcon = IconTypes.VolumeOff;
         }
     }
 

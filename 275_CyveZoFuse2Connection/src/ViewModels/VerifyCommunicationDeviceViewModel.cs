@@ -76,7 +76,7 @@ namespace CyveZo.Fuse2.Connection.ViewModels
         protected override bool CanExit()
         {
             // Exit is blocked while the current device is the LiveAssist device.
-            if (_ConnectionHandler != null && _ConnectionHandler.CurrentCommunicationDevice == CommunicationDeviceTypes.LiveAssistDevice)
+            if (_ConnectionHandler != null && _ConnectionHandler.CurrentCommunicationDevice == CommunicationDeviceTypes.FittingDongle)
             {
                 return false;
             }
