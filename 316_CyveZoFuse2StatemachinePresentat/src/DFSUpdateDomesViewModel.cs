@@ -142,7 +142,7 @@ namespace CyveZo.Fuse2.StatemachinePresentation.ViewModels
                 if (this._ScreenLayout.LowerContentLayout?.Sections != null && this._SessionProperties.IsOneSideConnectedOneSideSimulated())
                 {
                     string lStr = this._SessionProperties.GetSimulatedSide().ToString();
-                    string bStr = EarSide.Binaural.ToString();
+                    string bStr = EarSide.Both.ToString();
                     foreach (ISectionItem item in this._ScreenLayout.LowerContentLayout.Sections)
                     {
                         if (lStr.CompareTo(item.Tag.ToString()) == 0 || bStr.CompareTo(item.Tag.ToString()) == 0)

@@ -273,11 +273,11 @@ namespace CyveZo.Fuse2.StatemachinePresentation.ViewModels
                     if (earpieceTypeViewModel != null && earpieceTypeViewModel.SelectedItem != null)
                     {
                         var earpieceType = (earpieceTypeViewModel.SelectedItem as ISegmentedItemViewModel<Earpiece>).Content.EarpieceType;
-                        if (earpieceType == EarpieceTypes.Domes)
+                        if (earpieceType == EarpieceTypes.Dome)
                         {
                             _LastSelectedDomeFVStringId[(EarSide)side] = ventFeatureValue.FeatureValueId;
                         }
-                        else if (earpieceType == EarpieceTypes.Earmolds)
+                        else if (earpieceType == EarpieceTypes.Earmold)
                         {
                             _LastSelectedEarmoldFVStringId[(EarSide)side] = ventFeatureValue.FeatureValueId;
                         }
@@ -338,7 +338,7 @@ namespace CyveZo.Fuse2.StatemachinePresentation.ViewModels
                 if (earpieceTypeViewModel != null && earpieceTypeViewModel.SelectedItem != null)
                 {
                     var earpieceType = (earpieceTypeViewModel.SelectedItem as ISegmentedItemViewModel<Earpiece>).Content.EarpieceType;
-                    if (earpieceType == EarpieceTypes.Domes)
+                    if (earpieceType == EarpieceTypes.Dome)
                     {
                         _LastSelectedDomeSizeStringId[(EarSide)side] = domeSizeFeatureValue?.FeatureValueId;
                     }
@@ -386,7 +386,7 @@ namespace CyveZo.Fuse2.StatemachinePresentation.ViewModels
             selectedFeatureValue = (itemViewModel?.Content?.SelectedItem?.Content as PhysicalPropertiesComboBoxItemImageViewModel)?.FeatureValue;
             if (itemViewModel?.Content != null)
             {
-                var viewModel = itemViewModel.Content.ItemsSource?.FirstOrDefault(x => x is IBindableContentControlViewModel<PhysicalPropertiesComboBoxItemImageViewModel> imageItem && imageItem.Content?.FeatureValue?.FeatureValueId == featureValueId);
+                var viewModel = itemViewModel.Content.ItemsSource?.FirstOrDefault(x => x.Content is PhysicalPropertiesComboBoxItemImageViewModel imageItem && imageItem.FeatureValue?.FeatureValueId == featureValueId);
                 if ((viewModel as IBindableContentControlViewModel<PhysicalPropertiesComboBoxItemImageViewModel>)?.Content?.FeatureValue != null)
                 {
                     itemViewModel.Content.SelectedItem = viewModel;
@@ -529,14 +529,14 @@ namespace CyveZo.Fuse2.StatemachinePresentation.ViewModels
                                                              ventFeature.FeatureValues.FirstOrDefault());
                 var selectedEarpieceType = selectedDomeFeatureValue.EarpieceType;
 
-                var earpieceDomes = new Earpiece() { EarpieceType = EarpieceTypes.Domes, EarpieceDescription = GetString("11386") };
+                var earpieceDomes = new Earpiece() { EarpieceType = EarpieceTypes.Dome, EarpieceDescription = GetString("11386") };
                 var segmentedItemDomes = _ControlsExtendedFactory.CreateSegmentedItemViewModel<Earpiece>();
                 segmentedItemDomes.DisplayContent = earpieceDomes.EarpieceDescription;
                 segmentedItemDomes.Content = earpieceDomes;
                 segmentedItemDomes.IsSelected = selectedEarpieceType == earpieceDomes.EarpieceType;
                 earPieceTypeViewModel.AddItem(segmentedItemDomes);
 
-                var earpieceEarmoldss = new Earpiece() { EarpieceType = EarpieceTypes.Earmolds, EarpieceDescription = GetString("11387") };
+                var earpieceEarmoldss = new Earpiece() { EarpieceType = EarpieceTypes.Earmold, EarpieceDescription = GetString("11387") };
                 var segmentedItemEarmolds = _ControlsExtendedFactory.CreateSegmentedItemViewModel<Earpiece>();
                 segmentedItemEarmolds.DisplayContent = earpieceEarmoldss.EarpieceDescription;
                 segmentedItemEarmolds.Content = earpieceEarmoldss;
@@ -584,7 +584,7 @@ namespace CyveZo.Fuse2.StatemachinePresentation.ViewModels
                 // Only vents of the chosen earpiece type are offered. The remembered choice for
                 // that type is preselected; if there is none, the recommended value is used.
                 var filteredFVs = ventFeature.FeatureValues.Where(fv => ((IVentFeatureValue)fv).EarpieceType == selectedEarpiece.EarpieceType);
-                string newSelectedFeatureValueId = (selectedEarpiece.EarpieceType == EarpieceTypes.Domes ? _LastSelectedDomeFVStringId[side] : _LastSelectedEarmoldFVStringId[side]);
+                string newSelectedFeatureValueId = (selectedEarpiece.EarpieceType == EarpieceTypes.Dome ? _LastSelectedDomeFVStringId[side] : _LastSelectedEarmoldFVStringId[side]);
                 InitializeComboBoxViewModel(ventItemViewModel.Content, filteredFVs, newSelectedFeatureValueId, side, "VentConfiguration", true);
                 // Falls back to the session's dome only for marking the recommended value; it does
                 // not override the remembered id.
@@ -599,7 +599,7 @@ namespace CyveZo.Fuse2.StatemachinePresentation.ViewModels
             // products are active, otherwise monaural.
             if (_SessionProperties.FittingType == FittingTypes.CROS && !_CrosBiCrosHandler.IsSessionWithCrosSupportedDevices())
             {
-                FittingTypes sessionFittingType = _SessionProperties.LeftActiveProduct != null && _SessionProperties.RightActiveProduct != null ? FittingTypes.BiLateral : FittingTypes.Monaural;
+                FittingTypes sessionFittingType = _SessionProperties.LeftActiveProduct != null && _SessionProperties.RightActiveProduct != null ? FittingTypes.Bilateral : FittingTypes.Monaural;
                 await _SessionProperties.SetSessionFittingType(sessionFittingType);
             }
             else if (_CrosBiCrosHandler.IsCrosWithForcedTxSide())
@@ -624,7 +624,7 @@ namespace CyveZo.Fuse2.StatemachinePresentation.ViewModels
             {
                 if (productInformation.DeviceCalibration != null)
                 {
-                    return PhysicalPropertiesHandler.GetPhysicalPropertyFeatures(side, productInformation.Product, productInformation.DeviceCalibration.DeviceConfig, VentTypes.Physical);
+                    return PhysicalPropertiesHandler.GetPhysicalPropertyFeatures(side, productInformation.Product, productInformation.DeviceCalibration.DeviceConfig, VentTypes.Regular);
                 }
 
                 //to a save a product information call when there is only 1 connected product just use product information product instead
@@ -635,7 +635,7 @@ namespace CyveZo.Fuse2.StatemachinePresentation.ViewModels
                     productInformation.Product = (side == EarSide.Right ? _SessionProperties.RightActiveProduct.ProductStore : _SessionProperties.LeftActiveProduct.ProductStore) as CyveZo.Fuse3.DomainSupport.Product;
                 }
 
-                return PhysicalPropertiesHandler.GetPhysicalPropertyFeatures(side, productInformation.Product, productInformation.Product.CurrentDeviceConfig, VentTypes.Physical);
+                return PhysicalPropertiesHandler.GetPhysicalPropertyFeatures(side, productInformation.Product, productInformation.Product.CurrentDeviceConfig, VentTypes.Regular);
             }
             return null;
         }
@@ -775,20 +775,20 @@ namespace CyveZo.Fuse2.StatemachinePresentation.ViewModels
         {
             var itemsViewModelArrows = PresentationFactory.CreateObjectItemsViewModel();
             itemsViewModelArrows.Orientation = ItemOrientation.Horizontal;
-            itemsViewModelArrows.Spacing = MaterialAllSizes.Tiny;
+            itemsViewModelArrows.Spacing = MaterialAllSizes.XXXSmall;
             var canDoCopy = new DelegateCommand<EarSide?>(OnCopy, CanDoCopy)
                             .ObservesProperty(() => CanCopySide);
-            itemsViewModelArrows.AddContent(PresentationFactory.CreateBindableButtonViewModel(canDoCopy, EarSide.Right, IconTypes.RightArrow, null, StringService.GetString("9658"), true, string.Empty));
+            itemsViewModelArrows.AddContent(PresentationFactory.CreateBindableButtonViewModel(canDoCopy, EarSide.Right, IconTypes.ArrowRight, null, StringService.GetString("9658"), true, string.Empty));
 
             var vmText = PresentationFactory.CreateTextViewModel(LayoutTypes.Information);
             vmText.Text = GetString("5488");
             itemsViewModelArrows.AddContent(vmText);
-            itemsViewModelArrows.AddContent(PresentationFactory.CreateBindableButtonViewModel(canDoCopy, EarSide.Left, IconTypes.LeftArrow, null, StringService.GetString("9659"), true, string.Empty));
+            itemsViewModelArrows.AddContent(PresentationFactory.CreateBindableButtonViewModel(canDoCopy, EarSide.Left, IconTypes.ArrowLeft, null, StringService.GetString("9659"), true, string.Empty));
 
             var itemsViewModel = PresentationFactory.CreateObjectItemsViewModel();
             itemsViewModel.Orientation = ItemOrientation.Vertical;
             itemsViewModel.AddContent(PresentationFactory.CreateBindableContentControlViewModel(itemsViewModelArrows, true));
-            interactionContentsPerSide.Add(EarSide.Center, itemsViewModel);
+            interactionContentsPerSide.Add(EarSide.Both, itemsViewModel);
         }
 
         /// <summary>
@@ -805,7 +805,7 @@ namespace CyveZo.Fuse2.StatemachinePresentation.ViewModels
                 var featureValues = ventFeature?.FeatureValues;
                 // The earpiece selector is added only when tube does not apply and the vent list
                 // mixes dome-capable and non-dome vents, so there is something to switch between.
-                if (featureValues != null && featureValues.Count > 0 && ventFeature.Tube == Tubes.Doesnotapply)
+                if (featureValues != null && featureValues.Count > 0 && ventFeature.Tube == Tubes.None)
                 {
                     // if there are valid domes (notification vent for example would only have tube not supported message), and earpiece selector is not already there then insert earpiece selector
                     if (ventFeature.FeatureValues.Any(fv => ((VentFeatureValue)fv).CanSupportDomes))
@@ -878,7 +878,7 @@ namespace CyveZo.Fuse2.StatemachinePresentation.ViewModels
             var vmLegend = PresentationFactory.CreateLayoutViewModel(LayoutTypes.Footnote);
             vmLegend.Title.Text = GetString("10870");
             vmLegend.Title.Tag = side;
-            vmLegend.Thumbnail.Content = IconTypes.Verified;
+            vmLegend.Thumbnail.Content = IconTypes.StarFilled;
             vmLegend.ThumbnailTitleSpacing = MaterialAllSizes.Small;
             var bvmLegend = PresentationFactory.CreateBindableContentControlViewModel(vmLegend, false);
             bvmLegend.IsEnabled = false;
@@ -888,7 +888,7 @@ namespace CyveZo.Fuse2.StatemachinePresentation.ViewModels
         private IActionItemViewModel<ITextViewModel> InitializeSingleVent(FeatureValue ventFeatureValue, EarSide side)
         {
             var singleDomeVM = PresentationFactory.CreateTextViewActionItem(GetString("9537"), LayoutTypes.Information, PhysicalPropertyTypes.Vent, side == EarSide.Right ? PhysicalPropertiesAutomationIds.RightVentItems : PhysicalPropertiesAutomationIds.LeftVentItems);
-            singleDomeVM.ContentThumbnail.Content = ProgressStates.Completed;
+            singleDomeVM.ContentThumbnail.Content = ProgressStates.Good;
             singleDomeVM.ContentThumbnail.ToolTip = GetString("9540");
             if (ventFeatureValue != null)
             {
@@ -910,7 +910,7 @@ namespace CyveZo.Fuse2.StatemachinePresentation.ViewModels
 
             if (features != null)
             {
-                itemViewModel.ContentThumbnail.Content = ProgressStates.Completed;
+                itemViewModel.ContentThumbnail.Content = ProgressStates.Good;
                 itemViewModel.ContentThumbnail.ToolTip = GetString("9540");
 
                 VentFeature ventFeature = features.OfType<VentFeature>().Where((feature) => feature.FeatureID == "VentConfiguration").FirstOrDefault();
@@ -969,7 +969,7 @@ namespace CyveZo.Fuse2.StatemachinePresentation.ViewModels
                     // the session's.
                     if (product != null && product.IsDetectableReceiverSupported) // only v5 or below check for device receiver detected.
                     {
-                        itemViewModel.ContentThumbnail.Content = ProgressStates.Completed;
+                        itemViewModel.ContentThumbnail.Content = ProgressStates.Good;
                         itemViewModel.ContentThumbnail.ToolTip = GetString("10574");
                         _CanChangeTubeLength[side] = !(productInformation.DeviceInformation?.ReceiverData?.IsValidReceiverAttached() ?? false);
                         if (tubesFeature.CurrentFeatureValue != null)
@@ -1070,6 +1070,36 @@ namespace CyveZo.Fuse2.StatemachinePresentation.ViewModels
                 fv = (textViewModel?.Content?.Text as IFeatureValue);
             }
             return fv;
+        }
+
+        /// <summary>
+        /// Fills the combo box with one image item per feature value (its name shown, its automation id by the
+        /// feature's kind) and selects the item of the given id, else the first; returns the selected value.
+        /// </summary>
+        private IFeatureValue InitializeComboBoxViewModel(IBindableComboBoxViewModel<IBindableContentControlViewModel<PhysicalPropertiesComboBoxItemViewModel>> comboBox, IEnumerable<IFeatureValue> featureValues, string selectedFeatureValueId, EarSide side, string featureId, bool isEnabled)
+        {
+            var items = new System.Collections.ObjectModel.ObservableCollection<IBindableContentControlViewModel<PhysicalPropertiesComboBoxItemViewModel>>();
+            IBindableContentControlViewModel<PhysicalPropertiesComboBoxItemViewModel> selectedItem = null;
+            foreach (var featureValue in featureValues ?? Enumerable.Empty<IFeatureValue>())
+            {
+                var itemViewModel = new PhysicalPropertiesComboBoxItemImageViewModel(_ControlsExtendedFactory, _Logger) { FeatureValue = featureValue };
+                itemViewModel.AutomationId = featureId == "VentConfiguration" ? PhysicalPropertiesAutomationIds.GetVentItemsAutomationIds(side.ToString(), featureValue.RatatoskID)
+                    : featureId == "JALLERIX.TubeSize" ? PhysicalPropertiesAutomationIds.GetTubeItemsAutomationIds(side.ToString(), featureValue.RatatoskID)
+                    : PhysicalPropertiesAutomationIds.GetDomeSideItemsAutomationIds(side.ToString(), featureValue.RatatoskID);
+                var item = _BindableFactory.CreateBindableContentControlViewModel<PhysicalPropertiesComboBoxItemViewModel>();
+                item.Content = itemViewModel;
+                item.DisplayContent = featureValue.FeatureValueName;
+                if (featureValue.FeatureValueId == selectedFeatureValueId)
+                {
+                    selectedItem = item;
+                }
+                items.Add(item);
+            }
+
+            comboBox.ItemsSource = items;
+            comboBox.SelectedItem = selectedItem ?? items.FirstOrDefault();
+            comboBox.IsEnabled = isEnabled;
+            return (comboBox.SelectedItem?.Content as PhysicalPropertiesComboBoxItemImageViewModel)?.FeatureValue;
         }
 
         private void InitializeDomeAndRecommended(IBindableComboBoxViewModel<IBindableContentControlViewModel<PhysicalPropertiesComboBoxItemViewModel>> comboBox, EarSide side, VentFeature ventFeature, string selectedFeatureValueId)
@@ -1310,7 +1340,7 @@ namespace CyveZo.Fuse2.StatemachinePresentation.ViewModels
                         //A. earmoldsℴright VS. earmoldsℴleft - do nothing
                         if ((GetPhysicalProperties(otherSide).Dome as VentFeatureValue).EarpieceType != earmolds)
                         {
-                            OnEarPieceTypeChanged(otherSide, new Earpiece() { EarpieceType = earmolds, EarpieceDescription = GetString(earmolds == EarpieceTypes.Domes? "11386": "11387") });
+                            OnEarPieceTypeChanged(otherSide, new Earpiece() { EarpieceType = earmolds, EarpieceDescription = GetString(earmolds == EarpieceTypes.Dome? "11386": "11387") });
                         }
                     }
                     // The vent is copied first, because the copied vent decides whether tube size

@@ -162,7 +162,7 @@ namespace CyveZo.Fuse2.StatemachinePresentation.ViewModels
             IObjectItemsViewModel commonItems = this.PresentationFactory.CreateObjectItemsViewModel();
             commonItems.Orientation = ItemOrientation.Vertical;
             this.AddInformationContents(commonItems);
-            commonContents[EarSide.Common] = commonItems;
+            commonContents[EarSide.Both] = commonItems;
             collection.Add(commonContents);
 
             return collection;
@@ -201,14 +201,14 @@ namespace CyveZo.Fuse2.StatemachinePresentation.ViewModels
             {
                 // always get recoomendations, recalibrate if not masked
                 rightRecommendation = this._ReconfigurationHandler.GetRecommendedReceiverConfiguration(
-                    EarSide.Right, this.SessionProducts[EarSide.Right], recalibrateIfNotMasked: true);
+                    EarSide.Right, this.SessionProducts[EarSide.Right], includeMM: true);
             }
 
             if (this.ConcernedSide.ContainsSide(EarSide.Left))
             {
                 // always get recoomendations, recalibrate if not masked
                 leftRecommendation = this._ReconfigurationHandler.GetRecommendedReceiverConfiguration(
-                    EarSide.Left, this.SessionProducts[EarSide.Left], recalibrateIfNotMasked: true);
+                    EarSide.Left, this.SessionProducts[EarSide.Left], includeMM: true);
             }
 
             // only if we are updating both sides
@@ -216,8 +216,8 @@ namespace CyveZo.Fuse2.StatemachinePresentation.ViewModels
             {
                 // When exactly one side is masked, the other side is asked again with
                 // recalibration off. When both are masked, neither is asked again.
-                bool isRightMasked = rightRecommendation == DeviceConfiguration.Masked;
-                bool isLeftMasked = leftRecommendation == DeviceConfiguration.Masked;
+                bool isRightMasked = rightRecommendation == DeviceConfiguration.MaRIE;
+                bool isLeftMasked = leftRecommendation == DeviceConfiguration.MaRIE;
 
                 // if a side is masked, make sure to recalibrate for non-masked sides
                 if (isRightMasked || isLeftMasked)
@@ -227,12 +227,12 @@ namespace CyveZo.Fuse2.StatemachinePresentation.ViewModels
                     if (!isRightMasked)
                     {
                         this._ReconfigurationHandler.GetRecommendedReceiverConfiguration(
-                            EarSide.Left, this.SessionProducts[EarSide.Left], recalibrateIfNotMasked: false);
+                            EarSide.Left, this.SessionProducts[EarSide.Left], includeMM: false);
                     }
                     else if (!isLeftMasked)
                     {
                         this._ReconfigurationHandler.GetRecommendedReceiverConfiguration(
-                            EarSide.Right, this.SessionProducts[EarSide.Right], recalibrateIfNotMasked: false);
+                            EarSide.Right, this.SessionProducts[EarSide.Right], includeMM: false);
                     }
                 }
             }
@@ -279,7 +279,7 @@ namespace CyveZo.Fuse2.StatemachinePresentation.ViewModels
             // Created layout for the list title.
             var selectionList = this.PresentationFactory.CreateLayoutContentObjectItemsContentViewModel(LayoutTypes.Title);
             selectionList.Content.Title.Text = this.GetOptionsTitle(side) ?? this.GetString(RuntimeStrings.AvailableConversions);
-            selectionList.Content.Thumbnail.Content = this.GetOptionsThumbnail(side) ?? ProgressStates.LightningBolt;
+            selectionList.Content.Thumbnail.Content = this.GetOptionsThumbnail(side) ?? ProgressStates.Information;
 
             // Set tooltip of the outer box in case enable install lith is disabled
             selectionList.ToolTip = this.GetString(RuntimeStrings.ToolTip);
@@ -312,7 +312,7 @@ namespace CyveZo.Fuse2.StatemachinePresentation.ViewModels
                     groupName,
                     side,
                     automationId: ReconfigureAutomationIds.GetItemsAutomationIds(
-                        side.ToString(), calibration.RatatoskID.ToString()));
+                        side.ToString(), calibration.DeviceConfig.ToString()));
 
                 // The recommended item gets a badge only when that side has an audiogram and is
                 // not the CROS transmitter side.
@@ -321,10 +321,10 @@ namespace CyveZo.Fuse2.StatemachinePresentation.ViewModels
                 {
                     var horizontalLayout = this.PresentationFactory.CreateObjectItemsViewModel();
                     horizontalLayout.Orientation = ItemOrientation.Horizontal;
-                    horizontalLayout.Spacing = MaterialAllSizes.Thin;
+                    horizontalLayout.Spacing = MaterialAllSizes.XXSmall;
 
                     var textLayout = this.PresentationFactory.CreateLayoutViewModel(LayoutTypes.Footnote);
-                    textLayout.Thumbnail.Content = IconTypes.BadgeNew;
+                    textLayout.Thumbnail.Content = IconTypes.StarFilled;
 
                     var layoutContent = this.PresentationFactory.CreateBindableContentControlViewModel(textLayout, false);
                     // The badge is disabled so it cannot be clicked, and
