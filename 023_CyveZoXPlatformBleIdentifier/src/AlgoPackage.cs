@@ -75,6 +75,9 @@ namespace CyveZo.XPlatform.BleIdentifier
         NewAlgo = 19,
 
         [BlePropertyInformation("B5", "Bass5")]
-        Bass5 = 20
+        Bass5 = 20,
+
+        [BlePropertyInformation("CMV", "Custom Monaural Volume")]
+        CustomMonauralVolume = 21
     }
 }

@@ -28,6 +28,7 @@ namespace CyveZo.XPlatform.Common
 		EarToEar = 13,
 		Measurement = 14,
 		eDoubleCros = 15,
-		Pairing = 16
+		Pairing = 16,
+		InSituCompare = 17
 	}
 }

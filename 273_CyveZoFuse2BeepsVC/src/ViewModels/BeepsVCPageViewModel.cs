@@ -130,7 +130,7 @@ namespace CyveZo.Fuse2.BeepsVC.ViewModels
             // The save command can run only while the cloud major firmware version is supported.
             // ObservesProperty re-evaluates CanSave whenever IsCloudMajorFirmwareVersionSupported
             // changes.
-            SaveCommand = new AnalyticsDelegateCommand(()=> Save().Await(), CanSave, BeepsVCAutomationIds.SaveAction, Category.InformationAndContent)
+            SaveCommand = new AnalyticsDelegateCommand(()=> Save().Await(), CanSave, BeepsVCAutomationIds.SaveAction, Category.Action)
                               .ObservesProperty(() => IsCloudMajorFirmwareVersionSupported);
 
             InitializeStrings();
@@ -315,8 +315,8 @@ namespace CyveZo.Fuse2.BeepsVC.ViewModels
             var ap = _SessionHandler.GetActiveProduct(side);
             if(ap is not null)
             {
-                var hasVolumeControl = ap.HasDeviceOption(DeviceOptions.VCMModeNone);
-                var hasStandardBeeps = ap.HasDeviceOption(DeviceOptions.StandardBeeps);
+                var hasVolumeControl = ap.HasDeviceOption(DeviceOptions.VC);
+                var hasStandardBeeps = _FittingApiFeaturesHandler.GetMelodyFeatures(side)?.Any() == true;
                 var multiButtons = _FittingApiFeaturesHandler.GetMultiButtonFeatures(side);
                 // Wireless mode counts as a manual-control feature when any multi-button feature
                 // has the ID "Os.WirelessMode".
@@ -419,7 +419,7 @@ namespace CyveZo.Fuse2.BeepsVC.ViewModels
             {
                 var navigatingToFitting = _PreferenceService.GetValue<string>("NavigatingToFitting");
 
-                if(navigatingToFitting is not null && _SessionHandler.Mode == FittingMode.Profiler &&
+                if(navigatingToFitting is not null && _SessionHandler.Mode == FittingMode.Normal &&
                     navigatingToFitting == "ConnectHI")
                 {
                     // While the host is still loading, the request is deferred.
@@ -506,7 +506,7 @@ namespace CyveZo.Fuse2.BeepsVC.ViewModels
             if(IsCloudSession() && IsUserSignedIn)
             {
                 var hiDataModels = _SessionHandler.GetLastFittedHearingInstrumentDataModels(true);
-                CyveZo.XPlatform.CloudCommonData.Models.HearingInstrumentDataModelCollection cloudHIDataModelCollection = await _CloudServices.RemoteFirmwareUpdateServices.GetCloudHIDataModelCollection(hiDataModels).ConfigureAwait(true);
+                CyveZo.XPlatform.CloudCommonData.HearingInstrumentDataModelCollection cloudHIDataModelCollection = await _CloudServices.RemoteFirmwareUpdateServices.GetCloudHIDataModelCollection(hiDataModels).ConfigureAwait(true);
                 _SessionHandler.SetCloudHIFirmwareVersions(cloudHIDataModelCollection);
             }
         }
@@ -565,7 +565,7 @@ namespace CyveZo.Fuse2.BeepsVC.ViewModels
             // ISaveInvoker is resolved from the container at each save rather than injected.
             var saveInvoker = ContainerLocator.Container.Resolve<ISaveInvoker>();
 
-            return saveInvoker.BeginSave(SaveOptions.FromDetailView);
+            return saveInvoker.BeginSave(SaveOptions.Database | SaveOptions.Instrument);
         }
 
         /// <summary>

@@ -107,8 +107,8 @@ namespace CyveZo.Fuse2.BeepsVC.ViewModels
             bool showManualControls = false;
             if (_Session.RightActiveProduct is not null)
             {
-                var needBuzzer = _Session.RightActiveProduct.HasDeviceOption(CyveZo.XPlatform.Common.DeviceOptions.Buzzer);
-                var needReceiverLed = _Session.RightActiveProduct.HasDeviceOption(CyveZo.XPlatform.Common.DeviceOptions.SerialNumborLed);
+                var needBuzzer = _Features.GetMelodyFeatures(EarSide.Right)?.Any() == true;
+                var needReceiverLed = _Session.RightActiveProduct.ProductStore.IsLedSupported;
 
                 var buttons = _Features.GetMultiButtonFeatures(EarSide.Right);
                 // Wireless mode alone does not count as a manual button, so an instrument whose
@@ -119,8 +119,8 @@ namespace CyveZo.Fuse2.BeepsVC.ViewModels
 
             if (_Session.LeftActiveProduct is not null)
             {
-                var needBuzzer = _Session.LeftActiveProduct.HasDeviceOption(CyveZo.XPlatform.Common.DeviceOptions.Buzzer);
-                var needReceiverLed = _Session.LeftActiveProduct.HasDeviceOption(CyveZo.XPlatform.Common.DeviceOptions.SerialNumborLed);
+                var needBuzzer = _Features.GetMelodyFeatures(EarSide.Left)?.Any() == true;
+                var needReceiverLed = _Session.LeftActiveProduct.ProductStore.IsLedSupported;
 
                 var buttons = _Features.GetMultiButtonFeatures(EarSide.Left);
                 var buttonsCount = buttons.Where(x => x.FeatureID != "Os.WirelessMode").Count();

@@ -345,7 +345,7 @@ namespace CyveZo.Fuse2.BeepsVC.ViewModels
                 // user is not signed in.
                 IsSessionInRFTorIXDETOR = _Session.IsUserSignedIn || _Session?.GetRemoteServiceRequestModel() != null;
             }
-            else if (_Session.Mode == FittingMode.Interactive)
+            else if (_Session.Mode == FittingMode.RemoteFineTuning)
             {
                 // Interactive mode locks only when signed in and in a tele-audiology session with
                 // both sides real, or both simulated.

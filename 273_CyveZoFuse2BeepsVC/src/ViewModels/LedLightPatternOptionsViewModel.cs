@@ -141,7 +141,7 @@ namespace CyveZo.Fuse2.BeepsVC.ViewModels
         {
             LeftEarsideLightPatternOptionItems = _BindableFactory.CreateBindableSimpleComboBoxViewModel<LedLightPattern>();
             LeftEarsideLightPatternOptionItems.AutomationId = BeepsVCAutomationIds.LeftLedLightPatternItems;
-            LeftEarsideLightPatternOptionItems.AddItem(LedLightPatternOptions(LedLightPattern.Disabled, RuntimeStringIds.Disabled, EarSide.Left));
+            LeftEarsideLightPatternOptionItems.AddItem(LedLightPatternOptions(LedLightPattern.Disable, RuntimeStringIds.Disabled, EarSide.Left));
             LeftEarsideLightPatternOptionItems.AddItem(LedLightPatternOptions(LedLightPattern.OperationalChange, RuntimeStringIds.OperationalChange, EarSide.Left));
             LeftEarsideLightPatternOptionItems.AddItem(LedLightPatternOptions(LedLightPattern.ContinuousFeedback, RuntimeStringIds.ContinuousFeedback, EarSide.Left));
 
@@ -151,7 +151,7 @@ namespace CyveZo.Fuse2.BeepsVC.ViewModels
                         AnalyticsDelegateCommand(OnComboBoxSelectedIndex, BeepsVCAutomationIds.LeftLedLightPatternItems);
 
             // An ear with no active product stays at Disabled.
-            LeftEarSideOptionValue = LedLightPattern.Disabled;
+            LeftEarSideOptionValue = LedLightPattern.Disable;
             if (_Session.LeftActiveProduct != null)
             {
                 LeftEarSideOptionValue = _Session.LeftActiveProduct.LEDLightPattern;
@@ -163,14 +163,14 @@ namespace CyveZo.Fuse2.BeepsVC.ViewModels
 
             RightEarsideLightPatternOptionItems = _BindableFactory.CreateBindableSimpleComboBoxViewModel<LedLightPattern>();
             RightEarsideLightPatternOptionItems.AutomationId = BeepsVCAutomationIds.RightLedLightPatternItems;
-            RightEarsideLightPatternOptionItems.AddItem(LedLightPatternOptions(LedLightPattern.Disabled, RuntimeStringIds.Disabled, EarSide.Right));
+            RightEarsideLightPatternOptionItems.AddItem(LedLightPatternOptions(LedLightPattern.Disable, RuntimeStringIds.Disabled, EarSide.Right));
             RightEarsideLightPatternOptionItems.AddItem(LedLightPatternOptions(LedLightPattern.OperationalChange, RuntimeStringIds.OperationalChange, EarSide.Right));
             RightEarsideLightPatternOptionItems.AddItem(LedLightPatternOptions(LedLightPattern.ContinuousFeedback, RuntimeStringIds.ContinuousFeedback, EarSide.Right));
 
             RightEarsideLightPatternOptionItems.SelectionChangedCommand = new Fuse3.Presentation.Commands.
                         AnalyticsDelegateCommand(OnComboBoxSelectedIndex, BeepsVCAutomationIds.RightLedLightPatternItems);
 
-            RightEarSideOptionValue = LedLightPattern.Disabled;
+            RightEarSideOptionValue = LedLightPattern.Disable;
             if (_Session.RightActiveProduct != null)
             {
                 RightEarSideOptionValue = _Session.RightActiveProduct.LEDLightPattern;
@@ -261,7 +261,7 @@ namespace CyveZo.Fuse2.BeepsVC.ViewModels
         {
             if (_Session.LeftActiveProduct != null)
             {
-                if (LeftEarSideOptionValue == LedLightPattern.Disabled)
+                if (LeftEarSideOptionValue == LedLightPattern.Disable)
                 {
                     await SetFeatureOnHI(EarSide.Left, "Os.IsLedPlayerEnabled", false);
                     await SetFeatureOnHI(EarSide.Left, "Os.IsLedPlayerStatusEnabled", false);
@@ -280,7 +280,7 @@ namespace CyveZo.Fuse2.BeepsVC.ViewModels
 
             if (_Session.RightActiveProduct != null)
             {
-                if (RightEarSideOptionValue == LedLightPattern.Disabled)
+                if (RightEarSideOptionValue == LedLightPattern.Disable)
                 {
                     await SetFeatureOnHI(EarSide.Right, "Os.IsLedPlayerEnabled", false);
                     await SetFeatureOnHI(EarSide.Right, "Os.IsLedPlayerStatusEnabled", false);
@@ -320,7 +320,7 @@ namespace CyveZo.Fuse2.BeepsVC.ViewModels
                 {
                     if (!_Session.RightActiveProduct.ProductStore.IsLEDLightPatternSupported || _Session.IsInAutoFit)
                     {
-                        RightEarSideOptionValue = LedLightPattern.Disabled;
+                        RightEarSideOptionValue = LedLightPattern.Disable;
                         RightEarsideLightPatternOptionItems.SelectedItem =
                         RightEarsideLightPatternOptionItems.ItemsSource.FirstOrDefault(x => x.Content == RightEarSideOptionValue);
                     }
@@ -329,7 +329,7 @@ namespace CyveZo.Fuse2.BeepsVC.ViewModels
                 {
                     if (!_Session.LeftActiveProduct.ProductStore.IsLEDLightPatternSupported || _Session.IsInAutoFit)
                     {
-                        LeftEarSideOptionValue = LedLightPattern.Disabled;
+                        LeftEarSideOptionValue = LedLightPattern.Disable;
                         LeftEarsideLightPatternOptionItems.SelectedItem =
                         LeftEarsideLightPatternOptionItems.ItemsSource.FirstOrDefault(x => x.Content == LeftEarSideOptionValue);
                     }
@@ -347,14 +347,14 @@ namespace CyveZo.Fuse2.BeepsVC.ViewModels
         {
             if (_Session.LeftActiveProduct != null)
             {
-                LeftEarSideOptionValue = LedLightPattern.Disabled;
+                LeftEarSideOptionValue = LedLightPattern.Disable;
                 LeftEarsideLightPatternOptionItems.SelectedItem =
                     LeftEarsideLightPatternOptionItems.ItemsSource.FirstOrDefault(x => x?.Content == LeftEarSideOptionValue);
             }
 
             if (_Session.RightActiveProduct != null)
             {
-                RightEarSideOptionValue = LedLightPattern.Disabled;
+                RightEarSideOptionValue = LedLightPattern.Disable;
                 RightEarsideLightPatternOptionItems.SelectedItem =
                     RightEarsideLightPatternOptionItems.ItemsSource.FirstOrDefault(x => x?.Content == RightEarSideOptionValue);
             }

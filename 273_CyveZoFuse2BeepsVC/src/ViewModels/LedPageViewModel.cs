@@ -310,8 +310,8 @@ namespace CyveZo.Fuse2.BeepsVC.ViewModels
             if (features is not null && features.Any()) 
             {
                 // A row that exists on only one side gets a null command id for the other side.
-                features.ForEach(x => children?.Add(new LedItemViewModel(parent: parent, getString: GetString(x.LeftFeature?.FeatureStringId ?? x.RightFeature?.FeatureStringId),
-                                                 idLeft: x.LeftFeature?.CommandId, idRight: x.RightFeature?.CommandId, featuresHandler: _Features)));
+                features.ForEach(x => children?.Add(new LedItemViewModel(parent: parent, title: GetString(x.LeftFeature?.FeatureStringId ?? x.RightFeature?.FeatureStringId),
+                                                 leftLedCommandId: x.LeftFeature?.CommandId, rightLedCommandId: x.RightFeature?.CommandId, features: _Features)));
             }
 
             parent.Children = new ObservableCollection<LedItemViewModel>(children);
@@ -339,10 +339,10 @@ namespace CyveZo.Fuse2.BeepsVC.ViewModels
             {
                 _LeftFeatures = _Features.GetLedFeatures(EarSide.Left);
                 // Features in the VisualIndicator category go into the start-up signal group.
-                _LeftFeatures?.Where(x => x.Category == LedFeatureCategory.VisualIndicator)?.ToList()?.ForEach(x => StartupSignal.Add(new CombinedFeature<LedFeature>(x, null)));
-                _LeftFeatures?.Where(x => x.Category == LedFeatureCategory.ChangeProgram)?.ToList()?.ForEach(x => ChangeProgram.Add(new CombinedFeature<LedFeature>(x, null)));
-                _LeftFeatures?.Where(x => x.Category == LedFeatureCategory.ChangeVolume)?.ToList()?.ForEach(x => ChangeVolume.Add(new CombinedFeature<LedFeature>(x, null)));
-                _LeftFeatures?.Where(x => x.Category == LedFeatureCategory.LowBattery)?.ToList()?.ForEach(x => LowBattery.Add(new CombinedFeature<LedFeature>(x, null)));
+                _LeftFeatures?.Where(x => x.Category == LedFeatureCategory.VisualIndicators)?.ToList()?.ForEach(x => StartupSignal.Add(new CombinedFeature<LedFeature>(x, null)));
+                _LeftFeatures?.Where(x => x.Category == LedFeatureCategory.ProgramChange)?.ToList()?.ForEach(x => ChangeProgram.Add(new CombinedFeature<LedFeature>(x, null)));
+                _LeftFeatures?.Where(x => x.Category == LedFeatureCategory.VolumeControl)?.ToList()?.ForEach(x => ChangeVolume.Add(new CombinedFeature<LedFeature>(x, null)));
+                _LeftFeatures?.Where(x => x.Category == LedFeatureCategory.BatteryWarning)?.ToList()?.ForEach(x => LowBattery.Add(new CombinedFeature<LedFeature>(x, null)));
             }
 
             // When the left side is not connected, every right feature becomes a new right-only
@@ -350,10 +350,10 @@ namespace CyveZo.Fuse2.BeepsVC.ViewModels
             if (IsRightSideConnected)
             {
                 _RightFeatures = _Features.GetLedFeatures(EarSide.Right);
-                _RightFeatures?.Where(x => x.Category == LedFeatureCategory.VisualIndicator)?.ToList()?.ForEach(x => AddFeatureToCombinedFeaturesOnRightSide(x, StartupSignal));
-                _RightFeatures?.Where(x => x.Category == LedFeatureCategory.ChangeProgram)?.ToList()?.ForEach(x => AddFeatureToCombinedFeaturesOnRightSide(x, ChangeProgram));
-                _RightFeatures?.Where(x => x.Category == LedFeatureCategory.ChangeVolume)?.ToList()?.ForEach(x => AddFeatureToCombinedFeaturesOnRightSide(x, ChangeVolume));
-                _RightFeatures?.Where(x => x.Category == LedFeatureCategory.LowBattery)?.ToList()?.ForEach(x => AddFeatureToCombinedFeaturesOnRightSide(x, LowBattery));
+                _RightFeatures?.Where(x => x.Category == LedFeatureCategory.VisualIndicators)?.ToList()?.ForEach(x => AddFeatureToCombinedFeaturesOnRightSide(x, StartupSignal));
+                _RightFeatures?.Where(x => x.Category == LedFeatureCategory.ProgramChange)?.ToList()?.ForEach(x => AddFeatureToCombinedFeaturesOnRightSide(x, ChangeProgram));
+                _RightFeatures?.Where(x => x.Category == LedFeatureCategory.VolumeControl)?.ToList()?.ForEach(x => AddFeatureToCombinedFeaturesOnRightSide(x, ChangeVolume));
+                _RightFeatures?.Where(x => x.Category == LedFeatureCategory.BatteryWarning)?.ToList()?.ForEach(x => AddFeatureToCombinedFeaturesOnRightSide(x, LowBattery));
             }
         }
 

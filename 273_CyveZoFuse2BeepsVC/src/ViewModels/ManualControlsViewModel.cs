@@ -1413,7 +1413,7 @@ namespace CyveZo.Fuse2.BeepsVC.ViewModels
                 if (_Session.RightActiveProduct.ProductStore.IsLongPushSupported || rightFeatures == null || rightFeatures.Count == 0 || rightFeatures.Count == 1)
                 {
                     IsRightSidePBAvailable = _Session.RightActiveProduct.HasDeviceOption(DeviceOptions.PushButton);
-                    IsRightSideVCAvailable = _Session.RightActiveProduct.HasDeviceOption(DeviceOptions.VolumeControl);
+                    IsRightSideVCAvailable = _Session.RightActiveProduct.HasDeviceOption(DeviceOptions.VC);
                 }
 
                 if (rightFeatures != null)
@@ -1525,7 +1525,7 @@ namespace CyveZo.Fuse2.BeepsVC.ViewModels
                 // device has several button features.
                 if (activeProduct.ProductStore.IsCustomDevice())
                 {
-                    bool isVolumeControlEnabled = activeProduct.HasDeviceOption(DeviceOptions.VolumeControl);
+                    bool isVolumeControlEnabled = activeProduct.HasDeviceOption(DeviceOptions.VC);
                     if (side == EarSide.Left)
                     {
                         IsLeftSideVCAvailable = isVolumeControlEnabled;
@@ -1539,7 +1539,7 @@ namespace CyveZo.Fuse2.BeepsVC.ViewModels
                 if (activeProduct.ProductStore.IsLongPushSupported || features == null || features.Count == 0 || features.Count == 1)
                 {
                     bool isPushButtonEnabled = activeProduct.HasDeviceOption(DeviceOptions.PushButton);
-                    bool isVolumeControlEnabled = activeProduct.HasDeviceOption(DeviceOptions.VolumeControl);
+                    bool isVolumeControlEnabled = activeProduct.HasDeviceOption(DeviceOptions.VC);
 
                     if (side == EarSide.Left)
                     {
@@ -1686,7 +1686,7 @@ namespace CyveZo.Fuse2.BeepsVC.ViewModels
                 if (_Session.LeftActiveProduct.ProductStore.IsLongPushSupported || leftFeatures == null || leftFeatures.Count == 0 || leftFeatures.Count == 1)
                 {
                     IsLeftSidePBAvailable = _Session.LeftActiveProduct.HasDeviceOption(DeviceOptions.PushButton);
-                    IsLeftSideVCAvailable = _Session.LeftActiveProduct.HasDeviceOption(DeviceOptions.VolumeControl);
+                    IsLeftSideVCAvailable = _Session.LeftActiveProduct.HasDeviceOption(DeviceOptions.VC);
                 }
 
                 if (leftFeatures != null)
@@ -1744,11 +1744,11 @@ namespace CyveZo.Fuse2.BeepsVC.ViewModels
         {
             _CombinedButtonFeatures.Clear();
 
-            ButtonOptions = new StandardBeepItemViewModel(GetString(RuntimeStringIds.ButtonOptions), null, null, false, false, _Features, StringService, _Session, _CrosBiCrosHandler);
+            ButtonOptions = new StandardBeepItemViewModel(GetString(RuntimeStringIds.ButtonOptions), null, null, false, false, _Features, StringService, _Session, _CrosBiCrosHandler, null);
 
             // Monaural or Invalid update scope starts with button options hidden; they are turned
             // back on below if either side provides them.
-            if (_UpdatingSide == EarSide.Monaural || _UpdatingSide == EarSide.Invalid)
+            if (_UpdatingSide == EarSide.Both)
             {
                 IsButtonOptionsAvailable = false;
                 IsDeviceMultiButton = false;
@@ -2057,7 +2057,7 @@ namespace CyveZo.Fuse2.BeepsVC.ViewModels
             {
                 LeftSideVolumeRanges = new VolumeRanges();
 
-                List<Feature> leftFeatures = _Features.GetHearingInstrumentLevelFeatures(EarSide.Left, FeatureDataType.Level);
+                List<Feature> leftFeatures = _Features.GetHearingInstrumentLevelFeatures(EarSide.Left, FeatureDataType.Range);
 
                 LeftVolumeRangeHigh = leftFeatures.FirstOrDefault(x => x.FeatureID == "MaxVolIncreaseHI") as RangeFeature;
                 LeftVolumeRangeLow = leftFeatures.FirstOrDefault(x => x.FeatureID == "MaxVolDecreaseHI") as RangeFeature;
@@ -2097,7 +2097,7 @@ namespace CyveZo.Fuse2.BeepsVC.ViewModels
             {
                 RightSideVolumeRanges = new VolumeRanges();
 
-                List<Feature> rightFeatures = _Features.GetHearingInstrumentLevelFeatures(EarSide.Right, FeatureDataType.Level);
+                List<Feature> rightFeatures = _Features.GetHearingInstrumentLevelFeatures(EarSide.Right, FeatureDataType.Range);
 
                 RightVolumeRangeHigh = rightFeatures.FirstOrDefault(x => x.FeatureID == "MaxVolIncreaseHI") as RangeFeature;
                 RightVolumeRangeLow = rightFeatures.FirstOrDefault(x => x.FeatureID == "MaxVolDecreaseHI") as RangeFeature;
@@ -2477,7 +2477,7 @@ namespace CyveZo.Fuse2.BeepsVC.ViewModels
                 // The right feature's ID is preferred; both sides share the same ID because the
                 // dictionary is keyed by it.
                 string featureId = tempCombinedFeature.RightFeature != null ? tempCombinedFeature.RightFeature.FeatureID : tempCombinedFeature.LeftFeature.FeatureID;
-                ShortPush = new StandardBeepItemViewModel(ButtonOptions, tempCombinedFeature.LeftFeature, tempCombinedFeature.RightFeature, _Features, _CrosBiCrosHandler, null, featureId, onMouseEnter: args => OnMouseEnter(args), onMouseLeave: side => OnMouseLeave(side), stringService: StringService, session: _Session);
+                ShortPush = new StandardBeepItemViewModel(ButtonOptions, tempCombinedFeature.LeftFeature, tempCombinedFeature.RightFeature, _Features, _CrosBiCrosHandler, null, featureId, mouseEnterCallback: args => OnMouseEnter(args), mouseLeaveCallback: side => OnMouseLeave(side), stringService: StringService, session: _Session, soundManager: null);
                 ShortPush.ButtonPressSelectionChanged += OnButtonPressSelectionChanged;
             }
         }
@@ -2488,7 +2488,7 @@ namespace CyveZo.Fuse2.BeepsVC.ViewModels
             if (tempCombinedFeature != null)
             {
                 string featureId = tempCombinedFeature.RightFeature != null ? tempCombinedFeature.RightFeature.FeatureID : tempCombinedFeature.LeftFeature.FeatureID;
-                LongPush = new StandardBeepItemViewModel(ButtonOptions, tempCombinedFeature.LeftFeature, tempCombinedFeature.RightFeature, _Features, _CrosBiCrosHandler, null, featureId, onMouseEnter: args => OnMouseEnter(args), onMouseLeave: side => OnMouseLeave(side), stringService: StringService, session: _Session);
+                LongPush = new StandardBeepItemViewModel(ButtonOptions, tempCombinedFeature.LeftFeature, tempCombinedFeature.RightFeature, _Features, _CrosBiCrosHandler, null, featureId, mouseEnterCallback: args => OnMouseEnter(args), mouseLeaveCallback: side => OnMouseLeave(side), stringService: StringService, session: _Session, soundManager: null);
                 LongPush.ButtonPressSelectionChanged += OnButtonPressSelectionChanged;
             }
         }
@@ -2499,7 +2499,7 @@ namespace CyveZo.Fuse2.BeepsVC.ViewModels
             if (tempCombinedFeature != null)
             {
                 string featureId = tempCombinedFeature.RightFeature != null ? tempCombinedFeature.RightFeature.FeatureID : tempCombinedFeature.LeftFeature.FeatureID;
-                ShortPushUp = new StandardBeepItemViewModel(ButtonOptions, tempCombinedFeature.LeftFeature, tempCombinedFeature.RightFeature, _Features, _CrosBiCrosHandler, GetString(RuntimeStringIds.Up), featureId, onMouseEnter: args => OnMouseEnter(args), onMouseLeave: side => OnMouseLeave(side), stringService: StringService, session: _Session);
+                ShortPushUp = new StandardBeepItemViewModel(ButtonOptions, tempCombinedFeature.LeftFeature, tempCombinedFeature.RightFeature, _Features, _CrosBiCrosHandler, GetString(RuntimeStringIds.Up), featureId, mouseEnterCallback: args => OnMouseEnter(args), mouseLeaveCallback: side => OnMouseLeave(side), stringService: StringService, session: _Session, soundManager: null);
                 ShortPushUp.ButtonPressSelectionChanged += OnButtonPressSelectionChanged;
             }
         }
@@ -2510,7 +2510,7 @@ namespace CyveZo.Fuse2.BeepsVC.ViewModels
             if (tempCombinedFeature != null)
             {
                 string featureId = tempCombinedFeature.RightFeature != null ? tempCombinedFeature.RightFeature.FeatureID : tempCombinedFeature.LeftFeature.FeatureID;
-                ShortPushDown = new StandardBeepItemViewModel(ButtonOptions, tempCombinedFeature.LeftFeature, tempCombinedFeature.RightFeature, _Features, _CrosBiCrosHandler, GetString(RuntimeStringIds.Down), featureId, onMouseEnter: args => OnMouseEnter(args), onMouseLeave: side => OnMouseLeave(side), stringService: StringService, session: _Session);
+                ShortPushDown = new StandardBeepItemViewModel(ButtonOptions, tempCombinedFeature.LeftFeature, tempCombinedFeature.RightFeature, _Features, _CrosBiCrosHandler, GetString(RuntimeStringIds.Down), featureId, mouseEnterCallback: args => OnMouseEnter(args), mouseLeaveCallback: side => OnMouseLeave(side), stringService: StringService, session: _Session, soundManager: null);
                 ShortPushDown.ButtonPressSelectionChanged += OnButtonPressSelectionChanged;
             }
         }
@@ -2521,7 +2521,7 @@ namespace CyveZo.Fuse2.BeepsVC.ViewModels
             if (tempCombinedFeature != null)
             {
                 string featureId = tempCombinedFeature.RightFeature != null ? tempCombinedFeature.RightFeature.FeatureID : tempCombinedFeature.LeftFeature.FeatureID;
-                LongPushUp = new StandardBeepItemViewModel(ButtonOptions, tempCombinedFeature.LeftFeature, tempCombinedFeature.RightFeature, _Features, _CrosBiCrosHandler, GetString(RuntimeStringIds.Up), featureId, onMouseEnter: args => OnMouseEnter(args), onMouseLeave: side => OnMouseLeave(side), stringService: StringService, session: _Session);
+                LongPushUp = new StandardBeepItemViewModel(ButtonOptions, tempCombinedFeature.LeftFeature, tempCombinedFeature.RightFeature, _Features, _CrosBiCrosHandler, GetString(RuntimeStringIds.Up), featureId, mouseEnterCallback: args => OnMouseEnter(args), mouseLeaveCallback: side => OnMouseLeave(side), stringService: StringService, session: _Session, soundManager: null);
                 LongPushUp.ButtonPressSelectionChanged += OnButtonPressSelectionChanged;
             }
         }
@@ -2539,7 +2539,7 @@ namespace CyveZo.Fuse2.BeepsVC.ViewModels
                     ? GetString(RuntimeStringIds.UpDown)
                     : GetString(RuntimeStringIds.Down);
 
-                LongPushDown = new StandardBeepItemViewModel(ButtonOptions, tempCombinedFeature.LeftFeature, tempCombinedFeature.RightFeature, _Features, _CrosBiCrosHandler, objectName, featureId, onMouseEnter: args => OnMouseEnter(args), onMouseLeave: leaveSide => OnMouseLeave(leaveSide), stringService: StringService, session: _Session);
+                LongPushDown = new StandardBeepItemViewModel(ButtonOptions, tempCombinedFeature.LeftFeature, tempCombinedFeature.RightFeature, _Features, _CrosBiCrosHandler, objectName, featureId, mouseEnterCallback: args => OnMouseEnter(args), mouseLeaveCallback: leaveSide => OnMouseLeave(leaveSide), stringService: StringService, session: _Session, soundManager: null);
 
                 LongPushDown.ButtonPressSelectionChanged += OnButtonPressSelectionChanged;
             }
@@ -2591,7 +2591,7 @@ namespace CyveZo.Fuse2.BeepsVC.ViewModels
             {
                 // check product store options
 
-                bool isVolumeControlEnabled = activeProduct.HasDeviceOption(DeviceOptions.VolumeControl);
+                bool isVolumeControlEnabled = activeProduct.HasDeviceOption(DeviceOptions.VC);
                 bool isPushButtonEnabled = activeProduct.HasDeviceOption(DeviceOptions.PushButton);
 
                 // check for any features
@@ -2732,7 +2732,7 @@ namespace CyveZo.Fuse2.BeepsVC.ViewModels
         {
             // Setting Invalid marks the next setup as covering both ears. Only changes to the
             // volume sync feature, or a null argument, continue past this check.
-            _UpdatingSide = EarSide.Invalid;
+            _UpdatingSide = EarSide.Both;
 
             if (e != null && e.ToString() != "E2E.IsMSVCEnabled")
             {
@@ -2745,7 +2745,7 @@ namespace CyveZo.Fuse2.BeepsVC.ViewModels
 
         private void HandleEarToEarChanged()
         {
-            _UpdatingSide = EarSide.Invalid;
+            _UpdatingSide = EarSide.Both;
 
             if (_Session.IsBinaural && _Session.IsEarToEarEnabled)
             {
@@ -2753,8 +2753,8 @@ namespace CyveZo.Fuse2.BeepsVC.ViewModels
                 // values; both ears must report true.
                 IsVolumeSynchronized = _EarToEar.IsFeatureSynced("E2E.IsMSVCEnabled");
 
-                List<IFeature> featuresLeft = _Features.GetCurrentProgramFeatures(EarSide.Left, FeatureRestrictionType.IsEnabled);
-                List<IFeature> featuresRight = _Features.GetCurrentProgramFeatures(EarSide.Right, FeatureRestrictionType.IsEnabled);
+                List<IFeature> featuresLeft = _Features.GetCurrentProgramFeatures(EarSide.Left, FeatureRestrictionType.IsE2E);
+                List<IFeature> featuresRight = _Features.GetCurrentProgramFeatures(EarSide.Right, FeatureRestrictionType.IsE2E);
                 bool leftE2E = false;
                 bool rightE2E = false;
 
@@ -2789,7 +2789,7 @@ namespace CyveZo.Fuse2.BeepsVC.ViewModels
 
                 // A level that is a defined EarSide limits the refresh to that side; any other
                 // value refreshes both.
-                _UpdatingSide = Enum.IsDefined(typeof(EarSide), (int)level) ? (EarSide)level : EarSide.Invalid;
+                _UpdatingSide = Enum.IsDefined(typeof(EarSide), (int)level) ? (EarSide)level : EarSide.Both;
 
                 //Cleanup
                 LeftVolumeRangeHigh = null;
@@ -2905,7 +2905,7 @@ namespace CyveZo.Fuse2.BeepsVC.ViewModels
                     case EarSide.Right:
                         isSingleButton = _Session.RightActiveProduct.ProductStore.IsVCPBAsMultiButtonDevice;
                         break;
-                    case EarSide.Invalid:
+                    case EarSide.Both:
                         isSingleButton = _Session.LeftActiveProduct.ProductStore.IsVCPBAsMultiButtonDevice ||
                                          _Session.RightActiveProduct.ProductStore.IsVCPBAsMultiButtonDevice;
                         if (_Session.LeftActiveProduct.ProductStore.IsVCPBAsMultiButtonDevice)
@@ -2950,7 +2950,7 @@ namespace CyveZo.Fuse2.BeepsVC.ViewModels
             // with E2E or CROS/BiCROS present; it is enabled only when E2E is on and CROS/BiCROS
             // is off.
             IsVCSyncAvailable = !_Session.IsOneSideConnectedOneSideSimulated()
-                                           && IsDeviceWireless(EarSide.Invalid)
+                                           && IsDeviceWireless(EarSide.Both)
                                            && (_EarToEar.IsEarToEarAvailable() || _CrosBiCrosHandler.CrosBiCrosEnabled());
             IsVCSyncEnabled = IsVCSyncAvailable && _Session.IsEarToEarEnabled && !_CrosBiCrosHandler.CrosBiCrosEnabled();
             if (!IsVCSyncEnabled && !_Session.IsOneSideConnectedOneSideSimulated())
@@ -3289,7 +3289,7 @@ namespace CyveZo.Fuse2.BeepsVC.ViewModels
 
             if (_Session.IsBinaural)
             {
-                returnValue = _Session.LeftActiveProduct.State == ActiveProductState.Active && _Session.RightActiveProduct.State == ActiveProductState.Simulated || _Session.LeftActiveProduct.State == ActiveProductState.Simulated && _Session.RightActiveProduct.State == ActiveProductState.Active;
+                returnValue = _Session.LeftActiveProduct.State == ActiveProductState.Connected && _Session.RightActiveProduct.State == ActiveProductState.Simulated || _Session.LeftActiveProduct.State == ActiveProductState.Simulated && _Session.RightActiveProduct.State == ActiveProductState.Connected;
             }
 
             return returnValue;

@@ -909,7 +909,7 @@ public class StandardBeepItemViewModel : BaseViewModel
                     // is off or the item is not a volume control.
                     foreach (var leftSideNonUIFeature in LeftSideNonUIFeatures)
                     {
-                        if (leftSideNonUIFeature.DataType == FeatureDataType.Integer)
+                        if (leftSideNonUIFeature.DataType == FeatureDataType.Int)
                         {
                             leftSideNonUIFeature.FeatureValue = VolumeLeft;
                             await SetFeatureOnHI(EarSide.Left, leftSideNonUIFeature.FeatureID, VolumeLeft);
@@ -943,7 +943,7 @@ public class StandardBeepItemViewModel : BaseViewModel
 
                     foreach (var rightSideNonUIFeature in RightSideNonUIFeatures)
                     {
-                        if (rightSideNonUIFeature.DataType == FeatureDataType.Integer)
+                        if (rightSideNonUIFeature.DataType == FeatureDataType.Int)
                         {
                             rightSideNonUIFeature.FeatureValue = VolumeRight;
                             await SetFeatureOnHI(EarSide.Right, rightSideNonUIFeature.FeatureID, VolumeRight);
@@ -1242,7 +1242,7 @@ public class StandardBeepItemViewModel : BaseViewModel
             {
                 switch (_LeftMelodyFeature.DataType)
                 {
-                    case FeatureDataType.List:
+                    case FeatureDataType.EnumerationList:
                         {
                             var ftr = _LeftMelodyFeature as Feature;
                             // Items are marked for CROS/BiCROS when this side is the transmitter;
@@ -1268,9 +1268,8 @@ public class StandardBeepItemViewModel : BaseViewModel
                         IsLeftSideOnlyOnOffFeature = true;
                         IsLeftSideOn = _LeftMelodyFeature.FeatureValue != null ? (bool)_LeftMelodyFeature.FeatureValue : false;
                         break;
-                    case FeatureDataType.Integer:
-                    case FeatureDataType.MelodyIntensity:
-                    case FeatureDataType.MelodyVolume:
+                    case FeatureDataType.Int:
+                    case FeatureDataType.MELODY:
                         _LeftVolumeLimits = new BeepVolumeLimits((_LeftMelodyFeature as IMelodyFeature).DBMin, (_LeftMelodyFeature as IMelodyFeature).DBMax);
                         IsLeftComboBox = false;
                         IsVolumeControl = true;
@@ -1291,7 +1290,7 @@ public class StandardBeepItemViewModel : BaseViewModel
 
                         // In CrosBiCros mode with the CodaJunior fitting type, the right side
                         // copies the left side's on/off state.
-                        if (_Session.LeftActiveProduct.CrosBiCrosMode == CrosBiCrosModes.CrosBiCros && _Session.FittingType == FittingTypes.CodaJunior)
+                        if (_Session.LeftActiveProduct.CrosBiCrosMode == CrosBiCrosModes.Transmitter && _Session.FittingType == FittingTypes.CROS)
                         {
                             IsRightSideOn = IsLeftSideOn;
                         }
@@ -1303,7 +1302,7 @@ public class StandardBeepItemViewModel : BaseViewModel
         {
             if (_RightMelodyFeature != null)
             {
-                if(_RightMelodyFeature.DataType == FeatureDataType.List)
+                if(_RightMelodyFeature.DataType == FeatureDataType.EnumerationList)
                 {
                     var ftr = _RightMelodyFeature as Feature;
                     _RightComboBoxVMMaster = new List<FeatureValueViewModel>(ftr.FeatureValues.Select(x => new FeatureValueViewModel(StringService, x, _CrosHandler.CrosBiCrosEnabled() && _CrosHandler.TxSide == EarSide.Right)).ToList());
@@ -1322,10 +1321,10 @@ public class StandardBeepItemViewModel : BaseViewModel
                     IsRightSideOnlyOnOffFeature = true;
                     IsRightSideOn = _RightMelodyFeature.FeatureValue != null ? (bool)_RightMelodyFeature.FeatureValue : false;
                 }
-                // Unlike the left side, MelodyVolume is not handled here, so a right MelodyVolume
-                // feature gets no volume control.
-                if(_RightMelodyFeature.DataType == FeatureDataType.Integer ||
-                    _RightMelodyFeature.DataType == FeatureDataType.MelodyIntensity)
+                // The melody intensity and volume types are both this version's MELODY, handled on both
+                // sides alike.
+                if(_RightMelodyFeature.DataType == FeatureDataType.Int ||
+                    _RightMelodyFeature.DataType == FeatureDataType.MELODY)
                 {
                     _RightVolumeLimits = new Common.BeepVolumeLimits((_RightMelodyFeature as IMelodyFeature).DBMin, (_RightMelodyFeature as IMelodyFeature).DBMax);
                     IsRightComboBox = false;
@@ -1342,7 +1341,7 @@ public class StandardBeepItemViewModel : BaseViewModel
                     {
                         IsRightSideOn = true;
                     }
-                    if (_Session.RightActiveProduct.CrosBiCrosMode == CrosBiCrosModes.CrosBiCros && _Session.FittingType == FittingTypes.CodaJunior)
+                    if (_Session.RightActiveProduct.CrosBiCrosMode == CrosBiCrosModes.Transmitter && _Session.FittingType == FittingTypes.CROS)
                     {
                         IsLeftSideOn = IsRightSideOn;
                     }
@@ -1479,7 +1478,7 @@ public class StandardBeepItemViewModel : BaseViewModel
                     {
                         await SetFeatureOnHI(side, feature.FeatureID, value);
                     }
-                    if (feature.DataType == FeatureDataType.Integer)
+                    if (feature.DataType == FeatureDataType.Int)
                     {
                         // On the CROS transmitter side an integer feature is always written as
                         // off, even when it is switched on. This throws if _CrosHandler is null.
@@ -1515,7 +1514,7 @@ public class StandardBeepItemViewModel : BaseViewModel
                         case EarSide.Left:
                             if ((LeftSideNonUIFeatures?.Count).GetValueOrDefault() > 0)
                             {
-                                var volumeFeature = LeftSideNonUIFeatures.FirstOrDefault(x => x.DataType == FeatureDataType.Integer);
+                                var volumeFeature = LeftSideNonUIFeatures.FirstOrDefault(x => x.DataType == FeatureDataType.Int);
                                 if (volumeFeature != null)
                                 {
                                     var melodyFeature = volumeFeature as MelodyFeature;
@@ -1535,7 +1534,7 @@ public class StandardBeepItemViewModel : BaseViewModel
                         case EarSide.Right:
                             if ((RightSideNonUIFeatures?.Count).GetValueOrDefault() > 0)
                             {
-                                var volumeFeature = RightSideNonUIFeatures.FirstOrDefault(x => x.DataType == FeatureDataType.Integer);
+                                var volumeFeature = RightSideNonUIFeatures.FirstOrDefault(x => x.DataType == FeatureDataType.Int);
                                 if (volumeFeature != null)
                                 {
                                     var melodyFeature = volumeFeature as MelodyFeature;
@@ -1617,7 +1616,7 @@ public class StandardBeepItemViewModel : BaseViewModel
 
         if (side == EarSide.Left)
         {
-            var child = parent.Notifications.FirstOrDefault(x => x.LeftMelodyFeature != null && x.LeftMelodyFeature.DataType == FeatureDataType.Integer && (x.LeftMelodyFeature as IMelodyFeature).Command != null && x.IsLeftSideEnabled);
+            var child = parent.Notifications.FirstOrDefault(x => x.LeftMelodyFeature != null && x.LeftMelodyFeature.DataType == FeatureDataType.Int && (x.LeftMelodyFeature as IMelodyFeature).Command != null && x.IsLeftSideEnabled);
             if (child != null)
             {
                 // Side effect: the chosen child takes the parent's volume, which makes that child
@@ -1628,7 +1627,7 @@ public class StandardBeepItemViewModel : BaseViewModel
         }
         else if (side == EarSide.Right)
         {
-            var child = parent.Notifications.FirstOrDefault(x => x.RightMelodyFeature != null && x.RightMelodyFeature.DataType == FeatureDataType.Integer && (x.RightMelodyFeature as IMelodyFeature).Command != null && x.IsRightSideEnabled);
+            var child = parent.Notifications.FirstOrDefault(x => x.RightMelodyFeature != null && x.RightMelodyFeature.DataType == FeatureDataType.Int && (x.RightMelodyFeature as IMelodyFeature).Command != null && x.IsRightSideEnabled);
             if (child != null)
             {
                 child.VolumeRight = parent.VolumeRight;
@@ -1650,7 +1649,7 @@ public class StandardBeepItemViewModel : BaseViewModel
             StandardBeepItemViewModel firstChild = null;
             if (side == EarSide.Left)
             {
-                firstChild = Notifications.FirstOrDefault(x => x is StandardBeepItemViewModel sbivm && sbivm.LeftMelodyFeature?.DataType == FeatureDataType.Integer);
+                firstChild = Notifications.FirstOrDefault(x => x is StandardBeepItemViewModel sbivm && sbivm.LeftMelodyFeature?.DataType == FeatureDataType.Int);
                 if (firstChild != null)
                 {
                     VolumeLeft = firstChild.VolumeLeft;
@@ -1658,7 +1657,7 @@ public class StandardBeepItemViewModel : BaseViewModel
             }
             if (side == EarSide.Right)
             {
-                firstChild = Notifications.FirstOrDefault(x => x is StandardBeepItemViewModel sbivm && sbivm.RightMelodyFeature?.DataType == FeatureDataType.Integer);
+                firstChild = Notifications.FirstOrDefault(x => x is StandardBeepItemViewModel sbivm && sbivm.RightMelodyFeature?.DataType == FeatureDataType.Int);
                 if (firstChild != null)
                 {
                     VolumeRight = firstChild.VolumeRight;
@@ -1719,7 +1718,7 @@ public class StandardBeepItemViewModel : BaseViewModel
                         ftr.FeatureValue = value;
                         await SetFeatureOnHI(side, ftr.FeatureID, ftr.FeatureValue);
                     }
-                    if (ftr.DataType == FeatureDataType.Integer)
+                    if (ftr.DataType == FeatureDataType.Int)
                     {
                         var melodyFeature = ftr as IMelodyFeature;
                         await SetFeatureOnHI(side, ftr.FeatureID, melodyFeature.FeatureValue);
@@ -1727,7 +1726,7 @@ public class StandardBeepItemViewModel : BaseViewModel
                 }
                 if (IsVolumeControl && _IsParent)
                 {
-                    var volumeFeature = ftrs.FirstOrDefault(x => x.DataType == FeatureDataType.Integer);
+                    var volumeFeature = ftrs.FirstOrDefault(x => x.DataType == FeatureDataType.Int);
                     if (volumeFeature != null)
                     {
                         switch (side)
@@ -2011,7 +2010,7 @@ public class StandardBeepItemViewModel : BaseViewModel
         var left = LeftMelodyFeature as IMelodyFeature;
         if (left is null)
         {
-            var leftChild = Notifications.FirstOrDefault(x => x.LeftMelodyFeature != null && x.LeftMelodyFeature.DataType == FeatureDataType.Integer && (x.LeftMelodyFeature as IMelodyFeature).Command != null);
+            var leftChild = Notifications.FirstOrDefault(x => x.LeftMelodyFeature != null && x.LeftMelodyFeature.DataType == FeatureDataType.Int && (x.LeftMelodyFeature as IMelodyFeature).Command != null);
             if (leftChild != null)
             {
                 left = leftChild.LeftMelodyFeature as IMelodyFeature;
@@ -2026,7 +2025,7 @@ public class StandardBeepItemViewModel : BaseViewModel
         var right = RightMelodyFeature as IMelodyFeature;
         if (right is null)
         {
-            var rightChild = Notifications.FirstOrDefault(x => x.RightMelodyFeature != null && x.RightMelodyFeature.DataType == FeatureDataType.Integer && (x.RightMelodyFeature as IMelodyFeature).Command != null);
+            var rightChild = Notifications.FirstOrDefault(x => x.RightMelodyFeature != null && x.RightMelodyFeature.DataType == FeatureDataType.Int && (x.RightMelodyFeature as IMelodyFeature).Command != null);
             if (rightChild != null)
             {
                 right = rightChild.RightMelodyFeature as IMelodyFeature;

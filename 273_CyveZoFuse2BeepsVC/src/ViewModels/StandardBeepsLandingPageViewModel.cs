@@ -287,7 +287,7 @@ namespace CyveZo.Fuse2.BeepsVC.ViewModels
 
             Logger = logger;
 
-            Logger?.Log("Creating view model", Category.Access);
+            Logger?.Log("Creating view model", Category.Info);
 
             AddStrings(typeof(StandardBeepsViewModelStringIDs));
 
@@ -320,7 +320,7 @@ namespace CyveZo.Fuse2.BeepsVC.ViewModels
             // Headers are created according to the features present on the product.
             if (!IsInitializedAsync)
             {
-                Logger.Log("Initializing standard beeps page", Category.Access);
+                Logger.Log("Initializing standard beeps page", Category.Info);
 
                 // Updates are held back while the base initializes. They are released just before
                 // the full DoUpdate below.
@@ -344,7 +344,7 @@ namespace CyveZo.Fuse2.BeepsVC.ViewModels
                 // int.MaxValue requests the full update level.
                 await DoUpdate(int.MaxValue);
 
-                Logger.Log("standard beeps page initializing completed", Category.Navigation);
+                Logger.Log("standard beeps page initializing completed", Category.Info);
             }
         }
 
@@ -472,7 +472,7 @@ namespace CyveZo.Fuse2.BeepsVC.ViewModels
         // This section is important to make sure we get the appropriate list of features for each standard beeps header.
         private void FindFeaturesBySide(EarSide side)
         {
-            Logger.Log("Finding features according to side", Category.Access);
+            Logger.Log("Finding features according to side", Category.Info);
 
             // Only Left or Right is handled. Any other side value adds nothing.
             if (side.IsMonaural())
@@ -524,7 +524,7 @@ namespace CyveZo.Fuse2.BeepsVC.ViewModels
         private void OnTeleAudiologySessionEvent(ITeleAudiologyViewModel obj)
         {
             // An active tele-audiology link stops all melody previews on both ears.
-            if (obj?.WeblinkStatus == WeblinkStatus.AcceptedAndActive)
+            if (obj?.WeblinkStatus == WeblinkStatus.Connected)
             {
                 StopPlaying().Await();
             }
@@ -544,7 +544,7 @@ namespace CyveZo.Fuse2.BeepsVC.ViewModels
         {
             // A unilateral fitting has no transmitter, so both flags are cleared before the
             // rebuild.
-            if (args.Value == FittingTypes.Unilateral)
+            if (args.Value == FittingTypes.Monaural)
             {
                 IsLeftSideCrosTx = false;
                 IsRightSideCrosTx = false;
@@ -700,7 +700,7 @@ namespace CyveZo.Fuse2.BeepsVC.ViewModels
                 !IsOneSideSimulatedOneSideConnected() &&
                 _LeftFeatures.Count > 0 &&
                 _RightFeatures.Count > 0 &&
-                _Session.FittingType != FittingTypes.Cros)
+                _Session.FittingType != FittingTypes.CROS)
             {
                 IsCopySideToSideAvailable = true;
             }
@@ -864,7 +864,7 @@ namespace CyveZo.Fuse2.BeepsVC.ViewModels
         {
             // Only a CROS fitting sets a transmitter. A TxSide other than Left or Right leaves the
             // flags as they were.
-            if (_Session.FittingType == FittingTypes.Cros)
+            if (_Session.FittingType == FittingTypes.CROS)
             {
                 switch (_CrosBiCrosHandler.TxSide)
                 {

@@ -14,7 +14,7 @@ namespace CyveZo.Fuse2.BeepsVC.ViewModels
         {
             // Created only when additional-feature melodies exist. Otherwise
             // AdditionalProgramBeeps stays null, and later steps skip it through null checks.
-            var melodyFeatureSideData = GetMelodyFeatureSideDataByMelodyCategory(MelodyFeatureCategory.AdditionalFeatures);
+            var melodyFeatureSideData = GetMelodyFeatureSideDataByMelodyCategory(MelodyFeatureCategory.ProgramBeeps);
             if (melodyFeatureSideData != null && melodyFeatureSideData.Any())
             {
                 // A header without its own features or features handler. It only holds children.
@@ -39,7 +39,7 @@ namespace CyveZo.Fuse2.BeepsVC.ViewModels
         // Populates the Additional Program Beeps Section header.
         private void PopulateAdditionalProgramBeepsSection()
         {
-            var melodyFeatureSideData = GetMelodyFeatureSideDataByMelodyCategory(MelodyFeatureCategory.AdditionalFeatures);
+            var melodyFeatureSideData = GetMelodyFeatureSideDataByMelodyCategory(MelodyFeatureCategory.ProgramBeeps);
             // A null list adds no children. Callers must only populate after the header was
             // created, because it is used as the parent.
             melodyFeatureSideData?.ForEach(fsd =>

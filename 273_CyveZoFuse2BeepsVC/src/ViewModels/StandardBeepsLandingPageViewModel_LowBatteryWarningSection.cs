@@ -15,7 +15,7 @@ namespace CyveZo.Fuse2.BeepsVC.ViewModels
         {
             // The section is built around the low battery level feature. Without it, no header is
             // created even when other low-battery features exist.
-            var melodyFeatureSideData = GetMelodyFeatureSideDataByMelodyCategory(MelodyFeatureCategory.LowBatteryWarning);
+            var melodyFeatureSideData = GetMelodyFeatureSideDataByMelodyCategory(MelodyFeatureCategory.BatteryWarning);
             if (melodyFeatureSideData != null && melodyFeatureSideData.Any())
             {
                 MelodyFeatureSideData mfsd = melodyFeatureSideData.FirstOrDefault(x => x.FeatureID == "MelodyPlayer.LowBatWarningLevel");
@@ -46,7 +46,7 @@ namespace CyveZo.Fuse2.BeepsVC.ViewModels
         // Populates the low battery warning section.
         private void PopulateLowBatteryWarningSection()
         {
-            var melodyFeatureSideData = GetMelodyFeatureSideDataByMelodyCategory(MelodyFeatureCategory.LowBatteryWarning);
+            var melodyFeatureSideData = GetMelodyFeatureSideDataByMelodyCategory(MelodyFeatureCategory.BatteryWarning);
             if (melodyFeatureSideData != null && melodyFeatureSideData.Any())
             {
                 // Children exist only when there are features besides the level feature, which the

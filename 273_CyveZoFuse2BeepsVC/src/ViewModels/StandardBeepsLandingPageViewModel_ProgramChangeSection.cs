@@ -14,7 +14,7 @@ namespace CyveZo.Fuse2.BeepsVC.ViewModels
         // Creates the header for the Program Change Section.
         private void CreateProgramChangeSection()
         {
-            var melodyFeatureSideData = GetMelodyFeatureSideDataByMelodyCategory(MelodyFeatureCategory.LocalVolumeControl);
+            var melodyFeatureSideData = GetMelodyFeatureSideDataByMelodyCategory(MelodyFeatureCategory.ProgramChange);
             // The header exists only with the Preset1Level feature. Other local volume features
             // are collected under it during populate.
             MelodyFeatureSideData programChangeFeature = melodyFeatureSideData?.FirstOrDefault(x => x.FeatureID == "MelodyPlayer.Preset1Level");
@@ -36,7 +36,7 @@ namespace CyveZo.Fuse2.BeepsVC.ViewModels
                 {
                     UseLeftCrosTxLimitedDisplay = false,
                     UseRightCrosTxLimitedDisplay = false,
-                    IsCrosSynchronizeOn = _Session.FittingType == FittingTypes.Cros,
+                    IsCrosSynchronizeOn = _Session.FittingType == FittingTypes.CROS,
                     HasChildren = false
                 };
                 StandardBeepItems.Add(ProgramChange);
@@ -48,7 +48,7 @@ namespace CyveZo.Fuse2.BeepsVC.ViewModels
         {
             // ProgramChange is dereferenced below without a check. It must have been created
             // whenever this category has features.
-            var melodyFeatureSideData = GetMelodyFeatureSideDataByMelodyCategory(MelodyFeatureCategory.LocalVolumeControl);
+            var melodyFeatureSideData = GetMelodyFeatureSideDataByMelodyCategory(MelodyFeatureCategory.ProgramChange);
             if (melodyFeatureSideData != null && melodyFeatureSideData.Any())
             {
                 // isMonaural means any right-side feature exists, and isHiSuppliedBinaural means

@@ -17,7 +17,7 @@ namespace CyveZo.Fuse2.BeepsVC.ViewModels
         private void CreateSmartStartSection()
         {
             // A null category list is tolerated, and then no Smart Start header is created.
-            var melodyFeatureSideData = GetMelodyFeatureSideDataByMelodyCategory(MelodyFeatureCategory.SmartStart);
+            var melodyFeatureSideData = GetMelodyFeatureSideDataByMelodyCategory(MelodyFeatureCategory.DelayedActivation);
             var smartStartFeature = melodyFeatureSideData?.FirstOrDefault(x => x.FeatureID == "MelodyPlayer.DelayedActivationLevel");
 
             // The header exists only when the delayed activation level feature is present.
@@ -71,7 +71,7 @@ namespace CyveZo.Fuse2.BeepsVC.ViewModels
 
             // The length feature becomes the one child row. It may be absent, and then
             // volumeNotification stays null.
-            var smartStartLengthFeature = GetMelodyFeatureSideDataByMelodyCategory(MelodyFeatureCategory.SmartStart)
+            var smartStartLengthFeature = GetMelodyFeatureSideDataByMelodyCategory(MelodyFeatureCategory.DelayedActivation)
                 ?.FirstOrDefault(x => x.FeatureID == "MelodyPlayer.DelayedActivationLength");
 
             StandardBeepItemViewModel volumeNotification = null;
@@ -92,7 +92,7 @@ namespace CyveZo.Fuse2.BeepsVC.ViewModels
 
             // The on/off state of Smart Start comes from the activation feature. It is held as a
             // non-UI feature, not as a row.
-            var activationFeature = GetMelodyFeatureSideDataByMelodyCategory(MelodyFeatureCategory.SmartStart)
+            var activationFeature = GetMelodyFeatureSideDataByMelodyCategory(MelodyFeatureCategory.DelayedActivation)
                 ?.FirstOrDefault(x => x.FeatureID == "MelodyPlayer.DelayedActivation");
             if (activationFeature != null)
             {

@@ -13,7 +13,7 @@ namespace CyveZo.Fuse2.BeepsVC.ViewModels
         {
             // The header is created only when at least one global volume control feature exists.
             // Otherwise VolumeControl stays null, and the populate, copy and volume steps skip it.
-            var melodyFeatureSideData = GetMelodyFeatureSideDataByMelodyCategory(MelodyFeatureCategory.GlobalVolumeControl);
+            var melodyFeatureSideData = GetMelodyFeatureSideDataByMelodyCategory(MelodyFeatureCategory.VolumeControl);
             if (melodyFeatureSideData != null && melodyFeatureSideData.Any())
             {
                 // The header has no features of its own and both side flags are false. It only
@@ -36,7 +36,7 @@ namespace CyveZo.Fuse2.BeepsVC.ViewModels
         // Populates the Volume Control Section header.
         private void PopulateVolumeControlSection()
         {
-            var melodyFeatureSideData = GetMelodyFeatureSideDataByMelodyCategory(MelodyFeatureCategory.GlobalVolumeControl);
+            var melodyFeatureSideData = GetMelodyFeatureSideDataByMelodyCategory(MelodyFeatureCategory.VolumeControl);
             // One child per feature. A null list adds nothing.
             melodyFeatureSideData?.ForEach(fsd =>
             {
@@ -72,7 +72,7 @@ namespace CyveZo.Fuse2.BeepsVC.ViewModels
                 }
 
                 // Synchronised display is used only for a CROS fitting.
-                notification.IsCrosSynchronizeOn = _Session.FittingType == FittingTypes.Cros;
+                notification.IsCrosSynchronizeOn = _Session.FittingType == FittingTypes.CROS;
 
                 if (IsLeftSideCrosTx || IsRightSideCrosTx)
                     notification.ToolTip = this.GetString(StandardBeepsViewModelStringIDs.BeepsControlledByReceiver);

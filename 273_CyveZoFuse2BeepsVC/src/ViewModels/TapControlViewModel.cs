@@ -458,8 +458,8 @@ namespace CyveZo.Fuse2.BeepsVC.ViewModels
                     // Each flag is tested by masking. For example, options holding Allowed and
                     // CallControl give program change and call allowed true and CallControlEnabled
                     // false.
-                    IsRightTapControlProgramChangeAllowed = (options & AccelerometerOptions.Allowed) > 0;
-                    IsRightTapControlCallAllowed = (options & AccelerometerOptions.CallControl) > 0;
+                    IsRightTapControlProgramChangeAllowed = (options & AccelerometerOptions.ProgramChangeAllowed) > 0;
+                    IsRightTapControlCallAllowed = (options & AccelerometerOptions.CallControlAllowed) > 0;
                     IsRightTapControlCallEnabled = (options & AccelerometerOptions.CallControlEnabled) > 0;
                     IsRightEnableChecked = IsRightTapControlCallAllowed;
                     RightChangeProgramAndCallIsEnabled = IsRightEnableChecked;
@@ -484,8 +484,8 @@ namespace CyveZo.Fuse2.BeepsVC.ViewModels
                 else
                 {
                     var options = _Session.LeftActiveProduct.AccelerometerOptions;
-                    IsLeftTapControlProgramChangeAllowed = (options & AccelerometerOptions.Allowed) > 0;
-                    IsLeftTapControlCallAllowed = (options & AccelerometerOptions.CallControl) > 0;
+                    IsLeftTapControlProgramChangeAllowed = (options & AccelerometerOptions.ProgramChangeAllowed) > 0;
+                    IsLeftTapControlCallAllowed = (options & AccelerometerOptions.CallControlAllowed) > 0;
                     IsLeftTapControlCallEnabled = (options & AccelerometerOptions.CallControlEnabled) > 0;
                     IsLeftEnableChecked = IsLeftTapControlCallAllowed;
                     LeftChangeProgramAndCallIsEnabled = IsLeftEnableChecked;
@@ -606,11 +606,11 @@ namespace CyveZo.Fuse2.BeepsVC.ViewModels
             }
             else
             {
-                if (_Session.Mode == FittingMode.CloudBeforeDownload)
+                if (_Session.Mode == FittingMode.Remote)
                 {
                     IsSessionInRFTorRSRorTA = _Session.IsUserSignedIn || _Session?.GetRemoteServiceRequestModel() != null;
                 }
-                else if (_Session.Mode == FittingMode.CloudAfterDownload)
+                else if (_Session.Mode == FittingMode.RemoteFineTuning)
                 {
                     IsSessionInRFTorRSRorTA = _Session.IsUserSignedIn && _Session.IsTAInSession && !_Session.IsOneSideConnectedOneSideSimulated();
                 }
@@ -659,18 +659,18 @@ namespace CyveZo.Fuse2.BeepsVC.ViewModels
             // Set AccelerometerOptions for the left side.
             if (side.ContainsSide(EarSide.Left))
             {
-                if (IsLeftEnableChecked) { options |= AccelerometerOptions.Allowed; }
-                if (IsLeftTapControlProgramChangeEnabled) { options |= AccelerometerOptions.Programchange; }
-                if (IsLeftEnableChecked) { options |= AccelerometerOptions.CallControl; }
+                if (IsLeftEnableChecked) { options |= AccelerometerOptions.ProgramChangeAllowed; }
+                if (IsLeftTapControlProgramChangeEnabled) { options |= AccelerometerOptions.ProgramChangeEnabled; }
+                if (IsLeftEnableChecked) { options |= AccelerometerOptions.CallControlAllowed; }
                 if (IsLeftTapControlCallEnabled) { options |= AccelerometerOptions.CallControlEnabled; }
             }
 
             // Set AccelerometerOptions for the right side.
             if (side.ContainsSide(EarSide.Right))
             {
-                if (IsRightEnableChecked) { options |= AccelerometerOptions.Allowed; }
-                if (IsRightTapControlProgramChangeEnabled) { options |= AccelerometerOptions.Programchange; }
-                if (IsRightEnableChecked) { options |= AccelerometerOptions.CallControl; }
+                if (IsRightEnableChecked) { options |= AccelerometerOptions.ProgramChangeAllowed; }
+                if (IsRightTapControlProgramChangeEnabled) { options |= AccelerometerOptions.ProgramChangeEnabled; }
+                if (IsRightEnableChecked) { options |= AccelerometerOptions.CallControlAllowed; }
                 if (IsRightTapControlCallEnabled) { options |= AccelerometerOptions.CallControlEnabled; }
             }
 

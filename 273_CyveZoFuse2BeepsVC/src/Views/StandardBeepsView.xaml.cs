@@ -24,11 +24,11 @@ namespace CyveZo.Fuse2.BeepsVC.Views
         private void ContentControl_IsKeyboardFocusWithinChanged(object sender, DependencyPropertyChangedEventArgs e)
         {
             // When focus leaves the page, any beep playing on either ear is stopped.
-            // EarSide.Invalid is passed as the side, and the call blocks until stopping completes.
+            // EarSide.Both is passed as the side, and the call blocks until stopping completes.
             if (!IsKeyboardFocusWithin)
             {
                 if (DataContext is not StandardBeepsLandingPageViewModel landingPageViewModel) return;
-                landingPageViewModel.StopPlaying(EarSide.Invalid).Await();
+                landingPageViewModel.StopPlaying(EarSide.Both).Await();
             }
         }
 

@@ -250,7 +250,7 @@ namespace CyveZo.Fuse2.BeepsVC.ViewModels.Common
         private void OnFittingTypeChanged(CyveZo.Fuse3.Shared.Common.EventArgs<FittingTypes, FittingTypes> eventArgs)
         {
             FittingTypes fittingType = eventArgs.Value;
-            if (fittingType == FittingTypes.CrosBiCros)
+            if (fittingType == FittingTypes.CROS)
             {
                 _LeftHearingInstrumentViewModel.IsCrosOverlayVisible = _CrosBiCrosHandler.IsTxSide(EarSide.Left);
                 _RightHearingInstrumentViewModel.IsCrosOverlayVisible = _CrosBiCrosHandler.IsTxSide(EarSide.Right);
@@ -291,7 +291,7 @@ namespace CyveZo.Fuse2.BeepsVC.ViewModels.Common
                                                                               null, 
                                                                               EarSide.Left,
                                                                               _CrosBiCrosHandler.IsTxSide(EarSide.Left),
-                                                                              CallanoTypes.Unknown,
+                                                                              CallanoTypes.Undefined,
                                                                               "");
 
                 if (LeftInstrumentHeaderViewModel != null)
@@ -319,7 +319,7 @@ namespace CyveZo.Fuse2.BeepsVC.ViewModels.Common
                 // product marks the right side, and a right-only one marks the left.
                 UIDedicatedBimodalSide = (!_Session.IsBinaural && leftActiveProduct.ProductStore.IsBimodalDedicatedProduct()) ? EarSide.Right : EarSide.None;
                 // Any value other than Right, including None, picks the left icon.
-                DedicatedBiModalIcon = (UIDedicatedBimodalSide == EarSide.Right) ? IconTypes.RightCrossBimodalDevice : IconTypes.LeftCrossBimodalDevice;
+                DedicatedBiModalIcon = (UIDedicatedBimodalSide == EarSide.Right) ? IconTypes.BiModalRightInstrument : IconTypes.BiModalLeftInstrument;
             }
             else
             {
@@ -343,7 +343,7 @@ namespace CyveZo.Fuse2.BeepsVC.ViewModels.Common
                                                                                null, 
                                                                                EarSide.Right,
                                                                                _CrosBiCrosHandler.IsTxSide(EarSide.Right),
-                                                                               CallanoTypes.Unknown,
+                                                                               CallanoTypes.Undefined,
                                                                                "");
 
                 if (RightInstrumentHeaderViewModel != null)
@@ -367,7 +367,7 @@ namespace CyveZo.Fuse2.BeepsVC.ViewModels.Common
                 // Mirror of the left branch. This assignment overrides the value the left branch
                 // set.
                 UIDedicatedBimodalSide = (!_Session.IsBinaural && rightActiveProduct.ProductStore.IsBimodalDedicatedProduct()) ? EarSide.Left : EarSide.None;
-                DedicatedBiModalIcon = (UIDedicatedBimodalSide == EarSide.Right) ? IconTypes.RightCrossBimodalDevice : IconTypes.LeftCrossBimodalDevice;
+                DedicatedBiModalIcon = (UIDedicatedBimodalSide == EarSide.Right) ? IconTypes.BiModalRightInstrument : IconTypes.BiModalLeftInstrument;
             }
             else
             {
