@@ -8,7 +8,7 @@ public static class DataChannelExtension
     /// Parsing is case-sensitive and accepts numeric text; unknown or null input maps to Undefined
     /// instead of throwing.
     /// </summary>
-    public static DataChannel DataChannelFromString(string dataChannelString)
+    public static DataChannel DataChannelFromString(this string dataChannelString)
     {
         if (!Enum.TryParse(dataChannelString, out DataChannel dataChannel))
         {

@@ -36,17 +36,10 @@ public static class OpenTokErrorStringIdMapExtension
     public static string? GetOpenTokInitPublisherExceptionNameStringId(this OpenTokInitPublisherExceptionName exceptionName) =>
         exceptionName switch
         {
-            OpenTokInitPublisherExceptionName.CannotInitiatePublisherWithoutSession or
-            OpenTokInitPublisherExceptionName.UnknownErrorWhenInitializingWithVideo
-                => RunTimeStringIDs.CameraMicError,
-            OpenTokInitPublisherExceptionName.CameraNotAllowed => RunTimeStringIDs.SessionError,
-            OpenTokInitPublisherExceptionName.InvalidJson or
-            OpenTokInitPublisherExceptionName.InvalidDeviceName or
-            OpenTokInitPublisherExceptionName.InvalidString or
-            OpenTokInitPublisherExceptionName.AlreadyInSession
+            OpenTokInitPublisherExceptionName.OT_INVALID_PARAMETER
                 => RunTimeStringIDs.VideoError,
-            OpenTokInitPublisherExceptionName.CameraNotFound => RunTimeStringIDs.InternetConnection,
-            OpenTokInitPublisherExceptionName.HardwareUnavailable => RunTimeStringIDs.CameraMicDisabledError,
+            OpenTokInitPublisherExceptionName.OT_NO_DEVICES_FOUND => RunTimeStringIDs.InternetConnection,
+            OpenTokInitPublisherExceptionName.OT_HARDWARE_UNAVAILABLE => RunTimeStringIDs.CameraMicDisabledError,
             _ => null,
         };
 
@@ -57,17 +50,11 @@ public static class OpenTokErrorStringIdMapExtension
     public static string? GetOpenTokConnectExceptionNameStringId(this OpenTokConnectExceptionName exceptionName) =>
         exceptionName switch
         {
-            OpenTokConnectExceptionName.NoSessionId or
-            OpenTokConnectExceptionName.NoToken or
-            OpenTokConnectExceptionName.InvalidSession or
-            OpenTokConnectExceptionName.NotConnected or
-            OpenTokConnectExceptionName.ConnectionBlocked or
-            OpenTokConnectExceptionName.InvalidJson or
-            OpenTokConnectExceptionName.RtcStatsReportCallbackAlreadyExist or
-            OpenTokConnectExceptionName.AlreadyInSession => RunTimeStringIDs.SessionError,
-            OpenTokConnectExceptionName.AuthenticationError => RunTimeStringIDs.GenericError,
-            OpenTokConnectExceptionName.RuntimeError or
-            OpenTokConnectExceptionName.ConnectionTimedOut => RunTimeStringIDs.InternetConnection,
+            OpenTokConnectExceptionName.OT_INVALID_SESSION_ID or
+            OpenTokConnectExceptionName.OT_NOT_CONNECTED or
+            OpenTokConnectExceptionName.OT_INVALID_PARAMETER => RunTimeStringIDs.SessionError,
+            OpenTokConnectExceptionName.OT_AUTHENTICATION_ERROR => RunTimeStringIDs.GenericError,
+            OpenTokConnectExceptionName.OT_CONNECT_FAILED => RunTimeStringIDs.InternetConnection,
             _ => null,
         };
 
@@ -79,27 +66,13 @@ public static class OpenTokErrorStringIdMapExtension
     {
         return exceptionName switch
         {
-            OpenTokPublishExceptionName.CannotPublishWhileNotInSession or
-            OpenTokPublishExceptionName.UnableToAttachMediaBecausePermissionsDenied
+            OpenTokPublishExceptionName.OT_NOT_CONNECTED or
+            OpenTokPublishExceptionName.OT_PERMISSION_DENIED
                 => RunTimeStringIDs.SessionError,
-            OpenTokPublishExceptionName.StreamIdNotSetGetStreamFirst or
-            OpenTokPublishExceptionName.InvalidJson or
-            OpenTokPublishExceptionName.SessionHasNoMediaStreams
-                => RunTimeStringIDs.InternetConnection,
-            OpenTokPublishExceptionName.InvalidDevice or
-            OpenTokPublishExceptionName.StreamLimitExceeded or
-            OpenTokPublishExceptionName.InvalidString or
-            OpenTokPublishExceptionName.AlreadyInSession or
-            OpenTokPublishExceptionName.RegisterScreenShareNeeded or
-            OpenTokPublishExceptionName.InitializeMediaBeforePublish
+            OpenTokPublishExceptionName.OT_NO_DEVICES_FOUND
                 => RunTimeStringIDs.VideoError,
-            OpenTokPublishExceptionName.TimeoutWhenConnecting or
-            OpenTokPublishExceptionName.AlreadyPublishing
+            OpenTokPublishExceptionName.OT_TIMEOUT
                 => RunTimeStringIDs.CameraMicError,
-            OpenTokPublishExceptionName.TokBoxServerTimeOutWhenConnecting or
-            OpenTokPublishExceptionName.NotConnectedToTheInternet
-                => RunTimeStringIDs.GenericError2,
-            OpenTokPublishExceptionName.OperationNotSupportedWithScreenTokenRole => RunTimeStringIDs.CameraMicDisabledError,
             _ => null,
         };
     }
@@ -112,19 +85,11 @@ public static class OpenTokErrorStringIdMapExtension
     {
         return exceptionName switch
         {
-            OpenTokSubscribeExceptionName.StreamNotSet or
-            OpenTokSubscribeExceptionName.StreamDisconnected or
-            OpenTokSubscribeExceptionName.InvalidString or
-            OpenTokSubscribeExceptionName.StreamWithThisIdDoesNotExistInTheSessionAnymore
+            OpenTokSubscribeExceptionName.OT_DISCONNECTED or
+            OpenTokSubscribeExceptionName.OT_STREAM_NOT_FOUND
                 => RunTimeStringIDs.InternetConnection,
-            OpenTokSubscribeExceptionName.InvalidJson or
-            OpenTokSubscribeExceptionName.OnlySubscribeToOneStreamAtAtime or
-            OpenTokSubscribeExceptionName.AlreadySubscribing
-                => RunTimeStringIDs.SessionError,
-            OpenTokSubscribeExceptionName.NotConnectedToTheInternet or
-            OpenTokSubscribeExceptionName.WebrtcNetworkError or
-            OpenTokSubscribeExceptionName.UnableToAttachMediaBecausePermissionsDenied or
-            OpenTokSubscribeExceptionName.RtcStatsReportCallbackAlreadyExist
+            OpenTokSubscribeExceptionName.OT_NOT_CONNECTED or
+            OpenTokSubscribeExceptionName.OT_MEDIA_ERR_NETWORK
                 => RunTimeStringIDs.VideoError,
             _ => null,
         };
@@ -137,7 +102,7 @@ public static class OpenTokErrorStringIdMapExtension
         this OpenTokSignalExceptionName exceptionName) =>
         exceptionName switch
         {
-            OpenTokSignalExceptionName.InvalidJson => RunTimeStringIDs.InternetConnection,
+            OpenTokSignalExceptionName.OT_INVALID_PARAMETER => RunTimeStringIDs.InternetConnection,
             _ => null,
         };
 

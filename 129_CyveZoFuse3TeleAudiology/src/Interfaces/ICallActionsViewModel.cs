@@ -9,7 +9,7 @@ namespace CyveZo.Fuse3.TeleAudiology.Interfaces;
 /// <summary>
 /// Call toolbar state: toggles for chat, mic, camera and volume plus end call.
 /// </summary>
-public interface ICallActionsViewModel : IBaseViewModel
+public interface ICallActionsViewModel : IBaseViewModel, ILazyInitializable, IDisposable
 {
     IBindableSimpleToggleButtonViewModel<IconTypes> ChatAction { get; }
 

@@ -6,7 +6,7 @@ namespace CyveZo.Fuse3.TeleAudiology.Interfaces;
 /// <summary>
 /// Volume slider for the call; it is tied to the subscriber connection state.
 /// </summary>
-public interface ICallVolumeViewModel : IBaseViewModel
+public interface ICallVolumeViewModel : IBaseViewModel, ILazyInitializable, IDisposable
 {
     /// <summary>
     /// Gets the volume action.

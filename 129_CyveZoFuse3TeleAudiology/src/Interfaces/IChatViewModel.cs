@@ -11,7 +11,7 @@ namespace CyveZo.Fuse3.TeleAudiology.Interfaces;
 /// <summary>
 /// Chat panel; messages are sent through the wrapper passed to InitializeWrapper.
 /// </summary>
-public interface IChatViewModel : IBaseViewModel
+public interface IChatViewModel : IBaseViewModel, ILazyInitializable, IDisposable
 {
     IBindableTextBoxViewModel CurrentChatMessage { get; }
 

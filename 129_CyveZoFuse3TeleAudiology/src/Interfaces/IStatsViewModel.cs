@@ -5,7 +5,7 @@ namespace CyveZo.Fuse3.TeleAudiology.Interfaces
     /// <summary>
     /// Shows publisher and subscriber call statistics as text built from the run templates.
     /// </summary>
-    public interface IStatsViewModel : IBaseViewModel
+    public interface IStatsViewModel : IBaseViewModel, ILazyInitializable, IDisposable
     {
         ITextViewModel PublisherStats { get; }
         ITextViewModel SubscriberStats { get; }

@@ -257,7 +257,7 @@ namespace CyveZo.Fuse3.TeleAudiology.ViewModels
             // Only chat data from the remote side counts: signals this session sent itself, or of
             // another channel type, are ignored. With no wrapper the null-conditional yields null,
             // the comparison with true fails, and the signal is dropped.
-            if (!_OpenTokJSWrapperViewModel?.IsOwnSignal(e?.From) == true && e.Type.DataChannelFromString() == DataChannel.Data)
+            if (!_OpenTokJSWrapperViewModel?.IsOwnSignal(e?.From) == true && e.Type.DataChannelFromString() == DataChannel.ChatMessage)
             {
                 // While chat is already open the message is seen, so no alert is raised.
                 if (!ChatAction.IsChecked.Value)
@@ -271,7 +271,7 @@ namespace CyveZo.Fuse3.TeleAudiology.ViewModels
         private IBindableSimpleToggleButtonViewModel<IconTypes> CreateChatAction()
         {
             var button = _BindableFactory.CreateBindableSimpleToggleButtonViewModel<IconTypes>();
-            button.SetContent(IconTypes.Chat);
+            button.SetContent(IconTypes.ChatBubble);
             button.ToolTip = GetString(CallActionsViewModel.RunTimeStringIDs.ShowChat);
             button.CheckedCommand = new AnalyticsDelegateCommand(ClearNewMessages, TeleAudiologyAutomationIds.ChatAction);
             button.AutomationId = TeleAudiologyAutomationIds.ChatAction;
@@ -281,7 +281,7 @@ namespace CyveZo.Fuse3.TeleAudiology.ViewModels
         private IBindableSimpleButtonViewModel<IconTypes> CreateNewMessageAction()
         {
             var button = _BindableFactory.CreateBindableSimpleButtonViewModel<IconTypes>();
-            button.SetContent(IconTypes.NotificationSent);
+            button.SetContent(IconTypes.ChatNotification);
             button.Command = new AnalyticsDelegateCommand(OnNewMessageAction, CanNewMessageAction, TeleAudiologyAutomationIds.NewMessageAction).ObservesProperty(() => HasNewMessaged);
             button.IsVisible = false;
             button.AutomationId = TeleAudiologyAutomationIds.NewMessageAction;
@@ -292,7 +292,7 @@ namespace CyveZo.Fuse3.TeleAudiology.ViewModels
         {
             var button = _BindableFactory.CreateBindableSimpleToggleButtonViewModel<IconTypes>();
             button.SetContent(IconTypes.MicrophoneOn);
-            button.Command = new AnalyticsDelegateCommand(() => TaskExtensions.Await(OnMuteUnmuteAudioAsync()), CanMuteUnmuteAudio, TeleAudiologyAutomationIds.MicAction);
+            button.Command = new AnalyticsDelegateCommand(() => OnMuteUnmuteAudioAsync().Await(), CanMuteUnmuteAudio, TeleAudiologyAutomationIds.MicAction);
             button.ToolTip = GetString(CallActionsViewModel.RunTimeStringIDs.PauseAudio);
             button.AutomationId = TeleAudiologyAutomationIds.MicAction;
             return button;
@@ -302,7 +302,7 @@ namespace CyveZo.Fuse3.TeleAudiology.ViewModels
         {
             var button = _BindableFactory.CreateBindableSimpleToggleButtonViewModel<IconTypes>();
             button.SetContent(IconTypes.CameraOn);
-            button.Command = new AnalyticsDelegateCommand(() => TaskExtensions.Await(OnShowHideVideoAsync()), CanShowHideVideo, TeleAudiologyAutomationIds.CameraAction);
+            button.Command = new AnalyticsDelegateCommand(() => OnShowHideVideoAsync().Await(), CanShowHideVideo, TeleAudiologyAutomationIds.CameraAction);
             button.ToolTip = GetString(CallActionsViewModel.RunTimeStringIDs.PauseVideo);
             button.AutomationId = TeleAudiologyAutomationIds.CameraAction;
             return button;
@@ -311,7 +311,7 @@ namespace CyveZo.Fuse3.TeleAudiology.ViewModels
         private IBindableSimpleToggleButtonViewModel<IconTypes> CreateVolumeAction()
         {
             var button = _BindableFactory.CreateBindableSimpleToggleButtonViewModel<IconTypes>();
-            button.SetContent(IconTypes.Volume);
+            button.SetContent(IconTypes.VolumeOn);
             button.Command = new AnalyticsDelegateCommand(OnShowVolume, CanShowVolume, TeleAudiologyAutomationIds.VolumeAction).ObservesProperty(() => IsPublisherConnected);
             button.ToolTip = GetString(CallActionsViewModel.RunTimeStringIDs.Volume);
             button.AutomationId = TeleAudiologyAutomationIds.VolumeAction;
@@ -321,9 +321,9 @@ namespace CyveZo.Fuse3.TeleAudiology.ViewModels
         private IBindableSimpleButtonViewModel<IconTypes> CreateEndCallAction()
         {
             var button = _BindableFactory.CreateBindableSimpleButtonViewModel<IconTypes>();
-            button.SetContent(IconTypes.EndCall);
+            button.SetContent(IconTypes.PhoneHangUp);
             button.ToolTip = GetString(CallActionsViewModel.RunTimeStringIDs.EndCall);
-            button.Command = new AnalyticsDelegateCommand(() => TaskExtensions.Await(OnDisconnectAsync()), CanDisconnect, TeleAudiologyAutomationIds.DisconnectAction).ObservesProperty(() => IsPublisherConnected)
+            button.Command = new AnalyticsDelegateCommand(() => OnDisconnectAsync().Await(), CanDisconnect, TeleAudiologyAutomationIds.DisconnectAction).ObservesProperty(() => IsPublisherConnected)
                                                                                                                                .ObservesProperty(() => IsSubscriberConnected)
                                                                                                                                .ObservesProperty(() => CanEndCall);
             button.AutomationId = TeleAudiologyAutomationIds.DisconnectAction;
@@ -351,7 +351,7 @@ namespace CyveZo.Fuse3.TeleAudiology.ViewModels
                     var messageViewParameter = new MessageViewParameter
                         {
                             Message = GetString(RunTimeStringIDs.LiveAssistEndSessionMessage),
-                            Thumbnail = ProgressStates.FailedSign,
+                            Thumbnail = ProgressStates.Error,
                             PositiveLabel = GetString(RunTimeStringIDs.Yes),
                             PositiveAction = EndCallCompletedAction,
                             NegativeLabel = GetString(RunTimeStringIDs.No),
@@ -368,7 +368,7 @@ namespace CyveZo.Fuse3.TeleAudiology.ViewModels
                     // With no dialog service an empty DialogResult stands in, so the close handler
                     // still runs and finds no "IsDoNotShow" parameter. Ending the call happens
                     // only through PositiveAction inside the dialog, never after it returns.
-                    var dialogResult = await (CyveZoDialogService?.ShowDialogAsync("MessageView", settingsDialogParameters, isModal: true, null, TeleAudiologyAutomationIds.EndCallDialog)
+                    var dialogResult = await (CyveZoDialogService?.ShowDialogAsync("MessageView", settingsDialogParameters, isBlur: true, null, TeleAudiologyAutomationIds.EndCallDialog)
                                            ?? Task.FromResult<IDialogResult>(new DialogResult()));
 
                     await OnConnectOrSimulateDialogClosed(dialogResult);
@@ -388,7 +388,7 @@ namespace CyveZo.Fuse3.TeleAudiology.ViewModels
             // "IsDoNotShow"; when the key is absent, isDoNotShowAgain stays false and the setting
             // is left alone. When the lookup succeeds, the cast value is what gets stored as the
             // display flag.
-            var isDoNotShow = (bool?)dialogResult?.Parameters?.SafeTryGetValue("IsDoNotShow", out isDoNotShowAgain) ?? false;
+            var isDoNotShow = (bool?)dialogResult?.Parameters?.SafeTryGetValue<bool>("IsDoNotShow", out isDoNotShowAgain) ?? false;
             if (isDoNotShowAgain)
             {
                 MessageInteractionHelpers.SetDisplayMessage("LiveAssistEndSessionPrompt", isDoNotShow);

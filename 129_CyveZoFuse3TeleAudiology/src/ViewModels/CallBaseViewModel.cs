@@ -257,11 +257,11 @@ namespace CyveZo.Fuse3.TeleAudiology.ViewModels
 
             if (isDocked)
             {
-                run.FontSize = FontSize.Size10;
+                run.FontSize = FontSize.Element;
             }
             else
             {
-                run.FontSize = FontSize.Size2;
+                run.FontSize = FontSize.H3;
                 run.FontWeight = FontWeight.Bold;
             }
 
@@ -274,11 +274,11 @@ namespace CyveZo.Fuse3.TeleAudiology.ViewModels
 
             if (isDocked)
             {
-                run.FontSize = FontSize.Size11;
+                run.FontSize = FontSize.Body;
             }
             else
             {
-                run.FontSize = FontSize.Size3;
+                run.FontSize = FontSize.Element;
             }
 
             StatsViewModel.Content.RunTemplate = run;

@@ -105,11 +105,11 @@ namespace CyveZo.Fuse3.TeleAudiology.ViewModels
         {
             var textViewModel = PresentationFactory.CreateTextViewModel();
             textViewModel.Text = text;
-            textViewModel.FontForeground = PresentationBrush.OnSecondary;
+            textViewModel.FontForeground = PresentationBrush.Body;
             textViewModel.TextWrapping = TextWrapping.NoWrap;
             textViewModel.TextTrimming = TextTrimming.CharacterEllipsis;
             textViewModel.TextAlignment = TextAlignment.Center;
-            textViewModel.FontSize = isDocked ? FontSize.R14 : FontSize.R18;
+            textViewModel.FontSize = isDocked ? FontSize.Body : FontSize.Element;
 
             MaterialSnackbarItem = new MaterialSnackbarItem(textViewModel, snackbarType);
         }
@@ -122,17 +122,17 @@ namespace CyveZo.Fuse3.TeleAudiology.ViewModels
         {
             var layoutViewModel = ComponentFactory.CreateLayoutViewModel();
             layoutViewModel.Title.Text = text;
-            layoutViewModel.Title.FontForeground = PresentationBrush.OnSecondary;
+            layoutViewModel.Title.FontForeground = PresentationBrush.Body;
             layoutViewModel.Title.TextWrapping = TextWrapping.NoWrap;
             layoutViewModel.Title.TextTrimming = TextTrimming.CharacterEllipsis;
             layoutViewModel.Title.TextAlignment = TextAlignment.Center;
-            layoutViewModel.Title.FontSize = isDocked ? FontSize.R14 : FontSize.R18;
+            layoutViewModel.Title.FontSize = isDocked ? FontSize.Body : FontSize.Element;
 
             layoutViewModel.Thumbnail.Content = thumbnail;
             layoutViewModel.Thumbnail.SetHeight(isDocked ? MaterialAllSizes.XSmall : MaterialAllSizes.Small);
             layoutViewModel.Thumbnail.ToolTip = thumbnailToolTip;
 
-            MaterialSnackbarItem = new MaterialSnackbarItem(layoutViewModel, snackbarType, isDocked: true, showCloseButton: true);
+            MaterialSnackbarItem = new MaterialSnackbarItem(layoutViewModel, snackbarType);
         }
 
         /// <summary>

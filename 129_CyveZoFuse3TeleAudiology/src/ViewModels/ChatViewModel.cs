@@ -183,7 +183,7 @@ namespace CyveZo.Fuse3.TeleAudiology.ViewModels
             if (_OpenTokJSWrapperViewModel?.IsOwnSignal(e?.From) == false)
             {
                 DataChannel dataChannel = e.Type.DataChannelFromString();
-                if (dataChannel == DataChannel.Chat)
+                if (dataChannel == DataChannel.ChatMessage)
                 {
                     // Decodes with the same Base64 flag the peer agreed in the handshake, as used
                     // when sending.
@@ -222,7 +222,7 @@ namespace CyveZo.Fuse3.TeleAudiology.ViewModels
 
             OpenTokSignal openTokSignal = new OpenTokSignal()
             {
-                Type = DataChannel.Chat.ToString(),
+                Type = DataChannel.ChatMessage.ToString(),
                 Data = SignalPacket.ConvertToPacket(message, AppHandShakeInfo?.ShouldBase64Encode)
             };
             CurrentChatMessage.Text = string.Empty;
@@ -238,7 +238,7 @@ namespace CyveZo.Fuse3.TeleAudiology.ViewModels
             {
                 // The "jallerix" and "app" tags tell the view which side wrote the message.
                 messageViewModel.Tag = "jallerix";
-                messageViewModel.FontForeground = PresentationBrush.OnSecondary;
+                messageViewModel.FontForeground = PresentationBrush.Body;
             }
             else
             {

@@ -236,13 +236,13 @@ namespace CyveZo.Fuse3.TeleAudiology.ViewModels
         {
             IActionItemViewModel<IItemsViewModel<IBindableRadioButtonViewModel<ITextViewModel>>> action = _ComponentFactory.CreateActionItemViewModel<IItemsViewModel<IBindableRadioButtonViewModel<ITextViewModel>>>();
 
-            action.Title.Text                 = (BindableParameter<string>) base.GetString(MicrophoneDevice);
+            action.Title.Text                 = base.GetString(MicrophoneDevice);
             action.Title.VerticalAlignment    = VerticalAlignment.Stretch;
-            action.Title.FontSize             = CyveZo.Fuse3.Presentation.Interfaces.FontSize.h6;
+            action.Title.FontSize             = CyveZo.Fuse3.Presentation.Interfaces.FontSize.H5;
             action.Title.FontWeight           = FontWeight.Bold;
 
             action.Content                    = _ComponentFactory.CreateItemsViewModel<IBindableRadioButtonViewModel<ITextViewModel>>();
-            action.Content.Spacing            = MaterialAllSizes.Spacing1;
+            action.Content.Spacing            = MaterialAllSizes.Size1;
             return action;
         }
 
@@ -250,13 +250,13 @@ namespace CyveZo.Fuse3.TeleAudiology.ViewModels
         {
             IActionItemViewModel<IItemsViewModel<IBindableRadioButtonViewModel<ITextViewModel>>> action = _ComponentFactory.CreateActionItemViewModel<IItemsViewModel<IBindableRadioButtonViewModel<ITextViewModel>>>();
 
-            action.Title.Text               = (BindableParameter<string>) base.GetString(VideoDevice);
+            action.Title.Text               = base.GetString(VideoDevice);
             action.Title.VerticalAlignment  = VerticalAlignment.Stretch;
-            action.Title.FontSize           = CyveZo.Fuse3.Presentation.Interfaces.FontSize.h6;
+            action.Title.FontSize           = CyveZo.Fuse3.Presentation.Interfaces.FontSize.H5;
             action.Title.FontWeight         = FontWeight.Bold;
 
             action.Content = _ComponentFactory.CreateItemsViewModel<IBindableRadioButtonViewModel<ITextViewModel>>();
-            action.Content.Spacing = MaterialAllSizes.Spacing1;
+            action.Content.Spacing = MaterialAllSizes.Size1;
 
             return action;
         }
@@ -684,11 +684,11 @@ namespace CyveZo.Fuse3.TeleAudiology.ViewModels
                         {
                             switch (device.Kind)
                             {
-                                case OpenTokDeviceKind.Audio:
+                                case OpenTokDeviceKind.AudioInput:
                                     invalidAudioDevices.Add(device);
                                 break;
 
-                                case OpenTokDeviceKind.Video:
+                                case OpenTokDeviceKind.VideoInput:
                                     invalidVideoDevices.Add(device);
                                 break;
                             }
@@ -699,7 +699,7 @@ namespace CyveZo.Fuse3.TeleAudiology.ViewModels
 
                             switch (device.Kind)
                             {
-                                case OpenTokDeviceKind.Audio:
+                                case OpenTokDeviceKind.AudioInput:
 
                                     // This only finds kept-apart entries that came earlier in the
                                     // list, because the invalid lists are filled during the same
@@ -728,7 +728,7 @@ namespace CyveZo.Fuse3.TeleAudiology.ViewModels
                                     }
                                 break;
 
-                                case OpenTokDeviceKind.Video:
+                                case OpenTokDeviceKind.VideoInput:
 
                                     isInvalidDevice = invalidVideoDevices.FirstOrDefault(p => p.Label.Contains(device.Label)) != null;
 

@@ -223,7 +223,7 @@ namespace CyveZo.Fuse3.TeleAudiology.ViewModels
                 if (preferences.Any())
                 {
                     // Await blocks here until saving finishes; the result is discarded.
-                    _ = _PreferenceService.SavePreferences(preferences).Await();
+                    _PreferenceService.SavePreferences(preferences).Await();
                 }
             }
         }
@@ -279,7 +279,7 @@ namespace CyveZo.Fuse3.TeleAudiology.ViewModels
             var viewModel = BindableFactory.CreateBindableSimpleButtonViewModel<ObjectName>();
             // The button starts hidden and has a fixed text.
             viewModel.SetContent(new ObjectName(-1, "Cycle Video"));
-            viewModel.Command = new AnalyticsDelegateCommand(() => OnCycleCameraAsync(), CanCycleCamera, TeleAudiologyAutomationIds.CycleCameraAction, Category.Feature);
+            viewModel.Command = new AnalyticsDelegateCommand(() => OnCycleCameraAsync(), CanCycleCamera, TeleAudiologyAutomationIds.CycleCameraAction, Category.Action);
             viewModel.IsVisible = false;
             viewModel.AutomationId = TeleAudiologyAutomationIds.CycleCameraAction;
             return viewModel;
@@ -334,13 +334,13 @@ namespace CyveZo.Fuse3.TeleAudiology.ViewModels
             cancelButton.AutomationId = TeleAudiologyAutomationIds.DeviceSelectionCancelAction;
             viewModel.AddFooterItem(cancelButton, false);
 
-            okButton.FooterButtonType = FooterButtonType.Regular;
-            cancelButton.FooterButtonType = FooterButtonType.Regular;
+            okButton.FooterButtonType = FooterButtonType.Normal;
+            cancelButton.FooterButtonType = FooterButtonType.Normal;
 
             var doNotShow = BindableFactory.CreateBindableCheckBoxViewModel<ITextViewModel>();
             doNotShow.Content = PresentationFactory.CreateTextViewModel();
             doNotShow.Content.Text = GetString(RunTimeStringIDs.DoNotShow);
-            doNotShow.Content.FontForeground = PresentationBrush.Text;
+            doNotShow.Content.FontForeground = PresentationBrush.Body;
             doNotShow.Command = new AnalyticsDelegateCommand(() =>
             { }, TeleAudiologyAutomationIds.DoNotShowAction);
             doNotShow.AutomationId = TeleAudiologyAutomationIds.DoNotShowAction;
@@ -701,10 +701,10 @@ namespace CyveZo.Fuse3.TeleAudiology.ViewModels
                         {
                             switch (device.Kind)
                             {
-                                case OpenTokDeviceKind.Audio:
+                                case OpenTokDeviceKind.AudioInput:
                                     virtualAudioDevices.Add(device);
                                     break;
-                                case OpenTokDeviceKind.Video:
+                                case OpenTokDeviceKind.VideoInput:
                                     virtualVideoDevices.Add(device);
                                     break;
                             }                            
@@ -715,7 +715,7 @@ namespace CyveZo.Fuse3.TeleAudiology.ViewModels
 
                             switch (device.Kind)
                             {
-                                case OpenTokDeviceKind.Audio:
+                                case OpenTokDeviceKind.AudioInput:
 
                                     // Only virtual entries seen earlier in the input count,
                                     // because the list is filled while iterating. A label match is
@@ -726,7 +726,7 @@ namespace CyveZo.Fuse3.TeleAudiology.ViewModels
                                     }
 
                                     radioButton.AutomationId = TeleAudiologyAutomationIds.GetAudioItemsAutomationIds(device.Label);
-                                    radioButton.CheckedCommand = new AnalyticsDelegateCommand<OpenTokDevice>((c) => OnAudioDevicesSelectionChangedAsync(c).Await(), (c) => CanAudioDevicesSelectionChanged(), radioButton.AutomationId, Category.Feature);
+                                    radioButton.CheckedCommand = new AnalyticsDelegateCommand<OpenTokDevice>((c) => OnAudioDevicesSelectionChangedAsync(c).Await(), (c) => CanAudioDevicesSelectionChanged(), radioButton.AutomationId, Category.Action);
                                     // Matching is by label, not id, because a remembered
                                     // preference only holds the label.
                                     radioButton.IsChecked = currentMicrophoneSelection?.Label == device.Label;
@@ -737,7 +737,7 @@ namespace CyveZo.Fuse3.TeleAudiology.ViewModels
                                         isFoundAudioSelection = radioButton.IsChecked.GetValueOrDefault();
                                     }
                                     break;
-                                case OpenTokDeviceKind.Video:
+                                case OpenTokDeviceKind.VideoInput:
 
                                     if (virtualVideoDevices.FirstOrDefault(p => p.Label.Contains(device.Label)) != null)
                                     {
@@ -745,7 +745,7 @@ namespace CyveZo.Fuse3.TeleAudiology.ViewModels
                                     }
                                     
                                     radioButton.AutomationId = TeleAudiologyAutomationIds.GetVideoItemsAutomationIds(device.Label);
-                                    radioButton.CheckedCommand = new AnalyticsDelegateCommand<OpenTokDevice>((c) => OnVideoDevicesSelectionChangedAsync(c).Await(), (c) => CanVideoDevicesSelectionChanged(), radioButton.AutomationId, Category.Feature);
+                                    radioButton.CheckedCommand = new AnalyticsDelegateCommand<OpenTokDevice>((c) => OnVideoDevicesSelectionChangedAsync(c).Await(), (c) => CanVideoDevicesSelectionChanged(), radioButton.AutomationId, Category.Action);
                                     radioButton.IsChecked = currentVideoSelection?.Label == device.Label;
                                     VideoDevices.Content.AddContent(radioButton);
 

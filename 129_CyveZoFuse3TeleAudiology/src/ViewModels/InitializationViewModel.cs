@@ -49,16 +49,13 @@ namespace CyveZo.Fuse3.TeleAudiology.ViewModels
 
             _JALLERIXHandShakeInfo = new HandShakeInfo
             (
-                clientName: "jallerix",
-                clientVersion: "1.0",
-                clientVerDetail: HandShakeInfo.GetAssemblyVersion(),
-                clientDeviceManufactorer: string.Empty,
-                clientOSVersion: HandShakeInfo.GetRatatoskVersion(),
-                clientSupporsGN: false,
-                clientSupportsTSG: _SessionPropertiesHandler?.IsTsgEnabled(EarSide.Both) ?? false,
-                clientSupportsAudioOnly: (!isAllowed),
-                clientSupportsVideo: true,
-                clientHasBinaural: hasBinaural
+                senderName: "jallerix",
+                protocolVersion: "1.0",
+                jallerixVersion: HandShakeInfo.GetAssemblyVersion(),
+                appVersion: string.Empty,
+                ratatoskVersion: HandShakeInfo.GetRatatoskVersion(),
+                isDemoMode: false,
+                tsgEnabled: _SessionPropertiesHandler?.IsTsgEnabled(EarSide.Both) ?? false
             );
         }
 

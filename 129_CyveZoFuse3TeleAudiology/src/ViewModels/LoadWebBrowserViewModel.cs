@@ -138,7 +138,7 @@ namespace CyveZo.Fuse3.TeleAudiology.ViewModels
         {
             get
             {
-                return WeblinkStatus.NoWeblink;
+                return WeblinkStatus.NotActivated;
             }
         }
 

@@ -43,7 +43,7 @@ namespace CyveZo.Fuse3.TeleAudiology.ViewModels
         public bool IsPatientVideoOn { get => false; }
         public bool IsPatientAudioOn { get => false; }
         public bool CanReadFromDataBase { get => false; }
-        public WeblinkStatus WeblinkStatus { get => WeblinkStatus.Undefined; }
+        public WeblinkStatus WeblinkStatus { get => WeblinkStatus.NotActivated; }
         public bool SimulateRequested { get => false; }
 
         OpenTokDevice _AudioDevice;
@@ -69,7 +69,7 @@ namespace CyveZo.Fuse3.TeleAudiology.ViewModels
             // Fallback stays visible until IsPublisherConnectedChanged reports a connection.
             IsFallbackViewVisible = true;
 
-            ShowMaterialSnackbarItem(GetString(RunTimeStringIDs.Connecting), SnackbarTypes.None, IsSessionDocked);
+            ShowMaterialSnackbarItem(GetString(RunTimeStringIDs.Connecting), SnackbarTypes.KeepOpen, IsSessionDocked);
             PublishTeleAudiologySessionEvent().Await(() =>
             {
                 SetStatsRuns(IsSessionDocked);

@@ -34,7 +34,7 @@ namespace CyveZo.Fuse3.TeleAudiology.ViewModels
         public bool IsPatientVideoOn { get => false; }
         public bool IsPatientAudioOn { get => false; }
         public bool CanReadFromDataBase { get => false; }
-        public WeblinkStatus WeblinkStatus { get => WeblinkStatus.Undefined; }
+        public WeblinkStatus WeblinkStatus { get => WeblinkStatus.NotActivated; }
         public bool SimulateRequested { get => false; }
 
         public SessionViewModel(IStringServiceViewModel stringServiceViewModel, ICyveZoDialogService cyvezoDialogService, IEventAggregator eventAggregator, IComponentFactory componentFactory, IPresentationFactory presentationFactory, IBindableFactory bindableFactory, IBindableKeyBoard bindableKeyBoard, IStartViewModel startViewModel, ICallActionsViewModel callActionsViewModel, ICallVolumeViewModel callVolumeViewModel, IChatViewModel chatViewModel, IStatsViewModel statsViewModel)
@@ -57,7 +57,7 @@ namespace CyveZo.Fuse3.TeleAudiology.ViewModels
             // Keeps the fallback view up while no video is available yet.
             IsFallbackViewVisible = true;
 
-            ShowMaterialSnackbarItem(GetString(RunTimeStringIDs.Authenticating), SnackbarTypes.None, IsSessionDocked);
+            ShowMaterialSnackbarItem(GetString(RunTimeStringIDs.Authenticating), SnackbarTypes.KeepOpen, IsSessionDocked);
             // Stats are switched on only after the session event has been published.
             PublishTeleAudiologySessionEvent().Await(() =>
             {

@@ -155,7 +155,7 @@ namespace CyveZo.Fuse3.TeleAudiology.ViewModels
             IRunViewModel run = _PresentationFactory.CreateRunViewModel();
             if (HeaderRunTemplate is null)
             {
-                run.FontSize = FontSize.SubHeader;
+                run.FontSize = FontSize.H3;
                 run.FontWeight = FontWeight.Heavy;
             }
             else
@@ -176,7 +176,7 @@ namespace CyveZo.Fuse3.TeleAudiology.ViewModels
             IRunViewModel run = _PresentationFactory.CreateRunViewModel();
             if (RunTemplate is null)
             {
-                run.FontSize = FontSize.SubHeader;
+                run.FontSize = FontSize.H3;
                 run.FontWeight = FontWeight.Heavy;
             }
             else

@@ -89,7 +89,7 @@ namespace CyveZo.Fuse3.TeleAudiology.ViewModels
 
         public bool CanReadFromDataBase => false;
 
-        public WeblinkStatus WeblinkStatus => WeblinkStatus.NotConnected;
+        public WeblinkStatus WeblinkStatus => WeblinkStatus.Disconnected;
 
         public bool SimulateRequested => false;
 
@@ -128,7 +128,7 @@ namespace CyveZo.Fuse3.TeleAudiology.ViewModels
             // read from the navigation parameters; the name is null if OnNavigatedTo has not run
             // yet.
             ShowMaterialSnackbarItem(StringService.GetString(GetString(RunTimeStringIDs.Calling), _PatientName),
-                SnackbarTypes.AlwaysVisible,
+                SnackbarTypes.KeepOpen,
                 IsSessionDocked);
 
             PublishTeleAudiologySessionEvent().Await(() =>
@@ -386,14 +386,8 @@ namespace CyveZo.Fuse3.TeleAudiology.ViewModels
             var result = false;
             switch (status)
             {
-                case LiveAssistCallPatientStatus.CloudGetCameraFailed:
-                case LiveAssistCallPatientStatus.CloudCreateStreamFailed:
-                case LiveAssistCallPatientStatus.CloudGetMicFailed:
-                case LiveAssistCallPatientStatus.CloudGetMediaFailed:
-                case LiveAssistCallPatientStatus.CloudGetSessionFailed:
-                case LiveAssistCallPatientStatus.CloudHasNoSession:
-                case LiveAssistCallPatientStatus.CloudPublishStreamFailed:
-                case LiveAssistCallPatientStatus.CloudRecordingFailed:
+                case LiveAssistCallPatientStatus.PermissionsDenied:
+                case LiveAssistCallPatientStatus.Error:
                     result = true;
                     break;
             }
