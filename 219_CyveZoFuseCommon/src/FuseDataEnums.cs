@@ -114,11 +114,8 @@ namespace CyveZo.Fuse.Common
         DoNotBoot = 16,
         Framework = 32,
         DoNotBootAutoAdj = 64,
-        DFSVersionIncompatible = 128,
-        LowBat = 256,
-        CorruptGattDB = 512,
-        BootToBootloader = 1024,
-        REASON_MAX = 2048
+        LowBat = 128,
+        CorruptGattDB = 256
     }
     /// <summary>
     /// Each value equals the number in its name, so a cast to int gives the handle size directly;

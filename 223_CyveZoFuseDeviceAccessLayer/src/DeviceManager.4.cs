@@ -321,7 +321,7 @@ namespace CyveZo.Fuse.DeviceAccessLayer
                 {
                     // If the notification handler cannot be created, construction still succeeds.
                     // Hot refresh is then reported as unsupported.
-                    _Handler = new CyveZo.Ratatosk.Helpers.DeviceChangeNotificationHandler(CyveZoVendorId, -1);
+                    _Handler = new CyveZo.Ratatosk.Communication.Windows.DeviceChangeNotification.DeviceChangeNotificationHandler(CyveZoVendorId, -1);
                     IsHotRefreshSupported = true;
                 }
                 catch (Exception ex)
@@ -574,7 +574,7 @@ namespace CyveZo.Fuse.DeviceAccessLayer
                                 GattEntrySerializer gattEntrySerializer = new GattEntrySerializer();
                                 // The item's entries are saved as a string before the read and put
                                 // back after it. The device values survive only in the two fields.
-                                string gattStr = gattEntrySerializer.ToString(gattDatabaseLayoutItem.Entries);
+                                string gattStr = gattEntrySerializer.ToString(gattDatabaseLayoutItem.Entries.ToList());
                                 gattDatabaseLayoutItem.Read(channel);
                                 _GattDeviceModelName = gattDatabaseLayoutItem["DevInfoModelNumber"] as string;
                                 _GattDeviceManufacturerName = gattDatabaseLayoutItem["DevInfoManufacturerName"] as string;
@@ -587,18 +587,18 @@ namespace CyveZo.Fuse.DeviceAccessLayer
                                     _GattDeviceModelName = _GattDeviceModelName.Replace(RalvatiaSignature, "").Trim();
                                     _GattDeviceManufacturerName = RalvatiaSignature;
                                 }
-                                gattDatabaseLayoutItem.Entries = gattEntrySerializer.FromString(gattStr);
+                                foreach (GattEntry entry in gattEntrySerializer.FromString(gattStr)) gattDatabaseLayoutItem[entry.Name] = entry.Value;
                             }
                             else
                             {
                                 //for cream code, the gatt layout item is he base (common) layout item.  this and our layout item this is actually the same type defined 2 different namesapces!
-                                CyveZo.Ratatosk.Platforms.OperatingSystem.Palpatine4.GattDatabaseLayoutItem gatt = 
-                                       hi.StorageLayout.LayoutItems["GattDatabase"] as CyveZo.Ratatosk.Platforms.OperatingSystem.Palpatine4.GattDatabaseLayoutItem;
+                                GattDatabaseLayoutItem gatt = 
+                                       hi.StorageLayout.LayoutItems["GattDatabase"] as GattDatabaseLayoutItem;
                                 // This is the same steps for the item type from the other
                                 // namespace, which the first cast does not match.
-                                CyveZo.Ratatosk.Platforms.OperatingSystem.Palpatine4.GattEntrySerializer serializer =
-                                       new CyveZo.Ratatosk.Platforms.OperatingSystem.Palpatine4.GattEntrySerializer();
-                                string gattStr = serializer.ToString(gatt.Entries);
+                                GattEntrySerializer serializer =
+                                       new GattEntrySerializer();
+                                string gattStr = serializer.ToString(gatt.Entries.ToList());
                                 gatt.Read(channel);
                                 _GattDeviceModelName = gatt["DevInfoModelNumber"] as string;
                                 _GattDeviceManufacturerName = gatt["DevInfoManufacturerName"] as string;
@@ -608,7 +608,7 @@ namespace CyveZo.Fuse.DeviceAccessLayer
                                     _GattDeviceModelName = _GattDeviceModelName.Replace(RalvatiaSignature, "").Trim();
                                     _GattDeviceManufacturerName = RalvatiaSignature;
                                 }
-                                gatt.Entries = serializer.FromString(gattStr);
+                                foreach (GattEntry entry in serializer.FromString(gattStr)) gatt[entry.Name] = entry.Value;
 
                             }
                         }
@@ -664,9 +664,9 @@ namespace CyveZo.Fuse.DeviceAccessLayer
                         }
                         else
                         {
-                            Ratatosk.Platforms.OperatingSystem.Palpatine4.GattDatabaseLayoutItem gatt = null;
+                            GattDatabaseLayoutItem gatt = null;
                             gatt = hi.StorageLayout.LayoutItems["GattDatabase"] as
-                                 Ratatosk.Platforms.OperatingSystem.Palpatine4.GattDatabaseLayoutItem;
+                                 GattDatabaseLayoutItem;
                             if (gatt != null)
                             {
                                 gatt.Read(channel);
@@ -822,7 +822,7 @@ namespace CyveZo.Fuse.DeviceAccessLayer
                 if (!_CommunicationDevice.IsWireless)
                 {
                     //Validate device.
-                    StorageLayout storageLayout = HearingInstrument.DetectProductIdentification(channel);
+                    ProductIdentificationItem storageLayout = HearingInstrument.DetectProductIdentification(channel);
                     if (storageLayout.SerialNumber != detectedDevice.Value.SerialNumber)
                     {
                         throw new DFuseException("Reconfigure failed. Device was replaced by user.", ExceptionSeverity.Warning);

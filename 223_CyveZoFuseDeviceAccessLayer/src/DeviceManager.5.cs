@@ -218,7 +218,7 @@ namespace CyveZo.Fuse.DeviceAccessLayer
 
             if (RightFullDetectedDevice != null)
             {
-                if ((RightFullDetectedDevice.Value.DoNotBootFlag & FuseDoNotBootFlag.DFSVersionIncompatible) == FuseDoNotBootFlag.DFSVersionIncompatible)
+                if ((RightFullDetectedDevice.Value.DoNotBootFlag & FuseDoNotBootFlag.DeviceUpdate) == FuseDoNotBootFlag.DeviceUpdate)
                 {
                     deviceUpdateRequired = true;
                     sidedevice = sidedevice.GetCombinedSide(EarSide.RIGHT_EAR);
@@ -226,7 +226,7 @@ namespace CyveZo.Fuse.DeviceAccessLayer
             }
             if (LeftFullDetectedDevice != null)
             {
-                if ((LeftFullDetectedDevice.Value.DoNotBootFlag & FuseDoNotBootFlag.DFSVersionIncompatible) == FuseDoNotBootFlag.DFSVersionIncompatible)
+                if ((LeftFullDetectedDevice.Value.DoNotBootFlag & FuseDoNotBootFlag.DeviceUpdate) == FuseDoNotBootFlag.DeviceUpdate)
                 {
                     deviceUpdateRequired = true;
                     sidedevice = sidedevice.GetCombinedSide(EarSide.LEFT_EAR);
@@ -262,7 +262,7 @@ namespace CyveZo.Fuse.DeviceAccessLayer
             EarSide deviceside = EarSide.NO_EARS;
             if (RightFullDetectedDevice != null)
             {
-                if ((RightFullDetectedDevice.Value.DoNotBootFlag & FuseDoNotBootFlag.DFSVersionIncompatible) == FuseDoNotBootFlag.DFSVersionIncompatible)
+                if ((RightFullDetectedDevice.Value.DoNotBootFlag & FuseDoNotBootFlag.DeviceUpdate) == FuseDoNotBootFlag.DeviceUpdate)
                 {
                     deviceside = deviceside.GetCombinedSide(EarSide.RIGHT_EAR);
 
@@ -270,7 +270,7 @@ namespace CyveZo.Fuse.DeviceAccessLayer
             }
             if (LeftFullDetectedDevice != null)
             {
-                if ((LeftFullDetectedDevice.Value.DoNotBootFlag & FuseDoNotBootFlag.DFSVersionIncompatible) == FuseDoNotBootFlag.DFSVersionIncompatible)
+                if ((LeftFullDetectedDevice.Value.DoNotBootFlag & FuseDoNotBootFlag.DeviceUpdate) == FuseDoNotBootFlag.DeviceUpdate)
                 {
                     deviceside = deviceside.GetCombinedSide(EarSide.LEFT_EAR);
                 }
@@ -782,12 +782,12 @@ namespace CyveZo.Fuse.DeviceAccessLayer
                 }
 
                 // Build the storage xml
-                XElement storagexElement = StorageLayoutHelper.BuildDeviceImage(
+                XElement storagexElement = CyveZo.Ratatosk.Production.StorageLayoutDeviceImageBuilder.BuildDeviceImage(
                                 Configuration.CreateInstance<HearingInstrument>(Driver), Scenario.Restore,
                                 cdixElm);
 
 
-                StorageLayoutHelper.BuildDeviceImage(_HearingInstrument, Scenario.UpdateDevice, storagexElement).Save(FileName);
+                CyveZo.Ratatosk.Production.StorageLayoutDeviceImageBuilder.BuildDeviceImage(_HearingInstrument, Scenario.UpdateDevice, storagexElement).Save(FileName);
                 return true;
             }
             catch (Exception)
@@ -824,12 +824,14 @@ namespace CyveZo.Fuse.DeviceAccessLayer
         public CommunicationStatusMessage Beep(DetectedDeviceInformation deviceInfo)
         {
             CommunicationStatusMessage msg = CommunicationStatusMessage.Success;
-            IProductIdentifier node = new Ratatosk.Communication.NetworkNode(deviceInfo.NetworkAddress, deviceInfo.SerialNumber);
+            IProductIdentifier node = new Ratatosk.Communication.NetworkNode(deviceInfo.NetworkAddress, deviceInfo.SerialNumber,
+                deviceInfo.ConnectedSide == EarSide.RIGHT_EAR ? Side.Right : deviceInfo.ConnectedSide == EarSide.LEFT_EAR ? Side.Left : Side.Unknown,
+                deviceInfo.DeviceName.ToString(), deviceInfo.OtherNetworkAddress);
             if (node != null)
             {
                 try
                 {
-                    (_CommunicationDevice as IWireless).Beep(node);
+                    (_CommunicationDevice as IWireless).Beep(new FittingNetworkNode(node));
                 }
                 catch (CommunicationException)
                 {

@@ -332,6 +332,25 @@ namespace CyveZo.Fuse.DeviceAccessLayer
             WriteLayoutItemWithRetry(channel, doNotBootFlagLayoutItem);
         }
 
+        /// <summary>
+        /// The instrument on the side with its do-not-boot flag read (a wired probe of a side that
+        /// detection did not find): a node of its product identification, or null with no instrument there.
+        /// </summary>
+        private FittingNetworkNode GetProdIdForDoNotBootFlagDeviceUpdate(EarSide side, ref FuseDoNotBootFlag doNotBootFlag)
+        {
+            try
+            {
+                doNotBootFlag = DetectDoNotBootFlag(side);
+                var productIdentification = ReadProductIdentificationItem(RatatoskProduct.CreateChannel(_CommunicationDevice, side));
+                return productIdentification == null ? null : new FittingNetworkNode(productIdentification);
+            }
+            catch (Exception ex)
+            {
+                Logger.LogData("No instrument read on the " + side + " side: " + ex.Message, false);
+                return null;
+            }
+        }
+
         private FuseDoNotBootFlag DetectDoNotBootFlag(EarSide side)
         {
             FuseDoNotBootFlag doNotBootFlag = FuseDoNotBootFlag.BootOk;
@@ -339,10 +358,10 @@ namespace CyveZo.Fuse.DeviceAccessLayer
             doNotBootFlag = (FuseDoNotBootFlag)ReadDoNotBootFlagLayoutItem(channel).GetInt16(0);
             // Any stored value at or above REASON_MAX is out of range and is forced to
             // BootToBootloader, so a corrupt flag never lets the device boot normally.
-            if ((int)doNotBootFlag >= (int)FuseDoNotBootFlag.REASON_MAX)
+            if ((int)doNotBootFlag >= (int)FuseDoNotBootFlag.IllegalValue)
             {
                 // Force Error
-                doNotBootFlag = FuseDoNotBootFlag.BootToBootloader;
+                doNotBootFlag = FuseDoNotBootFlag.DeviceUpdate;
                 Logger.LogDebugData($"RAT - CORRUPT DoNotBootFlag detected {channel.Side} treating it as {(short)doNotBootFlag}", false);
             }
             return doNotBootFlag;
@@ -539,7 +558,7 @@ namespace CyveZo.Fuse.DeviceAccessLayer
             {
                 if (_CommunicationDevice != null)
                 {
-                    if (_CommunicationDevice.IsLocakble)
+                    if (_CommunicationDevice.IsLockable)
                     {
                         if (!_CommunicationDevice.IsLocked)
                         {
@@ -566,7 +585,7 @@ namespace CyveZo.Fuse.DeviceAccessLayer
             {
                 if (_CommunicationDevice != null)
                 {
-                    if (_CommunicationDevice.IsLocakble)
+                    if (_CommunicationDevice.IsLockable)
                     {
                         if (_CommunicationDevice.IsLocked)
                         {

@@ -82,6 +82,8 @@ namespace CyveZo.Fuse.DeviceAccessLayer
         private bool _WasRefreshedCommunicationDevices;
         private bool _FittingDongleOpened;
         private static CommunicationDevice _CommunicationDevice;
+        private static string _RAWDfsDataRightUpdated = string.Empty;
+        private static string _RAWDfsDataLeftUpdated = string.Empty;
 
         #region accessory
         public event AccessoryDiscoveredHandler AccessoryDiscovered;
@@ -723,7 +725,7 @@ namespace CyveZo.Fuse.DeviceAccessLayer
                         else if (value.GetType() == typeof(Calibration))
                         {
                             Calibration calibration = (Calibration)value;
-                            writer.WriteStartElement(calibration.DisplayName);
+                            writer.WriteStartElement(calibration.Name);
                             foreach (CalibrationProperty property in calibration.ActiveSet)
                             {
                                 writer.WriteStartElement(property.Name);

@@ -170,7 +170,7 @@ namespace CyveZo.Fuse.DeviceAccessLayer
 
             if (_Programs != null)
             {
-                retVal = _Programs.MaximumNumberOfProgramsInPresets;
+                retVal = _Programs.GetProgramsOfPresetType(PresetType.NormalPreset).Count() + _Programs.GetNumberOfFreePresetsOfPresetType(PresetType.NormalPreset);
             }
 
             return retVal;

@@ -9,6 +9,7 @@ namespace CyveZo.Fuse.DeviceAccessLayer
     using CyveZo.Ratatosk.Helpers;
     using CyveZo.Ratatosk.Product;
     using CyveZo.Ratatosk.Numeric;
+    using CyveZo.Ratatosk.NvramLayout;
     using System;
     using System.Collections.Generic;
     using System.IO;
@@ -330,7 +331,7 @@ namespace CyveZo.Fuse.DeviceAccessLayer
                         }
                     }
 
-                    CoreDriverImageXElement = CyveZo.Ratatosk.Helpers.StorageLayoutHelper.BuildDeviceImage(hiCDI, CyveZo.Ratatosk.Helpers.Scenario.DesignCdi, null);
+                    CoreDriverImageXElement = CyveZo.Ratatosk.Production.StorageLayoutDeviceImageBuilder.BuildDeviceImage(hiCDI, CyveZo.Ratatosk.Helpers.Scenario.DesignCdi, null);
                 }
 
                 else
@@ -448,7 +449,7 @@ namespace CyveZo.Fuse.DeviceAccessLayer
                 cdiRootXElement = this.GetCDIRootElement(instrumentDriverID);
                 if (cdiRootXElement != null)
                 {
-                    deviceImageXElement = CyveZo.Ratatosk.Helpers.StorageLayoutHelper.BuildDeviceImage(this._HearingInstrument, CyveZo.Ratatosk.Helpers.Scenario.CtcFromInstrument, cdiRootXElement);
+                    deviceImageXElement = CyveZo.Ratatosk.Production.StorageLayoutDeviceImageBuilder.BuildDeviceImage(this._HearingInstrument, CyveZo.Ratatosk.Helpers.Scenario.CtcFromInstrument, cdiRootXElement);
                     if (deviceImageXElement != null)
                     {
                         deviceImageXElement.Save(fdiFileName);
@@ -810,9 +811,26 @@ namespace CyveZo.Fuse.DeviceAccessLayer
         }
 
 
+        /// <summary>
+        /// The instrument's DoNotBootFlag layout item, a 16-bit value, read from the instrument.
+        /// </summary>
+        private short ReadDoNotBootFlag()
+        {
+            LayoutItem doNotBootFlag = _HearingInstrument.StorageLayout.LayoutItems["DoNotBootFlag"];
+            doNotBootFlag.Read(_Channel);
+            return doNotBootFlag.GetInt16(0);
+        }
+
+        private void WriteDoNotBootFlag(short value)
+        {
+            LayoutItem doNotBootFlag = _HearingInstrument.StorageLayout.LayoutItems["DoNotBootFlag"];
+            doNotBootFlag.SetData(0, value);
+            doNotBootFlag.Write(_Channel);
+        }
+
         public CyveZo.Fuse.Common.FuseDoNotBootFlag GetDoNotBootFlag()
         {
-            ushort DoNotBootFlagValue = (ushort) _HearingInstrument.GetDoNotBootFlag(_Channel);
+            ushort DoNotBootFlagValue = (ushort)ReadDoNotBootFlag();
             
             // Any stored value of 8 or more is treated as corrupt and overwritten on the
             // instrument with 4, so a read can also write. The returned flag is then 4, not what
@@ -821,7 +839,7 @@ namespace CyveZo.Fuse.DeviceAccessLayer
             {
                 DoNotBootFlagValue = 4;
                 CyveZo.Fuse.Support.Logger.LogDebugData("RAT - Setting CORRUPTED DoNotBootFlag " + _Channel.Side.ToString() + " to " + DoNotBootFlagValue.ToString(), false); 
-                _HearingInstrument.SetDoNotBootFlag(_Channel, (short)DoNotBootFlagValue);
+                WriteDoNotBootFlag((short)DoNotBootFlagValue);
             }
 
             return (CyveZo.Fuse.Common.FuseDoNotBootFlag) ((short) DoNotBootFlagValue);
@@ -839,7 +857,7 @@ namespace CyveZo.Fuse.DeviceAccessLayer
                 // below clears every flag at once.
                 if (flag != CyveZo.Fuse.Common.FuseDoNotBootFlag.BootOk)
                 {
-                    ushort DoNotBootFlagValue = (ushort)_HearingInstrument.GetDoNotBootFlag(_Channel);
+                    ushort DoNotBootFlagValue = (ushort)ReadDoNotBootFlag();
 
                     newFlag = (CyveZo.Fuse.Common.FuseDoNotBootFlag)DoNotBootFlagValue;
 
@@ -852,7 +870,7 @@ namespace CyveZo.Fuse.DeviceAccessLayer
                 }
 
                 CyveZo.Fuse.Support.Logger.LogDebugData("RAT - Setting DoNotBootFlag " + _Channel.Side.ToString() + " to " + ((short)newFlag).ToString(), false);
-                _HearingInstrument.SetDoNotBootFlag(_Channel, (short)newFlag);
+                WriteDoNotBootFlag((short)newFlag);
             }
             finally
             {
@@ -872,7 +890,7 @@ namespace CyveZo.Fuse.DeviceAccessLayer
                 if (flag != CyveZo.Fuse.Common.FuseDoNotBootFlag.BootOk)
                 {
 
-                    ushort DoNotBootFlagValue = (ushort)_HearingInstrument.GetDoNotBootFlag(_Channel);
+                    ushort DoNotBootFlagValue = (ushort)ReadDoNotBootFlag();
 
                     newFlag = (CyveZo.Fuse.Common.FuseDoNotBootFlag)DoNotBootFlagValue;
 
@@ -888,7 +906,7 @@ namespace CyveZo.Fuse.DeviceAccessLayer
                 }
 
                 CyveZo.Fuse.Support.Logger.LogDebugData("RAT - Setting DoNotBootFlag " + _Channel.Side.ToString() + " to " + ((short)newFlag).ToString(), false);
-                _HearingInstrument.SetDoNotBootFlag(_Channel, (short)newFlag);
+                WriteDoNotBootFlag((short)newFlag);
             }
             finally
             {

@@ -63,6 +63,21 @@ namespace CyveZo.Ratatosk.Product
             return CreateProgram(possibleProgram);
         }
 
+        /// <summary>
+        /// Swaps the places of two programs of the collection.
+        /// </summary>
+        public void SwapPrograms(HearingInstrumentProgram program1, HearingInstrumentProgram program2)
+        {
+            int index1 = programs.IndexOf(program1);
+            int index2 = programs.IndexOf(program2);
+            if (index1 < 0 || index2 < 0)
+            {
+                throw new ProductException("Only programs of the collection can be swapped");
+            }
+            programs[index1] = program2;
+            programs[index2] = program1;
+        }
+
         public bool RemoveProgram(HearingInstrumentProgram program)
         {
             return RemoveProgramInternal(program);
