@@ -216,6 +216,9 @@ namespace CyveZo.Fuse.DeviceAccessLayer
                 return;
 
             DetectedDeviceInformation? deviceInformation = null;
+            // A discoverer of this version may report the fitting node alone.
+            if (e.NetworkNode == null && e.FittingNetworkNode != null)
+                e = new NetworkNodeDiscoveredEventArgs(new NetworkNode(e.FittingNetworkNode), e.FittingNetworkNode);
             try
             {
                 // Save the network node catched.
@@ -292,7 +295,7 @@ namespace CyveZo.Fuse.DeviceAccessLayer
             FuseWorkerCompletedEventArgs fuseWorkerCompletedEventArgs;
             try
             {
-                var networkNodeList = e.NetworkNodes.Where(n => n is IProductIdentifier).ToList<IProductIdentifier>();
+                var networkNodeList = (e.NetworkNodes ?? e.FittingNetworkNodes.Select(n => (IProductIdentifier)new NetworkNode(n))).Where(n => n is IProductIdentifier).ToList<IProductIdentifier>();
                 if (_CommunicationDevice.IsWireless) //for wireless. 
                 {
                     // On a wireless link a device found in an earlier discovery can be missing

@@ -39,12 +39,22 @@ namespace CyveZo.Ratatosk.Communication
             }
         }
 
-        private class SimulatedCommunicationDeviceEnumerator : CommunicationDeviceEnumerator
+        /// <summary>
+        /// Lists the simulated programmer among the available devices once one has been made, as a
+        /// plugged-in programmer is listed; the device of that name is then the one made first.
+        /// </summary>
+        private class SimulatedCommunicationDeviceEnumerator : CommunicationDeviceEnumerator<SimulatedCommunicationDevice>
         {
             public override void EnumerateDevices()
             {
+                if (made)
+                {
+                    DeviceIds = new List<CommunicationDeviceId> { new CommunicationDeviceId("SimulatedCommunicationDevice") };
+                }
             }
         }
+
+        private static bool made;
 
         public SimulatedCommunicationDevice()
         {
@@ -53,6 +63,7 @@ namespace CyveZo.Ratatosk.Communication
             // Each new instance is registered in the cache, so CreateChannel adds a new cached
             // device on every call.
             CommunicationDeviceCache.AddToCache(this);
+            made = true;
         }
 
         public override void Close()
