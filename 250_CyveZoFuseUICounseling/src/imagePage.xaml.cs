@@ -41,13 +41,13 @@ namespace CyveZo.Fuse.UI.Counseling
     {
       switch(_DrawCanvas.ToolType)
       {
-        case CustomControls.ToolType.Recorder:
+        case CustomControls.ToolType.Ellipse:
           _DrawCanvas.Cursor = Cursors.Cross;
           break;
         case CustomControls.ToolType.None:
           _DrawCanvas.Cursor = Cursors.Arrow;
           break;
-        case CustomControls.ToolType.Selector:
+        case CustomControls.ToolType.Pen:
           _DrawCanvas.Cursor = Cursors.Pen;
           break;
 

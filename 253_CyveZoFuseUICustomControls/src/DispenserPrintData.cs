@@ -1,3 +1,4 @@
+using System;
 using CyveZo.Fuse.Common;
 
 namespace CyveZo.Fuse.UI.CustomControls
@@ -16,6 +17,50 @@ namespace CyveZo.Fuse.UI.CustomControls
         public ObjectName Title { get; set; }
 
         public bool Show { get; set; }
+
+        /// <summary>
+        /// Whether the user may change Show; every element is until told otherwise.
+        /// </summary>
+        public bool IsEnabled { get; set; } = true;
+    }
+
+    /// <summary>
+    /// A print element holding a date.
+    /// </summary>
+    public class DatePrintData : SimplePrintData
+    {
+        public DatePrintData(ObjectName title, bool show, DateTime date) : base(title, show)
+        {
+            Date = date;
+        }
+
+        public DateTime Date { get; set; }
+    }
+
+    /// <summary>
+    /// A print element holding a text.
+    /// </summary>
+    public class TextPrintData : SimplePrintData
+    {
+        public TextPrintData(ObjectName title, bool show, string text) : base(title, show)
+        {
+            Text = text;
+        }
+
+        public string Text { get; set; }
+    }
+
+    /// <summary>
+    /// A print element holding the path of a logo image.
+    /// </summary>
+    public class LogoPrintData : SimplePrintData
+    {
+        public LogoPrintData(ObjectName title, bool show, string logoPath) : base(title, show)
+        {
+            LogoPath = logoPath;
+        }
+
+        public string LogoPath { get; set; }
     }
 
     /// <summary>
