@@ -82,7 +82,7 @@ namespace CyveZo.Fuse.UI.CustomControls
         {
             this.ShowMessageWithDeviceStatus(message, caption, details, tips, buttonOptions, state, string.Empty, null, customButtonStrings);
             // For a modal dialog this runs after the window closes; for a non-modal one it runs at
-            // once and may still be None.
+            // once and may still be Unknown.
             return _ViewModel.SelectedButtonOption;
         }
         public MessageBoxButtonOptions ShowMessage(object message, object caption, object details, object tips, MessageBoxButtonOptions buttonOptions, DeviceStates state, string checkBoxMessage, out bool isAcknowledged, bool? isCheckAboveButtons, List<ObjectName> customButtonStrings = null)
@@ -114,7 +114,7 @@ namespace CyveZo.Fuse.UI.CustomControls
             // Closing is refused while no button is chosen, so the title-bar close and Alt+F4 do
             // nothing until a button sets the choice or ForceClose is true.
             e.Cancel = (this.ViewModel != null
-                && this.ViewModel.SelectedButtonOption == MessageBoxButtonOptions.None
+                && this.ViewModel.SelectedButtonOption == MessageBoxButtonOptions.Unknown
                 && !_ForceClose);
         }
 

@@ -440,8 +440,8 @@ namespace CyveZo.Fuse.UI.CustomControls
         {
             _StringServiceManager = stringServiceManager;
             _Resources = resources;
-            // Undefined is the result when the view closes without a button being clicked.
-            SelectedButtonOption = MessageBoxButtonOptions.Undefined;
+            // Unknown is the result when the view closes without a button being clicked.
+            SelectedButtonOption = MessageBoxButtonOptions.Unknown;
 
             CreateCommands();
         }
@@ -598,22 +598,19 @@ namespace CyveZo.Fuse.UI.CustomControls
         /// <param name="state"> state of the device</param>
         private void SetImage(DeviceStates state)
         {
-            // Device states map to icons: low battery shows the question icon, the two
-            // informational states show info, the stored and zero-bar states show exclamation, and
-            // every other state shows error.
+            // Device states map to icons: an inquiry shows the question icon, information shows
+            // info, a warning shows exclamation, and every other state shows error.
             object template = _Resources["MissingImage"];
 
             switch (state)
             {
-                case DeviceStates.ADL_DEVICE_STATUS_BATTERY_LOW:
+                case DeviceStates.Inquiry:
                     template = _Resources["imgQuestion"];
                     break;
-                case DeviceStates.ADL_DEVICE_STATUS_MEASUREMENT_INCOMPLETE:
-                case DeviceStates.ADL_DEVICE_STATUS_WIRELESS_USAGE_NOT_ALLOWED:
+                case DeviceStates.Information:
                     template = _Resources["imgInfo"];
                     break;
-                case DeviceStates.ADL_DEVICE_STATUS_ALL_CHANGES_STORED_ON_DEVICE:
-                case DeviceStates.ADL_DEVICE_STATUS_OUTCOMPT_ZERO_BAR:
+                case DeviceStates.Warning:
                     template = _Resources["imgExclamation"];
                     break;
                 default:
@@ -639,13 +636,13 @@ namespace CyveZo.Fuse.UI.CustomControls
         /// <param name="image">what image to display</param>
         private void SetImage(DialogImages image)
         {
-            // DialogImages.Empty, and any value not listed below, leaves the template null, so no
+            // DialogImages.NoImage, and any value not listed below, leaves the template null, so no
             // icon is shown.
             object template = null;
 
             switch (image)
             {
-                case DialogImages.Empty:
+                case DialogImages.NoImage:
                     template = null;
                     break;
                 case DialogImages.Question:
@@ -657,7 +654,7 @@ namespace CyveZo.Fuse.UI.CustomControls
                 case DialogImages.Warning:
                     template = _Resources["imgExclamation"];
                     break;
-                case DialogImages.ErrorX:
+                case DialogImages.Error:
                     template = _Resources["imgError"];
                     break;
             }

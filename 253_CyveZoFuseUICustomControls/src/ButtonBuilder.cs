@@ -26,23 +26,15 @@ namespace CyveZo.Fuse.UI.CustomControls
         /// </summary>
         private MessageBoxButtonOptions[] _Buttons = new MessageBoxButtonOptions[]
          {
-             MessageBoxButtonOptions.OkButton,
-             MessageBoxButtonOptions.DeleteButton,
-             MessageBoxButtonOptions.DiscardButton,
-             MessageBoxButtonOptions.DoitButton,
-             MessageBoxButtonOptions.CancelButton,
-             MessageBoxButtonOptions.ExitButton,
-             MessageBoxButtonOptions.NoButton,
-             MessageBoxButtonOptions.YesButton,
-             MessageBoxButtonOptions.RetryButton,
-             MessageBoxButtonOptions.IgnoreButton,
-             MessageBoxButtonOptions.ContinueButton,
-             MessageBoxButtonOptions.HelpButton,
-             MessageBoxButtonOptions.ImportButton,
-             MessageBoxButtonOptions.ExportButton,
-             MessageBoxButtonOptions.CustomButton3,
-             MessageBoxButtonOptions.CustomButton4,
-             MessageBoxButtonOptions.CustomButton5
+             MessageBoxButtonOptions.OK,
+             MessageBoxButtonOptions.Cancel,
+             MessageBoxButtonOptions.No,
+             MessageBoxButtonOptions.Yes,
+             MessageBoxButtonOptions.Retry,
+             MessageBoxButtonOptions.Continue,
+             MessageBoxButtonOptions.CustomAction1,
+             MessageBoxButtonOptions.CustomAction2,
+             MessageBoxButtonOptions.CustomAction3
          };
         private IStringServiceManager _StringService;
         #endregion Variables
@@ -61,20 +53,12 @@ namespace CyveZo.Fuse.UI.CustomControls
             // string service again rather than caching the text at construction.
             _RetrieveButtonNames = new Dictionary<MessageBoxButtonOptions, Func<ObjectName>>()
               {
-                  { MessageBoxButtonOptions.OkButton, () => RetrieveButtonName("843") },
-                  { MessageBoxButtonOptions.DeleteButton, () => RetrieveButtonName("2182")},
-                  { MessageBoxButtonOptions.DiscardButton, () => RetrieveButtonName("2197")},
-                  { MessageBoxButtonOptions.DoitButton, () => RetrieveButtonName("5349")},
-                  { MessageBoxButtonOptions.CancelButton, () => RetrieveButtonName("2199")},
-                  { MessageBoxButtonOptions.ExitButton, () => RetrieveButtonName("5422")},
-                  { MessageBoxButtonOptions.NoButton, () => RetrieveButtonName("4135")},
-                  { MessageBoxButtonOptions.YesButton, () => RetrieveButtonName("4137")},
-                  { MessageBoxButtonOptions.RetryButton, () => RetrieveButtonName("4164")},
-                  { MessageBoxButtonOptions.IgnoreButton, () => RetrieveButtonName("4136")},
-                  { MessageBoxButtonOptions.ContinueButton, () => RetrieveButtonName("841")},
-                  { MessageBoxButtonOptions.HelpButton, () => RetrieveButtonName("5346")},
-                  { MessageBoxButtonOptions.ImportButton, () => RetrieveButtonName("2190")},
-                  { MessageBoxButtonOptions.ExportButton, () => RetrieveButtonName("5347")}
+                  { MessageBoxButtonOptions.OK, () => RetrieveButtonName("843") },
+                  { MessageBoxButtonOptions.Cancel, () => RetrieveButtonName("2199")},
+                  { MessageBoxButtonOptions.No, () => RetrieveButtonName("4135")},
+                  { MessageBoxButtonOptions.Yes, () => RetrieveButtonName("4137")},
+                  { MessageBoxButtonOptions.Retry, () => RetrieveButtonName("4164")},
+                  { MessageBoxButtonOptions.Continue, () => RetrieveButtonName("841")},
               };
         }
         #endregion Constructor
@@ -94,7 +78,7 @@ namespace CyveZo.Fuse.UI.CustomControls
                 if (IsButtonRequested(buttonOptions, button))
                 {
                     // Custom buttons have no entry in _RetrieveButtonNames, so requesting
-                    // CustomButton3, 4 or 5 through this overload throws KeyNotFoundException; use
+                    // CustomAction1, 2 or 3 through this overload throws KeyNotFoundException; use
                     // the overload that takes custom captions.
                     ButtonWrapper buttonWrapper = new ButtonWrapper() { Action = button, Name = _RetrieveButtonNames[button]() };
                     buttons.Add(buttonWrapper);
@@ -111,7 +95,7 @@ namespace CyveZo.Fuse.UI.CustomControls
             else
             {
                 // With no default requested, the first built button in _Buttons order becomes the
-                // default, e.g. OkButton when Ok and Cancel are both asked for.
+                // default, e.g. OK when OK and Cancel are both asked for.
                 defaultButtonCondition = (buttonWrapper) => true;
             }
 
@@ -144,17 +128,17 @@ namespace CyveZo.Fuse.UI.CustomControls
                     switch (button)
                     {
                         // Custom captions are taken by position: index 0, 1 and 2 belong to
-                        // CustomButton3, 4 and 5. A missing or too short list leaves the caption
+                        // CustomAction1, 2 and 3. A missing or too short list leaves the caption
                         // null while the button is still built.
-                        case MessageBoxButtonOptions.CustomButton3:
+                        case MessageBoxButtonOptions.CustomAction1:
                             if (customButtonsStrings != null && customButtonsStrings.Count > 0)
                                 buttonName = customButtonsStrings[0];
                             break;
-                        case MessageBoxButtonOptions.CustomButton4:
+                        case MessageBoxButtonOptions.CustomAction2:
                             if (customButtonsStrings != null && customButtonsStrings.Count > 1)
                                 buttonName = customButtonsStrings[1];
                             break;
-                        case MessageBoxButtonOptions.CustomButton5:
+                        case MessageBoxButtonOptions.CustomAction3:
                             if (customButtonsStrings != null && customButtonsStrings.Count > 2)
                                 buttonName = customButtonsStrings[2];
                             break;

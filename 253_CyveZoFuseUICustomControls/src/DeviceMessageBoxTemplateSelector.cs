@@ -11,7 +11,7 @@ namespace CyveZo.Fuse.UI.CustomControls
         public DataTemplate ConnectTemplate { get; set; }
 
 		/// <summary>
-		/// CommError and UnsupportedDevice both use the connect template; items that are not
+		/// A failed connect uses the connect template and a failed detect the detect template; items that are not
 		/// BaseMessageBoxViewModel, including null, get the default template.
 		/// </summary>
 		public override DataTemplate SelectTemplate(object item, DependencyObject container)
@@ -21,11 +21,10 @@ namespace CyveZo.Fuse.UI.CustomControls
                 BaseMessageBoxViewModel obj = (BaseMessageBoxViewModel)item;
                 switch (obj.State)
                 {
-                    case DeviceStates.CommError:
-                    case DeviceStates.UnsupportedDevice:
+                    case DeviceStates.FailedConnect:
                         return ConnectTemplate;
 
-                    case DeviceStates.NoDeviceConnected:
+                    case DeviceStates.FailedDetect:
                         return DetectTemplate;
 
                     default:

@@ -45,7 +45,7 @@ namespace CyveZo.Fuse.UI.CustomControls
 			List<ObjectName> customButtonStrings = null)
         {
             // Placeholder result; it is always overwritten by the ShowMessage return value.
-            MessageBoxButtonOptions Result = MessageBoxButtonOptions.Ok;
+            MessageBoxButtonOptions Result = MessageBoxButtonOptions.OK;
 
             // Must run before the new view is assigned, otherwise the previous view reference
             // would be lost without being closed.
@@ -74,7 +74,7 @@ namespace CyveZo.Fuse.UI.CustomControls
             bool isModal = true,
             Uri hyperlink = null)
         {
-            MessageBoxButtonOptions Result = MessageBoxButtonOptions.Ok;
+            MessageBoxButtonOptions Result = MessageBoxButtonOptions.OK;
 
             ClosePreviousDialogs();
             // A null owner leaves the box unowned.
@@ -101,7 +101,7 @@ namespace CyveZo.Fuse.UI.CustomControls
             MessageBoxButtonOptions? defaultButton = null,
 			List<ObjectName> customButtonStrings = null)
         {
-            MessageBoxButtonOptions Result = MessageBoxButtonOptions.Ok;
+            MessageBoxButtonOptions Result = MessageBoxButtonOptions.OK;
 
             ClosePreviousDialogs();
             DeviceMessageBoxView = new DeviceMessageBox();
@@ -131,7 +131,7 @@ namespace CyveZo.Fuse.UI.CustomControls
             bool isModal = true,
             Uri hyperlink = null)
         {
-            MessageBoxButtonOptions Result = MessageBoxButtonOptions.Ok;
+            MessageBoxButtonOptions Result = MessageBoxButtonOptions.OK;
 
             ClosePreviousDialogs();
             // This overload sets no Owner, unlike the one without a checkbox.
