@@ -12,7 +12,9 @@ namespace CyveZo.Fuse.Common
         UpdateAvailable = 2,
         Downgrade = 3,
         Corrupted = 4,
-        TooNew = 5
+        TooNew = 5,
+        PreUpdateTestDisabled = 6,
+        PreUpdateTestPassed = 7
     }
     
     public enum CanFitBinaural

@@ -4,7 +4,7 @@ using AccessoryUpdater.Presentation.Interfaces;
 using CyveZo.Fuse.Common.Validation;
 using CyveZo.Fuse.Config;
 using CyveZo.Fuse.Support;
-using CyveZo.Fuse.Library.WebUpdateService.WebUpdateService;
+using static CyveZo.Fuse.Library.WebUpdateService.WebUpdateService;
 
 namespace AccessoryUpdater.Presentation
 {

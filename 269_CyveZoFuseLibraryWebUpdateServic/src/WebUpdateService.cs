@@ -728,7 +728,8 @@ namespace CyveZo.Fuse.Library.WebUpdateService
             Spanish,
             Swedish,
             Thai,
-            Turkish
+            Turkish,
+            NoneLanguage
         }
     }
 }

@@ -4,7 +4,6 @@ using System.Windows;
 using System.Windows.Input;
 using AccessoryUpdater.Presentation.Interfaces;
 using CyveZo.Fuse.Common;
-using CyveZo.Fuse.Common.Extensions;
 using CyveZo.Fuse.Common.Validation;
 using CyveZo.Fuse.DeviceAccessLayer.Interfaces;
 using CyveZo.Fuse.Library.StringService;
@@ -432,7 +431,7 @@ namespace AccessoryUpdater.Presentation.ViewModels
                     repairPackageExists = _Controller.DoesRepairpackageExist();
                 }
 
-                if (state == AccessoryUpdateState.NotUpdateable || state == AccessoryUpdateState.PreUpdateTestDisabled)
+                if (state == AccessoryUpdateState.NothingConnected || state == AccessoryUpdateState.PreUpdateTestDisabled)
                 {
                     ShowNothingConnected();
                 }

@@ -41,6 +41,11 @@ namespace AccessoryUpdater.Presentation.ViewModels
         /// </summary>
         public IEnumerable<ObjectName> SupportedAccessories { get; set; }
 
+        void IConnectMessageViewModel.AddCommand(string key, System.Windows.Input.ICommand command)
+        {
+            AddCommand(key, command);
+        }
+
         #endregion
 
         #region Private Methods

@@ -6,6 +6,7 @@ using AccessoryUpdater.Presentation.Interfaces;
 using CyveZo.Fuse.Common.Validation;
 using CyveZo.Fuse.Library.ValueConverters;
 using CyveZo.Fuse.UI.Support.ViewModelSupport;
+using CyveZo.Fuse3.Collections;
 
 namespace AccessoryUpdater.Presentation.Views
 {
