@@ -61,7 +61,7 @@ namespace CyveZo.Fuse2.Pediatrics
                 Location = HamburgerMenuLocation.Patient,
                 SortIndex = 105,
                 Title = _StringService.GetString(RECD_REUG),
-                Command = new AnalyticsDelegateCommand(OnPediatricMeasurementsRequested, CanExecute, PatientAutomationIds.PediatricsMeasurementsAction, Category.Navigation),
+                Command = new AnalyticsDelegateCommand(OnPediatricMeasurementsRequested, CanExecute, PatientAutomationIds.PediatricsMeasurementsAction, Category.UI),
                 AutomationId = PatientAutomationIds.PediatricsMeasurementsAction
             });
         }

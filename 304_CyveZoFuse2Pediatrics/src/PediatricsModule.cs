@@ -1,10 +1,13 @@
 using Prism.Ioc;
 using Prism.Modularity;
 using System.ComponentModel;
+using System.Threading.Tasks;
 using DRANOZA.Fitting.Preferences;
 using Prism.Regions;
 using CyveZo.Fuse2.Pediatrics.Support;
 using CyveZo.Fuse2.Pediatrics.Support.ExtensionMethods;
+using CyveZo.Fuse2.Pediatrics.ViewModels;
+using CyveZo.Fuse2.Pediatrics.ViewModels.Interfaces;
 using CyveZo.Fuse2.Pediatrics.Views;
 using CyveZo.Fuse2.StringService.Interfaces;
 using CyveZo.Fuse3.Domain.Interfaces;
@@ -40,12 +43,27 @@ namespace CyveZo.Fuse2.Pediatrics
 
         public void RegisterTypes(IContainerRegistry containerRegistry)
         {
+            // What the pediatric views and their view models take; a fresh context for each measurements page.
+            containerRegistry.Register<IPediatricsContext, PediatricsContext>();
+            containerRegistry.Register<IPediatricsMeasurementsViewModel, PediatricsMeasurementsViewModel>();
+            containerRegistry.Register<IRECDViewModel, RECDViewModel>();
+            containerRegistry.Register<IREUGViewModel, REUGViewModel>();
+            containerRegistry.Register<IChartViewModel, ChartViewModel>();
+            containerRegistry.Register<IMeasurementFieldsViewModel, MeasurementFieldsViewModel>();
+            containerRegistry.Register<IOptionsViewModel, OptionsViewModel>();
+            containerRegistry.Register<IConditionsViewModel, ConditionsViewModel>();
+            containerRegistry.Register<IAudiogramFittingRuleDataViewModel, AudiogramFittingRuleDataViewModel>();
+            containerRegistry.Register<IDSLv5ABRCorrectionsViewModel, DSLv5ABRCorrectionsViewModel>();
+            // The dialogs opened by name: the DSL v5 corrections (the fitting menu) and its about box.
+            containerRegistry.RegisterDialog<DSLv5ABRCorrectionsView>(CyveZo.Fuse2.UICommon.DialogNames.DSLv5ABRCorrectionsDialog);
+            containerRegistry.RegisterDialog<DSLv5CopyrightView>("DSLv5AboutDialog");
+
             // Provider and menu registration wait for the LoadPreferences task and run on a pool
             // thread after RegisterTypes returns. They run even if that task faulted.
             JALLERIXBackgroundService.GetTask("LoadPreferences").ContinueWith(_ =>
             {
                 containerRegistry?.RegisterSingleton<IPediatricsMenusProvider, PediatricsMenusProvider>();
-                _MenuProviderRegistry?.Register<IPediatricsMenusProvider>();
+                _MenuProviderRegistry?.RegisterProvider<IPediatricsMenusProvider>();
             });
         }
 
@@ -70,7 +88,7 @@ namespace CyveZo.Fuse2.Pediatrics
                         // Names are refreshed from the string service only after the pediatric
                         // preferences finish loading.
                         _PreferenceService?.PediatricsPreferences?.UpdateNames(_StringServiceManager);
-                        _Logger?.Log("PediatricsModule loaded successfully", Category.Navigation);
+                        _Logger?.Log("PediatricsModule loaded successfully", Category.UI);
                     });
                 }
             });

@@ -198,6 +198,11 @@ namespace CyveZo.Fuse2.UICommon
     public class ConnectionTerminatedEvent : PubSubEvent { }
 
     /// <summary>
+    /// Event published when the audiogram page closes (the pediatric audiogram inputs then ask to recalculate)
+    /// </summary>
+    public class AudiogramPageClosingEvent : PubSubEvent { }
+
+    /// <summary>
     /// Event published when a cloud call finds no internet connection (true when found before the call)
     /// </summary>
     public class InternetConnectionLostEvent : PubSubEvent<object> { }

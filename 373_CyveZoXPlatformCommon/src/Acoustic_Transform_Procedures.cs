@@ -12,6 +12,8 @@ namespace CyveZo.XPlatform.Common
         IEC_711, IEC_60318_1, ANSI_3_7, NBS_9A, ANSI_S3_22,
         None,
         RECD_Insert,
-        REUG
+        REUG,
+        AverageEar_ShortCanal,
+        AverageEar_LongCanal
     }
 }

@@ -47,8 +47,8 @@ namespace JALLERIX.Tests
             var patient = modules["PatientModule"];
             Assert.Equal(new[] { "Patient" }, patient.Group);
             Assert.Equal(InitializationMode.OnDemand, patient.InitializationMode);
-            // A module whose assembly is not beside the program is left out.
-            Assert.DoesNotContain("PediatricsModule", modules.Keys);
+            // A module whose assembly is not beside the program is left out (the stand-alone program's).
+            Assert.DoesNotContain("StandAloneModule", modules.Keys);
             Assert.Equal(new[] { "Main" }, modules["WebHostModule"].Group);
             // The web update start loads the module whose background view it opens.
             Assert.Equal(new[] { "Main", "WebUpdate" }, modules["NotificationsModule"].Group);

@@ -1,5 +1,6 @@
 using System;
 
+using CyveZo.XPlatform.Common;
 using CyveZo.XPlatform.Curves;
 
 namespace CyveZo.Fuse2.Pediatrics.Support

@@ -53,7 +53,7 @@ namespace CyveZo.Fuse2.Pediatrics.Support
         #region Constructors
 
         /// <summary>
-        /// Throws ArgumentException for RemDataType.None or a side that is not monaural. The
+        /// Throws ArgumentException for RemDataType.Unknown or a side that is not monaural. The
         /// property setters do not repeat this check.
         /// </summary>
         public SideREMType(EarSide side, RemDataType remDataType)
@@ -105,7 +105,7 @@ namespace CyveZo.Fuse2.Pediatrics.Support
 
         private void ValidateArguments(EarSide side, RemDataType remDataType)
         {
-            if (remDataType == RemDataType.None)
+            if (remDataType == RemDataType.Unknown)
             {
                 throw new ArgumentException("Specify RECD or REUG REM data type");
             }

@@ -504,7 +504,7 @@ namespace CyveZo.Fuse2.Pediatrics.ViewModels
         {
             _RecalculateDialogContext = new FittingRuleResetRecalculateDialogContext()
             {
-                RecalculateOption = FittingRuleResetRecalculateOption.None,
+                RecalculateOption = FittingRuleResetRecalculateOption.GainsAndMPOOnly,
                 PendingChange = GetString(RunTimeStringIDs.AudiogramChanges),
             };
 
@@ -538,7 +538,7 @@ namespace CyveZo.Fuse2.Pediatrics.ViewModels
                     // The option is read from the context object the dialog received. It is None
                     // unless the dialog changed it, and anything other than Recalculate falls
                     // through to a reset of gain and MPO for both ears.
-                    if (_RecalculateDialogContext?.RecalculateOption == FittingRuleResetRecalculateOption.Recalculate)
+                    if (_RecalculateDialogContext?.RecalculateOption == FittingRuleResetRecalculateOption.FineTuning)
                     {
                         await _ProgramsHandler.ReCalculateAllPrograms(EarSide.Left, false, false);
                         await _ProgramsHandler.ReCalculateAllPrograms(EarSide.Right, false, false);

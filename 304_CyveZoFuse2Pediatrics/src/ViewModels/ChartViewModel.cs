@@ -8,6 +8,7 @@ using CyveZo.Fuse2.UICommon;
 using CyveZo.Fuse3.Dialogs.Interfaces;
 using CyveZo.XPlatform.Common;
 using CyveZo.XPlatform.Curves;
+using CyveZo.XPlatform.FittingRules.Interfaces;
 
 namespace CyveZo.Fuse2.Pediatrics.ViewModels
 {

@@ -7,6 +7,7 @@ using CyveZo.Fuse2.Pediatrics.Support;
 using CyveZo.Fuse2.StringService.Interfaces;
 using CyveZo.Fuse2.UICommon;
 using CyveZo.Fuse3.Dialogs.Interfaces;
+using CyveZo.XPlatform.Common;
 using CyveZo.XPlatform.Curves;
 
 namespace CyveZo.Fuse2.Pediatrics.ViewModels

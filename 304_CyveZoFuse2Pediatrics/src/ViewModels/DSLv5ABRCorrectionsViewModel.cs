@@ -147,7 +147,7 @@ namespace CyveZo.Fuse2.Pediatrics.ViewModels
 
                 // Decides what Save does. From preferences it only stores the curve and closes;
                 // otherwise it also offers to recalculate targets.
-                IsPreferenceDialog = Context?.FromSource == TargetRuleLaunchFromOption.FromPreference;
+                IsPreferenceDialog = Context?.FromSource == TargetRuleLaunchFromOption.Preferences;
 
                 // Row 0 holds the frequency headers and row 1 the editable correction values.
                 Rows = 2;
@@ -237,7 +237,7 @@ namespace CyveZo.Fuse2.Pediatrics.ViewModels
                 // Recalculate reads whatever option it holds afterward.
                 _RecalculateDialogContext = new FittingRuleParameterRecalculateDialogContext
                 {
-                    RecalculateOption = FittingRuleParameterRecalculateOption.RecalculateAll
+                    RecalculateOption = FittingRuleParameterRecalculateOption.TargetsAndGains
                 };
                 var p = new DialogParameters
                     {
@@ -265,7 +265,7 @@ namespace CyveZo.Fuse2.Pediatrics.ViewModels
         private Task Recalculate(IDialogResult dialogResult)
         {
             bool resetUndoRedo = false;
-            if (_RecalculateDialogContext?.RecalculateOption == FittingRuleParameterRecalculateOption.RecalculateAll)
+            if (_RecalculateDialogContext?.RecalculateOption == FittingRuleParameterRecalculateOption.TargetsAndGains)
             {
                 // When everything is recalculated, the undo history is cleared and the
                 // regeneration is told to reset undo/redo as well.

@@ -3,6 +3,7 @@ using System.Windows.Input;
 
 using CyveZo.Fuse2.Pediatrics.Support;
 using CyveZo.Fuse2.UICommon;
+using CyveZo.XPlatform.Common;
 using CyveZo.XPlatform.FittingRules.Interfaces;
 
 namespace CyveZo.Fuse2.Pediatrics.ViewModels

@@ -3,6 +3,7 @@ using System.ComponentModel;
 
 using CyveZo.Fuse2.Pediatrics.Support;
 using CyveZo.Fuse2.UICommon;
+using CyveZo.XPlatform.Common;
 using CyveZo.XPlatform.Curves;
 
 namespace CyveZo.Fuse2.Pediatrics.ViewModels

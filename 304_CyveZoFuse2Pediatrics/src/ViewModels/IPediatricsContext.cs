@@ -1,7 +1,9 @@
 using System;
 
 using CyveZo.Fuse2.Pediatrics.Support;
+using CyveZo.XPlatform.Common;
 using CyveZo.XPlatform.Curves;
+using CyveZo.XPlatform.FittingRules.Interfaces;
 
 namespace CyveZo.Fuse2.Pediatrics.ViewModels
 {

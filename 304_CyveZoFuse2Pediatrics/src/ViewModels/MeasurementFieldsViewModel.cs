@@ -5,6 +5,7 @@ using System.Linq;
 using Prism.Mvvm;
 using CyveZo.Fuse2.Pediatrics.Support;
 using CyveZo.XPlatform.Curves;
+using CyveZo.XPlatform.FittingRules.Interfaces;
 
 namespace CyveZo.Fuse2.Pediatrics.ViewModels
 {

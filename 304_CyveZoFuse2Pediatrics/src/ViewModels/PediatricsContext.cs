@@ -2,7 +2,9 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using CyveZo.Fuse2.Pediatrics.Support;
+using CyveZo.XPlatform.Common;
 using CyveZo.XPlatform.Curves;
+using CyveZo.XPlatform.FittingRules.Interfaces;
 
 namespace CyveZo.Fuse2.Pediatrics.ViewModels
 {

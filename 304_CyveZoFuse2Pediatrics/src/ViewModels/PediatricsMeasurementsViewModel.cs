@@ -15,6 +15,7 @@ using CyveZo.Fuse3.Dialogs;
 using CyveZo.Fuse3.Dialogs.Interfaces;
 using CyveZo.XPlatform.Common;
 using CyveZo.XPlatform.Curves;
+using CyveZo.XPlatform.FittingRules.Interfaces;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -257,7 +258,7 @@ namespace CyveZo.Fuse2.Pediatrics.ViewModels
                     var messageViewParameter = new MessageViewParameter
                     {
                         Message = GetString(RunTimeStringIDs.RecdReugWarningMsg),
-                        Thumbnail = ProgressStates.WarningRegular,
+                        Thumbnail = ProgressStates.Warning,
                         PositiveLabel = GetString(RunTimeStringIDs.Yes),
                         NegativeLabel = GetString(RunTimeStringIDs.No),
                         PositiveAction = cancelAction,
@@ -285,7 +286,7 @@ namespace CyveZo.Fuse2.Pediatrics.ViewModels
                         // them.
                         _RecalculateDialogContext = new FittingRuleResetRecalculateDialogContext()
                         {
-                            RecalculateOption = FittingRuleResetRecalculateOption.DontRecalculate,
+                            RecalculateOption = FittingRuleResetRecalculateOption.GainsAndMPOOnly,
                             PendingChange = GetPendingChange()
                         };
 
@@ -457,7 +458,7 @@ namespace CyveZo.Fuse2.Pediatrics.ViewModels
                     // Apply Measured to DSL
                     _FittingRuleHandler.ApplyRealEarMeasurement( EarSide.None);
 
-                    if (_RecalculateDialogContext?.RecalculateOption == FittingRuleResetRecalculateOption.Recalculate)
+                    if (_RecalculateDialogContext?.RecalculateOption == FittingRuleResetRecalculateOption.FineTuning)
                     {
                         // Recalculate Programs
                         await _ProgramsHandler.ReCalculateAllPrograms(EarSide.Left, false, false);

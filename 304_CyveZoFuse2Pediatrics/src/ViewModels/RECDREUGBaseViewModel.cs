@@ -82,7 +82,7 @@ public abstract partial class RECDREUGBaseViewModel : BaseViewModel, IRegionCont
             {
                 // Side type and callbacks are assigned before the side's Initialize, which reads
                 // SideREMType to load that ear's REM data.
-                RightRECDREUGSideViewModel.SideREMType = new SideREMType(EarSide.EarSideRight, RemDataType);
+                RightRECDREUGSideViewModel.SideREMType = new SideREMType(EarSide.Right, RemDataType);
                 RightRECDREUGSideViewModel.RegionContext = RegionContext;
                 RightRECDREUGSideViewModel.OnUserInputChanged = OnUserInputChanged;
                 RightRECDREUGSideViewModel.Initialize();
@@ -90,7 +90,7 @@ public abstract partial class RECDREUGBaseViewModel : BaseViewModel, IRegionCont
 
             if (LeftRECDREUGSideViewModel != null)
             {
-                LeftRECDREUGSideViewModel.SideREMType = new SideREMType(EarSide.EarSideLeft, RemDataType);
+                LeftRECDREUGSideViewModel.SideREMType = new SideREMType(EarSide.Left, RemDataType);
                 LeftRECDREUGSideViewModel.RegionContext = RegionContext;
                 LeftRECDREUGSideViewModel.OnUserInputChanged = OnUserInputChanged;
                 LeftRECDREUGSideViewModel.Initialize();
@@ -147,8 +147,8 @@ public abstract partial class RECDREUGBaseViewModel : BaseViewModel, IRegionCont
             _IsSupressingCopyAction = true;
 
             IRECDREUGSideViewModel from = null; IRECDREUGSideViewModel to = null;
-            if (side == EarSide.EarSideRight) { from = RightRECDREUGSideViewModel; to = LeftRECDREUGSideViewModel; }
-            else if (side == EarSide.EarSideLeft) { from = LeftRECDREUGSideViewModel; to = RightRECDREUGSideViewModel; }
+            if (side == EarSide.Right) { from = RightRECDREUGSideViewModel; to = LeftRECDREUGSideViewModel; }
+            else if (side == EarSide.Left) { from = LeftRECDREUGSideViewModel; to = RightRECDREUGSideViewModel; }
 
             // Order: values, then condition, then the target's date and Measured selection, then
             // the dirty flags from the copied values.
@@ -267,8 +267,8 @@ public abstract partial class RECDREUGBaseViewModel : BaseViewModel, IRegionCont
         if (RegionContext != null && sideREMType != null)
         {
             IRECDREUGSideViewModel viewModel = null;
-            if (sideREMType.Side == EarSide.EarSideRight) { viewModel = RightRECDREUGSideViewModel; }
-            else if (sideREMType.Side == EarSide.EarSideLeft) { viewModel = LeftRECDREUGSideViewModel; }
+            if (sideREMType.Side == EarSide.Right) { viewModel = RightRECDREUGSideViewModel; }
+            else if (sideREMType.Side == EarSide.Left) { viewModel = LeftRECDREUGSideViewModel; }
 
             if(viewModel != null)
             {

@@ -125,15 +125,15 @@ namespace CyveZo.Fuse2.Pediatrics.ViewModels
         /// </summary>
         private bool CanCopy(EarSide? arg)
         {
-            return arg.HasValue && ((arg.Value == EarSide.EarSideRight && IsRightDirty) ||
-                                    (arg.Value == EarSide.EarSideLeft && IsLeftDirty));
+            return arg.HasValue && ((arg.Value == EarSide.Right && IsRightDirty) ||
+                                    (arg.Value == EarSide.Left && IsLeftDirty));
         }
 
         private void Copy(EarSide? arg)
         {
             if (arg != null)
             {
-                if (arg == EarSide.EarSideRight || arg == EarSide.EarSideLeft)
+                if (arg == EarSide.Right || arg == EarSide.Left)
                 {
                     OnCopy?.Invoke(arg.Value);
                 }

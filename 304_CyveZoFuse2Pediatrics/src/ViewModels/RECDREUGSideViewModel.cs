@@ -283,8 +283,8 @@ namespace CyveZo.Fuse2.Pediatrics.ViewModels
             {
                 var acoustic_Transform_Procedures = ConditionsViewModel.SelectedCondition;
                 // Without a side type, the default data type and left ear are used.
-                var remDataType = SideREMType?.RemDataType ?? RemDataType.REM_Default;
-                var ear = SideREMType?.Side ?? EarSide.EarSideLeft;
+                var remDataType = SideREMType?.RemDataType ?? RemDataType.Unknown;
+                var ear = SideREMType?.Side ?? EarSide.Left;
                 var estimatedRealEarMeasurementCurve = _FittingRuleHandler?.GetEstimatedRealEarMeasurementCurve(ear, remDataType, acoustic_Transform_Procedures);
                 RegionContext.UpdateEstimatedRealEarMeasurementCurve(estimatedRealEarMeasurementCurve, SideREMType);
             }
