@@ -17,6 +17,15 @@ namespace CyveZo.XPlatform.Common
         }
 
         /// <summary>
+        /// Throws unless side is a single ear, Left or Right.
+        /// </summary>
+        public static void VerifySingleEarSide(this EarSide side)
+        {
+            if (!side.IsMonaural())
+                throw new ArgumentException($"A single ear side is expected, not {side}.", nameof(side));
+        }
+
+        /// <summary>
         /// True when side names no ear.
         /// </summary>
         public static bool IsNoEars(this EarSide side)

@@ -109,19 +109,19 @@ namespace CyveZo.Fuse2.Connection.ViewModels
         protected async override Task InitializeParametersAsync()
         {
             await base.InitializeParametersAsync();
-            // Falls back to CanFitBinaural.Bool when no context or parameters are present, which
+            // Falls back to CanFitBinaural.OK when no context or parameters are present, which
             // selects the SupportingTextOK string.
             _BinauralMimatchType = Context?.Parameters != null ?
-                Context.Parameters["BinauralMismatchType"].GetValueAs<CanFitBinaural>() : CanFitBinaural.Bool;
+                Context.Parameters["BinauralMismatchType"].GetValueAs<CanFitBinaural>() : CanFitBinaural.OK;
         }
  
         private void AddInteractionContents(IObjectItemsViewModel itemsViewModel)
         {
             if (itemsViewModel != null)
             {
-                var layoutTitle = PresentationFactory.CreateLayoutContentViewModel<ITextViewModel>(LayoutTypes.WorkflowScreenLayoutTypeHighlight);
+                var layoutTitle = PresentationFactory.CreateLayoutContentViewModel<ITextViewModel>(LayoutTypes.ImportantInformation);
                 layoutTitle.Title.Text = GetString(RuntimeStrings.Title);
-                layoutTitle.Thumbnail.Content = ProgressStates.MismatchError;
+                layoutTitle.Thumbnail.Content = ProgressStates.Error;
  
                 var supportingText = PresentationFactory.CreateTextViewModel(LayoutTypes.Information);
  
@@ -147,7 +147,7 @@ namespace CyveZo.Fuse2.Connection.ViewModels
             // The command runs the async retry through Await, so the button handler itself returns
             // at once.
             var actionItem = PresentationFactory.CreateFooterItem(new DelegateCommand(() => OnTryAgainRequested().Await()), GetString(RuntimeStrings.TryAgain),
-                                                                    buttonStyle:FooterButtonType.TextButtonL);
+                                                                    footerButtonType: FooterButtonType.TextSecondary);
   
             ScreenLayout.FooterViewModel.AddFooterItem(actionItem);
         }
@@ -194,17 +194,17 @@ namespace CyveZo.Fuse2.Connection.ViewModels
         private Dictionary<CanFitBinaural, string> GetBinauralMismatchTypes()
         {
             Dictionary<CanFitBinaural, string> bindableStyle = new Dictionary<CanFitBinaural, string>();
-            bindableStyle.Add(CanFitBinaural.Bool, RuntimeStrings.SupportingTextOK);
-            bindableStyle.Add(CanFitBinaural.InconsistentAccessories, RuntimeStrings.SupportingTextMisMatchAccessories);
-            bindableStyle.Add(CanFitBinaural.InconsistentAlgo, RuntimeStrings.SupportingTextMisMatchAlgo);
-            bindableStyle.Add(CanFitBinaural.InconsistentFamilyGroup, RuntimeStrings.SupportingTextMisMatchAlgo);
-            bindableStyle.Add(CanFitBinaural.InconsistentHardwarePlatform, RuntimeStrings.IncompatibleReceiverWarning);
-            bindableStyle.Add(CanFitBinaural.InconsistentMultiFeatured, RuntimeStrings.SupportingTextMisMatchMFI);
-            bindableStyle.Add(CanFitBinaural.InconsistentWireless, RuntimeStrings.SupportingTextMisMatchWireless);
-            bindableStyle.Add(CanFitBinaural.InconsistentWirelessCIC, RuntimeStrings.SupportingTextMisMatchCICWireless);
-            bindableStyle.Add(CanFitBinaural.CROSTransmitterOnBothSides, RuntimeStrings.CROSTransmitterOnBothSidesWarning);
-            bindableStyle.Add(CanFitBinaural.InconsistentCROSMode, RuntimeStrings.CROSMismatchWarning);
-            bindableStyle.Add(CanFitBinaural.DedicatedBimodalOnBothSides, RuntimeStrings.DedicatedBimodalOnBothSidesWarning);
+            bindableStyle.Add(CanFitBinaural.OK, RuntimeStrings.SupportingTextOK);
+            bindableStyle.Add(CanFitBinaural.MisMatchAccessories, RuntimeStrings.SupportingTextMisMatchAccessories);
+            bindableStyle.Add(CanFitBinaural.MisMatchAlgo, RuntimeStrings.SupportingTextMisMatchAlgo);
+            bindableStyle.Add(CanFitBinaural.MisMatchFamilyGroup, RuntimeStrings.SupportingTextMisMatchAlgo);
+            bindableStyle.Add(CanFitBinaural.MisMatchReceiverType, RuntimeStrings.IncompatibleReceiverWarning);
+            bindableStyle.Add(CanFitBinaural.MisMatchMFI, RuntimeStrings.SupportingTextMisMatchMFI);
+            bindableStyle.Add(CanFitBinaural.MisMatchWireless, RuntimeStrings.SupportingTextMisMatchWireless);
+            bindableStyle.Add(CanFitBinaural.MisMatchCICWireless, RuntimeStrings.SupportingTextMisMatchCICWireless);
+            bindableStyle.Add(CanFitBinaural.MisMatchCROSTransmitters, RuntimeStrings.CROSTransmitterOnBothSidesWarning);
+            bindableStyle.Add(CanFitBinaural.MisMatchCROSFittingSupport, RuntimeStrings.CROSMismatchWarning);
+            bindableStyle.Add(CanFitBinaural.MisMatchDedicatedBimodal, RuntimeStrings.DedicatedBimodalOnBothSidesWarning);
  
             return bindableStyle;
         }

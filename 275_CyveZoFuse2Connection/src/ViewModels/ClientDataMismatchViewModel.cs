@@ -166,10 +166,10 @@ namespace CyveZo.Fuse2.Connection.ViewModels
         {
             if (itemsViewModel != null)
             {
-                _LayoutViewModel = PresentationFactory.CreateLayoutViewModel(LayoutTypes.Thumbnail);
+                _LayoutViewModel = PresentationFactory.CreateLayoutViewModel(LayoutTypes.Information);
                 _LayoutViewModel.Title.Text = GetString(RuntimeStrings.IntialFitTooltip);
                 _LayoutViewModel.Title.AutomationId = ConnectionAutomationIds.InitialFitWarningMsg;
-                _LayoutViewModel.Thumbnail.Content = ProgressStates.HandOver;
+                _LayoutViewModel.Thumbnail.Content = ProgressStates.Question;
 
                 var warningMessage = PresentationFactory.CreateBindableContentControlViewModel(_LayoutViewModel, true);
                 itemsViewModel.AddContent(warningMessage);
@@ -227,8 +227,8 @@ namespace CyveZo.Fuse2.Connection.ViewModels
         {
             // Both receivers are checked. Only sides contained in _MismatchSide are marked, for
             // example a Left-only mismatch marks only the left receiver.
-            HandleResetToInitialFitForSide(EarSide.ReceiverLeft);
-            HandleResetToInitialFitForSide(EarSide.ReceiverRight);
+            HandleResetToInitialFitForSide(EarSide.Left);
+            HandleResetToInitialFitForSide(EarSide.Right);
 
             var parameters = new ParameterCollection()
             {
@@ -239,7 +239,7 @@ namespace CyveZo.Fuse2.Connection.ViewModels
 
             // The status is set before the action is raised, so whatever handles the action sees
             // the session as rejected.
-            _SessionHandler.SetInstrumentConnectionStatus(_MismatchSide, InstrumentConnectionStatus.CrosSessionRejected);
+            _SessionHandler.SetInstrumentConnectionStatus(_MismatchSide, InstrumentConnectionStatus.InitialFit);
             await Context.RaiseActionPerformed(parameters);
         }
 
@@ -247,7 +247,7 @@ namespace CyveZo.Fuse2.Connection.ViewModels
         {
             if (_MismatchSide.ContainsSide(initialFitRequestedSide))
             {
-                _SessionHandler.SetInstrumentStatus(initialFitRequestedSide, InstrumentStatus.HasClientDataErrors);
+                _SessionHandler.SetInstrumentStatus(initialFitRequestedSide, InstrumentStatus.ClientMismatch);
                 // Sides that go to initial fit are removed from the read and use-connected sides,
                 // so they are neither read nor used as connected downstream.
                 EarSideExtentions.Exclude(ref _ReadSide, initialFitRequestedSide);
@@ -259,15 +259,15 @@ namespace CyveZo.Fuse2.Connection.ViewModels
         {
             // Clears the client-data error flag only on mismatched sides, undoing the mark set by
             // the reset path.
-            ClearInstrumentStatus(EarSide.ReceiverLeft);
-            ClearInstrumentStatus(EarSide.ReceiverRight);
-            _SessionHandler.SetInstrumentConnectionStatus(_MismatchSide, InstrumentConnectionStatus.CrosSessionImported);
+            ClearInstrumentStatus(EarSide.Left);
+            ClearInstrumentStatus(EarSide.Right);
+            _SessionHandler.SetInstrumentConnectionStatus(_MismatchSide, InstrumentConnectionStatus.ReadDevice);
             var isMonuralRead = await _ConnectionValidator.IsMonauralReadFromBinaurallyPairedDevice(_MismatchSide);
             // If a monaural read comes from a binaurally paired device, the side is flagged as
             // having some data errors and session edits are blocked.
             if (isMonuralRead)
             {
-                _SessionHandler.SetInstrumentStatus(_MismatchSide, InstrumentStatus.HasSomeDataErrors);
+                _SessionHandler.SetInstrumentStatus(_MismatchSide, InstrumentStatus.ReadOnly);
                 _SessionHandler.CanModifySession = false;
             }
 
@@ -279,7 +279,7 @@ namespace CyveZo.Fuse2.Connection.ViewModels
         {
             if (_MismatchSide.ContainsSide(checkSide))
             {
-                _SessionHandler.ClearInstrumentStatus(checkSide, InstrumentStatus.HasClientDataErrors);
+                _SessionHandler.ClearInstrumentStatus(checkSide, InstrumentStatus.ClientMismatch);
             }
         }
 
@@ -289,9 +289,9 @@ namespace CyveZo.Fuse2.Connection.ViewModels
 
         private async Task AddInteractionContents(EarSide side, IObjectItemsViewModel itemsViewModel)
         {
-            IBindableContentControlViewModel<ILayoutContentObjectItemsViewModel> viewModel = PresentationFactory.CreateLayoutContentObjectItemsContentViewModel(LayoutTypes.ContentItems);
+            IBindableContentControlViewModel<ILayoutContentObjectItemsViewModel> viewModel = PresentationFactory.CreateLayoutContentObjectItemsContentViewModel(LayoutTypes.Information);
             viewModel.Content.Title.Text = GetString(RuntimeStrings.Title);
-            viewModel.Content.Thumbnail.Content = ProgressStates.HandOver;
+            viewModel.Content.Thumbnail.Content = ProgressStates.Question;
             // ObservesProperty re-evaluates CanExecute whenever either availability flag changes,
             // so each radio item's enabled state follows HandleUserOptionsAvailability.
             var actionCommand = new DelegateCommand<string>((string p) => OnOptionSelected(p).Await(), CanExecuteAction).ObservesProperty(() => CanResetToInitialFit).ObservesProperty(() => CanRead);
@@ -300,9 +300,9 @@ namespace CyveZo.Fuse2.Connection.ViewModels
             var groupname = GetGroupName(ConcernedSide);
 
             viewModel.Content.AddItem(PresentationFactory.CreateRadioActionItem(actionCommand, DefaultOption, _CurrentOption, GetString(RuntimeStrings.InitialFit),
-                                            groupname, side, GetString(RuntimeStrings.IntialFitTooltip), true, automationIds: ClientDataMismatchAutomationIds.GetItemsAutomationIds(side.ToString(), DefaultOption)));
+                                            groupname, side, GetString(RuntimeStrings.IntialFitTooltip), true, automationId: ClientDataMismatchAutomationIds.GetItemsAutomationIds(side.ToString(), DefaultOption)));
             viewModel.Content.AddItem(PresentationFactory.CreateRadioActionItem(actionCommand, "ReadSide", _CurrentOption, GetString(RuntimeStrings.ReadInstrument),
-                                                     groupname, side, GetString(await GetReadMessage()), true, automationIds: ClientDataMismatchAutomationIds.GetItemsAutomationIds(side.ToString(), "ReadSide")));
+                                                     groupname, side, GetString(await GetReadMessage()), true, automationId: ClientDataMismatchAutomationIds.GetItemsAutomationIds(side.ToString(), "ReadSide")));
             itemsViewModel.AddContent(viewModel);
         }
 
@@ -326,7 +326,7 @@ namespace CyveZo.Fuse2.Connection.ViewModels
         private void UpdateInformationForIntialFitOption()
         {
             _LayoutViewModel.Title.Text = GetString(RuntimeStrings.IntialFitTooltip);
-            _LayoutViewModel.Thumbnail.Content = ProgressStates.HandOver;
+            _LayoutViewModel.Thumbnail.Content = ProgressStates.Question;
         }
 
         private async Task UpdateInformationForReadOption()
@@ -338,11 +338,11 @@ namespace CyveZo.Fuse2.Connection.ViewModels
             // shows UserDone.
             if ((_LayoutViewModel.Title.Text as ObjectName)?.StringID.ToString() == RuntimeStrings.ReadOnlyMessage)
             {
-                _LayoutViewModel.Thumbnail.Content = ProgressStates.HandOver;
+                _LayoutViewModel.Thumbnail.Content = ProgressStates.Question;
             }
             else
             {
-                _LayoutViewModel.Thumbnail.Content = ProgressStates.UserDone;
+                _LayoutViewModel.Thumbnail.Content = ProgressStates.Good;
             }
         }
 

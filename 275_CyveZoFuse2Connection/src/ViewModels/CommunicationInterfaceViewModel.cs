@@ -123,9 +123,9 @@ namespace CyveZo.Fuse2.Connection.ViewModels
             CommunicationInterfaces.SelectionChangedCommand = new AnalyticsDelegateCommand(
                 executeMethod: OnCommunicationDeviceSelected,
                 canExecuteMethod: () => true,
-                name: CommunicationInterfaces.AutomationId,
-                category: Category.Interation,
-                onCreateParameters: AnalyticsExtensions.CreateParametersFunction(() => CommunicationInterfaces.SelectedItem?.AutomationId));
+                automationId: CommunicationInterfaces.AutomationId,
+                category: Category.UserInteraction,
+                parametersFunction: AnalyticsExtensions.CreateParametersFunction(() => CommunicationInterfaces.SelectedItem?.AutomationId));
 
             // Selection is only allowed while no device is connected; the event handlers below
             // reapply the same rule.
@@ -152,11 +152,11 @@ namespace CyveZo.Fuse2.Connection.ViewModels
             
             if (showNoahlinkWireless)
             {
-                CommunicationInterfaces.AddItem(CommunicationDevice(CommunicationDeviceTypes.NoahlinkWireless, RuntimeStrings.FittingDongle));
+                CommunicationInterfaces.AddItem(CommunicationDevice(CommunicationDeviceTypes.FittingDongle, RuntimeStrings.FittingDongle));
             }
-            CommunicationInterfaces.AddItem(CommunicationDevice(CommunicationDeviceTypes.Bluetooth, RuntimeStrings.SpeedLink));
-            CommunicationInterfaces.AddItem(CommunicationDevice(CommunicationDeviceTypes.IR, RuntimeStrings.Hipro2));
-            CommunicationInterfaces.AddItem(CommunicationDevice(CommunicationDeviceTypes.NFMI,RuntimeStrings.NoahLink));
+            CommunicationInterfaces.AddItem(CommunicationDevice(CommunicationDeviceTypes.SpeedLink, RuntimeStrings.SpeedLink));
+            CommunicationInterfaces.AddItem(CommunicationDevice(CommunicationDeviceTypes.Hipro, RuntimeStrings.Hipro2));
+            CommunicationInterfaces.AddItem(CommunicationDevice(CommunicationDeviceTypes.NoahLink,RuntimeStrings.NoahLink));
 
             SetDefaultCommunicationDeviceSelection();
         }

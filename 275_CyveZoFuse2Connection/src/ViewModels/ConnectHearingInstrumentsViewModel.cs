@@ -87,17 +87,17 @@ namespace CyveZo.Fuse2.Connection.ViewModels
             var result = await _ConnectionHandler.ConnectHearingInstrumentsAsync().ConfigureAwait(false);
             switch (result)
             {
-                case CommunicationStatusMessage.TSG_IS_OFF:
+                case CommunicationStatusMessage.TsgTurnedOff:
                     await HandleTSGTurnedOff();
                     // A TSG-off result is only a warning. Once the dialog finishes, the connection
                     // counts as OK and the normal post-connect steps still run.
-                    result = CommunicationStatusMessage.OK;
+                    result = CommunicationStatusMessage.Success;
                     break;
                 default:
                     break;
             }
 
-            if (result == CommunicationStatusMessage.OK)
+            if (result == CommunicationStatusMessage.Success)
             {
                 await HandleOneSideSimulation();
                 await ReconcileActiveProductState();
@@ -165,13 +165,13 @@ namespace CyveZo.Fuse2.Connection.ViewModels
 
             var parameters = new DialogParameters()
             {
-                {Parameters.Title, GetString("5081") },
-                {Parameters.MessageViewParameter, message},
+                {DialogParameterKeys.Title, GetString("5081") },
+                {DialogParameterKeys.MessageViewParameter, message},
             };
 
             // If the dialog service is null, this returns a completed task, so the connect flow
             // carries on without showing the warning.
-            Task resultTask = CyveZoDialogService?.ShowDialogAsync(Parameters.MessageView, parameters);
+            Task resultTask = CyveZoDialogService?.ShowDialogAsync(CyveZo.Fuse3.Dialogs.Interfaces.DialogNames.MessageView, parameters);
             return resultTask ?? Task.CompletedTask;
         }
 
@@ -220,7 +220,7 @@ namespace CyveZo.Fuse2.Connection.ViewModels
         protected async override Task InitializeParametersAsync()
         {
             await base.InitializeParametersAsync();
-            _SimulateSide = Extension.GetValueAs<EarSide>(Context.Parameters[ConnectionParameter.SimulateSide]);
+            _SimulateSide = Context.Parameters[ConnectionParameter.SimulateSide]?.GetValueAs<EarSide>() ?? EarSide.None;
         }
 
         public override async Task InitializeAsync()

@@ -143,11 +143,11 @@ namespace CyveZo.Fuse2.Connection.ViewModels
         {
             if (itemsViewModel != null)
             {
-                this._LayoutContentViewModel = this.PresentationFactory.CreateLayoutContentViewModel<Fuse3.Presentation.Interfaces.ITextViewModel>(Fuse2.StatemachinePresentation.LayoutTypes.Smaller);
+                this._LayoutContentViewModel = this.PresentationFactory.CreateLayoutContentViewModel<Fuse3.Presentation.Interfaces.ITextViewModel>(Fuse2.StatemachinePresentation.LayoutTypes.Footnote);
                 this._LayoutContentViewModel.Title.Text = this.GetString(RuntimeStrings.Disconnected);
                 this._LayoutContentViewModel.Thumbnail.Content = Fuse3.Theme.ProgressStates.Error;
 
-                var text = this.PresentationFactory.CreateTextViewModel(StatemachinePresentation.LayoutTypes.Smallest);
+                var text = this.PresentationFactory.CreateTextViewModel(StatemachinePresentation.LayoutTypes.Footnote);
                 text.Text = this.GetString(RuntimeStrings.DisconnectedMessage);
 
                 this._LayoutContentViewModel.Content = text;
@@ -174,11 +174,11 @@ namespace CyveZo.Fuse2.Connection.ViewModels
         {
             this.ScreenLayout.FooterViewModel.RemoveAll();
 
-            var replaceFooterItem = this.PresentationFactory.CreateFooterItem(this.GetReplaceCommand(), this.GetString(RuntimeStrings.Replace), null, null, "", Fuse3.Presentation.Interfaces.FooterButtonType.LeftCancelButton);
+            var replaceFooterItem = this.PresentationFactory.CreateFooterItem(this.GetReplaceCommand(), this.GetString(RuntimeStrings.Replace), null, null, "", Fuse3.Presentation.Interfaces.FooterButtonType.Secondary);
             // Bound to the cancel command but labelled Simulate, because cancelling simulates the
             // lost side instead of ending the session.
-            var cancelFooterItem = this.PresentationFactory.CreateFooterItem(this.GetCancelCommand(), this.GetString(RuntimeStrings.Simulate), null, null, "", Fuse3.Presentation.Interfaces.FooterButtonType.LeftCancelButton);
-            var reconnectFooterItem = this.PresentationFactory.CreateFooterItem(this.GetReconnectCommand(), this.GetString(RuntimeStrings.Reconnect), null, null, "", Fuse3.Presentation.Interfaces.FooterButtonType.RightButton);
+            var cancelFooterItem = this.PresentationFactory.CreateFooterItem(this.GetCancelCommand(), this.GetString(RuntimeStrings.Simulate), null, null, "", Fuse3.Presentation.Interfaces.FooterButtonType.Secondary);
+            var reconnectFooterItem = this.PresentationFactory.CreateFooterItem(this.GetReconnectCommand(), this.GetString(RuntimeStrings.Reconnect), null, null, "", Fuse3.Presentation.Interfaces.FooterButtonType.Primary);
 
             // Replace is hidden during a remote-assistance session, since instruments cannot be
             // swapped then.
@@ -267,12 +267,12 @@ namespace CyveZo.Fuse2.Connection.ViewModels
         private async Task OnReconnectRequested()
         {
             CyveZoLogger.Instance.Log("Workflow:: Reconnect requested on connection lost screen", Category.UserInteraction);
-            this.SetProgressForConcernedSide(ProgressStates.ProgressBig);
+            this.SetProgressForConcernedSide(ProgressStates.Progress);
             // IsBusy disables all three footer commands until the attempt finishes.
             this.IsBusy = true;
             // Captured so a second-ear loss during the reconnect can be detected afterwards.
             var sideBeforeReconnect = this.ConcernedSide;
-            var status = Fuse3.Shared.Common.CommunicationStatusMessage.CommunicationUnexpectedError;
+            var status = Fuse3.Shared.Common.CommunicationStatusMessage.GeneralError;
             bool isAvailable = false;
 
             var availabilityCheckTask = _ConnectionHandler.IsSelectedCommunicationDeviceAvailable();
@@ -299,7 +299,7 @@ namespace CyveZo.Fuse2.Connection.ViewModels
             {
                 status = await _ConnectionHandler.ReconnectAsync(true, false).ConfigureAwait(false);
 
-                if (status == Fuse3.Shared.Common.CommunicationStatusMessage.CommunicationSucceded)
+                if (status == Fuse3.Shared.Common.CommunicationStatusMessage.Success)
                     await this.Context.RequestTermination();
                 else
                 {
@@ -314,7 +314,7 @@ namespace CyveZo.Fuse2.Connection.ViewModels
                         this.SetProgressForConcernedSide(ProgressStates.Error);
                         // A patient-changed status means the instruments reached differ from the
                         // session's, so the receivers-changed warning replaces the message.
-                        if (status == Fuse3.Shared.Common.CommunicationStatusMessage.CommunicationPatientChanged)
+                        if (status == Fuse3.Shared.Common.CommunicationStatusMessage.DeviceSerialNumberMismatch)
                         {
                             this.UpdateInformationForReceiverChanged();
                         }
@@ -343,7 +343,7 @@ namespace CyveZo.Fuse2.Connection.ViewModels
 
         private IBindableContentControlViewModel<ILayoutViewModel> GetSideConnectionProgressState(EarSide side, ObjectName title)
         {
-            var layout = this.PresentationFactory.CreateLayoutViewModel(Fuse2.StatemachinePresentation.LayoutTypes.Normal);
+            var layout = this.PresentationFactory.CreateLayoutViewModel(Fuse2.StatemachinePresentation.LayoutTypes.Information);
             layout.Title.Text = title;
             layout.Thumbnail.Content = this.GetInitialProgressState(side);
             var vm = this.PresentationFactory.CreateBindableContentControlViewModel<ILayoutViewModel>(layout, false);
@@ -357,14 +357,14 @@ namespace CyveZo.Fuse2.Connection.ViewModels
         /// </summary>
         private Fuse3.Theme.ProgressStates GetInitialProgressState(EarSide side)
         {
-            ProgressStates state = Fuse3.Theme.ProgressStates.NotUsed;
+            ProgressStates state = Fuse3.Theme.ProgressStates.None;
 
             if (this.HasProduct(side))
             {
                 if (this.ConcernedSide.ContainsSide(side))
                     state = ProgressStates.Error;
                 else if (this._ConnectionHandler.ConnectedSide.ContainsSide(side))
-                    state = ProgressStates.Done;
+                    state = ProgressStates.Good;
             }
 
             return state;

@@ -67,7 +67,7 @@ namespace CyveZo.Fuse2.Connection.ViewModels
             CyveZoLogger.Instance.Log("Workflow:: Continue from DFS calibration screen", XPlatform.Logging.Interfaces.Category.Info);
             IsBusy = true;
             await UnMute(_SessionPropertiesHandler.GetConnectedSide());
-            await Context.RaiseActionPerformed();
+            await Context.RaiseActionPerformed(null);
         }
 
 
@@ -78,7 +78,7 @@ namespace CyveZo.Fuse2.Connection.ViewModels
         protected override async Task OnExit()
         {
             CyveZoLogger.Instance.Log("Workflow:: Back requested from DFS calibration screen", XPlatform.Logging.Interfaces.Category.Info);
-            await Context.RaiseActionPerformed();
+            await Context.RaiseActionPerformed(null);
 
             await base.OnExit();
         }
@@ -125,7 +125,7 @@ namespace CyveZo.Fuse2.Connection.ViewModels
         {
             if (itemsViewModel != null)
             {
-                var layout = PresentationFactory.CreateLayoutViewModel(LayoutTypes.IconMessageBlock);
+                var layout = PresentationFactory.CreateLayoutViewModel(LayoutTypes.ImportantInformation);
 
                 layout.Title.Text = GetString(RuntimeStrings.SatisfyWarning);
                 layout.Thumbnail.Content = ProgressStates.Warning;
@@ -163,7 +163,7 @@ namespace CyveZo.Fuse2.Connection.ViewModels
                 if (deviceCalibration != null
                     && deviceCalibration.DeviceConfig == DeviceConfiguration.MaRIE
                     && discoveredItemError != null
-                    && discoveredItemError.DeviceError == DeviceError.RelinkPerformed
+                    && discoveredItemError.DeviceError == DeviceError.ReceiverChanged
                     && Context.Parameters.Has("ReconfigureSide") == false)
                 {
                     value = true;
@@ -178,7 +178,7 @@ namespace CyveZo.Fuse2.Connection.ViewModels
                 if (deviceCalibration != null
                     && deviceCalibration.DeviceConfig == DeviceConfiguration.MaRIE
                     && discoveredItemError != null
-                    && discoveredItemError.DeviceError == DeviceError.RelinkPerformed
+                    && discoveredItemError.DeviceError == DeviceError.ReceiverChanged
                     && Context.Parameters.Has("ReconfigureSide") == false)
                 {
                     value = true;

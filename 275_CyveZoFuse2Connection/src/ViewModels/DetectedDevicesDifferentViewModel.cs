@@ -155,7 +155,7 @@ namespace CyveZo.Fuse2.Connection.ViewModels
             {
                 var layoutViewModel = PresentationFactory.CreateLayoutViewModel(LayoutTypes.Information);
                 layoutViewModel.Title.Text = GetString(RuntimeStrings.SupportingText);
-                layoutViewModel.Thumbnail.Content = ProgressStates.DeviceDifferentError;
+                layoutViewModel.Thumbnail.Content = ProgressStates.Error;
 
                 var bindableLayout = PresentationFactory.CreateBindableContentControlViewModel<ILayoutViewModel>(layoutViewModel);
 
@@ -165,9 +165,9 @@ namespace CyveZo.Fuse2.Connection.ViewModels
 
         private void AddUserActionOptions(EarSide side, IObjectItemsViewModel itemsViewModel)
         {
-            var layoutObjectItems = PresentationFactory.CreateLayoutContentObjectItemsContentViewModel(LayoutTypes.WorkflowScreenLayoutTypeOptions);
+            var layoutObjectItems = PresentationFactory.CreateLayoutContentObjectItemsContentViewModel(LayoutTypes.Information);
             layoutObjectItems.Content.Title.Text = GetString(RuntimeStrings.Title);
-            layoutObjectItems.Content.Thumbnail.Content = ProgressStates.DeviceDifferentError;
+            layoutObjectItems.Content.Thumbnail.Content = ProgressStates.Error;
             layoutObjectItems.ToolTip = GetString(RuntimeStrings.SupportingText);
 
             // Both radio items share one command, which only records the selection. Nothing
@@ -179,10 +179,10 @@ namespace CyveZo.Fuse2.Connection.ViewModels
             // Both items use one group name, so selecting one deselects the other.
             var groupName = GetGroupName(ConcernedSide);
             layoutObjectItems.Content.AddItem(PresentationFactory.CreateRadioActionItem(optionCommand, DEFAULT_OPTION, _CurrentOption,
-                GetString(RuntimeStrings.UseConnected), groupName, side, defaultText: true));
+                GetString(RuntimeStrings.UseConnected), groupName, side));
 
             layoutObjectItems.Content.AddItem(PresentationFactory.CreateRadioActionItem(optionCommand, "RetryRequested", _CurrentOption,
-                GetString(RuntimeStrings.Retry), groupName, side, defaultText: true));
+                GetString(RuntimeStrings.Retry), groupName, side));
 
             itemsViewModel.AddContent(layoutObjectItems);
         }
@@ -216,7 +216,7 @@ namespace CyveZo.Fuse2.Connection.ViewModels
         {
             // The bilateral mismatch warning status is recorded before the products are compared,
             // so it is set even when no wrong product id is found.
-            _SessionHandler.SetInstrumentConnectionStatus(ConcernedSide, InstrumentConnectionStatus.HasDFSBilateralMismatchWarning);
+            _SessionHandler.SetInstrumentConnectionStatus(ConcernedSide, InstrumentConnectionStatus.DeviceDifferentMismatch);
             var leftProduct = GetProduct(EarSide.Left);
             var rightProduct = GetProduct(EarSide.Right);
 

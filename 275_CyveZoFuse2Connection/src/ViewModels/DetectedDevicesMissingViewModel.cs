@@ -1,3 +1,5 @@
+using System.Collections.Generic;
+using CyveZo.XPlatform.Logging.Interfaces;
 using System.Threading.Tasks;
 using Prism.Commands;
 using CyveZo.Fuse2.Connection.ViewModels.Interfaces;
@@ -68,9 +70,9 @@ namespace CyveZo.Fuse2.Connection.ViewModels
         /// </summary>
         private void AddUserActionOptions(IObjectItemsViewModel itemsViewModel)
         {
-            var layoutContentViewModel = PresentationFactory.CreateLayoutContentObjectItemsContentViewModel(LayoutTypes.ObjectItemsLayout);
+            var layoutContentViewModel = PresentationFactory.CreateLayoutContentObjectItemsContentViewModel(LayoutTypes.Information);
             layoutContentViewModel.Content.Title.Text = GetTitle();
-            layoutContentViewModel.Content.Thumbnail.Content = ProgressStates.NormalIcon;
+            layoutContentViewModel.Content.Thumbnail.Content = ProgressStates.None;
             // One command serves all radio items. The item key arrives as the command parameter
             // and becomes the current option.
             var delegateCommand = new DelegateCommand<string>(p => _CurrentOption = p);
@@ -91,8 +93,8 @@ namespace CyveZo.Fuse2.Connection.ViewModels
                 // to the content as returned.
                 if (radioActionItem != null)
                 {
-                    radioActionItem.TitleThumbnail.Content = ProgressStates.InformationIcon;
-                    radioActionItem.ContentThumbnail.Content = ProgressStates.ErrorIcon;
+                    radioActionItem.TitleThumbnail.Content = ProgressStates.Information;
+                    radioActionItem.ContentThumbnail.Content = ProgressStates.Error;
                 }
                 layoutContentViewModel.Content.AddItem(radioActionItem);
             }
@@ -195,7 +197,7 @@ namespace CyveZo.Fuse2.Connection.ViewModels
                     // is removed. This keeps later screens from reading the removed product,
                     // device information or calibration.
                     RemoveConcernedSideParameters();
-                    await _SessionHandler.RemoveFittingForSideAsync(side: ConcernedSide, isRemovedFromDetectedDevices: true, showDetectError: true).ConfigureAwait(false);
+                    await _SessionHandler.RemoveFittingForSideAsync(ConcernedSide).ConfigureAwait(false);
                     break;
                 case DEFAULT_OPTION:
                 // Replace shares Retry's handling and reports the same RetryRequested flag, so the

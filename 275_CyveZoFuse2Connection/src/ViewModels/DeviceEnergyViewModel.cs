@@ -75,7 +75,7 @@ namespace CyveZo.Fuse2.Connection.ViewModels
                 // silent.
                 if (SetProperty(ref _BatteryLevelState, value)) // Key for logging conditions
                 {
-                    _ = CyveZoLogger.Instance.Log($"ShowBatteryLevelAndState: IsConnected={IsConnected}, Side={_Side}, BatteryLevelState={(BatteryLevelState.HasValue ? BatteryLevelState.ToString() : "NULL")}", CyveZo.XPlatform.Logging.Interfaces.Category.INFO);
+                    CyveZoLogger.Instance.Log($"ShowBatteryLevelAndState: IsConnected={IsConnected}, Side={_Side}, BatteryLevelState={(BatteryLevelState.HasValue ? BatteryLevelState.ToString() : "NULL")}", CyveZo.XPlatform.Logging.Interfaces.Category.INFO);
                 }
             }
         }
@@ -167,7 +167,7 @@ namespace CyveZo.Fuse2.Connection.ViewModels
             // its battery is reported not OK.
             if (side.ContainsSide(_Side) && _SessionHandler.IsBatteryOK(_Side) is false)
             {
-                BatteryLevelState = BatteryLevelStates.Low;
+                BatteryLevelState = BatteryLevelStates.One;
             }
         }
 
@@ -183,8 +183,8 @@ namespace CyveZo.Fuse2.Connection.ViewModels
             if (e != null && IsConnected && e.Side == _Side)
             {
                 BatteryLevelState = BatteryLevelConverter.GetBatteryLevelState(e.BatteryLevel);
-                _ = CyveZoLogger.Instance.Log($"ShowBatteryLevelAndState: Side={_Side}, BatteryLevel={(e.BatteryLevel.HasValue ? e.BatteryLevel.ToString() : "NULL")}", CyveZo.XPlatform.Logging.Interfaces.Category.INFO);
-                _ = CheckForLowBatteryAfterConnect().Await();
+                CyveZoLogger.Instance.Log($"ShowBatteryLevelAndState: Side={_Side}, BatteryLevel={(e.BatteryLevel.HasValue ? e.BatteryLevel.ToString() : "NULL")}", CyveZo.XPlatform.Logging.Interfaces.Category.INFO);
+                CheckForLowBatteryAfterConnect().Await();
             }
         }
 
@@ -196,12 +196,12 @@ namespace CyveZo.Fuse2.Connection.ViewModels
                 // left is not included.
                 if (_Side.ContainsSide(EarSide.Left))
                 {
-                    _ = CyveZoLogger.Instance.Log($"ShowBatteryLevelAndState: Side=LEFT_EAR, SignalStrength={e.LeftSignalStrength}", CyveZo.XPlatform.Logging.Interfaces.Category.INFO);
+                    CyveZoLogger.Instance.Log($"ShowBatteryLevelAndState: Side=LEFT_EAR, SignalStrength={e.LeftSignalStrength}", CyveZo.XPlatform.Logging.Interfaces.Category.INFO);
                     _SignalStrengthChanged?.Invoke(arg1: e.LeftSignalStrength, arg2: EarSide.Left);
                 }
                 else if (_Side.ContainsSide(EarSide.Right))
                 {
-                    _ = CyveZoLogger.Instance.Log($"ShowBatteryLevelAndState: Side=RIGHT_EAR, SignalStrength={e.RightSignalStrength}", CyveZo.XPlatform.Logging.Interfaces.Category.INFO);
+                    CyveZoLogger.Instance.Log($"ShowBatteryLevelAndState: Side=RIGHT_EAR, SignalStrength={e.RightSignalStrength}", CyveZo.XPlatform.Logging.Interfaces.Category.INFO);
                     _SignalStrengthChanged?.Invoke(arg1: e.RightSignalStrength, arg2: EarSide.Right);
                 }
             }
@@ -215,7 +215,7 @@ namespace CyveZo.Fuse2.Connection.ViewModels
                 if (BatteryLevelState.HasValue is false)
                 {
                     var batteryLevel = _SessionHandler.GetBatteryLevel(_Side);
-                    _ = CyveZoLogger.Instance.Log($"ShowBatteryLevelAndState: IsConnected={IsConnected}, Side={_Side}, BatteryLevel={(batteryLevel.HasValue ? batteryLevel.ToString() : "NULL")}", CyveZo.XPlatform.Logging.Interfaces.Category.INFO);
+                    CyveZoLogger.Instance.Log($"ShowBatteryLevelAndState: IsConnected={IsConnected}, Side={_Side}, BatteryLevel={(batteryLevel.HasValue ? batteryLevel.ToString() : "NULL")}", CyveZo.XPlatform.Logging.Interfaces.Category.INFO);
                     BatteryLevelState = BatteryLevelConverter.GetBatteryLevelState(batteryLevel);
                 }
                 await CheckForLowBatteryAfterConnectAsync();
@@ -245,9 +245,9 @@ namespace CyveZo.Fuse2.Connection.ViewModels
         {
             // When connecting the new _Session may not have a value yet.
             var batteryLevel = _SessionHandler.GetBatteryLevel(_Side);
-            _ = CyveZoLogger.Instance.Log($"ShowBatteryLevelAndState: IsConnected={IsConnected}, Side={_Side}, BatteryLevel={(batteryLevel.HasValue ? batteryLevel.ToString() : "NULL")}", CyveZo.XPlatform.Logging.Interfaces.Category.INFO);
+            CyveZoLogger.Instance.Log($"ShowBatteryLevelAndState: IsConnected={IsConnected}, Side={_Side}, BatteryLevel={(batteryLevel.HasValue ? batteryLevel.ToString() : "NULL")}", CyveZo.XPlatform.Logging.Interfaces.Category.INFO);
             BatteryLevelState = BatteryLevelConverter.GetBatteryLevelState(batteryLevel);
-            _ = CheckForLowBatteryAfterConnect().Await();
+            CheckForLowBatteryAfterConnect().Await();
         }
 
         #endregion Non-Public Methods

@@ -53,7 +53,7 @@ namespace CyveZo.Fuse2.Connection.ViewModels
                 var layout = base.PresentationFactory.CreateLayoutContentViewModel<ITextViewModel>(LayoutTypes.Information);
                 layout.Title.Text = GetDeviceOptionsMismatchString();
                 layout.Thumbnail.Content = ProgressStates.Warning;
-                var warning = base.PresentationFactory.CreateTextViewModel(LayoutTypes.InfoItem);
+                var warning = base.PresentationFactory.CreateTextViewModel(LayoutTypes.Information);
                 warning.Text = base.GetString(RuntimeStrings.MissingOptionExtraInformation);
                 layout.Content = warning;
 
@@ -123,15 +123,15 @@ namespace CyveZo.Fuse2.Connection.ViewModels
             IProduct product = base.GetProduct(side);
             if (product != null)
             {
-                if (!product.HasDeviceOption(DeviceOptions.EMC) && !product.HasDeviceOption(DeviceOptions.NFMIReceiver))
+                if (!product.HasDeviceOption(DeviceOptions.DAI) && !product.HasDeviceOption(DeviceOptions.Telecoil))
                 {
                     stringID = RuntimeStrings.DAIAndTelecoil;
                 }
-                else if (!product.HasDeviceOption(DeviceOptions.EMC))
+                else if (!product.HasDeviceOption(DeviceOptions.DAI))
                 {
                     stringID = RuntimeStrings.DAI;
                 }
-                else if (!product.HasDeviceOption(DeviceOptions.NFMIReceiver))
+                else if (!product.HasDeviceOption(DeviceOptions.Telecoil))
                 {
                     stringID = RuntimeStrings.Telecoil;
                 }

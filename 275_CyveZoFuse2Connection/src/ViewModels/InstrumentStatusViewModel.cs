@@ -63,7 +63,7 @@ public class InstrumentStatusViewModel : BaseViewModel, IInstrumentStatusViewMod
     /// Starts as the plain signal geometry. A connected ear replaces it with a WiFiStates value
     /// once signal strength arrives.
     /// </summary>
-    private object _StatusThumbNail = Geometries.Signal;
+    private object _StatusThumbNail = Geometries.WiFi;
     public object StatusThumbNail
     {
         get { return _StatusThumbNail; }
@@ -121,8 +121,8 @@ public class InstrumentStatusViewModel : BaseViewModel, IInstrumentStatusViewMod
         {
             case InstrumentState.NoInstrument:
                 this.StatusLabel = this.GetString(RunTimeStrings.NoInstrument);
-                this.InstrumentStatus = ProgressStates.NotCompleted;
-                StatusThumbNail = Geometries.Signal;
+                this.InstrumentStatus = ProgressStates.Waiting;
+                StatusThumbNail = Geometries.WiFi;
                 break;
             // The thumbnail is left unchanged here so that a signal-strength icon already set by
             // UpdateSignalStrength survives a repeated Connected update.
@@ -132,8 +132,8 @@ public class InstrumentStatusViewModel : BaseViewModel, IInstrumentStatusViewMod
                 break;
             case InstrumentState.Simulated:
                 this.StatusLabel = this.GetString(RunTimeStrings.NotConnected);
-                this.InstrumentStatus = ProgressStates.Active;
-                StatusThumbNail = Geometries.Signal;
+                this.InstrumentStatus = ProgressStates.Progress;
+                StatusThumbNail = Geometries.WiFi;
                 break;
             default:
                 break;

@@ -38,7 +38,7 @@ namespace CyveZo.Fuse2.Connection.ViewModels
 
         private void StartHandoverBLE()
         {
-            _EventAggregator.GetEvent<TeleAudiologySendRemoteDataEvent>().Publish(new EventArgs<DataChannel,object>(DataChannel.RemoteData, CommandType.Start));
+            _EventAggregator.GetEvent<TeleAudiologySendRemoteDataEvent>().Publish(new EventArgs<DataChannel,object>(DataChannel.RemoteFittingData, CommandType.HandoverBLE));
         }
 
         private void SubcribeToEvents()
@@ -56,19 +56,19 @@ namespace CyveZo.Fuse2.Connection.ViewModels
             // A null argument or any other status matches no case and is ignored.
             switch (arg?.WeblinkStatus)
             {
-                case WeblinkStatus.GetWebLink:
-                    _ = _ConnectionHandler.InitializeWebLink().Await();
+                case WeblinkStatus.HandoverBLEDone:
+                    _ConnectionHandler.InitializeWebLink().Await();
                     break;
 
-                case WeblinkStatus.LinkWeb:
+                case WeblinkStatus.Connected:
                     // The database flag is inverted into a read-only parameter for the next step.
-                    _ = Continue(arg.CanReadFromDataBase).Await();
+                    Continue(arg.CanReadFromDataBase).Await();
                     break;
 
-                case WeblinkStatus.Timeout:
+                case WeblinkStatus.TimedOut:
                     // A timeout waiting for the remote specialist ends the step instead of
                     // continuing it.
-                    _ = _Context.RequestTermination().Await();
+                    _Context.RequestTermination().Await();
                     break;
             }
         }

@@ -59,7 +59,7 @@ namespace CyveZo.Fuse2.Connection.ViewModels
             {
                 var layout = base.PresentationFactory.CreateLayoutViewModel(LayoutTypes.Information);
                 layout.Title.Text = GetAccessoriesMismatchString();
-                layout.Thumbnail.Content= ProgressStates.Hearing;
+                layout.Thumbnail.Content= ProgressStates.Information;
 
                 var control = base.PresentationFactory.CreateBindableContentControlViewModel(layout);
                 itemsViewModel.AddContent(control);

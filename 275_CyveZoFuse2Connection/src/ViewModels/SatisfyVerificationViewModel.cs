@@ -32,7 +32,7 @@ namespace CyveZo.Fuse2.Connection.ViewModels
         /// This is the default choice and matches the combo box preselection in AddSatisfyOptions.
         /// It is also the value used if the clinician never changes the selection.
         /// </summary>
-        private SatisfyCurves _CurrentOption = SatisfyCurves.SatisfyAsHearingAidCurves;
+        private SatisfyCurves _CurrentOption = SatisfyCurves.EndNone;
         private static class RuntimeStrings
         {
             public const string Title = "9784";
@@ -77,16 +77,16 @@ namespace CyveZo.Fuse2.Connection.ViewModels
             contentBlock.Content.Title.Text = GetString(RuntimeStrings.Title);
             contentBlock.Content.Thumbnail.Content = ProgressStates.Warning;
 
-            var comboBox = PresentationFactory.CreateComboBoxActionItem(GetString("7976"));
+            var comboBox = PresentationFactory.CreateComboBoxActionItem<SatisfyCurves>(GetString("7976"));
 
             comboBox.Content.SelectionChangedCommand = new DelegateCommand<IBindableSimpleComboBoxViewModel<SatisfyCurves>>(OnSatisfyCurvesChanged);
             // The combo box passes itself as the command parameter, so the handler reads
             // SelectedItem from it rather than from the event arguments.
             comboBox.Content.SelectionChangedCommandParameter = comboBox.Content;
 
-            comboBox.Content.AddItem(CreateSatisfyItem(SatisfyCurves.MatchThrusholds, RuntimeStrings.StartPointValues));
-            comboBox.Content.AddItem(CreateSatisfyItem(SatisfyCurves.SkipToFinalOptions, RuntimeStrings.CurrentValues));
-            comboBox.Content.AddItem(CreateSatisfyItem(SatisfyCurves.SatisfyAsHearingAidCurves, RuntimeStrings.EndPointValues));
+            comboBox.Content.AddItem(CreateSatisfyItem(SatisfyCurves.Start, RuntimeStrings.StartPointValues));
+            comboBox.Content.AddItem(CreateSatisfyItem(SatisfyCurves.Current, RuntimeStrings.CurrentValues));
+            comboBox.Content.AddItem(CreateSatisfyItem(SatisfyCurves.EndNone, RuntimeStrings.EndPointValues));
 
             // FirstOrDefault leaves nothing selected if _CurrentOption matches none of the three
             // items added above.
@@ -141,7 +141,7 @@ namespace CyveZo.Fuse2.Connection.ViewModels
             await base.OnContinue();
             CyveZoLogger.Instance.Log("Workflow:: Continue from Satisfy verification screen", XPlatform.Logging.Interfaces.Category.Info);
             await _SatisfyHandler.DisableSatisfyAsync(ConcernedSide, _CurrentOption);
-            await Context.RaiseActionPerformed();
+            await Context.RaiseActionPerformed(null);
         }
 
 
@@ -151,8 +151,8 @@ namespace CyveZo.Fuse2.Connection.ViewModels
             // The chosen gains are applied before disconnecting, so Satisfy is off on the
             // concerned side before both ears are dropped. DFS data is kept during the disconnect.
             await _SatisfyHandler.DisableSatisfyAsync(ConcernedSide, _CurrentOption);
-            await _ConnectionHandler.DisconnectAsync(EarSide.Left, clearDFS: false, deactivateSatisfy: true);
-            await _ConnectionHandler.DisconnectAsync(EarSide.Right, clearDFS: false, deactivateSatisfy: true);
+            await _ConnectionHandler.DisconnectAsync(EarSide.Left);
+            await _ConnectionHandler.DisconnectAsync(EarSide.Right);
             await base.OnExit();
         }
     }

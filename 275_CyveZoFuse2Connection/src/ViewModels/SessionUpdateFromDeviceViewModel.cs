@@ -158,7 +158,7 @@ public class SessionUpdateFromDeviceViewModel : ConnectionBaseViewModel, ISessio
             if (IsCrosToMonaural())
             {
                 // No diff is synchronized, reset fitting type to monaural
-                await _SessionHandler.SetSessionFittingType(FittingTypes.NA);
+                await _SessionHandler.SetSessionFittingType(FittingTypes.Monaural);
             }
             else if (IsToFromCrosFitting(fittingType, crosTxSide))
             {
@@ -195,13 +195,13 @@ public class SessionUpdateFromDeviceViewModel : ConnectionBaseViewModel, ISessio
                     if (connectSide.ContainsSide(EarSide.Left) &&
                         _ConnectionValidation.GetIsFreshInstrument(EarSide.Left))
                     {
-                        await _ReconfigurationHandler.UpdateFeaturesBasedonConfiguration(_SessionHandler.GetActiveProduct(EarSide.Left), _SessionHandler.GetCurrentDeviceConfiguration(EarSide.Left), activeProductInsOptionChanged: true);
+                        await _ReconfigurationHandler.UpdateFeaturesBasedonConfiguration(_SessionHandler.GetActiveProduct(EarSide.Left), _SessionHandler.GetCurrentDeviceConfiguration(EarSide.Left));
                     }
 
                     if (connectSide.ContainsSide(EarSide.Right) &&
                         _ConnectionValidation.GetIsFreshInstrument(EarSide.Right))
                     {
-                        await _ReconfigurationHandler.UpdateFeaturesBasedonConfiguration(_SessionHandler.GetActiveProduct(EarSide.Right), _SessionHandler.GetCurrentDeviceConfiguration(EarSide.Right), activeProductInsOptionChanged: true);
+                        await _ReconfigurationHandler.UpdateFeaturesBasedonConfiguration(_SessionHandler.GetActiveProduct(EarSide.Right), _SessionHandler.GetCurrentDeviceConfiguration(EarSide.Right));
                     }
                 }
 
@@ -388,7 +388,7 @@ public class SessionUpdateFromDeviceViewModel : ConnectionBaseViewModel, ISessio
 
             // A side counts only if it matches the session product and is not being newly fitted,
             // session-initialized or read.
-            bool isSideNotInitializing = sessionSideToIgnoreReconfigure.ContainsSide(side) && side.ReturnIntersecting(newActiveProductSide, initProductInSession, readSide).IsNoEars();
+            bool isSideNotInitializing = sessionSideToIgnoreReconfigure.ContainsSide(side) && side.ReturnIntersecting(newActiveProductSide.ReturnIncluding(initProductInSession, readSide)).IsNoEars();
             // A change is detected by comparing the discovered device configuration with the
             // configuration stored in the session.
             bool didReconfigurationRequestHappen = deviceInformation.CurrentConfiguration != _SessionHandler.GetCurrentDeviceConfiguration(side);
@@ -440,7 +440,7 @@ public class SessionUpdateFromDeviceViewModel : ConnectionBaseViewModel, ISessio
         if (itemsViewModel is not null)
         {
             // headline text
-            var levelHeadlineTextsViewModel = PresentationFactory.CreateLayoutContentViewModel<ITextViewModel>(LayoutTypes.Headline);
+            var levelHeadlineTextsViewModel = PresentationFactory.CreateLayoutContentViewModel<ITextViewModel>(LayoutTypes.EmphasisedTitle);
             levelHeadlineTextsViewModel.Title.Text = GetString(RuntimeStrings.DbSplTitle);
             levelHeadlineTextsViewModel.Thumbnail.Content = ProgressStates.Warning;
 
@@ -495,7 +495,7 @@ public class SessionUpdateFromDeviceViewModel : ConnectionBaseViewModel, ISessio
         itemsViewModel.Orientation = ItemOrientation.Vertical;
 
         var possibleProgressControl = PresentationFactory.CreateProgressViewModelContentViewModel();
-        possibleProgressControl.Content = PresentationFactory.CreateProgressViewModel(GetString(RuntimeStrings.Initializing));
+        possibleProgressControl.Content = PresentationFactory.CreateProgressViewModel(GetString(RuntimeStrings.Initializing), true);
         itemsViewModel.AddContent(possibleProgressControl);
 
         // The maximum output warning is added only when the calibration of either connected

@@ -141,7 +141,7 @@ public class SideBarConnectionIconViewModel : CyveZo.Fuse3.Presentation.BaseView
     {
         // Host load completion can affect both ears, so Stereo is passed in to refresh left and
         // right together.
-        this.SetConnectionStatusIcon(EarSide.Stereo);
+        this.SetConnectionStatusIcon(EarSide.Both);
     }
     #endregion
 
@@ -173,13 +173,13 @@ public class SideBarConnectionIconViewModel : CyveZo.Fuse3.Presentation.BaseView
         {
             // With an active product, the icon shows Completed when that side is connected and
             // Active when it is only simulated. With no product it shows NotCompleted.
-            viewModel.Status = this.IsSideConnected(side) ? ProgressStates.Good : ProgressStates.Active;
+            viewModel.Status = this.IsSideConnected(side) ? ProgressStates.Good : ProgressStates.Progress;
 
             viewModel.StatusIcon = IconTypes.CheckMarkInCircle;
         }
         else 
         {
-            viewModel.Status = ProgressStates.NotCompleted;
+            viewModel.Status = ProgressStates.Waiting;
 
             viewModel.StatusIcon = IconTypes.CheckMarkInCircle;
         }

@@ -371,7 +371,7 @@ namespace CyveZo.Fuse2.Connection.ViewModels
                             if (product != null)
                             {
                                 SetSelectedProduct(side, product);
-                                _Logger.Log("FlexDevice", $"{side} Selected technology level for ProductId={product.ProductID}, Model={product}");
+                                _Logger.Log("FlexDevice", $"{side} Selected technology level for ProductId={product.ProductID}, Model={product}", XPlatform.Logging.Interfaces.Category.Info);
                             }
                         }
                         else if ((selectedProduct != null) && IsPricePointMismatch(currentProduct, selectedProduct))
@@ -388,7 +388,7 @@ namespace CyveZo.Fuse2.Connection.ViewModels
                                     if (!IsFixedSideCrosTransmitter(side.ReturnOppositeSide()))
                                     {
                                         titleContentViewModel.Title.Text = GetFormatedObjectName(RuntimeStrings.OtherHasInheritedPricePoint, "FLEX");
-                                        titleContentViewModel.Thumbnail.Content = ProgressStates.Lock;
+                                        titleContentViewModel.Thumbnail.Content = ProgressStates.Attention;
                                         titleContentViewModel.Thumbnail.SetWidthAndHeight(MaterialAllSizes.Size6, MaterialAllSizes.Size6);
                                         titleContentViewModel.TitleContentSpacing = MaterialAllSizes.Size6;
                                     }
@@ -397,7 +397,7 @@ namespace CyveZo.Fuse2.Connection.ViewModels
 
                             var containerViewModel = PresentationFactory.CreateLayoutContentViewModel<IObjectItemsViewModel>(LayoutTypes.Title);
                             containerViewModel.Title.Text = GetString(RuntimeStrings.UpdateTechnologyLevelNeeded);
-                            containerViewModel.Title.FontForeground = PresentationBrush.Orange;
+                            containerViewModel.Title.FontForeground = PresentationBrush.Waiting;
                             var valuesComponentViewModel = _ComponentFactory.CreateObjectItemsViewModel();
                             valuesComponentViewModel.AddContent(CreateProductFamilyNameViewModel(GetString(RuntimeStrings.CurrentHIFamily), currentProduct.FamilyName));
                             valuesComponentViewModel.AddContent(CreateProductFamilyNameViewModel(GetString(RuntimeStrings.ToHIFamily), selectedProduct.FamilyName));
@@ -411,14 +411,14 @@ namespace CyveZo.Fuse2.Connection.ViewModels
                             // The product may be null when the current family has no variant at
                             // the chosen price point; that side is then skipped in OnContinue.
                             SetSelectedProduct(side, product);
-                            _Logger.Log("FlexDevice", $"{side} Selected technology level for ProductId={product?.ProductID}, Model={product}");
+                            _Logger.Log("FlexDevice", $"{side} Selected technology level for ProductId={product?.ProductID}, Model={product}", XPlatform.Logging.Interfaces.Category.Info);
                         }
                         else
                         {
                             ILayoutContentViewModel<IObjectItemsViewModel> titleContentViewModel =
                                 PresentationFactory.CreateLayoutContentViewModel<IObjectItemsViewModel>(LayoutTypes.Title);
                             titleContentViewModel.Title.Text = GetString(RuntimeStrings.NoChangesDiscovered);
-                            titleContentViewModel.Title.FontForeground = PresentationBrush.Orange;
+                            titleContentViewModel.Title.FontForeground = PresentationBrush.Waiting;
 
                             var valueComponentViewModel = _ComponentFactory.CreateObjectItemsViewModel();
                             var emptyTextViewModel = PresentationFactory.CreateTextViewModel(LayoutTypes.SubTitle);
@@ -432,7 +432,7 @@ namespace CyveZo.Fuse2.Connection.ViewModels
                             // With no mismatch the side's selection is cleared, so continuing
                             // leaves this ear unchanged.
                             SetSelectedProduct(side, null);
-                            _Logger.Log("FlexDevice", $"{side} Selected technology level for ProductId={currentProduct.ProductID}, Model={currentProduct}");
+                            _Logger.Log("FlexDevice", $"{side} Selected technology level for ProductId={currentProduct.ProductID}, Model={currentProduct}", XPlatform.Logging.Interfaces.Category.Info);
                         }
                     }
                 }
@@ -455,7 +455,7 @@ namespace CyveZo.Fuse2.Connection.ViewModels
                     modelViewModel
                 };
             textViewModel.InsertSpacesBetweenInlines();
-            textViewModel.FontForeground = PresentationBrush.Orange;
+            textViewModel.FontForeground = PresentationBrush.Waiting;
 
             return textViewModel;
         }
