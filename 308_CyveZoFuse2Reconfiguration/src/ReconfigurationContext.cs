@@ -60,7 +60,7 @@ namespace CyveZo.Fuse2.Reconfiguration
             _EventAggregator.GetEvent<PauseViewModelUpdatesEvent>().Publish(true);
             Parameters.Add("MainRegionName", "ReconfigurationMainContent");
 
-            var transition = new Transition(TransitionAction.Replace)
+            var transition = new Transition(1)
             {
                 State = typeof(InitiateReconfigurationSuperState),
                 TrailLog = "Begin Reconfiguration"

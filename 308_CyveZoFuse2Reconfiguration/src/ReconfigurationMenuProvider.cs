@@ -17,6 +17,7 @@ using Prism.Regions;
 using DRANOZA.Fitting.Preferences;
 using CyveZo.Fuse2.ContextClient;
 using Menu = CyveZo.Fuse3.Automation.Menu;
+using HamburgerMenu = CyveZo.Fuse3.Automation.HamburgerMenu;
 using CyveZo.Fuse2.Reconfiguration.Views;
 
 namespace CyveZo.Fuse2.Reconfiguration

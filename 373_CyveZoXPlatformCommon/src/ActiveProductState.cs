@@ -27,6 +27,10 @@ namespace CyveZo.XPlatform.Common
         /// <summary>
         /// A fresh instrument that holds no fitting yet.
         /// </summary>
-        Virgin
+        Virgin,
+        /// <summary>
+        /// The instrument's data can only be synchronized (308's reconfiguration menu).
+        /// </summary>
+        CanSynchronizeOnly
     }
 }

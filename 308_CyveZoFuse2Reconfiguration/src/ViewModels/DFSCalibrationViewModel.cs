@@ -155,9 +155,9 @@ namespace CyveZo.Fuse2.Reconfiguration.ViewModels
         {
             if (itemsViewModel != null)
             {
-                ILayoutViewModel layoutViewModel = PresentationFactory.CreateLayoutViewModel();
+                ILayoutViewModel layoutViewModel = PresentationFactory.CreateLayoutViewModel(CyveZo.Fuse2.StatemachinePresentation.LayoutTypes.Title);
                 layoutViewModel.Title.Text = GetString(RuntimeStrings.SatisfyWarning);
-                layoutViewModel.Thumbnail.Content = CyveZo.Fuse3.Theme.ProgressStates.alert_prompt;
+                layoutViewModel.Thumbnail.Content = CyveZo.Fuse3.Theme.ProgressStates.Warning;
                 var bindableContentControlViewModel = PresentationFactory.CreateBindableContentControlViewModel(layoutViewModel, true);
                 itemsViewModel.InsertContent(1, bindableContentControlViewModel);
             }

@@ -56,9 +56,9 @@ namespace CyveZo.Fuse2.Reconfiguration.ViewModels
         {
             if (itemsViewModel != null)
             {
-                ILayoutContentViewModel<ITextViewModel> layoutViewModel = PresentationFactory.CreateLayoutContentViewModel<ITextViewModel>();
+                ILayoutContentViewModel<ITextViewModel> layoutViewModel = PresentationFactory.CreateLayoutContentViewModel<ITextViewModel>(CyveZo.Fuse2.StatemachinePresentation.LayoutTypes.Title);
                 layoutViewModel.Title.Text = GetString(RuntimeStrings.Title);
-                layoutViewModel.Thumbnail.Content = ProgressStates.denied;
+                layoutViewModel.Thumbnail.Content = ProgressStates.Error;
 
                 ITextViewModel supportingTextViewModel = PresentationFactory.CreateTextViewModel();
                 supportingTextViewModel.Text = GetString(RuntimeStrings.SupportingText);

@@ -1,3 +1,4 @@
+using System.Threading.Tasks;
 using CyveZo.Fuse2.Reconfiguration.ViewModels.Interfaces;
 using CyveZo.Fuse2.StateMachineCore;
 using CyveZo.Fuse2.StatemachinePresentation.ViewModels;
@@ -42,7 +43,7 @@ namespace CyveZo.Fuse2.Reconfiguration.ViewModels
 		{
 			ParameterCollection reconfigureParam = null;
 
-			if (reconfigurationResult != CommunicationStatusMessage.OK)
+			if (reconfigurationResult != CommunicationStatusMessage.Success)
 			{
 				reconfigureParam = new ParameterCollection();
 				reconfigureParam.Add("ReconfigurationFailed", true);
