@@ -1,16 +1,22 @@
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Reflection;
 using System.Threading.Tasks;
 using CyveZo.Fuse2.ContextClient;
 using CyveZo.Fuse2.OpenTokService.Interfaces;
 using CyveZo.Fuse2.StateMachineCore;
+using CyveZo.Fuse2.StringService;
+using CyveZo.Fuse3.Bindable;
+using CyveZo.Fuse3.Component;
+using CyveZo.Fuse3.Presentation;
 using CyveZo.Fuse3.FittingFrameworkAPI.Interfaces;
 using CyveZo.Fuse3.Logging.Interfaces;
 using CyveZo.Fuse3.Shared.Common;
 using CyveZo.Fuse3.TeleAudiology.Interfaces;
 using CyveZo.Fuse3.TeleAudiology.TeleAudiologyStateMachine;
 using CyveZo.Fuse3.TeleAudiology.TeleAudiologyStateMachine.States;
+using CyveZo.Fuse3.TeleAudiology.ViewModels;
 using CyveZo.XPlatform.Logging.Analytics.Interfaces;
 using DRANOZA.Fitting.Preferences;
 using Prism.Events;
@@ -120,6 +126,35 @@ namespace Fuse3.Tests
             Assert.IsAssignableFrom<SubscriberCloudFailedState>(context.CurrentState);
             await context.RaiseActionPerformed();
             Assert.IsAssignableFrom<CleanupState>(context.CurrentState);
+        }
+            [Fact]
+        public async Task TheRefusalScreenSaysWhyThePatientCannotTakeTheCall()
+        {
+            var context = await CallThePatient();
+            var dir = Directory.CreateTempSubdirectory().FullName;
+            File.WriteAllText(Path.Combine(dir, "en-US.xlf"),
+                "<xliff><file target-language=\"en-US\"><body>" +
+                "<trans-unit id=\"10606\"><source>Patient unavailable</source><target /></trans-unit>" +
+                "<trans-unit id=\"10607\"><source>Permissions denied</source><target /></trans-unit>" +
+                "<trans-unit id=\"10608\"><source>Calling error</source><target /></trans-unit>" +
+                "</body></file></xliff>");
+            var strings = new StringServiceManager { Language = "en-US" };
+            strings.SetDataPath(dir);
+            var stringService = new StringServiceViewModel(strings);
+            var components = new ComponentFactory(stringService, null, new PresentationFactory(strings), new BindableFactory(), null, null, strings);
+
+            string MessageFor(LiveAssistCallPatientStatus status)
+            {
+                context.Parameters.Remove("IsSubscriberCloudFailed");
+                context.Parameters.Add("IsSubscriberCloudFailed", status);
+                var screen = new SubscriberCloudFailedViewModel(stringService, null, new EventAggregator(), components, new BindableFactory(), Fake.Of<ICyveZoLogger>());
+                screen.OnNavigatedTo(new NavigationContext(null, new Uri("SubscriberCloudFailedView", UriKind.Relative), new NavigationParameters { { "Context", context } }));
+                return screen.GetErrorMessage().StringValue;
+            }
+
+            Assert.Equal("Patient unavailable", MessageFor(LiveAssistCallPatientStatus.Declined));
+            Assert.Equal("Permissions denied", MessageFor(LiveAssistCallPatientStatus.PermissionsDenied));
+            Assert.Equal("Calling error", MessageFor(LiveAssistCallPatientStatus.Error));
         }
     }
 }
