@@ -1,5 +1,12 @@
+using System;
 using System.Threading.Tasks;
+using CyveZo.Fuse2.Config;
 using CyveZo.Fuse2.Connection;
+using CyveZo.Fuse2.Connection.ViewModels;
+using CyveZo.Fuse2.StatemachinePresentation;
+using CyveZo.Fuse2.StatemachinePresentation.ViewModels;
+using CyveZo.Fuse2.StringService.Interfaces;
+using CyveZo.Fuse3.Dialogs.Interfaces;
 using CyveZo.Fuse2.Connection.ConnectLostStateMachine;
 using CyveZo.Fuse2.Connection.ConnectionStateMachine;
 using CyveZo.Fuse2.Connection.ConnectionStateMachine.States;
@@ -73,6 +80,36 @@ namespace JALLERIX.Tests
                 : base(context, logger, connection, host, regionManager, systemState, session) { }
 
             protected override void HandleMainViewNavigation() { }
+        }
+
+        // The missing-devices screen's view model shown on the flow's context, its side panels (WPF) left out.
+        private sealed class MissingScreen : DetectedDevicesMissingViewModel
+        {
+            public MissingScreen(IStringServiceManager stringService, ICyveZoDialogService dialogService, IStateMachineScreenLayout screenLayout,
+                IStatemachinePresentationFactory presentationFactory, IFittingAPISessionPropertiesHandler session, IFittingAPIConnectionHandler connection,
+                ISystemStateService systemState, IFittingAPIConnectionValidation validation)
+                : base(stringService, dialogService, screenLayout, null, presentationFactory, session, connection, systemState, validation) { }
+
+            public async Task ShowAndContinue(IFuseContext context)
+            {
+                OnNavigatedTo(new NavigationContext(null, new Uri("DetectedDevicesMissingView", UriKind.Relative), new NavigationParameters { { "Context", context } }));
+                await InitializeParametersAsync();
+                SetConcernedSide();
+                await CreateUserIteractionContentsCollection();
+                await OnContinue();
+            }
+        }
+
+        // The screens' registrations: the Fuse3 layers, the settings' services and the presentation module, as the start makes them.
+        private static void RegisterScreens()
+        {
+            var registry = (IContainerRegistry)ContainerLocator.Current;
+            registry.RegisterInstance<CyveZo.XPlatform.Logging.Interfaces.ILogger>(CyveZoLogger.Instance);
+            ReceiverConnectionLostTests.RegisterFuse3Layers(registry);
+            registry.RegisterInstance<IConfigMan>(ConfigMan.Instance);
+            ConfigMan.Instance.RegisterServices((type, instance) => registry.RegisterInstance(type, instance), (service, implementation) => registry.Register(service, implementation));
+            registry.RegisterInstance(Fake.Of<ICyveZoDialogService>());
+            new StatemachinePresentationModule(CyveZoLogger.Instance).RegisterTypes(registry);
         }
 
         private static IConnectionContext ConnectionFlow(IFittingAPIConnectionHandler connection, EarSide sessionSide = EarSide.None, ISystemStateService systemState = null)
@@ -180,6 +217,23 @@ namespace JALLERIX.Tests
             Assert.Null(flow.CurrentState);
             events.GetEvent<ConnectionLostEvent>().Publish(EarSide.Left);
             Assert.Equal(1, losses);
+        }
+
+        [Fact]
+        public async Task OnTheMissingDevicesScreenTheUsersRetryTakesTheFlowBackToTheDetection()
+        {
+            var context = ConnectionFlow(Fake.Of<IFittingAPIConnectionHandler>(new() { ["get_IsConnected"] = _ => true }), EarSide.Both);
+            RegisterScreens();
+            await context.InitiateConnection();
+            await context.RaiseActionPerformed(new ParameterCollection());
+            Assert.IsType<DevicesMissing>(context.CurrentState);
+
+            // The screen concerns both missing sides; its preselected choice is to retry.
+            var screen = ContainerLocator.Container.Resolve<MissingScreen>();
+            await screen.ShowAndContinue(context);
+
+            Assert.Equal(EarSide.Both, screen.ConcernedSide);
+            Assert.IsType<DeviceDetectionWirelessState>(context.CurrentState);
         }
     }
 }

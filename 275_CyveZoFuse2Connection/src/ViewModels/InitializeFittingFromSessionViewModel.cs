@@ -87,7 +87,7 @@ namespace CyveZo.Fuse2.Connection.ViewModels
                     // The action is raised whether or not the load faults, because ContinueWith
                     // runs on any outcome. This call is not awaited, so InitializeAsync returns
                     // before the load ends.
-                    _HostHandler.LoadFittingDataToSession(EarSide.Both).ContinueWith(t => Context.RaiseActionPerformed());
+                    _HostHandler.LoadFittingDataToSession(EarSide.Both).ContinueWith(t => Context.RaiseActionPerformed(null));
                 }
                 else
                 {
@@ -106,11 +106,11 @@ namespace CyveZo.Fuse2.Connection.ViewModels
             {
                 // When legacy fitting data exists, the session load is skipped and the workflow
                 // simply moves on.
-                Context.RaiseActionPerformed();
+                Context.RaiseActionPerformed(null);
             }
             else
             {
-                _HostHandler.LoadFittingDataToSession(EarSide.Both).ContinueWith(t => Context.RaiseActionPerformed());
+                _HostHandler.LoadFittingDataToSession(EarSide.Both).ContinueWith(t => Context.RaiseActionPerformed(null));
             }
         }
 
@@ -181,14 +181,14 @@ namespace CyveZo.Fuse2.Connection.ViewModels
         {
             if (itemsViewModel != null)
             {
-                ILayoutContentViewModel<ITextViewModel> layoutContentViewModel = PresentationFactory.CreateLayoutContentViewModel<ITextViewModel>(LayoutTypes.ValueLabel);
+                ILayoutContentViewModel<ITextViewModel> layoutContentViewModel = PresentationFactory.CreateLayoutContentViewModel<ITextViewModel>(LayoutTypes.Information);
                 layoutContentViewModel.Title.Text = GetString(RuntimeStrings.DbSplTitle);
                 layoutContentViewModel.Thumbnail.Content = ProgressStates.Warning;
                 ITextViewModel content = PresentationFactory.CreateTextViewModel(LayoutTypes.Information);
                 content.Text = GetString(RuntimeStrings.DbSplSupportingText);
                 layoutContentViewModel.Content = content;
                 IBindableContentControlViewModel<ILayoutContentViewModel<ITextViewModel>> bindableContentControlViewModel =
-                    PresentationFactory.CreateBindableContentControlViewModel(content: layoutContentViewModel, isSupportingText: true);
+                    PresentationFactory.CreateBindableContentControlViewModel(content: layoutContentViewModel);
                 itemsViewModel.AddContent(bindableContentControlViewModel);
             }
         }
@@ -199,7 +199,7 @@ namespace CyveZo.Fuse2.Connection.ViewModels
             bool isTechnologyLevelChangedFromFitting = Context.Parameters["TechnologyLevelChangedFromFitting"]?.GetValueAs<bool>() ?? false;
 
             EarSide activeProductSide = _SessionHandler.GetActiveProductSide();
-            EarSide useCurrentSessionSide = activeProductSide.ReturnIntersecting(new EarSide[] { ConcernedSide });
+            EarSide useCurrentSessionSide = activeProductSide.ReturnIntersecting(ConcernedSide);
             EarSide useConnectedSide = Context.Parameters["UseConnectedSide"]?.GetValueAs<EarSide>() ?? EarSide.None;
             EarSide useSimulatedSide = Context.Parameters["SimulateSide"]?.GetValueAs<EarSide>() ?? EarSide.None;
             EarSide satisfyUseSessionSide = Context.Parameters["InitializeFittingFromSessionSide"]?.GetValueAs<EarSide>() ?? EarSide.None;
@@ -286,7 +286,7 @@ namespace CyveZo.Fuse2.Connection.ViewModels
 
             // The action is raised last, so the workflow moves on only after every step above has
             // finished.
-            await Context.RaiseActionPerformed();
+            await Context.RaiseActionPerformed(null);
         }
 
         private void EnableFrequencyLoweringFeature(EarSide side = EarSide.Both)
@@ -307,7 +307,7 @@ namespace CyveZo.Fuse2.Connection.ViewModels
                 {
                     foreach (Program program in activeProduct.AvailablePrograms)
                     {
-                        IFeature flFeature = program.Features.FirstOrDefault(f => f.FeatureID == "FreqLow.Level");
+                        Feature flFeature = program.Features.FirstOrDefault(f => f.FeatureID == "FreqLow.Level");
                         if (flFeature is not null && flFeature.IsVisible && !flFeature.Enabled)
                         {
                             flFeature.Enabled = true;
@@ -379,11 +379,11 @@ namespace CyveZo.Fuse2.Connection.ViewModels
                         // is Left if the left product supports it and otherwise Right.
                         targetTxSide = targetLeftProduct.IsCrosTxSupported ? EarSide.Left : EarSide.Right;
                     }
-                    else if (_HostHandler.RightSessionInformation.CrosBiCrosMode == CrosBiCrosModes.BicrosRxLeftTxRight)
+                    else if (_HostHandler.RightSessionInformation.CrosBiCrosMode == CrosBiCrosModes.Transmitter)
                     {
                         targetTxSide = EarSide.Right;
                     }
-                    else if (_HostHandler.LeftSessionInformation.CrosBiCrosMode == CrosBiCrosModes.BicrosRxLeftTxRight)
+                    else if (_HostHandler.LeftSessionInformation.CrosBiCrosMode == CrosBiCrosModes.Transmitter)
                     {
                         targetTxSide = EarSide.Left;
                     }
@@ -516,7 +516,7 @@ namespace CyveZo.Fuse2.Connection.ViewModels
             // synchronize accessories.
             if (!isSimulating & synchronizeAccessories)
             {
-                _SessionHandler.SetInstrumentConnectionStatus(transferSide, InstrumentConnectionStatus.Initializing);
+                _SessionHandler.SetInstrumentConnectionStatus(transferSide, InstrumentConnectionStatus.SessionTransfer);
             }
 
             // The temporary products must exist before they are synchronized, so this runs after
@@ -532,7 +532,7 @@ namespace CyveZo.Fuse2.Connection.ViewModels
             if (ConcernedSide.ContainsSide(EarSide.Left))
             {
                 IProduct leftProduct = _SessionHandler.GetProduct(EarSide.Left);
-                if (leftProduct is not null && !leftProduct.IsMatchingProduct(LeftProductInformation.Product))
+                if (leftProduct is Product leftSessionProduct && !leftSessionProduct.IsMatchingProduct(LeftProductInformation.Product))
                 {
                     concernedProductsDifferentFromExistingSide.Include(EarSide.Left);
                 }
@@ -541,7 +541,7 @@ namespace CyveZo.Fuse2.Connection.ViewModels
             if (ConcernedSide.ContainsSide(EarSide.Right))
             {
                 IProduct rightProduct = _SessionHandler.GetProduct(EarSide.Right);
-                if (rightProduct is not null && !rightProduct.IsMatchingProduct(RightProductInformation.Product))
+                if (rightProduct is Product rightSessionProduct && !rightSessionProduct.IsMatchingProduct(RightProductInformation.Product))
                 {
                     concernedProductsDifferentFromExistingSide.Include(EarSide.Right);
                 }
@@ -554,7 +554,7 @@ namespace CyveZo.Fuse2.Connection.ViewModels
         {
             if (Context.Parameters.Has("ChangeToPureTone"))
             {
-                await _SessionHandler.SetStimulusType(XPlatform.FittingRules.Interfaces.StimulusTypes.PureTone);
+                await _SessionHandler.SetStimulusType(StimulusTypes.PureTone);
             }
         }
 
