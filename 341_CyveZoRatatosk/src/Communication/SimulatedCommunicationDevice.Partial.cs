@@ -45,6 +45,12 @@ namespace CyveZo.Ratatosk.Communication
         /// </summary>
         private class SimulatedCommunicationDeviceEnumerator : CommunicationDeviceEnumerator<SimulatedCommunicationDevice>
         {
+            public SimulatedCommunicationDeviceEnumerator()
+            {
+                // Its channels are made around the device itself, as before it was listed.
+                IsConformant = false;
+            }
+
             public override void EnumerateDevices()
             {
                 if (made)
