@@ -87,7 +87,7 @@ namespace CyveZo.Fuse.FrameWorkController
         /// Does the initial fit.
         /// </summary>
         /// <param name="side">The side.</param>
-        public void PerformInitialFit(EarSide side = EarSide.BINAURAL)
+        public void PerformInitialFit(EarSide side = EarSide.BOTH_EARS)
         {
             // The side is passed inside a list because the worker reads it as element 0 of
             // e.Argument.
@@ -243,7 +243,7 @@ namespace CyveZo.Fuse.FrameWorkController
 
             // If neither product is set, this falls through to Left.
             EarSide updatedSide = rightReconfigureProduct != null && leftReconfigureProduct != null
-                ? EarSide.BINAURAL
+                ? EarSide.BOTH_EARS
                 : rightReconfigureProduct != null ? EarSide.RIGHT_EAR : EarSide.LEFT_EAR;
             _Session.UpdateBinauralFeatures(updatedSide, true);
         }
@@ -284,7 +284,7 @@ namespace CyveZo.Fuse.FrameWorkController
             string leftDeviceName = GetNewReconfigureDeviceName(EarSide.LEFT_EAR, leftReconfigureProduct);
 
             // Both sides are disconnected before reconfiguring, even when only one side changes.
-            Disconnect(EarSide.BINAURAL);
+            Disconnect(EarSide.BOTH_EARS);
 
             status = _DeviceManager.ReconfigureDevices(rightReconfigureProduct, leftReconfigureProduct, rightDeviceName, leftDeviceName, date, msg);
             if (status != CommunicationStatusMessage.NoError)
@@ -417,7 +417,7 @@ namespace CyveZo.Fuse.FrameWorkController
             return deviceName;
         }
 
-        private void Disconnect(EarSide side = EarSide.BINAURAL)
+        private void Disconnect(EarSide side = EarSide.BOTH_EARS)
         {
             // Only connected, activated products are disconnected, so calling this on an idle side
             // does nothing.
@@ -525,7 +525,7 @@ namespace CyveZo.Fuse.FrameWorkController
                     // other.
                     SyncNoneProgramSlots(leftProduct, rightProduct);
                     SyncNoneProgramSlots(rightProduct, leftProduct);
-                    _Session.UpdateBinauralFeatures(EarSide.BINAURAL, false);
+                    _Session.UpdateBinauralFeatures(EarSide.BOTH_EARS, false);
                 }
 			}
 			catch (Exception ex)
@@ -620,9 +620,9 @@ namespace CyveZo.Fuse.FrameWorkController
                 string msg = string.Empty;
                 try
                 {
-                    SynchronizeHold(EarSide.BINAURAL);
+                    SynchronizeHold(EarSide.BOTH_EARS);
                     _Session.ClearFrequentEnvironmentsChanges();
-                    _Session.SendDisableUIRefreshEvent(EarSide.BINAURAL, true);
+                    _Session.SendDisableUIRefreshEvent(EarSide.BOTH_EARS, true);
                     _Session.IsProgramHandlingSuspended = true;
                     _Session.InitializeDefaultsForInitialFit();
 
@@ -632,7 +632,7 @@ namespace CyveZo.Fuse.FrameWorkController
                             // Returning here still runs the inner finally, so hold is released and
                             // UI refresh is re-enabled.
                             return;
-                        case EarSide.BINAURAL:
+                        case EarSide.BOTH_EARS:
                         case EarSide.RIGHT_EAR:
                             if (_Session.ActiveProductRight != null)
                             {
@@ -647,7 +647,7 @@ namespace CyveZo.Fuse.FrameWorkController
 
                     switch (side)
                     {
-                        case EarSide.BINAURAL:
+                        case EarSide.BOTH_EARS:
                         case EarSide.LEFT_EAR:
                             if (_Session.ActiveProductLeft != null)
                             {
@@ -660,7 +660,7 @@ namespace CyveZo.Fuse.FrameWorkController
                     // Both fits must finish before programs are synchronized across ears.
                     WaitForTasksAndClear(ref task1, ref task2);
                     _Session.SynchronizePrograms();
-                    _Session.UpdateBinauralFeatures(EarSide.BINAURAL, false);
+                    _Session.UpdateBinauralFeatures(EarSide.BOTH_EARS, false);
                 }
                 catch (Exception ex)
                 {
@@ -675,8 +675,8 @@ namespace CyveZo.Fuse.FrameWorkController
                     _Session.TargetPercentageValue = TargetPercentage.None;
                     _Session.IsProgramHandlingSuspended = false;
                     _Session.MeasurementDataDirtyFlag = DirtyFlagMeasurementData.None;
-                    _Session.SendEnableUIRefreshEvent(EarSide.BINAURAL, true);
-                    SynchronizeRelease(EarSide.BINAURAL);
+                    _Session.SendEnableUIRefreshEvent(EarSide.BOTH_EARS, true);
+                    SynchronizeRelease(EarSide.BOTH_EARS);
                 }
             }
             catch (Exception ex)

@@ -90,8 +90,8 @@ namespace CyveZo.Fuse.FrameWorkController
             // runs its own finally block.
             if (side == EarSide.EarPair)
             {
-                RemoveFittingForSide(EarSide.Right, false);
-                RemoveFittingForSide(EarSide.Left, false);
+                RemoveFittingForSide(EarSide.RIGHT_EAR, false);
+                RemoveFittingForSide(EarSide.LEFT_EAR, false);
                 return;
             }
 
@@ -191,12 +191,12 @@ namespace CyveZo.Fuse.FrameWorkController
 
             // Program indexes start at 1, so removing a side sends its next program back to the
             // first one.
-            if (side.ContainsSide(EarSide.Right))
+            if (side.ContainsSide(EarSide.RIGHT_EAR))
             {
                 _CurrentProgramIndexRight = 1;
             }
 
-            if (side.ContainsSide(EarSide.Left))
+            if (side.ContainsSide(EarSide.LEFT_EAR))
             {
                 _CurrentProgramIndexLeft = 1;
             }
@@ -220,11 +220,11 @@ namespace CyveZo.Fuse.FrameWorkController
             // Returns -1 for NA or EarPair, because only the Right and Left indexes are stored.
             int currentProgram = -1;
 
-            if (side == EarSide.Right)
+            if (side == EarSide.RIGHT_EAR)
             {
                 currentProgram = _CurrentProgramIndexRight;
             }
-            else if (side == EarSide.Left)
+            else if (side == EarSide.LEFT_EAR)
             {
                 currentProgram = _CurrentProgramIndexLeft;
             }
@@ -258,11 +258,11 @@ namespace CyveZo.Fuse.FrameWorkController
 
         private string GetEarSideString(EarSide side)
         {
-            if (side == EarSide.Left) //left
+            if (side == EarSide.LEFT_EAR) //left
             {
                 return _StringServiceManager.GetStringValueByID("8098");
             }
-            else if (side == EarSide.Right) //right
+            else if (side == EarSide.RIGHT_EAR) //right
             {
                 return _StringServiceManager.GetStringValueByID("8097");
             }
@@ -281,7 +281,7 @@ namespace CyveZo.Fuse.FrameWorkController
             if (GetInstrumentObject(side) != null)
             {
                 Dictionary<int, IRatatoskProgram> programs;
-                programs = side == EarSide.Right ?
+                programs = side == EarSide.RIGHT_EAR ?
                     RightPrograms : LeftPrograms;
 
                 if (programs != null && programs.Count > 0)
@@ -303,7 +303,7 @@ namespace CyveZo.Fuse.FrameWorkController
 
         private void SetUpEarToEarSynchronizationValues(bool enableOrDisable)
         {
-            var instrL = GetInstrumentObject(EarSide.Left);
+            var instrL = GetInstrumentObject(EarSide.LEFT_EAR);
             // Ear-to-ear synchronization is changed only when both instruments exist. If either is
             // missing, neither side is touched.
             if (instrL == null)
@@ -311,7 +311,7 @@ namespace CyveZo.Fuse.FrameWorkController
                 return;
             }
 
-            var instrR = GetInstrumentObject(EarSide.Right);
+            var instrR = GetInstrumentObject(EarSide.RIGHT_EAR);
             if (instrR == null)
             {
                 return;
@@ -332,8 +332,8 @@ namespace CyveZo.Fuse.FrameWorkController
             // as well. CanConnect is only ever set to true here, never cleared.
             if (side == EarSide.EarPair)
             {
-                UpdateCanConnect(EarSide.Right);
-                UpdateCanConnect(EarSide.Left);
+                UpdateCanConnect(EarSide.RIGHT_EAR);
+                UpdateCanConnect(EarSide.LEFT_EAR);
             }
             var product = _Session.GetActiveProduct(side);
             if (product != null && product.State == ActiveProductState.FittingFileLoaded)
@@ -382,10 +382,10 @@ namespace CyveZo.Fuse.FrameWorkController
                 default:
                     {
                         // if there is a connection for the side, read the mute status of the programs.
-                        var deviceToUpdateMuteStatus = (side == EarSide.Right) ?
+                        var deviceToUpdateMuteStatus = (side == EarSide.RIGHT_EAR) ?
                             InstrumentRight : InstrumentLeft;
 
-                        var programsCollection = (side == EarSide.Right) ?
+                        var programsCollection = (side == EarSide.RIGHT_EAR) ?
                                     RightPrograms : LeftPrograms;
 
 
@@ -436,12 +436,12 @@ namespace CyveZo.Fuse.FrameWorkController
             // instrument is not connected.
             if (side == EarSide.EarPair)
             {
-                EnableDisableMicrophoneinPrograms(EarSide.Right, enableDisable);
-                EnableDisableMicrophoneinPrograms(EarSide.Left, enableDisable);
+                EnableDisableMicrophoneinPrograms(EarSide.RIGHT_EAR, enableDisable);
+                EnableDisableMicrophoneinPrograms(EarSide.LEFT_EAR, enableDisable);
                 return;
             }
 
-            var deviceToUpdateMuteStatus = (side == EarSide.Right) ?
+            var deviceToUpdateMuteStatus = (side == EarSide.RIGHT_EAR) ?
                   InstrumentRight : InstrumentLeft;
 
             if (deviceToUpdateMuteStatus == null || !deviceToUpdateMuteStatus.IsConnected)
@@ -449,7 +449,7 @@ namespace CyveZo.Fuse.FrameWorkController
                 return;
             }
 
-            var programsCollection = (side == EarSide.Right) ?
+            var programsCollection = (side == EarSide.RIGHT_EAR) ?
                         RightPrograms : LeftPrograms;
 
 
@@ -543,20 +543,20 @@ namespace CyveZo.Fuse.FrameWorkController
                 AsyncManager.UpdateProgress(35, progressMessage);
 
                 // Stop the communication monitoring.
-                if (connectedSide.ContainsSide(EarSide.Right) && InstrumentRight != null)
+                if (connectedSide.ContainsSide(EarSide.RIGHT_EAR) && InstrumentRight != null)
                 {
                     // Status monitors are turned off before communication monitoring stops, so
                     // that the stop does not raise connection-lost events.
-                    ToggleInstrumentStatusMonitors(EarSide.Right, false);
+                    ToggleInstrumentStatusMonitors(EarSide.RIGHT_EAR, false);
                     InstrumentRight.StopCommunicationMonitoring();
                 }
 
                 AsyncManager.UpdateProgress(55, progressMessage);
 
                 // Stop the communication monitoring
-                if (connectedSide.ContainsSide(EarSide.Left) && InstrumentLeft != null)
+                if (connectedSide.ContainsSide(EarSide.LEFT_EAR) && InstrumentLeft != null)
                 {
-                    ToggleInstrumentStatusMonitors(EarSide.Left, false);
+                    ToggleInstrumentStatusMonitors(EarSide.LEFT_EAR, false);
                     InstrumentLeft.StopCommunicationMonitoring();
                 }
 
@@ -662,8 +662,8 @@ namespace CyveZo.Fuse.FrameWorkController
 
             SystemEvents.PowerModeChanged -= SystemEvents_PowerModeChanged;
 
-            ClearInstrument(EarSide.Right);
-            ClearInstrument(EarSide.Left);
+            ClearInstrument(EarSide.RIGHT_EAR);
+            ClearInstrument(EarSide.LEFT_EAR);
         }
 
         #endregion
@@ -691,16 +691,16 @@ namespace CyveZo.Fuse.FrameWorkController
 
             // Identification data is gathered for the requested ears. NA leaves both null, so
             // nothing is written.
-            if ((side == EarSide.Right) || (side == EarSide.EarPair))
+            if ((side == EarSide.RIGHT_EAR) || (side == EarSide.EarPair))
             {
                 rightDevice = new DetectedDeviceInformation();
-                SetIdentificationInfo(EarSide.Right, rightDevice, true);
+                SetIdentificationInfo(EarSide.RIGHT_EAR, rightDevice, true);
             }
 
-            if ((side == EarSide.Left) || (side == EarSide.EarPair))
+            if ((side == EarSide.LEFT_EAR) || (side == EarSide.EarPair))
             {
                 leftDevice = new DetectedDeviceInformation();
-                SetIdentificationInfo(EarSide.Left, leftDevice, true);
+                SetIdentificationInfo(EarSide.LEFT_EAR, leftDevice, true);
             }
 
             // No file names are passed here.
@@ -775,13 +775,13 @@ namespace CyveZo.Fuse.FrameWorkController
                         // succeeded.
                         if (data.NeedToActivateProduct)
                         {
-                            result = ActivateProductForFDIWrite(EarSide.Left, leftDevice, data.FDIFileNameLeft, data.ProgressMessageLeft == null);
+                            result = ActivateProductForFDIWrite(EarSide.LEFT_EAR, leftDevice, data.FDIFileNameLeft, data.ProgressMessageLeft == null);
                             if (result == CommunicationStatusMessage.NoError)
                             {
-                                result = WriteFDI(EarSide.Left, data.FDIFileNameLeft, null);
+                                result = WriteFDI(EarSide.LEFT_EAR, data.FDIFileNameLeft, null);
                                 if (result == CommunicationStatusMessage.NoError)
                                 {
-                                    result = DeviceManager.RestoreGattItems(EarSide.Left);
+                                    result = DeviceManager.RestoreGattItems(EarSide.LEFT_EAR);
                                 }
                             }
                         }
@@ -791,7 +791,7 @@ namespace CyveZo.Fuse.FrameWorkController
                             // without device information, so its stored identification is not
                             // written back.
                             bool firstSideDoNotBootFlagIsSet = leftDevice != null && (leftDevice.Value.DoNotBootFlag & DoNotBootFlags.FittingError) == DoNotBootFlags.FittingError;
-                            result = WriteFDI(EarSide.Left, data.FDIFileNameLeft, firstSideDoNotBootFlagIsSet ? (DetectedDeviceInformation?)null : leftDevice);
+                            result = WriteFDI(EarSide.LEFT_EAR, data.FDIFileNameLeft, firstSideDoNotBootFlagIsSet ? (DetectedDeviceInformation?)null : leftDevice);
                         }
                     }
 
@@ -799,20 +799,20 @@ namespace CyveZo.Fuse.FrameWorkController
                     {
                         if (data.NeedToActivateProduct)
                         {
-                            result = ActivateProductForFDIWrite(EarSide.Right, rightDevice, data.FDIFileNameRight, data.ProgressMessageRight == null);
+                            result = ActivateProductForFDIWrite(EarSide.RIGHT_EAR, rightDevice, data.FDIFileNameRight, data.ProgressMessageRight == null);
                             if (result == CommunicationStatusMessage.NoError)
                             {
-                                result = WriteFDI(EarSide.Right, data.FDIFileNameRight, null);
+                                result = WriteFDI(EarSide.RIGHT_EAR, data.FDIFileNameRight, null);
                                 if (result == CommunicationStatusMessage.NoError)
                                 {
-                                    result = DeviceManager.RestoreGattItems(EarSide.Right);
+                                    result = DeviceManager.RestoreGattItems(EarSide.RIGHT_EAR);
                                 }
                             }
                         }
                         else
                         {
                             bool secondSideDoNotBootFlagIsSet = rightDevice != null && (rightDevice.Value.DoNotBootFlag & DoNotBootFlags.FittingError) == DoNotBootFlags.FittingError;
-                            result = WriteFDI(EarSide.Right, data.FDIFileNameRight, secondSideDoNotBootFlagIsSet ? (DetectedDeviceInformation?)null : rightDevice);
+                            result = WriteFDI(EarSide.RIGHT_EAR, data.FDIFileNameRight, secondSideDoNotBootFlagIsSet ? (DetectedDeviceInformation?)null : rightDevice);
                         }
                     }
                 }
@@ -884,7 +884,7 @@ namespace CyveZo.Fuse.FrameWorkController
             DetectedDeviceInformation? tmpRightDeviceInfo = null;
 
             // Any side other than Right is treated as Left.
-            if (side == EarSide.Right)
+            if (side == EarSide.RIGHT_EAR)
             {
                 tmpRightDeviceInfo = deviceInfo;
             }
@@ -973,7 +973,7 @@ namespace CyveZo.Fuse.FrameWorkController
                     deviceUpdateSide.DeviceDetected = args.RightDeviceDetected;
                     deviceUpdateSide.DeviceUpdate = args.RightDeviceUpdate;
 
-                    result = UpdateDeviceOnSideSpecific(EarSide.Right, deviceUpdateSide);
+                    result = UpdateDeviceOnSideSpecific(EarSide.RIGHT_EAR, deviceUpdateSide);
                     if (result == CommunicationStatusMessage.NoError)
                     {
                         // The detected device is renamed only after a successful update of its
@@ -993,7 +993,7 @@ namespace CyveZo.Fuse.FrameWorkController
                         deviceUpdateSide.DeviceDetected = args.LeftDeviceDetected;
                         deviceUpdateSide.DeviceUpdate = args.LeftDeviceUpdate;
                         AsyncManager.UpdateProgress(0, GetString("5687"));
-                        result = UpdateDeviceOnSideSpecific(EarSide.Left, deviceUpdateSide);
+                        result = UpdateDeviceOnSideSpecific(EarSide.LEFT_EAR, deviceUpdateSide);
                         if (result == CommunicationStatusMessage.NoError)
                         {
                             this.DeviceManager.RenameDetectedDeviceName(deviceUpdateSide.DeviceUpdate.Value);
