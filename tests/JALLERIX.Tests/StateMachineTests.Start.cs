@@ -29,8 +29,8 @@ namespace JALLERIX.Tests
             public Task BeginInvoke(Action action, DispatcherPriority dispatcherPriority) { action(); return Task.CompletedTask; }
         }
 
-        [Fact]
-        public async Task StartFittingSoftwareRegistersTheFrameworkAndWaitsInTheRequestedMode()
+        /// <summary>The start as App.RegisterTypes and "-play" run it, to its waiting PlayGroundState.</summary>
+        internal static async Task<(IUnityContainer, ISystemStateService)> StartPlay()
         {
             ContainerLocator.ResetContainer();
             ContainerLocator.SetContainerExtension(() => new UnityContainerExtension());
@@ -47,7 +47,13 @@ namespace JALLERIX.Tests
             var service = container.Resolve<ISystemStateService>();
             // "-play": the one start mode whose waiting state opens no window.
             await service.StartFittingSoftware("-play");
+            return (container, service);
+        }
 
+        [Fact]
+        public async Task StartFittingSoftwareRegistersTheFrameworkAndWaitsInTheRequestedMode()
+        {
+            var (container, service) = await StartPlay();
             var context = container.Resolve<ISystemContext>();
             Assert.IsType<PlayGroundState>(context.CurrentState);
             Assert.IsType<LaunchState>(context.PreviousState);
