@@ -54,9 +54,6 @@ namespace CyveZo.Fuse2.Pediatrics
             containerRegistry.Register<IConditionsViewModel, ConditionsViewModel>();
             containerRegistry.Register<IAudiogramFittingRuleDataViewModel, AudiogramFittingRuleDataViewModel>();
             containerRegistry.Register<IDSLv5ABRCorrectionsViewModel, DSLv5ABRCorrectionsViewModel>();
-            // The dialogs opened by name: the DSL v5 corrections (the fitting menu) and its about box.
-            containerRegistry.RegisterDialog<DSLv5ABRCorrectionsView>(CyveZo.Fuse2.UICommon.DialogNames.DSLv5ABRCorrectionsDialog);
-            containerRegistry.RegisterDialog<DSLv5CopyrightView>("DSLv5AboutDialog");
 
             // Provider and menu registration wait for the LoadPreferences task and run on a pool
             // thread after RegisterTypes returns. They run even if that task faulted.

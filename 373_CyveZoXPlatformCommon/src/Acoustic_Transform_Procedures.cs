@@ -12,8 +12,6 @@ namespace CyveZo.XPlatform.Common
         IEC_711, IEC_60318_1, ANSI_3_7, NBS_9A, ANSI_S3_22,
         None,
         RECD_Insert,
-        REUG,
-        AverageEar_ShortCanal,
-        AverageEar_LongCanal
+        REUG
     }
 }

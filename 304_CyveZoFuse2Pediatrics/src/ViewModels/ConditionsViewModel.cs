@@ -197,8 +197,8 @@ namespace CyveZo.Fuse2.Pediatrics.ViewModels
 
         /// <summary>
         /// A condition stored in the context takes priority. When it is None, the preference
-        /// default for RECD or REUG is used, then a fixed fallback (short canal for RECD, long
-        /// canal for REUG). Other types stay None. The result does not have to appear in
+        /// default for RECD or REUG is used, then a fixed fallback (the RECD insert for RECD, REUG
+        /// for REUG, as the session's own REM data). Other types stay None. The result does not have to appear in
         /// Conditions.
         /// </summary>
         private void InitializeSelectedCondition()
@@ -207,11 +207,11 @@ namespace CyveZo.Fuse2.Pediatrics.ViewModels
             var conditionType = RegionContext?.GetRealEarMeasurementCondition(SideREMType) ?? Acoustic_Transform_Procedures.None;
             if (SideREMType?.RemDataType == RemDataType.RECD && conditionType == Acoustic_Transform_Procedures.None)
             {
-                conditionType = _PreferenceService?.PediatricsPreferences?.PreferenceRECDInputs?.DefaultAcousticTransformProcedure ?? Acoustic_Transform_Procedures.AverageEar_ShortCanal;
+                conditionType = _PreferenceService?.PediatricsPreferences?.PreferenceRECDInputs?.DefaultAcousticTransformProcedure ?? Acoustic_Transform_Procedures.RECD_Insert;
             }
             if (SideREMType?.RemDataType == RemDataType.REUG && conditionType == Acoustic_Transform_Procedures.None)
             {
-                conditionType = _PreferenceService?.PediatricsPreferences?.PreferenceREUGInputs?.DefaultAcousticTransformProcedure ?? Acoustic_Transform_Procedures.AverageEar_LongCanal;
+                conditionType = _PreferenceService?.PediatricsPreferences?.PreferenceREUGInputs?.DefaultAcousticTransformProcedure ?? Acoustic_Transform_Procedures.REUG;
             }
 
             SelectedCondition = conditionType;

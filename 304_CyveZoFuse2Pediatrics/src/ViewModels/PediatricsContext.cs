@@ -114,9 +114,8 @@ namespace CyveZo.Fuse2.Pediatrics.ViewModels
 
         public Acoustic_Transform_Procedures GetRealEarMeasurementCondition(ISideREMType sideREMType)
         {
-            // With no entry, the enum's default value is returned and cannot be told apart from a
-            // stored value equal to it.
-            var measurementCondition = default(Acoustic_Transform_Procedures);
+            // With no entry, None is returned and cannot be told apart from a stored None.
+            var measurementCondition = Acoustic_Transform_Procedures.None;
 
             if (sideREMType != null && _SideREMTypeAndDataMapping.ContainsKey(sideREMType))
             {
