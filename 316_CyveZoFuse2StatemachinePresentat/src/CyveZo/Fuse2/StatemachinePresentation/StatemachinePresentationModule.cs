@@ -26,6 +26,14 @@ namespace CyveZo.Fuse2.StatemachinePresentation
             containerRegistry.Register<ISideViewModel, SideViewModel>();
             containerRegistry.Register<IHearingInstrumentViewModel, StatemachineHearingInstrumentViewModel>();
             containerRegistry.Register<IInstrumentSideContentProvider, InstrumentSideContentProvider>();
+            containerRegistry.Register<IChartDataProvider, ChartDataProvider>();
+            containerRegistry.Register<CyveZo.Fuse2.UICommon.IAudiogramChartViewModel, StateMachineAudiogramChartViewModel>();
+            containerRegistry.Register<IAudiogramChartSideContentProvider, AudiogramChartSideContentProvider>();
+            containerRegistry.Register<IAudiogramChartAndInstrumentContentProvider, AudiogramChartAndInstrumentContentProvider>();
+            containerRegistry.Register<IMSGChartViewModel, MSGChartViewModel>();
+            containerRegistry.Register<IMSGChartSideContentProvider, MSGChartSideContentProvider>();
+            containerRegistry.Register<IDFSControlsViewModel, DFSControlsViewModel>();
+            containerRegistry.Register<IDFSUpdateDomesViewModel, DFSUpdateDomesViewModel>();
         }
 
         public void OnInitialized(IContainerProvider containerProvider)
