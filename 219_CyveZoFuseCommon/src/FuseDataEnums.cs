@@ -26,7 +26,16 @@ namespace CyveZo.Fuse.Common
         GreenSlowBlink,
         GreenFastBlink,
         RedBlink,
-        LedOff
+        LedOff,
+        Idle,
+        NotConnected,
+        DetectingNahDspo,
+        DetectedDevice,
+        FirmwareReadWriteAction,
+        ConnectedHicHip,
+        BlueDefault,
+        Purple,
+        BlinkingPurpleA
     }
 
     public enum FittingMode
@@ -104,7 +113,9 @@ namespace CyveZo.Fuse.Common
         IllegalValue = 8,
         DoNotBoot = 16,
         Framework = 32,
-        DoNotBootAutoAdj = 64
+        DoNotBootAutoAdj = 64,
+        LowBat = 128,
+        CorruptGattDB = 256
     }
     /// <summary>
     /// Each value equals the number in its name, so a cast to int gives the handle size directly;
@@ -183,7 +194,9 @@ namespace CyveZo.Fuse.Common
         ModelIdentifier = 12,
         ProductString = 13,
         ProgramPhase = 14,
-        WirelessProtocol = 15
+        WirelessProtocol = 15,
+        MasterId = 16,
+        DateCommissioned = 17
     }
 
     public enum InSituToneMode
@@ -614,7 +627,11 @@ namespace CyveZo.Fuse.Common
         Offline = 0,
         Normal,
         AutoProgram,
-        Online
+        Online,
+        Custom,
+        OmniCustom,
+        Accessory,
+        Unknown
     }
 
     public enum ProgramRestrictionType

@@ -7,14 +7,10 @@ using CyveZo.Fuse.Config;
 using CyveZo.Fuse.Support;
 using CyveZo.Fuse.DeviceAccessLayer.InfoSpaceService;
 using CyveZo.Ratatosk;
-using CyveZo.Ratatosk.DataModel;
 using CyveZo.Ratatosk.NvramLayout;
 using CyveZo.Ratatosk.Product;
-using CyveZo.Ratatosk.Product.Exceptions;
-using CyveZo.Ratatosk.Product.Utilities;
 using CyveZo.Ratatosk.Communication;
 using CyveZo.Ratatosk.Helpers;
-using CyveZo.Ratatosk.Platforms.OperatingSystem.Palpatine4;
 using CyveZo.Fuse.DomainSupport;
 using GattDatabaseLayoutItem = CyveZo.Ratatosk.Product.GattDatabaseLayoutItem;
 using GattEntrySerializer = CyveZo.Ratatosk.Product.GattEntrySerializer;
@@ -141,7 +137,7 @@ namespace CyveZo.Fuse.DeviceAccessLayer
                     throw new DFuseException("DoNotBootFlag still set! Lowbat is the probable cause.", ExceptionSeverity.Critical);
                 }
 
-                channel.Boot(BootType.Application);
+                channel.Boot(BootType.Normal);
 
                 // Gives the device time to boot the application before the wireless link is
                 // rebuilt.
@@ -325,7 +321,7 @@ namespace CyveZo.Fuse.DeviceAccessLayer
                 {
                     // If the notification handler cannot be created, construction still succeeds.
                     // Hot refresh is then reported as unsupported.
-                    _Handler = new CyveZo.Ratatosk.Helpers.DeviceChangeNotificationHandler(CyveZoVendorId, -1);
+                    _Handler = new CyveZo.Ratatosk.Communication.Windows.DeviceChangeNotification.DeviceChangeNotificationHandler(CyveZoVendorId, -1);
                     IsHotRefreshSupported = true;
                 }
                 catch (Exception ex)
@@ -364,26 +360,26 @@ namespace CyveZo.Fuse.DeviceAccessLayer
                 // layouts. A missing side is stored as null, so it reads as not detected.
                 CyveZo.Ratatosk.Product.HearingInstrument.FinalProgramming(_CommunicationDevice);
 
-                if (HearingInstrument.Right != null)
+                if (_RightHearingInstrument != null)
                 {
-                    _RightProductIdentificationItem = HearingInstrument.Right.StorageLayout.ProductIdentificationItem;
+                    _RightProductIdentificationItem = _RightHearingInstrument.StorageLayout.ProductIdentificationItem;
                 }
                 else
                 {
                     _RightProductIdentificationItem = null;
                 }
 
-                if (HearingInstrument.Left != null)
+                if (_LeftHearingInstrument != null)
                 {
-                    _LeftProductIdentificationItem = HearingInstrument.Left.StorageLayout.ProductIdentificationItem;
+                    _LeftProductIdentificationItem = _LeftHearingInstrument.StorageLayout.ProductIdentificationItem;
                 }
                 else
                 {
                     _LeftProductIdentificationItem = null;
                 }
 
-                RightFullDetectedDevice = this.GetFullDeviceInformation(_RightProductIdentificationItem, FuseDoNotBootFlag.Normal);
-                LeftFullDetectedDevice = this.GetFullDeviceInformation(_LeftProductIdentificationItem, FuseDoNotBootFlag.Normal);
+                RightFullDetectedDevice = this.GetFullDeviceInformation(_RightProductIdentificationItem, FuseDoNotBootFlag.BootOk);
+                LeftFullDetectedDevice = this.GetFullDeviceInformation(_LeftProductIdentificationItem, FuseDoNotBootFlag.BootOk);
 
                 CorrectDetectedDevices(LeftFullDetectedDevice, RightFullDetectedDevice); 
 
@@ -408,7 +404,7 @@ namespace CyveZo.Fuse.DeviceAccessLayer
                 // This runs on success and on failure alike, so the communication device is always
                 // unlocked and the running-program state reset.
                 UnlockCommunicationDevice();
-                RatatoskInstrumentPrograms.ResetRunningProgramField(EarSide.UnKnown);
+                RatatoskInstrumentPrograms.ResetRunningProgramField(EarSide.NO_EARS);
                 CyveZo.Fuse.Support.Logger.LogTimeStudyEnd("HearingInstrument FinalProgramming Execution Time", "HearingInstrument Execution Time.");
             }
 
@@ -578,7 +574,7 @@ namespace CyveZo.Fuse.DeviceAccessLayer
                                 GattEntrySerializer gattEntrySerializer = new GattEntrySerializer();
                                 // The item's entries are saved as a string before the read and put
                                 // back after it. The device values survive only in the two fields.
-                                string gattStr = gattEntrySerializer.ToString(gattDatabaseLayoutItem.Entries);
+                                string gattStr = gattEntrySerializer.ToString(gattDatabaseLayoutItem.Entries.ToList());
                                 gattDatabaseLayoutItem.Read(channel);
                                 _GattDeviceModelName = gattDatabaseLayoutItem["DevInfoModelNumber"] as string;
                                 _GattDeviceManufacturerName = gattDatabaseLayoutItem["DevInfoManufacturerName"] as string;
@@ -591,18 +587,18 @@ namespace CyveZo.Fuse.DeviceAccessLayer
                                     _GattDeviceModelName = _GattDeviceModelName.Replace(RalvatiaSignature, "").Trim();
                                     _GattDeviceManufacturerName = RalvatiaSignature;
                                 }
-                                gattDatabaseLayoutItem.Entries = gattEntrySerializer.FromString(gattStr);
+                                foreach (GattEntry entry in gattEntrySerializer.FromString(gattStr)) gattDatabaseLayoutItem[entry.Name] = entry.Value;
                             }
                             else
                             {
                                 //for cream code, the gatt layout item is he base (common) layout item.  this and our layout item this is actually the same type defined 2 different namesapces!
-                                CyveZo.Ratatosk.Platforms.OperatingSystem.Palpatine4.GattDatabaseLayoutItem gatt = 
-                                       hi.StorageLayout.LayoutItems["GattDatabase"] as CyveZo.Ratatosk.Platforms.OperatingSystem.Palpatine4.GattDatabaseLayoutItem;
+                                GattDatabaseLayoutItem gatt = 
+                                       hi.StorageLayout.LayoutItems["GattDatabase"] as GattDatabaseLayoutItem;
                                 // This is the same steps for the item type from the other
                                 // namespace, which the first cast does not match.
-                                CyveZo.Ratatosk.Platforms.OperatingSystem.Palpatine4.GattEntrySerializer serializer =
-                                       new CyveZo.Ratatosk.Platforms.OperatingSystem.Palpatine4.GattEntrySerializer();
-                                string gattStr = serializer.ToString(gatt.Entries);
+                                GattEntrySerializer serializer =
+                                       new GattEntrySerializer();
+                                string gattStr = serializer.ToString(gatt.Entries.ToList());
                                 gatt.Read(channel);
                                 _GattDeviceModelName = gatt["DevInfoModelNumber"] as string;
                                 _GattDeviceManufacturerName = gatt["DevInfoManufacturerName"] as string;
@@ -612,7 +608,7 @@ namespace CyveZo.Fuse.DeviceAccessLayer
                                     _GattDeviceModelName = _GattDeviceModelName.Replace(RalvatiaSignature, "").Trim();
                                     _GattDeviceManufacturerName = RalvatiaSignature;
                                 }
-                                gatt.Entries = serializer.FromString(gattStr);
+                                foreach (GattEntry entry in serializer.FromString(gattStr)) gatt[entry.Name] = entry.Value;
 
                             }
                         }
@@ -668,9 +664,9 @@ namespace CyveZo.Fuse.DeviceAccessLayer
                         }
                         else
                         {
-                            Ratatosk.Platforms.OperatingSystem.Palpatine4.GattDatabaseLayoutItem gatt = null;
+                            GattDatabaseLayoutItem gatt = null;
                             gatt = hi.StorageLayout.LayoutItems["GattDatabase"] as
-                                 Ratatosk.Platforms.OperatingSystem.Palpatine4.GattDatabaseLayoutItem;
+                                 GattDatabaseLayoutItem;
                             if (gatt != null)
                             {
                                 gatt.Read(channel);
@@ -810,7 +806,7 @@ namespace CyveZo.Fuse.DeviceAccessLayer
             {
                 isLowBatReconfigure = true;
             }
-            else if (detectedDevice.Value.DoNotBootFlag != FuseDoNotBootFlag.Normal)
+            else if (detectedDevice.Value.DoNotBootFlag != FuseDoNotBootFlag.BootOk)
             {
                 return result;
             }
@@ -826,7 +822,7 @@ namespace CyveZo.Fuse.DeviceAccessLayer
                 if (!_CommunicationDevice.IsWireless)
                 {
                     //Validate device.
-                    StorageLayout storageLayout = HearingInstrument.DetectProductIdentification(channel);
+                    ProductIdentificationItem storageLayout = HearingInstrument.DetectProductIdentification(channel);
                     if (storageLayout.SerialNumber != detectedDevice.Value.SerialNumber)
                     {
                         throw new DFuseException("Reconfigure failed. Device was replaced by user.", ExceptionSeverity.Warning);
@@ -851,7 +847,7 @@ namespace CyveZo.Fuse.DeviceAccessLayer
                 //Initialize new program if lowbat reconfigure.
                 if (isLowBatReconfigure)
                 {
-                    HearingInstrumentProgram newProgram = hearingInstrument.Programs.CreateProgram(Ratatosk.Product.ProgramType.Initialization);
+                    HearingInstrumentProgram newProgram = hearingInstrument.Programs.CreateProgram(Ratatosk.Product.ProgramType.DfsInitialization);
                     if (newProgram != null)
                     {
                         // The init program resets the device's init data and is then discarded. It
@@ -977,11 +973,11 @@ namespace CyveZo.Fuse.DeviceAccessLayer
                 // later calls see the reconfigured product.
                 if (side == EarSide.RIGHT_EAR)
                 {
-                    RightFullDetectedDevice = this.GetFullDeviceInformation(productIdentificationItem, FuseDoNotBootFlag.Normal);
+                    RightFullDetectedDevice = this.GetFullDeviceInformation(productIdentificationItem, FuseDoNotBootFlag.BootOk);
                 }
                 else if (side == EarSide.LEFT_EAR)
                 {
-                    LeftFullDetectedDevice = GetFullDeviceInformation(productIdentificationItem, FuseDoNotBootFlag.Normal);
+                    LeftFullDetectedDevice = GetFullDeviceInformation(productIdentificationItem, FuseDoNotBootFlag.BootOk);
                 }
 
                 result = CommunicationStatusMessage.Success;

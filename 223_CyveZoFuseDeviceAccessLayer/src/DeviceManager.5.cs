@@ -6,21 +6,18 @@ using System.Linq;
 using System.Xml.Linq;
 using CyveZo.Ratatosk;
 using CyveZo.Ratatosk.Communication;
-using CyveZo.Ratatosk.DeviceDiscovery;
-using CyveZo.Ratatosk.Firmware;
+using CyveZo.Ratatosk.Communication.Windows.DeviceChangeNotification;
 using CyveZo.Ratatosk.Helpers;
 using CyveZo.Ratatosk.Product;
-using CyveZo.Ratatosk.Product.Utilities;
+using CyveZo.Ratatosk.Numeric;
 using CyveZo.Fuse.Config;
 using CyveZo.Fuse.Common;
 using CyveZo.Fuse.DataStorage;
 using CyveZo.Fuse.DeviceAccessLayer.InfoSpaceService;
 using CyveZo.Fuse.DomainSupport;
 using CyveZo.Fuse.DomainSupport.Interfaces;
-using CyveZo.Fuse.Library.StringService.DotNet;
 using CyveZo.Fuse.Support;
 using CyveZo.Fuse.DeviceAccessLayer.Interfaces;
-using CyveZo.Ratatosk.Logging;
 
 namespace CyveZo.Fuse.DeviceAccessLayer
 {
@@ -84,7 +81,7 @@ namespace CyveZo.Fuse.DeviceAccessLayer
                                 _IsCommunicationRefreshNeeded = true;
                             }
                         }
-                        else if ((HearingInstrument.Right == null) && (HearingInstrument.Left == null))
+                        else if ((_RightHearingInstrument == null) && (_LeftHearingInstrument == null))
                         {
                             RefreshCommunicationDevices(false);
                         }
@@ -190,7 +187,7 @@ namespace CyveZo.Fuse.DeviceAccessLayer
                             // Do Not Support Instrument
                             else if (device.Value.DeviceName.Version.Major < productDataSupported.Driver.Version.Major)
                             {
-                                retVal = DeviceUpdateNeeded.DoNotSupport;
+                                retVal = DeviceUpdateNeeded.NotSupported;
                             }
                             //Upgrade Device
                             else if (device.Value.DeviceName.Version.Minor < productDataSupported.Driver.Version.Minor)
@@ -221,7 +218,7 @@ namespace CyveZo.Fuse.DeviceAccessLayer
 
             if (RightFullDetectedDevice != null)
             {
-                if ((RightFullDetectedDevice.Value.DoNotBootFlag & FuseDoNotBootFlag.DFSVersionIncompatible) == FuseDoNotBootFlag.DFSVersionIncompatible)
+                if ((RightFullDetectedDevice.Value.DoNotBootFlag & FuseDoNotBootFlag.DeviceUpdate) == FuseDoNotBootFlag.DeviceUpdate)
                 {
                     deviceUpdateRequired = true;
                     sidedevice = sidedevice.GetCombinedSide(EarSide.RIGHT_EAR);
@@ -229,7 +226,7 @@ namespace CyveZo.Fuse.DeviceAccessLayer
             }
             if (LeftFullDetectedDevice != null)
             {
-                if ((LeftFullDetectedDevice.Value.DoNotBootFlag & FuseDoNotBootFlag.DFSVersionIncompatible) == FuseDoNotBootFlag.DFSVersionIncompatible)
+                if ((LeftFullDetectedDevice.Value.DoNotBootFlag & FuseDoNotBootFlag.DeviceUpdate) == FuseDoNotBootFlag.DeviceUpdate)
                 {
                     deviceUpdateRequired = true;
                     sidedevice = sidedevice.GetCombinedSide(EarSide.LEFT_EAR);
@@ -265,7 +262,7 @@ namespace CyveZo.Fuse.DeviceAccessLayer
             EarSide deviceside = EarSide.NO_EARS;
             if (RightFullDetectedDevice != null)
             {
-                if ((RightFullDetectedDevice.Value.DoNotBootFlag & FuseDoNotBootFlag.DFSVersionIncompatible) == FuseDoNotBootFlag.DFSVersionIncompatible)
+                if ((RightFullDetectedDevice.Value.DoNotBootFlag & FuseDoNotBootFlag.DeviceUpdate) == FuseDoNotBootFlag.DeviceUpdate)
                 {
                     deviceside = deviceside.GetCombinedSide(EarSide.RIGHT_EAR);
 
@@ -273,7 +270,7 @@ namespace CyveZo.Fuse.DeviceAccessLayer
             }
             if (LeftFullDetectedDevice != null)
             {
-                if ((LeftFullDetectedDevice.Value.DoNotBootFlag & FuseDoNotBootFlag.DFSVersionIncompatible) == FuseDoNotBootFlag.DFSVersionIncompatible)
+                if ((LeftFullDetectedDevice.Value.DoNotBootFlag & FuseDoNotBootFlag.DeviceUpdate) == FuseDoNotBootFlag.DeviceUpdate)
                 {
                     deviceside = deviceside.GetCombinedSide(EarSide.LEFT_EAR);
                 }
@@ -380,7 +377,7 @@ namespace CyveZo.Fuse.DeviceAccessLayer
                 Channel channel = RatatoskProduct.CreateChannel(_CommunicationDevice, side);
                 if (channel == null)
                 {
-                    msg = CommunicationStatusMessage.ChannelNotAvailable;
+                    msg = CommunicationStatusMessage.ChannelNotCreated;
                     return msg;
                 }
 
@@ -409,7 +406,7 @@ namespace CyveZo.Fuse.DeviceAccessLayer
                     _HearingInstrument = HearingInstrument.CreateHearingInstrument(deviceUpdateData.SrcInstrumentDriver);
                     UpdateProgress(taskCount += 1, totalTasks);
                     // connect channels and  Call Associate(HI, null) on the HI object in memory to associate it with the right ear.
-                    HearingInstrument.ConnectChannels(_CommunicationDevice, rightPeerNode, leftPeerNode);
+                    ConnectChannels(_CommunicationDevice, rightPeerNode, leftPeerNode);
                     UpdateProgress(taskCount += 1, totalTasks);
 
                     if (side == EarSide.RIGHT_EAR)
@@ -428,14 +425,14 @@ namespace CyveZo.Fuse.DeviceAccessLayer
                     // status.
                     if (!_HearingInstrument.IsConnected)
                     {
-                        return CommunicationStatusMessage.CantConnectToInstrument;
+                        return CommunicationStatusMessage.DeviceNotConnected;
                     }
                     //Check For the LowBat Condition.
                     msg = CheckLowBat(channel, _HearingInstrument);
                     if (msg != CommunicationStatusMessage.Success)
                         return msg;
 
-                    if (DetectDoNotBootFlag(side) != FuseDoNotBootFlag.Success)
+                    if (DetectDoNotBootFlag(side) != FuseDoNotBootFlag.BootOk)
                     {
                         return CommunicationStatusMessage.DeviceInBadStateCantRead; ;
                     }
@@ -513,7 +510,7 @@ namespace CyveZo.Fuse.DeviceAccessLayer
                         if (!isFreshInstrument)
                         {
                             HearingInstrumentProgram _HearingInstrumentProgramTemp =
-                                _HearingInstrument.Programs.CreateProgram(ProgramType.Temporary);
+                                _HearingInstrument.Programs.CreateProgram(ProgramType.SoundProcessing);
                             if (_HearingInstrumentProgramTemp != null)
                             {
                                 // get dfs from tempoary prog
@@ -539,7 +536,7 @@ namespace CyveZo.Fuse.DeviceAccessLayer
                             if (!string.IsNullOrEmpty(rawData))
                             {
                                 HearingInstrumentProgram _HearingInstrumentProgramTemp =
-                                _DeviceUpdateHICurrent.Programs.CreateProgram(ProgramType.Temporary);
+                                _DeviceUpdateHICurrent.Programs.CreateProgram(ProgramType.SoundProcessing);
                                 if (_HearingInstrumentProgramTemp != null)
                                 {
                                     // If you have ols raw data convert it
@@ -622,7 +619,7 @@ namespace CyveZo.Fuse.DeviceAccessLayer
                                         // A value is copied only when the property exists and is
                                         // enabled on the new program as well; anything else is
                                         // logged and dropped.
-                                        if (_NewHearingInstrumentProgram.Properties.Contains(hipprop.Name) && (_NewHearingInstrumentProgram.Properties[hipprop.Name]).IsEnabled)
+                                        if (_NewHearingInstrumentProgram.Properties.ContainsKey(hipprop.Name) && (_NewHearingInstrumentProgram.Properties[hipprop.Name]).IsEnabled)
                                         {
                                             _NewHearingInstrumentProgram.Properties[hipprop.Name].Value = hipprop.Value;
                                         }
@@ -702,7 +699,7 @@ namespace CyveZo.Fuse.DeviceAccessLayer
             {
                 _DeviceUpdateHICurrent = null;
                 ExceptionHandler.HandleException(exception);
-                msg = CommunicationStatusMessage.NoDeviceFound;
+                msg = CommunicationStatusMessage.NoDeviceAttached;
             }
             finally
             {
@@ -754,7 +751,7 @@ namespace CyveZo.Fuse.DeviceAccessLayer
             catch (Exception exception)
             {
                 ExceptionHandler.HandleException(exception);
-                msg = CommunicationStatusMessage.NoDeviceFound;
+                msg = CommunicationStatusMessage.NoDeviceAttached;
             }
             finally
             {
@@ -785,12 +782,12 @@ namespace CyveZo.Fuse.DeviceAccessLayer
                 }
 
                 // Build the storage xml
-                XElement storagexElement = StorageLayoutHelper.BuildDeviceImage(
+                XElement storagexElement = CyveZo.Ratatosk.Production.StorageLayoutDeviceImageBuilder.BuildDeviceImage(
                                 Configuration.CreateInstance<HearingInstrument>(Driver), Scenario.Restore,
                                 cdixElm);
 
 
-                StorageLayoutHelper.BuildDeviceImage(_HearingInstrument, Scenario.UpdateDevice, storagexElement).Save(FileName);
+                CyveZo.Ratatosk.Production.StorageLayoutDeviceImageBuilder.BuildDeviceImage(_HearingInstrument, Scenario.UpdateDevice, storagexElement).Save(FileName);
                 return true;
             }
             catch (Exception)
@@ -827,25 +824,27 @@ namespace CyveZo.Fuse.DeviceAccessLayer
         public CommunicationStatusMessage Beep(DetectedDeviceInformation deviceInfo)
         {
             CommunicationStatusMessage msg = CommunicationStatusMessage.Success;
-            IProductIdentifier node = new Ratatosk.Communication.NetworkNode(deviceInfo.NetworkAddress, deviceInfo.SerialNumber);
+            IProductIdentifier node = new Ratatosk.Communication.NetworkNode(deviceInfo.NetworkAddress, deviceInfo.SerialNumber,
+                deviceInfo.ConnectedSide == EarSide.RIGHT_EAR ? Side.Right : deviceInfo.ConnectedSide == EarSide.LEFT_EAR ? Side.Left : Side.Unknown,
+                deviceInfo.DeviceName.ToString(), deviceInfo.OtherNetworkAddress);
             if (node != null)
             {
                 try
                 {
-                    (_CommunicationDevice as IWireless).Beep(node);
+                    (_CommunicationDevice as IWireless).Beep(new FittingNetworkNode(node));
                 }
                 catch (CommunicationException)
                 {
                     {
                         Logger.LogData("Beep Command failed.");
-                        msg = CommunicationStatusMessage.NoDeviceFound;
+                        msg = CommunicationStatusMessage.NoDeviceAttached;
                     }
                 }
 
                 catch (Exception exception)
                 {
                     ExceptionHandler.HandleException(exception);
-                    msg = CommunicationStatusMessage.NoDeviceFound;
+                    msg = CommunicationStatusMessage.NoDeviceAttached;
                 }
             }
             return msg;

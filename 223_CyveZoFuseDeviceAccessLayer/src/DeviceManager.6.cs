@@ -133,7 +133,7 @@ namespace CyveZo.Fuse.DeviceAccessLayer
                 Logger.LogData("/n Ratatosk returned message: Source = " + ex.Source, false);
                 Logger.LogData("/n Ratatosk returned message: Data = " + ex.Data, false);
                 ExceptionHandler.HandleException(ExceptionFactory.DFuseException(
-                    "Failed to create " + driver + " instrument.", ExceptionSeverity.Shutdown));
+                    "Failed to create " + driver + " instrument.", ExceptionSeverity.Critical, 0));
             }
             return instrument;
         }
@@ -143,7 +143,7 @@ namespace CyveZo.Fuse.DeviceAccessLayer
             HearingInstrument instrument = null;
             try
             {
-                instrument = HearingInstrument.CreateHearingInstrument(cdiID);
+                instrument = HearingInstrument.CreateHearingInstrument(Configuration.FindNameFromId<HearingInstrument>(cdiID));
             }
             catch (UnknownHearingInstrumentException ex)
             {
@@ -152,7 +152,7 @@ namespace CyveZo.Fuse.DeviceAccessLayer
                 Logger.LogData("/n Ratatosk returned message: Source = " + ex.Source, false);
                 Logger.LogData("/n Ratatosk returned message: Data = " + ex.Data, false);
 
-                ExceptionHandler.HandleException(ExceptionFactory.DFuseException("Failed to create " + cdiID.ToString() + " instrument.", ExceptionSeverity.Shutdown));
+                ExceptionHandler.HandleException(ExceptionFactory.DFuseException("Failed to create " + cdiID.ToString() + " instrument.", ExceptionSeverity.Critical, 0));
             }
             return instrument;
         }
@@ -184,7 +184,7 @@ namespace CyveZo.Fuse.DeviceAccessLayer
             }
             else
             {
-                ExceptionHandler.HandleException(ExceptionFactory.DFuseException("Unexpected EarSide Value", ExceptionSeverity.Shutdown));
+                ExceptionHandler.HandleException(ExceptionFactory.DFuseException("Unexpected EarSide Value", ExceptionSeverity.Critical, 0));
             }
 
             return (IRatatoskProduct)new RatatoskProduct(side, instrument, driver);
@@ -207,7 +207,7 @@ namespace CyveZo.Fuse.DeviceAccessLayer
             }
             else
             {
-                ExceptionHandler.HandleException(ExceptionFactory.DFuseException("Unexpected EarSide Value", ExceptionSeverity.Shutdown));
+                ExceptionHandler.HandleException(ExceptionFactory.DFuseException("Unexpected EarSide Value", ExceptionSeverity.Critical, 0));
             }
             if (instrument != null)
             {
@@ -249,7 +249,7 @@ namespace CyveZo.Fuse.DeviceAccessLayer
 
         private void StopBeeping(Channel channel, HearingInstrument hi)
         {
-            HearingInstrumentProgram instrumentProgram = hi.Programs.FirstOrDefault<HearingInstrumentProgram>((Func<HearingInstrumentProgram, bool>)(p => p.ProgramType == ProgramType.Diagnostic));
+            HearingInstrumentProgram instrumentProgram = hi.Programs.FirstOrDefault<HearingInstrumentProgram>((Func<HearingInstrumentProgram, bool>)(p => p.ProgramType == ProgramType.VerificationProgram));
 
             if (instrumentProgram != null)
             {
@@ -332,6 +332,25 @@ namespace CyveZo.Fuse.DeviceAccessLayer
             WriteLayoutItemWithRetry(channel, doNotBootFlagLayoutItem);
         }
 
+        /// <summary>
+        /// The instrument on the side with its do-not-boot flag read (a wired probe of a side that
+        /// detection did not find): a node of its product identification, or null with no instrument there.
+        /// </summary>
+        private FittingNetworkNode GetProdIdForDoNotBootFlagDeviceUpdate(EarSide side, ref FuseDoNotBootFlag doNotBootFlag)
+        {
+            try
+            {
+                doNotBootFlag = DetectDoNotBootFlag(side);
+                var productIdentification = ReadProductIdentificationItem(RatatoskProduct.CreateChannel(_CommunicationDevice, side));
+                return productIdentification == null ? null : new FittingNetworkNode(productIdentification);
+            }
+            catch (Exception ex)
+            {
+                Logger.LogData("No instrument read on the " + side + " side: " + ex.Message, false);
+                return null;
+            }
+        }
+
         private FuseDoNotBootFlag DetectDoNotBootFlag(EarSide side)
         {
             FuseDoNotBootFlag doNotBootFlag = FuseDoNotBootFlag.BootOk;
@@ -339,10 +358,10 @@ namespace CyveZo.Fuse.DeviceAccessLayer
             doNotBootFlag = (FuseDoNotBootFlag)ReadDoNotBootFlagLayoutItem(channel).GetInt16(0);
             // Any stored value at or above REASON_MAX is out of range and is forced to
             // BootToBootloader, so a corrupt flag never lets the device boot normally.
-            if ((int)doNotBootFlag >= (int)FuseDoNotBootFlag.REASON_MAX)
+            if ((int)doNotBootFlag >= (int)FuseDoNotBootFlag.IllegalValue)
             {
                 // Force Error
-                doNotBootFlag = FuseDoNotBootFlag.BootToBootloader;
+                doNotBootFlag = FuseDoNotBootFlag.DeviceUpdate;
                 Logger.LogDebugData($"RAT - CORRUPT DoNotBootFlag detected {channel.Side} treating it as {(short)doNotBootFlag}", false);
             }
             return doNotBootFlag;
@@ -477,7 +496,7 @@ namespace CyveZo.Fuse.DeviceAccessLayer
 
         private CommunicationStatusMessage CheckLowBat(Channel channel, HearingInstrument hearingInstrument)
         {
-            CommunicationStatusMessage status = CommunicationStatusMessage.DeviceCommunicationOk;
+            CommunicationStatusMessage status = CommunicationStatusMessage.Success;
             // Any failure during the check is swallowed and the status stays Ok, so a failed check
             // never reports a low battery.
             try
@@ -488,7 +507,7 @@ namespace CyveZo.Fuse.DeviceAccessLayer
                     bool IsBatteryOk = (bool)hearingInstrument.Commands["LowBatHandler.IsBatteryOk"].Execute(channel);
                     if (!IsBatteryOk)
                     {
-                        status = CommunicationStatusMessage.DeviceBatteryLow;
+                        status = CommunicationStatusMessage.BatteryLow;
                         Logger.LogData("Warning: Battery is low!", false);
                     }
                     else
@@ -539,7 +558,7 @@ namespace CyveZo.Fuse.DeviceAccessLayer
             {
                 if (_CommunicationDevice != null)
                 {
-                    if (_CommunicationDevice.IsLocakble)
+                    if (_CommunicationDevice.IsLockable)
                     {
                         if (!_CommunicationDevice.IsLocked)
                         {
@@ -554,7 +573,7 @@ namespace CyveZo.Fuse.DeviceAccessLayer
             {
                 return CommunicationStatusMessage.DeviceCommunicationFail;
             }//catch
-            return CommunicationStatusMessage.DeviceCommunicationOk;
+            return CommunicationStatusMessage.Success;
         }//func
 
         /// <summary>
@@ -566,7 +585,7 @@ namespace CyveZo.Fuse.DeviceAccessLayer
             {
                 if (_CommunicationDevice != null)
                 {
-                    if (_CommunicationDevice.IsLocakble)
+                    if (_CommunicationDevice.IsLockable)
                     {
                         if (_CommunicationDevice.IsLocked)
                         {
@@ -583,7 +602,7 @@ namespace CyveZo.Fuse.DeviceAccessLayer
                 return CommunicationStatusMessage.DeviceCommunicationFail;
             }//catch
 
-            return CommunicationStatusMessage.DeviceCommunicationOk;
+            return CommunicationStatusMessage.Success;
         }//func
 
         public CommunicationStatusMessage UnlockCommunicationDevice()
@@ -712,6 +731,10 @@ namespace CyveZo.Fuse.DeviceAccessLayer
                     {
                         Logger.LogData("Creating Communication Device: " + communicationDeviceName, false);
                         _CommunicationDevice = CommunicationDevice.CreateDevice(comId);
+                        // The discovery events are the communication device's own in this version.
+                        _CommunicationDevice.NetworkNodeDiscoveredHandler += HearingInstrument_NetworkNodeDiscoveredHandler;
+                        _CommunicationDevice.NetworkDiscoveryProgressHandler += HearingInstrument_NetworkDiscoveryProgressHandler;
+                        _CommunicationDevice.NetworkDiscoveryCompletedHandler += HearingInstrument_NetworkDiscoveryCompletedHandler;
                         if (_WasRefreshedCommunicationDevices)
                         {
                             _WasRefreshedCommunicationDevices = false;
@@ -769,7 +792,7 @@ namespace CyveZo.Fuse.DeviceAccessLayer
                 // DeviceBooted is true only while the reboot runs and is reset in finally even if
                 // a reboot throws.
                 DeviceBooted = true;
-                BootType bootType = BootType.DspOff;
+                BootType bootType = BootType.DspStopped;
 
                 // Wireless devices always boot with the DSP running; the non-short-circuit OR
                 // evaluates both operands.
@@ -798,6 +821,14 @@ namespace CyveZo.Fuse.DeviceAccessLayer
         #endregion
 
         #region public
+        /// <summary>
+        /// The fitting dongle, when it is the communication device in use.
+        /// </summary>
+        private static FittingDongle GetFittingDongle()
+        {
+            return _CommunicationDevice as FittingDongle;
+        }
+
         /// <summary>
         /// Sets the state of the connect LED.
         /// </summary>
@@ -938,7 +969,7 @@ namespace CyveZo.Fuse.DeviceAccessLayer
                             signal = Airlink2LedSignal.EarMarkOn;
                             break;
                         default:
-                            throw new DFuseException("Unknown fitting dongle status.", ExceptionSeverity.NonFatal);
+                            throw new DFuseException("Unknown fitting dongle status.", ExceptionSeverity.Negligible);
                     }//switch
                     // The dongle is opened once and the flag keeps later calls from opening it
                     // again.

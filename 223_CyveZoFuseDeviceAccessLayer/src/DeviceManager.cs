@@ -2,16 +2,16 @@ using CyveZo.Fuse.Common;
 using CyveZo.Fuse.DataStorage;
 using CyveZo.Fuse.DeviceAccessLayer.InfoSpaceService;
 using CyveZo.Fuse.DeviceAccessLayer.Interfaces;
-using CyveZo.Fuse.DeviceAccessLayer.TransportStream;
 using CyveZo.Fuse.DomainSupport;
 using CyveZo.Fuse.Library.StringService;
 using CyveZo.Fuse.Support;
 using CyveZo.Ratatosk;
 using CyveZo.Ratatosk.Communication;
+using CyveZo.Ratatosk.Communication.Windows.DeviceChangeNotification;
 using CyveZo.Ratatosk.Helpers;
 using CyveZo.Ratatosk.NvramLayout;
+using CyveZo.Ratatosk.Numeric;
 using CyveZo.Ratatosk.Product;
-using CyveZo.Ratatosk.Product.Utilities;
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -23,7 +23,6 @@ using System.Reflection;
 using System.Text;
 using System.Xml;
 using System.Xml.Linq;
-using FuseWCF = CyveZo.Fuse.Config.Wcf;
 
 namespace CyveZo.Fuse.DeviceAccessLayer
 {
@@ -82,6 +81,9 @@ namespace CyveZo.Fuse.DeviceAccessLayer
         private static string _PreviousUsedCommunicatonDeviceName;
         private bool _WasRefreshedCommunicationDevices;
         private bool _FittingDongleOpened;
+        private static CommunicationDevice _CommunicationDevice;
+        private static string _RAWDfsDataRightUpdated = string.Empty;
+        private static string _RAWDfsDataLeftUpdated = string.Empty;
 
         #region accessory
         public event AccessoryDiscoveredHandler AccessoryDiscovered;
@@ -165,12 +167,12 @@ namespace CyveZo.Fuse.DeviceAccessLayer
 
             if (earSide == EarSide.RIGHT_EAR)
             {
-                hearingInstrument = HearingInstrument.Right;
+                hearingInstrument = _RightHearingInstrument;
                 side = CyveZo.Ratatosk.Side.Right;
             }
             else if (earSide == EarSide.LEFT_EAR)
             {
-                hearingInstrument = HearingInstrument.Left;
+                hearingInstrument = _LeftHearingInstrument;
                 side = CyveZo.Ratatosk.Side.Left;
             }
 
@@ -295,13 +297,13 @@ namespace CyveZo.Fuse.DeviceAccessLayer
             {
                 switch (deviceIDs.Type)
                 {
-                    case FuseAccessoryType.BluetoothBridge:
+                    case FuseAccessoryType.BTB:
                         // Generation 2 maps to the "2" device types, and any other generation,
                         // including 0, maps to the first-generation type.
                         accessory = new ProximityAccessory(deviceIDs.Generation == 2 ? AccessoryType.BluetoothBridge2 : AccessoryType.BluetoothBridge);
                         break;
 
-                    case FuseAccessoryType.StationaryAuditoryStreamer:
+                    case FuseAccessoryType.SAS:
                         accessory = new ProximityAccessory(deviceIDs.Generation == 2 ? AccessoryType.StationaryAuditoryStreamer2 : AccessoryType.StationaryAuditoryStreamer);
                         break;
 
@@ -313,7 +315,7 @@ namespace CyveZo.Fuse.DeviceAccessLayer
                         accessory = new ProximityAccessory(AccessoryType.SpouseMicrophone);
                         break;
 
-                    case FuseAccessoryType.BleAccessory:
+                    case FuseAccessoryType.BLE:
                         // If either the BLE name or the BLE info is missing, an empty placeholder
                         // BLE accessory is built. A valid entry still gets its serial number as
                         // its address further down.
@@ -375,19 +377,19 @@ namespace CyveZo.Fuse.DeviceAccessLayer
             // matter because Equals needs an exact match.
             if (type.Equals(_BluetoothBridge2))
             {
-                convertedAccessory = new FuseAccessory(FuseAccessoryType.BluetoothBridge, 2 /* generation */);
+                convertedAccessory = new FuseAccessory(FuseAccessoryType.BTB, 2 /* generation */);
             }
             else if (type.Equals(_BluetoothBridge))
             {
-                convertedAccessory = new FuseAccessory(FuseAccessoryType.BluetoothBridge, 1 /* generation */);
+                convertedAccessory = new FuseAccessory(FuseAccessoryType.BTB, 1 /* generation */);
             }
             else if (type.Equals(_StationaryAuditoryStream2))
             {
-                convertedAccessory = new FuseAccessory(FuseAccessoryType.StationaryAuditoryStreamer, 2 /* generation */);
+                convertedAccessory = new FuseAccessory(FuseAccessoryType.SAS, 2 /* generation */);
             }
             else if (type.Equals(_StationaryAuditoryStream))
             {
-                convertedAccessory = new FuseAccessory(FuseAccessoryType.StationaryAuditoryStreamer, 1 /* generation */);
+                convertedAccessory = new FuseAccessory(FuseAccessoryType.SAS, 1 /* generation */);
             }
             else if (type.Equals(_RemoteControl2))
             {
@@ -411,14 +413,14 @@ namespace CyveZo.Fuse.DeviceAccessLayer
                 if (bleAccessory != null)
                 {
                     bleInfo = bleAccessory.GetBytes();
-                    convertedAccessory = new FuseAccessory(FuseAccessoryType.BleAccessory, accessory.Name, bleAccessory.BleAddress, bleInfo);
+                    convertedAccessory = new FuseAccessory(FuseAccessoryType.BLE, accessory.Name, bleAccessory.BleAddress, bleInfo);
                 }
             }
 
             if (convertedAccessory != null)
             {
  
-                if (convertedAccessory.Type == FuseAccessoryType.BleAccessory)
+                if (convertedAccessory.Type == FuseAccessoryType.BLE)
                 {
                     // this is a BLE device
                     BleAccessory bleAccessory = accessory as BleAccessory;
@@ -723,7 +725,7 @@ namespace CyveZo.Fuse.DeviceAccessLayer
                         else if (value.GetType() == typeof(Calibration))
                         {
                             Calibration calibration = (Calibration)value;
-                            writer.WriteStartElement(calibration.DisplayName);
+                            writer.WriteStartElement(calibration.Name);
                             foreach (CalibrationProperty property in calibration.ActiveSet)
                             {
                                 writer.WriteStartElement(property.Name);

@@ -170,7 +170,7 @@ namespace CyveZo.Fuse.DeviceAccessLayer
 
             if (_Programs != null)
             {
-                retVal = _Programs.MaximumNumberOfProgramsInPresets;
+                retVal = _Programs.GetProgramsOfPresetType(PresetType.NormalPreset).Count() + _Programs.GetNumberOfFreePresetsOfPresetType(PresetType.NormalPreset);
             }
 
             return retVal;
@@ -182,7 +182,7 @@ namespace CyveZo.Fuse.DeviceAccessLayer
 
             if (_Programs != null)
             {
-                retVal = _Programs.GetNumberOfFreePresetsOfPresetType(PresetType.Auto);
+                retVal = _Programs.GetNumberOfFreePresetsOfPresetType(PresetType.AutoPreset);
             }
 
             return retVal;
@@ -190,7 +190,7 @@ namespace CyveZo.Fuse.DeviceAccessLayer
 
         public HearingInstrumentProgram CreateProgram()
         {
-            return CreateProgram(ProgramType.Normal);
+            return CreateProgram(ProgramType.SoundProcessing);
         }
 
         public HearingInstrumentProgram CreateProgram(ProgramType type)
@@ -269,7 +269,7 @@ namespace CyveZo.Fuse.DeviceAccessLayer
 
                 if (CurrProgram == null || program.Equals(CurrProgram) == false)
                 {
-                    if (program.ProgramType == ProgramType.Normal)
+                    if (program.ProgramType == ProgramType.SoundProcessing)
                     {
                         // Mute state is applied only before starting Normal programs.
                         _Product.ExecuteCommand("VolumeControl.SetMuteEnable", Muted);
@@ -324,7 +324,7 @@ namespace CyveZo.Fuse.DeviceAccessLayer
             {
                 ExceptionHandler.HandleException(ex);
 
-                status = CommunicationStatusMessage.Error;
+                status = CommunicationStatusMessage.GeneralFailure;
             }
             finally
             {
@@ -568,7 +568,7 @@ namespace CyveZo.Fuse.DeviceAccessLayer
             {
                 // Errors are reported and never rethrown, so timer and background callers do not
                 // fail.
-                ExceptionHandler.HandleException(new DFuseException(string.Format("Failed to Synchronize the {1} Program: [{0}]", ex.Message, channel.Side.ToString()), ExceptionSeverity.Intermediate, ExceptionImpact.Setup, ex));
+                ExceptionHandler.HandleException(new DFuseException(string.Format("Failed to Synchronize the {1} Program: [{0}]", ex.Message, channel.Side.ToString()), ExceptionSeverity.Intermediate, 0, ex));
             }
             finally
             {
@@ -583,8 +583,8 @@ namespace CyveZo.Fuse.DeviceAccessLayer
         {
             if (program == null) { throw new ArgumentNullException("You must provide a valid HearingInstrumentProgram."); }
 
-            // Any mode other than Manual or Automatic maps to PresetType.None.
-            program.PresetType = presetMode == ProgramPresetMode.Manual ? PresetType.Manual : presetMode == ProgramPresetMode.Automatic ? PresetType.Auto : PresetType.None;
+            // Any mode other than Manual or Automatic maps to PresetType.NoPreset.
+            program.PresetType = presetMode == ProgramPresetMode.Normal ? PresetType.NormalPreset : presetMode == ProgramPresetMode.AutoProgram ? PresetType.AutoPreset : PresetType.NoPreset;
         }
 
         public static bool DoesPropertyExistOnProgram(HearingInstrumentProgram program, string propertyID)
@@ -592,7 +592,7 @@ namespace CyveZo.Fuse.DeviceAccessLayer
             if (program == null) { throw new ArgumentNullException("You must provide a valid HearingInstrumentProgram."); }
             if (propertyID == null) { throw new ArgumentNullException("You must provide a valid property ID."); }
 
-            return program.Properties.Contains(propertyID);
+            return program.Properties.ContainsKey(propertyID);
         }
 
         /// <summary>
@@ -610,7 +610,7 @@ namespace CyveZo.Fuse.DeviceAccessLayer
             {
                 if (program.Commands.ContainsKey(CommandName) == false)
                 {
-                    throw new DFuseException("Failed to execute the command " + CommandName + ". It does not exist on the program", ExceptionSeverity.Intermediate, ExceptionImpact.Setup);
+                    throw new DFuseException("Failed to execute the command " + CommandName + ". It does not exist on the program", ExceptionSeverity.Intermediate, 0);
                 }
                 else
                 {
@@ -635,7 +635,7 @@ namespace CyveZo.Fuse.DeviceAccessLayer
                         }
                         catch (Exception commandException)
                         {
-                            throw new DFuseException("Unable to execute command " + CommandName + " on program.", ExceptionSeverity.Intermediate, ExceptionImpact.Setup, commandException);
+                            throw new DFuseException("Unable to execute command " + CommandName + " on program.", ExceptionSeverity.Intermediate, 0, commandException);
                         }
                     }
                     else
@@ -646,7 +646,7 @@ namespace CyveZo.Fuse.DeviceAccessLayer
                         }
                         catch (Exception commandException)
                         {
-                            throw new DFuseException("Unable to execute command " + CommandName + " on program.", ExceptionSeverity.Intermediate, ExceptionImpact.Setup, commandException);
+                            throw new DFuseException("Unable to execute command " + CommandName + " on program.", ExceptionSeverity.Intermediate, 0, commandException);
                         }
                     }
                 }

@@ -1,9 +1,8 @@
 using System;
+using System.Linq;
 using CyveZo.Ratatosk.Product;
-using CyveZo.Ratatosk.Configuration;
 using CyveZo.Fuse.Common;
 using CyveZo.Fuse.Support;
-using CyveZo.Ratatosk.Product.Utilities;
 using CyveZo.Ratatosk.Communication;
 using CyveZo.Ratatosk.Core;
 using CyveZo.Fuse.Library.StringService;
@@ -32,7 +31,7 @@ namespace CyveZo.Fuse.DeviceAccessLayer
         }
 
         public RatatoskProgram(RatatoskProduct instrumentOnSide)
-            : this(instrumentOnSide, ProgramType.Custom)
+            : this(instrumentOnSide, ProgramType.SoundProcessing)
         {
         }
 
@@ -48,7 +47,7 @@ namespace CyveZo.Fuse.DeviceAccessLayer
         {
             _FittingInstrument = instrumentOnSide;
             // Wraps a program already on the instrument, selected by its position in Programs.
-            _Program = _FittingInstrument.HearingInstrument.Programs[indexOfProgram];
+            _Program = _FittingInstrument.HearingInstrument.Programs.ElementAt(indexOfProgram);
         }
 
         #endregion
@@ -293,7 +292,7 @@ namespace CyveZo.Fuse.DeviceAccessLayer
         /// <returns>Returns true if the command exists on the Program, otherwise false.</returns>
         public bool DoesCommandExistOnProgram(string CommandName)
         {
-            return _Program.Commands.Contains(CommandName);
+            return _Program.Commands.ContainsKey(CommandName);
         }
 
 
