@@ -9,7 +9,7 @@ namespace DRANOZA.Markets.Products
     /// as two entries.
     /// </summary>
     [DebuggerDisplay("{ModelName,nq} - {FormFactor,nq} - {AlgoPackage,nq}")]
-    public class Product : BaseEntity, IEquatable<Product?>
+    public class Product : BaseEntity, ICloneable, IEquatable<Product?>
     {
         public string ProductId { get; set; } = string.Empty;
         public string ModelName { get; set; }
@@ -47,6 +47,17 @@ namespace DRANOZA.Markets.Products
         public int CustomerCode { get; set; }
         public Receiver? CurrentReceiver { get; set; } = null;
         #endregion
+
+        /// <summary>
+        /// A copy with its own Family (which, as Family.Clone does, starts without its group); the
+        /// lists are shared with this product.
+        /// </summary>
+        public object Clone()
+        {
+            var product = (Product)MemberwiseClone();
+            product.Family = Family?.Clone() as Family;
+            return product;
+        }
 
         public override bool Equals(object? obj)
         {

@@ -4,7 +4,7 @@ namespace DRANOZA.Fitting.LaunchPad.Models;
 
 /// <summary>
 /// Maps each form factor family to the device shapes it covers. A shape absent from every list
-/// belongs to no family, and UNKNOWN falls under Custom.
+/// belongs to no family, and Unknown falls under Custom.
 /// </summary>
 public static class FormFactorGrouping
 {
@@ -20,38 +20,30 @@ public static class FormFactorGrouping
             FormFactorGroup.BTE,
             new List<FormFactor>()
             {
-                FormFactor.BTE,
-                FormFactor.Slim_BTE,
-                FormFactor.BTE_Right,
-                FormFactor.BTE_Left
+                FormFactor.BehindTheEar
             }
         },
         {
             FormFactorGroup.RIE,
             new List<FormFactor>()
             {
-                FormFactor.RIE,
-                FormFactor.Bolt_Left,
-                FormFactor.Bolt_Right
+                FormFactor.RIE
             }
         },
         {
             FormFactorGroup.MIH,
             new List<FormFactor>()
             {
-                FormFactor.BOT_Left,
-                FormFactor.Mini_BTE_Left,
-                FormFactor.Mini_BTE_Right
+                FormFactor.MiniBehindTheEar
             }
         },
         {
             FormFactorGroup.Custom,
             new List<FormFactor>()
             {
-                FormFactor.CIC_Left,
-                FormFactor.CIC_Right,
-                FormFactor.ITE,
-                FormFactor.UNKNOWN
+                FormFactor.CompletelyInTheCanal,
+                FormFactor.InTheEar,
+                FormFactor.Unknown
             }
         }
     };

@@ -140,7 +140,7 @@ namespace DRANOZA.Fitting.LaunchPad.Views.Components
                         break;
                     // Both ears always receive fresh, separate copies, even if one ear already
                     // held this product.
-                    case EarSide.LeftRight:
+                    case EarSide.Both:
                         Context.LeftProduct = Product.Clone() as Product;
                         if (Context.LeftProduct?.Family != null)
                         {
@@ -223,7 +223,7 @@ namespace DRANOZA.Fitting.LaunchPad.Views.Components
                                    !SameProduct(Product, Context?.RightProduct),
                    EarSide.Right => SameProduct(Product, Context?.RightProduct) &&
                                     !SameProduct(Product, Context?.LeftProduct),
-                   EarSide.LeftRight => SameProduct(Product, Context?.LeftProduct) &&
+                   EarSide.Both => SameProduct(Product, Context?.LeftProduct) &&
                                         SameProduct(Product, Context?.RightProduct),
                    _                 => false,
                    };

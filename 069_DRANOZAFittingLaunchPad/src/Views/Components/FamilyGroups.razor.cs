@@ -66,7 +66,7 @@ namespace DRANOZA.Fitting.LaunchPad.Views.Components
             // Only an empty list triggers a load; a null Families makes Any() return null, which
             // is not false, so nothing is fetched.
             if(familyGroup.Families?.Any() == false && ProductCatalog is not null)
-                familyGroup.Families = (await ProductCatalog.GetFamilies(familyGroupName: familyGroup.GroupName, includeProducts: true)).ToList();
+                familyGroup.Families = (await ProductCatalog.GetFamilies(null, null, familyGroup.GroupName, includeProducts: true)).ToList();
         }
 
         protected override void OnParametersSet()
@@ -206,7 +206,7 @@ namespace DRANOZA.Fitting.LaunchPad.Views.Components
             // Same load rule as LoadFamilies, so a group already loaded for the current left or
             // right product is not fetched again on expand.
             if (ProductCatalog is not null && familyGroup is not null && (familyGroup.Families?.Any() == false))
-                familyGroup.Families = (await ProductCatalog.GetFamilies(familyGroupName: familyGroup.GroupName, includeProducts: true)).ToList();
+                familyGroup.Families = (await ProductCatalog.GetFamilies(null, null, familyGroup.GroupName, includeProducts: true)).ToList();
             _ShouldRender = true;
             await InvokeAsync(StateHasChanged);
         }

@@ -40,7 +40,7 @@ public class InstrumentList : BaseWebComponent
     {
         if (firstRender && ProductCatalog != null)
         {
-            _FamilyGroups = await ProductCatalog.GetMarketFamilyGroups();
+            _FamilyGroups = await ProductCatalog.GetMarketFamilyGroups(null, null);
             _IsLoadingMarketFamilyGroups = false;
             // Marshals the re-render onto the renderer's context after the await.
             await InvokeAsync(StateHasChanged);

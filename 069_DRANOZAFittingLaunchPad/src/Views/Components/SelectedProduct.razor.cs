@@ -43,18 +43,18 @@ public partial class SelectedProduct : BaseWebComponent, IAsyncDisposable
 
     protected override void OnInitialized()
     {
-        _ChartId = A.Id(Element.SELECTED_PRODUCT_AUDIOGRAM, "audiogram", Side);
+        _ChartId = A.Id(Element.Chart, "audiogram", Side);
         _SessionInfo = HomeContext.Session?[Side];
 
-        _LeftSessionProduct = HomeContext.Session?[EarSide.LEFT]?.Product;
-        _RightSessionProduct = HomeContext.Session?[EarSide.RIGHT]?.Product;
+        _LeftSessionProduct = HomeContext.Session?[EarSide.Left]?.Product;
+        _RightSessionProduct = HomeContext.Session?[EarSide.Right]?.Product;
     }
 
     private Product _PreviousProduct;
 
     private Product _LeftSessionProduct;
     private Product _RightSessionProduct;
-    private Product Product => Side == EarSide.LEFT ? Context?.LeftProduct : Context?.RightProduct;
+    private Product Product => Side == EarSide.Left ? Context?.LeftProduct : Context?.RightProduct;
     private IJSObjectReference? _ComponentsJs;
     private bool _ShouldRender = true;
     private ISessionInfo? _SessionInfo;
@@ -120,7 +120,7 @@ public partial class SelectedProduct : BaseWebComponent, IAsyncDisposable
             // counts as a transmitter.
             if (_SessionInfo != null && !SessionProductsAreDifferent())
             {
-                return _SessionInfo?.CrosBiCrosMode == CrosBiCrosModes.CrosBiCros;
+                return _SessionInfo?.CrosBiCrosMode == CrosBiCrosModes.Transmitter;
             }
 
             return true;
@@ -146,7 +146,7 @@ public partial class SelectedProduct : BaseWebComponent, IAsyncDisposable
     /// True only for products at the WORLD algorithm package or higher that also carry the
     /// defeature frequency set.
     /// </summary>
-    private bool IsExtendedBandwidthDefeatured => Product is { AlgoPackage: >= AlgoPackage.WORLD } && Product.HasFrequencySet(FrequencySet.Defeature);
+    private bool IsExtendedBandwidthDefeatured => Product is { AlgoPackage: >= AlgoPackage.Dooku1 } && Product.HasFrequencySet(FrequencySet.U32);
 
     protected override bool ShouldRender() => _ShouldRender;
 
@@ -178,8 +178,8 @@ public partial class SelectedProduct : BaseWebComponent, IAsyncDisposable
 
     private bool IsSupportingBiModalSide(EarSide side)
     {
-        var otherProduct = side == EarSide.LEFT ? Context.RightProduct : Context.LeftProduct;
-        var product = side == EarSide.LEFT ? Context.LeftProduct : Context.RightProduct;
+        var otherProduct = side == EarSide.Left ? Context.RightProduct : Context.LeftProduct;
+        var product = side == EarSide.Left ? Context.LeftProduct : Context.RightProduct;
 
         // True when this side is empty and the other side holds a dedicated bimodal device, so the
         // empty panel shows the bimodal prompt instead of the instrument prompt.
@@ -229,12 +229,12 @@ public partial class SelectedProduct : BaseWebComponent, IAsyncDisposable
 
     private async Task UnselectInstrument()
     {
-        if (Side == CyveZo.XPlatform.Common.EarSide.LEFT && Context.LeftProduct != null)
+        if (Side == CyveZo.XPlatform.Common.EarSide.Left && Context.LeftProduct != null)
         {
             Context.LeftProduct = null;
         }
 
-        if (Side == CyveZo.XPlatform.Common.EarSide.RIGHT && Context.RightProduct != null)
+        if (Side == CyveZo.XPlatform.Common.EarSide.Right && Context.RightProduct != null)
         {
             Context.RightProduct = null;
         }

@@ -129,8 +129,8 @@ public partial class Instruments : IDisposable
     {
         return (product?.GetAidType()) switch
         {
-            AidTypes.Ite or AidTypes.Itc or AidTypes.Cic => string.Format((PreferenceService?.GetValue<string>("CatalogItcIteUrl") ?? string.Empty), product?.ModelName ?? string.Empty),
-            AidTypes.Bte or AidTypes.Rite => string.Format(PreferenceService?.GetValue<string>("CatalogBteRieUrl") ?? string.Empty, product?.ModelName ?? string.Empty),
+            AidTypes.ITE or AidTypes.ITC or AidTypes.CIC => string.Format((PreferenceService?.GetValue<string>("CatalogItcIteUrl") ?? string.Empty), product?.ModelName ?? string.Empty),
+            AidTypes.BTE or AidTypes.Receiver_in_the_Ear => string.Format(PreferenceService?.GetValue<string>("CatalogBteRieUrl") ?? string.Empty, product?.ModelName ?? string.Empty),
             _ => string.Empty
         };
     }
