@@ -1,0 +1,98 @@
+using System.Collections.Generic;
+using Cyvezo.Fuse2.Menu;
+using CyveZo.Fuse2.BeepsVC;
+using CyveZo.Fuse2.BeepsVC.ViewModels;
+using CyveZo.Fuse2.FittingFrameWorkAPI.Interfaces;
+using CyveZo.Fuse2.StringService;
+using CyveZo.Fuse2.UICommon;
+using CyveZo.Fuse3.DomainSupport;
+using CyveZo.Fuse3.FittingFrameworkAPI.Interfaces;
+using CyveZo.Fuse3.Logging;
+using CyveZo.Fuse3.Presentation.Interfaces;
+using CyveZo.XPlatform.Common;
+using Prism.Ioc;
+using Prism.Modularity;
+using Prism.Regions;
+using Xunit;
+using static JALLERIX.Tests.LandingPageViewModelTests;
+
+namespace JALLERIX.Tests
+{
+    [Collection(nameof(ContainerLocator))]
+    public class BeepsVCTests
+    {
+        private static IContainerRegistry Registrations(IFittingAPIFeaturesHandler features, IFittingAPISessionPropertiesHandler session)
+        {
+            var registry = SessionScreensTests.ProgramRegistrations(session);
+            registry.RegisterInstance<CyveZo.XPlatform.Logging.Interfaces.ILogger>(CyveZoLogger.Instance);
+            registry.RegisterInstance(features);
+            registry.RegisterInstance(Fake.Of<IFittingAPICrosBiCrosHandler>());
+            registry.RegisterInstance(Fake.Of<IFittingAPIEarToEarHandler>());
+            registry.RegisterInstance(Fake.Of<IFittingAPIDeviceReadHandler>());
+            registry.RegisterInstance(Fake.Of<IFittingAPIHostHandler>());
+            registry.RegisterInstance(Fake.Of<IFittingAPIConnectionValidation>());
+            registry.RegisterInstance(Fake.Of<IFittingAPIConnectionHandler>());
+            registry.RegisterInstance(Fake.Of<IRegionManager>());
+            registry.RegisterInstance(Fake.Of<ISyneNia>());
+            registry.RegisterInstance(Fake.Of<CyveZo.Fuse2.ContextClient.ISystemStateService>());
+            registry.RegisterInstance(Fake.Of<IModuleCatalog>());
+            registry.RegisterInstance(Fake.Of<CyveZo.Fuse2.RemoteFineTuning.ICloudServices>());
+            registry.RegisterInstance(Fake.Of<IMenuService>());
+            registry.RegisterSingleton<IMenuProviderRegistry, MenuProviderRegistry>();
+            return registry;
+        }
+
+        [Fact]
+        public void BeepsVCShipsAndItsRegistrationsResolveItsViewModels()
+        {
+            var module = ModuleCatalogTests.ShippedModules()["BeepsVCModule"];
+            Assert.Empty(module.Group);
+            Assert.Equal(InitializationMode.OnDemand, module.InitializationMode);
+            Assert.Equal(typeof(BeepsVCModule), System.Type.GetType(module.ModuleType));
+
+            var registry = Registrations(Fake.Of<IFittingAPIFeaturesHandler>(), null);
+            var container = ContainerLocator.Container;
+            container.Resolve<BeepsVCModule>().RegisterTypes(registry);
+
+            Assert.IsType<BeepsVCMenuProvider>(container.Resolve<IBeepsVCMenuProvider>());
+            // The view models its page, device-controls content and LED views take; the standard
+            // beeps and manual controls view models (their hearing-instrument and beep items) do not
+            // finish building in the test host, so they are followed through the code.
+            Assert.NotNull(container.Resolve<BeepsVCPageViewModel>());
+            Assert.NotNull(container.Resolve<DeviceControlsMainContentViewModel>());
+            Assert.NotNull(container.Resolve<LedPageViewModel>());
+        }
+
+        [Fact]
+        public void ABeepsVolumeMovedOnTheSliderGoesToTheInstrumentWithinItsMelodyLimits()
+        {
+            var written = new List<(EarSide, string, object)>();
+            var synchronized = 0;
+            var features = Fake.Of<IFittingAPIFeaturesHandler>(new()
+            {
+                ["GetHiFeatureValue"] = _ => 6,
+                ["SetInstrumentFeature"] = args => { written.Add(((EarSide)args[0], (string)args[1], args[2])); return null; },
+            });
+            var session = Fake.Of<IFittingAPISessionPropertiesHandler>(new()
+            {
+                ["get_CanModifySession"] = _ => true,
+                ["SynchronizeWithDevice"] = _ => { synchronized++; return System.Threading.Tasks.Task.CompletedTask; },
+            });
+            Registrations(features, session);
+            var melody = new MelodyFeature { FeatureID = "MelodyPlayer.Preset1Level", DataType = FeatureDataType.MELODY, DBMin = -12, DBMax = 12 };
+
+            var item = new StandardBeepItemViewModel(new ObjectName(), melody, null, true, false, features, new StringServiceManager(), session, Fake.Of<IFittingAPICrosBiCrosHandler>(), null);
+
+            // The level is read from the instrument, the slider bounded by the feature's limits.
+            Assert.True(item.IsVolumeControl);
+            Assert.Equal(6, item.VolumeLeft);
+            Assert.Equal((-12, 12), (item.MinimumVolumeLeft, item.MaximumVolumeLeft));
+            Assert.Empty(written);
+
+            item.VolumeLeft = 9;
+            Assert.Equal(new[] { (EarSide.Left, "MelodyPlayer.Preset1Level", (object)9) }, written);
+            Assert.Equal(9, melody.FeatureValue);
+            Assert.Equal(1, synchronized);
+        }
+    }
+}
