@@ -22,6 +22,7 @@ using CyveZo.Fuse2.StateMachineCore;
 using CyveZo.Fuse3.FittingFrameworkAPI.Interfaces;
 using CyveZo.Fuse3.FittingFrameworkAPI;
 using CyveZo.Fuse3.Controls.Extended;
+using CyveZo.Fuse2.Simulation.ViewModels.Interfaces;
 
 namespace CyveZo.Fuse2.Simulation.ViewModels
 {
@@ -77,7 +78,7 @@ namespace CyveZo.Fuse2.Simulation.ViewModels
             var initializeFittingFromSessionSide = Context.Parameters["InitializeFittingFromSessionSide"].GetValueAs<EarSide>();
            
             //Reconcile Binaural
-            await _SimulationHandler.ReconcileBinauralData(newActiveProductSide, reconcile: true);
+            await _SimulationHandler.ReconcileBinauralData(newActiveProductSide, true);
             //Write previous UI to device
             await _ReconfigurationHandler.WriteUICalibrationFromActiveProductToSimulatedDevices(initializeFittingFromSessionSide);
             //Clear DFS for new side
@@ -139,10 +140,10 @@ namespace CyveZo.Fuse2.Simulation.ViewModels
                 textViewModel.Title.Text = GetString(RuntimeStrings.DbSplTitle);
                 textViewModel.Thumbnail.Content = ProgressStates.Information;
 
-                ITextViewModel supportingTextViewModel = PresentationFactory.CreateTextViewModel(LayoutTypes.Label);
+                ITextViewModel supportingTextViewModel = PresentationFactory.CreateTextViewModel(LayoutTypes.Footnote);
                 supportingTextViewModel.Text = GetString(RuntimeStrings.DbSplSupportingText);
                 textViewModel.Content = supportingTextViewModel;
-                IBindableContentControlViewModel<ILayoutContentViewModel<ITextViewModel>> layoutContentViewModel = PresentationFactory.CreateBindableContentControlViewModel(textViewModel, centered: true);
+                IBindableContentControlViewModel<ILayoutContentViewModel<ITextViewModel>> layoutContentViewModel = PresentationFactory.CreateBindableContentControlViewModel(textViewModel);
 
                 itemsViewModel.AddContent(layoutContentViewModel);
 

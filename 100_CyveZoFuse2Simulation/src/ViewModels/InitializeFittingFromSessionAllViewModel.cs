@@ -76,7 +76,7 @@ namespace CyveZo.Fuse2.Simulation.ViewModels
             // initialized, so a repeated call does not log again.
             if (!IsInitializedAsync)
             {
-                CyveZoLogger.Instance.Log("Workflow:: Initialize fitting from session screen, from StandAlone timeline", Category.Step);
+                CyveZoLogger.Instance.Log("Workflow:: Initialize fitting from session screen, from StandAlone timeline", Category.Workflow);
                 await base.InitializeAsync().ConfigureAwait(false);
             }
         }

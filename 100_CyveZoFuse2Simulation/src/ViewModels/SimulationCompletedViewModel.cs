@@ -66,7 +66,7 @@ namespace CyveZo.Fuse2.Simulation.ViewModels
         {
             await base.InitializeAsync();
             // Back is removed, so once the fitting has completed it cannot be navigated back into.
-            ScreenLayout.FooterViewModel.RemoveFooterItem("Back", isPreferred: false);
+            ScreenLayout.FooterViewModel.RemoveFooterItem("Back", isSecondary: true);
         }
 
         protected override bool CanContinue()
@@ -95,7 +95,7 @@ namespace CyveZo.Fuse2.Simulation.ViewModels
 
         protected override Task OnContinue()
         {
-            return Context.RaiseActionPerformed();
+            return Context.RaiseActionPerformed(null);
         }
 
         protected override void SetConcernedSide()
@@ -135,10 +135,10 @@ namespace CyveZo.Fuse2.Simulation.ViewModels
                 RuntimeStrings.RightInstrument;
 
             // The order of items per side is instrument, details, audiogram, then fitting data.
-            itemsViewModel.Items.AddContent(GetProgressInformation(instrumentString));
-            itemsViewModel.Items.AddContent(GetInstrumentDetails(side));
-            itemsViewModel.Items.AddContent(GetProgressInformation(RuntimeStrings.Audiogram));
-            itemsViewModel.Items.AddContent(GetProgressInformation(RuntimeStrings.FittingData));
+            itemsViewModel.AddContent(GetProgressInformation(instrumentString));
+            itemsViewModel.AddContent(GetInstrumentDetails(side));
+            itemsViewModel.AddContent(GetProgressInformation(RuntimeStrings.Audiogram));
+            itemsViewModel.AddContent(GetProgressInformation(RuntimeStrings.FittingData));
             interactionContentsPerSide.Add(side, itemsViewModel);
         }
 
@@ -153,7 +153,7 @@ namespace CyveZo.Fuse2.Simulation.ViewModels
             {
                 detailsProgressViewModel = new()
                 {
-                    Thumbnail = ProgressStates.Done,
+                    Thumbnail = ProgressStates.Good,
                     Formfactor = productInformation.Product.FormFactorName,
                     ModelName = ((SimpleProduct)productInformation.Product).ModelName,
                     Receiver = productInformation.DeviceCalibration?.DeviceConfigName
@@ -165,11 +165,11 @@ namespace CyveZo.Fuse2.Simulation.ViewModels
 
         private IBindableContentControlViewModel<ILayoutViewModel> GetProgressInformation(string titleId)
         {
-            ILayoutViewModel layoutViewModel = PresentationFactory.CreateLayoutViewModel(LayoutTypes.Progress);
+            ILayoutViewModel layoutViewModel = PresentationFactory.CreateLayoutViewModel(LayoutTypes.Information);
             layoutViewModel.Title.Text = GetString(titleId);
-            layoutViewModel.Thumbnail.Content = ProgressStates.Done;
+            layoutViewModel.Thumbnail.Content = ProgressStates.Good;
 
-            IBindableContentControlViewModel<ILayoutViewModel> informationViewModel = PresentationFactory.CreateBindableContentControlViewModel(layoutViewModel, applyLayoutMargin: false);
+            IBindableContentControlViewModel<ILayoutViewModel> informationViewModel = PresentationFactory.CreateBindableContentControlViewModel(layoutViewModel);
             return informationViewModel;
         }
     }

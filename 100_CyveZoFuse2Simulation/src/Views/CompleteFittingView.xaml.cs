@@ -1,0 +1,21 @@
+using System.Windows.Controls;
+using Prism.Regions;
+using CyveZo.Fuse2.Simulation.ViewModels.Interfaces;
+
+namespace CyveZo.Fuse2.Simulation.Views
+{
+    /// <summary>
+    /// A screen of the simulation flow, shown in the region its state names; its view model builds the
+    /// screen's content.
+    /// </summary>
+    public partial class CompleteFittingView : ContentPresenter, IRegionMemberLifetime
+    {
+        public bool KeepAlive => false;
+
+        public CompleteFittingView(ICompleteFittingViewModel viewModel)
+        {
+            DataContext = viewModel;
+            InitializeComponent();
+        }
+    }
+}
