@@ -35,6 +35,7 @@ namespace JALLERIX.Tests
         [InlineData("EarToEarCommunicationModule")]
         [InlineData("HIFirmwareUpdateModule", "Connection")]
         [InlineData("HITestModeModule")]
+        [InlineData("SimulationModule")]
         public void TheModuleShipsAndTheCatalogFindsItInItsGroup(string moduleName, params string[] groups)
         {
             var module = ModuleCatalogTests.ShippedModules()[moduleName];
