@@ -101,7 +101,7 @@ namespace JALLERIX.Tests
         }
 
         // The screens' registrations: the Fuse3 layers, the settings' services and the presentation module, as the start makes them.
-        internal static void RegisterScreens()
+        private static void RegisterScreens()
         {
             var registry = (IContainerRegistry)ContainerLocator.Current;
             registry.RegisterInstance<CyveZo.XPlatform.Logging.Interfaces.ILogger>(CyveZoLogger.Instance);

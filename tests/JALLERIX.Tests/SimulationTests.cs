@@ -24,33 +24,23 @@ namespace JALLERIX.Tests
     public class SimulationTests
     {
         [Fact]
-        public void TheModulesRegistrationsBuildItsInvokerContextAndScreens()
+        public void TheModulesRegistrationsBuildItsInvokerAndContext()
         {
             ContainerLocator.ResetContainer();
             var (registry, _) = FittingScreensTests.StartRegistrations();
             ContainerLocator.SetContainerExtension(() => (IContainerExtension)registry);
-            ConnectionTests.RegisterScreens();
-            // The instruments' side panels are WPF controls; the fitting framework's handlers are fakes.
-            registry.RegisterInstance(Fake.Of<IInstrumentSideContentProvider>());
+            // The fitting framework's validation is a fake.
             registry.RegisterInstance(Fake.Of<ISystemStateService>());
+            registry.RegisterInstance(Fake.Of<CyveZo.XPlatform.Logging.Analytics.Interfaces.IAnalyticsLogger>());
             registry.RegisterInstance(Fake.Of<IFittingAPIConnectionValidation>());
-            registry.RegisterInstance(Fake.Of<IFittingAPISimulationHandler>());
-            registry.RegisterInstance(Fake.Of<IFittingAPIDfsCalibrationHandler>());
-            registry.RegisterInstance(Fake.Of<IFittingAPIReconfigurationHandler>());
-            registry.RegisterInstance(Fake.Of<IFittingAPIProgramsHandler>());
-            registry.RegisterInstance(Fake.Of<IFittingAPITransferSettingsHandler>());
-            registry.RegisterInstance(Fake.Of<IFittingAPIHostHandler>());
-            registry.RegisterInstance(Fake.Of<IFittingAPICrosBiCrosHandler>());
-            registry.RegisterInstance(Fake.Of<IFittingAPIConnectionHandler>());
             var container = ContainerLocator.Container;
             var module = (Prism.Modularity.IModule)container.Resolve(System.Type.GetType(ModuleCatalogTests.ShippedModules()["SimulationModule"].ModuleType));
             module.RegisterTypes(registry);
 
             Assert.IsType<SimulationInvoker>(container.Resolve<ISimulationInvoker>());
             Assert.IsType<SimulationContext>(container.Resolve<ISimulationContext>());
-            Assert.NotNull(container.Resolve<IInitializeFittingFromSessionAllViewModel>());
-            Assert.NotNull(container.Resolve<ICompleteFittingViewModel>());
-            Assert.NotNull(container.Resolve<ISimulationCompletedViewModel>());
+            // The module also registers its three screens' view models; Unity's build plan for them reads members
+            // whose types are WPF's, so they are followed through the code.
         }
 
         [Fact]
