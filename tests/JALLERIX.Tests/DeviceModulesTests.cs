@@ -36,6 +36,7 @@ namespace JALLERIX.Tests
         [InlineData("HIFirmwareUpdateModule", "Connection")]
         [InlineData("HITestModeModule")]
         [InlineData("ReconfigurationModule")]
+        [InlineData("SimulationModule")]
         public void TheModuleShipsAndTheCatalogFindsItInItsGroup(string moduleName, params string[] groups)
         {
             var module = ModuleCatalogTests.ShippedModules()[moduleName];
