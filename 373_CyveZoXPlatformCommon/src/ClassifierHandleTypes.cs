@@ -10,5 +10,9 @@ namespace CyveZo.XPlatform.Common
         ClassifierHandle75 = 2,
         HPowerEscape = 3,
         // Seven environments, all shown; or seven with two of them combined, five shown.
+        /// <summary>
+        /// A product fitted with a receiver: no environmental optimizer demos.
+        /// </summary>
+        Receiver = 4,
     }
 }

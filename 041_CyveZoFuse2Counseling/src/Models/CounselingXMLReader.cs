@@ -107,7 +107,7 @@ namespace CyveZo.Fuse2.Counseling.Models
                 sampleAudiogram.Type = eleAudigram.Attribute("Type")?.Value;
 
                 AudiogramCurve sampleValues = new AudiogramCurve();
-                sampleValues.Type = AudiogramCurveType.Live;
+                sampleValues.Type = AudiogramCurveType.AirConduction;
 
                 foreach (XElement elePoint in eleAudigram.Descendants("Point"))
                 {
