@@ -24,6 +24,7 @@ using System.Windows.Data;
 using System.Windows.Input;
 using System.Windows.Media;
 using CyveZo.Fuse.Library.UndoRedo;
+using DomainViewer.Support;
 
 #endregion
 

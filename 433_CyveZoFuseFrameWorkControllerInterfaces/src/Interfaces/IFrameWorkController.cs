@@ -90,6 +90,7 @@ namespace CyveZo.Fuse.FrameWorkController.Interfaces
         object GetInstrumentFeature(EarSide side, string FeatureId);
         bool HasFeatureOnInstrument(EarSide side, string featureId);
         Object ExecuteCommandOnInstrument(EarSide side, String commandKey, params object[] parameters);
+        CyveZo.Fuse.DeviceAccessLayer.IRatatoskProduct GetInstrumentObject(EarSide side);
         SysCurve GetTwoCCCouplerOffsetCurve(EarSide side, string powerLevelConfigure);
         void LoadMSGCurve(EarSide side);
         void LoadMSGCurve(EarSide side, int ProgramIndex);
