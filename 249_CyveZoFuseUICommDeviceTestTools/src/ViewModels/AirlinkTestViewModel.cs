@@ -160,7 +160,7 @@ namespace CyveZo.Fuse.UI.CommDeviceTestTools.ViewModels
         /// </summary>
         private void CreateCommands()
         {
-            TestCommand = new DelegateCommand(delegate { OnTest(); });
+            TestCommand = new DelegateCommand(delegate () { OnTest(); });
         }
         DispatcherTimer timer;
 

@@ -112,5 +112,7 @@ namespace CyveZo.Fuse.FrameWorkController.Interfaces
         CurveCollection GetProgramResponses(EarSide side, int programIndex, List<InputLevels> inputlevels, SatisfyCurves eCurves = SatisfyCurves.Both);
         CurveCollection GetProgramSatisfyCurrentGains(EarSide side, int programIndex, List<InputLevels> inputlevels);
         SysCurve GetMaxStableGain(EarSide side, int programIndex);
+        CyveZo.Fuse.DeviceAccessLayer.DeviceManager DeviceManager { get; }
+        void FittingDongleLeaveTestMode();
     }
 }
