@@ -25,6 +25,11 @@ namespace CyveZo.Fuse.Common
         /// </summary>
         public string OriginalString { get; set; }
 
+        /// <summary>
+        /// The translation state of the string file's unit (translated, needs-review, ...).
+        /// </summary>
+        public string State { get; set; }
+
         public override string ToString()
         {
             return StringValue;
