@@ -1,0 +1,31 @@
+using System.IO;
+using System.Linq;
+using CyveZo.Fuse.Library.StringService;
+using Xunit;
+
+namespace Fuse.Tests
+{
+    public class StringServiceTests
+    {
+        // The translation window's save: a translated unit is written to the language's XLF and read back.
+        [Fact]
+        public void TranslatedStringIsSavedToTheLanguageFile()
+        {
+            string dir = Directory.CreateTempSubdirectory().FullName;
+            File.WriteAllText(Path.Combine(dir, "fr.xlf"),
+                "<xliff version=\"1.2\" xmlns=\"urn:oasis:names:tc:xliff:document:1.2\"><file><body>" +
+                "<trans-unit id=\"12\"><source>Hello</source></trans-unit></body></file></xliff>");
+            var service = new StringServiceManager { Language = "fr" };
+            service.SetDataPath(dir);
+            Assert.Equal("needs-translation", service.GetAllStrings().Single().State);
+
+            Assert.True(service.TranslateString("12", "Bonjour"));
+            Assert.True(service.Save());
+
+            var reread = new StringServiceManager { Language = "fr" };
+            reread.SetDataPath(dir);
+            var unit = reread.GetAllStrings().Single();
+            Assert.Equal(("Hello", "Bonjour", "translated"), (unit.OriginalString, unit.StringValue, unit.State));
+        }
+    }
+}
