@@ -45,6 +45,14 @@ namespace CyveZo.Fuse2.Fitting
         public static readonly string FittingHeader = "2960";
 
         /// <inheritdoc/>
+        public void RegisterTypes(IContainerRegistry containerRegistry)
+        {
+            // The recalculate dialogs that the fitting rule screens (304's among them) open by name.
+            containerRegistry.RegisterDialog<FittingRuleParameterRecalculateView>(nameof(FittingRuleParameterRecalculateView));
+            containerRegistry.RegisterDialog<FittingRuleResetRecalculateView>(nameof(FittingRuleResetRecalculateView));
+        }
+
+        /// <inheritdoc/>
         public void OnInitialized(IContainerProvider containerProvider)
         {
             // These region names must match those the hosting views list in their Regions

@@ -34,7 +34,7 @@ namespace CyveZo.Fuse2.Preferences.ViewModels
                 _ParentPreferenceWithName = new PreferenceWithName(_ParentPreference, _StringServiceManager);
                 // The option id is the parent id, an underscore, then the rule's postfix. For
                 // parent id "P" the option is "P_" plus the postfix of type.
-                string preferenceID = string.Format("{0}_{1}", id, type.GetFittingRulePostFix());
+                string preferenceID = string.Format("{0}_{1}", id, _PreferenceService.GetFittingRulePostFix(type.ToString()));
                 _Preference = _PreferenceService.GetPreference(preferenceID);
                 if (_Preference == null)
                 {
@@ -47,7 +47,7 @@ namespace CyveZo.Fuse2.Preferences.ViewModels
                     // baseType. A missing or empty value there falls back to the parent's value.
                     if (type != baseType)
                     {
-                        string basePreferenceID = string.Format("{0}_{1}", id, baseType.GetFittingRulePostFix());
+                        string basePreferenceID = string.Format("{0}_{1}", id, _PreferenceService.GetFittingRulePostFix(baseType.ToString()));
                         Preference basePreference = _PreferenceService.GetPreference(basePreferenceID);
                         if (basePreference != null)
                         {
