@@ -113,15 +113,12 @@ namespace CyveZo.Fuse2.Connection.ViewModels
 
         protected override Task OnExit()
         {
-            return this.Context.RaiseActionPerformed(new ParameterCollection
-            {
-                ["Back"] = true
-            });
+            return this.Context.RaiseActionPerformed(new ParameterCollection { { "Back", true } });
         }
 
         protected override async Task OnContinue()
         {
-            this._Logger.Log("Workflow:: Continue from Physical properties screen", LogCategories.WorkflowActionLog);
+            this._Logger.Log("Workflow:: Continue from Physical properties screen", Category.Workflow);
             this.IsBusy = true;
             // Base continue runs before the per-side values are read and applied.
             await base.OnContinue();
@@ -192,11 +189,11 @@ namespace CyveZo.Fuse2.Connection.ViewModels
                         // configuration name.
                         if (activeProduct.ProductStore.AidType == FormFactor.InTheEar ||
                             activeProduct.ProductStore.AidType == FormFactor.InTheCanal ||
-                            activeProduct.ProductStore.AidType == FormFactor.TransducerBenchModel)
+                            activeProduct.ProductStore.AidType == FormFactor.CompletelyInTheCanal)
                         {
                             // Throws if the product store is not a Product, since the cast result
                             // is used without a null check.
-                            var divedPowerLevel = (activeProduct.ProductStore as Product).DevicePowerLevels.FirstOrDefault(dc => dc.DeviceConfig == DeviceConfiguration.Dived);
+                            var divedPowerLevel = (activeProduct.ProductStore as Product).DevicePowerLevels.FirstOrDefault(dc => dc.DeviceConfig == DeviceConfiguration.MaRIE);
                             // Example: session config A and current config Dived resets; session A
                             // and current B, neither Dived, keeps the values.
                             if (divedPowerLevel != null && activeProduct.ProductStore.CurrentDeviceCalibration.DeviceConfigName != deviceSessionCalibration.DeviceConfigName &&

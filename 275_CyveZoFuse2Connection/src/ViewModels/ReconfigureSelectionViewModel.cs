@@ -131,7 +131,7 @@ namespace CyveZo.Fuse2.Connection.ViewModels
 
         protected override async Task OnContinue()
         {
-            CyveZoLogger.Instance.Log("Workflow:: Continue from Configuration selection screen", LogCategories.WorkflowActionLog);
+            CyveZoLogger.Instance.Log("Workflow:: Continue from Configuration selection screen", Category.Workflow);
             await base.OnContinue();
             var parameters = new ParameterCollection();
 
@@ -173,11 +173,8 @@ namespace CyveZo.Fuse2.Connection.ViewModels
 
         protected override Task OnExit()
         {
-            CyveZoLogger.Instance.Log("Workflow:: Back from Configuration selection screen", LogCategories.WorkflowActionLog);
-            return this.Context.RaiseActionPerformed(new ParameterCollection
-            {
-                ["Back"] = true
-            });
+            CyveZoLogger.Instance.Log("Workflow:: Back from Configuration selection screen", Category.Workflow);
+            return this.Context.RaiseActionPerformed(new ParameterCollection { { "Back", true } });
         }
 
         /// <summary>
@@ -209,12 +206,12 @@ namespace CyveZo.Fuse2.Connection.ViewModels
             // Only concerned sides are marked as non-matching; a status is never cleared here.
             if (this.ConcernedSide.ContainsSide(EarSide.Left) && this.IsConfigurationMismatch(EarSide.Left))
             {
-                this.SessionHandler.SetInstrumentConnectionStatus(EarSide.Left, InstrumentConnectionStatus.NonMatchingConfiguration);
+                this.SessionHandler.SetInstrumentConnectionStatus(EarSide.Left, InstrumentConnectionStatus.ConfigMismatch);
             }
 
             if (this.ConcernedSide.ContainsSide(EarSide.Right) && this.IsConfigurationMismatch(EarSide.Right))
             {
-                this.SessionHandler.SetInstrumentConnectionStatus(EarSide.Right, InstrumentConnectionStatus.NonMatchingConfiguration);
+                this.SessionHandler.SetInstrumentConnectionStatus(EarSide.Right, InstrumentConnectionStatus.ConfigMismatch);
             }
         }
 
