@@ -1,3 +1,4 @@
+using System.Threading.Tasks;
 using System.Windows;
 using Prism.Ioc;
 using Prism.Modularity;

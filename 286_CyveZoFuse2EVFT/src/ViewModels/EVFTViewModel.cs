@@ -485,7 +485,7 @@ namespace CyveZo.Fuse2.EVFT.ViewModels
         }
 
         #endregion
-        private EarSide _CrosTxSide = EarSide.NO_EARS;
+        private EarSide _CrosTxSide = EarSide.None;
         public EarSide CrosTxSide
         {
             get => _CrosTxSide;
@@ -501,7 +501,7 @@ namespace CyveZo.Fuse2.EVFT.ViewModels
         #region Icons
         public IconTypes BiModalIcon
         {
-            get { return IconTypes.Bimodal; }
+            get { return IconTypes.BiModalRightInstrument; }
         }
         #endregion
         #endregion
@@ -580,19 +580,19 @@ namespace CyveZo.Fuse2.EVFT.ViewModels
         {
             // A null side means no drag is tracked, and the completion handler then publishes
             // nothing.
-            _DraggingSide = side.HasValue ? side.Value : EarSide.NO_EARS;
+            _DraggingSide = side.HasValue ? side.Value : EarSide.None;
         }
 
         private void ThumbDragCompleted(object v)
         {
             // A value that is not numeric, or a drag with no recorded side, publishes nothing.
-            if (!_DraggingSide.Equals(EarSide.NO_EARS) && v != null && Double.TryParse(v.ToString(), out double value))
+            if (!_DraggingSide.Equals(EarSide.None) && v != null && Double.TryParse(v.ToString(), out double value))
             {
                 // In linked mode both ears are highlighted, because the other side's slider
                 // follows this one.
                 if (UILinked)
                 {
-                    _DraggingSide = EarSide.BOTH_EARS;
+                    _DraggingSide = EarSide.Both;
                 }
 
                 HighlightCurves(_DraggingSide, value);
@@ -600,7 +600,7 @@ namespace CyveZo.Fuse2.EVFT.ViewModels
 
             // This is always cleared, so a later change made without dragging publishes its own
             // highlight.
-            _DraggingSide = EarSide.NO_EARS;
+            _DraggingSide = EarSide.None;
         }
         #endregion
 
@@ -684,8 +684,8 @@ namespace CyveZo.Fuse2.EVFT.ViewModels
 
 
             //Initialize classifiers and collect unique classifier names from both sides
-            var rightClassifiers = InitializeDummyClassifiers(rightEVFTFeatures, EarSide.RIGHT);
-            var leftClassifiers = InitializeDummyClassifiers(leftEVFTFeatures, EarSide.LEFT);
+            var rightClassifiers = InitializeDummyClassifiers(rightEVFTFeatures, EarSide.Right);
+            var leftClassifiers = InitializeDummyClassifiers(leftEVFTFeatures, EarSide.Left);
 
             //Initialize On/Off toggles
             if (rightClassifiers?.HasProduct == true && rightEVFTFeatures != null)
@@ -808,23 +808,23 @@ namespace CyveZo.Fuse2.EVFT.ViewModels
 
             // In a CROS fitting with a single transmitter side, that side has no EVFT features. It
             // is fetched as null below and therefore shows as unsupported.
-            _CrosTxSide = IsCrosFittingWithTxSet() ? _CrosHandler.TxSide : EarSide.NO_EARS;
+            _CrosTxSide = IsCrosFittingWithTxSet() ? _CrosHandler.TxSide : EarSide.None;
             if (!_Session.IsBinaural)
             {
                 var activeSide = _Session.GetActiveProductSide();
                 // On a monaural bimodal-dedicated product, the opposite ear is recorded so the
                 // view can show the bimodal marker there.
-                UIDedicatedBimodalSide = _Session.GetActiveProduct(activeSide).ProductStore.IsBimodalDedicatedProduct() ? activeSide.ReturnOppositeSide() : EarSide.NO_EARS;
+                UIDedicatedBimodalSide = _Session.GetActiveProduct(activeSide).ProductStore.IsBimodalDedicatedProduct() ? activeSide.ReturnOppositeSide() : EarSide.None;
             }
 
-            var leftEVFTFeatures = CrosTxSide == EarSide.LEFT ? null : await _FeaturesHandler.GetCurrentProgramFeatures(EarSide.LEFT, UICategories.EVFT, true);
-            var rightEVFTFeatures = CrosTxSide == EarSide.RIGHT ? null : await _FeaturesHandler.GetCurrentProgramFeatures(EarSide.RIGHT, UICategories.EVFT, true);
+            var leftEVFTFeatures = CrosTxSide == EarSide.Left ? null : await _FeaturesHandler.GetCurrentProgramFeatures(EarSide.Left, UICategories.EVFT, true);
+            var rightEVFTFeatures = CrosTxSide == EarSide.Right ? null : await _FeaturesHandler.GetCurrentProgramFeatures(EarSide.Right, UICategories.EVFT, true);
 
             var availableClassifiers = new ObservableCollection<ObjectName>();
 
             //Initialize classifiers and collect unique classifier names from both sides
-            var rightClassifiers = await InitializeClassifiers(rightEVFTFeatures, EarSide.RIGHT);
-            var leftClassifiers = await InitializeClassifiers(leftEVFTFeatures, EarSide.LEFT);
+            var rightClassifiers = await InitializeClassifiers(rightEVFTFeatures, EarSide.Right);
+            var leftClassifiers = await InitializeClassifiers(leftEVFTFeatures, EarSide.Left);
 
             //Initialize On/Off toggles
             if (rightClassifiers?.HasProduct == true && rightEVFTFeatures != null)
@@ -834,7 +834,7 @@ namespace CyveZo.Fuse2.EVFT.ViewModels
                 {
                     // While tinnitus sound is on and the hearing-aid microphone is off, the toggle
                     // is shown unchecked and locked, whatever the stored enable value is.
-                    bool tsgOnMicOff = IsTsgOnMicOff(EarSide.RIGHT);
+                    bool tsgOnMicOff = IsTsgOnMicOff(EarSide.Right);
                     RightSideToggleSwitch.IsChecked = !tsgOnMicOff && (bool)enableFeature.FeatureValue;
                     // This checks the property, which was cleared to null above and is only
                     // assigned at the end, so at this point it is still null. The local list is
@@ -855,7 +855,7 @@ namespace CyveZo.Fuse2.EVFT.ViewModels
                 var enableFeature = leftEVFTFeatures.FirstOrDefault(f => f.FeatureID == "JALLERIX.EVFT.Enabled");
                 if (enableFeature != null && enableFeature.FeatureValue is bool)
                 {
-                    bool tsgOnMicOff = IsTsgOnMicOff(EarSide.LEFT);
+                    bool tsgOnMicOff = IsTsgOnMicOff(EarSide.Left);
                     LeftSideToggleSwitch.IsChecked = !tsgOnMicOff && (bool)enableFeature.FeatureValue;
                     // This checks the property, which was cleared to null above and is only
                     // assigned at the end, so at this point it is still null. The local list is
@@ -938,7 +938,7 @@ namespace CyveZo.Fuse2.EVFT.ViewModels
 
         private bool IsCrosFittingWithTxSet()
         {
-            return _Session.FittingType == FittingTypes.Cros && _CrosHandler != null &&
+            return _Session.FittingType == FittingTypes.CROS && _CrosHandler != null &&
                    _CrosHandler.TxSide.IsMonaural();
         }
 
@@ -1004,7 +1004,7 @@ namespace CyveZo.Fuse2.EVFT.ViewModels
             {
                 RegionContext.IsBinaural = _Session?.IsBinaural ?? false;
                 RegionContext.IsOneSideSimulatedOneSideConnected = _Session?.IsOneSideConnectedOneSideSimulated() ?? false;
-                RegionContext.IsLinkHiddenDueToCROSS = _Session?.FittingType == FittingTypes.Cros;
+                RegionContext.IsLinkHiddenDueToCROSS = _Session?.FittingType == FittingTypes.CROS;
                 // This view always reports that it is not a gain-adjustment screen.
                 RegionContext.IsGainAdjustment = false;
                 await UpdateSidesEnableStatus();
@@ -1071,7 +1071,7 @@ namespace CyveZo.Fuse2.EVFT.ViewModels
                 string enableOption = (await enableObjName.InitializeFeatureName()).StringValue;
                 string tooltip = null;
                 // Check if left side is enabled but TSG is also enabled
-                if (IsLeftSideEnabled && IsTsgEnabled(EarSide.LEFT))
+                if (IsLeftSideEnabled && IsTsgEnabled(EarSide.Left))
                 {
                     tooltip = string.Format(
                         BusinessStrings.TSGRestricts_DisabledDfntContent, enableOption);
@@ -1080,7 +1080,7 @@ namespace CyveZo.Fuse2.EVFT.ViewModels
                 this.LeftSideToggleSwitch.ToolTip = tooltip;
                 // Check if right side is enabled but TSG is also enabled
                 tooltip = null;
-                if (IsRightSideEnabled && IsTsgEnabled(EarSide.RIGHT))
+                if (IsRightSideEnabled && IsTsgEnabled(EarSide.Right))
                 {
                     tooltip = string.Format(
                         BusinessStrings.TSGRestricts_DisabledDfntContent, enableOption);
@@ -1106,7 +1106,7 @@ namespace CyveZo.Fuse2.EVFT.ViewModels
         {
             // A classifier container needs a gain-depth feature and exactly one ear. In any other
             // case the method logs and returns null, and callers treat null as "no product".
-            if (classifierFeature == null || side == EarSide.NO_EARS || side == EarSide.BOTH_EARS)
+            if (classifierFeature == null || side == EarSide.None || side == EarSide.Both)
             {
                 _Logger.Log("Please check FillEVFTClassifiers function", Category.Warning);
                 return null;
@@ -1234,7 +1234,7 @@ namespace CyveZo.Fuse2.EVFT.ViewModels
             }
             AnalyticsDelegateCommand.ExecuteAnalytics(EVFTAutomationIds.GetParameterizedAutomationIds(
                 c.IsChecked ? EVFTAutomationIds.OnAction : EVFTAutomationIds.OffAction,
-                EarSide.RIGHT.ToString()
+                EarSide.Right.ToString()
            ));
 
             // Switching on restores the default gains, and switching off writes zeros, before the
@@ -1253,13 +1253,13 @@ namespace CyveZo.Fuse2.EVFT.ViewModels
                 _Logger.Log("Right EVFT turned off.", Category.UI);
             }
 
-            await _FeaturesHandler.SetFeatureOnCurrentProgram(EarSide.RIGHT, "JALLERIX.EVFT.Enabled", c.IsChecked, true);
+            await _FeaturesHandler.SetFeatureOnCurrentProgram(EarSide.Right, "JALLERIX.EVFT.Enabled", c.IsChecked, true);
 
             // The opposite side follows this toggle only when its tinnitus sound is not running
             // with the microphone off, so a locked side is never switched on behind the user's
             // back.
-            if (!IsTsgOnMicOff(EarSide.LEFT))
-                await SetOppositeSideOnOff(EarSide.LEFT, c.IsChecked);
+            if (!IsTsgOnMicOff(EarSide.Left))
+                await SetOppositeSideOnOff(EarSide.Left, c.IsChecked);
 
         }
 
@@ -1274,7 +1274,7 @@ namespace CyveZo.Fuse2.EVFT.ViewModels
             }
             AnalyticsDelegateCommand.ExecuteAnalytics(EVFTAutomationIds.GetParameterizedAutomationIds(
                 c.IsChecked ? EVFTAutomationIds.OnAction : EVFTAutomationIds.OffAction,
-                EarSide.LEFT.ToString()
+                EarSide.Left.ToString()
            ));
 
             if (c.IsChecked)
@@ -1290,22 +1290,22 @@ namespace CyveZo.Fuse2.EVFT.ViewModels
                 _Logger.Log("Left EVFT turned off.", Category.UI);
             }
 
-            await _FeaturesHandler.SetFeatureOnCurrentProgram(EarSide.LEFT, "JALLERIX.EVFT.Enabled", c.IsChecked, true);
+            await _FeaturesHandler.SetFeatureOnCurrentProgram(EarSide.Left, "JALLERIX.EVFT.Enabled", c.IsChecked, true);
             // The opposite side follows this toggle only when its tinnitus sound is not running
             // with the microphone off, so a locked side is never switched on behind the user's
             // back.
-            if (!IsTsgOnMicOff(EarSide.RIGHT))
-                await SetOppositeSideOnOff(EarSide.RIGHT, c.IsChecked);
+            if (!IsTsgOnMicOff(EarSide.Right))
+                await SetOppositeSideOnOff(EarSide.Right, c.IsChecked);
 
         }
 
         private async Task SetOppositeSideOnOff(EarSide side, bool value)
         {
-            if (side == EarSide.NO_EARS || side == EarSide.BOTH_EARS)
+            if (side == EarSide.None || side == EarSide.Both)
                 return;
 
-            var classifiers = (side == EarSide.LEFT) ? LeftClassifiers : RightClassifiers;
-            var sideToggles = (side == EarSide.LEFT) ? LeftSideToggleSwitch : RightSideToggleSwitch;
+            var classifiers = (side == EarSide.Left) ? LeftClassifiers : RightClassifiers;
+            var sideToggles = (side == EarSide.Left) ? LeftSideToggleSwitch : RightSideToggleSwitch;
 
             // The opposite side only follows the toggle when the UI is linked and that side has
             // classifiers. Switching off only stores the flag; the gains on that side are not
@@ -1338,7 +1338,7 @@ namespace CyveZo.Fuse2.EVFT.ViewModels
                 return;
             }
             //Don't alloew binaural sides to change
-            if (side == EarSide.BOTH_EARS || side == EarSide.NO_EARS)
+            if (side == EarSide.Both || side == EarSide.None)
             {
                 _Logger.Log("Trying to set classifier on wrong side (either NO_Ears or Both_Ears", Category.Warning);
                 return;
@@ -1348,19 +1348,19 @@ namespace CyveZo.Fuse2.EVFT.ViewModels
 
             // While a thumb is being dragged, the highlight is published once on drag completion
             // instead of for every intermediate value.
-            if (_DraggingSide.Equals(EarSide.NO_EARS))
+            if (_DraggingSide.Equals(EarSide.None))
             {
                 HighlightCurves(side, value);
             }
 
-            await SetValueToClassifierFeature(((side == EarSide.RIGHT) ? RightClassifiers : LeftClassifiers), value, id);
+            await SetValueToClassifierFeature(((side == EarSide.Right) ? RightClassifiers : LeftClassifiers), value, id);
 
             if (UILinked)
             {
                 // When one control changes update the linked one as it's not updated via the data binding because we use WPF Listbox
                 if (RightClassifiers != null && RightClassifiers.IsEnabled && LeftClassifiers != null && LeftClassifiers.IsEnabled)
                 {
-                    var otherSide = ((side == EarSide.RIGHT) ? LeftClassifiers : RightClassifiers);
+                    var otherSide = ((side == EarSide.Right) ? LeftClassifiers : RightClassifiers);
                     if ((otherSide != null) && otherSide.IsAvailable && otherSide.IsEnabled)
                     {
                         var c = otherSide.FirstOrDefault(classifier => classifier?.ID == id);
@@ -1444,7 +1444,7 @@ namespace CyveZo.Fuse2.EVFT.ViewModels
         {
             if (side.IsMonaural())
             {
-                IDummyUIProgram program = (side == EarSide.LEFT) ? _LeftDummyProgram : _RightDummyProgram;
+                IDummyUIProgram program = (side == EarSide.Left) ? _LeftDummyProgram : _RightDummyProgram;
                 if (program?.Features != null)
                 {
                     var enabledFeature = program.Features.FirstOrDefault(f => f.FeatureID == "JALLERIX.EVFT.Enabled");
@@ -1480,7 +1480,7 @@ namespace CyveZo.Fuse2.EVFT.ViewModels
                 // not bounce back.
                 if (UILinked && !ret)
                 {
-                    var linked = (classifiers.Side == EarSide.LEFT) ? RightClassifiers : LeftClassifiers;
+                    var linked = (classifiers.Side == EarSide.Left) ? RightClassifiers : LeftClassifiers;
                     SetToDummyDefault(linked, true);
                 }
             }
@@ -1503,7 +1503,7 @@ namespace CyveZo.Fuse2.EVFT.ViewModels
                 // not bounce back.
                 if (UILinked && !ret)
                 {
-                    var linked = (classifiers.Side == EarSide.LEFT) ? RightClassifiers : LeftClassifiers;
+                    var linked = (classifiers.Side == EarSide.Left) ? RightClassifiers : LeftClassifiers;
                     SetToDummyZeroes(linked, true);
                 }
             }
@@ -1529,7 +1529,7 @@ namespace CyveZo.Fuse2.EVFT.ViewModels
         {
             // A classifier container needs a gain-depth feature and exactly one ear. In any other
             // case the method logs and returns null, and callers treat null as "no product".
-            if (classifierFeature == null || side == EarSide.NO_EARS || side == EarSide.BOTH_EARS)
+            if (classifierFeature == null || side == EarSide.None || side == EarSide.Both)
             {
                 _Logger.Log("Please check FillEVFTClassifiers function", Category.Warning);
                 return null;
@@ -1545,8 +1545,8 @@ namespace CyveZo.Fuse2.EVFT.ViewModels
         private void ChangeDummyClassifiers(int value, string id, EarSide side)
         {
             // Any side other than LEFT or RIGHT has no dummy program, so nothing is written.
-            var dummyProgram = side == EarSide.RIGHT ? _RightDummyProgram :
-                               side == EarSide.LEFT ? _LeftDummyProgram : null;
+            var dummyProgram = side == EarSide.Right ? _RightDummyProgram :
+                               side == EarSide.Left ? _LeftDummyProgram : null;
             var classifierFeature = dummyProgram?.Features?.FirstOrDefault(f => f.FeatureID == "EVFT.Volume.GainDepths") as DomainFeature;
             var v = classifierFeature?.FeatureValue as int[];
             var fv = classifierFeature?.FeatureValues?.FirstOrDefault(fv => fv.FeatureValueId == id);
@@ -1565,7 +1565,7 @@ namespace CyveZo.Fuse2.EVFT.ViewModels
                 classifierFeature.FeatureValue = CreateClassifierValueForFramework(v, index, value);
                 if (UILinked)
                 {
-                    var linked = (side == EarSide.RIGHT) ? LeftClassifiers : RightClassifiers;
+                    var linked = (side == EarSide.Right) ? LeftClassifiers : RightClassifiers;
                     if (linked != null && linked.IsAvailable && linked.IsEnabled)
                     {
                         var c = linked.FirstOrDefault(classifier => classifier?.ID == id);
@@ -1581,7 +1581,7 @@ namespace CyveZo.Fuse2.EVFT.ViewModels
             }
             // Outside a drag, each change publishes its own highlight, the same as on the device
             // path.
-            if (_DraggingSide.Equals(EarSide.NO_EARS))
+            if (_DraggingSide.Equals(EarSide.None))
             {
                 HighlightCurves(side, value);
             }
