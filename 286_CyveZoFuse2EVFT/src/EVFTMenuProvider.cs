@@ -11,13 +11,13 @@ namespace CyveZo.Fuse2.EVFT
 {
     public sealed class EVFTMenuProvider : IEVFTMenuProvider, IMenuProvider, IDisposable
     {
-        private RegionManager _RegionManager;
+        private IRegionManager _RegionManager;
         private IStringServiceManager _StringService;
         private IMenuService _MenuService;
         private IFittingAPISessionPropertiesHandler _Session;
         private IFittingAPIFeaturesHandler _FeaturesHandler;
 
-        public EVFTMenuProvider(RegionManager regionManager, IStringServiceManager stringService, IMenuService menuService, IFittingAPISessionPropertiesHandler session, IFittingAPIFeaturesHandler featuresHandler)
+        public EVFTMenuProvider(IRegionManager regionManager, IStringServiceManager stringService, IMenuService menuService, IFittingAPISessionPropertiesHandler session, IFittingAPIFeaturesHandler featuresHandler)
         {
             _RegionManager = regionManager;
             _StringService = stringService;

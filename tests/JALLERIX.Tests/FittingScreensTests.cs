@@ -64,5 +64,23 @@ namespace JALLERIX.Tests
             Assert.NotNull(container.Resolve<SatisfyModule>());
             Assert.NotNull(container.Resolve<SatisfyMenuProvider>());
         }
+
+        [Fact]
+        public void EVFTShipsInTheFittingGroupAndItsRegistrationsBuildItsMenuAndViewModel()
+        {
+            var module = ModuleCatalogTests.ShippedModules()["EVFTModule"];
+            Assert.Equal(new[] { "Fitting" }, module.Group);
+            Assert.Equal(typeof(CyveZo.Fuse2.EVFT.EVFTModule), System.Type.GetType(module.ModuleType));
+
+            // EVFTView takes EVFTViewModel, which takes the start's framework, CROS handler and
+            // extended-controls factory (fakes here).
+            var (registry, container) = StartRegistrations();
+            registry.RegisterInstance(Fake.Of<IFittingFrameWorkAPI>());
+            registry.RegisterInstance(Fake.Of<IFittingAPICrosBiCrosHandler>());
+            registry.RegisterInstance(Fake.Of<CyveZo.Fuse3.Controls.Extended.Interfaces.IControlsExtendedFactory>());
+            container.Resolve<CyveZo.Fuse2.EVFT.EVFTModule>().RegisterTypes(registry);
+            Assert.IsType<CyveZo.Fuse2.EVFT.EVFTMenuProvider>(container.Resolve<CyveZo.Fuse2.EVFT.IEVFTMenuProvider>());
+            Assert.NotNull(container.Resolve<CyveZo.Fuse2.EVFT.ViewModels.EVFTViewModel>());
+        }
     }
 }
