@@ -25,6 +25,13 @@ public class TSGModule : IModule
         _SyneNia = syneNia;
     }
 
+    public void RegisterTypes(IContainerRegistry containerRegistry)
+    {
+        containerRegistry.Register<ITSGMenuProvider, TSGMenuProvider>();
+        _MenuProviderRegistry.RegisterProvider<ITSGMenuProvider>();
+        containerRegistry.RegisterDialog<TSGLinkDialog>("TSGLinkDialog");
+    }
+
     public void OnInitialized(IContainerProvider containerProvider)
     {
         // Each view is tied to a region name, so Prism creates it when that region appears. The
