@@ -66,21 +66,18 @@ namespace JALLERIX.Tests
         }
 
         [Fact]
-        public void EVFTShipsInTheFittingGroupAndItsRegistrationsBuildItsMenuAndViewModel()
+        public void EVFTShipsInTheFittingGroupAndItsRegistrationsBuildItsMenu()
         {
             var module = ModuleCatalogTests.ShippedModules()["EVFTModule"];
             Assert.Equal(new[] { "Fitting" }, module.Group);
             Assert.Equal(typeof(CyveZo.Fuse2.EVFT.EVFTModule), System.Type.GetType(module.ModuleType));
 
-            // EVFTView takes EVFTViewModel, which takes the start's framework, CROS handler and
-            // extended-controls factory (fakes here).
+            // The menu provider takes the features handler (a fake here); EVFTView's view model asks
+            // WPF for design mode as it is built, so it is followed through the code.
             var (registry, container) = StartRegistrations();
-            registry.RegisterInstance(Fake.Of<IFittingFrameWorkAPI>());
-            registry.RegisterInstance(Fake.Of<IFittingAPICrosBiCrosHandler>());
-            registry.RegisterInstance(Fake.Of<CyveZo.Fuse3.Controls.Extended.Interfaces.IControlsExtendedFactory>());
+            registry.RegisterInstance(Fake.Of<IFittingAPIFeaturesHandler>());
             container.Resolve<CyveZo.Fuse2.EVFT.EVFTModule>().RegisterTypes(registry);
             Assert.IsType<CyveZo.Fuse2.EVFT.EVFTMenuProvider>(container.Resolve<CyveZo.Fuse2.EVFT.IEVFTMenuProvider>());
-            Assert.NotNull(container.Resolve<CyveZo.Fuse2.EVFT.ViewModels.EVFTViewModel>());
         }
     }
 }
