@@ -64,5 +64,20 @@ namespace JALLERIX.Tests
             Assert.NotNull(container.Resolve<SatisfyModule>());
             Assert.NotNull(container.Resolve<SatisfyMenuProvider>());
         }
+
+        [Fact]
+        public void EVFTShipsInTheFittingGroupAndItsRegistrationsBuildItsMenu()
+        {
+            var module = ModuleCatalogTests.ShippedModules()["EVFTModule"];
+            Assert.Equal(new[] { "Fitting" }, module.Group);
+            Assert.Equal(typeof(CyveZo.Fuse2.EVFT.EVFTModule), System.Type.GetType(module.ModuleType));
+
+            // The menu provider takes the features handler (a fake here); EVFTView's view model asks
+            // WPF for design mode as it is built, so it is followed through the code.
+            var (registry, container) = StartRegistrations();
+            registry.RegisterInstance(Fake.Of<IFittingAPIFeaturesHandler>());
+            container.Resolve<CyveZo.Fuse2.EVFT.EVFTModule>().RegisterTypes(registry);
+            Assert.IsType<CyveZo.Fuse2.EVFT.EVFTMenuProvider>(container.Resolve<CyveZo.Fuse2.EVFT.IEVFTMenuProvider>());
+        }
     }
 }
