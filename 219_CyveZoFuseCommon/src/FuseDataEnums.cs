@@ -240,6 +240,7 @@ namespace CyveZo.Fuse.Common
         DB70 = 70,
         DB80 = 80,
         DB90 = 90,
+        AllInputLevels = -1,
     }
 
     /// <summary>

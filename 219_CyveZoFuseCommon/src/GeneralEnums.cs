@@ -106,7 +106,11 @@ namespace CyveZo.Fuse.Common
         FormFrames,
         AidedThreshold,
         AidedMasked,
-        BoneConductionDB
+        BoneConductionDB,
+        AllCurveTypes,
+        AllHeaderCells,
+        Nominal,
+        Custom
     }
 
     /// <summary>

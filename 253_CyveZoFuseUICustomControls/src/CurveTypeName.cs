@@ -126,8 +126,8 @@ namespace CyveZo.Fuse.UI.CustomControls
             // CurveType and InputLevel are set before SysCurve because a default SysCurve is built
             // from these properties.
             CurveType = curveType;
-            // Without an input level argument, the level is always ThirdInputLevel.
-            InputLevel = InputLevels.ThirdInputLevel;
+            // Without an input level argument, the level is always the third (loud) level.
+            InputLevel = InputLevels.DB80;
             CurveNameId = curveNameId;
 
             // A default curve is built only when no curve is given. A null displayableFrequencies
