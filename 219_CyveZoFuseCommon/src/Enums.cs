@@ -3,7 +3,7 @@ namespace CyveZo.Fuse.Common
     /// <summary>
     /// Simulated and connected states may be mixed per side, hence the combined value.
     /// </summary>
-    public enum ActiveProductState { None, Connected, Disconnected, Simulated, SimulatedAndOtherSideConnected, Active = 5, Calibrating = 6, DeviceInformationLoadedOnly = 7, Streaming = 8 }
+    public enum ActiveProductState { None, Connected, Disconnected, Simulated, SimulatedAndOtherSideConnected, Active = 5, Calibrating = 6, DeviceInformationLoadedOnly = 7, Streaming = 8, Faulted = 9 }
     public enum AdultChild { Adult, Child } // per client/device: not a device feature !!!
     public enum AidQuantities { Unilateral, Bilateral }
     public enum AidTypes { CIC, ITC, ITE, BTE, Serenity = 4 }

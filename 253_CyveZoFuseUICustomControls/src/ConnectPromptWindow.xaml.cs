@@ -147,9 +147,9 @@ namespace CyveZo.Fuse.UI.CustomControls
                 this.SelectedAction = (MessageBoxButtonOptions)
                     Enum.Parse(typeof(MessageBoxButtonOptions), objButton.Tag.ToString());
 
-                // Only Ok gives a true DialogResult; every other choice closes with false, so
+                // Only OK gives a true DialogResult; every other choice closes with false, so
                 // callers must read SelectedAction to tell them apart.
-                base.DialogResult = this.SelectedAction == MessageBoxButtonOptions.Ok;
+                base.DialogResult = this.SelectedAction == MessageBoxButtonOptions.OK;
             }
             catch (ArgumentException ae)
             {

@@ -81,13 +81,13 @@ namespace CyveZo.Fuse.UI.CustomControls
                 this.CommDevicePreference.Value = this.CommDevicePreference.Values.Find(p => this.DefaultCommDevice.Contains(p.ID));
                 // The dictionary indexer alone would also add the key; the explicit branch keeps
                 // the add and replace cases apart.
-                if (!this.CommDevicePreference.DefaultValues.Keys.Contains(SourcePreference.UserSetting))
+                if (!this.CommDevicePreference.DefaultValues.Keys.Contains(SourcePreference.User))
                 {
-                    this.CommDevicePreference.DefaultValues.Add(SourcePreference.UserSetting, this.CommDevicePreference.Value);
+                    this.CommDevicePreference.DefaultValues.Add(SourcePreference.User, this.CommDevicePreference.Value);
                 }
                 else
                 {
-                    this.CommDevicePreference.DefaultValues[SourcePreference.UserSetting] = this.CommDevicePreference.Value;
+                    this.CommDevicePreference.DefaultValues[SourcePreference.User] = this.CommDevicePreference.Value;
                 }
             }
             if (Session.Instance.LeftProductActivated)
@@ -155,15 +155,15 @@ namespace CyveZo.Fuse.UI.CustomControls
             // real change from an earlier value is stored as the user setting.
             if (e.RemovedItems.Count > 0 && this.CommDevicePreference.Value != e.RemovedItems[0] as PreferenceValue)
             {
-                if (!this.CommDevicePreference.DefaultValues.Keys.Contains(SourcePreference.UserSetting))
+                if (!this.CommDevicePreference.DefaultValues.Keys.Contains(SourcePreference.User))
                 {
                     // AddedItems is assumed to hold an item whenever RemovedItems does; a
                     // selection cleared to nothing would throw here.
-                    this.CommDevicePreference.DefaultValues.Add(SourcePreference.UserSetting, e.AddedItems[0]);
+                    this.CommDevicePreference.DefaultValues.Add(SourcePreference.User, e.AddedItems[0]);
                 }
                 else
                 {
-                    this.CommDevicePreference.DefaultValues[SourcePreference.UserSetting] = e.AddedItems[0];
+                    this.CommDevicePreference.DefaultValues[SourcePreference.User] = e.AddedItems[0];
                 }
             }
         }

@@ -36,7 +36,7 @@ namespace CyveZo.Fuse.UI.CustomControls
         /// base.
         /// </summary>
         public ExperienceImprovementViewModel()
-            : this(Session.Instance, ConfigMan.Instance.StrServiceManager, ParameterSource.Default, FittingRuleTypes.ReFit, null, null)
+            : this(Session.Instance, ConfigMan.Instance.StrServiceManager, ParameterSource.Preference, default(FittingRuleTypes), null, null)
         {
         }
         public ExperienceImprovementViewModel(ISession session, IStringServiceManager stringService, ParameterSource source, FittingRuleTypes rule, ControlTemplate template, DelegateCommand closeCommand)

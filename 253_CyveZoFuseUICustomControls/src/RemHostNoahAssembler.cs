@@ -24,9 +24,9 @@ namespace CyveZo.Fuse.UI.CustomControls
         {
             switch (type)
             {
-                case RemDriverType.EasyREM:
+                case RemDriverType.AuricalPlus:
                     return new RemHostNoahImplAuricalPlus(_remHost);
-                case RemDriverType.AmpliRec:
+                case RemDriverType.FreeFitAurical:
                     return new RemHostNoahImplFreeFit(_remHost);
                 default:
                     return null;
@@ -66,8 +66,8 @@ namespace CyveZo.Fuse.UI.CustomControls
             if (_REMHost == null)
                 return false;
             
-            // Saves under the EasyREM driver type no matter which host object is wrapped.
-            return _REMHost.SaveRemAction(remCurves, side, (int)RemDriverType.EasyREM);            
+            // Saves under the AuricalPlus driver type no matter which host object is wrapped.
+            return _REMHost.SaveRemAction(remCurves, side, (int)RemDriverType.AuricalPlus);            
         }
 
         #endregion

@@ -37,9 +37,9 @@ namespace CyveZo.Fuse.UI.CustomControls
 				throw new ArgumentException("Ear side must be either left or right for FreeFit RemHost Noah implementation.", "side");
 			}
 
-			// The driver type is fixed to CyveZo here, and the four trailing numeric arguments
+			// The driver type is fixed to FreeFitAurical here, and the four trailing numeric arguments
 			// are always zero.
-			return _remHost.StartRemModule(RemDriverType.CyveZo, side, 0, 0, 0, 0);
+			return _remHost.StartRemModule(RemDriverType.FreeFitAurical, side, 0, 0, 0, 0);
 		}
 
 		/// <summary>

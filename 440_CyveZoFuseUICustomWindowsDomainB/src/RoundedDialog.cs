@@ -66,6 +66,15 @@ namespace CyveZo.Fuse.UI.CustomWindows.DomainBase
             BeginAnimation(HeightProperty, height);
         }
 
+        /// <summary>
+        /// Sets DialogResult to the given result and closes the dialog, as CloseCommand does.
+        /// </summary>
+        public void Close(object result)
+        {
+            DialogResult = result;
+            Close();
+        }
+
         public void Dispose()
         {
             SizeChanged -= RoundedDialog_SizeChanged;
