@@ -7,8 +7,7 @@ namespace CyveZo.Fuse.UI.CustomControls
     using CyveZo.Fuse.Config;
     using CyveZo.Fuse.Domain;
     using CyveZo.Fuse.Library.StringService;
-    using CyveZo.Fuse.UI.CustomWindows.Domain;
-    using CyveZo.Fuse.UI.Support;
+        using CyveZo.Fuse.UI.Support;
 
     /// <summary>
     /// Interaction logic for ReCalculateDialog.xaml
@@ -100,29 +99,28 @@ namespace CyveZo.Fuse.UI.CustomControls
 
                 // When the flags are Clean, nothing is appended and the message is an empty
                 // string.
-                if (!(Session.Instance.MeasurementDataDirtyFlag == DirtyFlagMeasurementData.Clean))
+                if (!(Session.Instance.MeasurementDataDirtyFlag == DirtyFlagMeasurementData.DF_NONE))
                 {
                     builder.AppendLine(this._StringServiceManager.GetString(Strings.RecalcHeader).StringValue);
                     builder.AppendLine(string.Empty);
 
                     // The flags combine, so several "changed" lines can appear in the order
                     // Audiogram, RECD, REUG.
-                    if (Session.Instance.MeasurementDataDirtyFlag.HasFlag(DirtyFlagMeasurementData.Audiogram))
+                    if (Session.Instance.MeasurementDataDirtyFlag.HasFlag(DirtyFlagMeasurementData.DF_AUDIOGRAM))
                     {
                         string audiogramChanged = string.Format(this._StringServiceManager.GetString(Strings.RecalcChanges).StringValue, this._StringServiceManager.GetString(Strings.Audiogram));
                         builder.AppendLine(audiogramChanged);
                     }
 
-                    // A BTE change is reported under the same RECD line, so at most one RECD line
-                    // appears.
-                    if (Session.Instance.MeasurementDataDirtyFlag.HasFlag(DirtyFlagMeasurementData.RECD) || Session.Instance.MeasurementDataDirtyFlag.HasFlag(DirtyFlagMeasurementData.BTE))
+                    // A change on either side is reported under one RECD line.
+                    if ((Session.Instance.MeasurementDataDirtyFlag & DirtyFlagMeasurementData.DF_RECD_BOTH) != 0)
                     {
                         string recdChanged = string.Format(this._StringServiceManager.GetString(Strings.RecalcChanges).StringValue, this._StringServiceManager.GetString(Strings.RECD));
                         builder.AppendLine(recdChanged);
                     }
 
-                    // An Uncomfortable change is reported under the same REUG line.
-                    if (Session.Instance.MeasurementDataDirtyFlag.HasFlag(DirtyFlagMeasurementData.REUG) || Session.Instance.MeasurementDataDirtyFlag.HasFlag(DirtyFlagMeasurementData.Uncomfortable))
+                    // A change on either side is reported under one REUG line.
+                    if ((Session.Instance.MeasurementDataDirtyFlag & DirtyFlagMeasurementData.DF_REUG_BOTH) != 0)
                     {
                         string reugChanged = string.Format(this._StringServiceManager.GetString(Strings.RecalcChanges).StringValue, this._StringServiceManager.GetString(Strings.REUG));
                         builder.AppendLine(reugChanged);
