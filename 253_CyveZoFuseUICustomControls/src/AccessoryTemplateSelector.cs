@@ -27,7 +27,7 @@ namespace CyveZo.Fuse.UI.CustomControls
             // microphone gets its own template.
             if (wa.PairingState == PairingState.Paired)
             {
-                if (wa.Accessory.Type == FuseAccessoryType.SpouseMic)
+                if (wa.Accessory.Type == FuseAccessoryType.SpouseMicrophone)
                 {
                     return PairedSpouseMicrophoneTemplate;
                 }
