@@ -5,6 +5,7 @@ using DRANOZA.Steganography.Interfaces;
 using DRANOZA.Updates.Services;
 using DRANOZA.Updates.Services.Interfaces;
 using DRANOZA.Web.Interfaces;
+using DRANOZA.Web.Invokers;
 using Microsoft.Extensions.DependencyInjection;
 using Prism.Events;
 using Prism.Ioc;
@@ -116,6 +117,7 @@ public static class WebRCLImplementationsInitializer
         AddWebSingleton<ICriticalOperationsHandler>(services, container);
         AddWebSingleton<IDatabaseMigrationHandler>(services, container);
         AddWebSingleton<IDialogHandler>(services, container);
+        AddWebSingleton<ITestDeviceInvoker>(services, container);
     }
 
     private static void AddWebSingleton<T>(IServiceCollection services, Func<IUnityContainer> container) where T : class

@@ -1,5 +1,6 @@
 using System.Threading.Tasks;
 using CyveZo.Fuse2.ContextClient;
+using DRANOZA.Web.Invokers;
 
 namespace CyveZo.Fuse2.HITest
 {
@@ -7,7 +8,7 @@ namespace CyveZo.Fuse2.HITest
     /// Thin entry point that resolves nothing itself; starting the test is delegated entirely to
     /// the injected context.
     /// </summary>
-    public class HITestInvoker : IHITestInvoker
+    public class HITestInvoker : IHITestInvoker, ITestDeviceInvoker
     {
         private IHITestContext _Context;
         public HITestInvoker(IHITestContext context)
@@ -17,6 +18,10 @@ namespace CyveZo.Fuse2.HITest
         public Task BeginHITest()
         {
             return _Context.InitiateHITest();
+        }
+        public Task BeginTestDevice()
+        {
+            return BeginHITest();
         }
     }
 }

@@ -1,3 +1,4 @@
+using DRANOZA.Web.Invokers;
 using Prism.Ioc;
 using Prism.Modularity;
 using Prism.Regions;
@@ -33,6 +34,7 @@ namespace CyveZo.Fuse2.HITest
         public void RegisterTypes(IContainerRegistry containerRegistry)
         {
             containerRegistry.Register<IHITestInvoker, HITestInvoker>();
+            containerRegistry.Register<ITestDeviceInvoker, HITestInvoker>();
             containerRegistry.Register<IHITestContext, HITestContext>();
             containerRegistry.Register<IHITestMainViewModel, HITestMainViewModel>();
             containerRegistry.Register<IStartViewModel, StartViewModel>();

@@ -1,3 +1,4 @@
+using DRANOZA.Web.Invokers;
 using System.Collections.Generic;
 using System.Threading.Tasks;
 using Cyvezo.Fuse2.Menu;
@@ -81,8 +82,10 @@ namespace JALLERIX.Tests
             registry.Register<ConfirmationState, Confirmation>();
             registry.Register<TestDeviceState, TestDevice>();
 
+            // Started as the web tools page starts it: its test-device invoker as the module registers it.
             var context = ContainerLocator.Container.Resolve<IHITestContext>();
-            await new HITestInvoker(context).BeginHITest();
+            registry.RegisterInstance(context);
+            await ContainerLocator.Container.Resolve<ITestDeviceInvoker>().BeginTestDevice();
             Assert.IsType<Confirmation>(context.CurrentState);
             Assert.Equal(new[] { "StopMonitoring" }, calls);
 
