@@ -66,5 +66,14 @@ namespace CyveZo.Fuse.Common
         {
             return Clone();
         }
+
+        /// <summary>
+        /// The curves' values as bytes (SysCurve.ToBytes), one curve after another in the
+        /// collection's order; a curve without values adds none.
+        /// </summary>
+        public byte[] ToBytes()
+        {
+            return this.SelectMany(curve => curve.ToBytes() ?? new byte[0]).ToArray();
+        }
     }
 }

@@ -97,7 +97,9 @@ namespace CyveZo.Fuse.Common
         SpouseMicrophone = 3,
         BLE = 4,
         Hub = 5,
-        HEARING_TYPE = 6
+        HEARING_TYPE = 6,
+        /// <summary>No accessory type: an accessory filter that lets every type through.</summary>
+        None = 7
     }
 
     /// <summary>

@@ -89,7 +89,7 @@ namespace CyveZo.Fuse.Domain
         /// <summary>
         /// Fits each active program afresh.
         /// </summary>
-        private void InitialFit()
+        public void InitialFit()
         {
             foreach (ProgramSlot slot in AvailablePrograms.Where(s => s != null && s.IsActive).ToList())
             {
@@ -232,6 +232,16 @@ namespace CyveZo.Fuse.Domain
                     EnableOrDisableHearingInstrumentControls(feature, option.Value, true);
                 }
             }
+        }
+
+        /// <summary>
+        /// After the client fitting mode (the client's age group) changes: the age group's
+        /// instrument options apply and the active programs are fitted afresh.
+        /// </summary>
+        public void AdjustProgramsForClientFittingModeChanges()
+        {
+            ProcessHearingInstrumentOptionsForPediatrics();
+            InitialFit();
         }
 
         /// <summary>

@@ -11,14 +11,12 @@ using CyveZo.Fuse.Config;
 using CyveZo.Fuse.FittingDataSerialization;
 using CyveZo.Fuse.DomainSupport;
 using CyveZo.Fuse.DeviceAccessLayer;
+using InfoSpaceService = CyveZo.Fuse.DeviceAccessLayer.InfoSpaceService;
 using Common = CyveZo.Fuse.Common;
-using ObjectCloner = CyveZo.Fuse.Support.ObjectCloner;
-using CyveZo.Fuse.UI.CustomControls;
 using CyveZo.Fuse.Support;
 using CyveZo.Fuse.Domain.Interfaces;
 using CyveZo.Fuse.Library.StringService;
 using CyveZo.Fuse.FrameWorkController.Interfaces;
-using CyveZo.Fuse.DeviceManager.UI.Views;
 
 namespace CyveZo.Fuse.FrameWorkController
 {
@@ -35,7 +33,7 @@ namespace CyveZo.Fuse.FrameWorkController
         /// </summary>
         private CommunicationStatusMessage ValidateDeviceForReset()
         {
-            CommunicationStatusMessage result = CommunicationStatusMessage.NoErrorInformation;
+            CommunicationStatusMessage result = CommunicationStatusMessage.Success;
 
             try
             {
@@ -47,7 +45,7 @@ namespace CyveZo.Fuse.FrameWorkController
 
                     if (product == null)
                     {
-                        result = CommunicationStatusMessage.EWrongProductConnected;
+                        result = CommunicationStatusMessage.DeviceMismatch;
                     }
                 }
 
@@ -58,16 +56,16 @@ namespace CyveZo.Fuse.FrameWorkController
 
                     if (product == null)
                     {
-                        result = CommunicationStatusMessage.EWrongProductConnected;
+                        result = CommunicationStatusMessage.DeviceMismatch;
                     }
                 }
             }
             catch (Exception e)
             {
                 ExceptionHandler.HandleException(e);
-                if (result == CommunicationStatusMessage.NoErrorInformation)
+                if (result == CommunicationStatusMessage.Success)
                 {
-                    result = CommunicationStatusMessage.FittingToolInternalError;
+                    result = CommunicationStatusMessage.GeneralFailure;
                 }
             }
             return result;
@@ -105,12 +103,12 @@ namespace CyveZo.Fuse.FrameWorkController
             // NoErrorInformation.
             AsyncManager.Run(OnConnectDevice, ProgressChanged, (sender, args) =>
             {
-                if ((CommunicationStatusMessage)args.Result == CommunicationStatusMessage.NoErrorInformation)
+                if ((CommunicationStatusMessage)args.Result == CommunicationStatusMessage.Success)
                 {
                     // The right device is passed only when _Side is exactly Right. Any other side
                     // value passes the left device.
                     AsyncManager.Run(OnFactoryReset, ProgressChanged,
-                                     ResetProcessCompleted, (_Side == EarSide.RIGHT_EAR) ? _ResetDeviceRight : _ResetDeviceLeft);
+                                     ResetProcessCompleted, (_Side == EarSide.RIGHT_EAR) ? _ResetDeviceRight : _ResetDeviceLeft, false);
                 }
                 else //failure connection
                 {
@@ -118,11 +116,11 @@ namespace CyveZo.Fuse.FrameWorkController
                     // status the connect returned. Cleanup then reboots the selected side.
                     if (ResetProcessCompleted != null)
                     {
-                        ResetProcessCompleted(this, new FuseWorkerCompletedEventArgs(CommunicationStatusMessage.FittingToolInternalError));
+                        ResetProcessCompleted(this, new FuseWorkerCompletedEventArgs(CommunicationStatusMessage.GeneralFailure));
                     }
                     DoResetCleanUp(true);
                 }
-            });
+            }, false);
         }
 
         private void OnFactoryReset(object sender, DoWorkEventArgs e)
@@ -131,8 +129,8 @@ namespace CyveZo.Fuse.FrameWorkController
             {
                 // The result starts as a failure. If the argument is not a detected device, the
                 // method reports FittingToolInternalError.
-                CommunicationStatusMessage worstReturnValue = CommunicationStatusMessage.FittingToolInternalError;
-                EarSide connectedSide = EarSide.BothEars;
+                CommunicationStatusMessage worstReturnValue = CommunicationStatusMessage.GeneralFailure;
+                EarSide connectedSide = EarSide.BOTH_EARS;
 
                 DetectedDeviceInformation? detectedDevice = e.Argument as DetectedDeviceInformation?;
                 if (detectedDevice != null && detectedDevice.HasValue)
@@ -155,13 +153,13 @@ namespace CyveZo.Fuse.FrameWorkController
                         UpdateResetProgress(GetString("8916"));
                         // Factory presets are written, not the session's converted settings. The
                         // pairing table is reset before anything is written.
-                        this.PreWriteHI(connectedSide, converEvFtSettings: false, useFactoryPresets: true);
+                        this.PreWriteHI(connectedSide, applyPreferences: false, isResetDevice: true);
                         this.DeviceManager.ResetPairingTable(connectedSide);
 
                         // The DuringReset flag is set before WriteHIs and cleared only after the
                         // info spaces are written. If anything in between throws, the flag is not
                         // cleared.
-                        this.SetDoNotBootFlagInInstrument(connectedSide, FuseDoNotBootFlag.DuringReset);
+                        this.SetDoNotBootFlagInInstrument(connectedSide, FuseDoNotBootFlag.DoNotBoot);
 
                         UpdateResetProgress(GetString("8916"));
                         // The reported result comes only from WriteHIs. Failures in later steps
@@ -186,7 +184,7 @@ namespace CyveZo.Fuse.FrameWorkController
                         }
 
                         UpdateResetProgress(GetString("8916"));
-                        this.ResetDoNotBootFlagInInstrument(connectedSide, FuseDoNotBootFlag.DuringReset);
+                        this.ResetDoNotBootFlagInInstrument(connectedSide, FuseDoNotBootFlag.DoNotBoot);
 
                         UpdateResetProgress(GetString("8916"));
                         this.PostWriteHI(connectedSide);
@@ -194,9 +192,9 @@ namespace CyveZo.Fuse.FrameWorkController
                     }
                     catch (Exception ex)
                     {
-                        if (worstReturnValue == CommunicationStatusMessage.NoErrorInformation)
+                        if (worstReturnValue == CommunicationStatusMessage.Success)
                         {
-                            worstReturnValue = CommunicationStatusMessage.FittingToolInternalError;
+                            worstReturnValue = CommunicationStatusMessage.GeneralFailure;
                         }
                         ExceptionHandler.HandleException(ex);
                     }
@@ -216,7 +214,7 @@ namespace CyveZo.Fuse.FrameWorkController
         {
             if (e != null)
             {
-                CommunicationStatusMessage returnValue = CommunicationStatusMessage.NoErrorInformation;
+                CommunicationStatusMessage returnValue = CommunicationStatusMessage.Success;
 
                 try
                 {
@@ -227,16 +225,16 @@ namespace CyveZo.Fuse.FrameWorkController
                        returnValue = ActivateConnectForResetDevice(_ResetDeviceLeft);
                     }
 
-                    if ((returnValue == CommunicationStatusMessage.NoErrorInformation) && _Side.ContainsSide(EarSide.RIGHT_EAR) && _ResetDeviceRight != null)
+                    if ((returnValue == CommunicationStatusMessage.Success) && _Side.ContainsSide(EarSide.RIGHT_EAR) && _ResetDeviceRight != null)
                     {
                         returnValue = ActivateConnectForResetDevice(_ResetDeviceRight);
                     }
                 }
                 catch (Exception ex)
                 {
-                    if (returnValue == CommunicationStatusMessage.NoErrorInformation)
+                    if (returnValue == CommunicationStatusMessage.Success)
                     {
-                        returnValue = CommunicationStatusMessage.FittingToolInternalError;
+                        returnValue = CommunicationStatusMessage.GeneralFailure;
                     }
                     ExceptionHandler.HandleException(ex);
                     // Releases the hold for the whole selected side when connecting throws.
@@ -251,7 +249,7 @@ namespace CyveZo.Fuse.FrameWorkController
 
         private CommunicationStatusMessage ActivateConnectForResetDevice(DetectedDeviceInformation? detectedDevice)
         {
-            CommunicationStatusMessage result = CommunicationStatusMessage.NoErrorInformation;
+            CommunicationStatusMessage result = CommunicationStatusMessage.Success;
             Product product = null;
             try
             {
@@ -284,9 +282,9 @@ namespace CyveZo.Fuse.FrameWorkController
             }
             catch (Exception e)
             {
-                if (result == CommunicationStatusMessage.NoErrorInformation)
+                if (result == CommunicationStatusMessage.Success)
                 {
-                    result = CommunicationStatusMessage.FittingToolInternalError;
+                    result = CommunicationStatusMessage.GeneralFailure;
                 }
                 throw e;
             }
@@ -301,7 +299,7 @@ namespace CyveZo.Fuse.FrameWorkController
 
         private CommunicationStatusMessage ConnectDetectedDevice(DetectedDeviceInformation? detectedDevice)
         {
-            CommunicationStatusMessage result = CommunicationStatusMessage.NoErrorInformation;
+            CommunicationStatusMessage result = CommunicationStatusMessage.Success;
 
             try
             {
@@ -311,12 +309,12 @@ namespace CyveZo.Fuse.FrameWorkController
                     EarSide connectingSide = detectedDevice.Value.ConnectedSide.Value;
 
                     UpdateResetProgress(GetString("3956"));
-                    // Association is requested with EarSide.None. The side to connect is taken
+                    // Association is requested with EarSide.NO_EARS. The side to connect is taken
                     // from the detected device afterwards.
                     result = this.DeviceManager.AssociateDevices(EarSide.NO_EARS);								
 
                     UpdateResetProgress(GetString("3956"));
-                    if (result == CommunicationStatusMessage.NoErrorInformation)
+                    if (result == CommunicationStatusMessage.Success)
                     {
                         AsyncManager.IgnoreIntermediateProgressUpdate = true;
                         result = ConnectInstrument(connectingSide);
@@ -336,9 +334,9 @@ namespace CyveZo.Fuse.FrameWorkController
             }
             catch (Exception e)
             {
-                if (result == CommunicationStatusMessage.NoErrorInformation)
+                if (result == CommunicationStatusMessage.Success)
                 {
-                    result = CommunicationStatusMessage.FittingToolInternalError;
+                    result = CommunicationStatusMessage.GeneralFailure;
                 }
                 throw e;
             }
@@ -352,12 +350,12 @@ namespace CyveZo.Fuse.FrameWorkController
 
         private void UpdateFirmware()
         {
-            AsyncManager.Run(OnFirmwareUpdate, ProgressChanged, ResetProcessCompleted);
+            AsyncManager.Run(OnFirmwareUpdate, ProgressChanged, ResetProcessCompleted, false);
         }
 
         private void OnFirmwareUpdate(object sender, DoWorkEventArgs e)
         {
-            CommunicationStatusMessage returnValue = CommunicationStatusMessage.NoErrorInformation;
+            CommunicationStatusMessage returnValue = CommunicationStatusMessage.Success;
             try
             {
                 // The FDI path is the temp folder plus the serial number plus ".FDI". For example,
@@ -375,7 +373,7 @@ namespace CyveZo.Fuse.FrameWorkController
                 }
 
                 // Right is written only if the left write succeeded or was not requested.
-                if (returnValue == CommunicationStatusMessage.NoErrorInformation &&
+                if (returnValue == CommunicationStatusMessage.Success &&
                     _Side.ContainsSide(EarSide.RIGHT_EAR) && _ResetDeviceRight != null)
                 {
                     String fileNameRight = String.Format("{0}{1}.FDI", pathTemp, _ResetDeviceRight.Value.SerialNumber);
@@ -385,14 +383,14 @@ namespace CyveZo.Fuse.FrameWorkController
             }
             catch (Exception ex)
             {
-                if (returnValue == CommunicationStatusMessage.NoErrorInformation)
+                if (returnValue == CommunicationStatusMessage.Success)
                 {
-                    returnValue = CommunicationStatusMessage.FittingToolInternalError;
+                    returnValue = CommunicationStatusMessage.GeneralFailure;
                 }
                 ExceptionHandler.HandleException(ex);
                 if (ResetProcessCompleted != null)
                 {
-                    ResetProcessCompleted(this, new FuseWorkerCompletedEventArgs(CommunicationStatusMessage.FittingToolInternalError));
+                    ResetProcessCompleted(this, new FuseWorkerCompletedEventArgs(CommunicationStatusMessage.GeneralFailure));
                 }
             }
             finally
@@ -496,7 +494,7 @@ namespace CyveZo.Fuse.FrameWorkController
             var leftActiveProduct = _Session.ActiveProductLeft;
             var rightActiveProduct = _Session.ActiveProductRight;
             // Early returns that leave detach true report this value to SaveCompletedHandler.
-            var returnValue = CommunicationStatusMessage.DevicesNotConnected;
+            var returnValue = CommunicationStatusMessage.NoDeviceAttached;
             var detach = true;
 
             try
@@ -511,15 +509,15 @@ namespace CyveZo.Fuse.FrameWorkController
                 var possibleOption = option;
                 // Saving to the instruments needs Connected mode. Without it, only the host is
                 // saved.
-                if ((option == DeviceSaveOptions.Both || option == DeviceSaveOptions.BothIgnoreOppositeTypeConnectedStatus) 
-                    && (_Session.Mode != FittingMode.Connected))
+                if ((option == DeviceSaveOptions.Both || option == DeviceSaveOptions.Both) 
+                    && (_Session.Mode != FittingMode.ProgrammingMode))
                 {
                     ExceptionHandler.HandleException(new Exception("Cannot save to instrument while a product is disconnected"));
-                    possibleOption = DeviceSaveOptions.OnlyHost;
+                    possibleOption = DeviceSaveOptions.Host;
                 }
 
                 // Save to instrument when one instrument is connected and the other is missing?
-                if (option == DeviceSaveOptions.Both && _Session.Mode == FittingMode.Connected)
+                if (option == DeviceSaveOptions.Both && _Session.Mode == FittingMode.ProgrammingMode)
                 {
                     if (_Session.IsHostBinaural.HasValue)
                     {
@@ -528,7 +526,7 @@ namespace CyveZo.Fuse.FrameWorkController
                         if (_Session.IsHostBinaural.Value && !_Session.IsBinaural)
                         {
                             // Ask user if saving to the connected instrument only is desired.
-                            var messageBoxResult = MessageBoxDialog.ShowGeneralMessage(
+                            var messageBoxResult = ShowGeneralMessage(
                                 _StringServiceManager.GetString("5421"),
                                 _StringServiceManager.GetString("3403"),
                                 MessageBoxButtonOptions.Cancel | MessageBoxButtonOptions.Retry | MessageBoxButtonOptions.Continue,
@@ -544,13 +542,13 @@ namespace CyveZo.Fuse.FrameWorkController
 
                                 case MessageBoxButtonOptions.Cancel:
                                     // Setting the return will fail to save to instrument. Nothing will have been saved.
-                                    returnValue = CommunicationStatusMessage.SessionAborted;
+                                    returnValue = CommunicationStatusMessage.Aborted;
                                     return;
 
                                 // Continue saves to the connected instrument without requiring the
                                 // opposite one.
                                 case MessageBoxButtonOptions.Continue:
-                                    possibleOption = DeviceSaveOptions.BothIgnoreOppositeTypeConnectedStatus;
+                                    possibleOption = DeviceSaveOptions.Both;
                                     break;
                             }
                         }
@@ -566,11 +564,10 @@ namespace CyveZo.Fuse.FrameWorkController
 
                 var isSaveToHostSuccessful = this.SaveToHost(possibleOption);
 
-                var saveDialog = new SaveDialog(this, _Session, _StringServiceManager, possibleOption);
-                saveDialog.ShowDialog();
+                var saveDialogResult = ShowSaveDialog(possibleOption);
 
                 // For instrument saves, this method does not raise SaveCompletedHandler.
-                if (possibleOption == DeviceSaveOptions.Both || possibleOption == DeviceSaveOptions.BothIgnoreOppositeTypeConnectedStatus)
+                if (possibleOption == DeviceSaveOptions.Both || possibleOption == DeviceSaveOptions.Both)
                 {
                     detach = false;
                 }
@@ -579,17 +576,17 @@ namespace CyveZo.Fuse.FrameWorkController
                     // Save to host when connected mode is disconnected
                     if (!isSaveToHostSuccessful)
                     {
-                        MessageBoxDialog.ShowDeviceMessage(_StringServiceManager.GetString("4188"),
-                                                           _StringServiceManager.GetString(DeviceStates.Disconnected),
-                                                           MessageBoxButtonOptions.Ok, DeviceStates.Disconnected);
+                        ShowDeviceMessage(_StringServiceManager.GetString("4188"),
+                                                           DeviceStates.DeviceDisconnected,
+                                                           MessageBoxButtonOptions.OK, DeviceStates.DeviceDisconnected);
                     }
 
                     returnValue = isSaveToHostSuccessful ? 
-                        CommunicationStatusMessage.NoErrorInformation : CommunicationStatusMessage.FittingToolInternalError;
+                        CommunicationStatusMessage.Success : CommunicationStatusMessage.GeneralFailure;
                 }
 
                 // A timed-out save dialog is treated as a lost connection.
-                if (saveDialog.ConnectionWindowResult == ConnectionWindowResults.TimedOut)
+                if (saveDialogResult == ConnectionWindowResults.LostConnection)
                 {
                     RaiseConnectionLostEvent();
                 }
@@ -619,7 +616,7 @@ namespace CyveZo.Fuse.FrameWorkController
                 _Session.TimestampSave = DateTimeOffset.UtcNow;
 
                 if (saveOption == DeviceSaveOptions.Both ||
-                    saveOption == DeviceSaveOptions.OnlyHost)
+                    saveOption == DeviceSaveOptions.Host)
 
                 {
                     returnValue = _Session.SaveToHost();
@@ -658,7 +655,7 @@ namespace CyveZo.Fuse.FrameWorkController
             {
                 if (AutorelatePromptOnSavePreference.Value.ID.Equals("Prompt"))
                 {
-                    var messageBoxResult = MessageBoxDialog.ShowGeneralMessage(
+                    var messageBoxResult = ShowGeneralMessage(
                         _StringServiceManager.GetString("4195"),
                         _StringServiceManager.GetString("4196"),
                         MessageBoxButtonOptions.Cancel | MessageBoxButtonOptions.Yes | MessageBoxButtonOptions.No,
@@ -704,13 +701,13 @@ namespace CyveZo.Fuse.FrameWorkController
             AsyncManager.Run(OnReconfigureAsync,
                              ProgressChanged,
                              ReconfigureProcessCompleted,
-                             new List<object>{ rightNewProduct, leftNewProduct, reconfigureDevices });
+                             new List<object>{ rightNewProduct, leftNewProduct, reconfigureDevices }, false);
         }
 
         private void OnReconfigureAsync(object sender, DoWorkEventArgs e)
         {
             // A missing argument reports ConfigurationFailure.
-            e.Result = CommunicationStatusMessage.ConfigurationFailure;
+            e.Result = CommunicationStatusMessage.InvalidPlatformConfiguration;
             if (e != null)
             {
                 e.Result = DoReconfigure(e.Argument);
@@ -721,7 +718,7 @@ namespace CyveZo.Fuse.FrameWorkController
         {
             // Early returns report FittingToolInternalError unless device reconfiguration set
             // another status.
-            CommunicationStatusMessage returnValue = CommunicationStatusMessage.FittingToolInternalError;
+            CommunicationStatusMessage returnValue = CommunicationStatusMessage.GeneralFailure;
             var sideToReboot = EarSide.NO_EARS;
             var rebootDelay = false;
             var previousApplyVentCorrectionsStatus = _Session.ApplyVentCorrections;
@@ -796,7 +793,7 @@ namespace CyveZo.Fuse.FrameWorkController
 
                     returnValue = ReconfigureDevices(strReconfiguteCatoryText, newRightProduct, newLeftProduct, ref timestampDateTimeOffset);
 
-                    if (returnValue != CommunicationStatusMessage.NoErrorInformation)
+                    if (returnValue != CommunicationStatusMessage.Success)
                     {
                         return returnValue;
                     }
@@ -824,7 +821,7 @@ namespace CyveZo.Fuse.FrameWorkController
 
                 this.SetDeviceInfoAndSave(timestampDateTimeOffset);
 
-                returnValue = CommunicationStatusMessage.NoErrorInformation;
+                returnValue = CommunicationStatusMessage.Success;
             }
             catch (Exception ex)
             {

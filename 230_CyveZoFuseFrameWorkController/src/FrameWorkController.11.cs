@@ -73,14 +73,14 @@ namespace CyveZo.Fuse.FrameWorkController
         {
             // The argument list order is right, left, forced side; the worker reads it back by
             // position, so the order must not change.
-            AsyncManager.Run(OnSimulate, ProgressChanged, SimulateCompletedHandler, new List<object> { rightDevice, leftDevice, forcedSide });            
+            AsyncManager.Run(OnSimulate, ProgressChanged, SimulateCompletedHandler, new List<object> { rightDevice, leftDevice, forcedSide }, false);            
         }
 
         public void PerformIgnoreDeviceUpdate()
         {
             // The currently detected devices are captured when the call is made, not when the
             // background work runs.
-            AsyncManager.Run(OnIgnoreDeviceUpdate, ProgressChanged, IgnoreDeviceUpdateCompletedHandler, new List<object> { DeviceManager.RightFullDetectedDevice, DeviceManager.LeftFullDetectedDevice });
+            AsyncManager.Run(OnIgnoreDeviceUpdate, ProgressChanged, IgnoreDeviceUpdateCompletedHandler, new List<object> { DeviceManager.RightFullDetectedDevice, DeviceManager.LeftFullDetectedDevice }, false);
         }
 
         /// <summary>
@@ -91,7 +91,7 @@ namespace CyveZo.Fuse.FrameWorkController
         {
             // The side is passed inside a list because the worker reads it as element 0 of
             // e.Argument.
-            AsyncManager.Run(OnPerformInitialFit, ProgressChanged, InitialFitCompletedHandler, new List<object> { side });
+            AsyncManager.Run(OnPerformInitialFit, ProgressChanged, InitialFitCompletedHandler, new List<object> { side }, false);
         }
 
          /// <summary>
@@ -101,14 +101,14 @@ namespace CyveZo.Fuse.FrameWorkController
         {
             // This reports through InitialFitCompletedHandler, so listeners of that event also see
             // fitting-mode adjustments finish.
-            AsyncManager.Run(OnAdjustProgramsforClientFittingModeChanges, ProgressChanged, InitialFitCompletedHandler);
+            AsyncManager.Run(OnAdjustProgramsforClientFittingModeChanges, ProgressChanged, InitialFitCompletedHandler, false);
         }
 
         public void DoAdjustProgramsforFrequentEnvironmentChanges()
         {
             // This also completes through InitialFitCompletedHandler, so callers can't tell it
             // apart from an initial fit by the event alone.
-            AsyncManager.Run(OnAdjustProgramsforFrequentEnvironmentChanges, ProgressChanged, InitialFitCompletedHandler);
+            AsyncManager.Run(OnAdjustProgramsforFrequentEnvironmentChanges, ProgressChanged, InitialFitCompletedHandler, false);
         }
 
         public void SetActiveProductsInSession(EarSide side, DomainSupport.Product product, string progressMsg = null)
@@ -279,7 +279,7 @@ namespace CyveZo.Fuse.FrameWorkController
 
         private CommunicationStatusMessage ReconfigureDevices(string msg, DomainSupport.Product rightReconfigureProduct, DomainSupport.Product leftReconfigureProduct, ref DateTimeOffset date)
         {
-            var status = CommunicationStatusMessage.NoError;
+            var status = CommunicationStatusMessage.Success;
             string rightDeviceName = GetNewReconfigureDeviceName(EarSide.RIGHT_EAR, rightReconfigureProduct);
             string leftDeviceName = GetNewReconfigureDeviceName(EarSide.LEFT_EAR, leftReconfigureProduct);
 
@@ -287,7 +287,7 @@ namespace CyveZo.Fuse.FrameWorkController
             Disconnect(EarSide.BOTH_EARS);
 
             status = _DeviceManager.ReconfigureDevices(rightReconfigureProduct, leftReconfigureProduct, rightDeviceName, leftDeviceName, date, msg);
-            if (status != CommunicationStatusMessage.NoError)
+            if (status != CommunicationStatusMessage.Success)
             {
                 // On failure the identification fields are left untouched and the device status is
                 // returned as is.
@@ -303,7 +303,7 @@ namespace CyveZo.Fuse.FrameWorkController
                     instrument.SetIdentificationField(IdentificationInfo.DeviceName, rightDeviceName);
                     // The same date goes to both sides; it is passed by ref, so any change made to
                     // it before this point is what gets written.
-                    instrument.SetIdentificationField(IdentificationInfo.ReconfigurationDate, date);
+                    instrument.SetIdentificationField(IdentificationInfo.DateCommissioned, date);
                 }
             }
 
@@ -313,7 +313,7 @@ namespace CyveZo.Fuse.FrameWorkController
                 if (instrument != null)
                 {
                     instrument.SetIdentificationField(IdentificationInfo.DeviceName, leftDeviceName);
-                    instrument.SetIdentificationField(IdentificationInfo.ReconfigurationDate, date);
+                    instrument.SetIdentificationField(IdentificationInfo.DateCommissioned, date);
                 }
             }
 
@@ -424,13 +424,13 @@ namespace CyveZo.Fuse.FrameWorkController
             if (side.ContainsSide(EarSide.RIGHT_EAR) && _Session.RightProductActivated && _Session.ActiveProductRight.IsConnected)
             {
                 InstrumentRight.Disconnect();
-                _Session.ActiveProductRight.Disconnect();
+                _Session.ActiveProductRight.SetConnectionStatus(ActiveProductState.Disconnected);
             }
 
             if (side.ContainsSide(EarSide.LEFT_EAR) && _Session.LeftProductActivated && _Session.ActiveProductLeft.IsConnected)
             {
                 InstrumentLeft.Disconnect();
-                _Session.ActiveProductLeft.Disconnect();
+                _Session.ActiveProductLeft.SetConnectionStatus(ActiveProductState.Disconnected);
             }
         }
 
@@ -497,7 +497,7 @@ namespace CyveZo.Fuse.FrameWorkController
 		{
             var leftProduct = _Session.ActiveProductLeft;
             var rightProduct = _Session.ActiveProductRight;
-            var statusMessage = CommunicationStatusMessage.NoError;
+            var statusMessage = CommunicationStatusMessage.Success;
 
             var msg = string.Empty;
 			try
@@ -530,7 +530,7 @@ namespace CyveZo.Fuse.FrameWorkController
 			}
 			catch (Exception ex)
 			{
-                statusMessage = CommunicationStatusMessage.HWCommunicationLowLevelFault;
+                statusMessage = CommunicationStatusMessage.DeviceCommunicationFail;
 				ExceptionHandler.HandleException(ex);
 			}
             finally
@@ -573,7 +573,7 @@ namespace CyveZo.Fuse.FrameWorkController
 		{
 			var leftProduct = _Session.ActiveProductLeft;
 			var rightProduct = _Session.ActiveProductRight;
-            var statusMessage = CommunicationStatusMessage.NoError;
+            var statusMessage = CommunicationStatusMessage.Success;
             try
             {
                 var msg = string.Empty;
@@ -599,7 +599,7 @@ namespace CyveZo.Fuse.FrameWorkController
             }
             catch(Exception ex)
             {                
-                statusMessage = CommunicationStatusMessage.HWCommunicationLowLevelFault;
+                statusMessage = CommunicationStatusMessage.DeviceCommunicationFail;
                 ExceptionHandler.HandleException(ex);
             }
             finally
@@ -610,7 +610,7 @@ namespace CyveZo.Fuse.FrameWorkController
 
         void OnPerformInitialFit(object sender, DoWorkEventArgs e)
         {
-            var status = CommunicationStatusMessage.NoError;
+            var status = CommunicationStatusMessage.Success;
             Task task1 = null;
             Task task2 = null;
             try
@@ -664,7 +664,7 @@ namespace CyveZo.Fuse.FrameWorkController
                 }
                 catch (Exception ex)
                 {
-                    status = CommunicationStatusMessage.HWCommunicationLowLevelFault;
+                    status = CommunicationStatusMessage.DeviceCommunicationFail;
                     ExceptionHandler.HandleException(ex);
                 }
                 finally
@@ -672,16 +672,16 @@ namespace CyveZo.Fuse.FrameWorkController
                     // The finally always restores program handling and UI refresh and releases the
                     // hold taken by SynchronizeHold, even when fitting fails.
                     _Session.BassController.ChangeToBassEnvironment();
-                    _Session.TargetPercentageValue = TargetPercentage.None;
+                    _Session.TargetPercentageValue = TargetPercentage.Hundred;
                     _Session.IsProgramHandlingSuspended = false;
-                    _Session.MeasurementDataDirtyFlag = DirtyFlagMeasurementData.None;
+                    _Session.MeasurementDataDirtyFlag = DirtyFlagMeasurementData.DF_NONE;
                     _Session.SendEnableUIRefreshEvent(EarSide.BOTH_EARS, true);
                     SynchronizeRelease(EarSide.BOTH_EARS);
                 }
             }
             catch (Exception ex)
             {
-                status = CommunicationStatusMessage.HWCommunicationLowLevelFault;
+                status = CommunicationStatusMessage.DeviceCommunicationFail;
                 ExceptionHandler.HandleException(ex);
             }
             finally

@@ -28,7 +28,7 @@ namespace CyveZo.Fuse.FrameWorkController
 
         private void OnIgnoreDeviceUpdate(object sender, DoWorkEventArgs e)
         {
-            CommunicationStatusMessage ret = CommunicationStatusMessage.NONE;
+            CommunicationStatusMessage ret = CommunicationStatusMessage.Success;
 
             string loadingmessage = GetString("3956").ToString();
             DateTimeOffset? timeStamp = null;
@@ -72,11 +72,11 @@ namespace CyveZo.Fuse.FrameWorkController
                 this._Session.ClearActiveProducts();
                 if (rightProduct != null)
                 {
-                    ClearInstrument(EarSide.RIGHT);
+                    ClearInstrument(EarSide.RIGHT_EAR);
                 }
                 if (leftProduct != null)
                 {
-                    ClearInstrument(EarSide.LEFT);
+                    ClearInstrument(EarSide.LEFT_EAR);
                 }
 
                 AsyncManager.UpdateProgress(10, loadingmessage);
@@ -84,7 +84,7 @@ namespace CyveZo.Fuse.FrameWorkController
                 if (rightProduct != null)
                 {
                     loadingmessage = string.Format(this._StringServiceManager.GetString("6001").StringValue, GetString("330"));
-                    SetActiveProduct(EarSide.RIGHT, rightProduct);
+                    SetActiveProduct(EarSide.RIGHT_EAR, rightProduct);
                 }
 
                 AsyncManager.UpdateProgress(DISCOVERYTIME, loadingmessage);
@@ -92,12 +92,12 @@ namespace CyveZo.Fuse.FrameWorkController
                 if (leftProduct != null)
                 {
                     loadingmessage = string.Format(this._StringServiceManager.GetString("6001").StringValue, GetString("329"));
-                    SetActiveProduct(EarSide.LEFT, leftProduct);
+                    SetActiveProduct(EarSide.LEFT_EAR, leftProduct);
                 }
 
                 AsyncManager.UpdateProgress(50, loadingmessage);
 
-                this.UpdateBinauralFeatures(EarSide.BOTH, true);
+                this.UpdateBinauralFeatures(EarSide.BOTH_EARS, true);
                 this._Session.BassController.ChangeToBassEnvironment();
 
                 if (currentRight != null)
@@ -106,26 +106,26 @@ namespace CyveZo.Fuse.FrameWorkController
                     AsyncManager.UpdateProgress(70, loadingmessage);
                     // The saved fitting is reapplied to the new product for the same side, after
                     // binaural features and the environment have been set up.
-                    Domain.DataConversions.ToActiveProduct(currentRight, this._Session.ActiveProductRight, this._Session, EarSide.RIGHT, true);
+                    Domain.DataConversions.ToActiveProduct(currentRight, this._Session.ActiveProductRight, this._Session, EarSide.RIGHT_EAR, true);
                 }
                 if (currentLeft != null)
                 {
                     loadingmessage = string.Format(this._StringServiceManager.GetString("4065").StringValue, GetString("329"));
                     AsyncManager.UpdateProgress(90, loadingmessage);
-                    Domain.DataConversions.ToActiveProduct(currentLeft, this._Session.ActiveProductLeft, this._Session, EarSide.LEFT, true);
+                    Domain.DataConversions.ToActiveProduct(currentLeft, this._Session.ActiveProductLeft, this._Session, EarSide.LEFT_EAR, true);
                 }
 
             }
             catch (Exception ex)
             {
                 ExceptionHandler.HandleException(ex);
-                ret = CommunicationStatusMessage.ERROR;
+                ret = CommunicationStatusMessage.GeneralFailure;
             }
             finally
             {
                 // Timestamp and coupler config are restored only on success; on error the session
                 // keeps whatever state the failure left.
-                if (ret == CommunicationStatusMessage.NONE)
+                if (ret == CommunicationStatusMessage.Success)
                 {
                     this._Session.TimestampHostData = timeStamp;
                     this._Session.UpdateCouplerConfigFromNoah(couplerId);
@@ -137,7 +137,7 @@ namespace CyveZo.Fuse.FrameWorkController
         }
         private void OnSimulate(object sender, DoWorkEventArgs e)
         {
-            CommunicationStatusMessage result = CommunicationStatusMessage.ERROR;
+            CommunicationStatusMessage result = CommunicationStatusMessage.GeneralFailure;
             Task taskRight = null;
             Task taskLeft = null;
             try
@@ -146,7 +146,7 @@ namespace CyveZo.Fuse.FrameWorkController
                 DetectedDeviceInformation? rightDevice = (DetectedDeviceInformation?)args[0];
                 DetectedDeviceInformation? leftDevice = (DetectedDeviceInformation?)args[1];
                 EarSide desiredSide = (EarSide)args[2];
-                EarSide newlyAddedSide = EarSide.BOTH;
+                EarSide newlyAddedSide = EarSide.BOTH_EARS;
                 bool isBinaural = this._Session.IsBinaural;
 
                 Product rightProduct = null;
@@ -158,12 +158,12 @@ namespace CyveZo.Fuse.FrameWorkController
                 // assigning simulated left and right products.
                 if (!rightDevice.HasValue && this._Session.ActiveProductRight != null)
                 {
-                    RemoveFittingForSide(EarSide.RIGHT, true);
+                    RemoveFittingForSide(EarSide.RIGHT_EAR, true);
                 }
 
                 if (!leftDevice.HasValue && this._Session.ActiveProductLeft != null)
                 {
-                    RemoveFittingForSide(EarSide.LEFT, true);
+                    RemoveFittingForSide(EarSide.LEFT_EAR, true);
                 }
 
                 if (this._Session.HasNoActiveProducts() && this._Session.IsLoadingFromHost == false)
@@ -175,27 +175,27 @@ namespace CyveZo.Fuse.FrameWorkController
                 {
                     // A side is rebuilt when it was asked for, or when the detected device differs
                     // from the product already fitted on that side.
-                    if (desiredSide.ContainsSide(EarSide.RIGHT) || !IsFittedSameAsDetected(rightDevice, EarSide.RIGHT))
+                    if (desiredSide.ContainsSide(EarSide.RIGHT_EAR) || !IsFittedSameAsDetected(rightDevice, EarSide.RIGHT_EAR))
                     {
                         rightProduct = Product.GetProductByDeviceName(rightDevice.Value, true);
-                        taskRight = Task.Factory.StartNew(() => this.SetActiveProductsInSession(EarSide.RIGHT, rightProduct, null));
-                        newlyAddedSide = EarSide.RIGHT;
+                        taskRight = Task.Factory.StartNew(() => this.SetActiveProductsInSession(EarSide.RIGHT_EAR, rightProduct, null));
+                        newlyAddedSide = EarSide.RIGHT_EAR;
                         touchSide = newlyAddedSide;
                     }
                 }
 
                 if (leftDevice.HasValue && leftDevice.HasValue)
                 {
-                    if (desiredSide.ContainsSide(EarSide.LEFT) || !IsFittedSameAsDetected(leftDevice, EarSide.LEFT))
+                    if (desiredSide.ContainsSide(EarSide.LEFT_EAR) || !IsFittedSameAsDetected(leftDevice, EarSide.LEFT_EAR))
                     {
                         leftProduct = Product.GetProductByDeviceName(leftDevice.Value, true);
-                        taskLeft = Task.Factory.StartNew(() => this.SetActiveProductsInSession(EarSide.LEFT, leftProduct, null));
+                        taskLeft = Task.Factory.StartNew(() => this.SetActiveProductsInSession(EarSide.LEFT_EAR, leftProduct, null));
                         // newlyAddedSide starts as BOTH, so when neither side is set up it stays
                         // BOTH and the later monaural-only steps are skipped.
-                        newlyAddedSide = newlyAddedSide == EarSide.RIGHT ? EarSide.BOTH : EarSide.LEFT;
+                        newlyAddedSide = newlyAddedSide == EarSide.RIGHT_EAR ? EarSide.BOTH_EARS : EarSide.LEFT_EAR;
                         // touchSide becomes BOTH only when the right side was also set up in this
                         // call; otherwise it follows newlyAddedSide, which is LEFT here.
-                        touchSide = touchSide == EarSide.RIGHT ? EarSide.BOTH : newlyAddedSide;
+                        touchSide = touchSide == EarSide.RIGHT_EAR ? EarSide.BOTH_EARS : newlyAddedSide;
                     }
                 }
 
@@ -213,7 +213,7 @@ namespace CyveZo.Fuse.FrameWorkController
                     // Only a session that was monaural before this call, and gained exactly one
                     // side, copies programs from the existing side to the new one; all other cases
                     // run a full synchronization.
-                    if (isBinaural == false && newlyAddedSide != EarSide.BOTH)
+                    if (isBinaural == false && newlyAddedSide != EarSide.BOTH_EARS)
                     {
                         this._Session.SynchronizePrograms(newlyAddedSide);
                     }
@@ -246,20 +246,20 @@ namespace CyveZo.Fuse.FrameWorkController
 					this.SyncBassFeaturesForAllAround(newlyAddedSide);
 				}
 
-                result = CommunicationStatusMessage.NONE;
+                result = CommunicationStatusMessage.Success;
             }
             catch (Exception ex)
             {
                 ExceptionHandler.HandleException(ex);
-                result = CommunicationStatusMessage.ERROR;
+                result = CommunicationStatusMessage.GeneralFailure;
             }
             finally
             {
-                if (result == CommunicationStatusMessage.NONE)
+                if (result == CommunicationStatusMessage.Success)
                 {
                     this._Session.BassController.ChangeToBassEnvironment();
                     this._Session.Patient.IsExperienceAutofited = true;
-                    this._Session.MeasurementDataDirtyFlag = DirtyFlagMeasurementData.NONE;
+                    this._Session.MeasurementDataDirtyFlag = DirtyFlagMeasurementData.DF_NONE;
                 }
 
                 e.Result = result;
@@ -277,7 +277,7 @@ namespace CyveZo.Fuse.FrameWorkController
 
             // A one-connected-one-simulated pairing is not treated as a monaural-to-binaural
             // transition.
-            if (this._Session.IsOneSideConnectedOneSideSimulated(EarSide.BOTH))
+            if (this._Session.IsOneSideConnectedOneSideSimulated(EarSide.BOTH_EARS))
             {
                 return false;
             }
@@ -409,16 +409,16 @@ namespace CyveZo.Fuse.FrameWorkController
         {
             try
             {
-                if ((newlyAddedSide == EarSide.NO_EARS) || (newlyAddedSide == EarSide.BOTH) || !this._Session.IsBinaural)
+                if ((newlyAddedSide == EarSide.NO_EARS) || (newlyAddedSide == EarSide.BOTH_EARS) || !this._Session.IsBinaural)
                 {
                     return;
                 }
 
-                EarSide oppositeSide = EarSide.RIGHT;
+                EarSide oppositeSide = EarSide.RIGHT_EAR;
 
-                if (newlyAddedSide == EarSide.RIGHT)
+                if (newlyAddedSide == EarSide.RIGHT_EAR)
                 {
-                    oppositeSide = EarSide.LEFT;
+                    oppositeSide = EarSide.LEFT_EAR;
                 }
 
                 var serviceFactory = new ServiceFactoryBasicImpl(this._Session, null);
@@ -458,13 +458,13 @@ namespace CyveZo.Fuse.FrameWorkController
         /// <param name="addedSide"></param>
         public void ApplyCompression(EarSide addedSide)
         {
-            ActiveProduct addedProduct = addedSide == EarSide.LEFT ? this._Session.ActiveProductLeft : this._Session.ActiveProductRight;
+            ActiveProduct addedProduct = addedSide == EarSide.LEFT_EAR ? this._Session.ActiveProductLeft : this._Session.ActiveProductRight;
             if ((addedProduct == null) || (addedProduct.CurrentProgram == null))
             {
                 return;
             }
 
-            ActiveProduct previousProduct = addedSide == EarSide.RIGHT ? this._Session.ActiveProductLeft : this._Session.ActiveProductRight;
+            ActiveProduct previousProduct = addedSide == EarSide.RIGHT_EAR ? this._Session.ActiveProductLeft : this._Session.ActiveProductRight;
             if (previousProduct == null)
             {
                 return;
@@ -500,7 +500,7 @@ namespace CyveZo.Fuse.FrameWorkController
             string logCreation = string.Empty;
             try
             {
-                logCreation = side == EarSide.RIGHT ? "CreatingProductOnRight" : "CreatingProductOnLeft";
+                logCreation = side == EarSide.RIGHT_EAR ? "CreatingProductOnRight" : "CreatingProductOnLeft";
                 Logger.LogTimeStudyStart(logCreation);
                 if (product != null)
                 {
@@ -523,7 +523,7 @@ namespace CyveZo.Fuse.FrameWorkController
                         // to a device side.
                         if (isTempProduct)
                         {
-                            if (side == EarSide.RIGHT)
+                            if (side == EarSide.RIGHT_EAR)
                             {
                                 InstrumentTempRight = null;
                                 InstrumentTempRight = instrument;
@@ -616,7 +616,7 @@ namespace CyveZo.Fuse.FrameWorkController
         private bool IsFittedSameAsDetected(DetectedDeviceInformation? detectedDevice, EarSide side)
         {
             bool fittedSameAsDetected = false;
-            ActiveProduct currentSessionActiveProduct = side == EarSide.RIGHT ? this._Session.ActiveProductRight : this._Session.ActiveProductLeft;
+            ActiveProduct currentSessionActiveProduct = side == EarSide.RIGHT_EAR ? this._Session.ActiveProductRight : this._Session.ActiveProductLeft;
 
             if (currentSessionActiveProduct != null && detectedDevice.HasValue && detectedDevice.HasValue)
             {
@@ -655,7 +655,7 @@ namespace CyveZo.Fuse.FrameWorkController
         }
         public CommunicationStatusMessage ReadHearingInstruments(EarSide side, EarSide satisfyUseSessionSide = EarSide.NO_EARS, bool isInTestMode = false)
         {
-            CommunicationStatusMessage result = CommunicationStatusMessage.NONE;
+            CommunicationStatusMessage result = CommunicationStatusMessage.Success;
 
             if (side != EarSide.NO_EARS)
             {
@@ -680,7 +680,7 @@ namespace CyveZo.Fuse.FrameWorkController
                         // When no side can be read, completion is raised straight away with NONE
                         // so listeners are still notified.
                         FuseWorkerCompletedEventArgs args =
-                         new FuseWorkerCompletedEventArgs(result, null, result == CommunicationStatusMessage.NFC_READ_NO_HI);
+                         new FuseWorkerCompletedEventArgs(result, null, result == CommunicationStatusMessage.NoDeviceAttached);
 
                         if (this.ReadProcessCompleted != null)
                         {
@@ -691,7 +691,7 @@ namespace CyveZo.Fuse.FrameWorkController
                 catch (Exception ex)
                 {
                     ExceptionHandler.HandleException(ex);
-                    result = CommunicationStatusMessage.ERROR;
+                    result = CommunicationStatusMessage.GeneralFailure;
                 }
             }
 
@@ -701,7 +701,7 @@ namespace CyveZo.Fuse.FrameWorkController
         private EarSide GetValidReadSide(EarSide desiredSide)
         {
             // A fitting with one connected and one simulated side is never read.
-            if (this._Session.IsOneSideConnectedOneSideSimulated(EarSide.BOTH))
+            if (this._Session.IsOneSideConnectedOneSideSimulated(EarSide.BOTH_EARS))
             {
                 return EarSide.NO_EARS;
             }
@@ -709,14 +709,14 @@ namespace CyveZo.Fuse.FrameWorkController
           
             EarSide validEarSide = desiredSide.GetFilteredSide(this._Session.GetDisconnectedSide());
 
-            if (desiredSide.ContainsSide(EarSide.RIGHT) && this._Session.RightInstrumentStatus != (InstrumentStatus.None))
+            if (desiredSide.ContainsSide(EarSide.RIGHT_EAR) && this._Session.RightInstrumentStatus != (InstrumentStatus.OK))
             {
-                validEarSide = validEarSide.GetFilteredSide(EarSide.RIGHT);
+                validEarSide = validEarSide.GetFilteredSide(EarSide.RIGHT_EAR);
             }
 
-            if (desiredSide.ContainsSide(EarSide.LEFT) && this._Session.LeftInstrumentStatus != (InstrumentStatus.None))
+            if (desiredSide.ContainsSide(EarSide.LEFT_EAR) && this._Session.LeftInstrumentStatus != (InstrumentStatus.OK))
             {
-                validEarSide = validEarSide.GetFilteredSide(EarSide.LEFT);
+                validEarSide = validEarSide.GetFilteredSide(EarSide.LEFT_EAR);
             }
 
             return validEarSide;
@@ -724,16 +724,16 @@ namespace CyveZo.Fuse.FrameWorkController
 
         private void ReadInstrumentPrograms(EarSide side)
         {
-            if (side != EarSide.BOTH && side != EarSide.NO_EARS)
+            if (side != EarSide.BOTH_EARS && side != EarSide.NO_EARS)
             {
-                Dictionary<int, IRatatoskProgram> programs = side == EarSide.RIGHT
+                Dictionary<int, IRatatoskProgram> programs = side == EarSide.RIGHT_EAR
                                                                  ? this.RightPrograms
                                                                  : this.LeftPrograms;
                 if (programs != null)
                 {
                     // Programs are marked NotReady while reading and set back to Default
                     // afterwards; an exception from Read leaves them NotReady.
-                    this.MarkProgramsPresetMode(side, ProgramPresetMode.NotReady);
+                    this.MarkProgramsPresetMode(side, ProgramPresetMode.Unknown);
                     foreach (int progKeys in programs.Keys)
                     {
                         // Program slot 8 is not read.
@@ -742,7 +742,7 @@ namespace CyveZo.Fuse.FrameWorkController
                             programs[progKeys].Read();
                         }
                     }
-                    this.MarkProgramsPresetMode(side, ProgramPresetMode.Default);
+                    this.MarkProgramsPresetMode(side, ProgramPresetMode.Normal);
                 }
             }
         }

@@ -5,11 +5,8 @@ using System.Linq;
 using System.Threading.Tasks;
 using CyveZo.Fuse.DeviceAccessLayer;
 using CyveZo.Fuse.DeviceAccessLayer.InfoSpaceService;
-using CyveZo.Fuse.DeviceAccessLayer.Ratatosk;
 using CyveZo.Fuse.Domain;
 using CyveZo.Fuse.Domain.Interfaces;
-using CyveZo.Fuse.Domain.Remote;
-using CyveZo.Fuse.Domain.Sound;
 using CyveZo.Fuse.DomainFeatures;
 using CyveZo.Fuse.DomainSupport;
 using CyveZo.Fuse.DomainServices;
@@ -21,8 +18,6 @@ using CyveZo.Fuse.ADL;
 using CyveZo.Fuse.ADLEVFTCommon;
 using CyveZo.Fuse.Support;
 using CyveZo.Fuse.Common;
-using CyveZo.Fuse.Common.ClientApplications;
-using CyveZo.Ratatosk.Product.Utilities;
 
 
 namespace CyveZo.Fuse.FrameWorkController
@@ -74,7 +69,7 @@ namespace CyveZo.Fuse.FrameWorkController
                                 // and the domain value is left as it was.
                                 if (featureValue != null)
                                 {
-                                    if (feature.ID == TelecoilFeatureIds.VentConfiguration.ToString())
+                                    if (feature.ID == FeatureIDs.VentConfiguration.ToString())
                                     {
                                         // Vent and Corfig values go through their own setters
                                         // instead of direct assignment, so they can be validated
@@ -146,14 +141,14 @@ namespace CyveZo.Fuse.FrameWorkController
                                                 // domain value and are not taken from the
                                                 // instrument.
                                                 if (isEnvBinauralDisable == true && feature.NeedsBinaural &&
-                                                    feature.DataType == CyveZo.Fuse.DomainFeatures.FeatureBase.DataTypes.Boolean)
+                                                    feature.DataType == "Boolean")
                                                 {
                                                     continue;
                                                 }
 
                                                 // GlobalProgramPerStyle features are never read per
                                                 // program here.
-                                                if (feature.FeatureType != FeatureTypes.GlobalProgramPerStyle)
+                                                if (feature.FeatureType != FeatureTypes.Program)
                                                 {
                                                     object featureValue = null;
 
@@ -200,7 +195,7 @@ namespace CyveZo.Fuse.FrameWorkController
                                             if (activeProduct.IsSatisfyEnabled)
                                             {
                                                 program.SatisfyStartGains =
-                                                    GetGain(ratatoskProgram, activeProduct.InputLevels, SatisfyCurves.SatisfyMin);
+                                                    GetGain(ratatoskProgram, activeProduct.InputLevels, SatisfyCurves.Start);
                                                 program.SatisfyInitialStartGains = program.SatisfyStartGains;
                                             }
 
@@ -208,9 +203,9 @@ namespace CyveZo.Fuse.FrameWorkController
                                             // before ReloadResponses runs, because the responses
                                             // are recomputed from SatisfyMax.
                                             program.Gains =
-                                                GetGain(ratatoskProgram, activeProduct.InputLevels, SatisfyCurves.SatisfyMax);
+                                                GetGain(ratatoskProgram, activeProduct.InputLevels, SatisfyCurves.EndNone);
                                             program.MPO = GetActualMPO(ratatoskProgram);
-                                            program.ReloadResponses(SatisfyCurves.SatisfyMax);
+                                            program.ReloadResponses(SatisfyCurves.EndNone);
 
                                             // TSG feature rules are enforced before the TSG curve
                                             // is updated, so the curve reflects the features after
@@ -284,7 +279,7 @@ namespace CyveZo.Fuse.FrameWorkController
         /// </summary>
         private CommunicationStatusMessage ReadRatatoskHearingInstrument(EarSide side, EarSide satisfyUseSessionSide, ref int currentStep, int totalSteps)
         {
-            CommunicationStatusMessage status = CommunicationStatusMessage.Connected;
+            CommunicationStatusMessage status = CommunicationStatusMessage.Success;
 
             // jump out if neither side
             if (side == EarSide.NO_EARS || side == EarSide.BOTH_EARS) return status;
@@ -342,14 +337,14 @@ namespace CyveZo.Fuse.FrameWorkController
                     }
                     else
                     {
-                        status = CommunicationStatusMessage.ReadErrorInstrument;
+                        status = CommunicationStatusMessage.DeviceInBadStateCantRead;
                     }
                 }
             }
             catch (Exception ex)
             {
                 ExceptionHandler.HandleException(ex);
-                status = CommunicationStatusMessage.ReadErrorInstrument;
+                status = CommunicationStatusMessage.DeviceInBadStateCantRead;
             }
             finally
             {
@@ -439,7 +434,7 @@ namespace CyveZo.Fuse.FrameWorkController
             if (program.Environment.Features.ContainsKey("JALLERIX.CompressionMode"))
             {
                 CyveZo.Fuse.DomainFeatures.Feature feature = program.Environment.Features["JALLERIX.CompressionMode"];
-                object compressionMode = GetFittingSoftWareDataItem(side, CyveZo.Fuse.DeviceAccessLayer.FittingSoftwareData.CompressionMode, program.ProgramIndex, true);
+                object compressionMode = GetFittingSoftWareDataItem(side, FittingSoftwareData.CompressionMode, program.ProgramIndex, true);
                 if (compressionMode != null)
                 {
                     feature.SetFeatureValueForRatatoskID(compressionMode.ToString());
@@ -447,7 +442,7 @@ namespace CyveZo.Fuse.FrameWorkController
                     // CurrentCompressionMode is updated.
                     program.SetupInitialGain();
 
-                    CyveZo.Fuse.Common.CurveCompressionMode curveMode = CyveZo.Fuse.Common.CurveCompressionMode.Lin;
+                    CyveZo.Fuse.Common.CurveCompressionMode curveMode = CyveZo.Fuse.Common.CurveCompressionMode.Linear;
                     // If the stored text is not a CurveCompressionMode name, TryParse sets
                     // curveMode to the enum's default value. It does not keep the Lin that was
                     // assigned above.
@@ -459,7 +454,7 @@ namespace CyveZo.Fuse.FrameWorkController
             if (program.Environment.Features.ContainsKey("JALLERIX.LFBassboost"))
             {
                 CyveZo.Fuse.DomainFeatures.Feature feature = program.Environment.Features["JALLERIX.LFBassboost"];
-                object bassboost = GetFittingSoftWareDataItem(side, CyveZo.Fuse.DeviceAccessLayer.FittingSoftwareData.LFBassboost, program.ProgramIndex, true);
+                object bassboost = GetFittingSoftWareDataItem(side, FittingSoftwareData.LFBassboost, program.ProgramIndex, true);
                 if (bassboost != null)
                 {
                     feature.SetFeatureValueForRatatoskID(bassboost.ToString());
@@ -489,14 +484,14 @@ namespace CyveZo.Fuse.FrameWorkController
             switch (side)
             {
                 case EarSide.RIGHT_EAR:
-                    MarkProgramsPresetMode(side, ProgramPresetMode.Legacy);
+                    MarkProgramsPresetMode(side, ProgramPresetMode.Offline);
                     RightPrograms[programIndex].Read();
-                    MarkProgramsPresetMode(side, ProgramPresetMode.NoPresets);
+                    MarkProgramsPresetMode(side, ProgramPresetMode.Unknown);
                     break;
                 case EarSide.LEFT_EAR:
-                    MarkProgramsPresetMode(side, ProgramPresetMode.Legacy);
+                    MarkProgramsPresetMode(side, ProgramPresetMode.Offline);
                     LeftPrograms[programIndex].Read();
-                    MarkProgramsPresetMode(side, ProgramPresetMode.NoPresets);
+                    MarkProgramsPresetMode(side, ProgramPresetMode.Unknown);
                     break;
             }
         }
@@ -515,7 +510,7 @@ namespace CyveZo.Fuse.FrameWorkController
             bool issueAllCommands = (bool)list[1];
 
             // initialize
-            CommunicationStatusMessage status = CommunicationStatusMessage.Connected;
+            CommunicationStatusMessage status = CommunicationStatusMessage.Success;
 
             try
             {
@@ -552,7 +547,7 @@ namespace CyveZo.Fuse.FrameWorkController
                 #region Start async reads
 
                 progressCounter++;
-                if (EarSideExtentions.ContainsSide(side, EarSide.RIGHT_EAR))
+                if (EarSideExtensions.ContainsSide(side, EarSide.RIGHT_EAR))
                 {
                     message = String.Format(GetStringValueByID("4072"), GetEarSideString(EarSide.RIGHT_EAR));
                     AsyncManager.UpdateProgress(progressCounter, maxProgressCount, message);
@@ -563,7 +558,7 @@ namespace CyveZo.Fuse.FrameWorkController
                 }
 
                 progressCounter++;
-                if (EarSideExtentions.ContainsSide(side, EarSide.LEFT_EAR))
+                if (EarSideExtensions.ContainsSide(side, EarSide.LEFT_EAR))
                 {
                     message = String.Format(GetStringValueByID("4072"), GetEarSideString(EarSide.LEFT_EAR));
                     AsyncManager.UpdateProgress(progressCounter, maxProgressCount, message);
@@ -578,7 +573,7 @@ namespace CyveZo.Fuse.FrameWorkController
 
                 #region Read
 
-                if (EarSideExtentions.ContainsSide(side, EarSide.RIGHT_EAR))
+                if (EarSideExtensions.ContainsSide(side, EarSide.RIGHT_EAR))
                 {
                     message = String.Format(GetStringValueByID("4072"), GetEarSideString(EarSide.RIGHT_EAR));
                     AsyncManager.UpdateProgress(progressCounter, maxProgressCount, message);
@@ -588,7 +583,7 @@ namespace CyveZo.Fuse.FrameWorkController
                     ReadRatatoskHearingInstrument(EarSide.RIGHT_EAR, satisfyUseSessionSide, ref progressCounter, maxProgressCount);
                 }
 
-                if (EarSideExtentions.ContainsSide(side, EarSide.LEFT_EAR))
+                if (EarSideExtensions.ContainsSide(side, EarSide.LEFT_EAR))
                 {
                     message = String.Format(GetStringValueByID("4072"), GetEarSideString(EarSide.LEFT_EAR));
                     AsyncManager.UpdateProgress(progressCounter, maxProgressCount, message);
@@ -601,7 +596,7 @@ namespace CyveZo.Fuse.FrameWorkController
                 #region Progress updates
 
                 progressCounter++;
-                if (EarSideExtentions.ContainsSide(side, EarSide.RIGHT_EAR))
+                if (EarSideExtensions.ContainsSide(side, EarSide.RIGHT_EAR))
                 {
                     message = String.Format(GetStringValueByID("4072"), GetEarSideString(EarSide.RIGHT_EAR));
                     AsyncManager.UpdateProgress(progressCounter, maxProgressCount, message);
@@ -612,7 +607,7 @@ namespace CyveZo.Fuse.FrameWorkController
                 }
 
                 progressCounter++;
-                if (EarSideExtentions.ContainsSide(side, EarSide.LEFT_EAR))
+                if (EarSideExtensions.ContainsSide(side, EarSide.LEFT_EAR))
                 {
                     message = String.Format(GetStringValueByID("4072"), GetEarSideString(EarSide.LEFT_EAR));
                     AsyncManager.UpdateProgress(progressCounter, maxProgressCount, message);
@@ -624,12 +619,12 @@ namespace CyveZo.Fuse.FrameWorkController
 
                 progressCounter++;
 
-                if (EarSideExtentions.ContainsSide(side, EarSide.RIGHT_EAR))
+                if (EarSideExtensions.ContainsSide(side, EarSide.RIGHT_EAR))
                 {
                     UpdateCouplerConfigFromDevice(EarSide.RIGHT_EAR);
                 }
 
-                if (EarSideExtentions.ContainsSide(side, EarSide.LEFT_EAR))
+                if (EarSideExtensions.ContainsSide(side, EarSide.LEFT_EAR))
                 {
                     UpdateCouplerConfigFromDevice(EarSide.LEFT_EAR);
                 }
@@ -655,7 +650,7 @@ namespace CyveZo.Fuse.FrameWorkController
                 {
                     // A single-ear read in a binaural session synchronizes programs from that ear
                     // only, then extends E2E mirror features to all programs of that ear.
-                    if (_Session.IsBinaural && CyveZo.Fuse.Common.EarSideExtentions.IsMonaural(side) && CyveZo.Fuse.Common.EarSideExtentions.IsMonaural(ReadDeviceNeededSide))
+                    if (_Session.IsBinaural && CyveZo.Fuse.Common.EarSideExtensions.IsMonaural(side) && CyveZo.Fuse.Common.EarSideExtensions.IsMonaural(ReadDeviceNeededSide))
                     {
                         _Session.SynchronizePrograms(side);
                         SyncE2EFeaturesAfterInstrumentRead(side);
@@ -681,7 +676,7 @@ namespace CyveZo.Fuse.FrameWorkController
             catch (Exception ex)
             {
                 ExceptionHandler.HandleException(ex);
-                status = CommunicationStatusMessage.ReadError;
+                status = CommunicationStatusMessage.DeviceInBadStateCantRead;
             }
             finally
             {
@@ -692,10 +687,10 @@ namespace CyveZo.Fuse.FrameWorkController
                 e.Result = status;
                 // Dirty flags are cleared only after a successful read, so that the data just
                 // loaded counts as unchanged.
-                if (status == CommunicationStatusMessage.Connected)
+                if (status == CommunicationStatusMessage.Success)
                 {
-                    _Session.MeasurementDataDirtyFlag = CyveZo.Fuse.Common.DirtyFlagMeasurementData.NotDirty;
-                    _Session.ClearAllDirtyFlags(DirtyFlag.ReadFromGlobal);
+                    _Session.MeasurementDataDirtyFlag = CyveZo.Fuse.Common.DirtyFlagMeasurementData.DF_NONE;
+                    _Session.ClearAllDirtyFlags(DirtyFlag.HI);
                 }
                 _Session.SendEnableUIRefreshEvent(EarSide.BOTH_EARS, false);
                 FittingDongleSetFastBlinkLedSide(EarSide.NO_EARS);
@@ -708,12 +703,12 @@ namespace CyveZo.Fuse.FrameWorkController
         /// </summary>
         private void SyncE2EFeaturesAfterInstrumentRead(EarSide side)
         {
-            if (!CyveZo.Fuse.Common.EarSideExtentions.IsMonaural(side) || _Session.ActiveProductRight == null || _Session.ActiveProductLeft == null)
+            if (!CyveZo.Fuse.Common.EarSideExtensions.IsMonaural(side) || _Session.ActiveProductRight == null || _Session.ActiveProductLeft == null)
             {
                 return;
             }
             ActiveProduct activeProduct = (side == EarSide.RIGHT_EAR) ? _Session.ActiveProductRight : _Session.ActiveProductLeft;
-            if (_Session.IsE2EEnabledFittingInProgress() && CyveZo.Fuse.Common.EarSideExtentions.IsMonaural(side))
+            if (_Session.IsE2EEnabledFittingInProgress() && CyveZo.Fuse.Common.EarSideExtensions.IsMonaural(side))
             {
                 foreach (Feature feature in activeProduct.AllFeatures.Values)
                 {
@@ -755,7 +750,7 @@ namespace CyveZo.Fuse.FrameWorkController
                     {
                         foreach (Feature feature in domainProgram.Environment.Features.Values)
                         {
-                            if (feature.FeatureType != FeatureTypes.GlobalProgramPerStyle)
+                            if (feature.FeatureType != FeatureTypes.Program)
                             {
                                 object featureValue = null;
 
@@ -768,14 +763,14 @@ namespace CyveZo.Fuse.FrameWorkController
                         if (activeProduct.IsSatisfyEnabled)
                         {
                             domainProgram.SatisfyStartGains =
-                                GetGain(ratatoskProgram, activeProduct.InputLevels, SatisfyCurves.SatisfyMin);
+                                GetGain(ratatoskProgram, activeProduct.InputLevels, SatisfyCurves.Start);
                             domainProgram.SatisfyInitialStartGains = domainProgram.SatisfyStartGains;
                         }
 
                         domainProgram.Gains =
-                            GetGain(ratatoskProgram, activeProduct.InputLevels, SatisfyCurves.SatisfyMax);
+                            GetGain(ratatoskProgram, activeProduct.InputLevels, SatisfyCurves.EndNone);
                         domainProgram.MPO = GetActualMPO(ratatoskProgram);
-                        domainProgram.ReloadResponses(SatisfyCurves.SatisfyMax);
+                        domainProgram.ReloadResponses(SatisfyCurves.EndNone);
 
                         UpdateTsgCurveInDomainProgram(side, domainProgram.ProgramIndex);
                     }
@@ -829,9 +824,9 @@ namespace CyveZo.Fuse.FrameWorkController
             double value;
 
             // HiExperience
-            if (HasFeatureOnInstrument(side, FittingSoftwareData.HIExpLevel))
+            if (HasFeatureOnInstrument(side, FittingSoftwareData.HIExperienceLevel))
             {
-                object jallerixData = GetFittingSoftWareDataItem(side, FittingSoftwareData.HIExpLevel);
+                object jallerixData = GetFittingSoftWareDataItem(side, FittingSoftwareData.HIExperienceLevel);
                 if (jallerixData != null)
                 {
                     try
@@ -946,12 +941,12 @@ namespace CyveZo.Fuse.FrameWorkController
 
             ReadRealEarMeasurementData(hearingDevice, activeProd.EarSide);
 
-            short valueFMode = InfoSpace.GetInfoSpaceEnumParameterValue(hearingDevice, InfoSpaceParameterTypes.FittingMode);
+            short valueFMode = InfoSpace.GetInfoSpaceEnumParameterValue(hearingDevice, InfoSpaceParameterTypes.ClientFittingMode);
 
             // Adult mode is used when the stored mode or the age is unknown (-1), or when a
             // non-zero mode is stored for a client older than 16 years. Otherwise the stored mode
             // is applied as it is.
-            if (valueFMode == -1 || _Session.Patient.AgeInMonths == -1 || (valueFMode != 0 && _Session.Patient.AgeInMonths > Session.TotalMonthsForToAge(Domain.Interfaces.Enums.AgeValues.To16Years)))
+            if (valueFMode == -1 || _Session.Patient.AgeInMonths == -1 || (valueFMode != 0 && _Session.Patient.AgeInMonths > 16 * 12))
             {
                 _Session.ClientFittingMode = CyveZo.Fuse.Common.ClientFittingMode.Adult;
             }
@@ -963,14 +958,14 @@ namespace CyveZo.Fuse.FrameWorkController
             if (InfoSpace.IsInfoSpaceValid(hearingDevice))
             {
                 // Audiometric type 
-                _Session.AudiogramMeasuredIn = (AudiometricMeasurement)InfoSpace.GetInfoSpaceEnumParameterValue(hearingDevice, InfoSpaceParameterTypes.MeasuredInType);
-                _Session.AudiogramTransducer = (Transducer)InfoSpace.GetInfoSpaceEnumParameterValue(hearingDevice, InfoSpaceParameterTypes.TransducerType);
+                _Session.AudiogramMeasuredIn = (AudiometricMeasurement)InfoSpace.GetInfoSpaceEnumParameterValue(hearingDevice, InfoSpaceParameterTypes.AudiogramMeasuredIn);
+                _Session.AudiogramTransducer = (Transducer)InfoSpace.GetInfoSpaceEnumParameterValue(hearingDevice, InfoSpaceParameterTypes.AudiogramTransducer);
 
                 // Measurement Method
-                CyveZo.Fuse.Common.MeasurementMethod audMeasurementMethod = (MeasurementMethod)InfoSpace.GetInfoSpaceEnumParameterValue(hearingDevice, InfoSpaceParameterTypes.MeasurementMethod);
-                _Session.TargetPercentageValue = (TargetPercentage)InfoSpace.GetInfoSpaceEnumParameterValue(hearingDevice, InfoSpaceParameterTypes.TargetPrescriptionType);
+                CyveZo.Fuse.Common.MeasurementMethod audMeasurementMethod = (MeasurementMethod)InfoSpace.GetInfoSpaceEnumParameterValue(hearingDevice, InfoSpaceParameterTypes.AudiogramMeasurementMethod);
+                _Session.TargetPercentageValue = (TargetPercentage)InfoSpace.GetInfoSpaceEnumParameterValue(hearingDevice, InfoSpaceParameterTypes.TargetPercentage);
 
-                PreferenceEnum measurePreference = _Session.FindPreference(PreferenceIDs.MeasurementMethod.ToString()) as PreferenceEnum;
+                PreferenceEnum measurePreference = _Session.FindPreference("MeasurementMethod") as PreferenceEnum;
 
                 if (measurePreference != null)
                 {

@@ -8,17 +8,13 @@ using CyveZo.Fuse.DomainSupport;
 using CyveZo.Fuse.Library.StringService;
 using Feature = CyveZo.Fuse.DomainFeatures.Feature;
 using Environment = CyveZo.Fuse.Domain.Environment;
-using CyveZo.Fuse.UI.CustomControls;
 using CyveZo.Fuse.ADLEVFTCommon;
-using CyveZo.Fuse.UI.CustomWindows.DomainBase;
 using System.Windows;
-using CyveZo.Fuse.UI.CustomWindows;
-using CyveZo.Fuse.DeviceAccessLayer.ADL;
 using CyveZo.Fuse.Config;
 using CyveZo.Fuse.Support;
 using CyveZo.Fuse.DeviceAccessLayer;
+using InfoSpaceService = CyveZo.Fuse.DeviceAccessLayer.InfoSpaceService;
 using CyveZo.Fuse.FrameWorkController.Interfaces;
-using CyveZo.Ratatosk.Product.Utilities;
 using CyveZo.Fuse.FittingRules;
 
 
@@ -61,16 +57,16 @@ namespace CyveZo.Fuse.FrameWorkController
             {
                 // Raw stored values are cast straight to the enums, so values outside the defined
                 // members pass through unchecked.
-                _Session.FittingRuleProperties.ClientType = (AdultChild)InfoSpaceService.InfoSpace.GetInfoSpaceEnumParameterValue(serialNumber, InfoSpaceParameterTypes.Age);
-                _Session.FittingRuleProperties.Depth = (FittingDepth)InfoSpaceService.InfoSpace.GetInfoSpaceEnumParameterValue(serialNumber, InfoSpaceParameterTypes.Depth);
-                _Session.FittingRuleProperties.Fitting = (AidQuantities)InfoSpaceService.InfoSpace.GetInfoSpaceEnumParameterValue(serialNumber, InfoSpaceParameterTypes.Fitting);
-                _Session.FittingRuleProperties.Gender = (NAL_NL2_Gender)InfoSpaceService.InfoSpace.GetInfoSpaceEnumParameterValue(serialNumber, InfoSpaceParameterTypes.Gender);
+                _Session.FittingRuleProperties.ClientType = (AdultChild)InfoSpaceService.InfoSpace.GetInfoSpaceEnumParameterValue(serialNumber, InfoSpaceParameterTypes.AdultChild);
+                _Session.FittingRuleProperties.Depth = (FittingDepth)InfoSpaceService.InfoSpace.GetInfoSpaceEnumParameterValue(serialNumber, InfoSpaceParameterTypes.FittingDepth);
+                _Session.FittingRuleProperties.Fitting = (AidQuantities)InfoSpaceService.InfoSpace.GetInfoSpaceEnumParameterValue(serialNumber, InfoSpaceParameterTypes.AidQuantities);
+                _Session.FittingRuleProperties.Gender = (NAL_NL2_Gender)InfoSpaceService.InfoSpace.GetInfoSpaceEnumParameterValue(serialNumber, InfoSpaceParameterTypes.NAL_NL2_Gender);
                 _Session.FittingRuleProperties.Limits = (Limits)InfoSpaceService.InfoSpace.GetInfoSpaceEnumParameterValue(serialNumber, InfoSpaceParameterTypes.Limits);
-                _Session.FittingRuleProperties.MicDirection = (MicPositions)InfoSpaceService.InfoSpace.GetInfoSpaceEnumParameterValue(serialNumber, InfoSpaceParameterTypes.MicDirection);
-                _Session.FittingRuleProperties.Orientation = (Orientations)InfoSpaceService.InfoSpace.GetInfoSpaceEnumParameterValue(serialNumber, InfoSpaceParameterTypes.Orientation);
-                _Session.FittingRuleProperties.LanguageOption = (NL2Language)InfoSpaceService.InfoSpace.GetInfoSpaceEnumParameterValue(serialNumber, InfoSpaceParameterTypes.NL2LangComp);
-                _Session.FittingRuleProperties.AgeInMonth = InfoSpaceService.InfoSpace.GetInfoSpaceEnumParameterValue(serialNumber, InfoSpaceParameterTypes.PtAgeInMonths);
-                _Session.FittingRuleProperties.Channels = InfoSpaceService.InfoSpace.GetInfoSpaceEnumParameterValue(serialNumber, InfoSpaceParameterTypes.NumberOfChannels);
+                _Session.FittingRuleProperties.MicDirection = (MicPositions)InfoSpaceService.InfoSpace.GetInfoSpaceEnumParameterValue(serialNumber, InfoSpaceParameterTypes.MicPositions);
+                _Session.FittingRuleProperties.Orientation = (Orientations)InfoSpaceService.InfoSpace.GetInfoSpaceEnumParameterValue(serialNumber, InfoSpaceParameterTypes.Orientations);
+                _Session.FittingRuleProperties.LanguageOption = (NL2Language)InfoSpaceService.InfoSpace.GetInfoSpaceEnumParameterValue(serialNumber, InfoSpaceParameterTypes.NL2Language);
+                _Session.FittingRuleProperties.AgeInMonth = InfoSpaceService.InfoSpace.GetInfoSpaceEnumParameterValue(serialNumber, InfoSpaceParameterTypes.AgeInMoths);
+                _Session.FittingRuleProperties.Channels = InfoSpaceService.InfoSpace.GetInfoSpaceEnumParameterValue(serialNumber, InfoSpaceParameterTypes.Channel);
             }
         }
         private void ReadIntoActiveProductParameter(string serialNumber, ActiveProduct activeProduct)
@@ -91,19 +87,19 @@ namespace CyveZo.Fuse.FrameWorkController
         private void ReadRealEarMeasurementData(string serialNumber, EarSide side)
         {
             // Read RIC real ear measurement data
-            RealEarMeasurementData ricData = InfoSpaceService.InfoSpace.GetRealEarMeasurementsData(serialNumber, RemDataType.Ric);
+            RealEarMeasurementData ricData = InfoSpaceService.InfoSpace.GetRealEarMeasurementsData(serialNumber, RemDataType.RECD);
             // Each measurement type is stored independently. A missing one leaves any earlier
             // session data for that side untouched.
             if (ricData != null)
             {
-                _Session.SetRealEarMeasurementData(side, RemDataType.Ric, ricData);
+                _Session.SetRealEarMeasurementData(side, RemDataType.RECD, ricData);
             }
 
             // Read fitted/final real ear measurement data
-            RealEarMeasurementData fittedData = InfoSpaceService.InfoSpace.GetRealEarMeasurementsData(serialNumber, RemDataType.Fitted);
+            RealEarMeasurementData fittedData = InfoSpaceService.InfoSpace.GetRealEarMeasurementsData(serialNumber, RemDataType.REUG);
             if (fittedData != null)
             {
-                _Session.SetRealEarMeasurementData(side, RemDataType.Fitted, fittedData);
+                _Session.SetRealEarMeasurementData(side, RemDataType.REUG, fittedData);
             }
         }
 
@@ -199,7 +195,7 @@ namespace CyveZo.Fuse.FrameWorkController
                 {
                     // When every name is empty, the display name is cleared only for devices
                     // without MFI support. Otherwise the existing name is kept.
-                    if (mFISupportLevel == MFISupportLevel.None)
+                    if (mFISupportLevel == MFISupportLevel.NoSupport)
                     {
                         slot.Program.DisplayName = string.Empty;
                     }
@@ -284,7 +280,7 @@ namespace CyveZo.Fuse.FrameWorkController
                 // the stored rule differs.
                 if (_Session.TargetRule.ID != ruleId)
                 {
-                    Ratatosk.Product.Utilities.Curve[] offsets = (Ratatosk.Product.Utilities.Curve[])GetFittingSoftWareDataItem(side,
+                    Ratatosk.Numeric.Curve[] offsets = (Ratatosk.Numeric.Curve[])GetFittingSoftWareDataItem(side,
                         "FittingSoftwareData.CustomEnvironmentOffsets", programIndex, true);
 
                     CurveCollection customEnvironmentOffsets = null;
@@ -293,7 +289,7 @@ namespace CyveZo.Fuse.FrameWorkController
                         customEnvironmentOffsets = new CurveCollection();
 
                         int index = 0;
-                        foreach (Ratatosk.Product.Utilities.Curve curve in offsets)
+                        foreach (Ratatosk.Numeric.Curve curve in offsets)
                         {
                             SortedList<double, SysCurvePoint> sortedList = curve.Pairs.ToCurvePairs();
                             InputLevels inputLevels = _Session.FittingRuleManager.DefaultInputLevels[index++];
@@ -310,7 +306,7 @@ namespace CyveZo.Fuse.FrameWorkController
                             }
 
                             SysCurve s = new SysCurve(
-                                sortedList, CurveTypes.OriginalCompression, inputLevels);
+                                sortedList, CurveTypes.Compression, inputLevels);
                             customEnvironmentOffsets.Add(s);
                         }
                     }
@@ -447,7 +443,7 @@ namespace CyveZo.Fuse.FrameWorkController
 
                 if (_Session.TargetRule.ID != ruleId)
                 {
-                    Ratatosk.Product.Utilities.Curve[] offsets = (Ratatosk.Product.Utilities.Curve[])GetFittingSoftWareDataItem(side,
+                    Ratatosk.Numeric.Curve[] offsets = (Ratatosk.Numeric.Curve[])GetFittingSoftWareDataItem(side,
                         "FittingSoftwareData.CustomEnvironmentOffsets", programIndex, true);
 
                     CurveCollection customEnvironmentOffsets = null;
@@ -456,7 +452,7 @@ namespace CyveZo.Fuse.FrameWorkController
                         customEnvironmentOffsets = new CurveCollection();
 
                         int index = 0;
-                        foreach (Ratatosk.Product.Utilities.Curve curve in offsets)
+                        foreach (Ratatosk.Numeric.Curve curve in offsets)
                         {
                             SortedList<double, SysCurvePoint> sortedList = curve.Pairs.ToCurvePairs();
                             InputLevels inputLevels = _Session.FittingRuleManager.DefaultInputLevels[index++];
@@ -471,7 +467,7 @@ namespace CyveZo.Fuse.FrameWorkController
                             }
 
                             SysCurve s = new SysCurve(
-                                sortedList, CurveTypes.OriginalCompression, inputLevels);
+                                sortedList, CurveTypes.Compression, inputLevels);
                             customEnvironmentOffsets.Add(s);
                         }
                     }

@@ -18,7 +18,6 @@ using CyveZo.Fuse.FittingDataSerialization;
 using CyveZo.Fuse.FrameWorkController.Interfaces;
 using CyveZo.Fuse.Support;
 using CyveZo.Fuse.ADL;
-using CyveZo.Ratatosk.Product.Utilities;
 using Environment = CyveZo.Fuse.Domain.Environment;
 
 
@@ -45,7 +44,7 @@ namespace CyveZo.Fuse.FrameWorkController
             if (activeProduct == null || ratProduct == null || ratProduct.IsFreshInstrument())
                 return;
 
-            if (activeProduct.State == ActiveProductState.Empty)
+            if (activeProduct.State == ActiveProductState.None)
                 return;
 
             // Worked out once up front because both the add loop and the environment update below
@@ -355,7 +354,7 @@ namespace CyveZo.Fuse.FrameWorkController
         /// </summary>
         public CommunicationStatusMessage DoFinalProgrammingOnInstruments()
         {
-            CommunicationStatusMessage result = CommunicationStatusMessage.AsyncDoWorkNotRun;
+            CommunicationStatusMessage result = CommunicationStatusMessage.GeneralFailure;
             try
             {            
                 AsyncManager.Run(OnWriteHisAsync, ProgressChanged, WriteProcessCompleted, null, true);
@@ -363,7 +362,7 @@ namespace CyveZo.Fuse.FrameWorkController
             catch (Exception ex)
             {
                 ExceptionHandler.HandleException(ex);
-                result = CommunicationStatusMessage.FailedToWriteToInstrument;
+                result = CommunicationStatusMessage.WriteFailed;
             }
             return result;
         }
@@ -411,7 +410,7 @@ namespace CyveZo.Fuse.FrameWorkController
             {
                 connectedSide = _Session.GetConnectedSide();
 
-                DeviceManager.FittingDongleSetLedStatus(connectedSide, FittingDongleStatus.Busy);
+                DeviceManager.FittingDongleSetLedStatus(connectedSide, FittingDongleStatus.FirmwareReadWriteAction);
 
                 // Always disable RefreshUI events during final programming 
                 _Session.SendDisableUIRefreshEvent(EarSide.BOTH_EARS);
@@ -457,7 +456,7 @@ namespace CyveZo.Fuse.FrameWorkController
 
                     // Do-not-boot is set before the bulk write and cleared only after the info
                     // space writes, keeping the device from booting while partly written.
-                    SetDoNotBootFlagInInstrument(EarSide.RIGHT_EAR, FuseDoNotBootFlag.DoNotBootForFinalProgramming);
+                    SetDoNotBootFlagInInstrument(EarSide.RIGHT_EAR, FuseDoNotBootFlag.FinalProgramming);
 
                     _CurrentStep += 1;
                 }
@@ -466,7 +465,7 @@ namespace CyveZo.Fuse.FrameWorkController
                     string message = string.Format(_StringServiceManager.GetStringValueByID("4065"), GetEarSideString(EarSide.LEFT_EAR));    //"Applying settings for left side device..."
                     AsyncManager.UpdateProgress(_CurrentStep, _TotalSteps, message);
 
-                    SetDoNotBootFlagInInstrument(EarSide.LEFT_EAR, FuseDoNotBootFlag.DoNotBootForFinalProgramming);
+                    SetDoNotBootFlagInInstrument(EarSide.LEFT_EAR, FuseDoNotBootFlag.FinalProgramming);
 
                     _CurrentStep += 1;
                 }
@@ -515,7 +514,7 @@ namespace CyveZo.Fuse.FrameWorkController
                     string message = string.Format(_StringServiceManager.GetStringValueByID("4066"), GetEarSideString(EarSide.RIGHT_EAR));    //"Restoring settings for right side device..."
                     AsyncManager.UpdateProgress(_CurrentStep, _TotalSteps, message);
 
-                    ResetDoNotBootFlagInInstrument(EarSide.RIGHT_EAR, FuseDoNotBootFlag.DoNotBootForFinalProgramming);
+                    ResetDoNotBootFlagInInstrument(EarSide.RIGHT_EAR, FuseDoNotBootFlag.FinalProgramming);
                     
                     _CurrentStep += 1;
                 }
@@ -524,7 +523,7 @@ namespace CyveZo.Fuse.FrameWorkController
                     string message = string.Format(_StringServiceManager.GetStringValueByID("4066"), GetEarSideString(EarSide.LEFT_EAR));    //"Restoring settings for left side device..."
                     AsyncManager.UpdateProgress(_CurrentStep, _TotalSteps, message);
 
-                    ResetDoNotBootFlagInInstrument(EarSide.LEFT_EAR, FuseDoNotBootFlag.DoNotBootForFinalProgramming);
+                    ResetDoNotBootFlagInInstrument(EarSide.LEFT_EAR, FuseDoNotBootFlag.FinalProgramming);
                     
                     _CurrentStep += 1;
                 }
@@ -564,7 +563,7 @@ namespace CyveZo.Fuse.FrameWorkController
             catch (Exception ex)
             {
                 ExceptionHandler.HandleException(ex);
-                commResult = CommunicationStatusMessage.FailedToWriteToInstrument;
+                commResult = CommunicationStatusMessage.WriteFailed;
 
                 // Synchronization is released here as well, because the normal release is skipped
                 // when an earlier step throws.
@@ -578,7 +577,7 @@ namespace CyveZo.Fuse.FrameWorkController
 
                 if (commResult == CommunicationStatusMessage.Success)
                 {
-                    _Session.ClearAllDirtyFlags(DirtyFlag.UnauthorizedInstrument);
+                    _Session.ClearAllDirtyFlags(DirtyFlag.HI);
                 }
 
                 // Program dirty flags are cleared on both sides even after a failure; the
@@ -588,7 +587,7 @@ namespace CyveZo.Fuse.FrameWorkController
 
                 _Session.IsProgramHandlingSuspended = false;
 
-                DeviceManager.FittingDongleSetLedStatus(connectedSide, FittingDongleStatus.ConnectedIdle);
+                DeviceManager.FittingDongleSetLedStatus(connectedSide, FittingDongleStatus.Idle);
 
                 ResumeCommunicationMonitoring(connectedSide);//273629
 

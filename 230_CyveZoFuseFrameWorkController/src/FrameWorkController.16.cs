@@ -7,6 +7,7 @@ using System.Reflection;
 
 using CyveZo.Fuse.Common;
 using CyveZo.Fuse.DeviceAccessLayer;
+using InfoSpaceService = CyveZo.Fuse.DeviceAccessLayer.InfoSpaceService;
 using CyveZo.Fuse.Domain;
 using CyveZo.Fuse.DomainFeature.Interfaces;
 using CyveZo.Fuse.Domain.Interfaces;
@@ -14,7 +15,7 @@ using CyveZo.Fuse.DomainFeatures;
 using CyveZo.Fuse.DomainSupport;
 using CyveZo.Fuse.FrameWorkController.Interfaces;
 using CyveZo.Fuse.Support;
-using CyveZo.Ratatosk.Product.Utilities;
+using CyveZo.Ratatosk.Numeric;
 
 #endregion
 
@@ -28,7 +29,7 @@ namespace CyveZo.Fuse.FrameWorkController {
 		/// </summary>
 		/// <param name="side">Which ear</param>
 		public void PostWriteHI(EarSide side) {
-			CommunicationStatusMessage returnObject = CommunicationStatusMessage.None;
+			CommunicationStatusMessage returnObject = CommunicationStatusMessage.Success;
 			IRatatoskProduct instrument = GetInstrumentObject(side);
 			if (instrument == null) {
 				return;
@@ -38,7 +39,7 @@ namespace CyveZo.Fuse.FrameWorkController {
 
 			try {
 				Logger.LogTimeStudyStart(message);
-				DateTimeOffset hificationDateTime = (DateTimeOffset)instrument.GetIdentificationField(IdentificationInfo.LastWriteHI);
+				DateTimeOffset hificationDateTime = (DateTimeOffset)instrument.GetIdentificationField(IdentificationInfo.DateModified);
 
 				if (side == EarSide.LEFT_EAR) {
 					_Session.TimestampHIDataLeft = hificationDateTime;
@@ -48,20 +49,20 @@ namespace CyveZo.Fuse.FrameWorkController {
 				}
 
 				instrument.ReadProgrammedSlotCount();
-				MarkProgramsPresetMode(side, ProgramPresetMode.None);
+				MarkProgramsPresetMode(side, ProgramPresetMode.Unknown);
 			}
 			catch (Exception ex) {
-				returnObject = CommunicationStatusMessage.ErrorSetFittingSoftWare;
+				returnObject = CommunicationStatusMessage.WriteFailed;
 				ExceptionHandler.HandleException(ex);
 			}
 			finally {
-				if (returnObject == CommunicationStatusMessage.None) {
+				if (returnObject == CommunicationStatusMessage.Success) {
 					//Need to inform other toolbox about the hearing instrument status change here
 					if (side == EarSide.RIGHT_EAR) {
-						_Session.RightInstrumentStatus = InstrumentStatus.InSync;
+						_Session.RightInstrumentStatus = InstrumentStatus.OK;
 					}
 					else {
-						_Session.LeftInstrumentStatus = InstrumentStatus.InSync;
+						_Session.LeftInstrumentStatus = InstrumentStatus.OK;
 					}
 
 					if (_Session != null && _Session.Audiograms[side] != null) {
@@ -297,14 +298,14 @@ namespace CyveZo.Fuse.FrameWorkController {
 			SetFittingSoftWareDataItem(activeProduct.EarSide, "FittingSoftwareData.ClientName", fullName);
 
 			if (Session.Instance.Patient.ExperienceLevel != null) {
-				SetFittingSoftWareDataItem(activeProduct.EarSide, "FittingSoftwareData.HIExpLevel", (short)Patient.ExperienceValues.FindIndex(i => i.ID == Patient.ExperienceLevels.DefaultValue.ID));
+				SetFittingSoftWareDataItem(activeProduct.EarSide, "FittingSoftwareData.HIExperienceLevel", (short)Patient.ExperienceValues.FindIndex(i => i.ID == Patient.ExperienceLevels.DefaultValue.ID));
 			}
 
 			if (Session.Instance.Patient.HIExperience != null) {
 				try {
 					var peHIExperience = Session.Instance.FindPreference("HIExperience") as PreferenceEnum;
 					if (peHIExperience != null) {
-						SetFittingSoftWareDataItem(activeProduct.EarSide, "FittingSoftwareData.HIExpLevel", (short)peHIExperience.Values.FindIndex(i => i.ID == peHIExperience.DefaultValue.ID));
+						SetFittingSoftWareDataItem(activeProduct.EarSide, "FittingSoftwareData.HIExperienceLevel", (short)peHIExperience.Values.FindIndex(i => i.ID == peHIExperience.DefaultValue.ID));
 					}
 				}
 				catch (Exception e) {
@@ -343,28 +344,23 @@ namespace CyveZo.Fuse.FrameWorkController {
 
 			var fittingProperties = new FittingRuleProperties(Session.Instance);
 
-			InfoSpaceService.InfoSpace.SetInfoSpaceEnumParameterValue(serialNumber, InfoSpaceParameterTypes.ClientType, (short)fittingProperties.ClientType);
-			InfoSpaceService.InfoSpace.SetInfoSpaceEnumParameterValue(serialNumber, InfoSpaceParameterTypes.Depth, (short)fittingProperties.Depth);
-			InfoSpaceService.InfoSpace.SetInfoSpaceEnumParameterValue(serialNumber, InfoSpaceParameterTypes.Fitting, (short)fittingProperties.Fitting);
-			InfoSpaceService.InfoSpace.SetInfoSpaceEnumParameterValue(serialNumber, InfoSpaceParameterTypes.Gender, (short)fittingProperties.Gender);
+			InfoSpaceService.InfoSpace.SetInfoSpaceEnumParameterValue(serialNumber, InfoSpaceParameterTypes.AdultChild, (short)fittingProperties.ClientType);
+			InfoSpaceService.InfoSpace.SetInfoSpaceEnumParameterValue(serialNumber, InfoSpaceParameterTypes.FittingDepth, (short)fittingProperties.Depth);
+			InfoSpaceService.InfoSpace.SetInfoSpaceEnumParameterValue(serialNumber, InfoSpaceParameterTypes.AidQuantities, (short)fittingProperties.Fitting);
+			InfoSpaceService.InfoSpace.SetInfoSpaceEnumParameterValue(serialNumber, InfoSpaceParameterTypes.NAL_NL2_Gender, (short)fittingProperties.Gender);
 			InfoSpaceService.InfoSpace.SetInfoSpaceEnumParameterValue(serialNumber, InfoSpaceParameterTypes.Limits, (short)fittingProperties.Limits);
-			InfoSpaceService.InfoSpace.SetInfoSpaceEnumParameterValue(serialNumber, InfoSpaceParameterTypes.MicDirection, (short)fittingProperties.MicDirection);
-			InfoSpaceService.InfoSpace.SetInfoSpaceEnumParameterValue(serialNumber, InfoSpaceParameterTypes.Orientation, (short)fittingProperties.Orientation);
-			InfoSpaceService.InfoSpace.SetInfoSpaceEnumParameterValue(serialNumber, InfoSpaceParameterTypes.Channels, (short)fittingProperties.Channels);
-			InfoSpaceService.InfoSpace.SetInfoSpaceEnumParameterValue(serialNumber, InfoSpaceParameterTypes.Age, (short)fittingProperties.AgeInMonth);
-			InfoSpaceService.InfoSpace.SetInfoSpaceEnumParameterValue(serialNumber, InfoSpaceParameterTypes.Language, (short)fittingProperties.LanguageOption);
+			InfoSpaceService.InfoSpace.SetInfoSpaceEnumParameterValue(serialNumber, InfoSpaceParameterTypes.MicPositions, (short)fittingProperties.MicDirection);
+			InfoSpaceService.InfoSpace.SetInfoSpaceEnumParameterValue(serialNumber, InfoSpaceParameterTypes.Orientations, (short)fittingProperties.Orientation);
+			InfoSpaceService.InfoSpace.SetInfoSpaceEnumParameterValue(serialNumber, InfoSpaceParameterTypes.Channel, (short)fittingProperties.Channels);
+			InfoSpaceService.InfoSpace.SetInfoSpaceEnumParameterValue(serialNumber, InfoSpaceParameterTypes.AdultChild, (short)fittingProperties.AgeInMonth);
+			InfoSpaceService.InfoSpace.SetInfoSpaceEnumParameterValue(serialNumber, InfoSpaceParameterTypes.NL2Language, (short)fittingProperties.LanguageOption);
 			InfoSpaceService.InfoSpace.SetInfoSpaceEnumParameterValue(serialNumber, InfoSpaceParameterTypes.ClientFittingMode, (short)Session.Instance.ClientFittingMode);
 
 			instrument.ResetADL();
 			instrument.ClearDFS();
 
-			InfoSpaceService.InfoSpace.SetInfoSpaceEnumParameterValue(serialNumber, InfoSpaceParameterTypes.ADCCStep, (short)-1);
-			InfoSpaceService.InfoSpace.SetInfoSpaceEnumParameterValue(serialNumber, InfoSpaceParameterTypes.TotalResetSteps, (short)TOTAL_RESET_STEPS);
-			InfoSpaceService.InfoSpace.SetInfoSpaceEnumParameterValue(serialNumber, InfoSpaceParameterTypes.WasInAdcc, (short)0);
-			InfoSpaceService.InfoSpace.SetInfoSpaceEnumParameterValue(serialNumber, InfoSpaceParameterTypes.WasInAudCalcVal, (short)0);
-			InfoSpaceService.InfoSpace.SetInfoSpaceEnumParameterValue(serialNumber, InfoSpaceParameterTypes.VerifyImmediately, (short)1);
 
-			SetIdentificationField(activeProduct.EarSide, IdentificationInfo.ConfigId, "Reset");
+			SetIdentificationField(activeProduct.EarSide, IdentificationInfo.ModelIdentifier, "Reset");
 			#endregion
 		}
 
@@ -391,7 +387,7 @@ namespace CyveZo.Fuse.FrameWorkController {
 
 		private void SetVolumeButtonThresoldToMinimum(ActiveProduct ap, IRatatoskProduct instrument) {
 			if (instrument != null && ap != null &&
-				ap.ProductStore.AidType != AidTypes.Headset &&
+				ap.ProductStore.AidType != AidTypes.BTE &&
 				ap.HasDeviceOption(DeviceOptions.VC)) {
 				instrument.UpdateVCButtonThresoldOsParams();
 			}
@@ -436,7 +432,7 @@ namespace CyveZo.Fuse.FrameWorkController {
 
 				var liftActiveProgram = instrument.GetPropertyObject("Os.DaiPresetNumber");
 				if (liftActiveProgram != null) {
-					if (activeProduct.AvailablePrograms.DAISlotConfig == DAILimit.AddAndUpDn && daiPrograms == 2) {
+					if (activeProduct.AvailablePrograms.DAISlotConfig == DAILimit.DAI_SLOTS_ACTIVE_PROGRAMS_PLUS_VIRTUAL && daiPrograms == 2) {
 						daiSlot++;
 					}
 					liftActiveProgram.Set(daiSlot);

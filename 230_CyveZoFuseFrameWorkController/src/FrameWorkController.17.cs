@@ -1,6 +1,7 @@
 using System;
 using CyveZo.Fuse.Common;
 using CyveZo.Fuse.DeviceAccessLayer;
+using InfoSpaceService = CyveZo.Fuse.DeviceAccessLayer.InfoSpaceService;
 using CyveZo.Fuse.Domain;
 using CyveZo.Fuse.DomainFeatures;
 using CyveZo.Fuse.DomainSupport;
@@ -34,7 +35,7 @@ namespace CyveZo.Fuse.FrameWorkController
 
             foreach (Feature feature in activeProduct.HIFeatures.Values)
             {
-                if (feature.FeatureType == FeatureTypes.FittingSoftWare)
+                if (feature.FeatureType == FeatureTypes.CoreJALLERIX)
                 {
                     // Tube and dome sizes are stored as the selected value's RatatoskID rather
                     // than the feature value itself; a value that is not a FeatureValue is
@@ -83,7 +84,7 @@ namespace CyveZo.Fuse.FrameWorkController
                 }
             }
 
-            SetIdentificationField(activeProduct.EarSide, IdentificationInfo.PrivateLabelCode, plCodeValue);
+            SetIdentificationField(activeProduct.EarSide, IdentificationInfo.PrivateLabel, plCodeValue);
             SetFittingSoftWareDataItem(activeProduct.EarSide, "FittingSoftwareData.PinCode", PinCodeValue);
             SetFittingSoftWareDataItem(activeProduct.EarSide, "FittingSoftwareData.PinCodePeriod", PinCodePeriod);
             
@@ -116,7 +117,7 @@ namespace CyveZo.Fuse.FrameWorkController
                 {
                     PreferenceEnum pref = Session.Instance.FindPreference("HIExperience") as PreferenceEnum;
                     if (pref != null)
-                        SetFittingSoftWareDataItem(activeProduct.EarSide, "FittingSoftwareData.HIExpLevel", (Int16)pref.Values.FindIndex(i => i.ID == Session.Instance.Patient.HIExperience.ID));
+                        SetFittingSoftWareDataItem(activeProduct.EarSide, "FittingSoftwareData.HIExperienceLevel", (Int16)pref.Values.FindIndex(i => i.ID == Session.Instance.Patient.HIExperience.ID));
                 }
                 catch (Exception e)
                 {
@@ -185,20 +186,20 @@ namespace CyveZo.Fuse.FrameWorkController
                 Logger.LogData("===================FittingRuleProperties not set. Only for FDI Creation tool: using Defaults ===================", false);
                 fittingRuleProperties = new FittingRuleProperties(Session.Instance);
             }
-            InfoSpaceService.InfoSpace.SetInfoSpaceEnumParameterValue(serialNumber, InfoSpaceParameterTypes.ClientType, (Int16)fittingRuleProperties.ClientType);
-            InfoSpaceService.InfoSpace.SetInfoSpaceEnumParameterValue(serialNumber, InfoSpaceParameterTypes.Depth, (Int16)fittingRuleProperties.Depth);
-            InfoSpaceService.InfoSpace.SetInfoSpaceEnumParameterValue(serialNumber, InfoSpaceParameterTypes.Fitting, (Int16)fittingRuleProperties.Fitting);
-            InfoSpaceService.InfoSpace.SetInfoSpaceEnumParameterValue(serialNumber, InfoSpaceParameterTypes.Gender, (Int16)fittingRuleProperties.Gender);
+            InfoSpaceService.InfoSpace.SetInfoSpaceEnumParameterValue(serialNumber, InfoSpaceParameterTypes.AdultChild, (Int16)fittingRuleProperties.ClientType);
+            InfoSpaceService.InfoSpace.SetInfoSpaceEnumParameterValue(serialNumber, InfoSpaceParameterTypes.FittingDepth, (Int16)fittingRuleProperties.Depth);
+            InfoSpaceService.InfoSpace.SetInfoSpaceEnumParameterValue(serialNumber, InfoSpaceParameterTypes.AidQuantities, (Int16)fittingRuleProperties.Fitting);
+            InfoSpaceService.InfoSpace.SetInfoSpaceEnumParameterValue(serialNumber, InfoSpaceParameterTypes.NAL_NL2_Gender, (Int16)fittingRuleProperties.Gender);
             InfoSpaceService.InfoSpace.SetInfoSpaceEnumParameterValue(serialNumber, InfoSpaceParameterTypes.Limits, (Int16)fittingRuleProperties.Limits);
-            InfoSpaceService.InfoSpace.SetInfoSpaceEnumParameterValue(serialNumber, InfoSpaceParameterTypes.MicDirection, (Int16)fittingRuleProperties.MicDirection);
-            InfoSpaceService.InfoSpace.SetInfoSpaceEnumParameterValue(serialNumber, InfoSpaceParameterTypes.Orientation, (Int16)fittingRuleProperties.Orientation);
-            InfoSpaceService.InfoSpace.SetInfoSpaceEnumParameterValue(serialNumber, InfoSpaceParameterTypes.Channels, fittingRuleProperties.Channels);
-            InfoSpaceService.InfoSpace.SetInfoSpaceEnumParameterValue(serialNumber, InfoSpaceParameterTypes.AgeInMonth, fittingRuleProperties.AgeInMonth);
-            InfoSpaceService.InfoSpace.SetInfoSpaceEnumParameterValue(serialNumber, InfoSpaceParameterTypes.LanguageOption, (Int16)fittingRuleProperties.LanguageOption);
-            InfoSpaceService.InfoSpace.SetInfoSpaceEnumParameterValue(serialNumber, InfoSpaceParameterTypes.FittingMode, (Int16)Session.Instance.ClientFittingMode);
+            InfoSpaceService.InfoSpace.SetInfoSpaceEnumParameterValue(serialNumber, InfoSpaceParameterTypes.MicPositions, (Int16)fittingRuleProperties.MicDirection);
+            InfoSpaceService.InfoSpace.SetInfoSpaceEnumParameterValue(serialNumber, InfoSpaceParameterTypes.Orientations, (Int16)fittingRuleProperties.Orientation);
+            InfoSpaceService.InfoSpace.SetInfoSpaceEnumParameterValue(serialNumber, InfoSpaceParameterTypes.Channel, fittingRuleProperties.Channels);
+            InfoSpaceService.InfoSpace.SetInfoSpaceEnumParameterValue(serialNumber, InfoSpaceParameterTypes.AgeInMoths, fittingRuleProperties.AgeInMonth);
+            InfoSpaceService.InfoSpace.SetInfoSpaceEnumParameterValue(serialNumber, InfoSpaceParameterTypes.NL2Language, (Int16)fittingRuleProperties.LanguageOption);
+            InfoSpaceService.InfoSpace.SetInfoSpaceEnumParameterValue(serialNumber, InfoSpaceParameterTypes.ClientFittingMode, (Int16)Session.Instance.ClientFittingMode);
 
             //Satisfy
-            InfoSpaceService.InfoSpace.SetInfoSpaceEnumParameterValue(serialNumber, InfoSpaceParameterTypes.SatisfyDuration, activeProduct.SatisfyDurationPeriod);
+            InfoSpaceService.InfoSpace.SetInfoSpaceEnumParameterValue(serialNumber, InfoSpaceParameterTypes.SatisfyDurationPeriod, activeProduct.SatisfyDurationPeriod);
             InfoSpaceService.InfoSpace.SetInfoSpaceEnumParameterValue(serialNumber, InfoSpaceParameterTypes.SatisfyPerDay, activeProduct.SatisfyPerDay);
             // ADL data is written before the Satisfy commit command so the commit covers what was
             // just written.
@@ -208,7 +209,7 @@ namespace CyveZo.Fuse.FrameWorkController
                 instrument.ExecuteCommand("Satisfy.CommitSatisfyProgress", false, true);
 
             //Get the power bands
-            InfoSpaceService.InfoSpace.SetInfoSpaceEnumParameterValue(serialNumber, InfoSpaceParameterTypes.BTESize, (Int16)(activeProduct.PowerBands = activeProduct.GetPowerBands()));
+            InfoSpaceService.InfoSpace.SetInfoSpaceEnumParameterValue(serialNumber, InfoSpaceParameterTypes.PowerBands, (Int16)(activeProduct.PowerBands = activeProduct.GetPowerBands()));
 
             // The save timestamp is set on the first save only and kept for every later ear and
             // save in the session.
@@ -221,29 +222,29 @@ namespace CyveZo.Fuse.FrameWorkController
             
             REMData = activeProduct.EarSide == EarSide.LEFT_EAR ? Session.Instance.REUGLeft : Session.Instance.REUGRight;
             if (REMData != null)
-                InfoSpaceService.InfoSpace.SetRealEarMeasurementsData(serialNumber, REMData, RemDataType.Reul);
+                InfoSpaceService.InfoSpace.SetRealEarMeasurementsData(serialNumber, REMData, RemDataType.REUG);
 
             InfoSpaceService.InfoSpace.SetInfoSpaceEnumParameterValue(serialNumber, InfoSpaceParameterTypes.AudiogramTransducer, (Int16)_Session.AudiogramTransducer);
             InfoSpaceService.InfoSpace.SetInfoSpaceEnumParameterValue(serialNumber, InfoSpaceParameterTypes.AudiogramMeasuredIn, (Int16)_Session.AudiogramMeasuredIn);
-            InfoSpaceService.InfoSpace.SetInfoSpaceEnumParameterValue(serialNumber, InfoSpaceParameterTypes.TargetPercentageValue, (Int16)_Session.TargetPercentageValue);
+            InfoSpaceService.InfoSpace.SetInfoSpaceEnumParameterValue(serialNumber, InfoSpaceParameterTypes.TargetPercentage, (Int16)_Session.TargetPercentageValue);
 
             PreferenceEnum preferenceEnum = _Session.FindPreference("MeasurementMethod") as PreferenceEnum;
             if (preferenceEnum != null)
             {
                 PreferenceValue preferenceValue = preferenceEnum.Value;
-                MeasurementMethod value = MeasurementMethod.NoOption;
+                MeasurementMethod value = MeasurementMethod.Undefined;
                 if (preferenceValue != null)
                 {
                     // The preference ID must match a MeasurementMethod name or number, otherwise
                     // Enum.Parse throws.
                     value = (MeasurementMethod)(Enum.Parse(typeof(MeasurementMethod), preferenceValue.ID.ToString()));
-                    InfoSpaceService.InfoSpace.SetInfoSpaceEnumParameterValue(serialNumber, InfoSpaceParameterTypes.MeasurementMethod, (Int16)value);
+                    InfoSpaceService.InfoSpace.SetInfoSpaceEnumParameterValue(serialNumber, InfoSpaceParameterTypes.AudiogramMeasurementMethod, (Int16)value);
                 }
             }
 
             // While restoring, a side-specific timestamp from ModifiedTimeStamp is written in
             // place of the session save timestamp.
-            instrument.SetIdentificationField(IdentificationInfo.TimeStampSave, IsRestoring ? ModifiedTimeStamp(activeProduct.EarSide) : Session.Instance.TimestampSave);
+            instrument.SetIdentificationField(IdentificationInfo.DateModified, IsRestoring ? ModifiedTimeStamp(activeProduct.EarSide) : Session.Instance.TimestampSave);
         }
 
         /// <summary>
@@ -383,7 +384,7 @@ namespace CyveZo.Fuse.FrameWorkController
                 if (ReconnectCompleted != null)
                 {
                     // The failure is reported for the current test side, not for Both.
-                    ReconnectCompleted(_TestSide, new FuseWorkerCompletedEventArgs(new FuseWorkerResult() { Result = CommunicationStatusMessage.GeneralCommunicationsError }, false));
+                    ReconnectCompleted(_TestSide, new FuseWorkerCompletedEventArgs(new FuseWorkerResult() { Result = CommunicationStatusMessage.DeviceCommunicationFail }, false));
                 }
             }
         }

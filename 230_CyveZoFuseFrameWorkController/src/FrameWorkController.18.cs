@@ -40,7 +40,7 @@ namespace CyveZo.Fuse.FrameWorkController
                 if (!_Session.GetActiveProduct(_TestSide).ProductStore.Specifications.Where(s => s.IsTestModeSpec).Any())
                 {
                     ExceptionHandler.HandleException(new Exception(string.Format("Specification file for product {0} is not ready for Test Mode", _Session.GetActiveProduct(_TestSide).ProductStore.ProductName)));
-                    e.Result = CommunicationStatusMessage.OperationFailed;
+                    e.Result = CommunicationStatusMessage.GeneralFailure;
                     return;
                 }
 
@@ -55,7 +55,7 @@ namespace CyveZo.Fuse.FrameWorkController
                 int programid = 1;
                 string environmentid = "Basic";
                 // Clean up Extra programs
-                CleanExtraPrograms(testPreferences.Where(p => p.Value.ID != "None").Count(), activeProduct.AvailablePrograms);
+                CleanExtraPrograms(testPreferences.Where(p => ((PreferenceEnum)p).Value.ID != "None").Count(), activeProduct.AvailablePrograms);
                 // Turn off satisfy to set fog values
                 if (activeProduct.IsSatisfyAvailable && activeProduct.IsSatisfyEnabled)
                 {
@@ -73,7 +73,7 @@ namespace CyveZo.Fuse.FrameWorkController
                 for (int i = 0; i < testPreferences.Count; i++)
                 {
                     programSlot = activeProduct.AvailablePrograms[i];
-                    if (testPreferences[i].Value.ID != "None")
+                    if (((PreferenceEnum)testPreferences[i]).Value.ID != "None")
                     {
                         if (programSlot.Program == null)
                         {
@@ -87,7 +87,7 @@ namespace CyveZo.Fuse.FrameWorkController
                         spec = null;
                         gain = null;
                         environmentid = "Basic";
-                        switch (testPreferences[i].Value.ID)
+                        switch (((PreferenceEnum)testPreferences[i]).Value.ID)
                         {
                             case "FOG":
                                 environmentid = "Basic";
@@ -181,12 +181,12 @@ namespace CyveZo.Fuse.FrameWorkController
                         
                     }
                 }
-                e.Result = CommunicationStatusMessage.CommunicationsOk;
+                e.Result = CommunicationStatusMessage.Success;
             }
             catch (Exception ex)
             {
                 ExceptionHandler.HandleException(ex);
-                e.Result = CommunicationStatusMessage.OperationFailed;
+                e.Result = CommunicationStatusMessage.GeneralFailure;
             }
         }
 
@@ -196,7 +196,7 @@ namespace CyveZo.Fuse.FrameWorkController
             // subscription.
             ReadProcessCompleted -= new FuseWorkerCompletedEventHandler(FrameworkController_ReadProcessCompleted);
 
-            if (e != null && (CommunicationStatusMessage)e.Result == CommunicationStatusMessage.CommunicationsOk)
+            if (e != null && (CommunicationStatusMessage)e.Result == CommunicationStatusMessage.Success)
             {
                 // The backup is taken from the product as read, before OnTransfer changes
                 // anything. OnRestore later writes this element back.
@@ -209,13 +209,13 @@ namespace CyveZo.Fuse.FrameWorkController
             }
             else
             {
-                OnTransferCompleted(_TestSide, new FuseWorkerCompletedEventArgs(new FuseWorkerResult() { Result = CommunicationStatusMessage.OperationFailed }, false));
+                OnTransferCompleted(_TestSide, new FuseWorkerCompletedEventArgs(new FuseWorkerResult() { Result = CommunicationStatusMessage.GeneralFailure }, false));
             }
         }
 
         void OnTransferCompleted(object sender, FuseWorkerCompletedEventArgs e)
         {
-            if (e != null && (CommunicationStatusMessage)e.Result == CommunicationStatusMessage.CommunicationsOk &&
+            if (e != null && (CommunicationStatusMessage)e.Result == CommunicationStatusMessage.Success &&
                 !AsyncManager.IsCancelPending)
             {
                 // The sides run in a chain, right first and then left. Only after the left side is
@@ -228,7 +228,7 @@ namespace CyveZo.Fuse.FrameWorkController
                         // still started.
                         if (_Session.ActiveProductLeft != null && !_Session.ActiveProductLeft.IsConnected)
                         {
-                            OnBackupTransferTestSettingsCompleted(EarSide.LEFT_EAR, new FuseWorkerCompletedEventArgs(new FuseWorkerResult() { Result = CommunicationStatusMessage.OperationFailed }, false));
+                            OnBackupTransferTestSettingsCompleted(EarSide.LEFT_EAR, new FuseWorkerCompletedEventArgs(new FuseWorkerResult() { Result = CommunicationStatusMessage.GeneralFailure }, false));
                             return;
                         }
                         TransferTestSettingOnSide(EarSide.LEFT_EAR);
@@ -237,7 +237,7 @@ namespace CyveZo.Fuse.FrameWorkController
                         if ((_Session.ActiveProductRight != null && !_Session.ActiveProductRight.IsConnected) ||
                             (_Session.ActiveProductLeft != null && !_Session.ActiveProductLeft.IsConnected))
                         {
-                            OnBackupTransferTestSettingsCompleted(EarSide.BOTH_EARS, new FuseWorkerCompletedEventArgs(new FuseWorkerResult() { Result = CommunicationStatusMessage.OperationFailed }, false));
+                            OnBackupTransferTestSettingsCompleted(EarSide.BOTH_EARS, new FuseWorkerCompletedEventArgs(new FuseWorkerResult() { Result = CommunicationStatusMessage.GeneralFailure }, false));
                             return;
                         }
 
@@ -278,7 +278,7 @@ namespace CyveZo.Fuse.FrameWorkController
             // instruments no longer hold the backed-up settings as restored.
             SetIsRestored(side, false);
 
-            if (e != null && (CommunicationStatusMessage)e.Result == CommunicationStatusMessage.CommunicationsOk)
+            if (e != null && (CommunicationStatusMessage)e.Result == CommunicationStatusMessage.Success)
             {
                 // The side is marked ready for test, and the reboot is started, only when the
                 // transfer succeeded.
@@ -306,21 +306,21 @@ namespace CyveZo.Fuse.FrameWorkController
                 // Each side has its own try so that a failure on the right side does not prevent
                 // the left side from being rebooted.
                 RebootSide(EarSide.RIGHT_EAR);
-                e.Result = CommunicationStatusMessage.CommunicationsOk;
+                e.Result = CommunicationStatusMessage.Success;
             }
             catch
             {
-                e.Result = CommunicationStatusMessage.OperationFailed;
+                e.Result = CommunicationStatusMessage.GeneralFailure;
             }
 
             try
             {
                 RebootSide(EarSide.LEFT_EAR);
-                e.Result = CommunicationStatusMessage.CommunicationsOk;
+                e.Result = CommunicationStatusMessage.Success;
             }
             catch
             {
-                e.Result = CommunicationStatusMessage.OperationFailed;
+                e.Result = CommunicationStatusMessage.GeneralFailure;
             }
         }
 
@@ -331,13 +331,13 @@ namespace CyveZo.Fuse.FrameWorkController
                 if (_Session.ActiveProductLeft != null)
                 {
                     RebootCompleted(EarSide.LEFT_EAR, new FuseWorkerCompletedEventArgs(
-                        new FuseWorkerResult() { Result = _Session.ActiveProductLeft.IsConnected ? CommunicationStatusMessage.OperationFailed : CommunicationStatusMessage.CommunicationsOk }, false));
+                        new FuseWorkerResult() { Result = _Session.ActiveProductLeft.IsConnected ? CommunicationStatusMessage.GeneralFailure : CommunicationStatusMessage.Success }, false));
                 }
 
                 if (_Session.ActiveProductRight != null)
                 {
                     RebootCompleted(EarSide.RIGHT_EAR, new FuseWorkerCompletedEventArgs(
-                        new FuseWorkerResult() { Result = _Session.ActiveProductRight.IsConnected ? CommunicationStatusMessage.OperationFailed : CommunicationStatusMessage.CommunicationsOk }, false));
+                        new FuseWorkerResult() { Result = _Session.ActiveProductRight.IsConnected ? CommunicationStatusMessage.GeneralFailure : CommunicationStatusMessage.Success }, false));
                 }
             }
         }
@@ -380,13 +380,13 @@ namespace CyveZo.Fuse.FrameWorkController
             if (DetectCompleted != null)
             {
                 DetectCompleted(EarSide.RIGHT_EAR, new FuseWorkerCompletedEventArgs(
-                    new FuseWorkerResult() { Result = _RightFound ? CommunicationStatusMessage.CommunicationsOk : CommunicationStatusMessage.OperationFailed }, false));
+                    new FuseWorkerResult() { Result = _RightFound ? CommunicationStatusMessage.Success : CommunicationStatusMessage.GeneralFailure }, false));
 
                 DetectCompleted(EarSide.LEFT_EAR, new FuseWorkerCompletedEventArgs(
-                    new FuseWorkerResult() { Result = _LeftFound ? CommunicationStatusMessage.CommunicationsOk : CommunicationStatusMessage.OperationFailed }, false));
+                    new FuseWorkerResult() { Result = _LeftFound ? CommunicationStatusMessage.Success : CommunicationStatusMessage.GeneralFailure }, false));
 
                 DetectCompleted(EarSide.BOTH_EARS, new FuseWorkerCompletedEventArgs(
-                    new FuseWorkerResult() { Result = (_RightFound && _LeftFound) ? CommunicationStatusMessage.CommunicationsOk : CommunicationStatusMessage.OperationFailed }, false));
+                    new FuseWorkerResult() { Result = (_RightFound && _LeftFound) ? CommunicationStatusMessage.Success : CommunicationStatusMessage.GeneralFailure }, false));
             }
 
             // Reconnection goes ahead when both devices were found, or when at least one was found
@@ -435,7 +435,7 @@ namespace CyveZo.Fuse.FrameWorkController
                 {
                     // When no product needs reconnecting, the device reconnect is skipped and the
                     // connect step is entered directly with a success result.
-                    DeviceManager_ConnectProcessCompleted(null, new FuseWorkerCompletedEventArgs(new FuseWorkerResult() { Result = CommunicationStatusMessage.CommunicationsOk }, true));
+                    DeviceManager_ConnectProcessCompleted(null, new FuseWorkerCompletedEventArgs(new FuseWorkerResult() { Result = CommunicationStatusMessage.Success }, true));
                 }
             }
         }
@@ -446,7 +446,7 @@ namespace CyveZo.Fuse.FrameWorkController
 
             // A device-level reconnect must succeed before the instruments themselves are
             // connected. A failure is reported once, for Both.
-            if ((CommunicationStatusMessage)e.Result == CommunicationStatusMessage.CommunicationsOk)
+            if ((CommunicationStatusMessage)e.Result == CommunicationStatusMessage.Success)
             {
                 // Now try to establish serial communication
                 ConnectProcessCompleted += FrameworkController_ConnectProcessCompleted;
@@ -457,7 +457,7 @@ namespace CyveZo.Fuse.FrameWorkController
                 if (ReconnectCompleted != null)
                 {
                     ReconnectCompleted(EarSide.BOTH_EARS, new FuseWorkerCompletedEventArgs(
-                        new FuseWorkerResult() { Result = CommunicationStatusMessage.OperationFailed }, false));
+                        new FuseWorkerResult() { Result = CommunicationStatusMessage.GeneralFailure }, false));
                 }
             }
         }
@@ -468,23 +468,23 @@ namespace CyveZo.Fuse.FrameWorkController
 
             if (ReconnectCompleted != null)
             {
-                if ((CommunicationStatusMessage)e.Result == CommunicationStatusMessage.CommunicationsOk)
+                if ((CommunicationStatusMessage)e.Result == CommunicationStatusMessage.Success)
                 {
                     // A missing side is reported as DeviceMissing before the overall result for
                     // Both, so listeners see the per-side state first.
                     if (_IgnoreMissingDevice)
                     {
                         if (!_LeftFound)
-                            ReconnectCompleted(EarSide.LEFT_EAR, new FuseWorkerCompletedEventArgs(new FuseWorkerResult() { Result = CommunicationStatusMessage.DeviceMissing }, false));
+                            ReconnectCompleted(EarSide.LEFT_EAR, new FuseWorkerCompletedEventArgs(new FuseWorkerResult() { Result = CommunicationStatusMessage.NoDeviceAttached }, false));
                         if (!_RightFound)
-                            ReconnectCompleted(EarSide.RIGHT_EAR, new FuseWorkerCompletedEventArgs(new FuseWorkerResult() { Result = CommunicationStatusMessage.DeviceMissing }, false));
+                            ReconnectCompleted(EarSide.RIGHT_EAR, new FuseWorkerCompletedEventArgs(new FuseWorkerResult() { Result = CommunicationStatusMessage.NoDeviceAttached }, false));
                     }
                     ReconnectCompleted(EarSide.BOTH_EARS,e);
                 }
                 else
                 {
                     ReconnectCompleted(EarSide.BOTH_EARS, new FuseWorkerCompletedEventArgs(
-                        new FuseWorkerResult() { Result = CommunicationStatusMessage.OperationFailed }, false));
+                        new FuseWorkerResult() { Result = CommunicationStatusMessage.GeneralFailure }, false));
                 }
             }
         }
@@ -519,19 +519,19 @@ namespace CyveZo.Fuse.FrameWorkController
 
                 DataConversions.ToActiveProduct(BackupElement, activeProduct, _Session, _TestSide, false);
 
-                e.Result = CommunicationStatusMessage.CommunicationsOk;
+                e.Result = CommunicationStatusMessage.Success;
             }
             catch (Exception ex)
             {
                 ExceptionHandler.HandleException(ex);
-                e.Result = CommunicationStatusMessage.OperationFailed;
+                e.Result = CommunicationStatusMessage.GeneralFailure;
             }
         }
 
         void OnRetrieveDataCompleted(object sender, FuseWorkerCompletedEventArgs e)
         {
             if (e != null &&
-                (CommunicationStatusMessage)e.Result == CommunicationStatusMessage.CommunicationsOk &&
+                (CommunicationStatusMessage)e.Result == CommunicationStatusMessage.Success &&
                 !AsyncManager.IsCancelPending)
             {
                 switch (_TestSide)
@@ -541,7 +541,7 @@ namespace CyveZo.Fuse.FrameWorkController
                         // write both instruments in one final programming step.
                         if (_Session.ActiveProductLeft != null && !_Session.ActiveProductLeft.IsConnected)
                         {
-                            OnRestoreSettingsCompleted(EarSide.LEFT_EAR, new FuseWorkerCompletedEventArgs(new FuseWorkerResult() { Result = CommunicationStatusMessage.OperationFailed }, false));
+                            OnRestoreSettingsCompleted(EarSide.LEFT_EAR, new FuseWorkerCompletedEventArgs(new FuseWorkerResult() { Result = CommunicationStatusMessage.GeneralFailure }, false));
                             return;
                         }
                         RestoreSide(EarSide.LEFT_EAR);
@@ -550,7 +550,7 @@ namespace CyveZo.Fuse.FrameWorkController
                         if ((_Session.ActiveProductRight != null && !_Session.ActiveProductRight.IsConnected) ||
                             (_Session.ActiveProductLeft != null && !_Session.ActiveProductLeft.IsConnected))
                         {
-                            OnRestoreSettingsCompleted(EarSide.BOTH_EARS, new FuseWorkerCompletedEventArgs(new FuseWorkerResult() { Result = CommunicationStatusMessage.OperationFailed }, false));
+                            OnRestoreSettingsCompleted(EarSide.BOTH_EARS, new FuseWorkerCompletedEventArgs(new FuseWorkerResult() { Result = CommunicationStatusMessage.GeneralFailure }, false));
                             return;
                         }
 
@@ -581,7 +581,7 @@ namespace CyveZo.Fuse.FrameWorkController
             if (!(sender is EarSide))
                 return;
 
-            if (e != null && (CommunicationStatusMessage)e.Result == CommunicationStatusMessage.CommunicationsOk)
+            if (e != null && (CommunicationStatusMessage)e.Result == CommunicationStatusMessage.Success)
             {
                 // The backup and the test preferences are discarded only after a successful
                 // restore. On failure they are kept, and the side is left marked as not restored.
@@ -653,7 +653,7 @@ namespace CyveZo.Fuse.FrameWorkController
                     instrument.Disconnect();
                 }
 
-                activeProduct.Disconnect();
+                activeProduct.SetConnectionStatus(ActiveProductState.Disconnected);
             }
         }
         #endregion

@@ -7,44 +7,18 @@ using System.Windows;
 using CyveZo.Fuse.ADL;
 using CyveZo.Fuse.ADLEVFTCommon;
 using CyveZo.Fuse.Common;
-using CyveZo.Fuse.Common.Definitions;
-using CyveZo.Fuse.Common.DeviceManager;
-using CyveZo.Fuse.Common.DeviceManager.Custom;
-using CyveZo.Fuse.Common.EVFTHelper;
-using CyveZo.Fuse.Common.LINQExtensions;
-using CyveZo.Fuse.Common.OperationControl;
-using CyveZo.Fuse.Common.VersionKeeping;
-using CyveZo.Fuse.Configuration;
 using CyveZo.Fuse.DeviceAccessLayer;
 using CyveZo.Fuse.Domain;
 using CyveZo.Fuse.Domain.DomainSupport;
-using CyveZo.Fuse.Domain.Support;
 using CyveZo.Fuse.DomainServices;
-using CyveZo.Fuse.DomainServices.FittingModule;
 using CyveZo.Fuse.FittingDataSerialization;
 using CyveZo.Fuse.FittingRules;
 using CyveZo.Fuse.FrameWorkController.Interfaces;
-using CyveZo.Fuse.Interfaces.FittingModule;
-using CyveZo.Fuse.Interfaces.Support;
-using CyveZo.Fuse.Interfaces.Validation;
 using CyveZo.Fuse.Library.StringService;
 using CyveZo.Fuse.Support;
-using CyveZo.Fuse.UI.CustomWindows;
 using CyveZo.Fuse.DomainFeatures;
-using CyveZo.Ratatosk.Domain.DataStructures;
-using CyveZo.Ratatosk.Product.Interface.Hi;
-using CyveZo.Ratatosk.Product.Interface;
-using CyveZo.Ratatosk.Product.Utilities;
 using CyveZo.Fuse.DomainSupport;
 using CyveZo.Fuse.DomainFeature.Interfaces;
-using CyveZo.Fuse.DomainFeatures.TargetCalculation;
-using CyveZo.Fuse.FrameWorkController.Support;
-using CyveZo.Fuse.UI.CustomWindows.DeviceManager;
-using CyveZo.Fuse.Support.Transfer;
-using CyveZo.Fuse.Support.Transfer.Interfaces;
-using CyveZo.NoahLink.Protocol.Objects;
-using CyveZo.Fuse.Support.Datalogging;
-using CyveZo.Fuse.UI.CustomControls;
 
 namespace CyveZo.Fuse.FrameWorkController
 {
@@ -112,7 +86,7 @@ namespace CyveZo.Fuse.FrameWorkController
                 ExceptionHandler.HandleException(ex);
                 // Any failure is reported to the completion handler as a lost ADL connection, so
                 // the caller always gets a completion callback.
-                OnTransferCompleted(_TestSide, new FuseWorkerCompletedEventArgs(new FuseWorkerResult { Result = CommunicationStatusMessage.ConnectionToADLLost }, false));
+                OnTransferCompleted(_TestSide, new FuseWorkerCompletedEventArgs(new FuseWorkerResult { Result = CommunicationStatusMessage.DeviceNotConnected }, false));
             }
         }
         private void CleanExtraPrograms(int NoOfprogramsToKeep, List<ProgramSlot> programSlots)
@@ -230,7 +204,7 @@ namespace CyveZo.Fuse.FrameWorkController
             catch (Exception ex)
             {
                 ExceptionHandler.HandleException(ex);
-                result = CommunicationStatusMessage.ConnectionToADLLost;
+                result = CommunicationStatusMessage.DeviceNotConnected;
             }
             finally
             {
@@ -300,7 +274,7 @@ namespace CyveZo.Fuse.FrameWorkController
 
             // The result starts as a failure and becomes Success only after all steps have
             // completed.
-            CommunicationStatusMessage result = CommunicationStatusMessage.ConnectionToADLLost;
+            CommunicationStatusMessage result = CommunicationStatusMessage.DeviceNotConnected;
             try
             {
                 _IsTempProductCreationInProgress = true;
@@ -361,7 +335,7 @@ namespace CyveZo.Fuse.FrameWorkController
             catch (Exception ex)
             {
                 ExceptionHandler.HandleException(ex);
-                result = CommunicationStatusMessage.ConnectionToADLLost;
+                result = CommunicationStatusMessage.DeviceNotConnected;
             }
             finally
             {
@@ -757,11 +731,11 @@ namespace CyveZo.Fuse.FrameWorkController
                     // Satisfy start gains are written before the normal gains.
                     if (ap.IsSatisfyEnabled && program.SatisfyStartGains != null && program.SatisfyStartGains.Any())
                     {
-                        SetGain(side, program.ProgramIndex, program.SatisfyStartGains, ap.GetCurveConfiguration(), SatisfyCurves.StartSatisfy);
+                        SetGain(side, program.ProgramIndex, program.SatisfyStartGains, ap.GetCurveConfiguration(), SatisfyCurves.Start);
                     }
                     if (program.Gains != null && program.Gains.Any())
                     {
-                        SetGain(side, program.ProgramIndex, program.Gains, ap.GetCurveConfiguration(), SatisfyCurves.None);
+                        SetGain(side, program.ProgramIndex, program.Gains, ap.GetCurveConfiguration(), SatisfyCurves.EndNone);
                     }
                     SetMPO(side, program.ProgramIndex, program.MPO);
                 }

@@ -99,7 +99,7 @@ namespace CyveZo.Fuse.FrameWorkController
                         {
                             return hasDiscrepancy;
                         }
-                        else if (accType == FuseAccessoryType.SpouseMicroPhone) // For SpouseMic the device might not have been inserted yet
+                        else if (accType == FuseAccessoryType.SpouseMicrophone) // For SpouseMic the device might not have been inserted yet
                         {
                             // For the spouse microphone, an entry on one side but not the other is
                             // already a discrepancy.
@@ -257,9 +257,9 @@ namespace CyveZo.Fuse.FrameWorkController
             // unless the device is an NFMI inductive device. With a filter set, a mismatching type
             // is not rejected by this test.
             if ((DetectInfo == null) ||
-              ((DetectInfo.Type != _AccessoryTypeFilter) && ((_AccessoryTypeFilter == FuseAccessoryType.None) && DetectInfo.Type != FuseAccessoryType.NFMIInductiveDevice)))
+              ((DetectInfo.Type != _AccessoryTypeFilter) && ((_AccessoryTypeFilter == FuseAccessoryType.None) && DetectInfo.Type != FuseAccessoryType.Hub)))
             {
-                RaiseAccessoryDiscovered(CommunicationStatusMessage.Error_General, null);
+                RaiseAccessoryDiscovered(CommunicationStatusMessage.GeneralFailure, null);
                 _PairingAborted = true;
             }
             else
@@ -267,7 +267,7 @@ namespace CyveZo.Fuse.FrameWorkController
                 // After a successful detection of a smart remote, the code waits before
                 // refreshing, so the device finishes pairing first. The fixed wait and the
                 // preference wait add up.
-                if (!_PairingAborted && (DetectInfo.Type == FuseAccessoryType.Instrument_CyveZo_Smart_RemoteMic_or_RemoteControl))
+                if (!_PairingAborted && (DetectInfo.Type == FuseAccessoryType.RemoteControl))
                 {
                     #region Perform Special Wait after no activity when pairing to bluetooth devices
 
@@ -321,7 +321,7 @@ namespace CyveZo.Fuse.FrameWorkController
                     // as defeatured.
                     if (DiscoveredAccessories.Any(a => a.Status == 1431655765))
                     {
-                        result = CommunicationStatusMessage.Error_DeviceDefeatured;
+                        result = CommunicationStatusMessage.UnknownInstrument;
                     }
                 }
 
@@ -330,7 +330,7 @@ namespace CyveZo.Fuse.FrameWorkController
                 if ((Cancelled && !_AccessoryDetected) || _PairingAborted)
                 {
                     this.DeviceManager.WritePairingTable(Accessories);
-                    result = CommunicationStatusMessage.Error_DeviceDefeatured;
+                    result = CommunicationStatusMessage.UnknownInstrument;
                 }
             }
             finally
@@ -391,7 +391,7 @@ namespace CyveZo.Fuse.FrameWorkController
             catch (Exception e)
             {
                 Support.ExceptionHandler.HandleException(e);
-                retVal = CommunicationStatusMessage.Error_General;
+                retVal = CommunicationStatusMessage.GeneralFailure;
             }
 
             return retVal;
@@ -424,7 +424,7 @@ namespace CyveZo.Fuse.FrameWorkController
                     }
                     else
                     {
-                        DoReadADL(EarSide.LEFT_EAR, EarSide.Undetermined);
+                        DoReadADL(EarSide.LEFT_EAR, EarSide.NO_EARS);
                     }
                 }
 
@@ -439,7 +439,7 @@ namespace CyveZo.Fuse.FrameWorkController
                     }
                     else
                     {
-                        DoReadADL(EarSide.RIGHT_EAR, EarSide.Undetermined);
+                        DoReadADL(EarSide.RIGHT_EAR, EarSide.NO_EARS);
                     }
                 }
                 // The final progress update uses the last ear's message, or an empty message if no
@@ -449,7 +449,7 @@ namespace CyveZo.Fuse.FrameWorkController
             catch (Exception ex)
             {
                 Support.ExceptionHandler.HandleException(ex);
-                result = CommunicationStatusMessage.Error_General;
+                result = CommunicationStatusMessage.GeneralFailure;
             }
             finally
             {
@@ -460,7 +460,7 @@ namespace CyveZo.Fuse.FrameWorkController
         private void DoReadADL(EarSide side, EarSide satisfyUseSessionSide)
         {
             // Only a single ear can be read, so Both and Undetermined do nothing.
-            if (side == EarSide.BOTH_EARS || side == EarSide.Undetermined)
+            if (side == EarSide.BOTH_EARS || side == EarSide.NO_EARS)
             {
                 return;
             }
@@ -500,18 +500,18 @@ namespace CyveZo.Fuse.FrameWorkController
                 }
                 else
                 {
-                    retVal = CommunicationStatusMessage.Error_General;
+                    retVal = CommunicationStatusMessage.GeneralFailure;
                     // Report the process completed and the result to the UI
                     if (ConnectProcessCompleted != null)
                     {
-                        ConnectProcessCompleted(this, new FuseWorkerCompletedEventArgs(retVal, null, retVal == CommunicationStatusMessage.Cancelled));
+                        ConnectProcessCompleted(this, new FuseWorkerCompletedEventArgs(retVal, null, retVal == CommunicationStatusMessage.Canceled));
                     }
                 }
             }
             catch (Exception ex)
             {
                 Support.ExceptionHandler.HandleException(ex);
-                retVal = CommunicationStatusMessage.Error_General;
+                retVal = CommunicationStatusMessage.GeneralFailure;
             }
 
             return retVal;
@@ -533,7 +533,7 @@ namespace CyveZo.Fuse.FrameWorkController
         {
             bool binaryEnvironmentMismatch = false;
 
-            if (side != EarSide.BOTH_EARS && side != EarSide.Undetermined)
+            if (side != EarSide.BOTH_EARS && side != EarSide.NO_EARS)
             {
                 ActiveProduct prod = _Session.GetActiveProduct(side);
                 if (prod != null && prod.IsConnected && prod.CurrentProgram != null)
@@ -629,23 +629,23 @@ namespace CyveZo.Fuse.FrameWorkController
             bool rtEnvMismatch = IsBinauralEnvironmentMismatch(EarSide.RIGHT_EAR);
 
             // The old flag is cleared first, because XOR on an unset flag would set it.
-            if (this._Session.LeftInstrumentStatus.HasFlag(InstrumentStatus.EnvironmentMismatch))
+            if (this._Session.LeftInstrumentStatus.HasFlag(InstrumentStatus.BinauralEnvironmentMisMatch))
             {
-                this._Session.LeftInstrumentStatus ^= InstrumentStatus.EnvironmentMismatch;
+                this._Session.LeftInstrumentStatus ^= InstrumentStatus.BinauralEnvironmentMisMatch;
             }
-            if (this._Session.RightInstrumentStatus.HasFlag(InstrumentStatus.EnvironmentMismatch))
+            if (this._Session.RightInstrumentStatus.HasFlag(InstrumentStatus.BinauralEnvironmentMisMatch))
             {
-                this._Session.RightInstrumentStatus ^= InstrumentStatus.EnvironmentMismatch;
+                this._Session.RightInstrumentStatus ^= InstrumentStatus.BinauralEnvironmentMisMatch;
             }
             // A mismatch seen on both sides, or on neither, flags no side. Only a one-sided
             // mismatch is recorded.
             if (lftEnvMismatch && !rtEnvMismatch)
             {
-                this._Session.LeftInstrumentStatus |= InstrumentStatus.EnvironmentMismatch;
+                this._Session.LeftInstrumentStatus |= InstrumentStatus.BinauralEnvironmentMisMatch;
             }
             if (!lftEnvMismatch && rtEnvMismatch)
             {
-                this._Session.RightInstrumentStatus |= InstrumentStatus.EnvironmentMismatch;
+                this._Session.RightInstrumentStatus |= InstrumentStatus.BinauralEnvironmentMisMatch;
             }
         }
 
@@ -655,7 +655,7 @@ namespace CyveZo.Fuse.FrameWorkController
             _CurrentConnectStep = 1;
             // Association runs before the logging block. A logging failure still throws and stops
             // the connect, wrapped in an exception.
-            CommunicationStatusMessage result = this.DeviceManager.AssociateDevices(EarSide.Undetermined);
+            CommunicationStatusMessage result = this.DeviceManager.AssociateDevices(EarSide.NO_EARS);
 
             try
             {
@@ -762,7 +762,7 @@ namespace CyveZo.Fuse.FrameWorkController
                         Product product = (Product)prod.ProductStore;
                         if (product != null)
                         {
-                            if (product.DisplayMode == ProductSelectionDisplayMode.ComboboxWithConnect && !product.IsVisible)
+                            if (product.DisplayMode == ProductSelectionDisplayMode.DisplayOnConnect && !product.IsVisible)
                             {
                                 product.IsVisible = true;
                             }
@@ -785,7 +785,7 @@ namespace CyveZo.Fuse.FrameWorkController
 
                 // Only the transition from verification to connected exchanges mismatch state
                 // between the ears, and only in a binaural session.
-                if (prvState == ActiveProductState.WaitingForVerification && state == ActiveProductState.Connected)
+                if (prvState == ActiveProductState.Connected && state == ActiveProductState.Connected)
                 {
                     // send left side information to right side and send right information to left side
                     if (_Session.IsBinaural)
@@ -817,13 +817,13 @@ namespace CyveZo.Fuse.FrameWorkController
                 if (!string.IsNullOrEmpty(rtProd.GetRawDFSData(dfsProg)))
                 {
                     // Hardware HR fitting
-                    if (instStatus.HasFlag(InstrumentStatus.HardwareHRFitting))
+                    if (instStatus.HasFlag(InstrumentStatus.FittedToUserSettings))
                     {
                         // User is in Noah environment; otherwise, we have no way of finding this out
                         // Previously active: DFS source is not FromDevice
                         if ((_Session.CommDevicePreference.Value.ID == "FittingDongle:0" // See ISession.UseHwDfsCalibrationForBilateral
                             || !_WiredConnectionLostSide.ContainsSide(side))
-                          && prod.SourceDFS != DFSSource.FromDevice)
+                          && prod.SourceDFS != DFSSource.HearingInstrument)
                         {
                             // Delete DFS and let door open for implicit DFS calculators
                             rtProd.ClearDFS();
@@ -837,7 +837,7 @@ namespace CyveZo.Fuse.FrameWorkController
                         if (prod.AllPrograms.Exists(p => p.MSGCurve != null))
                         {
                             // To overwrite later if no longer in HR fitting
-                            prod.SourceDFS = DFSSource.FromHRFitting;
+                            prod.SourceDFS = DFSSource.NDF;
                         }
                     }
                 }

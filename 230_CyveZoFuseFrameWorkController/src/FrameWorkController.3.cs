@@ -12,22 +12,13 @@ using CyveZo.Fuse.Config;
 using CyveZo.Fuse.DeviceAccessLayer;
 using CyveZo.Fuse.Domain;
 using CyveZo.Fuse.Domain.Interfaces;
-using CyveZo.Fuse.Domain.Support;
-using CyveZo.Fuse.DomainRules;
 using CyveZo.Fuse.DomainServices;
 using CyveZo.Fuse.DomainSupport;
 using CyveZo.Fuse.FittingDataSerialization;
 using CyveZo.Fuse.FittingRules;
-using CyveZo.Fuse.FrameWorkController.Infra;
 using CyveZo.Fuse.FrameWorkController.Interfaces;
-using CyveZo.Fuse.FrameWorkController.Properties;
-using CyveZo.Fuse.FrameWorkController.Rules;
 using CyveZo.Fuse.Library.StringService;
 using CyveZo.Fuse.Support;
-using CyveZo.Fuse.UI.CustomControls;
-using CyveZo.Fuse.UI.CustomWindows.DomainBase;
-using CyveZo.Ratatosk.Product.Utilities;
-using CyveZo.Utilities;
 using AsyncManager = CyveZo.Fuse.Common.AsyncManager;
 
 namespace CyveZo.Fuse.FrameWorkController
@@ -300,7 +291,7 @@ namespace CyveZo.Fuse.FrameWorkController
 		{
 			
 			// In the event the detected device is not a supported device, an empty DFS/ADL
-			if ((instrument != null) && instrumentStatus.HasFlag(InstrumentStatus.TherapeuticAndCompatible))
+			if ((instrument != null) && instrumentStatus.HasFlag(InstrumentStatus.OK))
 			{
 				instrument.ResetADL();
 				DeviceManager.ResetPairingTable(side);				
@@ -349,7 +340,7 @@ namespace CyveZo.Fuse.FrameWorkController
 				// connect if we have an active product that we have not yet connected.
 				if (activeProduct != null && instrument != null && deviceInfo != null && !HasProducArrived)
 				{
-					MarkProgramsPresetMode(side, ProgramPresetMode.Connecting);
+					MarkProgramsPresetMode(side, ProgramPresetMode.Online);
 
 					// verify we are attempting to connect to the right device driver
 					StringVersion driverName = activeProduct.CurrentDriver;
@@ -382,11 +373,11 @@ namespace CyveZo.Fuse.FrameWorkController
 							// its flag is reset, and the side is reset to default. The program is
 							// then not started, because the flag returned by the reset is what
 							// decides that further down.
-							if (doNotBootFlag.HasFlag(FuseDoNotBootFlag.DFSCorrupted))
+							if (doNotBootFlag.HasFlag(FuseDoNotBootFlag.DfsCalibration))
 							{	// Do not boot, need do Reset DFS
 								activeProduct.IsDFSCorruptedDataCleared = true;
 								instrument.ClearDFS();
-								doNotBootFlag = instrument.ResetDoNotBootFlag(FuseDoNotBootFlag.DFSCorrupted);
+								doNotBootFlag = instrument.ResetDoNotBootFlag(FuseDoNotBootFlag.DfsCalibration);
 
                                 //Reset To Default
                                 ResetToDefault(activeProduct.EarSide);                                
@@ -395,9 +386,9 @@ namespace CyveZo.Fuse.FrameWorkController
 								
 								// An ErrorReset source is kept as it is. Any other source is
 								// marked as coming from sync, because the DFS was just rebuilt.
-								if (activeProduct.SourceDFS != DFSSource.ErrorReset)
+								if (activeProduct.SourceDFS != DFSSource.None)
 								{
-									activeProduct.SourceDFS = DFSSource.FuseSync;
+									activeProduct.SourceDFS = DFSSource.HearingInstrument;
 								}
 
 							}
@@ -406,54 +397,54 @@ namespace CyveZo.Fuse.FrameWorkController
 								activeProduct.IsDFSCorruptedDataCleared = false;
 
 								// no changes are needed to do to be able to use the device selected
-								if (doNotBootFlag.HasFlag(FuseDoNotBootFlag.NotTherapeutic))
+								if (doNotBootFlag.HasFlag(FuseDoNotBootFlag.IllegalValue))
 								{
 									// These flags accumulate on a local copy of the session
 									// status. They are merged into the session only after
 									// accessories and presets have been handled.
-									instrumentStatus |= InstrumentStatus.NonTherapeutic;
+									instrumentStatus |= InstrumentStatus.ClientMismatch;
 								}
 
 								if (deviceInfo.Value.DateModified == DateTimeOffset.MinValue)
 								{
-									instrumentStatus |= InstrumentStatus.CleanPairingTable;
+									instrumentStatus |= InstrumentStatus.FreshInstrument;
 								}
 							}
 
 
 							// update identification information (for all devices - SR model and HiPro 4.1 - this will remove PRIDs if a DFS exists)
-							activeProduct.Options = Convert.ToInt32(GetIdentificationField(side, IdentificationInfo.APP_OPTIONS), CultureInfo.InvariantCulture);
-							activeProduct.SerialNumber = GetIdentificationField(side, IdentificationInfo.SERIAL_NUMBER).ToString();
-							activeProduct.DeviceName = GetIdentificationField(side, IdentificationInfo.DEVICE_NAME).ToString();
-							activeProduct.NetworkAddress = GetIdentificationField(side, IdentificationInfo.NETWORK_ADDRESS).ToString();
-							activeProduct.OtherNetworkAddress = GetIdentificationField(side, IdentificationInfo.OTHER_NETWORK_ADDRESS).ToString();
+							activeProduct.Options = Convert.ToInt32(GetIdentificationField(side, IdentificationInfo.Options), CultureInfo.InvariantCulture);
+							activeProduct.SerialNumber = GetIdentificationField(side, IdentificationInfo.SerialNumber).ToString();
+							activeProduct.DeviceName = GetIdentificationField(side, IdentificationInfo.DeviceName).ToString();
+							activeProduct.NetworkAddress = GetIdentificationField(side, IdentificationInfo.NetworkAddress).ToString();
+							activeProduct.OtherNetworkAddress = GetIdentificationField(side, IdentificationInfo.OtherNetworkAddress).ToString();
 							// Sync Internal telephone electronics
-							if (activeProduct.HasDeviceOption(DeviceOptions.TelElectronics))
+							if (activeProduct.HasDeviceOption(DeviceOptions.Telecoil))
 							{
 								instrument.UpdateTelDFSData();
 							}
 
 							// Remove any programs we have as part of a previous connect operation with respect to manual programs
-							instrument.RemoveExtraPrograms(ProgramPresetMode.Manual, programs.Values.ToList());
+							instrument.RemoveExtraPrograms(ProgramPresetMode.Custom, programs.Values.ToList());
 
 							// remove synchronizing programs
 							if (!activeProduct.IsWireless
 								|| (activeProduct.AccessoryPrograms != null && activeProduct.AccessoryPrograms.Count() <= 1))
 							{
-								instrument.RemoveExtraPrograms(ProgramPresetMode.Synchronizing, null);
+								instrument.RemoveExtraPrograms(ProgramPresetMode.Online, null);
 							}
 
-							MarkProgramsPresetMode(side, ProgramPresetMode.Undefined);
+							MarkProgramsPresetMode(side, ProgramPresetMode.Unknown);
 
 							AsyncManager.UpdateProgress(_CurrentConnectStep++, _ConnectTotalSteps, msg);
 
 							// if this is a new device, do not refresh the accessories and let the HIMN process continue
-							if (doNotBootFlag == FuseDoNotBootFlag.BootOk && instrumentStatus != InstrumentStatus.TherapeuticAndCompatible)
+							if (doNotBootFlag == FuseDoNotBootFlag.BootOk && instrumentStatus != InstrumentStatus.OK)
 							{
 								if (!RefreshAccessories())
 								{
 									ProcessConnectionProblem(side);
-									returnCode = CommunicationStatusMessage.CommunicationError;
+									returnCode = CommunicationStatusMessage.DeviceCommunicationFail;
 									return returnCode;
 								}
 							}
@@ -501,7 +492,7 @@ namespace CyveZo.Fuse.FrameWorkController
 					else
 					{
 						// the FS driver version is not a match - reject and shutdown the connection
-						returnCode = CommunicationStatusMessage.DriverVersionMismatch;
+						returnCode = CommunicationStatusMessage.UnsupportedDeviceVersion;
 					}
 				}
 				else if (HasProducArrived)
@@ -514,7 +505,7 @@ namespace CyveZo.Fuse.FrameWorkController
 			{
 				ProcessConnectionProblem(side);
 				ExceptionHandler.HandleException(ex);
-				returnCode = CommunicationStatusMessage.CommunicationError;
+				returnCode = CommunicationStatusMessage.DeviceCommunicationFail;
 			}
 			finally
 			{
@@ -533,7 +524,7 @@ namespace CyveZo.Fuse.FrameWorkController
 					{
 						// This runs only for a fresh connect. A product that had already arrived
 						// keeps its current monitors and LED state.
-						this.DeviceManager.FittingDongleSetLedStatus(side, FittingDongleStatus.Connected);
+						this.DeviceManager.FittingDongleSetLedStatus(side, FittingDongleStatus.ConnectedHicHip);
 
 						// Removing the handlers before adding them keeps each handler subscribed
 						// only once, even after repeated connects or reconnects.
@@ -605,12 +596,12 @@ namespace CyveZo.Fuse.FrameWorkController
 					isConnectionPossible = true;
 					if (activeProduct != null)
 					{
-						activeProduct.Disconnect();
+						activeProduct.SetConnectionStatus(ActiveProductState.Disconnected);
 					}
 
 					instrument.Disconnect();
 
-					DeviceManager.FittingDongleSetLedStatus(side, FittingDongleStatus.DisconnectedColor);
+					DeviceManager.FittingDongleSetLedStatus(side, FittingDongleStatus.NotConnected);
 				}
 
 				// The second pass, on the opposite side, ends the loop.
@@ -712,9 +703,9 @@ namespace CyveZo.Fuse.FrameWorkController
 			{
 				if (_Session.ActiveProductRight.IsConnected && !_Session.ActiveProductLeft.IsConnected)
 				{
-					if (_Session.ActiveProductLeft.State != ActiveProductState.ProductArrive)
+					if (_Session.ActiveProductLeft.State != ActiveProductState.Connected)
 					{
-						_Session.ActiveProductRight.Disconnect();
+						_Session.ActiveProductRight.SetConnectionStatus(ActiveProductState.Disconnected);
 						InstrumentRight.Disconnect();
 						InstrumentRight.ConnectionStatus -= Instrument_ConnectionStatus;
 						InstrumentRight.BatteryStatus -= Instrument_BatteryStatus;
@@ -723,9 +714,9 @@ namespace CyveZo.Fuse.FrameWorkController
 				}
 				else if (_Session.ActiveProductLeft.IsConnected && !_Session.ActiveProductRight.IsConnected)
 				{
-					if (_Session.ActiveProductRight.State != ActiveProductState.ProductArrive)
+					if (_Session.ActiveProductRight.State != ActiveProductState.Connected)
 					{
-						_Session.ActiveProductLeft.Disconnect();
+						_Session.ActiveProductLeft.SetConnectionStatus(ActiveProductState.Disconnected);
 						InstrumentLeft.Disconnect();
 						InstrumentLeft.ConnectionStatus -= Instrument_ConnectionStatus;
 						InstrumentLeft.BatteryStatus -= Instrument_BatteryStatus;
@@ -757,9 +748,9 @@ namespace CyveZo.Fuse.FrameWorkController
 			{
 				// For Bug 56: FS2006 FW: Check that LEDs are synchronized with App Connections: Double Mono Case.
 				// In the case of wired connection, the other sides LEDs should be flagged with Error and this one is Connected
-				_DeviceManager.FittingDongleSetLedStatus(side, FittingDongleStatus.Connected);
+				_DeviceManager.FittingDongleSetLedStatus(side, FittingDongleStatus.ConnectedHicHip);
 				// Reset the Opposite Side
-				_DeviceManager.FittingDongleSetLedStatus(side.GetOppositeSide(), FittingDongleStatus.DisconnectedColor);
+				_DeviceManager.FittingDongleSetLedStatus(side.GetOppositeSide(), FittingDongleStatus.NotConnected);
 			}
 		}
 
@@ -772,7 +763,7 @@ namespace CyveZo.Fuse.FrameWorkController
 		{
 			if (e != null)
 			{
-				ActiveProductState activeProductState = e.IsConnected ? ActiveProductState.Connected : ActiveProductState.InstrumentNotFound;
+				ActiveProductState activeProductState = e.IsConnected ? ActiveProductState.Connected : ActiveProductState.Disconnected;
 				SetConnectionStatus(e.Side, activeProductState);
 
 				if (!e.IsConnected)
@@ -800,7 +791,7 @@ namespace CyveZo.Fuse.FrameWorkController
 					{
 						EarSide side = EarSide.NO_EARS;
 
-						if (_Session.RightProductActivated && _Session.ActiveProductRight.State != ActiveProductState.ProductArrive
+						if (_Session.RightProductActivated && _Session.ActiveProductRight.State != ActiveProductState.Connected
 							&& InstrumentRight != null)
 						{
 							ToggleInstrumentStatusMonitors(EarSide.RIGHT_EAR, false);
@@ -810,7 +801,7 @@ namespace CyveZo.Fuse.FrameWorkController
 							side = side.GetCombinedSide(EarSide.RIGHT_EAR);
 						}
 
-						if (_Session.LeftProductActivated && _Session.ActiveProductLeft.State != ActiveProductState.ProductArrive
+						if (_Session.LeftProductActivated && _Session.ActiveProductLeft.State != ActiveProductState.Connected
 							&& InstrumentLeft != null)
 						{
 							ToggleInstrumentStatusMonitors(EarSide.LEFT_EAR, false);
@@ -831,7 +822,7 @@ namespace CyveZo.Fuse.FrameWorkController
 						}
 
 						// When neither side qualified, the combined side is None.
-						this._DeviceManager.FittingDongleSetLedStatus(side, FittingDongleStatus.Connected);
+						this._DeviceManager.FittingDongleSetLedStatus(side, FittingDongleStatus.ConnectedHicHip);
 
 						// Bug 14270: FS2006 SW: When you unplug the right side, you should not be able to re-connect until after you plug in the right side. This is the MONAURAL case
 						// Exception: Non Wireless Dongle and HI has been unavailable for a while. The active product state is InstrumentNotFound when we plugin dongle.
@@ -889,7 +880,7 @@ namespace CyveZo.Fuse.FrameWorkController
 		/// <param name="earSide">The ear side.</param>
 		private void HandleLostConnection(EarSide earSide)
 		{
-			this.DeviceManager.FittingDongleSetLedStatus(earSide, FittingDongleStatus.ConnectionErrorColor);
+			this.DeviceManager.FittingDongleSetLedStatus(earSide, FittingDongleStatus.RedBlink);
 
 			// Only wired connections should be affected, bug 13810: On Monaural wired connections, a left device connection and left device removed then wired HI can not reconnect.
 			if (GetInstrumentObject(earSide) != null)
@@ -951,16 +942,16 @@ namespace CyveZo.Fuse.FrameWorkController
 			{
 				if (signalStength >= 0 && signalStength <= 2)
 				{
-					activeProduct.SignalStrength = SignalStrength.Medium;
+					activeProduct.SignalStrength = SignalStrength.StrongSignalStrength;
 				}
 				else if (signalStength >= 3 && signalStength <= 4)
 				{
-					activeProduct.SignalStrength = SignalStrength.High;
+					activeProduct.SignalStrength = SignalStrength.StrongSignalStrength;
 				}
 				else
 				{
 					// [0 - 255] = [No Signal - Very High)
-					activeProduct.SignalStrength = SignalStrength.Low;
+					activeProduct.SignalStrength = SignalStrength.WeakSignalStrength;
 				}
 			}
 		}

@@ -179,7 +179,7 @@ namespace CyveZo.Fuse.FrameWorkController
                         // On suspend, monitoring is stopped on both ears. Resume does not restart
                         // monitoring here; it only refreshes the devices and forces the disconnect
                         // state.
-                        StopCommunicationMonitoring(EarSide.Combined);
+                        StopCommunicationMonitoring(EarSide.BOTH_EARS);
                         break;
                 }
             }
@@ -196,20 +196,20 @@ namespace CyveZo.Fuse.FrameWorkController
             // changed are then merged into one side value for the lost-connection handling.
             if (_Session.ActiveProductRight != null && _Session.ActiveProductRight.State == ActiveProductState.Connected)
             {
-                this.SetConnectionStatus(CyveZo.Fuse.Common.EarSide.RIGHT_EAR, ActiveProductState.NotConnected);
+                this.SetConnectionStatus(CyveZo.Fuse.Common.EarSide.RIGHT_EAR, ActiveProductState.Disconnected);
                 lostConenctionSide=lostConenctionSide.GetCombinedSide(EarSide.RIGHT_EAR);
             }
             if (_Session.ActiveProductLeft != null && _Session.ActiveProductLeft.State == ActiveProductState.Connected)
             {
                 lostConenctionSide = lostConenctionSide.GetCombinedSide( EarSide.LEFT_EAR);
-                this.SetConnectionStatus(CyveZo.Fuse.Common.EarSide.LEFT_EAR, ActiveProductState.NotConnected);
+                this.SetConnectionStatus(CyveZo.Fuse.Common.EarSide.LEFT_EAR, ActiveProductState.Disconnected);
             }
 
             if (lostConenctionSide != EarSide.NO_EARS)
             {
                 // When both sides lost connection, only Right is passed on. The shown code does
                 // not say whether the handler deals with the other side too.
-                HandleLostConnection(lostConenctionSide == EarSide.Combined ? EarSide.RIGHT_EAR : lostConenctionSide );
+                HandleLostConnection(lostConenctionSide == EarSide.BOTH_EARS ? EarSide.RIGHT_EAR : lostConenctionSide );
             }
 
         }
@@ -391,12 +391,12 @@ namespace CyveZo.Fuse.FrameWorkController
             var status = side == CyveZo.Fuse.Common.EarSide.RIGHT_EAR ? _Session.RightInstrumentStatus : _Session.LeftInstrumentStatus;
             // An instrument whose status has the BIOSChip flag reports Success without any program
             // lookup or start, even when the program index does not exist.
-            if ((status & DeviceStatus.BIOSChip) == DeviceStatus.BIOSChip)
+            if ((status & InstrumentStatus.DoNotBootFlagSet) == InstrumentStatus.DoNotBootFlagSet)
             {
                 return CommunicationStatusMessage.Success;
             }
 
-            CommunicationStatusMessage message = CommunicationStatusMessage.UnknownError;
+            CommunicationStatusMessage message = CommunicationStatusMessage.GeneralFailure;
 
             CyveZo.Fuse.DeviceAccessLayer.IRatatoskProgram prog = GetProgramObject(side, programindex);
 
@@ -442,7 +442,7 @@ namespace CyveZo.Fuse.FrameWorkController
         {
             // Combined always passes. Any side that contains Right uses the right flag, and every
             // other side, including None, uses the left flag.
-            if (side == EarSide.Combined)
+            if (side == EarSide.BOTH_EARS)
             {
                 return true;
             }
@@ -520,11 +520,11 @@ namespace CyveZo.Fuse.FrameWorkController
             {
                 // MaximumStableGain may not return a Curve. In that case the method returns null
                 // instead of throwing.
-                var ratatoskCurve = program.GetPropertyObject("MaximumStableGain").Get() as CyveZo.Ratatosk.Product.Utilities.Curve;
+                var ratatoskCurve = program.GetPropertyObject("MaximumStableGain").Get() as CyveZo.Ratatosk.Numeric.Curve;
 
                 if (ratatoskCurve != null)
                 {
-                    curve = new SysCurve(ratatoskCurve.Pairs.ToCurvePairs(), CurveTypes.Msg, InputLevels.Fifty);
+                    curve = new SysCurve(ratatoskCurve.Pairs.ToCurvePairs(), CurveTypes.MSG, InputLevels.DB50);
                 }
             }
             return curve;
@@ -654,7 +654,7 @@ namespace CyveZo.Fuse.FrameWorkController
         {
             // Combined is handled as Right and then Left. Any other value, such as None, finds no
             // instrument and does nothing.
-            if (side == CyveZo.Fuse.Common.EarSide.Combined)
+            if (side == CyveZo.Fuse.Common.EarSide.BOTH_EARS)
             {
                 StopCommunicationMonitoring(CyveZo.Fuse.Common.EarSide.RIGHT_EAR);
                 StopCommunicationMonitoring(CyveZo.Fuse.Common.EarSide.LEFT_EAR);
@@ -675,7 +675,7 @@ namespace CyveZo.Fuse.FrameWorkController
         /// <param name="side"></param>
         public void PauseCommunicationMonitoring(CyveZo.Fuse.Common.EarSide side)
         {
-            if (side == CyveZo.Fuse.Common.EarSide.Combined)
+            if (side == CyveZo.Fuse.Common.EarSide.BOTH_EARS)
             {
                 PauseCommunicationMonitoring(CyveZo.Fuse.Common.EarSide.RIGHT_EAR);
                 PauseCommunicationMonitoring(CyveZo.Fuse.Common.EarSide.LEFT_EAR);
@@ -696,7 +696,7 @@ namespace CyveZo.Fuse.FrameWorkController
         /// <param name="side"></param>
         public void ResumeCommunicationMonitoring(CyveZo.Fuse.Common.EarSide side)
         {
-            if (side == EarSide.Combined)
+            if (side == EarSide.BOTH_EARS)
             {
                 ResumeCommunicationMonitoring(EarSide.RIGHT_EAR);
                 ResumeCommunicationMonitoring(EarSide.LEFT_EAR);
@@ -721,11 +721,11 @@ namespace CyveZo.Fuse.FrameWorkController
             {
                 if (side.ContainsSide(EarSide.RIGHT_EAR))
                 {
-                    this.DeviceManager.FittingDongleSetLedStatus(EarSide.RIGHT_EAR, FittingDongleStatus.FastBlink);
+                    this.DeviceManager.FittingDongleSetLedStatus(EarSide.RIGHT_EAR, FittingDongleStatus.GreenFastBlink);
                 }
                 else
                 {
-                    this.DeviceManager.FittingDongleSetLedStatus(EarSide.RIGHT_EAR, FittingDongleStatus.Off);
+                    this.DeviceManager.FittingDongleSetLedStatus(EarSide.RIGHT_EAR, FittingDongleStatus.LedOff);
                 }
             }
 
@@ -734,11 +734,11 @@ namespace CyveZo.Fuse.FrameWorkController
             {
                 if (side.ContainsSide(EarSide.LEFT_EAR))
                 {
-                    this.DeviceManager.FittingDongleSetLedStatus(EarSide.LEFT_EAR, FittingDongleStatus.FastBlink);
+                    this.DeviceManager.FittingDongleSetLedStatus(EarSide.LEFT_EAR, FittingDongleStatus.GreenFastBlink);
                 }
                 else
                 {
-                    this.DeviceManager.FittingDongleSetLedStatus(EarSide.LEFT_EAR, FittingDongleStatus.Off);
+                    this.DeviceManager.FittingDongleSetLedStatus(EarSide.LEFT_EAR, FittingDongleStatus.LedOff);
                 }
             }
         }
@@ -909,19 +909,19 @@ namespace CyveZo.Fuse.FrameWorkController
                             IRatatoskProgram prog = programs[programIndex];
                             if (prog != null)
                             {
-                                if (presetMode == ProgramPresetMode.Off)
+                                if (presetMode == ProgramPresetMode.Offline)
                                 {
-                                    prog.MarkPresetType(ProgramPresetMode.Off);
+                                    prog.MarkPresetType(ProgramPresetMode.Offline);
                                 }
                                 else
                                 {
                                     if (programIndex > 4)
                                     {
-                                        prog.MarkPresetType(ProgramPresetMode.Noisy);
+                                        prog.MarkPresetType(ProgramPresetMode.Normal);
                                     }
                                     else
                                     {
-                                        prog.MarkPresetType(ProgramPresetMode.Quiet);
+                                        prog.MarkPresetType(ProgramPresetMode.Normal);
                                     }
                                 }
                             }
@@ -1013,7 +1013,7 @@ namespace CyveZo.Fuse.FrameWorkController
                         // loses only its binaural controls, since those depend on the other ear.
                         SetActiveProductStateForSessionMisMatch(activeProductRight, false, true);
 
-                        activeProductLeft.SetConnectionStatus(ActiveProductState.SerialNumberMisMatch);
+                        activeProductLeft.SetConnectionStatus(ActiveProductState.Disconnected);
                         activeProductRight.SetConnectionStatus(ActiveProductState.Connected);
                     }
                     else if (side == EarSide.RIGHT_EAR)
@@ -1027,21 +1027,21 @@ namespace CyveZo.Fuse.FrameWorkController
                         SetActiveProductStateForSessionMisMatch(activeProductRight, false);
 
                         activeProductLeft.SetConnectionStatus(ActiveProductState.Connected);
-                        activeProductRight.SetConnectionStatus(ActiveProductState.SerialNumberMisMatch);
+                        activeProductRight.SetConnectionStatus(ActiveProductState.Disconnected);
                     }
-                    else if (side == EarSide.Combined)
+                    else if (side == EarSide.BOTH_EARS)
                     {
                         // A Left mismatch is checked first, so if both sides were in mismatch only
                         // the Left branch runs. Both sides then end up in the same aborted-session
                         // state.
-                        if (activeProductLeft.State == ActiveProductState.SerialNumberMisMatch)
+                        if (activeProductLeft.State == ActiveProductState.Disconnected)
                         {
                             /* Enable Binaural Controls on Right HI only
                                   Restore the states of Left HI*/
                             SetActiveProductStateForSessionMisMatch(activeProductLeft, true);
                             SetActiveProductStateForSessionMisMatch(activeProductRight, true, true);
                         }
-                        else if (activeProductRight.State == ActiveProductState.SerialNumberMisMatch)
+                        else if (activeProductRight.State == ActiveProductState.Disconnected)
                         {
                             /* Enable Binaural Controls on Left HI only
                                   Restore the states of Right HI*/
@@ -1055,8 +1055,8 @@ namespace CyveZo.Fuse.FrameWorkController
                             SetActiveProductStateForSessionMisMatch(activeProductLeft, true);
                             SetActiveProductStateForSessionMisMatch(activeProductRight, true);
                         }
-                        activeProductLeft.SetConnectionStatus(ActiveProductState.MonauralMixedFittingAbortedSessionMismatchOnBoth);
-                        activeProductRight.SetConnectionStatus(ActiveProductState.MonauralMixedFittingAbortedSessionMismatchOnBoth);
+                        activeProductLeft.SetConnectionStatus(ActiveProductState.Disconnected);
+                        activeProductRight.SetConnectionStatus(ActiveProductState.Disconnected);
                     }
 
                     //Evaluate Bass Availability for mixed fitting sessions
@@ -1081,7 +1081,7 @@ namespace CyveZo.Fuse.FrameWorkController
                 return;
             }
 
-            if (side == EarSide.Combined)
+            if (side == EarSide.BOTH_EARS)
             {
                 // Combined is split into Right and then Left, and each side loads its own
                 // audiogram.

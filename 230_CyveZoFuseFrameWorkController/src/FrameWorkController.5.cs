@@ -30,7 +30,7 @@ namespace CyveZo.Fuse.FrameWorkController
         {
             // Only a single ear is handled here; NA and EarPair return without touching any
             // program.
-            if (side == EarSide.NA || side == EarSide.EarPair)
+            if (side == EarSide.NO_EARS || side == EarSide.BOTH_EARS)
             {
                 return;
             }
@@ -80,7 +80,7 @@ namespace CyveZo.Fuse.FrameWorkController
         {
             // NA means there is nothing to remove, so none of the cleanup in the finally block
             // runs either.
-            if (side == EarSide.NA)
+            if (side == EarSide.NO_EARS)
             {
                 return;
             }
@@ -88,7 +88,7 @@ namespace CyveZo.Fuse.FrameWorkController
             // Both ears are removed one at a time with binaural reset turned off, since no
             // opposite ear remains whose binaural features would need resetting. Each call still
             // runs its own finally block.
-            if (side == EarSide.EarPair)
+            if (side == EarSide.BOTH_EARS)
             {
                 RemoveFittingForSide(EarSide.RIGHT_EAR, false);
                 RemoveFittingForSide(EarSide.LEFT_EAR, false);
@@ -138,7 +138,7 @@ namespace CyveZo.Fuse.FrameWorkController
                 connectedSide = _Session.GetConnectedSide(); // get potential new side
                 // The connected side is read again because the removal changes it. A remaining ear
                 // is re-associated so that it can still be connected.
-                if (connectedSide != EarSide.NA)
+                if (connectedSide != EarSide.NO_EARS)
                 {
                     _DeviceManager.AssociateDevices(); // Associate the remaining header
                     RefreshAccessories();
@@ -148,13 +148,13 @@ namespace CyveZo.Fuse.FrameWorkController
                 EarSide activatedSide = _Session.GetActivatedProductSide();
                 // With no activated ear left there is nothing to save, so the host timestamp and
                 // dirty flags are reset so that no unsaved-changes state remains.
-                if (activatedSide == EarSide.NA)
+                if (activatedSide == EarSide.NO_EARS)
                 {
                     // reset the host timestamp when there are no devices associated.
                     _Session.TimestampHostData = null;
 
                     // Lower the dirty flags when there are no connected sides.
-                    _Session.ClearAllDirtyFlags(DirtyFlag.None);
+                    _Session.ClearAllDirtyFlags(DirtyFlag.All);
                 }
             }
             catch (Exception e)
@@ -168,7 +168,7 @@ namespace CyveZo.Fuse.FrameWorkController
                 // flags.
                 if (_Session.HasNoActiveProducts())
                 {
-                    _Session.ClearAllDirtyFlags(DirtyFlag.None);
+                    _Session.ClearAllDirtyFlags(DirtyFlag.All);
                 }
 
                 CheckBinauralEnvironmentProgrammedStatus();
@@ -184,7 +184,7 @@ namespace CyveZo.Fuse.FrameWorkController
         {
             // Right and Left are checked with ContainsSide, so a pair resets both indexes; NA
             // resets neither.
-            if (side == EarSide.NA)
+            if (side == EarSide.NO_EARS)
             {
                 return;
             }
@@ -326,17 +326,17 @@ namespace CyveZo.Fuse.FrameWorkController
         /// Update _Session.CanConnect flag. CanConnect is set when a left or right device is currently activated with a loaded fitting file. 
         /// </summary>
         /// <param name="side"></param>
-        public void UpdateCanConnect(EarSide side = EarSide.EarPair)
+        public void UpdateCanConnect(EarSide side = EarSide.BOTH_EARS)
         {
             // EarPair recurses for each ear and then falls through to look up an EarPair product
             // as well. CanConnect is only ever set to true here, never cleared.
-            if (side == EarSide.EarPair)
+            if (side == EarSide.BOTH_EARS)
             {
                 UpdateCanConnect(EarSide.RIGHT_EAR);
                 UpdateCanConnect(EarSide.LEFT_EAR);
             }
             var product = _Session.GetActiveProduct(side);
-            if (product != null && product.State == ActiveProductState.FittingFileLoaded)
+            if (product != null && product.State == ActiveProductState.DeviceInformationLoadedOnly)
             {
                 _Session.CanConnect = true;
             }
@@ -375,8 +375,8 @@ namespace CyveZo.Fuse.FrameWorkController
             // Mute can only be read per ear. NA and EarPair report false.
             switch (side)
             {
-                case EarSide.NA:
-                case EarSide.EarPair:
+                case EarSide.NO_EARS:
+                case EarSide.BOTH_EARS:
                     // do nothing if there are no active products
                     break;
                 default:
@@ -427,14 +427,14 @@ namespace CyveZo.Fuse.FrameWorkController
 
         public void EnableDisableMicrophoneinPrograms(EarSide side, bool enableDisable)
         {
-            if (side == EarSide.NA)
+            if (side == EarSide.NO_EARS)
             {
                 return;
             }
 
             // EarPair applies the same setting to both ears. Each side skips itself if its
             // instrument is not connected.
-            if (side == EarSide.EarPair)
+            if (side == EarSide.BOTH_EARS)
             {
                 EnableDisableMicrophoneinPrograms(EarSide.RIGHT_EAR, enableDisable);
                 EnableDisableMicrophoneinPrograms(EarSide.LEFT_EAR, enableDisable);
@@ -514,7 +514,7 @@ namespace CyveZo.Fuse.FrameWorkController
         public void HandleFittingSoftwareClosing()
         {
             // Runs in the background; its completion is reported through CloseJALLERIXCompletedHandler.
-            AsyncManager.Run(OnHandleFittingSoftwareClosing, ProgressChanged, CloseJALLERIXCompletedHandler, null);
+            AsyncManager.Run(OnHandleFittingSoftwareClosing, ProgressChanged, CloseJALLERIXCompletedHandler, null, false);
         }
 
         /// <summary>
@@ -525,7 +525,7 @@ namespace CyveZo.Fuse.FrameWorkController
         {
             // The result starts as Exception and the try block never changes it, so even a clean
             // shutdown reports Exception.
-            CommunicationStatusMessage result = CommunicationStatusMessage.Exception;
+            CommunicationStatusMessage result = CommunicationStatusMessage.GeneralFailure;
 
             try
             {
@@ -569,7 +569,7 @@ namespace CyveZo.Fuse.FrameWorkController
             }
             catch (Exception ex)
             {
-                result = CommunicationStatusMessage.Exception;
+                result = CommunicationStatusMessage.GeneralFailure;
                 ExceptionHandler.HandleException(ex);
             }
             finally
@@ -691,13 +691,13 @@ namespace CyveZo.Fuse.FrameWorkController
 
             // Identification data is gathered for the requested ears. NA leaves both null, so
             // nothing is written.
-            if ((side == EarSide.RIGHT_EAR) || (side == EarSide.EarPair))
+            if ((side == EarSide.RIGHT_EAR) || (side == EarSide.BOTH_EARS))
             {
                 rightDevice = new DetectedDeviceInformation();
                 SetIdentificationInfo(EarSide.RIGHT_EAR, rightDevice, true);
             }
 
-            if ((side == EarSide.LEFT_EAR) || (side == EarSide.EarPair))
+            if ((side == EarSide.LEFT_EAR) || (side == EarSide.BOTH_EARS))
             {
                 leftDevice = new DetectedDeviceInformation();
                 SetIdentificationInfo(EarSide.LEFT_EAR, leftDevice, true);
@@ -714,7 +714,7 @@ namespace CyveZo.Fuse.FrameWorkController
         /// <param name="data">The data.</param>
         public void WriteFDIAsync(WriteFDIData data)
         {
-            AsyncManager.Run(OnWriteFDIAsync, ProgressChanged, WriteFDIProcessCompleted, data);
+            AsyncManager.Run(OnWriteFDIAsync, ProgressChanged, WriteFDIProcessCompleted, data, false);
         }
 
         /// <summary>
@@ -739,7 +739,7 @@ namespace CyveZo.Fuse.FrameWorkController
             {
                 // Missing or wrongly typed data counts as success, because there was nothing to
                 // write.
-                CommunicationStatusMessage result = CommunicationStatusMessage.NoError;
+                CommunicationStatusMessage result = CommunicationStatusMessage.Success;
 
                 WriteFDIData data = e.Argument as WriteFDIData;
                 if (data != null)
@@ -758,7 +758,7 @@ namespace CyveZo.Fuse.FrameWorkController
         /// <returns>The communication status result.</returns>
         public CommunicationStatusMessage DoWriteFDI(WriteFDIData data)
         {
-            CommunicationStatusMessage result = CommunicationStatusMessage.NoError;
+            CommunicationStatusMessage result = CommunicationStatusMessage.Success;
             try
             {
                 if (data != null)
@@ -776,10 +776,10 @@ namespace CyveZo.Fuse.FrameWorkController
                         if (data.NeedToActivateProduct)
                         {
                             result = ActivateProductForFDIWrite(EarSide.LEFT_EAR, leftDevice, data.FDIFileNameLeft, data.ProgressMessageLeft == null);
-                            if (result == CommunicationStatusMessage.NoError)
+                            if (result == CommunicationStatusMessage.Success)
                             {
                                 result = WriteFDI(EarSide.LEFT_EAR, data.FDIFileNameLeft, null);
-                                if (result == CommunicationStatusMessage.NoError)
+                                if (result == CommunicationStatusMessage.Success)
                                 {
                                     result = DeviceManager.RestoreGattItems(EarSide.LEFT_EAR);
                                 }
@@ -790,20 +790,20 @@ namespace CyveZo.Fuse.FrameWorkController
                             // A device whose do-not-boot flag includes FittingError is written
                             // without device information, so its stored identification is not
                             // written back.
-                            bool firstSideDoNotBootFlagIsSet = leftDevice != null && (leftDevice.Value.DoNotBootFlag & DoNotBootFlags.FittingError) == DoNotBootFlags.FittingError;
+                            bool firstSideDoNotBootFlagIsSet = leftDevice != null && (leftDevice.Value.DoNotBootFlag & FuseDoNotBootFlag.Framework) == FuseDoNotBootFlag.Framework;
                             result = WriteFDI(EarSide.LEFT_EAR, data.FDIFileNameLeft, firstSideDoNotBootFlagIsSet ? (DetectedDeviceInformation?)null : leftDevice);
                         }
                     }
 
-                    if (result == CommunicationStatusMessage.NoError && rightDevice != null && rightDevice != null)
+                    if (result == CommunicationStatusMessage.Success && rightDevice != null && rightDevice != null)
                     {
                         if (data.NeedToActivateProduct)
                         {
                             result = ActivateProductForFDIWrite(EarSide.RIGHT_EAR, rightDevice, data.FDIFileNameRight, data.ProgressMessageRight == null);
-                            if (result == CommunicationStatusMessage.NoError)
+                            if (result == CommunicationStatusMessage.Success)
                             {
                                 result = WriteFDI(EarSide.RIGHT_EAR, data.FDIFileNameRight, null);
-                                if (result == CommunicationStatusMessage.NoError)
+                                if (result == CommunicationStatusMessage.Success)
                                 {
                                     result = DeviceManager.RestoreGattItems(EarSide.RIGHT_EAR);
                                 }
@@ -811,7 +811,7 @@ namespace CyveZo.Fuse.FrameWorkController
                         }
                         else
                         {
-                            bool secondSideDoNotBootFlagIsSet = rightDevice != null && (rightDevice.Value.DoNotBootFlag & DoNotBootFlags.FittingError) == DoNotBootFlags.FittingError;
+                            bool secondSideDoNotBootFlagIsSet = rightDevice != null && (rightDevice.Value.DoNotBootFlag & FuseDoNotBootFlag.Framework) == FuseDoNotBootFlag.Framework;
                             result = WriteFDI(EarSide.RIGHT_EAR, data.FDIFileNameRight, secondSideDoNotBootFlagIsSet ? (DetectedDeviceInformation?)null : rightDevice);
                         }
                     }
@@ -821,9 +821,9 @@ namespace CyveZo.Fuse.FrameWorkController
             {
                 // An error code that was already set is kept; only a success is turned into
                 // Exception.
-                if (result == CommunicationStatusMessage.NoError)
+                if (result == CommunicationStatusMessage.Success)
                 {
-                    result = CommunicationStatusMessage.Exception;
+                    result = CommunicationStatusMessage.GeneralFailure;
                 }
                 ExceptionHandler.HandleException(ex);
             }
@@ -837,7 +837,7 @@ namespace CyveZo.Fuse.FrameWorkController
                     DeleteFDITempFile(data.FDIFileNameRight);
                 }
 
-                if (result == CommunicationStatusMessage.NoError)
+                if (result == CommunicationStatusMessage.Success)
                 {
                     // The detected list is emptied only on success, so after a failure the
                     // detected devices stay available for a retry.
@@ -856,7 +856,7 @@ namespace CyveZo.Fuse.FrameWorkController
         /// <param name="deviceInformation">The device information to overwrite the device with.</param>
         public CommunicationStatusMessage WriteFDI(EarSide side, string fdiFileName, DetectedDeviceInformation? deviceInformation)
         {
-            CommunicationStatusMessage result = CommunicationStatusMessage.NoError;
+            CommunicationStatusMessage result = CommunicationStatusMessage.Success;
 
             try
             {
@@ -866,7 +866,7 @@ namespace CyveZo.Fuse.FrameWorkController
             {
                 // Exceptions are turned into a status code so that DoWriteFDI can stop before the
                 // next side.
-                result = CommunicationStatusMessage.Exception;
+                result = CommunicationStatusMessage.GeneralFailure;
                 ExceptionHandler.HandleException(ex);
             }
 
@@ -918,10 +918,10 @@ namespace CyveZo.Fuse.FrameWorkController
         /// <returns>Return CommunicationStatusMessage indicating if taks has started successfully or not.</returns>
         public CommunicationStatusMessage UpdateDevice(DeviceUpdateData data)
         {
-            AsyncManager.Run(OnUpdateDeviceAsync, ProgressChanged, DeviceUpgradeProcessCompleted, data);
+            AsyncManager.Run(OnUpdateDeviceAsync, ProgressChanged, DeviceUpgradeProcessCompleted, data, false);
             // Only reports that the task was started; the real result arrives through
             // DeviceUpgradeProcessCompleted.
-            return CommunicationStatusMessage.NoError;
+            return CommunicationStatusMessage.Success;
         }
 
         private void OnUpdateDeviceAsync(object sender, DoWorkEventArgs e)
@@ -929,7 +929,7 @@ namespace CyveZo.Fuse.FrameWorkController
             if (e != null)
             {
                 // Missing or wrongly typed data reports Exception.
-                FuseWorkerResult result = new FuseWorkerResult { Result = CommunicationStatusMessage.Exception };
+                FuseWorkerResult result = new FuseWorkerResult { Result = CommunicationStatusMessage.GeneralFailure };
 
                 DeviceUpdateData data = e.Argument as DeviceUpdateData;
                 if (data != null)
@@ -944,7 +944,7 @@ namespace CyveZo.Fuse.FrameWorkController
 
         private FuseWorkerResult DoDeviceUpdate(DeviceUpdateData args)
         {
-            CommunicationStatusMessage result = CommunicationStatusMessage.NoError;
+            CommunicationStatusMessage result = CommunicationStatusMessage.Success;
             FuseWorkerResult fuseWorkerResult = new FuseWorkerResult();
             Exception exceptionCaught = null;
             DeviceUpdateDataBySide deviceUpdateSide = null;
@@ -960,7 +960,7 @@ namespace CyveZo.Fuse.FrameWorkController
                 if (!args.RightDeviceUpdate.HasValue && !args.LeftDeviceUpdate.HasValue)
                 {
                     // Nothing to update on either side.
-                    result = CommunicationStatusMessage.GetDeviceInformation_Fail;
+                    result = CommunicationStatusMessage.CommandFailed;
                     fuseWorkerResult.Result = result;
                     return fuseWorkerResult;
                 }
@@ -974,7 +974,7 @@ namespace CyveZo.Fuse.FrameWorkController
                     deviceUpdateSide.DeviceUpdate = args.RightDeviceUpdate;
 
                     result = UpdateDeviceOnSideSpecific(EarSide.RIGHT_EAR, deviceUpdateSide);
-                    if (result == CommunicationStatusMessage.NoError)
+                    if (result == CommunicationStatusMessage.Success)
                     {
                         // The detected device is renamed only after a successful update of its
                         // side.
@@ -985,7 +985,7 @@ namespace CyveZo.Fuse.FrameWorkController
                 }
 
                 // The left ear is updated only if the right ear succeeded or was not requested.
-                if (result == CommunicationStatusMessage.NoError)
+                if (result == CommunicationStatusMessage.Success)
                 {
                     if (args.LeftDeviceUpdate.HasValue)
                     {
@@ -994,7 +994,7 @@ namespace CyveZo.Fuse.FrameWorkController
                         deviceUpdateSide.DeviceUpdate = args.LeftDeviceUpdate;
                         AsyncManager.UpdateProgress(0, GetString("5687"));
                         result = UpdateDeviceOnSideSpecific(EarSide.LEFT_EAR, deviceUpdateSide);
-                        if (result == CommunicationStatusMessage.NoError)
+                        if (result == CommunicationStatusMessage.Success)
                         {
                             this.DeviceManager.RenameDetectedDeviceName(deviceUpdateSide.DeviceUpdate.Value);
                         }
@@ -1007,9 +1007,9 @@ namespace CyveZo.Fuse.FrameWorkController
                 exceptionCaught = ex;
                 // Any error code already set is kept; the exception itself is passed on through
                 // Error.
-                if (result == CommunicationStatusMessage.NoError)
+                if (result == CommunicationStatusMessage.Success)
                 {
-                    result = CommunicationStatusMessage.Exception;
+                    result = CommunicationStatusMessage.GeneralFailure;
                 }
             }
             finally
@@ -1028,14 +1028,14 @@ namespace CyveZo.Fuse.FrameWorkController
         private CommunicationStatusMessage UpdateDeviceOnSideSpecific(EarSide side, DeviceUpdateDataBySide deviceUpdateData)
         {
             // this is our default error
-            CommunicationStatusMessage result = CommunicationStatusMessage.DeviceUpdate_DetectSecondaryInformationFail;
+            CommunicationStatusMessage result = CommunicationStatusMessage.CommandFailed;
             Product srcInstrumentDriver = null;
             Product updateInstrumentDriver = null;
             try
             {
                 // Only continue for a single side with both the detection and the update information present.
-                if (side != EarSide.NA &&
-                    side != EarSide.EarPair &&
+                if (side != EarSide.NO_EARS &&
+                    side != EarSide.BOTH_EARS &&
                     deviceUpdateData.DeviceDetected != null &&
                     deviceUpdateData.DeviceUpdate != null)
                 {
@@ -1065,14 +1065,14 @@ namespace CyveZo.Fuse.FrameWorkController
                         result = BackUpDevice(side, deviceUpdateData);
 
                         // Only continue if the back up piece was successful
-                        if (result == CommunicationStatusMessage.NoError)
+                        if (result == CommunicationStatusMessage.Success)
                         {
                             result = RestoreDevice(side, deviceUpdateData);
                         }
-                        else if (result == CommunicationStatusMessage.DeviceUpdate_ActivateProductFail)
+                        else if (result == CommunicationStatusMessage.CommandFailed)
                         {
                             result = ActivateProductForFDIWrite(side, deviceUpdateData.DeviceDetected, deviceUpdateData.FDIFileName, true);
-                            if (result == CommunicationStatusMessage.NoError)
+                            if (result == CommunicationStatusMessage.Success)
                             {
                                 result = WriteFDI(side, deviceUpdateData.FDIFileName, null);
                             }
@@ -1083,9 +1083,9 @@ namespace CyveZo.Fuse.FrameWorkController
             catch (Exception ex)
             {
                 ExceptionHandler.HandleException(ex);
-                if (result == CommunicationStatusMessage.NoError)
+                if (result == CommunicationStatusMessage.Success)
                 {
-                    result = CommunicationStatusMessage.Exception;
+                    result = CommunicationStatusMessage.GeneralFailure;
                 }
             }
             finally

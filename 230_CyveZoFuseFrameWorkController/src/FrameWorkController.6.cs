@@ -12,21 +12,16 @@ using System.Threading;
 using System.Windows;
 using CyveZo.Fuse.Common;
 using CyveZo.Fuse.DeviceAccessLayer;
-using CyveZo.Fuse.DeviceAccessLayer.CustomException;
 using CyveZo.Fuse.Domain;
-using CyveZo.Fuse.DomainFeature;
 using CyveZo.Fuse.DomainFeature.Interfaces;
 using CyveZo.Fuse.DomainFeatures;
-using CyveZo.Fuse.DomainFeatures.Interfaces;
-using CyveZo.Fuse.DomainFeatures.Model;
 using CyveZo.Fuse.DomainServices;
-using CyveZo.Fuse.DomainServices.Interfaces;
 using CyveZo.Fuse.DomainSupport;
 using CyveZo.Fuse.FittingDataSerialization;
-using CyveZo.Fuse.FittingRules.DomainServices;
 using CyveZo.Fuse.FrameWorkController.Interfaces;
 using CyveZo.Fuse.Library.StringService;
 using CyveZo.Fuse.Support;
+using Environment = CyveZo.Fuse.Domain.Environment;
 
 #endregion
 
@@ -58,7 +53,7 @@ namespace CyveZo.Fuse.FrameWorkController
                 if (productToBackup == null)
                 {
 
-                    result = CommunicationStatusMessage.ProductNotSupported;
+                    result = CommunicationStatusMessage.UnknownInstrument;
                     throw new Exception(string.Format(GetString("5325").StringValue,
                         deviceInfo.DeviceName.Name));
                 }
@@ -72,7 +67,7 @@ namespace CyveZo.Fuse.FrameWorkController
 
         public CommunicationStatusMessage BackUpDevice(EarSide side, DeviceUpdateDataBySide deviceUpdateData)
         {
-            CommunicationStatusMessage result = CommunicationStatusMessage.ProductNotSupported;
+            CommunicationStatusMessage result = CommunicationStatusMessage.UnknownInstrument;
 
             Logger.LogTimeStudyStart("BackUpDevice");
             try
@@ -87,7 +82,7 @@ namespace CyveZo.Fuse.FrameWorkController
                 // returned. In that case the result is downgraded to ProgrammingFailed so the
                 // failure is not reported as success.
                 if (result == CommunicationStatusMessage.Success)
-                    result = CommunicationStatusMessage.ProgrammingFailed;
+                    result = CommunicationStatusMessage.WriteFailed;
             }
             finally
             {
@@ -99,7 +94,7 @@ namespace CyveZo.Fuse.FrameWorkController
 
         public CommunicationStatusMessage RestoreDevice(EarSide side, DeviceUpdateDataBySide deviceUpdateData)
         {
-            CommunicationStatusMessage result = CommunicationStatusMessage.InvalidParameter;
+            CommunicationStatusMessage result = CommunicationStatusMessage.GeneralFailure;
 
             Logger.LogTimeStudyStart("FDISave");
 
@@ -112,7 +107,7 @@ namespace CyveZo.Fuse.FrameWorkController
                 ExceptionHandler.HandleException(exception);
 
                 if (result == CommunicationStatusMessage.Success)
-                    result = CommunicationStatusMessage.ProgrammingFailed;
+                    result = CommunicationStatusMessage.WriteFailed;
             }
             finally
             {
@@ -148,7 +143,7 @@ namespace CyveZo.Fuse.FrameWorkController
             var actualSide = side;
 
             // Pseudo-sides have no instrument of their own to identify.
-            if (side == EarSide.TempLeft || side == EarSide.BiCROS)
+            if (side == EarSide.NO_EARS || side == EarSide.BOTH_EARS)
                 return;
 
             var activeProduct = _Session.GetActiveProduct(actualSide);
@@ -161,15 +156,15 @@ namespace CyveZo.Fuse.FrameWorkController
                 {
                     var deviceInfo = device.Value;
 
-                    instrument.SetIdentificationField(IdentificationInfo.ModelName, product.GetDeviceName().ToString());
-                    instrument.SetIdentificationField(IdentificationInfo.SerialNum, deviceInfo.SerialNumber);
+                    instrument.SetIdentificationField(IdentificationInfo.ProductString, product.GetDeviceName().ToString());
+                    instrument.SetIdentificationField(IdentificationInfo.SerialNumber, deviceInfo.SerialNumber);
                     instrument.SetIdentificationField(IdentificationInfo.Options, deviceInfo.OptionsForDevice);
                     instrument.SetIdentificationField(IdentificationInfo.PrivateLabel, deviceInfo.PrivateLabel);
                     if (resetDate)
                     {
-                        instrument.SetIdentificationField(IdentificationInfo.Date, "Reset");
+                        instrument.SetIdentificationField(IdentificationInfo.DateModified, "Reset");
                     }
-                    instrument.SetIdentificationField(IdentificationInfo.SaveStamp, deviceInfo.NetworkAddress);
+                    instrument.SetIdentificationField(IdentificationInfo.DateModified, deviceInfo.NetworkAddress);
                     instrument.SaveIdentificationData();
                 }
             }
@@ -197,14 +192,14 @@ namespace CyveZo.Fuse.FrameWorkController
 
                         bool needsUpdate = product != null; 
 
-                        var dataUpdateLevel = DeviceUpdateNeeded.NoUpdateNeeded;
+                        var dataUpdateLevel = DeviceUpdateNeeded.None;
                         if (product == null)
                         {
                             product = DomainSupport.Product.GetProductByDeviceName(detectedDevice.Value, true);
 
                             dataUpdateLevel = DeviceManager.CheckForDataUpdates(detectedDevice);
-                            needsUpdate = dataUpdateLevel == DeviceUpdateNeeded.GoldenPresetUpdateRequired ||
-                                          dataUpdateLevel == DeviceUpdateNeeded.FactoryPresetUpdateRequired;
+                            needsUpdate = dataUpdateLevel == DeviceUpdateNeeded.Minor ||
+                                          dataUpdateLevel == DeviceUpdateNeeded.Minor;
                         }
                         
                         if (product != null)
@@ -233,7 +228,7 @@ namespace CyveZo.Fuse.FrameWorkController
                                 PreWriteHI(side, false, false);
 
                                 // only clear DFS if Data Update is required
-                                if (dataUpdateLevel != DeviceUpdateNeeded.NoUpdateNeeded)
+                                if (dataUpdateLevel != DeviceUpdateNeeded.None)
                                 {
                                     instrument.ClearDFS();
                                 }
@@ -242,32 +237,31 @@ namespace CyveZo.Fuse.FrameWorkController
                                 // read by GetFullDetectedData.
                                 if (detectedDevice.Value.NetworkAddress != 0)
                                 {
-                                    instrument.SetIdentificationField(IdentificationInfo.SaveStamp, detectedDevice.Value.NetworkAddress);
+                                    instrument.SetIdentificationField(IdentificationInfo.DateModified, detectedDevice.Value.NetworkAddress);
                                 }
                                 else
                                 {
-                                    instrument.SetIdentificationField(IdentificationInfo.SaveStamp, deviceInfo.NetworkAddress);
+                                    instrument.SetIdentificationField(IdentificationInfo.DateModified, deviceInfo.NetworkAddress);
                                 }
                                 instrument.SetIdentificationField(IdentificationInfo.Options, deviceInfo.OptionsForDevice);
 
-                                instrument.SetIdentificationField(IdentificationInfo.SerialNum, detectedDevice.Value.SerialNumber);
-                                instrument.SetIdentificationField(IdentificationInfo.PairingTag, detectedDevice.Value.NetworkPairedState);
+                                instrument.SetIdentificationField(IdentificationInfo.SerialNumber, detectedDevice.Value.SerialNumber);
 
                                 // With an update, the model name comes from the new product store
                                 // instead of the name reported by the device.
                                 if (needsUpdate)
                                 {
                                     instrument.SetIdentificationField(
-                                        IdentificationInfo.ModelName,
+                                        IdentificationInfo.ProductString,
                                         activeProduct.ProductStore.GetDeviceName().ToString());
                                 }
                                 else
                                 {
-                                    instrument.SetIdentificationField(IdentificationInfo.ModelName, detectedDevice.Value.DeviceName);
+                                    instrument.SetIdentificationField(IdentificationInfo.ProductString, detectedDevice.Value.DeviceName);
                                 }
 
                                 instrument.SetIdentificationField(IdentificationInfo.PrivateLabel, deviceInfo.PrivateLabel);
-                                instrument.SetIdentificationField(IdentificationInfo.Date, "Reset");
+                                instrument.SetIdentificationField(IdentificationInfo.DateModified, "Reset");
 
                                 
                                 AsyncManager.UpdateProgress(45, GetString("3956"));
@@ -282,7 +276,7 @@ namespace CyveZo.Fuse.FrameWorkController
             catch (Exception exception)
             {
                 if (result == CommunicationStatusMessage.Success)
-                    result = CommunicationStatusMessage.ProgrammingFailed;
+                    result = CommunicationStatusMessage.WriteFailed;
 
                 ExceptionHandler.HandleException(exception);
             }
@@ -325,13 +319,13 @@ namespace CyveZo.Fuse.FrameWorkController
             List<ActiveProduct> actives = _Session.ActiveProductsMap.Values.Where(ap => ap != null).ToList();
             // Any active product whose DFS source is CurrentSession counts here. Gain clamping is
             // switched off for the duration of the loop and switched back on in finally.
-            var hasBicrosDevice = _Session.ActiveProductRight != null && _Session.ActiveProductRight.SourceDFS == DFSSource.CurrentSession
-                            || _Session.ActiveProductLeft != null && _Session.ActiveProductLeft.SourceDFS == DFSSource.CurrentSession;
+            var hasBicrosDevice = _Session.ActiveProductRight != null && _Session.ActiveProductRight.SourceDFS == DFSSource.Download
+                            || _Session.ActiveProductLeft != null && _Session.ActiveProductLeft.SourceDFS == DFSSource.Download;
 
             bool isGainClampEnabled = _Session.UseGainClamping;
             try
             {
-                SynchronizeHold(EarSide.BiCROS);
+                SynchronizeHold(EarSide.BOTH_EARS);
                 if (hasBicrosDevice && isGainClampEnabled)
                 {
                     _Session.UseGainClamping = false;
@@ -341,7 +335,7 @@ namespace CyveZo.Fuse.FrameWorkController
                     var cache = _DFSCachedData.FirstOrDefault(d => d.Side == activeProduct.EarSide);
                     if (cache == null)
                     {
-                        ExceptionHandler.HandleException(new Exception(string.Format(_StringServiceManager.GetString("5321").StringValue, _StringServiceManager.GetString(activeProduct.EarSide))));
+                        ExceptionHandler.HandleException(new Exception(string.Format(_StringServiceManager.GetString("5321").StringValue, _StringServiceManager.GetString(activeProduct.EarSide == EarSide.LEFT_EAR ? "329" : "330"))));
                     }
                     else
                     {
@@ -351,12 +345,12 @@ namespace CyveZo.Fuse.FrameWorkController
 
                             switch (activeProduct.SourceDFS)
                             {
-                                case DFSSource.LastProgram:
+                                case DFSSource.None:
                                     sidesNeedingCalibration.Add(activeProduct.EarSide);
                                     activeProduct.IsDFSCorruptedDataCleared = false;
                                     break;
 
-                                case DFSSource.Database:
+                                case DFSSource.Noah:
 
                                     // A cached serial number that differs from the active
                                     // product's serial number means the cached DFS data came from
@@ -366,7 +360,7 @@ namespace CyveZo.Fuse.FrameWorkController
                                     if (cache.SerialNumber != activeProduct.SerialNumber)
                                     {
                                         rawDataValue = cache.RawDFSData;
-                                        activeProduct.SourceDFS = DFSSource.CurrentSession;
+                                        activeProduct.SourceDFS = DFSSource.Download;
                                     }
                                     else
                                     {
@@ -378,7 +372,7 @@ namespace CyveZo.Fuse.FrameWorkController
 
                                 // An empty cache for a current-session source means this device
                                 // has no calibration yet.
-                                case DFSSource.CurrentSession:
+                                case DFSSource.Download:
                                     rawDataValue = cache.RawDFSData;
                                     if (String.IsNullOrEmpty(rawDataValue))
                                         sidesNeedingCalibration.Add(activeProduct.EarSide);
@@ -390,7 +384,7 @@ namespace CyveZo.Fuse.FrameWorkController
                         }
                         if (!string.IsNullOrEmpty(rawDataValue))
                         {
-                            if (activeProduct.SourceDFS == DFSSource.CurrentSession)
+                            if (activeProduct.SourceDFS == DFSSource.Download)
                             {
                                 activeProduct.SetRawDFSDataFromSavedSession(rawDataValue);
                             }
@@ -408,12 +402,12 @@ namespace CyveZo.Fuse.FrameWorkController
                 {
                     _Session.UseGainClamping = isGainClampEnabled;
                 }
-                SynchronizeRelease(EarSide.BiCROS);
+                SynchronizeRelease(EarSide.BOTH_EARS);
             }
 
             // TempLeft means no side needs calibration. With prompting enabled, it becomes the
             // single side when one side needs calibration, and BiCROS when two do.
-            NeedDfsCalibrationSide = EarSide.TempLeft;
+            NeedDfsCalibrationSide = EarSide.NO_EARS;
 
             var alwaysPromptCalibration = true;
             // When the preference is absent, prompting defaults to enabled. When it is present,
@@ -433,7 +427,7 @@ namespace CyveZo.Fuse.FrameWorkController
 
                 if (sidesNeedingCalibration.Count(e => true) == 2)
                 {
-                    NeedDfsCalibrationSide = EarSide.BiCROS;
+                    NeedDfsCalibrationSide = EarSide.BOTH_EARS;
                 }
             }
         }
@@ -470,7 +464,7 @@ namespace CyveZo.Fuse.FrameWorkController
         {
             // Ignored while another calibration is running and for pseudo-sides, since calibration
             // works on a single real ear.
-            if (_Session.IsCalibrating || side == EarSide.BiCROS || side == EarSide.TempLeft)
+            if (_Session.IsCalibrating || side == EarSide.BOTH_EARS || side == EarSide.NO_EARS)
             {
                 return;
             }
@@ -496,8 +490,8 @@ namespace CyveZo.Fuse.FrameWorkController
             // instrument or calibration program still reports a non-success status to
             // DfsCalibrationCompleted.
             DfsCalibrationResult result = new DfsCalibrationResult();
-            result.Status = DFSStatusCodes.GaClamping;
-            EarSide currentSide = EarSide.TempLeft;
+            result.Status = DFSStatusCodes.DFSInitNotInitialized;
+            EarSide currentSide = EarSide.NO_EARS;
 
             try
             {
@@ -515,13 +509,13 @@ namespace CyveZo.Fuse.FrameWorkController
 
                 if (!product.IsConnected)
                 {
-                    result.Status = DFSStatusCodes.Disconnected;
+                    result.Status = DFSStatusCodes.DFSDisconnected;
                     return;
                 }
 
                 if (product.BatteryLow)
                 {
-                    result.Status = DFSStatusCodes.LowBattery;
+                    result.Status = DFSStatusCodes.DFSInitLowBatteryOccured;
                     return;
                 }
 
@@ -566,7 +560,7 @@ namespace CyveZo.Fuse.FrameWorkController
                 }
 
                 RatatoskInstrumentPrograms.BlockSynchronization(currentSide);
-                var noCommWhileCalibrating = ((FuseDoNotBootFlag)instrument.GetDoNotBootFlag() & FuseDoNotBootFlag.NoCommWhileCalibrating) == FuseDoNotBootFlag.NoCommWhileCalibrating;
+                var noCommWhileCalibrating = ((FuseDoNotBootFlag)instrument.GetDoNotBootFlag() & FuseDoNotBootFlag.DfsCalibration) == FuseDoNotBootFlag.DfsCalibration;
                 var originalNoCommWhileCalibratingFlag = noCommWhileCalibrating;
                 var initDfsProgram = instrument.CalibrateDFS
                     (resolution
@@ -596,7 +590,7 @@ namespace CyveZo.Fuse.FrameWorkController
                         // in noCommWhileCalibrating so later readings do not set it again.
                         if (!noCommWhileCalibrating && (int)value == 1)
                         {
-                            instrument.SetDoNotBootFlag(FuseDoNotBootFlag.NoCommWhileCalibrating);
+                            instrument.SetDoNotBootFlag(FuseDoNotBootFlag.DfsCalibration);
                             noCommWhileCalibrating = true;
                         }
 
@@ -617,9 +611,7 @@ namespace CyveZo.Fuse.FrameWorkController
                     }
                     else
                     {
-                        throw new DFuseException( new DFuseExceptionArguments("Dfs calibration progress command failed",
-                                                                              ExceptionSeverity.Critical,
-                                                                              ExceptionLocation.Fw));
+                        throw new DFuseException("Dfs calibration progress command failed", ExceptionSeverity.Critical);
                     }
                     Thread.Sleep(250);
                 }
@@ -631,9 +623,9 @@ namespace CyveZo.Fuse.FrameWorkController
                     // present on the device before calibration is kept.
                     if (!originalNoCommWhileCalibratingFlag && noCommWhileCalibrating)
                     {
-                        instrument.ResetDoNotBootFlag(FuseDoNotBootFlag.NoCommWhileCalibrating);
+                        instrument.ResetDoNotBootFlag(FuseDoNotBootFlag.DfsCalibration);
                     }
-                    result.Status = DFSStatusCodes.GaClamping;
+                    result.Status = DFSStatusCodes.DFSInitNotInitialized;
                     initDfsProgram.ExecuteCommand("DfsInitialization.AbortInitialization");
                 }
                 else
@@ -652,7 +644,7 @@ namespace CyveZo.Fuse.FrameWorkController
                         }
                         else
                         {
-                            result.Status = DFSStatusCodes.NoError;
+                            result.Status = DFSStatusCodes.DFSInitSuccess;
                         }
 
                         // The no-communication flag is cleared only if this run set it, or if it
@@ -662,14 +654,14 @@ namespace CyveZo.Fuse.FrameWorkController
                         {
                             if (originalNoCommWhileCalibratingFlag)
                             {
-                                if (result.Status == DFSStatusCodes.NoError)
+                                if (result.Status == DFSStatusCodes.DFSInitSuccess)
                                 {
-                                    instrument.ResetDoNotBootFlag(FuseDoNotBootFlag.NoCommWhileCalibrating);
+                                    instrument.ResetDoNotBootFlag(FuseDoNotBootFlag.DfsCalibration);
                                 }
                             }
                             else
                             {
-                                instrument.ResetDoNotBootFlag(FuseDoNotBootFlag.NoCommWhileCalibrating);
+                                instrument.ResetDoNotBootFlag(FuseDoNotBootFlag.DfsCalibration);
                             }
                         }
                         RatatoskInstrumentPrograms.UnblockSynchronization(currentSide);
@@ -680,19 +672,19 @@ namespace CyveZo.Fuse.FrameWorkController
                         {
                             product.UICalibrationData = result1.Get() as double[,];
                             product.RawData = instrument.GetRawDFSData(initDfsProgram);
-                            product.SourceDFS = DFSSource.Database;
+                            product.SourceDFS = DFSSource.Noah;
                         }
                     }
                     else
                     {
                         LogData("Calibration Finalize Disconnected");
-                        result.Status = DFSStatusCodes.Disconnected;
+                        result.Status = DFSStatusCodes.DFSDisconnected;
                     }
                 }
             }
             catch (Exception exception)
             {
-                result.Status = DFSStatusCodes.GaClampingError;
+                result.Status = DFSStatusCodes.DFSInitFailed;
                 ExceptionHandler.HandleException(exception);
             }
             finally
@@ -706,7 +698,7 @@ namespace CyveZo.Fuse.FrameWorkController
                 _Session.IsCalibrating = false;
                 // Only a NoError result removes this side from the sides still needing
                 // calibration.
-                if (result.Status == DFSStatusCodes.NoError)
+                if (result.Status == DFSStatusCodes.DFSInitSuccess)
                 {
                     NeedDfsCalibrationSide = NeedDfsCalibrationSide.GetFilteredSide(result.Side);
                 }
@@ -774,7 +766,7 @@ namespace CyveZo.Fuse.FrameWorkController
             catch
             {
                 // Falls back to the root of the system drive if the temp folder cannot be used.
-                folder = Path.GetPathRoot(Environment.GetFolderPath(Environment.SpecialFolder.System));
+                folder = Path.GetPathRoot(System.Environment.GetFolderPath(System.Environment.SpecialFolder.System));
             }
 
             return folder;
@@ -833,7 +825,7 @@ namespace CyveZo.Fuse.FrameWorkController
                     // a clone, so the session audiogram itself is not modified.
                     audio.ApplyMinLimit(OFFSET_AUDIOGRAM_INTENSITY_VALUE);
                     var propertyResult = dfsProgram.GetPropertyObject("DfsInitialization.MaxAllowableCalibrationCurve");
-                    SysCurve maxCurve = new SysCurve((propertyResult.Get() as Ratatosk.Product.Utilities.Curve).Pairs.ToCurvePairs(), CurveTypes.Undefined);
+                    SysCurve maxCurve = new SysCurve((propertyResult.Get() as Ratatosk.Numeric.Curve).Pairs.ToCurvePairs(), CurveTypes.Undefined);
                     SysCurve fbc = DomainConstants.FeedbackCalculationCurve[calcInfo.CurveIndex];
 
                     List<double> calc = new List<double>();
@@ -926,8 +918,8 @@ namespace CyveZo.Fuse.FrameWorkController
 
             switch (side)
             {
-                case EarSide.TempLeft:
-                case EarSide.BiCROS:
+                case EarSide.NO_EARS:
+                case EarSide.BOTH_EARS:
                     // do nothing.. not supported
                     break;
 
@@ -944,7 +936,7 @@ namespace CyveZo.Fuse.FrameWorkController
 
         public void ResetAfxDFSFeatureToDefault(EarSide side, int ProgramIndex, IFeatureValue desiredFeatureValue = null)
         {
-            if (side == EarSide.TempLeft || side == EarSide.BiCROS)
+            if (side == EarSide.NO_EARS || side == EarSide.BOTH_EARS)
             {
                 return;
             }

@@ -24,7 +24,7 @@ namespace CyveZo.Fuse.FrameWorkController
         /// </summary>
         public void LoadMSGCurve(EarSide side, int ProgramIndex)
         {
-            if ((side == EarSide.BinauralOrNone) || (side == EarSide.NO_EARS))
+            if ((side == EarSide.BOTH_EARS) || (side == EarSide.NO_EARS))
             {
                 return;
             }
@@ -45,7 +45,7 @@ namespace CyveZo.Fuse.FrameWorkController
         /// </summary>
         public void LoadMSGCurve(EarSide side)
         {
-            if ((side == EarSide.BinauralOrNone) || (side == EarSide.NO_EARS))
+            if ((side == EarSide.BOTH_EARS) || (side == EarSide.NO_EARS))
             {
                 return;
             }
@@ -70,7 +70,7 @@ namespace CyveZo.Fuse.FrameWorkController
         /// </summary>
         public void CalculateGainClampingCurve(EarSide side, SysCurve msgCurve)
         {
-            if ((side == EarSide.BinauralOrNone) || (side == EarSide.NO_EARS))
+            if ((side == EarSide.BOTH_EARS) || (side == EarSide.NO_EARS))
             {
                 return;
             }
@@ -121,7 +121,7 @@ namespace CyveZo.Fuse.FrameWorkController
                     }
 
                     //msg curve is used for clamping curve, its at 50dBSPL
-                    clampingCurve = new SysCurve(CurveTypes.GainClampingMsgCurve, msgCurve.SoundInputLevel);
+                    clampingCurve = new SysCurve(CurveTypes.MaxSoundGainClamping, msgCurve.SoundInputLevel);
 
                     // 132 is the starting value for the running minimum. It is reset after every
                     // emitted point, so each clamping point takes the lowest MSG value since the
@@ -205,7 +205,7 @@ namespace CyveZo.Fuse.FrameWorkController
                     }
 
                     //do a maximum limiting
-                    SysCurve limiter = activeProduct.MaximumGains.GetCurveByInputLevel(InputLevels.WeakInput);
+                    SysCurve limiter = activeProduct.MaximumGains.GetCurveByInputLevel(InputLevels.DB50);
 
                     foreach (DataHolder data in diff)
                     {
@@ -222,7 +222,7 @@ namespace CyveZo.Fuse.FrameWorkController
                 {
                     // If this fails, the error is reported and the method continues. Whatever
                     // clampingCurve holds at that point is still assigned below.
-                    ExceptionHandler.HandleException(ExceptionFactory.DFuseException("Exception during calculation of MSG gain clamping curve: " + e.Message, ExceptionSeverity.Critical));
+                    ExceptionHandler.HandleException(ExceptionFactory.DFuseException("Exception during calculation of MSG gain clamping curve: " + e.Message, ExceptionSeverity.Critical, 0));
                 }
             }
 
@@ -237,7 +237,7 @@ namespace CyveZo.Fuse.FrameWorkController
         /// </summary>
         private void ResetToDefault(EarSide side)
         {
-            if (side == EarSide.NO_EARS || side == EarSide.BinauralOrNone)
+            if (side == EarSide.NO_EARS || side == EarSide.BOTH_EARS)
             {
                 return;
             }
@@ -428,10 +428,10 @@ namespace CyveZo.Fuse.FrameWorkController
             if (programCommunication != null)
             {
                 // for safe output remember old output curve
-                Ratatosk.Product.Utilities.Curve obj_safeOutput = null;
+                Ratatosk.Numeric.Curve obj_safeOutput = null;
                 if ((feature.StartsWith(TSG)) && (programCommunication.DoesPropertyExistOnProgram("Tsg.OutputCurve")))
                 {
-                    obj_safeOutput = programCommunication.GetPropertyObject("Tsg.OutputCurve").Get() as Ratatosk.Product.Utilities.Curve;
+                    obj_safeOutput = programCommunication.GetPropertyObject("Tsg.OutputCurve").Get() as Ratatosk.Numeric.Curve;
                 }
 
                 // set the not in TSG output curve affected feature
@@ -439,13 +439,13 @@ namespace CyveZo.Fuse.FrameWorkController
 
                 if (obj_safeOutput != null) // check for updating changed security curve
                 {
-                    Ratatosk.Product.Utilities.Curve obj_changedSafeOutput = programCommunication.GetPropertyObject("Tsg.OutputCurve").Get() as Ratatosk.Product.Utilities.Curve;
+                    Ratatosk.Numeric.Curve obj_changedSafeOutput = programCommunication.GetPropertyObject("Tsg.OutputCurve").Get() as Ratatosk.Numeric.Curve;
                     if (!obj_safeOutput.Equals(obj_changedSafeOutput)) // curve changed, then update TSG per program built in curves
                     {
                         Program program = GetDomainProgram(side, programIndex);
                         if (program != null)
                         {
-                            SysCurve newSoc = new SysCurve(obj_changedSafeOutput.Pairs.ToCurvePairs(), CurveTypes.TSGOutputCurve);
+                            SysCurve newSoc = new SysCurve(obj_changedSafeOutput.Pairs.ToCurvePairs(), CurveTypes.Tsg);
                             program.SetupTsgOutputCurve(newSoc);
                         }
                     }
@@ -465,14 +465,14 @@ namespace CyveZo.Fuse.FrameWorkController
                 IRatatoskProperty featureCommand = programCommunication.GetPropertyObject("Tsg.OutputCurve");
                 if (featureCommand != null)
                 {
-                    Ratatosk.Product.Utilities.Curve obj_ratatoskCurve = featureCommand.Get() as Ratatosk.Product.Utilities.Curve;
+                    Ratatosk.Numeric.Curve obj_ratatoskCurve = featureCommand.Get() as Ratatosk.Numeric.Curve;
 
                     if (obj_ratatoskCurve != null)
                     {
                         Program program = GetDomainProgram(side, programIndex);
                         if (program != null)
                         {
-                            SysCurve newSoc = new SysCurve(obj_ratatoskCurve.Pairs.ToCurvePairs(), CurveTypes.TSGOutputCurve);
+                            SysCurve newSoc = new SysCurve(obj_ratatoskCurve.Pairs.ToCurvePairs(), CurveTypes.Tsg);
                             program.SetupTsgOutputCurve(newSoc);
                         }
                     }
@@ -848,7 +848,7 @@ namespace CyveZo.Fuse.FrameWorkController
                 // if instrument is connected -> set value real online 
                 if (obj_algoHi.IsConnected)
                 {
-                    string serial = obj_algoHi.GetIdentificationField(IdentificationInfo.RfigSerialNumber) as string;
+                    string serial = obj_algoHi.GetIdentificationField(IdentificationInfo.SerialNumber) as string;
                     if (!string.IsNullOrEmpty(serial))
                     {
                         InfoSpace.SetFittingSoftWareDataItem(serial, featureId, featurevalue);
@@ -885,7 +885,7 @@ namespace CyveZo.Fuse.FrameWorkController
                 // if instrument is connected -> set value real online 
                 if (obj_algoHi.IsConnected)
                 {
-                    string serial = obj_algoHi.GetIdentificationField(IdentificationInfo.RfigSerialNumber) as string;
+                    string serial = obj_algoHi.GetIdentificationField(IdentificationInfo.SerialNumber) as string;
                     if (!string.IsNullOrEmpty(serial))
                     {
                         InfoSpace.SetFittingSoftWareDataItem(serial, featureId, programIndex, featureValue);
@@ -924,7 +924,7 @@ namespace CyveZo.Fuse.FrameWorkController
             IRatatoskProduct obj_algoHi = GetInstrumentObject(side);
             if (obj_algoHi != null && obj_algoHi.IsConnected)
             {
-                string serialNumber = obj_algoHi.GetIdentificationField(IdentificationInfo.RfigSerialNumber) as string;
+                string serialNumber = obj_algoHi.GetIdentificationField(IdentificationInfo.SerialNumber) as string;
                 if (!string.IsNullOrEmpty(serialNumber) && !InfoSpace.ShouldUseAlgoInfoSpaceData(serialNumber))
                 {
                     value = InfoSpace.GetFittingSoftWareDataItem(serialNumber, featureId);
@@ -948,7 +948,7 @@ namespace CyveZo.Fuse.FrameWorkController
             IRatatoskProduct obj_algoHi = GetInstrumentObject(side);
             if (!checkConnected || (obj_algoHi != null && obj_algoHi.IsConnected))
             {
-                string serialNumber = obj_algoHi?.GetIdentificationField(IdentificationInfo.RfigSerialNumber) as string;
+                string serialNumber = obj_algoHi?.GetIdentificationField(IdentificationInfo.SerialNumber) as string;
                 if (!string.IsNullOrEmpty(serialNumber) && !InfoSpace.ShouldUseAlgoInfoSpaceData(serialNumber))
                 {
                     value = InfoSpace.GetFittingSoftWareDataItem(serialNumber, featureId, programIndex);

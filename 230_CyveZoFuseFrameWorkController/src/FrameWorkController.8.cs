@@ -12,7 +12,7 @@ using dops = CyveZo.Fuse.DomainSupport;
 using do_assm = CyveZo.Fuse.DomainFeatures;
 using fdt = CyveZo.Fuse.FittingDataSerialization;
 using fw = CyveZo.Fuse.FrameWorkController.Interfaces;
-using IM = CyveZo.Ratatosk.Product.Utilities;
+using IM = CyveZo.Ratatosk.Numeric;
 using fatt = CyveZo.Fuse.FittingRules;
 using System.Threading.Tasks;
 
@@ -36,7 +36,7 @@ namespace CyveZo.Fuse.FrameWorkController
           // keep the frequency grid but receive no device values.
           for (int j = 0; j < inputlevels.Count(); j++)
           {
-            gainCurves.Add(new c.SysCurve(frequencies.ToArray(), c.CurveTypes.MaximumGain, inputlevels[j]));
+            gainCurves.Add(new c.SysCurve(frequencies.ToArray(), c.CurveTypes.MaxGain, inputlevels[j]));
 
             if (j < tempInstrumentMaximumGains.Count())
             {
@@ -124,7 +124,7 @@ namespace CyveZo.Fuse.FrameWorkController
 
           // Only one reference curve drives the scaling: WN65 or WN70 first. Every other input
           // level is shifted by the same per-frequency delta rather than scaled itself.
-          c.SysCurve noiseGainCurve = gainCurvesToApply.FirstOrDefault(curve => curve.SoundInputLevel == c.InputLevels.WN65 || curve.SoundInputLevel == c.InputLevels.WN70);
+          c.SysCurve noiseGainCurve = gainCurvesToApply.FirstOrDefault(curve => curve.SoundInputLevel == c.InputLevels.DB65 || curve.SoundInputLevel == c.InputLevels.DB70);
 
           // If WN65 or WN70 is missing, check for targetGenerator type to determine whether its binary, P14, PP1, P2 or P22 algo
           // then use IH50gain curve for calculation
@@ -132,7 +132,7 @@ namespace CyveZo.Fuse.FrameWorkController
           {
             if (ap.ProductStore.AlgoPackage == "P14" || ap.ProductStore.AlgoPackage == "PP1" || ap.ProductStore.AlgoPackage == _AlgoPackageIdPalpatine2 || ap.ProductStore.AlgoPackage == "P22")
             {
-              noiseGainCurve = gainCurvesToApply.FirstOrDefault(curve => curve.SoundInputLevel == c.InputLevels.IH50);
+              noiseGainCurve = gainCurvesToApply.FirstOrDefault(curve => curve.SoundInputLevel == c.InputLevels.DB50);
             }
           }
           // With no reference curve, the gains are passed to SetGain unchanged, so the percentage
@@ -161,7 +161,7 @@ namespace CyveZo.Fuse.FrameWorkController
           }
 
           //apply the new gain curves
-          SetGain(ap.EarSide, p.ProgramIndex, gainCurvesToApply, c.SatisfyCurves.Autofit);
+          SetGain(ap.EarSide, p.ProgramIndex, gainCurvesToApply, c.SatisfyCurves.Both);
         }
       }
       catch (Exception ex)
@@ -177,12 +177,12 @@ namespace CyveZo.Fuse.FrameWorkController
       double value = 1;
       switch (targetPercentage)
       {
-        case c.TargetPercentage.Percentage120:
+        case c.TargetPercentage.HunderedAnd10:
           // Percentage120 maps to 1.1, not 1.2. Any value not listed falls back to 1 like
           // Percentage100.
           value = 1.1;
           break;
-        case c.TargetPercentage.Percentage100:
+        case c.TargetPercentage.Hundred:
           value = 1;
           break;
         case c.TargetPercentage.Ninety:
@@ -272,7 +272,7 @@ namespace CyveZo.Fuse.FrameWorkController
       {
         _Session.InitializeParamsAfterLoadFromHost();
         LoadProductCatalogInBackgroundThread();
-        c.FuseWorkerCompletedEventArgs args = new c.FuseWorkerCompletedEventArgs(statusMessage, null, statusMessage == c.CommunicationStatusMessage.HostSessionDataEmpty);
+        c.FuseWorkerCompletedEventArgs args = new c.FuseWorkerCompletedEventArgs(statusMessage, null, statusMessage == c.CommunicationStatusMessage.GeneralFailure);
         if (LoadFromHostCompletedHandler != null)
           LoadFromHostCompletedHandler(this, args);
       }
@@ -298,7 +298,7 @@ namespace CyveZo.Fuse.FrameWorkController
       }
       _Session.InitializeParamsAfterLoadFromHost();
       LoadProductCatalogInBackgroundThread();
-      c.FuseWorkerCompletedEventArgs args = new c.FuseWorkerCompletedEventArgs(statusMessage, null, statusMessage == c.CommunicationStatusMessage.HostSessionDataEmpty);
+      c.FuseWorkerCompletedEventArgs args = new c.FuseWorkerCompletedEventArgs(statusMessage, null, statusMessage == c.CommunicationStatusMessage.GeneralFailure);
       if (LoadFromHostCompletedHandler != null)
         LoadFromHostCompletedHandler(this, args);
 
@@ -487,7 +487,7 @@ namespace CyveZo.Fuse.FrameWorkController
               }
             }
 
-            if (apRight.ProductStore.DisplayMode == c.ProductSelectionDisplayMode.Filter && !apRight.ProductStore.IsVisible)
+            if (apRight.ProductStore.DisplayMode == c.ProductSelectionDisplayMode.List && !apRight.ProductStore.IsVisible)
             {
               apRight.ProductStore.IsVisible = true;
             }
@@ -525,7 +525,7 @@ namespace CyveZo.Fuse.FrameWorkController
               }
             }
 
-            if (apLeft.ProductStore.DisplayMode == c.ProductSelectionDisplayMode.Filter && !apLeft.ProductStore.IsVisible)
+            if (apLeft.ProductStore.DisplayMode == c.ProductSelectionDisplayMode.List && !apLeft.ProductStore.IsVisible)
             {
               apLeft.ProductStore.IsVisible = true;
             }
@@ -606,7 +606,7 @@ namespace CyveZo.Fuse.FrameWorkController
       catch (Exception ex)
       {
         Support.ExceptionHandler.HandleException(ex);
-        statusMessage = c.CommunicationStatusMessage.LoadFailed;
+        statusMessage = c.CommunicationStatusMessage.GeneralFailure;
       }
       finally
       {
@@ -671,7 +671,7 @@ namespace CyveZo.Fuse.FrameWorkController
 
           if (preValue != null)
           {
-            commDevicePreference.Source = c.SourcePreference.Fitting;
+            commDevicePreference.Source = c.SourcePreference.User;
             commDevicePreference.SetValue(preValue);
           }
         }

@@ -18,28 +18,14 @@ using CyveZo.Fuse.Support;
 using CyveZo.Fuse.FittingDataSerialization;
 using CyveZo.Fuse.Config;
 using CyveZo.Fuse.Library.StringService;
-using CyveZo.Fuse.UI.CustomWindows.Abstract;
-using CyveZo.Fuse.UI.CustomWindows;
 using System.Windows.Interop;
-using CyveZo.Fuse.Domain.CoreRoutines.Interfaces;
-using CyveZo.Fuse.Domain.CoreRoutines;
-using CyveZo.Fuse.Domain.CoreRoutineOperations.Interfaces;
 using System.Windows.Controls;
 using CyveZo.Fuse.DomainFeatures;
-using CyveZo.Fuse.DeviceManager.UI.Common;
 using CyveZo.Fuse.DeviceAccessLayer;
 using System.Globalization;
 using System.Security;
-using CyveZo.Fuse.ADLEVFTCommon.MIMs;
-using CyveZo.Fuse.UI.CustomControls;
 using System.Security.Policy;
 using Microsoft.Win32;
-using CyveZo.Fuse.DomainServices.Models.CloudFiles;
-using CyveZo.Fuse.DomainServices.Models.Shared;
-using CyveZo.Fuse.DomainServices.Models.ForcedSoftwareUpdate;
-using CyveZo.Fuse.ADLEVFTCommon.NoahIOData;
-using CyveZo.Fuse.FrameWorkController.Common;
-using CyveZo.Fuse.Common.Interfaces;
 
 namespace CyveZo.Fuse.FrameWorkController
 {
@@ -60,7 +46,7 @@ namespace CyveZo.Fuse.FrameWorkController
             {
                 // Only physical-property features whose ID also exists on the destination are
                 // copied; the rest are left as they are.
-                if (ft.FeatureType == FeatureTypes.PhysicalProperty || ft.FeatureType == FeatureTypes.IncrementalPhysicalProperty)
+                if (ft.FeatureType == FeatureTypes.PhysicalProperties || ft.FeatureType == FeatureTypes.PhysicalProperties)
                 {
                     if (apDest.HIFeatures.ContainsKey(ft.ID))
                     {
@@ -103,7 +89,7 @@ namespace CyveZo.Fuse.FrameWorkController
 
                         // ADL data is copied only when both the saved and the session product can
                         // load it.
-                        if (product.CanLoadADLData() && apDest.CanLoadADLData())
+                        if (DataConversions.CanLoadADLData(product) && DataConversions.CanLoadADLData(apDest))
                             TransferADLSettings(product.ADL, apDest.ADL);
 
                         // The saved serial number is used only when the device has none or is not
@@ -302,9 +288,9 @@ namespace CyveZo.Fuse.FrameWorkController
                         if (accessoryData.Type == "BLE")
                         {
                             accessoryNew = new FuseAccessory((FuseAccessoryType)Enum.Parse(typeof(FuseAccessoryType), accessoryData.Type),
-                                                                             accessoryData.BLEName,
-                                                                             accessoryData.BLEAddress,
-                                                                             accessoryData.BLEByteInfo);
+                                                                             accessoryData.BleDeviceName,
+                                                                             accessoryData.BleAddress,
+                                                                             accessoryData.BleInfo);
                         }
                         else
                         {
@@ -530,7 +516,7 @@ namespace CyveZo.Fuse.FrameWorkController
                                         if (i == 0 && question.Value1 == "Default")
                                         {
                                             // The default for "Frequent Environments 1" is "Default".
-                                            var frequentEnvironment1Pref = _Session.FindPreference(Preferences.FrequentEnvironments1.ToString()) as PreferenceEnum;
+                                            var frequentEnvironment1Pref = _Session.FindPreference(PreferenceIDs.FrequentEnvironments1.ToString()) as PreferenceEnum;
                                             if (frequentEnvironment1Pref != null && frequentEnvironment1Pref.Values != null)
                                             {
                                                 prefValFE = frequentEnvironment1Pref.Values.Find(pv => pv.ID == "Default");
@@ -637,7 +623,7 @@ namespace CyveZo.Fuse.FrameWorkController
             // when detection completes. A non-NoError return means no completion callback will
             // arrive, so cleanup and PreResetCompleted are raised here instead.
             CommunicationStatusMessage retVal = DeviceManager.DetectAsync(null, null, EarSide.NO_EARS, true);
-            if (retVal != CommunicationStatusMessage.NoError)
+            if (retVal != CommunicationStatusMessage.Success)
             {
                 this.DoResetCleanUp(true);
                 if (PreResetCompleted != null)
@@ -686,7 +672,7 @@ namespace CyveZo.Fuse.FrameWorkController
             // as left.
             if (DeviceInfo.ConnectedSide.HasValue)
             {
-                if (DeviceInfo.ConnectedSide == EarSide.RightSide)
+                if (DeviceInfo.ConnectedSide == EarSide.RIGHT_EAR)
                 {
                     this._ResetDeviceRight = DeviceInfo;
                 }
@@ -710,7 +696,7 @@ namespace CyveZo.Fuse.FrameWorkController
             this.DetachResetListeners();
 
 
-            CommunicationStatusMessage retVal = CommunicationStatusMessage.NoError;
+            CommunicationStatusMessage retVal = CommunicationStatusMessage.Success;
 
             try
             {
@@ -719,18 +705,18 @@ namespace CyveZo.Fuse.FrameWorkController
                 if (this._Side == EarSide.NO_EARS)
                 {
                     if (this._ResetDeviceRight.HasValue)
-                        this._Side = this._Side.GetCombinedSide(EarSide.RightSide);
+                        this._Side = this._Side.GetCombinedSide(EarSide.RIGHT_EAR);
 
                     if (this._ResetDeviceLeft.HasValue)
-                        this._Side = this._Side.GetCombinedSide(EarSide.LeftSide);
+                        this._Side = this._Side.GetCombinedSide(EarSide.LEFT_EAR);
                 }
 
                 // Either device(s) not found or unsufficient device(s) found
                 if (this._Side == EarSide.NO_EARS ||
-                    (this._Side.ContainsSide(EarSide.LeftSide) && !this._ResetDeviceLeft.HasValue) ||
-                    (this._Side.ContainsSide(EarSide.RightSide) && !this._ResetDeviceRight.HasValue))
+                    (this._Side.ContainsSide(EarSide.LEFT_EAR) && !this._ResetDeviceLeft.HasValue) ||
+                    (this._Side.ContainsSide(EarSide.RIGHT_EAR) && !this._ResetDeviceRight.HasValue))
                 {
-                    retVal = CommunicationStatusMessage.InsufficientDevicesFound;
+                    retVal = CommunicationStatusMessage.NoDeviceAttached;
                     this.DoResetCleanUp(false);
 
                     if (PreResetCompleted != null)
@@ -739,7 +725,7 @@ namespace CyveZo.Fuse.FrameWorkController
                 }
 
                 retVal = ValidateDeviceForReset();
-                if (retVal != CommunicationStatusMessage.NoError)
+                if (retVal != CommunicationStatusMessage.Success)
                 {
                     this.DoResetCleanUp(true);
                 }
@@ -752,9 +738,9 @@ namespace CyveZo.Fuse.FrameWorkController
             catch (Exception ex)
             {
                 ExceptionHandler.HandleException(ex);
-                if (retVal == CommunicationStatusMessage.NoError)
+                if (retVal == CommunicationStatusMessage.Success)
                 {
-                    retVal = CommunicationStatusMessage.UnHandledRoutineException;
+                    retVal = CommunicationStatusMessage.GeneralFailure;
                 }
             }
         }
@@ -764,17 +750,17 @@ namespace CyveZo.Fuse.FrameWorkController
             if (e != null)
             {
 
-                CommunicationStatusMessage retVal = CommunicationStatusMessage.UnHandledRoutineException;
+                CommunicationStatusMessage retVal = CommunicationStatusMessage.GeneralFailure;
 
                 try
                 {
                     // Only devices for the chosen side are passed to ConnectSync; a detected
                     // device on the other side is left unconnected.
-                    var detectedDeviceRight = this._Side.ContainsSide(EarSide.RightSide) ? this._ResetDeviceRight : null;
-                    var detectedDeviceLeft = this._Side.ContainsSide(EarSide.LeftSide) ? this._ResetDeviceLeft : null;
+                    var detectedDeviceRight = this._Side.ContainsSide(EarSide.RIGHT_EAR) ? this._ResetDeviceRight : null;
+                    var detectedDeviceLeft = this._Side.ContainsSide(EarSide.LEFT_EAR) ? this._ResetDeviceLeft : null;
                     retVal = this.DeviceManager.ConnectSync(detectedDeviceRight, detectedDeviceLeft);
 
-                    if (retVal == CommunicationStatusMessage.NoError)
+                    if (retVal == CommunicationStatusMessage.Success)
                     {
                         UpdateResetProgress(this.GetString("3956"));
                         // With skipReadInfoSpace set, the devices are connected but their stored
@@ -787,7 +773,7 @@ namespace CyveZo.Fuse.FrameWorkController
                 {
                     // Any exception in connect or read releases the side and reports
                     // UnHandledRoutineException as the worker result.
-                    retVal = CommunicationStatusMessage.UnHandledRoutineException;
+                    retVal = CommunicationStatusMessage.GeneralFailure;
                     ExceptionHandler.HandleException(ex);
                     SynchronizeRelease(_Side);
                 }

@@ -13,7 +13,6 @@ using CyveZo.Fuse.DomainServices.Assembly;
 using CyveZo.Fuse.DomainSupport;
 using CyveZo.Fuse.Library.StringService;
 using CyveZo.Fuse.Support;
-using CollectionExtension = CyveZo.Fuse.DomainFeatures.CollectionExtension;
 using Environment = CyveZo.Fuse.Domain.Environment;
 
 namespace CyveZo.Fuse.FrameWorkController
@@ -79,7 +78,7 @@ namespace CyveZo.Fuse.FrameWorkController
                 {
                     // The decision has to be taken now, while the old instrument is still in
                     // place, because ClearInstrument removes the feature values this check reads.
-                    resetVC = tempAp.HasDeviceOption(DeviceOptions.FOUR_PROGRAM_BUTTON) && IsOriginalVolumeControlEnabled(tempAp.EarSide);
+                    resetVC = tempAp.HasDeviceOption(DeviceOptions.Program4) && IsOriginalVolumeControlEnabled(tempAp.EarSide);
                 }
 
                 if (!pushButtonNotSupport)
@@ -187,12 +186,12 @@ namespace CyveZo.Fuse.FrameWorkController
             {
                 if (!volumeControlNotSupport)
                 {
-                    hia.EnableOrDisableHearingInstrumentControls(PediatricHIFeatures.ControlLevel, resetVC, notifySlots: true);
+                    hia.EnableOrDisableHearingInstrumentControls(PediatricHIFeatures.VolumeControl, resetVC);
                 }
 
                 if (!pushButtonNotSupport)
                 {
-                    hia.EnableOrDisableHearingInstrumentControls(PediatricHIFeatures.ShortPressBehavior, resetPB, notifySlots: true);
+                    hia.EnableOrDisableHearingInstrumentControls(PediatricHIFeatures.ManualProgramSwitch, resetPB);
                 }
             }
 
@@ -325,7 +324,7 @@ namespace CyveZo.Fuse.FrameWorkController
                 apCorrupted = _Session.ActiveProductRight;
             }
 
-            if (apCorrupted != null && apCorrupted.State == ActiveProductState.Corrupted &&
+            if (apCorrupted != null && apCorrupted.State == ActiveProductState.Disconnected &&
                     apConnected != null && apConnected.State == ActiveProductState.Connected)
             {
                 bSpecialCorrupted = true;
@@ -346,7 +345,7 @@ namespace CyveZo.Fuse.FrameWorkController
             }
         }
 
-        private void SetGain(EarSide side, int programIndex, CurveCollection programGains, PowerBands powerBand, SatisfyCurves eCurves = SatisfyCurves.SatisfyMax)
+        private void SetGain(EarSide side, int programIndex, CurveCollection programGains, PowerBands powerBand, SatisfyCurves eCurves = SatisfyCurves.EndNone)
         {
             if (side == EarSide.BOTH_EARS || side == EarSide.NO_EARS || programGains == null)
             {
@@ -357,20 +356,20 @@ namespace CyveZo.Fuse.FrameWorkController
             // the caller's collection.
             var programGainsClone = programGains.Clone() as CurveCollection;
 
-            if (powerBand == PowerBands.Basic)
+            if (powerBand == PowerBands.Unknown)
             {
                 // Basic products take only two input levels, so a three-curve set drops its soft
                 // curve; any other count is passed on unchanged.
                 if (programGainsClone.Count == 3)
                 {
-                    var softCurve = programGainsClone.FirstOrDefault(sc => sc.SoundInputLevel == InputLevels.SOFT);
+                    var softCurve = programGainsClone.FirstOrDefault(sc => sc.SoundInputLevel == InputLevels.DB50);
                     if (softCurve != null)
                     {
                         programGainsClone.Remove(softCurve);
                     }
                 }
             }
-            else if (powerBand == PowerBands.xPower)
+            else if (powerBand == PowerBands.All)
             {
                 if (programGainsClone.Count == 2)
                 {
@@ -378,7 +377,7 @@ namespace CyveZo.Fuse.FrameWorkController
                     // ordering; a two-curve set gets a soft curve cloned from the first curve,
                     // e.g. [A, B] becomes [A, A-as-soft, B].
                     var softCurve = programGainsClone[0].Clone() as SysCurve;
-                    softCurve.SoundInputLevel = InputLevels.SOFT;
+                    softCurve.SoundInputLevel = InputLevels.DB50;
                     programGainsClone.Insert(1, softCurve);
 
                     // After inserting the soft curve the median input level is recalculated so it
@@ -437,7 +436,7 @@ namespace CyveZo.Fuse.FrameWorkController
         // Invoke the SychronizeTempToInstrument completed when done..
         private void OnSynchronizeTempToInstrument(object sender, DoWorkEventArgs e)
         {
-            var result = CommunicationStatusMessage.FAIL;
+            var result = CommunicationStatusMessage.GeneralFailure;
 
             try
             {
@@ -469,7 +468,7 @@ namespace CyveZo.Fuse.FrameWorkController
                 }
 
                 _Session.BassController.Initialize(side, false);
-                result = CommunicationStatusMessage.SUCCESS;
+                result = CommunicationStatusMessage.Success;
                 AsyncManager.UpdateProgress(100, GetString("7868"));
                 _Session.SendActiveProductModeandActivatedEvent(side);
 
@@ -489,7 +488,7 @@ namespace CyveZo.Fuse.FrameWorkController
             catch (Exception ex)
             {
                 ExceptionHandler.HandleException(ex);
-                result = CommunicationStatusMessage.FAIL;
+                result = CommunicationStatusMessage.GeneralFailure;
             }
             finally
             {
@@ -535,7 +534,7 @@ namespace CyveZo.Fuse.FrameWorkController
                 RemoveEmptyPrograms(apSrc, apDest);
 
                 // If loading a session from host, then skip this step because the values in apSrc aren't valid
-                if (!_Session.IsLoadingFromHost && _Session.ClientFittingMode == ClientFittingMode.FuseMultiClient)
+                if (!_Session.IsLoadingFromHost && _Session.ClientFittingMode == ClientFittingMode.Classic)
                 {
                     CopyManualControlFeatures(apSrc, apDest);
                 }
@@ -546,8 +545,8 @@ namespace CyveZo.Fuse.FrameWorkController
 
                 // A Flip destination with a four-program button gets volume control on every
                 // program when the source had VC enabled.
-                if (_Session.ClientFittingMode == ClientFittingMode.FuseMultiClient && apDest.ProductStore.AidType == AidTypes.Flip && 
-                    apDest.HasDeviceOption(DeviceOptions.FOUR_PROGRAM_BUTTON) && apSrc.GetVCState() == VCState.Enable)
+                if (_Session.ClientFittingMode == ClientFittingMode.Classic && apDest.ProductStore.AidType == AidTypes.BTE && 
+                    apDest.HasDeviceOption(DeviceOptions.Program4) && apSrc.GetVCState() == VCState.Enabled)
                 {
                     apDest.SetHiFeatureOnAllPrograms<bool>("VolumeControl", true);
                 }
@@ -687,11 +686,11 @@ namespace CyveZo.Fuse.FrameWorkController
 
             // A product that matches neither layout is treated as OldBrillant, and then only
             // identical types keep the feature ID.
-            var srcType = apSrc.IsBerlinMultiButtonSupport() ? MultiButtonTypes.Berlin : apSrc.IsMilanoMultiButtonSupport() ? MultiButtonTypes.Milano : MultiButtonTypes.OldBrillant;
-            var destType = apDest.IsBerlinMultiButtonSupport() ? MultiButtonTypes.Berlin : apDest.IsMilanoMultiButtonSupport() ? MultiButtonTypes.Milano : MultiButtonTypes.OldBrillant;
+            var srcType = IsBerlinMultiButtonSupport(apSrc.EarSide) ? MultiButtonTypes.Berlin : IsMilanoMultiButtonSupport(apSrc.EarSide) ? MultiButtonTypes.Milano : MultiButtonTypes.None;
+            var destType = IsBerlinMultiButtonSupport(apDest.EarSide) ? MultiButtonTypes.Berlin : IsMilanoMultiButtonSupport(apDest.EarSide) ? MultiButtonTypes.Milano : MultiButtonTypes.None;
             string sKey = string.Empty;
 
-            if ((srcType == MultiButtonTypes.OldBrillant && destType == MultiButtonTypes.OldBrillant) || srcType == destType)
+            if ((srcType == MultiButtonTypes.None && destType == MultiButtonTypes.None) || srcType == destType)
             {
                 sKey = featureSrc.ID;
                 
@@ -777,7 +776,7 @@ namespace CyveZo.Fuse.FrameWorkController
             bool bSupport = false;
             if (ap != null)
             {
-                if (ap.HasDeviceOption(DeviceOptions.THREE_BUTTON_BEH_AND_VC) || ap.HasMultiButtonSupport())
+                if (ap.HasDeviceOption(DeviceOptions.PushButton) || ap.HasMultiButtonSupport())
                     bSupport = true;
             }
             return bSupport;
@@ -789,16 +788,16 @@ namespace CyveZo.Fuse.FrameWorkController
             // RESET VC PB FLAG BECAUSE MANUAL CONTROL COPY NEEDED HERE
             // Volume Control
             ResetNonWirelessFlagsForSide(apSrc.EarSide, false);
-            if (apSrc.HasDeviceOption(DeviceOptions.FOUR_PROGRAM_BUTTON) && apDest.HasDeviceOption(DeviceOptions.FOUR_PROGRAM_BUTTON))
+            if (apSrc.HasDeviceOption(DeviceOptions.Program4) && apDest.HasDeviceOption(DeviceOptions.Program4))
             {
-                apDest.IsVolumeControlEnabledProperty = apSrc.IsVolumeControlEnabledProperty;
+                apDest.EnableOrDisableHearingInstrumentControls(PediatricHIFeatures.VolumeControl, apSrc.IsVolumeControlEnabled());
             }
             else
             {
                 // source = no manual 
-                apDest.IsVolumeControlEnabledProperty = apDest.HasDeviceOption(DeviceOptions.FOUR_PROGRAM_BUTTON);
+                apDest.EnableOrDisableHearingInstrumentControls(PediatricHIFeatures.VolumeControl, apDest.HasDeviceOption(DeviceOptions.Program4));
                 // set NonWireless which doesn't have manual control
-                if (apSrc.IsWireless == false && !apSrc.HasDeviceOption(DeviceOptions.FOUR_PROGRAM_BUTTON))
+                if (apSrc.IsWireless == false && !apSrc.HasDeviceOption(DeviceOptions.Program4))
                 {
                     // The no-VC flag is set for the source ear;
                     // SynchronizeDomainToRatatoskInstrument later reads it for that ear.
@@ -809,12 +808,12 @@ namespace CyveZo.Fuse.FrameWorkController
             // Push Button
             if (HasPushButtonSupported(apSrc) && HasPushButtonSupported(apDest))
             {
-                apDest.IsPushButtonEnabledProperty = apSrc.IsPushButtonEnabledProperty;
+                apDest.EnableOrDisableHearingInstrumentControls(PediatricHIFeatures.ManualProgramSwitch, apSrc.IsPushButtonEnabled());
             }
             else
             {
                 // source = no manual 
-                apDest.IsPushButtonEnabledProperty = HasPushButtonSupported(apDest);
+                apDest.EnableOrDisableHearingInstrumentControls(PediatricHIFeatures.ManualProgramSwitch, HasPushButtonSupported(apDest));
                 // set NonWireless which doesn't have manual control
                 if (apSrc.IsWireless == false && !HasPushButtonSupported(apSrc))
                 {

@@ -156,7 +156,7 @@ namespace CyveZo.Fuse.FrameWorkController
             catch (Exception ex)
             {
                 ExceptionHandler.HandleException(ex);
-                communicationStatus = CommunicationStatusMessage.StartupUndefinedError;
+                communicationStatus = CommunicationStatusMessage.GeneralFailure;
             }
             return communicationStatus;
         }
@@ -320,7 +320,7 @@ namespace CyveZo.Fuse.FrameWorkController
 
                     if (ap.CurrentProgram != null)
                     {
-                        ap.CurrentProgram.ForceToReCalculateGains(SatisfyCurves.Production);        //recalculates gains from SAT3 data
+                        ap.CurrentProgram.ForceToReCalculateGains(SatisfyCurves.EndNone);        //recalculates gains from SAT3 data
                     }
                 }
                 else                                                                                //when satisfy enabled off
@@ -467,7 +467,7 @@ namespace CyveZo.Fuse.FrameWorkController
         {
             ServiceFactoryBasicImpl sf = new ServiceFactoryBasicImpl(_Session, (IConfigMan)null);
             // Preventing Progress Update during gain calculation
-            sf.GetSatisfyService().DisableSatisfy(side, SatisfyCurves.Profound);
+            sf.GetSatisfyService().DisableSatisfy(side, SatisfyCurves.EndNone);
         }
 
         private void UpdateCircuitAndHIExperienceFromPref()
@@ -619,8 +619,8 @@ namespace CyveZo.Fuse.FrameWorkController
                     // Discrepancies are computed from each product's current accessories before
                     // they are overwritten by the table read below.
                     bool remDisc = HasRemoteControlBTBSpouseMicDiscrepancy(FuseAccessoryType.RemoteControl);
-                    bool btbDisc = HasRemoteControlBTBSpouseMicDiscrepancy(FuseAccessoryType.FriendsMic);
-                    bool spouseDisc = HasRemoteControlBTBSpouseMicDiscrepancy(FuseAccessoryType.SpouseMic);
+                    bool btbDisc = HasRemoteControlBTBSpouseMicDiscrepancy(FuseAccessoryType.SpouseMicrophone);
+                    bool spouseDisc = HasRemoteControlBTBSpouseMicDiscrepancy(FuseAccessoryType.SpouseMicrophone);
 
                     int bleIndexTobeCleaned = -1;
                     // BLE cleanup is only checked when both ears are connected, since it compares
@@ -644,8 +644,8 @@ namespace CyveZo.Fuse.FrameWorkController
 
                     //clean disconnected mics & remotes
                     if (remDisc) UnPairDevise(activeProductList, FuseAccessoryType.RemoteControl);
-                    if (btbDisc) UnPairDevise(activeProductList, FuseAccessoryType.FriendsMic);
-                    if (spouseDisc) UnPairDevise(activeProductList, FuseAccessoryType.SpouseMic);
+                    if (btbDisc) UnPairDevise(activeProductList, FuseAccessoryType.SpouseMicrophone);
+                    if (spouseDisc) UnPairDevise(activeProductList, FuseAccessoryType.SpouseMicrophone);
 
                     // Any detected BLE index clears all valid paired BLE entries, as index 0 is
                     // passed, not the returned index.

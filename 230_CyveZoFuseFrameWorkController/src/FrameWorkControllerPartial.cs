@@ -8,7 +8,7 @@ using CyveZo.Fuse.DomainFeatures;
 using CyveZo.Fuse.DomainSupport;
 using CyveZo.Fuse.FrameWorkController.Interfaces;
 using CyveZo.Fuse.Support;
-using CyveZo.Ratatosk.Product.Utilities;
+using CyveZo.Ratatosk.Numeric;
 using CurveTypes = CyveZo.Fuse.Common.CurveTypes;
 
 namespace CyveZo.Fuse.FrameWorkController
@@ -119,7 +119,7 @@ namespace CyveZo.Fuse.FrameWorkController
                                     {
                                         couperCurve = new SysCurve(
                                             finalCouplerCurve.Pairs.ToCurvePairs(),
-                                            CurveTypes.Coupler);
+                                            CurveTypes.Offset);
                                         activeProduct.SetCouplerCorfigFromInstrument(couperCurve);
                                     }
                                 }
@@ -187,17 +187,17 @@ namespace CyveZo.Fuse.FrameWorkController
                             // to Unspecific.
                             if (correctionConfiguration.Contains("2CC"))
                             {
-                                couplerType = couplerPref[CouplerTypes.TwoCc.ToString()];
+                                couplerType = couplerPref[CouplerTypes.TwoCCGain.ToString()];
                                 couplerDescription = "2CC".ToUpper();
                             }
                             else if (correctionConfiguration.Contains("711"))
                             {
-                                couplerType = couplerPref[CouplerTypes.Iec711.ToString()];
+                                couplerType = couplerPref[CouplerTypes.Clinical.ToString()];
                                 couplerDescription = "711".ToUpper();
                             }
                             else
                             {
-                                couplerType = couplerPref[CouplerTypes.Unspecific.ToString()];
+                                couplerType = couplerPref[CouplerTypes.Unknown.ToString()];
                                 couplerDescription = "None".ToUpper();
                             }
 
@@ -233,7 +233,7 @@ namespace CyveZo.Fuse.FrameWorkController
                         if (corfigCorrectionCurve != null)
                         {
                             couperCurve = new SysCurve(corfigCorrectionCurve.Pairs.ToCurvePairs(),
-                                CurveTypes.Coupler);
+                                CurveTypes.Offset);
                             activeProduct.SetCouplerCorfigFromInstrument(couperCurve);
                         }
                     }
@@ -290,7 +290,7 @@ namespace CyveZo.Fuse.FrameWorkController
                         // Vent correction is skipped only when the coupler is Unspecific and vent
                         // corrections are applied. Every other coupler type gets the vent curve
                         // subtracted.
-                        if (!(this._Session.CouplerType.ID == CouplerTypes.Unspecific.ToString() &&
+                        if (!(this._Session.CouplerType.ID == CouplerTypes.Unknown.ToString() &&
                               this._Session.ApplyVentCorrections == true))
                         {
                             if (instrument.DoesPropertyExistOnHI("VentCorrectionCurve"))
@@ -338,7 +338,7 @@ namespace CyveZo.Fuse.FrameWorkController
                     for (int i = 0; i < inputlevels.Count(); i++)
                     {
                         SysCurve sysCurve = new SysCurve(readSatisfyGains[i].Pairs.ToCurvePairs(),
-                            CurveTypes.ActualGain, inputlevels[i]);
+                            CurveTypes.Gain, inputlevels[i]);
                         sysCurve.ConvertToIntegers();
                         satisfyCurrentGains.Add(sysCurve);
                     }
@@ -364,7 +364,7 @@ namespace CyveZo.Fuse.FrameWorkController
                 {
                     pairs[values.Key] = Math.Round(values.Value);
                 }
-                curve.Pairs = pairs;
+                foreach (KeyValuePair<double, double> rounded in pairs) curve[rounded.Key] = rounded.Value;
             }
         }
         /// <summary>
@@ -433,7 +433,7 @@ namespace CyveZo.Fuse.FrameWorkController
                 foreach (SysCurve curve in newGains)
                 {
                     SysCurve finalCurve = new SysCurve(settledValues[i++].Pairs.ToCurvePairs(),
-                        CurveTypes.ActualGain, curve.SoundInputLevel);
+                        CurveTypes.Gain, curve.SoundInputLevel);
                     actualGains.Add(finalCurve);
                 }
             }
@@ -465,7 +465,7 @@ namespace CyveZo.Fuse.FrameWorkController
                 for (int i = 0; i < inputlevels.Count(); i++)
                 {
                     SysCurve finalCurve = new SysCurve(settledValues[i].Pairs.ToCurvePairs(),
-                        CurveTypes.ActualGain, inputlevels[i]);
+                        CurveTypes.Gain, inputlevels[i]);
                     actualGains.Add(finalCurve);
                 }
             } //object null check 
@@ -484,7 +484,7 @@ namespace CyveZo.Fuse.FrameWorkController
                 // Throws when OutputGainKneePoints does not return a Curve.
                 SysCurve finalCurve = new SysCurve(
                     (programCommunication.GetPropertyObject("OutputGainKneePoints").Get() as Curve).Pairs.ToCurvePairs(),
-                    CurveTypes.ActualMPO);
+                    CurveTypes.MPO);
                 actualMPO.Add(finalCurve);
             }
             return actualMPO;
@@ -709,7 +709,7 @@ namespace CyveZo.Fuse.FrameWorkController
             IRatatoskProgram programCommunication = GetProgramObject(side, programIndex);
             if (programCommunication != null)
             {
-                SysCurve mpoCurve = newMPO.GetCurveByType(CurveTypes.ActualMPO);
+                SysCurve mpoCurve = newMPO.GetCurveByType(CurveTypes.MPO);
                 mpoCurve.ConvertToIntegers();
                 Curve ratatosKMPOCurve = new Curve(mpoCurve.Pairs.ToCurvePairs());
                 IRatatoskProperty mpoProperty =
@@ -728,7 +728,7 @@ namespace CyveZo.Fuse.FrameWorkController
                     Curve actualShavedMPO = mpoProperty.Get() as Curve;
                     CurveCollection mpo = new CurveCollection();
                     // Actual shaved MPO set on the device.
-                    SysCurve finalCurve = new SysCurve(actualShavedMPO.Pairs.ToCurvePairs(), CurveTypes.ActualMPO, mpoCurve.SoundInputLevel);
+                    SysCurve finalCurve = new SysCurve(actualShavedMPO.Pairs.ToCurvePairs(), CurveTypes.MPO, mpoCurve.SoundInputLevel);
                     // The domain MPO is replaced only when the shaved curve differs from the
                     // requested one.
                     if (finalCurve.Equals(mpoCurve) == false)
@@ -768,7 +768,7 @@ namespace CyveZo.Fuse.FrameWorkController
                         {
                             // The device provides the shavedDefaultMpo for this frequencies - which we then just set into mpo curve
                             frequencies = Device.GetPropertyObject("RawMaximumOutputGainKneePoints").Get() as double[];
-                            mpoCurve = new Curve(CyveZo.Ratatosk.Product.Utilities.CurveTypes.ActualMPO);
+                            mpoCurve = new Curve();
 
                             // To get the shaved MPO we need to create a curve with the following frequencies
                             if (frequencies.Length == FittingRuleConstants.DefaultGainFrequencies.Length)
@@ -776,7 +776,7 @@ namespace CyveZo.Fuse.FrameWorkController
                                 int i = 0;
                                 foreach (double freq in FittingRuleConstants.DefaultGainFrequencies)
                                 {
-                                    mpoCurve.Pairs.Add(freq, frequencies[i++]);
+                                    mpoCurve[freq] = frequencies[i++];
                                 }
                             }
                             else
@@ -792,7 +792,7 @@ namespace CyveZo.Fuse.FrameWorkController
                         // An empty or missing curve gives an empty collection, not a curve without
                         // points.
                         if (mpoCurve != null && mpoCurve.Pairs.Count > 0)
-                            deivceMPO.Add(new SysCurve(mpoCurve.Pairs.ToCurvePairs(), CurveTypes.ActualMPO));                        
+                            deivceMPO.Add(new SysCurve(mpoCurve.Pairs.ToCurvePairs(), CurveTypes.MPO));                        
                     }
                 }
             }

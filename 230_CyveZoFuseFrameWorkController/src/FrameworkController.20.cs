@@ -58,16 +58,16 @@ namespace CyveZo.Fuse.FrameWorkController
         private CurveCollection GetOffsetedAudiogramCurves(EarSide side, bool isReset)
         {
             // Curves exist only for a single ear, so NONE and BOTH return null.
-            if (side == EarSide.NO_EARS || side == EarSide.BOTH)
+            if (side == EarSide.NO_EARS || side == EarSide.BOTH_EARS)
             {
                 return null;
             }
             CurveCollection audiogramCurves = new CurveCollection();
             // Every app frequency starts at 255, and only frequencies assigned in the session
             // audiogram are overwritten. Unmeasured points therefore stay at 255.
-            SysCurve airCurve = new SysCurve(FittingRuleConstants.AssistAppAudiogramFrequencies, CurveTypes.UCL_AUDAC, InputLevels.LOW, 255d);
-            SysCurve boneCurve = new SysCurve(FittingRuleConstants.AssistAppAudiogramFrequencies, CurveTypes.UCL_AUDBC, InputLevels.LOW, 255d);
-            SysCurve ldlCurve = new SysCurve(FittingRuleConstants.AssistAppAudiogramFrequencies, CurveTypes.UCL_DISAC, InputLevels.LOW, 255d);
+            SysCurve airCurve = new SysCurve(FittingRuleConstants.AssistAppAudiogramFrequencies, CurveTypes.UCL, InputLevels.DB50, 255d);
+            SysCurve boneCurve = new SysCurve(FittingRuleConstants.AssistAppAudiogramFrequencies, CurveTypes.UCL, InputLevels.DB50, 255d);
+            SysCurve ldlCurve = new SysCurve(FittingRuleConstants.AssistAppAudiogramFrequencies, CurveTypes.InSituUCL, InputLevels.DB50, 255d);
             if (isReset == false)
             {
                 Audiogram audiogram = _Session.Audiograms[side];
@@ -120,7 +120,7 @@ namespace CyveZo.Fuse.FrameWorkController
                         SysCurvePoint point = new SysCurvePoint(correctedFreequeny, curveToAdjust[frequency]);
                         if (correctedPairs == null)
                         {
-                            correctedPairs = new SysCurve(CurveTypes.WRS, InputLevels.LOW);
+                            correctedPairs = new SysCurve(CurveTypes.SpeechWR, InputLevels.DB50);
                         }
                         // When two keys map to the same corrected key, the first one in
                         // AssignedFrequencies wins and later ones are ignored.
@@ -147,20 +147,20 @@ namespace CyveZo.Fuse.FrameWorkController
         {
 
             // Only a single ear has its own curves, so NONE and BOTH return null.
-            if (side == EarSide.NO_EARS || side == EarSide.BOTH)
+            if (side == EarSide.NO_EARS || side == EarSide.BOTH_EARS)
             {
                 return null;
             }
             CurveCollection wrCurves = new CurveCollection();
             // All three curves start at 255 on every app decibel point, and only corrected scores
             // overwrite them.
-            SysCurve wrCurve = new SysCurve(FittingRuleConstants.AssistAppWRDecibels, CurveTypes.WRS, InputLevels.LOW, 255d);
-            SysCurve wrNCurve = new SysCurve(FittingRuleConstants.AssistAppWRDecibels, CurveTypes.WRS, InputLevels.LOW, 255d);
-            SysCurve wrBCurve = new SysCurve(FittingRuleConstants.AssistAppWRDecibels, CurveTypes.WRS, InputLevels.LOW, 255d);
+            SysCurve wrCurve = new SysCurve(FittingRuleConstants.AssistAppWRDecibels, CurveTypes.SpeechWR, InputLevels.DB50, 255d);
+            SysCurve wrNCurve = new SysCurve(FittingRuleConstants.AssistAppWRDecibels, CurveTypes.SpeechWR, InputLevels.DB50, 255d);
+            SysCurve wrBCurve = new SysCurve(FittingRuleConstants.AssistAppWRDecibels, CurveTypes.SpeechWR, InputLevels.DB50, 255d);
             if (isReset == false)
             {
-                SysCurve wr = side == EarSide.RIGHT ? (_Session.WRRight != null ? _Session.WRRight.Clone() : null) : (_Session.WRLeft != null ? _Session.WRLeft.Clone() : null);
-                SysCurve wrn = side == EarSide.RIGHT ? (_Session.WRNRight != null ? _Session.WRNRight.Clone() : null) : (_Session.WRNLeft != null ? _Session.WRNLeft.Clone() : null);
+                SysCurve wr = side == EarSide.RIGHT_EAR ? (_Session.WRRight != null ? _Session.WRRight.Clone() : null) : (_Session.WRLeft != null ? _Session.WRLeft.Clone() : null);
+                SysCurve wrn = side == EarSide.RIGHT_EAR ? (_Session.WRNRight != null ? _Session.WRNRight.Clone() : null) : (_Session.WRNLeft != null ? _Session.WRNLeft.Clone() : null);
                 // The binaural score is shared, so both ears send the same third curve.
                 SysCurve wrb = _Session.WRBinaural != null ? _Session.WRBinaural.Clone() : null;
                 if (wr != null)
@@ -271,8 +271,8 @@ namespace CyveZo.Fuse.FrameWorkController
                 if (isReset == false && _Session.Patient != null) //If Reset is pressed then 0xFFs will be written to SNR_Own & SNR_Other
                 {
                     //1. Get the Own and Other SNR depending on the side.
-                    double ownSNR = (side == EarSide.RIGHT) ? _Session.Patient.SNRRight : _Session.Patient.SNRLeft;
-                    double otherSNR = (side == EarSide.RIGHT) ? _Session.Patient.SNRLeft : _Session.Patient.SNRRight;
+                    double ownSNR = (side == EarSide.RIGHT_EAR) ? _Session.Patient.SNRRight : _Session.Patient.SNRLeft;
+                    double otherSNR = (side == EarSide.RIGHT_EAR) ? _Session.Patient.SNRLeft : _Session.Patient.SNRRight;
 
                     //2. If ownSNR is a value then add 40dB to it and save it to ownSpeechNoiseRatio
                     if (!double.IsNaN(ownSNR))

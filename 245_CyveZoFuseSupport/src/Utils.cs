@@ -111,5 +111,22 @@ namespace CyveZo.Fuse.Support
         {
             return value.Split(new[] { ',' }, StringSplitOptions.RemoveEmptyEntries).Select(v => v.Trim()).ToArray();
         }
+
+        /// <summary>
+        /// Two ids kept in one value (as the instrument's fitting data keeps a program's rule and
+        /// its base rule): the first in the high 32 bits, the second in the low.
+        /// </summary>
+        public static long Combine(int first, int second)
+        {
+            return ((long)first << 32) | (uint)second;
+        }
+
+        /// <summary>
+        /// The two ids Combine kept in one value, the first first.
+        /// </summary>
+        public static IEnumerable<int> Split(long value)
+        {
+            return new[] { (int)(value >> 32), (int)(value & 0xFFFFFFFF) };
+        }
     }
 }
