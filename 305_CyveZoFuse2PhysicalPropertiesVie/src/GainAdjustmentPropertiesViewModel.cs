@@ -216,7 +216,7 @@ namespace CyveZo.Fuse2.PhysicalProperties.ViewModels
             {
                 // With TA in the session the calibration view opens in the main system region,
                 // otherwise in the shell region.
-                string regionName = _SessionProperties.IsTAInSession ? CyveZoRegions.MainSystemContent.ToString() : CyveZoRegions.ShellContent.ToString();
+                string regionName = _SessionProperties.IsTAInSession ? RegionNames.MainSystemContent : RegionNames.ShellContent;
                 _RegionManager.NavigateTo(DFSCalibrationView).In(regionName);
             }
         }
@@ -227,7 +227,7 @@ namespace CyveZo.Fuse2.PhysicalProperties.ViewModels
             // Needs a connected side, frequency-calibration mode, and a session that may be
             // changed.
             canExecute = _SessionProperties.GetConnectedSide() > EarSide.None;
-            canExecute = canExecute && (_SessionProperties.Mode == FittingMode.FrequencyCalibration);
+            canExecute = canExecute && (_SessionProperties.Mode == FittingMode.Calibration);
             canExecute = canExecute && _SessionProperties.CanModifySession;
 
             return canExecute;
@@ -237,7 +237,7 @@ namespace CyveZo.Fuse2.PhysicalProperties.ViewModels
         {
             // Both flags are sent in one request, so session settings and calibration are saved
             // together.
-            return _SaveInvoker.BeginSave(SaveOptions.SessionSettings | SaveOptions.Calibration);            
+            return _SaveInvoker.BeginSave(SaveOptions.Database | SaveOptions.SaveDfsCalibration);            
         }
         
         private bool IsLeftCalibrateNotNullAndDirty()

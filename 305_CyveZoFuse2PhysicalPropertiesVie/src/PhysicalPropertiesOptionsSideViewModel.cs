@@ -86,10 +86,9 @@ namespace CyveZo.Fuse2.PhysicalProperties.ViewModels
                     {
                         isEnable = isEnable && ((_SessionProperties.GetActiveProduct(Side)?.IsConnected ?? false) ||
                                                 _SessionProperties.IsBinaural &&
-                                                _SessionProperties.GetInstrumentStatus(Side)
-                                                    .HasFlag(InstrumentStatus.IsSimulated) &&
+                                                _SessionProperties.GetActiveProduct(Side)?.State == ActiveProductState.Simulated &&
                                                 _SessionProperties.GetInstrumentStatus(Side.ReturnOppositeSide()) ==
-                                                InstrumentStatus.None);
+                                                InstrumentStatus.OK);
                     }
                 }
 
@@ -228,7 +227,7 @@ namespace CyveZo.Fuse2.PhysicalProperties.ViewModels
                         bool isDifferentDevice = IsDifferentDevice() ||
                                                  _SessionProperties
                                                      .GetInstrumentConnectionStatus(_Side)
-                                                     .HasFlag(InstrumentConnectionStatus.IsRibbonCableConnected);
+                                                     .HasFlag(InstrumentConnectionStatus.Connected);
 
                         TubeFeatureValue selectedTubeFeatureValue = GetFeatureValueFromObjectName(_SelectedTube?.Content, "JALLERIX.TubeSize") as TubeFeatureValue;
                         _PhysicalProperties.SetCurrentTubeSize(_Side, selectedTubeFeatureValue);
@@ -452,7 +451,7 @@ namespace CyveZo.Fuse2.PhysicalProperties.ViewModels
                     bool isDifferentDevice = IsDifferentDevice() ||
                                              _SessionProperties
                                              .GetInstrumentConnectionStatus(_Side)
-                                             .HasFlag(InstrumentConnectionStatus.IsRibbonCableConnected) && _SessionProperties.GetConnectedSide() == EarSide.None;
+                                             .HasFlag(InstrumentConnectionStatus.Connected) && _SessionProperties.GetConnectedSide() == EarSide.None;
 
                     VentFeatureValue ventFeatureValue = GetFeatureValueFromObjectName(SelectedVentDome.Content, "VentConfiguration") as VentFeatureValue;
                     // If the handler has no current vent, the selected one stands in for it, which
@@ -481,7 +480,7 @@ namespace CyveZo.Fuse2.PhysicalProperties.ViewModels
                         {
                             // isDifferentDevice is always passed as true here; the local value
                             // computed above is not used in this branch.
-                            await _PhysicalProperties.SetVentFeatureValue(_Side, ventFeatureValue, isDifferentDevice: true);
+                            await _PhysicalProperties.SetVentFeatureValue(_Side, ventFeatureValue);
                             _EventAggregator.GetEvent<VentDomeChangedEvent>().Publish(new EventArgs<string, EarSide>(ventFeatureValue.DomePicturePath, _Side));
                         }
 
@@ -491,11 +490,11 @@ namespace CyveZo.Fuse2.PhysicalProperties.ViewModels
                             var seletedEarpieceType =
                                 (EarpieceTypeSelector.SelectedItem as ISegmentedItemViewModel<Earpiece>).Content
                                 .EarpieceType;
-                            if (seletedEarpieceType == EarpieceTypes.Domes)
+                            if (seletedEarpieceType == EarpieceTypes.Dome)
                             {
                                 _LastSelectedDomeComboBoxItem = SelectedVentDome;
                             }
-                            else if (seletedEarpieceType == EarpieceTypes.Earmolds)
+                            else if (seletedEarpieceType == EarpieceTypes.Earmold)
                             {
                                 _LastSelectedEarmoldComboBoxItem = SelectedVentDome;
                             }
@@ -527,7 +526,7 @@ namespace CyveZo.Fuse2.PhysicalProperties.ViewModels
                 bool isDifferentDevice = IsDifferentDevice() ||
                                          _SessionProperties
                                              .GetInstrumentConnectionStatus(_Side)
-                                             .HasFlag(InstrumentConnectionStatus.IsRibbonCableConnected);
+                                             .HasFlag(InstrumentConnectionStatus.Connected);
              
                 FeatureValue selectedFeatureValue = GetFeatureValueFromObjectName(SelectedDomeSize?.Content, "JALLERIX.DomeSize");
                 _PhysicalProperties.SetCurrentDomeSize(_Side, selectedFeatureValue);
@@ -788,14 +787,14 @@ namespace CyveZo.Fuse2.PhysicalProperties.ViewModels
 
             // GetActiveProduct(Side) is dereferenced without a null check, so this needs an active
             // product for the side.
-            isDetectedDeviceMismatch = _SessionProperties.GetActiveProduct(Side).State != ActiveProductState.Unknown &&
+            isDetectedDeviceMismatch = _SessionProperties.GetActiveProduct(Side).State != ActiveProductState.None &&
                                        _ConnectionHandler.DetectedSide.ContainsSide(Side) &&
                                        !_ConnectionHandler.ConnectedSide.ContainsSide(Side) &&
-                                       (instrumentStatus.HasFlag(InstrumentConnectionStatus.IsConnectedGATT) ||
+                                       (instrumentStatus.HasFlag(InstrumentConnectionStatus.Connected) ||
                                         instrumentStatus.HasFlag(InstrumentConnectionStatus
-                                            .IsRibbonCableConnected) ||
+                                            .Connected) ||
                                         instrumentStatus.HasFlag(InstrumentConnectionStatus
-                                            .IsRibbonCableConnectedOppositeSide));
+                                            .Connected));
 
             return isDetectedDeviceMismatch;
         }
@@ -935,7 +934,7 @@ namespace CyveZo.Fuse2.PhysicalProperties.ViewModels
 
                 if (configurationType.HasValue)
                 {
-                    _PhysicalPropertiesFeatures = _PhysicalProperties.GetPhysicalPropertyFeatures(_Side, _Product as Product, configurationType.Value, VentTypes.Stock);
+                    _PhysicalPropertiesFeatures = _PhysicalProperties.GetPhysicalPropertyFeatures(_Side, _Product as Product, configurationType.Value, VentTypes.Regular);
 
                     IDeviceInformation deviceInformation =
                         _ConnectionHandler.GetDeviceInformation(_Side);
@@ -1053,7 +1052,7 @@ namespace CyveZo.Fuse2.PhysicalProperties.ViewModels
                 var earpieceType = DetermineEarpieceTypeSelection(ventFeature, currentVentFeatureSelection);
 
                 // USA 5900, 5905 [DISPLAY LOGIC]
-                if (ventFeature?.FeatureValues != null && ventFeature.FeatureValues.Count > 0 && ventFeature.Tube == CyveZo.XPlatform.Common.Tubes.Slim)
+                if (ventFeature?.FeatureValues != null && ventFeature.FeatureValues.Count > 0 && ventFeature.Tube == CyveZo.XPlatform.Common.Tubes.ThinTube)
                 {
                     if (ventFeature.FeatureValues.Any(fv => (fv as VentFeatureValue).CanSupportDomes))
                     {
@@ -1102,7 +1101,7 @@ namespace CyveZo.Fuse2.PhysicalProperties.ViewModels
             // Domes is the fallback when the feature has no values at all. The current vent wins
             // only when this product still offers its id; otherwise the feature default's type is
             // used.
-            EarpieceTypes earpieceType = EarpieceTypes.Domes;
+            EarpieceTypes earpieceType = EarpieceTypes.Dome;
             if (currentVentFeatureSelection != null && availableVentFeature.FeatureValues.Where(fv => (fv as VentFeatureValue).FeatureValueId == currentVentFeatureSelection.FeatureValueId).Count() > 0 )
             {
                 earpieceType = currentVentFeatureSelection.EarpieceType;
@@ -1125,7 +1124,7 @@ namespace CyveZo.Fuse2.PhysicalProperties.ViewModels
         {
             List<FeatureValue> ventFeatureValues = ventFeature?.FeatureValues;
 
-            if (ventFeatureValues != null && ventFeatureValues.Count > 0 && ventFeature.Tube == CyveZo.XPlatform.Common.Tubes.Slim)
+            if (ventFeatureValues != null && ventFeatureValues.Count > 0 && ventFeature.Tube == CyveZo.XPlatform.Common.Tubes.ThinTube)
             {
                 if (ventFeature.FeatureValues.Any(fv => (fv as VentFeatureValue).CanSupportDomes))
                 {
@@ -1136,7 +1135,7 @@ namespace CyveZo.Fuse2.PhysicalProperties.ViewModels
 
                         var domeEarpiece = new Earpiece()
                         {
-                            EarpieceType = EarpieceTypes.Domes,
+                            EarpieceType = EarpieceTypes.Dome,
                             EarpieceDescription = GetString(RunTimeStringIDs.Domes)
                         };
 
@@ -1148,7 +1147,7 @@ namespace CyveZo.Fuse2.PhysicalProperties.ViewModels
 
                         var earmoldEarpiece = new Earpiece()
                         {
-                            EarpieceType = EarpieceTypes.Earmolds,
+                            EarpieceType = EarpieceTypes.Earmold,
                             EarpieceDescription = GetString(RunTimeStringIDs.Earmolds),
                         };
 
@@ -1289,7 +1288,7 @@ namespace CyveZo.Fuse2.PhysicalProperties.ViewModels
                     // ears.
                     ventDomeItemViewModel.Image.ScaleX = Side == EarSide.Left ? -1 : 1;
 
-                    if (earpieceType == EarpieceTypes.Domes)
+                    if (earpieceType == EarpieceTypes.Dome)
                     {
                         if (string.IsNullOrEmpty(attachIdForLefDome))
                         {
@@ -1392,7 +1391,7 @@ namespace CyveZo.Fuse2.PhysicalProperties.ViewModels
                         var earpieceType =
                             (EarpieceTypeSelector.SelectedItem as ISegmentedItemViewModel<Earpiece>).Content
                             .EarpieceType;
-                        if (earpieceType == EarpieceTypes.Domes)
+                        if (earpieceType == EarpieceTypes.Dome)
                         {
                             // The assignment runs its change handler, which may write the vent and
                             // refresh dome sizes before the next check.
@@ -1402,7 +1401,7 @@ namespace CyveZo.Fuse2.PhysicalProperties.ViewModels
                                     _LastSelectedDomeComboBoxItem?.Content.StringID.ToString()) as
                                 PhysicalPropertiesComboBoxItemImageViewModel;
                         }
-                        else if (earpieceType == EarpieceTypes.Earmolds)
+                        else if (earpieceType == EarpieceTypes.Earmold)
                         {
                             SelectedVentDome = VentsDomes.FirstOrDefault(ventI =>
                                     ventI is PhysicalPropertiesComboBoxItemImageViewModel &&

@@ -301,7 +301,7 @@ namespace CyveZo.Fuse2.PhysicalProperties.ViewModels
 
         private Task OnChangeToCrosCommand()
         {
-            return _SessionProperties.SetSessionFittingType(FittingTypes.Cros);
+            return _SessionProperties.SetSessionFittingType(FittingTypes.CROS);
         }
 
         private bool CanChangeToCrosCommand()
@@ -372,18 +372,18 @@ namespace CyveZo.Fuse2.PhysicalProperties.ViewModels
         private bool CalibrateCommandCanEx(bool forceCalibrate = false)
         {
            bool canCalibrate = false;
-           canCalibrate = _SessionProperties.GetConnectedSide() != EarSide.NoEars;
+           canCalibrate = _SessionProperties.GetConnectedSide() != EarSide.None;
            // The ternary binds looser than &&, so this reads (canCalibrate && Mode == FirstFit) ?
            // true : false; calibration is offered only in first-fit mode, and only once some side
            // is connected.
-           canCalibrate = canCalibrate && _SessionProperties.Mode == FittingMode.FirstFit ? true : false;
+           canCalibrate = canCalibrate && _SessionProperties.Mode == FittingMode.New ? true : false;
            canCalibrate = canCalibrate && _SessionProperties.CanModifySession;
            return canCalibrate;
         }
 
         private Task SaveSessionAndCalibrate()
         {
-            return _SaveInvoker.BeginSave(SaveOptions.SaveSession | SaveOptions.Calibrate);
+            return _SaveInvoker.BeginSave(SaveOptions.Database | SaveOptions.SaveDfsCalibration);
         }
 
         #endregion
@@ -458,15 +458,15 @@ namespace CyveZo.Fuse2.PhysicalProperties.ViewModels
         private void InitializeAvailableFittingTypes()
         {
             // if session is binaural and the fitting type is unknown - force it to binaural fit
-            if (_SessionProperties.IsBinaural && _SessionProperties.FittingType == FittingTypes.Unknown)
+            if (_SessionProperties.IsBinaural && _SessionProperties.FittingType == FittingTypes.Undefined)
             {
-                _SessionProperties.FittingType = FittingTypes.Binaural;
+                _SessionProperties.FittingType = FittingTypes.Bilateral;
             }
         }
 
         private void InitializeBiModalUI()
         {
-            UIDedicatedBimodalSide = EarSide.NoEars;
+            UIDedicatedBimodalSide = EarSide.None;
 
             // Only non-binaural sessions can show the dedicated bimodal layout; binaural sessions
             // keep NoEars and never touch IsUIDedicatedBimodal, which then keeps its previous

@@ -299,20 +299,20 @@ namespace CyveZo.Fuse2.PhysicalProperties.ViewModels
                 this.InstrumentHeaderViewModel = _PatternFactory?.CreateInstrumentHeaderViewModel();
 
                 // Any side other than right or left leaves the title text unset.
-                if (_Side == EarSide.ES_Right)
+                if (_Side == EarSide.Right)
                 {
 
                     // The header is created through a null-conditional call but is dereferenced
                     // here without a check, so a null pattern factory fails at this line.
                     this.InstrumentHeaderViewModel.Title.Title.Text = GetString(RunTimeStringIDs.RightInstrument);
                 }
-                else if (_Side == EarSide.ES_Left)
+                else if (_Side == EarSide.Left)
                 {
 
                     this.InstrumentHeaderViewModel.Title.Title.Text = GetString(RunTimeStringIDs.LeftInstrument);
                 }
-                this.InstrumentHeaderViewModel.Title.Thumbnail.Content = IconTypes.IcoInstrument;
-                this.InstrumentHeaderViewModel.Title.Thumbnail.SetHeight(MaterialAllSizes.Tall);
+                this.InstrumentHeaderViewModel.Title.Thumbnail.Content = IconTypes.HiFilled;
+                this.InstrumentHeaderViewModel.Title.Thumbnail.SetHeight(MaterialAllSizes.Large);
             }
 
             // The header is rebuilt on every connection event, but its title and icon are set only
@@ -357,11 +357,22 @@ namespace CyveZo.Fuse2.PhysicalProperties.ViewModels
             }
         }
 
+        /// <summary>
+        /// Only this side's tube change rebuilds its header, which reads the selected tube.
+        /// </summary>
+        private void OnTubeLengthChanged(EventArgs<EarSide, ObjectName> eventArgs)
+        {
+            if (eventArgs?.Value == _Side)
+            {
+                InitializeInstrumentHeaderViewModel();
+            }
+        }
+
         private void OnFittingTypeChanged(EventArgs<FittingTypes, FittingTypes> fittingTypeEventArgs)
         {
             // The overlay shows only when the new fitting type is BiCROS and this side is the
             // transmitter side; switching to any other type hides it.
-            this.InstrumentSideViewModel.HearingInstrumentViewModel.IsCrosOverlayVisible = fittingTypeEventArgs.Value == FittingTypes.Bicros && _CrosBiCrosHandler.TxSide == _Side;
+            this.InstrumentSideViewModel.HearingInstrumentViewModel.IsCrosOverlayVisible = fittingTypeEventArgs.Value == FittingTypes.CROS && _CrosBiCrosHandler.TxSide == _Side;
         }
 
         private void OnTxSideChanged(EventArgs<EarSide> sideEventArgs)
@@ -395,7 +406,7 @@ namespace CyveZo.Fuse2.PhysicalProperties.ViewModels
             this.InstrumentSideViewModel.Initialize();
             // The initial overlay state follows the same rule as a fitting type change: BiCROS
             // fitting and this side as transmitter.
-            this.InstrumentSideViewModel.HearingInstrumentViewModel.IsCrosOverlayVisible = _SessionProperties.FittingType == FittingTypes.Bicros && _CrosBiCrosHandler.TxSide == _Side;
+            this.InstrumentSideViewModel.HearingInstrumentViewModel.IsCrosOverlayVisible = _SessionProperties.FittingType == FittingTypes.CROS && _CrosBiCrosHandler.TxSide == _Side;
         }
 
         /// <summary>
