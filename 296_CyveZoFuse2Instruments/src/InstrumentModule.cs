@@ -6,7 +6,13 @@ using Prism.Ioc;
 using Prism.Modularity;
 using Prism.Regions;
 
+using Cyvezo.Fuse2.Instruments;
+using Cyvezo.Fuse2.Instruments.ViewModels;
+using Cyvezo.Fuse2.Instruments.ViewModels.Interfaces;
+using CyveZo.Fuse2.ContextClient;
 using CyveZo.Fuse2.Controls.Support;
+using CyveZo.Fuse2.Instruments.ViewModels;
+using CyveZo.Fuse2.Instruments.ViewModels.Interfaces;
 using CyveZo.Fuse2.Domain.Interfaces;
 using CyveZo.Fuse2.Instruments.Views;
 using CyveZo.Fuse2.StringService.Interfaces;
@@ -46,6 +52,21 @@ namespace CyveZo.Fuse2.Instruments
             _SessionHandler = sessionPropertiesHandler;
         }
 
+        /// <summary>
+        /// Registers what the module's views and menu take.
+        /// </summary>
+        public void RegisterTypes(IContainerRegistry containerRegistry)
+        {
+            containerRegistry.Register<IDFSCalibrationViewModel, DFSCalibrationViewModel>();
+            containerRegistry.Register<IReadHIPincodeVerificationViewModel, ReadHIPincodeVerificationViewModel>();
+            containerRegistry.Register<IRestoreInstrumentViewModel, RestoreInstrumentViewModel>();
+            containerRegistry.Register<IRestoreContentViewModel, RestoreContentViewModel>();
+            containerRegistry.Register<IRestoreInstrumentsLayout, RestoreInstrumentsLayout>();
+            containerRegistry.Register<IHIReadLogicHandler, HIReadLogicHandler>();
+            containerRegistry.Register<IRestoreHearingInstrumentInvoker, RestoreHearingInstrumentInvoker>();
+            containerRegistry.Register<IInstrumentsMenuProvider, InstrumentsMenuProvider>();
+        }
+
         public void OnInitialized(IContainerProvider containerProvider)
         {
             // The navigation callbacks run later, on user action; by then the Calibration item set
@@ -55,6 +76,7 @@ namespace CyveZo.Fuse2.Instruments
             RegisterInstrumentDetailsViews();
             RegisterSecondaryInstrumentNavigation();
             RegisterViews();
+            _MenuProviderRegistry.RegisterProvider<IInstrumentsMenuProvider>();
 
             _Logger.Log("InstrumentModule loaded successfully", Category.Info);
         }

@@ -106,7 +106,7 @@ namespace CyveZo.Fuse2.Instruments.ViewModels
         /// This is true when either ear's product has an AlgoPackage at or above Dooku. It changes
         /// both which standards are listed and how a selected standard maps to the stored data.
         /// </summary>
-        private bool _IsDooku1orDooku2Product => RegionContext?.LeftProduct?.Product?.AlgoPackage >= AlgoPackage.Dooku || RegionContext?.RightProduct?.Product?.AlgoPackage >= AlgoPackage.Dooku;
+        private bool _IsDooku1orDooku2Product => RegionContext?.LeftProduct?.Product?.AlgoPackage >= AlgoPackage.Dooku1 || RegionContext?.RightProduct?.Product?.AlgoPackage >= AlgoPackage.Dooku1;
 
         public EarSide DedicatedBimodalSide
         {

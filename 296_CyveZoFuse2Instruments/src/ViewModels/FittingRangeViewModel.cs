@@ -168,7 +168,7 @@ namespace CyveZo.Fuse2.Instruments.ViewModels
             {
                 // Closed ranges are taken from the calibration's stored values, while open ranges
                 // come from the session handler below.
-                viewModel.ClosedFittingRanges = Utils.CloneCollection(fittingRangeValues);
+                viewModel.ClosedFittingRanges = (List<FittingRangeValue>)Utils.Clone(fittingRangeValues);
             }
 
             // This is called even when the product or calibration is null; the handler receives
@@ -177,7 +177,7 @@ namespace CyveZo.Fuse2.Instruments.ViewModels
                 _SessionHandler.GetFittingRangeValues(productViewModel?.Product, productViewModel?.CurrentCalibration);
             if (fittingRangeValues != null)
             {
-                viewModel.OpenFittingRanges = Utils.CloneCollection(fittingRangeValues);
+                viewModel.OpenFittingRanges = (List<FittingRangeValue>)Utils.Clone(fittingRangeValues);
             }
         }
         
@@ -201,11 +201,11 @@ namespace CyveZo.Fuse2.Instruments.ViewModels
                 {
                     // The point check is on InsituAirConduction, while the copied values come from
                     // GetInSituACCurve.
-                    if (rightAudiogram.InsituAirConduction?.CurvePoints?.Count > 0)
+                    if (rightAudiogram.GetInSituACCurve()?.CurvePoints?.Count > 0)
                     {
                         // The chart gets a new curve of the same type, filled by CopyValues,
                         // instead of the session's own curve object.
-                        IAudiogramCurve curve = new AudiogramCurve(rightAudiogram.InsituAirConduction.Type);
+                        IAudiogramCurve curve = new AudiogramCurve(rightAudiogram.GetInSituACCurve().Type);
                         audiogramCurve = rightAudiogram.GetInSituACCurve();
                         curve.CopyValues(audiogramCurve);
                         rightAudiogramCurves.Add(curve);
@@ -238,9 +238,9 @@ namespace CyveZo.Fuse2.Instruments.ViewModels
                 leftAudiogramCurves = new ObservableCollection<ICurve>();
                 if (_SessionHandler.InSituAudiogramUsedLeft)
                 {
-                    if (leftAudiogram.InsituAirConduction?.CurvePoints?.Count > 0)
+                    if (leftAudiogram.GetInSituACCurve()?.CurvePoints?.Count > 0)
                     {
-                        IAudiogramCurve curve = new AudiogramCurve(leftAudiogram.InsituAirConduction.Type);
+                        IAudiogramCurve curve = new AudiogramCurve(leftAudiogram.GetInSituACCurve().Type);
                         audiogramCurve = leftAudiogram.GetInSituACCurve();
                         curve.CopyValues(audiogramCurve);
                         leftAudiogramCurves.Add(curve);

@@ -116,25 +116,25 @@ namespace Cyvezo.Fuse2.Instruments.ViewModels
                     var flexMessageParameters = new MessageViewParameter()
                     {
                         Message = _StringService.GetString(RunTimeStringIDs.FlexMessage),
-                        Thumbnail = ProgressStates.Alert,
+                        Thumbnail = ProgressStates.Warning,
                         NeutralLabel = _StringService.GetString(RunTimeStringIDs.OK)
                     };
                     var parameters = new DialogParameters();
                     parameters.Add("Title", _StringService.GetString(RunTimeStringIDs.ReadingHearingInstrument));
                     parameters.Add("MessageViewParameter", flexMessageParameters);
-                    await (_CyveZoDialogService?.ShowDialogAsync(nameof(MessageView), parameters) ??
+                    await (_CyveZoDialogService?.ShowDialogAsync(DialogNames.MessageView, parameters) ??
                            Task.CompletedTask);
                 }
-                else if (_SessionProperties.FittingType != FittingTypes.CrosRx &&
+                else if (_SessionProperties.FittingType != FittingTypes.CROS &&
                          readSide != _ConnectionHandler.ConnectedSide ||
-                         _SessionProperties.FittingType == FittingTypes.CrosRx &&
+                         _SessionProperties.FittingType == FittingTypes.CROS &&
                          readSide != _ConnectionHandler.ConnectedSide && readSide != _SessionProperties.GetCrosTxSide() ||
                          _ConnectionValidation.ConnectedMonaurallyTxDevice(readSide))
                 {
                     var messageParameters = new MessageViewParameter()
                     {
                         Message = GetNotReadableMessage(),
-                        Thumbnail = ProgressStates.Alert,
+                        Thumbnail = ProgressStates.Warning,
                         PositiveLabel = _StringService.GetString(RunTimeStringIDs.OK),
                         PositiveAction = PerformeRead,
                         NeutralLabel = _StringService.GetString(RunTimeStringIDs.CANCEL)
@@ -142,7 +142,7 @@ namespace Cyvezo.Fuse2.Instruments.ViewModels
                     var parameters = new DialogParameters();
                     parameters.Add("Title", _StringService.GetString(RunTimeStringIDs.ReadingHearingInstrument));
                     parameters.Add("MessageViewParameter", messageParameters);
-                    await (_CyveZoDialogService?.ShowDialogAsync(nameof(MessageView), parameters) ??
+                    await (_CyveZoDialogService?.ShowDialogAsync(DialogNames.MessageView, parameters) ??
                            Task.CompletedTask);
                 }
                 else

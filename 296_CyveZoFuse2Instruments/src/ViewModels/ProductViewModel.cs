@@ -344,6 +344,28 @@ namespace CyveZo.Fuse2.Instruments.ViewModels
             RefreshInstrumentDetails(Product);
         }
 
+        /// <summary>
+        /// Only this side's tube change refreshes its header, which shows the tube size.
+        /// </summary>
+        private void OnTubeLengthChanged(EventArgs<EarSide, ObjectName> eventArgs)
+        {
+            if (eventArgs?.Value == Side && InstrumentHeaderViewModel != null)
+            {
+                RefreshInstrumentHeaderViewModel(Product);
+            }
+        }
+
+        /// <summary>
+        /// OldValue carries the side of the changed vent or dome; only this side's instrument picture is refreshed.
+        /// </summary>
+        private void OnVentDomeChanged(EventArgs<string, EarSide> eventArgs)
+        {
+            if (eventArgs?.OldValue == Side)
+            {
+                RefreshHearingInstrumentViewModel(Product);
+            }
+        }
+
         private void OnMajorFirmwareVersionChanged()
         {
             var product = _SessionProperties.GetActiveProduct(Side)?.ProductStore;
@@ -382,8 +404,8 @@ namespace CyveZo.Fuse2.Instruments.ViewModels
                     InstrumentHeaderViewModel.Title.Title.Text = GetString(RunTimeStringIDs.LeftInstrument);
                 }
 
-                InstrumentHeaderViewModel.Title.Thumbnail.Content = IconTypes.Info;
-                InstrumentHeaderViewModel.Title.Thumbnail.SetHeight(Fuse3.Material.MaterialAllSizes.NormalSize);
+                InstrumentHeaderViewModel.Title.Thumbnail.Content = IconTypes.HiInformation;
+                InstrumentHeaderViewModel.Title.Thumbnail.SetHeight(Fuse3.Material.MaterialAllSizes.Medium);
 
                 RefreshInstrumentHeaderViewModel(Product);
             }
@@ -420,7 +442,7 @@ namespace CyveZo.Fuse2.Instruments.ViewModels
             if (HearingInstrumentThumbnailViewModel != null)
             {
                 var result = Product?.GetDeviceImagePaths(Side);
-                HearingInstrumentThumbnailViewModel.SourcePath = result != null ? result.ThumbnailPath : null; 
+                HearingInstrumentThumbnailViewModel.SourcePath = result != null ? result.ShellPath : null; 
             }
         }
 
@@ -448,7 +470,7 @@ namespace CyveZo.Fuse2.Instruments.ViewModels
         {
             // Shows the overlay only when the new fitting type is CROS/BiCROS and this ear
             // transmits; any other type hides it.
-            HearingInstrumentViewModel.IsCrosOverlayVisible = eventArgs.Value == FittingTypes.CROSBiCROS && _CrosBiCrosHandler.TxSide == Side;
+            HearingInstrumentViewModel.IsCrosOverlayVisible = eventArgs.Value == FittingTypes.CROS && _CrosBiCrosHandler.TxSide == Side;
         }
 
         private void RefreshProduct(EarSide side)
@@ -468,7 +490,7 @@ namespace CyveZo.Fuse2.Instruments.ViewModels
                 // Assumes ProductStore is not null whenever the other ear has an active product.
                 IsUIDedicatedBimodal = otherProduct != null && otherProduct.ProductStore.IsBimodalDedicatedProduct();
 
-                BiModalIcon = side == EarSide.Right ? IconTypes.BiModalVsRight : IconTypes.BiModalVsLeft;
+                BiModalIcon = side == EarSide.Right ? IconTypes.BiModalRightInstrument : IconTypes.BiModalLeftInstrument;
             }
 
             IsValidProduct = Product != null;
@@ -503,7 +525,7 @@ namespace CyveZo.Fuse2.Instruments.ViewModels
 
                 HearingInstrumentDetailsViewModel.Content.Orientation = ItemOrientation.Vertical;
 
-                HearingInstrumentDetailsViewModel.Content.Spacing = Fuse3.Material.MaterialAllSizes.SmallerSize;
+                HearingInstrumentDetailsViewModel.Content.Spacing = Fuse3.Material.MaterialAllSizes.Small;
 
                 // Cable is listed only for wired devices and battery only for non-rechargeable
                 // ones; the same rule holds in the detectable receiver layout.
@@ -543,13 +565,13 @@ namespace CyveZo.Fuse2.Instruments.ViewModels
 
                 HearingInstrumentDetailsViewModel.Content.Orientation = ItemOrientation.Horizontal;
 
-                HearingInstrumentDetailsViewModel.Content.Spacing = Fuse3.Material.MaterialAllSizes.SmallerSize;
+                HearingInstrumentDetailsViewModel.Content.Spacing = Fuse3.Material.MaterialAllSizes.Small;
 
                 var detectableReceiverContent = _ComponentFactory.CreateObjectItemsViewModel();
-                detectableReceiverContent.Spacing = Fuse3.Material.MaterialAllSizes.SmallestSize;
+                detectableReceiverContent.Spacing = Fuse3.Material.MaterialAllSizes.Smallest;
 
                 var deviceContent = _ComponentFactory.CreateObjectItemsViewModel();
-                deviceContent.Spacing = Fuse3.Material.MaterialAllSizes.SmallestSize;
+                deviceContent.Spacing = Fuse3.Material.MaterialAllSizes.Smallest;
                 
                 if (product.CableName != null && product.IsWireless == false)
                 {
@@ -585,7 +607,7 @@ namespace CyveZo.Fuse2.Instruments.ViewModels
                 {
                     detectableReceiverContent.AddContent(CreateActionItemViewModel(
                         text: GetString(RunTimeStringIDs.DetectableReceiver),
-                        contentThumbnail: ProgressStates.ToolTip,
+                        contentThumbnail: ProgressStates.Information,
                         contentThumbnailToolTip: GetString(RunTimeStringIDs.DetectableReceiverToolTip)));
 
                     detectableReceiverContent.AddContent(CreateTextViewModel(GetString(RunTimeStringIDs.ReceiverSize), detectableReceiverViewModel.Size.Text));
@@ -641,14 +663,14 @@ namespace CyveZo.Fuse2.Instruments.ViewModels
                 // no ear side and the physical tube size.
                 if (receiverData != null)
                 {
-                    InstrumentHeaderViewModel.FullName.InitializeFromProductAndDeviceCalibration(product, product.CurrentDeviceCalibration, currentTubeSize: currentTubeSize, earSide: Side, isFlex: _SessionProperties.IsFlexDevice(Side, product));
+                    InstrumentHeaderViewModel.FullName.InitializeFromProductAndDeviceCalibration(product, product.CurrentDeviceCalibration, tubeLength: currentTubeSize, side: Side, isFlexDevice: _SessionProperties.IsFlexDevice(Side, product));
                     InstrumentHeaderViewModel.FullName.SetDetectableReceiverData(receiverData.CurrentReceiverData);
                 }
                 else
                 {
                     var currentTubeLength = _PhysicalProperties?.GetCurrentTubeSize(Side);
                     InstrumentHeaderViewModel.FullName.SetSimulatedDetectableReceiver(product, EarSide.None, currentTubeLength);
-                    InstrumentHeaderViewModel.FullName.InitializeForSimulatedDetectableReceiver(product, currentTubeSize: GetCurrentTubeSize());
+                    InstrumentHeaderViewModel.FullName.InitializeForSimulatedDetectableReceiver(product, false, GetCurrentTubeSize());
                 }
             }
             else
@@ -693,7 +715,7 @@ namespace CyveZo.Fuse2.Instruments.ViewModels
                     headlineFeatures.Add(GetString(RunTimeStringIDs.Rechargeable));
                 }
 
-                if (product.HasDeviceOption(DeviceOptions.TeleCoil))
+                if (product.HasDeviceOption(DeviceOptions.Telecoil))
                 {
                     headlineFeatures.Add(GetString(RunTimeStringIDs.Telecoil));
                 }
@@ -802,7 +824,7 @@ namespace CyveZo.Fuse2.Instruments.ViewModels
                 textSpan.Text = item2;
 
                 var hyperLink = _PresentationFactory.CreateHyperlinkViewModel();
-                hyperLink.FontForeground = Side == EarSide.Right ? Fuse3.Presentation.Interfaces.PresentationBrush.CopyableHyperLinkRightSide : Fuse3.Presentation.Interfaces.PresentationBrush.CopyableHyperLinkLeftSide;
+                hyperLink.FontForeground = Side == EarSide.Right ? Fuse3.Presentation.Interfaces.PresentationBrush.RightEar : Fuse3.Presentation.Interfaces.PresentationBrush.LeftEar;
                 hyperLink.Command = _CopySNCommand;
                 hyperLink.InlineCollection = new System.Collections.ObjectModel.ObservableCollection<IBindableInlineViewModel>()
                 {
@@ -842,16 +864,16 @@ namespace CyveZo.Fuse2.Instruments.ViewModels
             {
                 actionItem.Title.Text = text;
                 actionItem.Title.IsTextBoundToToolTip = true;
-                actionItem.Title.FontSize = Fuse3.Presentation.Interfaces.FontSize.Size2;
+                actionItem.Title.FontSize = Fuse3.Presentation.Interfaces.FontSize.Element;
                 actionItem.Title.FontWeight = Fuse3.Bindable.Interfaces.FontWeight.Bold;
                 actionItem.Title.TextWrapping = Fuse3.Bindable.Interfaces.TextWrapping.NoWrap;
                 actionItem.Title.TextTrimming = Fuse3.Bindable.Interfaces.TextTrimming.CharacterEllipsis;
                 actionItem.TitleThumbnail.Content = titleThumbnail;
                 actionItem.TitleThumbnail.ToolTip = titleThumbnailToolTip;
-                actionItem.TitleThumbnail.SetHeight(Fuse3.Material.MaterialAllSizes.MediumSize);
+                actionItem.TitleThumbnail.SetHeight(Fuse3.Material.MaterialAllSizes.Medium);
                 actionItem.ContentThumbnail.Content = contentThumbnail;
                 actionItem.ContentThumbnail.ToolTip = contentThumbnailToolTip;
-                actionItem.ContentThumbnail.SetHeight(Fuse3.Material.MaterialAllSizes.MediumSize);
+                actionItem.ContentThumbnail.SetHeight(Fuse3.Material.MaterialAllSizes.Medium);
                 // Both thumbnails are limited to the title height so the icons do not grow the
                 // row.
                 actionItem.IsTitleThumbnailSizeRestrictedToTitle = actionItem.IsContentThumbnailSizeRestrictedToTitle = true;
@@ -866,7 +888,7 @@ namespace CyveZo.Fuse2.Instruments.ViewModels
             // view model.
             UnsubscribeFromEvents();
 
-            HearingInstrumentViewModel?.Dispose();
+            (HearingInstrumentViewModel as System.IDisposable)?.Dispose();
 
             // Clearing the cache also clears the product's own feature list, because both refer to
             // the same list.

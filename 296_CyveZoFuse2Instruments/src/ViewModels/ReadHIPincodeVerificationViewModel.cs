@@ -96,7 +96,7 @@ namespace Cyvezo.Fuse2.Instruments.ViewModels
         private async Task InitializePincodeInput()
         {
             PinCodeInputViewModel.Content.Title.Text = GetString(RuntimeStrings.Title);
-            PinCodeInputViewModel.Content.Thumbnail.Content = ProgressStates.Preparing;
+            PinCodeInputViewModel.Content.Thumbnail.Content = ProgressStates.Progress;
             await InitializePinCodeInputItem();
             // The item is added only after validation is attached, so text typed into it is always
             // validated.
@@ -108,7 +108,7 @@ namespace Cyvezo.Fuse2.Instruments.ViewModels
             _PincodeInputItem = _PresentationFactory.CreateTextBoxActionItem(GetString(RuntimeStrings.EnterPin),
                 GetString(RuntimeStrings.EnterPin));
             await _PincodeInputItem.Content.UpdateTextValidation(PinCodeChanged);
-            _PincodeInputItem.ContentThumbnail.SetHeight(MaterialAllSizes.MaterialLite);
+            _PincodeInputItem.ContentThumbnail.SetHeight(MaterialAllSizes.Small);
         }
 
         private ObjectName GetPinCodeValidationError(string text)
@@ -147,7 +147,7 @@ namespace Cyvezo.Fuse2.Instruments.ViewModels
             if (IsValidPin)
             {
                 thumbNail.ToolTip = GetString(RuntimeStrings.Success);
-                thumbNail.Content = ProgressStates.Complete;
+                thumbNail.Content = ProgressStates.Good;
                 // After a valid PIN the text box is disabled, so the accepted PIN can no longer be
                 // changed.
                 _PincodeInputItem.Content.IsEnabled = false;

@@ -122,7 +122,7 @@ namespace CyveZo.Fuse2.Instruments.ViewModels
                     // the picker was locked during the reset. Any side other than Left, including
                     // None, gets the right-ear text.
                     var selectedEarSide = GetSelectedEarSide();
-                    RestoreProgress.Content.Thumbnail.Content = ProgressStates.Done;
+                    RestoreProgress.Content.Thumbnail.Content = ProgressStates.Good;
                     RestoreProgress.Content.Title.Text = GetString(selectedEarSide == EarSide.Left ? RunTimeStrings.RestoreSuccessLeft : RunTimeStrings.RestoreSuccessRight);
                     _SideComboBoxViewModel.IsEnabled = true;
                     break;
@@ -162,13 +162,13 @@ namespace CyveZo.Fuse2.Instruments.ViewModels
         /// </summary>
         private void InitializeRestoreInformationViewModel()
         {
-            var restoreInfo = _PresentationFactory.CreateLayoutViewModel(LayoutTypes.TextThumbnail);
+            var restoreInfo = _PresentationFactory.CreateLayoutViewModel(LayoutTypes.Information);
             restoreInfo.Title.Text = GetString(RunTimeStrings.Title);
-            restoreInfo.Thumbnail.Content = ProgressStates.Warn;
+            restoreInfo.Thumbnail.Content = ProgressStates.Warning;
 
             // Only the information block is created as accessible. The progress block uses the
             // factory default.
-            RestoreInformationViewModel = _PresentationFactory.CreateBindableContentControlViewModel(restoreInfo, isAccessible: true);
+            RestoreInformationViewModel = _PresentationFactory.CreateBindableContentControlViewModel(restoreInfo);
         }
 
         /// <summary>
@@ -176,7 +176,7 @@ namespace CyveZo.Fuse2.Instruments.ViewModels
         /// </summary>
         private void InitializeReStoreProgressStatus()
         {
-            var progress = _PresentationFactory.CreateLayoutViewModel(LayoutTypes.LoadingSpinner);
+            var progress = _PresentationFactory.CreateLayoutViewModel(LayoutTypes.Information);
             progress.Title.Text = GetString(RunTimeStrings.ResettingTheDevice);
             progress.Thumbnail.Content = ProgressStates.Waiting;
 

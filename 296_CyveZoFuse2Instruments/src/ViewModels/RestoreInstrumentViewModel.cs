@@ -159,7 +159,7 @@ namespace CyveZo.Fuse2.Instruments.ViewModels
                 IsRestoring = true;
                 // This default means a side that was not initially connected reports Failed
                 // without touching the device.
-                var connectionResult = CommunicationStatusMessage.DeviceConnectionFailed;
+                var connectionResult = CommunicationStatusMessage.ConnectFailed;
 
                 if (_InitiallyConnectedSide.ContainsSide(side))
                 {
@@ -210,7 +210,7 @@ namespace CyveZo.Fuse2.Instruments.ViewModels
                 {
                     _CyveZoWindow.IsCloseEnabled = true;
                 });
-                return CommunicationStatusMessage.ResetProcessError;
+                return CommunicationStatusMessage.GeneralError;
             }
         }
 

@@ -74,9 +74,9 @@ namespace Cyvezo.Fuse2.Instruments.ViewModels
         {
             var closeButton = _PresentationFactory.CreateFooterItem(closeCommand,
                 _StringService.GetString(RunTimeStringIDs.Close), null, null, "",
-                FooterButtonType.Back);
+                FooterButtonType.Secondary);
             var restoreButton = _PresentationFactory.CreateFooterItem(restoreCommand,
-                _StringService.GetString(RunTimeStringIDs.Header), null, null, "", FooterButtonType.Next);
+                _StringService.GetString(RunTimeStringIDs.Header), null, null, "", FooterButtonType.Primary);
 
             return new List<IBindableUIElementViewModel>() { closeButton, restoreButton };
         }

@@ -4,7 +4,7 @@ using CyveZo.XPlatform.Common;
 
 namespace Cyvezo.Fuse2.Instruments.ViewModels.Interfaces
 {
-    public interface IRestoreContentViewModel : IBaseViewModel
+    public interface IRestoreContentViewModel : IBaseViewModel, ILazyInitializable
     {
         /// <summary>
         /// Returns EarSide.None when nothing is selected.
