@@ -134,7 +134,7 @@ namespace CyveZo.Fuse2.InSitu.ViewModels
             base.AddStrings(typeof(StringIDs));
             FormatTransmitterWarning();
             // Read once at initialisation; later changes to the fitting type are not reflected.
-            IsCrosFitting = _SessionPropertiesHandler.FittingType == FittingTypes.CrosFitting;
+            IsCrosFitting = _SessionPropertiesHandler.FittingType == FittingTypes.CROS;
 
             // Any connection change on either side closes the dialog, so a stale confirmation
             // cannot act on a device that dropped out.

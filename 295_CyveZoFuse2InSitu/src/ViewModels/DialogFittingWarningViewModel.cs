@@ -119,7 +119,7 @@ namespace CyveZo.Fuse2.InSitu.ViewModels
                 return true;
             }
 
-            IAudiogramCurve inSitu = GetAudiogram(es, AudiogramCurveType.InSituAirConduction);
+            IAudiogramCurve inSitu = GetAudiogram(es, AudiogramCurveType.AC_insitu);
 
             return inSitu != null && inSitu.AssignedFrequencies.Count > 0;
         }
@@ -149,7 +149,7 @@ namespace CyveZo.Fuse2.InSitu.ViewModels
             {
                 case AudiogramCurveType.AirConduction:
                     return audiogram.GetConventionalACCurve();
-                case AudiogramCurveType.InSituAirConduction:
+                case AudiogramCurveType.AC_insitu:
                     return audiogram.GetInSituACCurve();
                 default:
                     // Only air-conduction and in-situ air-conduction curves are supported; any

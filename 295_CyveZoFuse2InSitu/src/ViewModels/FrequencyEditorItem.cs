@@ -163,7 +163,7 @@ namespace CyveZo.Fuse2.InSitu.ViewModels
             int val = 0;
             switch (acType)
             {
-                case AudiogramCurveType.InSituAirConduction:
+                case AudiogramCurveType.AC_insitu:
                     if (int.TryParse(IntensityInSitu, out val))
                     {
                         // Math.Round rounds halves to even: 12 gives 10 and 17 gives 15.
@@ -192,7 +192,7 @@ namespace CyveZo.Fuse2.InSitu.ViewModels
                     break;
                 // UnComfortableLimit reads and writes only the in-situ uncomfortable value, using
                 // the same limits as intensity.
-                case AudiogramCurveType.UnComfortableLimit:
+                case AudiogramCurveType.UCL_insitu:
                     if (int.TryParse(UncomfortableInSitu, out val))
                     {
                         val = 5 * (int)Math.Round(val / 5.0);

@@ -420,7 +420,7 @@ public class InSituAudiometryViewModel : BaseViewModel, IRegionContextAware<IPat
         set => SetProperty(ref _ShouldHideHeader, value);
     }
 
-    private AudiogramCurveType _SelectedAudiogramCurveType = AudiogramCurveType.InSituAC;
+    private AudiogramCurveType _SelectedAudiogramCurveType = AudiogramCurveType.AC_insitu;
     public AudiogramCurveType SelectedAudiogramCurveType
     {
         get => _SelectedAudiogramCurveType;
@@ -562,7 +562,7 @@ public class InSituAudiometryViewModel : BaseViewModel, IRegionContextAware<IPat
             {
                 if (_Threshold == ThresholdType.UCL)
                 {
-                    SelectedAudiogramCurveType = AudiogramCurveType.UCL;
+                    SelectedAudiogramCurveType = AudiogramCurveType.UCL_insitu;
                     if (((IBindableSelectorViewModel<object>)Mode)?.SelectedItem is ISegmentedItemViewModel<bool> model && model.Content == false)
                     {
                         foreach (ISegmentedItemViewModel<bool> item in Mode.ItemsSource)
@@ -575,7 +575,7 @@ public class InSituAudiometryViewModel : BaseViewModel, IRegionContextAware<IPat
                         }
                     }
                 } else
-                    SelectedAudiogramCurveType = AudiogramCurveType.InSituAC;
+                    SelectedAudiogramCurveType = AudiogramCurveType.AC_insitu;
             }
         }
     }
@@ -710,7 +710,7 @@ public class InSituAudiometryViewModel : BaseViewModel, IRegionContextAware<IPat
     {
         Application.Current.Dispatcher.Invoke(async () =>
         {
-            if (shutdownRequest == ShutDownRequest.ContinueFitting)
+            if (shutdownRequest == ShutDownRequest.Declined)
             {
                 _Logger.Log("Reclaiming Focus", Category.Info);
 
@@ -803,11 +803,11 @@ public class InSituAudiometryViewModel : BaseViewModel, IRegionContextAware<IPat
 
         if(inSituToneType == "WarbleTone")
         {
-            CurrentToneType = InSituToneMode.Warble;
+            CurrentToneType = InSituToneMode.WarbleTone;
         }
         else
         {
-            CurrentToneType = InSituToneMode.Sweep;
+            CurrentToneType = InSituToneMode.PureTone;
         }
     }
     #endregion Constructor
@@ -1409,7 +1409,7 @@ public class InSituAudiometryViewModel : BaseViewModel, IRegionContextAware<IPat
             var layoutViewModel = _ComponentFactory.CreateLayoutViewModel();
             layoutViewModel.Title.Text = GetString(StringIDs.ErrorApplyingToFitting);
             layoutViewModel.Thumbnail.Content = ProgressStates.Error;
-            MaterialSnackbarItem = new MaterialSnackbarItem(layoutViewModel, SnackbarTypes.OkOnly, false,
+            MaterialSnackbarItem = new MaterialSnackbarItem(layoutViewModel, SnackbarTypes.CloseButton, false,
                 false, ProgressStates.Error);
             _Logger.Log(ex.Message, Category.Exception);
         }
@@ -1430,7 +1430,7 @@ public class InSituAudiometryViewModel : BaseViewModel, IRegionContextAware<IPat
             IMessageViewParameter messageViewParameter = new MessageViewParameter
             {
                 Message = GetString(StringIDs.AutoFitAcceptanceManager),
-                Thumbnail = ProgressStates.Info,
+                Thumbnail = ProgressStates.Information,
                 PositiveLabel = GetString(StringIDs.OK)
             };
 
@@ -1563,7 +1563,7 @@ public class InSituAudiometryViewModel : BaseViewModel, IRegionContextAware<IPat
                 await CheckIfMaskingNeeded();
             }
             UpdateCanHandlers();
-            var now = new DateTimeOffset(DateTime.Now);
+            var now = DateTime.Now;
 
             BlockAudiogramEvents(true);
 
@@ -1572,8 +1572,8 @@ public class InSituAudiometryViewModel : BaseViewModel, IRegionContextAware<IPat
                 earSide.Include(EarSide.Right);
                 EnsureAudiogramExists(EarSide.Right);
 
-                _SessionPropertiesHandler.RightAudiogram.SetInSituACCurve(GetAudiogramCopy(RightViewModel.Audiograms, AudiogramCurveType.InSituAC));
-                _SessionPropertiesHandler.RightAudiogram.SetInSituLDLCurve(GetAudiogramCopy(RightViewModel.Audiograms, AudiogramCurveType.UCL));
+                _SessionPropertiesHandler.RightAudiogram.SetInSituACCurve(GetAudiogramCopy(RightViewModel.Audiograms, AudiogramCurveType.AC_insitu));
+                _SessionPropertiesHandler.RightAudiogram.SetInSituLDLCurve(GetAudiogramCopy(RightViewModel.Audiograms, AudiogramCurveType.UCL_insitu));
 
                 if (_IsDirty)
                 {
@@ -1586,8 +1586,8 @@ public class InSituAudiometryViewModel : BaseViewModel, IRegionContextAware<IPat
                 earSide.Include(EarSide.Left);
                 EnsureAudiogramExists(EarSide.Left);
 
-                _SessionPropertiesHandler.LeftAudiogram.SetInSituACCurve(GetAudiogramCopy(LeftViewModel.Audiograms, AudiogramCurveType.InSituAC));
-                _SessionPropertiesHandler.LeftAudiogram.SetInSituLDLCurve(GetAudiogramCopy(LeftViewModel.Audiograms, AudiogramCurveType.UCL));
+                _SessionPropertiesHandler.LeftAudiogram.SetInSituACCurve(GetAudiogramCopy(LeftViewModel.Audiograms, AudiogramCurveType.AC_insitu));
+                _SessionPropertiesHandler.LeftAudiogram.SetInSituLDLCurve(GetAudiogramCopy(LeftViewModel.Audiograms, AudiogramCurveType.UCL_insitu));
 
                 if (_IsDirty)
                 {
@@ -1600,7 +1600,7 @@ public class InSituAudiometryViewModel : BaseViewModel, IRegionContextAware<IPat
             _IsDirty = false;
 
 
-            NotificationProgressState = ProgressStates.Success;
+            NotificationProgressState = ProgressStates.Good;
             NotificationText = GetString(StringIDs.AudiogramChangesSaved);
 
             _EventAggregator?.GetEvent<SessionAudiogramChangedEvent>()
@@ -1614,7 +1614,7 @@ public class InSituAudiometryViewModel : BaseViewModel, IRegionContextAware<IPat
         {
             ResetAddingInSituAudiogramFlags();
 
-            NotificationProgressState = ProgressStates.Success;
+            NotificationProgressState = ProgressStates.Good;
             NotificationText = GetString(StringIDs.AudiogramChangesSaved);
         }
 
@@ -1626,13 +1626,13 @@ public class InSituAudiometryViewModel : BaseViewModel, IRegionContextAware<IPat
             IAudiogramCurve retVal = new AudiogramCurve();
             switch (curveType)
             {
-                case AudiogramCurveType.InSituAC:
-                    retVal = new AudiogramCurve(AudiogramCurveType.InSituAC);
-                    retVal.CopyValues(audiograms.OfType<IAudiogramCurve>().SingleOrDefault(x => x is AudiogramCurve curve && curve.Type.Equals(AudiogramCurveType.InSituAC)));
+                case AudiogramCurveType.AC_insitu:
+                    retVal = new AudiogramCurve(AudiogramCurveType.AC_insitu);
+                    retVal.CopyValues(audiograms.OfType<IAudiogramCurve>().SingleOrDefault(x => x is AudiogramCurve curve && curve.Type.Equals(AudiogramCurveType.AC_insitu)));
                     break;
-                case AudiogramCurveType.UCL:
-                    retVal = new AudiogramCurve(AudiogramCurveType.UCL);
-                    retVal.CopyValues(audiograms.OfType<IAudiogramCurve>().SingleOrDefault(x => x is AudiogramCurve curve && curve.Type.Equals(AudiogramCurveType.UCL)));
+                case AudiogramCurveType.UCL_insitu:
+                    retVal = new AudiogramCurve(AudiogramCurveType.UCL_insitu);
+                    retVal.CopyValues(audiograms.OfType<IAudiogramCurve>().SingleOrDefault(x => x is AudiogramCurve curve && curve.Type.Equals(AudiogramCurveType.UCL_insitu)));
                     break;
             }
             return retVal;
@@ -1657,7 +1657,7 @@ public class InSituAudiometryViewModel : BaseViewModel, IRegionContextAware<IPat
             var config = activeProduct.CurrentConfig;
 
             var ventFeature = (_PhysicalPropertiesHandler?.GetPhysicalPropertyFeatures(side, product, config,
-                VentTypes.Accessories) ?? new List<Feature>()).FirstOrDefault(f => f.FeatureID == "VentConfiguration");
+                VentTypes.Regular) ?? new List<Feature>()).FirstOrDefault(f => f.FeatureID == "VentConfiguration");
 
             if (ventFeature?.PreviousFeatureValue != null)
             { return; }
@@ -1937,11 +1937,11 @@ public class InSituAudiometryViewModel : BaseViewModel, IRegionContextAware<IPat
 
         if (RightViewModel.IsDeviceConnected)
         {
-            rightCurve = (AudiogramCurve)RightViewModel.Audiograms?.OfType<IAudiogramCurve>().SingleOrDefault(x => x is AudiogramCurve curve && curve.Type.Equals(AudiogramCurveType.InSituAC));
+            rightCurve = (AudiogramCurve)RightViewModel.Audiograms?.OfType<IAudiogramCurve>().SingleOrDefault(x => x is AudiogramCurve curve && curve.Type.Equals(AudiogramCurveType.AC_insitu));
         }
         if (LeftViewModel.IsDeviceConnected)
         {
-            leftCurve = (AudiogramCurve)LeftViewModel.Audiograms?.OfType<IAudiogramCurve>().SingleOrDefault(x => x is AudiogramCurve curve && curve.Type.Equals(AudiogramCurveType.InSituAC));
+            leftCurve = (AudiogramCurve)LeftViewModel.Audiograms?.OfType<IAudiogramCurve>().SingleOrDefault(x => x is AudiogramCurve curve && curve.Type.Equals(AudiogramCurveType.AC_insitu));
         }
 
         if (IsMaskingNeeded(rightCurve, leftCurve))
@@ -2322,7 +2322,7 @@ public class InSituAudiometryViewModel : BaseViewModel, IRegionContextAware<IPat
                 IMessageViewParameter messageViewParameter = new MessageViewParameter
                 {
                     Message = GetString(StringIDs.UnsavedChangesDescription),
-                    Thumbnail = ProgressStates.Info,
+                    Thumbnail = ProgressStates.Information,
                     PositiveLabel = GetString(StringIDs.DiscardChangesOption),
                     NegativeLabel = GetString(StringIDs.SaveChangesOption),
                     NegativeAction = async () =>

@@ -3,6 +3,7 @@ using Prism.Events;
 using Prism.Regions;
 using CyveZo.Fuse2.ContextClient;
 using CyveZo.Fuse2.FittingFrameWorkAPI.Interfaces;
+using CyveZo.Fuse2.InSitu.Views;
 using CyveZo.Fuse2.StringService.Interfaces;
 using CyveZo.Fuse2.UICommon;
 using CyveZo.Fuse2.UICommon.Interfaces;
@@ -590,9 +591,9 @@ namespace CyveZo.Fuse2.InSitu.ViewModels
             // A warning state with no entry here gives no string, so the warning is hidden.
             string stringID = warning switch
             {
-                BuildUpWarningStates.Binaural => StringIDs.BinauralWarning,
-                BuildUpWarningStates.LeftOnly => StringIDs.MonoLeftWarning,
-                BuildUpWarningStates.RightOnly => StringIDs.MonoRightWarning,
+                BuildUpWarningStates.BinauralWarning => StringIDs.BinauralWarning,
+                BuildUpWarningStates.MonoLeftWarning => StringIDs.MonoLeftWarning,
+                BuildUpWarningStates.MonoRightWarning => StringIDs.MonoRightWarning,
                 _ => null
             };
             BuildUpWarning = string.IsNullOrEmpty(stringID) ? null : GetString(stringID);
@@ -656,7 +657,7 @@ namespace CyveZo.Fuse2.InSitu.ViewModels
             // last one. The environment step, which is the last, keeps its result.
             if (CurrentViewIndex < lastPrepView)
             {
-                AmbientNoiseTestResult = EnvironmentalNoiseLevels.Undefined;
+                AmbientNoiseTestResult = EnvironmentalNoiseLevels.Unknown;
                 IsEvaluationRunning = false;
                 EvaluationProgress = 0;
             }
@@ -693,7 +694,7 @@ namespace CyveZo.Fuse2.InSitu.ViewModels
             // Navigation and controls elsewhere are locked while the noise measurement runs. They
             // are unlocked in EvaluationProgressCompleted.
             _EventAggregator.GetEvent<NavigationAndControlsAccessChangedEvent>().Publish(false);
-            AmbientNoiseTestResult = EnvironmentalNoiseLevels.Undefined;
+            AmbientNoiseTestResult = EnvironmentalNoiseLevels.Unknown;
             IsEvaluationRunning = true;
             // Starts at 1 rather than 0. Progress reports of 0 are ignored later, so the bar shows
             // that the run has begun.

@@ -13,6 +13,7 @@ namespace CyveZo.Fuse2.InSitu.ViewModels
     using Prism.Services.Dialogs;
 
     using CyveZo.Fuse2.Domain.Interfaces;
+    using CyveZo.Fuse2.FittingFrameWorkAPI;
     using CyveZo.Fuse2.FittingFrameWorkAPI.Interfaces;
     using CyveZo.Fuse2.StringService.Interfaces;
     using CyveZo.Fuse3.Configuration.Interfaces;
@@ -221,18 +222,18 @@ namespace CyveZo.Fuse2.InSitu.ViewModels
         /// type are present, so Audiograms must hold at most one of each. All of them return null
         /// while no device is connected, because Audiograms is then empty.
         /// </summary>
-        public ObservableCollection<IPoint> InSituPoints => Audiograms?.SingleOrDefault(x => x is AudiogramCurve d && d.Type.Equals(AudiogramCurveType.InSituAirConductionDefault))?.CurvePoints;
-        public ObservableCollection<IPoint> ConventionalPoints => Audiograms?.SingleOrDefault(x => x is AudiogramCurve d && d.Type.Equals(AudiogramCurveType.ConventionalAirConductionDefault))?.CurvePoints;
-        public ObservableCollection<IPoint> InSituUCLPoints => Audiograms?.SingleOrDefault(x => x is AudiogramCurve d && d.Type.Equals(AudiogramCurveType.InSituLoudnessDiscomfortDefault))?.CurvePoints;
-        public ObservableCollection<IPoint> UncomfortablePoints => Audiograms?.SingleOrDefault(x => x is AudiogramCurve d && d.Type.Equals(AudiogramCurveType.ConventionalLoudnessDiscomfortDefault))?.CurvePoints;
+        public ObservableCollection<IPoint> InSituPoints => Audiograms?.SingleOrDefault(x => x is AudiogramCurve d && d.Type.Equals(AudiogramCurveType.AC_insitu))?.CurvePoints;
+        public ObservableCollection<IPoint> ConventionalPoints => Audiograms?.SingleOrDefault(x => x is AudiogramCurve d && d.Type.Equals(AudiogramCurveType.AirConduction))?.CurvePoints;
+        public ObservableCollection<IPoint> InSituUCLPoints => Audiograms?.SingleOrDefault(x => x is AudiogramCurve d && d.Type.Equals(AudiogramCurveType.UCL_insitu))?.CurvePoints;
+        public ObservableCollection<IPoint> UncomfortablePoints => Audiograms?.SingleOrDefault(x => x is AudiogramCurve d && d.Type.Equals(AudiogramCurveType.UCL))?.CurvePoints;
         /// <summary>
         /// MPO supplies the per-frequency ceiling used by MaxIntensity, and MCL supplies the floor
         /// used by MinIntensity.
         /// </summary>
-        public ObservableCollection<IPoint> MPOPoints => Audiograms?.SingleOrDefault(x => x is DomainCurve d && d.CurveType.Equals(CurveType.MPO))?.CurvePoints;
-        public ObservableCollection<IPoint> FloorPoints => Audiograms?.SingleOrDefault(x => x is DomainCurve d && d.CurveType.Equals(CurveType.MCL))?.CurvePoints;
+        public ObservableCollection<IPoint> MPOPoints => Audiograms?.SingleOrDefault(x => x is DomainCurve d && d.CurveType.Equals(CurveType.MaximumToneAmplitude))?.CurvePoints;
+        public ObservableCollection<IPoint> FloorPoints => Audiograms?.SingleOrDefault(x => x is DomainCurve d && d.CurveType.Equals(CurveType.MinimumToneAmplitude))?.CurvePoints;
 
-        private AudiogramCurveType SelectedAudiogramCurveType => Parent?.SelectedAudiogramCurveType ?? AudiogramCurveType.Unknown;
+        private AudiogramCurveType SelectedAudiogramCurveType => Parent?.SelectedAudiogramCurveType ?? AudiogramCurveType.None;
 
         /// <summary>
         /// Returns the session curve of this side, or null when the side has no audiogram or the
@@ -245,13 +246,13 @@ namespace CyveZo.Fuse2.InSitu.ViewModels
             {
                 switch(type)
                 {
-                    case AudiogramCurveType.ConventionalAirConductionDefault:
+                    case AudiogramCurveType.AirConduction:
                         return audiogram.GetConventionalACCurve();
-                    case AudiogramCurveType.ConventionalLoudnessDiscomfortDefault:
+                    case AudiogramCurveType.UCL:
                         return audiogram.GetConventionalLDLCurve();
-                    case AudiogramCurveType.InSituAirConductionDefault:
+                    case AudiogramCurveType.AC_insitu:
                         return audiogram.GetInSituACCurve();
-                    case AudiogramCurveType.InSituLoudnessDiscomfortDefault:
+                    case AudiogramCurveType.UCL_insitu:
                         return audiogram.GetInSituLDLCurve();
                     case AudiogramCurveType.BoneConduction:
                         return audiogram.BoneConduction;
@@ -273,7 +274,7 @@ namespace CyveZo.Fuse2.InSitu.ViewModels
         {
             var intensitiesChanged = false;
             var intensity = (double)(short)db;
-            var points = SelectedAudiogramCurveType == AudiogramCurveType.InSituAirConductionDefault 
+            var points = SelectedAudiogramCurveType == AudiogramCurveType.AC_insitu 
                 ? InSituPoints 
                 : InSituUCLPoints;
             if (points != null && points.Any())
@@ -315,6 +316,15 @@ namespace CyveZo.Fuse2.InSitu.ViewModels
             }
             // The rebuild happens regardless of which side the event carries.
             InitializeAudiograms();
+        }
+
+        private void OnProductActivated(EventArgs<EarSide> args)
+        {
+            // A product activated on this side: its connection, fitting type and curves are read again.
+            if (args != null && args.Value.ContainsSide(Side))
+            {
+                InitializeProduct();
+            }
         }
 
         private void OnReceiverConnectionStatusChanged(EarSide side)
@@ -529,12 +539,12 @@ namespace CyveZo.Fuse2.InSitu.ViewModels
             if (ap != null)
             {
                 var isCustomDevice = ap.ProductStore.IsCustomDevice();
-                var isAidTypeMini = ap.ProductStore.AidType == FormFactor.miniPOTE3 ||
-                                    ap.ProductStore.AidType == FormFactor.miniPOTEext ||
-                                    ap.ProductStore.AidType == FormFactor.Dooku3;
+                var isAidTypeMini = ap.ProductStore.AidType == FormFactor.MiniBehindTheEar ||
+                                    ap.ProductStore.AidType == FormFactor.MiniRecieverInTheEar ||
+                                    ap.ProductStore.AidType == FormFactor.MicroReceiverInTheEar;
 
-                var is6KRestrictedDevice = (isCustomDevice || isAidTypeMini) && ap.ProductStore.CurrentDeviceConfig == DeviceConfiguration.Mono;
-                var isSize13Device = ap.ProductStore.BatterySize == BatterySize.Vendor13;
+                var is6KRestrictedDevice = (isCustomDevice || isAidTypeMini) && ap.ProductStore.CurrentDeviceConfig == DeviceConfiguration.NormalPowerClosed;
+                var isSize13Device = ap.ProductStore.BatterySize == BatterySize.Size13;
                 var is6KRestrictedOnDevice = ap.ProductStore.IsDooku3SPBTEDevice();
 
                 return is6KRestrictedDevice || isSize13Device || is6KRestrictedOnDevice;
@@ -786,10 +796,10 @@ namespace CyveZo.Fuse2.InSitu.ViewModels
             {
                 var txt = GetString(InSituSideViewModel.StringIDs.ImportACPoint);
                 if (CrossPoint.Frequency == ContextPoint.Frequency && 
-                    SelectedAudiogramCurveType == AudiogramCurveType.InSituAirConductionDefault &&
+                    SelectedAudiogramCurveType == AudiogramCurveType.AC_insitu &&
                     InSituPoints != null)
                 {
-                    var ac = GetAudiogram(AudiogramCurveType.ConventionalAirConductionDefault);
+                    var ac = GetAudiogram(AudiogramCurveType.AirConduction);
                     var pt = ac?.AssignedFrequencies?.Any() == true
                         ? ac.CurvePoints.FirstOrDefault(p => p.Frequency == CrossPoint.Frequency)
                         : null;
@@ -811,10 +821,10 @@ namespace CyveZo.Fuse2.InSitu.ViewModels
         /// </summary>
         private void ImportACPoint()
         {
-            if (SelectedAudiogramCurveType == AudiogramCurveType.InSituAirConductionDefault &&
+            if (SelectedAudiogramCurveType == AudiogramCurveType.AC_insitu &&
                 InSituPoints != null)
             {
-                var ac = GetAudiogram(AudiogramCurveType.ConventionalAirConductionDefault);
+                var ac = GetAudiogram(AudiogramCurveType.AirConduction);
                 if (ac?.AssignedFrequencies?.Any() == true)
                 {
                     var pt = ac.CurvePoints?.FirstOrDefault(x => x.Frequency == (short)Frequency);
@@ -881,9 +891,9 @@ namespace CyveZo.Fuse2.InSitu.ViewModels
         /// </summary>
         public AudiogramPoint MarkPoint()
         {
-            var points = SelectedAudiogramCurveType == AudiogramCurveType.InSituAirConductionDefault 
+            var points = SelectedAudiogramCurveType == AudiogramCurveType.AC_insitu 
                 ? InSituPoints 
-                : SelectedAudiogramCurveType == AudiogramCurveType.InSituLoudnessDiscomfortDefault 
+                : SelectedAudiogramCurveType == AudiogramCurveType.UCL_insitu 
                     ? InSituUCLPoints 
                     : null;
             if (points != null)
@@ -917,9 +927,9 @@ namespace CyveZo.Fuse2.InSitu.ViewModels
             var result = CrossPoint.Frequency == ContextPoint.Frequency;
             if (result)
             {
-                var points = SelectedAudiogramCurveType == AudiogramCurveType.InSituAirConductionDefault
+                var points = SelectedAudiogramCurveType == AudiogramCurveType.AC_insitu
                     ? InSituPoints
-                    : SelectedAudiogramCurveType == AudiogramCurveType.InSituLoudnessDiscomfortDefault
+                    : SelectedAudiogramCurveType == AudiogramCurveType.UCL_insitu
                         ? InSituUCLPoints
                         : null;
                 var point = points?.FirstOrDefault(x => x.Frequency == CrossPoint.Frequency);
@@ -931,9 +941,9 @@ namespace CyveZo.Fuse2.InSitu.ViewModels
 
         private void RemovePoint()
         {
-            var points = SelectedAudiogramCurveType == AudiogramCurveType.InSituAirConductionDefault
+            var points = SelectedAudiogramCurveType == AudiogramCurveType.AC_insitu
                     ? InSituPoints
-                    : SelectedAudiogramCurveType == AudiogramCurveType.InSituLoudnessDiscomfortDefault
+                    : SelectedAudiogramCurveType == AudiogramCurveType.UCL_insitu
                         ? InSituUCLPoints
                         : null;
 
@@ -960,9 +970,9 @@ namespace CyveZo.Fuse2.InSitu.ViewModels
         {
             switch( SelectedAudiogramCurveType )
             {
-                case AudiogramCurveType.InSituAirConductionDefault:
+                case AudiogramCurveType.AC_insitu:
                     return (InSituPoints?.Count ?? 0) > 0;
-                case AudiogramCurveType.InSituLoudnessDiscomfortDefault:
+                case AudiogramCurveType.UCL_insitu:
                     return (InSituUCLPoints?.Count ?? 0) > 0;
             }
 
@@ -978,7 +988,7 @@ namespace CyveZo.Fuse2.InSitu.ViewModels
         {
             switch( SelectedAudiogramCurveType )
             {
-                case AudiogramCurveType.InSituAirConductionDefault:
+                case AudiogramCurveType.AC_insitu:
                     InSituPoints?.Clear();
 					if (!IsManualMode)
 					{
@@ -986,7 +996,7 @@ namespace CyveZo.Fuse2.InSitu.ViewModels
 					}
 					FrequencyEditor.ToList().ForEach(p => p.IntensityInSitu = string.Empty);
                     break;
-                case AudiogramCurveType.InSituLoudnessDiscomfortDefault:
+                case AudiogramCurveType.UCL_insitu:
                     InSituUCLPoints?.Clear();
                     break;
             }
@@ -1009,8 +1019,8 @@ namespace CyveZo.Fuse2.InSitu.ViewModels
             if (point != null)
             {
                 point.Intensity = (short)Decibels;
-                point.IsMasked = maskingMode.Equals(MaskingMode.Masking) || maskingMode.Equals(MaskingMode.MaskingWithNoResponse);
-                point.IsNoResponse = maskingMode.Equals(MaskingMode.NoResponse) || maskingMode.Equals(MaskingMode.MaskingWithNoResponse);
+                point.IsMasked = maskingMode.Equals(MaskingMode.Masked) || maskingMode.Equals(MaskingMode.MaskedAndNoResponse);
+                point.IsNoResponse = maskingMode.Equals(MaskingMode.NoResponse) || maskingMode.Equals(MaskingMode.MaskedAndNoResponse);
             }
         }
 
@@ -1123,7 +1133,7 @@ namespace CyveZo.Fuse2.InSitu.ViewModels
                 // leaving the curve unchanged.
                 switch (SelectedAudiogramCurveType)
                 {
-                    case AudiogramCurveType.InSituAirConductionDefault:
+                    case AudiogramCurveType.AC_insitu:
                         if (InSituPoints != null)
                         {
                             var point = InSituPoints.FirstOrDefault(x => x.Frequency == frequencyEditor.FrequencyKey);
@@ -1136,7 +1146,7 @@ namespace CyveZo.Fuse2.InSitu.ViewModels
                             }
                             else
                             {
-                                frequencyEditor.EnforceLimits(AudiogramCurveType.InSituAirConductionDefault);
+                                frequencyEditor.EnforceLimits(AudiogramCurveType.AC_insitu);
                                 if (!int.TryParse(frequencyEditor.IntensityInSitu, out var value))
                                 {
                                     throw new ArgumentException("InSituAudiometryViewModel.SyncInSituAudioGramWithFrequencyEditor: Can't parse IntensityInSitu");
@@ -1163,7 +1173,7 @@ namespace CyveZo.Fuse2.InSitu.ViewModels
                             }
                         }
                         break;
-                    case AudiogramCurveType.InSituLoudnessDiscomfortDefault:
+                    case AudiogramCurveType.UCL_insitu:
                         if (InSituUCLPoints != null)
                         {
                             var point = InSituUCLPoints?.FirstOrDefault(x => x.Frequency == frequencyEditor.FrequencyKey);
@@ -1176,7 +1186,7 @@ namespace CyveZo.Fuse2.InSitu.ViewModels
                             }
                             else
                             {
-                                frequencyEditor.EnforceLimits(AudiogramCurveType.InSituLoudnessDiscomfortDefault);
+                                frequencyEditor.EnforceLimits(AudiogramCurveType.UCL_insitu);
                                 if (!int.TryParse(frequencyEditor.UncomfortableInSitu, out var value))
                                 {
                                     throw new ArgumentException("InSituAudiometryViewModel.SyncInSituAudioGramWithFrequencyEditor: Can't parse UncomfortableInSitu");
@@ -1326,7 +1336,7 @@ namespace CyveZo.Fuse2.InSitu.ViewModels
                 return IsForcedCrosFitting();
             }
 
-            return _SessionPropertiesHandler.FittingType == FittingTypes.Cros;
+            return _SessionPropertiesHandler.FittingType == FittingTypes.CROS;
         }
 
         private bool IsForcedCrosFitting()
@@ -1374,19 +1384,19 @@ namespace CyveZo.Fuse2.InSitu.ViewModels
                 // The in-situ curves are new AudiogramCurve objects filled by CopyValues, and
                 // DevicesNeedCleaning compares them against the session curves. The other curves
                 // are added as returned and may be null.
-                var inSituCurve = new AudiogramCurve(AudiogramCurveType.InSituAirConductionDefault);
-                inSituCurve.CopyValues(GetAudiogram(AudiogramCurveType.InSituAirConductionDefault));
+                var inSituCurve = new AudiogramCurve(AudiogramCurveType.AC_insitu);
+                inSituCurve.CopyValues(GetAudiogram(AudiogramCurveType.AC_insitu));
                 curves.Add(inSituCurve);
 
-                var inSituDiscomfortCurve = new AudiogramCurve(AudiogramCurveType.InSituLoudnessDiscomfortDefault);
-                inSituDiscomfortCurve.CopyValues(GetAudiogram(AudiogramCurveType.InSituLoudnessDiscomfortDefault));
+                var inSituDiscomfortCurve = new AudiogramCurve(AudiogramCurveType.UCL_insitu);
+                inSituDiscomfortCurve.CopyValues(GetAudiogram(AudiogramCurveType.UCL_insitu));
                 curves.Add(inSituDiscomfortCurve);
 
-                curves.Add(GetAudiogram(AudiogramCurveType.ConventionalAirConductionDefault));
-                curves.Add(GetAudiogram(AudiogramCurveType.ConventionalLoudnessDiscomfortDefault));
-                curves.Add(GetInSituAudioGram(CurveType.MPO));
-                curves.Add(GetInSituAudioGram(CurveType.MCL));
-                curves.Add(new DomainCurve(CurveType.Min, _ExtendedRange, default(InputLevel), EXTENDED_RANGE_THRESHOLD));
+                curves.Add(GetAudiogram(AudiogramCurveType.AirConduction));
+                curves.Add(GetAudiogram(AudiogramCurveType.UCL));
+                curves.Add(GetInSituAudioGram(CurveType.MaximumToneAmplitude));
+                curves.Add(GetInSituAudioGram(CurveType.MinimumToneAmplitude));
+                curves.Add(new DomainCurve(CurveType.Unknown, _ExtendedRange, default(InputLevel), EXTENDED_RANGE_THRESHOLD));
 
                 _Logger.Log($"InSituAudiometryViewModel.InitializeAudiogramsForSide: {Side} audiograms loaded", Category.Info);
             }
@@ -1418,12 +1428,12 @@ namespace CyveZo.Fuse2.InSitu.ViewModels
             var session = Side == EarSide.Right ? _SessionPropertiesHandler.RightAudiogram : _SessionPropertiesHandler.LeftAudiogram;
             if ( session != null )
             {
-                var ac = Audiograms?.OfType<IAudiogramCurve>().SingleOrDefault(x => x is AudiogramCurve d && d.Type.Equals(AudiogramCurveType.InSituAirConductionDefault)) as AudiogramCurve;
-                var ucl = Audiograms?.OfType<IAudiogramCurve>().SingleOrDefault(x => x is AudiogramCurve d && d.Type.Equals(AudiogramCurveType.InSituLoudnessDiscomfortDefault)) as AudiogramCurve;
+                var ac = Audiograms?.OfType<IAudiogramCurve>().SingleOrDefault(x => x is AudiogramCurve d && d.Type.Equals(AudiogramCurveType.AC_insitu)) as AudiogramCurve;
+                var ucl = Audiograms?.OfType<IAudiogramCurve>().SingleOrDefault(x => x is AudiogramCurve d && d.Type.Equals(AudiogramCurveType.UCL_insitu)) as AudiogramCurve;
 
                 if (ac != null)
                 {
-                    var clinic = GetAudiogram(AudiogramCurveType.InSituAirConductionDefault) as AudiogramCurve;
+                    var clinic = GetAudiogram(AudiogramCurveType.AC_insitu) as AudiogramCurve;
                     if (clinic != null)
                     {
                         devicesNeedCleaning = !IsCurveWithinTolerance(ac, clinic, CURVE_TOLERANCE, false);
@@ -1432,7 +1442,7 @@ namespace CyveZo.Fuse2.InSitu.ViewModels
 
                 if (ucl != null)
                 {
-                    var clinic = GetAudiogram(AudiogramCurveType.InSituLoudnessDiscomfortDefault) as AudiogramCurve;
+                    var clinic = GetAudiogram(AudiogramCurveType.UCL_insitu) as AudiogramCurve;
                     if (clinic != null)
                     {
                         usRangeChanged = !IsCurveWithinTolerance(ucl, clinic, CURVE_TOLERANCE, false);
@@ -1721,7 +1731,7 @@ namespace CyveZo.Fuse2.InSitu.ViewModels
             var disable6KFrequency = ShouldDisable6KFrequency();
             switch (SelectedAudiogramCurveType)
             {
-                case AudiogramCurveType.InSituAirConductionDefault:
+                case AudiogramCurveType.AC_insitu:
                     foreach (var frequencyEditor in FrequencyEditor)
                     {
                         var pointDescriptor = curvePoints.FirstOrDefault(x => x.Frequency == frequencyEditor.FrequencyKey);
@@ -1742,7 +1752,7 @@ namespace CyveZo.Fuse2.InSitu.ViewModels
                         }
                     }
                     break;
-                case AudiogramCurveType.InSituLoudnessDiscomfortDefault:
+                case AudiogramCurveType.UCL_insitu:
                     foreach (var frequencyEditor in FrequencyEditor)
                     {
                         var pointDescriptor = curvePoints.FirstOrDefault(x => x.Frequency == frequencyEditor.FrequencyKey);
@@ -1784,10 +1794,10 @@ namespace CyveZo.Fuse2.InSitu.ViewModels
                 StopListeningToFrequencyChanged();
                 switch (SelectedAudiogramCurveType)
                 {
-                    case AudiogramCurveType.InSituAirConductionDefault:
+                    case AudiogramCurveType.AC_insitu:
                         fe.IntensityInSitu = value.ToString(CultureInfo.InvariantCulture);
                         break;
-                    case AudiogramCurveType.InSituLoudnessDiscomfortDefault:
+                    case AudiogramCurveType.UCL_insitu:
                         fe.UncomfortableInSitu = value.ToString(CultureInfo.InvariantCulture);
                         break;
                 }

@@ -1,0 +1,17 @@
+using System.Windows.Controls;
+using CyveZo.Fuse2.InSitu.ViewModels;
+
+namespace CyveZo.Fuse2.InSitu.Views.Dialogs
+{
+    /// <summary>
+    /// Interaction logic for DialogFittingWarningView.xaml (no file held it: its plainest form, bound to its view model)
+    /// </summary>
+    public partial class DialogFittingWarningView : ContentPresenter
+    {
+        public DialogFittingWarningView(DialogFittingWarningViewModel viewModel)
+        {
+            DataContext = viewModel;
+            InitializeComponent();
+        }
+    }
+}
