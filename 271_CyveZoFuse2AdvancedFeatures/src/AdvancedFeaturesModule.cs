@@ -38,6 +38,15 @@ namespace CyveZo.Fuse2.AdvancedFeatures
         }
 
         /// <summary>
+        /// The module's menu provider, registered with the menu provider registry.
+        /// </summary>
+        public void RegisterTypes(IContainerRegistry containerRegistry)
+        {
+            containerRegistry.Register<IAdvancedFeaturesMenuProvider, AdvancedFeaturesMenuProvider>();
+            _MenuProviderRegistry.RegisterProvider<IAdvancedFeaturesMenuProvider>();
+        }
+
+        /// <summary>
         /// IModule Method
         /// </summary>
         /// <param name="containerProvider"></param>

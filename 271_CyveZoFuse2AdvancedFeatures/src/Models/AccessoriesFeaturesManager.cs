@@ -5,6 +5,7 @@ using CyveZo.Fuse2.StringService.Interfaces;
 using CyveZo.Fuse2.UI.FeaturesModels;
 using CyveZo.Fuse3.Configuration.Interfaces;
 using CyveZo.Fuse3.Controls.Extended.Interfaces;
+using CyveZo.Fuse3.DomainSupport;
 using CyveZo.Fuse3.DomainSupport.Interfaces;
 using CyveZo.Fuse3.FittingFrameworkAPI.Interfaces;
 using CyveZo.Fuse3.Logging.Interfaces;
@@ -47,13 +48,13 @@ namespace CyveZo.Fuse2.AdvancedFeatures.Models
                 return null;
             }
             List<IFeature> micLevelFeatures = new();
-            if (featureRestriction == FeatureRestrictionType.Tel)
+            if (featureRestriction == FeatureRestrictionType.NeedsTelcoil)
             {
                 // FirstOrDefault can yield null here, and the null is added to the list, so the
                 // count stays 1 even when the ID is absent from this side.
                 micLevelFeatures.Add(accessoryFeatures.FirstOrDefault(feature => feature.FeatureID == @"Tel.MicTelDAIBalance")!);
             }
-            else if (featureRestriction == FeatureRestrictionType.IPhone)
+            else if (featureRestriction == FeatureRestrictionType.MFI)
             {
                 micLevelFeatures.Add(accessoryFeatures.FirstOrDefault(feature => feature.FeatureID == _MIC_PHONE_STREAMING)!);
             }
@@ -90,14 +91,14 @@ namespace CyveZo.Fuse2.AdvancedFeatures.Models
 
             // The bass-boost codec IDs count as accessory features regardless of restriction, but
             // the SAS and SM variants only under the Sas restriction.
-            if (feature.FeatureID == @"CodecBassBoostPhone" || feature.FeatureID == @"CodecBassBoost" || (feature.FeatureRestriction == FeatureRestrictionType.Sas && (feature.FeatureID == @"CodecBassBoostSas" || feature.FeatureID == @"CodecBassBoostSm")))
+            if (feature.FeatureID == @"CodecBassBoostPhone" || feature.FeatureID == @"CodecBassBoost" || ((feature as Feature)?.FeatureRestriction == FeatureRestrictionType.NeedsStreaming && (feature.FeatureID == @"CodecBassBoostSas" || feature.FeatureID == @"CodecBassBoostSm")))
             {
                 return true;
             }
 
             // Features without a restriction are accessories only for the listed phone balance and
             // remote-mute IDs; every Btb, Sas, Tel or IPhone feature counts.
-            return feature.FeatureRestriction == FeatureRestrictionType.Btb || feature.FeatureRestriction == FeatureRestrictionType.Sas || feature.FeatureRestriction == FeatureRestrictionType.Tel || feature.FeatureRestriction == FeatureRestrictionType.IPhone || (feature.FeatureRestriction == FeatureRestrictionType.None && (feature.FeatureID == @"BTB.StreamingBTBPhoneBalance" || feature.FeatureID == @"BTB.MicStreamingBTBPhoneBalance" || feature.FeatureID == @"BTB.RemoteControlMute.Btb.Phone" || feature.FeatureID == @"MicStreamingIPHONEBalance" || feature.FeatureID == _MIC_PHONE_STREAMING || feature.FeatureID == @"iPhone.RemoteControlMute"));
+            return (feature as Feature)?.FeatureRestriction == FeatureRestrictionType.NeedsBlueToothBridge || (feature as Feature)?.FeatureRestriction == FeatureRestrictionType.NeedsStreaming || (feature as Feature)?.FeatureRestriction == FeatureRestrictionType.NeedsTelcoil || (feature as Feature)?.FeatureRestriction == FeatureRestrictionType.MFI || ((feature as Feature)?.FeatureRestriction == FeatureRestrictionType.None && (feature.FeatureID == @"BTB.StreamingBTBPhoneBalance" || feature.FeatureID == @"BTB.MicStreamingBTBPhoneBalance" || feature.FeatureID == @"BTB.RemoteControlMute.Btb.Phone" || feature.FeatureID == @"MicStreamingIPHONEBalance" || feature.FeatureID == _MIC_PHONE_STREAMING || feature.FeatureID == @"iPhone.RemoteControlMute"));
         }
 
         public AccessoriesFeaturesManager(ICyveZoLogger logger, IStringServiceManager stringService, IFittingAPIFeaturesHandler featuresHandler, IFittingAPISessionPropertiesHandler sessionHandler, IControlsExtendedFactory controlsExtendedFactory)
@@ -117,29 +118,29 @@ namespace CyveZo.Fuse2.AdvancedFeatures.Models
         {
             switch (featureRestriction)
             {
-                case FeatureRestrictionType.Btb:
+                case FeatureRestrictionType.NeedsBlueToothBridge:
                     AddAccessoryFeature(combinedFeatures, featureRestriction, rightFeatures, leftFeatures,
                         new List<string> { @"BTB.StreamingBTBPhoneBalance", @"BTB.MicStreamingBTBPhoneBalance", @"BTB.RemoteControlMute.Btb.Phone" });
                     break;
                 // SAS covers two separate groups, streaming/mic balance and the SM mic set, each
                 // producing its own combined entry.
-                case FeatureRestrictionType.Sas:
+                case FeatureRestrictionType.NeedsStreaming:
                     AddAccessoryFeature(combinedFeatures, featureRestriction, rightFeatures, leftFeatures,
                         new List<string> { @"SAS.StreamingBalance", @"SAS.MicStreamingBalance", @"SAS.RemoteControlMute.Sas" });
                     AddAccessoryFeature(combinedFeatures, featureRestriction, rightFeatures, leftFeatures,
                         new List<string> { @"SM.StreamingSMMicBalance", @"SM.MicStreamingSMMicBalance", @"SM.RemoteControlMute.Sm.Mic" });
                     break;
-                case FeatureRestrictionType.IPhone:
+                case FeatureRestrictionType.MFI:
                     // Only offered while at least one supplied side has no mix-in feature; a null
                     // side counts as neither present nor blocking, so with both sides null nothing
                     // is added.
-                    if ((rightFeatures != null && rightFeatures.FirstOrDefault(f => f.IsMixInFeature) == null) ||
-                        (leftFeatures != null && leftFeatures.FirstOrDefault(f => f.IsMixInFeature) == null))
+                    if ((rightFeatures != null && rightFeatures.FirstOrDefault(f => (f as Feature)?.IsMixInFeature == true) == null) ||
+                        (leftFeatures != null && leftFeatures.FirstOrDefault(f => (f as Feature)?.IsMixInFeature == true) == null))
                     {
                         AddAccessoryFeature(combinedFeatures, featureRestriction, rightFeatures, leftFeatures, new List<string> { _MIC_PHONE_STREAMING, @"iPhone.RemoteControlMute" });
                     }
                     break;
-                case FeatureRestrictionType.Tel:
+                case FeatureRestrictionType.NeedsTelcoil:
                     AddAccessoryFeature(combinedFeatures, featureRestriction, rightFeatures, leftFeatures, new List<string> { @"Tel.MicTelDAIBalance", @"Tel.RemoteControlMute.Master" });
                     break;
                 // With no restriction, both the iPhone group and the BTB phone group are tried,

@@ -7,6 +7,7 @@ using CyveZo.Fuse2.AdvancedFeatures.Models;
 using CyveZo.Fuse2.AdvancedFeatures.ViewModels;
 using CyveZo.Fuse2.Controls.Support;
 using CyveZo.Fuse2.UI.FeaturesModels;
+using CyveZo.Fuse2.UICommon.DataModels;
 using CyveZo.Fuse3.Automation.Fitting;
 using CyveZo.Fuse3.Controls.Extended.Interfaces;
 using CyveZo.Fuse3.Domain.Interfaces;

@@ -9,7 +9,6 @@ using Prism.Mvvm;
 using Prism.Services.Dialogs;
 using CyveZo.Fuse2.FittingInfrastructure.Models;
 using CyveZo.Fuse2.FittingFrameWorkAPI.Interfaces;
-using CyveZo.Fuse2.GainAdjustment.ViewModels;
 using CyveZo.Fuse2.Domain.Interfaces;
 using CyveZo.Fuse3.Controls.Extended.Interfaces;
 using CyveZo.Fuse3.Dialogs.Interfaces;
@@ -24,6 +23,8 @@ using CyveZo.Fuse3.Configuration.Interfaces;
 using CyveZo.Fuse2.FittingInfrastructure;
 using CyveZo.Fuse2.StringService.Interfaces;
 using CyveZo.Fuse2.UI.FeaturesModels;
+using CyveZo.Fuse2.UICommon.DataModels;
+using CyveZo.Fuse2.GainAdjustment.ViewModels;
 using CyveZo.XPlatform.Common;
 using CyveZo.XPlatform.Logging.Interfaces;
 
@@ -118,8 +119,8 @@ namespace CyveZo.Fuse2.AdvancedFeatures.Models
             NoiseTrackerViewContext.IsValueChangedClassifiersLeft = false;
             NoiseTrackerViewContext.IsValueChangedClassifiersRight = false;
 
-            var rightFeatures = await _FeaturesHandler.GetCurrentProgramFeatures(EarSide.Right);
-            var leftFeatures = await _FeaturesHandler.GetCurrentProgramFeatures(EarSide.Left);
+            var rightFeatures = await _FeaturesHandler.GetCurrentProgramFeatures(EarSide.Right, UICategories.AdvancedFeature);
+            var leftFeatures = await _FeaturesHandler.GetCurrentProgramFeatures(EarSide.Left, UICategories.AdvancedFeature);
 
             _LeftClassifierFeatureValues = (_FeaturesHandler.GetProgramFeatureById(EarSide.Left, "EVFT.PNR.GainDepths") as Feature)?.FeatureValues;
             _RightClassifierFeatureValues = (_FeaturesHandler.GetProgramFeatureById(EarSide.Right, "EVFT.PNR.GainDepths") as Feature)?.FeatureValues;
@@ -162,7 +163,7 @@ namespace CyveZo.Fuse2.AdvancedFeatures.Models
                 return;
             }
 
-            var features = await _FeaturesHandler.GetCurrentProgramFeatures(side);
+            var features = await _FeaturesHandler.GetCurrentProgramFeatures(side, UICategories.AdvancedFeature);
             var dnrFeature = features?.FirstOrDefault(f => f.FeatureID == "DNRNoiseReductionMode") as Feature;
             if (dnrFeature != null)
             {
@@ -202,7 +203,7 @@ namespace CyveZo.Fuse2.AdvancedFeatures.Models
             var features = rightFeatures ?? leftFeatures;
             MixInSharedFeatureIds.Clear();
             if (features != null && features.Any())
-                MixInSharedFeatureIds.AddRange(features.Where(feature => feature.IsMixInFeature).Select(feature => feature.FeatureID));
+                MixInSharedFeatureIds.AddRange(features.Where(feature => (feature as Feature)?.IsMixInFeature == true).Select(feature => feature.FeatureID));
         }
 
         public Task OpenNoiseTracker()
@@ -265,7 +266,7 @@ namespace CyveZo.Fuse2.AdvancedFeatures.Models
             // In a one-channel two-device fitting, the restricted opposite side mirrors this
             // slider even when the UI is unlinked. It is set only if newIndex is within its
             // Maximum.
-            if (_SessionHandler.FittingType == FittingTypes.OneChannelTwoDevices &&
+            if (_SessionHandler.FittingType == FittingTypes.CROS &&
                 _SessionHandler.IsSideRestrictedByFittingType(side.ReturnOppositeSide()) && !NoiseTrackerViewContext.IsActive)
             {
                 var oppositeSide = GetOppositeSideFeature(sender, side) as SingleSideSliderFeature;
@@ -356,7 +357,7 @@ namespace CyveZo.Fuse2.AdvancedFeatures.Models
                 // In a one-channel two-device fitting, a disabled opposite side is still kept in
                 // step.
                 if (oppositeSide != null && 
-                    (oppositeSide.IsEnabled || _SessionHandler.FittingType == FittingTypes.OneChannelTwoDevices) &&
+                    (oppositeSide.IsEnabled || _SessionHandler.FittingType == FittingTypes.CROS) &&
                     oppositeSide.SelectedFeatureValue != newValue)
                 {
                     var selectedFeatureValue =
@@ -369,7 +370,7 @@ namespace CyveZo.Fuse2.AdvancedFeatures.Models
             }
             else if (!_RegionContext.IsUILinked)
             {
-                if (_SessionHandler.FittingType == FittingTypes.OneChannelTwoDevices)
+                if (_SessionHandler.FittingType == FittingTypes.CROS)
                 {
                     if (GetOppositeSideFeature(sender, side) is SingleSideComboFeature oppositeSideFeature &&
                         oppositeSideFeature.IsEnabled == false && oppositeSideFeature.SelectedFeatureValue != newValue)
@@ -466,7 +467,7 @@ namespace CyveZo.Fuse2.AdvancedFeatures.Models
 
             // For a restricted opposite side in a one-channel two-device fitting, the same index
             // is applied and handled there as well.
-            if (_SessionHandler.FittingType == FittingTypes.OneChannelTwoDevices &&
+            if (_SessionHandler.FittingType == FittingTypes.CROS &&
                 _SessionHandler.IsSideRestrictedByFittingType(side.ReturnOppositeSide()))
             {
                 var oppositeSide = side.ReturnOppositeSide();
@@ -532,7 +533,7 @@ namespace CyveZo.Fuse2.AdvancedFeatures.Models
             {
                 if (GetOppositeSideFeature(sender, side) is SingleSideAccessoriesFeature oppositeSideFeature)
                 {
-                    if (oppositeSideFeature.IsEnabled == true || _SessionHandler.FittingType == FittingTypes.OneChannelTwoDevices)
+                    if (oppositeSideFeature.IsEnabled == true || _SessionHandler.FittingType == FittingTypes.CROS)
                     {
                         if (oppositeSideFeature.FeatureValueIndex != newIndex)
                         {
@@ -550,7 +551,7 @@ namespace CyveZo.Fuse2.AdvancedFeatures.Models
             {
                 if (GetOppositeSideFeature(sender, side) is SingleSideComboFeatureWithImage oppositeSideFeature &&
                     (oppositeSideFeature.IsEnabled == true ||
-                     _SessionHandler.FittingType == FittingTypes.OneChannelTwoDevices) &&
+                     _SessionHandler.FittingType == FittingTypes.CROS) &&
                     oppositeSideFeature.SelectedFeatureValue != newValue)
                 {
                     var selectedFeatureValueWithImage =
@@ -559,7 +560,7 @@ namespace CyveZo.Fuse2.AdvancedFeatures.Models
                     oppositeSideFeature.FeatureValueWithImage = selectedFeatureValueWithImage;
                 }
             }
-            else if (_SessionHandler.FittingType == FittingTypes.OneChannelTwoDevices &&
+            else if (_SessionHandler.FittingType == FittingTypes.CROS &&
                      _SessionHandler.IsSideRestrictedByFittingType(side.ReturnOppositeSide()))
             {
                 if (GetOppositeSideFeature(sender, side) is SingleSideComboFeatureWithImage oppositeSideFeature &&
@@ -697,7 +698,7 @@ namespace CyveZo.Fuse2.AdvancedFeatures.Models
 
         private void MixInShared_RemoteControlMuteChanged(IFeature sender, EarSide side, bool value)
         {
-            if (sender != null && sender.IsMixInFeature)
+            if ((sender as Feature)?.IsMixInFeature == true)
             {
                 _FeaturesHandler.SetMixInStreamingSharedValue(sender as Feature, side, value).Await();
             }
@@ -705,7 +706,7 @@ namespace CyveZo.Fuse2.AdvancedFeatures.Models
 
         private void MixInShared_FeatureValueIndexChanged(SingleSideSliderFeature sender, EarSide side, int newIndex)
         {
-            if (sender?.Feature?.IsMixInFeature == true)
+            if ((sender?.Feature as Feature)?.IsMixInFeature == true)
             {
                 SliderFeature_OnFeatureIndexChanged(sender, side, newIndex);
                 // The new value is also written as the shared mix-in streaming value for this
@@ -742,12 +743,12 @@ namespace CyveZo.Fuse2.AdvancedFeatures.Models
             // that has the feature. The later side fills in its half.
             CreateFeaturesList(combinedFeatures, IsRightProgramAvailable, rightFeatures, EarSide.Right);
             CreateFeaturesList(combinedFeatures, IsLeftProgramAvailable, leftFeatures, EarSide.Left);
-            if (_SessionHandler.FittingType == FittingTypes.OneChannelTwoDevices)
+            if (_SessionHandler.FittingType == FittingTypes.CROS)
             {
                 SetTxDirectionalToRxValue(combinedFeatures);
             }
 
-            _AccessoryFeaturesManager.AddAccessoryFeature(combinedFeatures, FeatureRestrictionType.Demo, rightFeatures, leftFeatures);
+            _AccessoryFeaturesManager.AddAccessoryFeature(combinedFeatures, FeatureRestrictionType.OnlyForDemo, rightFeatures, leftFeatures);
             // Only features named in AdvancedFeaturesOrder reach CombinedFeatures. A feature
             // missing from that order is never shown.
             OrderFeatures(combinedFeatures);
@@ -897,7 +898,7 @@ namespace CyveZo.Fuse2.AdvancedFeatures.Models
                 return;
             }
 
-            var features = await _FeaturesHandler.GetCurrentProgramFeatures(side, UICategories.HearingComfort);
+            var features = await _FeaturesHandler.GetCurrentProgramFeatures(side, UICategories.AdvancedFeature);
             var compressionModefeature = features?.FirstOrDefault(f => f.FeatureID == "JALLERIX.CompressionMode") as Feature;
             if (compressionModefeature != null)
             {
@@ -1077,7 +1078,7 @@ namespace CyveZo.Fuse2.AdvancedFeatures.Models
 
         internal async Task<bool> IsTsgOnAndMicOff(EarSide side)
         {
-            var TSGfeatures = await _FeaturesHandler.GetCurrentProgramFeatures(side, UICategories.Services);
+            var TSGfeatures = await _FeaturesHandler.GetCurrentProgramFeatures(side, UICategories.TSG);
             if (TSGfeatures != null)
             {
                 var TSGOnfeature = TSGfeatures.FirstOrDefault(f => f.FeatureID == "TSG.Enabled");
@@ -1110,12 +1111,12 @@ namespace CyveZo.Fuse2.AdvancedFeatures.Models
 
         private async Task TurnTsgOff(EarSide side)
         {
-            var TSGfeatures = await _FeaturesHandler.GetCurrentProgramFeatures(side, UICategories.Services);
+            var TSGfeatures = await _FeaturesHandler.GetCurrentProgramFeatures(side, UICategories.TSG);
 
             if (TSGfeatures != null && TSGfeatures.Any())
             {
-                var TSGMicOnfeature = TSGfeatures.FirstOrDefault(f => f.FeatureID == "TSG.MicEnabled");
-                var TSGOnfeature = TSGfeatures.FirstOrDefault(f => f.FeatureID == "TSG.Enabled");
+                var TSGMicOnfeature = TSGfeatures.FirstOrDefault(f => f.FeatureID == "TSG.MicEnabled") as Feature;
+                var TSGOnfeature = TSGfeatures.FirstOrDefault(f => f.FeatureID == "TSG.Enabled") as Feature;
                 // The microphone is turned back on before TSG is switched off. Both the cached
                 // value and the device are updated.
                 if (TSGMicOnfeature != null && TSGMicOnfeature.Enabled && (bool)TSGMicOnfeature.FeatureValue == false)

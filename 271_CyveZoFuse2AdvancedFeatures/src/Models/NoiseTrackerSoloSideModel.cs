@@ -724,7 +724,7 @@ namespace CyveZo.Fuse2.AdvancedFeatures.Models
         {
             if (_SessionHandler.IsOneSideConnectedOneSideSimulated())
             {
-                EarSide connectedSide = _SessionHandler.LeftActiveProduct.State == ActiveProductState.SimulatorConnected ? EarSide.LEFT : EarSide.RIGHT;
+                EarSide connectedSide = _SessionHandler.LeftActiveProduct.State == ActiveProductState.Connected ? EarSide.Left : EarSide.Right;
 
                 if (connectedSide == Side)
                 {

@@ -28,6 +28,7 @@ using CyveZo.Fuse3.Logging;
 using CyveZo.Fuse3.Logging.Interfaces;
 using CyveZo.Fuse3.Presentation.Commands;
 using CyveZo.Fuse3.Shared.Common;
+using CyveZo.XPlatform.CloudCommonData;
 using CyveZo.XPlatform.CloudCommonData.Models;
 using CyveZo.XPlatform.Common;
 using CyveZo.XPlatform.Logging.Interfaces;
@@ -417,7 +418,7 @@ namespace CyveZo.Fuse2.AdvancedFeatures.ViewModels
 
             // The tab is hidden for TwoMonaural and Binaural fittings, but it can still be
             // enabled. Enabled only makes it selectable when it is also visible.
-            bim.IsVisible = (_SessionHandler.FittingType != FittingTypes.TwoMonaural && _SessionHandler.FittingType != FittingTypes.Binaural);
+            bim.IsVisible = (_SessionHandler.FittingType != FittingTypes.Monaural && _SessionHandler.FittingType != FittingTypes.Bilateral);
 
             // A session with one side connected and the other simulated disables CROS/BiCROS, even
             // when the CROS handler reports it as enabled.
@@ -432,7 +433,7 @@ namespace CyveZo.Fuse2.AdvancedFeatures.ViewModels
             else
             {
                 bim.IsEnabled = false;
-                bim.IsVisible = (_SessionHandler.FittingType != FittingTypes.TwoMonaural && _SessionHandler.FittingType != FittingTypes.Binaural);
+                bim.IsVisible = (_SessionHandler.FittingType != FittingTypes.Monaural && _SessionHandler.FittingType != FittingTypes.Bilateral);
 
 
                 if (bim.IsSelected && !bim.IsEnabled)
@@ -612,7 +613,7 @@ namespace CyveZo.Fuse2.AdvancedFeatures.ViewModels
             // The save invoker is resolved on every save from the global container rather than
             // injected, so each save uses whatever registration is current.
             return ContainerLocator.Container.Resolve<ISaveInvoker>()
-                .BeginSave(SaveOptions.SaveToCloud);
+                .BeginSave(SaveOptions.Database | SaveOptions.Instrument | SaveOptions.SaveInstrumentCloud | SaveOptions.SaveClientCloud);
         }
 
         private void Calibrate()

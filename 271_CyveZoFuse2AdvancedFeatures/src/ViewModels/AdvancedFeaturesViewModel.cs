@@ -17,6 +17,7 @@ using CyveZo.Fuse2.FittingFrameWorkAPI.Interfaces;
 using CyveZo.Fuse2.FittingInfrastructure;
 using CyveZo.Fuse2.FittingInfrastructure.Models;
 using CyveZo.Fuse2.UI.FeaturesModels;
+using CyveZo.Fuse2.StringService.Interfaces;
 using CyveZo.Fuse2.UICommon;
 using CyveZo.Fuse3.Configuration.Interfaces;
 using CyveZo.Fuse3.Controls.Extended.Interfaces;
@@ -110,13 +111,13 @@ namespace CyveZo.Fuse2.AdvancedFeatures.ViewModels
             public static readonly Tuple<string, ObjectName> OnText = new(nameof(OnText), new(-1, nameof(OnText)));
             public static readonly Tuple<string, ObjectName> OffText = new(nameof(OffText), new(-1, nameof(OffText)));
             public static readonly Tuple<string, ObjectName> NAText = new(nameof(NAText), new(-1, nameof(NAText)));
-            public static readonly Tuple<string, ObjectName> IndicateRFTToolTip = new(nameof(IndicateRFTToolTip), new(-1, name:"The value represents what the patient had set before sending their remote optimization request"));
-            public static readonly Tuple<string, ObjectName> NoRightInstrument = new(nameof(NoRightInstrument), new(-1, name:"No Right Instrument"));
-            public static readonly Tuple<string, ObjectName> NoLeftInstrument = new(nameof(NoLeftInstrument), new(-1, name: "No Left Instrument"));
-            public static readonly Tuple<string, ObjectName> PerEnvironment = new(nameof(PerEnvironment), new(-1, name: "Per Environment ..."));
-            public static readonly Tuple<string, ObjectName> PhoneAccessoriesTitle = new(nameof(PhoneAccessoriesTitle), new(-1, name: "Phone Accessories"));
-            public static readonly Tuple<string, ObjectName> PhoneAccessoriesSubTitle = new(nameof(PhoneAccessoriesSubTitle), new(-1, name: "Phone Accessory strings are the same for each program.  Therefore - any changes below will also change the settings for any current and future program in use."));
-            public static readonly Tuple<string, ObjectName> NotSupported = new(nameof(NotSupported), new(-1, name: "Not Supported"));
+            public static readonly Tuple<string, ObjectName> IndicateRFTToolTip = new(nameof(IndicateRFTToolTip), new(-1, "The value represents what the patient had set before sending their remote optimization request"));
+            public static readonly Tuple<string, ObjectName> NoRightInstrument = new(nameof(NoRightInstrument), new(-1, "No Right Instrument"));
+            public static readonly Tuple<string, ObjectName> NoLeftInstrument = new(nameof(NoLeftInstrument), new(-1, "No Left Instrument"));
+            public static readonly Tuple<string, ObjectName> PerEnvironment = new(nameof(PerEnvironment), new(-1, "Per Environment ..."));
+            public static readonly Tuple<string, ObjectName> PhoneAccessoriesTitle = new(nameof(PhoneAccessoriesTitle), new(-1, "Phone Accessories"));
+            public static readonly Tuple<string, ObjectName> PhoneAccessoriesSubTitle = new(nameof(PhoneAccessoriesSubTitle), new(-1, "Phone Accessory strings are the same for each program.  Therefore - any changes below will also change the settings for any current and future program in use."));
+            public static readonly Tuple<string, ObjectName> NotSupported = new(nameof(NotSupported), new(-1, "Not Supported"));
         }
 
         /// <summary>
@@ -180,6 +181,41 @@ namespace CyveZo.Fuse2.AdvancedFeatures.ViewModels
 
 		#endregion
 
+        /// <summary>
+        /// Takes the session's fitting handlers, the configuration (the speech and comfort feature
+        /// lists) and the navigation its speech and comfort pages filter on.
+        /// </summary>
+        public AdvancedFeaturesViewModel(
+            IStringServiceManager stringServiceManager,
+            ICyveZoDialogService cyvezoDialogService,
+            IEventAggregator eventAggregator,
+            ICyveZoLogger logger,
+            IFittingAPISessionPropertiesHandler sessionProperties,
+            IControlsExtendedFactory controlsExtendedFactory,
+            IFittingAPIDfsCalibrationHandler calibrationHandler,
+            IFittingAPIFeaturesHandler featuresHandler,
+            IFittingAPIEarToEarHandler earToEarHandler,
+            IFittingAPICrosBiCrosHandler crosHandler,
+            IFittingAPIProgramsHandler programHandler,
+            IFittingAPISpeechInNoiseConverterHandler speechInNoiseHandler,
+            IConfigMan config,
+            IPreferenceService preferenceService,
+            ISyneNia syneNia) : base(stringServiceManager, cyvezoDialogService, eventAggregator)
+        {
+            _Logger = logger;
+            _SessionProperties = sessionProperties;
+            _ControlsExtendedFactory = controlsExtendedFactory;
+            _CalibrationHandler = calibrationHandler;
+            _FeaturesHandler = featuresHandler;
+            _EarToEarHandler = earToEarHandler;
+            _CrosHandler = crosHandler;
+            _ProgramHandler = programHandler;
+            _SpeechInNoiseHandler = speechInNoiseHandler;
+            _Config = config;
+            _PreferenceService = preferenceService;
+            _SyneNia = syneNia;
+        }
+
 		#region private methods
 
 		/// <summary>
@@ -194,13 +230,13 @@ namespace CyveZo.Fuse2.AdvancedFeatures.ViewModels
 
             if (_LeftDummyProgram != null)
             {
-                var features = _LeftDummyProgram.Features?.Where(f => f.UICategory == UICategories.Advanced).ToList();
+                var features = _LeftDummyProgram.Features?.Where(f => f.UICategory == UICategories.AdvancedFeature).ToList();
                 CreateFeaturesListForDummy(features, EarSide.Left);
             }
 
             if (_RightDummyProgram != null)
             {
-                var features = _RightDummyProgram.Features?.Where(f => f.UICategory == UICategories.Advanced).ToList();
+                var features = _RightDummyProgram.Features?.Where(f => f.UICategory == UICategories.AdvancedFeature).ToList();
                 CreateFeaturesListForDummy(features, EarSide.Right);
             }
 
@@ -805,11 +841,11 @@ namespace CyveZo.Fuse2.AdvancedFeatures.ViewModels
             // selected, nothing is filtered.
             if (_SyneNia.GetNavigationItem("Comfort").IsSelected)
             {
-                speechFeatures = _Config.GetSpeechFeatureIds();
+                speechFeatures = (_Config as CyveZo.Fuse2.Config.ConfigMan)?.GetSpeechFeatureIds();
             }
             else if(_SyneNia.GetNavigationItem("Speech").IsSelected)
             {
-                speechFeatures = _Config.GetComfortFeatureIds();
+                speechFeatures = (_Config as CyveZo.Fuse2.Config.ConfigMan)?.GetComfortFeatureIds();
             }
 
             if (speechFeatures == null)
@@ -1031,7 +1067,7 @@ namespace CyveZo.Fuse2.AdvancedFeatures.ViewModels
                 return;
             }
 
-            if (feature.UICategory != UICategories.Advanced)
+            if (feature.UICategory != UICategories.AdvancedFeature)
             {
                 return;
             }
@@ -1246,7 +1282,7 @@ namespace CyveZo.Fuse2.AdvancedFeatures.ViewModels
         {
             // The first move from Unspecified to Standard only reloads. Any other change of
             // fitting type resets both ears to the initial fit before reloading.
-            if (eventArgs.OldValue == FittingTypes.Unspecified && eventArgs.Value == FittingTypes.Standard)
+            if (eventArgs.OldValue == FittingTypes.Undefined && eventArgs.Value == FittingTypes.Bilateral)
             {
                 ScheduleUpdate();
             }

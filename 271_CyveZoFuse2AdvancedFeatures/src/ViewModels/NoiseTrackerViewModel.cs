@@ -212,7 +212,7 @@ namespace CyveZo.Fuse2.AdvancedFeatures.ViewModels
             SaveCommand = new AnalyticsDelegateCommand(() => SaveCommandEx().Await()
                    , CanExecuteSaveCommand
                    , automationId: NoiseTrackerAutomationIds.SaveAction
-                   , category: Category.Command);
+                   , category: Category.Action);
 
             CloseCommand = new AnalyticsDelegateCommand(() => CloseCommandEx().Await()
                 , automationId: NoiseTrackerAutomationIds.CloseAction);
