@@ -187,14 +187,14 @@ namespace CyveZo.Fuse.UI.Support.ViewModels
                 // The power-band configuration depends only on the program gains, not on the
                 // series name. It returns the same value on every pass through the loop.
                 PowerBands powerBand = Program.GetCurveConfiguration(_Program.Gains);
-                // In DfrsSoft mode, series "2" and "3" are never created. A later LoadSeries for
+                // In linear mode, series "2" and "3" are never created. A later LoadSeries for
                 // those names depends on the base class handling a missing key.
-                if ((_Program.CurrentCompressionMode == CurveCompressionMode.DfrsSoft) &&
+                if ((_Program.CurrentCompressionMode == CurveCompressionMode.Linear) &&
                     ((seriesName == "2") || (seriesName == "3")))
                     continue;
-                // With a Full power band and the 65 dB input level hidden, every middle-level
+                // With the 50/65/80 power bands and the 65 dB input level hidden, every middle-level
                 // series (curve, satisfy response and target) is left out together.
-                if ((powerBand == PowerBands.Full) && !_Session.ShowInputLevel65 &&
+                if ((powerBand == PowerBands.ThreePowerBands_506580) && !_Session.ShowInputLevel65 &&
                    ((seriesName == SeriesNames.Curve2) || (seriesName == SeriesNames.MediumSatisfyCurrentResponse) ||
                     (seriesName == SeriesNames.Target2)))
                     continue;
@@ -383,7 +383,7 @@ namespace CyveZo.Fuse.UI.Support.ViewModels
                     // Gains are recalculated with Satisfy curves included before
                     // SatisfyCurrentResponses is read, so the loop enumerates freshly computed
                     // responses.
-                    _Program.ForceToReCalculateGains(SatisfyCurves.Yes);
+                    _Program.ForceToReCalculateGains(SatisfyCurves.Current);
                     foreach (SysCurve curve in _Program.SatisfyCurrentResponses)
                     {
                         if (index >= _SatisfySeriesNames.Count)
@@ -441,8 +441,8 @@ namespace CyveZo.Fuse.UI.Support.ViewModels
             if (curves == null)
                 return;
 
-            // Only the curve at the Oper input level is drawn as maximum gain.
-            SysCurve curve = curves.GetCurveByInputLevel(InputLevels.Oper);
+            // Only the curve at the 50 dB input level is drawn as maximum gain.
+            SysCurve curve = curves.GetCurveByInputLevel(InputLevels.DB50);
             if (curve == null)
                 return;
             string seriesName = SeriesNames.MaxGain;
@@ -465,8 +465,8 @@ namespace CyveZo.Fuse.UI.Support.ViewModels
                     }
                 }
 
-                LoadMPO(_Program.DisplayTargetMPO, CurveTypes.OutKnee, SeriesNames.DisplayTargetMPO);
-                LoadMPO(_Program.DisplayMaxMPO, CurveTypes.OutKnee, SeriesNames.DeviceMPO);
+                LoadMPO(_Program.DisplayTargetMPO, CurveTypes.TargetMPO, SeriesNames.DisplayTargetMPO);
+                LoadMPO(_Program.DisplayMaxMPO, CurveTypes.TargetMPO, SeriesNames.DeviceMPO);
 
                 // Right ear uses the right session data; any other side uses the left.
                 if (_Side.Equals(EarSide.RIGHT_EAR))
@@ -497,7 +497,7 @@ namespace CyveZo.Fuse.UI.Support.ViewModels
                     }
                 }
                 //mpo
-                LoadSeries(_Program.DisplayMPO, CurveTypes.OutKnee, SeriesNames.DisplayMPO);
+                LoadSeries(_Program.DisplayMPO, CurveTypes.TargetMPO, SeriesNames.DisplayMPO);
             }
         }
 

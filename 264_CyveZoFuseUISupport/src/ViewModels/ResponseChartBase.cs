@@ -324,7 +324,7 @@ namespace CyveZo.Fuse.UI.Support.ViewModels
                 // When the Satisfy curves are not the selected set, the Satisfy series get open
                 // markers and the standard series get none. In both branches the standard curves
                 // are drawn dashed.
-                if (_SelectedSatisfyCurves != SatisfySelectedDisplayCurves.SelectedSatisfyCurves)
+                if (_SelectedSatisfyCurves != SatisfySelectedDisplayCurves.Current)
                 {
                     standardPointsSelectionState = false;
                     satisfyPointsSelectionState = true;
