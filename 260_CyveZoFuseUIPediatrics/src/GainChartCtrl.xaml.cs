@@ -30,7 +30,7 @@ namespace CyveZo.Fuse.UI.Pediatrics
 
     public static readonly DependencyProperty ChartEarSideProperty =
            DependencyProperty.Register("ChartEarSide", typeof(EarSide), typeof(GainChartCtrl),
-                 new FrameworkPropertyMetadata(EarSide.BE, OnDependencyPropertyChanged));
+                 new FrameworkPropertyMetadata(EarSide.BOTH_EARS, OnDependencyPropertyChanged));
 
     /// <Summary>The Top Y Value of the chart for HLView mode</Summary>
     public static readonly DependencyProperty YAxis_HLView_Top_dBProperty =
@@ -45,7 +45,7 @@ namespace CyveZo.Fuse.UI.Pediatrics
     /// <Summary>The YTick Increment of the chart for HLView mode</Summary>
     public static readonly DependencyProperty HLViewYTickIncrementProperty =
         DependencyProperty.Register("HLViewYTickIncrement", typeof(YTickIncrement), typeof(GainChartCtrl),
-            new FrameworkPropertyMetadata(YTickIncrement.ONE_TO_EIGHT, OnDependencyPropertyChanged));
+            new FrameworkPropertyMetadata(YTickIncrement.Ten, OnDependencyPropertyChanged));
 
     /// <Summary>The Top Y Value of the chart for dB SPL mode</Summary>
     public static readonly DependencyProperty YAxis_DBSPLView_Top_dBProperty =
@@ -60,7 +60,7 @@ namespace CyveZo.Fuse.UI.Pediatrics
     /// <Summary>The YTick Increment of the chart for dB SPL mode</Summary>
     public static readonly DependencyProperty DBSPLViewYTickIncrementProperty =
         DependencyProperty.Register("DBSPLViewYTickIncrement", typeof(YTickIncrement), typeof(GainChartCtrl),
-            new FrameworkPropertyMetadata(YTickIncrement.TWENTY_TO_ONE_HUNDRED_SIXTY, OnDependencyPropertyChanged));
+            new FrameworkPropertyMetadata(YTickIncrement.Twenty, OnDependencyPropertyChanged));
 
     /// <Summary>A property to determine which chart display mode is used or would be used</Summary>
     public static readonly DependencyProperty ChartDisplayModeProperty =
@@ -844,12 +844,12 @@ namespace CyveZo.Fuse.UI.Pediatrics
       {
         switch (this.XAxisLabelSide)
         {
-          case XAxisDisplay.Up:
+          case XAxisDisplay.Top:
             rowUpXLabel.MinHeight = rowUpXLabel.MaxHeight = this.RowLabelHeight;
             rowUpXTick.MinHeight = rowUpXTick.MaxHeight = this.RowTickHeight;
             xLabelUp.Visibility = System.Windows.Visibility.Visible;
             break;
-          case XAxisDisplay.Down:
+          case XAxisDisplay.Bottom:
             rowDownXLabel.MinHeight = rowDownXLabel.MaxHeight = this.RowLabelHeight;
             rowDownXTick.MinHeight = rowDownXTick.MaxHeight = this.RowTickHeight;
             xLabelDown.Visibility = System.Windows.Visibility.Visible;
@@ -1049,7 +1049,7 @@ namespace CyveZo.Fuse.UI.Pediatrics
 
         // The opposite margin also gets the height of the visible x-label row, which keeps the
         // plot vertically centred.
-        if (this.XAxisLabelSide == XAxisDisplay.Up)
+        if (this.XAxisLabelSide == XAxisDisplay.Top)
         {
           this.ChartUpRowMargin = new GridLength(remainder2Halfed, GridUnitType.Pixel);
           this.ChartDownRowMargin = new GridLength(remainder2Halfed + rowUpXLabel.ActualHeight, GridUnitType.Pixel);
@@ -1154,21 +1154,21 @@ namespace CyveZo.Fuse.UI.Pediatrics
       int count = 0;
       for (int i = 0; i < xTicks.Length; i++)
       {
-        if (xTicks[i].Display == ChartAxisTick.DisplayType.Logarithmic)
+        if (xTicks[i].Display == ChartAxisTick.DisplayType.Solid)
           count++;
       }
 
-      // n logarithmic ticks bound n − 1 regions, with at least one region. A linear tick at either
-      // end adds one region. For example, ticks laid out as linear, six logarithmic, linear give 5
+      // n labelled (solid) ticks bound n − 1 regions, with at least one region. A dashed tick at either
+      // end adds one region. For example, ticks laid out as dashed, six solid, dashed give 5
       // + 2 = 7.
       if (count > 1)
         count--;
       else
         count = 1;
 
-      if (xTicks[0].Display == ChartAxisTick.DisplayType.Linear)
+      if (xTicks[0].Display == ChartAxisTick.DisplayType.Dashed)
         count++;
-      if (xTicks[xTicks.Length - 1].Display == ChartAxisTick.DisplayType.Linear)
+      if (xTicks[xTicks.Length - 1].Display == ChartAxisTick.DisplayType.Dashed)
         count++;
 
       if (count == 0)
@@ -1301,7 +1301,7 @@ namespace CyveZo.Fuse.UI.Pediatrics
     {
       if (this.mainChartCanvas.ActualWidth == 0) return;
 
-      var xCanvas = this.XAxisLabelSide == XAxisDisplay.Up ? xTickScaleUp : xTickScaleDown;
+      var xCanvas = this.XAxisLabelSide == XAxisDisplay.Top ? xTickScaleUp : xTickScaleDown;
 
       var props = GetControlProps();
 
@@ -1363,25 +1363,25 @@ namespace CyveZo.Fuse.UI.Pediatrics
 
       // Each of the four label-side combinations puts the two unit labels in opposite corners, one
       // beside each axis label.
-      if (this.XAxisLabelSide == XAxisDisplay.Down && this.YAxisLabelSide == YAxisDisplay.Right)
+      if (this.XAxisLabelSide == XAxisDisplay.Bottom && this.YAxisLabelSide == YAxisDisplay.Right)
       {
         CornerTopRight.Children.Add(yUOM_Label);
         CornerBottomLeft.Children.Add(xUOM_Label);
       }
 
-      if (this.XAxisLabelSide == XAxisDisplay.Up && this.YAxisLabelSide == YAxisDisplay.Left)
+      if (this.XAxisLabelSide == XAxisDisplay.Top && this.YAxisLabelSide == YAxisDisplay.Left)
       {
         CornerBottomLeft.Children.Add(yUOM_Label);
         CornerTopRight.Children.Add(xUOM_Label);
       }
 
-      if (this.XAxisLabelSide == XAxisDisplay.Down && this.YAxisLabelSide == YAxisDisplay.Left)
+      if (this.XAxisLabelSide == XAxisDisplay.Bottom && this.YAxisLabelSide == YAxisDisplay.Left)
       {
         CornerTopLeft.Children.Add(yUOM_Label);
         CornerBottomRight.Children.Add(xUOM_Label);
       }
 
-      if (this.XAxisLabelSide == XAxisDisplay.Up && this.YAxisLabelSide == YAxisDisplay.Right)
+      if (this.XAxisLabelSide == XAxisDisplay.Top && this.YAxisLabelSide == YAxisDisplay.Right)
       {
         CornerTopLeft.Children.Add(xUOM_Label);
         CornerBottomRight.Children.Add(yUOM_Label);
@@ -1398,12 +1398,12 @@ namespace CyveZo.Fuse.UI.Pediatrics
       switch (uiCurve.Type)
       {
         case CurveTypes.MPO:
-        case CurveTypes.DeviceMaxOutput:
+        case CurveTypes.DisplayMPO:
           // MPO curves in the curve list are skipped on purpose. The device MPO overlay is drawn
           // only from the DeviceMaxMPO property, in DrawDeviceMaxMPOCurve.
           return; // Device MPO handled separately.
 
-        case CurveTypes.MaximumGain:
+        case CurveTypes.MaxGain:
           DrawMaxGainCurve(uiCurve);
           break;
 
@@ -1411,11 +1411,11 @@ namespace CyveZo.Fuse.UI.Pediatrics
           DrawDFSCurve(uiCurve);
           break;
 
-        case CurveTypes.TSG:
+        case CurveTypes.Tsg:
           // Unlike DFS and maximum gain, the TSG overlay is created in every display mode. Whether
           // it shows is carried by IsDisplayed.
           RemoveChildFromMainCanvas(_TsgCanvas);
-          _TsgCanvas = new CCanvases.TsgCurve(uiCurve, ShadeDirection.LinesFarRightOfCurveToRightOfPlot, TsgCanvasProperties)
+          _TsgCanvas = new CCanvases.TsgCurve(uiCurve, ShadeDirection.ShadeToMinIntensity, TsgCanvasProperties)
           {
             IsDisplayed = this.DisplayTsg,
               Opacity = TsgOpacity
@@ -1514,7 +1514,7 @@ namespace CyveZo.Fuse.UI.Pediatrics
       if (ChartDisplayMode != DisplayMode.GainView) return;
 
 
-        _MaxGainCanvas = new CCanvases.MaxGainCurve(uiCurve, ShadeDirection.LinesBelowCurveToBottomOfPlot, this.MaxGainCanvasProperties) { IsDisplayed = this.DisplayMaxGain };
+        _MaxGainCanvas = new CCanvases.MaxGainCurve(uiCurve, ShadeDirection.ShadeToMaxIntensity, this.MaxGainCanvasProperties) { IsDisplayed = this.DisplayMaxGain };
         _MaxGainCanvas.Opacity = MaxGainOpacity;
         this.mainChartCanvas.Children.Add(_MaxGainCanvas);
         _MaxGainCanvas.Draw(GetControlProps());

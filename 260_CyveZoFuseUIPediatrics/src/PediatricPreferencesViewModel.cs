@@ -782,7 +782,7 @@ namespace CyveZo.Fuse.UI.Pediatrics
             // Returns null only when no source environment is given.
             if (environment != null)
             {
-                newEnvironment = new Environment();
+                newEnvironment = new Environment(environment.Number);
 
                 newEnvironment.Features = new Features();
                 newEnvironment.Name = environment.Name;
@@ -832,7 +832,7 @@ namespace CyveZo.Fuse.UI.Pediatrics
                     msg.AppendLine(this.GetString("6868").ToString());
                 }
 
-                MessageBoxDialog.ShowGeneralMessage(msg.ToString(), this.GetString("6876"), MessageBoxButtonOptions.Ok, DialogImages.Warning);  //6876 - Warning
+                MessageBoxDialog.ShowGeneralMessage(msg.ToString(), this.GetString("6876"), MessageBoxButtonOptions.OK, DialogImages.Warning);  //6876 - Warning
                 isOkayToSave = false;
             }
            
@@ -858,8 +858,8 @@ namespace CyveZo.Fuse.UI.Pediatrics
                 if (babyIsModified || schoolIsModified || teenIsModified)
                 {
                     //ask if user wants to close and abandon changes
-                    string message = this.GetString("3006"); //you’ll lose changes….
-                    string title = this.GetString("6876");  //6876 - Warning
+                    string message = this.GetString("3006").ToString(); //you’ll lose changes….
+                    string title = this.GetString("6876").ToString();  //6876 - Warning
 
                     MessageBoxButtonOptions confirm = MessageBoxDialog.ShowGeneralMessage(message, title, MessageBoxButtonOptions.YesNo, DialogImages.Question);
                     // Any answer but Yes returns false.
@@ -1008,15 +1008,15 @@ namespace CyveZo.Fuse.UI.Pediatrics
                 {
                     showRecommendationPreference.Value = ShowRecommendationOnStartUp;
 
-                    // The value is also written as the FittingDefault default, the same source
+                    // The value is also written as the User default, the same source
                     // that is saved to config below. The entry is added when it is absent.
-                    if (showRecommendationPreference.DefaultValues.ContainsKey(SourcePreference.FittingDefault))
+                    if (showRecommendationPreference.DefaultValues.ContainsKey(SourcePreference.User))
                     {
-                        showRecommendationPreference.DefaultValues[SourcePreference.FittingDefault] = ShowRecommendationOnStartUp;
+                        showRecommendationPreference.DefaultValues[SourcePreference.User] = ShowRecommendationOnStartUp;
                     }
                     else
                     {
-                        showRecommendationPreference.DefaultValues.Add(SourcePreference.FittingDefault, ShowRecommendationOnStartUp);
+                        showRecommendationPreference.DefaultValues.Add(SourcePreference.User, ShowRecommendationOnStartUp);
                     }                    
                 }
             }
@@ -1031,7 +1031,7 @@ namespace CyveZo.Fuse.UI.Pediatrics
                 {
                     // Both stores are written only after the DAI check passes.
                     CyveZo.Fuse.Domain.Session.Instance.PediatricsPreferences.SavePreferences();
-                    ConfigMan.Instance.SavePreferences(SourcePreference.FittingDefault);
+                    ConfigMan.Instance.SavePreferences(SourcePreference.User);
 
                     // A parameter that is not a Window leaves the window open.
                     CloseWindow(parameter as Window);

@@ -683,7 +683,7 @@ namespace CyveZo.Fuse.UI.Pediatrics
         public void AddWorkingPoint(EarSide side, SysCurvePoint point)
         {
             // Only a single ear is accepted. Both, Neither and a null point are ignored.
-            if (point == null || side == EarSide.Neither || side == EarSide.BOTH_EARS)
+            if (point == null || side == EarSide.NO_EARS || side == EarSide.BOTH_EARS)
             {
                 return;
             }
@@ -695,7 +695,7 @@ namespace CyveZo.Fuse.UI.Pediatrics
         // This function does the removing of changes made by the users from the curve
         public void RemoveWorkingPoint(EarSide side, double freq)
         {
-            if (side == EarSide.Neither || side == EarSide.BOTH_EARS)
+            if (side == EarSide.NO_EARS || side == EarSide.BOTH_EARS)
             {
                 return;
             }
@@ -804,9 +804,9 @@ namespace CyveZo.Fuse.UI.Pediatrics
                 // more than once is not subscribed twice. Curves are assigned while the handlers
                 // are detached, so change events raised by that assignment are not handled as user
                 // edits.
-                ToggleChartEventListeners(EarSide.RIGHT, false);
-                this.AddCurvesToChartControl(EarSide.RIGHT);
-                ToggleChartEventListeners(EarSide.RIGHT, true);
+                ToggleChartEventListeners(EarSide.RIGHT_EAR, false);
+                this.AddCurvesToChartControl(EarSide.RIGHT_EAR);
+                ToggleChartEventListeners(EarSide.RIGHT_EAR, true);
             }
         }
 
@@ -816,9 +816,9 @@ namespace CyveZo.Fuse.UI.Pediatrics
             if (chart != null)
             {
                 this._ChartLeft = chart;
-                ToggleChartEventListeners(EarSide.LEFT, false);
-                this.AddCurvesToChartControl(EarSide.LEFT);
-                ToggleChartEventListeners(EarSide.LEFT, true);
+                ToggleChartEventListeners(EarSide.LEFT_EAR, false);
+                this.AddCurvesToChartControl(EarSide.LEFT_EAR);
+                ToggleChartEventListeners(EarSide.LEFT_EAR, true);
             }            
         }
 
@@ -853,10 +853,10 @@ namespace CyveZo.Fuse.UI.Pediatrics
                         _MeasuredDataRight.Transducer = (Acoustic_Transform_Procedures)Enum.Parse(typeof(Acoustic_Transform_Procedures),_TransducerRight.Value.ID);
                         _MeasuredDataRight.Measured = this.RightWorkingCurve.Clone();
                         // The data type comes from the flag the caller passed.
-                        // RecdData_Right_Estimated saves as RECD and any other flag saves as REUG.
-                        // For example, passing ReugData_Right_Estimated stores the data under
+                        // DF_RECD_RIGHT saves as RECD and any other flag saves as REUG.
+                        // For example, passing DF_REUG_RIGHT stores the data under
                         // REUG.
-                        this._Session.SetRealEarMeasurementData(EarSide.RIGHT, rightDirtyFlagMeasurementData == DirtyFlagMeasurementData.RecdData_Right_Estimated ? RemDataType.RECD : RemDataType.REUG, _MeasuredDataRight);
+                        this._Session.SetRealEarMeasurementData(EarSide.RIGHT_EAR, rightDirtyFlagMeasurementData == DirtyFlagMeasurementData.DF_RECD_RIGHT ? RemDataType.RECD : RemDataType.REUG, _MeasuredDataRight);
                         // Reference and working are reset from the just-saved curve, so
                         // HasRightCurveChanged reads false until the next edit.
                         this.RightReferenceCurve = this.MeasuredRight.Clone();
@@ -872,7 +872,7 @@ namespace CyveZo.Fuse.UI.Pediatrics
                         _MeasuredDataLeft.Transducer = (Acoustic_Transform_Procedures)Enum.Parse(typeof(Acoustic_Transform_Procedures), _TransducerLeft.Value.ID);
                         _MeasuredDataLeft.Measured = this.LeftWorkingCurve.Clone();
 
-                        this._Session.SetRealEarMeasurementData(EarSide.LEFT, leftDirtyFlagMeasurementData == DirtyFlagMeasurementData.RecdData_Left_Estimated ? RemDataType.RECD : RemDataType.REUG, _MeasuredDataLeft);
+                        this._Session.SetRealEarMeasurementData(EarSide.LEFT_EAR, leftDirtyFlagMeasurementData == DirtyFlagMeasurementData.DF_RECD_LEFT ? RemDataType.RECD : RemDataType.REUG, _MeasuredDataLeft);
                         this.LeftReferenceCurve = this.MeasuredLeft.Clone();
                         this.LeftWorkingCurve = this.MeasuredLeft.Clone();
                     }
@@ -903,7 +903,7 @@ namespace CyveZo.Fuse.UI.Pediatrics
             Acoustic_Transform_Procedures transDucer = default(Acoustic_Transform_Procedures);
 
              //Left ear has the PreferenceValue_LeftEarTransducer populated first and provides the Transducer value for the Estimate value call
-             if (side == EarSide.BOTH_EARS || side == EarSide.LEFT)
+             if (side == EarSide.BOTH_EARS || side == EarSide.LEFT_EAR)
              {
                  PreferenceValue _PreferenceValue_LeftEarTransducer = _TransducerLeft.Value;
 
@@ -918,13 +918,13 @@ namespace CyveZo.Fuse.UI.Pediatrics
                      _MeasuredDataLeft.Transducer = transDucer;
                      if (!_IsInEditMode && !isInitial)
                      {
-                         _Session.MeasurementDataDirtyFlag = _MeasuredDataLeft.DataType == RemDataType.RECD ? DirtyFlagMeasurementData.RecdData_Left_Estimated : DirtyFlagMeasurementData.ReugData_Left_Estimated;
+                         _Session.MeasurementDataDirtyFlag = _MeasuredDataLeft.DataType == RemDataType.RECD ? DirtyFlagMeasurementData.DF_RECD_LEFT : DirtyFlagMeasurementData.DF_REUG_LEFT;
                      }
                  }
              }
 
             // Right ear has the PreferenceValue_RightEarTransducer populated first and provides the Transducer value for the Estimate value call
-             if (side == EarSide.BOTH_EARS || side == EarSide.RIGHT)
+             if (side == EarSide.BOTH_EARS || side == EarSide.RIGHT_EAR)
              {
                  PreferenceValue _PreferenceValue_RightEarTransducer = _TransducerRight.Value;
 
@@ -935,7 +935,7 @@ namespace CyveZo.Fuse.UI.Pediatrics
                      _MeasuredDataRight.Transducer = transDucer;
                      if (!_IsInEditMode && !isInitial)
                      {
-                         _Session.MeasurementDataDirtyFlag = _MeasuredDataRight.DataType == RemDataType.RECD ? DirtyFlagMeasurementData.RecdData_Right_Estimated : DirtyFlagMeasurementData.ReugData_Right_Estimated;
+                         _Session.MeasurementDataDirtyFlag = _MeasuredDataRight.DataType == RemDataType.RECD ? DirtyFlagMeasurementData.DF_RECD_RIGHT : DirtyFlagMeasurementData.DF_REUG_RIGHT;
                      }
                  }
              }
@@ -972,7 +972,7 @@ namespace CyveZo.Fuse.UI.Pediatrics
             // state.
             if (!double.IsNaN(this._CurrentLeftFrequency))
             {
-                this.RemoveWorkingPoint(EarSide.LEFT, this._CurrentLeftFrequency);
+                this.RemoveWorkingPoint(EarSide.LEFT_EAR, this._CurrentLeftFrequency);
             }
         }
 
@@ -991,7 +991,7 @@ namespace CyveZo.Fuse.UI.Pediatrics
         {
             if (!double.IsNaN(this._CurrentRightFrequency))
             {
-                this.RemoveWorkingPoint(EarSide.RIGHT, this._CurrentRightFrequency);
+                this.RemoveWorkingPoint(EarSide.RIGHT_EAR, this._CurrentRightFrequency);
             }
         }
 
@@ -1006,7 +1006,7 @@ namespace CyveZo.Fuse.UI.Pediatrics
 
         private void ExecuteRemoveAllPointsLeftSide()
         {
-            SysCurve curveToClear = this.GetWorkingCurve(EarSide.LEFT);
+            SysCurve curveToClear = this.GetWorkingCurve(EarSide.LEFT_EAR);
             if (curveToClear != null)
             {
                 // Clearing Pairs changes the working curve in place. It then differs from the
@@ -1014,7 +1014,7 @@ namespace CyveZo.Fuse.UI.Pediatrics
                 curveToClear.Pairs.Clear();
 
                 // Must readd reference comparison curve after removing a point
-                this.AddMeasuredCurvesToChartControl(EarSide.LEFT);
+                this.AddMeasuredCurvesToChartControl(EarSide.LEFT_EAR);
 
                 this.OnCurveChanged();
             }
@@ -1022,18 +1022,18 @@ namespace CyveZo.Fuse.UI.Pediatrics
 
         private bool CanExecuteRemoveAllPointsLeftSide()
         {
-            return CanCopyOrRemove(EarSide.LEFT);
+            return CanCopyOrRemove(EarSide.LEFT_EAR);
         }
 
         private void ExecuteRemoveAllPointsRightSide()
         {
-            SysCurve curveToClear = this.GetWorkingCurve(EarSide.RIGHT);
+            SysCurve curveToClear = this.GetWorkingCurve(EarSide.RIGHT_EAR);
             if (curveToClear != null)
             {
                 curveToClear.Pairs.Clear();
 
                 // Must readd reference comparison curve after removing a point
-                this.AddMeasuredCurvesToChartControl(EarSide.RIGHT);
+                this.AddMeasuredCurvesToChartControl(EarSide.RIGHT_EAR);
 
                 this.OnCurveChanged();
             }
@@ -1041,86 +1041,86 @@ namespace CyveZo.Fuse.UI.Pediatrics
 
         private bool CanExecuteRemoveAllPointsRightSide()
         {
-            return CanCopyOrRemove(EarSide.RIGHT);
+            return CanCopyOrRemove(EarSide.RIGHT_EAR);
         }
 
         private void ExecuteCopyAllPointsFromLeftToRight()
         {
             // The left working curve is cloned onto the right, so later edits on one ear do not
             // follow to the other.
-            SysCurve rightCurve = this.GetWorkingCurve(EarSide.LEFT);
+            SysCurve rightCurve = this.GetWorkingCurve(EarSide.LEFT_EAR);
             if (rightCurve != null)
             {
                 this.RightWorkingCurve = rightCurve.Clone();
                 // The date, the enabled state and the selection of the measured button are copied
                 // too. Copying the selection can set the session dirty flag in notebook mode,
                 // through HandleRadioButtonChanges.
-                CopyMeasuredParamsValue(EarSide.LEFT);
+                CopyMeasuredParamsValue(EarSide.LEFT_EAR);
 
-                this.AddMeasuredCurvesToChartControl(EarSide.RIGHT);
+                this.AddMeasuredCurvesToChartControl(EarSide.RIGHT_EAR);
                 OnCurveChanged();
             }
         }
 
         private bool CanExecuteCopyAllPointsFromLeftToRight()
         {
-            return CanCopyOrRemove(EarSide.LEFT);
+            return CanCopyOrRemove(EarSide.LEFT_EAR);
         }
 
         private void ExecuteCopyAllPointsFromRightToLeft()
         {
-            SysCurve leftCurve = this.GetWorkingCurve(EarSide.RIGHT);
+            SysCurve leftCurve = this.GetWorkingCurve(EarSide.RIGHT_EAR);
             if (leftCurve != null)
             {
                 this.LeftWorkingCurve = leftCurve.Clone();
-                CopyMeasuredParamsValue(EarSide.RIGHT);
+                CopyMeasuredParamsValue(EarSide.RIGHT_EAR);
 
-                this.AddMeasuredCurvesToChartControl(EarSide.LEFT);
+                this.AddMeasuredCurvesToChartControl(EarSide.LEFT_EAR);
                 OnCurveChanged();
             }
         }
 
         private bool CanExecuteCopyAllPointsFromRightToLeft()
         {
-            return CanCopyOrRemove(EarSide.RIGHT);
+            return CanCopyOrRemove(EarSide.RIGHT_EAR);
         }
 
         private void ExecuteCopyLeftSideToRightSide()
         {
-            SysCurve rightCurve = this.GetWorkingCurve(EarSide.LEFT);
+            SysCurve rightCurve = this.GetWorkingCurve(EarSide.LEFT_EAR);
             if (rightCurve != null)
             {
                 this.RightWorkingCurve = rightCurve.Clone();
                 // Unlike the copy-all command, this also copies the transducer preference value to
                 // the other ear.
-                CopyParamsFromOneSidetoOther(EarSide.LEFT);
+                CopyParamsFromOneSidetoOther(EarSide.LEFT_EAR);
 
-                this.AddMeasuredCurvesToChartControl(EarSide.RIGHT);
+                this.AddMeasuredCurvesToChartControl(EarSide.RIGHT_EAR);
                 OnCurveChanged();
             }
         }
 
         private bool CanExecuteCopyLeftSideToRightSide()
         {
-            return this.CanCopyOrRemove(EarSide.LEFT);
+            return this.CanCopyOrRemove(EarSide.LEFT_EAR);
         }
 
         private void ExecuteCopyRightSideToLeftSide()
         {
-            SysCurve leftCurve = this.GetWorkingCurve(EarSide.RIGHT);
+            SysCurve leftCurve = this.GetWorkingCurve(EarSide.RIGHT_EAR);
             if (leftCurve != null)
             {
                 this.LeftWorkingCurve = leftCurve.Clone();
-                CopyParamsFromOneSidetoOther(EarSide.RIGHT);
+                CopyParamsFromOneSidetoOther(EarSide.RIGHT_EAR);
 
-                this.AddMeasuredCurvesToChartControl(EarSide.LEFT);
+                this.AddMeasuredCurvesToChartControl(EarSide.LEFT_EAR);
                 OnCurveChanged();
             }
         }
 
         private bool CanExecuteCopyRightSideToLeftSide()
         {
-            return this.CanCopyOrRemove(EarSide.RIGHT);
+            return this.CanCopyOrRemove(EarSide.RIGHT_EAR);
         }
 
         private bool CanCopyOrRemove(EarSide side)
@@ -1128,7 +1128,7 @@ namespace CyveZo.Fuse.UI.Pediatrics
             bool canExecuteCommand = false;
             switch (side)
             {
-                case EarSide.Neither:
+                case EarSide.NO_EARS:
                 case EarSide.BOTH_EARS:
                     break;
                 default:
@@ -1167,13 +1167,13 @@ namespace CyveZo.Fuse.UI.Pediatrics
                     this._MeasuredDataRight.UsingMeasured = this.IsUseMeasuredRightChecked;
                     // The flag is assigned, not ORed. The RECD or REUG variant is chosen from the
                     // saved data type.
-                    this._Session.MeasurementDataDirtyFlag = this._MeasuredDataRight.DataType == RemDataType.RECD ? DirtyFlagMeasurementData.RecdData_Right_Estimated : DirtyFlagMeasurementData.ReugData_Right_Estimated;
+                    this._Session.MeasurementDataDirtyFlag = this._MeasuredDataRight.DataType == RemDataType.RECD ? DirtyFlagMeasurementData.DF_RECD_RIGHT : DirtyFlagMeasurementData.DF_REUG_RIGHT;
                 }
 
                 if (this._MeasuredDataLeft != null && this._MeasuredDataLeft.Measured != null && this._MeasuredDataLeft.Measured.AssignedFrequencies.Count > 0 && this.HasLeftRadioButtonsChanged())
                 {
                     this._MeasuredDataLeft.UsingMeasured = this.IsUseMeasuredLeftChecked;
-                    this._Session.MeasurementDataDirtyFlag = this._MeasuredDataLeft.DataType == RemDataType.RECD ? DirtyFlagMeasurementData.RecdData_Left_Estimated : DirtyFlagMeasurementData.ReugData_Left_Estimated;
+                    this._Session.MeasurementDataDirtyFlag = this._MeasuredDataLeft.DataType == RemDataType.RECD ? DirtyFlagMeasurementData.DF_RECD_LEFT : DirtyFlagMeasurementData.DF_REUG_LEFT;
                 }
             }
         }
@@ -1211,7 +1211,7 @@ namespace CyveZo.Fuse.UI.Pediatrics
 
         private void AddPointToWorkingCurve(EarSide side, SysCurvePoint point)
         {
-            if (point == null || side == EarSide.Neither || side == EarSide.BOTH_EARS)
+            if (point == null || side == EarSide.NO_EARS || side == EarSide.BOTH_EARS)
             {
                 return;
             }
@@ -1246,11 +1246,11 @@ namespace CyveZo.Fuse.UI.Pediatrics
 
         private SysCurve GetWorkingCurve(EarSide side)
         {
-            if (side == EarSide.Neither || side == EarSide.BOTH_EARS)
+            if (side == EarSide.NO_EARS || side == EarSide.BOTH_EARS)
             {
                 return null;
             }
-            return (side == EarSide.LEFT) ? this.LeftWorkingCurve : this.RightWorkingCurve;
+            return (side == EarSide.LEFT_EAR) ? this.LeftWorkingCurve : this.RightWorkingCurve;
         }
 
         private void InitializeAccuracyOfSelectionString()
@@ -1280,8 +1280,8 @@ namespace CyveZo.Fuse.UI.Pediatrics
         private void CopyMeasuredParamsValue(EarSide side)
         {
 
-            if (side == EarSide.BOTH_EARS || side == EarSide.Neither) return;
-            else if (side == EarSide.LEFT)
+            if (side == EarSide.BOTH_EARS || side == EarSide.NO_EARS) return;
+            else if (side == EarSide.LEFT_EAR)
             {
                 // Only left-to-right or right-to-left copies are handled. Both and Neither return
                 // without changes.
@@ -1302,11 +1302,11 @@ namespace CyveZo.Fuse.UI.Pediatrics
         /// </summary>
         private void CopyParamsFromOneSidetoOther(EarSide side)
         {
-            if (side != EarSide.BOTH_EARS && side != EarSide.Neither)
+            if (side != EarSide.BOTH_EARS && side != EarSide.NO_EARS)
             {
                 CopyMeasuredParamsValue(side);
 
-                if (side == EarSide.LEFT)
+                if (side == EarSide.LEFT_EAR)
                 {
                     // Assigning Value goes through the receiving side's transducer PropertyChanged
                     // handler.
@@ -1322,8 +1322,8 @@ namespace CyveZo.Fuse.UI.Pediatrics
         // This function does the task of populating transducer preferences in the view model
         protected PreferenceEnum GetTransducerPreference(EarSide side, string preferenceString, string remDataType)
         {
-            PreferenceEnum preference = (side == EarSide.RIGHT) ? _TransducerRight : _TransducerLeft;
-            RealEarMeasurementData savedMeasurementData = (side == EarSide.RIGHT) ? _MeasuredDataRight : _MeasuredDataLeft;
+            PreferenceEnum preference = (side == EarSide.RIGHT_EAR) ? _TransducerRight : _TransducerLeft;
+            RealEarMeasurementData savedMeasurementData = (side == EarSide.RIGHT_EAR) ? _MeasuredDataRight : _MeasuredDataLeft;
 
             // The preference is built only when this side has none yet. An existing preference is
             // returned unchanged. The result is not stored here, so the caller must assign it to
@@ -1377,7 +1377,7 @@ namespace CyveZo.Fuse.UI.Pediatrics
                         }
                     }
 
-                    if (side == EarSide.LEFT)
+                    if (side == EarSide.LEFT_EAR)
                     {
                         // The handler is removed before it is added, so repeated calls leave
                         // exactly one subscription. The -= works because delegates for the same
@@ -1404,7 +1404,7 @@ namespace CyveZo.Fuse.UI.Pediatrics
         /// </summary>
         private void AddMeasuredCurvesToChartControl(EarSide earSide)
         {
-            if (earSide == EarSide.BOTH_EARS || earSide == EarSide.LEFT)
+            if (earSide == EarSide.BOTH_EARS || earSide == EarSide.LEFT_EAR)
             {
                 if (this._ChartLeft != null)
                 {
@@ -1412,7 +1412,7 @@ namespace CyveZo.Fuse.UI.Pediatrics
                 }
             }
 
-            if (earSide == EarSide.BOTH_EARS || earSide == EarSide.RIGHT)
+            if (earSide == EarSide.BOTH_EARS || earSide == EarSide.RIGHT_EAR)
             {
                 if (this._ChartRight != null)
                 {
@@ -1423,7 +1423,7 @@ namespace CyveZo.Fuse.UI.Pediatrics
 
         protected void AddPredictedCurvesToChartControl(EarSide earSide)
         {
-            if (earSide == EarSide.BOTH_EARS || earSide == EarSide.LEFT)
+            if (earSide == EarSide.BOTH_EARS || earSide == EarSide.LEFT_EAR)
             {
                 if (this._ChartLeft != null)
                 {
@@ -1431,7 +1431,7 @@ namespace CyveZo.Fuse.UI.Pediatrics
                 }
             }
 
-            if (earSide == EarSide.BOTH_EARS || earSide == EarSide.RIGHT)
+            if (earSide == EarSide.BOTH_EARS || earSide == EarSide.RIGHT_EAR)
             {
                 if (this._ChartRight != null)
                 {
@@ -1469,15 +1469,15 @@ namespace CyveZo.Fuse.UI.Pediatrics
         // This function toggles (adds/removes) specified event listeners to their respective charts
         private void ToggleChartEventListeners(EarSide side, bool attach)
         {
-            if (side != EarSide.Neither)
+            if (side != EarSide.NO_EARS)
             {
                 // Chart listeners exist only in edit mode. In notebook mode the charts are
                 // display-only.
-                if (EarSideExtentions.ContainsSide(side, EarSide.RIGHT) && this._IsInEditMode)
+                if (EarSideExtensions.ContainsSide(side, EarSide.RIGHT_EAR) && this._IsInEditMode)
                 {
                     this.ToggleRightChartEventListeners(attach);
                 }
-                if (EarSideExtentions.ContainsSide(side, EarSide.LEFT) && this._IsInEditMode)
+                if (EarSideExtensions.ContainsSide(side, EarSide.LEFT_EAR) && this._IsInEditMode)
                 {
                     this.ToggleLeftChartEventListeners(attach);
                 }
@@ -1505,13 +1505,13 @@ namespace CyveZo.Fuse.UI.Pediatrics
         // This function handles the event onces the RealEarMeasurementData Dataupdated even trequires
         private void ToggleDataChangeEventListeners(EarSide side , bool attach)
         {
-            if (side != EarSide.Neither)
+            if (side != EarSide.NO_EARS)
             {
-                if (EarSideExtentions.ContainsSide(side, EarSide.RIGHT))
+                if (EarSideExtensions.ContainsSide(side, EarSide.RIGHT_EAR))
                 {
                     this.ToggleRightDataChangeEventListeners(attach);
                 }
-                if (EarSideExtentions.ContainsSide(side, EarSide.LEFT))
+                if (EarSideExtensions.ContainsSide(side, EarSide.LEFT_EAR))
                 {
                     this.ToggleLeftDataChangeEventListeners(attach);
                 }

@@ -28,7 +28,7 @@ namespace CyveZo.Fuse.UI.Pediatrics
 
         public static readonly DependencyProperty RemTypeProperty = DependencyProperty.Register("RemTypeProperty",
             typeof(RemDataType), typeof(RecdReugChart),
-            new FrameworkPropertyMetadata(RemDataType.Unknown, RecdReugChart.OnDependencyPropertyChanged));
+            new FrameworkPropertyMetadata(RemDataType.Undefined, RecdReugChart.OnDependencyPropertyChanged));
 
         public static readonly DependencyProperty DisplayTextAreaProperty = DependencyProperty
             .Register("DisplayTextArea", typeof(bool), typeof(RecdReugChart),
@@ -486,7 +486,7 @@ namespace CyveZo.Fuse.UI.Pediatrics
                 // pixel midpoint between 1000 and 2000 Hz lies near 1414 Hz, not at 1500.
                 for (int i = 1; i < xTicks.Length; i++)
                 {
-                    if (xTicks[i].Display != ChartAxisTick.DisplayType.DoNotDisplay && xTicks[i].Value > freq)
+                    if (xTicks[i].Display != ChartAxisTick.DisplayType.None && xTicks[i].Value > freq)
                     {
                         double x1 = ChartMathLib.ConvertHzToX(xTicks[i].Value, props);
                         double x2 = ChartMathLib.ConvertHzToX(xTicks[i - 1].Value, props);
@@ -615,7 +615,7 @@ namespace CyveZo.Fuse.UI.Pediatrics
 
             for (int i = 0; i < xTicks.Length; i++)
             {
-                if (xTicks[i].Display == ChartAxisTick.DisplayType.DisplayLabelAndTick)
+                if (xTicks[i].Display == ChartAxisTick.DisplayType.Solid)
                     count++;
             }
 
@@ -627,10 +627,10 @@ namespace CyveZo.Fuse.UI.Pediatrics
             else
                 count = 1;
 
-            if (xTicks[0].Display == ChartAxisTick.DisplayType.DisplayTickOnly)
+            if (xTicks[0].Display == ChartAxisTick.DisplayType.Dashed)
                 count++;
 
-            if (xTicks[xTicks.Length - 1].Display == ChartAxisTick.DisplayType.DisplayTickOnly)
+            if (xTicks[xTicks.Length - 1].Display == ChartAxisTick.DisplayType.Dashed)
                 count++;
 
             if (count == 0)
@@ -1487,7 +1487,7 @@ namespace CyveZo.Fuse.UI.Pediatrics
 
             // Only frequencies whose tick is drawn without a label get the dashed border in place
             // of the normal one.
-            if (thisTick.Display != ChartAxisTick.DisplayType.DisplayTickOnly)
+            if (thisTick.Display != ChartAxisTick.DisplayType.Dashed)
                 return;
 
             tb.BorderThickness = new Thickness(0);

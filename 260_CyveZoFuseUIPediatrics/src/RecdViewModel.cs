@@ -15,8 +15,8 @@ namespace CyveZo.Fuse.UI.Pediatrics
         #region class level variables
 
         readonly RemDataType _RemType;
-        readonly DirtyFlagMeasurementData _DirtyFlagMeasurementDataLeft = DirtyFlagMeasurementData.RecdLeft;
-        readonly DirtyFlagMeasurementData _DirtyFlagMeasurementDataRight = DirtyFlagMeasurementData.RecdRight;
+        readonly DirtyFlagMeasurementData _DirtyFlagMeasurementDataLeft = DirtyFlagMeasurementData.DF_RECD_LEFT;
+        readonly DirtyFlagMeasurementData _DirtyFlagMeasurementDataRight = DirtyFlagMeasurementData.DF_RECD_RIGHT;
 
         #endregion
 

@@ -17,9 +17,9 @@ namespace CyveZo.Fuse.UI.Pediatrics
         public static readonly PropertyChangedEventArgs TransducerLeftChangedArgs = new PropertyChangedEventArgs("TransducerLeft");
         private readonly RemDataType _RemType = RemDataType.REUG;
 
-        private readonly DirtyFlagMeasurementData _DirtyFlagMeasurementDataLeft = DirtyFlagMeasurementData.ReugLeft;
+        private readonly DirtyFlagMeasurementData _DirtyFlagMeasurementDataLeft = DirtyFlagMeasurementData.DF_REUG_LEFT;
 
-        private readonly DirtyFlagMeasurementData _DirtyFlagMeasurementDataRight = DirtyFlagMeasurementData.ReugRight;
+        private readonly DirtyFlagMeasurementData _DirtyFlagMeasurementDataRight = DirtyFlagMeasurementData.DF_REUG_RIGHT;
         public CyveZo.Fuse.Common.RemDataType RemType
         {
             get { return this._RemType; }
@@ -44,8 +44,8 @@ namespace CyveZo.Fuse.UI.Pediatrics
                 // setter.
                 if (this._TransducerRight == null)
                 {
-                    this._TransducerRight = GetTransducerPreference(EarSide.ES_Right);
-                    PopulateEstimatedValues(this._RemType, EarSide.ES_Right, true);                }
+                    this._TransducerRight = GetTransducerPreference(EarSide.RIGHT_EAR);
+                    PopulateEstimatedValues(this._RemType, EarSide.RIGHT_EAR, true);                }
                 return this._TransducerRight;
             }
             set
@@ -53,7 +53,7 @@ namespace CyveZo.Fuse.UI.Pediatrics
                 // A new transducer changes the estimates, so they are filled again before
                 // listeners are told about the change.
                 this._TransducerRight = value;
-                PopulateEstimatedValues(RemDataType.REUG, EarSide.ES_Right, false);
+                PopulateEstimatedValues(RemDataType.REUG, EarSide.RIGHT_EAR, false);
 
                 OnPropertyChanged(TransducerRightChangedArgs);
             }
@@ -65,15 +65,15 @@ namespace CyveZo.Fuse.UI.Pediatrics
             {
                 if (this._TransducerLeft == null)
                 {
-                    this._TransducerLeft = GetTransducerPreference(EarSide.ES_Left);
-                    PopulateEstimatedValues(this._RemType, EarSide.ES_Left, true);
+                    this._TransducerLeft = GetTransducerPreference(EarSide.LEFT_EAR);
+                    PopulateEstimatedValues(this._RemType, EarSide.LEFT_EAR, true);
                 }
                 return this._TransducerLeft;
             }
             set
             {
                 this._TransducerLeft = value;
-                PopulateEstimatedValues(this._RemType, EarSide.ES_Left, false);
+                PopulateEstimatedValues(this._RemType, EarSide.LEFT_EAR, false);
 
                 OnPropertyChanged(TransducerLeftChangedArgs);
             }
@@ -125,8 +125,8 @@ namespace CyveZo.Fuse.UI.Pediatrics
                 // clears it even if drawing the chart throws.
                 _IsInternalUpdate = true;
                 this._HasPredictedValueLeftChanged = true;
-                PopulateEstimatedValues(this._RemType, EarSide.ES_Left, false);
-                AddPredictedCurvesToChartControl(EarSide.ES_Left);
+                PopulateEstimatedValues(this._RemType, EarSide.LEFT_EAR, false);
+                AddPredictedCurvesToChartControl(EarSide.LEFT_EAR);
                 OnPropertyChanged(TransducerLeftChangedArgs);
             }
             finally
@@ -143,8 +143,8 @@ namespace CyveZo.Fuse.UI.Pediatrics
                 // again, redraw the predicted curves, then notify.
                 _IsInternalUpdate = true;
                 this._HasPredictedValueRightChanged = true;
-                PopulateEstimatedValues(this._RemType, EarSide.ES_Right, false);
-                AddPredictedCurvesToChartControl(EarSide.ES_Right);
+                PopulateEstimatedValues(this._RemType, EarSide.RIGHT_EAR, false);
+                AddPredictedCurvesToChartControl(EarSide.RIGHT_EAR);
                 OnPropertyChanged(TransducerRightChangedArgs);
             }
             finally

@@ -15,7 +15,7 @@ namespace CyveZo.Fuse.UI.Pediatrics.GainChartCanvases
         /// </summary>
         /// <param name="uiCurve">The UICurve underlying this Canvas.</param>
         /// <param name="canvasProps">Properties object describing how to draw this canvas.</param>
-        public MaximumMpoDisplay(UICurve uiCurve, ChartCanvasProperties canvasProps) :base(uiCurve, ShadeDirection.DOWN, true)
+        public MaximumMpoDisplay(UICurve uiCurve, ChartCanvasProperties canvasProps) :base(uiCurve, ShadeDirection.ShadeToMaxIntensity, true)
         {
             SetCanvasProperties(canvasProps);
         }

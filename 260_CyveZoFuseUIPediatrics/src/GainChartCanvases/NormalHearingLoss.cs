@@ -14,7 +14,7 @@ namespace CyveZo.Fuse.UI.Pediatrics.GainChartCanvases
         /// </summary>
         /// <param name="uiCurve">The UICurve underlying this Canvas.</param>
         /// <param name="canvasProps">Properties object describing how to draw this canvas.</param>
-        public NormalHearingLoss(UICurve uiCurve, ChartCanvasProperties canvasProps) :base(uiCurve, ShadeDirection.UP, true)
+        public NormalHearingLoss(UICurve uiCurve, ChartCanvasProperties canvasProps) :base(uiCurve, ShadeDirection.ShadeToMinIntensity, true)
         {
             SetCanvasProperties(canvasProps);
         }

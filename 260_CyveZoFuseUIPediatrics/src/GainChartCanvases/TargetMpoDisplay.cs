@@ -14,7 +14,7 @@ namespace CyveZo.Fuse.UI.Pediatrics.GainChartCanvases
         /// </summary>
         /// <param name="uiCurve">The UICurve underlying this Canvas.</param>
         /// <param name="canvasProps">Properties object describing how to draw this canvas.</param>
-        public TargetMpoDisplay(UICurve uiCurve, ChartCanvasProperties canvasProps) :base(uiCurve, ShadeDirection.DOWN, true)
+        public TargetMpoDisplay(UICurve uiCurve, ChartCanvasProperties canvasProps) :base(uiCurve, ShadeDirection.ShadeToMaxIntensity, true)
         {
             SetCanvasProperties(canvasProps);
         }

@@ -111,7 +111,7 @@ namespace CyveZo.Fuse.UI.Pediatrics.GainChartCanvases
             if (curveArea != null && curveArea.Points != null)
             {
                 // DOWN closes the shape at MaxIntensity and anything else at MinIntensity.
-                var newY = ChartMathLib.ConvertdBToY(direction == ShadeDirection.DOWN ? props.MaxIntensity : props.MinIntensity, props);
+                var newY = ChartMathLib.ConvertdBToY(direction == ShadeDirection.ShadeToMaxIntensity ? props.MaxIntensity : props.MinIntensity, props);
                 // The area is closed from the rightmost pixel X back to X = 0, the left edge of
                 // the canvas, not to the first frequency.
                 var bottomLeft = new Point(XMax(curveArea.Points), newY);
@@ -153,7 +153,7 @@ namespace CyveZo.Fuse.UI.Pediatrics.GainChartCanvases
             _HorizontalCover.Points.Clear();
             // The white line is placed on the closing edge: the bottom (largest Y) when shading
             // down, and the top (smallest Y) otherwise.
-            if (_Direction == ShadeDirection.DOWN)
+            if (_Direction == ShadeDirection.ShadeToMaxIntensity)
             {
                 _HorizontalCover.Points.Add(new Point(XMin(parentPoints), YMax(parentPoints)));
                 _HorizontalCover.Points.Add(new Point(XMax(parentPoints), YMax(parentPoints)));

@@ -201,13 +201,13 @@ namespace CyveZo.Fuse.UI.Pediatrics.Views
             else
             {
                 result.AppendLine(this._StrSvcMgr.GetString(MsgStrings.OkayToImportFromNoah).StringValue);
-                if (recdSide == EarSide.ES_Both || recdSide == EarSide.ES_Left)
+                if (recdSide == EarSide.ES_Both || recdSide == EarSide.LEFT_EAR)
                     result.AppendLine(this._StrSvcMgr.GetString(MsgStrings.RecdLeftData).StringValue);
-                if (recdSide == EarSide.ES_Both || recdSide == EarSide.ES_Right)
+                if (recdSide == EarSide.ES_Both || recdSide == EarSide.RIGHT_EAR)
                     result.AppendLine(this._StrSvcMgr.GetString(MsgStrings.RecdRightData).StringValue);
-                if (reugSide == EarSide.ES_Both || reugSide == EarSide.ES_Left)
+                if (reugSide == EarSide.ES_Both || reugSide == EarSide.LEFT_EAR)
                     result.AppendLine(this._StrSvcMgr.GetString(MsgStrings.ReugLeftData).StringValue);
-                if (reugSide == EarSide.ES_Both || reugSide == EarSide.ES_Right)
+                if (reugSide == EarSide.ES_Both || reugSide == EarSide.RIGHT_EAR)
                     result.AppendLine(this._StrSvcMgr.GetString(MsgStrings.ReugRightData).StringValue);
             }
             return result.ToString();
@@ -220,19 +220,19 @@ namespace CyveZo.Fuse.UI.Pediatrics.Views
             // counts as REUG. Two entries for the same ear also give ES_Both.
             foreach (var rem in remData)
             {
-                if (rem.EarSide == EarSide.ES_Left)
+                if (rem.EarSide == EarSide.LEFT_EAR)
                 {
                     if (rem.DataType == RemDataType.RECD)
-                        recdData = recdData == EarSide.ES_None ? EarSide.ES_Left : EarSide.ES_Both;
+                        recdData = recdData == EarSide.ES_None ? EarSide.LEFT_EAR : EarSide.ES_Both;
                     else
-                        reugData = reugData == EarSide.ES_None ? EarSide.ES_Left : EarSide.ES_Both;
+                        reugData = reugData == EarSide.ES_None ? EarSide.LEFT_EAR : EarSide.ES_Both;
                 }
                 else
                 {
                     if (rem.DataType == RemDataType.RECD)
-                        recdData = recdData == EarSide.ES_None ? EarSide.ES_Right : EarSide.ES_Both;
+                        recdData = recdData == EarSide.ES_None ? EarSide.RIGHT_EAR : EarSide.ES_Both;
                     else
-                        reugData = reugData == EarSide.ES_None ? EarSide.ES_Right : EarSide.ES_Both;
+                        reugData = reugData == EarSide.ES_None ? EarSide.RIGHT_EAR : EarSide.ES_Both;
                 }
             }
             // With no data only OK is offered. ExecuteImport still checks the count before
