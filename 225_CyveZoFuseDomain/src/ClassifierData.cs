@@ -11,7 +11,7 @@ namespace CyveZo.Fuse.Domain
     /// One handle of an EVFT's classifier view: a classifier, or a group of them moved together
     /// under one name (the five-handle view's speech groups).
     /// </summary>
-    public class ClassifierData : INotifyPropertyChanged
+    public class ClassifierData : INotifyPropertyChanged, IDisposable
     {
         private readonly EVFTClassifier[] _Classifiers;
 
@@ -57,6 +57,14 @@ namespace CyveZo.Fuse.Domain
                     PropertyChanged(this, new PropertyChangedEventArgs("Value"));
                 }
             }
+        }
+
+        /// <summary>
+        /// Lets go of whoever still listens to the handle.
+        /// </summary>
+        public void Dispose()
+        {
+            PropertyChanged = null;
         }
     }
 }

@@ -52,8 +52,8 @@ namespace CyveZo.Fuse.UI.FittingControls.Common
          //Check Satisfy Happening for the Marked Side
          if (IsSatisfyInProgress(_Side))
          {
-            string warningMessage = _StringService.GetString(LocalStrings.SatisfyOnWarningMessage);
-            MessageBoxDialog.ShowGeneralMessage(warningMessage, _StringService.GetString(LocalStrings.Header), MessageBoxButtonOptions.OK, DialogImages.WarningIcon);
+            string warningMessage = _StringService.GetString(LocalStrings.SatisfyOnWarningMessage).ToString();
+            MessageBoxDialog.ShowGeneralMessage(warningMessage, _StringService.GetString(LocalStrings.Header), MessageBoxButtonOptions.OK, DialogImages.Warning);
             result = false;
          }
          else
@@ -67,10 +67,10 @@ namespace CyveZo.Fuse.UI.FittingControls.Common
                if(IsSatisfyInProgress(otherEar))
                {
                   //ask to unlink
-                  string message = _StringService.GetString(LocalStrings.AskToUnlinkMessage);
+                  string message = _StringService.GetString(LocalStrings.AskToUnlinkMessage).ToString();
 
                   // The message asks for unlinking, but the change is still refused this time.
-                  MessageBoxDialog.ShowGeneralMessage(message, _StringService.GetString(LocalStrings.Header), MessageBoxButtonOptions.OK, DialogImages.WarningIcon);
+                  MessageBoxDialog.ShowGeneralMessage(message, _StringService.GetString(LocalStrings.Header), MessageBoxButtonOptions.OK, DialogImages.Warning);
                   result = false;
                }               
             }

@@ -93,7 +93,7 @@ namespace CyveZo.Fuse.UI.FittingControls.ViewModels
       {
         // Each instance handles exactly one ear. Both and None are rejected. These checks are
         // skipped in design mode, where the session and string service are null.
-        if (side == EarSide.LeftAndRight || side == EarSide.NO_EARS)
+        if (side == EarSide.BOTH_EARS || side == EarSide.NO_EARS)
         {
           throw new ArgumentException("EVFTPNRSideViewModel only accepts the EarSide as either EarSide.LeftEar or EarSide.RightEar");
         }
@@ -117,9 +117,9 @@ namespace CyveZo.Fuse.UI.FittingControls.ViewModels
       CanChangeDataPerEnvironment = false;
       CanReset = false;
 
-      // With EVFTType.None no feature ID, transaction or stack name is set. Resets to defaults are
+      // With EVFTType.Undefined no feature ID, transaction or stack name is set. Resets to defaults are
       // then skipped, and the undo calls get null names.
-      if (_EvftType != EVFTType.None)
+      if (_EvftType != EVFTType.Undefined)
       {
         if (_EvftType == EVFTType.PNR)
         {
@@ -303,7 +303,7 @@ namespace CyveZo.Fuse.UI.FittingControls.ViewModels
             // Resetting to defaults needs an active environment and a known EVFT type. If either
             // is missing, the switch ends without changing anything, but the empty undo
             // transaction is still started and ended.
-            if (environment == null || _EvftType == EVFTType.None)
+            if (environment == null || _EvftType == EVFTType.Undefined)
             {
               break;
             }
@@ -450,10 +450,10 @@ namespace CyveZo.Fuse.UI.FittingControls.ViewModels
         }
         // In volume mode the classifiers are always shown. In PNR mode they are shown only when
         // the per-environment check above succeeded.
-        if (CanChangeDataPerEnvironment || _EvftType == EVFTType.EVFT)
+        if (CanChangeDataPerEnvironment || _EvftType == EVFTType.Volume)
         {
           CanChangeDataPerEnvironment = true;
-          if (_EvftType == EVFTType.EVFT)
+          if (_EvftType == EVFTType.Volume)
           {
             CanReset = true;
           }

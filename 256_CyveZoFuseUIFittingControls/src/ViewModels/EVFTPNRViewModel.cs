@@ -170,7 +170,7 @@ namespace CyveZo.Fuse.UI.FittingControls.ViewModels
             // Exactly one path is set up. For EVFT, DisplayPNRDialogCommand stays null. For every
             // other type, SaveCommand and CancelCommand stay null, so bindings must tolerate null
             // commands.
-            if (_EvftType == EVFTType.EVFT)
+            if (_EvftType == EVFTType.Volume)
             {
                 SaveCommand = new DelegateCommand(c => OnSave());
                 CancelCommand = new DelegateCommand(c => OnCancel());
@@ -266,7 +266,7 @@ namespace CyveZo.Fuse.UI.FittingControls.ViewModels
 
                 // Only the EVFT type listens for PNR feature changes, matching the Save/Cancel
                 // flow it gets in InitializeCommands.
-                if (_EvftType == EVFTType.EVFT)
+                if (_EvftType == EVFTType.Volume)
                 {
                     if (bAdd)
                     {
@@ -303,7 +303,7 @@ namespace CyveZo.Fuse.UI.FittingControls.ViewModels
                     }
                 }
 
-                if (_EvftType == EVFTType.EVFT)
+                if (_EvftType == EVFTType.Volume)
                 {
                     if (bAdd)
                     {
@@ -345,9 +345,7 @@ namespace CyveZo.Fuse.UI.FittingControls.ViewModels
             if (_Session.ActiveProductRight != null && RightSideViewModel == null)
             {
                 RightSideViewModel = new EVFTPNRSideViewModel(EarSide.RIGHT_EAR, _EvftType, _Session, _StrSvcMgr);
-                // The advanced configuration type counts as having data even when the side has no
-                // PNR feature. Other types need a non-null PNRFeature.
-                HasRightDataAvailable = _EvftType == EVFTType.ADVANCED_CONFIGURATION || (RightSideViewModel != null && RightSideViewModel.PNRFeature != null);
+                HasRightDataAvailable = RightSideViewModel != null && RightSideViewModel.PNRFeature != null;
                 // Removing before adding keeps a handler from being attached twice if this block
                 // runs again for the same side view model. Unsubscribing a handler that is not
                 // attached does nothing.
@@ -359,9 +357,7 @@ namespace CyveZo.Fuse.UI.FittingControls.ViewModels
             if (_Session.ActiveProductLeft != null && LeftSideViewModel == null)
             {
                 LeftSideViewModel = new EVFTPNRSideViewModel(EarSide.LEFT_EAR, _EvftType, _Session, _StrSvcMgr);
-                // Same rule as the right side: advanced configuration always has data, other types
-                // only with a PNR feature.
-                HasLeftDataAvailable = _EvftType == EVFTType.ADVANCED_CONFIGURATION || (LeftSideViewModel != null && LeftSideViewModel.PNRFeature != null);
+                HasLeftDataAvailable = LeftSideViewModel != null && LeftSideViewModel.PNRFeature != null;
                 ToggleEventListnersForLeftEar(false);
                 ToggleEventListnersForLeftEar(true);
             }
@@ -480,7 +476,7 @@ namespace CyveZo.Fuse.UI.FittingControls.ViewModels
                 ResetOptions option = e.Value;
 
                 // Changes the classifier by copying the data from the data passed in.
-                if (option != ResetOptions.None)
+                if (option != ResetOptions.ResetToNone)
                 {
                     RightSideViewModel.HandleEVFTResetChanges(option);
                 }
@@ -499,7 +495,7 @@ namespace CyveZo.Fuse.UI.FittingControls.ViewModels
                 ResetOptions option = e.Value;
 
                 // Changes the classifier by copying the data from the data passed in.
-                if (option != ResetOptions.None)
+                if (option != ResetOptions.ResetToNone)
                 {
                     LeftSideViewModel.HandleEVFTResetChanges(option);
                 }
@@ -568,7 +564,7 @@ namespace CyveZo.Fuse.UI.FittingControls.ViewModels
         /// <summary>
         /// Design time constructor.
         /// </summary>
-        public EVFTPNRViewModel() : this(Session.Instance, EVFTType.EVFT, null, null)
+        public EVFTPNRViewModel() : this(Session.Instance, EVFTType.Volume, null, null)
         {
         }
 

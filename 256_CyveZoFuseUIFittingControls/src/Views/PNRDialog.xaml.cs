@@ -28,7 +28,7 @@ namespace CyveZo.Fuse.UI.FittingControls.Views
 		{
 			InitializeComponent();
 
-			EVFTPNRViewModel = new EVFTPNRViewModel(session, EVFTType.CUSTOM, stringService, CloseCommand);
+			EVFTPNRViewModel = new EVFTPNRViewModel(session, EVFTType.PNR, stringService, CloseCommand);
 		}
 
 		/// <summary>
