@@ -260,7 +260,7 @@ namespace CyveZo.Fuse.UI.FittingControls
 
         private InputLevels GetSoundInputLevel(SoundLevel soundLevel)
         {
-            var inputLevel = InputLevels.Unknown;
+            var inputLevel = InputLevels.Undefined;
 
             if (_GainGridProperties != null && _GainGridProperties.InputLevels != null)
             {
@@ -273,10 +273,10 @@ namespace CyveZo.Fuse.UI.FittingControls
                         // When a level is missing, falls back to a neighbouring level: Medium
                         // becomes Average and Loud becomes VeryLoud. If the properties or their
                         // InputLevels are null, the result is Unknown.
-                        inputLevel = _GainGridProperties.InputLevels.Contains(InputLevels.Medium) ? InputLevels.Medium : InputLevels.Average;
+                        inputLevel = _GainGridProperties.InputLevels.Contains(InputLevels.DB65) ? InputLevels.DB65 : InputLevels.DB70;
                         break;
                     case SoundLevel.Loud:
-                        inputLevel = _GainGridProperties.InputLevels.Contains(InputLevels.DB80) ? InputLevels.DB80 : InputLevels.VeryLoud;
+                        inputLevel = _GainGridProperties.InputLevels.Contains(InputLevels.DB80) ? InputLevels.DB80 : InputLevels.DB90;
                         break;
                 }
             }

@@ -78,13 +78,12 @@ namespace CyveZo.Fuse.UI.FittingControls
 
                 if (chineCurveCollection != null)
                 {
-                    curves.Add(chineCurveCollection);
+                    foreach (SysCurve curve in chineCurveCollection) curves.Add(curve);
 
-                    // The medium (65) curve is hidden unless the session shows it or compression
-                    // is manual. This cast assumes the program is the concrete Program.
-                    if (!this._Session.ShowInputLevel65 && ((Program)this._Program).CurrentCompressionMode != CurveCompressionMode.Manual)
+                    // The medium (65) curve is hidden unless the session shows it.
+                    if (!this._Session.ShowInputLevel65)
                     {
-                        curves.Remove(curves.FirstOrDefault(c => c.SoundInputLevel == InputLevels.Medium));
+                        curves.Remove(curves.FirstOrDefault(c => c.SoundInputLevel == InputLevels.DB65));
                     }
                 }
             }
@@ -109,11 +108,11 @@ namespace CyveZo.Fuse.UI.FittingControls
 
                 if (chineCurveCollection != null)
                 {
-                    curves.Add(chineCurveCollection);
+                    foreach (SysCurve curve in chineCurveCollection) curves.Add(curve);
 
                     if (!this._Session.ShowInputLevel65)
                     {
-                        curves.Remove(curves.FirstOrDefault(c => c.SoundInputLevel == InputLevels.Medium));
+                        curves.Remove(curves.FirstOrDefault(c => c.SoundInputLevel == InputLevels.DB65));
                     }
                 }
             }
@@ -127,7 +126,7 @@ namespace CyveZo.Fuse.UI.FittingControls
 
                 if (chineCurveCollection != null)
                 {
-                    curves.Add(chineCurveCollection);
+                    foreach (SysCurve curve in chineCurveCollection) curves.Add(curve);
                 }
             }
         }
@@ -136,7 +135,7 @@ namespace CyveZo.Fuse.UI.FittingControls
         {
             if (this._Program != null && curves != null)
             {
-                curves.Add(this._Program.DisplayMPO);
+                foreach (SysCurve curve in this._Program.DisplayMPO) curves.Add(curve);
             }
         }
 
