@@ -126,7 +126,9 @@ namespace CyveZo.Fuse.Common
         ExitFittingSoftware,
         FirmwareReset,
         FactoryReset,
-        ExplicitRead
+        ExplicitRead,
+        AutomaticConnectSaveReadOtherDevice,
+        SaveDevicesWinMedTrax
     }
 
     public enum DAILimit

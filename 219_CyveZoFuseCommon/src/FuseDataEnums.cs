@@ -278,7 +278,9 @@ namespace CyveZo.Fuse.Common
         BinauralEnvironmentMisMatch = 8,
         FittedToUserSettings = 16,
         SimulationActive = 32,
-        ConnectedReadSuccess = 64
+        ConnectedReadSuccess = 64,
+        InvalidPin = 128,
+        FittingLocked = 256
     }
 
     public enum LEDTypes

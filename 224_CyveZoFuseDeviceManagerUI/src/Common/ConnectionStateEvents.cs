@@ -68,5 +68,9 @@ namespace CyveZo.Fuse.DeviceManager.UI.Common
         ShowRestore,
         ShowConnectionLost,
         StartOver,
+        None,
+        PreResetInstrumentSucceeded,
+        PreResetInstrumentFailed,
+        ComDeviceRefreshReconnect,
     }
 }

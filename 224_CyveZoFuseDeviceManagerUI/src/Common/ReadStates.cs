@@ -13,6 +13,7 @@ namespace CyveZo.Fuse.DeviceManager.UI.Common
         BothSidesNoDataBoth,
         OKBoth,
         OKRight,
-        OKLeft
+        OKLeft,
+        Unknown
     }
 }

@@ -1,7 +1,5 @@
 using System;
 using System.Collections.Generic;
-using CyveZo.Fuse.Common.Extensions;
-using CyveZo.Fuse.FrameWorkController.FittingSession;
 using CyveZo.Fuse.FrameWorkController.Interfaces;
 using CyveZo.Fuse.Common;
 using CyveZo.Fuse.DeviceManager.UI.Common;
@@ -127,14 +125,14 @@ namespace CyveZo.Fuse.DeviceManager.UI.ConnectionStateMachine
                     TryForceState(ConnectionStates.DfsCalibration);
                     break;
 
-                case ConnectionWindowState.ExpressFitConnect:
-                case ConnectionWindowState.ExpressFitAutoREM:
-                case ConnectionWindowState.ExpressFitDFSCalibration:
-                case ConnectionWindowState.ExpressFit:
+                case ConnectionWindowState.ExpressFitBasic:
+                case ConnectionWindowState.ExpressFitNoCalibration:
+                case ConnectionWindowState.ExpressFitNoAutoREM:
+                case ConnectionWindowState.ExpressFitFull:
                     SetExpressFitFlow(initialState);
                     break;
 
-                case ConnectionWindowState.Reconfiguration:
+                case ConnectionWindowState.Reconfigure:
 
                     if (_Session.HasConnectedProducts())
                     {
@@ -147,7 +145,7 @@ namespace CyveZo.Fuse.DeviceManager.UI.ConnectionStateMachine
                     
                     break;
 
-                case ConnectionWindowState.Simulation:
+                case ConnectionWindowState.Simulate:
                     SetSimulationFlow();
                     _IsSimulating = true;
                     break;
@@ -168,11 +166,11 @@ namespace CyveZo.Fuse.DeviceManager.UI.ConnectionStateMachine
 
                     break;
 
-                case ConnectionWindowState.TrialLogicNotConnected:
+                case ConnectionWindowState.TestModeNotConnected:
                     SetTestNotConnectedFlow();
                     break;
 
-                case ConnectionWindowState.TrialLogicConnected:
+                case ConnectionWindowState.TestModeConnected:
                     SetTestConnectedFlow();
                     break;
 
@@ -195,7 +193,7 @@ namespace CyveZo.Fuse.DeviceManager.UI.ConnectionStateMachine
             // Falls back to the first listed state when no branch forced one. Simulation is left
             // without a current state, so its first real step comes from the caller's next
             // GetNextState call.
-            if (_CurrentConnectState == null && _ConnectionStates.Count > 0 && initialState != ConnectionWindowState.Simulation)
+            if (_CurrentConnectState == null && _ConnectionStates.Count > 0 && initialState != ConnectionWindowState.Simulate)
             {
                 TryForceState(_ConnectionStates[0]);
             }
@@ -338,7 +336,7 @@ namespace CyveZo.Fuse.DeviceManager.UI.ConnectionStateMachine
                         {
                             //-> don't allow a "Back" to the disabled Comm Device screens except for a restart from Simulation mode
                             //   that starts with a Select Comm Device screen
-                            if ((_CurrentConnectState.State == ConnectionStates.Simulate) || _Session.HasConnectedProducts()
+                            if ((_CurrentConnectState.State == ConnectionStates.SimulateMissingDevice) || _Session.HasConnectedProducts()
                                 || _IsSimulating || IsInReconfigurationMode())
                             {
                                 nextState = ConnectionStates.CloseDialog;
@@ -583,20 +581,20 @@ namespace CyveZo.Fuse.DeviceManager.UI.ConnectionStateMachine
             // is always last.
             switch (initialState)
             {
-                case ConnectionWindowState.ExpressFit:
+                case ConnectionWindowState.ExpressFitFull:
                     AddState(ConnectionStates.DfsCalibration);
                     AddState(ConnectionStates.AutoREM);
                     break;
 
-                case ConnectionWindowState.ExpressFitDFSCalibration:
+                case ConnectionWindowState.ExpressFitNoAutoREM:
                     AddState(ConnectionStates.DfsCalibration);
                     break;
 
-                case ConnectionWindowState.ExpressFitAutoREM:
+                case ConnectionWindowState.ExpressFitNoCalibration:
                     AddState(ConnectionStates.AutoREM);
                     break;
 
-                case ConnectionWindowState.ExpressFitConnect:
+                case ConnectionWindowState.ExpressFitBasic:
                     break;
             }
 
@@ -680,13 +678,13 @@ namespace CyveZo.Fuse.DeviceManager.UI.ConnectionStateMachine
 
         private void SetFirmwareResetFlow()
         {
-			// EarSide.Null means no aid is connected. That decides both where FirmwareInfo goes
+			// EarSide.NO_EARS means no aid is connected. That decides both where FirmwareInfo goes
 			// and whether the comm device reset step runs.
 			EarSide connectedSide = _Session.GetConnectedSide();
 
 			// FirmwareInfo is added either here or after the set-properties step, never both,
 			// since AddState throws on a duplicate. With aids connected it is shown first.
-			if (connectedSide != EarSide.Null)
+			if (connectedSide != EarSide.NO_EARS)
 			{
                 AddState(ConnectionStates.FirmwareInfo);  // Potential binaural mismatch
 			}
@@ -695,8 +693,8 @@ namespace CyveZo.Fuse.DeviceManager.UI.ConnectionStateMachine
 
 			//Only pretend we are connected to a comm device if there are no connected instruments at all
 			//or if there is a connected wireless instrument
-			bool iPretendIAmConnectedToCommDevice =  ( connectedSide == EarSide.Null 
-                                                      || ( (connectedSide != EarSide.Null) 
+			bool iPretendIAmConnectedToCommDevice =  ( connectedSide == EarSide.NO_EARS 
+                                                      || ( (connectedSide != EarSide.NO_EARS) 
                                                            && (_Session.CommDevicePreference.Value.ID == "FittingDongle:0") ) );
 			// The comm device reset step is included when nothing is connected, or when the
 			// session prefers the wireless dongle.
@@ -708,7 +706,7 @@ namespace CyveZo.Fuse.DeviceManager.UI.ConnectionStateMachine
             AddState(ConnectionStates.FirmwarePreResetInstrument);
             AddState(ConnectionStates.FirmwareResetSetProperties);
 
-            if (connectedSide == EarSide.Null)
+            if (connectedSide == EarSide.NO_EARS)
 			{
 				AddState(ConnectionStates.FirmwareInfo);
 			}

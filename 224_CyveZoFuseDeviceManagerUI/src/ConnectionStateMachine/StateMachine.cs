@@ -59,17 +59,17 @@ namespace CyveZo.Fuse.DeviceManager.UI.ConnectionStateMachine
 
         internal bool IsInExpressFitMode { get; private set; } = false;
 
-        internal bool IsSimulationMode { get { return InitialState == ConnectionWindowState.SoftwareSimulation; } }
+        internal bool IsSimulationMode { get { return InitialState == ConnectionWindowState.Simulate; } }
 
-        internal bool IsReconfigurationMode { get { return InitialState == ConnectionWindowState.RecoverableDfs; } }
+        internal bool IsReconfigurationMode { get { return InitialState == ConnectionWindowState.Reconfigure; } }
 
-        internal bool IsDfsCalibrationMode { get { return InitialState == ConnectionWindowState.FactoryDfs; } }
+        internal bool IsDfsCalibrationMode { get { return InitialState == ConnectionWindowState.DfsCalibration; } }
 
-        internal bool IsExitFittingSoftwareMode { get { return InitialState == ConnectionWindowState.RegisterClient; } }
+        internal bool IsExitFittingSoftwareMode { get { return InitialState == ConnectionWindowState.ExitFittingSoftware; } }
 
-        internal bool IsInTestMode { get { return InitialState == ConnectionWindowState.Tinnitus || InitialState == ConnectionWindowState.HT; } }
+        internal bool IsInTestMode { get { return InitialState == ConnectionWindowState.TestModeNotConnected || InitialState == ConnectionWindowState.TestModeConnected; } }
 
-        internal bool IsInRestoreMode { get { return InitialState == ConnectionWindowState.RestoreDFUPreviousFirmware || InitialState == ConnectionWindowState.RestoreDFUFactoryFirmware; } }
+        internal bool IsInRestoreMode { get { return InitialState == ConnectionWindowState.FirmwareReset || InitialState == ConnectionWindowState.FactoryReset; } }
 
         internal bool IsInExplicitRead { get { return InitialState == ConnectionWindowState.ExplicitRead; } }
 
@@ -208,8 +208,8 @@ namespace CyveZo.Fuse.DeviceManager.UI.ConnectionStateMachine
             _CloseCommand = connectionDialogViewModel.CloseCommand;
             FrameworkController = frameworkController;
             SkipPinValidation = false;
-            InitialState = ConnectionWindowState.NewClient;
-            LastOperationResult = CommunicationStatusMessage.Sucessful;
+            InitialState = ConnectionWindowState.Connect;
+            LastOperationResult = CommunicationStatusMessage.Success;
             if (FrameworkController != null)
             {
                 FrameworkController.ConnectionLostEventOverride = new ConnectionLostHandler(FrameworkController_ConnectionLostEventOverride);
@@ -241,30 +241,30 @@ namespace CyveZo.Fuse.DeviceManager.UI.ConnectionStateMachine
 
                 switch (InitialState)
                 {
-                    case ConnectionWindowState.NewClient:
+                    case ConnectionWindowState.Connect:
                         SetProductsToActiveProducts();
                         if (_Session.IsOneSideConnectedOneSideSimulated(EarSide.BOTH_EARS))
                         {
-                            ReconnectingSide = EarSideExtentions.GetCombinedSide(ReconnectingSide, _Session.GetDisconnectedSide());
+                            ReconnectingSide = EarSideExtensions.GetCombinedSide(ReconnectingSide, _Session.GetDisconnectedSide());
                         }
                         break;
-                    case ConnectionWindowState.Detect:
+                    case ConnectionWindowState.LostConnection:
                         SetProductsToActiveProducts();
                         break;
-                    case ConnectionWindowState.RecoverableDfs:
+                    case ConnectionWindowState.Reconfigure:
                         if (_Session.HasConnectedProducts())
                         {
                             SetProductsToActiveProducts();
                         }
                         break;
-                    case ConnectionWindowState.ExpressFit0:
-                    case ConnectionWindowState.ExpressFit1:
-                    case ConnectionWindowState.ExpressFit2:
-                    case ConnectionWindowState.ExpressFit3:
+                    case ConnectionWindowState.ExpressFitFull:
+                    case ConnectionWindowState.ExpressFitNoCalibration:
+                    case ConnectionWindowState.ExpressFitNoAutoREM:
+                    case ConnectionWindowState.ExpressFitBasic:
                         IsInExpressFitMode = true;
                         break;
-                    case ConnectionWindowState.RestoreDFUFactoryFirmware:
-                    case ConnectionWindowState.RestoreDFUPreviousFirmware:
+                    case ConnectionWindowState.FactoryReset:
+                    case ConnectionWindowState.FirmwareReset:
                         // In restore modes the lost-connection override is removed, so a
                         // disconnect during a firmware restore does not switch this dialog into a
                         // lost-connection state.
@@ -273,11 +273,11 @@ namespace CyveZo.Fuse.DeviceManager.UI.ConnectionStateMachine
                             FrameworkController.ConnectionLostEventOverride = null;
                         }
                         break;
-                    case ConnectionWindowState.SoftwareSimulation:
-                    case ConnectionWindowState.FactoryDfs:
-                    case ConnectionWindowState.Tinnitus:
-                    case ConnectionWindowState.HT:
-                    case ConnectionWindowState.RegisterClient:
+                    case ConnectionWindowState.Simulate:
+                    case ConnectionWindowState.DfsCalibration:
+                    case ConnectionWindowState.TestModeNotConnected:
+                    case ConnectionWindowState.TestModeConnected:
+                    case ConnectionWindowState.ExitFittingSoftware:
                     case ConnectionWindowState.ExplicitRead:
                         break;
                     default:
@@ -412,7 +412,7 @@ namespace CyveZo.Fuse.DeviceManager.UI.ConnectionStateMachine
                 {
                     if (IsReconfigurationMode || IsDfsCalibrationMode || IsExitFittingSoftwareMode)
                     {
-                        InitialState = ConnectionWindowState.NewClient;
+                        InitialState = ConnectionWindowState.Connect;
                         _StateHandler.ReinitializeConnectionFlow(InitialState);
                     }
                 }
@@ -465,22 +465,22 @@ namespace CyveZo.Fuse.DeviceManager.UI.ConnectionStateMachine
                             // also connected. Otherwise the plain success result is used.
                             if (InsituStart && GetIsConnected())
                             {
-                                CloseWindow(ConnectionWindowResults.InSituStart);
+                                CloseWindow(ConnectionWindowResults.Insitu);
                                 break;
                             }
                             else if (ResetToFactoryStart)
                             {
-                                CloseWindow(ConnectionWindowResults.DeviceReset);
+                                CloseWindow(ConnectionWindowResults.ResetToFactory);
                                 break;
                             }
                             else
                             {
-                                CloseWindow(ConnectionWindowResults.Success);
+                                CloseWindow(ConnectionWindowResults.Complete);
                                 break;
                             }
                         }
                     case ConnectionStates.ExitFittingSoftware:
-                        CloseWindow(ConnectionWindowResults.ExitFittingSoftware);
+                        CloseWindow(ConnectionWindowResults.CloseFittingSoftware);
                         break;
 
                     default:
@@ -495,7 +495,7 @@ namespace CyveZo.Fuse.DeviceManager.UI.ConnectionStateMachine
             }
         }
 
-        private void CloseWindow(ConnectionWindowResults connectionWindowResults = ConnectionWindowResults.Success)
+        private void CloseWindow(ConnectionWindowResults connectionWindowResults = ConnectionWindowResults.Complete)
         {
             Support.Logger.NLogMethodEnd("Connection");
             // Temporary products are cleared for both ears before closing, whatever the result.
@@ -657,11 +657,11 @@ namespace CyveZo.Fuse.DeviceManager.UI.ConnectionStateMachine
             // Detected devices are cleared only for sides that are not connected. This happens
             // outside Detect mode and only when no reconnect is pending. For example, with Right
             // connected, only Left is cleared.
-            if (this.InitialState != ConnectionWindowState.Detect &&
+            if (this.InitialState != ConnectionWindowState.LostConnection &&
                        this.LostConnectionSide == EarSide.NO_EARS &&
                        this.ReconnectingSide == EarSide.NO_EARS)
             {
-                this.FrameworkController.DeviceManager.ClearDevice(EarSide.Both.GetFilteredSide(_Session.GetConnectedSide()));
+                this.FrameworkController.DeviceManager.ClearDevice(EarSide.BOTH_EARS.GetFilteredSide(_Session.GetConnectedSide()));
             }
         }
 
@@ -672,7 +672,7 @@ namespace CyveZo.Fuse.DeviceManager.UI.ConnectionStateMachine
         internal void ProcessNextStatebasedOnOperationResult(ConnectionStateEvents connectionStateEvent, CommunicationStatusMessage result)
         {
             LastOperationResult = result;
-            if (result == CommunicationStatusMessage.Sucessful)
+            if (result == CommunicationStatusMessage.Success)
             {
                 SetNextState(connectionStateEvent);
             }
@@ -1030,7 +1030,7 @@ namespace CyveZo.Fuse.DeviceManager.UI.ConnectionStateMachine
                 // On a successful connect, the now-connected sides are removed from the lost and
                 // reconnecting sides. A failure or missing result cancels any pending in-situ
                 // start.
-                if ((CommunicationStatusMessage)e.Result == CommunicationStatusMessage.Sucessful)
+                if ((CommunicationStatusMessage)e.Result == CommunicationStatusMessage.Success)
                 {
                     EarSide connectedSide = _Session.GetConnectedSide();
                     LostConnectionSide = LostConnectionSide.GetFilteredSide(connectedSide);

@@ -15,9 +15,7 @@ using CyveZo.Fuse.FrameWorkController.Interfaces;
 using CyveZo.Fuse.Library.StringService;
 using CyveZo.Fuse.UI.CustomControls;
 using CyveZo.Fuse.UI.Support;
-using CyveZo.Fuse.UI.Support.Controls;
 using CyveZo.Fuse.Hosts;
-using CyveZo.Fuse.Common.Logging;
 
 namespace CyveZo.Fuse.DeviceManager.UI.ViewModels
 {
@@ -52,8 +50,8 @@ namespace CyveZo.Fuse.DeviceManager.UI.ViewModels
             AddStrings(typeof(RunTimeStringIDs));
             CalibrationSides = new ObservableCollection<DFSSelection>();
             CalibrationSides.Add(new DFSSelection(EarSide.BOTH_EARS, GetString(RunTimeStringIDs.BothEars), true, true));
-            CalibrationSides.Add(new DFSSelection(EarSide.RIGHT_EAR, GetString(RunTimeStringIDs.RightEar), true));
-            CalibrationSides.Add(new DFSSelection(EarSide.LEFT_EAR, GetString(RunTimeStringIDs.LeftEar), true));
+            CalibrationSides.Add(new DFSSelection(EarSide.RIGHT_EAR, GetString(RunTimeStringIDs.RightEar), true, false));
+            CalibrationSides.Add(new DFSSelection(EarSide.LEFT_EAR, GetString(RunTimeStringIDs.LeftEar), true, false));
         }
         private void InitializeDesignFields()
         {
@@ -65,8 +63,8 @@ namespace CyveZo.Fuse.DeviceManager.UI.ViewModels
             
             CalibrationSides = new ObservableCollection<DFSSelection>();
             CalibrationSides.Add(new DFSSelection(EarSide.BOTH_EARS, DesignTimeStringIDs.BothEars.Item2, true, true));
-            CalibrationSides.Add(new DFSSelection(EarSide.RIGHT_EAR, DesignTimeStringIDs.RightEar.Item2, true));
-            CalibrationSides.Add(new DFSSelection(EarSide.LEFT_EAR, DesignTimeStringIDs.LeftEar.Item2, true));
+            CalibrationSides.Add(new DFSSelection(EarSide.RIGHT_EAR, DesignTimeStringIDs.RightEar.Item2, true, false));
+            CalibrationSides.Add(new DFSSelection(EarSide.LEFT_EAR, DesignTimeStringIDs.LeftEar.Item2, true, false));
 
             // A flat sample curve for the designer only, at 30 on the right and 50 on the left so
             // the two charts can be told apart.
@@ -78,7 +76,7 @@ namespace CyveZo.Fuse.DeviceManager.UI.ViewModels
             curve.Pairs.Add(2000, new SysCurvePoint(2000, 30));
             curve.Pairs.Add(4000, new SysCurvePoint(4000, 30));
             curve.Pairs.Add(8000, new SysCurvePoint(8000, 30));
-            RightDFSCurve = ChartingHelper.CreateSeriesPointsBasedOnSysCurve(curve, true, DrawingAlignment.None);
+            RightDFSCurve = ChartingHelper.CreateSeriesPointsBasedOnSysCurve(curve, true, DrawingAlignment.Center);
 
             SysCurve curve2 = new SysCurve(new SortedList<double, SysCurvePoint>());
             curve2.Pairs.Add(125, new SysCurvePoint(125, 50));
@@ -88,7 +86,7 @@ namespace CyveZo.Fuse.DeviceManager.UI.ViewModels
             curve2.Pairs.Add(2000, new SysCurvePoint(2000, 50));
             curve2.Pairs.Add(4000, new SysCurvePoint(4000, 50));
             curve2.Pairs.Add(8000, new SysCurvePoint(8000, 50));
-            LeftDFSCurve = ChartingHelper.CreateSeriesPointsBasedOnSysCurve(curve2, true, DrawingAlignment.None);
+            LeftDFSCurve = ChartingHelper.CreateSeriesPointsBasedOnSysCurve(curve2, true, DrawingAlignment.Center);
             WindowTitle = DesignTimeStringIDs.CalibrateDFS.Item2;
         }
         private void InitializeCommands()
@@ -654,7 +652,7 @@ namespace CyveZo.Fuse.DeviceManager.UI.ViewModels
             _CalibrationSide = selection.EarSide;
             // The dongle LED shows the calibrating state for the selected sides. It is set back to
             // normal for every connected side when the run ends.
-            StateMachine.FrameworkController.DeviceManager.FittingDongleSetLedStatus(_CalibrationSide, FittingDongleStatus.Calibrating);
+            StateMachine.FrameworkController.DeviceManager.FittingDongleSetLedStatus(_CalibrationSide, FittingDongleStatus.FirmwareReadWriteAction);
 
             CalibrateDfs();
         }
@@ -689,7 +687,7 @@ namespace CyveZo.Fuse.DeviceManager.UI.ViewModels
                 // the radio buttons become available again.
                 IsDfsCalibrating = false;
                 EarSide side = _Session.GetConnectedSide();
-                StateMachine.FrameworkController.DeviceManager.FittingDongleSetLedStatus(side, FittingDongleStatus.Normal);
+                StateMachine.FrameworkController.DeviceManager.FittingDongleSetLedStatus(side, FittingDongleStatus.ConnectedHicHip);
                 DetachListeners();
 
                 if (StateMachine.HasLostConnection())
@@ -798,12 +796,12 @@ namespace CyveZo.Fuse.DeviceManager.UI.ViewModels
                     {
                         if (side == EarSide.RIGHT_EAR)
                         {
-                            RightDFSCurve = ChartingHelper.CreateSeriesPointsBasedOnSysCurve(msgCurve, true, DrawingAlignment.None);
+                            RightDFSCurve = ChartingHelper.CreateSeriesPointsBasedOnSysCurve(msgCurve, true, DrawingAlignment.Center);
                             RightCalibrateState = ConnectionProgressStates.Good;
                         }
                         else
                         {
-                            LeftDFSCurve = ChartingHelper.CreateSeriesPointsBasedOnSysCurve(msgCurve, true, DrawingAlignment.None);
+                            LeftDFSCurve = ChartingHelper.CreateSeriesPointsBasedOnSysCurve(msgCurve, true, DrawingAlignment.Center);
                             LeftCalibrateState = ConnectionProgressStates.Good;
                         }
                     }
@@ -934,7 +932,7 @@ namespace CyveZo.Fuse.DeviceManager.UI.ViewModels
             // This re-enables Start/Stop after either a stop request or the 99 percent lock.
             UpdateIsStopping(false);
             DfsCalibrationResult result = (DfsCalibrationResult)e.Result;
-            if (result.Status == DFSStatusCodes.OK)
+            if (result.Status == DFSStatusCodes.DFSInitSuccess)
             {
                 SetStatus(result.Side, ConnectionProgressStates.Good);
                 UpdateMsgCurve(result.Side);

@@ -555,7 +555,7 @@ namespace CyveZo.Fuse.DeviceManager.UI.ViewModels
         /// <param name="frameworkController">The framework controller.</param>
         /// <param name="stringService">The string service.</param>
         public ConnectionDialogViewModel(ISession session, IFrameWorkController frameworkController, IStringServiceManager stringService)
-            : this(session, frameworkController, stringService, ConnectionWindowState.Connection)
+            : this(session, frameworkController, stringService, ConnectionWindowState.Connect)
         {
         }
 
@@ -854,10 +854,10 @@ namespace CyveZo.Fuse.DeviceManager.UI.ViewModels
             // ConnectionWindowState not listed here leaves the title as it was.
             switch (initialState)
             {
-                case ConnectionWindowState.Simulation:
+                case ConnectionWindowState.Simulate:
                     WindowTitle = GetString(RunTimeStringIDs.Simulation);
                     break;
-                case ConnectionWindowState.Connection:
+                case ConnectionWindowState.Connect:
                     // A Connection window titles itself Select Instruments unless communication
                     // devices are shown.
                     WindowTitle = GetString(_ShowCommunicationDevices ? RunTimeStringIDs.Connection : RunTimeStringIDs.SelectInstruments);
@@ -865,10 +865,10 @@ namespace CyveZo.Fuse.DeviceManager.UI.ViewModels
                 case ConnectionWindowState.Reconfigure:
                     WindowTitle = GetString(RunTimeStringIDs.Reconfigure);
                     break;
-                case ConnectionWindowState.ConnectionLost:
+                case ConnectionWindowState.LostConnection:
                     WindowTitle = GetString(RunTimeStringIDs.ConnectionLost);
                     break;
-                case ConnectionWindowState.Calibrate:
+                case ConnectionWindowState.DfsCalibration:
                     WindowTitle = GetString(RunTimeStringIDs.Calibrate);
                     break;
                 default:
@@ -989,7 +989,7 @@ namespace CyveZo.Fuse.DeviceManager.UI.ViewModels
             if (ConnectionViewModelState != null)
             {
                 // TD-19782: Dialog OK is valid for the Select Instruments (CommunicationDevices) and for DFS in express mode
-                if (ConnectionViewModelState.ConnectionState == ConnectionViewModelStates.CommunicationDevices ||
+                if (ConnectionViewModelState.ConnectionState == ConnectionViewModelStates.CommunicationInterface ||
                     (ConnectionViewModelState.ConnectionState == ConnectionViewModelStates.DFS && ConnectionDFSViewModel != null &&
                      ConnectionDFSViewModel.IsInExpressMode))
                 {

@@ -36,7 +36,7 @@ namespace CyveZo.Fuse.DeviceManager.UI.ViewModels
         {
             get
             {
-                if (EarSideVisible == EarSide.TwoEars)
+                if (EarSideVisible == EarSide.BOTH_EARS)
                 {
                     return RightConnectionMonauralToBinauralViewModel.IsConfirmed ||
                            LeftConnectionMonauralToBinauralViewModel.IsConfirmed;
@@ -99,14 +99,14 @@ namespace CyveZo.Fuse.DeviceManager.UI.ViewModels
             
             // A side view model is created only for a side contained in EarSideVisible. The Stop
             // and SearchAgain commands are shared with it.
-            if (EarSideExtentions.ContainsSide(EarSideVisible, EarSide.RIGHT_EAR))
+            if (EarSideExtensions.ContainsSide(EarSideVisible, EarSide.RIGHT_EAR))
             {
                 RightConnectionMonauralToBinauralViewModel =
                     new ConnectionMonauralToBinauralViewModel(session, stringService, connectionStateMachine,
                         EarSide.RIGHT_EAR, SearchAgainCommand, StopCommand);
             }
             
-            if (EarSideExtentions.ContainsSide(EarSideVisible, EarSide.LEFT_EAR))
+            if (EarSideExtensions.ContainsSide(EarSideVisible, EarSide.LEFT_EAR))
             {
                 LeftConnectionMonauralToBinauralViewModel =
                     new ConnectionMonauralToBinauralViewModel(session, stringService, connectionStateMachine,
@@ -115,7 +115,7 @@ namespace CyveZo.Fuse.DeviceManager.UI.ViewModels
 
             // Confirmation changes are watched only when both sides exist, since keeping them
             // consistent needs two sides.
-            if (side == EarSide.TwoEars)
+            if (side == EarSide.BOTH_EARS)
             {
                 _RightSelectedInstrumentDescriptor =
                     DependencyPropertyDescriptor.FromProperty(ConnectionMonauralToBinauralViewModel.IsConfirmedProperty,
@@ -372,7 +372,7 @@ namespace CyveZo.Fuse.DeviceManager.UI.ViewModels
 
             // Value-changed handlers are removed while the side view models are still set. The
             // descriptor has to be called with the same instance that was registered.
-            if (EarSideVisible == EarSide.TwoEars)
+            if (EarSideVisible == EarSide.BOTH_EARS)
             {
                 if (_RightSelectedInstrumentDescriptor != null && RightConnectionMonauralToBinauralViewModel != null)
                 {

@@ -128,16 +128,16 @@ namespace CyveZo.Fuse.DeviceManager.UI.ViewModels
             {
                 using (new OverrideCursor(Cursors.Wait))
                 {
-                    CommunicationStatusMessage result = CommunicationStatusMessage.NoError;
+                    CommunicationStatusMessage result = CommunicationStatusMessage.Success;
                     if (SelectedInstrument.DeviceInfo.ConnectedSide.HasValue)
                     {
                         var product = _Session.GetActiveProduct(SelectedInstrument.DeviceInfo.ConnectedSide.Value);
                         if (product != null && !product.IsConnected)
                         {
-                            result = CommunicationStatusMessage.CouldNotOpenLineException;
+                            result = CommunicationStatusMessage.PortError;
                         }
                     }
-                    if (result == CommunicationStatusMessage.NoError)
+                    if (result == CommunicationStatusMessage.Success)
                     {
                         result = StateMachine.FrameworkController.DeviceManager.Beep(SelectedInstrument.DeviceInfo);
                     }

@@ -239,7 +239,7 @@ namespace CyveZo.Fuse.DeviceManager.UI.ViewModels
             {
                 // 0 or 1 for all or client only match
                 if (conversion.Target != null && currentConversion.Target != null &&
-                    (conversion.Target.DisplayMode == currentConversion.Target.DisplayMode || conversion.Target.DisplayMode == ProductSelectionDisplayMode.All))
+                    (conversion.Target.DisplayMode == currentConversion.Target.DisplayMode || conversion.Target.DisplayMode == ProductSelectionDisplayMode.Visible))
                 {
                     // A clone that is not a ProductConversion is skipped without advancing index,
                     // which keeps index equal to its list position.
@@ -263,12 +263,12 @@ namespace CyveZo.Fuse.DeviceManager.UI.ViewModels
                             }
                             else
                             {
-                                clone.ReconfigureState = ReconfigureStates.Normal;
+                                clone.ReconfigureState = ReconfigureStates.None;
                             }
                         }
                         else
                         {
-                            clone.ReconfigureState = ReconfigureStates.Normal;
+                            clone.ReconfigureState = ReconfigureStates.None;
                         }
                         ConfigurationTypes.Add(clone);
                         // desiredConversion.Target must be non-null here. If several clones match,
@@ -330,7 +330,7 @@ namespace CyveZo.Fuse.DeviceManager.UI.ViewModels
             // when it is stored as an integer.
             int secInSessionDefaultDelay = DEFAULT_DELAY;
             Preference delay = _Session.FindPreference("DefaultDelayAnimation");
-            if (delay != null && delay.Type == PreferenceDataType.Integer)
+            if (delay != null && delay.Type == PreferenceDataType.INT)
             {
                 secInSessionDefaultDelay = Convert.ToInt32(delay.Value);
 
@@ -368,11 +368,11 @@ namespace CyveZo.Fuse.DeviceManager.UI.ViewModels
 
         private ReconfigureStates GetReconfigureState(EarSide side, string productID)
         {
-            ReconfigureStates state = ReconfigureStates.Normal;
+            ReconfigureStates state = ReconfigureStates.None;
             ActiveProduct activatedProduct = _Session.GetActiveProduct(side);
             if (activatedProduct != null && productID.Equals(activatedProduct.ProductStore.ProductID))
             {
-                state = ReconfigureStates.OverModified;
+                state = ReconfigureStates.Current;
             }
             return state;
         }

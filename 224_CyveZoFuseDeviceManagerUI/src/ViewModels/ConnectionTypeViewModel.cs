@@ -249,7 +249,7 @@ namespace CyveZo.Fuse.DeviceManager.UI.ViewModels
             Preference pDelay = _Session.FindPreference("DefaultDelayAnimation");
 
             if (pDelay != null
-                && pDelay.Type == PreferenceDataType.Int)
+                && pDelay.Type == PreferenceDataType.INT)
             {
                 // The preference value is taken as whole seconds; a value of 5 gives an interval
                 // of 00:00:05. Convert.ToInt32 throws if the stored value cannot be converted.

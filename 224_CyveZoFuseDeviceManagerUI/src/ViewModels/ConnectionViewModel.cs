@@ -1058,7 +1058,7 @@ namespace CyveZo.Fuse.DeviceManager.UI.ViewModels
             NoAudiogramStates noAudiogramState = this.ConnectionAudiogramMismatchManagerViewModel.GetNoAudiogramState();
             switch (noAudiogramState)
             {
-                case NoAudiogramStates.UseGeneric:
+                case NoAudiogramStates.Continue0dB:
                     // Both handled choices leave the normal path; any other choice leads to
                     // Failed.
                     nextState = ConnectionStateEvents.ExitFittingSoftware;
@@ -1347,7 +1347,7 @@ namespace CyveZo.Fuse.DeviceManager.UI.ViewModels
                         totalCount++;
                     }
 
-                    if (this.StateMachine.InitialState == ConnectionWindowState.Initial)
+                    if (this.StateMachine.InitialState == ConnectionWindowState.Connect)
                     {
                         totalCount += 2;
                     }
@@ -1382,8 +1382,8 @@ namespace CyveZo.Fuse.DeviceManager.UI.ViewModels
                     // Otherwise the warning is checked only when going from monaural to binaural,
                     // or when an active product is not yet in the Configured state.
                     if (this._Session.IsMonauralToBinaural() ||
-                       (this._Session.ActiveProductLeft != null && this._Session.ActiveProductLeft.State != ActiveProductState.Configured) ||
-                       (this._Session.ActiveProductRight != null && this._Session.ActiveProductRight.State != ActiveProductState.Configured))
+                       (this._Session.ActiveProductLeft != null && this._Session.ActiveProductLeft.State != ActiveProductState.Active) ||
+                       (this._Session.ActiveProductRight != null && this._Session.ActiveProductRight.State != ActiveProductState.Active))
                     {
                         this.CheckAndShow132dbWarning();
                     }
@@ -1618,7 +1618,7 @@ namespace CyveZo.Fuse.DeviceManager.UI.ViewModels
 
         private void DeviceDetectionCompleted(CommunicationStatusMessage result)
         {
-            if (result == CommunicationStatusMessage.NoError)
+            if (result == CommunicationStatusMessage.Success)
             {
                 this.SetProgresState(ConnectionProgressStates.Good, this._DetectSide);
                 this.StateMachine.UpdateDeviceDetectionForWireless();
@@ -1794,8 +1794,8 @@ namespace CyveZo.Fuse.DeviceManager.UI.ViewModels
                 // Only ears not yet connected get the Connected LED; already-connected ears are
                 // set to Unknown.
                 sideToConnect = sideToConnect.GetFilteredSide(connectedSide);
-                this.StateMachine.FrameworkController.DeviceManager.FittingDongleSetLedStatus(sideToConnect, FittingDongleStatus.Connected);
-                this.StateMachine.FrameworkController.DeviceManager.FittingDongleSetLedStatus(connectedSide, FittingDongleStatus.Unknown);
+                this.StateMachine.FrameworkController.DeviceManager.FittingDongleSetLedStatus(sideToConnect, FittingDongleStatus.ConnectedHicHip);
+                this.StateMachine.FrameworkController.DeviceManager.FittingDongleSetLedStatus(connectedSide, FittingDongleStatus.Idle);
                 this.StateMachine.FrameworkController.DeviceManager.ConnectProcessCompleted += new FuseWorkerCompletedEventHandler(this.DeviceManager_ConnectChannelsCompleted);
                 this.StateMachine.FrameworkController.DeviceManager.ConnectAsync(this.RightDevice, this.LeftDevice);
             }
@@ -1810,11 +1810,11 @@ namespace CyveZo.Fuse.DeviceManager.UI.ViewModels
 
             this.SetProductsFromDetected(EarSide.BOTH_EARS);
             this.SetProgresState(ConnectionProgressStates.Good);
-            if (result == CommunicationStatusMessage.NoError)
+            if (result == CommunicationStatusMessage.Success)
             {
                 if (this.RightDevice != null)
                 {
-                    this._Session.RightInstrumentStatus = InstrumentStatus.Normal;
+                    this._Session.RightInstrumentStatus = InstrumentStatus.OK;
                     // The instrument timestamps are stored here because the fitting-date checks
                     // later read `TimestampHIDataRight` and `TimestampHIDataLeft`.
                     this._Session.TimestampHIDataRight = this.RightDevice.Value.DateModified;
@@ -1822,7 +1822,7 @@ namespace CyveZo.Fuse.DeviceManager.UI.ViewModels
 
                 if (this.LeftDevice != null)
                 {
-                    this._Session.LeftInstrumentStatus = InstrumentStatus.Normal;
+                    this._Session.LeftInstrumentStatus = InstrumentStatus.OK;
                     this._Session.TimestampHIDataLeft = this.LeftDevice.Value.DateModified;
                 }
 
@@ -1830,7 +1830,7 @@ namespace CyveZo.Fuse.DeviceManager.UI.ViewModels
             }
             else
             {
-                this.StateMachine.FrameworkController.DeviceManager.FittingDongleSetLedStatus(EarSide.BOTH_EARS, FittingDongleStatus.Error);
+                this.StateMachine.FrameworkController.DeviceManager.FittingDongleSetLedStatus(EarSide.BOTH_EARS, FittingDongleStatus.RedBlink);
                 this.StateMachine.SetNextState(ConnectionStateEvents.Failed);
             }
         }
@@ -1867,7 +1867,7 @@ namespace CyveZo.Fuse.DeviceManager.UI.ViewModels
         private void CreateTempActiveProductsCompleted(CommunicationStatusMessage result)
         {
             this.SetProgresState(ConnectionProgressStates.Good);
-            if (result == CommunicationStatusMessage.NoError)
+            if (result == CommunicationStatusMessage.Success)
             {
                 this.SetProgresState(ConnectionProgressStates.Good);
                 this.StateMachine.SetNextState(ConnectionStateEvents.CreateTempActiveProductsCompleted);
@@ -2201,7 +2201,7 @@ namespace CyveZo.Fuse.DeviceManager.UI.ViewModels
                 if (product != null)
                 {
                     bool isSatisfyEnabled = false;
-                    object value = this.StateMachine.FrameworkController.GetFittingSoftWareDataItem(side, "FittingSoftwareData.SatisfyEnabled", FSModuleType.FittingSoft, false);
+                    object value = this.StateMachine.FrameworkController.GetFittingSoftWareDataItem(side, "FittingSoftwareData.SatisfyEnabled");
                     if (value != null)
                     {
                         isSatisfyEnabled = (bool)value;
@@ -2245,7 +2245,7 @@ namespace CyveZo.Fuse.DeviceManager.UI.ViewModels
                 {
                     // A zero instrument timestamp or an instrument in the bootloader disables the
                     // initial-fit choice, and the instrument time stays at MinValue.
-                    if (this._Session.TimestampHIDataRight.Value.CompareTo(DateTimeOffset.MinValue) == 0 || this._Session.RightInstrumentStatus == InstrumentStatus.InBootloader)
+                    if (this._Session.TimestampHIDataRight.Value.CompareTo(DateTimeOffset.MinValue) == 0 || this._Session.RightInstrumentStatus == InstrumentStatus.DoNotBootFlagSet)
                     {
                         isInitialFitEnabled = false;
                     }
@@ -2262,7 +2262,7 @@ namespace CyveZo.Fuse.DeviceManager.UI.ViewModels
                 DateTime timeStampInstrument = DateTime.MinValue;
                 if (this._Session.TimestampHIDataLeft != null && this._Session.TimestampHIDataLeft != null)
                 {
-                    if (this._Session.TimestampHIDataLeft.Value.CompareTo(DateTimeOffset.MinValue) == 0 || this._Session.LeftInstrumentStatus == InstrumentStatus.InBootloader)
+                    if (this._Session.TimestampHIDataLeft.Value.CompareTo(DateTimeOffset.MinValue) == 0 || this._Session.LeftInstrumentStatus == InstrumentStatus.DoNotBootFlagSet)
                     {
                         isInitialFitEnabled = false;
                     }
@@ -2279,7 +2279,7 @@ namespace CyveZo.Fuse.DeviceManager.UI.ViewModels
             {
                 if (this.StateMachine.FrameworkController.DeviceManager.RightFullDetectedDevice != null)
                 {
-                    if (this.StateMachine.FrameworkController.DeviceManager.RightFullDetectedDevice.Value.DoNotBootFlag != FuseDoNotBootFlag.No)
+                    if (this.StateMachine.FrameworkController.DeviceManager.RightFullDetectedDevice.Value.DoNotBootFlag != FuseDoNotBootFlag.BootOk)
                     {
                         isInitialFitEnabled = false;
                     }
@@ -2290,7 +2290,7 @@ namespace CyveZo.Fuse.DeviceManager.UI.ViewModels
             {
                 if (this.StateMachine.FrameworkController.DeviceManager.LeftFullDetectedDevice != null)
                 {
-                    if (this.StateMachine.FrameworkController.DeviceManager.LeftFullDetectedDevice.Value.DoNotBootFlag != FuseDoNotBootFlag.No)
+                    if (this.StateMachine.FrameworkController.DeviceManager.LeftFullDetectedDevice.Value.DoNotBootFlag != FuseDoNotBootFlag.BootOk)
                     {
                         isInitialFitEnabled = false;
                     }
@@ -2344,7 +2344,7 @@ namespace CyveZo.Fuse.DeviceManager.UI.ViewModels
 
         private void ReadInfoSpaceCompleted(CommunicationStatusMessage result)
         {
-            if (result == CommunicationStatusMessage.NoError)
+            if (result == CommunicationStatusMessage.Success)
             {
                 this.StateMachine.SetNextState(ConnectionStateEvents.ReadInfospaceCompleted);
             }
@@ -2421,14 +2421,14 @@ namespace CyveZo.Fuse.DeviceManager.UI.ViewModels
             {
                 if (this.GetDeviceInfo(_DetectSide) == null)
                 {
-                    result = CommunicationStatusMessage.DeviceNotFound;
+                    result = CommunicationStatusMessage.NoDeviceAttached;
                 }
             }
 
             // An early `StopDetect` after all wireless devices were found ends with DevicesFound.
             // That result is turned into NoError so it follows the success path.
-            if (this._WirelessDevicesFound && result == CommunicationStatusMessage.DevicesFound)
-                result = CommunicationStatusMessage.NoError;
+            if (this._WirelessDevicesFound && result == CommunicationStatusMessage.Success)
+                result = CommunicationStatusMessage.Success;
 
             this.DeviceDetectionCompleted(result);
         }

@@ -13,7 +13,6 @@ using CyveZo.Fuse.Domain;
 using CyveZo.Fuse.Domain.Interfaces;
 using CyveZo.Fuse.DomainSupport;
 using CyveZo.Fuse.DeviceManager.UI.Common;
-using Environment = CyveZo.Fuse.Support.Environment;
 using CyveZo.Fuse.Library.StringService;
 using CyveZo.Fuse.UI.CustomControls;
 using CyveZo.Fuse.UI.Support;
@@ -249,7 +248,7 @@ namespace CyveZo.Fuse.DeviceManager.UI.ViewModels
         { }
 
         IntPtr HWND_BROADCAST = new IntPtr(0xffff);
-        uint L_RETURN = (uint)Win32.RegisterWindowMessage(LEGACY_RETURN);
+        uint L_RETURN = (uint)CyveZo.Fuse.Support.Win32.RegisterWindowMessage(LEGACY_RETURN);
 
         public ConnectionWirelessViewModel(ISession session, IStringServiceManager stringService, StateMachine connectionStateMachine)
             : base(stringService, connectionStateMachine)
@@ -1311,17 +1310,41 @@ namespace CyveZo.Fuse.DeviceManager.UI.ViewModels
                 StartSpinTimer(SHOW_SPIN_DELAY);
         }
 
+        /// <summary>
+        /// A found instrument's entry (no file held this; written from its caller): it may beep once
+        /// the beep delay has passed, its side comes from its binaural pairing, and it counts as
+        /// the session's when the session's product on a side has its serial number.
+        /// </summary>
+        private DiscoveredInstrumentViewModel InitializeInstrument(ref DetectedDeviceInformation deviceInfo, Product product)
+        {
+            bool? isRightSelected = EvaluateIsRightSelected(deviceInfo);
+            string serialNumber = deviceInfo.SerialNumber;
+            var instrument = new DiscoveredInstrumentViewModel
+            {
+                DeviceInfo = deviceInfo,
+                Product = product,
+                CanBeep = false,
+                CanSelect = true,
+                IsRightSelected = isRightSelected,
+                PreProgrammedSide = isRightSelected == null ? EarSide.NO_EARS : (isRightSelected.Value ? EarSide.RIGHT_EAR : EarSide.LEFT_EAR),
+                IsSavedToSession = (_Session.ActiveProductRight != null && _Session.ActiveProductRight.SerialNumber == serialNumber) ||
+                                   (_Session.ActiveProductLeft != null && _Session.ActiveProductLeft.SerialNumber == serialNumber)
+            };
+            instrument.StartBeepTimer(_BeepDelay);
+            return instrument;
+        }
+
         private bool? EvaluateIsRightSelected(DetectedDeviceInformation deviceInfo)
         {
             bool? result = null;
 
             // Only a device that is not Paired and has either a modified date or a partner address
             // gets a side; every other device gets null, meaning no side yet.
-            if (deviceInfo.NetworkPairedState != PairedState.Paired && (deviceInfo.DateModified.DateTime != DateTime.MinValue || deviceInfo.OtherNetworkAddress != 0))
+            if (deviceInfo.NetworkPairedState != PairedState.Unassigned && (deviceInfo.DateModified.DateTime != DateTime.MinValue || deviceInfo.OtherNetworkAddress != 0))
             {
                 // A SingleBinaural device goes to the right unless a connected right product
                 // already holds that ear; any other state gives false, which is the left.
-                result = deviceInfo.NetworkPairedState == PairedState.SingleBinaural &&
+                result = deviceInfo.NetworkPairedState == PairedState.Right &&
                          (_Session.ActiveProductRight == null || !_Session.ActiveProductRight.IsConnected);
             }
             return result;
@@ -1365,7 +1388,7 @@ namespace CyveZo.Fuse.DeviceManager.UI.ViewModels
             // This reads InstrumentOne without a null check, so every group handed in must hold an
             // InstrumentOne; TryToPairTheInstrument only passes groups that lack one of the two
             // slots.
-            if (discoveredInstrumentPair.InstrumentOne.DeviceInfo.NetworkPairedState != PairedState.Paired && newInstrument != null)
+            if (discoveredInstrumentPair.InstrumentOne.DeviceInfo.NetworkPairedState != PairedState.Unassigned && newInstrument != null)
             {
                 // Two devices belong together only when each one's OtherNetworkAddress equals the
                 // other's NetworkAddress; a match in one direction alone does not group them.
@@ -1376,13 +1399,13 @@ namespace CyveZo.Fuse.DeviceManager.UI.ViewModels
                         // For a SingleBinaural partner the existing device moves to slot two and
                         // is marked right, and the new device takes slot one; for DeviceNotPaired
                         // the new device fills slot two and is the one marked right.
-                        if (discoveredInstrumentPair.InstrumentOne.DeviceInfo.NetworkPairedState == PairedState.SingleBinaural)
+                        if (discoveredInstrumentPair.InstrumentOne.DeviceInfo.NetworkPairedState == PairedState.Right)
                         {
                             discoveredInstrumentPair.InstrumentTwo = discoveredInstrumentPair.InstrumentOne;
                             discoveredInstrumentPair.InstrumentTwo.IsRightSelected = true;
                             discoveredInstrumentPair.InstrumentOne = newInstrument;
                         }
-                        else if (discoveredInstrumentPair.InstrumentOne.DeviceInfo.NetworkPairedState == PairedState.DeviceNotPaired)
+                        else if (discoveredInstrumentPair.InstrumentOne.DeviceInfo.NetworkPairedState == PairedState.Left)
                         {
                             discoveredInstrumentPair.InstrumentTwo = newInstrument;
                             discoveredInstrumentPair.InstrumentTwo.IsRightSelected = true;

@@ -10,7 +10,6 @@ namespace CyveZo.Fuse.DeviceManager.UI.ViewModels
     using CyveZo.Fuse.Common;
     using CyveZo.Fuse.Domain.Interfaces;
     using CyveZo.Fuse.Library.StringService;
-    using CyveZo.Fuse.Library.StringService.Common;
     using CyveZo.Fuse.Support;
     using CyveZo.Fuse.UI.Support;
 
@@ -517,7 +516,7 @@ namespace CyveZo.Fuse.DeviceManager.UI.ViewModels
 
         private void WirelessReconnectProcessCompleted(CyveZo.Fuse.Common.CommunicationStatusMessage result)
         {
-            if (result == CommunicationStatusMessage.NoError)
+            if (result == CommunicationStatusMessage.Success)
             {
                 
                 StateMachine.SetNextState(ConnectionStateEvents.CloseDialog);
@@ -555,8 +554,8 @@ namespace CyveZo.Fuse.DeviceManager.UI.ViewModels
             {
                 return false;
             }
-            if (this._Session.ActiveProductLeft.State == ActiveProductState.ProductIsSimulated
-                || this._Session.ActiveProductRight.State == ActiveProductState.ProductIsSimulated)
+            if (this._Session.ActiveProductLeft.State == ActiveProductState.Simulated
+                || this._Session.ActiveProductRight.State == ActiveProductState.Simulated)
             {
                 return true;
             }
@@ -581,12 +580,12 @@ namespace CyveZo.Fuse.DeviceManager.UI.ViewModels
 
 
             List<DetectedDeviceInformation> deviceInformation = new List<DetectedDeviceInformation>();
-            if (LeftDevice.HasValue && _Session.ActiveProductLeft != null && _Session.ActiveProductLeft.State != ActiveProductState.ProductIsSimulated)
+            if (LeftDevice.HasValue && _Session.ActiveProductLeft != null && _Session.ActiveProductLeft.State != ActiveProductState.Simulated)
             {
                 deviceInformation.Add(LeftDevice.Value);
                 _LeftFound = false;
             }
-            if (RightDevice.HasValue && _Session.ActiveProductRight != null && _Session.ActiveProductRight.State != ActiveProductState.ProductIsSimulated)
+            if (RightDevice.HasValue && _Session.ActiveProductRight != null && _Session.ActiveProductRight.State != ActiveProductState.Simulated)
             {
                 deviceInformation.Add(RightDevice.Value);
                 _RightFound = false;
@@ -674,11 +673,11 @@ namespace CyveZo.Fuse.DeviceManager.UI.ViewModels
             // Sides are merged with GetCombinedSide, so when both ears are real the request covers
             // both; if both are simulated or unknown the side stays None.
             EarSide side = EarSide.NO_EARS;
-            if (RightDevice.HasValue && _Session.ActiveProductRight != null && _Session.ActiveProductRight.State != ActiveProductState.ProductIsSimulated)
+            if (RightDevice.HasValue && _Session.ActiveProductRight != null && _Session.ActiveProductRight.State != ActiveProductState.Simulated)
             {
                 side = EarSide.RIGHT_EAR;
             }
-            if (LeftDevice.HasValue && _Session.ActiveProductLeft != null && _Session.ActiveProductLeft.State != ActiveProductState.ProductIsSimulated)
+            if (LeftDevice.HasValue && _Session.ActiveProductLeft != null && _Session.ActiveProductLeft.State != ActiveProductState.Simulated)
             {
                 side = side.GetCombinedSide(EarSide.LEFT_EAR);
             }
@@ -702,7 +701,7 @@ namespace CyveZo.Fuse.DeviceManager.UI.ViewModels
         {
             // Instruments are connected only after the channels are back; on failure the buttons
             // come back on for another try.
-            if (result == CyveZo.Fuse.Common.CommunicationStatusMessage.NoError)
+            if (result == CyveZo.Fuse.Common.CommunicationStatusMessage.Success)
             {
                 ConnectHearingInstruments();
             }
@@ -725,7 +724,7 @@ namespace CyveZo.Fuse.DeviceManager.UI.ViewModels
 
         private void ConnectHearingInstrumentsCompleted(CyveZo.Fuse.Common.CommunicationStatusMessage result)
         {
-            if (result == CommunicationStatusMessage.NoError)
+            if (result == CommunicationStatusMessage.Success)
             {
                 StateMachine.SetNextState(ConnectionStateEvents.CloseDialog);
             }

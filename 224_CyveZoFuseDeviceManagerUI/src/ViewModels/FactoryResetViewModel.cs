@@ -312,7 +312,7 @@ namespace CyveZo.Fuse.DeviceManager.UI.ViewModels
                 var result = (CommunicationStatusMessage)e.Result;
                 // Any result other than Success, including partial ones, counts as Failed.
                 this.ResetStatus = result == CommunicationStatusMessage.Success
-                                        ? ResetStatus.Passed
+                                        ? ResetStatus.Success
                                         : ResetStatus.Failed;
 
                 this.ResetStatusText = this.SetResetCompletedMessage(result);

@@ -4,7 +4,6 @@ using CyveZo.Fuse.DeviceManager.UI.ConnectionStateMachine;
 using CyveZo.Fuse.DeviceManager.UI.Models;
 using CyveZo.Fuse.Domain.Interfaces;
 using CyveZo.Fuse.DomainSupport;
-using CyveZo.Fuse.Hosts.Integration;
 using CyveZo.Fuse.Library.StringService;
 using CyveZo.Fuse.Support;
 using CyveZo.Fuse.UI.Support;
@@ -424,7 +423,7 @@ namespace CyveZo.Fuse.DeviceManager.UI.ViewModels
                                 }
 
                                 //Set Restore Combined Side
-                                StateMachine.RestoreSide = EarSideExtentions.GetCombinedSide(
+                                StateMachine.RestoreSide = EarSideExtensions.GetCombinedSide(
                                     (RightDevice != null && RightDevice.UpdateStatus == FirmwareUpdateStatus.UpdateAvailable || RightDevice.UpdateStatus == FirmwareUpdateStatus.Corrupted) ? EarSide.RIGHT_EAR : EarSide.NO_EARS,
                                     (LeftDevice != null && LeftDevice.UpdateStatus == FirmwareUpdateStatus.UpdateAvailable || LeftDevice.UpdateStatus == FirmwareUpdateStatus.Corrupted) ? EarSide.LEFT_EAR : EarSide.NO_EARS);
 
@@ -503,7 +502,7 @@ namespace CyveZo.Fuse.DeviceManager.UI.ViewModels
                     //Get Firmware update status
                     var updatedNeeded = StateMachine.FrameworkController.DeviceManager.CheckForDataUpdates(deviceInfo);
 
-                    if (updatedNeeded == DeviceUpdateNeeded.Firmware || updatedNeeded == DeviceUpdateNeeded.FirmwareAndCommunicationData)
+                    if (updatedNeeded == DeviceUpdateNeeded.DeviceUpgrade || updatedNeeded == DeviceUpdateNeeded.Major)
                     {
                         // An available update shows the product's full firmware version as the
                         // target; otherwise the target repeats the installed version string.

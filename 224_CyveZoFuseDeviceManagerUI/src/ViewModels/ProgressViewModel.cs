@@ -9,9 +9,9 @@ using CyveZo.Fuse.UI.Support;
 using System;
 using System.ComponentModel;
 using System.Linq;
-using CyveZo.Fuse.DeviceManager.UI.Views;
 using System.Windows;
 using CyveZo.Fuse.DomainSupport;
+using CyveZo.Fuse.DeviceAccessLayer;
 
 namespace CyveZo.Fuse.DeviceManager.UI.ViewModels
 {
@@ -116,6 +116,11 @@ namespace CyveZo.Fuse.DeviceManager.UI.ViewModels
 
         #region Strings
 
+        // No file holds the run-time string IDs of this view; the class registers none.
+        internal static class RunTimeStringIDs
+        {
+        }
+
         internal static class DesignTimeStringIDs
         {
             public static readonly Tuple<string, ObjectName> TitleText = new Tuple<string, ObjectName>("TitleText", new ObjectName(-1L, "Im Doing Something Special...I'll finish when I'm ready"));
@@ -218,7 +223,7 @@ namespace CyveZo.Fuse.DeviceManager.UI.ViewModels
         /// <param name="result">Operation result</param>
         private void SimulateProductsCompleted(CommunicationStatusMessage result)
         {
-            if (result == CommunicationStatusMessage.NoError)
+            if (result == CommunicationStatusMessage.Success)
                 StateMachine.SetNextState(ConnectionStateEvents.InitialFitCompleted);
             else
                 StateMachine.SetNextState(ConnectionStateEvents.Failed);
@@ -239,7 +244,7 @@ namespace CyveZo.Fuse.DeviceManager.UI.ViewModels
             // If the connect call itself reports an error, both handlers are removed before moving
             // to Failed. A completion event raised later then cannot drive the state machine a
             // second time.
-            if (status != CommunicationStatusMessage.NoError)
+            if (status != CommunicationStatusMessage.Success)
             {
                 StateMachine.FrameworkController.ProgressChanged -= ProgressViewModel_ProgressChanged;
                 StateMachine.FrameworkController.ConnectProcessCompleted -= FrameworkController_ConnectProcessCompleted;
@@ -401,13 +406,13 @@ namespace CyveZo.Fuse.DeviceManager.UI.ViewModels
             StateMachine.FrameworkController.SatisfyCompletionCheckCompleted -= new FuseWorkerCompletedEventHandler(FrameworkController_SatisfyCompletionCheckCompleted);
 
             ConnectionStateEvents result = ConnectionStateEvents.Continue;
-            CommunicationStatusMessage status = CommunicationStatusMessage.NoError;
+            CommunicationStatusMessage status = CommunicationStatusMessage.Success;
             // A null result means the check was canceled and is reported as ProcessCanceled. True
             // moves to ShowSatisfyWarning. False keeps Continue with NoError.
             bool? sanityOK = (bool?)e.Result;
             if (!sanityOK.HasValue)
             {
-                status = CommunicationStatusMessage.ProcessCanceled;
+                status = CommunicationStatusMessage.Canceled;
             }
             else if (sanityOK.Value)
             {
@@ -446,7 +451,7 @@ namespace CyveZo.Fuse.DeviceManager.UI.ViewModels
             CommunicationStatusMessage result = (CommunicationStatusMessage)e.Result;
             // The bar is forced to 100 only on success. On failure it keeps the last reported
             // value.
-            if (result == CommunicationStatusMessage.NoError) { Progress = PROGRESS_COMPLETE; }
+            if (result == CommunicationStatusMessage.Success) { Progress = PROGRESS_COMPLETE; }
             StateMachine.ProcessNextStatebasedOnOperationResult(ConnectionStateEvents.SynchronizeTempToInstrumentCompleted, result);
         }
         /// <summary>
@@ -502,7 +507,7 @@ namespace CyveZo.Fuse.DeviceManager.UI.ViewModels
         {
             // The result is reset before each run, so a value from an earlier operation on this
             // view model does not carry over.
-            OperationResult = CommunicationStatusMessage.NoError;
+            OperationResult = CommunicationStatusMessage.Success;
             _FrameWorkController = frameWorkcontroller;
             if (_FrameWorkController != null)
             {
@@ -537,7 +542,7 @@ namespace CyveZo.Fuse.DeviceManager.UI.ViewModels
         /// <param name="frameWorkcontroller"></param>
         public void RecalculateFrequentEnvironments(IFrameWorkController frameWorkcontroller)
         {
-            OperationResult = CommunicationStatusMessage.NoError;
+            OperationResult = CommunicationStatusMessage.Success;
             _FrameWorkController = frameWorkcontroller;
             if (_FrameWorkController != null)
             {
@@ -556,7 +561,7 @@ namespace CyveZo.Fuse.DeviceManager.UI.ViewModels
         /// <param name="frameWorkcontroller"></param>
         public void ChangeClientFittingMode(IFrameWorkController frameWorkcontroller)
         {
-            OperationResult = CommunicationStatusMessage.NoError;
+            OperationResult = CommunicationStatusMessage.Success;
             _FrameWorkController = frameWorkcontroller;
             if (_FrameWorkController != null)
             {
@@ -598,7 +603,7 @@ namespace CyveZo.Fuse.DeviceManager.UI.ViewModels
         /// <param name="frameWorkcontroller"></param>
         public void HandleFittingSoftwareClosing(IFrameWorkController frameWorkcontroller)
         {
-            OperationResult = CommunicationStatusMessage.NoError;
+            OperationResult = CommunicationStatusMessage.Success;
             _FrameWorkController = frameWorkcontroller;
             if (_FrameWorkController != null)
             {
@@ -624,9 +629,9 @@ namespace CyveZo.Fuse.DeviceManager.UI.ViewModels
         /// Executes the command InitialFit
         /// </summary>
         /// <param name="frameWorkcontroller"></param>
-        public void PerformInitialFit(IFrameWorkController frameWorkcontroller, EarSide side = EarSide.BothEars)
+        public void PerformInitialFit(IFrameWorkController frameWorkcontroller, EarSide side = EarSide.BOTH_EARS)
         {
-            OperationResult = CommunicationStatusMessage.NoError;
+            OperationResult = CommunicationStatusMessage.Success;
             _FrameWorkController = frameWorkcontroller;
             if (_FrameWorkController != null)
             {
@@ -654,7 +659,7 @@ namespace CyveZo.Fuse.DeviceManager.UI.ViewModels
         /// <param name="frameWorkcontroller"></param>
         public void ReadDevices(IFrameWorkController frameWorkcontroller, EarSide side)
         {
-            OperationResult = CommunicationStatusMessage.NoError;
+            OperationResult = CommunicationStatusMessage.Success;
             _FrameWorkController = frameWorkcontroller;
             if (_FrameWorkController != null)
             {

@@ -101,7 +101,7 @@ namespace CyveZo.Fuse.DeviceManager.UI.ViewModels
         {
             // The connection dialog is created in read mode and shares the close command, so
             // closing from either part closes the window.
-            ConnectionDialogViewModel = new ConnectionDialogViewModel(_Session, _FrameworkController, StringService, ConnectionWindowState.Read, CloseCommand);
+            ConnectionDialogViewModel = new ConnectionDialogViewModel(_Session, _FrameworkController, StringService, ConnectionWindowState.ExplicitRead, CloseCommand, false);
 
             // Subscribed so the read view follows connection state changes; Dispose removes this
             // handler.
@@ -132,7 +132,7 @@ namespace CyveZo.Fuse.DeviceManager.UI.ViewModels
             switch (connectionState)
             {
                 case ConnectionStates.Read:
-                case ConnectionStates.ReadCompleted:
+                case ConnectionStates.ExplicitRead:
                     InitializeReadViewModel();
                     ReadViewModel.UpdateView(connectionState);
                     break;

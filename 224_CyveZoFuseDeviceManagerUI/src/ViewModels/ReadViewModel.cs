@@ -44,8 +44,8 @@ namespace CyveZo.Fuse.DeviceManager.UI.ViewModels
 
         #region Commands
 
-        public Support.DelegateCommand ExitCommand { get; private set; }
-        public Support.DelegateCommand ContinueCommand { get; private set; }
+        public Fuse.UI.Support.DelegateCommand ExitCommand { get; private set; }
+        public Fuse.UI.Support.DelegateCommand ContinueCommand { get; private set; }
 
         #endregion
 
@@ -56,7 +56,7 @@ namespace CyveZo.Fuse.DeviceManager.UI.ViewModels
         {
         }
 
-        public ReadViewModel(FwControllerInterfaces.IFrameWorkController frameworkController, Domain.Interfaces.ISession session, StringService.IStringServiceManager stringService, ConnectionStateMachine.StateMachine connectionStateMachine, Support.DelegateCommand closeCommand) : base(stringService, connectionStateMachine, closeCommand)
+        public ReadViewModel(FwControllerInterfaces.IFrameWorkController frameworkController, Domain.Interfaces.ISession session, StringService.IStringServiceManager stringService, ConnectionStateMachine.StateMachine connectionStateMachine, Fuse.UI.Support.DelegateCommand closeCommand) : base(stringService, connectionStateMachine, closeCommand)
         {
             _FrameworkController = frameworkController;
             _Session = session;
@@ -69,7 +69,7 @@ namespace CyveZo.Fuse.DeviceManager.UI.ViewModels
 
             // On a side with a binaural mismatch, that side's mismatch text replaces the no-data
             // text.
-            if(_Session.LeftInstrumentStatus == FuseCommon.InstrumentStatus.BinauralMisMatch)
+            if(_Session.LeftInstrumentStatus == FuseCommon.InstrumentStatus.BinauralEnvironmentMisMatch)
             {
                 NameNoDataLeft = stringService.GetString(RunTimeStringIDs.BinauralMisMatchLeft);
             }
@@ -78,7 +78,7 @@ namespace CyveZo.Fuse.DeviceManager.UI.ViewModels
                 NameNoDataLeft = stringService.GetString(RunTimeStringIDs.NoDataLeft);
             }
 
-            if (_Session.RightInstrumentStatus == FuseCommon.InstrumentStatus.BinauralMisMatch)
+            if (_Session.RightInstrumentStatus == FuseCommon.InstrumentStatus.BinauralEnvironmentMisMatch)
             {
                 NameNoDataRight = stringService.GetString(RunTimeStringIDs.BinauralMisMatchRight);
             }
@@ -176,13 +176,13 @@ namespace CyveZo.Fuse.DeviceManager.UI.ViewModels
 
         private void InitializeCommands()
         {
-            ContinueCommand = new Support.DelegateCommand(
+            ContinueCommand = new Fuse.UI.Support.DelegateCommand(
                 c => { Continue(); }
                 , c => { return CanContinue(); }
                 , null
                 , null);
 
-            ExitCommand = new Support.DelegateCommand(
+            ExitCommand = new Fuse.UI.Support.DelegateCommand(
                 c => { Exit(); }
                 , c => { return CanExit(); }
                 , null
@@ -226,7 +226,7 @@ namespace CyveZo.Fuse.DeviceManager.UI.ViewModels
         {
             // Exit closes directly with Cancelled and does not go through ReadProcessCompleted, so
             // binaural features are not reset.
-            CloseWindow(FuseCommon.CommunicationStatusMessage.Cancelled);
+            CloseWindow(FuseCommon.CommunicationStatusMessage.Canceled);
         }
 
         #endregion

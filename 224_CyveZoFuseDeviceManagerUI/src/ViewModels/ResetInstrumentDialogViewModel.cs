@@ -77,7 +77,7 @@ namespace CyveZo.Fuse.DeviceManager.UI.ViewModels
         /// The parameterless constructor serves the designer. It passes null services and defaults
         /// to a left-side restore.
         /// </summary>
-        public ResetInstrumentDialogViewModel() : this(null, null, null, null, EarSide.LEFT_EAR, ConnectionWindowState.Restore) { }
+        public ResetInstrumentDialogViewModel() : this(null, null, null, null, EarSide.LEFT_EAR, ConnectionWindowState.FactoryReset) { }
 
         public ResetInstrumentDialogViewModel(ISession session, IFrameWorkController frameworkController ,IStringServiceManager stringService, DelegateCommand closeCommand, EarSide fullRestoreSide, ConnectionWindowState state) : base(stringService, closeCommand)
         {
@@ -134,7 +134,7 @@ namespace CyveZo.Fuse.DeviceManager.UI.ViewModels
         {
             // In Update mode, only the firmware states create or refresh views. Any other state
             // leaves the existing views and title as they are.
-            if (_State == ConnectionWindowState.Update)
+            if (_State == ConnectionWindowState.FirmwareReset)
             {
                 WindowTitle = GetString(RunTimeStringIDs.UpdateTitle);
                 switch (connectionState)
@@ -166,7 +166,7 @@ namespace CyveZo.Fuse.DeviceManager.UI.ViewModels
                         break;
                 }
             }
-            else if (_State == ConnectionWindowState.Restore)
+            else if (_State == ConnectionWindowState.FactoryReset)
             {
                 WindowTitle = GetString(RunTimeStringIDs.RestoreTitle);
                 // Restore mode creates its view once and forwards no state changes to it.

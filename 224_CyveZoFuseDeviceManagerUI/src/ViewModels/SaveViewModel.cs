@@ -1,9 +1,7 @@
 using CyveZo.Fuse.Common;
 using CyveZo.Fuse.DeviceManager.UI.Common;
 using CyveZo.Fuse.DeviceManager.UI.ConnectionStateMachine;
-using CyveZo.Fuse.Domain.DomainObjects;
 using CyveZo.Fuse.Domain.Interfaces;
-using CyveZo.Fuse.Domain.Interfaces.Config;
 using CyveZo.Fuse.DomainFeature.Interfaces;
 using CyveZo.Fuse.DomainSupport;
 using CyveZo.Fuse.FrameWorkController.Interfaces;
@@ -46,7 +44,7 @@ namespace CyveZo.Fuse.DeviceManager.UI.ViewModels
         /// Parameterless constructor, used when the view model is built without services, for
         /// example at design time.
         /// </summary>
-        public SaveViewModel() : this(null, null, null, DeviceSaveOptions.DatabaseInstruments)
+        public SaveViewModel() : this(null, null, null, DeviceSaveOptions.Both, null)
         {
         }
 
@@ -54,7 +52,7 @@ namespace CyveZo.Fuse.DeviceManager.UI.ViewModels
         /// Takes the framework controller from the state machine and keeps the DatabaseInstruments
         /// default. A null state machine gives a null controller.
         /// </summary>
-        public SaveViewModel(ISession session, IStringServiceManager stringService, StateMachine connectionStateMachine) : this(connectionStateMachine?.FrameworkController, session, stringService, DeviceSaveOptions.DatabaseInstruments, null, connectionStateMachine)
+        public SaveViewModel(ISession session, IStringServiceManager stringService, StateMachine connectionStateMachine) : this(connectionStateMachine?.FrameworkController, session, stringService, DeviceSaveOptions.Both, null, connectionStateMachine)
         {
         }
 
@@ -67,7 +65,7 @@ namespace CyveZo.Fuse.DeviceManager.UI.ViewModels
             DeviceSaveOption = options;
             // The progress view model is created here, before InitializeRunTimeFields and
             // InitializeDesignFields, because both of them write to it.
-            ProgressViewModel = new ProgressViewModel(session, stringService,null);
+            ProgressViewModel = new ProgressViewModel(session, stringService, (StateMachine)null);
 
             //If the connection state machine is null, then in Config (new Different config tool). We have to manage the FrameworkController ourselves
             if (StateMachine == null && _FrameWorkController != null)
@@ -131,7 +129,7 @@ namespace CyveZo.Fuse.DeviceManager.UI.ViewModels
             {
                 ProgressViewModel.Progress = 100;
             }
-            DeviceSaveOption = DeviceSaveOptions.DatabaseInstruments;
+            DeviceSaveOption = DeviceSaveOptions.Both;
 
             // Design data shows each state at once so the view can be checked in the designer.
             RightSaveProgress.DatabaseState = ConnectionProgressStates.Good;
@@ -282,7 +280,7 @@ namespace CyveZo.Fuse.DeviceManager.UI.ViewModels
         {
             // SaveToHost runs for every option except WriteInstruments. This path reads the
             // controller through StateMachine, so it needs a state machine to be present.
-            if (deviceSaveOptions != DeviceSaveOptions.WriteInstruments)
+            if (deviceSaveOptions != DeviceSaveOptions.Instrument)
             {
                 // Backup database if requested
                 StateMachine.FrameworkController.SaveToHost(deviceSaveOptions);
@@ -300,7 +298,7 @@ namespace CyveZo.Fuse.DeviceManager.UI.ViewModels
             // this method reach.
             Mouse.OverrideCursor = Cursors.Wait;
 
-            if (DeviceSaveOption == DeviceSaveOptions.DatabaseOnly)
+            if (DeviceSaveOption == DeviceSaveOptions.Host)
             {
                 // We're done, skip first
                 UpdateCommands();
@@ -308,7 +306,7 @@ namespace CyveZo.Fuse.DeviceManager.UI.ViewModels
                 // directly with a Complete result. That shared path still sets progress to 100,
                 // marks the database states, clears the domain-object dirty flags and picks the
                 // next action.
-                FrameWorkController_WriteHIsProcessCompleted(this, new FuseWorkerCompletedEventArgs(new FuseWorkerResult() { Error = null, Result = CommunicationStatusMessage.Complete }, false));
+                FrameWorkController_WriteHIsProcessCompleted(this, new FuseWorkerCompletedEventArgs(new FuseWorkerResult() { Error = null, Result = CommunicationStatusMessage.Success }, false));
             }
             else
             {
@@ -318,7 +316,7 @@ namespace CyveZo.Fuse.DeviceManager.UI.ViewModels
                 {
                     LeftSaveProgress.InstrumentState = ConnectionProgressStates.Progress;
 
-                    if (DeviceSaveOption == DeviceSaveOptions.DatabaseInstruments)
+                    if (DeviceSaveOption == DeviceSaveOptions.Both)
                     {
                         LeftSaveProgress.DatabaseState = ConnectionProgressStates.Good;
                     }
@@ -328,7 +326,7 @@ namespace CyveZo.Fuse.DeviceManager.UI.ViewModels
                 {
                     RightSaveProgress.InstrumentState = ConnectionProgressStates.Progress;
 
-                    if (DeviceSaveOption == DeviceSaveOptions.DatabaseInstruments)
+                    if (DeviceSaveOption == DeviceSaveOptions.Both)
                     {
                         RightSaveProgress.DatabaseState = ConnectionProgressStates.Good;
                     }
@@ -373,10 +371,10 @@ namespace CyveZo.Fuse.DeviceManager.UI.ViewModels
             // A cancelled run, or any result other than Complete, counts as a failure. Only
             // instrument states are set to Error here. Database states and dirty flags are left as
             // they were.
-            if (e.Cancelled || (CommunicationStatusMessage)e.Result != CommunicationStatusMessage.Complete)
+            if (e.Cancelled || (CommunicationStatusMessage)e.Result != CommunicationStatusMessage.Success)
             {
-                if (DeviceSaveOption == DeviceSaveOptions.WriteInstruments ||
-                    DeviceSaveOption == DeviceSaveOptions.DatabaseInstruments)
+                if (DeviceSaveOption == DeviceSaveOptions.Instrument ||
+                    DeviceSaveOption == DeviceSaveOptions.Both)
                 {
                     if (_Session.LeftProductActivated)
                     {
@@ -397,8 +395,8 @@ namespace CyveZo.Fuse.DeviceManager.UI.ViewModels
             {
                 SaveState = ConnectionProgressStates.Good;
 
-                if (DeviceSaveOption == DeviceSaveOptions.DatabaseOnly ||
-                    DeviceSaveOption == DeviceSaveOptions.DatabaseInstruments)
+                if (DeviceSaveOption == DeviceSaveOptions.Host ||
+                    DeviceSaveOption == DeviceSaveOptions.Both)
                 {
                     if (_Session.LeftProductActivated)
                     {
@@ -412,11 +410,11 @@ namespace CyveZo.Fuse.DeviceManager.UI.ViewModels
                     // Domain-object dirty flags are cleared only when the database was part of the
                     // save. Instrument flags are handled separately below, so a partial save
                     // clears only what was written.
-                    _Session.ClearAllDirtyFlags(DirtyFlag.DomainObject);
+                    _Session.ClearAllDirtyFlags(DirtyFlag.Framework);
                 }
 
-                if (DeviceSaveOption == DeviceSaveOptions.WriteInstruments ||
-                    DeviceSaveOption == DeviceSaveOptions.DatabaseInstruments)
+                if (DeviceSaveOption == DeviceSaveOptions.Instrument ||
+                    DeviceSaveOption == DeviceSaveOptions.Both)
                 {
                     if (_Session.LeftProductActivated)
                     {
@@ -427,7 +425,7 @@ namespace CyveZo.Fuse.DeviceManager.UI.ViewModels
                         RightSaveProgress.InstrumentState = ConnectionProgressStates.Good;
                     }
 
-                    _Session.ClearAllDirtyFlags(DirtyFlag.HIsoft);
+                    _Session.ClearAllDirtyFlags(DirtyFlag.HI);
                 }
 
                 // The window title changes to "Saved" only on success. A failed save keeps the
@@ -514,7 +512,7 @@ namespace CyveZo.Fuse.DeviceManager.UI.ViewModels
                 // result, so the caller can reconnect instead of simply continuing.
                 if (_ReConnectRequested == true)
                 {
-                    CloseWindow(ConnectionWindowResults.Retry);
+                    CloseWindow(ConnectionWindowResults.LostConnection);
                 }
                 else
                 {

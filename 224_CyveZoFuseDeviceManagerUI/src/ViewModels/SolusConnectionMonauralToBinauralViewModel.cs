@@ -378,7 +378,7 @@ namespace CyveZo.Fuse.DeviceManager.UI.ViewModels
 			{
 				// The other ear's serial number is read before discovery starts, so AddDevice can
 				// filter that instrument out from the first result.
-				EarSide otherSide = EarSideExtentions.GetOppositeSide(EarSideVisible);
+				EarSide otherSide = EarSideExtensions.GetOppositeSide(EarSideVisible);
 
 				// Get device information for device on the other side
 				_SerialNumberOtherSide = string.Empty;

@@ -115,5 +115,73 @@ namespace CyveZo.Fuse.FrameWorkController.Interfaces
         SysCurve GetMaxStableGain(EarSide side, int programIndex);
         CyveZo.Fuse.DeviceAccessLayer.DeviceManager DeviceManager { get; }
         void FittingDongleLeaveTestMode();
+
+        // What the connection flow (224's state machine, its states and dialogs) asks of the
+        // controller; FrameWorkController holds each in this form.
+        ConnectionLostHandler ConnectionLostEventOverride { get; set; }
+        EarSide ReadDeviceNeededSide { get; set; }
+        EarSide NeedDfsCalibrationSide { get; }
+        IConnectionValidation GetConnectionValidation();
+        event System.ComponentModel.ProgressChangedEventHandler ProgressChanged;
+        event FuseWorkerCompletedEventHandler ConnectProcessCompleted;
+        event FuseWorkerCompletedEventHandler ReadProcessCompleted;
+        event FuseWorkerCompletedEventHandler WriteProcessCompleted;
+        event FuseWorkerCompletedEventHandler ADLReadCompleted;
+        event FuseWorkerCompletedEventHandler CreateTempActiveProductsCompleted;
+        event FuseWorkerCompletedEventHandler SynchronizeTempToInstrumentCompleted;
+        event FuseWorkerCompletedEventHandler SatisfyCompletionCheckCompleted;
+        event FuseWorkerCompletedEventHandler ReconfigureProcessCompleted;
+        event FuseWorkerCompletedEventHandler DeviceUpgradeProcessCompleted;
+        event FuseWorkerCompletedEventHandler DfsCalibrationCompleted;
+        event FuseWorkerCompletedEventHandler LoadFromHostCompletedHandler;
+        event FuseWorkerCompletedEventHandler CloseJALLERIXCompletedHandler;
+        event FuseWorkerCompletedEventHandler BackupTransferTestSettingsStarted;
+        event FuseWorkerCompletedEventHandler BackupTransferTestSettingsCompleted;
+        event FuseWorkerCompletedEventHandler RestoreSettingsStarted;
+        event FuseWorkerCompletedEventHandler RestoreSettingsCompleted;
+        event FuseWorkerCompletedEventHandler DetectStarted;
+        event FuseWorkerCompletedEventHandler DetectCompleted;
+        event FuseWorkerCompletedEventHandler ReconnectStarted;
+        event FuseWorkerCompletedEventHandler ReconnectCompleted;
+        event FuseWorkerCompletedEventHandler RebootStarted;
+        event FuseWorkerCompletedEventHandler RebootCompleted;
+        event FuseWorkerCompletedEventHandler PreResetStarted;
+        event FuseWorkerCompletedEventHandler PreResetCompleted;
+        event FuseWorkerCompletedEventHandler ResetProcessCompleted;
+        CommunicationStatusMessage ConnectHearingInstruments();
+        CommunicationStatusMessage ReadHearingInstruments(EarSide side, EarSide satisfyUseSessionSide = EarSide.NO_EARS, bool isInTestMode = false);
+        CommunicationStatusMessage ReadADL(EarSide side, EarSide dateMismatchUseSessionSide);
+        CommunicationStatusMessage SatisfyCompletionCheck(EarSide side);
+        CommunicationStatusMessage UpdateDevice(CyveZo.Fuse.DeviceAccessLayer.DeviceUpdateData data);
+        CommunicationStatusMessage DoFinalProgrammingOnInstruments();
+        CommunicationStatusMessage LoadFromHost();
+        bool SaveToHost(DeviceSaveOptions saveOption);
+        void HandleFittingSoftwareClosing();
+        void VerifyConnectionState();
+        void UpdateCanConnect(EarSide side = EarSide.BOTH_EARS);
+        void RemoveFittingForSide(EarSide side, bool validateBinauralFeatures = true);
+        void ResetBinauralFeatures(EarSide side);
+        void SetActiveProductsStateForSessionMisMatch(EarSide side);
+        void ChooseDeviceAudiogram(EarSide side);
+        void CreateTempActiveProducts(DetectedDeviceInformation? rightDevice, DetectedDeviceInformation? leftDevice);
+        void CreateTempActiveProducts(CyveZo.Fuse.DomainSupport.Product rightProduct, CyveZo.Fuse.DomainSupport.Product leftProduct);
+        void CreateTempActiveProductSideTransfer(EarSide transferFromSide, DetectedDeviceInformation device);
+        void SynchronizeTempToInstrument(EarSide side);
+        void Reconfigure(CyveZo.Fuse.DomainSupport.Product rightNewProduct, CyveZo.Fuse.DomainSupport.Product leftNewProduct, bool reconfigureDevices = true);
+        void ResetInstrument(EarSide side, bool fullReset);
+        void DoPreReset(EarSide side, bool skipReadInfoSpace = false);
+        void DfsCalibrateAsync(EarSide side, int failureCount = 0);
+        void CancelDfsCalibration();
+        object GetFittingSoftWareDataItem(EarSide side, string featureId);
+        void ReconnectAsync(bool ignoreMissingDevice);
+        void RestoreSettingsAsync();
+        void TransferTestSettingsAsync();
+        void DisposeBackupObjects();
+        bool IsReadyForTest(EarSide side);
+        void SetIsReadyForTest(EarSide side, bool isReadyForTest);
+        bool IsRestored(EarSide side);
+        void SetIsRestored(EarSide side, bool isRestored);
+        ObservableList<CyveZo.Fuse.DomainSupport.Preference> GetTestPreferences(EarSide side);
+        void SetTestPreferences(EarSide side, ObservableList<CyveZo.Fuse.DomainSupport.Preference> testPreferences);
     }
 }

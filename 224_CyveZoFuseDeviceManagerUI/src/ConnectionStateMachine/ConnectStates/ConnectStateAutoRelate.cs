@@ -94,7 +94,7 @@ namespace CyveZo.Fuse.DeviceManager.UI.ConnectionStateMachine.ConnectStates
         {
             // The prompt runs only when the manager asks for it and the saved option is "Yes" or
             // "Prompt"; a null option or any other ID skips this state.
-            return AutoRelateManager.Instance.DoPromptForAutoRelate() &&
+            return AutoRelateManager.Instance.DoPromptForAutoRelate(0) &&
                    _Session.AutorelateSaveOption != null &&
                   (_Session.AutorelateSaveOption.ID == "Yes" ||
                   _Session.AutorelateSaveOption.ID == "Prompt");

@@ -64,21 +64,21 @@ namespace CyveZo.Fuse.DeviceManager.UI.ConnectionStateMachine.ConnectStates
             {
                 StateMachine.ReadDeviceNeededSide = StateMachine.ReadDeviceNeededSide.GetCombinedSide(_ClientDataMismatchSide);
 
-                if (_ClientDataMismatchSide.ContainsSide(Fuse.Common.EarSide.RIGHT))
+                if (_ClientDataMismatchSide.ContainsSide(Fuse.Common.EarSide.RIGHT_EAR))
                 {
-                    if (Session.RightInstrumentStatus.HasFlag(Fuse.Common.InstrumentStatus.ClientDataMismatch))
+                    if (Session.RightInstrumentStatus.HasFlag(Fuse.Common.InstrumentStatus.ClientMismatch))
                     {
                         // XOR only clears the flag because HasFlag was checked first; without that
                         // check it would set the flag instead.
-                        Session.RightInstrumentStatus = Session.RightInstrumentStatus ^ Fuse.Common.InstrumentStatus.ClientDataMismatch;
+                        Session.RightInstrumentStatus = Session.RightInstrumentStatus ^ Fuse.Common.InstrumentStatus.ClientMismatch;
                     }
                 }
 
-                if (_ClientDataMismatchSide.ContainsSide(Fuse.Common.EarSide.LEFT))
+                if (_ClientDataMismatchSide.ContainsSide(Fuse.Common.EarSide.LEFT_EAR))
                 {
-                    if (Session.LeftInstrumentStatus.HasFlag(Fuse.Common.InstrumentStatus.ClientDataMismatch))
+                    if (Session.LeftInstrumentStatus.HasFlag(Fuse.Common.InstrumentStatus.ClientMismatch))
                     {
-                        Session.LeftInstrumentStatus = Session.LeftInstrumentStatus ^ Fuse.Common.InstrumentStatus.ClientDataMismatch;
+                        Session.LeftInstrumentStatus = Session.LeftInstrumentStatus ^ Fuse.Common.InstrumentStatus.ClientMismatch;
 
                         return nextState;
                     }
@@ -88,20 +88,20 @@ namespace CyveZo.Fuse.DeviceManager.UI.ConnectionStateMachine.ConnectStates
             {
                 // Any other event keeps the mismatch, so the flag stays set and these sides are
                 // removed from reading and from connected use.
-                if (_ClientDataMismatchSide.ContainsSide(Fuse.Common.EarSide.RIGHT))
+                if (_ClientDataMismatchSide.ContainsSide(Fuse.Common.EarSide.RIGHT_EAR))
                 {
-                    Session.RightInstrumentStatus |= Fuse.Common.InstrumentStatus.ClientDataMismatch;
+                    Session.RightInstrumentStatus |= Fuse.Common.InstrumentStatus.ClientMismatch;
 
-                    StateMachine.ReadDeviceNeededSide = StateMachine.ReadDeviceNeededSide.GetFilteredSide(Fuse.Common.EarSide.RIGHT);
-                    StateMachine.UseConnectedSide = StateMachine.UseConnectedSide.GetFilteredSide(Fuse.Common.EarSide.RIGHT);
+                    StateMachine.ReadDeviceNeededSide = StateMachine.ReadDeviceNeededSide.GetFilteredSide(Fuse.Common.EarSide.RIGHT_EAR);
+                    StateMachine.UseConnectedSide = StateMachine.UseConnectedSide.GetFilteredSide(Fuse.Common.EarSide.RIGHT_EAR);
                 }
 
-                if (_ClientDataMismatchSide.ContainsSide(Fuse.Common.EarSide.LEFT))
+                if (_ClientDataMismatchSide.ContainsSide(Fuse.Common.EarSide.LEFT_EAR))
                 {
-                    Session.LeftInstrumentStatus |= Fuse.Common.InstrumentStatus.ClientDataMismatch;
+                    Session.LeftInstrumentStatus |= Fuse.Common.InstrumentStatus.ClientMismatch;
 
-                    StateMachine.ReadDeviceNeededSide = StateMachine.ReadDeviceNeededSide.GetFilteredSide(Fuse.Common.EarSide.LEFT);
-                    StateMachine.UseConnectedSide = StateMachine.UseConnectedSide.GetFilteredSide(Fuse.Common.EarSide.LEFT);
+                    StateMachine.ReadDeviceNeededSide = StateMachine.ReadDeviceNeededSide.GetFilteredSide(Fuse.Common.EarSide.LEFT_EAR);
+                    StateMachine.UseConnectedSide = StateMachine.UseConnectedSide.GetFilteredSide(Fuse.Common.EarSide.LEFT_EAR);
                 }
 
                 StateMachine.ClientDataMismatchSide = _ClientDataMismatchSide;

@@ -67,8 +67,8 @@ namespace CyveZo.Fuse.DeviceManager.UI.ConnectionStateMachine.ConnectStates {
       // The level ID is converted through its string form into ExperienceLevels. A linear
       // experience level is handled the same as a first fit.
       if ((ExperienceLevels)Enum.Parse(typeof(ExperienceLevels), Session.Patient.ExperienceLevel.ID.ToString()) ==
-          ExperienceLevels.FirstFit ||
-        Session.Patient.IsExperienceLevelLinear()) {
+          ExperienceLevels.FirstTimeUser ||
+        (ExperienceLevels)Enum.Parse(typeof(ExperienceLevels), Session.Patient.ExperienceLevel.ID.ToString()) == ExperienceLevels.ExperienceLinear) {
 
         // The question is asked only when nothing can be loaded from the host.
         if (!Session.CanLoadFromHost()) {

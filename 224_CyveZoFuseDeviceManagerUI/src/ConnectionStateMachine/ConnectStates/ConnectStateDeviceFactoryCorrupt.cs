@@ -41,9 +41,9 @@ namespace CyveZo.Fuse.DeviceManager.UI.ConnectionStateMachine.ConnectStates
 
         public override ConnectionStates HandleStateEvent(ConnectionStates defaultNextState, ConnectionStateEvents connectionStateEvent)
         {
-            // Every event restarts at InitializeConnect. Only non-Back events arm the factory
+            // Every event restarts at Detect. Only non-Back events arm the factory
             // reset and record the corrupt side, so Back restarts without a reset.
-            ConnectionStates retState = ConnectionStates.InitializeConnect;
+            ConnectionStates retState = ConnectionStates.Detect;
 
             if (connectionStateEvent != ConnectionStateEvents.Back)
             {

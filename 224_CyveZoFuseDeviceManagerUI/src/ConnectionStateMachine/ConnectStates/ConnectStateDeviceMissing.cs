@@ -56,13 +56,13 @@ namespace CyveZo.Fuse.DeviceManager.UI.ConnectionStateMachine.ConnectStates
             // Update reconnect side to make sure that the ready sign is shown on the right instrument
             if (this.StateMachine.ReconnectingSide != EarSide.NO_EARS)
             {
-                this.FrameworkController.DeviceManager.FittingDongleSetLedStatus(connectedSide, FittingDongleStatus.NotReady);
-                this.FrameworkController.DeviceManager.FittingDongleSetLedStatus(this.StateMachine.ReconnectingSide, FittingDongleStatus.ReadyForReconnect);
+                this.FrameworkController.DeviceManager.FittingDongleSetLedStatus(connectedSide, FittingDongleStatus.NotConnected);
+                this.FrameworkController.DeviceManager.FittingDongleSetLedStatus(this.StateMachine.ReconnectingSide, FittingDongleStatus.DetectingNahDspo);
             }
             else if (connectedSide != EarSide.NO_EARS)
             {
-                this.FrameworkController.DeviceManager.FittingDongleSetLedStatus(connectedSide, FittingDongleStatus.NotReady);
-                this.FrameworkController.DeviceManager.FittingDongleSetLedStatus(connectedSide.GetOppositeSide(), FittingDongleStatus.ReadyForNoCommand);
+                this.FrameworkController.DeviceManager.FittingDongleSetLedStatus(connectedSide, FittingDongleStatus.NotConnected);
+                this.FrameworkController.DeviceManager.FittingDongleSetLedStatus(connectedSide.GetOppositeSide(), FittingDongleStatus.Idle);
             }
         }
 
@@ -140,7 +140,7 @@ namespace CyveZo.Fuse.DeviceManager.UI.ConnectionStateMachine.ConnectStates
             // the default next state.
             if (stateEvent != ConnectionStates.LostConnection)
             {
-                this.FrameworkController.DeviceManager.FittingDongleSetLedStatus(this.StateMachine.ReconnectingSide, FittingDongleStatus.ReadyForNoCommand);
+                this.FrameworkController.DeviceManager.FittingDongleSetLedStatus(this.StateMachine.ReconnectingSide, FittingDongleStatus.Idle);
             }
             return stateEvent;
         }

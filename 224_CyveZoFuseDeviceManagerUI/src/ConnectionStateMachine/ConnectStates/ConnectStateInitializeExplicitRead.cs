@@ -29,23 +29,23 @@ namespace CyveZo.Fuse.DeviceManager.UI.ConnectionStateMachine.ConnectStates
             {
                 switch (side)
                 {
-                    case Fuse.Common.EarSide.BOTH:
+                    case Fuse.Common.EarSide.BOTH_EARS:
                         // Both sides lack usable data when each side either has a non-Ok status or
                         // is a hi-fresh product, or when each side has InvalidPin or
                         // ClientDataMismatch set. A missing active product never counts as
                         // hi-fresh.
-                        if ((((Session.RightInstrumentStatus != Fuse.Common.InstrumentStatus.Ok) || (Session.ActiveProductRight?.IsHiFresh(Fuse.Common.EarSide.RIGHT) ?? false)) &&
-                            ((Session.LeftInstrumentStatus != Fuse.Common.InstrumentStatus.Ok) || (Session.ActiveProductLeft?.IsHiFresh(Fuse.Common.EarSide.LEFT) ?? false))) ||
-                            ((Session.RightInstrumentStatus.HasFlag(Fuse.Common.InstrumentStatus.InvalidPin) || Session.RightInstrumentStatus.HasFlag(Fuse.Common.InstrumentStatus.ClientDataMismatch))
-                            && (Session.LeftInstrumentStatus.HasFlag(Fuse.Common.InstrumentStatus.InvalidPin) || Session.LeftInstrumentStatus.HasFlag(Fuse.Common.InstrumentStatus.ClientDataMismatch))))
+                        if ((((Session.RightInstrumentStatus != Fuse.Common.InstrumentStatus.OK) || (Session.ActiveProductRight?.IsHiFresh(Fuse.Common.EarSide.RIGHT_EAR) ?? false)) &&
+                            ((Session.LeftInstrumentStatus != Fuse.Common.InstrumentStatus.OK) || (Session.ActiveProductLeft?.IsHiFresh(Fuse.Common.EarSide.LEFT_EAR) ?? false))) ||
+                            ((Session.RightInstrumentStatus.HasFlag(Fuse.Common.InstrumentStatus.InvalidPin) || Session.RightInstrumentStatus.HasFlag(Fuse.Common.InstrumentStatus.ClientMismatch))
+                            && (Session.LeftInstrumentStatus.HasFlag(Fuse.Common.InstrumentStatus.InvalidPin) || Session.LeftInstrumentStatus.HasFlag(Fuse.Common.InstrumentStatus.ClientMismatch))))
                         {
                             returnState = Common.ReadStates.BothSidesNoDataBoth;
                         }
-                        else if ((Session.RightInstrumentStatus != Fuse.Common.InstrumentStatus.Ok) || (Session.ActiveProductRight?.IsHiFresh(Fuse.Common.EarSide.RIGHT) ?? false))
+                        else if ((Session.RightInstrumentStatus != Fuse.Common.InstrumentStatus.OK) || (Session.ActiveProductRight?.IsHiFresh(Fuse.Common.EarSide.RIGHT_EAR) ?? false))
                         {
                             returnState = Common.ReadStates.BothSidesNoDataRight;
                         }
-                        else if ((Session.LeftInstrumentStatus != Fuse.Common.InstrumentStatus.Ok) || (Session.ActiveProductLeft?.IsHiFresh(Fuse.Common.EarSide.LEFT) ?? false))
+                        else if ((Session.LeftInstrumentStatus != Fuse.Common.InstrumentStatus.OK) || (Session.ActiveProductLeft?.IsHiFresh(Fuse.Common.EarSide.LEFT_EAR) ?? false))
                         {
                             returnState = Common.ReadStates.BothSidesNoDataLeft;
                         }        
@@ -54,15 +54,15 @@ namespace CyveZo.Fuse.DeviceManager.UI.ConnectionStateMachine.ConnectStates
                             returnState = Common.ReadStates.OKBoth;
                         }
                         break;
-                    case Fuse.Common.EarSide.RIGHT:
+                    case Fuse.Common.EarSide.RIGHT_EAR:
                         // For a single connected side only the status decides; the hi-fresh check
                         // is not used here.
-                        returnState = Session.RightInstrumentStatus == Fuse.Common.InstrumentStatus.Ok
+                        returnState = Session.RightInstrumentStatus == Fuse.Common.InstrumentStatus.OK
                                                           ? Common.ReadStates.OKRight
                                                           : Common.ReadStates.BothSidesNoDataRight;
                         break;
-                    case Fuse.Common.EarSide.LEFT:
-                        returnState = Session.LeftInstrumentStatus == Fuse.Common.InstrumentStatus.Ok
+                    case Fuse.Common.EarSide.LEFT_EAR:
+                        returnState = Session.LeftInstrumentStatus == Fuse.Common.InstrumentStatus.OK
                                                           ? Common.ReadStates.OKLeft
                                                           : Common.ReadStates.BothSidesNoDataLeft;
                         break;

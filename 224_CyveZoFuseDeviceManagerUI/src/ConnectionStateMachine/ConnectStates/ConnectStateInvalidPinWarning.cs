@@ -40,10 +40,10 @@ namespace CyveZo.Fuse.DeviceManager.UI.ConnectionStateMachine.ConnectStates
             if (ConnectionDialogViewModel != null && ConnectionDialogViewModel.ConnectionInvalidPinWarningViewModel != null)
             {
 
-                ConnectionDialogViewModel.ConnectionInvalidPinWarningViewModel.RightProductPicturePath = StateMachine.GetProductImage(Fuse.Common.EarSide.RIGHT);
-                ConnectionDialogViewModel.ConnectionInvalidPinWarningViewModel.LeftProductPicturePath = StateMachine.GetProductImage(Fuse.Common.EarSide.LEFT);
-                ConnectionDialogViewModel.ConnectionInvalidPinWarningViewModel.RightProductName = StateMachine.GetProductName(Fuse.Common.EarSide.RIGHT);
-                ConnectionDialogViewModel.ConnectionInvalidPinWarningViewModel.LeftProductName = StateMachine.GetProductName(Fuse.Common.EarSide.LEFT);
+                ConnectionDialogViewModel.ConnectionInvalidPinWarningViewModel.RightProductPicturePath = StateMachine.GetProductImage(Fuse.Common.EarSide.RIGHT_EAR);
+                ConnectionDialogViewModel.ConnectionInvalidPinWarningViewModel.LeftProductPicturePath = StateMachine.GetProductImage(Fuse.Common.EarSide.LEFT_EAR);
+                ConnectionDialogViewModel.ConnectionInvalidPinWarningViewModel.RightProductName = StateMachine.GetProductName(Fuse.Common.EarSide.RIGHT_EAR);
+                ConnectionDialogViewModel.ConnectionInvalidPinWarningViewModel.LeftProductName = StateMachine.GetProductName(Fuse.Common.EarSide.LEFT_EAR);
             }
 
             return Common.ConnectionViewModelStates.InvalidPinWarning;

@@ -50,10 +50,10 @@ namespace CyveZo.Fuse.DeviceManager.UI.ConnectionStateMachine.ConnectStates
             // otherwise none.
             if (StateMachine.InitialState == ConnectionWindowState.AutomaticConnectSaveReadOtherDevice)
             {
-                DeviceSaveOptions saveOption = DeviceSaveOptions.BothDevices;
-                if (Session.Mode != FittingMode.Domain)
+                DeviceSaveOptions saveOption = DeviceSaveOptions.Both;
+                if (Session.Mode != FittingMode.NormalFittingMode)
                 {
-                    saveOption = DeviceSaveOptions.NoDevices;
+                    saveOption = DeviceSaveOptions.Host;
                 }
                 SaveViewModel.StartSave(saveOption);
             }
@@ -63,18 +63,18 @@ namespace CyveZo.Fuse.DeviceManager.UI.ConnectionStateMachine.ConnectStates
                 // otherwise only the connected one.
                 if (Session.CanLoadFromHost() || StateMachine.IsInExpressFitMode)
                 {
-                    SaveViewModel.StartSave(DeviceSaveOptions.BothDevices);
+                    SaveViewModel.StartSave(DeviceSaveOptions.Both);
                 }
                 else
                 {
-                    SaveViewModel.StartSave(DeviceSaveOptions.SingleDevice);
+                    SaveViewModel.StartSave(DeviceSaveOptions.Both);
                 }
             }
             else if (Session.CanLoadFromHost())
             {
                 // Nothing is connected, so nothing is written to devices, but the save still runs
                 // for the host.
-                SaveViewModel.StartSave(DeviceSaveOptions.NoDevices);
+                SaveViewModel.StartSave(DeviceSaveOptions.Host);
             }
             else
             {

@@ -107,8 +107,8 @@ namespace CyveZo.Fuse.DeviceManager.UI.ConnectionStateMachine.ConnectStates {
           // A read-back is considered only when read-on-connect is set or both instruments are
           // new.
           if (Session.ReadOnConnect
-              || ((Session.RightInstrumentStatus == InstrumentStatus.New)
-                  && (Session.LeftInstrumentStatus == InstrumentStatus.New))) {
+              || ((Session.RightInstrumentStatus == InstrumentStatus.FreshInstrument)
+                  && (Session.LeftInstrumentStatus == InstrumentStatus.FreshInstrument))) {
             // A missing host timestamp, or one equal to DateTime.MinValue, counts as a new
             // session.
             var sessionIsNew = Session.TimestampHostData == null || Session.TimestampHostData.Value.DateTime == DateTime.MinValue;

@@ -25,7 +25,7 @@ namespace CyveZo.Fuse.DeviceManager.UI.ConnectionStateMachine.ConnectStates
         public override bool ShouldExecute()
         {
             // Both the sides that need temporary products and the sides they go to are included.
-            _TransferSide = EarSideExtentions.GetCombinedSide(StateMachine.TempProductsNeededSide, StateMachine.TempProductsNeededToSide);
+            _TransferSide = EarSideExtensions.GetCombinedSide(StateMachine.TempProductsNeededSide, StateMachine.TempProductsNeededToSide);
             return _TransferSide != EarSide.NO_EARS;
         }
 
@@ -54,8 +54,8 @@ namespace CyveZo.Fuse.DeviceManager.UI.ConnectionStateMachine.ConnectStates
                 if (FrameworkController.DeviceManager.RightFullDetectedDevice != null) {
                     // The serial number is copied only when the detected device resolves to the
                     // same product ID as the state machine's product.
-                    if (Product.GetProductByDeviceName((DeviceName)FrameworkController.DeviceManager.RightFullDetectedDevice, true).ProductID == right.ProductID){                                                 
-						Session.ActiveProductRight.SerialNumber = ((CyveZo.Fuse.Common.DeviceName)FrameworkController.DeviceManager.RightFullDetectedDevice).SerialNumber;
+                    if (Product.GetProductByDeviceName((DetectedDeviceInformation)FrameworkController.DeviceManager.RightFullDetectedDevice, true).ProductID == right.ProductID){                                                 
+						Session.ActiveProductRight.SerialNumber = ((CyveZo.Fuse.Common.DetectedDeviceInformation)FrameworkController.DeviceManager.RightFullDetectedDevice).SerialNumber;
 					}
 				}
                 // The side's active product store is used even when no device was detected or the
@@ -67,9 +67,9 @@ namespace CyveZo.Fuse.DeviceManager.UI.ConnectionStateMachine.ConnectStates
                 //Gets instrumet serial
                 if (FrameworkController.DeviceManager.LeftFullDetectedDevice != null)
                 {
-                    if (Product.GetProductByDeviceName((DeviceName)FrameworkController.DeviceManager.LeftFullDetectedDevice, true).ProductID == left.ProductID)
+                    if (Product.GetProductByDeviceName((DetectedDeviceInformation)FrameworkController.DeviceManager.LeftFullDetectedDevice, true).ProductID == left.ProductID)
                     {
-                        Session.ActiveProductLeft.SerialNumber = ((CyveZo.Fuse.Common.DeviceName)FrameworkController.DeviceManager.LeftFullDetectedDevice).SerialNumber;
+                        Session.ActiveProductLeft.SerialNumber = ((CyveZo.Fuse.Common.DetectedDeviceInformation)FrameworkController.DeviceManager.LeftFullDetectedDevice).SerialNumber;
                     }
                 }
                 // A side that was not transferred keeps the state machine's product.

@@ -30,7 +30,7 @@ namespace CyveZo.Fuse.DeviceManager.UI.ConnectionStateMachine.ConnectStates
             _CanFitBinaurally = Validator.CanDevicesBeFitBinaurally(this.StateMachine.RightProduct, this.StateMachine.LeftProduct);
             // The result is cached for GetViewModelState. Any value other than Ok triggers the
             // warning.
-            return _CanFitBinaurally != CanFitBinaural.Ok;
+            return _CanFitBinaurally != CanFitBinaural.OK;
         }
 
         public override ConnectionViewModelStates GetViewModelState()
@@ -39,13 +39,13 @@ namespace CyveZo.Fuse.DeviceManager.UI.ConnectionStateMachine.ConnectStates
             // because ShouldExecute lets all non-Ok results through.
             switch (_CanFitBinaurally)
             {
-                case CanFitBinaural.AccessoryMismatch:
+                case CanFitBinaural.MisMatchAccessories:
                     this.InitializeWarning(WarningStates.AccessoryMismatch, EarSide.NO_EARS);
                     break;
-                case CanFitBinaural.AlgoMismatch:
+                case CanFitBinaural.MisMatchAlgo:
                     this.InitializeWarning(WarningStates.AlgoMismatch, EarSide.NO_EARS);
                     break;
-                case CanFitBinaural.MFINonMFI:
+                case CanFitBinaural.MisMatchMFI:
                     this.InitializeWarning(WarningStates.MFINonMFI, EarSide.NO_EARS);
                     break;
                 case CanFitBinaural.MisMatchWireless:

@@ -60,8 +60,8 @@ namespace CyveZo.Fuse.DeviceManager.UI.ConnectionStateMachine.ConnectStates
         {
             // Both sides default to Image, so a null view model or a null product counts as not
             // flagged.
-            ProductSelectionDisplayMode rightMode = ProductSelectionDisplayMode.Image;
-            ProductSelectionDisplayMode leftMode = ProductSelectionDisplayMode.Image;
+            ProductSelectionDisplayMode rightMode = ProductSelectionDisplayMode.Visible;
+            ProductSelectionDisplayMode leftMode = ProductSelectionDisplayMode.Visible;
 
             if (ConnectionViewModel != null)
             {

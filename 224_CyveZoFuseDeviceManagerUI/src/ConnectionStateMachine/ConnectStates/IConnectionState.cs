@@ -523,17 +523,17 @@ namespace CyveZo.Fuse.DeviceManager.UI.ConnectionStateMachine.ConnectStates
                 var con = Session.GetConnectedSide().GetFilteredSide(StateMachine.LostConnectionSide);
                 if (con != EarSide.NO_EARS)
                 {
-                    FrameworkController.DeviceManager.FittingDongleSetLedStatus(con, FittingDongleStatus.Green);
+                    FrameworkController.DeviceManager.FittingDongleSetLedStatus(con, FittingDongleStatus.GreenSolid);
                 }
                 else
                 {
                     FrameworkController.DeviceManager.FittingDongleSetLedStatus(StateMachine.LostConnectionSide.GetOppositeSide(),
-                         FittingDongleStatus.None);
+                         FittingDongleStatus.LedOff);
                 }
             }
 
             FrameworkController.DeviceManager.FittingDongleSetLedStatus(StateMachine.LostConnectionSide,
-                FittingDongleStatus.Orange);
+                FittingDongleStatus.RedBlink);
             DisconnectViewModel.Initialize(StateMachine.LostConnectionSide);
         }
 
@@ -599,7 +599,7 @@ namespace CyveZo.Fuse.DeviceManager.UI.ConnectionStateMachine.ConnectStates
             // ExecuteAction turned the lost side's dongle light orange. It stays orange only when
             // the next step is DeviceMissing or NoCommDevice; every other outcome switches it off.
             if (nextState != ConnectionStates.DeviceMissing &&
-                nextState != ConnectionStates.NoCommDevice) FrameworkController.DeviceManager.FittingDongleSetLedStatus(StateMachine.LostConnectionSide,FittingDongleStatus.None);
+                nextState != ConnectionStates.NoCommDevice) FrameworkController.DeviceManager.FittingDongleSetLedStatus(StateMachine.LostConnectionSide,FittingDongleStatus.LedOff);
             // ReconnectingSide keeps the side that was lost so later steps know a reconnection is
             // under way (Directionality, for one, stays silent while it is set). A failed
             // comm-device refresh clears it instead. LostConnectionSide is reset on every event,
@@ -656,7 +656,7 @@ namespace CyveZo.Fuse.DeviceManager.UI.ConnectionStateMachine.ConnectStates
         {
             // The lost side's dongle light is switched off before the shared error handling picks
             // the next step.
-            FrameworkController.DeviceManager.FittingDongleSetLedStatus(StateMachine.LostConnectionSide, FittingDongleStatus.None);
+            FrameworkController.DeviceManager.FittingDongleSetLedStatus(StateMachine.LostConnectionSide, FittingDongleStatus.LedOff);
             return HandleErrorStateEvent();
         }
         #endregion
