@@ -57,6 +57,7 @@ namespace CyveZo.Fuse.DomainFeature.Interfaces
     public interface IMelodyFeature : IFeature
     {
         string Command { get; set; }
+        int DBMin { get; set; }
     }
 
     /// <summary>

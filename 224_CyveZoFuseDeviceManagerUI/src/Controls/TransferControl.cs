@@ -1,11 +1,6 @@
 using System.Windows;
 using System.Windows.Controls;
-using CyveZo.Fuse.UI.Commands;
-using CyveZo.Fuse.Domain.BusinessRules;
 using CyveZo.Fuse.UI.Support;
-using CyveZo.Fuse.Domain.DomainModel.Products.Instruments;
-using CyveZo.Fuse.DomainSupport.Common;
-using CyveZo.Fuse.Domain.Events;
 
 namespace CyveZo.Fuse.DeviceManager.UI.Controls
 {

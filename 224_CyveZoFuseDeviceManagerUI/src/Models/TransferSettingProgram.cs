@@ -284,9 +284,9 @@ namespace CyveZo.Fuse.DeviceManager.UI.Models
 
         private static string GetGainHandles(Program program)
         {
-            // A missing program reports the numeric value of GainHandleSizes.None, not an empty
+            // A missing program reports the numeric value of GainHandleSizes.Undefined, not an empty
             // string.
-            var result = Convert.ToInt32(GainHandleSizes.None);
+            var result = Convert.ToInt32(GainHandleSizes.Undefined);
             if (program != null)
             {
                 result = Convert.ToInt32(program.GetActiveProduct().ProductStore.GainHandleMax);

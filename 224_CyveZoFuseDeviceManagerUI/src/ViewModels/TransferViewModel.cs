@@ -419,11 +419,11 @@ namespace CyveZo.Fuse.DeviceManager.UI.ViewModels
                 {
                     dKey = StringService.GetStringValueByID(RunTimeStringIDs.RemoteControl);
                 }
-                else if (fa.Type == FuseAccessoryType.PhoneClip)
+                else if (fa.Type == FuseAccessoryType.BTB)
                 {
                     dKey = StringService.GetStringValueByID(RunTimeStringIDs.PhoneClip);
                 }
-                else if (fa.Type == FuseAccessoryType.Mic || fa.Type == FuseAccessoryType.TV)
+                else if (fa.Type == FuseAccessoryType.SpouseMicrophone || fa.Type == FuseAccessoryType.SAS)
                 {
                     // Mic and TV share one streamer counter, so two of them are labelled Streamer
                     // 1 and Streamer 2 in list order. Bluetooth accessories are numbered
@@ -431,7 +431,7 @@ namespace CyveZo.Fuse.DeviceManager.UI.ViewModels
                     dKey = String.Format("{0} {1}", StringService.GetStringValueByID(RunTimeStringIDs.Streamer), streamerIndex);
                     streamerIndex++;
                 }
-                else if (fa.Type == FuseAccessoryType.Bluetooth)
+                else if (fa.Type == FuseAccessoryType.BLE)
                 {
                     dKey = String.Format("{0} {1}", StringService.GetStringValueByID(RunTimeStringIDs.BLE), bleIndex);
                     bleIndex++;

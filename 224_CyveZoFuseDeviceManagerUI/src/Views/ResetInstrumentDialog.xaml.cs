@@ -33,7 +33,7 @@ namespace CyveZo.Fuse.DeviceManager.UI.Views
         /// Parameterless form for the XAML designer; passes nulls for every dependency.
         /// </summary>
         public ResetInstrumentDialog()
-            : this(null, null, null, EarSide.BOTH_EARS, ConnectionWindowState.Basic)
+            : this(null, null, null, EarSide.BOTH_EARS, ConnectionWindowState.FactoryReset)
         {
         }
 
