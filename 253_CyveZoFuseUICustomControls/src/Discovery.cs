@@ -13,6 +13,8 @@ namespace CyveZo.Fuse.UI.CustomControls
         public DetectedDeviceInformation DeviceInfo { get; set; }
         public Product Product { get; set; }
         public bool CanBeep { get; set; }
+        /// <summary>Whether the screen shows the instrument's binaural pairing.</summary>
+        public bool CanShowPairedState { get; set; }
 
         public EarSide PreProgrammedSide { get { return GetPreProgrammedSide(); } }
 

@@ -2,11 +2,7 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Media;
 using System.Windows.Shapes;
-using CyveZo.Fuse.Domain.BusinessRules;
-using CyveZo.Fuse.UI.Commands;
-using CyveZo.Fuse.DomainSupport.Common;
 using Path = System.Windows.Shapes.Path;
-using CyveZo.Fuse.UI.Support.Utils;
 
 namespace CyveZo.Fuse.DeviceManager.UI.Controls
 {

@@ -90,7 +90,7 @@ namespace CyveZo.Fuse.DeviceManager.UI.ViewModels
                 // audiogram are ignored here.
                 SessionCurve =
                     ChartingHelper.CreateSeriesPointsBasedOnSysCurve(sessionAudiogram.AirConduction, true,
-                        DrawingAlignment.BaseLine, null);
+                        DrawingAlignment.Bottom, null);
             }
         }
         #endregion

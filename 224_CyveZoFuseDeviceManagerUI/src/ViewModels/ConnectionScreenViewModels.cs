@@ -307,35 +307,22 @@ namespace CyveZo.Fuse.DeviceManager.UI.ViewModels
     }
 
     /// <summary>
-    /// An instrument found by the wireless search.
+    /// An instrument found by the wireless search: 253's DiscoveredInstrument (its device, product,
+    /// beep delay and pre-programmed side) with the choices the wireless screen makes on it.
     /// </summary>
-    public class DiscoveredInstrumentViewModel : INotifyPropertyChanged
+    public class DiscoveredInstrumentViewModel : CyveZo.Fuse.UI.CustomControls.DiscoveredInstrument, INotifyPropertyChanged
     {
         private bool _IsSelected, _IsLinked;
         private bool? _IsRightSelected;
 
         public event PropertyChangedEventHandler PropertyChanged;
 
-        public DetectedDeviceInformation DeviceInfo { get; set; }
-        public Product Product { get; set; }
-        public bool CanBeep { get; set; }
         public bool CanSelect { get; set; }
         public bool IsSavedToSession { get; set; }
-        /// <summary>The side the instrument was programmed for before, from its binaural pairing.</summary>
-        public EarSide PreProgrammedSide { get; set; }
         public bool IsSelected { get { return _IsSelected; } set { _IsSelected = value; OnPropertyChanged(nameof(IsSelected)); } }
         /// <summary>True for the right ear, false for the left, null while no side is chosen.</summary>
         public bool? IsRightSelected { get { return _IsRightSelected; } set { _IsRightSelected = value; OnPropertyChanged(nameof(IsRightSelected)); } }
         public bool IsLinked { get { return _IsLinked; } set { _IsLinked = value; OnPropertyChanged(nameof(IsLinked)); } }
-
-        private System.Threading.Timer _BeepTimer;
-
-        /// <summary>The instrument may beep once the given seconds have passed.</summary>
-        public void StartBeepTimer(int delaySeconds)
-        {
-            _BeepTimer?.Dispose();
-            _BeepTimer = new System.Threading.Timer(_ => CanBeep = true, null, delaySeconds * 1000, System.Threading.Timeout.Infinite);
-        }
 
         private void OnPropertyChanged(string name)
         {

@@ -1326,7 +1326,6 @@ namespace CyveZo.Fuse.DeviceManager.UI.ViewModels
                 CanBeep = false,
                 CanSelect = true,
                 IsRightSelected = isRightSelected,
-                PreProgrammedSide = isRightSelected == null ? EarSide.NO_EARS : (isRightSelected.Value ? EarSide.RIGHT_EAR : EarSide.LEFT_EAR),
                 IsSavedToSession = (_Session.ActiveProductRight != null && _Session.ActiveProductRight.SerialNumber == serialNumber) ||
                                    (_Session.ActiveProductLeft != null && _Session.ActiveProductLeft.SerialNumber == serialNumber)
             };

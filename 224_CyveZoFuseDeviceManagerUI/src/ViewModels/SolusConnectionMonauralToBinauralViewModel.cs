@@ -15,6 +15,7 @@ namespace CyveZo.Fuse.DeviceManager.UI.ViewModels
 	using System.Windows;
 	using System.Windows.Input;
 	using CyveZo.Fuse.UI.Support;
+	using CyveZo.Fuse.UI.CustomControls;
 
 	public class SolusConnectionMonauralToBinauralViewModel : ConnectionBaseViewModel
 	{
@@ -232,7 +233,7 @@ namespace CyveZo.Fuse.DeviceManager.UI.ViewModels
 				// exception is thrown.
 				using (new OverrideCursor(Cursors.Wait))
 				{
-					CommunicationStatusMessage status = CommunicationStatusMessage.Ok;
+					CommunicationStatusMessage status = CommunicationStatusMessage.Success;
 
 					// The connected-side check only applies when the device reports a side.
 					// Otherwise the beep is sent directly.
@@ -241,12 +242,12 @@ namespace CyveZo.Fuse.DeviceManager.UI.ViewModels
 						IActiveProduct activeProduct = _Session.GetActiveProduct((EarSide)SelectedInstrument.DeviceInfo.ConnectedSide);
 						if ((activeProduct != null) && (activeProduct.IsConnected == false))
 						{
-							status = CommunicationStatusMessage.BeepFailed_CurrentlyConnected;
+							status = CommunicationStatusMessage.DeviceNotConnected;
 						}
 					}
 
 					//Prevent exec if IAP is already connected for side
-					if (status == CommunicationStatusMessage.Ok)
+					if (status == CommunicationStatusMessage.Success)
 					{
 						status = StateMachine.FrameworkController.DeviceManager.Beep(SelectedInstrument.DeviceInfo);
 					}

@@ -446,17 +446,17 @@ namespace CyveZo.Fuse.DeviceManager.UI.ViewModels
             {
                 using (new OverrideCursor(Cursors.Wait))
                 {
-                    // equalError stands for "no error so far". If the instrument's side has an
+                    // Success stands for "no error so far". If the instrument's side has an
                     // active product that is not connected, the status is set to not responding
                     // and no beep is sent.
-                    CommunicationStatusMessage msg = CommunicationStatusMessage.equalError;
+                    CommunicationStatusMessage msg = CommunicationStatusMessage.Success;
                     if (discoveredInstrument.DeviceInfo.ConnectedSide != null)
                     {
                         ActiveProduct ap = _Session.GetActiveProduct(discoveredInstrument.DeviceInfo.ConnectedSide.Value);
                         if (ap != null && !ap.IsConnected)
-                            msg = CommunicationStatusMessage.DeviceNotRespondingFullErrorID_7225;
+                            msg = CommunicationStatusMessage.DeviceNotConnected;
                     }
-                    if (msg == CommunicationStatusMessage.equalError)
+                    if (msg == CommunicationStatusMessage.Success)
                         msg = StateMachine.FrameworkController.DeviceManager.Beep(discoveredInstrument.DeviceInfo);
                 }
             }
