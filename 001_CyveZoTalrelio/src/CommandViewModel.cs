@@ -19,6 +19,15 @@ namespace CyveZo.Talrelio
         {
         }
 
+        /// <summary>
+        /// An entry whose command takes a parameter (the page a navigation entry goes to).
+        /// </summary>
+        public CommandViewModel(ObjectName name, ICommand command, object commandParameter)
+            : this(name, command, null, null)
+        {
+            CommandParameter = commandParameter;
+        }
+
         public CommandViewModel(ObjectName name, ICommand command, Preference preference, PreferenceValue preferenceValue)
         {
             Name = name;
@@ -36,6 +45,8 @@ namespace CyveZo.Talrelio
         public Preference Preference { get; private set; }
 
         public PreferenceValue PreferenceValue { get; private set; }
+
+        public object CommandParameter { get; private set; }
 
         public Action CommandCallback { get; set; }
 

@@ -126,9 +126,9 @@ namespace CyveZo.Talrelio
 
             // These entries share the Navigate command and differ only by the navigation ID passed
             // as the parameter.
-            CommandViewModel cmdAudCounceling = new CommandViewModel(ssMan.GetString("6893"), _Commands.Navigate, NavigationIDs.Counseling_AudiogramCounselingLive);
-            CommandViewModel cmdFittingSimulator = new CommandViewModel(ssMan.GetString("1980"), _Commands.Navigate, NavigationIDs.Counseling_HLSimLive);
-            CommandViewModel cmdInsitu = new CommandViewModel(ssMan.GetString("5831"), _Commands.Navigate, NavigationIDs.Counseling_InsituLive);
+            CommandViewModel cmdAudCounceling = new CommandViewModel(ssMan.GetString("6893"), _Commands.Navigate, NavigationIDs.CouncelingAudiogram);
+            CommandViewModel cmdFittingSimulator = new CommandViewModel(ssMan.GetString("1980"), _Commands.Navigate, NavigationIDs.CouncelingHLSIM);
+            CommandViewModel cmdInsitu = new CommandViewModel(ssMan.GetString("5831"), _Commands.Navigate, NavigationIDs.Insitu);
             this.ViewModels.Add("ViewAudCounceling", cmdAudCounceling);
             this.ViewModels.Add("ViewHLSim", cmdFittingSimulator);
             this.ViewModels.Add("ViewInsitu", cmdInsitu);
@@ -205,8 +205,8 @@ namespace CyveZo.Talrelio
             IStringServiceManager ssMan = this._ConfigMan.StrServiceManager;
 
             // These two entries carry both a dedicated command and a navigation ID.
-            CommandViewModel cmd1 = new CommandViewModel(ssMan.GetString("3758"), _Commands.Instrument_UniteAccessories, NavigationIDs.ManageAccessoriesLive);
-            CommandViewModel cmd2 = new CommandViewModel(ssMan.GetString("3759"), _Commands.Instrument_BluetoothDevices, NavigationIDs.ManageBluetoothDevicesLive);
+            CommandViewModel cmd1 = new CommandViewModel(ssMan.GetString("3758"), _Commands.Instrument_UniteAccessories, NavigationIDs.WirelessAccessory);
+            CommandViewModel cmd2 = new CommandViewModel(ssMan.GetString("3759"), _Commands.Instrument_BluetoothDevices, NavigationIDs.WirelessBLE);
   
             this.ViewModels.Add("InstrumentAccessories", cmd1);
             this.ViewModels.Add("InstrumentBluetoothDevice", cmd2);
@@ -255,15 +255,15 @@ namespace CyveZo.Talrelio
             IStringServiceManager ssMan = this._ConfigMan.StrServiceManager;
             
             CommandViewModel toolsCmdVM = new CommandViewModel(ssMan.GetString("2962"), this._Commands.Fitting_HeaderItem);
-            CommandViewModel toolsGainApdCmdVM = new CommandViewModel(ssMan.GetString("1985"), this._Commands.Navigate, NavigationIDs.Fitting_GainLive);
-            CommandViewModel toolsAdvFeaturesCmdVM = new CommandViewModel(ssMan.GetString("1986"), this._Commands.Navigate, NavigationIDs.Fitting_AdvanceLive);
-            CommandViewModel toolsSatisfyCmdVM = new CommandViewModel(ssMan.GetString("7917"), this._Commands.Fitting_Satisfy, NavigationIDs.Satisfy_Live);
-            CommandViewModel toolsPhysicalPropsCmdVM = new CommandViewModel(ssMan.GetString("1987"), this._Commands.Navigate, NavigationIDs.Fitting_PhysicalLive);
-            CommandViewModel toolsTalrelioGuideCmdVM = new CommandViewModel(ssMan.GetString("1988"), this._Commands.Navigate, NavigationIDs.Demo_TalrelioGuide);
-            CommandViewModel toolsDataLoggingCmdVM = new CommandViewModel(ssMan.GetString("1989"), this._Commands.Navigate, NavigationIDs.Tools_DataLogging);
-            CommandViewModel toolsEvft2CmdVM = new CommandViewModel(ssMan.GetString("3734"), this._Commands.Navigate, NavigationIDs.EVFT_Title);
-            CommandViewModel toolsBeepVcCmdVM = new CommandViewModel(ssMan.GetString("1992"), this._Commands.Navigate, NavigationIDs.Fitting_BeepVC);
-            CommandViewModel tsgCmdVM = new CommandViewModel(ssMan.GetString("2968"), this._Commands.Navigate, NavigationIDs.Tools_TSG);
+            CommandViewModel toolsGainApdCmdVM = new CommandViewModel(ssMan.GetString("1985"), this._Commands.Navigate, NavigationIDs.GainAdjustMent);
+            CommandViewModel toolsAdvFeaturesCmdVM = new CommandViewModel(ssMan.GetString("1986"), this._Commands.Navigate, NavigationIDs.Features);
+            CommandViewModel toolsSatisfyCmdVM = new CommandViewModel(ssMan.GetString("7917"), this._Commands.Fitting_Satisfy, NavigationIDs.Satisfy);
+            CommandViewModel toolsPhysicalPropsCmdVM = new CommandViewModel(ssMan.GetString("1987"), this._Commands.Navigate, NavigationIDs.PhysicalProperties);
+            CommandViewModel toolsTalrelioGuideCmdVM = new CommandViewModel(ssMan.GetString("1988"), this._Commands.Navigate, NavigationIDs.TextBasedSolutions);
+            CommandViewModel toolsDataLoggingCmdVM = new CommandViewModel(ssMan.GetString("1989"), this._Commands.Navigate, NavigationIDs.DataLogging);
+            CommandViewModel toolsEvft2CmdVM = new CommandViewModel(ssMan.GetString("3734"), this._Commands.Navigate, NavigationIDs.EVFT2);
+            CommandViewModel toolsBeepVcCmdVM = new CommandViewModel(ssMan.GetString("1992"), this._Commands.Navigate, NavigationIDs.BeepsAndVC);
+            CommandViewModel tsgCmdVM = new CommandViewModel(ssMan.GetString("2968"), this._Commands.Navigate, NavigationIDs.TSG);
 
             this.ViewModels.Add("ToolsMenu", toolsCmdVM);
             this.ViewModels.Add("ToolsGainAdjustment", toolsGainApdCmdVM);

@@ -141,8 +141,8 @@ namespace CyveZo.Talrelio
             {
                 // Find returns null when the rule is absent, and Remove(null) then removes nothing
                 // and does not throw.
-                stdRules.Remove(stdRules.Find(p => p.Type == FittingRuleTypes.DSL5_PED));
-                stdRules.Remove(stdRules.Find(p => p.Type == FittingRuleTypes.DSL5_CHILD));
+                stdRules.Remove(stdRules.Find(p => p.Type == FittingRuleTypes.DSLV5_Pediatric));
+                stdRules.Remove(stdRules.Find(p => p.Type == FittingRuleTypes.NAL_NL2_Pediatric));
             }
 
             foreach (RulePreferenceValue rpv in stdRules)
@@ -203,7 +203,7 @@ namespace CyveZo.Talrelio
 		}
 
         /// <summary>
-        /// Gives localized names for the known standard rule types. Any other type, DSL5_CHILD
+        /// Gives localized names for the known standard rule types. Any other type, NAL_NL2_Pediatric
         /// included, shows the rule's own name.
         /// </summary>
         private ObjectName GetString(RulePreferenceValue rpv)
@@ -226,11 +226,11 @@ namespace CyveZo.Talrelio
                 case FittingRuleTypes.NAL_RP:
                     val = stringServiceMgr.GetString(LocalStrings.NAL_RP);
                     break;
-                case FittingRuleTypes.DSL5_PED:
+                case FittingRuleTypes.DSLV5_Pediatric:
                     // New DSL for pediatrics and adult PEDs.
                     val = stringServiceMgr.GetString(LocalStrings.DSL5_PED);
                     break;
-                case FittingRuleTypes.DSL5_ADULT:
+                case FittingRuleTypes.DSLV5_Adult:
                     // New DSL for pediatrics and adult PEDs.
                     val = stringServiceMgr.GetString(LocalStrings.DSL5_ADULT);
                     break;

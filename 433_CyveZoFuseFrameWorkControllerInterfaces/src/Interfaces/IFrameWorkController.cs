@@ -115,5 +115,17 @@ namespace CyveZo.Fuse.FrameWorkController.Interfaces
         SysCurve GetMaxStableGain(EarSide side, int programIndex);
         CyveZo.Fuse.DeviceAccessLayer.DeviceManager DeviceManager { get; }
         void FittingDongleLeaveTestMode();
+
+        // The connection, reading, saving and host loading the window session (001's WinSession)
+        // runs; connecting, reading and loading complete through their events.
+        event FuseWorkerCompletedEventHandler ConnectProcessCompleted;
+        event FuseWorkerCompletedEventHandler ReadProcessCompleted;
+        event FuseWorkerCompletedEventHandler LoadFromHostCompletedHandler;
+        CommunicationStatusMessage ConnectHearingInstruments();
+        CommunicationStatusMessage ReadHearingInstruments(EarSide side, EarSide satisfyUseSessionSide = EarSide.NO_EARS, bool isInTestMode = false);
+        void Save(DeviceSaveOptions option);
+        void Reconfigure(CyveZo.Fuse.DomainSupport.Product rightNewProduct, CyveZo.Fuse.DomainSupport.Product leftNewProduct, bool reconfigureDevices = true);
+        CommunicationStatusMessage LoadFromHost();
+        CommunicationStatusMessage ExpressLoadFromHost();
     }
 }

@@ -1,0 +1,93 @@
+using System;
+using System.Collections.Generic;
+using System.Reflection;
+using CyveZo.Fuse.Common;
+using CyveZo.Fuse.Domain;
+using CyveZo.Fuse.Domain.Interfaces;
+using CyveZo.Fuse.DomainSupport;
+using CyveZo.Talrelio;
+using Xunit;
+
+namespace Fuse.Tests
+{
+    /// <summary>
+    /// Talrelio's window session and menu rules (001) over a session that answers from a table.
+    /// </summary>
+    public class TalrelioTests
+    {
+        public class FakeSession : DispatchProxy
+        {
+            public Dictionary<string, Func<object[], object>> Answers = new();
+
+            public static ISession With(Dictionary<string, Func<object[], object>> answers)
+            {
+                var session = DispatchProxy.Create<ISession, FakeSession>();
+                ((FakeSession)(object)session).Answers = answers;
+                return session;
+            }
+
+            protected override object Invoke(MethodInfo method, object[] args)
+            {
+                if (Answers.TryGetValue(method.Name, out var answer))
+                    return answer(args);
+                return method.ReturnType.IsValueType && method.ReturnType != typeof(void) ? Activator.CreateInstance(method.ReturnType) : null;
+            }
+        }
+
+        private static Product ProductOf(string id) => new Product { ProductID = id };
+
+        [Fact]
+        public void TheSelectionIsSimulatedOnlyWhereItDiffersFromTheFittedProducts()
+        {
+            var fitted = new ActiveProduct(ProductOf("A"));
+            var session = FakeSession.With(new() { ["get_ActiveProductLeft"] = _ => fitted });
+            var winSession = new WinSession(session, null);
+
+            winSession.SelectedProductLeft = ProductOf("A");
+            Assert.False(winSession.NeedsToSimulate());
+
+            winSession.SelectedProductRight = ProductOf("B");
+            Assert.True(winSession.NeedsToSimulate());
+
+            winSession.SyncSelectedProducts(EarSide.BOTH_EARS);
+            Assert.Equal("A", winSession.SelectedProductLeft.ProductID);
+            Assert.Null(winSession.SelectedProductRight);
+            Assert.False(winSession.NeedsToSimulate());
+        }
+
+        [Fact]
+        public void TheCommunicationInterfaceIsChosenByIdOrNameAndAnUnknownOneChangesNothing()
+        {
+            var devices = new PreferenceEnum();
+            devices.Values.Add(new PreferenceValue { ID = "0", Name = new ObjectName(0, "Speedlink") });
+            devices.Values.Add(new PreferenceValue { ID = "1", Name = new ObjectName(0, "HiPro") });
+            var winSession = new WinSession(FakeSession.With(new() { ["get_CommDevicePreference"] = _ => devices }), null);
+            int changes = 0;
+            winSession.CommunicationInterfaceChanged += (s, e) => changes++;
+
+            winSession.SetCommunicationInterface("HiPro");
+            Assert.Equal("1", devices.Value.ID);
+            winSession.SetCommunicationInterface("0");
+            Assert.Equal("0", devices.Value.ID);
+            winSession.SetCommunicationInterface("Airlink");
+            Assert.Equal("0", devices.Value.ID);
+            Assert.Equal(2, changes);
+        }
+
+        [Fact]
+        public void InstrumentCommandsNeedAConnectedInstrumentAndReadingTheSessionsLeave()
+        {
+            bool connected = true, canRead = false;
+            var session = FakeSession.With(new() { ["HasConnectedProducts"] = _ => connected, ["CanReadDevices"] = _ => canRead, ["IsE2EAvailable"] = _ => true });
+
+            Assert.False(MenuCommands.CanRead(session));
+            Assert.True(MenuCommands.CanUseE2E(session));
+            canRead = true;
+            Assert.True(MenuCommands.CanRead(session));
+            connected = false;
+            Assert.False(MenuCommands.CanRead(session));
+            Assert.False(MenuCommands.CanUseE2E(session));
+            Assert.False(MenuCommands.CanMute(session, EarSide.LEFT_EAR));
+        }
+    }
+}
