@@ -97,7 +97,9 @@ namespace CyveZo.Fuse.Common
         SpouseMicrophone = 3,
         BLE = 4,
         Hub = 5,
-        HEARING_TYPE = 6
+        HEARING_TYPE = 6,
+        /// <summary>No accessory type: an accessory filter that lets every type through.</summary>
+        None = 7
     }
 
     /// <summary>
@@ -279,7 +281,9 @@ namespace CyveZo.Fuse.Common
         BinauralEnvironmentMisMatch = 8,
         FittedToUserSettings = 16,
         SimulationActive = 32,
-        ConnectedReadSuccess = 64
+        ConnectedReadSuccess = 64,
+        InvalidPin = 128,
+        FittingLocked = 256
     }
 
     public enum LEDTypes
