@@ -49,5 +49,35 @@ namespace Fuse.Tests
             SysCurve severeCurve = severe.GetCurveByInputLevel(mildCurve.SoundInputLevel);
             Assert.True(severeCurve[2000] > mildCurve[2000], rule + ": " + mildCurve[2000] + " / " + severeCurve[2000]);
         }
+
+        private static SysCurve SafeMpo(double loss)
+        {
+            // NAL-RP prescribes its MPO from 229's safe-MPO table after the targets, as its Process runs.
+            var audiogram = new Audiogram(EarSide.RIGHT_EAR);
+            foreach (double frequency in audiogram.AirConduction.Pairs.Keys.ToList())
+            {
+                audiogram.AirConduction.Pairs[frequency] = new SysCurvePoint(frequency, loss);
+            }
+
+            IFittingRule rule = new NAL_RP(audiogram);
+            rule.SetInputLevels(new List<InputLevels> { InputLevels.DB50, InputLevels.DB65, InputLevels.DB80 });
+            rule.Process();
+            return rule.MPO;
+        }
+
+        [Fact]
+        public void TheSafeMpoFollowsTheThresholdRowInFiveDecibelSteps()
+        {
+            // The row of 229's safe-MPO table is the threshold truncated to a multiple of 5: 62 dB takes the 60 dB
+            // row, and a louder row prescribes a higher MPO.
+            SysCurve sixty = SafeMpo(60);
+            SysCurve sixtyTwo = SafeMpo(62);
+            SysCurve thirty = SafeMpo(30);
+
+            Assert.Equal(sixty[1000], sixtyTwo[1000]);
+            Assert.Equal(sixty[2000], sixtyTwo[2000]);
+            Assert.True(sixty[1000] > thirty[1000], thirty[1000] + " / " + sixty[1000]);
+            Assert.True(sixty[2000] > thirty[2000], thirty[2000] + " / " + sixty[2000]);
+        }
     }
 }
