@@ -274,7 +274,7 @@ namespace CyveZo.Fuse.UI.Pediatrics
         ///   class.
         /// </summary>
         public RealEarMeasurementsDialogViewModel()
-            : this(null, null, RemDataType.Unknown, null)
+            : this(null, null, RemDataType.Undefined, null)
         {
         }
 
@@ -335,9 +335,9 @@ namespace CyveZo.Fuse.UI.Pediatrics
             ViewModelReug = new ReugViewModel(_Session, _StringServiceManager, true);
 
             TabControlSelectedIndex = 0; //Set default to first tab - Audiogram
-            // Only the Unknown data type creates the audiogram child; for RECD or REUG it stays
+            // Only the Undefined data type creates the audiogram child; for RECD or REUG it stays
             // null, and every later use of ViewModelAudiograms must allow for that.
-            if (_RemDataTypeSelected == RemDataType.Unknown)
+            if (_RemDataTypeSelected == RemDataType.Undefined)
             {
                 ViewModelAudiograms = new AudiogramViewModel(_Session, _StringServiceManager, true);
                 IsDisplayingAudiogram = true;
@@ -348,7 +348,7 @@ namespace CyveZo.Fuse.UI.Pediatrics
             }
             else
             {
-                // Any type other than Unknown or Recd lands on the third tab, so a new RemDataType
+                // Any type other than Undefined or Recd lands on the third tab, so a new RemDataType
                 // value would open the REUG tab.
                 TabControlSelectedIndex = 2;
             }

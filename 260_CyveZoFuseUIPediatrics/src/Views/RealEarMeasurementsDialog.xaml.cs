@@ -56,7 +56,7 @@ namespace CyveZo.Fuse.UI.Pediatrics.Views
         /// or unsaved-changes prompt without a session and a string service.
         /// </summary>
         public RealEarMeasurementsDialog()
-            : this((ISession) null, RemDataType.Unknown, (IStringServiceManager) null, (IFrameWorkController) null){}
+            : this((ISession) null, RemDataType.Undefined, (IStringServiceManager) null, (IFrameWorkController) null){}
 
         #endregion
 
@@ -90,15 +90,15 @@ namespace CyveZo.Fuse.UI.Pediatrics.Views
         {
             if (this.DialogResult != null)
             {
-                // A Save result does not close the window; it starts the Noah import and cancels
+                // An ImportFromNoah result does not close the window; it starts the Noah import and cancels
                 // the close. Any other non-null result is let through with no prompt.
                 switch ((PediatricDialogResults)this.DialogResult)
                 {
-                    case PediatricDialogResults.Save:
+                    case PediatricDialogResults.ImportFromNoah:
                         this.ExecuteImport();
                         e.Cancel = true;
                         break;
-                    case PediatricDialogResults.Cancel:
+                    case PediatricDialogResults.None:
                         e.Cancel = !this.ShouldCloseDialog();
                         break;
                 }
@@ -196,53 +196,53 @@ namespace CyveZo.Fuse.UI.Pediatrics.Views
         {
             var result = new StringBuilder();
             // When neither data type came back, only the "no data" line is shown.
-            if (recdSide == EarSide.ES_None && reugSide == EarSide.ES_None)
+            if (recdSide == EarSide.NO_EARS && reugSide == EarSide.NO_EARS)
                 result.AppendLine(this._StrSvcMgr.GetString(MsgStrings.NoDataFromNoah).StringValue);
             else
             {
                 result.AppendLine(this._StrSvcMgr.GetString(MsgStrings.OkayToImportFromNoah).StringValue);
-                if (recdSide == EarSide.ES_Both || recdSide == EarSide.LEFT_EAR)
+                if (recdSide == EarSide.BOTH_EARS || recdSide == EarSide.LEFT_EAR)
                     result.AppendLine(this._StrSvcMgr.GetString(MsgStrings.RecdLeftData).StringValue);
-                if (recdSide == EarSide.ES_Both || recdSide == EarSide.RIGHT_EAR)
+                if (recdSide == EarSide.BOTH_EARS || recdSide == EarSide.RIGHT_EAR)
                     result.AppendLine(this._StrSvcMgr.GetString(MsgStrings.RecdRightData).StringValue);
-                if (reugSide == EarSide.ES_Both || reugSide == EarSide.LEFT_EAR)
+                if (reugSide == EarSide.BOTH_EARS || reugSide == EarSide.LEFT_EAR)
                     result.AppendLine(this._StrSvcMgr.GetString(MsgStrings.ReugLeftData).StringValue);
-                if (reugSide == EarSide.ES_Both || reugSide == EarSide.RIGHT_EAR)
+                if (reugSide == EarSide.BOTH_EARS || reugSide == EarSide.RIGHT_EAR)
                     result.AppendLine(this._StrSvcMgr.GetString(MsgStrings.ReugRightData).StringValue);
             }
             return result.ToString();
         }
         private MessageBoxButtonOptions DisplayAvailableRemOptions(List<RealEarMeasurementData> remData)
         {
-            var recdData = EarSide.ES_None;
-            var reugData = EarSide.ES_None;
+            var recdData = EarSide.NO_EARS;
+            var reugData = EarSide.NO_EARS;
             // Any entry that is not Left counts as Right, and any data type that is not Recd
-            // counts as REUG. Two entries for the same ear also give ES_Both.
+            // counts as REUG. Two entries for the same ear also give BOTH_EARS.
             foreach (var rem in remData)
             {
                 if (rem.EarSide == EarSide.LEFT_EAR)
                 {
                     if (rem.DataType == RemDataType.RECD)
-                        recdData = recdData == EarSide.ES_None ? EarSide.LEFT_EAR : EarSide.ES_Both;
+                        recdData = recdData == EarSide.NO_EARS ? EarSide.LEFT_EAR : EarSide.BOTH_EARS;
                     else
-                        reugData = reugData == EarSide.ES_None ? EarSide.LEFT_EAR : EarSide.ES_Both;
+                        reugData = reugData == EarSide.NO_EARS ? EarSide.LEFT_EAR : EarSide.BOTH_EARS;
                 }
                 else
                 {
                     if (rem.DataType == RemDataType.RECD)
-                        recdData = recdData == EarSide.ES_None ? EarSide.RIGHT_EAR : EarSide.ES_Both;
+                        recdData = recdData == EarSide.NO_EARS ? EarSide.RIGHT_EAR : EarSide.BOTH_EARS;
                     else
-                        reugData = reugData == EarSide.ES_None ? EarSide.RIGHT_EAR : EarSide.ES_Both;
+                        reugData = reugData == EarSide.NO_EARS ? EarSide.RIGHT_EAR : EarSide.BOTH_EARS;
                 }
             }
             // With no data only OK is offered. ExecuteImport still checks the count before
             // applying anything.
             var options = MessageBoxButtonOptions.OK;
-            if (recdData != EarSide.ES_None || reugData != EarSide.ES_None)
+            if (recdData != EarSide.NO_EARS || reugData != EarSide.NO_EARS)
                 options |= MessageBoxButtonOptions.Cancel;
             var msg = this.GetDisplayStringForAvailableRem(recdData, reugData);
             var result = this.ShowMessageBox(msg, this._StrSvcMgr.GetString(MsgStrings.ImportFromNoah), null,
-                                          options, DialogImages.MessageBox);
+                                          options, DialogImages.Information);
             return result;
         }
 
