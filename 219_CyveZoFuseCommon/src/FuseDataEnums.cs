@@ -97,7 +97,9 @@ namespace CyveZo.Fuse.Common
         SpouseMicrophone = 3,
         BLE = 4,
         Hub = 5,
-        HEARING_TYPE = 6
+        HEARING_TYPE = 6,
+        /// <summary>No accessory type: an accessory filter that lets every type through.</summary>
+        None = 7
     }
 
     /// <summary>
@@ -240,6 +242,7 @@ namespace CyveZo.Fuse.Common
         DB70 = 70,
         DB80 = 80,
         DB90 = 90,
+        AllInputLevels = -1,
     }
 
     /// <summary>
@@ -278,7 +281,9 @@ namespace CyveZo.Fuse.Common
         BinauralEnvironmentMisMatch = 8,
         FittedToUserSettings = 16,
         SimulationActive = 32,
-        ConnectedReadSuccess = 64
+        ConnectedReadSuccess = 64,
+        InvalidPin = 128,
+        FittingLocked = 256
     }
 
     public enum LEDTypes
