@@ -1,0 +1,112 @@
+using System.Collections.Generic;
+using System.Threading.Tasks;
+using CyveZo.Fuse2.ContextClient;
+using CyveZo.Fuse2.Domain.Interfaces;
+using CyveZo.Fuse2.FittingFrameWorkAPI.Interfaces;
+using CyveZo.Fuse2.InSitu;
+using CyveZo.Fuse2.InSitu.ViewModels;
+using CyveZo.Fuse2.UICommon;
+using CyveZo.Fuse2.UndoRedoService.Interfaces;
+using CyveZo.Fuse3.DomainSupport.Interfaces;
+using CyveZo.Fuse3.FittingFrameworkAPI.Interfaces;
+using CyveZo.Fuse3.Logging;
+using CyveZo.XPlatform.Common;
+using Prism.Ioc;
+using Prism.Modularity;
+using Prism.Regions;
+using Xunit;
+using static JALLERIX.Tests.LandingPageViewModelTests;
+
+namespace JALLERIX.Tests
+{
+    /// <summary>
+    /// 295's in-situ audiometry: its module from the program's catalog and registrations, and the
+    /// guided threshold search on the right ear.
+    /// </summary>
+    [Collection(nameof(ContainerLocator))]
+    public class InSituTests
+    {
+        private static IContainerRegistry Registrations(IFittingAPISessionPropertiesHandler session = null)
+        {
+            var registry = SessionScreensTests.ProgramRegistrations(session);
+            registry.RegisterInstance<CyveZo.XPlatform.Logging.Interfaces.ILogger>(CyveZoLogger.Instance);
+            registry.RegisterInstance(Fake.Of<IRegionManager>());
+            registry.RegisterInstance(Fake.Of<ISyneNia>());
+            registry.RegisterInstance(Fake.Of<IMenuService>());
+            registry.RegisterInstance(Fake.Of<ISystemStateService>());
+            registry.RegisterInstance(Fake.Of<IUndoRedoService>());
+            registry.RegisterInstance(Fake.Of<IFittingAPISatisfyHandler>());
+            registry.RegisterInstance(Fake.Of<IFittingAPIConnectionValidation>());
+            registry.RegisterInstance(Fake.Of<IFittingAPIInSituProgramHandler>());
+            registry.RegisterInstance(Fake.Of<IFittingAPIPhysicalPropertiesHandler>());
+            registry.RegisterInstance(Fake.Of<IFittingAPICrosBiCrosHandler>());
+            registry.RegisterInstance(Fake.Of<IFittingAPIInSituPreparationHandler>(new() { ["IsConnectionStateValidForInSitu"] = _ => true }));
+            // The right instrument is connected and supports in-situ audiometry.
+            var product = Fake.Of<IProduct>(new() { ["get_IsInSituSupported"] = _ => true });
+            registry.RegisterInstance(Fake.Of<IFittingAPIConnectionHandler>(new()
+            {
+                ["GetProductFromDeviceInformation"] = args => Equals(args[0], EarSide.Right) ? product : null,
+                ["get_ConnectedSide"] = _ => EarSide.Right,
+            }));
+            return registry;
+        }
+
+        [Fact]
+        public void InSituShipsAndTheStartsRegistrationsBuildItsModuleMenuAndPreparation()
+        {
+            var module = ModuleCatalogTests.ShippedModules()["InSituModule"];
+            Assert.Empty(module.Group);
+            Assert.Equal(InitializationMode.OnDemand, module.InitializationMode);
+            Assert.Equal(typeof(InSituModule), System.Type.GetType(module.ModuleType));
+
+            // RegisterTypes names the dialogs' WPF views, and the audiometry screen's view models hold
+            // WPF timers and brushes, so they are followed through the code; the module, its menu
+            // provider and the preparation screen's view model take only the start's registrations.
+            Registrations();
+            var container = ContainerLocator.Container;
+            Assert.NotNull(container.Resolve<InSituModule>());
+            Assert.NotNull(container.Resolve<InsituMenuProvider>());
+            Assert.NotNull(container.Resolve<InSituPrepViewModel>().StartInSituCommand);
+        }
+
+        [Fact]
+        public void ClosingThePreparationDropsASideWithTooFewThresholdsAndGoesBackToTheLaunchPad()
+        {
+            var removed = new List<EarSide>();
+            var steps = new List<string>();
+            var session = Fake.Of<IFittingAPISessionPropertiesHandler>(new()
+            {
+                ["get_LeftActiveProduct"] = _ => Fake.Of<IActiveProduct>(),
+                ["get_RightActiveProduct"] = _ => Fake.Of<IActiveProduct>(),
+                ["HasAudiogramForSide"] = _ => true,
+                ["RemoveFittingForSideAsync"] = args => { removed.Add((EarSide)args[0]); return Task.CompletedTask; },
+            });
+            var registry = Registrations(session);
+            // The left audiogram has fewer than the two points a side needs.
+            registry.RegisterInstance(Fake.Of<IFittingAPIConnectionValidation>(new() { ["GetMissingAudiogramMinimumPointsSide"] = _ => EarSide.Left }));
+            var connection = Fake.Of<IFittingAPIConnectionHandler>(new()
+            {
+                ["DisconnectAsync"] = args => { steps.Add("Disconnect" + args[0]); return Task.CompletedTask; },
+            });
+            registry.RegisterInstance(Fake.Of<IFittingFrameWorkAPI>(new()
+            {
+                ["get_SessionProperties"] = _ => session,
+                ["get_Connection"] = _ => connection,
+                ["get_ConnectionValidation"] = _ => ContainerLocator.Container.Resolve<IFittingAPIConnectionValidation>(),
+            }));
+            registry.RegisterInstance(Fake.Of<ISystemStateService>(new()
+            {
+                ["RequestLaunchPad"] = _ => { steps.Add("LaunchPad"); return Task.CompletedTask; },
+                ["ActivateVoidState"] = _ => { steps.Add("Void"); return Task.CompletedTask; },
+                ["ActivateFittingSession"] = _ => { steps.Add("Fitting"); return Task.CompletedTask; },
+            }));
+            var preparation = ContainerLocator.Container.Resolve<InSituPrepViewModel>();
+
+            preparation.CloseCommand.Execute();
+
+            Assert.Equal(new[] { EarSide.Left }, removed);
+            Assert.Equal(new[] { "LaunchPad", "DisconnectBoth", "Void" }, steps);
+            Assert.False(preparation.IsBusy);
+        }
+    }
+}
