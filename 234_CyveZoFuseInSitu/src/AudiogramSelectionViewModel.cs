@@ -244,12 +244,12 @@ namespace CyveZo.Fuse.InSitu
 
             if (_Session.ActiveProductLeft != null)
             {
-                results |= (OptionsList.LeftSelectedValue.Option == AudiogramSelectionOptions.Conventional) ? InsituWarningDialogResults.AudiogramConventionLeft : InsituWarningDialogResults.AudiogramInsituLeft;
+                results |= (OptionsList.LeftSelectedValue.Option == AudiogramSelectionOptions.Conventional) ? InsituWarningDialogResults.FitLeftUsingConventional : InsituWarningDialogResults.FitLeftUsingInsitu;
             }
 
             if (_Session.ActiveProductRight != null)
             {
-                results |= (OptionsList.RightSelectedValue.Option == AudiogramSelectionOptions.Conventional) ? InsituWarningDialogResults.AudiogramConventionRight : InsituWarningDialogResults.AudiogramInsituRight;
+                results |= (OptionsList.RightSelectedValue.Option == AudiogramSelectionOptions.Conventional) ? InsituWarningDialogResults.FitRightUsingConventional : InsituWarningDialogResults.FitRightUsingInsitu;
             }
 
             // Reads OptionsList, so the command must not run after Dispose has set it to null.

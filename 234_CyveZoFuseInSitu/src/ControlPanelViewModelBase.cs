@@ -216,7 +216,7 @@ namespace CyveZo.Fuse.InSitu
             Preference preference = Session.Preferences.FirstOrDefault(p => p.ID == "ShowInSituKeyboardShortCuts");
             // A missing or non-bool preference leaves ShowKeyShortCut at its current value. A bool
             // preference whose value does not parse turns shortcuts off.
-            if (preference != null && preference.Type == PreferenceDataType.Bool)
+            if (preference != null && preference.Type == PreferenceDataType.BOOL)
             {
                 var boolValue = false;
                 if (Boolean.TryParse(preference.Value.ToString(), out boolValue))

@@ -123,7 +123,7 @@ namespace CyveZo.Fuse.InSitu
             // OK is enabled only once Acknowledged is true; every other result is always allowed,
             // so Cancel works before the box is ticked. && binds tighter than ||, so this reads
             // (Acknowledged && OK) || not OK.
-            return Acknowledged && result == InsituWarningDialogResults.OK || result != InsituWarningDialogResults.OK;
+            return Acknowledged && result == InsituWarningDialogResults.ExtendedWarningAcknowledged || result != InsituWarningDialogResults.ExtendedWarningAcknowledged;
         }
 
         #region RunTimeStringIDs, DesignTimeStringIDs

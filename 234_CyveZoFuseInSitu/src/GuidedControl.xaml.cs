@@ -269,7 +269,7 @@ namespace CyveZo.Fuse.InSitu
 
 		private void TimerCompleted(object sender, CompletedEventArgs e)
 		{
-			if(e.Status == CompletedStatus.Completed)
+			if(e.Status == CompletionStatus.Completed)
 			{
 				if(_ViewModel.Stop.CanExecute(null))
 				{

@@ -56,8 +56,8 @@ namespace CyveZo.Fuse.InSitu
             // reads their AssignedFrequencies without a null check. A null argument becomes an
             // empty threshold curve, so that read works and no None option is offered for that
             // ear.
-            LeftEarWorkingInsituCurve = workingLeftInsitu != null ? workingLeftInsitu : new SysCurve(CurveTypes.Threshold);
-            RightEarWorkingInsituCurve = workingRightInsitu != null ? workingRightInsitu : new SysCurve(CurveTypes.Threshold);
+            LeftEarWorkingInsituCurve = workingLeftInsitu != null ? workingLeftInsitu : new SysCurve(CurveTypes.AirConduction);
+            RightEarWorkingInsituCurve = workingRightInsitu != null ? workingRightInsitu : new SysCurve(CurveTypes.AirConduction);
 
             // Strings are registered before Initialize, because the option labels and the button
             // text are fetched through GetString during it.
@@ -368,7 +368,7 @@ namespace CyveZo.Fuse.InSitu
             if (_Session.ActiveProductLeft != null && this.SelectedLeftOption != null &&
                 this.SelectedLeftOption.Option != ImportThresholdsOptions.None)
             {
-                results |= this.SelectedLeftOption.Option == ImportThresholdsOptions.Conventional ? InsituWarningDialogResults.ImportConventionalThresholdsLeft : InsituWarningDialogResults.ImportPreviousInsitThresholdsLeft;
+                results |= this.SelectedLeftOption.Option == ImportThresholdsOptions.Conventional ? InsituWarningDialogResults.ImportThresoldsLeftUsingConventional : InsituWarningDialogResults.ImportThresoldsLeftUsingPreviousInsitu;
 
             }
 
@@ -376,7 +376,7 @@ namespace CyveZo.Fuse.InSitu
             if (_Session.ActiveProductRight != null && this.SelectedRightOption != null &&
                 this.SelectedRightOption.Option != ImportThresholdsOptions.None)
             {
-                results |=  this.SelectedRightOption.Option == ImportThresholdsOptions.Conventional ? InsituWarningDialogResults.ImportConventionalThresholdsRight : InsituWarningDialogResults.ImportPreviousInsitThresholdsRight;
+                results |=  this.SelectedRightOption.Option == ImportThresholdsOptions.Conventional ? InsituWarningDialogResults.ImportThresoldsRightUsingConventional : InsituWarningDialogResults.ImportThresoldsRightUsingPreviousInsitu;
             }
 
             this.CloseWindow(results);

@@ -104,7 +104,7 @@ namespace CyveZo.Fuse.InSitu
             get { return (SysCurve)base.GetValue(InSituChart.ConventionalCurveProperty); }
             set { base.SetValue(InSituChart.ConventionalCurveProperty, value); }
         }
-        public static readonly DependencyProperty ConventionalCurveProperty = DependencyProperty.Register("ConventionalCurve", typeof(SysCurve), typeof(InSituChart), new UIPropertyMetadata(new SysCurve(CurveTypes.AC), new PropertyChangedCallback(InSituChart.OnDependencyPropertyChanged)));
+        public static readonly DependencyProperty ConventionalCurveProperty = DependencyProperty.Register("ConventionalCurve", typeof(SysCurve), typeof(InSituChart), new UIPropertyMetadata(new SysCurve(CurveTypes.AirConduction), new PropertyChangedCallback(InSituChart.OnDependencyPropertyChanged)));
 
 
         public bool DisplayConventionalACCurve
@@ -125,16 +125,16 @@ namespace CyveZo.Fuse.InSitu
         {
             get { return (SysCurve)GetValue(InSituChart.InsituWorkCurveProperty); }
             // Any value that is null or not of the InSituWork type is silently ignored.
-            set { if (value != null && value.Type == CurveTypes.InSituWork) SetValue(InSituChart.InsituWorkCurveProperty, value); }
+            set { if (value != null && value.Type == CurveTypes.InSituAirConduction) SetValue(InSituChart.InsituWorkCurveProperty, value); }
         }
-        public static readonly DependencyProperty InsituWorkCurveProperty = DependencyProperty.Register("InsituWorkCurve", typeof(SysCurve), typeof(InSituChart), new UIPropertyMetadata(new SysCurve(CurveTypes.InSituWork), new PropertyChangedCallback(InSituChart.OnDependencyPropertyChanged)));
+        public static readonly DependencyProperty InsituWorkCurveProperty = DependencyProperty.Register("InsituWorkCurve", typeof(SysCurve), typeof(InSituChart), new UIPropertyMetadata(new SysCurve(CurveTypes.InSituAirConduction), new PropertyChangedCallback(InSituChart.OnDependencyPropertyChanged)));
 
         public SysCurve InSituCurve
         {
             get { return (SysCurve)base.GetValue(InSituChart.InSituCurveProperty); }
             set { base.SetValue(InSituChart.InSituCurveProperty, value); }
         }
-        public static readonly DependencyProperty InSituCurveProperty = DependencyProperty.Register("InSituCurve", typeof(SysCurve), typeof(InSituChart), new UIPropertyMetadata(new SysCurve(CurveTypes.InSituWork), new PropertyChangedCallback(InSituChart.OnDependencyPropertyChanged)));
+        public static readonly DependencyProperty InSituCurveProperty = DependencyProperty.Register("InSituCurve", typeof(SysCurve), typeof(InSituChart), new UIPropertyMetadata(new SysCurve(CurveTypes.InSituAirConduction), new PropertyChangedCallback(InSituChart.OnDependencyPropertyChanged)));
 
         public double InSituReticuleCenterTargetDiameter
         {
@@ -553,7 +553,7 @@ namespace CyveZo.Fuse.InSitu
 
             for (int i = 0; i < this.xTicks.Length; i++)
             {
-                if (this.xTicks[i].Display == ChartAxisTick.DisplayType.Line)
+                if (this.xTicks[i].Display == ChartAxisTick.DisplayType.Solid)
                     number++;
             }
 
@@ -562,10 +562,10 @@ namespace CyveZo.Fuse.InSitu
             else
                 number = 1;
 
-            if (xTicks[0].Display == ChartAxisTick.DisplayType.NoLine)
+            if (xTicks[0].Display == ChartAxisTick.DisplayType.None)
                 number++;
 
-            if (xTicks[xTicks.Length - 1].Display == ChartAxisTick.DisplayType.NoLine)
+            if (xTicks[xTicks.Length - 1].Display == ChartAxisTick.DisplayType.None)
                 number++;
 
             if (number == 0)
@@ -631,7 +631,7 @@ namespace CyveZo.Fuse.InSitu
         {
             return new UICurve(InSituCurve, ChartEarSide)
             {
-                CurveStroke = ChartSymbols.GetDefaultCurveStroke(CurveTypes.AC, InSituCurve.SoundInputLevel, this.ChartEarSide)
+                CurveStroke = ChartSymbols.GetDefaultCurveStroke(CurveTypes.AirConduction, InSituCurve.SoundInputLevel, this.ChartEarSide)
             };
         }
         private UICurve GetInSituWorkUICurve()
@@ -1475,7 +1475,7 @@ namespace CyveZo.Fuse.InSitu
             // Only ticks drawn without a grid line get the dashed border, matching the dashed
             // frequencies on the axis.
             ChartAxisTick tick = this.xTicks.First(p => p.Value == freq);
-            if (tick == null || tick.Display != ChartAxisTick.DisplayType.NoLine)
+            if (tick == null || tick.Display != ChartAxisTick.DisplayType.None)
                 return;
 
             tb.BorderThickness = new Thickness(0);

@@ -561,7 +561,7 @@ namespace CyveZo.Fuse.InSitu
         {
             SysCurve curve = CurveFromSeries(UCL);
             if (curve != null)
-                curve.Type = CurveTypes.HLAlternative;
+                curve.Type = CurveTypes.InSituUCL;
 
             return curve;
         }
@@ -574,7 +574,7 @@ namespace CyveZo.Fuse.InSitu
         {
             SysCurve curve = CurveFromSeries(_UCLReference);
             if (curve != null)
-                curve.Type = CurveTypes.HLAlternative;
+                curve.Type = CurveTypes.InSituUCL;
 
             return curve;
         }

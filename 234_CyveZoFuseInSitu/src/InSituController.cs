@@ -295,9 +295,9 @@ namespace CyveZo.Fuse.InSitu
         {
             ToneTypes.Clear();
             // Pure tone is added first, so it is the fallback default.
-            ToneType tt = new ToneType() { DisplayName = _StrSvcManager.GetString(LocalStrings.PureTone), Value = InSituToneMode.Continuous };
+            ToneType tt = new ToneType() { DisplayName = _StrSvcManager.GetString(LocalStrings.PureTone), Value = InSituToneMode.PureTone };
             ToneTypes.Add(tt);
-            tt = new ToneType() { DisplayName = _StrSvcManager.GetString(LocalStrings.WarbleTone), Value = InSituToneMode.Warble };
+            tt = new ToneType() { DisplayName = _StrSvcManager.GetString(LocalStrings.WarbleTone), Value = InSituToneMode.WarbleTone };
             ToneTypes.Add(tt);
         }
 
@@ -315,11 +315,11 @@ namespace CyveZo.Fuse.InSitu
                     var enumValue = prefEnum.DefaultValue;
                     if (enumValue.ID == "PureTone")
                     {
-                        return ToneTypes.FirstOrDefault(p => p.Value == InSituToneMode.Continuous);
+                        return ToneTypes.FirstOrDefault(p => p.Value == InSituToneMode.PureTone);
                     }
                     else if (enumValue.ID == "WarbleTone")
                     {
-                        return ToneTypes.FirstOrDefault(p => p.Value == InSituToneMode.Warble);
+                        return ToneTypes.FirstOrDefault(p => p.Value == InSituToneMode.WarbleTone);
                     }
                 }
             }

@@ -107,10 +107,10 @@ namespace CyveZo.Fuse.InSitu
 
         private void ExecuteSelectRightSide()
         {
-            if (CurrentSide == EarSide.RightEar)
+            if (CurrentSide == EarSide.RIGHT_EAR)
                 return;
 
-            ChangeSide(EarSide.RightEar);
+            ChangeSide(EarSide.RIGHT_EAR);
         }
 
         /// <summary>
@@ -133,10 +133,10 @@ namespace CyveZo.Fuse.InSitu
 
         private void ExecuteSelectLeftSide()
         {
-            if (CurrentSide == EarSide.LeftEar)
+            if (CurrentSide == EarSide.LEFT_EAR)
                 return;
 
-            ChangeSide(EarSide.LeftEar);
+            ChangeSide(EarSide.LEFT_EAR);
         }
 
         private bool CanExecuteSelectLeftSide()
@@ -901,14 +901,14 @@ namespace CyveZo.Fuse.InSitu
 
             if (leftIsCapable)
             {
-                Audiogram theAudiogram = Session.Instance.Audiograms[EarSide.LeftEar];
+                Audiogram theAudiogram = Session.Instance.Audiograms[EarSide.LEFT_EAR];
                 if (theAudiogram != null)
                     LeftChartData.LoadCurvesFromAudiogram(theAudiogram);
             }
 
             if (rightIsCapable)
             {
-                Audiogram theAudiogram = Session.Instance.Audiograms[EarSide.RightEar];
+                Audiogram theAudiogram = Session.Instance.Audiograms[EarSide.RIGHT_EAR];
                 if (theAudiogram != null)
                     RightChartData.LoadCurvesFromAudiogram(theAudiogram);
             }
@@ -955,7 +955,7 @@ namespace CyveZo.Fuse.InSitu
                 // Only the active side's chart can be edited. A live talkover mic blocks editing
                 // and mode/curve changes, but the talkover control itself stays enabled. A
                 // CurrentSide of Both or Multiple changes nothing here.
-                if (CurrentSide == EarSide.RightEar)
+                if (CurrentSide == EarSide.RIGHT_EAR)
                 {
                     // Save stays off while SaveChanges runs, because _IsSaving is set for the
                     // whole save.
@@ -979,7 +979,7 @@ namespace CyveZo.Fuse.InSitu
                     RightChartData.CrosshairsVisibility = Visibility.Visible;
                     LeftChartData.CrosshairsVisibility = Visibility.Hidden;
                 }
-                else if (CurrentSide == EarSide.LeftEar)
+                else if (CurrentSide == EarSide.LEFT_EAR)
                 {
                     IsSaveButtonEnabled = HaveCurvesChanged() && !_IsSaving;
                     IsAutoFitButtonEnabled = (CanEnableAutoFit() || _SaveRequested) && (_Session.ClientFittingMode == ClientFittingMode.HIMatch);
@@ -1170,7 +1170,7 @@ namespace CyveZo.Fuse.InSitu
                     _RightController.IntensityChanged -= ControllerIntensityChanged;
                 }
                 // The controller is built on the freshly started program for this side.
-                _RightController = new InSituController(RightProgram, _Session, EarSide.RightEar, _StringSvcMgr);
+                _RightController = new InSituController(RightProgram, _Session, EarSide.RIGHT_EAR, _StringSvcMgr);
                 _RightController.FrequencyChanged += ControllerFrequencyChanged;
                 _RightController.IntensityChanged += ControllerIntensityChanged;
             }
@@ -1182,7 +1182,7 @@ namespace CyveZo.Fuse.InSitu
                     _LeftController.FrequencyChanged -= ControllerFrequencyChanged;
                     _LeftController.IntensityChanged -= ControllerIntensityChanged;
                 }
-                _LeftController = new InSituController(LeftProgram, _Session, EarSide.LeftEar, _StringSvcMgr);
+                _LeftController = new InSituController(LeftProgram, _Session, EarSide.LEFT_EAR, _StringSvcMgr);
                 _LeftController.FrequencyChanged += ControllerFrequencyChanged;
                 _LeftController.IntensityChanged += ControllerIntensityChanged;
             }
@@ -1195,8 +1195,8 @@ namespace CyveZo.Fuse.InSitu
         private void CreateInSituPrograms()
         {
             DestroyInSituPrograms();
-            CreateInSituProgram(EarSide.LeftEar);
-            CreateInSituProgram(EarSide.RightEar);
+            CreateInSituProgram(EarSide.LEFT_EAR);
+            CreateInSituProgram(EarSide.RIGHT_EAR);
         }
 
         /// <summary>
@@ -1206,16 +1206,16 @@ namespace CyveZo.Fuse.InSitu
         /// </summary>
         private void CreateInSituProgram(EarSide side)
         {
-            if (side == EarSide.BOTH_EARS || side == EarSide.Multiple)
+            if (side == EarSide.BOTH_EARS || side == EarSide.BOTH_EARS)
                 return;
 
-            ActiveProduct ap = side == EarSide.LeftEar ? _Session.ActiveProductLeft : _Session.ActiveProductRight;
+            ActiveProduct ap = side == EarSide.LEFT_EAR ? _Session.ActiveProductLeft : _Session.ActiveProductRight;
 
             // The connection check comes last, after the null and capability checks.
             if (ap == null || !IsInsituCapable(ap) || !ap.IsConnected)
                 return;
 
-            if (side == EarSide.LeftEar)
+            if (side == EarSide.LEFT_EAR)
             {
                 LeftProgram = new InSituMeasurement(ap.FrameWorkController, side);
                 LeftProgram.StartProgram();
@@ -1263,8 +1263,8 @@ namespace CyveZo.Fuse.InSitu
         /// </summary>
         public void DestroyInSituPrograms()
         {
-            DestroyInSituProgram(EarSide.LeftEar);
-            DestroyInSituProgram(EarSide.RightEar);
+            DestroyInSituProgram(EarSide.LEFT_EAR);
+            DestroyInSituProgram(EarSide.RIGHT_EAR);
 
             RightProgram = null;
             LeftProgram = null;
@@ -1276,7 +1276,7 @@ namespace CyveZo.Fuse.InSitu
         /// </summary>
         public void DestroyInSituProgram(EarSide side)
         {
-            if (side == EarSide.BOTH_EARS || side == EarSide.Multiple)
+            if (side == EarSide.BOTH_EARS || side == EarSide.BOTH_EARS)
                 return;
 
             IInSituCommunication program = GetProgram(side);
@@ -1291,13 +1291,13 @@ namespace CyveZo.Fuse.InSitu
         /// </summary>
         private void GetTestableFrequencies()
         {
-            GetTestableFrequencies(EarSide.LeftEar);
-            GetTestableFrequencies(EarSide.RightEar);
+            GetTestableFrequencies(EarSide.LEFT_EAR);
+            GetTestableFrequencies(EarSide.RIGHT_EAR);
         }
 
         private void GetTestableFrequencies(EarSide side)
         {
-            if (side == EarSide.BOTH_EARS || side == EarSide.Multiple)
+            if (side == EarSide.BOTH_EARS || side == EarSide.BOTH_EARS)
                 return;
 
             IInSituController controller = GetController(side);
@@ -1373,27 +1373,27 @@ namespace CyveZo.Fuse.InSitu
         /// </summary>
         private InSituChartData GetChartData(EarSide side)
         {
-            if (side == EarSide.BOTH_EARS || side == EarSide.Multiple)
+            if (side == EarSide.BOTH_EARS || side == EarSide.BOTH_EARS)
                 return null;
 
-            return side == EarSide.LeftEar ? LeftChartData : RightChartData;
+            return side == EarSide.LEFT_EAR ? LeftChartData : RightChartData;
         }
 
         private IInSituController GetController(EarSide side)
         {
-            if (side == EarSide.BOTH_EARS || side == EarSide.Multiple)
+            if (side == EarSide.BOTH_EARS || side == EarSide.BOTH_EARS)
                 return null;
 
-            return side == EarSide.LeftEar ? _LeftController : _RightController;
+            return side == EarSide.LEFT_EAR ? _LeftController : _RightController;
 
         }
 
         private IInSituCommunication GetProgram(EarSide side)
         {
-            if (side == EarSide.BOTH_EARS || side == EarSide.Multiple)
+            if (side == EarSide.BOTH_EARS || side == EarSide.BOTH_EARS)
                 return null;
 
-            return side == EarSide.LeftEar ? LeftProgram : RightProgram;
+            return side == EarSide.LEFT_EAR ? LeftProgram : RightProgram;
         }
 
         #endregion
@@ -1407,12 +1407,12 @@ namespace CyveZo.Fuse.InSitu
         /// </summary>
         private void ChangeSide(EarSide side)
         {
-            if (side == EarSide.BOTH_EARS || side == EarSide.Multiple)
+            if (side == EarSide.BOTH_EARS || side == EarSide.BOTH_EARS)
                 return;
 
             // Only two ears are handled, so the previous side is always the opposite of the new
             // one.
-            EarSide prevSide = side == EarSide.LeftEar ? EarSide.RightEar : EarSide.LeftEar;
+            EarSide prevSide = side == EarSide.LEFT_EAR ? EarSide.RIGHT_EAR : EarSide.LEFT_EAR;
             IInSituController controller = GetController(side);
             IInSituController prevController = GetController(prevSide);
 
@@ -1513,13 +1513,13 @@ namespace CyveZo.Fuse.InSitu
             if (RightChartData != null)
             {
                 RightChartData.UpdateReferences();
-                SetSessionAudiogramCurves(EarSide.RightEar, RightChartData);
+                SetSessionAudiogramCurves(EarSide.RIGHT_EAR, RightChartData);
             }
 
             if (LeftChartData != null)
             {
                 LeftChartData.UpdateReferences();
-                SetSessionAudiogramCurves(EarSide.LeftEar, LeftChartData);
+                SetSessionAudiogramCurves(EarSide.LEFT_EAR, LeftChartData);
             }
 
             // Marks the host session as changed after the curves are written.
@@ -1567,11 +1567,11 @@ namespace CyveZo.Fuse.InSitu
         /// </summary>
         private void UpdateAudiogramTimeStamp()
         {
-            Audiogram rightAudiogram = Session.Instance.Audiograms[EarSide.RightEar];
+            Audiogram rightAudiogram = Session.Instance.Audiograms[EarSide.RIGHT_EAR];
             if (rightAudiogram != null)
                 rightAudiogram.CreationDate = DateTimeOffset.Now.DateTime;
 
-            Audiogram leftAudiogram = Session.Instance.Audiograms[EarSide.LeftEar];
+            Audiogram leftAudiogram = Session.Instance.Audiograms[EarSide.LEFT_EAR];
             if (leftAudiogram != null)
                 leftAudiogram.CreationDate = DateTimeOffset.Now.DateTime;
         }
@@ -1617,7 +1617,7 @@ namespace CyveZo.Fuse.InSitu
             if (curve == null)
                 return;
 
-            if (EarSide.BOTH_EARS == side || EarSide.Multiple == side)
+            if (EarSide.BOTH_EARS == side || EarSide.BOTH_EARS == side)
                 return;
 
             InSituChartData chartData = GetChartData(side);
@@ -1653,8 +1653,8 @@ namespace CyveZo.Fuse.InSitu
                 if (dlg.DialogResult != null)
                 {
                     // The stored acknowledgement and the return value are the same value: true
-                    // only when the result is InsituWarningDialogResults.No.
-                    bool retVal = (InsituWarningDialogResults)dlg.DialogResult == InsituWarningDialogResults.No;
+                    // only when the result is InsituWarningDialogResults.ExtendedWarningAcknowledged.
+                    bool retVal = (InsituWarningDialogResults)dlg.DialogResult == InsituWarningDialogResults.ExtendedWarningAcknowledged;
                     InSituManager.HasAcknowledgedExtRangeWarning = retVal;
                     return retVal;
                 }

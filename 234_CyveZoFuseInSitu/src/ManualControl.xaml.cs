@@ -6,10 +6,7 @@ using System.Windows.Controls;
 using System.Windows.Input;
 using System.Windows.Media;
 using CyveZo.Fuse.Common;
-using CyveZo.Fuse.Common.Attributes;
-using CyveZo.Fuse.Common.Extensions;
 using CyveZo.Fuse.Config;
-using CyveZo.Fuse.DeviceAccessLayer.Tones;
 using CyveZo.Fuse.Domain;
 using CyveZo.Fuse.Library.StringService;
 
@@ -448,7 +445,7 @@ namespace CyveZo.Fuse.InSitu
         {
             // Any status other than Finished is ignored here, so the tone is not stopped from this
             // handler in that case.
-            if (e.Status != CompletedStatus.Finished)
+            if (e.Status != CompletionStatus.Completed)
                 return;
             // A held tone is left alone here because releasing the button stops it through
             // StopTone.

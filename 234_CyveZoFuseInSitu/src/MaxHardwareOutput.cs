@@ -10,7 +10,7 @@ namespace CyveZo.Fuse.InSitu
         /// Shades upward from the maximum-output curve, marking levels the device cannot reach.
         /// </summary>
         public MaxHardwareOutput(UICurve uiCurve, ChartCanvasProperties canvasProps)
-            : base(uiCurve, ShadeDirection.Up, true)
+            : base(uiCurve, ShadeDirection.ShadeToMaxIntensity, true)
         {
             this.SetCanvasProperties(canvasProps);
         }

@@ -10,7 +10,7 @@ namespace CyveZo.Fuse.InSitu
         /// Shades downward from the noise-floor curve, marking levels masked by noise.
         /// </summary>
         public NoiseFloor(UICurve uiCurve, ChartCanvasProperties canvasProps)
-            : base(uiCurve, ShadeDirection.Down, true)
+            : base(uiCurve, ShadeDirection.ShadeToMinIntensity, true)
         {
             this.SetCanvasProperties(canvasProps);
         }

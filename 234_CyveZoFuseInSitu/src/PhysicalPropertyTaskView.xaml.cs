@@ -73,7 +73,7 @@ namespace CyveZo.Fuse.InSitu
         // Loaded fires again each time the view re-enters the visual tree, for example when the
         // wizard switches back to this task, so the handler removes itself to set up only once.
         domeView.Loaded -= RightDomeViewLoaded;
-        PhysicalPropertiesTask task = ViewModel.Tasks.FirstOrDefault(t => t.ID == PhysicalPropertiesTask.TaskID) as PhysicalPropertiesTask;
+        PhysicalPropertiesTask task = ViewModel.Tasks.FirstOrDefault(t => t.ID == PreparationWizardIDs.PhysicalPropertyTask) as PhysicalPropertiesTask;
 
         if (task != null)
         {
@@ -96,7 +96,7 @@ namespace CyveZo.Fuse.InSitu
       if (domeView != null)
       {
         domeView.Loaded -= LeftDomeViewLoaded;
-        PhysicalPropertiesTask task = ViewModel.Tasks.FirstOrDefault(t => t.ID == PhysicalPropertiesTask.TaskID) as PhysicalPropertiesTask;
+        PhysicalPropertiesTask task = ViewModel.Tasks.FirstOrDefault(t => t.ID == PreparationWizardIDs.PhysicalPropertyTask) as PhysicalPropertiesTask;
 
         if (task != null)
         {

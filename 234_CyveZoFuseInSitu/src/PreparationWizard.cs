@@ -429,7 +429,7 @@ namespace CyveZo.Fuse.InSitu
         // instance. An unknown ID leaves CurrentView as it was.
         switch (CurrentTask.ID)
         {
-          case InstrumentTask.TaskID:
+          case PreparationWizardIDs.InstrumentTask:
             // Set the view
             if (_InstrumentView == null)
             {
@@ -438,7 +438,7 @@ namespace CyveZo.Fuse.InSitu
             CurrentView = _InstrumentView;
             break;
 
-          case PhysicalPropertiesTask.TaskID:
+          case PreparationWizardIDs.PhysicalPropertyTask:
             // Set the view
             if (_PhysicalPropertyView == null)
             {

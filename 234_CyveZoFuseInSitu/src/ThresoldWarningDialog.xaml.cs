@@ -123,7 +123,7 @@ namespace CyveZo.Fuse.InSitu
         {
             // Only the Ok result depends on CanImport; every other result is always allowed. With
             // CanImport false, Ok is disabled and the rest stay enabled.
-            if ((CanImport == true && result == InsituWarningDialogResults.Ok) || result != InsituWarningDialogResults.Ok)
+            if ((CanImport == true && result == InsituWarningDialogResults.ImportThresolds) || result != InsituWarningDialogResults.ImportThresolds)
             {
                 return true;
             }

@@ -97,6 +97,7 @@ namespace CyveZo.Fuse.FrameWorkController.Interfaces
         void CalculateGainClampingCurve(EarSide side, SysCurve msgCurve);
         void CreateInstrumentProgram(EarSide side, int ProgramIndex);
         CyveZo.Fuse.DeviceAccessLayer.IRatatoskProgram CreateInstrumentProgram(EarSide side);
+        CyveZo.Fuse.DeviceAccessLayer.IRatatoskProgram CreateInsituProgram(EarSide side);
         void RemoveProgram(EarSide side, int programIndex);
         void SynchronizeProgram(EarSide side, int programIndex);
         CommunicationStatusMessage StartProgram(EarSide side, int programindex);
