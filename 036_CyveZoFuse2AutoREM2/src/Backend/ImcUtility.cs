@@ -26,7 +26,7 @@ namespace CyveZo.Fuse2.AutoREM2.Backend
                 case EarSide.Right:
                     converted = TSide.Right;
                     break;
-                case EarSide.BinauralLeft:
+                case EarSide.Both:
                     converted = TSide.Binaural;
                     break;
             }
@@ -40,7 +40,7 @@ namespace CyveZo.Fuse2.AutoREM2.Backend
         /// </summary>
         public static EarSide ToEarSide(TSide side)
         {
-            var converted = EarSide.BinauralLeft;
+            var converted = EarSide.Both;
             switch (side)
             {
                 case TSide.Left:

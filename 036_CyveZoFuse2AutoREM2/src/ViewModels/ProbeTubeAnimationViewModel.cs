@@ -254,17 +254,17 @@ namespace CyveZo.Fuse2.AutoREM2.ViewModels
             if (frequency >= ProbeTubeAnimationConstants.DipPositionStart && frequency < ProbeTubeAnimationConstants.DipPositionTarget)
             {
                 AnimationMessage = GetString(RunTimeStringIDs.AlmostThere);
-                ProgressState = ProgressStates.Start;
+                ProgressState = ProgressStates.Progress;
             }
             else if (frequency >= ProbeTubeAnimationConstants.DipPositionTarget)
             {
                 AnimationMessage = GetString(RunTimeStringIDs.YouAreAllSet);
-                ProgressState = ProgressStates.Done;
+                ProgressState = ProgressStates.Good;
             }
             else
             {
                 AnimationMessage = GetString(RunTimeStringIDs.KeepGoing);
-                ProgressState = ProgressStates.Pause;
+                ProgressState = ProgressStates.Waiting;
             }
         }
 
