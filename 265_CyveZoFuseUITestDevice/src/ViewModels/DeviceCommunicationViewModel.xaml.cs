@@ -181,7 +181,7 @@ namespace CyveZo.Fuse.UI.TestDevice.ViewModels
                             Preferences = new ObservableList<Preference>(StateMachine.FrameworkController.GetTestPreferences(_Product.EarSide));
                             ShowTestPreferences = true;
                             break;
-                        case CommunicationStatusMessage.Failed:
+                        case CommunicationStatusMessage.GeneralFailure:
                             DeviceState = DeviceCommunicationState.Error;
                             break;
                     }
@@ -213,7 +213,7 @@ namespace CyveZo.Fuse.UI.TestDevice.ViewModels
                             // expected to drop its connection while it restarts.
                             DeviceState = DeviceCommunicationState.Disconnected;
                             break;
-                        case CommunicationStatusMessage.Failed:
+                        case CommunicationStatusMessage.GeneralFailure:
                             DeviceState = DeviceCommunicationState.FailedReboot;
                             break;
                     }
@@ -248,7 +248,7 @@ namespace CyveZo.Fuse.UI.TestDevice.ViewModels
                             ShowTestPreferences = false;
                             ShowWarningIfExit = false;
                             break;
-                        case CommunicationStatusMessage.Failed:
+                        case CommunicationStatusMessage.GeneralFailure:
                             DeviceState = DeviceCommunicationState.Error;
                             ShowTestPreferences = true;
                             break;
@@ -285,8 +285,8 @@ namespace CyveZo.Fuse.UI.TestDevice.ViewModels
                             // Failed.
                             DeviceState = _Product.IsConnected ? DeviceCommunicationState.Connected : DeviceCommunicationState.Disconnected;
                             break;
-                        case CommunicationStatusMessage.Failed:
-                            DeviceState = _Product.IsConnected ? DeviceCommunicationState.Connected : DeviceCommunicationState.Failed;
+                        case CommunicationStatusMessage.GeneralFailure:
+                            DeviceState = _Product.IsConnected ? DeviceCommunicationState.Connected : DeviceCommunicationState.Error;
                             break;
                         default:
                             DeviceState = DeviceCommunicationState.Disconnected;
@@ -324,10 +324,10 @@ namespace CyveZo.Fuse.UI.TestDevice.ViewModels
                             // Both result codes map the same way, so only the product's connection
                             // flag decides between Connected and Failed. Any other result shows
                             // Disconnected.
-                            DeviceState = _Product.IsConnected ? DeviceCommunicationState.Connected : DeviceCommunicationState.Failed;
+                            DeviceState = _Product.IsConnected ? DeviceCommunicationState.Connected : DeviceCommunicationState.Error;
                             break;
-                        case CommunicationStatusMessage.Failed:
-                            DeviceState = _Product.IsConnected ? DeviceCommunicationState.Connected : DeviceCommunicationState.Failed;
+                        case CommunicationStatusMessage.GeneralFailure:
+                            DeviceState = _Product.IsConnected ? DeviceCommunicationState.Connected : DeviceCommunicationState.Error;
                             break;
                         default:
                             DeviceState = DeviceCommunicationState.Disconnected;
@@ -425,7 +425,7 @@ namespace CyveZo.Fuse.UI.TestDevice.ViewModels
             // counterpart: TFOG becomes FOG, TRefANSI becomes RefANSI, TRefIEC becomes RefIEC.
             // First throws if the plain value is absent from the preference's list, and a null
             // Value (left by the relinking above) throws on reading its ID.
-            if (!_Product.HasDeviceOption(DeviceOptions.TCOIL))
+            if (!_Product.HasDeviceOption(DeviceOptions.Telecoil))
             {
                 foreach (PreferenceEnum pref in Preferences)
                 {

@@ -1,17 +1,11 @@
 using CyveZo.Fuse.Common;
-using CyveZo.Fuse.Support.Logging;
-using CyveZo.Fuse.UI.CustomWindows.Support;
 using CyveZo.Fuse.UI.Support;
-using CyveZo.Fuse.UI.Support.Controls;
 using System;
 using System.Collections.Generic;
 using System.Diagnostics.CodeAnalysis;
 using System.Linq;
 using System.Windows;
 using System.Windows.Input;
-using CyveZo.Fuse.Common.Utils;
-using CyveZo.Fuse.UI.Common;
-using CyveZo.Fuse.Common.Definitions;
 using CyveZo.Fuse.DeviceManager.UI.ConnectionStateMachine;
 using System.Windows.Threading;
 using CyveZo.Fuse.FrameWorkController.Interfaces;
@@ -120,9 +114,9 @@ namespace CyveZo.Fuse.UI.TestDevice.ViewModels
             if (StateMachine != null)
             {
                 if (ShowWarningIfExit)
-                    StateMachine.SetNextState(ConnectionStateEvents.OnProgrammingAbortShowWarning);
+                    StateMachine.SetNextState(ConnectionStateEvents.ShowWarning);
                 else
-                    StateMachine.SetNextState(ConnectionStateEvents.onSelectProgramBack);
+                    StateMachine.SetNextState(ConnectionStateEvents.Back);
             }
             else
                 CloseCommand.Execute(null);
@@ -143,7 +137,7 @@ namespace CyveZo.Fuse.UI.TestDevice.ViewModels
                     StateMachine.FrameworkController.SetTestPreferences(EarSide.LEFT_EAR, LeftDevice.Preferences);
 
                 StateMachine.FrameworkController.SetIsReadyForTest(EarSide.BOTH_EARS, false);
-                StateMachine.SetNextState(ConnectionStateEvents.NoEvent);
+                StateMachine.SetNextState(ConnectionStateEvents.None);
             }
             else
                 CloseCommand.Execute(null);
@@ -157,7 +151,7 @@ namespace CyveZo.Fuse.UI.TestDevice.ViewModels
             }
 
             // Only the first "None" counts. Every slot after it is reset to its own "None" option.
-            int index = device.Preferences.FindIndex(p => (p.Value as CyveZo.Fuse.DomainSupport.PreferenceValue).ID == "None");
+            int index = device.Preferences.ToList().FindIndex(p => (p.Value as CyveZo.Fuse.DomainSupport.PreferenceValue).ID == "None");
             if (index != -1)
             {
                 for (int i = index + 1; i < device.Preferences.Count; i++)

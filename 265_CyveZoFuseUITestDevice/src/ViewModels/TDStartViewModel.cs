@@ -1,16 +1,10 @@
 using CyveZo.Fuse.Common;
-using CyveZo.Fuse.Support.Logging;
-using CyveZo.Fuse.UI.CustomWindows.Support;
 using CyveZo.Fuse.UI.Support;
-using CyveZo.Fuse.UI.Support.Controls;
 using System;
 using System.Collections.Generic;
 using System.Diagnostics.CodeAnalysis;
 using System.Windows;
 using System.Windows.Input;
-using CyveZo.Fuse.Common.Utils;
-using CyveZo.Fuse.UI.Common;
-using CyveZo.Fuse.Common.Definitions;
 using CyveZo.Fuse.DeviceManager.UI.ConnectionStateMachine;
 using System.Windows.Threading;
 using CyveZo.Fuse.FrameWorkController.Interfaces;
@@ -107,7 +101,7 @@ namespace CyveZo.Fuse.UI.TestDevice.ViewModels
         {
             // Sends the same back event as the selection screen when it has no exit warning.
             if (StateMachine != null)
-                StateMachine.SetNextState(ConnectionStateEvents.onSelectProgramBack);
+                StateMachine.SetNextState(ConnectionStateEvents.Back);
             else
                 CloseCommand.Execute(null);
         }
@@ -125,7 +119,7 @@ namespace CyveZo.Fuse.UI.TestDevice.ViewModels
         {
             // Without a state machine, both Back and Next only close the window.
             if (StateMachine != null)
-                StateMachine.SetNextState(ConnectionStateEvents.NoEvent);
+                StateMachine.SetNextState(ConnectionStateEvents.None);
             else
                 CloseCommand.Execute(null);
         }

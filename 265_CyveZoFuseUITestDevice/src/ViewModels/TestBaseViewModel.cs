@@ -108,7 +108,7 @@ namespace CyveZo.Fuse.UI.TestDevice.ViewModels
                 if (_Session.ActiveProductRight.ProductStore.Specifications == null || !_Session.ActiveProductRight.ProductStore.Specifications.Where(s => s.IsTestModeSpec).Any())
                 {
                     MessageBoxDialog.ShowGeneralMessage(string.Format("Specification file for product {0} is not ready for Test Mode", _Session.ActiveProductRight.ProductStore.ProductName),
-                                                                                StringService.GetString("8248"), MessageBoxButtonOptions.OKOptions, DialogImages.Fail);
+                                                                                StringService.GetString("8248"), MessageBoxButtonOptions.OK, DialogImages.Error);
                     this.CloseCommand.Execute(null);
                 }
 
@@ -121,7 +121,7 @@ namespace CyveZo.Fuse.UI.TestDevice.ViewModels
                 if (_Session.ActiveProductLeft.ProductStore.Specifications == null || !_Session.ActiveProductLeft.ProductStore.Specifications.Where(s => s.IsTestModeSpec).Any())
                 {
                     MessageBoxDialog.ShowGeneralMessage(string.Format("Specification file for product {0} is not ready for Test Mode", _Session.ActiveProductLeft.ProductStore.ProductName),
-                                                                                StringService.GetString("8248"), MessageBoxButtonOptions.OKOptions, DialogImages.Fail);
+                                                                                StringService.GetString("8248"), MessageBoxButtonOptions.OK, DialogImages.Error);
                     this.CloseCommand.Execute(null);
                 }
 
@@ -186,7 +186,7 @@ namespace CyveZo.Fuse.UI.TestDevice.ViewModels
         /// </summary>
         protected virtual void FrameworkController_ReconnectCompleted(object sender, FuseWorkerCompletedEventArgs e)
         {
-            if((CommunicationStatusMessage) e.Result == CommunicationStatusMessage.DeviceDisconnected)
+            if((CommunicationStatusMessage) e.Result == CommunicationStatusMessage.DeviceNotConnected)
                 RemoveTestSide(sender);
         }
 

@@ -2,7 +2,6 @@ using System;
 using System.Windows;
 using CyveZo.Fuse.Common;
 using CyveZo.Fuse.DeviceManager.UI.Common;
-using CyveZo.Fuse.DeviceManager.UI.Messages;
 using CyveZo.Fuse.DeviceManager.UI.ViewModels;
 using CyveZo.Fuse.Domain.Interfaces;
 using CyveZo.Fuse.FrameWorkController.Interfaces;
