@@ -97,7 +97,9 @@ namespace CyveZo.Fuse.Common
         SpouseMicrophone = 3,
         BLE = 4,
         Hub = 5,
-        HEARING_TYPE = 6
+        HEARING_TYPE = 6,
+        /// <summary>No accessory type: an accessory filter that lets every type through.</summary>
+        None = 7
     }
 
     /// <summary>
@@ -240,6 +242,7 @@ namespace CyveZo.Fuse.Common
         DB70 = 70,
         DB80 = 80,
         DB90 = 90,
+        AllInputLevels = -1,
     }
 
     /// <summary>

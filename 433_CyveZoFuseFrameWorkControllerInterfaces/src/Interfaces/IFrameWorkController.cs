@@ -183,5 +183,7 @@ namespace CyveZo.Fuse.FrameWorkController.Interfaces
         void SetIsRestored(EarSide side, bool isRestored);
         ObservableList<CyveZo.Fuse.DomainSupport.Preference> GetTestPreferences(EarSide side);
         void SetTestPreferences(EarSide side, ObservableList<CyveZo.Fuse.DomainSupport.Preference> testPreferences);
+        void Save(DeviceSaveOptions option);
+        CommunicationStatusMessage ExpressLoadFromHost();
     }
 }
