@@ -21,7 +21,7 @@ namespace JALLERIX.Tests
     [Collection(nameof(ContainerLocator))]
     public class BeepsVCTests
     {
-        private static IContainerRegistry Registrations(IFittingAPIFeaturesHandler features, IFittingAPISessionPropertiesHandler session)
+        internal static IContainerRegistry Registrations(IFittingAPIFeaturesHandler features, IFittingAPISessionPropertiesHandler session)
         {
             var registry = SessionScreensTests.ProgramRegistrations(session);
             registry.RegisterInstance<CyveZo.XPlatform.Logging.Interfaces.ILogger>(CyveZoLogger.Instance);

@@ -1,0 +1,62 @@
+using CyveZo.Fuse2.AdvancedFeatures;
+using CyveZo.Fuse2.AdvancedFeatures.ViewModels;
+using CyveZo.Fuse2.FittingFrameWorkAPI.Interfaces;
+using CyveZo.Fuse3.FittingFrameworkAPI.Interfaces;
+using CyveZo.XPlatform.Common;
+using Prism.Ioc;
+using Prism.Modularity;
+using Prism.Regions;
+using Xunit;
+using static JALLERIX.Tests.LandingPageViewModelTests;
+
+namespace JALLERIX.Tests
+{
+    [Collection(nameof(ContainerLocator))]
+    public class AdvancedFeaturesTests
+    {
+        [Fact]
+        public void AdvancedFeaturesShipsAndItsRegistrationsResolveItsMenuAndPageViewModels()
+        {
+            var module = ModuleCatalogTests.ShippedModules()["AdvancedFeaturesModule"];
+            Assert.Empty(module.Group);
+            Assert.Equal(InitializationMode.OnDemand, module.InitializationMode);
+            Assert.Equal(typeof(AdvancedFeaturesModule), System.Type.GetType(module.ModuleType));
+
+            var registry = BeepsVCTests.Registrations(Fake.Of<IFittingAPIFeaturesHandler>(), null);
+            registry.RegisterInstance(Fake.Of<IFittingAPIGainHandler>());
+            var container = ContainerLocator.Container;
+            container.Resolve<AdvancedFeaturesModule>().RegisterTypes(registry);
+
+            Assert.IsType<AdvancedFeaturesMenuProvider>(container.Resolve<IAdvancedFeaturesMenuProvider>());
+            // The page and its sections; the speech and comfort views' view model builds its
+            // feature lists on WPF's dispatcher, so it is followed through the code.
+            Assert.NotNull(container.Resolve<AdvancedFeaturesPageViewModel>());
+            Assert.NotNull(container.Resolve<AdvancedFeaturesSectionsViewModel>());
+        }
+
+        [Theory]
+        [InlineData(EarSide.Both, CurveCompressionMode.WDRC, true)]
+        [InlineData(EarSide.Both, CurveCompressionMode.Linear, false)]
+        [InlineData(EarSide.Right, CurveCompressionMode.WDRC, false)]
+        public void BothEarsStartLinkedOnlyInABinauralSessionWithOneCompressionMode(EarSide active, CurveCompressionMode left, bool linked)
+        {
+            // The shared fitting context lives on the main system content region.
+            var region = Fake.Of<IRegion>();
+            var regions = Fake.Of<IRegionCollection>(new()
+            {
+                ["ContainsRegionWithName"] = _ => true,
+                ["get_Item"] = _ => region,
+            });
+            var session = Fake.Of<IFittingAPISessionPropertiesHandler>(new() { ["GetActiveProductSide"] = _ => active });
+            var gains = Fake.Of<IFittingAPIGainHandler>(new()
+            {
+                ["GetCurrentProgramCompressionMode"] = a => (EarSide)a[0] == EarSide.Left ? left : CurveCompressionMode.WDRC,
+            });
+            var sections = new AdvancedFeaturesSectionsViewModel(session, Fake.Of<IRegionManager>(new() { ["get_Regions"] = _ => regions }), gains);
+
+            sections.Initialize();
+
+            Assert.Equal(linked, sections.FittingContext.IsUILinked);
+        }
+    }
+}
