@@ -91,7 +91,7 @@ namespace CyveZo.Fuse2.Fitting.ViewModels
             _Logger = logger;
             // Visibility is read only once, here; later changes to the session's GpsState do not
             // reach IsVisible.
-            IsVisible = sessionHandler.GpsState == GpsState.Ready;
+            IsVisible = sessionHandler.GpsState == GpsState.Guided;
 
             GpsSections = new ObservableCollection<GpsSection>();
             _GpsItemLinkedList = new LinkedList<GpsItem>();
@@ -150,7 +150,7 @@ namespace CyveZo.Fuse2.Fitting.ViewModels
                             // Mirrors the current item into GpsBag so that a new instance can
                             // restore it in InitializeNavigation.
                             GpsBag.CurrentGpsItem = CurrentGpsItem;
-                            _Logger?.Log(nameof(GpsSidebarSectionViewModel), $"Navigated to {gpsItem}");
+                            _Logger?.Log(nameof(GpsSidebarSectionViewModel), $"Navigated to {gpsItem}", Category.UI);
                             break;
                         }
                     }
@@ -179,7 +179,7 @@ namespace CyveZo.Fuse2.Fitting.ViewModels
                             gpsItem.IsChecked = true;
                             gpsSection.IsExpanded = true;
                             CurrentGpsItem = gpsItem;
-                            _Logger?.Log(nameof(GpsSidebarSectionViewModel), $"Navigated to {gpsItem}");
+                            _Logger?.Log(nameof(GpsSidebarSectionViewModel), $"Navigated to {gpsItem}", Category.UI);
                             break;
                         }
                     }
@@ -384,18 +384,18 @@ namespace CyveZo.Fuse2.Fitting.ViewModels
             focusedViewEnd.Text = " >";
             NextButton.TextWrapping = TextWrapping.NoWrap;
             NextButton.TextTrimming = TextTrimming.CharacterEllipsis;
-            NextButton.FontForeground = PresentationBrush.FocusedActionOrTab;
+            NextButton.FontForeground = PresentationBrush.Primary;
             NextButton.HorizontalAlignment = HorizontalAlignment.Right;
-            NextButton.FontSize = FontSize.Large;
+            NextButton.FontSize = FontSize.H3;
             NextButton.AutomationId = GpsAutomationIds.NextAction;
 
             var gpsSidebarFocusedView = _PresentationFactory.CreateHyperlinkViewModel();
             // ObservesProperty keeps CanNext up to date when CurrentGpsItem changes. Changes to
             // IsChecked alone do not refresh the command.
-            gpsSidebarFocusedView.Command = new AnalyticsDelegateCommand(OnNext, CanNext, NextButton.AutomationId, Category.Viewing)
+            gpsSidebarFocusedView.Command = new AnalyticsDelegateCommand(OnNext, CanNext, NextButton.AutomationId, Category.UI)
                 .ObservesProperty(() => CurrentGpsItem);
-            gpsSidebarFocusedView.FontForeground = PresentationBrush.FocusedActionOrTab;
-            gpsSidebarFocusedView.FontSize = FontSize.Large;
+            gpsSidebarFocusedView.FontForeground = PresentationBrush.Primary;
+            gpsSidebarFocusedView.FontSize = FontSize.H3;
             gpsSidebarFocusedView.InlineCollection = new ObservableCollection<IBindableInlineViewModel>() { focusedViewStart, focusedViewEnd };
             NextButton.InlineCollection = new ObservableCollection<IBindableInlineViewModel>() { gpsSidebarFocusedView };
 
