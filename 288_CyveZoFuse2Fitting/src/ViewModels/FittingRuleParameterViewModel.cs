@@ -265,20 +265,20 @@ namespace CyveZo.Fuse2.Fitting.ViewModels
                     case "NL2Language":
                         // Shown only for NAL-NL1 and NAL-NL2, including the pediatric variants,
                         // and not for NAL_BTECommon.
-                        if (Context.RuleType == FittingRuleTypes.NAL_NL2 ||
-                           Context.RuleType == FittingRuleTypes.NAL_NL2_Pediatric ||
-                           Context.RuleType == FittingRuleTypes.NAL_NL1 ||
-                           Context.RuleType == FittingRuleTypes.NAL_NL1_Pediatric)
+                        if (Context.RuleType == FittingRuleTypes.NalNl2 ||
+                           Context.RuleType == FittingRuleTypes.NalPediatric ||
+                           Context.RuleType == FittingRuleTypes.NalNl1 ||
+                           Context.RuleType == FittingRuleTypes.NalPediatric)
                         {
                             AddPreferenceParameter(id);
                         }
                         break;
 
                     case "Depth":
-                        if (Context.RuleType == FittingRuleTypes.NAL_NL2 ||
-                           Context.RuleType == FittingRuleTypes.NAL_NL2_Pediatric ||
-                           Context.RuleType == FittingRuleTypes.NAL_NL1 ||
-                           Context.RuleType == FittingRuleTypes.NAL_NL1_Pediatric)
+                        if (Context.RuleType == FittingRuleTypes.NalNl2 ||
+                           Context.RuleType == FittingRuleTypes.NalPediatric ||
+                           Context.RuleType == FittingRuleTypes.NalNl1 ||
+                           Context.RuleType == FittingRuleTypes.NalPediatric)
                         {
                             AddPreferenceParameter(id);
                         }
@@ -289,11 +289,11 @@ namespace CyveZo.Fuse2.Fitting.ViewModels
                     case "Orientation":
                         // These three are also shown for NAL_BTECommon, unlike NL2Language and
                         // Depth.
-                        if (Context.RuleType == FittingRuleTypes.NAL_NL2 ||
-                            Context.RuleType == FittingRuleTypes.NAL_BTECommon ||
-                            Context.RuleType == FittingRuleTypes.NAL_NL2_Pediatric ||
-                            Context.RuleType == FittingRuleTypes.NAL_NL1 ||
-                            Context.RuleType == FittingRuleTypes.NAL_NL1_Pediatric)
+                        if (Context.RuleType == FittingRuleTypes.NalNl2 ||
+                            Context.RuleType == FittingRuleTypes.NalNl2Ns ||
+                            Context.RuleType == FittingRuleTypes.NalPediatric ||
+                            Context.RuleType == FittingRuleTypes.NalNl1 ||
+                            Context.RuleType == FittingRuleTypes.NalPediatric)
                         {
                             AddPreferenceParameter(id);
                         }
@@ -301,7 +301,7 @@ namespace CyveZo.Fuse2.Fitting.ViewModels
 
                     case "Channels":
                         // Channels appears only for NAL_BTECommon.
-                        if (Context.RuleType == FittingRuleTypes.NAL_BTECommon)
+                        if (Context.RuleType == FittingRuleTypes.NalNl2Ns)
                         {
                             AddPreferenceParameter(id);
                         }
@@ -363,7 +363,7 @@ namespace CyveZo.Fuse2.Fitting.ViewModels
                 {
                     _RecalculateDialogContext = new FittingRuleParameterRecalculateDialogContext
                     {
-                        RecalculateOption = FittingRuleParameterRecalculateOption.Yes
+                        RecalculateOption = FittingRuleParameterRecalculateOption.TargetsAndGains
                     };
 
                     var dlgParams = new DialogParameters
@@ -425,7 +425,7 @@ namespace CyveZo.Fuse2.Fitting.ViewModels
             bool resetFinetuneAdjustments = false;
 
             // Any option other than Yes keeps the fine-tuning adjustments.
-            if (_RecalculateDialogContext?.RecalculateOption == FittingRuleParameterRecalculateOption.Yes)
+            if (_RecalculateDialogContext?.RecalculateOption == FittingRuleParameterRecalculateOption.TargetsAndGains)
             {
                 // The undo history is cleared before targets are regenerated with the reset.
                 _UndoRedoService?.Clear(); // To clear out the off stack if ResetFineTune.
@@ -494,28 +494,28 @@ namespace CyveZo.Fuse2.Fitting.ViewModels
             switch (id)
             {
                 case "NL2Language":
-                    if (Context.RuleType == FittingRuleTypes.NAL_NL2 ||
-                        Context.RuleType == FittingRuleTypes.NAL_NL2_Pediatric ||
-                        Context.RuleType == FittingRuleTypes.NAL_NL1 ||
-                        Context.RuleType == FittingRuleTypes.NAL_NL1_Pediatric)
+                    if (Context.RuleType == FittingRuleTypes.NalNl2 ||
+                        Context.RuleType == FittingRuleTypes.NalPediatric ||
+                        Context.RuleType == FittingRuleTypes.NalNl1 ||
+                        Context.RuleType == FittingRuleTypes.NalPediatric)
                     {
                         result = _FittingRuleHandler.LanguageOption.ToString();
                     }
                     break;
                 case "Gender":
-                    if (Context.RuleType == FittingRuleTypes.NAL_NL2 ||
-                        Context.RuleType == FittingRuleTypes.NAL_NL2_Pediatric ||
-                        Context.RuleType == FittingRuleTypes.NAL_NL1 ||
-                        Context.RuleType == FittingRuleTypes.NAL_NL1_Pediatric)
+                    if (Context.RuleType == FittingRuleTypes.NalNl2 ||
+                        Context.RuleType == FittingRuleTypes.NalPediatric ||
+                        Context.RuleType == FittingRuleTypes.NalNl1 ||
+                        Context.RuleType == FittingRuleTypes.NalPediatric)
                     {
                         result = _FittingRuleHandler.NAL_NL2ParamGender.ToString();
                     }
                     break;
                 case "Depth":
-                    if (Context.RuleType == FittingRuleTypes.NAL_NL2 ||
-                        Context.RuleType == FittingRuleTypes.NAL_NL2_Pediatric ||
-                        Context.RuleType == FittingRuleTypes.NAL_NL1 ||
-                        Context.RuleType == FittingRuleTypes.NAL_NL1_Pediatric)
+                    if (Context.RuleType == FittingRuleTypes.NalNl2 ||
+                        Context.RuleType == FittingRuleTypes.NalPediatric ||
+                        Context.RuleType == FittingRuleTypes.NalNl1 ||
+                        Context.RuleType == FittingRuleTypes.NalPediatric)
                     {
                         result = _FittingRuleHandler.Depth.ToString();
                     }
@@ -530,7 +530,7 @@ namespace CyveZo.Fuse2.Fitting.ViewModels
                     result = _FittingRuleHandler.Orientation.ToString();
                     break;
                 case "Channels":
-                    if (Context.RuleType == FittingRuleTypes.NAL_BTECommon)
+                    if (Context.RuleType == FittingRuleTypes.NalNl2Ns)
                     {
                         result = _FittingRuleHandler.Channels.ToString();
                     }
@@ -552,10 +552,10 @@ namespace CyveZo.Fuse2.Fitting.ViewModels
             switch (id)
             {
                 case "NL2Language":
-                    if (Context.RuleType == FittingRuleTypes.NAL_NL2 ||
-                        Context.RuleType == FittingRuleTypes.NAL_NL2_Pediatric ||
-                        Context.RuleType == FittingRuleTypes.NAL_NL1 ||
-                        Context.RuleType == FittingRuleTypes.NAL_NL1_Pediatric)
+                    if (Context.RuleType == FittingRuleTypes.NalNl2 ||
+                        Context.RuleType == FittingRuleTypes.NalPediatric ||
+                        Context.RuleType == FittingRuleTypes.NalNl1 ||
+                        Context.RuleType == FittingRuleTypes.NalPediatric)
                     {
                         if (Enum.TryParse(value, out NAL_Language result))
                         {
@@ -564,10 +564,10 @@ namespace CyveZo.Fuse2.Fitting.ViewModels
                     }
                     break;
                 case "Gender":
-                    if (Context.RuleType == FittingRuleTypes.NAL_NL2 ||
-                        Context.RuleType == FittingRuleTypes.NAL_NL2_Pediatric ||
-                        Context.RuleType == FittingRuleTypes.NAL_NL1 ||
-                        Context.RuleType == FittingRuleTypes.NAL_NL1_Pediatric)
+                    if (Context.RuleType == FittingRuleTypes.NalNl2 ||
+                        Context.RuleType == FittingRuleTypes.NalPediatric ||
+                        Context.RuleType == FittingRuleTypes.NalNl1 ||
+                        Context.RuleType == FittingRuleTypes.NalPediatric)
                     {
                         if (Enum.TryParse(value, out NAL_Gender result))
                         {
@@ -602,7 +602,7 @@ namespace CyveZo.Fuse2.Fitting.ViewModels
                     }
                     break;
                 case "Channels":
-                    if (Context.RuleType == FittingRuleTypes.NAL_BTECommon)
+                    if (Context.RuleType == FittingRuleTypes.NalNl2Ns)
                     {
                         // For example, "12" sets 12 channels, while "40000" exceeds the short
                         // range and leaves Channels unchanged.
