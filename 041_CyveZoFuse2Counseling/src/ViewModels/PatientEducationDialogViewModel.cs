@@ -224,13 +224,13 @@ namespace CyveZo.Fuse2.Counseling.ViewModels
             // that parent, not from the ID passed in.
             switch (assetID) 
             {                
-                case nameof(EducationAssetID.TypesOfLoss1):
-                case nameof(EducationAssetID.TypesOfLoss2):
-                    mainNavigationSelection = nameof(EducationAssetID.TypesOfLoss);
+                case nameof(EducationAsset.EducationAssetID.TypesOfLoss1):
+                case nameof(EducationAsset.EducationAssetID.TypesOfLoss2):
+                    mainNavigationSelection = nameof(EducationAsset.EducationAssetID.TypesOfLoss);
                     break;
-                case nameof(EducationAssetID.SignsOfLoss1):
-                case nameof(EducationAssetID.SignsOfLoss2):
-                    mainNavigationSelection = nameof(EducationAssetID.SignsOfLoss);
+                case nameof(EducationAsset.EducationAssetID.SignsOfLoss1):
+                case nameof(EducationAsset.EducationAssetID.SignsOfLoss2):
+                    mainNavigationSelection = nameof(EducationAsset.EducationAssetID.SignsOfLoss);
                     break;
             }
 
@@ -531,7 +531,7 @@ namespace CyveZo.Fuse2.Counseling.ViewModels
                 { "Title",  GetString(RunTimeStringIDs.PrintEducationDialog)},
                 { "DialogContext", visualToPrint },
             };
-            return CyveZoDialogService?.ShowDialogAsync(Fuse2CounselingDialogID.PatientEducationPrintDialogView.ToString(), dialogParameters) ?? Task.CompletedTask;
+            return CyveZoDialogService?.ShowDialogAsync("PatientEducationPrintDialogView", dialogParameters) ?? Task.CompletedTask;
         }
 
         private void ClearDrawingCanvasCommandExec()
@@ -552,7 +552,7 @@ namespace CyveZo.Fuse2.Counseling.ViewModels
         private void InitializeDrawingCanvas()
         {
             // Path is first and is therefore the default tool.
-            DrawingToolTypes.Add(Geometries.Path);
+            DrawingToolTypes.Add(Geometries.Line);
             DrawingToolTypes.Add(Geometries.Pen);
             DrawingToolType = DrawingToolTypes[0];
         }
