@@ -4,7 +4,10 @@ using System.Threading.Tasks;
 using CyveZo.Fuse2.Cros.ViewModels;
 using CyveZo.Fuse3.Controls.Extended.Interfaces;
 using CyveZo.XPlatform.Common;
+using Cyvezo.Fuse2.Instruments.ViewModels.Interfaces;
+using CyveZo.Fuse2.ContextClient;
 using CyveZo.Fuse2.EarToEarCommunication;
+using CyveZo.Fuse2.Instruments;
 using CyveZo.Fuse2.EarToEarCommunication.ViewModels;
 using CyveZo.Fuse2.FittingFrameWorkAPI.Interfaces;
 using CyveZo.Fuse2.StringService.Interfaces;
@@ -17,6 +20,8 @@ using DRANOZA.Fitting.Preferences;
 using Prism.Events;
 using Prism.Ioc;
 using Prism.Modularity;
+using Prism.Regions;
+using Prism.Services.Dialogs;
 using Prism.Unity;
 using Unity;
 using Xunit;
@@ -37,6 +42,8 @@ namespace JALLERIX.Tests
         [InlineData("HITestModeModule")]
         [InlineData("ReconfigurationModule")]
         [InlineData("SimulationModule")]
+        [InlineData("InstrumentModule")]
+        [InlineData("SmartLauncherModule", "SmartLauncher")]
         public void TheModuleShipsAndTheCatalogFindsItInItsGroup(string moduleName, params string[] groups)
         {
             var module = ModuleCatalogTests.ShippedModules()[moduleName];
@@ -75,6 +82,48 @@ namespace JALLERIX.Tests
             var extension = Services(Fake.Of<IFittingFrameWorkAPI>(new() { ["get_EarToEar"] = _ => handler }));
 
             Assert.True(extension.Resolve<EarToEarCommunicationViewModel>().UseE2EFeature);
+        }
+
+        [Fact]
+        public async Task TheInstrumentsReadAsksBeforeReadingFromASideNotConnectedAndReadsTheConnectedSides()
+        {
+            var readableSide = EarSide.Left;
+            var dialogs = new List<string>();
+            var read = new List<EarSide>();
+            var extension = Services(Fake.Of<IFittingFrameWorkAPI>());
+            IContainerRegistry registry = extension;
+            registry.RegisterInstance(Fake.Of<ICyveZoDialogService>(new() { ["ShowDialogAsync"] = args => { dialogs.Add((string)args[0]); return Task.FromResult<IDialogResult>(null); } }));
+            registry.RegisterInstance(Fake.Of<IFittingAPIDeviceReadHandler>(new()
+            {
+                ["GetReadableSide"] = _ => readableSide,
+                ["ReadHearingInstrumentsAsync"] = args => { read.Add((EarSide)args[0]); return Task.FromResult(CyveZo.Fuse3.Shared.Common.CommunicationStatusMessage.Success); }
+            }));
+            registry.RegisterInstance(Fake.Of<IFittingAPIConnectionHandler>(new() { ["get_ConnectedSide"] = _ => EarSide.Both }));
+            registry.RegisterInstance(Fake.Of<IFittingAPIConnectionValidation>(new() { ["IsMonauralReadFromBinaurallyPairedDevice"] = _ => Task.FromResult(false) }));
+            registry.RegisterInstance(Fake.Of<IFittingAPIDfsCalibrationHandler>());
+            registry.RegisterInstance(Fake.Of<IFittingAPIProgramsHandler>());
+            registry.RegisterInstance(Fake.Of<IFittingAPILockUnlockHandler>());
+            registry.RegisterInstance(Fake.Of<IFittingAPICrosBiCrosHandler>());
+            registry.RegisterInstance(Fake.Of<IRegionManager>());
+            registry.RegisterInstance(Fake.Of<ISyneNia>());
+            registry.RegisterInstance(Fake.Of<CyveZo.Fuse3.Presentation.Interfaces.IMenuProviderRegistry>());
+            registry.RegisterInstance(Fake.Of<ISystemStateService>());
+            registry.RegisterInstance(Fake.Of<IConnectionInvoker>());
+            registry.RegisterInstance(Fake.Of<ISimulationInvoker>());
+            extension.Resolve<InstrumentModule>().RegisterTypes(registry);
+            Assert.NotNull(extension.Resolve<IInstrumentsMenuProvider>());
+            var reader = extension.Resolve<IHIReadLogicHandler>();
+
+            // Only the left instrument has data to read while both are connected: the user is asked first.
+            await reader.OnReadInstrumentsRequested();
+            Assert.Equal(new[] { CyveZo.Fuse3.Dialogs.Interfaces.DialogNames.MessageView }, dialogs);
+            Assert.Empty(read);
+
+            // Both readable: the connected sides are read without asking.
+            readableSide = EarSide.Both;
+            await reader.OnReadInstrumentsRequested();
+            Assert.Single(dialogs);
+            Assert.Equal(new[] { EarSide.Both }, read);
         }
 
         [Fact]
