@@ -284,14 +284,14 @@ namespace CyveZo.Fuse.FrameWorkController
 
 		#region ADL Calls 
 		/// <summary>
-		/// The ADL and pairing table are reset only when an instrument exists and its status has
-		/// the TherapeuticAndCompatible flag.
+		/// The ADL and pairing table are reset only when an instrument exists and its status marks
+		/// it never written (FreshInstrument, set on connect for a device without a write date).
 		/// </summary>
 		private void CheckAndClearInstrument(EarSide side, IRatatoskProduct instrument, InstrumentStatus instrumentStatus)
 		{
 			
 			// In the event the detected device is not a supported device, an empty DFS/ADL
-			if ((instrument != null) && instrumentStatus.HasFlag(InstrumentStatus.OK))
+			if ((instrument != null) && instrumentStatus.HasFlag(InstrumentStatus.FreshInstrument))
 			{
 				instrument.ResetADL();
 				DeviceManager.ResetPairingTable(side);				
