@@ -163,6 +163,15 @@ namespace CyveZo.Fuse.FrameWorkController
 		}
 
 		/// <summary>
+		/// The connection flow's checks (433's IConnectionValidation, which 224's states call) are in no file of
+		/// this version; this controller's ConnectionValidation holds none of them yet.
+		/// </summary>
+		Interfaces.IConnectionValidation Interfaces.IFrameWorkController.GetConnectionValidation()
+		{
+			throw new NotSupportedException("The connection flow's checks are not written yet (230's ConnectionValidation holds none).");
+		}
+
+		/// <summary>
 		/// Initialize Device Manager
 		/// </summary>
 		private void InitializeDeviceManagerMembers()

@@ -27,6 +27,21 @@ namespace CyveZo.Fuse.UI.CustomWindows.DomainBase
         }
 
         /// <summary>
+        /// canResize: the user may resize the dialog (the connection wizard keeps "the user's chosen
+        /// width"); keepCentered: the dialog centres itself again each time its size changes, as the
+        /// wizard windows grow and shrink by animation from step to step (Values chosen in the README).
+        /// </summary>
+        public RoundedDialog(bool canResize, bool keepCentered)
+            : this()
+        {
+            ResizeMode = canResize ? ResizeMode.CanResize : ResizeMode.NoResize;
+            if (keepCentered)
+            {
+                SizeChanged += (sender, e) => SetWindowLocation();
+            }
+        }
+
+        /// <summary>
         /// Raised when a resize begun by InitializeWindowAnimation has ended.
         /// </summary>
         public event Action AnimationCompleted;
@@ -73,6 +88,16 @@ namespace CyveZo.Fuse.UI.CustomWindows.DomainBase
         {
             DialogResult = result;
             Close();
+        }
+
+        /// <summary>
+        /// Centres the dialog on its owner, or on the screen's work area when it has none.
+        /// </summary>
+        public void SetWindowLocation()
+        {
+            Rect area = Owner != null ? new Rect(Owner.Left, Owner.Top, Owner.ActualWidth, Owner.ActualHeight) : SystemParameters.WorkArea;
+            Left = area.Left + (area.Width - ActualWidth) / 2;
+            Top = area.Top + (area.Height - ActualHeight) / 2;
         }
 
         public void Dispose()

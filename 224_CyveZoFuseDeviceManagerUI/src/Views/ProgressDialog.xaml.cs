@@ -179,27 +179,27 @@ namespace CyveZo.Fuse.DeviceManager.UI.Views
             {
                 switch (operation)
                 {
-                    case OperationEnums.ReadDevices:
+                    case OperationEnums.ReadHearingInstrument:
                         // _StrSrvManager and _Session are used without checks, so the operation
                         // needs both passed to the constructor.
                         this.ProgressViewModel.WindowTitle = this._StrSrvManager.GetString(LocalStrings.ReadingHI);
                         // Only the side reported as connected by the session is read.
                         this.ProgressViewModel.ReadDevices(frameWorkController, this._Session.GetConnectedSide());
                         break;
-                    case OperationEnums.ReadNoah:
+                    case OperationEnums.LoadFromNoah:
                         // The title depends on the host type, one text for NoahHost and another
                         // for any other host.
                         this.ProgressViewModel.WindowTitle = this._Session.Host is NoahHost ? this._StrSrvManager.GetString(LocalStrings.NoahHost) : this._StrSrvManager.GetString(LocalStrings.StandAloneHost);
                         this.ProgressViewModel.ReadFromNoah(frameWorkController);
                         break;
-                    case OperationEnums.InitialFit:
+                    case OperationEnums.PerformInitialFit:
                         this.ProgressViewModel.WindowTitle = this._StrSrvManager.GetString(LocalStrings.InitialFit);
                         this.ProgressViewModel.PerformInitialFit(frameWorkController, this._SideToPerform);
                         break;
 
                     // Fitting mode change and frequent-environment recalculation share the initial
                     // fit title.
-                    case OperationEnums.ClientFittingModeChange:
+                    case OperationEnums.AdjustClientFittingMode:
                         this.ProgressViewModel.WindowTitle = this._StrSrvManager.GetString(LocalStrings.InitialFit);
                         this.ProgressViewModel.ChangeClientFittingMode(frameWorkController);
                         break;
@@ -207,11 +207,11 @@ namespace CyveZo.Fuse.DeviceManager.UI.Views
                         this.ProgressViewModel.WindowTitle = this._StrSrvManager.GetString(LocalStrings.InitialFit);
                         this.ProgressViewModel.RecalculateFrequentEnvironments(frameWorkController);
                         break;
-                    case OperationEnums.ExitFittingSoftware:
+                    case OperationEnums.ClosingJALLERIX:
                         this.ProgressViewModel.WindowTitle = this._StrSrvManager.GetString(LocalStrings.Exit);
                         this.ProgressViewModel.HandleFittingSoftwareClosing(frameWorkController);
                         break;
-                    case OperationEnums.Initialize:
+                    case OperationEnums.SelectHI:
                         this.ProgressViewModel.WindowTitle = this._StrSrvManager.GetString(LocalStrings.SelectHI);
                         this.ProgressViewModel.TitleText = this._StrSrvManager.GetString(LocalStrings.LoadingProductCataog);
                         // TitleText is set only here, under the product catalog loading text.

@@ -103,12 +103,12 @@ namespace CyveZo.Fuse.DeviceManager.UI.Views
 
         /// <summary>
         /// The side that disconnected is ignored; any loss closes the dialog with
-        /// ConnectionFailedUnknownDevice and flags a reconnect.
+        /// DeviceNotConnected and flags a reconnect.
         /// </summary>
         private void OnConnectDisconnectHandler(EarSide side)
         {
             ReconnectRequested = true;
-            CloseWindowCommand.Execute(CommunicationStatusMessage.ConnectionFailedUnknownDevice);
+            CloseCommand.Execute(CommunicationStatusMessage.DeviceNotConnected);
         }
 
         private void InitializeViewModels(ISession session, IFrameWorkController frameworkController, IStringServiceManager stringService)

@@ -34,7 +34,7 @@ namespace CyveZo.Fuse.DeviceManager.UI.Views
         /// here.
         /// </summary>
         public SaveDialog()
-            : this(null, null, null, DeviceSaveOptions.FirmwareReset)
+            : this(null, null, null, DeviceSaveOptions.Both)
         {
         }       
 
