@@ -466,8 +466,8 @@ namespace CyveZo.Fuse.Hosts
             measCondition.WarbleModFreq2 = -32767;
             measCondition.WarbleModSize1 = -32767;
             measCondition.WarbleModSize2 = -32767;
-            measCondition.AUXParm1 = TAUXParm.ta_NoAUXParm;
-            measCondition.AUXParm2 = TAUXParm.ta_NoAUXParm;
+            measCondition.AUXParm1 = TAUXParm.TA_NoAUXParm;
+            measCondition.AUXParm2 = TAUXParm.TA_NoAUXParm;
             measCondition.SignalOutput1 = TSignalOutput.so_NoSignalOutput;
             measCondition.SignalOutput2 = TSignalOutput.so_NoSignalOutput;
             measCondition.PresentType1 = TPresentType.pt_Continuous;

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using CyveZo.Fuse.Domain;
 using CyveZo.Fuse.Common;
-using CyveZo.Fuse.Support.Resources;
 using CyveZo.Fuse.StandaloneDomain;
 using CyveZo.Fuse.Support;
 using CyveZo.Fuse;
@@ -125,7 +124,7 @@ namespace CyveZo.Fuse.Hosts
                             // There is a single target condition shared by all targets. The last
                             // TGT curve's input level is applied to every target slot.
                             _TargetCond.ManufCode = ManufCode;
-                            _TargetCond.CouplerType = TCouplerType_REM.ct_RealEar;
+                            _TargetCond.CouplerType = TCouplerType_REM.CT_RealEar;
                             _TargetCond.DevTypeCode = _Side == EarSide.LEFT_EAR ? (short)0x0003 : (short)0x0004;
                             _TargetCond.SignalLevel = (short)(Curve.GetInputLevel() * 10);
                             _TargetCond.HIType = THIType_REM.hit_BTE;
@@ -183,8 +182,8 @@ namespace CyveZo.Fuse.Hosts
             MeasCond.SignalOutput = TSignalOutput_REM.so_NU;
             MeasCond.SignalFreq = -32767;
             MeasCond.BattImp = -32767;
-            MeasCond.BattPill = TBattPill_REM.bp_NU;
-            MeasCond.BattType = TBattType_REM.bt_NU;
+            MeasCond.BattPill = TBattPill_REM.BP_NU;
+            MeasCond.BattType = TBattType_REM.BT_NU;
             MeasCond.BattVoltage = -32767;
             MeasCond.UseRECoupler = -1;
 
@@ -206,7 +205,7 @@ namespace CyveZo.Fuse.Hosts
             for (int i = 0; i < REMConstants.MAX_TARGETS; ++i)
             {
                 REMSession.Target[i].ManufCode = -32767;
-                REMSession.Target[i].CouplerType = TCouplerType_REM.ct_NU;
+                REMSession.Target[i].CouplerType = TCouplerType_REM.CT_NU;
                 REMSession.Target[i].DevTypeCode = -32767;
                 REMSession.Target[i].SignalLevel = -32767;
                 REMSession.Target[i].HIType = THIType_REM.hit_Undefined;
