@@ -286,7 +286,7 @@ namespace CyveZo.Fuse3.TeleAudiology.ViewModels
 
                 await OpenTokJSWrapperViewModel.OpenTokSubscriber.GetStreamAsync();
 
-                await UpdateWeblinkStatus(WeblinkStatus.Connecting);
+                await UpdateWeblinkStatus(WeblinkStatus.SendingJallerixHandShake);
             }
         }
 
@@ -402,7 +402,7 @@ namespace CyveZo.Fuse3.TeleAudiology.ViewModels
                     _ = Task.Run(async () => { await OnEndOpenTokSessionAsync().ConfigureAwait(false); });
                 }
 
-                UpdateWeblinkStatus(WeblinkStatus.SessionEnded).Await();
+                UpdateWeblinkStatus(WeblinkStatus.TerminateSession).Await();
             }
         }
 
@@ -418,7 +418,7 @@ namespace CyveZo.Fuse3.TeleAudiology.ViewModels
                 // A patient disconnect shows an urgent notice, forces an immediate network check,
                 // and then ends the session. When instruments are connected, they are disconnected
                 // first.
-                ShowMaterialSnackbarItem(GetString(RunTimeStringIDs.PatientDisconnected), SnackbarTypes.Urgent, IsSessionDocked);
+                ShowMaterialSnackbarItem(GetString(RunTimeStringIDs.PatientDisconnected), SnackbarTypes.CloseButton, IsSessionDocked);
 
                 _IsForceNetworkPoor = true;
 
@@ -429,7 +429,7 @@ namespace CyveZo.Fuse3.TeleAudiology.ViewModels
                     Context.Parameters.Add("SubscriberDisconnected", true);
 
                     IsSessionClosing = true;
-                    UpdateWeblinkStatus(WeblinkStatus.SessionEnded).Await();
+                    UpdateWeblinkStatus(WeblinkStatus.TerminateSession).Await();
                 });
 
                 if (_ConnectionHandler.IsConnected)
@@ -482,7 +482,7 @@ namespace CyveZo.Fuse3.TeleAudiology.ViewModels
 
                     switch (e.Type.DataChannelFromString())
                     {
-                        case DataChannel.Handshake:
+                        case DataChannel.HandShakeInfo:
 
                             // Handshake packets are always decoded as base64, matching the forced
                             // encoding on send.
@@ -496,9 +496,9 @@ namespace CyveZo.Fuse3.TeleAudiology.ViewModels
                             _AppHandShakeInfo = data as HandShakeInfo;
                             ChatViewModel.Content.AppHandShakeInfo = _AppHandShakeInfo;
 
-                            await UpdateWeblinkStatus(WeblinkStatus.PerformingHandShake);
+                            await UpdateWeblinkStatus(WeblinkStatus.ReceivedAppHandShake);
                             break;
-                        case DataChannel.CommandRequest:
+                        case DataChannel.CommandRq:
                             data = SignalPacket.ConvertToValue(e.Type, e.Data, _AppHandShakeInfo?.ShouldBase64Encode);
 
                             if (TeleAudiologySettings.IsLogingEnabled)
@@ -511,7 +511,7 @@ namespace CyveZo.Fuse3.TeleAudiology.ViewModels
                             // completion before logging the elapsed time.
                             await Task.Run(async () => { await HandleCommandRqAsync(data).ConfigureAwait(false); });
                             break;
-                        case DataChannel.CommandResponse:
+                        case DataChannel.CommandRs:
                             data = SignalPacket.ConvertToValue(e.Type, e.Data, _AppHandShakeInfo?.ShouldBase64Encode);
 
                             if (TeleAudiologySettings.IsLogingEnabled)
@@ -521,7 +521,7 @@ namespace CyveZo.Fuse3.TeleAudiology.ViewModels
 
                             await HandleCommandRs(data);
                             break;
-                        case DataChannel.RemoteData:
+                        case DataChannel.RemoteFittingData:
                             data = SignalPacket.ConvertToValue(e.Type, e.Data, _AppHandShakeInfo?.ShouldBase64Encode);
 
                             if (TeleAudiologySettings.IsLogingEnabled)
@@ -576,7 +576,7 @@ namespace CyveZo.Fuse3.TeleAudiology.ViewModels
                 _Logger.Log("TA", e?.ToString(), Category.Info);
             }
 
-            SendSignalAsync(DataChannel.RemoteData, e?.Data).Await();
+            SendSignalAsync(DataChannel.RemoteFittingData, e?.Data).Await();
         }
 
         private void OnSendRemoteData(EventArgs<DataChannel, object> arg)
@@ -603,54 +603,54 @@ namespace CyveZo.Fuse3.TeleAudiology.ViewModels
 
             switch (status)
             {
-                case RemoteChannelStatus.OpenMode:
-                    await UpdateWeblinkStatus(WeblinkStatus.ReHandShake_OpenRemoteMode);
+                case RemoteChannelStatus.Airlink2NotInitialized:
+                    await UpdateWeblinkStatus(WeblinkStatus.Airlink2NotInitialized);
                     break;
-                case RemoteChannelStatus.OpenModeTimedOut:
-                    await UpdateWeblinkStatus(WeblinkStatus.ReHandShake_OpenRemoteModeTimedOut);
+                case RemoteChannelStatus.Airlink2UpdateNeeded:
+                    await UpdateWeblinkStatus(WeblinkStatus.Airlink2UpdateNeeded);
                     break;
-                case RemoteChannelStatus.OpenModeCancled:
-                    await UpdateWeblinkStatus(WeblinkStatus.ReHandShake_OpenRemoteModeCancled);
+                case RemoteChannelStatus.Airlink1NotSupported:
+                    await UpdateWeblinkStatus(WeblinkStatus.Airlink1NotSupported);
                     break;
-                case RemoteChannelStatus.Idle:
-                    await UpdateWeblinkStatus(WeblinkStatus.ReHandShake_Idle);
+                case RemoteChannelStatus.InitializationTimeout:
+                    await UpdateWeblinkStatus(WeblinkStatus.RatatoskHandShakeTimeout);
                     break;
-                case RemoteChannelStatus.Closed:
-                    await UpdateWeblinkStatus(WeblinkStatus.ReHandShake_ProtocolError);
+                case RemoteChannelStatus.RatatoskMismatch:
+                    await UpdateWeblinkStatus(WeblinkStatus.RatatoskHandShakeMismatch);
                     break;
                 // The remote channel being ready is the only trigger for the connect-or-simulate
                 // prompt, and the prompt is shown at most once per view model.
                 case RemoteChannelStatus.Initialized:
                     _IsRatatoskInitialized = true;
 
-                    await UpdateWeblinkStatus(WeblinkStatus.Initialized);
+                    await UpdateWeblinkStatus(WeblinkStatus.Connected);
                     await ShowConnectOrSimulateDialog(() => StartConnectionAsync(), () => OnSimulate());
                     break;
-                case RemoteChannelStatus.WrongCache:
-                    await UpdateWeblinkStatus(WeblinkStatus.TakeBack);
+                case RemoteChannelStatus.Reset:
+                    await UpdateWeblinkStatus(WeblinkStatus.TakeBackBLEConnection);
                     break;
-                case RemoteChannelStatus.DisconnectSession:
+                case RemoteChannelStatus.Disconnect:
                     // ConfigureAwait(true) keeps the following dialogs and status updates on the
                     // captured context.
                     await DisconnectDevicesAsync().ConfigureAwait(true);
-                    await UpdateWeblinkStatus(WeblinkStatus.SessionEnded);
+                    await UpdateWeblinkStatus(WeblinkStatus.TerminateSession);
                     break;
-                case RemoteChannelStatus.SaveError:
+                case RemoteChannelStatus.SaveFailed:
                     StopThread();
                     await DisconnectDevicesAsync().ConfigureAwait(true);
                     await ShowDialog(GetString(RunTimeStringIDs.SaveFailed), title:null, positiveActionLabel: null, positiveAction: null, messageType: ProgressStates.Error);
                     break;
-                case RemoteChannelStatus.RebootError:
+                case RemoteChannelStatus.RebootFailed:
                     StopThread();
                     await DisconnectDevicesAsync().ConfigureAwait(true);
                     await ShowDialog(GetString(RunTimeStringIDs.RebootFailed), title: null, positiveActionLabel: null, positiveAction: null, messageType: ProgressStates.Error);
                     break;
-                case RemoteChannelStatus.ReadyToContinue:
+                case RemoteChannelStatus.OK:
                     // Once the session-ended action has been raised, a late ReadyToContinue does
                     // not reopen the handshake.
                     if (!_IsRaiseActionPerformed)
                     {
-                        await UpdateWeblinkStatus(WeblinkStatus.HandshakeComplete);
+                        await UpdateWeblinkStatus(WeblinkStatus.RatatoskInitialize);
                     }
                     break;
                 default:
@@ -672,33 +672,6 @@ namespace CyveZo.Fuse3.TeleAudiology.ViewModels
 
             switch (request)
             {
-                case ShutDownRequest.LaunchJallerix:
-                    if (_ConnectionHandler?.IsConnected == true)
-                    {
-                        await UpdateWeblinkStatus(WeblinkStatus.ReadyForHandover);
-                    }
-                    else
-                    {
-                        await UpdateWeblinkStatus(WeblinkStatus.TakeBack);
-                    }
-                    break;
-                case ShutDownRequest.UnPairError:
-                case ShutDownRequest.PairError:
-                    // After a pairing failure, the instruments are rebooted without waiting, and
-                    // then a cleanup view model takes over the same browser before the session
-                    // ends.
-                    RebootDevicesAsync(false).Await(() =>
-                    {
-                        CleanupViewModel cleanupViewModel = ContainerLocator.Container.Resolve<CleanupViewModel>();
-                        cleanupViewModel.OnNavigatedTo(NavigationContext);
-                        cleanupViewModel.Initialize();
-
-                        cleanupViewModel.InitializeWebBrowser(OpenTokJSWrapperViewModel.WebBrowser).Await(() =>
-                        {
-                            UpdateWeblinkStatus(WeblinkStatus.SessionEnded).Await();
-                        });
-                    });
-                    break;
                 default:
                     break;
             }
@@ -760,7 +733,7 @@ namespace CyveZo.Fuse3.TeleAudiology.ViewModels
 
                 if (message != null)
                 {
-                    ShowMaterialSnackbarItem(message, SnackbarTypes.Urgent, IsSessionDocked);
+                    ShowMaterialSnackbarItem(message, SnackbarTypes.CloseButton, IsSessionDocked);
 
                     _IsForceNetworkPoor = true;
                 }
@@ -810,20 +783,20 @@ namespace CyveZo.Fuse3.TeleAudiology.ViewModels
             CommandRq commandRq = data as CommandRq;
 
             // Only Restart requests are acted on. Any other instruction gets no response at all.
-            if (commandRq?.InstructionID == CommandType.Restart)
+            if (commandRq?.InstructionID == CommandType.RebootHI)
             {
-                CommandStatusCode rebootStatus = CommandStatusCode.Success;
+                CommandStatusCode rebootStatus = CommandStatusCode.OK;
 
                 // A failed reboot is reported to the app as an ApplicationError status, not left
                 // without a response.
                 var result = await RebootDevicesAsync(false).ConfigureAwait(true);
                 if (result == false)
                 {
-                    rebootStatus = CommandStatusCode.ApplicationError;
+                    rebootStatus = CommandStatusCode.Failed;
                 }
 
                 CommandRs commandRs = new CommandRs("jallerix", commandRq.RqId, rebootStatus);
-                await SendSignalAsync(DataChannel.CommandResponse, commandRs).ConfigureAwait(true); ;
+                await SendSignalAsync(DataChannel.CommandRs, commandRs).ConfigureAwait(true); ;
             }
         }
 
@@ -853,24 +826,24 @@ namespace CyveZo.Fuse3.TeleAudiology.ViewModels
 
                 switch (id)
                 {
-                    case CommandType.HandOver:
-                        if (commandRs.StatusCode == CommandStatusCode.Success)
+                    case CommandType.HandoverBLE:
+                        if (commandRs.StatusCode == CommandStatusCode.OK)
                         {
-                            status = WeblinkStatus.HandoverCompleted;
+                            status = WeblinkStatus.HandoverBLEDone;
                         }
-                        else if (commandRs.StatusCode == CommandStatusCode.UpgradeRequired)
+                        else if (commandRs.StatusCode == CommandStatusCode.NoConnectedHearingInstruments)
                         {
-                            status = WeblinkStatus.HandoverNotPossible;
+                            status = WeblinkStatus.NoConnectedHearingInstruments;
                         }
                         else
                         {
-                            status = WeblinkStatus.HandoverAborted;
+                            status = WeblinkStatus.HandoverBLEError;
                         }
                         break;
-                    case CommandType.Reboot:
-                        if (commandRs.StatusCode == CommandStatusCode.Success)
+                    case CommandType.TakeBackBLEConnection:
+                        if (commandRs.StatusCode == CommandStatusCode.OK)
                         {
-                            status = WeblinkStatus.Initialized;
+                            status = WeblinkStatus.Connected;
 
                             // After a successful reboot, simulation is flagged after a 10 s delay.
                             // This method waits for that delay before setting the status to
@@ -879,7 +852,7 @@ namespace CyveZo.Fuse3.TeleAudiology.ViewModels
                         }
                         else
                         {
-                            status = WeblinkStatus.HandoverNotPossible;
+                            status = WeblinkStatus.NoConnectedHearingInstruments;
 
                         }
 
@@ -964,11 +937,11 @@ namespace CyveZo.Fuse3.TeleAudiology.ViewModels
 
                 switch (_ActiveCommand.InstructionID)
                 {
-                    case CommandType.HandOver:
-                        await UpdateWeblinkStatus(WeblinkStatus.HandoverAborted);
+                    case CommandType.HandoverBLE:
+                        await UpdateWeblinkStatus(WeblinkStatus.HandoverBLEError);
                         break;
-                    case CommandType.Reboot:
-                        await UpdateWeblinkStatus(WeblinkStatus.HandoverRebootAborted);
+                    case CommandType.TakeBackBLEConnection:
+                        await UpdateWeblinkStatus(WeblinkStatus.TakeBackBLEConnectionTimeout);
                         break;
                     default:
                         break;
@@ -1005,16 +978,16 @@ namespace CyveZo.Fuse3.TeleAudiology.ViewModels
             switch (WeblinkStatus)
             {
 
-                case WeblinkStatus.Connecting:
-                    await SendSignalAsync(DataChannel.Handshake, _JALLERIXHandShakeInfo);
+                case WeblinkStatus.SendingJallerixHandShake:
+                    await SendSignalAsync(DataChannel.HandShakeInfo, _JALLERIXHandShakeInfo);
                     break;
                 // _AppHandShakeInfo is expected to be set by the handshake signal before this
                 // status is reached. If the signal data did not convert to HandShakeInfo, this
                 // dereference throws.
-                case WeblinkStatus.PerformingHandShake:
+                case WeblinkStatus.ReceivedAppHandShake:
                     if (_AppHandShakeInfo.IsDemoMode)
                     {
-                        await UpdateWeblinkStatus(WeblinkStatus.DemoMode);
+                        await UpdateWeblinkStatus(WeblinkStatus.AppInDemoMode);
                     }
                     else
                     {
@@ -1026,38 +999,38 @@ namespace CyveZo.Fuse3.TeleAudiology.ViewModels
 
                         if (compare < 0)
                         {
-                            w = WeblinkStatus.JALLERIXNotCompatible;
+                            w = WeblinkStatus.HandShakeMismatchJALLERIX;
                         }
                         else if (compare > 0)
                         {
-                            w = WeblinkStatus.AppNotCompatible;
+                            w = WeblinkStatus.HandShakeMismatchApp;
                         }
                         else
                         {
-                            w = WeblinkStatus.HandshakeComplete;
+                            w = WeblinkStatus.RatatoskInitialize;
                         }
                         await UpdateWeblinkStatus(w);
                     }
                     break;
-                case WeblinkStatus.JALLERIXNotCompatible:
+                case WeblinkStatus.HandShakeMismatchJALLERIX:
                     await ShowDialog(GetString(RunTimeStringIDs.JALLERIXVersion), null, null, null, ProgressStates.Error);
                     break;
-                case WeblinkStatus.AppNotCompatible:
+                case WeblinkStatus.HandShakeMismatchApp:
                     await ShowDialog(GetString(RunTimeStringIDs.AppVersion), null, null, null, ProgressStates.Error);
                     break;
-                case WeblinkStatus.DemoMode:
+                case WeblinkStatus.AppInDemoMode:
                     await ShowDialog(GetString(RunTimeStringIDs.AppDemoMode), null, null, null, ProgressStates.Error);
                     break;
-                case WeblinkStatus.HandshakeComplete:
+                case WeblinkStatus.RatatoskInitialize:
                     if (SimulateRequested)
                     {
                         await SetSimulateRequested(false);
                     }
 
                     //// Handshake to start waiting for hearing instruments
-                    await _ConnectionHandler.SendRemoteData(WeblinkStatus.HandshakeComplete.ToString());
+                    await _ConnectionHandler.SendRemoteData(WeblinkStatus.RatatoskInitialize.ToString());
                     break;
-                case WeblinkStatus.ReHandShake_ProtocolError:
+                case WeblinkStatus.RatatoskHandShakeMismatch:
                     // The same comparison rule is applied to the Ratatosk versions. If they are
                     // equal, the error is shown as a general mutual incompatibility.
                     int c = VersionComparer.CompareVersions(_JALLERIXHandShakeInfo.RatatoskVersion, _AppHandShakeInfo.RatatoskVersion);
@@ -1078,53 +1051,47 @@ namespace CyveZo.Fuse3.TeleAudiology.ViewModels
 
                     // Closing or confirming this dialog switches to simulation instead of ending
                     // the session.
-                    await ShowDialog(GetString(message), null, null, () => UpdateWeblinkStatus(WeblinkStatus.Simulate), ProgressStates.Error);
+                    await ShowDialog(GetString(message), null, null, () => UpdateWeblinkStatus(WeblinkStatus.FittingDisabled), ProgressStates.Error);
                     break;
-                case WeblinkStatus.ReHandShake_Idle:
-                    await ShowRetryDialog(GetString(RunTimeStringIDs.RatatoskHandShakeTimeout), null, () => UpdateWeblinkStatus(WeblinkStatus.HandshakeComplete), () => UpdateWeblinkStatus(WeblinkStatus.Simulate));
+                case WeblinkStatus.RatatoskHandShakeTimeout:
+                    await ShowRetryDialog(GetString(RunTimeStringIDs.RatatoskHandShakeTimeout), null, () => UpdateWeblinkStatus(WeblinkStatus.RatatoskInitialize), () => UpdateWeblinkStatus(WeblinkStatus.FittingDisabled));
                     break;
-                case WeblinkStatus.ReHandShake_OpenRemoteMode:
-                    await ShowRetryDialog(GetString(RunTimeStringIDs.Airlink2NotInitialized), null, () => UpdateWeblinkStatus(WeblinkStatus.HandshakeComplete), () => UpdateWeblinkStatus(WeblinkStatus.Simulate));
+                case WeblinkStatus.Airlink2NotInitialized:
+                    await ShowRetryDialog(GetString(RunTimeStringIDs.Airlink2NotInitialized), null, () => UpdateWeblinkStatus(WeblinkStatus.RatatoskInitialize), () => UpdateWeblinkStatus(WeblinkStatus.FittingDisabled));
                     break;
-                case WeblinkStatus.ReHandShake_OpenRemoteModeCancled:
-                    await ShowRetryDialog(StringService.GetString(GetString(RunTimeStringIDs.Airlink1NotSupported), "\r\n\r\n", GetString(RunTimeStringIDs.Airlink2NotInitialized)), null, () => UpdateWeblinkStatus(WeblinkStatus.HandshakeComplete), () => UpdateWeblinkStatus(WeblinkStatus.Simulate));
+                case WeblinkStatus.Airlink1NotSupported:
+                    await ShowRetryDialog(StringService.GetString(GetString(RunTimeStringIDs.Airlink1NotSupported), "\r\n\r\n", GetString(RunTimeStringIDs.Airlink2NotInitialized)), null, () => UpdateWeblinkStatus(WeblinkStatus.RatatoskInitialize), () => UpdateWeblinkStatus(WeblinkStatus.FittingDisabled));
                     break;
-                case WeblinkStatus.ReHandShake_OpenRemoteModeTimedOut:
-                    await ShowRetryDialog(StringService.GetString(GetString(RunTimeStringIDs.Airlink2UpdateNeeded), "\r\n\r\n", GetString(RunTimeStringIDs.Airlink2NotInitialized)), null, () => UpdateWeblinkStatus(WeblinkStatus.HandshakeComplete), () => UpdateWeblinkStatus(WeblinkStatus.Simulate));
+                case WeblinkStatus.Airlink2UpdateNeeded:
+                    await ShowRetryDialog(StringService.GetString(GetString(RunTimeStringIDs.Airlink2UpdateNeeded), "\r\n\r\n", GetString(RunTimeStringIDs.Airlink2NotInitialized)), null, () => UpdateWeblinkStatus(WeblinkStatus.RatatoskInitialize), () => UpdateWeblinkStatus(WeblinkStatus.FittingDisabled));
                     break;
-                case WeblinkStatus.HandoverCompleted:
-                    await UpdateWeblinkStatus(WeblinkStatus.ReadyForHandover);
-                    break;
-                case WeblinkStatus.HandoverAborted:
+                case WeblinkStatus.HandoverBLEError:
                     // Retry sends a new HandOver command request. Cancel or close falls back to
                     // simulation.
-                    await ShowRetryDialog(GetString(RunTimeStringIDs.HandoverBLEError), null, () => SendRemoteData(new EventArgs<DataChannel, object>(DataChannel.CommandRequest, CommandType.HandOver)), () => UpdateWeblinkStatus(WeblinkStatus.Simulate));
+                    await ShowRetryDialog(GetString(RunTimeStringIDs.HandoverBLEError), null, () => SendRemoteData(new EventArgs<DataChannel, object>(DataChannel.CommandRq, CommandType.HandoverBLE)), () => UpdateWeblinkStatus(WeblinkStatus.FittingDisabled));
                     break;
-                case WeblinkStatus.HandoverNotPossible:
-                    await ShowRetryDialog(GetString(RunTimeStringIDs.NoConnectedHearingInstruments), null, () => SendRemoteData(new EventArgs<DataChannel, object>(DataChannel.CommandRequest, CommandType.HandOver)), () => UpdateWeblinkStatus(WeblinkStatus.Simulate));
+                case WeblinkStatus.NoConnectedHearingInstruments:
+                    await ShowRetryDialog(GetString(RunTimeStringIDs.NoConnectedHearingInstruments), null, () => SendRemoteData(new EventArgs<DataChannel, object>(DataChannel.CommandRq, CommandType.HandoverBLE)), () => UpdateWeblinkStatus(WeblinkStatus.FittingDisabled));
                     break;
-                case WeblinkStatus.SwithingMode:
+                case WeblinkStatus.RatatoskDispose:
                     DisposeRemoteChannel(true);
                     break;
-                case WeblinkStatus.SessionEnded:
+                case WeblinkStatus.TerminateSession:
                     await TerminateSession();
                     break;
-                case WeblinkStatus.HandOverCanceled:
-                    await UpdateWeblinkStatus(WeblinkStatus.HandshakeComplete);
-                    break;
-                case WeblinkStatus.HandoverRebootAborted:
-                    await UpdateWeblinkStatus(WeblinkStatus.Initialized);
+                case WeblinkStatus.TakeBackBLEConnectionTimeout:
+                    await UpdateWeblinkStatus(WeblinkStatus.Connected);
                     break;
                 // Taking back the instruments clears any simulation request and starts a Reboot
                 // command. Its response, or a timeout, moves the status on.
-                case WeblinkStatus.TakeBack:
+                case WeblinkStatus.TakeBackBLEConnection:
                     await SetSimulateRequested(false);
 
                     // The Reboot command runs through ExecuteActiveCommand, which replaces any
                     // pending command and restarts the timeout timer.
-                    ExecuteActiveCommand(new CommandRq("jallerix", CommandType.Reboot));
+                    ExecuteActiveCommand(new CommandRq("jallerix", CommandType.TakeBackBLEConnection));
                     break;
-                case WeblinkStatus.Simulate:
+                case WeblinkStatus.FittingDisabled:
                     await SetSimulateRequested(true);
                     // After simulation is flagged, the fitting session is activated without
                     // connected instruments.
@@ -1150,7 +1117,7 @@ namespace CyveZo.Fuse3.TeleAudiology.ViewModels
         {
             if (title == null)
             {
-                title = (messageType == ProgressStates.Success) ? GetString(RunTimeStringIDs.Information): GetString(RunTimeStringIDs.Error);
+                title = (messageType == ProgressStates.Good) ? GetString(RunTimeStringIDs.Information): GetString(RunTimeStringIDs.Error);
             }
             if (positiveActionLabel == null)
             {
@@ -1160,7 +1127,7 @@ namespace CyveZo.Fuse3.TeleAudiology.ViewModels
             // session.
             if (positiveAction == null)
             {
-                positiveAction = () => UpdateWeblinkStatus(WeblinkStatus.SessionEnded);
+                positiveAction = () => UpdateWeblinkStatus(WeblinkStatus.TerminateSession);
             }
 
             await OpenTokService.Notify("jallerix", message?.StringValue);
@@ -1320,6 +1287,21 @@ namespace CyveZo.Fuse3.TeleAudiology.ViewModels
             return SetSimulateRequested(true);
         }
 
+        /// <summary>
+        /// A command (a CommandType value, on whichever channel it comes) runs as the active
+        /// command, with a fresh id for its reply; any other value goes out as a signal on its channel.
+        /// </summary>
+        private Task SendRemoteData(EventArgs<DataChannel, object> arg)
+        {
+            if (arg?.OldValue is CommandType commandType)
+            {
+                ExecuteActiveCommand(new CommandRq("jallerix", commandType) { RqId = Guid.NewGuid() });
+                return Task.CompletedTask;
+            }
+
+            return SendSignalAsync(arg?.Value ?? DataChannel.Undefined, arg?.OldValue);
+        }
+
         private Task SendSignalAsync(DataChannel channel, object value)
         {
             if (TeleAudiologySettings.IsLogingEnabled)
@@ -1339,7 +1321,7 @@ namespace CyveZo.Fuse3.TeleAudiology.ViewModels
                     // Handshakes are always base64 encoded, because the app's encoding preference
                     // is not known until its own handshake arrives. Other channels follow the
                     // app's flag, which stays null before that handshake.
-                    bool? shouldBase64Encode = (channel == DataChannel.Handshake) ? true : _AppHandShakeInfo?.ShouldBase64Encode;
+                    bool? shouldBase64Encode = (channel == DataChannel.HandShakeInfo) ? true : _AppHandShakeInfo?.ShouldBase64Encode;
 
                     OpenTokSignal signal = new OpenTokSignal
                     {
@@ -1376,29 +1358,29 @@ namespace CyveZo.Fuse3.TeleAudiology.ViewModels
             {
                 switch (_ActiveCommand.InstructionID)
                 {
-                    case CommandType.HandOver:
+                    case CommandType.HandoverBLE:
                         // For HandOver, the signal is sent first, then the status moves to
                         // HandoverStarted, and only then does the 30 s timeout start.
-                        SendSignalAsync(DataChannel.CommandRequest, _ActiveCommand).Await(() =>
+                        SendSignalAsync(DataChannel.CommandRq, _ActiveCommand).Await(() =>
                         {
-                            UpdateWeblinkStatus(WeblinkStatus.HandoverStarted).Await(() =>
+                            UpdateWeblinkStatus(WeblinkStatus.HandoverBLEStarted).Await(() =>
                             {
                                 StartThead(_HandoverBLETimeoutInSeconds);
                             });
                         });
                         break;
-                    case CommandType.Reboot:
+                    case CommandType.TakeBackBLEConnection:
                         // For Reboot, the instruments are disconnected and rebooted locally first,
                         // and then the command is sent to the app, with a 120 s timeout.
                         RunOnUIThread(() =>
                         {
                             RebootDevicesAsync(true).Await(() =>
                             {
-                                SendSignalAsync(DataChannel.CommandRequest, _ActiveCommand).Await(() =>
+                                SendSignalAsync(DataChannel.CommandRq, _ActiveCommand).Await(() =>
                                 {
                                     StartThead(_TakeBackBLETimeoutInSeconds);
-                                }, continueOnCapturedContext: false);
-                            }, continueOnCapturedContext: false);
+                                }, null, continueOnCapturedContext: false);
+                            }, null, continueOnCapturedContext: false);
                         }, DispatcherPriority.Normal);
                         break;
                     default:
@@ -1409,9 +1391,9 @@ namespace CyveZo.Fuse3.TeleAudiology.ViewModels
 
         private void DisposeRemoteChannel(bool callBack = false)
         {
-            if (_SessionPropertiesHandler.IsTAInSession && WeblinkStatus != WeblinkStatus.Default)
+            if (_SessionPropertiesHandler.IsTAInSession && WeblinkStatus != WeblinkStatus.NotActivated)
             {
-                WeblinkStatus weblinkStatus = (callBack) ? WeblinkStatus.SwithingMode : WeblinkStatus.SessionEnded;
+                WeblinkStatus weblinkStatus = (callBack) ? WeblinkStatus.RatatoskDispose : WeblinkStatus.TerminateSession;
                 _ConnectionHandler.SendRemoteData(weblinkStatus.ToString()).Await();
             }
         }
@@ -1486,7 +1468,7 @@ namespace CyveZo.Fuse3.TeleAudiology.ViewModels
 
                 await RebootDevicesAsync(false).ConfigureAwait(false);
 
-                await UpdateWeblinkStatus(WeblinkStatus.SessionEnded);
+                await UpdateWeblinkStatus(WeblinkStatus.TerminateSession);
             }
         }
 
@@ -1534,7 +1516,7 @@ namespace CyveZo.Fuse3.TeleAudiology.ViewModels
         private IBindableSimpleButtonViewModel<Geometries> CreateUndockAction()
         {
             IBindableSimpleButtonViewModel<Geometries> undockAction = BindableFactory.CreateBindableSimpleButtonViewModel<Geometries>();
-            undockAction.SetContent(Geometries.Undock);
+            undockAction.SetContent(Geometries.MultipleWindows);
             undockAction.ToolTip = GetString(RunTimeStringIDs.Undock);
             undockAction.Command = new AnalyticsDelegateCommand(() => OnUndock().Await(), TeleAudiologyAutomationIds.UndockAction);
             undockAction.AutomationId = TeleAudiologyAutomationIds.UndockAction;
@@ -1632,7 +1614,7 @@ namespace CyveZo.Fuse3.TeleAudiology.ViewModels
                     {
                         RunOnUIThread(() =>
                         {
-                            ShowMaterialSnackbarItem(GetString(RunTimeStringIDs.PoorNetworkQuality), SnackbarTypes.Warning, IsSessionDocked);
+                            ShowMaterialSnackbarItem(GetString(RunTimeStringIDs.PoorNetworkQuality), SnackbarTypes.KeepOpen, IsSessionDocked);
                         }, DispatcherPriority.Normal);
                     }
 
@@ -1662,7 +1644,7 @@ namespace CyveZo.Fuse3.TeleAudiology.ViewModels
             {
                 RunOnUIThread(() =>
                 {
-                    ShowMaterialSnackbarItem(GetString(RunTimeStringIDs.PoorNetworkQuality), SnackbarTypes.Warning, IsSessionDocked);
+                    ShowMaterialSnackbarItem(GetString(RunTimeStringIDs.PoorNetworkQuality), SnackbarTypes.KeepOpen, IsSessionDocked);
                 }, DispatcherPriority.Normal);
             }
         }
