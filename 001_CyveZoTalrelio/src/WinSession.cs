@@ -354,7 +354,7 @@ namespace CyveZo.Talrelio
 		/// <summary>
 		/// The first element of that name and type below parent, depth first.
 		/// </summary>
-		public T FindNamedVisualChild<T>(DependencyObject parent, string name) where T : FrameworkElement
+		public T FindNamedVisualChild<T>(DependencyObject parent, string name) where T : class
 		{
 			if (parent == null)
 			{
@@ -364,7 +364,7 @@ namespace CyveZo.Talrelio
 			{
 				DependencyObject child = VisualTreeHelper.GetChild(parent, i);
 				T element = child as T;
-				if (element != null && element.Name == name)
+				if (element != null && ((FrameworkElement)child).Name == name)
 				{
 					return element;
 				}

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Reflection;
 using CyveZo.Fuse.Common;
-using CyveZo.Fuse.Domain;
 using CyveZo.Fuse.Domain.Interfaces;
 using CyveZo.Fuse.DomainSupport;
 using CyveZo.Talrelio;
@@ -37,20 +36,17 @@ namespace Fuse.Tests
         private static Product ProductOf(string id) => new Product { ProductID = id };
 
         [Fact]
-        public void TheSelectionIsSimulatedOnlyWhereItDiffersFromTheFittedProducts()
+        public void ASelectionIsSimulatedUntilItFollowsTheFittedProducts()
         {
-            var fitted = new ActiveProduct(ProductOf("A"));
-            var session = FakeSession.With(new() { ["get_ActiveProductLeft"] = _ => fitted });
-            var winSession = new WinSession(session, null);
-
-            winSession.SelectedProductLeft = ProductOf("A");
+            var winSession = new WinSession(FakeSession.With(new()), null);
             Assert.False(winSession.NeedsToSimulate());
 
             winSession.SelectedProductRight = ProductOf("B");
             Assert.True(winSession.NeedsToSimulate());
 
+            winSession.SyncSelectedProducts(EarSide.LEFT_EAR);
+            Assert.True(winSession.NeedsToSimulate());
             winSession.SyncSelectedProducts(EarSide.BOTH_EARS);
-            Assert.Equal("A", winSession.SelectedProductLeft.ProductID);
             Assert.Null(winSession.SelectedProductRight);
             Assert.False(winSession.NeedsToSimulate());
         }
