@@ -29,8 +29,8 @@ namespace CyveZo.Talrelio
                 {
                     return Visibility.Collapsed;
                 }
-                // Every state except Unknown shows the icon.
-                return (ActiveProductState)value == ActiveProductState.Unknown
+                // Every state except None shows the icon.
+                return (ActiveProductState)value == ActiveProductState.None
                            ? Visibility.Collapsed
                            : Visibility.Visible;
             }

@@ -42,7 +42,7 @@ namespace CyveZo.Talrelio
                 }
                 // Any EarSide other than L, not only R, gets the right-ear label. A failed lookup
                 // in GlobalStrings is caught below and gives an empty label.
-                return WinSession.Instance.GlobalStrings[ap.EarSide == EarSide.L ? LEFT_EAR_KEY : RIGHT_EAR_KEY];
+                return WinSession.Instance.GlobalStrings[ap.EarSide == EarSide.LEFT_EAR ? LEFT_EAR_KEY : RIGHT_EAR_KEY];
             }
             catch
             {

@@ -101,13 +101,13 @@ namespace CyveZo.Talrelio
             // overload gets null and returns null, so no template is used.
             switch(pref.Type)
             {
-                case Common.PreferenceDataType.Bool:
+                case Common.PreferenceDataType.BOOL:
                     return GetTemplate(pref as PreferenceBool);
-                case Common.PreferenceDataType.Enum:
+                case Common.PreferenceDataType.ENUM:
                     return GetTemplate(pref as PreferenceEnum);
-                case Common.PreferenceDataType.Number:
+                case Common.PreferenceDataType.INT:
                     return GetTemplate(pref as PreferenceNumber);
-                case Common.PreferenceDataType.String:
+                case Common.PreferenceDataType.STRING:
                     return GetTemplate(pref as PreferenceString);
                 default:
                     // Unknown preference types get no template.
