@@ -4,7 +4,9 @@ using System.Windows;
 using CyveZo.Fuse.Common;
 using CyveZo.Fuse.Config;
 using CyveZo.Fuse.Domain;
+using CyveZo.Fuse.FrameWorkController;
 using CyveZo.Fuse.Support;
+using CyveZo.Fuse.UI.CustomControls;
 
 namespace CyveZo.Talrelio
 {
@@ -32,6 +34,11 @@ namespace CyveZo.Talrelio
 			LaunchMethod = GetLaunchMethod(args);
 			App app = new App();
 			app.Properties["MainWindowTitle"] = ConfigMan.Instance.GetAppPreference("ProcessName");
+			// The controller asks its questions through 253's message boxes; the window session
+			// and the menus work through it.
+			FrameWorkController.GeneralMessageHandler = (message, caption, buttons, image, defaultButton) => MessageBoxDialog.ShowGeneralMessage(message, caption, buttons, image, defaultButton: defaultButton);
+			FrameWorkController.DeviceMessageHandler = (message, caption, buttons, state) => MessageBoxDialog.ShowDeviceMessage(message, caption, buttons, state);
+			WinSession.Instance.FrameWorkControllerInstance = new FrameWorkController(Session.Instance);
 			Commands = new MenuCommands();
 			MenuViewModel = new TalrelioMenuViewModel(Session.Instance, ConfigMan.Instance, Commands);
 			app.Run(new TalrelioWin());
