@@ -34,7 +34,7 @@ namespace CyveZo.Talrelio
         {
             get
             {
-                return GetValue(SoundDimensionEnum.Intensity);
+                return GetValue(SoundDimensionEnum.SoundIntensity);
             }
         }
 
@@ -42,7 +42,7 @@ namespace CyveZo.Talrelio
         {
             get
             {
-                return GetValue(SoundDimensionEnum.Frequency);
+                return GetValue(SoundDimensionEnum.SoundFrequency);
             }
         }
 
