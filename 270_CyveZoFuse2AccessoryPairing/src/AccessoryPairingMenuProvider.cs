@@ -14,6 +14,7 @@ using System.Windows.Threading;
 using Prism.Modularity;
 using CyveZo.Fuse3.Theme.Interfaces;
 using CyveZo.Fuse2.AccessoryPairing.Views;
+using CyveZo.Fuse2.Instruments.Views;
 
 namespace CyveZo.Fuse2.AccessoryPairing
 {
@@ -91,7 +92,7 @@ namespace CyveZo.Fuse2.AccessoryPairing
             _RegionManager.NavigateTo(nameof(InstrumentDetailsMain))
                  .In(RegionNames.MainContent)
                  .ThenTo(nameof(DetailsView))
-                 .In(RegionNames.InstrumentSetupContentRegion);
+                 .In(InstrumentNames.InstrumentSetupContentRegion);
         }
 
         private void UnsuscribeToEvents()
@@ -160,7 +161,7 @@ namespace CyveZo.Fuse2.AccessoryPairing
             _RegionManager.NavigateTo(nameof(InstrumentDetailsMain))
                  .In(RegionNames.MainContent)
                  .ThenTo(nameof(AccessoryPairingView))
-                 .In(RegionNames.InstrumentSetupContentRegion);
+                 .In(InstrumentNames.InstrumentSetupContentRegion);
         }
 
         /// <summary>

@@ -3,7 +3,6 @@ using CyveZo.Fuse3.Logging.Interfaces;
 using System.Windows;
 using Prism.Modularity;
 using Prism.Regions;
-using CyveZo.Fuse2.Controls.Support.SelectionSupport;
 using CyveZo.Fuse2.StringService.Interfaces;
 using CyveZo.Fuse2.UICommon;
 using CyveZo.Fuse3.Dialogs.Interfaces;
@@ -34,7 +33,10 @@ namespace CyveZo.Fuse2.AccessoryPairing
         private IUnityContainer _Container;
         public AccessoryPairingModule(IRegionManager regionManager, ISyneNia syneNia, IMenuProviderRegistry menuProviderRegistry, ICyveZoLogger logger)
         {
-            
+            _RegionManager = regionManager;
+            _SyneNia = syneNia;
+            _MenuProviderRegistry = menuProviderRegistry;
+            _Logger = logger;
         }
 
         private class StringIDs
@@ -57,12 +59,19 @@ namespace CyveZo.Fuse2.AccessoryPairing
 
         public void RegisterTypes(IContainerRegistry containerRegistry)
         {
-
+            containerRegistry.Register<AccessoryPairingViewModel>();
+            containerRegistry.Register<IAccessoryPairingMenuProvider, AccessoryPairingMenuProvider>();
+            containerRegistry.RegisterForNavigation<AccessoryPairingView>();
+            // 271, 273 and 288 open the popup by this name.
+            containerRegistry.RegisterDialog<AccessoriesPairingPopupView>(nameof(AccessoriesPairingPopupView));
         }
 
 
         public void OnInitialized(IContainerProvider containerProvider)
         {
+            _Container = containerProvider.Resolve<IUnityContainer>();
+            SetupAccessoriesNavigation();
+            _MenuProviderRegistry.RegisterProvider<IAccessoryPairingMenuProvider>();
         }
 
         #endregion
@@ -84,8 +93,6 @@ namespace CyveZo.Fuse2.AccessoryPairing
 
         private void NavigateToAccessoriesFromPage()
         {
-            // _Container is never assigned in this class, so this resolve depends on it being set
-            // before the navigation item fires.
             var value = _Container.Resolve<IFittingAPISessionPropertiesHandler>();
             // A null handler or a null product on a side is treated as not wireless.
             bool connectingOrConnected = value?.RightActiveProduct?.IsWireless == true || value?.LeftActiveProduct?.IsWireless == true;
@@ -96,7 +103,7 @@ namespace CyveZo.Fuse2.AccessoryPairing
                 // Only the inner region is targeted, so this expects the instrument setup region
                 // to be already present in the main content.
                 _RegionManager.NavigateTo(nameof(AccessoryPairingView))
-                              .In(RegionNames.InstrumentSetupContentRegion);
+                              .In(InstrumentNames.InstrumentSetupContentRegion);
             }
         }
         #endregion

@@ -67,7 +67,7 @@ namespace CyveZo.Fuse2.AccessoryPairing.Models
             PairingStateVisual = accessory.IsPaired ? PairingState.Paired : PairingState.Unpaired;
             // Only integrated streaming and Connect2 streamer accessories show a Bluetooth Low
             // Energy device name; every other type gets an empty string.
-            DeviceName = accessory.Type == FuseAccessoryType.IntegratedStreaming || accessory.Type == FuseAccessoryType.Connect2Streamer ?
+            DeviceName = accessory.Type == FuseAccessoryType.MFI ?
                          accessory.BleDeviceName : 
                          string.Empty;
         }

@@ -45,10 +45,7 @@ namespace CyveZo.Fuse2.AccessoryPairing.ViewModels
         new()
         {
             FuseAccessoryType.Streamer,
-            FuseAccessoryType.BTBStreamer,
-            FuseAccessoryType.BLEStreamer,
-            FuseAccessoryType.Dai,
-            FuseAccessoryType.ORCAi
+            FuseAccessoryType.BleTvStreamer1
         };
 
         private readonly ICyveZoLogger _Logger;
@@ -71,7 +68,7 @@ namespace CyveZo.Fuse2.AccessoryPairing.ViewModels
         private DiscoveryState _DiscoveryState;
         private bool _ShowPairingIcon;
         private bool _ShowAccessoryUpdate;
-        private FuseAccessoryType _PairingIconType = FuseAccessoryType.Remote;
+        private FuseAccessoryType _PairingIconType = FuseAccessoryType.RemoteControl;
         private WirelessAccessories _RemoteControls;
         private WirelessAccessories _BluetoothBridges;
         private WirelessAccessories _Streamers;
@@ -302,7 +299,7 @@ namespace CyveZo.Fuse2.AccessoryPairing.ViewModels
             {
                 // The groups are created once and reused. Later loads only replace their
                 // Accessories collections.
-                RemoteControls ??= new WirelessAccessories(FuseAccessoryType.Remote, _StringServiceManager);
+                RemoteControls ??= new WirelessAccessories(FuseAccessoryType.RemoteControl, _StringServiceManager);
                 BluetoothBridges ??= new WirelessAccessories(FuseAccessoryType.BTB, _StringServiceManager);
                 Streamers ??= new WirelessAccessories(FuseAccessoryType.Streamer, _StringServiceManager);
                 GetConnectionState();
@@ -355,7 +352,7 @@ namespace CyveZo.Fuse2.AccessoryPairing.ViewModels
             var remote = new ObservableCollection<WirelessAccessory>();
             // Remote controls come from the accessories handler, while the other groups read the
             // session's list.
-            foreach (var acc in _AccessoriesHandler.Accessories.Where(a => a.Type == FuseAccessoryType.Remote && a.IsValid))
+            foreach (var acc in _AccessoriesHandler.Accessories.Where(a => a.Type == FuseAccessoryType.RemoteControl && a.IsValid))
             {
                 remote.Add(new WirelessAccessory(acc, _StringServiceManager));
                 _Logger.Log("AccessoriesPairingViewModel: Adding RemoteControl to the list.", Category.Info);
@@ -419,8 +416,8 @@ namespace CyveZo.Fuse2.AccessoryPairing.ViewModels
             // InitializeBLEMode has created it.
             if (!ShowBLE) return;
             var bnb = new ObservableCollection<WirelessAccessory>();
-            foreach (var acc in _Session.Accessories.Where(a => (a.Type == FuseAccessoryType.LightningRod ||
-            a.Type == FuseAccessoryType.HearingCare || a.Type == FuseAccessoryType.COCODevice) && a.IsValid))
+            foreach (var acc in _Session.Accessories.Where(a => (a.Type == FuseAccessoryType.BLE ||
+            a.Type == FuseAccessoryType.BleGenericCentral || a.Type == FuseAccessoryType.SimpleBLE) && a.IsValid))
             {
                 bnb.Add(new WirelessAccessory(acc, _StringServiceManager));
                 _Logger.Log("AccessoriesPairingViewModel: Adding BluetoothLowEngDevice to Accessories", Category.Info);
@@ -464,9 +461,9 @@ namespace CyveZo.Fuse2.AccessoryPairing.ViewModels
                 // label.
                 if (_AccessoriesHandler?.Accessories != null)
                     count = _AccessoriesHandler.Accessories?.Where(acc => acc.IsPaired
-                                    && acc.Type != FuseAccessoryType.LightningRod
-                                    && acc.Type != FuseAccessoryType.HearingCare
-                                    && acc.Type != FuseAccessoryType.COCODevice)?.Count()
+                                    && acc.Type != FuseAccessoryType.BLE
+                                    && acc.Type != FuseAccessoryType.BleGenericCentral
+                                    && acc.Type != FuseAccessoryType.SimpleBLE)?.Count()
                                     ?? 0;
                 // The string resource is used as a format pattern, with the count as argument {0}.
                 AccessoriesLabelDisplayName = string.Format(GetString(StringIDs.AccessoriesNumPaired).ToString(), count);
@@ -648,22 +645,19 @@ namespace CyveZo.Fuse2.AccessoryPairing.ViewModels
             WirelessAccessories accessories;
             switch (wirelessAccessory.Accessory.Type)
             {
-                case FuseAccessoryType.LightningRod:
-                case FuseAccessoryType.HearingCare:
-                case FuseAccessoryType.COCODevice:
+                case FuseAccessoryType.BLE:
+                case FuseAccessoryType.BleGenericCentral:
+                case FuseAccessoryType.SimpleBLE:
                     accessories = BluetoothLowEngDevices;
                     break;
                 case FuseAccessoryType.BTB:
                     accessories = BluetoothBridges;
                     break;
-                case FuseAccessoryType.Remote:
+                case FuseAccessoryType.RemoteControl:
                     accessories = RemoteControls;
                     break;
                 case FuseAccessoryType.Streamer:
-                case FuseAccessoryType.BTBStreamer:
-                case FuseAccessoryType.BLEStreamer:
-                case FuseAccessoryType.Dai:
-                case FuseAccessoryType.ORCAi:
+                case FuseAccessoryType.BleTvStreamer1:
                     accessories = Streamers;
                     for (int i = 0; i < Streamers.Accessories.Count; i++)
                     {
@@ -691,9 +685,9 @@ namespace CyveZo.Fuse2.AccessoryPairing.ViewModels
                 // Non-BLE accessories are removed through the handler. BLE devices are instead
                 // unpaired in place, matched by both their text address and their byte address,
                 // and only when ShowBLE is set.
-                if (wirelessAccessory.Accessory.Type != FuseAccessoryType.LightningRod
-                    && wirelessAccessory.Accessory.Type != FuseAccessoryType.HearingCare
-                    && wirelessAccessory.Accessory.Type != FuseAccessoryType.COCODevice)
+                if (wirelessAccessory.Accessory.Type != FuseAccessoryType.BLE
+                    && wirelessAccessory.Accessory.Type != FuseAccessoryType.BleGenericCentral
+                    && wirelessAccessory.Accessory.Type != FuseAccessoryType.SimpleBLE)
                 {
                     _AccessoriesHandler.RemoveAccessory(wirelessAccessory.Accessory, streamerIndex);
                 }
@@ -764,17 +758,14 @@ namespace CyveZo.Fuse2.AccessoryPairing.ViewModels
                         SelectedWirelessAccessories = BluetoothBridges;
                         break;
 
-                    case FuseAccessoryType.Remote:
+                    case FuseAccessoryType.RemoteControl:
                         await ShowSearchingDialog(StringIDs.SearchingRemote);
                         RemoteControls.SelectedAccessory = RemoteControls.Accessories.Single(x => x == wa);
                         SelectedWirelessAccessories = RemoteControls;
                         break;
 
                     case FuseAccessoryType.Streamer:
-                    case FuseAccessoryType.BTBStreamer:
-                    case FuseAccessoryType.BLEStreamer:
-                    case FuseAccessoryType.Dai:
-                    case FuseAccessoryType.ORCAi:
+                    case FuseAccessoryType.BleTvStreamer1:
                         await ShowSearchingDialog(StringIDs.SearchingStreamer);
                         for (int i = 0; i < Streamers.Accessories.Count; i++)
                         {
@@ -898,17 +889,6 @@ namespace CyveZo.Fuse2.AccessoryPairing.ViewModels
                 }
                 switch (result)
                 {
-                    // On not found, no refresh is done, and the group and row are marked NotFound
-                    // directly.
-                    case CommunicationStatusMessage.AccessoryErrorDeviceNotFound:
-                        if (SelectedWirelessAccessories != null)
-                        {
-                            if (SelectedWirelessAccessories?.SelectedAccessory != null)
-                                SelectedWirelessAccessories.SelectedAccessory.PairingStateVisual = PairingState.NotFound;
-                            SelectedWirelessAccessories.PairingState = PairingState.NotFound;
-                            PairingState = PairingState.NotFound;
-                        }
-                        break;
                     default:
                         await _AccessoriesHandler.RefreshAccessories();
                         if (SelectedWirelessAccessories != null)
@@ -931,7 +911,7 @@ namespace CyveZo.Fuse2.AccessoryPairing.ViewModels
                         else
                             throw new Exception("You forgot to set SelectedWirelessAccessories!");
                         UpdateMessageBanners();
-                        if (result == CommunicationStatusMessage.NoError)
+                        if (result == CommunicationStatusMessage.Success)
                         {
                             _Logger.Log("AccessoriesPairingViewModel: Pairing Process Completed", Category.Info);
                         }
@@ -989,7 +969,7 @@ namespace CyveZo.Fuse2.AccessoryPairing.ViewModels
                             UpperAccessoriesMessage = emptyName;
                             SearchingDialogMessage = GetString(StringIDs.PairingBTB);
                             return;
-                        case FuseAccessoryType.Remote:
+                        case FuseAccessoryType.RemoteControl:
                             UpperAccessoriesMessage = emptyName;
                             SearchingDialogMessage = GetString(StringIDs.PairingRemote);
                             return;
@@ -1011,7 +991,7 @@ namespace CyveZo.Fuse2.AccessoryPairing.ViewModels
                             UpperAccessoriesMessage = emptyName;
                             SearchingDialogMessage = GetString(StringIDs.BTBNotFound);
                             return;
-                        case FuseAccessoryType.Remote:
+                        case FuseAccessoryType.RemoteControl:
                             UpperAccessoriesMessage = emptyName;
                             SearchingDialogMessage = GetString(StringIDs.RemoteNotFound);
                             return;
@@ -1093,11 +1073,11 @@ namespace CyveZo.Fuse2.AccessoryPairing.ViewModels
                 // The BLE group's type follows whether the session supports a detectable receiver.
                 if (_Session.IsDetectableReceiverSupported)
                 {
-                    BluetoothLowEngDevices = new WirelessAccessories(FuseAccessoryType.HearingCare, _StringServiceManager);
+                    BluetoothLowEngDevices = new WirelessAccessories(FuseAccessoryType.BleGenericCentral, _StringServiceManager);
                 }
                 else
                 {
-                    BluetoothLowEngDevices = new WirelessAccessories(FuseAccessoryType.LightningRod, _StringServiceManager);
+                    BluetoothLowEngDevices = new WirelessAccessories(FuseAccessoryType.BLE, _StringServiceManager);
                 }
             }
         }
