@@ -1,6 +1,8 @@
 using System;
 using System.Collections.Generic;
 using System.Threading.Tasks;
+using System.Linq;
+using CyveZo.Fuse2.AccessoryPairing.ViewModels;
 using CyveZo.Fuse2.Cros.ViewModels;
 using CyveZo.Fuse3.Controls.Extended.Interfaces;
 using CyveZo.XPlatform.Common;
@@ -44,6 +46,7 @@ namespace JALLERIX.Tests
         [InlineData("SimulationModule")]
         [InlineData("InstrumentModule")]
         [InlineData("SmartLauncherModule", "SmartLauncher")]
+        [InlineData("AccessoryPairingModule", "Accessories")]
         public void TheModuleShipsAndTheCatalogFindsItInItsGroup(string moduleName, params string[] groups)
         {
             var module = ModuleCatalogTests.ShippedModules()[moduleName];
@@ -163,6 +166,24 @@ namespace JALLERIX.Tests
             Assert.Equal(EarSide.Right, page.TxSide);
             page.SliderValue = 5;
             Assert.Equal(5, balances[^1]);
+        }
+        [Fact]
+        public void ThePairingPageListsThePlainStreamerAndOtherStreamersOnlyOncePaired()
+        {
+            var streamer = new CyveZo.Fuse3.Shared.Common.FuseAccessory(FuseAccessoryType.Streamer);
+            var bleStreamer = new CyveZo.Fuse3.Shared.Common.FuseAccessory(FuseAccessoryType.BleTvStreamer1);
+            var pairedBleStreamer = new CyveZo.Fuse3.Shared.Common.FuseAccessory(FuseAccessoryType.BleTvStreamer1, 1, 42);
+            var accessories = new CyveZo.Fuse3.Shared.Common.FuseAccessoriesCollection(new[] { streamer, bleStreamer, pairedBleStreamer });
+            var extension = Services(Fake.Of<IFittingFrameWorkAPI>());
+            IContainerRegistry registry = extension;
+            // No product is fitted on either side, so no group counts as supported.
+            registry.RegisterInstance(Fake.Of<IFittingAPISessionPropertiesHandler>(new() { ["get_Accessories"] = _ => accessories, ["get_LeftActiveProduct"] = _ => null, ["get_RightActiveProduct"] = _ => null }));
+            registry.RegisterInstance(Fake.Of<IFittingAPIAccessoriesHandler>(new() { ["get_Accessories"] = _ => new CyveZo.Fuse3.Shared.Common.FuseAccessoriesCollection() }));
+            // The module's RegisterTypes names its WPF views (which do not load here), so the page's
+            // view model is built by the container as the views take it.
+            var page = extension.Resolve<AccessoryPairingViewModel>();
+            page.Initialize();
+            Assert.Equal(new[] { streamer, pairedBleStreamer }, page.Streamers.Accessories.Select(a => a.Accessory));
         }
     }
 }
