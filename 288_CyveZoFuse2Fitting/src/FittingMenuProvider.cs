@@ -205,7 +205,7 @@ namespace CyveZo.Fuse2.Fitting
             // the separator, Custom and Parameters entries under the same parent survive every
             // refresh and are not registered twice.
             _MenuService?.GetMenuItemById("FittingTargetRule", _MenuService.MenuItems)?
-              .Children?.Where(mi => mi.AutomationId?.Contains(TargetRuleAutomationIds.ItemsAutomationIds) ?? false).ToList()
+              .Children?.Where(mi => (mi as CyveZoMenuItem)?.AutomationId?.Contains(TargetRuleAutomationIds.ItemsAutomationIds) ?? false).ToList()
                 .ForEach(mi => _MenuService?.UnRegisterMenu(mi.ID));
 
             // Rebuilding before re-checking matters: UpdateCheckedTargetRule looks up the child
@@ -350,18 +350,15 @@ namespace CyveZo.Fuse2.Fitting
             {
                 switch (_FittingRuleHandler.TargetRule.GetBaseTypeEnum())
                 {
-                    case FittingRuleTypes.DSLv5Adult:
-                    case FittingRuleTypes.DSLv5ABR:
-                    case FittingRuleTypes.NALNL2Pediatric:
-                    case FittingRuleTypes.NALNL3Pediatric:
+                    case FittingRuleTypes.DslV51:
+                    case FittingRuleTypes.NalPediatric:
                         if (_PreferenceService?.GetValue<bool>("FittingRulesPediatricsJallerix") == true)
                         {
                             isSatisfyEnabled = true;
                         }
                         break;
-                    case FittingRuleTypes.NALNL1:
-                    case FittingRuleTypes.NALNL2:
-                    case FittingRuleTypes.NALNL3:
+                    case FittingRuleTypes.NalNl1:
+                    case FittingRuleTypes.NalNl2:
                         isSatisfyEnabled = true;
                         break;
                 }
@@ -381,7 +378,7 @@ namespace CyveZo.Fuse2.Fitting
 
         private Task DisableSatisfy()
         {
-            return _FittingAPISatisfyHandler.DisableSatisfyAsync(EarSide.Both, XPlatform.Common.SatisfyCurves.SLUnadjusted);
+            return _FittingAPISatisfyHandler.DisableSatisfyAsync(EarSide.Both, XPlatform.Common.SatisfyCurves.Start);
         }
 
         private async Task LaunchTargetRule()
@@ -471,7 +468,7 @@ namespace CyveZo.Fuse2.Fitting
 
             var context = new TargetRuleParameterDlgContext
             {
-                FromSource = TargetRuleLaunchFromOption.MenuBar,
+                FromSource = TargetRuleLaunchFromOption.Preferences,
                 RuleType = rule.GetBaseTypeEnum(),
                 RuleID = rule.Id,
                 RuleName = new ObjectName(0, ruletName)
@@ -485,7 +482,7 @@ namespace CyveZo.Fuse2.Fitting
 
             // DSL v5 rules, adult and ABR, use their own corrections dialog; every other type
             // shares the generic parameters view.
-            var isDSLTargetRule = rule.GetBaseTypeEnum() == FittingRuleTypes.DSLv5ABR || rule.GetBaseTypeEnum() == FittingRuleTypes.DSLv5Adult;
+            var isDSLTargetRule = rule.GetBaseTypeEnum() == FittingRuleTypes.DslV51;
             var viewName = isDSLTargetRule ? "DSLv5ABRCorrectionsDialog" : "FittingRuleParametersDialog";
 
             var t = _CyveZoDialogService?.ShowDialogAsync(viewName, parameters) ?? Task.CompletedTask;
@@ -495,7 +492,7 @@ namespace CyveZo.Fuse2.Fitting
         private Task Save()
         {
             CyveZoLogger.Instance.Log("Workflow:: Menu - Save", Category.Action);
-            return ContainerLocator.Container.Resolve<ISaveInvoker>().BeginSave(SaveOptions.SessionAndPreferences);
+            return ContainerLocator.Container.Resolve<ISaveInvoker>().BeginSave(SaveOptions.Database);
         }
 
         private Task ShowMustCalibrateMessage()
@@ -572,7 +569,7 @@ namespace CyveZo.Fuse2.Fitting
 
             // The tooltip is updated as a side effect of the can-execute query so the disabled
             // entry explains itself.
-            var menuItem = _MenuService?.GetMenuItemById("ReadFromDatabase", _MenuService.MenuItems);
+            var menuItem = _MenuService?.GetMenuItemById("ReadFromDatabase", _MenuService.MenuItems) as CyveZoToolTipMenuItem;
 
             if (menuItem != null)
             {
@@ -599,7 +596,7 @@ namespace CyveZo.Fuse2.Fitting
             // every other result reads straight away.
             switch (canLoadDataFromHost)
             {
-                case HostLoadData.NoData:
+                case HostLoadData.NoDataToLoad:
                     {
                         var messsageParameter = new MessageViewParameter
                         {
@@ -618,7 +615,7 @@ namespace CyveZo.Fuse2.Fitting
                         await t;
                         break;
                     }
-                case HostLoadData.DataMismatch:
+                case HostLoadData.SessionMismatch:
                     {
                         var messsageParameter = new MessageViewParameter
                         {
@@ -681,8 +678,8 @@ namespace CyveZo.Fuse2.Fitting
 
             // After a fresh read the products are marked Paired for whichever sides have an active
             // product.
-            _SessionProperties.RightActiveProduct?.SetConnectionStatus(XPlatform.Common.ActiveProductState.Paired);
-            _SessionProperties.LeftActiveProduct?.SetConnectionStatus(XPlatform.Common.ActiveProductState.Paired);
+            _SessionProperties.RightActiveProduct?.SetConnectionStatus(XPlatform.Common.ActiveProductState.Connected);
+            _SessionProperties.LeftActiveProduct?.SetConnectionStatus(XPlatform.Common.ActiveProductState.Connected);
         }
 
         private async Task ReadAsyncFromDatabase()
@@ -696,7 +693,7 @@ namespace CyveZo.Fuse2.Fitting
 
             // All four side arguments after the first are Neither, so only the first selection
             // (Both) asks for data; the others request nothing extra.
-            await _FittingAPIHostHandler.LoadFittingDataToSession(EarSide.Both, EarSide.Neither, EarSide.Neither, EarSide.Neither);
+            await _FittingAPIHostHandler.LoadFittingDataToSession(EarSide.Both, EarSide.None, EarSide.None, EarSide.None);
 
             await _ProgramsHandler.StartCurrentPrograms();
             var sideSelection = _SessionProperties.GetActiveProductSide();
@@ -711,7 +708,7 @@ namespace CyveZo.Fuse2.Fitting
         {
             // Neither updates nothing; Both recurses once per ear, so each single side is handled
             // by the final call.
-            if (side == EarSide.Neither)
+            if (side == EarSide.None)
             {
                 return;
             }
@@ -729,7 +726,7 @@ namespace CyveZo.Fuse2.Fitting
         {
             var result = _StringService.GetString(title);
 
-            return new CyveZoMenuItem
+            return new CyveZoToolTipMenuItem
             {
                 ID = id,
                 ParentID = parentId,
@@ -888,7 +885,7 @@ namespace CyveZo.Fuse2.Fitting
             // Reset recalculate prompt selection.
             _RecalculateDialogContext = new FittingRuleParameterRecalculateDialogContext
             {
-                RecalculateOption = FittingRuleParameterRecalculateOption.Yes
+                RecalculateOption = FittingRuleParameterRecalculateOption.TargetsAndGains
             };
 
             if (skipPrompt)
@@ -918,7 +915,7 @@ namespace CyveZo.Fuse2.Fitting
             // The choice is read from the shared context, not the dialog result; targets are
             // regenerated and the device synced either way, and recalculate only controls whether
             // gains follow.
-            if (_RecalculateDialogContext?.RecalculateOption == FittingRuleParameterRecalculateOption.Yes)
+            if (_RecalculateDialogContext?.RecalculateOption == FittingRuleParameterRecalculateOption.TargetsAndGains)
             {
                 recalculate = true;
             }
@@ -936,7 +933,7 @@ namespace CyveZo.Fuse2.Fitting
             var item = _MenuService.GetMenuItemById("BinauralCorrection", _MenuService.MenuItems);
             if (item != null)
             {
-                var isBinaused = _SessionProperties.AidQuantity == XPlatform.FittingRules.Interfaces.AidQuantities.Binaural;
+                var isBinaused = _SessionProperties.AidQuantity == XPlatform.Common.AidQuantities.Bilateral;
                 item.IsChecked = isBinaused;
             }
         }
@@ -952,23 +949,17 @@ namespace CyveZo.Fuse2.Fitting
 
             switch (prefValue.GetBaseTypeEnum())
             {
-                case FittingRuleTypes.NALNL1:
+                case FittingRuleTypes.NalNl1:
                     targetRuleTitle = RuntimeStringIDs.NAL_NL1;
                     break;
-                case FittingRuleTypes.NALNL2:
+                case FittingRuleTypes.NalNl2:
                     targetRuleTitle = RuntimeStringIDs.NAL_NL2;
                     break;
-                case FittingRuleTypes.NALNL2Pediatric:
+                case FittingRuleTypes.NalPediatric:
                     targetRuleTitle = RuntimeStringIDs.NAL_NL2_Pediatric;
                     break;
-                case FittingRuleTypes.NALNL3:
-                    targetRuleTitle = RuntimeStringIDs.NAL_NL3;
-                    break;
-                case FittingRuleTypes.NALNL3Pediatric:
-                    targetRuleTitle = RuntimeStringIDs.NAL_NL3_Pediatric;
-                    break;
 
-                case FittingRuleTypes.DSLv5ABR:
+                case FittingRuleTypes.DslV51:
                     targetRuleTitle = RuntimeStringIDs.DSLPediatric;
                     break;
 

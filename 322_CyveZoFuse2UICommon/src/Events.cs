@@ -121,6 +121,11 @@ namespace CyveZo.Fuse2.UICommon
     public class ProductActivatedEvent : CyveZoFittingEvent<EventArgs<EarSide>> { }
 
     /// <summary>
+    /// Event published with the product pair chosen for the ears.
+    /// </summary>
+    public class ProductSelectedEvent : CyveZoFittingEvent<ProductSelection> { }
+
+    /// <summary>
     /// Event published when remoe channel status changes.
     /// </summary>
     public class RemoteChannelStatusChangedEvent : CyveZoFittingEvent<RemoteChannelStatus>
