@@ -1,0 +1,51 @@
+using System.Collections.Generic;
+using System.Linq;
+using CyveZo.Fuse2.Domain.Interfaces;
+using CyveZo.Fuse2.Fitting;
+using CyveZo.Fuse2.FittingFrameWorkAPI.Interfaces;
+using CyveZo.Fuse2.UICommon;
+using CyveZo.Fuse3.FittingFrameworkAPI.Interfaces;
+using CyveZo.Fuse3.Theme.Interfaces;
+using DRANOZA.Fitting.Preferences;
+using Prism.Ioc;
+using Xunit;
+using static JALLERIX.Tests.LandingPageViewModelTests;
+
+namespace JALLERIX.Tests
+{
+    /// <summary>
+    /// 288's fitting menus: its menu provider from the start's registrations, and when its target
+    /// rule entry can be opened.
+    /// </summary>
+    [Collection(nameof(ContainerLocator))]
+    public class FittingMenuTests
+    {
+        [Theory]
+        [InlineData(false, true, true)]
+        [InlineData(true, true, false)]
+        [InlineData(false, false, false)]
+        public void TheTargetRuleEntryNeedsAnActiveProductAndNoConnectedBesideSimulatedSide(bool mixed, bool product, bool enabled)
+        {
+            var session = Fake.Of<IFittingAPISessionPropertiesHandler>(new()
+            {
+                ["IsOneSideConnectedOneSideSimulated"] = _ => mixed,
+                ["get_LeftActiveProduct"] = _ => product ? Fake.Of<IActiveProduct>() : null,
+                ["get_RightActiveProduct"] = _ => null,
+            });
+            var items = new List<ICyveZoMenuItem>();
+            var registry = SessionScreensTests.ProgramRegistrations(session);
+            registry.RegisterInstance(Fake.Of<IMenuService>(new() { ["RegisterMenu"] = a => { items.Add((ICyveZoMenuItem)a[0]); return null; } }));
+            registry.RegisterInstance(Fake.Of<IFittingAPIFittingRuleHandler>(new() { ["GetAllFittingRules"] = _ => new List<RulePrefValue>() }));
+            registry.RegisterInstance(Fake.Of<IFittingAPIHostHandler>());
+            registry.RegisterInstance(Fake.Of<IFittingAPIDfsCalibrationHandler>());
+            registry.RegisterInstance(Fake.Of<IFittingAPISatisfyHandler>());
+            registry.RegisterInstance(Fake.Of<IFittingAPIConnectionHandler>());
+
+            // The menus are built on WPF's dispatcher once set up; BuildMenus is what it runs.
+            var menus = Assert.IsType<FittingMenuProvider>(ContainerLocator.Container.Resolve<FittingMenuProvider>());
+            menus.BuildMenus();
+
+            Assert.Equal(enabled, items.Single(i => i.ID == "FittingTargetRule").Command.CanExecute(null));
+        }
+    }
+}
