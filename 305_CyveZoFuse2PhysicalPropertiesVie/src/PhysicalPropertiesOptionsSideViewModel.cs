@@ -777,7 +777,8 @@ namespace CyveZo.Fuse2.PhysicalProperties.ViewModels
 
         /// <summary>
         /// A mismatch is when the product state is known and this side is detected but not
-        /// connected, while a GATT link or either ribbon cable is present.
+        /// connected, while its status says connected (this version's one flag for a GATT link or either
+        /// ribbon cable).
         /// </summary>
         private bool IsDetectedDeviceMismatch()
         {
@@ -790,11 +791,7 @@ namespace CyveZo.Fuse2.PhysicalProperties.ViewModels
             isDetectedDeviceMismatch = _SessionProperties.GetActiveProduct(Side).State != ActiveProductState.None &&
                                        _ConnectionHandler.DetectedSide.ContainsSide(Side) &&
                                        !_ConnectionHandler.ConnectedSide.ContainsSide(Side) &&
-                                       (instrumentStatus.HasFlag(InstrumentConnectionStatus.Connected) ||
-                                        instrumentStatus.HasFlag(InstrumentConnectionStatus
-                                            .Connected) ||
-                                        instrumentStatus.HasFlag(InstrumentConnectionStatus
-                                            .Connected));
+                                       instrumentStatus.HasFlag(InstrumentConnectionStatus.Connected);
 
             return isDetectedDeviceMismatch;
         }
