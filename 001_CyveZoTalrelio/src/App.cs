@@ -3,6 +3,7 @@ using System.Linq;
 using System.Windows;
 using CyveZo.Fuse.Common;
 using CyveZo.Fuse.Config;
+using CyveZo.Fuse.DeviceManager.UI.Views;
 using CyveZo.Fuse.Domain;
 using CyveZo.Fuse.FrameWorkController;
 using CyveZo.Fuse.Support;
@@ -34,10 +35,16 @@ namespace CyveZo.Talrelio
 			LaunchMethod = GetLaunchMethod(args);
 			App app = new App();
 			app.Properties["MainWindowTitle"] = ConfigMan.Instance.GetAppPreference("ProcessName");
-			// The controller asks its questions through 253's message boxes; the window session
+			// The controller asks its questions through 253's message boxes and saves through 224's save dialog; the window session
 			// and the menus work through it.
 			FrameWorkController.GeneralMessageHandler = (message, caption, buttons, image, defaultButton) => MessageBoxDialog.ShowGeneralMessage(message, caption, buttons, image, defaultButton: defaultButton);
 			FrameWorkController.DeviceMessageHandler = (message, caption, buttons, state) => MessageBoxDialog.ShowDeviceMessage(message, caption, buttons, state);
+			FrameWorkController.SaveDialogHandler = (controller, options) =>
+			{
+				SaveDialog saveDialog = new SaveDialog(controller, Session.Instance, ConfigMan.Instance.StrServiceManager, options);
+				saveDialog.ShowDialog();
+				return saveDialog.ConnectionWindowResult;
+			};
 			WinSession.Instance.FrameWorkControllerInstance = new FrameWorkController(Session.Instance);
 			Commands = new MenuCommands();
 			MenuViewModel = new TalrelioMenuViewModel(Session.Instance, ConfigMan.Instance, Commands);
