@@ -8,8 +8,6 @@ using System.Windows.Controls;
 using System.Windows.Data;
 using CyveZo.Fuse.Common;
 using CyveZo.Fuse.Config;
-using CyveZo.Fuse.Config.Enums;
-using CyveZo.Fuse.Config.UI;
 using CyveZo.Fuse.Domain;
 using CyveZo.Fuse.Domain.Interfaces;
 using CyveZo.Fuse.DomainFeature.Interfaces;

@@ -9,13 +9,10 @@ using CyveZo.Fuse.DomainFeatures;
 using CyveZo.Fuse.UI.FittingControls;
 using CyveZo.Fuse.UI.FittingControls.ViewModels;
 using CyveZo.Fuse.UI.Support;
-using CyveZo.Fuse.UI.Support.DataModel;
 using CyveZo.Fuse.UI.Support.Models;
 using CyveZo.Fuse.UI.Support.ViewModelSupport;
 using CyveZo.Fuse.Domain;
-using CyveZo.Fuse.UI.Support.Localization;
 using CyveZo.Fuse.Library.StringService;
-using CyveZo.Fuse.MultiMediaSounds.DataModel;
 using CyveZo.Fuse.Domain.Interfaces;
 
 namespace CyveZo.Talrelio

@@ -114,7 +114,7 @@ namespace CyveZo.Talrelio
             bool isExist = false;
             if (CommunicationInterfaces != null && CommunicationInterfaces.Interfaces != null)
             {
-                Interfaces = CommunicationInterfaces.Interfaces;
+                Interfaces = new ObservableCollection<CommunicationInterface>(CommunicationInterfaces.Interfaces);
                 // The saved preference is matched by ID, so a stored interface that is no longer
                 // configured simply finds no match here.
                 PreferenceEnum communicationIFDeviceEnum = Session.Instance.GetCommDevicePreference();

@@ -186,19 +186,19 @@ namespace CyveZo.Talrelio
                 {
                     switch (subPageId)
                     {
-                        case NavigationIDs.FA_GainAdjustment:
+                        case NavigationIDs.GainAdjustMent:
                             subPageContentFound = ProgramTabControl.ToolsNavigationFrame.Content is GainAdjustmentPage;
                             break;
-                        case NavigationIDs.FA_AdvancedFeatures:
+                        case NavigationIDs.Features:
                             subPageContentFound = ProgramTabControl.ToolsNavigationFrame.Content is AdvancedFeaturePage;
                             break;
-                        case NavigationIDs.FA_TSG:
+                        case NavigationIDs.TSG:
                             subPageContentFound = ProgramTabControl.ToolsNavigationFrame.Content is TSGPage;
                             break;
-                        case NavigationIDs.FA_EVFT:
+                        case NavigationIDs.EVFT2:
                             subPageContentFound = ProgramTabControl.ToolsNavigationFrame.Content is EVFT2Page;
                             break;
-                        case NavigationIDs.FA_TextBasedWizard:
+                        case NavigationIDs.TextBasedSolutions:
                             subPageContentFound = ProgramTabControl.ToolsNavigationFrame.Content is TextBasedWizardControl;
                             break;
 
@@ -249,10 +249,10 @@ namespace CyveZo.Talrelio
 
             // After a product change, the EVFT or TSG page can be left open for products that lack
             // that feature. In that case the view returns to gain adjustment.
-            if ((IsSubPageOpen(NavigationIDs.FA_EVFT) && !DoesEitherActiveProductSupportFeature("EVFT.Mode")) ||
+            if ((IsSubPageOpen(NavigationIDs.EVFT2) && !DoesEitherActiveProductSupportFeature("EVFT.Mode")) ||
                 (IsTsgPageShown() && !DoesEitherActiveProductHaveTsg()))
             {
-                SelectNavigationObject(NavigationIDs.FA_GainAdjustment);
+                SelectNavigationObject(NavigationIDs.GainAdjustMent);
             }
         }
 
@@ -300,7 +300,7 @@ namespace CyveZo.Talrelio
                 return false;
             }
 
-            NavigationObject navFitPage = root.Children.FindNavigationObject(NavigationIDs.FittingMain);
+            NavigationObject navFitPage = root.Children.FindNavigationObject(NavigationIDs.Fit);
 
             // The page counts as shown only while its navigation entry is selected.
             return navFitPage != null && navFitPage.IsSelected;
@@ -315,7 +315,7 @@ namespace CyveZo.Talrelio
             }
             try
             {
-                NavigationObject navTSGpage = root.Children.FindNavigationObject(NavigationIDs.FA_TSG);
+                NavigationObject navTSGpage = root.Children.FindNavigationObject(NavigationIDs.TSG);
 
                 return navTSGpage != null && navTSGpage.IsSelected;
             }
@@ -343,10 +343,10 @@ namespace CyveZo.Talrelio
             TalrelioNavObject root = WinSession.Instance.NavigationRoot;
             if (root != null)
             {
-                NavigationObject fittingMain = root.Children.FindNavigationObject(NavigationIDs.FittingMain);
+                NavigationObject fittingMain = root.Children.FindNavigationObject(NavigationIDs.Fit);
                 if (fittingMain != null)
                 {
-                    NavigationObject navTools = fittingMain.Children.FindNavigationObject(NavigationType.Tools);
+                    NavigationObject navTools = fittingMain.Children.FindNavigationObject(NavigationType.NavDataTools);
                     if (navTools != null)
                     {
                         currentlyVisibleTool = navTools.SelectedChild;
@@ -668,7 +668,7 @@ namespace CyveZo.Talrelio
 
         private void SelectNavigationObject(NavigationIDs navId)
         {
-            NavigationObject fittingMain = WinSession.Instance.NavigationRoot.Children.FindNavigationObject(NavigationIDs.FittingMain);
+            NavigationObject fittingMain = WinSession.Instance.NavigationRoot.Children.FindNavigationObject(NavigationIDs.Fit);
             if (fittingMain == null)
             {
                 return;
@@ -678,12 +678,12 @@ namespace CyveZo.Talrelio
 
         public void InitializeChildNavigation()
         {
-            NavigationObject fittingMain = WinSession.Instance.NavigationRoot.Children.FindNavigationObject(NavigationIDs.FittingMain);
+            NavigationObject fittingMain = WinSession.Instance.NavigationRoot.Children.FindNavigationObject(NavigationIDs.Fit);
             if (fittingMain == null)
             {
                 return;
             }
-            NavigationObject navTools = fittingMain.Children.FindNavigationObject(NavigationType.Tools);
+            NavigationObject navTools = fittingMain.Children.FindNavigationObject(NavigationType.NavDataTools);
             // If nothing under the fitting entry is selected, the tools entry is selected and the
             // gain page is shown.
             if (fittingMain.SelectedChild == null)
@@ -716,8 +716,8 @@ namespace CyveZo.Talrelio
         {
             if (navTools != null)
             {
-                CreateSubPageContent(NavigationIDs.FA_GainAdjustment);
-                navTools.SelectedChild = navTools.Children.FindNavigationObject(NavigationIDs.FA_GainAdjustment);
+                CreateSubPageContent(NavigationIDs.GainAdjustMent);
+                navTools.SelectedChild = navTools.Children.FindNavigationObject(NavigationIDs.GainAdjustMent);
                 ShowTSGGraphView(false);
             }
         }
@@ -734,17 +734,17 @@ namespace CyveZo.Talrelio
             {
                 switch (navSubId)
                 {
-                    case NavigationIDs.FA_GainAdjustment:
+                    case NavigationIDs.GainAdjustMent:
                         retVal = new GainAdjustmentPage(Session.Instance, _StringServiceManager);
                         // The main page subscribes to each new gain page as it is created.
                         App.MainPage.SuscribeToGainAdjustmentEvents(retVal as GainAdjustmentPage);
                         break;
-                    case NavigationIDs.FA_EVFT:
+                    case NavigationIDs.EVFT2:
 
                         retVal = new EVFT2Page();
                         break;
 
-                    case NavigationIDs.FA_TextBasedWizard:
+                    case NavigationIDs.TextBasedSolutions:
                         retVal = new TextBasedWizardControl()
                         {
                             TBWViewModel = new TBWViewModel(_Session, _StringServiceManager, ConfigMan.Instance, true),
@@ -752,11 +752,11 @@ namespace CyveZo.Talrelio
                         };
                         break;
 
-                    case NavigationIDs.FA_AdvancedFeatures:
+                    case NavigationIDs.Features:
                         retVal = new AdvancedFeaturePage();
                         break;
 
-                    case NavigationIDs.FA_TSG:
+                    case NavigationIDs.TSG:
                         // The field is assigned as the TSG page is created, so
                         // InForceCorrelationLogic uses the latest instance. It stays null until
                         // the first TSG page.
@@ -772,7 +772,7 @@ namespace CyveZo.Talrelio
 
                 // This runs for every id, including those without a page, so any non-TSG id turns
                 // the TSG chart mode off.
-                ShowTSGGraphView(navSubId == NavigationIDs.FA_TSG);
+                ShowTSGGraphView(navSubId == NavigationIDs.TSG);
             }
             return retVal;
         }
@@ -968,12 +968,12 @@ namespace CyveZo.Talrelio
 
         private void ProgramTabControl_UniteAccessoriesClick(object sender, RoutedEventArgs e)
         {
-            SelectNavigationObject(NavigationIDs.FA_UniteAccessories);
+            SelectNavigationObject(NavigationIDs.WirelessAccessory);
         }
 
         private void ProgramTabControl_BlueToothSmartDevicesClick(object sender, RoutedEventArgs e)
         {
-            SelectNavigationObject(NavigationIDs.FA_BlueToothSmartDevices);
+            SelectNavigationObject(NavigationIDs.WirelessBLE);
         }
 
         #endregion

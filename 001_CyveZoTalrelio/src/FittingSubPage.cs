@@ -1,5 +1,4 @@
 using CyveZo.Fuse.Common;
-using CyveZo.Fuse.Common.CompiledDB;
 using CyveZo.Fuse.Domain;
 using CyveZo.Fuse.Domain.Interfaces;
 using CyveZo.Fuse.DomainSupport;

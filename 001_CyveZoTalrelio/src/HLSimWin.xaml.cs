@@ -13,7 +13,6 @@ using System.Xml.Linq;
 using CyveZo.Talrelio.ValueConverters;
 using CyveZo.Fuse.Common;
 using CyveZo.Fuse.Config;
-using CyveZo.Fuse.Common.Properties;
 using CyveZo.Fuse.Domain;
 using CyveZo.Fuse.Library.HLSimPlayer;
 using CyveZo.Fuse.Library.StringService;

@@ -311,7 +311,7 @@ namespace CyveZo.Talrelio
             {
                 if ((!InSituManager.InSituInProgress) && (!WinSession.Instance.IsAutofitting) && (!WinSession.Instance.IsTestMode))
                 {
-                    WinSession.Instance.Navigate(NavigationIDs.FittingPage);
+                    WinSession.Instance.Navigate(NavigationIDs.Fit);
                 }
             }
 
@@ -398,13 +398,13 @@ namespace CyveZo.Talrelio
             {
                 switch (nitem.NavigationType)
                 {
-                    case NavigationType.PageNavigationRequest:
+                    case NavigationType.NavPage:
                         this.HandlePageNavigation(nitem);
                         break;
-                    case NavigationType.SubPageNavigationRequest:
+                    case NavigationType.NavSubPage:
                         this.HandleSubPageNavigation(nitem);
                         break;
-                    case NavigationType.SubPageDialogNavigationRequest:
+                    case NavigationType.NavDialog:
                         this.HandleNavigationPopupDialogs(nitem);
                         break;
                     default:
@@ -601,10 +601,10 @@ namespace CyveZo.Talrelio
                 this._PreviousSubPageNavigationID = navObjectNavigation.NavigationID;
                 switch (navObjectNavigation.NavigationID)
                 {
-                    case NavigationIDs.SpeechTest:
-                    case NavigationIDs.Audiogram:
-                    case NavigationIDs.InSitu:
-                    case NavigationIDs.HearingLevelSimulator:
+                    case NavigationIDs.Speech:
+                    case NavigationIDs.CouncelingAudiogram:
+                    case NavigationIDs.Insitu:
+                    case NavigationIDs.CouncelingHLSIM:
                     case NavigationIDs.WirelessPairing:
                     case NavigationIDs.ChangeWirelessPairStatus:
                     case NavigationIDs.CyveZoLinkiPhone:
@@ -616,7 +616,7 @@ namespace CyveZo.Talrelio
                     case NavigationIDs.VolumeCtrlPage:
                     case NavigationIDs.ControlPanel:
                     case NavigationIDs.PatientWris:
-                    case NavigationIDs.TSGPage:
+                    case NavigationIDs.TSG:
                         {
                             this.NavigateToFitSubPage(navObjectNavigation.NavigationID);
                             break;
@@ -649,16 +649,16 @@ namespace CyveZo.Talrelio
             {
                 switch (subPageId)
                 {
-                    case NavigationIDs.StartPage:
+                    case NavigationIDs.Start:
                         bRet = this.mainFrame.Content is StartPage;
                         break;
-                    case NavigationIDs.SelectionPage:
+                    case NavigationIDs.Select:
                         bRet = this.mainFrame.Content is SelectionPage;
                         break;
-                    case NavigationIDs.FittingPage:
+                    case NavigationIDs.Fit:
                         bRet = this.mainFrame.Content is FitPage;
                         break;
-                    case NavigationIDs.SummaryPage:
+                    case NavigationIDs.Summary:
                         bRet = this.mainFrame.Content is SummaryPage;
                         break;
                     default:
@@ -683,16 +683,16 @@ namespace CyveZo.Talrelio
             {
                 switch (navObjectNavigation.NavigationID)
                 {
-                    case NavigationIDs.StartPage:
+                    case NavigationIDs.Start:
                         page = new StartPage(this._StringServiceManager);
                         break;
-                    case NavigationIDs.SelectionPage:
+                    case NavigationIDs.Select:
                         page = new SelectionPage(this._StringServiceManager);
                         break;
-                    case NavigationIDs.FittingPage:
+                    case NavigationIDs.Fit:
                         page = new FitPage(this._StringServiceManager);
                         break;
-                    case NavigationIDs.SummaryPage:
+                    case NavigationIDs.Summary:
                         page = new SummaryPage(this._StringServiceManager);
                         break;
                     default:
@@ -738,7 +738,7 @@ namespace CyveZo.Talrelio
                     // create and show the requested dialog. Once complete navigate back to the previously selected nav item.
                     switch (navItem.NavigationID)
                     {
-                        case NavigationIDs.SpeechTest:
+                        case NavigationIDs.Speech:
                             {
                                 SpeechTestResults speechTestResults = new SpeechTestResults(this._SessionReference, this._StringServiceManager, false);
                                 speechTestResults.ShowDialog();
@@ -772,7 +772,7 @@ namespace CyveZo.Talrelio
                                 }
                             } //END using
                             break;
-                        case NavigationIDs.DataLog:
+                        case NavigationIDs.DataLogging:
                             {
                                 // create and show dialog window
                                 using (ADLWindow adlWindow = new ADLWindow())
@@ -782,7 +782,7 @@ namespace CyveZo.Talrelio
 
                                 break;
                             }
-                        case NavigationIDs.Audiogram:
+                        case NavigationIDs.CouncelingAudiogram:
                             {
                                 CounselingAudiogramDialog ageram = new CounselingAudiogramDialog();
                                 if (ageram != null)
@@ -794,7 +794,7 @@ namespace CyveZo.Talrelio
 
                                 break;
                             }
-                        case NavigationIDs.HearingLevelSimulator:
+                        case NavigationIDs.CouncelingHLSIM:
                             {
                                 using (HLSimWin HLSim_win = new HLSimWin(this._StringServiceManager))
                                 {
@@ -802,7 +802,7 @@ namespace CyveZo.Talrelio
                                 }
                                 break;
                             }
-                        case NavigationIDs.InSitu:
+                        case NavigationIDs.Insitu:
                             {
                                 HandleInsituNavigation();
                                 break;
@@ -964,7 +964,7 @@ namespace CyveZo.Talrelio
                         {
                             // We are being called back through the main dispatcher, so make sure the active page content is
                             // the simulator before trying to access its ExpressFit method.
-                            WinSession.Instance.Navigate(NavigationIDs.StartPage);
+                            WinSession.Instance.Navigate(NavigationIDs.Start);
                             WinSession.Instance.PerformExpressFit(true);
                         };
                         // Posting runs the express fit only after this handler and the dialog's
@@ -1032,7 +1032,7 @@ namespace CyveZo.Talrelio
 
             // When the user clicks on a new naigation item on the left (when the navigation choosen is the hearing instruments page)
             // attempt to resolve required product information before proceeding.
-            if (currentChild != null && currentChild.NavigationID == NavigationIDs.SelectionPage && WinSession.Instance.SelectedProductLeft == null && WinSession.Instance.SelectedProductRight == null)
+            if (currentChild != null && currentChild.NavigationID == NavigationIDs.Select && WinSession.Instance.SelectedProductLeft == null && WinSession.Instance.SelectedProductRight == null)
             {
                 if (this._SessionReference.ActiveProductLeft != null || this._SessionReference.ActiveProductRight != null)
                 {
@@ -1054,7 +1054,7 @@ namespace CyveZo.Talrelio
                         var syncContext = SynchronizationContext.Current;
                         SendOrPostCallback resetSelectionCallback = delegate
                         {
-                            NavigationObject navSelection = rootObject.Children.FindNavigationObject(NavigationIDs.StartPage);
+                            NavigationObject navSelection = rootObject.Children.FindNavigationObject(NavigationIDs.Start);
 
                             if (navSelection != null && navSelection.Parent != null)
                             {
@@ -1077,13 +1077,13 @@ namespace CyveZo.Talrelio
 
             // ##### Important ##### 
             // When we are using simulate instruments on the hearing instr pages to go to fitting, we want to check if the env was changed and then simulate.
-            if (targetID == NavigationIDs.FittingPage || targetID == NavigationIDs.SummaryPage)
+            if (targetID == NavigationIDs.Fit || targetID == NavigationIDs.Summary)
             {
                 // Apply any changes to the "Patient Experience level" that has changed or hasn't been simulated. This only needs to be called when the
                 // user is being navigated to the fitting or summary pages and always call this first before any other code inside this if() block.
                 if (currentChild != null)
                 {
-                    if (currentChild.NavigationID == NavigationIDs.SelectionPage || currentChild.NavigationID == NavigationIDs.StartPage)
+                    if (currentChild.NavigationID == NavigationIDs.Select || currentChild.NavigationID == NavigationIDs.Start)
                     {
                         WinSession.Instance.CheckAndApplyFrequentEnvironmentsChanges();
                         
@@ -1114,11 +1114,11 @@ namespace CyveZo.Talrelio
                     var syncContext = SynchronizationContext.Current;
                     SendOrPostCallback resetSelectionCallback = delegate
                     {
-                        NavigationObject navSelection = rootObject.Children.FindNavigationObject(NavigationIDs.StartPage);
+                        NavigationObject navSelection = rootObject.Children.FindNavigationObject(NavigationIDs.Start);
 
                         // After a cancel, the current top item is reselected. Start page is the
                         // fallback when there is no current item or it already is the start page.
-                        if (currentChild != null && currentChild.NavigationID != NavigationIDs.StartPage)
+                        if (currentChild != null && currentChild.NavigationID != NavigationIDs.Start)
                         {
                             navSelection = rootObject.Children.FindNavigationObject(currentChild.NavigationID);
                         }
@@ -1138,7 +1138,7 @@ namespace CyveZo.Talrelio
         private void OnPatientSourceUpdated(object sender, DataTransferEventArgs e)
         {
             // Any change of the experience level through the combo box moves to the fitting page.
-            WinSession.Instance.Navigate(NavigationIDs.FittingPage);
+            WinSession.Instance.Navigate(NavigationIDs.Fit);
 
             // go to the navigation menu as we seem to always navigate to fitting screen if the nav menu is set to hearing instruments
         }
@@ -1160,17 +1160,17 @@ namespace CyveZo.Talrelio
             {
                 TalrelioNavObject navObj = (TalrelioNavObject)listBox.SelectedItem;
                 // The logo shows only on the start page.
-                this.imgLogo.Visibility = navObj.NavigationID == NavigationIDs.StartPage ? Visibility.Visible : Visibility.Collapsed;
-                if (navObj.NavigationID == NavigationIDs.FittingPage)
+                this.imgLogo.Visibility = navObj.NavigationID == NavigationIDs.Start ? Visibility.Visible : Visibility.Collapsed;
+                if (navObj.NavigationID == NavigationIDs.Fit)
                 {
                     // Choosing the fitting tab always triggers a simulation first.
                     this.DoSimulateInstruments();
                 }
-                else if (navObj.NavigationID == NavigationIDs.SelectionPage)
+                else if (navObj.NavigationID == NavigationIDs.Select)
                 {
                     // Choosing the selection page always resets its sub-selection to Settings
                     // inside its first Group child.
-                    navObj.SelectedChild = navObj.Children.FindNavigationObject(NavigationType.Group);
+                    navObj.SelectedChild = navObj.Children.FindNavigationObject(NavigationType.NavData);
                     navObj.SelectedChild.SelectedChild = navObj.SelectedChild.Children.FindNavigationObject(NavigationIDs.Settings);
                 }
             }
@@ -1257,7 +1257,7 @@ namespace CyveZo.Talrelio
 
                         if (naveObj != null)
                         {
-                            if (naveObj.NavigationType == NavigationType.SubPageDialogNavigationRequest)
+                            if (naveObj.NavigationType == NavigationType.NavDialog)
                             {
                                 // Dialog entries are shown directly, not selected. The last
                                 // selected item is then removed so the entry does not stay
@@ -1340,18 +1340,18 @@ namespace CyveZo.Talrelio
         {
             // Fitting and summary can be reached when a product is active or selected on either
             // side.
-            this.UpdateCanNavigateTo(NavigationIDs.FittingPage, this.HasProduct());
-            this.UpdateCanNavigateTo(NavigationIDs.SummaryPage, this.HasProduct());
+            this.UpdateCanNavigateTo(NavigationIDs.Fit, this.HasProduct());
+            this.UpdateCanNavigateTo(NavigationIDs.Summary, this.HasProduct());
 
-            this.DeFeatureNavObject("VolumeControl", NavigationIDs.Volume, NavigationIDs.FittingPage);
+            this.DeFeatureNavObject("VolumeControl", NavigationIDs.Volume, NavigationIDs.Fit);
             // The -1 ID tells SetNavObjectVisibility to find the child by the Wireless key instead
             // of by ID. This is done under both the fitting and the selection page.
-            this.DeFeatureNavObject(IS_WIRELESS_PRODUCT, (NavigationIDs)(-1), NavigationIDs.FittingPage);
-            this.DeFeatureNavObject(IS_WIRELESS_PRODUCT, (NavigationIDs)(-1), NavigationIDs.SelectionPage);
+            this.DeFeatureNavObject(IS_WIRELESS_PRODUCT, (NavigationIDs)(-1), NavigationIDs.Fit);
+            this.DeFeatureNavObject(IS_WIRELESS_PRODUCT, (NavigationIDs)(-1), NavigationIDs.Select);
             this.DeFeatureSatisfyIfNeeded();
 
             this.DeFeatureTsgIfNeeded();
-            this.DeFeatureNavObject("EVFT.Mode", NavigationIDs.ControlPanel, NavigationIDs.FittingPage);
+            this.DeFeatureNavObject("EVFT.Mode", NavigationIDs.ControlPanel, NavigationIDs.Fit);
             this.DataLogNavigationEnable();
         }
 
@@ -1380,7 +1380,7 @@ namespace CyveZo.Talrelio
         #region Helper Methods for Property Changed Event Handler
         private void OnNavigateBackToEditableExperience(object sender, MouseButtonEventArgs e)
         {
-            WinSession.Instance.Navigate(NavigationIDs.StartPage);
+            WinSession.Instance.Navigate(NavigationIDs.Start);
         }
 
         /// <summary>
@@ -1662,7 +1662,7 @@ namespace CyveZo.Talrelio
                 return;
             }
 
-            var navitem = rootObj.Children.FindNavigationObject(NavigationIDs.DataLog);
+            var navitem = rootObj.Children.FindNavigationObject(NavigationIDs.DataLogging);
 
             if (navitem == null)
             {
@@ -1720,7 +1720,7 @@ namespace CyveZo.Talrelio
             bool needTSG = (productRight != null && productRight.HasTsg)
                                 || (productLeft != null && productLeft.HasTsg);
 
-            this.SetNavObjectVisibility(needTSG, NavigationIDs.TSGPage, NavigationIDs.FittingPage);
+            this.SetNavObjectVisibility(needTSG, NavigationIDs.TSG, NavigationIDs.Fit);
         }
 
         private void DeFeatureSatisfyIfNeeded()
@@ -1731,7 +1731,7 @@ namespace CyveZo.Talrelio
             bool needSatisfy = (productRight != null && productRight.IsSatisfyAvailable)
                                 || (productLeft != null && productLeft.IsSatisfyAvailable);
 
-            this.SetNavObjectVisibility(needSatisfy, NavigationIDs.Satisfy, NavigationIDs.FittingPage);
+            this.SetNavObjectVisibility(needSatisfy, NavigationIDs.Satisfy, NavigationIDs.Fit);
         }
 
         /// <summary>
@@ -1892,11 +1892,11 @@ namespace CyveZo.Talrelio
             // back to index 1, which is itself the preceding divider, so that trailing divider is
             // collapsed.
             if (navObject.Parent.Children.ToList().ElementAt(index - 1) != null &&
-                (navObject.Parent.Children.ToList().ElementAt(index - 1).NavigationType == NavigationType.Divider &&
+                (navObject.Parent.Children.ToList().ElementAt(index - 1).NavigationType == NavigationType.NavSeperator &&
                 navObject.Parent.Children.ToList().ElementAt(newIndex) != null &&
-                navObject.Parent.Children.ToList().ElementAt(newIndex).NavigationType == NavigationType.Divider)
+                navObject.Parent.Children.ToList().ElementAt(newIndex).NavigationType == NavigationType.NavSeperator)
                 || (navObject.Parent.Children.ToList().ElementAt(index - 1) != null &&
-                navObject.Parent.Children.ToList().ElementAt(index - 1).NavigationType == NavigationType.Divider &&
+                navObject.Parent.Children.ToList().ElementAt(index - 1).NavigationType == NavigationType.NavSeperator &&
                 navObject.Parent.Children.ToList().ElementAt(newIndex) == null)
                )
             {

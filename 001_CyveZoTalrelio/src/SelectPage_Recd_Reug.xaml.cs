@@ -2,7 +2,6 @@ using CyveZo.Fuse.Domain;
 using CyveZo.Fuse.Domain.Interfaces;
 using CyveZo.Fuse.UI.CustomWindows.DomainBase;
 using CyveZo.Fuse.UI.Pediatrics;
-using CyveZo.Fuse.UI.Pediatrics.Services;
 using CyveZo.Fuse.UI.Pediatrics.Views;
 using CyveZo.Fuse.UI.Support;
 using System;

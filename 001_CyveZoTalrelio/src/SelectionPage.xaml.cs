@@ -60,7 +60,7 @@ namespace CyveZo.Talrelio
 		/// </summary>
 		private void OnPageLoaded(object sender, RoutedEventArgs e)
 		{
-			CreateSubPageContent(NavigationIDs.SelectSub_Audiograms);
+			CreateSubPageContent(NavigationIDs.Audiograms);
 			Session.Instance.ZeroAGChanged += new EventHandler(Instance_ZeroAGChanged);
 			Session.Instance.ProductActivated += Instance_ProductActivated;
 		}
@@ -212,7 +212,7 @@ namespace CyveZo.Talrelio
 			{
 				switch (subPageId)
 				{
-					case NavigationIDs.SelectSub_Audiograms:
+					case NavigationIDs.Audiograms:
 						result = SelectSubFrame.Content is SelectPageAudiograms;
 						break;
 					case NavigationIDs.SelectSub_RecdLeftSide:
@@ -244,7 +244,7 @@ namespace CyveZo.Talrelio
 			{
 				switch (navSubId)
 				{
-					case NavigationIDs.SelectSub_Audiograms:
+					case NavigationIDs.Audiograms:
 						result = new SelectPageAudiograms(_StringServiceManager);
 						break;
 

@@ -171,7 +171,7 @@ namespace CyveZo.Talrelio
 			{
                 // Nodes of type Patient get a WinPatient that needs the session and config; all
                 // other nodes are plain TalrelioNavObjects.
-                nav = data.NavType == NavigationType.Patient ? new WinPatient(_Session, _ConfigMan) : new TalrelioNavObject();
+                nav = data.NavType == NavigationType.NavPatientData ? new WinPatient(_Session, _ConfigMan) : new TalrelioNavObject();
 			    nav.ID = data.ID;
 				nav.NavigationID = data.NavigationID;
                 nav.ImageId = data.ImageID;
@@ -186,7 +186,7 @@ namespace CyveZo.Talrelio
                 // when the tool preference is on, the DA entry when it is off.
                 switch (data.NavigationID)
                 {
-                    case NavigationIDs.AudiogramCounseling:
+                    case NavigationIDs.CouncelingAudiogram:
                         if (!_IsCouncelingAudiogramEnabled)
                         {
                             nav.IsVisible = Visibility.Collapsed;

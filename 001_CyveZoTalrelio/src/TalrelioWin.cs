@@ -26,11 +26,9 @@ using CyveZo.Fuse.Common;
 using CyveZo.Fuse.Common.DataServiceSupport;
 using CyveZo.Fuse.Config;
 using CyveZo.Fuse.DomainSupport;
-using CyveZo.Fuse.DomainSupport.JALLERIXDomainSandbox;
 using CyveZo.Fuse.Domain;
 using CyveZo.Fuse.ADLDataManager;
 using CyveZo.Fuse.DeviceManager.UI;
-using CyveZo.Fuse.GainGridControl;
 using CyveZo.Fuse.DeviceManager;
 using CyveZo.Fuse.InSitu;
 using CyveZo.Fuse.Library.StringService;
@@ -40,8 +38,6 @@ using CyveZo.Fuse.Support;
 using CyveZo.Fuse.UI.CounselingAudiogram;
 using CyveZo.Fuse.UI.Support;
 using CyveZo.Fuse.UI.CustomControls;
-using CyveZo.Fuse.UI.CustomViews.Geometry;
-using CyveZo.Fuse.UI.CustomViews.Books;
 using CyveZo.Fuse.UI.CustomViews.DomainViewer;
 using CyveZo.Fuse.UI.CustomWindows.DomainBase;
 using CyveZo.Fuse.UI.ControlPanel;
@@ -271,7 +267,7 @@ namespace CyveZo.Talrelio
 			}
 			else if (WinSession.Instance.IsDirty)
 			{
-				result = WinSession.Instance.ShowConnectionDialog(ConnectionWindowState.HAS_UNSAVED_NEW_WEARER).ConnectionWindowResult != ConnectionWindowResults.OK;
+				result = WinSession.Instance.ShowConnectionDialog(ConnectionWindowState.ExitFittingSoftware).ConnectionWindowResult != ConnectionWindowResults.CloseFittingSoftware;
 			}
 			return result;
 		}
@@ -296,7 +292,7 @@ namespace CyveZo.Talrelio
 		{
 			WinSession.Instance.LoadFromHostCompleted -= OnWinSession_LoadFromHost;
             // Any other status leaves navigation and the dirty flags untouched.
-            if (e.Value == CommunicationStatusMessage.NormalExecution)
+            if (e.Value == CommunicationStatusMessage.Success)
 			{
 				InitAfterHostLoad();
 			}
@@ -306,7 +302,7 @@ namespace CyveZo.Talrelio
 		{
 			WinSession.Instance.IsFirstFitting = Session.Instance.HasNoActiveProducts();
 			PreferenceEnum preferenceEnum = null;
-			WinSession.Instance.SyncSelectedProducts(EarSide.BOTH);
+			WinSession.Instance.SyncSelectedProducts(EarSide.BOTH_EARS);
 			// New-fitting start screen when there are no active products, fine-tune start screen
 			// otherwise.
 			preferenceEnum = ((!WinSession.Instance.IsFirstFitting) ? (Session.Instance.FindPreference("StartScrn_FineTune") as PreferenceEnum) : (Session.Instance.FindPreference("StartScrn_NewFitting") as PreferenceEnum));
@@ -511,8 +507,8 @@ namespace CyveZo.Talrelio
 					{
 						Product product = null;
 						Product product2 = null;
-						string text2 = array.FirstOrDefault((string x) => x.Contains(EarSide.LEFT.ToString()));
-						string text3 = array.FirstOrDefault((string x) => x.Contains(EarSide.RIGHT.ToString()));
+						string text2 = array.FirstOrDefault((string x) => x.Contains(EarSide.LEFT_EAR.ToString()));
+						string text3 = array.FirstOrDefault((string x) => x.Contains(EarSide.RIGHT_EAR.ToString()));
 						if (!string.IsNullOrEmpty(text2))
 						{
 							product = ProductCatalog.Instance.GetProductByID(text2.GetValue());
@@ -544,8 +540,8 @@ namespace CyveZo.Talrelio
 			{
 				Product product = null;
 				Product product2 = null;
-				string text = argTokens.FirstOrDefault((string x) => x.Contains(EarSide.LEFT.ToString()));
-				string text2 = argTokens.FirstOrDefault((string x) => x.Contains(EarSide.RIGHT.ToString()));
+				string text = argTokens.FirstOrDefault((string x) => x.Contains(EarSide.LEFT_EAR.ToString()));
+				string text2 = argTokens.FirstOrDefault((string x) => x.Contains(EarSide.RIGHT_EAR.ToString()));
 				if (!string.IsNullOrEmpty(text))
 				{
 					product = ProductCatalog.Instance.GetProductByID(text.GetValue());
@@ -562,7 +558,7 @@ namespace CyveZo.Talrelio
 
 		private void NavigateAfterTransferDone()
 		{
-			WinSession.Instance.SyncSelectedProducts(EarSide.BOTH);
+			WinSession.Instance.SyncSelectedProducts(EarSide.BOTH_EARS);
 			PreferenceEnum preferenceEnum = Session.Instance.FindPreference("StartScrn_FineTune") as PreferenceEnum;
 			NavigationObject navigationObject = WinSession.Instance.NavigationRoot.Children.FindNavigationObject(preferenceEnum.Value.ID);
 			if (navigationObject != null)
@@ -575,15 +571,15 @@ namespace CyveZo.Talrelio
 		{
 			if (argTokens != null)
 			{
-				ConnectionWindowState connectionWindowState = (argTokens.Contains("Simulate") ? ConnectionWindowState.INITIAL_SIM : ConnectionWindowState.INITIAL_CONN);
+				ConnectionWindowState connectionWindowState = (argTokens.Contains("Simulate") ? ConnectionWindowState.Simulate : ConnectionWindowState.Connect);
 				Product rightProduct = null;
 				Product leftProduct = null;
 				string productLeftSerialNumber = null;
 				string productRightSerialNumber = null;
 				// String.Contains is case-sensitive and ordinal, so the upper-case enum name does
 				// not match the "LeftSerialNumber" or "RightSerialNumber" tokens.
-				string text = argTokens.FirstOrDefault((string x) => x.Contains(EarSide.LEFT.ToString()));
-				string text2 = argTokens.FirstOrDefault((string x) => x.Contains(EarSide.RIGHT.ToString()));
+				string text = argTokens.FirstOrDefault((string x) => x.Contains(EarSide.LEFT_EAR.ToString()));
+				string text2 = argTokens.FirstOrDefault((string x) => x.Contains(EarSide.RIGHT_EAR.ToString()));
 				string text3 = argTokens.FirstOrDefault((string x) => x.Contains("LeftSerialNumber"));
 				string text4 = argTokens.FirstOrDefault((string x) => x.Contains("RightSerialNumber"));
 				if (!string.IsNullOrEmpty(text))

@@ -23,7 +23,7 @@ namespace CyveZo.Talrelio
             {
                 // Every type except the separator gets the item template; items that are not
                 // TalrelioNavObject get none.
-                if (o.NavigationType != NavigationType.ToolsTemplateSeperator)
+                if (o.NavigationType != NavigationType.NavSeperator)
                     return ToolItemTemplate;
                 return ToolSeperatorTemplate;
             }

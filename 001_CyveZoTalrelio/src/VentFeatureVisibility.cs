@@ -1,11 +1,8 @@
 using System.Windows;
 using System.Windows.Controls;
-using CyveZo.Fuse.DATAMANAGER;
-using CyveZo.Fuse.FrameworkController;
 using CyveZo.Fuse.Support;
 using System.Collections.Concurrent;
 
-using CyveZo.Fuse.UI.Support.PopupMessang;
 using System.Windows.Threading;
 using System.Windows.Interop;
 using CyveZo.Fuse.Common;

@@ -20,7 +20,7 @@ namespace CyveZo.Talrelio
 	/// One instance for the program; Reset starts a new one after the fitting closes (the
 	/// controller is kept).
 	/// </summary>
-	public class WinSession : INotifyPropertyChanged
+	public partial class WinSession : INotifyPropertyChanged
 	{
 		private static WinSession _Instance;
 
@@ -394,6 +394,7 @@ namespace CyveZo.Talrelio
 
 		private void OnLoadFromHostCompleted(object sender, FuseWorkerCompletedEventArgs e)
 		{
+			WatchHost();
 			LoadFromHostCompleted?.Invoke(this, StatusOf(e));
 		}
 

@@ -50,7 +50,7 @@ namespace CyveZo.Talrelio
 				NavigationObject userPref = navObject.Children.FindNavigationObject(Common.NavigationIDs.MyPreferences);
 				if (userPref != null)
 				{
-					NavigationObject userPos = userPref.Children.FindNavigationObject(Common.NavigationType.Page);
+					NavigationObject userPos = userPref.Children.FindNavigationObject(Common.NavigationType.NavPage);
 					if (userPos != null)
 					{
 						foreach (NavigationObject child in userPos.Children)
@@ -63,7 +63,7 @@ namespace CyveZo.Talrelio
 				NavigationObject showRoom = navObject.Children.FindNavigationObject(Common.NavigationIDs.Showroom);
 				if (showRoom != null)
 				{
-					NavigationObject showPos = showRoom.Children.FindNavigationObject(Common.NavigationType.Page);
+					NavigationObject showPos = showRoom.Children.FindNavigationObject(Common.NavigationType.NavPage);
 					if (showPos != null)
 					{
 						foreach(NavigationObject child in showPos.Children)

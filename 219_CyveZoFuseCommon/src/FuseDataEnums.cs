@@ -463,7 +463,34 @@ namespace CyveZo.Fuse.Common
         BeepsAndVC = 20,
         Satisfy = 21,		
         DataLogging = 22,
-        Undefined = 23
+        Undefined = 23,
+        // Talrelio's (001) pages and entries that no other version here names.
+        ADLControlPanel = 24,
+        ChangeWirelessPairStatus = 25,
+        ChooseProduct = 26,
+        ControlPanel = 27,
+        CyveZoLinkiPhone = 28,
+        DA_AudiogramCounseling = 29,
+        DeviceConnection = 30,
+        EnvironmentsExpressFit = 31,
+        ExportLoadFitting = 32,
+        MidTestPage = 33,
+        MyPreferences = 34,
+        PatientWris = 35,
+        RunFitting = 36,
+        SelectFForT = 37,
+        SelectSub_RecdLeftSide = 38,
+        SelectSub_RecdRightSide = 39,
+        Settings = 40,
+        Showroom = 41,
+        SpeechMapsPage = 42,
+        StdSelectF = 43,
+        Volume = 44,
+        VolumeCtrlPage = 45,
+        WirelessBroadcast = 46,
+        WirelessCallano = 47,
+        WirelessHearingAid = 48,
+        WirelessPairing = 49
     }
 
     public enum NavigationType
@@ -474,7 +501,14 @@ namespace CyveZo.Fuse.Common
         NavDataTools = 3,
         NavPage = 4,
         NavSubPage = 5,
-        NavDialog = 6
+        NavDialog = 6,
+        // Talrelio's (001) entry kinds that no other version here names.
+        None = 7,
+        GainAdjustment = 8,
+        WebSite = 9,
+        PatientInfoButton = 10,
+        ToolsOpenToolWindow = 11,
+        TalrelioComponentButton = 12
     }
 
     public enum NotifierTypes

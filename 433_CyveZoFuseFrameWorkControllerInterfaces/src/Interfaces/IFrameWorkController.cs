@@ -158,6 +158,7 @@ namespace CyveZo.Fuse.FrameWorkController.Interfaces
         CommunicationStatusMessage LoadFromHost();
         bool SaveToHost(DeviceSaveOptions saveOption);
         void HandleFittingSoftwareClosing();
+        void HandleFittingSoftwareStarting();
         void VerifyConnectionState();
         void UpdateCanConnect(EarSide side = EarSide.BOTH_EARS);
         void RemoveFittingForSide(EarSide side, bool validateBinauralFeatures = true);
