@@ -584,11 +584,11 @@ namespace CyveZo.Talrelio
 				string text4 = argTokens.FirstOrDefault((string x) => x.Contains("RightSerialNumber"));
 				if (!string.IsNullOrEmpty(text))
 				{
-					rightProduct = ProductCatalog.Instance.GetProductByID(text.GetValue());
+					leftProduct = ProductCatalog.Instance.GetProductByID(text.GetValue());
 				}
 				if (!string.IsNullOrEmpty(text2))
 				{
-					leftProduct = ProductCatalog.Instance.GetProductByID(text2.GetValue());
+					rightProduct = ProductCatalog.Instance.GetProductByID(text2.GetValue());
 				}
 				if (!string.IsNullOrEmpty(text3))
 				{

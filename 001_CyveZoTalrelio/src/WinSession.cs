@@ -173,6 +173,14 @@ namespace CyveZo.Talrelio
 			}
 		}
 
+		/// <summary>
+		/// The session's brand (the configuration's Brand).
+		/// </summary>
+		public string Brand
+		{
+			get { return _Session.Brand; }
+		}
+
 		public bool IsTranslationModeEnabled
 		{
 			get { return _Session.IsTranslationModeEnabled; }

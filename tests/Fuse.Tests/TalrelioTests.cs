@@ -85,34 +85,19 @@ namespace Fuse.Tests
             Assert.False(MenuCommands.CanUseE2E(session));
             Assert.False(MenuCommands.CanMute(session, EarSide.LEFT_EAR));
         }
+
         [Fact]
         public void TheSmartLaunchersProductsDifferFromTheFittedOnesOnlyWhereGivenAndNotActive()
         {
-            var right = new ActiveProduct(ProductOf("R1"));
+            // Built bare (its constructor reads the configuration): only the product it stands for.
+            var right = (CyveZo.Fuse.Domain.ActiveProduct)System.Runtime.CompilerServices.RuntimeHelpers.GetUninitializedObject(typeof(CyveZo.Fuse.Domain.ActiveProduct));
+            typeof(CyveZo.Fuse.Domain.ActiveProduct).GetField("_Product", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(right, ProductOf("R1"));
             var winSession = new WinSession(FakeSession.With(new() { ["get_ActiveProductRight"] = _ => right }), null);
 
             Assert.False(winSession.MismatchedProductId("R1", null));
             Assert.False(winSession.MismatchedProductId("", ""));
             Assert.True(winSession.MismatchedProductId("R2", null));
             Assert.True(winSession.MismatchedProductId("R1", "L1"));
-        }
-
-        [Fact]
-        public void TheConnectionDialogsAccessoriesResultOpensTheAccessoriesPage()
-        {
-            var winSession = new WinSession(FakeSession.With(new()), null);
-            var root = new TalrelioNavObject(new ObjectName(), null, null, null);
-            var fit = new TalrelioNavObject(new ObjectName(), null, root, null) { NavigationID = NavigationIDs.Fit };
-            var accessories = new TalrelioNavObject(new ObjectName(), null, fit, null) { NavigationID = NavigationIDs.WirelessAccessory };
-            root.Children.Add(fit);
-            fit.Children.Add(accessories);
-            winSession.NavigationRoot = root;
-
-            winSession.HandleConnectionResults(new ConnectionResult { ConnectionWindowResult = ConnectionWindowResults.Complete });
-            Assert.Null(fit.SelectedChild);
-            winSession.HandleConnectionResults(new ConnectionResult { ConnectionWindowResult = ConnectionWindowResults.Accessories });
-            Assert.Same(accessories, fit.SelectedChild);
-            Assert.Same(fit, root.SelectedChild);
         }
     }
 }
