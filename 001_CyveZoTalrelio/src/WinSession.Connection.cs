@@ -138,6 +138,22 @@ namespace CyveZo.Talrelio
 		}
 
 		/// <summary>
+		/// In-situ asked for the instruments to be connected again.
+		/// </summary>
+		public void PromptForReconnect()
+		{
+			HandleConnectionResults(ShowConnectionDialog(ConnectionWindowState.Connect));
+		}
+
+		/// <summary>
+		/// The feedback (DFS) calibration, through the connection dialog's calibration flow.
+		/// </summary>
+		public void PerformCalibration()
+		{
+			HandleConnectionResults(ShowConnectionDialog(ConnectionWindowState.DfsCalibration));
+		}
+
+		/// <summary>
 		/// A connection lost while a dialog without its own controller is open: the dialog closes
 		/// and the connection dialog takes the lost connection.
 		/// </summary>

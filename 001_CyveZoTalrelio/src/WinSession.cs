@@ -202,6 +202,36 @@ namespace CyveZo.Talrelio
 
 		public bool IsFirstFitting { get; set; }
 
+		/// <summary>
+		/// An express fit (autofit) or the device test is running: a finished connect then leaves
+		/// the page as it is.
+		/// </summary>
+		public bool IsAutofitting { get; set; }
+
+		public bool IsTestMode { get; set; }
+
+		/// <summary>
+		/// The fitting page connects on its first load (its always-connect option); set off once it
+		/// has.
+		/// </summary>
+		public bool ShouldEvaluateConnect { get; set; } = true;
+
+		/// <summary>
+		/// The selection follows the session's products after a simulation.
+		/// </summary>
+		public void SetSelectedProducts()
+		{
+			SyncSelectedProducts(EarSide.BOTH_EARS);
+		}
+
+		/// <summary>
+		/// SatisFi is on for either ear's product.
+		/// </summary>
+		public bool IsSatisfyEnabled()
+		{
+			return (_Session.ActiveProductLeft != null && _Session.ActiveProductLeft.IsSatisfyEnabled) || (_Session.ActiveProductRight != null && _Session.ActiveProductRight.IsSatisfyEnabled);
+		}
+
 		public bool IsShutDownCancelled { get; set; }
 
 		public bool ConnectionRequestedFromSmartLauncher { get; set; }
