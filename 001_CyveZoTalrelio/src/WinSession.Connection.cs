@@ -138,6 +138,20 @@ namespace CyveZo.Talrelio
 		}
 
 		/// <summary>
+		/// The control panel's hidden mute: each connected instrument's mute turned over.
+		/// </summary>
+		public void HandleHiddenMuteCommand()
+		{
+			foreach (ActiveProduct activeProduct in new[] { _Session.ActiveProductLeft, _Session.ActiveProductRight })
+			{
+				if (activeProduct != null && activeProduct.IsConnected)
+				{
+					activeProduct.Mute = !activeProduct.Mute;
+				}
+			}
+		}
+
+		/// <summary>
 		/// In-situ asked for the instruments to be connected again.
 		/// </summary>
 		public void PromptForReconnect()
