@@ -5,6 +5,7 @@ using System.Linq;
 using CyveZo.Fuse.Common;
 using CyveZo.Fuse.Domain;
 using CyveZo.Fuse.StandaloneDomain.Data;
+using CyveZo.Fuse.StandaloneDomain.DataStorage;
 
 namespace CyveZo.Fuse.StandaloneDomain
 {
@@ -277,6 +278,12 @@ namespace CyveZo.Fuse.StandaloneDomain
             return Sessions.Where(s => s.CreateDate.HasValue).OrderBy(s => s.CreateDate.Value).LastOrDefault();
         }
 
+        /// <summary>The latest session created on the day of the date; null when there is none.</summary>
+        public SASession GetLatestSession(DateTime date)
+        {
+            return Sessions.Where(s => s.CreateDate.HasValue && s.CreateDate.Value.Date == date.Date).OrderBy(s => s.CreateDate.Value).LastOrDefault();
+        }
+
         public SAAudiogram GetLatestAudiogram()
         {
             return Sessions.SelectMany(s => s.Audiograms)
@@ -301,9 +308,16 @@ namespace CyveZo.Fuse.StandaloneDomain
         /// </summary>
         public void Save()
         {
+            Save(false);
+        }
+
+        /// <summary>As Save; keepDates (an imported patient) keeps the modified date the patient came with.</summary>
+        public void Save(bool keepDates)
+        {
             if (!CreateDate.HasValue)
                 CreateDate = DateTime.Now;
-            LastModifiedDate = DateTime.Now;
+            if (!keepDates || !LastModifiedDate.HasValue)
+                LastModifiedDate = DateTime.Now;
             if (ID <= 0)
             {
                 saExt.AddData(this, true);
@@ -323,6 +337,18 @@ namespace CyveZo.Fuse.StandaloneDomain
                 session.Save();
             }
             NotifyChange("IsDirty");
+        }
+
+        /// <summary>Adds the patient, its sessions and their records to the export set.</summary>
+        public void ConvertToDS(ref dsSADataUpdated ds)
+        {
+            ds.AddPatient(this);
+        }
+
+        /// <summary>A new patient from an export set's row, with its sessions and their records, not yet saved.</summary>
+        public static SAPatient ConvertDStoSAPatient(dsSADataUpdated.TPatientRow row, dsSADataUpdated ds)
+        {
+            return ds.ReadPatient(row);
         }
 
         public void Delete()

@@ -485,7 +485,7 @@ namespace CyveZo.Fuse.UI.CustomControls
                 {
                     // A term that cannot be converted shows an error, and the search continues
                     // with an empty result list.
-                    ShowMessage(SADomain.GetUIString(LocalStrings.InvalidDateEntry), SADomain.GetUIString(LocalStrings.InvalidEntry), MessageBoxButtonOptions.Ok, DialogImages.Error);
+                    ShowMessage(SADomain.GetUIString(LocalStrings.InvalidDateEntry), SADomain.GetUIString(LocalStrings.InvalidEntry), MessageBoxButtonOptions.OK, DialogImages.Error);
                 }
             }
 
@@ -572,7 +572,7 @@ namespace CyveZo.Fuse.UI.CustomControls
             if (_saDomain.CurrentPatient == null)
             {
                 ShowMessage(SADomain.GetUIString(LocalStrings.NoPatientSelectedText), SADomain.GetUIString(LocalStrings.NoPatientSelectedCaption),
-                    MessageBoxButtonOptions.Ok, DialogImages.Error);
+                    MessageBoxButtonOptions.OK, DialogImages.Error);
                 return;
             }
 
@@ -668,7 +668,7 @@ namespace CyveZo.Fuse.UI.CustomControls
                 if (sa.CurrentPatient.CurrentSession == null)
                 {
                     strText = SADomain.GetUIString(LocalStrings.InvalidEntry);
-                    ShowMessage(SADomain.GetUIString(LocalStrings.NoSessionSelected), strText, MessageBoxButtonOptions.Ok, DialogImages.Warning);
+                    ShowMessage(SADomain.GetUIString(LocalStrings.NoSessionSelected), strText, MessageBoxButtonOptions.OK, DialogImages.Warning);
                     return false;
                 }
                 else
@@ -1023,7 +1023,7 @@ namespace CyveZo.Fuse.UI.CustomControls
                 catch (Exception ex)
                 {
                     MessageBoxDialog.ShowGeneralMessage(ex.Message, SADomain.GetUIString(LocalStrings.SaveFailed),
-                       MessageBoxButtonOptions.Ok, DialogImages.Error);
+                       MessageBoxButtonOptions.OK, DialogImages.Error);
                     return false;
                 }
             }
@@ -1035,7 +1035,7 @@ namespace CyveZo.Fuse.UI.CustomControls
 
         public static MessageBoxButtonOptions ShowMessage(object text, object caption, MessageBoxButtonOptions options, DialogImages image)
         {
-            MessageBoxButtonOptions button = MessageBoxButtonOptions.Ok;
+            MessageBoxButtonOptions button = MessageBoxButtonOptions.OK;
             button = MessageBoxDialog.ShowGeneralMessage(text, caption, options, image);
             return button;
         }
@@ -1153,7 +1153,7 @@ namespace CyveZo.Fuse.UI.CustomControls
                     strStrongID = LocalStrings.FirstNameRequired;
 
                 MessageBoxDialog.ShowGeneralMessage(SADomain.GetUIString(strStrongID),
-                    SADomain.GetUIString(LocalStrings.SaveFailed), MessageBoxButtonOptions.Ok, DialogImages.Error);
+                    SADomain.GetUIString(LocalStrings.SaveFailed), MessageBoxButtonOptions.OK, DialogImages.Error);
                 hasError = false;
             }
             return hasError;

@@ -108,7 +108,7 @@ namespace CyveZo.Fuse.UI.CustomControls.StandaloneModeControl
             // handled so the move is blocked and the user stays on the edited session.
             if (session.IsDirty)
             {
-                switch (MessageBoxDialog.ShowGeneralMessage(SADomain.GetUIString("3678"), SADomain.GetUIString("3679"), MessageBoxButtonOptions.YesNoDefaultCancel, DialogImages.Information))
+                switch (MessageBoxDialog.ShowGeneralMessage(SADomain.GetUIString("3678"), SADomain.GetUIString("3679"), MessageBoxButtonOptions.Yes | MessageBoxButtonOptions.No | MessageBoxButtonOptions.Cancel, DialogImages.Information))
                 {
                     case MessageBoxButtonOptions.Yes:
                         session.Save();
