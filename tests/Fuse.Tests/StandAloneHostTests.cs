@@ -6,6 +6,7 @@ using CyveZo.Fuse.Config;
 using CyveZo.Fuse.Hosts.Common;
 using CyveZo.Fuse.StandaloneDomain;
 using CyveZo.Fuse.StandaloneDomain.Data;
+using CyveZo.Fuse.StandaloneDomain.DataStorage;
 using CyveZo.Fuse.Support;
 using Microsoft.Data.Sqlite;
 using Xunit;
@@ -77,6 +78,68 @@ namespace Fuse.Tests
             SAStorageItem fitting = stored.GetLatestItem(HostObjectTypes.FittingData_Left);
             Assert.Equal("<Product ID=\"P1\" />", HostsCommon.GZipByteArrayToObject(fitting.FittingStorageValue.ToArray()));
             Assert.Null(stored.GetLatestItem(HostObjectTypes.FittingData_Right));
+        }
+
+        [Fact]
+        public void AnExportedPatientIsImportedAsANewPatientWithItsAudiogramAndFitting()
+        {
+            // 253's stand-alone control (a WPF type, followed through the code) exports the patients chosen into 244's
+            // export set, written as XML, and imports each patient row of such a file as a new patient it saves.
+            Logger.Initialize("FuseTests");
+            System.Environment.CurrentDirectory = AppContext.BaseDirectory;
+            Assert.NotNull(ConfigMan.Instance);
+            string folder = Path.Combine(Path.GetTempPath(), "sa-" + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(folder);
+            using (var db = new SqliteConnection("Data Source=" + Path.Combine(folder, "SADataDB.sdf")))
+            {
+                db.Open();
+                using (var create = db.CreateCommand())
+                {
+                    create.CommandText = File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "SADataDB.sql"));
+                    create.ExecuteNonQuery();
+                }
+            }
+            StandaloneManager.ResetConnectionString(folder);
+            try
+            {
+                var patient = new SAPatient { FirstName = "Grace", LastName = "Hopper", IsNewPatient = true };
+                patient.Save();
+                DateTime stamp = DateTime.Now;
+                patient.CreateSession().LastModifiedDate = stamp;
+                SAAudiogram audiogram = patient.CurrentSession.CreateAudiogram(stamp, false);
+                var threshold = new SAAudiogramCurve { CurveType = (int)CurveTypes.AirConduction, EarSide = (int)EarSide.LEFT_EAR };
+                audiogram.Curves.Add(threshold);
+                threshold.CurvePoints.Add(new SAAudiogramCurvePoint { Frequency = 1000, HearingLevel = 45 });
+                SAStorageItem item = patient.CurrentSession.CreateItem(HostObjectTypes.FittingData_Left, stamp);
+                item.FittingStorageValue = HostsCommon.GZIPObjectToByteArray("<Product ID=\"P1\" />");
+                item.LastModifiedDate = stamp;
+                patient.Save();
+
+                // Export (the control's ExportPatients, then the export dialog's WriteXml); import (ReadXml, each row).
+                var exported = new dsSADataUpdated();
+                patient.ConvertToDS(ref exported);
+                string file = Path.Combine(folder, "export.xml");
+                exported.WriteXml(file);
+                var read = new dsSADataUpdated();
+                read.ReadXml(file);
+                SAPatient imported = SAPatient.ConvertDStoSAPatient(read.TPatient.Rows.Cast<dsSADataUpdated.TPatientRow>().Single(), read);
+                imported.Save(true);
+
+                // Read afresh: two patients of the name, the imported one under its own ID with the threshold and fitting.
+                StandaloneManager.ResetConnectionString(folder);
+                SAPatient copy = SAPatient.GetPatients().Single(p => p.LastName == "Hopper" && p.ID != patient.ID);
+                Assert.Equal("Grace", copy.FirstName);
+                SAAudiogramCurve curve = copy.GetLatestAudiogram().GetCurve(CurveTypes.AirConduction, EarSide.LEFT_EAR);
+                Assert.Equal(45, curve.CurvePoints.Single(p => p.Frequency == 1000).HearingLevel);
+                SAStorageItem fitting = copy.GetLatestItem(HostObjectTypes.FittingData_Left);
+                Assert.Equal("<Product ID=\"P1\" />", HostsCommon.GZipByteArrayToObject(fitting.FittingStorageValue.ToArray()));
+            }
+            finally
+            {
+                // The domain keeps its patient list for the process; the other stand-alone test starts from an empty one.
+                SADomain.Instance.PatientList.Clear();
+                SADomain.Instance.CurrentPatient = null;
+            }
         }
     }
 }
