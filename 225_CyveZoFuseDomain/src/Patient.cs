@@ -94,6 +94,15 @@ namespace CyveZo.Fuse.Domain
         public List<PreferenceValue> FrequentEnvironments { get; set; }
         public DateTime? NextAppointmentDate { get; set; }
 
+        /// <summary>
+        /// Tells the patient's listeners its frequent environments changed (written from its caller, 253's
+        /// frequent-environments control, which writes them into the list).
+        /// </summary>
+        public void UpdateFrequentEnvironments()
+        {
+            NotifyChange("FrequentEnvironments");
+        }
+
         public DateTime? BirthDate
         {
             get { return _BirthDate; }

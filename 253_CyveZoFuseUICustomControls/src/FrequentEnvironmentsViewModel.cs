@@ -42,7 +42,7 @@ namespace CyveZo.Fuse.UI.CustomControls
         private ISession _Session;
         private bool _UpdateFrequentEnvironmentsInProgress;
         private bool _IsInitializing;
-        private SourcePreference _OriginalSource = SourcePreference.Default;
+        private SourcePreference _OriginalSource = SourcePreference.Platform;
 
         #endregion
 
@@ -100,7 +100,7 @@ namespace CyveZo.Fuse.UI.CustomControls
                 if (programIndex < 0 || programIndex >= _Session.Patient.FrequentEnvironments.Count) return;
                 if (_Session.Patient.FrequentEnvironments[programIndex] != null && _Session.Patient.FrequentEnvironments[programIndex].Source == _Session.Patient.FrequentEnvironments[programIndex].OriginalSource && frequentEnvironment.EnvironmentPreference.DefaultValue != frequentEnvironment.EnvironmentPreference.Value)
                 {
-                    ((Preference)this.FrequentEnvironments[programIndex].EnvironmentPreference).Source = SourcePreference.ApplicationSet;
+                    ((Preference)this.FrequentEnvironments[programIndex].EnvironmentPreference).Source = SourcePreference.Temp;
                 }
                 else if (_Session.Patient.FrequentEnvironments[programIndex].Source != _Session.Patient.FrequentEnvironments[programIndex].OriginalSource && frequentEnvironment.EnvironmentPreference.DefaultValue == frequentEnvironment.EnvironmentPreference.Value)
                 {
@@ -202,7 +202,7 @@ namespace CyveZo.Fuse.UI.CustomControls
             foreach (FrequentEnvironment environment in this.FrequentEnvironments)
             {
                 int index = -1;
-                SourcePreference environmentsource = SourcePreference.Default;
+                SourcePreference environmentsource = SourcePreference.Platform;
                 if (environment != null && int.TryParse(((Preference)environment.EnvironmentPreference).ID, out index))
                 {
                     if (this._Session.Patient != null && this._Session.Patient != null && this._Session.Patient.FrequentEnvironments != null && this._Session.Patient.FrequentEnvironments.Count > index && this._Session.Patient.FrequentEnvironments[index] != null)
@@ -215,9 +215,9 @@ namespace CyveZo.Fuse.UI.CustomControls
                     _Session.Patient.FrequentEnvironments[index] = environment.EnvironmentPreference.Value;
 
                     // if source of fe environment is set to ApplicationSet, set patient property as well so the data service can treat its source correctly
-                    if (environmentsource == SourcePreference.ApplicationSet || ((Preference)environment.EnvironmentPreference).Source == SourcePreference.ApplicationSet )
+                    if (environmentsource == SourcePreference.Temp || ((Preference)environment.EnvironmentPreference).Source == SourcePreference.Temp )
                     {
-                        _Session.Patient.FrequentEnvironments[index].Source = SourcePreference.ApplicationSet;
+                        _Session.Patient.FrequentEnvironments[index].Source = SourcePreference.Temp;
                     }
                 }
             }
@@ -256,7 +256,7 @@ namespace CyveZo.Fuse.UI.CustomControls
         {
             // True when no row's value came from an application set. This dereferences Value
             // without a null check.
-            return this.FrequentEnvironments.FirstOrDefault(fe => fe.EnvironmentPreference != null && fe.EnvironmentPreference.Value.Source == SourcePreference.ApplicationSet) == null;
+            return this.FrequentEnvironments.FirstOrDefault(fe => fe.EnvironmentPreference != null && fe.EnvironmentPreference.Value.Source == SourcePreference.Temp) == null;
         }
 
         /// <summary>
