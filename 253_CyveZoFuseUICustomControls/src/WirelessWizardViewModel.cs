@@ -92,7 +92,7 @@ namespace CyveZo.Fuse.UI.CustomControls
         private bool _SyncingProducts;
         private ISession _Session;
         private IConfigMan _ConfigMan;
-        private DeviceManager _DeviceManager;
+        private DeviceAccessLayer.DeviceManager _DeviceManager;
         private IFrameWorkController _FrameworkController;
         private int _BeepDelay;
         private readonly IStringServiceManager _StringServiceManager;
