@@ -96,6 +96,8 @@ namespace CyveZo.Fuse.Common
         PairAccessoriesFailed,
         PortError,
         WriteFailed,
+        /// <summary>The wireless wizard asked to show while it is showing (253; no version holds it).</summary>
+        AlreadyShowing,
     }    
 
     public enum CompressionSpeed { Slow, Fast, Addaptive }

@@ -298,22 +298,22 @@ namespace CyveZo.Fuse.UI.CustomControls
 
                     if (discoveredInstrument != null)
                     {
-                        var status = CommunicationStatusMessage.NoError;
+                        var status = CommunicationStatusMessage.Success;
                         if (discoveredInstrument.DeviceInfo.ConnectedSide != null)
                         {
                             var activeProduct = _Session.GetActiveProduct((EarSide)discoveredInstrument.DeviceInfo.ConnectedSide);
 
                             if (activeProduct != null && activeProduct.IsConnected == false)
                             {
-                                status = CommunicationStatusMessage.CommunicationFailed;
+                                status = CommunicationStatusMessage.DeviceCommunicationFail;
                             }
                         }
-                        if (status == CommunicationStatusMessage.NoError)
+                        if (status == CommunicationStatusMessage.Success)
                         {
                             status = _DeviceManager.Beep(discoveredInstrument.DeviceInfo);
                         }
 
-                        if (status != CommunicationStatusMessage.NoError)
+                        if (status != CommunicationStatusMessage.Success)
                         {
                             var msg = String.Format("Beep Command Failed: {0}", status);
 
@@ -327,7 +327,7 @@ namespace CyveZo.Fuse.UI.CustomControls
                 ExceptionHandler.HandleException(ex);
                 var title = _ConfigMan.StrServiceManager.GetString(LocalStringIDs.BeepMessage);
                 var message = _ConfigMan.StrServiceManager.GetString(LocalStringIDs.FailedToConnect);
-                MessageBoxDialog.ShowDeviceMessage(title, message, MessageBoxButtonOptions.OK, DeviceStates.CommunicationError);
+                MessageBoxDialog.ShowDeviceMessage(title, message, MessageBoxButtonOptions.OK, DeviceStates.FailedConnect);
             }
 
             CommandManager.InvalidateRequerySuggested();
@@ -436,7 +436,7 @@ namespace CyveZo.Fuse.UI.CustomControls
             {
                 var title = _ConfigMan.StrServiceManager.GetString(LocalStringIDs.TestFailed);
                 var message = string.Format("{0} : {1}", _ConfigMan.StrServiceManager.GetString(LocalStringIDs.CommTest), SelectedCommDevice.ID);
-                MessageBoxDialog.ShowDeviceMessage(title, message, MessageBoxButtonOptions.OK, DeviceStates.DeviceError);
+                MessageBoxDialog.ShowDeviceMessage(title, message, MessageBoxButtonOptions.OK, DeviceStates.GeneralException);
             }
 
             CommandManager.InvalidateRequerySuggested();
@@ -489,14 +489,13 @@ namespace CyveZo.Fuse.UI.CustomControls
             {
                 switch (accessory.Accessory.Type)
                 {
-                    case FuseAccessoryType.BluetoothBridge:
+                    case FuseAccessoryType.BTB:
                         _SelectedAccessories = BluetoothBridges;
                         break;
                     case FuseAccessoryType.RemoteControl:
                         _SelectedAccessories = RemoteControls;
                         break;
-                    case FuseAccessoryType.AutomaticProgramSwitch:
-                    case FuseAccessoryType.StreamerPro:
+                    case FuseAccessoryType.SAS:
                         _SelectedAccessories = Streamers;
                         break;
                     default:
@@ -569,17 +568,16 @@ namespace CyveZo.Fuse.UI.CustomControls
                 WirelessAccessories wirelessAccessories = null;
                 switch (accessory.Accessory.Type)
                 {
-                    case FuseAccessoryType.MFiBluetooth:
+                    case FuseAccessoryType.BLE:
                         wirelessAccessories = BluetoothLowEngDevices;
                         break;
-                    case FuseAccessoryType.BluetoothBridge:
+                    case FuseAccessoryType.BTB:
                         wirelessAccessories = BluetoothBridges;
                         break;
                     case FuseAccessoryType.RemoteControl:
                         wirelessAccessories = RemoteControls;
                         break;
-                    case FuseAccessoryType.AutomaticProgramSwitch:
-                    case FuseAccessoryType.StreamerPro:
+                    case FuseAccessoryType.SAS:
                         wirelessAccessories = Streamers;
                         break;
                 }
@@ -593,7 +591,7 @@ namespace CyveZo.Fuse.UI.CustomControls
 
                 if (wirelessAccessories != null)
                 {
-                    if (accessory.Accessory.Type != FuseAccessoryType.MFiBluetooth)
+                    if (accessory.Accessory.Type != FuseAccessoryType.BLE)
                     {
                         if (activeProducts.Any(ap => ap.IsWireless && ap.IsConnected))
                         {
@@ -646,7 +644,7 @@ namespace CyveZo.Fuse.UI.CustomControls
                 return;
             }
 
-            if (accessory.Type == FuseAccessoryType.AutomaticProgramSwitch || accessory.Type == FuseAccessoryType.StreamerPro)
+            if (accessory.Type == FuseAccessoryType.SAS)
             {
                 var index = _Session.Accessories.GetIndexByType(accessory, accessory.Type);
 
@@ -670,7 +668,7 @@ namespace CyveZo.Fuse.UI.CustomControls
         {
             if (activeProduct != null)
             {
-                var slot = activeProduct.GetSlotByAutoProgramType(FuseAccessoryType.AutomaticProgramSwitch.ToString());
+                var slot = activeProduct.GetSlotByAutoProgramType(FuseAccessoryType.SAS.ToString());
                 
                 if (slot != null && slot.Program != null)
                 {
@@ -685,7 +683,7 @@ namespace CyveZo.Fuse.UI.CustomControls
         {
             if (activeProduct != null)
             {
-                var slot = activeProduct.GetSlotByAutoProgramType(FuseAccessoryType.AutomaticProgramSwitch.ToString());
+                var slot = activeProduct.GetSlotByAutoProgramType(FuseAccessoryType.SAS.ToString());
                 if (slot != null && slot.Program != null)
                 {
                     slot.Program.DisplayName = displayName == null ? string.Empty : displayName;
@@ -731,7 +729,7 @@ namespace CyveZo.Fuse.UI.CustomControls
             {
                 return false;
             }
-            if (_Session.Accessories[accessoryIndex].Type != FuseAccessoryType.AutomaticProgramSwitch && _Session.Accessories[accessoryIndex].Type != FuseAccessoryType.StreamerPro)
+            if (_Session.Accessories[accessoryIndex].Type != FuseAccessoryType.SAS)
             {
                 return false;
             }
@@ -763,15 +761,15 @@ namespace CyveZo.Fuse.UI.CustomControls
                 }
                 if (BluetoothBridges == null)
                 {
-                    BluetoothBridges = new WirelessAccessories(FuseAccessoryType.BluetoothBridge);
+                    BluetoothBridges = new WirelessAccessories(FuseAccessoryType.BTB);
                 }
                 if (Streamers == null)
                 {
-                    Streamers = new WirelessAccessories(FuseAccessoryType.AutomaticProgramSwitch);
+                    Streamers = new WirelessAccessories(FuseAccessoryType.SAS);
                 }
                 if (BluetoothLowEngDevices == null)
                 {
-                    BluetoothLowEngDevices = new WirelessAccessories(FuseAccessoryType.MFiBluetooth);
+                    BluetoothLowEngDevices = new WirelessAccessories(FuseAccessoryType.BLE);
                 }
                 _Session.PropertyChanged -= ActiveProductChanged;
                 _Session.PropertyChanged += ActiveProductChanged;
@@ -882,7 +880,7 @@ namespace CyveZo.Fuse.UI.CustomControls
                 {
                     var title = _ConfigMan.StrServiceManager.GetString(LocalStringIDs.WirelssMatchingMessage);
                     var message = _ConfigMan.StrServiceManager.GetString(LocalStringIDs.MismatchError);
-                    MessageBoxDialog.ShowDeviceMessage(title, message, MessageBoxButtonOptions.OK, DeviceStates.DeviceError);
+                    MessageBoxDialog.ShowDeviceMessage(title, message, MessageBoxButtonOptions.OK, DeviceStates.GeneralException);
                     return;
                 }
 
@@ -910,7 +908,7 @@ namespace CyveZo.Fuse.UI.CustomControls
                 return null;
             }
             
-            if (EarSide.Undetermined == activeProduct.EarSide || activeProduct.EarSide == EarSide.NO_EARS)
+            if (EarSide.NO_EARS == activeProduct.EarSide || activeProduct.EarSide == EarSide.NO_EARS)
             {
                 return null;
             }
@@ -1033,7 +1031,7 @@ namespace CyveZo.Fuse.UI.CustomControls
                     // are kept and the default empty messages below are applied.
                     switch (_SelectedAccessories.Type)
                     {
-                        case FuseAccessoryType.BluetoothBridge:
+                        case FuseAccessoryType.BTB:
                             UpperAccessoriesMessage = new ObjectName(-1L, string.Empty);
                             LowerAccessoriesMessage = strSM.GetString(LocalStringIDs.PairingBTB);
                             return;
@@ -1043,7 +1041,7 @@ namespace CyveZo.Fuse.UI.CustomControls
                             LowerAccessoriesMessage = strSM.GetString(LocalStringIDs.PairingRemote);
                             return;
 
-                        case FuseAccessoryType.AutomaticProgramSwitch:
+                        case FuseAccessoryType.SAS:
                             UpperAccessoriesMessage = new ObjectName(-1L, string.Empty);
                             LowerAccessoriesMessage = strSM.GetString(LocalStringIDs.PairingStreamer);
                             return;
@@ -1057,7 +1055,7 @@ namespace CyveZo.Fuse.UI.CustomControls
                     ShowPairingIcon = true;
                     switch (_SelectedAccessories.Type)
                     {
-                        case FuseAccessoryType.BluetoothBridge:
+                        case FuseAccessoryType.BTB:
                             UpperAccessoriesMessage = new ObjectName(-1L, string.Empty);
                             LowerAccessoriesMessage = strSM.GetString(LocalStringIDs.BTBNotFound);
                             return;
@@ -1067,7 +1065,7 @@ namespace CyveZo.Fuse.UI.CustomControls
                             LowerAccessoriesMessage = strSM.GetString(LocalStringIDs.RemoteNotFound);
                             return;
 
-                        case FuseAccessoryType.AutomaticProgramSwitch:
+                        case FuseAccessoryType.SAS:
                             UpperAccessoriesMessage = new ObjectName(-1L, string.Empty);
                             LowerAccessoriesMessage = strSM.GetString(LocalStringIDs.StreamerNotFound);
                             return;
@@ -1220,7 +1218,7 @@ namespace CyveZo.Fuse.UI.CustomControls
             {
                 // Bit 0 of the detected device's do-not-boot flag marks it as corrupted. An ear
                 // with no detected device is not corrupted.
-                isCorrupted = (productInfo.Value.DoNotBootFlag & 1) == 1;
+                isCorrupted = ((int)productInfo.Value.DoNotBootFlag & 1) == 1;
             }
             return isCorrupted;
         }
@@ -1232,12 +1230,12 @@ namespace CyveZo.Fuse.UI.CustomControls
         private void SetMFIBTBButtonVisibility()
         {
             BTBAddRemoveVisibility = Visibility.Visible;
-            if (_Session.ActiveProductLeft != null && _Session.ActiveProductLeft.ProductStore != null && _Session.ActiveProductLeft.ProductStore.MFISupportLevel == MFISupportLevel.NotSupported)
+            if (_Session.ActiveProductLeft != null && _Session.ActiveProductLeft.ProductStore != null && _Session.ActiveProductLeft.ProductStore.MFISupportLevel == MFISupportLevel.NoSupport)
             {
                 BTBAddRemoveVisibility = Visibility.Collapsed;
                 return;
             }
-            if (_Session.ActiveProductRight != null && _Session.ActiveProductRight.ProductStore != null && _Session.ActiveProductRight.ProductStore.MFISupportLevel == MFISupportLevel.NotSupported)
+            if (_Session.ActiveProductRight != null && _Session.ActiveProductRight.ProductStore != null && _Session.ActiveProductRight.ProductStore.MFISupportLevel == MFISupportLevel.NoSupport)
             {
                 BTBAddRemoveVisibility = Visibility.Collapsed;
                 return;
@@ -1284,7 +1282,7 @@ namespace CyveZo.Fuse.UI.CustomControls
 
         private void AddBluetoothBridges()
         {
-            foreach (var acc in _Session.Accessories.Where(a => a.Type == FuseAccessoryType.BluetoothBridge))
+            foreach (var acc in _Session.Accessories.Where(a => a.Type == FuseAccessoryType.BTB))
             {
                 var accessory = new WirelessAccessory {Accessory = acc, IsValid = acc.IsValid, PairingState = acc.IsPaired ? PairingState.Paired : PairingState.Unpaired};
                 if (accessory.IsValid)
@@ -1309,7 +1307,7 @@ namespace CyveZo.Fuse.UI.CustomControls
 
         private void AddStreamers()
         {
-            foreach (var acc in _Session.Accessories.Where(a => a.Type == FuseAccessoryType.AutomaticProgramSwitch || a.Type == FuseAccessoryType.StreamerPro))
+            foreach (var acc in _Session.Accessories.Where(a => a.Type == FuseAccessoryType.SAS))
             {
                 var accessory = new WirelessAccessory { Accessory = acc, IsValid = acc.IsValid, PairingState = acc.IsPaired ? PairingState.Paired : PairingState.Unpaired };
                 if (accessory.IsValid)
@@ -1321,7 +1319,7 @@ namespace CyveZo.Fuse.UI.CustomControls
 
         private void AddBluetoothLowEngDevices()
         {
-            foreach (var acc in _Session.Accessories.Where(a => a.Type == FuseAccessoryType.MFiBluetooth))
+            foreach (var acc in _Session.Accessories.Where(a => a.Type == FuseAccessoryType.BLE))
             {
                 var accessory = new WirelessAccessory { Accessory = acc, IsValid = acc.IsValid, PairingState = acc.IsPaired ? PairingState.Paired : PairingState.Unpaired, DeviceName = acc.BleDeviceName };
                 if (accessory.IsValid)
@@ -1590,7 +1588,7 @@ namespace CyveZo.Fuse.UI.CustomControls
         /// </summary>
         private bool IsDetectedAssigned(EarSide earSide, string serialNumber)
         {
-            if ((earSide == EarSide.NO_EARS) || (earSide == EarSide.Undetermined))
+            if ((earSide == EarSide.NO_EARS) || (earSide == EarSide.NO_EARS))
             {
                 return false;
             }
@@ -1702,7 +1700,7 @@ namespace CyveZo.Fuse.UI.CustomControls
                         // Result NoError with Cancelled true sends DoPairingProcessCompleted down
                         // its cancelled path. It skips RefreshAccessories because the status here
                         // is Cancelled, and only rereads the session list.
-                        DoPairingProcessCompleted(null, new FuseWorkerCompletedEventArgs(CommunicationStatusMessage.Cancelled, null, true));
+                        DoPairingProcessCompleted(null, new FuseWorkerCompletedEventArgs(CommunicationStatusMessage.Canceled, null, true));
                     }
                     else
                     {
@@ -1776,7 +1774,7 @@ namespace CyveZo.Fuse.UI.CustomControls
                 // status result throws here and is rethrown after logging.
                 var result = (CommunicationStatusMessage)e.Result;
                 _FrameworkController.PairAccessoryProcessCompleted -= PairingProcessCompleted;
-                if (result == CommunicationStatusMessage.NoError)
+                if (result == CommunicationStatusMessage.Success)
                 {
                     _FrameworkController.RefreshAccessories();
                 }
@@ -1796,7 +1794,7 @@ namespace CyveZo.Fuse.UI.CustomControls
                     return;
                 }
 
-                if (result != CommunicationStatusMessage.NoError)
+                if (result != CommunicationStatusMessage.Success)
                 {
                     PairingState = PairingState.NotFound;
                     if (_SelectedAccessories != null)

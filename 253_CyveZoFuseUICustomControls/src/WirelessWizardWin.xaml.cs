@@ -271,7 +271,7 @@ namespace CyveZo.Fuse.UI.CustomControls
 
                     IsAccessoriesChecked = true;
                     MainContent = _AccessoriesPage;
-                    Title = UIStringHelper.Instance.Strings[LocalName]["TitleAccessories"];
+                    Title = UIStringHelper.Instance.Strings[LocalName]["TitleAccessories"].StringValue;
                     break;
                 case WirelessNavigation.BluetoothSmartDevices:
                     WirelessWizardViewModel.Load();
@@ -282,7 +282,7 @@ namespace CyveZo.Fuse.UI.CustomControls
 
                     IsSummaryChecked = true;
                     MainContent = _BluetoothSmartDevicesPage;
-                    Title = UIStringHelper.Instance.Strings[LocalName]["TitleSummary"];
+                    Title = UIStringHelper.Instance.Strings[LocalName]["TitleSummary"].StringValue;
                     break;
                 case WirelessNavigation.Done:
                 case WirelessNavigation.Close:
@@ -436,7 +436,7 @@ namespace CyveZo.Fuse.UI.CustomControls
                 ShowDeferred();
             }
 
-            return CommunicationStatusMessage.Ok;
+            return CommunicationStatusMessage.Success;
         }
 
         bool? IWindow.ShowDialog()

@@ -117,6 +117,13 @@ namespace CyveZo.Fuse.FrameWorkController.Interfaces
         CyveZo.Fuse.DeviceAccessLayer.DeviceManager DeviceManager { get; }
         void FittingDongleLeaveTestMode();
 
+        // The accessory pairing the wireless wizard (253) asks for; FrameWorkController holds each in this form.
+        event FuseWorkerCompletedEventHandler PairAccessoryProcessCompleted;
+        CommunicationStatusMessage PairAccessoriesAsync(FuseAccessoryType type, int timeOut);
+        void StopPairing();
+        void WriteAccessories();
+        bool RefreshAccessories();
+
         // What the connection flow (224's state machine, its states and dialogs) asks of the
         // controller; FrameWorkController holds each in this form.
         ConnectionLostHandler ConnectionLostEventOverride { get; set; }
