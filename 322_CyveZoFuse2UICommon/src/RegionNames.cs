@@ -42,5 +42,10 @@ namespace CyveZo.Fuse2.UICommon
         public const string SignInSaveRegion = nameof(SignInSaveRegion);
         public const string ConnectionFlowRootRegion = nameof(ConnectionFlowRootRegion);
         public const string SaveRemoteServiceRegion = nameof(SaveRemoteServiceRegion);
+        public const string AccessoryPairingBar = nameof(AccessoryPairingBar);
+        public const string AccessoryToolBar = nameof(AccessoryToolBar);
+        public const string AccessoryCenter = nameof(AccessoryCenter);
+        public const string AccessoryFeatures = nameof(AccessoryFeatures);
+        public const string AccessoryFeaturesStrip = nameof(AccessoryFeaturesStrip);
     }
 }

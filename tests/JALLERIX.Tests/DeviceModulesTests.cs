@@ -3,6 +3,8 @@ using System.Collections.Generic;
 using System.Threading.Tasks;
 using System.Linq;
 using CyveZo.Fuse2.AccessoryPairing.ViewModels;
+using CyveZo.Fuse2.Accessories.Accessories.Models;
+using CyveZo.Fuse2.Accessories.Accessories.ViewModels;
 using CyveZo.Fuse2.Cros.ViewModels;
 using CyveZo.Fuse3.Controls.Extended.Interfaces;
 using CyveZo.XPlatform.Common;
@@ -47,6 +49,7 @@ namespace JALLERIX.Tests
         [InlineData("InstrumentModule")]
         [InlineData("SmartLauncherModule", "SmartLauncher")]
         [InlineData("AccessoryPairingModule", "Accessories")]
+        [InlineData("AccessoriesModule", "Accessories")]
         public void TheModuleShipsAndTheCatalogFindsItInItsGroup(string moduleName, params string[] groups)
         {
             var module = ModuleCatalogTests.ShippedModules()[moduleName];
@@ -184,6 +187,41 @@ namespace JALLERIX.Tests
             var page = extension.Resolve<AccessoryPairingViewModel>();
             page.Initialize();
             Assert.Equal(new[] { streamer, pairedBleStreamer }, page.Streamers.Accessories.Select(a => a.Accessory));
+        }
+
+        [Fact]
+        public void TheLegacyPairingListsThePlainStreamerAndTheLegacyStreamersOnlyPairedOrToPairOnTheirChannels()
+        {
+            CyveZo.Fuse3.Shared.Common.FuseAccessory Acc(FuseAccessoryType type, bool paired = false, FusePairingAction action = FusePairingAction.Ignore)
+                => new(type, 1, paired ? 42 : 0) { PairingActionType = action };
+            var streamer = Acc(FuseAccessoryType.Streamer);
+            var pairedSas = Acc(FuseAccessoryType.SAS, paired: true);
+            var unpairedSas = Acc(FuseAccessoryType.SAS);
+            var tvToPair = Acc(FuseAccessoryType.TV, action: FusePairingAction.ToPair);
+            var session = new CyveZo.Fuse3.Shared.Common.FuseAccessoriesCollection(new[] { streamer, unpairedSas, pairedSas, tvToPair });
+            var extension = Services(Fake.Of<IFittingFrameWorkAPI>());
+            IContainerRegistry registry = extension;
+            // No product is fitted on either side.
+            registry.RegisterInstance(Fake.Of<IFittingAPISessionPropertiesHandler>(new() { ["get_Accessories"] = _ => session, ["get_LeftActiveProduct"] = _ => null, ["get_RightActiveProduct"] = _ => null }));
+            registry.RegisterInstance(Fake.Of<IFittingAPIAccessoriesHandler>());
+            registry.RegisterInstance(Fake.Of<IStringServiceManager>(new() { ["GetString"] = args => new CyveZo.XPlatform.Common.ObjectName(-1, "{0}") }));
+            registry.RegisterInstance(Fake.Of<IFittingAPIConnectionHandler>());
+            registry.RegisterInstance(Fake.Of<IFittingAPIProgramsHandler>());
+            registry.RegisterInstance(Fake.Of<IFittingAPICrosBiCrosHandler>());
+            registry.RegisterInstance(Fake.Of<CyveZo.Fuse3.Component.Interfaces.IComponentFactory>());
+            registry.RegisterInstance(Fake.Of<IControlsExtendedFactory>());
+            // AccessoriesModule's RegisterTypes names its WPF views, so the view models its views take
+            // are built by the container from the start's registrations (the page's holds a WPF brush).
+            Assert.NotNull(extension.Resolve<AccessoryFeaturesViewModel>());
+            Assert.NotNull(extension.Resolve<AccessoriesCenterViewModel>());
+            Assert.NotNull(extension.Resolve<AccessoryToolBarViewModel>());
+            var popup = extension.Resolve<LegacyAccessoryPopupViewModel>();
+            popup.OnDialogOpened(new Prism.Services.Dialogs.DialogParameters { { "DialogContext", extension.Resolve<AccessoriesContext>() } });
+            popup.Initialize();
+
+            Assert.Equal(new[] { streamer, pairedSas, tvToPair }, popup.Streamers.Accessories.Select(a => a.Accessory));
+            // The plain streamer takes no channel; the legacy streamers their place in the list.
+            Assert.Equal(new[] { -1, 1, 2 }, popup.Streamers.Accessories.Select(a => a.Channel));
         }
     }
 }

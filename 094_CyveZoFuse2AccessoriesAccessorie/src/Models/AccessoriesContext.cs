@@ -6,6 +6,9 @@ using CyveZo.Fuse3.Dialogs.Interfaces;
 using CyveZo.Fuse3.FittingFrameworkAPI.Interfaces;
 using CyveZo.Fuse3.Logging.Interfaces;
 using CyveZo.Fuse3.Shared.Common;
+using CyveZo.Fuse2.UICommon;
+using CyveZo.XPlatform.Common;
+using CyveZo.Fuse2.Accessories.Accessories.Support;
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
@@ -150,7 +153,7 @@ namespace CyveZo.Fuse2.Accessories.Accessories.Models
             }
             else if (AccessoriesHelper.IsBleTypeAccessory(accessory.Accessory) && !string.IsNullOrEmpty(accessory.Accessory.BleDeviceName))
             {
-                if (accessory.Accessory.Type == FuseAccessoryType.BluetoothLEMBC)
+                if (accessory.Accessory.Type == FuseAccessoryType.BleGenericCentral)
                 {
                     // MBC is matched by byte address, not by name. Entries without an address are
                     // skipped.

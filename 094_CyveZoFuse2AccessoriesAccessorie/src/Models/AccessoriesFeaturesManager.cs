@@ -51,7 +51,7 @@ namespace CyveZo.Fuse2.Accessories.Accessories.Models
 
             // Under the BTB restriction only the exact iPhone mic-balance ID counts, and at most
             // one feature is taken.
-            if (featureRestriction == CyveZo.XPlatform.Common.FeatureRestrictionType.RestrictBTBOnly)
+            if (featureRestriction == CyveZo.XPlatform.Common.FeatureRestrictionType.OnlyForPhone)
             {
                 IFeature micFeature = accessoryFeatures.FirstOrDefault((feature) => feature.FeatureID == _MIC_PHONE_STREAMING);
                 if (micFeature != null)
@@ -107,10 +107,10 @@ namespace CyveZo.Fuse2.Accessories.Accessories.Models
             }
 
             // TLE-2499 UI-shows-TBB-while-hardware-does-not-support-it
-            if (feature.FeatureRestriction == CyveZo.XPlatform.Common.FeatureRestrictionType.RestrictSMOnly ||
-                feature.FeatureRestriction == CyveZo.XPlatform.Common.FeatureRestrictionType.RestrictSASOnly ||
-                feature.FeatureRestriction == CyveZo.XPlatform.Common.FeatureRestrictionType.RestrictBTBOnly ||
-                (feature.FeatureRestriction == CyveZo.XPlatform.Common.FeatureRestrictionType.Undefined &&
+            if (feature.FeatureRestriction == CyveZo.XPlatform.Common.FeatureRestrictionType.OnlyForMIC ||
+                feature.FeatureRestriction == CyveZo.XPlatform.Common.FeatureRestrictionType.OnlyForStreaming ||
+                feature.FeatureRestriction == CyveZo.XPlatform.Common.FeatureRestrictionType.OnlyForPhone ||
+                (feature.FeatureRestriction == CyveZo.XPlatform.Common.FeatureRestrictionType.NoRestriction &&
                  (feature.FeatureID == "BTB.StreamingBTBPhoneBalance" ||
                  feature.FeatureID == "BTB.MicStreamingBTBPhoneBalance" ||
                  feature.FeatureID == "BTB.RemoteControlMute.Btb.Phone" ||
@@ -147,11 +147,11 @@ namespace CyveZo.Fuse2.Accessories.Accessories.Models
         {
             switch (featureRestriction)
             {
-                case CyveZo.XPlatform.Common.FeatureRestrictionType.RestrictSASOnly:
+                case CyveZo.XPlatform.Common.FeatureRestrictionType.OnlyForStreaming:
                     AddAccessoryFeature(combinedFeatures, featureRestriction, rightFeatures, leftFeatures, new List<string>() { "SAS.StreamingBalance", "SAS.MicStreamingBalance", "SAS.RemoteControlMute.Sas" });
                     AddAccessoryFeature(combinedFeatures, featureRestriction, rightFeatures, leftFeatures, new List<string>() { "SM.StreamingSMMicBalance", "SM.MicStreamingSMMicBalance", "SM.RemoteControlMute.Sm.Mic" });
                     return;
-                case CyveZo.XPlatform.Common.FeatureRestrictionType.RestrictBTBOnly:
+                case CyveZo.XPlatform.Common.FeatureRestrictionType.OnlyForPhone:
                     // The iPhone group is added when either side that is present lacks a mix-in
                     // feature; if both lists are null nothing is added.
                     if ((rightFeatures != null && rightFeatures.FirstOrDefault((f) => { return f.IsMixInFeature; }) is null) ||
@@ -160,7 +160,7 @@ namespace CyveZo.Fuse2.Accessories.Accessories.Models
                         AddAccessoryFeature(combinedFeatures, featureRestriction, rightFeatures, leftFeatures, new List<string>() { "iPhone.MicBalance", "iPhone.RemoteControlMute" });
                     }
                     return;
-                case CyveZo.XPlatform.Common.FeatureRestrictionType.Undefined:
+                case CyveZo.XPlatform.Common.FeatureRestrictionType.NoRestriction:
                     {
                         AddAccessoryFeature(combinedFeatures, featureRestriction, rightFeatures, leftFeatures, new List<string>() { "iPhone.MicBalance", "iPhone.RemoteControlMute" });
                         AddAccessoryFeature(combinedFeatures, featureRestriction, rightFeatures, leftFeatures, new List<string>() { "BTB.StreamingBTBPhoneBalance", "BTB.MicStreamingBTBPhoneBalance", "BTB.RemoteControlMute.Btb.Phone" });
@@ -205,7 +205,7 @@ namespace CyveZo.Fuse2.Accessories.Accessories.Models
             {
                 // The log runs after the side setters, whose SetFeature call is what fills
                 // FeatureID.
-                _Logger.Log(accessoryFeature.FeatureID + " is marked as special accessory feature.", LoggingCategories.DefaultCategory);
+                _Logger.Log(accessoryFeature.FeatureID + " is marked as special accessory feature.", CyveZo.XPlatform.Logging.Interfaces.Category.Normal);
                 combinedFeatures.Add(accessoryFeature);
             }
         }
@@ -227,23 +227,23 @@ namespace CyveZo.Fuse2.Accessories.Accessories.Models
 
                 if (micFeatures != null && micFeatures.Count > 0)
                 {
-                    _Logger.Log("Creating accessories feature", LoggingCategories.DefaultCategory);
+                    _Logger.Log("Creating accessories feature", CyveZo.XPlatform.Logging.Interfaces.Category.Normal);
 
                     foreach (IFeature micFeature in micFeatures)
                     {
-                        _Logger.Log("Mic level accessory feature: " + micFeature.FeatureID, LoggingCategories.DefaultCategory);
+                        _Logger.Log("Mic level accessory feature: " + micFeature.FeatureID, CyveZo.XPlatform.Logging.Interfaces.Category.Normal);
                     }
 
                     // remoteControlFeatures cannot be null here because accessoryFeatures was
                     // checked as non-null above.
                     foreach (IFeature remoteControlFeature in remoteControlFeatures)
                     {
-                        _Logger.Log("Remote control 1 feature: " + remoteControlFeature.FeatureID, LoggingCategories.DefaultCategory);
+                        _Logger.Log("Remote control 1 feature: " + remoteControlFeature.FeatureID, CyveZo.XPlatform.Logging.Interfaces.Category.Normal);
                     }
 
                     accessoryFeature = new CyveZo.Fuse2.UI.FeaturesModels.SingleSideAccessoriesFeature(side, micFeatures, remoteControlFeatures, _FeaturesHandler, _Logger, _StringService, _SessionHandler);
 
-                    _Logger.Log("Finished creating accessories feature", LoggingCategories.DefaultCategory);
+                    _Logger.Log("Finished creating accessories feature", CyveZo.XPlatform.Logging.Interfaces.Category.Normal);
                 }
             }
 

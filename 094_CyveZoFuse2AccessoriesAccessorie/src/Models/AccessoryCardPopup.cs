@@ -129,7 +129,7 @@ namespace CyveZo.Fuse2.Accessories.Accessories.Models
         {
             // Removal is blocked in Basic mode, when one side is connected and the other
             // simulated, and while a TA is in the session.
-            bool enabled = _SessionHandler.Mode != FittingMode.Basic && !_SessionHandler.IsOneSideConnectedOneSideSimulated() && _SessionHandler.IsTAInSession == false;
+            bool enabled = _SessionHandler.Mode != FittingMode.Observation && !_SessionHandler.IsOneSideConnectedOneSideSimulated() && _SessionHandler.IsTAInSession == false;
             return enabled;
         }
 

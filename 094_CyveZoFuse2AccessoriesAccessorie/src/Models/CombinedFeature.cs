@@ -200,7 +200,7 @@ namespace CyveZo.Fuse2.Accessories.Accessories.Models
                 }
                 else if (RightFeature != null && LeftFeature != null)
                 {
-                    return EarSide.Twoside;
+                    return EarSide.Both;
                 }
                 else if (RightFeature != null)
                 {
@@ -263,7 +263,7 @@ namespace CyveZo.Fuse2.Accessories.Accessories.Models
         /// </summary>
         public void ChangeFeatureOnCombinedManager(EarSide side, IFeature feature, bool isDummy = false)
         {
-            if (side == EarSide.Twoside)
+            if (side == EarSide.Both)
             {
                 ChangeFeatureOnCombinedManager(EarSide.Right, feature, false);
                 ChangeFeatureOnCombinedManager(EarSide.Left, feature, false);
@@ -333,7 +333,7 @@ namespace CyveZo.Fuse2.Accessories.Accessories.Models
             if (currentFeature != null && oppositeFeature != null && oppositeFeature.FeatureID != currentFeature.FeatureID)
             {
                 _Logger.Log(@"Trying to add different feature " + currentFeature.FeatureID + @"when other Feature was '" + 
-                            oppositeFeature.FeatureID + @"' in CombinedFeature.cs", LoggingCategories.ErrorCategory);
+                            oppositeFeature.FeatureID + @"' in CombinedFeature.cs", CyveZo.XPlatform.Logging.Interfaces.Category.Error);
                 return false;
             }
             return true;
@@ -347,7 +347,7 @@ namespace CyveZo.Fuse2.Accessories.Accessories.Models
 
                 // Names are compared ordinally and only once both sides exist; until then the flag
                 // keeps its last value, initially true.
-                if (AvailableSide == EarSide.Twoside && LeftFeatureName != null && RightFeatureName != null)
+                if (AvailableSide == EarSide.Both && LeftFeatureName != null && RightFeatureName != null)
                 {
                     IsFeaturesNamesIdentical = string.Equals(LeftFeatureName.StringValue, RightFeatureName.StringValue, System.StringComparison.Ordinal);
                 }

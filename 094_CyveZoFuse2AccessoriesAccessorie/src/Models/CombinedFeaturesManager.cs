@@ -458,9 +458,6 @@ namespace CyveZo.Fuse2.Accessories.Accessories.Models
             // Special accessory features are paired by AccessoriesFeaturesManager. The generic
             // pass skips them, so each one is added only once.
             _AccessoryFeaturesManager.AddAccessoryFeature(combinedFeatures, FeatureRestrictionType.CodecBassBoost, rightFeatures, leftFeatures);
-            _AccessoryFeaturesManager.AddAccessoryFeature(combinedFeatures, FeatureRestrictionType.IPhoneMicBalance, rightFeatures, leftFeatures);
-            _AccessoryFeaturesManager.AddAccessoryFeature(combinedFeatures, FeatureRestrictionType.SmMicStreamingMicBalance, rightFeatures, leftFeatures);
-            _AccessoryFeaturesManager.AddAccessoryFeature(combinedFeatures, FeatureRestrictionType.SasMicStreamingBalance, rightFeatures, leftFeatures);
 
             OrderFeatures(combinedFeatures);
         }
@@ -478,7 +475,7 @@ namespace CyveZo.Fuse2.Accessories.Accessories.Models
                 {
                     foreach (IFeature feature in features)
                     {
-                        if (feature != null && feature.DataType != FeatureDataType.KeyValueList && !AccessoriesFeaturesManager.IsAccessoryFeature(feature))
+                        if (feature != null && feature.DataType != FeatureDataType.RowCollectionString && !AccessoriesFeaturesManager.IsAccessoryFeature(feature))
                         {
                             AddToCombinedFeatures(combinedFeatures, feature, side);
                         }

@@ -124,7 +124,7 @@ namespace CyveZo.Fuse2.Accessories.Accessories.Models
             {
                 // The toggle is editable only in a OneTime session or when live assist can be
                 // performed.
-                RFU.IsEnabled = _SessionHandler.Mode == FittingMode.OneTime || _SessionHandler.CanPerformLiveAssist();
+                RFU.IsEnabled = _SessionHandler.Mode == FittingMode.Remote || _SessionHandler.CanPerformLiveAssist();
                 // A disabled toggle always shows unchecked, even if the patient allows remote
                 // updates; a null patient also reads as unchecked.
                 RFU.IsChecked = RFU.IsEnabled && _SessionHandler.Patient?.AllowRemoteFirmwareUpdate == true;

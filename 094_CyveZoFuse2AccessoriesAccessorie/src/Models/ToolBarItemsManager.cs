@@ -64,18 +64,18 @@ namespace CyveZo.Fuse2.Accessories.Accessories.Models
         /// </summary>
         private static readonly Dictionary<AccessoryToolBarItemType, List<FuseAccessoryType>> _ToolBarTypeToFuseAccessoryType = new Dictionary<AccessoryToolBarItemType, List<FuseAccessoryType>>()
         {
-            {AccessoryToolBarItemType.StreamerFamily, new List<FuseAccessoryType>() { FuseAccessoryType.TVStreamer2, FuseAccessoryType.TVStreamer_Apollo } },
-            {AccessoryToolBarItemType.StreamerTwo, new List<FuseAccessoryType>() { FuseAccessoryType.TVStreamer2 } },
-            {AccessoryToolBarItemType.MultiMicFamily, new List<FuseAccessoryType>() { FuseAccessoryType.MicroMic, FuseAccessoryType.SpouseMic, FuseAccessoryType.SpouseMic2, FuseAccessoryType.SpouseMic2Pro } },
-            {AccessoryToolBarItemType.SpouseMic, new List<FuseAccessoryType>() { FuseAccessoryType.SpouseMic } },
-            {AccessoryToolBarItemType.SpouseMic2, new List<FuseAccessoryType>() { FuseAccessoryType.SpouseMic2 } },
-            {AccessoryToolBarItemType.SpouseMic2Pro, new List<FuseAccessoryType>() { FuseAccessoryType.SpouseMic2Pro } },
-            {AccessoryToolBarItemType.MicroMic, new List<FuseAccessoryType>() { FuseAccessoryType.MicroMic } },
+            {AccessoryToolBarItemType.StreamerFamily, new List<FuseAccessoryType>() { FuseAccessoryType.SAS, FuseAccessoryType.Apollo_TVStreamer } },
+            {AccessoryToolBarItemType.StreamerTwo, new List<FuseAccessoryType>() { FuseAccessoryType.SAS } },
+            {AccessoryToolBarItemType.MultiMicFamily, new List<FuseAccessoryType>() { FuseAccessoryType.SpouseMicrophone2Micro, FuseAccessoryType.SpouseMicrophone, FuseAccessoryType.SpouseMicrophone2, FuseAccessoryType.SpouseMicrophone2Pro } },
+            {AccessoryToolBarItemType.SpouseMic, new List<FuseAccessoryType>() { FuseAccessoryType.SpouseMicrophone } },
+            {AccessoryToolBarItemType.SpouseMic2, new List<FuseAccessoryType>() { FuseAccessoryType.SpouseMicrophone2 } },
+            {AccessoryToolBarItemType.SpouseMic2Pro, new List<FuseAccessoryType>() { FuseAccessoryType.SpouseMicrophone2Pro } },
+            {AccessoryToolBarItemType.MicroMic, new List<FuseAccessoryType>() { FuseAccessoryType.SpouseMicrophone2Micro } },
             {AccessoryToolBarItemType.PhoneClipFamily, new List<FuseAccessoryType>() { FuseAccessoryType.PhoneClip } },
             {AccessoryToolBarItemType.PhoneClip, new List<FuseAccessoryType>() { FuseAccessoryType.PhoneClip } },
             {AccessoryToolBarItemType.RemoteControlFamily, new List<FuseAccessoryType>() { FuseAccessoryType.RemoteControl } },
             {AccessoryToolBarItemType.RemoteControl, new List<FuseAccessoryType>() { FuseAccessoryType.RemoteControl } },
-            {AccessoryToolBarItemType.Apollo_TVStreamer, new List<FuseAccessoryType>() { FuseAccessoryType.TVStreamer_Apollo } }
+            {AccessoryToolBarItemType.Apollo_TVStreamer, new List<FuseAccessoryType>() { FuseAccessoryType.Apollo_TVStreamer } }
         };
 
         /// <summary>
@@ -85,7 +85,7 @@ namespace CyveZo.Fuse2.Accessories.Accessories.Models
         private static readonly Dictionary<AccessoryToolBarItemType, List<AccessoryToolBarItemType>> _ToolBarItemFamilies = new Dictionary<AccessoryToolBarItemType, List<AccessoryToolBarItemType>>()
         {
             {AccessoryToolBarItemType.UserGuides, new List<AccessoryToolBarItemType>() {AccessoryToolBarItemType.UserGuides}},
-            {AccessoryToolBarItemType.Root, new List<AccessoryToolBarItemType>() {AccessoryToolBarItemType.StreamerFamily, AccessoryToolBarItemType.MultiMicFamily, AccessoryToolBarItemType.PhoneClipFamily, AccessoryToolBarItemType.RemoteControlFamily}},
+            {AccessoryToolBarItemType.ParentItem, new List<AccessoryToolBarItemType>() {AccessoryToolBarItemType.StreamerFamily, AccessoryToolBarItemType.MultiMicFamily, AccessoryToolBarItemType.PhoneClipFamily, AccessoryToolBarItemType.RemoteControlFamily}},
             {AccessoryToolBarItemType.StreamerFamily, new List<AccessoryToolBarItemType>() { AccessoryToolBarItemType.StreamerTwo, AccessoryToolBarItemType.Apollo_TVStreamer}},
             {AccessoryToolBarItemType.MultiMicFamily, new List<AccessoryToolBarItemType>() {AccessoryToolBarItemType.MicroMic, AccessoryToolBarItemType.SpouseMic, AccessoryToolBarItemType.SpouseMic2, AccessoryToolBarItemType.SpouseMic2Pro}},
             {AccessoryToolBarItemType.RemoteControlFamily, new List<AccessoryToolBarItemType>() {AccessoryToolBarItemType.RemoteControl}},

@@ -232,7 +232,7 @@ namespace CyveZo.Fuse2.Accessories.Accessories.Models
             // New-generation LE accessories split into TV streamer or spouse mic; everything else
             // is a legacy streamer or non-streamer.
             WirelessAccessoryType = AccessoriesHelper.IsNewGenLETypeAccessory(accessory)
-                ? (accessory.Type == FuseAccessoryType.APO_TVStreamerSound) ? WirelessAccessoryType.BleTvStreamer :  WirelessAccessoryType.BleSpouseMic
+                ? (accessory.Type == FuseAccessoryType.Apollo_TVStreamer) ? WirelessAccessoryType.BleTvStreamer :  WirelessAccessoryType.BleSpouseMic
                 : AccessoryTypes.LegacyStreamerTypes.Contains(accessory.Type)
                     ? WirelessAccessoryType.LegacyStreamer
                     : WirelessAccessoryType.LegacyNonStreamer;
@@ -354,7 +354,7 @@ namespace CyveZo.Fuse2.Accessories.Accessories.Models
             if (side.IsMonaural())
             {
                 ActiveProduct productOfSide = _SessionHandler.GetActiveProduct(side) as ActiveProduct;
-                productOfSide.SetStreamerNames(SessionStreamerNames);
+                productOfSide.SetStreamersNameArray(SessionStreamerNames);
             }
         }
 
@@ -417,7 +417,7 @@ namespace CyveZo.Fuse2.Accessories.Accessories.Models
             {
                 // The TV streamer uses the TV flag; every other new-generation LE accessory uses
                 // the MM flag.
-                IsAutoStreamSupported = (_Accessory.Type == FuseAccessoryType.APO_TVStreamerSound)
+                IsAutoStreamSupported = (_Accessory.Type == FuseAccessoryType.Apollo_TVStreamer)
                     ? productStore.IsAutoStreamingTVSupported
                     : productStore.IsAutoStreamingMMSupported;
             }
@@ -430,13 +430,13 @@ namespace CyveZo.Fuse2.Accessories.Accessories.Models
         /// </summary>
         private EarSide GetActiveMonauralSide()
         {
-            EarSide activeSide = EarSide.NONE;
+            EarSide activeSide = EarSide.None;
 
-            if (_SessionHandler.Mode == FittingMode.Prefit)
+            if (_SessionHandler.Mode == FittingMode.New)
             {
                 activeSide = _SessionHandler.GetConnectedSide();
             }
-            else if (_SessionHandler.Mode == FittingMode.Session)
+            else if (_SessionHandler.Mode == FittingMode.Normal)
             {
                 activeSide = _SessionHandler.GetActiveProductSide();
             }
@@ -445,7 +445,7 @@ namespace CyveZo.Fuse2.Accessories.Accessories.Models
                 activeSide :
                 activeSide.IsBinaural() ?
                     EarSide.Left :
-                    EarSide.NONE;
+                    EarSide.None;
 
             return activeSide;
         }
@@ -546,18 +546,17 @@ namespace CyveZo.Fuse2.Accessories.Accessories.Models
         {
             return new Dictionary<FuseAccessoryType, string>()
             {
-                { FuseAccessoryType.BLED_RemoteControlSound, StringIDs.RemoteControl },
-                { FuseAccessoryType.BLED_StreamerSound, StringIDs.TVStreamer2 },
-                { FuseAccessoryType.BLED_StreamerPro, StringIDs.MobileDevice },
-                { FuseAccessoryType.BLED_StreamerProV2, StringIDs.MobileDevice },
-                { FuseAccessoryType.BLED_PhoneClipSound, StringIDs.PhoneClip },
-                { FuseAccessoryType.BLE_Accessory, StringIDs.MobileDevice },
-                { FuseAccessoryType.BLED_SpouseMicMini, StringIDs.SpouseMiniMic },
-                { FuseAccessoryType.BLED_SpouseMicMiniV2, StringIDs.SpouseMiniMic },
-                { FuseAccessoryType.BLED_SpouseMicMulti, StringIDs.SpouseMultiMic },
-                { FuseAccessoryType.BLED_SpouseMicMicro, StringIDs.SpouseMicroMic },
-                { FuseAccessoryType.APO_TVStreamerSound, StringIDs.TVStreamer3 },
-                { FuseAccessoryType.BLED_SpouseMultiMicPlus, StringIDs.MultiMicPlus }
+                { FuseAccessoryType.RemoteControl, StringIDs.RemoteControl },
+                { FuseAccessoryType.SAS, StringIDs.TVStreamer2 },
+                { FuseAccessoryType.StreamerPro, StringIDs.MobileDevice },
+                { FuseAccessoryType.PhoneClip, StringIDs.PhoneClip },
+                { FuseAccessoryType.BLE, StringIDs.MobileDevice },
+                { FuseAccessoryType.SpouseMicrophone, StringIDs.SpouseMiniMic },
+                { FuseAccessoryType.SpouseMicrophone2, StringIDs.SpouseMiniMic },
+                { FuseAccessoryType.SpouseMicrophone2Pro, StringIDs.SpouseMultiMic },
+                { FuseAccessoryType.SpouseMicrophone2Micro, StringIDs.SpouseMicroMic },
+                { FuseAccessoryType.Apollo_TVStreamer, StringIDs.TVStreamer3 },
+                { FuseAccessoryType.Apollo_MultiMic, StringIDs.MultiMicPlus }
             };
         }
         private Dictionary<int, string> GetChannelDisplayName()

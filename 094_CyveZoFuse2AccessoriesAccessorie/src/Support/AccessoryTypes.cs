@@ -11,10 +11,8 @@ namespace CyveZo.Fuse2.Accessories.Accessories.Support
         public static readonly List<FuseAccessoryType> LegacyStreamerTypes = new List<FuseAccessoryType>()
         {
             FuseAccessoryType.RemoteControl,
-            FuseAccessoryType.Streamer2,
-            FuseAccessoryType.TVAdapter,
-            FuseAccessoryType.MusicAdapter,
-            FuseAccessoryType.MobileAdapter
+            FuseAccessoryType.SAS,
+            FuseAccessoryType.TV
         };
     }
 }

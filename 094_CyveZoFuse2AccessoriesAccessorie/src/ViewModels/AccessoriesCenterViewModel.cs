@@ -100,7 +100,7 @@ namespace CyveZo.Fuse2.Accessories.Accessories.ViewModels
     /// tele-audiology. Read-only status does not affect this property, unlike
     /// AreAccessoriesDisabled.
     /// </summary>
-    public bool IsDeviceConnectedSession => !(_SessionHandler.Mode == FittingMode.Simulation ||
+    public bool IsDeviceConnectedSession => !(_SessionHandler.Mode == FittingMode.SimulationMode ||
       _SessionHandler.IsOneSideConnectedOneSideSimulated() || _SessionHandler.IsTAInSession);
 
     public DelegateCommand LearnMoreCommand
@@ -228,7 +228,7 @@ namespace CyveZo.Fuse2.Accessories.Accessories.ViewModels
       var message = new MessageViewParameter
       {
         Message        = new ObjectName( -1, $"{accessory?.DeviceDisplayType?.StringValue} {GetString(StringIDs.WillNoLongerPaired).StringValue}"),
-        Thumbnail      = ProgressStates.Validated,
+        Thumbnail      = ProgressStates.Good,
         PositiveLabel  = GetString(StringIDs.Remove),
         NegativeLabel  = GetString(StringIDs.Cancel)
       };
@@ -373,7 +373,7 @@ namespace CyveZo.Fuse2.Accessories.Accessories.ViewModels
     private bool AreAccessoriesDisabled()
     {
       bool deviceReadOnlySession = _SessionHandler.GetInstrumentStatus(_SessionHandler.GetConnectedSide()) == InstrumentStatus.ReadOnly;
-      bool simulatedSession      = _SessionHandler.Mode == FittingMode.Simulation;
+      bool simulatedSession      = _SessionHandler.Mode == FittingMode.SimulationMode;
       bool oneSimulatedSession   = _SessionHandler.IsOneSideConnectedOneSideSimulated();
       bool isTeleAudiologySession = _SessionHandler.IsTAInSession;
 

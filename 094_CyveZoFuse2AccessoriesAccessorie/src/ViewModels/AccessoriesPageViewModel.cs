@@ -267,8 +267,8 @@ namespace CyveZo.Fuse2.Accessories.Accessories.ViewModels
       // Pairing dialogs close only when the operation neither failed nor was cancelled at the
       // communication level, so the user can retry from the open dialog. A UpdateCancelled status
       // is not excluded here, so it still closes the dialog.
-      if (payload.StatusMessage != CommunicationStatusMessage.ComOperationCancelled &&
-          payload.StatusMessage != CommunicationStatusMessage.UpdateFailed)
+      if (payload.StatusMessage != CommunicationStatusMessage.Canceled &&
+          payload.StatusMessage != CommunicationStatusMessage.CommunicationsFailure)
       {
         // The Accessory check guards against payloads with no accessory. The check uses
         // AccessoriesHelper.IsBleTypeAccessory as it stands.
@@ -281,9 +281,9 @@ namespace CyveZo.Fuse2.Accessories.Accessories.ViewModels
       // These defaults are what gets shown when no case below matches, for example a status other
       // than the four handled ones. The snackbar is then still raised, with a null text, the
       // infoPlain icon and the attention brush, and SnackBarForeground keeps its previous colour.
-      var icon = CyveZo.Fuse3.IconPack.IconTypes.infoPlain;
+      var icon = CyveZo.Fuse3.IconPack.IconTypes.InformationNotificationCircle;
       XPlatform.Common.ObjectName snackbarText = null;
-      var type = CyveZo.Fuse3.Presentation.Interfaces.PresentationBrush.attentionBackground;
+      var type = CyveZo.Fuse3.Presentation.Interfaces.PresentationBrush.Error;
 
 
       switch (payload.PairingAction)
@@ -293,8 +293,8 @@ namespace CyveZo.Fuse2.Accessories.Accessories.ViewModels
           ObjectName resultMessage;
           switch (payload.StatusMessage)
           {
-            case CommunicationStatusMessage.UpdatePairStatus:
-              icon = CyveZo.Fuse3.IconPack.IconTypes.success;
+            case CommunicationStatusMessage.Success:
+              icon = CyveZo.Fuse3.IconPack.IconTypes.CheckMarkInCircle;
               // The Unpairing action selects the unpair message; every other action reaching this
               // case (only Pairing) selects the paired message.
               resultMessage = (payload.PairingAction == AccessoryPairingAction.Unpairing)
@@ -306,33 +306,33 @@ namespace CyveZo.Fuse2.Accessories.Accessories.ViewModels
               // example " " followed by the success message.
               snackbarText = new ObjectName(-1, $"{payload.Accessory?.DeviceDisplayType} {resultMessage}");
 
-              type = CyveZo.Fuse3.Presentation.Interfaces.PresentationBrush.info;
+              type = CyveZo.Fuse3.Presentation.Interfaces.PresentationBrush.Good;
               SnackBarForeground = new SolidColorBrush(Colors.Green);
               break;
-            case CommunicationStatusMessage.UpdateFailed:
-              icon = CyveZo.Fuse3.IconPack.IconTypes.error;
+            case CommunicationStatusMessage.CommunicationsFailure:
+              icon = CyveZo.Fuse3.IconPack.IconTypes.CloseSignInCircle;
               snackbarText = (payload.PairingAction == AccessoryPairingAction.Unpairing)
                 ? GetString(StringIDs.ErrorInUnpairing)
                 : GetString(StringIDs.ErrorInPairing);
-              type = CyveZo.Fuse3.Presentation.Interfaces.PresentationBrush.attentionBackground;
+              type = CyveZo.Fuse3.Presentation.Interfaces.PresentationBrush.Error;
               SnackBarForeground = new SolidColorBrush(Colors.Red);
               break;
             // Cancellation from the communication layer and from the update itself share the same
             // blue "cancelled" presentation as an explicit PairingCancelled action below.
-            case CommunicationStatusMessage.ComOperationCancelled:
-            case CommunicationStatusMessage.UpdateCancelled:
-              icon = CyveZo.Fuse3.IconPack.IconTypes.help;
+            case CommunicationStatusMessage.Canceled:
+            case CommunicationStatusMessage.Aborted:
+              icon = CyveZo.Fuse3.IconPack.IconTypes.QuestionMarkInCircle;
               snackbarText = GetString(StringIDs.PairingCancelled);
-              type = CyveZo.Fuse3.Presentation.Interfaces.PresentationBrush.infoBackground;
+              type = CyveZo.Fuse3.Presentation.Interfaces.PresentationBrush.Primary;
               SnackBarForeground = new SolidColorBrush(Colors.Blue);
               break;
           }
           break;
 
         case AccessoryPairingAction.PairingCancelled:
-          icon = CyveZo.Fuse3.IconPack.IconTypes.help;
+          icon = CyveZo.Fuse3.IconPack.IconTypes.QuestionMarkInCircle;
           snackbarText = GetString(StringIDs.PairingCancelled);
-          type = CyveZo.Fuse3.Presentation.Interfaces.PresentationBrush.infoBackground;
+          type = CyveZo.Fuse3.Presentation.Interfaces.PresentationBrush.Primary;
           SnackBarForeground = new SolidColorBrush(Colors.Blue);
           break;
       }
@@ -353,13 +353,13 @@ namespace CyveZo.Fuse2.Accessories.Accessories.ViewModels
       layout.Title.TextWrapping = CyveZo.Fuse3.Bindable.Interfaces.TextWrapping.WrapWithOverflow;
       layout.Title.TextTrimming = CyveZo.Fuse3.Bindable.Interfaces.TextTrimming.CharacterEllipsis;
       layout.Title.TextAlignment = CyveZo.Fuse3.Bindable.Interfaces.TextAlignment.Left;
-      layout.Title.FontSize = CyveZo.Fuse3.Presentation.Interfaces.FontSize.normal;
+      layout.Title.FontSize = CyveZo.Fuse3.Presentation.Interfaces.FontSize.Normal;
       layout.Thumbnail.Content = thumbnail;
-      layout.Thumbnail.SetHeight(CyveZo.Fuse3.Material.MaterialAllSizes.Normal);
+      layout.Thumbnail.SetHeight(CyveZo.Fuse3.Material.MaterialAllSizes.Medium);
       layout.Thumbnail.ToolTip = thumbnailToolTip;
       // Assigning a new item each time raises the property change, so the view shows every
       // notification, even one identical to the last.
-      MaterialSnackbarItem = new MaterialSnackbarItem(layout,CyveZo.Fuse3.Material.SnackbarTypes.info,true,true);
+      MaterialSnackbarItem = new MaterialSnackbarItem(layout,CyveZo.Fuse3.Material.SnackbarTypes.Timer,true,true);
     }
 
     /// <summary>

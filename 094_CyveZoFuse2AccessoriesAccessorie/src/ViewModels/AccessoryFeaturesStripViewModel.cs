@@ -31,9 +31,7 @@ namespace CyveZo.Fuse2.Accessories.Accessories.ViewModels
 		/// </summary>
 		private static readonly List<FuseAccessoryType> _BtbTypeAccessories = new List<FuseAccessoryType>
 		{
-			FuseAccessoryType.Btb,
-			FuseAccessoryType.BtbArray,
-			FuseAccessoryType.BtbConnect
+			FuseAccessoryType.BTB
 		};
 		/// <summary>
 		/// This lock is static, so every instance of this view model synchronizes its collection on
@@ -205,7 +203,7 @@ namespace CyveZo.Fuse2.Accessories.Accessories.ViewModels
 		private bool IsCrosSessionWithSASOtherSide()
 		{
 			// True only when a CROS session also has at least one accessory of type Sas.
-			return IsCrosSession() && _SessionHandler.Accessories.Any(f => f.Type == FuseAccessoryType.Sas); ;
+			return IsCrosSession() && _SessionHandler.Accessories.Any(f => f.Type == FuseAccessoryType.SAS); ;
 		}
 
 		private bool IsCrosSessionWithBTBOtherSide(FuseAccessoryType faType)
@@ -217,7 +215,7 @@ namespace CyveZo.Fuse2.Accessories.Accessories.ViewModels
 		{
 			// A session counts as CROS whenever a transmitter side is set, meaning any side other
 			// than NONE.
-			return _SessionHandler.GetCrosTxSide() != XPlatform.Common.EarSide.NONE;
+			return _SessionHandler.GetCrosTxSide() != XPlatform.Common.EarSide.None;
 		}
 		#endregion
 
@@ -246,7 +244,7 @@ namespace CyveZo.Fuse2.Accessories.Accessories.ViewModels
                         var navigationItem = new NavigationItem(int.MinValue)
                         {
                             Header = GetString(StringIDs.TVStreamers),
-                            CanNavigate = true,
+                            IsSelectable = true,
                             IsVisible = true,
                             NavigationID = "TVStreamers",
                             NavigateAction = new Action(() => { ChangeCurrentProgram("TVStreamers"); }),
@@ -264,7 +262,7 @@ namespace CyveZo.Fuse2.Accessories.Accessories.ViewModels
 						var navigationItem = new NavigationItem(int.MinValue)
 						{
 							Header = GetString(StringIDs.MultiMiniMicroMics),
-							CanNavigate = true,
+							IsSelectable = true,
 							IsVisible = true,
 							NavigationID = "MultiMiniMicroMics",
 							NavigateAction = new Action(() =>
@@ -283,7 +281,7 @@ namespace CyveZo.Fuse2.Accessories.Accessories.ViewModels
                         var navigationItem = new NavigationItem(int.MinValue)
                         {
                             Header = GetString(StringIDs.BTBStreaming),
-                            CanNavigate = true,
+                            IsSelectable = true,
                             IsVisible = true,
                             NavigationID = "BTBStreaming",
                             NavigateAction = new Action(() =>
@@ -303,7 +301,7 @@ namespace CyveZo.Fuse2.Accessories.Accessories.ViewModels
 				var mobileDevicesItem = new NavigationItem(int.MinValue)
 				{
 					Header = GetString(StringIDs.MobileDevices),
-					CanNavigate = true,
+					IsSelectable = true,
 					IsVisible = true,
 					NavigationID = "MobileDevices",
 					NavigateAction = new Action(() =>
@@ -333,7 +331,7 @@ namespace CyveZo.Fuse2.Accessories.Accessories.ViewModels
 
 		private bool IsABTBTabTypeAccessory(FuseAccessory acc)
 			{
-				return acc.Type == FuseAccessoryType.Btb;
+				return acc.Type == FuseAccessoryType.BTB;
 			}
 
 		private void LogNavigationItem(NavigationItem navItem)

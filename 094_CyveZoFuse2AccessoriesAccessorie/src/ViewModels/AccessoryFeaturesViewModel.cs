@@ -359,7 +359,7 @@ namespace CyveZo.Fuse2.Accessories.Accessories.ViewModels
         {
             UpdateCanModify();
             IsUILinkVisible = _SessionHandler.IsBinaural && AccessoriesHelper.AreSessionProductsSupportAccessories(_SessionHandler)
-                && _SessionHandler.FittingType != FittingTypes.ScreeningTest;            
+                && _SessionHandler.FittingType != FittingTypes.Measurement;            
 
             // Passes on whether the link state should be reset to its default; only a connection
             // change asks for this.

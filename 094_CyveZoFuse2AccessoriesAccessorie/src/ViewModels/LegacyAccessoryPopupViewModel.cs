@@ -302,11 +302,11 @@ namespace CyveZo.Fuse2.Accessories.Accessories.ViewModels
                 case FuseAccessoryType.RemoteControl:
                     selectedAcc = RemoteControls;
                     break;
-                case FuseAccessoryType.StreamerA:
-                case FuseAccessoryType.StreamerAST:
-                case FuseAccessoryType.StreamerAT:
-                case FuseAccessoryType.StreamerB:
-                case FuseAccessoryType.StreamerC:
+                case FuseAccessoryType.Streamer:
+                case FuseAccessoryType.SASStreamer:
+                case FuseAccessoryType.StreamerPlus:
+                case FuseAccessoryType.StreamerPro:
+                case FuseAccessoryType.LegacyStreamer:
                     selectedAcc = Streamers;
                     for (var i = 0; i < Streamers.Accessories.Count; i++)
                     {
@@ -649,11 +649,11 @@ namespace CyveZo.Fuse2.Accessories.Accessories.ViewModels
                         RemoteControls.SelectedAccessory = RemoteControls.Accessories.FirstOrDefault(x => x == accessory);
                         SelectedWirelessAccessories = RemoteControls;
                         break;
-                    case FuseAccessoryType.StreamerA:
-                    case FuseAccessoryType.StreamerAST:
-                    case FuseAccessoryType.StreamerAT:
-                    case FuseAccessoryType.StreamerB:
-                    case FuseAccessoryType.StreamerC:
+                    case FuseAccessoryType.Streamer:
+                    case FuseAccessoryType.SASStreamer:
+                    case FuseAccessoryType.StreamerPlus:
+                    case FuseAccessoryType.StreamerPro:
+                    case FuseAccessoryType.LegacyStreamer:
                         // The loop does not stop at a match. Only the single matching entry sets
                         // the selection, and accChannel stays 0 if none matches.
                         for (int i = 0; i < Streamers.Accessories.Count; i++)
@@ -836,22 +836,6 @@ namespace CyveZo.Fuse2.Accessories.Accessories.ViewModels
                             GetAccessories();
 
                             break;
-                        case CommunicationStatusMessage.PeripheralNotFound:
-                            if (SelectedWirelessAccessories != null)
-                            {
-                                if (SelectedWirelessAccessories?.SelectedAccessory != null)
-                                    SelectedWirelessAccessories.SelectedAccessory.PairingStateVisual = PairingState.NotFound;
-                                SelectedWirelessAccessories.PairingState = PairingState.NotFound;
-                                PairingState = PairingState.NotFound;
-                                _Logger.Log($"LeagcyAccessoriesPopupViewModel: Pairing of {SelectedWirelessAccessories.SelectedAccessory?.AccessoryType} Failed", CommonCategory.Information);
-                            }
-
-                            // After a not-found result, the cancellation flag follows
-                            // IsSearchDialogExiting. The PairingAction published below then
-                            // reports Cancel if the dialog was closing.
-                            _IsPairingCancelled = IsSearchDialogExiting;
-                    
-                            break;
                     }
                     UpdateMessageBanners();
                 }
@@ -864,7 +848,7 @@ namespace CyveZo.Fuse2.Accessories.Accessories.ViewModels
                     .Publish(new AccessoryUpdatePayload() {
                         StatusMessage = result, 
                         Accessory = acc, 
-                        PairingAction = _IsPairingCancelled ? AccessoryPairingAction.Cancel : AccessoryPairingAction.Default });
+                        PairingAction = _IsPairingCancelled ? AccessoryPairingAction.PairingCancelled : AccessoryPairingAction.Pairing });
             }
             catch (Exception ex)
             {
@@ -939,7 +923,7 @@ namespace CyveZo.Fuse2.Accessories.Accessories.ViewModels
                         UpperAccessoriesMessage = emptyBanner;
                         SearchingDialogMessage = GetString(StringIDs.PairingRemote);
                         return;
-                    case FuseAccessoryType.StreamerA:
+                    case FuseAccessoryType.Streamer:
                         UpperAccessoriesMessage = emptyBanner;
                         SearchingDialogMessage = GetString(StringIDs.PairingStreamer);
                         return;
@@ -961,7 +945,7 @@ namespace CyveZo.Fuse2.Accessories.Accessories.ViewModels
                         UpperAccessoriesMessage = emptyBanner;
                         SearchingDialogMessage = GetString(StringIDs.RemoteNotFound);
                         return;
-                    case FuseAccessoryType.StreamerA:
+                    case FuseAccessoryType.Streamer:
                         UpperAccessoriesMessage = emptyBanner;
                         SearchingDialogMessage = GetString(StringIDs.StreamerNotFound);
                         return;
@@ -1067,8 +1051,8 @@ namespace CyveZo.Fuse2.Accessories.Accessories.ViewModels
             // A valid StreamerA is always listed. Other legacy streamer types are listed only when
             // they are paired or marked ForcePair.
             foreach (var accessory in _SessionHandler.Accessories.Where(a => a.IsValid &&
-                (a.Type == FuseAccessoryType.StreamerA ||
-                (IsStreamerAccessory(a) && (a.IsPaired || a.PairingActionType == FusePairingAction.ForcePair)))))
+                (a.Type == FuseAccessoryType.Streamer ||
+                (IsStreamerAccessory(a) && (a.IsPaired || a.PairingActionType == FusePairingAction.ToPair)))))
             {
                 // channelCount counts listed streamers and becomes both the accessory channel and
                 // its title. Only 0, 1 and 2 map to channel string IDs.
@@ -1077,7 +1061,7 @@ namespace CyveZo.Fuse2.Accessories.Accessories.ViewModels
             }
 
             Streamers.Accessories = streamers;
-            IsStreamersVisible = IsAccessoriesSupported(FuseAccessoryType.StreamerA);
+            IsStreamersVisible = IsAccessoriesSupported(FuseAccessoryType.Streamer);
         }
 
         private ObjectName GetStreamerChannelName(int index)
@@ -1162,7 +1146,7 @@ namespace CyveZo.Fuse2.Accessories.Accessories.ViewModels
                 BluetoothBridges = new WirelessAccessories(FuseAccessoryType.BTB, _StringServiceManager);
 
             if (Streamers == null)
-                Streamers = new WirelessAccessories(FuseAccessoryType.StreamerA, _StringServiceManager);
+                Streamers = new WirelessAccessories(FuseAccessoryType.Streamer, _StringServiceManager);
 
             GetConnectionState();
             UpdateMessageBanners();

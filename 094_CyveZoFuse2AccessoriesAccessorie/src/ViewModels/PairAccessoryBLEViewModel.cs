@@ -189,7 +189,7 @@ namespace CyveZo.Fuse2.Accessories.Accessories.ViewModels
         {
             // Drops a failed discovery unless it is for a BLE remote. Successful results pass for
             // any accessory type.
-            if (!result && accessory?.Type != FuseAccessoryType.BluetoothLERemote)
+            if (!result && accessory?.Type != FuseAccessoryType.SimpleBLE)
             {
                 return;
             }
@@ -246,7 +246,7 @@ namespace CyveZo.Fuse2.Accessories.Accessories.ViewModels
         {
             var timeOut = _SessionHandler.IsBinaural ? _DefaultTimeoutInSecsBinaural : _DefaultTimeoutInSecsMonaural;
             var totalPairingAttemties = 0;
-            var accessoryType = FuseAccessoryType.BluetoothLERemote; // we suppot pairing only remote in BLE
+            var accessoryType = FuseAccessoryType.SimpleBLE; // we suppot pairing only remote in BLE
             return _AccessoriesHandler.PairAccessories(accessoryType, totalPairingAttemties, timeOut);
         }
 

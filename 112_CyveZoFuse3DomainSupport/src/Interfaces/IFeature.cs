@@ -21,5 +21,9 @@ namespace CyveZo.Fuse3.DomainSupport.Interfaces
         bool IsVisible { get; }
 
         UICategories UICategory { get; set; }
+
+        FeatureRestrictionType FeatureRestriction { get; }
+
+        bool IsMixInFeature { get; }
     }
 }

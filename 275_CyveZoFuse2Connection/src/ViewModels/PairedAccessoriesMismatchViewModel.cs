@@ -68,8 +68,8 @@ namespace CyveZo.Fuse2.Connection.ViewModels
 
         /// <summary>
         /// All streaming types are collapsed into a single BLE entry, so several streamers appear
-        /// as one "streaming accessory" name. Example: [TvStreamer, MiniMic, Remote] becomes
-        /// [Remote, BLE], shown as the remote-control name then the streaming name.
+        /// as one "streaming accessory" name. Example: [SAS, SpouseMicrophone, RemoteControl] becomes
+        /// [RemoteControl, BLE], shown as the remote-control name then the streaming name.
         /// </summary>
         private ObjectName GetAccessoriesMismatchString()
         {
@@ -100,24 +100,20 @@ namespace CyveZo.Fuse2.Connection.ViewModels
         /// </summary>
         private bool IsSASType(FuseAccessoryType accessoryType) =>
                             accessoryType == FuseAccessoryType.BLE ||
-                            accessoryType == FuseAccessoryType.TvStreamer ||
+                            accessoryType == FuseAccessoryType.SAS ||
                             accessoryType == FuseAccessoryType.SpouseMicrophone ||
-                            accessoryType == FuseAccessoryType.MicroMic ||
-                            accessoryType == FuseAccessoryType.MultiMic;
+                            accessoryType == FuseAccessoryType.SpouseMicrophone2Micro ||
+                            accessoryType == FuseAccessoryType.Apollo_MultiMic;
 
         /// <summary>
-        /// A2BT, A2RC and A3RC share one display string; the dictionary throws on duplicate keys,
-        /// so each type may be added only once.
+        /// The dictionary throws on duplicate keys, so each type may be added only once.
         /// </summary>
         private Dictionary<FuseAccessoryType, string> GetAccessoryStringIds()
         {
             var stringIds = new Dictionary<FuseAccessoryType, string>();
             stringIds.Add(FuseAccessoryType.BLE, RuntimeStrings.TitleStreamingAccessory);
-            stringIds.Add(FuseAccessoryType.A2BT, RuntimeStrings.TitleBLE);
-            stringIds.Add(FuseAccessoryType.A2RC, RuntimeStrings.TitleBLE);
-            stringIds.Add(FuseAccessoryType.A3RC, RuntimeStrings.TitleBLE);
-            stringIds.Add(FuseAccessoryType.A3BT, RuntimeStrings.PhoneClip);
-            stringIds.Add(FuseAccessoryType.Remote, RuntimeStrings.RemoteControl);
+            stringIds.Add(FuseAccessoryType.BTB, RuntimeStrings.PhoneClip);
+            stringIds.Add(FuseAccessoryType.RemoteControl, RuntimeStrings.RemoteControl);
 
             return stringIds;
         }

@@ -89,7 +89,7 @@ namespace CyveZo.Fuse2.Accessories
                 _RegionManager.NavigateTo("InstrumentDetailsMain")
                   .In(nameof(RegionNames.MainContent))
                   .ThenTo(StringIDs.InstrumentDetailsView)
-                  .In(nameof(RegionNames.InstrumentSetupContentRegion));
+                  .In(nameof(InstrumentNames.InstrumentSetupContentRegion));
             } 
         }
 
@@ -150,7 +150,7 @@ namespace CyveZo.Fuse2.Accessories
         {
             // The target name must match the view name used when the view was registered.
             _RegionManager.NavigateTo(nameof(CyveZo.Fuse2.Accessories.Accessories.Views.AccessoriesPageView))
-                          .In(nameof(RegionNames.DeviceControlsMainContentRegion));
+                          .In(nameof(DeviceControlsRegionNames.DeviceControlsMainContentRegion));
         }
 
 

@@ -52,6 +52,10 @@ namespace CyveZo.Fuse2.Accessories
             containerRegistry.RegisterDialog<LegacyAccessorySearchDialog>(nameof(LegacyAccessorySearchDialog));
             
             containerRegistry.RegisterDialog<EditNameView>(nameof(EditNameView));
+
+            // The page the module and its menu navigate to by name, and the menu it hands the registry.
+            containerRegistry.RegisterForNavigation<AccessoriesPageView>();
+            containerRegistry.Register<IAccessoriesMenuProvider, AccessoriesMenuProvider>();
         }
 
         public void OnInitialized(IContainerProvider containerProvider)
@@ -61,13 +65,14 @@ namespace CyveZo.Fuse2.Accessories
             _Container = containerProvider.GetContainer();
 
             RegisterView();
+            _MenuProviderRegistry.RegisterProvider<IAccessoriesMenuProvider>();
         }
 
         private void RegisterView()
         {
             // Region names come from nameof on RegionNames members, so a renamed member changes
             // the region key.
-            _RegionManager.RegisterViewWithRegion(nameof(RegionNames.DeviceControlsContentRegion), typeof(AccessoriesPageView));
+            _RegionManager.RegisterViewWithRegion(nameof(DeviceControlsRegionNames.DeviceControlsContentRegion), typeof(AccessoriesPageView));
 
             _RegionManager.RegisterViewWithRegion(nameof(RegionNames.AccessoryPairingBar), typeof(AccessoryPairingBarView));
             _RegionManager.RegisterViewWithRegion(nameof(RegionNames.AccessoryToolBar), typeof(AccessoryToolBarView));
@@ -93,7 +98,7 @@ namespace CyveZo.Fuse2.Accessories
             // nothing.
             if (sessionHandler?.RightActiveProduct?.IsWireless == true || sessionHandler?.LeftActiveProduct?.IsWireless == true)
             {
-                _RegionManager.NavigateTo(nameof(AccessoriesPageView)).In(nameof(RegionNames.DeviceControlsContentRegion));
+                _RegionManager.NavigateTo(nameof(AccessoriesPageView)).In(nameof(DeviceControlsRegionNames.DeviceControlsContentRegion));
             }
         }
     }
