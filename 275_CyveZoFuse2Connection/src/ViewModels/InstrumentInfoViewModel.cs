@@ -196,7 +196,7 @@ namespace CyveZo.Fuse2.Connection.ViewModels
             // dimension passed as 0, and image caching is turned off.
             this.HearingInstrumentViewModel.SetDecodePixelDimensions(0, 100);
             this.HearingInstrumentViewModel.SetCache(false);
-            this.HearingInstrumentViewModel.CrosTextViewModel.FontSize = FontSize.Size10;
+            this.HearingInstrumentViewModel.CrosTextViewModel.FontSize = FontSize.Smallest;
             this.DeviceEnergyViewModel = deviceEnergyViewModel;
             this.MuteViewModel = muteViewModel;
             this._EventAggregator = eventAggregator;
@@ -213,7 +213,7 @@ namespace CyveZo.Fuse2.Connection.ViewModels
             // A null component factory leaves ReceiverViewModel null, and every later call on it
             // must tolerate that.
             this.ReceiverViewModel = componentFactory?.CreateDetectableReceiverViewModel();
-            this.ReceiverViewModel?.SetAllFontSizes(FontSize.Size11);
+            this.ReceiverViewModel?.SetAllFontSizes(FontSize.Small);
         }
 
         public void Initialize(EarSide side)
@@ -338,17 +338,17 @@ namespace CyveZo.Fuse2.Connection.ViewModels
             var activeProduct = this._SessionHandler.GetActiveProduct(this.Side);
             if (activeProduct?.ProductStore != null)
             {
-                this.InstrumentStatusViewModel.UpdateInstrumentStatus(activeProduct.IsConnected ? InstrumentState.Connected : InstrumentState.Disconnected);
+                this.InstrumentStatusViewModel.UpdateInstrumentStatus(activeProduct.IsConnected ? InstrumentState.Connected : InstrumentState.Simulated);
                 this.InstrumentStatusViewModel.InitializeSignalStrength();
                 this.HearingInstrumentViewModel.UpdateByProductAndSide(activeProduct.ProductStore, this.Side);
                 this.HearingInstrumentViewModel.Side = this.Side;
-                // The CROS overlay is shown only in a Thrive fitting, when this side supports CROS
+                // The CROS overlay is shown only in a CROS fitting, when this side supports CROS
                 // transmission and is the transmitting side. A null CROS handler hides it.
-                this.HearingInstrumentViewModel.IsCrosOverlayVisible = this._SessionHandler?.FittingType == FittingTypes.Thrive && this._CrosBiCrosHandler != null && this._CrosBiCrosHandler.IsCrosTxSupported(this.Side) && this._CrosBiCrosHandler.IsTxSide(this.Side);
+                this.HearingInstrumentViewModel.IsCrosOverlayVisible = this._SessionHandler?.FittingType == FittingTypes.CROS && this._CrosBiCrosHandler != null && this._CrosBiCrosHandler.IsCrosTxSupported(this.Side) && this._CrosBiCrosHandler.IsTxSide(this.Side);
                 CROSIconVisible = activeProduct.ProductStore.IsCrosTxSupported;
                 if(CROSIconVisible)
                 {
-                    CROSIcon = _PresentationFactory.CreateDeviceIconViewModel(Side == EarSide.Left ? IconTypes.CrosLeft : IconTypes.CrosRight, @"CROS", MaterialAllSizes.Size23Or68, false);
+                    CROSIcon = _PresentationFactory.CreateDeviceIconViewModel(Side == EarSide.Left ? IconTypes.CrosBiCrosLeftPerson : IconTypes.CrosBiCrosRightPerson, @"CROS", MaterialAllSizes.Size24, false);
                 }
                 else
                 {
@@ -357,7 +357,7 @@ namespace CyveZo.Fuse2.Connection.ViewModels
                 OTCIconVisible = activeProduct.ProductStore.IsOTCDevice();
                 if(OTCIconVisible)
                 {
-                    OTCIcon = _PresentationFactory.CreateDeviceIconViewModel(Side == EarSide.Left ? IconTypes.OTCLeft : IconTypes.OTCRight, @"OTC", MaterialAllSizes.Size23Or68, false); 
+                    OTCIcon = _PresentationFactory.CreateDeviceIconViewModel(Side == EarSide.Left ? IconTypes.HiOTCLeft : IconTypes.HiOTCRight, @"OTC", MaterialAllSizes.Size24, false); 
                 }
                 else 
                 {
@@ -367,7 +367,7 @@ namespace CyveZo.Fuse2.Connection.ViewModels
                 FlexIconVisible = this._SessionHandler.IsFlexDevice(side: this.Side, product: activeProduct.ProductStore );
                 if ( FlexIconVisible )
                 {
-                    FlexIcon = _PresentationFactory.CreateDeviceIconViewModel(Side == EarSide.Left ? IconTypes.FlexLeft : IconTypes.FlexRight, @"FLEX", MaterialAllSizes.Size23Or68, false);
+                    FlexIcon = _PresentationFactory.CreateDeviceIconViewModel(Side == EarSide.Left ? IconTypes.HiRieFlexLeft : IconTypes.HiRieFlexRight, @"FLEX", MaterialAllSizes.Size24, false);
                 }
                 else
                 {
@@ -436,7 +436,7 @@ namespace CyveZo.Fuse2.Connection.ViewModels
 
                 if (IsUIDedicatedBimodal)
                 {
-                    DedicatedBiModalIcon = Side == EarSide.Right ? IconTypes.BimodalRight : IconTypes.BimodalLeft;
+                    DedicatedBiModalIcon = Side == EarSide.Right ? IconTypes.BiModalRightInstrument : IconTypes.BiModalLeftInstrument;
                     // The placeholder icon replaces the regular bimodal badge, so the badge is
                     // cleared to avoid showing both.
                     BimodalIcon = null;
@@ -451,13 +451,13 @@ namespace CyveZo.Fuse2.Connection.ViewModels
         private void ClearDedicatedBimodalState()
         {
             IsUIDedicatedBimodal = false;
-            DedicatedBiModalIcon = IconTypes.Blank;
+            DedicatedBiModalIcon = IconTypes.Empty;
             BimodalIcon = null;
         }
 
         private IObjectItemsViewModel GetBimodalIcon()
         {
-            return _PresentationFactory.CreateDeviceIconViewModel(IconTypes.Bimodal, @"BIMODAL", MaterialAllSizes.Size23Or68, true);
+            return _PresentationFactory.CreateDeviceIconViewModel(Side == EarSide.Right ? IconTypes.BiModalRightInstrument : IconTypes.BiModalLeftInstrument, @"BIMODAL", MaterialAllSizes.Size24, true);
         }
 
         private bool GetBimodalIconVisibility()
@@ -502,7 +502,7 @@ namespace CyveZo.Fuse2.Connection.ViewModels
             var canModifySession = this._SessionHandler.CanModifySession;
             // Evaluating GetCommunicationDevice may select a device from preference as a side
             // effect, so this check is not purely read-only.
-            canModifySession &= this.GetCommunicationDevice() != CommunicationDeviceTypes.Connectorless && !this._SessionHandler.IsTAInSession;
+            canModifySession &= this.GetCommunicationDevice() != CommunicationDeviceTypes.OnlySoftware && !this._SessionHandler.IsTAInSession;
             return canModifySession;
         }
 
@@ -528,6 +528,17 @@ namespace CyveZo.Fuse2.Connection.ViewModels
             if (side.ContainsSide(this.Side))
             {
                 this.InitializeInstrumentInformation();
+            }
+        }
+
+        /// <summary>
+        /// Value carries the ear side; only this side's power level name is read again.
+        /// </summary>
+        private void OnTubeLengthChanged(EventArgs<EarSide, ObjectName> eventArgs)
+        {
+            if (eventArgs?.Value == this.Side)
+            {
+                this.UpdatePowerLevelName();
             }
         }
 
@@ -598,15 +609,15 @@ namespace CyveZo.Fuse2.Connection.ViewModels
         {
             // Returned when no connection handler is available, which makes CanAddInstrument treat
             // the device as not Connectorless.
-            var communicationDevice = CommunicationDeviceTypes.Unavailable;
+            var communicationDevice = CommunicationDeviceTypes.NotSet;
             if (this._ConnectionHandler != null)
             {
                 // We need to set the communication device, if it is not already set.
-                if (this._ConnectionHandler.CurrentCommunicationDevice == CommunicationDeviceTypes.Unavailable)
+                if (this._ConnectionHandler.CurrentCommunicationDevice == CommunicationDeviceTypes.NotSet)
                 {
                     // The returned value is discarded. CurrentCommunicationDevice is read again
                     // below to pick up whatever was set.
-                    _ = this._ConnectionHandler.SetCommunicationDeviceFromPreference();
+                    this._ConnectionHandler.SetCommunicationDeviceFromPreference();
                 }
 
                 communicationDevice = this._ConnectionHandler.CurrentCommunicationDevice;
