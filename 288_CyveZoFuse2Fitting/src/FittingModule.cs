@@ -50,6 +50,9 @@ namespace CyveZo.Fuse2.Fitting
             // The recalculate dialogs that the fitting rule screens (304's among them) open by name.
             containerRegistry.RegisterDialog<FittingRuleParameterRecalculateView>(nameof(FittingRuleParameterRecalculateView));
             containerRegistry.RegisterDialog<FittingRuleResetRecalculateView>(nameof(FittingRuleResetRecalculateView));
+            // The custom target rule dialog the fitting menu opens, and the new-rule dialog it opens.
+            containerRegistry.RegisterDialog<FittingCustomTargetRuleView>(nameof(FittingCustomTargetRuleView));
+            containerRegistry.RegisterDialog<NewCustomRuleView>(nameof(NewCustomRuleView));
 
             containerRegistry.Register<IFittingMenuProvider, FittingMenuProvider>();
             _MenuProviderRegistry.RegisterProvider<IFittingMenuProvider>();

@@ -27,6 +27,7 @@ using System.Threading.Tasks;
 using System.Windows;
 using System.Windows.Input;
 using System.Windows.Threading;
+using CyveZoDialogNames = CyveZo.Fuse3.Dialogs.Interfaces.DialogNames;
 
 namespace CyveZo.Fuse2.Fitting.ViewModels
 {
@@ -189,8 +190,8 @@ namespace CyveZo.Fuse2.Fitting.ViewModels
         {
             get
             {
-                var gainFrequenciesRight = _FittingAPISessionHandler.GainFrequencies(EarSide.EarRight);
-                var gainFrequenciesLeft = _FittingAPISessionHandler.GainFrequencies(EarSide.EarLeft);
+                var gainFrequenciesRight = _FittingAPISessionHandler.GainFrequencies(EarSide.Right);
+                var gainFrequenciesLeft = _FittingAPISessionHandler.GainFrequencies(EarSide.Left);
 
                 if (gainFrequenciesRight != null)
                 {
@@ -298,7 +299,7 @@ namespace CyveZo.Fuse2.Fitting.ViewModels
 
         private void InitializeButtons()
         {
-            IncrementButton.Content = Geometries.ArrowTop;
+            IncrementButton.Content = Geometries.ArrowUp;
             IncrementButton.DisplayContent = IncrementButton.Content;
             IncrementButton.Command = UpdateOffsetsCommand;
             // The parameter is the dB step that OnUpdateOffsets adds to each selected cell, so +1
@@ -306,7 +307,7 @@ namespace CyveZo.Fuse2.Fitting.ViewModels
             IncrementButton.CommandParameter = 1;
             IncrementButton.AutomationId = TargetRuleAutomationIds.UpArrowUpdateOffsetsAction;
 
-            DecrementButton.Content = Geometries.ArrowBottom;
+            DecrementButton.Content = Geometries.ArrowDown;
             DecrementButton.DisplayContent = DecrementButton.Content;
             DecrementButton.Command = UpdateOffsetsCommand;
             DecrementButton.CommandParameter = -1;
@@ -395,7 +396,7 @@ namespace CyveZo.Fuse2.Fitting.ViewModels
                 IMessageViewParameter messageViewParameter = new MessageViewParameter
                 {
                     Message = GetString(RunTimeStringIDs.DeleteTargetRuleConfirmation),
-                    Thumbnail = ProgressStates.Caution,
+                    Thumbnail = ProgressStates.Warning,
                     PositiveLabel = GetString(RunTimeStringIDs.Yes),
                     PositiveAction = DeleteRule,
                     NegativeLabel = GetString(RunTimeStringIDs.No)
@@ -507,7 +508,7 @@ namespace CyveZo.Fuse2.Fitting.ViewModels
                 IMessageViewParameter messageViewParameter = new MessageViewParameter
                 {
                     Message = GetString(RunTimeStringIDs.TargetRuleSaved),
-                    Thumbnail = ProgressStates.Check,
+                    Thumbnail = ProgressStates.Good,
                     PositiveLabel = GetString(RunTimeStringIDs.OK),
                 };
                 IDialogParameters dialogParameters = new DialogParameters
@@ -557,7 +558,7 @@ namespace CyveZo.Fuse2.Fitting.ViewModels
                 IMessageViewParameter messageViewParameter = new MessageViewParameter
                 {
                     Message = GetString(RunTimeStringIDs.LostChangesConfirmation),
-                    Thumbnail = ProgressStates.Caution,
+                    Thumbnail = ProgressStates.Warning,
                     PositiveLabel = GetString(RunTimeStringIDs.Yes),
                     NegativeLabel = GetString(RunTimeStringIDs.No),
                     PositiveAction = ShowNewRuleDialog,
@@ -590,7 +591,7 @@ namespace CyveZo.Fuse2.Fitting.ViewModels
                 { "DialogContext", _Context }
             };
 
-            await (CyveZoDialogService?.ShowDialogAsync(CyveZoDialogNames.NewCustomRuleView, dialogParameters)
+            await (CyveZoDialogService?.ShowDialogAsync(nameof(Views.NewCustomRuleView), dialogParameters)
                    ?? Task.CompletedTask);
 
             // An empty name means the dialog was cancelled. That closes the view only when there
@@ -899,10 +900,10 @@ namespace CyveZo.Fuse2.Fitting.ViewModels
                 Frequencies = GainFrequencies.ToList(),
                 InputLevels = new List<InputLevel>()
                 {
-                    InputLevel.ILSoft,
-                    InputLevel.ILMediumSoft,
-                    InputLevel.ILMediumLoud,
-                    InputLevel.ILLoud
+                    InputLevel.None,
+                    InputLevel.Soft,
+                    InputLevel.Medium,
+                    InputLevel.Loud
                 },
                 RowTitles = new List<string>()
                 {
@@ -923,7 +924,7 @@ namespace CyveZo.Fuse2.Fitting.ViewModels
                 IMessageViewParameter messageViewParameter = new MessageViewParameter
                 {
                     Message = GetString(RunTimeStringIDs.LostChangesConfirmation),
-                    Thumbnail = ProgressStates.Caution,
+                    Thumbnail = ProgressStates.Warning,
                     PositiveLabel = GetString(RunTimeStringIDs.Yes),
                     NegativeLabel = GetString(RunTimeStringIDs.No),
                     PositiveAction = okAction,
@@ -992,6 +993,29 @@ namespace CyveZo.Fuse2.Fitting.ViewModels
             TargetRules.Clear();
             TargetRules.AddRange(_FittingAPIFittingRuleHandler.GetCustomFittingRules()
                                                               .OrderBy(x => x.NameId.DefaultValue));
+        }
+
+        /// <summary>
+        /// Gives the rule an offset curve (0 dB at each gain frequency) for each input level of the
+        /// grid that it lacks, so every row of the grid has a curve its cells show and edit.
+        /// </summary>
+        private void InitializeOffsetCurves(RulePrefValue rule)
+        {
+            var offsets = rule.Offsets ?? new CurveCollection();
+            foreach (var inputLevel in GenerateGainGridProperties().InputLevels.Where(l => l != InputLevel.None))
+            {
+                var curve = offsets.FirstOrDefault(c => c.SoundInputLevel == inputLevel);
+                if (curve == null)
+                {
+                    curve = new DomainCurve { SoundInputLevel = inputLevel };
+                    offsets.Add(curve);
+                }
+                foreach (var frequency in GainFrequencies.Where(f => double.IsNaN(curve[f])))
+                {
+                    curve[frequency] = 0;
+                }
+            }
+            rule.Offsets = offsets;
         }
 
         private void UpdateGridCurves()

@@ -1,6 +1,7 @@
 using System.Windows;
 using CyveZo.Fuse2.Fitting.ViewModels;
 using CyveZo.Fuse3.Dialogs.WPF;
+using System.Threading.Tasks;
 
 namespace CyveZo.Fuse2.Fitting.Views
 {
