@@ -19,7 +19,8 @@ namespace CyveZo.Fuse.Common
         Preschool = 13,
         EVFT = 14,
         Pediatric = 15,
-        CyveZoGuideNaida = 16
+        CyveZoGuideNaida = 16,
+        HIMatch = 17
     }
 
     /// <summary>

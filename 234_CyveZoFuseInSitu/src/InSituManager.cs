@@ -101,7 +101,7 @@ namespace CyveZo.Fuse.InSitu
     public static bool DoesDeviceSupportInSitu (EarSide side)
     {
       // Combined or undefined sides have no single device and report no support.
-      if (side != EarSide.BOTH_EARS && side != EarSide.UNDEFINED)
+      if (side != EarSide.BOTH_EARS && side != EarSide.NO_EARS)
       {
         ActiveProduct ap = side == EarSide.LEFT_EAR
           ? Session.Instance.ActiveProductLeft
@@ -136,7 +136,7 @@ namespace CyveZo.Fuse.InSitu
     static bool DevicesNeedCleaning (EarSide side, SysCurve acCurve, SysCurve uclCurve)
     {
       // Only a single ear maps to an audiogram, so the combined and undefined values are refused.
-      if (side == EarSide.BOTH_EARS || side == EarSide.UNDEFINED)
+      if (side == EarSide.BOTH_EARS || side == EarSide.NO_EARS)
       {
         throw new ArgumentException (string.Format ("{0} is not a valid setting for the 'side' parameter.", side));
       }
@@ -305,7 +305,7 @@ namespace CyveZo.Fuse.InSitu
     /// <param name="uclCurve">The UCL curve to save.</param>
     static void SaveInSituCurves (EarSide side, SysCurve acCurve, SysCurve uclCurve)
     {
-      if (side == EarSide.BOTH_EARS || side == EarSide.UNDEFINED)
+      if (side == EarSide.BOTH_EARS || side == EarSide.NO_EARS)
       {
         throw new ArgumentException (string.Format ("{0} is not a valid setting for the 'side' parameter.", side));
       }
@@ -405,8 +405,8 @@ namespace CyveZo.Fuse.InSitu
       MessageBoxDialog.ShowGeneralMessage (
       InSituManager._StrSvcManager.GetString ("5866"),
       InSituManager._StrSvcManager.GetString ("5865"),
-      MessageBoxButtonOptions.Ok,
-      DialogImages.Msg_Warning,
+      MessageBoxButtonOptions.OK,
+      DialogImages.Warning,
       null,
       InSituManager._StrSvcManager.GetString ("5891"));
     }
@@ -416,8 +416,8 @@ namespace CyveZo.Fuse.InSitu
       MessageBoxDialog.ShowGeneralMessage (
         InSituManager._StrSvcManager.GetString ("5892"),
         InSituManager._StrSvcManager.GetString ("5863"),
-        MessageBoxButtonOptions.Ok,
-        DialogImages.Msg_Warning,
+        MessageBoxButtonOptions.OK,
+        DialogImages.Warning,
         null,
         InSituManager._StrSvcManager.GetString ("5864"));
     }
@@ -492,7 +492,7 @@ namespace CyveZo.Fuse.InSitu
 
     static bool HasCurveChoices (EarSide side)
     {
-      if (EarSide.BOTH_EARS == side || EarSide.UNDEFINED == side)
+      if (EarSide.BOTH_EARS == side || EarSide.NO_EARS == side)
       {
         throw new ArgumentException ("This method only works for EarSide.RIGHT_EAR or EarSide.LEFT_EAR.");
       }
@@ -506,9 +506,9 @@ namespace CyveZo.Fuse.InSitu
 
     static bool PromptForInSitu ()
     {
-      string title = InSituManager._StrSvcManager.GetString ("5869");
-      string text = InSituManager._StrSvcManager.GetString ("5870");
-      string buttonContent = InSituManager._StrSvcManager.GetString ("5871");
+      ObjectName title = InSituManager._StrSvcManager.GetString ("5869");
+      ObjectName text = InSituManager._StrSvcManager.GetString ("5870");
+      ObjectName buttonContent = InSituManager._StrSvcManager.GetString ("5871");
       // The extra button carries the "no, continue" text; only a Yes result starts an in-situ
       // measurement.
       List<ObjectName> extraButtonContents = new List<ObjectName> ();
@@ -517,9 +517,9 @@ namespace CyveZo.Fuse.InSitu
       MessageBoxButtonOptions result = MessageBoxDialog.ShowGeneralMessage (
         text,
         title,
-        MessageBoxButtonOptions.Yes | MessageBoxButtonOptions.BothTrueAndFalse,
-        DialogImages.Msg_Warning,
-        extraButtonsContent: extraButtonContents);
+        MessageBoxButtonOptions.Yes | MessageBoxButtonOptions.CustomAction1,
+        DialogImages.Warning,
+        customButtonStrings: extraButtonContents);
       return result == MessageBoxButtonOptions.Yes;
     }
 
@@ -541,18 +541,18 @@ namespace CyveZo.Fuse.InSitu
         InsituWarningDialogResults result = (InsituWarningDialogResults) audiogramDlg.DialogResult;
         // Each side is set from its own flags; if both flags of a side were present, the later,
         // conventional, setting would win.
-        if (result.HasFlag (InsituWarningDialogResults.BinauralLeftInSitu))
+        if (result.HasFlag (InsituWarningDialogResults.FitLeftUsingInsitu))
 
           // Set current selection on left side
           InSituManager.SetUsingInSituStatus (EarSide.LEFT_EAR, AudiogramSelectionOptions.InSitu);
 
-        if (result.HasFlag (InsituWarningDialogResults.BinauralLeftConventional))
+        if (result.HasFlag (InsituWarningDialogResults.FitLeftUsingConventional))
           InSituManager.SetUsingInSituStatus (EarSide.LEFT_EAR, AudiogramSelectionOptions.Conventional);
 
-        if (result.HasFlag (InsituWarningDialogResults.BinauralRightInSitu))
+        if (result.HasFlag (InsituWarningDialogResults.FitRightUsingInsitu))
           InSituManager.SetUsingInSituStatus (EarSide.RIGHT_EAR, AudiogramSelectionOptions.InSitu);
 
-        if (result.HasFlag (InsituWarningDialogResults.BinauralRightConventional))
+        if (result.HasFlag (InsituWarningDialogResults.FitRightUsingConventional))
           InSituManager.SetUsingInSituStatus (EarSide.RIGHT_EAR, AudiogramSelectionOptions.Conventional);
 
         // We got valid results
@@ -585,7 +585,7 @@ namespace CyveZo.Fuse.InSitu
     public static void SetAudiogramInSituFlag (EarSide side, bool useInSituCurves)
     {
       // Combined or undefined sides are ignored silently here, unlike the helpers that throw.
-      if (side == EarSide.BOTH_EARS || EarSide.UNDEFINED == side)
+      if (side == EarSide.BOTH_EARS || EarSide.NO_EARS == side)
       {
         return;
       }
@@ -603,7 +603,7 @@ namespace CyveZo.Fuse.InSitu
       switch (side)
       {
         case EarSide.BOTH_EARS:
-        case EarSide.UNDEFINED:
+        case EarSide.NO_EARS:
           break;
         default:
 
@@ -634,7 +634,7 @@ namespace CyveZo.Fuse.InSitu
     public static void SetAudiogramToInSitu (EarSide side, bool ignoreActiveProductCheck = false)
     {
       // No side info
-      if (side == EarSide.UNDEFINED)
+      if (side == EarSide.NO_EARS)
       {
         return;
       }
@@ -704,7 +704,7 @@ namespace CyveZo.Fuse.InSitu
 
     public static SysCurve GetConventionalCurve (EarSide side)
     {
-      if (side == EarSide.BOTH_EARS || EarSide.UNDEFINED == side)
+      if (side == EarSide.BOTH_EARS || EarSide.NO_EARS == side)
       {
         return null;
       }
@@ -722,7 +722,7 @@ namespace CyveZo.Fuse.InSitu
     public static SysCurve GetInSituACCurve (EarSide side)
     {
       // No InSitu stuff is available if both ears or undefined are specified; must be left or right
-      if (side == EarSide.BOTH_EARS || EarSide.UNDEFINED == side)
+      if (side == EarSide.BOTH_EARS || EarSide.NO_EARS == side)
       {
         return null;
       }
@@ -787,14 +787,14 @@ namespace CyveZo.Fuse.InSitu
         Cyvezo.Fuse.UI.Popups.Views.PopupDialog dlg = new Cyvezo.Fuse.UI.Popups.Views.PopupDialog(
           Session.Instance,
           ConfigMan.Instance.StrServiceManager,
-          PopupDialogs.Measured30By20SlopeDialog);
+          PopupDialogs.InSituRecalculate);
         dlg.Owner = Application.Current.MainWindow;
         dlg.ShowDialog();
         if (dlg.DialogResult != null)
         {
-          // Only an explicit Yes sets the fallback; closing the dialog or answering no leaves it
-          // false.
-          shouldGenerateFallback = ((PopUpDialogResults) dlg.DialogResult) == PopUpDialogResults.Yes;
+          // Only the target-only answer sets the fallback; closing the dialog or answering
+          // targets and gains leaves it false.
+          shouldGenerateFallback = ((PopUpDialogResults) dlg.DialogResult) == PopUpDialogResults.RecalculateTarget;
         }
       }
 
@@ -809,7 +809,7 @@ namespace CyveZo.Fuse.InSitu
       // target gain choice set.
       if (!shouldGenerateFallback)
       {
-        Session.Instance.ReCalculate(EarSide.BOTH_EARS);
+        Session.Instance.ReCalculate(EarSide.BOTH_EARS, true);
       }
 
       // Thresholds and the EVFT are refreshed last, after targets and gains are final.
@@ -885,13 +885,13 @@ namespace CyveZo.Fuse.InSitu
 
     public static void WarnNotConnected ()
     {
-      string title = InSituManager._StrSvcManager.GetString ("7546");
-      string msg = InSituManager._StrSvcManager.GetString ("7547");
+      ObjectName title = InSituManager._StrSvcManager.GetString ("7546");
+      ObjectName msg = InSituManager._StrSvcManager.GetString ("7547");
       MessageBoxDialog.ShowGeneralMessage (
         InSituManager._StrSvcManager.GetString ("3926"),
         title,
-        MessageBoxButtonOptions.Ok,
-        DialogImages.Msg_Warning,
+        MessageBoxButtonOptions.OK,
+        DialogImages.Warning,
         null,
         msg);
     }
