@@ -1,7 +1,14 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Reflection;
+using CyveZo.Fuse.Common;
+using CyveZo.Fuse.Config;
+using CyveZo.Fuse.DeviceAccessLayer;
+using CyveZo.Fuse.Domain;
+using CyveZo.Fuse.FrameWorkController.Interfaces;
 using CyveZo.Fuse.InSitu;
+using CyveZo.Fuse.Support;
 using Xunit;
 
 namespace Fuse.Tests
@@ -58,6 +65,103 @@ namespace Fuse.Tests
             var marked = Assert.Single(audiometer.Marked);
             Assert.Equal((1000d, 35d), (marked.Key, marked.Value));
             Assert.Equal((2000d, 45d), (audiometer.Frequency, audiometer.Intensity));
+        }
+    }
+
+    /// <summary>
+    /// 234's tone levels for a threshold (InSituController over InSituMeasurement, as the in-situ dialog's view model
+    /// builds them on the framework controller's in-situ program) on an instrument that plays 3 to 112 dB, 102 dB at 250 Hz.
+    /// </summary>
+    [Collection("Logger")]
+    public class InSituControllerTests
+    {
+        public class Fake : DispatchProxy
+        {
+            public Func<MethodInfo, object[], object> Answer;
+
+            public static T Of<T>(Func<MethodInfo, object[], object> answer)
+            {
+                var fake = Create<T, Fake>();
+                ((Fake)(object)fake).Answer = answer;
+                return fake;
+            }
+
+            protected override object Invoke(MethodInfo method, object[] args)
+            {
+                return Answer(method, args) ?? (method.ReturnType.IsValueType && method.ReturnType != typeof(void) ? Activator.CreateInstance(method.ReturnType) : null);
+            }
+        }
+
+        private static IFrameWorkController Instrument()
+        {
+            string frequency = "1000";
+            IRatatoskProperty Property(string id) => Fake.Of<IRatatoskProperty>((m, a) =>
+            {
+                if (m.Name == "Set" && id == "InSitu.ToneFrequency")
+                    frequency = (string)a[0];
+                if (m.Name != "Get")
+                    return null;
+                return id == "InSitu.ToneFrequency" ? frequency : id == "InSitu.MaximumAmplitude" ? (frequency == "250" ? 102 : 112) : 3;
+            });
+            var program = Fake.Of<IRatatoskProgram>((m, a) => m.Name == "DoesPropertyExistOnProgram" ? new[] { "InSitu.ToneFrequency", "InSitu.MaximumAmplitude", "InSitu.MinimumAmplitude" }.Contains(a[0])
+                : m.Name == "GetPropertyObject" ? Property((string)a[0]) : null);
+            return Fake.Of<IFrameWorkController>((m, a) => m.Name == "CreateInsituProgram" ? program : null);
+        }
+
+        [Fact]
+        public void LevelsStepOnTheFiveDecibelGridWithinTheInstrumentAndStopAt95UntilTheExtendedRangeIsAcknowledged()
+        {
+            Logger.Initialize("FuseTests");
+            System.Environment.CurrentDirectory = AppContext.BaseDirectory;
+            InSituManager.Reset();
+            var session = TalrelioTests.FakeSession.With(new() { ["get_Preferences"] = _ => new Preferences() });
+            var right = new InSituController(new InSituMeasurement(Instrument(), EarSide.RIGHT_EAR), session, EarSide.RIGHT_EAR, ConfigMan.Instance.StrServiceManager);
+            var levels = new List<double>();
+            right.IntensityChanged += (s, e) => levels.Add(e.NewValue);
+
+            // The instrument's nine frequencies, the lowest first; its 3..102 dB at 250 Hz taken inward to the grid.
+            Assert.Equal(new double[] { 250, 500, 750, 1000, 1500, 2000, 3000, 4000, 6000 }, right.Frequencies.Select(f => f.Value));
+            Assert.Equal((250d, 5d, 100d), (right.SelectedFrequency.Value, right.SelectedIntensity.Value, right.Intensities.Last().Value));
+
+            // A level off the grid is not taken; stepping past 95 dB falls back until the warning is acknowledged.
+            right.SetPoint(1000, 92);
+            Assert.Equal((1000d, 5d), (right.SelectedFrequency.Value, right.SelectedIntensity.Value));
+            right.SetPoint(1000, 90);
+            right.IncrementIntensity();
+            right.IncrementIntensity();
+            Assert.Equal(95d, right.SelectedIntensity.Value);
+            InSituManager.HasAcknowledgedExtRangeWarning = true;
+            right.IncrementIntensity();
+            right.IncrementIntensity();
+            right.IncrementIntensity();
+            Assert.False(right.CanIncrementIntensity());
+            // (The first, 5 dB, is the level kept when 1000 Hz's levels replaced 250 Hz's.)
+            Assert.Equal(new double[] { 5, 90, 95, 100, 95, 100, 105, 110 }, levels);
+
+            // Back at 250 Hz the level drops to the most the instrument plays there.
+            right.SetPoint(250, 110);
+            Assert.Equal((250d, 100d), (right.SelectedFrequency.Value, right.SelectedIntensity.Value));
+            InSituManager.Reset();
+        }
+
+        [Fact]
+        public void MaskingIsAskedForWhenTheEarsDifferByFiftyDecibelsAtAFrequencyOfEither()
+        {
+            Logger.Initialize("FuseTests");
+            System.Environment.CurrentDirectory = AppContext.BaseDirectory;
+            SysCurve Curve(params (double Frequency, double Level)[] points)
+            {
+                var curve = new SysCurve();
+                foreach (var p in points)
+                    curve.Pairs.Add(p.Frequency, new SysCurvePoint(p.Frequency, p.Level));
+                return curve;
+            }
+            var right = Curve((500, 20), (1000, 30), (2000, 40));
+
+            Assert.False(InSituManager.IsMaskingNeeded(right, Curve((500, 60), (1000, 75), (2000, 89))));
+            // 1500 Hz is the left ear's alone: the right ear is read there between its own points (about 35 dB).
+            Assert.True(InSituManager.IsMaskingNeeded(right, Curve((500, 60), (1500, 90), (2000, 80))));
+            Assert.False(InSituManager.IsMaskingNeeded(right, null));
         }
     }
 }
