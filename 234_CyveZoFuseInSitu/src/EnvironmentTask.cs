@@ -232,7 +232,7 @@ namespace CyveZo.Fuse.InSitu
         /// <returns>Result of communication to hearing instruments</returns>
         private CommunicationStatusMessage ReadAmbientNoise()
         {
-            CommunicationStatusMessage result = CommunicationStatusMessage.ApplicationError;
+            CommunicationStatusMessage result = CommunicationStatusMessage.GeneralFailure;
             AmbientNoiseProgram program = null;
             try
             {
@@ -247,7 +247,7 @@ namespace CyveZo.Fuse.InSitu
                 }
                 if (program == null)
                 {
-                    return CommunicationStatusMessage.ApplicationError;
+                    return CommunicationStatusMessage.GeneralFailure;
                 }
                 // A failed device read records no sample but still counts as a successful tick, so
                 // one bad read does not end the measurement.
@@ -315,7 +315,7 @@ namespace CyveZo.Fuse.InSitu
             {
                 if (result == CommunicationStatusMessage.Success)
                 {
-                    result = CommunicationStatusMessage.ApplicationError;
+                    result = CommunicationStatusMessage.GeneralFailure;
                 }
             }
             if (result == CommunicationStatusMessage.Success)
@@ -401,7 +401,7 @@ namespace CyveZo.Fuse.InSitu
                 catch (Exception ex)
                 {
                     ExceptionHandler.HandleException(ex);
-                    this.FinalizeReading(CommunicationStatusMessage.ApplicationError);
+                    this.FinalizeReading(CommunicationStatusMessage.GeneralFailure);
                 }
             }
         }
@@ -440,7 +440,7 @@ namespace CyveZo.Fuse.InSitu
                 catch (Exception ex)
                 {
                     ExceptionHandler.HandleException(ex);
-                    this.FinalizeReading(CommunicationStatusMessage.ApplicationError);
+                    this.FinalizeReading(CommunicationStatusMessage.GeneralFailure);
                 }
             }
         }

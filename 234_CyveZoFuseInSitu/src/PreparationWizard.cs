@@ -349,7 +349,7 @@ namespace CyveZo.Fuse.InSitu
     private void Close()
     {
       // Determine if the wizard can allow the InSitu screens to follow.  Bool is used for DialogResult.
-      IPreparationWizardTask environmentTask = Tasks.FirstOrDefault(t => t.ID == EnvironmentTask.TaskID);
+      IPreparationWizardTask environmentTask = Tasks.FirstOrDefault(t => t.ID == PreparationWizardIDs.EnvironmentTask);
 
       if (environmentTask != null)
       {
@@ -447,7 +447,7 @@ namespace CyveZo.Fuse.InSitu
             CurrentView = _PhysicalPropertyView;
             break;
 
-          case EnvironmentTask.TaskID:
+          case PreparationWizardIDs.EnvironmentTask:
             if (_EnvironmentView == null)
             {
               _EnvironmentView = new EnvironmentTaskView(this);
