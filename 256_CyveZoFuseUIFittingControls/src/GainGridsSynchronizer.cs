@@ -95,16 +95,16 @@ namespace CyveZo.Fuse.UI.FittingControls
                 {
                     switch (sourceHandleType)
                     {
-                        case GainHandleTypes.NineFrequencies:
+                        case GainHandleTypes.Mid:
                             // The fallback is taken without checking the target holds it, so
                             // AssignedFrequencies may be returned even when the target lacks it.
-                            result = _TargetGainGridVM.HandlesSet.ContainsKey(GainHandleTypes.FifteenFrequencies) ? GainHandleTypes.FifteenFrequencies : GainHandleTypes.AssignedFrequencies;
+                            result = _TargetGainGridVM.HandlesSet.ContainsKey(GainHandleTypes.Max) ? GainHandleTypes.Max : GainHandleTypes.Min;
                             break;
-                        case GainHandleTypes.FifteenFrequencies:
-                            result = _TargetGainGridVM.HandlesSet.ContainsKey(GainHandleTypes.AssignedFrequencies) ? GainHandleTypes.AssignedFrequencies : GainHandleTypes.NineFrequencies;
+                        case GainHandleTypes.Max:
+                            result = _TargetGainGridVM.HandlesSet.ContainsKey(GainHandleTypes.Min) ? GainHandleTypes.Min : GainHandleTypes.Mid;
                             break;
-                        case GainHandleTypes.AssignedFrequencies:
-                            result = _TargetGainGridVM.HandlesSet.ContainsKey(GainHandleTypes.FifteenFrequencies) ? GainHandleTypes.FifteenFrequencies : GainHandleTypes.NineFrequencies;
+                        case GainHandleTypes.Min:
+                            result = _TargetGainGridVM.HandlesSet.ContainsKey(GainHandleTypes.Max) ? GainHandleTypes.Max : GainHandleTypes.Mid;
                             break;
                     }
                 }

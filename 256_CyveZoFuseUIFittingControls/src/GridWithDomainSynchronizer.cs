@@ -62,7 +62,7 @@ namespace CyveZo.Fuse.UI.FittingControls
             // Levels are read before redundant curves are removed so they can be rebuilt after the
             // edit.
             List<InputLevels> programInputLevels = programGainMpoClonedCurves.GetInputLevels();
-            // In Split mode only the 50 input level gain curve is edited; the other gain levels
+            // In Linear mode only the 50 input level gain curve is edited; the other gain levels
             // are dropped and later copied from it.
             this.RemoveRedundantCurves(programGainMpoClonedCurves);
             this.ApplyRequestedChangeValueToClonedCollection(changeValue, programGainMpoClonedCurves, programInputLevels);
@@ -77,10 +77,10 @@ namespace CyveZo.Fuse.UI.FittingControls
                 {
                     this.UpdateSysCurve(changeValue, sourceCurve);
                 }
-                if (_CurrentProgram != null && _CurrentProgram.CurrentCompressionMode == CurveCompressionMode.Split)
+                if (_CurrentProgram != null && _CurrentProgram.CurrentCompressionMode == CurveCompressionMode.Linear)
                 {
                     // Every level removed earlier is rebuilt as a clone of the edited 50 curve, so
-                    // all gain levels end equal in Split mode.
+                    // all gain levels end equal in Linear mode.
                     this.CopyLowToMidAndHighLevels(programGainMpoClonedCurves, programInputLevels);
                 }
             }
@@ -88,7 +88,7 @@ namespace CyveZo.Fuse.UI.FittingControls
 
         private void RemoveRedundantCurves(CurveCollection programGainMpoClonedCurves)
         {
-            if (_CurrentProgram != null && _CurrentProgram.CurrentCompressionMode == CurveCompressionMode.Split)
+            if (_CurrentProgram != null && _CurrentProgram.CurrentCompressionMode == CurveCompressionMode.Linear)
             {
                 var redundantCurves =
                     programGainMpoClonedCurves.Where(c => c.SoundInputLevel != InputLevels.DB50 &&
@@ -142,13 +142,13 @@ namespace CyveZo.Fuse.UI.FittingControls
             CurveCollection result = new CurveCollection();
             if (isSatisfyMode)
             {
-                result.Add(_CurrentProgram.SatisfyCurrentGains.Clone() as CurveCollection);
+                (_CurrentProgram.SatisfyCurrentGains.Clone() as CurveCollection).ToList().ForEach(result.Add);
             }
             else
             {
-                result.Add(_CurrentProgram.Gains.Clone() as CurveCollection);
+                (_CurrentProgram.Gains.Clone() as CurveCollection).ToList().ForEach(result.Add);
             }
-            result.Add(_CurrentProgram.MPO.Clone() as CurveCollection);
+            (_CurrentProgram.MPO.Clone() as CurveCollection).ToList().ForEach(result.Add);
 
             return result;
         }
@@ -250,11 +250,11 @@ namespace CyveZo.Fuse.UI.FittingControls
             CurveTypes result = CurveTypes.Undefined;
             if (targetCurveType == CurveTypes.Gain)
             {
-                result = CurveTypes.GainWithUserGain;
+                result = CurveTypes.Response;
             }
-            else if (targetCurveType == CurveTypes.Mpo)
+            else if (targetCurveType == CurveTypes.MPOGain)
             {
-                result = CurveTypes.MpoWithUserGain;
+                result = CurveTypes.MPO;
             }
 
             return result;
@@ -288,7 +288,7 @@ namespace CyveZo.Fuse.UI.FittingControls
             if (this._CurrentProgram != null && sourceCurves != null)
             {
                 CurveCollection newCollection = new CurveCollection();
-                SysCurve mpoCurve = sourceCurves.FirstOrDefault(c => c.Type == CurveTypes.Mpo);
+                SysCurve mpoCurve = sourceCurves.FirstOrDefault(c => c.Type == CurveTypes.MPOGain);
                 if (mpoCurve != null && this._GainGridVM != null)
                 {
                     // With nine handles the MPO curve is kept as edited; other sizes re-create
@@ -403,17 +403,17 @@ namespace CyveZo.Fuse.UI.FittingControls
                 // name gives an empty collection and nothing is updated.
                 case "Responses":
                 case "SatisfyCurrentResponses":
-                    result = this.GetCurveByType(gaingridCurves, CurveTypes.GainWithUserGain);
+                    result = this.GetCurveByType(gaingridCurves, CurveTypes.Response);
                     break;
                 case "Outputs":
                 case "SatisfyCurrentOutputs":
-                    result = this.GetCurveByType(gaingridCurves, CurveTypes.GainWithUserGain);
+                    result = this.GetCurveByType(gaingridCurves, CurveTypes.Response);
                     break;
                 case "MPO":
-                    result.Add(gaingridCurves.GetCurveByType(CurveTypes.MpoWithUserGain));
+                    result.Add(gaingridCurves.GetCurveByType(CurveTypes.MPO));
                     break;
                 case "CR":
-                    result.Add(gaingridCurves.GetCurveByType(CurveTypes.CompressionRatioWithFlatSections));
+                    result.Add(gaingridCurves.GetCurveByType(CurveTypes.CR));
                     break;
             }
 

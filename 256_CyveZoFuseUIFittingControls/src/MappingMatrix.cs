@@ -87,17 +87,17 @@ namespace CyveZo.Fuse.UI.FittingControls
 
             // Every layout of ten or more handles reuses the one seventeen-handle mapping. The
             // nine-handle layout has no groupings.
-            _Matrix.Add(GainHandleSizes.F17, new GainHandleData(_9FrequencyHandle, higherHandleMapping));
-            _Matrix.Add(GainHandleSizes.F14, new GainHandleData(_9FrequencyHandle, higherHandleMapping));
-            _Matrix.Add(GainHandleSizes.F12, new GainHandleData(_9FrequencyHandle, higherHandleMapping));
-            _Matrix.Add(GainHandleSizes.F10, new GainHandleData(_9FrequencyHandle, higherHandleMapping));
-            _Matrix.Add(GainHandleSizes.F9, new GainHandleData(_9FrequencyHandle, _9FrequencyMapping));
-            _Matrix.Add(GainHandleSizes.F8, new GainHandleData(_9FrequencyHandle, _8FrequencyMapping));
-            _Matrix.Add(GainHandleSizes.F7, new GainHandleData(_9FrequencyHandle, _7FrequencyMapping));
-            _Matrix.Add(GainHandleSizes.F6, new GainHandleData(_9FrequencyHandle, _6FrequencyMapping));
-            _Matrix.Add(GainHandleSizes.F4, new GainHandleData(_9FrequencyHandle, _4FrequencyMapping));
-            _Matrix.Add(GainHandleSizes.F3, new GainHandleData(_9FrequencyHandle, _3FrequencyMapping));
-            _Matrix.Add(GainHandleSizes.F2, new GainHandleData(_9FrequencyHandle, _2FrequencyMapping));
+            _Matrix.Add(GainHandleSizes.GainHandle17, new GainHandleData(_9FrequencyHandle, higherHandleMapping));
+            _Matrix.Add(GainHandleSizes.GainHandle14, new GainHandleData(_9FrequencyHandle, higherHandleMapping));
+            _Matrix.Add(GainHandleSizes.GainHandle12, new GainHandleData(_9FrequencyHandle, higherHandleMapping));
+            _Matrix.Add(GainHandleSizes.GainHandle10, new GainHandleData(_9FrequencyHandle, higherHandleMapping));
+            _Matrix.Add(GainHandleSizes.GainHandle9, new GainHandleData(_9FrequencyHandle, _9FrequencyMapping));
+            _Matrix.Add(GainHandleSizes.GainHandle8, new GainHandleData(_9FrequencyHandle, _8FrequencyMapping));
+            _Matrix.Add(GainHandleSizes.GainHandle7, new GainHandleData(_9FrequencyHandle, _7FrequencyMapping));
+            _Matrix.Add(GainHandleSizes.GainHandle6, new GainHandleData(_9FrequencyHandle, _6FrequencyMapping));
+            _Matrix.Add(GainHandleSizes.GainHandle4, new GainHandleData(_9FrequencyHandle, _4FrequencyMapping));
+            _Matrix.Add(GainHandleSizes.GainHandle3, new GainHandleData(_9FrequencyHandle, _3FrequencyMapping));
+            _Matrix.Add(GainHandleSizes.GainHandle2, new GainHandleData(_9FrequencyHandle, _2FrequencyMapping));
         }
 
         /// <summary>

@@ -94,6 +94,14 @@ namespace CyveZo.Fuse.DeviceManager.UI.ViewModels
                 isForced);
         }
 
+        /// <summary>
+        /// Tells listeners of a change that no one property setter makes.
+        /// </summary>
+        protected void RaisePropertyChanged(string propertyName)
+        {
+            PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(propertyName));
+        }
+
         public void CloseWindow(object parameter = null)
         {
             // A missing command, which is the case when none was passed in or after Dispose, or
