@@ -547,7 +547,7 @@ namespace CyveZo.Fuse.UI.FittingControls.ViewModels
 
             IEnumerable<SysCurve> validOffsets = offsets.Where(o => o.Pairs.Values.Any(p => p.Intensity != 0));
 
-            var curve65 = validOffsets.FirstOrDefault(c => c.SoundInputLevel == InputLevels.SoundInputLevel65);
+            var curve65 = validOffsets.FirstOrDefault(c => c.SoundInputLevel == InputLevels.DB65);
 
             if (curve65 != null && _Session.ShowInputLevel65 == false)
             {
@@ -649,9 +649,9 @@ namespace CyveZo.Fuse.UI.FittingControls.ViewModels
         /// </summary>
         private bool CanOffsetsBeUsedForATwoCurveSolution(IEnumerable<SysCurve> offsets)
         {
-            SysCurve curve50 = offsets.FirstOrDefault(c => c.SoundInputLevel == InputLevels.SoundInputLevel50);
-            SysCurve curve65 = offsets.FirstOrDefault(c => c.SoundInputLevel == InputLevels.SoundInputLevel65);
-            SysCurve curve80 = offsets.FirstOrDefault(c => c.SoundInputLevel == InputLevels.SoundInputLevel80);
+            SysCurve curve50 = offsets.FirstOrDefault(c => c.SoundInputLevel == InputLevels.DB50);
+            SysCurve curve65 = offsets.FirstOrDefault(c => c.SoundInputLevel == InputLevels.DB65);
+            SysCurve curve80 = offsets.FirstOrDefault(c => c.SoundInputLevel == InputLevels.DB80);
 
             // All three curves must exist.
             if (curve50 == null || curve65 == null || curve80 == null)
@@ -851,7 +851,7 @@ namespace CyveZo.Fuse.UI.FittingControls.ViewModels
             if (activeProduct != null && activeProduct.CurrentProgram != null && filter != null)
             {
                 if (activeProduct.CurrentProgram.CurrentCompressionMode == CurveCompressionMode.Linear
-                    || activeProduct.CurrentProgram.CurrentCompressionMode == CurveCompressionMode.WDRCLinear)
+                    || activeProduct.CurrentProgram.CurrentCompressionMode == CurveCompressionMode.SemiLinear)
                 {
                     return filter.IsExcludedFromLinearMode;
                 }

@@ -78,6 +78,11 @@ namespace CyveZo.Fuse.UI.FittingControls.Views
         /// <param name="frequency">The frequency.</param>
         /// <param name="value">The value.</param>
         /// <param name="e">The <see cref="System.Windows.RoutedEventArgs"/> instance containing the event data.</param>
+        private void OnGainGridLoaded(object sender, RoutedEventArgs e)
+        {
+            this.CustomRuleViewModel?.GainGridLoadedCommand.Execute(e);
+        }
+
         private void OnInputCurveChanged(object sender, double frequency, double value, RoutedEventArgs e)
         {
             // Any input-curve edit marks the working copy dirty. It is ignored while there is no
