@@ -63,8 +63,6 @@ namespace CyveZo.Fuse.UI.FittingControls
             // With the toggle, CR and MPO share one row: MPO shows first.
             _IsDisplayingCR = !canToggleCRandMPO;
             _IsDisplayingMPO = true;
-            SelectHandleCommand = new DelegateCommand(p => SetHandleByType((GainHandleTypes)p, true));
-            ToggleCrMpoCommand = new DelegateCommand(p => ToggleCrMpo(), p => CanToggleCRandMPO);
 
             if (session == null)
             {
@@ -91,10 +89,6 @@ namespace CyveZo.Fuse.UI.FittingControls
         public EarSide Side { get; private set; }
 
         public bool CanToggleCRandMPO { get; private set; }
-
-        public DelegateCommand SelectHandleCommand { get; private set; }
-
-        public DelegateCommand ToggleCrMpoCommand { get; private set; }
 
         public SatisfyViewModel SatisfyVM { get; private set; }
 
@@ -304,8 +298,15 @@ namespace CyveZo.Fuse.UI.FittingControls
             };
         }
 
-        private void ToggleCrMpo()
+        /// <summary>
+        /// Shows the other of the CR and MPO rows, where the grid toggles them.
+        /// </summary>
+        public void ToggleCrMpo()
         {
+            if (!CanToggleCRandMPO)
+            {
+                return;
+            }
             IsDisplayingCR = !IsDisplayingCR;
             IsDisplayingMPO = !IsDisplayingCR;
             RefreshData(true);

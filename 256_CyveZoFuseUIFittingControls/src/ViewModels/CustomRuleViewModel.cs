@@ -169,9 +169,8 @@ namespace CyveZo.Fuse.UI.FittingControls.ViewModels
                 // Find does nothing.
                 if (currentPreference != null && !currentPreference.Value)
                 {
-                    rules.Remove(rules.Find(p => p.Type == FittingRuleTypes.PediatricZero));
-                    rules.Remove(rules.Find(p => p.Type == FittingRuleTypes.PediatricPercent));
-                    rules.Remove(rules.Find(p => p.Type == FittingRuleTypes.PediatricFlatGain));
+                    rules.Remove(rules.Find(p => p.Type == FittingRuleTypes.DSLV5_Pediatric));
+                    rules.Remove(rules.Find(p => p.Type == FittingRuleTypes.NAL_NL2_Pediatric));
                 }
 
                 return rules;
@@ -415,9 +414,8 @@ namespace CyveZo.Fuse.UI.FittingControls.ViewModels
                 {
                     var canDelete = this._Session.FittingRuleManager.IsRemovable(targetRule);
 
-                    // IsRemovable returns an empty or blank string when the rule may be removed.
-                    // Any other text is shown to the user as the reason.
-                    if (string.IsNullOrWhiteSpace(canDelete))
+                    // Only a custom rule the session does not fit with may be removed.
+                    if (canDelete)
                     {
                         try
                         {
@@ -443,7 +441,6 @@ namespace CyveZo.Fuse.UI.FittingControls.ViewModels
                         return;
                     }
 
-                    this.ShowMessageBox(canDelete, this._StrService.GetString("3008"), null, MessageBoxButtonOptions.OK, DialogImages.Error);
                 }
             }
         }
@@ -476,9 +473,9 @@ namespace CyveZo.Fuse.UI.FittingControls.ViewModels
                     CopyRule(this.WorkingCopy, this.CustomRule);
 
                     ((RulePreferenceValue)this.CustomRule).Source = ((RulePreferenceValue)this.CustomRule).OriginalSource;     
-                    // Update runs before the dirty flag is cleared, so if it throws, CustomRule
+                    // Saving runs before the dirty flag is cleared, so if it throws, CustomRule
                     // stays dirty and the error box is shown.
-                    this.RuleManager.Update();
+                    CyveZo.Fuse.Config.ConfigMan.Instance.SavePreferences(SourcePreference.User);
                     // CopyRule carried over the working copy's dirty flag, which is always true on
                     // this path.
                     this.CustomRule.IsDirty = false;
@@ -488,9 +485,8 @@ namespace CyveZo.Fuse.UI.FittingControls.ViewModels
                     // saving instead of being removed by CancelAdd.
                     this.ExecuteResetRuleCommand();
 
-                    this.RuleManager.Rules.Refresh();
 
-                    this.ShowMessageBox(this._StrService.GetString("6249"), this._StrService.GetString("3008"), null, MessageBoxButtonOptions.OK, DialogImages.Success);
+                    this.ShowMessageBox(this._StrService.GetString("6249"), this._StrService.GetString("3008"), null, MessageBoxButtonOptions.OK, DialogImages.Information);
                 }
                 catch (Exception exception)
                 {
@@ -605,7 +601,7 @@ namespace CyveZo.Fuse.UI.FittingControls.ViewModels
             if (WorkingCopy == null)
             {
                 // Init the gain grid with flat at 0 curve if the working copy is null
-                var rule = new RulePreferenceValue(SourcePreference.Custom);
+                var rule = new RulePreferenceValue(SourcePreference.User);
                 this.InitializeOffsetCurves(rule);
                 // Writes the backing field directly. Going through the WorkingCopy setter would
                 // call this method again and would also recompute the mode.
@@ -709,7 +705,7 @@ namespace CyveZo.Fuse.UI.FittingControls.ViewModels
 
             // If no rule with this ID is in the manager, Find returns null and Remove does
             // nothing.
-            this._Session.FittingRuleManager.Rules.Remove(this._Session.FittingRuleManager.Rules.Find(r => r.ID == WorkingCopy.ID));
+            (this._Session.FindPreference(PreferenceKeyNames.TargetRule) as PreferenceEnum)?.Values.Remove(this._Session.FittingRuleManager.Rules.Find(r => r.ID == WorkingCopy.ID));
 
             // Go back to share active fitting rule
             if (this.CustomRule == null)

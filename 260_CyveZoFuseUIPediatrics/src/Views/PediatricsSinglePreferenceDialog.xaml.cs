@@ -32,10 +32,10 @@ namespace CyveZo.Fuse.UI.Pediatrics.Views
 
         /// <summary>
         /// The parameterless constructor uses the global Session and a null string service, and
-        /// opens in NoProductSelected mode.
+        /// opens in ModeRecommended mode.
         /// </summary>
         public PediatricsSinglePreferenceDialog() 
-            : this(Session.Instance, null, ClientFittingMode.Master, PediatricFitShowMode.NoProductSelected){}
+            : this(Session.Instance, null, ClientFittingMode.Adult, PediatricFitShowMode.ModeRecommended){}
 
         public PediatricsSinglePreferenceDialog(ISession session, IStringServiceManager strservice, ClientFittingMode clientFittingMode, PediatricFitShowMode mode)
         {
@@ -43,14 +43,14 @@ namespace CyveZo.Fuse.UI.Pediatrics.Views
             // the XAML resources are loaded.
             this.InitializeComponent();
 
-            // Only FittingModalityNotAllowed passes true for the last argument. Every mode besides
+            // Only ModeChange passes true for the last argument. Every mode besides
             // the two named ones uses ChangeModeNoOptionsTemplate.
-            if (mode == PediatricFitShowMode.FittingModalityNotAllowed)
+            if (mode == PediatricFitShowMode.ModeChange)
             {
                 var template = this.FindResource("ChangeModeOptionsTemplate") as ControlTemplate;
                 this.ViewModelPediatricPreferences = new PediatricPreferencesViewModel(session, strservice, clientFittingMode, template, true);
             }
-            else if (mode == PediatricFitShowMode.NoProductSelected)
+            else if (mode == PediatricFitShowMode.ModeRecommended)
             {
                 var template = this.FindResource("NoProductTemplate") as ControlTemplate;
                 this.ViewModelPediatricPreferences = new PediatricPreferencesViewModel(session, strservice, clientFittingMode, template, false);
