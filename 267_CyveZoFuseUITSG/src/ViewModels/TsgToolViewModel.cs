@@ -4,7 +4,6 @@ using CyveZo.Fuse.Library.StringService;
 using CyveZo.Fuse.UI.Support;
 using CyveZo.Fuse.UI.Support.ViewModelSupport;
 using CyveZo.Fuse.UI.Tsg.Models;
-using CyveZo.Fuse.UI.Tsg.Validator;
 using System;
 using System.Linq.Expressions;
 using System.Windows;

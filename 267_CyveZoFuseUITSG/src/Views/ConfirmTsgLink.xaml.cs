@@ -1,7 +1,7 @@
 namespace CyveZo.Fuse.UI.Tsg.Views
 {
     using System.Windows;
-    using Common;
+    using CyveZo.Fuse.Common;
     using Support.ViewModelSupport;
     using Tsg.ViewModels;
 
@@ -25,16 +25,16 @@ namespace CyveZo.Fuse.UI.Tsg.Views
             // None unless accepted.
             return _ViewModel != null && _ViewModel.IsAccepted
               ? _ViewModel.IsRightSelected
-                ? EarSide.Right
-                : EarSide.Left
-              : EarSide.None;
+                ? EarSide.RIGHT_EAR
+                : EarSide.LEFT_EAR
+              : EarSide.NO_EARS;
         }
 
         public void SetDefaultResponse(EarSide defaultResponse)
         {
             // Only a Left default changes the selection; Right or None keeps the view model's
             // current choice.
-            if (_ViewModel != null && defaultResponse == EarSide.Left)
+            if (_ViewModel != null && defaultResponse == EarSide.LEFT_EAR)
             {
                 _ViewModel.IsRightSelected = false;
             }
