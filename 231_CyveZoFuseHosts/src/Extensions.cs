@@ -7,6 +7,7 @@ using CyveZo.Fuse.Common;
 using CyveZo.Fuse.DomainSupport;
 using CyveZo.Fuse.FittingDataSerialization;
 using CyveZo.Fuse.Support;
+using CyveZo.Fuse2.Noah4Host;
 
 namespace CyveZo.Fuse.Hosts
 {
@@ -486,12 +487,12 @@ namespace CyveZo.Fuse.Hosts
             measCondition.OffTime2 = -32767;
             measCondition.SiSiParm1 = -32767;
             measCondition.SiSiParm2 = -32767;
-            measCondition.TransType1 = TTransType.tt_NoTransType;
-            measCondition.TransType2 = TTransType.tt_NoTransType;
-            measCondition.TransCalStand1 = TTransCalStand.tc_NoTransCalStand;
-            measCondition.TransCalStand2 = TTransCalStand.tc_NoTransCalStand;
-            measCondition.dBWeighting1 = TdBWeighting.dw_NodBWeighting;
-            measCondition.dBWeighting2 = TdBWeighting.dw_NodBWeighting;
+            measCondition.TransType1 = TTransType.TT_NoTransType;
+            measCondition.TransType2 = TTransType.TT_NoTransType;
+            measCondition.TransCalStand1 = TTransCalStand.TC_NoTransCalStand;
+            measCondition.TransCalStand2 = TTransCalStand.TC_NoTransCalStand;
+            measCondition.dBWeighting1 = TdBWeighting.DW_NodBWeighting;
+            measCondition.dBWeighting2 = TdBWeighting.DW_NodBWeighting;
             measCondition.Condition1 = THICondition.hc_NoCondition;
             measCondition.Condition2 = THICondition.hc_NoCondition;
             measCondition.SpeechThresType = TSpeechThresholdType.th_Unknown;

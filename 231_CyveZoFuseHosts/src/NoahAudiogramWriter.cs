@@ -5,6 +5,7 @@ using CyveZo.Fuse.FittingDataSerialization;
 using System;
 using System.Collections.ObjectModel;
 using System.Linq;
+using CyveZo.Fuse2.Noah4Host;
 
 namespace CyveZo.Fuse.Hosts
 {
@@ -89,8 +90,8 @@ namespace CyveZo.Fuse.Hosts
             audiogramSession.SpeechMCLAudiogram.ResetToDefaults();
             audiogramSession.SpeechUCLAudiogram.ResetToDefaults();
 
-            audiogramSession.ToneAvgCalcValues.LeftEar1 = NoahConstants.InvalidToneAverage;
-            audiogramSession.ToneAvgCalcValues.RightEar1 = NoahConstants.InvalidToneAverage;
+            audiogramSession.ToneAvgCalcValues.LeftEar1 = TToneAvg.CC_500_1k_2k;
+            audiogramSession.ToneAvgCalcValues.RightEar1 = TToneAvg.CC_500_1k_2k;
         }
 
         /// <summary>
@@ -202,7 +203,7 @@ namespace CyveZo.Fuse.Hosts
                 if (source.HasData())
                 {
                     WriteAudiogram(source, ref audiogram, TSignalOutput.so_IPL);
-                    audiogram.MeasCondition.TransType1 = TTransType.tt_User1;
+                    audiogram.MeasCondition.TransType1 = TTransType.TT_User1;
                     audiogram.MeasCondition.Condition1 = THICondition.hc_Aided1;
                     return true;
                 }
@@ -222,7 +223,7 @@ namespace CyveZo.Fuse.Hosts
                 if (source.HasData())
                 {
                     WriteAudiogram(source, ref audiogram, TSignalOutput.so_IPR);
-                    audiogram.MeasCondition.TransType1 = TTransType.tt_User2;
+                    audiogram.MeasCondition.TransType1 = TTransType.TT_User2;
                     audiogram.MeasCondition.Condition1 = THICondition.hc_Aided1;
                     return true;
                 }
@@ -301,7 +302,7 @@ namespace CyveZo.Fuse.Hosts
                 if (source.HasData())
                 {
                     WriteAudiogram(source, ref audiogram, TSignalOutput.so_IPL);
-                    audiogram.MeasCondition.TransType1 = TTransType.tt_User1;
+                    audiogram.MeasCondition.TransType1 = TTransType.TT_User1;
                     audiogram.MeasCondition.Condition1 = THICondition.hc_Aided1;
                     return true;
                 }
@@ -317,7 +318,7 @@ namespace CyveZo.Fuse.Hosts
                 if (source.HasData())
                 {
                     WriteAudiogram(source, ref audiogram, TSignalOutput.so_IPR);
-                    audiogram.MeasCondition.TransType1 = TTransType.tt_User2;
+                    audiogram.MeasCondition.TransType1 = TTransType.TT_User2;
                     audiogram.MeasCondition.Condition1 = THICondition.hc_Aided1;
                     return true;
                 }
@@ -350,7 +351,7 @@ namespace CyveZo.Fuse.Hosts
             measCondition.SignalType1 = TSignalType.st_Tone;
             measCondition.SignalOutput1 = signalOutput1;
             measCondition.PresentType1 = TPresentType.pt_Continuous;
-            measCondition.dBWeighting1 = TdBWeighting.dw_HTL;
+            measCondition.dBWeighting1 = TdBWeighting.DW_HTL;
             measCondition.Condition1 = THICondition.hc_UnAided;
             measCondition.WarbleModFreq1 = 0;
             measCondition.WarbleModFreq2 = 0;
@@ -375,7 +376,7 @@ namespace CyveZo.Fuse.Hosts
             {
                 measCondition.SignalOutput2 = signalOutput1.GetMaskedSignalOutput();
                 measCondition.PresentType2 = TPresentType.pt_Continuous;
-                measCondition.dBWeighting2 = TdBWeighting.dw_HTL;
+                measCondition.dBWeighting2 = TdBWeighting.DW_HTL;
             }
         }
 

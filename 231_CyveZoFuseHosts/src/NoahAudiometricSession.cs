@@ -140,7 +140,7 @@ namespace CyveZo.Fuse.Hosts
         /// and the first point stored for an intensity wins. Nothing here clears the curve, so
         /// reading a second session into the same instance adds to it.
         /// </summary>
-        protected SysCurve _SpeechScoreWRRight = new SysCurve(CurveTypes.SpeechReceptionThreshold);
+        protected SysCurve _SpeechScoreWRRight = new SysCurve(CurveTypes.SpeechWR);
 
         /// <summary>
         /// Intensity (dB) vs. Speech Score (%) for the left ear in quiet
@@ -149,7 +149,7 @@ namespace CyveZo.Fuse.Hosts
         {
             get { return _SpeechScoreWRLeft; }
         }
-        protected SysCurve _SpeechScoreWRLeft = new SysCurve(CurveTypes.SpeechReceptionThreshold);
+        protected SysCurve _SpeechScoreWRLeft = new SysCurve(CurveTypes.SpeechWR);
 
         /// <summary>
         /// Intensity (dB) vs. Speech Score (%) for the right ear in noise
@@ -158,7 +158,7 @@ namespace CyveZo.Fuse.Hosts
         {
             get { return _SpeechScoreWRNRight; }
         }
-        protected SysCurve _SpeechScoreWRNRight = new SysCurve(CurveTypes.SpeechReceptionThreshold);
+        protected SysCurve _SpeechScoreWRNRight = new SysCurve(CurveTypes.SpeechWR);
 
         /// <summary>
         /// Intensity (dB) vs. Speech Score (%) for the left ear in noise
@@ -167,7 +167,7 @@ namespace CyveZo.Fuse.Hosts
         {
             get { return _SpeechScoreWRNLeft; }
         }
-        protected SysCurve _SpeechScoreWRNLeft = new SysCurve(CurveTypes.SpeechReceptionThreshold);
+        protected SysCurve _SpeechScoreWRNLeft = new SysCurve(CurveTypes.SpeechWR);
 
         /// <summary>
         /// Intensity (dB) vs. Speech Score (%) for both ear in quiet
@@ -176,7 +176,7 @@ namespace CyveZo.Fuse.Hosts
         {
             get { return _SpeechScoreWRBinaural; }
         }
-        protected SysCurve _SpeechScoreWRBinaural = new SysCurve(CurveTypes.SpeechReceptionThreshold);
+        protected SysCurve _SpeechScoreWRBinaural = new SysCurve(CurveTypes.SpeechWR);
 
         /// <summary>
         /// Intensity (dB) vs. Speech Score (%) for both ears in noise
@@ -189,7 +189,7 @@ namespace CyveZo.Fuse.Hosts
         /// All six speech curves share the same curve type. They are told apart only by which field
         /// holds them.
         /// </summary>
-        protected SysCurve _SpeechScoreWRNBinaural = new SysCurve(CurveTypes.SpeechReceptionThreshold); 
+        protected SysCurve _SpeechScoreWRNBinaural = new SysCurve(CurveTypes.SpeechWR); 
         #endregion
         #endregion
         #region Methods

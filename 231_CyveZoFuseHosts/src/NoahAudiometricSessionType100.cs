@@ -4,6 +4,7 @@ using System.Linq;
 using CyveZo.Fuse.DomainSupport;
 using CyveZo.Fuse.Common;
 using CyveZo.Fuse.Support;
+using CyveZo.Fuse2.Noah4Host;
 
 namespace CyveZo.Fuse.Hosts
 {
@@ -93,9 +94,9 @@ namespace CyveZo.Fuse.Hosts
                     case TSignalOutput.so_ACL:
                         // In this format, IPL and ACL both become the conventional air conduction
                         // curve. The insert type only decides the headphone flag.
-                        if ((transducer == TSignalOutput.so_IPL) && (audiogram.MeasCondition.TransType1 == TTransType.tt_EARTONE3A))
+                        if ((transducer == TSignalOutput.so_IPL) && (audiogram.MeasCondition.TransType1 == TTransType.TT_EARTONE3A))
                         {
-                            _LeftHeadPhones = AudiometerHeadPhones.Etymotic;
+                            _LeftHeadPhones = AudiometerHeadPhones.InsertPhones;
                         }
                         curve.Type = CurveTypes.AirConduction;
                         leftAudiogram.AirConduction = curve;
@@ -106,9 +107,9 @@ namespace CyveZo.Fuse.Hosts
                         break;
                     case TSignalOutput.so_IPR:
                     case TSignalOutput.so_ACR:
-                        if ((transducer == TSignalOutput.so_IPR) && (audiogram.MeasCondition.TransType1 == TTransType.tt_EARTONE3A))
+                        if ((transducer == TSignalOutput.so_IPR) && (audiogram.MeasCondition.TransType1 == TTransType.TT_EARTONE3A))
                         {
-                            _RightHeadPhones = AudiometerHeadPhones.Etymotic;
+                            _RightHeadPhones = AudiometerHeadPhones.InsertPhones;
                         }
                         curve.Type = CurveTypes.AirConduction;
                         rightAudiogram.AirConduction = curve;
@@ -352,7 +353,7 @@ namespace CyveZo.Fuse.Hosts
         {
             TSignalOutput transducer = audiogram.MeasCondition.SignalOutput1;
             TdBWeighting curveType = audiogram.MeasCondition.dBWeighting1;
-            if ((transducer == 0) || (curveType == TdBWeighting.dw_SPL))
+            if ((transducer == 0) || (curveType == TdBWeighting.DW_SPL))
             {
                 // Do not include SPL curves
                 return null;

@@ -4,6 +4,7 @@ using System.Linq;
 using CyveZo.Fuse.DomainSupport;
 using CyveZo.Fuse.Common;
 using CyveZo.Fuse.Support;
+using CyveZo.Fuse2.Noah4Host;
 
 namespace CyveZo.Fuse.Hosts
 {
@@ -93,18 +94,18 @@ namespace CyveZo.Fuse.Hosts
                         // An IPL curve taken with transducer User1 in the Aided1 condition is
                         // treated as an in-situ measurement. Any other IPL curve counts as the
                         // conventional air conduction curve.
-                        if ((audiogram.MeasCondition.TransType1 == TTransType.tt_User1) && (audiogram.MeasCondition.Condition1 == THICondition.hc_Aided1))
+                        if ((audiogram.MeasCondition.TransType1 == TTransType.TT_User1) && (audiogram.MeasCondition.Condition1 == THICondition.hc_Aided1))
                         {
-                            curve.Type = CurveTypes.AidedAudiogramACInSitu;
+                            curve.Type = CurveTypes.InSituAirConduction;
                             leftAudiogram.SetInSituACCurve(curve);
                         }
                         else
                         {
-                            if (audiogram.MeasCondition.TransType1 == TTransType.tt_EARTONE3A)
+                            if (audiogram.MeasCondition.TransType1 == TTransType.TT_EARTONE3A)
                             {
                                 // In this format the headphone flag is set only on the
                                 // conventional path, never for in-situ curves.
-                                LeftHeadPhones = AudiometerHeadPhones.Etymotic;
+                                LeftHeadPhones = AudiometerHeadPhones.InsertPhones;
                             }
                             curve.Type = CurveTypes.AirConduction;
                             leftAudiogram.SetConventionalACCurve(curve);
@@ -120,16 +121,16 @@ namespace CyveZo.Fuse.Hosts
                         break;
                     case TSignalOutput.so_IPR:
                         // The right ear is recognised by User2, while the left ear uses User1.
-                        if ((audiogram.MeasCondition.TransType1 == TTransType.tt_User2) && (audiogram.MeasCondition.Condition1 ==  THICondition.hc_Aided1))
+                        if ((audiogram.MeasCondition.TransType1 == TTransType.TT_User2) && (audiogram.MeasCondition.Condition1 ==  THICondition.hc_Aided1))
                         {
-                            curve.Type = CurveTypes.AidedAudiogramACInSitu;
+                            curve.Type = CurveTypes.InSituAirConduction;
                             rightAudiogram.SetInSituACCurve(curve);
                         }
                         else
                         {
-                            if (audiogram.MeasCondition.TransType1 == TTransType.tt_EARTONE3A)
+                            if (audiogram.MeasCondition.TransType1 == TTransType.TT_EARTONE3A)
                             {
-                                RightHeadPhones = AudiometerHeadPhones.Etymotic;
+                                RightHeadPhones = AudiometerHeadPhones.InsertPhones;
                             }
                             curve.Type = CurveTypes.AirConduction;
                             rightAudiogram.SetConventionalACCurve(curve);
@@ -225,9 +226,9 @@ namespace CyveZo.Fuse.Hosts
                     case TSignalOutput.so_IPL:
                         // The in-situ test is the same as for thresholds: User1 with Aided1 on the
                         // left, and User2 with Aided1 on the right.
-                        if ((audiogram.MeasCondition.TransType1 == TTransType.tt_User1) && (audiogram.MeasCondition.Condition1 ==  THICondition.hc_Aided1))
+                        if ((audiogram.MeasCondition.TransType1 == TTransType.TT_User1) && (audiogram.MeasCondition.Condition1 ==  THICondition.hc_Aided1))
                         {
-                            curve.Type = CurveTypes.InSituLoudnessDiscomfort;
+                            curve.Type = CurveTypes.InSituUCL;
                             leftAudiogram.SetInSituLDLCurve(curve);
                         }
                         else
@@ -242,9 +243,9 @@ namespace CyveZo.Fuse.Hosts
                         leftAudiogram.SetConventionalLDLCurve(curve);
                         break;
                     case TSignalOutput.so_IPR:
-                        if ((audiogram.MeasCondition.TransType1 == TTransType.tt_User2) && (audiogram.MeasCondition.Condition1 ==  THICondition.hc_Aided1))
+                        if ((audiogram.MeasCondition.TransType1 == TTransType.TT_User2) && (audiogram.MeasCondition.Condition1 ==  THICondition.hc_Aided1))
                         {
-                            curve.Type = CurveTypes.InSituLoudnessDiscomfort;
+                            curve.Type = CurveTypes.InSituUCL;
                             rightAudiogram.SetInSituLDLCurve(curve);
                         }
                         else
@@ -418,7 +419,7 @@ namespace CyveZo.Fuse.Hosts
         {
             TSignalOutput transducer = audiogram.MeasCondition.SignalOutput1;
             TdBWeighting curveType = audiogram.MeasCondition.dBWeighting1;
-            if ((transducer == 0) || (curveType == TdBWeighting.dw_SPL))
+            if ((transducer == 0) || (curveType == TdBWeighting.DW_SPL))
             {
                 // Do not include SPL curves
                 return null;

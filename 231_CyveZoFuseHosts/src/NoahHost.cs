@@ -129,7 +129,7 @@ namespace CyveZo.Fuse.Hosts
                 {
                     // The REM state is decided at open time from the modules registered on the
                     // server.
-                    _Session.RemState = IsRemAvailable() ? RemStates.Available : RemStates.Unavailable;
+                    _Session.RemState = IsRemAvailable() ? RemStates.Available : RemStates.NotAvailable;
                     bval = true;
                 }
                 else
@@ -168,7 +168,7 @@ namespace CyveZo.Fuse.Hosts
             catch { }
             finally
             {
-                _Session.RemState = RemStates.Unavailable;
+                _Session.RemState = RemStates.NotAvailable;
                 _ModuleServer = null;
                 _NoahClass = null;
             }
@@ -199,9 +199,9 @@ namespace CyveZo.Fuse.Hosts
             IPersistableHostObject pdatR = new PersistableObject();
             IPersistableHostObject pdatQ = new PersistableObject();
             IPersistableHostObject pdatO = new PersistableObject();
-            pdatL.DataType = HostObjectTypes.LeftProduct;
-            pdatR.DataType = HostObjectTypes.RightProduct;
-            pdatQ.DataType = HostObjectTypes.Question;
+            pdatL.DataType = HostObjectTypes.FittingData_Left;
+            pdatR.DataType = HostObjectTypes.FittingData_Right;
+            pdatQ.DataType = HostObjectTypes.QuestionaireData;
             pdatO.DataType = HostObjectTypes.OtherData;
             pdatL.Version = fd.ProductDataVersion.ToString();
             pdatR.Version = fd.ProductDataVersion.ToString();
@@ -456,12 +456,12 @@ namespace CyveZo.Fuse.Hosts
         private RealEarMeasurementData GetRealEarMeasurementData(EarSide side, RemDataType dataType, TRemData200 remdataStruct)
         {
             RealEarMeasurementData retData = null;
-            if (dataType == RemDataType.UCL)
+            if (dataType == RemDataType.REUG)
             {
                 if (remdataStruct.REUR.MeasCond.SignalOutput != TSignalOutput_REM.so_NU)
                 {
                     retData = new RealEarMeasurementData(side, dataType);
-                    SysCurve curve = new SysCurve(CurveTypes.REUR, InputLevels.Unknown);
+                    SysCurve curve = new SysCurve(CurveTypes.REUR, InputLevels.Undefined);
                     foreach (var frequency in remdataStruct.REUR.FreqCrv)
                     {
                         // -32767 marks an unset point. Only frequencies in the extended target set
@@ -486,7 +486,7 @@ namespace CyveZo.Fuse.Hosts
                 if ((remdataStruct.RECoupler.MeasCond.SignalOutput != TSignalOutput_REM.so_NU) || (remdataStruct.RECoupler.MeasCond.UseRECoupler > 0))
                 {
                     retData = new RealEarMeasurementData(side, dataType);
-                    SysCurve curve = new SysCurve(CurveTypes.RECD,InputLevels.Unknown);
+                    SysCurve curve = new SysCurve(CurveTypes.RECD,InputLevels.Undefined);
                     foreach (var frequency in remdataStruct.RECoupler.RECDCrv)
                     {
                         if (frequency.Freq != -32767 && FittingRuleConstants.ExtendedTargetFrequencies.Contains(frequency.Freq))
@@ -527,7 +527,7 @@ namespace CyveZo.Fuse.Hosts
                 {
                     var remdataStruct = data.ToTRemData200();
                     var recd = GetRealEarMeasurementData(side, RemDataType.REDD, remdataStruct);
-                    var ucl = GetRealEarMeasurementData(side, RemDataType.UCL, remdataStruct);
+                    var ucl = GetRealEarMeasurementData(side, RemDataType.REUG, remdataStruct);
                     if (null != recd)
                     {
                         recd.CreationDate = remAction.CreateDate;
@@ -711,21 +711,21 @@ namespace CyveZo.Fuse.Hosts
                 action.PrivateData = baPrivateData;
                 action.UserInitials = _ModuleServer.CurrentUser.Initials;
 
-                if (hosttype == HostObjectTypes.LeftProduct)
+                if (hosttype == HostObjectTypes.FittingData_Left)
                 {
                     action.DataType.Code = (int)NoahStorageIndex.LeftProductData;
                     string pName = GetProductNameForFitting(EarSide.LEFT_EAR);
                     action.Description = string.Format("{0} {1} {2}", _Brand, _StringServiceManager.GetString("3410"), pName);
                 }
 
-                if (hosttype == HostObjectTypes.RightProduct)
+                if (hosttype == HostObjectTypes.FittingData_Right)
                 {
                     action.DataType.Code = (int)NoahStorageIndex.RightProductData;
                     string pName = GetProductNameForFitting(EarSide.RIGHT_EAR);
                     action.Description = string.Format("{0} {1} {2}", _Brand, _StringServiceManager.GetString("3411"), pName);
                 }
 
-                if (hosttype == HostObjectTypes.Question)
+                if (hosttype == HostObjectTypes.QuestionaireData)
                 {
                     action.DataType.Code = (int)NoahStorageIndex.QuestionData;
                     action.Description = string.Format("{0} {1}", _Brand, _StringServiceManager.GetString("3412"));
@@ -990,10 +990,10 @@ namespace CyveZo.Fuse.Hosts
         {
             switch ((int)hostType)
             {
-                case (int)HostObjectTypes.LeftProduct: return (short)NoahStorageIndex.LeftProductData;
-                case (int)HostObjectTypes.RightProduct: return (short)NoahStorageIndex.RightProductData;
+                case (int)HostObjectTypes.FittingData_Left: return (short)NoahStorageIndex.LeftProductData;
+                case (int)HostObjectTypes.FittingData_Right: return (short)NoahStorageIndex.RightProductData;
                 case (int)HostObjectTypes.OtherData: return (short)NoahStorageIndex.OtherData;
-                case (int)HostObjectTypes.Question: return (short)NoahStorageIndex.QuestionData;
+                case (int)HostObjectTypes.QuestionaireData: return (short)NoahStorageIndex.QuestionData;
                 default: return 0;
             }
         }
@@ -1161,7 +1161,7 @@ namespace CyveZo.Fuse.Hosts
                 {
                     SetRemProperties(side, left, top, right, bottom);
                                       
-                    _Session.RemState = side == EarSide.LEFT_EAR ? RemStates.LeftAvailable : RemStates.RightAvailable;
+                    _Session.RemState = side == EarSide.LEFT_EAR ? RemStates.LeftSideActive : RemStates.RightSideActive;
 
                     return true;
                 }
@@ -1225,7 +1225,7 @@ namespace CyveZo.Fuse.Hosts
                 isIMCServerReady = false;
                 // After stopping, the state goes back to Available or Unavailable, depending on
                 // whether any REM module is still registered.
-                _Session.RemState = IsRemAvailable() ? RemStates.Available : RemStates.Unavailable;
+                _Session.RemState = IsRemAvailable() ? RemStates.Available : RemStates.NotAvailable;
                 return true;
             }
             catch (Exception e)
@@ -1249,33 +1249,33 @@ namespace CyveZo.Fuse.Hosts
 
             switch ((GNZalrivioConstants.ocerValues)ocres)
             {
-                case GNZalrivioConstants.ocerValues.oc_OccupiedError:
+                case GNZalrivioConstants.ocerValues.ocer_Running:
                     ExceptionHandler.HandleException(new Exception("REM oc_SetProtocolNo failed, module is already running"));
                     return ocres;
-                case GNZalrivioConstants.ocerValues.oc_ProtocallIsNotSupported:
+                case GNZalrivioConstants.ocerValues.ocer_NotSupport:
                     ExceptionHandler.HandleException(new Exception("REM oc_SetProtocolNo failed, PROTOCAL is not supported error"));
                     // An unsupported-protocol result is logged but still treated as OK, and falls
                     // through to the measurement setup.
-                    goto case GNZalrivioConstants.ocerValues.oc_OK;
-                case GNZalrivioConstants.ocerValues.oc_UnSpecifiedError:
+                    goto case GNZalrivioConstants.ocerValues.ocer_OK;
+                case GNZalrivioConstants.ocerValues.ocer_Other:
                     ExceptionHandler.HandleException(new Exception("REM oc_SetProtocolNo failed, unspecified error"));
                     return ocres;
                 default:
                     ExceptionHandler.HandleException(new Exception(string.Format("REM oc_SetProtocolNo failed, unknown result: {0}", ocres)));
                     return ocres;
-                case GNZalrivioConstants.ocerValues.oc_OK:
-                case GNZalrivioConstants.ocerValues.oc_ForcedProtocalNoOK:
+                case GNZalrivioConstants.ocerValues.ocer_OK:
+                case GNZalrivioConstants.ocerValues.ocer_OK_New:
                     GNZalrivioConstants.TIGCurveTypeCode EarType;
                     switch (side)
                     {
                         case EarSide.LEFT_EAR:
-                            EarType = GNZalrivioConstants.TIGCurveTypeCode.CurveTypeCode_REUR_L;
+                            EarType = GNZalrivioConstants.TIGCurveTypeCode.itc_REUR_L;
                             break;
                         case EarSide.RIGHT_EAR:
-                            EarType = GNZalrivioConstants.TIGCurveTypeCode.CurveTypeCode_REUR_R;
+                            EarType = GNZalrivioConstants.TIGCurveTypeCode.itc_REUR_R;
                             break;
                         case EarSide.BOTH_EARS:
-                            EarType = GNZalrivioConstants.TIGCurveTypeCode.CurveTypeCode_BOTHEARS;
+                            EarType = GNZalrivioConstants.TIGCurveTypeCode.itc_REUR_B;
                             break;
                         default:
                             throw new Exception("Invalid Ear Side");
@@ -1284,11 +1284,11 @@ namespace CyveZo.Fuse.Hosts
                     // only if it is one of the REIG/REUR left/right or both-ears codes.
                     m_IMCClientCtrl.IMCCmd(37, (int)EarType, ref dummy ,ref ocres); //SetMeasurement
                     GNZalrivioConstants.TIGCurveTypeCode curveTypeResult = (GNZalrivioConstants.TIGCurveTypeCode)ocres;
-                    if(curveTypeResult != GNZalrivioConstants.TIGCurveTypeCode.CurveTypeCode_REIG_L &&
-                        curveTypeResult != GNZalrivioConstants.TIGCurveTypeCode.CurveTypeCode_REIG_R &&
-                        curveTypeResult != GNZalrivioConstants.TIGCurveTypeCode.CurveTypeCode_REUR_L && 
-                        curveTypeResult != GNZalrivioConstants.TIGCurveTypeCode.CurveTypeCode_REUR_R &&
-                            curveTypeResult != GNZalrivioConstants.TIGCurveTypeCode.CurveTypeCode_BOTHEARS)
+                    if(curveTypeResult != GNZalrivioConstants.TIGCurveTypeCode.itc_REIR_L_C &&
+                        curveTypeResult != GNZalrivioConstants.TIGCurveTypeCode.itc_REIR_R_C &&
+                        curveTypeResult != GNZalrivioConstants.TIGCurveTypeCode.itc_REUR_L && 
+                        curveTypeResult != GNZalrivioConstants.TIGCurveTypeCode.itc_REUR_R &&
+                            curveTypeResult != GNZalrivioConstants.TIGCurveTypeCode.itc_REUR_B)
                         {
                             ExceptionHandler.HandleException(new Exception(string.Format("REM ic_SetMeasurement failed, unknown result: {0}", ocres)));
                             return ocres;
@@ -1307,17 +1307,17 @@ namespace CyveZo.Fuse.Hosts
                     GNZalrivioConstants.ocerValues result = (GNZalrivioConstants.ocerValues)ocres;
                     switch(result)
                     {
-                        case GNZalrivioConstants.ocerValues.oc_OccupiedError:
+                        case GNZalrivioConstants.ocerValues.ocer_Running:
                             ExceptionHandler.HandleException(new Exception("REM oc_ShowModule failed, module is already running"));
                             break;
-                        case GNZalrivioConstants.ocerValues.oc_ProtocallIsNotSupported:
+                        case GNZalrivioConstants.ocerValues.ocer_NotSupport:
                             ExceptionHandler.HandleException(new Exception("REM oc_ShowModule failed, PROTOCAL is not supported error"));
                             break;
                         default:
                             ExceptionHandler.HandleException(new Exception(string.Format("REM oc_ShowModule failed, unknown result: {0}", ocres)));
                             return ocres;
-                        case GNZalrivioConstants.ocerValues.oc_OK:
-                        case GNZalrivioConstants.ocerValues.oc_ForcedProtocalNoOK:
+                        case GNZalrivioConstants.ocerValues.ocer_OK:
+                        case GNZalrivioConstants.ocerValues.ocer_OK_New:
                             return ocres;
                     }
                     break;
@@ -1352,11 +1352,21 @@ namespace CyveZo.Fuse.Hosts
             isIMCServerReady = true;
         }
 
+        // The IMC client control (025's COM class) is made once, its server-ready event hooked.
+        private void SetupImc()
+        {
+            if (null == m_IMCClientCtrl)
+            {
+                m_IMCClientCtrl = new IMCClientCtrl();
+                m_IMCClientCtrl.IMCServerReady += m_IMCClientCtrl_IMCServerReady;
+            }
+        }
+
         private void SaveRemTargets()
         {
             try
             {
-                string windir = Environment.GetEnvironmentVariable("windir");
+                string windir = System.Environment.GetEnvironmentVariable("windir");
                 // Targets go to Remtargt.ini in the Windows directory, replacing any existing
                 // file. Errors, including lack of write access, are only logged.
                 System.IO.StreamWriter writer = System.IO.File.CreateText(System.IO.Path.Combine(windir,"Remtargt.ini"));

@@ -9,6 +9,7 @@ using CyveZo.Fuse;
 using CyveZo.Fuse.DomainSupport;
 using System.Windows.Forms;
 using System.Runtime.InteropServices;
+using CyveZo.Fuse2.Noah4Host;
 
 namespace CyveZo.Fuse.Hosts
 {
@@ -98,7 +99,7 @@ namespace CyveZo.Fuse.Hosts
                             // becomes 650.
                             _REURMeasCond.SignalLevel = (short)(Curve.GetInputLevel() * 10);
                         }
-                        if (Curve.Type == CurveTypes.REIG)
+                        if (Curve.Type == CurveTypes.REIR)
                         {
                             if (_REIR == null) _REIR = new CurveCollection();
                             _REIR.Add(Curve);
@@ -116,7 +117,7 @@ namespace CyveZo.Fuse.Hosts
                             REIRMeasCond.SignalLevel = (short)(Curve.GetInputLevel() * 10);
                             _REIRMeasCond.Add(REIRMeasCond);
                         }
-                        if (Curve.Type == CurveTypes.TGT)
+                        if (Curve.Type == CurveTypes.Target)
                         {
                             if (_Target == null) _Target = new CurveCollection();
                             _Target.Add(Curve);
