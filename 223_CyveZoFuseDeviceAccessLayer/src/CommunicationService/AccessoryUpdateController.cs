@@ -199,14 +199,14 @@ namespace CyveZo.Fuse.DeviceAccessLayer.CommunicationService
 
         public AccessoryUpdateState GetUpdateState()
         {
-            // The checks run in priority order: a missing version counts as Updateable, then
-            // TooNew, then Upgradeable if any package exists. Otherwise the state stays OK.
-            var state = AccessoryUpdateState.OK;
+            // The checks run in priority order: a missing version counts as Corrupted, then
+            // TooNew, then UpdateAvailable if any package exists. Otherwise the state stays UpToDate.
+            var state = AccessoryUpdateState.UpToDate;
             if ( _ActiveAccessory != null && _RatatoskService != null )
             {
                 if ( IsDeviceCorrupted() )
                 {
-                    state = AccessoryUpdateState.Updateable;
+                    state = AccessoryUpdateState.Corrupted;
                 }
                 else if ( IsDeviceTooNew() )
                 {
@@ -214,12 +214,12 @@ namespace CyveZo.Fuse.DeviceAccessLayer.CommunicationService
                 }
                 else if ( _RatatoskService.GetUpgradePackage( _ActiveAccessory.CommunicationDevice, Ratatosk.Helpers.FirmwareUpdateType.FirmwareUpdate ) != null )
                 {
-                    state = AccessoryUpdateState.Upgradeable;
+                    state = AccessoryUpdateState.UpdateAvailable;
                 }
             }
             else
             {
-                state = AccessoryUpdateState.DisConnected;
+                state = AccessoryUpdateState.NothingConnected;
             }
             return state;
         }

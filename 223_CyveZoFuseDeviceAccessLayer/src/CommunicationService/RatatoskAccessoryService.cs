@@ -5,6 +5,7 @@ using CyveZo.Fuse.Common;
 using CyveZo.Fuse.DeviceAccessLayer.Interfaces;
 using CyveZo.Fuse.Support;
 using CyveZo.Ratatosk;
+using CyveZo.Ratatosk.Communication.Windows.DeviceChangeNotification;
 using CyveZo.Ratatosk.Helpers;
 
 namespace CyveZo.Fuse.DeviceAccessLayer.CommunicationService
