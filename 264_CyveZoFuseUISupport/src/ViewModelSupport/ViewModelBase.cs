@@ -45,6 +45,18 @@ namespace CyveZo.Fuse.UI.Support.ViewModelSupport
 
 		public BindableCommandHash Commands { get; private set; }
 
+		/// <summary>The argument checks the view models make (written from 253's beeps view models' calls).</summary>
+		protected CyveZo.Fuse.Common.Validation.ArgumentValidator Validator { get; } = new CyveZo.Fuse.Common.Validation.ArgumentValidator();
+
+		/// <summary>
+		/// Whether the view model shows features of the side (written from 253's beeps view models, which add theirs to
+		/// this): a plain view model holds none.
+		/// </summary>
+		protected virtual bool HasFeaturesOnSide(EarSide side)
+		{
+			return false;
+		}
+
 		public virtual DelegateCommand CloseCommand { get; set; }
 
 		protected virtual void AddCommand(string key, ICommand command)

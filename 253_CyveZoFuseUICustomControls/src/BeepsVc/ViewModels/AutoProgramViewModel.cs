@@ -16,7 +16,7 @@ namespace CyveZo.Fuse.UI.CustomControls.BeepsVc.ViewModels
                 : base(factory, melodyServices)
         {
             FeatureFilter = (IFeature f) => f.ID == "MelodyPlayer.DAILevel" || f.ID == "MelodyPlayer.AutoPhoneLevel";
-            MelodyMode = MelodyUIPresenter.Beeps;
+            MelodyMode = MelodyUIPresenter.PlayType;
 
             AddStrings(typeof(LocalStringIDs));
         }

@@ -20,8 +20,8 @@ namespace CyveZo.Fuse.UI.CustomControls.BeepsVc.ViewModels
         /// </summary>
         protected override CombinedModel MakeHeader(object parameter = null)
         {
-            CombinedModel header = GetCombinedFeatureFromService("MelodyPlayer.LowBatWarningLevel", MelodyUIPresenter.Beeps);
-            CombinedModel child = GetCombinedFeatureFromService("MelodyPlayer.LowBatterySteeringEnabled", MelodyUIPresenter.LowerDeafSteering);
+            CombinedModel header = GetCombinedFeatureFromService("MelodyPlayer.LowBatWarningLevel", MelodyUIPresenter.PlayType);
+            CombinedModel child = GetCombinedFeatureFromService("MelodyPlayer.LowBatterySteeringEnabled", MelodyUIPresenter.BoolType);
             // The header is dereferenced here, so GetCombinedFeatureFromService must return a
             // non-null header for the warning level.
             header.Child = child;

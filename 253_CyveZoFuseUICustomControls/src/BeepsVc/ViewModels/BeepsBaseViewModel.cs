@@ -1,11 +1,8 @@
-using PresentationHelperExtensions.Other;
 using CyveZo.Fuse.Common;
 using CyveZo.Fuse.Domain;
 using CyveZo.Fuse.Domain.Interfaces;
 using CyveZo.Fuse.DomainFeature.Interfaces;
-using CyveZo.Fuse.DomainFeature.Services;
 using CyveZo.Fuse.DomainServices;
-using CyveZo.Fuse.UI.CustomControls.Domain.ViewModels;
 using CyveZo.Fuse.UI.CustomControls.Model;
 using CyveZo.Fuse.UI.Support;
 using CyveZo.Fuse.UI.Support.Commands;
@@ -118,7 +115,7 @@ namespace CyveZo.Fuse.UI.CustomControls.BeepsVc.ViewModels
             var header = new CombinedModel(new ObjectName());
             if (parameter != null)
             {
-                header = GetCombinedFeatureFromService(parameter as string, MelodyUIPresenter.None);
+                header = GetCombinedFeatureFromService(parameter as string, MelodyUIPresenter.DefaultType);
             }
             return header;
         }
@@ -440,12 +437,12 @@ namespace CyveZo.Fuse.UI.CustomControls.BeepsVc.ViewModels
             if (Header.LeftFeature != null || Header.RightFeature != null)
             {
                 var featureModel = Header.LeftFeature ?? Header.RightFeature;
-                _HeaderSnapshot = GetCombinedFeatureFromService(featureModel.Id, MelodyUIPresenter.None);
+                _HeaderSnapshot = GetCombinedFeatureFromService(featureModel.Id, MelodyUIPresenter.DefaultType);
                 var child = Header.Child;
                 if (child != null)
                 {
                     featureModel = child.LeftFeature ?? child.RightFeature;
-                    _HeaderSnapshot.Child = GetCombinedFeatureFromService(featureModel.Id, MelodyUIPresenter.None);
+                    _HeaderSnapshot.Child = GetCombinedFeatureFromService(featureModel.Id, MelodyUIPresenter.DefaultType);
                 }
             }
         }

@@ -19,10 +19,10 @@ namespace CyveZo.Fuse.UI.CustomControls.BeepsVc.ViewModels
 
         protected override CombinedModel MakeHeader(object parameter)
         {
-            CombinedModel header = GetCombinedFeatureFromService("MelodyPlayer.DelayedActivationLevel", MelodyUIPresenter.Simple);
+            CombinedModel header = GetCombinedFeatureFromService("MelodyPlayer.DelayedActivationLevel", MelodyUIPresenter.SliderType);
             // Without a length child there is nothing to link, so no handlers are registered and
             // no demo command is set.
-            header.Child = GetCombinedFeatureFromService("MelodyPlayer.DelayedActivationLength", MelodyUIPresenter.DurationMenu);
+            header.Child = GetCombinedFeatureFromService("MelodyPlayer.DelayedActivationLength", MelodyUIPresenter.ComboType);
             if (header.Child != null)
             {
                 RegisterToLengthChange(EarSide.RIGHT_EAR);

@@ -16,7 +16,7 @@ namespace CyveZo.Fuse.UI.CustomControls.BeepsVc.ViewModels
         public VolumeControlViewModel(IServiceFactory factory, Dictionary<EarSide, IMelodyPlayingService> melodyServices) : base(factory, melodyServices)
         {
             FeatureFilter = (f) => f.UICategory == "VC" && f is MelodyFeature;
-            MelodyMode = MelodyUIPresenter.Simple;
+            MelodyMode = MelodyUIPresenter.SliderType;
             AddStrings(typeof(LocalStringIDs));
         }
 

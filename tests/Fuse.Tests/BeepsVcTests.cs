@@ -1,0 +1,65 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Reflection;
+using CyveZo.Fuse.Common;
+using CyveZo.Fuse.DomainFeature.Interfaces;
+using CyveZo.Fuse.DomainFeatures;
+using CyveZo.Fuse.DomainServices;
+using CyveZo.Fuse.UI.CustomControls.BeepsVc.ViewModels;
+using Xunit;
+
+namespace Fuse.Tests
+{
+    [Collection("Logger")]
+    public class BeepsVcTests
+    {
+        private static T Fake<T>(Dictionary<string, Func<object[], object>> answers) where T : class
+        {
+            T fake = DispatchProxy.Create<T, TalrelioTests.FakeSession>();
+            ((TalrelioTests.FakeSession)(object)fake).Answers = answers;
+            return fake;
+        }
+
+        [Fact]
+        public void TurningTheLowBatteryWarningOffOnOneSideTurnsThatSidesLowBatterySteeringOff()
+        {
+            // 253's battery-warning beeps row over the instrument's features (the feature service the program's service
+            // factory hands out, answering from a table here; the beeps screen's builder and views need WPF).
+            var features = new List<IFeature>();
+            ObjectName warningName = new ObjectName(0, "Warning"), steeringName = new ObjectName(0, "Steering");
+            foreach (EarSide side in new[] { EarSide.LEFT_EAR, EarSide.RIGHT_EAR })
+            {
+                features.Add(new MelodyFeature { ID = "MelodyPlayer.LowBatWarningLevel", Side = side, Name = warningName, Enabled = true, Value = 3 });
+                features.Add(new Feature { ID = "MelodyPlayer.LowBatterySteeringEnabled", Side = side, Name = steeringName, Enabled = true, Value = true });
+            }
+            var written = new List<Tuple<string, string, EarSide, object>>();
+            var service = Fake<IFeatureService>(new()
+            {
+                ["SetFeatureValue"] = a => { written.Add(Tuple.Create("value", (string)a[0], (EarSide)a[1], a[2])); return null; },
+                ["SetFeatureIsEnabled"] = a => { written.Add(Tuple.Create("enabled", (string)a[0], (EarSide)a[1], a[2])); return null; },
+            });
+            var retrieval = Fake<IFeatureRetrievalService>(new()
+            {
+                ["Get"] = a => features.Where(f => f.Side == (EarSide)a[0]).Where((Func<IFeature, bool>)a[1]).ToList()
+            });
+            var factory = Fake<IServiceFactory>(new()
+            {
+                ["GetFeatureService"] = _ => service,
+                ["GetFeatureRetrievalService"] = _ => retrieval,
+                ["GetSession"] = _ => TalrelioTests.FakeSession.With(new()),
+            });
+            var warning = new BatteryWarningViewMode(factory, new Dictionary<EarSide, IMelodyPlayingService> { [EarSide.LEFT_EAR] = null, [EarSide.RIGHT_EAR] = null });
+            Assert.True(warning.Header.Child.LeftFeature.IsEnabled);
+            written.Clear();
+
+            warning.Header.LeftFeature.IsEnabled = false;
+
+            Assert.Contains(Tuple.Create("enabled", "MelodyPlayer.LowBatWarningLevel", EarSide.LEFT_EAR, (object)false), written);
+            Assert.Contains(Tuple.Create("enabled", "MelodyPlayer.LowBatterySteeringEnabled", EarSide.LEFT_EAR, (object)false), written);
+            Assert.Contains(Tuple.Create("value", "MelodyPlayer.LowBatterySteeringEnabled", EarSide.LEFT_EAR, (object)false), written);
+            Assert.DoesNotContain(written, w => w.Item3 == EarSide.RIGHT_EAR);
+            Assert.True(warning.Header.Child.RightFeature.IsEnabled);
+        }
+    }
+}
