@@ -5,6 +5,7 @@ using CyveZo.Fuse.DomainFeatures;
 using CyveZo.Fuse.DomainServices;
 using CyveZo.Fuse.UI.Support.Models;
 using CyveZo.Fuse.UI.Support.ViewModelSupport;
+using CyveZo.Fuse3.Collections;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -23,14 +24,14 @@ namespace CyveZo.Fuse.UI.CustomControls.BeepsVc.ViewModels
         /// </summary>
         private BindableHash<MelodyFeatureModel> _MastersSnapshot;
         private BindableHash<MelodyFeatureModel> _Masters;
-        private readonly string _LeftSide = EarSide.Left.ToString();
-        private readonly string _RightSide = EarSide.Right.ToString();
+        private readonly string _LeftSide = EarSide.LEFT_EAR.ToString();
+        private readonly string _RightSide = EarSide.RIGHT_EAR.ToString();
 
         public WirelessBeepsViewModel(IServiceFactory factory, Dictionary<EarSide, IMelodyPlayingService> melodyServices)
             : base(factory, melodyServices)
         {
             FeatureFilter = (f) => f.UICategory == "WirelessMelody" && f is MelodyFeature;
-            MelodyMode = MelodyUIPresenter.Toggle;
+            MelodyMode = MelodyUIPresenter.BoolType;
             AddStrings(typeof(LocalStringIDs));
         }
 
@@ -123,7 +124,7 @@ namespace CyveZo.Fuse.UI.CustomControls.BeepsVc.ViewModels
             // A value that is not an int is shown as 0.
             master[secondaryKey].Value = model.Value is int ? (int)model.Value : 0;
             master[secondaryKey].LastValue = model.LastValue is int ? (int)model.LastValue : 0;
-            master[secondaryKey].MelodyMode = MelodyUIPresenter.EyeToneMelody;
+            master[secondaryKey].MelodyMode = MelodyUIPresenter.PlayType;
             master[secondaryKey].IsUIEnabled = model.IsUIEnabled;
             AttachListenersToMaster(master[secondaryKey]);
         }
@@ -265,7 +266,7 @@ namespace CyveZo.Fuse.UI.CustomControls.BeepsVc.ViewModels
             base.RevertToSnapshot();
             // Only value and enabled state come back from the snapshot; an ear missing from the
             // snapshot is left unchanged.
-            foreach (MelodyFeatureModel melodyFeature in Masters)
+            foreach (MelodyFeatureModel melodyFeature in Masters.Values)
             {
                 MelodyFeatureModel snapshotModel = _MastersSnapshot[melodyFeature.Side.ToString()];
                 if (snapshotModel != null)
