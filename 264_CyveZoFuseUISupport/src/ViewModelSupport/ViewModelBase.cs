@@ -48,12 +48,25 @@ namespace CyveZo.Fuse.UI.Support.ViewModelSupport
 		/// <summary>The argument checks the view models make (written from 253's beeps view models' calls).</summary>
 		protected CyveZo.Fuse.Common.Validation.ArgumentValidator Validator { get; } = new CyveZo.Fuse.Common.Validation.ArgumentValidator();
 
+		/// <summary>The view models of the screen's parts, by key (written from 253's beeps view models' calls).</summary>
+		protected ChildViewModelCollection ChildViewModels { get; } = new ChildViewModelCollection();
+
+		public virtual void AddChildViewModel(string key, ViewModelBase viewModel)
+		{
+			ChildViewModels.Add(key, viewModel);
+		}
+
 		/// <summary>
 		/// Whether the view model shows features of the side (written from 253's beeps view models, which add theirs to
-		/// this): a plain view model holds none.
+		/// this): when one of its child view models does.
 		/// </summary>
 		protected virtual bool HasFeaturesOnSide(EarSide side)
 		{
+			foreach (ViewModelBase child in ChildViewModels)
+			{
+				if (child.HasFeaturesOnSide(side))
+					return true;
+			}
 			return false;
 		}
 

@@ -73,8 +73,8 @@ namespace CyveZo.Fuse.UI.CustomControls.BeepsVc.ViewModels
         public bool IsRightWireless => _DeviceOptionsService.IsWireless(EarSide.RIGHT_EAR);
         public bool IsLeftWireless => _DeviceOptionsService.IsWireless(EarSide.LEFT_EAR);
 
-        public bool HasManualVolumeControlOnRight => HasOption(EarSide.RIGHT_EAR, DeviceOptions.ManualVolumeControl);
-        public bool HasManualVolumeControlOnLeft => HasOption(EarSide.LEFT_EAR, DeviceOptions.ManualVolumeControl);
+        public bool HasManualVolumeControlOnRight => HasOption(EarSide.RIGHT_EAR, DeviceOptions.VC);
+        public bool HasManualVolumeControlOnLeft => HasOption(EarSide.LEFT_EAR, DeviceOptions.VC);
 
         public bool HasPushButtonOnRight => HasOption(EarSide.RIGHT_EAR, DeviceOptions.PushButton);
         public bool HasPushButtonOnLeft => HasOption(EarSide.LEFT_EAR, DeviceOptions.PushButton);
