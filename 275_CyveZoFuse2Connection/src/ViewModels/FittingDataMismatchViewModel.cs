@@ -1,6 +1,7 @@
 using Prism.Commands;
 using Prism.Services.Dialogs;
 using CyveZo.Fuse2.ContextClient;
+using CyveZo.Fuse2.Connection.Common;
 using CyveZo.Fuse2.Connection.ViewModels.Interfaces;
 using CyveZo.Fuse2.Domain.Interfaces;
 using CyveZo.Fuse2.FittingFrameWorkAPI.Interfaces;
@@ -102,7 +103,7 @@ namespace CyveZo.Fuse2.Connection.ViewModels
         /// <summary>
         /// Initial fit is the default selection until another option is chosen or preselected.
         /// </summary>
-        private string _CurrentOption = DataMismatchOptionValue.InitialFitSide_Value;
+        private string _CurrentOption = ConnectionParameter.InitialFitSide;
         private readonly IFittingAPICrosBiCrosHandler _CrosBiCrosHandler;
         private bool _IsUsingMonauralDevice;
         private bool _IsMonauralRxSide;
@@ -201,7 +202,7 @@ namespace CyveZo.Fuse2.Connection.ViewModels
 
         private void AddInteractionContents(IObjectItemsViewModel itemsViewModel)
         {
-            var content = PresentationFactory.CreateLayoutContentObjectItemsContentViewModel(LayoutTypes.SmallInfoObject);
+            var content = PresentationFactory.CreateLayoutContentObjectItemsContentViewModel(LayoutTypes.Information);
 
             content.Content.Title.Text = GetString(RuntimeStrings.Title);
             content.Content.Thumbnail.Content = ProgressStates.Information;
@@ -209,11 +210,11 @@ namespace CyveZo.Fuse2.Connection.ViewModels
             // The command fires the async handler without awaiting it; the radio selection and
             // warning refresh happen once it completes.
             var setActionCommand = new DelegateCommand<string>(p => OnOptionSelected(p).Await());
-            string currentOption = DataMismatchOptionValue.InitialFitSide_Value;
+            string currentOption = ConnectionParameter.InitialFitSide;
             var groupName = GetGroupName(ConcernedSide);
             // Without the parameter the side is None, so no CROS check runs and isCrosSelected
             // stays false.
-            var fittingDataMismatchSide = Context.Parameters.Has(DataMismatchOption_StateParameters.FittingDataMismatchSide) ? Context.Parameters[DataMismatchOption_StateParameters.FittingDataMismatchSide].GetValueAs<EarSide>() : EarSide.None;
+            var fittingDataMismatchSide = Context.Parameters.Has(ConnectionParameter.FittingDataMismatchSide) ? Context.Parameters[ConnectionParameter.FittingDataMismatchSide].GetValueAs<EarSide>() : EarSide.None;
             bool isCrosSelected = false;
 
             if (fittingDataMismatchSide == EarSide.Both)
@@ -243,7 +244,7 @@ namespace CyveZo.Fuse2.Connection.ViewModels
             // Show "Read ..." and make sure we can read if read is one of the choices
             bool readInstrument = (_ReadHandler.CanReadAnyOfTheseSides(ConcernedSide)|| _IsReadOnlyForTSGDevice.GetValueOrDefault(false))
                                   &&
-                                  ( !Context.Parameters.Has(SimulateSide_StateParameters.SimulateSide)&& _ConnectionValidator.CanReadCrosDevices(fittingDataMismatchSide))
+                                  ( !Context.Parameters.Has(ConnectionParameter.SimulateSide)&& _ConnectionValidator.CanReadCrosDevices(fittingDataMismatchSide))
                                   && !_IsUsingMonauralDevice;
 
             // With any Flex device connected, the general readability test is replaced by the
@@ -261,21 +262,21 @@ namespace CyveZo.Fuse2.Connection.ViewModels
                 // Continue acts on it without a click.
                 if (useSession && (IsCrosPP1WithInitialFitRestricted() || RestrictInitialFit()))
                 {
-                    _CurrentOption = DataMismatchOptionValue.UseSessionSide_Value;
+                    _CurrentOption = ConnectionParameter.UseSessionSide;
                     currentOption = _CurrentOption;
                 }
                 else
                 {
-                    content.Content.AddItem(GetRadioActionItem(setActionCommand, DataMismatchOptionValue.InitialFitSide_Value, RuntimeStrings.InitialFit, groupName, currentOption, automationId: FittingDataMismatchAutomationIds.GetItemsAutomationIds(DataMismatchOptionValue.InitialFitSide_Value)));
+                    content.Content.AddItem(GetRadioActionItem(setActionCommand, ConnectionParameter.InitialFitSide, RuntimeStrings.InitialFit, groupName, currentOption, automationId: FittingDataMismatchAutomationIds.GetItemsAutomationIds(ConnectionParameter.InitialFitSide)));
                 }
 
                 if (useSession)
                 {
-                    content.Content.AddItem(GetRadioActionItem(setActionCommand, DataMismatchOptionValue.UseSessionSide_Value, RuntimeStrings.Session, groupName, currentOption, GetSessionTime(), automationId: FittingDataMismatchAutomationIds.GetItemsAutomationIds(DataMismatchOptionValue.UseSessionSide_Value)));
+                    content.Content.AddItem(GetRadioActionItem(setActionCommand, ConnectionParameter.UseSessionSide, RuntimeStrings.Session, groupName, currentOption, GetSessionTime(), automationId: FittingDataMismatchAutomationIds.GetItemsAutomationIds(ConnectionParameter.UseSessionSide)));
                 }
                 if (readInstrument)
                 {
-                    content.Content.AddItem(GetRadioActionItem(setActionCommand, DataMismatchOptionValue.ReadSide_Value, RuntimeStrings.Instrument, groupName, currentOption, GetInstrumentTime(), automationId: FittingDataMismatchAutomationIds.GetItemsAutomationIds(DataMismatchOptionValue.ReadSide_Value)));
+                    content.Content.AddItem(GetRadioActionItem(setActionCommand, ConnectionParameter.ReadSide, RuntimeStrings.Instrument, groupName, currentOption, GetInstrumentTime(), automationId: FittingDataMismatchAutomationIds.GetItemsAutomationIds(ConnectionParameter.ReadSide)));
                 }
             }
             else
@@ -283,7 +284,7 @@ namespace CyveZo.Fuse2.Connection.ViewModels
                 // Fallback when neither session nor read is possible: initial fit is the only
                 // outcome. The checkbox is built disabled, so it informs rather than offers a
                 // choice.
-                content.Content.AddItem(GetCheckboxActionItem(setActionCommand, DataMismatchOptionValue.InitialFitSide_Value, initialFitPropertyString, groupName, automationId: FittingDataMismatchAutomationIds.GetItemsAutomationIds(DataMismatchOptionValue.InitialFitSide_Value)));
+                content.Content.AddItem(GetCheckboxActionItem(setActionCommand, ConnectionParameter.InitialFitSide, initialFitPropertyString, groupName, automationId: FittingDataMismatchAutomationIds.GetItemsAutomationIds(ConnectionParameter.InitialFitSide)));
             }
 
             itemsViewModel.AddContent(content);
@@ -361,7 +362,7 @@ namespace CyveZo.Fuse2.Connection.ViewModels
 
             if (_IsUsingMonauralDevice)
             {
-                checkbox.ContentThumbnail.Content = ProgressStates.Keyboard;
+                checkbox.ContentThumbnail.Content = ProgressStates.Information;
                 checkbox.ContentThumbnail.ToolTip = GetString(RuntimeStrings.ConvertToHiTooltip);
             }
 
@@ -374,7 +375,7 @@ namespace CyveZo.Fuse2.Connection.ViewModels
 
         protected override string GetConcernedSideParameter()
         {
-            return DataMismatch_StateParameters.FittingDataMismatchSide;
+            return ConnectionParameter.FittingDataMismatchSide;
         }
 
         /// <summary>
@@ -386,16 +387,16 @@ namespace CyveZo.Fuse2.Connection.ViewModels
         {
             var shouldContinue = true;
 
-            CyveZoLogger.Instance.Log($"Workflow:: Continue with {_CurrentOption} option selected on fitting data mismatch screen", Category.Activity);
+            CyveZoLogger.Instance.Log($"Workflow:: Continue with {_CurrentOption} option selected on fitting data mismatch screen", Category.Workflow);
             IsBusy = true;
 
             var parameters = new ParameterCollection();
 
-            if (_CurrentOption == DataMismatchOptionValue.UseSessionSide_Value)
+            if (_CurrentOption == ConnectionParameter.UseSessionSide)
             {
                 HandleUseSession(parameters);
             }
-            else if (_CurrentOption == DataMismatchOptionValue.ReadSide_Value)
+            else if (_CurrentOption == ConnectionParameter.ReadSide)
             {
                 await HandleReadInstrument(parameters);
             }
@@ -424,10 +425,10 @@ namespace CyveZo.Fuse2.Connection.ViewModels
         {
             await base.InitializeParametersAsync();
             _DeviceDifferentSide = Context.Parameters["DeviceDifferentSide"].GetValueAs<EarSide>();
-            _IsReadOnlyForTSGDevice = Context.Parameters[DataMismatch_StateParameters.IsReadOnlyForTSGDevice].GetValueAs<bool?>();
-            _SimulationSide = Context.Parameters[SimulateSide_StateParameters.SimulateSide].GetValueAs<EarSide>();
+            _IsReadOnlyForTSGDevice = Context.Parameters[ConnectionParameter.IsReadOnlyForTSGDevice].GetValueAs<bool?>();
+            _SimulationSide = Context.Parameters[ConnectionParameter.SimulateSide].GetValueAs<EarSide>();
             // A missing parameter leaves the flag false, because the comparison is against true.
-            _IsUsingMonauralDevice = Context.Parameters[ConnectToHiDevice_StateParameters.UsingMonauralCrosDevice]?.GetValueAs<bool>() == true;
+            _IsUsingMonauralDevice = Context.Parameters[ConnectionParameter.UsingMonauralCrosDevice]?.GetValueAs<bool>() == true;
         }
 
         private async Task<bool> ShowConvertHiWarningAsync()
@@ -442,7 +443,7 @@ namespace CyveZo.Fuse2.Connection.ViewModels
 
             // A missing dialog service yields ButtonResult.None, which counts as declining, so a
             // monaural device never converts without an explicit OK.
-            var dialogResult = await (CyveZoDialogService?.ShowDialogAsync(DialogKeys.ChangeFittingTypeWarningView, messageDialogParameters) ?? Task.FromResult<IDialogResult>(new DialogResult(ButtonResult.None)));
+            var dialogResult = await (CyveZoDialogService?.ShowDialogAsync(CyveZo.Fuse2.UICommon.DialogNames.ChangeFittingTypeWarningView, messageDialogParameters) ?? Task.FromResult<IDialogResult>(new DialogResult(ButtonResult.None)));
 
             result = dialogResult.Result == ButtonResult.OK;
 
@@ -453,7 +454,7 @@ namespace CyveZo.Fuse2.Connection.ViewModels
         {
             if (itemsViewModel != null)
             {
-                _LayoutViewModel = PresentationFactory.CreateLayoutViewModel(LayoutTypes.InformationObject);
+                _LayoutViewModel = PresentationFactory.CreateLayoutViewModel(LayoutTypes.Information);
                 _LayoutViewModel.Title.Text = await GetWarningText();
                 _LayoutViewModel.Thumbnail.Content = ProgressStates.Information;
                 var binadableContentControl = PresentationFactory.CreateBindableContentControlViewModel<ILayoutViewModel>(_LayoutViewModel);
@@ -528,17 +529,17 @@ namespace CyveZo.Fuse2.Connection.ViewModels
                 text = AddWarning(text, RuntimeStrings.UpgradeWarning);
             }
 
-            if (_CurrentOption == DataMismatchOptionValue.UseSessionSide_Value && IsSpeechTargetsSupportDowngrade())
+            if (_CurrentOption == ConnectionParameter.UseSessionSide && IsSpeechTargetsSupportDowngrade())
             {
                 text = AddWarning(text, RuntimeStrings.DowngradeWarning);
             }
 
-            if (_CurrentOption == DataMismatchOptionValue.UseSessionSide_Value && ShouldShowUseSessionWarning())
+            if (_CurrentOption == ConnectionParameter.UseSessionSide && ShouldShowUseSessionWarning())
             {
                 text = AddWarning(text, RuntimeStrings.UseSessionInformation);
             }
 
-            if (_CurrentOption == DataMismatchOptionValue.ReadSide_Value)
+            if (_CurrentOption == ConnectionParameter.ReadSide)
             {
                 text = AddWarning(text, await GetReadMessage());
             }
@@ -558,10 +559,10 @@ namespace CyveZo.Fuse2.Connection.ViewModels
             }
             else
             {
-                warning += Environment.NewLine;
+                warning.StringValue += Environment.NewLine;
             }
 
-            warning += GetString(stringId).StringValue;
+            warning.StringValue += GetString(stringId).StringValue;
             return warning;
         }
 
@@ -715,8 +716,8 @@ namespace CyveZo.Fuse2.Connection.ViewModels
                 ProcessCrosForSwap();
             }
 
-            _SessionHandler.SetInstrumentConnectionStatus(ConcernedSide, InstrumentConnectionStatus.PendingTransferToInstr);
-            parameters.Add(new StateParameter(InitialFit_StateParameters.InitialFitSide, ConcernedSide));
+            _SessionHandler.SetInstrumentConnectionStatus(ConcernedSide, InstrumentConnectionStatus.InitialFit);
+            parameters.Add(ConnectionParameter.InitialFitSide, ConcernedSide);
         }
 
         private void ProcessCrosForSwap()
@@ -771,8 +772,8 @@ namespace CyveZo.Fuse2.Connection.ViewModels
 
             if (readInstrumentSelectedSide != EarSide.None)
             {
-                _SessionHandler.SetInstrumentConnectionStatus(readInstrumentSelectedSide, InstrumentConnectionStatus.PendingTransferFromInstrumentUsingIdentificationPage);
-                parameters.Add(new StateParameter(DataMismatchOption_StateParameters.ReadSide, readInstrumentSelectedSide));
+                _SessionHandler.SetInstrumentConnectionStatus(readInstrumentSelectedSide, InstrumentConnectionStatus.ReadDevice);
+                parameters.Add(ConnectionParameter.ReadSide, readInstrumentSelectedSide);
 
                 bool isFromPairedDevice = await _ConnectionValidator.IsMonauralReadFromBinaurallyPairedDevice(readInstrumentSelectedSide);
 
@@ -780,14 +781,14 @@ namespace CyveZo.Fuse2.Connection.ViewModels
                 {
                     // Reading one side of a binaurally paired pair marks it read-only and locks
                     // the session against modification.
-                    _SessionHandler.SetInstrumentStatus(readInstrumentSelectedSide, InstrumentStatus.ReadOnlyOnNotBeingInitialFit);
+                    _SessionHandler.SetInstrumentStatus(readInstrumentSelectedSide, InstrumentStatus.ReadOnly);
                     _SessionHandler.CanModifySession = false;
                 }
 
                 if (instrumentFitSide != EarSide.None && !_SessionHandler.GetActiveProductSide().ContainsSide(instrumentFitSide))
                 {
-                    _SessionHandler.SetInstrumentConnectionStatus(instrumentFitSide, InstrumentConnectionStatus.PendingTransferToInstr);
-                    parameters.Add(InitialFit_StateParameters.InitialFitSide, instrumentFitSide);
+                    _SessionHandler.SetInstrumentConnectionStatus(instrumentFitSide, InstrumentConnectionStatus.InitialFit);
+                    parameters.Add(ConnectionParameter.InitialFitSide, instrumentFitSide);
                 }
             }
         }
@@ -800,8 +801,8 @@ namespace CyveZo.Fuse2.Connection.ViewModels
         /// </summary>
         private void HandleUseSession(ParameterCollection parameters)
         {
-            var connectSide = Context.Parameters[DataMismatch_StateParameters.ConnectSide].GetValueAs<EarSide>();
-            var simulationSide = Context.Parameters[SimulateSide_StateParameters.SimulateSide].GetValueAs<EarSide>();
+            var connectSide = Context.Parameters[ConnectionParameter.ConnectSide].GetValueAs<EarSide>();
+            var simulationSide = Context.Parameters[ConnectionParameter.SimulateSide].GetValueAs<EarSide>();
 
             var mismatchedSides = connectSide.ReturnIncluding(simulationSide);
             var useSessionSide = ConcernedSide.ReturnIncluding(simulationSide).ReturnIntersecting(GetCanUseSessionSide());
@@ -809,29 +810,29 @@ namespace CyveZo.Fuse2.Connection.ViewModels
 
             if (useSessionSide != EarSide.None)
             {
-                _SessionHandler.SetInstrumentConnectionStatus(useSessionSide, InstrumentConnectionStatus.PendingTransferToCloud);
-                parameters.Add(new StateParameter(DataMismatchOption_StateParameters.UseSessionSide, useSessionSide));
+                _SessionHandler.SetInstrumentConnectionStatus(useSessionSide, InstrumentConnectionStatus.UseSession);
+                parameters.Add(ConnectionParameter.UseSessionSide, useSessionSide);
 
                 if (initialFitSide != EarSide.None && !_SessionHandler.GetSessionOrHostProductSide().ContainsSide(initialFitSide))
                 {
-                    _SessionHandler.SetInstrumentConnectionStatus(initialFitSide, InstrumentConnectionStatus.PendingTransferToInstr);
-                    parameters.Add(InitialFit_StateParameters.InitialFitSide, initialFitSide);
+                    _SessionHandler.SetInstrumentConnectionStatus(initialFitSide, InstrumentConnectionStatus.InitialFit);
+                    parameters.Add(ConnectionParameter.InitialFitSide, initialFitSide);
                 }
             }
 
             // Applies only to a pure tone session. Either speech-target change switches to pure
             // tone, and only the downgrade also asks for gains to be recalculated.
-            if (_SessionHandler.GetStimulusType() == StimulusTypes.PureTone && _CurrentOption == DataMismatchOptionValue.UseSessionSide_Value)
+            if (_SessionHandler.GetStimulusType() == StimulusTypes.PureTone && _CurrentOption == ConnectionParameter.UseSessionSide)
             {
                 if (IsSpeechTargetsSupportUpgrade())
                 {
-                    parameters.Add(DataMismatch_StateParameters.ChangeToPureTone, true);
+                    parameters.Add(ConnectionParameter.ChangeToPureTone, true);
                 }
 
                 if (IsSpeechTargetsSupportDowngrade())
                 {
-                    parameters.Add(DataMismatch_StateParameters.ChangeToPureTone, true);
-                    parameters.Add(DataMismatch_StateParameters.RecalculateGains, true);
+                    parameters.Add(ConnectionParameter.ChangeToPureTone, true);
+                    parameters.Add(ConnectionParameter.RecalculateGains, true);
                 }
             }
         }
@@ -893,36 +894,7 @@ namespace CyveZo.Fuse2.Connection.ViewModels
                 // read status is set for the same side.
                 if (_ConnectionValidator.GetDeviceWrongSerialSide().ContainsSide(side))
                 {
-                    _SessionHandler.SetInstrumentConnectionStatus(side, InstrumentConnectionStatus.ValidationError);
-                }
-            }
-        }
-
-        /// <summary>
-        /// A spec file is switched only when the basic-HAF restriction differs between the saved
-        /// and connecting product, and specifications are then reloaded from the saved product
-        /// store.
-        /// </summary>
-        private void ValidateSpecTechFile(IActiveProduct sessionSavedActiveProduct, ProductInformation connectingActiveProduct)
-        {
-            if (sessionSavedActiveProduct != null && connectingActiveProduct != null)
-            {
-                var needReload = false;
-
-                if (connectingActiveProduct.Product.HasDeviceOption(DeviceOptions.RestrictToBasicHAF) && !sessionSavedActiveProduct.HasDeviceOption(DeviceOptions.RestrictToBasicHAF))
-                {
-                    _SessionHandler.SwitchSpecFile(sessionSavedActiveProduct, true);
-                    needReload = true;
-                }
-                else if (!connectingActiveProduct.Product.HasDeviceOption(DeviceOptions.RestrictToBasicHAF) && sessionSavedActiveProduct.HasDeviceOption(DeviceOptions.RestrictToBasicHAF))
-                {
-                    _SessionHandler.SwitchSpecFile(sessionSavedActiveProduct, false);
-                    needReload = true;
-                }
-
-                if (needReload)
-                {
-                    _ConfigMan.LoadSpecifications(sessionSavedActiveProduct.ProductStore);
+                    _SessionHandler.SetInstrumentConnectionStatus(side, InstrumentConnectionStatus.SerialNumberMismatch);
                 }
             }
         }
