@@ -235,5 +235,33 @@ namespace JALLERIX.Tests
             Assert.Equal(EarSide.Both, screen.ConcernedSide);
             Assert.IsType<DeviceDetectionWirelessState>(context.CurrentState);
         }
+
+        // The paired-accessories screen, its content for the instruments built as the flow builds it (its layout
+        // and side content are WPF-bound, and the content takes neither).
+        private sealed class AccessoriesScreen : PairedAccessoriesMismatchViewModel
+        {
+            public AccessoriesScreen(IStringServiceManager strings, IStatemachinePresentationFactory factory, IFittingAPIAccessoriesHandler accessories)
+                : base(strings, Fake.Of<ICyveZoDialogService>(), null, null, factory, Fake.Of<ISystemStateService>(), accessories) { }
+
+            public Task Show() => AddInteractionContentsForConcernedSide(new ItemsViewModelPerSide());
+        }
+
+        [Fact]
+        public async Task ThePairedAccessoriesScreenNamesTheClearedAccessoriesWithTheStreamingOnesAsOneEntryLast()
+        {
+            object title = null;
+            var text = Fake.Of<CyveZo.Fuse3.Presentation.Interfaces.ITextViewModel>(new() { ["set_Text"] = args => title = args[0] });
+            var layout = Fake.Of<CyveZo.Fuse3.Component.Interfaces.ILayoutViewModel>(new() { ["get_Title"] = _ => text });
+            var factory = Fake.Of<IStatemachinePresentationFactory>(new() { ["CreateLayoutViewModel"] = _ => layout });
+            // The screen's title (string 9995) takes the names; every other string shows its id.
+            var strings = Fake.Of<IStringServiceManager>(new() { ["GetString"] = args => new CyveZo.XPlatform.Common.ObjectName(-1, (string)args[0] == "9995" ? "{0}" : (string)args[0]) });
+            var cleared = new System.Collections.Generic.List<FuseAccessoryType> { FuseAccessoryType.SAS, FuseAccessoryType.RemoteControl, FuseAccessoryType.SpouseMicrophone2Micro };
+            var accessories = Fake.Of<IFittingAPIAccessoriesHandler>(new() { ["GetClearedAccessoriesList"] = _ => cleared });
+
+            await new AccessoriesScreen(strings, factory, accessories).Show();
+
+            // The remote control's name (10000), then one streaming-accessory name (10637) for the TV streamer and the mic.
+            Assert.Equal("10000, 10637", ((CyveZo.XPlatform.Common.ObjectName)title).StringValue);
+        }
     }
 }
