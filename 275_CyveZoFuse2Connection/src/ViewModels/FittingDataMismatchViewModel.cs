@@ -899,6 +899,37 @@ namespace CyveZo.Fuse2.Connection.ViewModels
             }
         }
 
+#if DEVICE_OPTION_RESTRICT_TO_BASIC_HAF // no such option here: 373's DeviceOptions (int, stored as the instrument's 32-bit OptionsForDevice) has every bit taken
+        /// <summary>
+        /// A spec file is switched only when the basic-HAF restriction differs between the saved
+        /// and connecting product, and specifications are then reloaded from the saved product
+        /// store.
+        /// </summary>
+        private void ValidateSpecTechFile(IActiveProduct sessionSavedActiveProduct, ProductInformation connectingActiveProduct)
+        {
+            if (sessionSavedActiveProduct != null && connectingActiveProduct != null)
+            {
+                var needReload = false;
+
+                if (connectingActiveProduct.Product.HasDeviceOption(DeviceOptions.RestrictToBasicHAF) && !sessionSavedActiveProduct.HasDeviceOption(DeviceOptions.RestrictToBasicHAF))
+                {
+                    _SessionHandler.SwitchSpecFile(sessionSavedActiveProduct, true);
+                    needReload = true;
+                }
+                else if (!connectingActiveProduct.Product.HasDeviceOption(DeviceOptions.RestrictToBasicHAF) && sessionSavedActiveProduct.HasDeviceOption(DeviceOptions.RestrictToBasicHAF))
+                {
+                    _SessionHandler.SwitchSpecFile(sessionSavedActiveProduct, false);
+                    needReload = true;
+                }
+
+                if (needReload)
+                {
+                    _ConfigMan.LoadSpecifications(sessionSavedActiveProduct.ProductStore);
+                }
+            }
+        }
+#endif
+
         /// <summary>
         /// The result holds the ears for which the session has a product; None when the session has
         /// neither.
