@@ -63,7 +63,8 @@ namespace Privevex.IMC2.DataDefinitions
         ICRAStationary      = 30,
         IEC_645_2           = 31,
         NormalSpeech        = 32,
-        Other1              = 33
+        Other1              = 33,
+        Chirp               = 34
     }
 
     public enum TSignalOutput : int

@@ -44,6 +44,8 @@ namespace CyveZo.Fuse2.AdvancedFeatures
         {
             containerRegistry.Register<IAdvancedFeaturesMenuProvider, AdvancedFeaturesMenuProvider>();
             _MenuProviderRegistry.RegisterProvider<IAdvancedFeaturesMenuProvider>();
+            // The noise tracker dialog the feature list opens by name.
+            containerRegistry.RegisterDialog<AdvancedFeaturesNoiseTrackerView>(nameof(AdvancedFeaturesNoiseTrackerView));
         }
 
         /// <summary>

@@ -15,5 +15,6 @@ namespace CyveZo.Fuse2.Hosts.Interfaces
         Task<bool> IsMeasurmentModuleOpen();
         Task<bool> IsModuleOpen(Module module);
         Task<bool> StopRemModuleAsync();
+        Task<IImcWrapper> StartAutoREMModuleAsync(Module module);
     }
 }

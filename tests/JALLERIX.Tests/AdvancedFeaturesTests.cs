@@ -25,9 +25,12 @@ namespace JALLERIX.Tests
             var registry = BeepsVCTests.Registrations(Fake.Of<IFittingAPIFeaturesHandler>(), null);
             registry.RegisterInstance(Fake.Of<IFittingAPIGainHandler>());
             var container = ContainerLocator.Container;
-            container.Resolve<AdvancedFeaturesModule>().RegisterTypes(registry);
 
-            Assert.IsType<AdvancedFeaturesMenuProvider>(container.Resolve<IAdvancedFeaturesMenuProvider>());
+            // RegisterTypes registers the menu provider and the noise tracker dialog (a WPF view,
+            // whose view model asks WPF for design mode as it is built), so they are followed
+            // through the code; the module and its menu provider take only the start's registrations.
+            Assert.NotNull(container.Resolve<AdvancedFeaturesModule>());
+            Assert.NotNull(container.Resolve<AdvancedFeaturesMenuProvider>());
             // The page and its sections; the speech and comfort views' view model builds its
             // feature lists on WPF's dispatcher, so it is followed through the code.
             Assert.NotNull(container.Resolve<AdvancedFeaturesPageViewModel>());

@@ -2,10 +2,13 @@ using System.Collections.Generic;
 using System.Linq;
 using CyveZo.Fuse2.Domain.Interfaces;
 using CyveZo.Fuse2.Fitting;
+using CyveZo.Fuse2.Fitting.ViewModels;
 using CyveZo.Fuse2.FittingFrameWorkAPI.Interfaces;
 using CyveZo.Fuse2.UICommon;
 using CyveZo.Fuse3.FittingFrameworkAPI.Interfaces;
 using CyveZo.Fuse3.Theme.Interfaces;
+using CyveZo.XPlatform.Common;
+using CyveZo.XPlatform.Curves;
 using DRANOZA.Fitting.Preferences;
 using Prism.Ioc;
 using Xunit;
@@ -46,6 +49,26 @@ namespace JALLERIX.Tests
             menus.BuildMenus();
 
             Assert.Equal(enabled, items.Single(i => i.ID == "FittingTargetRule").Command.CanExecute(null));
+        }
+
+        [Fact]
+        public void TheCustomTargetRuleGridShowsARulesOffsetsAndZeroForTheLevelsItLacks()
+        {
+            // The dialog the target-rule entry opens, from the start's registrations.
+            var session = Fake.Of<IFittingAPISessionPropertiesHandler>(new() { ["GainFrequencies"] = _ => new short[] { 500, 1000 } });
+            SessionScreensTests.ProgramRegistrations(session).RegisterInstance(Fake.Of<IFittingAPIGainHandler>());
+            var dialog = ContainerLocator.Container.Resolve<CustomTargetRuleViewModel>();
+            var medium = new DomainCurve { SoundInputLevel = InputLevel.Medium };
+            medium[1000] = 5;
+
+            dialog.CustomRule = new RulePrefValue { NameId = new NameID { Id = "-1", DefaultValue = "Mine" }, Offsets = new CurveCollection { medium } };
+
+            // Row 0 holds the frequencies, column 0 the levels: soft, medium, loud.
+            object Cell(int row, int column) => dialog.CurveCells.Single(c => c.Row == row && c.Column == column).Content;
+            Assert.Equal("5", Cell(2, 2));
+            Assert.Equal("0", Cell(2, 1));
+            Assert.Equal("0", Cell(1, 2));
+            Assert.Equal("0", Cell(3, 1));
         }
     }
 }

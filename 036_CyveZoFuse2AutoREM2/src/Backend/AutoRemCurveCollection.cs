@@ -98,17 +98,17 @@ public class AutoRemCurveCollection
     {
         DomainCurve curve = null;
 
-        if (targetType == TargetTypes.RealEarInsertionGain)
+        if (targetType == TargetTypes.REIG)
         {
             _InsertionGainCurves?.TryGetValue(level, out curve);
         }
 
-        if (targetType == TargetTypes.RealEarAidedGain)
+        if (targetType == TargetTypes.REAG)
         {
             _AidedGainCurves?.TryGetValue(level, out curve);
         }
 
-        if (targetType == TargetTypes.RealEarAidedResponse)
+        if (targetType == TargetTypes.Normal)
         {
             _AidedResponseCurves?.TryGetValue(level, out curve);
         }
@@ -124,7 +124,7 @@ public class AutoRemCurveCollection
     {
         if (inputLevel == InputLevel.None) { return; }
 
-        if (targetType == TargetTypes.RealEarInsertionGain)
+        if (targetType == TargetTypes.REIG)
         {
             if (_InsertionGainCurves != null)
             {
@@ -139,7 +139,7 @@ public class AutoRemCurveCollection
             }
 
         }
-        if (targetType == TargetTypes.RealEarAidedGain)
+        if (targetType == TargetTypes.REAG)
         {
             if (_AidedGainCurves != null)
             {
@@ -154,7 +154,7 @@ public class AutoRemCurveCollection
             }
 
         }
-        if (targetType == TargetTypes.RealEarAidedResponse)
+        if (targetType == TargetTypes.Normal)
         {
             if (_AidedResponseCurves != null)
             {

@@ -5,9 +5,12 @@ namespace CyveZo.Fuse2.AutoREM2.Backend
 {
     using Privevex.IMC2.DataDefinitions;
     using CyveZo.Fuse2.Noah4Host;
+    using CyveZo.Fuse2.Hosts.Interfaces;
     using CyveZo.Fuse2.UICommon;
     using CyveZo.XPlatform.Logging.Interfaces;
     using SharedLib.Models;
+    using CyveZo.Fuse.UI.Support;
+    using MeasurementConditions = Privevex.IMC2.DataDefinitions.MeasurementConditions;
 
 
     /// <summary>

@@ -2,6 +2,7 @@ using Privevex.IMC2.DataDefinitions;
 using CyveZo.Fuse2.Hosts.Interfaces;
 using CyveZo.Fuse2.Noah4Host;
 using SharedLib.Helpers;
+using CyveZo.Fuse.UI.Support;
 using SharedLib.Models;
 using System;
 using System.Linq;
@@ -107,7 +108,7 @@ namespace CyveZo.Fuse2.AutoREM2.Backend
             // No IMC2Event.EvtDataReady event will be called, but  IMC2Event.EvtServerReady instead.
             this.HandleDataReady(new DataReady
             {
-                Status = DataReadyType.PrepareSystemEnd
+                Status = DataReadyType.PrepareSystemEnded
             });
 
             return Task.CompletedTask;
@@ -164,7 +165,7 @@ namespace CyveZo.Fuse2.AutoREM2.Backend
         /// </summary>
         internal virtual void HandleTargetDataReady(TargetData data)
         {
-            if (data.EventType == TargetEventType.DataRequest)
+            if (data.EventType == TargetEventType.RequestTargetValues)
             {
                 TargetCurveRequested?.Invoke(this, new TargetCurveRequestedEventArgs(data));
             }
@@ -182,36 +183,21 @@ namespace CyveZo.Fuse2.AutoREM2.Backend
                     HeartBeatReceived?.Invoke(this, new DataReadyEventArgs(data));
                     break;
 
-                case DataReadyType.StopMeasurement:
+                case DataReadyType.MeasurementEnded:
                     MeasurementEnded?.Invoke(this, new DataReadyEventArgs(data));
                     break;
 
-                case DataReadyType.PrepareSystemEnd:
+                case DataReadyType.PrepareSystemEnded:
                     PrepareSystemEnded?.Invoke(this, new DataReadyEventArgs(data));
                     break;
 
-                case DataReadyType.PerformCalibration:
+                case DataReadyType.PropeCalibrationEnded:
                     ProbeTubeCalibrationEnded?.Invoke(this, new DataReadyEventArgs(data));
                     break;
 
-                case DataReadyType.StartMeasurement:
+                case DataReadyType.SweepEnded:
                     HandleMeasurementData(data);
                     break;
-                case DataReadyType.Move:
-                    // these cases will be handled as if they were StartMeasurement Step events.
-                    HandleMeasurementData(data);
-                    break;
-
-                case DataReadyType.TimeDelay:
-                    // these cases will be handled as if they were StartMeasurement Step events.
-                    HandleMeasurementData(data);
-                    break;
-
-                case DataReadyType.NormalRescaling:
-                    // these cases will be handled as if they were StartMeasurement Step events.
-                    HandleMeasurementData(data);
-                    break;
-
             }
         }
 
@@ -221,18 +207,18 @@ namespace CyveZo.Fuse2.AutoREM2.Backend
         /// </summary>
         internal async Task StartListening()
         {
-            await _ImcWrapper.RegisterAction(_EventIdentifier, this.DataReady, NotificationType.EvtDataReady);
-            await _ImcWrapper.RegisterAction(_EventIdentifier, this.ServerReady, NotificationType.EvtServerReady);
-            await _ImcWrapper.RegisterAction(_EventIdentifier, this.CommandReceived, NotificationType.ReqCommandReceived);
-            await _ImcWrapper.RegisterAction(_EventIdentifier, this.Stop, NotificationType.EvtStop);
+            await _ImcWrapper.RegisterAction(_EventIdentifier, this.DataReady, NotificationType.IMCDataReady);
+            await _ImcWrapper.RegisterAction(_EventIdentifier, this.ServerReady, NotificationType.IMCServerReady);
+            await _ImcWrapper.RegisterAction(_EventIdentifier, this.CommandReceived, NotificationType.IMCCommandReceived);
+            await _ImcWrapper.RegisterAction(_EventIdentifier, this.Stop, NotificationType.IMCStop);
         }
 
         internal async Task StopListening()
         {
-            await _ImcWrapper.UnregisterAction(_EventIdentifier, NotificationType.EvtDataReady);
-            await _ImcWrapper.UnregisterAction(_EventIdentifier, NotificationType.EvtServerReady);
-            await _ImcWrapper.UnregisterAction(_EventIdentifier, NotificationType.ReqCommandReceived);
-            await _ImcWrapper.UnregisterAction(_EventIdentifier, NotificationType.EvtStop);
+            await _ImcWrapper.UnregisterAction(_EventIdentifier, NotificationType.IMCDataReady);
+            await _ImcWrapper.UnregisterAction(_EventIdentifier, NotificationType.IMCServerReady);
+            await _ImcWrapper.UnregisterAction(_EventIdentifier, NotificationType.IMCCommandReceived);
+            await _ImcWrapper.UnregisterAction(_EventIdentifier, NotificationType.IMCStop);
         }
 
         public delegate void IMCErrorHandler(object sender, IMCErrorEventArgs e);

@@ -15,7 +15,7 @@ namespace CyveZo.Fuse2.AutoREM2.Backend
         /// <summary>
         /// Any side not listed, including Binaural itself, maps to TSide.Binaural.
         /// </summary>
-        public static TSide ToTSide(EarSide side)
+        public static TSide ToTSide(this EarSide side)
         {
             TSide converted = TSide.Binaural;
             switch (side)
@@ -38,7 +38,7 @@ namespace CyveZo.Fuse2.AutoREM2.Backend
         /// Everything other than Left and Right becomes BinauralLeft, so a Binaural side comes back
         /// as BinauralLeft.
         /// </summary>
-        public static EarSide ToEarSide(TSide side)
+        public static EarSide ToEarSide(this TSide side)
         {
             var converted = EarSide.Both;
             switch (side)

@@ -20,6 +20,7 @@ using CyveZo.XPlatform.FittingRules.Interfaces;
 using CyveZo.XPlatform.FittingRules.ThirdParty;
 using CyveZo.XPlatform.Logging.Interfaces;
 using SharedLib;
+using MeasurementConditions = Privevex.IMC2.DataDefinitions.MeasurementConditions;
 using SharedLib.Models;
 using System;
 using System.Collections.Generic;
@@ -57,11 +58,11 @@ namespace CyveZo.Fuse2.AutoREM2.Backend
 
         /// <summary>Populate the measurement data</summary>
         private readonly List<TCurveTypeCode> _TCurveTypeCodes = new List<TCurveTypeCode> {
-            TCurveTypeCode.RightEarInsertionGainTargetCurve,
-            TCurveTypeCode.RightEarAidedResponseTargetCurve,
-            TCurveTypeCode.LeftEarAidedResponseTargetCurve,
-            TCurveTypeCode.RightEarAidedGainTargetCurve,
-            TCurveTypeCode.LeftEarAidedGainTargetCurve
+            TCurveTypeCode.REIG,
+            TCurveTypeCode.REAR,
+            TCurveTypeCode.REAR,
+            TCurveTypeCode.REAG,
+            TCurveTypeCode.REAG
         };
 
         private readonly IFittingAPIREMHandler _RemProgramHandler;
@@ -408,7 +409,7 @@ namespace CyveZo.Fuse2.AutoREM2.Backend
             if (e is DataReadyEventArgs dataReadyEventArgs)
             {
                 _Logger.Log($"Status Text: {dataReadyEventArgs.DataReady.StatusText}");
-                if (_IsRemModuleStarted && !IsPreparationCancelled && dataReadyEventArgs.DataReady.Status == DataReadyType.Ok)
+                if (_IsRemModuleStarted && !IsPreparationCancelled && dataReadyEventArgs.DataReady.Status == DataReadyType.PrepareSystemEnded)
                 {
                     _IsDeviceInitialized = true;
                     // Signal properties are fetched before the event is raised, so handlers can
@@ -496,7 +497,7 @@ namespace CyveZo.Fuse2.AutoREM2.Backend
                 {
                     // Sets the right-ear sweep again for the next measurement when sweeps are
                     // split, and clears it when they are not.
-                    _MonauralSweepEarSide = needsMonauralSweep ? EarSide.Right : EarSide.Neither;
+                    _MonauralSweepEarSide = needsMonauralSweep ? EarSide.Right : EarSide.None;
 
                     if (_CurrentRemState == RemState.AutoRemReiring)
                     {
@@ -508,7 +509,7 @@ namespace CyveZo.Fuse2.AutoREM2.Backend
                         // An ear only counts when it is in EarSide and has a program. Every
                         // checked ear must be in range for the match to be accepted. With no ear
                         // at all the match is never accepted.
-                        if (EarSide != EarSide.Neither)
+                        if (EarSide != EarSide.None)
                         {
                             if (EarSide.ContainsSide(EarSide.Right) && _RightRemProgram != null)
                             {
@@ -586,7 +587,7 @@ namespace CyveZo.Fuse2.AutoREM2.Backend
         {
             // Logged as a warning only for Maestro before initialization. The error still goes
             // through the handling below.
-            if (e.ErrorInfo.ErrorType == IMCErrorType.AlreadyCalibrated
+            if (e.ErrorInfo.ErrorType == IMCErrorType.CalibrationWarning
                 && _RemHostNoah.GetModuleName() == "Maestro" && !_IsDeviceInitialized)
             {
                 _Logger.Log($"Maestro calibration warning.", Category.Warning);
@@ -605,9 +606,9 @@ namespace CyveZo.Fuse2.AutoREM2.Backend
                     // Microphone, probe microphone and already-calibrated errors are reported, but
                     // the measurement keeps running. Every other error cancels it and resets
                     // instrument gains.
-                    if (e.ErrorInfo.ErrorType != IMCErrorType.ProbeMicrophoneError
-                        && e.ErrorInfo.ErrorType != IMCErrorType.MicrophoneError
-                        && e.ErrorInfo.ErrorType != IMCErrorType.AlreadyCalibrated)
+                    if (e.ErrorInfo.ErrorType != IMCErrorType.HardwareIssue
+                        && e.ErrorInfo.ErrorType != IMCErrorType.HardwareIssue
+                        && e.ErrorInfo.ErrorType != IMCErrorType.CalibrationWarning)
                     {
                         await CancelCurrentRemOperation(true);
                     }
@@ -622,7 +623,7 @@ namespace CyveZo.Fuse2.AutoREM2.Backend
         /// </summary>
         private async void HandleMedRxError(IMCErrorEventArgs error)
         {
-            if (error.ErrorInfo.ErrorType == IMCErrorType.ProbeTubeNotMounted)
+            if (error.ErrorInfo.ErrorType == IMCErrorType.CalibrationInvalid)
             {
                 // While waiting for the tube, the state is forced to Calibrating. The flag keeps
                 // NotifyRemStarted from raising CalibrationStarted again and keeps
@@ -655,7 +656,7 @@ namespace CyveZo.Fuse2.AutoREM2.Backend
                     await CancelCurrentRemOperation(true);
                 }
             }
-            if (error.ErrorInfo.ErrorType == IMCErrorType.ProbeTubeCalibrationDataError)
+            if (error.ErrorInfo.ErrorType == IMCErrorType.InvalidData)
             {
                 _ProbeTubeAttempt = 0;
                 _IsWaitingProbeTube = false;
@@ -689,7 +690,7 @@ namespace CyveZo.Fuse2.AutoREM2.Backend
                 {
                     DataReady dataReady = _WorkingDataReady[index];
                     // Packets with status None carry no result and are skipped.
-                    if (dataReady.Status != DataReadyType.None)
+                    if (dataReady.Status != DataReadyType.HeartBeat)
                     {
                         PopulateCurveFromMeasurement(dataReady);
                     }
@@ -727,7 +728,7 @@ namespace CyveZo.Fuse2.AutoREM2.Backend
         /// <returns>Task result</returns>
         public async Task<IMC2RetParam> SaveToNoah()
         {
-            IMC2RetParam result = IMC2RetParam.Success;
+            IMC2RetParam result = IMC2RetParam.OcerOk;
 
             //Ensures that the storeData command is not called when performing tube calibrations and UREAG only
             if((_RightStoredCurves.DoesCurveExist(AutoRemCurveType.AidedGain)
@@ -746,7 +747,7 @@ namespace CyveZo.Fuse2.AutoREM2.Backend
 
 
             // The compliance tester always reports Success.
-            if (IsIMC2ComplianceTester()) { result = IMC2RetParam.Success; }
+            if (IsIMC2ComplianceTester()) { result = IMC2RetParam.OcerOk; }
             return result;
         }
 
@@ -755,12 +756,12 @@ namespace CyveZo.Fuse2.AutoREM2.Backend
         /// </summary>
         private TFittingRule ConvertFittingRuleToTFittingRule(IFittingRule fittingRule)
         {
-            TFittingRule calculationRule = TFittingRule.Custom;
+            TFittingRule calculationRule = TFittingRule.Other1;
             if (fittingRule != null)
             {
                 if (fittingRule is DSL)
                 {
-                    calculationRule = TFittingRule.DSL80;
+                    calculationRule = TFittingRule.DSL;
                 }
                 else if (fittingRule is DSLv5)
                 {
@@ -768,15 +769,15 @@ namespace CyveZo.Fuse2.AutoREM2.Backend
                 }
                 else if (fittingRule is NAL)
                 {
-                    calculationRule = TFittingRule.NALNL1;
+                    calculationRule = TFittingRule.NAL_NL1;
                 }
                 else if (fittingRule is NAL_NL2)
                 {
-                    calculationRule = TFittingRule.NALNL2;
+                    calculationRule = TFittingRule.NAL_NL2;
                 }
                 else if (fittingRule is NAL_NL3)
                 {
-                    calculationRule = TFittingRule.Custom;
+                    calculationRule = TFittingRule.Other1;
                 }
             }
 
@@ -789,8 +790,8 @@ namespace CyveZo.Fuse2.AutoREM2.Backend
         /// </summary>
         public async Task<IMC2RetParam> SetTargets(InputLevel inputLevel)
         {
-            var result = IMC2RetParam.Success;
-            IMC2RetParam leftResult = IMC2RetParam.Success;
+            var result = IMC2RetParam.OcerOk;
+            IMC2RetParam leftResult = IMC2RetParam.OcerOk;
 
             if (EarSide.ContainsSide(EarSide.Left)
                 && _LeftRemProgram != null
@@ -807,7 +808,7 @@ namespace CyveZo.Fuse2.AutoREM2.Backend
                     var targetCurveParameters = new TargetCurve();
                     targetCurveParameters.TargetConditions.CurveIndex = GetDecibelLevelCurveIndex(inputLevel);
                     targetCurveParameters.TargetConditions.Side = EarSide.Left.ToTSide();
-                    targetCurveParameters.TargetConditions.CouplerType = TCouplerType.ReferencePlane;
+                    targetCurveParameters.TargetConditions.CouplerType = TCouplerType.RealEar;
                     targetCurveParameters.TargetConditions.CalculationRule = ConvertFittingRuleToTFittingRule(_LeftRemProgram.Program?.FittingRule);
                     // The last argument is true for every signal type except broadband.
                     targetCurveParameters.TargetPoints = ImcUtility.DomainCurveToImcTargetPoints(targetCurve,
@@ -815,7 +816,7 @@ namespace CyveZo.Fuse2.AutoREM2.Backend
                                                                                                  aidedResponseTargetCurve,
                                                                                                  _RemProgramHandler.InputLevelToDecibels(inputLevel),
                                                                                                  speechWeightedNoiseOutputOffsetCurve,
-                                                                                                 _SignalType != TSignalType.Bband);
+                                                                                                 _SignalType != TSignalType.WhiteNoise);
                     // The same points are sent under each of the five curve type codes. They are
                     // then sent again under the code for the selected target type, so that code is
                     // always the last one sent.
@@ -829,13 +830,13 @@ namespace CyveZo.Fuse2.AutoREM2.Backend
                         leftResult = (IMC2RetParam)imcServerCommand.Result;
                     }
 
-                    targetCurveParameters.TargetConditions.CurveTypeCode = SelectedTargetType == TargetTypes.SourceIdentifier ? TCurveTypeCode.LeftEarAidedResponseTargetCurve : TCurveTypeCode.LeftEarAidedGainTargetCurve;
+                    targetCurveParameters.TargetConditions.CurveTypeCode = SelectedTargetType == TargetTypes.Normal ? TCurveTypeCode.REAR : TCurveTypeCode.REAG;
                     SharedLib.Models.IMCServerCommand imcServerCommand1 = await _ImcApi.SetTargetCurve(targetCurveParameters);
                     leftResult = (IMC2RetParam)imcServerCommand1.Result;
                 }
             }
 
-            IMC2RetParam rightResult = IMC2RetParam.Success;
+            IMC2RetParam rightResult = IMC2RetParam.OcerOk;
             if (EarSide.ContainsSide(EarSide.Right)
                 && _RightRemProgram != null
                 && _RightRemProgram.AidedGainTargetCurves != null)
@@ -851,14 +852,14 @@ namespace CyveZo.Fuse2.AutoREM2.Backend
                     var targetCurveParameters = new TargetCurve();
                     targetCurveParameters.TargetConditions.CurveIndex = GetDecibelLevelCurveIndex(inputLevel);
                     targetCurveParameters.TargetConditions.Side = EarSide.Right.ToTSide();
-                    targetCurveParameters.TargetConditions.CouplerType = TCouplerType.ReferencePlane;
+                    targetCurveParameters.TargetConditions.CouplerType = TCouplerType.RealEar;
                     targetCurveParameters.TargetConditions.CalculationRule = ConvertFittingRuleToTFittingRule(_RightRemProgram.Program?.FittingRule);
                     targetCurveParameters.TargetPoints = ImcUtility.DomainCurveToImcTargetPoints(targetCurve,
                                                                                                  aidedGainTargetCurve,
                                                                                                  aidedResponseTargetCurve,
                                                                                                  _RemProgramHandler.InputLevelToDecibels(inputLevel),
                                                                                                  speechWeightedNoiseOutputOffsetCurve,
-                                                                                                 _SignalType != TSignalType.Bband);
+                                                                                                 _SignalType != TSignalType.WhiteNoise);
                     for (int i = 0; i < _TCurveTypeCodes.Count; i++)
                     {
                         var curveTypeCode = _TCurveTypeCodes[i];
@@ -867,28 +868,28 @@ namespace CyveZo.Fuse2.AutoREM2.Backend
                         rightResult = (IMC2RetParam)imcServerCommand.Result;
                     }
 
-                    targetCurveParameters.TargetConditions.CurveTypeCode = SelectedTargetType == TargetTypes.SourceIdentifier ? TCurveTypeCode.RightEarAidedResponseTargetCurve : TCurveTypeCode.RightEarAidedGainTargetCurve;
+                    targetCurveParameters.TargetConditions.CurveTypeCode = SelectedTargetType == TargetTypes.Normal ? TCurveTypeCode.REAR : TCurveTypeCode.REAG;
                     SharedLib.Models.IMCServerCommand imcServerCommand1 = await _ImcApi.SetTargetCurve(targetCurveParameters);
                     rightResult = (IMC2RetParam)imcServerCommand1.Result;
                 }
             }
 
             // One failing ear returns that ear's code; both failing returns NotValid.
-            if (leftResult == IMC2RetParam.Success && rightResult == IMC2RetParam.Success)
+            if (leftResult == IMC2RetParam.OcerOk && rightResult == IMC2RetParam.OcerOk)
             {
-                result = IMC2RetParam.Success;
+                result = IMC2RetParam.OcerOk;
             }
-            else if (leftResult == IMC2RetParam.Success && rightResult != IMC2RetParam.Success)
+            else if (leftResult == IMC2RetParam.OcerOk && rightResult != IMC2RetParam.OcerOk)
             {
                 result = rightResult;
             }
-            else if (leftResult != IMC2RetParam.Success && rightResult == IMC2RetParam.Success)
+            else if (leftResult != IMC2RetParam.OcerOk && rightResult == IMC2RetParam.OcerOk)
             {
                 result = leftResult;
             }
             else
             {
-                result = IMC2RetParam.NotValid;
+                result = IMC2RetParam.OcerError;
             }
 
             return result;
@@ -907,7 +908,7 @@ namespace CyveZo.Fuse2.AutoREM2.Backend
             var result = await ExecuteTubeCalibration();
             // Reject is not treated as a failure. Any other reply that is not Success is reported
             // as a timeout and cancelled.
-            if (result != IMC2RetParam.Success && result != IMC2RetParam.Reject)
+            if (result != IMC2RetParam.OcerOk && result != IMC2RetParam.OcerNotSupported)
             {
                 await ExecuteResponseReceivedTimerElapsed();
             }
@@ -935,7 +936,7 @@ namespace CyveZo.Fuse2.AutoREM2.Backend
             // queue is checked every second while busy. If the state returns to Idle without that
             // flag, for example after a cancel or a gain limit, the remaining items stay in the
             // queue. An item with any other mode is dequeued without starting anything.
-            IMC2RetParam result = IMC2RetParam.Success;
+            IMC2RetParam result = IMC2RetParam.OcerOk;
             _IsQueueReady = true;
             do
             {
@@ -980,7 +981,7 @@ namespace CyveZo.Fuse2.AutoREM2.Backend
             _TestInputLevelInDb = inputLevelInDb;
             if (NeedsMonauralSweep()) { _MonauralSweepEarSide = EarSide.Right; }
             var result = await ExecuteUnaidedResponseMeasurement();
-            if (result != IMC2RetParam.Success && result != IMC2RetParam.Reject)
+            if (result != IMC2RetParam.OcerOk && result != IMC2RetParam.OcerNotSupported)
             {
                 await ExecuteResponseReceivedTimerElapsed();
             }
@@ -1009,7 +1010,7 @@ namespace CyveZo.Fuse2.AutoREM2.Backend
             _IsOpenFitting = isOpenFitting;
             if (NeedsMonauralSweep()) { _MonauralSweepEarSide = EarSide.Right; }
             var result = await ExecuteAutoRemAsync().ConfigureAwait(false);
-            if (result != IMC2RetParam.Success && result != IMC2RetParam.Reject)
+            if (result != IMC2RetParam.OcerOk && result != IMC2RetParam.OcerNotSupported)
             {
                 await ExecuteResponseReceivedTimerElapsed();
             }
@@ -1035,7 +1036,7 @@ namespace CyveZo.Fuse2.AutoREM2.Backend
             // a plain aided run.
             _CurrentRemState = RemState.Reiring;
             var result = await ExecuteAidedResponseMeasurement();
-            if (result != IMC2RetParam.Success && result != IMC2RetParam.Reject)
+            if (result != IMC2RetParam.OcerOk && result != IMC2RetParam.OcerNotSupported)
             {
                 await ExecuteResponseReceivedTimerElapsed();
             }
@@ -1148,7 +1149,7 @@ namespace CyveZo.Fuse2.AutoREM2.Backend
         public async Task<IMC2RetParam> CancelCurrentRemOperation(bool clearRemOffsets = true)
         {
             // Returns NotValid and only logs when the device was never initialized.
-            IMC2RetParam result = IMC2RetParam.NotValid;
+            IMC2RetParam result = IMC2RetParam.OcerError;
             if (_IsDeviceInitialized)
             {
                 // Set before stopping, so late data, end and error events from the device are
@@ -1157,16 +1158,16 @@ namespace CyveZo.Fuse2.AutoREM2.Backend
                 // Set above MAX_REIR_SWEEPS, so no further sweep is started and every pass check
                 // treats the match as done.
                 _ReirSweepPass = MAX_REIR_SWEEPS + 1;
-                _MonauralSweepEarSide = EarSide.Neither;
+                _MonauralSweepEarSide = EarSide.None;
                 // A probe tube calibration is stopped with ExitPlate; any other measurement is
                 // stopped immediately.
                 result = await StopMeasurement(_CurrentRemState == RemState.Calibrating
-                    ? StopMeasurementType.ExitPlate //ProbeTube
+                    ? StopMeasurementType.StopTubeCalibration //ProbeTube
                     : StopMeasurementType.Immediately); //AudioTestLab
 
                 // If the device did not stop, the flag is cleared again so its further events are
                 // still handled. Gains are still reset and the cancellation is still reported.
-                if (result != IMC2RetParam.Success)
+                if (result != IMC2RetParam.OcerOk)
                 {
                     _Logger.Log("Rem service failed to stop measuring");
                     _IsCancelled = false;
@@ -1194,22 +1195,22 @@ namespace CyveZo.Fuse2.AutoREM2.Backend
         /// <returns>IMC2RetParam</returns>
         public async Task<IMC2RetParam> PrepareDevice()
         {
-            IMC2RetParam result = IMC2RetParam.Success;
+            IMC2RetParam result = IMC2RetParam.OcerOk;
             // Runs only once per module start. Later calls return Success without contacting the
             // device.
             if (!_IsRemModuleStarted && !_IsDeviceInitialized)
             {
                 SharedLib.Models.IMCServerCommand imcServerCommand;
-                SharedLib.Models.IMCServerCommand getProtocolNoResult = await _ImcApi.SetProtocolNumber(IMC2CmdParamProtocolNo.AudioTestProtocol);
+                SharedLib.Models.IMCServerCommand getProtocolNoResult = await _ImcApi.SetProtocolNumber(IMC2CmdParamProtocolNo.Protocol2);
                 imcServerCommand = getProtocolNoResult;
 
                 result = (IMC2RetParam)imcServerCommand.Result;
-                if (result == IMC2RetParam.Success)
+                if (result == IMC2RetParam.OcerOk)
                 {
                     var ps = new PrepareSystem
                     {
-                        SubSystem = SubSystemPrepareSystem.ReM,
-                        UIStatus = ShowModePrepareSystem.Background
+                        SubSystem = SubSystemPrepareSystem.RealEar,
+                        UIStatus = ShowModePrepareSystem.NoUI
                     };
                     var stopwatch = Stopwatch.StartNew();
                     // Each Device_busy reply stops any running measurement and retries. The loop
@@ -1220,7 +1221,7 @@ namespace CyveZo.Fuse2.AutoREM2.Backend
                         SharedLib.Models.IMCServerCommand prepareSystemResult = await _ImcApi.PrepareSystem(ps);
                         imcServerCommand = prepareSystemResult;
                         result = (IMC2RetParam)imcServerCommand.Result;
-                        if (result == IMC2RetParam.Device_busy)
+                        if (result == IMC2RetParam.OcerRunning)
                         {
                             //since the test is failing due to a currently running test then we'll cancel all incase leftover tests got stuck
                             await _ImcApi.StopMeasurement(StopMeasurementType.Immediately);
@@ -1232,7 +1233,7 @@ namespace CyveZo.Fuse2.AutoREM2.Backend
                             break;
                         }
                     }
-                    while (result == IMC2RetParam.Device_busy);
+                    while (result == IMC2RetParam.OcerRunning);
                     stopwatch.Stop();
                     _Logger.Log($"REM PrepareSystem result= {result}:", Category.Info);
                 }
@@ -1243,7 +1244,7 @@ namespace CyveZo.Fuse2.AutoREM2.Backend
 
                 // Only a Success reply marks the module as started. OnPrepareSystemEnded ignores
                 // the system-ready event until this flag is set.
-                _IsRemModuleStarted = (result == IMC2RetParam.Success);
+                _IsRemModuleStarted = (result == IMC2RetParam.OcerOk);
             }
 
             return result;
@@ -1251,10 +1252,10 @@ namespace CyveZo.Fuse2.AutoREM2.Backend
 
         public async Task<IMC2RetParam> SetMeasumentMode()
         {
-            IMC2RetParam result = IMC2RetParam.NotValid;
+            IMC2RetParam result = IMC2RetParam.OcerError;
             // The compliance tester always gets Device_busy. Callers stop only on NotValid, so its
             // measurements still go ahead.
-            if (IsIMC2ComplianceTester()) { result = IMC2RetParam.Device_busy; }
+            if (IsIMC2ComplianceTester()) { result = IMC2RetParam.OcerRunning; }
             else
             {
                 /* DOC!
@@ -1299,11 +1300,11 @@ namespace CyveZo.Fuse2.AutoREM2.Backend
                         await Task.Delay(5000);
                     }
                     _Logger.Log("Maestro is running. Skipping SetMeasurementMode.", Category.Warning);
-                    result = IMC2RetParam.Success;
+                    result = IMC2RetParam.OcerOk;
                 }
                 else
                 {
-                    MeasurementCalibrationMode = TMeasurementCalibrationMode.TestWithPreparation;
+                    MeasurementCalibrationMode = TMeasurementCalibrationMode.ClosedREM;
 
                     SharedLib.Models.IMCServerCommand imcServerCommand;
                     // While the device is busy, the running measurement is stopped and the mode is
@@ -1315,36 +1316,36 @@ namespace CyveZo.Fuse2.AutoREM2.Backend
                         imcServerCommand = setMeasurementMode;
                         result = (IMC2RetParam)imcServerCommand.Result;
                         // IMC2 Does not handle this error well, so we call for a cancel and bypass this error until it is improved.
-                        if (result == IMC2RetParam.Device_busy)
+                        if (result == IMC2RetParam.OcerRunning)
                         {
                             SharedLib.Models.IMCServerCommand stopMeasurementResult = await _ImcApi.StopMeasurement(StopMeasurementType.Immediately);
                             imcServerCommand = stopMeasurementResult;
                             result = (IMC2RetParam)imcServerCommand.Result;
                         }
-                    } while (result == IMC2RetParam.Device_busy);
+                    } while (result == IMC2RetParam.OcerRunning);
 
                     //IMC2 changed their behaviour causing the TestWitPreparation to fail as a valid command, so we attempt to run without the prep.
-                    if (result == IMC2RetParam.MeasurementAttempt || result == IMC2RetParam.NotConnectedToCoupler)
+                    if (result == IMC2RetParam.OcerOther || result == IMC2RetParam.OcerCalibrationMissing)
                     {
                         // MeasurementCalibrationMode then reports Test until the next call sets
                         // TestWithPreparation again.
-                        MeasurementCalibrationMode = TMeasurementCalibrationMode.Test;
+                        MeasurementCalibrationMode = TMeasurementCalibrationMode.OpenREM;
                         do
                         {
                             SharedLib.Models.IMCServerCommand setMeasurementMode = await _ImcApi.SetMeasurementMode(MeasurementCalibrationMode);
                             imcServerCommand = setMeasurementMode;
                             result = (IMC2RetParam)imcServerCommand.Result;
                             // IMC2 Does not handle this error well, so we call for a cancel and bypass this error until it is improved.
-                            if (result == IMC2RetParam.Device_busy)
+                            if (result == IMC2RetParam.OcerRunning)
                             {
                                 SharedLib.Models.IMCServerCommand stopMeasurementResult = await _ImcApi.StopMeasurement(StopMeasurementType.Immediately);
                                 imcServerCommand = stopMeasurementResult;
                                 result = (IMC2RetParam)imcServerCommand.Result;
                             }
-                        } while (result == IMC2RetParam.Device_busy);
+                        } while (result == IMC2RetParam.OcerRunning);
                     }
 
-                    if (IsIMC2ComplianceTester()) { result = IMC2RetParam.Device_busy; }
+                    if (IsIMC2ComplianceTester()) { result = IMC2RetParam.OcerRunning; }
                     _Logger.Log($"REM SetMeasurementMode result = {result}:", Category.Info);
                 }
             }
@@ -1358,7 +1359,7 @@ namespace CyveZo.Fuse2.AutoREM2.Backend
         public bool HasCurveData(AutoRemCurveType curveType)
         {
             var result = false;
-            if(EarSide == EarSide.Neither) { return false; }
+            if(EarSide == EarSide.None) { return false; }
             if (EarSide.IsBinaural())
             {
                 result = RightStoredCurves != null && RightStoredCurves.DoesCurveExist(curveType);
@@ -1440,7 +1441,7 @@ namespace CyveZo.Fuse2.AutoREM2.Backend
         private Task ExecuteResponseReceivedTimerElapsed()
         {
             _IsRecievingDataReady = false;
-            RemError?.Invoke(this, new RemErrorEventArgs(EarSide, new ErrorInfo { ErrorType = IMCErrorType.ResponseReceivedTimeOut }));
+            RemError?.Invoke(this, new RemErrorEventArgs(EarSide, new ErrorInfo { ErrorType = IMCErrorType.MeasurementAborted }));
             _Logger.Log("Timeout error in REM.", Category.Warning);
             return CancelCurrentRemOperation(true);
         }
@@ -1449,7 +1450,7 @@ namespace CyveZo.Fuse2.AutoREM2.Backend
         /// <returns>IMC2RetParam</returns>
         private async Task<IMC2RetParam> ExecuteTubeCalibration()
         {
-            var commandResult = IMC2RetParam.NotValid;
+            var commandResult = IMC2RetParam.OcerError;
             // A new measurement is not started while the previous consumer thread still runs;
             // NotValid is returned then.
             if (!_IsDataReadyThreadWorking)
@@ -1467,12 +1468,12 @@ namespace CyveZo.Fuse2.AutoREM2.Backend
                 commandResult = setMeasurementMode;
                 // Any reply other than NotValid from SetMeasumentMode counts as ready. This
                 // includes the Device_busy that the compliance tester always gets.
-                if (commandResult != IMC2RetParam.NotValid || IsIMC2ComplianceTester())
+                if (commandResult != IMC2RetParam.OcerError || IsIMC2ComplianceTester())
                 {
                     var probeCalibrationParameters = new ProbeCalibration
                     {
                         Side = EarSide.ToTSide(),
-                        UIStatus = ShowMode.Background
+                        UIStatus = ShowMode.NoUI
                     };
 
                     // For the compliance tester, the state and the started notification are set
@@ -1489,7 +1490,7 @@ namespace CyveZo.Fuse2.AutoREM2.Backend
                     // Normally the started notification follows a Success reply. During a MedRx
                     // Studio probe tube retry it is sent whatever the reply, so the timeout timer
                     // and the consumer thread run again for the new attempt.
-                    if ((commandResult == IMC2RetParam.Success && !IsIMC2ComplianceTester()) ||
+                    if ((commandResult == IMC2RetParam.OcerOk && !IsIMC2ComplianceTester()) ||
                         (_IsWaitingProbeTube && (_RemHostNoah.GetModuleName() == "MedRx Studio")))
                     {
                         _CurrentRemState = RemState.Calibrating;
@@ -1502,7 +1503,7 @@ namespace CyveZo.Fuse2.AutoREM2.Backend
 
         private async Task<IMC2RetParam> ExecuteUnaidedResponseMeasurement()
         {
-            var commandResult = IMC2RetParam.NotValid;
+            var commandResult = IMC2RetParam.OcerError;
             if (!_IsDataReadyThreadWorking)
             {
                 _IsCancelled = false;
@@ -1514,22 +1515,22 @@ namespace CyveZo.Fuse2.AutoREM2.Backend
 
                 var setMeasurementMode = await SetMeasumentMode();
                 commandResult = setMeasurementMode;
-                if (commandResult != IMC2RetParam.NotValid)
+                if (commandResult != IMC2RetParam.OcerError)
                 {
                     // The instrument goes back to its initial gains before the unaided sweep.
                     await ResetInstrumentToInitialGains();
                     // Operational measurement with signal duration 8; the aided sweep uses Rem
                     // with 14.
-                    MeasurementConditions measurementConditions = SetMeasurementConditions(TMeasurementIdentification.Operational, 8);
+                    MeasurementConditions measurementConditions = SetMeasurementConditions(TMeasurementIdentification.UnaidedResponse, 8);
                     SharedLib.Models.IMCServerCommand setMeasurementConditionsResult = await _ImcApi.SetMeasurementConditions(measurementConditions);
                     SharedLib.Models.IMCServerCommand imcServerCommand = setMeasurementConditionsResult;
                     commandResult = (IMC2RetParam)imcServerCommand.Result;
-                    if (commandResult == IMC2RetParam.Success || commandResult == IMC2RetParam.MeasurementAttempt)
+                    if (commandResult == IMC2RetParam.OcerOk || commandResult == IMC2RetParam.OcerOther)
                     {
                         // Unaided sweeps always use curve index 0.
                         IMC2RetParam startMeasurementResult = await StartMeasurement(0);
                         commandResult = startMeasurementResult;
-                        if (commandResult == IMC2RetParam.Success)
+                        if (commandResult == IMC2RetParam.OcerOk)
                         {
                             // Unlike the aided sweeps, the state is set here, and only after a
                             // successful start.
@@ -1544,7 +1545,7 @@ namespace CyveZo.Fuse2.AutoREM2.Backend
 
         private async Task<IMC2RetParam> ExecuteAidedResponseMeasurement()
         {
-            var commandResult = IMC2RetParam.NotValid;
+            var commandResult = IMC2RetParam.OcerError;
             if (!_IsDataReadyThreadWorking)
             {
                 _IsCancelled = false;
@@ -1556,13 +1557,13 @@ namespace CyveZo.Fuse2.AutoREM2.Backend
 
                 var setMeasurementMode = await SetMeasumentMode();
                 commandResult = setMeasurementMode;
-                if (commandResult != IMC2RetParam.NotValid)
+                if (commandResult != IMC2RetParam.OcerError)
                 {
-                    MeasurementConditions measurementConditions = SetMeasurementConditions(TMeasurementIdentification.Rem, 14);
+                    MeasurementConditions measurementConditions = SetMeasurementConditions(TMeasurementIdentification.AidedResponse, 14);
                     SharedLib.Models.IMCServerCommand imcServerCommand = await _ImcApi.SetMeasurementConditions(measurementConditions);
                     SharedLib.Models.IMCServerCommand setMeasurementConditionsResult = imcServerCommand;
                     commandResult = (IMC2RetParam)setMeasurementConditionsResult.Result;
-                    if (commandResult == IMC2RetParam.Success || commandResult == IMC2RetParam.MeasurementAttempt)
+                    if (commandResult == IMC2RetParam.OcerOk || commandResult == IMC2RetParam.OcerOther)
                     {
                         var decibelLevelCurveIndex = GetDecibelLevelCurveIndex(_TestInputLevel);
                         // Targets are sent before the start. Their result does not stop the
@@ -1570,7 +1571,7 @@ namespace CyveZo.Fuse2.AutoREM2.Backend
                         await SetTargets(_TestInputLevel);
                         IMC2RetParam startMeasurementResult = await StartMeasurement(decibelLevelCurveIndex);
                         commandResult = startMeasurementResult;
-                        if (commandResult == IMC2RetParam.Success)
+                        if (commandResult == IMC2RetParam.OcerOk)
                         {
                             NotifyRemStarted();
                         }
@@ -1585,9 +1586,9 @@ namespace CyveZo.Fuse2.AutoREM2.Backend
         /// <returns>IMC2RetParam</returns>
         private async Task<IMC2RetParam> ExecuteAutoRemAsync()
         {
-            var commandResult = IMC2RetParam.NotValid;
+            var commandResult = IMC2RetParam.OcerError;
             // REM offsets are cleared only when starting at the 65 level; other levels keep them.
-            var resetInstrumentToInitialGainsResult = await ResetInstrumentToInitialGains(_TestInputLevel == InputLevel.Level65).ConfigureAwait(false);
+            var resetInstrumentToInitialGainsResult = await ResetInstrumentToInitialGains(_TestInputLevel == InputLevel.Medium).ConfigureAwait(false);
             if (resetInstrumentToInitialGainsResult)
             {
                 // Pass counter and state must be set before the sweep starts. NotifyRemStarted
@@ -1613,11 +1614,11 @@ namespace CyveZo.Fuse2.AutoREM2.Backend
 
             // If the IMC Attempts to do a Noah prep while an inproper call is made to Maestro, the Measurement config is set to test and retried
             // Accounts for issues with Rayo and IMC
-            if (commandResult == IMC2RetParam.Reject)
+            if (commandResult == IMC2RetParam.OcerNotSupported)
             {
                 // On Reject the mode is switched to Test and the start is tried once more. The
                 // mode reply is discarded and the second start's reply is returned.
-                SharedLib.Models.IMCServerCommand setMeasurementModeResult = await _ImcApi.SetMeasurementMode(TMeasurementCalibrationMode.Test);
+                SharedLib.Models.IMCServerCommand setMeasurementModeResult = await _ImcApi.SetMeasurementMode(TMeasurementCalibrationMode.OpenREM);
                 imcServerCommand = setMeasurementModeResult;
                 commandResult = (IMC2RetParam)imcServerCommand.Result;
                 SharedLib.Models.IMCServerCommand startMeasurementAgainResult = await _ImcApi.StartMeasurement(curveIndex);
@@ -1653,7 +1654,7 @@ namespace CyveZo.Fuse2.AutoREM2.Backend
             if (domainCurve != null)
             {
                 domainCurve.SoundInputLevel = _TestInputLevel;
-                if ((dataReady.Side == TSide.Right) || (dataReady.Side == TSide.Both))
+                if ((dataReady.Side == TSide.Right) || (dataReady.Side == TSide.Binaural))
                 {
                     switch (_CurrentRemState)
                     {
@@ -1666,8 +1667,8 @@ namespace CyveZo.Fuse2.AutoREM2.Backend
                         case RemState.Reiring:
                         case RemState.AutoRemReiring:
                             _RightAidedGain = domainCurve;
-                            _RightStoredCurves.SetMeasurementCurve(_RightAidedGain.SoundInputLevel, RightAidedGain, TargetTypes.Aided);
-                            if (SelectedTargetType == TargetTypes.SourceIdentifier)
+                            _RightStoredCurves.SetMeasurementCurve(_RightAidedGain.SoundInputLevel, RightAidedGain, TargetTypes.REAG);
+                            if (SelectedTargetType == TargetTypes.Normal)
                             {
                                 CalculateAidedResponseCurve(dataReady.Side);
                             }
@@ -1679,7 +1680,7 @@ namespace CyveZo.Fuse2.AutoREM2.Backend
                     }
                 }
 
-                if ((dataReady.Side == TSide.Left) || (dataReady.Side == TSide.Both))
+                if ((dataReady.Side == TSide.Left) || (dataReady.Side == TSide.Binaural))
                 {
                     switch (_CurrentRemState)
                     {
@@ -1692,8 +1693,8 @@ namespace CyveZo.Fuse2.AutoREM2.Backend
                         case RemState.Reiring:
                         case RemState.AutoRemReiring:
                             _LeftAidedGain = domainCurve;
-                            _LeftStoredCurves.SetMeasurementCurve(_LeftAidedGain.SoundInputLevel, LeftAidedGain, TargetTypes.Aided);
-                            if (SelectedTargetType == TargetTypes.SourceIdentifier)
+                            _LeftStoredCurves.SetMeasurementCurve(_LeftAidedGain.SoundInputLevel, LeftAidedGain, TargetTypes.REAG);
+                            if (SelectedTargetType == TargetTypes.Normal)
                             {
                                 CalculateAidedResponseCurve(dataReady.Side);
                             }
@@ -1718,7 +1719,7 @@ namespace CyveZo.Fuse2.AutoREM2.Backend
         private void CalculateAidedResponseCurve(TSide side)
         {
             //Changed to stop using offsets from the programs, instead using teh speech weighted noise output offsets as per ticket 2GF-11776
-            if (side == TSide.Both || side == TSide.Right)
+            if (side == TSide.Binaural || side == TSide.Right)
             {
                 _RightAidedResponse = (DomainCurve)_RightAidedGain.Clone();
                 var speechWeightedNoiseOutputOffsetCurve = _RemProgramHandler.SpeechWeightedNoiseOutputOffsets[GetAlgoPackage(_RightRemProgram).GetValueOrDefault()]?.GetCurveByInputLevel(_TestInputLevel) as DomainCurve;
@@ -1731,10 +1732,10 @@ namespace CyveZo.Fuse2.AutoREM2.Backend
                 {
                     pointSet.Intensity += speechWeightedNoiseOutputOffsetCurve != null ? abInputLevelDecibel + speechWeightedNoiseOutputOffsetCurve[pointSet.Frequency] : abInputLevelDecibel;
                 }
-                _RightStoredCurves.SetMeasurementCurve(_RightAidedResponse.SoundInputLevel, RightAidedResponse, TargetTypes.SourceIdentifier);
+                _RightStoredCurves.SetMeasurementCurve(_RightAidedResponse.SoundInputLevel, RightAidedResponse, TargetTypes.Normal);
             }
 
-            if (side == TSide.Both || side == TSide.Left)
+            if (side == TSide.Binaural || side == TSide.Left)
             {
 
                 _LeftAidedResponse = (DomainCurve)_LeftAidedGain.Clone();
@@ -1748,7 +1749,7 @@ namespace CyveZo.Fuse2.AutoREM2.Backend
                 {
                     pointSet.Intensity += speechWeightedNoiseOutputOffsetCurve != null ? abInputLevelDecibel + speechWeightedNoiseOutputOffsetCurve[pointSet.Frequency] : abInputLevelDecibel;
                 }
-                _LeftStoredCurves.SetMeasurementCurve(_LeftAidedResponse.SoundInputLevel, LeftAidedResponse, TargetTypes.SourceIdentifier);
+                _LeftStoredCurves.SetMeasurementCurve(_LeftAidedResponse.SoundInputLevel, LeftAidedResponse, TargetTypes.Normal);
             }
         }
 
@@ -1759,20 +1760,20 @@ namespace CyveZo.Fuse2.AutoREM2.Backend
         /// </summary>
         private void CalculateInsertionGainCurve(TSide side)
         {
-            if (SelectedTargetType == TargetTypes.InsertionGain)
+            if (SelectedTargetType == TargetTypes.REIG)
             {
-                if (side == TSide.Both || side == TSide.Right)
+                if (side == TSide.Binaural || side == TSide.Right)
                 {
                     _RightInsertionGain = (DomainCurve)_RightAidedGain.Clone();
                     _RightInsertionGain.Subtract(GetUnaidedGainCurve(EarSide.Right));
-                    _RightStoredCurves.SetMeasurementCurve(_RightInsertionGain.SoundInputLevel, RightInsertionGain, TargetTypes.InsertionGain);
+                    _RightStoredCurves.SetMeasurementCurve(_RightInsertionGain.SoundInputLevel, RightInsertionGain, TargetTypes.REIG);
                 }
 
-                if (side == TSide.Both || side == TSide.Left)
+                if (side == TSide.Binaural || side == TSide.Left)
                 {
                     _LeftInsertionGain = (DomainCurve)_LeftAidedGain.Clone();
                     _LeftInsertionGain.Subtract(GetUnaidedGainCurve(EarSide.Left));
-                    _LeftStoredCurves.SetMeasurementCurve(_LeftInsertionGain.SoundInputLevel, LeftInsertionGain, TargetTypes.InsertionGain);
+                    _LeftStoredCurves.SetMeasurementCurve(_LeftInsertionGain.SoundInputLevel, LeftInsertionGain, TargetTypes.REIG);
                 }
             }
         }
@@ -1863,7 +1864,7 @@ namespace CyveZo.Fuse2.AutoREM2.Backend
                 StopDataReadyThread();
                 RemFinishedOperationEventsArgs args = null;
                 InputLevel inputLevel = InputLevel.Unknown;
-                var autoremCurveType = SelectedTargetType == TargetTypes.SourceIdentifier ? AutoRemCurveType.AidedResponse : AutoRemCurveType.AidedGain;
+                var autoremCurveType = SelectedTargetType == TargetTypes.Normal ? AutoRemCurveType.AidedResponse : AutoRemCurveType.AidedGain;
                 switch (_CurrentRemState)
                 {
                     case RemState.Calibrating:
@@ -1899,7 +1900,7 @@ namespace CyveZo.Fuse2.AutoREM2.Backend
                         break;
                     case RemState.Reiring:
                         StoreMeasurementCurves();
-                        if (SelectedTargetType == TargetTypes.InsertionGain && UnaidedGainType == UnaidedGainType.Predicted)
+                        if (SelectedTargetType == TargetTypes.REIG && UnaidedGainType == UnaidedGainType.Predicted)
                         {
                             SaveDebugCurvesToFile(AutoRemCurveType.PredictedUnaidedGain, RightStoredCurves?.PredictedUnaidedGainCurve, LeftStoredCurves?.PredictedUnaidedGainCurve);
                         }
@@ -1928,7 +1929,7 @@ namespace CyveZo.Fuse2.AutoREM2.Backend
                         // sweep.
                         if (_ReirSweepPass >= MAX_REIR_SWEEPS || IsAcceptableREIRCurve)
                         {
-                            if (SelectedTargetType == TargetTypes.InsertionGain && UnaidedGainType == UnaidedGainType.Predicted)
+                            if (SelectedTargetType == TargetTypes.REIG && UnaidedGainType == UnaidedGainType.Predicted)
                             {
                                 SaveDebugCurvesToFile(AutoRemCurveType.PredictedUnaidedGain, RightStoredCurves?.PredictedUnaidedGainCurve, LeftStoredCurves?.PredictedUnaidedGainCurve);
                             }
@@ -2006,22 +2007,22 @@ namespace CyveZo.Fuse2.AutoREM2.Backend
                 {
                     case RemState.Calibrating:
                         {
-                            curve.CurveType = CurveType.ProbeTubeCalibration;
+                            curve.CurveType = CurveType.TubeCorrection;
                             break;
                         }
                     case RemState.Reuring:
                         {
-                            curve.CurveType = CurveType.UnaidedGain;
+                            curve.CurveType = CurveType.REUG;
                             break;
                         }
                     case RemState.Reiring:
                         {
-                            curve.CurveType = CurveType.AidedGain;
+                            curve.CurveType = CurveType.REAG;
                             break;
                         }
                     case RemState.AutoRemReiring:
                         {
-                            curve.CurveType = CurveType.AidedGain;
+                            curve.CurveType = CurveType.REAG;
                             break;
                         }
                     default:
@@ -2098,19 +2099,19 @@ namespace CyveZo.Fuse2.AutoREM2.Backend
         {
             switch (measurementType)
             {
-                case TargetTypes.InsertionGain:
+                case TargetTypes.REIG:
                     if (side.IsMonaural())
                     {
                         return side == EarSide.Right ? RightInsertionGain : LeftInsertionGain;
                     }
                     break;
-                case TargetTypes.Aided:
+                case TargetTypes.REAG:
                     if (side.IsMonaural())
                     {
                         return side == EarSide.Right ? RightAidedGain : LeftAidedGain;
                     }
                     break;
-                case TargetTypes.SourceIdentifier:
+                case TargetTypes.Normal:
                     if (side.IsMonaural())
                     {
                         return side == EarSide.Right ? RightAidedResponse : LeftAidedResponse;
@@ -2162,21 +2163,21 @@ namespace CyveZo.Fuse2.AutoREM2.Backend
             if (RightStoredCurves != null)
             {
                 CalculateInsertionGainCurve(TSide.Right);
-                StoreMeasurementCurves(TSide.Right, TargetTypes.Aided);
-                StoreMeasurementCurves(TSide.Right, TargetTypes.SourceIdentifier);
+                StoreMeasurementCurves(TSide.Right, TargetTypes.REAG);
+                StoreMeasurementCurves(TSide.Right, TargetTypes.Normal);
                 if (HasUnaidedGainCurve(EarSide.Right))
                 {
-                    StoreMeasurementCurves(TSide.Right, TargetTypes.InsertionGain);
+                    StoreMeasurementCurves(TSide.Right, TargetTypes.REIG);
                 }
             }
             if (LeftStoredCurves != null)
             {
                 CalculateInsertionGainCurve(TSide.Left);
-                StoreMeasurementCurves(TSide.Left, TargetTypes.Aided);
-                StoreMeasurementCurves(TSide.Left, TargetTypes.SourceIdentifier);
+                StoreMeasurementCurves(TSide.Left, TargetTypes.REAG);
+                StoreMeasurementCurves(TSide.Left, TargetTypes.Normal);
                 if (HasUnaidedGainCurve(EarSide.Left))
                 {
-                    StoreMeasurementCurves(TSide.Left, TargetTypes.InsertionGain);
+                    StoreMeasurementCurves(TSide.Left, TargetTypes.REIG);
                 }
             }
         }
@@ -2207,7 +2208,7 @@ namespace CyveZo.Fuse2.AutoREM2.Backend
 
         private void StoreMeasurementCurves(TSide earSide, TargetTypes targetTypes)
         {
-            var side = earSide == TSide.Right ? EarSide.Right : earSide == TSide.Left ? EarSide.Left : EarSide.Neither;
+            var side = earSide == TSide.Right ? EarSide.Right : earSide == TSide.Left ? EarSide.Left : EarSide.None;
             if (side.IsMonaural())
             {
                 var storedCurves = side == EarSide.Right ? RightStoredCurves : LeftStoredCurves;
@@ -2330,19 +2331,19 @@ namespace CyveZo.Fuse2.AutoREM2.Backend
             var imcConditions = new MeasurementConditions
             {
                 Percentiles = Array.Empty<int>(),
-                CouplerType = TCouplerType.ReferencePlane,
+                CouplerType = TCouplerType.RealEar,
                 Date = DateTime.Now,
                 AveragingTime = 3000,
                 FreeFieldAngle = 0,
                 MeasurementIdentification = measurementIdentification,
-                MeasurementMode = TMeasurementMode.Measured,
-                MeasurementResolution = TMeasurementResolution.Normal,
+                MeasurementMode = TMeasurementMode.Sweep,
+                MeasurementResolution = TMeasurementResolution.OneThirdOctave,
                 SignalFrequencyRange = null,
                 Side = NeedsMonauralSweep() ? _MonauralSweepEarSide.ToTSide() : EarSide.ToTSide(),
                 SignalLevel = _TestInputLevelInDb,
                 SignalType = _SignalType,
                 SignalDuration = signalDuration,
-                ReferenceMicrophonePostion = TReferenceMicrophonePosition.In // IN - Inlet of hearing device, OUT - Probe tube end
+                ReferenceMicrophonePostion = TReferenceMicrophonePosition.Head // IN - Inlet of hearing device, OUT - Probe tube end
             };
 
             if (_RemHostNoah.GetModuleName() == "Maestro")
@@ -2363,7 +2364,7 @@ namespace CyveZo.Fuse2.AutoREM2.Backend
             SharedLib.Models.IMCServerCommand getSignalsResult = await _ImcApi.GetSignals();
             imcServerCommand = getSignalsResult;
             IMC2RetParam commandResult = (IMC2RetParam)imcServerCommand.Result;
-            if (commandResult == IMC2RetParam.Success)
+            if (commandResult == IMC2RetParam.OcerOk)
             {
                 result = imcServerCommand.Data as SignalProperties;
 
@@ -2399,17 +2400,17 @@ namespace CyveZo.Fuse2.AutoREM2.Backend
 
             switch (inputLevel)
             {
-                case InputLevel.Level55:
+                case InputLevel.Soft:
                     {
                         returnValue = 1;
                         break;
                     }
-                case InputLevel.Level65:
+                case InputLevel.Medium:
                     {
                         returnValue = 0;
                         break;
                     }
-                case InputLevel.Level75:
+                case InputLevel.Loud:
                     {
                         returnValue = 2;
                         break;
@@ -2518,7 +2519,7 @@ namespace CyveZo.Fuse2.AutoREM2.Backend
         /// </summary>
         private bool NeedsMonauralSweep()
         {
-            return _SignalType == TSignalType.Bband && EarSide == EarSide.Both;
+            return _SignalType == TSignalType.WhiteNoise && EarSide == EarSide.Both;
         }
 
         /// <summary>Generates generic REAG offsets curve.</summary>

@@ -9,7 +9,7 @@ namespace CyveZo.Fuse2.AutoREM2.Backend
     /// Chart point collection that is also an ICurve. The masked and no-response flags are pushed
     /// onto every item as it is added.
     /// </summary>
-    public class SeriesPoints : ObservableCollection<SeriesPoint>, ICurve
+    public class SeriesPoints : ObservableCollection<SeriesPoint>
     {
         /// <summary>
         /// Change arguments are cached once per property. Every setter raises a change even when

@@ -1,5 +1,6 @@
 using Privevex.IMC2.DataDefinitions;
 using CyveZo.XPlatform.FittingRules.Interfaces;
+using CyveZo.XPlatform.Common;
 
 namespace CyveZo.Fuse2.AutoREM2.Common;
 
@@ -7,7 +8,7 @@ public static class AutoREMDefaults
 {
     public const bool IS_OPEN_FITTING_DEFAULT = false;
     public const int MEASURED_PROGRAM_INDEX_DEFAULT = 1;
-    public const TSignalType MEASURED_SIGNAL_TYPE_DEFAULT = TSignalType.enDEF_Chirp;
+    public const TSignalType MEASURED_SIGNAL_TYPE_DEFAULT = TSignalType.Chirp;
     public const bool IS_SOFT_CURVE_VISIBLE_DEFAULT = true;
     public const bool IS_MEDIUM_CURVE_VISIBLE_DEFAULT = true;
     public const bool IS_LOUD_CURVE_VISIBLE_DEFAULT = true;
@@ -17,5 +18,5 @@ public static class AutoREMDefaults
     /// with no selection after a reset.
     /// </summary>
     public static readonly ProgramTypes? PROGRAM_TYPE_DEFAULT = null;
-    public static readonly TargetTypes TARGET_TYPE_DEFAULT = TargetTypes.RealEarAidedResponse;
+    public static readonly TargetTypes TARGET_TYPE_DEFAULT = TargetTypes.Normal;
 }

@@ -213,7 +213,7 @@ namespace CyveZo.Fuse2.AdvancedFeatures.Models
             bool resetSucceded = await _ProgramsHandler.ResetCurrentProgramPNRToPFFValues(Side);
             if (resetSucceded)
             {
-                var pnrFeatures = await _FeaturesHandler.GetCurrentProgramFeatures(Side, UICategories.EVFTNoiseTracker, true);
+                var pnrFeatures = await _FeaturesHandler.GetCurrentProgramFeatures(Side, UICategories.EVFT, true);
                 if (pnrFeatures != null)
                 {
 
@@ -252,7 +252,7 @@ namespace CyveZo.Fuse2.AdvancedFeatures.Models
             if (!_SessionHandler.IsDummyProgramActive)
             {
                 await InitializeNoiseTracker();
-                var pnrFeatures = await _FeaturesHandler.GetCurrentProgramFeatures(Side, UICategories.EVFTNoiseTracker, true);
+                var pnrFeatures = await _FeaturesHandler.GetCurrentProgramFeatures(Side, UICategories.EVFT, true);
                 if (pnrFeatures != null)
                 {
                     // The fitting mode is switched to volume-and-PNR before the sliders are built.
@@ -329,7 +329,7 @@ namespace CyveZo.Fuse2.AdvancedFeatures.Models
 
         private void InitializeDummyClassifiers()
         {
-            var pnrFeatures = DummyUIProgram.Features.Where(f => f.UICategory == UICategories.EVFTNoiseTracker).ToList();
+            var pnrFeatures = DummyUIProgram.Features.Where(f => f.UICategory == UICategories.EVFT).ToList();
             if (pnrFeatures == null)
             {
                 return;
@@ -554,7 +554,7 @@ namespace CyveZo.Fuse2.AdvancedFeatures.Models
         {
             // TSG state is read before the preset is built, so that IsTsgEditingRestricted is
             // correct when IsEnabled is first raised.
-            var noiseTrackerFeatures = await _FeaturesHandler.GetCurrentProgramFeatures(Side, UICategories.NoiseTracker, true);
+            var noiseTrackerFeatures = await _FeaturesHandler.GetCurrentProgramFeatures(Side, UICategories.AdvancedFeature, true);
             if (noiseTrackerFeatures != null)
             {
                 object isEnabled = _FeaturesHandler.GetCurrentProgramFeatureValue(Side, FittingBHTServiceStrings.TSGEnabled);
@@ -587,7 +587,7 @@ namespace CyveZo.Fuse2.AdvancedFeatures.Models
 
                 NoiseTracker.AutomationId = NoiseTrackerAutomationIds.PresetItems;
                 // Preset items is a segmented button so each value gets a different automation id
-                foreach (IFeatureValue fv in NoiseTracker.FeatureValues)
+                foreach (FeatureValue fv in NoiseTracker.FeatureValues)
                 {
                     fv.AutomationId = NoiseTrackerAutomationIds.GetPresetItemsAutomationIds(Side.ToString(), fv.FeatureValueId);
                 }
@@ -740,7 +740,7 @@ namespace CyveZo.Fuse2.AdvancedFeatures.Models
         /// </summary>
         private async Task<bool> IsTsgOnMicOff(EarSide side)
         {
-            var noiseTrackerFeatures = await _FeaturesHandler.GetCurrentProgramFeatures(side, UICategories.Essentials, true);
+            var noiseTrackerFeatures = await _FeaturesHandler.GetCurrentProgramFeatures(side, UICategories.TSG, true);
             if (noiseTrackerFeatures != null && noiseTrackerFeatures.Any())
             {
                 var tsgEnabled = noiseTrackerFeatures.FirstOrDefault(f => f.FeatureID == FittingBHTServiceStrings.TSGEnabled);

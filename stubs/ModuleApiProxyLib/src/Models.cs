@@ -191,9 +191,23 @@ namespace SharedLib.Models
     }
 
     /// <summary>
-    /// A command sent to or answered by a measurement module's IMC server.
+    /// A command sent to or answered by a measurement module's IMC server: the command's number, a
+    /// scalar argument (Info), a structured one (Data, or its JSON) and the server's result code.
     /// </summary>
-    public class IMCServerCommand { }
+    public class IMCServerCommand
+    {
+        public int CommandID { get; set; }
+
+        public int Info { get; set; }
+
+        public object Data { get; set; }
+
+        public string DataJson { get; set; }
+
+        public int Result { get; set; }
+
+        public string UniqueID { get; set; }
+    }
 
     /// <summary>
     /// What the office system tells the module.
@@ -228,6 +242,11 @@ namespace SharedLib.Models
         /// The callback the office system waits for ("CanSwitchPatient", "AcceptToDisconnect"), if any.
         /// </summary>
         public string ICallbackHandlerRequest { get; set; }
+
+        /// <summary>
+        /// The data an IMC server sends with an IMC notification, serialized (SharedLib.Helpers reads it).
+        /// </summary>
+        public string CmdData { get; set; }
     }
 
     /// <summary>

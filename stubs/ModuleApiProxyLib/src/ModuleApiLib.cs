@@ -1,6 +1,7 @@
 // Stand-in for the Noah office system's module API client library (ModuleApiProxyLib.ModuleApiLib):
 // the calls the fitting program makes to the office system. It answers as an office system that is
-// running with no patient open and no measurement modules installed: it keeps the actions a module
+// running with no patient open and no measurement modules installed (a module speaking IMC protocol 2 that is
+// launched starts its IMC server on the REM equipment stand-in, ImcRemServer): it keeps the actions a module
 // stores during this run, and reports no patient, session, user or module.
 using System;
 using System.Collections.Generic;
@@ -21,6 +22,7 @@ namespace ModuleApiProxyLib
         readonly List<Action> _Actions = new List<Action>();
         bool _Connected;
         int _ModuleId;
+        ImcRemServer _ImcServer;
 
         public static ModuleApiLib Instance => _Instance.Value;
 
@@ -171,17 +173,40 @@ namespace ModuleApiProxyLib
         public Task CanSwitchPatientCallBack(bool accepted) => Task.CompletedTask;
 
         /// <summary>
-        /// No measurement module is installed, so no IMC server starts.
+        /// The REM equipment behind the IMC server a measurement module starts.
         /// </summary>
-        public Task<bool> LaunchIMC(Module module) => Task.FromResult(false);
+        public ImcRemServer RemEquipment { get; } = new ImcRemServer();
 
-        public Task<IMCServerCommand> IMCCommand(IMCServerCommand cmd) => throw NoImcServer();
+        /// <summary>
+        /// A module that speaks IMC protocol 2 starts its IMC server on the REM equipment, which reports the
+        /// module connected; no other module's server starts.
+        /// </summary>
+        public Task<bool> LaunchIMC(Module module)
+        {
+            _ImcServer = module?.Protocols?.Any(p => p.Number == 2) == true ? RemEquipment : null;
+            if (_ImcServer == null)
+                return Task.FromResult(false);
+            _ImcServer.Notify -= Send;
+            _ImcServer.Notify += Send;
+            // The server takes its start-up time (a sweep's) before it reports the module connected.
+            Task.Delay(RemEquipment.SweepTime).ContinueWith(_ => Send(new NotifyEventArgs { Notification = NotificationType.ConnectedToModule, ModuleId = module.ModuleId }));
+            return Task.FromResult(true);
+        }
+
+        void Send(NotifyEventArgs args) => EventReceived?.Invoke(this, args);
+
+        public Task<IMCServerCommand> IMCCommand(IMCServerCommand cmd) =>
+            _ImcServer == null ? throw NoImcServer() : Task.FromResult(_ImcServer.Execute(cmd));
 
         public Task SetIMCCommandResult(IMCServerCommand cmd) => throw NoImcServer();
 
         public Task IMCDataReady(object data) => throw NoImcServer();
 
-        public Task StopIMCServer() => Task.CompletedTask;
+        public Task StopIMCServer()
+        {
+            _ImcServer = null;
+            return Task.CompletedTask;
+        }
 
         static ModuleApiException NoPatient() =>
             new ModuleApiException { NoahError = NoahExceptionType.PatientNotFound, ErrorMessage = $"No patient is open ({(int)NoahExceptionType.PatientNotFound})" };
