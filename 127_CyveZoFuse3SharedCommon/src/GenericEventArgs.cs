@@ -3,6 +3,19 @@ using System;
 namespace CyveZo.Fuse3.Shared.Common
 {
     /// <summary>
+    /// Event data carrying one value.
+    /// </summary>
+    public class GenericEventArgs<T> : EventArgs
+    {
+        public GenericEventArgs(T valueOne)
+        {
+            ValueOne = valueOne;
+        }
+
+        public T ValueOne { get; }
+    }
+
+    /// <summary>
     /// Event data carrying three values, in the order they are given.
     /// </summary>
     public class GenericEventArgs<T1, T2, T3> : EventArgs

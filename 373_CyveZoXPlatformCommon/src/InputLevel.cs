@@ -17,5 +17,6 @@ namespace CyveZo.XPlatform.Common
         UserLevel,
         Background,
         Ltass65,
+        All,
     }
 }

@@ -1,4 +1,5 @@
 using Privevex.IMC2.DataDefinitions;
+using SharedLib.Models;
 using Prism.Events;
 using CyveZo.Fuse3.Automation.AutoREM;
 using CyveZo.Fuse2.AutoREM2.Backend;

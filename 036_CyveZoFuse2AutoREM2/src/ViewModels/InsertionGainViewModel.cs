@@ -50,6 +50,7 @@ using CyveZo.Fuse3.Automation;
 
 using IMC2 = Privevex.IMC2.DataDefinitions;
 using EarSide = CyveZo.XPlatform.Common.EarSide;
+using BaseViewModel = CyveZo.Fuse2.UICommon.BaseViewModel;
 
 namespace CyveZo.Fuse2.AutoREM2.ViewModels
 {
