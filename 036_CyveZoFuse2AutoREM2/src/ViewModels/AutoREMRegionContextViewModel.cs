@@ -327,10 +327,10 @@ namespace CyveZo.Fuse2.AutoREM2.ViewModels
 
                 bool isInTestMode = CheckIfInTestMode();
 
-                // In test mode only AnalogSweepRMSGainTarget errors are dropped: they are neither
+                // In test mode only MaximumLevelExceeded errors are dropped: they are neither
                 // raised through RemError nor shown in the snackbar. Every other error type, and
                 // every error outside test mode, goes through.
-                if (!isInTestMode || (isInTestMode && info.ErrorType != IMCErrorType.AnalogSweepRMSGainTarget))
+                if (!isInTestMode || (isInTestMode && info.ErrorType != IMCErrorType.MaximumLevelExceeded))
                 {
                     RemError?.Invoke(sender, e);
                     if (e != null)
@@ -340,22 +340,20 @@ namespace CyveZo.Fuse2.AutoREM2.ViewModels
                         // the snackbar is still shown.
                         switch (e.Info.ErrorType)
                         {
-                            case IMCErrorType.DcoCancel:
-                            case IMCErrorType.DcoCancelPrep:
-                            case IMCErrorType.DcoPrep:
-                                statusViewModel.Status = ProgressStates.Info;
+                            case IMCErrorType.InformationOnly:
+                            case IMCErrorType.MeasurementWarning:
+                            case IMCErrorType.CalibrationWarning:
+                                statusViewModel.Status = ProgressStates.Information;
                                 break;
-                            case IMCErrorType.DcoMeasure:
-                            case IMCErrorType.DcoScaling:
-                            case IMCErrorType.DcoException:
-                            case IMCErrorType.DcoTerminate:
-                            case IMCErrorType.AnalogSweepRMSGainTarget:
-                            case IMCErrorType.AnalogSweepVCCTarget:
-                                statusViewModel.Status = ProgressStates.Alarm;
+                            case IMCErrorType.MeasurementInvalid:
+                            case IMCErrorType.MaximumLevelExceeded:
+                            case IMCErrorType.CalibrationInvalid:
+                            case IMCErrorType.InvalidData:
+                                statusViewModel.Status = ProgressStates.Warning;
                                 break;
-                            case IMCErrorType.AnalogSweepAbort:
-                            case IMCErrorType.AnalogSweepException:
-                            case IMCErrorType.AnalogSweepTimeout:
+                            case IMCErrorType.MeasurementAborted:
+                            case IMCErrorType.HardwareIssue:
+                            case IMCErrorType.RecoverableConnectionLoss:
                                 statusViewModel.Status = ProgressStates.Error;
                                 break;
                         }
@@ -365,7 +363,7 @@ namespace CyveZo.Fuse2.AutoREM2.ViewModels
                         // generic REM error string.
                         statusViewModel.Message = new ObjectName(-1, !string.IsNullOrWhiteSpace(e.Info.StatusText) ? e.Info.StatusText.Replace(Environment.NewLine, " ").Replace("\n", " ") : GetPhysicalString(RunTimeStringIDs.REMError));
 
-                        MaterialSnackbarItem = new MaterialSnackbarItem(statusViewModel, SnackbarTypes.StatusLineActionIconRight);
+                        MaterialSnackbarItem = new MaterialSnackbarItem(statusViewModel, SnackbarTypes.CloseButton);
                     }
                 }
             }
@@ -753,6 +751,15 @@ namespace CyveZo.Fuse2.AutoREM2.ViewModels
                     }
                 }
             }
+        }
+
+        /// <summary>
+        /// The charts' last frequency: 10 kHz where the side's product has the extended frequency set, else 8 kHz.
+        /// </summary>
+        private double GetMaxFrequency(EarSide side)
+        {
+            var activeProduct = _SessionPropertiesHandler.GetActiveProduct(side);
+            return (activeProduct?.ProductStore?.HasFrequencySet(FrequencySet.Extended) ?? false) ? 10000 : 8000;
         }
 
         public bool CheckIfInTestMode()
