@@ -35,6 +35,8 @@ using System.Reflection;
 using System.Security.Cryptography;
 using System.Threading.Tasks;
 using System.Windows.Input;
+using Module = SharedLib.Models.Module;
+using MouseButtonState = System.Windows.Input.MouseButtonState;
 
 namespace CyveZo.Fuse2.AutoREM2.ViewModels
 {
@@ -224,8 +226,8 @@ namespace CyveZo.Fuse2.AutoREM2.ViewModels
             ILayoutViewModel? layoutViewModel = _ComponentFactory?.CreateLayoutViewModel();
             if (layoutViewModel != null)
             {
-                layoutViewModel.Title.FontSize = FontSize.Base;
-                layoutViewModel.Thumbnail.Content = IconTypes.Ear;
+                layoutViewModel.Title.FontSize = FontSize.Body;
+                layoutViewModel.Thumbnail.Content = side == EarSide.Left ? IconTypes.EarLeft : IconTypes.EarRight;
                 layoutViewModel.Thumbnail.SetWidth(MaterialAllSizes.Medium);
                 layoutViewModel.ThumbnailTitleSpacing = MaterialAllSizes.Small;
                 // Only Left and Right get a title text. For any other side the title text is left
@@ -485,7 +487,7 @@ namespace CyveZo.Fuse2.AutoREM2.ViewModels
         private VentFeature? GetVentFeature(EarSide side)
         {
             var product = _SessionPropertiesHandler.GetActiveProduct(side)?.ProductStore;
-            var features = _PhysicalPropertiesHandler.GetPhysicalPropertyFeatures(side, product, _SessionPropertiesHandler.GetCurrentDeviceConfiguration(side), VentTypes.FSV);
+            var features = _PhysicalPropertiesHandler.GetPhysicalPropertyFeatures(side, product, _SessionPropertiesHandler.GetCurrentDeviceConfiguration(side), VentTypes.Regular);
             // Only the first feature with id "VentConfiguration" is used. If it is not a
             // VentFeature, the result is null.
             return features?.FirstOrDefault(feature => feature.FeatureID == "VentConfiguration") as VentFeature;
