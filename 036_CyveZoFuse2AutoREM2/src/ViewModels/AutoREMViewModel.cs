@@ -144,7 +144,7 @@ namespace CyveZo.Fuse2.AutoREM2.ViewModels
                 UpdateNavigationProperties();
                 // Polling runs only up to the Preparation step. Its first result clears the busy
                 // flag set above; on any later step the flag is cleared at once.
-                if (CurrentStep <= AutoREMViews.PreparationOfAutoREM)
+                if (CurrentStep <= AutoREMViews.Preparation)
                     StartThread();
                 else
                     SetIsBusy(false);
@@ -232,7 +232,7 @@ namespace CyveZo.Fuse2.AutoREM2.ViewModels
 
         public override void Dispose()
         {
-            _SyneNia.ResetSelection(SyneNiaRegions.AutoREM);
+            _SyneNia.ResetSelection("AutoREM");
 
             RegionContext?.Dispose();
 
@@ -271,8 +271,8 @@ namespace CyveZo.Fuse2.AutoREM2.ViewModels
 
         private void OnShutDownRequested(ShutDownRequest request)
         {
-            // Any shutdown request other than None disposes this view model.
-            if (request != ShutDownRequest.None)
+            // Any shutdown request other than Declined disposes this view model.
+            if (request != ShutDownRequest.Declined)
                 Dispose();
         }
 
@@ -292,10 +292,10 @@ namespace CyveZo.Fuse2.AutoREM2.ViewModels
         {
             // With no context or no bridge, the result is NOT_OPENNED and the saved flag stays
             // unchanged.
-            IMC2RetParam result = await (RegionContext?.RemBridge?.SaveToNoah() ?? Task.FromResult(IMC2RetParam.NOT_OPENNED));
+            IMC2RetParam result = await (RegionContext?.RemBridge?.SaveToNoah() ?? Task.FromResult(IMC2RetParam.OcerCommunication));
 
             // Only success marks the results as saved, which the leave confirmation depends on.
-            if (result == IMC2RetParam.SUCCESS)
+            if (result == IMC2RetParam.OcerOk)
                 RegionContext.CachedUIValues.IsSaved = true;
         }
 
@@ -306,7 +306,7 @@ namespace CyveZo.Fuse2.AutoREM2.ViewModels
 
         private void Continue()
         {
-            IEnumerable<NavigationItem> navigationItems = _SyneNia.GetNavigationItems(SyneNiaRegions.AutoREM);
+            IEnumerable<NavigationItem> navigationItems = _SyneNia.GetNavigationItems("AutoREM");
 
             if(navigationItems != null)
             {
@@ -315,7 +315,7 @@ namespace CyveZo.Fuse2.AutoREM2.ViewModels
                 // the last item nothing happens.
                 NavigationItem navigationItem = navigationItems.ElementAtOrDefault((int)CurrentStep + 1);
 
-                if (navigationItem?.NavigateCommand != null && navigationItem.CanNavigate)
+                if (navigationItem?.NavigateCommand != null && navigationItem.IsEnabled)
                     navigationItem.NavigateCommand.Execute(null);
             }
         }
@@ -361,7 +361,7 @@ namespace CyveZo.Fuse2.AutoREM2.ViewModels
 
         private void NavigateToFineTuning()
         {
-            NavigationItem navigationItem = _SyneNia.GetNavigationItem(SyneNiaRegions.FineTuning);
+            NavigationItem navigationItem = _SyneNia.GetNavigationItem("FineTuning");
 
             navigationItem?.NavigateCommand?.Execute(null); 
         }
@@ -370,7 +370,7 @@ namespace CyveZo.Fuse2.AutoREM2.ViewModels
         {
             _EventAggregator.GetEvent<NavigationAndControlsAccessChangedEvent>().Publish(access);
 
-            _SyneNia.EnableNavigation(SyneNiaRegions.MainScreenNavigation);
+            _SyneNia.EnableNavigation("MainScreenNavigation");
         }
 
         private void SubscribeToEvents()
@@ -422,7 +422,7 @@ namespace CyveZo.Fuse2.AutoREM2.ViewModels
         {
             if (_SyneNia != null)
             {
-                IEnumerable<NavigationItem> navigationItems = _SyneNia.GetNavigationItems(SyneNiaRegions.AutoREM);
+                IEnumerable<NavigationItem> navigationItems = _SyneNia.GetNavigationItems("AutoREM");
 
                 if (navigationItems != null)
                 {
@@ -462,7 +462,7 @@ namespace CyveZo.Fuse2.AutoREM2.ViewModels
                                             // and a device type chosen, the device connected, and
                                             // the measurement module closed.
                                             completed =
-                                                RegionContext.PowerBand != PowerBands.None &&
+                                                RegionContext.PowerBand != PowerBands.Unknown &&
                                                 RegionContext.MeasuredSide != EarSide.None &&
                                                 RegionContext.DeviceType != null &&
                                                 IsRemDeviceConnected &&
@@ -727,11 +727,11 @@ namespace CyveZo.Fuse2.AutoREM2.ViewModels
             // Main-screen navigation is disabled for as long as AutoREM is busy.
             if (isBusy)
             {
-                _SyneNia.DisableNavigation(SyneNiaRegions.MainScreenNavigation);
+                _SyneNia.DisableNavigation("MainScreenNavigation");
             }
             else
             {
-                _SyneNia.EnableNavigation(SyneNiaRegions.MainScreenNavigation);
+                _SyneNia.EnableNavigation("MainScreenNavigation");
             }
         }
 
@@ -740,7 +740,7 @@ namespace CyveZo.Fuse2.AutoREM2.ViewModels
             IMessageViewParameter messageViewParameter = new MessageViewParameter()
             {
                 Message = GetString(RunTimeStringIDs.AcceptanceManagerMessage),
-                Thumbnail = ProgressStates.Running,
+                Thumbnail = ProgressStates.Progress,
                 PositiveLabel = GetString(RunTimeStringIDs.OK),
             };
 
@@ -812,7 +812,7 @@ namespace CyveZo.Fuse2.AutoREM2.ViewModels
         {
             // Leaving the Preparation step stops polling, so it runs only while that step is
             // shown.
-            if (CurrentStep == AutoREMViews.PreparationOfAutoREM)
+            if (CurrentStep == AutoREMViews.Preparation)
                 StopThread();
         }
 
@@ -824,7 +824,7 @@ namespace CyveZo.Fuse2.AutoREM2.ViewModels
                 CurrentStep = GetPageTypeParameter(navigationContext);
 
                 // Entering Preparation locks the menus and restarts polling.
-                if (CurrentStep == AutoREMViews.PreparationOfAutoREM)
+                if (CurrentStep == AutoREMViews.Preparation)
                 {
                     SetMenuAndNavigationAccess(false);
                     StartThread();
