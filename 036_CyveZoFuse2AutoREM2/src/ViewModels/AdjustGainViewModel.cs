@@ -199,7 +199,7 @@ namespace CyveZo.Fuse2.AutoREM2.ViewModels
         // Base the state applied from the Cache
         AppliedSides = RegionContext.CachedUIValues.AppliedSides;
 
-        RegionContext.SetTargetRuleDisplay();
+        RegionContext.SetTargetRuleDisplay(true);
         RegionContext.ResetChartValuesFromCache();
       }
 
@@ -339,7 +339,7 @@ namespace CyveZo.Fuse2.AutoREM2.ViewModels
 
         if (RegionContext?.RemBridge is not null)
         {
-          // The measured/predicted flag is recorded for every applied side, even when no Pure
+          // The measured/predicted flag is recorded for every applied side, even when no REUG
           // curve was stored for it.
           bool usingMeasuredData = _RegionContext!.RemBridge.UnaidedGainType == UnaidedGainType.Measured;
           if (sides.ContainsSide(EarSide.Right))
@@ -347,10 +347,10 @@ namespace CyveZo.Fuse2.AutoREM2.ViewModels
             RealEarMeasurementData realEarMeasurementData = _SessionPropertiesHandler!.GetRealEarMeasurementData(EarSide.Right);
             DomainCurve? curve = _RegionContext.RemBridge.GetUnaidedGainCurve(EarSide.Right, UnaidedGainType.Measured);
             DateTime creationTime = DateTime.MinValue;
-            // A unaided curve is stored, and a creation time stamped, only when it is a Pure
+            // A unaided curve is stored, and a creation time stamped, only when it is a REUG
             // curve. Otherwise creationTime stays at MinValue, which
             // UpdateDataMeasurementProperties treats as "keep the existing date".
-            if (curve != null && curve.CurveType == CurveType.Pure)
+            if (curve != null && curve.CurveType == CurveType.REUG)
             {
               creationTime = DateTime.Now;
               _SessionPropertiesHandler.SetREUGCurve(EarSide.Right, curve);
@@ -362,7 +362,7 @@ namespace CyveZo.Fuse2.AutoREM2.ViewModels
           {
             DomainCurve? curve = _RegionContext.RemBridge.GetUnaidedGainCurve(EarSide.Left, UnaidedGainType.Measured);
             DateTime creationTime = DateTime.MinValue;
-            if (curve != null && curve.CurveType == CurveType.Pure)
+            if (curve != null && curve.CurveType == CurveType.REUG)
             {
               creationTime = DateTime.Now;
               _SessionPropertiesHandler!.SetREUGCurve(EarSide.Left, curve);
@@ -522,13 +522,13 @@ namespace CyveZo.Fuse2.AutoREM2.ViewModels
 
         // The level labels depend on the power band. Any band other than these two leaves all
         // three titles null.
-        if (RegionContext.PowerBand == PowerBands.Band_11)
+        if (RegionContext.PowerBand == PowerBands.ThreePowerBands_506580)
         {
           soft = GetString(RunTimeStringIDs.DB50);
           medium = GetString(RunTimeStringIDs.DB65);
           loud = GetString(RunTimeStringIDs.DB80);
         }
-        else if (RegionContext.PowerBand == PowerBands.Band_21)
+        else if (RegionContext.PowerBand == PowerBands.ThreePowerBands_507090)
         {
           soft = GetString(RunTimeStringIDs.DB50);
           medium = GetString(RunTimeStringIDs.DB70);
@@ -722,20 +722,20 @@ namespace CyveZo.Fuse2.AutoREM2.ViewModels
     }
 
     /// <summary>
-    /// None is shown with the Empty state and every named side with Ready. Any other value gets
-    /// Ready with no message.
+    /// None is shown with the None state and every named side with Good. Any other value gets
+    /// Good with no message.
     /// </summary>
     private void SetStatus(EarSide appliedSide = EarSide.None)
     {
       if (RegionContext is not null)
       {
-        ProgressStates status = ProgressStates.Ready;
+        ProgressStates status = ProgressStates.Good;
         ObjectName? message = null;
         switch (appliedSide)
         {
           case EarSide.None:
             message = GetString(RunTimeStringIDs.AppliedNone);
-            status = ProgressStates.Empty;
+            status = ProgressStates.None;
             break;
           case EarSide.Left:
             message = GetString(RunTimeStringIDs.AppliedLeft);
@@ -753,7 +753,7 @@ namespace CyveZo.Fuse2.AutoREM2.ViewModels
           Status = status,
           Message = message,
         };
-        RegionContext.MaterialSnackbarItem = new MaterialSnackbarItem(statusViewModel, SnackbarTypes.Horizontal, true, true);
+        RegionContext.MaterialSnackbarItem = new MaterialSnackbarItem(statusViewModel, SnackbarTypes.KeepOpen, true, true);
       }
     }
 
@@ -788,10 +788,10 @@ namespace CyveZo.Fuse2.AutoREM2.ViewModels
             DomainCurve curve = autoRemCurveCollection.GetTargetCurve(inputLevel);
             if (curve is not null)
             {
-              // Targets are tagged AutoREM and measurements Pure, and ClearCurves removes exactly
+              // Targets are tagged Target and measurements REAG, and ClearCurves removes exactly
               // those two types. This tagging is what lets a view switch or Dispose wipe
               // everything this screen drew.
-              curve.CurveType = CurveType.AutoREM;
+              curve.CurveType = CurveType.Target;
               curve.SoundInputLevel = inputLevel;
 
               // In the Accuracy (offset) view the target curves are not drawn; the measured curve
@@ -808,7 +808,7 @@ namespace CyveZo.Fuse2.AutoREM2.ViewModels
             DomainCurve measurementCurve = autoRemCurveCollection.GetMeasurementCurve(inputLevel, RegionContext.RemBridge.SelectedTargetType);
             if (measurementCurve is not null)
             {
-              measurementCurve.CurveType = CurveType.Pure;
+              measurementCurve.CurveType = CurveType.REAG;
               measurementCurve.SoundInputLevel = inputLevel;
 
               // The subtraction happens only when a target exists for this level. Without one, the
@@ -830,14 +830,14 @@ namespace CyveZo.Fuse2.AutoREM2.ViewModels
       {
         if (RegionContext.RightChartViewModel is not null)
         {
-          RegionContext.RightChartViewModel.ClearCurves(CurveType.Pure);
-          RegionContext.RightChartViewModel.ClearCurves(CurveType.AutoREM);
+          RegionContext.RightChartViewModel.ClearCurves(CurveType.REAG);
+          RegionContext.RightChartViewModel.ClearCurves(CurveType.Target);
         }
 
         if (RegionContext.LeftChartViewModel is not null)
         {
-          RegionContext.LeftChartViewModel.ClearCurves(CurveType.Pure);
-          RegionContext.LeftChartViewModel.ClearCurves(CurveType.AutoREM);
+          RegionContext.LeftChartViewModel.ClearCurves(CurveType.REAG);
+          RegionContext.LeftChartViewModel.ClearCurves(CurveType.Target);
         }
       }
     }

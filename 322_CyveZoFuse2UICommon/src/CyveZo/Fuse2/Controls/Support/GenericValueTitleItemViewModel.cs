@@ -37,6 +37,13 @@ namespace CyveZo.Fuse2.Controls.Support
             set { SetProperty(ref _IsVisible, value); }
         }
 
+        private string _GroupName;
+        public string GroupName
+        {
+            get { return _GroupName; }
+            set { SetProperty(ref _GroupName, value); }
+        }
+
         private string _AutomationId;
         public string AutomationId
         {
