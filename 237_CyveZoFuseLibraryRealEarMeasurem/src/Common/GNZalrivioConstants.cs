@@ -283,6 +283,12 @@ namespace CyveZo.Fuse.Library.RealEarMeasurement.Common
             itc_REAR_B,
             itc_REIR_B_C,
             itc_REIR_B_U,
+            // The start-measurement results 242's Noah 4 host accepts (no code here held them).
+            TIGCurveType_CouplerPeak_Left,
+            TIGCurveType_RealearPeak_Left,
+            TIGCurveType_RECDUForUP_Left,
+            TIGCurveType_MCLGain_RightEar,
+            TIGCurveType_MCLGain_LeftEar,
         }
     }
 }

@@ -213,10 +213,10 @@ namespace Noah4Host
                 IPersistableHostObject question = new PersistableObject();
                 IPersistableHostObject other = new PersistableObject();
 
-                product.DataType = HostObjectTypes.Product;
-                productR.DataType = HostObjectTypes.ProductRight;
-                question.DataType = HostObjectTypes.Question;
-                other.DataType = HostObjectTypes.Other;
+                product.DataType = HostObjectTypes.FittingData_Left;
+                productR.DataType = HostObjectTypes.FittingData_Right;
+                question.DataType = HostObjectTypes.QuestionaireData;
+                other.DataType = HostObjectTypes.OtherData;
 
                 product.Version = fittingData.ProductDataVersion.ToString();
                 productR.Version = fittingData.ProductDataVersion.ToString();
@@ -230,19 +230,19 @@ namespace Noah4Host
 
                 // The order matters: every step stops the whole save on its first failure, and
                 // actions already added stay in the current session.
-                if (!SaveAction(HostsCommon.IPersistToString(product), HostObjectTypes.Product))
+                if (!SaveAction(HostsCommon.IPersistToString(product), HostObjectTypes.FittingData_Left))
                     return false;
                 if (!SaveSelectionData(EarSide.LEFT_EAR))
                     return false;
-                if (!SaveAction(HostsCommon.IPersistToString(productR), HostObjectTypes.ProductRight))
+                if (!SaveAction(HostsCommon.IPersistToString(productR), HostObjectTypes.FittingData_Right))
                     return false;
                 if (!SaveSelectionData(EarSide.RIGHT_EAR))
                     return false;
-                if (!SaveAction(HostsCommon.IPersistToString(question), HostObjectTypes.Question))
+                if (!SaveAction(HostsCommon.IPersistToString(question), HostObjectTypes.QuestionaireData))
                     return false;
-                if (!SaveAction(HostsCommon.IPersistToString(other), HostObjectTypes.Other))
+                if (!SaveAction(HostsCommon.IPersistToString(other), HostObjectTypes.OtherData))
                     return false;
-                if (!SaveAction(_Session.NotesContent, HostObjectTypes.Notes))
+                if (!SaveAction(_Session.NotesContent, HostObjectTypes.JournalData))
                     return false;
 
                 // Clearing the launch action makes later lookups search the newest module action
@@ -281,7 +281,7 @@ namespace Noah4Host
 
                 ReadNotes(false);
                 ReadFittingActions(false);
-                var otherAction = GetAction((Int16)DataTypeEnum.OtherData, false);
+                var otherAction = GetAction((Int16)NoahStorageIndex.OtherData, false);
                 // Fitting-stored audiograms take the date of the other-data action, or MinValue if
                 // there is none.
                 var otherDataActionCreateDate = otherAction != null ? otherAction.CreateDate : DateTime.MinValue;
@@ -365,7 +365,7 @@ namespace Noah4Host
 
         private bool ProcessAudiogramAction(ref List<Audiogram> audiograms)
         {
-            var action = GetAction((Int16)DataTypeEnum.AudiogramAction);
+            var action = GetAction((Int16)NoahStorageIndex.NoahAudiogram);
 
             if (action != null)
             {
@@ -514,11 +514,11 @@ namespace Noah4Host
             if (_LaunchAction != null)
                 return GetAction(_LaunchAction.DataType.Code) != null;
 
-            var productRightAction = GetAction((Int16)DataTypeEnum.ProductRight);
+            var productRightAction = GetAction((Int16)NoahStorageIndex.RightProductData);
             if (productRightAction != null)
                 return true;
 
-            if (GetAction((Int16)DataTypeEnum.Product) != null)
+            if (GetAction((Int16)NoahStorageIndex.LeftProductData) != null)
                 return true;
             return false;
         }
@@ -549,13 +549,13 @@ namespace Noah4Host
         {
             RealEarMeasurementData remData = null;
            
-            if (dataType == RemDataType.RealEarTarget)
+            if (dataType == RemDataType.REUG)
             {
-                if (remdataStruct.REUR.MeasCond.SignalOutput != Constants.NoahNullValue)
+                if ((Int16)remdataStruct.REUR.MeasCond.SignalOutput != Constants.NoahNullValue)
                 {
                     
                     remData = new RealEarMeasurementData(side, dataType);
-                    SysCurve curve = new SysCurve(CurveTypes.REUR, InputLevels.None);
+                    SysCurve curve = new SysCurve(CurveTypes.REUR, InputLevels.Undefined);
 
                     foreach (var ar in remdataStruct.REUR.FreqCrv)
                     {
@@ -580,11 +580,11 @@ namespace Noah4Host
             {
                 // A coupler record is read when it either has a signal output or is flagged as
                 // using a RE coupler.
-                if (remdataStruct.RECoupler.MeasCond.SignalOutput != Constants.NoahNullValue || remdataStruct.RECoupler.MeasCond.UseRECoupler > 0)
+                if ((Int16)remdataStruct.RECoupler.MeasCond.SignalOutput != Constants.NoahNullValue || remdataStruct.RECoupler.MeasCond.UseRECoupler > 0)
                 {
 
                     remData = new RealEarMeasurementData(side, dataType);
-                    SysCurve curve = new SysCurve(CurveTypes.RECD, InputLevels.None);
+                    SysCurve curve = new SysCurve(CurveTypes.RECD, InputLevels.Undefined);
 
                     foreach (var ar in remdataStruct.RECoupler.RECDCrv)
                     {
@@ -669,8 +669,8 @@ namespace Noah4Host
                                 {
                                     var remdataStruct = privdata.ToTRemData200();
 
-                                    var recpl = GetRealEarMeasurementData(side, RemDataType.REARCoupler, remdataStruct);
-                                    var realEar = GetRealEarMeasurementData(side, RemDataType.RealEarTarget, remdataStruct);
+                                    var recpl = GetRealEarMeasurementData(side, RemDataType.REDD, remdataStruct);
+                                    var realEar = GetRealEarMeasurementData(side, RemDataType.REUG, remdataStruct);
                                     if (recpl != null)
                                     {
                                         recpl.CreationDate = creationDate;
@@ -804,7 +804,7 @@ namespace Noah4Host
                 // Notifications are subscribed only after a patient is confirmed, so a failed
                 // connect leaves no handler attached.
                 _ModuleAPI.EventPublisher.Notify += ModuleAPINotify;
-                _Session.RemState = IsRemAvailable() ? RemStates.Available : RemStates.Unavailable;
+                _Session.RemState = IsRemAvailable() ? RemStates.Available : RemStates.NotAvailable;
                 result = true;
             }
             catch (Exception ex)
@@ -945,7 +945,7 @@ namespace Noah4Host
         private Action GetRemAction(Int16 actionType)
         {
             Action remAction = null;
-            if (actionType == (Int16)DataTypeEnum.REMRealEar || actionType == (Int16)DataTypeEnum.REMCoupler)
+            if (actionType == (Int16)NoahStorageIndex.RemData || actionType == (Int16)NoahStorageIndex.RemDataRight)
                 remAction = GetLatestMeasurementActionOfType(actionType);
             return remAction;
         }
@@ -966,7 +966,7 @@ namespace Noah4Host
             if (_AudiogramAction == null && verifyAudiogramAction)
                 return null;
 
-            if (actionType == (Int16)DataTypeEnum.AudiogramAction)
+            if (actionType == (Int16)NoahStorageIndex.NoahAudiogram)
                 return _AudiogramAction;
 
             var session = GetWorkingSession();
@@ -995,7 +995,7 @@ namespace Noah4Host
                 // With no launch action, the newest action group of this module (excluding
                 // audiograms) is taken as the current fitting.
                 var actionGroups = session.Actions
-                    .Where(n => n.DataType.Code != (Int16)DataTypeEnum.AudiogramAction)
+                    .Where(n => n.DataType.Code != (Int16)NoahStorageIndex.NoahAudiogram)
                     .Where(n => n.ModuleId == _ModuleID)
                     .OrderByDescending(n => n.ActionGroup)
                     .Select(n => n.ActionGroup);
@@ -1012,11 +1012,11 @@ namespace Noah4Host
             }
 
             // Only accept actions which belong to a group holding a fitting for either ear
-            if (result != null && actionType != (Int16)DataTypeEnum.Product && actionType != (Int16)DataTypeEnum.ProductRight)
+            if (result != null && actionType != (Int16)NoahStorageIndex.LeftProductData && actionType != (Int16)NoahStorageIndex.RightProductData)
             {
                 if (!session.Actions
                         .Where(n => n.ActionGroup == result.ActionGroup)
-                        .Any(a => a.DataType.Code == (Int16)DataTypeEnum.Product || a.DataType.Code == (Int16)DataTypeEnum.ProductRight))
+                        .Any(a => a.DataType.Code == (Int16)NoahStorageIndex.LeftProductData || a.DataType.Code == (Int16)NoahStorageIndex.RightProductData))
                     result = null;
             }
             return result;
@@ -1058,7 +1058,7 @@ namespace Noah4Host
             foreach (var session in sessions.OrderByDescending(s => s.CreateDate))
             {
                 if (session.Actions.Any(a => a.ModuleId == _ModuleID &&
-                                             (a.DataType.Code == (Int16)DataTypeEnum.ProductRight || a.DataType.Code == (Int16)DataTypeEnum.Product)))
+                                             (a.DataType.Code == (Int16)NoahStorageIndex.RightProductData || a.DataType.Code == (Int16)NoahStorageIndex.LeftProductData)))
                     return session;
             }
             return null;
@@ -1066,9 +1066,9 @@ namespace Noah4Host
 
         private bool IsValidMeasurementActionType(Int16 actionType)
         {
-            return actionType == (Int16)DataTypeEnum.AudiogramAction ||
-                   actionType == (Int16)DataTypeEnum.REMRealEar ||
-                   actionType == (Int16)DataTypeEnum.REMCoupler;
+            return actionType == (Int16)NoahStorageIndex.NoahAudiogram ||
+                   actionType == (Int16)NoahStorageIndex.RemData ||
+                   actionType == (Int16)NoahStorageIndex.RemDataRight;
         }
 
         /// <summary>
@@ -1107,7 +1107,7 @@ namespace Noah4Host
 
         private Action GetLatestAudiogramAction()
         {
-            return GetLatestMeasurementActionOfType((Int16)DataTypeEnum.AudiogramAction);
+            return GetLatestMeasurementActionOfType((Int16)NoahStorageIndex.NoahAudiogram);
         }
 
         #endregion
@@ -1178,7 +1178,7 @@ namespace Noah4Host
             if (audiograms == null)
                 throw new ArgumentNullException("audiograms", "You must provide a valid list of audiograms to use this method.");
 
-            Action noahAG = GetAction((Int16)DataTypeEnum.AudiogramAction);
+            Action noahAG = GetAction((Int16)NoahStorageIndex.NoahAudiogram);
             if (noahAG == null)
                 return false;
 
@@ -1267,7 +1267,7 @@ namespace Noah4Host
 
             _Session.NotesContent = String.Empty;
             _Session.NotesSubject = String.Empty;
-            Action sessionNotes = GetAction((Int16)DataTypeEnum.SessionNotes, false);
+            Action sessionNotes = GetAction((Int16)NoahStorageIndex.Notes, false);
             if (sessionNotes == null)
                 return;
 
@@ -1302,10 +1302,10 @@ namespace Noah4Host
         {
             if (!_Connected)
                 return;
-            Action fitLeftAction = GetAction((Int16)DataTypeEnum.Product, verifyAudiogramAction);
-            Action fitRightAction = GetAction((Int16)DataTypeEnum.ProductRight, verifyAudiogramAction);
-            Action otherAction = GetAction((Int16)DataTypeEnum.OtherData, verifyAudiogramAction);
-            Action customAction = GetAction((Int16)DataTypeEnum.CustomData, verifyAudiogramAction);
+            Action fitLeftAction = GetAction((Int16)NoahStorageIndex.LeftProductData, verifyAudiogramAction);
+            Action fitRightAction = GetAction((Int16)NoahStorageIndex.RightProductData, verifyAudiogramAction);
+            Action otherAction = GetAction((Int16)NoahStorageIndex.OtherData, verifyAudiogramAction);
+            Action customAction = GetAction((Int16)NoahStorageIndex.QuestionData, verifyAudiogramAction);
             if (otherAction!=null)
             Logger.LogData(" **** otherAction CREATE DATE: " + otherAction.CreateDate.Date);
             List<IPersistableHostObject> leftData = fitLeftAction != null ? ActionToHostObjects(fitLeftAction) : null;
@@ -1419,63 +1419,63 @@ namespace Noah4Host
             switch (hostType)
             {
                     // Set-up the Hi-Fit left data
-                case HostObjectTypes.Product:
+                case HostObjectTypes.FittingData_Left:
                     action.SetPrivateData(byteData);
 
                     action.DataType = new DataType()
                     {
                         Format = (Int16)DataTypeFormat.Format100,
-                        Code = (Int16)DataTypeEnum.Product
+                        Code = (Int16)NoahStorageIndex.LeftProductData
                     };
 
                     action.Description = string.Format("{0} {1} {2}", _Brand, GetString(LocalStrings.LeftFitting), GetProductNameForFitting(EarSide.LEFT_EAR));
                     break;
 
                     // Set-up the Hi-Fit right data
-                case HostObjectTypes.ProductRight:
+                case HostObjectTypes.FittingData_Right:
                     action.SetPrivateData(byteData);
 
                     action.DataType = new DataType()
                     {
                         Format = (Int16)DataTypeFormat.Format100,
-                        Code = (Int16)DataTypeEnum.ProductRight
+                        Code = (Int16)NoahStorageIndex.RightProductData
                     };
 
                     action.Description = string.Format("{0} {1} {2}", _Brand, GetString(LocalStrings.RightFitting), GetProductNameForFitting(EarSide.RIGHT_EAR));
                     break;
 
                     // Set-up the Hi-Fit questions
-                case HostObjectTypes.Question:
+                case HostObjectTypes.QuestionaireData:
                     action.SetPrivateData(byteData);
 
                     action.DataType = new DataType()
                     {
                         Format = (Int16)DataTypeFormat.Format100,
-                        Code = (Int16)DataTypeEnum.CustomData
+                        Code = (Int16)NoahStorageIndex.QuestionData
                     };
 
                     action.Description = string.Format("{0} {1}", _Brand, GetString(LocalStrings.QuestionaireData));
                     break;
 
-                case HostObjectTypes.Other:
+                case HostObjectTypes.OtherData:
                     action.SetPrivateData(byteData);
 
                     action.DataType = new DataType
                     {
                         Format = (Int16)DataTypeFormat.Format100,
-                        Code = (Int16)DataTypeEnum.OtherData
+                        Code = (Int16)NoahStorageIndex.OtherData
                     };
 
                     action.Description = String.Format("{0} {1}", _Brand, GetString(LocalStrings.RelatedData));
                     break;
 
-                case HostObjectTypes.Notes:
+                case HostObjectTypes.JournalData:
                     action.SetPublicData(byteData);
 
                     action.DataType = new DataType()
                     {
                         Format = (Int16)DataTypeFormat.Format100,
-                        Code = (Int16)DataTypeEnum.SessionNotes
+                        Code = (Int16)NoahStorageIndex.Notes
                     };
 
                     action.Description = string.IsNullOrEmpty(_Session.NotesSubject) ? String.Format("{0} {1}", _Brand, GetString(LocalStrings.SessionNotes)) : _Session.NotesSubject;
@@ -1495,7 +1495,7 @@ namespace Noah4Host
             // Audiogram actions are never written by this module. The action is dereferenced here
             // before the null check below, so a null argument throws NullReferenceException rather
             // than ArgumentNullException.
-            if (!_Connected || action.DataType.Code == (Int16)DataTypeEnum.AudiogramAction)
+            if (!_Connected || action.DataType.Code == (Int16)NoahStorageIndex.NoahAudiogram)
                 return false;
 
             if (action == null)
@@ -1505,12 +1505,12 @@ namespace Noah4Host
 
             // The format is overwritten here regardless of what the caller set: REM actions are
             // written as 200 and everything else as 100.
-            Int16 format = ((code == (Int16)DataTypeEnum.REMCoupler) ||
-                            (code == (Int16)DataTypeEnum.REMRealEar)) ?
+            Int16 format = ((code == (Int16)NoahStorageIndex.RemDataRight) ||
+                            (code == (Int16)NoahStorageIndex.RemData)) ?
                             (Int16)DataTypeFormat.Format200 : (Int16)DataTypeFormat.Format100;
 
             action.DataType.Format = format;
-            if (code == (Int16)DataTypeEnum.Product || code == (Int16)DataTypeEnum.ProductRight)
+            if (code == (Int16)NoahStorageIndex.LeftProductData || code == (Int16)NoahStorageIndex.RightProductData)
             {
                 // Reference the latest audiogram we have available
                 var ag = _AudiogramAction ?? GetLatestAudiogramAction();
@@ -1526,7 +1526,7 @@ namespace Noah4Host
         private Byte[] FormatActionData(String data, HostObjectTypes hostType)
         {
             Byte[] byteData;
-            if (hostType == HostObjectTypes.Notes)
+            if (hostType == HostObjectTypes.JournalData)
             {
                 using (var rtfNote = new RichTextBox())
                 {
@@ -1603,7 +1603,7 @@ namespace Noah4Host
 
                         // Any added or modified audiogram raises AudiogramChanged, whichever
                         // module wrote it.
-                        if (data.DataType.Code == (Int16)DataTypeEnum.AudiogramAction)
+                        if (data.DataType.Code == (Int16)NoahStorageIndex.NoahAudiogram)
                         {
                             NotifyAudiogramChanged(e);
                             break;
@@ -1681,7 +1681,7 @@ namespace Noah4Host
                    
                     SetRemProperties(side, left, top, right, bottom);
                     // Start either REUR Left (2) or REUR Right (3)
-                    _Session.RemState = (side == EarSide.LEFT_EAR) ? RemStates.ReadyREULActive : RemStates.ReadyREURActive;
+                    _Session.RemState = (side == EarSide.LEFT_EAR) ? RemStates.LeftSideActive : RemStates.RightSideActive;
                     return true;
                 }
                 else
@@ -1703,7 +1703,7 @@ namespace Noah4Host
                     _ImcClient.StopServer();
                 if (_Session != null)
                 {
-                    _Session.RemState = IsRemAvailable() ? RemStates.Available : RemStates.Unavailable;
+                    _Session.RemState = IsRemAvailable() ? RemStates.Available : RemStates.NotAvailable;
                 }
                 return true;
             }
@@ -1765,7 +1765,7 @@ namespace Noah4Host
                                 ActionGroup = timestamp,
                                 DataType = new DataType()
                                     {
-                                        Code = Side == EarSide.LEFT_EAR ? (Int16)DataTypeEnum.REMRealEar : (Int16)DataTypeEnum.REMCoupler,
+                                        Code = Side == EarSide.LEFT_EAR ? (Int16)NoahStorageIndex.RemData : (Int16)NoahStorageIndex.RemDataRight,
                                         Format = (Int16)DataTypeFormat.Format200
                                     },
                                 Description = String.Format("{0} - {1}", _StringServiceManager.GetString(NOAH_REM_ACTION_DESC_STRING), Side == EarSide.LEFT_EAR ? _StringServiceManager.GetStringValueByID(Left_Ear) : _StringServiceManager.GetStringValueByID(Right_Ear))
@@ -1795,7 +1795,7 @@ namespace Noah4Host
 
                     object saveArg = null;
                     int saveReturn = 0;
-                    _ImcClient.IMCCmd((int)TIGCmdCodes.HG_IC_FUNCCODE_E_SAVE_MEASUREMENT, 0, ref saveArg, ref saveReturn);
+                    _ImcClient.IMCCmd((int)GNZalrivioConstants.IMCCommands.ic_StoreData, 0, ref saveArg, ref saveReturn);
                     return true;
                 }
                 catch (Exception ex)
@@ -1833,7 +1833,7 @@ namespace Noah4Host
                 ExceptionHandler.HandleException(ex);
                 // An unparsable driver ID falls back to AURICAL_IMC, then to the first available
                 // driver, and throws if none is installed.
-                result = RemDriverType.AURICAL_IMC;
+                result = RemDriverType.AuricalPlus;
             }
             // check to see if driver exists
             if (!IsRemAvailable(result))
@@ -1873,7 +1873,7 @@ namespace Noah4Host
         {
             try
             {
-                String remtarget = System.IO.Path.Combine(Environment.GetEnvironmentVariable("windir"), "Remtargt.ini");
+                String remtarget = System.IO.Path.Combine(System.Environment.GetEnvironmentVariable("windir"), "Remtargt.ini");
                 System.IO.StreamWriter fileWriter = System.IO.File.CreateText(remtarget);
                 fileWriter.Write(_Session.ExtractRemTargets());
                 fileWriter.Close();
@@ -1892,22 +1892,22 @@ namespace Noah4Host
                 int saveReturn = 0;
 
                 // Set the ear
-                _ImcClient.IMCCmd((int)TIGCmdCodes.HG_IC_FUNCCODE_E_SET_PROTOCOLNO, (int)TIGProtocolNoVals.HG_IC_PROTOCOLNO_ADULT, ref saveVal, ref saveReturn);
+                _ImcClient.IMCCmd((int)GNZalrivioConstants.IMCCommands.oc_SetProtocolNo, (int)GNZalrivioConstants.oc_SetProtocolNo_ParamValues.OnlyProtocol, ref saveVal, ref saveReturn);
                 switch ((GNZalrivioConstants.ocerValues)saveReturn)
                 {
                     // Already-running and unspecified results abort the rest of the setup; an
                     // unsupported protocol is logged but setup continues.
-                    case GNZalrivioConstants.ocerValues.SC_E_ALREADY: //3: REM oc_SetProtocolNo failed, module is already running
+                    case GNZalrivioConstants.ocerValues.ocer_Running: //3: REM oc_SetProtocolNo failed, module is already running
                         {
                             ExceptionHandler.HandleException(new Exception("REM oc_SetProtocolNo failed, module is already running"));
                             return saveReturn;
                         }
-                    case GNZalrivioConstants.ocerValues.SC_E_PROTOCOL: //4: REM oc_SetProtocolNo failed, PROTOCAL is not supported error
+                    case GNZalrivioConstants.ocerValues.ocer_NotSupport: //4: REM oc_SetProtocolNo failed, PROTOCAL is not supported error
                         {
                             ExceptionHandler.HandleException(new Exception("REM oc_SetProtocolNo failed, PROTOCAL is not supported error"));
                             break;
                         }
-                    case GNZalrivioConstants.ocerValues.SC_E_UNSPEC: // 6: unspecified error
+                    case GNZalrivioConstants.ocerValues.ocer_Other: // 6: unspecified error
                         {
                             ExceptionHandler.HandleException(new Exception("REM oc_SetProtocolNo failed, unspecified error"));
                             return saveReturn;
@@ -1917,17 +1917,17 @@ namespace Noah4Host
                             ExceptionHandler.HandleException(new Exception(String.Format("REM oc_SetProtocolNo failed, unknown result: {0}", saveReturn)));
                             return saveReturn;
                         }
-                    case GNZalrivioConstants.ocerValues.SC_E_NONE: //0 SUCCESS
+                    case GNZalrivioConstants.ocerValues.ocer_OK_New: //0 SUCCESS
                         {
                             break;
                         }
-                    case GNZalrivioConstants.ocerValues.SC_S_OK: // 1 SUCCESS
+                    case GNZalrivioConstants.ocerValues.ocer_OK: // 1 SUCCESS
                         {
                             break;
                         }
                 }
                 // Start measurement
-                _ImcClient.IMCCmd((int)TIGCmdCodes.HG_IC_FUNCCODE_E_STARTMEAS, side == EarSide.LEFT_EAR ? (int)TIGMeasInitVals.HG_IC_STARTMEAS_REULEFT : (int)TIGMeasInitVals.HG_IC_STARTMEAS_REUREAR, ref saveVal, ref saveReturn);
+                _ImcClient.IMCCmd((int)GNZalrivioConstants.IMCCommands.ic_StartMeas, side == EarSide.LEFT_EAR ? (int)GNZalrivioConstants.TIGCurveTypeCode.itc_REUR_L : (int)GNZalrivioConstants.TIGCurveTypeCode.itc_REUR_R, ref saveVal, ref saveReturn);
                 // Only these curve-type codes count as a started measurement; any other result
                 // aborts before the analysis parameters are sent.
                 switch ((GNZalrivioConstants.TIGCurveTypeCode)saveReturn)
@@ -1962,7 +1962,7 @@ namespace Noah4Host
                     LoByte(right), HiByte(right), // right
                     LoByte(bottom), HiByte(bottom) }; // bottom;
 
-                _ImcClient.IMCCmd((int)TIGCmdCodes.HG_IC_FUNCCODE_E_SET_MEAS_PARAM, 0, ref saveArg, ref saveReturn);
+                _ImcClient.IMCCmd((int)GNZalrivioConstants.IMCCommands.oc_ShowModule, 0, ref saveArg, ref saveReturn);
             }
             // Always returns 0 once all three commands have been sent, even when the last command
             // fails.
