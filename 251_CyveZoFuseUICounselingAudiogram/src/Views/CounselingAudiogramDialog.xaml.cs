@@ -6,7 +6,8 @@ using CyveZo.Fuse.FrameWorkController.Interfaces;
 using CyveZo.Fuse.Library.StringService;
 using CyveZo.Fuse.UI.CounselingAudiogram.Controls;
 using CyveZo.Fuse.UI.CounselingAudiogram.Models;
-using CyveZo.Fuse.UI.CounselingAudiogram.Services;
+using CyveZo.Fuse.UI.CustomControls.CounselingHLSim;
+using CyveZo.Fuse.UI.CustomControls.CounselingHLSim.Services;
 using CyveZo.Fuse.UI.CounselingAudiogram.ViewModels;
 using CyveZo.Fuse.UI.CustomWindows.DomainBase;
 using CyveZo.Fuse.UI.Support;
@@ -141,7 +142,7 @@ namespace CyveZo.Fuse.UI.CounselingAudiogram.Views
 			{
 				CounselingAudiogramViewModel = new CounselingAudiogramViewModel(Session.Instance,
 					new AudiogramControlService(_Control.AudiogramCtrl),
-					new DrawingCanvasService(_Control.LeftDrawingCanvas, _Control.RightDrawingCanvas, EarSide.BOTH),
+					new DrawingCanvasService(_Control.LeftDrawingCanvas, _Control.RightDrawingCanvas, EarSide.BOTH_EARS),
 					new HLSimService(Library.HLSimPlayer.HLSimPlayer.Instance, _Control.ProgressBar, _Control.SimulationChart),
 					_StringSvcMgr);
 			}
