@@ -78,6 +78,12 @@ namespace CyveZo.XPlatform.BleIdentifier
         Bass5 = 20,
 
         [BlePropertyInformation("CMV", "Custom Monaural Volume")]
-        CustomMonauralVolume = 21
+        CustomMonauralVolume = 21,
+
+        [BlePropertyInformation("AP1", "Algo Package 1")]
+        AP1 = 22,
+
+        [BlePropertyInformation("AP2", "Algo Package 2")]
+        AP2 = 23
     }
 }

@@ -128,6 +128,27 @@ namespace CyveZo.XPlatform.BleIdentifier
         Impress = 29,
 
         [BlePropertyInformation("P20", "Prestige20")]
-        Prestige20 = 30
+        Prestige20 = 30,
+
+        [BlePropertyInformation("PP2", "Price Point 2")]
+        PP2 = 31,
+
+        [BlePropertyInformation("PP3", "Price Point 3")]
+        PP3 = 32,
+
+        [BlePropertyInformation("PP4", "Price Point 4")]
+        PP4 = 33,
+
+        [BlePropertyInformation("PP5", "Price Point 5")]
+        PP5 = 34,
+
+        [BlePropertyInformation("PP6", "Price Point 6")]
+        PP6 = 35,
+
+        [BlePropertyInformation("PP7", "Price Point 7")]
+        PP7 = 36,
+
+        [BlePropertyInformation("PP8", "Price Point 8")]
+        PP8 = 37
     }
 }

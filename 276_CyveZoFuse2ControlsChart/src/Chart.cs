@@ -601,7 +601,7 @@ public abstract class Chart : Control, IDisposable
             // FindCurveForPoint returns null for a detached point.
             bool isPointUpdated = PlotModel.IncludePointInSeries(lineSeries, new(changedPoint.Frequency, changedPoint.Intensity));
 
-            if (isPointUpdated || e.PropertyName == nameof(IPoint.IsMasked) || e.PropertyName == nameof(IPoint.IsNoResponse))
+            if (isPointUpdated || e.PropertyName == nameof(IAudiogramPoint.IsMasked) || e.PropertyName == nameof(IAudiogramPoint.IsNoResponse))
             {
                 PlotModel.Refresh();
             }

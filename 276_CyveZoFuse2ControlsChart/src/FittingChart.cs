@@ -171,7 +171,7 @@ namespace CyveZo.Fuse2.Controls.Chart
                 if (_ChartInfoImage == null)
                 {
                     Grid container = new Grid { Width = _ChartInfoSize, Height = _ChartInfoSize };
-                    container.Children.Add(new ContentControl { Content = Geometries.MessageInfo, Foreground = new SolidColorBrush(Colors.Black) });
+                    container.Children.Add(new ContentControl { Content = Geometries.Information, Foreground = new SolidColorBrush(Colors.Black) });
                     container.BeginInit();
                     // The grid is never part of a visual tree, so it is arranged by hand to give
                     // it a 25 x 25 size before it is drawn into the bitmap.
@@ -223,8 +223,8 @@ namespace CyveZo.Fuse2.Controls.Chart
                 _ChartInfo = new ImageAnnotation
                 {
                     ImageSource = new OxyImage(ChartInfoImage),
-                    X = new PlotLength(0, PlotLengthUnit.Relative),
-                    Y = new PlotLength(0, PlotLengthUnit.Relative),
+                    X = new PlotLength(0, PlotLengthUnit.RelativeToPlotArea),
+                    Y = new PlotLength(0, PlotLengthUnit.RelativeToPlotArea),
                     Opacity = ChartInfoOpacity
                 };
                 PlotModel?.Annotations.Add(_ChartInfo);
@@ -267,51 +267,45 @@ namespace CyveZo.Fuse2.Controls.Chart
             {
                 if (gainSeries.InputLevel == InputLevel.Soft)
                 {
-                    if (gainSeries.CurveType == CurveType.Response)
+                    if (gainSeries.CurveType == CurveType.ResponseCurve)
                     {
                         canAdd = this.IsResponseSoftCurveVisible;
                     }
-                    else if (gainSeries.CurveType == CurveType.TargetGain)
+                    else if (gainSeries.CurveType == CurveType.Target)
                     {
                         canAdd = this.IsTargetSoftCurveVisible;
                     }
-                    else if (gainSeries.CurveType == CurveType.Satisfy47 || 
-                             gainSeries.CurveType == CurveType.Satisfy63 ||
-                             gainSeries.CurveType == CurveType.Satisfy75)
+                    else if (gainSeries.CurveType == CurveType.SatisfyGains)
                     {
                         canAdd = this.IsSatisfySoftCurveVisible;
                     }
                 }
                 else if (gainSeries.InputLevel == InputLevel.Medium)
                 {
-                    if (gainSeries.CurveType == CurveType.Response)
+                    if (gainSeries.CurveType == CurveType.ResponseCurve)
                     {
                         canAdd = this.IsResponseMediumCurveVisible;
                     }
-                    else if (gainSeries.CurveType == CurveType.TargetGain)
+                    else if (gainSeries.CurveType == CurveType.Target)
                     {
                         canAdd = this.IsTargetMediumCurveVisible;
                     }
-                    else if (gainSeries.CurveType == CurveType.Satisfy47 || 
-                             gainSeries.CurveType == CurveType.Satisfy63 ||
-                             gainSeries.CurveType == CurveType.Satisfy75)
+                    else if (gainSeries.CurveType == CurveType.SatisfyGains)
                     {
                         canAdd = this.IsSatisfyMediumCurveVisible;
                     }
                 }
                 else if (gainSeries.InputLevel == InputLevel.Loud)
                 {
-                    if (gainSeries.CurveType == CurveType.Response)
+                    if (gainSeries.CurveType == CurveType.ResponseCurve)
                     {
                         canAdd = this.IsResponseLoudCurveVisible;
                     }
-                    else if (gainSeries.CurveType == CurveType.TargetGain)
+                    else if (gainSeries.CurveType == CurveType.Target)
                     {
                         canAdd = this.IsTargetLoudCurveVisible;
                     }
-                    else if (gainSeries.CurveType == CurveType.Satisfy47 || 
-                             gainSeries.CurveType == CurveType.Satisfy63 ||
-                             gainSeries.CurveType == CurveType.Satisfy75)
+                    else if (gainSeries.CurveType == CurveType.SatisfyGains)
                     {
                         canAdd = this.IsSatisfyLoudCurveVisible;
                     }
@@ -329,17 +323,17 @@ namespace CyveZo.Fuse2.Controls.Chart
         {
             bool hasChanged = this.HandleCurveVisibleChanged(
                                                              this.IsResponseLoudCurveVisible,
-                                                             CurveType.Response,
+                                                             CurveType.ResponseCurve,
                                                              InputLevel.Loud);
 
             hasChanged = this.HandleCurveVisibleChanged(
                                                         this.IsResponseMediumCurveVisible,
-                                                        CurveType.Response,
+                                                        CurveType.ResponseCurve,
                                                         InputLevel.Medium) || hasChanged;
 
             hasChanged = this.HandleCurveVisibleChanged(
                                                         this.IsResponseSoftCurveVisible,
-                                                        CurveType.Response,
+                                                        CurveType.ResponseCurve,
                                                         InputLevel.Soft) || hasChanged;
 
             hasChanged = this.HandleCurveVisibleChanged(
@@ -359,47 +353,47 @@ namespace CyveZo.Fuse2.Controls.Chart
 
             hasChanged = this.HandleCurveVisibleChanged(
                                                                this.IsSatisfyLoudCurveVisible,
-                                                               CurveType.Satisfy47,
+                                                               CurveType.SatisfyGains,
                                                                InputLevel.Loud) || hasChanged;
 
             hasChanged = this.HandleCurveVisibleChanged(
                                                         this.IsSatisfyMediumCurveVisible,
-                                                        CurveType.Satisfy47,
+                                                        CurveType.SatisfyGains,
                                                         InputLevel.Medium) || hasChanged;
 
             hasChanged = this.HandleCurveVisibleChanged(
                                                         this.IsSatisfySoftCurveVisible,
-                                                        CurveType.Satisfy47,
+                                                        CurveType.SatisfyGains,
                                                         InputLevel.Soft) || hasChanged;
 
             hasChanged = this.HandleCurveVisibleChanged(
                                                                this.IsSatisfyLoudCurveVisible,
-                                                               CurveType.Satisfy63,
+                                                               CurveType.SatisfyGains,
                                                                InputLevel.Loud) || hasChanged;
 
             hasChanged = this.HandleCurveVisibleChanged(
                                                         this.IsSatisfyMediumCurveVisible,
-                                                        CurveType.Satisfy63,
+                                                        CurveType.SatisfyGains,
                                                         InputLevel.Medium) || hasChanged;
 
             hasChanged = this.HandleCurveVisibleChanged(
                                                         this.IsSatisfySoftCurveVisible,
-                                                        CurveType.Satisfy63,
+                                                        CurveType.SatisfyGains,
                                                         InputLevel.Soft) || hasChanged;
 
             hasChanged = this.HandleCurveVisibleChanged(
                                                                this.IsSatisfyLoudCurveVisible,
-                                                               CurveType.Satisfy75,
+                                                               CurveType.SatisfyGains,
                                                                InputLevel.Loud) || hasChanged;
 
             hasChanged = this.HandleCurveVisibleChanged(
                                                         this.IsSatisfyMediumCurveVisible,
-                                                        CurveType.Satisfy75,
+                                                        CurveType.SatisfyGains,
                                                         InputLevel.Medium) || hasChanged;
 
             hasChanged = this.HandleCurveVisibleChanged(
                                                         this.IsSatisfySoftCurveVisible,
-                                                        CurveType.Satisfy75,
+                                                        CurveType.SatisfyGains,
                                                         InputLevel.Soft) || hasChanged;
 
             // If any curve's visibility is changed, we need to refresh the chart
@@ -483,8 +477,8 @@ namespace CyveZo.Fuse2.Controls.Chart
             if (chartInfo.X.Value != x || chartInfo.Y.Value != y)
             {
                 plotModel.Annotations.Remove(chartInfo);
-                chartInfo.X = new PlotLength(x, PlotLengthUnit.Relative);
-                chartInfo.Y = new PlotLength(y, PlotLengthUnit.Relative);
+                chartInfo.X = new PlotLength(x, PlotLengthUnit.RelativeToPlotArea);
+                chartInfo.Y = new PlotLength(y, PlotLengthUnit.RelativeToPlotArea);
                 plotModel.Annotations.Add(chartInfo);
                 plotModel.Refresh(true);
             }
@@ -567,15 +561,15 @@ namespace CyveZo.Fuse2.Controls.Chart
                     break;
 
                 case "IsResponseLoudCurveVisible":
-                    hasChanged = this.HandleCurveVisibleChanged(this.IsResponseLoudCurveVisible, CurveType.Response, InputLevel.Loud);
+                    hasChanged = this.HandleCurveVisibleChanged(this.IsResponseLoudCurveVisible, CurveType.ResponseCurve, InputLevel.Loud);
                     break;
 
                 case "IsResponseMediumCurveVisible":
-                    hasChanged = this.HandleCurveVisibleChanged(this.IsResponseMediumCurveVisible, CurveType.Response, InputLevel.Medium);
+                    hasChanged = this.HandleCurveVisibleChanged(this.IsResponseMediumCurveVisible, CurveType.ResponseCurve, InputLevel.Medium);
                     break;
 
                 case "IsResponseSoftCurveVisible":
-                    hasChanged = this.HandleCurveVisibleChanged(this.IsResponseSoftCurveVisible, CurveType.Response, InputLevel.Soft);
+                    hasChanged = this.HandleCurveVisibleChanged(this.IsResponseSoftCurveVisible, CurveType.ResponseCurve, InputLevel.Soft);
                     break;
 
                 case "IsTargetLoudCurveVisible":
@@ -591,21 +585,21 @@ namespace CyveZo.Fuse2.Controls.Chart
                     break;
 
                 case "IsSatisfyLoudCurveVisible":
-                    hasChanged = this.HandleCurveVisibleChanged(this.IsSatisfyLoudCurveVisible, CurveType.Satisfy63, InputLevel.Loud);
-                    hasChanged = this.HandleCurveVisibleChanged(this.IsSatisfyLoudCurveVisible, CurveType.Satisfy75, InputLevel.Loud) || hasChanged;
-                    hasChanged = this.HandleCurveVisibleChanged(this.IsSatisfyLoudCurveVisible, CurveType.Satisfy47, InputLevel.Loud) || hasChanged;
+                    hasChanged = this.HandleCurveVisibleChanged(this.IsSatisfyLoudCurveVisible, CurveType.SatisfyGains, InputLevel.Loud);
+                    hasChanged = this.HandleCurveVisibleChanged(this.IsSatisfyLoudCurveVisible, CurveType.SatisfyGains, InputLevel.Loud) || hasChanged;
+                    hasChanged = this.HandleCurveVisibleChanged(this.IsSatisfyLoudCurveVisible, CurveType.SatisfyGains, InputLevel.Loud) || hasChanged;
                     break;
 
                 case "IsSatisfyMediumCurveVisible":
-                    hasChanged = this.HandleCurveVisibleChanged(this.IsSatisfyMediumCurveVisible, CurveType.Satisfy63, InputLevel.Medium);
-                    hasChanged = this.HandleCurveVisibleChanged(this.IsSatisfyMediumCurveVisible, CurveType.Satisfy75, InputLevel.Medium) || hasChanged;
-                    hasChanged = this.HandleCurveVisibleChanged(this.IsSatisfyMediumCurveVisible, CurveType.Satisfy47, InputLevel.Medium) || hasChanged;
+                    hasChanged = this.HandleCurveVisibleChanged(this.IsSatisfyMediumCurveVisible, CurveType.SatisfyGains, InputLevel.Medium);
+                    hasChanged = this.HandleCurveVisibleChanged(this.IsSatisfyMediumCurveVisible, CurveType.SatisfyGains, InputLevel.Medium) || hasChanged;
+                    hasChanged = this.HandleCurveVisibleChanged(this.IsSatisfyMediumCurveVisible, CurveType.SatisfyGains, InputLevel.Medium) || hasChanged;
                     break;
 
                 case "IsSatisfySoftCurveVisible":
-                    hasChanged = this.HandleCurveVisibleChanged(this.IsSatisfySoftCurveVisible, CurveType.Satisfy63, InputLevel.Soft);
-                    hasChanged = this.HandleCurveVisibleChanged(this.IsSatisfySoftCurveVisible, CurveType.Satisfy75, InputLevel.Soft) || hasChanged;
-                    hasChanged = this.HandleCurveVisibleChanged(this.IsSatisfySoftCurveVisible, CurveType.Satisfy47, InputLevel.Soft) || hasChanged;
+                    hasChanged = this.HandleCurveVisibleChanged(this.IsSatisfySoftCurveVisible, CurveType.SatisfyGains, InputLevel.Soft);
+                    hasChanged = this.HandleCurveVisibleChanged(this.IsSatisfySoftCurveVisible, CurveType.SatisfyGains, InputLevel.Soft) || hasChanged;
+                    hasChanged = this.HandleCurveVisibleChanged(this.IsSatisfySoftCurveVisible, CurveType.SatisfyGains, InputLevel.Soft) || hasChanged;
                     break;
                 case "PlotAreaHeight":
                 case "PlotAreaWidth":

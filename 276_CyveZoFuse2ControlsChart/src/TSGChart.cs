@@ -66,7 +66,7 @@ namespace CyveZo.Fuse2.Controls.Chart {
 			// ToggleDBAxis and GetCurveSeriesFromPlotModel look them up by that ID, so the IDs
 			// must stay distinct.
 			ChartSeries = new List<OxyPlot.Series.LineSeries>() {
-				new AirConductionSeries(LinearSeriesBrush, SeriesDirection, AudiogramCurveType.LeftAirConducted),
+				new AirConductionSeries(LinearSeriesBrush, SeriesDirection, AudiogramCurveType.AirConduction),
 				new RangeSeries(TSGRegionBrush, TSG_HL, FillMode.Down, LinearSeriesBrush) {
 					InterpolationAlgorithm = OxyPlot.InterpolationAlgorithms.CanonicalSpline
 				},

@@ -28,7 +28,11 @@ public class SteganographyDatabaseService(ILogger<SteganographyDatabaseService> 
 
     private SQLiteEncryptionOptions _Options;
 
-    private string _Path;
+    /// <summary>
+    /// The application base directory until Initialize sets it (as Initialize takes a null path),
+    /// so a service that no key store initialized reads nothing instead of failing on its path.
+    /// </summary>
+    private string _Path = AppContext.BaseDirectory;
 
     #endregion Fields
 

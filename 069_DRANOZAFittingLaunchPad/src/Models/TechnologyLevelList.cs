@@ -1,4 +1,5 @@
 using CyveZo.XPlatform.Common;
+using Brand = CyveZo.XPlatform.Common.Brand;
 using BleIdentifier = CyveZo.XPlatform.BleIdentifier;
 
 namespace DRANOZA.Fitting.LaunchPad.Models
@@ -23,10 +24,10 @@ namespace DRANOZA.Fitting.LaunchPad.Models
             };
 
         /// <summary>
-        /// Jabra and Danavox offer no technology level filters.
+        /// Bellera offers no technology level filters.
         /// </summary>
         public static bool SupportsTechnologyListFilters(this Brand brand) =>
-            brand != Brand.Jabra && brand != Brand.Danavox;
+            brand != Brand.Bellera;
 
         private static readonly Dictionary<string, Func<Markets.Products.Product, bool>> CyveZo
             = new Dictionary<string, Func<Markets.Products.Product, bool>>

@@ -65,7 +65,7 @@ namespace CyveZo.Fuse2.Controls.Chart.Series
     /// <param name="seriesID"> The id. </param>
     /// <param name="isDashed"> If the src is to be a solid line or dashes. </param>
     // --------------------------------------------------------------------------------
-    public PlainLineSeries(SolidColorBrush brush, string seriesID, bool isDashed)
+    public PlainLineSeries(SolidColorBrush brush, string seriesID, bool isDashed = false)
     {
       SeriesID = seriesID;
       Initialize(brush, isDashed);

@@ -25,7 +25,7 @@ namespace CyveZo.Fuse2.Controls.Chart.Series
     /// <param name="rangeID"> The id. </param>
     /// <param name="fillMode"> The src mode (under curve, between minmax or around curve).</param>
     // --------------------------------------------------------------------------------
-    internal RangeSeries(SolidColorBrush brush, string rangeID, FillMode fillMode, SolidColorBrush strokeBrush = null)
+    internal RangeSeries(SolidColorBrush brush, string rangeID, FillMode fillMode = FillMode.None, SolidColorBrush strokeBrush = null)
     {
       RangeID = rangeID;
       FillMode = fillMode;

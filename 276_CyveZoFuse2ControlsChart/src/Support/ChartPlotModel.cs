@@ -61,7 +61,7 @@ namespace CyveZo.Fuse2.Controls.Chart.Support {
 
 		#region Constructor
 
-		internal ChartPlotModel(bool isPlottable, Action updatedAction) {
+		internal ChartPlotModel(bool isPlottable = false, Action updatedAction = null) {
 			_IsPlottable = isPlottable;
 			_UpdatedAction = updatedAction;
 			// The Y limits start unbounded, so GetPointInBounds clamps nothing until a caller
@@ -211,7 +211,7 @@ namespace CyveZo.Fuse2.Controls.Chart.Support {
 		/// Refreshes the plot model.
 		/// </summary>
 		/// <param name="executeUpdateAction">if set to <c>true</c> [execute update action].</param>
-		internal void Refresh(bool executeUpdateAction) {
+		internal void Refresh(bool executeUpdateAction = false) {
 			//This is required because the events that call this method can occur on a different thread, usually TCP, causing exceptions when calling.
 			Dispatcher dispatcher = Dispatcher.CurrentDispatcher;
 
