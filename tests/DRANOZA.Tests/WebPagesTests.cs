@@ -318,5 +318,26 @@ namespace DRANOZA.Tests
             Assert.Equal("0", preferences.Preferences["SharedComputer"].EditValue);
             Assert.True(page.Find("#machinepreferences-check-box-sharedcomputer").HasAttribute("disabled"));
         }
+
+        [Fact]
+        public void TheCatalogsTechnologyLevelFilterKeepsTheProductsOfItsPricePoint()
+        {
+            using var context = Context();
+            context.Services.AddSingleton(Answering<IFittingStarter>.With((method, args) => Task.CompletedTask));
+            var groups = new List<FamilyGroup> { new() { GroupName = "Premium" } };
+            context.Services.AddSingleton(Answering<IProductCatalog>.With((method, args) => method.Name == nameof(IProductCatalog.GetMarketFamilyGroups)
+                ? Task.FromResult<IEnumerable<FamilyGroup>>(groups)
+                : Task.FromResult<IEnumerable<Family>>(new List<Family>())));
+            var instruments = new DRANOZA.Fitting.LaunchPad.Models.InstrumentsContext();
+            // The catalog page's list (/catalog), with the brand-less technology levels (9, 7, 5 ... 1).
+            var list = context.Render<DRANOZA.Fitting.LaunchPad.Views.Components.InstrumentList>(p => p.AddCascadingValue(instruments));
+            list.WaitForAssertion(() => Assert.NotEmpty(list.FindAll("#filters-check-box-7")));
+
+            list.Find("#filters-check-box-7").Change(true);
+
+            var level = Assert.Single(instruments.AppliedFilters);
+            Assert.True(level.AppliesTo(new Product { PricePoint = CyveZo.XPlatform.BleIdentifier.PricePoint.PP3 }));
+            Assert.False(level.AppliesTo(new Product { PricePoint = CyveZo.XPlatform.BleIdentifier.PricePoint.PP1 }));
+        }
     }
 }
