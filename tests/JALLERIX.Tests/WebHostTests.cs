@@ -14,6 +14,7 @@ using CyveZo.Fuse3.Shared.Common;
 using CyveZo.Fuse3.WebHost;
 using CyveZo.XPlatform.BleIdentifier;
 using DRANOZA.Markets.Products;
+using DRANOZA.Patients.StandAlone;
 using DRANOZA.Web.Interfaces;
 using DRANOZA.Web.RCLImplementations;
 using Microsoft.Extensions.DependencyInjection;
@@ -106,6 +107,21 @@ namespace JALLERIX.Tests
             await new FittingStarter(configMan, null, host, container).StartSimulation(new Product { CurrentReceiver = new Receiver { Power = DeviceConfiguration.RIE } }, new Product());
 
             Assert.Equal(new[] { DeviceConfiguration.RIE, DeviceConfiguration.MRD }, configs);
+        }
+
+        [Fact]
+        public async Task WithoutAKeyStoreTheStandAlonePatientDataStillGetsItsDatabase()
+        {
+            // No key store ships, so nothing initializes the secret store: its reads find nothing, the
+            // cipher settings fail as written, and the patient database keeps the connection string set
+            // before them (the stand-alone web view's /patients).
+            var services = new ServiceCollection().UseStandAlone().BuildServiceProvider();
+            var store = new DRANOZA.Steganography.Services.SteganographyService(null, null, new DRANOZA.Steganography.Services.SteganographyDatabaseService());
+
+            await Assert.ThrowsAsync<System.InvalidOperationException>(() => services.InitializePatientData(ConfigMan.Instance, store));
+
+            var database = services.GetRequiredService<DRANOZA.Patients.Interfaces.IPatientDataConfiguration>().ConnectionString;
+            Assert.EndsWith("SADataDB.db", new Microsoft.Data.Sqlite.SqliteConnectionStringBuilder(database).DataSource);
         }
     }
 }
