@@ -163,7 +163,7 @@ namespace CyveZo.Fuse2.Counseling.Models
         {
             // One point per player frequency, each at 0 dB. FindCurvePoint matches points by the
             // same short cast, so GetThresholdAndLDL always finds each frequency here.
-            this._THRCurve = new AudiogramCurve(AudiogramCurveType.Live);
+            this._THRCurve = new AudiogramCurve(AudiogramCurveType.AirConduction);
 
             foreach (double frex in HearingLossSimulator.HLSimPlayer.AudiogramFrequencies)
             {

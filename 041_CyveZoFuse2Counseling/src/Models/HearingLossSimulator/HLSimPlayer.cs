@@ -485,7 +485,8 @@ public class HLSimPlayer : INotifyPropertyChanged, IDisposable
     {
         Normal,
         SimulatedRight,
-        SimulatedLeft
+        SimulatedLeft,
+        Callano
     };
 
     public enum States : int
