@@ -1,7 +1,7 @@
 using System.Windows;
 using System.Windows.Data;
 
-namespace CyveZo.Fuse2.FSNotify.AutoComplete;
+namespace CyveZo.Fuse2.Controls.Extended.WPF;
 
 public class BindingEvaluator : FrameworkElement
 {

@@ -5,7 +5,7 @@ using System.Runtime.CompilerServices;
 using System.Threading.Tasks;
 using System.Windows.Threading;
 
-namespace CyveZo.Fuse2.FSNotify.AutoComplete;
+namespace CyveZo.Fuse2.Controls.Extended.WPF;
 
 /// <summary>
 /// Runs provider lookups off the UI thread and shows only the results for the text last passed to
@@ -34,7 +34,7 @@ public class AutoCompleteDataAdapter
 	private Task GetMatchesAsync(IAutoCompleteDataProvider provider, string filter)
 	{
 		// Called on a thread-pool thread, so the provider must not touch UI objects.
-		IEnumerable<object> list = provider.GetMatches(filter);
+		IEnumerable list = provider.GetMatches(filter);
 		return Task.Run(delegate
 		{
 			_Control.Dispatcher.BeginInvoke(new Action(delegate
