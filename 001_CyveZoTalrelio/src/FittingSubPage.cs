@@ -180,7 +180,7 @@ namespace CyveZo.Talrelio
         }
 
         /// <summary>
-        /// EarSide.Any detaches nothing, and Both recurses into Left and Right. Only handlers on
+        /// EarSide.NO_EARS detaches nothing, and Both recurses into Left and Right. Only handlers on
         /// the product's current program are removed, so a program replaced while detached keeps
         /// whatever handlers it had.
         /// </summary>
@@ -188,7 +188,7 @@ namespace CyveZo.Talrelio
         {
             switch (side)
             {
-                case EarSide.Any:
+                case EarSide.NO_EARS:
                     break;
                 case EarSide.BOTH_EARS:
                     DetachListeners(EarSide.LEFT_EAR);
