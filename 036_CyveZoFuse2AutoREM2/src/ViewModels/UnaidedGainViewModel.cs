@@ -20,6 +20,7 @@ namespace CyveZo.Fuse2.AutoREM2.ViewModels
     using System;
     using System.Threading.Tasks;
     using System.Windows.Input;
+    using TSignalType = global::Privevex.IMC2.DataDefinitions.TSignalType;
 
     public class UnaidedGainViewModel : BaseViewModel, IRegionContextAware<AutoREMRegionContextViewModel>
     {
@@ -249,11 +250,11 @@ namespace CyveZo.Fuse2.AutoREM2.ViewModels
 
                     var status = new StatusViewModel
                     {
-                        Status = ProgressStates.Ready,
+                        Status = ProgressStates.Good,
                         Message = GetString(RunTimeStringIDs.Ready)
                     };
 
-                    RegionContext.MaterialSnackbarItem = new MaterialSnackbarItem(status, SnackbarTypes.AutoREMStatus, true, true, null);
+                    RegionContext.MaterialSnackbarItem = new MaterialSnackbarItem(status, SnackbarTypes.KeepOpen, true, true, null);
 
                     if (RegionContext.IsPredictedREUGEnabled)
                     {
@@ -295,7 +296,7 @@ namespace CyveZo.Fuse2.AutoREM2.ViewModels
             if (curve?.Estimated != null)
             {
                 DomainCurve clone = curve.Estimated.Clone() as DomainCurve;
-                clone.CurveType = CurveType.PredictedUnaidedGain;
+                clone.CurveType = CurveType.EstimatedReug;
                 SetChartCurve(AutoRemCurveType.PredictedUnaidedGain, RegionContext?.RightChartViewModel, clone);
                 _RegionContext.RemBridge.RightStoredCurves.SetPredictedUnaidedGainCurve(clone);
             }
@@ -305,7 +306,7 @@ namespace CyveZo.Fuse2.AutoREM2.ViewModels
             if (curve?.Estimated != null)
             {
                 DomainCurve clone = curve.Estimated.Clone() as DomainCurve;
-                clone.CurveType = CurveType.PredictedUnaidedGain;
+                clone.CurveType = CurveType.EstimatedReug;
                 SetChartCurve(AutoRemCurveType.PredictedUnaidedGain, RegionContext?.LeftChartViewModel, clone);
                 _RegionContext.RemBridge.LeftStoredCurves.SetPredictedUnaidedGainCurve(clone);
             }
@@ -358,15 +359,15 @@ namespace CyveZo.Fuse2.AutoREM2.ViewModels
         {
             if (RegionContext?.RemBridge != null && _REMHandler != null)
             {
-                if (RegionContext.RemBridge.SelectedTargetType == TargetTypes.FirstFit && RegionContext.RemBridge.HasCurveData(AutoRemCurveType.InsertionGain))
+                if (RegionContext.RemBridge.SelectedTargetType == TargetTypes.REIG && RegionContext.RemBridge.HasCurveData(AutoRemCurveType.InsertionGain))
                 {
                     var parameter = new MessageViewParameter()
                     {
                         Message = GetString(RunTimeStringIDs.ReMeasure),
-                        Thumbnail = ProgressStates.Graduate,
+                        Thumbnail = ProgressStates.Question,
                         PositiveLabel = GetString(RunTimeStringIDs.Yes),
                         NegativeLabel = GetString(RunTimeStringIDs.No),
-                        PositiveAction = new Func<Task>(async () => { await RegionContext.RemBridge.PerformUnaidedGainMeasurement(SignalTypes.IEC60118REDECIBEL, InputLevel.SoftSpeech, _REMHandler.InputLevelToDecibels(InputLevel.SoftSpeech)); })
+                        PositiveAction = new Func<Task>(async () => { await RegionContext.RemBridge.PerformUnaidedGainMeasurement(TSignalType.ISTS, InputLevel.Soft, _REMHandler.InputLevelToDecibels(InputLevel.Soft)); })
                     };
 
                     var param = new DialogParameters();
@@ -383,13 +384,13 @@ namespace CyveZo.Fuse2.AutoREM2.ViewModels
                     // SetChartCurve rewrites the curve's type and input level.
                     if (RegionContext.InSilentMode)
                     {
-                        var curve = RegionContext.GenerateZeroDbCurve(InputLevel.SoftSpeech);
+                        var curve = RegionContext.GenerateZeroDbCurve(InputLevel.Soft);
 
                         OnReugEnded(this, new RemFinishedOperationEventsArgs(curve.Clone() as IDomainCurve, curve.Clone() as IDomainCurve));
                     }
                     else
                     {
-                        await RegionContext.RemBridge.PerformUnaidedGainMeasurement(SignalTypes.IEC60118REDECIBEL, InputLevel.SoftSpeech, _REMHandler.InputLevelToDecibels(InputLevel.SoftSpeech));
+                        await RegionContext.RemBridge.PerformUnaidedGainMeasurement(TSignalType.ISTS, InputLevel.Soft, _REMHandler.InputLevelToDecibels(InputLevel.Soft));
                     }
                 }
             }
@@ -442,7 +443,7 @@ namespace CyveZo.Fuse2.AutoREM2.ViewModels
                     Message = GetString(RunTimeStringIDs.Measuring)
                 };
 
-                RegionContext.MaterialSnackbarItem = new MaterialSnackbarItem(status, SnackbarTypes.AutoREMStateMachine, true, true);
+                RegionContext.MaterialSnackbarItem = new MaterialSnackbarItem(status, SnackbarTypes.KeepOpen, true, true);
             }
 
             // Only measured curves are cleared. Predicted curves stay visible during the
@@ -510,11 +511,11 @@ namespace CyveZo.Fuse2.AutoREM2.ViewModels
             {
                 var status = new StatusViewModel
                 {
-                    Status = ProgressStates.Ready,
+                    Status = ProgressStates.Good,
                     Message = GetString(RunTimeStringIDs.Completed)
                 };
 
-                RegionContext.MaterialSnackbarItem = new MaterialSnackbarItem(status, SnackbarTypes.AutoREMStateMachine, true, false);
+                RegionContext.MaterialSnackbarItem = new MaterialSnackbarItem(status, SnackbarTypes.KeepOpen, true, false);
             }
 
             SetChartCurves(AutoRemCurveType.UnaidedGain, e.RightCurve, e.LeftCurve);
@@ -550,11 +551,11 @@ namespace CyveZo.Fuse2.AutoREM2.ViewModels
             {
                 var status = new StatusViewModel
                 {
-                    Status = ProgressStates.Deny,
+                    Status = ProgressStates.Warning,
                     Message = GetString(RunTimeStringIDs.Canceled)
                 };
 
-                RegionContext.MaterialSnackbarItem = new MaterialSnackbarItem(status, SnackbarTypes.AutoREMStateMachine, true, false);
+                RegionContext.MaterialSnackbarItem = new MaterialSnackbarItem(status, SnackbarTypes.KeepOpen, true, false);
             }
 
             // Measured curves are cleared and predicted ones kept, so the predicted view is still
@@ -735,8 +736,8 @@ namespace CyveZo.Fuse2.AutoREM2.ViewModels
             if (viewModel != null && curve != null)
             {
                 // Any type other than UnaidedGain is charted as predicted.
-                curve.CurveType = autoRemCurveType == AutoRemCurveType.UnaidedGain ? CurveType.UnaidedGain : CurveType.PredictedUnaidedGain;
-                curve.SoundInputLevel = InputLevel.SoftSpeech;
+                curve.CurveType = autoRemCurveType == AutoRemCurveType.UnaidedGain ? CurveType.REUG : CurveType.EstimatedReug;
+                curve.SoundInputLevel = InputLevel.Soft;
 
                 viewModel.UpdateCurve(curve);
 
@@ -792,19 +793,19 @@ namespace CyveZo.Fuse2.AutoREM2.ViewModels
             {
                 if (RegionContext.RightChartViewModel != null)
                 {
-                    RegionContext.RightChartViewModel.ClearCurves(CurveType.UnaidedGain);
+                    RegionContext.RightChartViewModel.ClearCurves(CurveType.REUG);
                     if (clearPredicted)
                     {
-                        RegionContext.RightChartViewModel.ClearCurves(CurveType.PredictedUnaidedGain);
+                        RegionContext.RightChartViewModel.ClearCurves(CurveType.EstimatedReug);
                     }
                 }
 
                 if (RegionContext.LeftChartViewModel != null)
                 {
-                    RegionContext.LeftChartViewModel.ClearCurves(CurveType.UnaidedGain);
+                    RegionContext.LeftChartViewModel.ClearCurves(CurveType.REUG);
                     if (clearPredicted)
                     {
-                        RegionContext.LeftChartViewModel.ClearCurves(CurveType.PredictedUnaidedGain);
+                        RegionContext.LeftChartViewModel.ClearCurves(CurveType.EstimatedReug);
                     }
                 }
             }
