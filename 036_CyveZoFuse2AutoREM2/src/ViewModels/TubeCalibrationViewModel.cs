@@ -131,88 +131,88 @@ namespace CyveZo.Fuse2.AutoREM2.ViewModels
             /// <summary>
             /// Calibrate_CommandButton
             /// </summary>
-            public static readonly Tuple<string, ObjectName> Calibrate = new Tuple<string, ObjectName>("Calibrate", new ObjectName(LanguageCode.Invariant, "Calibrate"));
+            public static readonly Tuple<string, ObjectName> Calibrate = new Tuple<string, ObjectName>("Calibrate", new ObjectName(-1, "Calibrate"));
 
             /// <summary>
             /// Cancel_CommandButton
             /// </summary>
-            public static readonly Tuple<string, ObjectName> CancelCalibrate = new Tuple<string, ObjectName>("CancelCalibrate", new ObjectName(LanguageCode.Invariant, "Cancel Calibrate"));
+            public static readonly Tuple<string, ObjectName> CancelCalibrate = new Tuple<string, ObjectName>("CancelCalibrate", new ObjectName(-1, "Cancel Calibrate"));
 
             /// <summary>
             /// InformationMessage
             /// </summary>
-            public static readonly Tuple<string, ObjectName> Information = new Tuple<string, ObjectName>("Information", new ObjectName(LanguageCode.Invariant, "Information"));
+            public static readonly Tuple<string, ObjectName> Information = new Tuple<string, ObjectName>("Information", new ObjectName(-1, "Information"));
 
             /// <summary>
             /// Ready
             /// </summary>
-            public static readonly Tuple<string, ObjectName> Ready = new Tuple<string, ObjectName>("Ready", new ObjectName(LanguageCode.Invariant, "Ready"));
+            public static readonly Tuple<string, ObjectName> Ready = new Tuple<string, ObjectName>("Ready", new ObjectName(-1, "Ready"));
 
             /// <summary>
             /// Calibrating
             /// </summary>
-            public static readonly Tuple<string, ObjectName> Calibrating = new Tuple<string, ObjectName>("Calibrating", new ObjectName(LanguageCode.Invariant, "Calibrating"));
+            public static readonly Tuple<string, ObjectName> Calibrating = new Tuple<string, ObjectName>("Calibrating", new ObjectName(-1, "Calibrating"));
 
             /// <summary>
             /// Completed
             /// </summary> 
-            public static readonly Tuple<string, ObjectName> Completed = new Tuple<string, ObjectName>("Completed", new ObjectName(LanguageCode.Invariant, "Completed"));
+            public static readonly Tuple<string, ObjectName> Completed = new Tuple<string, ObjectName>("Completed", new ObjectName(-1, "Completed"));
 
             /// <summary>
             /// Canceled
             /// </summary>
-            public static readonly Tuple<string, ObjectName> Canceled = new Tuple<string, ObjectName>("Canceled", new ObjectName(LanguageCode.Invariant, "Canceled"));
+            public static readonly Tuple<string, ObjectName> Canceled = new Tuple<string, ObjectName>("Canceled", new ObjectName(-1, "Canceled"));
 
             /// <summary>
             /// "Re-measure: Title"
             /// </summary>
-            public static readonly Tuple<string, ObjectName> ReMeasureTitle = new Tuple<string, ObjectName>("ReMeasureTitle", new ObjectName(LanguageCode.Invariant, "ReMeasureTitle"));
+            public static readonly Tuple<string, ObjectName> ReMeasureTitle = new Tuple<string, ObjectName>("ReMeasureTitle", new ObjectName(-1, "ReMeasureTitle"));
 
             /// <summary>
             /// "Re-measure: Message"
             /// </summary>
-            public static readonly Tuple<string, ObjectName> ReMeasure = new Tuple<string, ObjectName>("ReMeasure", new ObjectName(LanguageCode.Invariant, "ReMeasure"));
+            public static readonly Tuple<string, ObjectName> ReMeasure = new Tuple<string, ObjectName>("ReMeasure", new ObjectName(-1, "ReMeasure"));
 
 
             /// <summary>
             /// UsedOnMainScreen_HAC
             /// </summary>
-            public static readonly Tuple<string, ObjectName> Yes = new Tuple<string, ObjectName>("Yes", new ObjectName(LanguageCode.Invariant, "Yes"));
+            public static readonly Tuple<string, ObjectName> Yes = new Tuple<string, ObjectName>("Yes", new ObjectName(-1, "Yes"));
 
             /// <summary>
             /// NotUsedOnMainScreen_HAC
             /// </summary>
-            public static readonly Tuple<string, ObjectName> No = new Tuple<string, ObjectName>("No", new ObjectName(LanguageCode.Invariant, "No"));
+            public static readonly Tuple<string, ObjectName> No = new Tuple<string, ObjectName>("No", new ObjectName(-1, "No"));
 
             /// <summary>
             /// IMC_PreparingSystem_Status = 10049
             /// </summary>
-            public static readonly Tuple<string, ObjectName> PreparingSystem = new Tuple<string, ObjectName>("PreparingSystem", new ObjectName(LanguageCode.Invariant, "PreparingSystem"));
+            public static readonly Tuple<string, ObjectName> PreparingSystem = new Tuple<string, ObjectName>("PreparingSystem", new ObjectName(-1, "PreparingSystem"));
 
             /// <summary>
             /// IMC_Launching_MessageText = 10083
             /// </summary>
-            public static readonly Tuple<string, ObjectName> IMCLaunching = new Tuple<string, ObjectName>("IMCLaunching", new ObjectName(LanguageCode.Invariant, "IMCLaunching"));
+            public static readonly Tuple<string, ObjectName> IMCLaunching = new Tuple<string, ObjectName>("IMCLaunching", new ObjectName(-1, "IMCLaunching"));
 
             /// <summary>
             /// IMC_Error_Title = 10084
             /// </summary>
-            public static readonly Tuple<string, ObjectName> IMCError = new Tuple<string, ObjectName>("IMCError", new ObjectName(LanguageCode.Invariant, "IMCError"));
+            public static readonly Tuple<string, ObjectName> IMCError = new Tuple<string, ObjectName>("IMCError", new ObjectName(-1, "IMCError"));
 
             /// <summary>
             /// IMC_Cancelled_tatus = 10085
             /// </summary>
-            public static readonly Tuple<string, ObjectName> IMCCancelled = new Tuple<string, ObjectName>("IMCCancelled", new ObjectName(LanguageCode.Invariant, "IMCCancelled"));
+            public static readonly Tuple<string, ObjectName> IMCCancelled = new Tuple<string, ObjectName>("IMCCancelled", new ObjectName(-1, "IMCCancelled"));
 
             /// <summary>
             /// IMC_Ready_Status = 10087
             /// </summary>
-            public static readonly Tuple<string, ObjectName> ServerInitialization = new Tuple<string, ObjectName>("ServerInitialization", new ObjectName(LanguageCode.Invariant, "ServerInitialization"));
+            public static readonly Tuple<string, ObjectName> ServerInitialization = new Tuple<string, ObjectName>("ServerInitialization", new ObjectName(-1, "ServerInitialization"));
 
             /// <summary>
             /// IMC_NotReady_Status = 10088
             /// </summary>
-            public static readonly Tuple<string, ObjectName> CancelServerInitialization = new Tuple<string, ObjectName>("CancelServerInitialization", new ObjectName(LanguageCode.Invariant, "CancelServerInitialization"));
+            public static readonly Tuple<string, ObjectName> CancelServerInitialization = new Tuple<string, ObjectName>("CancelServerInitialization", new ObjectName(-1, "CancelServerInitialization"));
         }
         #endregion DesignTimeStringIDs
 
@@ -589,7 +589,7 @@ namespace CyveZo.Fuse2.AutoREM2.ViewModels
                     var settings = new MessageViewParameter
                     {
                         Message = GetString(RunTimeStringIDs.ReMeasure),
-                        Thumbnail = ProgressStates.warning,
+                        Thumbnail = ProgressStates.Warning,
                         PositiveLabel = GetString(RunTimeStringIDs.Yes),
                         NegativeLabel = GetString(RunTimeStringIDs.No),
                         PositiveAction = () => RegionContext.RemBridge.PerformTubeCalibration(),
@@ -605,7 +605,7 @@ namespace CyveZo.Fuse2.AutoREM2.ViewModels
                 else if (RegionContext.InSilentMode)
                 {
                     // Fake to get down the control flow
-                    var c = RegionContext.GenerateZeroDbCurve(InputLevel.SoundInputLevel65);
+                    var c = RegionContext.GenerateZeroDbCurve(InputLevel.Medium);
                     // Silent mode skips the device and sends a generated 0 dB curve through the
                     // normal end handler, so the snackbar, charts and mute revert all run as
                     // usual. Each ear gets its own Clone() result, because SetChartCurve writes
@@ -775,10 +775,10 @@ namespace CyveZo.Fuse2.AutoREM2.ViewModels
 
                 StatusViewModel viewModel = new StatusViewModel()
                 {
-                    Status = ProgressStates.progress,
+                    Status = ProgressStates.Progress,
                     Message = GetString(RunTimeStringIDs.Calibrating)
                 };
-                RegionContext.MaterialSnackbarItem = new MaterialSnackbarItem(viewModel, SnackbarTypes.body, true, true);
+                RegionContext.MaterialSnackbarItem = new MaterialSnackbarItem(viewModel, SnackbarTypes.KeepOpen, true, true);
 
 
             }
@@ -800,12 +800,12 @@ namespace CyveZo.Fuse2.AutoREM2.ViewModels
                 {
                     // eRIGHT_LEFT puts the same curve instance on both charts.
                     EarSide side = ImcUtility.ToEarSide(e.DataReady.Side);
-                    if (side == EarSide.eRIGHT_LEFT)
+                    if (side == EarSide.Both)
                     {
-                        var currentRightChart = RegionContext.GetChartViewModel(EarSide.eRIGHT);
+                        var currentRightChart = RegionContext.GetChartViewModel(EarSide.Right);
                         this.SetChartCurve(currentRightChart, e.Curve);
 
-                        var currentLeftChart = RegionContext.GetChartViewModel(EarSide.eLEFT);
+                        var currentLeftChart = RegionContext.GetChartViewModel(EarSide.Left);
                         this.SetChartCurve(currentLeftChart, e.Curve);
                     }
                     else
@@ -838,10 +838,10 @@ namespace CyveZo.Fuse2.AutoREM2.ViewModels
             {
                 StatusViewModel viewModel = new StatusViewModel()
                 {
-                    Status = ProgressStates.accept,
+                    Status = ProgressStates.Good,
                     Message = GetString(RunTimeStringIDs.Completed)
                 };
-                RegionContext.MaterialSnackbarItem = new MaterialSnackbarItem(viewModel, SnackbarTypes.body, true
+                RegionContext.MaterialSnackbarItem = new MaterialSnackbarItem(viewModel, SnackbarTypes.KeepOpen, true
                                 , false);
             }
             // Curves are drawn even after an error; only the message is suppressed.
@@ -866,10 +866,10 @@ namespace CyveZo.Fuse2.AutoREM2.ViewModels
 
                 StatusViewModel viewModel = new StatusViewModel()
                 {
-                    Status = ProgressStates.canceled,
+                    Status = ProgressStates.Warning,
                     Message = GetString(RunTimeStringIDs.Canceled)
                 };
-                RegionContext.MaterialSnackbarItem = new MaterialSnackbarItem(viewModel, SnackbarTypes.body, true
+                RegionContext.MaterialSnackbarItem = new MaterialSnackbarItem(viewModel, SnackbarTypes.KeepOpen, true
                                     , false);
             }
             this.ClearCurves();
@@ -999,12 +999,12 @@ namespace CyveZo.Fuse2.AutoREM2.ViewModels
 
         private void SetStatus()
         {
-            // State None shows nothing. Any unlisted state would show an accept status with no
+            // State New shows nothing. Any unlisted state would show an accept status with no
             // message.
-            if (this.AutoREMInitializationState != AutoREMInitializationStates.None)
+            if (this.AutoREMInitializationState != AutoREMInitializationStates.New)
             {
-                SnackbarTypes type = SnackbarTypes.body;
-                ProgressStates status = ProgressStates.accept;
+                SnackbarTypes type = SnackbarTypes.KeepOpen;
+                ProgressStates status = ProgressStates.Good;
                 ObjectName value = null;
 
                 switch (this.AutoREMInitializationState)
@@ -1012,33 +1012,33 @@ namespace CyveZo.Fuse2.AutoREM2.ViewModels
                     // New and Ready both show the permanent Ready message. Transitional and error
                     // states use the body type.
                     case AutoREMInitializationStates.New:
-                        type = SnackbarTypes.permanent;
-                        status = ProgressStates.accept;
+                        type = SnackbarTypes.KeepOpen;
+                        status = ProgressStates.Good;
                         value = GetString(RunTimeStringIDs.Ready);
                         break;
                     case AutoREMInitializationStates.Initializing:
-                        type = SnackbarTypes.body;
-                        status = ProgressStates.progress;
+                        type = SnackbarTypes.KeepOpen;
+                        status = ProgressStates.Progress;
                         value = GetString(RunTimeStringIDs.IMCLaunching);
                         break;
                     case AutoREMInitializationStates.Failed:
-                        type = SnackbarTypes.body;
-                        status = ProgressStates.error;
+                        type = SnackbarTypes.KeepOpen;
+                        status = ProgressStates.Error;
                         value = GetString(RunTimeStringIDs.IMCError);
                         break;
                     case AutoREMInitializationStates.Preparing:
-                        type = SnackbarTypes.body;
-                        status = ProgressStates.progress;
+                        type = SnackbarTypes.KeepOpen;
+                        status = ProgressStates.Progress;
                         value = GetString(RunTimeStringIDs.PreparingSystem);
                         break;
                     case AutoREMInitializationStates.Cancelled:
-                        type = SnackbarTypes.body;
-                        status = ProgressStates.canceled;
+                        type = SnackbarTypes.KeepOpen;
+                        status = ProgressStates.Warning;
                         value = GetString(RunTimeStringIDs.IMCCancelled);
                         break;
                     case AutoREMInitializationStates.Ready:
-                        type = SnackbarTypes.permanent;
-                        status = ProgressStates.accept;
+                        type = SnackbarTypes.KeepOpen;
+                        status = ProgressStates.Good;
                         value = GetString(RunTimeStringIDs.Ready);
                         break;
                     default:
@@ -1157,14 +1157,14 @@ namespace CyveZo.Fuse2.AutoREM2.ViewModels
             {
                 // Only measured sides get a curve; the other ear's chart is left unchanged. A null
                 // curve is ignored.
-                if (RegionContext.MeasuredSide.ContainsSide(EarSide.eRIGHT))
+                if (RegionContext.MeasuredSide.ContainsSide(EarSide.Right))
                 {
-                    this.SetChartCurve(RegionContext.GetChartViewModel(EarSide.eRIGHT), rightCurve);
+                    this.SetChartCurve(RegionContext.GetChartViewModel(EarSide.Right), rightCurve);
                 }
 
-                if (RegionContext.MeasuredSide.ContainsSide(EarSide.eLEFT))
+                if (RegionContext.MeasuredSide.ContainsSide(EarSide.Left))
                 {
-                    this.SetChartCurve(RegionContext.GetChartViewModel(EarSide.eLEFT), leftCurve);
+                    this.SetChartCurve(RegionContext.GetChartViewModel(EarSide.Left), leftCurve);
                 }
             }
         }
@@ -1175,8 +1175,8 @@ namespace CyveZo.Fuse2.AutoREM2.ViewModels
             {
                 // The curve is changed in place. It is tagged Insertion because ClearCurves
                 // removes only Insertion curves, so calibration curves stay clearable.
-                curve.CurveType = CurveType.Insertion;
-                curve.SoundInputLevel = InputLevel.SoundInputLevelNone;
+                curve.CurveType = CurveType.InsertionGain;
+                curve.SoundInputLevel = InputLevel.None;
                 viewModel.UpdateCurve(curve);
             }
         }
@@ -1190,11 +1190,11 @@ namespace CyveZo.Fuse2.AutoREM2.ViewModels
             {
                 if (RegionContext.RightChartViewModel != null)
                 {
-                    RegionContext.RightChartViewModel.ClearCurves(CurveType.Insertion);
+                    RegionContext.RightChartViewModel.ClearCurves(CurveType.InsertionGain);
                 }
                 if (RegionContext.LeftChartViewModel != null)
                 {
-                    RegionContext.LeftChartViewModel.ClearCurves(CurveType.Insertion);
+                    RegionContext.LeftChartViewModel.ClearCurves(CurveType.InsertionGain);
                 }
             }
         }
