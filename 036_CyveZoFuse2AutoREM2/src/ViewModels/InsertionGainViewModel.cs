@@ -51,6 +51,7 @@ using CyveZo.Fuse3.Automation;
 using IMC2 = Privevex.IMC2.DataDefinitions;
 using EarSide = CyveZo.XPlatform.Common.EarSide;
 using BaseViewModel = CyveZo.Fuse2.UICommon.BaseViewModel;
+using AutoREM = CyveZo.Fuse3.Automation.AutoREM;
 
 namespace CyveZo.Fuse2.AutoREM2.ViewModels
 {
@@ -219,10 +220,10 @@ namespace CyveZo.Fuse2.AutoREM2.ViewModels
         /// </summary>
         private readonly Dictionary<IMC2.TSignalType, string> _SignalTypeToStringIdMapping = new Dictionary<IMC2.TSignalType, string>
           {
-              {IMC2.TSignalType.TYPE_INTSPNOISE, RunTimeStringIDs.ISTS},
-              {IMC2.TSignalType.TYPE_SINUS, RunTimeStringIDs.PureTone},
-              {IMC2.TSignalType.TYPE_PCMUSERSIGNAL, RunTimeStringIDs.RainbowPassage},
-              { IMC2.TSignalType.TYPE_SPEECHNOISE,  RunTimeStringIDs.SpeechNoise}
+              {IMC2.TSignalType.ISTS, RunTimeStringIDs.ISTS},
+              {IMC2.TSignalType.Tone, RunTimeStringIDs.PureTone},
+              {IMC2.TSignalType.RainbowPassage, RunTimeStringIDs.RainbowPassage},
+              { IMC2.TSignalType.SpeechNoise,  RunTimeStringIDs.SpeechNoise}
           };
 
         #endregion
@@ -483,23 +484,23 @@ namespace CyveZo.Fuse2.AutoREM2.ViewModels
           // chosen.
           Queue<KeyValuePair<InputLevel, MeasurementModes>> measurementModes = new Queue<KeyValuePair<InputLevel, Backend.MeasurementModes>>();
           if(MatchTargetMed) {
-            measurementModes.Enqueue(new KeyValuePair<InputLevel, MeasurementModes>(InputLevel.INPUT_LEVEL_65_DB_SPL, MeasurementModes.MatchTarget));
+            measurementModes.Enqueue(new KeyValuePair<InputLevel, MeasurementModes>(InputLevel.Medium, MeasurementModes.MatchTarget));
           }
           if(MatchTargetLow) {
-            measurementModes.Enqueue(new KeyValuePair<InputLevel, MeasurementModes>(InputLevel.INPUT_LEVEL_50_DB_SPL, MeasurementModes.MatchTarget));
+            measurementModes.Enqueue(new KeyValuePair<InputLevel, MeasurementModes>(InputLevel.Soft, MeasurementModes.MatchTarget));
           }
           else if(QuickRunLow) {
-            measurementModes.Enqueue(new KeyValuePair<InputLevel, MeasurementModes>(InputLevel.INPUT_LEVEL_50_DB_SPL, MeasurementModes.QuickRun));
+            measurementModes.Enqueue(new KeyValuePair<InputLevel, MeasurementModes>(InputLevel.Soft, MeasurementModes.QuickRun));
           }
           if(MatchTargetHigh) {
-            measurementModes.Enqueue(new KeyValuePair<InputLevel, MeasurementModes>(InputLevel.INPUT_LEVEL_80_DB_SPL, MeasurementModes.MatchTarget));
+            measurementModes.Enqueue(new KeyValuePair<InputLevel, MeasurementModes>(InputLevel.Loud, MeasurementModes.MatchTarget));
           }
           else if(QuickRunHigh) {
-            measurementModes.Enqueue(new KeyValuePair<InputLevel, MeasurementModes>(InputLevel.INPUT_LEVEL_80_DB_SPL, MeasurementModes.QuickRun));
+            measurementModes.Enqueue(new KeyValuePair<InputLevel, MeasurementModes>(InputLevel.Loud, MeasurementModes.QuickRun));
           }
 
           // The starting level is always 65 dB, whatever the queue holds.
-          return ExecuteAutoRem(InputLevel.INPUT_LEVEL_65_DB_SPL, measurementModes);
+          return ExecuteAutoRem(InputLevel.Medium, measurementModes);
         }
 
         private async Task CancelMeasurementTest() {
@@ -534,15 +535,15 @@ namespace CyveZo.Fuse2.AutoREM2.ViewModels
           }
           ResetInputLevelBeingMeasured(true);
           // A sender that is not a RemBridge yields INPUT_LEVEL_UNKNOWN.
-          InputLevelBeingMeasured = ((sender as RemBridge)?.InputLevel ?? InputLevel.INPUT_LEVEL_UNKNOWN);
+          InputLevelBeingMeasured = ((sender as RemBridge)?.InputLevel ?? InputLevel.Unknown);
           if (RegionContext != null) {
                 // A new medium run invalidates soft and loud results. Their charts, stored curve
                 // data, cached gain adjustments and chart values are all reset before the run
                 // continues.
-                if (InputLevelBeingMeasured == InputLevel.INPUT_LEVEL_65_DB_SPL)
+                if (InputLevelBeingMeasured == InputLevel.Medium)
                 {
-                  ClearChartCurves(InputLevel.INPUT_LEVEL_50_DB_SPL);
-                  ClearChartCurves(InputLevel.INPUT_LEVEL_80_DB_SPL);
+                  ClearChartCurves(InputLevel.Soft);
+                  ClearChartCurves(InputLevel.Loud);
 
                   // Reset to empty to prevent:
                   // 1. Mismatch in amount of values calculated from measurements and sent to the REM session.
@@ -551,19 +552,19 @@ namespace CyveZo.Fuse2.AutoREM2.ViewModels
                   SetChartCurves();
 
                   RegionContext.CachedUIValues.ResetAdjustGainValues();
-                  RegionContext.CachedUIValues.ResetCurveValues(InputLevel.INPUT_LEVEL_UNKNOWN);
-                  RegionContext.ResetChartValuesFromCache(InputLevel.INPUT_LEVEL_UNKNOWN, EarSide.None);
+                  RegionContext.CachedUIValues.ResetCurveValues(InputLevel.Unknown);
+                  RegionContext.ResetChartValuesFromCache(InputLevel.Unknown, EarSide.None);
                 }
 
-                StatusViewModel statusViewModel = new StatusViewModel { Status = ProgressStates.Indeterminate, Message = GetString(RunTimeStringIDs.Measuring) };
-                RegionContext.MaterialSnackbarItem = new MaterialSnackbarItem(statusViewModel, SnackbarTypes.SnackbarWithDetailsContent, true, true);
+                StatusViewModel statusViewModel = new StatusViewModel { Status = ProgressStates.Progress, Message = GetString(RunTimeStringIDs.Measuring) };
+                RegionContext.MaterialSnackbarItem = new MaterialSnackbarItem(statusViewModel, SnackbarTypes.KeepOpen, true, true);
             }
 
             ClearChartCurves(InputLevelBeingMeasured);
 
 
             if (RegionContext != null) {
-              await RegionContext.UpdateMuteStates(mute: false, locked: false);
+              await RegionContext.UpdateMuteStates(false, false);
             }
 
             // Clears any error left by an earlier run, so this run's end or cancel status is
@@ -616,7 +617,7 @@ namespace CyveZo.Fuse2.AutoREM2.ViewModels
                 {
                     if(e.InsertionGainCurveMatched.Value == true)
                     {
-                      statusViewModel.Status = ProgressStates.Success;
+                      statusViewModel.Status = ProgressStates.Good;
                       statusViewModel.Message = GetString(RunTimeStringIDs.TargetMatched);
                     }
                     else
@@ -627,11 +628,11 @@ namespace CyveZo.Fuse2.AutoREM2.ViewModels
                   }
                 else
                 {
-                    statusViewModel.Status = ProgressStates.Success;
+                    statusViewModel.Status = ProgressStates.Good;
                     statusViewModel.Message = GetString(RunTimeStringIDs.Completed);
                 }
               SetMeasurementsStatus();
-              RegionContext.MaterialSnackbarItem = new MaterialSnackbarItem(statusViewModel, SnackbarTypes.SnackbarWithDetailsContent, true, false);
+              RegionContext.MaterialSnackbarItem = new MaterialSnackbarItem(statusViewModel, SnackbarTypes.KeepOpen, true, false);
             }
 
             // Only ears in MeasuredSide are charted, even if the event carries both curves.
@@ -652,18 +653,18 @@ namespace CyveZo.Fuse2.AutoREM2.ViewModels
 
           // The level comes from the sender, because the busy reset below clears
           // InputLevelBeingMeasured.
-          InputLevel inputLevel = (sender as RemBridge)?.InputLevel ?? InputLevel.INPUT_LEVEL_UNKNOWN;
+          InputLevel inputLevel = (sender as RemBridge)?.InputLevel ?? InputLevel.Unknown;
           ResetInputLevelBeingMeasured(false);
           if (RegionContext != null && !_IsInError) {
                 StatusViewModel statusViewModel = new StatusViewModel { Status = ProgressStates.Error, Message = GetString(RunTimeStringIDs.Canceled) };
-                RegionContext.MaterialSnackbarItem = new MaterialSnackbarItem(statusViewModel, SnackbarTypes.SnackbarWithDetailsContent, true, false);
+                RegionContext.MaterialSnackbarItem = new MaterialSnackbarItem(statusViewModel, SnackbarTypes.KeepOpen, true, false);
             }
             // Cancelling the medium run clears all three levels, since soft and loud depend on it.
             // Cancelling soft or loud clears only that level.
-            if(inputLevel == InputLevel.INPUT_LEVEL_65_DB_SPL) {
-              ClearChartCurves(InputLevel.INPUT_LEVEL_50_DB_SPL);
-              ClearChartCurves(InputLevel.INPUT_LEVEL_65_DB_SPL);
-              ClearChartCurves(InputLevel.INPUT_LEVEL_80_DB_SPL);
+            if(inputLevel == InputLevel.Medium) {
+              ClearChartCurves(InputLevel.Soft);
+              ClearChartCurves(InputLevel.Medium);
+              ClearChartCurves(InputLevel.Loud);
             }
             else {
               ClearChartCurves(inputLevel);
@@ -688,16 +689,16 @@ namespace CyveZo.Fuse2.AutoREM2.ViewModels
         // curves.
         switch (InputLevelBeingMeasured)
           {
-            case InputLevel.INPUT_LEVEL_50_DB_SPL:
-              ClearChartCurves(InputLevel.INPUT_LEVEL_50_DB_SPL);
+            case InputLevel.Soft:
+              ClearChartCurves(InputLevel.Soft);
               break;
-            case InputLevel.INPUT_LEVEL_65_DB_SPL:
-              ClearChartCurves(InputLevel.INPUT_LEVEL_50_DB_SPL);
-              ClearChartCurves(InputLevel.INPUT_LEVEL_65_DB_SPL);
-              ClearChartCurves(InputLevel.INPUT_LEVEL_80_DB_SPL);
+            case InputLevel.Medium:
+              ClearChartCurves(InputLevel.Soft);
+              ClearChartCurves(InputLevel.Medium);
+              ClearChartCurves(InputLevel.Loud);
               break;
-            case InputLevel.INPUT_LEVEL_80_DB_SPL:
-              ClearChartCurves(InputLevel.INPUT_LEVEL_80_DB_SPL);
+            case InputLevel.Loud:
+              ClearChartCurves(InputLevel.Loud);
               break;
           }
 
@@ -714,7 +715,7 @@ namespace CyveZo.Fuse2.AutoREM2.ViewModels
                 RegionContext.ResetChartValuesFromCache(InputLevelBeingMeasured, EarSide.None);
 
                 StatusViewModel statusViewModel = new StatusViewModel { Status = ProgressStates.Error, Message = GetString(RunTimeStringIDs.Canceled) };
-                RegionContext.MaterialSnackbarItem = new MaterialSnackbarItem(statusViewModel, SnackbarTypes.SnackbarWithDetailsContent, true, false);
+                RegionContext.MaterialSnackbarItem = new MaterialSnackbarItem(statusViewModel, SnackbarTypes.KeepOpen, true, false);
             }
 
             if(RegionContext != null) {
@@ -809,14 +810,14 @@ namespace CyveZo.Fuse2.AutoREM2.ViewModels
 
           ISegmentedItemViewModel<TargetTypes> tt = _ControlsExtendedFactory.CreateSegmentedItemViewModel<TargetTypes>();
           tt.DisplayContent = GetString(RunTimeStringIDs.REAR);
-          tt.Content = TargetTypes.RealEarAidedGains;
-          tt.IsSelected = RegionContext.RemBridge.SelectedTargetType == TargetTypes.RealEarAidedGains;
+          tt.Content = TargetTypes.REAG;
+          tt.IsSelected = RegionContext.RemBridge.SelectedTargetType == TargetTypes.REAG;
           MeasurementTypes.AddItem(tt);
 
           tt = _ControlsExtendedFactory.CreateSegmentedItemViewModel<TargetTypes>();
           tt.DisplayContent = GetString(RunTimeStringIDs.REIG);
-          tt.Content = TargetTypes.RealEarInsertionGains;
-          tt.IsSelected = RegionContext.RemBridge.SelectedTargetType == TargetTypes.RealEarInsertionGains;
+          tt.Content = TargetTypes.REIG;
+          tt.IsSelected = RegionContext.RemBridge.SelectedTargetType == TargetTypes.REIG;
           MeasurementTypes.AddItem(tt);
         }
 
@@ -855,7 +856,7 @@ namespace CyveZo.Fuse2.AutoREM2.ViewModels
                 // If cachedUI is unknown, default to ISTS.
                 if(!isValueSet && SignalTypeItemViewModels.Count > 0)
                 {
-                  SignalTypeItemViewModel = SignalTypeItemViewModels.FirstOrDefault(signalType => signalType.Value == IMC2.TSignalType.TYPE_INTSPNOISE);
+                  SignalTypeItemViewModel = SignalTypeItemViewModels.FirstOrDefault(signalType => signalType.Value == IMC2.TSignalType.ISTS);
                   if(SignalTypeItemViewModel == null)
                   {
                     SignalTypeItemViewModel = SignalTypeItemViewModels[0];
@@ -983,7 +984,7 @@ namespace CyveZo.Fuse2.AutoREM2.ViewModels
                         {
                           // Only occupied slots of type program are offered. Other slot types are
                           // left out.
-                          if(programSlot.SlotType == UIProgramSlotType.UIProgramSlotTypeProgram) {
+                          if(programSlot.SlotType == UIProgramSlotType.Regular) {
                             ObjectName title = GetString(programSlot.GetDisplayNameIdFromEnvironment());
                             // This applies to TSG programs only. If mic enabled and remote-control
                             // mute is off, the add-on title is prefixed to the program name under
@@ -1041,14 +1042,14 @@ namespace CyveZo.Fuse2.AutoREM2.ViewModels
             ObjectName message;
             if (isReady)
             {
-                snackbarTypes = SnackbarTypes.Base;
-                progressStates = ProgressStates.Success;
+                snackbarTypes = SnackbarTypes.KeepOpen;
+                progressStates = ProgressStates.Good;
                 message = GetString(RunTimeStringIDs.Ready);
             }
           else
             {
-                snackbarTypes = SnackbarTypes.SnackbarWithDetailsContent;
-                progressStates = ProgressStates.Indeterminate;
+                snackbarTypes = SnackbarTypes.KeepOpen;
+                progressStates = ProgressStates.Progress;
                 message = GetString(RunTimeStringIDs.PleaseWait);
             }
 
@@ -1111,7 +1112,7 @@ namespace CyveZo.Fuse2.AutoREM2.ViewModels
         private void ResetInputLevelBeingMeasured(bool state) {
           _EventAggregator?.GetEvent<IsBusyEvent>().Publish(new EventArgs<bool>(state));
           if(!state) {
-              InputLevelBeingMeasured = InputLevel.INPUT_LEVEL_UNKNOWN;
+              InputLevelBeingMeasured = InputLevel.Unknown;
             }
         }
 
@@ -1132,7 +1133,7 @@ namespace CyveZo.Fuse2.AutoREM2.ViewModels
         private void SetMeasurementsStatus() {
             // A medium result exists if either ear has a 65 dB curve of the currently selected
             // target type.
-            MediumMeasurementRun = _RegionContext.RemBridge?.RightStoredCurves?.GetMeasurementCurve(InputLevel.INPUT_LEVEL_65_DB_SPL, RegionContext.RemBridge.SelectedTargetType) != null || RegionContext.RemBridge?.LeftStoredCurves?.GetMeasurementCurve(InputLevel.INPUT_LEVEL_65_DB_SPL, RegionContext.RemBridge.SelectedTargetType) != null;
+            MediumMeasurementRun = _RegionContext.RemBridge?.RightStoredCurves?.GetMeasurementCurve(InputLevel.Medium, RegionContext.RemBridge.SelectedTargetType) != null || RegionContext.RemBridge?.LeftStoredCurves?.GetMeasurementCurve(InputLevel.Medium, RegionContext.RemBridge.SelectedTargetType) != null;
             // Soft and loud may run after a stored medium result, or when the medium match target
             // is part of this run. When neither holds, all soft/loud choices are turned off.
             CanRunSoftOrLoud = MediumMeasurementRun || MatchTargetMed;
@@ -1155,7 +1156,7 @@ namespace CyveZo.Fuse2.AutoREM2.ViewModels
             if (RegionContext != null && _REMHandler != null)
             {
                 // A pure-tone signal is passed as isMusic to program creation.
-                var isMusic = SignalTypeItemViewModel?.Value == IMC2.TSignalType.TYPE_SINUS;
+                var isMusic = SignalTypeItemViewModel?.Value == IMC2.TSignalType.Tone;
 
                 var targetType = (MeasurementTypes?.SelectedItem as ISegmentedItemViewModel<TargetTypes>)?.Content ?? _RegionContext.CachedUIValues.TargetType;
 
@@ -1227,7 +1228,7 @@ namespace CyveZo.Fuse2.AutoREM2.ViewModels
               var messageViewParameter = new MessageViewParameter
               {
                   Message = GetString(RunTimeStringIDs.WarningMessage),
-                  Thumbnail = ProgressStates.QuestionOrHelp,
+                  Thumbnail = ProgressStates.Question,
                   PositiveLabel = GetString(RunTimeStringIDs.Yes),
                   NegativeLabel = GetString(RunTimeStringIDs.No),
                   IsNegativeActionTriggeredOnCloseAction = true,
@@ -1333,8 +1334,8 @@ namespace CyveZo.Fuse2.AutoREM2.ViewModels
                 // TYPE_NONE, target RealEarAidedGains.
                 RegionContext.CachedUIValues.IsOpenFitting = ((RemFittingTypes.SelectedItem as ISegmentedItemViewModel<bool>)?.Content ?? RegionContext.CachedUIValues.IsOpenFitting);
                 RegionContext.CachedUIValues.MeasuredProgramIndex = (ProgramItemViewModel != null ? ProgramItemViewModel.Value : 1);
-                RegionContext.CachedUIValues.MeasuredSignalType = (SignalTypeItemViewModel != null ? SignalTypeItemViewModel.Value : IMC2.TSignalType.TYPE_NONE);
-                RegionContext.CachedUIValues.TargetType = (MeasurementTypes.SelectedItem as ISegmentedItemViewModel<TargetTypes>)?.Content ?? TargetTypes.RealEarAidedGains;
+                RegionContext.CachedUIValues.MeasuredSignalType = (SignalTypeItemViewModel != null ? SignalTypeItemViewModel.Value : IMC2.TSignalType.Undefined);
+                RegionContext.CachedUIValues.TargetType = (MeasurementTypes.SelectedItem as ISegmentedItemViewModel<TargetTypes>)?.Content ?? TargetTypes.REAG;
                 await RegionContext.CleanupRemProgram();
             }
 
@@ -1354,7 +1355,7 @@ namespace CyveZo.Fuse2.AutoREM2.ViewModels
           SetStatus(!IsPreparing);
           // A target type change keeps the REM programs and measurements. Only target curves are
           // cleared, and the new type is pushed to both programs.
-          ClearCurves(CurveType.RealEarTargetGain);
+          ClearCurves(CurveType.Target);
 
             if (RegionContext != null)
             {
@@ -1389,7 +1390,7 @@ namespace CyveZo.Fuse2.AutoREM2.ViewModels
             {
               var slot = await _ProgramsHandler.GetProgramSlot(connectedSide, ProgramItemViewModel.Value);
 
-              return (SignalTypeItemViewModel?.Value == IMC2.TSignalType.TYPE_SPEECHNOISE && ((int?)slot?.EnvironmentId != commanderOrCustomHearingControl));
+              return (SignalTypeItemViewModel?.Value == IMC2.TSignalType.SpeechNoise && ((int?)slot?.EnvironmentId != commanderOrCustomHearingControl));
             }
             else
             {
@@ -1450,14 +1451,14 @@ namespace CyveZo.Fuse2.AutoREM2.ViewModels
             if (viewModel != null && autoRemCurveCollection != null)
             {
                 if (RegionContext?.InputLevels != null) {
-                  foreach (var inputLevel in RegionContext.InputLevels)
+                  foreach (InputLevel inputLevel in RegionContext.InputLevels)
                   {
                     var curve = autoRemCurveCollection.GetMeasurementCurve(inputLevel, RegionContext.RemBridge.SelectedTargetType);
                     if (curve != null)
                     {
                       // Each curve is restamped with the chart type of the currently selected
                       // target type and with the level it was fetched for.
-                      curve.CurveType = RegionContext.RemBridge.SelectedTargetType == TargetTypes.RealEarInsertionGains ? CurveType.RealEarInsertionGain : CurveType.RealEarAidedGain;
+                      curve.CurveType = RegionContext.RemBridge.SelectedTargetType == TargetTypes.REIG ? CurveType.InsertionGain : CurveType.REAG;
                       curve.SoundInputLevel = inputLevel;
                       viewModel.UpdateCurve(curve);
                     }
@@ -1482,7 +1483,7 @@ namespace CyveZo.Fuse2.AutoREM2.ViewModels
                           clone.CurvePoints.Add(new DomainPoint(frequency, curve[frequency]));
                       }
                   
-                      clone.CurveType = CurveType.RealEarTargetGain;
+                      clone.CurveType = CurveType.Target;
                       autoRemCurveCollection.SetTargetCurve(clone.SoundInputLevel, clone as DomainCurve);
                       viewModel.UpdateCurve(clone);
                   }
@@ -1495,7 +1496,7 @@ namespace CyveZo.Fuse2.AutoREM2.ViewModels
             if(viewModel != null && curve != null) {
                 // Changes the passed curve itself. On binaural data the same instance is drawn on
                 // both ears.
-                curve.CurveType = RegionContext.RemBridge.SelectedTargetType == TargetTypes.RealEarInsertionGains ? CurveType.RealEarInsertionGain : CurveType.RealEarAidedGain;
+                curve.CurveType = RegionContext.RemBridge.SelectedTargetType == TargetTypes.REIG ? CurveType.InsertionGain : CurveType.REAG;
                 viewModel.UpdateCurve(curve);
             }
         }
@@ -1507,12 +1508,12 @@ namespace CyveZo.Fuse2.AutoREM2.ViewModels
         /// </summary>
         private void ClearChartCurves(InputLevel inputLevel) {
           if(RegionContext.RightChartViewModel != null) {
-            RegionContext.RightChartViewModel.ClearCurve(CurveType.RealEarInsertionGain, inputLevel);
-            RegionContext.RightChartViewModel.ClearCurve(CurveType.RealEarAidedGain, inputLevel);
+            RegionContext.RightChartViewModel.ClearCurve(CurveType.InsertionGain, inputLevel);
+            RegionContext.RightChartViewModel.ClearCurve(CurveType.REAG, inputLevel);
           }
           if(RegionContext.LeftChartViewModel != null) {
-            RegionContext.LeftChartViewModel.ClearCurve(CurveType.RealEarInsertionGain, inputLevel);
-            RegionContext.LeftChartViewModel.ClearCurve(CurveType.RealEarAidedGain, inputLevel);
+            RegionContext.LeftChartViewModel.ClearCurve(CurveType.InsertionGain, inputLevel);
+            RegionContext.LeftChartViewModel.ClearCurve(CurveType.REAG, inputLevel);
           }
         }
 
@@ -1522,14 +1523,14 @@ namespace CyveZo.Fuse2.AutoREM2.ViewModels
         private void ClearCurves() {
           if(RegionContext != null) {
             if(RegionContext.RightChartViewModel != null) {
-              RegionContext.RightChartViewModel.ClearCurves(CurveType.RealEarInsertionGain);
-              RegionContext.RightChartViewModel.ClearCurves(CurveType.RealEarAidedGain);
-              RegionContext.RightChartViewModel.ClearCurves(CurveType.RealEarTargetGain);
+              RegionContext.RightChartViewModel.ClearCurves(CurveType.InsertionGain);
+              RegionContext.RightChartViewModel.ClearCurves(CurveType.REAG);
+              RegionContext.RightChartViewModel.ClearCurves(CurveType.Target);
             }
             if(RegionContext.LeftChartViewModel != null) {
-              RegionContext.LeftChartViewModel.ClearCurves(CurveType.RealEarInsertionGain);
-              RegionContext.LeftChartViewModel.ClearCurves(CurveType.RealEarAidedGain);
-              RegionContext.LeftChartViewModel.ClearCurves(CurveType.RealEarTargetGain);
+              RegionContext.LeftChartViewModel.ClearCurves(CurveType.InsertionGain);
+              RegionContext.LeftChartViewModel.ClearCurves(CurveType.REAG);
+              RegionContext.LeftChartViewModel.ClearCurves(CurveType.Target);
             }
           }
         }
