@@ -534,7 +534,7 @@ namespace CyveZo.Fuse2.AutoREM2.ViewModels
             await _SafeSingleSemaphoreSlim.Lock();
           }
           ResetInputLevelBeingMeasured(true);
-          // A sender that is not a RemBridge yields INPUT_LEVEL_UNKNOWN.
+          // A sender that is not a RemBridge yields Unknown.
           InputLevelBeingMeasured = ((sender as RemBridge)?.InputLevel ?? InputLevel.Unknown);
           if (RegionContext != null) {
                 // A new medium run invalidates soft and loud results. Their charts, stored curve
@@ -1331,7 +1331,7 @@ namespace CyveZo.Fuse2.AutoREM2.ViewModels
                 _EventAggregator?.GetEvent<RefreshNavigationStateEvent>().Publish();
                 // The cache is written before CleanupRemProgram and InitializeRemProgram, because
                 // program creation reads MeasuredProgramIndex from it. Defaults: program 1, signal
-                // TYPE_NONE, target RealEarAidedGains.
+                // Undefined, target REAG.
                 RegionContext.CachedUIValues.IsOpenFitting = ((RemFittingTypes.SelectedItem as ISegmentedItemViewModel<bool>)?.Content ?? RegionContext.CachedUIValues.IsOpenFitting);
                 RegionContext.CachedUIValues.MeasuredProgramIndex = (ProgramItemViewModel != null ? ProgramItemViewModel.Value : 1);
                 RegionContext.CachedUIValues.MeasuredSignalType = (SignalTypeItemViewModel != null ? SignalTypeItemViewModel.Value : IMC2.TSignalType.Undefined);
