@@ -20,7 +20,7 @@ namespace CyveZo.Talrelio
 	/// One instance for the program; Reset starts a new one after the fitting closes (the
 	/// controller is kept).
 	/// </summary>
-	public class WinSession : INotifyPropertyChanged
+	public partial class WinSession : INotifyPropertyChanged
 	{
 		private static WinSession _Instance;
 
@@ -173,6 +173,14 @@ namespace CyveZo.Talrelio
 			}
 		}
 
+		/// <summary>
+		/// The session's brand (the configuration's Brand).
+		/// </summary>
+		public string Brand
+		{
+			get { return _Session.Brand; }
+		}
+
 		public bool IsTranslationModeEnabled
 		{
 			get { return _Session.IsTranslationModeEnabled; }
@@ -193,6 +201,36 @@ namespace CyveZo.Talrelio
 		}
 
 		public bool IsFirstFitting { get; set; }
+
+		/// <summary>
+		/// An express fit (autofit) or the device test is running: a finished connect then leaves
+		/// the page as it is.
+		/// </summary>
+		public bool IsAutofitting { get; set; }
+
+		public bool IsTestMode { get; set; }
+
+		/// <summary>
+		/// The fitting page connects on its first load (its always-connect option); set off once it
+		/// has.
+		/// </summary>
+		public bool ShouldEvaluateConnect { get; set; } = true;
+
+		/// <summary>
+		/// The selection follows the session's products after a simulation.
+		/// </summary>
+		public void SetSelectedProducts()
+		{
+			SyncSelectedProducts(EarSide.BOTH_EARS);
+		}
+
+		/// <summary>
+		/// SatisFi is on for either ear's product.
+		/// </summary>
+		public bool IsSatisfyEnabled()
+		{
+			return (_Session.ActiveProductLeft != null && _Session.ActiveProductLeft.IsSatisfyEnabled) || (_Session.ActiveProductRight != null && _Session.ActiveProductRight.IsSatisfyEnabled);
+		}
 
 		public bool IsShutDownCancelled { get; set; }
 
@@ -394,6 +432,7 @@ namespace CyveZo.Talrelio
 
 		private void OnLoadFromHostCompleted(object sender, FuseWorkerCompletedEventArgs e)
 		{
+			WatchHost();
 			LoadFromHostCompleted?.Invoke(this, StatusOf(e));
 		}
 

@@ -85,5 +85,20 @@ namespace Fuse.Tests
             Assert.False(MenuCommands.CanUseE2E(session));
             Assert.False(MenuCommands.CanMute(session, EarSide.LEFT_EAR));
         }
+
+        [Fact]
+        public void TheSmartLaunchersProductsDifferFromTheFittedOnesOnlyWhereGivenAndNotActive()
+        {
+            // Built bare (its constructor reads the configuration): only the product it stands for.
+            var right = (CyveZo.Fuse.Domain.ActiveProduct)System.Runtime.CompilerServices.RuntimeHelpers.GetUninitializedObject(typeof(CyveZo.Fuse.Domain.ActiveProduct));
+            typeof(CyveZo.Fuse.Domain.ActiveProduct).GetField("_Product", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(right, ProductOf("R1"));
+            var winSession = new WinSession(FakeSession.With(new() { ["get_ActiveProductRight"] = _ => right }), null);
+
+            Assert.False(winSession.MismatchedProductId("R1", null));
+            Assert.False(winSession.MismatchedProductId("", ""));
+            Assert.True(winSession.MismatchedProductId("R2", null));
+            Assert.True(winSession.MismatchedProductId("R1", "L1"));
+        }
     }
 }
+
