@@ -2,7 +2,8 @@
 // office system a fitting module connects to, which can't be had here. The office is kept in this process: its
 // patients, their sessions and the actions modules add to them, and its installed modules. A connected module
 // works in today's session of the current patient (made on first use); what it adds is stored there and handed
-// back through the patient's sessions; the office tells connected modules of each added action.
+// back through the patient's sessions; the office tells connected modules of each added action. No measurement
+// module runs here: a launched IMC module never reports its server ready.
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
@@ -23,7 +24,7 @@ namespace Privevex.Noah.Modules
         /// <summary>
         /// The patient the office has open (shared by every connected module).
         /// </summary>
-        public static Patient OpenPatient { get; private set; }
+        private static Patient OpenPatient { get; set; }
 
         /// <summary>
         /// The modules installed in the office.
@@ -289,19 +290,15 @@ namespace Privevex.Noah.Modules
     {
         public int ModuleId { get; set; }
 
-        /// <summary>
-        /// The measurement module's IMC server: set up by whoever installs the module.
-        /// </summary>
-        public Privevex.Noah.IMC.IIMCServerEx Server { get; set; }
-
         private Privevex.Noah.IMC.IIMCClient _Client;
 
+        /// <summary>
+        /// Keeps the client a measurement module's IMC server reports ready to; no measurement module runs here, so
+        /// none reports.
+        /// </summary>
         public void LaunchIMCModule(Privevex.Noah.IMC.IIMCClient client)
         {
             _Client = client;
-            object server = Server;
-            if (server != null)
-                client.ServerReady(ref server);
         }
 
         public void CloseIMC()
