@@ -111,7 +111,10 @@ namespace CyveZo.Fuse.Common
         AllCurveTypes,
         AllHeaderCells,
         Nominal,
-        Custom
+        Custom,
+        ModelNormal,
+        ModelSimulated,
+        SPLCountour
     }
 
     /// <summary>

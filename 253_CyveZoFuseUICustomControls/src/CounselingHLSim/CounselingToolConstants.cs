@@ -29,5 +29,22 @@ namespace CyveZo.Fuse.UI.CustomControls.CounselingHLSim
         /// To read the Audiograms of HL Simulation module
         /// </summary>
         public static string AUDIOGRAMS_PATH = "CounselingAudiograms.xml";
+
+        /// <summary>
+        /// The counseling audiogram dialog's width over height, with the simulator closed and open
+        /// </summary>
+        public static double NORMAL_RATIO = 1.16;
+        public static double EXPANDED_RATIO = 28d / 16d;
+
+        /// <summary>
+        /// Width the simulator's panel adds to the dialog
+        /// </summary>
+        public static int HLSIM_WIDTH = 350;
+
+        /// <summary>
+        /// Offsets of the right drawing canvas from the audiogram chart's margin
+        /// </summary>
+        public static double DRAWINGCANVAS_LEFTMARGIN = 0;
+        public static double DRAWINGCANVAS_BOTTOMMARGIN = 0;
     }
 }

@@ -95,21 +95,21 @@ namespace CyveZo.Fuse.UI.CustomControls.CounselingHLSim.Services
         private void InitializeUICurves()
         {
             _SimulationBar = new SysCurve();
-            _SimulationUIBar = new UICurve(_SimulationBar);
+            _SimulationUIBar = new UICurve(_SimulationBar, _Side);
             _SimulationUIBar.DisplayAsBarChart = true;
             _SimulationUIBar.CurveStroke = new SolidColorBrush(Colors.LightGreen);
 
             _NormalCurve = new SysCurve(CurveTypes.ModelNormal);
-            _NormalUICurve = new UICurve(_NormalCurve);
+            _NormalUICurve = new UICurve(_NormalCurve, _Side);
             _NormalUICurve.CurveStrokeThickness = 2;
             _SimulatedCurve = new SysCurve(CurveTypes.ModelSimulated);
-            _SimulatedUICurve = new UICurve(_SimulatedCurve);
+            _SimulatedUICurve = new UICurve(_SimulatedCurve, _Side);
             _SimulatedUICurve.CurveStrokeThickness = 1;
         }
 
         private void InitializeChart()
         {
-            _THRCurve = new SysCurve(HLSimPlayer.AudiogramFrequencies, CurveTypes.THR);
+            _THRCurve = new SysCurve(HLSimPlayer.AudiogramFrequencies, CurveTypes.AirConduction);
             _LDLCurve = new SysCurve(HLSimPlayer.AudiogramFrequencies, CurveTypes.LDL);
             SetPlayerTHRAndLDL();
         }
@@ -241,17 +241,17 @@ namespace CyveZo.Fuse.UI.CustomControls.CounselingHLSim.Services
             if (Mode == HLSimPlayer.Modes.Normal)
             {
                 sim = _NormalCurve;
-                _SimulationAudiogramCtrl.Remove(CurveTypes.ModelNormal);
+                _SimulationAudiogramCtrl.Remove(_NormalUICurve);
             }
             else
             {
                 sim = _SimulatedCurve;
-                _SimulationAudiogramCtrl.Remove(CurveTypes.ModelSimulated);
+                _SimulationAudiogramCtrl.Remove(_SimulatedUICurve);
             }
 
             sim.CopyPairs(aided);
             _SimulationBar.CopyPairs(normal);
-            _SimulationAudiogramCtrl.Remove(CurveTypes.SPLCountour);
+            _SimulationAudiogramCtrl.Remove(_SimulationAudiogramCtrl.GetUICurveByType(CurveTypes.SPLCountour));
             _SimulationAudiogramCtrl.SetCurves(new UICurve[] { _SimulationUIBar, _NormalUICurve, _SimulatedUICurve });
         }
 
