@@ -145,7 +145,9 @@ namespace CyveZo.Fuse.Common
         All = PushButton + Telecoil + DAI + VC + TSG + AVC,
         HasDaiWires = 0x0400,
         Isocoupler_Available = 0x0800,
-        Program4 = 0x1000
+        Program4 = 0x1000,
+        BTE = 0x2000,
+        Reciever = 0x4000
     }
 
     /// <summary>

@@ -327,7 +327,7 @@ namespace CyveZo.Fuse.UI.CustomControls.BeepsVc.ViewModels
             Enum.TryParse<EarSide>(text, out earSide);
             // The source is always the opposite ear of the target: a Right target copies from
             // Left, and anything else copies from Right.
-            string key = (earSide == EarSide.RIGHT_EAR) ? EarSide.Left.ToString() : EarSide.Right.ToString();
+            string key = (earSide == EarSide.RIGHT_EAR) ? EarSide.LEFT_EAR.ToString() : EarSide.RIGHT_EAR.ToString();
             MultiButtonViewModel src = ChildViewModels[key] as MultiButtonViewModel;
             MultiButtonViewModel target = ChildViewModels[earSide.ToString()] as MultiButtonViewModel;
             action.Invoke(src, target);
@@ -379,7 +379,7 @@ namespace CyveZo.Fuse.UI.CustomControls.BeepsVc.ViewModels
             {
                 // Only missing when the product has more than one environment and no way to change
                 // program; with a single environment there is nothing to switch to.
-                result = (product != null && (!product.HasOnlyOneEnvironment() && !product.HasAtLeastOnWayToChangeProgram()));
+                result = (product != null && (product.AvailablePrograms.ActiveCount > 1 && !product.HasAtLeastOnWayToChangeProgram()));
             }
             return result;
         }

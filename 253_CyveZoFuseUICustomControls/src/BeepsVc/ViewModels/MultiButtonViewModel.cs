@@ -31,7 +31,7 @@ namespace CyveZo.Fuse.UI.CustomControls.BeepsVc.ViewModels
         public MultiButtonViewModel(IServiceFactory factory, Dictionary<EarSide, IMelodyPlayingService> melodyServices, EarSide side)
             : base(factory, melodyServices)
         {
-            if (side == EarSide.Neither || side == EarSide.NO_EARS)
+            if (side == EarSide.NO_EARS)
             {
                 throw new ArgumentException("Invalid ear side");
             }
@@ -335,12 +335,12 @@ namespace CyveZo.Fuse.UI.CustomControls.BeepsVc.ViewModels
 
         public bool HasVC
         {
-            get { return HasOption(DeviceOptions.HasVolumeControl); }
+            get { return HasOption(DeviceOptions.VC); }
         }
 
         public bool HasPushButton
         {
-            get { return HasOption(DeviceOptions.HearingInstrumentPushButtonEnabled); }
+            get { return HasOption(DeviceOptions.PushButton); }
         }
 
         public bool IsVcEnabled
@@ -530,8 +530,8 @@ namespace CyveZo.Fuse.UI.CustomControls.BeepsVc.ViewModels
             if (!IsMultibuttonAvailable)
             {
                 hasValue = _DeviceOptionsService.IsWireless(side)
-                           || HasOption(side, DeviceOptions.HasVolumeControl)
-                           || HasOption(side, DeviceOptions.HearingInstrumentPushButtonEnabled);
+                           || HasOption(side, DeviceOptions.VC)
+                           || HasOption(side, DeviceOptions.PushButton);
             }
             return hasValue;
         }
@@ -676,7 +676,7 @@ namespace CyveZo.Fuse.UI.CustomControls.BeepsVc.ViewModels
                 }
             }
 
-            ValidateSinglePushButton(SinglePushButtonTypes.ShortPress);
+            ValidateSinglePushButton(SinglePushButtonTypes.Short);
             RaiseButtonFunctionChanged();
         }
 
@@ -735,7 +735,7 @@ namespace CyveZo.Fuse.UI.CustomControls.BeepsVc.ViewModels
                 }
             }
 
-            ValidateSinglePushButton(SinglePushButtonTypes.LongPress);
+            ValidateSinglePushButton(SinglePushButtonTypes.Long);
             RaiseButtonFunctionChanged();
         }
 
@@ -963,8 +963,8 @@ namespace CyveZo.Fuse.UI.CustomControls.BeepsVc.ViewModels
                 {
                     if (_Session.ActiveProductRight.HasSinglePushButtonWithMultiButtonSupport() && _Session.ActiveProductLeft.HasSinglePushButtonWithMultiButtonSupport())
                     {
-                        IsShortUpEnabled = IsShortUpEnabled && !(ShouldDisableSinglePushButtonComboBoxes(SinglePushButtonTypes.ShortPress, "VolumeUp") || ShouldDisableSinglePushButtonComboBoxes(SinglePushButtonTypes.ShortPress, "VolumeDown"));
-                        IsLongUpEnabled = IsLongUpEnabled && !(ShouldDisableSinglePushButtonComboBoxes(SinglePushButtonTypes.LongPress, "VolumeUp") || ShouldDisableSinglePushButtonComboBoxes(SinglePushButtonTypes.LongPress, "VolumeDown"));
+                        IsShortUpEnabled = IsShortUpEnabled && !(ShouldDisableSinglePushButtonComboBoxes(SinglePushButtonTypes.Short, "VolumeUp") || ShouldDisableSinglePushButtonComboBoxes(SinglePushButtonTypes.Short, "VolumeDown"));
+                        IsLongUpEnabled = IsLongUpEnabled && !(ShouldDisableSinglePushButtonComboBoxes(SinglePushButtonTypes.Long, "VolumeUp") || ShouldDisableSinglePushButtonComboBoxes(SinglePushButtonTypes.Long, "VolumeDown"));
                     }
                 }
             }
@@ -1070,11 +1070,11 @@ namespace CyveZo.Fuse.UI.CustomControls.BeepsVc.ViewModels
         private IMultiButtonFeature GetMultiButtonFeatureBasedOnEnum(SinglePushButtonTypes singlePushButtonType)
         {
             IMultiButtonFeature feature = null;
-            if (singlePushButtonType == SinglePushButtonTypes.ShortPress)
+            if (singlePushButtonType == SinglePushButtonTypes.Short)
             {
                 feature = ShortUp;
             }
-            else if (singlePushButtonType == SinglePushButtonTypes.LongPress)
+            else if (singlePushButtonType == SinglePushButtonTypes.Long)
             {
                 feature = LongUp;
             }
@@ -1203,7 +1203,7 @@ namespace CyveZo.Fuse.UI.CustomControls.BeepsVc.ViewModels
             }
 
             //Prevent the user from using CopyFromLeft/ CopyFromRight -> if someone is streaming audio
-            if (!_Session.IsOneSideConnectedOneSideSimulated(EarSide.Neither))
+            if (!_Session.IsOneSideConnectedOneSideSimulated(EarSide.NO_EARS))
             {
                 VolumeRange.MaxVolumeDecrease = original.VolumeRange.MaxVolumeDecrease;
                 VolumeRange.MaxVolumeIncrease = original.VolumeRange.MaxVolumeIncrease;
@@ -1279,7 +1279,7 @@ namespace CyveZo.Fuse.UI.CustomControls.BeepsVc.ViewModels
             _bRevert = true;
             IsPushButtonEnabled = _IsPushButtonEnabledSnapshot;
 
-            if (_IsVcEnabledSnapshot || _ActiveProduct.HasDeviceOption(DeviceOptions.HasVolumeControl)) //Sets this value to false for hal6 wireless on left ear
+            if (_IsVcEnabledSnapshot || _ActiveProduct.HasDeviceOption(DeviceOptions.VC)) //Sets this value to false for hal6 wireless on left ear
             {
                 IsVcEnabled = _IsVcEnabledSnapshot;
             }
