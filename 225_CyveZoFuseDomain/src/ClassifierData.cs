@@ -4,6 +4,7 @@ using System.ComponentModel;
 using System.Linq;
 using CyveZo.Fuse.Common;
 using CyveZo.Fuse.DomainFeatures;
+using CyveZo.Fuse.Library.UndoRedo;
 
 namespace CyveZo.Fuse.Domain
 {
@@ -35,6 +36,12 @@ namespace CyveZo.Fuse.Domain
         public List<string> IDs { get; private set; }
         public EarSide Side { get; set; }
 
+        /// <summary>
+        /// Whether setting Value records its own undo transaction; off where the caller records the
+        /// change in a transaction of its own (EVFT2Page).
+        /// </summary>
+        public bool RecordUndoTransaction { get; set; } = true;
+
         public bool Enabled
         {
             get { return EVFT.Enabled; }
@@ -48,10 +55,12 @@ namespace CyveZo.Fuse.Domain
             get { return _Classifiers.Length > 0 && _Classifiers[0].Value != null ? Convert.ToDouble(_Classifiers[0].Value) : 0; }
             set
             {
+                bool started = RecordUndoTransaction && !UndoRedo.HasCurrentTransaction && UndoRedo.StartTransaction("Change classifier");
                 foreach (EVFTClassifier classifier in _Classifiers)
                 {
                     classifier.Value = value;
                 }
+                UndoRedo.EndTransaction(started);
                 if (PropertyChanged != null)
                 {
                     PropertyChanged(this, new PropertyChangedEventArgs("Value"));
