@@ -165,19 +165,19 @@ namespace CyveZo.Fuse.UI.CustomControls
                 // in finally, even if clearing throws.
                 try
                 {
-                    _Session.SendDisableUIRefreshEvent();
+                    _Session.SendDisableUIRefreshEvent(EarSide.BOTH_EARS);
                     if (virtualCoupler.LeftSlot != null)
                     {
-                        virtualCoupler.LeftSlot.ClearCurrentDirtyFlags();
+                        virtualCoupler.LeftSlot.ClearCurrentDirtyFlags(DirtyFlag.All);
                     }
                     if (virtualCoupler.RightSlot != null)
                     {
-                        virtualCoupler.RightSlot.ClearCurrentDirtyFlags();
+                        virtualCoupler.RightSlot.ClearCurrentDirtyFlags(DirtyFlag.All);
                     }
                 }
                 finally
                 {
-                    _Session.SendEnableUIRefreshEvent();
+                    _Session.SendEnableUIRefreshEvent(EarSide.BOTH_EARS);
                 }
             }
         }
@@ -225,7 +225,7 @@ namespace CyveZo.Fuse.UI.CustomControls
                         // Ignore mode stops the recording loop below from making its own undo
                         // entries inside the transaction; Record mode is restored before it ends.
                         isTransactionStarted = UndoRedo.StartTransaction("Record Values before Exit Comparison");
-                        UndoRedo.Instance.Mode = UndoRedo.TransactionModes.Ignore;
+                        UndoRedo.Instance.Mode = UndoRedo.TransactionModes.Append;
 
                         Features normalModeFeatures = GetFeaturesFromCoupler(normalModeCoupler, side);
 
@@ -248,7 +248,7 @@ namespace CyveZo.Fuse.UI.CustomControls
                     // transaction started elsewhere is left open.
                     if (isTransactionStarted)
                     {
-                        UndoRedo.Instance.Mode = UndoRedo.TransactionModes.Record;
+                        UndoRedo.Instance.Mode = UndoRedo.TransactionModes.Create;
                         UndoRedo.EndTransaction(isTransactionStarted);
                     }
                 }

@@ -77,5 +77,13 @@ namespace CyveZo.Fuse.UI.CustomControls
         public SimplePrintData SatisfyData { get; set; }
 
         public SimplePrintData TSGProgramSettings { get; set; }
+
+        public bool ShowPatientHeaderData { get; set; }
+
+        public SimplePrintData PatientName { get; set; }
+
+        public DatePrintData PatientDateOfBirth { get; set; }
+
+        public ObjectName PatientDOBTitle { get; set; }
     }
 }

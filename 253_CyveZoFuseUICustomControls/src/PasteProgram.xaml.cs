@@ -108,9 +108,9 @@ namespace CyveZo.Fuse.UI.CustomControls
         private void OnActiveProductEvent(FittingSystemEvents CallbackID, EarSide EarSide, object Args)
         {
             // Only a lost connection is acted on here; all other events are ignored.
-            if (CallbackID == FittingSystemEvents.CONNECTION_LOST)
+            if (CallbackID == FittingSystemEvents.DeviceDisconnected)
             {
-                Logger.LogDebugData(string.Format("PasteProgram.OnActiveProductEvent: Connection to Hearing Instrument Lost on {0}", EarSide == EarSide.RIGHT ? "Left Side" : "Right Side"), false);
+                Logger.LogDebugData(string.Format("PasteProgram.OnActiveProductEvent: Connection to Hearing Instrument Lost on {0}", EarSide == EarSide.RIGHT_EAR ? "Left Side" : "Right Side"), false);
                 // Detaching first stops a second side's CONNECTION_LOST from calling Close again
                 // while this close is in progress.
                 DetachListeners();

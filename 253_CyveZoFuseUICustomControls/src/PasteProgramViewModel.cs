@@ -361,7 +361,7 @@ namespace CyveZo.Fuse.UI.CustomControls
 			return (MessageBoxDialog.ShowGeneralMessage(
 				string.Format(this.StringService.GetString("5274").ToString(), this.StringService.GetString(sideName)),
 				this.StringService.GetString("5275"),
-				MessageBoxButtonOptions.OKCancelTopSecret,
+				MessageBoxButtonOptions.OKCancel,
 				DialogImages.Warning) == MessageBoxButtonOptions.OK);
 		}
 

@@ -7,7 +7,6 @@ using CyveZo.Fuse.Domain;
 using CyveZo.Fuse.Library.StringService;
 using CyveZo.Fuse.UI.Support.ViewModelSupport;
 using CyveZo.Fuse.UI.Support.ViewModels;
-using CyveZo.Fuse.UI.Support.CustomEventArgs;
 
 namespace CyveZo.Fuse.UI.CustomControls
 {

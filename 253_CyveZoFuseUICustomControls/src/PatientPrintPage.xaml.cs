@@ -8,7 +8,6 @@ using System.Windows.Documents;
 using CyveZo.Fuse.Domain.Interfaces;
 using IActiveProduct = CyveZo.Fuse.Domain.Interfaces.IActiveProduct;
 using IProgramSlot = CyveZo.Fuse.Domain.Interfaces.IProgramSlot;
-using IEnvironmentFeature = CyveZo.Fuse.Domain.Interfaces.IEnvironmentFeature;
 using CyveZo.Fuse.Common;
 using CyveZo.Fuse.DomainFeatures;
 using CyveZo.Fuse.Library.StringService;
@@ -60,6 +59,9 @@ namespace CyveZo.Fuse.UI.CustomControls
 
             InitializeComponent();
             this.Loaded += PatientPrintPage_Loaded;
+            // The header shows the session's patient as the patient info print section gives it.
+            if (_Session.Patient != null)
+                patientHeader.DataContext = new PatientInfoPrintSectionViewModel(printData, strManager, new PatientViewModel(_Session.Patient));
 
             // These three properties raise no change notification, so values assigned after the
             // bindings have read them will not appear. They are filled in the constructor for that

@@ -12,9 +12,7 @@ using CyveZo.Fuse.Common;
 using CyveZo.Fuse.Library.StringService;
 using CyveZo.Fuse.UI.Support;
 using Environment = CyveZo.Fuse.Domain.Environment;
-using CyveZo.Fuse.Domain.InformationServices;
 using CyveZo.Fuse.DeviceManager.UI.ViewModels;
-using CyveZo.Fuse.DomainServices.Couplers;
 using CyveZo.Fuse.Support;
 
 namespace CyveZo.Fuse.UI.CustomControls
@@ -756,7 +754,7 @@ namespace CyveZo.Fuse.UI.CustomControls
                     // devices.
                     if (!ProgramCouplerIsFoundInProgramItems(coupler))
                     {
-                        coupler.InvokeDelete(EarSide.Stereo);
+                        coupler.InvokeDelete(EarSide.BOTH_EARS);
                         deleted = true;
                     }
                 }
@@ -803,7 +801,7 @@ namespace CyveZo.Fuse.UI.CustomControls
                         ThreadManager.MainThread.Invoke(_PbDelegate);
                         if (!sourceCoupler.Equals(targetCoupler))
                         {
-                            _CouplerController.MovePrograms(targetCoupler, sourceCoupler, EarSide.Stereo);
+                            _CouplerController.MovePrograms(targetCoupler, sourceCoupler, EarSide.BOTH_EARS);
                             // After a move, the coupler at a position holds a different program,
                             // so every active entry is re-linked by unique ID before the next one
                             // is processed. Otherwise a later entry would move the program that

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using CyveZo.Fuse.Common;
-using CyveZo.Fuse.Common.Utils;
 using CyveZo.Fuse.Config;
 using CyveZo.Fuse.DeviceManager.UI.ViewModels;
 using CyveZo.Fuse.Domain;
@@ -10,7 +9,6 @@ using CyveZo.Fuse.Domain.Interfaces;
 using CyveZo.Fuse.DomainServices;
 using CyveZo.Fuse.DomainServices.Assembly;
 using CyveZo.Fuse.Library.StringService;
-using CyveZo.Fuse.UI.Common;
 
 namespace CyveZo.Fuse.UI.CustomControls
 {

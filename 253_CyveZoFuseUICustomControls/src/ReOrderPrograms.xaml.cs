@@ -49,6 +49,13 @@ namespace CyveZo.Fuse.UI.CustomControls
             set { SetValue(ProgramReOrderViewModelProperty, value); }
         }
 
+        // The list's selection is the view model's program item change (the view model checks the moves it allows).
+        private void OnProgramSelectionChanged(object sender, System.Windows.Controls.SelectionChangedEventArgs e)
+        {
+            if (ProgramReOrderViewModel != null)
+                ProgramReOrderViewModel.ProgramItemChangedCommand.Execute(null);
+        }
+
 
     }
 }
