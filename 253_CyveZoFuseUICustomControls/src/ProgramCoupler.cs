@@ -96,7 +96,10 @@ namespace CyveZo.Fuse.UI.CustomControls
             get
             {
                 if (_HeaderBuilder == null)
-                    RefreshHeaderBuilder();
+                {
+                    _HeaderBuilder = new HeaderBuilder(new HeaderSide(LeftSlot), new HeaderSide(RightSlot), _StringServiceManager);
+                    _HeaderBuilder.PropertyChanged += OnHeaderChanged;
+                }
                 return _HeaderBuilder.Name ?? new ObjectNameBuilder();
             }
         }
@@ -122,17 +125,11 @@ namespace CyveZo.Fuse.UI.CustomControls
         }
 
         /// <summary>
-        /// Builds the header again over the slots' current environments.
+        /// Builds the header again over the slots' current environments (on its next read).
         /// </summary>
         public void RefreshHeaderBuilder()
         {
-            if (_HeaderBuilder != null)
-            {
-                _HeaderBuilder.PropertyChanged -= OnHeaderChanged;
-                _HeaderBuilder.Dispose();
-            }
-            _HeaderBuilder = new HeaderBuilder(new HeaderSide(LeftSlot), new HeaderSide(RightSlot), _StringServiceManager);
-            _HeaderBuilder.PropertyChanged += OnHeaderChanged;
+            ReleaseHeaderBuilder();
             NotifyChange("EnvironmentHeader");
         }
 
@@ -203,7 +200,7 @@ namespace CyveZo.Fuse.UI.CustomControls
                 PropertyChanged(this, new PropertyChangedEventArgs(propertyName));
         }
 
-        public void Dispose()
+        private void ReleaseHeaderBuilder()
         {
             if (_HeaderBuilder != null)
             {
@@ -211,6 +208,11 @@ namespace CyveZo.Fuse.UI.CustomControls
                 _HeaderBuilder.Dispose();
                 _HeaderBuilder = null;
             }
+        }
+
+        public void Dispose()
+        {
+            ReleaseHeaderBuilder();
         }
     }
 }
