@@ -15,15 +15,13 @@ namespace CyveZo.Fuse.UI.CustomControls
     /// The fitting page's program tabs (no file held it; written from its callers, the fit page and the program
     /// dialogs): a tab for each program place with a program, the instruments' programs first, then the
     /// accessory programs; selecting one makes its programs the instruments' current ones between
-    /// BeginProgramChange and EndProgramChange. Below them the tools' frame; beside them copy, paste and manage
-    /// programs (the paste and re-order dialogs over the tab's controller) and the accessory pages' buttons.
+    /// BeginProgramChange and EndProgramChange. Below them the tools' frame; beside them the accessory pages' buttons.
     /// </summary>
     public partial class ProgramCouplerTabView : UserControl, IDisposable
     {
         private ISession _Session;
         private IFrameWorkController _FrameWorkController;
         private IStringServiceManager _StringServiceManager;
-        private ProgramCoupler _CopiedCoupler;
         private bool _IsUpdatingTabs;
 
         public event EventHandler BeginProgramChange;
@@ -160,34 +158,6 @@ namespace CyveZo.Fuse.UI.CustomControls
                 UpdateTabs();
         }
 
-        private void OnCopyClick(object sender, RoutedEventArgs e)
-        {
-            _CopiedCoupler = SelectedCoupler;
-        }
-
-        /// <summary>
-        /// Pastes the copied place's programs onto the selected place (the paste dialog asks which sides).
-        /// </summary>
-        private void OnPasteClick(object sender, RoutedEventArgs e)
-        {
-            ProgramCoupler target = SelectedCoupler;
-            if (_CopiedCoupler == null || target == null || target == _CopiedCoupler || !_CopiedCoupler.IsActive)
-                return;
-
-            ProgramCouplerController controller = target.ProgramType == ProgramType.Accessory ? ControllerAccessories : ControllerReal;
-            var dialog = new PasteProgram(_Session, _StringServiceManager, controller, _CopiedCoupler, target, string.Empty, string.Empty);
-            dialog.ShowDialog();
-            Initialize();
-        }
-
-        private void OnManageProgramsClick(object sender, RoutedEventArgs e)
-        {
-            var dialog = new ReorderPrograms(ControllerReal, _StringServiceManager);
-            dialog.ShowDialog();
-            _CopiedCoupler = null;
-            Initialize();
-        }
-
         private void OnAccessoryUpdaterClick(object sender, RoutedEventArgs e)
         {
             if (AccessoryUpdaterClick != null)
@@ -230,7 +200,6 @@ namespace CyveZo.Fuse.UI.CustomControls
             {
                 ToolsNavigationFrame.Dispose();
             }
-            _CopiedCoupler = null;
         }
     }
 }
