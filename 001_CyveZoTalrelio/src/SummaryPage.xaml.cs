@@ -371,9 +371,9 @@ namespace CyveZo.Talrelio
             if (rdoSaveBoth.IsChecked == true)
                 WinSession.Instance.Save();
             else if (rdoSaveDB.IsChecked == true)
-                WinSession.Instance.Save(DeviceSaveOptions.HostOnly);
+                WinSession.Instance.Save(DeviceSaveOptions.Host);
             else if (rdoSaveHI.IsChecked == true)
-                WinSession.Instance.Save(DeviceSaveOptions.HIOnly);
+                WinSession.Instance.Save(DeviceSaveOptions.Instrument);
 
         }
 
@@ -385,7 +385,7 @@ namespace CyveZo.Talrelio
             ChartBrandCustomization levels = new ChartBrandCustomization()
             {
                 SoftLevel = InputLevels.DB50,
-                MediumLevel = InputLevels.Medium,
+                MediumLevel = InputLevels.DB65,
                 LoudLevel = InputLevels.DB80,
 
                 SoftResponseString = SeriesNames.DB50Response,
@@ -570,7 +570,7 @@ namespace CyveZo.Talrelio
             }
             else
                 //SHIP-5286
-                if (_Session.Mode != FittingMode.Technical)
+                if (_Session.Mode != FittingMode.ProgrammingMode)
                 {
                     // Outside technical mode only the database is offered.
                     CanSaveToDatabase = true;
@@ -594,7 +594,7 @@ namespace CyveZo.Talrelio
         private void UpdateIsSaveEnabled()
         {
             // Instrument changes count only in technical mode.
-            bool isHIDirty = _Session.IsHIDirty && _Session.Mode == FittingMode.Technical;
+            bool isHIDirty = _Session.IsHIDirty && _Session.Mode == FittingMode.ProgrammingMode;
             bool isHostDirty = _Session.IsHostDirty;
 
             // Both-target save unavailable: either dirty flag enables Save. Outside technical mode
