@@ -16,7 +16,7 @@ namespace Fuse.Tests
     public class ProgramCouplerTests
     {
         // One side's programs as the domain holds them: slots numbered from 1, each program in its environment.
-        private static ProgramSlots SlotsOf(params Environment[] environments)
+        internal static ProgramSlots SlotsOf(params Environment[] environments)
         {
             var slots = new ProgramSlots(null, null);
             for (int i = 0; i < environments.Length; i++)
@@ -31,7 +31,7 @@ namespace Fuse.Tests
             return slots;
         }
 
-        private static Environment EnvironmentOf(string id, bool dai = false, bool visible = true)
+        internal static Environment EnvironmentOf(string id, bool dai = false, bool visible = true)
         {
             var environment = new Environment(0) { ID = id, IsVisible = visible };
             if (dai)

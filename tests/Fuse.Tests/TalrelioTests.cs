@@ -4,6 +4,7 @@ using System.Reflection;
 using CyveZo.Fuse.Common;
 using CyveZo.Fuse.Domain.Interfaces;
 using CyveZo.Fuse.DomainSupport;
+using CyveZo.Fuse.UI.CustomControls;
 using CyveZo.Talrelio;
 using Xunit;
 
@@ -99,6 +100,24 @@ namespace Fuse.Tests
             Assert.True(winSession.MismatchedProductId("R2", null));
             Assert.True(winSession.MismatchedProductId("R1", "L1"));
         }
+
+        // The summary's rows of a place share one name where its sides are the same program (HeaderBuilder over 253's
+        // HeaderSide); the shorter side's rows have no slot.
+        [Fact]
+        public void ASummaryRowsSidesShareANameOnlyForTheSameEnvironmentAndNeverBesideAMissingProgram()
+        {
+            CyveZo.Fuse.Domain.Environment Named(string id, string name)
+            {
+                var environment = ProgramCouplerTests.EnvironmentOf(id);
+                environment.Name = new ObjectName(0, name);
+                return environment;
+            }
+            var left = ProgramCouplerTests.SlotsOf(Named("Basic", "Basic 1"), Named("Music", "Music"));
+            var right = ProgramCouplerTests.SlotsOf(Named("Basic", "Basic 2"), Named("Music", "Music"));
+
+            Assert.True(new HeaderSide(left[1]).IsEquivalentTo(new HeaderSide(right[1])));
+            Assert.False(new HeaderSide(left[0]).IsEquivalentTo(new HeaderSide(right[0])));
+            Assert.False(new HeaderSide(left[1]).IsEquivalentTo(new HeaderSide(null)));
+        }
     }
 }
-
