@@ -10,7 +10,6 @@ using CyveZo.Fuse.Domain;
 using CyveZo.Fuse.Domain.Interfaces;
 using CyveZo.Fuse.DomainSupport;
 using CyveZo.Fuse.FrameWorkController.Interfaces;
-using CyveZo.Fuse.UI.FittingControls.Views;
 using CyveZo.Fuse.UI.Support;
 
 namespace CyveZo.Talrelio
@@ -161,17 +160,6 @@ namespace CyveZo.Talrelio
 
 		public string RightSelectedImagePath { get; private set; }
 
-		/// <summary>
-		/// The product's specifications (read from its file on first show) in 256's specifications dialog.
-		/// </summary>
-		public void ShowProductSpecifications(Product product)
-		{
-			if (product.Specifications == null)
-			{
-				ConfigMan.Instance.LoadSpecifications(product);
-			}
-			new SpecItemDialog(_Session, ConfigMan.Instance.StrServiceManager, product).ShowDialog();
-		}
 
 		/// <summary>
 		/// Whether the two sides are adjusted together; the session's flag.
