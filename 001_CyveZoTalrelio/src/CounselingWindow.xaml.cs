@@ -223,7 +223,7 @@ namespace CyveZo.Talrelio
             this.Closing += new System.ComponentModel.CancelEventHandler(CounselingWindow_Closing);
             // With the top menu shown, the title names the parent topic. Otherwise it names the
             // child.
-            if (this.TopLevelNavigation.MenuVisible == MenuVisibility.Visible)
+            if (this.TopLevelNavigation.MenuVisible == Visibility.Visible)
             {
                 this.SetTitle(ParentAsset.Name);
             }
@@ -358,11 +358,11 @@ namespace CyveZo.Talrelio
             // Index 0 is Highlighter. Any other index, including -1 for no selection, gives Lines.
             if (this.ToolTypeCombo.SelectedIndex == 0)
             {
-                toolType = ToolType.Highlighter;
+                toolType = ToolType.Ellipse;
             }
             else
             {
-                toolType = ToolType.Lines;
+                toolType = ToolType.Pen;
             }
 
             DrawingCanvas drawingCanvas = GetDrawingCanvas();
@@ -432,15 +432,14 @@ namespace CyveZo.Talrelio
             ObjectName message = _StringServiceManager.GetString(PropertyValues.MissingMediaPlayerText);
             // The localized text is used as a format string, and its {0} placeholder becomes a
             // line break.
-            message.StringValue = string.Format(CultureInfo.CurrentCulture, message.StringValue, Environment.NewLine);
+            message.StringValue = string.Format(CultureInfo.CurrentCulture, message.StringValue, System.Environment.NewLine);
 
             MessageBoxDialog.ShowGeneralMessage(message,
                                                 caption,
                                                 MessageBoxButtonOptions.OK,
-                                                DialogImages.ExclamationMark, null, null, null, null,
-                                                ownerWindow: null,
-                                                allowReshowDialog: true,
-                                                hyperLinkAdress: mediaPlayerUrl);
+                                                DialogImages.Warning, null, null, null, null,
+                                                owner: null,
+                                                hyperlink: mediaPlayerUrl);
         }
 
         protected override void OnDispose()
@@ -509,7 +508,7 @@ namespace CyveZo.Talrelio
             }
         }
 
-        private void mainFrameNavigated(object sender, NavigationEventArgs e)
+        private void mainFrameNavigated(object sender, System.Windows.Navigation.NavigationEventArgs e)
         {
         }
 

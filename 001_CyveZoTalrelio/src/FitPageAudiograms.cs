@@ -178,9 +178,9 @@ namespace CyveZo.Talrelio
             // same 50/65/80 dB targets under one set of series identifiers.
             var chartBrandCustomization = new ChartBrandCustomization
                 {
-                    SoftLevel = InputLevels.I50,
-                    MediumLevel = InputLevels.I65,
-                    LoudLevel = InputLevels.I80,
+                    SoftLevel = InputLevels.DB50,
+                    MediumLevel = InputLevels.DB65,
+                    LoudLevel = InputLevels.DB80,
                     SoftResponseString = SeriesNames.DB50Response,
                     MediumResponseString = SeriesNames.DB65Response,
                     LoudResponseString = SeriesNames.DB80Response,
@@ -194,9 +194,9 @@ namespace CyveZo.Talrelio
 
             var outputChartBrandCustomization = new ChartBrandCustomization
                 {
-                    SoftLevel = InputLevels.I50,
-                    MediumLevel = InputLevels.I65,
-                    LoudLevel = InputLevels.I80,
+                    SoftLevel = InputLevels.DB50,
+                    MediumLevel = InputLevels.DB65,
+                    LoudLevel = InputLevels.DB80,
                     SoftResponseString = SeriesNames.DB50Output,
                     MediumResponseString = SeriesNames.DB65Output,
                     LoudResponseString = SeriesNames.DB80Output,
@@ -231,7 +231,7 @@ namespace CyveZo.Talrelio
                     new KeyValuePair<NotifierTypes, NotificationAreaViewModel>(NotifierTypes.FLToInitFreeAndTSG, new NotificationAreaViewModel(_StringServiceManager.GetString(LocalStrings.FLToInitFreeAndTSGNotice))),
                     new KeyValuePair<NotifierTypes, NotificationAreaViewModel>(NotifierTypes.FLToInitFree, new NotificationAreaViewModel(_StringServiceManager.GetString(LocalStrings.FLToInitFreeNotice))),
                     new KeyValuePair<NotifierTypes, NotificationAreaViewModel>(NotifierTypes.InitFreeToFL, new NotificationAreaViewModel(_StringServiceManager.GetString(LocalStrings.InitFreeToFLNotice))),
-                    new KeyValuePair<NotifierTypes, NotificationAreaViewModel>(NotifierTypes.SingleMultiButtonProgramChange, new NotificationAreaViewModel(_StringServiceManager.GetString(LocalStrings.SingleMultiButtonProgramChangeNotice))),
+                    new KeyValuePair<NotifierTypes, NotificationAreaViewModel>(NotifierTypes.MultiButtonProgram, new NotificationAreaViewModel(_StringServiceManager.GetString(LocalStrings.SingleMultiButtonProgramChangeNotice))),
                 };
 
             // Output Y-axis ticks run from 20 to 160 in steps of 20, giving eight labels. The same
@@ -757,7 +757,7 @@ namespace CyveZo.Talrelio
         {
             if (_Session != null && _Session.ShowNoProgramChangeFunctionMessage())
             {
-                DisplayNotifier(NotifierTypes.SingleMultiButtonProgramChange, false);
+                DisplayNotifier(NotifierTypes.MultiButtonProgram, false);
             }
         }
 
@@ -998,27 +998,27 @@ namespace CyveZo.Talrelio
 
             switch (mode)
             {
-                case FitPageViewMode.Gain:
+                case FitPageViewMode.GainView:
                     gainChartVisibility = true;
                     outputChartVisiblity = false;
                     tsgChartVisibility = false;
                     break;
-                case FitPageViewMode.Output:
+                case FitPageViewMode.OutputView:
                     gainChartVisibility = false;
                     outputChartVisiblity = true;
                     tsgChartVisibility = false;
                     break;
-                case FitPageViewMode.GainTSGCircuit:
+                case FitPageViewMode.TsgHLView:
                     gainChartVisibility = false;
                     outputChartVisiblity = false;
                     tsgChartVisibility = true;
                     break;
-                case FitPageViewMode.OutputTSGCircuit:
+                case FitPageViewMode.TsgDBSPLView:
                     gainChartVisibility = false;
                     outputChartVisiblity = false;
                     tsgChartVisibility = true;
                     break;
-                case FitPageViewMode.InputOutput:
+                case FitPageViewMode.InputOutPut:
                     gainChartVisibility = false;
                     outputChartVisiblity = false;
                     tsgChartVisibility = false;
@@ -1551,7 +1551,7 @@ namespace CyveZo.Talrelio
         {
             ObjectName ret = new ObjectName(0, string.Empty);
 
-            if (_Session.StimulusType == StimulusTypes.PT)
+            if (_Session.StimulusType == StimulusTypes.PureTone)
             {
                 return _StringServiceManager.GetString(LocalStrings.PureTone);
             }
@@ -1915,12 +1915,12 @@ namespace CyveZo.Talrelio
         {
             switch (_Session.CurrentFitPageViewMode)
             {
-                case FitPageViewMode.Gain:
-                case FitPageViewMode.Output:
-                    cbVentCorrections.Visibility = _Session.CouplerType.ID == CouplerTypes.ITG.ToString() ? Visibility.Visible : Visibility.Collapsed;
+                case FitPageViewMode.GainView:
+                case FitPageViewMode.OutputView:
+                    cbVentCorrections.Visibility = _Session.CouplerType.ID == CouplerTypes.InsertionGain.ToString() ? Visibility.Visible : Visibility.Collapsed;
                     break;
-                case FitPageViewMode.GainTSGCircuit:
-                case FitPageViewMode.OutputTSGCircuit:
+                case FitPageViewMode.TsgHLView:
+                case FitPageViewMode.TsgDBSPLView:
                     cbVentCorrections.Visibility = Visibility.Hidden;
                     break;
                 default:
@@ -1939,7 +1939,7 @@ namespace CyveZo.Talrelio
 
             switch (_Session.CurrentFitPageViewMode)
             {
-                case FitPageViewMode.Gain:
+                case FitPageViewMode.GainView:
                     {
                         SetChartVisibilities(_Session.CurrentFitPageViewMode);
                         GainViewControls.Visibility = Visibility.Visible;
@@ -1950,7 +1950,7 @@ namespace CyveZo.Talrelio
                         cbAmplifiedSpeech.Visibility = Visibility.Collapsed;
                         break;
                     }
-                case FitPageViewMode.Output:
+                case FitPageViewMode.OutputView:
                     {
                         SetChartVisibilities(_Session.CurrentFitPageViewMode);
                         GainViewControls.Visibility = Visibility.Visible;
@@ -1964,8 +1964,8 @@ namespace CyveZo.Talrelio
                         break;
                     }
 
-                case FitPageViewMode.GainTSGCircuit:
-                case FitPageViewMode.OutputTSGCircuit:
+                case FitPageViewMode.TsgHLView:
+                case FitPageViewMode.TsgDBSPLView:
                     {
                         SetChartVisibilities(_Session.CurrentFitPageViewMode);
                         TsgViewControls.Visibility = Visibility.Visible;
@@ -2033,42 +2033,42 @@ namespace CyveZo.Talrelio
             {
                 case "rbGain":
                     {
-                        _Session.CurrentFitPageViewMode = FitPageViewMode.Gain;
+                        _Session.CurrentFitPageViewMode = FitPageViewMode.GainView;
                         break;
                     }
                 case "rbOutput":
                     {
-                        _Session.CurrentFitPageViewMode = FitPageViewMode.Output;
+                        _Session.CurrentFitPageViewMode = FitPageViewMode.OutputView;
                         break;
                     }
                 // Both TSG buttons set the session mode and the TSG charts' own input or output
                 // mode, which SetChartVisibilities does not do.
                 case "TsgDbSPL":
                     {
-                        _Session.CurrentFitPageViewMode = FitPageViewMode.GainTSGCircuit;
+                        _Session.CurrentFitPageViewMode = FitPageViewMode.TsgHLView;
 
                         if (LeftAudiogramTSGVM != null)
                         {
-                            LeftAudiogramTSGVM.SetChartViewMode(TSGChartViewModel.TSGViewMode.Input);
+                            LeftAudiogramTSGVM.SetChartViewMode(TSGChartViewModel.TSGViewMode.HLMode);
                         }
                         if (RightAudiogramTSGVM != null)
                         {
-                            RightAudiogramTSGVM.SetChartViewMode(TSGChartViewModel.TSGViewMode.Input);
+                            RightAudiogramTSGVM.SetChartViewMode(TSGChartViewModel.TSGViewMode.HLMode);
                         }
 
                         break;
                     }
                 case "TsgHL":
                     {
-                        _Session.CurrentFitPageViewMode = FitPageViewMode.OutputTSGCircuit;
+                        _Session.CurrentFitPageViewMode = FitPageViewMode.TsgDBSPLView;
 
                         if (LeftAudiogramTSGVM != null)
                         {
-                            LeftAudiogramTSGVM.SetChartViewMode(TSGChartViewModel.TSGViewMode.Output);
+                            LeftAudiogramTSGVM.SetChartViewMode(TSGChartViewModel.TSGViewMode.SPLMode);
                         }
                         if (RightAudiogramTSGVM != null)
                         {
-                            RightAudiogramTSGVM.SetChartViewMode(TSGChartViewModel.TSGViewMode.Output);
+                            RightAudiogramTSGVM.SetChartViewMode(TSGChartViewModel.TSGViewMode.SPLMode);
                         }
 
                         break;
@@ -2082,7 +2082,7 @@ namespace CyveZo.Talrelio
                         cbTarget65.Visibility = Visibility.Collapsed;
                         cbTarget80.Visibility = Visibility.Collapsed;
 
-                        _Session.CurrentFitPageViewMode = FitPageViewMode.InputOutput;
+                        _Session.CurrentFitPageViewMode = FitPageViewMode.InputOutPut;
 
                         break;
                     }

@@ -102,9 +102,9 @@ namespace CyveZo.Talrelio
             this.AutoFitRequested = false;
             this.ReConnectRequested = false;
             this.InitialFitRequested = false;
-            // NA is the empty starting value. WindowClosing adds each side that needs a refit to
+            // NO_EARS is the empty starting value. WindowClosing adds each side that needs a refit to
             // it through GetCombinedSide.
-            this.SideToShowWarning = EarSide.NA;
+            this.SideToShowWarning = EarSide.NO_EARS;
 
             // Not using traditional binding since can't seem to bind to a property on the
             // main view model
@@ -499,7 +499,7 @@ namespace CyveZo.Talrelio
         /// <returns>MessageBoxButtonOptions - indicating which button was clicked</returns>
         private MessageBoxButtonOptions ShowMessageBox(object msg, object capt, object details, MessageBoxButtonOptions buttons, DialogImages icon)
         {
-            var selection = MessageBoxButtonOptions.OKButton;
+            var selection = MessageBoxButtonOptions.OK;
             // The box is owned by this window only while the window is active. Otherwise it is
             // shown without an owner.
             if (this.IsActive)
@@ -550,7 +550,7 @@ namespace CyveZo.Talrelio
                     this._Closing = true;
                     if (showMessage == true)
                     {
-                        ShowMessageBox(this._StringServiceManager.GetString(reason), this._StringServiceManager.GetString(MsgStrings.CommunicationError), null, MessageBoxButtonOptions.OKButton, DialogImages.LogoCommunication);
+                        ShowMessageBox(this._StringServiceManager.GetString(reason), this._StringServiceManager.GetString(MsgStrings.CommunicationError), null, MessageBoxButtonOptions.OK, DialogImages.Error);
                     }
 
                     this.CloseOwnedWindows();
@@ -620,7 +620,7 @@ namespace CyveZo.Talrelio
             var canFit = true;
             if (WinSession.Instance.IsSatisfyEnabled())
             {
-                MessageBoxDialog.ShowGeneralMessage((object)this._StringServiceManager.GetString(msgId), (object)this._StringServiceManager.GetString(captionId), MessageBoxButtonOptions.OKButton, DialogImages.Warning);
+                MessageBoxDialog.ShowGeneralMessage((object)this._StringServiceManager.GetString(msgId), (object)this._StringServiceManager.GetString(captionId), MessageBoxButtonOptions.OK, DialogImages.Warning);
                 canFit = false;
             }
 
@@ -668,21 +668,21 @@ namespace CyveZo.Talrelio
                 {
                     switch ((InsituWarningDialogResults)warningDialog.DialogResult)
                     {
-                        case InsituWarningDialogResults.CancelAutoFit:
+                        case InsituWarningDialogResults.Remeasure:
                             {
                                 result = false;
                             }
 
                             break;
 
-                        case InsituWarningDialogResults.AllowFitWithMinimumPoints:
+                        case InsituWarningDialogResults.Continue:
                             {
                                 result = true;
                             }
 
                             break;
 
-                        case InsituWarningDialogResults.ImportAll:
+                        case InsituWarningDialogResults.ImportThresolds:
                             {
                                 result = this.PromptToMergeCurves(leftACCurve, rightACCurve);
                             }
@@ -754,31 +754,31 @@ namespace CyveZo.Talrelio
                     var merges = (InsituWarningDialogResults)importDialog.DialogResult;
 
                     // If cancelling just exit the screen.
-                    if (merges == InsituWarningDialogResults.Cancel)
+                    if (merges == InsituWarningDialogResults.None)
                     {
                         return true;
                     }
 
                     // Check Left in situ dialog result
-                    if (merges.HasFlag(InsituWarningDialogResults.MergeLeftAC))
+                    if (merges.HasFlag(InsituWarningDialogResults.ImportThresoldsLeftUsingConventional))
                     {
-                        this.MergeThresholdValues(EarSide.LEFT_EAR, ImportThresholdsOptions.ConventionalThresholds);
+                        this.MergeThresholdValues(EarSide.LEFT_EAR, ImportThresholdsOptions.Conventional);
                     }
 
-                    if (merges.HasFlag(InsituWarningDialogResults.MergeLeftInsitu))
+                    if (merges.HasFlag(InsituWarningDialogResults.ImportThresoldsLeftUsingPreviousInsitu))
                     {
-                        this.MergeThresholdValues(EarSide.LEFT_EAR, ImportThresholdsOptions.InSituThresholds);
+                        this.MergeThresholdValues(EarSide.LEFT_EAR, ImportThresholdsOptions.PreviousInSitu);
                     }
 
                     // Check right In situ dialog result
-                    if (merges.HasFlag(InsituWarningDialogResults.MergeRightAC))
+                    if (merges.HasFlag(InsituWarningDialogResults.ImportThresoldsRightUsingConventional))
                     {
-                        this.MergeThresholdValues(EarSide.RIGHT_EAR, ImportThresholdsOptions.ConventionalThresholds);
+                        this.MergeThresholdValues(EarSide.RIGHT_EAR, ImportThresholdsOptions.Conventional);
                     }
 
-                    if (merges.HasFlag(InsituWarningDialogResults.MergeRightInsitu))
+                    if (merges.HasFlag(InsituWarningDialogResults.ImportThresoldsRightUsingPreviousInsitu))
                     {
-                        this.MergeThresholdValues(EarSide.RIGHT_EAR, ImportThresholdsOptions.InSituThresholds);
+                        this.MergeThresholdValues(EarSide.RIGHT_EAR, ImportThresholdsOptions.PreviousInSitu);
                     }
                 }
                 else
@@ -796,18 +796,18 @@ namespace CyveZo.Talrelio
         }
 
         /// <summary>
-        /// Options are compared by equality, so only an exact ConventionalThresholds or
-        /// InSituThresholds value triggers a merge. Any other value does nothing.
+        /// Options are compared by equality, so only an exact Conventional or
+        /// PreviousInSitu value triggers a merge. Any other value does nothing.
         /// </summary>
         private void MergeThresholdValues(EarSide side, ImportThresholdsOptions options)
         {
-            if (ImportThresholdsOptions.ConventionalThresholds == options)
+            if (ImportThresholdsOptions.Conventional == options)
             {
                 var acCurve = this.GetConventionalCurve(side);
                 this._ViewModel.MergeWithAirConduction(side, acCurve);
             }
 
-            if (ImportThresholdsOptions.InSituThresholds == options)
+            if (ImportThresholdsOptions.PreviousInSitu == options)
             {
                 var acCurve = this.GetInSituACCurve(side);
                 this._ViewModel.MergeWithAirConduction(side, acCurve);
@@ -896,7 +896,7 @@ namespace CyveZo.Talrelio
             if (msg != null && title != null)
             {
                 var txt = string.Format(msg.StringValue, message.StringValue);
-                this.ShowMessageBox(txt, title, null, MessageBoxButtonOptions.OKButton, DialogImages.Warning);
+                this.ShowMessageBox(txt, title, null, MessageBoxButtonOptions.OK, DialogImages.Warning);
             }
         }
 
@@ -1001,21 +1001,21 @@ namespace CyveZo.Talrelio
                 if (this._ViewModel.HaveCurvesChanged())
                 {
                     // A forced close offers only Yes and No, because the window must close.
-                    var buttons = this.WasForcedClosed ? (MessageBoxButtonOptions.YesButton | MessageBoxButtonOptions.NoButton) : (MessageBoxButtonOptions.YesButton | MessageBoxButtonOptions.NoButton | MessageBoxButtonOptions.CancelButton);
+                    var buttons = this.WasForcedClosed ? (MessageBoxButtonOptions.Yes | MessageBoxButtonOptions.No) : (MessageBoxButtonOptions.Yes | MessageBoxButtonOptions.No | MessageBoxButtonOptions.Cancel);
 
-                    var result = this.ShowMessageBox(this._StringServiceManager.GetString(MsgStrings.UnsavedChangesMessage), this._StringServiceManager.GetString(MsgStrings.UnsavedChanges), null, buttons, DialogImages.Save);
+                    var result = this.ShowMessageBox(this._StringServiceManager.GetString(MsgStrings.UnsavedChangesMessage), this._StringServiceManager.GetString(MsgStrings.UnsavedChanges), null, buttons, DialogImages.Question);
                     switch (result)
                     {
-                        case MessageBoxButtonOptions.YesButton:
+                        case MessageBoxButtonOptions.Yes:
                             this._ViewModel.SaveChanges();
                             // e.Cancel is reset to false explicitly for Yes and No, so the close
                             // goes ahead.
                             e.Cancel = false;
                             break;
-                        case MessageBoxButtonOptions.NoButton:
+                        case MessageBoxButtonOptions.No:
                             e.Cancel = false;
                             break;
-                        case MessageBoxButtonOptions.CancelButton:
+                        case MessageBoxButtonOptions.Cancel:
                             // Cancel keeps the window open, except during a forced close. Any
                             // other result leaves e.Cancel unchanged.
                             e.Cancel = !this.WasForcedClosed;

@@ -82,7 +82,7 @@ namespace CyveZo.Talrelio
             if (DialogResult == null && PreferencesViewModel != null && PreferencesViewModel.IsDirty)
             {
                 // The dialog returns an int, so the result is compared with OK cast to int.
-                result = (MessageBoxDialog.ShowGeneralMessage(_StringServiceManager.GetString("3006"), _StringServiceManager.GetString("3023"), MessageBoxButtonOptions.OKCancel, DialogImages.Warning, this) == (int)MessageBoxButtonOptions.OK);
+                result = (MessageBoxDialog.ShowGeneralMessage(_StringServiceManager.GetString("3006"), _StringServiceManager.GetString("3023"), MessageBoxButtonOptions.OKCancel, DialogImages.Warning, this) == MessageBoxButtonOptions.OK);
                 if (result)
                 {
                     PreferencesViewModel.CancelChanges();

@@ -136,10 +136,10 @@ namespace CyveZo.Talrelio
                     switch (RemType)
                     {
                         case Common.RemDataType.RECD:
-                            measuredCurve.CurveStroke = Common.ChartSymbols.GetDefaultCurveStroke(Common.CurveTypes.RECD_Measured, Common.InputLevels.Unknown, earSide);
+                            measuredCurve.CurveStroke = Common.ChartSymbols.GetDefaultCurveStroke(Common.CurveTypes.RECD, Common.InputLevels.Undefined, earSide);
                             break;
                         case Common.RemDataType.REUG:
-                            measuredCurve.CurveStroke = Common.ChartSymbols.GetDefaultCurveStroke(Common.CurveTypes.REUG_Measured, Common.InputLevels.Unknown, earSide);
+                            measuredCurve.CurveStroke = Common.ChartSymbols.GetDefaultCurveStroke(Common.CurveTypes.REUG, Common.InputLevels.Undefined, earSide);
                             break;
                     }
 
@@ -238,12 +238,12 @@ namespace CyveZo.Talrelio
                     Common.PediatricDialogResults result = (Common.PediatricDialogResults)dia.DialogResult;
                     // Both flags are checked on their own; the chart opens before the reconnect
                     // prompt.
-                    if (result.HasFlag(Common.PediatricDialogResults.InfoButtonClicked))
+                    if (result.HasFlag(Common.PediatricDialogResults.OpenRemModule))
                     {
                         //Open Measured Chart
                         WinSession.Instance.OpenRemModuleForRealEarMeasurements();
                     }
-                    if (result.HasFlag(Common.PediatricDialogResults.Close))
+                    if (result.HasFlag(Common.PediatricDialogResults.ReconnectRequested))
                     {
                         //Refresh Device Connection
                         WinSession.Instance.PromptForReconnect();

@@ -218,13 +218,13 @@ namespace CyveZo.Talrelio
 					case NavigationIDs.SelectSub_RecdLeftSide:
 						if (SelectSubFrame.Content is SelectPageRecdReug lc)
 						{
-							result = lc.RemType == RemDataType.LeftEar;
+							result = lc.RemType == RemDataType.RECD;
 						}
 						break;
 					case NavigationIDs.SelectSub_RecdRightSide:
 						if (SelectSubFrame.Content is SelectPageRecdReug rc)
 						{
-							result = rc.RemType == RemDataType.RightEar;
+							result = rc.RemType == RemDataType.REUG;
 						}
 						break;
 				}
@@ -251,14 +251,14 @@ namespace CyveZo.Talrelio
 					case NavigationIDs.SelectSub_RecdLeftSide:
 						result = new SelectPageRecdReug()
 						{
-							RemType = RemDataType.LeftEar
+							RemType = RemDataType.RECD
 						};
 						break;
 
 					case NavigationIDs.SelectSub_RecdRightSide:
 						result = new SelectPageRecdReug()
 						{
-							RemType = RemDataType.RightEar
+							RemType = RemDataType.REUG
 						};
 						break;
 				}

@@ -69,6 +69,16 @@ namespace CyveZo.Talrelio
 
 		public event EventHandler<EventArgs<CommunicationStatusMessage>> LoadFromHostCompleted;
 
+		/// <summary>
+		/// The fit page's audiograms stop drawing (true) or draw again (false) for the sides given.
+		/// </summary>
+		public event EventHandler<EventArgs<Tuple<bool, EarSide>>> SuspendAudiogramDraw;
+
+		public void OnSuspendAudiogramDraw(bool suspend, EarSide side)
+		{
+			SuspendAudiogramDraw?.Invoke(this, new EventArgs<Tuple<bool, EarSide>>(Tuple.Create(suspend, side)));
+		}
+
 		public IFrameWorkController FrameWorkControllerInstance
 		{
 			get { return _FrameWorkController; }
@@ -358,6 +368,44 @@ namespace CyveZo.Talrelio
 		public void CheckAndApplyFrequentEnvironmentsChanges()
 		{
 			FrameWorkControllerInstance.DoAdjustProgramsforFrequentEnvironmentChanges();
+		}
+
+		/// <summary>
+		/// Starts the host's REM module for the side, over the screen area given, with the first
+		/// driver the host has; false where the host has no REM or no driver.
+		/// </summary>
+		public bool OpenRemModule(EarSide side, System.Drawing.Rectangle area)
+		{
+			IRemHost remHost = _Session.Host as IRemHost;
+			if (remHost == null)
+			{
+				return false;
+			}
+			foreach (RemDriverType driver in Enum.GetValues(typeof(RemDriverType)))
+			{
+				if (remHost.IsRemAvailable(driver))
+				{
+					return remHost.StartRemModule(driver, side, area.Left, area.Top, area.Right, area.Bottom);
+				}
+			}
+			return false;
+		}
+
+		/// <summary>
+		/// The REM module for the real-ear measurements of both ears (its own window).
+		/// </summary>
+		public bool OpenRemModuleForRealEarMeasurements()
+		{
+			return OpenRemModule(EarSide.BOTH_EARS, System.Drawing.Rectangle.Empty);
+		}
+
+		/// <summary>
+		/// Stops the host's REM module; false where the host has none or it did not stop.
+		/// </summary>
+		public bool CloseRemModule()
+		{
+			IRemHost remHost = _Session.Host as IRemHost;
+			return remHost != null && remHost.StopRemModule();
 		}
 
 		/// <summary>

@@ -1,9 +1,12 @@
+using System.ComponentModel;
+
 namespace CyveZo.Fuse.Common
 {
     /// <summary>
-    /// A display string with the string ID it was read under (-1 when it is plain text).
+    /// A display string with the string ID it was read under (-1 when it is plain text); a new
+    /// StringValue (a translation) is told to its listeners.
     /// </summary>
-    public class ObjectName
+    public class ObjectName : INotifyPropertyChanged
     {
         public ObjectName()
         {
@@ -18,7 +21,19 @@ namespace CyveZo.Fuse.Common
 
         public long StringID { get; set; }
 
-        public string StringValue { get; set; }
+        private string _StringValue;
+
+        public event PropertyChangedEventHandler PropertyChanged;
+
+        public string StringValue
+        {
+            get { return _StringValue; }
+            set
+            {
+                _StringValue = value;
+                PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(nameof(StringValue)));
+            }
+        }
 
         /// <summary>
         /// The text as first read, before any translation.

@@ -54,6 +54,11 @@ namespace CyveZo.Fuse.FrameWorkController.Interfaces
         void SetActiveProductsInSession(EarSide side, CyveZo.Fuse.DomainSupport.Product product, string progressMsg = null);
 
         /// <summary>
+        /// Scales the sides' gains from the session's target percentage to the one given, which the session then holds.
+        /// </summary>
+        void ApplyPercentageGain(TargetPercentage percentage, EarSide side = EarSide.BOTH_EARS);
+
+        /// <summary>
         /// Occurs when simulate is completed.
         /// </summary>
         event FuseWorkerCompletedEventHandler SimulateCompletedHandler;
