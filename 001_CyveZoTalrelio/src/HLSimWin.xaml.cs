@@ -159,7 +159,7 @@ namespace CyveZo.Talrelio
 				SoundAsset soundAsset = new SoundAsset();
 				soundAsset.Parse(element);
 				// The sound path is resolved against the folder of the XML file it came from.
-				soundAsset.SoundPath = Path.Combine(path, soundAsset.SoundName);
+				soundAsset.SoundInfo.Path = path;
 				this._SoundAssets.Add(soundAsset);
 			}
 		}
@@ -175,9 +175,9 @@ namespace CyveZo.Talrelio
 
 		private void InitAudiogramChart()
 		{
-			this._LeftTHR = new SysCurve(HLSimPlayer.AudiogramFrequencies, CurveTypes.Threshold);
+			this._LeftTHR = new SysCurve(HLSimPlayer.AudiogramFrequencies, CurveTypes.AirConduction);
 			this._LeftLDL = new SysCurve(HLSimPlayer.AudiogramFrequencies, CurveTypes.LDL);
-			this._RightTHR = new SysCurve(HLSimPlayer.AudiogramFrequencies, CurveTypes.Threshold);
+			this._RightTHR = new SysCurve(HLSimPlayer.AudiogramFrequencies, CurveTypes.AirConduction);
 			this._RightLDL = new SysCurve(HLSimPlayer.AudiogramFrequencies, CurveTypes.LDL);
 
 			this.GetThresholdAndLDL(EarSide.LEFT_EAR, this._LeftTHR, this._LeftLDL);
@@ -191,9 +191,9 @@ namespace CyveZo.Talrelio
 			// through AudiogramChart_InputCurveChanged. The LDL curve is handed over as is.
 			newSysCurve.CopyAll(acCurve);
 			UICurve uiAcCurve = new UICurve(newSysCurve, side);
-			uiAcCurve.CurveStroke = ChartSymbols.GetDefaultCurveStroke(CurveTypes.Threshold, InputLevels.None, side);
+			uiAcCurve.CurveStroke = ChartSymbols.GetDefaultCurveStroke(CurveTypes.AirConduction, InputLevels.Undefined, side);
 			UICurve uiUclCurve = new UICurve(uclCurve, side);
-			uiUclCurve.CurveStroke = ChartSymbols.GetDefaultCurveStroke(CurveTypes.Threshold, InputLevels.None, side);
+			uiUclCurve.CurveStroke = ChartSymbols.GetDefaultCurveStroke(CurveTypes.AirConduction, InputLevels.Undefined, side);
 			this.audiogramChart.SetCurves(new UICurve[] { uiAcCurve, uiUclCurve });
 		}
 
@@ -204,11 +204,11 @@ namespace CyveZo.Talrelio
 			this._SpectrumUIBar.DisplayAsBarChart = true;
 			this._SpectrumUIBar.CurveStroke = new SolidColorBrush(System.Windows.Media.Colors.Lime);
 
-			this._NormalCurve = new SysCurve(CurveTypes.SoundFileSpectrumNormal);
+			this._NormalCurve = new SysCurve(CurveTypes.ModelNormal);
 			this._NormalUICurve = new UICurve(this._NormalCurve, EarSide.NO_EARS);
 			this._NormalUICurve.CurveStrokeThickness = 2;
 
-			this._SimulatedCurve = new SysCurve(CurveTypes.SoundFileSpectrumSimulated);
+			this._SimulatedCurve = new SysCurve(CurveTypes.ModelSimulated);
 			this._SimulatedUICurve = new UICurve(this._SimulatedCurve, EarSide.NO_EARS);
 			this._SimulatedUICurve.CurveStrokeThickness = 1;
 
@@ -342,7 +342,7 @@ namespace CyveZo.Talrelio
 		private void WindowUnloaded(object sender, RoutedEventArgs e)
 		{
 			// Only an active or paused playback is stopped on unload.
-			if ((this._HLlSimPlayer.State == HLSimPlayer.States.Play) || (this._HLlSimPlayer.State == HLSimPlayer.States.Pause))
+			if ((this._HLlSimPlayer.State == HLSimPlayer.States.Playing) || (this._HLlSimPlayer.State == HLSimPlayer.States.Paused))
 			{
 				this.Stop();
 			}
@@ -359,9 +359,9 @@ namespace CyveZo.Talrelio
 
 				// A simulation for the other ear moves to this ear. Normal mode (None) is left
 				// alone.
-				if (this._HLlSimPlayer.Mode == HLSimPlayer.Modes.LeftEar)
+				if (this._HLlSimPlayer.Mode == HLSimPlayer.Modes.SimulatedLeft)
 				{
-					this._HLlSimPlayer.Mode = HLSimPlayer.Modes.RightEar;
+					this._HLlSimPlayer.Mode = HLSimPlayer.Modes.SimulatedRight;
 				}
 			}
 			else
@@ -369,9 +369,9 @@ namespace CyveZo.Talrelio
 				this.AddAudiogramCurves(EarSide.LEFT_EAR, this._LeftTHR, this._LeftLDL);
 				this.audiogramChart.InputAudiogramEarside = EarSide.LEFT_EAR;
 				brush = new SolidColorBrush(System.Windows.Media.Colors.Blue);
-				if (this._HLlSimPlayer.Mode == HLSimPlayer.Modes.RightEar)
+				if (this._HLlSimPlayer.Mode == HLSimPlayer.Modes.SimulatedRight)
 				{
-					this._HLlSimPlayer.Mode = HLSimPlayer.Modes.LeftEar;
+					this._HLlSimPlayer.Mode = HLSimPlayer.Modes.SimulatedLeft;
 				}
 			}
 			this.normalLine.Stroke = brush;
@@ -385,7 +385,7 @@ namespace CyveZo.Talrelio
 		{
 			if (e.PropertyName == PropertyNames.AirConduction)
 			{
-				UICurve uiCurve = this.audiogramChart.GetUICurve(CurveTypes.Threshold, InputLevels.None);
+				UICurve uiCurve = this.audiogramChart.GetUICurve(CurveTypes.AirConduction, InputLevels.Undefined);
 
                 if (uiCurve != null)
                 {
@@ -420,12 +420,12 @@ namespace CyveZo.Talrelio
 			// Progress is updated before the state check, so the final position is still shown
 			// when playback ends.
 			this.progressBar.Value = this._HLlSimPlayer.Position;
-			if (this._HLlSimPlayer.State != HLSimPlayer.States.Play)
+			if (this._HLlSimPlayer.State != HLSimPlayer.States.Playing)
 			{
 				this._HLSimTimer.Stop();
-				// When playback ends in the Buzz state, the player is stopped as well as the
+				// When playback ends (the Ended state), the player is stopped as well as the
 				// timer.
-				if (this._HLlSimPlayer.State == HLSimPlayer.States.Buzz)
+				if (this._HLlSimPlayer.State == HLSimPlayer.States.Ended)
 				{
 					this._HLlSimPlayer.Stop();
 				}
@@ -448,19 +448,19 @@ namespace CyveZo.Talrelio
 			{
 				spectrumCurve = this._NormalCurve;
 				uiCurve = this._NormalUICurve;
-				this.spectrumChart.Remove(CurveTypes.SoundFileSpectrumNormal, InputLevels.None);
+				this.spectrumChart.Remove(CurveTypes.ModelNormal, InputLevels.Undefined);
 			}
 			else
 			{
 				spectrumCurve = this._SimulatedCurve;
 				uiCurve = this._SimulatedUICurve;
-				this.spectrumChart.Remove(CurveTypes.SoundFileSpectrumSimulated, InputLevels.None);
+				this.spectrumChart.Remove(CurveTypes.ModelSimulated, InputLevels.Undefined);
 			}
 			spectrumCurve.CopyPairs(SoundFileSpectrum);
 			this._SpectrumBar.CopyPairs(SoundFileSpectrumBar);
 			// All curves are removed and then added again, so the chart redraws with the values
 			// just copied in.
-			this.spectrumChart.Remove(CurveTypes.GeneralStart, InputLevels.None);
+			this.spectrumChart.Remove(CurveTypes.Undefined, InputLevels.Undefined);
 			this.spectrumChart.SetCurves(new UICurve[] { this._SpectrumUIBar, this._NormalUICurve, this._SimulatedUICurve });
 		}
 
@@ -470,14 +470,14 @@ namespace CyveZo.Talrelio
 		/// </summary>
 		private void btnPlayClick(object sender, RoutedEventArgs e)
 		{
-			if (this._HLlSimPlayer.State == HLSimPlayer.States.Play)
+			if (this._HLlSimPlayer.State == HLSimPlayer.States.Playing)
 			{
 				this._HLlSimPlayer.Pause();
 				this._HLSimTimer.Stop();
 			}
 			else
 			{
-				if (this._HLlSimPlayer.State == HLSimPlayer.States.Pause)
+				if (this._HLlSimPlayer.State == HLSimPlayer.States.Paused)
 				{
 					this._HLlSimPlayer.ReStart();
 					this._HLSimTimer.Start();
@@ -498,18 +498,18 @@ namespace CyveZo.Talrelio
 
 		private void rbNormalClick(object sender, RoutedEventArgs e)
 		{
-			this._HLlSimPlayer.Mode = HLSimPlayer.Modes.None;
+			this._HLlSimPlayer.Mode = HLSimPlayer.Modes.Normal;
 		}
 
 		private void rbSimulatedClick(object sender, RoutedEventArgs e)
 		{
 			if (this.tabAudiogram.SelectedIndex == 0)
 			{
-				this._HLlSimPlayer.Mode = HLSimPlayer.Modes.RightEar;
+				this._HLlSimPlayer.Mode = HLSimPlayer.Modes.SimulatedRight;
 			}
 			else
 			{
-				this._HLlSimPlayer.Mode = HLSimPlayer.Modes.LeftEar;
+				this._HLlSimPlayer.Mode = HLSimPlayer.Modes.SimulatedLeft;
 			}
 		}
 
@@ -524,7 +524,7 @@ namespace CyveZo.Talrelio
 			catch(DFuseException)
 			{
 				CyveZo.Fuse.Common.ObjectName header = WinSession.Instance.Strings["HLSimWin"]["SoundDeviceErrorCap"];
-				MessageBoxDialog.ShowGeneralMessage(WinSession.Instance.Strings["HLSimWin"]["DeviceError"], header, CyveZo.Fuse.Common.MessageBoxButtonOptions.OK, CyveZo.Fuse.Common.DialogImages.MessageIconError);
+				MessageBoxDialog.ShowGeneralMessage(WinSession.Instance.Strings["HLSimWin"]["DeviceError"], header, CyveZo.Fuse.Common.MessageBoxButtonOptions.OK, CyveZo.Fuse.Common.DialogImages.Error);
             }
 			this.progressBar.Maximum = this._HLlSimPlayer.Length;
 			this.progressBar.Value = 0;

@@ -336,7 +336,7 @@ namespace CyveZo.Talrelio
 
                 if (curve != null)
                 {
-                    seriesPoints = curve.CreateSeriesPointsBasedOnSysCurve();
+                    seriesPoints = ChartingHelper.CreateSeriesPointsBasedOnSysCurve(curve);
                 }
             }
 
@@ -348,8 +348,8 @@ namespace CyveZo.Talrelio
 
         private void InitializeFittingRanges(EarSide side, List<FittingRangeValue> fittingRangeValues, bool isClosed)
         {
-            // Only a single ear can take a range; AllDevices and None are ignored.
-            if (side != EarSide.AllDevices && side != EarSide.NO_EARS && _ViewModel != null)
+            // Only a single ear can take a range; BOTH_EARS and NO_EARS are ignored.
+            if (side != EarSide.BOTH_EARS && side != EarSide.NO_EARS && _ViewModel != null)
             {
                 if (isClosed)
                 {

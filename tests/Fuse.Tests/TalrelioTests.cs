@@ -4,7 +4,9 @@ using System.Reflection;
 using CyveZo.Fuse.Common;
 using CyveZo.Fuse.Domain.Interfaces;
 using CyveZo.Fuse.DomainSupport;
+using CyveZo.Fuse.FrameWorkController.Interfaces;
 using CyveZo.Talrelio;
+using CyveZo.Talrelio.ViewModels;
 using Xunit;
 
 namespace Fuse.Tests
@@ -98,6 +100,77 @@ namespace Fuse.Tests
             Assert.False(winSession.MismatchedProductId("", ""));
             Assert.True(winSession.MismatchedProductId("R2", null));
             Assert.True(winSession.MismatchedProductId("R1", "L1"));
+        }
+
+        public class FakeController : DispatchProxy
+        {
+            public List<TargetPercentage> Applied = new();
+            public Dictionary<string, Delegate> Handlers = new();
+
+            protected override object Invoke(MethodInfo method, object[] args)
+            {
+                if (method.Name == "ApplyPercentageGain")
+                    Applied.Add((TargetPercentage)args[0]);
+                else if (method.Name.StartsWith("add_"))
+                    Handlers[method.Name.Substring(4)] = (Delegate)args[0];
+                else if (method.Name.StartsWith("remove_"))
+                    Handlers.Remove(method.Name.Substring(7));
+                return method.ReturnType.IsValueType && method.ReturnType != typeof(void) ? Activator.CreateInstance(method.ReturnType) : null;
+            }
+        }
+
+        [Fact]
+        public void ATargetMultiplierChoiceScalesTheGainsAndAReadShowsTheSessionsWithoutApplyingIt()
+        {
+            var percentage = TargetPercentage.Eighty;
+            var session = FakeSession.With(new() { ["get_TargetPercentageValue"] = _ => percentage });
+            var controller = DispatchProxy.Create<IFrameWorkController, FakeController>();
+            var fake = (FakeController)(object)controller;
+            var multipliers = new TargetMultipliersVM(controller, session);
+            Assert.Equal(80, multipliers.SelectedValue);
+
+            multipliers.SelectedValue = 80;
+            multipliers.SelectedValue = 110;
+            multipliers.SelectedValue = 65;
+            Assert.Equal(new[] { TargetPercentage.HunderedAnd10, TargetPercentage.Hundred }, fake.Applied);
+
+            percentage = TargetPercentage.Sixty;
+            ((FuseWorkerCompletedEventHandler)fake.Handlers["ReadProcessCompleted"])(controller, null);
+            Assert.Equal(60, multipliers.SelectedValue);
+            Assert.Equal(2, fake.Applied.Count);
+            multipliers.UnSubscribe();
+            Assert.Empty(fake.Handlers);
+        }
+
+        private static PreferenceEnum EnvironmentSlot(string id, string value)
+        {
+            var slot = new PreferenceEnum { ID = id, Name = new ObjectName(0, id) };
+            foreach (string env in new[] { "Quiet", "Noise", "Music", "Car", "Phone" })
+                slot.Values.Add(new PreferenceValue { ID = env });
+            slot.Value = slot[value];
+            return slot;
+        }
+
+        [Fact]
+        public void PreferencesCancelBackToTheirOpeningValuesAndTheEnvironmentSlotsStayDistinct()
+        {
+            var slots = new[] { EnvironmentSlot("FrequentEnvironments1", "Quiet"), EnvironmentSlot("FrequentEnvironments2", "Noise"), EnvironmentSlot("FrequentEnvironments3", "Music"), EnvironmentSlot("FrequentEnvironments4", "Car") };
+            var environments = new PreferenceEnum { ID = "FrequentEnvironments" };
+            var preferences = new CyveZo.Fuse.Domain.Preferences();
+            preferences.AddRange(slots);
+            preferences.Add(environments);
+            var session = FakeSession.With(new() { ["get_Preferences"] = _ => preferences, ["FindPreference"] = a => preferences.Find(p => p.ID == (string)a[0]) });
+            var model = new PreferencesViewModel(session, null, null);
+            Assert.False(model.IsDirty);
+
+            slots[2].Value = slots[2]["Quiet"];
+            model.ApplyFrequentEnvironmentsProgramSlotRules();
+            Assert.Equal(new[] { "Music", "Noise", "Quiet", "Car" }, Array.ConvertAll(slots, s => s.Value.ID));
+            Assert.True(model.IsDirty);
+
+            model.CancelChanges();
+            Assert.Equal(new[] { "Quiet", "Noise", "Music", "Car" }, Array.ConvertAll(slots, s => s.Value.ID));
+            Assert.False(model.IsDirty);
         }
     }
 }

@@ -54,13 +54,6 @@ namespace CyveZo.Talrelio.ViewModels
                     slot.PropertyChanged += OnEnvironmentSlotChanged;
                 }
             }
-
-            OkCommand = new DelegateCommand(() => Save());
-            CancelCommand = new DelegateCommand(() =>
-            {
-                CancelChanges();
-                _CloseCommand?.Execute(false);
-            });
         }
 
         public event PropertyChangedEventHandler PropertyChanged;
@@ -76,9 +69,31 @@ namespace CyveZo.Talrelio.ViewModels
         /// </summary>
         public Preference EnvironmentsPref { get; private set; }
 
-        public ICommand OkCommand { get; private set; }
+        private ICommand _OkCommand;
+        private ICommand _CancelCommand;
 
-        public ICommand CancelCommand { get; private set; }
+        /// <summary>
+        /// Saves and closes (made when the dialog first binds it).
+        /// </summary>
+        public ICommand OkCommand
+        {
+            get { return _OkCommand ?? (_OkCommand = new DelegateCommand(() => Save())); }
+        }
+
+        /// <summary>
+        /// Puts the values back and closes.
+        /// </summary>
+        public ICommand CancelCommand
+        {
+            get
+            {
+                return _CancelCommand ?? (_CancelCommand = new DelegateCommand(() =>
+                {
+                    CancelChanges();
+                    _CloseCommand?.Execute(false);
+                }));
+            }
+        }
 
         /// <summary>
         /// A preference's value differs from the one the dialog opened with.

@@ -1,0 +1,91 @@
+using System.Windows;
+using CyveZo.Fuse.Common;
+using CyveZo.Fuse.Config;
+using CyveZo.Fuse.DomainSupport;
+using CyveZo.Fuse.UI.FittingControls.Views;
+using CyveZo.Fuse.UI.Satisfy.Views;
+
+namespace CyveZo.Talrelio
+{
+	/// <summary>
+	/// The window session's steps the pages start: connecting, choosing the instruments, the
+	/// initial fit, the product specifications and the SatisFi dialog.
+	/// </summary>
+	public partial class WinSession
+	{
+		private static Window MainWindowIfLoaded
+		{
+			get
+			{
+				Window mainWindow = Application.Current?.MainWindow;
+				return mainWindow != null && mainWindow.IsLoaded ? mainWindow : null;
+			}
+		}
+
+		/// <summary>
+		/// The start page's connect: the connection dialog, and where its result leads.
+		/// </summary>
+		public void ConnectionHelp()
+		{
+			HandleConnectionResults(ShowConnectionDialog(ConnectionWindowState.Connect));
+		}
+
+		/// <summary>
+		/// The instrument selection dialog over the selected products; a new choice is simulated.
+		/// </summary>
+		public void SelectInstruments()
+		{
+			SelectHI dialog = new SelectHI(ConfigMan.Instance.StrServiceManager) { DataContext = this, Owner = MainWindowIfLoaded };
+			dialog.ShowDialog();
+			if (NeedsToSimulate())
+			{
+				DoSimulate();
+			}
+		}
+
+		/// <summary>
+		/// The initial fit of the sides that have a product (the selection simulated first where it
+		/// differs); false, and no fit, where the audiograms have no data or no side has a product.
+		/// </summary>
+		public bool DoInitialFit()
+		{
+			if (!ValidateAudiograms())
+			{
+				return false;
+			}
+			if (NeedsToSimulate())
+			{
+				DoSimulate();
+			}
+			EarSide side = (_Session.ActiveProductLeft != null ? EarSide.LEFT_EAR : EarSide.NO_EARS) | (_Session.ActiveProductRight != null ? EarSide.RIGHT_EAR : EarSide.NO_EARS);
+			if (side == EarSide.NO_EARS)
+			{
+				return false;
+			}
+			PerformInitialFit(side);
+			return true;
+		}
+
+		/// <summary>
+		/// The product's specifications (256's SpecItemDialog).
+		/// </summary>
+		public void ShowProductSpecifications(Product product)
+		{
+			if (product == null)
+			{
+				return;
+			}
+			SpecItemDialog dialog = new SpecItemDialog(_Session, ConfigMan.Instance.StrServiceManager, product) { Owner = MainWindowIfLoaded };
+			dialog.ShowDialog();
+		}
+
+		/// <summary>
+		/// The SatisFi dialog (263) over the session and the controller.
+		/// </summary>
+		public void ShowSatisfyDialog()
+		{
+			SatisfyDialog dialog = new SatisfyDialog(_Session, FrameWorkControllerInstance, ConfigMan.Instance.StrServiceManager) { Owner = MainWindowIfLoaded };
+			dialog.ShowDialog();
+		}
+	}
+}
