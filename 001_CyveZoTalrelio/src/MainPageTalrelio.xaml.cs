@@ -24,7 +24,6 @@ namespace CyveZo.Talrelio
     using CyveZo.Fuse.DomainServices.Assembly;
     using CyveZo.Fuse.FrameWorkController;
     using CyveZo.Fuse.InSitu;
-    using CyveZo.Fuse.Library.HearingLevelSimulator.Interfaces;
     using CyveZo.Fuse.Support;
     using CyveZo.Fuse.UI.CounselingAudiogram.Views;
     using CyveZo.Fuse.UI.CustomControls;
@@ -1672,13 +1671,13 @@ namespace CyveZo.Talrelio
             bool leftSupportedDataLog = false;
             // A side counts as supporting the data log only if it is active, has ADL, and reports
             // a level other than not supported. The item shows if either side qualifies.
-            if (this._SessionReference.ActiveProductLeft != null && this._SessionReference.ActiveProductLeft.ADL != null && this._SessionReference.ActiveProductLeft.ADL.SupportLevel != Fuse.ADLEVFTCommon.ADLSupportLevels.ADLnotSupported)
+            if (this._SessionReference.ActiveProductLeft != null && this._SessionReference.ActiveProductLeft.ADL != null && this._SessionReference.ActiveProductLeft.ADL.SupportLevel != Fuse.ADLEVFTCommon.ADLSupportLevels.None)
             {
                 leftSupportedDataLog = true;
             }
 
             bool rightSupportedDataLog = false;
-            if (this._SessionReference.ActiveProductRight != null && this._SessionReference.ActiveProductRight.ADL != null && this._SessionReference.ActiveProductRight.ADL.SupportLevel != Fuse.ADLEVFTCommon.ADLSupportLevels.ADLnotSupported)
+            if (this._SessionReference.ActiveProductRight != null && this._SessionReference.ActiveProductRight.ADL != null && this._SessionReference.ActiveProductRight.ADL.SupportLevel != Fuse.ADLEVFTCommon.ADLSupportLevels.None)
             {
                 rightSupportedDataLog = true;
             }
@@ -1781,12 +1780,12 @@ namespace CyveZo.Talrelio
 
             if (this._SessionReference.ActiveProductLeft != null)
             {
-                featureLeft = this._SessionReference.ActiveProductLeft.ProductStore.MFISupportLevel == MFISupportLevel.MFISupported;
+                featureLeft = this._SessionReference.ActiveProductLeft.ProductStore.MFISupportLevel == MFISupportLevel.LimitedSupport;
             }
 
             if (this._SessionReference.ActiveProductRight != null)
             {
-                featureRight = this._SessionReference.ActiveProductRight.ProductStore.MFISupportLevel == MFISupportLevel.MFISupported;
+                featureRight = this._SessionReference.ActiveProductRight.ProductStore.MFISupportLevel == MFISupportLevel.LimitedSupport;
             }
 
             return featureLeft || featureRight;
@@ -2136,14 +2135,14 @@ namespace CyveZo.Talrelio
             var target = sender as ComboBoxItem;
             // Only the NL map rules ask before the experience level changes. Other rules switch
             // without a prompt.
-            if ((this._SessionReference.TargetRule.Type == FittingRuleTypes.NLMap1) ||
-                (this._SessionReference.TargetRule.Type == FittingRuleTypes.NLMap2) ||
-                (this._SessionReference.TargetRule.Type == FittingRuleTypes.NLMap3))
+            if ((this._SessionReference.TargetRule.Type == FittingRuleTypes.NAL) ||
+                (this._SessionReference.TargetRule.Type == FittingRuleTypes.NAL_NL2) ||
+                (this._SessionReference.TargetRule.Type == FittingRuleTypes.NAL_NL2_Pediatric))
             {
                 // The prompt appears only when a different item is picked.
                 if (target != null && !target.IsSelected)
                 {
-                    using (PopupDialog popup = new PopupDialog(this._SessionReference, WinSession.Instance.FrameWorkControllerInstance, this._StringServiceManager, PopupDialogs.PatientExperienceWarning))
+                    using (PopupDialog popup = new PopupDialog(this._SessionReference, WinSession.Instance.FrameWorkControllerInstance, this._StringServiceManager, PopupDialogs.ExperienceLevel))
                     {
                         popup.ShowDialog();
 
@@ -2156,7 +2155,7 @@ namespace CyveZo.Talrelio
                             target.IsSelected = true;
 
                             this._SessionReference.ReGenerateTargets(false, false, false);
-                            if (result == PopUpDialogResults.Yes)
+                            if (result == PopUpDialogResults.RecalculateTargetAndGains)
                             {
                                 this._SessionReference.ReCalculate(EarSide.BOTH_EARS, false);
                                 this._SessionReference.TargetPercentageValue = TargetPercentage.Hundred;

@@ -605,7 +605,8 @@ namespace CyveZo.Fuse.Common
         OK = 4,
         Cancel = 5,
         YesApplySettingsAndRefit = 6,
-        NoDoNotChangeFitting = 7
+        NoDoNotChangeFitting = 7,
+        ReturntoSmartFit = 8
     }
 
     public enum PopupDialogs
@@ -619,7 +620,8 @@ namespace CyveZo.Fuse.Common
         CounselingAudiogram,
         FrequentEnvironments,
         ConnectionHelp,
-        TargetMultiplyer
+        TargetMultiplyer,
+        DFS
     }
 
     /// <summary>
