@@ -16,6 +16,7 @@ using CyveZo.Fuse.UI.ControlPanel;
 using CyveZo.Fuse.UI.CustomControls;
 using CyveZo.Fuse.UI.FittingControls;
 using CyveZo.Fuse.UI.FittingControls.Controls;
+using CyveZo.Fuse.UI.FittingControls.ViewModels;
 using CyveZo.Fuse.UI.Popups;
 using CyveZo.Fuse.UI.Support;
 using CyveZo.Fuse.UI.Support.ViewModels;
@@ -138,11 +139,11 @@ namespace CyveZo.Talrelio
             {
                 // Only one ear's module is open at a time, so the other ear's item is unchecked
                 // before opening this one.
-                if (side == EarSide.RightEar)
+                if (side == EarSide.RIGHT_EAR)
                 {
                     REMLeft.IsChecked = false;
                 }
-                if (side == EarSide.LeftEar)
+                if (side == EarSide.LEFT_EAR)
                 {
                     REMRight.IsChecked = false;
                 }
@@ -275,18 +276,17 @@ namespace CyveZo.Talrelio
             {
                 if (FP_AGs.IsShowingTsg == false)
                 {
-                    _Session.CurrentFitPageViewMode = FitPageViewMode.Tsg;
-                    InitializeTSGViewMode(TSGChartViewModel.TSGViewMode.FromSession);
+                    _Session.CurrentFitPageViewMode = FitPageViewMode.TsgHLView;
+                    InitializeTSGViewMode(TSGChartViewModel.TSGViewMode.HLMode);
                     FP_AGs.IsShowingTsg = true;
                 }
             }
             else
             {
-                // Leaving TSG also covers a WNR view mode, resetting it to Pediatric or Normal
-                // according to the session's fitting mode.
-                if (FP_AGs.IsShowingTsg == true || _Session.CurrentFitPageViewMode == FitPageViewMode.Tsg || _Session.CurrentFitPageViewMode == FitPageViewMode.Wnr)
+                // Leaving TSG covers either TSG view mode, resetting it to the gain view.
+                if (FP_AGs.IsShowingTsg == true || _Session.CurrentFitPageViewMode == FitPageViewMode.TsgHLView || _Session.CurrentFitPageViewMode == FitPageViewMode.TsgDBSPLView)
                 {
-                    _Session.CurrentFitPageViewMode = CyveZo.Fuse.Domain.Session.Instance.IsInPediatricFittingMode ? FitPageViewMode.Pediatric : FitPageViewMode.Normal;
+                    _Session.CurrentFitPageViewMode = FitPageViewMode.GainView;
                     FP_AGs.IsShowingTsg = false;
                 }
             }
@@ -396,7 +396,7 @@ namespace CyveZo.Talrelio
                 // or cancelling leaves gains unchanged.
                 if (rd.DialogResult != null && rd.DialogResult is bool && (bool)rd.DialogResult)
                 {
-                    _Session.ReCalculate(EarSide.BothEars, rd.ViewModel.RecalculateAll);
+                    _Session.ReCalculate(EarSide.BOTH_EARS, rd.ViewModel.RecalculateAll);
                 }
             }
             catch (Exception ex)
@@ -407,7 +407,7 @@ namespace CyveZo.Talrelio
             {
                 // The measurement dirty flag is cleared on every path, including cancel and
                 // exceptions. The prompt therefore appears once per change.
-                _Session.MeasurementDataDirtyFlag = DirtyFlagMeasurementData.None;
+                _Session.MeasurementDataDirtyFlag = DirtyFlagMeasurementData.DF_NONE;
             }
         }
 
@@ -437,11 +437,11 @@ namespace CyveZo.Talrelio
             // The TSG check runs only for sides that have an active product.
             if (_Session.ActiveProductRight != null)
             {
-                WNRAndTSGManager.CheckForErrorInTSG(_Session, EarSide.RightEar);
+                WNRAndTSGManager.CheckForErrorInTSG(_Session, EarSide.RIGHT_EAR);
             }
             if (_Session.ActiveProductLeft != null)
             {
-                WNRAndTSGManager.CheckForErrorInTSG(_Session, EarSide.LeftEar);
+                WNRAndTSGManager.CheckForErrorInTSG(_Session, EarSide.LEFT_EAR);
             }
         }
 
@@ -697,7 +697,7 @@ namespace CyveZo.Talrelio
                 {
                     // A selected tool other than None or gain adjustment that is not visible has
                     // its content recreated. Every other case falls back to the gain page.
-                    if (navTools.SelectedChild != null && navTools.SelectedChild.NavigationType != NavigationType.None && navTools.SelectedChild.NavigationType != NavigationType.GainAdjustment && !navTools.SelectedChild.IsVisible)
+                    if (navTools.SelectedChild != null && navTools.SelectedChild.NavigationType != NavigationType.None && navTools.SelectedChild.NavigationType != NavigationType.GainAdjustment && navTools.SelectedChild.IsVisible != Visibility.Visible)
                     {
                         NavigationIDs navId = navTools.SelectedChild.NavigationID;
 
@@ -868,7 +868,7 @@ namespace CyveZo.Talrelio
 				}
 				else
 				{
-					FP_AGs.RefreshAudiogram(EarSide.BothEars);
+					FP_AGs.RefreshAudiogram(EarSide.BOTH_EARS);
 				}
 
                 UpdateUILinked();
@@ -921,12 +921,12 @@ namespace CyveZo.Talrelio
             // cases.
             switch (cb.SelectedIndex)
             {
-                case 1: //EarSide.LeftEar:
-                    ToggleRemModule(EarSide.LeftEar, FP_AGs.rtAGCtrl, cb.SelectedItem as MenuItem);
+                case 1: //EarSide.LEFT_EAR:
+                    ToggleRemModule(EarSide.LEFT_EAR, FP_AGs.rtAGCtrl, cb.SelectedItem as MenuItem);
                     break;
 
-                case 2: //EarSide.RightEar:
-                    ToggleRemModule(EarSide.RightEar, FP_AGs.ltAGCtrl, cb.SelectedItem as MenuItem);
+                case 2: //EarSide.RIGHT_EAR:
+                    ToggleRemModule(EarSide.RIGHT_EAR, FP_AGs.ltAGCtrl, cb.SelectedItem as MenuItem);
                     break;
 
                 case 4://save Noah
@@ -991,7 +991,7 @@ namespace CyveZo.Talrelio
             {
                 return;
             }
-            currentTool.RefreshSide(EarSide.BothEars, "ActiveProduct");
+            currentTool.RefreshSide(EarSide.BOTH_EARS, "ActiveProduct");
         }
 
         private void AutoREM_Click(object sender, RoutedEventArgs e)
