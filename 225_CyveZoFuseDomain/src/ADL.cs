@@ -34,6 +34,12 @@ namespace CyveZo.Fuse.Domain
         public ADLSupportLevels SupportLevel { get; set; }
 
         /// <summary>
+        /// Set by the ADL page's binaural reset: the binaural (E2E) logged data is to be cleared.
+        /// No writer in this version reads it yet.
+        /// </summary>
+        public bool ClearBASSADLLoggingData { get; set; }
+
+        /// <summary>
         /// Reads each parameter the demo data defines from the instrument (its RatatoskID gives the
         /// logged values, one a point in the points' order) into HIData, and works out the
         /// observations from them.

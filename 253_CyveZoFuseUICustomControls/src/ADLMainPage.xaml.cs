@@ -132,8 +132,8 @@ namespace CyveZo.Fuse.UI.CustomControls
 
         // The products are captured once here. The binaural reset checkbox works on these cached
         // products, while the other handlers query the session each time.
-        _RightProduct = _Session.GetActiveProduct(EarSide.RightEar);
-        _LeftProduct = _Session.GetActiveProduct(EarSide.LeftEar);
+        _RightProduct = _Session.GetActiveProduct(EarSide.RIGHT_EAR);
+        _LeftProduct = _Session.GetActiveProduct(EarSide.LEFT_EAR);
       }
 
 	
@@ -181,7 +181,7 @@ namespace CyveZo.Fuse.UI.CustomControls
       {
         // Writing the class default as well as the value means Close saves true for this
         // preference.
-        ShowADLObservations.DefaultValues[SourcePreference.Class] = ShowADLObservations.Value = true;
+        ShowADLObservations.DefaultValues[SourcePreference.User] = ShowADLObservations.Value = true;
       }
 
 
@@ -197,12 +197,12 @@ namespace CyveZo.Fuse.UI.CustomControls
       GetADLObservations();
 
 			// Hide the charts of a side without an active product
-			if (_Session.GetActiveProduct( EarSide.LeftEar ) == null)
+			if (_Session.GetActiveProduct( EarSide.LEFT_EAR ) == null)
 			{
 				((UIElement)LeftSide.Content).Visibility = System.Windows.Visibility.Hidden;
 			}
 
-			if (_Session.GetActiveProduct( EarSide.RightEar ) == null)
+			if (_Session.GetActiveProduct( EarSide.RIGHT_EAR ) == null)
 			{
 				((UIElement)RightSide.Content).Visibility = System.Windows.Visibility.Hidden;
 			}
@@ -218,8 +218,8 @@ namespace CyveZo.Fuse.UI.CustomControls
       // Build charts
       CreateCharts("ADLUseTimePerPreset", ADLChartType.Pie, new ChartDualContainer(), _StringService.GetString("3989"), _StringService.GetString("3991"));
       CreateCharts("ADLHistogramOnMeanVolumeControlLevelPreset1", ADLChartType.LineGraph, new ChartDualContainer(), statusLeft, _StringService.GetString("3992"));
-      CreateCharts("ADLMeanVolumeControlLevelPerPreset", ADLChartType.BarChart, new ChartDualContainer(), statusLeft, _StringService.GetString("3993"));
-      CreateCharts("ADLMeanVolumeControlLevelPerEnvironmentPreset1", ADLChartType.BarChart, new ChartDualContainer(), statusLeft, _StringService.GetString("3994"));
+      CreateCharts("ADLMeanVolumeControlLevelPerPreset", ADLChartType.Bar, new ChartDualContainer(), statusLeft, _StringService.GetString("3993"));
+      CreateCharts("ADLMeanVolumeControlLevelPerEnvironmentPreset1", ADLChartType.Bar, new ChartDualContainer(), statusLeft, _StringService.GetString("3994"));
 
       // Thumbs and containers from the view model are appended after the dual charts. Any E2E
       // thumb therefore ends up last in the slider.
@@ -236,9 +236,9 @@ namespace CyveZo.Fuse.UI.CustomControls
 		private void BtnCloseClicked(object sender, RoutedEventArgs e)
 		{
 			// save
-			ShowADLAfterRead.DefaultValues[SourcePreference.Class] = ShowADLAfterRead.Value;
-      ShowADLObservations.DefaultValues[SourcePreference.Class] = ShowADLObservations.Value;
-			ConfigMan.Instance.SavePreferences(SourcePreference.Class);
+			ShowADLAfterRead.DefaultValues[SourcePreference.User] = ShowADLAfterRead.Value;
+      ShowADLObservations.DefaultValues[SourcePreference.User] = ShowADLObservations.Value;
+			ConfigMan.Instance.SavePreferences(SourcePreference.User);
 
 			ParentWindow.Close();
 		}
@@ -290,7 +290,7 @@ namespace CyveZo.Fuse.UI.CustomControls
           string side = rb.Tag.ToString();
           // The Tag comes from the parent ItemsControl ("Right" or "Left"). Any other value maps
           // to None and the click is ignored.
-          EarSide esSide = (side== "Right") ? EarSide.RightEar : (side== "Left") ? EarSide.LeftEar : EarSide.NO_EARS;
+          EarSide esSide = (side== "Right") ? EarSide.RIGHT_EAR : (side== "Left") ? EarSide.LEFT_EAR : EarSide.NO_EARS;
           if (esSide != EarSide.NO_EARS)
           {
             ActiveProduct ap = _Session.GetActiveProduct(esSide);
@@ -571,14 +571,14 @@ namespace CyveZo.Fuse.UI.CustomControls
 			if (Thumbs.ListItems.Count() > 0)
 			{
 				// If the hearing instrument has more than one preset, show the pie charts by default. Otherwise show the E2E charts (last in the list)
-        ADLData adlData = ADLDataHelper.GetADLData(EarSide.RightEar, _Session);
+        ADLData adlData = ADLDataHelper.GetADLData(EarSide.RIGHT_EAR, _Session);
         int pieItems = 0;
 				if (adlData != null && adlData.Parameters.ContainsKey("ADLUseTimePerPreset"))
 				{
           pieItems = adlData.Parameters["ADLUseTimePerPreset"].ADLDataPoints.Count;
 
 				}
-        ADLData adlLeftData = ADLDataHelper.GetADLData(EarSide.LeftEar, _Session);
+        ADLData adlLeftData = ADLDataHelper.GetADLData(EarSide.LEFT_EAR, _Session);
         int pieLeftItems = 0;
         if (adlLeftData != null && adlLeftData.Parameters.ContainsKey("ADLUseTimePerPreset"))
         {
@@ -604,7 +604,7 @@ namespace CyveZo.Fuse.UI.CustomControls
     private List<WinADLLoggingState> LoadADLStates()
 		{
 			List<WinADLLoggingState> list = new List<WinADLLoggingState>();
-			list.Add(new WinADLLoggingState(ADLLoggingStates.Start, _StringService.GetString(LocalStrings.Start)));
+			list.Add(new WinADLLoggingState(ADLLoggingStates.On, _StringService.GetString(LocalStrings.Start)));
 			list.Add(new WinADLLoggingState(ADLLoggingStates.Reset, _StringService.GetString(LocalStrings.Reset)));
 			list.Add(new WinADLLoggingState(ADLLoggingStates.Off, _StringService.GetString(LocalStrings.Off)));
 			return list;
@@ -669,22 +669,22 @@ namespace CyveZo.Fuse.UI.CustomControls
       _lsObservations.Clear();
       lbADLObservations.ItemsSource = null;
 
-      ADLData adldata = ADLDataHelper.GetADLData(EarSide.LeftEar, _Session);
+      ADLData adldata = ADLDataHelper.GetADLData(EarSide.LEFT_EAR, _Session);
 
       if (adldata != null)
       {
         // Observations are calculated per ear before they are read from the Observations
         // dictionary.
-        adldata.CalculateObservations(EarSide.LeftEar);
-        AddObservationToList(ref adldata, EarSide.LeftEar);
+        adldata.CalculateObservations(EarSide.LEFT_EAR);
+        AddObservationToList(ref adldata, EarSide.LEFT_EAR);
       }
 
-      adldata = ADLDataHelper.GetADLData(EarSide.RightEar, _Session);
+      adldata = ADLDataHelper.GetADLData(EarSide.RIGHT_EAR, _Session);
 
       if (adldata != null)
       {
-        adldata.CalculateObservations(EarSide.RightEar);
-        AddObservationToList(ref adldata, EarSide.RightEar);
+        adldata.CalculateObservations(EarSide.RIGHT_EAR);
+        AddObservationToList(ref adldata, EarSide.RIGHT_EAR);
       }
 
       lbADLObservations.ItemsSource = _lsObservations;
@@ -710,7 +710,7 @@ namespace CyveZo.Fuse.UI.CustomControls
         }
         else
         {
-          var onSide = (side == EarSide.RightEar) ? _StringService.GetString(LocalStrings.RightSide) : _StringService.GetString(LocalStrings.LeftSide);
+          var onSide = (side == EarSide.RIGHT_EAR) ? _StringService.GetString(LocalStrings.RightSide) : _StringService.GetString(LocalStrings.LeftSide);
 
           _lsObservations.Add(new WinADLObservation(adlo, side, onSide));
         }
@@ -847,8 +847,8 @@ namespace CyveZo.Fuse.UI.CustomControls
 		/// </summary>
 		private void CreateCharts(string ADLParameter, ADLChartType type, ChartDualContainer chartContainer, ObjectName Title, ObjectName SubTitle)
 		{
-      CreateCharts(ADLParameter, type, EarSide.RightEar, chartContainer, Title, SubTitle);
-      CreateCharts(ADLParameter, type, EarSide.LeftEar, chartContainer, Title, SubTitle);
+      CreateCharts(ADLParameter, type, EarSide.RIGHT_EAR, chartContainer, Title, SubTitle);
+      CreateCharts(ADLParameter, type, EarSide.LEFT_EAR, chartContainer, Title, SubTitle);
 
 			// Add various references
 			_ChartContainers.Add(chartContainer);
@@ -872,7 +872,7 @@ namespace CyveZo.Fuse.UI.CustomControls
 				// every parameter, so the last one built is the one shown.
 				SummaryData sd = new SummaryData(ap, _Session, _ConfigMan);
 
-				if (side == EarSide.RightEar)
+				if (side == EarSide.RIGHT_EAR)
 				{
 					RightSummaryData.DataContext = sd;
 				}
@@ -885,7 +885,7 @@ namespace CyveZo.Fuse.UI.CustomControls
 
 
 
-        ADLParameter parameter = CyveZo.Fuse.Domain.Session.Instance.GetADLParameter(side, adlParameterID, ap.ProductStore.ClassifierHandles);
+        ADLParameter parameter = ADLDataHelper.GetADLData(side, _Session)?.GetADLParameter(adlParameterID, ap.ProductStore.ClassifierHandles);
 
         if (parameter != null)
         {
@@ -897,7 +897,7 @@ namespace CyveZo.Fuse.UI.CustomControls
 
             switch (type)
             {
-              case ADLChartType.BarChart:
+              case ADLChartType.Bar:
                 {
                   chart = ADLChartHelper.CreateBarChart(parameter);
                   // The thumb is built only for the first side processed, so each container gets
@@ -968,7 +968,7 @@ namespace CyveZo.Fuse.UI.CustomControls
             }
 
 
-            if (side == EarSide.RightEar)
+            if (side == EarSide.RIGHT_EAR)
             {
               chartContainer.RightChart = chart;
               RightChart.Children.Add(chart);

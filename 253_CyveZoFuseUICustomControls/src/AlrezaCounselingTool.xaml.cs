@@ -46,7 +46,7 @@ namespace CyveZo.Fuse.UI.CustomControls
             {
                 _ViewModel = new CounselingHLSimViewModel(Session.Instance,
                                                                  new AudiogramControlService(audiogramChart),
-                                                                 new DrawingCanvasService(leftDrawingCanvas, rightDrawingCanvas, EarSide.All),
+                                                                 new DrawingCanvasService(leftDrawingCanvas, rightDrawingCanvas, EarSide.BOTH_EARS),
                                                                  new HLSimService(HLSimPlayer.Instance, progressBar, simulationChart),
                                                                  _StringSvcMgr);
             }

@@ -12,7 +12,7 @@ namespace CyveZo.Fuse.UI.CustomControls.AudiogramDisplayOptions {
         /// </summary>
         private readonly Dictionary<string, PropertyChangedEventArgs> _ArgsCache = new Dictionary<string, PropertyChangedEventArgs>();
 
-        protected const InputLevels _InputLevel = InputLevels.HardwareRefDb;
+        protected const InputLevels _InputLevel = InputLevels.Undefined;
 
         private readonly IList<CurveChartRelation> _Relations;
 

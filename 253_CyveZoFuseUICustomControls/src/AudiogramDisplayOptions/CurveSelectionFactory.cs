@@ -77,7 +77,7 @@ namespace CyveZo.Fuse.UI.CustomControls.AudiogramDisplayOptions
             _Audiograms = audiograms;
             _Charts = charts;
 
-            DefaultSelectionType = CurveTypes.Conventional;
+            DefaultSelectionType = CurveTypes.AirConduction;
             MatchSides = true;
             VerifyOrThrow();
         }
@@ -94,7 +94,7 @@ namespace CyveZo.Fuse.UI.CustomControls.AudiogramDisplayOptions
 
             foreach (IAudiogram audiogram in _Audiograms)
             {
-                AddRelationsForAudiogram(CurveTypes.Conventional, relations, audiogram);
+                AddRelationsForAudiogram(CurveTypes.AirConduction, relations, audiogram);
             }
         }
 
@@ -103,7 +103,7 @@ namespace CyveZo.Fuse.UI.CustomControls.AudiogramDisplayOptions
             // Always returns two options in this order: conventional first, then in-situ.
             return new List<CurveSelection>
             {
-                GetDisplayOption(CurveTypes.Conventional), GetDisplayOption(CurveTypes.InSitu)
+                GetDisplayOption(CurveTypes.AirConduction), GetDisplayOption(CurveTypes.InSituAirConduction)
             };
         }
 
@@ -209,9 +209,9 @@ namespace CyveZo.Fuse.UI.CustomControls.AudiogramDisplayOptions
         {
             switch (type)
             {
-                case CurveTypes.Conventional:
+                case CurveTypes.AirConduction:
                     return new ConventionalCurveChartRelation(audiogram, chart);
-                case CurveTypes.InSitu:
+                case CurveTypes.InSituAirConduction:
                     return new InSituCurveChartRelation(audiogram, chart);
             }
 
@@ -224,8 +224,8 @@ namespace CyveZo.Fuse.UI.CustomControls.AudiogramDisplayOptions
             
             switch (type)
             {
-                case CurveTypes.Conventional: return _StringService.GetString(LocalStringIDs.ConventionalAudiogram);
-                case CurveTypes.InSitu: return _StringService.GetString(LocalStringIDs.InsituAudiogram);
+                case CurveTypes.AirConduction: return _StringService.GetString(LocalStringIDs.ConventionalAudiogram);
+                case CurveTypes.InSituAirConduction: return _StringService.GetString(LocalStringIDs.InsituAudiogram);
             }
 
             // Types without a string ID get a null option name.

@@ -2,14 +2,6 @@ using System.Windows;
 using System.Windows.Controls;
 using CyveZo.Fuse.Domain;
 using CyveZo.Fuse.DomainFeatures;
-using CyveZo.Fuse.DomainFeatures.HearingInstrument.BeepsVc.Impl;
-using CyveZo.Fuse.DomainFeatures.HearingInstrument.BeepsVc.Interfaces;
-using CyveZo.Fuse.DomainFeatures.HearingInstrument.Directionality.Impl;
-using CyveZo.Fuse.DomainFeatures.HearingInstrument.Directionality.Interfaces;
-using CyveZo.Fuse.DomainFeatures.HearingInstrument.Volume.Impl;
-using CyveZo.Fuse.DomainFeatures.HearingInstrument.Volume.Interfaces;
-using CyveZo.Fuse.DomainFeatures.HearingInstrument.ProgramButton.Impl;
-using CyveZo.Fuse.DomainFeatures.HearingInstrument.ProgramButton.Interfaces;
 using CyveZo.Fuse.UI.CustomControls.BeepsVc.ViewModels;
 
 namespace CyveZo.Fuse.UI.CustomControls.BeepsVc.Views

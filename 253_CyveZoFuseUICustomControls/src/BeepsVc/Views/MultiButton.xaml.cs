@@ -7,13 +7,10 @@ using System.Windows.Documents;
 using System.Windows.Input;
 using CyveZo.Fuse.DomainFeature.Interfaces;
 using CyveZo.Fuse.DomainFeatures;
-using CyveZo.Fuse.DomainFeatures.HearingInstrument.BeepsVc.Impl;
-using CyveZo.Fuse.DomainFeatures.HearingInstrument.ProgramButton.Impl;
 using CyveZo.Fuse.UI.CustomControls.BeepsVc.ViewModels;
 using CyveZo.Fuse.Common;
 using System.ComponentModel;
 using CyveZo.Fuse.Domain;
-using CyveZo.Fuse.DomainFeatures.HearingInstrument.BeepsVc.Interfaces;
 
 namespace CyveZo.Fuse.UI.CustomControls.BeepsVc.Views
 {

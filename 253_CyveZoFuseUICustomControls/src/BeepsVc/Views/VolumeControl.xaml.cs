@@ -8,8 +8,6 @@ using CyveZo.Fuse.Common;
 using System.ComponentModel;
 using CyveZo.Fuse.DomainFeature.Interfaces;
 using CyveZo.Fuse.DomainFeatures;
-using CyveZo.Fuse.DomainFeatures.HearingInstrument.BeepsVc.Impl;
-using CyveZo.Fuse.DomainFeatures.HearingInstrument.ProgramButton.Impl;
 
 namespace CyveZo.Fuse.UI.CustomControls.BeepsVc.Views
 {
