@@ -9,7 +9,8 @@ namespace CyveZo.Fuse.UI.CustomControls.TsgChart.ViewModels
 {
     /// <summary>
     /// One ear of the TSG chart: the program's TSG curve and the ear's audiogram drawn on the ear's
-    /// chart by the builder of the current scale (dB SPL or HL), redrawn when either changes.
+    /// chart by the builder of the current scale (dB SPL or HL), redrawn when either changes; a
+    /// side without a builder draws nothing.
     /// </summary>
     public class TsgChartSide : IDisposable
     {
@@ -21,7 +22,7 @@ namespace CyveZo.Fuse.UI.CustomControls.TsgChart.ViewModels
 
         public TsgChartSide(ITsgChartSessionService sessionService, IAudiogramsService audiogramsService, AudiogramBuilder builder)
         {
-            if (sessionService == null || audiogramsService == null || builder == null)
+            if (sessionService == null || audiogramsService == null)
             {
                 throw new ArgumentNullException("Constructor arguments to TsgChartSide cannot be null.");
             }
@@ -49,18 +50,20 @@ namespace CyveZo.Fuse.UI.CustomControls.TsgChart.ViewModels
         }
 
         /// <summary>
-        /// A new scale takes a builder of that scale over the same chart; the caller redraws.
+        /// A new scale takes a builder of that scale over the same chart (none without a chart);
+        /// the caller redraws.
         /// </summary>
         public TsgChartViewModel.CurveViews CurveView
         {
             get { return _CurveView; }
             set
             {
-                if (value == _CurveView || _Builder == null)
+                if (value == _CurveView)
                     return;
 
                 _CurveView = value;
-                _Builder = value == TsgChartViewModel.CurveViews.Hl
+                if (_Builder != null)
+                    _Builder = value == TsgChartViewModel.CurveViews.Hl
                     ? (AudiogramBuilder)new HlAudiogramBuilder(_Builder)
                     : new DbSplAudiogramBuilder(_Builder);
             }
