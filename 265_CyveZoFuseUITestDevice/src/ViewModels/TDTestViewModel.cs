@@ -189,7 +189,7 @@ namespace CyveZo.Fuse.UI.TestDevice.ViewModels
         {
             // e.Result must hold a boxed CommunicationStatusMessage; the unboxing cast throws for
             // any other type or for null. A lost connection is handed to the base handler.
-            if ((CommunicationStatusMessage)e.Result == CommunicationStatusMessage.ConnectionLost)
+            if ((CommunicationStatusMessage)e.Result == CommunicationStatusMessage.DeviceNotConnected)
             {
                 base.FrameworkController_ReconnectCompleted(sender, e);
                 return;
@@ -200,7 +200,7 @@ namespace CyveZo.Fuse.UI.TestDevice.ViewModels
                 // is kept and only the controls refresh: in BackAndTesting that leaves Back
                 // disabled and Next reading Restore.
                 if (!IsConnectionMissing)
-                    StateMachine.SetNextState(ConnectionStateEvents.ReconnectFlow);
+                    StateMachine.SetNextState(ConnectionStateEvents.ReConnectSucceeded);
                 else
                     UpdateControls();
             }
@@ -213,7 +213,7 @@ namespace CyveZo.Fuse.UI.TestDevice.ViewModels
         {
             // Only a failed detection covering both sides refreshes the screen; one-sided or
             // successful results are ignored here.
-            if (sender is EarSide && ((EarSide)sender) == EarSide.TwoSides && ((CommunicationStatusMessage)e.Result) == CommunicationStatusMessage.DetectFailed)
+            if (sender is EarSide && ((EarSide)sender) == EarSide.BOTH_EARS && ((CommunicationStatusMessage)e.Result) == CommunicationStatusMessage.GeneralFailure)
                 UpdateControls();
         }
 
@@ -225,9 +225,9 @@ namespace CyveZo.Fuse.UI.TestDevice.ViewModels
             // A failed backup or transfer raises FatalError only outside OnDemandTestingError, so
             // an error state set by a lost connection is not replaced.
             if (IsReadyForTest)
-                StateMachine.SetNextState(ConnectionStateEvents.BackAndTesting);
-            else if (StateMachine.ConnectionState != ConnectionStates.OnDemandTestingError)
-                StateMachine.SetNextState(ConnectionStateEvents.FatalError);
+                StateMachine.SetNextState(ConnectionStateEvents.None);
+            else if (StateMachine.ConnectionState != ConnectionStates.TDConnectionLost)
+                StateMachine.SetNextState(ConnectionStateEvents.Failed);
         }
 
         void FrameworkController_RestoreSettingsCompleted(object sender, FuseWorkerCompletedEventArgs e)
@@ -235,10 +235,10 @@ namespace CyveZo.Fuse.UI.TestDevice.ViewModels
             // Moves to BackAndTesting when the restore was started by Next in RestoreSetting, or
             // when IsRestored reports success. Otherwise FatalError is raised, unless the machine
             // already sits in OnDemandTestingError.
-            if (_PreviousState == ConnectionStates.RestoreSetting || IsRestored)
-                StateMachine.SetNextState(ConnectionStateEvents.BackAndTesting);
-            else if (StateMachine.ConnectionState != ConnectionStates.OnDemandTestingError)
-                StateMachine.SetNextState(ConnectionStateEvents.FatalError);
+            if (_PreviousState == ConnectionStates.TDWarning || IsRestored)
+                StateMachine.SetNextState(ConnectionStateEvents.None);
+            else if (StateMachine.ConnectionState != ConnectionStates.TDConnectionLost)
+                StateMachine.SetNextState(ConnectionStateEvents.Failed);
         }
 
         protected override void InitializeViewModel()
@@ -278,18 +278,18 @@ namespace CyveZo.Fuse.UI.TestDevice.ViewModels
         {
             if (StateMachine != null)
             {
-                if (StateMachine.ConnectionState == ConnectionStates.RestoreSetting)
+                if (StateMachine.ConnectionState == ConnectionStates.TDWarning)
                 {
                     // On the warning page, Back returns along the path the user came in by, chosen
                     // from the state recorded when Next was last pressed.
-                    if (_PreviousState == ConnectionStates.BackAndTesting)
-                        StateMachine.SetNextState(ConnectionStateEvents.BackFromRestoreWarnning);
-                    else if (_PreviousState == ConnectionStates.MissingConnection)
-                        StateMachine.SetNextState(ConnectionStateEvents.BackRestoreError);
-                    else if (_PreviousState == ConnectionStates.OnDemandTestingError)
-                        StateMachine.SetNextState(ConnectionStateEvents.ClickRestoreAfterHIReconnected);
+                    if (_PreviousState == ConnectionStates.TDTest)
+                        StateMachine.SetNextState(ConnectionStateEvents.Back);
+                    else if (_PreviousState == ConnectionStates.TDRestore)
+                        StateMachine.SetNextState(ConnectionStateEvents.ShowRestore);
+                    else if (_PreviousState == ConnectionStates.TDConnectionLost)
+                        StateMachine.SetNextState(ConnectionStateEvents.ShowConnectionLost);
                     else
-                        StateMachine.SetNextState(ConnectionStateEvents.BackToPreviousScreen);
+                        StateMachine.SetNextState(ConnectionStateEvents.Back);
                     // RestoreSetting shows the warning body, so leaving it switches back to the
                     // test body.
                     TestBodyMode = BodyMode.Test;
@@ -297,7 +297,7 @@ namespace CyveZo.Fuse.UI.TestDevice.ViewModels
                 else
                 {
                     // Outside the warning page, Back always leaves this screen.
-                    StateMachine.SetNextState(ConnectionStateEvents.BackToPreviousScreen);
+                    StateMachine.SetNextState(ConnectionStateEvents.Back);
                 }
             }
             else                                    //For Design Time Initialization only
@@ -319,39 +319,36 @@ namespace CyveZo.Fuse.UI.TestDevice.ViewModels
             _PreviousState = StateMachine.ConnectionState;
             switch (StateMachine.ConnectionState)
             {
-                case ConnectionStates.BackAndTesting:
-                case ConnectionStates.MissingConnection:
+                case ConnectionStates.TDBackupTransfer:
+                case ConnectionStates.TDTest:
+                case ConnectionStates.TDRestore:
                     // With all instruments connected, Next continues the testing flow. With one
                     // missing, the exit warning is shown first, because the missing instrument
                     // still holds test settings.
                     if (!IsConnectionMissing)
-                        StateMachine.SetNextState(ConnectionStateEvents.BackAndTesting);
+                        StateMachine.SetNextState(ConnectionStateEvents.None);
                     else
                     {
                         WarningMessage = Warnings.Exit;
-                        StateMachine.SetNextState(ConnectionStateEvents.ExitFromWarning);
+                        StateMachine.SetNextState(ConnectionStateEvents.ShowWarning);
                     }
                     break;
 
                 // Next on the warning page raises the same event as Next during an active transfer
                 // or restore.
-                case ConnectionStates.RestoreSetting:
-                    StateMachine.SetNextState(ConnectionStateEvents.ClickNextToRestoreError);
+                case ConnectionStates.TDWarning:
+                    StateMachine.SetNextState(ConnectionStateEvents.Continue);
                     break;
 
-                case ConnectionStates.TransferringSetting:
-                case ConnectionStates.RestoringSetting:
-                    StateMachine.SetNextState(ConnectionStateEvents.ClickNextToRestoreError);
+                case ConnectionStates.TDTransfering:
+                case ConnectionStates.TDRestoring:
+                    StateMachine.SetNextState(ConnectionStateEvents.Continue);
                     break;
 
-                case ConnectionStates.SearchDevice:
-                    StateMachine.SetNextState(ConnectionStateEvents.ExitFromWarning);
-                    break;
-
-                case ConnectionStates.OnDemandTestingError:
+                case ConnectionStates.TDConnectionLost:
                     // ShowWarningIfExit chooses between the exit warning and the restore-error
                     // path.
-                    StateMachine.SetNextState(ShowWarningIfExit ? ConnectionStateEvents.ExitFromWarning : ConnectionStateEvents.ClickNextToRestoreError);
+                    StateMachine.SetNextState(ShowWarningIfExit ? ConnectionStateEvents.ShowWarning : ConnectionStateEvents.Continue);
                     break;
 
                 // In any other state Next does nothing, and _PreviousState still holds the state
@@ -367,10 +364,10 @@ namespace CyveZo.Fuse.UI.TestDevice.ViewModels
         void ExecuteReconnectRestore(Window window)
         {
             if (StateMachine != null)
-                if (StateMachine.ConnectionState == ConnectionStates.RestoreSetting)
+                if (StateMachine.ConnectionState == ConnectionStates.TDWarning)
                 {
                     TestBodyMode = BodyMode.Test;
-                    StateMachine.SetNextState(ConnectionStateEvents.BackToPreviousScreen);
+                    StateMachine.SetNextState(ConnectionStateEvents.Back);
                     StateMachine.FrameworkController.ReconnectAsync(true);
                 }
                 else
@@ -392,11 +389,11 @@ namespace CyveZo.Fuse.UI.TestDevice.ViewModels
             // controls as they were.
             switch (StateMachine.ConnectionState)
             {
-                case ConnectionStates.BackAndTesting:
+                case ConnectionStates.TDTest:
                     // An error takes precedence over a missing instrument in both icon and
                     // message. Back is enabled only when nothing is missing.
-                    UpdateControls(AnyError ? Icons.Error : Icons.Success,
-                         AnyError ? Messages.ErrorOccurred : IsConnectionMissing ? Messages.DevicesCouldnotBeReconnected : Messages.TestSettingsMessage,
+                    UpdateControls(AnyError ? Icons.Error : Icons.Information,
+                         AnyError ? Messages.Error : IsConnectionMissing ? Messages.DevicesCouldnotBeReconnected : Messages.Test,
                          !IsConnectionMissing ? ButtonText.Exit : ButtonText.Restore,
                         true,
                         !IsConnectionMissing,
@@ -404,7 +401,7 @@ namespace CyveZo.Fuse.UI.TestDevice.ViewModels
                         ButtonState.Hidden,
                         Warnings.Exit);
                     break;
-                case ConnectionStates.TransferringSetting:
+                case ConnectionStates.TDTransfering:
                     UpdateControls(Icons.None,
                         Messages.None,
                         ButtonText.Transfer,
@@ -414,22 +411,22 @@ namespace CyveZo.Fuse.UI.TestDevice.ViewModels
                         ButtonState.Hidden,
                         Warnings.Exit);
                     break;
-                case ConnectionStates.SearchDevice:
-                    // Once any instrument is detected, Next becomes Reconnect. Until then it reads
-                    // Restore, with the message that the window closes after a successful restore.
-                    UpdateControls(AnyDetected ? Icons.Success : Icons.Information,
-                        AnyDetected ? Messages.DevicesCouldnotBeReconnected : Messages.WindowCloseRestore,
-                        AnyDetected ? ButtonText.Reconnect : ButtonText.Restore,
+                case ConnectionStates.TDBackupTransfer:
+                    // Before the transfer: the backup message and Transfer while every instrument
+                    // is connected; with one missing, Next is off and Reconnect finds it again.
+                    UpdateControls(IsConnectionMissing ? Icons.Warning : Icons.Information,
+                        IsConnectionMissing ? Messages.DevicesCouldnotBeReconnected : Messages.BackupTransfer,
+                        ButtonText.Transfer,
+                        !IsConnectionMissing,
                         true,
-                        false,
                         ButtonText.Reconnect,
-                        ButtonState.VisibleEnabled,
+                        IsConnectionMissing ? ButtonState.VisibleEnabled : ButtonState.Hidden,
                         Warnings.Exit);
                     break;
-                case ConnectionStates.MissingConnection:
+                case ConnectionStates.TDRestore:
                     // Without an error or a missing instrument, no icon and no message are shown.
-                    UpdateControls(AnyError ? Icons.Error : IsConnectionMissing ? Icons.Success : Icons.None,
-                        AnyError ? Messages.ErrorOccurred : IsConnectionMissing ? Messages.DevicesCouldnotBeReconnected : Messages.None,
+                    UpdateControls(AnyError ? Icons.Error : IsConnectionMissing ? Icons.Information : Icons.None,
+                        AnyError ? Messages.Error : IsConnectionMissing ? Messages.DevicesCouldnotBeReconnected : Messages.None,
                         ButtonText.Restore,
                         true,
                         !IsConnectionMissing,
@@ -437,7 +434,7 @@ namespace CyveZo.Fuse.UI.TestDevice.ViewModels
                         ButtonState.Hidden,
                         Warnings.Exit);
                     break;
-                case ConnectionStates.RestoringSetting:
+                case ConnectionStates.TDRestoring:
                     // Next and Back are both disabled while the restore runs.
                     UpdateControls(Icons.Information,
                         Messages.Restore,
@@ -448,7 +445,7 @@ namespace CyveZo.Fuse.UI.TestDevice.ViewModels
                         ButtonState.Hidden,
                         Warnings.Exit);
                     break;
-                case ConnectionStates.RestoreSetting:
+                case ConnectionStates.TDWarning:
                     // While any instrument is connected or detected, the reconnect/restore button
                     // is hidden and no warning is set. Otherwise the button shows disabled with
                     // the exit warning.
@@ -460,9 +457,9 @@ namespace CyveZo.Fuse.UI.TestDevice.ViewModels
                         true,
                         ButtonText.Reconnect,
                         AnyConnected || AnyDetected ? ButtonState.Hidden : ButtonState.VisibleDisabled,
-                        AnyConnected || AnyDetected ? Warnings.None : Warnings.Exit);
+                        AnyConnected || AnyDetected ? Warnings.MissingConnection : Warnings.Exit);
                     break;
-                case ConnectionStates.OnDemandTestingError:
+                case ConnectionStates.TDConnectionLost:
                     TestBodyMode = BodyMode.Test;
                     // The reconnect/restore button stays enabled here, so the user can try again
                     // after the connection loss.
@@ -512,8 +509,8 @@ namespace CyveZo.Fuse.UI.TestDevice.ViewModels
         {
             List<KeyBinding> bindings = new List<KeyBinding>()
             {
-                new KeyBinding(NextCommand, StateMachine.ConnectionState == ConnectionStates.RestoreSetting ? Key.Escape : Key.Enter, ModifierKeys.None),
-                new KeyBinding(BackCommand, StateMachine.ConnectionState == ConnectionStates.RestoreSetting ? Key.Enter : Key.Escape, ModifierKeys.None)
+                new KeyBinding(NextCommand, StateMachine.ConnectionState == ConnectionStates.TDWarning ? Key.Escape : Key.Enter, ModifierKeys.None),
+                new KeyBinding(BackCommand, StateMachine.ConnectionState == ConnectionStates.TDWarning ? Key.Enter : Key.Escape, ModifierKeys.None)
             };
 
             return bindings;

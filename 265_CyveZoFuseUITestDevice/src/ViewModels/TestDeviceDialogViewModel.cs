@@ -117,7 +117,7 @@ namespace CyveZo.Fuse.UI.TestDevice.ViewModels
         /// Parameterless constructor for the designer; every dependency is null, so only the
         /// design-mode path is meaningful.
         /// </summary>
-        public TestDeviceDialogViewModel() : this(null, null, null, TestDeviceWindowState.Scan, null, false) { }
+        public TestDeviceDialogViewModel() : this(null, null, null, TestDeviceWindowState.TestModeNotConnected, null, false) { }
 
         public TestDeviceDialogViewModel(ISession session, 
                                          IFrameWorkController frameworkController,
@@ -184,9 +184,9 @@ namespace CyveZo.Fuse.UI.TestDevice.ViewModels
 
             NavigationViewModel.NavigationObjects.Add(new NavigationControl.Models.NavigationItem(GetString(RunTimeStringIDs.Test), navigationCommand));
 
-            // Index 1 is the Start step, which matches the TestSelected state set for Test in
+            // Index 1 is the Start step, which matches the TDStart state set for TestModeConnected in
             // InitializeViewModels; every other state starts on Connection at index 0.
-            if (testDeviceWindowState == TestDeviceWindowState.Test)
+            if (testDeviceWindowState == TestDeviceWindowState.TestModeConnected)
             {
                 NavigationViewModel.CurrrentNavigationObject = NavigationViewModel.NavigationObjects[1];
             }
@@ -230,7 +230,7 @@ namespace CyveZo.Fuse.UI.TestDevice.ViewModels
 
             // Same index rule as the run-time path: Test opens on Start and anything else on
             // Connection.
-            if (testDeviceWindowState == TestDeviceWindowState.Test)
+            if (testDeviceWindowState == TestDeviceWindowState.TestModeConnected)
             {
                 NavigationViewModel.CurrrentNavigationObject = NavigationViewModel.NavigationObjects[1];
             }
@@ -253,7 +253,7 @@ namespace CyveZo.Fuse.UI.TestDevice.ViewModels
             // Maps the window state to the connection dialog's state by enum member name; if no
             // member of that name exists, TryParse leaves its out value at
             // default(ConnectionWindowState).
-            ConnectionWindowState newState = ConnectionWindowState.None;
+            ConnectionWindowState newState = ConnectionWindowState.TestModeNotConnected;
             Enum.TryParse(testDeviceWindowState.ToString(), out newState);
 
             ConnectionDialogViewModel = new ConnectionDialogViewModel(_Session,
@@ -267,11 +267,11 @@ namespace CyveZo.Fuse.UI.TestDevice.ViewModels
             // model alive.
             ConnectionDialogViewModel.UpdateConnectionState += ConnectionDialogViewModel_UpdateConnectionState;
 
-            // Opening directly in Test behaves as if TestSelected had already been reported, so
+            // Opening directly in Test behaves as if TDStart had already been reported, so
             // the Start and Test screen models exist from the outset.
-            if (testDeviceWindowState == TestDeviceWindowState.Test)
+            if (testDeviceWindowState == TestDeviceWindowState.TestModeConnected)
             {
-                UpdateWindowState(ConnectionStates.TestSelected);
+                UpdateWindowState(ConnectionStates.TDStart);
             }
         }
 
@@ -283,23 +283,23 @@ namespace CyveZo.Fuse.UI.TestDevice.ViewModels
         {
             switch (connectionState)
             {
-                case ConnectionStates.TestSelected:
+                case ConnectionStates.TDStart:
                     return GetString(RunTimeStringIDs.Start);
 
-                case ConnectionStates.TemplateStartSelected:
+                case ConnectionStates.TDSelection:
                     return GetString(RunTimeStringIDs.Selection);
 
-                case ConnectionStates.TestRunning:
-                case ConnectionStates.TestRunningRepeat:
-                case ConnectionStates.TestRunningEND:
-                case ConnectionStates.TestNoTestSelected:
-                case ConnectionStates.TemplateResultUUT_A:
-                case ConnectionStates.TemplateResultUUT_B:
+                case ConnectionStates.TDBackupTransfer:
+                case ConnectionStates.TDTransfering:
+                case ConnectionStates.TDTest:
+                case ConnectionStates.TDRestore:
+                case ConnectionStates.TDRestoring:
                     return GetString(RunTimeStringIDs.Test);
 
-                // TestCompleted keeps whichever step is current; this needs
+                // The warning and connection-lost screens keep whichever step is current; this needs
                 // CurrrentNavigationObject to be set already.
-                case ConnectionStates.TestCompleted:
+                case ConnectionStates.TDWarning:
+                case ConnectionStates.TDConnectionLost:
                     return NavigationViewModel.CurrrentNavigationObject.Header;
             }
 
@@ -313,7 +313,7 @@ namespace CyveZo.Fuse.UI.TestDevice.ViewModels
         {
             switch (connectionState)
             {
-                case ConnectionStates.TestSelected:
+                case ConnectionStates.TDStart:
                 {
                     if (TDStartViewModel == null)
                     {
@@ -328,7 +328,7 @@ namespace CyveZo.Fuse.UI.TestDevice.ViewModels
                     break;
                 }
 
-                case ConnectionStates.TemplateStartSelected:
+                case ConnectionStates.TDSelection:
                 {
                     if (TDSelectionViewModel == null)
                     {
@@ -341,13 +341,13 @@ namespace CyveZo.Fuse.UI.TestDevice.ViewModels
                     break;
                 }
 
-                case ConnectionStates.TestRunning:
-                case ConnectionStates.TestRunningRepeat:
-                case ConnectionStates.TestRunningEND:
-                case ConnectionStates.TestNoTestSelected:
-                case ConnectionStates.TemplateResultUUT_A:
-                case ConnectionStates.TemplateResultUUT_B:
-                case ConnectionStates.TestCompleted:
+                case ConnectionStates.TDBackupTransfer:
+                case ConnectionStates.TDTransfering:
+                case ConnectionStates.TDTest:
+                case ConnectionStates.TDRestore:
+                case ConnectionStates.TDRestoring:
+                case ConnectionStates.TDWarning:
+                case ConnectionStates.TDConnectionLost:
                 {
                     InitializeTDTestViewModel();
                     break;

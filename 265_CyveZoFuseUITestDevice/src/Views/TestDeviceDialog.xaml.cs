@@ -77,7 +77,7 @@ namespace CyveZo.Fuse.UI.TestDevice.Views
         private void ConnectionDialogViewModel_UpdateConnectionViewModelState(ConnectionViewModelStates connectionViewModelState)
         {
             // Reset window size if we are showing disconnect dialog
-            if(_PreviousConnectionViewModelState == ConnectionViewModelStates.Disconnected)
+            if(_PreviousConnectionViewModelState == ConnectionViewModelStates.Disconnect)
                 SizeToContent = SizeToContent.Manual;
 
             // The new state is stored before the animation starts, so AnimationCompleted sees the
@@ -99,7 +99,7 @@ namespace CyveZo.Fuse.UI.TestDevice.Views
         private void TestDeviceDialog_AnimationCompleted()
         {
             // Adjust window size if restoration is completed and we are going to show the disconnect dialog
-            if (_PreviousConnectionViewModelState == ConnectionViewModelStates.Disconnected)
+            if (_PreviousConnectionViewModelState == ConnectionViewModelStates.Disconnect)
                 SizeToContent = SizeToContent.Height;
 
             // The connection dialog view model is told only once the resize has ended, so its next
@@ -147,11 +147,11 @@ namespace CyveZo.Fuse.UI.TestDevice.Views
 
             switch (connectionViewModelState)
             {
-                case ConnectionViewModelStates.ConnectionType:
+                case ConnectionViewModelStates.CommunicationInterface:
                     if (TestDeviceViewModel.ConnectionDialogViewModel.ConnectionTypeViewModel != null)
                         this.InputBindings.AddRange(TestDeviceViewModel.ConnectionDialogViewModel.ConnectionTypeViewModel.GetKeyBindings());
                     break;
-                case ConnectionViewModelStates.Wireless:
+                case ConnectionViewModelStates.DetectWireless:
                     if (TestDeviceViewModel.ConnectionDialogViewModel.ConnectionWirelessViewModel != null)
                         this.InputBindings.AddRange(TestDeviceViewModel.ConnectionDialogViewModel.ConnectionWirelessViewModel.GetKeyBindings());
                     break;
@@ -167,29 +167,31 @@ namespace CyveZo.Fuse.UI.TestDevice.Views
                     if (TestDeviceViewModel.ConnectionDialogViewModel.DisconnectViewModel != null)
                         this.InputBindings.AddRange(TestDeviceViewModel.ConnectionDialogViewModel.DisconnectViewModel.GetKeyBindings());
                     break;
-                case ConnectionViewModelStates.ConnectionWarning:
+                case ConnectionViewModelStates.Warning:
                     if (TestDeviceViewModel.ConnectionDialogViewModel.ConnectionWarningViewModel != null)
                         this.InputBindings.AddRange(TestDeviceViewModel.ConnectionDialogViewModel.ConnectionWarningViewModel.GetKeyBindings());
                     break;
-                case ConnectionViewModelStates.ApplyToProduct:
+                case ConnectionViewModelStates.Save:
                     if (TestDeviceViewModel.ConnectionDialogViewModel.SaveViewModel != null)
                         this.InputBindings.AddRange(TestDeviceViewModel.ConnectionDialogViewModel.SaveViewModel.GetKeyBindings());
                     break;
-                case ConnectionViewModelStates.TestDeviceStart:
+                case ConnectionViewModelStates.TDStart:
                     if (TestDeviceViewModel.TDStartViewModel != null)
                         this.InputBindings.AddRange(TestDeviceViewModel.TDStartViewModel.GetKeyBindings());
                     break;
-                case ConnectionViewModelStates.TestDeviceSelection:
+                case ConnectionViewModelStates.TDSelection:
                     if (TestDeviceViewModel.TDSelectionViewModel != null)
                         this.InputBindings.AddRange(TestDeviceViewModel.TDSelectionViewModel.GetKeyBindings());
                     break;
-                // The check, integrity, restore and test steps all share the shortcuts of the
+                // The backup-transfer, transfer, test, restore, warning and connection-lost steps all share the shortcuts of the
                 // single test view model.
-                case ConnectionViewModelStates.TestSetUpChecks:
-                case ConnectionViewModelStates.RestoreSetUpChecks:
-                case ConnectionViewModelStates.DataIntegrityCheck:
-                case ConnectionViewModelStates.Restore:
-                case ConnectionViewModelStates.Test:
+                case ConnectionViewModelStates.TDBackupTransfer:
+                case ConnectionViewModelStates.TDTransfering:
+                case ConnectionViewModelStates.TDTest:
+                case ConnectionViewModelStates.TDRestore:
+                case ConnectionViewModelStates.TDRestoring:
+                case ConnectionViewModelStates.TDWarning:
+                case ConnectionViewModelStates.TDConnectionLost:
                     if (TestDeviceViewModel.TDTestViewModel != null)
                         this.InputBindings.AddRange(TestDeviceViewModel.TDTestViewModel.GetKeyBindings());
                     break;
