@@ -65,7 +65,7 @@ namespace CyveZo.Fuse.UI.ExpressFit.ViewModels
             set { SetValue(ExpressFitViewModelProperty, value); }
         }
 
-        public ExpressFitDialogViewModel() : this((ISession)null, (IFrameWorkController)null, (IConfigMan)null, (IStringServiceManager)null, ExpressFitWindowState.ExpressFit, PowerBands.All, (DelegateCommand)null, false)
+        public ExpressFitDialogViewModel() : this((ISession)null, (IFrameWorkController)null, (IConfigMan)null, (IStringServiceManager)null, ExpressFitWindowState.ExpressFitFull, PowerBands.All, (DelegateCommand)null, false)
         {
         }
 

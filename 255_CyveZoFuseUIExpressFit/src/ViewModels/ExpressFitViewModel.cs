@@ -90,7 +90,7 @@ namespace CyveZo.Fuse.UI.ExpressFit.ViewModels
 		/// Parameterless constructor for the designer. It passes a null session, controller and
 		/// config, so only design-mode initialization is meaningful.
 		/// </summary>
-		public ExpressFitViewModel() : this(null, null, null, null, ExpressFitWindowState.ReducedFit, PowerBands.BTE, null, false)
+		public ExpressFitViewModel() : this(null, null, null, null, ExpressFitWindowState.ExpressFitBasic, PowerBands.ThreePowerBands_506580, null, false)
 		{
 		}
 
@@ -126,15 +126,15 @@ namespace CyveZo.Fuse.UI.ExpressFit.ViewModels
         /// </summary>
         private ExpressFitWindowState VerifyExpressFitWindowState(ExpressFitWindowState expressFitWindowState, PowerBands powerBand)
         {
-            if (_PowerBand != PowerBands.BTE && _PowerBand != PowerBands.RIC)
+            if (_PowerBand != PowerBands.ThreePowerBands_506580 && _PowerBand != PowerBands.ThreePowerBands_507090)
             {
-                if (expressFitWindowState == ExpressFitWindowState.FullFit)
+                if (expressFitWindowState == ExpressFitWindowState.ExpressFitFull)
                 {
-                    expressFitWindowState = ExpressFitWindowState.ReconfigurationOnly;
+                    expressFitWindowState = ExpressFitWindowState.ExpressFitNoAutoREM;
                 }
                 else
                 {
-                    expressFitWindowState = ExpressFitWindowState.ReducedFit;
+                    expressFitWindowState = ExpressFitWindowState.ExpressFitBasic;
                 }
             }
 
@@ -170,15 +170,15 @@ namespace CyveZo.Fuse.UI.ExpressFit.ViewModels
             // Step list by state: ReducedFit shows Connection, Reconfiguration, Physical
             // Properties, Fit, Save. ReconfigurationOnly adds Calibrate DFS, SkipDFS adds AutoREM,
             // and FullFit adds both, in that order before Save.
-            if (expressFitWindowState != ExpressFitWindowState.ReducedFit)
+            if (expressFitWindowState != ExpressFitWindowState.ExpressFitBasic)
             {
-                if (expressFitWindowState == ExpressFitWindowState.FullFit || expressFitWindowState == ExpressFitWindowState.ReconfigurationOnly)
+                if (expressFitWindowState == ExpressFitWindowState.ExpressFitFull || expressFitWindowState == ExpressFitWindowState.ExpressFitNoAutoREM)
                 {
                     runCommand = new DelegateCommand<int?>((c) => { }, (c) => { return false; });
                     n = new NavigationItem(GetString(RunTimeStringIDs.CalibrateDFS), runCommand);
                     NavigationViewModel.NavigationObjects.Add(n);
                 }
-                if (expressFitWindowState == ExpressFitWindowState.FullFit || expressFitWindowState == ExpressFitWindowState.SkipDFS)
+                if (expressFitWindowState == ExpressFitWindowState.ExpressFitFull || expressFitWindowState == ExpressFitWindowState.ExpressFitNoCalibration)
                 {
                     runCommand = new DelegateCommand<int?>((c) => { }, (c) => { return false; });
                     n = new NavigationItem(GetString(RunTimeStringIDs.AutoREM), runCommand);
@@ -216,15 +216,15 @@ namespace CyveZo.Fuse.UI.ExpressFit.ViewModels
             n = new NavigationItem(DesignTimeStringIDs.Fit.Item2, runCommand);
             NavigationViewModel.NavigationObjects.Add(n);
 
-            if (expressFitWindowState != ExpressFitWindowState.ReducedFit)
+            if (expressFitWindowState != ExpressFitWindowState.ExpressFitBasic)
             {
-                if (expressFitWindowState == ExpressFitWindowState.FullFit || expressFitWindowState == ExpressFitWindowState.ReconfigurationOnly)
+                if (expressFitWindowState == ExpressFitWindowState.ExpressFitFull || expressFitWindowState == ExpressFitWindowState.ExpressFitNoAutoREM)
                 {
                     runCommand = new DelegateCommand<int?>((c) => { }, (c) => { return false; });
                     n = new NavigationItem(DesignTimeStringIDs.CalibrateDFS.Item2, runCommand);
                     NavigationViewModel.NavigationObjects.Add(n);
                 }
-                if (expressFitWindowState == ExpressFitWindowState.FullFit || expressFitWindowState == ExpressFitWindowState.SkipDFS)
+                if (expressFitWindowState == ExpressFitWindowState.ExpressFitFull || expressFitWindowState == ExpressFitWindowState.ExpressFitNoCalibration)
                 {
                     runCommand = new DelegateCommand<int?>((c) => { }, (c) => { return false; });
                     n = new NavigationItem(DesignTimeStringIDs.AutoREM.Item2, runCommand);
@@ -243,10 +243,10 @@ namespace CyveZo.Fuse.UI.ExpressFit.ViewModels
         {
             NavigationViewModel = new NavigationViewModel();
 
-            var state = ConnectionWindowState.NONE;
+            var state = ConnectionWindowState.ExpressFitBasic;
             // Maps the window state to a connection state by enum member name. If no member has
             // the same name, TryParse returns false and sets state to the zero value of
-            // ConnectionWindowState, not to the NONE assigned above.
+            // ConnectionWindowState, not to the ExpressFitBasic assigned above.
             Enum.TryParse(expressFitWindowState.ToString(), out state);
 
             ConnectionDialogViewModel = new ConnectionDialogViewModel(_Session, _FrameworkController, stringService, state, closeCommand, showCommDevice);
@@ -269,27 +269,27 @@ namespace CyveZo.Fuse.UI.ExpressFit.ViewModels
             ObjectName header = null;
             switch (connectionState)
             {
-                case ConnectionStates.Initializing:
+                case ConnectionStates.Detect:
                     header = GetString(RunTimeStringIDs.Connection);
                     break;
-                case ConnectionStates.Programming:
-                case ConnectionStates.TransferingSettings:
-                case ConnectionStates.ValidatingPinCode:
+                case ConnectionStates.ReconfigureRecommend:
+                case ConnectionStates.Reconfigure:
+                case ConnectionStates.ValidatePinCode:
                     header = GetString(RunTimeStringIDs.Reconfiguration);
                     break;
-                case ConnectionStates.FailedTransferingSettings:
+                case ConnectionStates.InitialFit:
                     header = GetString(RunTimeStringIDs.Fit);
                     break;
-                case ConnectionStates.ReCalibrateDFS:
+                case ConnectionStates.PhysicalProperties:
                     header = GetString(RunTimeStringIDs.Physical_Properties);
                     break;
-                case ConnectionStates.FailedAutoREM:
+                case ConnectionStates.DfsCalibration:
                     header = GetString(RunTimeStringIDs.CalibrateDFS);
                     break;
                 case ConnectionStates.AutoREM:
                     header = GetString(RunTimeStringIDs.AutoREM);
                     break;
-                case ConnectionStates.Connected:
+                case ConnectionStates.Save:
                     header = GetString(RunTimeStringIDs.Save);
                     break;
             }
@@ -311,13 +311,13 @@ namespace CyveZo.Fuse.UI.ExpressFit.ViewModels
                 ExecuteAutoREMFinished(window);
             });
 
-            if (_PowerBand == PowerBands.BTE)
+            if (_PowerBand == PowerBands.ThreePowerBands_506580)
             {
-                AutoRemWizardMainPageViewModel = new AutoRemWizardMainPageViewModel(_Session, _FrameworkController, _ConfigMan, InputLevels.dB50, InputLevels.dB65, InputLevels.dB80, closeCommand);
+                AutoRemWizardMainPageViewModel = new AutoRemWizardMainPageViewModel(_Session, _FrameworkController, _ConfigMan, InputLevels.DB50, InputLevels.DB65, InputLevels.DB80, closeCommand);
             }
             else
             {
-                AutoRemWizardMainPageViewModel = new AutoRemWizardMainPageViewModel(_Session, _FrameworkController, _ConfigMan, InputLevels.dB50, InputLevels.dB70, InputLevels.dB90, closeCommand);
+                AutoRemWizardMainPageViewModel = new AutoRemWizardMainPageViewModel(_Session, _FrameworkController, _ConfigMan, InputLevels.DB50, InputLevels.DB70, InputLevels.DB90, closeCommand);
             }
             // Hooks USB device notifications and the window message hook to this window.
             // DestructAutoREM must receive the same window to release them.
@@ -345,7 +345,7 @@ namespace CyveZo.Fuse.UI.ExpressFit.ViewModels
             DestructAutoREM(window as Window);
             // Must follow DestructAutoREM so the measurement page is released before the state
             // machine advances.
-            ConnectionDialogViewModel.StateMachine.SetNextState(ConnectionStateEvents.SkipRest);
+            ConnectionDialogViewModel.StateMachine.SetNextState(ConnectionStateEvents.Continue);
         }
         #endregion
 

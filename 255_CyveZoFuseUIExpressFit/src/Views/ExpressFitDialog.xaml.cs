@@ -52,7 +52,7 @@ namespace CyveZo.Fuse.UI.ExpressFit.Views
         /// Parameterless constructor passes a null session, so the Brand lookup at the end of the
         /// main constructor throws outside design mode.
         /// </summary>
-        public ExpressFitDialog() : this((ISession)null, (IFrameWorkController)null, (IConfigMan)null, (IStringServiceManager)null, ExpressFitWindowState.ExpressFit, PowerBands.All, new Size(), false)
+        public ExpressFitDialog() : this((ISession)null, (IFrameWorkController)null, (IConfigMan)null, (IStringServiceManager)null, ExpressFitWindowState.ExpressFitFull, PowerBands.All, new Size(), false)
         {
             
         }
@@ -106,9 +106,6 @@ namespace CyveZo.Fuse.UI.ExpressFit.Views
         /// </summary>
         private void SetWindowSize(ConnectionViewModelStates initialState, ExpressFitWindowState expressFitWindowState , Size sizeAdjustment)
         {
-            // Width adjustment for Connection And DFS windows cause they will provide window buttons for those states
-            if (expressFitWindowState == ExpressFitWindowState.Connection) { sizeAdjustment.Width = 100; }
-            if (expressFitWindowState == ExpressFitWindowState.DFSOnly || expressFitWindowState == ExpressFitWindowState.DFS) { sizeAdjustment.Width = 50; }
 
             _ConnectionWindowSize = new ConnectionWindowSizes(sizeAdjustment);
             Size windowSize = _ConnectionWindowSize.GetWindowSize(initialState);
@@ -122,9 +119,9 @@ namespace CyveZo.Fuse.UI.ExpressFit.Views
         /// </summary>
         private void ConnectionDialogViewModel_UpdateConnectionViewModelState(ConnectionViewModelStates connectionViewModelState)
         {
-            // SaveResult leaves the window at SizeToContent.Height, which would fight the
+            // AutoREM leaves the window at SizeToContent.Height, which would fight the
             // animation that follows, so it is reset to Manual first.
-            if (_PreviousConnectionViewModelState == ConnectionViewModelStates.SaveResult)
+            if (_PreviousConnectionViewModelState == ConnectionViewModelStates.AutoREM)
             {
                 SizeToContent = SizeToContent.Manual; // Need to do this to make way for next animation
             }
@@ -132,7 +129,7 @@ namespace CyveZo.Fuse.UI.ExpressFit.Views
             _PreviousConnectionViewModelState = connectionViewModelState;
 
             // The same null check appears twice; ConnectionDialogViewModel is not checked here.
-            if (ExpressFitDialogViewModel.ExpressFitViewModel != null && ExpressFitDialogViewModel.ExpressFitViewModel != null && connectionViewModelState == ConnectionViewModelStates.SaveResult)
+            if (ExpressFitDialogViewModel.ExpressFitViewModel != null && ExpressFitDialogViewModel.ExpressFitViewModel != null && connectionViewModelState == ConnectionViewModelStates.AutoREM)
             {
                 // The window itself is passed so AutoREM can be detached for it in Dispose.
                 ExpressFitDialogViewModel.ExpressFitViewModel.InitializeAutoREM(this);
@@ -145,32 +142,29 @@ namespace CyveZo.Fuse.UI.ExpressFit.Views
         
         private void UpdateKeyBindings(ConnectionViewModelStates connectionViewModelState)
         {
-            // Bindings from the previous step are always dropped, so states without a case (NONE,
-            // SaveResult and any others) end up with no shortcuts.
+            // Bindings from the previous step are always dropped, so states without a case (Progress,
+            // AutoREM and any others) end up with no shortcuts.
             InputBindings.Clear();
 
             if (ExpressFitDialogViewModel != null && ExpressFitDialogViewModel.ExpressFitViewModel != null && ExpressFitDialogViewModel.ExpressFitViewModel.ConnectionDialogViewModel != null)
             {
                 switch (connectionViewModelState)
                 {
-                    case ConnectionViewModelStates.NONE:
-                        break;
-
-                    case ConnectionViewModelStates.ConnectionType:
+                    case ConnectionViewModelStates.CommunicationInterface:
                         if (ExpressFitDialogViewModel.ExpressFitViewModel.ConnectionDialogViewModel.ConnectionTypeViewModel != null)
                         {
                             InputBindings.AddRange(ExpressFitDialogViewModel.ExpressFitViewModel.ConnectionDialogViewModel.ConnectionTypeViewModel.GetKeyBindings());
                         }
                         break;
 
-                    case ConnectionViewModelStates.ConnectionWireless:
+                    case ConnectionViewModelStates.DetectWireless:
                         if (ExpressFitDialogViewModel.ExpressFitViewModel.ConnectionDialogViewModel.ConnectionWirelessViewModel != null)
                         {
                             InputBindings.AddRange(ExpressFitDialogViewModel.ExpressFitViewModel.ConnectionDialogViewModel.ConnectionWirelessViewModel.GetKeyBindings());
                         }
                         break;
 
-                    case ConnectionViewModelStates.ConnectionCommPort:
+                    case ConnectionViewModelStates.Connect:
                         if (ExpressFitDialogViewModel.ExpressFitViewModel.ConnectionDialogViewModel.ConnectionViewModel != null)
                         {
                             InputBindings.AddRange(ExpressFitDialogViewModel.ExpressFitViewModel.ConnectionDialogViewModel.ConnectionViewModel.GetKeyBindings());
@@ -184,7 +178,7 @@ namespace CyveZo.Fuse.UI.ExpressFit.Views
                         }
                         break;
 
-                    case ConnectionViewModelStates.SelectCompression:
+                    case ConnectionViewModelStates.CompressionSelection:
                         if (ExpressFitDialogViewModel.ExpressFitViewModel.ConnectionDialogViewModel.ConnectionCompressionSelectionViewModel != null)
                         {
                             InputBindings.AddRange(ExpressFitDialogViewModel.ExpressFitViewModel.ConnectionDialogViewModel.ConnectionCompressionSelectionViewModel.GetKeyBindings());
@@ -237,11 +231,11 @@ namespace CyveZo.Fuse.UI.ExpressFit.Views
         /// </summary>
         private void ExpressFitDialog_AnimationCompleted()
         {
-            if (_PreviousConnectionViewModelState == ConnectionViewModelStates.SaveResult)
+            if (_PreviousConnectionViewModelState == ConnectionViewModelStates.AutoREM)
             {
-                // During SaveResult the content height varies, so the window follows it; the next
+                // During AutoREM the content height varies, so the window follows it; the next
                 // state change switches back to Manual.
-                SizeToContent = SizeToContent.Height;  //Need to do this to allow window to resize on its on during save result
+                SizeToContent = SizeToContent.Height;  //Need to do this to allow window to resize on its on during AutoREM
             }
 
             ExpressFitDialogViewModel.AnimationCompleted();
