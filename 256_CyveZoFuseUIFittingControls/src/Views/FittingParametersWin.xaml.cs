@@ -35,7 +35,7 @@ namespace CyveZo.Fuse.UI.FittingControls.Views
 		/// Initializes the display content 
 		/// </summary>
 		public FittingParametersWin()
-			: this( Domain.Session.Instance, ConfigMan.Instance.StrServiceManager, ParameterSource.User, FittingRuleTypes.Linear )
+			: this( Domain.Session.Instance, ConfigMan.Instance.StrServiceManager, ParameterSource.Preference, FittingRuleTypes.AudioPlus )
 		{
 
 		}
@@ -64,11 +64,11 @@ namespace CyveZo.Fuse.UI.FittingControls.Views
         {
             // These rule groups match the template choice in the Loaded handler. Keep both in step
             // when a rule is added.
-            if (this.FittingRuleParameterViewModel.ThisRule == FittingRuleTypes.NAL_NL2 || this.FittingRuleParameterViewModel.ThisRule == FittingRuleTypes.NAL_NL1 || this.FittingRuleParameterViewModel.ThisRule == FittingRuleTypes.NAL2)
+            if (this.FittingRuleParameterViewModel.ThisRule == FittingRuleTypes.NAL_NL2 || this.FittingRuleParameterViewModel.ThisRule == FittingRuleTypes.NAL || this.FittingRuleParameterViewModel.ThisRule == FittingRuleTypes.NAL_NL2_Pediatric)
             {
                 this.Width = 450;
             }
-            else if (this.FittingRuleParameterViewModel.ThisRule == FittingRuleTypes.DSL_v5Child || this.FittingRuleParameterViewModel.ThisRule == FittingRuleTypes.DSL_v5Adult)
+            else if (this.FittingRuleParameterViewModel.ThisRule == FittingRuleTypes.DSLV5_Pediatric || this.FittingRuleParameterViewModel.ThisRule == FittingRuleTypes.DSLV5_Adult)
             {
                 this.Width = 700;
             }
@@ -88,11 +88,11 @@ namespace CyveZo.Fuse.UI.FittingControls.Views
             }
             // FindResource throws if the key is missing. Rules outside the NAL and DSL groups
             // leave CurrentTemplate unchanged.
-            if (this.FittingRuleParameterViewModel.ThisRule == FittingRuleTypes.NAL_NL2 || this.FittingRuleParameterViewModel.ThisRule == FittingRuleTypes.NAL_NL1 || this.FittingRuleParameterViewModel.ThisRule == FittingRuleTypes.NAL2)
+            if (this.FittingRuleParameterViewModel.ThisRule == FittingRuleTypes.NAL_NL2 || this.FittingRuleParameterViewModel.ThisRule == FittingRuleTypes.NAL || this.FittingRuleParameterViewModel.ThisRule == FittingRuleTypes.NAL_NL2_Pediatric)
             {
                 this.FittingRuleParameterViewModel.CurrentTemplate = (System.Windows.Controls.ControlTemplate)this.FindResource("NALTemplate");
             }
-            else if (this.FittingRuleParameterViewModel.ThisRule == FittingRuleTypes.DSL_v5Child || this.FittingRuleParameterViewModel.ThisRule == FittingRuleTypes.DSL_v5Adult)
+            else if (this.FittingRuleParameterViewModel.ThisRule == FittingRuleTypes.DSLV5_Pediatric || this.FittingRuleParameterViewModel.ThisRule == FittingRuleTypes.DSLV5_Adult)
             {
                 this.FittingRuleParameterViewModel.CurrentTemplate = (System.Windows.Controls.ControlTemplate)this.FindResource("DSLTemplate");
             }
