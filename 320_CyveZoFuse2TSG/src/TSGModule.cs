@@ -30,6 +30,9 @@ public class TSGModule : IModule
         containerRegistry.Register<ITSGMenuProvider, TSGMenuProvider>();
         _MenuProviderRegistry.RegisterProvider<ITSGMenuProvider>();
         containerRegistry.RegisterDialog<TSGLinkDialog>("TSGLinkDialog");
+        // The two views the module and its menu navigate to by name.
+        containerRegistry.RegisterForNavigation<TSGMainView>();
+        containerRegistry.RegisterForNavigation<TSGView>();
     }
 
     public void OnInitialized(IContainerProvider containerProvider)

@@ -233,7 +233,7 @@ namespace CyveZo.Fuse2.TSG.ViewModels
             get
             {
                 IActiveProduct activeProduct = this.EarSide == CyveZo.XPlatform.Common.EarSide.Right ? _SessionHandler.RightActiveProduct : _SessionHandler.LeftActiveProduct;
-                return activeProduct != null && !activeProduct.IsWireless && !activeProduct.HasDeviceOption(DeviceOptions.SXVolumeControl);
+                return activeProduct != null && !activeProduct.IsWireless && !activeProduct.HasDeviceOption(DeviceOptions.VC);
             }
         }
 
@@ -249,8 +249,8 @@ namespace CyveZo.Fuse2.TSG.ViewModels
                 {
                     return true;
                 }
-                var TsgMaxVolDecrease = _Features.Where(ft => ft.FeatureID == FeatureIDs.TsgMaxVolDecrease)?.FirstOrDefault();
-                var TsgMaxVolIncrease = _Features.Where(ft => ft.FeatureID == FeatureIDs.TsgMaxVolIncrease)?.FirstOrDefault();
+                var TsgMaxVolDecrease = _Features.Where(ft => ft.FeatureID == FeatureIDs.TsgMaxVolumeDecrease)?.FirstOrDefault();
+                var TsgMaxVolIncrease = _Features.Where(ft => ft.FeatureID == FeatureIDs.TsgMaxVolumeIncrease)?.FirstOrDefault();
                 
                 return TsgMaxVolDecrease == null || !TsgMaxVolDecrease.IsVisible || TsgMaxVolIncrease == null || !TsgMaxVolIncrease.IsVisible;
             }
@@ -294,7 +294,7 @@ namespace CyveZo.Fuse2.TSG.ViewModels
                 if (_SessionHandler.IsEarToEarEnabled && IsWireless)
                 {
                     if (Features != null)
-                        return Features.Any(x => x.FeatureID == FeatureIDs.E2ETSGEnvironmentalSyncID);
+                        return Features.Any(x => x.FeatureID == FeatureIDs.TsgSync);
                 }
                 return false;
             }
@@ -329,24 +329,24 @@ namespace CyveZo.Fuse2.TSG.ViewModels
             get => _AreEarsSynchronized;
             set
             {
-                if (_SessionHandler.IsEarToEarEnabled && IsWireless && Features != null && Features.Any(x => x.FeatureID == FeatureIDs.E2ETSGEnvironmentalSyncID))
+                if (_SessionHandler.IsEarToEarEnabled && IsWireless && Features != null && Features.Any(x => x.FeatureID == FeatureIDs.TsgSync))
                 {
                     if (_AreEarsSynchronized != value)
                     {
                         SetProperty(ref _AreEarsSynchronized, value);
                         Task.Run(async () =>
                         {
-                            bool rt = await UpdateFeatureOnProgram(FeatureIDs.E2E.TsgNatSoundSyncID, NatureToggleSwitch.IsChecked && value);
+                            bool rt = await UpdateFeatureOnProgram(FeatureIDs.TsgNaturalSoundSync, NatureToggleSwitch.IsChecked && value);
                             return rt;
                         }).Wait();
                         Task.Run(async () =>
                         {
-                            bool rt = await UpdateFeatureOnProgram(FeatureIDs.E2E.TsgAmpSoundSyncID, !NatureToggleSwitch.IsChecked && value);
+                            bool rt = await UpdateFeatureOnProgram(FeatureIDs.TsgAmplitudeModulationSync, !NatureToggleSwitch.IsChecked && value);
                             return rt;
                         }).Wait();
                         Task.Run(async () =>
                         {
-                            bool rt = await UpdateFeatureOnProgram(FeatureIDs.E2ETSGEnvironmentalSyncID, value);
+                            bool rt = await UpdateFeatureOnProgram(FeatureIDs.TsgSync, value);
                             return rt;
                         }).Wait();
                     }
@@ -368,7 +368,7 @@ namespace CyveZo.Fuse2.TSG.ViewModels
                     }
                     if (Features != null)
                     {
-                        if (Features.All(x => x.FeatureID != FeatureIDs.E2ETSGEnvironmentalSyncID))
+                        if (Features.All(x => x.FeatureID != FeatureIDs.TsgSync))
                         {
                             _Logger.Log(string.Format("@><@ - TSG.EarSideViewModel.AreEarsSynchronized: {0} FeatureIDs.TsgSync Feature is NOT Found", this.EarSide), Category.Debug);
                         }
@@ -628,8 +628,8 @@ namespace CyveZo.Fuse2.TSG.ViewModels
             // currently shown is written to the program.
             if (tsgSelected == true)
             {
-                await CheckIncompatibleFeature(FeatureIDs.WindNoiseReductionMode, FeatureValueIDs.Off, StringIDs.WindGuardTurnedOff);
-                await CheckIncompatibleFeature(FeatureIDs.SoundGuardFreqLevel, FeatureValueIDs.LevelOff, StringIDs.SoundGuardTurnedOff);
+                await CheckIncompatibleFeature(FeatureIDs.WindReductionMode, FeatureValueIDs.WindReduction_Off, StringIDs.WindGuardTurnedOff);
+                await CheckIncompatibleFeature(FeatureIDs.FreqLoweringLevel, FeatureValueIDs.FrequencyLoweringOffValue, StringIDs.SoundGuardTurnedOff);
                 //Dooku 1.0 default for TSG mic is on
                 this.TsgMicToggleSwitch.Command.Execute(this.TsgMicToggleSwitch);
             }
@@ -712,14 +712,14 @@ namespace CyveZo.Fuse2.TSG.ViewModels
                     // told to mirror the change.
                     Task.Run(async () =>
                     {
-                        bool rt = await UpdateFeatureOnProgram(FeatureIDs.TsgMaxVolDecrease, (short)value);
+                        bool rt = await UpdateFeatureOnProgram(FeatureIDs.TsgMaxVolumeDecrease, (short)value);
                         return rt;
                     }).Wait();
 
                     SetProperty(ref _VolumeControlMaxDecrease, value);
                     if (AreEarsSynchronized)
                     {
-                        this.OnTsgEarSideSyncEvent(new SyncEventArgs(this.EarSide, FeatureIDs.TsgMaxVolDecrease));
+                        this.OnTsgEarSideSyncEvent(new SyncEventArgs(this.EarSide, FeatureIDs.TsgMaxVolumeDecrease));
                     }
                     _SessionHandler.SynchronizeWithDevice().Wait();
                 }
@@ -743,11 +743,11 @@ namespace CyveZo.Fuse2.TSG.ViewModels
                         if (_VolumeControlMaxIncrease == value)
                             return;
                     }
-                    _ = UpdateFeatureOnProgram(FeatureIDs.TsgMaxVolIncrease, (short)value).Result;
+                    _ = UpdateFeatureOnProgram(FeatureIDs.TsgMaxVolumeIncrease, (short)value).Result;
                     SetProperty(ref _VolumeControlMaxIncrease, value);
                     if (AreEarsSynchronized)
                     {
-                        this.OnTsgEarSideSyncEvent(new SyncEventArgs(this.EarSide, FeatureIDs.TsgMaxVolIncrease));
+                        this.OnTsgEarSideSyncEvent(new SyncEventArgs(this.EarSide, FeatureIDs.TsgMaxVolumeIncrease));
                     }
                     _SessionHandler.SynchronizeWithDevice().Wait();
                 }
@@ -873,9 +873,9 @@ namespace CyveZo.Fuse2.TSG.ViewModels
                     }
 
                     SetProperty(ref _AmplitudeModulation, value);
-                    if (Features?.Any(x => x.FeatureID == FeatureIDs.TsgModulationLevel) == true)
+                    if (Features?.Any(x => x.FeatureID == FeatureIDs.TsgModulationAmplitude) == true)
                     {
-                        var fvTsgAM = Features?.Single(x => x.FeatureID == FeatureIDs.TsgModulationLevel);
+                        var fvTsgAM = Features?.Single(x => x.FeatureID == FeatureIDs.TsgModulationAmplitude);
                         if (fvTsgAM is Feature fdfv && fdfv.FeatureValues?.Any(x => x.FeatureValueId == value.ToString()) == true)
                         {
                             var fv = fdfv.FeatureValues?.Single(x => x.FeatureValueId == value.ToString());
@@ -883,7 +883,7 @@ namespace CyveZo.Fuse2.TSG.ViewModels
                             {
                                 Task.Run(async () =>
                                 {
-                                    bool rt = await UpdateFeatureOnProgram(FeatureIDs.TsgModulationLevel, fv);
+                                    bool rt = await UpdateFeatureOnProgram(FeatureIDs.TsgModulationAmplitude, fv);
                                     return rt;
                                 }).Wait();
                             }
@@ -893,7 +893,7 @@ namespace CyveZo.Fuse2.TSG.ViewModels
                     RaisePropertyChanged(nameof(this.AMGroupSegments));
                     if (AreEarsSynchronized)
                     {
-                        this.OnTsgEarSideSyncEvent(new SyncEventArgs(this.EarSide, FeatureIDs.TsgModulationLevel));
+                        this.OnTsgEarSideSyncEvent(new SyncEventArgs(this.EarSide, FeatureIDs.TsgModulationAmplitude));
                     }
                 }
             }
@@ -971,7 +971,7 @@ namespace CyveZo.Fuse2.TSG.ViewModels
             }
         }
 
-        private string _NaturalSoundSelection = FeatureValueIDs.TsgNatSound.Off;
+        private string _NaturalSoundSelection = FeatureValueIDs.OffValue;
 
         private IObjectToggleSwitchViewModel _NatureToggleSwitch;
 
@@ -993,13 +993,13 @@ namespace CyveZo.Fuse2.TSG.ViewModels
             if (dsi.IsChecked)
             {
                 NatureToggleSwitch.IsChecked = true;
-                NaturalSoundSelection = FeatureValueIDs.TsgNatSound.OceanWaves;
+                NaturalSoundSelection = FeatureNames.OceanWaves;
                 this.OnTsgEarSideCanSyncEvent(this.EarSide);
             }
             else
             {
                 this.AreEarsSynchronized = false;
-                NaturalSoundSelection = FeatureValueIDs.TsgNatSound.Off;
+                NaturalSoundSelection = FeatureValueIDs.OffValue;
                 NatureToggleSwitch.IsChecked = false;
                 this.OnTsgEarSideCanSyncEvent(this.EarSide);
             }
@@ -1045,9 +1045,9 @@ namespace CyveZo.Fuse2.TSG.ViewModels
                     if (_NaturalSoundSelection != value)
                     {
                         SetProperty(ref _NaturalSoundSelection, value);
-                        if (Features?.Any(x => x.FeatureID == FeatureIDs.TsgNaturalSound) == true)
+                        if (Features?.Any(x => x.FeatureID == FeatureIDs.TSGNaturalSound) == true)
                         {
-                            var fvTsgNaturalSound = Features.Single(x => x.FeatureID == FeatureIDs.TsgNaturalSound);
+                            var fvTsgNaturalSound = Features.Single(x => x.FeatureID == FeatureIDs.TSGNaturalSound);
 
                             if (fvTsgNaturalSound is Feature fdfv && fdfv.FeatureValues?.Any(x => x.FeatureValueId == value) == true)
                             {
@@ -1056,7 +1056,7 @@ namespace CyveZo.Fuse2.TSG.ViewModels
                                 {
                                     Task.Run(async () =>
                                     {
-                                        bool rt = await UpdateFeatureOnProgram(FeatureIDs.TsgNaturalSound, fv);
+                                        bool rt = await UpdateFeatureOnProgram(FeatureIDs.TSGNaturalSound, fv);
                                         return rt;
                                     }).Wait();
                                 }
@@ -1064,7 +1064,7 @@ namespace CyveZo.Fuse2.TSG.ViewModels
                         }
                         if (AreEarsSynchronized)
                         {
-                            OnTsgEarSideSyncEvent(new SyncEventArgs(this.EarSide, FeatureIDs.TsgNaturalSound));
+                            OnTsgEarSideSyncEvent(new SyncEventArgs(this.EarSide, FeatureIDs.TSGNaturalSound));
                         }
                         _SessionHandler.SynchronizeWithDevice().Wait();
                         TsgIsStereoEvent?.Invoke();
@@ -1100,7 +1100,7 @@ namespace CyveZo.Fuse2.TSG.ViewModels
                     var normalized = ValidateCut(value);
                     Task.Run(async () =>
                     {
-                        bool rt = await UpdateFeatureOnProgram(FeatureIDs.TsgNSLowGain, (short)(normalized * _CutOffScale));
+                        bool rt = await UpdateFeatureOnProgram(FeatureIDs.TSGLowCutNS, (short)(normalized * _CutOffScale));
                         return rt;
                     }).Wait();
                     if (SetProperty(ref _LowCutValue, normalized))
@@ -1110,7 +1110,7 @@ namespace CyveZo.Fuse2.TSG.ViewModels
                     }
                     if (AreEarsSynchronized)
                     {
-                        OnTsgEarSideSyncEvent(new SyncEventArgs(this.EarSide, FeatureIDs.TsgNSLowGain));
+                        OnTsgEarSideSyncEvent(new SyncEventArgs(this.EarSide, FeatureIDs.TSGLowCutNS));
                     }
                 }
             }
@@ -1136,7 +1136,7 @@ namespace CyveZo.Fuse2.TSG.ViewModels
                     var normalized = ValidateCut(value);
                     Task.Run(async () =>
                     {
-                        bool rt = await UpdateFeatureOnProgram(FeatureIDs.TsgNSMiddleGain, (short)(normalized * _CutOffScale));
+                        bool rt = await UpdateFeatureOnProgram(FeatureIDs.TSGMidCutNS, (short)(normalized * _CutOffScale));
                         return rt;
                     }).Wait();
                     if (SetProperty(ref _MidCutValue, normalized))
@@ -1146,7 +1146,7 @@ namespace CyveZo.Fuse2.TSG.ViewModels
                     }
                     if (AreEarsSynchronized)
                     {
-                        OnTsgEarSideSyncEvent(new SyncEventArgs(this.EarSide, FeatureIDs.TsgNSMiddleGain));
+                        OnTsgEarSideSyncEvent(new SyncEventArgs(this.EarSide, FeatureIDs.TSGMidCutNS));
                     }
                 }
             }
@@ -1172,7 +1172,7 @@ namespace CyveZo.Fuse2.TSG.ViewModels
                     var normalized = ValidateCut(value);
                     Task.Run(async () =>
                     {
-                        bool rt = await UpdateFeatureOnProgram(FeatureIDs.TsgNSHighGain, (short)(normalized * _CutOffScale));
+                        bool rt = await UpdateFeatureOnProgram(FeatureIDs.TSGHighCutNS, (short)(normalized * _CutOffScale));
                         return rt;
                     }).Wait();
                     if (SetProperty(ref _HighCutValue, normalized))
@@ -1182,7 +1182,7 @@ namespace CyveZo.Fuse2.TSG.ViewModels
                     }
                     if (AreEarsSynchronized)
                     {
-                        OnTsgEarSideSyncEvent(new SyncEventArgs(this.EarSide, FeatureIDs.TsgNSHighGain));
+                        OnTsgEarSideSyncEvent(new SyncEventArgs(this.EarSide, FeatureIDs.TSGHighCutNS));
                     }
                 }
             }
@@ -1266,7 +1266,7 @@ namespace CyveZo.Fuse2.TSG.ViewModels
         {
             if (Features == null)
                 return false;
-            return (Features.Any(x => x.FeatureID == FeatureIDs.TsgNSHighGain || x.FeatureID == FeatureIDs.TsgNSMiddleGain || x.FeatureID == FeatureIDs.TsgNSLowGain));
+            return (Features.Any(x => x.FeatureID == FeatureIDs.TSGHighCutNS || x.FeatureID == FeatureIDs.TSGMidCutNS || x.FeatureID == FeatureIDs.TSGLowCutNS));
         }
 
         private void BuildAmplitudeModulationButtons()
@@ -1278,30 +1278,30 @@ namespace CyveZo.Fuse2.TSG.ViewModels
 
             var item = _ControlsExtendedFactory.CreateSegmentedItemViewModel<AmplitudeModulationEnum?>();
             item.Content = AmplitudeModulationEnum.Off;
-            MaterialItem offImg = new MaterialItem(false) { Content = Geometries.volume_modulation_off };
-            offImg.SetHeight(MaterialAllSizes.verysmall);
+            MaterialItem offImg = new MaterialItem(false) { Content = Geometries.TinnitusSoundVariationOne };
+            offImg.SetHeight(MaterialAllSizes.XSmall);
             item.DisplayContent = offImg;
             item.IsSelected = true;
             AMGroupSegments.AddItem(item);
 
             item = _ControlsExtendedFactory.CreateSegmentedItemViewModel<AmplitudeModulationEnum?>();
             item.Content = AmplitudeModulationEnum.Mild;
-            MaterialItem mildImg = new MaterialItem(false) { Content = Geometries.volume_modulation_mild };
-            mildImg.SetHeight(MaterialAllSizes.verysmall);
+            MaterialItem mildImg = new MaterialItem(false) { Content = Geometries.TinnitusSoundVariationTwo };
+            mildImg.SetHeight(MaterialAllSizes.XSmall);
             item.DisplayContent = mildImg;
             AMGroupSegments.AddItem(item);
 
             item = _ControlsExtendedFactory.CreateSegmentedItemViewModel<AmplitudeModulationEnum?>();
             item.Content = AmplitudeModulationEnum.Moderate;
-            MaterialItem mediumImg = new MaterialItem(false) { Content = Geometries.volume_modulation_moderate };
-            mediumImg.SetHeight(MaterialAllSizes.verysmall);
+            MaterialItem mediumImg = new MaterialItem(false) { Content = Geometries.TinnitusSoundVariationThree };
+            mediumImg.SetHeight(MaterialAllSizes.XSmall);
             item.DisplayContent = mediumImg;
             AMGroupSegments.AddItem(item);
 
             item = _ControlsExtendedFactory.CreateSegmentedItemViewModel<AmplitudeModulationEnum?>();
             item.Content = AmplitudeModulationEnum.Strong;
-            MaterialItem strongImg = new MaterialItem(false) { Content = Geometries.volume_modulation_strong };
-            strongImg.SetHeight(MaterialAllSizes.verysmall);
+            MaterialItem strongImg = new MaterialItem(false) { Content = Geometries.TinnitusSoundVariationFour };
+            strongImg.SetHeight(MaterialAllSizes.XSmall);
             item.DisplayContent = strongImg;
             AMGroupSegments.AddItem(item);
         }
@@ -1386,19 +1386,19 @@ namespace CyveZo.Fuse2.TSG.ViewModels
         private async Task InitializeFeatureControls()
         {
             // Min range
-            if (Features.Any(x => x.FeatureID == FeatureIDs.TsgHighPassFilterFreq))
+            if (Features.Any(x => x.FeatureID == FeatureIDs.TsgHigh))
             {
-                RangeMinOptions = new SingleSideComboFeature(this.EarSide, Features.Single(x => x.FeatureID == FeatureIDs.TsgHighPassFilterFreq), _FittingApiFeaturesHandler, _SessionHandler, _Logger, StringService);
+                RangeMinOptions = new SingleSideComboFeature(this.EarSide, Features.Single(x => x.FeatureID == FeatureIDs.TsgHigh), _FittingApiFeaturesHandler, _SessionHandler, _Logger, StringService);
                 RangeMinOptions.OnFeatureValueChanged += OnRangeMinChanged;
             }
 
             // Max range
-            if (Features.Any(x => x.FeatureID == FeatureIDs.TsgLowPassFilterFreq))
+            if (Features.Any(x => x.FeatureID == FeatureIDs.TsgLow))
             {
                 var product = this.EarSide == XPlatform.Common.EarSide.Right ? _SessionHandler.RightActiveProduct : _SessionHandler.LeftActiveProduct;
                 bool isCICFamily = _SessionHandler.IsCICWireless(product.ProductStore);
-                var sf = new SingleSideComboFeature(this.EarSide, Features.Single(x => x.FeatureID == FeatureIDs.TsgLowPassFilterFreq), _FittingApiFeaturesHandler, _SessionHandler, _Logger, StringService);
-                if (product.ProductStore.HasFrequencySet(FrequencySet.E6000Hz) || isCICFamily)
+                var sf = new SingleSideComboFeature(this.EarSide, Features.Single(x => x.FeatureID == FeatureIDs.TsgLow), _FittingApiFeaturesHandler, _SessionHandler, _Logger, StringService);
+                if (product.ProductStore.HasFrequencySet(FrequencySet.Basic) || isCICFamily)
                     RemoveExtendedFrequence(sf);
                 RangeMaxOptions = sf;
                 RangeMaxOptions.OnFeatureValueChanged += OnRangeMaxChanged;
@@ -1416,9 +1416,9 @@ namespace CyveZo.Fuse2.TSG.ViewModels
                 VolControlVM = new VolumeControlVM(this.EarSide, StringService, _FittingApiFeaturesHandler);
                 VolControlVM.PropertyChanged += OnVolumeControlTypeChanged;
             }
-            else if (Features.Any(x => x.FeatureID == FeatureIDs.TsgSteering))
+            else if (Features.Any(x => x.FeatureID == FeatureIDs.TsgVolumeControl))
             {
-                VolumeControlOptions = new SingleSideComboFeature(this.EarSide, Features.Single(x => x.FeatureID == FeatureIDs.TsgSteering), _FittingApiFeaturesHandler, _SessionHandler, _Logger, StringService);
+                VolumeControlOptions = new SingleSideComboFeature(this.EarSide, Features.Single(x => x.FeatureID == FeatureIDs.TsgVolumeControl), _FittingApiFeaturesHandler, _SessionHandler, _Logger, StringService);
                 VolumeControlOptions.OnFeatureValueChanged += OnVolumeControlOptionsChanged;
             }
 
@@ -1459,12 +1459,12 @@ namespace CyveZo.Fuse2.TSG.ViewModels
         /// </summary>
         private void RemoveTSGVCValuesFromFeature()
         {
-            var envSteeringFeature = Features?.FirstOrDefault(x => x.FeatureID == FeatureIDs.TsgSteering) as Feature;
+            var envSteeringFeature = Features?.FirstOrDefault(x => x.FeatureID == FeatureIDs.TsgVolumeControl) as Feature;
             if (envSteeringFeature != null)
             {
                 // Replacement for a removed selected value. This is the Environmental value, and
                 // it is null if the program does not offer it.
-                var defaultFvTmp = envSteeringFeature.FeatureValues.FirstOrDefault(fv => fv.FeatureValueId == FeatureValueIDs.TsgEnvSteering.Environmental);
+                var defaultFvTmp = envSteeringFeature.FeatureValues.FirstOrDefault(fv => fv.FeatureValueId == FeatureValueIDs.TsgSteeringEnvironmental);
                 foreach (var valueId in _NOVC_NOT_SUPPORTED_FEATURE_VALUES)
                 {
                     FeatureValue valueToRemove = envSteeringFeature.FeatureValues.FirstOrDefault(fv => fv.FeatureValueId == valueId);
@@ -1521,13 +1521,13 @@ namespace CyveZo.Fuse2.TSG.ViewModels
                 // The upper band edge used by the presets is 6000 Hz on products with the 6000 Hz
                 // frequency set or on CIC wireless products, and 8000 Hz otherwise. This matches
                 // the 8000 Hz option being removed from the range list for those products.
-                Frequency twoThousandHighNoise = (Frequency)((product.ProductStore.HasFrequencySet(FrequencySet.E6000Hz) || isCICFamily) ? 6000 : 8000);
+                Frequency twoThousandHighNoise = (Frequency)((product.ProductStore.HasFrequencySet(FrequencySet.Basic) || isCICFamily) ? 6000 : 8000);
 
                 foreach (var fv in TsgProfileOptions.FeatureValues)
                 {
                     switch (fv.FeatureValueId)
                     {
-                        case FeatureValueIDs.TsgProfile.Custom:
+                        case FeatureValueIDs.TsgProfile_Custom:
                             TsgProfileCustom = new TsgProfile
                             {
                                 FeatureValue = fv,
@@ -1536,7 +1536,7 @@ namespace CyveZo.Fuse2.TSG.ViewModels
                                 NoiseLevel = _CustomProfileNoiseLevel
                             };
                             break;
-                        case FeatureValueIDs.TsgProfile.HighTone:
+                        case FeatureValueIDs.TsgProfile_HighToneNoise:
                             TsgProfileDictionary.Add(fv.FeatureValueId, new TsgProfile
                             {
                                 FeatureValue = fv,
@@ -1545,7 +1545,7 @@ namespace CyveZo.Fuse2.TSG.ViewModels
                                 NoiseLevel = _HighToneProfileNoiseLevel
                             });
                             break;
-                        case FeatureValueIDs.TsgProfile.WhiteNoise:
+                        case FeatureValueIDs.TsgProfile_WhiteNoise:
                             TsgProfileDictionary.Add(fv.FeatureValueId, new TsgProfile
                             {
                                 FeatureValue = fv,
@@ -1554,7 +1554,7 @@ namespace CyveZo.Fuse2.TSG.ViewModels
                                 NoiseLevel = _WhiteNoiseProfileNoiseLevel
                             });
                             break;
-                        case FeatureValueIDs.TsgProfile.SpeechNoise:
+                        case FeatureValueIDs.TsgProfile_SpeechNoise:
                             TsgProfileDictionary.Add(fv.FeatureValueId, new TsgProfile
                             {
                                 FeatureValue = fv,
@@ -1563,7 +1563,7 @@ namespace CyveZo.Fuse2.TSG.ViewModels
                                 NoiseLevel = _SpeechNoiseProfileNoiseLevel
                             });
                             break;
-                        case FeatureValueIDs.TsgProfile.PinkNoise:
+                        case FeatureValueIDs.TsgProfile_PinkNoise:
                             TsgProfileDictionary.Add(fv.FeatureValueId, new TsgProfile
                             {
                                 FeatureValue = fv,
@@ -1623,7 +1623,7 @@ namespace CyveZo.Fuse2.TSG.ViewModels
         /// </summary>
         private async Task CheckIncompatibleFeature(string featureId, string offValue, string notification)
         {
-            List<IFeature> featuresList = await _FittingApiFeaturesHandler.GetCurrentProgramFeatures(EarSide, UICategories.Everyday, true);
+            List<IFeature> featuresList = await _FittingApiFeaturesHandler.GetCurrentProgramFeatures(EarSide, UICategories.AdvancedFeature, true);
             var wnrFeature = featuresList?.FirstOrDefault(x => x.FeatureID == featureId) as Feature;
             if (wnrFeature != null)
             {
@@ -1662,7 +1662,7 @@ namespace CyveZo.Fuse2.TSG.ViewModels
                 var feat = Features?.FirstOrDefault(f => f?.FeatureID == featureid); // find the feature in local mirror
                 if (feat is Feature fdfv)
                 {
-                    if (fdfv.DataType == XPlatform.Common.FeatureDataType.SubjectProduct)
+                    if (fdfv.DataType == XPlatform.Common.FeatureDataType.FeatureValue)
                     {
                         // SubjectProduct features are written only when given a FeatureValue
                         // instance. Any other value type is skipped, but the feature list is still
@@ -1805,10 +1805,10 @@ namespace CyveZo.Fuse2.TSG.ViewModels
         /// </summary>
         private void UpdateVolumeRange()
         {
-            _VolumeControlMaxDecrease = Convert.ToInt32(GetValueFromFeature(FeatureIDs.TsgMaxVolDecrease, false));
+            _VolumeControlMaxDecrease = Convert.ToInt32(GetValueFromFeature(FeatureIDs.TsgMaxVolumeDecrease, false));
             RaisePropertyChanged(nameof(VolumeControlMaxDecrease));
 
-            _VolumeControlMaxIncrease = Convert.ToInt32(GetValueFromFeature(FeatureIDs.TsgMaxVolIncrease, false));
+            _VolumeControlMaxIncrease = Convert.ToInt32(GetValueFromFeature(FeatureIDs.TsgMaxVolumeIncrease, false));
             RaisePropertyChanged(nameof(VolumeControlMaxIncrease));
         }
 
@@ -1817,11 +1817,11 @@ namespace CyveZo.Fuse2.TSG.ViewModels
             // Stored gains are negative, so reading multiplies by _CutOffScale to get the positive
             // UI value. The backing fields are set directly so that no write goes back to the
             // program.
-            _LowCutValue = Convert.ToDouble(GetValueFromFeature(FeatureIDs.TsgNSLowGain, false)) * _CutOffScale;
+            _LowCutValue = Convert.ToDouble(GetValueFromFeature(FeatureIDs.TSGLowCutNS, false)) * _CutOffScale;
             RaisePropertyChanged(nameof(LowCutValue));
-            _MidCutValue = Convert.ToDouble(GetValueFromFeature(FeatureIDs.TsgNSMiddleGain, false)) * _CutOffScale;
+            _MidCutValue = Convert.ToDouble(GetValueFromFeature(FeatureIDs.TSGMidCutNS, false)) * _CutOffScale;
             RaisePropertyChanged(nameof(MidCutValue));
-            _HighCutValue = Convert.ToDouble(GetValueFromFeature(FeatureIDs.TsgNSHighGain, false)) * _CutOffScale;
+            _HighCutValue = Convert.ToDouble(GetValueFromFeature(FeatureIDs.TSGHighCutNS, false)) * _CutOffScale;
             RaisePropertyChanged(nameof(HighCutValue));
         }
 
@@ -1831,9 +1831,9 @@ namespace CyveZo.Fuse2.TSG.ViewModels
         /// </summary>
         private void UpdateModulationAmplitude()
         {
-            if (Features?.Any(x => x.FeatureID == FeatureIDs.TsgModulationLevel) == true)
+            if (Features?.Any(x => x.FeatureID == FeatureIDs.TsgModulationAmplitude) == true)
             {
-                var fv = Features?.Single(x => x.FeatureID == FeatureIDs.TsgModulationLevel).FeatureValue;
+                var fv = Features?.Single(x => x.FeatureID == FeatureIDs.TsgModulationAmplitude).FeatureValue;
                 if (fv is FeatureValue fvAM)
                 {
                     // Matches by exact, case-sensitive name between the enum member and the
@@ -1861,9 +1861,9 @@ namespace CyveZo.Fuse2.TSG.ViewModels
         private async Task<bool> RefreshNaturalSounds()
         {
             Feature nsf = null;
-            if (Features?.Any(x => x.FeatureID == FeatureIDs.TsgNaturalSound) == true)
+            if (Features?.Any(x => x.FeatureID == FeatureIDs.TSGNaturalSound) == true)
             {
-                nsf = Features.Single(x => x.FeatureID == FeatureIDs.TsgNaturalSound) as Feature;
+                nsf = Features.Single(x => x.FeatureID == FeatureIDs.TSGNaturalSound) as Feature;
                 if (nsf != null)
                 {
                     NaturalSoundsCollection = new ObservableCollection<NaturalSound>();
@@ -1874,23 +1874,23 @@ namespace CyveZo.Fuse2.TSG.ViewModels
                     {
                         switch (fv.FeatureValueId)
                         {
-                            case FeatureValueIDs.TsgNatSound.OceanWaves:
-                                NaturalSoundsCollection.Add(new NaturalSound(fv.FeatureValueId, GetString(StringIDs.Ocean), Geometries.TSGsettingsOceanWaves, group, _Logger));
+                            case FeatureNames.OceanWaves:
+                                NaturalSoundsCollection.Add(new NaturalSound(fv.FeatureValueId, GetString(StringIDs.Ocean), Geometries.TinnitusOcean, group, _Logger));
                                 break;
-                            case FeatureValueIDs.TsgNatSound.OceanSurf:
-                                NaturalSoundsCollection.Add(new NaturalSound(fv.FeatureValueId, GetString(StringIDs.BeachSurf), Geometries.TSGsettingsBeachSurf, group, _Logger));
+                            case FeatureNames.OceanSurf:
+                                NaturalSoundsCollection.Add(new NaturalSound(fv.FeatureValueId, GetString(StringIDs.BeachSurf), Geometries.TinnitusBeachSurf, group, _Logger));
                                 break;
-                            case FeatureValueIDs.TsgNatSound.Brook:
-                                NaturalSoundsCollection.Add(new NaturalSound(fv.FeatureValueId, GetString(StringIDs.WaterCreek), Geometries.TSGsettingsWaterCreek, group, _Logger));
+                            case FeatureNames.Brook:
+                                NaturalSoundsCollection.Add(new NaturalSound(fv.FeatureValueId, GetString(StringIDs.WaterCreek), Geometries.TinnitusWatercreek, group, _Logger));
                                 break;
-                            case FeatureValueIDs.TsgNatSound.BeachWavesOnRock:
-                                NaturalSoundsCollection.Add(new NaturalSound(fv.FeatureValueId, GetString(StringIDs.BreakingWaves), Geometries.TSGsettingsBreakingWaves, group, _Logger));
+                            case FeatureNames.BeachWavesOnRock:
+                                NaturalSoundsCollection.Add(new NaturalSound(fv.FeatureValueId, GetString(StringIDs.BreakingWaves), Geometries.TinnitusBreakingWaves, group, _Logger));
                                 break;
-                            case FeatureValueIDs.TsgNatSound.IdyllicBeach:
-                                NaturalSoundsCollection.Add(new NaturalSound(fv.FeatureValueId, GetString(StringIDs.CalmingWaves), Geometries.TSGsettingsCalmingWaves, group, _Logger));
+                            case FeatureNames.IdyllicBeach:
+                                NaturalSoundsCollection.Add(new NaturalSound(fv.FeatureValueId, GetString(StringIDs.CalmingWaves), Geometries.TinnitusCalmingWaves, group, _Logger));
                                 break;
-                            case FeatureValueIDs.TsgNatSound.OceanWavesOnShore:
-                                NaturalSoundsCollection.Add(new NaturalSound(fv.FeatureValueId, GetString(StringIDs.Shoreline), Geometries.TSGsettingsShoreline, group, _Logger));
+                            case FeatureNames.OceanWavesOnShore:
+                                NaturalSoundsCollection.Add(new NaturalSound(fv.FeatureValueId, GetString(StringIDs.Shoreline), Geometries.TinnitusShoreline, group, _Logger));
                                 break;
                             default:
                                 break;
@@ -1898,7 +1898,7 @@ namespace CyveZo.Fuse2.TSG.ViewModels
                     }
                     RaisePropertyChanged(nameof(NaturalSoundsCollection));
 
-                    string currentFV = FeatureValueIDs.TsgNatSound.Off;
+                    string currentFV = FeatureValueIDs.OffValue;
                     var fittingAPIhandler = EarSide == XPlatform.Common.EarSide.Right ? _SessionHandler.RightActiveProduct : _SessionHandler.LeftActiveProduct;
                     // If the product does not support nature sounds, the shown selection is Off. A
                     // stored value other than Off is overwritten with Off, and the write is forced
@@ -1907,13 +1907,13 @@ namespace CyveZo.Fuse2.TSG.ViewModels
                     {
                         currentFV = nsf.CurrentFeatureValue;
                     }
-                    else if (((IFeatureValue)nsf.FeatureValue).FeatureValueId != FeatureValueIDs.TsgNatSound.Off)
+                    else if (((IFeatureValue)nsf.FeatureValue).FeatureValueId != FeatureValueIDs.OffValue)
                     {
-                        var fv = nsf.FeatureValues?.Single(x => x.FeatureValueId == FeatureValueIDs.TsgNatSound.Off);
-                        await UpdateFeatureOnProgram(FeatureIDs.TsgNaturalSound, fv, true);
+                        var fv = nsf.FeatureValues?.Single(x => x.FeatureValueId == FeatureValueIDs.OffValue);
+                        await UpdateFeatureOnProgram(FeatureIDs.TSGNaturalSound, fv, true);
                     }
 
-                    _NatureToggleSwitch.IsChecked = (currentFV != FeatureValueIDs.TsgNatSound.Off);
+                    _NatureToggleSwitch.IsChecked = (currentFV != FeatureValueIDs.OffValue);
                     RaisePropertyChanged(nameof(NatureToggleSwitch));
 
                     _EventAggregator.GetEvent<TSGNaturalSoundsEnabledEvent>().Publish(new CyveZo.Fuse3.Shared.Common.EventArgs<EarSide, bool>(EarSide, !(_NatureToggleSwitch.IsChecked)));
@@ -1935,43 +1935,43 @@ namespace CyveZo.Fuse2.TSG.ViewModels
             {
                 switch (f?.FeatureID)
                 {
-                    case FeatureIDs.E2E.TsgAmpSoundSyncID:
+                    case FeatureIDs.TsgAmplitudeModulationSync:
                         break;
                     case FeatureIDs.TsgEnabled:
                         break;
                     case FeatureIDs.TsgProfile:
                         break;
-                    case FeatureIDs.TsgHighPassFilterFreq:
+                    case FeatureIDs.TsgHigh:
                         break;
-                    case FeatureIDs.TsgNSHighGain:
+                    case FeatureIDs.TSGHighCutNS:
                         break;
                     case FeatureIDs.TsgNoiseLevel:
                         break;
                     case FeatureIDs.TsgMicEnabled:
                         break;
-                    case FeatureIDs.TsgLowPassFilterFreq:
+                    case FeatureIDs.TsgLow:
                         break;
-                    case FeatureIDs.TsgNSLowGain:
+                    case FeatureIDs.TSGLowCutNS:
                         break;
-                    case FeatureIDs.TsgNSMiddleGain:
+                    case FeatureIDs.TSGMidCutNS:
                         break;
-                    case FeatureIDs.TsgNaturalSound:
+                    case FeatureIDs.TSGNaturalSound:
                         break;
-                    case FeatureIDs.TsgMaxVolDecrease:
+                    case FeatureIDs.TsgMaxVolumeDecrease:
                         break;
-                    case FeatureIDs.TsgMaxVolIncrease:
+                    case FeatureIDs.TsgMaxVolumeIncrease:
                         break;
-                    case FeatureIDs.TsgModulationLevel:
+                    case FeatureIDs.TsgModulationAmplitude:
                         break;
                     case FeatureIDs.TsgModulationSpeed:
                         break;
-                    case FeatureIDs.E2E.TsgNatSoundSyncID:
+                    case FeatureIDs.TsgNaturalSoundSync:
                         break;
-                    case FeatureIDs.Tsg_OutputCurve:
+                    case FeatureIDs.TsgOutputCurve:
                         break;
-                    case FeatureIDs.E2ETSGEnvironmentalSyncID:
+                    case FeatureIDs.TsgSync:
                         break;
-                    case FeatureIDs.TsgSteering:
+                    case FeatureIDs.TsgVolumeControl:
                         break;
                     default:
                         StandardFeatureCollection.Add(new StandardFeature(EarSide, f, _FittingApiFeaturesHandler, _SessionHandler, StringService, _Logger, _ControlsExtendedFactory));
@@ -2013,9 +2013,9 @@ namespace CyveZo.Fuse2.TSG.ViewModels
             // Update EarSync Features
             if (_SessionHandler.IsEarToEarEnabled && IsWireless)
             {
-                if (Features.Any(x => x.FeatureID == FeatureIDs.E2ETSGEnvironmentalSyncID))
+                if (Features.Any(x => x.FeatureID == FeatureIDs.TsgSync))
                 {
-                    _AreEarsSynchronized = GetBoolValueFromFeature(FeatureIDs.E2ETSGEnvironmentalSyncID, _AreEarsSynchronized, false);
+                    _AreEarsSynchronized = GetBoolValueFromFeature(FeatureIDs.TsgSync, _AreEarsSynchronized, false);
                 }
                 else
                     _AreEarsSynchronized = false;
@@ -2027,7 +2027,7 @@ namespace CyveZo.Fuse2.TSG.ViewModels
 
         private void RefreshTsgLow()
         {
-            if (GetValueFromFeature(FeatureIDs.TsgLowPassFilterFreq, false) is FeatureValue fvTsgLow)
+            if (GetValueFromFeature(FeatureIDs.TsgLow, false) is FeatureValue fvTsgLow)
             {
                 IFeatureValue rmax = RangeMaxOptions.FeatureValues.FirstOrDefault(x => x.FeatureValueId == fvTsgLow.FeatureValueId);
                 if (rmax != null)
@@ -2041,7 +2041,7 @@ namespace CyveZo.Fuse2.TSG.ViewModels
 
         private void RefreshTsgHigh()
         {
-            if (GetValueFromFeature(FeatureIDs.TsgHighPassFilterFreq, false) is FeatureValue fvTsgHigh)
+            if (GetValueFromFeature(FeatureIDs.TsgHigh, false) is FeatureValue fvTsgHigh)
             {
                 IFeatureValue rmin = RangeMinOptions.FeatureValues.FirstOrDefault(x => x.FeatureValueId == fvTsgHigh.FeatureValueId);
                 if (rmin != null)
@@ -2085,9 +2085,9 @@ namespace CyveZo.Fuse2.TSG.ViewModels
             }
             if ((VolumeControlOptions.SelectedFeatureValue == null) || bSetDefaults)
             {
-                VolumeControlOptions.SelectedFeatureValue = VolumeControlOptions.FeatureValues.FirstOrDefault(x => x.FeatureValueId == FeatureValueIDs.TsgEnvSteering.Off);
+                VolumeControlOptions.SelectedFeatureValue = VolumeControlOptions.FeatureValues.FirstOrDefault(x => x.FeatureValueId == FeatureValueIDs.TsgSteeringOff);
             }
-            if (GetValueFromFeature(FeatureIDs.TsgSteering, false) is FeatureValue fvVolumeControl)
+            if (GetValueFromFeature(FeatureIDs.TsgVolumeControl, false) is FeatureValue fvVolumeControl)
             {
                 IFeatureValue vc = VolumeControlOptions.FeatureValues.FirstOrDefault(x => x.FeatureValueId == fvVolumeControl.FeatureValueId);
                 if (vc != null)
@@ -2106,7 +2106,7 @@ namespace CyveZo.Fuse2.TSG.ViewModels
                 _Logger.Log("***  VolControlVM is NULL in RefreshDookuSteering", Category.Warn);
                 return;
             }
-            object fvTSGEnvSteering = _FittingApiFeaturesHandler.GetCurrentProgramFeatureValue(this.EarSide, FeatureIDs.TsgEnvironmentalSteering);
+            object fvTSGEnvSteering = _FittingApiFeaturesHandler.GetCurrentProgramFeatureValue(this.EarSide, FeatureIDs.TsgEnvSteering);
             if (fvTSGEnvSteering == null)
             {
                 _Logger.Log("***  Feature \"FeatureIDs.TsgEnvSteering\" is NULL in RefreshDookuSteering", Category.Warn);
@@ -2149,8 +2149,8 @@ namespace CyveZo.Fuse2.TSG.ViewModels
         /// </summary>
         private void RefreshTSGBalance()
         {
-            IFeature featureTsgBalance = Features.Find(delegate (IFeature ft) { return ft.FeatureID == FeatureIDs.TsgMicTSGBalance; });
-            IFeature featureTsgMute = Features.Find(delegate (IFeature ft) { return ft.FeatureID == FeatureIDs.TsgRemoteControlMute; });
+            IFeature featureTsgBalance = Features.Find(delegate (IFeature ft) { return ft.FeatureID == FeatureIDs.TSGBalance; });
+            IFeature featureTsgMute = Features.Find(delegate (IFeature ft) { return ft.FeatureID == FeatureIDs.TSGRemoteMute; });
             MicBalance = featureTsgBalance != null ? new SingleSideAccessoriesFeature(EarSide, new List<IFeature>() { featureTsgBalance }, new List<IFeature>() { featureTsgMute }, _FittingApiFeaturesHandler, _Logger, StringService, _SessionHandler) : null;
             DisplayMicBalance = featureTsgBalance != null;
             if (MicBalance != null)
@@ -2168,7 +2168,7 @@ namespace CyveZo.Fuse2.TSG.ViewModels
         {
             if (AreEarsSynchronized)
             {
-                this.OnTsgEarSideSyncEvent(new SyncEventArgs(this.EarSide, FeatureIDs.TsgMicTSGBalance, this.MicBalance.FeatureValueIndex.ToString()));
+                this.OnTsgEarSideSyncEvent(new SyncEventArgs(this.EarSide, FeatureIDs.TSGBalance, this.MicBalance.FeatureValueIndex.ToString()));
             }
         }
 
@@ -2198,7 +2198,7 @@ namespace CyveZo.Fuse2.TSG.ViewModels
                 if (Features?.Any(x => x.FeatureID == featureid) == true)
                 {
                     var ft = Features.Single(x => x.FeatureID == featureid) as Feature;
-                    if (ft != null && ft.DataType == XPlatform.Common.FeatureDataType.BoolType)
+                    if (ft != null && ft.DataType == XPlatform.Common.FeatureDataType.Bool)
                     {
                         return ft.FeatureValue != null && (bool)ft.FeatureValue;
                     }
@@ -2229,11 +2229,11 @@ namespace CyveZo.Fuse2.TSG.ViewModels
                 var ft = Features?.FirstOrDefault(x => x.FeatureID == featureid) as Feature;
                 if (ft != null)
                 {
-                    if (ft.DataType == XPlatform.Common.FeatureDataType.ListOrderedValue ||
-                        ft.DataType == XPlatform.Common.FeatureDataType.IntType ||
-                        ft.DataType == XPlatform.Common.FeatureDataType.FloatType ||
-                        ft.DataType == XPlatform.Common.FeatureDataType.SubjectProduct ||
-                        ft.DataType == XPlatform.Common.FeatureDataType.BoolType)
+                    if (ft.DataType == XPlatform.Common.FeatureDataType.EnumerationList ||
+                        ft.DataType == XPlatform.Common.FeatureDataType.Short ||
+                        ft.DataType == XPlatform.Common.FeatureDataType.Single ||
+                        ft.DataType == XPlatform.Common.FeatureDataType.FeatureValue ||
+                        ft.DataType == XPlatform.Common.FeatureDataType.Bool)
                     {
                         if (ft.FeatureValue == null)
                         {
@@ -2336,29 +2336,29 @@ namespace CyveZo.Fuse2.TSG.ViewModels
                     return;
                 }
                 Feature f;
-                if (targetRange.FeatureID == FeatureIDs.TsgHighPassFilterFreq)
+                if (targetRange.FeatureID == FeatureIDs.TsgHigh)
                 {
-                    f = Features?.FirstOrDefault(x => x.FeatureID == FeatureIDs.TsgHighPassFilterFreq) as Feature;
+                    f = Features?.FirstOrDefault(x => x.FeatureID == FeatureIDs.TsgHigh) as Feature;
                 }
                 else
                 {
-                    f = Features?.FirstOrDefault(x => x.FeatureID == FeatureIDs.TsgLowPassFilterFreq) as Feature;
+                    f = Features?.FirstOrDefault(x => x.FeatureID == FeatureIDs.TsgLow) as Feature;
                 }
                 if (f != null)
                 {
                     targetRange.FeatureValues = new ObservableCollection<FeatureValue>(f.FeatureValues);
-                    if (targetRange.FeatureID == FeatureIDs.TsgLowPassFilterFreq)
+                    if (targetRange.FeatureID == FeatureIDs.TsgLow)
                     {
                         var product = EarSide == XPlatform.Common.EarSide.Right ? _SessionHandler.RightActiveProduct : _SessionHandler.LeftActiveProduct;
                         var isCICFamily = _SessionHandler.IsCICWireless(product.ProductStore);
-                        if (product.ProductStore.HasFrequencySet(FrequencySet.E6000Hz) || isCICFamily)
+                        if (product.ProductStore.HasFrequencySet(FrequencySet.Basic) || isCICFamily)
                             RemoveExtendedFrequence(targetRange);
                     }
                 }
 
-                if (newFV.FeatureValueId == FeatureValueIDs.TsgHighPassFilterFreq.Off)
+                if (newFV.FeatureValueId == FeatureValueIDs.OffValue)
                 {
-                    var removeItem = targetRange.FeatureValues.FirstOrDefault(x => x.FeatureValueId.Contains(FeatureValueIDs.TsgHighPassFilterFreq.Off));
+                    var removeItem = targetRange.FeatureValues.FirstOrDefault(x => x.FeatureValueId.Contains(FeatureValueIDs.OffValue));
 
                     if (removeItem != null)
                     {
@@ -2453,7 +2453,7 @@ namespace CyveZo.Fuse2.TSG.ViewModels
                 }
                 if (AreEarsSynchronized)
                 {
-                    this.OnTsgEarSideSyncEvent(new SyncEventArgs(this.EarSide, FeatureIDs.TsgEnvironmentalSteering, VolControlVM.IsVolPlusEnv.ToString()));
+                    this.OnTsgEarSideSyncEvent(new SyncEventArgs(this.EarSide, FeatureIDs.TsgEnvSteering, VolControlVM.IsVolPlusEnv.ToString()));
                 }
                 await _SessionHandler.SynchronizeWithDevice();
             }
@@ -2470,7 +2470,7 @@ namespace CyveZo.Fuse2.TSG.ViewModels
             {
                 if (AreEarsSynchronized)
                 {
-                    this.OnTsgEarSideSyncEvent(new SyncEventArgs(this.EarSide, FeatureIDs.TsgSteering, selectedFV?.FeatureValueId));
+                    this.OnTsgEarSideSyncEvent(new SyncEventArgs(this.EarSide, FeatureIDs.TsgVolumeControl, selectedFV?.FeatureValueId));
                 }
                 _SessionHandler.SynchronizeWithDevice().Await();
             });
@@ -2497,7 +2497,7 @@ namespace CyveZo.Fuse2.TSG.ViewModels
             {
                 var selectedFV = (FeatureValue)newValue;
 
-                if (selectedFV.FeatureValueId.Equals(FeatureValueIDs.TsgProfile.Custom, StringComparison.Ordinal))
+                if (selectedFV.FeatureValueId.Equals(FeatureValueIDs.TsgProfile_Custom, StringComparison.Ordinal))
                 {
                     return;
                 }

@@ -1290,8 +1290,8 @@ namespace CyveZo.Fuse2.TSG.ViewModels
         {
             RightEarSideVM.TsgEnabledToggleSwitch.IsChecked = false;
             LeftEarSideVM.TsgEnabledToggleSwitch.IsChecked = false;
-            await RightEarSideVM.UpdateFeatureOnProgram("TSG.Enabled", false, transactional: false);
-            await LeftEarSideVM.UpdateFeatureOnProgram("TSG.Enabled", false, transactional: false);
+            await RightEarSideVM.UpdateFeatureOnProgram("TSG.Enabled", false, bForce: false);
+            await LeftEarSideVM.UpdateFeatureOnProgram("TSG.Enabled", false, bForce: false);
         }
 
         /// <summary>
@@ -1535,7 +1535,7 @@ namespace CyveZo.Fuse2.TSG.ViewModels
                             RightEarSideVM.TsgEnabledToggleSwitch.IsChecked = false;
                             if (CanModify)
                             {
-                                await _FittingAPIFeaturesHandler.SetFeatureOnCurrentProgram(EarSide.Right, "TSG.Enabled", false, transactional: false);
+                                await _FittingAPIFeaturesHandler.SetFeatureOnCurrentProgram(EarSide.Right, "TSG.Enabled", false, fireEvent: false);
                             }
                         }
 
@@ -1579,7 +1579,7 @@ namespace CyveZo.Fuse2.TSG.ViewModels
                             LeftEarSideVM.TsgEnabledToggleSwitch.IsChecked = false;
                             if (CanModify)
                             {
-                                await _FittingAPIFeaturesHandler.SetFeatureOnCurrentProgram(EarSide.Left, "TSG.Enabled", false, transactional: false);
+                                await _FittingAPIFeaturesHandler.SetFeatureOnCurrentProgram(EarSide.Left, "TSG.Enabled", false, fireEvent: false);
                             }
                         }
                         LeftTSGRestricted = false;
@@ -1640,7 +1640,7 @@ namespace CyveZo.Fuse2.TSG.ViewModels
                 LeftEarSideVM.IsSideEnabled = _SessionHandler.LeftActiveProduct.IsConnected;
                 RightEarSideVM.IsSideEnabled = _SessionHandler.RightActiveProduct.IsConnected;
             }
-            else if (_SessionHandler.IsOneSideConnectedOneSideSimulated() && _SessionHandler.FittingType == FittingTypes.Crosfit)
+            else if (_SessionHandler.IsOneSideConnectedOneSideSimulated() && _SessionHandler.FittingType == FittingTypes.CROS)
             {
                 if (LeftEarSideVM != null)
                 {
@@ -1984,7 +1984,7 @@ namespace CyveZo.Fuse2.TSG.ViewModels
             }
             else
             {
-                var features = _FittingAPIFeaturesHandler.GetCurrentProgramFeatures(side, FeatureRestrictionType.TsgSynchronization);
+                var features = _FittingAPIFeaturesHandler.GetCurrentProgramFeatures(side, FeatureRestrictionType.IsE2E);
                 if (features == null)
                     return false;
 
