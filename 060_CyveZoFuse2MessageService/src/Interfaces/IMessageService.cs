@@ -23,6 +23,11 @@ namespace CyveZo.Fuse2.MessageService.Interfaces
    public interface IMessageUpdater
    {
       Task<ICollection<string>> UpdateMessages(List<UpdateMessageLoad> listOfIdToUpdate);
+
+      /// <summary>
+      /// The firmware updates hidden from the list (kept here, not in the cloud).
+      /// </summary>
+      List<WebUpdateModel> WebUpdateHiddenList { get; set; }
    }
 
    /// <summary>

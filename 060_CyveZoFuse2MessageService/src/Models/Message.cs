@@ -34,6 +34,20 @@ namespace CyveZo.Fuse2.MessageService.Models
       public int BrandId { get; set; }
 
       public string BrandVersion { get; set; }
+
+      public string BrandLabel { get; set; }
+
+      /// <summary>
+      /// Joined to BrandId as decimal digits where the brand is a customer's (brand 1, code 14: 114).
+      /// </summary>
+      public int BrandCustomerCode { get; set; }
+
+      public int AssistAppInfoVersion { get; set; }
+
+      /// <summary>
+      /// A remote firmware update's firmware version, whose release notes the message opens.
+      /// </summary>
+      public int Version { get; set; }
    }
 
    /// <summary>
@@ -87,11 +101,17 @@ namespace CyveZo.Fuse2.MessageService.Models
    }
 
    /// <summary>
-   /// A web update's message as the updater keeps it.
+   /// A web update as the updater keeps it: a firmware update hidden from the list is kept by its
+   /// download id.
    /// </summary>
    public class WebUpdateModel
    {
-      public string MessageId { get; set; }
+      public WebUpdateModel(DateTime date, string title, int downloadId, string version, int size, string url, bool isHidden)
+      {
+         DownloadId = downloadId;
+      }
+
+      public int DownloadId { get; }
    }
 
    /// <summary>
@@ -108,5 +128,10 @@ namespace CyveZo.Fuse2.MessageService.Models
       public string Message { get; }
 
       public bool AnyUpdateErrors { get; set; }
+
+      /// <summary>
+      /// With "ServerError": the cloud's state that kept the messages from loading.
+      /// </summary>
+      public Fuse2.RemoteFineTuning.CloudStatus CloudStatus { get; set; }
    }
 }

@@ -1,13 +1,12 @@
 namespace CyveZo.Fuse2.MessageService.Support
 {
    /// <summary>
-   /// What a message tells of: a remote service request's notification, a fine-tuning action for a
-   /// hearing aid, a remote fine-tuning update, or a firmware update (a web update).
+   /// What a message tells of: a remote service request's notification (a fine-tuning action for a
+   /// patient's hearing aid), a remote fine-tuning update, or a firmware update (a web update).
    /// </summary>
    public enum MessageType
    {
       RSRNotification,
-      HearingAidFineTuningAction,
       RFFineTuningUpdate,
       FirmwareUpdate
    }

@@ -110,7 +110,7 @@ namespace CyveZo.Fuse2.FSNotify.ViewModels
         /// </summary>
         public MessageVisualState CurrentMessageState => Message?.CurrentMessageState ?? MessageVisualState.Read;
 
-        public MessageType MessageType => Message?.NotificationType ?? MessageType.HearingAidFineTuningAction;
+        public MessageType MessageType => Message?.NotificationType ?? MessageType.RSRNotification;
 
         public string DispenserLastName => Message?.HCPLastName;
 
@@ -138,7 +138,7 @@ namespace CyveZo.Fuse2.FSNotify.ViewModels
         /// Only fine-tuning action messages support read/unread toggling; firmware updates are
         /// hidden through StartMessageUpdate instead.
         /// </summary>
-        public bool IsReadStatusSupported => MessageType == MessageType.HearingAidFineTuningAction;
+        public bool IsReadStatusSupported => MessageType == MessageType.RSRNotification;
 
         #region Message
 
@@ -319,7 +319,7 @@ namespace CyveZo.Fuse2.FSNotify.ViewModels
         {
             // Message is dereferenced without a null check, so this throws for a view model built
             // without a message.
-            return Message.NotificationType == MessageType.HearingAidFineTuningAction || Message.NotificationType == MessageType.FirmwareUpdate;
+            return Message.NotificationType == MessageType.RSRNotification || Message.NotificationType == MessageType.FirmwareUpdate;
         }
 
         /// <param name="placementTarget"></param>
@@ -353,7 +353,7 @@ namespace CyveZo.Fuse2.FSNotify.ViewModels
                 if (Brand != null && Brand.IsInstalled)
                     return true;
             }
-            else if (Message?.NotificationType == MessageType.HearingAidFineTuningAction && CanLaunchPatient())
+            else if (Message?.NotificationType == MessageType.RSRNotification && CanLaunchPatient())
             {
                 return Brand?.CanLaunchSession() ?? false;
             }

@@ -1,7 +1,6 @@
 using Prism.Commands;
 using Prism.Events;
 using CyveZo.Fuse2.FSNotify.Events;
-using CyveZo.Fuse2.FSNotify.Interfaces;
 using CyveZo.Fuse2.FSNotify.Support;
 using CyveZo.Fuse2.FSNotify.AutoComplete;
 using CyveZo.Fuse2.MessageService.Interfaces;
@@ -12,6 +11,7 @@ using CyveZo.Fuse2.RemoteFineTuning.Enums;
 using CyveZo.Fuse2.StringService.Interfaces;
 using CyveZo.Fuse3.Shared.Common;
 using CyveZo.Fuse3.Logging.Interfaces;
+using CyveZo.XPlatform.Logging.Interfaces;
 using CyveZo.XPlatform.Common;
 using System;
 using System.Collections;
@@ -25,6 +25,7 @@ using System.Windows;
 using System.Windows.Data;
 using System.Windows.Input;
 using System.Windows.Threading;
+using Brand = CyveZo.Fuse2.FSNotify.Support.Brand;
 
 namespace CyveZo.Fuse2.FSNotify.ViewModels
 {
@@ -211,7 +212,7 @@ namespace CyveZo.Fuse2.FSNotify.ViewModels
                     }
                     else
                     {
-                        if (value?.FullName != AllDispensers && _FilterStatus.Type != TypeFilter.Patient)
+                        if (value?.FullName != AllDispensers?.StringValue && _FilterStatus.Type != TypeFilter.Patient)
                         {
                             _FilterStatus.Type = TypeFilter.Patient;
                             RaisePropertyChanged("SelectedTypeFilterItem");
@@ -985,22 +986,21 @@ namespace CyveZo.Fuse2.FSNotify.ViewModels
 
         private void SetStateIfMessagesNull(CloudStatus status)
         {
-            // NeedLogin and LicenseInvalid both sign the user out, which starts the sign-in
-            // handling in PopupViewModel_PropertyChanged. Every status other than Available
+            // AuthenticationRequired signs the user out, which starts the sign-in
+            // handling in PopupViewModel_PropertyChanged. Every status other than Up
             // empties the list.
             switch (status)
             {
-                case CloudStatus.NeedLogin:
-                case CloudStatus.LicenseInvalid:
+                case CloudStatus.AuthenticationRequired:
                     this.IsSignedIn = false;
                     CurrentWarningBarState = WarningBarState.NotSignedIn;
                     ClearMessageList();
                     break;
-                case CloudStatus.NoCloudSupport:
+                case CloudStatus.ServicesDisabled:
                     CurrentWarningBarState = WarningBarState.CloudNotAvailable;
                     ClearMessageList();
                     break;
-                case CloudStatus.Available:
+                case CloudStatus.Up:
                     CurrentWarningBarState = WarningBarState.None;
                     break;
                 default:
@@ -1047,7 +1047,7 @@ namespace CyveZo.Fuse2.FSNotify.ViewModels
         {
             // The All entry is added to Dispensers once, found by display text, so it is the first
             // choice for index 0.
-            var allDispencers = new Name() { FullName = AllDispensers };
+            var allDispencers = new Name() { FullName = AllDispensers?.StringValue };
             if (Dispensers?.Any(d => d.FullName == allDispencers.FullName) == false)
             {
                 Dispensers.Add(allDispencers);
