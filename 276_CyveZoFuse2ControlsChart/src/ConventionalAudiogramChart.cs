@@ -137,10 +137,10 @@ namespace CyveZo.Fuse2.Controls.Chart
             base.BuildChartSeries();
 
             // Add in-situ lines
-            ChartSeries.Add(new AirConductionSeries(InSituBrush, Direction, AudiogramCurveType.MeasuredAidedHearingIn));
+            ChartSeries.Add(new AirConductionSeries(InSituBrush, Direction, AudiogramCurveType.AC_insitu));
             ChartSeries.Add(new BoneConductionSeries(LinearSeriesBrush, Direction));
-            ChartSeries.Add(new ComfortLevelSeries(LinearSeriesBrush, AudiogramCurveType.Ulcl));
-            ChartSeries.Add(new ComfortLevelSeries(LinearSeriesBrush, AudiogramCurveType.Lucl));
+            ChartSeries.Add(new ComfortLevelSeries(LinearSeriesBrush, AudiogramCurveType.UCL));
+            ChartSeries.Add(new ComfortLevelSeries(LinearSeriesBrush, AudiogramCurveType.MostComfortable));
 
             // Add Open/Closed series
             BuildPlotRangeSeries();
@@ -177,9 +177,9 @@ namespace CyveZo.Fuse2.Controls.Chart
         {
             // A series that is not an AudiogramSeries counts as Unknown, and therefore not in
             // situ.
-            var audigramCurveType = (linerSeries as AudiogramSeries)?.CurveType ?? AudiogramCurveType.Unknown;
-            return audigramCurveType.Equals(AudiogramCurveType.MeasuredAidedHearingIn) ||
-                   audigramCurveType.Equals(AudiogramCurveType.AidedComfortIn);
+            var audigramCurveType = (linerSeries as AudiogramSeries)?.CurveType ?? AudiogramCurveType.None;
+            return audigramCurveType.Equals(AudiogramCurveType.AC_insitu) ||
+                   audigramCurveType.Equals(AudiogramCurveType.UCL_insitu);
         }
 
         private bool PlotModelCanHandleClick()
@@ -382,7 +382,7 @@ namespace CyveZo.Fuse2.Controls.Chart
                 case "LinearSeriesBrush":
                     HandleSeriesBrushChanged(e.NewValue as SolidColorBrush, isInSitu: false);
                     break;
-                case "InSituBrushProperty":
+                case "InSituBrush":
                     HandleSeriesBrushChanged(e.NewValue as SolidColorBrush, isInSitu: true);
                     break;
 

@@ -147,27 +147,27 @@ namespace CyveZo.Fuse2.Controls.Chart
 
             // The order of the series matters.
 
-            ChartSeries.Add(new AirConductionSeries(LinearSeriesBrush, Direction, AudiogramCurveType.CombinedAir));
+            ChartSeries.Add(new AirConductionSeries(LinearSeriesBrush, Direction, AudiogramCurveType.AirConduction));
             // A second CombinedAir series is added on purpose. The first series holds the AC curve
             // and this last one holds the host AC curve, which GetAudiogramSeries reaches with
             // isHost.
-            ChartSeries.Add(new AirConductionSeries(LinearSeriesBrush, Direction, AudiogramCurveType.CombinedAir));
+            ChartSeries.Add(new AirConductionSeries(LinearSeriesBrush, Direction, AudiogramCurveType.AirConduction));
 
             ChartSeries.Add(new BoneConductionSeries(LinearSeriesBrush, Direction));
 
             // InSITU
-            ChartSeries.Add(new AirConductionSeries(InSituBrush, Direction, AudiogramCurveType.Aided));
+            ChartSeries.Add(new AirConductionSeries(InSituBrush, Direction, AudiogramCurveType.AC_insitu));
 
 
-            ChartSeries.Add(new ComfortLevelSeries(LinearSeriesBrush, AudiogramCurveType.MeasuredUCL));
-            ChartSeries.Add(new ComfortLevelSeries(InSituUCLBrush, AudiogramCurveType.UnaidedUCL));
+            ChartSeries.Add(new ComfortLevelSeries(LinearSeriesBrush, AudiogramCurveType.UCL));
+            ChartSeries.Add(new ComfortLevelSeries(InSituUCLBrush, AudiogramCurveType.UCL_insitu));
 
             // Adult Equivalent
-            ChartSeries.Add(new AirConductionSeries(AdultEquivalentSeriesBrush, Direction, AudiogramCurveType.RealEarResponseAC));
-            ChartSeries.Add(new AirConductionSeries(AdultEquivalentInSituSeriesBrush, Direction, AudiogramCurveType.RealEarResponseWithAmplification));
+            ChartSeries.Add(new AirConductionSeries(AdultEquivalentSeriesBrush, Direction, AudiogramCurveType.AdultEquivalentConventional));
+            ChartSeries.Add(new AirConductionSeries(AdultEquivalentInSituSeriesBrush, Direction, AudiogramCurveType.AdultEquivalentInsitu));
 
-            ChartSeries.Add(new ComfortLevelSeries(AdultEquivalentSeriesBrush, AudiogramCurveType.RealEarMaximumOutput));
-            ChartSeries.Add(new ComfortLevelSeries(AdultEquivalentInSituUCLSeriesBrush, AudiogramCurveType.RealEarMaximumOutputWithAmplification));
+            ChartSeries.Add(new ComfortLevelSeries(AdultEquivalentSeriesBrush, AudiogramCurveType.AdultEquivalentUncomfortableLevel));
+            ChartSeries.Add(new ComfortLevelSeries(AdultEquivalentInSituUCLSeriesBrush, AudiogramCurveType.AdultEquivalentInsituUnComfortableLevel));
 
             // Severity bands start empty. FillShadeSeriesWithPointsBetween fills them when first
             // shown, using the view's frequency range.
@@ -224,7 +224,7 @@ namespace CyveZo.Fuse2.Controls.Chart
             if (acCurve != null)
             {
                 var isHostAC = false;
-                if (acCurve.Type == AudiogramCurveType.CombinedAir)
+                if (acCurve.Type == AudiogramCurveType.AirConduction)
                 {
                     // An AC curve other than the first one of its type is the HOST curve
                     ICurve boneCurve = Curves.OfType<IAudiogramCurve>().FirstOrDefault((IAudiogramCurve c) => c.Type == acCurve.Type);
@@ -263,7 +263,7 @@ namespace CyveZo.Fuse2.Controls.Chart
                                 update = true;
                                 // Average loss is drawn in its own range series, not a curve
                                 // series, so it is rebuilt when that curve arrives.
-                                if (newCurve.Type.Equals(AudiogramCurveType.AverageHearingLossAdultEquivalent))
+                                if (newCurve.Type.Equals(AudiogramCurveType.HearingArea))
                                 {
                                     HandleAverageHearingLossVisible();
                                 }
@@ -298,34 +298,34 @@ namespace CyveZo.Fuse2.Controls.Chart
                 case "IsHostACVisible":
                     // The host AC and the AC curve share a type. The third argument picks the last
                     // curve and series of the type instead of the first.
-                    HandleCurveVisibility(AudiogramCurveType.CombinedAir, (bool)e.NewValue, true);
+                    HandleCurveVisibility(AudiogramCurveType.AirConduction, (bool)e.NewValue, true);
                     break;
                 case "IsACVisible":
-                    HandleCurveVisibility(AudiogramCurveType.CombinedAir, (bool)e.NewValue);
+                    HandleCurveVisibility(AudiogramCurveType.AirConduction, (bool)e.NewValue);
                     break;
                 case "IsInSituVisible":
-                    HandleCurveVisibility(AudiogramCurveType.Aided, (bool)e.NewValue);
+                    HandleCurveVisibility(AudiogramCurveType.AC_insitu, (bool)e.NewValue);
                     break;
                 case "IsBCVisible":
-                    HandleCurveVisibility(AudiogramCurveType.CombinedBone, (bool)e.NewValue);
+                    HandleCurveVisibility(AudiogramCurveType.BoneConduction, (bool)e.NewValue);
                     break;
                 case "IsUCLVisible":
-                    HandleCurveVisibility(AudiogramCurveType.MeasuredUCL, (bool)e.NewValue);
+                    HandleCurveVisibility(AudiogramCurveType.UCL, (bool)e.NewValue);
                     break;
                 case "IsInsituUCLVisible":
-                    HandleCurveVisibility(AudiogramCurveType.UnaidedUCL, (bool)e.NewValue);
+                    HandleCurveVisibility(AudiogramCurveType.UCL_insitu, (bool)e.NewValue);
                     break;
                 case "IsAdultEquivalentACVisible":
-                    HandleCurveVisibility(AudiogramCurveType.RealEarResponseAC, (bool)e.NewValue);
+                    HandleCurveVisibility(AudiogramCurveType.AdultEquivalentConventional, (bool)e.NewValue);
                     break;
                 case "IsAdultEquivalentInsituACVisible":
-                    HandleCurveVisibility(AudiogramCurveType.RealEarResponseWithAmplification, (bool)e.NewValue);
+                    HandleCurveVisibility(AudiogramCurveType.AdultEquivalentInsitu, (bool)e.NewValue);
                     break;
                 case "IsAdultEquivalentInsituUCLVisible":
-                    HandleCurveVisibility(AudiogramCurveType.RealEarMaximumOutputWithAmplification, (bool)e.NewValue);
+                    HandleCurveVisibility(AudiogramCurveType.AdultEquivalentInsituUnComfortableLevel, (bool)e.NewValue);
                     break;
                 case "IsAdultEquivalentUCLVisible":
-                    HandleCurveVisibility(AudiogramCurveType.RealEarMaximumOutput, (bool)e.NewValue);
+                    HandleCurveVisibility(AudiogramCurveType.AdultEquivalentUncomfortableLevel, (bool)e.NewValue);
                     break;
                 case "IsAverageHearingLossVisible":
                     HandleAverageHearingLossVisible();
@@ -350,33 +350,33 @@ namespace CyveZo.Fuse2.Controls.Chart
                 case "LinearSeriesBrush":
                     // LinearSeriesBrush colours AC, BC and measured UCL. It is also the second
                     // brush of the AHL range, so that range is updated too.
-                    HandleSeriesBrushChanged(GetAudiogramSeriesCollection(AudiogramCurveType.CombinedAir,
-                            AudiogramCurveType.CombinedBone, AudiogramCurveType.MeasuredUCL),
+                    HandleSeriesBrushChanged(GetAudiogramSeriesCollection(AudiogramCurveType.AirConduction,
+                            AudiogramCurveType.BoneConduction, AudiogramCurveType.UCL),
                         e.NewValue as SolidColorBrush);
                     HandleRangeBrushChanged(AHL, AverageHearingLossBrush, e.NewValue as SolidColorBrush);
                     break;
                 case "AdultEquivalentSeriesBrush":
-                    HandleSeriesBrushChanged(GetAudiogramSeriesCollection(AudiogramCurveType.RealEarResponseAC,
-                            AudiogramCurveType.RealEarMaximumOutput),
+                    HandleSeriesBrushChanged(GetAudiogramSeriesCollection(AudiogramCurveType.AdultEquivalentConventional,
+                            AudiogramCurveType.AdultEquivalentUncomfortableLevel),
                         e.NewValue as SolidColorBrush);
                     break;
                 case "AdultEquivalentInSituSeriesBrush":
-                    HandleSeriesBrushChanged(GetAudiogramSeriesCollection(AudiogramCurveType.RealEarResponseWithAmplification),
+                    HandleSeriesBrushChanged(GetAudiogramSeriesCollection(AudiogramCurveType.AdultEquivalentInsitu),
                         e.NewValue as SolidColorBrush);
                     break;
                 case "AdultEquivalentInSituUCLSeriesBrush":
-                    HandleSeriesBrushChanged(GetAudiogramSeriesCollection(AudiogramCurveType.RealEarMaximumOutputWithAmplification),
+                    HandleSeriesBrushChanged(GetAudiogramSeriesCollection(AudiogramCurveType.AdultEquivalentInsituUnComfortableLevel),
                         e.NewValue as SolidColorBrush);
                     break;
                 case "AverageHearingLossBrush":
                     HandleRangeBrushChanged(AHL, e.NewValue as SolidColorBrush, LinearSeriesBrush);
                     break;
                 case "InSituBrush":
-                    HandleSeriesBrushChanged(GetAudiogramSeriesCollection(AudiogramCurveType.Aided),
+                    HandleSeriesBrushChanged(GetAudiogramSeriesCollection(AudiogramCurveType.AC_insitu),
                         e.NewValue as SolidColorBrush);
                     break;
                 case "InSituUCLBrush":
-                    HandleSeriesBrushChanged(GetAudiogramSeriesCollection(AudiogramCurveType.UnaidedUCL),
+                    HandleSeriesBrushChanged(GetAudiogramSeriesCollection(AudiogramCurveType.UCL_insitu),
                         e.NewValue as SolidColorBrush);
                     break;
                 case "SpeechBananaBrush":
@@ -496,35 +496,35 @@ namespace CyveZo.Fuse2.Controls.Chart
             var display = false;
             switch (curveType)
             {
-                case AudiogramCurveType.CombinedAir:
+                case AudiogramCurveType.AirConduction:
                     display = (IsHostACVisible || IsACVisible);
                     break;
-                case AudiogramCurveType.CombinedBone:
+                case AudiogramCurveType.BoneConduction:
                     display = IsBCVisible;
                     break;
-                case AudiogramCurveType.Aided:
+                case AudiogramCurveType.AC_insitu:
                     display = IsInSituVisible;
                     break;
-                case AudiogramCurveType.UnaidedUCL:
+                case AudiogramCurveType.UCL_insitu:
                     display = IsInsituUCLVisible;
                     break;
-                case AudiogramCurveType.MeasuredUCL:
+                case AudiogramCurveType.UCL:
                     display = IsUCLVisible;
                     break;
                 // Adult Equivalent curves
-                case AudiogramCurveType.RealEarResponseAC:
+                case AudiogramCurveType.AdultEquivalentConventional:
                     display = IsAdultEquivalentACVisible;
                     break;
-                case AudiogramCurveType.RealEarResponseWithAmplification:
+                case AudiogramCurveType.AdultEquivalentInsitu:
                     display = IsAdultEquivalentInsituACVisible;
                     break;
-                case AudiogramCurveType.RealEarMaximumOutputWithAmplification:
+                case AudiogramCurveType.AdultEquivalentInsituUnComfortableLevel:
                     display = IsAdultEquivalentInsituUCLVisible;
                     break;
-                case AudiogramCurveType.RealEarMaximumOutput:
+                case AudiogramCurveType.AdultEquivalentUncomfortableLevel:
                     display = IsAdultEquivalentUCLVisible;
                     break;
-                case AudiogramCurveType.AverageHearingLossAdultEquivalent:
+                case AudiogramCurveType.HearingArea:
                     display = IsAverageHearingLossVisible;
                     break;
             }
@@ -549,17 +549,17 @@ namespace CyveZo.Fuse2.Controls.Chart
         /// </summary>
         private void HandleCurvesChanged()
         {
-            HandleCurveVisibility(AudiogramCurveType.CombinedAir, IsHostACVisible, true);
-            HandleCurveVisibility(AudiogramCurveType.CombinedAir, IsACVisible);
-            HandleCurveVisibility(AudiogramCurveType.Aided, IsInSituVisible);
-            HandleCurveVisibility(AudiogramCurveType.CombinedBone, IsBCVisible);
-            HandleCurveVisibility(AudiogramCurveType.MeasuredUCL, IsUCLVisible);
-            HandleCurveVisibility(AudiogramCurveType.UnaidedUCL, IsInsituUCLVisible);
+            HandleCurveVisibility(AudiogramCurveType.AirConduction, IsHostACVisible, true);
+            HandleCurveVisibility(AudiogramCurveType.AirConduction, IsACVisible);
+            HandleCurveVisibility(AudiogramCurveType.AC_insitu, IsInSituVisible);
+            HandleCurveVisibility(AudiogramCurveType.BoneConduction, IsBCVisible);
+            HandleCurveVisibility(AudiogramCurveType.UCL, IsUCLVisible);
+            HandleCurveVisibility(AudiogramCurveType.UCL_insitu, IsInsituUCLVisible);
             // Adult Equivalent Curves
-            HandleCurveVisibility(AudiogramCurveType.RealEarResponseAC, IsAdultEquivalentACVisible);
-            HandleCurveVisibility(AudiogramCurveType.RealEarResponseWithAmplification, IsAdultEquivalentInsituACVisible);
-            HandleCurveVisibility(AudiogramCurveType.RealEarMaximumOutputWithAmplification, IsAdultEquivalentInsituUCLVisible);
-            HandleCurveVisibility(AudiogramCurveType.RealEarMaximumOutput, IsAdultEquivalentUCLVisible);
+            HandleCurveVisibility(AudiogramCurveType.AdultEquivalentConventional, IsAdultEquivalentACVisible);
+            HandleCurveVisibility(AudiogramCurveType.AdultEquivalentInsitu, IsAdultEquivalentInsituACVisible);
+            HandleCurveVisibility(AudiogramCurveType.AdultEquivalentInsituUnComfortableLevel, IsAdultEquivalentInsituUCLVisible);
+            HandleCurveVisibility(AudiogramCurveType.AdultEquivalentUncomfortableLevel, IsAdultEquivalentUCLVisible);
             // AHL curves
             HandleAverageHearingLossVisible();
             // Speech Banana 
@@ -602,7 +602,7 @@ namespace CyveZo.Fuse2.Controls.Chart
             }
             ClearSeries(series);
             ICurve ahlCurve =
-                Curves?.OfType<AudiogramCurve>().FirstOrDefault(x => x.Type.Equals(AudiogramCurveType.AverageHearingLossAdultEquivalent));
+                Curves?.OfType<AudiogramCurve>().FirstOrDefault(x => x.Type.Equals(AudiogramCurveType.HearingArea));
             if (IsAverageHearingLossVisible && ahlCurve != null && ahlCurve.CurvePoints.Any())
             {
                 foreach (IPoint point in ahlCurve.CurvePoints)

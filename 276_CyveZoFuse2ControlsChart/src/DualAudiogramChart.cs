@@ -211,14 +211,14 @@ namespace CyveZo.Fuse2.Controls.Chart
         internal override LineSeries GetCurveSeriesFromPlotModel(ICurve curve)
         {
             LineSeries series = null;
-            // A curve that is not an AudiogramCurve falls back to type 0, and type 0 never matches
+            // A curve that is not an AudiogramCurve falls back to None, and None never matches
             // a series.
-            AudiogramCurveType curveType = (curve as AudiogramCurve)?.Type ?? (AudiogramCurveType)0;
+            AudiogramCurveType curveType = (curve as AudiogramCurve)?.Type ?? AudiogramCurveType.None;
 
             var list = GetAudiogramSeriesListForCurve(curve);
             // Which set a curve belongs to depends on the collection that holds it, so two sets
             // can both own a series of the same curve type.
-            if (list != null && !curveType.Equals((AudiogramCurveType)0))
+            if (list != null && !curveType.Equals(AudiogramCurveType.None))
             {
                 series = list.OfType<AudiogramSeries>().FirstOrDefault(s => s.CurveType.Equals(curveType));
 
@@ -348,7 +348,7 @@ namespace CyveZo.Fuse2.Controls.Chart
 
             if (isUpdated)
             {
-                PlotModel?.Refresh(redraw: true);
+                PlotModel?.Refresh(true);
             }
         }
 
@@ -369,7 +369,7 @@ namespace CyveZo.Fuse2.Controls.Chart
 
             if (isUpdated)
             {
-                PlotModel?.Refresh(redraw: true);
+                PlotModel?.Refresh(true);
             }
         }
 
@@ -382,12 +382,12 @@ namespace CyveZo.Fuse2.Controls.Chart
         {
             return new List<AudiogramSeries>
             {
-                new AirConductionSeries(brush, direction, AudiogramCurveType.Unmasked)
+                new AirConductionSeries(brush, direction, AudiogramCurveType.AirConduction)
                 {
                     DisplayMarker = displayMarker,
                     RenderOxyMethod = true
                 },
-                new AirConductionSeries(inSituBrush, direction, AudiogramCurveType.InSitu)
+                new AirConductionSeries(inSituBrush, direction, AudiogramCurveType.AC_insitu)
                 {
                     DisplayMarker = displayMarker,
                     RenderOxyMethod = true
@@ -397,17 +397,17 @@ namespace CyveZo.Fuse2.Controls.Chart
                     DisplayMarker = displayMarker,
                     RenderOxyMethod = true
                 },
-                new ComfortLevelSeries(brush, AudiogramCurveType.UnmaskedUpperLimit)
+                new ComfortLevelSeries(brush, AudiogramCurveType.UCL)
                 {
                     DisplayMarker = displayMarker,
                     RenderOxyMethod = true
                 },
-                new ComfortLevelSeries(brush, AudiogramCurveType.UnmaskedLowerLimit)
+                new ComfortLevelSeries(brush, AudiogramCurveType.MostComfortable)
                 {
                     DisplayMarker = displayMarker,
                     RenderOxyMethod = true
                 },
-                new ComfortLevelSeries(inSituBrush, AudiogramCurveType.InSituLowerLimit)
+                new ComfortLevelSeries(inSituBrush, AudiogramCurveType.UCL_insitu)
                 {
                     DisplayMarker = displayMarker,
                     RenderOxyMethod = true

@@ -32,7 +32,7 @@ namespace CyveZo.Fuse2.Controls.Chart
         /// BuildChartSeries.
         /// </summary>
         private readonly static List<CurveType> _LinearSeriesBrushCurveTypes = new List<CurveType>()
-                                                                          {CurveType.LinearInitial, CurveType.LinearEXP, CurveType.FromProgram, CurveType.FromEars, CurveType.FromMMEMNotAdaptedOnDevice} ;
+                                                                          {CurveType.ResponseCurve, CurveType.LinearEXP, CurveType.FromProgram, CurveType.FromEars, CurveType.ProductDisabled} ;
         /// <summary>
         /// RangeIDs of the highlight series. They are recoloured together when CurveHighLightBrush
         /// changes.
@@ -45,7 +45,7 @@ namespace CyveZo.Fuse2.Controls.Chart
         /// the linear brush but is not cut.
         /// </summary>
         private readonly static List<CurveType> FrequencyLoweringCurveTypes = new List<CurveType>()
-                                            {CurveType.LinearInitial, CurveType.FromProgram, CurveType.FromEars, CurveType.FromMMEMNotAdaptedOnDevice };
+                                            {CurveType.ResponseCurve, CurveType.FromProgram, CurveType.FromEars, CurveType.ProductDisabled };
         #endregion Constants
 
         #region DependencyProperties
@@ -336,39 +336,39 @@ namespace CyveZo.Fuse2.Controls.Chart
             ChartSeries = new List<LineSeries>()
                             {
                                // Three series for linear curves
-                               new GainSeries(LinearSeriesBrush, true)                    {InputLevel = InputLevel.Soft,      CurveType = CurveType.LinearInitial}, // Linear Soft
-                               new GainSeries(LinearSeriesBrush, true)                    {InputLevel = InputLevel.Loud,      CurveType = CurveType.LinearInitial}, // Linear Loud 
-                               new GainSeries(LinearSeriesBrush, true)                    {InputLevel = InputLevel.VeryLoud,  CurveType = CurveType.LinearInitial}, // Linear VeryLoud
+                               new GainSeries(LinearSeriesBrush, true)                    {InputLevel = InputLevel.Soft,      CurveType = CurveType.ResponseCurve}, // Linear Soft
+                               new GainSeries(LinearSeriesBrush, true)                    {InputLevel = InputLevel.Medium,      CurveType = CurveType.ResponseCurve}, // Linear Loud 
+                               new GainSeries(LinearSeriesBrush, true)                    {InputLevel = InputLevel.Loud,  CurveType = CurveType.ResponseCurve}, // Linear VeryLoud
 
                                // Three series for Required Target 
                                new GainSeries(TargetsBrush, false)                        {InputLevel = InputLevel.Soft,      CurveType = CurveType.Target, LineStyle = LineStyle.Dot}, // Target soft (dotted)
-                               new GainSeries(TargetsBrush, false)                        {InputLevel = InputLevel.Loud,      CurveType = CurveType.Target, LineStyle = LineStyle.Dot}, // Target loud (dotted)
-                               new GainSeries(TargetsBrush, false)                        {InputLevel = InputLevel.VeryLoud,  CurveType = CurveType.Target, LineStyle = LineStyle.Dot}, // Target VL (dotted)
+                               new GainSeries(TargetsBrush, false)                        {InputLevel = InputLevel.Medium,      CurveType = CurveType.Target, LineStyle = LineStyle.Dot}, // Target loud (dotted)
+                               new GainSeries(TargetsBrush, false)                        {InputLevel = InputLevel.Loud,  CurveType = CurveType.Target, LineStyle = LineStyle.Dot}, // Target VL (dotted)
 
                                // Three series for apps curvetype
-                               new GainSeries(AppGainBrush, true)                        {InputLevel = InputLevel.Soft,      CurveType = CurveType.LinearInitialAppInProgress}, // App for soft curve
-                               new GainSeries(AppGainBrush, true)                        {InputLevel = InputLevel.Loud,      CurveType = CurveType.LinearInitialAppInProgress}, // App for loud curve
-                               new GainSeries(AppGainBrush, true)                        {InputLevel = InputLevel.VeryLoud,  CurveType = CurveType.LinearInitialAppInProgress}, // App for very loud curve
+                               new GainSeries(AppGainBrush, true)                        {InputLevel = InputLevel.Soft,      CurveType = CurveType.CalculatedUncomittedGains}, // App for soft curve
+                               new GainSeries(AppGainBrush, true)                        {InputLevel = InputLevel.Medium,      CurveType = CurveType.CalculatedUncomittedGains}, // App for loud curve
+                               new GainSeries(AppGainBrush, true)                        {InputLevel = InputLevel.Loud,  CurveType = CurveType.CalculatedUncomittedGains}, // App for very loud curve
 
                                // Three series for Resulting EXP 
                                new GainSeries(LinearSeriesBrush, false)                   {InputLevel = InputLevel.Soft,      CurveType = CurveType.LinearEXP, LineStyle = LineStyle.Dot}, // EXP Soft
-                               new GainSeries(LinearSeriesBrush, false)                   {InputLevel = InputLevel.Loud,      CurveType = CurveType.LinearEXP, LineStyle = LineStyle.Dot}, // EXP Loud 
-                               new GainSeries(LinearSeriesBrush, false)                   {InputLevel = InputLevel.VeryLoud,  CurveType = CurveType.LinearEXP, LineStyle = LineStyle.Dot}, // EXP VeryLoud
+                               new GainSeries(LinearSeriesBrush, false)                   {InputLevel = InputLevel.Medium,      CurveType = CurveType.LinearEXP, LineStyle = LineStyle.Dot}, // EXP Loud 
+                               new GainSeries(LinearSeriesBrush, false)                   {InputLevel = InputLevel.Loud,  CurveType = CurveType.LinearEXP, LineStyle = LineStyle.Dot}, // EXP VeryLoud
 
                                // Three series for frequency lower to be overlayed 
                                new GainSeries(LinearSeriesBrush, false)                   {InputLevel = InputLevel.Soft,      CurveType = CurveType.FromProgram, LineStyle = LineStyle.Dash}, // FL Soft
-                               new GainSeries(LinearSeriesBrush, false)                   {InputLevel = InputLevel.Loud,      CurveType = CurveType.FromProgram, LineStyle = LineStyle.Dash}, // FL Loud 
-                               new GainSeries(LinearSeriesBrush, false)                   {InputLevel = InputLevel.VeryLoud,  CurveType = CurveType.FromProgram, LineStyle = LineStyle.Dash}, // FL VeryLoud
+                               new GainSeries(LinearSeriesBrush, false)                   {InputLevel = InputLevel.Medium,      CurveType = CurveType.FromProgram, LineStyle = LineStyle.Dash}, // FL Loud 
+                               new GainSeries(LinearSeriesBrush, false)                   {InputLevel = InputLevel.Loud,  CurveType = CurveType.FromProgram, LineStyle = LineStyle.Dash}, // FL VeryLoud
 
                                // Three series for ears 
                                new GainSeries(LinearSeriesBrush, false)                   {InputLevel = InputLevel.Soft,      CurveType = CurveType.FromEars, LineStyle = LineStyle.Solid}, // Ears Soft
-                               new GainSeries(LinearSeriesBrush, false)                   {InputLevel = InputLevel.Loud,      CurveType = CurveType.FromEars, LineStyle = LineStyle.Solid}, // Ears Loud 
-                               new GainSeries(LinearSeriesBrush, false)                   {InputLevel = InputLevel.VeryLoud,  CurveType = CurveType.FromEars, LineStyle = LineStyle.Solid}, // Ears VeryLoud
+                               new GainSeries(LinearSeriesBrush, false)                   {InputLevel = InputLevel.Medium,      CurveType = CurveType.FromEars, LineStyle = LineStyle.Solid}, // Ears Loud 
+                               new GainSeries(LinearSeriesBrush, false)                   {InputLevel = InputLevel.Loud,  CurveType = CurveType.FromEars, LineStyle = LineStyle.Solid}, // Ears VeryLoud
 
                                // Three series for curves not adapted on device
-                               new GainSeries(LinearSeriesBrush, false)                   {InputLevel = InputLevel.Soft,      CurveType = CurveType.FromMMEMNotAdaptedOnDevice, LineStyle = LineStyle.Solid}, // Not adapted Soft
-                               new GainSeries(LinearSeriesBrush, false)                   {InputLevel = InputLevel.Loud,      CurveType = CurveType.FromMMEMNotAdaptedOnDevice, LineStyle = LineStyle.Solid}, // Not adapted Loud
-                               new GainSeries(LinearSeriesBrush, false)                   {InputLevel = InputLevel.VeryLoud,  CurveType = CurveType.FromMMEMNotAdaptedOnDevice, LineStyle = LineStyle.Solid}, // Not adapted VeryLoud
+                               new GainSeries(LinearSeriesBrush, false)                   {InputLevel = InputLevel.Soft,      CurveType = CurveType.ProductDisabled, LineStyle = LineStyle.Solid}, // Not adapted Soft
+                               new GainSeries(LinearSeriesBrush, false)                   {InputLevel = InputLevel.Medium,      CurveType = CurveType.ProductDisabled, LineStyle = LineStyle.Solid}, // Not adapted Loud
+                               new GainSeries(LinearSeriesBrush, false)                   {InputLevel = InputLevel.Loud,  CurveType = CurveType.ProductDisabled, LineStyle = LineStyle.Solid}, // Not adapted VeryLoud
 
                                // MSG range between soft and loud
                                new RangeSeries(MSGBrush, MSG, FillMode.Up, PlotAreaBorderBrush)
@@ -464,7 +464,7 @@ namespace CyveZo.Fuse2.Controls.Chart
             HandleMSGRangeVisible(CurveType.MSGClampingCurve, IsMSGClampingVisible, MSG_CLAMPING);
 
             // mpo range between requested mf soft and loud curves
-            HandleMSGRangeVisible(CurveType.MSF, IsMSGVisible, MSG);
+            HandleMSGRangeVisible(CurveType.MSGCurve, IsMSGVisible, MSG);
 
             // add also for the app gain curve
             HandleAppGainVisible(IsAppGainVisible);
@@ -485,7 +485,7 @@ namespace CyveZo.Fuse2.Controls.Chart
             HandleMSGRangeVisible(CurveType.MSGClampingCurve, IsMSGClampingVisible, MSG_CLAMPING);
 
             // mpo range between requested mf soft and loud curves
-            HandleMSGRangeVisible(CurveType.MSF, IsMSGVisible, MSG);
+            HandleMSGRangeVisible(CurveType.MSGCurve, IsMSGVisible, MSG);
 
             // add also for the app gain curve
             HandleAppGainVisible(IsAppGainVisible);
@@ -505,7 +505,7 @@ namespace CyveZo.Fuse2.Controls.Chart
                 {
                     result = PlotModel?.Series.OfType<RangeSeries>().FirstOrDefault(x => x.RangeID == MAX_GAIN);
                 }
-                else if (domainCurve.CurveType.Equals(CurveType.MSF))
+                else if (domainCurve.CurveType.Equals(CurveType.MSGCurve))
                 {
                     result = PlotModel?.Series.OfType<RangeSeries>()?.FirstOrDefault(x => x.RangeID.Equals(MSG));
                 }
@@ -559,7 +559,7 @@ namespace CyveZo.Fuse2.Controls.Chart
                     return;
 
                 case nameof(IsMSGVisible):
-                    HandleMSGRangeVisible(CurveType.MSF, IsMSGVisible, MSG);
+                    HandleMSGRangeVisible(CurveType.MSGCurve, IsMSGVisible, MSG);
                     return;
 
                 case nameof(IsMSGClampingVisible):
@@ -595,7 +595,7 @@ namespace CyveZo.Fuse2.Controls.Chart
                     return;
 
                 case nameof(AppGainBrush):
-                    HandleSeriesBrushChanged(GetGainChartSeries(CurveType.LinearInitialAppInProgress), e.NewValue as SolidColorBrush);
+                    HandleSeriesBrushChanged(GetGainChartSeries(CurveType.CalculatedUncomittedGains), e.NewValue as SolidColorBrush);
                     return;
 
                 case nameof(MSGBrush):
@@ -701,7 +701,6 @@ namespace CyveZo.Fuse2.Controls.Chart
 
         /// <summary>
         /// Fills the highlight bands for the visible LinearInitial curves and then starts the fade.
-        /// The medium highlight uses the Loud input level, and the loud highlight uses VeryLoud.
         /// </summary>
         private void HighlightCurves()
         {
@@ -711,7 +710,7 @@ namespace CyveZo.Fuse2.Controls.Chart
             ICurve curve;
             if (IsResponseSoftCurveVisible)
             {
-                curve = Curves.OfType<DomainCurve>().FirstOrDefault(x => x.CurveType.Equals(CurveType.LinearInitial) && x.SoundInputLevel == InputLevel.Soft);
+                curve = Curves.OfType<DomainCurve>().FirstOrDefault(x => x.CurveType.Equals(CurveType.ResponseCurve) && x.SoundInputLevel == InputLevel.Soft);
                 if (curve != null)
                 {
                     PrepareHighLightCurve(curve, SOFT_HIGHLIGHT, SoftHighLightThickness);
@@ -720,7 +719,7 @@ namespace CyveZo.Fuse2.Controls.Chart
 
             if (IsResponseMediumCurveVisible)
             {
-                curve = Curves.OfType<DomainCurve>().FirstOrDefault(x => x.CurveType.Equals(CurveType.LinearInitial) && x.SoundInputLevel == InputLevel.Loud);
+                curve = Curves.OfType<DomainCurve>().FirstOrDefault(x => x.CurveType.Equals(CurveType.ResponseCurve) && x.SoundInputLevel == InputLevel.Medium);
                 if (curve != null)
                 {
                     PrepareHighLightCurve(curve, MEDIUM_HIGHLIGHT, MediumHighLightThickness);
@@ -729,7 +728,7 @@ namespace CyveZo.Fuse2.Controls.Chart
 
             if (IsResponseLoudCurveVisible)
             {
-                curve = Curves.OfType<DomainCurve>().FirstOrDefault(x => x.CurveType.Equals(CurveType.LinearInitial) && x.SoundInputLevel == InputLevel.VeryLoud);
+                curve = Curves.OfType<DomainCurve>().FirstOrDefault(x => x.CurveType.Equals(CurveType.ResponseCurve) && x.SoundInputLevel == InputLevel.Loud);
                 if (curve != null)
                 {
                     PrepareHighLightCurve(curve, LOUD_HIGHLIGHT, LoudHighLightThickness);
@@ -865,7 +864,7 @@ namespace CyveZo.Fuse2.Controls.Chart
             if (isVisible)
             {
                 // The app gain curves will be containing the appFirstFitting curve of each input level.
-                var appGainCurves = Curves?.OfType<IDomainCurve>().Where(x => x.CurveType == CurveType.LinearInitialAppInProgress);
+                var appGainCurves = Curves?.OfType<IDomainCurve>().Where(x => x.CurveType == CurveType.CalculatedUncomittedGains);
                 foreach (ICurve curve in appGainCurves)
                 {
                     // look for the associated series and fill the series points using the curve points
@@ -874,7 +873,7 @@ namespace CyveZo.Fuse2.Controls.Chart
             }
             else
             {
-                var series = PlotModel?.Series.OfType<GainSeries>().Where(x => x.CurveType.Equals(CurveType.LinearInitialAppInProgress));
+                var series = PlotModel?.Series.OfType<GainSeries>().Where(x => x.CurveType.Equals(CurveType.CalculatedUncomittedGains));
                 foreach (LineSeries item in series)
                 {
                     item?.Points.Clear();
@@ -893,7 +892,7 @@ namespace CyveZo.Fuse2.Controls.Chart
             if (PlotModel != null && Curves != null)
             {
                 // add again the curves to remove unplottable curves
-                AddCurvesToChart(Curves?.OfType<IDomainCurve>().Where(c => c.CurveType == CurveType.LinearInitial));
+                AddCurvesToChart(Curves?.OfType<IDomainCurve>().Where(c => c.CurveType == CurveType.ResponseCurve));
 
                 if (IsFrequencyLoweringVisible)
                 {
@@ -958,7 +957,7 @@ namespace CyveZo.Fuse2.Controls.Chart
                 // if the curve is one of the ones to be used in the frequency lowering, we need to restrict the data points to get rid of data 
                 // beyond frequency lowering end frequency because we want still to see the curve representation beyond this point 
                 // but without the data, so the intensity marker will not translate its tooltip text to something beyond that point.
-                if (FrequencyLoweringCurveTypes.Contains((curve as IDomainCurve)?.CurveType ?? CurveType.None))
+                if (FrequencyLoweringCurveTypes.Contains((curve as IDomainCurve)?.CurveType ?? CurveType.Unknown))
                 {
                     CyveZoLineSeries series = GetCurveSeriesFromPlotModel(curve) as CyveZoLineSeries;
 

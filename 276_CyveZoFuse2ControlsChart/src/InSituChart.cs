@@ -123,7 +123,7 @@ namespace CyveZo.Fuse2.Controls.Chart
 				// This must run after base.InitializeChart so that ChartSeries has already been
 				// built. The series stays null if no in-situ air conduction series exists, and the
 				// hooks below are then skipped.
-				_InsituSeries = ChartSeries?.OfType<AudiogramSeries>().FirstOrDefault(x => x?.CurveType.Equals(AudiogramCurveType.InsituAirConduction) == true);
+				_InsituSeries = ChartSeries?.OfType<AudiogramSeries>().FirstOrDefault(x => x?.CurveType.Equals(AudiogramCurveType.AC_insitu) == true);
 
 				// Crosshair positions are in screen space, so they must be recomputed whenever the
 				// X axis transform changes.
@@ -163,10 +163,10 @@ namespace CyveZo.Fuse2.Controls.Chart
 			{
 				return dp;
 			}
-			if (audiogramSeries.CurveType == AudiogramCurveType.InsituAirConduction || audiogramSeries.CurveType == AudiogramCurveType.InSituAirConductionComfortLevel)
+			if (audiogramSeries.CurveType == AudiogramCurveType.AC_insitu || audiogramSeries.CurveType == AudiogramCurveType.UCL_insitu)
 			{
-				var maxMPOCurve = GetCurveSeriesFromPlotModel(Curves?.FirstOrDefault(x => x is DomainCurve domainCurve && domainCurve.CurveType.Equals(XPlatform.Curves.CurveType.InsituMPO)));
-				var minFloorCurve = GetCurveSeriesFromPlotModel(Curves?.FirstOrDefault(x => x is DomainCurve domainCurve && domainCurve.CurveType.Equals(XPlatform.Curves.CurveType.InsituNoiseFloor)));
+				var maxMPOCurve = GetCurveSeriesFromPlotModel(Curves?.FirstOrDefault(x => x is DomainCurve domainCurve && domainCurve.CurveType.Equals(XPlatform.Curves.CurveType.MaximumToneAmplitude)));
+				var minFloorCurve = GetCurveSeriesFromPlotModel(Curves?.FirstOrDefault(x => x is DomainCurve domainCurve && domainCurve.CurveType.Equals(XPlatform.Curves.CurveType.MinimumToneAmplitude)));
 				// Both limit curves must have points before either limit is applied. Otherwise
 				// every point is accepted.
 				if (maxMPOCurve?.Points.Count > 0 && minFloorCurve?.Points.Count > 0)
@@ -223,16 +223,16 @@ namespace CyveZo.Fuse2.Controls.Chart
 
 			// The order of additions matters. InitializeChart takes the first AudiogramSeries of
 			// type InsituAirConduction, and lookups by curve type return the first match.
-			ChartSeries.Add(new AirConductionSeries(InSituBrush, Direction, AudiogramCurveType.InsituAirConduction));
-			ChartSeries.Add(new ComfortLevelSeries(InSituUCLBrush, AudiogramCurveType.InSituAirConductionComfortLevel));
-			ChartSeries.Add(new AirConductionSeries(LinearSeriesBrush, Direction, AudiogramCurveType.UnaidedAirConduction));
-			ChartSeries.Add(new ComfortLevelSeries(LinearSeriesBrush, AudiogramCurveType.UnaidedAirConductionComfortLevel));
+			ChartSeries.Add(new AirConductionSeries(InSituBrush, Direction, AudiogramCurveType.AC_insitu));
+			ChartSeries.Add(new ComfortLevelSeries(InSituUCLBrush, AudiogramCurveType.UCL_insitu));
+			ChartSeries.Add(new AirConductionSeries(LinearSeriesBrush, Direction, AudiogramCurveType.AirConduction));
+			ChartSeries.Add(new ComfortLevelSeries(LinearSeriesBrush, AudiogramCurveType.UCL));
 
 			// The fill direction swaps when the axis is flipped so that each shaded band stays on
 			// the same side of its curve as seen on screen. The extended range and the MPO band
 			// share one mode, and the noise floor takes the opposite one.
-			var extendedRangeFillMode = IsAxisFlipped ? FillMode.MinimumToCurve : FillMode.CurveToMaximum;
-			var noiseFloorFillMode = IsAxisFlipped ? FillMode.CurveToMaximum : FillMode.MinimumToCurve;
+			var extendedRangeFillMode = IsAxisFlipped ? FillMode.Down : FillMode.Up;
+			var noiseFloorFillMode = IsAxisFlipped ? FillMode.Up : FillMode.Down;
 			ChartSeries.Add(new RangeSeries(InsituExtendedRangeBrush, INSITU_EXTENDED_RANGE, extendedRangeFillMode)
 			{
 				InterpolationAlgorithm = InterpolationAlgorithms.CanonicalSpline,
@@ -258,14 +258,14 @@ namespace CyveZo.Fuse2.Controls.Chart
 			{
 				switch (domainCurve.CurveType)
 				{
-					case XPlatform.Curves.CurveType.InsituNoiseFloor:
+					case XPlatform.Curves.CurveType.MinimumToneAmplitude:
 						lineSeries = ChartSeries?.OfType<RangeSeries>().FirstOrDefault(x => x.RangeID.Equals(INSITU_NOISE_FLOOR, StringComparison.Ordinal));
 						break;
-					case XPlatform.Curves.CurveType.InsituLoudness:
+					case XPlatform.Curves.CurveType.Unknown:
 						// The InsituLoudness curve is drawn as the extended range band.
 						lineSeries = ChartSeries?.FirstOrDefault(x => (x as RangeSeries)?.RangeID.Equals(INSITU_EXTENDED_RANGE, StringComparison.Ordinal) == true);
 						break;
-					case XPlatform.Curves.CurveType.InsituMPO:
+					case XPlatform.Curves.CurveType.MaximumToneAmplitude:
 						lineSeries = ChartSeries?.OfType<RangeSeries>().FirstOrDefault(x => x.RangeID.Equals(INSITU_MPO, StringComparison.Ordinal));
 						break;
 				}
@@ -312,7 +312,7 @@ namespace CyveZo.Fuse2.Controls.Chart
 					SetInsituACToolTip();
 					break;
 				case "IsACVisible":
-					HandleCurveVisibility(AudiogramCurveType.UnaidedAirConduction, (bool)e.NewValue, false);
+					HandleCurveVisibility(AudiogramCurveType.AirConduction, (bool)e.NewValue, false);
 					break;
 				default:
 					base.OnPropertyChanged(e);
@@ -390,12 +390,12 @@ namespace CyveZo.Fuse2.Controls.Chart
 
 		private ICurve GetInsituCurve()
 		{
-			return Curves?.OfType<AudiogramCurve>().FirstOrDefault(x => x.Type.Equals(AudiogramCurveType.InsituAirConduction));
+			return Curves?.OfType<AudiogramCurve>().FirstOrDefault(x => x.Type.Equals(AudiogramCurveType.AC_insitu));
 		}
 
 		private ICurve GetInSituUCLCurve()
 		{
-			return Curves?.OfType<AudiogramCurve>().FirstOrDefault(x => x.Type.Equals(AudiogramCurveType.InSituAirConductionComfortLevel));
+			return Curves?.OfType<AudiogramCurve>().FirstOrDefault(x => x.Type.Equals(AudiogramCurveType.UCL_insitu));
 		}
 
 		private void ResetCrosshairs()

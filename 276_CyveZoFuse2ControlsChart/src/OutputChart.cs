@@ -163,55 +163,55 @@ public class OutputChart : FittingChart
         // CurveType/InputLevel or RangeID, never by position.
         ChartSeries = new List<LineSeries>
         {
-            new GainSeries(OutputTargetsBrush, nonresizeable: false)
+            new GainSeries(OutputTargetsBrush, displayMarker: false)
             {
-                InputLevel = InputLevel.Soft, CurveType = CurveType.OutputFittingTargets_SRT,
+                InputLevel = InputLevel.Soft, CurveType = CurveType.Target,
                 LineStyle = LineStyle.Dot
             },
-            new GainSeries(OutputTargetsBrush, nonresizeable: false)
+            new GainSeries(OutputTargetsBrush, displayMarker: false)
             {
-                InputLevel = InputLevel.Medium, CurveType = CurveType.OutputFittingTargets_SRT,
+                InputLevel = InputLevel.Medium, CurveType = CurveType.Target,
                 LineStyle = LineStyle.Dot
             },
-            new GainSeries(OutputTargetsBrush, nonresizeable: false)
+            new GainSeries(OutputTargetsBrush, displayMarker: false)
             {
-                InputLevel = InputLevel.Loud, CurveType = CurveType.OutputFittingTargets_SRT,
+                InputLevel = InputLevel.Loud, CurveType = CurveType.Target,
                 LineStyle = LineStyle.Dot
             },
             new GainSeries(LinearSeriesBrush)
             {
-                InputLevel = InputLevel.Soft, CurveType = CurveType.GainCurve
+                InputLevel = InputLevel.Soft, CurveType = CurveType.ResponseCurve
             },
             new GainSeries(LinearSeriesBrush)
             {
-                InputLevel = InputLevel.Medium, CurveType = CurveType.GainCurve
+                InputLevel = InputLevel.Medium, CurveType = CurveType.ResponseCurve
             },
             new GainSeries(LinearSeriesBrush)
             {
-                InputLevel = InputLevel.Loud, CurveType = CurveType.GainCurve
+                InputLevel = InputLevel.Loud, CurveType = CurveType.ResponseCurve
             },
-            new GainSeries(LinearSeriesBrush, nonresizeable: false)
+            new GainSeries(LinearSeriesBrush, displayMarker: false)
             {
                 InputLevel = InputLevel.Soft, CurveType = CurveType.FrequencyLimitingGainCurveInOutput,
                 LineStyle = LineStyle.Dash
             },
-            new GainSeries(LinearSeriesBrush, nonresizeable: false)
+            new GainSeries(LinearSeriesBrush, displayMarker: false)
             {
                 InputLevel = InputLevel.Medium, CurveType = CurveType.FrequencyLimitingGainCurveInOutput,
                 LineStyle = LineStyle.Dash
             },
-            new GainSeries(LinearSeriesBrush, nonresizeable: false)
+            new GainSeries(LinearSeriesBrush, displayMarker: false)
             {
                 InputLevel = InputLevel.Loud, CurveType = CurveType.FrequencyLimitingGainCurveInOutput,
                 LineStyle = LineStyle.Dash
             },
 
-            new GainSeries(DisplayMPOLineBrush, nonresizeable: false)
+            new GainSeries(DisplayMPOLineBrush, displayMarker: false)
             {
-                InputLevel = InputLevel.NotApplicable, CurveType = CurveType.MaxMPO
+                InputLevel = InputLevel.None, CurveType = CurveType.MaxMPO
             },
 
-            new AirConductionSeries(LinearSeriesBrush, direction, AudiogramCurveType.HearingLoss),
+            new AirConductionSeries(LinearSeriesBrush, direction, AudiogramCurveType.AirConduction),
 
             new RangeSeries(HearingLossBrush, HEARING_LOSS, FillMode.Down)
             {
@@ -249,7 +249,7 @@ public class OutputChart : FittingChart
                     foundSeries = PlotModel.Series.OfType<RangeSeries>()
                                            .FirstOrDefault(x => x.RangeID.Equals(MAX_MPO));
                     break;
-                case CurveType.MPOTarget:
+                case CurveType.DisplayTargetMPO:
                     foundSeries = PlotModel.Series.OfType<RangeSeries>()
                                            .FirstOrDefault(x => x.RangeID.Equals(MPO_TARGET));
                     break;
@@ -322,11 +322,11 @@ public class OutputChart : FittingChart
                 PlotModel?.Refresh();
                 break;
             case nameof(LinearSeriesBrush):
-                HandleSeriesBrushChanged(GetGainChartSeries(CurveType.GainCurve),
+                HandleSeriesBrushChanged(GetGainChartSeries(CurveType.ResponseCurve),
                     e.NewValue as SolidColorBrush);
                 break;
             case nameof(OutputTargetsBrush):
-                HandleSeriesBrushChanged(GetGainChartSeries(CurveType.OutputFittingTargets_SRT),
+                HandleSeriesBrushChanged(GetGainChartSeries(CurveType.Target),
                     e.NewValue as SolidColorBrush);
                 break;
             case nameof(DisplayMPOLineBrush):
@@ -384,7 +384,7 @@ public class OutputChart : FittingChart
         // duplicates points. Points2 is cleared as well, because CompleteRangeSeriesPlotting fills
         // it.
         var audiogramSeries = ChartSeries?.OfType<AudiogramSeries>()
-                                         .FirstOrDefault(x => x.CurveType == AudiogramCurveType.HearingLoss);
+                                         .FirstOrDefault(x => x.CurveType == AudiogramCurveType.AirConduction);
 
         (audiogramSeries as DataPointSeries)?.Points?.Clear();
         var hearingLossSeries = ChartSeries?.OfType<RangeSeries>()
@@ -393,7 +393,7 @@ public class OutputChart : FittingChart
         hearingLossSeries?.Points2?.Clear();
 
         var hlCurve = Curves?.OfType<IAudiogramCurve>()
-                            .FirstOrDefault(x => x.Type.Equals(AudiogramCurveType.HearingLoss));
+                            .FirstOrDefault(x => x.Type.Equals(AudiogramCurveType.AirConduction));
 
         // With no hearing-loss curve, or one with no points, both series stay empty and nothing
         // further is plotted.

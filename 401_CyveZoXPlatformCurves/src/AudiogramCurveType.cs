@@ -17,5 +17,10 @@ namespace CyveZo.XPlatform.Curves
         Output = MostComfortable + 1,
         None,
         WRCurveRight = None + 1,
+        AdultEquivalentConventional,
+        AdultEquivalentInsitu,
+        AdultEquivalentUncomfortableLevel,
+        AdultEquivalentInsituUnComfortableLevel,
+        HearingArea,
     }
 }

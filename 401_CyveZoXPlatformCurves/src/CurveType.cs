@@ -69,6 +69,10 @@ namespace CyveZo.XPlatform.Curves
         MSGClampingCurve,
         PowerCurve,
         ProductDisabled,
-        MSGClampingBase
+        MSGClampingBase,
+        LinearEXP,
+        FromProgram,
+        FromEars,
+        FrequencyLimitingGainCurveInOutput
     }
 }

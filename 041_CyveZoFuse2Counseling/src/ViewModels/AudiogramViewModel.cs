@@ -257,8 +257,8 @@ namespace CyveZo.Fuse2.Counseling.ViewModels
         void InitializeDrawingToolTypes()
         {
             DrawingToolTypes.Clear();
-            DrawingToolTypes.Add(Geometries.TRIANGLE);
-            DrawingToolTypes.Add(Geometries.CIRCLE);
+            DrawingToolTypes.Add(Geometries.TriangleStretchBottom);
+            DrawingToolTypes.Add(Geometries.Circle);
 
             DrawingToolType = DrawingToolTypes[0];
         }
@@ -411,14 +411,14 @@ namespace CyveZo.Fuse2.Counseling.ViewModels
 
                 // Adult-equivalent curves are only asked for when their measured base curve has
                 // points, so an adult-equivalent flag never appears without its base flag.
-                curve = CloneAudiogram(patientAudiogram.GetConventionalACCurve(), AudiogramCurveType.Measured);
+                curve = CloneAudiogram(patientAudiogram.GetConventionalACCurve(), AudiogramCurveType.AirConduction);
                 if (curve?.CurvePoints?.Any() == true)
                 {
                     status |= AudiogramStatus.AirConduction;
                     curves.Add(curve);
                     UpdateCurveMinimum(curve);
 
-                    curve = CloneAudiogram(_FittingRuleHandler.GetAdultEquivalentHearingLoss(patientAudiogram, AudiogramCurveType.Measured, _SessionHandler.GetFirstAidTypeFromActiveProduct()), AudiogramCurveType.AdultEquivalentConventional);
+                    curve = CloneAudiogram(_FittingRuleHandler.GetAdultEquivalentHearingLoss(patientAudiogram, AudiogramCurveType.AirConduction, _SessionHandler.GetFirstAidTypeFromActiveProduct()), AudiogramCurveType.AdultEquivalentConventional);
                     if (curve?.CurvePoints?.Any() == true)
                     {
                         status |= AudiogramStatus.AdultEquivalentAirConduction;
@@ -427,14 +427,14 @@ namespace CyveZo.Fuse2.Counseling.ViewModels
                     }
                 }
 
-                curve = CloneAudiogram(patientAudiogram.InsituAirConduction, AudiogramCurveType.InsituMeasured);
+                curve = CloneAudiogram(patientAudiogram.GetInSituACCurve(), AudiogramCurveType.AC_insitu);
                 if (curve?.CurvePoints?.Any() == true)
                 {
                     status |= AudiogramStatus.InSituAirConduction;
                     curves.Add(curve);
                     UpdateCurveMinimum(curve);
 
-                    curve = CloneAudiogram(_FittingRuleHandler.GetAdultEquivalentHearingLoss(patientAudiogram, AudiogramCurveType.InsituMeasured, _SessionHandler.GetFirstAidTypeFromActiveProduct()), AudiogramCurveType.AdultEquivalentInsitu);
+                    curve = CloneAudiogram(_FittingRuleHandler.GetAdultEquivalentHearingLoss(patientAudiogram, AudiogramCurveType.AC_insitu, _SessionHandler.GetFirstAidTypeFromActiveProduct()), AudiogramCurveType.AdultEquivalentInsitu);
                     if (curve?.CurvePoints?.Any() == true)
                     {
                         status |= AudiogramStatus.AdultEquivalentInSituAirConduction;
@@ -498,7 +498,7 @@ namespace CyveZo.Fuse2.Counseling.ViewModels
             var hostAudiogram = (side == EarSide.Right ? _HostHandler?.AudiogramRight : _HostHandler?.AudiogramLeft);
             if (hostAudiogram != null)
             {
-                curve = CloneAudiogram(hostAudiogram.GetConventionalACCurve(), AudiogramCurveType.Measured);
+                curve = CloneAudiogram(hostAudiogram.GetConventionalACCurve(), AudiogramCurveType.AirConduction);
                 if (curve?.CurvePoints?.Any() == true)
                 {
                     status |= AudiogramStatus.HostAirConduction;
