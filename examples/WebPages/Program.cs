@@ -6,9 +6,14 @@
 // web view instead (141's App), whose pages are the patient manager's.
 using AutoMapper;
 using CyveZo.Fuse2.Config;
+using CyveZo.Fuse2.Connection;
 using CyveZo.Fuse2.ContextClient;
 using CyveZo.Fuse2.EllaTor;
 using CyveZo.Fuse2.FittingFrameWorkAPI;
+using CyveZo.Fuse2.HITest;
+using CyveZo.Fuse2.Menu;
+using CyveZo.Fuse2.ReceiverConnectionLost;
+using CyveZo.Fuse2.SyneNia;
 using CyveZo.Fuse3.Configuration.Interfaces;
 using CyveZo.Fuse3.Logging;
 using CyveZo.Fuse3.Logging.Interfaces;
@@ -36,6 +41,7 @@ using DRANOZA.Web.RCLImplementations;
 using Microsoft.AspNetCore.Components.Web;
 using Prism.Events;
 using Prism.Ioc;
+using Prism.Modularity;
 using Prism.Regions;
 using Prism.Unity;
 using System.IO.Abstractions;
@@ -60,9 +66,10 @@ registry.RegisterInstance<CyveZo.Fuse3.Dispatch.Interfaces.IDispatcher>(new Inli
 IConfigMan configMan = ConfigMan.Instance;
 registry.RegisterInstance(configMan);
 IUnityContainer container = extension.Instance;
-// As the shell's App.RegisterTypes: the start's state machine and ConfigMan's services.
+// As the shell's App.RegisterTypes: the start's state machine, the connection monitor and ConfigMan's services.
 SystemStateService.InitializeTypes((t1, t2) => container.RegisterType(t1, t2, new ContainerControlledLifetimeManager()));
 container.RegisterType<ISystemStateService, SystemStateService>(new ContainerControlledLifetimeManager());
+container.RegisterType<IConnectionMonitor, ConnectionMonitor>(new ContainerControlledLifetimeManager());
 ConfigMan.Instance.RegisterServices((type, instance) => registry.RegisterInstance(type, instance), (service, implementation) => registry.Register(service, implementation));
 if (standAlone)
 {
@@ -82,6 +89,14 @@ foreach (var instance in typeof(FittingFrameWorkAPI).GetProperties().Select(p =>
     {
         container.RegisterInstance(type, instance);
     }
+}
+// The modules the tools page (/tools) takes from, as the program loads them: the Main group's menu
+// registry, SyneNia and receiver monitor, then 293's HITestModeModule, whose HITestInvoker is the
+// page's test-device invoker. Their OnInitialized put WPF views in the shell's regions, so only their
+// RegisterTypes run here.
+foreach (var module in new[] { typeof(MenuModule), typeof(SyneNiaModule), typeof(ReceiverConnectionLostModule), typeof(HITestModeModule) })
+{
+    ((IModule)container.Resolve(module)).RegisterTypes(registry);
 }
 
 var services = builder.Services;
