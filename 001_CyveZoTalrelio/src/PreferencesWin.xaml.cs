@@ -343,7 +343,7 @@ namespace CyveZo.Talrelio
             // a FittingRuleTypes name, or Enum.Parse throws.
             PreferenceEnum ruleEnum = (PreferenceEnum)_Session.Preferences.Find(p => p.ID == "TargetRule");
             FittingRuleTypes ruleType = (FittingRuleTypes)Enum.Parse(typeof(FittingRuleTypes), ruleEnum.Value.ID);
-            FittingParametersWin win = new FittingParametersWin((ISession)Session.Instance, _StringServiceManager, ParameterSource.ManualReFIT, ruleType);
+            FittingParametersWin win = new FittingParametersWin((ISession)Session.Instance, _StringServiceManager, ParameterSource.Session, ruleType);
             win.Owner = this;
             win.ShowDialog();
         }

@@ -1,15 +1,17 @@
+using System;
 using System.Windows;
 using CyveZo.Fuse.Common;
 using CyveZo.Fuse.Config;
 using CyveZo.Fuse.DomainSupport;
 using CyveZo.Fuse.UI.FittingControls.Views;
+using CyveZo.Fuse.UI.ExpressFit.Views;
 using CyveZo.Fuse.UI.Satisfy.Views;
 
 namespace CyveZo.Talrelio
 {
 	/// <summary>
 	/// The window session's steps the pages start: connecting, choosing the instruments, the
-	/// initial fit, the product specifications and the SatisFi dialog.
+	/// initial or express fit, the product specifications and the SatisFi dialog.
 	/// </summary>
 	public partial class WinSession
 	{
@@ -64,6 +66,37 @@ namespace CyveZo.Talrelio
 			}
 			PerformInitialFit(side);
 			return true;
+		}
+
+		/// <summary>
+		/// The express fit (255's dialog) in the state the start page's choices give: with or
+		/// without the feedback calibration and the AutoREM, at the power bands the PreferFitting
+		/// preference names (all where it names none); where it closes leads as the connection
+		/// dialog's results do. afterInSitu: the caller's in-situ measurement has just run (no file
+		/// shows the dialog taking it).
+		/// </summary>
+		public void PerformExpressFit(bool afterInSitu)
+		{
+			ExpressFitWindowState state = CalibrateOnAutofit
+				? (RunRemOnAutofit ? ExpressFitWindowState.ExpressFitFull : ExpressFitWindowState.ExpressFitNoAutoREM)
+				: (RunRemOnAutofit ? ExpressFitWindowState.ExpressFitNoCalibration : ExpressFitWindowState.ExpressFitBasic);
+			PowerBands powerBands;
+			PreferenceEnum preferFitting = _Session.FindPreference(PreferenceIDs.PreferFitting) as PreferenceEnum;
+			if (preferFitting?.Value == null || !Enum.TryParse(preferFitting.Value.ID, out powerBands))
+			{
+				powerBands = PowerBands.All;
+			}
+			IsAutofitting = true;
+			try
+			{
+				ExpressFitDialog dialog = new ExpressFitDialog(_Session, FrameWorkControllerInstance, ConfigMan.Instance, ConfigMan.Instance.StrServiceManager, state, powerBands, new Size(), false) { Owner = MainWindowIfLoaded };
+				dialog.ShowDialog();
+				HandleConnectionResults(new ConnectionResult { ConnectionWindowResult = dialog.ConnectionWindowResult, FullFactoryRestoreSide = dialog.FullRestoreSide });
+			}
+			finally
+			{
+				IsAutofitting = false;
+			}
 		}
 
 		/// <summary>
