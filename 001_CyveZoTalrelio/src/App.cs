@@ -31,7 +31,7 @@ namespace CyveZo.Talrelio
 		{
 			Logger.Initialize("Talrelio");
 			// ConfigMan's settings name their data folders relative to the program's folder.
-			Environment.CurrentDirectory = AppDomain.CurrentDomain.BaseDirectory;
+			System.Environment.CurrentDirectory = AppDomain.CurrentDomain.BaseDirectory;
 			LaunchMethod = GetLaunchMethod(args);
 			App app = new App();
 			app.Properties["MainWindowTitle"] = ConfigMan.Instance.GetAppPreference("ProcessName");

@@ -116,8 +116,8 @@ namespace CyveZo.Talrelio
 
 						// Left side is passed as the first flag and right as the second to
 						// ShowRefitMessage.
-						var isModuleHasError = sideToPerformInitialFit.ContainsSide(EarSide.LeftDevice);
-						var isModuleSucceed = sideToPerformInitialFit.ContainsSide(EarSide.RightDevice);
+						var isModuleHasError = sideToPerformInitialFit.ContainsSide(EarSide.LEFT_EAR);
+						var isModuleSucceed = sideToPerformInitialFit.ContainsSide(EarSide.RIGHT_EAR);
 
 						insituWindow.ShowRefitMessage(isModuleHasError, isModuleSucceed);
 

@@ -220,7 +220,7 @@ namespace CyveZo.Talrelio
 			WinSession.Instance.LoadFromHostCompleted += OnWinSession_LoadFromHost;
 			// Takes the first command-line argument containing "products" in any case; its tokens
 			// are separated by ';'.
-			string text = Environment.GetCommandLineArgs().FirstOrDefault((string x) => x.ToLower().Contains("products"));
+			string text = System.Environment.GetCommandLineArgs().FirstOrDefault((string x) => x.ToLower().Contains("products"));
 			string[] array = ((!string.IsNullOrEmpty(text)) ? text.Split(';') : null);
 			if (array != null)
 			{
@@ -249,7 +249,7 @@ namespace CyveZo.Talrelio
 			}
 			catch (Exception ex)
 			{
-				ExceptionHandler.HandleException(new DFuseException("Error select navigation object child", ExceptionSeverity.MODERATE, 0, ex));
+				ExceptionHandler.HandleException(new DFuseException("Error select navigation object child", ExceptionSeverity.Intermediate, 0, ex));
 			}
 		}
 
@@ -441,7 +441,7 @@ namespace CyveZo.Talrelio
 
 		private void HandleSmartFitArgs()
 		{
-			string text = Environment.GetCommandLineArgs().FirstOrDefault((string x) => x.ToLower().Contains("products"));
+			string text = System.Environment.GetCommandLineArgs().FirstOrDefault((string x) => x.ToLower().Contains("products"));
 			if (text != null)
 			{
 				string[] array = text.Split(';');
@@ -494,7 +494,7 @@ namespace CyveZo.Talrelio
 
 		private void SetSmartLauncherSelectedIDs()
 		{
-			string text = Environment.GetCommandLineArgs().FirstOrDefault((string x) => x.ToLower().Contains("products"));
+			string text = System.Environment.GetCommandLineArgs().FirstOrDefault((string x) => x.ToLower().Contains("products"));
 			if (text != null)
 			{
 				string[] array = text.Split(';');
@@ -694,7 +694,7 @@ namespace CyveZo.Talrelio
 		/// </summary>
 		private void TalrelioWin_Closing(object sender, System.ComponentModel.CancelEventArgs e)
         {
-			ConfigMan.Instance.SavePreferences(SourcePreference.TALRELIO);
+			ConfigMan.Instance.SavePreferences(SourcePreference.Brand);
 			if (!WinSession.Instance.HostLost)
 			{
 				if (App.LaunchMethod != LaunchMethodEnum.Standalone)
@@ -806,7 +806,7 @@ namespace CyveZo.Talrelio
 
 		private void ShowDomainViewer()
 		{
-			DomainViewer domainViewer = new DomainViewer();
+			CyveZo.Fuse.UI.CustomViews.DomainViewer.DomainViewer domainViewer = new CyveZo.Fuse.UI.CustomViews.DomainViewer.DomainViewer();
 			domainViewer.Show();
 		}
 

@@ -9,6 +9,14 @@ namespace CyveZo.Fuse.Support
     /// </summary>
     public static class Win32
     {
+        /// <summary>
+        /// The legacy host's window messages (a modal shown or closed, a save done), as registered at the
+        /// program's start (0 until then).
+        /// </summary>
+        public static uint LEGACY_MODAL_SHOWN;
+        public static uint LEGACY_MODAL_CLOSED;
+        public static uint LEGACY_SAVE_PERFORMED;
+
         [DllImport("user32.dll")]
         [return: MarshalAs(UnmanagedType.Bool)]
         public static extern bool SetForegroundWindow(IntPtr hWnd);
