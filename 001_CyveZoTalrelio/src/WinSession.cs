@@ -400,6 +400,22 @@ namespace CyveZo.Talrelio
 		}
 
 		/// <summary>
+		/// The fit page's AutoREM: connected instruments and a host with REM.
+		/// </summary>
+		public bool CanExecuteFittingAutoRemWizard
+		{
+			get { return _Session.HasConnectedProducts() && (_Session.Host as IRemHost)?.IsRemAvailable() == true; }
+		}
+
+		/// <summary>
+		/// No AutoREM wizard window is here: the host's REM module for both ears.
+		/// </summary>
+		public void ExecuteFittingAutoRemWizard()
+		{
+			OpenRemModuleForRealEarMeasurements();
+		}
+
+		/// <summary>
 		/// Stops the host's REM module; false where the host has none or it did not stop.
 		/// </summary>
 		public bool CloseRemModule()
