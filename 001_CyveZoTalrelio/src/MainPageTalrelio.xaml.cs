@@ -853,7 +853,7 @@ namespace CyveZo.Talrelio
         {
             using (WirelessWizardWin wirelessWizardWindow = new WirelessWizardWin(WinSession.Instance.FrameWorkControllerInstance))
             {
-                wirelessWizardWindow.TabName = currentNav == NavigationIDs.WirelessPairing ? WirelessNavigation.Pair : WirelessNavigation.BroadCastChanges;
+                wirelessWizardWindow.TabName = currentNav == NavigationIDs.WirelessPairing ? WirelessNavigation.Accessories : WirelessNavigation.BluetoothSmartDevices;
                 wirelessWizardWindow.ShowDialog();
             }
         }
