@@ -120,25 +120,12 @@ namespace CyveZo.Fuse.UI.ExpressFit.ViewModels
 		}
 
         /// <summary>
-        /// Only BTE and RIC devices keep the requested state. For any other power band, FullFit
-        /// becomes ReconfigurationOnly and every other state becomes ReducedFit, so SkipDFS and
-        /// AutoREM never survive for those styles.
+        /// Only three-power-band products keep the requested state (ExpressFitSteps.Verify), so
+        /// NoCalibration and AutoREM never survive for the others.
         /// </summary>
         private ExpressFitWindowState VerifyExpressFitWindowState(ExpressFitWindowState expressFitWindowState, PowerBands powerBand)
         {
-            if (_PowerBand != PowerBands.ThreePowerBands_506580 && _PowerBand != PowerBands.ThreePowerBands_507090)
-            {
-                if (expressFitWindowState == ExpressFitWindowState.ExpressFitFull)
-                {
-                    expressFitWindowState = ExpressFitWindowState.ExpressFitNoAutoREM;
-                }
-                else
-                {
-                    expressFitWindowState = ExpressFitWindowState.ExpressFitBasic;
-                }
-            }
-
-            return expressFitWindowState;
+            return ExpressFitSteps.Verify(expressFitWindowState, _PowerBand);
         }
 
         private void InitializeRunTimeFields(ExpressFitWindowState expressFitWindowState)
@@ -172,13 +159,13 @@ namespace CyveZo.Fuse.UI.ExpressFit.ViewModels
             // and FullFit adds both, in that order before Save.
             if (expressFitWindowState != ExpressFitWindowState.ExpressFitBasic)
             {
-                if (expressFitWindowState == ExpressFitWindowState.ExpressFitFull || expressFitWindowState == ExpressFitWindowState.ExpressFitNoAutoREM)
+                if (ExpressFitSteps.CalibratesDFS(expressFitWindowState))
                 {
                     runCommand = new DelegateCommand<int?>((c) => { }, (c) => { return false; });
                     n = new NavigationItem(GetString(RunTimeStringIDs.CalibrateDFS), runCommand);
                     NavigationViewModel.NavigationObjects.Add(n);
                 }
-                if (expressFitWindowState == ExpressFitWindowState.ExpressFitFull || expressFitWindowState == ExpressFitWindowState.ExpressFitNoCalibration)
+                if (ExpressFitSteps.RunsAutoREM(expressFitWindowState))
                 {
                     runCommand = new DelegateCommand<int?>((c) => { }, (c) => { return false; });
                     n = new NavigationItem(GetString(RunTimeStringIDs.AutoREM), runCommand);
@@ -218,13 +205,13 @@ namespace CyveZo.Fuse.UI.ExpressFit.ViewModels
 
             if (expressFitWindowState != ExpressFitWindowState.ExpressFitBasic)
             {
-                if (expressFitWindowState == ExpressFitWindowState.ExpressFitFull || expressFitWindowState == ExpressFitWindowState.ExpressFitNoAutoREM)
+                if (ExpressFitSteps.CalibratesDFS(expressFitWindowState))
                 {
                     runCommand = new DelegateCommand<int?>((c) => { }, (c) => { return false; });
                     n = new NavigationItem(DesignTimeStringIDs.CalibrateDFS.Item2, runCommand);
                     NavigationViewModel.NavigationObjects.Add(n);
                 }
-                if (expressFitWindowState == ExpressFitWindowState.ExpressFitFull || expressFitWindowState == ExpressFitWindowState.ExpressFitNoCalibration)
+                if (ExpressFitSteps.RunsAutoREM(expressFitWindowState))
                 {
                     runCommand = new DelegateCommand<int?>((c) => { }, (c) => { return false; });
                     n = new NavigationItem(DesignTimeStringIDs.AutoREM.Item2, runCommand);
@@ -366,4 +353,43 @@ namespace CyveZo.Fuse.UI.ExpressFit.ViewModels
         }
 		#endregion
 	}
+
+    /// <summary>
+    /// The express fit's steps by window state and power band (out of the view model, a WPF
+    /// object, so they run anywhere).
+    /// </summary>
+    internal static class ExpressFitSteps
+    {
+        /// <summary>
+        /// Only products with three power bands (the three levels AutoREM measures at) keep the
+        /// requested state. For any other power band, ExpressFitFull becomes ExpressFitNoAutoREM
+        /// and every other state becomes ExpressFitBasic.
+        /// </summary>
+        internal static ExpressFitWindowState Verify(ExpressFitWindowState expressFitWindowState, PowerBands powerBand)
+        {
+            if (powerBand != PowerBands.ThreePowerBands_506580 && powerBand != PowerBands.ThreePowerBands_507090)
+            {
+                if (expressFitWindowState == ExpressFitWindowState.ExpressFitFull)
+                {
+                    expressFitWindowState = ExpressFitWindowState.ExpressFitNoAutoREM;
+                }
+                else
+                {
+                    expressFitWindowState = ExpressFitWindowState.ExpressFitBasic;
+                }
+            }
+
+            return expressFitWindowState;
+        }
+
+        internal static bool CalibratesDFS(ExpressFitWindowState expressFitWindowState)
+        {
+            return expressFitWindowState == ExpressFitWindowState.ExpressFitFull || expressFitWindowState == ExpressFitWindowState.ExpressFitNoAutoREM;
+        }
+
+        internal static bool RunsAutoREM(ExpressFitWindowState expressFitWindowState)
+        {
+            return expressFitWindowState == ExpressFitWindowState.ExpressFitFull || expressFitWindowState == ExpressFitWindowState.ExpressFitNoCalibration;
+        }
+    }
 }
