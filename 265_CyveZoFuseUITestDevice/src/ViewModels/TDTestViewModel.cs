@@ -197,7 +197,7 @@ namespace CyveZo.Fuse.UI.TestDevice.ViewModels
             else
             {
                 // With every instrument back, the flow advances. With one still missing, the state
-                // is kept and only the controls refresh: in BackAndTesting that leaves Back
+                // is kept and only the controls refresh: in TDTest that leaves Back
                 // disabled and Next reading Restore.
                 if (!IsConnectionMissing)
                     StateMachine.SetNextState(ConnectionStateEvents.ReConnectSucceeded);
@@ -222,7 +222,7 @@ namespace CyveZo.Fuse.UI.TestDevice.ViewModels
         /// </summary>
         void FrameworkController_BackupTransferTestSettingsCompleted(object sender, FuseWorkerCompletedEventArgs e)
         {
-            // A failed backup or transfer raises FatalError only outside OnDemandTestingError, so
+            // A failed backup or transfer raises Failed only outside TDConnectionLost, so
             // an error state set by a lost connection is not replaced.
             if (IsReadyForTest)
                 StateMachine.SetNextState(ConnectionStateEvents.None);
@@ -232,9 +232,9 @@ namespace CyveZo.Fuse.UI.TestDevice.ViewModels
 
         void FrameworkController_RestoreSettingsCompleted(object sender, FuseWorkerCompletedEventArgs e)
         {
-            // Moves to BackAndTesting when the restore was started by Next in RestoreSetting, or
-            // when IsRestored reports success. Otherwise FatalError is raised, unless the machine
-            // already sits in OnDemandTestingError.
+            // Goes on (None) when the restore was started by Next on the warning page (TDWarning), or
+            // when IsRestored reports success. Otherwise Failed is raised, unless the machine
+            // already sits in TDConnectionLost.
             if (_PreviousState == ConnectionStates.TDWarning || IsRestored)
                 StateMachine.SetNextState(ConnectionStateEvents.None);
             else if (StateMachine.ConnectionState != ConnectionStates.TDConnectionLost)
@@ -290,7 +290,7 @@ namespace CyveZo.Fuse.UI.TestDevice.ViewModels
                         StateMachine.SetNextState(ConnectionStateEvents.ShowConnectionLost);
                     else
                         StateMachine.SetNextState(ConnectionStateEvents.Back);
-                    // RestoreSetting shows the warning body, so leaving it switches back to the
+                    // TDWarning shows the warning body, so leaving it switches back to the
                     // test body.
                     TestBodyMode = BodyMode.Test;
                 }
@@ -317,48 +317,21 @@ namespace CyveZo.Fuse.UI.TestDevice.ViewModels
             // transition. ExecuteBack and FrameworkController_RestoreSettingsCompleted both branch
             // on this value afterwards.
             _PreviousState = StateMachine.ConnectionState;
-            switch (StateMachine.ConnectionState)
-            {
-                case ConnectionStates.TDBackupTransfer:
-                case ConnectionStates.TDTest:
-                case ConnectionStates.TDRestore:
-                    // With all instruments connected, Next continues the testing flow. With one
-                    // missing, the exit warning is shown first, because the missing instrument
-                    // still holds test settings.
-                    if (!IsConnectionMissing)
-                        StateMachine.SetNextState(ConnectionStateEvents.None);
-                    else
-                    {
-                        WarningMessage = Warnings.Exit;
-                        StateMachine.SetNextState(ConnectionStateEvents.ShowWarning);
-                    }
-                    break;
+            ConnectionStateEvents? nextEvent = TestFlowEvents.Next(StateMachine.ConnectionState, IsConnectionMissing, ShowWarningIfExit);
+            // In any other state Next does nothing, and _PreviousState still holds the state just
+            // recorded.
+            if (nextEvent == null)
+                return;
 
-                // Next on the warning page raises the same event as Next during an active transfer
-                // or restore.
-                case ConnectionStates.TDWarning:
-                    StateMachine.SetNextState(ConnectionStateEvents.Continue);
-                    break;
-
-                case ConnectionStates.TDTransfering:
-                case ConnectionStates.TDRestoring:
-                    StateMachine.SetNextState(ConnectionStateEvents.Continue);
-                    break;
-
-                case ConnectionStates.TDConnectionLost:
-                    // ShowWarningIfExit chooses between the exit warning and the restore-error
-                    // path.
-                    StateMachine.SetNextState(ShowWarningIfExit ? ConnectionStateEvents.ShowWarning : ConnectionStateEvents.Continue);
-                    break;
-
-                // In any other state Next does nothing, and _PreviousState still holds the state
-                // just recorded.
-                default: return;
-            }
+            // With one instrument missing, the exit warning is shown first, because the missing
+            // instrument still holds test settings.
+            if (nextEvent == ConnectionStateEvents.ShowWarning && StateMachine.ConnectionState != ConnectionStates.TDConnectionLost)
+                WarningMessage = Warnings.Exit;
+            StateMachine.SetNextState(nextEvent.Value);
         }
 
         /// <summary>
-        /// Only a reconnect started from RestoreSetting passes true. There, the body switch and
+        /// Only a reconnect started from the warning page (TDWarning) passes true. There, the body switch and
         /// state change happen before the asynchronous reconnect is launched.
         /// </summary>
         void ExecuteReconnectRestore(Window window)
@@ -501,7 +474,7 @@ namespace CyveZo.Fuse.UI.TestDevice.ViewModels
         }
 
         /// <summary>
-        /// Bindings are built from the state at the time of the call. In RestoreSetting the keys
+        /// Bindings are built from the state at the time of the call. On the warning page (TDWarning) the keys
         /// swap: Escape runs Next and Enter runs Back, so Enter returns from the warning page
         /// instead of exiting.
         /// </summary>
@@ -529,6 +502,44 @@ namespace CyveZo.Fuse.UI.TestDevice.ViewModels
             StateMachine.FrameworkController.RestoreSettingsCompleted -= new FuseWorkerCompletedEventHandler(FrameworkController_RestoreSettingsCompleted);
 
             base.Dispose();
+        }
+    }
+
+    /// <summary>
+    /// The event Next sends on each screen of the test flow (out of the view model, a WPF object,
+    /// so it runs anywhere).
+    /// </summary>
+    internal static class TestFlowEvents
+    {
+        /// <summary>
+        /// Null where Next does nothing.
+        /// </summary>
+        internal static ConnectionStateEvents? Next(ConnectionStates state, bool connectionMissing, bool showWarningIfExit)
+        {
+            switch (state)
+            {
+                case ConnectionStates.TDBackupTransfer:
+                case ConnectionStates.TDTest:
+                case ConnectionStates.TDRestore:
+                    // With all instruments connected, Next continues the testing flow: the
+                    // transfer, the restore screen, the restore.
+                    return connectionMissing ? ConnectionStateEvents.ShowWarning : ConnectionStateEvents.None;
+
+                // Next on the warning page raises the same event as Next during an active transfer
+                // or restore.
+                case ConnectionStates.TDWarning:
+                case ConnectionStates.TDTransfering:
+                case ConnectionStates.TDRestoring:
+                    return ConnectionStateEvents.Continue;
+
+                // Next reads Exit after a lost connection: the exit warning where an instrument
+                // still holds test settings, else the dialog closes.
+                case ConnectionStates.TDConnectionLost:
+                    return showWarningIfExit ? ConnectionStateEvents.ShowWarning : ConnectionStateEvents.CloseDialog;
+
+                default:
+                    return null;
+            }
         }
     }
 }
