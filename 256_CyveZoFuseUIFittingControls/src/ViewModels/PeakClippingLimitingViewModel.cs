@@ -4,7 +4,7 @@ using CyveZo.Fuse.Common;
 using CyveZo.Fuse.Domain;
 using CyveZo.Fuse.DomainFeature.Interfaces;
 
-namespace CyveZo.Fuse.UI.FittingControls.ViewModels.AdvanceFeaturePages
+namespace CyveZo.Fuse.UI.FittingControls.ViewModels
 {
     /// <summary>
     /// The compression-limit-mode row of the advanced-feature page (in no file; written from 001's
