@@ -20,7 +20,7 @@ namespace JALLERIX.Tests
 {
     public partial class StateMachineTests
     {
-        private sealed class InlineDispatcher : IDispatcher
+        internal sealed class InlineDispatcher : IDispatcher
         {
             public bool CheckAccess() => true;
             public void Invoke(Action action) => action();
