@@ -3,6 +3,8 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Net;
+using System.Reflection;
+using System.Runtime.CompilerServices;
 using System.Threading.Tasks;
 using CyveZo.Fuse2.MessageService;
 using CyveZo.Fuse2.MessageService.Interfaces;
@@ -12,7 +14,10 @@ using CyveZo.Fuse2.RemoteFineTuning;
 using CyveZo.XPlatform.CloudCommonData;
 using CyveZo.XPlatform.CloudCommonData.Models;
 using CyveZo.XPlatform.Helpers;
+using CyveZo.Fuse2.FSNotify.Events;
 using CyveZo.Fuse2.FSNotify.Support;
+using CyveZo.Fuse2.FSNotify.ViewModels;
+using Prism.Events;
 using Xunit;
 using static JALLERIX.Tests.LandingPageViewModelTests;
 using MessageType = CyveZo.Fuse2.MessageService.Support.MessageType;
@@ -75,6 +80,84 @@ namespace JALLERIX.Tests
             Assert.Equal(new[] { "fw", "b" }, manager.GetAllNotHiddenMessages().Select(m => m.MessageId));
             Assert.Equal(new[] { "InitialLoadComplete", "MessagesUpdated" }, events.Select(e => e.Message));
             Assert.True(events[1].AnyUpdateErrors);
+        }
+
+        // An installed program of brand "SP" whose market turns remote fine tuning on.
+        private static BrandsCollection InstalledBrand()
+        {
+            var dir = Directory.CreateTempSubdirectory().FullName;
+            Directory.CreateDirectory(Path.Combine(dir, @"Data\Market"));
+            File.WriteAllText(Path.Combine(dir, @"Data\Market", "market.pref"), "<Prefs><Pref ID=\"RemoteFineTune\" Type=\"Boolean\" DefaultValue=\"true\" /></Prefs>");
+            File.WriteAllText(Path.Combine(dir, "JALLERIX.exe"), "");
+            return new BrandsCollection { new Brand { BrandId = 1, Label = "SP", BrandPath = Path.Combine(dir, "JALLERIX.exe") } };
+        }
+
+        // PopupViewModel's constructor builds WPF's collection view and poll timer, which don't run
+        // here: the popup is made without it, holding the brands and event aggregator its entries read.
+        private static PopupViewModel Popup(BrandsCollection brands, IEventAggregator events = null)
+        {
+            var popup = (PopupViewModel)RuntimeHelpers.GetUninitializedObject(typeof(PopupViewModel));
+            GC.SuppressFinalize(popup);
+            typeof(PopupViewModel).GetField("_Brands", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(popup, brands);
+            typeof(PopupViewModel).GetProperty(nameof(PopupViewModel.EventAggregator)).SetValue(popup, events);
+            return popup;
+        }
+
+        private static Message Rsr(string id) => new() { MessageId = id, MessageDate = DateTimeOffset.Now, NotificationType = MessageType.RSRNotification, CurrentMessageState = MessageVisualState.New, BrandLabel = "SP", BrandId = 1 };
+
+        [Fact]
+        public async Task ACloudMessageIsRaisedAsAnEntryWhoseReadMarkReachesTheCloud()
+        {
+            var cloudModel = new RemoteServiceRequestDataModel { RSRID = "a", RSRVisibilityStatus = RSRVisibilityStatus.New };
+            var rsr = Fake.Of<IRemoteServiceRequestServices>(new() { ["UpdateRemoteServiceRequestStatus"] = _ => Task.FromResult(Tuple.Create(true, true, (ServiceException)null)) });
+            var updater = new MessageUpdater(Fake.Of<ICloudServices>(new() { ["get_RemoteServiceRequestServices"] = _ => rsr }), null);
+            updater.RSRNotHiddenList.Add(cloudModel);
+            var manager = new MessageManager(new Loader { LoadedMessages = new[] { Rsr("a") } }, updater, null);
+            await manager.LoadMessages(false, new List<WebUpdateInfo>());
+            var events = new EventAggregator();
+            var popup = Popup(InstalledBrand(), events);
+            UpdateMessageLoad asked = null;
+            events.GetEvent<MessageUpdateStartedEvent>().Subscribe(p => asked = p);
+
+            var entry = new MessageViewModel(popup, manager.GetPagedMessages(1).Single(), updater, null);
+            Assert.Same(popup.AvailableBrands[0], entry.Brand);
+            Assert.True(entry.LaunchJALLERIXCommand.CanExecute(null));
+            entry.ChangeVisualStateCommand.Execute("ToggleRead");
+            Assert.False(entry.ChangeVisualStateCommand.CanExecute("ToggleRead"));
+
+            // The popup hands the entry's update to the message service (OnMessageUpdateStarted).
+            await manager.UpdateMessages(new() { asked });
+            Assert.Equal(0, manager.GetNewMessageNumber());
+            Assert.Equal(RSRVisibilityStatus.Read, cloudModel.RSRVisibilityStatus);
+        }
+
+        [Fact]
+        public void RemovingAMessageKeepsTheListOpenUntilTheChoiceThenForwardsIt()
+        {
+            var popup = Popup(InstalledBrand());
+            var entry = new MessageViewModel(popup, Rsr("a"), null, null);
+            var remove = new RemoveMessageViewModel(entry) { IsOpen = true };
+            Assert.True(popup.StaysOpen);
+
+            remove.ChangeVisualStateCommand.Execute("ToggleHide");
+            Assert.True(entry.IsUpdating);
+            Assert.False(remove.IsOpen);
+            Assert.Null(popup.RFUpdateMessageViewModel);
+            Assert.False(popup.StaysOpen);
+        }
+
+        [Fact]
+        public void ClosingTheCloseWarningLeavesAnotherMessagesPopupOpen()
+        {
+            var popup = Popup(InstalledBrand());
+            var first = new MessageViewModel(popup, Rsr("a"), null, null);
+            var second = new MessageViewModel(popup, Rsr("b"), null, null);
+            var warning = new WarnCloseViewModel(first) { IsOpen = true };
+            new RemoveMessageViewModel(second) { IsOpen = true };
+
+            warning.CloseCommand.Execute(null);
+            Assert.Same(second, popup.RFUpdateMessageViewModel);
+            Assert.True(popup.StaysOpen);
         }
     }
 }
