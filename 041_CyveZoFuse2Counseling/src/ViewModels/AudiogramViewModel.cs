@@ -342,7 +342,7 @@ namespace CyveZo.Fuse2.Counseling.ViewModels
                 curveType = curve.Type;
             }
 
-            IAudiogramCurve result = new AudiogramCurve(curveType);
+            IAudiogramCurve result = new AudiogramCurve(curveType, curve.AllFrequencies);
             result.CopyValues(curve);
 
             // The order is taken from the copied points and then applied in place with Move, so
