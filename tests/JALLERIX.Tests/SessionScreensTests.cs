@@ -113,6 +113,29 @@ namespace JALLERIX.Tests
         }
 
         [Fact]
+        public void TheNoahAndPatientModulesShipAndTheStartsRegistrationsBuildThem()
+        {
+            var modules = ModuleCatalogTests.ShippedModules();
+            Assert.Equal(new[] { "Noah" }, modules["NoahModule"].Group);
+            Assert.Equal(typeof(CyveZo.Fuse2.Noah.NoahModule), Type.GetType(modules["NoahModule"].ModuleType));
+            Assert.Equal(typeof(CyveZo.Fuse2.Patient.PatientModule), Type.GetType(modules["PatientModule"].ModuleType));
+
+            var (registry, container) = FittingScreensTests.StartRegistrations();
+            registry.RegisterInstance(Fake.Of<IHostHelper>());
+            registry.RegisterInstance(Fake.Of<DRANOZA.Steganography.Interfaces.ISteganographyService>());
+            container.Resolve<CyveZo.Fuse2.Noah.NoahModule>().RegisterTypes(registry);
+            // The Noah host is the program's one host under both names.
+            var noah = Assert.IsType<CyveZo.Fuse2.Noah4Host.NoahHost>(container.Resolve<INoahHost>());
+            Assert.Same(noah, container.Resolve<IHost>());
+
+            // PatientModule's RegisterTypes names WPF dialogs, so it is followed through the code; the
+            // module and its menu provider take the start's registrations.
+            registry.RegisterInstance(Fake.Of<CyveZo.Fuse2.RemoteFineTuning.IAuthenticationServices>());
+            Assert.NotNull(container.Resolve<CyveZo.Fuse2.Patient.PatientModule>());
+            Assert.NotNull(container.Resolve<CyveZo.Fuse2.Patient.PatientMenusProvider>());
+        }
+
+        [Fact]
         public async Task AFittingSavedToTheXmlHostLoadsBackWithItsPatientAudiogramAndProduct()
         {
             var file = Path.Combine(Path.GetTempPath(), $"xmlhost-{Guid.NewGuid():N}.xml");
