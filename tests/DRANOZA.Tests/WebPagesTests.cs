@@ -28,6 +28,8 @@ using DRANOZA.Web.AccessoryUpdater.Views.Components;
 using DRANOZA.Web.Interfaces;
 using DRANOZA.Web.Theme.Views.Components;
 using Microsoft.AspNetCore.Components;
+using Microsoft.AspNetCore.Hosting;
+using Microsoft.AspNetCore.Mvc.Testing;
 using Microsoft.Extensions.Configuration;
 using Microsoft.Extensions.DependencyInjection;
 using Xunit;
@@ -338,6 +340,20 @@ namespace DRANOZA.Tests
             var level = Assert.Single(instruments.AppliedFilters);
             Assert.True(level.AppliesTo(new Product { PricePoint = CyveZo.XPlatform.BleIdentifier.PricePoint.PP3 }));
             Assert.False(level.AppliesTo(new Product { PricePoint = CyveZo.XPlatform.BleIdentifier.PricePoint.PP1 }));
+        }
+
+        [Fact]
+        public async Task TheWebPagesExamplesToolsPageAnswersWithItsTestDeviceTile()
+        {
+            // The example (examples/WebPages) as it starts (in production, unvalidated, as its run), on a
+            // test server: the tools page takes the test-device invoker that 293's HITestModeModule
+            // registers (its title, string 8248).
+            await using var example = new WebApplicationFactory<Program>().WithWebHostBuilder(host => host.UseEnvironment("Production"));
+
+            var response = await example.CreateClient().GetAsync("/tools");
+
+            Assert.Equal(System.Net.HttpStatusCode.OK, response.StatusCode);
+            Assert.Contains("8248", await response.Content.ReadAsStringAsync());
         }
     }
 }
