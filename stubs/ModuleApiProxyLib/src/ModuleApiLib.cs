@@ -1,8 +1,9 @@
 // Stand-in for the Noah office system's module API client library (ModuleApiProxyLib.ModuleApiLib):
 // the calls the fitting program makes to the office system. It answers as an office system that is
-// running with no patient open and no measurement modules installed (a module speaking IMC protocol 2 that is
-// launched starts its IMC server on the REM equipment stand-in, ImcRemServer): it keeps the actions a module
-// stores during this run, and reports no patient, session, user or module.
+// running with no measurement modules installed (a module speaking IMC protocol 2 that is launched starts its
+// IMC server on the REM equipment stand-in, ImcRemServer) and the patient its user opened (OpenPatient, none
+// until then): it keeps the actions a module stores for that patient during this run in a session per day,
+// and the module's setup data of the patient; it reports no user or module.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -20,11 +21,19 @@ namespace ModuleApiProxyLib
         static readonly Lazy<ModuleApiLib> _Instance = new Lazy<ModuleApiLib>(() => new ModuleApiLib());
 
         readonly List<Action> _Actions = new List<Action>();
+        readonly Dictionary<int, List<Session>> _Sessions = new Dictionary<int, List<Session>>();
+        readonly Dictionary<int, byte[]> _SetupData = new Dictionary<int, byte[]>();
+        int _SessionCount;
         bool _Connected;
         int _ModuleId;
         ImcRemServer _ImcServer;
 
         public static ModuleApiLib Instance => _Instance.Value;
+
+        /// <summary>
+        /// The patient the office system's user has open; null while none is.
+        /// </summary>
+        public Patient OpenPatient { get; set; }
 
         /// <summary>
         /// Raised for each notification the office system sends the module.
@@ -66,11 +75,14 @@ namespace ModuleApiProxyLib
         }
 
         /// <summary>
-        /// Stores the action and tells the module it was added; the new action's id is returned.
+        /// Stores the action in the open patient's session of its day (a new session on a new day) and tells
+        /// the module it was added; the new action's id is returned.
         /// </summary>
         public Task<int> CreateAction(NewAction newAction, DateTime? createDate)
         {
+            var patient = OpenPatient ?? throw NoPatient();
             Action action;
+            Session session;
             lock (_Actions)
             {
                 action = new Action
@@ -87,8 +99,13 @@ namespace ModuleApiProxyLib
                     PrivateData = newAction.PrivateData
                 };
                 _Actions.Add(action);
+                var sessions = SessionsOf(patient);
+                session = sessions.FirstOrDefault(s => s.CreateDate.Date == action.CreateDate.Date);
+                if (session == null)
+                    sessions.Add(session = new Session { Id = ++_SessionCount, CreateDate = action.CreateDate });
+                session.Actions.Add(action);
             }
-            EventReceived?.Invoke(this, new NotifyEventArgs { Notification = NotificationType.ActionAdded });
+            EventReceived?.Invoke(this, new NotifyEventArgs { Notification = NotificationType.ActionAdded, SessionId = session.Id });
             return Task.FromResult(action.Id);
         }
 
@@ -101,11 +118,27 @@ namespace ModuleApiProxyLib
             lock (_Actions) return Task.FromResult(_Actions.FirstOrDefault(a => a.Id == actionId && a.DataType?.Format == convertToFormat));
         }
 
-        public Task<Patient> GetCurrentPatient() => Task.FromResult<Patient>(null);
+        public Task<Patient> GetCurrentPatient() => Task.FromResult(OpenPatient);
 
-        public Task<Session> GetCurrentSession(bool includeReferences) => Task.FromResult<Session>(null);
+        /// <summary>
+        /// Today's session of the open patient, once an action is stored in it.
+        /// </summary>
+        public Task<Session> GetCurrentSession(bool includeReferences)
+        {
+            lock (_Actions) return Task.FromResult(OpenPatient == null ? null : SessionsOf(OpenPatient).FirstOrDefault(s => s.CreateDate.Date == DateTime.Today));
+        }
 
-        public Task<List<Session>> GetSessions(bool includeReferences) => Task.FromResult(new List<Session>());
+        public Task<List<Session>> GetSessions(bool includeReferences)
+        {
+            lock (_Actions) return Task.FromResult(OpenPatient == null ? new List<Session>() : SessionsOf(OpenPatient).ToList());
+        }
+
+        List<Session> SessionsOf(Patient patient)
+        {
+            if (!_Sessions.TryGetValue(patient.Id, out var sessions))
+                _Sessions[patient.Id] = sessions = new List<Session>();
+            return sessions;
+        }
 
         public Task<User> GetCurrentUser() => Task.FromResult<User>(null);
 
@@ -142,11 +175,20 @@ namespace ModuleApiProxyLib
             Task.FromResult(new SetPatientByInfoResponse { Result = SwitchPatientRes.Failed });
 
         /// <summary>
-        /// The module's data kept with the open patient; there is none.
+        /// The module's data kept with the open patient (null until the module sets some).
         /// </summary>
-        public Task<byte[]> GetSetupData() => throw NoPatient();
+        public Task<byte[]> GetSetupData()
+        {
+            var patient = OpenPatient ?? throw NoPatient();
+            lock (_SetupData) return Task.FromResult(_SetupData.TryGetValue(patient.Id, out var data) ? data : null);
+        }
 
-        public Task SetSetupData(byte[] data) => throw NoPatient();
+        public Task SetSetupData(byte[] data)
+        {
+            var patient = OpenPatient ?? throw NoPatient();
+            lock (_SetupData) _SetupData[patient.Id] = data;
+            return Task.CompletedTask;
+        }
 
         public Task PutInfoByPatientID(string identification) => throw NoPatient();
 
