@@ -1,14 +1,58 @@
+using System;
 using System.Linq;
+using System.Reflection;
+using System.Threading.Tasks;
 using CyveZo.Fuse.Hosts;
+using CyveZo.Fuse2.HostData;
 using CyveZo.Fuse2.Noah4Host;
+using CyveZo.Fuse2.StringService.Interfaces;
+using CyveZo.Fuse3.Configuration.Interfaces;
+using CyveZo.Fuse3.DomainSupport;
+using CyveZo.Fuse3.Logging;
+using CyveZo.Fuse3.Shared.Common;
 using CyveZo.XPlatform.Common;
 using CyveZo.XPlatform.Curves;
+using ModuleApiProxyLib;
 using Xunit;
+using static JALLERIX.Tests.LandingPageViewModelTests;
 
 namespace JALLERIX.Tests
 {
     public class NoahHostTests
     {
+        [Fact]
+        public async Task AFittingSavedIntoTheOpenPatientsSessionLoadsBack()
+        {
+            // The host's Connect reads Noah's installed version from the Windows registry: the office system (a stand-in,
+            // a patient open) is connected as Connect connects it and the host is left connected; its save and load run.
+            const int moduleId = 4242;
+            var office = ModuleApiLib.Instance;
+            office.OpenPatient = new SharedLib.Models.Patient { Id = 17, FirstName = "Ada", LastName = "Lind" };
+            await office.Connect(moduleId, false, false);
+            // The description strings (no string table loaded here) read as their ids.
+            var strings = Fake.Of<IStringServiceManager>(new() { ["GetString"] = a => new ObjectName(-1, (string)a[0]) });
+            var configMan = Fake.Of<IConfigMan>(new() { ["get_NoahModuleId"] = _ => moduleId, ["get_StrServiceManager"] = _ => strings });
+            var host = new NoahHost(configMan, new HostHelper(), CyveZoLogger.Instance, null);
+            typeof(NoahHost).GetField("_Connected", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(host, true);
+            var helper = new HostHelper();
+            var stored = helper.CreatePersistableObject();
+            stored.DataType = HostObjectTypes.FittingData_Left;
+            stored.XMLData = "<Product ID=\"P-1\" EarSide=\"Left\"><Programs><Program Location=\"1\"><Environment ID=\"E-1\"><Feature ID=\"F-1\" Value=\"3\" /></Environment></Program></Programs></Product>";
+            var fitting = helper.CreateFittingDataFactory(new System.Collections.Generic.List<CyveZo.Fuse2.Hosts.Interfaces.IPersistableHostObject> { stored });
+            var saved = DateTimeOffset.Now;
+
+            Assert.True(await host.Save(null, fitting, null, null, "Model L", null, HostSaveType.InOffice, HostSaveType.InOffice,
+                null, null, null, saved, null));
+            var patient = await host.LoadPatient();
+            var loaded = (FittingDataFactory)await host.LoadFittingDataFactory();
+
+            Assert.Equal("Lind", patient.LastName);
+            Assert.Equal("P-1", loaded.LeftProductID);
+            Assert.Equal("3", loaded.FittingData.ActiveProducts.Single().Programs.Single().Environment.Features.Single().Value);
+            Assert.Equal("P-1", ((FittingDataFactory)await host.LoadFittingDataFactory(saved)).LeftProductID);
+            Assert.Null(await host.LoadFittingDataFactory(saved.AddDays(-1)));
+        }
+
         [Fact]
         public void AnAudiogramWrittenInNoahsBinaryFormReadsBackPerEar()
         {
