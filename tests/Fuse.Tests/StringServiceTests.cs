@@ -1,6 +1,7 @@
 using System.IO;
 using System.Linq;
 using CyveZo.Fuse.Library.StringService;
+using CyveZo.Fuse.UI.Support;
 using Xunit;
 
 namespace Fuse.Tests
@@ -26,6 +27,31 @@ namespace Fuse.Tests
             reread.SetDataPath(dir);
             var unit = reread.GetAllStrings().Single();
             Assert.Equal(("Hello", "Bonjour", "translated"), (unit.OriginalString, unit.StringValue, unit.State));
+        }
+
+        private static class ControlStrings
+        {
+            public const string Title = "12";
+            public const string Missing = "99";
+        }
+
+        // A control's strings through 264's UIStrings: a known id gives its translation, an id the language lacks
+        // comes back as itself with id -1, a name the control never declared gives nothing.
+        [Fact]
+        public void AControlStringIsLookedUpByIdAndAMissingIdComesBackAsItself()
+        {
+            string dir = Directory.CreateTempSubdirectory().FullName;
+            File.WriteAllText(Path.Combine(dir, "fr.xlf"),
+                "<xliff version=\"1.2\" xmlns=\"urn:oasis:names:tc:xliff:document:1.2\"><file><body>" +
+                "<trans-unit id=\"12\"><source>Hello</source><target>Bonjour</target></trans-unit></body></file></xliff>");
+            var service = new StringServiceManager { Language = "fr" };
+            service.SetDataPath(dir);
+            var strings = new UIStrings(service, new[] { typeof(ControlStrings) });
+
+            Assert.Equal((12L, "Bonjour"), (strings["Title"].StringID, strings["Title"].StringValue));
+            Assert.Equal((-1L, "99"), (strings["Missing"].StringID, strings["Missing"].StringValue));
+            Assert.Equal("STRING 99 NOT FOUND.", service.GetStringValueByID("99"));
+            Assert.Null(strings["Other"]);
         }
     }
 }
