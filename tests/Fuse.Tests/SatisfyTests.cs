@@ -1,9 +1,9 @@
 using System.Collections.Generic;
 using System.Linq;
+using System.Runtime.CompilerServices;
 using CyveZo.Fuse.Common;
 using CyveZo.Fuse.Config;
 using CyveZo.Fuse.Support;
-using System.Runtime.CompilerServices;
 using CyveZo.Fuse.Domain;
 using CyveZo.Fuse.DomainFeatures;
 using CyveZo.Fuse.Library.StringService;
