@@ -50,6 +50,7 @@ namespace JALLERIX.Tests
         [InlineData("SmartLauncherModule", "SmartLauncher")]
         [InlineData("AccessoryPairingModule", "Accessories")]
         [InlineData("AccessoriesModule", "Accessories")]
+        [InlineData("CrosModule")]
         public void TheModuleShipsAndTheCatalogFindsItInItsGroup(string moduleName, params string[] groups)
         {
             var module = ModuleCatalogTests.ShippedModules()[moduleName];
