@@ -153,6 +153,32 @@ namespace DRANOZA.Tests
             Assert.Equal("First name cannot be empty", results.Single(r => r.MemberNames.Contains(nameof(ProfilePatient.FirstName))).ErrorMessage);
         }
 
+        [Fact]
+        public void TheProfilePageDoesNotSaveANewPatientWithoutAFirstName()
+        {
+            using var context = Context();
+            context.Services.UseStandAlone();
+            var calls = new List<string>();
+            context.Services.AddSingleton(Answering<IPatientManager>.With((method, args) =>
+            {
+                calls.Add(method.Name);
+                return null;
+            }));
+            context.Services.AddSingleton(Answering<IWebJALLERIXProcessInvoker>.With((method, args) => null));
+            // The new patient's profile (/patients/profile) in its layout, which holds the form and Save.
+            var layout = context.Render<DRANOZA.Web.PatientManager.Views.Layouts.PatientDetailsLayout>(p => p.Add(l => l.Body, b =>
+            {
+                b.OpenComponent<DRANOZA.Web.PatientManager.Views.Pages.PatientProfile>(0);
+                b.CloseComponent();
+            }));
+
+            layout.Find("input[id$='-last-name']").Change("Lovelace");
+            layout.Find("button[id$='-button-save']").Click();
+
+            Assert.Contains("First name cannot be empty", layout.Markup);
+            Assert.Empty(calls);
+        }
+
         /// <summary>
         /// The fitting engine's services on a session whose simulated communication device detects
         /// a binaural pair (1001 left, 1002 right).
