@@ -35,16 +35,16 @@ namespace CyveZo.Talrelio
 			{
 				if (selectedChild.NavigationID == Common.NavigationIDs.WirelessHearingAid)
 				{
-					wWizard.TabName = CustomControls.WirelessNavigation.HearingAids;
+					wWizard.TabName = CustomControls.WirelessNavigation.BluetoothSmartDevices;
 				}
 				else if (selectedChild.NavigationID == Common.NavigationIDs.WirelessCallano)
 				{
-					wWizard.TabName = CustomControls.WirelessNavigation.Callano;
+					wWizard.TabName = CustomControls.WirelessNavigation.Accessories;
 				}
 				else
 				{
 					// Anything other than the hearing-aid entry opens the callano tab.
-					wWizard.TabName = CustomControls.WirelessNavigation.Callano;
+					wWizard.TabName = CustomControls.WirelessNavigation.Accessories;
 				}
 				//Set User Preferences Navigation Object container to the Wizard
 				NavigationObject userPref = navObject.Children.FindNavigationObject(Common.NavigationIDs.MyPreferences);
