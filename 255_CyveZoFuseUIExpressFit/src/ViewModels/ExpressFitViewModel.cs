@@ -120,12 +120,25 @@ namespace CyveZo.Fuse.UI.ExpressFit.ViewModels
 		}
 
         /// <summary>
-        /// Only three-power-band products keep the requested state (ExpressFitSteps.Verify), so
-        /// NoCalibration and AutoREM never survive for the others.
+        /// Only BTE and RIC devices keep the requested state. For any other power band, FullFit
+        /// becomes ReconfigurationOnly and every other state becomes ReducedFit, so SkipDFS and
+        /// AutoREM never survive for those styles.
         /// </summary>
         private ExpressFitWindowState VerifyExpressFitWindowState(ExpressFitWindowState expressFitWindowState, PowerBands powerBand)
         {
-            return ExpressFitSteps.Verify(expressFitWindowState, _PowerBand);
+            if (_PowerBand != PowerBands.ThreePowerBands_506580 && _PowerBand != PowerBands.ThreePowerBands_507090)
+            {
+                if (expressFitWindowState == ExpressFitWindowState.ExpressFitFull)
+                {
+                    expressFitWindowState = ExpressFitWindowState.ExpressFitNoAutoREM;
+                }
+                else
+                {
+                    expressFitWindowState = ExpressFitWindowState.ExpressFitBasic;
+                }
+            }
+
+            return expressFitWindowState;
         }
 
         private void InitializeRunTimeFields(ExpressFitWindowState expressFitWindowState)
@@ -159,13 +172,13 @@ namespace CyveZo.Fuse.UI.ExpressFit.ViewModels
             // and FullFit adds both, in that order before Save.
             if (expressFitWindowState != ExpressFitWindowState.ExpressFitBasic)
             {
-                if (ExpressFitSteps.CalibratesDFS(expressFitWindowState))
+                if (expressFitWindowState == ExpressFitWindowState.ExpressFitFull || expressFitWindowState == ExpressFitWindowState.ExpressFitNoAutoREM)
                 {
                     runCommand = new DelegateCommand<int?>((c) => { }, (c) => { return false; });
                     n = new NavigationItem(GetString(RunTimeStringIDs.CalibrateDFS), runCommand);
                     NavigationViewModel.NavigationObjects.Add(n);
                 }
-                if (ExpressFitSteps.RunsAutoREM(expressFitWindowState))
+                if (expressFitWindowState == ExpressFitWindowState.ExpressFitFull || expressFitWindowState == ExpressFitWindowState.ExpressFitNoCalibration)
                 {
                     runCommand = new DelegateCommand<int?>((c) => { }, (c) => { return false; });
                     n = new NavigationItem(GetString(RunTimeStringIDs.AutoREM), runCommand);
@@ -205,13 +218,13 @@ namespace CyveZo.Fuse.UI.ExpressFit.ViewModels
 
             if (expressFitWindowState != ExpressFitWindowState.ExpressFitBasic)
             {
-                if (ExpressFitSteps.CalibratesDFS(expressFitWindowState))
+                if (expressFitWindowState == ExpressFitWindowState.ExpressFitFull || expressFitWindowState == ExpressFitWindowState.ExpressFitNoAutoREM)
                 {
                     runCommand = new DelegateCommand<int?>((c) => { }, (c) => { return false; });
                     n = new NavigationItem(DesignTimeStringIDs.CalibrateDFS.Item2, runCommand);
                     NavigationViewModel.NavigationObjects.Add(n);
                 }
-                if (ExpressFitSteps.RunsAutoREM(expressFitWindowState))
+                if (expressFitWindowState == ExpressFitWindowState.ExpressFitFull || expressFitWindowState == ExpressFitWindowState.ExpressFitNoCalibration)
                 {
                     runCommand = new DelegateCommand<int?>((c) => { }, (c) => { return false; });
                     n = new NavigationItem(DesignTimeStringIDs.AutoREM.Item2, runCommand);
@@ -353,43 +366,4 @@ namespace CyveZo.Fuse.UI.ExpressFit.ViewModels
         }
 		#endregion
 	}
-
-    /// <summary>
-    /// The express fit's steps by window state and power band (out of the view model, a WPF
-    /// object, so they run anywhere).
-    /// </summary>
-    internal static class ExpressFitSteps
-    {
-        /// <summary>
-        /// Only products with three power bands (the three levels AutoREM measures at) keep the
-        /// requested state. For any other power band, ExpressFitFull becomes ExpressFitNoAutoREM
-        /// and every other state becomes ExpressFitBasic.
-        /// </summary>
-        internal static ExpressFitWindowState Verify(ExpressFitWindowState expressFitWindowState, PowerBands powerBand)
-        {
-            if (powerBand != PowerBands.ThreePowerBands_506580 && powerBand != PowerBands.ThreePowerBands_507090)
-            {
-                if (expressFitWindowState == ExpressFitWindowState.ExpressFitFull)
-                {
-                    expressFitWindowState = ExpressFitWindowState.ExpressFitNoAutoREM;
-                }
-                else
-                {
-                    expressFitWindowState = ExpressFitWindowState.ExpressFitBasic;
-                }
-            }
-
-            return expressFitWindowState;
-        }
-
-        internal static bool CalibratesDFS(ExpressFitWindowState expressFitWindowState)
-        {
-            return expressFitWindowState == ExpressFitWindowState.ExpressFitFull || expressFitWindowState == ExpressFitWindowState.ExpressFitNoAutoREM;
-        }
-
-        internal static bool RunsAutoREM(ExpressFitWindowState expressFitWindowState)
-        {
-            return expressFitWindowState == ExpressFitWindowState.ExpressFitFull || expressFitWindowState == ExpressFitWindowState.ExpressFitNoCalibration;
-        }
-    }
 }

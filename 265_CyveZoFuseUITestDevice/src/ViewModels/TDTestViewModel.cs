@@ -317,17 +317,43 @@ namespace CyveZo.Fuse.UI.TestDevice.ViewModels
             // transition. ExecuteBack and FrameworkController_RestoreSettingsCompleted both branch
             // on this value afterwards.
             _PreviousState = StateMachine.ConnectionState;
-            ConnectionStateEvents? nextEvent = TestFlowEvents.Next(StateMachine.ConnectionState, IsConnectionMissing, ShowWarningIfExit);
-            // In any other state Next does nothing, and _PreviousState still holds the state just
-            // recorded.
-            if (nextEvent == null)
-                return;
+            switch (StateMachine.ConnectionState)
+            {
+                case ConnectionStates.TDBackupTransfer:
+                case ConnectionStates.TDTest:
+                case ConnectionStates.TDRestore:
+                    // With all instruments connected, Next continues the testing flow. With one
+                    // missing, the exit warning is shown first, because the missing instrument
+                    // still holds test settings.
+                    if (!IsConnectionMissing)
+                        StateMachine.SetNextState(ConnectionStateEvents.None);
+                    else
+                    {
+                        WarningMessage = Warnings.Exit;
+                        StateMachine.SetNextState(ConnectionStateEvents.ShowWarning);
+                    }
+                    break;
 
-            // With one instrument missing, the exit warning is shown first, because the missing
-            // instrument still holds test settings.
-            if (nextEvent == ConnectionStateEvents.ShowWarning && StateMachine.ConnectionState != ConnectionStates.TDConnectionLost)
-                WarningMessage = Warnings.Exit;
-            StateMachine.SetNextState(nextEvent.Value);
+                // Next on the warning page raises the same event as Next during an active transfer
+                // or restore.
+                case ConnectionStates.TDWarning:
+                    StateMachine.SetNextState(ConnectionStateEvents.Continue);
+                    break;
+
+                case ConnectionStates.TDTransfering:
+                case ConnectionStates.TDRestoring:
+                    StateMachine.SetNextState(ConnectionStateEvents.Continue);
+                    break;
+
+                case ConnectionStates.TDConnectionLost:
+                    // ShowWarningIfExit chooses between the exit warning and closing the dialog.
+                    StateMachine.SetNextState(ShowWarningIfExit ? ConnectionStateEvents.ShowWarning : ConnectionStateEvents.CloseDialog);
+                    break;
+
+                // In any other state Next does nothing, and _PreviousState still holds the state
+                // just recorded.
+                default: return;
+            }
         }
 
         /// <summary>
@@ -502,44 +528,6 @@ namespace CyveZo.Fuse.UI.TestDevice.ViewModels
             StateMachine.FrameworkController.RestoreSettingsCompleted -= new FuseWorkerCompletedEventHandler(FrameworkController_RestoreSettingsCompleted);
 
             base.Dispose();
-        }
-    }
-
-    /// <summary>
-    /// The event Next sends on each screen of the test flow (out of the view model, a WPF object,
-    /// so it runs anywhere).
-    /// </summary>
-    internal static class TestFlowEvents
-    {
-        /// <summary>
-        /// Null where Next does nothing.
-        /// </summary>
-        internal static ConnectionStateEvents? Next(ConnectionStates state, bool connectionMissing, bool showWarningIfExit)
-        {
-            switch (state)
-            {
-                case ConnectionStates.TDBackupTransfer:
-                case ConnectionStates.TDTest:
-                case ConnectionStates.TDRestore:
-                    // With all instruments connected, Next continues the testing flow: the
-                    // transfer, the restore screen, the restore.
-                    return connectionMissing ? ConnectionStateEvents.ShowWarning : ConnectionStateEvents.None;
-
-                // Next on the warning page raises the same event as Next during an active transfer
-                // or restore.
-                case ConnectionStates.TDWarning:
-                case ConnectionStates.TDTransfering:
-                case ConnectionStates.TDRestoring:
-                    return ConnectionStateEvents.Continue;
-
-                // Next reads Exit after a lost connection: the exit warning where an instrument
-                // still holds test settings, else the dialog closes.
-                case ConnectionStates.TDConnectionLost:
-                    return showWarningIfExit ? ConnectionStateEvents.ShowWarning : ConnectionStateEvents.CloseDialog;
-
-                default:
-                    return null;
-            }
         }
     }
 }
