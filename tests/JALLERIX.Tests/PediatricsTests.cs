@@ -1,5 +1,12 @@
+using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Reflection;
+using System.Threading.Tasks;
+using CyveZo.Fuse2.Config;
+using CyveZo.Fuse2.Domain;
+using CyveZo.Fuse2.Domain.Interfaces;
+using CyveZo.Fuse2.FittingFrameWorkAPI;
 using CyveZo.Fuse2.Pediatrics;
 using CyveZo.Fuse2.Pediatrics.Support;
 using CyveZo.Fuse2.Pediatrics.ViewModels;
@@ -7,6 +14,7 @@ using CyveZo.Fuse2.Pediatrics.ViewModels.Interfaces;
 using CyveZo.Fuse2.UndoRedoService;
 using CyveZo.Fuse2.UndoRedoService.Interfaces;
 using CyveZo.Fuse3.Logging;
+using CyveZo.Fuse3.Shared.Common;
 using CyveZo.XPlatform.Common;
 using CyveZo.XPlatform.FittingRules.Interfaces;
 using DRANOZA.Fitting.Preferences;
@@ -21,7 +29,8 @@ namespace JALLERIX.Tests
     /// <summary>
     /// The pediatric RECD/REUG pages (PediatricsModule, 304): found in the program's module catalog, their
     /// view models built through the module's and the program's registrations, and a side's measurement
-    /// condition taken from the pediatric preferences of its measurement type.
+    /// condition taken from the pediatric preferences of its measurement type; a child's session takes its
+    /// age group's preferences.
     /// </summary>
     [Collection(nameof(ContainerLocator))]
     public class PediatricsTests
@@ -105,6 +114,57 @@ namespace JALLERIX.Tests
             recd.SelectedCondition = Acoustic_Transform_Procedures.HA1_TIP;
             Assert.Equal(Acoustic_Transform_Procedures.HA1_TIP, Side(EarSide.Right, RemDataType.RECD).SelectedCondition);
             Assert.Equal(Acoustic_Transform_Procedures.HA2_TIP, Side(EarSide.Left, RemDataType.RECD).SelectedCondition);
+        }
+
+        [Fact]
+        public async Task AChildsSessionTakesThePediatricPreferencesAndAnAdultsTheStandardOnes()
+        {
+            // The start's ConfigMan with the preferences that ship (as ConfigManTests), the market's
+            // pediatric ones added; then RegistrationState's framework and its session.
+            Environment.CurrentDirectory = AppContext.BaseDirectory;
+            JALLERIXBackgroundService.Initialize(null);
+            var configMan = (ConfigMan)Activator.CreateInstance(typeof(ConfigMan), nonPublic: true);
+            await JALLERIXBackgroundService.ExecutePhase1();
+            await JALLERIXBackgroundService.GetTask("InitializeConfigMan");
+            var preferences = configMan.PreferenceServiceNew;
+            preferences.AddPreference(new Preference { Id = "FittingRulesPediatricsJallerix", Value = "1" });
+            preferences.AddPreference(new Preference { Id = "TargetRule", Value = "NalNl2", Values = new() { new PreferenceValue { Id = "NalNl2" }, new PreferenceValue { Id = "NalPediatric" } } });
+            preferences.AddPreference(new Preference { Id = "PediatricTargetRule", Value = "NalPediatric" });
+            preferences.PediatricsPreferences = new PediatricsPreferences
+            {
+                PreferenceAudiogramInputs = new PreferenceAudiogramInputs
+                {
+                    DefaultMeasurementMethod = MeasurementMethod.ABRToneBurst,
+                    PreferenceMeasurementMethods = new List<IPreferenceMeasurementMethod>
+                    {
+                        new PreferenceMeasurementMethod { MeasurementMethod = MeasurementMethod.PureToneAudiometry, DefaultTransducer = Transducer.TDH_HEADPHONE },
+                        new PreferenceMeasurementMethod { MeasurementMethod = MeasurementMethod.ABRToneBurst, DefaultTransducer = Transducer.ABR_TIP, DefaultAudiometricMeasurement = AudiometricMeasurement.dbnHL },
+                    },
+                },
+            };
+            var framework = new FittingFrameWorkAPI(configMan);
+            framework.CreateEssentialHandlers(configMan, CyveZoLogger.Instance);
+            var session = (ISession)typeof(FittingFrameWorkAPI).GetProperty("Session", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(framework);
+
+            // As the host's load sets the patient and then its age group, and the next fit its rule.
+            void Load(int years)
+            {
+                framework.SessionProperties.Patient = new Patient { BirthDate = DateTime.Today.AddYears(-years) };
+                session.InitializeIsPediatric();
+                session.InitializePediatricsPreferences();
+                session.FittingRuleManager.InitializeDefaultTargetRule(null);
+            }
+
+            Load(40);
+            Assert.False(framework.SessionProperties.IsPediatricFitting);
+            Assert.Equal("NalNl2", session.TargetRule.Id);
+            Assert.Equal(Transducer.Undefined, session.AudiogramTransducer);
+
+            // A child: the pediatric rule, and the audiogram's method with that method's transducer and unit.
+            Load(3);
+            Assert.True(framework.SessionProperties.IsPediatricFitting);
+            Assert.Equal("NalPediatric", session.TargetRule.Id);
+            Assert.Equal((MeasurementMethod.ABRToneBurst, Transducer.ABR_TIP, AudiometricMeasurement.dbnHL), (session.AudiogramMeasurementMethod, session.AudiogramTransducer, session.AudiogramMeasuredIn));
         }
     }
 }

@@ -1,9 +1,12 @@
 using System.Collections.Generic;
+using System.IO;
 using CyveZo.Fuse2.Theming;
+using CyveZo.Fuse2.Theming.Common;
 using CyveZo.Fuse2.Theming.MoveToDLL;
 using CyveZo.Fuse2.Theming.Serializable.Configuration;
 using CyveZo.Fuse2.Theming.ViewModels;
 using CyveZo.Fuse2.Theming.ViewModels.Colors;
+using CyveZo.Fuse2.Theming.ViewModels.Images;
 using CyveZo.Fuse2.Theming.ViewModels.Support;
 using CyveZo.Fuse2.UICommon;
 using CyveZo.Fuse3.Logging;
@@ -21,21 +24,32 @@ namespace JALLERIX.Tests
     [Collection(nameof(ContainerLocator))]
     public class ThemingTests
     {
-        [Fact]
-        public void TheThemingModuleLoadsAndItsPagesFollowTheToolsUserMode()
+        /// <summary>
+        /// The module's registrations, with WPF's application and imaging (and the embedded
+        /// configuration, which does not load here) replaced.
+        /// </summary>
+        private static IContainerProvider Registrations(IApplication application, ThemingConfiguration configuration, IImaging imaging = null)
         {
-            Assert.Equal(new[] { "Theme" }, ModuleCatalogTests.ShippedModules()["ThemingModule"].Group);
-
             ContainerLocator.ResetContainer();
             ContainerLocator.SetContainerExtension(() => new UnityContainerExtension());
             var registry = (IContainerRegistry)ContainerLocator.Current;
             registry.RegisterSingleton<IEventAggregator, EventAggregator>();
             registry.RegisterInstance(Fake.Of<ISyneNia>());
             new ThemingModule(null, null, CyveZoLogger.Instance).RegisterTypes(registry);
+            registry.RegisterInstance(application);
+            registry.RegisterInstance(imaging ?? Fake.Of<IImaging>());
+            registry.RegisterInstance(configuration);
+            return ContainerLocator.Container;
+        }
+
+        [Fact]
+        public void TheThemingModuleLoadsAndItsPagesFollowTheToolsUserMode()
+        {
+            Assert.Equal(new[] { "Theme" }, ModuleCatalogTests.ShippedModules()["ThemingModule"].Group);
+
             // WPF's application and the embedded configuration do not load here: a fake
             // application answers the brushes' values, and two brushes are configured.
-            registry.RegisterInstance(Fake.Of<IApplication>(new() { ["TryFindResource"] = args => "#FF" + ((string)args[0] == "PrimaryBrush" ? "102030" : "405060") }));
-            registry.RegisterInstance(new ThemingConfiguration
+            var container = Registrations(Fake.Of<IApplication>(new() { ["TryFindResource"] = args => "#FF" + ((string)args[0] == "PrimaryBrush" ? "102030" : "405060") }), new ThemingConfiguration
             {
                 Brushes = new BrushesConfiguration
                 {
@@ -43,7 +57,6 @@ namespace JALLERIX.Tests
                     OtherBrushes = new List<ResourceConfiguration> { new() { Key = "DeveloperBrush", ConfigurationType = ConfigurationTypes.SolidColorBrush, UserMode = UserModes.Developer } },
                 },
             });
-            var container = ContainerLocator.Container;
             var tool = container.Resolve<ThemingToolViewModel>();
             var colors = container.Resolve<ColorSelectionViewModel>();
             Assert.Same(tool.RegionContext, colors.RegionContext);
@@ -62,6 +75,45 @@ namespace JALLERIX.Tests
 
             tool.RegionContext.ExecuteUserRegisteredCommands(UserModes.Simple);
             Assert.False(colors.AreOtherBrushesVisible);
+        }
+
+        [Fact]
+        public void ASavedThemeLoadedThroughTheToolSetsItsImagesInTheApplication()
+        {
+            // A saved theme: its folder holds the brand logo (a file that meets the logo's
+            // specification) under Images.
+            var theme = Directory.CreateTempSubdirectory().FullName;
+            var logo = Path.Combine(theme, "Images", "Logo.png");
+            Directory.CreateDirectory(Path.GetDirectoryName(logo));
+            File.WriteAllBytes(logo, new byte[] { 1 });
+            var set = new List<(string, string)>();
+            var application = Fake.Of<IApplication>(new()
+            {
+                ["TryFindResource"] = _ => "Default.png",
+                ["SetResourceBitmapImage"] = args => { set.Add(((string)args[0], (string)args[1])); return null; },
+            });
+            var imaging = Fake.Of<IImaging>(new() { ["ValidateImage"] = args => ReferenceEquals(args[1], ImageSpecifications.LogoImageSpecification) });
+            var container = Registrations(application, new ThemingConfiguration
+            {
+                Images = new ImagesConfiguration
+                {
+                    BrandImages = new List<ResourceConfiguration>
+                    {
+                        new() { Key = "BrandLogo", ConfigurationType = ConfigurationTypes.Image, SubConfigurationType = SubConfigurationTypes.Logo, UserMode = UserModes.Simple },
+                        new() { Key = "BrandSplash", ConfigurationType = ConfigurationTypes.Image, SubConfigurationType = SubConfigurationTypes.Splash, UserMode = UserModes.Simple },
+                    },
+                },
+            }, imaging);
+            var tool = container.Resolve<ThemingToolViewModel>();
+            var brand = container.Resolve<ImageBrandViewModel>();
+            brand.Initialize();
+
+            // The tool's load runs each page's through the shared context: the logo switches to
+            // the theme's; the splash, which the theme lacks, keeps the application's.
+            tool.Load(theme);
+            Assert.Equal((logo, "Default.png"), (brand.ImageSelectionViewModels[0].Value, brand.ImageSelectionViewModels[1].Value));
+            Assert.Equal(new[] { ("BrandLogo", logo) }, set);
+            Directory.Delete(theme, true);
         }
     }
 }
