@@ -1,12 +1,24 @@
+using System;
+using System.Threading.Tasks;
 using CyveZo.Fuse2.ContextClient;
+using CyveZo.Fuse2.Domain;
+using CyveZo.Fuse2.RemoteFineTuning;
 using CyveZo.Fuse2.Save;
 using CyveZo.Fuse2.Save.SaveStateMachine;
+using CyveZo.Fuse2.Save.ViewModels;
+using CyveZo.Fuse2.Save.ViewModels.Interfaces;
+using CyveZo.Fuse2.StateMachineCore;
+using CyveZo.Fuse2.UICommon;
 using CyveZo.Fuse2.FittingFrameWorkAPI.Interfaces;
 using CyveZo.Fuse3.FittingFrameworkAPI.Interfaces;
 using CyveZo.Fuse3.Logging;
+using CyveZo.Fuse3.Shared.Common;
+using CyveZo.XPlatform.Common;
 using CyveZo.XPlatform.Logging.Analytics.Interfaces;
+using Prism.Events;
 using Prism.Ioc;
 using Prism.Modularity;
+using Prism.Regions;
 using Xunit;
 using static JALLERIX.Tests.LandingPageViewModelTests;
 
@@ -19,14 +31,9 @@ namespace JALLERIX.Tests
     [Collection(nameof(ContainerLocator))]
     public class SaveTests
     {
-        [Fact]
-        public void TheSaveModuleShipsAndRegistersTheSaveFlow()
+        private static IContainerProvider Registrations(IFittingAPISessionPropertiesHandler session = null)
         {
-            var save = ModuleCatalogTests.ShippedModules()["SaveModule"];
-            Assert.Empty(save.Group);
-            Assert.Equal(InitializationMode.OnDemand, save.InitializationMode);
-
-            var registry = SessionScreensTests.ProgramRegistrations();
+            var registry = SessionScreensTests.ProgramRegistrations(session);
             registry.RegisterInstance(Fake.Of<IFittingAPIConnectionHandler>());
             registry.RegisterInstance(Fake.Of<IFittingAPIDfsCalibrationHandler>());
             registry.RegisterInstance(Fake.Of<IFittingAPILockUnlockHandler>());
@@ -34,11 +41,52 @@ namespace JALLERIX.Tests
             registry.RegisterInstance(Fake.Of<ISystemStateService>());
             registry.RegisterInstance(Fake.Of<IAnalyticsLogger>());
             new SaveModule(null, CyveZoLogger.Instance).RegisterTypes(registry);
-            var container = ContainerLocator.Container;
+            return ContainerLocator.Container;
+        }
+
+        [Fact]
+        public void TheSaveModuleShipsAndRegistersTheSaveFlow()
+        {
+            var save = ModuleCatalogTests.ShippedModules()["SaveModule"];
+            Assert.Empty(save.Group);
+            Assert.Equal(InitializationMode.OnDemand, save.InitializationMode);
+
+            var container = Registrations();
 
             // A fresh context for each save: the flow starts clean every time.
             Assert.IsType<SaveInvoker>(container.Resolve<ISaveInvoker>());
             Assert.NotSame(container.Resolve<ISaveContext>(), container.Resolve<ISaveContext>());
+        }
+
+        [Fact]
+        public async Task ADownloadedConsentIsSubmittedAndRecordedOnThePatient()
+        {
+            // The patient's consent came down from the cloud (a fake of its services) and is not
+            // submitted yet; the cloud answers the submission with the patient's cloud id.
+            var patient = new Patient { FirstName = "Ada", LastName = "Byron", PatientCloudId = "old", IsFreshCloudPatient = true };
+            var session = Fake.Of<IFittingAPISessionPropertiesHandler>(new()
+            {
+                ["get_Patient"] = _ => patient,
+                ["GetProductIdentificationString"] = args => (EarSide)args[0] == EarSide.Left ? "L-1" : "R-1",
+            });
+            var container = Registrations(session);
+            var registry = (IContainerRegistry)ContainerLocator.Current;
+            // The screen's layout from the state machine presentation's registrations (as the start's).
+            registry.RegisterInstance(Fake.Of<CyveZo.Fuse3.Dispatch.Interfaces.IDispatcher>());
+            registry.RegisterInstance<CyveZo.XPlatform.Logging.Interfaces.ILogger>(CyveZoLogger.Instance);
+            new CyveZo.Fuse2.StatemachinePresentation.StatemachinePresentationModule(CyveZoLogger.Instance).RegisterTypes(registry);
+            var submitted = new System.Collections.Generic.List<object>();
+            registry.RegisterInstance(Fake.Of<IAuthenticationServices>(new() { ["get_CachedConsent"] = _ => new ConsentResultModel { CloudStatus = ConsentCloudStatus.Downloaded } }));
+            registry.RegisterInstance(Fake.Of<IPatientConsentServices>(new() { ["SubmitConsent"] = args => { submitted.AddRange(args); return Task.FromResult<string>("cloud-7"); } }));
+            var consented = false;
+            container.Resolve<IEventAggregator>().GetEvent<UserConsentedEvent>().Subscribe(c => consented = c);
+            var page = Assert.IsType<SubmitConsentViewModel>(container.Resolve<ISubmitConsentViewModel>());
+            page.OnNavigatedTo(new NavigationContext(null, null, new NavigationParameters { { "Context", Fake.Of<IFuseContext>() } }));
+
+            await page.InitializeAsync();
+            Assert.Equal(new object[] { "old", patient, null, null }, submitted);
+            Assert.Equal(("cloud-7", false, "L-1", "R-1"), (patient.PatientCloudId, patient.IsFreshCloudPatient, patient.CloudProductInfoLeft, patient.CloudProductInfoRight));
+            Assert.True(consented);
         }
     }
 }
