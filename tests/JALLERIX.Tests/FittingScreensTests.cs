@@ -1,10 +1,14 @@
+using System.Collections.Generic;
+using System.Threading.Tasks;
 using Cyvezo.Fuse2.Menu;
 using CyveZo.Fuse2.Config;
+using CyveZo.Fuse2.EVFT.Models;
 using CyveZo.Fuse2.FittingFrameWorkAPI.Interfaces;
 using CyveZo.Fuse2.Satisfy;
 using CyveZo.Fuse2.Satisfy.ViewModels;
 using CyveZo.Fuse2.UICommon;
 using CyveZo.Fuse3.Configuration.Interfaces;
+using CyveZo.Fuse3.DomainSupport;
 using CyveZo.Fuse3.FittingFrameworkAPI.Interfaces;
 using CyveZo.Fuse3.Logging;
 using CyveZo.Fuse3.Logging.Interfaces;
@@ -15,6 +19,7 @@ using Prism.Modularity;
 using Prism.Regions;
 using Prism.Unity;
 using Unity;
+using CyveZo.XPlatform.Common;
 using Xunit;
 using static JALLERIX.Tests.LandingPageViewModelTests;
 
@@ -78,6 +83,35 @@ namespace JALLERIX.Tests
             registry.RegisterInstance(Fake.Of<IFittingAPIFeaturesHandler>());
             container.Resolve<CyveZo.Fuse2.EVFT.EVFTModule>().RegisterTypes(registry);
             Assert.IsType<CyveZo.Fuse2.EVFT.EVFTMenuProvider>(container.Resolve<CyveZo.Fuse2.EVFT.IEVFTMenuProvider>());
+        }
+
+        [Fact]
+        public async Task AnEVFTSidesResetSendsItsWholeClassifierSetToTheCurrentProgramAndSynchronizes()
+        {
+            // EVFTView's view model (design-mode check as it is built) fills a side's classifiers from
+            // the program's gain-depth feature and marks the side available; its reset calls this.
+            var written = new List<(EarSide, string, int[])>();
+            var syncs = 0;
+            var gainDepths = new Feature { FeatureID = "EVFT.Volume.GainDepths" };
+            var features = Fake.Of<IFittingAPIFeaturesHandler>(new()
+            {
+                ["GetProgramClassifiersFromSide"] = _ => gainDepths,
+                ["SetCurrentProgramClassifierFeatureOnSide"] = a => { written.Add(((EarSide)a[0], (string)a[1], (int[])a[2])); return Task.CompletedTask; },
+            });
+            var session = Fake.Of<IFittingAPISessionPropertiesHandler>(new() { ["SynchronizeWithDevice"] = _ => { syncs++; return Task.CompletedTask; } });
+            var side = new EVFTClassifiers(gainDepths, EarSide.Left, features, session, CyveZoLogger.Instance);
+            foreach (var (id, preset) in new[] { ("Speech", 2), ("Noise", -3) })
+            {
+                side.Add(new EVFTClassifier(CyveZoLogger.Instance, null, features, EarSide.Left, new FeatureValue { FeatureValueId = id, DefaultValue = preset }, -10, 10) { Value = 7 });
+            }
+            side.IsAvailable = true;
+
+            await side.SetToDefaultValue();
+
+            var (ear, feature, values) = Assert.Single(written);
+            Assert.Equal((EarSide.Left, "EVFT.Volume.GainDepths"), (ear, feature));
+            Assert.Equal(new[] { 2, -3 }, values);
+            Assert.Equal(1, syncs);
         }
     }
 }

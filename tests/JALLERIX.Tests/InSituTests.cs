@@ -20,8 +20,8 @@ using static JALLERIX.Tests.LandingPageViewModelTests;
 namespace JALLERIX.Tests
 {
     /// <summary>
-    /// 295's in-situ audiometry: its module from the program's catalog and registrations, and the
-    /// guided threshold search on the right ear.
+    /// 295's in-situ audiometry: its module from the program's catalog and registrations, and its
+    /// preparation screen.
     /// </summary>
     [Collection(nameof(ContainerLocator))]
     public class InSituTests
@@ -59,9 +59,10 @@ namespace JALLERIX.Tests
             Assert.Equal(InitializationMode.OnDemand, module.InitializationMode);
             Assert.Equal(typeof(InSituModule), System.Type.GetType(module.ModuleType));
 
-            // RegisterTypes names the dialogs' WPF views, and the audiometry screen's view models hold
-            // WPF timers and brushes, so they are followed through the code; the module, its menu
-            // provider and the preparation screen's view model take only the start's registrations.
+            // RegisterTypes names the dialogs' WPF views, and the audiometry screen's view model (its side
+            // view models' parent) builds a WPF TranslateTransform, so they are followed through the code;
+            // the module, its menu provider and the preparation screen's view model take only the start's
+            // registrations.
             Registrations();
             var container = ContainerLocator.Container;
             Assert.NotNull(container.Resolve<InSituModule>());
