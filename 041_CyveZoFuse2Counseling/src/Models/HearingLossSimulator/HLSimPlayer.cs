@@ -2,6 +2,7 @@ using System;
 using System.ComponentModel;
 using System.IO;
 using System.Runtime.InteropServices;
+using CyveZo.Fuse.Library.HLSimPlayer;
 
 namespace CyveZo.Fuse2.Counseling.Models.HearingLossSimulator;
 
