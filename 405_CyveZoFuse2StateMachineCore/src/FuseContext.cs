@@ -100,7 +100,8 @@ namespace CyveZo.Fuse2.StateMachineCore
         }
 
         /// <summary>
-        /// Leaves the current state and ends the machine.
+        /// Leaves the current state and ends the machine; the state it ended in stays current, as the
+        /// contexts' own terminations read it afterwards.
         /// </summary>
         public virtual async Task RequestTermination()
         {
@@ -114,7 +115,6 @@ namespace CyveZo.Fuse2.StateMachineCore
             PreviousState?.Dispose();
             state?.Dispose();
             PreviousState = null;
-            CurrentState = null;
         }
 
         private IFuseState CreateState(Type stateType)

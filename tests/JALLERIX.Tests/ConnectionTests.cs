@@ -189,7 +189,7 @@ namespace JALLERIX.Tests
             await context.RaiseActionPerformed(new ParameterCollection());
 
             // The completed connection ends its flow and opens the fitting session.
-            Assert.Null(context.CurrentState);
+            Assert.IsType<ConnectionCompletedState>(context.CurrentState);
             Assert.True(fittingSessionActivated);
         }
 
@@ -214,7 +214,7 @@ namespace JALLERIX.Tests
             Assert.False(ContainerLocator.Container.Resolve<IConnectionMonitor>().IsMonitoringConnectionLoss);
             for (var screen = 0; screen < 4; screen++)
                 await flow.RaiseActionPerformed(new ParameterCollection());
-            Assert.Null(flow.CurrentState);
+            Assert.IsType<ConnectionCompletedState>(flow.CurrentState);
             events.GetEvent<ConnectionLostEvent>().Publish(EarSide.Left);
             Assert.Equal(1, losses);
         }

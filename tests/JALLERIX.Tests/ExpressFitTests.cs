@@ -1,4 +1,6 @@
+using System.Collections.Generic;
 using System.Threading.Tasks;
+using CyveZo.Fuse2.Domain.Interfaces;
 using CyveZo.Fuse2.ContextClient;
 using CyveZo.Fuse2.Controls.Support;
 using CyveZo.Fuse2.ExpressFit.ExpressFitStateMachine;
@@ -8,11 +10,14 @@ using CyveZo.Fuse2.StateMachineCore;
 using CyveZo.Fuse2.UICommon;
 using CyveZo.Fuse2.UICommon.Interfaces;
 using CyveZo.Fuse3.Configuration.Interfaces;
+using CyveZo.Fuse3.DomainSupport.Interfaces;
 using CyveZo.Fuse3.FittingFrameworkAPI.Interfaces;
 using CyveZo.Fuse3.Logging;
 using CyveZo.Fuse3.Logging.Interfaces;
+using CyveZo.Fuse3.Shared.Common;
 using CyveZo.XPlatform.Common;
 using CyveZo.XPlatform.Logging.Analytics.Interfaces;
+using DRANOZA.Fitting.Preferences;
 using Prism.Events;
 using Prism.Ioc;
 using Prism.Regions;
@@ -23,7 +28,8 @@ using static JALLERIX.Tests.LandingPageViewModelTests;
 namespace JALLERIX.Tests
 {
     /// <summary>
-    /// The express fit's state machine (287): from its start through detection and connection into the fitting, and back out.
+    /// The express fit's state machine (287): from its start through detection, connection and the fitting's steps to the
+    /// save, and back out of the fitting.
     /// </summary>
     [Collection(nameof(ContainerLocator))]
     public class ExpressFitTests
@@ -57,9 +63,41 @@ namespace JALLERIX.Tests
             protected override void HandleMainViewNavigation() { }
         }
 
+        // The fitting's later screens (reconfiguration, physical properties, gain adjustment, DFS calibration, save),
+        // their views' navigation left out.
+        private sealed class Reconfigure : ReconfigureState
+        {
+            public Reconfigure(IExpressFitContext c, ICyveZoLogger l, IRegionManager r, ISyneNia n) : base(c, l, r, n) { }
+            protected override void HandleMainViewNavigation() { }
+        }
+
+        private sealed class PhysicalProperties : PhysicalPropertiesState
+        {
+            public PhysicalProperties(IExpressFitContext c, ICyveZoLogger l, IRegionManager r, ISyneNia n) : base(c, l, r, n) { }
+            protected override void HandleMainViewNavigation() { }
+        }
+
+        private sealed class GainAdjustment : GainAdjustmentPropertiesState
+        {
+            public GainAdjustment(IExpressFitContext c, ICyveZoLogger l, IRegionManager r, ISyneNia n) : base(c, l, r, n) { }
+            protected override void HandleMainViewNavigation() { }
+        }
+
+        private sealed class DFSCalibration : DFSCalibrationState
+        {
+            public DFSCalibration(IExpressFitContext c, ICyveZoLogger l, IRegionManager r, ISyneNia n) : base(c, l, r, n) { }
+            protected override void HandleMainViewNavigation() { }
+        }
+
+        private sealed class Save : SaveState
+        {
+            public Save(IExpressFitContext c, ICyveZoLogger l, IRegionManager r, ISyneNia n) : base(c, l, r, n) { }
+            protected override void HandleMainViewNavigation() { }
+        }
+
         private readonly NavigationItem _Step = new();
 
-        private IExpressFitContext ExpressFit(ISystemStateService systemState, IFittingAPIConnectionHandler connection)
+        private IExpressFitContext ExpressFit(ISystemStateService systemState, IFittingAPIConnectionHandler connection, IFittingAPISessionPropertiesHandler session = null)
         {
             ContainerLocator.ResetContainer();
             ContainerLocator.SetContainerExtension(() => new UnityContainerExtension());
@@ -76,20 +114,41 @@ namespace JALLERIX.Tests
             registry.RegisterInstance(Fake.Of<IReceiverConnectionMonitor>());
             registry.RegisterInstance(systemState);
             registry.RegisterInstance(connection);
-            registry.RegisterInstance(Fake.Of<IFittingAPISessionPropertiesHandler>());
+            registry.RegisterInstance(session ?? Fake.Of<IFittingAPISessionPropertiesHandler>());
+            registry.RegisterInstance(Fake.Of<IFittingAPIInSituPreparationHandler>());
+            registry.RegisterInstance(Fake.Of<IPreferenceService>());
             registry.RegisterInstance(Fake.Of<IFittingAPIConnectionValidation>());
             registry.RegisterInstance(Fake.Of<IFittingAPIFirmwareUpdateHandler>(new() { ["IsConnectedDevicesFirmwareMatching"] = _ => true }));
             registry.Register<IExpressFitContext, ExpressFitContext>();
             registry.Register<InitiateExpressFitSuperState, Initiate>();
             registry.Register<ConnectHearingInstrumentsState, Connect>();
             registry.Register<InitialFitState, InitialFit>();
+            registry.Register<ReconfigureState, Reconfigure>();
+            registry.Register<PhysicalPropertiesState, PhysicalProperties>();
+            registry.Register<GainAdjustmentPropertiesState, GainAdjustment>();
+            registry.Register<DFSCalibrationState, DFSCalibration>();
+            registry.Register<SaveState, Save>();
             return ContainerLocator.Container.Resolve<IExpressFitContext>();
         }
 
         [Fact]
-        public async Task TheExpressFitDetectsAndConnectsTheInstrumentsAndGoesOnToTheInitialFit()
+        public async Task TheExpressFitRunsFromTheConnectionThroughTheFittingsStepsToTheSaveAndOpensTheSavedFitting()
         {
-            var context = ExpressFit(Fake.Of<ISystemStateService>(), Fake.Of<IFittingAPIConnectionHandler>());
+            var calls = new List<string>();
+            // The left instrument's product has band quantities to adjust; in-situ audiometry is not possible here.
+            var banded = Fake.Of<IProduct>(new() { ["get_BandQtyList"] = _ => new List<PropertyValue>() });
+            var session = Fake.Of<IFittingAPISessionPropertiesHandler>(new()
+            {
+                ["get_LeftActiveProduct"] = _ => Fake.Of<IActiveProduct>(new() { ["get_ProductStore"] = _ => banded }),
+                ["set_IsInAutoFit"] = args => { calls.Add($"IsInAutoFit={args[0]}"); return null; },
+                ["SynchronizeWithDevice"] = _ => { calls.Add("SynchronizeWithDevice"); return Task.CompletedTask; },
+            });
+            var systemState = Fake.Of<ISystemStateService>(new()
+            {
+                ["ActivateFittingSession"] = _ => { calls.Add("ActivateFittingSession"); return Task.CompletedTask; },
+                ["RequestLaunchPad"] = _ => { calls.Add("RequestLaunchPad"); return Task.CompletedTask; },
+            });
+            var context = ExpressFit(systemState, Fake.Of<IFittingAPIConnectionHandler>(), session);
 
             await context.BeginExpressFit(false);
             Assert.IsType<DeviceDetectionWirelessState>(context.CurrentState);
@@ -99,6 +158,26 @@ namespace JALLERIX.Tests
 
             // Connected with matching firmware and no PIN to check: the fitting's first screen.
             Assert.IsType<InitialFit>(context.CurrentState);
+
+            // Then, each a screen the user goes on from: the reconfiguration (none recommended, one compression mode),
+            // the physical properties, the gain adjustment of the banded product, the DFS calibration and, in-situ
+            // audiometry being impossible, the save.
+            await context.RaiseActionPerformed(new ParameterCollection());
+            Assert.IsType<Reconfigure>(context.CurrentState);
+            await context.RaiseActionPerformed(new ParameterCollection());
+            Assert.IsType<PhysicalProperties>(context.CurrentState);
+            await context.RaiseActionPerformed(new ParameterCollection());
+            Assert.IsType<GainAdjustment>(context.CurrentState);
+            await context.RaiseActionPerformed(new ParameterCollection());
+            Assert.IsType<DFSCalibration>(context.CurrentState);
+            await context.RaiseActionPerformed(new ParameterCollection());
+            Assert.IsType<Save>(context.CurrentState);
+
+            // Saved and gone on (its view model saves to the host and the instruments on WPF's dispatcher): the express
+            // fit is completed, leaves the auto fit and opens the fitting session synchronized with the instruments.
+            await context.RaiseActionPerformed(null);
+            Assert.IsType<ExpressFitCompletedState>(context.CurrentState);
+            Assert.Equal(new[] { "IsInAutoFit=False", "ActivateFittingSession", "SynchronizeWithDevice", "IsInAutoFit=False" }, calls);
         }
 
         [Fact]

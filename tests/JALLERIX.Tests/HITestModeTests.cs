@@ -93,9 +93,9 @@ namespace JALLERIX.Tests
             await context.RaiseActionPerformed(null);
             Assert.IsType<TestDevice>(context.CurrentState);
 
-            // Leaving ends the flow, monitors the connection again and returns to the fitting.
+            // Leaving ends the flow (in the test-device state), monitors the connection again and returns to the fitting.
             await context.RaiseActionPerformed(null);
-            Assert.Null(context.CurrentState);
+            Assert.IsType<TestDevice>(context.CurrentState);
             Assert.Equal(new[] { "StopMonitoring", "Monitor", "ActivateFittingSession" }, calls);
         }
     }
