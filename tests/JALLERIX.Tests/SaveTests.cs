@@ -40,6 +40,10 @@ namespace JALLERIX.Tests
             registry.RegisterInstance(Fake.Of<IFittingAPIHostHandler>());
             registry.RegisterInstance(Fake.Of<ISystemStateService>());
             registry.RegisterInstance(Fake.Of<IAnalyticsLogger>());
+            // The screens' layouts from the state machine presentation's registrations (as the start's).
+            registry.RegisterInstance(Fake.Of<CyveZo.Fuse3.Dispatch.Interfaces.IDispatcher>());
+            registry.RegisterInstance<CyveZo.XPlatform.Logging.Interfaces.ILogger>(CyveZoLogger.Instance);
+            new CyveZo.Fuse2.StatemachinePresentation.StatemachinePresentationModule(CyveZoLogger.Instance).RegisterTypes(registry);
             new SaveModule(null, CyveZoLogger.Instance).RegisterTypes(registry);
             return ContainerLocator.Container;
         }
@@ -56,6 +60,19 @@ namespace JALLERIX.Tests
             // A fresh context for each save: the flow starts clean every time.
             Assert.IsType<SaveInvoker>(container.Resolve<ISaveInvoker>());
             Assert.NotSame(container.Resolve<ISaveContext>(), container.Resolve<ISaveContext>());
+            // The screens' view models (the cloud's services, as the start's registration
+            // state registers them); the perform-save screen's names WPF types, so it is
+            // followed through the code.
+            var registry = (IContainerRegistry)ContainerLocator.Current;
+            registry.RegisterInstance(Fake.Of<IAuthenticationServices>());
+            registry.RegisterInstance(Fake.Of<ICloudServices>());
+            registry.RegisterInstance(Fake.Of<IPatientConsentServices>());
+            Assert.IsType<MainSaveViewModel>(container.Resolve<IMainSaveViewModel>());
+            Assert.IsType<CloudDataMismatchedViewModel>(container.Resolve<ICloudDataMismatchedViewModel>());
+            Assert.IsType<PackageWarningViewModel>(container.Resolve<IPackageWarningViewModel>());
+            Assert.IsType<SaveSideProgressViewModel>(container.Resolve<ISaveSideProgressViewModel>());
+            Assert.IsType<CloudStatusCheckViewModel>(container.Resolve<ICloudStatusCheckViewModel>());
+            Assert.IsType<SubmitConsentViewModel>(container.Resolve<ISubmitConsentViewModel>());
         }
 
         [Fact]
@@ -71,10 +88,6 @@ namespace JALLERIX.Tests
             });
             var container = Registrations(session);
             var registry = (IContainerRegistry)ContainerLocator.Current;
-            // The screen's layout from the state machine presentation's registrations (as the start's).
-            registry.RegisterInstance(Fake.Of<CyveZo.Fuse3.Dispatch.Interfaces.IDispatcher>());
-            registry.RegisterInstance<CyveZo.XPlatform.Logging.Interfaces.ILogger>(CyveZoLogger.Instance);
-            new CyveZo.Fuse2.StatemachinePresentation.StatemachinePresentationModule(CyveZoLogger.Instance).RegisterTypes(registry);
             var submitted = new System.Collections.Generic.List<object>();
             registry.RegisterInstance(Fake.Of<IAuthenticationServices>(new() { ["get_CachedConsent"] = _ => new ConsentResultModel { CloudStatus = ConsentCloudStatus.Downloaded } }));
             registry.RegisterInstance(Fake.Of<IPatientConsentServices>(new() { ["SubmitConsent"] = args => { submitted.AddRange(args); return Task.FromResult<string>("cloud-7"); } }));
