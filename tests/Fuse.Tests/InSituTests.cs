@@ -65,6 +65,11 @@ namespace Fuse.Tests
             var marked = Assert.Single(audiometer.Marked);
             Assert.Equal((1000d, 35d), (marked.Key, marked.Value));
             Assert.Equal((2000d, 45d), (audiometer.Frequency, audiometer.Intensity));
+
+            // A skip leaves the frequency unmarked and goes on to the next octave.
+            server.Skip();
+            Assert.Single(audiometer.Marked);
+            Assert.Equal((4000d, 45d), (audiometer.Frequency, audiometer.Intensity));
         }
     }
 
