@@ -1,11 +1,24 @@
+using System.Collections.Generic;
+using System.Linq;
+using System.Threading.Tasks;
 using CyveZo.Fuse2.AdvancedFeatures;
+using CyveZo.Fuse2.AdvancedFeatures.Models;
 using CyveZo.Fuse2.AdvancedFeatures.ViewModels;
+using CyveZo.Fuse2.FittingInfrastructure.Models;
 using CyveZo.Fuse2.FittingFrameWorkAPI.Interfaces;
+using CyveZo.Fuse2.StringService;
+using CyveZo.Fuse2.UI.FeaturesModels;
+using CyveZo.Fuse3.Configuration.Interfaces;
+using CyveZo.Fuse3.DomainSupport;
+using CyveZo.Fuse3.DomainSupport.Interfaces;
 using CyveZo.Fuse3.FittingFrameworkAPI.Interfaces;
+using CyveZo.Fuse3.Logging;
 using CyveZo.XPlatform.Common;
+using Prism.Events;
 using Prism.Ioc;
 using Prism.Modularity;
 using Prism.Regions;
+using Prism.Unity;
 using Xunit;
 using static JALLERIX.Tests.LandingPageViewModelTests;
 
@@ -60,6 +73,36 @@ namespace JALLERIX.Tests
             sections.Initialize();
 
             Assert.Equal(linked, sections.FittingContext.IsUILinked);
+        }
+
+        [Fact]
+        public async Task ASliderFeatureMovedOnOneEarOfALinkedPageIsWrittenToBothEarsCurrentPrograms()
+        {
+            // The program's container, which the features' analytics commands ask.
+            ContainerLocator.ResetContainer();
+            ContainerLocator.SetContainerExtension(() => new UnityContainerExtension());
+            static Feature Expansion() => new Feature
+            {
+                FeatureID = "Expansion", IsVisible = true, Enabled = true,
+                FeatureValues = new List<FeatureValue> { new() { FeatureValueId = "Off" }, new() { FeatureValueId = "Low" }, new() { FeatureValueId = "High" } },
+            };
+            var written = new List<(EarSide, string, string)>();
+            var features = Fake.Of<IFittingAPIFeaturesHandler>(new()
+            {
+                ["GetCurrentProgramFeatures"] = a => a[1] is UICategories ? Task.FromResult(new List<IFeature> { Expansion() }) : new List<IFeature>(),
+                ["SetFeatureOnCurrentProgram"] = a => { written.Add(((EarSide)a[0], (string)a[1], ((FeatureValue)a[2]).FeatureValueId)); return Task.CompletedTask; },
+            });
+            var config = Fake.Of<IConfigMan>(new() { ["get_StrServiceManager"] = _ => new StringServiceManager() });
+            var manager = new CombinedFeaturesManager(features, Fake.Of<IFittingAPIEarToEarHandler>(), Fake.Of<IFittingAPISessionPropertiesHandler>(),
+                Fake.Of<IFittingAPIProgramsHandler>(), Fake.Of<IFittingAPISpeechInNoiseConverterHandler>(), CyveZoLogger.Instance, null,
+                new FittingContext { IsBinaural = true, IsUILinked = true }, new EventAggregator(), config, null, null);
+            await manager.InitializeAsync();
+
+            var expansion = manager.CombinedFeatures.Single();
+            ((SingleSideSliderFeature)expansion.LeftFeature).FeatureValueIndex = 3;
+
+            Assert.Equal(3, ((SingleSideSliderFeature)expansion.RightFeature).FeatureValueIndex);
+            Assert.Equal(new[] { (EarSide.Left, "Expansion", "High"), (EarSide.Right, "Expansion", "High") }, written.OrderBy(w => w.Item1));
         }
     }
 }

@@ -62,8 +62,8 @@ namespace JALLERIX.Tests
             Assert.NotNull(container.Resolve<ChartSideViewModel>());
             Assert.NotNull(container.Resolve<DisplayOptionsViewModel>());
             Assert.NotNull(container.Resolve<TargetMultipliersViewModel>());
-            // FittingModule registers no types: the views it puts in regions take view models the
-            // start's registrations make (its main content and sections; FittingPage's view model
+            // FittingModule's RegisterTypes names WPF dialogs (followed through the code): the views it puts
+            // in regions take view models the start's registrations make (its main content and sections; FittingPage's view model
             // holds a WPF Visibility and the import dialog's asks WPF for design mode, so those two
             // are followed through the code).
             Assert.NotNull(container.Resolve<CyveZo.Fuse2.Fitting.ViewModels.FittingPageMainContentViewModel>());
