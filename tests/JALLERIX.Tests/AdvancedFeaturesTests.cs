@@ -78,31 +78,55 @@ namespace JALLERIX.Tests
         [Fact]
         public async Task ASliderFeatureMovedOnOneEarOfALinkedPageIsWrittenToBothEarsCurrentPrograms()
         {
-            // The program's container, which the features' analytics commands ask.
-            ContainerLocator.ResetContainer();
-            ContainerLocator.SetContainerExtension(() => new UnityContainerExtension());
-            static Feature Expansion() => new Feature
-            {
-                FeatureID = "Expansion", IsVisible = true, Enabled = true,
-                FeatureValues = new List<FeatureValue> { new() { FeatureValueId = "Off" }, new() { FeatureValueId = "Low" }, new() { FeatureValueId = "High" } },
-            };
+            static Feature Expansion() => Slider("Expansion", "Off", "Low", "High");
             var written = new List<(EarSide, string, string)>();
             var features = Fake.Of<IFittingAPIFeaturesHandler>(new()
             {
                 ["GetCurrentProgramFeatures"] = a => a[1] is UICategories ? Task.FromResult(new List<IFeature> { Expansion() }) : new List<IFeature>(),
                 ["SetFeatureOnCurrentProgram"] = a => { written.Add(((EarSide)a[0], (string)a[1], ((FeatureValue)a[2]).FeatureValueId)); return Task.CompletedTask; },
             });
-            var config = Fake.Of<IConfigMan>(new() { ["get_StrServiceManager"] = _ => new StringServiceManager() });
-            var manager = new CombinedFeaturesManager(features, Fake.Of<IFittingAPIEarToEarHandler>(), Fake.Of<IFittingAPISessionPropertiesHandler>(),
-                Fake.Of<IFittingAPIProgramsHandler>(), Fake.Of<IFittingAPISpeechInNoiseConverterHandler>(), CyveZoLogger.Instance, null,
-                new FittingContext { IsBinaural = true, IsUILinked = true }, new EventAggregator(), config, null, null);
-            await manager.InitializeAsync();
+            var manager = await FeaturesPage(features);
 
             var expansion = manager.CombinedFeatures.Single();
             ((SingleSideSliderFeature)expansion.LeftFeature).FeatureValueIndex = 3;
 
             Assert.Equal(3, ((SingleSideSliderFeature)expansion.RightFeature).FeatureValueIndex);
             Assert.Equal(new[] { (EarSide.Left, "Expansion", "High"), (EarSide.Right, "Expansion", "High") }, written.OrderBy(w => w.Item1));
+        }
+
+        [Fact]
+        public async Task ALinearProgramsPageHidesAGCIAndKeepsTheCompressionLimit()
+        {
+            var mode = Slider("JALLERIX.CompressionMode", "WDRC", "Linear");
+            mode.FeatureValue = mode.FeatureValues[1];
+            var features = Fake.Of<IFittingAPIFeaturesHandler>(new()
+            {
+                ["GetCurrentProgramFeatures"] = a => a[1] is UICategories
+                    ? Task.FromResult(new List<IFeature> { Slider("AGCI", "Off", "On"), Slider("CompressionLimitMode", "Off", "On"), mode }) : new List<IFeature>(),
+            });
+
+            var manager = await FeaturesPage(features);
+
+            Assert.Equal(new[] { "CompressionLimitMode" }, manager.CombinedFeatures.Select(f => f.FeatureID));
+        }
+
+        private static Feature Slider(string id, params string[] values) => new Feature
+        {
+            FeatureID = id, IsVisible = true, Enabled = true, FeatureValues = values.Select(v => new FeatureValue { FeatureValueId = v }).ToList(),
+        };
+
+        /// <summary>The advanced features page's feature list as its view model builds it, on a linked binaural page.</summary>
+        private static async Task<CombinedFeaturesManager> FeaturesPage(IFittingAPIFeaturesHandler features)
+        {
+            // The program's container, which the features' analytics commands ask.
+            ContainerLocator.ResetContainer();
+            ContainerLocator.SetContainerExtension(() => new UnityContainerExtension());
+            var config = Fake.Of<IConfigMan>(new() { ["get_StrServiceManager"] = _ => new StringServiceManager() });
+            var manager = new CombinedFeaturesManager(features, Fake.Of<IFittingAPIEarToEarHandler>(), Fake.Of<IFittingAPISessionPropertiesHandler>(),
+                Fake.Of<IFittingAPIProgramsHandler>(), Fake.Of<IFittingAPISpeechInNoiseConverterHandler>(), CyveZoLogger.Instance, null,
+                new FittingContext { IsBinaural = true, IsUILinked = true }, new EventAggregator(), config, null, null);
+            await manager.InitializeAsync();
+            return manager;
         }
     }
 }

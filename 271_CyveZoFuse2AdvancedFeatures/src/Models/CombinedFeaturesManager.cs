@@ -153,11 +153,6 @@ namespace CyveZo.Fuse2.AdvancedFeatures.Models
         {
             if (side == EarSide.None)
             {
-                return;
-            }
-
-            if (side == EarSide.None)
-            {
                 await CheckForDNRAvailability(EarSide.Right);
                 await CheckForDNRAvailability(EarSide.Left);
                 return;
@@ -888,11 +883,6 @@ namespace CyveZo.Fuse2.AdvancedFeatures.Models
         {
             if (side == EarSide.None)
             {
-                return;
-            }
-
-            if (side == EarSide.None)
-            {
                 await CheckForCompressionMode(EarSide.Right);
                 await CheckForCompressionMode(EarSide.Left);
                 return;
@@ -1016,11 +1006,6 @@ namespace CyveZo.Fuse2.AdvancedFeatures.Models
 
         private async Task CheckTSGCompatibility(EarSide side = EarSide.None)
         {
-            if (side == EarSide.None)
-            {
-                return;
-            }
-
             if (side == EarSide.None)
             {
                 await CheckTSGCompatibility(EarSide.Right);
