@@ -133,12 +133,12 @@ namespace CyveZo.Fuse2.AdvancedFeatures.Models
 
             TieWithFeatureDemo();
 
-            await CheckForDNRAvailability(EarSide.None);
+            await CheckForDNRAvailability(EarSide.Both);
             DisplayFeatureSpecificCurves();
-            await CheckTSGCompatibility(EarSide.None);
-            await CheckForCompressionMode(EarSide.None);
-            await CheckForInitFree(EarSide.None);
-            CheckFreqLoweringRecommendedValue(EarSide.None);
+            await CheckTSGCompatibility(EarSide.Both);
+            await CheckForCompressionMode(EarSide.Both);
+            await CheckForInitFree(EarSide.Both);
+            CheckFreqLoweringRecommendedValue(EarSide.Both);
 
             foreach (var combinedFeature in CombinedFeatures)
             {
@@ -156,7 +156,7 @@ namespace CyveZo.Fuse2.AdvancedFeatures.Models
                 return;
             }
 
-            if (side == EarSide.None)
+            if (side == EarSide.Both)
             {
                 await CheckForDNRAvailability(EarSide.Right);
                 await CheckForDNRAvailability(EarSide.Left);
@@ -891,7 +891,7 @@ namespace CyveZo.Fuse2.AdvancedFeatures.Models
                 return;
             }
 
-            if (side == EarSide.None)
+            if (side == EarSide.Both)
             {
                 await CheckForCompressionMode(EarSide.Right);
                 await CheckForCompressionMode(EarSide.Left);
@@ -1014,14 +1014,14 @@ namespace CyveZo.Fuse2.AdvancedFeatures.Models
             }
         }
 
-        private async Task CheckTSGCompatibility(EarSide side = EarSide.None)
+        private async Task CheckTSGCompatibility(EarSide side = EarSide.Both)
         {
             if (side == EarSide.None)
             {
                 return;
             }
 
-            if (side == EarSide.None)
+            if (side == EarSide.Both)
             {
                 await CheckTSGCompatibility(EarSide.Right);
                 await CheckTSGCompatibility(EarSide.Left);
@@ -1156,7 +1156,7 @@ namespace CyveZo.Fuse2.AdvancedFeatures.Models
         private void ReloadFeature(EarSide side, string featureId, object featureValue)
         {
             // Only a single concrete side is reloaded. A null value is ignored.
-            if (featureValue == null || side == EarSide.None || side == EarSide.None)
+            if (featureValue == null || side == EarSide.None || side == EarSide.Both)
             {
                 return;
             }
@@ -1202,7 +1202,7 @@ namespace CyveZo.Fuse2.AdvancedFeatures.Models
 
         private async Task CheckForInitFree(EarSide side)
         {
-            if (side == EarSide.None)
+            if (side == EarSide.Both)
             {
                 await CheckForInitFree(EarSide.Right);
                 await CheckForInitFree(EarSide.Left);
@@ -1230,7 +1230,7 @@ namespace CyveZo.Fuse2.AdvancedFeatures.Models
 
         private void CheckFreqLoweringRecommendedValue(EarSide side)
         {
-            if (side == EarSide.None)
+            if (side == EarSide.Both)
             {
                 CheckFreqLoweringRecommendedValue(EarSide.Right);
                 CheckFreqLoweringRecommendedValue(EarSide.Left);
