@@ -360,7 +360,7 @@ namespace CyveZo.Talrelio
                 if (fp != null)
                 {
                     // If toolframe is loaded with GainAdjustmentPage, ensure Gridview event subscriptions are removed
-                    GainAdjustmentPage gainAdjustmentPage = fp.ProgramTabControl.ToolsFrame.Content as GainAdjustmentPage;
+                    GainAdjustmentPage gainAdjustmentPage = fp.ProgramTabControl.ToolsNavigationFrame.Content as GainAdjustmentPage;
                     if (gainAdjustmentPage != null)
                     {
                         this.ToggleGainGridEventHandlers(gainAdjustmentPage, false);
@@ -544,9 +544,9 @@ namespace CyveZo.Talrelio
             var fitPage = this.mainFrame.Content as FitPage;
             GainAdjustmentPage result = null;
 
-            if (fitPage != null && fitPage.ProgramTabControl != null && fitPage.ProgramTabControl.ToolsFrame != null)
+            if (fitPage != null && fitPage.ProgramTabControl != null && fitPage.ProgramTabControl.ToolsNavigationFrame != null)
             {
-                result = fitPage.ProgramTabControl.ToolsFrame.Content as GainAdjustmentPage;
+                result = fitPage.ProgramTabControl.ToolsNavigationFrame.Content as GainAdjustmentPage;
             }
             return result;
         }
