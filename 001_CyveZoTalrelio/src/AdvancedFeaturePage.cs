@@ -18,7 +18,6 @@ using CyveZo.Fuse.Library.UndoRedo;
 using CyveZo.Fuse.Support;
 using CyveZo.Fuse.UI.CustomControls;
 using CyveZo.Fuse.UI.FittingControls.ViewModels;
-using CyveZo.Fuse.UI.FittingControls.ViewModels.AdvanceFeaturePages;
 
 namespace CyveZo.Talrelio
 {
@@ -452,7 +451,7 @@ namespace CyveZo.Talrelio
             {
                 // Save mode lasts only for this change. The finally block puts Undo mode back even
                 // if an update throws, so later edits are not recorded under Save.
-                UndoRedo.Instance.Mode = UndoRedo.TransactionModes.Save;
+                UndoRedo.Instance.Mode = UndoRedo.TransactionModes.Append;
                 Update(featureViewModel.Feature, featureViewModel.Side, oldValue, undoTransactionStarted);
 
                 if (featureViewModel.Feature != null)
@@ -463,7 +462,7 @@ namespace CyveZo.Talrelio
             }
             finally
             {
-                UndoRedo.Instance.Mode = UndoRedo.TransactionModes.Undo;
+                UndoRedo.Instance.Mode = UndoRedo.TransactionModes.Create;
                 UndoRedo.EndTransaction(undoTransactionStarted);
             }
         }
@@ -501,7 +500,7 @@ namespace CyveZo.Talrelio
             }
             finally
             {
-                UndoRedo.Instance.Mode = UndoRedo.TransactionModes.Undo;
+                UndoRedo.Instance.Mode = UndoRedo.TransactionModes.Create;
                 UndoRedo.EndTransaction(undoTransactionStarted);
             }
         }

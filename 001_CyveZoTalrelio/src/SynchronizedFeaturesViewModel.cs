@@ -2,6 +2,7 @@ using System.Linq;
 using CyveZo.Fuse.DomainFeature.Interfaces;
 using CyveZo.Fuse.UI.FittingControls.ViewModels;
 using System.ComponentModel;
+using CyveZo.Fuse.Common;
 
 namespace CyveZo.Talrelio
 {    
@@ -18,6 +19,13 @@ namespace CyveZo.Talrelio
         bool _IsDisposed;
         IFeature _Feature;
         IFeature _SynchronizedFeature;
+
+        /// <summary>
+        /// The role's label and tip on the advanced features page (the balance group's input, mic
+        /// or mute row).
+        /// </summary>
+        public ObjectName Label { get; set; }
+        public ObjectName Tips { get; set; }
 
         /// <summary>
         /// Gets or sets the feature

@@ -156,7 +156,9 @@ namespace CyveZo.Talrelio
 		/// </summary>
 		public void PromptForReconnect()
 		{
-			HandleConnectionResults(ShowConnectionDialog(ConnectionWindowState.Connect));
+			ConnectionResult result = ShowConnectionDialog(ConnectionWindowState.Connect);
+			ReconnectSelectionCompleted?.Invoke(this, EventArgs.Empty);
+			HandleConnectionResults(result);
 		}
 
 		/// <summary>
@@ -174,7 +176,9 @@ namespace CyveZo.Talrelio
 		public void HandleDisconnectEvent(Window dialog)
 		{
 			dialog.Close();
-			HandleConnectionResults(ShowConnectionDialog(ConnectionWindowState.LostConnection));
+			ConnectionResult result = ShowConnectionDialog(ConnectionWindowState.LostConnection);
+			ReconnectSelectionCompleted?.Invoke(this, EventArgs.Empty);
+			HandleConnectionResults(result);
 		}
 
 		private void WatchHost()

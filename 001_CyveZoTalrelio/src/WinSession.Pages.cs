@@ -3,6 +3,7 @@ using System.Windows;
 using CyveZo.Fuse.Common;
 using CyveZo.Fuse.Config;
 using CyveZo.Fuse.DomainSupport;
+using CyveZo.Fuse.UI.FittingControls;
 using CyveZo.Fuse.UI.FittingControls.Views;
 using CyveZo.Fuse.UI.ExpressFit.Views;
 using CyveZo.Fuse.UI.Satisfy.Views;
@@ -118,6 +119,28 @@ namespace CyveZo.Talrelio
 		public void ShowSatisfyDialog()
 		{
 			SatisfyDialog dialog = new SatisfyDialog(_Session, FrameWorkControllerInstance, ConfigMan.Instance.StrServiceManager) { Owner = MainWindowIfLoaded };
+			dialog.ShowDialog();
+		}
+
+		// The advanced features page's members: the fit page's combined features, the noise
+		// tracker's PNR dialog and the end of a reconnect.
+
+		/// <summary>
+		/// Both ears' advanced features paired (256's), made by the fit page.
+		/// </summary>
+		public CombinedFeatureManager CombinedFeatureManager { get; set; }
+
+		/// <summary>
+		/// A reconnect's connection dialog has closed (the instruments chosen again).
+		/// </summary>
+		public event EventHandler ReconnectSelectionCompleted;
+
+		/// <summary>
+		/// The noise tracker's per-environment noise reduction (256's PNRDialog).
+		/// </summary>
+		public void ShowEVFTPNRDialog()
+		{
+			PNRDialog dialog = new PNRDialog(_Session, ConfigMan.Instance.StrServiceManager) { Owner = MainWindowIfLoaded };
 			dialog.ShowDialog();
 		}
 	}

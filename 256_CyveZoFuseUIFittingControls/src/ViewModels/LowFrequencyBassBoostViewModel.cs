@@ -1,22 +1,25 @@
 using System.ComponentModel;
 using CyveZo.Fuse.Common;
-using CyveZo.Fuse.DeviceManager.UI.ViewModels;
 using CyveZo.Fuse.Domain.Interfaces;
 using CyveZo.Fuse.DomainFeature.Interfaces;
 
 namespace CyveZo.Fuse.UI.FittingControls.ViewModels
 {
     /// <summary>
-    /// One ear's low-frequency bass boost (JALLERIX.LFBassboost) in the text-based wizard: the value
+    /// One ear's low-frequency bass boost (JALLERIX.LFBassboost) in the text-based wizard and on 001's
+    /// advanced-features page (a basic feature view model there): the value
     /// its program's feature holds, told again whenever the feature changes.
     /// </summary>
-    public class LowFrequencyBassBoostViewModel : BaseNotifyViewModel
+    public class LowFrequencyBassBoostViewModel : BasicFeatureViewModel, INotifyPropertyChanged
     {
         private readonly IFeature _Feature;
+
+        public event PropertyChangedEventHandler PropertyChanged;
 
         public LowFrequencyBassBoostViewModel(IFeature feature, IProgram program, ISession session, EarSide side)
         {
             _Feature = feature;
+            Feature = feature;
             Program = program;
             Side = side;
             if (_Feature != null)
@@ -24,8 +27,6 @@ namespace CyveZo.Fuse.UI.FittingControls.ViewModels
                 _Feature.PropertyChanged += OnFeaturePropertyChanged;
             }
         }
-
-        public EarSide Side { get; private set; }
 
         public IProgram Program { get; private set; }
 
@@ -45,13 +46,13 @@ namespace CyveZo.Fuse.UI.FittingControls.ViewModels
         {
             if (e.PropertyName == nameof(IFeature.Value))
             {
-                RaisePropertyChanged(nameof(Value));
+                PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(nameof(Value)));
             }
         }
 
-        protected override void ClearResourses()
+        public override void Dispose()
         {
-            base.ClearResourses();
+            base.Dispose();
             if (_Feature != null)
             {
                 _Feature.PropertyChanged -= OnFeaturePropertyChanged;
