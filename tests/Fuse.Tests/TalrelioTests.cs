@@ -5,6 +5,7 @@ using CyveZo.Fuse.Common;
 using CyveZo.Fuse.Domain.Interfaces;
 using CyveZo.Fuse.DomainSupport;
 using CyveZo.Fuse.UI.CustomControls;
+using CyveZo.Fuse.UI.Support;
 using CyveZo.Fuse.FrameWorkController.Interfaces;
 using CyveZo.Talrelio;
 using CyveZo.Talrelio.ViewModels;
@@ -191,6 +192,46 @@ namespace Fuse.Tests
             model.CancelChanges();
             Assert.Equal(new[] { "Quiet", "Noise", "Music", "Car" }, Array.ConvertAll(slots, s => s.Value.ID));
             Assert.False(model.IsDirty);
+        }
+
+        private static SysCurve AudiogramOf(params double[] levels)
+        {
+            double[] frequencies = { 250, 500, 1000, 2000, 4000 };
+            var curve = new SysCurve(frequencies, CurveTypes.AirConduction);
+            for (int i = 0; i < levels.Length; i++)
+                curve[frequencies[i]] = levels[i];
+            return curve;
+        }
+
+        // The advanced features page's frequency-lowering recommendation: the FreqLow.Level value (by its ID) that
+        // the steepest octave slope of the side's air-conduction audiogram gives.
+        [Fact]
+        public void TheFrequencyLoweringLevelFollowsTheSteepestSlopeAndIsOffForNotchedFlatOrSparseAudiograms()
+        {
+            Assert.Equal("Level6", new FrequencyLoweringLevelRecommender(AudiogramOf(20, 25, 30, 80, 85)).Recommend());
+            Assert.Equal("Level4", new FrequencyLoweringLevelRecommender(AudiogramOf(20, 20, 25, 30, 80)).Recommend());
+            Assert.Equal("LevelOff", new FrequencyLoweringLevelRecommender(AudiogramOf(20, 20, 25, 75, 40)).Recommend());
+            Assert.Equal("LevelOff", new FrequencyLoweringLevelRecommender(AudiogramOf(20, 25, 30, 60, 65)).Recommend());
+            Assert.Equal("LevelOff", new FrequencyLoweringLevelRecommender(AudiogramOf(20, 90)).Recommend());
+        }
+
+        // A balance row's role over a feature and its synchronized twin (the line-in beside the mic): a change on
+        // either lands on the other, until the row is disposed.
+        [Fact]
+        public void ABalanceRolesFeatureAndItsSynchronizedTwinFollowEachOtherUntilDisposed()
+        {
+            var mic = new CyveZo.Fuse.DomainFeatures.Feature { ID = "SM.StreamingSMMicBalance", Value = 0 };
+            var lineIn = new CyveZo.Fuse.DomainFeatures.Feature { ID = "SMLI.StreamingSMLineInBalance", Value = 0 };
+            var role = new SynchronizedFeaturesViewModel { Feature = mic, SynchronizedFeature = lineIn };
+
+            mic.Value = 3;
+            Assert.Equal(3, lineIn.Value);
+            lineIn.Value = -2;
+            Assert.Equal(-2, mic.Value);
+
+            role.Dispose();
+            mic.Value = 5;
+            Assert.Equal(-2, lineIn.Value);
         }
     }
 }
