@@ -59,7 +59,7 @@ namespace CyveZo.Talrelio
         {
             _Session = CyveZo.Fuse.Domain.Session.Instance;
             _ConfigMan = ConfigMan.Instance;
-            // Bindings in the XAML, including ViewModel.Features and the tooltip, resolve against
+            // Bindings in the XAML, including ViewModel.SideBySideFeatures and the tooltip, resolve against
             // this page.
             DataContext = this;
             // LocalStrings is a plain dictionary that raises no change notice. It must be filled
