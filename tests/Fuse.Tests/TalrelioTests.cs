@@ -234,4 +234,34 @@ namespace Fuse.Tests
             Assert.Equal(-2, lineIn.Value);
         }
     }
+
+    [Collection("Logger")]
+    public class TalrelioStartTests
+    {
+        // The start's window (TalrelioWin.Initialize, after App.Main) builds its data loader over the navigation file the
+        // program ships in its data folder; the tree it then builds begins with MainPage (WPF): followed through the code.
+        [Fact]
+        public void TheStartsDataLoaderReadsTheShippedNavigationFileItsTitleOverrideAndFailsWithoutIt()
+        {
+            CyveZo.Fuse.Support.Logger.Initialize("FuseTests");
+            System.Environment.CurrentDirectory = AppContext.BaseDirectory;
+            var config = CyveZo.Fuse.Config.ConfigMan.Instance;
+            var session = TalrelioTests.FakeSession.With(new() { ["get_Preferences"] = _ => new CyveZo.Fuse.Domain.Preferences() });
+            string navFile = System.IO.Path.Combine(config.GetAppPreference(CyveZo.Talrelio.WinConst.DATA_PATH), CyveZo.Talrelio.WinConst.TALRELIO_DATA_FILE);
+            string shipped = System.IO.File.ReadAllText(navFile);
+
+            Assert.Null(new TalrelioDataLoader(session, config).CustomTitle);
+            try
+            {
+                System.IO.File.WriteAllText(navFile, shipped.Replace("<Talrelio>", "<Talrelio><ApplicationTitle>Fitting</ApplicationTitle>"));
+                Assert.Equal("Fitting", new TalrelioDataLoader(session, config).CustomTitle);
+                System.IO.File.Delete(navFile);
+                Assert.Throws<System.IO.FileNotFoundException>(() => new TalrelioDataLoader(session, config));
+            }
+            finally
+            {
+                System.IO.File.WriteAllText(navFile, shipped);
+            }
+        }
+    }
 }
