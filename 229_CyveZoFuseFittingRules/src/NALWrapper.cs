@@ -44,7 +44,7 @@ namespace CyveZo.Fuse.FittingRules
         private readonly double[] _CT = new double[Points];
         private readonly byte[] _CalcCh = new byte[Points];
         private readonly double[] _CrossOver = new double[CrossOverFreqMaximum];
-        private readonly double[] _RECD = new double[9];
+        private readonly double[] _RECD = new double[16];
         private readonly double[] _REUR = new double[9];
         private readonly double[] _REDD = new double[9];
 

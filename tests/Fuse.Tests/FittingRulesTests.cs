@@ -43,6 +43,8 @@ namespace Fuse.Tests
         {
             CurveCollection mild = Targets(create, 30);
             CurveCollection severe = Targets(create, 60);
+            // A collection walks the heap, so a library call that wrote past a wrapper's buffer crashes here.
+            System.GC.Collect();
 
             Assert.True(mild.Count > 0, rule);
             SysCurve mildCurve = mild.First(c => c.AssignedFrequencies.Contains(2000));
