@@ -98,7 +98,7 @@ namespace CyveZo.XPlatform.FittingRules.ThirdParty
         private readonly double[] cT = new double[nal];
 
         // index of RECD, REUR, rEDD = 0, frequency = 1 => 250 Hz
-        private double[] rECD = new double[graph];
+        private double[] rECD = new double[16];
         private double[] rEUR = new double[graph];
         private double[] rEDD = new double[graph];
 

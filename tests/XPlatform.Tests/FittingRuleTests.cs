@@ -40,6 +40,8 @@ namespace XPlatform.Tests
             var rule = new NAL(FlatLoss(60));
 
             rule.Process();
+            // A collection walks the heap, so a library call that wrote past the wrapper's buffers crashes here.
+            GC.Collect();
 
             var targets = rule.GetTargets();
             var soft = targets.GetCurveByInputLevel(InputLevel.Soft);
