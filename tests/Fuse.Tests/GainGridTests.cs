@@ -16,6 +16,8 @@ namespace Fuse.Tests
     /// Its view models' commands (264's <c>DelegateCommand</c>) need WPF, so the grids here are the designer's (no session)
     /// and the page's own handlers are followed through the code.
     /// </summary>
+    // The synchronizer records into 239's one UndoRedo, which SupportTests uses too; the program records from one thread.
+    [Collection("Logger")]
     public class GainGridTests
     {
         /// <summary>
