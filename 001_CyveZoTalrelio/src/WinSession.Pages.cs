@@ -47,8 +47,9 @@ namespace CyveZo.Talrelio
 		}
 
 		/// <summary>
-		/// The initial fit of the sides that have a product (the selection simulated first where it
-		/// differs); false, and no fit, where the audiograms have no data or no side has a product.
+		/// The initial fit of the sides that have a product (where the selection differs, once its
+		/// simulation has completed); false, and no fit, where the audiograms have no data or no
+		/// side has a product.
 		/// </summary>
 		public bool DoInitialFit()
 		{
@@ -58,8 +59,21 @@ namespace CyveZo.Talrelio
 			}
 			if (NeedsToSimulate())
 			{
+				FuseWorkerCompletedEventHandler onSimulated = null;
+				onSimulated = (sender, e) =>
+				{
+					FrameWorkControllerInstance.SimulateCompletedHandler -= onSimulated;
+					PerformInitialFitOfActiveSides();
+				};
+				FrameWorkControllerInstance.SimulateCompletedHandler += onSimulated;
 				DoSimulate();
+				return true;
 			}
+			return PerformInitialFitOfActiveSides();
+		}
+
+		private bool PerformInitialFitOfActiveSides()
+		{
 			EarSide side = (_Session.ActiveProductLeft != null ? EarSide.LEFT_EAR : EarSide.NO_EARS) | (_Session.ActiveProductRight != null ? EarSide.RIGHT_EAR : EarSide.NO_EARS);
 			if (side == EarSide.NO_EARS)
 			{

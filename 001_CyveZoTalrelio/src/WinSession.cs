@@ -306,11 +306,12 @@ namespace CyveZo.Talrelio
 		}
 
 		/// <summary>
-		/// Connects the instruments; ConnectCompleted tells the result.
+		/// Connects the instruments through the connection dialog, as the start page's connect;
+		/// ConnectCompleted tells the result.
 		/// </summary>
 		public void Connect()
 		{
-			FrameWorkControllerInstance.ConnectHearingInstruments();
+			ConnectionHelp();
 		}
 
 		/// <summary>
