@@ -1,0 +1,63 @@
+using System.Collections.Generic;
+using System.Threading;
+using CyveZo.Fuse.Common;
+using CyveZo.Fuse.DomainSupport;
+using CyveZo.Fuse.FrameWorkController;
+using CyveZo.Ratatosk.Communication;
+using CyveZo.Talrelio;
+using Xunit;
+using static Fuse.Tests.TalrelioTests;
+
+namespace Fuse.Tests
+{
+    /// <summary>
+    /// Talrelio's connect on the controller App.Main builds (230). 225's session starts WPF's design-mode check in its
+    /// type's start (Session.cs:45, from Session.6.cs:102), so the controller is built over ISession answering as the
+    /// session does; its workers (simulate, initial fit, connect, save) end through WPF's dispatcher (219
+    /// AsyncManager.cs:173, UpdateCanCancel at :209), so those jobs are followed through the code. DeviceManager's
+    /// programmer is process-wide: the test runs alone.
+    /// </summary>
+    [CollectionDefinition(nameof(TalrelioFittingTests), DisableParallelization = true)]
+    public class TalrelioFittingCollection
+    {
+    }
+
+    [Collection(nameof(TalrelioFittingTests))]
+    public class TalrelioFittingTests
+    {
+        public TalrelioFittingTests()
+        {
+            // As App.Main starts: the logger named, the program's folder the current one (the other tests' too).
+            CyveZo.Fuse.Support.Logger.Initialize("FuseTests");
+            System.Environment.CurrentDirectory = System.AppContext.BaseDirectory;
+        }
+
+        private static PreferenceEnum Programmer(string id)
+        {
+            var devices = new PreferenceEnum();
+            devices.Values.Add(new PreferenceValue { ID = id, Name = new ObjectName(0, id) });
+            devices.Value = devices.DefaultValue = devices.Values[0];
+            return devices;
+        }
+
+        [Fact]
+        public void TheStartsControllerSeesTheShippedProgrammersAndDetectsOnTheOneItsPreferenceNames()
+        {
+            // The communication settings 001 ships name the programmer assemblies, so 341's scan knows each programmer
+            // the CommDevices preference lists.
+            Assert.Superset(new HashSet<string> { "SpeedLink", "Hipro", "NoahLink", "FittingDongle" }, new HashSet<string>(CommunicationReflector.Instance.DeviceNames));
+
+            // Ratatosk's simulated programmer as the preference's choice: the controller's start selects it and
+            // detection runs on it to its end.
+            new SimulatedCommunicationDevice();
+            var controller = new FrameWorkController(FakeSession.With(new() { ["get_CommDevicePreference"] = _ => Programmer("SimulatedCommunicationDevice") }));
+            var detected = new ManualResetEventSlim();
+            FuseWorkerCompletedEventArgs result = null;
+            controller.DeviceManager.DetectProcessCompleted += (sender, e) => { result = e; detected.Set(); };
+
+            Assert.Equal(CommunicationStatusMessage.Success, controller.DeviceManager.DetectAsync(null, 1));
+            Assert.True(detected.Wait(10000));
+            Assert.Null(result.Error);
+        }
+    }
+}
