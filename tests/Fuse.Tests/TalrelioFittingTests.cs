@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Linq;
 using System.Threading;
 using CyveZo.Fuse.Common;
 using CyveZo.Fuse.DomainSupport;
@@ -58,6 +59,33 @@ namespace Fuse.Tests
             Assert.Equal(CommunicationStatusMessage.Success, controller.DeviceManager.DetectAsync(null, 1));
             Assert.True(detected.Wait(10000));
             Assert.Null(result.Error);
+        }
+
+        // An initial fit takes each program's targets from the session's rule (225's FittingRuleManager over the
+        // TargetRule preference's value, whose base type names the rule 229 builds).
+        [Fact]
+        public void TheRuleTheSessionChoosesGivesTheEarsTargets()
+        {
+            var audiogram = new Audiogram(EarSide.RIGHT_EAR);
+            foreach (double frequency in new List<double>(audiogram.AirConduction.Pairs.Keys))
+            {
+                audiogram.AirConduction.Pairs[frequency] = new SysCurvePoint(frequency, 50);
+            }
+            // Set in place: the indexer's change notice goes through WPF's dispatcher.
+            var audiograms = new Audiograms();
+            typeof(Audiograms).GetField("_RightAudiogram", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).SetValue(audiograms, audiogram);
+            var rule = new RulePreferenceValue(SourcePreference.Platform) { ID = "NAL_NL2", Type = FittingRuleTypes.NAL_NL2 };
+            var rules = new CyveZo.Fuse.Domain.FittingRuleManager(FakeSession.With(new() { ["get_TargetRule"] = _ => rule, ["get_Audiograms"] = _ => audiograms }), null);
+            var levels = new List<InputLevels> { InputLevels.DB65 };
+
+            Assert.NotNull(rules.CreateFittingRule(EarSide.RIGHT_EAR));
+            SysCurve nalNl2 = Assert.Single(rules.GetTargets(EarSide.RIGHT_EAR, levels));
+            rule.Type = FittingRuleTypes.DSLV5_Adult;
+            Assert.NotNull(rules.CreateFittingRule(EarSide.RIGHT_EAR));
+            SysCurve dslV5 = Assert.Single(rules.GetTargets(EarSide.RIGHT_EAR, levels));
+
+            Assert.True(nalNl2.Pairs.Count > 0);
+            Assert.NotEqual(nalNl2.Pairs.Values.Select(p => p.Intensity), dslV5.Pairs.Values.Select(p => p.Intensity));
         }
     }
 }
