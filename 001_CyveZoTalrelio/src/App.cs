@@ -35,6 +35,8 @@ namespace CyveZo.Talrelio
 			LaunchMethod = GetLaunchMethod(args);
 			App app = new App();
 			app.Properties["MainWindowTitle"] = ConfigMan.Instance.GetAppPreference("ProcessName");
+			// The stand-alone page (253's SAContainerPage) finds its brushes, styles and images among the application's resources.
+			app.Resources.MergedDictionaries.Add((ResourceDictionary)LoadComponent(new Uri("/CyveZo.Talrelio;component/src/StandaloneResources.xaml", UriKind.Relative)));
 			// The controller asks its questions through 253's message boxes and saves through 224's save dialog; the window session
 			// and the menus work through it.
 			FrameWorkController.GeneralMessageHandler = (message, caption, buttons, image, defaultButton) => MessageBoxDialog.ShowGeneralMessage(message, caption, buttons, image, defaultButton: defaultButton);
@@ -45,6 +47,8 @@ namespace CyveZo.Talrelio
 				saveDialog.ShowDialog();
 				return saveDialog.ConnectionWindowResult;
 			};
+			Session.Instance.Host = WinSession.CreateHost(args);
+			Session.Instance.Host.OpenHost();
 			WinSession.Instance.FrameWorkControllerInstance = new FrameWorkController(Session.Instance);
 			Commands = new MenuCommands();
 			MenuViewModel = new TalrelioMenuViewModel(Session.Instance, ConfigMan.Instance, Commands);

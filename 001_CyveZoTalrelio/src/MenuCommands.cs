@@ -15,8 +15,8 @@ namespace CyveZo.Talrelio
 	/// <summary>
 	/// The commands of Talrelio's menus (TalrelioMenuViewModel's entries) and their shortcuts. A
 	/// preference entry passes its CommandViewModel as the parameter: the command sets the
-	/// session's value from it and calls the entry back. The commands that open a window of a
-	/// part not in the build yet do so in MenuCommands.Dialogs.cs.
+	/// session's value from it and calls the entry back. The commands that open a window or
+	/// start a flow do so in MenuCommands.Dialogs.cs.
 	/// </summary>
 	public partial class MenuCommands
 	{
@@ -136,7 +136,8 @@ namespace CyveZo.Talrelio
 		public DelegateCommand Help_AboutTalrelio { get; private set; }
 		public DelegateCommand Help_ExperienceImprovement { get; private set; }
 
-		// The windows of parts not in the build yet (MenuCommands.Dialogs.cs).
+		// The windows and flows the entries open (MenuCommands.Dialogs.cs); update instrument, binaural correction,
+		// AutoREM reset and feature demos have none in the build.
 		partial void Print();
 		partial void Calibrate();
 		partial void ShowPreferences();

@@ -1,4 +1,5 @@
 using System;
+using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
@@ -61,6 +62,7 @@ namespace CyveZo.Talrelio
 		private void OnPageLoaded(object sender, RoutedEventArgs e)
 		{
 			CreateSubPageContent(NavigationIDs.Audiograms);
+			ShowProducts();
 			Session.Instance.ZeroAGChanged += new EventHandler(Instance_ZeroAGChanged);
 			Session.Instance.ProductActivated += Instance_ProductActivated;
 		}
@@ -88,6 +90,16 @@ namespace CyveZo.Talrelio
 		void Instance_ProductActivated(object sender, EventArgs e)
 		{
 			GetAudiograms();
+			ShowProducts();
+		}
+
+		/// <summary>
+		/// One row a side's active product (left, then right): its name and its specification button, whose
+		/// DataContext is the product (OnSpecClicked).
+		/// </summary>
+		private void ShowProducts()
+		{
+			lstProducts.ItemsSource = new[] { Session.Instance.ActiveProductLeft, Session.Instance.ActiveProductRight }.Where(p => p != null).Select(p => p.ProductStore).ToList();
 		}
 
 		/// <summary>

@@ -379,6 +379,14 @@ namespace CyveZo.Talrelio
 
         private void btnPrint_Click(object sender, RoutedEventArgs e)
         {
+            PrintPreview(_StringServiceManager);
+        }
+
+        /// <summary>
+        /// 253's print preview of the fitting (the summary page's Print, and the File menu's).
+        /// </summary>
+        public static void PrintPreview(IStringServiceManager stringServiceManager)
+        {
             PrintManager printer = new PrintManager("Machine.pref");
             ObjectName name = null;
             // Soft, medium and loud map to the 50, 65 and 80 dB series names.
@@ -400,7 +408,7 @@ namespace CyveZo.Talrelio
                 MediumSatisfyCurrentResponseString = SeriesNames.DB65SatisfyCurrentResponse,
                 LoudSatisfyCurrentResponseString = SeriesNames.DB80SatisfyCurrentResponse
             };
-            DAIRenamer renamer = new DAIRenamer(_StringServiceManager);
+            DAIRenamer renamer = new DAIRenamer(stringServiceManager);
 
             printer.PrintPreview(name, renamer, WinSession.Instance.FrameWorkControllerInstance, levels);
         }

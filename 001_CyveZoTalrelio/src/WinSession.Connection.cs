@@ -6,6 +6,7 @@ using CyveZo.Fuse.Config;
 using CyveZo.Fuse.Domain;
 using CyveZo.Fuse.DeviceManager.UI.Views;
 using CyveZo.Fuse.DomainSupport;
+using CyveZo.Fuse.Hosts;
 using CyveZo.Fuse.UI.CustomControls;
 
 namespace CyveZo.Talrelio
@@ -34,6 +35,15 @@ namespace CyveZo.Talrelio
 		public bool IsLaunchedFromNoah
 		{
 			get { return System.Environment.GetCommandLineArgs().Any((string a) => a.Split(';').Contains("-noah")); }
+		}
+
+		/// <summary>
+		/// The host the launch arguments name (App.Main's): Noah's (231's NoahHost) for a <c>-noah</c> launch, the
+		/// stand-alone database's otherwise.
+		/// </summary>
+		public static IHost CreateHost(string[] args)
+		{
+			return args.Any((string a) => a.Split(';').Contains("-noah")) ? new NoahHost() : (IHost)new StandAloneHost();
 		}
 
 		/// <summary>

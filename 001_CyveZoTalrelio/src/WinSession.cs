@@ -367,7 +367,10 @@ namespace CyveZo.Talrelio
 
 		public void CheckAndApplyFrequentEnvironmentsChanges()
 		{
-			FrameWorkControllerInstance.DoAdjustProgramsforFrequentEnvironmentChanges();
+			if (_Session.NeedRecalculateFrequentEnvironments())
+			{
+				FrameWorkControllerInstance.DoAdjustProgramsforFrequentEnvironmentChanges();
+			}
 		}
 
 		/// <summary>
