@@ -8,8 +8,8 @@ namespace DRANOZA.Fitting.DeviceAccess;
 public static class ServiceRegistration
 {
     /// <summary>
-    /// DeviceSession lifetime can be changed by the options callback. Its dependencies stay scoped,
-    /// so a singleton session keeps the first scope's fitting session and monitor.
+    /// DeviceSession lifetime can be changed by the options callback; its fitting session and
+    /// monitor take the same lifetime.
     /// </summary>
     public static IServiceCollection UseDeviceAccess(this IServiceCollection services, Action<RegistrationOptions>? options  = null)
     {
@@ -19,14 +19,15 @@ public static class ServiceRegistration
         if (registrationOptions?.ServiceAsSingleton == true)
         {
             services.AddSingleton<IDeviceSession, DeviceSession>();
+            services.AddSingleton<IFittingSession, GNFittingSession>();
+            services.AddSingleton<ICommunicationDeviceMonitor, CommunicationDeviceMonitor>();
         }
         else
         {
             services.AddScoped<IDeviceSession, DeviceSession>();
+            services.AddScoped<IFittingSession, GNFittingSession>();
+            services.AddScoped<ICommunicationDeviceMonitor, CommunicationDeviceMonitor>();
         }
-        
-        services.AddScoped<IFittingSession, GNFittingSession>();
-        services.AddScoped<ICommunicationDeviceMonitor, CommunicationDeviceMonitor>();
         
         return services;
     }

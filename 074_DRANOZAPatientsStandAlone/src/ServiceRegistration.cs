@@ -21,7 +21,7 @@ public static class ServiceRegistration
         services.AddSingleton<IPatientDataConfiguration, PatientDataConfiguration>();
 
         // Each scope gets its own data context, so connections are not shared across scopes.
-        services.AddScoped<ISQLDataContext, SQLDataContext>();
+        services.AddScoped<ISQLDataContext>(provider => new SQLDataContext(provider.GetRequiredService<IPatientDataConfiguration>().ConnectionString));
         services.AddScoped<IPatientSQLDataContext, PatientSQLDataContext>();
 
         services.AddScoped<IPatientManager, PatientManager>();

@@ -1,6 +1,7 @@
 using System;
 using DRANOZA.Business.Packages.Common;
 using DRANOZA.Updates.FW.Services.AccessoryFWUpdater;
+using DRANOZA.Updates.FW.Services.AccessoryFWUpdater.Implementations;
 using DRANOZA.Updates.FW.Services.AccessoryFWUpdater.Interfaces;
 using DRANOZA.Updates.FW.Services.Interfaces.AccessoryFWUpdater.Interfaces;
 using Microsoft.Extensions.Configuration;
@@ -23,19 +24,20 @@ namespace DRANOZA.Updates.FW.Services
                 optionsAction.Invoke(registrationOptions);
             }
 
-            // The flag picks the lifetime of IAccessoryUpdateManager only; as a singleton it is
-            // shared across all scopes.
+            // The flag picks the lifetime of IAccessoryUpdateManager and what it takes; as a
+            // singleton it is shared across all scopes.
             if (registrationOptions.ServiceAsSingleton)
             {
                 services.AddSingleton<IAccessoryUpdateManager, AccessoryUpdateManager>();
+                services.AddSingleton<INodeValidator, NodeValidator>();
+                services.AddSingleton<IAccessoryUpdate, AccessoryUpdate>();
             }
             else
             {
                 services.AddScoped<IAccessoryUpdateManager, AccessoryUpdateManager>();
+                services.AddScoped<INodeValidator, NodeValidator>();
+                services.AddScoped<IAccessoryUpdate, AccessoryUpdate>();
             }
-
-            // NodeValidator is always scoped, whatever the ServiceAsSingleton setting.
-            services.AddScoped<INodeValidator, NodeValidator>();
 
             return services;
         }

@@ -174,7 +174,7 @@ namespace DRANOZA.Web.Layouts
 
         private void AddNavigationLink(RenderTreeBuilder builder, int region, string labelKey, string path, string iconName, string automationName, bool disabled, bool? showIndicator = null)
         {
-            // Each link gets its own region so the fixed sequence numbers 0 to 8 can be reused per
+            // Each link gets its own region so the fixed sequence numbers 0 to 9 can be reused per
             // call.
             builder.OpenRegion(region);
             builder.OpenComponent<NavigationLink>(0);
@@ -194,6 +194,8 @@ namespace DRANOZA.Web.Layouts
             // Exact string match; a sub-path such as "/catalog/x" does not mark the catalog link
             // active.
             builder.AddComponentParameter(8, "IsActive", _CurrentPath == path);
+            // Pages that run under another link's path (discovery, firmware update) turn it off.
+            builder.AddComponentParameter(9, "PathSyncEnabled", this.Context?.NavigationItemPathSyncEnabled != false);
             builder.CloseComponent();
             builder.CloseRegion();
         }

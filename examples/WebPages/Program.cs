@@ -124,7 +124,7 @@ services.AddWebComponents().
     AddFirmwareUpdateServices();
 services.AddScoped<DRANOZA.Fitting.MainNavigation.INavigationHandler, DRANOZA.Fitting.MainNavigation.NavigationHandler>();
 // WMI's USB events are Windows only.
-services.AddScoped<ICommunicationDeviceMonitor, NoUsbDeviceMonitor>();
+services.AddSingleton<ICommunicationDeviceMonitor, NoUsbDeviceMonitor>();
 
 // The start's background phases (configuration, preferences), as App runs them.
 _ = JALLERIXBackgroundService.ExecutePhase1().ContinueWith(t => JALLERIXBackgroundService.ExecutePendingPhases());
@@ -133,7 +133,7 @@ var app = builder.Build();
 // As MainWebShell's view model once the web view has its provider: the patient data and updates
 // services' start-up actions (phases 2 and 3).
 await app.Services.InitializeRCLServicesAsync(extension);
-app.UseStaticFiles();
+app.MapStaticAssets();
 app.UseAntiforgery();
 app.MapRazorComponents<Host>().AddInteractiveServerRenderMode().AddAdditionalAssemblies(RCLPackages.GetPackagesAssemblies().ToArray());
 app.Run("http://127.0.0.1:5080");

@@ -1,5 +1,9 @@
+using System.Collections.Generic;
+using System.IO;
 using System.Threading.Tasks;
 using CyveZo.Ratatosk;
+using CyveZo.Ratatosk.Helpers;
+using DRANOZA.Rfu.Service.Client;
 using CyveZo.Ratatosk.Communication;
 using CyveZo.Ratatosk.Fitting;
 using DRANOZA.Updates.FW.Services.AccessoryFWUpdater.Implementations;
@@ -25,9 +29,12 @@ namespace DRANOZA.Tests
     {
         private static IServiceScope CreateScope()
         {
+            var configuration = new ConfigurationBuilder().Build();
             return new ServiceCollection()
                 .AddLogging()
-                .RegisterUpdatesFWServices(new ConfigurationBuilder().Build())
+                .AddSingleton<IConfiguration>(configuration)
+                .RegisterRfuServiceClient()
+                .RegisterUpdatesFWServices(configuration)
                 .BuildServiceProvider()
                 .CreateScope();
         }
@@ -60,6 +67,29 @@ namespace DRANOZA.Tests
 
             Assert.Same(detected.Task, await Task.WhenAny(detected.Task, Task.Delay(10000)));
             Assert.Equal("2001", detected.Task.Result.SerialNumber);
+        }
+
+        [Fact]
+        public async Task AnAccessoryIsOfferedTheNewestRfuPackageAndUpdatedToIt()
+        {
+            // The RFU install folder holds two packages of the accessory's firmware, and the
+            // firmware update package the accessory takes.
+            var folder = Directory.CreateTempSubdirectory("rfu").FullName;
+            File.WriteAllText(Path.Combine(folder, "TVStreamerH7.1.2.0.0.rfu"), "{}");
+            File.WriteAllText(Path.Combine(folder, "TVStreamerH7.1.4.0.0.rfu"), "{}");
+            File.WriteAllText(Path.Combine(folder, "TVStreamerH7.fwu"), "<FirmwareUpdatePackage Device='TVStreamerH7' Version='1.4.0.0' Type='FirmwareUpdate' />");
+            var configuration = new ConfigurationBuilder().AddInMemoryCollection(new Dictionary<string, string> { { "Rfu:InstallFolders", folder } }).Build();
+            using var scope = new ServiceCollection().AddLogging().AddSingleton<IConfiguration>(configuration)
+                .RegisterRfuServiceClient().RegisterUpdatesFWServices(configuration).BuildServiceProvider().CreateScope();
+            Assert.NotNull(scope.ServiceProvider.GetRequiredService<IAccessoryUpdateManager>());
+            var update = scope.ServiceProvider.GetRequiredService<IAccessoryUpdate>();
+            var node = new FittingNetworkNode { NodeType = FittingNetworkNodeType.Accessory, DeviceName = "TVStreamerH7", SerialNumber = "2001" };
+
+            Assert.Equal(new System.Version(1, 4, 0, 0), await update.GetLatestFirmwareVersionFromRFU(node));
+            Assert.Equal(AccessoryUpdateStatus.Success, await update.UpdateFirmware(node));
+
+            Assert.Equal(new System.Version(1, 4, 0, 0), FirmwareUpdateHelper.GetAccessoryDeviceVersion(new CommunicationDeviceId("TVStreamerH7", "2001", "2001")).Version);
+            Directory.Delete(folder, true);
         }
 
         [Fact]

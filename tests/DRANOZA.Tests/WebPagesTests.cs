@@ -22,6 +22,7 @@ using DRANOZA.Web.PatientManager.Models;
 using DRANOZA.Web.PatientManager.Views.Components;
 using Microsoft.Data.Sqlite;
 using DRANOZA.Updates.FW.Services;
+using DRANOZA.Rfu.Service.Client;
 using DRANOZA.Updates.FW.Services.Interfaces.AccessoryFWUpdater.Models;
 using DRANOZA.Web.AccessoryUpdater.Models;
 using DRANOZA.Web.AccessoryUpdater.Views.Components;
@@ -82,7 +83,8 @@ namespace DRANOZA.Tests
         public void TheAccessoryUpdateStepsFromUpdatingToItsResult()
         {
             using var context = Context();
-            context.Services.RegisterUpdatesFWServices(new ConfigurationBuilder().Build());
+            var configuration = new ConfigurationBuilder().Build();
+            context.Services.AddSingleton<IConfiguration>(configuration).RegisterRfuServiceClient().RegisterUpdatesFWServices(configuration);
             var critical = new List<bool>();
             context.Services.AddSingleton(Answering<ICriticalOperationsHandler>.With((method, args) =>
             {
@@ -376,10 +378,13 @@ namespace DRANOZA.Tests
             // registers (its title, string 8248).
             await using var example = new WebApplicationFactory<Program>().WithWebHostBuilder(host => host.UseEnvironment("Production"));
 
-            var response = await example.CreateClient().GetAsync("/tools");
+            var client = example.CreateClient();
+            var response = await client.GetAsync("/tools");
 
             Assert.Equal(System.Net.HttpStatusCode.OK, response.StatusCode);
             Assert.Contains("8248", await response.Content.ReadAsStringAsync());
+            // The pages' script, which connects them to their circuit.
+            Assert.Equal(System.Net.HttpStatusCode.OK, (await client.GetAsync("/_framework/blazor.web.js")).StatusCode);
         }
     }
 }

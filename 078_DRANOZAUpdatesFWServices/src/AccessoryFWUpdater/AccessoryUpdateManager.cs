@@ -32,7 +32,7 @@ namespace DRANOZA.Updates.FW.Services.AccessoryFWUpdater
         public AccessoryUpdateManager(
             INodeValidator nodeValidator,
             ILoggerFactory loggerFactory,
-            IAccessoryUpdate accessoryUpdate = null)
+            IAccessoryUpdate accessoryUpdate)
         {
             _NodeValidator = nodeValidator;
             _LoggerFactory = loggerFactory;
@@ -72,11 +72,16 @@ namespace DRANOZA.Updates.FW.Services.AccessoryFWUpdater
         }
 
         /// <summary>
-        /// The dongle's own firmware is not read here, so it is never reported as outdated.
+        /// A dongle older than the FIPS firmware (2.19) must be updated first, as the fitting's
+        /// dongle communicator asks; an unknown version asks for no update.
         /// </summary>
         public Task<bool> ShouldUpdateCommunicationDevice()
         {
-            return Task.FromResult(false);
+            return Task.Run(() =>
+            {
+                var version = (_FittingSession.CommunicationDevice as FittingDongle)?.Version;
+                return version != null && version < Constants.FIPSVersion;
+            });
         }
 
         public Task StartDetect()
@@ -100,7 +105,7 @@ namespace DRANOZA.Updates.FW.Services.AccessoryFWUpdater
         {
             var node = (accessoryDevice as AccessoryDeviceInternal)?.AccessoryNode;
             if (node == null || !accessoryDevice.IsUpdateAvailable || accessoryDevice.IsBatteryLow != false
-                || _AccessoryUpdate == null || !_NodeValidator.VerifyAccessory(node))
+                || !_NodeValidator.VerifyAccessory(node))
             {
                 _Logger.LogWarning($"{Constants.LogTag} Accessory cannot be updated: {accessoryDevice}");
                 return AccessoryUpdateStatus.CommandFailed;
@@ -131,10 +136,7 @@ namespace DRANOZA.Updates.FW.Services.AccessoryFWUpdater
                     CurrentVersion = node.BleIdentifier?.CreateVersion(),
                     IsBatteryLow = node.BatteryLevel.HasValue ? node.BatteryLevel < Constants.BatteryLowThreshold : null,
                 };
-                if (_AccessoryUpdate != null)
-                {
-                    accessory.LatestVersion = await _AccessoryUpdate.GetLatestFirmwareVersionFromRFU(node).ConfigureAwait(false);
-                }
+                accessory.LatestVersion = await _AccessoryUpdate.GetLatestFirmwareVersionFromRFU(node).ConfigureAwait(false);
 
                 accessory.IsUpdateAvailable = accessory.LatestVersion != null
                     && (accessory.CurrentVersion == null || accessory.LatestVersion > accessory.CurrentVersion);

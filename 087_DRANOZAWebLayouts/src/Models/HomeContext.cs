@@ -15,7 +15,7 @@ namespace DRANOZA.Web.Layouts.Models
         public bool IsConnected { get; set; }
 
         /// <summary>
-        /// Defaults to on; nothing shown here reads it.
+        /// Defaults to on; the main navigation's links follow the current path only while it is on.
         /// </summary>
         public bool NavigationItemPathSyncEnabled { get; set; } = true;
 

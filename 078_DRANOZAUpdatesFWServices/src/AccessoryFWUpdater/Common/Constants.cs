@@ -6,6 +6,10 @@ namespace DRANOZA.Updates.FW.Services.AccessoryFWUpdater.Common
         /// Node name for the wireless fitting dongle, not for an accessory.
         /// </summary>
         public const string NoahLinkWireless = "FittingDongle:0";
+        /// <summary>
+        /// The dongle's FIPS firmware: older dongles are updated before accessories are detected.
+        /// </summary>
+        public static readonly System.Version FIPSVersion = new System.Version(2, 19);
         public const string LogTag = "AccessoryUpdater::";
         /// <summary>
         /// Text patterns looked for in exception messages to tell pairing and bonding failures
