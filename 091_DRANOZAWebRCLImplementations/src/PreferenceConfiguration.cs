@@ -149,11 +149,7 @@ public class PreferenceConfiguration : IPreferenceConfiguration
             var fili = Path.Combine(dataPath, PREFERENCE_UI_MAP_FILE_NAME);
             if (!File.Exists(fili))
             {
-                // The pack URI needs the Preferences assembly to be loadable; a null stream would
-                // fail in XElement.Load.
-                var file = Application.GetResourceStream(new System.Uri("pack://application:,,,/CyveZo.Fuse2.Preferences;component/Resources/PreferenceUIMap.xml"));
-
-                _PreferencesRootSectionsXElement = XElement.Load(file.Stream);
+                _PreferencesRootSectionsXElement = LoadPreferenceUIMapResource();
             }
             else
                 _PreferencesRootSectionsXElement = XElement.Load(fili);
@@ -167,6 +163,16 @@ public class PreferenceConfiguration : IPreferenceConfiguration
         // across calls.
         HandlePediatricPreference();
         return _PreferencesRootSectionsXElement;
+    }
+    /// <summary>
+    /// The pack URI needs the Preferences assembly to be loadable; a null stream would fail in
+    /// XElement.Load. A method of its own, so WPF is loaded only when the map is read from it.
+    /// </summary>
+    private static XElement LoadPreferenceUIMapResource()
+    {
+        var file = Application.GetResourceStream(new System.Uri("pack://application:,,,/CyveZo.Fuse2.Preferences;component/Resources/PreferenceUIMap.xml"));
+
+        return XElement.Load(file.Stream);
     }
     private void HandlePediatricPreference()
     {

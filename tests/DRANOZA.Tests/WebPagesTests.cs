@@ -326,20 +326,20 @@ namespace DRANOZA.Tests
         }
 
         [Fact]
-        public void TurningThePreferenceOptimizationOffClearsAndLocksTheSharedComputerSwitch()
+        public async Task TurningThePreferenceOptimizationOffClearsAndLocksTheSharedComputerSwitch()
         {
+            // The preferences' services as the example registers them, over the map and preferences
+            // 140 ships; the machine tab (string 3117), as the preferences layout cascades it.
+            await using var example = new WebApplicationFactory<Program>().WithWebHostBuilder(host => host.UseEnvironment("Production"));
+            var configuration = example.Services.GetRequiredService<IPreferenceConfiguration>();
+            var service = example.Services.GetRequiredService<IPreferenceService>();
+            await CyveZo.Fuse3.Shared.Common.JALLERIXBackgroundService.GetTask("LoadPreferences");
             using var context = Context();
-            context.Services.AddSingleton(Answering<IPreferenceConfiguration>.With((method, args) => method.ReturnType == typeof(bool) ? true : null));
-            context.Services.AddSingleton(Answering<IPreferenceService>.With((method, args) => null));
-            context.Services.AddSingleton(Answering<IDSLv5Handler>.With((method, args) => new ValueTask<IEnumerable<DSLv5Correction>>(new List<DSLv5Correction>())));
-            // The machine tab (string 3117) with its two switches, as the preferences layout cascades it.
+            context.Services.AddSingleton(configuration).AddSingleton(service).AddSingleton(example.Services.GetRequiredService<IDSLv5Handler>());
             var preferences = new DRANOZA.Fitting.LaunchPad.Models.PreferencesContext { Refresh = () => { } };
-            preferences.AddUIMap(XElement.Parse("<Tabs><Tab StringID='3117'><preferenceList><PreferenceID>PreferenceOptimization</PreferenceID><PreferenceID>SharedComputer</PreferenceID></preferenceList></Tab></Tabs>"));
-            preferences.AddPreferences(new List<Preference>
-            {
-                new() { Id = "PreferenceOptimization", Type = "Boolean", EditValue = "1" },
-                new() { Id = "SharedComputer", Type = "Boolean", EditValue = "1" },
-            });
+            preferences.AddUIMap(configuration.GetPreferenceUIMap());
+            preferences.AddPreferences(service.GetPreferences().Select(p => new Preference(p)).ToList());
+            preferences.Preferences["PreferenceOptimization"].EditValue = preferences.Preferences["SharedComputer"].EditValue = "1";
             var page = context.Render<DRANOZA.Fitting.LaunchPad.Views.Pages.MachinePreferences>(p => p.AddCascadingValue(preferences));
             Assert.False(page.Find("#machinepreferences-check-box-sharedcomputer").HasAttribute("disabled"));
 
@@ -385,6 +385,9 @@ namespace DRANOZA.Tests
             Assert.Contains("8248", await response.Content.ReadAsStringAsync());
             // The pages' script, which connects them to their circuit.
             Assert.Equal(System.Net.HttpStatusCode.OK, (await client.GetAsync("/_framework/blazor.web.js")).StatusCode);
+            // A preferences page, with the sections of the map 140 ships, once the start has loaded the preferences.
+            await CyveZo.Fuse3.Shared.Common.JALLERIXBackgroundService.GetTask("LoadPreferences");
+            Assert.Contains("machinepreferences-check-box-sharedcomputer", await client.GetStringAsync("/preferences/machine"));
         }
     }
 }
