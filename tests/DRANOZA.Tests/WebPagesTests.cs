@@ -274,7 +274,8 @@ namespace DRANOZA.Tests
                 calls.Add(method.Name);
                 return Task.CompletedTask;
             }));
-            context.Services.AddSingleton(Answering<DRANOZA.Fitting.Core.Interfaces.IRemoteConnectionService>.With((method, args) => new PeerInfo("123456789", true)));
+            // The peer id through the fitting engine's remote connection service, from the device session (a WebLink's).
+            context.Services.AddSingleton(Answering<IDeviceSession>.With((method, args) => method.Name == nameof(IDeviceSession.GetPeerInfo) ? ("123456789", true) : null)).UseFittingEngine();
             context.Services.AddSingleton(Answering<ILegacyHandler>.With((method, args) => null));
             context.Services.AddSingleton(Answering<IPatientSessionService>.With((method, args) => null));
             context.Services.UseStandAlone();
@@ -305,7 +306,7 @@ namespace DRANOZA.Tests
             }));
             context.Services.AddSingleton(Answering<DRANOZA.Updates.Services.Interfaces.IUpdateServices>.With((method, args) => null));
             context.Services.AddSingleton(Answering<IFittingStarter>.With((method, args) => Task.CompletedTask));
-            context.Services.AddSingleton(Answering<DRANOZA.Fitting.Core.Interfaces.IRemoteConnectionService>.With((method, args) => new PeerInfo("123456789", true)));
+            context.Services.AddSingleton(Answering<IDeviceSession>.With((method, args) => method.Name == nameof(IDeviceSession.GetPeerInfo) ? ("123456789", true) : null)).UseFittingEngine();
             context.Services.AddSingleton(Answering<ILegacyHandler>.With((method, args) => null));
             patient = context.Services.GetRequiredService<IPatientFactory>().CreatePatient();
             patient.FirstName = "Ada";
