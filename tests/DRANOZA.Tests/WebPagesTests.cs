@@ -80,6 +80,23 @@ namespace DRANOZA.Tests
         }
 
         [Fact]
+        public void TheMainNavigationFollowsThePathOnlyWhileThePageLetsIt()
+        {
+            using var context = Context();
+            context.Services.AddSingleton(Answering<DRANOZA.Updates.Services.Interfaces.IUpdateServices>.With((method, args) => null));
+            context.Services.GetRequiredService<NavigationManager>().NavigateTo("/updates/devicefirmware/detection");
+            // As the firmware update's detection page sets it while it runs.
+            var home = new DRANOZA.Web.Layouts.Models.HomeContext { NavigationItemPathSyncEnabled = false };
+            var navigation = context.Render<DRANOZA.Web.Layouts.MainNav>(p => p.AddCascadingValue(home));
+            Assert.DoesNotContain("active", navigation.Find("#mainnav-link-update").ClassList);
+
+            home.NavigationItemPathSyncEnabled = true;
+            navigation.Render();
+
+            Assert.Contains("active", navigation.Find("#mainnav-link-update").ClassList);
+        }
+
+        [Fact]
         public void TheAccessoryUpdateStepsFromUpdatingToItsResult()
         {
             using var context = Context();
