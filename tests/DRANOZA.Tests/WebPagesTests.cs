@@ -282,8 +282,11 @@ namespace DRANOZA.Tests
         }
 
         [Fact]
-        public void TheLaunchPadShowsThePatientsSessionAndStartsItsFitting()
+        public async Task TheLaunchPadShowsThePatientsSessionAndStartsItsFitting()
         {
+            // The legacy and patient session handlers as the example registers them; the fitting's
+            // start goes on into 275's connection flow, whose screens are WPF's, so it is recorded.
+            await using var example = new WebApplicationFactory<Program>().WithWebHostBuilder(host => host.UseEnvironment("Production"));
             using var context = Context();
             var calls = new List<string>();
             context.Services.AddSingleton(Answering<IFittingStarter>.With((method, args) =>
@@ -293,8 +296,8 @@ namespace DRANOZA.Tests
             }));
             // The peer id through the fitting engine's remote connection service, from the device session (a WebLink's).
             context.Services.AddSingleton(Answering<IDeviceSession>.With((method, args) => method.Name == nameof(IDeviceSession.GetPeerInfo) ? ("123456789", true) : null)).UseFittingEngine();
-            context.Services.AddSingleton(Answering<ILegacyHandler>.With((method, args) => null));
-            context.Services.AddSingleton(Answering<IPatientSessionService>.With((method, args) => null));
+            context.Services.AddSingleton(example.Services.GetRequiredService<ILegacyHandler>());
+            context.Services.AddSingleton(example.Services.GetRequiredService<IPatientSessionService>());
             context.Services.UseStandAlone();
             var patient = context.Services.GetRequiredService<IPatientFactory>().CreatePatient();
             // A patient whose session is loaded, with neither ear connected.
