@@ -22,6 +22,7 @@ using DRANOZA.Web.PatientManager.Models;
 using DRANOZA.Web.PatientManager.Views.Components;
 using Microsoft.Data.Sqlite;
 using DRANOZA.Updates.FW.Services;
+using DRANOZA.Rfu.Service.Client;
 using DRANOZA.Updates.FW.Services.Interfaces.AccessoryFWUpdater.Models;
 using DRANOZA.Web.AccessoryUpdater.Models;
 using DRANOZA.Web.AccessoryUpdater.Views.Components;
@@ -79,10 +80,28 @@ namespace DRANOZA.Tests
         }
 
         [Fact]
+        public void TheMainNavigationFollowsThePathOnlyWhileThePageLetsIt()
+        {
+            using var context = Context();
+            context.Services.AddSingleton(Answering<DRANOZA.Updates.Services.Interfaces.IUpdateServices>.With((method, args) => null));
+            context.Services.GetRequiredService<NavigationManager>().NavigateTo("/updates/devicefirmware/detection");
+            // As the firmware update's detection page sets it while it runs.
+            var home = new DRANOZA.Web.Layouts.Models.HomeContext { NavigationItemPathSyncEnabled = false };
+            var navigation = context.Render<DRANOZA.Web.Layouts.MainNav>(p => p.AddCascadingValue(home));
+            Assert.DoesNotContain("active", navigation.Find("#mainnav-link-update").ClassList);
+
+            home.NavigationItemPathSyncEnabled = true;
+            navigation.Render();
+
+            Assert.Contains("active", navigation.Find("#mainnav-link-update").ClassList);
+        }
+
+        [Fact]
         public void TheAccessoryUpdateStepsFromUpdatingToItsResult()
         {
             using var context = Context();
-            context.Services.RegisterUpdatesFWServices(new ConfigurationBuilder().Build());
+            var configuration = new ConfigurationBuilder().Build();
+            context.Services.AddSingleton<IConfiguration>(configuration).RegisterRfuServiceClient().RegisterUpdatesFWServices(configuration);
             var critical = new List<bool>();
             context.Services.AddSingleton(Answering<ICriticalOperationsHandler>.With((method, args) =>
             {
@@ -263,8 +282,11 @@ namespace DRANOZA.Tests
         }
 
         [Fact]
-        public void TheLaunchPadShowsThePatientsSessionAndStartsItsFitting()
+        public async Task TheLaunchPadShowsThePatientsSessionAndStartsItsFitting()
         {
+            // The legacy and patient session handlers as the example registers them; the fitting's
+            // start goes on into 275's connection flow, whose screens are WPF's, so it is recorded.
+            await using var example = new WebApplicationFactory<Program>().WithWebHostBuilder(host => host.UseEnvironment("Production"));
             using var context = Context();
             var calls = new List<string>();
             context.Services.AddSingleton(Answering<IFittingStarter>.With((method, args) =>
@@ -272,9 +294,10 @@ namespace DRANOZA.Tests
                 calls.Add(method.Name);
                 return Task.CompletedTask;
             }));
-            context.Services.AddSingleton(Answering<DRANOZA.Fitting.Core.Interfaces.IRemoteConnectionService>.With((method, args) => new PeerInfo("123456789", true)));
-            context.Services.AddSingleton(Answering<ILegacyHandler>.With((method, args) => null));
-            context.Services.AddSingleton(Answering<IPatientSessionService>.With((method, args) => null));
+            // The peer id through the fitting engine's remote connection service, from the device session (a WebLink's).
+            context.Services.AddSingleton(Answering<IDeviceSession>.With((method, args) => method.Name == nameof(IDeviceSession.GetPeerInfo) ? ("123456789", true) : null)).UseFittingEngine();
+            context.Services.AddSingleton(example.Services.GetRequiredService<ILegacyHandler>());
+            context.Services.AddSingleton(example.Services.GetRequiredService<IPatientSessionService>());
             context.Services.UseStandAlone();
             var patient = context.Services.GetRequiredService<IPatientFactory>().CreatePatient();
             // A patient whose session is loaded, with neither ear connected.
@@ -303,7 +326,7 @@ namespace DRANOZA.Tests
             }));
             context.Services.AddSingleton(Answering<DRANOZA.Updates.Services.Interfaces.IUpdateServices>.With((method, args) => null));
             context.Services.AddSingleton(Answering<IFittingStarter>.With((method, args) => Task.CompletedTask));
-            context.Services.AddSingleton(Answering<DRANOZA.Fitting.Core.Interfaces.IRemoteConnectionService>.With((method, args) => new PeerInfo("123456789", true)));
+            context.Services.AddSingleton(Answering<IDeviceSession>.With((method, args) => method.Name == nameof(IDeviceSession.GetPeerInfo) ? ("123456789", true) : null)).UseFittingEngine();
             context.Services.AddSingleton(Answering<ILegacyHandler>.With((method, args) => null));
             patient = context.Services.GetRequiredService<IPatientFactory>().CreatePatient();
             patient.FirstName = "Ada";
@@ -324,20 +347,20 @@ namespace DRANOZA.Tests
         }
 
         [Fact]
-        public void TurningThePreferenceOptimizationOffClearsAndLocksTheSharedComputerSwitch()
+        public async Task TurningThePreferenceOptimizationOffClearsAndLocksTheSharedComputerSwitch()
         {
+            // The preferences' services as the example registers them, over the map and preferences
+            // 140 ships; the machine tab (string 3117), as the preferences layout cascades it.
+            await using var example = new WebApplicationFactory<Program>().WithWebHostBuilder(host => host.UseEnvironment("Production"));
+            var configuration = example.Services.GetRequiredService<IPreferenceConfiguration>();
+            var service = example.Services.GetRequiredService<IPreferenceService>();
+            await CyveZo.Fuse3.Shared.Common.JALLERIXBackgroundService.GetTask("LoadPreferences");
             using var context = Context();
-            context.Services.AddSingleton(Answering<IPreferenceConfiguration>.With((method, args) => method.ReturnType == typeof(bool) ? true : null));
-            context.Services.AddSingleton(Answering<IPreferenceService>.With((method, args) => null));
-            context.Services.AddSingleton(Answering<IDSLv5Handler>.With((method, args) => new ValueTask<IEnumerable<DSLv5Correction>>(new List<DSLv5Correction>())));
-            // The machine tab (string 3117) with its two switches, as the preferences layout cascades it.
+            context.Services.AddSingleton(configuration).AddSingleton(service).AddSingleton(example.Services.GetRequiredService<IDSLv5Handler>());
             var preferences = new DRANOZA.Fitting.LaunchPad.Models.PreferencesContext { Refresh = () => { } };
-            preferences.AddUIMap(XElement.Parse("<Tabs><Tab StringID='3117'><preferenceList><PreferenceID>PreferenceOptimization</PreferenceID><PreferenceID>SharedComputer</PreferenceID></preferenceList></Tab></Tabs>"));
-            preferences.AddPreferences(new List<Preference>
-            {
-                new() { Id = "PreferenceOptimization", Type = "Boolean", EditValue = "1" },
-                new() { Id = "SharedComputer", Type = "Boolean", EditValue = "1" },
-            });
+            preferences.AddUIMap(configuration.GetPreferenceUIMap());
+            preferences.AddPreferences(service.GetPreferences().Select(p => new Preference(p)).ToList());
+            preferences.Preferences["PreferenceOptimization"].EditValue = preferences.Preferences["SharedComputer"].EditValue = "1";
             var page = context.Render<DRANOZA.Fitting.LaunchPad.Views.Pages.MachinePreferences>(p => p.AddCascadingValue(preferences));
             Assert.False(page.Find("#machinepreferences-check-box-sharedcomputer").HasAttribute("disabled"));
 
@@ -376,10 +399,16 @@ namespace DRANOZA.Tests
             // registers (its title, string 8248).
             await using var example = new WebApplicationFactory<Program>().WithWebHostBuilder(host => host.UseEnvironment("Production"));
 
-            var response = await example.CreateClient().GetAsync("/tools");
+            var client = example.CreateClient();
+            var response = await client.GetAsync("/tools");
 
             Assert.Equal(System.Net.HttpStatusCode.OK, response.StatusCode);
             Assert.Contains("8248", await response.Content.ReadAsStringAsync());
+            // The pages' script, which connects them to their circuit.
+            Assert.Equal(System.Net.HttpStatusCode.OK, (await client.GetAsync("/_framework/blazor.web.js")).StatusCode);
+            // A preferences page, with the sections of the map 140 ships, once the start has loaded the preferences.
+            await CyveZo.Fuse3.Shared.Common.JALLERIXBackgroundService.GetTask("LoadPreferences");
+            Assert.Contains("machinepreferences-check-box-sharedcomputer", await client.GetStringAsync("/preferences/machine"));
         }
     }
 }
