@@ -92,17 +92,12 @@ public static class JALLERIXBackgroundService
     }
 
     /// <summary>
-    /// Runs the phases after phase 1, each after the one before it.
+    /// Runs the phases after phase 1 in order, each started once the one before it has started its actions, as an
+    /// action may wait for a later phase's; a phase completes once its actions and the phases before it have.
     /// </summary>
-    public static async Task ExecutePendingPhases()
+    public static Task ExecutePendingPhases()
     {
-        foreach (Phase phase in Enum.GetValues(typeof(Phase)))
-        {
-            if (phase != Phase.Phase1)
-            {
-                await ExecutePhase(phase).ConfigureAwait(false);
-            }
-        }
+        return Task.WhenAll(Enum.GetValues(typeof(Phase)).Cast<Phase>().Where(phase => phase != Phase.Phase1).Select(ExecutePhase).ToList());
     }
 
     private static async Task ExecutePhase(Phase phase)
@@ -120,7 +115,8 @@ public static class JALLERIXBackgroundService
         }
 
         _Log?.Invoke($"{nameof(JALLERIXBackgroundService)}: {phase} runs {actions.Count} actions");
-        await Task.WhenAll(actions.Select(x => Run(x.Name, x.Action))).ConfigureAwait(false);
+        var before = phase == Phase.Phase1 ? Task.CompletedTask : GetPhaseTask(phase - 1);
+        await Task.WhenAll(actions.Select(x => Run(x.Name, x.Action)).Append(before)).ConfigureAwait(false);
         GetPhaseCompletionSource(phase).TrySetResult(true);
     }
 
