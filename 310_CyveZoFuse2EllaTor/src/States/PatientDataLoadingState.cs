@@ -89,7 +89,7 @@ namespace CyveZo.Fuse2.EllaTor.States
             await base.Initialize();
             // The subscription is added once at initialization and removed in the handler, so the
             // ready event is raised for the first loaded patient only.
-            _EventAggregator.GetEvent<HostLoadCompletedEvent>().Subscribe(OnHostDataProcessed);
+            _EventAggregator.GetEvent<HostPatientLoadedEvent>().Subscribe(OnHostDataProcessed);
         }
 
         protected override async Task HandleStateActivation()
@@ -291,7 +291,7 @@ namespace CyveZo.Fuse2.EllaTor.States
         
         private void OnHostDataProcessed(EventArgs e)
         {
-            _EventAggregator.GetEvent<HostLoadCompletedEvent>().Unsubscribe(OnHostDataProcessed);
+            _EventAggregator.GetEvent<HostPatientLoadedEvent>().Unsubscribe(OnHostDataProcessed);
             
             bool showLaunchPad = Context.Parameters["StartFromLaunchPad"].GetValueAs<bool>();
 
