@@ -92,12 +92,15 @@ public static class JALLERIXBackgroundService
     }
 
     /// <summary>
-    /// Runs the phases after phase 1 in order, each started once the one before it has started its actions, as an
-    /// action may wait for a later phase's; a phase completes once its actions and the phases before it have.
+    /// Runs the phases still pending: phase 1 first when nothing has run it, then the later phases in order, each
+    /// started once the one before it has started its actions, as an action may wait for a later phase's; a phase
+    /// completes once its actions and the phases before it have.
     /// </summary>
-    public static Task ExecutePendingPhases()
+    public static async Task ExecutePendingPhases()
     {
-        return Task.WhenAll(Enum.GetValues(typeof(Phase)).Cast<Phase>().Where(phase => phase != Phase.Phase1).Select(ExecutePhase).ToList());
+        _ = ExecutePhase1();
+        await Phase1.ConfigureAwait(false);
+        await Task.WhenAll(Enum.GetValues(typeof(Phase)).Cast<Phase>().Where(phase => phase != Phase.Phase1).Select(ExecutePhase).ToList()).ConfigureAwait(false);
     }
 
     private static async Task ExecutePhase(Phase phase)
