@@ -139,7 +139,7 @@ namespace Noah4RegistrationTool
                 AppDomain.CurrentDomain.UnhandledException += this.Domain_UnhandledException;
                 // Closing MainWindow ends the app even if other windows are open.
                 this.ShutdownMode = ShutdownMode.OnMainWindowClose;
-                this.MainWindow = new MainWindow();
+                this.MainWindow = new MainWindow { DataContext = new MainWindowViewModel() };
                 this.MainWindow.Show();
             }
 
