@@ -80,10 +80,34 @@ public static class JALLERIXBackgroundService
     /// </summary>
     public static Task GetTask(string name)
     {
+        Func<Task> waited = null;
+        Task task;
         lock (_Lock)
         {
-            return GetCompletionSource(name).Task;
+            task = GetCompletionSource(name).Task;
+            // Once the pending phases run, an action waited for runs at once, also when its phase comes later: a
+            // phase's action may wait for a later phase's.
+            if (_StartedPhases.Contains(Phase.Immediately))
+            {
+                foreach (var pending in _Pending.Values)
+                {
+                    var index = pending.FindIndex(x => x.Name == name);
+                    if (index >= 0)
+                    {
+                        waited = pending[index].Action;
+                        pending.RemoveAt(index);
+                        break;
+                    }
+                }
+            }
         }
+
+        if (waited != null)
+        {
+            _ = Run(name, waited);
+        }
+
+        return task;
     }
 
     public static Task ExecutePhase1()
@@ -92,15 +116,19 @@ public static class JALLERIXBackgroundService
     }
 
     /// <summary>
-    /// Runs the phases still pending: phase 1 first when nothing has run it, then the later phases in order, each
-    /// started once the one before it has started its actions, as an action may wait for a later phase's; a phase
-    /// completes once its actions and the phases before it have.
+    /// Runs the phases still pending, phase 1 first when nothing has run it, each after the one before it.
     /// </summary>
     public static async Task ExecutePendingPhases()
     {
         _ = ExecutePhase1();
         await Phase1.ConfigureAwait(false);
-        await Task.WhenAll(Enum.GetValues(typeof(Phase)).Cast<Phase>().Where(phase => phase != Phase.Phase1).Select(ExecutePhase).ToList()).ConfigureAwait(false);
+        foreach (Phase phase in Enum.GetValues(typeof(Phase)))
+        {
+            if (phase != Phase.Phase1)
+            {
+                await ExecutePhase(phase).ConfigureAwait(false);
+            }
+        }
     }
 
     private static async Task ExecutePhase(Phase phase)
@@ -118,8 +146,7 @@ public static class JALLERIXBackgroundService
         }
 
         _Log?.Invoke($"{nameof(JALLERIXBackgroundService)}: {phase} runs {actions.Count} actions");
-        var before = phase == Phase.Phase1 ? Task.CompletedTask : GetPhaseTask(phase - 1);
-        await Task.WhenAll(actions.Select(x => Run(x.Name, x.Action)).Append(before)).ConfigureAwait(false);
+        await Task.WhenAll(actions.Select(x => Run(x.Name, x.Action))).ConfigureAwait(false);
         GetPhaseCompletionSource(phase).TrySetResult(true);
     }
 
