@@ -28,6 +28,10 @@ namespace JALLERIX.Tests
 
             await JALLERIXBackgroundService.GetTask("InitializeConfigMan");
             Assert.True(configMan.IsInitialized);
+
+            // The strings of the DefaultLanguage's file that ships: the start's error message finds its own.
+            await JALLERIXBackgroundService.GetTask("InitializeStringService");
+            Assert.NotNull(configMan.StrServiceManager.GetString("10808"));
         }
     }
 }
