@@ -80,10 +80,34 @@ public static class JALLERIXBackgroundService
     /// </summary>
     public static Task GetTask(string name)
     {
+        Func<Task> waited = null;
+        Task task;
         lock (_Lock)
         {
-            return GetCompletionSource(name).Task;
+            task = GetCompletionSource(name).Task;
+            // Once the pending phases run, an action waited for runs at once, also when its phase comes later: a
+            // phase's action may wait for a later phase's.
+            if (_StartedPhases.Contains(Phase.Immediately))
+            {
+                foreach (var pending in _Pending.Values)
+                {
+                    var index = pending.FindIndex(x => x.Name == name);
+                    if (index >= 0)
+                    {
+                        waited = pending[index].Action;
+                        pending.RemoveAt(index);
+                        break;
+                    }
+                }
+            }
         }
+
+        if (waited != null)
+        {
+            _ = Run(name, waited);
+        }
+
+        return task;
     }
 
     public static Task ExecutePhase1()
@@ -92,10 +116,12 @@ public static class JALLERIXBackgroundService
     }
 
     /// <summary>
-    /// Runs the phases after phase 1, each after the one before it.
+    /// Runs the phases still pending, phase 1 first when nothing has run it, each after the one before it.
     /// </summary>
     public static async Task ExecutePendingPhases()
     {
+        _ = ExecutePhase1();
+        await Phase1.ConfigureAwait(false);
         foreach (Phase phase in Enum.GetValues(typeof(Phase)))
         {
             if (phase != Phase.Phase1)
