@@ -46,8 +46,8 @@ namespace IxdetorCloudService
             var builder = WebApplication.CreateSlimBuilder();
             builder.WebHost.UseUrls(url);
             var app = builder.Build();
-            var accessTokens = new ConcurrentDictionary<string, string>();
-            var refreshTokens = new ConcurrentDictionary<string, string>();
+            var accessTokens = new ConcurrentDictionary<string, DateTimeOffset>();
+            var refreshTokens = new ConcurrentDictionary<string, (string User, string Access)>();
             var patients = new ConcurrentDictionary<string, JsonObject>();
 
             app.Use(async (context, next) =>
@@ -75,9 +75,11 @@ namespace IxdetorCloudService
                         user = credentials[0];
                     }
                 }
-                else if (refreshTokens.TryRemove(context.Request.Query["RefreshToken"].ToString(), out var refreshUser))
+                else if (refreshTokens.TryRemove(context.Request.Query["RefreshToken"].ToString(), out var refreshed))
                 {
-                    user = refreshUser;
+                    // A refresh replaces the token pair: the old access token is no longer valid.
+                    user = refreshed.User;
+                    accessTokens.TryRemove(refreshed.Access, out _);
                 }
 
                 if (user == null)
@@ -87,9 +89,10 @@ namespace IxdetorCloudService
 
                 var access = Guid.NewGuid().ToString("N");
                 var refresh = Guid.NewGuid().ToString("N");
-                accessTokens[access] = user;
-                refreshTokens[refresh] = user;
-                return Results.Json(new { AccessToken = access, RefreshToken = refresh, ExpirationDate = DateTimeOffset.UtcNow.Add(options.TokenLifetime), Email = user, UserID = user });
+                var expiry = DateTimeOffset.UtcNow.Add(options.TokenLifetime);
+                accessTokens[access] = expiry;
+                refreshTokens[refresh] = (user, access);
+                return Results.Json(new { AccessToken = access, RefreshToken = refresh, ExpirationDate = expiry, Email = user, UserID = user });
             });
 
             app.MapGet("/ixdetor/api/store", (HttpContext context) => Authorized(context, accessTokens)
@@ -130,10 +133,13 @@ namespace IxdetorCloudService
             return app;
         }
 
-        private static bool Authorized(HttpContext context, ConcurrentDictionary<string, string> accessTokens)
+        /// <summary>
+        /// A bearer token that this service issued, that no refresh has replaced and that has not expired.
+        /// </summary>
+        private static bool Authorized(HttpContext context, ConcurrentDictionary<string, DateTimeOffset> accessTokens)
         {
             var authorization = context.Request.Headers.Authorization.ToString();
-            return authorization.StartsWith("Bearer ") && accessTokens.ContainsKey(authorization.Substring(7));
+            return authorization.StartsWith("Bearer ") && accessTokens.TryGetValue(authorization.Substring(7), out var expiry) && expiry > DateTimeOffset.UtcNow;
         }
 
         private static IResult Error(int statusCode, string message)
