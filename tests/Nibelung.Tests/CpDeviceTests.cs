@@ -1,5 +1,9 @@
+using System;
+using System.Threading.Tasks;
 using CyveZo.Nibelung.Core.Device;
+using Microsoft.Win32;
 using Nibelung.CPD;
+using Nibelung.CPD.Device;
 using Nibelung.CPD.Factory;
 using NoahLinkDongle;
 using Xunit;
@@ -30,6 +34,26 @@ namespace Nibelung.Tests
 
                 Assert.True(cpd.IsInitialized);
                 Assert.Equal("01-02-03-04-05-06", cpd.GetLocalBluetoothAddress());
+            }
+        }
+
+        [Fact]
+        public async Task CpDeviceStopsWhileTheMachineSuspendsAndResumesAfter()
+        {
+            var dongle = new SimulatedDongle(DongleAddress, new byte[256]);
+            var enumerated = new EnumeratedDevice(new DongleFactory(dongle), dongle.DevicePath, 0, true);
+            using (var cpd = CPDevice.Create(enumerated, new DefaultCPDNibelungFactory()))
+            {
+                cpd.Initialize();
+                var disconnected = new TaskCompletionSource<UsbDisconnectReason>(TaskCreationOptions.RunContinuationsAsynchronously);
+                cpd.OnUSBDisconnect += (sender, e) => disconnected.TrySetResult(e.Reason);
+
+                SystemEvents.RaisePowerModeChanged(PowerModes.Suspend);
+                Assert.False(cpd.IsInitialized);
+                Assert.Equal(UsbDisconnectReason.PowerSaveMode, await disconnected.Task.WaitAsync(TimeSpan.FromSeconds(10)));
+
+                SystemEvents.RaisePowerModeChanged(PowerModes.Resume);
+                Assert.True(cpd.IsInitialized);
             }
         }
     }
