@@ -45,6 +45,17 @@ namespace Ratatosk.Product.Tests
         }
 
         [Fact]
+        public void LocationsAreReadInTheOrderTheyWereWrittenWhereAnIndexWouldOrderThemOtherwise()
+        {
+            CreateTable("Location", "[Id] UniqueIdentifier, [HearingInstrument] NVarChar(256), [Path] NVarChar(256)");
+            SqlDataPopulator.PassThruNonQuery("CREATE INDEX ByInstrumentAndPath ON " + SqlDataPopulator.FullyQualifyTableName("Location") + " (HearingInstrument, Path)");
+            Insert("Location", Guid.NewGuid(), "C6", "/fw/z");
+            Insert("Location", Guid.NewGuid(), "C6", "/fw/a");
+
+            Assert.Equal(new[] { "/fw/z", "/fw/a" }, SqlUtilities.GetAllLocations("C6"));
+        }
+
+        [Fact]
         public void StoredStorageLayoutIsCreatedWithItsProductIdentificationItem()
         {
             var layoutId = Guid.NewGuid();

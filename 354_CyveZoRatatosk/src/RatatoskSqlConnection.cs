@@ -1,14 +1,15 @@
-// Stand-in for the connection class of the configuration database (SQL Server), which cannot run here.
-// It hands each command on to a SQLite database (Microsoft.Data.Sqlite): the one the connection string
-// names (set by the configuration, or "Data Source=" + AttachDBFilename of the CyveZo.Ratatosk.Configuration
-// settings). The table schemas come from that database's own schema; declared column types are read as the
-// CLR types the SQL Server types stand for. Without a database, a command fails with RatatoskSqlException.
+// The connection of the configuration database: SQL Server (Microsoft.Data.SqlClient) or a SQLite file
+// (Microsoft.Data.Sqlite), as SqlDataPopulator's server type says; the connection string is the one the
+// configuration sets, or "Data Source=" + AttachDBFilename of the CyveZo.Ratatosk.Configuration settings.
+// The table schemas come from that database's own schema; declared column types are read as the CLR types
+// the SQL Server types stand for. Without a database, a command fails with RatatoskSqlException.
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Data;
+using System.Data.Common;
 using System.Globalization;
-using System.Linq;
+using Microsoft.Data.SqlClient;
 using Microsoft.Data.Sqlite;
 using CyveZo.Ratatosk.Dbms;
 
@@ -23,9 +24,9 @@ namespace CyveZo.Ratatosk
         private static readonly object SchemaLock = new object();
         private static string connectionString;
         private static ConcurrentDictionary<string, DataTable> tables;
-        private readonly SqliteConnection connection;
+        private readonly DbConnection connection;
 
-        private RatatoskSqlConnection(SqliteConnection connection)
+        private RatatoskSqlConnection(DbConnection connection)
         {
             this.connection = connection;
         }
@@ -84,18 +85,18 @@ namespace CyveZo.Ratatosk
                 return new RatatoskSqlConnection(null);
             }
 
-            var sqlite = new SqliteConnection(ConnectionString);
+            var db = Open();
             try
             {
-                sqlite.Open();
+                db.Open();
             }
-            catch (SqliteException e)
+            catch (DbException e)
             {
-                sqlite.Dispose();
+                db.Dispose();
                 throw new RatatoskSqlException("The configuration database cannot be opened: " + e.Message, e);
             }
 
-            return new RatatoskSqlConnection(sqlite);
+            return new RatatoskSqlConnection(db);
         }
 
         public static bool TableExists(string tableName)
@@ -114,9 +115,13 @@ namespace CyveZo.Ratatosk
             return table.Clone().NewRow();
         }
 
+        /// <summary>
+        /// The order of a SELECT without one: a SQLite table's rows in the order they were written (its row id);
+        /// SQL Server's in the order of the table's clustered key, which it gives without an ORDER BY.
+        /// </summary>
         public string DefaultOrderBy()
         {
-            return string.Empty;
+            return IsServer ? string.Empty : " ORDER BY rowid";
         }
 
         public RatatoskSqlCommand CreateCommand(string commandText)
@@ -168,6 +173,10 @@ namespace CyveZo.Ratatosk
 
         private static string Prefix => RatatoskConfiguration.TryGetSetting(SettingsName, "TablePrefix", "Ratatosk");
 
+        private static bool IsServer => SqlDataPopulator.SqlServerType == SqlServerType.Server;
+
+        private static DbConnection Open() => IsServer ? new SqlConnection(ConnectionString) : new SqliteConnection(ConnectionString);
+
         private static ConcurrentDictionary<string, DataTable> ReadSchema()
         {
             var schema = new ConcurrentDictionary<string, DataTable>(StringComparer.OrdinalIgnoreCase);
@@ -176,35 +185,22 @@ namespace CyveZo.Ratatosk
                 return schema;
             }
 
-            using (var sqlite = new SqliteConnection(ConnectionString))
+            using (var db = Open())
             {
-                sqlite.Open();
-                var names = new List<string>();
-                using (var command = new SqliteCommand("SELECT name FROM sqlite_master WHERE type IN ('table', 'view') AND name NOT LIKE 'sqlite_%'", sqlite))
-                using (var reader = command.ExecuteReader())
+                db.Open();
+                using (var command = db.CreateCommand())
                 {
-                    while (reader.Read())
+                    command.CommandText = IsServer
+                        ? "SELECT TABLE_NAME, COLUMN_NAME, DATA_TYPE FROM INFORMATION_SCHEMA.COLUMNS ORDER BY TABLE_NAME, ORDINAL_POSITION"
+                        : "SELECT m.name, p.name, p.type FROM sqlite_master m JOIN pragma_table_info(m.name) p WHERE m.type IN ('table', 'view') AND m.name NOT LIKE 'sqlite_%' ORDER BY m.name, p.cid";
+                    using (var reader = command.ExecuteReader())
                     {
-                        names.Add(reader.GetString(0));
-                    }
-                }
-
-                foreach (var name in names)
-                {
-                    var table = new DataTable(name);
-                    using (var command = new SqliteCommand("SELECT name, type FROM pragma_table_info($table)", sqlite))
-                    {
-                        command.Parameters.AddWithValue("$table", name);
-                        using (var reader = command.ExecuteReader())
+                        while (reader.Read())
                         {
-                            while (reader.Read())
-                            {
-                                table.Columns.Add(reader.GetString(0), ClrType(reader.GetString(1)));
-                            }
+                            var table = schema.GetOrAdd(reader.GetString(0), name => new DataTable(name));
+                            table.Columns.Add(reader.GetString(1), ClrType(reader.GetString(2)));
                         }
                     }
-
-                    schema[name] = table;
                 }
             }
 
@@ -217,15 +213,15 @@ namespace CyveZo.Ratatosk
     /// </summary>
     public sealed class RatatoskSqlCommand : IDisposable
     {
-        private readonly SqliteConnection connection;
+        private readonly DbConnection connection;
 
-        internal RatatoskSqlCommand(SqliteConnection connection, string commandText)
+        internal RatatoskSqlCommand(DbConnection connection, string commandText)
         {
             this.connection = connection;
             CommandText = commandText;
         }
 
-        public string CommandText { get; private set; }
+        private string CommandText { get; }
 
         public IDataReader ExecuteReader()
         {
@@ -298,7 +294,7 @@ namespace CyveZo.Ratatosk
         {
         }
 
-        private static object Read(SqliteDataReader reader, int ordinal, Type type)
+        private static object Read(DbDataReader reader, int ordinal, Type type)
         {
             if (reader.IsDBNull(ordinal))
             {
@@ -319,7 +315,7 @@ namespace CyveZo.Ratatosk
             return type == typeof(object) || type == typeof(byte[]) ? value : Convert.ChangeType(value, type, CultureInfo.InvariantCulture);
         }
 
-        private T Run<T>(Func<SqliteCommand, T> run)
+        private T Run<T>(Func<DbCommand, T> run)
         {
             if (connection == null)
             {
@@ -328,12 +324,13 @@ namespace CyveZo.Ratatosk
 
             try
             {
-                using (var command = new SqliteCommand(CommandText, connection))
+                using (var command = connection.CreateCommand())
                 {
+                    command.CommandText = CommandText;
                     return run(command);
                 }
             }
-            catch (SqliteException e)
+            catch (DbException e)
             {
                 throw new RatatoskSqlException(e.Message + " in: " + CommandText, e);
             }
@@ -382,9 +379,22 @@ namespace CyveZo.Ratatosk.Dbms
     /// </summary>
     public sealed class DbmsConnectionController
     {
+        /// <summary>
+        /// A SQLite file (either provider's file name) by its name; SQL Server by its DataSource setting, or the
+        /// LocalDB instance of its version (11: SQL Server 2012's v11.0, later: MSSQLLocalDB).
+        /// </summary>
         public IDbmsConnectionStringBuilder CreateDbmsConnectionStringBuilder(SqlServerType serverType, int? dbmsVersion)
         {
-            return new FileConnectionStringBuilder();
+            switch (serverType)
+            {
+                case SqlServerType.Sqlite:
+                case SqlServerType.MsSqlite:
+                    return new FileConnectionStringBuilder();
+                case SqlServerType.Server:
+                    return new ServerConnectionStringBuilder(dbmsVersion == 11 ? @"(localdb)\v11.0" : @"(localdb)\MSSQLLocalDB");
+                default:
+                    throw new ArgumentOutOfRangeException(nameof(serverType), serverType, "No database server of this type.");
+            }
         }
 
         private sealed class FileConnectionStringBuilder : IDbmsConnectionStringBuilder
@@ -392,6 +402,34 @@ namespace CyveZo.Ratatosk.Dbms
             public string BuildConnectionString(RatatoskSettings settings)
             {
                 return "Data Source=" + settings["AttachDBFilename"];
+            }
+        }
+
+        private sealed class ServerConnectionStringBuilder : IDbmsConnectionStringBuilder
+        {
+            private readonly string localDb;
+
+            public ServerConnectionStringBuilder(string localDb)
+            {
+                this.localDb = localDb;
+            }
+
+            public string BuildConnectionString(RatatoskSettings settings)
+            {
+                var builder = new SqlConnectionStringBuilder
+                {
+                    DataSource = settings.Existance("DataSource") ? settings["DataSource"] : localDb,
+                    IntegratedSecurity = true,
+                };
+                if (settings.Existance("InitialCatalog"))
+                {
+                    builder.InitialCatalog = settings["InitialCatalog"];
+                }
+                if (!string.IsNullOrEmpty(settings["AttachDBFilename"]))
+                {
+                    builder.AttachDBFilename = settings["AttachDBFilename"];
+                }
+                return builder.ConnectionString;
             }
         }
     }
