@@ -1,5 +1,6 @@
-// Stand-in for an accessory on USB behind the firmware-update helper: keeps its firmware version, serial number and
-// corrupt state, and takes a written firmware. Set up from the environment when first asked for:
+// Stand-in for an accessory on USB behind 341's firmware-update helper: keeps its firmware version, serial number and
+// corrupt state, and takes a written firmware block by block (the application's, or with its boot on a full
+// update), reporting each block written. Set up from the environment when first asked for:
 //   ACCESSORY_FIRMWARE  firmware version, e.g. 1.0 ("corrupt": an accessory whose firmware is broken)
 //   ACCESSORY_SERIAL    serial number (default 2001000001)
 using System;
@@ -9,6 +10,8 @@ namespace CyveZo.Ratatosk.Helpers
 {
     public class SimulatedAccessory
     {
+        private const int BootBlocks = 4;
+        private const int ApplicationBlocks = 12;
         private static readonly Dictionary<string, SimulatedAccessory> Attached = new Dictionary<string, SimulatedAccessory>();
 
         private SimulatedAccessory()
@@ -23,18 +26,32 @@ namespace CyveZo.Ratatosk.Helpers
         public string SerialNumber { get; }
         public bool IsCorrupted { get; private set; }
 
-        public static SimulatedAccessory Get(CommunicationDeviceId deviceId)
+        public static SimulatedAccessory Get(string devicePath)
         {
-            if (!Attached.TryGetValue(deviceId.DevicePath, out var accessory))
+            if (!Attached.TryGetValue(devicePath, out var accessory))
             {
                 accessory = new SimulatedAccessory();
-                Attached[deviceId.DevicePath] = accessory;
+                Attached[devicePath] = accessory;
             }
             return accessory;
         }
 
-        public void Write(Version firmware)
+        /// <summary>
+        /// Writes the firmware's blocks, telling the percentage written after each; the accessory is corrupt until the
+        /// last one is written. A corrupt accessory's boot is broken: only a full write, which rewrites it, mends it.
+        /// </summary>
+        public void Write(Version firmware, bool full, Action<int> written)
         {
+            if (IsCorrupted && !full)
+            {
+                throw new InvalidOperationException("The accessory is corrupt: only a full update can write it.");
+            }
+            IsCorrupted = true;
+            int blocks = full ? BootBlocks + ApplicationBlocks : ApplicationBlocks;
+            for (int block = 1; block <= blocks; block++)
+            {
+                written(block * 100 / blocks);
+            }
             Version = firmware;
             IsCorrupted = false;
         }

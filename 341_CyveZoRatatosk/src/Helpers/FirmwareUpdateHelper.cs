@@ -1,8 +1,7 @@
-// Stand-in for the accessory firmware-update helper of the Ratatosk API that 223's accessory service was written
-// against (another version's CyveZo.Ratatosk.Helpers; no part holds it, and the accessories' USB update protocol
-// can't be had): it finds the update packages in the update locations, reads an accessory's version and serial
-// number, and writes a package to it, reporting the operation, the progress and the completion. The accessory behind
-// it is simulated (SimulatedAccessory). A package is a file *.fwu in an update location holding one element
+// The accessory firmware-update helper that 223's accessory service calls: it finds the update packages in the
+// update locations, reads an accessory's version and serial number, and writes a package to it, reporting the
+// operation, the progress of the accessory's own write and the completion. The accessory on USB behind it is
+// stubs/CyveZo.Ratatosk.FirmwareUpdate's SimulatedAccessory. A package is a file *.fwu in an update location holding
 //   <FirmwareUpdatePackage Device="<device name>" Version="1.2" Type="FirmwareUpdate|Repair" />
 using System;
 using System.Collections.Generic;
@@ -89,7 +88,7 @@ namespace CyveZo.Ratatosk.Helpers
 
         public static AccessoryDeviceVersion GetAccessoryDeviceVersion(CommunicationDeviceId deviceId)
         {
-            var accessory = SimulatedAccessory.Get(deviceId);
+            var accessory = SimulatedAccessory.Get(deviceId.DevicePath);
             return new AccessoryDeviceVersion { Version = accessory.Version, IsDeviceCorrupted = accessory.IsCorrupted };
         }
 
@@ -100,7 +99,7 @@ namespace CyveZo.Ratatosk.Helpers
         {
             if (!InfoCache.TryGetValue(deviceId.DevicePath, out var info))
             {
-                var accessory = SimulatedAccessory.Get(deviceId);
+                var accessory = SimulatedAccessory.Get(deviceId.DevicePath);
                 info = accessory.IsCorrupted ? null : new AccessoryInfo { Version = accessory.Version, SerialNumber = accessory.SerialNumber };
                 InfoCache[deviceId.DevicePath] = info;
             }
@@ -113,8 +112,9 @@ namespace CyveZo.Ratatosk.Helpers
         }
 
         /// <summary>
-        /// Writes the package to the accessory; a full update (a repair) also clears its corrupt state. The calibration
-        /// after the write is the accessory's own and is skipped on request.
+        /// Writes the package to the accessory, the progress following its write; a full update (a repair) rewrites its
+        /// boot too, and so mends a corrupt accessory. The calibration after the write is the accessory's own and is
+        /// skipped on request.
         /// </summary>
         public static void Update(FirmwareUpdatePackage package, CommunicationDeviceId deviceId, bool fullUpdate, bool skipCalibration)
         {
@@ -125,13 +125,9 @@ namespace CyveZo.Ratatosk.Helpers
                 {
                     throw new InvalidOperationException($"The package is for {package.DeviceName}, not {deviceId.DeviceName}.");
                 }
-                var accessory = SimulatedAccessory.Get(deviceId);
+                var accessory = SimulatedAccessory.Get(deviceId.DevicePath);
                 UpdateOperationHandler?.Invoke(null, new UpdateOperationEventArgs($"Writing firmware {package.Version} to {deviceId.DeviceName}"));
-                for (int percentage = 0; percentage <= 100; percentage += 25)
-                {
-                    UpdateProgressHandler?.Invoke(null, new UpdateProgressEventArgs(percentage));
-                }
-                accessory.Write(package.Version);
+                accessory.Write(package.Version, fullUpdate, percentage => UpdateProgressHandler?.Invoke(null, new UpdateProgressEventArgs(percentage)));
                 InfoCache.Remove(deviceId.DevicePath);
                 if (!skipCalibration)
                 {
