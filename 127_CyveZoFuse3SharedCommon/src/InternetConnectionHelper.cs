@@ -18,9 +18,12 @@ namespace CyveZo.Fuse3.Shared.Common
     /// </summary>
     public static class InternetConnectionHelper
     {
-        private static readonly Uri NcsiServerUri = new Uri("http://www.msftncsi.com/ncsi.txt");
-        private static readonly IPAddress? NCSI_SERVER_IP_ADDRESS = IPAddress.Parse("131.107.255.255");
-        private static readonly Uri[] HOSTS =
+        // The setting InternetCheckUri (the program's runtimeconfig, AppContext) points the check at one address of
+        // its own, by IP: it is then the DNS name, the IP, the host and the NCSI address that the check asks.
+        private static Uri? CheckUri => AppContext.GetData("InternetCheckUri") is string uri ? new Uri(uri) : null;
+        private static Uri NcsiServerUri => CheckUri ?? new Uri("http://www.msftncsi.com/ncsi.txt");
+        private static IPAddress? NCSI_SERVER_IP_ADDRESS => IPAddress.Parse(CheckUri?.Host ?? "131.107.255.255");
+        private static Uri[] HOSTS => CheckUri != null ? new[] { CheckUri } : new[]
         {
             new Uri("https://www.bing.com"),
             new Uri("https://www.Taobao.com"),
@@ -29,7 +32,7 @@ namespace CyveZo.Fuse3.Shared.Common
 
         private const string NCSI_SERVER_URL = "http://www.msftncsi.com/ncsi.txt";
         private const string NCSI_VALUE = "Microsoft NCSI";
-        private const string NCSI_DNS_URL = "dns.msftncsi.com";
+        private static string NCSI_DNS_URL => CheckUri?.Host ?? "dns.msftncsi.com";
         private static bool _HasInternetConnection;
         private const int MAX_SEMAPHORE_WAIT_TIMEOUT = 5000;
         private static SemaphoreSlim _SemaphoreSlim = new SemaphoreSlim(1, 1);

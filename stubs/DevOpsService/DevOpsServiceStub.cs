@@ -1,6 +1,7 @@
 // Stand-in for the DevOps update server that DRANOZA.DevOps.Agents.JALLERIX calls (the
 // "api/jallerix" endpoints). It serves the update files found in a folder on a local address
-// (127.0.0.1): listing, obsolete check, download with an event id, events, feature flags.
+// (127.0.0.1): listing, obsolete check, download with an event id, events; its root answers the
+// program's internet check (127's InternetConnectionHelper, setting InternetCheckUri).
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
@@ -28,23 +29,27 @@ namespace DevOpsService
 
         public List<UpdateFile> Updates { get; } = new List<UpdateFile>();
 
+        /// <summary>
+        /// The obsolete product versions, as Brand/Market/Version.
+        /// </summary>
         public HashSet<string> ObsoleteVersions { get; } = new HashSet<string>();
-
-        public Dictionary<string, bool> FeatureFlags { get; } = new Dictionary<string, bool>();
-
-        public string FeatureFlagsVersion { get; set; } = "1";
 
         public ConcurrentQueue<UpdateEvent> Events { get; } = new ConcurrentQueue<UpdateEvent>();
 
         /// <summary>
         /// Reads the files under folder laid out as Brand/Market/Type/Version/file (Market updates:
-        /// Version is the data version).
+        /// Version is the data version), and Brand/Market/obsolete.txt: the market's obsolete product
+        /// versions, one a line.
         /// </summary>
         public void AddFolder(string folder)
         {
             foreach (var file in Directory.EnumerateFiles(folder, "*", SearchOption.AllDirectories))
             {
                 var parts = System.IO.Path.GetRelativePath(folder, file).Split(System.IO.Path.DirectorySeparatorChar);
+                if (parts.Length == 3 && parts[2] == "obsolete.txt")
+                {
+                    ObsoleteVersions.UnionWith(File.ReadAllLines(file).Where(v => v.Trim() != "").Select(v => parts[0] + "/" + parts[1] + "/" + v.Trim()));
+                }
                 if (parts.Length != 5 || !Enum.TryParse(parts[2], out UpdateType type))
                 {
                     continue;
@@ -90,7 +95,7 @@ namespace DevOpsService
 
             app.Use(async (context, next) =>
             {
-                if (context.Request.Headers["X-GN-Subscription-Key"] == options.SubscriptionKey)
+                if (context.Request.Path == "/" || context.Request.Headers["X-GN-Subscription-Key"] == options.SubscriptionKey)
                 {
                     await next();
                     return;
@@ -99,8 +104,10 @@ namespace DevOpsService
                 await context.Response.WriteAsync(ToJson(ApiResult.ErrorResult(401, "Invalid subscription key")));
             });
 
+            app.MapGet("/", () => Results.Ok());
+
             app.MapGet("/api/jallerix/{brand}/{market}/{version}/updates/isobsolete",
-                (string version) => Reply(ApiResult.SuccessResult(options.ObsoleteVersions.Contains(version))));
+                (string brand, string market, string version) => Reply(ApiResult.SuccessResult(options.ObsoleteVersions.Contains(brand + "/" + market + "/" + version))));
 
             app.MapGet("/api/jallerix/{brand}/{market}/{version}/updates/{type}/{dataVersion}",
                 (string brand, string market, string version, UpdateType type, string dataVersion) =>
@@ -129,10 +136,6 @@ namespace DevOpsService
                 options.Events.Enqueue(updateEvent);
                 return Reply(ApiResult.SuccessResult(true));
             });
-
-            app.MapGet("/api/jallerix/{brand}/{market}/{version}/featureflags", () => Reply(ApiResult.SuccessResult(options.FeatureFlags)));
-
-            app.MapGet("/api/jallerix/{brand}/{productVersion}/fflagsversion", () => Reply(ApiResult.SuccessResult(options.FeatureFlagsVersion)));
 
             return app;
         }
