@@ -94,7 +94,7 @@ namespace ConsolePrograms.Tests
         {
             // The Coyote6's flash holds a storage identifier and the product identification of the
             // layout it names, as the product's own layout items write them; the layout's rows are
-            // in the configuration database CalroVo's settings name (Ratatosk.sqlite beside it).
+            // in the configuration database CalroVo's settings name (Ratatosk.db beside it: a .db file is SQLite by 354's rule).
             var layoutId = Guid.NewGuid();
             var identification = new ProductIdentificationItem { SerialNumber = "1600800001", DeviceName = "Coyote6.1.0.0.0.0" };
             var image = Coyote6Image();
@@ -103,7 +103,7 @@ namespace ConsolePrograms.Tests
                 var block = item.ToMemoryBlock();
                 ((byte[])block.Data).CopyTo(image, 0x50000 + block.Address);
             }
-            var database = Path.Combine(Path.GetDirectoryName(CalroVo), "Ratatosk.sqlite");
+            var database = Path.Combine(Path.GetDirectoryName(CalroVo), "Ratatosk.db");
             Configuration.ConnectionString = "Data Source=" + database;
             try
             {
