@@ -1,5 +1,6 @@
 using CyveZo.Ratatosk;
 using CyveZo.Ratatosk.Fitting;
+using CyveZo.XPlatform.Common;
 using System.Threading.Tasks;
 
 namespace CyveZo.Fuse2.DeviceAccessLayer
@@ -21,7 +22,7 @@ namespace CyveZo.Fuse2.DeviceAccessLayer
 
         /// <summary>
         /// Takes the communicator chosen outside this layer and the instruments' nodes into the
-        /// fitting session.
+        /// fitting session, and the nodes' device information into the detection.
         /// </summary>
         partial void SetDeviceAccess(object deviceCommunicator, object leftNode, object rightNode, ref Task setting)
         {
@@ -31,10 +32,11 @@ namespace CyveZo.Fuse2.DeviceAccessLayer
         private async Task SetDeviceAccessAsync(object deviceCommunicator, FittingNetworkNode leftNode, FittingNetworkNode rightNode)
         {
             await DeviceFittingSession.SetDeviceCommunicatorValues(deviceCommunicator).ConfigureAwait(false);
+            bool isWireless = Get<DeviceCommunication>().IsWireless;
             if (leftNode != null)
-                FittingSession.LeftNode = leftNode;
+                Get<DeviceDetect>().SetDeviceInformation(EarSide.Left, new DeviceInformation(leftNode, isWireless, EarSide.Left));
             if (rightNode != null)
-                FittingSession.RightNode = rightNode;
+                Get<DeviceDetect>().SetDeviceInformation(EarSide.Right, new DeviceInformation(rightNode, isWireless, EarSide.Right));
         }
 
         partial void UseFittingSession(object fittingSession)

@@ -305,6 +305,9 @@ namespace CyveZo.Fuse3.JALLERIX
             container.RegisterType<CyveZo.Fuse2.Connection.ConnectionStateMachine.IConnectionContext, CyveZo.Fuse2.Connection.ConnectionStateMachine.ConnectionContext>();
             container.RegisterType<CyveZo.Fuse2.Connection.ConnectLostStateMachine.IConnectionLostContext, CyveZo.Fuse2.Connection.ConnectLostStateMachine.ConnectionLostContext>();
             container.RegisterType<IConnectionMonitor, CyveZo.Fuse2.Connection.ConnectionMonitor>(new ContainerControlledLifetimeManager());
+            // The express fit flow (287), started as the connection flow is: its invoker and its context, one a flow.
+            container.RegisterType<IExpressFitInvoker, CyveZo.Fuse2.ExpressFit.ExpressFitInvoker>();
+            container.RegisterType<CyveZo.Fuse2.ExpressFit.ExpressFitStateMachine.IExpressFitContext, CyveZo.Fuse2.ExpressFit.ExpressFitStateMachine.ExpressFitContext>();
 
             _Logger = Container.Resolve<ICyveZoLogger>();
             _EventAggregator = Container.Resolve<IEventAggregator>();
