@@ -209,7 +209,7 @@ namespace CyveZo.Fuse2.DeviceAccessLayer
 
                 _TotalDeviceTime += stopWatch.Elapsed.TotalSeconds;
                 CyveZoLogger.Instance.Log($"Total{nameof(SideOperation)}Time{_SideTag}::{commandName}: {_TotalDeviceTime}", Category.Debug);
-                if (commandName.Contains("Detect"))
+                if (commandName?.Contains("Detect") == true)
                 {
                     _TotalDeviceTime = 0;
                 }

@@ -196,5 +196,18 @@ namespace JALLERIX.Tests
             Assert.False(_Step.IsEnabled);
             Assert.IsType<DeviceDetectionWirelessState>(context.CurrentState);
         }
+
+        [Fact]
+        public async Task TheDetectionPagesAutoFitStartsTheFlowThroughTheProgramsInvoker()
+        {
+            ExpressFit(Fake.Of<ISystemStateService>(), Fake.Of<IFittingAPIConnectionHandler>());
+            // As App.RegisterTypes registers it, beside the connection invoker.
+            ((IContainerRegistry)ContainerLocator.Current).Register<IExpressFitInvoker, CyveZo.Fuse2.ExpressFit.ExpressFitInvoker>();
+
+            // The AutoFit the web connection handler starts on its event hands back the flow it started.
+            IExpressFitContext flow = await ContainerLocator.Container.Resolve<IExpressFitInvoker>().BeginExpressFit(false);
+
+            Assert.IsType<DeviceDetectionWirelessState>(flow.CurrentState);
+        }
     }
 }
