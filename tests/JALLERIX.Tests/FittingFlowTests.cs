@@ -1,17 +1,14 @@
 using System;
 using System.IO;
 using System.Threading.Tasks;
-using CyveZo.Fuse2.Connection;
 using CyveZo.Fuse2.Connection.ViewModels.Interfaces;
 using CyveZo.Fuse2.FittingFrameWorkAPI.Interfaces;
 using CyveZo.Ratatosk;
 using CyveZo.XPlatform.Common;
 using Prism.Ioc;
 using Prism.Modularity;
-using Prism.Regions;
 using Unity;
 using Xunit;
-using static JALLERIX.Tests.LandingPageViewModelTests;
 
 namespace JALLERIX.Tests
 {
@@ -38,7 +35,7 @@ namespace JALLERIX.Tests
         }
 
         [Fact]
-        public async Task TheInstrumentChosenOnTheWebsDetectionPageIsTheOneTheFrameworkDetectedAndConnects()
+        public async Task TheInstrumentChosenOnTheWebsDetectionPageIsTheOneTheFrameworksDetectionHolds()
         {
             var (container, _) = await StateMachineTests.StartPlay();
             IFittingAPIConnectionHandler connection = container.Resolve<IFittingFrameWorkAPI>().Connection;
