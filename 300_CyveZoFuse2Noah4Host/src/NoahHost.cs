@@ -845,7 +845,7 @@ public class NoahHost : INoahHost, IRemHost
                     _ => CyvezoUnknownPatient,
                 };
 
-                PatientType label = PatientType.Undefined;
+                PatientType label = PatientType.Noah;
                 string accNumber = identifier,
                        auxIDString1 = createdBy;
                 long auxIDLong1 = noahPatient.Id;

@@ -138,8 +138,8 @@ namespace Prism.Regions
             var adapter = mappings.GetMapping(host.GetType());
             var region = adapter.Initialize(host, GetRegionName(host));
             host.SetValue(ObservableRegionProperty, region);
-            var context = host.ReadLocalValue(RegionContextProperty);
-            if (context != DependencyProperty.UnsetValue)
+            var context = GetRegionContext(host);
+            if (context != null)
                 region.Context = context;
             regionManager.Regions.Add(region);
             return true;

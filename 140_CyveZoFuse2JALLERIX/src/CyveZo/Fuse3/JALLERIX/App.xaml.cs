@@ -300,6 +300,8 @@ namespace CyveZo.Fuse3.JALLERIX
             CyveZo.Fuse2.EllaTor.SystemStateService.InitializeTypes((t1, t2) => container.RegisterType(t1, t2, new ContainerControlledLifetimeManager()));
             container.RegisterType<ISystemStateService, CyveZo.Fuse2.EllaTor.SystemStateService>(new ContainerControlledLifetimeManager());
             container.RegisterType<CyveZo.Fuse2.UndoRedoService.Interfaces.IUndoRedoService, CyveZo.Fuse2.UndoRedoService.UndoRedoService>(new ContainerControlledLifetimeManager());
+            // The hosts' helper that every host (NoahModule's, XMLModule's) takes, before any host group loads.
+            container.RegisterType<CyveZo.Fuse2.Hosts.Interfaces.IHostHelper, CyveZo.Fuse2.HostData.HostHelper>(new ContainerControlledLifetimeManager());
             // The connection flow (275): its invoker and contexts, one a flow, and the one monitor of a lost connection.
             container.RegisterType<IConnectionInvoker, CyveZo.Fuse2.Connection.ConnectionInvoker>();
             container.RegisterType<CyveZo.Fuse2.Connection.ConnectionStateMachine.IConnectionContext, CyveZo.Fuse2.Connection.ConnectionStateMachine.ConnectionContext>();
