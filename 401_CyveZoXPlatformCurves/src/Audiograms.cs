@@ -14,9 +14,10 @@ namespace CyveZo.XPlatform.Curves
         /// </summary>
         public event EventHandler<AudiogramChangeEventArgs> AudiogramChanged;
 
+        /// <summary>The audiogram of an ear, null for an ear that has none.</summary>
         public new Audiogram this[EarSide side]
         {
-            get => base[side];
+            get => TryGetValue(side, out var audiogram) ? audiogram : null;
             set
             {
                 base[side] = value;

@@ -115,16 +115,24 @@ namespace JALLERIX.Tests
             FeatureID = id, IsVisible = true, Enabled = true, FeatureValues = values.Select(v => new FeatureValue { FeatureValueId = v }).ToList(),
         };
 
-        /// <summary>The advanced features page's feature list as its view model builds it, on a linked binaural page.</summary>
+        /// <summary>The advanced features page's feature list as its view model builds it, on a binaural page of one compression mode.</summary>
         private static async Task<CombinedFeaturesManager> FeaturesPage(IFittingAPIFeaturesHandler features)
         {
             // The program's container, which the features' analytics commands ask.
             ContainerLocator.ResetContainer();
             ContainerLocator.SetContainerExtension(() => new UnityContainerExtension());
             var config = Fake.Of<IConfigMan>(new() { ["get_StrServiceManager"] = _ => new StringServiceManager() });
-            var manager = new CombinedFeaturesManager(features, Fake.Of<IFittingAPIEarToEarHandler>(), Fake.Of<IFittingAPISessionPropertiesHandler>(),
+            // The page's context as the program hands it on: the sections' view model shares the main system content's,
+            // which the adjustments region takes from it (AdvancedFeaturesSectionsView.xaml:23, binding WPF runs) and
+            // hands to the page's view model, which builds this manager on it.
+            Assert.Contains("FittingContext", NoahSessionTests.Baml(typeof(AdvancedFeaturesModule).Assembly, "advancedfeaturessectionsview"));
+            var regions = Fake.Of<IRegionCollection>(new() { ["ContainsRegionWithName"] = _ => true, ["get_Item"] = _ => Fake.Of<IRegion>() });
+            var session = Fake.Of<IFittingAPISessionPropertiesHandler>(new() { ["GetActiveProductSide"] = _ => EarSide.Both });
+            var sections = new AdvancedFeaturesSectionsViewModel(session, Fake.Of<IRegionManager>(new() { ["get_Regions"] = _ => regions }), Fake.Of<IFittingAPIGainHandler>());
+            sections.Initialize();
+            var manager = new CombinedFeaturesManager(features, Fake.Of<IFittingAPIEarToEarHandler>(), session,
                 Fake.Of<IFittingAPIProgramsHandler>(), Fake.Of<IFittingAPISpeechInNoiseConverterHandler>(), CyveZoLogger.Instance, null,
-                new FittingContext { IsBinaural = true, IsUILinked = true }, new EventAggregator(), config, null, null);
+                sections.FittingContext, new EventAggregator(), config, null, null);
             await manager.InitializeAsync();
             return manager;
         }

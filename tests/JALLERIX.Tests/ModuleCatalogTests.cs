@@ -17,7 +17,11 @@ namespace JALLERIX.Tests
         /// is pointed at once ConfigMan has read its own settings file, as in the program, and only
         /// while the catalog reads it.
         /// </summary>
-        internal static Dictionary<string, CyveZoModuleInfo> ShippedModules()
+        internal static Dictionary<string, CyveZoModuleInfo> ShippedModules() =>
+            ShippedCatalog().Modules.OfType<CyveZoModuleInfo>().ToDictionary(m => m.ModuleName);
+
+        /// <summary>The program's catalog (App.CreateModuleCatalog) read from the shipped config.</summary>
+        internal static CyveZoModuleConfigurationCatalog ShippedCatalog()
         {
             _ = CyveZo.Fuse2.Config.ConfigMan.Instance;
             var dir = AppContext.BaseDirectory;
@@ -27,7 +31,7 @@ namespace JALLERIX.Tests
                 Environment.CurrentDirectory = dir;
                 var catalog = new CyveZoModuleConfigurationCatalog(null);
                 catalog.Initialize();
-                return catalog.Modules.OfType<CyveZoModuleInfo>().ToDictionary(m => m.ModuleName);
+                return catalog;
             }
             finally
             {

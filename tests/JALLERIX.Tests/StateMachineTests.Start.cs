@@ -32,22 +32,29 @@ namespace JALLERIX.Tests
         /// <summary>The start as App.RegisterTypes and "-play" run it, to its waiting PlayGroundState.</summary>
         internal static async Task<(IUnityContainer, ISystemStateService)> StartPlay()
         {
+            var container = StartRegistrations();
+            var service = container.Resolve<ISystemStateService>();
+            // "-play": the one start mode whose waiting state opens no window.
+            await service.StartFittingSoftware("-play");
+            return (container, service);
+        }
+
+        /// <summary>What App.RegisterTypes registers for the start; the WPF dispatcher is replaced by one that runs inline.</summary>
+        internal static IUnityContainer StartRegistrations()
+        {
             ContainerLocator.ResetContainer();
             ContainerLocator.SetContainerExtension(() => new UnityContainerExtension());
             var container = ((IContainerExtension<IUnityContainer>)ContainerLocator.Current).Instance;
-            // What App.RegisterTypes registers; the WPF dispatcher is replaced by one that runs inline.
             container.RegisterInstance<ICyveZoLogger>(CyveZoLogger.Instance);
             CyveZo.Fuse3.Logging.Analytics.Analytics.PerformRegistration((t, o) => container.RegisterInstance(t, o));
             container.RegisterInstance<IEventAggregator>(new EventAggregator());
             container.RegisterInstance<IDispatcher>(new InlineDispatcher());
             container.RegisterInstance<IConfigMan>(ConfigMan.Instance);
+            ConfigMan.Instance.RegisterServices((type, instance) => container.RegisterInstance(type, instance), (service, implementation) => container.RegisterType(service, implementation));
             SystemStateService.InitializeTypes((t1, t2) => container.RegisterType(t1, t2, new ContainerControlledLifetimeManager()));
             container.RegisterType<ISystemStateService, SystemStateService>(new ContainerControlledLifetimeManager());
-
-            var service = container.Resolve<ISystemStateService>();
-            // "-play": the one start mode whose waiting state opens no window.
-            await service.StartFittingSoftware("-play");
-            return (container, service);
+            container.RegisterType<CyveZo.Fuse2.Hosts.Interfaces.IHostHelper, CyveZo.Fuse2.HostData.HostHelper>(new ContainerControlledLifetimeManager());
+            return container;
         }
 
         [Fact]

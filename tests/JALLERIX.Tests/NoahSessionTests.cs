@@ -1,0 +1,156 @@
+using System;
+using System.Linq;
+using System.Reflection;
+using System.Resources;
+using System.Text;
+using System.Threading.Tasks;
+using CyveZo.Fuse2.ContextClient;
+using CyveZo.Fuse2.EllaTor;
+using CyveZo.Fuse2.EllaTor.States;
+using CyveZo.Fuse2.FittingFrameWorkAPI.Interfaces;
+using CyveZo.Fuse2.HostData;
+using CyveZo.Fuse2.Hosts.Interfaces;
+using CyveZo.Fuse2.Noah4Host;
+using CyveZo.Fuse2.StateMachineCore;
+using CyveZo.Fuse3.Configuration.Interfaces;
+using CyveZo.Fuse3.Dialogs.Interfaces;
+using CyveZo.Fuse3.FittingFrameworkAPI.Interfaces;
+using CyveZo.Fuse3.Shared.Common;
+using CyveZo.Fuse3.WebHost;
+using CyveZo.XPlatform.Common;
+using CyveZo.XPlatform.Curves;
+using Microsoft.Extensions.DependencyInjection;
+using ModuleApiProxyLib;
+using Prism.Ioc;
+using Prism.Modularity;
+using Prism.Regions;
+using Unity;
+using Unity.Lifetime;
+using Xunit;
+using static JALLERIX.Tests.LandingPageViewModelTests;
+
+namespace JALLERIX.Tests
+{
+    /// <summary>
+    /// The fitting program started from Noah through its own registrations and state machine, with only Noah (the
+    /// office system, stubs/ModuleApiProxyLib) stood in: the patient's load, the fitting session's regions and the save.
+    /// </summary>
+    [Collection(nameof(ContainerLocator))]
+    public class NoahSessionTests
+    {
+        /// <summary>
+        /// "-noah" started as App starts it, to PatientDataLoadingState, whose activation first brings WPF's window
+        /// forward (PatientDataLoadingState.cs:111); the office holds the patient and a left audiogram.
+        /// </summary>
+        private static async Task<(IUnityContainer, ISystemContext, IFittingAPIHostHandler)> NoahStart()
+        {
+            var office = ModuleApiLib.Instance;
+            office.OpenPatient = new SharedLib.Models.Patient { Id = 21, FirstName = "Ada", LastName = "Lind" };
+            var left = new Audiogram(EarSide.Left, new short[] { 500, 1000 });
+            left.AirConduction.CurvePoints[0].Intensity = 30;
+            left.AirConduction.CurvePoints[1].Intensity = 45;
+            await office.CreateAction(new SharedLib.Models.NewAction { DataType = new SharedLib.Models.DataType { Code = 1, Format = 200 }, PublicData = new NoahAudiogramWriter(left, null).Write() }, null);
+
+            var container = StateMachineTests.StartRegistrations();
+            // Prism's own registrations (PrismApplicationBase.RegisterRequiredTypes) with the program's catalog
+            // (App.CreateModuleCatalog); the region manager and dialogs are WPF's.
+            container.RegisterInstance((IContainerExtension)ContainerLocator.Current);
+            container.RegisterInstance<IModuleCatalog>(ModuleCatalogTests.ShippedCatalog());
+            container.RegisterType<IModuleInitializer, ModuleInitializer>(new ContainerControlledLifetimeManager());
+            container.RegisterType<IModuleManager, ModuleManager>(new ContainerControlledLifetimeManager());
+            container.RegisterInstance(Fake.Of<IRegionManager>());
+            container.RegisterInstance(Fake.Of<ICyveZoDialogService>());
+            new ServiceCollection().AddWebpageActionRequest(container);
+            var modules = container.Resolve<IModuleManager>();
+            // The catalog's modules loaded at the start (ModuleManager.Run), of them the event relay's.
+            modules.LoadModule("EventHandlingModule");
+            // NoahState loads the Noah group through ModuleLoader.Load, whose PerformModuleLoad names WPF's
+            // dispatcher (ModuleLoader.cs:286) and so fails here: the same module manager loads it before.
+            modules.LoadModule("NoahModule");
+            // Noah's installed version is read from the Windows registry as the host connects (NoahConstants.cs:45):
+            // the office is connected as Connect connects it and the host is left connected.
+            await office.Connect(container.Resolve<IConfigMan>().NoahModuleId, false, false);
+            typeof(NoahHost).GetField("_Connected", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(container.Resolve<INoahHost>(), true);
+
+            var context = container.Resolve<ISystemContext>();
+            var wpf = await Record.ExceptionAsync(() => container.Resolve<ISystemStateService>().StartFittingSoftware("-noah"));
+            Assert.Equal("PresentationFramework", new AssemblyName(Assert.IsType<System.IO.FileNotFoundException>(wpf).FileName).Name);
+            Assert.IsType<PatientDataLoadingState>(context.CurrentState);
+            return (container, context, container.Resolve<IFittingAPIHostHandler>());
+        }
+
+        [Fact]
+        public async Task ANoahStartLoadsThePatientAndTheirAudiogramUpToTheLaunchPad()
+        {
+            var (container, context, hosts) = await NoahStart();
+            // NoahState handed the Noah host (built on the start's hosts' helper) to the framework.
+            var noah = Assert.IsType<NoahHost>(container.Resolve<INoahHost>());
+            Assert.Same(noah, hosts.Host);
+            Assert.True(context.Parameters["StartFromLaunchPad"].GetValueAs<bool>());
+
+            // PatientDataLoadingState.LoadPatientData, after the window.
+            Assert.Equal(CommunicationStatusMessage.Success, await hosts.LoadFromHost());
+            var patient = container.Resolve<IFittingAPISessionPropertiesHandler>().Patient;
+            Assert.Equal(("Ada", "Lind", PatientType.Noah), (patient.FirstName, patient.LastName, patient.PatientType));
+            Assert.Equal(new[] { 30.0, 45.0 }, hosts.AudiogramLeft.AirConduction.CurvePoints.Select(p => p.Intensity));
+
+            // The loading state moves on (PatientDataEvaluationState) to the launch pad with the patient, whose
+            // activation brings WPF's window forward (LaunchPadPatientLoadedState.cs:59).
+            await Record.ExceptionAsync(() => context.RaiseActionPerformed(new ParameterCollection()));
+            Assert.IsType<LaunchPadPatientLoadedState>(context.CurrentState);
+        }
+
+        [Fact]
+        public async Task ASavedSessionIsWrittenToNoahAndReadBack()
+        {
+            var (container, _, hosts) = await NoahStart();
+            await hosts.LoadFromHost();
+            var session = container.Resolve<IFittingAPISessionPropertiesHandler>();
+            session.Notes = "Gain raised at 2 kHz";
+            CyveZo.Fuse3.Logging.CyveZoLogger.Instance.ExceptionLogged += (s, e) => Console.WriteLine($"XX {e.Value}");
+
+            // PerformSaveViewModel's save (a WPF screen) ends in the framework's SaveToHost.
+            Assert.Equal(CommunicationStatusMessage.Success, await hosts.SaveToHost(false));
+            session.Notes = null;
+            Assert.Equal(CommunicationStatusMessage.Success, await hosts.LoadFromHost());
+
+            Assert.Equal("Gain raised at 2 kHz", session.Notes);
+            Assert.Equal(PatientType.Noah, session.Patient.PatientType);
+            Assert.NotNull(((FittingDataFactory)session.FittingDataFactory).Others);
+        }
+
+        [Fact]
+        public void TheFittingSessionsPagesDeclareTheRegionsItsNavigationsAndModulesName()
+        {
+            // FittingSessionState loads the first page's module (FittingModule, of the Fitting group with the gain
+            // adjustment's; the program strip's loads with the rest); its navigations (FittingSessionState.cs:145,
+            // 201-205, 257) and the modules' view registrations (FittingModule.cs:67-69, 77; GainAdustmentModule.cs:53-56;
+            // ProgramStripModule.cs:43-46; MenuModule.cs:90) run on WPF's dispatcher into the regions the views
+            // declare (322's RegionManagerExtension holds the rest): each view's compiled XAML names its regions.
+            var modules = ModuleCatalogTests.ShippedModules();
+            Assert.Equal(new[] { "Fitting" }, modules["FittingModule"].Group);
+            Assert.Equal(new[] { "Fitting" }, modules["GainAdustmentModule"].Group);
+            Assert.Contains("ProgramStripModule", modules.Keys);
+            var fitting = typeof(CyveZo.Fuse2.Fitting.FittingModule).Assembly;
+            var program = typeof(CyveZo.Fuse2.JALLERIX.ViewModels.MainViewModel).Assembly;
+            Assert.All(new (Assembly, string, string[])[]
+            {
+                (fitting, "fittingpage", new[] { "FittingWholePage" }),
+                (fitting, "fittingpagemaincontent", new[] { "FittingContent", "FittingFooterContent" }),
+                // The adjustments take the sections' shared fitting context (GainGridViewModel reads it).
+                (fitting, "fittingsectionsview", new[] { "ChartsContent", "ProgramStrip", "Programs", "FittingAdjustments", "FittingContext" }),
+                (program, "mainsystemcontentview", new[] { "MainContent" }),
+                // x:Static names its members after their lengths.
+                (program, "mainview", new[] { "CyveZo.Fuse2.UICommon.RegionNames", "\u0004Menu", "\u000fMenuRightRegion", "\u0011MainSystemContent" }),
+            }, view => Assert.All(view.Item3, region => Assert.Contains(region, Baml(view.Item1, view.Item2))));
+        }
+
+        /// <summary>The compiled XAML of a view, as its text.</summary>
+        internal static string Baml(Assembly assembly, string view)
+        {
+            using var reader = new ResourceReader(assembly.GetManifestResourceStream(assembly.GetName().Name + ".g.resources"));
+            reader.GetResourceData($"views/{view}.baml", out _, out var data);
+            return Encoding.UTF8.GetString(data);
+        }
+    }
+}
