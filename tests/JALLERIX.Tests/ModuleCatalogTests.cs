@@ -20,7 +20,6 @@ namespace JALLERIX.Tests
         internal static Dictionary<string, CyveZoModuleInfo> ShippedModules() =>
             ShippedCatalog().Modules.OfType<CyveZoModuleInfo>().ToDictionary(m => m.ModuleName);
 
-        /// <summary>The program's catalog (App.CreateModuleCatalog) read from the shipped config.</summary>
         internal static CyveZoModuleConfigurationCatalog ShippedCatalog()
         {
             _ = CyveZo.Fuse2.Config.ConfigMan.Instance;
