@@ -4,7 +4,6 @@ using System.Threading.Tasks;
 using CyveZo.Fuse2.AdvancedFeatures;
 using CyveZo.Fuse2.AdvancedFeatures.Models;
 using CyveZo.Fuse2.AdvancedFeatures.ViewModels;
-using CyveZo.Fuse2.FittingInfrastructure.Models;
 using CyveZo.Fuse2.FittingFrameWorkAPI.Interfaces;
 using CyveZo.Fuse2.StringService;
 using CyveZo.Fuse2.UI.FeaturesModels;

@@ -45,6 +45,8 @@ namespace JALLERIX.Tests
             registry.RegisterInstance<IConfigMan>(ConfigMan.Instance);
             ConfigMan.Instance.RegisterServices((type, instance) => registry.RegisterInstance(type, instance), (service, implementation) => registry.Register(service, implementation));
             extension.GetContainer().RegisterType<IMenuProviderRegistry, MenuProviderRegistry>(new Unity.Lifetime.ContainerControlledLifetimeManager());
+            // The hosts' helper, as App.RegisterTypes registers it.
+            extension.GetContainer().RegisterType<CyveZo.Fuse2.Hosts.Interfaces.IHostHelper, CyveZo.Fuse2.HostData.HostHelper>(new Unity.Lifetime.ContainerControlledLifetimeManager());
             registry.RegisterInstance(Fake.Of<IRegionManager>());
             registry.RegisterInstance(Fake.Of<IMenuService>());
             registry.RegisterInstance(Fake.Of<CyveZo.Fuse3.Dialogs.Interfaces.ICyveZoDialogService>());

@@ -18,6 +18,8 @@ using static JALLERIX.Tests.LandingPageViewModelTests;
 
 namespace JALLERIX.Tests
 {
+    // The office system (stand-in) is one for the process, which NoahSessionTests opens its patients in too.
+    [Collection(nameof(Prism.Ioc.ContainerLocator))]
     public class NoahHostTests
     {
         [Fact]

@@ -4,6 +4,7 @@ using System.Reflection;
 using System.Resources;
 using System.Text;
 using System.Threading.Tasks;
+using CyveZo.Fuse2.Config;
 using CyveZo.Fuse2.ContextClient;
 using CyveZo.Fuse2.EllaTor;
 using CyveZo.Fuse2.EllaTor.States;
@@ -42,16 +43,22 @@ namespace JALLERIX.Tests
         /// "-noah" started as App starts it, to PatientDataLoadingState, whose activation first brings WPF's window
         /// forward (PatientDataLoadingState.cs:111); the office holds the patient and a left audiogram.
         /// </summary>
-        private static async Task<(IUnityContainer, ISystemContext, IFittingAPIHostHandler)> NoahStart()
+        private static async Task<(IUnityContainer, ISystemContext, IFittingAPIHostHandler)> NoahStart(int patientId)
         {
             var office = ModuleApiLib.Instance;
-            office.OpenPatient = new SharedLib.Models.Patient { Id = 21, FirstName = "Ada", LastName = "Lind" };
+            office.OpenPatient = new SharedLib.Models.Patient { Id = patientId, FirstName = "Ada", LastName = "Lind" };
             var left = new Audiogram(EarSide.Left, new short[] { 500, 1000 });
             left.AirConduction.CurvePoints[0].Intensity = 30;
             left.AirConduction.CurvePoints[1].Intensity = 45;
             await office.CreateAction(new SharedLib.Models.NewAction { DataType = new SharedLib.Models.DataType { Code = 1, Format = 200 }, PublicData = new NoahAudiogramWriter(left, null).Write() }, null);
 
+            // As App starts: the background service, then ConfigMan registering its start-up actions (a fresh one, as in
+            // StartPhasesTests), the registrations and the state machine.
+            JALLERIXBackgroundService.Initialize(null);
+            var configMan = (ConfigMan)Activator.CreateInstance(typeof(ConfigMan), nonPublic: true);
             var container = StateMachineTests.StartRegistrations();
+            container.RegisterInstance<IConfigMan>(configMan);
+            configMan.RegisterServices((type, instance) => container.RegisterInstance(type, instance), (service, implementation) => container.RegisterType(service, implementation));
             // Prism's own registrations (PrismApplicationBase.RegisterRequiredTypes) with the program's catalog
             // (App.CreateModuleCatalog); the region manager and dialogs are WPF's.
             container.RegisterInstance((IContainerExtension)ContainerLocator.Current);
@@ -82,7 +89,7 @@ namespace JALLERIX.Tests
         [Fact]
         public async Task ANoahStartLoadsThePatientAndTheirAudiogramUpToTheLaunchPad()
         {
-            var (container, context, hosts) = await NoahStart();
+            var (container, context, hosts) = await NoahStart(21);
             // NoahState handed the Noah host (built on the start's hosts' helper) to the framework.
             var noah = Assert.IsType<NoahHost>(container.Resolve<INoahHost>());
             Assert.Same(noah, hosts.Host);
@@ -103,20 +110,22 @@ namespace JALLERIX.Tests
         [Fact]
         public async Task ASavedSessionIsWrittenToNoahAndReadBack()
         {
-            var (container, _, hosts) = await NoahStart();
+            var (container, _, hosts) = await NoahStart(22);
             await hosts.LoadFromHost();
+            // Ready (App.SystemStateService_Ready): the pending phases load the strings and make the framework's remaining handlers.
+            await JALLERIXBackgroundService.ExecutePendingPhases().WaitAsync(TimeSpan.FromSeconds(60));
             var session = container.Resolve<IFittingAPISessionPropertiesHandler>();
-            session.Notes = "Gain raised at 2 kHz";
-            CyveZo.Fuse3.Logging.CyveZoLogger.Instance.ExceptionLogged += (s, e) => Console.WriteLine($"XX {e.Value}");
+            async Task<short[]> Saved() => (await ModuleApiLib.Instance.GetSessions(false)).SelectMany(s => s.Actions).Select(a => a.DataType.Code).ToArray();
+            Assert.Equal(new short[] { 1 }, await Saved());
 
-            // PerformSaveViewModel's save (a WPF screen) ends in the framework's SaveToHost.
+            // PerformSaveViewModel's save (a WPF screen) ends in the framework's SaveToHost; the host then reads the
+            // session back (a second LoadFromHost stops at its copy of the REM data, FittingAPIHostHandler.cs:769).
             Assert.Equal(CommunicationStatusMessage.Success, await hosts.SaveToHost(false));
-            session.Notes = null;
-            Assert.Equal(CommunicationStatusMessage.Success, await hosts.LoadFromHost());
-
-            Assert.Equal("Gain raised at 2 kHz", session.Notes);
-            Assert.Equal(PatientType.Noah, session.Patient.PatientType);
-            Assert.NotNull(((FittingDataFactory)session.FittingDataFactory).Others);
+            // The session's others (257) and questions (259) beside the audiogram, read back as the host reads them.
+            Assert.Superset(new System.Collections.Generic.HashSet<short> { 1, 257, 259 }, new System.Collections.Generic.HashSet<short>(await Saved()));
+            Assert.Contains("<Others", ((FittingDataFactory)await hosts.Host.LoadFittingDataFactory()).Others);
+            var audiogram = (await hosts.Host.LoadAudiograms(session.Patient)).Single(a => a.Side == EarSide.Left);
+            Assert.Equal(new[] { 30.0, 45.0 }, audiogram.AirConduction.CurvePoints.Select(p => p.Intensity));
         }
 
         [Fact]

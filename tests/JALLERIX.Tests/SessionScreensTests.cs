@@ -121,11 +121,11 @@ namespace JALLERIX.Tests
             Assert.Equal(typeof(CyveZo.Fuse2.Patient.PatientModule), Type.GetType(modules["PatientModule"].ModuleType));
 
             var (registry, container) = FittingScreensTests.StartRegistrations();
-            registry.RegisterInstance(Fake.Of<IHostHelper>());
             registry.RegisterInstance(Fake.Of<DRANOZA.Steganography.Interfaces.ISteganographyService>());
             container.Resolve<CyveZo.Fuse2.Noah.NoahModule>().RegisterTypes(registry);
-            // The Noah host is the program's one host under both names.
+            // The Noah host is the program's one host under both names, on the start's hosts' helper.
             var noah = Assert.IsType<CyveZo.Fuse2.Noah4Host.NoahHost>(container.Resolve<INoahHost>());
+            Assert.Same(container.Resolve<IHostHelper>(), typeof(CyveZo.Fuse2.Noah4Host.NoahHost).GetField("_HostHelper", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(noah));
             Assert.Same(noah, container.Resolve<IHost>());
 
             // PatientModule's RegisterTypes names WPF dialogs, so it is followed through the code; the
