@@ -1,9 +1,18 @@
+using System;
+using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
+using System.Reflection;
 using System.Threading.Tasks;
+using CyveZo.Nibelung.Core.Device;
 using CyveZo.Ratatosk;
 using CyveZo.Ratatosk.Helpers;
+using DRANOZA.Fitting.DeviceAccess;
+using DRANOZA.Fitting.DeviceAccess.DeviceCommunicators;
 using DRANOZA.Rfu.Service.Client;
+using Nibelung.CPD;
+using NoahLinkDongle;
 using CyveZo.Ratatosk.Communication;
 using CyveZo.Ratatosk.Fitting;
 using DRANOZA.Updates.FW.Services.AccessoryFWUpdater.Implementations;
@@ -27,16 +36,72 @@ namespace DRANOZA.Tests
     /// </summary>
     public class AccessoryUpdateManagerTests
     {
-        private static IServiceScope CreateScope()
+        /// <summary>
+        /// The services as the web host registers them, the USB monitor (WMI) replaced by the
+        /// given plug events.
+        /// </summary>
+        internal static IServiceCollection Register(IServiceCollection services, IConfiguration configuration, PlugEvents plugEvents = null)
         {
-            var configuration = new ConfigurationBuilder().Build();
-            return new ServiceCollection()
-                .AddLogging()
-                .AddSingleton<IConfiguration>(configuration)
-                .RegisterRfuServiceClient()
-                .RegisterUpdatesFWServices(configuration)
-                .BuildServiceProvider()
-                .CreateScope();
+            return services.AddLogging().AddSingleton(configuration).RegisterRfuServiceClient().RegisterUpdatesFWServices(configuration)
+                .UseDeviceAccess().AddSingleton<ICommunicationDeviceMonitor>(plugEvents ?? new PlugEvents());
+        }
+
+        private static IServiceScope CreateScope(PlugEvents plugEvents = null)
+        {
+            return Register(new ServiceCollection(), new ConfigurationBuilder().Build(), plugEvents).BuildServiceProvider().CreateScope();
+        }
+
+        /// <summary>
+        /// The plug and unplug events the USB monitor raises.
+        /// </summary>
+        internal sealed class PlugEvents : ICommunicationDeviceMonitor
+        {
+            public event Action<string> CommunicationDeviceRemoved;
+            public event Action<string> CommunicationDeviceAdded;
+            public void Plug(string name) => CommunicationDeviceAdded?.Invoke(name);
+            public void Unplug(string name) => CommunicationDeviceRemoved?.Invoke(name);
+            public Task Initialize() => Task.CompletedTask;
+            public bool IsCommunicationDeviceConnected(string communicationDeviceName) => false;
+            public void Dispose() { }
+        }
+
+        /// <summary>
+        /// Lists the simulated dongle where the USB enumerator would list the plugged-in ones.
+        /// </summary>
+        private sealed class SimulatedDongleEnumerator : DeviceEnumeratorBase, IUsbDeviceFactory
+        {
+            private readonly SimulatedDongle _Dongle = new SimulatedDongle(new byte[] { 6, 5, 4, 3, 2, 1 }, new byte[256]);
+
+            public IDevice CreateUsbDevice(string devicePath, int index) => _Dongle;
+
+            protected override void EnumerateDevicesWorker(bool includeBrickedDevices)
+            {
+                Devices = new List<IEnumeratedDevice> { new EnumeratedDevice(this, _Dongle.DevicePath, 0, true) };
+            }
+        }
+
+        [Fact]
+        public void TheManagerFollowsTheDonglesPlugAndUnplug()
+        {
+            CommunicationReflector.Instance.AddAdditionalAssemblyForReflectionScan(typeof(FittingDongle).Assembly.GetName().Name);
+            CommunicationReflector.Instance.Rescan();
+            var usb = (DeviceEnumerator)typeof(FittingDongleEnumerator).GetField("enumerator", BindingFlags.NonPublic | BindingFlags.Instance)
+                .GetValue(CommunicationReflector.Instance.GetEnumerator<FittingDongleEnumerator>());
+            usb.ChangeEnumerator(new SimulatedDongleEnumerator());
+            var plugEvents = new PlugEvents();
+            using var scope = CreateScope(plugEvents);
+            var manager = scope.ServiceProvider.GetRequiredService<IAccessoryUpdateManager>();
+            var changes = new BlockingCollection<bool>();
+            manager.CommunicationDeviceConnectionChanged += (_, connected) => changes.Add(connected);
+
+            plugEvents.Plug("FittingDongle:0");
+            Assert.True(changes.TryTake(out var plugged, 10000) && plugged);
+            Assert.True(manager.IsCommunicationDeviceConnected());
+            plugEvents.Unplug("FittingDongle:0");
+            Assert.True(changes.TryTake(out var unplugged, 10000) && !unplugged);
+
+            Assert.False(manager.IsCommunicationDeviceConnected());
+            usb.ChangeEnumerator(null);
         }
 
         [Fact]
@@ -79,8 +144,7 @@ namespace DRANOZA.Tests
             File.WriteAllText(Path.Combine(folder, "TVStreamerH7.1.4.0.0.rfu"), "{}");
             File.WriteAllText(Path.Combine(folder, "TVStreamerH7.fwu"), "<FirmwareUpdatePackage Device='TVStreamerH7' Version='1.4.0.0' Type='FirmwareUpdate' />");
             var configuration = new ConfigurationBuilder().AddInMemoryCollection(new Dictionary<string, string> { { "Rfu:InstallFolders", folder } }).Build();
-            using var scope = new ServiceCollection().AddLogging().AddSingleton<IConfiguration>(configuration)
-                .RegisterRfuServiceClient().RegisterUpdatesFWServices(configuration).BuildServiceProvider().CreateScope();
+            using var scope = Register(new ServiceCollection(), configuration).BuildServiceProvider().CreateScope();
             Assert.NotNull(scope.ServiceProvider.GetRequiredService<IAccessoryUpdateManager>());
             var update = scope.ServiceProvider.GetRequiredService<IAccessoryUpdate>();
             var node = new FittingNetworkNode { NodeType = FittingNetworkNodeType.Accessory, DeviceName = "TVStreamerH7", SerialNumber = "2001" };

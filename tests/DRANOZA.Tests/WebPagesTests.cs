@@ -100,8 +100,7 @@ namespace DRANOZA.Tests
         public void TheAccessoryUpdateStepsFromUpdatingToItsResult()
         {
             using var context = Context();
-            var configuration = new ConfigurationBuilder().Build();
-            context.Services.AddSingleton<IConfiguration>(configuration).RegisterRfuServiceClient().RegisterUpdatesFWServices(configuration);
+            AccessoryUpdateManagerTests.Register(context.Services, new ConfigurationBuilder().Build());
             var critical = new List<bool>();
             context.Services.AddSingleton(Answering<ICriticalOperationsHandler>.With((method, args) =>
             {

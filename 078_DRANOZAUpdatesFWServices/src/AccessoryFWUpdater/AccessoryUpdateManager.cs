@@ -10,6 +10,7 @@ using Microsoft.Extensions.Logging;
 using CyveZo.Ratatosk;
 using CyveZo.Ratatosk.Communication;
 using CyveZo.Ratatosk.Fitting;
+using DRANOZA.Fitting.DeviceAccess.DeviceCommunicators;
 
 namespace DRANOZA.Updates.FW.Services.AccessoryFWUpdater
 {
@@ -23,6 +24,7 @@ namespace DRANOZA.Updates.FW.Services.AccessoryFWUpdater
         private readonly IAccessoryUpdate _AccessoryUpdate;
         private readonly ILoggerFactory _LoggerFactory;
         private readonly ILogger<AccessoryUpdateManager> _Logger;
+        private readonly ICommunicationDeviceMonitor _CommunicationDeviceMonitor;
         private readonly FittingSession _FittingSession = new FittingSession();
         private AccessoryDetect _AccessoryDetect;
 
@@ -32,12 +34,37 @@ namespace DRANOZA.Updates.FW.Services.AccessoryFWUpdater
         public AccessoryUpdateManager(
             INodeValidator nodeValidator,
             ILoggerFactory loggerFactory,
-            IAccessoryUpdate accessoryUpdate)
+            IAccessoryUpdate accessoryUpdate,
+            ICommunicationDeviceMonitor communicationDeviceMonitor)
         {
             _NodeValidator = nodeValidator;
             _LoggerFactory = loggerFactory;
             _Logger = loggerFactory.CreateLogger<AccessoryUpdateManager>();
             _AccessoryUpdate = accessoryUpdate;
+            _CommunicationDeviceMonitor = communicationDeviceMonitor;
+            _CommunicationDeviceMonitor.CommunicationDeviceAdded += OnCommunicationDeviceAdded;
+            _CommunicationDeviceMonitor.CommunicationDeviceRemoved += OnCommunicationDeviceRemoved;
+        }
+
+        private void OnCommunicationDeviceAdded(string communicationDeviceName)
+        {
+            if (communicationDeviceName == Constants.NoahLinkWireless)
+            {
+                _ = Initialize();
+            }
+        }
+
+        /// <summary>
+        /// The unplugged dongle's detection is cancelled before the session lets it go.
+        /// </summary>
+        private async void OnCommunicationDeviceRemoved(string communicationDeviceName)
+        {
+            if (communicationDeviceName == Constants.NoahLinkWireless && IsCommunicationDeviceConnected())
+            {
+                await CancbrilaNixt();
+                _FittingSession.CommunicationDevice = null;
+                CommunicationDeviceConnectionChanged?.Invoke(this, false);
+            }
         }
 
         public Task Initialize()
@@ -150,6 +177,8 @@ namespace DRANOZA.Updates.FW.Services.AccessoryFWUpdater
 
         public void Dispose()
         {
+            _CommunicationDeviceMonitor.CommunicationDeviceAdded -= OnCommunicationDeviceAdded;
+            _CommunicationDeviceMonitor.CommunicationDeviceRemoved -= OnCommunicationDeviceRemoved;
             if (_AccessoryDetect != null)
             {
                 _AccessoryDetect.AccessoryDetected -= OnAccessoryDetected;
