@@ -52,16 +52,28 @@ namespace DRANOZA.Tests
         }
 
         /// <summary>
-        /// The plug and unplug events the USB monitor raises.
+        /// The plug and unplug events the USB monitor raises, and the devices plugged in.
         /// </summary>
         internal sealed class PlugEvents : ICommunicationDeviceMonitor
         {
+            private readonly ConcurrentDictionary<string, bool> _Plugged = new ConcurrentDictionary<string, bool>();
             public event Action<string> CommunicationDeviceRemoved;
             public event Action<string> CommunicationDeviceAdded;
-            public void Plug(string name) => CommunicationDeviceAdded?.Invoke(name);
-            public void Unplug(string name) => CommunicationDeviceRemoved?.Invoke(name);
+
+            public void Plug(string name)
+            {
+                _Plugged[name] = true;
+                CommunicationDeviceAdded?.Invoke(name);
+            }
+
+            public void Unplug(string name)
+            {
+                _Plugged.TryRemove(name, out _);
+                CommunicationDeviceRemoved?.Invoke(name);
+            }
+
             public Task Initialize() => Task.CompletedTask;
-            public bool IsCommunicationDeviceConnected(string communicationDeviceName) => false;
+            public bool IsCommunicationDeviceConnected(string communicationDeviceName) => _Plugged.ContainsKey(communicationDeviceName);
             public void Dispose() { }
         }
 

@@ -10,6 +10,7 @@ using CyveZo.Ratatosk.Communication;
 using DRANOZA.Fitting.Core;
 using DRANOZA.Fitting.Core.Interfaces.Models;
 using DRANOZA.Fitting.DeviceAccess;
+using DRANOZA.Fitting.DeviceAccess.DeviceCommunicators;
 using DRANOZA.Fitting.Preferences;
 using DRANOZA.Markets.Products;
 using DRANOZA.ProductCatalog.Interfaces;
@@ -198,51 +199,47 @@ namespace DRANOZA.Tests
         }
 
         /// <summary>
-        /// The fitting engine's services on a session whose simulated communication device detects
-        /// a binaural pair (1001 left, 1002 right).
+        /// A simulated communication device's communicator in the fitting dongle's place.
+        /// </summary>
+        private sealed class SimulatedDongleCommunicator : DeviceCommunicatorTests.SimulatedCommunicator
+        {
+            public SimulatedDongleCommunicator(params FittingNetworkNode[] nodes) : base(nodes) { }
+
+            public override string DeviceId => CommunicationInterface.NoahLinkWireless.DeviceId;
+        }
+
+        /// <summary>
+        /// The fitting engine's services on the device session as the device access registers it,
+        /// the fitting dongle plugged in, its communicator on a simulated communication device that
+        /// detects a binaural pair (1001 left, 1002 right).
         /// </summary>
         private static async Task<DeviceCommunicatorTests.SimulatedCommunicator> DetectingASimulatedPair(BunitContext context)
         {
-            var fittingSession = new GNFittingSession();
-            fittingSession.Options.ShouldEnableFittingMode = false;
-            // A binaural pair: each instrument's proximity address is the other's partner address.
-            var communicator = new DeviceCommunicatorTests.SimulatedCommunicator(
-                new FittingNetworkNode { SerialNumber = "1001", Side = Side.Left, DetectedSide = Side.Left, Protocol = Protocols.Legacy, DeviceName = "Known", Mode = FittingNetworkNodeMode.Dfu,
-                    OwnProximityAddress = new NetworkAddress(1), OtherAddress = new NetworkAddress(2) },
-                new FittingNetworkNode { SerialNumber = "1002", Side = Side.Right, DetectedSide = Side.Right, Protocol = Protocols.Legacy, DeviceName = "Known", Mode = FittingNetworkNodeMode.Dfu,
-                    OwnProximityAddress = new NetworkAddress(2), OtherAddress = new NetworkAddress(1) });
-            await communicator.Initialize(fittingSession);
-            // As DeviceSession detects: a cancelled scan stops the detection.
-            Task Detect(System.Func<FittingNetworkNode, Task> detected, DetectionOptions options)
-            {
-                options.CancellationToken.Register(() => communicator.StopDetection().Wait());
-                return communicator.Detect(detected, options.ExpectedNodes, options.DetectTimeout, options.ExactDetect, options.MultiDetectMaxRetryCount);
-            }
-            // The session on the simulated communication device: a connected, registered, current
-            // fitting dongle that detects the pair.
-            var deviceSession = Answering<IDeviceSession>.With((method, args) => method.Name switch
-            {
-                nameof(IDeviceSession.Detect) => Detect((System.Func<FittingNetworkNode, Task>)args[0], (DetectionOptions)args[1]),
-                nameof(IDeviceSession.GetCurrentCommunicationDeviceId) => CommunicationInterface.NoahLinkWireless.DeviceId,
-                nameof(IDeviceSession.IsCommunicationDeviceConnected) or nameof(IDeviceSession.IsCommunicationDeviceRegistered) => true,
-                _ when method.ReturnType == typeof(Task) => Task.CompletedTask,
-                _ when method.ReturnType == typeof(Task<bool>) => Task.FromResult(false),
-                _ when method.ReturnType == typeof(Task<System.Version>) => Task.FromResult<System.Version>(null),
-                _ => null,
-            });
-            context.Services.AddSingleton(deviceSession)
+            var plugEvents = new AccessoryUpdateManagerTests.PlugEvents();
+            plugEvents.Plug(CommunicationInterface.NoahLinkWireless.DeviceId);
+            context.Services.UseDeviceAccess(options => options.ServiceAsSingleton = true).AddSingleton<ICommunicationDeviceMonitor>(plugEvents)
                 .AddSingleton(Answering<IProductCatalog>.With((method, args) => method.Name == nameof(IProductCatalog.GetProduct)
                     ? new Product { ProductId = "Known", ModelName = "Known", Receivers = { new Receiver { FullNameId = "RIE" } } }
                     : null))
                 .AddSingleton(Answering<IPreferenceService>.With((method, args) => null))
                 .UseFittingEngine();
+            var session = (DeviceSession)context.Services.GetRequiredService<IDeviceSession>();
+            session.FittingSession.Options.ShouldEnableFittingMode = false;
+            // A binaural pair: each instrument's proximity address is the other's partner address.
+            var communicator = new SimulatedDongleCommunicator(
+                new FittingNetworkNode { SerialNumber = "1001", Side = Side.Left, DetectedSide = Side.Left, Protocol = Protocols.Legacy, DeviceName = "Known", Mode = FittingNetworkNodeMode.Dfu,
+                    OwnProximityAddress = new NetworkAddress(1), OtherAddress = new NetworkAddress(2) },
+                new FittingNetworkNode { SerialNumber = "1002", Side = Side.Right, DetectedSide = Side.Right, Protocol = Protocols.Legacy, DeviceName = "Known", Mode = FittingNetworkNodeMode.Dfu,
+                    OwnProximityAddress = new NetworkAddress(2), OtherAddress = new NetworkAddress(1) });
+            session.DeviceCommunicator = communicator;
+            await session.InitializeCommunicationDevice();
             return communicator;
         }
 
         [Fact]
         public async Task DiscoveryListsTheDetectedDevicesOfASimulatedPair()
         {
-            using var context = Context();
+            await using var context = Context();
             await using var communicator = await DetectingASimulatedPair(context);
 
             var list = context.Render<DRANOZA.Web.Discovery.Components.DeviceList>(p => p.AddCascadingValue(new DetectionContext()));
