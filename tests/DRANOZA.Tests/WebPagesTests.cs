@@ -308,8 +308,9 @@ namespace DRANOZA.Tests
         }
 
         [Fact]
-        public void TheLaunchPadsPatientButtonLoadsThePatientIntoTheHomePage()
+        public async Task TheLaunchPadsPatientButtonLoadsThePatientIntoTheHomePage()
         {
+            await using var example = new WebApplicationFactory<Program>().WithWebHostBuilder(host => host.UseEnvironment("Production"));
             using var context = Context();
             context.Services.UseStandAlone();
             IPatient patient = null;
@@ -321,7 +322,7 @@ namespace DRANOZA.Tests
                 return Task.FromResult(patient);
             }));
             context.Services.AddSingleton(Answering<DRANOZA.Updates.Services.Interfaces.IUpdateServices>.With((method, args) => null));
-            context.Services.AddSingleton(Answering<IFittingStarter>.With((method, args) => Task.CompletedTask));
+            context.Services.AddSingleton(example.Services.GetRequiredService<IFittingStarter>());
             context.Services.AddSingleton(Answering<IDeviceSession>.With((method, args) => method.Name == nameof(IDeviceSession.GetPeerInfo) ? ("123456789", true) : null)).UseFittingEngine();
             context.Services.AddSingleton(Answering<ILegacyHandler>.With((method, args) => null));
             patient = context.Services.GetRequiredService<IPatientFactory>().CreatePatient();
@@ -367,10 +368,11 @@ namespace DRANOZA.Tests
         }
 
         [Fact]
-        public void TheCatalogsTechnologyLevelFilterKeepsTheProductsOfItsPricePoint()
+        public async Task TheCatalogsTechnologyLevelFilterKeepsTheProductsOfItsPricePoint()
         {
+            await using var example = new WebApplicationFactory<Program>().WithWebHostBuilder(host => host.UseEnvironment("Production"));
             using var context = Context();
-            context.Services.AddSingleton(Answering<IFittingStarter>.With((method, args) => Task.CompletedTask));
+            context.Services.AddSingleton(example.Services.GetRequiredService<IFittingStarter>());
             var groups = new List<FamilyGroup> { new() { GroupName = "Premium" } };
             context.Services.AddSingleton(Answering<IProductCatalog>.With((method, args) => method.Name == nameof(IProductCatalog.GetMarketFamilyGroups)
                 ? Task.FromResult<IEnumerable<FamilyGroup>>(groups)
