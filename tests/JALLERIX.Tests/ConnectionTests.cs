@@ -38,7 +38,7 @@ namespace JALLERIX.Tests
     public class ConnectionTests
     {
         // The flow's first state with the window title left out (it is set on WPF's dispatcher).
-        private sealed class Initiate : InitiateConnectionSuperState
+        internal sealed class Initiate : InitiateConnectionSuperState
         {
             public Initiate(IConnectionContext context, ICyveZoLogger logger, IRegionManager regionManager, ICyveZoWindow window, IConfigMan configMan, ISystemStateService systemState)
                 : base(context, logger, regionManager, window, configMan, systemState) { }

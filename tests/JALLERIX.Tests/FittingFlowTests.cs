@@ -1,14 +1,25 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using System.Threading.Tasks;
 using CyveZo.Fuse2.Connection.ViewModels.Interfaces;
+using CyveZo.Fuse2.ContextClient;
 using CyveZo.Fuse2.FittingFrameWorkAPI.Interfaces;
+using CyveZo.Fuse2.UICommon;
+using CyveZo.Fuse2.UICommon.Interfaces;
 using CyveZo.Ratatosk;
 using CyveZo.XPlatform.Common;
+using DRANOZA.Web.Interfaces;
+using DRANOZA.Web.RCLImplementations;
+using Microsoft.Extensions.DependencyInjection;
 using Prism.Ioc;
 using Prism.Modularity;
+using Prism.Regions;
 using Unity;
+using Unity.Lifetime;
 using Xunit;
+using static JALLERIX.Tests.LandingPageViewModelTests;
 
 namespace JALLERIX.Tests
 {
@@ -32,6 +43,28 @@ namespace JALLERIX.Tests
         private sealed class WebCommunicator
         {
             public string DeviceId => "SpeedLink:0";
+        }
+
+        /// <summary>
+        /// What the start's phase Essential68 registers (310's RegistrationState.RegisterRemainingFittingFrameworkServices):
+        /// the framework's remaining handlers, each under its interfaces (the background phases are process-wide).
+        /// </summary>
+        private static void RegisterRemainingFrameworkHandlers(IUnityContainer container)
+        {
+            var framework = (CyveZo.Fuse2.FittingFrameWorkAPI.FittingFrameWorkAPI)container.Resolve<IFittingFrameWorkAPI>();
+            framework.CreateRemainingHandlers(container.Resolve<CyveZo.Fuse3.Configuration.Interfaces.IConfigMan>());
+            foreach (var handler in new object[] { framework.DeviceCommunication, framework.DeviceDetect, framework.Accessories, framework.Connection,
+                framework.ConnectionValidation, framework.DeviceRead, framework.DeviceSave, framework.DfsCalibration, framework.Features, framework.Gain,
+                framework.InSituPreparationHandler, framework.InSituProgramHandler, framework.Programs, framework.Reconfiguration, framework.DeviceReset,
+                framework.Satisfy, framework.Simulation, framework.TestDevice, framework.TransferSettings, framework.RemHandler, framework.PhysicalPropertiesHandler,
+                framework.FittingRuleHandler, framework.EarToEar, framework.FittingAPIAutoRelateHandler, framework.FirmwareUpdateHandler,
+                framework.CrosBiCrosHandler, framework.SpeechInNoiseConverterHandler, framework.LockUnlockHandler }.Where(h => h != null))
+            {
+                foreach (var type in handler.GetType().GetInterfaces().Where(i => !i.FullName.StartsWith("System", StringComparison.OrdinalIgnoreCase)))
+                {
+                    container.RegisterInstance(type, handler);
+                }
+            }
         }
 
         [Fact]
@@ -62,6 +95,31 @@ namespace JALLERIX.Tests
             Assert.Equal("1600800001", connection.GetDeviceInformation(EarSide.Left).SerialNumber);
             Assert.Null(connection.GetDeviceInformation(EarSide.Right));
             Assert.Equal(EarSide.Left, connection.DetectedSide);
+        }
+
+        [Fact]
+        public async Task TheLaunchPadsConnectRunsTheProgramsConnectionFlowToTheWebsDetectionPage()
+        {
+            var (container, _) = await StateMachineTests.StartPlay();
+            RegisterRemainingFrameworkHandlers(container);
+            // App.RegisterTypes' connection flow and undo service; the web host's RCL implementations (WebHostModule).
+            container.RegisterType<CyveZo.Fuse2.UndoRedoService.Interfaces.IUndoRedoService, CyveZo.Fuse2.UndoRedoService.UndoRedoService>(new ContainerControlledLifetimeManager());
+            container.RegisterType<IConnectionInvoker, CyveZo.Fuse2.Connection.ConnectionInvoker>();
+            container.RegisterType<CyveZo.Fuse2.Connection.ConnectionStateMachine.IConnectionContext, CyveZo.Fuse2.Connection.ConnectionStateMachine.ConnectionContext>();
+            container.RegisterType<IConnectionMonitor, CyveZo.Fuse2.Connection.ConnectionMonitor>(new ContainerControlledLifetimeManager());
+            new ServiceCollection().AddRCLImplementations(container);
+            // WPF's regions and window, and the web view whose pages the flow opens, do not run here.
+            container.RegisterInstance(Fake.Of<IRegionManager>());
+            container.RegisterInstance(Fake.Of<ICyveZoWindow>());
+            // The flow's first state sets the window's title on WPF's dispatcher (275 InitiateConnectionSuperState.cs:41): left out.
+            container.RegisterType<CyveZo.Fuse2.Connection.ConnectionStateMachine.States.InitiateConnectionSuperState, ConnectionTests.Initiate>();
+            var pages = new List<WebNavigation>();
+            container.RegisterInstance(Fake.Of<IWebpageActionRequest>(new() { ["NavigateTo"] = args => { pages.Add((WebNavigation)args[0]); return null; } }));
+
+            await container.Resolve<IWebConnectionHandler>().StartConnection();
+
+            // The flow waits on the detection page for the user's instruments (ContinueConnection).
+            Assert.Equal(new[] { WebNavigation.DeviceDetection }, pages);
         }
 
         [Fact]
