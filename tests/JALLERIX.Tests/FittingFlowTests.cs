@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
-using System.Linq;
 using System.Threading.Tasks;
 using CyveZo.Fuse2.Connection.ViewModels.Interfaces;
 using CyveZo.Fuse2.ContextClient;
@@ -45,28 +44,6 @@ namespace JALLERIX.Tests
             public string DeviceId => "SpeedLink:0";
         }
 
-        /// <summary>
-        /// What the start's phase Essential68 registers (310's RegistrationState.RegisterRemainingFittingFrameworkServices):
-        /// the framework's remaining handlers, each under its interfaces (the background phases are process-wide).
-        /// </summary>
-        private static void RegisterRemainingFrameworkHandlers(IUnityContainer container)
-        {
-            var framework = (CyveZo.Fuse2.FittingFrameWorkAPI.FittingFrameWorkAPI)container.Resolve<IFittingFrameWorkAPI>();
-            framework.CreateRemainingHandlers(container.Resolve<CyveZo.Fuse3.Configuration.Interfaces.IConfigMan>());
-            foreach (var handler in new object[] { framework.DeviceCommunication, framework.DeviceDetect, framework.Accessories, framework.Connection,
-                framework.ConnectionValidation, framework.DeviceRead, framework.DeviceSave, framework.DfsCalibration, framework.Features, framework.Gain,
-                framework.InSituPreparationHandler, framework.InSituProgramHandler, framework.Programs, framework.Reconfiguration, framework.DeviceReset,
-                framework.Satisfy, framework.Simulation, framework.TestDevice, framework.TransferSettings, framework.RemHandler, framework.PhysicalPropertiesHandler,
-                framework.FittingRuleHandler, framework.EarToEar, framework.FittingAPIAutoRelateHandler, framework.FirmwareUpdateHandler,
-                framework.CrosBiCrosHandler, framework.SpeechInNoiseConverterHandler, framework.LockUnlockHandler }.Where(h => h != null))
-            {
-                foreach (var type in handler.GetType().GetInterfaces().Where(i => !i.FullName.StartsWith("System", StringComparison.OrdinalIgnoreCase)))
-                {
-                    container.RegisterInstance(type, handler);
-                }
-            }
-        }
-
         [Fact]
         public async Task TheInstrumentChosenOnTheWebsDetectionPageIsTheOneTheFrameworksDetectionHolds()
         {
@@ -101,7 +78,7 @@ namespace JALLERIX.Tests
         public async Task TheLaunchPadsConnectRunsTheProgramsConnectionFlowToTheWebsDetectionPage()
         {
             var (container, _) = await StateMachineTests.StartPlay();
-            RegisterRemainingFrameworkHandlers(container);
+            StateMachineTests.RegisterRemainingFrameworkHandlers(container);
             // App.RegisterTypes' connection flow and undo service; the web host's RCL implementations (WebHostModule).
             container.RegisterType<CyveZo.Fuse2.UndoRedoService.Interfaces.IUndoRedoService, CyveZo.Fuse2.UndoRedoService.UndoRedoService>(new ContainerControlledLifetimeManager());
             container.RegisterType<IConnectionInvoker, CyveZo.Fuse2.Connection.ConnectionInvoker>();

@@ -12,6 +12,7 @@ using CyveZo.XPlatform.BleIdentifier;
 using CyveZo.XPlatform.Common;
 using Prism.Ioc;
 using Prism.Unity;
+using Unity;
 using Xunit;
 using static JALLERIX.Tests.LandingPageViewModelTests;
 
@@ -24,18 +25,15 @@ namespace JALLERIX.Tests
     public class SimulationTests
     {
         [Fact]
-        public void TheModulesRegistrationsBuildItsInvokerAndContext()
+        public async Task TheModulesRegistrationsOnTheProgramsStartBuildItsInvokerAndContext()
         {
-            ContainerLocator.ResetContainer();
-            var (registry, _) = FittingScreensTests.StartRegistrations();
-            ContainerLocator.SetContainerExtension(() => (IContainerExtension)registry);
-            // The fitting framework's validation is a fake.
-            registry.RegisterInstance(Fake.Of<ISystemStateService>());
-            registry.RegisterInstance(Fake.Of<CyveZo.XPlatform.Logging.Analytics.Interfaces.IAnalyticsLogger>());
-            registry.RegisterInstance(Fake.Of<IFittingAPIConnectionValidation>());
-            var container = ContainerLocator.Container;
+            // The program's start with the framework's handlers of its phase Essential68; WPF's regions are not here.
+            var (container, _) = await StateMachineTests.StartPlay();
+            StateMachineTests.RegisterRemainingFrameworkHandlers(container);
+            container.RegisterInstance(Fake.Of<Prism.Regions.IRegionManager>());
+            container.RegisterType<CyveZo.Fuse3.Presentation.Interfaces.IMenuProviderRegistry, Cyvezo.Fuse2.Menu.MenuProviderRegistry>(new Unity.Lifetime.ContainerControlledLifetimeManager());
             var module = (Prism.Modularity.IModule)container.Resolve(System.Type.GetType(ModuleCatalogTests.ShippedModules()["SimulationModule"].ModuleType));
-            module.RegisterTypes(registry);
+            module.RegisterTypes((IContainerRegistry)ContainerLocator.Current);
 
             Assert.IsType<SimulationInvoker>(container.Resolve<ISimulationInvoker>());
             Assert.IsType<SimulationContext>(container.Resolve<ISimulationContext>());

@@ -1,4 +1,5 @@
 using System;
+using System.Linq;
 using System.Threading.Tasks;
 using CyveZo.Fuse2.Config;
 using CyveZo.Fuse2.ContextClient;
@@ -55,6 +56,28 @@ namespace JALLERIX.Tests
             container.RegisterType<ISystemStateService, SystemStateService>(new ContainerControlledLifetimeManager());
             container.RegisterType<CyveZo.Fuse2.Hosts.Interfaces.IHostHelper, CyveZo.Fuse2.HostData.HostHelper>(new ContainerControlledLifetimeManager());
             return container;
+        }
+
+        /// <summary>
+        /// What the start's phase Essential68 registers (310's RegistrationState.RegisterRemainingFittingFrameworkServices):
+        /// the framework's remaining handlers, each under its interfaces (the background phases are process-wide).
+        /// </summary>
+        internal static void RegisterRemainingFrameworkHandlers(IUnityContainer container)
+        {
+            var framework = (CyveZo.Fuse2.FittingFrameWorkAPI.FittingFrameWorkAPI)container.Resolve<IFittingFrameWorkAPI>();
+            framework.CreateRemainingHandlers(container.Resolve<CyveZo.Fuse3.Configuration.Interfaces.IConfigMan>());
+            foreach (var handler in new object[] { framework.DeviceCommunication, framework.DeviceDetect, framework.Accessories, framework.Connection,
+                framework.ConnectionValidation, framework.DeviceRead, framework.DeviceSave, framework.DfsCalibration, framework.Features, framework.Gain,
+                framework.InSituPreparationHandler, framework.InSituProgramHandler, framework.Programs, framework.Reconfiguration, framework.DeviceReset,
+                framework.Satisfy, framework.Simulation, framework.TestDevice, framework.TransferSettings, framework.RemHandler, framework.PhysicalPropertiesHandler,
+                framework.FittingRuleHandler, framework.EarToEar, framework.FittingAPIAutoRelateHandler, framework.FirmwareUpdateHandler,
+                framework.CrosBiCrosHandler, framework.SpeechInNoiseConverterHandler, framework.LockUnlockHandler }.Where(h => h != null))
+            {
+                foreach (var type in handler.GetType().GetInterfaces().Where(i => !i.FullName.StartsWith("System", StringComparison.OrdinalIgnoreCase)))
+                {
+                    container.RegisterInstance(type, handler);
+                }
+            }
         }
 
         [Fact]
