@@ -95,7 +95,9 @@ namespace JALLERIX.Tests
 
             await container.Resolve<IWebConnectionHandler>().StartConnection();
 
-            // The flow waits on the detection page for the user's instruments (ContinueConnection).
+            // The flow waits on the detection page for the user's instruments (ContinueConnection); the page offers only the
+            // instruments whose product the market's catalog lists (065 ConnectionManager.HearingDevices.cs:19-26), and no
+            // market file ships, so the connect goes no further here.
             Assert.Equal(new[] { WebNavigation.DeviceDetection }, pages);
         }
 
