@@ -1,14 +1,24 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Threading.Tasks;
 using CyveZo.Fuse2.Connection.ViewModels.Interfaces;
+using CyveZo.Fuse2.ContextClient;
 using CyveZo.Fuse2.FittingFrameWorkAPI.Interfaces;
+using CyveZo.Fuse2.UICommon;
+using CyveZo.Fuse2.UICommon.Interfaces;
 using CyveZo.Ratatosk;
 using CyveZo.XPlatform.Common;
+using DRANOZA.Web.Interfaces;
+using DRANOZA.Web.RCLImplementations;
+using Microsoft.Extensions.DependencyInjection;
 using Prism.Ioc;
 using Prism.Modularity;
+using Prism.Regions;
 using Unity;
+using Unity.Lifetime;
 using Xunit;
+using static JALLERIX.Tests.LandingPageViewModelTests;
 
 namespace JALLERIX.Tests
 {
@@ -62,6 +72,33 @@ namespace JALLERIX.Tests
             Assert.Equal("1600800001", connection.GetDeviceInformation(EarSide.Left).SerialNumber);
             Assert.Null(connection.GetDeviceInformation(EarSide.Right));
             Assert.Equal(EarSide.Left, connection.DetectedSide);
+        }
+
+        [Fact]
+        public async Task TheLaunchPadsConnectRunsTheProgramsConnectionFlowToTheWebsDetectionPage()
+        {
+            var (container, _) = await StateMachineTests.StartPlay();
+            StateMachineTests.RegisterRemainingFrameworkHandlers(container);
+            // App.RegisterTypes' connection flow and undo service; the web host's RCL implementations (WebHostModule).
+            container.RegisterType<CyveZo.Fuse2.UndoRedoService.Interfaces.IUndoRedoService, CyveZo.Fuse2.UndoRedoService.UndoRedoService>(new ContainerControlledLifetimeManager());
+            container.RegisterType<IConnectionInvoker, CyveZo.Fuse2.Connection.ConnectionInvoker>();
+            container.RegisterType<CyveZo.Fuse2.Connection.ConnectionStateMachine.IConnectionContext, CyveZo.Fuse2.Connection.ConnectionStateMachine.ConnectionContext>();
+            container.RegisterType<IConnectionMonitor, CyveZo.Fuse2.Connection.ConnectionMonitor>(new ContainerControlledLifetimeManager());
+            new ServiceCollection().AddRCLImplementations(container);
+            // WPF's regions and window, and the web view whose pages the flow opens, do not run here.
+            container.RegisterInstance(Fake.Of<IRegionManager>());
+            container.RegisterInstance(Fake.Of<ICyveZoWindow>());
+            // The flow's first state sets the window's title on WPF's dispatcher (275 InitiateConnectionSuperState.cs:41): left out.
+            container.RegisterType<CyveZo.Fuse2.Connection.ConnectionStateMachine.States.InitiateConnectionSuperState, ConnectionTests.Initiate>();
+            var pages = new List<WebNavigation>();
+            container.RegisterInstance(Fake.Of<IWebpageActionRequest>(new() { ["NavigateTo"] = args => { pages.Add((WebNavigation)args[0]); return null; } }));
+
+            await container.Resolve<IWebConnectionHandler>().StartConnection();
+
+            // The flow waits on the detection page for the user's instruments (ContinueConnection); the page offers only the
+            // instruments whose product the market's catalog lists (065 ConnectionManager.HearingDevices.cs:19-26), and no
+            // market file ships, so the connect goes no further here.
+            Assert.Equal(new[] { WebNavigation.DeviceDetection }, pages);
         }
 
         [Fact]
