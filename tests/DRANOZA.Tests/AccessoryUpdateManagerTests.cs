@@ -8,6 +8,7 @@ using System.Threading.Tasks;
 using CyveZo.Nibelung.Core.Device;
 using CyveZo.Ratatosk;
 using CyveZo.Ratatosk.Helpers;
+using CyveZo.XPlatform.BleIdentifier;
 using DRANOZA.Fitting.DeviceAccess;
 using DRANOZA.Fitting.DeviceAccess.DeviceCommunicators;
 using DRANOZA.Rfu.Service.Client;
@@ -84,6 +85,8 @@ namespace DRANOZA.Tests
         {
             private readonly SimulatedDongle _Dongle = new SimulatedDongle(new byte[] { 6, 5, 4, 3, 2, 1 }, new byte[256]);
 
+            public SimulatedDongle Dongle => _Dongle;
+
             public IDevice CreateUsbDevice(string devicePath, int index) => _Dongle;
 
             protected override void EnumerateDevicesWorker(bool includeBrickedDevices)
@@ -114,6 +117,54 @@ namespace DRANOZA.Tests
 
             Assert.False(manager.IsCommunicationDeviceConnected());
             usb.ChangeEnumerator(null);
+        }
+
+        [Fact]
+        public async Task AnAccessoryTheDongleHearsIsOfferedTheNewestRfuPackageAndUpdatedToIt()
+        {
+            // The accessory advertises BLE identifier 0 of brand 0 at version 1.2.0.0; the RFU
+            // install folder holds its 1.4.0.0 package and the firmware update package it takes.
+            var name = new BleIdentifier(0) { Brand = default }.ToDeviceNameWithBrandInfo();
+            var folder = Directory.CreateTempSubdirectory("rfu").FullName;
+            File.WriteAllText(Path.Combine(folder, $"{name}.1.4.0.0.rfu"), "{}");
+            File.WriteAllText(Path.Combine(folder, "accessory.fwu"), $"<FirmwareUpdatePackage Device='{name}.1.2.0.0' Version='1.4.0.0' Type='FirmwareUpdate' />");
+            CommunicationReflector.Instance.AddAdditionalAssemblyForReflectionScan(typeof(FittingDongle).Assembly.GetName().Name);
+            CommunicationReflector.Instance.Rescan();
+            var usb = (DeviceEnumerator)typeof(FittingDongleEnumerator).GetField("enumerator", BindingFlags.NonPublic | BindingFlags.Instance)
+                .GetValue(CommunicationReflector.Instance.GetEnumerator<FittingDongleEnumerator>());
+            var enumerator = new SimulatedDongleEnumerator();
+            usb.ChangeEnumerator(enumerator);
+            var plugEvents = new PlugEvents();
+            var configuration = new ConfigurationBuilder().AddInMemoryCollection(new Dictionary<string, string> { { "Rfu:InstallFolders", folder } }).Build();
+            using var scope = Register(new ServiceCollection(), configuration, plugEvents).BuildServiceProvider().CreateScope();
+            var manager = scope.ServiceProvider.GetRequiredService<IAccessoryUpdateManager>();
+            var detected = new TaskCompletionSource<AccessoryDevice>();
+            manager.AccessoryDetected += (_, accessory) => detected.TrySetResult(accessory);
+            plugEvents.Plug("FittingDongle:0");
+            await manager.Initialize();
+
+            await manager.StartDetect();
+            // Service data 0xFD20: role, then the device information chunk: brand, BLE
+            // identifier, serial 0000002001 (hex 7D1), version 1.2.0.0, battery 9; an empty scan response.
+            for (var i = 0; i < 100 && !detected.Task.Wait(100); i++)
+            {
+                enumerator.Dongle.ReportAdvertising(0x00, 0x01, new byte[] { 0xB1, 0xB2, 0xB3, 0xB4, 0xB5, 0xC6 }, new byte[]
+                {
+                    0x02, 0x01, 0x06, 0x15, 0x16, 0x20, 0xFD, 0x00,
+                    0x10, 0x00, 0x00, 0x00, 0x00, 0x00, 0x00, 0x00, 0x00, 0x00, 0x07, 0xD1, 0x00, 0x00, 0x02, 0x01, 0x09
+                }, -60);
+                enumerator.Dongle.ReportAdvertising(0x04, 0x01, new byte[] { 0xB1, 0xB2, 0xB3, 0xB4, 0xB5, 0xC6 }, new byte[0], -60);
+            }
+            await manager.CancbrilaNixt();
+            usb.ChangeEnumerator(null);
+
+            Assert.True(detected.Task.IsCompleted);
+            var offered = detected.Task.Result;
+            Assert.Equal(new System.Version(1, 4, 0, 0), offered.LatestVersion);
+            Assert.True(offered.IsUpdateAvailable);
+            Assert.Equal(AccessoryUpdateStatus.Success, await manager.UpdateAccessory(offered));
+            Assert.Equal(new System.Version(1, 4, 0, 0), FirmwareUpdateHelper.GetAccessoryDeviceVersion(new CommunicationDeviceId($"{name}.1.2.0.0", "0000002001", "0000002001")).Version);
+            Directory.Delete(folder, true);
         }
 
         [Fact]

@@ -269,7 +269,7 @@ namespace CyveZo.Ratatosk.NodeProcessing
                 }
             }
 
-            // Runs on every call, so a node without a Dongle device type is reset to HearingInstrument.
+            // Runs on every call, so a node that is neither a dongle nor an accessory is reset to HearingInstrument.
             SetNodeType(node, advertisementNode);
 
             if (changes > 0 && _logger.IsTraceEnabled)
@@ -291,7 +291,9 @@ namespace CyveZo.Ratatosk.NodeProcessing
                 return;
             }
 
-            node.NodeType = FittingNetworkNodeType.HearingInstrument;
+            node.NodeType = advertisementNode.DeviceType == Communication.Advertisement.Model.DeviceType.Accessory
+                ? FittingNetworkNodeType.Accessory
+                : FittingNetworkNodeType.HearingInstrument;
         }
         #endregion
     }

@@ -31,7 +31,9 @@ namespace DRANOZA.Updates.FW.Services.AccessoryFWUpdater.Implementations
 
         public async Task<Version> GetLatestFirmwareVersionFromRFU(FittingNetworkNode accessoryNode)
         {
-            var file = await _RfuClientService.GetProductUpdatePackageAsync(GetRfuFolders(), $"{accessoryNode.DeviceName}.0.0.0.0").ConfigureAwait(false);
+            // An accessory's advertised name carries its version; a name without one asks from 0.0.0.0.
+            var cdiName = new StringVersion(accessoryNode.DeviceName).Version == null ? $"{accessoryNode.DeviceName}.0.0.0.0" : accessoryNode.DeviceName;
+            var file = await _RfuClientService.GetProductUpdatePackageAsync(GetRfuFolders(), cdiName).ConfigureAwait(false);
             return file == null ? null : new StringVersion(Path.GetFileNameWithoutExtension(file)).Version;
         }
 
