@@ -13,7 +13,7 @@ namespace CyveZo.Talrelio
 {
 	/// <summary>
 	/// The menu commands that open a window or start a flow: print, calibration, preferences, pediatric preferences,
-	/// the device test, reset, ear-to-ear control, the target rule windows, auto relate, AutoREM, about and experience
+	/// the device test, reset, update, ear-to-ear control, the target rule windows, auto relate, AutoREM, about and experience
 	/// improvement.
 	/// </summary>
 	public partial class MenuCommands
@@ -31,6 +31,11 @@ namespace CyveZo.Talrelio
 		partial void ShowResetInstrument()
 		{
 			new ResetInstrumentDialog(_Session(), ConfigMan.Instance.StrServiceManager, _WinSession().FrameWorkControllerInstance, EarSide.BOTH_EARS, ConnectionWindowState.FactoryReset).ShowDialog();
+		}
+
+		partial void ShowUpdateInstrument()
+		{
+			new ResetInstrumentDialog(_Session(), ConfigMan.Instance.StrServiceManager, _WinSession().FrameWorkControllerInstance, EarSide.NO_EARS, ConnectionWindowState.FirmwareReset).ShowDialog();
 		}
 
 		partial void ShowE2EMasterControl()

@@ -136,8 +136,8 @@ namespace CyveZo.Talrelio
 		public DelegateCommand Help_AboutTalrelio { get; private set; }
 		public DelegateCommand Help_ExperienceImprovement { get; private set; }
 
-		// The windows and flows the entries open (MenuCommands.Dialogs.cs); update instrument, binaural correction,
-		// AutoREM reset and feature demos have none in the build.
+		// The windows and flows the entries open (MenuCommands.Dialogs.cs); binaural correction, AutoREM reset and
+		// feature demos have none in the build.
 		partial void Print();
 		partial void Calibrate();
 		partial void ShowPreferences();
