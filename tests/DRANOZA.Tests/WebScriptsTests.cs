@@ -1,0 +1,118 @@
+using System;
+using System.Diagnostics;
+using System.IO;
+using System.Linq;
+using System.Text.Json;
+using System.Threading.Tasks;
+using Bunit;
+using CyveZo.XPlatform.Common;
+using CyveZo.XPlatform.Curves;
+using DRANOZA.Patients.StandAlone;
+using DRANOZA.Web.PatientManager.Models;
+using DRANOZA.Web.PatientManager.Views.Pages;
+using Microsoft.Extensions.DependencyInjection;
+using Microsoft.JSInterop;
+using Microsoft.JSInterop.Infrastructure;
+using Xunit;
+using static DRANOZA.Tests.ConnectionManagerTests;
+
+namespace DRANOZA.Tests
+{
+    /// <summary>
+    /// The web pages' JS modules in a browser: a case of tests/browser's scripts, run by node over jsdom
+    /// with Bootstrap's bundle (its packages installed by npm ci at the first run).
+    /// </summary>
+    public class WebScriptsTests
+    {
+        private static readonly Lazy<string> Folder = new(() =>
+        {
+            var root = new DirectoryInfo(AppContext.BaseDirectory);
+            while (!File.Exists(Path.Combine(root.FullName, "CyveZo.sln")))
+            {
+                root = root.Parent;
+            }
+            var folder = Path.Combine(root.FullName, "tests", "browser");
+            if (File.GetLastWriteTimeUtc(Path.Combine(folder, "package-lock.json")) > File.GetLastWriteTimeUtc(Path.Combine(folder, "node_modules", ".package-lock.json")))
+            {
+                Run(folder, "npm", "ci --no-audit --no-fund", "");
+            }
+            return folder;
+        });
+
+        private static string Run(string folder, string program, string arguments, string input)
+        {
+            using var process = Process.Start(new ProcessStartInfo(program, arguments)
+            {
+                WorkingDirectory = folder,
+                RedirectStandardInput = true,
+                RedirectStandardOutput = true,
+                RedirectStandardError = true
+            });
+            process.StandardInput.Write(input);
+            process.StandardInput.Close();
+            var output = process.StandardOutput.ReadToEndAsync();
+            var error = process.StandardError.ReadToEnd();
+            process.WaitForExit();
+            Assert.True(process.ExitCode == 0, error);
+            return output.Result;
+        }
+
+        /// <summary>
+        /// Runs node script.mjs case with the input on its standard input; answers what it prints.
+        /// </summary>
+        public static string Browser(string script, string @case, string input = "") => Run(Folder.Value, "node", $"{script} {@case}", input);
+
+        /// <summary>
+        /// The circuit's side of JS interop: the arguments as Blazor serializes them for the browser, the
+        /// browser's calls to .NET objects dispatched as Blazor dispatches them.
+        /// </summary>
+        private class Circuit : JSRuntime
+        {
+            public string Args;
+
+            protected override void BeginInvokeJS(long taskId, string identifier, string argsJson, JSCallResultType resultType, long targetInstanceId)
+                => Args = argsJson;
+
+            protected override void EndInvokeDotNet(DotNetInvocationInfo invocationInfo, in DotNetInvocationResult invocationResult)
+            {
+            }
+        }
+
+        [Fact]
+        public void DialogsAndTooltipsUseBootstrapOnTheirElement()
+        {
+            Browser("components.mjs", "bootstrap");
+        }
+
+        [Fact]
+        public async Task AClickOnTheAudiogramPagesChartPlotsAMaskedPointIntoThePatientsAudiogram()
+        {
+            using var context = new BunitContext();
+            context.JSInterop.Mode = JSRuntimeMode.Loose;
+            context.Services.AddLogging().AddLocalization();
+            context.Services.AddSingleton(Answering<IPatientManager>.With((method, args) => null));
+            var audiograms = new Audiograms();
+            foreach (var side in new[] { EarSide.Left, EarSide.Right })
+            {
+                audiograms.Add(side, new Audiogram(side)
+                {
+                    AirConduction = new AudiogramCurve(AudiogramCurveType.AirConduction, new short[] { 500 }, 30),
+                    BoneConduction = new AudiogramCurve(AudiogramCurveType.BoneConduction),
+                    UnComfortableLevel = new AudiogramCurve(AudiogramCurveType.UCL),
+                    MostComfortable = new AudiogramCurve(AudiogramCurveType.MostComfortable)
+                });
+            }
+            var page = context.Render<PatientAudiogram>(p => p.AddCascadingValue(new PatientContext { Audiograms = audiograms }));
+            // The left ear's chart, as the page hands it to components.js.
+            var circuit = new Circuit();
+            _ = circuit.InvokeVoidAsync("makeAudiogramChart", context.JSInterop.Invocations["makeAudiogramChart"].First().Arguments.ToArray());
+
+            var chartUpdated = Browser("components.mjs", "chart", $"{{\"body\":{JsonSerializer.Serialize(page.Markup)},\"args\":{circuit.Args}}}");
+
+            // The page is the one .NET object the circuit tracks (id 1).
+            await page.InvokeAsync(() => DotNetDispatcher.Invoke(circuit, new DotNetInvocationInfo(null, "ChartUpdated", 1, null), chartUpdated));
+            var point = (AudiogramPoint)audiograms[EarSide.Left].AirConduction.CurvePoints.Single(p => p.Frequency == 2000);
+            Assert.Equal((50, true, false), (point.Intensity, point.IsMasked, point.IsNoResponse));
+        }
+    }
+}
