@@ -77,14 +77,6 @@ namespace JALLERIX.Tests
         }
 
         [Fact]
-        public void TheModuleManagerBuildsEachModuleOfTheMainGroupOfTheShippedCatalog()
-        {
-            var (extension, errors) = StartPrism(ConfigMan.Instance);
-            Assert.Empty(errors);
-            Assert.NotNull(extension.Resolve<ISyneNia>());
-        }
-
-        [Fact]
         public async Task TheBackgroundPhasesOfAStartWithNoArgumentRunThroughToPostStartup()
         {
             // As App starts: the background service, ConfigMan registering its start-up actions (a fresh one, as in
@@ -92,7 +84,8 @@ namespace JALLERIX.Tests
             Environment.CurrentDirectory = AppContext.BaseDirectory;
             JALLERIXBackgroundService.Initialize(null);
             var configMan = (ConfigMan)Activator.CreateInstance(typeof(ConfigMan), nonPublic: true);
-            var (extension, _) = StartPrism(configMan);
+            var (extension, errors) = StartPrism(configMan);
+            Assert.Empty(errors);
             var container = extension.GetContainer();
             container.RegisterInstance<IDispatcher>(new StateMachineTests.InlineDispatcher());
             SystemStateService.InitializeTypes((t1, t2) => container.RegisterType(t1, t2, new ContainerControlledLifetimeManager()));
@@ -111,8 +104,8 @@ namespace JALLERIX.Tests
 
             // Ready: the pending phases run, Immediately's framework initialization waiting for Essential68's registrations.
             await JALLERIXBackgroundService.Phase1.ContinueWith(t => JALLERIXBackgroundService.ExecutePendingPhases()).Unwrap().WaitAsync(TimeSpan.FromSeconds(60));
-            Assert.True(JALLERIXBackgroundService.GetTask("HandleFrameworkInitialization").IsCompleted);
-            Assert.True(JALLERIXBackgroundService.GetTask("InitializeSessionTask").IsCompleted);
+            foreach (var name in new[] { "HandleFrameworkInitialization", "InitializeSessionTask" })
+                Assert.True(JALLERIXBackgroundService.GetTask(name).Status == TaskStatus.RanToCompletion, name);
         }
     }
 }
