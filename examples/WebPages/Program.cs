@@ -54,6 +54,9 @@ Environment.CurrentDirectory = AppContext.BaseDirectory;
 var standAlone = args.Contains("standalone");
 RCLPackages.IsStandAlone = standAlone;
 var builder = WebApplication.CreateBuilder(args);
+// The static web assets (_framework/..., _content/<library>/...) from the build output in any
+// environment: only Development enables them by itself, and there the start stops (README).
+builder.WebHost.UseStaticWebAssets();
 
 var extension = new UnityContainerExtension();
 IContainerRegistry registry = extension;

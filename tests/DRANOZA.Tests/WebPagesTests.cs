@@ -403,10 +403,38 @@ namespace DRANOZA.Tests
             Assert.Equal(System.Net.HttpStatusCode.OK, response.StatusCode);
             Assert.Contains("8248", await response.Content.ReadAsStringAsync());
             // The pages' script, which connects them to their circuit.
-            Assert.Equal(System.Net.HttpStatusCode.OK, (await client.GetAsync("/_framework/blazor.web.js")).StatusCode);
+            Assert.Contains("Blazor", await client.GetStringAsync("/_framework/blazor.web.js"));
             // A preferences page, with the sections of the map 140 ships, once the start has loaded the preferences.
             await CyveZo.Fuse3.Shared.Common.JALLERIXBackgroundService.GetTask("LoadPreferences");
             Assert.Contains("machinepreferences-check-box-sharedcomputer", await client.GetStringAsync("/preferences/machine"));
+        }
+
+        [Fact]
+        public async Task TheWebPagesExampleServesTheComponentsModulesImagesAndBootstrap()
+        {
+            // The example as it runs from its build output (in production): each address a component
+            // imports or shows, and the host page's Bootstrap, answers with its file's bytes.
+            await using var example = new WebApplicationFactory<Program>().WithWebHostBuilder(host => host.UseEnvironment("Production"));
+            var client = example.CreateClient();
+            var root = System.AppContext.BaseDirectory;
+            while (!File.Exists(Path.Combine(root, "CyveZo.sln")))
+            {
+                root = Path.GetDirectoryName(root);
+            }
+
+            foreach (var (address, file) in new[]
+            {
+                ("DRANOZA.Web.CommonComponents/AccordionItem.razor.js", "083_DRANOZAWebCommonComponents/wwwroot/AccordionItem.razor.js"),
+                ("DRANOZA.Fitting.LaunchPad/Views/Pages/Instruments.razor.js", "069_DRANOZAFittingLaunchPad/wwwroot/Views/Pages/Instruments.razor.js"),
+                ("DRANOZA.Web.PatientManager/Views/Pages/PatientList.razor.js", "090_DRANOZAWebPatientManager/wwwroot/Views/Pages/PatientList.razor.js"),
+                ("DRANOZA.Web.AccessoryUpdater/Images/Apollo11_MultiMic.svg", "081_DRANOZAWebAccessoryUpdater/wwwroot/Images/Apollo11_MultiMic.svg"),
+                ("DRANOZA.Web.AccessoryUpdater/Images/Apollo9_TVStreamer.svg", "081_DRANOZAWebAccessoryUpdater/wwwroot/Images/Apollo9_TVStreamer.svg"),
+                ("CyveZo.Fuse3.WebHost/bootstrap/css/bootstrap.min.css", "132_CyveZoFuse3WebHost/node_modules/bootstrap/dist/css/bootstrap.min.css"),
+                ("CyveZo.Fuse3.WebHost/bootstrap/js/bootstrap.bundle.min.js", "132_CyveZoFuse3WebHost/node_modules/bootstrap/dist/js/bootstrap.bundle.min.js"),
+            })
+            {
+                Assert.Equal(File.ReadAllBytes(Path.Combine(root, file)), await client.GetByteArrayAsync("/_content/" + address));
+            }
         }
     }
 }
