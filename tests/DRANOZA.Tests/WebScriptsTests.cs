@@ -1,6 +1,7 @@
 using System;
 using System.Diagnostics;
 using System.IO;
+using System.Collections.Generic;
 using System.Linq;
 using System.Text.Json;
 using System.Threading.Tasks;
@@ -8,6 +9,7 @@ using Bunit;
 using CyveZo.XPlatform.Common;
 using CyveZo.XPlatform.Curves;
 using DRANOZA.Patients.StandAlone;
+using DRANOZA.Web.CommonComponents;
 using DRANOZA.Web.PatientManager.Models;
 using DRANOZA.Web.PatientManager.Views.Pages;
 using Microsoft.Extensions.DependencyInjection;
@@ -113,6 +115,27 @@ namespace DRANOZA.Tests
             await page.InvokeAsync(() => DotNetDispatcher.Invoke(circuit, new DotNetInvocationInfo(null, "ChartUpdated", 1, null), chartUpdated));
             var point = (AudiogramPoint)audiograms[EarSide.Left].AirConduction.CurvePoints.Single(p => p.Frequency == 2000);
             Assert.Equal((50, true, false), (point.Intensity, point.IsMasked, point.IsNoResponse));
+        }
+
+        [Fact]
+        public async Task AnAccordionItemOpenedAndClosedInTheBrowserRaisesItsEventsInOrder()
+        {
+            using var context = new BunitContext();
+            context.JSInterop.Mode = JSRuntimeMode.Loose;
+            var raised = new List<string>();
+            var item = context.Render<AccordionItem>(p => p.Add(a => a.Id, "families").Add(a => a.ParentId, "parent")
+                .Add(a => a.OnExpanding, () => raised.Add("expanding")).Add(a => a.OnExpanded, () => raised.Add("expanded"))
+                .Add(a => a.OnCollapsing, () => raised.Add("collapsing")).Add(a => a.OnCollapsed, () => raised.Add("collapsed")));
+            var circuit = new Circuit();
+            _ = circuit.InvokeVoidAsync("setupEventListeners", context.JSInterop.Invocations["setupEventListeners"].Single().Arguments.ToArray());
+
+            var methods = JsonSerializer.Deserialize<string[]>(Browser("accordion.mjs", "toggle", $"{{\"body\":{JsonSerializer.Serialize(item.Markup)},\"args\":{circuit.Args}}}"));
+
+            foreach (var method in methods)
+            {
+                await item.InvokeAsync(() => DotNetDispatcher.Invoke(circuit, new DotNetInvocationInfo(null, method, 1, null), "[]"));
+            }
+            Assert.Equal(new[] { "expanding", "expanded", "collapsing", "collapsed" }, raised);
         }
     }
 }
