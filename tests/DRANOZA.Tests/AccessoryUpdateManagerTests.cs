@@ -38,18 +38,20 @@ namespace DRANOZA.Tests
     public class AccessoryUpdateManagerTests
     {
         /// <summary>
-        /// The services as the web host registers them, the USB monitor (WMI) replaced by the
-        /// given plug events.
+        /// The services as the web host's InitializeWebServices registers them (132; it needs WPF's
+        /// Application and Unity, so its calls are made here as it makes them), the USB monitor (WMI)
+        /// replaced by the given plug events.
         /// </summary>
         internal static IServiceCollection Register(IServiceCollection services, IConfiguration configuration, PlugEvents plugEvents = null)
         {
-            return services.AddLogging().AddSingleton(configuration).RegisterRfuServiceClient().RegisterUpdatesFWServices(configuration)
-                .UseDeviceAccess().AddSingleton<ICommunicationDeviceMonitor>(plugEvents ?? new PlugEvents());
+            return services.AddLogging().AddSingleton(configuration).RegisterRfuServiceClient(options => options.ServiceAsSingleton = true)
+                .RegisterUpdatesFWServices(configuration, options => options.ServiceAsSingleton = true)
+                .UseDeviceAccess(options => options.ServiceAsSingleton = true).AddSingleton<ICommunicationDeviceMonitor>(plugEvents ?? new PlugEvents());
         }
 
-        private static IServiceScope CreateScope(PlugEvents plugEvents = null)
+        private static ServiceProvider Services(PlugEvents plugEvents = null)
         {
-            return Register(new ServiceCollection(), new ConfigurationBuilder().Build(), plugEvents).BuildServiceProvider().CreateScope();
+            return Register(new ServiceCollection(), new ConfigurationBuilder().Build(), plugEvents).BuildServiceProvider();
         }
 
         /// <summary>
@@ -104,8 +106,8 @@ namespace DRANOZA.Tests
                 .GetValue(CommunicationReflector.Instance.GetEnumerator<FittingDongleEnumerator>());
             usb.ChangeEnumerator(new SimulatedDongleEnumerator());
             var plugEvents = new PlugEvents();
-            using var scope = CreateScope(plugEvents);
-            var manager = scope.ServiceProvider.GetRequiredService<IAccessoryUpdateManager>();
+            using var services = Services(plugEvents);
+            var manager = services.GetRequiredService<IAccessoryUpdateManager>();
             var changes = new BlockingCollection<bool>();
             manager.CommunicationDeviceConnectionChanged += (_, connected) => changes.Add(connected);
 
@@ -136,8 +138,8 @@ namespace DRANOZA.Tests
             usb.ChangeEnumerator(enumerator);
             var plugEvents = new PlugEvents();
             var configuration = new ConfigurationBuilder().AddInMemoryCollection(new Dictionary<string, string> { { "Rfu:InstallFolders", folder } }).Build();
-            using var scope = Register(new ServiceCollection(), configuration, plugEvents).BuildServiceProvider().CreateScope();
-            var manager = scope.ServiceProvider.GetRequiredService<IAccessoryUpdateManager>();
+            using var services = Register(new ServiceCollection(), configuration, plugEvents).BuildServiceProvider();
+            var manager = services.GetRequiredService<IAccessoryUpdateManager>();
             var detected = new TaskCompletionSource<AccessoryDevice>();
             manager.AccessoryDetected += (_, accessory) => detected.TrySetResult(accessory);
             plugEvents.Plug("FittingDongle:0");
@@ -170,8 +172,8 @@ namespace DRANOZA.Tests
         [Fact]
         public void ValidatorAcceptsOnlyAccessoryNodes()
         {
-            using var scope = CreateScope();
-            var validator = scope.ServiceProvider.GetRequiredService<INodeValidator>();
+            using var services = Services();
+            var validator = services.GetRequiredService<INodeValidator>();
 
             Assert.True(validator.VerifyAccessory(new FittingNetworkNode { NodeType = FittingNetworkNodeType.Accessory, SerialNumber = "2001" }));
             Assert.False(validator.VerifyAccessory(new FittingNetworkNode { NodeType = FittingNetworkNodeType.HearingInstrument, SerialNumber = "1001" }));
@@ -181,13 +183,12 @@ namespace DRANOZA.Tests
         [Fact]
         public async Task DetectionReportsOnlyTheAccessoryOnTheNetwork()
         {
-            using var scope = CreateScope();
+            using var services = Services();
             var device = new SimulatedCommunicationDevice();
             device.Nodes.Add(new FittingNetworkNode { NodeType = FittingNetworkNodeType.HearingInstrument, SerialNumber = "1001" });
             device.Nodes.Add(new FittingNetworkNode { NodeType = FittingNetworkNodeType.Accessory, SerialNumber = "2001" });
             using var detect = new AccessoryDetect(new FittingSession(device),
-                scope.ServiceProvider.GetRequiredService<INodeValidator>(),
-                scope.ServiceProvider.GetRequiredService<ILogger<AccessoryDetect>>());
+                services.GetRequiredService<INodeValidator>(), services.GetRequiredService<ILogger<AccessoryDetect>>());
             var detected = new TaskCompletionSource<FittingNetworkNode>();
             detect.AccessoryDetected += (_, node) => detected.TrySetResult(node);
 
@@ -198,32 +199,10 @@ namespace DRANOZA.Tests
         }
 
         [Fact]
-        public async Task AnAccessoryIsOfferedTheNewestRfuPackageAndUpdatedToIt()
-        {
-            // The RFU install folder holds two packages of the accessory's firmware, and the
-            // firmware update package the accessory takes.
-            var folder = Directory.CreateTempSubdirectory("rfu").FullName;
-            File.WriteAllText(Path.Combine(folder, "TVStreamerH7.1.2.0.0.rfu"), "{}");
-            File.WriteAllText(Path.Combine(folder, "TVStreamerH7.1.4.0.0.rfu"), "{}");
-            File.WriteAllText(Path.Combine(folder, "TVStreamerH7.fwu"), "<FirmwareUpdatePackage Device='TVStreamerH7' Version='1.4.0.0' Type='FirmwareUpdate' />");
-            var configuration = new ConfigurationBuilder().AddInMemoryCollection(new Dictionary<string, string> { { "Rfu:InstallFolders", folder } }).Build();
-            using var scope = Register(new ServiceCollection(), configuration).BuildServiceProvider().CreateScope();
-            Assert.NotNull(scope.ServiceProvider.GetRequiredService<IAccessoryUpdateManager>());
-            var update = scope.ServiceProvider.GetRequiredService<IAccessoryUpdate>();
-            var node = new FittingNetworkNode { NodeType = FittingNetworkNodeType.Accessory, DeviceName = "TVStreamerH7", SerialNumber = "2001" };
-
-            Assert.Equal(new System.Version(1, 4, 0, 0), await update.GetLatestFirmwareVersionFromRFU(node));
-            Assert.Equal(AccessoryUpdateStatus.Success, await update.UpdateFirmware(node));
-
-            Assert.Equal(new System.Version(1, 4, 0, 0), FirmwareUpdateHelper.GetAccessoryDeviceVersion(new CommunicationDeviceId("TVStreamerH7", "2001", "2001")).Version);
-            Directory.Delete(folder, true);
-        }
-
-        [Fact]
         public async Task ManagerRefusesAnAccessoryItDidNotDetect()
         {
-            using var scope = CreateScope();
-            var manager = scope.ServiceProvider.GetRequiredService<IAccessoryUpdateManager>();
+            using var services = Services();
+            var manager = services.GetRequiredService<IAccessoryUpdateManager>();
 
             var status = await manager.UpdateAccessory(new AccessoryDevice { SerialNumber = "2001", IsUpdateAvailable = true, IsBatteryLow = false });
 

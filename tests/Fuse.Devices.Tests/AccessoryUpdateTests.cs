@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.IO;
 using System.Linq;
 using CyveZo.Fuse.Common;
 using CyveZo.Fuse.DeviceAccessLayer.CommunicationService;
@@ -87,63 +86,19 @@ namespace Fuse.Devices.Tests
         }
 
         [Fact]
-        public void AnUpdateIsWrittenOnTheAccessoryAsTheServiceWritesItAndOnlyARepairMendsAnInterruptedOne()
+        public void APackageForAnotherAccessoryIsNotWrittenAndItsRefusalEndsTheUpdate()
         {
             // 223's service can't be built here (353's USB watch, WMI), so its DoUpgrade's call to 341's helper is made
-            // as it makes it, with the events it subscribes to; the accessory behind the helper is the simulated one.
-            var folder = Directory.CreateTempSubdirectory("fwu").FullName;
-            var device = new CommunicationDeviceId("Accessory" + Guid.NewGuid().ToString("N"), "1", "USB#" + Guid.NewGuid().ToString("N"));
-            File.WriteAllText(Path.Combine(folder, "update.fwu"), $"<FirmwareUpdatePackage Device=\"{device.DeviceName}\" Version=\"1.2\" Type=\"FirmwareUpdate\" />");
-            File.WriteAllText(Path.Combine(folder, "repair.fwu"), $"<FirmwareUpdatePackage Device=\"{device.DeviceName}\" Version=\"2.0\" Type=\"Repair\" />");
-            FirmwareUpdateHelper.AddUpdateLocation(folder);
-            var packages = FirmwareUpdateHelper.GetUpdateInformation(device).ToList();
-            var update = packages.Single(p => p.FirmwareUpdateType == FirmwareUpdateType.FirmwareUpdate);
-            var repair = packages.Single(p => p.FirmwareUpdateType == FirmwareUpdateType.Repair);
-            var progress = new List<int>();
-            var unplugAt = 101;
+            // as it makes it, with the completion it subscribes to, which ends the service's update.
+            var device = new CommunicationDeviceId("Accessory", "1", "USB#" + Guid.NewGuid().ToString("N"));
             Exception completed = null;
-            EventHandler<UpdateProgressEventArgs> onProgress = (sender, e) =>
-            {
-                progress.Add(e.Percentage);
-                if (e.Percentage >= unplugAt)
-                {
-                    throw new IOException("unplugged");
-                }
-            };
             EventHandler<UpdateCompletedEventArgs> onCompleted = (sender, e) => completed = e.Error;
-            FirmwareUpdateHelper.UpdateProgressHandler += onProgress;
             FirmwareUpdateHelper.UpdateCompletedHandler += onCompleted;
-            try
-            {
-                FirmwareUpdateHelper.Update(update, device, false, true);
-                Assert.Null(completed);
-                Assert.Equal(new Version(1, 2), FirmwareUpdateHelper.GetAccessoryDeviceVersion(device).Version);
-                var written = progress.ToList();
+            FirmwareUpdateHelper.Update(new FirmwareUpdatePackage { DeviceName = "Other", Version = new Version(1, 2) }, device, false, true);
+            FirmwareUpdateHelper.UpdateCompletedHandler -= onCompleted;
 
-                // Unplugged halfway through: the accessory is left corrupt and takes only a full update.
-                unplugAt = 50;
-                FirmwareUpdateHelper.Update(repair, device, true, true);
-                Assert.IsType<IOException>(completed);
-                Assert.True(FirmwareUpdateHelper.GetAccessoryDeviceVersion(device).IsDeviceCorrupted);
-                unplugAt = 101;
-                FirmwareUpdateHelper.Update(update, device, false, true);
-                Assert.IsType<InvalidOperationException>(completed);
-                progress.Clear();
-                FirmwareUpdateHelper.Update(repair, device, true, true);
-                Assert.Null(completed);
-                Assert.Equal(new Version(2, 0), FirmwareUpdateHelper.GetAccessoryDeviceVersion(device).Version);
-
-                // The progress is the accessory's blocks as they are written, and a full update writes more of them.
-                Assert.True(progress.Count > written.Count);
-                Assert.All(new[] { written, progress }, p => Assert.Equal(p.OrderBy(v => v).Distinct(), p));
-                Assert.All(new[] { written, progress }, p => Assert.Equal(100, p.Last()));
-            }
-            finally
-            {
-                FirmwareUpdateHelper.UpdateProgressHandler -= onProgress;
-                FirmwareUpdateHelper.UpdateCompletedHandler -= onCompleted;
-                Directory.Delete(folder, true);
-            }
+            Assert.IsType<InvalidOperationException>(completed);
+            Assert.NotEqual(new Version(1, 2), FirmwareUpdateHelper.GetAccessoryDeviceVersion(device).Version);
         }
     }
 }

@@ -48,8 +48,8 @@ namespace Fuse.Tests
             // the CommDevices preference lists.
             Assert.Superset(new HashSet<string> { "SpeedLink", "Hipro", "NoahLink", "FittingDongle" }, new HashSet<string>(CommunicationReflector.Instance.DeviceNames));
 
-            // Ratatosk's simulated programmer as the preference's choice: the controller's start selects it and
-            // detection runs on it to its end.
+            // Ratatosk's simulated programmer as the preference's choice, no instrument on it: the controller's start
+            // selects it and detection runs on it to its end, finding none.
             new SimulatedCommunicationDevice();
             var controller = new FrameWorkController(FakeSession.With(new() { ["get_CommDevicePreference"] = _ => Programmer("SimulatedCommunicationDevice") }));
             var detected = new ManualResetEventSlim();
@@ -58,7 +58,7 @@ namespace Fuse.Tests
 
             Assert.Equal(CommunicationStatusMessage.Success, controller.DeviceManager.DetectAsync(null, 1));
             Assert.True(detected.Wait(10000));
-            Assert.Null(result.Error);
+            Assert.Equal(CommunicationStatusMessage.NoDeviceAttached, result.Result);
         }
 
         // An initial fit takes each program's targets from the session's rule (225's FittingRuleManager over the

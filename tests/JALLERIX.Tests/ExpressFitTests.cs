@@ -97,7 +97,7 @@ namespace JALLERIX.Tests
 
         private readonly NavigationItem _Step = new();
 
-        private IExpressFitContext ExpressFit(ISystemStateService systemState, IFittingAPIConnectionHandler connection, IFittingAPISessionPropertiesHandler session = null)
+        private async Task<IExpressFitContext> ExpressFit(ISystemStateService systemState, IFittingAPIConnectionHandler connection, IFittingAPISessionPropertiesHandler session = null)
         {
             ContainerLocator.ResetContainer();
             ContainerLocator.SetContainerExtension(() => new UnityContainerExtension());
@@ -128,7 +128,9 @@ namespace JALLERIX.Tests
             registry.Register<GainAdjustmentPropertiesState, GainAdjustment>();
             registry.Register<DFSCalibrationState, DFSCalibration>();
             registry.Register<SaveState, Save>();
-            return ContainerLocator.Container.Resolve<IExpressFitContext>();
+            // As App.RegisterTypes registers it; the detection page's AutoFit (091 WebConnectionHandler) starts the flow through it.
+            registry.Register<IExpressFitInvoker, CyveZo.Fuse2.ExpressFit.ExpressFitInvoker>();
+            return await ContainerLocator.Container.Resolve<IExpressFitInvoker>().BeginExpressFit(false);
         }
 
         [Fact]
@@ -148,9 +150,8 @@ namespace JALLERIX.Tests
                 ["ActivateFittingSession"] = _ => { calls.Add("ActivateFittingSession"); return Task.CompletedTask; },
                 ["RequestLaunchPad"] = _ => { calls.Add("RequestLaunchPad"); return Task.CompletedTask; },
             });
-            var context = ExpressFit(systemState, Fake.Of<IFittingAPIConnectionHandler>(), session);
+            var context = await ExpressFit(systemState, Fake.Of<IFittingAPIConnectionHandler>(), session);
 
-            await context.BeginExpressFit(false);
             Assert.IsType<DeviceDetectionWirelessState>(context.CurrentState);
             await context.RaiseActionPerformed(new ParameterCollection());
             Assert.IsType<Connect>(context.CurrentState);
@@ -183,9 +184,8 @@ namespace JALLERIX.Tests
         [Fact]
         public async Task BackFromTheFittingGoesBackToTheConnectionMilestone()
         {
-            var context = ExpressFit(Fake.Of<ISystemStateService>(), Fake.Of<IFittingAPIConnectionHandler>());
+            var context = await ExpressFit(Fake.Of<ISystemStateService>(), Fake.Of<IFittingAPIConnectionHandler>());
 
-            await context.BeginExpressFit(false);
             await context.RaiseActionPerformed(new ParameterCollection());
             await context.RaiseActionPerformed(new ParameterCollection());
             Assert.IsType<InitialFit>(context.CurrentState);
@@ -195,19 +195,6 @@ namespace JALLERIX.Tests
             await context.RaiseActionPerformed(new ParameterCollection { { "Back", true } });
             Assert.False(_Step.IsEnabled);
             Assert.IsType<DeviceDetectionWirelessState>(context.CurrentState);
-        }
-
-        [Fact]
-        public async Task TheDetectionPagesAutoFitStartsTheFlowThroughTheProgramsInvoker()
-        {
-            ExpressFit(Fake.Of<ISystemStateService>(), Fake.Of<IFittingAPIConnectionHandler>());
-            // As App.RegisterTypes registers it, beside the connection invoker.
-            ((IContainerRegistry)ContainerLocator.Current).Register<IExpressFitInvoker, CyveZo.Fuse2.ExpressFit.ExpressFitInvoker>();
-
-            // The AutoFit the web connection handler starts on its event hands back the flow it started.
-            IExpressFitContext flow = await ContainerLocator.Container.Resolve<IExpressFitInvoker>().BeginExpressFit(false);
-
-            Assert.IsType<DeviceDetectionWirelessState>(flow.CurrentState);
         }
     }
 }

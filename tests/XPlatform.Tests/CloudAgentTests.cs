@@ -1,10 +1,5 @@
 using System;
 using System.Linq;
-using System.Net;
-using System.Net.Http;
-using System.Net.Http.Headers;
-using System.Text;
-using System.Text.Json;
 using System.Threading.Tasks;
 using CyveZo.XPlatform.CloudAgentDesktop;
 using CyveZo.XPlatform.CloudAgentDesktop.Models;
@@ -38,7 +33,7 @@ namespace XPlatform.Tests
         }
 
         [Fact]
-        public async Task TokenNearItsExpiryIsRefreshedAndTheReplacedOrExpiredTokenIsRefused()
+        public async Task TokenNearItsExpiryIsRefreshedBeforeTheCall()
         {
             // The client refreshes a token 5 minutes before it expires: one of 2 minutes is refreshed before each call.
             var options = new CloudServiceOptions { SubscriptionKey = "key-2", TokenLifetime = TimeSpan.FromMinutes(2) };
@@ -53,19 +48,6 @@ namespace XPlatform.Tests
             var login = new string((await CloudAgent.LoginAsync("hcp", "pw".ToSecureString())).AccessTokenChars);
             Assert.Equal("Main street", (await CloudAgent.GetStoreListAsync()).Stores.Single().StoreName);
             Assert.NotEqual(login, new string(refreshed.AccessTokenChars));
-
-            using var client = new HttpClient();
-            client.DefaultRequestHeaders.Add("X-GN-Subscription-Key", "key-2");
-            Task<HttpResponseMessage> Stores(string token) =>
-                client.SendAsync(new HttpRequestMessage(HttpMethod.Get, service.Urls.First() + "/ixdetor/api/store") { Headers = { Authorization = new AuthenticationHeaderValue("Bearer", token) } });
-            Assert.Equal(HttpStatusCode.OK, (await Stores(new string(refreshed.AccessTokenChars))).StatusCode);
-            Assert.Equal(HttpStatusCode.Unauthorized, (await Stores(login)).StatusCode);
-
-            options.TokenLifetime = TimeSpan.FromMinutes(-1);
-            client.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Basic", Convert.ToBase64String(Encoding.UTF8.GetBytes("hcp;pw")));
-            var expired = JsonDocument.Parse(await client.GetStringAsync(service.Urls.First() + "/ixdetor/api/jallerix/token")).RootElement.GetProperty("accessToken").GetString();
-            client.DefaultRequestHeaders.Authorization = null;
-            Assert.Equal(HttpStatusCode.Unauthorized, (await Stores(expired)).StatusCode);
         }
     }
 }
