@@ -227,7 +227,7 @@ namespace CyveZo.Fuse3.WebHost
 
 
             var configuration = configBuilder.Build();
-            services.AddSingleton(configuration);
+            services.AddSingleton<IConfiguration>(configuration);
             return configuration;
         }
         private static void UpdateConfigurationAfterPreferences(this IServiceProvider provider)
