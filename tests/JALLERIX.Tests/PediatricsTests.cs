@@ -119,8 +119,8 @@ namespace JALLERIX.Tests
         [Fact]
         public async Task AChildsSessionTakesThePediatricPreferencesAndAnAdultsTheStandardOnes()
         {
-            // The start's ConfigMan with the preferences that ship (as ConfigManTests), the market's
-            // pediatric ones added; then RegistrationState's framework and its session.
+            // The start's ConfigMan with the preferences that ship (as ConfigManTests) and their target
+            // rules, the market's pediatric switch added; then RegistrationState's framework and its session.
             Environment.CurrentDirectory = AppContext.BaseDirectory;
             JALLERIXBackgroundService.Initialize(null);
             var configMan = (ConfigMan)Activator.CreateInstance(typeof(ConfigMan), nonPublic: true);
@@ -128,8 +128,6 @@ namespace JALLERIX.Tests
             await JALLERIXBackgroundService.GetTask("InitializeConfigMan");
             var preferences = configMan.PreferenceServiceNew;
             preferences.AddPreference(new Preference { Id = "FittingRulesPediatricsJallerix", Value = "1" });
-            preferences.AddPreference(new Preference { Id = "TargetRule", Value = "NalNl2", Values = new() { new PreferenceValue { Id = "NalNl2" }, new PreferenceValue { Id = "NalPediatric" } } });
-            preferences.AddPreference(new Preference { Id = "PediatricTargetRule", Value = "NalPediatric" });
             preferences.PediatricsPreferences = new PediatricsPreferences
             {
                 PreferenceAudiogramInputs = new PreferenceAudiogramInputs
@@ -157,13 +155,13 @@ namespace JALLERIX.Tests
 
             Load(40);
             Assert.False(framework.SessionProperties.IsPediatricFitting);
-            Assert.Equal("NalNl2", session.TargetRule.Id);
+            Assert.Equal(("NalNl2", false), (session.TargetRule.Id, session.TargetRule.IsCustom));
             Assert.Equal(Transducer.Undefined, session.AudiogramTransducer);
 
             // A child: the pediatric rule, and the audiogram's method with that method's transducer and unit.
             Load(3);
             Assert.True(framework.SessionProperties.IsPediatricFitting);
-            Assert.Equal("NalPediatric", session.TargetRule.Id);
+            Assert.Equal(("NalPediatric", false), (session.TargetRule?.Id, session.TargetRule?.IsCustom));
             Assert.Equal((MeasurementMethod.ABRToneBurst, Transducer.ABR_TIP, AudiometricMeasurement.dbnHL), (session.AudiogramMeasurementMethod, session.AudiogramTransducer, session.AudiogramMeasuredIn));
         }
     }
