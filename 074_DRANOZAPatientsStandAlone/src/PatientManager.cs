@@ -159,7 +159,7 @@ namespace DRANOZA.Patients.StandAlone
 
         /// <summary>
         /// Returns null for a null or empty sessionId. Otherwise it always returns both a left and
-        /// a right Audiogram, which stay without curves when no audiogram id row is found.
+        /// a right Audiogram, whose curves hold no point when no audiogram id row is found.
         /// </summary>
         public async Task<Audiograms> LoadAudiograms(string patientId, string sessionId)
         {

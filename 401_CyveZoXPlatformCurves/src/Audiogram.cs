@@ -20,15 +20,19 @@ namespace CyveZo.XPlatform.Curves
         }
 
         /// <summary>
-        /// An audiogram of the ear, with no curves yet.
+        /// An audiogram of the ear whose air, bone, discomfort and most comfortable curves hold no point yet.
         /// </summary>
         public Audiogram(EarSide side)
         {
             Side = side;
+            AirConduction = new AudiogramCurve(AudiogramCurveType.AirConduction);
+            BoneConduction = new AudiogramCurve(AudiogramCurveType.BoneConduction);
+            UnComfortableLevel = new AudiogramCurve(AudiogramCurveType.UCL);
+            MostComfortable = new AudiogramCurve(AudiogramCurveType.MostComfortable);
         }
 
         /// <summary>
-        /// An audiogram of the ear created at the given date, with no curves yet.
+        /// An audiogram of the ear created at the given date, its curves holding no point yet.
         /// </summary>
         public Audiogram(EarSide side, DateTime creationDate) : this(side)
         {
@@ -194,7 +198,7 @@ namespace CyveZo.XPlatform.Curves
 
         /// <summary>
         /// Takes the source's phone type and its values at the frequencies of this audiogram's curves; a curve this
-        /// audiogram does not have yet is taken as a copy of the source's.
+        /// audiogram does not have yet, or that holds no point, is taken as a copy of the source's.
         /// </summary>
         public void CopyAudiogramValues(Audiogram source)
         {
@@ -214,7 +218,7 @@ namespace CyveZo.XPlatform.Curves
 
         private static IAudiogramCurve CopyCurve(IAudiogramCurve target, IAudiogramCurve source)
         {
-            if (target == null)
+            if (target == null || (target.CurvePoints.Count == 0 && source != null))
             {
                 return source?.Clone() as IAudiogramCurve;
             }

@@ -85,22 +85,17 @@ namespace DRANOZA.Tests
         }
 
         [Fact]
-        public async Task AClickOnTheAudiogramPagesChartPlotsAMaskedPointIntoThePatientsAudiogram()
+        public async Task TheAudiogramPagesChartShowsThePatientsMaskedPointAndAClickPlotsAMaskedPointIntoTheirAudiogram()
         {
             using var context = new BunitContext();
             context.JSInterop.Mode = JSRuntimeMode.Loose;
             context.Services.AddLogging().AddLocalization();
             context.Services.AddSingleton(Answering<IPatientManager>.With((method, args) => null));
+            // As 074 loads a patient whose database holds only an air conduction curve, a masked point.
             var audiograms = new Audiograms();
             foreach (var side in new[] { EarSide.Left, EarSide.Right })
             {
-                audiograms.Add(side, new Audiogram(side)
-                {
-                    AirConduction = new AudiogramCurve(AudiogramCurveType.AirConduction, new short[] { 500 }, 30),
-                    BoneConduction = new AudiogramCurve(AudiogramCurveType.BoneConduction),
-                    UnComfortableLevel = new AudiogramCurve(AudiogramCurveType.UCL),
-                    MostComfortable = new AudiogramCurve(AudiogramCurveType.MostComfortable)
-                });
+                audiograms.Add(side, new Audiogram(side) { AirConduction = new AudiogramCurve(AudiogramCurveType.AirConduction) { CurvePoints = { new AudiogramPoint(500, 30, true, false) } } });
             }
             var page = context.Render<PatientAudiogram>(p => p.AddCascadingValue(new PatientContext { Audiograms = audiograms }));
             // The left ear's chart, as the page hands it to components.js.
@@ -113,6 +108,10 @@ namespace DRANOZA.Tests
             await page.InvokeAsync(() => DotNetDispatcher.Invoke(circuit, new DotNetInvocationInfo(null, "ChartUpdated", 1, null), chartUpdated));
             var point = (AudiogramPoint)audiograms[EarSide.Left].AirConduction.CurvePoints.Single(p => p.Frequency == 2000);
             Assert.Equal((50, true, false), (point.Intensity, point.IsMasked, point.IsNoResponse));
+
+            // Copied to the right ear, which gets a new audiogram holding the left ear's points.
+            page.Find("[id$=copy-left]").Click();
+            Assert.Equal(new short[] { 500, 2000 }, audiograms[EarSide.Right].AirConduction.AllFrequencies);
         }
     }
 }

@@ -74,9 +74,9 @@ namespace JALLERIX.Tests
             Assert.Equal(new[] { 500.0, 1000.0 }, leftAir.Select(p => (double)p.Frequency));
             Assert.Equal(new[] { 30.0, 45.5 }, leftAir.Select(p => p.Intensity));
             Assert.Equal(new[] { false, true }, leftAir.Select(p => p.IsMasked));
-            Assert.Null(audiograms[0].BoneConduction);
+            Assert.Empty(audiograms[0].BoneConduction.CurvePoints);
             Assert.Equal(20.0, audiograms[1].BoneConduction.CurvePoints.Single().Intensity);
-            Assert.Null(audiograms[1].GetConventionalACCurve());
+            Assert.Empty(audiograms[1].GetConventionalACCurve().CurvePoints);
         }
 
         [Fact]

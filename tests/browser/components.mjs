@@ -34,9 +34,10 @@ await run({
     },
 
     // The audiogram page's chart (input: the page's markup and its makeAudiogramChart arguments): made
-    // twice, a point added, ranges shaded, a click plotting the curve type's point with the check boxes'
-    // flags, a second click removing it, a third refused by the page plotting nothing; unknown or
-    // disposed ids do nothing. Prints the ChartUpdated arguments of the first click.
+    // twice, the patient's point shown masked, a point added, ranges shaded, a click plotting the curve
+    // type's point with the check boxes' flags, a second click removing it, a third refused by the page
+    // plotting nothing; unknown or disposed ids do nothing. Prints the ChartUpdated arguments of the
+    // first click.
     async chart() {
         const answers = { CanPlotAudiogram: true };
         const dotNet = dotNetObject(answers);
@@ -48,6 +49,8 @@ await run({
         js.makeAudiogramChart(info);
         assert.equal(document.querySelectorAll(`#${id} svg`).length, 1);
         assert.equal(points(), 1);
+        // The patient's stored point, masked: the left ear's masked air conduction marker.
+        assert.equal(document.querySelector(`#${id} .point`).textContent, '\u25A1');
         js.addPointToChart(id, { frequency: 1000, intensity: 40, isMasked: false, isNoResponse: false }, 1);
         js.setFittingRanges(id, [{ frequency: 500, minimum: 10, maximum: 60 }, { frequency: 4000, minimum: 30, maximum: 90 }]);
         assert.equal(points(), 2);
