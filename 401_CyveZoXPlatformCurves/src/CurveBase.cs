@@ -190,6 +190,8 @@ namespace CyveZo.XPlatform.Curves
                 if (point is AudiogramPoint source && pointCopy is AudiogramPoint target)
                 {
                     target.IsNoResponse = source.IsNoResponse;
+                    target.IsMasked = source.IsMasked;
+                    target.MaskingIntensity = source.MaskingIntensity;
                 }
 
                 copy._CurvePoints.Add(pointCopy);

@@ -111,9 +111,10 @@ namespace DRANOZA.Tests
             var point = (AudiogramPoint)audiograms[EarSide.Left].AirConduction.CurvePoints.Single(p => p.Frequency == 2000);
             Assert.Equal((50, true, false), (point.Intensity, point.IsMasked, point.IsNoResponse));
 
-            // Copied to the right ear, which gets a new audiogram holding the left ear's points.
+            // Copied to the right ear, which gets a new audiogram holding the left ear's points, masked as they were.
             page.Find("[id$=copy-left]").Click();
             Assert.Equal(new short[] { 500, 2000 }, audiograms[EarSide.Right].AirConduction.AllFrequencies);
+            Assert.All(audiograms[EarSide.Right].AirConduction.CurvePoints, p => Assert.True(((AudiogramPoint)p).IsMasked));
         }
 
         [Fact]
