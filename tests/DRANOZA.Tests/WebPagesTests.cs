@@ -424,6 +424,7 @@ namespace DRANOZA.Tests
 
             foreach (var (address, file) in new[]
             {
+                ("DRANOZA.Web.CommonComponents/js/components.js", "083_DRANOZAWebCommonComponents/wwwroot/js/components.js"),
                 ("DRANOZA.Web.CommonComponents/AccordionItem.razor.js", "083_DRANOZAWebCommonComponents/wwwroot/AccordionItem.razor.js"),
                 ("DRANOZA.Fitting.LaunchPad/Views/Pages/Instruments.razor.js", "069_DRANOZAFittingLaunchPad/wwwroot/Views/Pages/Instruments.razor.js"),
                 ("DRANOZA.Web.PatientManager/Views/Pages/PatientList.razor.js", "090_DRANOZAWebPatientManager/wwwroot/Views/Pages/PatientList.razor.js"),
