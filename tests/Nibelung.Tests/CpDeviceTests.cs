@@ -24,20 +24,6 @@ namespace Nibelung.Tests
         }
 
         [Fact]
-        public void CpDeviceInitializesOnTheDongle()
-        {
-            var dongle = new SimulatedDongle(DongleAddress, new byte[256]);
-            var enumerated = new EnumeratedDevice(new DongleFactory(dongle), dongle.DevicePath, 0, true);
-            using (var cpd = CPDevice.Create(enumerated, new DefaultCPDNibelungFactory()))
-            {
-                cpd.Initialize();
-
-                Assert.True(cpd.IsInitialized);
-                Assert.Equal("01-02-03-04-05-06", cpd.GetLocalBluetoothAddress());
-            }
-        }
-
-        [Fact]
         public async Task CpDeviceStopsWhileTheMachineSuspendsAndResumesAfter()
         {
             var dongle = new SimulatedDongle(DongleAddress, new byte[256]);
@@ -45,6 +31,8 @@ namespace Nibelung.Tests
             using (var cpd = CPDevice.Create(enumerated, new DefaultCPDNibelungFactory()))
             {
                 cpd.Initialize();
+                Assert.True(cpd.IsInitialized);
+                Assert.Equal("01-02-03-04-05-06", cpd.GetLocalBluetoothAddress());
                 var disconnected = new TaskCompletionSource<UsbDisconnectReason>(TaskCreationOptions.RunContinuationsAsynchronously);
                 cpd.OnUSBDisconnect += (sender, e) => disconnected.TrySetResult(e.Reason);
 

@@ -2,6 +2,7 @@ using System;
 using System.Linq;
 using System.Threading;
 using CyveZo.Nibelung;
+using CyveZo.Nibelung.Communication.Base;
 using CyveZo.Nibelung.Communication.Base.GATT;
 using CyveZo.Nibelung.HCI.Domain;
 using global::Nibelung.Domain;
@@ -12,6 +13,17 @@ namespace Nibelung.Tests
 {
     public class GattClientTests
     {
+        // The stack started on the dongle and connected to a peer, as an application connects.
+        internal static IConnection Connect(INibelungAbstractFactory factory)
+        {
+            factory.Start();
+            Assert.True(factory.Controller.ConnectAndInitialize());
+            var peer = new Address(AddressType.RandomDeviceAddress, new byte[] { 0xC6, 0xA5, 0xA4, 0xA3, 0xA2, 0xA1 });
+            var connect = factory.HciLayer.LeCreateConnection(0x10, 0x10, ConnectFilterPolicy.DoNotUseWhiteList, peer, OwnAddressType.PublicDeviceAddress, 24, 40, 0, 400, 0, 0);
+            Assert.True(connect.IsSuccess, connect.StatusMessage);
+            return connect.Connection;
+        }
+
         [Fact]
         public void ConnectedDeviceIsDiscoveredReadWrittenAndNotifies()
         {
@@ -22,14 +34,7 @@ namespace Nibelung.Tests
             var controlHandle = dongle.AddCharacteristic(0xFFF1, 0x0A, new byte[] { 0 });
             using (var factory = NibelungAbstractFactory.Create(dongle, false))
             {
-                factory.Start();
-                Assert.True(factory.Controller.ConnectAndInitialize());
-                var peer = new Address(AddressType.RandomDeviceAddress, new byte[] { 0xC6, 0xA5, 0xA4, 0xA3, 0xA2, 0xA1 });
-
-                var connect = factory.HciLayer.LeCreateConnection(0x10, 0x10, ConnectFilterPolicy.DoNotUseWhiteList, peer, OwnAddressType.PublicDeviceAddress, 24, 40, 0, 400, 0, 0);
-
-                Assert.True(connect.IsSuccess, connect.StatusMessage);
-                var gatt = connect.Connection.GetController<IGattController>();
+                var gatt = Connect(factory).GetController<IGattController>();
                 var services = gatt.DiscoverAllServices().ToList();
                 Assert.Equal(new ushort[] { 0x180F, 0xFFF0 }, services.Select(s => ((Uuid16)s.Uuid).Value));
                 var level = services[0].Characteristics.Single();

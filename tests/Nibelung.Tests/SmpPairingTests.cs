@@ -1,7 +1,6 @@
 using System.Linq;
 using CyveZo.Nibelung;
 using CyveZo.Nibelung.Communication.Base.SMP;
-using CyveZo.Nibelung.HCI.Domain;
 using global::Nibelung.Domain;
 using NoahLinkDongle;
 using Xunit;
@@ -18,12 +17,7 @@ namespace Nibelung.Tests
             var dongle = new SimulatedDongle(DongleAddress, new byte[256]);
             using (var factory = NibelungAbstractFactory.Create(dongle, false))
             {
-                factory.Start();
-                Assert.True(factory.Controller.ConnectAndInitialize());
-                var peer = new Address(AddressType.RandomDeviceAddress, new byte[] { 0xC6, 0xA5, 0xA4, 0xA3, 0xA2, 0xA1 });
-                var connect = factory.HciLayer.LeCreateConnection(0x10, 0x10, ConnectFilterPolicy.DoNotUseWhiteList, peer, OwnAddressType.PublicDeviceAddress, 24, 40, 0, 400, 0, 0);
-                Assert.True(connect.IsSuccess, connect.StatusMessage);
-                var smp = connect.Connection.GetController<ISmpController>();
+                var smp = GattClientTests.Connect(factory).GetController<ISmpController>();
 
                 var local = new Address(AddressType.PublicDeviceAddress, DongleAddress.Reverse());
                 var identity = smp.PerformBonding(new PerformBondingParms { LocalAddress = local, FakeAddress = local });

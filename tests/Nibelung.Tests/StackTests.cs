@@ -16,19 +16,6 @@ namespace Nibelung.Tests
         private static readonly byte[] DongleAddress = { 0x06, 0x05, 0x04, 0x03, 0x02, 0x01 };
 
         [Fact]
-        public void StackComesUpOnTheDongle()
-        {
-            var dongle = new SimulatedDongle(DongleAddress, new byte[256]);
-            using (var factory = (NibelungAbstractFactory)NibelungAbstractFactory.Create(dongle, false))
-            {
-                factory.Start();
-
-                Assert.True(factory.Controller.ConnectAndInitialize());
-                Assert.True(factory.Controller.IsValidBluetoothAddress());
-            }
-        }
-    
-        [Fact]
         public void DiscoverReportsTheAdvertisingDevice()
         {
             var dongle = new SimulatedDongle(DongleAddress, new byte[256]);
@@ -36,6 +23,7 @@ namespace Nibelung.Tests
             {
                 factory.Start();
                 Assert.True(factory.Controller.ConnectAndInitialize());
+                Assert.True(factory.Controller.IsValidBluetoothAddress());
                 var config = new DiscoverConfig { LeScanInterval = 0x10, LeScanWindow = 0x10, Timeout = TimeSpan.FromSeconds(5), ScanRunningEvent = new ManualResetEvent(false),
                                                   EventFilter = AdvertingEventTypeFilters.ConnectableUndirectedAdvertising, OnDeviceFoundCallback = report => true };
                 var advertiser = Task.Run(() =>
@@ -52,6 +40,7 @@ namespace Nibelung.Tests
                 var found = (LeAdvertisingReport)result.BleReports.Single();
                 Assert.Equal("HI-1", found.DataTypes.GetUnconnectedName());
                 Assert.Equal(-60, found.RSSI);
+                Assert.Equal(AdvertisingEventType.ADV_IND, found.EventType);
             }
         }
     }
