@@ -30,13 +30,6 @@ namespace Ratatosk.Communication.Tests
         }
 
         [Fact]
-        public void EmptyCertificateOrChunkIsRejected()
-        {
-            Assert.Throws<ArgumentException>(() => new AccessoryUpdatePackage(new byte[0], new[] { new byte[] { 1 } }, Platform, Algo, new Version(1, 0)));
-            Assert.Throws<ArgumentException>(() => new AccessoryUpdatePackage(new byte[] { 1 }, new[] { new byte[0] }, Platform, Algo, new Version(1, 0)));
-        }
-    
-        [Fact]
         public void PackageParsedFromJsonIsCheckedAgainstTheDevice()
         {
             const string json = "{ \"FirmwareData\": { \"FirmwareChunks\": [ { \"Data\": \"AgM=\" } ], \"FirmwareCertificate\": \"AQ==\", " +

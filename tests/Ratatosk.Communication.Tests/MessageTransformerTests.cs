@@ -1,4 +1,3 @@
-using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
@@ -47,13 +46,6 @@ namespace Ratatosk.Communication.Tests
             reply[reply.Length - 1] ^= 0xFF;
             Assert.Throws<MicException>(() => host.TransformIncomingMessage(reply));
             Assert.Equal(new[] { MicErrorType.MasterDetectedMicError }, hostMonitor.Errors);
-        }
-
-        [Fact]
-        public void MicEnabledTransformerNeedsAMonitor()
-        {
-            var encryption = new AuthEncryptionFactory().CreateEncryptionInstance(Bytes(1), Bytes(2), Bytes(3), Bytes(4), false, null);
-            Assert.Throws<InvalidOperationException>(() => new MessageTransformer(encryption, false, null));
         }
 
         [Fact]

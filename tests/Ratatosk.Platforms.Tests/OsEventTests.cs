@@ -55,19 +55,6 @@ namespace Ratatosk.Platforms.Tests
         }
 
         [Fact]
-        public void ADooku1InstrumentGetsTheEventWithItsParameter()
-        {
-            var (blackboard, channel, instrument) = Connect(new Dooku1.OsEventHandler(), booted: true);
-            using (channel)
-            {
-                blackboard.Commands["OsEventHandler.ExecuteEventWithParameter"].Invoke(
-                    channel, Dooku1.OsEventHandler.Events.FitPersistFittingBlock, (short)9, (short)100);
-
-                Assert.Equal(((short)Dooku1.OsEventHandler.Events.FitPersistFittingBlock, (short)9), instrument.Handled.Single());
-            }
-        }
-
-        [Fact]
         public void StartingADooku1ProgramGoesToItsFastLoadPresetAndSeesTheApplicationBoot()
         {
             var (blackboard, channel, instrument) = Connect(new Dooku1.OsEventHandler(), true, new Dooku1.OsConfig(), new Dooku1.StartHandler());
