@@ -27,14 +27,8 @@ namespace XPlatform.Tests
         [Fact]
         public void DslTargetsComeFromTheLibraryAtSoftMediumAndLoudInput()
         {
-            var audiogram = new Audiogram(EarSide.Right, new short[] { 250, 500, 1000, 1500, 2000, 3000, 4000, 6000, 8000 })
-            {
-                MeasuredPhoneType = AudiometerPhoneType.InsertEarPhone
-            };
-            foreach (var point in audiogram.AirConduction.CurvePoints)
-            {
-                point.Intensity = 60;
-            }
+            var audiogram = FittingRuleTests.FlatLoss(60);
+            audiogram.MeasuredPhoneType = AudiometerPhoneType.InsertEarPhone;
             var rule = new DSL(audiogram);
 
             rule.Process();

@@ -1,6 +1,7 @@
 using System;
 using CyveZo.XPlatform.Common;
 using CyveZo.XPlatform.Curves;
+using CyveZo.XPlatform.FittingRules.Interfaces;
 using CyveZo.XPlatform.FittingRules.Proprietary;
 using CyveZo.XPlatform.FittingRules.ThirdParty;
 using Xunit;
@@ -9,7 +10,7 @@ namespace XPlatform.Tests
 {
     public class FittingRuleTests
     {
-        private static Audiogram FlatLoss(double thresholds)
+        internal static Audiogram FlatLoss(double thresholds)
         {
             var audiogram = new Audiogram(EarSide.Right, new short[] { 250, 500, 750, 1000, 1500, 2000, 3000, 4000, 6000, 8000 });
             foreach (var point in audiogram.AirConduction.CurvePoints)
@@ -20,25 +21,8 @@ namespace XPlatform.Tests
             return audiogram;
         }
 
-        [Fact]
-        public void AudiogramPlusPrescribesMoreGainForSoftThanLoudInput()
+        private static void AssertMoreGainForSoftThanLoudInput(IFittingRule rule)
         {
-            var rule = new AudiogramPlus(FlatLoss(50));
-
-            rule.Process();
-
-            var targets = rule.GetTargets();
-            var soft = targets.GetCurveByInputLevel(InputLevel.Soft);
-            var loud = targets.GetCurveByInputLevel(InputLevel.Loud);
-            Assert.False(double.IsNaN(soft[1000]));
-            Assert.True(soft[1000] > loud[1000]);
-        }
-
-        [Fact]
-        public void NalNl1TargetsComeFromTheLibraryForTheAudiogram()
-        {
-            var rule = new NAL(FlatLoss(60));
-
             rule.Process();
             // A collection walks the heap, so a library call that wrote past the wrapper's buffers crashes here.
             GC.Collect();
@@ -48,6 +32,24 @@ namespace XPlatform.Tests
             var loud = targets.GetCurveByInputLevel(InputLevel.Loud);
             Assert.False(double.IsNaN(soft[1000]));
             Assert.True(soft[1000] > loud[1000]);
+        }
+
+        [Fact]
+        public void AudiogramPlusPrescribesMoreGainForSoftThanLoudInput()
+        {
+            AssertMoreGainForSoftThanLoudInput(new AudiogramPlus(FlatLoss(50)));
+        }
+
+        [Fact]
+        public void NalNl1TargetsComeFromTheLibraryForTheAudiogram()
+        {
+            AssertMoreGainForSoftThanLoudInput(new NAL(FlatLoss(60)));
+        }
+
+        [Fact]
+        public void NalNl2TargetsComeFromTheLibraryForTheAudiogram()
+        {
+            AssertMoreGainForSoftThanLoudInput(new NAL_NL2(FlatLoss(60)));
         }
 
         [Fact]

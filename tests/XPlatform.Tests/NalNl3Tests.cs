@@ -11,12 +11,7 @@ namespace XPlatform.Tests
         [Fact]
         public void NalNl3TargetsComeFromTheLibraryForTheAudiogram()
         {
-            var audiogram = new Audiogram(EarSide.Right, new short[] { 250, 500, 1000, 1500, 2000, 3000, 4000, 6000, 8000 });
-            foreach (var point in audiogram.AirConduction.CurvePoints)
-            {
-                point.Intensity = 60;
-            }
-            var rule = new NAL_NL3(audiogram)
+            var rule = new NAL_NL3(FittingRuleTests.FlatLoss(60))
             {
                 RECD = new RealEarMeasurementData(),
                 REUG = new RealEarMeasurementData()
