@@ -23,7 +23,7 @@ namespace Fuse.Devices.Tests
             Directory.Delete(_Folder, true);
         }
 
-        private static string FreeUrl()
+        internal static string FreeUrl()
         {
             var listener = new TcpListener(IPAddress.Loopback, 0);
             listener.Start();

@@ -2,8 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using System.Net;
-using System.Net.Sockets;
 using System.Xml.Linq;
 using CyveZo.Fuse.Library.StringService;
 using CyveZo.Fuse.Library.WebUpdateService;
@@ -29,15 +27,6 @@ namespace Fuse.Devices.Tests
             Directory.Delete(_Folder, true);
         }
 
-        private static string FreeUrl()
-        {
-            var listener = new TcpListener(IPAddress.Loopback, 0);
-            listener.Start();
-            int port = ((IPEndPoint)listener.LocalEndpoint).Port;
-            listener.Stop();
-            return "http://127.0.0.1:" + port + "/";
-        }
-
         [Fact]
         public void TheShippedSettingsAndStringsLoadAndAnUpdateIsListedAndDownloaded()
         {
@@ -56,7 +45,7 @@ namespace Fuse.Devices.Tests
             string product = settings["ProductCode"];
             Directory.CreateDirectory(Path.Combine(_Folder, "server", product));
             File.WriteAllText(Path.Combine(_Folder, "server", product, "Update.msi"), "update");
-            string url = FreeUrl();
+            string url = WebUpdateServiceTests.FreeUrl();
             using (var server = new WebUpdateServer.WebUpdateServer(url, Path.Combine(_Folder, "server")))
             {
                 server.Start();

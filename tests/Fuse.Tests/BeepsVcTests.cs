@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using System.Reflection;
 using CyveZo.Fuse.Common;
 using CyveZo.Fuse.DomainFeature.Interfaces;
 using CyveZo.Fuse.DomainFeatures;
@@ -14,13 +13,6 @@ namespace Fuse.Tests
     [Collection("Logger")]
     public class BeepsVcTests
     {
-        private static T Fake<T>(Dictionary<string, Func<object[], object>> answers) where T : class
-        {
-            T fake = DispatchProxy.Create<T, TalrelioTests.FakeSession>();
-            ((TalrelioTests.FakeSession)(object)fake).Answers = answers;
-            return fake;
-        }
-
         [Fact]
         public void TurningTheLowBatteryWarningOffOnOneSideTurnsThatSidesLowBatterySteeringOff()
         {
@@ -34,16 +26,16 @@ namespace Fuse.Tests
                 features.Add(new Feature { ID = "MelodyPlayer.LowBatterySteeringEnabled", Side = side, Name = steeringName, Enabled = true, Value = true });
             }
             var written = new List<Tuple<string, string, EarSide, object>>();
-            var service = Fake<IFeatureService>(new()
+            var service = TalrelioTests.FakeSession.With<IFeatureService>(new()
             {
                 ["SetFeatureValue"] = a => { written.Add(Tuple.Create("value", (string)a[0], (EarSide)a[1], a[2])); return null; },
                 ["SetFeatureIsEnabled"] = a => { written.Add(Tuple.Create("enabled", (string)a[0], (EarSide)a[1], a[2])); return null; },
             });
-            var retrieval = Fake<IFeatureRetrievalService>(new()
+            var retrieval = TalrelioTests.FakeSession.With<IFeatureRetrievalService>(new()
             {
                 ["Get"] = a => features.Where(f => f.Side == (EarSide)a[0]).Where((Func<IFeature, bool>)a[1]).ToList()
             });
-            var factory = Fake<IServiceFactory>(new()
+            var factory = TalrelioTests.FakeSession.With<IServiceFactory>(new()
             {
                 ["GetFeatureService"] = _ => service,
                 ["GetFeatureRetrievalService"] = _ => retrieval,

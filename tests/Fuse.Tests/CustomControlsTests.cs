@@ -7,7 +7,7 @@ using CyveZo.Fuse.UI.CustomControls.AudiogramDisplayOptions;
 using CyveZo.Fuse.UI.CustomControls.TsgChart.Interfaces;
 using CyveZo.Fuse.UI.CustomControls.TsgChart.ViewModels;
 using Xunit;
-using static Fuse.Tests.TsgTests;
+using static Fuse.Tests.TalrelioTests;
 
 namespace Fuse.Tests
 {
@@ -19,7 +19,7 @@ namespace Fuse.Tests
         [Fact]
         public void TheAudiogramOptionsAreConventionalThenInSituAndNoneStartsSelectedWithoutACurveToShow()
         {
-            var strings = Fake<IStringServiceManager>.With(new() { ["GetString"] = a => new ObjectName(0, "s" + a[0]) });
+            var strings = FakeSession.With<IStringServiceManager>(new() { ["GetString"] = a => new ObjectName(0, "s" + a[0]) });
             var factory = new CurveSelectionFactory(strings);
 
             List<CurveSelection> options = factory.GetAllDisplayOptions();
@@ -32,7 +32,7 @@ namespace Fuse.Tests
         [Fact]
         public void ANewScaleGoesToBothSidesAndTheSameScaleAgainChangesNothing()
         {
-            TsgChartSide Side() => new TsgChartSide(Fake<ITsgChartSessionService>.With(new()), Fake<IAudiogramsService>.With(new()), null);
+            TsgChartSide Side() => new TsgChartSide(FakeSession.With<ITsgChartSessionService>(new()), FakeSession.With<IAudiogramsService>(new()), null);
             var viewModel = new TsgChartViewModel(null, Side(), Side());
             var changes = new List<string>();
             viewModel.PropertyChanged += (s, e) => changes.Add(e.PropertyName);

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using System.Reflection;
 using CyveZo.Fuse.Common;
 using CyveZo.Fuse.Config;
 using CyveZo.Fuse.DeviceAccessLayer;
@@ -80,37 +79,25 @@ namespace Fuse.Tests
     [Collection("Logger")]
     public class InSituControllerTests
     {
-        public class Fake : DispatchProxy
-        {
-            public Func<MethodInfo, object[], object> Answer;
-
-            public static T Of<T>(Func<MethodInfo, object[], object> answer)
-            {
-                var fake = Create<T, Fake>();
-                ((Fake)(object)fake).Answer = answer;
-                return fake;
-            }
-
-            protected override object Invoke(MethodInfo method, object[] args)
-            {
-                return Answer(method, args) ?? (method.ReturnType.IsValueType && method.ReturnType != typeof(void) ? Activator.CreateInstance(method.ReturnType) : null);
-            }
-        }
-
         private static IFrameWorkController Instrument()
         {
             string frequency = "1000";
-            IRatatoskProperty Property(string id) => Fake.Of<IRatatoskProperty>((m, a) =>
+            IRatatoskProperty Property(string id) => TalrelioTests.FakeSession.With<IRatatoskProperty>(new()
             {
-                if (m.Name == "Set" && id == "InSitu.ToneFrequency")
-                    frequency = (string)a[0];
-                if (m.Name != "Get")
-                    return null;
-                return id == "InSitu.ToneFrequency" ? frequency : id == "InSitu.MaximumAmplitude" ? (frequency == "250" ? 102 : 112) : 3;
+                ["Set"] = a =>
+                {
+                    if (id == "InSitu.ToneFrequency")
+                        frequency = (string)a[0];
+                    return false;
+                },
+                ["Get"] = _ => id == "InSitu.ToneFrequency" ? frequency : id == "InSitu.MaximumAmplitude" ? (frequency == "250" ? 102 : 112) : 3,
             });
-            var program = Fake.Of<IRatatoskProgram>((m, a) => m.Name == "DoesPropertyExistOnProgram" ? new[] { "InSitu.ToneFrequency", "InSitu.MaximumAmplitude", "InSitu.MinimumAmplitude" }.Contains(a[0])
-                : m.Name == "GetPropertyObject" ? Property((string)a[0]) : null);
-            return Fake.Of<IFrameWorkController>((m, a) => m.Name == "CreateInsituProgram" ? program : null);
+            var program = TalrelioTests.FakeSession.With<IRatatoskProgram>(new()
+            {
+                ["DoesPropertyExistOnProgram"] = a => new[] { "InSitu.ToneFrequency", "InSitu.MaximumAmplitude", "InSitu.MinimumAmplitude" }.Contains(a[0]),
+                ["GetPropertyObject"] = a => Property((string)a[0]),
+            });
+            return TalrelioTests.FakeSession.With<IFrameWorkController>(new() { ["CreateInsituProgram"] = _ => program });
         }
 
         [Fact]

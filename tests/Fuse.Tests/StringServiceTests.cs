@@ -8,16 +8,22 @@ namespace Fuse.Tests
 {
     public class StringServiceTests
     {
+        // The string service over a French XLF of the given unit, in a folder of its own.
+        private static StringServiceManager French(string unit, out string dir)
+        {
+            dir = Directory.CreateTempSubdirectory().FullName;
+            File.WriteAllText(Path.Combine(dir, "fr.xlf"),
+                "<xliff version=\"1.2\" xmlns=\"urn:oasis:names:tc:xliff:document:1.2\"><file><body>" + unit + "</body></file></xliff>");
+            var service = new StringServiceManager { Language = "fr" };
+            service.SetDataPath(dir);
+            return service;
+        }
+
         // The translation window's save: a translated unit is written to the language's XLF and read back.
         [Fact]
         public void TranslatedStringIsSavedToTheLanguageFile()
         {
-            string dir = Directory.CreateTempSubdirectory().FullName;
-            File.WriteAllText(Path.Combine(dir, "fr.xlf"),
-                "<xliff version=\"1.2\" xmlns=\"urn:oasis:names:tc:xliff:document:1.2\"><file><body>" +
-                "<trans-unit id=\"12\"><source>Hello</source></trans-unit></body></file></xliff>");
-            var service = new StringServiceManager { Language = "fr" };
-            service.SetDataPath(dir);
+            var service = French("<trans-unit id=\"12\"><source>Hello</source></trans-unit>", out string dir);
             Assert.Equal("needs-translation", service.GetAllStrings().Single().State);
 
             Assert.True(service.TranslateString("12", "Bonjour"));
@@ -40,12 +46,7 @@ namespace Fuse.Tests
         [Fact]
         public void AControlStringIsLookedUpByIdAndAMissingIdComesBackAsItself()
         {
-            string dir = Directory.CreateTempSubdirectory().FullName;
-            File.WriteAllText(Path.Combine(dir, "fr.xlf"),
-                "<xliff version=\"1.2\" xmlns=\"urn:oasis:names:tc:xliff:document:1.2\"><file><body>" +
-                "<trans-unit id=\"12\"><source>Hello</source><target>Bonjour</target></trans-unit></body></file></xliff>");
-            var service = new StringServiceManager { Language = "fr" };
-            service.SetDataPath(dir);
+            var service = French("<trans-unit id=\"12\"><source>Hello</source><target>Bonjour</target></trans-unit>", out _);
             var strings = new UIStrings(service, new[] { typeof(ControlStrings) });
 
             Assert.Equal((12L, "Bonjour"), (strings["Title"].StringID, strings["Title"].StringValue));

@@ -22,11 +22,13 @@ namespace Fuse.Tests
         {
             public Dictionary<string, Func<object[], object>> Answers = new();
 
-            public static ISession With(Dictionary<string, Func<object[], object>> answers)
+            public static ISession With(Dictionary<string, Func<object[], object>> answers) => With<ISession>(answers);
+
+            public static T With<T>(Dictionary<string, Func<object[], object>> answers)
             {
-                var session = DispatchProxy.Create<ISession, FakeSession>();
-                ((FakeSession)(object)session).Answers = answers;
-                return session;
+                var fake = DispatchProxy.Create<T, FakeSession>();
+                ((FakeSession)(object)fake).Answers = answers;
+                return fake;
             }
 
             protected override object Invoke(MethodInfo method, object[] args)
