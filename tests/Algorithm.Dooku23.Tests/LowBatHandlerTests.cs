@@ -11,12 +11,18 @@ namespace Algorithm.Dooku23.Tests
     [Collection("Ratatosk communication settings")]
     public class LowBatHandlerTests
     {
-        [Fact]
-        public void BatteryStateIsReadFromTheInstrumentsOsVariables()
+        // The assemblies the communication reflector scans for strategies: the platform's and this one's instruments.
+        internal static void RegisterStrategyAssemblies()
         {
             if (RatatoskConfiguration.TryGetSettings("CyveZo.Ratatosk.Communication") == null)
                 RatatoskConfiguration.RegisterSettings("CyveZo.Ratatosk.Communication",
                     new[] { ("RatatoskCommunicationAssemblies", "CyveZo.Ratatosk.Coyote6Platform,Algorithm.Dooku23.Tests") });
+        }
+
+        [Fact]
+        public void BatteryStateIsReadFromTheInstrumentsOsVariables()
+        {
+            RegisterStrategyAssemblies();
 
             var firmware = new Firmware(global::TestSupport.TestElf.WriteElf("osBatteryHealth", "osBatteryType"));
             var instrument = new BatteryInstrument();

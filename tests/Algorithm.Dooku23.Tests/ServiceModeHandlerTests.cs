@@ -15,9 +15,7 @@ namespace Algorithm.Dooku23.Tests
         [Fact]
         public void CertificateGoesOutInEvenPacketsAndOnlyTheLastAwaitsTheStatus()
         {
-            if (RatatoskConfiguration.TryGetSettings("CyveZo.Ratatosk.Communication") == null)
-                RatatoskConfiguration.RegisterSettings("CyveZo.Ratatosk.Communication",
-                    new[] { ("RatatoskCommunicationAssemblies", "CyveZo.Ratatosk.Coyote6Platform,Algorithm.Dooku23.Tests") });
+            LowBatHandlerTests.RegisterStrategyAssemblies();
 
             var instrument = new ServiceModeInstrument();
             var certificate = Enumerable.Range(0, 50).Select(i => (byte)i).ToArray();

@@ -97,14 +97,23 @@ namespace DRANOZA.Tests
             }
         }
 
-        [Fact]
-        public void TheManagerFollowsTheDonglesPlugAndUnplug()
+        /// <summary>
+        /// The USB enumerator the reflector's dongle enumerator lists from, made to list the given one.
+        /// </summary>
+        private static DeviceEnumerator DongleUsb(SimulatedDongleEnumerator enumerator)
         {
             CommunicationReflector.Instance.AddAdditionalAssemblyForReflectionScan(typeof(FittingDongle).Assembly.GetName().Name);
             CommunicationReflector.Instance.Rescan();
             var usb = (DeviceEnumerator)typeof(FittingDongleEnumerator).GetField("enumerator", BindingFlags.NonPublic | BindingFlags.Instance)
                 .GetValue(CommunicationReflector.Instance.GetEnumerator<FittingDongleEnumerator>());
-            usb.ChangeEnumerator(new SimulatedDongleEnumerator());
+            usb.ChangeEnumerator(enumerator);
+            return usb;
+        }
+
+        [Fact]
+        public void TheManagerFollowsTheDonglesPlugAndUnplug()
+        {
+            var usb = DongleUsb(new SimulatedDongleEnumerator());
             var plugEvents = new PlugEvents();
             using var services = Services(plugEvents);
             var manager = services.GetRequiredService<IAccessoryUpdateManager>();
@@ -130,12 +139,8 @@ namespace DRANOZA.Tests
             var folder = Directory.CreateTempSubdirectory("rfu").FullName;
             File.WriteAllText(Path.Combine(folder, $"{name}.1.4.0.0.rfu"), "{}");
             File.WriteAllText(Path.Combine(folder, "accessory.fwu"), $"<FirmwareUpdatePackage Device='{name}.1.2.0.0' Version='1.4.0.0' Type='FirmwareUpdate' />");
-            CommunicationReflector.Instance.AddAdditionalAssemblyForReflectionScan(typeof(FittingDongle).Assembly.GetName().Name);
-            CommunicationReflector.Instance.Rescan();
-            var usb = (DeviceEnumerator)typeof(FittingDongleEnumerator).GetField("enumerator", BindingFlags.NonPublic | BindingFlags.Instance)
-                .GetValue(CommunicationReflector.Instance.GetEnumerator<FittingDongleEnumerator>());
             var enumerator = new SimulatedDongleEnumerator();
-            usb.ChangeEnumerator(enumerator);
+            var usb = DongleUsb(enumerator);
             var plugEvents = new PlugEvents();
             var configuration = new ConfigurationBuilder().AddInMemoryCollection(new Dictionary<string, string> { { "Rfu:InstallFolders", folder } }).Build();
             using var services = Register(new ServiceCollection(), configuration, plugEvents).BuildServiceProvider();

@@ -61,6 +61,7 @@ namespace DRANOZA.Tests
 
             var hearingDevice = Assert.Single(found);
             Assert.Equal(("1001", EarSide.Left, DeviceState.InDFUMode, "Known"), (hearingDevice.SerialNumber, hearingDevice.Side, hearingDevice.DeviceState, hearingDevice.Product.ProductId));
+            Assert.Same(communicator.GetChannelFor(Side.Left).Device, fittingSession.CommunicationDevice);
             await communicator.DisposeAsync();
         }
     }

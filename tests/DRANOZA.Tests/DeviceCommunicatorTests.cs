@@ -1,18 +1,16 @@
 using System.Collections.Generic;
-using System.Linq;
 using System.Threading.Tasks;
 using CyveZo.Ratatosk;
 using CyveZo.Ratatosk.Communication;
 using CyveZo.Ratatosk.Fitting;
 using CyveZo.Ratatosk.Product;
 using DRANOZA.Fitting.DeviceAccess;
-using Xunit;
 
 namespace DRANOZA.Tests
 {
     /// <summary>
-    /// Detection as the device access runs them, on Ratatosk's simulated
-    /// communication device in place of a programmer.
+    /// The device access's communicator on Ratatosk's simulated communication device in place of a
+    /// programmer, for the tests that detect through it.
     /// </summary>
     public class DeviceCommunicatorTests
     {
@@ -44,25 +42,6 @@ namespace DRANOZA.Tests
             }
 
             protected override CommunicationDevice GetCommunicationDevice() => _Device;
-        }
-
-        [Fact]
-        public async Task DetectsBothSimulatedInstrumentsThroughTheFittingSession()
-        {
-            var session = new GNFittingSession();
-            session.Options.ShouldEnableFittingMode = false;
-            var communicator = new SimulatedCommunicator(
-                new FittingNetworkNode { SerialNumber = "1001", Side = Side.Left, Protocol = Protocols.Legacy },
-                new FittingNetworkNode { SerialNumber = "1002", Side = Side.Right, Protocol = Protocols.Legacy });
-            await communicator.Initialize(session);
-
-            var found = new List<FittingNetworkNode>();
-            await communicator.Detect(node => { lock (found) found.Add(node); return Task.CompletedTask; }, new List<FittingNetworkNode>(), 1, false, null);
-            Assert.Equal(new[] { "1001", "1002" }, found.Select(n => n.SerialNumber).OrderBy(s => s));
-
-            Assert.Same(communicator.GetChannelFor(Side.Left).Device, session.CommunicationDevice);
-            await communicator.StopDetection();
-            await communicator.DisposeAsync();
         }
     }
 }
