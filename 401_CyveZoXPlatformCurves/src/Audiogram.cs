@@ -20,14 +20,17 @@ namespace CyveZo.XPlatform.Curves
         }
 
         /// <summary>
-        /// An audiogram of the ear whose air, bone, discomfort and most comfortable curves hold no point yet.
+        /// An audiogram of the ear whose air, bone, discomfort and most comfortable curves, conventional and in-situ,
+        /// hold no point yet.
         /// </summary>
         public Audiogram(EarSide side)
         {
             Side = side;
             AirConduction = new AudiogramCurve(AudiogramCurveType.AirConduction);
+            _InSituAirConduction = new AudiogramCurve(AudiogramCurveType.AC_insitu);
             BoneConduction = new AudiogramCurve(AudiogramCurveType.BoneConduction);
             UnComfortableLevel = new AudiogramCurve(AudiogramCurveType.UCL);
+            _InSituUnComfortableLevel = new AudiogramCurve(AudiogramCurveType.UCL_insitu);
             MostComfortable = new AudiogramCurve(AudiogramCurveType.MostComfortable);
         }
 

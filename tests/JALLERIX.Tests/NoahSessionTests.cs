@@ -6,6 +6,7 @@ using System.Text;
 using System.Threading.Tasks;
 using CyveZo.Fuse2.Config;
 using CyveZo.Fuse2.ContextClient;
+using CyveZo.Fuse2.Domain;
 using CyveZo.Fuse2.EllaTor;
 using CyveZo.Fuse2.EllaTor.States;
 using CyveZo.Fuse2.FittingFrameWorkAPI.Interfaces;
@@ -117,6 +118,10 @@ namespace JALLERIX.Tests
             var session = container.Resolve<IFittingAPISessionPropertiesHandler>();
             async Task<short[]> Saved() => (await ModuleApiLib.Instance.GetSessions(false)).SelectMany(s => s.Actions).Select(a => a.DataType.Code).ToArray();
             Assert.Equal(new short[] { 1 }, await Saved());
+            // Once the host's session data is in, a (simulated) left product: the save writes that ear's audiogram, Noah's
+            // with no in-situ curves, into the others (CreateAudiogramElement).
+            Assert.True(System.Threading.SpinWait.SpinUntil(() => hosts.IsHostLoaded, 30000));
+            await container.Resolve<IFittingFrameWorkAPI>().Simulation.InitializeSessionFromActiveProducts(null, new ActiveProduct { EarSide = EarSide.Left });
 
             // PerformSaveViewModel's save (a WPF screen) ends in the framework's SaveToHost; the host then reads the
             // session back (a second LoadFromHost stops at its copy of the REM data, FittingAPIHostHandler.cs:769).
