@@ -15,7 +15,6 @@ using CyveZo.Fuse3.Logging;
 using CyveZo.XPlatform.Common;
 using Prism.Events;
 using Prism.Ioc;
-using Prism.Modularity;
 using Prism.Regions;
 using Prism.Unity;
 using Xunit;
@@ -29,10 +28,7 @@ namespace JALLERIX.Tests
         [Fact]
         public void AdvancedFeaturesShipsAndItsRegistrationsResolveItsMenuAndPageViewModels()
         {
-            var module = ModuleCatalogTests.ShippedModules()["AdvancedFeaturesModule"];
-            Assert.Empty(module.Group);
-            Assert.Equal(InitializationMode.OnDemand, module.InitializationMode);
-            Assert.Equal(typeof(AdvancedFeaturesModule), System.Type.GetType(module.ModuleType));
+            ModuleCatalogTests.Shipped(typeof(AdvancedFeaturesModule));
 
             var registry = BeepsVCTests.Registrations(Fake.Of<IFittingAPIFeaturesHandler>(), null);
             registry.RegisterInstance(Fake.Of<IFittingAPIGainHandler>());

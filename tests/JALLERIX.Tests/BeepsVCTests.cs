@@ -7,7 +7,6 @@ using CyveZo.Fuse2.StringService;
 using CyveZo.Fuse2.UICommon;
 using CyveZo.Fuse3.DomainSupport;
 using CyveZo.Fuse3.FittingFrameworkAPI.Interfaces;
-using CyveZo.Fuse3.Logging;
 using CyveZo.Fuse3.Presentation.Interfaces;
 using CyveZo.XPlatform.Common;
 using Prism.Ioc;
@@ -24,7 +23,6 @@ namespace JALLERIX.Tests
         internal static IContainerRegistry Registrations(IFittingAPIFeaturesHandler features, IFittingAPISessionPropertiesHandler session)
         {
             var registry = SessionScreensTests.ProgramRegistrations(session);
-            registry.RegisterInstance<CyveZo.XPlatform.Logging.Interfaces.ILogger>(CyveZoLogger.Instance);
             registry.RegisterInstance(features);
             registry.RegisterInstance(Fake.Of<IFittingAPICrosBiCrosHandler>());
             registry.RegisterInstance(Fake.Of<IFittingAPIEarToEarHandler>());
@@ -45,10 +43,7 @@ namespace JALLERIX.Tests
         [Fact]
         public void BeepsVCShipsAndItsRegistrationsResolveItsViewModels()
         {
-            var module = ModuleCatalogTests.ShippedModules()["BeepsVCModule"];
-            Assert.Empty(module.Group);
-            Assert.Equal(InitializationMode.OnDemand, module.InitializationMode);
-            Assert.Equal(typeof(BeepsVCModule), System.Type.GetType(module.ModuleType));
+            ModuleCatalogTests.Shipped(typeof(BeepsVCModule));
 
             var registry = Registrations(Fake.Of<IFittingAPIFeaturesHandler>(), null);
             var container = ContainerLocator.Container;

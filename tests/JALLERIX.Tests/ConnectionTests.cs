@@ -1,6 +1,5 @@
 using System;
 using System.Threading.Tasks;
-using CyveZo.Fuse2.Config;
 using CyveZo.Fuse2.Connection;
 using CyveZo.Fuse2.Connection.ViewModels;
 using CyveZo.Fuse2.StatemachinePresentation;
@@ -23,12 +22,10 @@ using CyveZo.Fuse3.Logging;
 using CyveZo.Fuse3.Shared.Common;
 using CyveZo.Fuse3.Logging.Interfaces;
 using CyveZo.XPlatform.Common;
-using CyveZo.XPlatform.Logging.Analytics.Interfaces;
 using DRANOZA.Fitting.Preferences;
 using Prism.Events;
 using Prism.Ioc;
 using Prism.Regions;
-using Prism.Unity;
 using Xunit;
 using static JALLERIX.Tests.LandingPageViewModelTests;
 
@@ -100,27 +97,9 @@ namespace JALLERIX.Tests
             }
         }
 
-        // The screens' registrations: the Fuse3 layers, the settings' services and the presentation module, as the start makes them.
-        private static void RegisterScreens()
-        {
-            var registry = (IContainerRegistry)ContainerLocator.Current;
-            registry.RegisterInstance<CyveZo.XPlatform.Logging.Interfaces.ILogger>(CyveZoLogger.Instance);
-            ReceiverConnectionLostTests.RegisterFuse3Layers(registry);
-            registry.RegisterInstance<IConfigMan>(ConfigMan.Instance);
-            ConfigMan.Instance.RegisterServices((type, instance) => registry.RegisterInstance(type, instance), (service, implementation) => registry.Register(service, implementation));
-            registry.RegisterInstance(Fake.Of<ICyveZoDialogService>());
-            new StatemachinePresentationModule(CyveZoLogger.Instance).RegisterTypes(registry);
-        }
-
         private static IConnectionContext ConnectionFlow(IFittingAPIConnectionHandler connection, EarSide sessionSide = EarSide.None, ISystemStateService systemState = null)
         {
-            ContainerLocator.ResetContainer();
-            ContainerLocator.SetContainerExtension(() => new UnityContainerExtension());
-            var registry = (IContainerRegistry)ContainerLocator.Current;
-            registry.RegisterInstance<ICyveZoLogger>(CyveZoLogger.Instance);
-            registry.RegisterInstance<IEventAggregator>(new EventAggregator());
-            registry.RegisterInstance(Fake.Of<IAnalyticsLogger>());
-            registry.RegisterInstance(Fake.Of<IRegionManager>());
+            var registry = StateMachineTests.FlowRegistrations();
             registry.RegisterInstance(systemState ?? Fake.Of<ISystemStateService>());
             registry.RegisterInstance(Fake.Of<IUndoRedoService>());
             registry.RegisterSingleton<IConnectionMonitor, ConnectionMonitor>();
@@ -152,57 +131,16 @@ namespace JALLERIX.Tests
         }
 
         [Fact]
-        public async Task NoInstrumentFoundForTheSessionsSidesGoesToTheMissingDevicesScreen()
-        {
-            var context = ConnectionFlow(Fake.Of<IFittingAPIConnectionHandler>(new() { ["get_IsConnected"] = _ => true }), EarSide.Both);
-
-            // The flow opens the wireless detection page; the user's choice of the instruments found
-            // (none here) brings it back to the evaluation of the detected devices.
-            await context.InitiateConnection();
-            Assert.IsType<DeviceDetectionWirelessState>(context.CurrentState);
-            await context.RaiseActionPerformed(new ParameterCollection());
-
-            Assert.IsType<DevicesMissing>(context.CurrentState);
-            Assert.Equal(EarSide.Both, context.Parameters["DeviceMissingSide"].GetValueAs<EarSide>());
-        }
-    
-        [Fact]
-        public async Task TheFlowDetectsConnectsAndCompletesIntoTheFittingSession()
-        {
-            var fittingSessionActivated = false;
-            var context = ConnectionFlow(Fake.Of<IFittingAPIConnectionHandler>(new()
-            {
-                ["get_DetectedSide"] = _ => EarSide.Both,
-                ["get_ConnectedSide"] = _ => EarSide.Both,
-                ["get_IsConnected"] = _ => true,
-            }), systemState: Fake.Of<ISystemStateService>(new() { ["ActivateFittingSession"] = _ => { fittingSessionActivated = true; return Task.CompletedTask; } }));
-
-            await context.InitiateConnection();
-            await context.RaiseActionPerformed(new ParameterCollection());
-            // Both instruments found and connected: the session's settings, the update from the instruments and their
-            // calibration, each a screen the user goes on from.
-            Assert.IsType<FromSession>(context.CurrentState);
-            await context.RaiseActionPerformed(new ParameterCollection());
-            Assert.IsType<UpdateFromDevice>(context.CurrentState);
-            await context.RaiseActionPerformed(new ParameterCollection());
-            Assert.IsType<Calibration>(context.CurrentState);
-            await context.RaiseActionPerformed(new ParameterCollection());
-
-            // The completed connection ends its flow and opens the fitting session.
-            Assert.IsType<ConnectionCompletedState>(context.CurrentState);
-            Assert.True(fittingSessionActivated);
-        }
-
-        [Fact]
-        public async Task TheInvokerStartsTheFlowAndOnceItCompletesALostConnectionStartsTheConnectionLostFlow()
+        public async Task TheInvokersFlowConnectsIntoTheFittingSessionAndOnceItCompletesALostConnectionStartsTheConnectionLostFlow()
         {
             var losses = 0;
+            var fittingSessionActivated = false;
             ConnectionFlow(Fake.Of<IFittingAPIConnectionHandler>(new()
             {
                 ["get_DetectedSide"] = _ => EarSide.Both,
                 ["get_ConnectedSide"] = _ => EarSide.Both,
                 ["get_IsConnected"] = _ => true,
-            }));
+            }), systemState: Fake.Of<ISystemStateService>(new() { ["ActivateFittingSession"] = _ => { fittingSessionActivated = true; return Task.CompletedTask; } }));
             ((IContainerRegistry)ContainerLocator.Current).RegisterInstance(Fake.Of<IConnectionLostContext>(new() { ["InitiateConnectionLoss"] = _ => { losses++; return Task.CompletedTask; } }));
             var events = ContainerLocator.Container.Resolve<IEventAggregator>();
 
@@ -212,9 +150,17 @@ namespace JALLERIX.Tests
 
             // While the flow runs, a lost connection is the flow's own; once it completes, the monitor takes it.
             Assert.False(ContainerLocator.Container.Resolve<IConnectionMonitor>().IsMonitoringConnectionLoss);
-            for (var screen = 0; screen < 4; screen++)
-                await flow.RaiseActionPerformed(new ParameterCollection());
+            await flow.RaiseActionPerformed(new ParameterCollection());
+            // Both instruments found and connected: the session's settings, the update from the instruments and their
+            // calibration, each a screen the user goes on from; the completed connection opens the fitting session.
+            Assert.IsType<FromSession>(flow.CurrentState);
+            await flow.RaiseActionPerformed(new ParameterCollection());
+            Assert.IsType<UpdateFromDevice>(flow.CurrentState);
+            await flow.RaiseActionPerformed(new ParameterCollection());
+            Assert.IsType<Calibration>(flow.CurrentState);
+            await flow.RaiseActionPerformed(new ParameterCollection());
             Assert.IsType<ConnectionCompletedState>(flow.CurrentState);
+            Assert.True(fittingSessionActivated);
             events.GetEvent<ConnectionLostEvent>().Publish(EarSide.Left);
             Assert.Equal(1, losses);
         }
@@ -223,10 +169,14 @@ namespace JALLERIX.Tests
         public async Task OnTheMissingDevicesScreenTheUsersRetryTakesTheFlowBackToTheDetection()
         {
             var context = ConnectionFlow(Fake.Of<IFittingAPIConnectionHandler>(new() { ["get_IsConnected"] = _ => true }), EarSide.Both);
-            RegisterScreens();
+            // The screens' registrations, as the start makes them, and the presentation module's.
+            var registry = (IContainerRegistry)ContainerLocator.Current;
+            SessionScreensTests.RegisterAppTypes(registry);
+            new StatemachinePresentationModule(CyveZoLogger.Instance).RegisterTypes(registry);
             await context.InitiateConnection();
             await context.RaiseActionPerformed(new ParameterCollection());
             Assert.IsType<DevicesMissing>(context.CurrentState);
+            Assert.Equal(EarSide.Both, context.Parameters["DeviceMissingSide"].GetValueAs<EarSide>());
 
             // The screen concerns both missing sides; its preselected choice is to retry.
             var screen = ContainerLocator.Container.Resolve<MissingScreen>();

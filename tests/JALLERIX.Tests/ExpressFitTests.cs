@@ -12,16 +12,11 @@ using CyveZo.Fuse2.UICommon.Interfaces;
 using CyveZo.Fuse3.Configuration.Interfaces;
 using CyveZo.Fuse3.DomainSupport.Interfaces;
 using CyveZo.Fuse3.FittingFrameworkAPI.Interfaces;
-using CyveZo.Fuse3.Logging;
 using CyveZo.Fuse3.Logging.Interfaces;
 using CyveZo.Fuse3.Shared.Common;
-using CyveZo.XPlatform.Common;
-using CyveZo.XPlatform.Logging.Analytics.Interfaces;
 using DRANOZA.Fitting.Preferences;
-using Prism.Events;
 using Prism.Ioc;
 using Prism.Regions;
-using Prism.Unity;
 using Xunit;
 using static JALLERIX.Tests.LandingPageViewModelTests;
 
@@ -99,13 +94,7 @@ namespace JALLERIX.Tests
 
         private async Task<IExpressFitContext> ExpressFit(ISystemStateService systemState, IFittingAPIConnectionHandler connection, IFittingAPISessionPropertiesHandler session = null)
         {
-            ContainerLocator.ResetContainer();
-            ContainerLocator.SetContainerExtension(() => new UnityContainerExtension());
-            var registry = (IContainerRegistry)ContainerLocator.Current;
-            registry.RegisterInstance<ICyveZoLogger>(CyveZoLogger.Instance);
-            registry.RegisterInstance<IEventAggregator>(new EventAggregator());
-            registry.RegisterInstance(Fake.Of<IAnalyticsLogger>());
-            registry.RegisterInstance(Fake.Of<IRegionManager>());
+            var registry = StateMachineTests.FlowRegistrations();
             registry.RegisterInstance(Fake.Of<ISyneNia>(new() { ["GetNavigationItem"] = _ => _Step }));
             registry.RegisterInstance(Fake.Of<ICyveZoWindow>());
             registry.RegisterInstance(Fake.Of<IConfigMan>());

@@ -15,7 +15,6 @@ using CyveZo.Fuse3.Logging.Interfaces;
 using CyveZo.Fuse3.Presentation.Interfaces;
 using Prism.Events;
 using Prism.Ioc;
-using Prism.Modularity;
 using Prism.Regions;
 using Prism.Unity;
 using Unity;
@@ -59,10 +58,7 @@ namespace JALLERIX.Tests
         [Fact]
         public void SatisfyShipsInTheFittingGroupAndTheStartsRegistrationsBuildItsModuleAndMenu()
         {
-            var module = ModuleCatalogTests.ShippedModules()["SatisfyModule"];
-            Assert.Equal(new[] { "Fitting" }, module.Group);
-            Assert.Equal(InitializationMode.OnDemand, module.InitializationMode);
-            Assert.Equal(typeof(SatisfyModule), System.Type.GetType(module.ModuleType));
+            ModuleCatalogTests.Shipped(typeof(SatisfyModule), "Fitting");
 
             // RegisterTypes registers the menu provider and the deactivate dialog (a WPF view), and
             // the views' view models take WPF's timer and design-mode check, so they are followed
@@ -75,9 +71,7 @@ namespace JALLERIX.Tests
         [Fact]
         public void EVFTShipsInTheFittingGroupAndItsRegistrationsBuildItsMenu()
         {
-            var module = ModuleCatalogTests.ShippedModules()["EVFTModule"];
-            Assert.Equal(new[] { "Fitting" }, module.Group);
-            Assert.Equal(typeof(CyveZo.Fuse2.EVFT.EVFTModule), System.Type.GetType(module.ModuleType));
+            ModuleCatalogTests.Shipped(typeof(CyveZo.Fuse2.EVFT.EVFTModule), "Fitting");
 
             // The menu provider takes the features handler (a fake here); EVFTView's view model asks
             // WPF for design mode as it is built, so it is followed through the code.

@@ -1,16 +1,10 @@
-using Cyvezo.Fuse2.Menu;
 using CyveZo.Fuse2.FittingFrameWorkAPI.Interfaces;
 using CyveZo.Fuse2.GainAdjustment;
 using CyveZo.Fuse2.GainAdjustment.ViewModels;
-using CyveZo.Fuse2.UICommon;
 using CyveZo.Fuse2.UndoRedoService;
 using CyveZo.Fuse2.UndoRedoService.Interfaces;
 using CyveZo.Fuse3.FittingFrameworkAPI.Interfaces;
-using CyveZo.Fuse3.Logging;
-using CyveZo.Fuse3.Presentation.Interfaces;
 using Prism.Ioc;
-using Prism.Modularity;
-using Prism.Regions;
 using Xunit;
 using static JALLERIX.Tests.LandingPageViewModelTests;
 
@@ -22,32 +16,17 @@ namespace JALLERIX.Tests
         [Fact]
         public void TheFittingModulesShipAndTheirRegistrationsResolveTheirViewModels()
         {
-            var modules = ModuleCatalogTests.ShippedModules();
-            foreach (var name in new[] { "FittingModule", "GainAdustmentModule" })
-            {
-                Assert.Equal(new[] { "Fitting" }, modules[name].Group);
-                Assert.Equal(InitializationMode.OnDemand, modules[name].InitializationMode);
-            }
+            foreach (var module in new[] { typeof(CyveZo.Fuse2.Fitting.FittingModule), typeof(GainAdustmentModule) })
+                ModuleCatalogTests.Shipped(module, "Fitting");
 
             // The start's registrations: the fitting framework's handlers (fakes here), the undo
             // service App registers, the menu registry MenuModule registers, the shell's regions.
-            var registry = SessionScreensTests.ProgramRegistrations();
-            registry.RegisterInstance<CyveZo.XPlatform.Logging.Interfaces.ILogger>(CyveZoLogger.Instance);
+            var registry = BeepsVCTests.Registrations(Fake.Of<IFittingAPIFeaturesHandler>(), null);
             registry.RegisterInstance(Fake.Of<IFittingAPIGainHandler>());
-            registry.RegisterInstance(Fake.Of<IFittingAPIFeaturesHandler>());
             registry.RegisterInstance(Fake.Of<IFittingAPISatisfyHandler>());
-            registry.RegisterInstance(Fake.Of<IFittingAPIHostHandler>());
             registry.RegisterInstance(Fake.Of<IFittingAPIPhysicalPropertiesHandler>());
-            registry.RegisterInstance(Fake.Of<IFittingAPICrosBiCrosHandler>());
             registry.RegisterInstance(Fake.Of<IFittingAPIDfsCalibrationHandler>());
             registry.RegisterSingleton<IUndoRedoService, UndoRedoService>();
-            registry.RegisterSingleton<IMenuProviderRegistry, MenuProviderRegistry>();
-            registry.RegisterInstance(Fake.Of<IRegionManager>());
-            registry.RegisterInstance(Fake.Of<IMenuService>());
-            registry.RegisterInstance(Fake.Of<ISyneNia>());
-            registry.RegisterInstance(Fake.Of<CyveZo.Fuse2.ContextClient.ISystemStateService>());
-            registry.RegisterInstance(Fake.Of<IModuleCatalog>());
-            registry.RegisterInstance(Fake.Of<CyveZo.Fuse2.RemoteFineTuning.ICloudServices>());
             registry.RegisterInstance(Fake.Of<CyveZo.Fuse2.UICommon.Interfaces.IWebpageActionRequest>());
             var container = ContainerLocator.Container;
 

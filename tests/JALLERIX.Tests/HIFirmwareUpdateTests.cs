@@ -11,8 +11,6 @@ using CyveZo.Fuse3.FittingFrameworkAPI.Interfaces;
 using CyveZo.Fuse3.Logging;
 using CyveZo.Fuse3.Logging.Interfaces;
 using CyveZo.XPlatform.Common;
-using CyveZo.XPlatform.Logging.Analytics.Interfaces;
-using Prism.Events;
 using Prism.Ioc;
 using Prism.Regions;
 using Prism.Unity;
@@ -73,13 +71,7 @@ namespace JALLERIX.Tests
         /// </summary>
         private static async Task<IHIFirmwareUpdateContext> BeginUpdateOfTheLeftInstrument()
         {
-            ContainerLocator.ResetContainer();
-            ContainerLocator.SetContainerExtension(() => new UnityContainerExtension());
-            var registry = (IContainerRegistry)ContainerLocator.Current;
-            registry.RegisterInstance<ICyveZoLogger>(CyveZoLogger.Instance);
-            registry.RegisterInstance<IEventAggregator>(new EventAggregator());
-            registry.RegisterInstance(Fake.Of<IAnalyticsLogger>());
-            registry.RegisterInstance(Fake.Of<IRegionManager>());
+            var registry = StateMachineTests.FlowRegistrations();
             registry.RegisterInstance(Fake.Of<ISystemStateService>());
             registry.RegisterInstance(Fake.Of<IUndoRedoService>());
             registry.RegisterInstance(Fake.Of<IFittingAPISessionPropertiesHandler>());

@@ -6,14 +6,11 @@ using CyveZo.Fuse2.ContextClient;
 using CyveZo.Fuse2.FittingFrameWorkAPI.Interfaces;
 using CyveZo.Fuse2.HITest;
 using CyveZo.Fuse2.HITest.States;
-using CyveZo.Fuse2.StateMachineCore;
 using CyveZo.Fuse2.UICommon;
 using CyveZo.Fuse3.FittingFrameworkAPI.Interfaces;
 using CyveZo.Fuse3.Logging;
 using CyveZo.Fuse3.Logging.Interfaces;
 using CyveZo.XPlatform.Common;
-using CyveZo.XPlatform.Logging.Analytics.Interfaces;
-using Prism.Events;
 using Prism.Ioc;
 using Prism.Regions;
 using Prism.Unity;
@@ -55,14 +52,8 @@ namespace JALLERIX.Tests
         [Fact]
         public async Task TestModeIsEnteredThroughItsConfirmationAndLeftBackToTheFittingSession()
         {
-            ContainerLocator.ResetContainer();
-            ContainerLocator.SetContainerExtension(() => new UnityContainerExtension());
-            var registry = (IContainerRegistry)ContainerLocator.Current;
+            var registry = StateMachineTests.FlowRegistrations();
             var calls = new List<string>();
-            registry.RegisterInstance<ICyveZoLogger>(CyveZoLogger.Instance);
-            registry.RegisterInstance<IEventAggregator>(new EventAggregator());
-            registry.RegisterInstance(Fake.Of<IAnalyticsLogger>());
-            registry.RegisterInstance(Fake.Of<IRegionManager>());
             registry.RegisterInstance(Fake.Of<ISyneNia>());
             registry.RegisterInstance(Fake.Of<ISystemStateService>(new() { ["ActivateFittingSession"] = _ => { calls.Add("ActivateFittingSession"); return Task.CompletedTask; } }));
             registry.RegisterInstance(Fake.Of<IConnectionMonitor>(new()

@@ -5,15 +5,11 @@ using CyveZo.Fuse2.Domain.Interfaces;
 using CyveZo.Fuse2.FittingFrameWorkAPI.Interfaces;
 using CyveZo.Fuse2.InSitu;
 using CyveZo.Fuse2.InSitu.ViewModels;
-using CyveZo.Fuse2.UICommon;
 using CyveZo.Fuse2.UndoRedoService.Interfaces;
 using CyveZo.Fuse3.DomainSupport.Interfaces;
 using CyveZo.Fuse3.FittingFrameworkAPI.Interfaces;
-using CyveZo.Fuse3.Logging;
 using CyveZo.XPlatform.Common;
 using Prism.Ioc;
-using Prism.Modularity;
-using Prism.Regions;
 using Xunit;
 using static JALLERIX.Tests.LandingPageViewModelTests;
 
@@ -28,18 +24,11 @@ namespace JALLERIX.Tests
     {
         private static IContainerRegistry Registrations(IFittingAPISessionPropertiesHandler session = null)
         {
-            var registry = SessionScreensTests.ProgramRegistrations(session);
-            registry.RegisterInstance<CyveZo.XPlatform.Logging.Interfaces.ILogger>(CyveZoLogger.Instance);
-            registry.RegisterInstance(Fake.Of<IRegionManager>());
-            registry.RegisterInstance(Fake.Of<ISyneNia>());
-            registry.RegisterInstance(Fake.Of<IMenuService>());
-            registry.RegisterInstance(Fake.Of<ISystemStateService>());
+            var registry = BeepsVCTests.Registrations(Fake.Of<IFittingAPIFeaturesHandler>(), session);
             registry.RegisterInstance(Fake.Of<IUndoRedoService>());
             registry.RegisterInstance(Fake.Of<IFittingAPISatisfyHandler>());
-            registry.RegisterInstance(Fake.Of<IFittingAPIConnectionValidation>());
             registry.RegisterInstance(Fake.Of<IFittingAPIInSituProgramHandler>());
             registry.RegisterInstance(Fake.Of<IFittingAPIPhysicalPropertiesHandler>());
-            registry.RegisterInstance(Fake.Of<IFittingAPICrosBiCrosHandler>());
             registry.RegisterInstance(Fake.Of<IFittingAPIInSituPreparationHandler>(new() { ["IsConnectionStateValidForInSitu"] = _ => true }));
             // The right instrument is connected and supports in-situ audiometry.
             var product = Fake.Of<IProduct>(new() { ["get_IsInSituSupported"] = _ => true });
@@ -54,10 +43,7 @@ namespace JALLERIX.Tests
         [Fact]
         public void InSituShipsAndTheStartsRegistrationsBuildItsModuleMenuAndPreparation()
         {
-            var module = ModuleCatalogTests.ShippedModules()["InSituModule"];
-            Assert.Empty(module.Group);
-            Assert.Equal(InitializationMode.OnDemand, module.InitializationMode);
-            Assert.Equal(typeof(InSituModule), System.Type.GetType(module.ModuleType));
+            ModuleCatalogTests.Shipped(typeof(InSituModule));
 
             // RegisterTypes names the dialogs' WPF views, and the audiometry screen's view model (its side
             // view models' parent) builds a WPF TranslateTransform, so they are followed through the code;

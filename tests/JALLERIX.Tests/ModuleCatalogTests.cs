@@ -20,6 +20,15 @@ namespace JALLERIX.Tests
         internal static Dictionary<string, CyveZoModuleInfo> ShippedModules() =>
             ShippedCatalog().Modules.OfType<CyveZoModuleInfo>().ToDictionary(m => m.ModuleName);
 
+        /// <summary>The module ships in the program's catalog under its own type's name and type, in the groups given, loaded on demand.</summary>
+        internal static void Shipped(Type module, params string[] groups)
+        {
+            var info = ShippedModules()[module.Name];
+            Assert.Equal(groups, info.Group);
+            Assert.Equal(InitializationMode.OnDemand, info.InitializationMode);
+            Assert.Equal(module, Type.GetType(info.ModuleType));
+        }
+
         internal static CyveZoModuleConfigurationCatalog ShippedCatalog()
         {
             _ = CyveZo.Fuse2.Config.ConfigMan.Instance;

@@ -19,7 +19,6 @@ using CyveZo.XPlatform.Common;
 using CyveZo.XPlatform.FittingRules.Interfaces;
 using DRANOZA.Fitting.Preferences;
 using Prism.Ioc;
-using Prism.Modularity;
 using Prism.Regions;
 using Xunit;
 using static JALLERIX.Tests.LandingPageViewModelTests;
@@ -49,9 +48,7 @@ namespace JALLERIX.Tests
         [Fact]
         public void ThePediatricsModuleShipsAndBuildsItsPages()
         {
-            var pediatrics = ModuleCatalogTests.ShippedModules()["PediatricsModule"];
-            Assert.Empty(pediatrics.Group);
-            Assert.Equal(InitializationMode.OnDemand, pediatrics.InitializationMode);
+            ModuleCatalogTests.Shipped(typeof(PediatricsModule));
 
             var container = Registrations();
             var page = container.Resolve<IPediatricsMeasurementsViewModel>();

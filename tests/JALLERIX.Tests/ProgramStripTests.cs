@@ -5,7 +5,6 @@ using CyveZo.Fuse2.UndoRedoService;
 using CyveZo.Fuse2.UndoRedoService.Interfaces;
 using CyveZo.Fuse3.FittingFrameworkAPI.Interfaces;
 using Prism.Ioc;
-using Prism.Modularity;
 using Xunit;
 using static JALLERIX.Tests.LandingPageViewModelTests;
 
@@ -17,15 +16,11 @@ namespace JALLERIX.Tests
         [Fact]
         public void TheProgramStripShipsAndTheStartsRegistrationsBuildItsModuleAndViewModels()
         {
-            var module = ModuleCatalogTests.ShippedModules()["ProgramStripModule"];
-            Assert.Empty(module.Group);
-            Assert.Equal(InitializationMode.OnDemand, module.InitializationMode);
-            Assert.Equal(typeof(ProgramStripModule), System.Type.GetType(module.ModuleType));
+            ModuleCatalogTests.Shipped(typeof(ProgramStripModule));
 
             // The start's registrations (the fitting framework's handlers as fakes, registered by
             // the start's RegistrationState), then the module and the views' view models.
             var registry = SessionScreensTests.ProgramRegistrations();
-            registry.RegisterInstance<CyveZo.XPlatform.Logging.Interfaces.ILogger>(CyveZo.Fuse3.Logging.CyveZoLogger.Instance);
             foreach (var handler in new object[] { Fake.Of<IFittingAPIHostHandler>(), Fake.Of<IFittingAPISpeechInNoiseConverterHandler>(),
                 Fake.Of<IFittingAPIFeaturesHandler>(), Fake.Of<IFittingAPISatisfyHandler>(), Fake.Of<IFittingAPIAutoRelateHandler>(),
                 Fake.Of<IFittingAPIEarToEarHandler>(), Fake.Of<IFittingAPIConnectionHandler>(), Fake.Of<IFittingAPIDfsCalibrationHandler>(),
@@ -45,8 +40,7 @@ namespace JALLERIX.Tests
             // an environment chosen on a slot (ChangeEnvironment) is followed through the code.
             Assert.NotNull(strip);
 
-            // 096's CROS page, which puts the strip and tool bar in its regions, ships beside it.
-            Assert.Empty(ModuleCatalogTests.ShippedModules()["CrosModule"].Group);
+            // 096's CROS page puts the strip and tool bar in its regions; its module's registrations build its menu provider.
             registry.RegisterInstance(Fake.Of<CyveZo.Fuse2.UICommon.ISyneNia>());
             container.Resolve<CyveZo.Fuse2.Cros.CrosModule>().RegisterTypes(registry);
             Assert.IsType<CyveZo.Fuse2.Cros.CrosMenuProvider>(container.Resolve<CyveZo.Fuse2.Cros.ICrosMenuProvider>());

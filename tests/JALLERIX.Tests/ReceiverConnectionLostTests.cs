@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Threading.Tasks;
-using CyveZo.Fuse2.Config;
 using CyveZo.Fuse2.ContextClient;
 using CyveZo.Fuse2.FittingFrameWorkAPI.Interfaces;
 using CyveZo.Fuse2.ReceiverConnectionLost;
@@ -19,7 +18,6 @@ using CyveZo.Fuse3.Configuration.Interfaces;
 using CyveZo.Fuse3.Dialogs.Interfaces;
 using CyveZo.Fuse3.DomainSupport;
 using CyveZo.Fuse3.Logging;
-using CyveZo.Fuse3.Logging.Interfaces;
 using CyveZo.Fuse3.Shared.Common;
 using CyveZo.XPlatform.Common;
 using CyveZo.XPlatform.HardwareExtensions;
@@ -132,20 +130,6 @@ namespace JALLERIX.Tests
         /// A connected left instrument's flow, on the registrations of the start and of the
         /// presentation module; the framework's handlers and the dialog service are fakes.
         /// </summary>
-        /// <summary>
-        /// The Fuse3 layers' own registrations, as App.RegisterTypes makes them.
-        /// </summary>
-        internal static void RegisterFuse3Layers(IContainerRegistry registry)
-        {
-            CyveZo.Fuse3.IconPack.IconPack.PerformRegistration((from, to) => registry.Register(from, to));
-            CyveZo.Fuse3.Material.Material.PerformRegistration((from, to) => registry.Register(from, to));
-            CyveZo.Fuse3.Bindable.WPF.BindableWPF.PerformRegistration((from, to) => registry.Register(from, to));
-            CyveZo.Fuse3.Controls.Extended.ControlsExtended.PerformRegistration((from, to) => registry.Register(from, to));
-            CyveZo.Fuse3.Presentation.Presentation.PerformRegistration((from, to) => registry.Register(from, to));
-            CyveZo.Fuse3.Component.Component.PerformRegistration((from, to) => registry.Register(from, to));
-            CyveZo.Fuse3.Pattern.Pattern.PerformRegistration((from, to) => registry.Register(from, to));
-        }
-
         private static Flow StartFlow(ParameterCollection parameters)
         {
             ContainerLocator.ResetContainer();
@@ -153,12 +137,7 @@ namespace JALLERIX.Tests
             var registry = (IContainerRegistry)ContainerLocator.Current;
             var flow = new Flow { Events = new EventAggregator() };
             registry.RegisterInstance(flow.Events);
-            registry.RegisterInstance<ICyveZoLogger>(CyveZoLogger.Instance);
-            registry.RegisterInstance<CyveZo.XPlatform.Logging.Interfaces.ILogger>(CyveZoLogger.Instance);
-            RegisterFuse3Layers(registry);
-            registry.RegisterInstance<IConfigMan>(ConfigMan.Instance);
-            ConfigMan.Instance.RegisterServices((type, instance) => registry.RegisterInstance(type, instance), (service, implementation) => registry.Register(service, implementation));
-            registry.RegisterInstance(Fake.Of<ICyveZoDialogService>());
+            SessionScreensTests.RegisterAppTypes(registry);
             registry.RegisterInstance(Fake.Of<IFittingAPIConnectionHandler>(new() { ["get_ConnectedSide"] = _ => EarSide.Left }));
             registry.RegisterInstance(Fake.Of<IFittingAPIReconfigurationHandler>(new()
             {

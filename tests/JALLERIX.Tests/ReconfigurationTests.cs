@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Threading.Tasks;
-using CyveZo.Fuse2.Config;
 using CyveZo.Fuse2.ContextClient;
 using CyveZo.Fuse2.Domain.Interfaces;
 using CyveZo.Fuse2.FittingFrameWorkAPI.Interfaces;
@@ -16,14 +15,10 @@ using CyveZo.Fuse3.Dialogs.Interfaces;
 using CyveZo.Fuse3.DomainSupport;
 using CyveZo.Fuse3.DomainSupport.Interfaces;
 using CyveZo.Fuse3.FittingFrameworkAPI.Interfaces;
-using CyveZo.Fuse3.Logging;
-using CyveZo.Fuse3.Logging.Interfaces;
 using CyveZo.XPlatform.BleIdentifier;
 using CyveZo.XPlatform.Common;
-using Prism.Events;
 using Prism.Ioc;
 using Prism.Regions;
-using Prism.Unity;
 using Xunit;
 using static JALLERIX.Tests.LandingPageViewModelTests;
 
@@ -39,8 +34,7 @@ namespace JALLERIX.Tests
         private static (IContainerRegistry, IContainerProvider) Registrations(IFittingAPIReconfigurationHandler reconfigurationHandler)
         {
             var (registry, container) = FittingScreensTests.StartRegistrations();
-            registry.RegisterInstance<CyveZo.XPlatform.Logging.Interfaces.ILogger>(CyveZoLogger.Instance);
-            ReceiverConnectionLostTests.RegisterFuse3Layers(registry);
+            SessionScreensTests.RegisterAppTypes(registry);
             registry.RegisterInstance(reconfigurationHandler);
             registry.RegisterInstance(Fake.Of<IFittingAPIConnectionHandler>());
             registry.RegisterInstance(Fake.Of<IFittingAPIHostHandler>());

@@ -11,7 +11,6 @@ using CyveZo.Fuse2.Domain;
 using CyveZo.Fuse2.FittingFrameWorkAPI.Interfaces;
 using CyveZo.Fuse2.HostData;
 using CyveZo.Fuse2.Hosts.Interfaces;
-using CyveZo.Fuse2.Prism.PrismExtension;
 using CyveZo.Fuse2.SoundPlayer.Player;
 using CyveZo.Fuse2.SoundPlayer.Player.Support;
 using CyveZo.Fuse2.SoundPlayer.ViewModels;
@@ -27,7 +26,6 @@ using DRANOZA.Fitting.Preferences;
 using Newtonsoft.Json.Linq;
 using Prism.Events;
 using Prism.Ioc;
-using Prism.Modularity;
 using Prism.Unity;
 using TargetAndResponseViewer;
 using TargetAndResponseViewer.ViewModels;
@@ -53,11 +51,7 @@ namespace JALLERIX.Tests
             ContainerLocator.SetContainerExtension(() => new UnityContainerExtension());
             var registry = (IContainerRegistry)ContainerLocator.Current;
             registry.RegisterSingleton<IEventAggregator, EventAggregator>();
-            registry.RegisterInstance<ICyveZoLogger>(CyveZoLogger.Instance);
-            ReceiverConnectionLostTests.RegisterFuse3Layers(registry);
-            registry.RegisterInstance<IConfigMan>(ConfigMan.Instance);
-            ConfigMan.Instance.RegisterServices((type, instance) => registry.RegisterInstance(type, instance), (service, implementation) => registry.Register(service, implementation));
-            registry.RegisterInstance(Fake.Of<ICyveZoDialogService>());
+            RegisterAppTypes(registry);
             session ??= Fake.Of<IFittingAPISessionPropertiesHandler>();
             programs ??= Fake.Of<IFittingAPIProgramsHandler>();
             registry.RegisterInstance(session);
@@ -73,23 +67,34 @@ namespace JALLERIX.Tests
             return registry;
         }
 
-        [Fact]
-        public void TheSessionModulesShipBesideTheProgramInTheirGroups()
+        /// <summary>
+        /// What App.RegisterTypes registers of its own for the screens: the loggers, the Fuse3 layers, ConfigMan and its
+        /// services; the dialog service (DialogModule's, WPF) is a fake.
+        /// </summary>
+        internal static void RegisterAppTypes(IContainerRegistry registry)
         {
-            var modules = ModuleCatalogTests.ShippedModules();
-
-            Assert.Equal(new[] { "Patient" }, modules["PatientInfoModule"].Group);
-            Assert.Equal(InitializationMode.OnDemand, modules["PatientInfoModule"].InitializationMode);
-            Assert.Equal(new[] { "XML" }, modules["XMLModule"].Group);
-            Assert.Equal(new[] { "XML" }, modules["XMLHostSwitcherModule"].Group);
-            Assert.Equal(new[] { "Debug" }, modules["SandboxModule"].Group);
-            Assert.Empty(modules["TargetAndResponseViewerModule"].Group);
-            Assert.StartsWith("TargetAndResponseViewer.TargetAndResponseViewerModule, TargetAndResponseViewer,", modules["TargetAndResponseViewerModule"].ModuleType);
+            registry.RegisterInstance<ICyveZoLogger>(CyveZoLogger.Instance);
+            registry.RegisterInstance<CyveZo.XPlatform.Logging.Interfaces.ILogger>(CyveZoLogger.Instance);
+            CyveZo.Fuse3.IconPack.IconPack.PerformRegistration((from, to) => registry.Register(from, to));
+            CyveZo.Fuse3.Material.Material.PerformRegistration((from, to) => registry.Register(from, to));
+            CyveZo.Fuse3.Bindable.WPF.BindableWPF.PerformRegistration((from, to) => registry.Register(from, to));
+            CyveZo.Fuse3.Controls.Extended.ControlsExtended.PerformRegistration((from, to) => registry.Register(from, to));
+            CyveZo.Fuse3.Presentation.Presentation.PerformRegistration((from, to) => registry.Register(from, to));
+            CyveZo.Fuse3.Component.Component.PerformRegistration((from, to) => registry.Register(from, to));
+            CyveZo.Fuse3.Pattern.Pattern.PerformRegistration((from, to) => registry.Register(from, to));
+            registry.RegisterInstance<IConfigMan>(ConfigMan.Instance);
+            ConfigMan.Instance.RegisterServices((type, instance) => registry.RegisterInstance(type, instance), (service, implementation) => registry.Register(service, implementation));
+            registry.RegisterInstance(Fake.Of<ICyveZoDialogService>());
         }
 
         [Fact]
-        public void TheModulesRegistrationsResolveTheirViewModels()
+        public void TheSessionModulesShipInTheirGroupsAndTheirRegistrationsResolveTheirViewModels()
         {
+            ModuleCatalogTests.Shipped(typeof(CyveZo.Fuse2.PatientInfo.PatientInfoModule), "Patient");
+            ModuleCatalogTests.Shipped(typeof(XMLModule), "XML");
+            ModuleCatalogTests.Shipped(typeof(XMLHostSwitcherModule), "XML");
+            ModuleCatalogTests.Shipped(typeof(CyveZo.Fuse2.Sandbox.SandboxModule), "Debug");
+            ModuleCatalogTests.Shipped(typeof(TargetAndResponseViewerModule));
             var registry = ProgramRegistrations();
             new XMLModule(CyveZoLogger.Instance).RegisterTypes(registry);
             new XMLHostSwitcherModule(CyveZoLogger.Instance).RegisterTypes(registry);
@@ -115,10 +120,8 @@ namespace JALLERIX.Tests
         [Fact]
         public void TheNoahAndPatientModulesShipAndTheStartsRegistrationsBuildThem()
         {
-            var modules = ModuleCatalogTests.ShippedModules();
-            Assert.Equal(new[] { "Noah" }, modules["NoahModule"].Group);
-            Assert.Equal(typeof(CyveZo.Fuse2.Noah.NoahModule), Type.GetType(modules["NoahModule"].ModuleType));
-            Assert.Equal(typeof(CyveZo.Fuse2.Patient.PatientModule), Type.GetType(modules["PatientModule"].ModuleType));
+            ModuleCatalogTests.Shipped(typeof(CyveZo.Fuse2.Noah.NoahModule), "Noah");
+            ModuleCatalogTests.Shipped(typeof(CyveZo.Fuse2.Patient.PatientModule), "Patient");
 
             var (registry, container) = FittingScreensTests.StartRegistrations();
             registry.RegisterInstance(Fake.Of<DRANOZA.Steganography.Interfaces.ISteganographyService>());

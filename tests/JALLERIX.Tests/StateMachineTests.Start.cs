@@ -10,12 +10,15 @@ using CyveZo.Fuse3.Configuration.Interfaces;
 using CyveZo.Fuse3.Dispatch.Interfaces;
 using CyveZo.Fuse3.Logging;
 using CyveZo.Fuse3.Logging.Interfaces;
+using CyveZo.XPlatform.Logging.Analytics.Interfaces;
 using Prism.Events;
 using Prism.Ioc;
+using Prism.Regions;
 using Prism.Unity;
 using Unity;
 using Unity.Lifetime;
 using Xunit;
+using static JALLERIX.Tests.LandingPageViewModelTests;
 
 namespace JALLERIX.Tests
 {
@@ -56,6 +59,22 @@ namespace JALLERIX.Tests
             container.RegisterType<ISystemStateService, SystemStateService>(new ContainerControlledLifetimeManager());
             container.RegisterType<CyveZo.Fuse2.Hosts.Interfaces.IHostHelper, CyveZo.Fuse2.HostData.HostHelper>(new ContainerControlledLifetimeManager());
             return container;
+        }
+
+        /// <summary>
+        /// A fresh program container with what every flow's states take: the logger and the events, as App.RegisterTypes
+        /// registers them, with the analytics and WPF's regions as fakes.
+        /// </summary>
+        internal static IContainerRegistry FlowRegistrations()
+        {
+            ContainerLocator.ResetContainer();
+            ContainerLocator.SetContainerExtension(() => new UnityContainerExtension());
+            var registry = (IContainerRegistry)ContainerLocator.Current;
+            registry.RegisterInstance<ICyveZoLogger>(CyveZoLogger.Instance);
+            registry.RegisterInstance<IEventAggregator>(new EventAggregator());
+            registry.RegisterInstance(Fake.Of<IAnalyticsLogger>());
+            registry.RegisterInstance(Fake.Of<IRegionManager>());
+            return registry;
         }
 
         /// <summary>

@@ -14,7 +14,6 @@ using CyveZo.Fuse3.Shared.Common;
 using CyveZo.XPlatform.Common;
 using DRANOZA.Fitting.Preferences;
 using Prism.Ioc;
-using Prism.Modularity;
 using Xunit;
 using static JALLERIX.Tests.LandingPageViewModelTests;
 
@@ -30,9 +29,7 @@ namespace JALLERIX.Tests
         [Fact]
         public void TheSummaryModuleShipsAndRegistersTheReportService()
         {
-            var summary = ModuleCatalogTests.ShippedModules()["SummaryModule"];
-            Assert.Empty(summary.Group);
-            Assert.Equal(InitializationMode.OnDemand, summary.InitializationMode);
+            ModuleCatalogTests.Shipped(typeof(SummaryModule));
 
             var registry = SessionScreensTests.ProgramRegistrations();
             registry.RegisterInstance(Fake.Of<IFittingAPICrosBiCrosHandler>());
@@ -40,7 +37,6 @@ namespace JALLERIX.Tests
             // The state machine presentation's factories, which the program's start registers (its
             // dispatcher is WPF's).
             registry.RegisterInstance(Fake.Of<CyveZo.Fuse3.Dispatch.Interfaces.IDispatcher>());
-            registry.RegisterInstance<CyveZo.XPlatform.Logging.Interfaces.ILogger>(CyveZoLogger.Instance);
             new StatemachinePresentationModule(CyveZoLogger.Instance).RegisterTypes(registry);
             new SummaryModule(null, CyveZoLogger.Instance, null, null).RegisterTypes(registry);
             var container = ContainerLocator.Container;

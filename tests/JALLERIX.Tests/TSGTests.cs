@@ -16,7 +16,6 @@ using CyveZo.Fuse3.Logging;
 using CyveZo.XPlatform.Common;
 using Prism.Events;
 using Prism.Ioc;
-using Prism.Modularity;
 using Xunit;
 using static JALLERIX.Tests.LandingPageViewModelTests;
 
@@ -28,10 +27,7 @@ namespace JALLERIX.Tests
         [Fact]
         public void TSGShipsAndItsRegistrationsResolveItsViewModels()
         {
-            var module = ModuleCatalogTests.ShippedModules()["TSGModule"];
-            Assert.Empty(module.Group);
-            Assert.Equal(InitializationMode.OnDemand, module.InitializationMode);
-            Assert.Equal(typeof(TSGModule), System.Type.GetType(module.ModuleType));
+            ModuleCatalogTests.Shipped(typeof(TSGModule));
 
             var registry = BeepsVCTests.Registrations(Fake.Of<IFittingAPIFeaturesHandler>(), null);
             // The adjustments' view model takes the save module's invoker (SaveModule registers it).

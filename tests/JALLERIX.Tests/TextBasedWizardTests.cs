@@ -1,30 +1,15 @@
-using System;
-using System.IO;
 using System.Linq;
 using System.Threading.Tasks;
-using Cyvezo.Fuse2.Menu;
-using CyveZo.Fuse2.Config;
 using CyveZo.Fuse2.Domain;
 using CyveZo.Fuse2.FittingFrameWorkAPI.Interfaces;
-using CyveZo.Fuse2.Prism.PrismExtension;
 using CyveZo.Fuse2.TextBasedWizard;
-using CyveZo.Fuse2.UICommon;
 using CyveZo.Fuse3.Configuration.Interfaces;
 using CyveZo.Fuse3.DomainSupport;
-using CyveZo.Fuse3.FittingFrameworkAPI.Interfaces;
-using CyveZo.Fuse3.Logging;
-using CyveZo.Fuse3.Logging.Interfaces;
-using CyveZo.Fuse3.Presentation.Interfaces;
-using Prism.Events;
 using Prism.Ioc;
-using Prism.Modularity;
-using Prism.Regions;
-using Prism.Unity;
 using Unity;
 using CyveZo.XPlatform.Common;
 using CyveZo.XPlatform.Curves;
 using Xunit;
-using static JALLERIX.Tests.LandingPageViewModelTests;
 
 namespace JALLERIX.Tests
 {
@@ -34,9 +19,7 @@ namespace JALLERIX.Tests
         [Fact]
         public void TheWizardsModuleShipsAndItsRegistrationsResolveItsMenu()
         {
-            var module = ModuleCatalogTests.ShippedModules()["TextBasedWizardModule"];
-            Assert.Empty(module.Group);
-            Assert.Equal(InitializationMode.OnDemand, module.InitializationMode);
+            ModuleCatalogTests.Shipped(typeof(TextBasedWizardModule));
 
             // The start's registrations: the shell's regions, its menus and the session handler are the start's.
             var (registry, container) = FittingScreensTests.StartRegistrations();
