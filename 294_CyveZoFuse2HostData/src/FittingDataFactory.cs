@@ -272,7 +272,7 @@ namespace CyveZo.Fuse2.HostData
 
 						if (!string.IsNullOrEmpty(guid))
 						{
-							if (guid.Contains("LEFT_EAR"))
+							if (guid.Contains("LEFT_EAR") || guid.Contains("\"Left\""))
 							{
 								_LeftProductElement = thisProduct;
 							}

@@ -76,8 +76,10 @@ namespace JALLERIX.Tests
             // dispatcher (ModuleLoader.cs:286) and so fails here: the same module manager loads it before.
             modules.LoadModule("NoahModule");
             // Noah's installed version is read from the Windows registry as the host connects (NoahConstants.cs:45):
-            // the office is connected as Connect connects it and the host is left connected.
-            await office.Connect(container.Resolve<IConfigMan>().NoahModuleId, false, false);
+            // the office is connected as Connect connects it, with the module id NoahState sets first (the id the host
+            // stores and looks up its actions by), and the host is left connected.
+            configMan.InitializeNoahModuleId();
+            await office.Connect(configMan.NoahModuleId, false, false);
             typeof(NoahHost).GetField("_Connected", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(container.Resolve<INoahHost>(), true);
 
             var context = container.Resolve<ISystemContext>();
@@ -121,14 +123,19 @@ namespace JALLERIX.Tests
             // Once the host's session data is in, a (simulated) left product: the save writes that ear's audiogram, Noah's
             // with no in-situ curves, into the others (CreateAudiogramElement).
             Assert.True(System.Threading.SpinWait.SpinUntil(() => hosts.IsHostLoaded, 30000));
+            // The load, with no fitting saved yet, took the preferences' communication device (CommDevices).
+            Assert.NotEqual(CommunicationDeviceTypes.NotSet, container.Resolve<IFittingFrameWorkAPI>().Connection.CurrentCommunicationDevice);
             await container.Resolve<IFittingFrameWorkAPI>().Simulation.InitializeSessionFromActiveProducts(null, new ActiveProduct { EarSide = EarSide.Left });
 
             // PerformSaveViewModel's save (a WPF screen) ends in the framework's SaveToHost; the host then reads the
             // session back (a second LoadFromHost stops at its copy of the REM data, FittingAPIHostHandler.cs:769).
             Assert.Equal(CommunicationStatusMessage.Success, await hosts.SaveToHost(false));
-            // The session's others (257) and questions (259) beside the audiogram, read back as the host reads them.
+            // The session's others (257) and questions (259) beside the audiogram, read back as the host reads them: the
+            // product as the left ear's, the others with the left ear's audiogram saved.
             Assert.Superset(new System.Collections.Generic.HashSet<short> { 1, 257, 259 }, new System.Collections.Generic.HashSet<short>(await Saved()));
-            Assert.Contains("<Others", ((FittingDataFactory)await hosts.Host.LoadFittingDataFactory()).Others);
+            var loaded = (FittingDataFactory)await hosts.Host.LoadFittingDataFactory();
+            Assert.Equal(("Left", null), (loaded.LeftProductElement?.Attribute("EarSide").Value, loaded.RightProductElement));
+            Assert.Contains("Intensity=\"45\"", loaded.FittingData.Others.AudiogramLeft);
             var audiogram = (await hosts.Host.LoadAudiograms(session.Patient)).Single(a => a.Side == EarSide.Left);
             Assert.Equal(new[] { 30.0, 45.0 }, audiogram.AirConduction.CurvePoints.Select(p => p.Intensity));
         }

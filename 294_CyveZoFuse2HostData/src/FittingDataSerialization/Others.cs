@@ -301,6 +301,15 @@ namespace CyveZo.Fuse2.HostData.FittingDataSerialization
 		/// </summary>
 		[XmlElement("REUG")]
 		public ObservableCollection<RECDREUG> REUGs { get; set; }
+
+		/// <summary>
+		/// Initializes a new instance of the MeasurementData class.
+		/// </summary>
+		public MeasurementData()
+		{
+			this.RECDs = new ObservableCollection<RECDREUG>();
+			this.REUGs = new ObservableCollection<RECDREUG>();
+		}
 	}
 
 	/// <summary>
