@@ -174,10 +174,7 @@ export function makeAudiogramChart(info) {
         return;
     }
 
-    const svg = document.createElementNS('http://www.w3.org/2000/svg', 'svg');
-    svg.setAttribute('viewBox', `0 0 ${size} ${size}`);
-    svg.setAttribute('width', info.explicitWidth ?? '100%');
-    svg.setAttribute('height', info.explicitHeight ?? '100%');
+    const svg = add(host, 'svg', { viewBox: `0 0 ${size} ${size}`, width: info.explicitWidth ?? '100%', height: info.explicitHeight ?? '100%' });
     const chart = {
         info,
         svg,
@@ -188,7 +185,6 @@ export function makeAudiogramChart(info) {
     if (info.isEditable) {
         svg.addEventListener('click', event => plot(chart, event));
     }
-    host.append(svg);
     charts.set(info.elementId, chart);
     draw(chart);
 }
