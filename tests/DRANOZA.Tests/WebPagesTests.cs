@@ -416,12 +416,6 @@ namespace DRANOZA.Tests
             // imports or shows, and the host page's Bootstrap, answers with its file's bytes.
             await using var example = new WebApplicationFactory<Program>().WithWebHostBuilder(host => host.UseEnvironment("Production"));
             var client = example.CreateClient();
-            var root = System.AppContext.BaseDirectory;
-            while (!File.Exists(Path.Combine(root, "CyveZo.sln")))
-            {
-                root = Path.GetDirectoryName(root);
-            }
-
             foreach (var (address, file) in new[]
             {
                 ("DRANOZA.Web.CommonComponents/js/components.js", "083_DRANOZAWebCommonComponents/wwwroot/js/components.js"),
@@ -434,7 +428,7 @@ namespace DRANOZA.Tests
                 ("CyveZo.Fuse3.WebHost/bootstrap/js/bootstrap.bundle.min.js", "132_CyveZoFuse3WebHost/node_modules/bootstrap/dist/js/bootstrap.bundle.min.js"),
             })
             {
-                Assert.Equal(File.ReadAllBytes(Path.Combine(root, file)), await client.GetByteArrayAsync("/_content/" + address));
+                Assert.Equal(File.ReadAllBytes(Path.Combine(WebScriptsTests.Root.Value, file)), await client.GetByteArrayAsync("/_content/" + address));
             }
         }
     }

@@ -26,14 +26,20 @@ namespace DRANOZA.Tests
     /// </summary>
     public class WebScriptsTests
     {
-        private static readonly Lazy<string> Folder = new(() =>
+        /// <summary>The checkout's root folder, which holds the solution.</summary>
+        internal static readonly Lazy<string> Root = new(() =>
         {
             var root = new DirectoryInfo(AppContext.BaseDirectory);
             while (!File.Exists(Path.Combine(root.FullName, "CyveZo.sln")))
             {
                 root = root.Parent;
             }
-            var folder = Path.Combine(root.FullName, "tests", "browser");
+            return root.FullName;
+        });
+
+        private static readonly Lazy<string> Folder = new(() =>
+        {
+            var folder = Path.Combine(Root.Value, "tests", "browser");
             if (File.GetLastWriteTimeUtc(Path.Combine(folder, "package-lock.json")) > File.GetLastWriteTimeUtc(Path.Combine(folder, "node_modules", ".package-lock.json")))
             {
                 Run(folder, "npm", "ci --no-audit --no-fund", "");
