@@ -2,6 +2,8 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using CyveZo.XPlatform.Common;
+using CyveZo.XPlatform.Json;
+using Newtonsoft.Json;
 
 namespace CyveZo.XPlatform.Curves
 {
@@ -60,6 +62,7 @@ namespace CyveZo.XPlatform.Curves
         /// <summary>
         /// The air conduction curve in use: the in-situ one when the audiogram uses in-situ curves, else the conventional one.
         /// </summary>
+        [JsonConverter(typeof(ConcreteTypeJsonConverter<IAudiogramCurve, AudiogramCurve>))]
         public IAudiogramCurve AirConduction
         {
             get => UsingInSituCurves ? _InSituAirConduction : _AirConduction;
@@ -72,11 +75,13 @@ namespace CyveZo.XPlatform.Curves
             }
         }
 
+        [JsonConverter(typeof(ConcreteTypeJsonConverter<IAudiogramCurve, AudiogramCurve>))]
         public IAudiogramCurve BoneConduction { get; set; }
 
         /// <summary>
         /// The discomfort levels in use: the in-situ ones when the audiogram uses in-situ curves, else the conventional ones.
         /// </summary>
+        [JsonConverter(typeof(ConcreteTypeJsonConverter<IAudiogramCurve, AudiogramCurve>))]
         public IAudiogramCurve UnComfortableLevel
         {
             get => UsingInSituCurves ? _InSituUnComfortableLevel : _UnComfortableLevel;
@@ -89,10 +94,15 @@ namespace CyveZo.XPlatform.Curves
             }
         }
 
+        [JsonConverter(typeof(ConcreteTypeJsonConverter<IAudiogramCurve, AudiogramCurve>))]
         public IAudiogramCurve MostComfortable { get; set; }
 
         public DateTime CreationDate { get; set; }
 
+        /// <summary>
+        /// Whether the air conduction and discomfort curves in use are the in-situ ones; JSON reads it before the curves it places.
+        /// </summary>
+        [JsonProperty(Order = -2)]
         public bool UsingInSituCurves { get; set; }
 
         /// <summary>
@@ -103,6 +113,7 @@ namespace CyveZo.XPlatform.Curves
         /// <summary>
         /// The discomfort levels measured in-situ.
         /// </summary>
+        [JsonConverter(typeof(ConcreteTypeJsonConverter<IAudiogramCurve, AudiogramCurve>))]
         public IAudiogramCurve InsituUnComfortableLevel
         {
             get => _InSituUnComfortableLevel;

@@ -1,3 +1,6 @@
+using System.Collections.ObjectModel;
+using CyveZo.XPlatform.Json;
+
 namespace CyveZo.XPlatform.Curves
 {
     /// <summary>
@@ -26,6 +29,13 @@ namespace CyveZo.XPlatform.Curves
         }
 
         public AudiogramCurveType Type { get; set; }
+
+        /// <summary>
+        /// The thresholds; JSON reads them back as <see cref="AudiogramPoint"/>s, with their masked and no-response flags.
+        /// </summary>
+        [Newtonsoft.Json.JsonConverter(typeof(ObservableCollectionInheritedConcreteTypeJsonConverter<IPoint, AudiogramPoint, ObservableCollection<IPoint>>))]
+        [System.Text.Json.Serialization.JsonConverter(typeof(ObservableCollectionConcreteTypeSystemTextJsonConverter<IPoint, AudiogramPoint>))]
+        public override ObservableCollection<IPoint> CurvePoints { get => base.CurvePoints; set => base.CurvePoints = value; }
 
         /// <summary>
         /// Adds the point at the end of the curve.

@@ -12,7 +12,7 @@ namespace CyveZo.XPlatform.Curves
     {
         private ObservableCollection<IPoint> _CurvePoints = new ObservableCollection<IPoint>();
 
-        public ObservableCollection<IPoint> CurvePoints
+        public virtual ObservableCollection<IPoint> CurvePoints
         {
             get { return _CurvePoints; }
             set { _CurvePoints = value ?? new ObservableCollection<IPoint>(); }

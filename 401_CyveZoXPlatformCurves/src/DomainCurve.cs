@@ -1,4 +1,6 @@
+using System.Collections.ObjectModel;
 using CyveZo.XPlatform.Common;
+using CyveZo.XPlatform.Json;
 
 namespace CyveZo.XPlatform.Curves
 {
@@ -43,6 +45,13 @@ namespace CyveZo.XPlatform.Curves
         public CurveType CurveType { get; set; }
 
         public InputLevel SoundInputLevel { get; set; }
+
+        /// <summary>
+        /// The values; JSON reads them back as <see cref="DomainPoint"/>s.
+        /// </summary>
+        [Newtonsoft.Json.JsonConverter(typeof(ObservableCollectionInheritedConcreteTypeJsonConverter<IPoint, DomainPoint, ObservableCollection<IPoint>>))]
+        [System.Text.Json.Serialization.JsonConverter(typeof(ObservableCollectionConcreteTypeSystemTextJsonConverter<IPoint, DomainPoint>))]
+        public override ObservableCollection<IPoint> CurvePoints { get => base.CurvePoints; set => base.CurvePoints = value; }
 
         protected override IPoint CreatePoint(short frequency, double intensity)
         {

@@ -1,11 +1,15 @@
+using System.Linq;
+using System.Text.Json;
 using CyveZo.XPlatform.BleIdentifier;
+using CyveZo.XPlatform.Common;
+using CyveZo.XPlatform.Curves;
 using DRANOZA.Markets.Products;
 using Xunit;
 
 namespace DRANOZA.Tests
 {
     /// <summary>
-    /// Capability and binaural compatibility checks of the product catalogue model.
+    /// Capability and binaural compatibility checks of the product catalogue model, and its offset curves read from their JSON.
     /// </summary>
     public class ProductCompatibilityTests
     {
@@ -28,6 +32,17 @@ namespace DRANOZA.Tests
             Assert.Equal(BinauralCompatibility.IncompatibleWireless, wireless.GetBinauralCompatibilityWith(NewProduct()));
             Assert.Equal(BinauralCompatibility.IncompatibleMFI, wireless.GetBinauralCompatibilityWith(NewProduct("Wireless")));
             Assert.Equal(BinauralCompatibility.IncompatibleDedicatedBimodal, wireless.GetBinauralCompatibilityWith(NewProduct("DedicatedBimodal")));
+        }
+    
+
+        [Fact]
+        public void AFeatureValuesGainOffsetsReadBackFromTheirJson()
+        {
+            var value = new FeatureValue { OffsetsJson = JsonSerializer.Serialize(new[] { new DomainCurve(CurveType.Gain, new short[] { 500, 2000 }, InputLevel.Soft, -3) }) };
+
+            var offsets = Assert.Single(value.GainOffsets);
+            Assert.Equal((CurveType.Gain, InputLevel.Soft), (offsets.CurveType, offsets.SoundInputLevel));
+            Assert.Equal(new[] { (typeof(DomainPoint), 500, -3.0), (typeof(DomainPoint), 2000, -3.0) }, offsets.CurvePoints.Select(p => (p.GetType(), (int)p.Frequency, p.Intensity)));
         }
     }
 }

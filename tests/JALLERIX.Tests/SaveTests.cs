@@ -1,8 +1,10 @@
 using System;
+using System.Linq;
 using System.Threading.Tasks;
 using CyveZo.Fuse2.ContextClient;
 using CyveZo.Fuse2.Domain;
 using CyveZo.Fuse2.RemoteFineTuning;
+using CyveZo.Fuse2.RemoteFineTuning.Models;
 using CyveZo.Fuse2.Save;
 using CyveZo.Fuse2.Save.SaveStateMachine;
 using CyveZo.Fuse2.Save.ViewModels;
@@ -14,6 +16,7 @@ using CyveZo.Fuse3.FittingFrameworkAPI.Interfaces;
 using CyveZo.Fuse3.Logging;
 using CyveZo.Fuse3.Shared.Common;
 using CyveZo.XPlatform.Common;
+using CyveZo.XPlatform.Curves;
 using CyveZo.XPlatform.Logging.Analytics.Interfaces;
 using Prism.Events;
 using Prism.Ioc;
@@ -26,7 +29,8 @@ namespace JALLERIX.Tests
 {
     /// <summary>
     /// The save pages (SaveModule, 313): found in the program's module catalog, and the save flow's
-    /// invoker built on its own context through the module's and the program's registrations.
+    /// invoker built on its own context through the module's and the program's registrations; a remote fine-tuning
+    /// package the save kept for a later upload read back.
     /// </summary>
     [Collection(nameof(ContainerLocator))]
     public class SaveTests
@@ -100,6 +104,24 @@ namespace JALLERIX.Tests
             Assert.Equal(new object[] { "old", patient, null, null }, submitted);
             Assert.Equal(("cloud-7", false, "L-1", "R-1"), (patient.PatientCloudId, patient.IsFreshCloudPatient, patient.CloudProductInfoLeft, patient.CloudProductInfoRight));
             Assert.True(consented);
+        }
+
+        [Fact]
+        public void APendingRemoteFineTuningPackageReadsBackWithBothAudiograms()
+        {
+            // The patient's audiograms as the save puts them in the package, kept as a failed upload keeps it
+            // (SavePackageLocally), read back as UploadPendingPackages reads it; the right one measured in-situ.
+            var left = new Audiogram(EarSide.Left);
+            left.AirConduction.CurvePoints.Add(new AudiogramPoint(1000, 40, true, false));
+            var right = new Audiogram(EarSide.Right) { UsingInSituCurves = true };
+            right.AirConduction.CurvePoints.Add(new AudiogramPoint(4000, 65, false, true));
+            var saved = new RftPackageModel { PatientInfoModel = new PatientInfoModel { LeftAudiogram = left, RightAudiogram = right } }.Serialize();
+
+            var patient = RftPackageModel.Deserialize(saved).PatientInfoModel;
+
+            var points = new[] { patient.LeftAudiogram, patient.RightAudiogram }.Select(a => (a.Side, Point: (AudiogramPoint)Assert.Single(a.AirConduction.CurvePoints)));
+            Assert.Equal(new[] { (EarSide.Left, 1000, 40.0, true, false), (EarSide.Right, 4000, 65.0, false, true) },
+                points.Select(p => (p.Side, (int)p.Point.Frequency, p.Point.Intensity, p.Point.IsMasked, p.Point.IsNoResponse)));
         }
     }
 }
