@@ -694,7 +694,8 @@ namespace CyveZo.Talrelio
         {
             if (button != null && button.DataContext != null)
             {
-                Feature feature = button.DataContext as Feature;
+                BasicFeatureViewModel vm = button.DataContext as BasicFeatureViewModel;
+                IFeature feature = vm != null ? vm.Feature : null;
 
                 if (feature != null)
                 {
