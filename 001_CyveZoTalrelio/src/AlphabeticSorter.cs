@@ -1,5 +1,6 @@
 using CyveZo.Fuse.UI.CustomWindows;
 using System;
+using System.Collections;
 using System.ComponentModel;
 using System.Collections.Generic;
 using System.Windows.Controls;
@@ -86,9 +87,8 @@ namespace CyveZo.Talrelio
 
         private static int CompareVolume(MediaWrapper x, MediaWrapper y)
         {
-            // The intensity difference is rounded to an int, so a gap under 0.5 counts as equal;
-            // 3.4 - 3.0 gives 0.
-            return Convert.ToInt32(x.AverageIntensity - y.AverageIntensity);
+            // Orders by average intensity, so any gap between two values counts.
+            return Comparer.Default.Compare(x.AverageIntensity, y.AverageIntensity);
         }
 
         private static int CompareFrequency(MediaWrapper x, MediaWrapper y)

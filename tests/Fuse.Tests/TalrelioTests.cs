@@ -235,6 +235,15 @@ namespace Fuse.Tests
             mic.Value = 5;
             Assert.Equal(-2, lineIn.Value);
         }
+
+        // The media control's volume column: sounds by their average intensity, however close.
+        [Fact]
+        public void TheVolumeColumnSortsSoundsByTheirAverageIntensity()
+        {
+            var sounds = new List<MediaWrapper> { new MediaWrapper { ID = 1, AverageIntensity = 3.4f }, new MediaWrapper { ID = 2, AverageIntensity = 3.0f } };
+            sounds.Sort(new AlphabeticSorter { SortId = "1538", Direction = System.ComponentModel.ListSortDirection.Ascending });
+            Assert.Equal(new[] { 2, 1 }, sounds.ConvertAll(s => s.ID));
+        }
     }
 
     [Collection("Logger")]
