@@ -85,6 +85,8 @@ namespace CyveZo.Talrelio
         public EVFT2Page()
         {
             WinSession.Instance.AddStrings("EVFT2Page", typeof(LocalStringIDs));
+            LeftClassifiers = new ObservableCollection<ClassifierData>();
+            RightClassifiers = new ObservableCollection<ClassifierData>();
             InitializeComponent();
 
             this.Loaded += OnLoaded;
