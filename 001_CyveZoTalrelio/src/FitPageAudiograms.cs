@@ -1929,13 +1929,14 @@ namespace CyveZo.Talrelio
         }
 
         /// <summary>
-        /// IOCurves is collapsed on every pass. The Output case also syncs the 65 dB checkboxes
-        /// from what the output charts currently show. InputOutput has no case here.
+        /// IOCurves is shown in the InputOutPut view and collapsed otherwise. The Output case also
+        /// syncs the 65 dB checkboxes from what the output charts currently show. InputOutPut has no
+        /// case here.
         /// </summary>
         private void HandleVisibility()
         {
             HandleVisibiltyForVentCorrections();
-            IOCurves.Visibility = Visibility.Collapsed;
+            IOCurves.Visibility = _Session.CurrentFitPageViewMode == FitPageViewMode.InputOutPut ? Visibility.Visible : Visibility.Collapsed;
 
             switch (_Session.CurrentFitPageViewMode)
             {
@@ -1948,6 +1949,8 @@ namespace CyveZo.Talrelio
                         cbTarget65.Visibility = _Session.ShowInputLevel65 ? Visibility.Visible : Visibility.Collapsed;
                         cbGain65.Visibility = _Session.ShowInputLevel65 ? Visibility.Visible : Visibility.Collapsed;
                         cbAmplifiedSpeech.Visibility = Visibility.Collapsed;
+                        cbTarget50.Visibility = Visibility.Visible;
+                        cbTarget80.Visibility = Visibility.Visible;
                         break;
                     }
                 case FitPageViewMode.OutputView:
@@ -1961,6 +1964,8 @@ namespace CyveZo.Talrelio
                         cbTarget65.IsChecked = IsOutputMidLevelTargetShowing();
                         cbGain65.IsChecked = IsOutputMediumCurveShowing();
                         cbAmplifiedSpeech.Visibility = Visibility.Visible;
+                        cbTarget50.Visibility = Visibility.Visible;
+                        cbTarget80.Visibility = Visibility.Visible;
                         break;
                     }
 
