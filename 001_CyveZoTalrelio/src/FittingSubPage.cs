@@ -20,12 +20,15 @@ namespace CyveZo.Talrelio
 
         /// <summary>
         /// Raises the event with the property name as sender and no event args; OnRefreshAllHandler
-        /// reads the name back from sender. Throws NullReferenceException if no page has
+        /// reads the name back from sender. Does nothing if no page has
         /// subscribed.
         /// </summary>
         internal static void RefreshAll(string property)
         {
-            OnRefreshAll(property, null);
+            if (OnRefreshAll != null)
+            {
+                OnRefreshAll(property, null);
+            }
         }
 
         internal static event EventHandler OnRefreshGainGridCellsRequest;
