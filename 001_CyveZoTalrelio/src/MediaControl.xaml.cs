@@ -810,7 +810,7 @@ namespace CyveZo.Talrelio
                     for (int i = 0; i < gridHeader.Columns.Count; i++)
                     {
                         GridViewColumnHeader columnHeader = gridHeader.Columns[i].Header as GridViewColumnHeader;
-                        ObjectName content = columnHeader.Content as ObjectName;
+                        ObjectName content = columnHeader?.Content as ObjectName;
                         if (content != null && content == column)
                         {
                             AlphabeticalSort(gridHeader.Columns[i], columnHeader);
