@@ -91,12 +91,16 @@ namespace CyveZo.Talrelio
         #endregion
 
         /// <summary>
-        /// The item must be a Preference; any other item gives a null pref and the switch on Type
-        /// then throws.
+        /// The item must be a Preference; any other item gives a null pref and no template is
+        /// returned.
         /// </summary>
         public override DataTemplate SelectTemplate(object item, DependencyObject container)
         {
             var pref = item as Preference;
+            if(pref == null)
+            {
+                return null;
+            }
             // Each case casts to the matching subclass; if the object is not of that subclass, the
             // overload gets null and returns null, so no template is used.
             switch(pref.Type)
