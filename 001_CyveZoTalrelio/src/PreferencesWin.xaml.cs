@@ -229,7 +229,7 @@ namespace CyveZo.Talrelio
             if (tb != null)
             {
                 // Discard whitespace and all other non-numbers event
-                if (!Char.IsNumber(System.Convert.ToChar(e.Text)))
+                if (string.IsNullOrEmpty(e.Text) || !System.Linq.Enumerable.All(e.Text, Char.IsNumber))
                 {
                     e.Handled = true;
                     return;
@@ -296,7 +296,7 @@ namespace CyveZo.Talrelio
             if (tb != null)
             {
                 // Discard whitespace and all other non-numbers event
-                if (!Char.IsNumber(System.Convert.ToChar(e.Text)))
+                if (string.IsNullOrEmpty(e.Text) || !System.Linq.Enumerable.All(e.Text, Char.IsNumber))
                 {
                     e.Handled = true;
                     return;
