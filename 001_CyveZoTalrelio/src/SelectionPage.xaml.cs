@@ -312,7 +312,7 @@ namespace CyveZo.Talrelio
 			// Stays on this page when the initial fit reports failure.
 			if (WinSession.Instance.DoInitialFit())
 			{
-				WinSession.Instance.Navigate(NavigationIDs.ExportLoadFitting);
+				WinSession.Instance.Navigate(NavigationIDs.RunFitting);
 			}
 		}
 
