@@ -619,6 +619,10 @@ namespace CyveZo.Talrelio
             {
                 IsSaveEnabled = isHIDirty;
             }
+            else
+            {
+                IsSaveEnabled = isHIDirty || isHostDirty;
+            }
         }
 
     }
