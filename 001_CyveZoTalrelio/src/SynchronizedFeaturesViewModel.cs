@@ -112,7 +112,7 @@ namespace CyveZo.Talrelio
                     {
                         SynchronizedFeature.Value = value;
                     }
-                    else if (Feature != null && (Feature.Value != value))
+                    if (Feature != null && (Feature.Value != value))
                     { 
                         Feature.Value = value;
                     }
