@@ -16,8 +16,8 @@ namespace Talrelio.MainNavWins.CyveZo
         : DependencyObject, INotifyPropertyChanged, IDisposable
     {
         /// <summary>
-        /// Shared by every instance. Disposing any one command removes the bindings of all commands
-        /// created through the factories, not just its own.
+        /// Shared by every instance. Disposing a command removes only the bindings created for its
+        /// own Command through the factories.
         /// </summary>
         private static List<CommandBinding> _AllCommandBindings = new List<CommandBinding>();
         public static DependencyProperty ActivatedProperty =
@@ -132,7 +132,7 @@ namespace Talrelio.MainNavWins.CyveZo
         }
         private void ClearCommandBindings()
         {
-            foreach (var cmd in _AllCommandBindings)
+            foreach (var cmd in _AllCommandBindings.Where(b => b.Command == this.Command))
             {
                 // CommandBinding does not overload ==, so this matches by reference. A binding is
                 // removed only when it appears exactly once in the main window. If it is absent or
@@ -145,9 +145,9 @@ namespace Talrelio.MainNavWins.CyveZo
                         System.Windows.Application.Current.MainWindow.CommandBindings.Remove(binding);
                 }
             }
-            // The list is emptied even for bindings that were not removed above, so those are no
-            // longer tracked.
-            _AllCommandBindings.Clear();
+            // This command's entries are dropped from the list even for bindings that were not
+            // removed above, so those are no longer tracked.
+            _AllCommandBindings.RemoveAll(b => b.Command == this.Command);
         }
 
         //"==========================================================
