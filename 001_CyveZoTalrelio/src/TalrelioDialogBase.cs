@@ -79,7 +79,8 @@ namespace CyveZo.Talrelio
             // it.
             if ((Owner == null) &&
                 (mainWindow != null) &&
-                (mainWindow != this))
+                (mainWindow != this) &&
+                mainWindow.IsLoaded)
             {
                 Owner = mainWindow;
             }
