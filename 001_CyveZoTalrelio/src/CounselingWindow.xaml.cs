@@ -446,6 +446,7 @@ namespace CyveZo.Talrelio
         {
             _StringServiceManager.AfterLanguageChange -= new EventHandler(IStrServiceManager_AfterLanguageChange);
             this.TopLevelNavigation.MenuItemClickedEvent -= new EventHandler<CounselingMenuEventArgs>(TopLevelNavigation_MenuItemClickedEvent);
+            this.TopLevelNavigation.Dispose();
 
             // Clearing the frame content releases the displayed page before the base class
             // disposes.

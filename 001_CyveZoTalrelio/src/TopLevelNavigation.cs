@@ -188,7 +188,7 @@ namespace CyveZo.Talrelio
         void menuItem_Click(object sender, RoutedEventArgs e)
         {
             MenuItem item = sender as MenuItem;
-            if (item != null)
+            if (item != null && item == e.OriginalSource)
             {
                 CurrentMenuItem = item;
                 SetSelectedMenuItemText();
@@ -227,6 +227,7 @@ namespace CyveZo.Talrelio
 
         public void Dispose()
         {
+            ConfigMan.Instance.PathsChanged -= Instance_PathsChanged;
             _ParentAsset = null;
             _MenuItems = null;
             _CounselingManager = null;
