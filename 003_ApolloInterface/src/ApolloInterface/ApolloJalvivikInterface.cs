@@ -327,17 +327,17 @@ namespace ApolloInterface
             if (serialNumber.Length >= FLASH_BLOCK_SIZE)
                 return false;
 
-            // Masking with 0 always gives 0, so baseAddress is always 0 and offset always equals
-            // address. The whole read, erase and rewrite cycle therefore works on the block that
-            // starts at flash address 0.
-            ushort baseAddress = (ushort)(address & 0);
+            // Masking off the low bits gives the start of the flash block that holds address, and
+            // offset is the position inside that block. The whole read, erase and rewrite cycle
+            // therefore works on the block that contains address.
+            ushort baseAddress = (ushort)(address & ~(FLASH_BLOCK_SIZE - 1));
             byte[] block = new byte[FLASH_BLOCK_SIZE];
 
             ushort offset = (ushort)(address - baseAddress);
 
-            // The read-back runs only when the serial number fits inside the block from offset
-            // onward. For example, offset 0x002 with 10 characters ends at 0x00B, which is below
-            // 4096.
+            // The read-back and the write run only when the serial number fits inside the block
+            // from offset onward. For example, offset 0x002 with 10 characters ends at 0x00B, which
+            // is below 4096.
             if (baseAddress + offset + serialNumber.Length - 1 < (baseAddress + FLASH_BLOCK_SIZE))
             {
                 // 32 bytes per read stays under the 48-byte limit of ExecProductionTestFlashRead.
@@ -354,6 +354,8 @@ namespace ApolloInterface
                         return false;
                 }
             }
+            else
+                return false;
 
             // The page is erased only after the full block is buffered. This lets every byte
             // outside the serial number be written back unchanged.
