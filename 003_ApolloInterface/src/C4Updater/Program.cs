@@ -130,12 +130,14 @@ namespace C4Updater
         // unable to query production test mode.
         if (string.IsNullOrEmpty(result))
         {
+          dev.ExitProductionTestMode();
           return MessageChargerNotUpdated;
         }
 
         // read all the registers
         if (!dev.ReadAllRegisters())
         {
+          dev.ExitProductionTestMode();
           return MessageChargerNotUpdated;
         }
 
@@ -149,11 +151,13 @@ namespace C4Updater
           // write all the registers back to flash
           if (!dev.PersistChanges())
           {
+            dev.ExitProductionTestMode();
             return MessageChargerNotUpdated;
           }
         }
         else
         {
+          dev.ExitProductionTestMode();
           return MessageChargerAlreadyUpdated;
         }
 
