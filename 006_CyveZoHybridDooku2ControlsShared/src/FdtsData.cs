@@ -44,9 +44,8 @@ namespace CyveZo.Hybrid.Dooku2.Controls.Shared
                 // The two shorts form one uint, high half first: PCBPartNo1 = 0x0012 and
                 // PCBPartNo2 = 0x3456 give 0x00123456.
                 var partnumber1 = (uint)(config["PCBPartNo1"] << 16);
-                // A negative PCBPartNo2 sign-extends on the cast and fills the upper 16 bits,
-                // which the OR then keeps.
-                var partnumber2 = (uint)config["PCBPartNo2"];
+                // Casting through ushort keeps a negative PCBPartNo2 within the lower 16 bits.
+                var partnumber2 = (uint)(ushort)config["PCBPartNo2"];
 
                 return partnumber1 | partnumber2;
             }
