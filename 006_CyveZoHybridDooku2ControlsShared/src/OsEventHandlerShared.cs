@@ -232,9 +232,12 @@ namespace CyveZo.Hybrid.Dooku2.Controls.Shared
                 try
                 {
                     channel.WriteGatt(HdiServiceCharacteristics.HdiCommand, BitConverter.GetBytes((Int16)dfuCommand));
-                    // The WaitOne result is ignored, so a timeout returns the reset value 0
-                    // instead of throwing.
-                    ExecutionIsDone.WaitOne(TIMEOUT);
+                    // A timeout is raised as OperationCanceledException and reported by the
+                    // catch below.
+                    if (!ExecutionIsDone.WaitOne(TIMEOUT))
+                    {
+                        throw new OperationCanceledException();
+                    }
                 }
                 catch (OperationCanceledException)
                 {
