@@ -49,12 +49,12 @@ namespace DRANOZA.Markets.Products
         public FeatureRestrictionType Restriction { get; set; }
 
         /// <summary>
-        /// The clone shares the parsed curve list but not OffsetsJson, so it never reparses.
+        /// The clone shares the parsed curve list and copies OffsetsJson, so unread curves can still be parsed.
         /// Properties, AutomationId, MinimumMajorVersion and Restriction stay at their defaults.
         /// </summary>
         public object Clone()
         {
-            return new FeatureValue { Id = this.Id, FeatureValueId = FeatureValueId, ValueOnDevice = ValueOnDevice, NumericValue = NumericValue, NameId = NameId, _Offsets = _Offsets };
+            return new FeatureValue { Id = this.Id, FeatureValueId = FeatureValueId, ValueOnDevice = ValueOnDevice, NumericValue = NumericValue, NameId = NameId, OffsetsJson = OffsetsJson, _Offsets = _Offsets };
         }
 
         public override bool Equals(object? obj)
