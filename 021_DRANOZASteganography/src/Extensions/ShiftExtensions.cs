@@ -66,9 +66,9 @@ public static class ShiftExtensions
 
         for (var i = bytes.Length - 1; i >= 0; i--)
         {
-            // Adding the length keeps the index non-negative before the modulo, valid while
-            // byteShift does not exceed the length.
-            var newIndex = (i - byteShift + bytes.Length) % bytes.Length;
+            // Reducing byteShift by the length, then adding the length, keeps the index
+            // non-negative before the modulo.
+            var newIndex = (i - byteShift % bytes.Length + bytes.Length) % bytes.Length;
             result[newIndex] |= (byte)(bytes[i] >> bitShift);
             result[(newIndex - 1 + bytes.Length) % bytes.Length] |= (byte)(bytes[i] << inverseTo);
         }
