@@ -156,8 +156,9 @@ namespace CyveZo.Nibelung.Device.USB
             var piProppara = Marshal.AllocHGlobal(Marshal.SizeOf(propChangeParams));
             Marshal.StructureToPtr(propChangeParams, piProppara, true);
 
-            var piDevinfodata = Marshal.AllocHGlobal(Marshal.SizeOf(deviceInfoData));
-            Marshal.StructureToPtr(deviceInfoData, piDevinfodata, true);
+            var devInfoData = (SP_DEVINFO_DATA) Marshal.PtrToStructure(deviceInfoData, typeof(SP_DEVINFO_DATA));
+            var piDevinfodata = Marshal.AllocHGlobal(Marshal.SizeOf(devInfoData));
+            Marshal.StructureToPtr(devInfoData, piDevinfodata, false);
 
             // The installer still runs when setting parameters fails; the result is true only if
             // both calls succeed.
