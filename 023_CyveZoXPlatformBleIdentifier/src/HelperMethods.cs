@@ -61,9 +61,9 @@ namespace CyveZo.XPlatform.BleIdentifier
         //******************************************
         public static uint GetMaskedUintValue(int value, int numberOfBits, int position)
         {
-            // Example: with 4 bits the mask is 0xF. With 32 bits, int overflow gives a mask of
+            // Example: with 4 bits the mask is 0xF. With 32 bits, the 64-bit shift gives a mask of
             // 0xFFFFFFFF.
-            uint mask = (uint)((1 << numberOfBits) - 1);
+            uint mask = (uint)((1UL << numberOfBits) - 1);
             // The shift is arithmetic, so for a negative value sign bits fill the top. Example:
             // 0xAB with 4 bits at position 4 gives 0xA.
             return ((uint)(value >> position)) & mask;

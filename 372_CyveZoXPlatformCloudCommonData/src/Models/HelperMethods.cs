@@ -48,7 +48,7 @@ namespace CyveZo.XPlatform.CloudCommonData.Models
 
         public static uint GetMaskedUintValue(int value, int numberOfBits, int position)
         {
-            uint mask = ((uint)1 << ((int)numberOfBits)) - 1;
+            uint mask = (uint)((1UL << ((int)numberOfBits)) - 1);
             // Shifts right first, then masks: a value of 0xF0 with 4 bits at position 4 gives 0xF.
             return ((uint)(value >> ((int)position)) & mask);
         }
