@@ -13,17 +13,22 @@ namespace CyveZo.XPlatform.BleIdentifier.Organization
     {
         /// <summary>
         /// Set by each ReadOrganizationBleProperties call and read when the property lists are
-        /// enumerated. Null means every value is listed.
+        /// built. Null means every value is listed.
         /// </summary>
         private Organizations? _currentOrganization;
+
+        private readonly object _organizationLock = new object();
 
         /// <inheritdoc />
         public IOrganizationBleProperties ReadOrganizationBleProperties(Organizations? organization)
         {
             // Must be assigned before building the result, because the filters below read this
             // field instead of taking a parameter.
-            _currentOrganization = organization;
-            return ReadOrganizationInformation();
+            lock (_organizationLock)
+            {
+                _currentOrganization = organization;
+                return ReadOrganizationInformation();
+            }
         }
 
         /// <summary>
@@ -61,8 +66,7 @@ namespace CyveZo.XPlatform.BleIdentifier.Organization
 
         /// <summary>
         /// Returns a deferred query. Filtering and display-name lookup run only when the caller
-        /// enumerates it, using whatever _currentOrganization holds at that moment. A later call on
-        /// the same instance changes what an earlier result yields.
+        /// enumerates it, using the organization that _currentOrganization held when this was called.
         /// </summary>
         private IEnumerable<BleProperty<T>> GetEnumsMatchingOrganization<T>(IDictionary<T, string> displayNames) where T : struct
         {
@@ -72,6 +76,7 @@ namespace CyveZo.XPlatform.BleIdentifier.Organization
                 throw new ArgumentException("T must be an enumerated type");
             }
 
+            var organization = _currentOrganization;
             var result = Enum.GetValues(typeof(T)).Cast<T>()
                 .Select(x =>
                     new
@@ -84,11 +89,11 @@ namespace CyveZo.XPlatform.BleIdentifier.Organization
                 {
                     // A value without TargetOrganization is kept for every organization. For
                     // BatterySize, Callano gets all six members and DRANOZA gets all but Custom.
-                    if (_currentOrganization.HasValue && x.OrganizationAttribute != null)
+                    if (organization.HasValue && x.OrganizationAttribute != null)
                     {
                         // This is an exact equality test. A value tagged for one organization is
                         // dropped for any other.
-                        return x.OrganizationAttribute.Organizations == _currentOrganization;
+                        return x.OrganizationAttribute.Organizations == organization;
                     }
 
                     return true;
