@@ -171,13 +171,9 @@ namespace CyveZo.Nibelung.L2CAP
 		    }
 		    ApiLoggingHelpers.LogApiCall (Logger, $"SendAsync({data.Length} bytes, timeout: {timeout})");
 
-		    // Data longer than the destination PDU size is rejected before any credit is taken.
-		    if (data.Length > Destination.PduSize) {
-			    Logger.Error($"Trying to send data larger than PDU size ({data.Length} > {Destination.PduSize})");
-			    throw new InvalidOperationException("Cannot send data larger than PDU size");
-			}
 		    var partitions = PartitionCheckDataReserveCredits (data);
 		    L2CapEvent evt = null;
+		    int partitionsSucceededToSend = 0;
 		    try {
 			    if (timeout.Value.Ticks != Timeout.Infinite) {
 				    evt = new L2CapEvent ();
@@ -187,11 +183,19 @@ namespace CyveZo.Nibelung.L2CAP
 
 			    foreach (byte[] partition in partitions) {
 				    await _destinationChannel.SendAsync(_connectionHandle, partition, evt, ownsEvent, Destination.PduSize).ConfigureAwait(false);
+				    partitionsSucceededToSend++;
 			    }
 
 			    if (evt != null) {
 				    await evt.WaitAsync(timeout.Value).ConfigureAwait(false);
 			    }
+		    } catch (Exception) {
+			    // Return the credits used for the non-send package(s)
+			    int diffBetweenAttemptedAndDone = partitions.Count - partitionsSucceededToSend;
+			    lock (_creditSendLock) {
+				    Destination.Credits += (ushort) diffBetweenAttemptedAndDone;
+			    }
+			    throw;
 		    } finally {
 			    evt?.Dispose();
 		    }
@@ -235,13 +239,13 @@ namespace CyveZo.Nibelung.L2CAP
 		    }
 
 		    try {
-			    _leCreditBasedConnectionHandler.SendLeFlowControlCredit (_connectionHandle, Destination.Cid, deltaCredits);
+			    _leCreditBasedConnectionHandler.SendLeFlowControlCredit (_connectionHandle, Source.Cid, deltaCredits);
 		    } catch (L2CapWaitTimeoutException e) {
 			    Logger.Error(e, "AddReceiverCredits L2CAP channel timeout: " + e.Message);
 			    throw new LeCreditBasedTimeoutException("AddReceiverCredits L2CAP channel timeout: " + e.Message, e);
 		    }
 
-		    lock (_creditSendLock) {
+		    lock (_creditReceiveLock) {
 			    // Recomputed because Source.Credits can change while the packet is sent. Capped at
 			    // 65535.
 			    int totalCredits = Math.Min (Source.Credits + deltaCredits, ushort.MaxValue);
