@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Generic;
 using System.Reflection;
 using System.Threading;
@@ -7,6 +8,7 @@ using CyveZo.Nibelung.Core.Domain;
 using CyveZo.Nibelung.HCI;
 using CyveZo.Nibelung.L2CAP.Signalling;
 using CyveZo.Nibelung.L2CAP.Signalling.Handlers;
+using Nibelung.Domain;
 using Xunit;
 
 namespace Nibelung.Tests
@@ -25,6 +27,42 @@ namespace Nibelung.Tests
                 Called.Set();
                 return null;
             }
+        }
+
+        /// <summary>Records every call like Recorder and answers it through Answer; an unanswered call gives its type's default.</summary>
+        public class Stub : DispatchProxy
+        {
+            public Func<string, object> Answer;
+
+            public static T Of<T>(Func<string, object> answer) where T : class
+            {
+                var stub = Create<T, Stub>();
+                ((Stub)(object)stub).Answer = answer;
+                return stub;
+            }
+
+            protected override object Invoke(MethodInfo targetMethod, object[] args)
+            {
+                lock (Recorder.Calls) Recorder.Calls.Add((targetMethod.Name, args));
+                var answer = Answer(targetMethod.Name);
+                if (answer is Exception e) throw e;
+                var type = targetMethod.ReturnType;
+                return answer ?? (type.IsValueType && type != typeof(void) ? Activator.CreateInstance(type) : null);
+            }
+        }
+
+        [Fact]
+        public void ATimedOutConnectionRequestGivesBackTheChannelIdItReserved()
+        {
+            Recorder.Calls.Clear();
+            var handler = Stub.Of<ILeCreditBasedConnectionHandler>(name => name == nameof(ILeCreditBasedConnectionHandler.SendLeCreditBasedConnectionRequest) ? new LeCreditBasedTimeoutException("timeout") : null);
+            var connection = Stub.Of<IConnectionInfo>(name => name == "get_Address" ? new Address(AddressType.PublicDeviceAddress, new byte[6]) : name == "get_ConnectionHandle" ? new ConnectionHandle(0x40) : null);
+            var layer = Stub.Of<IL2CapLayer>(name => name == nameof(IL2CapLayer.ReserveNextAvailableChannel) ? (ushort)0x41 : null);
+            var controller = new L2CapSignallingController(connection, layer, Stub.Of<IL2CapSignalling>(_ => handler), Stub.Of<IDynamicChannelDispatcher>(_ => null));
+
+            Assert.Throws<LeCreditBasedTimeoutException>(() => controller.SendLeCreditBasedConnectionRequest((ushort)0x80, 0, 23, 23, 1, TimeSpan.FromSeconds(1)));
+
+            Assert.Contains(Recorder.Calls, call => call.Name == nameof(IL2CapLayer.RemoveReservedChannel) && (ushort)call.Args[0] == 0x41);
         }
 
         [Theory]

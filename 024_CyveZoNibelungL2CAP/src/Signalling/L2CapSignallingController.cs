@@ -39,8 +39,8 @@ namespace CyveZo.Nibelung.L2CAP.Signalling
         /// </summary>
         private readonly ConcurrentDictionary<ushort, IConnectionOrientedChannel> _dynamicChannels;
         /// <summary>
-        /// Serialises outgoing requests with each other and with local CID reservation for incoming
-        /// requests, so two requests never reserve or subscribe the same CID at once.
+        /// Serialises channel subscription for outgoing requests with local CID reservation for
+        /// incoming requests, so two requests never reserve or subscribe the same CID at once.
         /// </summary>
         private readonly object _connectionRequestLock;
 
@@ -137,18 +137,18 @@ namespace CyveZo.Nibelung.L2CAP.Signalling
                 LeCreditBasedConnectionResponse response;
                 IL2CapChannel connectionOrientedChannel;
 
+                response = _leCreditBasedConnectionHandler.SendLeCreditBasedConnectionRequest(
+                    ConnectionInfo.ConnectionHandle,
+                    lePsm,
+                    sourceCid,
+                    maxSduSize,
+                    maxPduSize,
+                    initialCredits,
+                    connectTimeout
+                );
+
                 lock (_connectionRequestLock)
                 {
-                    response = _leCreditBasedConnectionHandler.SendLeCreditBasedConnectionRequest(
-                        ConnectionInfo.ConnectionHandle,
-                        lePsm,
-                        sourceCid,
-                        maxSduSize,
-                        maxPduSize,
-                        initialCredits,
-                        connectTimeout
-                    );
-
                     // A failed result releases the reservation and the dispatcher registration and
                     // then throws the request exception, which the catch below lets pass
                     // unwrapped.
@@ -196,6 +196,15 @@ namespace CyveZo.Nibelung.L2CAP.Signalling
                     _l2CapLayer.RemoveReservedChannel(sourceCid);
                 }
                 throw new LeCreditBasedConnectionException(e, "Error in Send LE Credit Based Connection Request: {0}", e.Message);
+            }
+            catch (LeCreditBasedTimeoutException)
+            {
+                if (requestIssuer)
+                {
+                    _l2CapLayer.RemoveReservedChannel(sourceCid);
+                }
+                _dynamicChannelDispatcher.CancelNewChannel(ConnectionInfo.ConnectionHandle, sourceCid);
+                throw;
             }
         }
 
@@ -290,8 +299,8 @@ namespace CyveZo.Nibelung.L2CAP.Signalling
                     EventHelpers.InvokeUserEvent(this, nameof(OnCreateChannelRequest), OnCreateChannelRequest, dynamicChannelCreateRequestEvent, InvokeMethod.OnCallerThread);
                     isHandledByClient = dynamicChannelCreateRequestEvent.IsHandledByClient;
 
-                    // A rejected request gives back the CID reserved for it.
-                    if (dynamicChannelCreateRequestEvent.IsConnectionRejected)
+                    // A rejected or unhandled request gives back the CID reserved for it.
+                    if (dynamicChannelCreateRequestEvent.IsConnectionRejected || !isHandledByClient)
                     {
                         _l2CapLayer.RemoveReservedChannel(dynamicChannelCreateRequestEvent.LocalChannelData.Cid);
                     }
