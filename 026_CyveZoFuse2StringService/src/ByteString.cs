@@ -34,11 +34,15 @@ namespace CyveZo.Fuse2.StringService
             }
 
             // Drops one char at a time from the end and re-counts UTF-8 bytes each pass, so the
-            // cost grows with the number of chars removed. Removing a single char can split a
-            // surrogate pair and leave a lone high surrogate behind.
+            // cost grows with the number of chars removed. A surrogate pair cut at the end is
+            // removed whole, so no lone high surrogate is left behind.
             while (maxCharactersCount > 0 && !IsStringWithinByteLimit(stringToCheck, bytesLimit))
             {
                 stringToCheck = stringToCheck.Remove(--maxCharactersCount);
+                if (maxCharactersCount > 0 && char.IsHighSurrogate(stringToCheck[maxCharactersCount - 1]))
+                {
+                    stringToCheck = stringToCheck.Remove(--maxCharactersCount);
+                }
             }
 
             return stringToCheck;
