@@ -4,6 +4,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Text;
+using System.Text.RegularExpressions;
 using System.Globalization;
 
 namespace CyveZo.Fuse2.StringService
@@ -216,10 +217,10 @@ namespace CyveZo.Fuse2.StringService
             }
 
             string strResult = string.Empty;
-            // string.Format is used only when the format contains "{0}". Otherwise the arguments
+            // string.Format is used only when the format contains a numbered placeholder. Otherwise the arguments
             // are appended directly and the result is trimmed, which drops any leading and
             // trailing whitespace.
-            if (strFormat.IndexOf("{0}", StringComparison.Ordinal) >= 0)
+            if (Regex.IsMatch(strFormat, @"\{\d+\s*[,:}]"))
             {
                 strResult = string.Format(culture, strFormat, vntArgs);
             }
