@@ -106,6 +106,7 @@ namespace CyveZo.Fuse2.StringService
         private List<StringStorageUnit> _StringStorageDocumentList;
         private Dictionary<Int64, ObjectName> _StringList;
         private string _Language;
+        private readonly Dictionary<string, Serialization.XlfFileData> _XlfDataByPath = new Dictionary<string, Serialization.XlfFileData>();
 
         #endregion Members
 
@@ -320,7 +321,7 @@ namespace CyveZo.Fuse2.StringService
 
         /// <summary>
         /// Registers the directory and, if it holds "&lt;Language&gt;.xlf", adds a storage unit for
-        /// it. DataCurrent is overwritten on every call, so lookups use the file loaded last.
+        /// it. DataCurrent is overwritten on every call; lookups search every loaded file by priority.
         /// </summary>
         protected void SetDataPathBase(string directoryPath)
         {
@@ -358,6 +359,7 @@ namespace CyveZo.Fuse2.StringService
                 {
                     var fileRoot = xlf.Root.Descendants(FILE).FirstOrDefault();
                     this.DataCurrent = fileRoot.FromXElement<Serialization.XlfFileData>();
+                    this._XlfDataByPath[xlfFileName] = this.DataCurrent;
 
                     if (this.DataCurrent != null)
                     {
@@ -488,11 +490,14 @@ namespace CyveZo.Fuse2.StringService
 
             try
             {
-                // Looks only in the body of DataCurrent, the file parsed last, not in every
-                // storage unit.
-                if (this.DataCurrent != null && this.DataCurrent.BodyElement != null)
+                // Looks in the body of each storage unit's file, highest priority first.
+                foreach (var unit in this.StringStorageDocumentList)
                 {
-                    var xlifUnit = DataCurrent.BodyElement.TransUnits.FirstOrDefault(x => x.ID == stringID);
+                    Serialization.XlfFileData data;
+                    if (unit.PathToXLF == null || !this._XlfDataByPath.TryGetValue(unit.PathToXLF, out data) || data == null || data.BodyElement == null)
+                        continue;
+
+                    var xlifUnit = data.BodyElement.TransUnits.FirstOrDefault(x => x.ID == stringID);
 
                     if (xlifUnit != null)
                     {
