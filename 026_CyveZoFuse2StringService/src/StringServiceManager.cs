@@ -126,14 +126,14 @@ namespace CyveZo.Fuse2.StringService
                 if (lobjFound != null)
                 {
                     var lstrDate = GetCurrentDate();
-                    // Case-only changes are ignored here, so "Ok" → "OK" keeps the old text in the
-                    // file. The state is still reset, though.
-                    if (!lobjFound.Source.Value.Equals(value, StringComparison.OrdinalIgnoreCase))
+                    // Case-only changes are written as well, so "Ok" → "OK" updates the file.
+                    // The state is reset in any case.
+                    if (!lobjFound.Source.Value.Equals(value, StringComparison.Ordinal))
                     {
                         lobjFound.Source.Value = value;
                         lobjFound.Source.LastModifiedDate = lstrDate;
                     }
-                    if (!lobjFound.Target.Value.Equals(value, StringComparison.OrdinalIgnoreCase))
+                    if (!lobjFound.Target.Value.Equals(value, StringComparison.Ordinal))
                     {
                         lobjFound.Target.Value = value;
                         lobjFound.Target.LastModifiedDate = lstrDate;
@@ -176,7 +176,7 @@ namespace CyveZo.Fuse2.StringService
                 if (lobjFound != null)
                 {
                     var lobjDate = GetCurrentDate();
-                    if (!lobjFound.Target.Value.Equals(value, StringComparison.OrdinalIgnoreCase))
+                    if (!lobjFound.Target.Value.Equals(value, StringComparison.Ordinal))
                     {
                         lobjFound.Target.Value = value;
                         lobjFound.Target.LastModifiedDate = lobjDate;
@@ -219,7 +219,7 @@ namespace CyveZo.Fuse2.StringService
                 if (lobjFound != null)
                 {
                     // Review uses ordinal comparison, so a change that only alters case is
-                    // written, unlike in UpdateString.
+                    // written, as in UpdateString.
                     if (!lobjFound.Source.Value.Equals(originalValue, StringComparison.Ordinal))
                     {
                         lobjFound.Source.Value = originalValue;
@@ -430,7 +430,7 @@ namespace CyveZo.Fuse2.StringService
             // dispatcher at Render priority, so handlers run on its thread.
             if (AfterLanguageChange != null)
             {
-                _Dispatcher ??= ContainerLocator.Container.Resolve<IDispatcher>();
+                _Dispatcher ??= TryGetDispatcher();
                 await (_Dispatcher?.BeginInvoke(() => { AfterLanguageChange(this, new EventArgs()); }, DispatcherPriority.Render) ?? Task.CompletedTask);
             }
         }
