@@ -95,8 +95,8 @@ public static class ConfigurationLoader
             if (!string.IsNullOrWhiteSpace(options.HostEnvironment))
             {
                 //environment specific appsettings.*.json
-                builder.AddJsonFile($"appsettings{options.HostEnvironment}.json", optional: true, reloadOnChange: true);
-                TryBuild(builder, $"Json File appsettings{options.HostEnvironment}.json", logger);
+                builder.AddJsonFile($"appsettings.{options.HostEnvironment}.json", optional: true, reloadOnChange: true);
+                TryBuild(builder, $"Json File appsettings.{options.HostEnvironment}.json", logger);
             }
 
             if (options.AddJsonLocalSettings)
