@@ -360,7 +360,7 @@ namespace CyveZo.Nibelung.NoahLink
                     SendAirLinkCommand("pre-flush", rebootMethod);
                 }
 
-                if (tmp.OldTimeout == TimeSpan.Zero)
+                if (!withShortTimeout)
                 {
                     _device.SetReadTimeout(TimeSpan.FromMilliseconds(200));
                 }
