@@ -43,7 +43,7 @@ namespace CyveZo.Nibelung.NoahLink
 
 
         /// <summary>
-        /// Returns null rather than throwing when the reply is shorter than 26 bytes, so Parse's
+        /// Returns null rather than throwing when the reply is shorter than 27 bytes, so Parse's
         /// length check is not hit from here.
         /// </summary>
         public PicQueryResponse QueryDevice()
@@ -51,7 +51,7 @@ namespace CyveZo.Nibelung.NoahLink
             var queryCommand = new byte[] { GroupCode, (byte)OpCode.QueryDevice };
             SendHidCommand(queryCommand);
             var response = ReadHidResponse();
-            if (response.Length < 26)
+            if (response.Length < 27)
                 return null;
 
             return PicQueryResponse.Parse(response);

@@ -48,7 +48,7 @@ namespace CyveZo.Nibelung.NoahLink
 
             //As measured with XC8 compiler v1.20,
             //size of 26 bytes are expected
-            if (buffer.Length < 26)
+            if (buffer.Length < 27)
                 throw new ArgumentException("Invalid query response", nameof(buffer));
 
             return new PicQueryResponse
