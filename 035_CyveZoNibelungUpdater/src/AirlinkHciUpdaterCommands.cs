@@ -267,7 +267,7 @@ namespace CyveZo.Nibelung.Updater
 
                 var writeOperation = _controller.Hci.SendHciCommand<HciStatusResponse>(NrfWriteOpcode, cmd);
                 result = writeOperation.Result;
-                if (!writeOperation.IsSuccess) { break; }
+                if (!result.IsSuccess) { break; }
 
                 remaining -= currChunk;
                 // The address advances by the unpadded count. The padding only occurs after the
