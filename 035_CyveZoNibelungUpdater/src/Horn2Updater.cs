@@ -326,7 +326,7 @@ namespace CyveZo.Nibelung.Updater
 			// When the NRF version could not be read earlier, the device is rebooted and its
 			// version is re-read up to NrfRebootMaxRetries times. Otherwise a single reboot is
 			// enough.
-			if (!fullUpdateNotForced)
+			if (fullUpdateNotForced)
 			{
 				// Device is already running, disconnect the device to make sure next BLE device created will use the new version
 				BleController.airlink_NrfReboot();
