@@ -1425,6 +1425,7 @@ namespace CyveZo.Fuse2.AutoREM2.Backend
             // The wrapper is disposed before the listener stops and the handlers are detached.
             await (((IModuleApiWrapperBase)_ImcWrapper)?.Dispose() ?? Task.CompletedTask);
             await DetachEvents();
+            StopDataReadyThread();
             _CommandTimeoutTimer?.Dispose();
             _Logger.Log($"RemBridge DisposedAsync.");
         }
