@@ -503,6 +503,8 @@ namespace CyveZo.Fuse2.AutoREM2.ViewModels
             // Serializes mute updates so the two sides and concurrent callers don't interleave.
             // Before Initialize creates the semaphore, calls run unserialized.
             await (_SafeSingleSemaphoreSlim?.Lock()??Task.CompletedTask);
+            try
+            {
 
             // First load will have a non-null value (true / false).
             // Subsequent calls until the next blocking operation for a particular left/right ear will be null because we do not need
@@ -523,7 +525,11 @@ namespace CyveZo.Fuse2.AutoREM2.ViewModels
                 _IsLeftPreviouslyMuted = await UpdateMuteState(EarSide.Left, isMutedLeft.Value);
             }
 
-            _SafeSingleSemaphoreSlim?.Unlock();
+            }
+            finally
+            {
+                _SafeSingleSemaphoreSlim?.Unlock();
+            }
         }
 
         public async Task<bool> ShouldInitializeREM()
