@@ -413,8 +413,9 @@ namespace CyveZo.Fuse2.AutoREM2.ViewModels
             // A CompositeCommand can execute only when every registered command can, so Save and
             // Close is enabled only at Adjust Gain when not busy.
             CompositeCommand saveAndCloseCommand = new CompositeCommand();
-            saveAndCloseCommand.RegisterCommand(SaveCommand);
-            saveAndCloseCommand.RegisterCommand(NavigateCommand);
+            saveAndCloseCommand.RegisterCommand(new DelegateCommand(async () => { await Save(); NavigateToFineTuning(); }, CanSave).
+                ObservesProperty(() => CurrentStep).
+                ObservesProperty(() => IsBusy));
             SaveAndCloseCommand = saveAndCloseCommand;
         }
 
@@ -869,7 +870,7 @@ namespace CyveZo.Fuse2.AutoREM2.ViewModels
                         {
                             continuationCallback?.Invoke(false);
                         }
-                    });
+                    }, TaskScheduler.FromCurrentSynchronizationContext());
                 }
                 else
                 {
