@@ -99,6 +99,8 @@ namespace CyveZo.Fuse2.AutoREM2.ViewModels
         private bool _ShowTargetRule;
 
         private ObjectName _TargetRuleName;
+
+        private string _TargetRuleDisplayName;
         #endregion
 
         #region Public properties
@@ -176,7 +178,11 @@ namespace CyveZo.Fuse2.AutoREM2.ViewModels
         public ObjectName TargetRuleName
         {
             get { return _TargetRuleName; }
-            set { SetProperty(ref _TargetRuleName, value); }
+            set
+            {
+                SetProperty(ref _TargetRuleName, value);
+                TargetRuleDisplayName = value?.StringValue ?? string.Empty;
+            }
         }
 
         /// <summary>
@@ -185,6 +191,7 @@ namespace CyveZo.Fuse2.AutoREM2.ViewModels
         public string TargetRuleDisplayName
         {
             get { return TargetRuleName?.StringValue ?? string.Empty; }
+            private set { SetProperty(ref _TargetRuleDisplayName, value); }
         }
         #endregion
 
