@@ -1195,7 +1195,7 @@ namespace CyveZo.Fuse2.AutoREM2.ViewModels
             // updated.
             if(_RegionContext.CachedUIValues.TargetType != targetType) {
               await ClearMeasurementDialogOrProceed(() => RevertTargetTypeItemViewModel(targetType));
-              if(targetType != _RegionContext.RemBridge.SelectedTargetType) {
+              if(_RegionContext.CachedUIValues.TargetType == targetType && targetType != _RegionContext.RemBridge.SelectedTargetType) {
                 SetFittingRuleTargetType();
                 await TargetTypeItemUpdated();
                 _RegionContext.RemBridge.SelectedTargetType = targetType;
