@@ -259,7 +259,11 @@ namespace CyveZo.Fuse2.AutoREM2.ViewModels
             {
                 // Both combo boxes are disabled while busy and enabled again when the busy flag
                 // clears. A null event changes nothing.
-                EarSideBindableComboBoxViewModel.IsEnabled = ModuleBindableComboBoxViewModel.IsEnabled = !e.Value;
+                EarSideBindableComboBoxViewModel.IsEnabled = !e.Value;
+                if (ModuleBindableComboBoxViewModel != null)
+                {
+                    ModuleBindableComboBoxViewModel.IsEnabled = !e.Value;
+                }
             }
         }
 
@@ -381,7 +385,8 @@ namespace CyveZo.Fuse2.AutoREM2.ViewModels
             var remDriverPreference = _PreferenceService?.GetPreference("RemDriverType");
             if (remDriverPreference != null)
             {
-                var availableModules = (await _RegionContext?.RemHostNoah?.GetImc2Modules())?.OrderBy(m => m?.Name)?.ToList();
+                var availableModulesTask = _RegionContext?.RemHostNoah?.GetImc2Modules();
+                var availableModules = availableModulesTask == null ? null : (await availableModulesTask)?.OrderBy(m => m?.Name)?.ToList();
                 if (availableModules != null)
                 {
                     // The combo follows the order of the preference values, not the name order of
