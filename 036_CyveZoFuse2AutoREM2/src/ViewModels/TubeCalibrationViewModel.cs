@@ -539,10 +539,11 @@ namespace CyveZo.Fuse2.AutoREM2.ViewModels
                 // InitializeREMAsync drops its result and disposes the REM itself. It also stops
                 // the polling loop in PrepareSystemTimeoutAsync, which only runs while the state
                 // is Preparing.
+                bool wasServerInitializing = this.IsServerInitializing();
                 this.AutoREMInitializationState = AutoREMInitializationStates.Cancelled;
                 if (RegionContext != null)
                 {
-                    if (this.IsServerInitializing())
+                    if (wasServerInitializing)
                     {
                         await RegionContext.DisposeREM();
                     }
