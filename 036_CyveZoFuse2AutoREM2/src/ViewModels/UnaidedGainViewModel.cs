@@ -298,7 +298,7 @@ namespace CyveZo.Fuse2.AutoREM2.ViewModels
                 DomainCurve clone = curve.Estimated.Clone() as DomainCurve;
                 clone.CurveType = CurveType.EstimatedReug;
                 SetChartCurve(AutoRemCurveType.PredictedUnaidedGain, RegionContext?.RightChartViewModel, clone);
-                _RegionContext.RemBridge.RightStoredCurves.SetPredictedUnaidedGainCurve(clone);
+                _RegionContext?.RemBridge?.RightStoredCurves?.SetPredictedUnaidedGainCurve(clone);
             }
 
             curve = _SessionPropertiesHandler?.GetRealEarMeasurementData(EarSide.Left);
@@ -308,7 +308,7 @@ namespace CyveZo.Fuse2.AutoREM2.ViewModels
                 DomainCurve clone = curve.Estimated.Clone() as DomainCurve;
                 clone.CurveType = CurveType.EstimatedReug;
                 SetChartCurve(AutoRemCurveType.PredictedUnaidedGain, RegionContext?.LeftChartViewModel, clone);
-                _RegionContext.RemBridge.LeftStoredCurves.SetPredictedUnaidedGainCurve(clone);
+                _RegionContext?.RemBridge?.LeftStoredCurves?.SetPredictedUnaidedGainCurve(clone);
             }
 
         }
@@ -759,7 +759,7 @@ namespace CyveZo.Fuse2.AutoREM2.ViewModels
         /// </summary>
         private void DisplayProbeTubeAnimations(EarSide side, bool isAvailable)
         {
-            isAvailable &= RegionContext.IsProbTubeAnimationAvailable();
+            isAvailable &= (RegionContext?.IsProbTubeAnimationAvailable() ?? false);
 
             if (side == EarSide.Both)
             {
@@ -768,7 +768,7 @@ namespace CyveZo.Fuse2.AutoREM2.ViewModels
             }
             else
             {
-                if (RegionContext.InformationViewModel != null)
+                if (RegionContext?.InformationViewModel != null)
                 {
                     if (side == EarSide.Right)
                     {
