@@ -68,22 +68,19 @@ namespace CyveZo.Fuse2.RemoteFineTuning
                     byte[] sessionKeyAndCounterLeft = GenerateSessionAndKeyCounters(model.LeftInstrumentModel, model.FittingModel.LeftFittingBlock);
 
                     // Keys already in the model come from an earlier failed attempt that was
-                    // cached, and reusing them avoids asking the cloud for new keys. The session
-                    // values above are still regenerated, so the unwrap below uses this attempt's
-                    // session values with the stored keys.
+                    // cached. They are wrapped under that attempt's session values, which are not
+                    // kept, so they are dropped and keys matching this attempt's session values
+                    // are requested from the cloud.
                     if (model.SecurityKeys != null)
                     {
-                        secKeys = model.SecurityKeys;
+                        model.SecurityKeys = null;
                     }
-                    else
-                    {
-                        secKeys = await CyveZo.XPlatform.CloudAgentDesktop.CloudAgent.GetRftSessionKeysAsync(
-                            model.PatientInfoModel.CloudPatientID,
-                            model.PatientInfoModel.LastFittedID,
-                            CreateHISecurityDataModel(model.RightInstrumentModel, EncryptMessageForSession(model.RightInstrumentModel, sessionKeyAndCounterRight)),
-                            CreateHISecurityDataModel(model.LeftInstrumentModel, EncryptMessageForSession(model.LeftInstrumentModel, sessionKeyAndCounterLeft))
-                        ).ConfigureAwait(true);
-                    }
+                    secKeys = await CyveZo.XPlatform.CloudAgentDesktop.CloudAgent.GetRftSessionKeysAsync(
+                        model.PatientInfoModel.CloudPatientID,
+                        model.PatientInfoModel.LastFittedID,
+                        CreateHISecurityDataModel(model.RightInstrumentModel, EncryptMessageForSession(model.RightInstrumentModel, sessionKeyAndCounterRight)),
+                        CreateHISecurityDataModel(model.LeftInstrumentModel, EncryptMessageForSession(model.LeftInstrumentModel, sessionKeyAndCounterLeft))
+                    ).ConfigureAwait(true);
 
                     if (secKeys != null)
                     {
@@ -141,9 +138,8 @@ namespace CyveZo.Fuse2.RemoteFineTuning
                     // time.
                     if (enableCaching & isValidPackage)
                     {
-                        // Keys are kept in the model only here, so a later retry can skip fetching
-                        // keys. They may still be null if the failure happened before they were
-                        // obtained.
+                        // Keys are kept in the model only here. They may still be null if the
+                        // failure happened before they were obtained.
                         model.SecurityKeys = secKeys; //We only store the generated keys in the model if we fail for another reason in the RFT generation
                         await SavePackageLocally(model);
                     }
