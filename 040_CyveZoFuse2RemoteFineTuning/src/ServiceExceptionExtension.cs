@@ -29,7 +29,7 @@ public static class ServiceExceptionExtension
     }
 
     /// <summary>
-    /// Codes not listed, such as 500, keep the initial value and map to Accepted.
+    /// Codes not listed, such as 500, map to Unreachable.
     /// </summary>
     public static ResultStatus ToLoginStatus(this HttpStatusCode statusCode)
     {
@@ -49,6 +49,9 @@ public static class ServiceExceptionExtension
             case HttpStatusCode.NotFound:
             case HttpStatusCode.BadGateway:
             case HttpStatusCode.ServiceUnavailable:
+                ret = ResultStatus.Unreachable;
+                break;
+            default:
                 ret = ResultStatus.Unreachable;
                 break;
         }

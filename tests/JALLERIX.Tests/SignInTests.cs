@@ -109,5 +109,11 @@ namespace JALLERIX.Tests
             page.AddressUri = new Uri("https://app.example.com/redirect?access_denied=AADB2C90091");
             await Assert.ThrowsAsync<TaskCanceledException>(() => redirected.Task);
         }
+
+        [Fact]
+        public void ASignInTheCloudFailsWithAServerErrorIsNotAccepted()
+        {
+            Assert.Equal(ResultStatus.Unreachable, System.Net.HttpStatusCode.InternalServerError.ToLoginStatus());
+        }
     }
 }
