@@ -172,9 +172,9 @@ public class HLSimPlayer : INotifyPropertyChanged, IDisposable
             // gives 500,000 shorts. The device reads this pinned array directly, and
             // FillWaveBuffer writes into the same memory after it has been queued.
             _WaveBuffer = new short[fileLen / 2];
-            GCHandle pinnedBuffer = GCHandle.Alloc(_WaveBuffer, GCHandleType.Pinned);
+            _HHeaderData = GCHandle.Alloc(_WaveBuffer, GCHandleType.Pinned);
 
-            _WaveHeader.lpData = pinnedBuffer.AddrOfPinnedObject();
+            _WaveHeader.lpData = _HHeaderData.AddrOfPinnedObject();
             _WaveHeader.dwBufferLength = fileLen;
             _WaveHeader.dwFlags = 0;
 
@@ -199,7 +199,8 @@ public class HLSimPlayer : INotifyPropertyChanged, IDisposable
 
     private void FillWaveBuffer(int offsetInBytes)
     {
-        GenCoeff();
+        if (_Mode != Modes.Normal)
+            GenCoeff();
 
         int remainder;
         int len = NUMSAMPLE;
@@ -261,7 +262,7 @@ public class HLSimPlayer : INotifyPropertyChanged, IDisposable
         if (_HWaveOut != IntPtr.Zero)
         {
             // Reset the wave out device
-            if (_State == States.Playing)
+            if (_State == States.Playing || _State == States.Paused)
                 WinMM.waveOutReset(_HWaveOut);
 
             // Close the opened wave out device
@@ -432,7 +433,7 @@ public class HLSimPlayer : INotifyPropertyChanged, IDisposable
             int offset = (int)mmtime.cb / 2;
 
             // make sure end point is in within the buffer
-            if ((offset + NUMSAMPLE) <= _WaveBuffer.Length)
+            if (_WaveBuffer != null && (offset + NUMSAMPLE) <= _WaveBuffer.Length)
             {
 
                 // Counts the spectra taken since InitFFT, which Play calls. The average is the
@@ -477,6 +478,10 @@ public class HLSimPlayer : INotifyPropertyChanged, IDisposable
                 numPoints = NUMSAMPLE >> 1;
             }
 
+            if (pinnedInBuffer.IsAllocated)
+                pinnedInBuffer.Free();
+            if (pinnedOutBuffer.IsAllocated)
+                pinnedOutBuffer.Free();
         }
         return numPoints;
     }
