@@ -119,7 +119,7 @@ namespace CyveZo.Fuse2.Counseling.Support
 
             // Must be set before the polling loop starts, or the loop exits at once. MediaEnded
             // clears it.
-            _MediaIsNotEnded = true;
+            _MediaIsNotEnded = !_IsCleanup;
             // This await does not finish until the media ends, and it keeps updating Position even
             // while paused.
             await TaskTimer(NORMALINTERVAL, START_PLAYING).ConfigureAwait(true);
@@ -153,6 +153,7 @@ namespace CyveZo.Fuse2.Counseling.Support
             if (!_IsCleanup)
             {
                 _IsCleanup = true;
+                _MediaIsNotEnded = false;
                 AssociatedObject.Loaded -= AssociatedObject_Loaded;
                 AssociatedObject.Unloaded -= AssociatedObject_Unloaded;
                 AssociatedObject.MediaOpened -= AssociatedObject_MediaOpened;
