@@ -516,6 +516,11 @@ namespace CyveZo.Fuse2.Counseling.ViewModels
                                         ? (tempDate.HasValue ? (maxDate.Value.Ticks > tempDate.Value.Ticks ? maxDate : tempDate) : maxDate)
                                         : tempDate;
 
+            if (IsSampleAudiogramChecked && SelectedSampleAudiogram != null)
+            {
+                ReplaceSampleAudiogram(curves, SelectedSampleAudiogram.SampleValues);
+            }
+
             // Only Left or Right reach this point, so the else branch always means the left ear.
             if (side.ContainsSide(EarSide.Right))
             {
