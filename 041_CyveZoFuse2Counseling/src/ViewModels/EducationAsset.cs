@@ -96,8 +96,13 @@ namespace CyveZo.Fuse2.Counseling.ViewModels
             {
                 // AssetIDUpdated runs even when the value is unchanged, so every assignment
                 // rebuilds the flags and the navigation.
-                SetProperty(ref _AssetID, value);
+                bool changed = !string.Equals(_AssetID, value);
+                _AssetID = value;
                 AssetIDUpdated();
+                if (changed)
+                    RaisePropertyChanged(nameof(AssetID));
+                RaisePropertyChanged(nameof(MainNavigationIDs));
+                RaisePropertyChanged(nameof(SubNavigationIDs));
             }
         }
 
