@@ -204,12 +204,15 @@ namespace CyveZo.Fuse2.Counseling.ViewModels
             // Playback is driven by commands because the loaded behaviour is Manual. The handler
             // attached here is removed again in Dispose.
             BindableMediaElementViewModel = bindableFactory?.CreateBindableMediaElementViewModel();
-            BindableMediaElementViewModel.ScrubbingEnabled = true;
-            BindableMediaElementViewModel.LoadedBehavior = MediaState.Manual;
-            BindableMediaElementViewModel.Stretch = Stretch.Uniform;
-            BindableMediaElementViewModel.StretchDirection = StretchDirection.Both;
-            BindableMediaElementViewModel.IsPlayFirstFrame = true;
-            BindableMediaElementViewModel.PropertyChanged += BindableMediaElementViewModel_PropertyChanged;
+            if (BindableMediaElementViewModel != null)
+            {
+                BindableMediaElementViewModel.ScrubbingEnabled = true;
+                BindableMediaElementViewModel.LoadedBehavior = MediaState.Manual;
+                BindableMediaElementViewModel.Stretch = Stretch.Uniform;
+                BindableMediaElementViewModel.StretchDirection = StretchDirection.Both;
+                BindableMediaElementViewModel.IsPlayFirstFrame = true;
+                BindableMediaElementViewModel.PropertyChanged += BindableMediaElementViewModel_PropertyChanged;
+            }
 
             _PreferenceService = preferenceService;
 
@@ -318,7 +321,8 @@ namespace CyveZo.Fuse2.Counseling.ViewModels
         {
             // The media view model holds this handler, so removing it lets this instance be
             // collected after the dialog closes.
-            BindableMediaElementViewModel.PropertyChanged -= BindableMediaElementViewModel_PropertyChanged;
+            if (BindableMediaElementViewModel != null)
+                BindableMediaElementViewModel.PropertyChanged -= BindableMediaElementViewModel_PropertyChanged;
 
             base.Dispose();
         }
