@@ -149,8 +149,8 @@ namespace CyveZo.Fuse2.Counseling.ViewModels
             
             // Right before left matters for duplicates. A missing product or a ProductStore that
             // is not a Product is skipped.
-            PopulateMarketingFeaturesFromProduct(_SessionHandler.RightActiveProduct?.ProductStore as Product, productMarketingFeatures);
-            PopulateMarketingFeaturesFromProduct(_SessionHandler.LeftActiveProduct?.ProductStore as Product, productMarketingFeatures);
+            PopulateMarketingFeaturesFromProduct(_SessionHandler?.RightActiveProduct?.ProductStore as Product, productMarketingFeatures);
+            PopulateMarketingFeaturesFromProduct(_SessionHandler?.LeftActiveProduct?.ProductStore as Product, productMarketingFeatures);
             
             if (productMarketingFeatures.Any())
             {
