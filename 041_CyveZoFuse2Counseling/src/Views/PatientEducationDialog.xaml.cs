@@ -92,7 +92,8 @@ namespace CyveZo.Fuse2.Counseling.Views
             _ElapsedTime = new DateTime().AddMilliseconds(_TotalMilliSeconds += _IntervalInMilliseconds + 20);
             // Only the minute and second parts are shown, so hours are dropped from both sides of
             // the readout.
-            ViewModel.TotalElapsedTime = $"{_ElapsedTime.TimeOfDay.Minutes:D2}:{_ElapsedTime.TimeOfDay.Seconds:D2}/{EducationVideoElement.NaturalDuration.TimeSpan.Minutes:D2}:{EducationVideoElement.NaturalDuration.TimeSpan.Seconds:D2}";
+            TimeSpan totalDuration = EducationVideoElement.NaturalDuration.HasTimeSpan ? EducationVideoElement.NaturalDuration.TimeSpan : TimeSpan.Zero;
+            ViewModel.TotalElapsedTime = $"{_ElapsedTime.TimeOfDay.Minutes:D2}:{_ElapsedTime.TimeOfDay.Seconds:D2}/{totalDuration.Minutes:D2}:{totalDuration.Seconds:D2}";
             ViewModel.ProgressBarPosition += EducationVideoElement.DownloadProgress;
         }
 
