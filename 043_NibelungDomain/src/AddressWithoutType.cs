@@ -161,25 +161,25 @@ namespace Nibelung.Domain
         public bool IsLocalAddress
         {
             [DebuggerStepThrough]
-            get => (_addrBits & 0x2) == 0x2;
+            get => (Address[0] & 0x2) == 0x2;
         }
 
         public bool IsGlobalAddress
         {
             [DebuggerStepThrough]
-            get => (_addrBits & 0x2) == 0x0;
+            get => (Address[0] & 0x2) == 0x0;
         }
 
         public bool IsUnicastAddress
         {
             [DebuggerStepThrough]
-            get => (_addrBits & 0x1) == 0x0;
+            get => (Address[0] & 0x1) == 0x0;
         }
 
         public bool IsMulticastAddress
         {
             [DebuggerStepThrough]
-            get => (_addrBits & 0x1) == 0x1;
+            get => (Address[0] & 0x1) == 0x1;
         }
 
         public byte[] OUI
