@@ -42,10 +42,7 @@ namespace Nibelung.Domain.DataTypes
                 : data.Skip(2).Take(data.Length - 2).ToArray();
         }
 
-        /// <summary>
-        /// A company code given this way fits in a single byte.
-        /// </summary>
-        public ManufacturerSpecificDataType(byte companyIdentifierCode, byte[] additionalData)
+        public ManufacturerSpecificDataType(ushort companyIdentifierCode, byte[] additionalData)
             : base(DataFieldType.ManufacturerSpecificData)
         {
             if (additionalData == null)
@@ -58,8 +55,8 @@ namespace Nibelung.Domain.DataTypes
             // AdditionalData.
             AdditionalData = additionalData.ToArray();
 
-            // Packs the company code as one byte, followed by the additional bytes.
-            RawData = StructPack.Pack("Bb", CompanyIdentifierCode, AdditionalData);
+            // Writes the company code as two bytes in host byte order, followed by the additional bytes.
+            RawData = BitConverter.GetBytes(CompanyIdentifierCode).Concat(AdditionalData).ToArray();
         }
 
         public override int GetHashCode()
