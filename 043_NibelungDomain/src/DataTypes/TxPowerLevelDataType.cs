@@ -7,8 +7,8 @@ namespace Nibelung.Domain.DataTypes
         public TxPowerLevelDataType(byte[] rawData) : base(DataFieldType.TxPowerLevel, rawData)
         {
             if (rawData.Length != 1) throw new DecodeDataTypeException("Incorrect size: {0}", rawData.Length);
-            // The single byte is copied as is, so the value is 0 to 255.
-            TxPowerLevel = rawData[0];
+            // The single byte is read as signed, so the value is -128 to 127.
+            TxPowerLevel = (sbyte)rawData[0];
         }
 
         [ExcludeFromCodeCoverage]
