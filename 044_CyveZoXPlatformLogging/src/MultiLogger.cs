@@ -29,7 +29,10 @@ namespace CyveZo.XPlatform.Logging
             // involved.
             foreach (var l in _loggers)
             {
-                l.WriteLog(logLevel, message);
+                if (logLevel >= l.LogLevel)
+                {
+                    l.WriteLog(logLevel, message);
+                }
             }
         }
 
@@ -37,7 +40,10 @@ namespace CyveZo.XPlatform.Logging
         {
             foreach (var l in _loggers)
             {
-                l.WriteLog(logLevel, ex, message);
+                if (logLevel >= l.LogLevel)
+                {
+                    l.WriteLog(logLevel, ex, message);
+                }
             }
         }
     }
