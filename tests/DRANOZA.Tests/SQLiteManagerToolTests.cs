@@ -59,6 +59,15 @@ namespace DRANOZA.Tests
         }
 
         [Fact]
+        public async Task Query_OnAFileTheKeyDoesNotOpenReportsLoginInvalid()
+        {
+            // What SQLCipher reads through a wrong key: no database header (SQLite's code 26).
+            File.WriteAllBytes(_Database, new byte[4096]);
+
+            Assert.Equal((int)Result.LoginInvalid, await Run("query", "--query", "SELECT 1"));
+        }
+
+        [Fact]
         public async Task ChangePassword_WithoutKeysChangesNothing_AndAFailedExportKeepsTheOriginal()
         {
             Assert.Equal((int)Result.Unknown, await Run("change-password"));

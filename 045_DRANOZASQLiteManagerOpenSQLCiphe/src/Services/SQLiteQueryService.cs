@@ -96,11 +96,11 @@ public class SQLiteQueryService
         catch (SqliteException ex)
         {
             // Code 1 (generic SQL error, such as bad syntax) maps to ExecuteQuery. Code 26, which
-            // a wrong key produces, maps to Unknown here, not LoginInvalid.
+            // a wrong key produces, maps to LoginInvalid.
             result = ex.SqliteErrorCode switch
             {
                 1 => Result.ExecuteQuery,
-                26 => Result.Unknown,
+                26 => Result.LoginInvalid,
                 _ => Result.Failure
             };
             _Logger.LogError(ex, ex.Message);
