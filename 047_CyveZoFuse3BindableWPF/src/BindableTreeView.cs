@@ -490,8 +490,8 @@ namespace CyveZo.Fuse3.Bindable.WPF
 
         /// <summary>
         /// Depth-first search by reference equality of DataContext. Every TreeViewItem it passes is
-        /// expanded so its containers get generated, and a branch is collapsed again when it does
-        /// not hold the item.
+        /// expanded so its containers get generated, and a branch that was closed is collapsed again
+        /// when it does not hold the item.
         /// </summary>
         private System.Windows.Controls.TreeViewItem GetTreeViewItem(System.Windows.Controls.ItemsControl container, object item)
         {
@@ -558,12 +558,16 @@ namespace CyveZo.Fuse3.Bindable.WPF
                     // A null container is skipped rather than searched.
                     if (treeViewItem2 != null)
                     {
+                        bool wasExpanded = treeViewItem2.IsExpanded;
                         System.Windows.Controls.TreeViewItem treeViewItem3 = this.GetTreeViewItem(treeViewItem2, item);
                         if (treeViewItem3 != null)
                         {
                             return treeViewItem3;
                         }
-                        treeViewItem2.IsExpanded = false;
+                        if (!wasExpanded)
+                        {
+                            treeViewItem2.IsExpanded = false;
+                        }
                     }
                 }
             }
