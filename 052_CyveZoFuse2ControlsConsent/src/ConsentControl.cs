@@ -208,9 +208,20 @@ namespace CyveZo.Fuse2.Controls.Consent
 
             if (this.DataProvider != null)
             {
-                // Resuming on the captured context keeps the following steps, which set dependency
-                // properties, on the UI thread.
-                await this.DataProvider.DownloadConsent().ConfigureAwait(true);
+                try
+                {
+                    // Resuming on the captured context keeps the following steps, which set dependency
+                    // properties, on the UI thread.
+                    await this.DataProvider.DownloadConsent().ConfigureAwait(true);
+                }
+                catch (Exception)
+                {
+                    if (!_IsDisposed)
+                    {
+                        this.Mode = ConsentMode.Faulted;
+                    }
+                    return;
+                }
             }
 
             // If the control was disposed during the download, nothing more is changed and Mode
