@@ -53,12 +53,22 @@ namespace WindowsFormsApplication1
                 p.Start();
 
                 // Process caches MainWindowHandle, so Refresh is needed on each pass or the loop
-                // would keep seeing the handle read at first access. The loop exits only once the
-                // test program has created its main window.
-                while (p.MainWindowHandle.ToInt32() == 0)
+                // would keep seeing the handle read at first access. The loop exits once the
+                // test program has created its main window, after about 10 seconds, or when the
+                // program exits without one.
+                bool has_window = false;
+                int wait = 0;
+                try
                 {
-                    p.Refresh();
+                    while (p.MainWindowHandle.ToInt32() == 0 && wait < 100)
+                    {
+                        Thread.Sleep(100);
+                        p.Refresh();
+                        wait += 1;
+                    }
+                    has_window = p.MainWindowHandle.ToInt32() != 0;
                 }
+                catch { }
 
                 try
                 {
@@ -68,7 +78,7 @@ namespace WindowsFormsApplication1
                     // Up to 100 attempts at 100 ms each, roughly 10 seconds, are allowed to find
                     // the Test button. done is set only after a click and a read, and the check
                     // after the loop reports failure when the button never appeared.
-                    while (done == false && on < 100)
+                    while (has_window && done == false && on < 100)
                     {
 
                         try
@@ -177,17 +187,26 @@ namespace WindowsFormsApplication1
                 p.StartInfo.FileName = TestPath;
                 p.Start();
 
-                while (p.MainWindowHandle.ToInt32() == 0)
+                bool has_window = false;
+                int wait = 0;
+                try
                 {
-                    p.Refresh();
+                    while (p.MainWindowHandle.ToInt32() == 0 && wait < 100)
+                    {
+                        Thread.Sleep(100);
+                        p.Refresh();
+                        wait += 1;
+                    }
+                    has_window = p.MainWindowHandle.ToInt32() != 0;
                 }
+                catch { }
 
                 try
                 {
                     StringBuilder sb = new StringBuilder(65535);
                     bool done = false;
                     int on = 0;
-                    while (done == false && on < 100)
+                    while (has_window && done == false && on < 100)
                     {
 
                         try
@@ -308,17 +327,26 @@ namespace WindowsFormsApplication1
                 p.StartInfo.FileName = TestPath;
                 p.Start();
 
-                while (p.MainWindowHandle.ToInt32() == 0)
+                bool has_window = false;
+                int wait = 0;
+                try
                 {
-                    p.Refresh();
+                    while (p.MainWindowHandle.ToInt32() == 0 && wait < 100)
+                    {
+                        Thread.Sleep(100);
+                        p.Refresh();
+                        wait += 1;
+                    }
+                    has_window = p.MainWindowHandle.ToInt32() != 0;
                 }
+                catch { }
 
                 try
                 {
                     StringBuilder sb = new StringBuilder(65535);
                     bool done = false;
                     int on = 0;
-                    while (done == false && on < 100)
+                    while (has_window && done == false && on < 100)
                     {
 
                         try
@@ -330,7 +358,7 @@ namespace WindowsFormsApplication1
                             Thread.Sleep(1000);
                             
                             int len = WinAPI.SendMessage(hwnd, WM_GETTEXT, 1000, sb);
-                            MessageBox.Show("Ala: " + len + " Wind ID: " + hwnd.ToString() + " Sb: " + sb.ToString() + " Sb Cap: " + sb.Capacity + " Sb Length: " + sb.Length);
+                            Debug.WriteLine("Ala: " + len + " Wind ID: " + hwnd.ToString() + " Sb: " + sb.ToString() + " Sb Cap: " + sb.Capacity + " Sb Length: " + sb.Length);
                             if (btn.ToInt32() != 0)
                             {
                                 WinAPI.SendMessage(btn, BM_CLICK, IntPtr.Zero, IntPtr.Zero);
@@ -346,7 +374,7 @@ namespace WindowsFormsApplication1
                                     {
                                         StringBuilder lb_item = new StringBuilder(65535);
                                         WinAPI.SendMessage(lb, LB_GETTEXT, (int)(count - 1), lb_item);
-                                        MessageBox.Show(lb_item.ToString());
+                                        Debug.WriteLine(lb_item.ToString());
                                     }
                                     Thread.Sleep(100);
                                     on2 += 1;
@@ -422,17 +450,26 @@ namespace WindowsFormsApplication1
                 p.StartInfo.FileName = TestPath;
                 p.Start();
 
-                while (p.MainWindowHandle.ToInt32() == 0)
+                bool has_window = false;
+                int wait = 0;
+                try
                 {
-                    p.Refresh();
+                    while (p.MainWindowHandle.ToInt32() == 0 && wait < 100)
+                    {
+                        Thread.Sleep(100);
+                        p.Refresh();
+                        wait += 1;
+                    }
+                    has_window = p.MainWindowHandle.ToInt32() != 0;
                 }
+                catch { }
 
                 try
                 {
                     StringBuilder sb = new StringBuilder(65535);
                     bool done = false;
                     int on = 0;
-                    while (done == false && on < 100)
+                    while (has_window && done == false && on < 100)
                     {
 
                         try
@@ -487,7 +524,7 @@ namespace WindowsFormsApplication1
                             while (found == false && on2 < 100)
                             {
                                 int count = (Int32)WinAPI.SendMessage(btn2, WinAPI.LB_GETCOUNT, IntPtr.Zero, IntPtr.Zero);
-                                MessageBox.Show(count.ToString());
+                                Debug.WriteLine(count.ToString());
                                 if (count > 0)
                                 {
                                     StringBuilder lb_item = new StringBuilder(65535);
