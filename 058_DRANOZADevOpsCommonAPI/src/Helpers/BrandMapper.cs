@@ -50,8 +50,8 @@ namespace DRANOZA.DevOps.Common.API.Helpers
             }
 
             // An undefined parsed value has no entry in All, so the lookup returns null and this
-            // line throws NullReferenceException.
-            return GetBrandMetadataByBrandAbbrev(brandEnum).Name.GetDisplayName();
+            // line returns null.
+            return GetBrandMetadataByBrandAbbrev(brandEnum)?.Name.GetDisplayName();
         }
 
         /// <summary>
