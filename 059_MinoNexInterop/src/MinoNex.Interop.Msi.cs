@@ -120,8 +120,11 @@ namespace MinoNex.Interop
 						driveBuf2.EnsureCapacity(++driveBuf);
 						result = Msi.NativeMethods.MsiEnumComponentCosts(this.Handle, component, index, state, driveBuf2, ref driveBuf, out cost, out temp);
 					}
-					// The drive text is cut to the length the native call reported.
-					yield return new ComponentCost(driveBuf2.ToString(0, driveBuf), cost, temp);
+					if (Error.Success == result)
+					{
+						// The drive text is cut to the length the native call reported.
+						yield return new ComponentCost(driveBuf2.ToString(0, driveBuf), cost, temp);
+					}
 				}
 				if (Error.NoMoreItems != result)
 				{
