@@ -223,8 +223,11 @@ namespace MinoNex.Interop
 			Check(NativeMethods.MsiGetFeatureUsage(productCode, feature, out uses, out rawDate));
 			// The packed date uses bits 9-15 for years since 1980, bits 5-8 for the month and bits
 			// 0-4 for the day; a raw value of 0x4A21 gives year 37 + 1980 = 2017, month 1, day 1.
-			// A zero month or day throws from the DateTime constructor.
-			lastUsed = new DateTime((rawDate >> 9 & 0x7F) + 1980, rawDate >> 5 & 0xF, rawDate & 0x1F);
+			// A raw value of zero means the feature has never been used and gives DateTime.MinValue.
+			if (rawDate == 0)
+				lastUsed = DateTime.MinValue;
+			else
+				lastUsed = new DateTime((rawDate >> 9 & 0x7F) + 1980, rawDate >> 5 & 0xF, rawDate & 0x1F);
 			return new FeatureUsageInformation(feature, uses, lastUsed);
 		}
 
