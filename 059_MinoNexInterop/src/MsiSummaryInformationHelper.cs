@@ -104,9 +104,8 @@ namespace MinoNex.Interop
 			/// </summary>
 			public short PageCount
 			{
-				// The stored type must be Short here; an Integer value boxed as int cannot be
-				// unboxed to short and throws.
-				get { return _stream.GetProperty<short>(Msi.SummaryInfoProperty.PageCount); }
+				// The property is stored as Integer, so it is read as int and narrowed to short.
+				get { return (short)_stream.GetProperty<int>(Msi.SummaryInfoProperty.PageCount); }
 			}
 
 			/// <summary>
@@ -114,9 +113,8 @@ namespace MinoNex.Interop
 			/// </summary>
 			public SourceFileImageType WordCount
 			{
-				// Unboxing to the enum only works when its underlying type matches the boxed value
-				// (int for an Integer property, short for a Short one).
-				get { return _stream.GetProperty<SourceFileImageType>(Msi.SummaryInfoProperty.WordCount); }
+				// The property is stored as Integer, so it is read as int and narrowed to the enum.
+				get { return (SourceFileImageType)_stream.GetProperty<int>(Msi.SummaryInfoProperty.WordCount); }
 			}
 
 			/// <summary>
@@ -132,7 +130,7 @@ namespace MinoNex.Interop
 			/// </summary>
 			public SummaryInfoSecurity Security
 			{
-				get { return _stream.GetProperty<SummaryInfoSecurity>(Msi.SummaryInfoProperty.Security); }
+				get { return (SummaryInfoSecurity)_stream.GetProperty<int>(Msi.SummaryInfoProperty.Security); }
 			}
 
 			/// <summary>

@@ -157,7 +157,7 @@ namespace MinoNex.Interop
 			/// </summary>
 			public short PageCount
 			{
-				get { return _stream.GetProperty<short>(Msi.SummaryInfoProperty.PageCount); }
+				get { return (short)_stream.GetProperty<int>(Msi.SummaryInfoProperty.PageCount); }
 			}
 
 			/// <summary>
@@ -182,7 +182,7 @@ namespace MinoNex.Interop
 			/// </summary>
 			public SummaryInfoSecurity Security
 			{
-				get { return _stream.GetProperty<SummaryInfoSecurity>(Msi.SummaryInfoProperty.Security); }
+				get { return (SummaryInfoSecurity)_stream.GetProperty<int>(Msi.SummaryInfoProperty.Security); }
 			}
 
 			/// <summary>
