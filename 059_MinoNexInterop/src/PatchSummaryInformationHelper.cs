@@ -88,8 +88,12 @@ namespace MinoNex.Interop
 			/// </summary>
 			public Guid RevisionNumber
 			{
-				// Throws when the value is empty or not a single GUID.
-				get { return new Guid(_stream.GetProperty<string>(Msi.SummaryInfoProperty.RevisionNumber)); }
+				// Throws when the value is empty or does not start with a GUID.
+				get
+				{
+					string value = _stream.GetProperty<string>(Msi.SummaryInfoProperty.RevisionNumber);
+					return new Guid(value.Length > 38 ? value.Substring(0, 38) : value);
+				}
 			}
 
 			public DateTime CreateDateTime
@@ -107,9 +111,8 @@ namespace MinoNex.Interop
 			/// </summary>
 			public short WordCount
 			{
-				// Read as a short, so the stored value must have the Short type or the unbox
-				// throws.
-				get { return _stream.GetProperty<short>(Msi.SummaryInfoProperty.WordCount); }
+				// Stored as a 32-bit integer and narrowed to a short.
+				get { return (short)_stream.GetProperty<int>(Msi.SummaryInfoProperty.WordCount); }
 			}
 
 			/// <summary>
@@ -125,7 +128,7 @@ namespace MinoNex.Interop
 			/// </summary>
 			public SummaryInfoSecurity Security
 			{
-				get { return _stream.GetProperty<SummaryInfoSecurity>(Msi.SummaryInfoProperty.Security); }
+				get { return (SummaryInfoSecurity)_stream.GetProperty<int>(Msi.SummaryInfoProperty.Security); }
 			}
 
 			/// <summary>
