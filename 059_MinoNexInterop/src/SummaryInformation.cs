@@ -55,9 +55,9 @@ namespace MinoNex.Interop
 
 					case SummaryInfoDataType.Filetime:
 						// Joins the two 32-bit halves into one 64-bit FILETIME. The low half is an
-						// int, so a value with its top bit set becomes negative on widening, which
-						// changes the sum.
-						return DateTime.FromFileTime(((long)filetime.dwHighDateTime << 32) + ((long)filetime.dwLowDateTime));
+						// int, so it is read as unsigned before widening to keep its top bit from
+						// being sign-extended.
+						return DateTime.FromFileTime(((long)filetime.dwHighDateTime << 32) + ((long)(uint)filetime.dwLowDateTime));
 
 					default:
 						throw new NotImplementedException(string.Format("Unsupported Summary Info DataType {0}", type.ToString()));
