@@ -6,6 +6,7 @@ using CyveZo.XPlatform.Logging.Interfaces;
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Threading;
 using System.Threading.Tasks;
 
 namespace CyveZo.Fuse2.MessageService
@@ -22,6 +23,8 @@ namespace CyveZo.Fuse2.MessageService
       private readonly ICyveZoLogger _Logger;
 
       private List<Message> _Messages;
+
+      private readonly HashSet<string> _ListedPatientIds = new HashSet<string>();
  
       public List<Name> Patients { get; private set; }
 
@@ -52,9 +55,9 @@ namespace CyveZo.Fuse2.MessageService
       {
          _Logger?.Log("MessageManager: load started", Category.Debug);
 
-         // Captures the caller's scheduler so OnMessagesLoaded, and the events it raises, run on
-         // the same scheduler that started the load.
-         var tf = TaskScheduler.Current;
+         // Captures the caller's synchronization context, or else its scheduler, so OnMessagesLoaded,
+         // and the events it raises, run on the same context that started the load.
+         var tf = SynchronizationContext.Current != null ? TaskScheduler.FromCurrentSynchronizationContext() : TaskScheduler.Current;
 
          // t.Result rethrows, wrapped in an AggregateException, if the load faulted, so the
          // returned task faults and the cache keeps its old contents.
@@ -171,11 +174,11 @@ namespace CyveZo.Fuse2.MessageService
                                                           let my = m.FirstOrDefault()
                                                           where !Patients.Any(x => x.FirstName == my.PatientFirstName && x.LastName == my.PatientLastName)
                                                           select my).ToList() : null;
-            // First message for each JALLERIX patient id that is not already listed under the
-            // "LastName, JALLERIXPatientId" form.
+            // First message for each JALLERIX patient id that is not already listed under either
+            // name form.
             var removeJALLERIXMessages = (list != null) ? (from m in list.GroupBy(x => x.JALLERIXPatientId)
                                                       let my = m.FirstOrDefault()
-                                                      where !Patients.Any(x => x.LastName == $"{my.PatientLastName ?? string.Empty}, {my.JALLERIXPatientId}" && x.FirstName == my.PatientFirstName)
+                                                      where !_ListedPatientIds.Contains($"{my.JALLERIXPatientId}") && !Patients.Any(x => x.LastName == $"{my.PatientLastName ?? string.Empty}, {my.JALLERIXPatientId}" && x.FirstName == my.PatientFirstName)
                                                       select my).ToList() : null;
 
             // Only messages picked by id grouping get added. A message also picked by name
@@ -183,6 +186,7 @@ namespace CyveZo.Fuse2.MessageService
             // appended.
             foreach (var m in removeJALLERIXMessages)
             {
+               _ListedPatientIds.Add($"{m.JALLERIXPatientId}");
                if (removeOfflineMessages.Contains(m))
                {
                   Patients.Add(new Name(m.PatientLastName ?? string.Empty, m.PatientFirstName ?? string.Empty));

@@ -82,6 +82,18 @@ namespace JALLERIX.Tests
             Assert.True(events[1].AnyUpdateErrors);
         }
 
+        [Fact]
+        public async Task APatientIsListedOnceOverRepeatedLoads()
+        {
+            var message = new Message { MessageId = "a", MessageDate = DateTimeOffset.Now, NotificationType = MessageType.RSRNotification, CurrentMessageState = MessageVisualState.New, PatientFirstName = "Ann", PatientLastName = "Lee", JALLERIXPatientId = "7" };
+            var manager = new MessageManager(new Loader { LoadedMessages = new[] { message } }, null, null);
+
+            await manager.LoadMessages(false, new List<WebUpdateInfo>());
+            await manager.LoadMessages(false, new List<WebUpdateInfo>());
+
+            Assert.Equal("Lee", Assert.Single(manager.Patients).LastName);
+        }
+
         // An installed program of brand "SP" whose market turns remote fine tuning on.
         private static BrandsCollection InstalledBrand()
         {
