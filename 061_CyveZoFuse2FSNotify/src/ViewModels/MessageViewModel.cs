@@ -50,8 +50,8 @@ namespace CyveZo.Fuse2.FSNotify.ViewModels
             if (message != null)
             {
                 Message = message;
-                // Null when HCPFirstName is null; an empty first name makes Substring(0, 1) throw.
-                DispenserFirstNameInitial = Message.HCPFirstName?.Substring(0, 1);
+                // Null when HCPFirstName is null; empty when it is empty.
+                DispenserFirstNameInitial = string.IsNullOrEmpty(Message.HCPFirstName) ? Message.HCPFirstName : Message.HCPFirstName.Substring(0, 1);
                 // Brand must be set before UpdateMessageStatus and InitializeUrl, which both read
                 // it; with a null message both Message and Brand stay null.
                 Brand = PopupViewModel?.Brand(Message);
