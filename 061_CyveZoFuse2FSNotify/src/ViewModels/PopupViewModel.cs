@@ -704,6 +704,7 @@ namespace CyveZo.Fuse2.FSNotify.ViewModels
             // The flag is cleared only after the reload finishes. If the reload throws, reconnect
             // stays enabled.
             _CanReconnect = false;
+            (ReConnectCommand as DelegateCommand)?.RaiseCanExecuteChanged();
         }
         private bool CanReconnect() => _CanReconnect;
         private bool CanExecuteReload() => !IsDownloadActive;
@@ -826,6 +827,7 @@ namespace CyveZo.Fuse2.FSNotify.ViewModels
             CurrentWarningBarState = WarningBarState.NotConnected;
             _IsInternetConnected = false;
             _CanReconnect = true;
+            (ReConnectCommand as DelegateCommand)?.RaiseCanExecuteChanged();
         }
 
         private void OnMessageUpdateWithPayload(UpdateMessageLoad messageUpdateStartedPayload)
@@ -868,8 +870,7 @@ namespace CyveZo.Fuse2.FSNotify.ViewModels
         }
         /// <summary>
         /// The timer is stopped while a poll is handled so ticks do not overlap. It is started
-        /// again right here only when a load is already running. Otherwise GetNotifyMessages
-        /// restarts it after the next initial load completes.
+        /// again once the tick has been handled, whatever the outcome of the reload.
         /// </summary>
         private async void TryPollUpdates(object sender, EventArgs e)
         {
@@ -920,6 +921,7 @@ namespace CyveZo.Fuse2.FSNotify.ViewModels
                     await ReloadMessages();
                 }
             }
+            _Timer?.Start();
         }
 
         private void OnNewMessageNumberUpdated()
@@ -1209,7 +1211,7 @@ namespace CyveZo.Fuse2.FSNotify.ViewModels
             if (_MessageManager != null)
             {
                 // The timer is paused while the list is rebuilt after a load, then started again.
-                // This restart is what resumes polling after TryPollUpdates stopped it.
+                // This restart also resumes polling after TryPollUpdates stopped it.
                 _Timer?.Stop();
                 this.NewMessageNumber = _MessageManager.GetNewMessageNumber().ToString();
                 GetMessageList();
