@@ -113,8 +113,8 @@ public class SettingsViewModel : BaseViewModel, IDataErrorInfo
     public ICommand ExitCommand { get; set; }
 
     /// <summary>
-    /// Parameterless form passes nulls; InitializeContent reads prefSettings, so this form only
-    /// works if that tolerates null.
+    /// Parameterless form passes nulls; InitializeContent skips reading prefSettings when it is
+    /// null.
     /// </summary>
     public SettingsViewModel()
         : this(null, null, null, null)
@@ -265,6 +265,11 @@ public class SettingsViewModel : BaseViewModel, IDataErrorInfo
     private void InitializeContent()
     {
         AddStrings(typeof(RunTimeStringIDs));
+
+        if (_PrefSettings == null)
+        {
+            return;
+        }
 
         var langList = new List<ObjectName>();
         foreach (var lang in _PrefSettings.Languages)
