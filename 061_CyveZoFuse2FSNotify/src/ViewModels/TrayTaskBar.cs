@@ -272,8 +272,8 @@ namespace CyveZo.Fuse2.FSNotify.ViewModels
             // The screen-pixel target is mapped back into the popup content's own coordinates.
             offset = popupContent.PointFromScreen(offset);
 
-            popup.HorizontalOffset = offset.X + popupPointPixel.X;
-            popup.VerticalOffset = offset.Y + popupPointPixel.Y;
+            popup.HorizontalOffset = offset.X;
+            popup.VerticalOffset = offset.Y;
 
             return true;
         }
