@@ -388,7 +388,7 @@ namespace FuseCACSharp.DataAccess
             catch
             {
                 Logger.Instance().Write("Problem copying " + source + " to " + destination + ".  Skipping.");
-                return;
+                throw;
             }
         }
     }
