@@ -254,6 +254,10 @@ namespace FuseCACSharp
                     i = j + valueStartIndex;
 
                     j = rawData.IndexOf(separator, i);
+                    if (j == -1 && separator == " ")
+                    {
+                        j = rawData.Length;
+                    }
                     if (j == -1)
                     {
                         break;

@@ -46,6 +46,19 @@ namespace Fuse.Devices.Tests
         }
 
         [Fact]
+        public void ADeferredActionReadsTheLastValueOfItsData()
+        {
+            var wrapper = new MsiWrapper((int)_Install.Handle);
+            wrapper.SetProperty("CustomActionData", "INSTALLDIR=/opt/fitting MARKET=US");
+            wrapper.IsDefered = true;
+
+            wrapper.LoadDeferedProperties();
+
+            Assert.Equal("/opt/fitting", wrapper.GetProperty("INSTALLDIR"));
+            Assert.Equal("US", wrapper.GetProperty("MARKET"));
+        }
+
+        [Fact]
         public void ParsesTheShippedMarketList()
         {
             var markets = new MarketList(AppContext.BaseDirectory, new MsiWrapper((int)_Install.Handle));
