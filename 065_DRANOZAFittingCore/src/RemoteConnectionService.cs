@@ -21,6 +21,11 @@ public class RemoteConnectionService : IRemoteConnectionService
         // The session returns a tuple of the peer name and whether it is hardware.
         var (name, isHardware) = _DeviceSession.GetPeerInfo();
 
+        if (name is null)
+        {
+            return null;
+        }
+
         return new PeerInfo(name, isHardware);
     }
 }

@@ -79,7 +79,7 @@ public partial class DeviceDiscoveryPage : ComponentBase, IAsyncDisposable
 
                 case DiscoverySessionType.OneProgrammer:
                     // Preselect Web Link only if the remote connection has been established already (i.e. not a self remote connection)
-                    if (RemoteConnectionService?.GetPeerInfo().IsGenerated == false)
+                    if (RemoteConnectionService?.GetPeerInfo()?.IsGenerated == false)
                     {
                         _DetectionContext.InitialCommunicationDeviceId = CommunicationInterface.WebLink.DeviceId;
                     }

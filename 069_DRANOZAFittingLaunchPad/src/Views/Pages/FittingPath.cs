@@ -63,8 +63,8 @@ public class FittingPath : ComponentBase, IDisposable
         var peerID = RemoteConnectionService.GetPeerInfo();
         // For generated ids a hyphen goes after every third character and the trailing one is
         // trimmed, e.g. "123456789" becomes "123-456-789" and "12345678" becomes "123-456-78". Ids
-        // that are not generated are shown unchanged.
-        _PeerId = peerID.IsGenerated ? System.Text.RegularExpressions.Regex.Replace(peerID.Id, ".{3}", "$0-").Trim('-') : peerID.Id;
+        // that are not generated are shown unchanged. With no peer the id stays empty and is hidden.
+        _PeerId = peerID?.IsGenerated == true ? System.Text.RegularExpressions.Regex.Replace(peerID.Id, ".{3}", "$0-").Trim('-') : peerID?.Id;
         // With no legacy handler injected, legacy launch is treated as allowed. The button is then
         // rendered, but LaunchLegacy does nothing when clicked.
         _CanLaunchLegacy = LegacyHandler != null ? await LegacyHandler.CanLaunchLegacy() : true;
