@@ -25,8 +25,8 @@ internal sealed class CommunicationDeviceMonitor : ICommunicationDeviceMonitor, 
 
         SetupDeviceNameProductIdMap();
 
-        // 5872 is 0x16F0. The monitor does not check the vid of incoming events; it maps them by
-        // pid alone.
+        // 5872 is 0x16F0. The handler passes on only events of this vid; the monitor maps them by
+        // pid.
         _CyveZoUSBManagementObjectHandler = new CyveZoUSBManagementObjectHandler(5872);
 
         _CyveZoUSBManagementObjectHandler.OnDeviceArrived += OnCommunicationDeviceAdded;

@@ -55,6 +55,10 @@ namespace DRANOZA.Fitting.DeviceAccess
         private void Dispatch(bool isArriving, MatchCollection matches)
         {
             var vid = int.Parse(matches[0].Groups["vid"].Value, NumberStyles.AllowHexSpecifier);
+            if (vid != _Vid)
+            {
+                return;
+            }
             var pid = int.Parse(matches[0].Groups["pid"].Value, NumberStyles.AllowHexSpecifier);
 
             if (isArriving)

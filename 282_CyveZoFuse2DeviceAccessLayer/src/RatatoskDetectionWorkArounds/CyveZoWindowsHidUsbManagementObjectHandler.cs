@@ -86,6 +86,10 @@ namespace RatatoskDetectionWorkArounds
             // Hex parsing turns "0A12" into 2578; a value too large for int throws
             // OverflowException on the WMI thread.
             int id_vid = int.Parse(matches[0].Groups["vid"].Value, System.Globalization.NumberStyles.AllowHexSpecifier);
+            if (id_vid != _Vid)
+            {
+                return;
+            }
             int id_pid = int.Parse(matches[0].Groups["pid"].Value, System.Globalization.NumberStyles.AllowHexSpecifier);
 
             if (isArriving)
