@@ -195,6 +195,7 @@ namespace DRANOZA.Fitting.DeviceAccess
 			// firmware-update connect.
 			if (networkNodes.Any((FittingNetworkNode x) => x.Mode == FittingNetworkNodeMode.Dfu))
 			{
+				SetFittingSessionNodes(networkNodes);
 				ConnectInDFUMode();
 				return;
 			}
