@@ -164,6 +164,13 @@ internal abstract class WeblinkCommunicator : DeviceCommunicator
     private async Task<RemoteChannelStatus> PrivateRegisterRemoteChannel()
     {
         var result = RemoteChannelStatus.NotSet;       
+        if (WebLink is not null)
+        {
+            WebLink.NetworkNodeDiscoveredHandler -= OnHearingInstrumentDetected;
+            WebLink.NetworkNodeDiscoveredHandler += OnHearingInstrumentDetected;
+        }
+        RemoteChannel.DeviceDataReceived -= OnDeviceDataReceived;
+        RemoteChannel.DeviceDataReceived += OnDeviceDataReceived;
         try
         {
             await Task.Delay(500).ConfigureAwait(false);

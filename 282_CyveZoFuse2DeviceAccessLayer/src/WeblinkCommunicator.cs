@@ -74,9 +74,8 @@ namespace CyveZo.Fuse2.DeviceAccessLayer
 
                     case WeblinkStatus.Disconnected:
                     case WeblinkStatus.ConnectionClosed:
-                        // Unregistering also detaches OnDeviceDataReceived, and nothing here
-                        // attaches it again, so data is no longer forwarded after a later
-                        // reconnect on the same instance.
+                        // Unregistering also detaches OnDeviceDataReceived; a later Connected
+                        // attaches it again.
                         await PrivateUnregisterRemoteChannel();
                         if (weblinkStatus == WeblinkStatus.ConnectionClosed)
                         {
@@ -102,6 +101,13 @@ namespace CyveZo.Fuse2.DeviceAccessLayer
         private async Task<RemoteChannelStatus> PrivateRegisterRemoteChannel()
         {
             var remoteChannelStatus = default(RemoteChannelStatus);
+            if (WebLink != null)
+            {
+                WebLink.NetworkNodeDiscoveredHandler -= OnHearingInstrumentDetected;
+                WebLink.NetworkNodeDiscoveredHandler += OnHearingInstrumentDetected;
+            }
+            RemoteChannel.DeviceDataReceived -= OnDeviceDataReceived;
+            RemoteChannel.DeviceDataReceived += OnDeviceDataReceived;
             try
             {
                 // Waits half a second after the Connected status before registering the channel.
