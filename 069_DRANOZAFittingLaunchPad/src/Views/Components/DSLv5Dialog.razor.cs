@@ -51,7 +51,8 @@ public partial class DSLv5Dialog : ComponentBase
     /// </summary>
     private async ValueTask<bool> IsSaveDisabledAsync()
     {
-        var current = await DSLv5Handler.GetCorrectionPoints();
+        var current = await DSLv5Handler.GetCorrectionPoints()
+            ?? new List<DSLv5Correction>();
 
         var result = _Corrections
             .SequenceEqual(current);
@@ -78,7 +79,8 @@ public partial class DSLv5Dialog : ComponentBase
 
     private async Task Cancel()
     {
-        _Corrections = await DSLv5Handler.GetCorrectionPoints();
+        _Corrections = await DSLv5Handler.GetCorrectionPoints()
+            ?? new List<DSLv5Correction>();
     }
 
     private async Task Reset()
