@@ -63,9 +63,8 @@ namespace DRANOZA.Fitting.LaunchPad.Views.Components
 
         async Task LoadFamilies(FamilyGroup familyGroup)
         {
-            // Only an empty list triggers a load; a null Families makes Any() return null, which
-            // is not false, so nothing is fetched.
-            if(familyGroup.Families?.Any() == false && ProductCatalog is not null)
+            // A null or empty Families triggers a load.
+            if(familyGroup.Families?.Any() != true && ProductCatalog is not null)
                 familyGroup.Families = (await ProductCatalog.GetFamilies(null, null, familyGroup.GroupName, includeProducts: true)).ToList();
         }
 
@@ -205,7 +204,7 @@ namespace DRANOZA.Fitting.LaunchPad.Views.Components
         {
             // Same load rule as LoadFamilies, so a group already loaded for the current left or
             // right product is not fetched again on expand.
-            if (ProductCatalog is not null && familyGroup is not null && (familyGroup.Families?.Any() == false))
+            if (ProductCatalog is not null && familyGroup is not null && (familyGroup.Families?.Any() != true))
                 familyGroup.Families = (await ProductCatalog.GetFamilies(null, null, familyGroup.GroupName, includeProducts: true)).ToList();
             _ShouldRender = true;
             await InvokeAsync(StateHasChanged);
