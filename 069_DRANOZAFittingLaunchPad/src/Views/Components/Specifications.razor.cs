@@ -111,7 +111,7 @@ namespace DRANOZA.Fitting.LaunchPad.Views.Components
             // A product with no algo package and a 1983 preference starts from ANSI rather than
             // the preferred value.
             var specStandard = product.AlgoPackage == default(AlgoPackage) && _PreferredSpecficationStandard == PREF_IEC118_0_1983
-            ? SPEC_ANSI : _PreferredSpecficationStandard;
+            ? SPEC_ANSI : GetSupportedSpecTypeBasedOnPreference(product.AlgoPackage == AlgoPackage.Dooku3);
 
             if (product.CurrentReceiver?.Specifications.Any(s => s.SpecType == specStandard && !s.IsTestMode) == true)
             {
