@@ -106,20 +106,20 @@ namespace DRANOZA.Fitting.LaunchPad.Views.Components
         {
             _Progress = 0;
             _CancellationTokenSource = new CancellationTokenSource();
+            // The token is kept, as OnDialogClosed nulls the source while this loop runs.
+            var token = _CancellationTokenSource.Token;
 
             try
             {
                 while (_Progress < 100)
                 {
-                    // The token source can be nulled by OnDialogClosed while this loop runs, so a
-                    // null source falls back to a token that never cancels.
-                    await Task.Delay(100, _CancellationTokenSource?.Token ?? default).ConfigureAwait(false);
+                    await Task.Delay(100, token).ConfigureAwait(false);
                     _Progress++;
                     await InvokeAsync(StateHasChanged).ConfigureAwait(false);
                     // Checked after the re-render so a close that arrives during StateHasChanged
                     // stops the loop before the next tick; the empty catch swallows the
                     // cancellation and leaves the state at Downloading.
-                    _CancellationTokenSource?.Token.ThrowIfCancellationRequested();
+                    token.ThrowIfCancellationRequested();
                 }
 
                 _WebUpdateState = WebUpdateState.ReadyToInstall;
@@ -137,17 +137,18 @@ namespace DRANOZA.Fitting.LaunchPad.Views.Components
             var error = false;
             _Progress = 0;
             _CancellationTokenSource = new CancellationTokenSource();
+            var token = _CancellationTokenSource.Token;
 
             try
             {
                 while (_Progress < 100)
                 {
-                    await Task.Delay(100, _CancellationTokenSource?.Token ?? default).ConfigureAwait(false);
+                    await Task.Delay(100, token).ConfigureAwait(false);
                     // Steps of 5 reach 100 in 20 ticks, about 2 seconds at 100 ms each, against
                     // about 10 seconds for the download's steps of 1.
                     _Progress += 5;
                     await InvokeAsync(StateHasChanged).ConfigureAwait(false);
-                    _CancellationTokenSource?.Token.ThrowIfCancellationRequested();
+                    token.ThrowIfCancellationRequested();
                 }
 
                 _WebUpdateState = WebUpdateState.Installing;
