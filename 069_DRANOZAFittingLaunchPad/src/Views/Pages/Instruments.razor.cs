@@ -33,6 +33,7 @@ public partial class Instruments : IDisposable
     }
 
     Tab _CurrentTab;
+    Tab _RenderedTab;
 
     [Inject] public IFittingStarter? FittingStarter { get; set; }
     [Inject] public NavigationManager? NavigationManager { get; set; }
@@ -95,10 +96,11 @@ public partial class Instruments : IDisposable
 
     protected override bool ShouldRender()
     {
-        // Renders only when the product context reports a change; before the context exists it
-        // always renders. A tab click that changes nothing in the context still re-renders through
-        // the Blazor event handler path only if this returns true.
-        return _InstrumentContext?.ProductsHaveChanged() ?? true;
+        // Renders when the product context reports a change or the current tab has changed; before
+        // the context exists it always renders.
+        var tabChanged = _CurrentTab != _RenderedTab;
+        _RenderedTab = _CurrentTab;
+        return (_InstrumentContext?.ProductsHaveChanged() ?? true) || tabChanged;
     }
 
     protected override async Task OnAfterRenderAsync(bool firstRender)
