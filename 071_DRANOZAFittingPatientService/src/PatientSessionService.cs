@@ -178,16 +178,16 @@ namespace DRANOZA.Fitting.PatientService
             {
                 Side = side,
                 Audiogram = newAudiogram,
-                Product = _Mapper.Map<Markets.Products.Product>(existingSession.Product),
-                FittingType = existingSession.FittingType,
-                StimulusType = existingSession.StimulusType,
-                CrosBiCrosMode = existingSession.CrosBiCrosMode,
+                Product = _Mapper.Map<Markets.Products.Product>(existingSession?.Product),
+                FittingType = existingSession?.FittingType ?? default,
+                StimulusType = existingSession?.StimulusType ?? default,
+                CrosBiCrosMode = existingSession?.CrosBiCrosMode ?? default,
                 IsSideConnected = _SessionHandler?.GetIsConnected(side) ?? false,
                 SerialNumber = _HostHandler.GetFittedSerialNumber(side),
                 ReceiverData = _HostHandler.GetFittedReceiverData(_HostHandler.GetFittedSerialNumber(side))?
                         .CurrentReceiverData?
                         .ToBytes(),
-                IsFlexDevice = existingSession.IsFlexDevice
+                IsFlexDevice = existingSession?.IsFlexDevice ?? default
             };
             
             return sessionInfo;
