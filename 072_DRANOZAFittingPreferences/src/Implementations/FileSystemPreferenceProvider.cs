@@ -145,6 +145,7 @@ public class FileSystemPreferenceProvider : IPreferenceProvider
                 // serialization runs, and then the original values are restored. This writes saved
                 // values to disk while keeping in-memory defaults.
                 CatchValuesBeforeSaving(cachedDefaultValues);
+                _PreferenceSource.Preferences ??= new List<Preference>();
                 ReconcilePreferences(_PreferenceSource.Preferences, modifiedPreferences, cachedDefaultValues);
                 // The file is overwritten with Root as its root, even if it was loaded with a
                 // Market root.
@@ -250,7 +251,7 @@ public class FileSystemPreferenceProvider : IPreferenceProvider
         var xmlDocument = XDocument.Load(Path);
 
         // Get the Pref elements containing the specified ID
-        var prefElements = xmlDocument?.Element("Root")?.Element("Preferences")?.Elements("Pref");
+        var prefElements = (xmlDocument?.Element("Root") ?? xmlDocument?.Element("Market"))?.Element("Preferences")?.Elements("Pref");
         if (prefElements != null)
         {
             foreach (string prefId in preferencesToBeCleaned)
