@@ -98,9 +98,8 @@ public class PediatricPrefFileSystemProvider : IPediatricPreferenceProvider
             {
                 ser = new DataContractSerializer(typeof(PediatricsPreferences), _PediatricDataContractSerializerSettings);
 
-                // Opened through System.IO, bypassing the injected file system. Only the existence
-                // checks above use the abstraction.
-                using (FileStream fs = System.IO.File.OpenRead(fileName))
+                // Opened through the injected file system, like the existence checks above.
+                using (Stream fs = _FileSystem.File.OpenRead(fileName))
                 {
                     // The default reader quotas are applied.
                     using (XmlDictionaryReader reader = System.Xml.XmlDictionaryReader.CreateTextReader(fs, new System.Xml.XmlDictionaryReaderQuotas()))
@@ -156,7 +155,7 @@ public class PediatricPrefFileSystemProvider : IPediatricPreferenceProvider
 
                     // FileMode.Create truncates an existing Path1. A failure during WriteObject
                     // leaves a partial file.
-                    using (FileStream fs = new FileStream(fileName, FileMode.Create))
+                    using (Stream fs = _FileSystem.File.Open(fileName, FileMode.Create))
                     {
                         using (XmlDictionaryWriter writer = System.Xml.XmlDictionaryWriter.CreateDictionaryWriter(System.Xml.XmlWriter.Create(fs, _PediatricXmlWriterSettings)))
                         {
