@@ -110,7 +110,7 @@ namespace DRANOZA.Fitting.Preferences
 			var hashCode = 854880725;
 			hashCode = hashCode * -1521134295 + CurveType.GetHashCode();
 			hashCode = hashCode * -1521134295 + SoundInputLevel.GetHashCode();
-			hashCode = hashCode * -1521134295 + EqualityComparer<List<IPreferencePoint>>.Default.GetHashCode(CurvePoints);
+			hashCode = hashCode * -1521134295 + (CurvePoints == null ? 0 : CurvePoints.Count);
 			return hashCode;
 		}
 	}
