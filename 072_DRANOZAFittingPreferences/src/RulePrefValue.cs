@@ -1,3 +1,4 @@
+using System.Globalization;
 using System.Xml.Serialization;
 using CyveZo.XPlatform.Common;
 using CyveZo.XPlatform.Curves;
@@ -97,6 +98,8 @@ public class RulePrefValue : PreferenceValue
     {
         get
         {
+            if (string.IsNullOrEmpty(BaseType?.ToString()))
+                return false;
             var ruleType = GetBaseTypeEnum();
             return ruleType == FittingRuleTypes.NalPediatric || ruleType == FittingRuleTypes.Lgdi || ruleType == FittingRuleTypes.LgdiD || ruleType == FittingRuleTypes.LgdiDh || ruleType == FittingRuleTypes.LgdiS || ruleType == FittingRuleTypes.LgdiH;
         }
@@ -110,6 +113,8 @@ public class RulePrefValue : PreferenceValue
     {
         get
         {
+            if (string.IsNullOrEmpty(BaseType?.ToString()))
+                return false;
             var ruleType = GetBaseTypeEnum();
             return ruleType == FittingRuleTypes.NalPediatric || ruleType == FittingRuleTypes.LgdiD || ruleType == FittingRuleTypes.LgdiDh;
         }
@@ -272,10 +277,9 @@ public class RulePrefValue : PreferenceValue
             foreach (var point in tempData)
             {
                 var tempPoint = point.Split(' ');
-                // Parsing uses the current culture, while the string was written with the current
-                // culture too. A file written under another culture's decimal separator may fail
-                // to parse, and those points are then dropped.
-                if (tempPoint.Length == 2 && short.TryParse(tempPoint[0], out var frequency) && double.TryParse(tempPoint[1], out var intensity))
+                // The string was written with the current culture, so the intensity accepts either
+                // a comma or a dot as decimal separator and is parsed culture-independently.
+                if (tempPoint.Length == 2 && short.TryParse(tempPoint[0], out var frequency) && double.TryParse(tempPoint[1].Replace(',', '.'), NumberStyles.Float, CultureInfo.InvariantCulture, out var intensity))
                 {
                     curve.CurvePoints.Add(new DomainPoint(frequency, intensity));
                 }
