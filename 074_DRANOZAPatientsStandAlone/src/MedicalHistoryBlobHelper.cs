@@ -68,7 +68,7 @@ namespace DRANOZA.Patients.StandAlone
                 var innerOpenBrace = medicalHistory.IndexOf('{', indexStart + 1);
                 // Skips one close brace for each nested open brace, so nested objects stay inside
                 // the section.
-                while (innerOpenBrace < indexEnd)
+                while (innerOpenBrace >= 0 && innerOpenBrace < indexEnd)
                 {
                     indexEnd = medicalHistory.IndexOf('}', indexEnd + 1);
                     innerOpenBrace = medicalHistory.IndexOf('{', innerOpenBrace + 1);
