@@ -57,7 +57,7 @@ public static class Extensions
         {
             // Replaces the Unicode minus sign with an ASCII hyphen so text such as "−5" parses as
             // -5.
-            var value = reader[columnName]?.ToString()?.Replace("−", "-");
+            var value = Convert.ToString(reader[columnName], CultureInfo.InvariantCulture)?.Replace("−", "-");
             return Convert.ChangeType(value, type, CultureInfo.InvariantCulture);
         }
 
