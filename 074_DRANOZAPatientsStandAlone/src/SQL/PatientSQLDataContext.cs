@@ -50,7 +50,7 @@ internal class PatientSQLDataContext : SQLDataContext, IPatientSQLDataContext
         }
         catch
         {
-            //ignore errors
+            throw;
         }
         finally
         {

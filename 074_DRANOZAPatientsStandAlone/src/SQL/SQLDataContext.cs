@@ -331,8 +331,7 @@ namespace DRANOZA.Patients.StandAlone.SQL
         /// <summary>
         /// Opens under invariant culture so culture-sensitive formatting during open and in the
         /// hooks is independent of the user's locale; the previous culture is restored afterwards.
-        /// Errors while opening are swallowed, so the caller may be left with an unopened
-        /// connection that fails at its first command.
+        /// Errors while opening or in the hooks are rethrown to the caller.
         /// </summary>
         private async Task OpenDatabase(DbConnection connection)
         {
@@ -353,7 +352,7 @@ namespace DRANOZA.Patients.StandAlone.SQL
             }
             catch
             {
-
+                throw;
             }
             finally
             {
