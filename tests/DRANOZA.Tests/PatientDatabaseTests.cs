@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.IO;
 using System.IO.Compression;
 using System.Linq;
@@ -71,6 +72,18 @@ namespace DRANOZA.Tests
             Assert.Equal(1, await otherManager.ImportPatients(exported));
             var imported = (await otherManager.GetPatients("Lovelace")).Single();
             Assert.Equal(45, (await otherManager.LoadLatestAudiograms(imported.PatientId))[EarSide.Left].AirConduction[1000]);
+        }
+
+        [Fact]
+        public async Task OpeningTheDatabaseLeavesTheDefaultCulturesAsTheyWere()
+        {
+            using var scope = OpenDatabase("culture.db");
+            var defaults = (CultureInfo.DefaultThreadCurrentCulture, CultureInfo.DefaultThreadCurrentUICulture);
+            CultureInfo.CurrentCulture = new CultureInfo("de-DE");
+
+            await scope.ServiceProvider.GetRequiredService<IPatientManager>().GetPatients("Lovelace");
+
+            Assert.Equal(defaults, (CultureInfo.DefaultThreadCurrentCulture, CultureInfo.DefaultThreadCurrentUICulture));
         }
 
         [Fact]

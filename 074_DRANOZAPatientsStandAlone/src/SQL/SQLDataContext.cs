@@ -72,7 +72,7 @@ namespace DRANOZA.Patients.StandAlone.SQL
 
         /// <summary>
         /// Does nothing when no transaction is open. Failures during commit or rollback are
-        /// swallowed, so a caller cannot tell a failed commit from a successful one.
+        /// rethrown after the transaction and its connection are released.
         /// </summary>
         public async Task EndTransaction(bool commit = true)
         {
@@ -91,7 +91,7 @@ namespace DRANOZA.Patients.StandAlone.SQL
                         await _Transaction.RollbackAsync().ConfigureAwait(false);
                     }
                 }
-                catch { }
+                catch { throw; }
                 finally
                 {
                     // Ensure the transaction is disposed of properly
@@ -336,11 +336,18 @@ namespace DRANOZA.Patients.StandAlone.SQL
         private async Task OpenDatabase(DbConnection connection)
         {
             var cultureBackup = CultureInfo.CurrentCulture;
+            var uiCultureBackup = CultureInfo.CurrentUICulture;
+            var defaultCultureBackup = CultureInfo.DefaultThreadCurrentCulture;
+            var defaultUICultureBackup = CultureInfo.DefaultThreadCurrentUICulture;
             try
             {
                 if (connection is SqliteConnection sqliteConnection)
                 {
                     await Semaphore.WaitAsync().ConfigureAwait(false);
+                    // The process-wide defaults are read again under the semaphore, so another
+                    // open's invariant culture is not taken for the original.
+                    defaultCultureBackup = CultureInfo.DefaultThreadCurrentCulture;
+                    defaultUICultureBackup = CultureInfo.DefaultThreadCurrentUICulture;
                     // The process-wide default thread cultures are set too, so other threads
                     // started meanwhile also see invariant culture until it is restored.
                     SetCulture(CultureInfo.InvariantCulture);
@@ -357,6 +364,9 @@ namespace DRANOZA.Patients.StandAlone.SQL
             finally
             {
                 SetCulture(cultureBackup);
+                CultureInfo.CurrentUICulture = uiCultureBackup;
+                CultureInfo.DefaultThreadCurrentCulture = defaultCultureBackup;
+                CultureInfo.DefaultThreadCurrentUICulture = defaultUICultureBackup;
                 // Released only for SqliteConnection, matching the only case in which the wait was
                 // taken.
                 if (connection is SqliteConnection)
