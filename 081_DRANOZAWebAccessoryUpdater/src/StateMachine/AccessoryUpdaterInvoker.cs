@@ -16,11 +16,13 @@ public class AccessoryUpdaterInvoker : IAccessoryUpdaterInvoker, IContextProvide
     }
 
     /// <summary>
-    /// Each call replaces Context with a new one; the earlier context's Terminated handler stays
-    /// attached to it.
+    /// Each call replaces Context with a new one; the earlier context's Terminated handler is
+    /// detached from it first.
     /// </summary>
     public Task BeginAccessoryUpdater()
     {
+        if (Context != null)
+            Context.Terminated -= ContextTerminated;
         Context = new AccessoryUpdaterContext(_ServiceProvider);
         Context.Terminated += ContextTerminated;
         return Context.Begin();

@@ -17,6 +17,8 @@ public class FirmwareUpdateInvoker : IFirmwareUpdateInvoker, IContextProvider<Fi
 
     public Task BeginFirmwareUpdate()
     {
+        if (Context != null)
+            Context.Terminated -= ContextTerminated;
         Context = new FirmwareUpdateContext(_ServiceProvider);
         Context.Terminated += ContextTerminated;
         return Context.Begin();
