@@ -213,7 +213,12 @@ namespace DRANOZA.Web.AccessoryUpdater.Views.Components
             builder.AddAttribute(14, "class", "flex-fill h-80");
             // With no items the state placeholder is shown, even while scanning; the spinner
             // header below appears only once at least one item exists.
-            if (!_DiscoveredItems.Any())
+            List<AccessoryEntity> items;
+            lock (_ListLock)
+            {
+                items = _DiscoveredItems.ToList();
+            }
+            if (!items.Any())
             {
                 builder.OpenComponent<DynamicComponent>(15);
                 builder.AddComponentParameter(16, "Type", GetNoDevicesDetectionStateComponent());
@@ -244,7 +249,7 @@ namespace DRANOZA.Web.AccessoryUpdater.Views.Components
                 builder.OpenElement(30, "div");
                 builder.AddAttribute(31, "class", "d-flex flex-column gap-3 overflow-y-auto flex-fill");
                 // The selected accessory is left out of this list.
-                foreach (var entity in _DiscoveredItems.Where(s => !s.IsSelected))
+                foreach (var entity in items.Where(s => !s.IsSelected))
                 {
                     builder.OpenComponent<AccessoryItem>(32);
                     builder.AddComponentParameter(33, "AccessoryEntity", entity);
