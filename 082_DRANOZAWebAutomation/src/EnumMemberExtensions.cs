@@ -33,7 +33,7 @@ public static class EnumMemberExtensions
 		foreach (var name in Enum.GetNames(type))
 		{
 			var attribute = value.GetType()
-	            .GetField(value.ToString())
+	            .GetField(name)
 	            ?.GetCustomAttributes(typeof(EnumMemberAttribute), true)
 	            ?.SingleOrDefault() as EnumMemberAttribute;
 			
