@@ -48,6 +48,7 @@ public partial class DeviceList : BaseWebComponent, IAsyncDisposable
     private CommunicationInterface _CurrentCommunicationInterface = CommunicationInterface.NoahLinkWireless;
     private bool _IsCancellingScan;
     private string? _SelectedCommunicationInterface;
+    private bool _IsUnSelectingDevice;
     
     protected override void OnInitialized()
     {
@@ -71,7 +72,9 @@ public partial class DeviceList : BaseWebComponent, IAsyncDisposable
 
     private void OnDeviceUnSelected(IDeviceEntity deviceEntity)
     {
+        _IsUnSelectingDevice = true;
         AddDeviceEntityToList(deviceEntity as DeviceEntity);
+        _IsUnSelectingDevice = false;
         StateHasChanged();
     }
 
@@ -305,7 +308,7 @@ public partial class DeviceList : BaseWebComponent, IAsyncDisposable
     [SuppressMessage("Maintainability", "CA1508:Avoid dead conditional code")]
     private bool AutoAssignWiredDevice(DeviceEntity deviceEntity)
     {
-        var valid = _CurrentCommunicationInterface?.IsWired() ?? false;
+        var valid = !_IsUnSelectingDevice && (_CurrentCommunicationInterface?.IsWired() ?? false);
         
         if (valid)
         {

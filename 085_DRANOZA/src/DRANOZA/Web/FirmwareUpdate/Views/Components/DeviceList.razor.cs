@@ -49,6 +49,7 @@ public class DeviceList : BaseWebComponent, IAsyncDisposable
     private string? _SelectedCommunicationInterface;
     private CommunicationInterface _CurrentCommunicationInterface = CommunicationInterface.NoahLinkWireless;
     private DetectionState _DetectionState;
+    private bool _IsUnSelectingDevice;
 
     protected override void OnInitialized()
     {
@@ -78,7 +79,9 @@ public class DeviceList : BaseWebComponent, IAsyncDisposable
     /// <param name="deviceEntity"></param>
     private void OnDeviceUnSelected(IDeviceEntity deviceEntity)
     {
+        _IsUnSelectingDevice = true;
         AddDeviceEntityToList(deviceEntity as DeviceEntity);
+        _IsUnSelectingDevice = false;
         StateHasChanged();
     }
 
@@ -276,8 +279,8 @@ public class DeviceList : BaseWebComponent, IAsyncDisposable
     private bool AutoAssignWiredDevice(DeviceEntity deviceEntity)
     {
         // On a wired interface every detected device is selected for its own side and never
-        // listed.
-        if (_CurrentCommunicationInterface?.IsWired() ?? false)
+        // listed; a device the user unselects is listed instead.
+        if (!_IsUnSelectingDevice && (_CurrentCommunicationInterface?.IsWired() ?? false))
         {
             _ = InvokeAsync(() => UpdateContext.SelectDevice(deviceEntity.Side, deviceEntity));
 
