@@ -124,11 +124,12 @@ public class DeviceEntity : IDeviceEntity, IDeepCloneable, IAsyncDisposable
 
     private void EvaluateReceiverError(ErrorType errorType, bool condition, string? titleId = null, string? messageId = null, bool isFatal = true)
     {
-        if (condition && (Error == null || Error?.ErrorType != errorType))
+        bool isReceiverError = Error?.ErrorType is ErrorType.ReceiverNotDetected or ErrorType.IncompatibleReceiver or ErrorType.ReceiverChanged;
+        if (condition && (Error == null || (isReceiverError && Error.ErrorType != errorType)))
         {
             Error = new DeviceError(errorType, Side, titleId, messageId, isFatal);
         }
-        else
+        else if (!condition && isReceiverError)
         {
             Error = null;
         }
