@@ -122,7 +122,7 @@ public static class Stub
 
         // Only WrongSideReceiver and ReceiverChanged are shown as non-warnings. Every other mapped
         // type is a warning.
-        var error = errorTitles is not null ? new DeviceError(errorType.Value, hearingDevice.Side, errorTitles.Value.Title, errorTitles.Value.Message, isWarning: (errorType) is not (ErrorType.WrongSideReceiver or ErrorType.ReceiverChanged)) : null;
+        var error = errorTitles is not null ? new DeviceError(errorType.Value, hearingDevice.Side, errorTitles.Value.Title, errorTitles.Value.Message, IsFatal: (errorType) is (ErrorType.WrongSideReceiver or ErrorType.ReceiverChanged)) : null;
 
         return error;
     }
