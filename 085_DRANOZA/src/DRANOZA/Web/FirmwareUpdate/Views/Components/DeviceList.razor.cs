@@ -231,9 +231,9 @@ public class DeviceList : BaseWebComponent, IAsyncDisposable
     {
         var returnValue = ShouldAddPhonePairedDevicesToList(deviceEntity.HearingDevice);
 
-        // This assignment overwrites the phone-pairing result from the previous line, so only the
-        // session and wired auto-assign checks decide whether the device is listed.
-        returnValue = !AutoAssignSessionDevice(deviceEntity) && !AutoAssignWiredDevice(deviceEntity);
+        // A device excluded by the phone-pairing check is neither auto-assigned nor listed; otherwise
+        // the session and wired auto-assign checks decide whether the device is listed.
+        returnValue = returnValue && !AutoAssignSessionDevice(deviceEntity) && !AutoAssignWiredDevice(deviceEntity);
 
         return returnValue;
     }
