@@ -91,9 +91,9 @@ namespace DRANOZA.Web.Layouts
 
         private void OnLocationChanged(object sender, LocationChangedEventArgs e)
         {
-            // Base-relative paths have no leading slash, so after the first navigation this no
-            // longer equals the "/home" style paths compared in AddNavigationLink.
-            _CurrentPath = this.NavigationManager.ToBaseRelativePath(e.Location);
+            // Base-relative paths have no leading slash, so one is added to match the "/home"
+            // style paths compared in AddNavigationLink.
+            _CurrentPath = "/" + this.NavigationManager.ToBaseRelativePath(e.Location);
             this.StateHasChanged();
         }
 
