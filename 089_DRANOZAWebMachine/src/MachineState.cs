@@ -33,6 +33,8 @@ public abstract class MachineState<TContext> : IMachineState<TContext> where TCo
 
     protected async Task EvaluateTransitions()
     {
+        _ActiveTransition = null;
+
         foreach (var transition in Transitions)
         {
             var isAvailable = await IsAvailable(transition);
