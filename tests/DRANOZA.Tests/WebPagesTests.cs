@@ -198,6 +198,19 @@ namespace DRANOZA.Tests
             Assert.Empty(calls);
         }
 
+        [Fact]
+        public void ThePatientRowsFitButtonFitsThePatient()
+        {
+            using var context = Context();
+            var patient = new WebPatient(new Patient { PatientId = "7", LastName = "Lovelace" });
+            WebPatient fitted = null;
+            var item = context.Render<PatientListItem>(p => p.Add(c => c.Patient, patient).Add(c => c.FitPatientClicked, webPatient => fitted = webPatient));
+
+            item.Find("button.btn-tertiary-dark").Click();
+
+            Assert.Same(patient, fitted);
+        }
+
         /// <summary>
         /// A simulated communication device's communicator in the fitting dongle's place.
         /// </summary>

@@ -247,8 +247,8 @@ public class PatientListItem : BaseWebComponent
 
             builder.OpenElement(78, "button");
             builder.AddAttribute(79, "class", "btn btn-sm btn-tertiary-dark show-on-hover me-3 w-20");
-            // This fit button raises Selected, not FitPatientClicked.
-            builder.AddAttribute(80, "onclick", EventCallback.Factory.Create<MouseEventArgs>(this, Clicked));
+            // This fit button raises FitPatientClicked.
+            builder.AddAttribute(80, "onclick", EventCallback.Factory.Create<MouseEventArgs>(this, OnFitPatient));
             builder.AddAttribute(81, Scope);
             builder.AddContent(82, Lang["2942"].Value);
             builder.CloseElement();
