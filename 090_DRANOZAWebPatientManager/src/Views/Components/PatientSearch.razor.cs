@@ -83,6 +83,7 @@ public class PatientSearch : ComponentBase, IDisposable
             }
             else
             {
+                _Patients = new List<IPatient>(0);
                 await InvokeAsync(SearchCleared.InvokeAsync);
             }
             
