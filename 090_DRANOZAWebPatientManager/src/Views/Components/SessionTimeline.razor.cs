@@ -81,7 +81,7 @@ public partial class SessionTimeline : ComponentBase
                     // The first session of each day keeps its Id and CreateDate and is changed in
                     // place, so the loaded objects are altered.
                     var Session = sessionGroup.First();
-                    Session.FittingItems = sessionGroup.SelectMany(s => s.FittingItems).ToList();
+                    Session.FittingItems = sessionGroup.Where(s => s.FittingItems is not null).SelectMany(s => s.FittingItems).ToList();
 
                     MergedSessions.Add(Session);
                 }
