@@ -211,6 +211,42 @@ namespace DRANOZA.Tests
             Assert.Same(patient, fitted);
         }
 
+        [Fact]
+        public void SavingAPatientAgainAfterAFailedUpdateUpdatesItAgain()
+        {
+            using var context = Context();
+            context.Services.UseStandAlone();
+            IPatient patient = new Patient { PatientId = "7", FirstName = "Ada", LastName = "Lovelace" };
+            var calls = new List<string>();
+            context.Services.AddSingleton(Answering<IPatientManager>.With((method, args) =>
+            {
+                calls.Add(method.Name);
+                return method.Name switch
+                {
+                    nameof(IPatientManager.GetPatient) => Task.FromResult(patient),
+                    // The first update fails, as a locked database makes it fail.
+                    nameof(IPatientManager.UpdatePatient) => calls.Count(c => c == method.Name) == 1 ? Task.FromException(new IOException("database is locked")) : Task.CompletedTask,
+                    nameof(IPatientManager.AddNewPatient) => Task.FromResult("8"),
+                    _ => null
+                };
+            }));
+            context.Services.AddSingleton(Answering<IWebJALLERIXProcessInvoker>.With((method, args) => null));
+            // The stored patient's profile (/patients/7/profile) in its layout.
+            var layout = context.Render<DRANOZA.Web.PatientManager.Views.Layouts.PatientDetailsLayout>(p => p.Add(l => l.Body, b =>
+            {
+                b.OpenComponent<DRANOZA.Web.PatientManager.Views.Pages.PatientProfile>(0);
+                b.AddComponentParameter(1, "PatientId", "7");
+                b.CloseComponent();
+            }));
+
+            layout.Find("input[id$='-last-name']").Change("Byron");
+            layout.Find("button[id$='-button-save']").Click();
+            layout.Find("button[id$='-button-save']").Click();
+
+            Assert.Equal(2, calls.Count(c => c == nameof(IPatientManager.UpdatePatient)));
+            Assert.DoesNotContain(nameof(IPatientManager.AddNewPatient), calls);
+        }
+
         /// <summary>
         /// A simulated communication device's communicator in the fitting dongle's place.
         /// </summary>

@@ -111,9 +111,10 @@ namespace DRANOZA.Web.PatientManager.Views.Layouts
                     }
                     else
                     {
-                        // A new patient gets its id from the insert. The next line copies it to
+                        // A new patient gets its id from the insert. The line after this branch copies it to
                         // RequestedPatientId so the context now points at the stored record.
                         _Context.ProfilePatient.Patient.PatientId = await PatientManager.AddNewPatient(_Context.ProfilePatient.Patient);
+                        _Context.IsExistingPatient = true;
                     }
 
                     _Context.RequestedPatientId = _Context.ProfilePatient.Patient.PatientId;
@@ -144,12 +145,15 @@ namespace DRANOZA.Web.PatientManager.Views.Layouts
             finally
             {
                 // Only a save that got past validation changes state. After a failure,
-                // IsExistingPatient turns false and both dirty flags are still cleared. A later
-                // save of a new patient therefore takes the insert path again.
+                // IsExistingPatient keeps its value and both dirty flags are kept. A later
+                // save of a patient that was never inserted therefore takes the insert path again.
                 if (validationSucceded)
                 {
-                    _Context.IsExistingPatient = !_IsSaveFailed;
-                    _Context.ProfilePatient.IsDirty = _Context.IsAudiogramModified = false;
+                    _Context.IsExistingPatient = _Context.IsExistingPatient || !_IsSaveFailed;
+                    if (!_IsSaveFailed)
+                    {
+                        _Context.ProfilePatient.IsDirty = _Context.IsAudiogramModified = false;
+                    }
                 }
             }
             await InvokeAsync(StateHasChanged);
