@@ -7,6 +7,8 @@ using System.Xml.Linq;
 using Bunit;
 using CyveZo.Ratatosk;
 using CyveZo.Ratatosk.Communication;
+using CyveZo.XPlatform.Common;
+using CyveZo.XPlatform.Curves;
 using DRANOZA.Fitting.Core;
 using DRANOZA.Fitting.Core.Interfaces.Models;
 using DRANOZA.Fitting.DeviceAccess;
@@ -245,6 +247,22 @@ namespace DRANOZA.Tests
 
             Assert.Equal(2, calls.Count(c => c == nameof(IPatientManager.UpdatePatient)));
             Assert.DoesNotContain(nameof(IPatientManager.AddNewPatient), calls);
+        }
+
+        [Fact]
+        public void APointPlottedAgainOnTheAudiogramKeepsItsNewMaskedAndNoResponseMarks()
+        {
+            using var context = Context();
+            context.Services.AddSingleton(Answering<IPatientManager>.With((method, args) => null));
+            var patientContext = new PatientContext();
+            var page = context.Render<DRANOZA.Web.PatientManager.Views.Pages.PatientAudiogram>(p => p.AddCascadingValue(patientContext));
+
+            page.InvokeAsync(() => page.Instance.ChartUpdated(EarSide.Left, new AudiogramPoint(1000, 40), (int)AudiogramCurveType.AirConduction, false));
+            page.InvokeAsync(() => page.Instance.ChartUpdated(EarSide.Left, new AudiogramPoint(1000, 40, true, true), (int)AudiogramCurveType.AirConduction, false));
+
+            var point = Assert.IsType<AudiogramPoint>(Assert.Single(patientContext.Audiograms[EarSide.Left].AirConduction.CurvePoints, p => p.Frequency == 1000));
+            Assert.True(point.IsMasked);
+            Assert.True(point.IsNoResponse);
         }
 
         /// <summary>

@@ -336,8 +336,8 @@ public partial class PatientAudiogram : ComponentBase, IAsyncDisposable
             _ => throw new InvalidOperationException(),
         };
 
-        // At most one point per frequency per curve is kept: an existing point has only its
-        // intensity replaced, so its masked and no-response flags stay as they were.
+        // At most one point per frequency per curve is kept: an existing point has its
+        // intensity and its masked and no-response flags replaced.
         var pointToUpdate = curveToModify.CurvePoints.FirstOrDefault(p => p.Frequency == point.Frequency);
         if (pointToUpdate != null)
         {
@@ -348,6 +348,11 @@ public partial class PatientAudiogram : ComponentBase, IAsyncDisposable
             else
             {
                 pointToUpdate.Intensity = point.Intensity;
+                if (pointToUpdate is IAudiogramPoint audiogramPoint)
+                {
+                    audiogramPoint.IsMasked = point.IsMasked;
+                    audiogramPoint.IsNoResponse = point.IsNoResponse;
+                }
             }
         }
         else
