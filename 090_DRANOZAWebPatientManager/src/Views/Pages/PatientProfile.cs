@@ -1270,6 +1270,8 @@ using Microsoft.Extensions.Localization;
     [CascadingParameter]
     public PatientContext Context { get; set; }
 
+    private string? _loadedPatientId;
+
     /// <summary>
     /// With the "/patients/profile" route, PatientId is null and no patient is selected here. The
     /// page then shows whatever patient the cascaded context already holds. If the context holds
@@ -1281,6 +1283,16 @@ using Microsoft.Extensions.Localization;
         {
             // This awaits the context so that the patient is chosen before the first render
             // completes. The patient data is read only through Context.ProfilePatient.
+            await Context.SetPatientId(PatientId);
+            _loadedPatientId = PatientId;
+        }
+    }
+
+    protected override async Task OnParametersSetAsync()
+    {
+        if (PatientId != null && PatientId != _loadedPatientId)
+        {
+            _loadedPatientId = PatientId;
             await Context.SetPatientId(PatientId);
         }
     }
