@@ -24,10 +24,11 @@ namespace ConsolePrograms.Tests
 
             Assert.Contains("Supported communication devices available on this machine:", output);
             // No SpeedLink is attached here: the reboot stops at the interface lookup, after the
-            // start-up actions have loaded the configuration without a general failure.
+            // start-up actions have loaded the configuration without a general failure, and the
+            // failed reboot exits with GENERAL_ERROR (1000).
             Assert.Contains("'SpeedLink:0'", output);
             Assert.DoesNotContain("General Failure", output);
-            Assert.Equal(0, exitCode);
+            Assert.Equal(1000 & 0xFF, exitCode & 0xFF);
         }
 
         [Fact]

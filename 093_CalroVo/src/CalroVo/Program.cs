@@ -116,8 +116,8 @@ namespace CalroVo
         }
 
         /// <summary>
-        /// These values become the process exit code. A reboot that returns false still exits with
-        /// OK.
+        /// These values become the process exit code. A reboot that returns false exits with
+        /// GENERAL_ERROR.
         /// </summary>
         private enum ReturnCode
         {
@@ -446,7 +446,7 @@ namespace CalroVo
                 try
                 {
                     // The indexer throws KeyNotFoundException when the device type is not present
-                    // on this machine. This is caught below and leaves the exit code at OK.
+                    // on this machine. This is caught below and sets the exit code to GENERAL_ERROR.
                     _CommunicationDevice = CommunicationDevice.CreateDevice(Channel.AvailableDevices[communicationDeviceType]);
                     if (_CommunicationDevice == null)
                     {
@@ -541,6 +541,7 @@ namespace CalroVo
                         else
                         {
                             System.Console.WriteLine("Device reboot operation failed");
+                            Environment.ExitCode = (int)ReturnCode.GENERAL_ERROR;
                         }
                     }
                     return;
@@ -551,6 +552,7 @@ namespace CalroVo
                 }
                 catch (Exception exp)
                 {
+                    Environment.ExitCode = (int)ReturnCode.GENERAL_ERROR;
                     System.Console.WriteLine(exp.Message);
                 }
                 finally
