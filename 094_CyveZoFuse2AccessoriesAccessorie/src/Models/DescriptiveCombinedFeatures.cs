@@ -143,7 +143,10 @@ namespace CyveZo.Fuse2.Accessories.Accessories.Models
             {
                 // Writes the toggle state to the patient first, then recomputes, so the toggle may
                 // snap back if the session no longer allows it.
-                _SessionHandler.Patient.AllowRemoteFirmwareUpdate = RFU?.IsChecked ?? false;
+                if (_SessionHandler.Patient != null)
+                {
+                    _SessionHandler.Patient.AllowRemoteFirmwareUpdate = RFU?.IsChecked ?? false;
+                }
                 UpdateCloudToggles();
             }
         }
