@@ -208,7 +208,7 @@ namespace CyveZo.Fuse2.Accessories.Accessories.ViewModels
 
     private void LoadAccessoriesFromSession()
     {
-      RegionContext.ReloadAccessoriesFromSession();
+      RegionContext?.ReloadAccessoriesFromSession();
       UpdateAccessoriesCardProperties();
     }
 
