@@ -254,7 +254,7 @@ namespace CyveZo.Fuse2.Accessories.Accessories.ViewModels
 
     private bool IsLegacyAccessory(WirelessAccessory wAcc)
     {
-      return AccessoriesHelper.IsBleTypeAccessory(wAcc.Accessory);
+      return !AccessoriesHelper.IsBleTypeAccessory(wAcc.Accessory);
     }
 
     private async Task OnAccessoryStatusUpdated(AccessoryUpdatePayload payload)
@@ -271,7 +271,7 @@ namespace CyveZo.Fuse2.Accessories.Accessories.ViewModels
           payload.StatusMessage != CommunicationStatusMessage.CommunicationsFailure)
       {
         // The Accessory check guards against payloads with no accessory. The check uses
-        // AccessoriesHelper.IsBleTypeAccessory as it stands.
+        // the negation of AccessoriesHelper.IsBleTypeAccessory.
         if (payload?.Accessory != null && IsLegacyAccessory(payload.Accessory))
         {
           await CloseLegacyPairingDialogIfOpened();
