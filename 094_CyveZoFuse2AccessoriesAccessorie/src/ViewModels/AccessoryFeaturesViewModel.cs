@@ -137,7 +137,7 @@ namespace CyveZo.Fuse2.Accessories.Accessories.ViewModels
             }
 
             // This first value also requires that no teleaudiology session is active; later
-            // refreshes through UpdateCanModify check only CanModifySession.
+            // refreshes through UpdateCanModify apply the same check.
             CanModify = _SessionHandler.CanModifySession && !_SessionHandler.IsTAInSession;
         }
 
@@ -352,7 +352,7 @@ namespace CyveZo.Fuse2.Accessories.Accessories.ViewModels
 
         private void UpdateCanModify()
         {
-            CanModify = _SessionHandler.CanModifySession;
+            CanModify = _SessionHandler.CanModifySession && !_SessionHandler.IsTAInSession;
         }
 
         private void UpdatePageState(bool setUIlinkedToDefault = false)
