@@ -434,13 +434,13 @@ namespace CyveZo.Fuse2.Accessories.Accessories.ViewModels
             if (_EventAggregator != null)
             {
                 _EventAggregator.GetEvent<ConnectionStatusChangedEvent>()
-                               ?.Subscribe((side) => OnConnectionStatusChanged(side).Await());
+                               ?.Subscribe(OnConnectionStatusChangedHandler);
                 _EventAggregator.GetEvent<InstrumentReadCompletedEvent>()
-                               ?.Subscribe((side) => OnInstrumentReadCompleted(side).Await());
+                               ?.Subscribe(OnInstrumentReadCompletedHandler);
                 _EventAggregator.GetEvent<HostLoadCompletedEvent>()
-                               ?.Subscribe((side) => OnHostLoadCompleted(side).Await());
+                               ?.Subscribe(OnHostLoadCompletedHandler);
                 _EventAggregator.GetEvent<ProductClearedEvent>()
-                               ?.Subscribe((side) => OnProductClearedEvent(side).Await());
+                               ?.Subscribe(OnProductClearedEventHandler);
                 _EventAggregator.GetEvent<ShuttingDownEvent>()
                                ?.Subscribe(OnShutDownRequest);
             }
@@ -454,17 +454,25 @@ namespace CyveZo.Fuse2.Accessories.Accessories.ViewModels
             if (_EventAggregator != null)
             {
                 _EventAggregator.GetEvent<ConnectionStatusChangedEvent>()
-                               ?.Unsubscribe((side) => OnConnectionStatusChanged(side).Await());
+                               ?.Unsubscribe(OnConnectionStatusChangedHandler);
                 _EventAggregator.GetEvent<InstrumentReadCompletedEvent>()
-                               ?.Unsubscribe((side) => OnInstrumentReadCompleted(side).Await());
+                               ?.Unsubscribe(OnInstrumentReadCompletedHandler);
                 _EventAggregator.GetEvent<HostLoadCompletedEvent>()
-                               ?.Unsubscribe((side) => OnHostLoadCompleted(side).Await());
+                               ?.Unsubscribe(OnHostLoadCompletedHandler);
                 _EventAggregator.GetEvent<ProductClearedEvent>()
-                               ?.Unsubscribe((side) => OnProductClearedEvent(side).Await());
+                               ?.Unsubscribe(OnProductClearedEventHandler);
                 _EventAggregator.GetEvent<ShuttingDownEvent>()
                                ?.Unsubscribe(OnShutDownRequest);
             }
         }
+
+        private void OnConnectionStatusChangedHandler(EarSide side) => OnConnectionStatusChanged(side).Await();
+
+        private void OnInstrumentReadCompletedHandler(EventArgs args) => OnInstrumentReadCompleted(args).Await();
+
+        private void OnHostLoadCompletedHandler(EventArgs args) => OnHostLoadCompleted(args).Await();
+
+        private void OnProductClearedEventHandler(EventArgs<EarSide> args) => OnProductClearedEvent(args).Await();
 
         private void RegionContext_AccessoriesUpdated(object sender, EventArgs e)
         {
@@ -658,7 +666,7 @@ namespace CyveZo.Fuse2.Accessories.Accessories.ViewModels
                         // the selection, and accChannel stays 0 if none matches.
                         for (int i = 0; i < Streamers.Accessories.Count; i++)
                         {
-                            if (Streamers.Accessories[i] == accessory)
+                            if (Streamers.Accessories[i] == accessory || Streamers.Accessories[i].Channel == accessory.Channel)
                             {
                                 Streamers.SelectedAccessory = Streamers.Accessories[i];
                                 SelectedWirelessAccessories = Streamers;
