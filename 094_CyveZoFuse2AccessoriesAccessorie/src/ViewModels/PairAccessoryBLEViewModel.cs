@@ -163,7 +163,10 @@ namespace CyveZo.Fuse2.Accessories.Accessories.ViewModels
                 // Runs off the calling thread so the event publisher is not held for the length of
                 // the search.
                 Task.Run(() => {
-                    this.StartSearchingForAccessories().Await();
+                    if (_IsSearching)
+                    {
+                        this.StartSearchingForAccessories().Await();
+                    }
                 });
 
 
@@ -286,7 +289,10 @@ namespace CyveZo.Fuse2.Accessories.Accessories.ViewModels
             // Fire-and-forget restart. Any exception from the search is not observed here.
             Task.Run(async () =>
             {
-                await this.StartSearchingForAccessories();
+                if (_IsSearching)
+                {
+                    await this.StartSearchingForAccessories();
+                }
             });
 
             return Task.CompletedTask;
