@@ -278,7 +278,7 @@ namespace CyveZo.Fuse2.HIFirmwareUpdate.ViewModels
                 var versionRight = _FirmwareUpdateHandler.GetDeviceFirmwareVersion(EarSide.Right, true);
                 // Versions are read after the update, which the true argument requests, so this
                 // compares the new firmware of both ears.
-                isSameUpdatedVersion = versionLeft.Equals(versionRight);
+                isSameUpdatedVersion = object.Equals(versionLeft, versionRight);
             }
             return isSameUpdatedVersion;
         }
