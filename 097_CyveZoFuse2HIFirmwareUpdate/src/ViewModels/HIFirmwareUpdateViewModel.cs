@@ -100,6 +100,8 @@ namespace CyveZo.Fuse2.HIFirmwareUpdate.ViewModels
         {
             IsBusy = false;
             _IsReconnectFailed = false;
+            _FirmwareUpdateFailedSide = EarSide.None;
+            _Parameters = new ParameterCollection();
 
             await base.InitializeAsync().ConfigureAwait(false);
 
