@@ -74,6 +74,8 @@ namespace CyveZo.Fuse2.ReceiverConnectionLost
         {
             _SystemStateService.SetExitOptions(ExitOptions.Ribbon | ExitOptions.SystemTop | ExitOptions.Exit);
             await base.RequestTermination();
+            // Resumes the view model updates paused at the flow's start.
+            _EventAggregator.GetEvent<ConnectionTerminatedEvent>().Publish();
             _ReceiverConnectionMonitor.MonitorReceiverConnectionLoss();
             await _SessionHandler.SynchronizeWithDevice();
         }

@@ -95,6 +95,31 @@ namespace JALLERIX.Tests
         }
 
         /// <summary>
+        /// The incompatible-receiver screen, initialised as the receiver-lost screen above.
+        /// </summary>
+        private sealed class NonCompatibleScreen : ReceiverNonCompatibleViewModel
+        {
+            public NonCompatibleScreen(IStringServiceManager stringService, ICyveZoDialogService dialogService, IStateMachineScreenLayout screenLayout,
+                IStatemachinePresentationFactory statemachinePresentationFactory, IFittingAPIConnectionHandler connectionHandler,
+                IEventAggregator eventAggregator, IPresentationFactory presentationFactory, IComponentFactory componentFactory,
+                IBindableFactory bindableFactory, IFittingAPIPhysicalPropertiesHandler physicalProperties,
+                IFittingAPIReconfigurationHandler reconfigurationHandler, IConfigMan configMan)
+                : base(stringService, dialogService, screenLayout, null, statemachinePresentationFactory, connectionHandler, eventAggregator,
+                      presentationFactory, componentFactory, bindableFactory, physicalProperties, reconfigurationHandler, configMan)
+            {
+            }
+
+            public async Task Show(IFuseContext context)
+            {
+                OnNavigatedTo(new NavigationContext(null, new Uri("ReceiverNonCompatibleView", UriKind.Relative), new NavigationParameters { { "Context", context } }));
+                await InitializeParametersAsync();
+                SetConcernedSide();
+                await CreateUserIteractionContentsCollection();
+                SubscribeToEvents();
+            }
+        }
+
+        /// <summary>
         /// The missing-receiver screen up to the side it concerns, without the side content provider.
         /// </summary>
         private sealed class MissingScreen : MissingReceiverViewModel
@@ -200,6 +225,52 @@ namespace JALLERIX.Tests
 
             Assert.Empty(flow.Accepted);
             Assert.True(Assert.Single(flow.Raised)["NotCompatibleReceiver"].GetValueAs<bool>());
+        }
+
+        [Fact]
+        public async Task AReceiverOfAConfigurationTheOTCProductLacksIsTakenOnceToTheIncompatibleScreen()
+        {
+            var receiver = new DetectableReceiverData(null, new ReceiverStatus(), Receiver(1001, ReceiverType.RIE));
+            var (flow, screen) = await ShowReceiverLostOnTheLeft(new Product { HIClassification = HIClassification.OTC }, receiver);
+
+            receiver.SetCurrentDetectableReceiverData(Receiver(1001, ReceiverType.RIE), Attached);
+            flow.Events.GetEvent<ReceiverConnectionStatusChangedEvent>().Publish(EarSide.Left);
+
+            Assert.Empty(flow.Accepted);
+            Assert.True(Assert.Single(flow.Raised)["NotCompatibleReceiver"].GetValueAs<bool>());
+        }
+
+        [Fact]
+        public async Task TheSameReceiverBackOnTheIncompatibleScreenMovesTheFlowOnOnce()
+        {
+            var receiver = new DetectableReceiverData(null, new ReceiverStatus(), Receiver(1001, ReceiverType.RIE));
+            var flow = StartFlow(new ParameterCollection
+            {
+                { "LeftProduct", new Product() },
+                { "LeftDeviceInformation", Fake.Of<IDeviceInformation>(new() { ["get_ReceiverData"] = _ => receiver }) },
+                { "NotCompatibleReceiver", true },
+            });
+            await ContainerLocator.Container.Resolve<NonCompatibleScreen>().Show(flow.Context);
+
+            receiver.SetCurrentDetectableReceiverData(Receiver(1001, ReceiverType.RIE), Attached);
+            flow.Events.GetEvent<ReceiverConnectionStatusChangedEvent>().Publish(EarSide.Left);
+
+            Assert.Equal(new[] { EarSide.Left }, flow.Accepted);
+            Assert.True(Assert.Single(flow.Raised)["ReceiversConnected"].GetValueAs<bool>());
+        }
+
+        [Fact]
+        public async Task TheFlowsEndResumesTheViewModelUpdatesItPaused()
+        {
+            var events = new EventAggregator();
+            var resumed = 0;
+            events.GetEvent<ConnectionTerminatedEvent>().Subscribe(() => resumed++);
+            var context = new ReceiverConnectionLostContext(CyveZoLogger.Instance, null, new ReceiverConnectionMonitor(events),
+                Fake.Of<IFittingAPISessionPropertiesHandler>(), Fake.Of<IFittingAPIConnectionHandler>(), Fake.Of<IFittingAPIConnectionValidation>(),
+                Fake.Of<ISystemStateService>(), events);
+
+            await context.RequestTermination();
+            Assert.Equal(1, resumed);
         }
 
         [Fact]
