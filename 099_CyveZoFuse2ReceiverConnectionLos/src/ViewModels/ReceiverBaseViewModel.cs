@@ -229,11 +229,12 @@ namespace CyveZo.Fuse2.ReceiverConnectionLost.ViewModels
         /// </summary>
         private async Task OnReceiverStatusChangedAsync(EarSide side)
         {
-            // The OTC check runs first and raises "NotCompatibleReceiver" without returning. The
-            // steps below still run, so the action can be raised twice for one event.
+            // The OTC check runs first and raises "NotCompatibleReceiver", then returns. The
+            // steps below do not run, so the action is raised only once for one event.
             if (!IsReceiverCompatibleForOTC(side))
             {
                 await ContinueWith("NotCompatibleReceiver");
+                return;
             }
             EvaluateReceiverTypeMismatchWarning();
             // The side stops being concerned when a receiver is back, different or moved to the
