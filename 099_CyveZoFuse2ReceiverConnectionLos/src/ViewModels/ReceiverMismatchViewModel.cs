@@ -210,7 +210,7 @@ namespace CyveZo.Fuse2.ReceiverConnectionLost.ViewModels
             //if No Receiver Device Changed
             if (GetReceiverTypeChangedSide().IsNoEars() && GetReceiverPowerLevelChangedSide().IsNoEars())
             {
-                var accept = PresentationFactory.CreateFooterItem(new DelegateCommand(async () => await OnContinue()), GetString(RuntimeStrings.Continue), null, null, "", FooterButtonType.Primary);
+                var accept = PresentationFactory.CreateFooterItem(new DelegateCommand(async () => await OnContinue(), () => !IsBusy).ObservesProperty(() => IsBusy), GetString(RuntimeStrings.Continue), null, null, "", FooterButtonType.Primary);
                 ScreenLayout.FooterViewModel.AddFooterItem(accept);
             }
         }
@@ -474,7 +474,7 @@ namespace CyveZo.Fuse2.ReceiverConnectionLost.ViewModels
             {
                 return false;
             }
-            return (dri.CurrentReceiverData.ReceiverType == ReceiverType.MaRIE);
+            return (dri.CurrentReceiverData?.ReceiverType == ReceiverType.MaRIE);
         }
 
         /// <summary>
