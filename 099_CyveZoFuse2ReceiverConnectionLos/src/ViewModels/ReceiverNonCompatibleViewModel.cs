@@ -88,12 +88,13 @@ namespace CyveZo.Fuse2.ReceiverConnectionLost.ViewModels
             }
 
             // With no concerned side left, the detected receiver data is accepted on the device
-            // before moving on, so the next state sees it as accepted. There is no return here, so
-            // the valid-receiver check below still runs afterwards.
+            // before moving on, so the next state sees it as accepted. The method returns here, so
+            // the valid-receiver check below does not run afterwards.
             if (ConcernedSide == EarSide.None)
             {
                 await _ReconfigurationHandler.SetAcceptedDetectableReceiverDataOnDevice(side);
                 await ContinueWith("ReceiversConnected");
+                return;
             }
 
             if (IsValidReceiverAttached(side))
