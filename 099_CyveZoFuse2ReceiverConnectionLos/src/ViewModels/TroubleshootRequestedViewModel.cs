@@ -404,8 +404,8 @@ public class TroubleshootRequestedViewModel : ReceiverBaseViewModel, ITroublesho
 
         if (reDetectRadioButton != null)
         {
-            // This uses any side with a different receiver, not only this side.
-            reDetectRadioButton.IsChecked = reDetectRadioButton.IsVisible = GetDifferentReceiverAttachedSide() != EarSide.None;
+            // This uses only this side's receiver, as at creation.
+            reDetectRadioButton.IsChecked = reDetectRadioButton.IsVisible = IsDifferentReceiverAttached(side);
         }
 
         if (simulateRadioButton != null)
