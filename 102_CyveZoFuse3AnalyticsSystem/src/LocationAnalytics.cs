@@ -69,9 +69,9 @@ namespace CyveZo.Fuse3.Analytics.System
                         break;
                 }
 
-                // An IPv6 address that found nothing is retried once as its IPv4 mapping; the
-                // mapped address is IPv4, so the recursion stops there.
-                if (locationAnalyticsItem == null && ip.AddressFamily == AddressFamily.InterNetworkV6)
+                // An IPv4-mapped IPv6 address that found nothing is retried once as its IPv4
+                // mapping; the mapped address is IPv4, so the recursion stops there.
+                if (locationAnalyticsItem == null && ip.AddressFamily == AddressFamily.InterNetworkV6 && ip.IsIPv4MappedToIPv6)
                 {
                     locationAnalyticsItem = await this.GetLocationAnalyticsItemByIpAsync(ipLookupType, ip.MapToIPv4(), accessKey);
                 }
