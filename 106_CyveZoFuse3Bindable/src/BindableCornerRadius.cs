@@ -43,7 +43,6 @@ public class BindableCornerRadius : BindableBaseViewModel, IBindableCornerRadius
         get => _TopLeft;
         set
         {
-            _TopLeft = value;
             SetProperty(ref _TopLeft, value);
             // Skipped while All is spreading its value, because the corners are set one by one and
             // would briefly disagree.
@@ -60,7 +59,6 @@ public class BindableCornerRadius : BindableBaseViewModel, IBindableCornerRadius
         get => _TopRight;
         set
         {
-            _TopRight = value;
             SetProperty(ref _TopRight, value);
             if (!_IgnoreAllUpdate)
             {
@@ -75,7 +73,6 @@ public class BindableCornerRadius : BindableBaseViewModel, IBindableCornerRadius
         get => _BottomRight;
         set
         {
-            _BottomRight = value;
             SetProperty(ref _BottomRight, value);
             if (!_IgnoreAllUpdate)
             {
@@ -90,7 +87,6 @@ public class BindableCornerRadius : BindableBaseViewModel, IBindableCornerRadius
         get => _BottomLeft;
         set
         {
-            _BottomLeft = value;
             SetProperty(ref _BottomLeft, value);
             if (!_IgnoreAllUpdate)
             {
