@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Collections.ObjectModel;
 
 using CyveZo.Fuse3.Bindable.Interfaces;
@@ -42,9 +43,8 @@ namespace CyveZo.Fuse3.Bindable
                     {
                         T item = ((Collection<T>)ItemsSource)[i];
                         // Casting to object gives reference equality, so an equal but separate
-                        // copy fails. For value types both sides are boxed separately, so they
-                        // never match.
-                        if ((object)item == (object)value)
+                        // copy fails. Value types are compared by value instead.
+                        if (typeof(T).IsValueType ? EqualityComparer<T>.Default.Equals(item, value) : (object)item == (object)value)
                         {
                             bExist = true;
                             break;
