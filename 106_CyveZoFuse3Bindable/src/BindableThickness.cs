@@ -39,7 +39,6 @@ public class BindableThickness : BindableBaseViewModel, IBindableThickness
         get => _Left;
         set
         {
-            _Left = value;
             SetProperty(ref _Left, value);
             // Skipped while All is spreading its value to the edges one at a time.
             if (!_IgnoreAllUpdate)
@@ -56,7 +55,6 @@ public class BindableThickness : BindableBaseViewModel, IBindableThickness
         get => _Top;
         set
         {
-            _Top = value;
             SetProperty(ref _Top, value);
             if (!_IgnoreAllUpdate)
             {
@@ -71,7 +69,6 @@ public class BindableThickness : BindableBaseViewModel, IBindableThickness
         get => _Right;
         set
         {
-            _Right = value;
             SetProperty(ref _Right, value);
             if (!_IgnoreAllUpdate)
             {
@@ -86,7 +83,6 @@ public class BindableThickness : BindableBaseViewModel, IBindableThickness
         get => _Bottom;
         set
         {
-            _Bottom = value;
             SetProperty(ref _Bottom, value);
             if (!_IgnoreAllUpdate)
             {

@@ -48,9 +48,6 @@ public class MaterialThickness : MaterialBindableBaseViewModel
         get { return _Left; }
         set
         {
-            // Writing the field before SetProperty means SetProperty sees an unchanged value and,
-            // as usual in Prism, raises no change notification for this side.
-            _Left = value;
             SetProperty(ref _Left, value);
 
             // After a single side changes, All is recomputed; for example sides 4,4,4,4 give All
@@ -68,7 +65,6 @@ public class MaterialThickness : MaterialBindableBaseViewModel
         get { return _Top; }
         set
         {
-            _Top = value;
             SetProperty(ref _Top, value);
 
             if (!_IgnoreAllUpdate)
@@ -83,7 +79,6 @@ public class MaterialThickness : MaterialBindableBaseViewModel
         get { return _Right; }
         set
         {
-            _Right = value;
             SetProperty(ref _Right, value);
 
             if (!_IgnoreAllUpdate)
@@ -99,7 +94,6 @@ public class MaterialThickness : MaterialBindableBaseViewModel
         get { return _Bottom; }
         set
         {
-            _Bottom = value;
             SetProperty(ref _Bottom, value);
 
             if (!_IgnoreAllUpdate)
