@@ -30,11 +30,6 @@ namespace CyveZo.Fuse3.Dialogs
         /// The current <see cref="Window"/> that displays the <see cref="IDialogWindow"/>.
         /// </summary>
         private IDialogWindow? _DialogWindow = null;
-        /// <summary>
-        /// Set per call and read later by the state-change handler, so a second call before the
-        /// main window is restored overwrites the mode used for the earlier dialog.
-        /// </summary>
-        private bool _IsModal;
 
         /// <summary>
         /// This ctor injects the <see cref="IUnityContainer"/>.
@@ -68,10 +63,8 @@ namespace CyveZo.Fuse3.Dialogs
             if (parameters is null)
                 parameters = new DialogParameters();
 
-            _IsModal = isModal;
-
             // Each call replaces the stored window, so only the most recent dialog is tracked by
-            // the deferred show and by the cleanup.
+            // the cleanup.
             _DialogWindow = CreateDialogWindow(windowName);
             // Events are hooked before content is set and before the window is shown, so the
             // Loaded and Activated handlers are in place when the window first fires them.
@@ -92,7 +85,18 @@ namespace CyveZo.Fuse3.Dialogs
             // first and the dialog is shown from the state-change handler.
             if (Application.Current.MainWindow.WindowState == WindowState.Minimized)
             {
-                Application.Current.MainWindow.StateChanged += MainWindow_StateChanged;
+                EventHandler? stateChangedHandler = null;
+                stateChangedHandler = (s, e) =>
+                {
+                    // Unsubscribes first so the handler runs once per restore, and shows the window
+                    // and mode captured for this call. Queued at Send priority rather than shown
+                    // inline, so the main window finishes its state change before a modal loop starts.
+                    Application.Current.MainWindow.StateChanged -= stateChangedHandler;
+                    Application.Current.Dispatcher.BeginInvoke((Action)(() => ShowDialogWindowIfNotMinimized(dialogWindow, isModal).Await()), DispatcherPriority.Send);
+                };
+                Application.Current.MainWindow.StateChanged += stateChangedHandler;
+                // A dialog that closed before the main window was restored is never shown.
+                dialogWindow.Closed += (s, e) => Application.Current.MainWindow.StateChanged -= stateChangedHandler;
                 Application.Current.MainWindow.WindowState = WindowState.Normal;
                 // Completes at once even for a modal dialog, so callers cannot await the dialog's
                 // closing on this path.
@@ -100,16 +104,6 @@ namespace CyveZo.Fuse3.Dialogs
             }
             else
                 return ShowDialogWindowIfNotMinimized(dialogWindow, isModal);
-        }
-
-        private void MainWindow_StateChanged(object? sender, EventArgs e)
-        {
-            // Unsubscribes first so the handler runs once per restore and later state changes do
-            // not show the dialog again.
-            Application.Current.MainWindow.StateChanged -= MainWindow_StateChanged;
-            // Queued at Send priority rather than shown inline, so the main window finishes its
-            // state change before a modal loop starts.
-            Application.Current.Dispatcher.BeginInvoke((Action)(() => ShowDialogWindowIfNotMinimized(_DialogWindow!, _IsModal).Await()), DispatcherPriority.Send);
         }
 
         private Task ShowDialogWindowIfNotMinimized(IDialogWindow dialogWindow, bool isModal)
@@ -204,16 +198,31 @@ namespace CyveZo.Fuse3.Dialogs
             if (window is not null)
                 window.Activated += activatedHandler;
 
+            bool closeConfirmed = false;
             CancelEventHandler? closingHandler = null;
             closingHandler = (o, e) =>
             {
-                // Cancel is set inside a continuation, so it only takes effect if CanCloseDialog
-                // has completed before Closing returns.
-                dialogWindow.GetDialogViewModel().CanCloseDialog().Await(p =>
+                // An answer CanCloseDialog has not yet given cancels this close; the window is
+                // then closed again once it has returned true.
+                if (!closeConfirmed)
                 {
-                    if (!p)
+                    Task<bool> canClose = dialogWindow.GetDialogViewModel().CanCloseDialog();
+                    bool isPending = !canClose.IsCompleted;
+                    if (isPending)
                         e.Cancel = true;
-                });
+                    canClose.Await(p =>
+                    {
+                        if (!p)
+                            e.Cancel = true;
+                        else if (isPending)
+                        {
+                            closeConfirmed = true;
+                            Application.Current.Dispatcher.BeginInvoke((Action)(() => dialogWindow.Close()));
+                        }
+                    });
+                    if (isPending)
+                        return;
+                }
                 _DialogWindow?.Owner?.Activate();
             };
             dialogWindow.Closing += closingHandler;
@@ -250,10 +259,6 @@ namespace CyveZo.Fuse3.Dialogs
 
                         (_DialogWindow as IDisposable)?.Dispose();
                         _DialogWindow = null;
-
-                        // Removes a pending restore handler so a dialog that closed before the
-                        // main window was restored is never shown.
-                        Application.Current.MainWindow.StateChanged -= MainWindow_StateChanged;
                     };
 
                     // When a callback is given, cleanup waits for it to finish, so the callback
