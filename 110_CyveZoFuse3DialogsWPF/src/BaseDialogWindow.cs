@@ -296,7 +296,8 @@ namespace CyveZo.Fuse3.Dialogs.WPF
                     CyveZo.Fuse3.Native.Common.RECT ownerBounds;
                     // An owner that has never been laid out, or is hidden, is replaced by the full
                     // bounds of its screen.
-                    if ((double.IsNaN(owner.Left) && double.IsNaN(owner.Top) && owner.ActualWidth <= 0 && owner.ActualHeight <= 0) || (owner.IsVisible == false))
+                    bool useScreenBounds = (double.IsNaN(owner.Left) && double.IsNaN(owner.Top) && owner.ActualWidth <= 0 && owner.ActualHeight <= 0) || (owner.IsVisible == false);
+                    if (useScreenBounds)
                     {
                         ownerBounds = new CyveZo.Fuse3.Native.Common.RECT(screen.Bounds.Left, screen.Bounds.Top, screen.Bounds.Width + screen.Bounds.Left, screen.Bounds.Height + screen.Bounds.Top);
                     }
@@ -305,6 +306,8 @@ namespace CyveZo.Fuse3.Dialogs.WPF
                         ownerBounds = new CyveZo.Fuse3.Native.Common.RECT((int)owner.Left, (int)owner.Top, (int)(owner.ActualWidth + owner.Left), (int)(owner.ActualHeight + owner.Top));
                     }
                     NativeMethods.GetWindowRect(handle, out var ownerWindowBounds);
+                    if (useScreenBounds)
+                    { ownerWindowBounds = ownerBounds; }
                     // Converts device pixels to device-independent units. At 144 DPI the factor is
                     // 96/144 ≈ 0.667, so a 1500 px owner edge becomes 1000.
                     double x = 96d / dpiSettings.PixelsPerInchX, y = 96d / dpiSettings.PixelsPerInchY;
@@ -319,6 +322,8 @@ namespace CyveZo.Fuse3.Dialogs.WPF
                     { left = screenBounds.X; }
                     else if (left + ActualWidth >= screenBounds.Right)
                     { left = screenBounds.Right - ActualWidth; }
+                    else if (left < screenBounds.X)
+                    { left = screenBounds.X; }
                     param = this.GetParameter<double>("Top", out isParameterUsed);
                     if (isParameterUsed)
                     { top = param; }
@@ -326,6 +331,8 @@ namespace CyveZo.Fuse3.Dialogs.WPF
                     { top = screenBounds.Y; }
                     else if (top + ActualHeight >= screenBounds.Bottom)
                     { top = screenBounds.Bottom - ActualHeight; }
+                    else if (top < screenBounds.Y)
+                    { top = screenBounds.Y; }
                     // Values outside the Int32 range are dropped and the current position is kept.
                     if (left >= Int32.MinValue && left <= Int32.MaxValue)
                     { Left = left; }
