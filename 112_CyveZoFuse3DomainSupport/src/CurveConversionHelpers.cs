@@ -233,7 +233,7 @@ namespace CyveZo.Fuse3.DomainSupport
                         {
                             inputLevel = InputLevelDecibels.DB80;
                         }
-                        else if ((curveConfig == PowerBands.HA3Preset) || (curveConfig == PowerBands.HA4NC))
+                        else if ((curveConfig == PowerBands.HA3Preset) || (curveConfig == PowerBands.HA4Preset))
                         {
                             inputLevel = InputLevelDecibels.VeryLoud;
                         }
