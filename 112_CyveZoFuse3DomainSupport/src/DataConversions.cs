@@ -32,14 +32,13 @@ namespace CyveZo.Fuse3.DomainSupport
                     {
                         if (j == lenghtSecondDimension - 1)
                         {
-                            // The format uses the current culture, so on comma-decimal cultures
-                            // the text will not split back correctly; the reader parses with the
-                            // invariant culture.
-                            line.AppendFormat("{0}", data[i, j]);
+                            // The format uses the invariant culture, matching the reader, which
+                            // parses with the invariant culture.
+                            line.AppendFormat(CultureInfo.InvariantCulture, "{0}", data[i, j]);
                         }
                         else
                         {
-                            line.AppendFormat("{0},", data[i, j]);
+                            line.AppendFormat(CultureInfo.InvariantCulture, "{0},", data[i, j]);
                         }
                     }
                     CalibrationData calibrationData = new CalibrationData(i, line.ToString());

@@ -440,11 +440,11 @@ namespace CyveZo.Fuse.Domain
                     {
                         if (j == columns - 1)
                         {
-                            columnData.AppendFormat("{0}", data[i, j]);
+                            columnData.AppendFormat(CultureInfo.InvariantCulture, "{0}", data[i, j]);
                         }
                         else
                         {
-                            columnData.AppendFormat("{0},", data[i, j]);
+                            columnData.AppendFormat(CultureInfo.InvariantCulture, "{0},", data[i, j]);
                         }
                     }
 
@@ -490,9 +490,7 @@ namespace CyveZo.Fuse.Domain
 
                     for (int j = 0; j < columns; j++)
                     {
-                        // Values are parsed with the invariant culture. Note that the writer
-                        // formats with the current culture, so the text read here must use '.'
-                        // decimals and ',' separators.
+                        // Values are parsed with the invariant culture, as the writer formats them.
                         returnArray[rowIndex, j] = double.Parse(rowdata[j], CultureInfo.InvariantCulture);
                     }
                 }

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Threading.Tasks;
 using CyveZo.Fuse2.ContextClient;
 using CyveZo.Fuse2.Domain.Interfaces;
@@ -157,6 +158,24 @@ namespace JALLERIX.Tests
             await container.Resolve<SelectionScreen>().Show(context);
 
             Assert.Equal(new[] { (EarSide.Right, true), (EarSide.Left, true), (EarSide.Right, false) }, asked);
+        }
+
+        [Fact]
+        public void UICalibrationDataReadsBackAsWrittenOnACommaDecimalCulture()
+        {
+            // As the reconfiguration handler stores a device's UI calibration and writes it back.
+            var culture = CultureInfo.CurrentCulture;
+            CultureInfo.CurrentCulture = CultureInfo.GetCultureInfo("de-DE");
+            try
+            {
+                var data = new double[,] { { 1.5, -2.25 }, { 3, 4.75 } };
+
+                Assert.Equal(data, data.ConvertData().ConvertData());
+            }
+            finally
+            {
+                CultureInfo.CurrentCulture = culture;
+            }
         }
     }
 }
