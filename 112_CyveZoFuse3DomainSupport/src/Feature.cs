@@ -401,7 +401,7 @@ namespace CyveZo.Fuse3.DomainSupport
                     }
                 }
 
-                if (_FeatureValue != null)
+                if (_FeatureValue is FeatureValue matchedValue && matchedValue.RatatoskID == newValue.ToString())
                 {
                     CurrentFeatureValue = newValue.ToString();
                 }

@@ -36,5 +36,16 @@ namespace JALLERIX.Tests
 
             Assert.Equal(new[] { (EarSide.Left, "NoiseReduction", (object)true) }, written);
         }
+
+        [Fact]
+        public void ATextValueThatMatchesNoneOfTheFeaturesValuesLeavesItsCurrentValue()
+        {
+            var feature = new Feature { DataType = FeatureDataType.SmartString, FeatureValues = new List<FeatureValue> { new FeatureValue { RatatoskID = "1" } } };
+            feature.FeatureValue = "1";
+
+            feature.FeatureValue = "9";
+
+            Assert.Equal("1", feature.CurrentFeatureValue);
+        }
     }
 }
