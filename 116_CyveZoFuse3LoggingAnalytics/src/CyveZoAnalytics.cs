@@ -66,20 +66,26 @@ namespace CyveZo.Fuse3.Logging.Analytics
             await Setup(logEnvironment).ConfigureAwait(false);
 
             // These flags only guard against re-entry on a single flow. They are not thread-safe,
-            // and if an inner await throws, _IsInitializing stays true and later calls skip
-            // initialization.
+            // and if an inner await throws, _IsInitializing is reset so a later call can try
+            // initialization again.
             if (!_IsInitialized && !_IsInitializing)
             {
                 _IsInitializing = true;
 
-                await _EventHubLogger.InitializeAsync(connectionStringValue, nameValue, password, salt);
+                try
+                {
+                    await _EventHubLogger.InitializeAsync(connectionStringValue, nameValue, password, salt);
 
-                // The machine id is set after the hub connection, and it is one of the four values
-                // that release queued events.
-                await InitializeMachineIdAsync().ConfigureAwait(false);
+                    // The machine id is set after the hub connection, and it is one of the four values
+                    // that release queued events.
+                    await InitializeMachineIdAsync().ConfigureAwait(false);
 
-                _IsInitialized = true;
-                _IsInitializing = false;
+                    _IsInitialized = true;
+                }
+                finally
+                {
+                    _IsInitializing = false;
+                }
             }
         }
 
