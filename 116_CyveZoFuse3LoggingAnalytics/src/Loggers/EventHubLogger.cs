@@ -213,7 +213,7 @@ internal class EventHubLogger : BaseAnalyticLogger
     }
 
     // Windows PnP Entity
-    var pnpEntityItems = this.FilterSystemAnalyticsItemCollection(allSystemAnalytics.PnpEntityAnalyticsItems, GetFilterCollection(productFilter),
+    var pnpEntityItems = this.FilterSystemAnalyticsItemCollection(allSystemAnalytics.PnpEntityAnalyticsItems, GetFilterCollection(pnpFilter),
       t => t?.PNPClass);
 
     itemResult = pnpEntityItems?.ToPnpEntityValuesAsSystemAnalyticsItem();
