@@ -40,7 +40,7 @@ public static class CommonStrings
     /// </summary>
     public static readonly IDictionary<string, IList<string>> Win32AnalyticsCollection = new Dictionary<string, IList<string>>
     {
-        { Win32_ComputerSystem, new List<string> { "Manufacturer", "Model", "Domain", "Name", "PartOfDomain", "PowerState", "DomainRoleScore", "NumberOfProcessors" } },
+        { Win32_ComputerSystem, new List<string> { "Manufacturer", "Model", "Domain", "Name", "PartOfDomain", "PowerState", "DomainRole", "NumberOfProcessors" } },
         { Win32_DesktopMonitor, new List<string> { "ScreenHeight", "ScreenWidth", "MonitorType", "Name", "PixelsPerXLogicalInch", "PixelsPerYLogicalInch" } },
         { Win32_DiskDrive, new List<string> { "Manufacturer", "Model", "SerialNumber", "Size", "DeviceID" } },
         { Win32_NetworkAdapterConfiguration, new List<string> { "DefaultIPGateway", "Description", "DHCPEnabled", "DHCPLeaseObtained", "DHCPServer", "DNSDomain", "DNSHostName", "IPAddress", "MacAddress" } },
