@@ -342,7 +342,10 @@ namespace CyveZo.Fuse3.Management
             await Task.Run(() =>
             {
                 // Need to account for WOW6432Node (32-bit program on 64-bit OS)
-                string wowSubkey = Environment.Is64BitOperatingSystem ? @"WOW6432Node\" : string.Empty;
+                foreach (string wowSubkey in Environment.Is64BitOperatingSystem
+                    ? new[] { string.Empty, @"WOW6432Node\" }
+                    : new[] { string.Empty })
+                {
 
                 RegistryKey? subRegistry = null;
 
@@ -414,6 +417,7 @@ namespace CyveZo.Fuse3.Management
                         subRegistry.Close();
                         subRegistry.Dispose();
                     }
+                }
                 }
             }).ConfigureAwait(false);
 
