@@ -88,7 +88,7 @@ namespace CyveZo.Fuse3.Material
 
         public override bool Equals(object obj)
         {
-            return Equals((MaterialColor)obj);
+            return obj is MaterialColor other && Equals(other);
         }
 
         /// <summary>
