@@ -17,10 +17,9 @@ public class RandomMultiplicationConverter : IValueConverter
         // Null or non-numeric input returns 0, not UnsetValue.
         if (value != null)
         {
-            string valueString = value.ToString();
+            string valueString = System.Convert.ToString(value, CultureInfo.InvariantCulture);
 
-            // The value is parsed with InvariantCulture, so "1,5" is read with a thousands
-            // separator instead of as 1.5.
+            // The number is written and parsed with InvariantCulture, so 1.5 is read back as 1.5.
             isNumeric = double.TryParse(valueString, NumberStyles.Any, CultureInfo.InvariantCulture, out currentValue);
         }
 
