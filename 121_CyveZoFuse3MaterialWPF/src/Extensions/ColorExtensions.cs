@@ -80,7 +80,7 @@ namespace CyveZo.Fuse3.Material.WPF.Extensions
 				result.AOneHundredColor = materialPalette.AOneHundred.ConvertToColor();
 				result.ATwoHundredColor = materialPalette.ATwoHundred.ConvertToColor();
 				result.AFourHundredColor = materialPalette.AFourHundred.ConvertToColor();
-				result.FiveHundredColor = materialPalette.FiveHundred.ConvertToColor();
+				result.ASevenHundredColor = materialPalette.ASevenHundred.ConvertToColor();
 			}
 			return result;
 		}
