@@ -594,6 +594,10 @@ namespace CyveZo.Fuse3.Material.WPF
                         }
                     }
 
+                    // A value set equal to the current one raises no change, so the flags are
+                    // cleared here as well.
+                    _IgnoreBackgroundCache = _IgnoreBorderBrushCache = _IgnoreBorderThicknessCache = false;
+
                     Effect = null;
                 }
             }
@@ -724,10 +728,10 @@ namespace CyveZo.Fuse3.Material.WPF
             {
                 if (IsLoaded && PresentationSource.FromVisual(this) != null)
                 {
-                    // Both points are in screen coordinates so they can be compared directly. The
+                    // Both points are in this element's coordinates so they can be compared directly. The
                     // card rect starts at the top-left corner with the rendered size.
-                    var mousePositon = PointToScreen(e.GetPosition(this));
-                    var cardRect = new Rect(PointToScreen(new Point(0, 0)), RenderSize);
+                    var mousePositon = e.GetPosition(this);
+                    var cardRect = new Rect(new Point(0, 0), RenderSize);
 
                     if (mousePositon.X <= cardRect.X + OFFSET || mousePositon.X >= cardRect.Width + cardRect.X - OFFSET ||
                         mousePositon.Y <= cardRect.Y + OFFSET || mousePositon.Y >= cardRect.Height + cardRect.Y - OFFSET)
@@ -774,24 +778,27 @@ namespace CyveZo.Fuse3.Material.WPF
                 if (_IgnoreBackgroundCache == false)
                 {
                     _CachedBackgroundBrush = e.NewValue as Brush;
-                    _IgnoreBackgroundCache = false;
                 }
+
+                _IgnoreBackgroundCache = false;
             }
             else if (ReferenceEquals(e.Property, BorderBrushProperty))
             {
                 if (_IgnoreBorderBrushCache == false)
                 {
                     _CachedBorderBrush = e.NewValue as Brush;
-                    _IgnoreBorderBrushCache = false;
                 }
+
+                _IgnoreBorderBrushCache = false;
             }
             else if (ReferenceEquals(e.Property, BorderThicknessProperty))
             {
                 if (_IgnoreBorderThicknessCache == false)
                 {
                     _CachedBorderThickness = (Thickness)e.NewValue;
-                    _IgnoreBorderThicknessCache = false;
                 }
+
+                _IgnoreBorderThicknessCache = false;
             }
         }
 
