@@ -291,7 +291,7 @@ namespace CyveZo.Fuse3.Material.WPF
                 // and the previous breakpoint and resources stay as they are.
                 triggerResourceRefresh = isForcedRefresh || hasMaterialSizeChange;
             }
-            if (triggerResourceRefresh)
+            if (triggerResourceRefresh && Application.Current != null)
             {
                 // The breakpoint is stored before the margin is read, so CurrentMaterialBreakpoint
                 // always matches the values just published.
