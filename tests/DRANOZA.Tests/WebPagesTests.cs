@@ -7,6 +7,8 @@ using System.Xml.Linq;
 using Bunit;
 using CyveZo.Ratatosk;
 using CyveZo.Ratatosk.Communication;
+using CyveZo.XPlatform.Common;
+using CyveZo.XPlatform.Curves;
 using DRANOZA.Fitting.Core;
 using DRANOZA.Fitting.Core.Interfaces.Models;
 using DRANOZA.Fitting.DeviceAccess;
@@ -196,6 +198,71 @@ namespace DRANOZA.Tests
 
             Assert.Contains("First name cannot be empty", layout.Markup);
             Assert.Empty(calls);
+        }
+
+        [Fact]
+        public void ThePatientRowsFitButtonFitsThePatient()
+        {
+            using var context = Context();
+            var patient = new WebPatient(new Patient { PatientId = "7", LastName = "Lovelace" });
+            WebPatient fitted = null;
+            var item = context.Render<PatientListItem>(p => p.Add(c => c.Patient, patient).Add(c => c.FitPatientClicked, webPatient => fitted = webPatient));
+
+            item.Find("button.btn-tertiary-dark").Click();
+
+            Assert.Same(patient, fitted);
+        }
+
+        [Fact]
+        public void SavingAPatientAgainAfterAFailedUpdateUpdatesItAgain()
+        {
+            using var context = Context();
+            context.Services.UseStandAlone();
+            IPatient patient = new Patient { PatientId = "7", FirstName = "Ada", LastName = "Lovelace" };
+            var calls = new List<string>();
+            context.Services.AddSingleton(Answering<IPatientManager>.With((method, args) =>
+            {
+                calls.Add(method.Name);
+                return method.Name switch
+                {
+                    nameof(IPatientManager.GetPatient) => Task.FromResult(patient),
+                    // The first update fails, as a locked database makes it fail.
+                    nameof(IPatientManager.UpdatePatient) => calls.Count(c => c == method.Name) == 1 ? Task.FromException(new IOException("database is locked")) : Task.CompletedTask,
+                    nameof(IPatientManager.AddNewPatient) => Task.FromResult("8"),
+                    _ => null
+                };
+            }));
+            context.Services.AddSingleton(Answering<IWebJALLERIXProcessInvoker>.With((method, args) => null));
+            // The stored patient's profile (/patients/7/profile) in its layout.
+            var layout = context.Render<DRANOZA.Web.PatientManager.Views.Layouts.PatientDetailsLayout>(p => p.Add(l => l.Body, b =>
+            {
+                b.OpenComponent<DRANOZA.Web.PatientManager.Views.Pages.PatientProfile>(0);
+                b.AddComponentParameter(1, "PatientId", "7");
+                b.CloseComponent();
+            }));
+
+            layout.Find("input[id$='-last-name']").Change("Byron");
+            layout.Find("button[id$='-button-save']").Click();
+            layout.Find("button[id$='-button-save']").Click();
+
+            Assert.Equal(2, calls.Count(c => c == nameof(IPatientManager.UpdatePatient)));
+            Assert.DoesNotContain(nameof(IPatientManager.AddNewPatient), calls);
+        }
+
+        [Fact]
+        public void APointPlottedAgainOnTheAudiogramKeepsItsNewMaskedAndNoResponseMarks()
+        {
+            using var context = Context();
+            context.Services.AddSingleton(Answering<IPatientManager>.With((method, args) => null));
+            var patientContext = new PatientContext();
+            var page = context.Render<DRANOZA.Web.PatientManager.Views.Pages.PatientAudiogram>(p => p.AddCascadingValue(patientContext));
+
+            page.InvokeAsync(() => page.Instance.ChartUpdated(EarSide.Left, new AudiogramPoint(1000, 40), (int)AudiogramCurveType.AirConduction, false));
+            page.InvokeAsync(() => page.Instance.ChartUpdated(EarSide.Left, new AudiogramPoint(1000, 40, true, true), (int)AudiogramCurveType.AirConduction, false));
+
+            var point = Assert.IsType<AudiogramPoint>(Assert.Single(patientContext.Audiograms[EarSide.Left].AirConduction.CurvePoints, p => p.Frequency == 1000));
+            Assert.True(point.IsMasked);
+            Assert.True(point.IsNoResponse);
         }
 
         /// <summary>

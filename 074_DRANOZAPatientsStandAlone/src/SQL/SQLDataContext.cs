@@ -72,7 +72,7 @@ namespace DRANOZA.Patients.StandAlone.SQL
 
         /// <summary>
         /// Does nothing when no transaction is open. Failures during commit or rollback are
-        /// swallowed, so a caller cannot tell a failed commit from a successful one.
+        /// rethrown after the transaction and its connection are released.
         /// </summary>
         public async Task EndTransaction(bool commit = true)
         {
@@ -91,7 +91,7 @@ namespace DRANOZA.Patients.StandAlone.SQL
                         await _Transaction.RollbackAsync().ConfigureAwait(false);
                     }
                 }
-                catch { }
+                catch { throw; }
                 finally
                 {
                     // Ensure the transaction is disposed of properly
@@ -331,17 +331,23 @@ namespace DRANOZA.Patients.StandAlone.SQL
         /// <summary>
         /// Opens under invariant culture so culture-sensitive formatting during open and in the
         /// hooks is independent of the user's locale; the previous culture is restored afterwards.
-        /// Errors while opening are swallowed, so the caller may be left with an unopened
-        /// connection that fails at its first command.
+        /// Errors while opening or in the hooks are rethrown to the caller.
         /// </summary>
         private async Task OpenDatabase(DbConnection connection)
         {
             var cultureBackup = CultureInfo.CurrentCulture;
+            var uiCultureBackup = CultureInfo.CurrentUICulture;
+            var defaultCultureBackup = CultureInfo.DefaultThreadCurrentCulture;
+            var defaultUICultureBackup = CultureInfo.DefaultThreadCurrentUICulture;
             try
             {
                 if (connection is SqliteConnection sqliteConnection)
                 {
                     await Semaphore.WaitAsync().ConfigureAwait(false);
+                    // The process-wide defaults are read again under the semaphore, so another
+                    // open's invariant culture is not taken for the original.
+                    defaultCultureBackup = CultureInfo.DefaultThreadCurrentCulture;
+                    defaultUICultureBackup = CultureInfo.DefaultThreadCurrentUICulture;
                     // The process-wide default thread cultures are set too, so other threads
                     // started meanwhile also see invariant culture until it is restored.
                     SetCulture(CultureInfo.InvariantCulture);
@@ -353,11 +359,14 @@ namespace DRANOZA.Patients.StandAlone.SQL
             }
             catch
             {
-
+                throw;
             }
             finally
             {
                 SetCulture(cultureBackup);
+                CultureInfo.CurrentUICulture = uiCultureBackup;
+                CultureInfo.DefaultThreadCurrentCulture = defaultCultureBackup;
+                CultureInfo.DefaultThreadCurrentUICulture = defaultUICultureBackup;
                 // Released only for SqliteConnection, matching the only case in which the wait was
                 // taken.
                 if (connection is SqliteConnection)

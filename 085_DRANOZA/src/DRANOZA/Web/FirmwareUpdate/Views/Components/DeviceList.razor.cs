@@ -49,6 +49,7 @@ public class DeviceList : BaseWebComponent, IAsyncDisposable
     private string? _SelectedCommunicationInterface;
     private CommunicationInterface _CurrentCommunicationInterface = CommunicationInterface.NoahLinkWireless;
     private DetectionState _DetectionState;
+    private bool _IsUnSelectingDevice;
 
     protected override void OnInitialized()
     {
@@ -78,7 +79,9 @@ public class DeviceList : BaseWebComponent, IAsyncDisposable
     /// <param name="deviceEntity"></param>
     private void OnDeviceUnSelected(IDeviceEntity deviceEntity)
     {
+        _IsUnSelectingDevice = true;
         AddDeviceEntityToList(deviceEntity as DeviceEntity);
+        _IsUnSelectingDevice = false;
         StateHasChanged();
     }
 
@@ -228,9 +231,9 @@ public class DeviceList : BaseWebComponent, IAsyncDisposable
     {
         var returnValue = ShouldAddPhonePairedDevicesToList(deviceEntity.HearingDevice);
 
-        // This assignment overwrites the phone-pairing result from the previous line, so only the
-        // session and wired auto-assign checks decide whether the device is listed.
-        returnValue = !AutoAssignSessionDevice(deviceEntity) && !AutoAssignWiredDevice(deviceEntity);
+        // A device excluded by the phone-pairing check is neither auto-assigned nor listed; otherwise
+        // the session and wired auto-assign checks decide whether the device is listed.
+        returnValue = returnValue && !AutoAssignSessionDevice(deviceEntity) && !AutoAssignWiredDevice(deviceEntity);
 
         return returnValue;
     }
@@ -276,8 +279,8 @@ public class DeviceList : BaseWebComponent, IAsyncDisposable
     private bool AutoAssignWiredDevice(DeviceEntity deviceEntity)
     {
         // On a wired interface every detected device is selected for its own side and never
-        // listed.
-        if (_CurrentCommunicationInterface?.IsWired() ?? false)
+        // listed; a device the user unselects is listed instead.
+        if (!_IsUnSelectingDevice && (_CurrentCommunicationInterface?.IsWired() ?? false))
         {
             _ = InvokeAsync(() => UpdateContext.SelectDevice(deviceEntity.Side, deviceEntity));
 
