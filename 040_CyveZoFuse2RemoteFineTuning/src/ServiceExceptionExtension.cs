@@ -49,8 +49,6 @@ public static class ServiceExceptionExtension
             case HttpStatusCode.NotFound:
             case HttpStatusCode.BadGateway:
             case HttpStatusCode.ServiceUnavailable:
-                ret = ResultStatus.Unreachable;
-                break;
             default:
                 ret = ResultStatus.Unreachable;
                 break;

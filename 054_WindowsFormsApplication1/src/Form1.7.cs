@@ -52,23 +52,7 @@ namespace WindowsFormsApplication1
                 p.StartInfo.FileName = TestPath;
                 p.Start();
 
-                // Process caches MainWindowHandle, so Refresh is needed on each pass or the loop
-                // would keep seeing the handle read at first access. The loop exits once the
-                // test program has created its main window, after about 10 seconds, or when the
-                // program exits without one.
-                bool has_window = false;
-                int wait = 0;
-                try
-                {
-                    while (p.MainWindowHandle.ToInt32() == 0 && wait < 100)
-                    {
-                        Thread.Sleep(100);
-                        p.Refresh();
-                        wait += 1;
-                    }
-                    has_window = p.MainWindowHandle.ToInt32() != 0;
-                }
-                catch { }
+                bool has_window = wait_for_main_window(p);
 
                 try
                 {
@@ -187,19 +171,7 @@ namespace WindowsFormsApplication1
                 p.StartInfo.FileName = TestPath;
                 p.Start();
 
-                bool has_window = false;
-                int wait = 0;
-                try
-                {
-                    while (p.MainWindowHandle.ToInt32() == 0 && wait < 100)
-                    {
-                        Thread.Sleep(100);
-                        p.Refresh();
-                        wait += 1;
-                    }
-                    has_window = p.MainWindowHandle.ToInt32() != 0;
-                }
-                catch { }
+                bool has_window = wait_for_main_window(p);
 
                 try
                 {
@@ -327,19 +299,7 @@ namespace WindowsFormsApplication1
                 p.StartInfo.FileName = TestPath;
                 p.Start();
 
-                bool has_window = false;
-                int wait = 0;
-                try
-                {
-                    while (p.MainWindowHandle.ToInt32() == 0 && wait < 100)
-                    {
-                        Thread.Sleep(100);
-                        p.Refresh();
-                        wait += 1;
-                    }
-                    has_window = p.MainWindowHandle.ToInt32() != 0;
-                }
-                catch { }
+                bool has_window = wait_for_main_window(p);
 
                 try
                 {
@@ -450,19 +410,7 @@ namespace WindowsFormsApplication1
                 p.StartInfo.FileName = TestPath;
                 p.Start();
 
-                bool has_window = false;
-                int wait = 0;
-                try
-                {
-                    while (p.MainWindowHandle.ToInt32() == 0 && wait < 100)
-                    {
-                        Thread.Sleep(100);
-                        p.Refresh();
-                        wait += 1;
-                    }
-                    has_window = p.MainWindowHandle.ToInt32() != 0;
-                }
-                catch { }
+                bool has_window = wait_for_main_window(p);
 
                 try
                 {
@@ -594,6 +542,29 @@ namespace WindowsFormsApplication1
         /// This lists each USB controller dependent device through WMI and looks up its
         /// Win32_PnPEntity record.
         /// </summary>
+        /// <summary>
+        /// Process caches MainWindowHandle, so Refresh is needed on each pass or the loop would
+        /// keep seeing the handle read at first access. The wait ends once the test program has
+        /// created its main window, after about 10 seconds, or when the program exits without one.
+        /// </summary>
+        private static bool wait_for_main_window(Process p)
+        {
+            bool has_window = false;
+            int wait = 0;
+            try
+            {
+                while (p.MainWindowHandle.ToInt32() == 0 && wait < 100)
+                {
+                    Thread.Sleep(100);
+                    p.Refresh();
+                    wait += 1;
+                }
+                has_window = p.MainWindowHandle.ToInt32() != 0;
+            }
+            catch { }
+            return has_window;
+        }
+
         private void checkUSBprogramminginterfacestatus()
         {
             ManagementObjectSearcher listOfUsbtdevice = new ManagementObjectSearcher(@"SELECT * FROM Win32_USBControllerDevice");

@@ -15,35 +15,26 @@ namespace Nibelung.Tests
 {
     public class L2CapSignallingTests
     {
-        /// <summary>Records every call made on the interface it stands for.</summary>
+        /// <summary>Records every call made on the interface it stands for; one made through Of answers through its Answer,
+        /// an unanswered call giving its type's default.</summary>
         public class Recorder : DispatchProxy
         {
             public static readonly List<(string Name, object[] Args)> Calls = new List<(string, object[])>();
             public static readonly ManualResetEventSlim Called = new ManualResetEventSlim();
+            public Func<string, object> Answer;
+
+            public static T Of<T>(Func<string, object> answer) where T : class
+            {
+                var recorder = Create<T, Recorder>();
+                ((Recorder)(object)recorder).Answer = answer;
+                return recorder;
+            }
 
             protected override object Invoke(MethodInfo targetMethod, object[] args)
             {
                 lock (Calls) Calls.Add((targetMethod.Name, args));
                 Called.Set();
-                return null;
-            }
-        }
-
-        /// <summary>Records every call like Recorder and answers it through Answer; an unanswered call gives its type's default.</summary>
-        public class Stub : DispatchProxy
-        {
-            public Func<string, object> Answer;
-
-            public static T Of<T>(Func<string, object> answer) where T : class
-            {
-                var stub = Create<T, Stub>();
-                ((Stub)(object)stub).Answer = answer;
-                return stub;
-            }
-
-            protected override object Invoke(MethodInfo targetMethod, object[] args)
-            {
-                lock (Recorder.Calls) Recorder.Calls.Add((targetMethod.Name, args));
+                if (Answer == null) return null;
                 var answer = Answer(targetMethod.Name);
                 if (answer is Exception e) throw e;
                 var type = targetMethod.ReturnType;
@@ -55,10 +46,10 @@ namespace Nibelung.Tests
         public void ATimedOutConnectionRequestGivesBackTheChannelIdItReserved()
         {
             Recorder.Calls.Clear();
-            var handler = Stub.Of<ILeCreditBasedConnectionHandler>(name => name == nameof(ILeCreditBasedConnectionHandler.SendLeCreditBasedConnectionRequest) ? new LeCreditBasedTimeoutException("timeout") : null);
-            var connection = Stub.Of<IConnectionInfo>(name => name == "get_Address" ? new Address(AddressType.PublicDeviceAddress, new byte[6]) : name == "get_ConnectionHandle" ? new ConnectionHandle(0x40) : null);
-            var layer = Stub.Of<IL2CapLayer>(name => name == nameof(IL2CapLayer.ReserveNextAvailableChannel) ? (ushort)0x41 : null);
-            var controller = new L2CapSignallingController(connection, layer, Stub.Of<IL2CapSignalling>(_ => handler), Stub.Of<IDynamicChannelDispatcher>(_ => null));
+            var handler = Recorder.Of<ILeCreditBasedConnectionHandler>(name => name == nameof(ILeCreditBasedConnectionHandler.SendLeCreditBasedConnectionRequest) ? new LeCreditBasedTimeoutException("timeout") : null);
+            var connection = Recorder.Of<IConnectionInfo>(name => name == "get_Address" ? new Address(AddressType.PublicDeviceAddress, new byte[6]) : name == "get_ConnectionHandle" ? new ConnectionHandle(0x40) : null);
+            var layer = Recorder.Of<IL2CapLayer>(name => name == nameof(IL2CapLayer.ReserveNextAvailableChannel) ? (ushort)0x41 : null);
+            var controller = new L2CapSignallingController(connection, layer, Recorder.Of<IL2CapSignalling>(_ => handler), Recorder.Of<IDynamicChannelDispatcher>(_ => null));
 
             Assert.Throws<LeCreditBasedTimeoutException>(() => controller.SendLeCreditBasedConnectionRequest((ushort)0x80, 0, 23, 23, 1, TimeSpan.FromSeconds(1)));
 

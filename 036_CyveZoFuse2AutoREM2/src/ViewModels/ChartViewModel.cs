@@ -99,8 +99,6 @@ namespace CyveZo.Fuse2.AutoREM2.ViewModels
         private bool _ShowTargetRule;
 
         private ObjectName _TargetRuleName;
-
-        private string _TargetRuleDisplayName;
         #endregion
 
         #region Public properties
@@ -180,8 +178,10 @@ namespace CyveZo.Fuse2.AutoREM2.ViewModels
             get { return _TargetRuleName; }
             set
             {
-                SetProperty(ref _TargetRuleName, value);
-                TargetRuleDisplayName = value?.StringValue ?? string.Empty;
+                if (SetProperty(ref _TargetRuleName, value))
+                {
+                    RaisePropertyChanged(nameof(TargetRuleDisplayName));
+                }
             }
         }
 
@@ -191,7 +191,6 @@ namespace CyveZo.Fuse2.AutoREM2.ViewModels
         public string TargetRuleDisplayName
         {
             get { return TargetRuleName?.StringValue ?? string.Empty; }
-            private set { SetProperty(ref _TargetRuleDisplayName, value); }
         }
         #endregion
 

@@ -48,10 +48,6 @@ internal class PatientSQLDataContext : SQLDataContext, IPatientSQLDataContext
                     _PatientDataConfiguration.SQLiteEncryptionOptions, null)
                 .ConfigureAwait(false);
         }
-        catch
-        {
-            throw;
-        }
         finally
         {
             // Clears the plain byte copies of key and salt whether keying succeeds or throws.

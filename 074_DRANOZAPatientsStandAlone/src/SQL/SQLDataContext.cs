@@ -91,7 +91,6 @@ namespace DRANOZA.Patients.StandAlone.SQL
                         await _Transaction.RollbackAsync().ConfigureAwait(false);
                     }
                 }
-                catch { throw; }
                 finally
                 {
                     // Ensure the transaction is disposed of properly
@@ -356,10 +355,6 @@ namespace DRANOZA.Patients.StandAlone.SQL
                     await PostOpenAsync(sqliteConnection);
 
                 }
-            }
-            catch
-            {
-                throw;
             }
             finally
             {

@@ -108,16 +108,17 @@ namespace DRANOZA.Fitting.LaunchPad.Views.Components
         }
         private string DetermineSpecificationStandard(Product product)
         {
+            // Dooku3 products read IEC 118-0 and 1983 preferences as IEC118_0; other products
+            // map them to IEC118_7 and IEC118_0_1983.
+            var supportedSpecStandard = GetSupportedSpecTypeBasedOnPreference(product.AlgoPackage == AlgoPackage.Dooku3);
             // A product with no algo package and a 1983 preference starts from ANSI rather than
             // the preferred value.
             var specStandard = product.AlgoPackage == default(AlgoPackage) && _PreferredSpecficationStandard == PREF_IEC118_0_1983
-            ? SPEC_ANSI : GetSupportedSpecTypeBasedOnPreference(product.AlgoPackage == AlgoPackage.Dooku3);
+            ? SPEC_ANSI : supportedSpecStandard;
 
             if (product.CurrentReceiver?.Specifications.Any(s => s.SpecType == specStandard && !s.IsTestMode) == true)
             {
-                // Dooku3 products read IEC 118-0 and 1983 preferences as IEC118_0; other products
-                // map them to IEC118_7 and IEC118_0_1983.
-                specStandard = GetSupportedSpecTypeBasedOnPreference(product.AlgoPackage == AlgoPackage.Dooku3);
+                specStandard = supportedSpecStandard;
                 // Test-mode entries never count as available.
                 if (product.CurrentReceiver?.Specifications.Any(s => s.SpecType == specStandard && !s.IsTestMode) == false)
                 {

@@ -144,16 +144,12 @@ namespace DRANOZA.Web.PatientManager.Views.Layouts
             }
             finally
             {
-                // Only a save that got past validation changes state. After a failure,
-                // IsExistingPatient keeps its value and both dirty flags are kept. A later
-                // save of a patient that was never inserted therefore takes the insert path again.
-                if (validationSucceded)
+                // Only a save that got past validation and succeeded clears both dirty flags.
+                // IsExistingPatient is set only by a successful insert, so a later save of a
+                // patient that was never inserted takes the insert path again.
+                if (validationSucceded && !_IsSaveFailed)
                 {
-                    _Context.IsExistingPatient = _Context.IsExistingPatient || !_IsSaveFailed;
-                    if (!_IsSaveFailed)
-                    {
-                        _Context.ProfilePatient.IsDirty = _Context.IsAudiogramModified = false;
-                    }
+                    _Context.ProfilePatient.IsDirty = _Context.IsAudiogramModified = false;
                 }
             }
             await InvokeAsync(StateHasChanged);
