@@ -358,7 +358,7 @@ namespace CyveZo.Fuse3.Material.WPF
         {
             // If this is in a ResourceDictionary then the VisualParent is "System.Windows.Controls.ItemsPresenter"
             // when that happens use it has a indication of where we are and DO NOT display the Material grid lines
-            if (VisualParent.GetType() != typeof(ItemsPresenter))
+            if (VisualParent?.GetType() != typeof(ItemsPresenter))
             {
                 // Add the Material grid lines
                 if (_MaterialGridLinesRenderer == null && ShowMaterialGridLines)
@@ -559,9 +559,9 @@ namespace CyveZo.Fuse3.Material.WPF
                 materialBreakpoint =
                     _MaterialBreakpoints.FirstOrDefault(p => sourceElement.ActualWidth >= p.StartRange &&
                                                              sourceElement.ActualWidth < p.EndRange);
-                // A width that falls in no range gives a result with zero columns. That result is
-                // replaced by the first (most compact) breakpoint.
-                if (materialBreakpoint.TotalColumns == 0)
+                // A width that falls in no range gives no result, or a result with zero columns.
+                // That result is replaced by the first (most compact) breakpoint.
+                if (materialBreakpoint == null || materialBreakpoint.TotalColumns == 0)
                 {
                     materialBreakpoint = _MaterialBreakpoints[0];
                 }
