@@ -431,13 +431,19 @@ public class MaterialSkeletonCard : Control, IMaterialAddChild
         AttachMaterialColumnsEvents(MaterialColumns);
         AttachMaterialColumnEvents(MaterialColumn);
 
+        if (LoadingContent is null)
+        {
+            LoadingContent = new MaterialSkeletonLoader();
+            BindingOperations.SetBinding(LoadingContent as MaterialSkeletonLoader, MaterialSkeletonLoader.SkeletonTypeProperty, new Binding(nameof(MaterialSkeletonType)) { Source = this });
+        }
+
         Refresh();
     }
 
     private void MaterialSkeletonCard_Unloaded(object sender, RoutedEventArgs e)
     {
         // Clearing LoadingContent disposes a disposable loader through OnLoadingContentChanged. A
-        // new loader is created only by the next OnApplyTemplate.
+        // new loader is created by the next OnApplyTemplate or Loaded.
         LoadingContent = null;
 
         DetatchMaterialColumnsEvents(MaterialColumns);
@@ -541,9 +547,9 @@ public class MaterialSkeletonCard : Control, IMaterialAddChild
         // Capture the bindings set on the card so that ShowShadowChanged and
         // ParentBreakpointChanged can put them back after they assign local values over them.
         _CachedBackgroundBinding = BindingOperations.GetBinding(this, BackgroundProperty);
-        // This caches the BorderBrush binding, and ShowShadowChanged puts it back on
-        // BorderBrushProperty. BorderThickness is never cached.
-        _CachedBorderThicknessBinding = BindingOperations.GetBinding(this, BorderBrushProperty);
+        // This caches the BorderThickness binding, and ShowShadowChanged puts it back on
+        // BorderThicknessProperty.
+        _CachedBorderThicknessBinding = BindingOperations.GetBinding(this, BorderThicknessProperty);
         _CachedPaddingBinding = BindingOperations.GetBinding(this, PaddingProperty);
 
         ShowShadowChanged();
@@ -562,7 +568,7 @@ public class MaterialSkeletonCard : Control, IMaterialAddChild
                     SetBinding(BackgroundProperty, _CachedBackgroundBinding);
 
                 if (_CachedBorderThicknessBinding is not null)
-                    SetBinding(BorderBrushProperty, _CachedBorderThicknessBinding);
+                    SetBinding(BorderThicknessProperty, _CachedBorderThicknessBinding);
 
                 // A new effect is created on every call. Hover animations that target the previous
                 // effect no longer affect what is drawn.
@@ -575,7 +581,7 @@ public class MaterialSkeletonCard : Control, IMaterialAddChild
                 Background ??= new SolidColorBrush(System.Windows.Media.Colors.White);
 
                 _CachedBackgroundBinding = BindingOperations.GetBinding(this, BackgroundProperty);
-                _CachedBorderThicknessBinding = BindingOperations.GetBinding(this, BorderBrushProperty);
+                _CachedBorderThicknessBinding = BindingOperations.GetBinding(this, BorderThicknessProperty);
 
                 // Any white solid background is dropped, including one the caller set, so an
                 // unshadowed card shows no white fill.
