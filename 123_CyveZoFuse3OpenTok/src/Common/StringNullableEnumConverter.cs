@@ -83,9 +83,9 @@ namespace CyveZo.Fuse3.OpenTok.Common
                     // null instead.
                     if (enumValue == null && !isNullable)
                     {
-                        // The enums here spell their member "Undefinded", so this search misses
-                        // them and the first declared member is used.
-                        var undefinedText = enumVals.Where(p => string.Equals(p, "Undefined", StringComparison.OrdinalIgnoreCase)).FirstOrDefault();
+                        // The enums here spell their member "Undefinded", so that spelling is
+                        // matched as well before falling back to the first declared member.
+                        var undefinedText = enumVals.Where(p => string.Equals(p, "Undefined", StringComparison.OrdinalIgnoreCase) || string.Equals(p, "Undefinded", StringComparison.OrdinalIgnoreCase)).FirstOrDefault();
                         if (undefinedText == null)
                             undefinedText = enumVals.First();
                         enumValue = Enum.Parse(enumType, undefinedText);
