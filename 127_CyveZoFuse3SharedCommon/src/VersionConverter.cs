@@ -20,7 +20,7 @@ namespace CyveZo.Fuse3.Shared.Common
 
         public override object? ReadJson(JsonReader reader, Type objectType, object existingValue, JsonSerializer serializer)
         {
-            string[]? version = reader?.Value.ToString().Split(".");
+            string[]? version = reader?.Value?.ToString().Split(".");
             // Any text without exactly one dot, such as "1" or "1.2.3", is read as null.
             if (version == null || version.Length != 2) return null;
 
