@@ -207,7 +207,7 @@ internal class PatientRepository: CyveZo.Fuse2.IStandAloneDataProvider.IPatientR
             Name = reader.ValueOf("Name")?.ToString(),
             NotesSubject = reader.ValueOf("NotesSubject")?.ToString(),
             Notes = reader.ValueOf("Notes")?.ToString(),
-            AudiogramID = reader.ValueOf("AudiogramID") == DBNull.Value ? (long?)null : Convert.ToInt64(reader.ValueOf("AudiogramID")),
+            AudiogramID = reader.ValueOf("AudiogramID") == null ? (long?)null : Convert.ToInt64(reader.ValueOf("AudiogramID")),
         };
         return session;
     }

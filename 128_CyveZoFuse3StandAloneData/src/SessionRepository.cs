@@ -145,14 +145,14 @@ namespace CyveZo.Fuse3.StandAloneData
         /// </summary>
         private async Task<Session> CreateSessionFromReader(IDataReader reader)
         {
-            // AudiogramID and StorageType map DBNull to null; the other columns go through
-            // Convert, which turns DBNull into 0 or DateTime.MinValue.
+            // AudiogramID and StorageType map a database null to null; the other columns go through
+            // Convert, which turns null into 0 or DateTime.MinValue.
             var session = new Session
             {
                 ID = System.Convert.ToInt64(reader.ValueOf("ID")),
                 PatientID = System.Convert.ToInt64(reader.ValueOf("PatientID")),
                 Name = reader.ValueOf("Name")?.ToString(),
-                AudiogramID = reader.ValueOf("AudiogramID") == System.DBNull.Value ? null : System.Convert.ToInt64(reader["AudiogramID"]),
+                AudiogramID = reader.ValueOf("AudiogramID") == null ? null : System.Convert.ToInt64(reader["AudiogramID"]),
                 NotesSubject = reader.ValueOf("NotesSubject")?.ToString(),
                 Notes = reader.ValueOf("Notes")?.ToString(),
                 CreateDate = System.Convert.ToDateTime(reader.ValueOf("CreateDate")),
@@ -179,7 +179,7 @@ namespace CyveZo.Fuse3.StandAloneData
                 CreateDate = System.Convert.ToDateTime(reader.ValueOf("CreateDate")),
                 FittingStorageValue = reader.ValueOf("FittingStorageValue") as byte[],
                 DisplayString = reader.ValueOf("DisplayString")?.ToString(),
-                StorageType = reader.ValueOf("StorageType") == System.DBNull.Value ? null : System.Convert.ToInt32(reader.ValueOf("StorageType"))
+                StorageType = reader.ValueOf("StorageType") == null ? null : System.Convert.ToInt32(reader.ValueOf("StorageType"))
             };
             return fs;
         }

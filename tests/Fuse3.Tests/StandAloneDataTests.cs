@@ -175,6 +175,9 @@ namespace Fuse3.Tests
             var session = await provider.SessionRepository.GetLatestSession(lee.ID);
             Assert.Equal((sessionId, "First fit", (long?)audiogramId), (session.ID, session.Name, session.AudiogramID));
             Assert.Null(await provider.SessionRepository.GetLatestSession(berg.ID));
+            // A session stored with no audiogram reads back with none.
+            await provider.SessionRepository.CreateSession(new Session { PatientID = berg.ID, Name = "Talk" }, now);
+            Assert.Null((await provider.SessionRepository.GetLatestSession(berg.ID)).AudiogramID);
 
             // The patient list, by last name with each one's last session.
             var patients = (await provider.PatientRepository.GetPatients()).ToList();
