@@ -871,14 +871,13 @@ namespace CyveZo.Fuse3.StandAloneData
         }
 
         /// <summary>
-        /// CreateDate is overwritten with the current local time on every update, not taken from
-        /// the patient object.
+        /// CreateDate is not changed by an update, so the stored creation date is kept.
         /// </summary>
         public static Query UpdatePatient(IStandAloneDataProvider.Patient patient)
         {
             Query query = new Query();
             query.Text =
-                @"UPDATE TPatient SET PatientNumber = @PatientNumber, CreateDate = @CreateDate,
+                @"UPDATE TPatient SET PatientNumber = @PatientNumber,
                     FirstName = @FirstName, LastName = @LastName,
                     MiddleName =@MiddleName, Gender = @Gender, BirthDate = @BirthDate,
                     Address1 = @Address1, Address2 = @Address2, Address3 = @Address3,
@@ -891,7 +890,6 @@ namespace CyveZo.Fuse3.StandAloneData
             query.Parameters = new List<(string parameterName, object? parameterValue)>
             {
                 ("@PatientNumber", patient.PatientNumber.DBValue()),
-                ("@CreateDate", DateTime.Now.DBValue()),
                 ("@FirstName", patient.FirstName.DBValue()),
                 ("@LastName", patient.LastName.DBValue()),
                 ("@MiddleName", patient.MiddleName.DBValue()),

@@ -305,14 +305,13 @@ namespace DRANOZA.Patients.StandAlone.SQL
         }
 
         /// <summary>
-        /// CreateDate is overwritten with the current time on every update; the patient's own
-        /// CreateDate value is not used.
+        /// CreateDate is not changed by an update, so the stored creation date is kept.
         /// </summary>
         public static Query UpdatePatient(IPatient patient)
         {
             return new Query()
             {
-                Text = @"UPDATE TPatient SET PatientNumber = @PatientNumber, CreateDate = @CreateDate,
+                Text = @"UPDATE TPatient SET PatientNumber = @PatientNumber,
                     FirstName = @FirstName, LastName = @LastName,
                     MiddleName =@MiddleName, Gender = @Gender, BirthDate = @BirthDate,
                     Address1 = @Address1, Address2 = @Address2, Address3 = @Address3,
@@ -324,7 +323,7 @@ namespace DRANOZA.Patients.StandAlone.SQL
                     WHERE ID=@PatientID",
                 Parameters = new List<(string, object)>()
                 {
-                    ("@PatientNumber", patient.PatientNumber.DBValue()),("@CreateDate", DateTime.Now.DBValue()),("@FirstName", patient.FirstName.DBValue()),("@LastName", patient.LastName.DBValue()),
+                    ("@PatientNumber", patient.PatientNumber.DBValue()),("@FirstName", patient.FirstName.DBValue()),("@LastName", patient.LastName.DBValue()),
                     ("@MiddleName", patient.MiddleName.DBValue()),("@Gender", patient.Gender.DBValue()),("@BirthDate", patient.BirthDate.DBValue()),
                     ("@Address1", patient.Address1.DBValue()),("@Address2", patient.Address2.DBValue()),("@Address3", patient.Address3.DBValue()),("@Province", patient.Province.DBValue()),
                     ("@PostalCode", patient.PostalCode.DBValue()),("@City", patient.City.DBValue()),("@PhoneHome", patient.PhoneHome.DBValue()),("@PhoneWork", patient.PhoneWork.DBValue()),
