@@ -82,8 +82,10 @@ namespace CyveZo.Fuse3.StandAloneData
                 await sqliteConnection.KeyOrRekeyDatabaseAsync(key, salt, false, false);
                 await sqliteConnection.InitializeDatabaseSettingsAsync(encryptionOptions);
             }
-            catch (Exception)
+            catch (Exception) when (key is null)
             {
+                // No key in the secret store (no key store installed): the connection is used
+                // unkeyed. A keying or settings failure with a key is thrown to the caller.
             }
             finally
             {
