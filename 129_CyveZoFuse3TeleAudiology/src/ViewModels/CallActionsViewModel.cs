@@ -312,7 +312,7 @@ namespace CyveZo.Fuse3.TeleAudiology.ViewModels
         {
             var button = _BindableFactory.CreateBindableSimpleToggleButtonViewModel<IconTypes>();
             button.SetContent(IconTypes.VolumeOn);
-            button.Command = new AnalyticsDelegateCommand(OnShowVolume, CanShowVolume, TeleAudiologyAutomationIds.VolumeAction).ObservesProperty(() => IsPublisherConnected);
+            button.Command = new AnalyticsDelegateCommand(OnShowVolume, CanShowVolume, TeleAudiologyAutomationIds.VolumeAction).ObservesProperty(() => IsSubscriberConnected);
             button.ToolTip = GetString(CallActionsViewModel.RunTimeStringIDs.Volume);
             button.AutomationId = TeleAudiologyAutomationIds.VolumeAction;
             return button;
@@ -386,8 +386,8 @@ namespace CyveZo.Fuse3.TeleAudiology.ViewModels
             bool isDoNotShowAgain = false;
             // The stored flag changes only when the dialog's parameters actually contain
             // "IsDoNotShow"; when the key is absent, isDoNotShowAgain stays false and the setting
-            // is left alone. When the lookup succeeds, the cast value is what gets stored as the
-            // display flag.
+            // is left alone. SetDisplayMessage's flag is "do not show": the lookup's success (true)
+            // puts the prompt on the do-not-show list.
             var isDoNotShow = (bool?)dialogResult?.Parameters?.SafeTryGetValue<bool>("IsDoNotShow", out isDoNotShowAgain) ?? false;
             if (isDoNotShowAgain)
             {
@@ -465,8 +465,8 @@ namespace CyveZo.Fuse3.TeleAudiology.ViewModels
         }
 
         /// <summary>
-        /// The volume panel is gated on the remote subscriber, yet the command observes
-        /// IsPublisherConnected, so its enabled state refreshes on publisher changes.
+        /// The volume panel is gated on the remote subscriber, and the command observes
+        /// IsSubscriberConnected, so its enabled state refreshes on subscriber changes.
         /// </summary>
         private bool CanShowVolume()
         {
