@@ -99,9 +99,8 @@ namespace CyveZo.Fuse3.TeleAudiology.ViewModels
             {
                 _OpenTokJSWrapperViewModel.IsSubscriberConnectedChanged += OpenTokJSWrapperViewModel_IsSubscriberConnectedChanged;
 
-                // GetAudioVolumeCompleted is hooked only if a subscriber exists at this moment. A
-                // subscriber that appears later is not listened to until InitializeWrapper runs
-                // again.
+                // GetAudioVolumeCompleted is hooked here if a subscriber exists at this moment. A
+                // subscriber that appears later is hooked when it connects.
                 if (_OpenTokJSWrapperViewModel.OpenTokSubscriber != null)
                 {
                     _OpenTokJSWrapperViewModel.OpenTokSubscriber.GetAudioVolumeCompleted += OpenTokSubscriber_GetAudioVolumeCompleted;
@@ -129,6 +128,8 @@ namespace CyveZo.Fuse3.TeleAudiology.ViewModels
             // disconnect it is refreshed straight away.
             if (_OpenTokJSWrapperViewModel.IsSubscriberConnected)
             {
+                _OpenTokJSWrapperViewModel.OpenTokSubscriber.GetAudioVolumeCompleted -= OpenTokSubscriber_GetAudioVolumeCompleted;
+                _OpenTokJSWrapperViewModel.OpenTokSubscriber.GetAudioVolumeCompleted += OpenTokSubscriber_GetAudioVolumeCompleted;
                 _ = Task.Run(async () =>
                 {
                     await _OpenTokJSWrapperViewModel.OpenTokSubscriber.GetAudioVolumeAsync().ConfigureAwait(false);
