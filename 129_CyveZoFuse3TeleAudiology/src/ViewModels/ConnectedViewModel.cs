@@ -920,10 +920,12 @@ namespace CyveZo.Fuse3.TeleAudiology.ViewModels
 
             stopWatch.Stop();
 
-            // ThreadFinished runs after both a timeout and a cancellation. It reports an abort
-            // only if a command is still active, and StopThread callers clear or replace the
-            // command.
-            await ThreadFinished();
+            // ThreadFinished runs only after a timeout, not after StopThread's cancellation, so it
+            // cannot report a command that replaced the one being timed.
+            if (!token.IsCancellationRequested)
+            {
+                await ThreadFinished();
+            }
         }
 
         private async Task ThreadFinished()
@@ -1242,8 +1244,8 @@ namespace CyveZo.Fuse3.TeleAudiology.ViewModels
         {
             bool isDoNotShow = false;
 
-            // The setting is written only when the dialog returned the flag. The stored value is
-            // whether that lookup succeeded, not the checkbox value itself.
+            // The setting is written only when the dialog returned the flag set. SetDisplayMessage's
+            // flag is "do not show", so the lookup's success (true) hides the prompt from now on.
             bool isChecked = dialogResult?.Parameters?.SafeTryGetValue<bool>("IsDoNotShow", out isDoNotShow) ?? false;
 
             if (isDoNotShow)
