@@ -464,9 +464,16 @@ namespace CyveZo.Fuse3.TeleAudiology.ViewModels
         {
             if (_CancellationTokenSource == null)
             {
-                _CancellationTokenSource = new CancellationTokenSource();
+                var cancellationTokenSource = new CancellationTokenSource();
+                _CancellationTokenSource = cancellationTokenSource;
 
-                await OnThreadAsync(timeoutTimeSpanInSeconds * 1000, _CancellationTokenSource.Token).ConfigureAwait(false);
+                await OnThreadAsync(timeoutTimeSpanInSeconds * 1000, cancellationTokenSource.Token).ConfigureAwait(false);
+
+                if (_CancellationTokenSource == cancellationTokenSource)
+                {
+                    _CancellationTokenSource = null;
+                    cancellationTokenSource.Dispose();
+                }
             }
         }
 
