@@ -293,9 +293,9 @@ namespace CyveZo.Fuse3.TeleAudiology.ViewModels
         private void OnThreadFinished()
         {
             // A successful load adds "IsBrowserLoaded" before it cancels, so a cancelled watchdog
-            // reports nothing. An error result adds only "IsBrowserLoadedError", so an error
-            // followed by cancellation still falls through to a timeout report here.
-            if (!Context.Parameters.Has("IsBrowserLoaded"))
+            // reports nothing. An error result adds "IsBrowserLoadedError" before it cancels, so
+            // an error followed by cancellation reports nothing here either.
+            if (!Context.Parameters.Has("IsBrowserLoaded") && !Context.Parameters.Has("IsBrowserLoadedError"))
             {
                 Context.Parameters.Add("IsBrowserLoadedTimeOut", true);
                 Context.RaiseActionPerformed().Await();
