@@ -319,11 +319,13 @@ namespace CyveZo.Fuse3.TeleAudiology.ViewModels
 
         private void OpenTokSession_SubscribeException(object sender, OpenTokSubscribeExceptionEventArgs e)
         {
-            // Unlike an OpenTok exception, this only stops polling and records the error; no
-            // action is raised here, so the workflow learns of it with the next raised action.
+            // Like an OpenTok exception, this stops polling, records the error and raises an
+            // action so the workflow learns of it.
             StopThread();
 
             Context.Parameters.Add("SubscriberInnerError", e);
+
+            Context.RaiseActionPerformed(CacheCallActions()).Await();
         }
 
         private void OpenTokJSWrapperViewModel_IsSubscriberConnectedChanged(object sender, EventArgs e)
