@@ -200,7 +200,7 @@ namespace CyveZo.Fuse3.WebHost
                 }
                 if (hasValue)
                 {
-                    _WebpageActionRequest.NavigateTo(navigationRequest.Value, hasQueryString, null);
+                    _WebpageActionRequest.NavigateTo(navigationRequest.Value, false, queryparameters);
                     return;
                 }
             }
