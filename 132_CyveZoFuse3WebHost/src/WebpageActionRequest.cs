@@ -52,9 +52,9 @@ namespace CyveZo.Fuse3.WebHost
                     // query is replaced.
                     UriBuilder builder = new UriBuilder(new Uri(new Uri(navManager.BaseUri), uri));
 
-                    // Keys and values are joined without URL encoding. For { a=1, b=2 } the query
+                    // Keys and values are URL encoded and joined. For { a=1, b=2 } the query
                     // becomes "a=1&b=2", and any query already on the uri is replaced.
-                    builder.Query = string.Join("&", queryParameters.Select(x => x.Key + "=" + x.Value));
+                    builder.Query = string.Join("&", queryParameters.Select(x => Uri.EscapeDataString(x.Key) + "=" + Uri.EscapeDataString(x.Value ?? string.Empty)));
                     uri = builder.Uri.PathAndQuery;
                 }
 
