@@ -236,10 +236,10 @@ namespace CyveZo.XPlatform.FittingDataSerializable
         public bool? BimodalPairingEnabled { get; set; }
 
         /// <summary>
-        /// A nullable bool marked XmlAttribute makes XmlSerializer throw when it builds the
-        /// serializer for this type.
+        /// An element, because a nullable bool marked XmlAttribute makes XmlSerializer throw when
+        /// it builds the serializer for this type.
         /// </summary>
-        [XmlAttribute("IsFlexDevice")]
+        [XmlElement("IsFlexDevice")]
         [JsonProperty("IsFlexDevice")]
         public bool? IsFlexDevice { get; set; } = null;
 
