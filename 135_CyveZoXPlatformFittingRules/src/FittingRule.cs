@@ -1334,9 +1334,9 @@ namespace CyveZo.XPlatform.FittingRules
                         throw new Exception("Cannot Apply Stimulus Offsets to the Unsupported Input Curve");
                 }
 
-                // This divider is 20 for Musical and 15 for every other band, including
-                // Conversational.
-                var softSubMediumDividerForXFormula = CurveConfig == PowerBands.Musical ? 20 : 15;
+                // This divider is 20 for Musical and Conversational (50/70/90), and 15 for every
+                // other band.
+                var softSubMediumDividerForXFormula = (CurveConfig == PowerBands.Musical || CurveConfig == PowerBands.ThreePowerBands_507090) ? 20 : 15;
                 //Currently the 'soft speech weighted' is the soft curve
                 //Currently the 'medium speech weighted' is the medium curve
                 //Currently the 'loud speech weighted' is the loud curve

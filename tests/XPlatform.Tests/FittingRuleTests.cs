@@ -64,5 +64,24 @@ namespace XPlatform.Tests
             Assert.Equal(35, targets.GetCurveByInputLevel(InputLevel.Soft)[1000]);
             Assert.Equal(35, targets.GetCurveByInputLevel(InputLevel.Loud)[1000]);
         }
+
+        [Fact]
+        public void SpeechWeightedOffsetsOnConversationalCurvesAreScaledOverTheTwentyDbLevelGap()
+        {
+            var frequencies = new short[] { 1000 };
+            CurveCollection Curves(double soft, double medium, double loud) => new CurveCollection
+            {
+                new DomainCurve(CurveType.HL, frequencies, InputLevel.Soft, soft),
+                new DomainCurve(CurveType.HL, frequencies, InputLevel.Medium, medium),
+                new DomainCurve(CurveType.HL, frequencies, InputLevel.Loud, loud)
+            };
+            var rule = new NAL_RP(FlatLoss(70)) { CanGenerateSpeechTargets = false, CurveConfig = PowerBands.ThreePowerBands_507090, SpeechWeightedOffsets = Curves(2, 2, 2) };
+            var targets = Curves(30, 20, 14);
+
+            rule.ApplySpeechWeightedNoiseOffsets(ref targets);
+
+            // 30 - (30 - 20) x 2 / 20 at 50/70/90 dB input
+            Assert.Equal(29, targets.GetCurveByInputLevel(InputLevel.Soft)[1000], 6);
+        }
     }
 }
