@@ -43,7 +43,7 @@ public class HandShakeInfo : BaseSignal
     public bool? ShouldBase64Encode { get; set; }
 
      public HandShakeInfo(
-         string senderName,
+         string sender,
          string protocolVersion,
          string jallerixVersion,
          string appVersion,
@@ -54,7 +54,7 @@ public class HandShakeInfo : BaseSignal
          bool? canHandleWriteWithoutResponse = null,
          bool? shouldBase64Encode = null
      )
-        : base(senderName)
+        : base(sender)
     {
         this.ProtocolVersion = protocolVersion;
         this.JALLERIXVersion = jallerixVersion;

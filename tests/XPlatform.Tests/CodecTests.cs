@@ -49,6 +49,16 @@ namespace XPlatform.Tests
             Assert.Equal("raw", SignalPacket.ConvertToValue(nameof(DataChannel.RemoteFittingData), SignalPacket.ConvertToPacket("raw", false), false));
         }
 
+        [Fact]
+        public void AHandShakeDecodedKeepsItsSender()
+        {
+            var packet = SignalPacket.ConvertToPacket(new HandShakeInfo(BaseSignal.SENDER_JALLERIX, HandShakeInfo.PROTOCOL_VERSION, "1.0", string.Empty, string.Empty, false, false));
+
+            var handShake = Assert.IsType<HandShakeInfo>(SignalPacket.ConvertToValue(nameof(DataChannel.HandShakeInfo), packet));
+
+            Assert.Equal(BaseSignal.SENDER_JALLERIX, handShake.Sender);
+        }
+
         public class Options
         {
             [Option("name")] public string Name { get; set; }

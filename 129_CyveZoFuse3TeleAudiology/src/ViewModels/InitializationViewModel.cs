@@ -49,7 +49,7 @@ namespace CyveZo.Fuse3.TeleAudiology.ViewModels
 
             _JALLERIXHandShakeInfo = new HandShakeInfo
             (
-                senderName: "jallerix",
+                sender: "jallerix",
                 protocolVersion: "1.0",
                 jallerixVersion: HandShakeInfo.GetAssemblyVersion(),
                 appVersion: string.Empty,
