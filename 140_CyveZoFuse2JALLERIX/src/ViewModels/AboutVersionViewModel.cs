@@ -217,6 +217,8 @@ namespace CyveZo.Fuse2.JALLERIX.ViewModels
                         this.Updates.Add(builder.ToString());
                     }
                 }
+
+                bufferLength = 512;
             }
         }
     }
