@@ -408,6 +408,10 @@ namespace CyveZo.Fuse2.JALLERIX.ViewModels
                 }
                 else
                 {
+                    // A pending lock request counts as locked even if its queued UI update has not
+                    // yet changed Phase.
+                    wasLocked = wasLocked || _Counter > 0;
+
                     // Clamped at zero so an extra unlock cannot push the counter below zero and
                     // swallow a later lock request.
                     _Counter = Math.Max(0, _Counter - 1);
