@@ -384,19 +384,26 @@ namespace CyveZo.Fuse3.StandAlone
             // Once we know the window is open, lets run dependencies in the background.
             _BackgroundTasks.ContinueWith(async t =>
             {
-                await RegisterFittingFramework();
-                // UI work must run on the dispatcher because this continuation runs on a
-                // thread-pool thread. Send is the highest priority, so the window is shown ahead
-                // of other queued work.
-                await Current.Dispatcher.BeginInvoke(DispatcherPriority.Send, () =>
+                try
                 {
-                    Current.MainWindow.WindowState = WindowState.Maximized;
-                    Current.MainWindow.Show();
+                    await RegisterFittingFramework();
+                    // UI work must run on the dispatcher because this continuation runs on a
+                    // thread-pool thread. Send is the highest priority, so the window is shown ahead
+                    // of other queued work.
+                    await Current.Dispatcher.BeginInvoke(DispatcherPriority.Send, () =>
+                    {
+                        Current.MainWindow.WindowState = WindowState.Maximized;
+                        Current.MainWindow.Show();
 
-                    var regionManager = ContainerLocator.Container.Resolve<IRegionManager>();
-                    regionManager.NavigateTo("MainWebShell").In("ShellContent");
-                });
-                InitializeAnalytics();
+                        var regionManager = ContainerLocator.Container.Resolve<IRegionManager>();
+                        regionManager.NavigateTo("MainWebShell").In("ShellContent");
+                    });
+                    InitializeAnalytics();
+                }
+                catch (Exception ex)
+                {
+                    _Logger.LogException(ex);
+                }
             });
         }
 
