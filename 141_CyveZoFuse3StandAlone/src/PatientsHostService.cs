@@ -181,8 +181,6 @@ namespace CyveZo.Fuse3.StandAlone
 			{
 				if (Patient is not null)
 				{
-					this._IsDirtyPatient = false;
-
 					// The visit is looked up by calendar day, then fittings are matched on the
 					// exact creation instant.
 					var session = await this._DataProvider.SessionRepository.LoadPatientSession(Patient.ID, fittingStorageCreateDate.Date);
