@@ -1632,9 +1632,9 @@ namespace Nibelung.CPD
 
             ValidateTotalConnections(numberOfHighPriorityConnections, numberOfLowPriorityConnections);
 
-            // The base time set at Initialize may not be longer than the policy minimum interval.
+            // The base time set at Initialize may not be shorter than the policy minimum interval.
             // -1 means no base time was set.
-            if (_baseTimeInMs != -1 && _baseTimeInMs > minConnectionInterval)
+            if (_baseTimeInMs != -1 && _baseTimeInMs < minConnectionInterval)
             {
                 throw new ArgumentException("Must be less than or equal to baseTime specified in Initialize call", nameof(minConnectionInterval));
             }

@@ -44,5 +44,19 @@ namespace Nibelung.Tests
                 Assert.True(cpd.IsInitialized);
             }
         }
+
+        [Fact]
+        public void AConnectionPolicyMayNotAskForMoreThanTheBaseTime()
+        {
+            var dongle = new SimulatedDongle(DongleAddress, new byte[256]);
+            var enumerated = new EnumeratedDevice(new DongleFactory(dongle), dongle.DevicePath, 0, true);
+            using (var cpd = CPDevice.Create(enumerated, new DefaultCPDNibelungFactory()))
+            {
+                cpd.Initialize(15.0);
+
+                cpd.SetConnectionPolicy(1, 2, 10);
+                Assert.Throws<ArgumentException>(() => cpd.SetConnectionPolicy(1, 2, 20));
+            }
+        }
     }
 }
