@@ -149,18 +149,31 @@ namespace Nibelung.CPD.Device.COC
             }
             catch (LeCreditBasedTimeoutException e)
             {
+                DropFailedChannel();
                 throw new ConnectionOrientedChannelTimeoutException(
                     "Timeout trying to establish Connection-Oriented channel", e);
             }
             catch (LeCreditBasedConnectionRequestException e)
             {
+                DropFailedChannel();
                 var rejeced = ConnectionRejectReasonMapper.L2CapResultToConnectionRejectReason(e.ErrorCode);
                 throw new ConnectionOrientedChannelConnectException(e.Message, rejeced, e);
             }
             catch (Exception e)
             {
+                DropFailedChannel();
                 throw new ConnectionOrientedChannelConnectException(e.Message, e);
             }
+        }
+
+        void DropFailedChannel()
+        {
+            var channel = _channel;
+            if (channel == null) return;
+            channel.OnAdditionalCredits -= OnCreditsAvailableHandler;
+            channel.OnDataReceived -= OnChannelReceiveDataHandler;
+            channel.OnDisconnected -= OnChannelDisconnectedHandler;
+            _channel = null;
         }
 
         public void Write(params byte[] data)
@@ -481,11 +494,28 @@ namespace Nibelung.CPD.Device.COC
                 OnCocDataReceived = null;
                 OnCreditsAvailable = null;
                 OnDisconnected = null;
+                // A channel already reported as disconnected by its link sends no disconnect of
+                // its own, and its owner's list is left to the owner.
+                var disconnectReported = _disconnectFired;
                 _disconnectFired = true;
 
                 // Handlers are detached before the channel is disposed so late events from it do
                 // not reach this instance.
                 var channel = _channel;
+
+                try
+                {
+                    // Errors from Close are only logged, so Dispose does not throw.
+                    if (!disconnectReported)
+                    {
+                        Close();
+                    }
+                }
+                catch (Exception e)
+                {
+                    Logger.Warn(e, $"Exception closing dynamic channel: {e.Message}");
+                }
+
                 if(channel!=null)
                 {
                     channel.OnAdditionalCredits -= OnCreditsAvailableHandler;
@@ -494,16 +524,6 @@ namespace Nibelung.CPD.Device.COC
                     channel.Dispose();
 
                     _channel = null;
-                }
-
-                try
-                {
-                    // Errors from Close are only logged, so Dispose does not throw.
-                    Close();
-                }
-                catch (Exception e)
-                {
-                    Logger.Warn(e, $"Exception closing dynamic channel: {e.Message}");
                 }
 
                 _disposed = true;
