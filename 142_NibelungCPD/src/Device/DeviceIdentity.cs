@@ -546,9 +546,25 @@ namespace Nibelung.CPD.Device
 
         private bool Equals(DeviceIdentity other)
         {
-            // Equality compares hash codes only, so two different identities with colliding hashes
-            // compare as equal.
-            return GetHashCode() == other.GetHashCode();
+            // Equality compares every field that feeds the hash code; uninitialized instances
+            // compare as equal only to each other.
+            if (!_initialized || !other._initialized)
+            {
+                return _initialized == other._initialized;
+            }
+            return Equals(_address, other._address)
+                && BytesEqual(_irk, other._irk)
+                && BytesEqual(_ltk, other._ltk)
+                && BytesEqual(_csrk, other._csrk)
+                && _ediv == other._ediv
+                && BytesEqual(_rand, other._rand)
+                && Equals(_fakeAddress, other._fakeAddress)
+                && _contentFlags == other._contentFlags;
+        }
+
+        private static bool BytesEqual(byte[] left, byte[] right)
+        {
+            return left == null ? right == null : right != null && left.SequenceEqual(right);
         }
 
         public override bool Equals(object obj)
