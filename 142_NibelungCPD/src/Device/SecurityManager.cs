@@ -154,12 +154,9 @@ namespace Nibelung.CPD.Device
             ApiLoggingHelpers.LogApiCall(Logger, "CPD SecurityManager.RefreshEncryption()");
             EnsureBonded();
             var connection = EnsureConnected();
-            // Uses the CPD's actual local address when it has one, else the device's local
-            // resolvable address.
-            var myAddress = _cpDevice.GetActualLocalAddress() ?? _bleDevice.LocalResolvableAddress;
             var ci = ConnectedDeviceIdentityFromDeviceIdentity(DeviceIdentity);
             var newCi = connection.GetSmpController().RefreshEncryption(ci, DeviceIdentity.FakeAddress);
-            DeviceIdentity = DeviceIdentityVersionAdapter.CreateFromConnectedDeviceIdentity(newCi, myAddress);
+            DeviceIdentity = DeviceIdentityVersionAdapter.CreateFromConnectedDeviceIdentity(newCi, DeviceIdentity.FakeAddress);
         }
 
         /// <summary>
