@@ -84,12 +84,12 @@ namespace Nibelung.CPD
 
                 var labels = new List<string>();
 
-                // read size-prefixed strings until the end of the ECC area
+                // read size-prefixed strings until the two-byte stop code at the end of the ECC area
                 int readOffset = 0;
                 // Each entry is a two-byte length followed by that many ASCII bytes: for "AB" the
                 // bytes 02 00 41 42 move the offset by 4. A length that runs past the end of the
                 // buffer throws and is caught below, giving a null result.
-                while (readOffset < totalEccSize)
+                while (readOffset < totalEccSize - sizeof(UInt16))
                 {
                     var stringLenInBytes = BitConverter.ToUInt16(flashContents, readOffset);
                     readOffset = readOffset + sizeof(UInt16);

@@ -20,5 +20,18 @@ namespace Nibelung.Tests
             Assert.Equal(flash.Skip(0x10).Take(120), read);
             Assert.Equal(new[] { 55, 55, 10 }, dongle.Written.Select(w => (int)w[4]));
         }
+
+        [Fact]
+        public void TheElectronicLabelIsReadUpToItsStopCode()
+        {
+            var flash = new byte[0x10000];
+            // Version 1 and a size of 12: "M", "FC" and "I", each after its length, then the stop code.
+            new byte[] { 1, 0, 12, 0, 1, 0, 0x4D, 2, 0, 0x46, 0x43, 1, 0, 0x49, 0xFF, 0xFF }.CopyTo(flash, 0xF800);
+            var airLink = new AirLink(new AirLinkProtocol(new SimulatedDongle(DongleAddress, flash)));
+
+            var labels = Nibelung.CPD.EccHelpers.LoadAndParseEcc(airLink, out _);
+
+            Assert.Equal(new[] { "M", "FC", "I" }, labels);
+        }
     }
 }
