@@ -46,6 +46,22 @@ namespace Nibelung.Tests
         }
 
         [Fact]
+        public void AScanStoppedByTheUserReportsThatReason()
+        {
+            var dongle = new SimulatedDongle(DongleAddress, new byte[256]);
+            var enumerated = new EnumeratedDevice(new DongleFactory(dongle), dongle.DevicePath, 0, true);
+            using (var cpd = CPDevice.Create(enumerated, new DefaultCPDNibelungFactory()))
+            {
+                cpd.Initialize();
+                ScanStatus status = cpd.StartScanning(false);
+
+                cpd.StopScanning();
+
+                Assert.Equal(ScanStopReason.UserStopped, status.WaitForScan());
+            }
+        }
+
+        [Fact]
         public void AConnectionPolicyMayNotAskForMoreThanTheBaseTime()
         {
             var dongle = new SimulatedDongle(DongleAddress, new byte[256]);

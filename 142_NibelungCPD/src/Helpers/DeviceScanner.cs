@@ -220,12 +220,18 @@ namespace Nibelung.CPD.Helpers
                 OnDeviceFoundCallback = FireOnScanDeviceFound,
                 OnDiscoverStop = () =>
                 {
-                    // Both the asynchronous and the synchronous stop paths report Timeout here,
-                    // whatever actually stopped the scan.
-                    _currentScanStatus?.ScanStopped(ScanStopReason.Timeout);
+                    // Both the asynchronous and the synchronous stop paths report the reason set by
+                    // an explicit stop here, or Timeout when no reason was set.
+                    _currentScanStatus?.ScanStopped(LastScanStopReason != ScanStopReason.None ? LastScanStopReason : ScanStopReason.Timeout);
                     _currentScanStatus = null;
                 }
             };
+
+            // The start time and state are recorded before the scan starts, so a scan that ends at
+            // once still clears them. ResumeScanning measures elapsed time from here.
+            _scanStartTime = DateTime.Now;
+            IsScanning = true;
+            var scanStatus = _currentScanStatus = new ScanStatus(_cpDeviceEx);
 
             // An indefinite timeout uses the non-blocking DiscoverAsync. Any finite timeout runs
             // Discover on a pool thread and waits for it to start.
@@ -238,6 +244,8 @@ namespace Nibelung.CPD.Helpers
                 }
                 catch (Exception e)
                 {
+                    IsScanning = false;
+                    _currentScanStatus = null;
                     throw new CPDException(e, "Scan error: {0}", e.Message);
                 }
             }
@@ -276,6 +284,8 @@ namespace Nibelung.CPD.Helpers
                         {
                             LastScanStopReason = ScanStopReason.Error;
                             discoverException = e;
+                            _currentScanStatus?.ScanStopped(ScanStopReason.Error);
+                            _currentScanStatus = null;
                         }
                         finally
                         {
@@ -305,11 +315,7 @@ namespace Nibelung.CPD.Helpers
                     }
                 }
             }
-            // The start time is recorded only on success. ResumeScanning measures elapsed time
-            // from here.
-            _scanStartTime = DateTime.Now;
-            IsScanning = true;
-            return _currentScanStatus = new ScanStatus(_cpDeviceEx);
+            return scanStatus;
         }
 
         private bool FireOnScanDeviceFound(LeAdvertisingReportBase report)
