@@ -31,6 +31,11 @@ namespace Noah4RegistrationTool
         /// </summary>
         public static string AppName => Application.ResourceAssembly.GetName().Name;
 
+        /// <summary>
+        /// Set once HandleException has reported an error in this process.
+        /// </summary>
+        private static bool errorReported;
+
 
         /// <summary>
         /// With arguments, the app runs without a window and ends through Shutdown with a
@@ -113,6 +118,11 @@ namespace Noah4RegistrationTool
                             // ExecuteUnRegister shows its own errors in a message box and does not
                             // rethrow them.
                             viewModel.UnRegister.Execute(null);
+                            if (errorReported)
+                            {
+                                this.Shutdown((int)NoahRegistrationResult.Faliure);
+                                return;
+                            }
                         }
                         else
                         {
@@ -321,6 +331,7 @@ namespace Noah4RegistrationTool
         {
             // Shows a modal box that blocks until dismissed. ExecuteUnRegister also calls this,
             // and the command-line path reaches it as well.
+            errorReported = true;
             MessageBox.Show($"{message}\nError message is:\n\n{ex.Message}", $"{AppName} - Error", MessageBoxButton.OK, MessageBoxImage.Error);
         }
 
