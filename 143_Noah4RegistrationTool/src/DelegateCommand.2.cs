@@ -213,10 +213,17 @@ namespace Noah4RegistrationTool
 
         bool ICommand.CanExecute(object parameter)
         {
-            // The cast runs before any predicate, even when none was given. For a value-type T, a
-            // null parameter throws NullReferenceException on unboxing, and a parameter of another
-            // type throws InvalidCastException. For example, T = int with an unset
-            // CommandParameter fails here.
+            // Without a predicate the command is always executable. For a non-nullable value-type T,
+            // a null parameter (such as an unset CommandParameter) reports false until it is set,
+            // and a parameter of another type throws InvalidCastException.
+            if (_CanExecuteMethod == null)
+            {
+                return true;
+            }
+            if (parameter == null && default(T) != null)
+            {
+                return false;
+            }
             return CanExecute((T)parameter);
         }
 
