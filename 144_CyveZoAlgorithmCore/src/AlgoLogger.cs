@@ -140,7 +140,7 @@ namespace CyveZo.Algorithm.Core
                     strData = s;
                     break;
                 default:
-                    Error(side, $@"Cannot convert the type {dataConverted.GetType()}");
+                    Error(side, $@"Cannot convert the type {dataConverted?.GetType()}");
                     break;
             }
 
