@@ -80,8 +80,7 @@ namespace CyveZo.Algorithm.Core.LinearAlgebra
 			_textWriter = new StreamWriter(filename);
 			Enabled = true;
 
-            // The builder field is static, so replacing it here affects every instance and drops
-            // text collected earlier.
+            // Replacing the builder here drops text this instance collected earlier.
             _logStringBuilder = new StringBuilder();
             return filename;
 		}
@@ -292,7 +291,7 @@ namespace CyveZo.Algorithm.Core.LinearAlgebra
 
         #region Private Fields
 
-        private static StringBuilder _logStringBuilder = new StringBuilder();
+        private StringBuilder _logStringBuilder = new StringBuilder();
 
         private bool _disposed;
 
