@@ -206,7 +206,7 @@ namespace CyveZo.Algorithm.Dooku1.Calibration
             ReadAndValidate("Dir.fd.focusPattern.bblLow.fdOutputScaling", "DirectionalityAsymFocusOutputScalingLowBB", 1, 1, 32, typeof(int));
 
             // DirStnGoToDirThreshold in BMNS
-            ReadAndValidate("Dir.bmns.stnGoToDirThldBmnpMarginIndB ", "DirectionalityStnGoToDirThreshold", 1, -20, 100, typeof(double));
+            ReadAndValidate("Dir.bmns.stnGoToDirThldBmnpMarginIndB", "DirectionalityStnGoToDirThreshold", 1, -20, 100, typeof(double));
 
             // DirNonStnGoToDirThreshold in BMNS
             ReadAndValidate("Dir.bmns.nonstnGoToDirThldBmnpMarginIndB", "DesiredDirectionalityNonStnGoToDirThreshold", 1, -20, 100, typeof(double));
