@@ -1299,6 +1299,7 @@ namespace CyveZo.Algorithm.Dooku1
         /// <param name="blockSize">The block size</param>
         /// <param name="frequencyLoweringPhsrotTargetFreqShift">The Frequency Lowering Phase Rotation Target Frequency Shift property</param>
         /// <param name="frequencyLoweringPhsrotActualFreqShift">The Frequency Lowering Phase Rotation Actual Frequency Shift property</param>
+        [PropertyTransformation()]
         public static void CalculateFrequencyLoweringPhsrotActualFreqShiftTransformation(int sampleRate, short blockSize, string frequencyLoweringPhsrotTargetFreqShift, out short frequencyLoweringPhsrotActualFreqShift)
         {
             // The target is a string holding a whole number of Hz, as produced by the target-shift
