@@ -86,7 +86,7 @@ namespace CyveZo.Algorithm.Dooku3
             }
         }
 
-        [PropertyValidator("AfxdfsHighFrequencyShifterMode", "HighFrequencyShiftPossibleModes")]
+        [PropertyValidator("AfxdfsHighFrequencyShifterMode", "HighFrequencyShifterPossibleShiftModes")]
         public static void ValidateHighFrequencyShifterMode(Dictionary<string, string> afxdfsHighFrequencyShifterMode, string highFrequencyShifterPossibleModes)
         {
             var validModes = highFrequencyShifterPossibleModes.Split(',');

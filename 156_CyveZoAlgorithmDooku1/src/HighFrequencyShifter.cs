@@ -173,7 +173,7 @@ namespace CyveZo.Algorithm.Dooku1
             }
         }
 
-        [PropertyValidator("AfxdfsHighFrequencyShifterMode", "HighFrequencyShiftPossibleModes")]
+        [PropertyValidator("AfxdfsHighFrequencyShifterMode", "HighFrequencyShifterPossibleShiftModes")]
         public static void HighFrequencyShifterModeValidator(Dictionary<string, string> afxdfsHighFrequencyShifterMode, string highFrequencyShifterPossibleModes)
         {
             // Allowed modes are trimmed before comparison, but the dictionary values are not.
