@@ -45,9 +45,10 @@ namespace CyveZo.Algorithm.Dooku1
             if (bInt < 0)
                 bInt = Int64.MinValue - bInt;
 
-            // The subtraction can overflow for operands far apart with opposite signs, and
-            // Math.Abs throws on Int64.MinValue.
-            if (Math.Abs(aInt - bInt) <= maxUnitsAllowed)
+            // The difference is taken as an unsigned magnitude, since it can exceed
+            // Int64.MaxValue for operands far apart with opposite signs.
+            ulong diff = unchecked(aInt >= bInt ? (ulong)(aInt - bInt) : (ulong)(bInt - aInt));
+            if (diff <= (ulong)maxUnitsAllowed)
                 return true;
 
             return false;
