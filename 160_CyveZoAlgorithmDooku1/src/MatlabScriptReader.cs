@@ -5,6 +5,7 @@ using System.IO;
 using System.Linq;
 using System.Security.Permissions;
 using System.Text;
+using System.Text.RegularExpressions;
 using MathNet.Numerics.LinearAlgebra;
 using JetBrains.Annotations;
 
@@ -51,9 +52,10 @@ namespace CyveZo.Algorithm.Dooku1
 
         private string FindVariable(string variable)
         {
-            // A plain substring match, so a search for "a" also hits lines containing "gain"; the
-            // exact-length test below only narrows the results when there are several hits.
-            var res = _lines.Where(s => s.IndexOf(variable, StringComparison.Ordinal) >= 0);
+            // Matches lines that assign the whole name, also inside a logged string line such as
+            // "if (...),s.msg={'a'};..."; the exact-length test below only narrows the results when
+            // there are several hits.
+            var res = _lines.Where(s => Regex.IsMatch(s, @"(^|[^\w.])" + Regex.Escape(variable.Trim()) + @"\s*="));
             var ie = res as IList<string> ?? res.ToList();
             if (!ie.Any())
             {
@@ -68,7 +70,7 @@ namespace CyveZo.Algorithm.Dooku1
 
             var select = ie.Select(str => new {str, vars = str.Split(new[] {'='}, StringSplitOptions.RemoveEmptyEntries)});
             // Prefers the line whose name before '=' has the same length as the requested name. If
-            // none does, the first substring hit is kept.
+            // none does, the first hit is kept.
             var where = select.Where(a => a.vars[0].Trim().Length == variable.Trim().Length);
             var strings = where.Select(a => a.str);
             foreach (var s in strings)
@@ -84,9 +86,9 @@ namespace CyveZo.Algorithm.Dooku1
         private static string RemoveMatlabSyntax(string line)
         {
             int start = line.IndexOf('=') + 1;
-            int end = line.IndexOf(';');
+            int end = line.IndexOf(';', line.LastIndexOf(']') + 1);
             if (end == -1) end = line.Length;
-            // Returns the text between the first '=' and the first ';'. A line without '=' starts
+            // Returns the text between the first '=' and the first ';' after the last ']'. A line without '=' starts
             // from index 0.
             return line.Substring(start, end - start);
         }

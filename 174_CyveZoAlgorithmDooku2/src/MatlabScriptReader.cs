@@ -127,10 +127,10 @@ namespace CyveZo.Algorithm.Dooku2
         /// </summary>
         private static string RemoveMatlabSyntax(string line)
         {                                       
-            // With no '=', IndexOf returns -1 and firstIndex becomes 0, so the whole line up to
-            // ';' is returned.
+            // With no '=', IndexOf returns -1 and firstIndex becomes 0, so the whole line up to the
+            // first ';' after the last ']' is returned.
             var firstIndex = line.IndexOf('=') + 1;
-            var lastIndex = line.IndexOf(';');
+            var lastIndex = line.IndexOf(';', line.LastIndexOf(']') + 1);
             if (lastIndex == -1)
             {
                 lastIndex = line.Length;

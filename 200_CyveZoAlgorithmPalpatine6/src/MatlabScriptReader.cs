@@ -2,6 +2,7 @@ using System;
 using System.Globalization;
 using System.IO;
 using System.Linq;
+using System.Text.RegularExpressions;
 using System.Security.Permissions;
 using MathNet.Numerics.LinearAlgebra;
 
@@ -18,13 +19,14 @@ namespace CyveZo.Algorithm.Palpatine6
         }
 
         /// <summary>
-        /// Matches by substring, so "gain" also hits "gainMax". With several hits, the first line
-        /// whose text before '=' has the same trimmed length as the name wins; otherwise the first
-        /// hit is kept. Returns null when no line contains the name.
+        /// Matches lines that assign the whole name, also inside a logged string line such as
+        /// "if (...),s.msg={'a'};...", so "gain" does not hit "gainMax". With several hits, the first
+        /// line whose text before '=' has the same trimmed length as the name wins; otherwise the
+        /// first hit is kept. Returns null when no line assigns the name.
         /// </summary>
         private string FindVariable(string variable)
         {
-            var varLines = Lines.Where(s => s.IndexOf(variable, StringComparison.Ordinal) >= 0);
+            var varLines = Lines.Where(s => Regex.IsMatch(s, @"(^|[^\w.])" + Regex.Escape(variable.Trim()) + @"\s*="));
             if (varLines.Count() == 0)
                 return null;
             string varLine = varLines.ElementAt(0);

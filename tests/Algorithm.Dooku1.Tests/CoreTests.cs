@@ -77,5 +77,24 @@ namespace Algorithm.Dooku1.Tests
             Assert.Equal(0, reader.ReadArray("dbg.missing").Length);
             File.Delete(file);
         }
+
+        [Fact]
+        public void MatlabScriptReaderTakesOnlyTheWholeName()
+        {
+            var file = Path.GetTempFileName();
+            File.WriteAllLines(file, new[]
+            {
+                "dbg.gainMax=4;",
+                "if (~isfield(dbg,'side')),dbg.side={'left'};else dbg.side = [dbg.side ; 'left'];end;",
+                "dbg.col=[1;2;3];"
+            });
+
+            var reader = new MatlabScriptReader(file);
+            Assert.False(reader.Exists("dbg.gain"));
+            reader.Read("dbg.side", out string side);
+            Assert.Equal("left", side);
+            Assert.Equal(new[] { 1.0, 2.0, 3.0 }, reader.ReadArray("dbg.col").CopyToArray());
+            File.Delete(file);
+        }
     }
 }

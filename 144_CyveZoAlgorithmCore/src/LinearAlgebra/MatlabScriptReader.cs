@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Globalization;
 using System.IO;
 using System.Linq;
+using System.Text.RegularExpressions;
 using System.Security.Permissions;
 using MathNet.Numerics.LinearAlgebra;
 
@@ -68,14 +69,14 @@ namespace CyveZo.Algorithm.Core.LinearAlgebra
         }
 
         /// <summary>
-        /// Matches any line containing the text, not only assignments. If several lines match, the
-        /// first whose left side of '=' has the name's length is taken, otherwise the first match.
-        /// Looking up "g" in "gain = 3;" and "g = 2;" gives "g = 2;". Returns null when nothing
-        /// matches.
+        /// Matches any line that assigns the whole name, also inside a logged string line such as
+        /// "if (...),s.msg={'a'};...". If several lines match, the first whose left side of '=' has
+        /// the name's length is taken, otherwise the first match. Looking up "g" in "gain = 3;"
+        /// alone finds nothing. Returns null when nothing matches.
         /// </summary>
         private string FindVariable(string variable)
         {
-            var lines = from s in _lines where s.IndexOf(variable, StringComparison.Ordinal) >= 0 select s;
+            var lines = from s in _lines where Regex.IsMatch(s, @"(^|[^\w.])" + Regex.Escape(variable.Trim()) + @"\s*=") select s;
             var linesList = lines as IList<string> ?? lines.ToList();
 
             #region Get all lines where the expression/variable is in the start
@@ -109,13 +110,13 @@ namespace CyveZo.Algorithm.Core.LinearAlgebra
         }
 
         /// <summary>
-        /// Returns the text between the first '=' and the first ';', or the end of the line. "a =
-        /// [1 2];" gives " [1 2]".
+        /// Returns the text between the first '=' and the first ';' after the last ']', or the end
+        /// of the line. "a = [1;2];" gives " [1;2]".
         /// </summary>
         private static string RemoveMatlabSyntax(string line)
         {
             var startIndex = line.IndexOf('=') + 1;
-            var stopIndex = line.IndexOf(';');
+            var stopIndex = line.IndexOf(';', line.LastIndexOf(']') + 1);
             if (stopIndex == -1)
             {
                 stopIndex = line.Length;
