@@ -33,10 +33,10 @@ namespace CyveZo.Algorithm.Dooku1
     public class MatlabScriptWriter : IDisposable
     {
         /// <summary>
-        /// Static, so every writer shares this one buffer, and Open on any instance replaces it for
-        /// all of them.
+        /// Each writer has its own buffer, and Open on an instance replaces only that instance's
+        /// buffer.
         /// </summary>
-        private static StringBuilder _logStringBuilder = new StringBuilder();
+        private StringBuilder _logStringBuilder = new StringBuilder();
         private bool _disposed;
         private string _matlabStructure;
         private TextWriter _textWriter;
@@ -158,11 +158,12 @@ namespace CyveZo.Algorithm.Dooku1
 
             // The first call creates a one-element cell and later calls append a row, e.g.
             // structure "s", variable "msg": "if (~isfield(s,'msg')),s.msg={'a'};else s.msg =
-            // [s.msg ; 'b'];end;". The text is placed between single quotes as given.
+            // [s.msg ; 'b'];end;". The text is placed between single quotes, with each quote doubled.
+            var quoted = (str ?? string.Empty).Replace("'", "''");
             _logStringBuilder.Append("if (~isfield(" + _matlabStructure + ",'" + variable + "')),");
-            _logStringBuilder.AppendLine(_matlabStructure + "." + variable + "={'" + str + "'};" +
+            _logStringBuilder.AppendLine(_matlabStructure + "." + variable + "={'" + quoted + "'};" +
                                          "else " + _matlabStructure + "." + variable + " = [" + _matlabStructure +
-                                         "." + variable + " ; '" + str + "'];end;");
+                                         "." + variable + " ; '" + quoted + "'];end;");
         }
 
         /// <summary>

@@ -95,9 +95,10 @@ namespace CyveZo.Algorithm.Dooku2
                 return;
             // The first call creates a cell holding str, and later calls stack str as a new row.
             // For structure s and variable msg this emits "if (~isfield(s,'msg')),s.msg={'a'};else
-            // s.msg = [s.msg ; 'a'];end;".
+            // s.msg = [s.msg ; 'a'];end;". Each quote in str is doubled.
+            var quoted = (str ?? string.Empty).Replace("'", "''");
             _logStringBuilder.Append("if (~isfield(" + _matlabStructure + ",'" + variable + "')),");
-            _logStringBuilder.AppendLine(_matlabStructure + "." + variable + "={'" + str + "'};else " + _matlabStructure + "." + variable + " = [" + _matlabStructure + "." + variable + " ; '" + str + "'];end;");
+            _logStringBuilder.AppendLine(_matlabStructure + "." + variable + "={'" + quoted + "'};else " + _matlabStructure + "." + variable + " = [" + _matlabStructure + "." + variable + " ; '" + quoted + "'];end;");
         }
 
         public void Write(string variable, string str, bool bFormula)

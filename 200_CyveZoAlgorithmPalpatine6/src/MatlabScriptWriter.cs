@@ -179,9 +179,11 @@ namespace CyveZo.Algorithm.Palpatine6
             if (!traceEnabled) return;
 
             // The first write to a field creates a one-element cell; each later write with the
-            // same name appends a row below it, so repeated writes accumulate in call order.
+            // same name appends a row below it, so repeated writes accumulate in call order. Each
+            // quote in str is doubled.
+            var quoted = (str ?? string.Empty).Replace("'", "''");
             logStringBuilder_.Append("if (~isfield(" + MatlabStruct + ",'" + variable + "')),");
-            logStringBuilder_.AppendLine(MatlabStruct + "." + variable + "={'" + str + "'};" + "else " + MatlabStruct + "." + variable + " = [" + MatlabStruct + "." + variable + " ; '" + str + "'];end;");
+            logStringBuilder_.AppendLine(MatlabStruct + "." + variable + "={'" + quoted + "'};" + "else " + MatlabStruct + "." + variable + " = [" + MatlabStruct + "." + variable + " ; '" + quoted + "'];end;");
         }
 
         // Write a string to a MATLAB structure, either literally or as a formula
