@@ -6,9 +6,9 @@ using System.Collections.Generic;
 namespace CyveZo.Algorithm.Dooku1
 {
     /// <summary>
-    /// The trailing space in "ShapingFilterCoefficients " is part of the name as written here.
+    /// "ShapingFilterCoefficients" is the name as written here.
     /// </summary>
-    [ModelDataProperties("AudioBandwidth", "ShapingFilterCoefficients ")]
+    [ModelDataProperties("AudioBandwidth", "ShapingFilterCoefficients")]
     [Property("EmptyModelData.ShapingFilterRecipe", typeof(int), DefaultValue = 0)]
     public class ShapingFilterRecipe : BlackboardComponent
     {
