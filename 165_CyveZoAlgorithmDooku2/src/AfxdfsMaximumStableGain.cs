@@ -173,14 +173,14 @@ namespace CyveZo.Algorithm.Dooku2
                                 break;
                         }
 
-                        if (useDualOnly)
+                        if (useDualOnly || dfsInitDataInUse.MaximumStableGainOmni == null)
                         {
                             maximumStableGainAfxMeasured = dfsInitDataInUse.MaximumStableGainDual.Clone();
                         }
                         else
                         {
-                            // The omni curve is not null-checked here, unlike the dual curve
-                            // above.
+                            // The omni curve is known to be present here; a missing one leaves
+                            // the dual curve alone above.
                             maximumStableGainAfxMeasured = CalculateMin(dfsInitDataInUse.MaximumStableGainDual, dfsInitDataInUse.MaximumStableGainOmni);
                         }
 
