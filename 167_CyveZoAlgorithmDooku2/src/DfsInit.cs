@@ -113,12 +113,13 @@ namespace CyveZo.Algorithm.Dooku2
             catch (DfsModellerException e)
             {
                 // The modeller reports its failure reason as a "StatusCode" entry in the exception
-                // data, cast straight to DfsInitErrorCode. When there is no such entry, execution
-                // falls through to the code after the try.
+                // data, cast straight to DfsInitErrorCode. When there is no such entry, the failure
+                // is reported as ModellerError.
                 foreach (var messageCode in e.Data.Cast<DictionaryEntry>().Where(de => (string)de.Key == "StatusCode"))
                 {
                     return (DfsInitErrorCode)messageCode.Value;
                 }
+                return DfsInitErrorCode.ModellerError;
             }
             catch (Exception e)
             {
@@ -142,6 +143,7 @@ namespace CyveZo.Algorithm.Dooku2
                     {
                         return (DfsInitErrorCode)messageCode.Value;
                     }
+                    return DfsInitErrorCode.ModellerError;
                 }
                 catch (Exception e)
                 {
