@@ -435,10 +435,11 @@ namespace CyveZo.Algorithm.Dooku2.Calibration
                 var layerItem = (PrivateAppCalibration)_hearingInstrument.Program.Blackboard.LayoutItems[PrivateAppCalibrationInformation.Name];
                 ((LayoutItem)layerItem).Read(_channel);
 
-                // FrmFilterMode is not read back and stays at its default.
+                // FrmFilterMode is read back along with the other values.
                 var privateAppStoreItem = new PrivateAppCalibrationData()
                 {
                     MicRearFilterCoefficients = layerItem.ZoomRearFilterCoefficients,
+                    FrmFilterMode = layerItem.FrmFilterMode,
                     OutputCalProdOffset = layerItem.OutputCalibrationProductionOffset,
                     InputCalProdOffset = layerItem.InputCalibrationProductionOffset
                 };
