@@ -1052,6 +1052,7 @@ namespace CyveZo.Algorithm.Dooku2
             frequencyLoweringPhsrotTargetFreqShift = Convert.ToString((short)(freqLowActualBandsplit.First() - compressionFactor * freqLowActualBandsplit.First()), CultureInfo.InvariantCulture);
         }
 
+        [PropertyTransformation]
         public static void CalculateFrequencyLoweringPhsrotActualFreqShift(int sampleRate, short blockSize, string frequencyLoweringPhsrotTargetFreqShift, out short frequencyLoweringPhsrotActualFreqShift)
         {
             short targetFreqShift           = Convert.ToInt16(frequencyLoweringPhsrotTargetFreqShift, CultureInfo.InvariantCulture);
