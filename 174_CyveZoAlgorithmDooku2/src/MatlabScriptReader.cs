@@ -5,6 +5,7 @@ using System.IO;
 using System.Linq;
 using System.Security.Permissions;
 using System.Text;
+using System.Text.RegularExpressions;
 using MathNet.Numerics.LinearAlgebra;
 
 namespace CyveZo.Algorithm.Dooku2
@@ -88,13 +89,13 @@ namespace CyveZo.Algorithm.Dooku2
         }
 
         /// <summary>
-        /// Returns the first line that contains the name anywhere; when several match, it prefers
-        /// the line whose text before '=' has exactly the name's length after trimming, e.g. "gain"
-        /// over "gainMax".
+        /// Returns the first line that assigns the whole name, also inside a logged string line
+        /// such as "if (...),s.msg={'a'};...", so "gain" never matches a line that only defines
+        /// "gainMax".
         /// </summary>
         private string FindVariable(string variable)
         {
-            var variableExpr = _lines.Where(s => s.IndexOf(variable, StringComparison.Ordinal) >= 0);
+            var variableExpr = _lines.Where(s => Regex.IsMatch(s, @"(^|[^\w.])" + Regex.Escape(variable.Trim()) + @"\s*="));
 
             IList<string> variables = variableExpr as IList<string> ?? variableExpr.ToList();
 
