@@ -87,8 +87,8 @@ namespace CyveZo.Algorithm.Dooku1
                 return;
             }
 
-            // Nothing reaches the file until here; the whole buffer is written in one go, so a
-            // writer that is only disposed or finalized saves nothing.
+            // Nothing reaches the file until here or Dispose; the whole buffer is written in one
+            // go, so a writer that is only finalized saves nothing.
             _textWriter.Write(_logStringBuilder.ToString());
             _textWriter.Flush();
             _textWriter.Close();
@@ -119,6 +119,12 @@ namespace CyveZo.Algorithm.Dooku1
             if (_disposed)
                 return;
 
+            if (disposing && Enabled && _textWriter != null)
+            {
+                _textWriter.Write(_logStringBuilder.ToString());
+                _textWriter.Flush();
+                Enabled = false;
+            }
             if (disposing && _textWriter != null)
                 _textWriter.Dispose();
 

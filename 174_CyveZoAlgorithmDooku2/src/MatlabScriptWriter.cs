@@ -13,10 +13,10 @@ namespace CyveZo.Algorithm.Dooku2
     public class MatlabScriptWriter : IDisposable
     {
         /// <summary>
-        /// Static, so every instance appends to the same buffer. Each Open replaces it, which drops
+        /// Per instance, so each writer keeps its own buffer. Each Open replaces it, which drops
         /// any text not yet written out by Close.
         /// </summary>
-        private static StringBuilder _logStringBuilder = new StringBuilder();
+        private StringBuilder _logStringBuilder = new StringBuilder();
         private bool _disposed;
         private string _matlabStructure;
         private TextWriter _textWriter;
@@ -68,6 +68,12 @@ namespace CyveZo.Algorithm.Dooku2
             if (_disposed)
                 return;
             // On the finalizer path the managed writer is not touched.
+            if (disposing && Enabled && _textWriter != null)
+            {
+                _textWriter.Write(_logStringBuilder.ToString());
+                _textWriter.Flush();
+                Enabled = false;
+            }
             if (disposing && _textWriter != null)
                 _textWriter.Dispose();
             _disposed = true;

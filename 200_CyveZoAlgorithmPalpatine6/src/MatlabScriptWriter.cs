@@ -120,8 +120,8 @@ namespace CyveZo.Algorithm.Palpatine6
         {
             if (traceEnabled)
             {
-                // Nothing reaches the file before this point. The whole buffer is written at once,
-                // so a run that never calls Close leaves the file empty.
+                // Nothing reaches the file before this point or Dispose. The whole buffer is written
+                // at once, so a run that neither closes nor disposes leaves the file empty.
                 try
                 {
                     // Close trace
@@ -151,6 +151,12 @@ namespace CyveZo.Algorithm.Palpatine6
             {
                 if (disposing)
                 {
+                    if (traceEnabled && tw != null)
+                    {
+                        tw.Write(logStringBuilder_.ToString());
+                        tw.Flush();
+                        traceEnabled = false;
+                    }
                     if (tw != null) tw.Dispose();
                 }
                 Disposed = true;
