@@ -152,9 +152,10 @@ namespace CyveZo.Algorithm.Dooku3
                         {
                             // With the boost active the omni path also matters, so the lower of
                             // the dual and omni gains is used above the omni curve's first
-                            // frequency. This reads MaximumStableGainOmni without the null check
-                            // done for the dual curve.
-                            maximumStableGainAfxMeasured = CalculateMin(dfsInitDataInUse.MaximumStableGainDual, dfsInitDataInUse.MaximumStableGainOmni);
+                            // frequency. A missing omni curve leaves the plain dual curve.
+                            maximumStableGainAfxMeasured = dfsInitDataInUse.MaximumStableGainOmni == null
+                                ? dfsInitDataInUse.MaximumStableGainDual.Clone()
+                                : CalculateMin(dfsInitDataInUse.MaximumStableGainDual, dfsInitDataInUse.MaximumStableGainOmni);
                         }
                     }
                     break;

@@ -46,6 +46,22 @@ namespace Algorithm.Dooku23.Tests
         }
 
         [Fact]
+        public void BoostedDualInputWithoutAnOmniCurveKeepsTheDualCurve()
+        {
+            var blackboard = new Blackboard();
+            blackboard.Add(new MeasuredMaximumStableGainInputs());
+            blackboard.Add(new AfxdfsMaximumStableGain());
+            new BlackboardsController().AddBlackboard(blackboard);
+            var properties = blackboard.Properties;
+            properties["InputMode"].Value = "AdaptiveDirectionality";
+            properties["DirectionalityBmnsMicrophoneNoiseLevelBoostEnable"].Value = true;
+
+            properties["DfsInitData"].Value = new DfsCalibration { Mode = DfsType.TypeOmniAndDual, Bandwidth = 8000, MaximumStableGainDual = Flat(30) };
+
+            Assert.Equal(new double[] { 30, 30 }, ((Curve)properties["MaximumStableGainMeasured"].Value).Decibels.ToArray());
+        }
+
+        [Fact]
         public void MieBlendedCurveRunsFromTheDualToTheMieCurveWithTheFactor()
         {
             var calibration = new DfsCalibration { MaximumStableGainDual = Flat(20), MaximumStableGainMie = Flat(40) };
