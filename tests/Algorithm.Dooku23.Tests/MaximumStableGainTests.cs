@@ -62,6 +62,15 @@ namespace Algorithm.Dooku23.Tests
         }
 
         [Fact]
+        public void MieBlendingIsAppliedWhenOnlyTheLastBandNeedsIt()
+        {
+            MieBlending.SyncMieBlending(new Vector(new[] { 1.0, 1.0, 1.0, 0.5 }), null, out var factor);
+
+            // 0.5 is -6.02 dB, limited to -7 dB; the band before it is set too.
+            Assert.Equal(new[] { 1.0, 1.0, 0.4467, 0.4467 }, factor.Select(d => System.Math.Round(d, 4)).ToArray());
+        }
+
+        [Fact]
         public void MieBlendedCurveRunsFromTheDualToTheMieCurveWithTheFactor()
         {
             var calibration = new DfsCalibration { MaximumStableGainDual = Flat(20), MaximumStableGainMie = Flat(40) };
