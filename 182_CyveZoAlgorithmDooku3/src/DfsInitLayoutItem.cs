@@ -241,10 +241,10 @@ namespace CyveZo.Algorithm.Dooku3
         [CustomDataSerializer(typeof(VectorSerializer))]
         public Vector DirGainMie
         {
-            // The getter converts with the New method but the setter with the Old one, so a value
-            // read here and written back is not converted symmetrically.
+            // The getter and the setter both convert with the New method, so a value read here and
+            // written back keeps its layout.
             get { return DfsCalibration.AfgcConvertMatrixToVectorNew(_dfsCalibration.DirGainMie); }
-            set { _dfsCalibration.DirGainMie = DfsCalibration.AfgcConvertVectorToMatrixOld(value); }
+            set { _dfsCalibration.DirGainMie = DfsCalibration.AfgcConvertVectorToMatrixNew(value); }
         }
 
         public int DirGainScaleBte
