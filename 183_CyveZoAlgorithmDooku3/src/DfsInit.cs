@@ -117,11 +117,12 @@ namespace CyveZo.Algorithm.Dooku3
             {
                 
                 // A modeller error carries its status code in Data; the first StatusCode entry is
-                // returned. Without such an entry execution falls through with null results.
+                // returned. Without such an entry DFSInitFailed is returned.
                 foreach (DictionaryEntry entry in exception.Data.Cast<DictionaryEntry>().Where(de => (String) de.Key == "StatusCode"))
                 {
                     return (DfsInitErrorCode)entry.Value;
                 }
+                return DfsInitErrorCode.DFSInitFailed;
             }
             catch (Exception exception)
             {
@@ -146,6 +147,7 @@ namespace CyveZo.Algorithm.Dooku3
                     {
                         return (DfsInitErrorCode)entry.Value;
                     }
+                    return DfsInitErrorCode.DFSInitFailed;
                 }
                 catch (Exception exception)
                 {
