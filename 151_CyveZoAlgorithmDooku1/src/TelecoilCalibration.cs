@@ -135,7 +135,7 @@ namespace CyveZo.Algorithm.Dooku1
 
         /// <summary>
         /// Keeps only the nearest power of two. For example, 3 becomes exponent 2 and reads back as
-        /// 4. Zero maps to 0 in both directions.
+        /// 4. A scale of 0 is written as exponent 0, and exponent 0 reads back as 1.
         /// </summary>
         private static SByte ConvertScale(Double value)
         {
@@ -154,7 +154,7 @@ namespace CyveZo.Algorithm.Dooku1
                 // From qX format
                 return Math.Pow(2, value);
             } 
-            return 0;
+            return 1;
         }
 
 

@@ -139,7 +139,7 @@ namespace CyveZo.Algorithm.Dooku2
 
         private static double ConvertScale(sbyte value)
         {
-            return value != 0 ? Math.Pow(2, value) : 0;
+            return Math.Pow(2, value);
         }
     }
 }
