@@ -494,6 +494,7 @@ namespace CyveZo.Algorithm.Dooku3
                     crit_cur = EvaluateCoefficients(b_cur, invFreqz.aCoeff, bulkDelay_unstable, wresp, G, f, Opticrit.output_error);
                     if (crit_cur < best_crit_value)
                     {
+                        best_crit_value = crit_cur;
                         b = b_cur;
                         a = invFreqz.aCoeff;
                         bulkDelay = bulkDelay_unstable;
