@@ -26,7 +26,7 @@ namespace CyveZo.Algorithm.Dooku3
         public void my_invfreqz(ComplexVector g, Vector w, int nb, int na, int nk, Vector wf, FreqStyle fstyle)
         {
             double weightDamping = .5;
-            FreqStyle initStyle = FreqStyle.LS;
+            FreqStyle initStyle = FreqStyle.LSQP;
 
 
 
@@ -61,8 +61,9 @@ namespace CyveZo.Algorithm.Dooku3
             }
 
 
-            // The highest delay that zPowers must cover, taken from the numerator index range.
-            int maxOrder = idx_b.Max() + 1;
+            // The highest delay that zPowers must cover, taken from the numerator index range and
+            // the denominator order.
+            int maxOrder = Math.Max(idx_b.Max(), na) + 1;
             // Same pattern as idx_a but shifted by one, so it addresses the a polynomial past its
             // leading 1.
             slice idx_aShifted = slice.init(idx_a.start + 1, idx_a.size, idx_a.stride);
@@ -306,7 +307,7 @@ namespace CyveZo.Algorithm.Dooku3
                         else
                         {
                             // With no starting vector supplied, a least-squares fit under the same
-                            // constraints supplies one. initStyle must stay LS and never IGN, or
+                            // constraints supplies one. initStyle must stay LSQP and never IGN, or
                             // this call would recurse without end.
                             Invfreqz initSolver = new Invfreqz
                             {
@@ -562,7 +563,7 @@ namespace CyveZo.Algorithm.Dooku3
 
         /// <summary>
         /// Pulls poles outside poleStabMax radially in to poleGoal·poleStabMax and clips
-        /// coefficients beyond absValMax to valGoal·absValMax, keeping their sign. It alternates
+        /// coefficients beyond absValMax to valGoal, keeping their sign. It alternates
         /// the two because each correction can undo the other. stabWasNeeded reports any change;
         /// stabFailed is set after the tries run out, and a is then left partly adjusted.
         /// </summary>
@@ -634,7 +635,7 @@ namespace CyveZo.Algorithm.Dooku3
                 {
                     // Clipping a coefficient moves the roots, which is why poles are checked again
                     // on the next pass of the loop.
-                    a[largeCoeffs] = valGoal * absValMax * Matlab.sign(a[largeCoeffs]);
+                    a[largeCoeffs] = valGoal * Matlab.sign(a[largeCoeffs]);
                     poles = Matlab.roots(a);
                     largePoles = Matlab.find(Matlab.abs(poles) > poleStabMax);
                     largeCoeffs =

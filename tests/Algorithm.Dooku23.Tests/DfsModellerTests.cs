@@ -27,6 +27,21 @@ namespace Algorithm.Dooku23.Tests
         }
 
         [Fact]
+        public void GaussNewtonFitWithoutAStartVectorRecoversTheFilter()
+        {
+            // b = z^-1 (0.5 + 0.3 z^-1), a = 1 - 0.5 z^-1; with no start vector the IGN fit starts from a least-squares fit.
+            var w = Matlab.linspace(0, 127, 128) * (Math.PI / 128);
+            var g = Matlab.freqz(new Vector(new[] { 0, 0.5, 0.3 }), new Vector(new[] { 1, -0.5 }), w);
+            var invFreqz = new Invfreqz();
+
+            invFreqz.my_invfreqz(g, w, 1, 1, 1, Vector.Ones(128), FreqStyle.IGN);
+
+            Assert.Equal(-0.5, invFreqz.aCoeff[1], 3);
+            Assert.Equal(0.5, invFreqz.bCoeff[1], 3);
+            Assert.Equal(0.3, invFreqz.bCoeff[2], 3);
+        }
+
+        [Fact]
         public void PathWithAPeakInItsTailIsRefusedAsNoisy()
         {
             // The tail (from 80 % of the path on) holds the path's largest peak: not 20 dB below it.
