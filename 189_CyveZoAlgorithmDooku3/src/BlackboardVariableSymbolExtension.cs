@@ -734,7 +734,7 @@ namespace CyveZo.Algorithm.Dooku3
 
         public static double GetMicrophoneCloggingDetectionSmoothAlphaFast(this ReadOnlyDictionary<string, VariableSymbol> variableSymbol, Channel channel) => GetValue<long>(variableSymbol, "mcd_smooth_alpha_fast", channel).FromFix48();
 
-        public static string SetMicrophoneCloggingDetectionCloggedThreshold(this ReadOnlyDictionary<string, VariableSymbol> firmwareVariables, Channel channel, int value) => SetValue<int>(firmwareVariables, "mcd_clogged_tolerance", value.ToDSPdB24(), channel);
+        public static string SetMicrophoneCloggingDetectionCloggedThreshold(this ReadOnlyDictionary<string, VariableSymbol> firmwareVariables, Channel channel, int value) => SetValue<int>(firmwareVariables, "mcd_clogged_threshold", value.ToDSPdB24(), channel);
 
         /// <summary>
         /// This reads "mcd_clogged_threshold" in the 24-bit dB format.
