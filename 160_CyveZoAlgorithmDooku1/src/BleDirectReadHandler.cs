@@ -43,12 +43,15 @@ namespace CyveZo.Algorithm.Dooku1
       dspSynchronizer.Synchronize(channel, SynchronizationType.Incremental);
 
       var timeoutDateTime = DateTime.Now;
-      // Polls every 100 ms and gives up after 15 seconds; the subscription is left in place when
-      // the timeout throws.
+      // Polls every 100 ms and gives up after 15 seconds; on timeout the subscription is removed
+      // and the read request ended before throwing.
       while (!_isCompleted)
       {
         if (DateTime.Now - timeoutDateTime > TimeSpan.FromMilliseconds(15000))
         {
+          channel.UnsubscribeNotification(BleFitCharacteristics.NotifyName, CheckNotification);
+          dspSynchronizer.Update(new DspCommand(commandId, false, new short[] { }), true);
+          dspSynchronizer.Synchronize(channel, SynchronizationType.Incremental);
           throw new BlackboardException("timeout for reading symbols over BLE");
         }
 

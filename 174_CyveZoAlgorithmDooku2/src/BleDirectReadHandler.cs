@@ -114,10 +114,13 @@ namespace CyveZo.Algorithm.Dooku2
             // Wait for command to be completed
             while (this._isCompleted == false)
             {
-                // On timeout the notification handler stays subscribed, because the unsubscribe
-                // below is never reached.
+                // On timeout the notification handler is unsubscribed and the request cleared
+                // before throwing.
                 if ((DateTime.Now - timeStart).TotalMilliseconds > 15000)
                 {
+                    channel.UnsubscribeNotification(BleFitCharacteristics.NotifyName, this.CheckNotification);
+                    synchronizer.Update(new DspCommand(directCommandId, false, new short[0]), true);
+                    synchronizer.Synchronize(channel, SynchronizationType.Incremental);
                     throw new BlackboardException("timeout for reading symbols over BLE");
                 }
 

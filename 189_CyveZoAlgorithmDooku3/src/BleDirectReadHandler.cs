@@ -134,12 +134,14 @@ namespace CyveZo.Algorithm.Dooku3
             TriggerCustomCmd(channel, directReadCommandId, commandIdValue, synchronizer);
 
             // The method polls every 100 ms and gives up after 15 s. On timeout the notification
-            // subscription stays in place and the command is not cleared.
+            // subscription is removed and the command is cleared before throwing.
             var startTime = DateTime.Now;
             while (!_isCompleted)
             {
                 if ((DateTime.Now - startTime).TotalMilliseconds > 15000) // 15 sec timeout
                 {
+                    channel.UnsubscribeNotification(BleFitCharacteristics.NotifyName, CheckNotification);
+                    ClearSynchronizer(channel, directReadCommandId, synchronizer);
                     throw new BlackboardException("timeout for reading symbols over BLE");
                 }
 

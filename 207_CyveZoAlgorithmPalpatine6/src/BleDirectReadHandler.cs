@@ -49,11 +49,15 @@ namespace CyveZo.Algorithm.Palpatine6
 
             DateTime syncStart = DateTime.Now;
 
-            // Polls every 100 ms and gives up after 15 s; a timeout throws while still subscribed.
+            // Polls every 100 ms and gives up after 15 s; a timeout unsubscribes and clears the
+            // command before throwing.
             while (!_isCompleted)
             {
                 if ((DateTime.Now - syncStart).TotalMilliseconds > 15000)
                 {
+                    channel.UnsubscribeNotification(BleFitCharacteristics.NotifyName, CheckNotification);
+                    syncer.Update(new DspCommand(commandId, false, new short[]{}), true);
+                    syncer.Synchronize(channel, SynchronizationType.Incremental);
                     throw new BlackboardException("timeout for reading symbols over BLE");
                 }
                 System.Threading.Thread.Sleep(100);
