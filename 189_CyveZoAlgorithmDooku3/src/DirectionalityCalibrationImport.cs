@@ -197,9 +197,8 @@ namespace CyveZo.Algorithm.Dooku3
         public Dictionary<string, int> FixedDirectionalityAdvancedMixingTaps()
         {
             var dirMixingTap = ReadAndValidate<int>("Dir.fd.beamformingMixing.firLength", _advancedFirTap);
-            // The key ends in a trailing space, so it only matches a property stored with that
-            // exact spelling.
-            var focusMixingTap = ReadAndValidate<int>("Dir.fd.focusMixing.firLength ", _advancedFirTap);
+            // The key follows the same naming as the beamforming mixing key above.
+            var focusMixingTap = ReadAndValidate<int>("Dir.fd.focusMixing.firLength", _advancedFirTap);
             // A result of 0 is treated as "missing", since 0 is not in the allowed tap list; both
             // taps must be present or the whole dictionary is null.
             return dirMixingTap == 0 || focusMixingTap == 0 ? null : new()
@@ -670,7 +669,7 @@ namespace CyveZo.Algorithm.Dooku3
         {
             // Each impulse response may hold 1 to 999 samples, and the value range is
             // unrestricted.
-            int[] dirChainRange = new[] { 1, 999 };
+            int[] dirChainRange = ConversionsExtensions.ToInt24(Matlab.colon(1, 999));
             var dirChainResponses = new DirChainResponses();
             foreach (ChainResponseBassBoostLevel bassBoostLevel in typeof(ChainResponseBassBoostLevel).GetEnumValues())
             {
