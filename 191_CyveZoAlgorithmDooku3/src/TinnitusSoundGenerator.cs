@@ -92,6 +92,9 @@ namespace CyveZo.Algorithm.Dooku3
             if (command == null)
                 return null;
 
+            if (!command.CustomData.Any())
+                return null;
+
             // the last entry IS equal to 'tsg_NoiseLevel'!
             return command.CustomData[7];
         }
@@ -102,6 +105,9 @@ namespace CyveZo.Algorithm.Dooku3
         {
             DspCommand command = commands.FirstOrDefault(cmd => cmd.Id == tsgNoiseLevelCommandId && cmd.IsCustom);
             if (command == null)
+                return null;
+
+            if (!command.CustomData.Any())
                 return null;
 
             // Turns the fixed-point factor back into whole dB. Rounding recovers the value encoded
@@ -117,6 +123,9 @@ namespace CyveZo.Algorithm.Dooku3
             if (command == null)
                 return null;
 
+            if (!command.CustomData.Any())
+                return null;
+
             return (short)Math.Round(20 * Math.Log10(command.CustomData[4].FromFix16()));
         }
 
@@ -126,6 +135,9 @@ namespace CyveZo.Algorithm.Dooku3
         {
             DspCommand command = commands.FirstOrDefault(cmd => cmd.Id == tsgNoiseLevelCommandId && cmd.IsCustom);
             if (command == null)
+                return null;
+
+            if (!command.CustomData.Any())
                 return null;
 
             return (short)Math.Round(20 * Math.Log10(command.CustomData[5].FromFix16()));
