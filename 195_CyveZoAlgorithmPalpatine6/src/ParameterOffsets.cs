@@ -63,9 +63,9 @@ namespace CyveZo.Algorithm.Palpatine6
             if (obj == null || obj.GetType() != typeof(ParameterOffsets))
                 return false;
 
-            // The tables are compared by reference, so two separately parsed instances with
-            // identical content compare unequal.
-            if ((object)((ParameterOffsets)obj).offsetInfos_ != (object)this.offsetInfos_)
+            // The tables are compared by content: the same keys, with calculators whose text
+            // forms match.
+            if (((ParameterOffsets)obj).offsetInfos_.Count != this.offsetInfos_.Count)
                 return false;
 
             foreach (string offsetKey in ((ParameterOffsets)obj).offsetInfos_.Keys)
@@ -73,7 +73,7 @@ namespace CyveZo.Algorithm.Palpatine6
                 if (this.offsetInfos_.Keys.Contains(offsetKey) == false)
                     return false;
 
-                if ((object)this.offsetInfos_[offsetKey] != (object)((ParameterOffsets)obj).offsetInfos_[offsetKey])
+                if (this.offsetInfos_[offsetKey].ToString() != ((ParameterOffsets)obj).offsetInfos_[offsetKey].ToString())
                     return false;
             }
 
