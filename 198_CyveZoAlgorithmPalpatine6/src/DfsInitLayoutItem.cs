@@ -258,7 +258,7 @@ namespace CyveZo.Algorithm.Palpatine6
                 // 255. More than two values go out of bounds.
                 var delays = new Byte[2];
                 for (int i = 0; i < value.Length; i++)
-                    delays[i] = (byte)(Math.Max((double) sbyte.MinValue, Math.Min((double)sbyte.MaxValue, value[i])));
+                    delays[i] = (byte)(sbyte)(Math.Max((double) sbyte.MinValue, Math.Min((double)sbyte.MaxValue, value[i])));
                 SetRange((int) DataLayout.BulkDelays, delays);
             }
         }

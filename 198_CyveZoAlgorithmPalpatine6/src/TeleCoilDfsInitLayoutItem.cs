@@ -129,7 +129,7 @@ namespace CyveZo.Algorithm.Palpatine6
                 // There is one signed delay byte; more than one value goes out of bounds.
                 var delays = new Byte[1];
                 for (int i = 0; i < value.Length; i++)
-                    delays[i] = (byte) (Math.Max((double) sbyte.MinValue, Math.Min((double) sbyte.MaxValue, value[i])));
+                    delays[i] = (byte) (sbyte) (Math.Max((double) sbyte.MinValue, Math.Min((double) sbyte.MaxValue, value[i])));
                 SetRange((int) DataLayout.BulkDelays, delays);
             }
         }
