@@ -557,6 +557,7 @@ namespace CyveZo.Algorithm.Palpatine6
                         b = bc1;
                         a = invF.aCoeff;
                         bulkDelay = a_bar_bd;
+                        min_fit = resid_bd;
                         log.Write("Warning",
                             Resources.AnInitiallyUnstableSolution.ToString(CultureInfo.InvariantCulture));
                     }
