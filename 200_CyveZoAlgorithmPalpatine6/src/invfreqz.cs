@@ -79,7 +79,7 @@ namespace CyveZo.Algorithm.Palpatine6
                 throw new ArgumentException("W has values outside the interval [0,pi]");
             }
             
-            var nt = Convert.ToInt32(idx_b.Max()) + 1;
+            var nt = Math.Max(Convert.ToInt32(idx_b.Max()) + 1, na);
 
             // Positions of the fitted denominator coefficients inside a, shifted by one because
             // a[0] is fixed at 1.
@@ -230,7 +230,7 @@ namespace CyveZo.Algorithm.Palpatine6
                             // Poles are pushed to 0.99*max_abs_pole and coefficients to
                             // 0.999*max_absval_a, slightly inside the limits, so the later strict
                             // checks still pass after rounding.
-                            StabilizePoles(est[slice.init(0, na, 1)], idx_a, max_abs_pole, max_absval_a, .99 * max_abs_pole, .999 * max_absval_a, out Vector a_1, out bool stabWasNeeded, out bool stabFailed);
+                            StabilizePoles(est[slice.init(0, na, 1)], idx_a, max_abs_pole, max_absval_a, .99, .999, out Vector a_1, out bool stabWasNeeded, out bool stabFailed);
                             if (stabWasNeeded && !stabFailed)
                             {
                                 est[slice.init(0, na, 1)] = a_1[idx_a_1];
@@ -311,7 +311,8 @@ namespace CyveZo.Algorithm.Palpatine6
                             // reduced order nb is passed because this call increments it again.
                             invfreqz tempInvfreqz = new invfreqz();
                             tempInvfreqz.idx_a = idx_a;
-                            tempInvfreqz.my_invfreqz(g, w, nb, na, nk,wf,FreqStyle.LS);
+                            tempInvfreqz.shutup = true;
+                            tempInvfreqz.my_invfreqz(g, w, nb, na, nk,wf,FreqStyle.LSQP);
                             est = Matlab.valcat(tempInvfreqz.aCoeff[idx_a_1], tempInvfreqz.bCoeff[idx_b]);
                         }
 
@@ -322,7 +323,7 @@ namespace CyveZo.Algorithm.Palpatine6
                         init[0] = 1;
                         // The start point is projected with 0.98 and 0.998 margins before its
                         // feasibility is checked.
-                        StabilizePoles(est[slice.init(0, na,1)], idx_a, max_abs_pole, max_absval_a, 0.980000 * max_abs_pole, 0.998000 * max_absval_a, out Vector a_temp, out bool stabWasNeeded, out bool stabFailed);
+                        StabilizePoles(est[slice.init(0, na,1)], idx_a, max_abs_pole, max_absval_a, 0.980000, 0.998000, out Vector a_temp, out bool stabWasNeeded, out bool stabFailed);
                         if (stabWasNeeded && !stabFailed)
                         {
                             est[slice.init(0, na,1)] = a_temp[idx_a_1];
@@ -417,7 +418,7 @@ namespace CyveZo.Algorithm.Palpatine6
                                 gam = gam/2;
                                 if (proj)
                                 {
-                                    StabilizePoles(initck[slice.init(0, na,1)], idx_a, max_abs_pole, max_absval_a, 0.98 * max_abs_pole, 0.998 * max_absval_a, out a_temp, out stabWasNeeded, out stabFailed); //Stabilize poles
+                                    StabilizePoles(initck[slice.init(0, na,1)], idx_a, max_abs_pole, max_absval_a, 0.98, 0.998, out a_temp, out stabWasNeeded, out stabFailed); //Stabilize poles
                                     if (stabFailed) continue;
 
                                     if (stabWasNeeded)

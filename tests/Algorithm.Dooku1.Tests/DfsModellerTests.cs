@@ -26,5 +26,18 @@ namespace Algorithm.Dooku1.Tests
             // A reduced-order model: the output error stays 10 dB under the path's power.
             Assert.True(error < 0.1 * Matlab.sum(Matlab.pow(Matlab.abs(measured), 2)) / f.Length);
         }
+
+        [Fact]
+        public void FitFindsMorePolesThanZeroPositions()
+        {
+            // One zero after one sample of delay, four poles: the denominator reaches past the numerator's powers.
+            var f = Matlab.linspace(0, 63, 64) * (Math.PI / 64);
+            var g = Matlab.freqz(new Vector(new[] { 0, 0.5 }), new Vector(new[] { 1, -0.5, 0.2, -0.1, 0.05 }), f);
+            var fit = new invfreqz();
+
+            fit.my_invfreqz(g, f, 0, 4, 1, new Vector(f.Length, 1.0), FreqStyle.LSQP);
+
+            Assert.Equal(new[] { 1, -0.5, 0.2, -0.1, 0.05 }, fit.aCoeff.ToArray(), (x, y) => Math.Abs(x - y) < 1e-6);
+        }
     }
 }
