@@ -226,8 +226,9 @@ namespace CyveZo.Algorithm.Palpatine6.Calibration
             variableSymbol.Value = (short)0;
             variableSymbol.Write(channel);
             
-            // Preset as the failure status; it stays unless a later step sets another.
-            SetFirmwareStatus("Start address is wrong.", DirectionalityCalibrationStatusCode.FirmwareConfigurationError);
+            // Set as the failure status only when no start address is found.
+            if (StartAddress == 0)
+                SetFirmwareStatus("Start address is wrong.", DirectionalityCalibrationStatusCode.FirmwareConfigurationError);
 
             if (StartAddress != 0)
             {
