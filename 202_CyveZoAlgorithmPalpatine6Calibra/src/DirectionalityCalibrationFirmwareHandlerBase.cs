@@ -60,8 +60,8 @@ namespace CyveZo.Algorithm.Palpatine6.Calibration
         protected bool IsDspRunning()
         {
 
-            // Always reads the default symbol name, not the one passed to the constructor.
-            this.lastBootIndicator = GetSymbol(DirectionalityCalibrationFirmwareHandlerBase.BOOT_INDICATOR_SYMBOL_NAME);
+            // Reads the symbol name passed to the constructor.
+            this.lastBootIndicator = GetSymbol(this.bootIndicatorSymbolName);
             if (this.lastBootIndicator == DirectionalityCalibrationFirmwareHandlerBase.dspRunningFlag)
             {
                 this.isStarted = true;
