@@ -913,17 +913,17 @@ namespace CyveZo.Algorithm.Palpatine6.Calibration
             // brace split.
             string tempStr = coeffArray[0].Split(',')[0];
             // Throws IndexOutOfRangeException when the first token has no opening brace.
-            intArray[0] = System.Convert.ToDouble(tempStr.Split('{')[1]);
+            intArray[0] = System.Convert.ToDouble(tempStr.Split('{')[1], System.Globalization.CultureInfo.InvariantCulture);
             for (int i = 1; i < tempLoopLength; i++)
             {
-                intArray[i] = System.Convert.ToDouble(coeffArray[i].Split(',')[0]);
+                intArray[i] = System.Convert.ToDouble(coeffArray[i].Split(',')[0], System.Globalization.CultureInfo.InvariantCulture);
             }
             // Fewer than 32 tokens throws IndexOutOfRangeException here or in the loop. Tokens
             // after index 31 are ignored.
             tempStr = coeffArray[tempLoopLength].Split(',')[0];
             // Example: "0.125}" becomes "0.125". If the list has more than 32 values, token 31 has
             // no closing brace and is still parsed whole after its comma is cut.
-            intArray[tempLoopLength] = System.Convert.ToDouble(tempStr.Split('}')[0]);
+            intArray[tempLoopLength] = System.Convert.ToDouble(tempStr.Split('}')[0], System.Globalization.CultureInfo.InvariantCulture);
 
             return intArray;
         }
