@@ -233,10 +233,13 @@ namespace CyveZo.Algorithm.Palpatine6.Calibration
                     if (text != null && text.Length > 2 && !text.StartsWith("//"))
                     {
                         KeyValuePair<string, string> pair = RawImportOfKey(text);
-                        // Keys are added with Dictionary.Add, so a repeated key, such as a second
-                        // line with no "=", throws. Loading twice into the same handler also
-                        // throws, because earlier keys are kept.
-                        importFromMatLab.Add(pair.Key, pair.Value);
+                        // Keys are added with Dictionary.Add, so a repeated key that holds a value
+                        // throws, while a repeated line with no "=" is kept only once. Loading twice
+                        // into the same handler also throws, because earlier keys are kept.
+                        if (pair.Value.Length > 0 || importFromMatLab.Data == null || !importFromMatLab.Data.ContainsKey(pair.Key))
+                        {
+                            importFromMatLab.Add(pair.Key, pair.Value);
+                        }
                     }
                 }
             }
