@@ -70,16 +70,17 @@ namespace CyveZo.Algorithm.Palpatine6
         private int FindCenterIndex(int frequency)
         {
             // Search starts at 1 so that the window's lower neighbour, centerIndex - 1, is never
-            // negative. Only an exact match counts; the first match wins when values repeat.
-            for (var index = 1; index < effectiveMaximumStableGainFrequenciesRef.Length; index++)
+            // negative, and stops before the last entry so that centerIndex + 1 stays in range.
+            // Only an exact match counts; the first match wins when values repeat.
+            for (var index = 1; index < effectiveMaximumStableGainFrequenciesRef.Length - 1; index++)
             {
                 if (effectiveMaximumStableGainFrequenciesRef[index] == frequency)
                 {
                     return index;
                 }
             }
-            // A frequency in range but absent from the effective list, or present only at index 0,
-            // ends up here.
+            // A frequency in range but absent from the effective list, or present only at the first
+            // or last index, ends up here.
             throw new AlgorithmException("EffectiveMaximumStableGainFrequencies is not configured properly.");
         }
     }
