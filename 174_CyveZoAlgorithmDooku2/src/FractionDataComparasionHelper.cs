@@ -65,8 +65,9 @@ namespace CyveZo.Algorithm.Dooku2
             if (bLongBits < 0)
                 bLongBits = Int64.MinValue - bLongBits;
 
-            // The subtraction can overflow for operands of opposite sign that are far apart.
-            if (Math.Abs(aLongBits - bLongBits) <= maxUnitsAllowed) return true;
+            // The distance is kept unsigned so operands far apart with opposite signs cannot overflow it.
+            UInt64 distance = unchecked(aLongBits >= bLongBits ? (UInt64)(aLongBits - bLongBits) : (UInt64)(bLongBits - aLongBits));
+            if (distance <= (UInt64)maxUnitsAllowed) return true;
             return false;
 
         }

@@ -55,8 +55,9 @@ namespace CyveZo.Algorithm.Palpatine6
             long IntB = BitConverter.DoubleToInt64Bits(B);
             if (IntB < 0) IntB = Int64.MinValue - IntB;
 
-            // Operands far apart with opposite signs can overflow this subtraction.
-            if (Math.Abs(IntA - IntB) <= MaxUnitsAllowed)
+            // The distance is kept unsigned so operands far apart with opposite signs cannot overflow it.
+            ulong Distance = unchecked(IntA >= IntB ? (ulong)(IntA - IntB) : (ulong)(IntB - IntA));
+            if (Distance <= (ulong)MaxUnitsAllowed)
             {
                 return true;
             }
