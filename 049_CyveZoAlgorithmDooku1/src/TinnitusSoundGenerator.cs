@@ -103,8 +103,8 @@ namespace CyveZo.Algorithm.Dooku1
                 customData.Add(tsg_NoiseLevel); // This is necessary for decoding. Other possibility is to let encoder only take 9 input parameters and have 10. parameter with output data, but there is a problem with the only-concern mechanism
             }
 
-            // When disabled the command is still sent, but with empty custom data, so the decoders
-            // would find no entries at indices 3 to 7.
+            // When disabled the command is still sent, but with empty custom data, which the decoders
+            // read back as null.
             return new DspCommand(tsgNoiseLevelCommandId, false, customData.ToArray());
         }
 
@@ -116,7 +116,7 @@ namespace CyveZo.Algorithm.Dooku1
 
             // Index 7 holds the noise level exactly as it was entered, so it is returned without
             // converting back from the linear value.
-            return cmd?.CustomData[7];
+            return cmd == null || !cmd.CustomData.Any() ? (short?)null : cmd.CustomData[7];
         }
 
         [PropertyDecoder("Tsg.NSLowGain")]
@@ -127,7 +127,7 @@ namespace CyveZo.Algorithm.Dooku1
 
             // Gains are stored as 10^(dB/20) in Fix16 and converted back here, rounded to whole
             // dB; e.g. -6 dB is stored as about 0.501 and read back as -6.
-            return cmd == null
+            return cmd == null || !cmd.CustomData.Any()
                     ? (short?)null
                     : (short)Math.Round(20 * Math.Log10(cmd.CustomData[3].FromFix16()));
         }
@@ -138,7 +138,7 @@ namespace CyveZo.Algorithm.Dooku1
         {
             var cmd = commands.FirstOrDefault(c => c.Id == tsgNoiseLevelCommandId && c.IsCustom);
 
-            return cmd == null
+            return cmd == null || !cmd.CustomData.Any()
                     ? (short?)null
                     : (short)Math.Round(20 * Math.Log10(cmd.CustomData[4].FromFix16()));
         }
@@ -149,7 +149,7 @@ namespace CyveZo.Algorithm.Dooku1
         {
             var cmd = commands.FirstOrDefault(c => c.Id == tsgNoiseLevelCommandId && c.IsCustom);
 
-            return cmd == null
+            return cmd == null || !cmd.CustomData.Any()
                     ? (short?)null
                     : (short)Math.Round(20 * Math.Log10(cmd.CustomData[5].FromFix16()));
         }

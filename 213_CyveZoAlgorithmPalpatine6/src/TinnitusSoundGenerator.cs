@@ -136,7 +136,7 @@ namespace CyveZo.Algorithm.Palpatine6
             IEnumerable<short[]> query = from cmd in commands
                                          where cmd.Id == tsg_NoiseLevelCommandId && cmd.IsCustom
                                          select cmd.CustomData;
-            if (query.Count() != 0)
+            if (query.Count() != 0 && query.First().Length > VARIABLE_NUMBER_TO_CONFIGURE + 1)
             {
                 // Index 14 is the last entry, where the encoder stores the raw 0..100 level rather
                 // than the scaled amplitude.
@@ -152,7 +152,7 @@ namespace CyveZo.Algorithm.Palpatine6
             IEnumerable<short[]> query = from cmd in commands
                                          where cmd.Id == tsg_NoiseLevelCommandId && cmd.IsCustom
                                          select cmd.CustomData;
-            if (query.Count() != 0)
+            if (query.Count() != 0 && query.First().Length > 3)
             {
                 // This reverses the 128/3 scaling, and the short cast truncates toward zero. For
                 // example, 256 reads back as 6.
@@ -168,7 +168,7 @@ namespace CyveZo.Algorithm.Palpatine6
             IEnumerable<short[]> query = from cmd in commands
                                          where cmd.Id == tsg_NoiseLevelCommandId && cmd.IsCustom
                                          select cmd.CustomData;
-            if (query.Count() != 0)
+            if (query.Count() != 0 && query.First().Length > 4)
             {
                 return (short)(query.First()[4] / 128.0 * 3.0);
             }
@@ -182,7 +182,7 @@ namespace CyveZo.Algorithm.Palpatine6
             IEnumerable<short[]> query = from cmd in commands
                                          where cmd.Id == tsg_NoiseLevelCommandId && cmd.IsCustom
                                          select cmd.CustomData;
-            if (query.Count() != 0)
+            if (query.Count() != 0 && query.First().Length > 11)
             {
                 // This reverses the linear-to-fixed conversion and returns whole dB. For example,
                 // a factor of 0.0316 reads back as -30.
@@ -198,7 +198,7 @@ namespace CyveZo.Algorithm.Palpatine6
             IEnumerable<short[]> query = from cmd in commands
                                          where cmd.Id == tsg_NoiseLevelCommandId && cmd.IsCustom
                                          select cmd.CustomData;
-            if (query.Count() != 0)
+            if (query.Count() != 0 && query.First().Length > 12)
             {
                 return (short)(Math.Round(20 * Math.Log10(Conversions.SFix162Single(query.First()[12]))));
             }
@@ -212,7 +212,7 @@ namespace CyveZo.Algorithm.Palpatine6
             IEnumerable<short[]> query = from cmd in commands
                                          where cmd.Id == tsg_NoiseLevelCommandId && cmd.IsCustom
                                          select cmd.CustomData;
-            if (query.Count() != 0)
+            if (query.Count() != 0 && query.First().Length > 13)
             {
                 return (short)(Math.Round(20 * Math.Log10(Conversions.SFix162Single(query.First()[13]))));
             }
