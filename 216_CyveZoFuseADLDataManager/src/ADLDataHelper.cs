@@ -27,7 +27,7 @@ namespace CyveZo.Fuse.ADLDataManager
 
             ADLData adlData = null;
             // The cast gives null if the preference is missing or of another type, and
-            // prefSetting.Value is read further down without a null check.
+            // then demo data is not used.
             PreferenceBool prefSetting = session.FindPreference("ShowADLDemoData") as PreferenceBool;
             ActiveProduct currentHearingInstrument = session.GetActiveProduct(side);
             if (null != currentHearingInstrument)
@@ -37,7 +37,7 @@ namespace CyveZo.Fuse.ADLDataManager
                 {
                     // Demo data is only a fallback: when the device or host holds parameters, the
                     // assignments below replace it.
-                    if (prefSetting.Value)
+                    if (prefSetting != null && prefSetting.Value)
                     {
                         adlData = adl.DemoData;
                     }
