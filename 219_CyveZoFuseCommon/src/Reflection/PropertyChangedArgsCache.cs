@@ -9,7 +9,7 @@ namespace CyveZo.Fuse.Common.Reflection
     {
         /// <summary>
         /// Static, so all instances share one cache regardless of the resolver passed in; a plain
-        /// Dictionary, so access from several threads is not synchronized.
+        /// Dictionary, so access from several threads is synchronized by locking on it.
         /// </summary>
         private static readonly Dictionary<string, PropertyChangedEventArgs> _CachedArgs = new Dictionary<string, PropertyChangedEventArgs>();
 
@@ -26,11 +26,14 @@ namespace CyveZo.Fuse.Common.Reflection
             string key = propertyName ?? string.Empty;
             // Each distinct name is allocated once and the same args object is handed out
             // afterwards.
-            if (!_CachedArgs.ContainsKey(key))
+            lock (_CachedArgs)
             {
-                _CachedArgs[key] = new PropertyChangedEventArgs(key);
+                if (!_CachedArgs.ContainsKey(key))
+                {
+                    _CachedArgs[key] = new PropertyChangedEventArgs(key);
+                }
+                return _CachedArgs[key];
             }
-            return _CachedArgs[key];
         }
 
         public virtual PropertyChangedEventArgs GetArgs<T>(Expression<Func<T>> expression)
