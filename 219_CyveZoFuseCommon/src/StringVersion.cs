@@ -61,7 +61,7 @@ namespace CyveZo.Fuse.Common
 
 		public override int GetHashCode()
 		{
-			return _Id.GetHashCode();
+			return (Name == null ? 0 : Name.GetHashCode()) ^ (Version == null ? 0 : Version.GetHashCode());
 		}
 
 		public override string ToString()

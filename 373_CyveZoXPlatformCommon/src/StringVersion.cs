@@ -16,8 +16,7 @@ namespace CyveZo.XPlatform.Common
         #region private members
 
         /// <summary>
-        /// Each instance takes a fresh number from this counter, and the hash code is built on it
-        /// rather than on Name or Version.
+        /// Each instance takes a fresh number from this counter.
         /// </summary>
         private static int _NextId;
         private readonly int _Id;
@@ -186,14 +185,13 @@ namespace CyveZo.XPlatform.Common
 
         public override bool Equals(object obj)
         {
-            // Equal by Name and Version, while GetHashCode uses the per-instance id, so two equal
-            // values can give different hash codes.
+            // Equal by Name and Version, the same two values GetHashCode is built on.
             return obj is StringVersion && (this == (StringVersion)obj);
         }
 
         public override int GetHashCode()
         {
-            return _Id.GetHashCode();
+            return (Name == null ? 0 : Name.GetHashCode()) ^ (Version == null ? 0 : Version.GetHashCode());
         }
 
         public override string ToString()

@@ -29,6 +29,13 @@ namespace Fuse.Tests
         }
 
         [Fact]
+        public void EqualStringVersionsAreFoundInASet()
+        {
+            var versions = new System.Collections.Generic.HashSet<StringVersion> { new StringVersion("Dooku.Rules.2.5") };
+            Assert.Contains(new StringVersion("Dooku.Rules.2.5"), versions);
+        }
+
+        [Fact]
         public void DesAndGZipFilesRoundTrip()
         {
             string folder = Directory.CreateTempSubdirectory().FullName;
