@@ -420,9 +420,8 @@ namespace CyveZo.Fuse.Common
 
                 SysCurvePoint leftPoint = Pairs[freq];
                 SysCurvePoint rightPoint = curve.Pairs[freq];
-                // A null point on this side throws here, while a null on the other side only makes
-                // the comparison fail.
-                if (!leftPoint.Equals(rightPoint))
+                // Two null points count as equal; a null on only one side makes the comparison fail.
+                if (leftPoint == null ? rightPoint != null : !leftPoint.Equals(rightPoint))
                     return false;
             }
 
@@ -451,7 +450,7 @@ namespace CyveZo.Fuse.Common
                     SysCurvePoint right = curve.Pairs[freq];
                     // The result is true as soon as one shared frequency is higher; frequencies
                     // found only on one side are ignored.
-                    if (left.GreaterThan(right)) return true;
+                    if (left != null && left.GreaterThan(right)) return true;
                 }
             }
             return false;
@@ -691,11 +690,11 @@ namespace CyveZo.Fuse.Common
         {
             //  create a new key/value mapping in a list for the clone.
             SortedList<double, SysCurvePoint> clonedDict = new SortedList<double, SysCurvePoint>();
-            foreach (SysCurvePoint p in this.Pairs.Values)
+            foreach (var pair in this.Pairs)
             {
                 //  clones a deep copy of the pair and returns the copy.
-                var c = p.Clone();
-                clonedDict.Add(c.Frequency, c);
+                var c = pair.Value == null ? null : pair.Value.Clone();
+                clonedDict.Add(c != null ? c.Frequency : pair.Key, c);
             }
 
             //  create a new curve, we clone the SortedList<double, SysCurvePoint> in that constructor

@@ -29,6 +29,17 @@ namespace Fuse.Tests
         }
 
         [Fact]
+        public void SysCurveWithAnUnsetPointClonesAndCompares()
+        {
+            var pairs = new System.Collections.Generic.SortedList<double, SysCurvePoint> { { 500, new SysCurvePoint(500, 20) }, { 1000, null } };
+            var curve = new SysCurve(pairs, CurveTypes.Gain, InputLevels.DB65);
+
+            var copy = curve.Clone();
+            Assert.Null(copy.Pairs[1000]);
+            Assert.True(curve.Equals(copy));
+        }
+
+        [Fact]
         public void EqualStringVersionsAreFoundInASet()
         {
             var versions = new System.Collections.Generic.HashSet<StringVersion> { new StringVersion("Dooku.Rules.2.5") };
