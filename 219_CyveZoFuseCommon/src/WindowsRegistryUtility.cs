@@ -90,15 +90,15 @@ namespace CyveZo.Fuse.Common
         #region Private Methods
         private static ServiceRunningStates GetDataServiceCanRunState()
         {
-            // Starts as CannotRun; TryParse overwrites the out value even on failure, so
-            // unparsable text ends as the enum default, not CannotRun.
-            ServiceRunningStates result = ServiceRunningStates.CannotRun;
+            // Starts as Undefined; TryParse overwrites the out value even on failure, so
+            // unparsable text ends as the enum default.
+            ServiceRunningStates result = ServiceRunningStates.Undefined;
 
             string regkeyPath = @"SOFTWARE\GN CyveZo\Data Analytics";
             string regkeyName = "CanRunService";
 
             string svalueData = ReadValueDataFromLocalMachineRegkey(regkeyPath, regkeyName);
-            // An empty or absent value keeps CannotRun rather than Undefined.
+            // An empty or absent value keeps Undefined.
             if (!string.IsNullOrEmpty(svalueData))
             {
                 Enum.TryParse<ServiceRunningStates>(svalueData, out result);
