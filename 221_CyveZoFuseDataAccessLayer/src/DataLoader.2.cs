@@ -798,7 +798,7 @@ namespace CyveZo.Fuse.DataAccessLayer
             }
 
             bool retVal = false;
-            if (!string.IsNullOrEmpty(CurrentVersion))
+            if (!string.IsNullOrEmpty(CurrentVersion) && !string.IsNullOrEmpty(dataVersion))
             {
                 // Both versions are compared as Major.Minor decimal numbers, so "2.1" and "2.10"
                 // count as equal. Only an exact numeric match returns true, and an empty
@@ -822,7 +822,7 @@ namespace CyveZo.Fuse.DataAccessLayer
             {
                 // Writes the same "(path dB)" form that LoadTargetRuleOffsets parses, keyed in
                 // ascending path order by the SortedList.
-                pairs.AppendFormat("({0} {1})", path, list[path]);
+                pairs.AppendFormat(CultureInfo.InvariantCulture, "({0} {1})", path, list[path]);
             }
 
             return pairs.ToString();
