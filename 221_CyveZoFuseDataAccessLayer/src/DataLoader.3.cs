@@ -151,9 +151,8 @@ namespace CyveZo.Fuse.DataAccessLayer
                             // xmlMktPref must have been loaded before saving the Market layer.
                             xDoc = new XDocument(xmlMktPref);
                             xDoc.Elements().First().Element("Preferences").ReplaceWith(xPref);
-                            // A bare file name, so it resolves against the process working
-                            // directory rather than MarketFilesPath.
-                            filePath = "Market.pref";
+                            // Saved to the same market file the layer is loaded from.
+                            filePath = GetSlPMarketPref(MarketFilesPath, CommonAppData, BrandName) ?? Path.Combine(MarketFilesPath, "Market.pref");
                             break;
                     }
                     // Nothing is written when the layer has no preference elements, which leaves
