@@ -574,10 +574,10 @@ namespace CyveZo.Fuse.DataAccessLayer
                         else
                         {
                             XElement requiredFeature = RootElement.Element("ProductData").Element("ProgramFeatures").Element(featureName);
-                            // Each iteration overwrites the flag, so only the last required
-                            // feature decides whether the environment is dropped. The feature
+                            // Once set, the flag stays set, so any missing required feature
+                            // drops the environment. The feature
                             // counts as missing only when it fails all three filters.
-                            bRequiredFeatureMissing = (!MatchesPP(requiredFeature, filter) && !MatchesFF(requiredFeature, filter) && !MatchesEV(requiredFeature, filter));
+                            bRequiredFeatureMissing |= (!MatchesPP(requiredFeature, filter) && !MatchesFF(requiredFeature, filter) && !MatchesEV(requiredFeature, filter));
                         }
                     }
                     if (!bRequiredFeatureMissing)
