@@ -104,7 +104,7 @@ namespace CyveZo.Fuse.DataAccessLayer
                                         // default whose default EV filter matches this environment
                                         // number. Null is stored if none matches.
                                         featureEnv.DefaultFeatureValue = featureEnv.Value = featureEnv.Values.Values.ToList().Find(val => val.IsDefault && FilterMatches(val.lIsDefaultEV,e.Number));
-                                        featureEnv.DefaultFactoryFeatureValue = featureEnv.Value = featureEnv.Values.Values.ToList().Find(val => val.IsFactoryDefault && FilterMatches(val.lIsFactoryDefaultEV, e.Number));
+                                        featureEnv.DefaultFactoryFeatureValue = featureEnv.Values.Values.ToList().Find(val => val.IsFactoryDefault && FilterMatches(val.lIsFactoryDefaultEV, e.Number));
                                     }
                                     else if (featureEnv.Values.Values.Count == 1)
                                     {
@@ -511,8 +511,8 @@ namespace CyveZo.Fuse.DataAccessLayer
                     }
                     else if(featureObj.DataType != "EVFT.PNR" && featureObj.DataType != "EVFT.Volume")
                     {
-                        // Add throws on a duplicate ID. The handler then stops loading the
-                        // remaining features of this group.
+                        // Add throws on a duplicate ID. LoadFeatureData's handler then stops
+                        // loading the remaining features and reports false.
                         activeProdObj.AllFeatures.Add(featureObj.ID, featureObj);
                         // Program features go only into AllFeatures. Only core (HI) features are
                         // also placed in HIFeatures.
@@ -536,7 +536,7 @@ namespace CyveZo.Fuse.DataAccessLayer
                                 //select only values that matched to this environment number
                                 featureEnv.Values = featureEnv.Values.Where(fv => MatchesEV(fv.Value, e.Number)).ToDictionary(fv => fv.Key, fv => fv.Value);
 
-                                // The enum branch uses the type read before cloning. Unlike the
+                                // The enum branch uses the type read before cloning. Like the
                                 // environment list loader, it leaves Value as the environment
                                 // default rather than the factory default.
                                 if (strFeatureDataType == "Enum")
@@ -587,9 +587,9 @@ namespace CyveZo.Fuse.DataAccessLayer
                 }
 
             }
-            catch (Exception e)
+            catch (Exception)
             {
-                ExceptionHandler.HandleException(e);
+                throw;
             }
 
         }
