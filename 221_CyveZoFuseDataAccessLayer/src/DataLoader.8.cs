@@ -521,7 +521,7 @@ namespace CyveZo.Fuse.DataAccessLayer
             List<string> environments = new List<string>();
 
             // loop through EV Element to find matching environments
-            foreach (XElement xEV in RootElement.Element("EV").Elements().Where(e => (evVal & (BigInteger)(1u << (int)e.Attribute("BitInx"))) != 0))
+            foreach (XElement xEV in RootElement.Element("EV").Elements().Where(e => (evVal & (BigInteger.One << (int)e.Attribute("BitInx"))) != 0))
             {
                 environments.Add(xEV.Name.LocalName);
             }
