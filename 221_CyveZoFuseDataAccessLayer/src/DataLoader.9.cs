@@ -261,7 +261,7 @@ namespace CyveZo.Fuse.DataAccessLayer
                     }
 
                     // Sets the Startup environment of the program.
-                    if (string.IsNullOrEmpty(activeProductObj.AvailablePrograms[0].DefaultEnvironmentName))
+                    if (string.IsNullOrEmpty(programSlotObj.DefaultEnvironmentName))
                     {
                         programSlotObj.DefaultEnvironmentName = GetDefaultProgramEnvironment(currentProgramElements, activeProductObj.ProductStore);
                     }
