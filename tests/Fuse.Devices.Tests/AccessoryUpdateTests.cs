@@ -86,6 +86,17 @@ namespace Fuse.Devices.Tests
         }
 
         [Fact]
+        public void AnAccessoryOnTheAvailableFirmwareIsNotTooNew()
+        {
+            var usb = new UsbAccessories { Firmware = new Version(1, 2) };
+            usb.Packages.Add(new FirmwareUpdatePackage { Version = new Version(1, 2), FirmwareUpdateType = FirmwareUpdateType.FirmwareUpdate });
+            var controller = new AccessoryUpdateController(usb);
+
+            Assert.False(controller.IsDeviceTooNew());
+            Assert.NotEqual(AccessoryUpdateState.TooNew, controller.GetUpdateState());
+        }
+
+        [Fact]
         public void APackageForAnotherAccessoryIsNotWrittenAndItsRefusalEndsTheUpdate()
         {
             // 223's service can't be built here (353's USB watch, WMI), so its DoUpgrade's call to 341's helper is made

@@ -252,7 +252,7 @@ namespace CyveZo.Fuse.DeviceAccessLayer.CommunicationService
 
             // Version 0.0 is what the service reports when no version information is available at
             // all; it counts as too new. For example, device 2.1 against available 2.0 gives true.
-            return _ActiveAccessory.Version == Version.Parse( "0.0" ) || _ActiveAccessory.Version >= AvailableVersion;
+            return _ActiveAccessory.Version == Version.Parse( "0.0" ) || _ActiveAccessory.Version > AvailableVersion;
         }
 
         private void SetActiveAccessory()
