@@ -199,7 +199,18 @@ namespace CyveZo.Fuse.DeviceAccessLayer.CommunicationService
                 if ( packageToWrite != null)
                 {
                     _IsUpdating = true;
-                    DoUpgrade( packageToWrite, device, fullUpdate, skipCalibration );
+                    try
+                    {
+                        DoUpgrade( packageToWrite, device, fullUpdate, skipCalibration );
+                    }
+                    catch
+                    {
+                        _IsUpdating = false;
+                        _UpgradePackages = null;
+                        _CommunicationDeviceId = null;
+                        _skipCalibration = true;
+                        throw;
+                    }
                }
                 else
                 {
