@@ -508,6 +508,10 @@ namespace CyveZo.Fuse.DeviceAccessLayer
             throw;
           }
         }
+        else
+        {
+          throw;
+        }
       }
     }
 
@@ -526,6 +530,10 @@ namespace CyveZo.Fuse.DeviceAccessLayer
             throw;
           }
         }
+        else
+        {
+          throw;
+        }
       }
     }
 
@@ -543,7 +551,7 @@ namespace CyveZo.Fuse.DeviceAccessLayer
       int totalSleepTime = 0;
       totalSleepTime += _DefaultSleepTime;
       Thread.Sleep(_DefaultSleepTime);
-      // After the first 200 ms wait, each failed try with a device adds 400 ms. Tries start at
+      // After the first 200 ms wait, each failed try adds 400 ms. Tries start at
       // totals 200, 600, …, 4999 or less, so there are at most 13 attempts.
       while (isRetrySuccesful == false && totalSleepTime <= _TotalSleepTimeOut)
       {
@@ -568,6 +576,11 @@ namespace CyveZo.Fuse.DeviceAccessLayer
             ((IWireless)channel.Device).ReEstablishConnection();
             Thread.Sleep(_DefaultSleepTime);
             totalSleepTime += _DefaultSleepTime;
+          }
+          else
+          {
+            Thread.Sleep(_DefaultSleepTime * 2);
+            totalSleepTime += _DefaultSleepTime * 2;
           }
           try
           {
