@@ -49,8 +49,8 @@ namespace CyveZo.Fuse.DeviceAccessLayer
                     {
                         // Each Point holds one Key/Value pair. A repeated Key within one Curve
                         // makes Pairs.Add throw, which the caller turns into RestoreFailed.
-                        double key = double.Parse(xPoint.Element("Key").Value.ToString(CultureInfo.InvariantCulture));
-                        double value = double.Parse(xPoint.Element("Value").Value.ToString(CultureInfo.InvariantCulture));
+                        double key = double.Parse(xPoint.Element("Key").Value, CultureInfo.InvariantCulture);
+                        double value = double.Parse(xPoint.Element("Value").Value, CultureInfo.InvariantCulture);
                         curve.Pairs.Add(key, value);
                     }
                     if (curve != null)
@@ -63,8 +63,8 @@ namespace CyveZo.Fuse.DeviceAccessLayer
                 Curve curve = new Curve();
                 foreach (XElement xPoint in xProperty.Elements("Point"))
                 {
-                    double key = double.Parse(xPoint.Element("Key").Value.ToString(CultureInfo.InvariantCulture));
-                    double value = double.Parse(xPoint.Element("Value").Value.ToString(CultureInfo.InvariantCulture));
+                    double key = double.Parse(xPoint.Element("Key").Value, CultureInfo.InvariantCulture);
+                    double value = double.Parse(xPoint.Element("Value").Value, CultureInfo.InvariantCulture);
                     curve.Pairs.Add(key, value);
                 }
                 return curve;
@@ -327,6 +327,7 @@ namespace CyveZo.Fuse.DeviceAccessLayer
                         {
                             //reset after restoring where DFSdata does not exists on the backup
                             programDSS.Commands["DfsInitialization.ResetInitData"].Execute(channel, hiDest);
+                            hiDest.Programs.RemoveProgram(programDSS);
                         }
                         // Success is set only when the Algo program could be created. If
                         // CreateProgram returns null, retMsg still holds the calibration step's
