@@ -687,7 +687,8 @@ namespace CyveZo.Fuse.DeviceAccessLayer
 
                         UpdateProgress(taskCount += 1, totalTasks);
                         //Write FDI File for creating Product Instance.
-                        WriteFDIFile(deviceUpdateData.FDIFileName, deviceUpdateData.UpdateInstrumentDriver, _DeviceUpdateHICurrent);
+                        if (!WriteFDIFile(deviceUpdateData.FDIFileName, deviceUpdateData.UpdateInstrumentDriver, _DeviceUpdateHICurrent))
+                            msg = CommunicationStatusMessage.WriteFailed;
                     }
                 }
 
