@@ -174,7 +174,7 @@ namespace CyveZo.Fuse.DeviceAccessLayer
             {
                 if (((OrigVersion.Minor % 10) == 5))
                 {
-                    OrigVersion = new Version(OrigVersion.Major, OrigVersion.Minor / 10, 5, OrigVersion.MinorRevision);
+                    OrigVersion = new Version(OrigVersion.Major, OrigVersion.Minor / 10, 5, OrigVersion.Build);
                 }
             }
             return OrigVersion;
