@@ -1826,21 +1826,21 @@ namespace CyveZo.Fuse.DeviceAccessLayer.InfoSpaceService
                             switch (_CurrentAlgoFrameWork)
                             {
                                 case AlgoFrameWork.AlgoPalpatine1:
-                                    // This parses the Targets block from offset 0 and returns the
-                                    // curve at position index, where each slot holds up to 3
+                                    // This parses the Targets slot of the program, starting at
+                                    // index * 37, where each slot holds up to 3
                                     // curves.
                                     value =
-                                        AlgoInfoSpace.GetCurveFromByteArrayProgramIndex(_DataItemP1.Targets,
+                                        AlgoInfoSpace.GetCurvesFromByteArrayProgramIndex(_DataItemP1.Targets,
                                             index);
                                     break;
                                 case AlgoFrameWork.AlgoPalpatinePrime:
                                     value =
-                                        AlgoInfoSpace.GetCurveFromByteArrayProgramIndex(_DataItemPP1.Targets,
+                                        AlgoInfoSpace.GetCurvesFromByteArrayProgramIndex(_DataItemPP1.Targets,
                                             index);
                                     break;
                                 case AlgoFrameWork.AlgoPalpatine2AndCurrent:
                                     value =
-                                        AlgoInfoSpace.GetCurveFromByteArrayProgramIndex(_DataItemCurrent.Targets,
+                                        AlgoInfoSpace.GetCurvesFromByteArrayProgramIndex(_DataItemCurrent.Targets,
                                             index);
                                     break;
                             }
@@ -1881,17 +1881,17 @@ namespace CyveZo.Fuse.DeviceAccessLayer.InfoSpaceService
                                 case AlgoFrameWork.AlgoPalpatine1:
                                     value =
                                         AlgoInfoSpace
-                                            .GetCurveFromByteArrayProgramIndex(_DataItemP1.CustomTargets, index);
+                                            .GetCurvesFromByteArrayProgramIndex(_DataItemP1.CustomTargets, index);
                                     break;
                                 case AlgoFrameWork.AlgoPalpatinePrime:
                                     value =
                                         AlgoInfoSpace
-                                            .GetCurveFromByteArrayProgramIndex(_DataItemPP1.CustomTargets, index);
+                                            .GetCurvesFromByteArrayProgramIndex(_DataItemPP1.CustomTargets, index);
                                     break;
                                 case AlgoFrameWork.AlgoPalpatine2AndCurrent:
                                     value =
                                         AlgoInfoSpace
-                                            .GetCurveFromByteArrayProgramIndex(_DataItemCurrent.CustomTargets, index);
+                                            .GetCurvesFromByteArrayProgramIndex(_DataItemCurrent.CustomTargets, index);
                                     break;
                             }
 

@@ -931,15 +931,15 @@ namespace CyveZo.Fuse.DeviceAccessLayer.InfoSpaceService
                             obj = storage.FittingRules.GetValue(pI);
                             break;
                         case "FittingSoftwareData.Targets":
-                            obj = AlgoInfoSpace.GetCurveFromByteArrayProgramIndex(storage.Targets, pI);
+                            obj = AlgoInfoSpace.GetCurvesFromByteArrayProgramIndex(storage.Targets, pI);
                             break;
                         case "FittingSoftwareData.CustomEnvironmentOffsets":
-                            // Environment offsets are read back as a set of curves per program.
-                            // Targets and custom targets use the single-curve reader.
+                            // Environment offsets are read back as a set of curves per program,
+                            // as are targets and custom targets.
                             obj = AlgoInfoSpace.GetCurvesFromByteArrayProgramIndex(storage.CustomEnvironmentOffsets, pI);
                             break;
                         case "FittingSoftwareData.CustomTargets":
-                            obj = AlgoInfoSpace.GetCurveFromByteArrayProgramIndex(storage.CustomTargets, pI);
+                            obj = AlgoInfoSpace.GetCurvesFromByteArrayProgramIndex(storage.CustomTargets, pI);
                             break;
                         case "FittingSoftwareData.CompressionMode":
                             // Byte-valued per-program items are returned as strings, not as
