@@ -438,7 +438,13 @@ namespace CyveZo.Fuse.DeviceAccessLayer.InfoSpaceService
                     RemDataStorage remDataStorage = (dataType == RemDataType.RECD) ? storage.RECD : storage.REUG;
 
                     if (remDataStorage == null)
+                    {
                         remDataStorage = new RemDataStorage();
+                        if (dataType == RemDataType.RECD)
+                            storage.RECD = remDataStorage;
+                        else
+                            storage.REUG = remDataStorage;
+                    }
 
                     cHelper = new CurveStorageHelper();
 
