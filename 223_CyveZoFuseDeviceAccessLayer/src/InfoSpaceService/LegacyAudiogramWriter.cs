@@ -87,7 +87,7 @@ namespace CyveZo.Fuse.DeviceAccessLayer.InfoSpaceService
 				SysCurve BC = audiogram.BoneConduction;
 				SetBoneConductionCurves(side, BC);
 
-				SysCurve LDL = audiogram.LoudnessDiscomfort;
+				SysCurve LDL = audiogram.GetConventionalLDLCurve();
 				SetLDLCurve(side, LDL);
 
 				SysCurve MCL = audiogram.MostComfortable;

@@ -101,7 +101,7 @@ namespace CyveZo.Fuse.DeviceAccessLayer.InfoSpaceService
                 SysCurve BC = audiogram.BoneConduction;
                 storageAudiogram.BoneConduction = GetSysCurveStorage(BC);
 
-                SysCurve LDL = audiogram.LoudnessDiscomfort;
+                SysCurve LDL = audiogram.GetConventionalLDLCurve();
                 storageAudiogram.LDL = GetSysCurveStorage(LDL);
 
                 SysCurve MCL = audiogram.MostComfortable;
