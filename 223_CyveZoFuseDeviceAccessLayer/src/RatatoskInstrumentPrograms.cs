@@ -351,7 +351,7 @@ namespace CyveZo.Fuse.DeviceAccessLayer
         {
             if (channel.Side == Side.Right)
             {
-                if (fullSyncRightTask == null)
+                if (fullSyncRightTask == null || fullSyncRightTask.IsCompleted)
                 {
                     fullSyncRightTask = Task.Factory.StartNew(c =>
                     {
@@ -361,7 +361,7 @@ namespace CyveZo.Fuse.DeviceAccessLayer
             }
             else
             {
-                if (fullSyncLeftTask == null)
+                if (fullSyncLeftTask == null || fullSyncLeftTask.IsCompleted)
                 {
                     fullSyncLeftTask = Task.Factory.StartNew(c =>
                     {
@@ -485,9 +485,9 @@ namespace CyveZo.Fuse.DeviceAccessLayer
 
             HearingInstrumentProgram CurrRunningProgram = GetRunningProgram(side);
 
-            // Checks the previously stored channel, not the one passed in, so a block on the other
-            // ear can drop this request.
-            if (SyncBlocked() == false)
+            // Checks the channel passed in, so only a block on this request's ear can drop this
+            // request.
+            if (SyncBlocked(channel) == false)
             {
                 if (CurrRunningProgram != null && program.Equals(CurrRunningProgram) == true)
                 {
