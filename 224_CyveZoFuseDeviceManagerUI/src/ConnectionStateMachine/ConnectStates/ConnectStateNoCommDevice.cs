@@ -32,10 +32,11 @@ namespace CyveZo.Fuse.DeviceManager.UI.ConnectionStateMachine.ConnectStates
 
         /// <summary>
         /// Runs the step when validation fails or the firmware check produced a blocking warning;
-        /// an empty version with a non-type-1 adapter leaves the warning state unchanged.
+        /// an empty version with a non-type-1 adapter raises no warning.
         /// </summary>
         public override bool ShouldExecute()
         {
+            _WarningState = WarningStates.NoCommDeviceFound;
             var result = Validator.ValidateCommDevice();
             if (result && Validator.WirelessConnection())
             {
