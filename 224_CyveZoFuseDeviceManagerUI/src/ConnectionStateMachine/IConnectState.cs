@@ -143,7 +143,7 @@ namespace CyveZo.Fuse.DeviceManager.UI.ConnectionStateMachine
                     // Only a binaural session that lost exactly one side, not already recorded as
                     // lost, keeps the dialog open; a Both or Undefined side falls through to
                     // closing.
-                    if (this.Session.IsBinaural && disconnectedSide.IsMonaural() && !this.StateMachine.LostConnectionSide.ContainsSide(disconnectedSide))
+                    if (this.Session.IsBinaural && disconnectedSide.IsMonaural() && (this.StateMachine == null || !this.StateMachine.LostConnectionSide.ContainsSide(disconnectedSide)))
                     {
                         // The device is cleared in the manager and in the view model so the dialog
                         // no longer shows the lost side as connected.
