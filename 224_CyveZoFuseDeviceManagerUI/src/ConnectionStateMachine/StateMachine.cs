@@ -1089,8 +1089,8 @@ namespace CyveZo.Fuse.DeviceManager.UI.ConnectionStateMachine
         }
         #endregion Framework controller event handling
         /// <summary>
-        /// Only the event subscriptions are removed here. The ConnectionLostEventOverride delegate
-        /// set in the constructor stays assigned to the framework controller.
+        /// The event subscriptions are removed here, and the ConnectionLostEventOverride delegate
+        /// set in the constructor is cleared from the framework controller.
         /// </summary>
         public void Dispose()
         {
@@ -1101,6 +1101,7 @@ namespace CyveZo.Fuse.DeviceManager.UI.ConnectionStateMachine
             if (this.FrameworkController != null)
             {
                 this.FrameworkController.ConnectProcessCompleted -= FrameworkController_ConnectProcessCompleted;
+                this.FrameworkController.ConnectionLostEventOverride = null;
 
             }
         }
