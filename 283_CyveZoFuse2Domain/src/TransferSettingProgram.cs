@@ -187,7 +187,7 @@ namespace CyveZo.Fuse2.Domain
                 {
                     sourceValue = _StringSvcManager.GetStringValueByID(LocalStringIDs.StandardTSG);
                     naturalSoundsFeature = sourceProgram.Features.FirstOrDefault(t => t.FeatureID == "TSG.NaturalSound");
-                    if (naturalSoundsFeature != null)
+                    if (naturalSoundsFeature?.FeatureValue is IFeatureValue naturalSoundsValue && naturalSoundsValue.FeatureValueId != "Off")
                     {
                         sourceValue = sourceValue + " + " + _StringSvcManager.GetStringValueByID(LocalStringIDs.NaturalSounds);
                     }
@@ -211,7 +211,7 @@ namespace CyveZo.Fuse2.Domain
                     {
                         naturalSoundsFeature = null;
                     }
-                    if (naturalSoundsFeature != null)
+                    if (naturalSoundsFeature?.FeatureValue is IFeatureValue naturalSoundsValue && naturalSoundsValue.FeatureValueId != "Off")
                     {
                         targetValue = targetValue + " + " + _StringSvcManager.GetStringValueByID(LocalStringIDs.NaturalSounds);
                     }

@@ -136,9 +136,9 @@ namespace CyveZo.Fuse.DeviceManager.UI.Models
                 {
                     sourceTsgFeatureName = _StringSvcManager.GetStringValueByID(LocalStringIDs.StandardTSG);
 
-                    // Natural Sounds is appended whenever the feature exists, without checking its
-                    // value.
-                    if (sourceProgram.Environment.Features.Values.Where(f => f.ID == "TSG.NaturalSound").FirstOrDefault() != null)
+                    // Natural Sounds is appended only when the feature exists and is not Off.
+                    var sourceNaturalSound = sourceProgram.Environment.Features.Values.Where(f => f.ID == "TSG.NaturalSound").FirstOrDefault();
+                    if (sourceNaturalSound?.Value is IFeatureValue sourceNaturalSoundValue && sourceNaturalSoundValue.FeatureValueId != "Off")
                     {
                         sourceTsgFeatureName = sourceTsgFeatureName + " + " + _StringSvcManager.GetStringValueByID(LocalStringIDs.NaturalSounds);
                     }
@@ -155,7 +155,8 @@ namespace CyveZo.Fuse.DeviceManager.UI.Models
                 {
                     targetTsgFeatureName = _StringSvcManager.GetStringValueByID(LocalStringIDs.StandardTSG);
 
-                    if (targetProgram.Environment.Features.Values.Where(f => f.ID == "TSG.NaturalSound").FirstOrDefault() != null)
+                    var targetNaturalSound = targetProgram.Environment.Features.Values.Where(f => f.ID == "TSG.NaturalSound").FirstOrDefault();
+                    if (targetNaturalSound?.Value is IFeatureValue targetNaturalSoundValue && targetNaturalSoundValue.FeatureValueId != "Off")
                     {
                         targetTsgFeatureName = targetTsgFeatureName + " + " + _StringSvcManager.GetStringValueByID(LocalStringIDs.NaturalSounds);
                     }
