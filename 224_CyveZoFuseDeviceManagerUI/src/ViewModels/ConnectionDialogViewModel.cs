@@ -1038,7 +1038,10 @@ namespace CyveZo.Fuse.DeviceManager.UI.ViewModels
         public void Dispose()
         {
             // remove the data change event listener
-            this._DFSWindowTitleDescriptor.RemoveValueChanged(ConnectionDFSViewModel, UpdateDFSWindowTitle);
+            if (this._DFSWindowTitleDescriptor != null && ConnectionDFSViewModel != null)
+            {
+                this._DFSWindowTitleDescriptor.RemoveValueChanged(ConnectionDFSViewModel, UpdateDFSWindowTitle);
+            }
             // The cancel check runs before the child view models are disposed and set to null,
             // because it reads ConnectionDFSViewModel's state. Moving it later would skip it.
             if (ConnectionDFSViewModel != null && ConnectionDFSViewModel.IsInExpressMode && ConnectionDFSViewModel.IsCanceled)
