@@ -160,7 +160,7 @@ namespace CyveZo.Fuse.DeviceManager.UI.ViewModels
         {
             if (StateMachine != null)
                 StateMachine.SetNextState(ConnectionStateEvents.Continue);
-            else
+            else if (CloseCommand != null)
                 CloseCommand.Execute(null);
         }
 
