@@ -309,11 +309,16 @@ namespace CyveZo.Fuse.DeviceManager.UI.ViewModels
                 }
 
             }
-            // The change callback runs only when the value differs, so if the index was already
-            // the default of 0, UpdateReconfigureProduct is not called; that is why the image
-            // display is set for the current product above and the timer is started explicitly
-            // below.
-            SelectedConfigurationIndex = defautSelectionIndex; // this handles the default value
+            // The change callback runs only when the value differs, so if the index already
+            // equals the default, UpdateReconfigureProduct is called directly instead.
+            if (SelectedConfigurationIndex == defautSelectionIndex)
+            {
+                UpdateReconfigureProduct();
+            }
+            else
+            {
+                SelectedConfigurationIndex = defautSelectionIndex; // this handles the default value
+            }
             // Always restarts the delay, even when the callback above has just started one;
             // InitializeAnimationTimer drops any earlier timer first, so only one tick follows.
             InitializeAnimationTimer();
