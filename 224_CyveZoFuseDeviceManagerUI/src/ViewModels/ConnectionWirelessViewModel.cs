@@ -263,7 +263,8 @@ namespace CyveZo.Fuse.DeviceManager.UI.ViewModels
             else
                 InitializeRunTimeFields();
 
-            SaveTheConnectedHIFromSession();
+            if (_Session != null)
+                SaveTheConnectedHIFromSession();
         }
 
         /// <summary>
