@@ -119,7 +119,7 @@ namespace CyveZo.Fuse.DeviceManager.UI.ViewModels
 
         /// <summary>
         /// Before beeping, the aid's connected side is checked. If the active product on that side
-        /// exists but is disconnected, the beep is not sent. Any exception is swallowed, so a
+        /// exists and is already connected, the beep is not sent. Any exception is swallowed, so a
         /// failed beep leaves the wizard step running.
         /// </summary>
         private void ExecuteBeep()
@@ -132,7 +132,7 @@ namespace CyveZo.Fuse.DeviceManager.UI.ViewModels
                     if (SelectedInstrument.DeviceInfo.ConnectedSide.HasValue)
                     {
                         var product = _Session.GetActiveProduct(SelectedInstrument.DeviceInfo.ConnectedSide.Value);
-                        if (product != null && !product.IsConnected)
+                        if (product != null && product.IsConnected)
                         {
                             result = CommunicationStatusMessage.PortError;
                         }

@@ -240,7 +240,7 @@ namespace CyveZo.Fuse.DeviceManager.UI.ViewModels
 					if (SelectedInstrument.DeviceInfo.ConnectedSide != null)
 					{
 						IActiveProduct activeProduct = _Session.GetActiveProduct((EarSide)SelectedInstrument.DeviceInfo.ConnectedSide);
-						if ((activeProduct != null) && (activeProduct.IsConnected == false))
+						if ((activeProduct != null) && (activeProduct.IsConnected == true))
 						{
 							status = CommunicationStatusMessage.DeviceNotConnected;
 						}

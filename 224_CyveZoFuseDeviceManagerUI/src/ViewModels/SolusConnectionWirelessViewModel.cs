@@ -447,13 +447,13 @@ namespace CyveZo.Fuse.DeviceManager.UI.ViewModels
                 using (new OverrideCursor(Cursors.Wait))
                 {
                     // Success stands for "no error so far". If the instrument's side has an
-                    // active product that is not connected, the status is set to not responding
-                    // and no beep is sent.
+                    // active product that is already connected, the status is set to not
+                    // responding and no beep is sent.
                     CommunicationStatusMessage msg = CommunicationStatusMessage.Success;
                     if (discoveredInstrument.DeviceInfo.ConnectedSide != null)
                     {
                         ActiveProduct ap = _Session.GetActiveProduct(discoveredInstrument.DeviceInfo.ConnectedSide.Value);
-                        if (ap != null && !ap.IsConnected)
+                        if (ap != null && ap.IsConnected)
                             msg = CommunicationStatusMessage.DeviceNotConnected;
                     }
                     if (msg == CommunicationStatusMessage.Success)
