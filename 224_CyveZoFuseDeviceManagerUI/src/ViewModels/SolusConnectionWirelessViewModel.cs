@@ -485,12 +485,14 @@ namespace CyveZo.Fuse.DeviceManager.UI.ViewModels
         {
             ExecuteUnassignInstrument(RightInstrument);
             RightInstrument = null;
+            AssignRightCommand.RaiseCanExecuteChanged();
         }
 
         private void ExecuteUnassignLeftInstrument()
         {
             ExecuteUnassignInstrument(LeftInstrument);
             LeftInstrument = null;
+            AssignLeftCommand.RaiseCanExecuteChanged();
         }
 
         private void ExecuteUnassignInstrument(DiscoveredInstrument discoveredInstrument)
