@@ -172,6 +172,29 @@ namespace CyveZo.Fuse.DeviceManager.UI.ViewModels
             return null;
         }
 
+        /// <summary>
+        /// Maps a row position to the product's slot index, skipping the auto slots that
+        /// SetAvailablePrograms drops.
+        /// </summary>
+        private int GetSlotIndex(ActiveProduct product, int rowIndex)
+        {
+            var slots = product.AvailablePrograms;
+            if (slots == null)
+                return rowIndex;
+
+            var shown = 0;
+            for (var i = 0; i < slots.Count; i++)
+            {
+                var ps = slots[i];
+                if (ps.IsAutoProgram && !(ps.IsAvailable && ps.AutoProgramType == "Magnet"))
+                    continue;
+                if (shown == rowIndex)
+                    return i;
+                shown++;
+            }
+            return slots.Count;
+        }
+
         private bool ShowProgramChildren(TransferSettingProgram tsp)
         {
             var showChildren = false;
@@ -217,13 +240,13 @@ namespace CyveZo.Fuse.DeviceManager.UI.ViewModels
 
                 if (ShowProgramChildren(tsp))
                 {
-                    // programIndex is both the row's position in dicPrograms and the slot index on
-                    // each product. This assumes the dictionary enumerates in insertion order and
-                    // that rows line up with AvailablePrograms positions. Keys starting with "A"
+                    // programIndex is the row's position in dicPrograms and is mapped to the slot
+                    // index on each product. This assumes the dictionary enumerates in insertion order and
+                    // that rows line up with the shown AvailablePrograms slots. Keys starting with "A"
                     // mark the auto program, which is read from AccessoryPrograms[0] instead of by
                     // index.
-                    Program sProgram = GetProgram(programIndex, source, dicPrograms.Keys.ElementAt(programIndex).StartsWith("A"));
-                    Program tProgram = GetProgram(programIndex, target, dicPrograms.Keys.ElementAt(programIndex).StartsWith("A"));
+                    Program sProgram = GetProgram(GetSlotIndex(source, programIndex), source, dicPrograms.Keys.ElementAt(programIndex).StartsWith("A"));
+                    Program tProgram = GetProgram(GetSlotIndex(target, programIndex), target, dicPrograms.Keys.ElementAt(programIndex).StartsWith("A"));
                     tsp.LoadChildren(sProgram, tProgram);
                 }
 
