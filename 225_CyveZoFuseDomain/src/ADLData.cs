@@ -317,10 +317,10 @@ namespace CyveZo.Fuse.Domain
             ObjectName on = new ObjectName(-1, String.Format(programNameAppendix, pgmNumber + 1));
 
             // Keys are spaced 100000 apart per program, so the same base id gives a distinct key
-            // for each program, for example program index 2 gives 201940. Every program-specific
-            // test uses base 1940 here regardless of its stringId, so two tests hitting the same
-            // program produce the same key.
-            long key = 1940 + (100000 * pgmNumber);
+            // for each program, for example program index 2 gives 201940. The base is the
+            // stringId, so different program-specific tests hitting the same program get
+            // different keys.
+            long key = stringId + (100000L * pgmNumber);
 
             // Observations.Add with a key that already exists depends on ADLObservations'
             // duplicate handling; the outer catch handles whatever it throws.

@@ -235,9 +235,9 @@ namespace CyveZo.Fuse2.Domain
         /// <param name="programStringId"></param>
         private void AddProgramSpecificObservation(IADL adl, int stringId, int programNumber, Int64 programStringId)
         {
-            // Gives each program its own id, so the same finding can be listed for several
-            // programs; e.g. program 2 gives 1940 + 200000 = 201940.
-            int id = 1940 + 100000 * programNumber;
+            // Gives each program and finding its own id, so the same finding can be listed for
+            // several programs; e.g. string 1940 on program 2 gives 1940 + 200000 = 201940.
+            int id = stringId + 100000 * programNumber;
             AddObservationToList(adl, id, stringId, programNumber, programStringId);
         }
 
