@@ -213,9 +213,8 @@ namespace CyveZo.Fuse.Domain
                     // existing slots are never removed when the count is lowered.
                     while (_MaxvirtualProgramCount > VirtualPrograms.Count())
                     {
-                        // Each new slot gets the number requested count + 1, not its position, so
-                        // every slot added in one call has the same number.
-                        var virtualProgram = new ProgramSlot(_MaxvirtualProgramCount + 1, _FrameWorkController);
+                        // Each new slot gets the number of its own position in the list.
+                        var virtualProgram = new ProgramSlot(VirtualPrograms.Count() + 1, _FrameWorkController);
                         VirtualPrograms.Add(virtualProgram);
                         // During an initial fit the new slots are left for the fitting flow to
                         // initialise.
