@@ -200,10 +200,10 @@ namespace CyveZo.Fuse.Domain
                 }
                 p.Gains = CalculateAutorelatedGains(program, delta, referenceProgram.CurrentCompressionMode);
 
-                // With Satisfy on, the first clause already needs the gains to match, so the
-                // result depends only on whether the gains are equal.
+                // With Satisfy on, both the Satisfy start gains and the gains must match; otherwise
+                // only the gains are compared.
                 return
-                    (product.IsSatisfyEnabled && program.SatisfyStartGains.Equals(p.SatisfyStartGains) && program.Gains.Equals(p.Gains)) ||
+                    (!product.IsSatisfyEnabled || program.SatisfyStartGains.Equals(p.SatisfyStartGains)) &&
                     program.Gains.Equals(p.Gains);
             }
 
