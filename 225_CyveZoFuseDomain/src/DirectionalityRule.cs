@@ -136,6 +136,8 @@ namespace CyveZo.Fuse.Domain
                     return;
             }
             //TRA requierments state that AutoSteering should NOT be MMI-settable
+            if (OnFeatureRequest == null)
+                return;
             CyveZo.Fuse.DomainFeatures.Feature autoSteering = OnFeatureRequest(featureId) as CyveZo.Fuse.DomainFeatures.Feature;
             if (autoSteering == null)
                 return;
@@ -144,7 +146,7 @@ namespace CyveZo.Fuse.Domain
             // available and an E2E fitting is in progress, so an enable may still leave it off.
             if (autoSteering.Value is bool && (bool)autoSteering.Value != value)
             {
-                autoSteering.Value = value && _Session.IsE2EAvailable() && _Session.IsE2EEnabledFittingInProgress() ? value : false;
+                autoSteering.Value = value && _Session != null && _Session.IsE2EAvailable() && _Session.IsE2EEnabledFittingInProgress() ? value : false;
             }
         }
 
