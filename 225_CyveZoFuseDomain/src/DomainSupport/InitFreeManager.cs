@@ -253,11 +253,14 @@ namespace CyveZo.Fuse.Domain.DomainSupport
 				{
 					try
 					{
-						// The undo record stores !value as the prior value rather than reading the
-						// feature, so the undo result assumes the feature held the opposite value.
-						UndoRedo.Record(currentFeature, "Value", !value);
-						currentFeature.Value = value;
-						isValueChanged = true;
+						// The undo record stores the value the feature held before the change; a
+						// feature that already holds the value is left untouched.
+						if (!Equals(currentFeature.Value, value))
+						{
+							UndoRedo.Record(currentFeature, "Value", currentFeature.Value);
+							currentFeature.Value = value;
+							isValueChanged = true;
+						}
 					}
 					catch (Exception ex)
 					{
@@ -278,9 +281,9 @@ namespace CyveZo.Fuse.Domain.DomainSupport
 				{
 					Feature featurePrg = product.InitFreeManager.GetFeature(program.Environment, "AfxdfsInitFree");
 					// Takes the value from the first other program whose default is true.
-					if (featurePrg != null && (bool)featurePrg.DefaultFeatureValue)
+					if (featurePrg != null && SafeConvertToBool(featurePrg.DefaultFeatureValue))
 					{
-						environmentValue = (bool)featurePrg.Value;
+						environmentValue = SafeConvertToBool(featurePrg.Value);
 						break;
 					}
 				}
@@ -333,9 +336,12 @@ namespace CyveZo.Fuse.Domain.DomainSupport
 					{
 						try
 						{
-							UndoRedo.Record(feature, "Value", !value);
-							feature.Value = value;
-							isValueChanged = true;
+							if (!Equals(feature.Value, value))
+							{
+								UndoRedo.Record(feature, "Value", feature.Value);
+								feature.Value = value;
+								isValueChanged = true;
+							}
 						}
 						catch (Exception ex)
 						{
@@ -400,13 +406,13 @@ namespace CyveZo.Fuse.Domain.DomainSupport
 			{
                 if (value == null)
                 {
-                    // This exception is not an InvalidCastException, so a null value propagates to
-                    // the caller instead of returning false.
+                    // This exception is caught below, so a null value makes the method return
+                    // false.
                     throw new ArgumentNullException($"Trying to convert null object into bool in InitFreeManager.");
                 }
 				return (bool)value;
 			}
-			catch (InvalidCastException ex)
+			catch (Exception ex)
 			{
 				// logging
 				Logger.LogData("Failed to convert object to bool in InitFreeManager.");
