@@ -232,7 +232,7 @@ namespace CyveZo.Fuse.Domain.DomainSupport
 				{
 					return;
 				}
-				for (int index = 0; index < apRight.AllSlots.Count(); index++)
+				for (int index = 0; index < apRight.AllSlots.Count() && index < apLeft.AllSlots.Count(); index++)
 				{
 					ProgramSlot psR = apRight.AllSlots[index];
 					ProgramSlot psL = apLeft.AllSlots[index];
