@@ -128,6 +128,11 @@ namespace CyveZo.Fuse.Domain.DomainSupport.SessionServices
         private Dictionary<String, Feature> _RawFeatures = new Dictionary<String, Feature>();
 
         /// <summary>
+        /// Removes the handler from the exact active product, program and environment it was attached to.
+        /// </summary>
+        private Action _DetachAttached;
+
+        /// <summary>
         /// Important proxy -- each fitting handler uses an instance of this in its proxies
         /// to make keyed lookups against the overall session.
         /// </summary>
@@ -387,21 +392,27 @@ namespace CyveZo.Fuse.Domain.DomainSupport.SessionServices
             _Session.PropertyChanged += new PropertyChangedEventHandler(AllFeaturesChangeHandler);
             if (Validator.IsActiveProductValid())
             {
-                ActiveProduct.PropertyChanged += new PropertyChangedEventHandler(AllFeaturesChangeHandler);
+                var product = ActiveProduct;
+                product.PropertyChanged += new PropertyChangedEventHandler(AllFeaturesChangeHandler);
+                _DetachAttached += () => { product.PropertyChanged -= new PropertyChangedEventHandler(AllFeaturesChangeHandler); };
             }
             if (Validator.IsCurrentProgramValid())
             {
-                ActiveProduct.CurrentProgram.PropertyChanged += new PropertyChangedEventHandler(AllFeaturesChangeHandler);
+                var program = ActiveProduct.CurrentProgram;
+                program.PropertyChanged += new PropertyChangedEventHandler(AllFeaturesChangeHandler);
+                _DetachAttached += () => { program.PropertyChanged -= new PropertyChangedEventHandler(AllFeaturesChangeHandler); };
             }
             if (Validator.IsEnvironmentValid())
             {
-                ActiveProduct.CurrentProgram.Environment.PropertyChanged += new PropertyChangedEventHandler(AllFeaturesChangeHandler);
+                var environment = ActiveProduct.CurrentProgram.Environment;
+                environment.PropertyChanged += new PropertyChangedEventHandler(AllFeaturesChangeHandler);
+                _DetachAttached += () => { environment.PropertyChanged -= new PropertyChangedEventHandler(AllFeaturesChangeHandler); };
             }
         }
 
         /// <summary>
-        /// Removes the all features change handler from the session and, where valid,
-        /// from the active product, the current program and its environment.
+        /// Removes the all features change handler from the session and from the active
+        /// product, program and environment it was attached to.
         /// </summary>
         private void DetachEventListeners()
         {
@@ -414,17 +425,10 @@ namespace CyveZo.Fuse.Domain.DomainSupport.SessionServices
             // Removing by a new delegate instance works because delegates with the same target and
             // method compare equal.
             _Session.PropertyChanged -= new PropertyChangedEventHandler(AllFeaturesChangeHandler);
-            if (Validator.IsActiveProductValid())
+            if (_DetachAttached != null)
             {
-                ActiveProduct.PropertyChanged -= new PropertyChangedEventHandler(AllFeaturesChangeHandler);
-            }
-            if (Validator.IsCurrentProgramValid())
-            {
-                ActiveProduct.CurrentProgram.PropertyChanged -= new PropertyChangedEventHandler(AllFeaturesChangeHandler);
-            }
-            if (Validator.IsEnvironmentValid())
-            {
-                ActiveProduct.CurrentProgram.Environment.PropertyChanged -= new PropertyChangedEventHandler(AllFeaturesChangeHandler);
+                _DetachAttached();
+                _DetachAttached = null;
             }
         }
 
