@@ -319,8 +319,9 @@ namespace CyveZo.Fuse.Domain
             FuseCommon.SysCurve resultCurve = null;
 
             // The wrapper's audiometric curves and RECD/REUG are reloaded on every call, so
-            // results do not depend on an earlier call's audiogram; _UsingInsitu, though, keeps
-            // whatever value the last call left.
+            // results do not depend on an earlier call's audiogram; _UsingInsitu is taken from
+            // this audiogram's own flag.
+            _UsingInsitu = audiogram != null && audiogram.UsingInSituCurves;
             InitializeWrapperMembers(audiogram, transducer, hiStyle, ageInMonths, measuredIn);
 
             resultCurve = _DSLWrapper.GetEstimatedUCL(isFor2ccCoupler);
@@ -375,6 +376,7 @@ namespace CyveZo.Fuse.Domain
                 // The flag is read inside InitializeWrapperMembers, so it must be set before that
                 // call.
                 _InterpolateMissingPoints = true;//this is to limit the missing points interpolation to this call only(so as not to alter the other calculation results)
+                _UsingInsitu = audiogram != null && audiogram.UsingInSituCurves;
 
                 InitializeWrapperMembers(audiogram, transducer, hiStyle, ageInMonths, measuredIn);
 
