@@ -2850,7 +2850,7 @@ namespace CyveZo.Fuse.Domain
                 CurveCollection mpos = _InitialMPO.Clone() as CurveCollection;
 
                 // Only an MPOGain curve from the first offset group is added, to every MPO curve.
-                if (_Environment.EnvironmentOffsetGroups.Count > 0 && _Environment.EnvironmentOffsetGroups[0].Offsets.Count > 0)
+                if (_Environment != null && _Environment.EnvironmentOffsetGroups.Count > 0 && _Environment.EnvironmentOffsetGroups[0].Offsets.Count > 0)
                 {
                     SysCurve curve = _Environment.EnvironmentOffsetGroups[0].Offsets.GetCurveByType(CurveTypes.MPOGain);
                     if (curve != null)
