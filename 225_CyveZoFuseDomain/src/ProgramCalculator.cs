@@ -302,10 +302,9 @@ namespace CyveZo.Fuse.Domain
             // in this slot; an empty default is left as it is.
             if (!slot.Environments.Exists(e => e.ID == slot.DefaultEnvironmentName && e.IsAvailable) && !string.IsNullOrEmpty(slot.DefaultEnvironmentName))
             {
-                // Walks the shared catalogue rather than the slot's clones, so IsAvailable here
-                // reflects the catalogue entry, not the include/exclude result just applied to
-                // this slot.
-                foreach (Environment e in Slots.Environments.Values)
+                // Walks the slot's own clones, so IsAvailable here reflects the include/exclude
+                // result just applied to this slot.
+                foreach (Environment e in slot.Environments)
                 {
                     if (e != null && e.IsAvailable)
                     {
@@ -316,7 +315,7 @@ namespace CyveZo.Fuse.Domain
 
                 if (!slot.Environments.Exists(e => e.ID == slot.DefaultEnvironmentName && e.IsAvailable) && !string.IsNullOrEmpty(slot.DefaultEnvironmentName))
                 {
-                    // If the catalogue pick is still not available in this slot, the exception is
+                    // If no environment is available in this slot, the exception is
                     // thrown. The public callers catch it in their handlers, so the remaining
                     // slots in that pass are skipped.
                     throw new ApplicationException("Unable To Set Default Environment- No Valid Environment Available");
