@@ -559,6 +559,7 @@ namespace CyveZo.Fuse.Domain
             foreach (var feature in this.CurrentEnvironment.Features)
             {
                 var fv = feature.Value;
+                if (fv == null) continue;
 
                 // Removes binaural condition when fitting monaural
                 if (fv != null && ap.IsInitialFitInProgress && fv.NeedsBinaural && !Session.Instance.IsE2EEnabledFittingInProgress() && fv.DataType != "Enum")
