@@ -546,7 +546,7 @@ namespace CyveZo.Fuse.Domain
 
 			if (source.AvailablePrograms.ActiveCount > target.AvailablePrograms.ActiveCount)
 			{
-				for (int i = target.AvailablePrograms.ActiveCount; i <= source.AvailablePrograms.ActiveCount; i++)
+				for (int i = target.AvailablePrograms.ActiveCount; i < source.AvailablePrograms.ActiveCount; i++)
 				{
 					if (target.AvailablePrograms.NextAvailableSlot != null)
 					{
