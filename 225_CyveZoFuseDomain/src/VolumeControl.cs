@@ -50,9 +50,13 @@ namespace CyveZo.Fuse.Domain
         public void SetProgramSlots(ProgramSlots slots)
         {
             this.programSlots = slots;
-            // Replays any value set before slots were known; if none was set, this pushes null to
-            // every program.
-            this.Value = this._CachedValue;
+            // Replays any value set before slots were known; nothing is pushed when no value is pending.
+            if (this._CachedValue != null)
+            {
+                object cached = this._CachedValue;
+                this._CachedValue = null;
+                this.Value = cached;
+            }
         }
 
         /// <summary>
