@@ -3,7 +3,6 @@ using CyveZo.Fuse.DomainServices.Common;
 using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
-using System.Text;
 
 namespace CyveZo.Fuse.DomainServices.Common
 {
@@ -50,7 +49,7 @@ namespace CyveZo.Fuse.DomainServices.Common
                 return false;
             }
             // Strings are IEnumerable too, so two strings go through the collection path;
-            // concatenating their chars gives the same result as comparing the strings.
+            // comparing their chars in order gives the same result as comparing the strings.
             if (AreValuesBothCollections(value1, value2))
             {
                 return AreCollectionValuesIdentical(value1, value2);
@@ -67,10 +66,11 @@ namespace CyveZo.Fuse.DomainServices.Common
         /// <returns>Whether the two collections are equal</returns>
         public bool AreValuesEqual<T>(IEnumerable<T> featureValue1, IEnumerable<T> featureValue2)
         {
-            // Compares the concatenated ToString of every item, so item boundaries are lost:
-            // {"1","23"} and {"12","3"} both give "123" and count as equal. A null collection
-            // reads as empty.
-            return this.EnumerableToString(featureValue1) == this.EnumerableToString(featureValue2);
+            // Compares the ToString of each item in order, so {"1","23"} and {"12","3"} are
+            // unequal. A null collection reads as empty.
+            var items1 = (featureValue1 ?? Enumerable.Empty<T>()).Select(item => item.ToString());
+            var items2 = (featureValue2 ?? Enumerable.Empty<T>()).Select(item => item.ToString());
+            return items1.SequenceEqual(items2);
         }
 
         private static bool AreBothValuesNull(object value1, object value2)
@@ -124,17 +124,6 @@ namespace CyveZo.Fuse.DomainServices.Common
             // Basic values are compared by their text form, so 5 as int and 5 as long both give
             // "5" and count as equal.
             return !IsEitherValueNull(value1, value2) && value1.ToString() == value2.ToString();
-        }
-
-        private string EnumerableToString<T>(IEnumerable<T> myArray)
-        {
-            var stringBuilder = new StringBuilder();
-            foreach (var item in myArray ?? Enumerable.Empty<T>())
-            {
-                // A null item inside the collection throws here.
-                stringBuilder.Append(item.ToString());
-            }
-            return stringBuilder.ToString();
         }
     }
 }
