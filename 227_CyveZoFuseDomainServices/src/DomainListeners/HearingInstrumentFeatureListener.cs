@@ -46,10 +46,10 @@ namespace CyveZo.Fuse.DomainServices.DomainListeners
 		// ----
 		private readonly Dictionary<EarSide, PropertyChangedEventHandler> _Handlers = new Dictionary<EarSide, PropertyChangedEventHandler>();
 		/// <summary>
-		/// A single field serves both ears, so attaching the right ear overwrites the left ear's
-		/// feature, and detaching either ear clears it.
+		/// Holds the most recently attached feature; each ear's feature is kept in _FeatureCaches.
 		/// </summary>
 		private IFeature _FeatureCache;
+		private readonly Dictionary<EarSide, IFeature> _FeatureCaches = new Dictionary<EarSide, IFeature>();
 
 		private void Attach(EarSide side)
 		{
@@ -61,6 +61,7 @@ namespace CyveZo.Fuse.DomainServices.DomainListeners
 			if (SessionReference.GetActiveProduct(side).HIFeatures.ContainsKey(_FeatureId))
 			{
 				_FeatureCache = SessionReference.GetActiveProduct(side).HIFeatures[_FeatureId];
+				_FeatureCaches[side] = _FeatureCache;
 				// Any property change on the feature is reported, not only its value.
 				_FeatureCache.PropertyChanged += _Handlers[side];
 			}
@@ -68,9 +69,10 @@ namespace CyveZo.Fuse.DomainServices.DomainListeners
 
 		private void Detach(EarSide side)
 		{
-			if (_FeatureCache != null && _Handlers.ContainsKey(side) && _Handlers[side] != null)
+			if (_FeatureCaches.ContainsKey(side) && _FeatureCaches[side] != null && _Handlers.ContainsKey(side) && _Handlers[side] != null)
 			{
-				_FeatureCache.PropertyChanged -= _Handlers[side];
+				_FeatureCaches[side].PropertyChanged -= _Handlers[side];
+				_FeatureCaches.Remove(side);
 				_FeatureCache      = null;
 			}
 		}
