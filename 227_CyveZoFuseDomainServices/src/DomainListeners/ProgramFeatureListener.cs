@@ -52,10 +52,11 @@ namespace CyveZo.Fuse.DomainServices.DomainListeners
 		// ----
 		private readonly Dictionary<EarSide, PropertyChangedEventHandler> _Handlers = new Dictionary<EarSide, PropertyChangedEventHandler>();
 		/// <summary>
-		/// A single field is shared by both ears, so the last ear attached holds the feature and
-		/// detaching either ear drops it.
+		/// Holds the feature of the last ear attached; each ear's own feature is kept in
+		/// _CachedFeatures so that it can be detached on its own.
 		/// </summary>
 		private IFeature _CachedFeature;
+		private readonly Dictionary<EarSide, IFeature> _CachedFeatures = new Dictionary<EarSide, IFeature>();
 
 		private void Attach(EarSide side)
 		{
@@ -66,16 +67,19 @@ namespace CyveZo.Fuse.DomainServices.DomainListeners
 			if (features.ContainsKey(_FeatureId))
 			{
 				_CachedFeature = features[_FeatureId];
+				_CachedFeatures[side] = _CachedFeature;
 				_CachedFeature.PropertyChanged += _Handlers[side];
 			}
 		}
 
 		private void Detach(EarSide side)
 		{
-			if (_CachedFeature != null && _Handlers.ContainsKey(side) && _Handlers[side] != null)
+			IFeature feature;
+			if (_CachedFeatures.TryGetValue(side, out feature) && feature != null && _Handlers.ContainsKey(side) && _Handlers[side] != null)
 			{
-				_CachedFeature.PropertyChanged -= _Handlers[side];
-				_CachedFeature = null;
+				feature.PropertyChanged -= _Handlers[side];
+				_CachedFeatures.Remove(side);
+				if (_CachedFeature == feature) _CachedFeature = null;
 			}
 		}
 
