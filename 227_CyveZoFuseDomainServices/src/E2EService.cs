@@ -82,7 +82,7 @@ namespace CyveZo.Fuse.DomainServices
         /// </summary>
         private void TSGApplyE2E(bool bStart)
         {
-            if (this._TSGFeatureService.ApplyE2E == null)
+            if (this._TSGFeatureService == null || this._TSGFeatureService.ApplyE2E == null)
             {
                 return;
             }
@@ -122,9 +122,9 @@ namespace CyveZo.Fuse.DomainServices
                 this._Session.SetSoftSwitchingNameOnCurrentEnvironments(false);
             }
 
-            // This passes true, just as EnableE2E does, so the single push-button values are
-            // refreshed the same way in both directions.
-            this._Session.ShowSinglePushButtonFeatureValuesBasedOnE2E(true);
+            // This passes false, the opposite of EnableE2E, so the single push-button values are
+            // shown for the disabled state.
+            this._Session.ShowSinglePushButtonFeatureValuesBasedOnE2E(false);
         }
 
         public BooleanFeatureRetriever GetBooleanFeatureRetriever()
