@@ -129,9 +129,9 @@ namespace CyveZo.Fuse.DomainServices.FeatureServicesImpl
         {
             var feature = Locator.FindFeature(featureId, side, programIndex) ??
                         new Domain.EmptyFeature();
-            // The check is on the current Value's type, but DefaultFeatureValue is what gets cast.
-            // A default of another type would throw here.
-            if (feature.Value is T)
+            // The check is on DefaultFeatureValue's type, which is what gets cast.
+            // A default of another type, or a null default, gives default(T).
+            if (feature.DefaultFeatureValue is T)
             {
                 return (T)feature.DefaultFeatureValue;
             }
