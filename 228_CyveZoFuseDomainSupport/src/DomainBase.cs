@@ -31,10 +31,11 @@ namespace CyveZo.Fuse.DomainSupport
             // if a property of type ObjectName was declared, use its ToString result
             List<PropertyInfo> propertyInfos = new List<PropertyInfo>(GetType().GetProperties());
             // Each ObjectName-typed property is meant to come next; the match tests the
-            // PropertyInfo instance's type.
-            PropertyInfo nameTypePropertyInfo = propertyInfos.Find(info => info.GetType().Equals(typeof(ObjectName)));
+            // property's declared type.
+            PropertyInfo nameTypePropertyInfo = propertyInfos.Find(info => info.PropertyType.Equals(typeof(ObjectName)));
 
-            if (nameTypePropertyInfo != null)
+            // A null ObjectName is skipped so the later fallbacks apply instead of throwing.
+            if (nameTypePropertyInfo != null && nameTypePropertyInfo.GetValue(this, null) != null)
             {
                 return nameTypePropertyInfo.GetValue(this, null).ToString();
             }
