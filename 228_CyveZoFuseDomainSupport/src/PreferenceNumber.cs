@@ -18,9 +18,8 @@ namespace CyveZo.Fuse.DomainSupport
 
 		public override bool IsDefaultSameAsValue()
 		{
-			// Parsing as int throws OverflowException once either value lies outside the int
-			// range, even though both are stored as long.
-			return int.Parse(this.DefaultValue.ToString(), System.Globalization.CultureInfo.InvariantCulture) == int.Parse(this.Value.ToString(), System.Globalization.CultureInfo.InvariantCulture);
+			// Both values are stored as long, so they are parsed and compared as long.
+			return long.Parse(this.DefaultValue.ToString(), System.Globalization.CultureInfo.InvariantCulture) == long.Parse(this.Value.ToString(), System.Globalization.CultureInfo.InvariantCulture);
 		}
 	}
 }
