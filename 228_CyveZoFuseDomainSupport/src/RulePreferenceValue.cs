@@ -23,9 +23,10 @@ namespace CyveZo.Fuse.DomainSupport
 		{
 			get
 			{
-				// Enum.Parse throws if ID is not a FittingRuleTypes name, so this only returns
-				// true for a numeric ID that maps to no named member.
-				return !Enum.IsDefined(typeof(FittingRuleTypes), Enum.Parse(typeof(FittingRuleTypes), ID));
+				// Returns true if ID is not a FittingRuleTypes name, or is a numeric ID that
+				// maps to no named member.
+				FittingRuleTypes parsedType;
+				return !Enum.TryParse(ID, out parsedType) || !Enum.IsDefined(typeof(FittingRuleTypes), parsedType);
 			}
 		}
 
