@@ -139,6 +139,7 @@ namespace CyveZo.Fuse.FittingRules
             DoubleValues experinceValues = null;
             foreach (InputLevels selectedInputLevel in this.InputLevel)
             {
+                experinceValues = null;
                 switch (selectedInputLevel)
                 {
                     case InputLevels.DB50:
@@ -238,15 +239,17 @@ namespace CyveZo.Fuse.FittingRules
         {
             AirBoneGapData = BAFAParams.Creator.Create();
 
-            // This check only logs; if UseBoneConduction is set and bone data is null, the next
-            // condition still dereferences it.
+            // This check only logs; the next condition skips the gap computation when bone data
+            // is missing.
             if (this.LocalCopy == null || this.LocalCopy.BoneConduction == null ||
                 this.LocalCopy.BoneConduction.AssignedFrequencies == null)
             {
                 Logger.LogData("Bafa doesn't find any bone conduction data to computer Airbonegap data. Info only.", false);
             }
 
-            if (UseBoneConduction && this.LocalCopy.BoneConduction.AssignedFrequencies.Count > 0)
+            if (UseBoneConduction && this.LocalCopy.BoneConduction != null &&
+                this.LocalCopy.BoneConduction.AssignedFrequencies != null &&
+                this.LocalCopy.BoneConduction.AssignedFrequencies.Count > 0)
             {
                 // Starts at index 1 so that index 0 always has a previous band; the first band
                 // then copies the gap of the second (see i == 1 below).
@@ -726,8 +729,11 @@ namespace CyveZo.Fuse.FittingRules
                         this.SpeechWeightedOffsets.SpeechWeightedNoise.Offsets.GetCurveByInputLevel(InputLevels.DB80);
 
                     // Returns with the speech collection left holding empty curves when an offset
-                    // curve is missing.
-                    if (speechWeightedOffset50 == null || speechWeightedOffset70 == null || speechWeightedOffset90 == null || this.localTargets.Count != 3)
+                    // curve or a soft, normal or loud target curve is missing.
+                    if (speechWeightedOffset50 == null || speechWeightedOffset70 == null || speechWeightedOffset90 == null || this.localTargets.Count != 3 ||
+                        this._Targets.GetCurveByInputLevel(InputLevels.DB50) == null ||
+                        this._Targets.GetCurveByInputLevel(InputLevels.DB65) == null ||
+                        this._Targets.GetCurveByInputLevel(InputLevels.DB80) == null)
                     {
                         return;
                     }
