@@ -384,7 +384,7 @@ namespace CyveZo.Fuse.FittingRules
           int index = DSLParams.NormLDL.IndexOfFrequency(freq);
           // Uses measured-discomfort results when present, otherwise the wrapper's estimated upper
           // limits.
-          if (!LDLMissing)
+          if (!LDLMissing || LDLReduced)
           {
             thrCalc.Values[index] = bte0.Values[index];
             this.CoupOMax[(double) freq] = MPO.Values[index] / 10.0;
