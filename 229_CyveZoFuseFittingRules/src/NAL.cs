@@ -174,7 +174,7 @@ public class NAL : FittingRule
         if (AgeInMonths > 0)
         {
             var dateTime = DateTime.Now.AddMonths(-1 * AgeInMonths);
-            var str = dateTime.ToString("yyyyMMdd");
+            var str = dateTime.ToString("yyyyMMdd", CultureInfo.InvariantCulture);
             if (!string.IsNullOrEmpty(str)) _NALwrapper.DateOfBirth = int.Parse(str, CultureInfo.InvariantCulture);
         }
     }
@@ -291,6 +291,8 @@ public class NAL : FittingRule
     {
         _NALwrapper.Selection = 0; // Specified Interface
         _NALwrapper.BandWidth = 1; // Speech Narrow
+
+        ApplySettingstoWrapper();
 
         for (var i = 0; i < _Targets.Count; i++)
         {

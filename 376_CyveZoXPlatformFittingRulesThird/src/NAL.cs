@@ -204,7 +204,7 @@ public class NAL : ThirdPartyFittingRule
             //round it up to the closest month
             var agetobirthday = DateTime.Now.AddMonths(-AgeInMonths);
 
-            string convertedstr = agetobirthday.ToString("yyyyMMdd");
+            string convertedstr = agetobirthday.ToString("yyyyMMdd", System.Globalization.CultureInfo.InvariantCulture);
             // The invariant culture keeps the parse independent of the machine's locale.
             if (!string.IsNullOrEmpty(convertedstr)) _NALwrapper.DateOfBirth = int.Parse(convertedstr, System.Globalization.CultureInfo.InvariantCulture);
         }
@@ -327,6 +327,8 @@ public class NAL : ThirdPartyFittingRule
         // them do not reach this pass.
         _NALwrapper.Selection = 0;
         _NALwrapper.BandWidth = 1;
+
+        ApplySettingstoWrapper();
 
         //We had to do special handing of gains becasue CEG collection has 0 gain for all 
         //values of gains.

@@ -361,7 +361,7 @@ namespace CyveZo.XPlatform.FittingRules.ThirdParty
                 // an age of about 16 years 8 months; with AgeInMonths of 0 or less,
                 // _DefaultDateOfBirth is kept.
                 var dt = DateTime.Now.AddMonths(-AgeInMonths);
-                string dob = dt.ToString("yyyyMMdd");
+                string dob = dt.ToString("yyyyMMdd", CultureInfo.InvariantCulture);
                 if (!string.IsNullOrEmpty(dob))
                 {
                     _NL2wrapper.DateOfBirth = int.Parse(dob,CultureInfo.InvariantCulture);
