@@ -418,7 +418,7 @@ namespace CyveZo.Fuse.FittingRules
 		{
 			double[] targets = new double[NAL_NL2];
 
-			EarSimulatorGain_NL2(targets, _AirConduction, _BoneConduction, InputLevel, Limiting, Channels, Direction, Mic, TargetType, AidType, _AirConductionOther, AidQuantity, Tubing, Vent, RECDmeasType, lineType);
+			EarSimulatorGain_NL2(targets, _AirConduction, _BoneConduction, InputLevel, Limiting, Channels, Direction, Mic, Target, AidType, _AirConductionOther, AidQuantity, Tubing, Vent, RECDmeasType, lineType);
 
 			return CreateCurveFromDoubleArray(targets, CurveTypes.Target);
 		}
@@ -437,7 +437,7 @@ namespace CyveZo.Fuse.FittingRules
 		{
 			double[] targets = new double[NAL_NL2];
 
-			TccCouplerGain_NL2(targets, _AirConduction, _BoneConduction, InputLevel, Limiting, Channels, Direction, Mic, TargetType, AidType, _AirConductionOther, AidQuantity, Tubing, Vent, RECDmeasType, lineType);
+			TccCouplerGain_NL2(targets, _AirConduction, _BoneConduction, InputLevel, Limiting, Channels, Direction, Mic, Target, AidType, _AirConductionOther, AidQuantity, Tubing, Vent, RECDmeasType, lineType);
 
 			return CreateCurveFromDoubleArray(targets, CurveTypes.Target);
 		}

@@ -411,7 +411,7 @@ namespace CyveZo.XPlatform.FittingRules.ThirdParty
         {
             double[] result = new double[NAL_NL2];
             int err = NalNl2WrapperNative.EarSimulatorGain_NL2(result, _AirConduction, _BoneConduction, InputLevel, Limiting, Channels, Direction, Mic,
-                  TargetType, AidType, _AirConductionOther, AidQuantity, Tubing, Vent, RECDmeasType, lineType);
+                  Target, AidType, _AirConductionOther, AidQuantity, Tubing, Vent, RECDmeasType, lineType);
 
             DomainCurve returnCurveDomain = CreateCurveFromDoubleArray(result, CurveType.Target);
             return returnCurveDomain;
@@ -432,7 +432,7 @@ namespace CyveZo.XPlatform.FittingRules.ThirdParty
         {
             double[] result = new double[NAL_NL2];
             var err = NalNl2WrapperNative.TccCouplerGain_NL2(result, _AirConduction, _BoneConduction, InputLevel, Limiting, Channels, Direction, Mic,
-                TargetType, AidType, _AirConductionOther, AidQuantity, Tubing, Vent, RECDmeasType, lineType);
+                Target, AidType, _AirConductionOther, AidQuantity, Tubing, Vent, RECDmeasType, lineType);
             
             DomainCurve returnCurveDomain = CreateCurveFromDoubleArray(result, CurveType.Target);
             return returnCurveDomain;
