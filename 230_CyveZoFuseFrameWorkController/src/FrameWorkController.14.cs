@@ -278,7 +278,7 @@ namespace CyveZo.Fuse.FrameWorkController
                 // The session holds a single target rule, and each program compares against what
                 // the previous program set. The offsets and temporary rule are rebuilt only when
                 // the stored rule differs.
-                if (_Session.TargetRule.ID != ruleId)
+                if (_Session.TargetRule == null || _Session.TargetRule.ID != ruleId)
                 {
                     Ratatosk.Numeric.Curve[] offsets = (Ratatosk.Numeric.Curve[])GetFittingSoftWareDataItem(side,
                         "FittingSoftwareData.CustomEnvironmentOffsets", programIndex, true);
@@ -441,7 +441,7 @@ namespace CyveZo.Fuse.FrameWorkController
                 // ReadInfoSpaceProgramFittingData used to choose this reader.
                 isLegacy = IsLegacyDevice(activeproduct);
 
-                if (_Session.TargetRule.ID != ruleId)
+                if (_Session.TargetRule == null || _Session.TargetRule.ID != ruleId)
                 {
                     Ratatosk.Numeric.Curve[] offsets = (Ratatosk.Numeric.Curve[])GetFittingSoftWareDataItem(side,
                         "FittingSoftwareData.CustomEnvironmentOffsets", programIndex, true);
@@ -558,11 +558,11 @@ namespace CyveZo.Fuse.FrameWorkController
             string envString = string.Empty;
             string basicPlusSSW = "BasicPlusSoftSwitching";
 
-            // The mapper is checked for null on Session.Instance but invoked through _Session.
-            // Both must refer to the same session for the check to guard the call.
-            if (Session.Instance.LegacyMigrateEnvironmentMapper != null)
+            // As in GetMigratedEnvironmentId, the id is mapped to its name by the legacy mapper,
+            // and only while the migrate mapper is set.
+            if (Session.Instance.LegacyMigrateEnvironmentMapper != null && _Session.LegacyEnvironmentMapper != null)
             {
-                envString = _Session.LegacyMigrateEnvironmentMapper(basicPlusSSW);
+                envString = _Session.LegacyEnvironmentMapper(environmentId.ToString());
             }
 
             // True only when the mapper returns exactly the "BasicPlusSoftSwitching" key. A null
