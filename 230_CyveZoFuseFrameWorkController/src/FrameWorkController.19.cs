@@ -582,10 +582,6 @@ namespace CyveZo.Fuse.FrameWorkController
 
                 AsyncManager.UpdateProgress(100, strOperation);
             }
-            catch (Exception ex)
-            {
-                ExceptionHandler.HandleException(ex);
-            }
             finally
             {
                 // The opposite-side flag is always cleared, even when the transfer fails, so it
@@ -749,9 +745,9 @@ namespace CyveZo.Fuse.FrameWorkController
                 {
                     program.ProgramDisplayNameLength = 27;
 
-                    // This runs right after the length is set to 27, so in practice only the UTF-8
-                    // byte count can trigger the replacement.
-                    if (program.ProgramDisplayNameLength > 27 ||
+                    // The name is checked against the new 27-character limit and the UTF-8
+                    // byte count.
+                    if (program.DisplayName.Length > 27 ||
                         Encoding.UTF8.GetByteCount(program.DisplayName) > 58)
                     {
                         program.DisplayName = program.Environment.RemoteControlAppName.ToString();
