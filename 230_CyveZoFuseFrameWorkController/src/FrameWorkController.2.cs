@@ -208,21 +208,21 @@ namespace CyveZo.Fuse.FrameWorkController
             {
                 for (int i = 0; i < rAccList.Count(); i++)
                 {
-                    // res starts at -1 and is only changed inside this branch, so on an equal
-                    // count this loop leaves res at -1.
-                    if (res != -1)
+                    // res starts at -1 and is set to the first index where the two sides
+                    // differ; later indices are then skipped.
+                    if (res == -1)
                     {
-                        if (res != -1 && lAccList.ElementAt(res) != null && rAccList.ElementAt(res) != null)
+                        if (lAccList.ElementAt(i) != null && rAccList.ElementAt(i) != null)
                         {
-                            if (lAccList.ElementAt(res).IsValid != rAccList.ElementAt(res).IsValid)
+                            if (lAccList.ElementAt(i).IsValid != rAccList.ElementAt(i).IsValid)
                             {
                                 throw new Exception("One side BLE device is defeatured, shouldn't be fitted together.");
                             }
                         }
 
-                        if (lAccList.ElementAt(res).IsPaired != rAccList.ElementAt(res).IsPaired ||
-              lAccList.ElementAt(res).BleAddress != rAccList.ElementAt(res).BleAddress ||
-              lAccList.ElementAt(res).BleDeviceName != rAccList.ElementAt(res).BleDeviceName)
+                        if (lAccList.ElementAt(i).IsPaired != rAccList.ElementAt(i).IsPaired ||
+              lAccList.ElementAt(i).BleAddress != rAccList.ElementAt(i).BleAddress ||
+              lAccList.ElementAt(i).BleDeviceName != rAccList.ElementAt(i).BleDeviceName)
                         {
                             res = i;
                         }
