@@ -315,8 +315,8 @@ namespace CyveZo.Fuse.FrameWorkController
 
                         msgCurve.Pairs.Remove(1000);
 
-                        double firstMsgCurveFrequencyEntry = msgCurve.Pairs.Keys.Where(key => key > 1000).Max();
-                        double lastMsgCurveFrequencyEntry = msgCurve.Pairs.Keys.Where(key => key < 1000).Min();
+                        double firstMsgCurveFrequencyEntry = msgCurve.Pairs.Keys.Where(key => key < 1000).DefaultIfEmpty(double.MaxValue).Max();
+                        double lastMsgCurveFrequencyEntry = msgCurve.Pairs.Keys.Where(key => key > 1000).DefaultIfEmpty(double.MinValue).Min();
                         for (double freq = firstMsgCurveFrequencyEntry + 10; freq < lastMsgCurveFrequencyEntry; freq += 10)
                         {
                             msgCurve.Pairs.Add(freq, new SysCurvePoint(freq, double.NaN));

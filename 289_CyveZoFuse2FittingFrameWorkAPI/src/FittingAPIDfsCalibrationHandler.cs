@@ -942,11 +942,11 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
                         msgCurve.CurvePoints.Remove(iFrequency);
                     
                     // Add open points between the neighbours of the removed point
-                    var lowFrequency = msgCurve.AssignedFrequencies.Where(f => f < MeasureConstants.DefaultFrequency_1000).Max();
-                    var highFrequency = msgCurve.AssignedFrequencies.Where(f => f > MeasureConstants.DefaultFrequency_1000).Min();
-                    for (short frequency = (short)(lowFrequency + MSGGainClampingOffset); frequency < highFrequency; frequency += MSGGainClampingOffset)
+                    var lowFrequency = msgCurve.AssignedFrequencies.Where(f => f < MeasureConstants.DefaultFrequency_1000).DefaultIfEmpty(short.MaxValue).Max();
+                    var highFrequency = msgCurve.AssignedFrequencies.Where(f => f > MeasureConstants.DefaultFrequency_1000).DefaultIfEmpty(short.MinValue).Min();
+                    for (int frequency = lowFrequency + MSGGainClampingOffset; frequency < highFrequency; frequency += MSGGainClampingOffset)
                     {
-                        DomainPoint pt = new DomainPoint(frequency);
+                        DomainPoint pt = new DomainPoint((short)frequency);
                         msgCurve.CurvePoints.Add(pt);
                     }
 
