@@ -163,11 +163,12 @@ namespace CyveZo.Fuse.FrameWorkController
 
                 // restore { Satisfy.Progress } OS value from { _Session.ActiveProduct } 
                 // if other correpondent opposite side instrument is not contained in _Session.TempProducts and it has active instrument (binaural right/left updating)
-                if (_Session.GetTempProduct(side.GetOppositeSide()) == null && _Session.GetActiveProduct(side.GetOppositeSide()) != null)
+                if (_Session.GetTempProduct(side.GetOppositeSide()) == null && _Session.GetActiveProduct(side.GetOppositeSide()) != null
+                    && _Session.GetActiveProduct(side.GetOppositeSide()).HIFeatures.ContainsKey("Satisfy.Progress"))
                 {
-                    // When only this side is being replaced while the opposite side stays active,
-                    // the progress is restarted from zero instead of kept from the session.
-                    satisfyProgress.Value = 0;
+                    // When only this side is being replaced while the opposite side stays active
+                    // with Satisfy, the progress is taken from the opposite side's active product.
+                    satisfyProgress.Value = _Session.GetActiveProduct(side.GetOppositeSide()).HIFeatures["Satisfy.Progress"].Value;
                 }
 
                 SetInstrumentFeature(side, satisfyProgress);
