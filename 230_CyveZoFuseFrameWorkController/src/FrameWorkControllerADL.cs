@@ -596,7 +596,8 @@ namespace CyveZo.Fuse.FrameWorkController
                     // curves. A three-curve set is built from the source's first satisfy curve, a
                     // clone of the destination's middle gain curve, and the source's second
                     // satisfy curve, in that order.
-                    if (slotDest.Program.Gains.Count > slotSrc.Program.SatisfyStartGains.Count)
+                    if (slotDest.Program.Gains.Count > slotSrc.Program.SatisfyStartGains.Count &&
+                        slotSrc.Program.SatisfyStartGains.Count > 1)
                     {
                         //app->dev, dest is aquadura // 3 will have to be added
                         Logger.LogData("-----------------Src has only 2 StartGain curves, adding 3rd-----------------");

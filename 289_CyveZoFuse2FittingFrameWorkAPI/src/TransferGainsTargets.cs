@@ -55,9 +55,9 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
                 {
                     // Going from fewer to more bands builds three curves. Normal and soft come
                     // from source indices 0 and 1, and the middle LTASS curve is taken from the
-                    // destination gains. This requires the source to hold at least two curves and
-                    // the destination at least two.
-                    if (programDest.Gains.Count > programSrc.SatisfyStartGains.Count)
+                    // destination gains. A single source curve goes through GetAdjustedCurve below.
+                    if (programDest.Gains.Count > programSrc.SatisfyStartGains.Count &&
+                        programSrc.SatisfyStartGains.Count > 1)
                     {
                         // convert 1P version to 3P version
                         CurveCollection collection2Insert = new CurveCollection();
