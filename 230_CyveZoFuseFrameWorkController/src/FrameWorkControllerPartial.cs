@@ -98,12 +98,14 @@ namespace CyveZo.Fuse.FrameWorkController
                                         gotCouplerCorrections = true;
                                     }
 
-                                    // Spins without delay or limit until the device reports a
+                                    // Reads at most five times, like the settling loop in
+                                    // GetActualGains, until the device reports a
                                     // CorfigCorrectionCurve that differs from the one read before
                                     // the coupler was set. Only a matching coupler name under
                                     // ShouldValidateVent skips the loop. If the device never
-                                    // changes the curve, this call never returns.
-                                    while (!gotCouplerCorrections)
+                                    // changes the curve, the last curve read is used.
+                                    int couplerReadCount = 0;
+                                    while (!gotCouplerCorrections && couplerReadCount++ < 5)
                                     {
                                         finalCouplerCurve =
                                             productObject.GetPropertyObject("CorfigCorrectionCurve")
