@@ -116,7 +116,7 @@ namespace CyveZo.Fuse.FrameWorkController
                     if (frequency >= 0 && frequency > 40)
                     {
                         int remainder = (int)frequency % 10;
-                        double correctedFreequeny = (int)frequency / 10 >= 5 ? (remainder + 1) * 10 : remainder * 10;
+                        double correctedFreequeny = remainder >= 5 ? ((int)frequency / 10 + 1) * 10 : ((int)frequency / 10) * 10;
                         SysCurvePoint point = new SysCurvePoint(correctedFreequeny, curveToAdjust[frequency]);
                         if (correctedPairs == null)
                         {
