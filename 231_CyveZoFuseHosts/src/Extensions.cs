@@ -291,7 +291,7 @@ namespace CyveZo.Fuse.Hosts
             {
                 var audiogram = audiograms[i];
 
-                ResetMeasCondition(ref audiogram.MeasCondition);
+                ResetMeasCondition(ref audiograms[i].MeasCondition);
                 ResetToDefaults(audiogram.Curve);
 
             }
@@ -304,7 +304,7 @@ namespace CyveZo.Fuse.Hosts
             {
                 var audiogram = audiograms[i];
 
-                ResetMeasCondition(ref audiogram.MeasCondition);
+                ResetMeasCondition(ref audiograms[i].MeasCondition);
                 ResetToDefaults(audiogram.Curve);
 
             }
@@ -317,7 +317,7 @@ namespace CyveZo.Fuse.Hosts
             {
                 var audiogram = audiograms[i];
 
-                ResetMeasCondition(ref audiogram.MeasCondition);
+                ResetMeasCondition(ref audiograms[i].MeasCondition);
                 ResetToDefaults(audiogram.Curve);
             }
             return audiograms;
@@ -329,7 +329,7 @@ namespace CyveZo.Fuse.Hosts
             {
                 var audiogram = audiograms[i];
 
-                ResetMeasCondition(ref audiogram.MeasCondition);
+                ResetMeasCondition(ref audiograms[i].MeasCondition);
                 ResetToDefaults(audiogram.Curve);
             }
             return audiograms;
@@ -341,7 +341,7 @@ namespace CyveZo.Fuse.Hosts
             {
                 var audiogram = audiograms[i];
 
-                ResetMeasCondition(ref audiogram.MeasCondition);
+                ResetMeasCondition(ref audiograms[i].MeasCondition);
                 ResetToDefaults(audiogram.Curve);
             }
             return audiograms;
