@@ -530,7 +530,7 @@ namespace CyveZo.Fuse.Hosts.Common
                         }
                         else
                         {
-                            return noahAudiograms;
+                            newList.Add(noahAudiogram);
                         }
                     }
                 }

@@ -63,5 +63,21 @@ namespace Fuse.Tests
             // A fitting of the right side is looked for in the same group and not found.
             Assert.Null(Call("GetAction", (short)NoahStorageIndex.RightProductData, false));
         }
+
+        [Fact]
+        public void ANewerFittingAudiogramOfOneEarIsKeptBesideTheNoahAudiogramOfTheOtherEar()
+        {
+            // The fitting holds only a right audiogram, newer than Noah's; Noah holds both ears.
+            var fittingRight = new CyveZo.Fuse.DomainSupport.Audiogram(EarSide.RIGHT_EAR, new double[] { 1000 }) { CreationDate = new DateTime(2026, 12, 1) };
+            fittingRight.AirConduction[1000] = 40;
+            var noahLeft = new CyveZo.Fuse.DomainSupport.Audiogram(EarSide.LEFT_EAR, new double[] { 1000 });
+            var noah = new System.Collections.Generic.List<CyveZo.Fuse.DomainSupport.Audiogram>
+                { noahLeft, new CyveZo.Fuse.DomainSupport.Audiogram(EarSide.RIGHT_EAR, new double[] { 1000 }) };
+
+            var audiograms = HostsCommon.ReconsileWithOthersAudiograms(new System.Collections.Generic.List<CyveZo.Fuse.DomainSupport.Audiogram> { fittingRight }, noah);
+
+            Assert.Same(noahLeft, audiograms.Single(a => a.EarSide == EarSide.LEFT_EAR));
+            Assert.Same(fittingRight, audiograms.Single(a => a.EarSide == EarSide.RIGHT_EAR));
+        }
     }
 }
