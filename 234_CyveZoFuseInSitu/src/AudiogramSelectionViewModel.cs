@@ -280,8 +280,7 @@ namespace CyveZo.Fuse.InSitu
             InitializeOptionsList();
 
             GetWarningMessage();
-            // Dereferences both ears' audiograms without a null check, so both must exist in the
-            // session.
+            // An ear without an audiogram shows no warning.
             ShowWarningMessages();
 
             GetCurves();
@@ -313,8 +312,8 @@ namespace CyveZo.Fuse.InSitu
 
             SysCurve conventional = GetConventionalCurve(side);
             SysCurve insitu = GetInSituACCurve(side);
-            // HasData is called on curves that are null when the audiogram is missing.
-            return conventional.HasData() && insitu.HasData();
+            // Curves are null when the audiogram is missing, which counts as no choice.
+            return conventional != null && insitu != null && conventional.HasData() && insitu.HasData();
         }
 
         /// <summary>
@@ -416,9 +415,10 @@ namespace CyveZo.Fuse.InSitu
         {
             //show the warning
             //if we are turning off in-situ for the left and we are using in-situ right now...
-            if ((_Session.Audiograms[EarSide.LEFT_EAR].UsingInSituCurves && OptionsList.LeftSelectedValue.Option != AudiogramSelectionOptions.InSitu) ||
+            if (_Session.Audiograms[EarSide.LEFT_EAR] != null &&
+                ((_Session.Audiograms[EarSide.LEFT_EAR].UsingInSituCurves && OptionsList.LeftSelectedValue.Option != AudiogramSelectionOptions.InSitu) ||
                 //or if we are turning on in-situ for the left and we are not using in-situ right now...
-                (!_Session.Audiograms[EarSide.LEFT_EAR].UsingInSituCurves && OptionsList.LeftSelectedValue.Option == AudiogramSelectionOptions.InSitu))
+                (!_Session.Audiograms[EarSide.LEFT_EAR].UsingInSituCurves && OptionsList.LeftSelectedValue.Option == AudiogramSelectionOptions.InSitu)))
             {
                 ShowLeftWarning = true;
             }
@@ -429,9 +429,10 @@ namespace CyveZo.Fuse.InSitu
 
             //show the warning
             //if we are turning off in-situ for the right and we are using in-situ right now...
-            if ((_Session.Audiograms[EarSide.RIGHT_EAR].UsingInSituCurves && OptionsList.RightSelectedValue.Option != AudiogramSelectionOptions.InSitu) ||
+            if (_Session.Audiograms[EarSide.RIGHT_EAR] != null &&
+                ((_Session.Audiograms[EarSide.RIGHT_EAR].UsingInSituCurves && OptionsList.RightSelectedValue.Option != AudiogramSelectionOptions.InSitu) ||
                 //or if we are turning on in-situ for the right and we are not using in-situ right now...
-                (!_Session.Audiograms[EarSide.RIGHT_EAR].UsingInSituCurves && OptionsList.RightSelectedValue.Option == AudiogramSelectionOptions.InSitu))
+                (!_Session.Audiograms[EarSide.RIGHT_EAR].UsingInSituCurves && OptionsList.RightSelectedValue.Option == AudiogramSelectionOptions.InSitu)))
             {
                 ShowRightWarning = true;
             }
