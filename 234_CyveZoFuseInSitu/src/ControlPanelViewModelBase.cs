@@ -238,7 +238,7 @@ namespace CyveZo.Fuse.InSitu
         {
             Preference preference = Session.Preferences.FirstOrDefault(p => p.ID == "ShowInSituKeyboardShortCuts");
             var boolValue = false;
-            if (Boolean.TryParse(preference.Value.ToString(), out boolValue))
+            if (preference != null && Boolean.TryParse(preference.Value.ToString(), out boolValue))
             {
                 // The preference is written only when the stored value differs. If the stored
                 // value does not parse, nothing is written and the attempt is only logged.
