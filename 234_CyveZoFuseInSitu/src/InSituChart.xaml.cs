@@ -1023,9 +1023,9 @@ namespace CyveZo.Fuse.InSitu
         }
 
         /// <summary>
-        /// Removes the old reticle first. NaN coordinates or a disabled chart leave no reticle. The
-        /// last position is stored only when a reticle is actually placed, so Draw can restore it
-        /// later.
+        /// Removes the old reticle first. NaN coordinates or a disabled chart leave no reticle. NaN
+        /// coordinates also clear the stored position; otherwise it is stored when a reticle is
+        /// placed, so Draw can restore it later.
         /// </summary>
         private void DrawReticule(double freq, double intensity)
         {
@@ -1035,7 +1035,11 @@ namespace CyveZo.Fuse.InSitu
             RemoveChildFromMainCanvas(_InSituReticule);
 
             if (double.IsNaN(freq) || double.IsNaN(intensity))
+            {
+                _LastReticuleFreq = double.NaN;
+                _LastReticuleIntensity = double.NaN;
                 return;
+            }
 
             if (!this.IsEnabled)
                 return;
