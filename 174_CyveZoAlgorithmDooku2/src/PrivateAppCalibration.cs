@@ -83,8 +83,8 @@ namespace CyveZo.Algorithm.Dooku2
 
         public void Reset()
         {
-            // The default filter passes the signal unchanged: B is 1 followed by zeros and A is a
-            // single 1.
+            // The default filter passes the signal unchanged: B is 1 followed by zeros and A, the
+            // one-pole filter's single feedback term, is 0.
             ZoomRearFilterCoefficients = new FilterCoefficients(new Vector(new[] {1, 0, 0, 0, 0, 0, 0, 0.0}),
                 new Vector(1, 0));
             OutputCalibrationProductionOffset = 0;

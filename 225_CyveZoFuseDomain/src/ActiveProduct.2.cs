@@ -105,9 +105,8 @@ namespace CyveZo.Fuse.Domain
                             {
                                 if (EarSide == EarSide.LEFT_EAR)
                                 {
-                                    // The Type is set on the session's old curve object, which is
-                                    // then replaced by thresolds, so the new curve does not get
-                                    // this Type unless the setter copies it.
+                                    // The Type is set on the session's curve object, into which
+                                    // the setter copies thresolds' points, so the Type stays.
                                     Session.Instance.LeftThresoldsInDBSPL.Type = audiogram.UsingInSituCurves ? CurveTypes.Estimated_InSitu : CurveTypes.Estimated;
                                     Session.Instance.LeftThresoldsInDBSPL = thresolds;
                                 }

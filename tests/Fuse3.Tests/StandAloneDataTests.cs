@@ -79,8 +79,9 @@ namespace Fuse3.Tests
         }
 
         /// <summary>
-        /// The secret store, made by 021's own database service with values chosen here, keys
-        /// the stand-alone database as StandaloneSQLDataContext reads them.
+        /// The secret store, made by 021's own database service, which opens its file read-only:
+        /// the values set here are not stored, so StandaloneSQLDataContext finds no key and uses
+        /// the stand-alone database unkeyed, as where no key store is installed.
         /// </summary>
         private async Task<ISteganographyService> CreateSecretStore()
         {
