@@ -5,6 +5,7 @@ using System.IO;
 using System.Linq;
 using System.Security.Permissions;
 using System.Text;
+using System.Text.RegularExpressions;
 using MathNet.Numerics.LinearAlgebra;
 
 namespace CyveZo.Algorithm.Dooku2
@@ -88,13 +89,13 @@ namespace CyveZo.Algorithm.Dooku2
         }
 
         /// <summary>
-        /// Returns the first line that contains the name anywhere; when several match, it prefers
-        /// the line whose text before '=' has exactly the name's length after trimming, e.g. "gain"
-        /// over "gainMax".
+        /// Returns the first line that assigns the whole name, also inside a logged string line
+        /// such as "if (...),s.msg={'a'};...", so "gain" never matches a line that only defines
+        /// "gainMax".
         /// </summary>
         private string FindVariable(string variable)
         {
-            var variableExpr = _lines.Where(s => s.IndexOf(variable, StringComparison.Ordinal) >= 0);
+            var variableExpr = _lines.Where(s => Regex.IsMatch(s, @"(^|[^\w.])" + Regex.Escape(variable.Trim()) + @"\s*="));
 
             IList<string> variables = variableExpr as IList<string> ?? variableExpr.ToList();
 
@@ -127,10 +128,10 @@ namespace CyveZo.Algorithm.Dooku2
         /// </summary>
         private static string RemoveMatlabSyntax(string line)
         {                                       
-            // With no '=', IndexOf returns -1 and firstIndex becomes 0, so the whole line up to
-            // ';' is returned.
+            // With no '=', IndexOf returns -1 and firstIndex becomes 0, so the whole line up to the
+            // first ';' after the last ']' is returned.
             var firstIndex = line.IndexOf('=') + 1;
-            var lastIndex = line.IndexOf(';');
+            var lastIndex = line.IndexOf(';', line.LastIndexOf(']') + 1);
             if (lastIndex == -1)
             {
                 lastIndex = line.Length;

@@ -120,8 +120,8 @@ namespace CyveZo.Algorithm.Palpatine6
         {
             if (traceEnabled)
             {
-                // Nothing reaches the file before this point. The whole buffer is written at once,
-                // so a run that never calls Close leaves the file empty.
+                // Nothing reaches the file before this point or Dispose. The whole buffer is written
+                // at once, so a run that neither closes nor disposes leaves the file empty.
                 try
                 {
                     // Close trace
@@ -151,6 +151,12 @@ namespace CyveZo.Algorithm.Palpatine6
             {
                 if (disposing)
                 {
+                    if (traceEnabled && tw != null)
+                    {
+                        tw.Write(logStringBuilder_.ToString());
+                        tw.Flush();
+                        traceEnabled = false;
+                    }
                     if (tw != null) tw.Dispose();
                 }
                 Disposed = true;
@@ -179,9 +185,11 @@ namespace CyveZo.Algorithm.Palpatine6
             if (!traceEnabled) return;
 
             // The first write to a field creates a one-element cell; each later write with the
-            // same name appends a row below it, so repeated writes accumulate in call order.
+            // same name appends a row below it, so repeated writes accumulate in call order. Each
+            // quote in str is doubled.
+            var quoted = (str ?? string.Empty).Replace("'", "''");
             logStringBuilder_.Append("if (~isfield(" + MatlabStruct + ",'" + variable + "')),");
-            logStringBuilder_.AppendLine(MatlabStruct + "." + variable + "={'" + str + "'};" + "else " + MatlabStruct + "." + variable + " = [" + MatlabStruct + "." + variable + " ; '" + str + "'];end;");
+            logStringBuilder_.AppendLine(MatlabStruct + "." + variable + "={'" + quoted + "'};" + "else " + MatlabStruct + "." + variable + " = [" + MatlabStruct + "." + variable + " ; '" + quoted + "'];end;");
         }
 
         // Write a string to a MATLAB structure, either literally or as a formula

@@ -79,8 +79,9 @@ namespace Fuse3.Tests
         }
 
         /// <summary>
-        /// The secret store, made by 021's own database service with values chosen here, keys
-        /// the stand-alone database as StandaloneSQLDataContext reads them.
+        /// The secret store, made by 021's own database service, which opens its file read-only:
+        /// the values set here are not stored, so StandaloneSQLDataContext finds no key and uses
+        /// the stand-alone database unkeyed, as where no key store is installed.
         /// </summary>
         private async Task<ISteganographyService> CreateSecretStore()
         {
@@ -175,6 +176,9 @@ namespace Fuse3.Tests
             var session = await provider.SessionRepository.GetLatestSession(lee.ID);
             Assert.Equal((sessionId, "First fit", (long?)audiogramId), (session.ID, session.Name, session.AudiogramID));
             Assert.Null(await provider.SessionRepository.GetLatestSession(berg.ID));
+            // A session stored with no audiogram reads back with none.
+            await provider.SessionRepository.CreateSession(new Session { PatientID = berg.ID, Name = "Talk" }, now);
+            Assert.Null((await provider.SessionRepository.GetLatestSession(berg.ID)).AudiogramID);
 
             // The patient list, by last name with each one's last session.
             var patients = (await provider.PatientRepository.GetPatients()).ToList();
