@@ -41,24 +41,12 @@ namespace Algorithm.Dooku23.Tests
             properties["DirectionalityBmnsMicrophoneNoiseLevelBoostEnable"].Value = true;
             Assert.Equal(new double[] { 30, 20 }, ((Curve)properties["MaximumStableGainMeasured"].Value).Decibels.ToArray());
 
+            // Without an omni curve the boosted dual input keeps the dual curve.
+            properties["DfsInitData"].Value = new DfsCalibration { Mode = DfsType.TypeOmniAndDual, Bandwidth = 8000, MaximumStableGainDual = Flat(30) };
+            Assert.Equal(new double[] { 30, 30 }, ((Curve)properties["MaximumStableGainMeasured"].Value).Decibels.ToArray());
+
             properties["Bandwidth"].Value = 10000;
             Assert.Null(properties["MaximumStableGainMeasured"].Value);
-        }
-
-        [Fact]
-        public void BoostedDualInputWithoutAnOmniCurveKeepsTheDualCurve()
-        {
-            var blackboard = new Blackboard();
-            blackboard.Add(new MeasuredMaximumStableGainInputs());
-            blackboard.Add(new AfxdfsMaximumStableGain());
-            new BlackboardsController().AddBlackboard(blackboard);
-            var properties = blackboard.Properties;
-            properties["InputMode"].Value = "AdaptiveDirectionality";
-            properties["DirectionalityBmnsMicrophoneNoiseLevelBoostEnable"].Value = true;
-
-            properties["DfsInitData"].Value = new DfsCalibration { Mode = DfsType.TypeOmniAndDual, Bandwidth = 8000, MaximumStableGainDual = Flat(30) };
-
-            Assert.Equal(new double[] { 30, 30 }, ((Curve)properties["MaximumStableGainMeasured"].Value).Decibels.ToArray());
         }
 
         [Fact]
