@@ -562,7 +562,7 @@ namespace CyveZo.Fuse.Domain
                 if (fv == null) continue;
 
                 // Removes binaural condition when fitting monaural
-                if (fv != null && ap.IsInitialFitInProgress && fv.NeedsBinaural && !Session.Instance.IsE2EEnabledFittingInProgress() && fv.DataType != "Enum")
+                if (ap.IsInitialFitInProgress && fv.NeedsBinaural && !Session.Instance.IsE2EEnabledFittingInProgress() && fv.DataType != "Enum")
                 {
                     SetFeatureValueToItsOffValue(fv);
                     continue;

@@ -163,12 +163,13 @@ namespace CyveZo.Fuse.FrameWorkController
 
                 // restore { Satisfy.Progress } OS value from { _Session.ActiveProduct } 
                 // if other correpondent opposite side instrument is not contained in _Session.TempProducts and it has active instrument (binaural right/left updating)
-                if (_Session.GetTempProduct(side.GetOppositeSide()) == null && _Session.GetActiveProduct(side.GetOppositeSide()) != null
-                    && _Session.GetActiveProduct(side.GetOppositeSide()).HIFeatures.ContainsKey("Satisfy.Progress"))
+                var oppositeProduct = _Session.GetActiveProduct(side.GetOppositeSide());
+                if (_Session.GetTempProduct(side.GetOppositeSide()) == null && oppositeProduct != null
+                    && oppositeProduct.HIFeatures.ContainsKey("Satisfy.Progress"))
                 {
                     // When only this side is being replaced while the opposite side stays active
                     // with Satisfy, the progress is taken from the opposite side's active product.
-                    satisfyProgress.Value = _Session.GetActiveProduct(side.GetOppositeSide()).HIFeatures["Satisfy.Progress"].Value;
+                    satisfyProgress.Value = oppositeProduct.HIFeatures["Satisfy.Progress"].Value;
                 }
 
                 SetInstrumentFeature(side, satisfyProgress);

@@ -77,14 +77,21 @@ namespace CyveZo.Fuse.DeviceAccessLayer.CommunicationService
             }
             else
             {
-                // Resets the update state so the next Update starts fresh. skipCalibration returns
-                // to its default of true.
-                _IsUpdating = false;
-                _UpgradePackages = null;
-                _CommunicationDeviceId = null;
-                _skipCalibration = true;
+                ResetUpdateState();
                 EventLauncher.RaiseEvent(this, UpdateComplete, new EventArgs<Exception>(error));
             }
+        }
+
+        /// <summary>
+        /// Resets the update state so the next Update starts fresh. skipCalibration returns to its
+        /// default of true.
+        /// </summary>
+        private void ResetUpdateState()
+        {
+            _IsUpdating = false;
+            _UpgradePackages = null;
+            _CommunicationDeviceId = null;
+            _skipCalibration = true;
         }
 
         void FirmwareUpdateHelper_UpdateOperationHandler(object sender, UpdateOperationEventArgs e)
@@ -205,10 +212,7 @@ namespace CyveZo.Fuse.DeviceAccessLayer.CommunicationService
                     }
                     catch
                     {
-                        _IsUpdating = false;
-                        _UpgradePackages = null;
-                        _CommunicationDeviceId = null;
-                        _skipCalibration = true;
+                        ResetUpdateState();
                         throw;
                     }
                }

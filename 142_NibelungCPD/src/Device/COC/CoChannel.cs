@@ -168,12 +168,16 @@ namespace Nibelung.CPD.Device.COC
 
         void DropFailedChannel()
         {
-            var channel = _channel;
+            DetachChannelHandlers(_channel);
+            _channel = null;
+        }
+
+        void DetachChannelHandlers(IConnectionOrientedChannel channel)
+        {
             if (channel == null) return;
             channel.OnAdditionalCredits -= OnCreditsAvailableHandler;
             channel.OnDataReceived -= OnChannelReceiveDataHandler;
             channel.OnDisconnected -= OnChannelDisconnectedHandler;
-            _channel = null;
         }
 
         public void Write(params byte[] data)
@@ -518,9 +522,7 @@ namespace Nibelung.CPD.Device.COC
 
                 if(channel!=null)
                 {
-                    channel.OnAdditionalCredits -= OnCreditsAvailableHandler;
-                    channel.OnDataReceived -= OnChannelReceiveDataHandler;
-                    channel.OnDisconnected -= OnChannelDisconnectedHandler;
+                    DetachChannelHandlers(channel);
                     channel.Dispose();
 
                     _channel = null;
