@@ -684,7 +684,7 @@ namespace CyveZo.Fuse.InSitu
             IsNordic = _Session.IsNordicMarket;
 
             UpdateCrosshairsTooltip();
-            // Must run after the CurrentSeries assignment above. Each effect takes the series
+            // Must run after the CurrentSeries assignment above. Each effect starts from the series
             // factor as it stands at this call, so the effects start at 2 for IAC (air conduction
             // is current) and 0.75 for IUCL.
             CreateDesaturationEffects();
@@ -706,12 +706,12 @@ namespace CyveZo.Fuse.InSitu
             DesaturationEffectUCL = ebwEffectUCL;
 
             DesaturationEffect ebwEffectIAC = new DesaturationEffect();
-            Binding ebwBindingIAC = new Binding { Source = AirConduction.DesaturationFactor };
+            Binding ebwBindingIAC = new Binding("DesaturationFactor") { Source = AirConduction };
             BindingOperations.SetBinding(ebwEffectIAC, DesaturationEffect.FactorProperty, ebwBindingIAC);
             DesaturationEffectIAC = ebwEffectIAC;
 
             DesaturationEffect ebwEffectIUCL = new DesaturationEffect();
-            Binding ebwBindingIUCL = new Binding { Source = UCL.DesaturationFactor };
+            Binding ebwBindingIUCL = new Binding("DesaturationFactor") { Source = UCL };
             BindingOperations.SetBinding(ebwEffectIUCL, DesaturationEffect.FactorProperty, ebwBindingIUCL);
             DesaturationEffectIUCL = ebwEffectIUCL;
         }
