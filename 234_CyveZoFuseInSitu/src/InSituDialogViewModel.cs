@@ -247,14 +247,16 @@ namespace CyveZo.Fuse.InSitu
                     SeriesPoint thresholdPoint = series.First(p => p.X == double.Parse(CurrentTextFrequency));
 
                     chartData.CurrentSeries.Add(new SeriesPoint(thresholdPoint));
+
+                    UpdateEnabledDisabledStates();
                 }
             }
         }
 
         /// <summary>
-        /// CurrentTextFrequency is parsed with double.Parse in the current culture, so the text
-        /// must be a number in that format. Frequencies are matched by exact equality with point X
-        /// values.
+        /// CurrentTextFrequency is parsed with double.TryParse in the current culture, and text
+        /// that is not a number in that format disables import. Frequencies are matched by exact
+        /// equality with point X values.
         /// </summary>
         private bool CanExecuteImportThreshold()
         {
@@ -264,18 +266,22 @@ namespace CyveZo.Fuse.InSitu
                 (string.IsNullOrEmpty(CurrentTextFrequency)))
                 return false;
 
+            double textFrequency;
+            if (!double.TryParse(CurrentTextFrequency, out textFrequency))
+                return false;
+
             //Check that the current chartdata doesn't already have points at the frequency
             InSituChartData chartData = GetChartData(CurrentSide);
 
             // Import is refused if the current series already has a point at that frequency, so
             // import never adds a duplicate.
-            if (chartData != null && chartData.CurrentSeries != null && chartData.CurrentSeries.Any(p => p.X == double.Parse(CurrentTextFrequency)))
+            if (chartData != null && chartData.CurrentSeries != null && chartData.CurrentSeries.Any(p => p.X == textFrequency))
                 return false;
 
             //Check that the chartdata has conventional thresholds at the frequency
             SeriesPoints series = chartData.ConventionalAC;
 
-            if (series != null && series.Any(p => p.X == double.Parse(CurrentTextFrequency)))
+            if (series != null && series.Any(p => p.X == textFrequency))
                 return true;
 
             return false;
