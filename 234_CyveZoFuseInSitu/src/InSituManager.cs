@@ -499,8 +499,8 @@ namespace CyveZo.Fuse.InSitu
       SysCurve conventionalCurve = InSituManager.GetConventionalCurve (side);
       SysCurve inSituCurve = InSituManager.GetInSituACCurve (side);
 
-      // Both curves are dereferenced unguarded, so each ear's audiogram and its conventional and
-      // in-situ curves must exist before this is called.
+      // HasData is false for a null curve, so an ear without an audiogram, or lacking either
+      // curve, has no choice to offer.
       return conventionalCurve.HasData () && inSituCurve.HasData ();
     }
 
