@@ -32,8 +32,8 @@ namespace CyveZo.Fuse.InSitu
     private int _CurrentCell;
     private uint _MinimumTime;
     /// <summary>
-    /// The list stays empty until MaximumTime or StepSize is set, because the constructor never
-    /// fills it.
+    /// The constructor fills the list from the default MaximumTime and StepSize, and it is
+    /// refilled whenever either is set.
     /// </summary>
     private ObservableCollection<ProgressTimerCell> _CellList = new ObservableCollection<ProgressTimerCell>();
     private double _MaximumTime = 3;
@@ -46,6 +46,14 @@ namespace CyveZo.Fuse.InSitu
     private System.Windows.DataTemplate _InActiveTemplate;
 
     #endregion
+
+    /// <summary>
+    /// Creates the view model with cells built from the default MaximumTime and StepSize.
+    /// </summary>
+    public ProgressTimerViewModel()
+    {
+        CalculateCells();
+    }
 
     #region Events
     /// <summary>
