@@ -85,14 +85,12 @@ namespace CyveZo.Fuse.Library.RealEarMeasurement.AuricalPlusImpl
             // its current bytes.
             if (!_File.Exists) { return false; }
 
-            WriteMeasurement(measurement);
-
-            return true;
+            return WriteMeasurement(measurement);
         }
         #endregion
 
         #region Helper Methods
-        private void WriteMeasurement(Measurement measurement)
+        private bool WriteMeasurement(Measurement measurement)
         {
             VerifyOrThrow();
 
@@ -109,10 +107,11 @@ namespace CyveZo.Fuse.Library.RealEarMeasurement.AuricalPlusImpl
             using (BinaryWriter writer = new BinaryWriter(_File.Open(FileMode.Create)))
             {
                 AuricalFileWriter fileWriter = new AuricalFileWriter(writer);
-                // The result is not checked. If the bytes were too short to hold the data, the old
+                // The result is returned to the caller. If the bytes were too short to hold the data, the old
                 // contents are written back as they were.
-                fileWriter.PutDataIntoFileBytes(measurement.GetMeasurements(), currentContents, FileHeaderSize);
+                bool written = fileWriter.PutDataIntoFileBytes(measurement.GetMeasurements(), currentContents, FileHeaderSize);
                 writer.Write(currentContents);
+                return written;
             }
         }
 
