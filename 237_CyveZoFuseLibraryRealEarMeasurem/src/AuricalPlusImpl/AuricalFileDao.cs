@@ -60,15 +60,12 @@ namespace CyveZo.Fuse.Library.RealEarMeasurement.AuricalPlusImpl
             _Validator.ValidateArgument(parameters);
             VerifyOrThrow();
 
-            // FileMode.Create truncates an existing file. The result of WriteAll is not checked,
-            // so this method returns true once no exception is thrown.
+            // FileMode.Create truncates an existing file. The result of WriteAll is returned.
             using (BinaryWriter writer = new BinaryWriter(_File.Open(FileMode.Create)))
             {
                 AuricalFileWriter auricalWriter = new AuricalFileWriter(writer);
-                auricalWriter.WriteAll(measurement, parameters, instrument, id);
+                return auricalWriter.WriteAll(measurement, parameters, instrument, id);
             }
-
-            return true;
         }
 
         /// <summary>

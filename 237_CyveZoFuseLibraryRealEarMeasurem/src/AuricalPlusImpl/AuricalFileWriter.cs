@@ -58,7 +58,7 @@ namespace CyveZo.Fuse.Library.RealEarMeasurement.AuricalPlusImpl
 
             try
             {
-                WriteData(measurement.GetMeasurements());
+                if (!WriteData(measurement.GetMeasurements())) { return false; }
 
                 // Frequencies and other fields are narrowed to 16 bits, so values outside the
                 // short range wrap. The id keeps only its low byte, so 300 is written as 44.
