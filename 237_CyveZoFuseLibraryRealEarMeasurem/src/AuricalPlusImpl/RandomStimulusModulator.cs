@@ -60,7 +60,7 @@ namespace CyveZo.Fuse.Library.RealEarMeasurement.AuricalPlusImpl
         private int _MinOffTime = 70;
         private int _MaxOffTime = 130;
         private int _OffLevel = -600;
-        private int _Index;
+        private int _Index = -1;
 
         public RandomStimulusModulator()
         {
@@ -89,11 +89,11 @@ namespace CyveZo.Fuse.Library.RealEarMeasurement.AuricalPlusImpl
         #region IEnumerable
 
         /// <summary>
-        /// Returns this instance, so every enumeration shares one position; call Reset before
-        /// walking again.
+        /// Returns this instance, reset to the start, so every enumeration shares one position.
         /// </summary>
         public IEnumerator GetEnumerator()
         {
+            Reset();
             return this;
         }
 
@@ -115,7 +115,7 @@ namespace CyveZo.Fuse.Library.RealEarMeasurement.AuricalPlusImpl
 
         public void Reset()
         {
-            _Index = 0;
+            _Index = -1;
         }
 
         #endregion
