@@ -50,7 +50,10 @@ namespace CyveZo.Fuse.Library.RealEarMeasurement.AutoRemWizard
           _RemErrors.TryGetValue(RemOperationResult.UnspecifiedError, out errorMessage);
         }
 
-        result = stringServiceManager.GetString(errorMessage);
+        if (errorMessage != null)
+        {
+          result = stringServiceManager.GetString(errorMessage);
+        }
       }
       return result;
     }
