@@ -1,9 +1,11 @@
+using System.Linq;
 using System.Reflection;
 using CyveZo.Fuse.Common;
 using CyveZo.Fuse.Config;
 using CyveZo.Fuse.Domain;
 using CyveZo.Fuse.Library.RealEarMeasurement;
 using CyveZo.Fuse.Library.RealEarMeasurement.PublicApi;
+using CyveZo.Fuse.Library.RealEarMeasurement.PublicApi.DataTransfer;
 using CyveZo.Fuse.Library.RealEarMeasurement.PublicApi.Enums;
 using Xunit;
 
@@ -97,6 +99,19 @@ namespace Fuse.Devices.Tests
 
             Assert.Equal((2, 650), (equipment.Measurement, equipment.SignalLevel));
             Assert.Equal(110, service.GetMeasurementData(MeasurementMode.Fourier).Raw[2000]);
+        }
+
+        [Fact]
+        public void AMeasurementYieldsItsDefinedPointsFrom100HzEachTimeItIsEnumerated()
+        {
+            var values = Enumerable.Repeat(Measurement.Undefined, Measurement.Size).ToArray();
+            values[0] = 200;
+            values[80] = 650;
+            var measurement = new Measurement(values);
+
+            var expected = new[] { new MeasurementPoint(100, 200), new MeasurementPoint(1000, 650) };
+            Assert.Equal(expected, measurement.Cast<MeasurementPoint>().ToArray());
+            Assert.Equal(expected, measurement.Cast<MeasurementPoint>().ToArray());
         }
     }
 }

@@ -27,10 +27,10 @@ namespace CyveZo.Fuse.Library.RealEarMeasurement.PublicApi.DataTransfer
         /// </summary>
         private readonly int[] _Measurements = Enumerable.Repeat(Undefined, Size).ToArray();
         /// <summary>
-        /// Starts at 0, and MoveNext increments before it tests, so the first enumeration skips
-        /// index 0 (100 Hz).
+        /// Starts at -1, and MoveNext increments before it tests, so the first enumeration begins
+        /// at index 0 (100 Hz).
         /// </summary>
-        private int _CurrentIndex;
+        private int _CurrentIndex = -1;
         
         /// <summary>
         /// A properly initialized Null-Object of this class
@@ -197,8 +197,7 @@ namespace CyveZo.Fuse.Library.RealEarMeasurement.PublicApi.DataTransfer
                 && this._Measurements[this._CurrentIndex] == Undefined
                 )
             { this._CurrentIndex++; }
-            // False once past the end; Reset must be called before this instance is enumerated
-            // again.
+            // False once past the end; GetEnumerator resets the cursor for the next enumeration.
             return this._CurrentIndex < this._Measurements.Length;
         }
 
@@ -207,7 +206,7 @@ namespace CyveZo.Fuse.Library.RealEarMeasurement.PublicApi.DataTransfer
         /// </summary>
         public void Reset()
         {
-            this._CurrentIndex = 0;
+            this._CurrentIndex = -1;
         }
 
         /// <summary>
@@ -218,6 +217,7 @@ namespace CyveZo.Fuse.Library.RealEarMeasurement.PublicApi.DataTransfer
         {
             // The enumerator is this instance, so two enumerations running at once share one
             // cursor.
+            Reset();
             return this;
         }
 
