@@ -56,6 +56,7 @@ namespace CyveZo.Fuse.Library.RealEarMeasurement.PublicApi.DataTransfer
                 Sensitivity = target.Sensitivity;
                 StartFrequency = target.StartFrequency;
                 StopFrequency = target.StopFrequency;
+                NoiseLevel = target.NoiseLevel;
                 UncomfortableLevel = target.UncomfortableLevel;
                 IsNullObject = target.IsNullObject;
                 StimulusType = target.StimulusType;
