@@ -251,6 +251,7 @@ namespace CyveZo.Fuse.Library.RealEarMeasurement
                 {
                     var result = StopRemModule();
 
+                    _EarSide = value;
                     if (result) InitializeDevice();
                 }
 
@@ -302,8 +303,8 @@ namespace CyveZo.Fuse.Library.RealEarMeasurement
             }
 
             // The module is stopped after saving. The result starts as UnspecifiedError and is
-            // only ever set to that value again.
-            if (!_RemHostNoah.StopRemModule()) result = RemOperationResult.UnspecifiedError;
+            // set to SuccessOrReady only when the module stops.
+            if (_RemHostNoah.StopRemModule()) result = RemOperationResult.SuccessOrReady;
             return result;
         }
 
@@ -499,7 +500,11 @@ namespace CyveZo.Fuse.Library.RealEarMeasurement
 
             if (_IsDeviceInitialized)
             {
-                if (_SimulatingBinaural) _BinauralSimulationCompleted = false;
+                if (_SimulatingBinaural)
+                {
+                    _SimulatingBinaural = false;
+                    _BinauralSimulationCompleted = false;
+                }
                 _EarSide = _OrigEarSide;
                 // Setting the pass above MAX_REIR_SWEEPS makes NotifyRemFinished raise
                 // AutoRemCompleted. It also makes the tick handler's loop check treat the run as
