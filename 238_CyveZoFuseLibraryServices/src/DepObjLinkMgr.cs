@@ -40,6 +40,12 @@ namespace CyveZo.Fuse.Library.Services
                 set;
             }
 
+            public string EventName
+            {
+                get;
+                set;
+            }
+
             /// <summary>
             /// Equality ignores Prop and keeps order, so (a, b) and (b, a) are different relations;
             /// RemoveLink therefore probes both orders.
@@ -134,7 +140,10 @@ namespace CyveZo.Fuse.Library.Services
             rel1.Obj2 = obj2;
 
             if (relationships.Contains(rel1))
+            {
+                DetachHandlers(relationships[relationships.IndexOf(rel1)]);
                 relationships.Remove(rel1);
+            }
 
 
             Relation rel2 = new Relation();
@@ -142,15 +151,55 @@ namespace CyveZo.Fuse.Library.Services
             rel2.Obj2 = obj1;
 
             if (relationships.Contains(rel2))
+            {
+                DetachHandlers(relationships[relationships.IndexOf(rel2)]);
                 relationships.Remove(rel2);
+            }
         }
 
         public void RemoveAllLinks()
         {
-            // Only the relation list is emptied; handlers already attached stay registered but
-            // find no relation to act on.
+            // Handlers attached for each relation are detached before the list is emptied.
+            foreach (Relation rel in relationships)
+                DetachHandlers(rel);
             relationships.Clear();
             relationships = new Collection<Relation>();
+        }
+
+        private void DetachHandlers(Relation rel)
+        {
+            if (rel.Prop != null)
+            {
+                DependencyPropertyDescriptor dpd = DependencyPropertyDescriptor.FromProperty(rel.Prop, rel.Obj1.GetType());
+                if (dpd != null)
+                {
+                    dpd.RemoveValueChanged(rel.Obj1, OnValueChanged);
+                    dpd.RemoveValueChanged(rel.Obj2, OnValueChanged);
+                }
+                return;
+            }
+
+            EventDescriptor ed = TypeDescriptor.GetEvents(rel.Obj1).Cast<EventDescriptor>().FirstOrDefault(e => e.DisplayName == rel.EventName);
+            if (ed == null)
+                return;
+
+            Delegate handler = null;
+            if (ed.EventType == typeof(SelectionChangedEventHandler))
+                handler = new SelectionChangedEventHandler(OnEventChanged);
+            else if (ed.EventType == typeof(RoutedEventHandler))
+                handler = new RoutedEventHandler(OnEventChanged);
+            else if (ed.EventType == typeof(TextChangedEventHandler))
+                handler = new TextChangedEventHandler(OnEventChanged);
+            else if (ed.EventType == typeof(EventHandler<DataTransferEventArgs>))
+                handler = new EventHandler<DataTransferEventArgs>(OnEventChanged);
+            else if (ed.EventType == typeof(DependencyPropertyChangedEventHandler))
+                handler = new DependencyPropertyChangedEventHandler(OnEventChanged);
+
+            if (handler != null)
+            {
+                ed.RemoveEventHandler(rel.Obj1, handler);
+                ed.RemoveEventHandler(rel.Obj2, handler);
+            }
         }
 
         private bool LinkByEvent(DependencyObject obj1, DependencyObject obj2, DependencyProperty prop, string EventName)
@@ -206,6 +255,7 @@ namespace CyveZo.Fuse.Library.Services
                 EventDescript.AddEventHandler(obj2, new DependencyPropertyChangedEventHandler(OnEventChanged));
             }
             AddToCollection(obj1, obj2, prop);
+            relationships[relationships.Count - 1].EventName = EventName;
 
             return true;
         }
@@ -281,7 +331,7 @@ namespace CyveZo.Fuse.Library.Services
 
             foreach (Relation rel in relationships)
             {
-                if ((rel.Obj1 == obj) || (rel.Obj2 == obj))
+                if (rel.Prop != null && ((rel.Obj1 == obj) || (rel.Obj2 == obj)))
                 {
                     if (rel.Obj1 == obj)
                     {
