@@ -214,8 +214,8 @@ namespace CyveZo.Fuse.Library.Services
 
 		/// <summary>
 		/// Used when the left side changed. Only when both Items share an Id, and the right Item
-		/// has a value with the incoming value's Name, is the first argument replaced, with the
-		/// incoming instance itself. Otherwise it is left as is.
+		/// has a value with the incoming value's Name, is the first argument replaced, with that
+		/// value of the right Item. Otherwise it is left as is.
 		/// </summary>
 		private Boolean ConvertRightToLeft(ref object rightData, ref object leftData, object parameter)
 		{
@@ -226,13 +226,13 @@ namespace CyveZo.Fuse.Library.Services
             Item rightItem = data.RightBindingObject.Obj as Item;
             Item leftItem = data.LeftBindingObject.Obj as Item;
 
-            if (rightItem.Id == leftItem.Id)
+            if (leftVal != null && rightItem.Id == leftItem.Id)
             {
                 foreach (ItemValue val in rightItem.Values)
                 {
                     if (val.Name == leftVal.Name)
                     {
-                        rightData = leftVal;
+                        rightData = val;
                         retVal = true;
                         break;
                     }
@@ -255,9 +255,9 @@ namespace CyveZo.Fuse.Library.Services
 
             foreach (ItemValue val in leftItem.Values)
             {
-                if (val.Name == rightVal.Name)
+                if (rightVal != null && val.Name == rightVal.Name)
                 {
-                    leftData = rightVal;
+                    leftData = val;
                     retVal = true;
                     break;
                 }
@@ -333,7 +333,7 @@ namespace CyveZo.Fuse.Library.Services
 
 				// Pairs are matched by index, not by Id, so both lists must be in the same order
 				// after pruning.
-				for (int i = 0; i < leftBindings.Count; i++)
+				for (int i = 0; i < leftBindings.Count && i < rightBindings.Count; i++)
 				{
 					BindingData leftBinding = leftBindings[i];
 					BindingData rightBinding = rightBindings[i];
