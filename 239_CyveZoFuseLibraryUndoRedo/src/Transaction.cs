@@ -58,7 +58,8 @@ namespace CyveZo.Fuse.Library.UndoRedo
             }
 
             //# Restore the saved values
-            while (Records.Count != 0) { Records.Dequeue().Restore(); }
+            foreach (var record in Records.Reverse().ToList()) { record.Restore(); }
+            Records.Clear();
         }
     }
 }

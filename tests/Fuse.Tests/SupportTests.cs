@@ -33,6 +33,22 @@ namespace Fuse.Tests
         }
 
         [Fact]
+        public void UndoOfAChangeRecordedTwiceRestoresTheFirstValue()
+        {
+            UndoRedo.StackName = nameof(UndoOfAChangeRecordedTwiceRestoresTheFirstValue);
+            var slot = new Slot { Gain = 10 };
+
+            bool started = UndoRedo.StartTransaction("Gain", slot, nameof(Slot.Gain));
+            slot.Gain = 12;
+            UndoRedo.Record(slot, nameof(Slot.Gain));
+            slot.Gain = 14;
+            UndoRedo.EndTransaction(started);
+
+            UndoRedo.UndoChange();
+            Assert.Equal(10, slot.Gain);
+        }
+
+        [Fact]
         public void TheExceptionHandlerLogsAnError()
         {
             Logger.Initialize("FuseTests");
