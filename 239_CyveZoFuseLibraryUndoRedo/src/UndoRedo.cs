@@ -870,6 +870,11 @@ namespace CyveZo.Fuse.Library.UndoRedo
                         Record(context, (multi.Bindings[n] as Binding).Path.Path, values[n]);
                     }
 
+                    if (started)
+                    {
+                        Mode = TransactionModes.Create;
+                    }
+
                     EndTransaction(started);
                     break;
 
