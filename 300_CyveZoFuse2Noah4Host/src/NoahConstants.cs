@@ -50,9 +50,8 @@ namespace CyveZo.Fuse2.Noah4Host
 
         private static void GetNoahRegistryInformation(out IVersionInfo version, out string installPath)
         {
-            // The 32-bit registry view is tried first, then the native one; the first path ends in
-            // a trailing space, which is part of the key name it looks up.
-            var registryPaths = new[] { Path.Combine(@"HKEY_LOCAL_MACHINE\", @"SOFTWARE\WOW6432Node\PRIVEVEX\Installationinfo\Noah\v4 "),
+            // The 32-bit registry view is tried first, then the native one.
+            var registryPaths = new[] { Path.Combine(@"HKEY_LOCAL_MACHINE\", @"SOFTWARE\WOW6432Node\PRIVEVEX\Installationinfo\Noah\v4"),
                                         Path.Combine(@"HKEY_LOCAL_MACHINE\", @"SOFTWARE\PRIVEVEX\Installationinfo\Noah\v4") };
 
             version = GetNoahVersion(registryPaths);

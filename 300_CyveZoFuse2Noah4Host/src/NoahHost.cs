@@ -2004,11 +2004,10 @@ public class NoahHost : INoahHost, IRemHost
 
     private bool CanFireEvent()
     {
-        // CanFireEvent compares only the TimeSpan.Seconds component, not TotalSeconds, so a gap of
-        // 1 minute 1 second reads as 1 second and is suppressed. Events fire only when that
-        // component is 2 or more; each accepted event restarts the cooldown from now.
+        // TotalSeconds is the whole elapsed time, so only gaps under EventCooldown are suppressed;
+        // each accepted event restarts the cooldown from now.
         var time = new TimeSpan(DateTime.Now.Ticks - _LastEventTime.Ticks);
-        if (time.Seconds < EventCooldown)
+        if (time.TotalSeconds < EventCooldown)
         {
             return false;
         }

@@ -79,5 +79,15 @@ namespace Fuse.Tests
             Assert.Same(noahLeft, audiograms.Single(a => a.EarSide == EarSide.LEFT_EAR));
             Assert.Same(fittingRight, audiograms.Single(a => a.EarSide == EarSide.RIGHT_EAR));
         }
+
+        [Fact]
+        public void ANoahEventAMinuteAndASecondAfterThePreviousOneIsPassedOn()
+        {
+            var host = (Noah4Host.Noah4Host)RuntimeHelpers.GetUninitializedObject(typeof(Noah4Host.Noah4Host));
+            typeof(Noah4Host.Noah4Host).GetField("_LastEventTime", BindingFlags.NonPublic | BindingFlags.Instance)
+                .SetValue(host, DateTime.Now.AddSeconds(-61));
+
+            Assert.True((bool)typeof(Noah4Host.Noah4Host).GetMethod("CanFireEvent", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(host, null));
+        }
     }
 }

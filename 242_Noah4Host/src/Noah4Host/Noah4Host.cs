@@ -715,8 +715,8 @@ namespace Noah4Host
         private void GetNoahVersion()
         {
             string version32 = (string)Registry.GetValue("HKEY_LOCAL_MACHINE\\SOFTWARE\\PRIVEVEX\\Installationinfo\\Noah\\v4", "Version", "");
-            // The 64-bit key path ends with a space, so this lookup reads a key named "v4 ".
-            string version64 = (string)Registry.GetValue("HKEY_LOCAL_MACHINE\\SOFTWARE\\WOW6432Node\\PRIVEVEX\\Installationinfo\\Noah\\v4 ", "Version", "");
+            // The 64-bit lookup reads the same key under WOW6432Node.
+            string version64 = (string)Registry.GetValue("HKEY_LOCAL_MACHINE\\SOFTWARE\\WOW6432Node\\PRIVEVEX\\Installationinfo\\Noah\\v4", "Version", "");
             string verionString = !String.IsNullOrEmpty(version32) ? version32 : version64;
             _NoahVersion = new VersionInfo();
             if (!String.IsNullOrEmpty(verionString))
@@ -850,9 +850,8 @@ namespace Noah4Host
             // Elapsed time since the last fired event; with _LastEventTime starting at
             // DateTime.MinValue the first event always passes.
             var timePassed = new TimeSpan(DateTime.Now.Ticks - _LastEventTime.Ticks);
-            // TimeSpan.Seconds is only the seconds component (0-59), not the total, so a gap of 1
-            // min 1 s reads as 1 and the event is suppressed just as a 1 s gap is.
-            if (timePassed.Seconds < 2)
+            // TotalSeconds is the whole elapsed time, so only gaps under 2 s are suppressed.
+            if (timePassed.TotalSeconds < 2)
                 return false;
             // The gate is shared by all four notify methods, so an audiogram change within 2 s of
             // a patient change is dropped too.
