@@ -291,7 +291,7 @@ namespace CyveZo.Fuse.StandaloneDomain.Data
                                                           clientID);
             OleDbCommand cmd = new OleDbCommand(cmdText, connection);
             cmd.CommandType = System.Data.CommandType.Text;
-            using (OleDbDataReader reader = cmd.ExecuteReader(System.Data.CommandBehavior.SingleRow))
+            using (OleDbDataReader reader = cmd.ExecuteReader(System.Data.CommandBehavior.SingleResult))
             {
                // The collection is cleared so that loading again replaces the previous result
                // instead of adding to it.
@@ -579,7 +579,7 @@ namespace CyveZo.Fuse.StandaloneDomain.Data
 
             if (this.Audiograms.Count > 0)
             {
-               SASession lastSession = dataContext.Sessions.Where(n => n.PatientID == cosmoPatient.ID).OrderBy(n => n.CreateDate).First();
+               SASession lastSession = dataContext.Sessions.Where(n => n.PatientID == cosmoPatient.ID).OrderByDescending(n => n.CreateDate).First();
                ParadoxAudiogram paradoxAudiogram = this.Audiograms[0];
                // The single audiogram is attached to one session of the new patient. First throws
                // if the client has audiograms but no sessions, and that exception rolls back the
