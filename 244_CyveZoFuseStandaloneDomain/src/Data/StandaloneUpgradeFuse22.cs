@@ -64,7 +64,7 @@ namespace CyveZo.Fuse.StandaloneDomain.Data
                 }
 
                 // Need to backup the database before we perform an upgrade.
-                if (!BackupDatabase(connection.Database, version.ToString()))
+                if (!BackupDatabase(connection.Database, (version ?? fromVersion).ToString()))
                 {
                     return false;
                 }
@@ -439,7 +439,8 @@ namespace CyveZo.Fuse.StandaloneDomain.Data
 
         internal bool MovePoint(IDbConnection connection, int curveId, int pointId)
         {
-            var queryString = string.Format("Update {0} set CurveID = {1} where ID = {2}", LocalConstants.TCurvePointTable, curveId, pointId);
+            var queryString = string.Format("Update {0} set CurveID = {1}, {3} = 1 where ID = {2}", LocalConstants.TCurvePointTable, curveId, pointId,
+                                    LocalConstants.IsMaskedColumn);
             return RunNonQuery(connection, queryString);
         }
 
