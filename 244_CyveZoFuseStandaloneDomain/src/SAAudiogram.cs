@@ -147,7 +147,10 @@ public class SAAudiogram : ISASessionItem, IStandaloneRecord, INotifyPropertyCha
             {
                 _sessionCreated = session.CreateDate;
             }
-            this.Sessions.Add(session);
+            if (!this.Sessions.Contains(session))
+            {
+                this.Sessions.Add(session);
+            }
             OnPropertyChanged("SessionID");
 		}
 	}
@@ -303,7 +306,7 @@ public class SAAudiogram : ISASessionItem, IStandaloneRecord, INotifyPropertyCha
         }
         else
         {
-            audiogram.SessionID = 0;
+            audiogram._SessionID = 0;
         }
         audiogram.CreateDate = DateTime.Now;
         Curves.ForEach(c => audiogram.Curves.Add(c.Copy()));
