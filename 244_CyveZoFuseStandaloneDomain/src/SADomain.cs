@@ -181,10 +181,10 @@ namespace CyveZo.Fuse.StandaloneDomain
 
         public IEnumerable<SASession> GetRecentSessions(int count)
         {
-            // Patients are sorted by LastVisitDate ascending and the first count are kept. Their
+            // Patients are sorted by LastVisitDate descending and the first count are kept. Their
             // sessions are then sorted newest modified first and cut to count. For example, with
             // count 3 you get at most 3 sessions, drawn from 3 patients.
-            return PatientList.OrderBy(p => p.LastVisitDate)
+            return PatientList.OrderByDescending(p => p.LastVisitDate)
                 .Take(count)
                 .SelectMany(p => p.Sessions)
                 .OrderByDescending(s => s.LastModifiedDate)
