@@ -250,7 +250,7 @@ namespace CyveZo.Fuse.StandaloneDomain
                 if (_Children == null)
                 {
                     _Children = new ObservableList<ISASessionItem>();
-                    if (Audiogram != null)
+                    if (Audiogram != null && !_Children.Contains(Audiogram))
                         _Children.Add(Audiogram);
                     _Children.AddRange(this.saExt.GetItems(this).Cast<ISASessionItem>());
 
@@ -379,7 +379,7 @@ namespace CyveZo.Fuse.StandaloneDomain
         public SAAudiogram CreateAudiogram(bool bSave = false)
         {
             DateTime now = DateTime.Now;
-            return CreateAudiogram(now, false);
+            return CreateAudiogram(now, bSave);
         }
 
         /// <summary>
