@@ -20,8 +20,8 @@ namespace AccessoryUpdater.Presentation.ViewModels
     public class AccessoryUpdateViewModel : ViewModelBase, IAccessoryUpdateViewModel
     {
         /// <summary>
-        /// Set when a device named with "SpouseM" reports no version. Once set, it is never reset
-        /// here, so later reloads keep showing the up-to-date state.
+        /// Set when a device named with "SpouseM" reports no version. Each load of accessory
+        /// information sets or clears it again for the device now connected.
         /// </summary>
         private bool _IsNewSpouseMic;
 
@@ -392,6 +392,7 @@ namespace AccessoryUpdater.Presentation.ViewModels
                 }
                 else
                 {
+                    _IsNewSpouseMic = false;
                     _AvailableVersion = _Controller.AvailableVersion;
                 }
             }
@@ -404,6 +405,7 @@ namespace AccessoryUpdater.Presentation.ViewModels
                 AccessoryVersion = null;
                 _DeviceVersion = null;
                 _AvailableVersion = null;
+                _IsNewSpouseMic = false;
             }
         }
 
