@@ -172,6 +172,11 @@ namespace CyveZo.Fuse.UI.CommDeviceTestTools.ViewModels
             {
                 // Each press creates a new timer. The timer is started before test mode is
                 // entered, and test mode is given three seconds before the device is queried.
+                if (timer != null)
+                {
+                    timer.Stop();
+                    timer.Tick -= new EventHandler(timer_Tick);
+                }
                 timer = new DispatcherTimer();
                 timer.Tick += new EventHandler(timer_Tick);
                 timer.Interval = new TimeSpan(0, 0, 3);
@@ -184,8 +189,9 @@ namespace CyveZo.Fuse.UI.CommDeviceTestTools.ViewModels
 
         private void timer_Tick(object sender, EventArgs e)
         {
-            // The timer is used only once: its handler is removed and the field is cleared. Stop
-            // is never called.
+            // The timer is used only once: it is stopped, its handler is removed and the field
+            // is cleared.
+            timer.Stop();
             timer.Tick -= new EventHandler(timer_Tick);
             timer = null;
 
