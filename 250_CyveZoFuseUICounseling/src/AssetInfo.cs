@@ -82,9 +82,9 @@ namespace CyveZo.Fuse.UI.Counseling
 		{
 			_AssetType = type;
 			_IsLanguageNeutral = true;
-			_Path = String.Empty;
+			_Path = GetPathForAsset(this);
 
-			// The path stays empty until AssetType or IsLanguageNeutral is set or the configured
+			// The path is recomputed when AssetType or IsLanguageNeutral is set or the configured
 			// paths change.
 			_AssetList.Add(this);
 		}
