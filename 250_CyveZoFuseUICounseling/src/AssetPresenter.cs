@@ -564,6 +564,7 @@ namespace CyveZo.Fuse.UI.Counseling
                 new XAttribute(AssetPresenterXml.ReportSectionNameAttribute, reportSectionName),
                 new XAttribute(AssetPresenterXml.ReportTextAttribute, reportText),
                 new XAttribute(AssetPresenterXml.WarnOnReportDuplicateAttribute, WarnOnReportDuplicate),
+                new XAttribute(AssetPresenterXml.HasSeparator, HasSeparator),
                 new XElement(AssetPresenterXml.ImageInfoElement, new XAttribute(AssetInfoXml.IsLanguageNeutralAttribute, ImageInfo.IsLanguageNeutral)),
                 new XElement(AssetPresenterXml.IconInfoElement, new XAttribute(AssetInfoXml.IsLanguageNeutralAttribute, IconInfo.IsLanguageNeutral))
                 );
