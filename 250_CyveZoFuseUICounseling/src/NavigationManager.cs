@@ -257,7 +257,7 @@ namespace CyveZo.Fuse.UI.Counseling
             }
 
             // Cannot move an item into one of its own children
-            if (source.Children.FindNavigationObject(dest.ID) != null)
+            if (source == dest || source.Children.FindNavigationObject(dest.ID) != null)
             {
                 return; 
             }
