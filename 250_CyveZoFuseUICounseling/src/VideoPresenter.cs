@@ -147,9 +147,9 @@ namespace CyveZo.Fuse.UI.Counseling
             set
             {
                 _IsVideoSeekable = value;
-                // The name raised here differs from the property name, so bindings to
-                // IsVideoSeekable are not refreshed by this notification.
-                NotifyChange( "IsSeekableVideo" );
+                // The name raised here matches the property name, so bindings to
+                // IsVideoSeekable are refreshed by this notification.
+                NotifyChange( "IsVideoSeekable" );
             }
         }
 
