@@ -57,31 +57,36 @@ namespace CyveZo.Fuse.UI.CounselingAudiogram.Models
         {
             // True when at least one ear has a valid air-conduction curve. The other availability
             // checks follow the same either-ear rule.
-            return this[CounselingAudiogramType.PatientRight][CounselingAudiogramPatientType.AC].HasValidSysCurve() ||
-                   this[CounselingAudiogramType.PatientLeft][CounselingAudiogramPatientType.AC].HasValidSysCurve();
+            return HasValidSysCurve(CounselingAudiogramType.PatientRight, CounselingAudiogramPatientType.AC) ||
+                   HasValidSysCurve(CounselingAudiogramType.PatientLeft, CounselingAudiogramPatientType.AC);
+        }
+
+        private bool HasValidSysCurve(CounselingAudiogramType ear, CounselingAudiogramPatientType patientType)
+        {
+            return this[ear].ContainsKey(patientType) && this[ear][patientType].HasValidSysCurve();
         }
 
         public bool IsInSituACAvailable()
         {
-            return this[CounselingAudiogramType.PatientRight][CounselingAudiogramPatientType.InSituAC].HasValidSysCurve() ||
-                   this[CounselingAudiogramType.PatientLeft][CounselingAudiogramPatientType.InSituAC].HasValidSysCurve();
+            return HasValidSysCurve(CounselingAudiogramType.PatientRight, CounselingAudiogramPatientType.InSituAC) ||
+                   HasValidSysCurve(CounselingAudiogramType.PatientLeft, CounselingAudiogramPatientType.InSituAC);
         }
 
         public bool IsBCAvailable()
         {
-            return this[CounselingAudiogramType.PatientRight][CounselingAudiogramPatientType.BC].HasValidSysCurve() ||
-                   this[CounselingAudiogramType.PatientLeft][CounselingAudiogramPatientType.BC].HasValidSysCurve();
+            return HasValidSysCurve(CounselingAudiogramType.PatientRight, CounselingAudiogramPatientType.BC) ||
+                   HasValidSysCurve(CounselingAudiogramType.PatientLeft, CounselingAudiogramPatientType.BC);
         }
 
         public bool IsUCLAvailable()
         {
-            return this[CounselingAudiogramType.PatientRight][CounselingAudiogramPatientType.UCL].HasValidSysCurve() ||
-                   this[CounselingAudiogramType.PatientLeft][CounselingAudiogramPatientType.UCL].HasValidSysCurve();
+            return HasValidSysCurve(CounselingAudiogramType.PatientRight, CounselingAudiogramPatientType.UCL) ||
+                   HasValidSysCurve(CounselingAudiogramType.PatientLeft, CounselingAudiogramPatientType.UCL);
         }
         public bool IsInsituUCLAvailable()
         {
-            return this[CounselingAudiogramType.PatientRight][CounselingAudiogramPatientType.InSituUCL].HasValidSysCurve() ||
-                   this[CounselingAudiogramType.PatientLeft][CounselingAudiogramPatientType.InSituUCL].HasValidSysCurve();
+            return HasValidSysCurve(CounselingAudiogramType.PatientRight, CounselingAudiogramPatientType.InSituUCL) ||
+                   HasValidSysCurve(CounselingAudiogramType.PatientLeft, CounselingAudiogramPatientType.InSituUCL);
         }
 
 
