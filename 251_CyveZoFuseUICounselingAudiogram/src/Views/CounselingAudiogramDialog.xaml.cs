@@ -140,7 +140,7 @@ namespace CyveZo.Fuse.UI.CounselingAudiogram.Views
 			// get the view model
 			try
 			{
-				CounselingAudiogramViewModel = new CounselingAudiogramViewModel(Session.Instance,
+				CounselingAudiogramViewModel = new CounselingAudiogramViewModel(_Session,
 					new AudiogramControlService(_Control.AudiogramCtrl),
 					new DrawingCanvasService(_Control.LeftDrawingCanvas, _Control.RightDrawingCanvas, EarSide.BOTH_EARS),
 					new HLSimService(Library.HLSimPlayer.HLSimPlayer.Instance, _Control.ProgressBar, _Control.SimulationChart),
