@@ -958,7 +958,7 @@ namespace CyveZo.Fuse.UI.CustomChartBase
                     // control width on each side. For example, a RenderSize.Width of 1000 with
                     // HighlightedFrequencyWidth 0.01 gives 10 px, so the band spans x-10 to x+10.
                     // Convert.ToInt32 rounds that offset to a whole pixel.
-                    if(highlightFreqs.Count == 1)
+                    if(highlightFreqs.Count == 1 || hzIndex < 1)
                     {
                         left = x - Convert.ToInt32(RenderSize.Width * HighlightedFrequencyWidth);
                     }
@@ -981,7 +981,7 @@ namespace CyveZo.Fuse.UI.CustomChartBase
                 // control's own MaxFrequency and MinFrequency.
                 if (freq != props.MaxFrequency)
                 {
-                    if (highlightFreqs.Count == 1)
+                    if (highlightFreqs.Count == 1 || hzIndex < 0 || hzIndex >= XAxisFrequencies.Count - 1)
                     {
                         right = x + Convert.ToInt32(RenderSize.Width * HighlightedFrequencyWidth);
                     }
