@@ -1091,10 +1091,10 @@ namespace CyveZo.Fuse.UI.CustomChartBase
 				// props.MinFrequency.
 				if (freq != props.MinFrequency)
 				{
-					// The band width depends on how many frequencies are highlighted in total, not
-					// on this one. A single highlight gets a fixed narrow band around its X.
+					// The band width depends on how many frequencies are highlighted in total and
+					// on whether this one has a neighbouring tick. A single highlight gets a fixed narrow band around its X.
 					// Several highlights each reach halfway to their neighbouring ticks.
-					if (sourceCollectionAsList.Count == 1)
+					if (sourceCollectionAsList.Count == 1 || index < 1)
 					{
 						// The half-width is 1% of the control's rendered width, truncated to whole
 						// pixels by Convert.ToInt32. For example, a RenderSize.Width of 850 gives
@@ -1119,7 +1119,7 @@ namespace CyveZo.Fuse.UI.CustomChartBase
 				// canvas width minus the indent.
 				if (freq != props.MaxFrequency)
 				{
-					if (sourceCollectionAsList.Count == 1)
+					if (sourceCollectionAsList.Count == 1 || index < 0 || index >= XAxisFrequencies.Count - 1)
 					{
 						right = xCoordColDefinition1 + Convert.ToInt32(RenderSize.Width * HighlightedFrequencyWidth);
 					}
