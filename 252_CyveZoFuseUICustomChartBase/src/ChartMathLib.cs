@@ -38,6 +38,7 @@ namespace CyveZo.Fuse.UI.CustomChartBase
             // To know to which sides we are shifting or keep the db we are on (we can get values like 15.1 for example):
             // Get the rest from dividing the db by the sensitivity factor
             double dbRemainder = db % props.dbSensistivityRange;
+            if (dbRemainder < 0) dbRemainder += props.dbSensistivityRange;
             // NaN appears when dbSensistivityRange is zero or NaN; the position is then returned
             // unsnapped.
             if (double.IsNaN(dbRemainder)) return yPos;

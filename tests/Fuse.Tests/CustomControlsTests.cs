@@ -3,6 +3,7 @@ using System.Linq;
 using CyveZo.Fuse.Common;
 using CyveZo.Fuse.Domain.DomainSupport.SessionServices.Interfaces;
 using CyveZo.Fuse.Library.StringService;
+using CyveZo.Fuse.UI.CustomChartBase;
 using CyveZo.Fuse.UI.CustomControls.AudiogramDisplayOptions;
 using CyveZo.Fuse.UI.CustomControls.TsgChart.Interfaces;
 using CyveZo.Fuse.UI.CustomControls.TsgChart.ViewModels;
@@ -44,6 +45,16 @@ namespace Fuse.Tests
             Assert.Equal(new[] { "CurveView" }, changes);
             Assert.Equal(TsgChartViewModel.CurveViews.Hl, viewModel.Left.CurveView);
             Assert.Equal(TsgChartViewModel.CurveViews.Hl, viewModel.Right.CurveView);
+        }
+
+        [Fact]
+        public void ALevelBelowZeroSnapsToTheNearestStep()
+        {
+            // The audiogram snaps a dragged point with 252's ChartMathLib: -10 dB at the top, 120 at the bottom, a pixel a dB.
+            var props = new ChartCtrlProperties { MainChartHeight = 130, MinIntensity = -10, MaxIntensity = 120, YZeroOffset = 10,
+                                                  YAxis_Top_dB = -10, YAxis_Bottom_dB = 120, dbSensistivityRange = 5 };
+
+            Assert.Equal(ChartMathLib.ConvertdBToY(-5, props), ChartMathLib.ApplySensitivity(ChartMathLib.ConvertdBToY(-4, props), props));
         }
     }
 }
