@@ -90,8 +90,8 @@ namespace CyveZo.Fuse.UI.CustomChartBase
         }
 
         /// <summary>
-        /// Pictures are only attached in Draw and no handlers are added here, so after a redraw
-        /// they get handlers again only when IsEventsEnabled or IsEnabled next changes.
+        /// Pictures are only attached in Draw, and the handlers are added again here after a
+        /// redraw while the control is enabled.
         /// </summary>
         public override void Draw(ChartCtrlProperties props)
 		{
@@ -123,6 +123,9 @@ namespace CyveZo.Fuse.UI.CustomChartBase
 					Panel.SetZIndex(icp.Image, Int32.MaxValue - 1000);
 				}
 			}
+
+			if (IsEnabled)
+				AddImageHandlers();
 		}
 
 		private void RemoveCurrentImages()
@@ -229,6 +232,8 @@ namespace CyveZo.Fuse.UI.CustomChartBase
 		/// </summary>
 		~FamiliarSoundsOverlay()
 		{
+			if (!CheckAccess())
+				return;
 			RemoveImageHandlers();
 			_Familiars.Clear();
 		}
