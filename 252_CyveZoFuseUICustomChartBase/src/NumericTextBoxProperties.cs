@@ -124,7 +124,7 @@ namespace CyveZo.Fuse.UI.CustomChartBase
                 {
                     isAcceptedChar = true;
                 }
-                else if (char.IsNumber(c))
+                else if (c >= '0' && c <= '9')
                 {
                     isAcceptedChar = true;
                 }
