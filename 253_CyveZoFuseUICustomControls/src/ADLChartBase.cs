@@ -47,7 +47,7 @@ namespace CyveZo.Fuse.UI.CustomControls
 		/// <summary>
 		/// Unhooks the old collection and its items and hooks the new ones, so a replaced
 		/// collection stops triggering redraws. When the new value is null, the method returns
-		/// before touching anything, and this method never calls Draw itself.
+		/// before touching anything; otherwise it redraws once the new items are hooked.
 		/// </summary>
 		private static void OnADLDataPointsChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
 		{
@@ -71,6 +71,7 @@ namespace CyveZo.Fuse.UI.CustomControls
 			{
 				i.PropertyChanged += chart.Chart_PropertyChanged;
 			}
+			chart.Draw();
 		}
 		#endregion ADLDataPoint
 
