@@ -59,7 +59,7 @@ namespace CyveZo.Fuse.UI.CustomControls
 		{
 			public bool ReceiveWeakEvent(Type managerType, object sender, EventArgs e)
 			{
-				return false;
+				return true;
 			}
 		}
 	}
