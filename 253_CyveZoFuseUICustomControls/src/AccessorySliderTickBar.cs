@@ -389,9 +389,8 @@ namespace CyveZo.Fuse.UI.CustomControls
 
                     double blah = Math.Abs(actualValue) * scale +
                         this.TrackBackgroundHeight;
-                    // Horizontal offset from the left end: dual range counts from Minimum, single
-                    // range uses the magnitude of the tick value.
-                    double z = IsDualRange ? d - this.Minimum : Math.Abs(d);
+                    // Horizontal offset from the left end, counted from Minimum in both modes.
+                    double z = d - this.Minimum;
 
                     // ReservedSpace / 2 indents the first tick, matching the split used for avg.
                     double y = (avg * z + this.ReservedSpace / 2.0);
