@@ -144,6 +144,8 @@ namespace CyveZo.Fuse.UI.CustomControls
         /// </summary>
         protected override void OnRenderSizeChanged(SizeChangedInfo sizeInfo)
         {
+            base.OnRenderSizeChanged(sizeInfo);
+
             // covering the issue FIT-3804
             if (_IsExpanderInCall)
                 return;
