@@ -1319,6 +1319,7 @@ namespace CyveZo.Fuse.UI.CustomControls
                 else
                 {
                     _WorkingSysCurve = new SysCurve(this.InputAudiogramCurveType);
+                    this.BuildNewWorkDrawCurve();
                 }
             }
         }
