@@ -146,7 +146,8 @@ namespace CyveZo.Fuse.UI.CustomControls
 
             if (YMax < 0)
                 lineHeight = Math.Abs((double)((-YMax)/ (double)(YMax - YMin)) * mainCanvas.ActualHeight);
-            // This runs after the YMax check, so when YMin is negative its result is the one kept.
+            // This runs after the YMax check, so when YMin is negative its result is the one kept:
+            // the zero level measured from the bottom, above the canvas when YMax is negative.
             if (YMin < 0)
                 lineHeight = Math.Abs((double)((-YMin)/ (double)(YMax - YMin)) * mainCanvas.ActualHeight);
 
@@ -246,9 +247,10 @@ namespace CyveZo.Fuse.UI.CustomControls
                     }
                     else
                     {
-                        // Bars for negative values, or any bar when YMax is not positive, are
-                        // placed from the top at lineHeight and cut to at most lineHeight tall.
-                        Canvas.SetTop(rectangle, lineHeight);
+                        // Bars for negative values, or any bar when YMax is not positive, hang
+                        // from the zero line, lineHeight above the bottom, and are cut to at most
+                        // lineHeight tall.
+                        Canvas.SetTop(rectangle, mainCanvas.ActualHeight - lineHeight);
 
                         if ((lineHeight - rectangle.Height) < 0)
                         {
@@ -267,7 +269,7 @@ namespace CyveZo.Fuse.UI.CustomControls
             if (lineHeight != 0 && lineHeight != mainCanvas.ActualHeight)
             {
                 Line line = new Line() { Stroke = Brushes.Black, StrokeThickness = 1, X1 = 4 };
-                line.Y1 = line.Y2 = lineHeight;
+                line.Y1 = line.Y2 = mainCanvas.ActualHeight - lineHeight;
                 line.X2 = mainCanvas.ActualWidth;
                 mainCanvas.Children.Add(line);
             }
