@@ -133,9 +133,10 @@ namespace CyveZo.Fuse.UI.CustomControls
 
         private void ShowMessageWithDeviceStatus(object message, object caption, object details, object tips, MessageBoxButtonOptions requested, DeviceStates state, string checkBoxMessage, bool? isCheckBoxAboveButtons, List<ObjectName> customButtonStrings, bool isModal = true)
         {
-            // Unlike the image variant, the main window becomes owner even when not loaded or
-            // null.
-            if (this.Owner == null)
+            // As in the image variant, the main window becomes owner only when loaded.
+            if (this.Owner == null
+                && Application.Current.MainWindow != null
+                && Application.Current.MainWindow.IsLoaded)
                 this.Owner = Application.Current.MainWindow;
             Cursor overrideCursor = Mouse.OverrideCursor;
             try
