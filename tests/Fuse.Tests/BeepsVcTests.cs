@@ -52,6 +52,16 @@ namespace Fuse.Tests
             Assert.Contains(Tuple.Create("value", "MelodyPlayer.LowBatterySteeringEnabled", EarSide.LEFT_EAR, (object)false), written);
             Assert.DoesNotContain(written, w => w.Item3 == EarSide.RIGHT_EAR);
             Assert.True(warning.Header.Child.RightFeature.IsEnabled);
+
+            // An instrument without the steering feature: the row has no child, and the warning is still written.
+            features.RemoveAll(f => f.ID == "MelodyPlayer.LowBatterySteeringEnabled");
+            warning = new BatteryWarningViewMode(factory, new Dictionary<EarSide, IMelodyPlayingService> { [EarSide.LEFT_EAR] = null, [EarSide.RIGHT_EAR] = null });
+            Assert.Null(warning.Header.Child);
+            written.Clear();
+
+            warning.Header.LeftFeature.IsEnabled = false;
+
+            Assert.Contains(Tuple.Create("enabled", "MelodyPlayer.LowBatWarningLevel", EarSide.LEFT_EAR, (object)false), written);
         }
     }
 }

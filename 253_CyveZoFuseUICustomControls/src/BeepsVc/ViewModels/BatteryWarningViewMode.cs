@@ -141,11 +141,13 @@ namespace CyveZo.Fuse.UI.CustomControls.BeepsVc.ViewModels
         }
 
         /// <summary>
-        /// Assumes header.Child is non-null; MakeHeader sets it from the steering feature.
+        /// Returns null when header.Child is null; MakeHeader sets it from the steering feature.
         /// </summary>
         FeatureModel GetSideChildModel(FeatureModel model, CombinedModel header)
         {
             FeatureModel sideModel = null;
+            if (header.Child == null)
+                return sideModel;
             if (model.Side == EarSide.RIGHT_EAR)
                 sideModel = header.Child.RightFeature;
             else if (model.Side == EarSide.LEFT_EAR)
