@@ -410,6 +410,12 @@ namespace CyveZo.Fuse.UI.CustomControls.BeepsVc.ViewModels
             RaiseAllPropertiesChanged();
         }
 
+        protected override void ReleaseManagedResources()
+        {
+            _FeatureService.AllDirty -= HandleAllDirty;
+            base.ReleaseManagedResources();
+        }
+
         #endregion
 
         /// <summary>

@@ -313,6 +313,7 @@ namespace CyveZo.Fuse.UI.CustomControls.BeepsVc.ViewModels
             }
             finally
             {
+                _RetrievalService.AllDirty -= HandleAllDirty;
                 base.Dispose();
             }
         }

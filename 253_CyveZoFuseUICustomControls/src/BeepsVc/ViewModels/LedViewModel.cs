@@ -205,6 +205,12 @@ namespace CyveZo.Fuse.UI.CustomControls.BeepsVc.ViewModels
             }
         }
 
+        protected override void ReleaseManagedResources()
+        {
+            _FeatureService.AllDirty -= HandleAllDirty;
+            base.ReleaseManagedResources();
+        }
+
         private void SetIsVisualIndicatorOn(bool value)
         {
             _FeatureService.SetFeatureValue(LedPlayerEnabledFeature, _Side, value);

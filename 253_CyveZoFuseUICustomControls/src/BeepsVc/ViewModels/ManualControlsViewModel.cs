@@ -156,8 +156,8 @@ namespace CyveZo.Fuse.UI.CustomControls.BeepsVc.ViewModels
         }
 
         /// <summary>
-        /// Detaches the handlers added in AssingChild so the children do not keep this instance
-        /// alive.
+        /// Detaches the handlers added in AssingChild and the constructor so the children and the
+        /// retrieval service do not keep this instance alive.
         /// </summary>
         protected override void ReleaseManagedResources()
         {
@@ -171,6 +171,7 @@ namespace CyveZo.Fuse.UI.CustomControls.BeepsVc.ViewModels
                     multiButtonViewModel.ButtonFunctionChanged -= OnButtonFunctionChanged;
                 }
             }
+            _RetrievalService.AllDirty -= HandleAllDirty;
             base.ReleaseManagedResources();
         }
 

@@ -940,6 +940,7 @@ namespace CyveZo.Fuse.UI.CustomControls.BeepsVc.ViewModels
             {
                 _VolumeRange.VolumeRangeChanged -= OnVolumeRangeChanged;
             }
+            _RetrievalService.AllDirty -= HandleAllDirty;
             base.ReleaseManagedResources();
         }
 
