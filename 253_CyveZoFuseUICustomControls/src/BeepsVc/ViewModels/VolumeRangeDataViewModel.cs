@@ -133,9 +133,17 @@ namespace CyveZo.Fuse.UI.CustomControls.BeepsVc.ViewModels
             base.RevertToSnapshot();
 
             // The decrease is restored first, so the zero-pair rule in the increase setter checks
-            // against the restored decrease.
-            MaxVolumeDecrease = _MaxVolumeDecreaseSnapshot;
-            MaxVolumeIncrease = _MaxVolumeIncreaseSnapshot;
+            // against the restored decrease; a zero decrease is restored after the increase.
+            if (_MaxVolumeDecreaseSnapshot == 0)
+            {
+                MaxVolumeIncrease = _MaxVolumeIncreaseSnapshot;
+                MaxVolumeDecrease = _MaxVolumeDecreaseSnapshot;
+            }
+            else
+            {
+                MaxVolumeDecrease = _MaxVolumeDecreaseSnapshot;
+                MaxVolumeIncrease = _MaxVolumeIncreaseSnapshot;
+            }
         }
 
         public override void TakeSnapshot()
