@@ -1,6 +1,8 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
+using System.Linq;
 using CyveZo.Fuse.Common;
 using CyveZo.Fuse.Config;
 using CyveZo.Fuse.Support;
@@ -44,6 +46,30 @@ namespace Fuse.Tests
             }
             finally
             {
+                File.Delete(file);
+            }
+        }
+
+        [Fact]
+        public void AFractionalPointReadsTheSameUnderACommaDecimalCulture()
+        {
+            Logger.Initialize("FuseTests");
+            System.Environment.CurrentDirectory = AppContext.BaseDirectory;
+            _ = ConfigMan.Instance;
+            string file = Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".xml");
+            File.WriteAllText(file, "<CounselingAudiograms><Audiogram Type='Normal' DescriptionID='1'><Points><Point frequency='1000' intensity='12.5'/></Points></Audiogram></CounselingAudiograms>");
+            CultureInfo culture = CultureInfo.CurrentCulture;
+            CultureInfo.CurrentCulture = new CultureInfo("de-DE");
+            try
+            {
+                var storage = new Dictionary<CounselingAudiogramType, CounselingAudiogramsCollection>();
+                new CounselingAudiogramsRepository(file).SetCounselingAudiograms(storage);
+
+                Assert.Equal(12.5, storage[CounselingAudiogramType.Normal].Values.Single().Curve.Pairs[1000].Intensity);
+            }
+            finally
+            {
+                CultureInfo.CurrentCulture = culture;
                 File.Delete(file);
             }
         }

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
 using System.Xml.Linq;
 using CyveZo.Fuse.Common;
@@ -165,8 +166,8 @@ namespace CyveZo.Fuse.UI.CustomControls.CounselingHLSim.DataAccess
 				double fqCy = Double.NaN, ltSPL = Double.NaN;
 				// An unparsable value leaves 0, not NaN, because TryParse always writes its out
 				// argument; a missing attribute throws.
-				Double.TryParse(point.Attribute("frequency").Value, out fqCy);
-				Double.TryParse(point.Attribute("intensity").Value, out ltSPL);
+				Double.TryParse(point.Attribute("frequency").Value, NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out fqCy);
+				Double.TryParse(point.Attribute("intensity").Value, NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out ltSPL);
 				SysCurvePoint sysPoint = new SysCurvePoint(fqCy, ltSPL);
 
 				points.Add(fqCy, sysPoint);
