@@ -45,34 +45,34 @@ namespace CyveZo.Fuse.UI.CustomControls.CounselingHLSim.Models
 
 		public bool IsACAvailable()
 		{
-			// Throws KeyNotFoundException when both ears were null, since their collections lack
-			// the AC key; the other Is*Available checks behave alike.
-			return this[CounselingAudiogramType.PatientRight][CounselingAudiogramPatientType.AC].HasValidSysCurve()
-				|| this[CounselingAudiogramType.PatientLeft][CounselingAudiogramPatientType.AC].HasValidSysCurve();
+			// An ear that was null has an empty collection and counts as unavailable; the other
+			// Is*Available checks behave alike.
+			return HasValidPatientCurve(CounselingAudiogramType.PatientRight, CounselingAudiogramPatientType.AC)
+				|| HasValidPatientCurve(CounselingAudiogramType.PatientLeft, CounselingAudiogramPatientType.AC);
 		}
 
 		public bool IsInSituACAvailable()
 		{
-			return this[CounselingAudiogramType.PatientRight][CounselingAudiogramPatientType.InSituAC].HasValidSysCurve()
-				|| this[CounselingAudiogramType.PatientLeft][CounselingAudiogramPatientType.InSituAC].HasValidSysCurve();
+			return HasValidPatientCurve(CounselingAudiogramType.PatientRight, CounselingAudiogramPatientType.InSituAC)
+				|| HasValidPatientCurve(CounselingAudiogramType.PatientLeft, CounselingAudiogramPatientType.InSituAC);
 		}
 
 		public bool IsBCAvailable()
 		{
-			return this[CounselingAudiogramType.PatientRight][CounselingAudiogramPatientType.BC].HasValidSysCurve()
-				|| this[CounselingAudiogramType.PatientLeft][CounselingAudiogramPatientType.BC].HasValidSysCurve();
+			return HasValidPatientCurve(CounselingAudiogramType.PatientRight, CounselingAudiogramPatientType.BC)
+				|| HasValidPatientCurve(CounselingAudiogramType.PatientLeft, CounselingAudiogramPatientType.BC);
 		}
 
 		public bool IsUCLAvailable()
 		{
-			return this[CounselingAudiogramType.PatientRight][CounselingAudiogramPatientType.UCL].HasValidSysCurve()
-				|| this[CounselingAudiogramType.PatientLeft][CounselingAudiogramPatientType.UCL].HasValidSysCurve();
+			return HasValidPatientCurve(CounselingAudiogramType.PatientRight, CounselingAudiogramPatientType.UCL)
+				|| HasValidPatientCurve(CounselingAudiogramType.PatientLeft, CounselingAudiogramPatientType.UCL);
 		}
 
 		public bool IsInsituUCLAvailable()
 		{
-			return this[CounselingAudiogramType.PatientRight][CounselingAudiogramPatientType.InSituUCL].HasValidSysCurve()
-				|| this[CounselingAudiogramType.PatientLeft][CounselingAudiogramPatientType.InSituUCL].HasValidSysCurve();
+			return HasValidPatientCurve(CounselingAudiogramType.PatientRight, CounselingAudiogramPatientType.InSituUCL)
+				|| HasValidPatientCurve(CounselingAudiogramType.PatientLeft, CounselingAudiogramPatientType.InSituUCL);
 		}
 
 		/// <summary>
@@ -112,6 +112,12 @@ namespace CyveZo.Fuse.UI.CustomControls.CounselingHLSim.Models
 
 		#endregion
 		#region private
+		private bool HasValidPatientCurve(CounselingAudiogramType type, CounselingAudiogramPatientType patientType)
+		{
+			var collection = this[type];
+			return collection.ContainsKey(patientType) && collection[patientType].HasValidSysCurve();
+		}
+
 		private CounselingAudiogramsCollection CreateCounselingAudiogramsCollectionForPatient(CyveZo.Fuse.DomainSupport.Audiogram audiogram)
 		{
 			CounselingAudiogramsCollection storage = new CounselingAudiogramsCollection();
