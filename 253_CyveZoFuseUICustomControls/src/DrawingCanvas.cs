@@ -142,7 +142,10 @@ namespace CyveZo.Fuse.UI.CustomControls
                 // rubberBand exists only after an ellipse drag has moved. A click without movement
                 // adds no ellipse.
                 if (rubberBand == null)
+                {
+                    this.ReleaseMouseCapture();
                     return;
+                }
 
                 // The preview is removed and set to null before the final ellipse is added, so the
                 // next drag creates a fresh preview.
@@ -330,8 +333,8 @@ namespace CyveZo.Fuse.UI.CustomControls
                     Stroke newStroke = stroke.Clone();
                     if (newStroke != null)
                     {
+                        // StrokesChanged pushes newStroke onto clonedCanvas.undoStack.
                         clonedCanvas.Strokes.Add(newStroke);
-                        clonedCanvas.undoStack.Push(newStroke);
                     }
                 }
             }
