@@ -77,7 +77,8 @@ namespace CyveZo.Fuse.UI.CustomControls.EarToEar
 			CreateCommands();
 
 			// The handler is attached last, so the values set during construction do not pass
-			// through it. That is why EvaluateInitialState sets UseVolumeAnimation itself.
+			// through it. That is why EvaluateInitialState sets UseProgramAnimation and
+			// UseVolumeAnimation itself.
 			this.PropertyChanged += E2EMasterControlViewModel_PropertyChanged;
 		}
 		#endregion Constructor
@@ -142,6 +143,7 @@ namespace CyveZo.Fuse.UI.CustomControls.EarToEar
 			// The master switch follows whether program sync is active on the devices. Volume sync
 			// counts only when that is on.
 			UseE2EFeature = _E2EService.IsFeatureSynced("E2E.IsMSPBEnabled");
+			UseProgramAnimation = UseE2EFeature;
 			UseVolumeAnimation = UseE2EFeature && _E2EService.IsFeatureSynced("E2E.IsMSVCEnabled");
 			// This is the baseline that RequestDisableE2EFeature and RequestEnableE2E compare
 			// against.
