@@ -230,14 +230,14 @@ namespace CyveZo.Fuse.UI.CustomControls
         {
             if (IsLoaded && CurveTypesList != null && CurveTypesList.Count > 0)
             {
-                SetUpNewLayout();
-
                 if (DisplayableFrequencies == null || DisplayableFrequencies.Count == 0)
                 {
                     // Assigning the property here runs its change callback, which calls Draw again
                     // while this call is still running.
                     DisplayableFrequencies = _Frequencies;
                 }
+
+                SetUpNewLayout();
 
                 DrawAllLabelCell();
 
@@ -385,6 +385,7 @@ namespace CyveZo.Fuse.UI.CustomControls
             // one cell's text onto every selected cell while each cell gets its own clamped value.
             // finally restores it even if an assignment throws.
             UpdateAllOnSelected = false;
+            RefreshSelectedCells();
             try
             {
                 for (int i = 0; i < _SelectedCells.Count; i++)
@@ -411,7 +412,14 @@ namespace CyveZo.Fuse.UI.CustomControls
             finally
             {
                 UpdateAllOnSelected = updateAllOnSelected;
+                RefreshSelectedCells();
             }
+        }
+
+        private void RefreshSelectedCells()
+        {
+            List<CurveCell> selected = _SelectedCells;
+            _SelectedCells = GetAllCurveCells().Where(cell => selected.Exists(s => s.Row == cell.Row && s.Column == cell.Column)).ToList();
         }
 
         private ContentPresenter CreateCell(CurveCell content, DataTemplate template)
