@@ -613,7 +613,8 @@ namespace CyveZo.Fuse.UI.CustomControls
                 Storyboard.SetTargetProperty(fadeOpacity, new PropertyPath(Canvas.OpacityProperty));
                 _Storyboard.Children.Add(fadeOpacity);
                 // Forcing IsModal stops a mouse leave or click from closing a timed popup early;
-                // the real value is restored from _IsModalCache when the storyboard completes.
+                // the real value is restored from _IsModalCache when the storyboard completes or the
+                // popup is closed.
                 IsModal = true;
             }
 
@@ -697,7 +698,12 @@ namespace CyveZo.Fuse.UI.CustomControls
 
             BuildStoryboard(duration);
             // BuildStoryboard returns early before load or with no PopupChild, leaving _Storyboard
-            // null on a first call, so Begin throws in that case.
+            // null on a first call, so nothing is shown in that case.
+            if (_Storyboard == null)
+            {
+                return;
+            }
+
             _Storyboard.Begin();
             UpdateDisplayState(true);
         }
@@ -709,8 +715,18 @@ namespace CyveZo.Fuse.UI.CustomControls
                 this.GetBindingExpression(InfoPopup.PopupChildProperty).UpdateTarget();
             }
 
-            // Close assumes Display has run at least once; before that _Storyboard is null.
-            _Storyboard.Stop();
+            // Before the first Display _Storyboard is null, so there is nothing to stop.
+            if (_Storyboard != null)
+            {
+                if (_Storyboard.Duration.HasTimeSpan)
+                {
+                    _Storyboard.Completed -= OnTimedDisplayCompleted;
+                    IsModal = _IsModalCache;
+                }
+
+                _Storyboard.Stop();
+            }
+
             UpdateDisplayState(false);
         }
         #endregion
