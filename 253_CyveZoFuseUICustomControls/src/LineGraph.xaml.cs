@@ -111,7 +111,7 @@ namespace CyveZo.Fuse.UI.CustomControls
                 if (ADLDataPoints == null || ADLDataPoints.Count == 0)
                 {
                     // On the first empty draw, the chart border is collapsed and a bold label
-                    // spanning all three rows and columns is added in its place. Only that pass
+                    // spanning all three rows and columns is added in its place. Every empty pass
                     // returns early.
                     if (!mainGrid.Children.Contains(_NoDataLabel))
                     {
@@ -125,12 +125,13 @@ namespace CyveZo.Fuse.UI.CustomControls
                         mainGrid.Children.Add(_NoDataLabel);
                         Grid.SetColumnSpan(_NoDataLabel, 3);
                         Grid.SetRowSpan(_NoDataLabel, 3);
-                        return;
                     }
+                    return;
                 }
                 else if (mainGrid.Children.Contains(_NoDataLabel))
                 {
                     mainGrid.Children.Remove(_NoDataLabel);
+                    mainBorder.Visibility = Visibility.Visible;
                 }
 
                 if (XLabel.Length == 0)
@@ -214,7 +215,7 @@ namespace CyveZo.Fuse.UI.CustomControls
                 }
                 if (YMin < 0)
                 {
-                    zero = Math.Abs((double)(-YMin) / (double)(YMax - YMin)) * mainCanvas.ActualHeight;
+                    zero = Math.Abs((double)(YMax) / (double)(YMax - YMin)) * mainCanvas.ActualHeight;
                 }
                 double lblWidth = 0;
                 string sValue = _StringServiceManager.GetStringValueByID(SysStringDefault);
