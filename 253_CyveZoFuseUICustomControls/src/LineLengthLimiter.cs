@@ -21,10 +21,11 @@ namespace CyveZo.Fuse.UI.CustomControls
             typeof(LineLengthLimiter), new UIPropertyMetadata(0, OnMaxLineLengthChanged));
 
         /// <summary>
-        /// Shared by every attached text box, so after edits in one box a rejected edit in another
-        /// can restore the first box's text.
+        /// Kept per text box, so a rejected edit restores that box's own last valid text.
         /// </summary>
-        private static string previousValidText;
+        private static readonly DependencyProperty PreviousValidTextProperty =
+            DependencyProperty.RegisterAttached("PreviousValidText", typeof(string),
+            typeof(LineLengthLimiter), new UIPropertyMetadata(null));
 
         public static int GetMaxLineLength(DependencyObject target)
         {
@@ -50,7 +51,12 @@ namespace CyveZo.Fuse.UI.CustomControls
             if (oldValue > 0)
                 textBoxBase.TextChanged -= OnTextChanged;
             if (newValue > 0)
+            {
                 textBoxBase.TextChanged += OnTextChanged;
+                TextBox box = o as TextBox;
+                if (box != null)
+                    box.SetValue(PreviousValidTextProperty, box.Text);
+            }
         }
 
         private static void OnTextChanged(object sender, TextChangedEventArgs e)
@@ -80,14 +86,14 @@ namespace CyveZo.Fuse.UI.CustomControls
                 System.Media.SystemSounds.Beep.Play();
                 // Setting Text raises TextChanged again; the restored text passes the check and is
                 // stored as previous valid text.
-                tb.Text = previousValidText;
+                tb.Text = (string)tb.GetValue(PreviousValidTextProperty);
                 // The caret goes to the start of the rejected change, e.g. a paste at offset 5
                 // leaves the caret at 5.
                 tb.CaretIndex = ReturnTextChangeOffset(e.Changes);
             }
             else
             {
-                previousValidText = tb.Text;
+                tb.SetValue(PreviousValidTextProperty, tb.Text);
             }
         }
 
