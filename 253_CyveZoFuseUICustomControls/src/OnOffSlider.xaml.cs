@@ -238,7 +238,7 @@ namespace CyveZo.Fuse.UI.CustomControls
         // Slider IsOnTextDisplayed Code //
         // --------------------------//
         public static readonly DependencyProperty IsOnTextDiplayedProperty =
-            DependencyProperty.Register("SliderOnText", typeof(bool), typeof(OnOffSlider),
+            DependencyProperty.Register("IsOnTextDisplayed", typeof(bool), typeof(OnOffSlider),
             new FrameworkPropertyMetadata(true, FrameworkPropertyMetadataOptions.AffectsRender, OnIsOnTextDisplayedChanged));
         
         public bool IsOnTextDisplayed
@@ -264,7 +264,7 @@ namespace CyveZo.Fuse.UI.CustomControls
         // Slider IsOffTextDisplayed Code //
         // --------------------------//
         public static readonly DependencyProperty IsOffTextDisplayedProperty =
-            DependencyProperty.Register("SliderOffText", typeof(bool), typeof(OnOffSlider),
+            DependencyProperty.Register("IsOffTextDisplayed", typeof(bool), typeof(OnOffSlider),
             new FrameworkPropertyMetadata(true, FrameworkPropertyMetadataOptions.AffectsRender, OnIsOffTextDisplayedChanged));
        public bool IsOffTextDisplayed
         {
@@ -320,7 +320,7 @@ namespace CyveZo.Fuse.UI.CustomControls
         // --------------------------//
         public static readonly DependencyProperty OnValueProperty =
             DependencyProperty.Register("OnValue", typeof(double), typeof(OnOffSlider), 
-            new FrameworkPropertyMetadata(0.0, FrameworkPropertyMetadataOptions.AffectsRender, OnOnValueChanged));
+            new FrameworkPropertyMetadata(1.0, FrameworkPropertyMetadataOptions.AffectsRender, OnOnValueChanged));
 
         // The actual ControlValue returned at maximum slider. Maximum value of slider.
         // Caveats: This sets the maximum value of the slider range so values above OnValue will never be produced by the slider.
@@ -336,7 +336,7 @@ namespace CyveZo.Fuse.UI.CustomControls
             if (onOffSlider != null)
             {
                 // OnValue only lowers Maximum. Example: Maximum 1 with OnValue 0.5 gives Maximum
-                // 0.5. With OnValue at its default of 0, Maximum becomes 0 once the callback runs.
+                // 0.5. With OnValue at its default of 1, Maximum keeps its default of 1.
                 if (onOffSlider.OnValue <= onOffSlider.Maximum)
                     onOffSlider.Maximum = onOffSlider.OnValue;
             }
