@@ -482,8 +482,8 @@ namespace CyveZo.Fuse.UI.CustomControls
 						_ProgramCouplerController.Refresh();
 
 						if (_TargetProgramCoupler.ProgramType == ProgramType.Accessory
-							&& _Session.LeftProductActivated && _Session.ActiveProductLeft.AllPrograms.Count == 2 ||
-							_Session.RightProductActivated && _Session.ActiveProductRight.AllPrograms.Count == 2)
+							&& (_Session.LeftProductActivated && _Session.ActiveProductLeft.AllPrograms.Count == 2 ||
+							_Session.RightProductActivated && _Session.ActiveProductRight.AllPrograms.Count == 2))
 						{
 							// Auto-relate is set only on this path, once the controller has been
 							// refreshed.
