@@ -596,18 +596,22 @@ namespace CyveZo.Fuse.UI.CustomControls
         {
             try
             {
-                int keyToBeDeleted = 0;
+                int keyToBeDeleted = -1;
                 int lastKey = 0;
 
                 foreach (KeyValuePair<int, SlotInfo> pair in ProgramItems)
                 {
-                    // If no entry's CurrentIndex matches the selection, keyToBeDeleted stays 0 and
-                    // the entry at key 0 is removed.
+                    // If no entry's CurrentIndex matches the selection, keyToBeDeleted stays -1 and
+                    // nothing is removed.
                     if ((int)pair.Value.CurrentIndex == SelectedProgramIndex)
                     {
                         keyToBeDeleted = pair.Key;
                         break;
                     }
+                }
+                if (keyToBeDeleted < 0)
+                {
+                    return;
                 }
                 ProgramItems.Remove(keyToBeDeleted);
 
@@ -702,6 +706,10 @@ namespace CyveZo.Fuse.UI.CustomControls
         {
             Mouse.OverrideCursor = null;
             Session.Instance.ShowWirelessDisabledNotification = _PreviousShowNotificationState;
+            if (e.Error != null)
+            {
+                ExceptionHandler.HandleException(e.Error);
+            }
             CloseWindow(null);
         }
 
