@@ -1187,8 +1187,8 @@ namespace CyveZo.Fuse.UI.CustomControls
         }
 
         /// <summary>
-        /// The page subscriptions are dropped before the prompt, so they are gone even when this
-        /// returns false. Patient, audiogram and session changes all count as unsaved. Yes saves,
+        /// The page subscriptions are dropped before the prompt and restored when Cancel makes this
+        /// return false. Patient, audiogram and session changes all count as unsaved. Yes saves,
         /// No closes without saving, and Cancel returns false.
         /// </summary>
         public bool SafeToClose()
@@ -1223,6 +1223,10 @@ namespace CyveZo.Fuse.UI.CustomControls
                         case MessageBoxButtonOptions.No:
                             return true;
                         default:
+                            if (subSessions != null)
+                                subSessions.SessionDeletedEvent += new EventHandler(subSessions_SessionDeleted);
+                            if (subWelcome != null)
+                                subWelcome.NewPatientEvent += OnNewPatientEvent;
                             return false;
                     }
                 }
