@@ -325,16 +325,16 @@ namespace CyveZo.Fuse.UI.CustomControls
             if (Audiogram == null)
                 return;
 
-            CurveLabelPanel.Children.Clear();
-            IntensityBoxPanel.Children.Clear();
-            FreqLabelPanel.Children.Clear();
-
             if (DisplayableFrequencies == null || DisplayableFrequencies.Count == 0)
             {
                 // Assigning a dependency property here starts a nested Draw before this one
-                // continues.
+                // continues, so the panels are cleared only after it.
                 DisplayableFrequencies = TextBoxCurveControl._Freqs;
             }
+
+            CurveLabelPanel.Children.Clear();
+            IntensityBoxPanel.Children.Clear();
+            FreqLabelPanel.Children.Clear();
 
             // The width left after the curve label is shared evenly. Example: ActualWidth 480,
             // label 40 and 11 frequencies give 40 per box.
@@ -343,7 +343,10 @@ namespace CyveZo.Fuse.UI.CustomControls
             // The box width only grows, never shrinks. Setting it also triggers a redraw through
             // the property callback.
             if (availableWidth > 0 && availableWidth > MinTextBoxWidth)
+            {
                 MinTextBoxWidth = availableWidth;
+                return;
+            }
 
             if (DisplayCurveLabel)
             {
@@ -396,9 +399,12 @@ namespace CyveZo.Fuse.UI.CustomControls
                     {
                         if (sysCurve.Pairs.ContainsKey(frq))
                         {
-                            // Written with invariant culture to match the Tag format. Frequencies
-                            // with no point get an empty box.
-                            newVal = sysCurve.Pairs[frq].Intensity.ToString(CultureInfo.InvariantCulture);
+                            // Written with the current culture to match how the box text is parsed.
+                            // Frequencies with no point get an empty box.
+                            double intensity = sysCurve.Pairs[frq].Intensity;
+                            newVal = double.IsNaN(intensity)
+                                ? double.NaN.ToString(CultureInfo.InvariantCulture)
+                                : intensity.ToString(CultureInfo.CurrentCulture);
                         }
                     }
                 }
