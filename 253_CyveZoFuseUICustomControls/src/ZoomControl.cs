@@ -19,6 +19,7 @@ namespace CyveZo.Fuse.UI.CustomControls
         private System.Windows.FrameworkElement source;
 
         private Point ScreenStartPoint = new Point();
+        private Point TranslateStartPoint = new Point();
         private TranslateTransform translateTransform;
         private ScaleTransform zoomTransform;
         private TransformGroup transformGroup;
@@ -62,9 +63,9 @@ namespace CyveZo.Fuse.UI.CustomControls
         {
             ZoomControl control = source as ZoomControl;
             // Setting ZoomFactor in the constructor runs this before initialization, when
-            // zoomTransform does not exist yet. The IsInitialized check skips the animation in
-            // that case.
-            if (control.IsInitialized)
+            // zoomTransform does not exist yet. The null check skips the animation until the
+            // template has been applied.
+            if (control.zoomTransform != null)
             {
                 control.zoomTransform.BeginAnimation(ScaleTransform.ScaleXProperty, control.CreateZoomAnimation(control.ZoomFactor));
                 control.zoomTransform.BeginAnimation(ScaleTransform.ScaleYProperty, control.CreateZoomAnimation(control.ZoomFactor));
@@ -247,6 +248,7 @@ namespace CyveZo.Fuse.UI.CustomControls
         void source_MouseDown(object sender, MouseButtonEventArgs e)
         {
             ScreenStartPoint = e.GetPosition(this);
+            TranslateStartPoint = new Point(translateTransform.X, translateTransform.Y);
             this.CaptureMouse();
             this.Cursor = Cursors.ScrollAll;
         }
@@ -271,8 +273,8 @@ namespace CyveZo.Fuse.UI.CustomControls
                 //
                 // new x, and y
                 //
-                double x = elementBounds.X + (mousePosition.X - ScreenStartPoint.X);
-                double y = elementBounds.Y + (mousePosition.Y - ScreenStartPoint.Y);
+                double x = TranslateStartPoint.X + (mousePosition.X - ScreenStartPoint.X);
+                double y = TranslateStartPoint.Y + (mousePosition.Y - ScreenStartPoint.Y);
 
                 // This clamps panning so the content edges cannot move inward past the unscaled
                 // area. Example: at a scale of 2, a width of 200 becomes 400 wide, so x is kept
