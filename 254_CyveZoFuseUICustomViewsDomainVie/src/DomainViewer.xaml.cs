@@ -229,7 +229,7 @@ namespace CyveZo.Fuse.UI.CustomViews.DomainViewer
                                                     currentDictionary, null);
                   childItem.Tag = tag;
                }
-               else if (current.Key is long && !string.IsNullOrEmpty(current.Value.ToString()))
+               else if (current.Key is long && current.Value != null && !string.IsNullOrEmpty(current.Value.ToString()))
                {
                   // The key is an identifier for the value and has no
                   // value type name to display.
@@ -250,8 +250,11 @@ namespace CyveZo.Fuse.UI.CustomViews.DomainViewer
                   string name = string.Empty;
 
                   // Get the name for the item if available.
-                  TreeStructureHelper.GetCollectionItemName(current.Value, current.Value.GetType(), out name);
-                  childItem.Items.Add(new TreeViewItem()); // Dummy node
+                  if (current.Value != null)
+                  {
+                     TreeStructureHelper.GetCollectionItemName(current.Value, current.Value.GetType(), out name);
+                     childItem.Items.Add(new TreeViewItem()); // Dummy node
+                  }
 
                   // Display the name is there is one.
                   if (string.IsNullOrEmpty(name))
@@ -302,8 +305,11 @@ namespace CyveZo.Fuse.UI.CustomViews.DomainViewer
                   string name = string.Empty;
 
                   // Get the name for the item if available.
-                  TreeStructureHelper.GetCollectionItemName(item, item.GetType(), out name);
-                  childItem.Items.Add(new TreeViewItem()); // Dummy node
+                  if (item != null)
+                  {
+                     TreeStructureHelper.GetCollectionItemName(item, item.GetType(), out name);
+                     childItem.Items.Add(new TreeViewItem()); // Dummy node
+                  }
                   if (string.IsNullOrEmpty(name))
                   {
                      // If no item name could be found, just display "List Item".

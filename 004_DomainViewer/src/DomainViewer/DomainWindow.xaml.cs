@@ -234,7 +234,7 @@ namespace DomainViewer
                         AdvancedTag innerTag = new(entry.Key.ToString(), NodeType.Standard, entry.Value, currentDictionary);
                         item.Tag = innerTag;
                     }
-                    else if (key is DictionaryEntry de && de.Key is long && !string.IsNullOrEmpty(de.Value.ToString()))
+                    else if (key is DictionaryEntry de && de.Key is long && de.Value != null && !string.IsNullOrEmpty(de.Value.ToString()))
                     {
                         string compositeName = string.Empty;
                         item.Header = de.Value.ToString();
@@ -247,8 +247,11 @@ namespace DomainViewer
                     else if (key is DictionaryEntry de2)
                     {
                         string compositeName = string.Empty;
-                        TreeStructureHelper.GetCollectionItemName(de2.Value, de2.Value.GetType(), out compositeName);
-                        item.Items.Add(new TreeViewItem());
+                        if (de2.Value != null)
+                        {
+                            TreeStructureHelper.GetCollectionItemName(de2.Value, de2.Value.GetType(), out compositeName);
+                            item.Items.Add(new TreeViewItem());
+                        }
 
                         // With no composite name the key text becomes the header, and the header
                         // then doubles as the tag name.
@@ -294,8 +297,11 @@ namespace DomainViewer
                     {
                         string compositeName = string.Empty;
 
-                        TreeStructureHelper.GetCollectionItemName(listItem, listItem.GetType(), out compositeName);
-                        item.Items.Add(new TreeViewItem());
+                        if (listItem != null)
+                        {
+                            TreeStructureHelper.GetCollectionItemName(listItem, listItem.GetType(), out compositeName);
+                            item.Items.Add(new TreeViewItem());
+                        }
 
                         if (string.IsNullOrEmpty(compositeName))
                         {
