@@ -18,8 +18,8 @@ namespace CyveZo.Fuse.UI.ExpressFit.Views
     public partial class ExpressFitDialog : RoundedDialog
     {
         /// <summary>
-        /// Created in SetWindowSize, which runs only when the initial state parameter is available;
-        /// UpdateWindowSize dereferences it, so a state change without it throws.
+        /// Created in SetWindowSize when the initial state parameter is available, and otherwise in
+        /// the constructor, so UpdateWindowSize always has it.
         /// </summary>
         private ConnectionWindowSizes _ConnectionWindowSize;
         /// <summary>
@@ -37,9 +37,9 @@ namespace CyveZo.Fuse.UI.ExpressFit.Views
 
         static ExpressFitDialog()
         {
-            // Overrides the default for every UIElement in the process, not just this dialog, so
-            // tab focus is off everywhere unless set per element.
-            Control.IsTabStopProperty.OverrideMetadata(typeof(UIElement), new FrameworkPropertyMetadata(false));
+            // Overrides the default for this dialog type only, so other windows keep their
+            // normal tab focus.
+            Control.IsTabStopProperty.OverrideMetadata(typeof(ExpressFitDialog), new FrameworkPropertyMetadata(false));
         }
 
         public ExpressFitDialogViewModel ExpressFitDialogViewModel
@@ -76,8 +76,12 @@ namespace CyveZo.Fuse.UI.ExpressFit.Views
                 ExpressFitDialogViewModel.ExpressFitViewModel.ConnectionDialogViewModel.CurrentConnectionViewModelStateParameter != null)
             {
                 // Sizing needs the first connection state; without it the window keeps its XAML
-                // size and _ConnectionWindowSize stays null.
+                // size until the first state change.
                 SetWindowSize(ExpressFitDialogViewModel.ExpressFitViewModel.ConnectionDialogViewModel.CurrentConnectionViewModelStateParameter.ConnectionState, expressFitWindowState, sizeAdjustment);
+            }
+            else
+            {
+                _ConnectionWindowSize = new ConnectionWindowSizes(sizeAdjustment);
             }
 
             // Session is dereferenced here unguarded; a null session fails after the view models
