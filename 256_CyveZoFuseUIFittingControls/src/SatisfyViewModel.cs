@@ -304,7 +304,8 @@ namespace CyveZo.Fuse.UI.FittingControls
                     UnAssignHandlersForSatisfyFeatures();
                     // Writes the backing field, not the property, so the lazy fallback to the
                     // product's stored progress is skipped; a null field is written as null.
-                    _SatisfyProgress.Value = _SatisfyProgressValue;
+                    if (_SatisfyProgress != null)
+                        _SatisfyProgress.Value = _SatisfyProgressValue;
 
                     // Gains are recalculated only for a live user change: not while loading from
                     // the host, not while reading the ADL, and only when the feature is enabled on
