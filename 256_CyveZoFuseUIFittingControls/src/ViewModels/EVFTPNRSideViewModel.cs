@@ -439,8 +439,9 @@ namespace CyveZo.Fuse.UI.FittingControls.ViewModels
               CanChangeDataPerEnvironment = true;
               CheckAndSetCanReset(PNRFeature);
             }
-            // Repeated refreshes attach this handler again without detaching it first, unlike the
-            // classifier handlers further down.
+            // The handler is removed before it is added so that repeated refreshes never attach it
+            // twice, as with the classifier handlers further down.
+            PNRFeature.PropertyChanged -= OnFeature_PropertyChanged;
             PNRFeature.PropertyChanged += OnFeature_PropertyChanged;
           }
         }
