@@ -219,8 +219,24 @@ namespace CyveZo.Fuse.UI.FittingControls.ViewModels
             // When a new program is selected, update the viewmodel otherwise changes from one program will show up from the previous one
             if (e.PropertyName == nameof(_Session.ActiveProductLeft) || e.PropertyName == nameof(_Session.ActiveProductRight))
             {
-                // A side view model is only built while it is still null (see Initialize), so a
-                // side that already exists is kept as it is after a product change.
+                // A side view model is only built while it is still null (see Initialize), so the
+                // side whose product changed is released first and then rebuilt.
+                if (e.PropertyName == nameof(_Session.ActiveProductRight) && RightSideViewModel != null)
+                {
+                    ToggleEventListnersForRightEar(false);
+                    RightSideViewModel.Dispose();
+                    RightSideViewModel = null;
+                    HasRightDataAvailable = false;
+                }
+
+                if (e.PropertyName == nameof(_Session.ActiveProductLeft) && LeftSideViewModel != null)
+                {
+                    ToggleEventListnersForLeftEar(false);
+                    LeftSideViewModel.Dispose();
+                    LeftSideViewModel = null;
+                    HasLeftDataAvailable = false;
+                }
+
                 Initialize();
             }
         }
