@@ -162,12 +162,15 @@ namespace CyveZo.Fuse.UI.FittingControls.ViewModels
                                 where valueSelected.ID == spec.SpecType && spec.IsTestModeSpec == false
                                 select spec;
 
-                    // When no specification matches the chosen standard, SpecItems keeps its
-                    // previous list instead of being cleared, so the view can keep showing entries
-                    // for the standard picked before.
+                    // When no specification matches the chosen standard, SpecItems is set to an
+                    // empty list, so the view shows no entries for the standard picked before.
                     if (specs != null && specs.Count() > 0)
                     {
                         SpecItems = specs.ToList<Specification>();
+                    }
+                    else
+                    {
+                        SpecItems = new List<Specification>();
                     }
                 }
             }
