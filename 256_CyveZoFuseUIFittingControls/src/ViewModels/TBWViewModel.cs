@@ -432,7 +432,8 @@ namespace CyveZo.Fuse.UI.FittingControls.ViewModels
                         // problem sitting in several categories is added once, because the results
                         // are keyed by problem ID and only the first hit is added. A second Add
                         // with the same ID would throw.
-                        if (problem.FuseProblem.Name.StringValue.ToLower().Contains(SearchText.ToLower()))
+                        if (problem.FuseProblem.Name.StringValue.ToLower().Contains(SearchText.ToLower())
+                            && !_SearchResultsCategory.Problems.ContainsKey(problem.FuseProblem.ID))
                         {
                             _SearchResultsCategory.Problems.Add(problem.FuseProblem.ID, problem);
                         }

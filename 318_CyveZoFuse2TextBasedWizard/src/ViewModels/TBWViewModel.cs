@@ -478,7 +478,7 @@ namespace CyveZo.Fuse2.TextBasedWizard.ViewModels
                             // Matches are keyed by their string id; problems whose id is not a
                             // number are left out of the results.
                             var isConvertible = long.TryParse(problem.FuseProblem.StringID, out fuseProblemStringId);
-                            if (isConvertible)
+                            if (isConvertible && !_SearchResultsCategory.Problems.ContainsKey(fuseProblemStringId))
                             {
                                 _SearchResultsCategory.Problems.Add(fuseProblemStringId, problem);
                             }
