@@ -523,11 +523,13 @@ namespace CyveZo.Fuse.UI.GainGridControl
             }
             else if (!selectedCell.IsReadOnly && selectedCell.IsEnabled)
             {
+                bool wasSelected = selectedCell.IsSelected;
+
                 //First clean the selection
                 ClearSelection();
 
                 //Select or Deselect
-                selectedCell.IsSelected = !selectedCell.IsSelected;
+                selectedCell.IsSelected = !wasSelected;
                 
                 // Only a selected cell becomes the drag anchor; deselecting drops it, which
                 // disables drag selection until the next pick.
