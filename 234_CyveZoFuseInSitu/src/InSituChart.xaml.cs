@@ -355,9 +355,7 @@ namespace CyveZo.Fuse.InSitu
                     case "XAxisContent":
                     case "XAxisdB_SPLs":
                     case "XAxisDasheddB_SPLs":
-                        // The new value is cast to XAxisContentType for all three names, so the dB
-                        // list properties must carry that type here or the cast throws.
-                        c.SetAxis((XAxisContentType)e.NewValue);
+                        c.SetAxis(c.XAxisContent);
                         c.ResetTicks();
                         break;
                     case "YAxis_Top_dB":

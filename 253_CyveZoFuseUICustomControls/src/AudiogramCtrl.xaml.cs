@@ -597,7 +597,7 @@ namespace CyveZo.Fuse.UI.CustomControls
                     case "XAxisContent":
                     case "XAxisdB_SPLs":
                     case "XAxisDasheddB_SPLs":
-                        a.SetAxis((XAxisContentType)e.NewValue);
+                        a.SetAxis(a.XAxisContent);
                         a.ResetTicks();
                         break;
 

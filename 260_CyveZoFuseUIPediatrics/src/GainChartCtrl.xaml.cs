@@ -625,7 +625,7 @@ namespace CyveZo.Fuse.UI.Pediatrics
           case "XAxisContent":
           case "XAxisdB_SPLs":
           case "XAxisDasheddB_SPLs":
-            gainChartCtrl.SetAxis((XAxisContentType)e.NewValue);
+            gainChartCtrl.SetAxis(gainChartCtrl.XAxisContent);
             gainChartCtrl.ResetTicks();
             break;
 
