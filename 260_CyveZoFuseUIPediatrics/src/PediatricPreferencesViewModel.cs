@@ -189,10 +189,10 @@ namespace CyveZo.Fuse.UI.Pediatrics
             {
                 _CurrentClientFittingMode = value;
                 UpdateTitle();
-                UpdateCurrentClientFittingMode();
                 // Looks the value up by the mode's name, so it must follow the assignment above.
                 // It also loads that group's defaults.
                 UpdateCurrentClientFittingModeValue();
+                UpdateCurrentClientFittingMode();
                 OnPropertyChanged(_IsCurrentClientFittingModeChangedArgs);
                 OnPropertyChanged(_IsCurrentClientFittingModeValueChangedArgs);
             }
@@ -597,8 +597,8 @@ namespace CyveZo.Fuse.UI.Pediatrics
             InitializeViewModel();
             _IsLargeTemplate = isLargeTemplate;
             _IsLargeTemplate = isLargeTemplate;
-            // _CurrentClientFittingModeValue is still null here, so the parse step in the setter
-            // does nothing. The value is then looked up from the session list by the mode's name.
+            // The setter looks the value up from the session list by the mode's name, and the
+            // parse step then derives the same mode from it.
             this.CurrentClientFittingMode = currentFittingMode;
             this.SinglePreferenceTemplate = template;
             // Sets the initial height. The mode setter above never touches IsExpanded.
@@ -731,7 +731,7 @@ namespace CyveZo.Fuse.UI.Pediatrics
         {
             this.FrequentEnvironments = new ObservableCollection<Dictionary<string, Environment>>();
 
-            List<Environment> uniqueEnvironments = null;
+            List<Environment> uniqueEnvironments = new List<Environment>();
             int environmentCount = 0;
             // Picks the longest of the three lists as the row source. The comparison is strict, so
             // a tie keeps the earlier group: counts 4, 6, 6 choose School's list. All three
