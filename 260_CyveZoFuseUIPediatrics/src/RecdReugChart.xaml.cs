@@ -269,7 +269,8 @@ namespace CyveZo.Fuse.UI.Pediatrics
                     case "XAxisContent":
                     case "XAxisdB_SPLs":
                     case "XAxisDasheddB_SPLs":
-                        chart.SetAxis((XAxisContentType)e.NewValue);
+                        if (e.NewValue is XAxisContentType)
+                            chart.SetAxis((XAxisContentType)e.NewValue);
                         chart.ResetTicks();
                         break;
                     case "YAxis_Top_dB":
@@ -665,10 +666,11 @@ namespace CyveZo.Fuse.UI.Pediatrics
         /// </summary>
         private void UpdateCurve(double xFreq, double yDb)
         {
-            if (this.MeasuredCurve == null)
+            if (this.MeasuredCurve == null
+                || object.ReferenceEquals(this.MeasuredCurve, RecdReugChart.MeasuredCurveProperty.GetMetadata(this).DefaultValue))
             {
-                // Without a curve, a new one is created on the standard measured frequencies
-                // before the first point is added.
+                // Without a curve of its own, a new one is created on the standard measured
+                // frequencies before the first point is added.
                 List<double> freqs = RecdReugChart._MeasuredFrequencies.Select(i => (double)i).ToList();
 
                 this.MeasuredCurve = new SysCurve(freqs.ToArray());
