@@ -147,10 +147,9 @@ namespace CyveZo.Fuse.UI.Pediatrics.Views
                     if (host != null)
                     {
                         data = host.LoadRealEarMeasurementData();
-                        // The options box is shown even when nothing came back. A null list fails
-                        // in DisplayAvailableRemOptions' loop before the null check below is
-                        // reached.
-                        var selected = this.DisplayAvailableRemOptions(data);
+                        // The options box is shown even when nothing came back. A null list is
+                        // shown as an empty one.
+                        var selected = this.DisplayAvailableRemOptions(data ?? new List<RealEarMeasurementData>());
                         if (data != null && data.Count() > 0 && selected == MessageBoxButtonOptions.OK)
                             this.RealEarMeasurementsDialogViewModel.SetWorkingMeasuredData(data);
                     }
