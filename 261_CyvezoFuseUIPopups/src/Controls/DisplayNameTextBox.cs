@@ -38,13 +38,13 @@ namespace Cyvezo.Fuse.UI.Popups.Controls
         }
 
         /// <summary>
-        /// Handlers are attached once, here. Unloaded detaches them, and nothing in this class
-        /// attaches them again.
+        /// Handlers are attached here. Unloaded detaches them, and Loaded attaches them again.
         /// </summary>
         public DisplayNameTextBox()
         {
             _ByteString = new ByteString();
             Unloaded += TextBox_Unloaded;
+            Loaded += TextBox_Loaded;
             
             AddLeadingSpaceEvents();
             AddTotalByteEvents();
@@ -74,6 +74,14 @@ namespace Cyvezo.Fuse.UI.Popups.Controls
         {
             PreviewKeyDown += TextBox_PreviewKeyDown;
             DataObject.AddPastingHandler(this, TextBox_Pasting);
+        }
+
+        private void TextBox_Loaded(object sender, RoutedEventArgs e)
+        {
+            RemoveTotalByteEvents();
+            RemoveLeadingSpaceEvents();
+            AddLeadingSpaceEvents();
+            AddTotalByteEvents();
         }
 
         private void TextBox_Unloaded(object sender, RoutedEventArgs e)
