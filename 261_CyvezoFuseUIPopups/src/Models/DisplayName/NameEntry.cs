@@ -86,9 +86,10 @@ namespace Cyvezo.Fuse.UI.Popups.Models.DisplayName
                 // supplied and it can execute.
                 if (!IsDisplayNameCommandDisabled)
                 {
+                    string oldDisplayName = _DisplayName;
                     INotify.ChangeProperty(ref _DisplayName, value);
 
-                    ExecuteDisplayNameChangedCommand(new DisplayNameChangedValues(_DisplayName, value));
+                    ExecuteDisplayNameChangedCommand(new DisplayNameChangedValues(oldDisplayName, value));
                 }
                 else
                 {
