@@ -480,7 +480,7 @@ namespace CyveZo.Fuse.UI.Popups.Models.PhysicalProperties
                                 // reference.
                                 feature.Value = feature.Values[currentSelectedFV.FeatureValueId];
                             }
-                            else if (defaultFV != null) //  it should not be, but just in case.
+                            else if (defaultFV != null && feature.Values.ContainsKey(defaultFV.FeatureValueId)) //  it should not be, but just in case.
                             {
                                 feature.Value = feature.Values[defaultFV.FeatureValueId];
                             }
