@@ -194,8 +194,8 @@ namespace CyveZo.Fuse.UI.Popups.ViewModels
 
             InitializeCommands();
 
-            // Design mode uses fixed English strings and an empty program list. It still reads
-            // _Session in InitializeProperties.
+            // Design mode uses fixed English strings and an empty program list. It reads
+            // _Session in InitializeProperties only when a session is given.
             if (IsInDesignMode)
                 InitializeDesignFields();
             else
@@ -226,7 +226,8 @@ namespace CyveZo.Fuse.UI.Popups.ViewModels
         private void InitializeDesignFields()
         {
             AddStrings(typeof(DesignTimeStringIDs));
-            InitializeProperties();
+            if (_Session != null)
+                InitializeProperties();
 
             WindowTitle = DesignTimeStringIDs.Title.Item2;
 
@@ -475,7 +476,7 @@ namespace CyveZo.Fuse.UI.Popups.ViewModels
                     if(IsSourceProgramNotNoneAndLinearOnSide(EarSide.LEFT_EAR, program)
                         || IsSourceProgramNotNoneAndLinearOnSide(EarSide.RIGHT_EAR, program))
                     {
-                        IsCompressionLimitModeEnabled = true;
+                        IsCompressionLimitModeEnabled = IsCompressionModeEnabled && IsCompressionLimitModeAvailable();
                     }
                     else
                     {
