@@ -169,11 +169,12 @@ namespace CyveZo.Fuse.UI.Popups.ViewModels
         }
 
         /// <summary>
-        /// Save only closes with true; the typed values were already applied, and the undo stack
-        /// name is left as this dialog set it.
+        /// Save only closes with true; the typed values were already applied, and the previous undo
+        /// stack name is restored.
         /// </summary>
         public void PerformSave()
         {
+            UndoRedo.StackName = _SavedStackName;
             CloseWindow(true);
         }
 
