@@ -163,12 +163,12 @@ namespace CyveZo.Fuse.UI.ProgressControl.ViewModels
 
             // Combining makes a new delegate and stores it back in the field. StartAsync passes
             // that delegate on, so the caller's handler and this one both receive each report.
-            // Without a caller handler, no progress reaches the view model at all.
-            if (_ProgressChanged != null) _ProgressChanged += ProgressViewModel_ProgressChanged;
+            // Without a caller handler, the field holds this handler alone.
+            _ProgressChanged += ProgressViewModel_ProgressChanged;
 
-            // The completion handler is chained the same way. It closes the window only if the
-            // caller supplied a completion handler.
-            if (_ProgressCompleted != null) _ProgressCompleted += ProgressViewModel_ProgressCompleted;
+            // The completion handler is chained the same way. It closes the window whether or not
+            // the caller supplied a completion handler.
+            _ProgressCompleted += ProgressViewModel_ProgressCompleted;
         }
 
         private void InitializeDesignFields()
