@@ -37,6 +37,13 @@ namespace Fuse.Tests
             Assert.Equal((0, 0, 0), Estimate(0));
         }
 
+        // 486.4 hours at 8 a day is 60.8 days: two months, whose fixed 61 days leave nothing for weeks.
+        [Fact]
+        public void JustOverTwoMonthsShowsNoNegativeWeeks()
+        {
+            Assert.Equal((2, 0, 0), Estimate(486.4));
+        }
+
         // 263's ear view models, linked: a duration or on/off chosen on one ear is made on the other, its time
         // left worked out again from its own daily wear; on/off is reported as a change that weighs the sync.
         [Fact]

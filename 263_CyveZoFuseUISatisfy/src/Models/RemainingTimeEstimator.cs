@@ -37,7 +37,7 @@ namespace CyveZo.Fuse.UI.Satisfy.Models
             // Estimate Months
             int months = GetNumberOfMonths(days);
             // Months come off before weeks, so weeks only count what is left after whole months.
-            days -= GetDaysInMonths(months);
+            days = Math.Max(0, days - GetDaysInMonths(months));
 
             // Estimate Weeks
             int weeks = GetNumberOfWeeks(days);
