@@ -61,7 +61,7 @@ namespace CyveZo.Fuse.UI.Support
                     // executable instead of letting the exception reach the binding.
                     try
                     {
-                        return canExecuteMethod((T)obj);
+                        return canExecuteMethod == null || canExecuteMethod((T)obj);
                     }
                     catch (InvalidCastException)
                     {
