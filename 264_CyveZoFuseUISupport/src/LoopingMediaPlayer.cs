@@ -77,8 +77,8 @@ namespace CyveZo.Fuse.UI.Support
 
         private void LoopingMediaPlayer_Loaded(object sender, RoutedEventArgs e)
         { // Start method - LoopingMediaPlayer_Loaded.
-            // Loaded is detached here and not reattached on Unloaded. After one unload the element
-            // no longer loops or collapses, even if it is loaded again.
+            // Loaded is detached here and reattached on Unloaded, so the element loops and
+            // collapses again each time it is loaded.
             Loaded -= LoopingMediaPlayer_Loaded;
             Unloaded += LoopingMediaPlayer_Unloaded;
 
@@ -105,6 +105,7 @@ namespace CyveZo.Fuse.UI.Support
             MediaEnded -= LoopingMediaPlayer_MediaEnded;
             MediaFailed -= LoopingMediaPlayer_MediaFailed;
             Unloaded -= LoopingMediaPlayer_Unloaded;
+            Loaded += LoopingMediaPlayer_Loaded;
         } // End method - LoopingMediaPlayer_Unloaded.
 
         private void LoopingMediaPlayer_MediaFailed(object sender, ExceptionRoutedEventArgs e)
