@@ -334,7 +334,7 @@ namespace CyveZo.Fuse.UI.Support
                         {
                             // The previous selection is only needed on the OnNavigate path, where
                             // it is passed as the second argument.
-                            if (switchUserNav && item.IsSelected) // what is currently selected that will be lost.
+                            if ((switchUserNav || !IsUsingContainerObjects) && item.IsSelected) // what is currently selected that will be lost.
                             {
                                 previouslySelectedChild = item;
                             }
@@ -349,8 +349,10 @@ namespace CyveZo.Fuse.UI.Support
                             //loads the destination object into the container ( if there is a container)
                             if (_SelectedChild.Container != null)
                             {
-                                // Destination is assigned to Content as it is.
-                                _SelectedChild.Container.Content = _SelectedChild.Destination;
+                                // A Type destination is instantiated; any other destination is assigned as it is.
+                                _SelectedChild.Container.Content = _SelectedChild.Destination is System.Type
+                                    ? Activator.CreateInstance((System.Type)_SelectedChild.Destination)
+                                    : _SelectedChild.Destination;
                             }
 
                             // If this navigation object has a parent, select this object in the parent as well
@@ -574,8 +576,9 @@ namespace CyveZo.Fuse.UI.Support
             string propName = e.PropertyName;
             if (propName != null)
             {
-                // Only a change of the parent's Parent or Name alters this item's path.
-                if (propName.Equals(PropertyNames.Parent) || propName.Equals(PropertyNames.Name))
+                // Only a change of the parent's Parent, Name or path alters this item's path.
+                if (propName.Equals(PropertyNames.Parent) || propName.Equals(PropertyNames.Name)
+                    || propName.Equals(PropertyNames.FullyQualifiedName))
                 {
                     RebuildFullyQualifiedName();
                 }
