@@ -51,7 +51,7 @@ namespace CyveZo.Fuse.UI.Support.ViewModelSupport
 					}
 					else
 					{
-						Strings.Add(fieldInfo.Name, StringService.GetString(value as string));
+						Strings.Add(fieldInfo.Name, StringService != null ? StringService.GetString(value as string) : null);
 					}
 				}
 			}
