@@ -538,7 +538,7 @@ namespace CyveZo.Fuse.UI.Support.ViewModels
             var lowerHighlightFrequency =
                 _FitChartFrequencies.Where(x => x < selectedFreqsMin).DefaultIfEmpty(0).Max();
             var upperHighlightFrequency =
-                _FitChartFrequencies.Where(x => x > selectedFreqsMax).DefaultIfEmpty(0).Min();
+                _FitChartFrequencies.Where(x => x > selectedFreqsMax).Select(x => (double) x).DefaultIfEmpty(selectedFreqsMax).Min();
             var lowerXPoint = (lowerHighlightFrequency + selectedFreqsMin)/2;
             var upperXPoint = (upperHighlightFrequency + selectedFreqsMax)/2;
 
@@ -568,6 +568,7 @@ namespace CyveZo.Fuse.UI.Support.ViewModels
                 {
                     _CurProgram = _ActiveProduct.CurrentProgram;
                     _CurProgram.PropertyChanged += OnProgramPropertyChanged;
+                    _CurProgram.EnvironmentChanged -= CurrentProgramEnvironmentChanged;
                     _CurProgram.EnvironmentChanged += CurrentProgramEnvironmentChanged;
                 }
             }
