@@ -412,6 +412,9 @@ namespace CyveZo.Fuse.UI.Support.ViewModels
             if (_Session.HasNoActiveProducts())
                 return;
 
+            if (_ActiveProduct == null)
+                return;
+
             // This reads the active product's current program, which may not be the program this
             // chart was built for.
             Program program = _ActiveProduct.CurrentProgram;
