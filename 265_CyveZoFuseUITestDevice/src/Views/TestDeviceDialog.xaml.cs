@@ -60,10 +60,12 @@ namespace CyveZo.Fuse.UI.TestDevice.Views
 
             AnimationCompleted += TestDeviceDialog_AnimationCompleted;
 
-            // _ConnectionWindowSize is only created here, so if this guard fails it stays null and
-            // any later state change reaches UpdateWindowSize with no size table.
+            // _ConnectionWindowSize is created here whether or not this guard passes, so any later
+            // state change reaches UpdateWindowSize with a size table.
             if (TestDeviceViewModel != null && TestDeviceViewModel.ConnectionDialogViewModel != null && TestDeviceViewModel.ConnectionDialogViewModel.CurrentConnectionViewModelStateParameter != null)
                 SetWindowSize(TestDeviceViewModel.ConnectionDialogViewModel.CurrentConnectionViewModelStateParameter.ConnectionState, sizeAdjustment);
+            else
+                _ConnectionWindowSize = new ConnectionWindowSizes(sizeAdjustment);
         }
 
         #endregion
