@@ -185,24 +185,24 @@ namespace Cyvezo.Fuse.UI.Translation
                 bool success = true;
                 foreach (ObjectName o in _ListObjectNames)
                 {
-                    int res = 1;
+                    bool res = true;
                     // State decides which service call records the row. The comparison ignores
                     // case, so the lower-case needs-review set by the handlers matches here. Any
                     // other state goes through UpdateString.
                     if (o.State.ToUpperInvariant() == "TRANSLATED")
                     {
-                        _StringServiceManager.TranslateString(o.StringID.ToString(CultureInfo.InvariantCulture), o.StringValue);
+                        res = _StringServiceManager.TranslateString(o.StringID.ToString(CultureInfo.InvariantCulture), o.StringValue);
                     }
                     else if (o.State.ToUpperInvariant() == "NEEDS-REVIEW")
                     {
-                        _StringServiceManager.ReviewString(o.StringID.ToString(CultureInfo.InvariantCulture), o.OriginalString, o.StringValue);
+                        res = _StringServiceManager.ReviewString(o.StringID.ToString(CultureInfo.InvariantCulture), o.OriginalString, o.StringValue);
                     }
                     else // We don't know what state it is in - just update it for now.
                     {
-                        _StringServiceManager.UpdateString(o.StringID.ToString(CultureInfo.InvariantCulture), o.StringValue);
+                        res = _StringServiceManager.UpdateString(o.StringID.ToString(CultureInfo.InvariantCulture), o.StringValue);
                     }
 
-                    if (res == 0)
+                    if (!res)
                     {
                         MessageBox.Show("Unable to update string", "Translation", MessageBoxButton.OK, MessageBoxImage.Error);
                         success = false;
