@@ -56,6 +56,7 @@ namespace CyveZo.Fuse2.AccessoryPairing.ViewModels
         bool _ShuttingDown = false;
         bool _IsSearching = false;
         bool _IsDialogMode = false;
+        int _PairingAccessoryIndex = -1;
         private ConnectionState _ConnectionState;
         private bool _IsBleVisible;
         private bool _IsBTBVisible = false;
@@ -735,7 +736,13 @@ namespace CyveZo.Fuse2.AccessoryPairing.ViewModels
             if (SelectedWirelessAccessories?.SelectedAccessory != null)
             {
                 _Logger.Log("AccessoriesPairingViewModel:RetryPairing Executed", Category.Info);
-                await DoPairing(SelectedWirelessAccessories.SelectedAccessory);
+                // The rows may have been rebuilt since the last attempt, so the row at the same
+                // position in the current list is paired again.
+                var current = SelectedWirelessAccessories.Accessories?.ElementAtOrDefault(_PairingAccessoryIndex);
+                if (current != null)
+                {
+                    await DoPairing(current);
+                }
             }
             CommandManager.InvalidateRequerySuggested();
         }
@@ -786,6 +793,7 @@ namespace CyveZo.Fuse2.AccessoryPairing.ViewModels
                 }
                 if (SelectedWirelessAccessories != null)
                 {
+                    _PairingAccessoryIndex = SelectedWirelessAccessories.Accessories.IndexOf(SelectedWirelessAccessories.SelectedAccessory);
                     var timeoutInSecs = _DefaultTimeoutInSecs;
                     PairingState = PairingState.Pairing;
                     // Waits up to _DefaultTimeoutInSecs, which is 180 seconds, for the instruments
