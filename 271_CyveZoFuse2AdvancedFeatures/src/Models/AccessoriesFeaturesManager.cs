@@ -38,8 +38,7 @@ namespace CyveZo.Fuse2.AdvancedFeatures.Models
         }
 
         /// <summary>
-        /// Returns null only for null input. For Tel and IPhone it always adds exactly one entry,
-        /// which may be null.
+        /// Returns null only for null input. For Tel and IPhone it adds at most one entry.
         /// </summary>
         private static List<IFeature>? GetMicLevelFeatures(IList<IFeature>? accessoryFeatures, FeatureRestrictionType featureRestriction)
         {
@@ -50,13 +49,12 @@ namespace CyveZo.Fuse2.AdvancedFeatures.Models
             List<IFeature> micLevelFeatures = new();
             if (featureRestriction == FeatureRestrictionType.NeedsTelcoil)
             {
-                // FirstOrDefault can yield null here, and the null is added to the list, so the
-                // count stays 1 even when the ID is absent from this side.
-                micLevelFeatures.Add(accessoryFeatures.FirstOrDefault(feature => feature.FeatureID == @"Tel.MicTelDAIBalance")!);
+                // Nothing is added when the ID is absent from this side, so the count stays 0.
+                micLevelFeatures.AddRange(accessoryFeatures.Where(feature => feature.FeatureID == @"Tel.MicTelDAIBalance").Take(1));
             }
             else if (featureRestriction == FeatureRestrictionType.MFI)
             {
-                micLevelFeatures.Add(accessoryFeatures.FirstOrDefault(feature => feature.FeatureID == _MIC_PHONE_STREAMING)!);
+                micLevelFeatures.AddRange(accessoryFeatures.Where(feature => feature.FeatureID == _MIC_PHONE_STREAMING).Take(1));
             }
             else
             {
