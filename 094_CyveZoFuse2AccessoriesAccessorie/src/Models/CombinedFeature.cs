@@ -139,10 +139,9 @@ namespace CyveZo.Fuse2.Accessories.Accessories.Models
 
             set
             {
-                // The check compares the current left and right values, not the incoming one, so a
-                // mismatched value is refused only once both sides are already filled with
-                // differing IDs.
-                if (CanSetFeature(LeftFeature, RightFeature))
+                // The check compares the incoming value with the opposite side, so a mismatched
+                // value is refused when the opposite side is set.
+                if (CanSetFeature(value, RightFeature))
                 {
                     if (SetProperty(ref _LeftFeature, value))
                     {
@@ -161,7 +160,7 @@ namespace CyveZo.Fuse2.Accessories.Accessories.Models
 
             set
             {
-                if (CanSetFeature(RightFeature, LeftFeature))
+                if (CanSetFeature(value, LeftFeature))
                 {
                     if (SetProperty(ref _RightFeature, value))
                     {

@@ -121,10 +121,10 @@ namespace CyveZo.Fuse2.AdvancedFeatures.Models
             get => _LeftFeature;
             set
             {
-                // The check compares the feature already held on this side with the opposite one,
-                // not the incoming value; a mismatched pair is refused only once both sides are
-                // already set, and the refusal is logged rather than thrown.
-                if (!CanSetFeature(LeftFeature, RightFeature))
+                // The check compares the incoming value with the opposite side; a mismatched
+                // value is refused when the opposite side is set, and the refusal is logged
+                // rather than thrown.
+                if (!CanSetFeature(value, RightFeature))
                 {
                     return;
                 }
@@ -141,7 +141,7 @@ namespace CyveZo.Fuse2.AdvancedFeatures.Models
             get => _RightFeature;
             set
             {
-                if (!CanSetFeature(RightFeature, LeftFeature))
+                if (!CanSetFeature(value, LeftFeature))
                 {
                     return;
                 }
