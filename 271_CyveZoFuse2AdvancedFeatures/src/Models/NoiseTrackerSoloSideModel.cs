@@ -203,9 +203,8 @@ namespace CyveZo.Fuse2.AdvancedFeatures.Models
         /// </summary>
         private async Task ResetToPFFValues()
         {
-            // Returns early only when there is no classifier list and this side is not the
-            // simulated one.
-            if (PNRNoiseReductions == null && !IsSimulatedSideWhileOneSideIsConnected)
+            // Returns early when there is no classifier list.
+            if (PNRNoiseReductions == null)
             {
                 return;
             }
@@ -248,6 +247,8 @@ namespace CyveZo.Fuse2.AdvancedFeatures.Models
                 return;
             }
 
+            IsSupported = true;
+
             //Real Instrument in Fitting
             if (!_SessionHandler.IsDummyProgramActive)
             {
@@ -273,7 +274,7 @@ namespace CyveZo.Fuse2.AdvancedFeatures.Models
 
             // The screen counts as supported only if the preset offers the per-environment value.
             // ReturnToOriginalValues does nothing when it is not supported.
-            IsSupported = NoiseTracker?.FeatureValues?.FirstOrDefault(fv => fv?.FeatureValueId == FittingBHTServiceStrings.PerEnvValue) != null;
+            IsSupported = IsSupported && NoiseTracker?.FeatureValues?.FirstOrDefault(fv => fv?.FeatureValueId == FittingBHTServiceStrings.PerEnvValue) != null;
 
             if (IsPerEnvironmentSelected())
             {
@@ -284,7 +285,7 @@ namespace CyveZo.Fuse2.AdvancedFeatures.Models
                     await ResetToPFFValues();
                 }
 
-                IsEnabled = true;
+                IsEnabled = IsSupported;
                 IsResetEnabled = true;
             }
             else
@@ -501,7 +502,7 @@ namespace CyveZo.Fuse2.AdvancedFeatures.Models
 
                 await ResetToPFFValues();
 
-                IsEnabled = true;
+                IsEnabled = IsSupported;
                 IsResetEnabled = true;
             }
             else
@@ -684,7 +685,7 @@ namespace CyveZo.Fuse2.AdvancedFeatures.Models
         /// </summary>
         private async Task SetToDefault()
         {
-            if (PNRNoiseReductions == null && !IsSimulatedSideWhileOneSideIsConnected)
+            if (PNRNoiseReductions == null)
             {
                 return;
             }
