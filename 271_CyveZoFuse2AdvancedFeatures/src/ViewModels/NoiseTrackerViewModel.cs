@@ -249,10 +249,10 @@ namespace CyveZo.Fuse2.AdvancedFeatures.ViewModels
             RightPNR = new NoiseTrackerSoloSideModel(StringService, _Logger, _Framework.Features, EarSide.Right,
                 _Framework.SessionProperties, _Framework.Programs, dialogContext?.IsValueChangedClassifiersRight ?? false);
 
-            // These assignments dereference dialogContext directly and throw if it is null, before
-            // the null-tolerant PartialInitialize runs.
-            _LeftPNR.DummyUIProgram = dialogContext.LeftDummyProgram;
-            _RightPNR.DummyUIProgram = dialogContext.RightDummyProgram;
+            // These assignments tolerate a null dialogContext, as does PartialInitialize, which
+            // runs later.
+            _LeftPNR.DummyUIProgram = dialogContext?.LeftDummyProgram;
+            _RightPNR.DummyUIProgram = dialogContext?.RightDummyProgram;
 
             LeftPNR.Initialize();
             RightPNR.Initialize();
