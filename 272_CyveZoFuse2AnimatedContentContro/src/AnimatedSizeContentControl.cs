@@ -144,7 +144,10 @@ namespace CyveZo.Fuse2.AnimatedContentControl
                 // Saves the dispatcher thread's priority before raising it; only
                 // Storyboard_Completed restores it, so every path that reaches here must end in
                 // that handler.
-                _PreviousThreadPriority = Dispatcher.Thread.Priority;
+                if (!IsAnimating)
+                {
+                    _PreviousThreadPriority = Dispatcher.Thread.Priority;
+                }
                 Dispatcher.Thread.Priority = ThreadPriority.Highest;
 
                 if (IsAnimationEnabled)
