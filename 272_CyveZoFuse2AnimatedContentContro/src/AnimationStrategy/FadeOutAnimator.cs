@@ -31,9 +31,9 @@ namespace CyveZo.Fuse2.AnimatedContentControl.AnimationStrategy
                 Storyboard.SetTargetProperty(animation, new PropertyPath(UIElement.OpacityProperty));
                 storyboard.Children.Add(animation);
 
-                // With AutoReverse the opacity goes down to 0 over 0.7 s and back up over another
-                // 0.7 s, so the element ends visible after 1.4 s.
-                storyboard.AutoReverse = true;
+                // Without AutoReverse the opacity goes down to 0 over 0.7 s and stays there,
+                // so the element ends faded out after 0.7 s.
+                storyboard.AutoReverse = false;
 
                 storyboard.Begin();
             }
