@@ -45,18 +45,15 @@ namespace CyveZo.Fuse2.AnimatedContentControl.AnimationStrategy
             animationTargetTransformationEffect.BeginAnimation(TranslateTransform.XProperty, CreateAnimation(-AnimationTarget.ActualWidth, 0));
 
             // With a width of 400, the new content moves from -400 to 0, entering from the left.
-            // The snapshot moves from 0 to -400, leaving to the left as well.
-            _DoubleAnimation = CreateAnimation(-AnimationTarget.ActualWidth, 0);
-            _DoubleAnimation.Completed += DoubleAnimation_Completed;
+            // The snapshot moves from 0 to 400, leaving to the right.
 
-            // The animation assigned just above is never null here, so its handler is detached at
-            // once. It only serves to unhook, and the animation created below carries the live
-            // handler.
+            // Detach the handler from any earlier animation that is still running, so only the
+            // animation created below carries the live handler.
             if (_DoubleAnimation != null)
                 _DoubleAnimation.Completed -= DoubleAnimation_Completed;
             
             // Animate out old content
-            _DoubleAnimation = CreateAnimation(0, -AnimationTarget.ActualWidth);
+            _DoubleAnimation = CreateAnimation(0, AnimationTarget.ActualWidth);
             _DoubleAnimation.Completed += DoubleAnimation_Completed;
             // Only this snapshot animation raises the completion event. Its Completed handler
             // hides the snapshot and runs the action.
