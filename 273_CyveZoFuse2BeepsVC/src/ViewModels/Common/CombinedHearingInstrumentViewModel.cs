@@ -244,16 +244,16 @@ namespace CyveZo.Fuse2.BeepsVC.ViewModels.Common
 
         /// <summary>
         /// The overlay is shown only on the transmit side in a CROS/BiCROS fitting. Any other
-        /// fitting type hides it on both ears. The instrument view models and handler are
-        /// dereferenced without null checks.
+        /// fitting type hides it on both ears. The instrument view models are dereferenced without
+        /// null checks; a missing handler shows no overlay.
         /// </summary>
         private void OnFittingTypeChanged(CyveZo.Fuse3.Shared.Common.EventArgs<FittingTypes, FittingTypes> eventArgs)
         {
             FittingTypes fittingType = eventArgs.Value;
             if (fittingType == FittingTypes.CROS)
             {
-                _LeftHearingInstrumentViewModel.IsCrosOverlayVisible = _CrosBiCrosHandler.IsTxSide(EarSide.Left);
-                _RightHearingInstrumentViewModel.IsCrosOverlayVisible = _CrosBiCrosHandler.IsTxSide(EarSide.Right);
+                _LeftHearingInstrumentViewModel.IsCrosOverlayVisible = _CrosBiCrosHandler?.IsTxSide(EarSide.Left) ?? false;
+                _RightHearingInstrumentViewModel.IsCrosOverlayVisible = _CrosBiCrosHandler?.IsTxSide(EarSide.Right) ?? false;
             }
             else
             {
@@ -264,8 +264,8 @@ namespace CyveZo.Fuse2.BeepsVC.ViewModels.Common
 
         private void OnTxSideChanged(CyveZo.Fuse3.Shared.Common.EventArgs<EarSide> txSide)
         {
-            _LeftHearingInstrumentViewModel.IsCrosOverlayVisible = _CrosBiCrosHandler.IsTxSide(EarSide.Left);
-            _RightHearingInstrumentViewModel.IsCrosOverlayVisible = _CrosBiCrosHandler.IsTxSide(EarSide.Right);
+            _LeftHearingInstrumentViewModel.IsCrosOverlayVisible = _CrosBiCrosHandler?.IsTxSide(EarSide.Left) ?? false;
+            _RightHearingInstrumentViewModel.IsCrosOverlayVisible = _CrosBiCrosHandler?.IsTxSide(EarSide.Right) ?? false;
         }
 
         #endregion
@@ -290,7 +290,7 @@ namespace CyveZo.Fuse2.BeepsVC.ViewModels.Common
                                                                               null, 
                                                                               null, 
                                                                               EarSide.Left,
-                                                                              _CrosBiCrosHandler.IsTxSide(EarSide.Left),
+                                                                              _CrosBiCrosHandler?.IsTxSide(EarSide.Left) ?? false,
                                                                               CallanoTypes.Undefined,
                                                                               "");
 
@@ -328,8 +328,11 @@ namespace CyveZo.Fuse2.BeepsVC.ViewModels.Common
                 ((IStringServiceViewModel)LeftHearingInstrumentViewModel)?.ClearStrings();
                 // A fresh header replaces the old one so no stale product text stays on screen.
                 // Only the title is set again.
-                LeftInstrumentHeaderViewModel = _PatternFactory.CreateInstrumentHeaderViewModel();
-                LeftInstrumentHeaderViewModel.Title.Title.Text = GetString(RunTimeStringIDs.LeftInstrument);
+                if (_PatternFactory != null)
+                {
+                    LeftInstrumentHeaderViewModel = _PatternFactory.CreateInstrumentHeaderViewModel();
+                    LeftInstrumentHeaderViewModel.Title.Title.Text = GetString(RunTimeStringIDs.LeftInstrument);
+                }
             }
 
             IsRightSideConnected = false;
@@ -342,7 +345,7 @@ namespace CyveZo.Fuse2.BeepsVC.ViewModels.Common
                                                                                null, 
                                                                                null, 
                                                                                EarSide.Right,
-                                                                               _CrosBiCrosHandler.IsTxSide(EarSide.Right),
+                                                                               _CrosBiCrosHandler?.IsTxSide(EarSide.Right) ?? false,
                                                                                CallanoTypes.Undefined,
                                                                                "");
 
@@ -374,8 +377,11 @@ namespace CyveZo.Fuse2.BeepsVC.ViewModels.Common
                 IsRightSideConnected = false;
                 RightHearingInstrumentViewModel?.Clear();
                 ((IStringServiceViewModel)RightHearingInstrumentViewModel)?.ClearStrings();
-                RightInstrumentHeaderViewModel = _PatternFactory.CreateInstrumentHeaderViewModel();
-                RightInstrumentHeaderViewModel.Title.Title.Text = GetString(RunTimeStringIDs.RightInstrument);
+                if (_PatternFactory != null)
+                {
+                    RightInstrumentHeaderViewModel = _PatternFactory.CreateInstrumentHeaderViewModel();
+                    RightInstrumentHeaderViewModel.Title.Title.Text = GetString(RunTimeStringIDs.RightInstrument);
+                }
             }      
         }
 
