@@ -48,7 +48,7 @@ namespace CyveZo.Fuse2.BeepsVC.ViewModels
                 {
                     foreach(LedItemViewModel child in Children)
                     {
-                        child.IsRightSideOn = value;
+                        child.IsRightSideOn = value && (child.IsParent || child.IsRightSideConnected);
                     }
                 }
             }
@@ -64,7 +64,7 @@ namespace CyveZo.Fuse2.BeepsVC.ViewModels
                 {
                     foreach(LedItemViewModel child in Children)
                     {
-                        child.IsLeftSideOn = value;
+                        child.IsLeftSideOn = value && (child.IsParent || child.IsLeftSideConnected);
                     }
                 }
             }
