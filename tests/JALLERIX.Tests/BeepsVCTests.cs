@@ -89,5 +89,22 @@ namespace JALLERIX.Tests
             Assert.Equal(9, melody.FeatureValue);
             Assert.Equal(1, synchronized);
         }
+
+        [Fact]
+        public void OpeningTheLedPageWritesNoIndicatorSwitchToTheInstruments()
+        {
+            var written = new List<(EarSide, string, object)>();
+            var features = Fake.Of<IFittingAPIFeaturesHandler>(new()
+            {
+                ["SetInstrumentFeature"] = args => { written.Add(((EarSide)args[0], (string)args[1], args[2])); return null; },
+            });
+            var session = Fake.Of<IFittingAPISessionPropertiesHandler>();
+            Registrations(features, session);
+
+            // Both ears are fitted; the page starts with its switches on, as the instruments do.
+            new LedPageViewModel(new StringServiceManager(), features, session, null, null, null, null, null).Initialize();
+
+            Assert.Empty(written);
+        }
     }
 }

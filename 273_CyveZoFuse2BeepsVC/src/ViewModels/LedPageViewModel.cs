@@ -188,11 +188,12 @@ namespace CyveZo.Fuse2.BeepsVC.ViewModels
             get => _isLeftSiOn;
             set
             {
-                // This setter has no change check around the calls below. Any assignment, even of
-                // the same value, sends the status switch to the left instrument and updates the
-                // status rows.
-                SetProperty(ref _isLeftSiOn, value);
-                _Features.SetInstrumentFeature(EarSide.Left, "Os.IsLedPlayerStatusEnabled", value, true);
+                // Only a real change sends the status switch to the left instrument. Any
+                // assignment, even of the same value, updates the status rows.
+                if (SetProperty(ref _isLeftSiOn, value))
+                {
+                    _Features.SetInstrumentFeature(EarSide.Left, "Os.IsLedPlayerStatusEnabled", value, true);
+                }
                 EnableDisableStatusIndicators(EarSide.Left, value);
             }
         }
@@ -271,8 +272,8 @@ namespace CyveZo.Fuse2.BeepsVC.ViewModels
                 if (IsLeftSideConnected)
                 {
                     // EnableDisableVisualIndicators also assigns IsLeftSiOn or IsRightSiOn.
-                    // Through those setters, this step can write the status switch to the
-                    // instrument during start-up.
+                    // Through those setters, this step writes the status switch to the
+                    // instrument only when the value changes.
                     EnableDisableVisualIndicators(EarSide.Left, IsLeftViOn);
                     EnableDisableVisualIndicators(EarSide.Left, IsLeftSiOn);
                 }
