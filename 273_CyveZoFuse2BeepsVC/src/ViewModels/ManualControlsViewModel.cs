@@ -719,7 +719,7 @@ namespace CyveZo.Fuse2.BeepsVC.ViewModels
                 // Blocks the caller until the instrument write and device sync finish;
                 // SetInstrumentFeature does nothing while initialization or data loading is in
                 // progress, so values set during setup only update the view model.
-                SetInstrumentFeature(EarSide.Right, "MaxVolDecreaseHI", _LowRangeVolumeRight).Wait();
+                Task.Run(() => SetInstrumentFeature(EarSide.Right, "MaxVolDecreaseHI", _LowRangeVolumeRight)).Wait();
 
                 // VolumeRangeInSyncProcess stops the mirrored setter on the other side from
                 // writing back to this side, which would otherwise recurse without end.
@@ -757,7 +757,7 @@ namespace CyveZo.Fuse2.BeepsVC.ViewModels
                     _LowRangeVolumeLeft -= 1;
                 }
 
-                SetInstrumentFeature(EarSide.Left, "MaxVolDecreaseHI", _LowRangeVolumeLeft).Wait();
+                Task.Run(() => SetInstrumentFeature(EarSide.Left, "MaxVolDecreaseHI", _LowRangeVolumeLeft)).Wait();
 
                 // Mirrors the value to the right side only when volume is synchronized; the flag
                 // keeps the right setter from echoing it back.
@@ -796,7 +796,7 @@ namespace CyveZo.Fuse2.BeepsVC.ViewModels
                     _HighRangeVolumeRight = _LowRangeVolumeRight + 1;
                 }
 
-                SetInstrumentFeature(EarSide.Right, "MaxVolIncreaseHI", _HighRangeVolumeRight).Wait();
+                Task.Run(() => SetInstrumentFeature(EarSide.Right, "MaxVolIncreaseHI", _HighRangeVolumeRight)).Wait();
 
                 if (InitializationFinished && IsVolumeSynchronized && !VolumeRangeInSyncProcess)
                 {
@@ -832,7 +832,7 @@ namespace CyveZo.Fuse2.BeepsVC.ViewModels
                     _HighRangeVolumeLeft = LowRangeVolumeLeft + 1;
                 }
 
-                SetInstrumentFeature(EarSide.Left, "MaxVolIncreaseHI", _HighRangeVolumeLeft).Wait();
+                Task.Run(() => SetInstrumentFeature(EarSide.Left, "MaxVolIncreaseHI", _HighRangeVolumeLeft)).Wait();
 
                 if (InitializationFinished && IsVolumeSynchronized && !VolumeRangeInSyncProcess)
                 {
