@@ -19,6 +19,8 @@ namespace CyveZo.Fuse2.BeepsVC.ViewModels
         {
             // The core works only on the values passed in and returns a record, so it can be run
             // on its own. This method copies the results onto the page.
+            _LeftBeepsFrequency = GetBeepsFrequency(_LeftFeatures);
+            _RightBeepsFrequency = GetBeepsFrequency(_RightFeatures);
             var result = CreateBeepsFrequencySectionCore(_LeftFeatures, _RightFeatures, _Session, StringService);
 
             _LeftBeepsFrequency = result.LeftBeepsFrequency;
