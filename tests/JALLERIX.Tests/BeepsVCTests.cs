@@ -2,6 +2,7 @@ using System.Collections.Generic;
 using Cyvezo.Fuse2.Menu;
 using CyveZo.Fuse2.BeepsVC;
 using CyveZo.Fuse2.BeepsVC.ViewModels;
+using CyveZo.Fuse2.Domain.Interfaces;
 using CyveZo.Fuse2.FittingFrameWorkAPI.Interfaces;
 using CyveZo.Fuse2.StringService;
 using CyveZo.Fuse2.UICommon;
@@ -9,6 +10,7 @@ using CyveZo.Fuse3.DomainSupport;
 using CyveZo.Fuse3.FittingFrameworkAPI.Interfaces;
 using CyveZo.Fuse3.Presentation.Interfaces;
 using CyveZo.XPlatform.Common;
+using Prism.Events;
 using Prism.Ioc;
 using Prism.Modularity;
 using Prism.Regions;
@@ -105,6 +107,19 @@ namespace JALLERIX.Tests
             new LedPageViewModel(new StringServiceManager(), features, session, null, null, null, null, null).Initialize();
 
             Assert.Empty(written);
+        }
+
+        [Fact]
+        public void ATapControlProgramChangeTickedOnAnEarIsStoredOnItsProduct()
+        {
+            AccelerometerOptions? stored = null;
+            var left = Fake.Of<IActiveProduct>(new() { ["set_AccelerometerOptions"] = args => stored = (AccelerometerOptions)args[0] });
+            var session = Fake.Of<IFittingAPISessionPropertiesHandler>(new() { ["get_LeftActiveProduct"] = _ => left });
+            var tapControl = new TapControlViewModel(new StringServiceManager(), Fake.Of<IFittingAPIFeaturesHandler>(), null, null, null, new EventAggregator(), session, null, null);
+
+            tapControl.IsLeftTapControlProgramChangeEnabled = true;
+
+            Assert.Equal(AccelerometerOptions.ProgramChangeEnabled, stored);
         }
     }
 }

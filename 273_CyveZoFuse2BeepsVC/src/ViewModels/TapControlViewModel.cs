@@ -760,10 +760,12 @@ namespace CyveZo.Fuse2.BeepsVC.ViewModels
                     LeftChangeProgramAndCallIsEnabled = IsLeftEnableChecked;
                     _Session.LeftActiveProduct.AccelerometerOptions = SetAccelerometerOptions(EarSide.Left);
                     break;
+                case nameof(IsRightTapControlProgramChangeEnabled):
                 case nameof(IsRightTapControlCallEnabled):
                     if (_IsReadingRightSide) { break; }
                     _Session.RightActiveProduct.AccelerometerOptions = SetAccelerometerOptions(EarSide.Right);
                     break;
+                case nameof(IsLeftTapControlProgramChangeEnabled):
                 case nameof(IsLeftTapControlCallEnabled):
                     if (!_IsReadingLeftSide)
                     {   // same as IsRightTapControlCallEnabled
