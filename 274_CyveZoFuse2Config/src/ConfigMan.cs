@@ -693,8 +693,8 @@ namespace CyveZo.Fuse2.Config
             return temp;
         }
         /// <summary>
-        /// Returns false for a blank name or when serialization throws. Missing directories are not
-        /// created.
+        /// Returns false for a blank name, a missing directory, or when serialization throws.
+        /// Missing directories are not created.
         /// </summary>
         public static bool SaveFile<T>(string fileName, T output, XmlWriterSettings settings = null, XmlSerializerNamespaces namespaces = null)
         {
@@ -711,8 +711,8 @@ namespace CyveZo.Fuse2.Config
                         writer = XmlWriter.Create(fileName, settings);
                         XmlSerializer reader = new XmlSerializer(typeof(T));
                         reader.Serialize(writer, output, namespaces);
+                        ret = true;
                     }
-                    ret = true;
                 }
                 catch (Exception )
                 {
