@@ -235,8 +235,10 @@ namespace CyveZo.Fuse2.Connection.ConnectionStateMachine.States
 
         private void RemoveUnusedParameters()
         {
-            // "DeviceInDFUModeSide" and "MajorFirmwareUpdateAvailableSide" are not in this list,
-            // so they survive a retry.
+            // "DeviceInDFUModeSide" and "MajorFirmwareUpdateAvailableSide" are in this list,
+            // so they do not survive a retry.
+            Context.Parameters.Remove("DeviceInDFUModeSide");
+            Context.Parameters.Remove("MajorFirmwareUpdateAvailableSide");
             Context.Parameters.Remove("FirmwareUpdateAvailableSide");
             Context.Parameters.Remove("UpdateFirmware");
             Context.Parameters.Remove("ConnectwithoutUpdatingFirmware");
