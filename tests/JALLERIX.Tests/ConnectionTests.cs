@@ -186,6 +186,19 @@ namespace JALLERIX.Tests
             Assert.IsType<DeviceDetectionWirelessState>(context.CurrentState);
         }
 
+        [Fact]
+        public async Task AnEarReceiverAtPowerLevel3OnAnEarWithoutAProductIsNotTakenForIncompatible()
+        {
+            var receiver = new DetectableReceiverData(
+                new CyveZo.XPlatform.HardwareExtensions.ReceiverData { ReceiverType = CyveZo.XPlatform.HardwareExtensions.ReceiverType.MIE, PowerLevel = CyveZo.XPlatform.HardwareExtensions.PowerLevel.Ultra, Side = CyveZo.XPlatform.HardwareExtensions.TransducerSide.Left },
+                new CyveZo.XPlatform.HardwareExtensions.ReceiverStatus { IsReceiverAttached = true, IsCRCValid = true });
+            var parameters = new ParameterCollection { { "LeftDeviceInformation", Fake.Of<IDeviceInformation>(new() { ["get_ReceiverData"] = _ => receiver }) } };
+            var state = new ReceiverEvaluationSuperState(Fake.Of<IConnectionContext>(new() { ["get_Parameters"] = _ => parameters }), null, Fake.Of<IFittingAPIConnectionHandler>());
+            await state.Initialize();
+
+            Assert.False(await System.Linq.Enumerable.Single(state.Transitions, t => t.State == typeof(NonCompatibleReceiverState)).CanTransit());
+        }
+
         // The paired-accessories screen, its content for the instruments built as the flow builds it (its layout
         // and side content are WPF-bound, and the content takes neither).
         private sealed class AccessoriesScreen : PairedAccessoriesMismatchViewModel

@@ -97,9 +97,8 @@ namespace CyveZo.Fuse2.Connection.ConnectionStateMachine.States
                 else if (receiverType == ReceiverType.MIE &&
                     deviceInformation.ReceiverData.CurrentReceiverData.PowerLevel == PowerLevel.Ultra)
                 {
-                    // Here product is dereferenced without a null check, so a product is required
-                    // for an ear receiver at power level 3.
-                    result = !product.IsCrosTxSupported;
+                    // When no product is known, an ear receiver at power level 3 is accepted.
+                    result = !(product?.IsCrosTxSupported ?? false);
                 }
             }
             else
