@@ -182,7 +182,7 @@ public class SessionInitializationSuperState : FuseState<IConnectionContext>
         {
             return false;
         }
-        var readSide = Context.Parameters["ReadSide"].GetValueAs<EarSide>();
+        var readSide = Context.Parameters["ReadSide"]?.GetValueAs<EarSide>() ?? EarSide.None;
         var fittingType = Context.Parameters["FittingType"]?.GetValueAs<FittingTypes>() ?? default(FittingTypes);
 
         return readSide != EarSide.None &&
@@ -306,7 +306,7 @@ public class SessionInitializationSuperState : FuseState<IConnectionContext>
             var sameModelDifferentSNAndNotFreshSide = GetDifferentSNAndNotFreshDeviceSide(sameProductAsSessionSide);
             if (sameModelDifferentSNAndNotFreshSide != EarSide.None)
             {
-                Context.Parameters.Add("SameModelDifferentSNAndNotFreshSide", sameProductAsSessionSide);
+                Context.Parameters.Add("SameModelDifferentSNAndNotFreshSide", sameModelDifferentSNAndNotFreshSide);
             }
         }
     }
