@@ -220,7 +220,7 @@ namespace CyveZo.Fuse2.Connection.ViewModels
         /// Builds the per-ear result from the last option stored for each ear. An ear that is not
         /// concerned keeps a null option and is left out.
         /// </summary>
-        protected override Task OnContinue()
+        protected override async Task OnContinue()
         {
             Dictionary<EarSide, string> contentObjectPerSide = new Dictionary<EarSide, string>();
 
@@ -249,27 +249,27 @@ namespace CyveZo.Fuse2.Connection.ViewModels
                 {
                     case "UseSessionAudiogram":
 
-                        HandleUseSessionAudiogram(parameterCollection, side);
+                        await HandleUseSessionAudiogram(parameterCollection, side);
 
                         break;
 
                     case "UseInstrumentAudiogram":
 
-                        HandleUseInstrumentAudiogram(parameterCollection, side);
+                        await HandleUseInstrumentAudiogram(parameterCollection, side);
 
                         break;
                 }
             }
 
-            return Context.RaiseActionPerformed(parameterCollection);
+            await Context.RaiseActionPerformed(parameterCollection);
         }
 
-        private void HandleUseSessionAudiogram(ParameterCollection parameterCollection, EarSide side)
+        private async Task HandleUseSessionAudiogram(ParameterCollection parameterCollection, EarSide side)
         {
             _UseSessionSide.Include(side);
 
             var ignoreParametersSide = GetIgnoreFittingRulesSide(side);
-            _SessionHandler.ChooseSessionAudiogramAsync(side, ignoreParametersSide);
+            await _SessionHandler.ChooseSessionAudiogramAsync(side, ignoreParametersSide);
 
             // Reads any flags already added for the other ear, so both ears end up in one value.
             // When the key is absent, it starts from 0.
@@ -278,10 +278,10 @@ namespace CyveZo.Fuse2.Connection.ViewModels
             parameterCollection.Add("UseSessionAudiogram", useSessionAudiogram);
         }
 
-        private void HandleUseInstrumentAudiogram(ParameterCollection parameterCollection, EarSide side)
+        private async Task HandleUseInstrumentAudiogram(ParameterCollection parameterCollection, EarSide side)
         {
             bool shouldUseDeviceTargetRule = ShouldUseDeviceTargetRule();
-            _SessionHandler.ChooseDeviceAudiogramAsync(side, shouldUseDeviceTargetRule);
+            await _SessionHandler.ChooseDeviceAudiogramAsync(side, shouldUseDeviceTargetRule);
 
             // Reads any flags already added for the other ear, so both ears end up in one value.
             // When the key is absent, it starts from 0.
