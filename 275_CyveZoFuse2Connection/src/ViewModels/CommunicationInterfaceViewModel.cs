@@ -93,6 +93,7 @@ namespace CyveZo.Fuse2.Connection.ViewModels
             base.Dispose(disposing);
             // IsInitialized is reset so a later Initialize call rebuilds subscriptions and items.
             UnsubscribeFromEvents();
+            CommunicationInterfaces.ItemsSource.Clear();
             IsInitialized = false;
         }
 
@@ -142,6 +143,7 @@ namespace CyveZo.Fuse2.Connection.ViewModels
             var isTAInSessionMode = _SessionHandler?.IsTAInSession ?? false;
             if (isTAInSessionMode)
             {
+                _IsLiveAssistanceStarted = true;
                 SetCommunicationDeviceToWebLink();
                 return;
             }
