@@ -95,6 +95,13 @@ namespace JALLERIX.Tests
                 await CreateUserIteractionContentsCollection();
                 await OnContinue();
             }
+
+            public Task ShowOptions(IFuseContext context)
+            {
+                OnNavigatedTo(new NavigationContext(null, new Uri("DetectedDevicesMissingView", UriKind.Relative), new NavigationParameters { { "Context", context } }));
+                SetConcernedSide();
+                return AddInteractionContentsForConcernedSide(new ItemsViewModelPerSide());
+            }
         }
 
         private static IConnectionContext ConnectionFlow(IFittingAPIConnectionHandler connection, EarSide sessionSide = EarSide.None, ISystemStateService systemState = null)
@@ -184,6 +191,29 @@ namespace JALLERIX.Tests
 
             Assert.Equal(EarSide.Both, screen.ConcernedSide);
             Assert.IsType<DeviceDetectionWirelessState>(context.CurrentState);
+        }
+
+        [Fact]
+        public async Task TheMissingDevicesScreenOffersSimulateForAMissingNewerInstrumentOnly()
+        {
+            var offered = new System.Collections.Generic.List<string>();
+            var factory = Fake.Of<IStatemachinePresentationFactory>(new() { ["CreateRadioActionItem"] = args => { offered.Add((string)args[1]); return null; } });
+            var productId = "JALLERIX.P3.RIC";
+            var session = Fake.Of<IFittingAPISessionPropertiesHandler>(new()
+            {
+                ["get_FittingDataFactory"] = _ => Fake.Of<CyveZo.Fuse3.Domain.Interfaces.IFittingDataFactory>(new() { ["get_RightProductID"] = _ => productId })
+            });
+            var context = Fake.Of<IConnectionContext>(new() { ["get_Parameters"] = _ => new ParameterCollection { { "DeviceMissingSide", EarSide.Right } } });
+            var screen = new MissingScreen(Fake.Of<IStringServiceManager>(), null, null, factory, session, null, null, null);
+
+            await screen.ShowOptions(context);
+            Assert.Contains("SimulateSide", offered);
+
+            // A product id without a product segment is a legacy instrument: no Simulate, and no failure.
+            offered.Clear();
+            productId = "P-1";
+            await screen.ShowOptions(context);
+            Assert.Equal(new[] { "RemoveFromFittingRequested", "Replace", "RetryRequested" }, offered);
         }
 
         [Fact]

@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Linq;
 using CyveZo.XPlatform.Logging.Interfaces;
 using System.Threading.Tasks;
 using Prism.Commands;
@@ -119,14 +120,14 @@ namespace CyveZo.Fuse2.Connection.ViewModels
                 {
                     // Index 1 requires at least one '.' in the ID. For example, "X.P3.Y" yields
                     // "P3".
-                    isNotLegacy = fuse3Devices.Contains(_SessionHandler.FittingDataFactory.RightProductID.Split('.')?[1] ?? string.Empty);
+                    isNotLegacy = fuse3Devices.Contains(_SessionHandler.FittingDataFactory.RightProductID.Split('.').ElementAtOrDefault(1) ?? string.Empty);
                 }
                 else if (_SessionHandler.FittingDataFactory?.LeftProductID?.Length > 0)
                 {
-                    isNotLegacy = fuse3Devices.Contains(_SessionHandler.FittingDataFactory.LeftProductID.Split('.')?[1] ?? string.Empty);
+                    isNotLegacy = fuse3Devices.Contains(_SessionHandler.FittingDataFactory.LeftProductID.Split('.').ElementAtOrDefault(1) ?? string.Empty);
                 }
             }
-            return !isNotLegacy;
+            return isNotLegacy;
         }
 
         private ObjectName GetTitle()
