@@ -567,8 +567,8 @@ namespace CyveZo.Fuse2.Connection.ViewModels
         {
             var activeProduct = this._SessionHandler.GetActiveProduct(this.Side);
 
-            // With no active product, neither PowerLevelName nor IsDetectableReceiver is changed.
-            if (activeProduct != null)
+            // With no active product or no product store, neither PowerLevelName nor IsDetectableReceiver is changed.
+            if (activeProduct?.ProductStore != null)
             {
                 // With a detectable receiver, the receiver view model shows the receiver instead
                 // of PowerLevelName, so PowerLevelName keeps its previous value on this branch.
@@ -579,7 +579,7 @@ namespace CyveZo.Fuse2.Connection.ViewModels
                     // it showed before.
                     if (data != null)
                     {
-                        ReceiverViewModel.SetReceiverData(data.CurrentReceiverData);
+                        ReceiverViewModel?.SetReceiverData(data.CurrentReceiverData);
                     }
 
                     this.IsDetectableReceiver = true;
