@@ -169,6 +169,11 @@ public class SideBarConnectionIconViewModel : CyveZo.Fuse3.Presentation.BaseView
     {
         var viewModel = this.GetIconViewModel(side);
 
+        if (viewModel is null)
+        {
+            return;
+        }
+
         if (this._SessionHandler.GetActiveProductSide().ContainsSide(side))
         {
             // With an active product, the icon shows Completed when that side is connected and
