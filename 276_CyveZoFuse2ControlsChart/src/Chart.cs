@@ -70,7 +70,7 @@ public abstract class Chart : Control, IDisposable
 
     public static readonly DependencyProperty PlotAreaBorderBrushProperty = DependencyProperty.Register(nameof(PlotAreaBorderBrush), typeof(SolidColorBrush), typeof(Chart), new PropertyMetadata(new SolidColorBrush(Color.FromArgb(255, 204, 204, 204)), OnPlotAreaBorderBrushChanged));
 
-    public static readonly DependencyProperty IsNordicProperty = DependencyProperty.Register(nameof(IsNordic), typeof(bool), typeof(Chart), new PropertyMetadata(false));
+    public static readonly DependencyProperty IsNordicProperty = DependencyProperty.Register(nameof(IsNordic), typeof(bool), typeof(Chart), new PropertyMetadata(false, (d, e) => ((Chart)d).EvaluateNordic()));
 
     public static readonly DependencyProperty IsAxisFlippedProperty = DependencyProperty.Register(nameof(IsAxisFlipped), typeof(bool), typeof(Chart));
 
@@ -146,6 +146,7 @@ public abstract class Chart : Control, IDisposable
         // IsLoaded is true.
         InvalidateMeasure();
         UpdateLayout();
+        EvaluateNordic();
     }
 
     private void HandleUnloaded(object sender, RoutedEventArgs e)
@@ -705,6 +706,7 @@ public abstract class Chart : Control, IDisposable
         if (IsChartInitialized)
         {
             StopListeningToCurveChanges(Curves);
+            if (e.OldItems != null) StopListeningToCurveChanges(new ObservableCollection<ICurve>(e.OldItems.OfType<ICurve>()));
 
             if (e.Action.Equals(NotifyCollectionChangedAction.Add) || e.Action.Equals(NotifyCollectionChangedAction.Replace))
             {
@@ -1025,7 +1027,7 @@ public abstract class Chart : Control, IDisposable
 
     /// <summary>
     /// A Nordic chart forces a square size of 80% of its current height. Example: ActualHeight 300
-    /// gives 240x240. It is called from the constructor, before layout.
+    /// gives 240x240. It runs from the constructor, on load and whenever IsNordic changes.
     /// </summary>
     private void EvaluateNordic()
     {
@@ -1243,10 +1245,12 @@ public abstract class Chart : Control, IDisposable
     }
 
     /// <summary>
-    /// Properties without a case fall through to the base handler. The handled ones skip it.
+    /// The base handler runs first for every property, then the handled ones are processed.
     /// </summary>
     protected override void OnPropertyChanged(DependencyPropertyChangedEventArgs e)
     {
+        base.OnPropertyChanged(e);
+
         switch (e.Property.Name)
         {
             case nameof(Curves):
@@ -1347,7 +1351,6 @@ public abstract class Chart : Control, IDisposable
                 break;
             
             default:
-                base.OnPropertyChanged(e);
                 break;
         }
     }
