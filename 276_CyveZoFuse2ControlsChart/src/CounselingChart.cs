@@ -659,7 +659,7 @@ namespace CyveZo.Fuse2.Controls.Chart
             }
             else
             {
-                curve = Curves?.OfType<IAudiogramCurve>().LastOrDefault(c => c.Type == curveType);
+                curve = Curves?.OfType<IAudiogramCurve>().Where(c => c.Type == curveType).Skip(1).LastOrDefault();
             }
             HandleCurveVisibility(curve, visible);
         }
@@ -971,16 +971,16 @@ namespace CyveZo.Fuse2.Controls.Chart
         #region Annotation Helpers
 
         /// <summary>
-        /// Does nothing while PlotModel is null. The list itself must not be null.
+        /// Does nothing while PlotModel or the list is null.
         /// </summary>
         private void AddAnnotations(List<Annotation> annotations)
         {
-            annotations.ForEach(x => PlotModel?.Annotations.Add(x));
+            annotations?.ForEach(x => PlotModel?.Annotations.Add(x));
         }
 
         private void RemoveAnnotations(List<Annotation> annotations)
         {
-            annotations.ForEach(x => PlotModel?.Annotations.Remove(x));
+            annotations?.ForEach(x => PlotModel?.Annotations.Remove(x));
         }
         #endregion Annotation Helpers
 
