@@ -21,16 +21,18 @@ namespace CyveZo.Fuse2.Common
 
 			// Timer fires once after interval ms; Timeout.Infinite disables repeating, so each
 			// request runs its function at most once.
-			_Timer = new Timer(state =>
+			Timer timer = null;
+			timer = new Timer(state =>
 			{
-				// A later request or Dispose sets _Timer to null, so a callback already queued
+				// A later request or Dispose replaces or clears _Timer, so a callback already queued
 				// skips the function.
-				if (_Timer == null) return;
+				if (Interlocked.CompareExchange(ref _Timer, null, timer) != timer) return;
 
-				_Timer?.Dispose();
-				_Timer = null;
+				timer.Dispose();
 				function?.Invoke(param).Await();
-			}, null, interval, Timeout.Infinite);
+			}, null, Timeout.Infinite, Timeout.Infinite);
+			_Timer = timer;
+			timer.Change(interval, Timeout.Infinite);
 		}
 
 		/// <summary>
@@ -41,14 +43,16 @@ namespace CyveZo.Fuse2.Common
 			_Timer?.Dispose();
 			_Timer = null;
 
-			_Timer = new Timer(state =>
+			Timer timer = null;
+			timer = new Timer(state =>
 			{
-				if (_Timer == null) return;
+				if (Interlocked.CompareExchange(ref _Timer, null, timer) != timer) return;
 
-				_Timer?.Dispose();
-				_Timer = null;
+				timer.Dispose();
 				action(param);
-			}, null, interval, Timeout.Infinite);
+			}, null, Timeout.Infinite, Timeout.Infinite);
+			_Timer = timer;
+			timer.Change(interval, Timeout.Infinite);
 		}
 
 		public void Dispose()

@@ -21,12 +21,15 @@ namespace CyveZo.Fuse2.Common
             else
             {
                 // Period -1 fires once; the function's task is not awaited here.
-                _Timer = new Timer(_ =>
+                Timer timer = null;
+                timer = new Timer(_ =>
                 {
-                    _Timer?.Dispose();
-                    _Timer = null;
+                    if (Interlocked.CompareExchange(ref _Timer, null, timer) != timer) return;
+                    timer.Dispose();
                     function?.Invoke(param);
-                }, null, interval, -1);
+                }, null, -1, -1);
+                _Timer = timer;
+                timer.Change(interval, -1);
             }
         }
 
@@ -35,13 +38,15 @@ namespace CyveZo.Fuse2.Common
             _Timer?.Dispose();
             _Timer = null;
 
-            _Timer = new Timer(s =>
+            Timer timer = null;
+            timer = new Timer(s =>
             {
-                if (_Timer == null) return;
-                _Timer?.Dispose();
-                _Timer = null;
+                if (Interlocked.CompareExchange(ref _Timer, null, timer) != timer) return;
+                timer.Dispose();
                 action(param);
-            }, null, interval, -1);
+            }, null, -1, -1);
+            _Timer = timer;
+            timer.Change(interval, -1);
         }
 
         public void Dispose()

@@ -14,6 +14,7 @@ namespace CyveZo.Fuse2.Common
         {
             _Timer?.Dispose();
             _Timer = null;
+            Timer timer = null;
             // Set interval to 0 for immediate execution when necessary (e.g. app exit)
             if (interval <= 0)
             {
@@ -23,18 +24,19 @@ namespace CyveZo.Fuse2.Common
             }
             else
             {
-                _Timer = new System.Threading.Timer(Callback, null, interval, System.Threading.Timeout.Infinite);
+                timer = new System.Threading.Timer(Callback, null, System.Threading.Timeout.Infinite, System.Threading.Timeout.Infinite);
+                _Timer = timer;
+                timer.Change(interval, System.Threading.Timeout.Infinite);
             }
             void Callback(object s)
             {
-                // A call or Dispose that nulls the field before the timer fires stops this
-                // callback from running.
-                if (_Timer == null)
+                // A call or Dispose that replaces or nulls the field before the timer fires stops
+                // this callback from running.
+                if (Interlocked.CompareExchange(ref _Timer, null, timer) != timer)
                 {
                     return; //Debouce timer may already be cancelled by dispatcher
                 }
-                _Timer?.Dispose();
-                _Timer = null;
+                timer.Dispose();
                 // Runs on a thread-pool thread, not the caller's context.
                 function?.Invoke(param).Await();
             }
@@ -46,15 +48,17 @@ namespace CyveZo.Fuse2.Common
             _Timer = null;
             // A zero interval still goes through the timer here, firing almost at once on the
             // thread pool.
-            _Timer = new System.Threading.Timer(Callback, null, interval, System.Threading.Timeout.Infinite);
+            Timer timer = null;
+            timer = new System.Threading.Timer(Callback, null, System.Threading.Timeout.Infinite, System.Threading.Timeout.Infinite);
+            _Timer = timer;
+            timer.Change(interval, System.Threading.Timeout.Infinite);
             void Callback(object s)
             {
-                if (_Timer == null)
+                if (Interlocked.CompareExchange(ref _Timer, null, timer) != timer)
                 {
                     return; //Debouce timer may already be cancelled by dispatcher
                 }
-                _Timer?.Dispose();
-                _Timer = null;
+                timer.Dispose();
                 action.Invoke(param);
             }
         }
