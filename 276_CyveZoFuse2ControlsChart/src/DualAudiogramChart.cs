@@ -289,6 +289,8 @@ namespace CyveZo.Fuse2.Controls.Chart
 
                 case "Curves2":
                     HandleCurvesChanged(e.OldValue as ObservableCollection<ICurve>, e.NewValue as ObservableCollection<ICurve>, AudiogramSeries[1]);
+                    UpdatesSecondLinearSeriesStyle(SecondLinearSeriesStyle);
+                    UpdatesSecondLinearSeriesDisplayMarker(SecondLinearSeriesDisplayMarker);
                     break;
 
                 case "LinearSeriesBrush":
