@@ -102,17 +102,17 @@ namespace CyveZo.Fuse2.Controls.Chart
                     break;
 
                 case nameof(SimulationBarPoints):
-                    // The value is read as List<IPoint>. Any other IList<IPoint> arrives as null
-                    // and clears the bars or curve.
-                    HandleSimulationBarPointsChanged(e.NewValue as List<IPoint>);
+                    // The value is read as List<IPoint>. Any other IList<IPoint> is copied into
+                    // a List<IPoint>; only a null value clears the bars or curve.
+                    HandleSimulationBarPointsChanged(e.NewValue as List<IPoint> ?? (e.NewValue as IEnumerable<IPoint>)?.ToList());
                     break;
 
                 case nameof(SimulationNormalPoints):
-                    HandleSimulationNormalPointsChanged(e.NewValue as List<IPoint>);
+                    HandleSimulationNormalPointsChanged(e.NewValue as List<IPoint> ?? (e.NewValue as IEnumerable<IPoint>)?.ToList());
                     break;
 
                 case nameof(SimulationPatientPoints):
-                    HandleSimulationPatientPointsChanged(e.NewValue as List<IPoint>);
+                    HandleSimulationPatientPointsChanged(e.NewValue as List<IPoint> ?? (e.NewValue as IEnumerable<IPoint>)?.ToList());
                     break;
 
                 default:
