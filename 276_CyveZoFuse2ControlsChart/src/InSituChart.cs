@@ -193,19 +193,18 @@ namespace CyveZo.Fuse2.Controls.Chart
 					// Between standard frequencies the limit is the midpoint of the two
 					// neighbouring curve points, not an interpolation by X. Example: MPO 100 at
 					// 1000 Hz and 110 at 2000 Hz gives a limit of 105 for any X in between.
-					var maxMPO = maxMPOCurve.Points.FirstOrDefault(x => x.X > dp.X);
-					// This assumes a curve point lies on each side of dp.X. If dp.X is at or
-					// beyond the last point, maxMPO is the default point and Last() can throw on
-					// an empty sequence.
-					var maxMPOMinusOneY = maxMPOCurve.Points.TakeWhile(p => p.X < maxMPO.X).Last();
+					var maxMPO = maxMPOCurve.Points.Where(x => x.X > dp.X).DefaultIfEmpty(maxMPOCurve.Points.Last()).First();
+					// If dp.X lies before the first or beyond the last curve point, the nearest
+					// end point of the curve is used as the limit.
+					var maxMPOMinusOneY = maxMPOCurve.Points.TakeWhile(p => p.X < maxMPO.X || maxMPO.X <= dp.X).DefaultIfEmpty(maxMPO).Last();
 					var y1 = (maxMPO.Y - maxMPOMinusOneY.Y) / 2 + maxMPOMinusOneY.Y;
 					if (dp.Y > y1)
 					{
 						return null;
 					}
 
-					var maxFloor = minFloorCurve.Points.FirstOrDefault(x => x.X > dp.X);
-					var maxFloorMinusOneY = minFloorCurve.Points.TakeWhile(p => p.X < maxFloor.X).Last();
+					var maxFloor = minFloorCurve.Points.Where(x => x.X > dp.X).DefaultIfEmpty(minFloorCurve.Points.Last()).First();
+					var maxFloorMinusOneY = minFloorCurve.Points.TakeWhile(p => p.X < maxFloor.X || maxFloor.X <= dp.X).DefaultIfEmpty(maxFloor).Last();
 					var y2 = (maxFloor.Y - maxFloorMinusOneY.Y) / 2 + maxFloorMinusOneY.Y;
 					if (dp.Y < y2)
 					{
