@@ -81,6 +81,7 @@ namespace CyveZo.Fuse2.Controls.Chart.Series
                          MarkerElements.Add(markerElement);
                        }
                      });
+      MarkerElements.Sort();
     }
 
     internal void Clear()
@@ -176,7 +177,7 @@ namespace CyveZo.Fuse2.Controls.Chart.Series
         //LineStyle.Dash is unsupported due to the OxyLine DashArray being null; so we explicitly set it here.
         //this issue has been resolved in V2 of OxyPlot
         double[] dashArray = (LineStyle == LineStyle.Dash) ? _Dashes : null;
-        renderContext.DrawLine(markeredPoints, Color, StrokeThickness, EdgeRenderingMode.Adaptive, dashArray, LineJoin.Round);
+        renderContext.DrawLineSegments(markeredPoints, Color, StrokeThickness, EdgeRenderingMode.Adaptive, dashArray, LineJoin.Round);
       }
     }
 
