@@ -132,7 +132,7 @@ namespace CyveZo.Fuse2.Controls.Chart.Series
             var markerType = markerElement?.MarkerType ?? MarkerType;
             if (markerType == MarkerType.None)
             {
-                return endPoint;
+                return markerPoint;
             }
 
             // Measured from the far end toward the marker, so t = 1 lands on the marker and
