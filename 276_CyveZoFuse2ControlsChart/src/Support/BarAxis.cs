@@ -29,10 +29,10 @@ namespace CyveZo.Fuse2.Controls.Chart.Support {
 			Position = OxyPlot.Axes.AxisPosition.Bottom;
 			Minimum = 0;
 			Maximum = 10;
-			// The view is padded half a unit beyond each end, 0.5 to 10.5, so the first and last
+			// The view is padded half a unit beyond each end, -0.5 to 10.5, so the first and last
 			// categories are not cut off at the edges.
 			ViewMaximum = 10.5;
-			ViewMinimum = 0.5;
+			ViewMinimum = -0.5;
 			MinorGridlineStyle = OxyPlot.LineStyle.Dash;
 			MajorGridlineStyle = OxyPlot.LineStyle.Solid;
 			IsZoomEnabled = false;
