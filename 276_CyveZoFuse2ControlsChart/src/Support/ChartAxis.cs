@@ -32,10 +32,11 @@ namespace CyveZo.Fuse2.Controls.Chart.Support
     }
 
     /// <summary>
-    /// This constructor sets only the label; Min, Max and the steps keep their type defaults of
-    /// zero.
+    /// This constructor sets the label; Min, Max and the steps take the same defaults as the
+    /// parameterless constructor.
     /// </summary>
     public ChartAxis(ObjectName label)
+      : this()
     {
       Label = label;
     }
