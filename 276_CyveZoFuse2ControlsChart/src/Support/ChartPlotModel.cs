@@ -213,7 +213,7 @@ namespace CyveZo.Fuse2.Controls.Chart.Support {
 		/// <param name="executeUpdateAction">if set to <c>true</c> [execute update action].</param>
 		internal void Refresh(bool executeUpdateAction = false) {
 			//This is required because the events that call this method can occur on a different thread, usually TCP, causing exceptions when calling.
-			Dispatcher dispatcher = Dispatcher.CurrentDispatcher;
+			Dispatcher dispatcher = System.Windows.Application.Current?.Dispatcher ?? Dispatcher.CurrentDispatcher;
 
 			// Refreshes with and without the update action use separate debouncers. A burst of one
 			// kind never swallows a pending refresh of the other kind.
