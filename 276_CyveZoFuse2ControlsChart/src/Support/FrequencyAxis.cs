@@ -24,10 +24,9 @@ namespace CyveZo.Fuse2.Controls.Chart.Support
         internal FrequencyAxis(short minimumFrequency, short maximumFrequency, bool isForPlotting, string title, OxyColor foreground, List<double> majorPlotFrequencies = null, List<double> minorPlotFrequencies = null, AxisTitlePosition titlePosition = AxisTitlePosition.Middle)
         {
             _IsForPlotting = isForPlotting;
-            // Custom major frequencies replace the default list, but the minor list is always the
-            // default set.
+            // Custom major and minor frequencies replace the corresponding default lists.
             MajorPlotFrequencies = majorPlotFrequencies ?? new List<double> { 0, 125, 250, 500, 1000, 2000, 4000, 8000 };
-            MinorPlotFrequencies = new List<double> { 750, 1500, 3000, 6000 };
+            MinorPlotFrequencies = minorPlotFrequencies ?? new List<double> { 750, 1500, 3000, 6000 };
             // Sorted union of both lists without duplicates.
             MergedPlotFrequencies = MajorPlotFrequencies.Union(MinorPlotFrequencies).OrderBy(x => x).ToList();
 
