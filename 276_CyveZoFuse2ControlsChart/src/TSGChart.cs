@@ -68,10 +68,12 @@ namespace CyveZo.Fuse2.Controls.Chart {
 			ChartSeries = new List<OxyPlot.Series.LineSeries>() {
 				new AirConductionSeries(LinearSeriesBrush, SeriesDirection, AudiogramCurveType.AirConduction),
 				new RangeSeries(TSGRegionBrush, TSG_HL, FillMode.Down, LinearSeriesBrush) {
-					InterpolationAlgorithm = OxyPlot.InterpolationAlgorithms.CanonicalSpline
+					InterpolationAlgorithm = OxyPlot.InterpolationAlgorithms.CanonicalSpline,
+					IsVisible = !IsDbSPL
 				},
 				new RangeSeries(TSGRegionBrush, TSG_DBSPL, FillMode.Down, LinearSeriesBrush) {
-					InterpolationAlgorithm = OxyPlot.InterpolationAlgorithms.CanonicalSpline
+					InterpolationAlgorithm = OxyPlot.InterpolationAlgorithms.CanonicalSpline,
+					IsVisible = IsDbSPL
 				}
 			};
 		}
