@@ -62,6 +62,10 @@ namespace CyveZo.Fuse2.Controls.Extended.WPF
             BindingEvaluator = new BindingEvaluator(new Binding(DisplayMember));
 
             // Template parts are optional, and each part that is missing is skipped.
+            if (IsLoaded)
+            {
+                UnsubscribeToEvents();
+            }
             Editor = Template.FindName(PART_EDITOR, this) as TextBox;
 			// After the template is applied again, the box shows the committed item's text again.
 			if(Editor != null && _SelectedItem != null)
@@ -83,6 +87,10 @@ namespace CyveZo.Fuse2.Controls.Extended.WPF
 			{
                 cancelSearchButton.Command = _CancelSearchCommand;
 			}
+            if (IsLoaded)
+            {
+                SubscribeToEvents();
+            }
         }
 
 		protected override Size ArrangeOverride(Size arrangeBounds)
@@ -91,7 +99,7 @@ namespace CyveZo.Fuse2.Controls.Extended.WPF
 			// TextBoxHeight is read-only, so it is refreshed here on every arrange pass.
 			if (Editor != null)
 			{
-				TextBoxHeight = Editor.Height;
+				TextBoxHeight = Editor.ActualHeight;
 			}
 			return size; 
 		}
@@ -238,6 +246,7 @@ namespace CyveZo.Fuse2.Controls.Extended.WPF
 			if (string.IsNullOrEmpty(Editor.Text) || Editor.Text.Length < IgnoreCharactersCount)
 			{
 				IsSearchFieldEmpty = true;
+				_SelectionCancelled = true;
 				IsDropDownOpen = false;
 				return;
 			}
