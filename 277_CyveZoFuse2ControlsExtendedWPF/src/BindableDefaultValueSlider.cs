@@ -732,7 +732,11 @@ namespace CyveZo.Fuse2.Controls.Extended.WPF
         {
             var storyboard = new Storyboard();
             // From is read here, so the animation starts at the scale the thumb shows right now.
-            var transform = _Thumb.RenderTransform as ScaleTransform;
+            var transform = _Thumb?.RenderTransform as ScaleTransform;
+            if (transform == null)
+            {
+                return null;
+            }
 
             var scaleXAnimation = new DoubleAnimation
             {

@@ -371,7 +371,7 @@ namespace CyveZo.Fuse2.Controls.Extended.WPF
             {
                 // The thumb gets its own ScaleTransform so that the grow and shrink animations
                 // have a target for RenderTransform.ScaleX and ScaleY. CreateGrowShrinkAnimation
-                // reads this transform, so it needs the PART_Thumb template part to be present.
+                // reads this transform, and without the PART_Thumb template part it returns null.
                 _Thumb.RenderTransform = new ScaleTransform();
             }            
         }
@@ -531,7 +531,11 @@ namespace CyveZo.Fuse2.Controls.Extended.WPF
             // Each animation starts from the scale the thumb has right now, not from 1 or from
             // MouseOverThumbScale. A hover that reverses partway through therefore continues
             // smoothly from its current size.
-            var scaleTransform = _Thumb.RenderTransform as ScaleTransform;
+            var scaleTransform = _Thumb?.RenderTransform as ScaleTransform;
+            if (scaleTransform is null)
+            {
+                return null;
+            }
 
             #region ScaleX Animation
 
