@@ -46,7 +46,7 @@ namespace CyveZo.Fuse2.Controls.Extended.WPF
                 "InnerPieSize",
                 typeof(double),
                 typeof(CircularProgressBar),
-                new FrameworkPropertyMetadata(50d, OnInnerPieSizehanged));
+                new FrameworkPropertyMetadata(30d, OnInnerPieSizehanged));
         public static readonly DependencyProperty InnerPieSizeProperty = InnerPieSizePropertyKey.DependencyProperty;
 
         private static readonly DependencyPropertyKey PieSizeAsCornerRadiusPropertyKey =
@@ -113,7 +113,7 @@ namespace CyveZo.Fuse2.Controls.Extended.WPF
                 "InnerRadius",
                 typeof(double),
                 typeof(CircularProgressBar),
-                new FrameworkPropertyMetadata(20d));
+                new FrameworkPropertyMetadata(10d));
         public static readonly DependencyProperty InnerRadiusProperty = InnerRadiusKey.DependencyProperty;
 
         private static readonly DependencyPropertyKey OuterRadiusKey =
@@ -121,7 +121,7 @@ namespace CyveZo.Fuse2.Controls.Extended.WPF
                 "OuterRadius",
                 typeof(double),
                 typeof(CircularProgressBar),
-                new FrameworkPropertyMetadata(20d));
+                new FrameworkPropertyMetadata(30d));
         public static readonly DependencyProperty OuterRadiusProperty = OuterRadiusKey.DependencyProperty;
 
         public static readonly DependencyProperty InnerProgressProperty =
@@ -188,6 +188,7 @@ namespace CyveZo.Fuse2.Controls.Extended.WPF
             // The outer pie is half the control size. For example, Size 200 gives OuterPieSize
             // 100.
             c.OuterPieSize = (double)e.NewValue * .5;
+            c.CoerceValue(RadiusProperty);
         }
 
         public double OuterPieSize
@@ -293,7 +294,7 @@ namespace CyveZo.Fuse2.Controls.Extended.WPF
             var radius = (double)value;
             // The cap is a quarter of Size at the moment Radius is set or coerced. Before layout,
             // Size is still its default of 100, so any Radius of 25 or more is clamped to 25.
-            // Nothing here coerces Radius again when Size changes.
+            // Radius is coerced again whenever Size changes.
             var max = control.Size * .25;
             if (radius >= max)
             {
@@ -471,14 +472,15 @@ namespace CyveZo.Fuse2.Controls.Extended.WPF
                 From = oldValue,
                 To = newValue,
                 Duration = new Duration(TimeSpan.FromMilliseconds(1000d)),
-                DecelerationRatio = .8d
+                DecelerationRatio = .8d,
+                FillBehavior = FillBehavior.Stop
             };
             // The animation targets the control itself, so no name scope or element name is
-            // needed. The storyboard's default HoldEnd fill keeps the final value after it
-            // completes, and that held value takes precedence over later direct sets of the
-            // property.
+            // needed. The property itself is set to the target value and the animation does not
+            // hold its end, so later direct sets of the property take effect.
             Storyboard.SetTarget(animation, this);
             Storyboard.SetTargetProperty(animation, new PropertyPath(property));
+            SetCurrentValue(property, newValue);
             return animation;
         }
 
