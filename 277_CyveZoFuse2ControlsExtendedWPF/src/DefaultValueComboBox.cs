@@ -52,7 +52,7 @@ namespace CyveZo.Fuse2.Controls.Extended.WPF
 
                 if (e.Key is Key.Down or Key.Right)
                     nextSelectedIndex++;
-                else if (e.Key is Key.Up or Key.Left)
+                else if (e.Key is Key.Up or Key.Left && nextSelectedIndex > -1)
                     nextSelectedIndex--;
 
                 //Set the course to the next combobox item (that was iterated by keyboard selection)
