@@ -646,12 +646,12 @@ namespace CyveZo.Fuse2.Controls.Extended.WPF
 
             if (ValueChangedCommand != null)
             {
-                // The Tag flag only chooses what CanExecute receives: Tag when set, otherwise the
-                // parameter property. Execute is always given ValueChangedCommandParameter.
+                // The Tag flag chooses what CanExecute and Execute receive: Tag when set,
+                // otherwise the parameter property.
                 if (IsValueChangedCommandParameterTag && ValueChangedCommand.CanExecute(Tag)
                                                          || !IsValueChangedCommandParameterTag && ValueChangedCommand.CanExecute(ValueChangedCommandParameter))
                 {
-                    ValueChangedCommand.Execute(ValueChangedCommandParameter);
+                    ValueChangedCommand.Execute(IsValueChangedCommandParameterTag ? Tag : ValueChangedCommandParameter);
                 }
             }
         }
@@ -662,12 +662,11 @@ namespace CyveZo.Fuse2.Controls.Extended.WPF
 
             if (ThumbDragStartedCommand != null)
             {
-                // Same pattern: the flag chooses the CanExecute argument, and Execute gets
-                // ThumbDragStartedCommandParameter.
+                // Same pattern: the flag chooses the CanExecute and Execute argument.
                 if (IsThumbDragStartedCommandParameterTag && ThumbDragStartedCommand.CanExecute(Tag)
                                                                || !IsThumbDragStartedCommandParameterTag && ThumbDragStartedCommand.CanExecute(ThumbDragStartedCommandParameter))
                 {
-                    ThumbDragStartedCommand.Execute(ThumbDragStartedCommandParameter);
+                    ThumbDragStartedCommand.Execute(IsThumbDragStartedCommandParameterTag ? Tag : ThumbDragStartedCommandParameter);
                 }
             }
         }
@@ -678,12 +677,11 @@ namespace CyveZo.Fuse2.Controls.Extended.WPF
 
             if (ThumbDragCompletedCommand != null)
             {
-                // Same pattern: the flag chooses the CanExecute argument, and Execute gets
-                // ThumbDragCompletedCommandParameter.
+                // Same pattern: the flag chooses the CanExecute and Execute argument.
                 if (IsThumbDragCompletedCommandParameterTag && ThumbDragCompletedCommand.CanExecute(Tag)
                                                             || !IsThumbDragCompletedCommandParameterTag && ThumbDragCompletedCommand.CanExecute(ThumbDragCompletedCommandParameter))
                 {
-                    ThumbDragCompletedCommand.Execute(ThumbDragCompletedCommandParameter);
+                    ThumbDragCompletedCommand.Execute(IsThumbDragCompletedCommandParameterTag ? Tag : ThumbDragCompletedCommandParameter);
                 }
             }
         }
@@ -845,8 +843,8 @@ namespace CyveZo.Fuse2.Controls.Extended.WPF
         }
 
         /// <summary>
-        /// Nothing happens when no command is bound. The flag chooses the CanExecute argument, and
-        /// Execute receives SmallChangeCommandParameter.
+        /// Nothing happens when no command is bound. The flag chooses the CanExecute and Execute
+        /// argument.
         /// </summary>
         private void SmallChange()
         {
@@ -855,14 +853,14 @@ namespace CyveZo.Fuse2.Controls.Extended.WPF
                 if (IsSmallChangeCommandParameterTag && SmallChangeCommand.CanExecute(Tag)
                                                      || !IsSmallChangeCommandParameterTag && SmallChangeCommand.CanExecute(SmallChangeCommandParameter))
                 {
-                    SmallChangeCommand.Execute(SmallChangeCommandParameter);
+                    SmallChangeCommand.Execute(IsSmallChangeCommandParameterTag ? Tag : SmallChangeCommandParameter);
                 }
             }
         }
 
         /// <summary>
-        /// Nothing happens when no command is bound. The flag chooses the CanExecute argument, and
-        /// Execute receives LargeChangeCommandParameter.
+        /// Nothing happens when no command is bound. The flag chooses the CanExecute and Execute
+        /// argument.
         /// </summary>
         private void LargeChange()
         {
@@ -871,7 +869,7 @@ namespace CyveZo.Fuse2.Controls.Extended.WPF
                 if (IsLargeChangeCommandParameterTag && LargeChangeCommand.CanExecute(Tag)
                                                      || !IsLargeChangeCommandParameterTag && LargeChangeCommand.CanExecute(LargeChangeCommandParameter))
                 {
-                    LargeChangeCommand.Execute(LargeChangeCommandParameter);
+                    LargeChangeCommand.Execute(IsLargeChangeCommandParameterTag ? Tag : LargeChangeCommandParameter);
                 }
             }
         }

@@ -458,7 +458,7 @@ namespace CyveZo.Fuse2.Controls.Extended.WPF
                 // the control's Tag or ValueChangedCommandParameter.
                 if ((this.IsValueChangedCommandParameterTag && this.ValueChangedCommand.CanExecute(this.Tag)) || (!this.IsValueChangedCommandParameterTag && this.ValueChangedCommand.CanExecute(this.ValueChangedCommandParameter)))
                 {
-                    this.ValueChangedCommand.Execute(this.ValueChangedCommandParameter);
+                    this.ValueChangedCommand.Execute(this.IsValueChangedCommandParameterTag ? this.Tag : this.ValueChangedCommandParameter);
                 }
             }
         }
@@ -473,7 +473,7 @@ namespace CyveZo.Fuse2.Controls.Extended.WPF
                 // Tag or against the parameter property.
                 if ((this.IsThumbDragStartedCommandParameterTag && this.ThumbDragStartedCommand.CanExecute(this.Tag)) || (!this.IsThumbDragStartedCommandParameterTag && this.ThumbDragStartedCommand.CanExecute(this.ThumbDragStartedCommandParameter)))
                 {
-                    this.ThumbDragStartedCommand.Execute(this.ThumbDragStartedCommandParameter);
+                    this.ThumbDragStartedCommand.Execute(this.IsThumbDragStartedCommandParameterTag ? this.Tag : this.ThumbDragStartedCommandParameter);
                 }
             }
         }
@@ -488,7 +488,7 @@ namespace CyveZo.Fuse2.Controls.Extended.WPF
                 // Tag or against the parameter property.
                 if ((this.IsThumbDragCompletedCommandParameterTag && this.ThumbDragCompletedCommand.CanExecute(this.Tag)) || (!this.IsThumbDragCompletedCommandParameterTag && this.ThumbDragCompletedCommand.CanExecute(this.ThumbDragCompletedCommandParameter)))
                 {
-                    this.ThumbDragCompletedCommand.Execute(this.ThumbDragCompletedCommandParameter);
+                    this.ThumbDragCompletedCommand.Execute(this.IsThumbDragCompletedCommandParameterTag ? this.Tag : this.ThumbDragCompletedCommandParameter);
                 }
             }
         }
@@ -667,7 +667,7 @@ namespace CyveZo.Fuse2.Controls.Extended.WPF
                 // Tag or against the parameter property.
                 if ((this.IsSmallChangeCommandParameterTag && this.SmallChangeCommand.CanExecute(this.Tag)) || (!this.IsSmallChangeCommandParameterTag && this.SmallChangeCommand.CanExecute(this.SmallChangeCommandParameter)))
                 {
-                    this.SmallChangeCommand.Execute(this.SmallChangeCommandParameter);
+                    this.SmallChangeCommand.Execute(this.IsSmallChangeCommandParameterTag ? this.Tag : this.SmallChangeCommandParameter);
                 }
             }
         }
@@ -684,7 +684,7 @@ namespace CyveZo.Fuse2.Controls.Extended.WPF
                 // Tag or against the parameter property.
                 if ((this.IsLargeChangeCommandParameterTag && this.LargeChangeCommand.CanExecute(this.Tag)) || (!this.IsLargeChangeCommandParameterTag && this.LargeChangeCommand.CanExecute(this.LargeChangeCommandParameter)))
                 {
-                    this.LargeChangeCommand.Execute(this.LargeChangeCommandParameter);
+                    this.LargeChangeCommand.Execute(this.IsLargeChangeCommandParameterTag ? this.Tag : this.LargeChangeCommandParameter);
                 }
             }
         }
