@@ -180,10 +180,11 @@ namespace CyveZo.Fuse2.Controls.Extended.WPF
 
         private void TextUrl_KeyUp(object sender, KeyEventArgs e)
         {
-            if(e.Key == Key.Enter && !string.IsNullOrWhiteSpace(_TextUrl.Text))
+            if(e.Key == Key.Enter && !string.IsNullOrWhiteSpace(_TextUrl.Text)
+                && Uri.TryCreate(_TextUrl.Text, UriKind.Absolute, out var uri))
             {
-                // new Uri throws on text that is not an absolute URI.
-                _Browser?.Navigate(new Uri(_TextUrl.Text));
+                // Text that is not an absolute URI is ignored.
+                _Browser?.Navigate(uri);
             }
         }
 
@@ -197,14 +198,20 @@ namespace CyveZo.Fuse2.Controls.Extended.WPF
             PrintCommand.RaiseCanExecuteChanged();
 
             // Collapse the toolbar if it is the first page, e.g. no back or forward is possible
-            _ToolBar.Visibility = _BackNavigationCommand.CanExecute() || _ForwardNavigationCommand.CanExecute()
-                ? Visibility.Visible 
-                : Visibility.Collapsed;
+            if (_ToolBar is not null)
+            {
+                _ToolBar.Visibility = _BackNavigationCommand.CanExecute() || _ForwardNavigationCommand.CanExecute()
+                    ? Visibility.Visible 
+                    : Visibility.Collapsed;
+            }
         }
 
         private void Navigate()
         {
-            _Browser?.Navigate(new Uri(_TextUrl?.Text));
+            if (Uri.TryCreate(_TextUrl?.Text, UriKind.Absolute, out var uri))
+            {
+                _Browser?.Navigate(uri);
+            }
         }
 
         /// <summary>
@@ -257,7 +264,7 @@ namespace CyveZo.Fuse2.Controls.Extended.WPF
         public void Dispose()
         {
             // Don't need to call base.Dispose() actually, cf Control class, no base class implementing IDisposable
-            _Browser.Dispose();
+            _Browser?.Dispose();
             _HistoryHandler?.Dispose();
         }
     }
