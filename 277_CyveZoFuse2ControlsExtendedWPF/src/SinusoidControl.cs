@@ -214,7 +214,10 @@ namespace CyveZo.Fuse2.Controls.Extended.WPF
 
         void ResetStart()
         {
-            _TimeSelection.Width = 0;
+            if(_TimeSelection != null)
+            {
+                _TimeSelection.Width = 0;
+            }
             SinusoidStart = 0;
             SelectionStartPoint = 0;
             SelectionEndPoint = 0;
