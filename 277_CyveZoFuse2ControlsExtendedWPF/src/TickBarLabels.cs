@@ -484,7 +484,7 @@ namespace CyveZo.Fuse2.Controls.Extended.WPF
             {
                 var newLabelsWithPositioning = new ObservableCollection<Tuple<ObjectName, Thickness, int, bool>>();
                 var thumbSize = this.GetThumbSize();
-                var halfThumbWidth = thumbSize.Width * 0.5;
+                var halfThumbWidth = thumbSize.IsEmpty ? 0 : thumbSize.Width * 0.5;
                 // With n labels there are n-1 gaps. For example, 400 px and 5 labels give 100 px
                 // between ticks; a single label gets 0.
                 var seperatorLength = this.Labels.Count > 1 ? this.ActualWidth / (this.Labels.Count - 1) : 0;
@@ -508,10 +508,10 @@ namespace CyveZo.Fuse2.Controls.Extended.WPF
                 var index = 0;
 
                 // tick advances by TickFrequency while index advances by 1, and index reads
-                // Labels. A frequency above 1 skips ticks but not labels. A frequency of zero or
-                // below never ends the loop, and a fractional frequency can push index past the
-                // end of Labels.
-                for (double tick = 0; tick < this.Labels.Count; index++, tick = tick + this.TickFrequency)
+                // Labels. A frequency above 1 skips ticks but not labels. The loop also stops once
+                // index reaches the end of Labels, so a frequency of zero, below zero or below 1
+                // cannot read past it.
+                for (double tick = 0; tick < this.Labels.Count && index < this.Labels.Count; index++, tick = tick + this.TickFrequency)
                 {
                     var name = this.Labels[index] ?? new ObjectName(-1, string.Empty);
 
@@ -543,7 +543,7 @@ namespace CyveZo.Fuse2.Controls.Extended.WPF
                         // Middle labels are centred on their tick and nudged by half the thumb
                         // width. For example, with 100 px gaps at tick 2, a 40 px label and a 20
                         // px thumb, the offset is 200 - 10 = 190.
-                        offsetLabelPosition = (seperatorLength * tick) - ((labelSize.Width - halfThumbWidth) * 0.5);
+                        offsetLabelPosition = (seperatorLength * tick) - ((labelSize.Width * 0.5) - halfThumbWidth);
                     }
 
                     var newLabelWithPosition = new Tuple<ObjectName, Thickness, int, bool>(name, new Thickness(Math.Floor(offsetLabelPosition), 0, 0, 0), index, this.BoldValueIndex == index);
@@ -551,18 +551,24 @@ namespace CyveZo.Fuse2.Controls.Extended.WPF
                     newLabelsWithPositioning.Add(newLabelWithPosition);
 
                     // A new collection is published only if some label moved more than
-                    // REFRESH_THRESHOLD_DELTA px or has no earlier entry. This avoids rebinding
-                    // for tiny resize jitter.
+                    // REFRESH_THRESHOLD_DELTA px, changed its name or bold state, has no earlier
+                    // entry, or the label count changed. This avoids rebinding for tiny resize
+                    // jitter.
                     var previousLabelWithPosition = this.LabelsWithPositioning != null && index < this.LabelsWithPositioning.Count ? this.LabelsWithPositioning[index] : null;
 
                     if (!(previousLabelWithPosition == null || previousLabelWithPosition.Item2 == null))
                     {
-                        if (!(Math.Abs(previousLabelWithPosition.Item2.Left - newLabelWithPosition.Item2.Left) > REFRESH_THRESHOLD_DELTA))
+                        if (!(Math.Abs(previousLabelWithPosition.Item2.Left - newLabelWithPosition.Item2.Left) > REFRESH_THRESHOLD_DELTA) && object.Equals(previousLabelWithPosition.Item1, newLabelWithPosition.Item1) && previousLabelWithPosition.Item4 == newLabelWithPosition.Item4)
                         {
                             continue;
                         }
                     }
 
+                    needsToRefreshLabels = true;
+                }
+
+                if (this.LabelsWithPositioning == null || this.LabelsWithPositioning.Count != newLabelsWithPositioning.Count)
+                {
                     needsToRefreshLabels = true;
                 }
 
@@ -588,7 +594,7 @@ namespace CyveZo.Fuse2.Controls.Extended.WPF
         /// </param>
         private void TickBarLabels_Loaded(object sender, RoutedEventArgs e)
         {
-            this.RefreshLabels();
+            this.Refresh();
             // The handler subscribes on Loaded and unsubscribes on Unloaded, so a reloaded control
             // does not end up with duplicate handlers.
             this.SubscribeToEvents();
