@@ -228,8 +228,8 @@ namespace CyveZo.Fuse2.Controls.Extended.WPF
                         // Minimum, not the value itself. With frequency 2.5 and MajorTickFrequency
                         // 10, offsets 10.0 and 12.5 both truncate to a multiple of 10 only at 10,
                         // but an offset of 10.9 would also count as major. A MajorTickFrequency
-                        // below 1 truncates to 0 and makes DivRem throw.
-                        Math.DivRem((int)tickOffset, (int)MajorTickFrequency, out int remainder);
+                        // below 1 is treated as 1.
+                        Math.DivRem((int)tickOffset, Math.Max(1, (int)MajorTickFrequency), out int remainder);
                         if (remainder == 0)
                         {
                             dc.DrawLine(majorTickPen, new Point(startPoint.X, drawingY), new Point(startPoint.X + MajorTickLength, drawingY));
@@ -262,8 +262,9 @@ namespace CyveZo.Fuse2.Controls.Extended.WPF
                     }
                 }
 
-                dc.DrawLine(majorTickPen, startPoint, new Point(startPoint.X, startPoint.Y + MajorTickLength));
-                dc.DrawLine(majorTickPen, new Point(endPoint.X, startPoint.Y), new Point(endPoint.X, startPoint.Y + MajorTickLength));
+                double tickSign = flowDirection < 0 ? -1.0 : 1.0;
+                dc.DrawLine(majorTickPen, startPoint, new Point(startPoint.X, startPoint.Y + tickSign * MajorTickLength));
+                dc.DrawLine(majorTickPen, new Point(endPoint.X, startPoint.Y), new Point(endPoint.X, startPoint.Y + tickSign * MajorTickLength));
 
                 if (snapsToDevicePixels)
                 {
@@ -271,9 +272,9 @@ namespace CyveZo.Fuse2.Controls.Extended.WPF
                     yGuidelines.Add(startPoint.Y);
 
                     xGuidelines.Add(startPoint.X - 0.5);
-                    yGuidelines.Add(endPoint.Y + MajorTickLength);
+                    yGuidelines.Add(endPoint.Y + tickSign * MajorTickLength);
 
-                    yGuidelines.Add(endPoint.Y + MinorTickLength);
+                    yGuidelines.Add(endPoint.Y + tickSign * MinorTickLength);
                 }
 
                 if (tickFrequency > 0.0)
@@ -282,14 +283,14 @@ namespace CyveZo.Fuse2.Controls.Extended.WPF
                     while (tickOffset < valueRange)
                     {
                         double drawingX = tickOffset * scale + startPoint.X;
-                        Math.DivRem((int)tickOffset, (int)MajorTickFrequency, out int remainder);
+                        Math.DivRem((int)tickOffset, Math.Max(1, (int)MajorTickFrequency), out int remainder);
                         if (remainder == 0)
                         {
-                            dc.DrawLine(majorTickPen, new Point(drawingX, startPoint.Y), new Point(drawingX, startPoint.Y + MajorTickLength));
+                            dc.DrawLine(majorTickPen, new Point(drawingX, startPoint.Y), new Point(drawingX, startPoint.Y + tickSign * MajorTickLength));
                         }
                         else
                         {
-                            dc.DrawLine(minorTickPen, new Point(drawingX, startPoint.Y), new Point(drawingX, startPoint.Y + MinorTickLength));
+                            dc.DrawLine(minorTickPen, new Point(drawingX, startPoint.Y), new Point(drawingX, startPoint.Y + tickSign * MinorTickLength));
                         }
 
                         if (snapsToDevicePixels)
