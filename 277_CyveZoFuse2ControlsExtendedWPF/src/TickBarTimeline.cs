@@ -259,7 +259,7 @@ namespace CyveZo.Fuse2.Controls.Extended.WPF
 				case TickBarPlacement.Left:
 					s.Height = s.Height - ReservedSpace;
 					tickY = -s.Width;
-					startPoint = new Point(0, ReservedSpace*.5);
+					startPoint = new Point(0, s.Height + ReservedSpace*.5);
 					paletteStartPoint = new Point(s.Width, ReservedSpace*.5);
 					// Vertical placements use a negative scale, so offsets step upward from
 					// startPoint.Y.
@@ -269,7 +269,7 @@ namespace CyveZo.Fuse2.Controls.Extended.WPF
 				case TickBarPlacement.Right:
 					s.Height = s.Height - ReservedSpace;
 					tickY = (s.Width);
-          startPoint = new Point(0, offset);
+          startPoint = new Point(0, s.Height + offset);
           paletteStartPoint = new Point(0, offset);
 					logicalToPhysical = s.Height / range * (-1.0);
 					dlogicalToPhysical = -1.0;
@@ -345,7 +345,7 @@ namespace CyveZo.Fuse2.Controls.Extended.WPF
 						// Both operands are truncated to integers. With TickFrequency 1 and
 						// MajorTickFrequency 7, major ticks fall at offsets 7, 14 and 21. A
 						// frequency of 7.9 acts as 7, and an offset of 7.5 counts as 7.
-						quotient = (Int32)tickOffset % (Int32)MajorTickFrequency;
+						quotient = (Int32)tickOffset % Math.Max(1, (Int32)MajorTickFrequency);
 						if (quotient == 0)
 							{
               dc.DrawLine(majorPen, new Point(startPoint.X, physicalOffset), new Point(startPoint.X + MajorTickLength, physicalOffset));
@@ -399,7 +399,7 @@ namespace CyveZo.Fuse2.Controls.Extended.WPF
 
 						Int32 quotient;
 						// The same integer truncation applies here as in the vertical loop.
-						quotient = (Int32)tickOffset % (Int32)MajorTickFrequency;
+						quotient = (Int32)tickOffset % Math.Max(1, (Int32)MajorTickFrequency);
 						if (quotient == 0)
 							{
 							dc.DrawLine(majorPen, new Point(physicalOffset, startPoint.Y), new Point(physicalOffset, startPoint.Y + MajorTickLength));
