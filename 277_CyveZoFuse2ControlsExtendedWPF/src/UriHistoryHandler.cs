@@ -86,6 +86,7 @@ namespace CyveZo.Fuse2.Controls.Extended.WPF
         public void Clear()
         {
             _History.Clear();
+            _CurrentItem = null;
         }
 
         /// <summary>
