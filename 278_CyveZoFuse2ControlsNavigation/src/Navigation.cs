@@ -604,7 +604,7 @@ namespace CyveZo.Fuse2.Controls.Navigation
 
 				// The animation starts from the caret's current X so it glides from where it is; a
 				// new transform is used each time so the old animation does not hold the value.
-				double left = ((TranslateTransform)_SelectionCarrot.RenderTransform).X;
+				double left = (_SelectionCarrot.RenderTransform as TranslateTransform)?.X ?? 0;
 				TranslateTransform moveTransform = new TranslateTransform();
 				_SelectionCarrot.RenderTransform = moveTransform;
 
@@ -773,8 +773,8 @@ namespace CyveZo.Fuse2.Controls.Navigation
 		}
 
 		/// <summary>
-		/// Only sets IsSelected on the items; selectedNavItem is worked out but not navigated to
-		/// here.
+		/// Sets IsSelected on the items, then navigates to the selected item, or the first item
+		/// when none is selected.
 		/// </summary>
 		public void ResetNavigation(string id = null)
 		{
@@ -802,6 +802,11 @@ namespace CyveZo.Fuse2.Controls.Navigation
 			if (selectedNavItem == null && NavigationItems.Count > 0)
 			{
 				selectedNavItem = NavigationItems[0];
+			}
+
+			if (selectedNavItem != null && CanNavigate)
+			{
+				Navigate(selectedNavItem);
 			}
 
 			_CanInvokeAction = true;
