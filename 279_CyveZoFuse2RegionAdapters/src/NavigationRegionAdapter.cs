@@ -53,7 +53,7 @@ public class NavigationRegionAdapter : RegionAdapterBase<Navigation>
     {
         if (oldNavigationItems is not null)
         {
-            foreach (NavigationItem navigationItem in oldNavigationItems)
+            foreach (NavigationItem navigationItem in oldNavigationItems.OfType<NavigationItem>())
             {
                 if (navigation.NavigationItems.Contains(navigationItem))
                 {
