@@ -19,13 +19,30 @@ public class CellCommandParameter
 public class Cell : Control, ICommandSource
 {
 	public static readonly DependencyProperty CommandProperty =
-		DependencyProperty.Register("Command", typeof(ICommand), typeof(Cell));
+		DependencyProperty.Register("Command", typeof(ICommand), typeof(Cell), new PropertyMetadata(OnCommandChanged));
 	public static readonly DependencyProperty CommandParameterProperty =
 		DependencyProperty.Register("CommandParameter", typeof(object), typeof(Cell));
 	public static readonly DependencyProperty CommandTargetProperty =
 		DependencyProperty.Register("CommandTarget", typeof(IInputElement), typeof(Cell));
 	public static readonly DependencyProperty CellContentProperty =
 		DependencyProperty.Register("CellContent", typeof(object), typeof(Cell), new PropertyMetadata(string.Empty));
+
+	private EventHandler canExecuteChangedHandler;
+
+	private static void OnCommandChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
+	{
+		var cell = (Cell)d;
+		var oldCommand = e.OldValue as ICommand;
+		if (oldCommand != null && cell.canExecuteChangedHandler != null)
+			oldCommand.CanExecuteChanged -= cell.canExecuteChangedHandler;
+		var newCommand = e.NewValue as ICommand;
+		if (newCommand != null)
+		{
+			cell.canExecuteChangedHandler = cell.CanExecuteChanged;
+			newCommand.CanExecuteChanged += cell.canExecuteChangedHandler;
+		}
+		cell.CanExecuteChanged(cell, EventArgs.Empty);
+	}
 
 	public ICommand Command
 	{
