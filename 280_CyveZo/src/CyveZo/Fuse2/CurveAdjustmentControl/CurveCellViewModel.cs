@@ -256,8 +256,8 @@ namespace CyveZo.Fuse2.CurveAdjustmentControl
 
         /// <summary>
         /// The hash is built from mutable state, so a cell changed after being added to a hash set
-        /// or used as a dictionary key is no longer found there. Children contributes the list
-        /// reference, not its contents. The multiply-add overflows for most inputs and relies on
+        /// or used as a dictionary key is no longer found there. Children contributes only its
+        /// count, or -1 when null. The multiply-add overflows for most inputs and relies on
         /// unchecked wrapping, which is the C# default.
         /// </summary>
         public override int GetHashCode()
@@ -275,16 +275,12 @@ namespace CyveZo.Fuse2.CurveAdjustmentControl
             hashCode = hashCode * -1521134295 + this.Row.GetHashCode();
             hashCode = hashCode * -1521134295 + _Column.GetHashCode();
             hashCode = hashCode * -1521134295 + this.Column.GetHashCode();
-            hashCode = hashCode * -1521134295 + EqualityComparer<List<ICurveCell>>.Default.GetHashCode(_Children);
-            hashCode = hashCode * -1521134295 + EqualityComparer<List<ICurveCell>>.Default.GetHashCode(this.Children);
+            hashCode = hashCode * -1521134295 + (_Children?.Count ?? -1);
+            hashCode = hashCode * -1521134295 + (this.Children?.Count ?? -1);
             hashCode = hashCode * -1521134295 + EqualityComparer<string>.Default.GetHashCode(_AncestorsGroup);
             hashCode = hashCode * -1521134295 + EqualityComparer<string>.Default.GetHashCode(this.AncestorsGroup);
-            hashCode = hashCode * -1521134295 + _IsSelected.GetHashCode();
-            hashCode = hashCode * -1521134295 + this.IsSelected.GetHashCode();
             hashCode = hashCode * -1521134295 + _IsEditing.GetHashCode();
             hashCode = hashCode * -1521134295 + this.IsEditing.GetHashCode();
-            hashCode = hashCode * -1521134295 + EqualityComparer<object>.Default.GetHashCode(_Tag);
-            hashCode = hashCode * -1521134295 + EqualityComparer<object>.Default.GetHashCode(this.Tag);
             return hashCode;
         }
     }
