@@ -3,6 +3,7 @@ using System;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
+using System.Windows.Media;
 using System.Text.RegularExpressions;
 using Microsoft.Xaml.Behaviors;
 
@@ -82,7 +83,7 @@ internal class CellTextBoxBehavior : Behavior<TextBox>
 	{
 		// Runs only when focus arrives from outside the box, so moving focus within it does not
 		// reselect text or set IsEditing again.
-		if (!AssociatedObject.IsKeyboardFocusWithin)
+		if (!(e.OldFocus is Visual oldVisual && AssociatedObject.IsAncestorOf(oldVisual)))
 		{
 			AssociatedObject.SelectAll();
 			if (CellViewModel != null)
