@@ -251,7 +251,7 @@ namespace CyveZo.Fuse.UI.Support.ViewModels
         // Series point markers radiuses
         private const int OpenRadius = 10;
         /// <summary>
-        /// A radius of 0 hides the point markers, so selected curves draw without them.
+        /// A radius of 0 hides the point markers, so curves that are not selected draw without them.
         /// </summary>
         private const int ClosedRadius = 0;
 
@@ -321,9 +321,9 @@ namespace CyveZo.Fuse.UI.Support.ViewModels
                 var standardPointsSelectionState = true;
                 var satisfyPointsSelectionState = false;
 
-                // When the Satisfy curves are not the selected set, the Satisfy series get open
-                // markers and the standard series get none. In both branches the standard curves
-                // are drawn dashed.
+                // When the Satisfy curves are not the selected set, the standard series are
+                // selected and get open markers and the Satisfy series get none; otherwise the
+                // reverse. In both branches the standard curves are drawn dashed.
                 if (_SelectedSatisfyCurves != SatisfySelectedDisplayCurves.Current)
                 {
                     standardPointsSelectionState = false;

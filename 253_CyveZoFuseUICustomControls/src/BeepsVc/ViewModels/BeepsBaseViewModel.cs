@@ -330,8 +330,8 @@ namespace CyveZo.Fuse.UI.CustomControls.BeepsVc.ViewModels
         #region  when getting copyToSide
 
         /// <summary>
-        /// Side names the ear being copied from. Right copies each right setting onto the left, and
-        /// Left copies left onto right. Any other side is stopped by the validator.
+        /// Side names the ear being copied to. Right copies each left setting onto the right, and
+        /// Left copies right onto left. Any other side is stopped by the validator.
         /// </summary>
         public virtual void CopyToSide(EarSide side)
         {
