@@ -371,7 +371,7 @@ namespace CyveZo.Fuse2.Controls.Extended.WPF
             {
                 // The thumb gets its own ScaleTransform so that the grow and shrink animations
                 // have a target for RenderTransform.ScaleX and ScaleY. CreateGrowShrinkAnimation
-                // reads this transform, so it needs the PART_Thumb template part to be present.
+                // reads this transform, and without the PART_Thumb template part it returns null.
                 _Thumb.RenderTransform = new ScaleTransform();
             }            
         }
@@ -458,7 +458,7 @@ namespace CyveZo.Fuse2.Controls.Extended.WPF
                 // the control's Tag or ValueChangedCommandParameter.
                 if ((this.IsValueChangedCommandParameterTag && this.ValueChangedCommand.CanExecute(this.Tag)) || (!this.IsValueChangedCommandParameterTag && this.ValueChangedCommand.CanExecute(this.ValueChangedCommandParameter)))
                 {
-                    this.ValueChangedCommand.Execute(this.ValueChangedCommandParameter);
+                    this.ValueChangedCommand.Execute(this.IsValueChangedCommandParameterTag ? this.Tag : this.ValueChangedCommandParameter);
                 }
             }
         }
@@ -473,7 +473,7 @@ namespace CyveZo.Fuse2.Controls.Extended.WPF
                 // Tag or against the parameter property.
                 if ((this.IsThumbDragStartedCommandParameterTag && this.ThumbDragStartedCommand.CanExecute(this.Tag)) || (!this.IsThumbDragStartedCommandParameterTag && this.ThumbDragStartedCommand.CanExecute(this.ThumbDragStartedCommandParameter)))
                 {
-                    this.ThumbDragStartedCommand.Execute(this.ThumbDragStartedCommandParameter);
+                    this.ThumbDragStartedCommand.Execute(this.IsThumbDragStartedCommandParameterTag ? this.Tag : this.ThumbDragStartedCommandParameter);
                 }
             }
         }
@@ -488,7 +488,7 @@ namespace CyveZo.Fuse2.Controls.Extended.WPF
                 // Tag or against the parameter property.
                 if ((this.IsThumbDragCompletedCommandParameterTag && this.ThumbDragCompletedCommand.CanExecute(this.Tag)) || (!this.IsThumbDragCompletedCommandParameterTag && this.ThumbDragCompletedCommand.CanExecute(this.ThumbDragCompletedCommandParameter)))
                 {
-                    this.ThumbDragCompletedCommand.Execute(this.ThumbDragCompletedCommandParameter);
+                    this.ThumbDragCompletedCommand.Execute(this.IsThumbDragCompletedCommandParameterTag ? this.Tag : this.ThumbDragCompletedCommandParameter);
                 }
             }
         }
@@ -531,7 +531,11 @@ namespace CyveZo.Fuse2.Controls.Extended.WPF
             // Each animation starts from the scale the thumb has right now, not from 1 or from
             // MouseOverThumbScale. A hover that reverses partway through therefore continues
             // smoothly from its current size.
-            var scaleTransform = _Thumb.RenderTransform as ScaleTransform;
+            var scaleTransform = _Thumb?.RenderTransform as ScaleTransform;
+            if (scaleTransform is null)
+            {
+                return null;
+            }
 
             #region ScaleX Animation
 
@@ -663,7 +667,7 @@ namespace CyveZo.Fuse2.Controls.Extended.WPF
                 // Tag or against the parameter property.
                 if ((this.IsSmallChangeCommandParameterTag && this.SmallChangeCommand.CanExecute(this.Tag)) || (!this.IsSmallChangeCommandParameterTag && this.SmallChangeCommand.CanExecute(this.SmallChangeCommandParameter)))
                 {
-                    this.SmallChangeCommand.Execute(this.SmallChangeCommandParameter);
+                    this.SmallChangeCommand.Execute(this.IsSmallChangeCommandParameterTag ? this.Tag : this.SmallChangeCommandParameter);
                 }
             }
         }
@@ -680,7 +684,7 @@ namespace CyveZo.Fuse2.Controls.Extended.WPF
                 // Tag or against the parameter property.
                 if ((this.IsLargeChangeCommandParameterTag && this.LargeChangeCommand.CanExecute(this.Tag)) || (!this.IsLargeChangeCommandParameterTag && this.LargeChangeCommand.CanExecute(this.LargeChangeCommandParameter)))
                 {
-                    this.LargeChangeCommand.Execute(this.LargeChangeCommandParameter);
+                    this.LargeChangeCommand.Execute(this.IsLargeChangeCommandParameterTag ? this.Tag : this.LargeChangeCommandParameter);
                 }
             }
         }

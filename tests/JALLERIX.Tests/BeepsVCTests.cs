@@ -2,6 +2,7 @@ using System.Collections.Generic;
 using Cyvezo.Fuse2.Menu;
 using CyveZo.Fuse2.BeepsVC;
 using CyveZo.Fuse2.BeepsVC.ViewModels;
+using CyveZo.Fuse2.Domain.Interfaces;
 using CyveZo.Fuse2.FittingFrameWorkAPI.Interfaces;
 using CyveZo.Fuse2.StringService;
 using CyveZo.Fuse2.UICommon;
@@ -9,6 +10,7 @@ using CyveZo.Fuse3.DomainSupport;
 using CyveZo.Fuse3.FittingFrameworkAPI.Interfaces;
 using CyveZo.Fuse3.Presentation.Interfaces;
 using CyveZo.XPlatform.Common;
+using Prism.Events;
 using Prism.Ioc;
 using Prism.Modularity;
 using Prism.Regions;
@@ -88,6 +90,36 @@ namespace JALLERIX.Tests
             Assert.Equal(new[] { (EarSide.Left, "MelodyPlayer.Preset1Level", (object)9) }, written);
             Assert.Equal(9, melody.FeatureValue);
             Assert.Equal(1, synchronized);
+        }
+
+        [Fact]
+        public void OpeningTheLedPageWritesNoIndicatorSwitchToTheInstruments()
+        {
+            var written = new List<(EarSide, string, object)>();
+            var features = Fake.Of<IFittingAPIFeaturesHandler>(new()
+            {
+                ["SetInstrumentFeature"] = args => { written.Add(((EarSide)args[0], (string)args[1], args[2])); return null; },
+            });
+            var session = Fake.Of<IFittingAPISessionPropertiesHandler>();
+            Registrations(features, session);
+
+            // Both ears are fitted; the page starts with its switches on, as the instruments do.
+            new LedPageViewModel(new StringServiceManager(), features, session, null, null, null, null, null).Initialize();
+
+            Assert.Empty(written);
+        }
+
+        [Fact]
+        public void ATapControlProgramChangeTickedOnAnEarIsStoredOnItsProduct()
+        {
+            AccelerometerOptions? stored = null;
+            var left = Fake.Of<IActiveProduct>(new() { ["set_AccelerometerOptions"] = args => stored = (AccelerometerOptions)args[0] });
+            var session = Fake.Of<IFittingAPISessionPropertiesHandler>(new() { ["get_LeftActiveProduct"] = _ => left });
+            var tapControl = new TapControlViewModel(new StringServiceManager(), Fake.Of<IFittingAPIFeaturesHandler>(), null, null, null, new EventAggregator(), session, null, null);
+
+            tapControl.IsLeftTapControlProgramChangeEnabled = true;
+
+            Assert.Equal(AccelerometerOptions.ProgramChangeEnabled, stored);
         }
     }
 }

@@ -60,15 +60,12 @@ namespace CyveZo.Fuse.Library.RealEarMeasurement.AuricalPlusImpl
             _Validator.ValidateArgument(parameters);
             VerifyOrThrow();
 
-            // FileMode.Create truncates an existing file. The result of WriteAll is not checked,
-            // so this method returns true once no exception is thrown.
+            // FileMode.Create truncates an existing file. The result of WriteAll is returned.
             using (BinaryWriter writer = new BinaryWriter(_File.Open(FileMode.Create)))
             {
                 AuricalFileWriter auricalWriter = new AuricalFileWriter(writer);
-                auricalWriter.WriteAll(measurement, parameters, instrument, id);
+                return auricalWriter.WriteAll(measurement, parameters, instrument, id);
             }
-
-            return true;
         }
 
         /// <summary>
@@ -85,14 +82,12 @@ namespace CyveZo.Fuse.Library.RealEarMeasurement.AuricalPlusImpl
             // its current bytes.
             if (!_File.Exists) { return false; }
 
-            WriteMeasurement(measurement);
-
-            return true;
+            return WriteMeasurement(measurement);
         }
         #endregion
 
         #region Helper Methods
-        private void WriteMeasurement(Measurement measurement)
+        private bool WriteMeasurement(Measurement measurement)
         {
             VerifyOrThrow();
 
@@ -109,10 +104,11 @@ namespace CyveZo.Fuse.Library.RealEarMeasurement.AuricalPlusImpl
             using (BinaryWriter writer = new BinaryWriter(_File.Open(FileMode.Create)))
             {
                 AuricalFileWriter fileWriter = new AuricalFileWriter(writer);
-                // The result is not checked. If the bytes were too short to hold the data, the old
+                // The result is returned to the caller. If the bytes were too short to hold the data, the old
                 // contents are written back as they were.
-                fileWriter.PutDataIntoFileBytes(measurement.GetMeasurements(), currentContents, FileHeaderSize);
+                bool written = fileWriter.PutDataIntoFileBytes(measurement.GetMeasurements(), currentContents, FileHeaderSize);
                 writer.Write(currentContents);
+                return written;
             }
         }
 
