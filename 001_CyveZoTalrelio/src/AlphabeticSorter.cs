@@ -1,6 +1,5 @@
 using CyveZo.Fuse.UI.CustomWindows;
 using System;
-using System.Collections;
 using System.ComponentModel;
 using System.Collections.Generic;
 using System.Windows.Controls;
@@ -88,7 +87,7 @@ namespace CyveZo.Talrelio
         private static int CompareVolume(MediaWrapper x, MediaWrapper y)
         {
             // Orders by average intensity, so any gap between two values counts.
-            return Comparer.Default.Compare(x.AverageIntensity, y.AverageIntensity);
+            return x.AverageIntensity.CompareTo(y.AverageIntensity);
         }
 
         private static int CompareFrequency(MediaWrapper x, MediaWrapper y)

@@ -1847,7 +1847,7 @@ namespace CyveZo.Talrelio
                 {
                     navObj.IsVisible = Visibility.Collapsed;
                     navObj.CanNavigateTo = false;
-                    int currentIndex = navObj.Parent.Children.ToList().FindIndex(p => p == navObj);
+                    int currentIndex = navObj.Parent.Children.IndexOf(navObj);
                     this.RemoveDuplicateDivider(navObj, currentIndex);
                 }
             }
@@ -1857,7 +1857,7 @@ namespace CyveZo.Talrelio
                 {
                     navObj.IsVisible = Visibility.Visible;
                     navObj.CanNavigateTo = true;
-                    int currentIndex = navObj.Parent.Children.ToList().FindIndex(p => p == navObj);
+                    int currentIndex = navObj.Parent.Children.IndexOf(navObj);
 
                     // Restore the divider lost by hiding the item
                     if (currentIndex > 0)

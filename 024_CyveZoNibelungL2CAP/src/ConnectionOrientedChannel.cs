@@ -145,10 +145,7 @@ namespace CyveZo.Nibelung.L2CAP
                 evt?.Wait (timeout.Value);
             } catch (Exception e) {
                 // Return the credits used for the non-send package(s)
-                int diffBetweenAttemptedAndDone = partitions.Count - partitionsSucceededToSend;
-                lock (_creditSendLock) {
-                    Destination.Credits += (ushort) diffBetweenAttemptedAndDone;
-                }
+                ReturnUnsentCredits (partitions.Count - partitionsSucceededToSend);
 
                 // Rethrows with the original stack trace.
                 ExceptionDispatchInfo.Capture (e).Throw ();
@@ -191,10 +188,7 @@ namespace CyveZo.Nibelung.L2CAP
 			    }
 		    } catch (Exception) {
 			    // Return the credits used for the non-send package(s)
-			    int diffBetweenAttemptedAndDone = partitions.Count - partitionsSucceededToSend;
-			    lock (_creditSendLock) {
-				    Destination.Credits += (ushort) diffBetweenAttemptedAndDone;
-			    }
+			    ReturnUnsentCredits (partitions.Count - partitionsSucceededToSend);
 			    throw;
 		    } finally {
 			    evt?.Dispose();
@@ -446,6 +440,13 @@ namespace CyveZo.Nibelung.L2CAP
 
 			    Destination.Credits -= (ushort) partitions.Count;
 			    return partitions;
+		    }
+	    }
+
+	    private void ReturnUnsentCredits (int unsent)
+	    {
+		    lock (_creditSendLock) {
+			    Destination.Credits += (ushort) unsent;
 		    }
 	    }
 

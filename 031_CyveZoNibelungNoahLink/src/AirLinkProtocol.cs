@@ -348,9 +348,7 @@ namespace CyveZo.Nibelung.NoahLink
         private void InternalSafeReboot(AirLinkOpcodes rebootMethod, bool withShortTimeout, [System.Runtime.CompilerServices.CallerMemberName] string caller = null)
         {
             Logger.Debug("{0}(withShortTimeout: {1}) (method: {2})", caller, withShortTimeout, rebootMethod);
-            // A short-timeout request uses 100 ms; otherwise zero is passed so the check below can
-            // fall back to 200 ms for the flush.
-            using (var tmp = new TemporaryReadTimeout(_device, withShortTimeout ? RebootFlushTimeout : TimeSpan.Zero))
+            using (new TemporaryReadTimeout(_device, withShortTimeout ? RebootFlushTimeout : TimeSpan.FromMilliseconds(200)))
             {
                 // The soft reset is sent once before flushing as well, so its reply is drained
                 // with the rest before the counted attempt.
@@ -358,11 +356,6 @@ namespace CyveZo.Nibelung.NoahLink
                 {
                     Logger.Debug("Soft-reset prior to flushing buffer.");
                     SendAirLinkCommand("pre-flush", rebootMethod);
-                }
-
-                if (!withShortTimeout)
-                {
-                    _device.SetReadTimeout(TimeSpan.FromMilliseconds(200));
                 }
 
                 AirLinkFlushBuffer();

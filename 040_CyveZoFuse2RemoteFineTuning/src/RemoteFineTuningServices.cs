@@ -71,10 +71,7 @@ namespace CyveZo.Fuse2.RemoteFineTuning
                     // cached. They are wrapped under that attempt's session values, which are not
                     // kept, so they are dropped and keys matching this attempt's session values
                     // are requested from the cloud.
-                    if (model.SecurityKeys != null)
-                    {
-                        model.SecurityKeys = null;
-                    }
+                    model.SecurityKeys = null;
                     secKeys = await CyveZo.XPlatform.CloudAgentDesktop.CloudAgent.GetRftSessionKeysAsync(
                         model.PatientInfoModel.CloudPatientID,
                         model.PatientInfoModel.LastFittedID,

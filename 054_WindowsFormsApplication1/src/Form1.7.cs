@@ -539,10 +539,6 @@ namespace WindowsFormsApplication1
         }
 
         /// <summary>
-        /// This lists each USB controller dependent device through WMI and looks up its
-        /// Win32_PnPEntity record.
-        /// </summary>
-        /// <summary>
         /// Process caches MainWindowHandle, so Refresh is needed on each pass or the loop would
         /// keep seeing the handle read at first access. The wait ends once the test program has
         /// created its main window, after about 10 seconds, or when the program exits without one.
@@ -565,6 +561,10 @@ namespace WindowsFormsApplication1
             return has_window;
         }
 
+        /// <summary>
+        /// This lists each USB controller dependent device through WMI and looks up its
+        /// Win32_PnPEntity record.
+        /// </summary>
         private void checkUSBprogramminginterfacestatus()
         {
             ManagementObjectSearcher listOfUsbtdevice = new ManagementObjectSearcher(@"SELECT * FROM Win32_USBControllerDevice");

@@ -98,7 +98,7 @@ public class RulePrefValue : PreferenceValue
     {
         get
         {
-            if (string.IsNullOrEmpty(BaseType?.ToString()))
+            if (string.IsNullOrEmpty(BaseType))
                 return false;
             var ruleType = GetBaseTypeEnum();
             return ruleType == FittingRuleTypes.NalPediatric || ruleType == FittingRuleTypes.Lgdi || ruleType == FittingRuleTypes.LgdiD || ruleType == FittingRuleTypes.LgdiDh || ruleType == FittingRuleTypes.LgdiS || ruleType == FittingRuleTypes.LgdiH;
@@ -113,7 +113,7 @@ public class RulePrefValue : PreferenceValue
     {
         get
         {
-            if (string.IsNullOrEmpty(BaseType?.ToString()))
+            if (string.IsNullOrEmpty(BaseType))
                 return false;
             var ruleType = GetBaseTypeEnum();
             return ruleType == FittingRuleTypes.NalPediatric || ruleType == FittingRuleTypes.LgdiD || ruleType == FittingRuleTypes.LgdiDh;

@@ -1,7 +1,6 @@
 using System;
 using System.Net;
 using System.Net.Http;
-using System.Net.Sockets;
 using System.Security;
 using System.Threading.Tasks;
 using CyveZo.Fuse3.Analytics.System.Common;
@@ -71,7 +70,7 @@ namespace CyveZo.Fuse3.Analytics.System
 
                 // An IPv4-mapped IPv6 address that found nothing is retried once as its IPv4
                 // mapping; the mapped address is IPv4, so the recursion stops there.
-                if (locationAnalyticsItem == null && ip.AddressFamily == AddressFamily.InterNetworkV6 && ip.IsIPv4MappedToIPv6)
+                if (locationAnalyticsItem == null && ip.IsIPv4MappedToIPv6)
                 {
                     locationAnalyticsItem = await this.GetLocationAnalyticsItemByIpAsync(ipLookupType, ip.MapToIPv4(), accessKey);
                 }

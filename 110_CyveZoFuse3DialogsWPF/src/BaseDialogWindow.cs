@@ -293,21 +293,18 @@ namespace CyveZo.Fuse3.Dialogs.WPF
                     DpiScale ownerDpiSettings = VisualTreeHelper.GetDpi(owner);
                     DpiScale dpiSettings = VisualTreeHelper.GetDpi(this);
                     System.Windows.Forms.Screen screen = System.Windows.Forms.Screen.FromHandle(handle);
-                    CyveZo.Fuse3.Native.Common.RECT ownerBounds;
+                    CyveZo.Fuse3.Native.Common.RECT ownerWindowBounds;
                     // An owner that has never been laid out, or is hidden, is replaced by the full
                     // bounds of its screen.
                     bool useScreenBounds = (double.IsNaN(owner.Left) && double.IsNaN(owner.Top) && owner.ActualWidth <= 0 && owner.ActualHeight <= 0) || (owner.IsVisible == false);
                     if (useScreenBounds)
                     {
-                        ownerBounds = new CyveZo.Fuse3.Native.Common.RECT(screen.Bounds.Left, screen.Bounds.Top, screen.Bounds.Width + screen.Bounds.Left, screen.Bounds.Height + screen.Bounds.Top);
+                        ownerWindowBounds = new CyveZo.Fuse3.Native.Common.RECT(screen.Bounds.Left, screen.Bounds.Top, screen.Bounds.Width + screen.Bounds.Left, screen.Bounds.Height + screen.Bounds.Top);
                     }
                     else
                     {
-                        ownerBounds = new CyveZo.Fuse3.Native.Common.RECT((int)owner.Left, (int)owner.Top, (int)(owner.ActualWidth + owner.Left), (int)(owner.ActualHeight + owner.Top));
+                        NativeMethods.GetWindowRect(handle, out ownerWindowBounds);
                     }
-                    NativeMethods.GetWindowRect(handle, out var ownerWindowBounds);
-                    if (useScreenBounds)
-                    { ownerWindowBounds = ownerBounds; }
                     // Converts device pixels to device-independent units. At 144 DPI the factor is
                     // 96/144 ≈ 0.667, so a 1500 px owner edge becomes 1000.
                     double x = 96d / dpiSettings.PixelsPerInchX, y = 96d / dpiSettings.PixelsPerInchY;

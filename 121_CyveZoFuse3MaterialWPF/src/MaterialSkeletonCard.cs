@@ -410,13 +410,18 @@ public class MaterialSkeletonCard : Control, IMaterialAddChild
     {
         base.OnApplyTemplate();
 
+        // A fresh loader is created on every template application. Replacing LoadingContent
+        // disposes the previous value if it is IDisposable.
+        CreateLoadingContent();
+    }
+
+    private void CreateLoadingContent()
+    {
         var loaderBinding = new Binding(nameof(MaterialSkeletonType))
         {
             Source = this
         };
 
-        // A fresh loader is created on every template application. Replacing LoadingContent
-        // disposes the previous value if it is IDisposable.
         LoadingContent = new MaterialSkeletonLoader();
 
         // The loader follows this card's MaterialSkeletonType through a binding instead of a
@@ -432,10 +437,7 @@ public class MaterialSkeletonCard : Control, IMaterialAddChild
         AttachMaterialColumnEvents(MaterialColumn);
 
         if (LoadingContent is null)
-        {
-            LoadingContent = new MaterialSkeletonLoader();
-            BindingOperations.SetBinding(LoadingContent as MaterialSkeletonLoader, MaterialSkeletonLoader.SkeletonTypeProperty, new Binding(nameof(MaterialSkeletonType)) { Source = this });
-        }
+            CreateLoadingContent();
 
         Refresh();
     }

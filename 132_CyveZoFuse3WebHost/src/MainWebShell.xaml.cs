@@ -183,7 +183,7 @@ namespace CyveZo.Fuse3.WebHost
         public void OnNavigatedTo(NavigationContext navigationContext)
         {
             var hasValue = navigationContext.Parameters.TryGetValue("NavigateTo", out WebNavigation? navigationRequest);
-            var hasQueryString = navigationContext.Parameters.TryGetValue("QueryParameters", out Dictionary<string, string>? queryparameters);
+            navigationContext.Parameters.TryGetValue("QueryParameters", out Dictionary<string, string>? queryparameters);
 
             var reload = navigationContext.Parameters.TryGetValue<bool>("Reload", out var isReload) && isReload == true;
 

@@ -50,8 +50,7 @@ namespace CyveZo.Algorithm.Dooku1
         if (DateTime.Now - timeoutDateTime > TimeSpan.FromMilliseconds(15000))
         {
           channel.UnsubscribeNotification(BleFitCharacteristics.NotifyName, CheckNotification);
-          dspSynchronizer.Update(new DspCommand(commandId, false, new short[] { }), true);
-          dspSynchronizer.Synchronize(channel, SynchronizationType.Incremental);
+          ClearSynchronizer(channel, commandId, dspSynchronizer);
           throw new BlackboardException("timeout for reading symbols over BLE");
         }
 
@@ -68,11 +67,16 @@ namespace CyveZo.Algorithm.Dooku1
       }
 
       // Sends the command again without data, which ends the read request on the device.
-      dspCommand = new DspCommand(commandId, false, new short[] { });
-      dspSynchronizer.Update(dspCommand, true);
-      dspSynchronizer.Synchronize(channel, SynchronizationType.Incremental);
+      ClearSynchronizer(channel, commandId, dspSynchronizer);
 
       return _receivedBytes.ToArray();
+    }
+
+    private static void ClearSynchronizer(Channel channel, short commandId, BlackboardSynchronizer synchronizer)
+    {
+      var dspCommand = new DspCommand(commandId, false, new short[] { });
+      synchronizer.Update(dspCommand, true);
+      synchronizer.Synchronize(channel, SynchronizationType.Incremental);
     }
 
     [Hidden]

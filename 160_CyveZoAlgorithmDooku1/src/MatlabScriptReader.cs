@@ -55,7 +55,8 @@ namespace CyveZo.Algorithm.Dooku1
             // Matches lines that assign the whole name, also inside a logged string line such as
             // "if (...),s.msg={'a'};..."; the exact-length test below only narrows the results when
             // there are several hits.
-            var res = _lines.Where(s => Regex.IsMatch(s, @"(^|[^\w.])" + Regex.Escape(variable.Trim()) + @"\s*="));
+            var assignment = new Regex(@"(^|[^\w.])" + Regex.Escape(variable.Trim()) + @"\s*=");
+            var res = _lines.Where(s => assignment.IsMatch(s));
             var ie = res as IList<string> ?? res.ToList();
             if (!ie.Any())
             {

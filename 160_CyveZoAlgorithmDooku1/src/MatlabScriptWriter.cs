@@ -89,8 +89,7 @@ namespace CyveZo.Algorithm.Dooku1
 
             // Nothing reaches the file until here or Dispose; the whole buffer is written in one
             // go, so a writer that is only finalized saves nothing.
-            _textWriter.Write(_logStringBuilder.ToString());
-            _textWriter.Flush();
+            WriteBuffer();
             _textWriter.Close();
 
             // Clearing the flag makes a second Close return early, and later Write calls are
@@ -121,8 +120,7 @@ namespace CyveZo.Algorithm.Dooku1
 
             if (disposing && Enabled && _textWriter != null)
             {
-                _textWriter.Write(_logStringBuilder.ToString());
-                _textWriter.Flush();
+                WriteBuffer();
                 Enabled = false;
             }
             if (disposing && _textWriter != null)
@@ -130,6 +128,12 @@ namespace CyveZo.Algorithm.Dooku1
 
             // Note disposing has been done.
             _disposed = true;
+        }
+
+        private void WriteBuffer()
+        {
+            _textWriter.Write(_logStringBuilder.ToString());
+            _textWriter.Flush();
         }
 
         /// <summary>

@@ -119,8 +119,7 @@ namespace CyveZo.Algorithm.Dooku2
                 if ((DateTime.Now - timeStart).TotalMilliseconds > 15000)
                 {
                     channel.UnsubscribeNotification(BleFitCharacteristics.NotifyName, this.CheckNotification);
-                    synchronizer.Update(new DspCommand(directCommandId, false, new short[0]), true);
-                    synchronizer.Synchronize(channel, SynchronizationType.Incremental);
+                    ClearSynchronizer(channel, directCommandId, synchronizer);
                     throw new BlackboardException("timeout for reading symbols over BLE");
                 }
 
@@ -137,11 +136,16 @@ namespace CyveZo.Algorithm.Dooku2
 
             // The command is resent without an argument, which clears the request on the
             // instrument.
-            command = new DspCommand(directCommandId, false, new short[0]);
-            synchronizer.Update(command, true);
-            synchronizer.Synchronize(channel, SynchronizationType.Incremental);
+            ClearSynchronizer(channel, directCommandId, synchronizer);
 
             return this._receivedBytes.ToArray();
+        }
+
+        private static void ClearSynchronizer(Channel channel, short directCommandId, BlackboardSynchronizer synchronizer)
+        {
+            var command = new DspCommand(directCommandId, false, new short[0]);
+            synchronizer.Update(command, true);
+            synchronizer.Synchronize(channel, SynchronizationType.Incremental);
         }
 
         [Hidden]

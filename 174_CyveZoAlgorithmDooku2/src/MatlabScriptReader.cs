@@ -95,7 +95,8 @@ namespace CyveZo.Algorithm.Dooku2
         /// </summary>
         private string FindVariable(string variable)
         {
-            var variableExpr = _lines.Where(s => Regex.IsMatch(s, @"(^|[^\w.])" + Regex.Escape(variable.Trim()) + @"\s*="));
+            var assignment = new Regex(@"(^|[^\w.])" + Regex.Escape(variable.Trim()) + @"\s*=");
+            var variableExpr = _lines.Where(s => assignment.IsMatch(s));
 
             IList<string> variables = variableExpr as IList<string> ?? variableExpr.ToList();
 

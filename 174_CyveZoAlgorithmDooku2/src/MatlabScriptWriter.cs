@@ -50,8 +50,7 @@ namespace CyveZo.Algorithm.Dooku2
             if (!Enabled)
                 return;
             // Nothing reaches the file before this point; the whole script is written at once.
-            _textWriter.Write(_logStringBuilder.ToString());
-            _textWriter.Flush();
+            WriteBuffer();
             _textWriter.Close();
             Enabled = false;
             Dispose();
@@ -70,13 +69,18 @@ namespace CyveZo.Algorithm.Dooku2
             // On the finalizer path the managed writer is not touched.
             if (disposing && Enabled && _textWriter != null)
             {
-                _textWriter.Write(_logStringBuilder.ToString());
-                _textWriter.Flush();
+                WriteBuffer();
                 Enabled = false;
             }
             if (disposing && _textWriter != null)
                 _textWriter.Dispose();
             _disposed = true;
+        }
+
+        private void WriteBuffer()
+        {
+            _textWriter.Write(_logStringBuilder.ToString());
+            _textWriter.Flush();
         }
 
         /// <summary>

@@ -189,7 +189,7 @@ namespace CyveZo.Algorithm.Dooku3
                 var lastInd = ind.Last();
 
                 // Ensure first and last computed indices ensures no DC-KINKS in the band setup curve
-                if (firstInd > 0) firstInd = Math.Max(firstInd - 1, 0);
+                if (firstInd > 0) firstInd--;
                 if (lastInd >= 0) lastInd = Math.Min(lastInd + 1, commonSection.Length - 1);
 
                 if (lastInd > firstInd)

@@ -26,7 +26,8 @@ namespace CyveZo.Algorithm.Palpatine6
         /// </summary>
         private string FindVariable(string variable)
         {
-            var varLines = Lines.Where(s => Regex.IsMatch(s, @"(^|[^\w.])" + Regex.Escape(variable.Trim()) + @"\s*="));
+            var assignment = new Regex(@"(^|[^\w.])" + Regex.Escape(variable.Trim()) + @"\s*=");
+            var varLines = Lines.Where(s => assignment.IsMatch(s)).ToList();
             if (varLines.Count() == 0)
                 return null;
             string varLine = varLines.ElementAt(0);

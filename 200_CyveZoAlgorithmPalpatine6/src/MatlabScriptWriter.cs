@@ -125,8 +125,7 @@ namespace CyveZo.Algorithm.Palpatine6
                 try
                 {
                     // Close trace
-                    tw.Write(logStringBuilder_.ToString());
-                    tw.Flush();
+                    WriteBuffer();
                     tw.Close();
                     traceEnabled = false;
                     Dispose();
@@ -153,14 +152,20 @@ namespace CyveZo.Algorithm.Palpatine6
                 {
                     if (traceEnabled && tw != null)
                     {
-                        tw.Write(logStringBuilder_.ToString());
-                        tw.Flush();
+                        WriteBuffer();
                         traceEnabled = false;
                     }
                     if (tw != null) tw.Dispose();
                 }
                 Disposed = true;
             }
+        }
+
+        // Writes the whole buffer to the file and flushes it
+        private void WriteBuffer()
+        {
+            tw.Write(logStringBuilder_.ToString());
+            tw.Flush();
         }
         // Set the name of the MATLAB structure that receives the values
         public void StructHeader(string mstruct)

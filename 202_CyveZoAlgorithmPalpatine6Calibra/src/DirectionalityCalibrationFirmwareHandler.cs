@@ -229,8 +229,7 @@ namespace CyveZo.Algorithm.Palpatine6.Calibration
             // Set as the failure status only when no start address is found.
             if (StartAddress == 0)
                 SetFirmwareStatus("Start address is wrong.", DirectionalityCalibrationStatusCode.FirmwareConfigurationError);
-
-            if (StartAddress != 0)
+            else
             {
                 StartTiming();
                 blackboardCommand.Invoke(channel, appblackboard.Firmware);

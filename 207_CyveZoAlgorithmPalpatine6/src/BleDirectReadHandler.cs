@@ -56,8 +56,7 @@ namespace CyveZo.Algorithm.Palpatine6
                 if ((DateTime.Now - syncStart).TotalMilliseconds > 15000)
                 {
                     channel.UnsubscribeNotification(BleFitCharacteristics.NotifyName, CheckNotification);
-                    syncer.Update(new DspCommand(commandId, false, new short[]{}), true);
-                    syncer.Synchronize(channel, SynchronizationType.Incremental);
+                    ClearSynchronizer(channel, commandId, syncer);
                     throw new BlackboardException("timeout for reading symbols over BLE");
                 }
                 System.Threading.Thread.Sleep(100);
@@ -73,11 +72,16 @@ namespace CyveZo.Algorithm.Palpatine6
             }
 
             // Sends the same command id with no payload once the data has arrived.
-            command = new DspCommand(commandId, false, new short[]{});
-            syncer.Update(command, true);
-            syncer.Synchronize(channel, SynchronizationType.Incremental);
+            ClearSynchronizer(channel, commandId, syncer);
 
             return _receivedBytes.ToArray();
+        }
+
+        private static void ClearSynchronizer(Channel channel, short commandId, BlackboardSynchronizer syncer)
+        {
+            var command = new DspCommand(commandId, false, new short[]{});
+            syncer.Update(command, true);
+            syncer.Synchronize(channel, SynchronizationType.Incremental);
         }
 
         [Hidden]

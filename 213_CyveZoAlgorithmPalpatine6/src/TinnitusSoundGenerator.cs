@@ -133,14 +133,12 @@ namespace CyveZo.Algorithm.Palpatine6
         [PropertyDecoderDependencies("Tsg.NoiseLevelCommandId", "Tsg.MaximumOutputLevel")]
         public static short? TsgNoiseLevelDecoder(ReadOnlyCollection<DspCommand> commands, short tsg_NoiseLevelCommandId, short tsg_MaximumOutputLevel)
         {
-            IEnumerable<short[]> query = from cmd in commands
-                                         where cmd.Id == tsg_NoiseLevelCommandId && cmd.IsCustom
-                                         select cmd.CustomData;
-            if (query.Count() != 0 && query.First().Length > VARIABLE_NUMBER_TO_CONFIGURE + 1)
+            DspCommand cmd = commands.FirstOrDefault(c => c.Id == tsg_NoiseLevelCommandId && c.IsCustom);
+            if (cmd != null && cmd.CustomData.Length > VARIABLE_NUMBER_TO_CONFIGURE + 1)
             {
                 // Index 14 is the last entry, where the encoder stores the raw 0..100 level rather
                 // than the scaled amplitude.
-                return query.First()[VARIABLE_NUMBER_TO_CONFIGURE + 1]; //  + 1 due to size command
+                return cmd.CustomData[VARIABLE_NUMBER_TO_CONFIGURE + 1]; //  + 1 due to size command
             }
             return null;
         }
@@ -149,14 +147,12 @@ namespace CyveZo.Algorithm.Palpatine6
         [PropertyDecoderDependencies("Tsg.NoiseLevelCommandId")]
         public static short? TSGMaximumVolumeIncreaseDecoder(ReadOnlyCollection<DspCommand> commands, short tsg_NoiseLevelCommandId)
         {
-            IEnumerable<short[]> query = from cmd in commands
-                                         where cmd.Id == tsg_NoiseLevelCommandId && cmd.IsCustom
-                                         select cmd.CustomData;
-            if (query.Count() != 0 && query.First().Length > 3)
+            DspCommand cmd = commands.FirstOrDefault(c => c.Id == tsg_NoiseLevelCommandId && c.IsCustom);
+            if (cmd != null && cmd.CustomData.Length > 3)
             {
                 // This reverses the 128/3 scaling, and the short cast truncates toward zero. For
                 // example, 256 reads back as 6.
-                return (short)(query.First()[3] / 128.0 * 3.0);
+                return (short)(cmd.CustomData[3] / 128.0 * 3.0);
             }
             return null;
         }
@@ -165,12 +161,10 @@ namespace CyveZo.Algorithm.Palpatine6
         [PropertyDecoderDependencies("Tsg.NoiseLevelCommandId")]
         public static short? TSGMaximumVolumeDecreaseDecoder(ReadOnlyCollection<DspCommand> commands, short tsg_NoiseLevelCommandId)
         {
-            IEnumerable<short[]> query = from cmd in commands
-                                         where cmd.Id == tsg_NoiseLevelCommandId && cmd.IsCustom
-                                         select cmd.CustomData;
-            if (query.Count() != 0 && query.First().Length > 4)
+            DspCommand cmd = commands.FirstOrDefault(c => c.Id == tsg_NoiseLevelCommandId && c.IsCustom);
+            if (cmd != null && cmd.CustomData.Length > 4)
             {
-                return (short)(query.First()[4] / 128.0 * 3.0);
+                return (short)(cmd.CustomData[4] / 128.0 * 3.0);
             }
             return null;
         }
@@ -179,14 +173,12 @@ namespace CyveZo.Algorithm.Palpatine6
         [PropertyDecoderDependencies("Tsg.NoiseLevelCommandId")]
         public static short? TSGNaturalSoundLowGainPerBandDecoder(ReadOnlyCollection<DspCommand> commands, short tsg_NoiseLevelCommandId)
         {
-            IEnumerable<short[]> query = from cmd in commands
-                                         where cmd.Id == tsg_NoiseLevelCommandId && cmd.IsCustom
-                                         select cmd.CustomData;
-            if (query.Count() != 0 && query.First().Length > 11)
+            DspCommand cmd = commands.FirstOrDefault(c => c.Id == tsg_NoiseLevelCommandId && c.IsCustom);
+            if (cmd != null && cmd.CustomData.Length > 11)
             {
                 // This reverses the linear-to-fixed conversion and returns whole dB. For example,
                 // a factor of 0.0316 reads back as -30.
-                return (short)(Math.Round(20 * Math.Log10(Conversions.SFix162Single(query.First()[11]))));
+                return (short)(Math.Round(20 * Math.Log10(Conversions.SFix162Single(cmd.CustomData[11]))));
             }
             return null;
         }
@@ -195,12 +187,10 @@ namespace CyveZo.Algorithm.Palpatine6
         [PropertyDecoderDependencies("Tsg.NoiseLevelCommandId")]
         public static short? TSGNaturalSoundMidGainPerBandDecoder(ReadOnlyCollection<DspCommand> commands, short tsg_NoiseLevelCommandId)
         {
-            IEnumerable<short[]> query = from cmd in commands
-                                         where cmd.Id == tsg_NoiseLevelCommandId && cmd.IsCustom
-                                         select cmd.CustomData;
-            if (query.Count() != 0 && query.First().Length > 12)
+            DspCommand cmd = commands.FirstOrDefault(c => c.Id == tsg_NoiseLevelCommandId && c.IsCustom);
+            if (cmd != null && cmd.CustomData.Length > 12)
             {
-                return (short)(Math.Round(20 * Math.Log10(Conversions.SFix162Single(query.First()[12]))));
+                return (short)(Math.Round(20 * Math.Log10(Conversions.SFix162Single(cmd.CustomData[12]))));
             }
             return null;
         }
@@ -209,12 +199,10 @@ namespace CyveZo.Algorithm.Palpatine6
         [PropertyDecoderDependencies("Tsg.NoiseLevelCommandId")]
         public static short? TSGNaturalSoundHighGainPerBandDecoder(ReadOnlyCollection<DspCommand> commands, short tsg_NoiseLevelCommandId)
         {
-            IEnumerable<short[]> query = from cmd in commands
-                                         where cmd.Id == tsg_NoiseLevelCommandId && cmd.IsCustom
-                                         select cmd.CustomData;
-            if (query.Count() != 0 && query.First().Length > 13)
+            DspCommand cmd = commands.FirstOrDefault(c => c.Id == tsg_NoiseLevelCommandId && c.IsCustom);
+            if (cmd != null && cmd.CustomData.Length > 13)
             {
-                return (short)(Math.Round(20 * Math.Log10(Conversions.SFix162Single(query.First()[13]))));
+                return (short)(Math.Round(20 * Math.Log10(Conversions.SFix162Single(cmd.CustomData[13]))));
             }
             return null;
         }

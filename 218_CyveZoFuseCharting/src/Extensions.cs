@@ -85,8 +85,8 @@ namespace CyveZo.Fuse.Charting
     {
       if( multiple == 0 ) return 0;
 
-      // For 7 with multiple 5 this is RoundUp(3, 5), which gives 5.
-      return RoundUp( value - multiple + 1, multiple );
+      // For 7 with multiple 5: 7 - 2 = 5.
+      return value - ( value % multiple );
     }
   }
 }

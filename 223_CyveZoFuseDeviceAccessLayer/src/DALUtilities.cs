@@ -500,15 +500,8 @@ namespace CyveZo.Fuse.DeviceAccessLayer
       }
       catch
       {
-        if (channel.Device.IsWireless)
-        {
-          if (!RetryWirelessReadOrWriteLayoutItems(channel, layoutItem, true))
-          {
-            // Rethrows the original exception from the first attempt, not from the retries.
-            throw;
-          }
-        }
-        else
+        // Rethrows the original exception from the first attempt, not from the retries.
+        if (!channel.Device.IsWireless || !RetryWirelessReadOrWriteLayoutItems(channel, layoutItem, true))
         {
           throw;
         }
@@ -523,14 +516,7 @@ namespace CyveZo.Fuse.DeviceAccessLayer
       }
       catch
       {
-        if (channel.Device.IsWireless)
-        {
-          if (!RetryWirelessReadOrWriteLayoutItems(channel, layoutItem, false))
-          {
-            throw;
-          }
-        }
-        else
+        if (!channel.Device.IsWireless || !RetryWirelessReadOrWriteLayoutItems(channel, layoutItem, false))
         {
           throw;
         }

@@ -728,12 +728,16 @@ namespace CyveZo.Fuse.FittingRules
                     SysCurve speechWeightedOffset90 =
                         this.SpeechWeightedOffsets.SpeechWeightedNoise.Offsets.GetCurveByInputLevel(InputLevels.DB80);
 
+                    SysCurve soft = this._Targets.GetCurveByInputLevel(InputLevels.DB50);
+                    SysCurve normal = this._Targets.GetCurveByInputLevel(InputLevels.DB65);
+                    SysCurve loud = this._Targets.GetCurveByInputLevel(InputLevels.DB80);
+
                     // Returns with the speech collection left holding empty curves when an offset
                     // curve or a soft, normal or loud target curve is missing.
                     if (speechWeightedOffset50 == null || speechWeightedOffset70 == null || speechWeightedOffset90 == null || this.localTargets.Count != 3 ||
-                        this._Targets.GetCurveByInputLevel(InputLevels.DB50) == null ||
-                        this._Targets.GetCurveByInputLevel(InputLevels.DB65) == null ||
-                        this._Targets.GetCurveByInputLevel(InputLevels.DB80) == null)
+                        soft == null ||
+                        normal == null ||
+                        loud == null)
                     {
                         return;
                     }
@@ -744,9 +748,9 @@ namespace CyveZo.Fuse.FittingRules
                         double Normal = 0;
                         double Loud = 0;
 
-                        Soft = this._Targets.GetCurveByInputLevel(InputLevels.DB50)[frequency];
-                        Normal = this._Targets.GetCurveByInputLevel(InputLevels.DB65)[frequency];
-                        Loud = this._Targets.GetCurveByInputLevel(InputLevels.DB80)[frequency];
+                        Soft = soft[frequency];
+                        Normal = normal[frequency];
+                        Loud = loud[frequency];
 
                         this._SpeechTargets.GetCurveByInputLevel(InputLevels.DB65)[frequency] = Normal - ((Soft - Normal) *
                                                                       speechWeightedOffset70[frequency] / 20);

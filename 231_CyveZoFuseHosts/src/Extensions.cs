@@ -283,16 +283,14 @@ namespace CyveZo.Fuse.Hosts
 
         /// <summary>
         /// Resets each audiogram's measurement condition and all of its curve points. Curve is an
-        /// array, so its points are reset in place through the local copy.
+        /// array, so its points are reset in place.
         /// </summary>
         public static TToneAudiogram200[] ResetToDefaults(this TToneAudiogram200[] audiograms)
         {
             for (int i = 0; i < audiograms.Length; i++)
             {
-                var audiogram = audiograms[i];
-
                 ResetMeasCondition(ref audiograms[i].MeasCondition);
-                ResetToDefaults(audiogram.Curve);
+                ResetToDefaults(audiograms[i].Curve);
 
             }
             return audiograms;
@@ -302,10 +300,8 @@ namespace CyveZo.Fuse.Hosts
         {
             for (int i = 0; i < audiograms.Length; i++)
             {
-                var audiogram = audiograms[i];
-
                 ResetMeasCondition(ref audiograms[i].MeasCondition);
-                ResetToDefaults(audiogram.Curve);
+                ResetToDefaults(audiograms[i].Curve);
 
             }
             return audiograms;
@@ -315,10 +311,8 @@ namespace CyveZo.Fuse.Hosts
         {
             for (int i = 0; i < audiograms.Length; i++)
             {
-                var audiogram = audiograms[i];
-
                 ResetMeasCondition(ref audiograms[i].MeasCondition);
-                ResetToDefaults(audiogram.Curve);
+                ResetToDefaults(audiograms[i].Curve);
             }
             return audiograms;
         }
@@ -327,10 +321,8 @@ namespace CyveZo.Fuse.Hosts
         {
             for (int i = 0; i < audiograms.Length; i++)
             {
-                var audiogram = audiograms[i];
-
                 ResetMeasCondition(ref audiograms[i].MeasCondition);
-                ResetToDefaults(audiogram.Curve);
+                ResetToDefaults(audiograms[i].Curve);
             }
             return audiograms;
         }
@@ -339,10 +331,8 @@ namespace CyveZo.Fuse.Hosts
         {
             for (int i = 0; i < audiograms.Length; i++)
             {
-                var audiogram = audiograms[i];
-
                 ResetMeasCondition(ref audiograms[i].MeasCondition);
-                ResetToDefaults(audiogram.Curve);
+                ResetToDefaults(audiograms[i].Curve);
             }
             return audiograms;
         }

@@ -313,7 +313,7 @@ namespace CyveZo.Fuse.InSitu
             SysCurve conventional = GetConventionalCurve(side);
             SysCurve insitu = GetInSituACCurve(side);
             // Curves are null when the audiogram is missing, which counts as no choice.
-            return conventional != null && insitu != null && conventional.HasData() && insitu.HasData();
+            return conventional.HasData() && insitu.HasData();
         }
 
         /// <summary>

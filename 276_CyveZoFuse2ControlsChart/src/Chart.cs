@@ -706,7 +706,7 @@ public abstract class Chart : Control, IDisposable
         if (IsChartInitialized)
         {
             StopListeningToCurveChanges(Curves);
-            if (e.OldItems != null) StopListeningToCurveChanges(new ObservableCollection<ICurve>(e.OldItems.OfType<ICurve>()));
+            if (e.OldItems != null) foreach (var c in e.OldItems.OfType<ICurve>()) StopListeningToCurve(c);
 
             if (e.Action.Equals(NotifyCollectionChangedAction.Add) || e.Action.Equals(NotifyCollectionChangedAction.Replace))
             {
@@ -781,13 +781,18 @@ public abstract class Chart : Control, IDisposable
 
             foreach (var curve in curves)
             {
-                if (curve?.CurvePoints != null)
-                {
-                    curve.CurvePoints.CollectionChanged -= OnCurvePointsChanged;
-
-                    StopListeningToCurvePointChanged(curve.CurvePoints);
-                }
+                StopListeningToCurve(curve);
             }
+        }
+    }
+
+    private void StopListeningToCurve(ICurve curve)
+    {
+        if (curve?.CurvePoints != null)
+        {
+            curve.CurvePoints.CollectionChanged -= OnCurvePointsChanged;
+
+            StopListeningToCurvePointChanged(curve.CurvePoints);
         }
     }
 

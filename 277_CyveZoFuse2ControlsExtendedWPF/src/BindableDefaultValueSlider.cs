@@ -7,6 +7,7 @@ using System.Windows.Controls.Primitives;
 using System.Windows.Input;
 using System.Windows.Media;
 using System.Windows.Media.Animation;
+using CyveZo.Fuse3.Bindable;
 using CyveZo.Fuse3.Bindable.WPF;
 using CyveZo.XPlatform.Common;
 
@@ -644,46 +645,25 @@ namespace CyveZo.Fuse2.Controls.Extended.WPF
             // Minimum..Maximum.
             PercentComplete = newValue;
 
-            if (ValueChangedCommand != null)
-            {
-                // The Tag flag chooses what CanExecute and Execute receive: Tag when set,
-                // otherwise the parameter property.
-                if (IsValueChangedCommandParameterTag && ValueChangedCommand.CanExecute(Tag)
-                                                         || !IsValueChangedCommandParameterTag && ValueChangedCommand.CanExecute(ValueChangedCommandParameter))
-                {
-                    ValueChangedCommand.Execute(IsValueChangedCommandParameterTag ? Tag : ValueChangedCommandParameter);
-                }
-            }
+            // The Tag flag chooses what CanExecute and Execute receive: Tag when set,
+            // otherwise the parameter property. Nothing happens when no command is bound.
+            ValueChangedCommand.ExecuteIfCanExecute(IsValueChangedCommandParameterTag ? Tag : ValueChangedCommandParameter);
         }
 
         protected override void OnThumbDragStarted(DragStartedEventArgs e)
         {
             base.OnThumbDragStarted(e);
 
-            if (ThumbDragStartedCommand != null)
-            {
-                // Same pattern: the flag chooses the CanExecute and Execute argument.
-                if (IsThumbDragStartedCommandParameterTag && ThumbDragStartedCommand.CanExecute(Tag)
-                                                               || !IsThumbDragStartedCommandParameterTag && ThumbDragStartedCommand.CanExecute(ThumbDragStartedCommandParameter))
-                {
-                    ThumbDragStartedCommand.Execute(IsThumbDragStartedCommandParameterTag ? Tag : ThumbDragStartedCommandParameter);
-                }
-            }
+            // Same pattern: the flag chooses the CanExecute and Execute argument.
+            ThumbDragStartedCommand.ExecuteIfCanExecute(IsThumbDragStartedCommandParameterTag ? Tag : ThumbDragStartedCommandParameter);
         }
 
         protected override void OnThumbDragCompleted(DragCompletedEventArgs e)
         {
             base.OnThumbDragCompleted(e);
 
-            if (ThumbDragCompletedCommand != null)
-            {
-                // Same pattern: the flag chooses the CanExecute and Execute argument.
-                if (IsThumbDragCompletedCommandParameterTag && ThumbDragCompletedCommand.CanExecute(Tag)
-                                                            || !IsThumbDragCompletedCommandParameterTag && ThumbDragCompletedCommand.CanExecute(ThumbDragCompletedCommandParameter))
-                {
-                    ThumbDragCompletedCommand.Execute(IsThumbDragCompletedCommandParameterTag ? Tag : ThumbDragCompletedCommandParameter);
-                }
-            }
+            // Same pattern: the flag chooses the CanExecute and Execute argument.
+            ThumbDragCompletedCommand.ExecuteIfCanExecute(IsThumbDragCompletedCommandParameterTag ? Tag : ThumbDragCompletedCommandParameter);
         }
 
         /// <summary>
@@ -848,14 +828,7 @@ namespace CyveZo.Fuse2.Controls.Extended.WPF
         /// </summary>
         private void SmallChange()
         {
-            if (SmallChangeCommand != null)
-            {
-                if (IsSmallChangeCommandParameterTag && SmallChangeCommand.CanExecute(Tag)
-                                                     || !IsSmallChangeCommandParameterTag && SmallChangeCommand.CanExecute(SmallChangeCommandParameter))
-                {
-                    SmallChangeCommand.Execute(IsSmallChangeCommandParameterTag ? Tag : SmallChangeCommandParameter);
-                }
-            }
+            SmallChangeCommand.ExecuteIfCanExecute(IsSmallChangeCommandParameterTag ? Tag : SmallChangeCommandParameter);
         }
 
         /// <summary>
@@ -864,14 +837,7 @@ namespace CyveZo.Fuse2.Controls.Extended.WPF
         /// </summary>
         private void LargeChange()
         {
-            if (LargeChangeCommand != null)
-            {
-                if (IsLargeChangeCommandParameterTag && LargeChangeCommand.CanExecute(Tag)
-                                                     || !IsLargeChangeCommandParameterTag && LargeChangeCommand.CanExecute(LargeChangeCommandParameter))
-                {
-                    LargeChangeCommand.Execute(IsLargeChangeCommandParameterTag ? Tag : LargeChangeCommandParameter);
-                }
-            }
+            LargeChangeCommand.ExecuteIfCanExecute(IsLargeChangeCommandParameterTag ? Tag : LargeChangeCommandParameter);
         }
     }
 }

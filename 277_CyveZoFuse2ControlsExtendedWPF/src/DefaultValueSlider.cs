@@ -7,6 +7,7 @@ using System.Windows.Input;
 using System.Windows.Media;
 using System.Windows.Media.Animation;
 
+using CyveZo.Fuse3.Bindable;
 using CyveZo.XPlatform.Common;
 
 namespace CyveZo.Fuse2.Controls.Extended.WPF
@@ -452,45 +453,27 @@ namespace CyveZo.Fuse2.Controls.Extended.WPF
             // Value is passed in here; the PercentComplete setter turns it into a percentage.
             this.PercentComplete = newValue;
 
-            if (this.ValueChangedCommand is not null)
-            {
-                // The IsValueChangedCommandParameterTag flag selects whether CanExecute is given
-                // the control's Tag or ValueChangedCommandParameter.
-                if ((this.IsValueChangedCommandParameterTag && this.ValueChangedCommand.CanExecute(this.Tag)) || (!this.IsValueChangedCommandParameterTag && this.ValueChangedCommand.CanExecute(this.ValueChangedCommandParameter)))
-                {
-                    this.ValueChangedCommand.Execute(this.IsValueChangedCommandParameterTag ? this.Tag : this.ValueChangedCommandParameter);
-                }
-            }
+            // The IsValueChangedCommandParameterTag flag selects whether CanExecute and Execute are
+            // given the control's Tag or ValueChangedCommandParameter. A null command does nothing.
+            this.ValueChangedCommand.ExecuteIfCanExecute(this.IsValueChangedCommandParameterTag ? this.Tag : this.ValueChangedCommandParameter);
         }
 
         protected override void OnThumbDragStarted(DragStartedEventArgs e)
         {
             base.OnThumbDragStarted(e);
 
-            if (this.ThumbDragStartedCommand is not null)
-            {
-                // The Is...Tag flag selects whether CanExecute is checked against the control's
-                // Tag or against the parameter property.
-                if ((this.IsThumbDragStartedCommandParameterTag && this.ThumbDragStartedCommand.CanExecute(this.Tag)) || (!this.IsThumbDragStartedCommandParameterTag && this.ThumbDragStartedCommand.CanExecute(this.ThumbDragStartedCommandParameter)))
-                {
-                    this.ThumbDragStartedCommand.Execute(this.IsThumbDragStartedCommandParameterTag ? this.Tag : this.ThumbDragStartedCommandParameter);
-                }
-            }
+            // The Is...Tag flag selects whether CanExecute and Execute are given the control's
+            // Tag or the parameter property. A null command does nothing.
+            this.ThumbDragStartedCommand.ExecuteIfCanExecute(this.IsThumbDragStartedCommandParameterTag ? this.Tag : this.ThumbDragStartedCommandParameter);
         }
 
         protected override void OnThumbDragCompleted(DragCompletedEventArgs e)
         {
             base.OnThumbDragCompleted(e);
 
-            if (this.ThumbDragCompletedCommand is not null)
-            {
-                // The Is...Tag flag selects whether CanExecute is checked against the control's
-                // Tag or against the parameter property.
-                if ((this.IsThumbDragCompletedCommandParameterTag && this.ThumbDragCompletedCommand.CanExecute(this.Tag)) || (!this.IsThumbDragCompletedCommandParameterTag && this.ThumbDragCompletedCommand.CanExecute(this.ThumbDragCompletedCommandParameter)))
-                {
-                    this.ThumbDragCompletedCommand.Execute(this.IsThumbDragCompletedCommandParameterTag ? this.Tag : this.ThumbDragCompletedCommandParameter);
-                }
-            }
+            // The Is...Tag flag selects whether CanExecute and Execute are given the control's
+            // Tag or the parameter property. A null command does nothing.
+            this.ThumbDragCompletedCommand.ExecuteIfCanExecute(this.IsThumbDragCompletedCommandParameterTag ? this.Tag : this.ThumbDragCompletedCommandParameter);
         }
 
         protected override void OnIncreaseSmall()
@@ -661,15 +644,9 @@ namespace CyveZo.Fuse2.Controls.Extended.WPF
         /// </summary>
         private void SmallChange()
         {
-            if (this.SmallChangeCommand is not null)
-            {
-                // The Is...Tag flag selects whether CanExecute is checked against the control's
-                // Tag or against the parameter property.
-                if ((this.IsSmallChangeCommandParameterTag && this.SmallChangeCommand.CanExecute(this.Tag)) || (!this.IsSmallChangeCommandParameterTag && this.SmallChangeCommand.CanExecute(this.SmallChangeCommandParameter)))
-                {
-                    this.SmallChangeCommand.Execute(this.IsSmallChangeCommandParameterTag ? this.Tag : this.SmallChangeCommandParameter);
-                }
-            }
+            // The Is...Tag flag selects whether CanExecute and Execute are given the control's
+            // Tag or the parameter property. A null command does nothing.
+            this.SmallChangeCommand.ExecuteIfCanExecute(this.IsSmallChangeCommandParameterTag ? this.Tag : this.SmallChangeCommandParameter);
         }
 
         /// <summary>
@@ -678,15 +655,9 @@ namespace CyveZo.Fuse2.Controls.Extended.WPF
         /// </summary>
         private void LargeChange()
         {
-            if (this.LargeChangeCommand is not null)
-            {
-                // The Is...Tag flag selects whether CanExecute is checked against the control's
-                // Tag or against the parameter property.
-                if ((this.IsLargeChangeCommandParameterTag && this.LargeChangeCommand.CanExecute(this.Tag)) || (!this.IsLargeChangeCommandParameterTag && this.LargeChangeCommand.CanExecute(this.LargeChangeCommandParameter)))
-                {
-                    this.LargeChangeCommand.Execute(this.IsLargeChangeCommandParameterTag ? this.Tag : this.LargeChangeCommandParameter);
-                }
-            }
+            // The Is...Tag flag selects whether CanExecute and Execute are given the control's
+            // Tag or the parameter property. A null command does nothing.
+            this.LargeChangeCommand.ExecuteIfCanExecute(this.IsLargeChangeCommandParameterTag ? this.Tag : this.LargeChangeCommandParameter);
         }
     }
 }

@@ -171,6 +171,7 @@ namespace CyveZo.Fuse2.Controls.Extended.WPF
             // Guideline collections exist only when snapping is on; every later Add is guarded by
             // the same flag.
             DoubleCollection xGuidelines = snapsToDevicePixels ? new DoubleCollection() : null; DoubleCollection yGuidelines = snapsToDevicePixels ? new DoubleCollection() : null;
+            int majorTickStep = Math.Max(1, (int)MajorTickFrequency);
             if (Placement == TickBarPlacement.Left || Placement == TickBarPlacement.Right)
             {
                 double tickFrequency = TickFrequency;
@@ -229,7 +230,7 @@ namespace CyveZo.Fuse2.Controls.Extended.WPF
                         // 10, offsets 10.0 and 12.5 both truncate to a multiple of 10 only at 10,
                         // but an offset of 10.9 would also count as major. A MajorTickFrequency
                         // below 1 is treated as 1.
-                        Math.DivRem((int)tickOffset, Math.Max(1, (int)MajorTickFrequency), out int remainder);
+                        Math.DivRem((int)tickOffset, majorTickStep, out int remainder);
                         if (remainder == 0)
                         {
                             dc.DrawLine(majorTickPen, new Point(startPoint.X, drawingY), new Point(startPoint.X + MajorTickLength, drawingY));
@@ -283,7 +284,7 @@ namespace CyveZo.Fuse2.Controls.Extended.WPF
                     while (tickOffset < valueRange)
                     {
                         double drawingX = tickOffset * scale + startPoint.X;
-                        Math.DivRem((int)tickOffset, Math.Max(1, (int)MajorTickFrequency), out int remainder);
+                        Math.DivRem((int)tickOffset, majorTickStep, out int remainder);
                         if (remainder == 0)
                         {
                             dc.DrawLine(majorTickPen, new Point(drawingX, startPoint.Y), new Point(drawingX, startPoint.Y + tickSign * MajorTickLength));

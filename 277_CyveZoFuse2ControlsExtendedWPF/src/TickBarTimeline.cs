@@ -300,6 +300,7 @@ namespace CyveZo.Fuse2.Controls.Extended.WPF
 			DoubleCollection xGuide = (snapping) ? new DoubleCollection() : null;
 			DoubleCollection yGuide = (snapping) ? new DoubleCollection() : null;
 
+			int majorTickStep = Math.Max(1, (Int32)MajorTickFrequency);
 			if (Placement == TickBarPlacement.Left || Placement == TickBarPlacement.Right)
 				{
 				double tickFrequency = TickFrequency;
@@ -345,7 +346,7 @@ namespace CyveZo.Fuse2.Controls.Extended.WPF
 						// Both operands are truncated to integers. With TickFrequency 1 and
 						// MajorTickFrequency 7, major ticks fall at offsets 7, 14 and 21. A
 						// frequency of 7.9 acts as 7, and an offset of 7.5 counts as 7.
-						quotient = (Int32)tickOffset % Math.Max(1, (Int32)MajorTickFrequency);
+						quotient = (Int32)tickOffset % majorTickStep;
 						if (quotient == 0)
 							{
               dc.DrawLine(majorPen, new Point(startPoint.X, physicalOffset), new Point(startPoint.X + MajorTickLength, physicalOffset));
@@ -399,7 +400,7 @@ namespace CyveZo.Fuse2.Controls.Extended.WPF
 
 						Int32 quotient;
 						// The same integer truncation applies here as in the vertical loop.
-						quotient = (Int32)tickOffset % Math.Max(1, (Int32)MajorTickFrequency);
+						quotient = (Int32)tickOffset % majorTickStep;
 						if (quotient == 0)
 							{
 							dc.DrawLine(majorPen, new Point(physicalOffset, startPoint.Y), new Point(physicalOffset, startPoint.Y + MajorTickLength));

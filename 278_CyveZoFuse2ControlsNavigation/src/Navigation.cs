@@ -290,9 +290,8 @@ namespace CyveZo.Fuse2.Controls.Navigation
 				}
 				else
 				{
-					// With no previous item the caret gets a fresh TranslateTransform, because
-					// AnimateCarrot casts RenderTransform to TranslateTransform to read the start
-					// position.
+					// With no previous item the caret starts from X = 0: a fresh TranslateTransform
+					// drops any offset an earlier AnimateCarrot call (e.g. from UpdateScroller) left.
 					_SelectionCarrot.RenderTransform = new TranslateTransform();
 				}
 

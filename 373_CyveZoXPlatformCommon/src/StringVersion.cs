@@ -13,16 +13,6 @@ namespace CyveZo.XPlatform.Common
     [JsonConverter(typeof(StringVersionConverterAttribute))]
     public class StringVersion
     {
-        #region private members
-
-        /// <summary>
-        /// Each instance takes a fresh number from this counter.
-        /// </summary>
-        private static int _NextId;
-        private readonly int _Id;
-
-        #endregion
-
         #region public properties
 
         public string Name { get; private set; }
@@ -39,8 +29,6 @@ namespace CyveZo.XPlatform.Common
 
         public StringVersion(string fullname) : this()
         {
-            _Id = ++_NextId;
-
             // On a null or empty input FullName, Name and Version all stay null.
             if (String.IsNullOrEmpty(fullname))
                 return;

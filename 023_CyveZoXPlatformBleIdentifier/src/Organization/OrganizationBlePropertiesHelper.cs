@@ -11,24 +11,10 @@ namespace CyveZo.XPlatform.BleIdentifier.Organization
     /// <inheritdoc />
     public class OrganizationBlePropertiesHelper: IOrganizationBlePropertiesHelper
     {
-        /// <summary>
-        /// Set by each ReadOrganizationBleProperties call and read when the property lists are
-        /// built. Null means every value is listed.
-        /// </summary>
-        private Organizations? _currentOrganization;
-
-        private readonly object _organizationLock = new object();
-
         /// <inheritdoc />
         public IOrganizationBleProperties ReadOrganizationBleProperties(Organizations? organization)
         {
-            // Must be assigned before building the result, because the filters below read this
-            // field instead of taking a parameter.
-            lock (_organizationLock)
-            {
-                _currentOrganization = organization;
-                return ReadOrganizationInformation();
-            }
+            return ReadOrganizationInformation(organization);
         }
 
         /// <summary>
@@ -41,34 +27,34 @@ namespace CyveZo.XPlatform.BleIdentifier.Organization
             return value.GetAttribute<TargetOrganizationAttribute>();
         }
 
-        private IOrganizationBleProperties ReadOrganizationInformation()
+        private IOrganizationBleProperties ReadOrganizationInformation(Organizations? organization)
         {
             return new OrganizationBleProperties
             {
-                Organization = _currentOrganization,
-                Brands = GetEnumsMatchingOrganization<Brand>(BrandHelper.BrandsDisplayLookUp),
+                Organization = organization,
+                Brands = GetEnumsMatchingOrganization<Brand>(BrandHelper.BrandsDisplayLookUp, organization),
                 HardwarePlatforms = GetEnumsMatchingOrganization<HardwarePlatform>(HardwarePlatformHelper
-                    .HardwarePlatformsDisplayLookUp),
+                    .HardwarePlatformsDisplayLookUp, organization),
                 WirelessConfigurations = GetEnumsMatchingOrganization<WirelessConfiguration>(
-                    WirelessHelper.WirelessConfigurationDisplayLookUp),
+                    WirelessHelper.WirelessConfigurationDisplayLookUp, organization),
                 MicrophoneConfigurations = GetEnumsMatchingOrganization<MicrophoneConfiguration>(
-                    MicrophoneConfigurationHelper.MicrophoneConfigurationDisplayLookUp),
-                BatterySizes = GetEnumsMatchingOrganization<BatterySize>(BatterySizeHelper.BatterySizesDisplayLookUp),
-                AlgoPackages = GetEnumsMatchingOrganization<AlgoPackage>(AlgorithmPlatformHelper.AlgoPackagesDisplayLookUp),
-                PricePoints = GetEnumsMatchingOrganization<PricePoint>(PricePointHelper.PricePointsDisplayLookUp),
+                    MicrophoneConfigurationHelper.MicrophoneConfigurationDisplayLookUp, organization),
+                BatterySizes = GetEnumsMatchingOrganization<BatterySize>(BatterySizeHelper.BatterySizesDisplayLookUp, organization),
+                AlgoPackages = GetEnumsMatchingOrganization<AlgoPackage>(AlgorithmPlatformHelper.AlgoPackagesDisplayLookUp, organization),
+                PricePoints = GetEnumsMatchingOrganization<PricePoint>(PricePointHelper.PricePointsDisplayLookUp, organization),
                 DeviceConfigurations =
-                    GetEnumsMatchingOrganization<DeviceConfiguration>(DevicePowerLevelHelper.DevicePowerLevelsDisplayLookUp),
-                FormFactors = GetEnumsMatchingOrganization<FormFactor>(FormfactorHelper.FormFactorsDisplayLookUp),
-                ModelExtensions = GetEnumsMatchingOrganization<ModelExtension>(ModelExtensionHelper.ModelExtensionDisplayLookUp),
+                    GetEnumsMatchingOrganization<DeviceConfiguration>(DevicePowerLevelHelper.DevicePowerLevelsDisplayLookUp, organization),
+                FormFactors = GetEnumsMatchingOrganization<FormFactor>(FormfactorHelper.FormFactorsDisplayLookUp, organization),
+                ModelExtensions = GetEnumsMatchingOrganization<ModelExtension>(ModelExtensionHelper.ModelExtensionDisplayLookUp, organization),
                 BrandTypes = GetBrandTypes()
             };
         }
 
         /// <summary>
         /// Returns a deferred query. Filtering and display-name lookup run only when the caller
-        /// enumerates it, using the organization that _currentOrganization held when this was called.
+        /// enumerates it, using the organization passed in. Null means every value is listed.
         /// </summary>
-        private IEnumerable<BleProperty<T>> GetEnumsMatchingOrganization<T>(IDictionary<T, string> displayNames) where T : struct
+        private IEnumerable<BleProperty<T>> GetEnumsMatchingOrganization<T>(IDictionary<T, string> displayNames, Organizations? organization) where T : struct
         {
             // The struct constraint alone admits non-enum types, so this is checked at run time.
             if (!(typeof(T).GetTypeInfo()).IsEnum)
@@ -76,7 +62,6 @@ namespace CyveZo.XPlatform.BleIdentifier.Organization
                 throw new ArgumentException("T must be an enumerated type");
             }
 
-            var organization = _currentOrganization;
             var result = Enum.GetValues(typeof(T)).Cast<T>()
                 .Select(x =>
                     new

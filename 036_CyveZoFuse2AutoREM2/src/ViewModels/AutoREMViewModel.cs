@@ -410,13 +410,9 @@ namespace CyveZo.Fuse2.AutoREM2.ViewModels
             CloseCommand = new DelegateCommand(async () => await Close(), CanClose).
                 ObservesProperty(() => IsBusy);
             NavigateCommand = new DelegateCommand(NavigateToFineTuning);
-            // A CompositeCommand can execute only when every registered command can, so Save and
-            // Close is enabled only at Adjust Gain when not busy.
-            CompositeCommand saveAndCloseCommand = new CompositeCommand();
-            saveAndCloseCommand.RegisterCommand(new DelegateCommand(async () => { await Save(); NavigateToFineTuning(); }, CanSave).
+            SaveAndCloseCommand = new DelegateCommand(async () => { await Save(); NavigateToFineTuning(); }, CanSave).
                 ObservesProperty(() => CurrentStep).
-                ObservesProperty(() => IsBusy));
-            SaveAndCloseCommand = saveAndCloseCommand;
+                ObservesProperty(() => IsBusy);
         }
 
         private void UpdateNavigationProperties()

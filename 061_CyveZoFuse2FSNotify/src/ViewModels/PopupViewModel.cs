@@ -901,11 +901,7 @@ namespace CyveZo.Fuse2.FSNotify.ViewModels
             // progress. A signed-out user reloads only when a web update poll is due.
             if (IsSignedIn)
             {
-                if (IsDownloadActive || _IsUpdatingMessage)
-                {
-                    _Timer?.Start();
-                }
-                else
+                if (!IsDownloadActive && !_IsUpdatingMessage)
                 {
                     _Logger?.Log("Loading updates started", Category.Info);
 

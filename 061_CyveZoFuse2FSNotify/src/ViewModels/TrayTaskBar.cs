@@ -216,7 +216,6 @@ namespace CyveZo.Fuse2.FSNotify.ViewModels
             popup.HorizontalOffset = 0.0;
             popup.VerticalOffset = 0.0;
 
-            Point popupPointPixel = popupContent.PointToScreen(new Point(0,0));
             Size popupSizePixel = ElementPixelsSize(popupContent);
 
             double halfPopupWidthPixel = popupSizePixel.Width / 2;

@@ -358,7 +358,7 @@ namespace DRANOZA.Patients.StandAlone.SQL
             }
             finally
             {
-                SetCulture(cultureBackup);
+                CultureInfo.CurrentCulture = cultureBackup;
                 CultureInfo.CurrentUICulture = uiCultureBackup;
                 CultureInfo.DefaultThreadCurrentCulture = defaultCultureBackup;
                 CultureInfo.DefaultThreadCurrentUICulture = defaultUICultureBackup;

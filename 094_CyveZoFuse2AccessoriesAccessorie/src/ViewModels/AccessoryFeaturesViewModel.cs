@@ -138,7 +138,7 @@ namespace CyveZo.Fuse2.Accessories.Accessories.ViewModels
 
             // This first value also requires that no teleaudiology session is active; later
             // refreshes through UpdateCanModify apply the same check.
-            CanModify = _SessionHandler.CanModifySession && !_SessionHandler.IsTAInSession;
+            UpdateCanModify();
         }
 
         public override void Dispose()

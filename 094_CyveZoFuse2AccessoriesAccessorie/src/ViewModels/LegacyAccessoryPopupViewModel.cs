@@ -666,7 +666,7 @@ namespace CyveZo.Fuse2.Accessories.Accessories.ViewModels
                         // the selection, and accChannel stays 0 if none matches.
                         for (int i = 0; i < Streamers.Accessories.Count; i++)
                         {
-                            if (Streamers.Accessories[i] == accessory || Streamers.Accessories[i].Channel == accessory.Channel)
+                            if (Streamers.Accessories[i].Channel == accessory.Channel)
                             {
                                 Streamers.SelectedAccessory = Streamers.Accessories[i];
                                 SelectedWirelessAccessories = Streamers;

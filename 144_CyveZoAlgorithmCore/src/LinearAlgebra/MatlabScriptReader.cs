@@ -76,7 +76,8 @@ namespace CyveZo.Algorithm.Core.LinearAlgebra
         /// </summary>
         private string FindVariable(string variable)
         {
-            var lines = from s in _lines where Regex.IsMatch(s, @"(^|[^\w.])" + Regex.Escape(variable.Trim()) + @"\s*=") select s;
+            var assignment = new Regex(@"(^|[^\w.])" + Regex.Escape(variable.Trim()) + @"\s*=");
+            var lines = from s in _lines where assignment.IsMatch(s) select s;
             var linesList = lines as IList<string> ?? lines.ToList();
 
             #region Get all lines where the expression/variable is in the start

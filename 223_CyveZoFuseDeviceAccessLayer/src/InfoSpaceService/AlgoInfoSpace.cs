@@ -315,20 +315,6 @@ namespace CyveZo.Fuse.DeviceAccessLayer.InfoSpaceService
            return CurvesFromByteArray(dataItem, index);
        }
 
-       public static Curve GetCurveFromByteArrayProgramIndex(byte[] dataItem, int programIndex)
-       {
-           Curve curve = null;
-           // Parses the block at offset 0 and picks the curve at programIndex. An index of 3 or
-           // more, or beyond the stored count, throws.
-           Curve[] curves = CurvesFromByteArray(dataItem);
-           if (curves != null)
-           {
-               curve = curves[programIndex];
-           }
-           return curve;
-
-       }
-
        /// <summary>
        /// Unknown property names are ignored. Null curves store an all-zero block, which reads back
        /// as null.

@@ -319,9 +319,6 @@ namespace CyveZo.Fuse.DeviceManager.UI.ViewModels
             {
                 SelectedConfigurationIndex = defautSelectionIndex; // this handles the default value
             }
-            // Always restarts the delay, even when the callback above has just started one;
-            // InitializeAnimationTimer drops any earlier timer first, so only one tick follows.
-            InitializeAnimationTimer();
 
         }
         ///<summary>

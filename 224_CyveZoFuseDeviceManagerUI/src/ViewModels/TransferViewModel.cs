@@ -186,7 +186,7 @@ namespace CyveZo.Fuse.DeviceManager.UI.ViewModels
             for (var i = 0; i < slots.Count; i++)
             {
                 var ps = slots[i];
-                if (ps.IsAutoProgram && !(ps.IsAvailable && ps.AutoProgramType == "Magnet"))
+                if (!IsShownAsRow(ps))
                     continue;
                 if (shown == rowIndex)
                     return i;
@@ -194,6 +194,12 @@ namespace CyveZo.Fuse.DeviceManager.UI.ViewModels
             }
             return slots.Count;
         }
+
+        /// <summary>
+        /// Whether SetAvailablePrograms gives the slot a row: every normal slot, and an auto slot
+        /// only when it is an available Magnet program.
+        /// </summary>
+        private static bool IsShownAsRow(ProgramSlot ps) => !ps.IsAutoProgram || (ps.IsAvailable && ps.AutoProgramType == "Magnet");
 
         private bool ShowProgramChildren(TransferSettingProgram tsp)
         {
@@ -334,16 +340,10 @@ namespace CyveZo.Fuse.DeviceManager.UI.ViewModels
                 // other auto slot is dropped by the continue.
                 if (ps.IsAutoProgram)
                 {
-                    pKey = String.Concat("A", counter);
-                    if (ps.IsAvailable && ps.AutoProgramType == "Magnet")
-                    {
-                        dKey = StringService.GetStringValueByID("6968");
-                    }
-                    else
-                    {
-                        dKey = pKey;
+                    if (!IsShownAsRow(ps))
                         continue;
-                    }
+                    pKey = String.Concat("A", counter);
+                    dKey = StringService.GetStringValueByID("6968");
                 }
 
                 // A slot with no current environment is listed as None. ShowProgramChildren then

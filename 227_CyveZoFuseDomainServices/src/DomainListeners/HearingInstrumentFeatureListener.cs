@@ -45,10 +45,6 @@ namespace CyveZo.Fuse.DomainServices.DomainListeners
 		// Attach and Dictachables
 		// ----
 		private readonly Dictionary<EarSide, PropertyChangedEventHandler> _Handlers = new Dictionary<EarSide, PropertyChangedEventHandler>();
-		/// <summary>
-		/// Holds the most recently attached feature; each ear's feature is kept in _FeatureCaches.
-		/// </summary>
-		private IFeature _FeatureCache;
 		private readonly Dictionary<EarSide, IFeature> _FeatureCaches = new Dictionary<EarSide, IFeature>();
 
 		private void Attach(EarSide side)
@@ -60,20 +56,20 @@ namespace CyveZo.Fuse.DomainServices.DomainListeners
 			// on a parent change.
 			if (SessionReference.GetActiveProduct(side).HIFeatures.ContainsKey(_FeatureId))
 			{
-				_FeatureCache = SessionReference.GetActiveProduct(side).HIFeatures[_FeatureId];
-				_FeatureCaches[side] = _FeatureCache;
+				var feature = SessionReference.GetActiveProduct(side).HIFeatures[_FeatureId];
+				_FeatureCaches[side] = feature;
 				// Any property change on the feature is reported, not only its value.
-				_FeatureCache.PropertyChanged += _Handlers[side];
+				feature.PropertyChanged += _Handlers[side];
 			}
 		}
 
 		private void Detach(EarSide side)
 		{
-			if (_FeatureCaches.ContainsKey(side) && _FeatureCaches[side] != null && _Handlers.ContainsKey(side) && _Handlers[side] != null)
+			IFeature feature;
+			if (_FeatureCaches.TryGetValue(side, out feature) && feature != null && _Handlers.ContainsKey(side) && _Handlers[side] != null)
 			{
-				_FeatureCaches[side].PropertyChanged -= _Handlers[side];
+				feature.PropertyChanged -= _Handlers[side];
 				_FeatureCaches.Remove(side);
-				_FeatureCache      = null;
 			}
 		}
 

@@ -51,11 +51,6 @@ namespace CyveZo.Fuse.DomainServices.DomainListeners
 		// Attach and Dictachables
 		// ----
 		private readonly Dictionary<EarSide, PropertyChangedEventHandler> _Handlers = new Dictionary<EarSide, PropertyChangedEventHandler>();
-		/// <summary>
-		/// Holds the feature of the last ear attached; each ear's own feature is kept in
-		/// _CachedFeatures so that it can be detached on its own.
-		/// </summary>
-		private IFeature _CachedFeature;
 		private readonly Dictionary<EarSide, IFeature> _CachedFeatures = new Dictionary<EarSide, IFeature>();
 
 		private void Attach(EarSide side)
@@ -66,9 +61,9 @@ namespace CyveZo.Fuse.DomainServices.DomainListeners
 			Domain.Features features = SessionReference.GetActiveProduct(side).CurrentProgram.Environment.Features;
 			if (features.ContainsKey(_FeatureId))
 			{
-				_CachedFeature = features[_FeatureId];
-				_CachedFeatures[side] = _CachedFeature;
-				_CachedFeature.PropertyChanged += _Handlers[side];
+				var feature = features[_FeatureId];
+				_CachedFeatures[side] = feature;
+				feature.PropertyChanged += _Handlers[side];
 			}
 		}
 
@@ -79,7 +74,6 @@ namespace CyveZo.Fuse.DomainServices.DomainListeners
 			{
 				feature.PropertyChanged -= _Handlers[side];
 				_CachedFeatures.Remove(side);
-				if (_CachedFeature == feature) _CachedFeature = null;
 			}
 		}
 

@@ -18,8 +18,8 @@ namespace CyveZo.Fuse.UI.ExpressFit.Views
     public partial class ExpressFitDialog : RoundedDialog
     {
         /// <summary>
-        /// Created in SetWindowSize when the initial state parameter is available, and otherwise in
-        /// the constructor, so UpdateWindowSize always has it.
+        /// Created in the constructor whether or not the initial state parameter is available, so
+        /// UpdateWindowSize always has it.
         /// </summary>
         private ConnectionWindowSizes _ConnectionWindowSize;
         /// <summary>
@@ -71,17 +71,15 @@ namespace CyveZo.Fuse.UI.ExpressFit.Views
             // handled.
             AnimationCompleted += ExpressFitDialog_AnimationCompleted;
 
+            _ConnectionWindowSize = new ConnectionWindowSizes(sizeAdjustment);
+
             // We need initial state to set inital window size
             if (ExpressFitDialogViewModel != null && ExpressFitDialogViewModel.ExpressFitViewModel != null && ExpressFitDialogViewModel.ExpressFitViewModel.ConnectionDialogViewModel != null &&
                 ExpressFitDialogViewModel.ExpressFitViewModel.ConnectionDialogViewModel.CurrentConnectionViewModelStateParameter != null)
             {
                 // Sizing needs the first connection state; without it the window keeps its XAML
                 // size until the first state change.
-                SetWindowSize(ExpressFitDialogViewModel.ExpressFitViewModel.ConnectionDialogViewModel.CurrentConnectionViewModelStateParameter.ConnectionState, expressFitWindowState, sizeAdjustment);
-            }
-            else
-            {
-                _ConnectionWindowSize = new ConnectionWindowSizes(sizeAdjustment);
+                SetWindowSize(ExpressFitDialogViewModel.ExpressFitViewModel.ConnectionDialogViewModel.CurrentConnectionViewModelStateParameter.ConnectionState, expressFitWindowState);
             }
 
             // Session is dereferenced here unguarded; a null session fails after the view models
@@ -105,13 +103,11 @@ namespace CyveZo.Fuse.UI.ExpressFit.Views
         }
         
         /// <summary>
-        /// sizeAdjustment is a struct copy, so overwriting Width here does not touch the caller's
-        /// value.
+        /// Uses the _ConnectionWindowSize created in the constructor.
         /// </summary>
-        private void SetWindowSize(ConnectionViewModelStates initialState, ExpressFitWindowState expressFitWindowState , Size sizeAdjustment)
+        private void SetWindowSize(ConnectionViewModelStates initialState, ExpressFitWindowState expressFitWindowState)
         {
 
-            _ConnectionWindowSize = new ConnectionWindowSizes(sizeAdjustment);
             Size windowSize = _ConnectionWindowSize.GetWindowSize(initialState);
             Width = windowSize.Width;
             Height = windowSize.Height;

@@ -223,17 +223,13 @@ namespace CyveZo.Fuse.UI.FittingControls.ViewModels
                 // side whose product changed is released first and then rebuilt.
                 if (e.PropertyName == nameof(_Session.ActiveProductRight) && RightSideViewModel != null)
                 {
-                    ToggleEventListnersForRightEar(false);
-                    RightSideViewModel.Dispose();
-                    RightSideViewModel = null;
+                    ReleaseRightSide();
                     HasRightDataAvailable = false;
                 }
 
                 if (e.PropertyName == nameof(_Session.ActiveProductLeft) && LeftSideViewModel != null)
                 {
-                    ToggleEventListnersForLeftEar(false);
-                    LeftSideViewModel.Dispose();
-                    LeftSideViewModel = null;
+                    ReleaseLeftSide();
                     HasLeftDataAvailable = false;
                 }
 
@@ -331,6 +327,29 @@ namespace CyveZo.Fuse.UI.FittingControls.ViewModels
                     }
                 }
             }
+        }
+
+        /// <summary>
+        /// Takes the right side's listeners off, disposes its view model and clears the property.
+        /// Callers check that RightSideViewModel is not null.
+        /// </summary>
+        private void ReleaseRightSide()
+        {
+            // Listeners must come off while the side view model is still set, because the
+            // toggle methods do nothing once the property is null.
+            ToggleEventListnersForRightEar(false);
+            RightSideViewModel.Dispose();
+            RightSideViewModel = null;
+        }
+
+        /// <summary>
+        /// Left-side twin of ReleaseRightSide.
+        /// </summary>
+        private void ReleaseLeftSide()
+        {
+            ToggleEventListnersForLeftEar(false);
+            LeftSideViewModel.Dispose();
+            LeftSideViewModel = null;
         }
 
         /// <summary>
@@ -528,24 +547,12 @@ namespace CyveZo.Fuse.UI.FittingControls.ViewModels
 
             if (RightSideViewModel != null)
             {
-                // Listeners must come off while the side view model is still set, because the
-                // toggle methods do nothing once the property is null.
-                ToggleEventListners(EarSide.RIGHT_EAR, false);
-
-                // Call Dispose method on right side
-                RightSideViewModel.Dispose();
-
-                RightSideViewModel = null;
+                ReleaseRightSide();
             }
 
             if (LeftSideViewModel != null)
             {
-                ToggleEventListners(EarSide.LEFT_EAR, false);
-
-                // Call Dispose method on left side
-                LeftSideViewModel.Dispose();
-
-                LeftSideViewModel = null;
+                ReleaseLeftSide();
             }
 
             // The session subscription is removed last. After Dispose, Session_PropertyChanged no

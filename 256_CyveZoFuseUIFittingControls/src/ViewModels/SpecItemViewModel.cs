@@ -157,21 +157,14 @@ namespace CyveZo.Fuse.UI.FittingControls.ViewModels
                 {
                     // Keeps only specifications whose SpecType equals the selected preference
                     // value's ID and that are not test-mode entries; query execution is deferred
-                    // until Count() and ToList() run it.
+                    // until ToList() runs it.
                     var specs = from Specification spec in BindedProduct.Specifications
                                 where valueSelected.ID == spec.SpecType && spec.IsTestModeSpec == false
                                 select spec;
 
-                    // When no specification matches the chosen standard, SpecItems is set to an
-                    // empty list, so the view shows no entries for the standard picked before.
-                    if (specs != null && specs.Count() > 0)
-                    {
-                        SpecItems = specs.ToList<Specification>();
-                    }
-                    else
-                    {
-                        SpecItems = new List<Specification>();
-                    }
+                    // When no specification matches the chosen standard, ToList() gives an empty
+                    // list, so the view shows no entries for the standard picked before.
+                    SpecItems = specs.ToList<Specification>();
                 }
             }
             catch (Exception exc)

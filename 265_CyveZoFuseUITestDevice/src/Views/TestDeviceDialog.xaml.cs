@@ -60,12 +60,11 @@ namespace CyveZo.Fuse.UI.TestDevice.Views
 
             AnimationCompleted += TestDeviceDialog_AnimationCompleted;
 
-            // _ConnectionWindowSize is created here whether or not this guard passes, so any later
-            // state change reaches UpdateWindowSize with a size table.
+            // _ConnectionWindowSize is created before this guard, whether or not it passes, so any
+            // later state change reaches UpdateWindowSize with a size table.
+            _ConnectionWindowSize = new ConnectionWindowSizes(sizeAdjustment);
             if (TestDeviceViewModel != null && TestDeviceViewModel.ConnectionDialogViewModel != null && TestDeviceViewModel.ConnectionDialogViewModel.CurrentConnectionViewModelStateParameter != null)
-                SetWindowSize(TestDeviceViewModel.ConnectionDialogViewModel.CurrentConnectionViewModelStateParameter.ConnectionState, sizeAdjustment);
-            else
-                _ConnectionWindowSize = new ConnectionWindowSizes(sizeAdjustment);
+                SetWindowSize(TestDeviceViewModel.ConnectionDialogViewModel.CurrentConnectionViewModelStateParameter.ConnectionState);
         }
 
         #endregion
@@ -129,9 +128,8 @@ namespace CyveZo.Fuse.UI.TestDevice.Views
         /// Width and Height are set directly here with no animation, because the window is not
         /// shown yet.
         /// </summary>
-        private void SetWindowSize(ConnectionViewModelStates initialState, Size sizeAdjustment)
+        private void SetWindowSize(ConnectionViewModelStates initialState)
         {
-            _ConnectionWindowSize = new ConnectionWindowSizes(sizeAdjustment);
             Size appWindowSize = _ConnectionWindowSize.GetWindowSize(initialState);
 
             this.Width = appWindowSize.Width;

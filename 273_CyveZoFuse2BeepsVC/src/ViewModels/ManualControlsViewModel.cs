@@ -719,7 +719,7 @@ namespace CyveZo.Fuse2.BeepsVC.ViewModels
                 // Blocks the caller until the instrument write and device sync finish;
                 // SetInstrumentFeature does nothing while initialization or data loading is in
                 // progress, so values set during setup only update the view model.
-                Task.Run(() => SetInstrumentFeature(EarSide.Right, "MaxVolDecreaseHI", _LowRangeVolumeRight)).Wait();
+                SetInstrumentFeatureAndWait(EarSide.Right, "MaxVolDecreaseHI", _LowRangeVolumeRight);
 
                 // VolumeRangeInSyncProcess stops the mirrored setter on the other side from
                 // writing back to this side, which would otherwise recurse without end.
@@ -757,7 +757,7 @@ namespace CyveZo.Fuse2.BeepsVC.ViewModels
                     _LowRangeVolumeLeft -= 1;
                 }
 
-                Task.Run(() => SetInstrumentFeature(EarSide.Left, "MaxVolDecreaseHI", _LowRangeVolumeLeft)).Wait();
+                SetInstrumentFeatureAndWait(EarSide.Left, "MaxVolDecreaseHI", _LowRangeVolumeLeft);
 
                 // Mirrors the value to the right side only when volume is synchronized; the flag
                 // keeps the right setter from echoing it back.
@@ -796,7 +796,7 @@ namespace CyveZo.Fuse2.BeepsVC.ViewModels
                     _HighRangeVolumeRight = _LowRangeVolumeRight + 1;
                 }
 
-                Task.Run(() => SetInstrumentFeature(EarSide.Right, "MaxVolIncreaseHI", _HighRangeVolumeRight)).Wait();
+                SetInstrumentFeatureAndWait(EarSide.Right, "MaxVolIncreaseHI", _HighRangeVolumeRight);
 
                 if (InitializationFinished && IsVolumeSynchronized && !VolumeRangeInSyncProcess)
                 {
@@ -832,7 +832,7 @@ namespace CyveZo.Fuse2.BeepsVC.ViewModels
                     _HighRangeVolumeLeft = LowRangeVolumeLeft + 1;
                 }
 
-                Task.Run(() => SetInstrumentFeature(EarSide.Left, "MaxVolIncreaseHI", _HighRangeVolumeLeft)).Wait();
+                SetInstrumentFeatureAndWait(EarSide.Left, "MaxVolIncreaseHI", _HighRangeVolumeLeft);
 
                 if (InitializationFinished && IsVolumeSynchronized && !VolumeRangeInSyncProcess)
                 {
@@ -3381,6 +3381,13 @@ namespace CyveZo.Fuse2.BeepsVC.ViewModels
                 await _Session.SynchronizeWithDevice();
             }
         }
+
+        /// <summary>
+        /// Runs SetInstrumentFeature on the thread pool and blocks the caller until the write and
+        /// the device sync finish.
+        /// </summary>
+        private void SetInstrumentFeatureAndWait(EarSide side, string featureID, object featureValue)
+            => Task.Run(() => SetInstrumentFeature(side, featureID, featureValue)).Wait();
 
         private void EnableDisablePushButton(EarSide side, bool enable)
         {

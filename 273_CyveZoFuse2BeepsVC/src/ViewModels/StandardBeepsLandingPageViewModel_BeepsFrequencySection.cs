@@ -17,14 +17,13 @@ namespace CyveZo.Fuse2.BeepsVC.ViewModels
         // Allows creating the Beeps Frequency Section according to the connected devices.
         private void CreateBeepsFrequencySection()
         {
-            // The core works only on the values passed in and returns a record, so it can be run
-            // on its own. This method copies the results onto the page.
+            // The fields are set first because the core reads _LeftBeepsFrequency through
+            // RemoveNucleusBeepIfNeeded -> IsBimodalSetAsValue. The core returns the same two
+            // features, and this method copies the rest of its result onto the page.
             _LeftBeepsFrequency = GetBeepsFrequency(_LeftFeatures);
             _RightBeepsFrequency = GetBeepsFrequency(_RightFeatures);
             var result = CreateBeepsFrequencySectionCore(_LeftFeatures, _RightFeatures, _Session, StringService);
 
-            _LeftBeepsFrequency = result.LeftBeepsFrequency;
-            _RightBeepsFrequency = result.RightBeepsFrequency;
             IsBeepsFrequencyEnabled = result.IsBeepsFrequencyEnabled;
             StandardBeepsFrequencyComboBoxOptions = result.ComboBoxOptions;
             StandardBeepsFrequency = result.SelectedFrequency;

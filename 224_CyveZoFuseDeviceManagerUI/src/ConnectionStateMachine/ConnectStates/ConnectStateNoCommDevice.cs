@@ -49,7 +49,6 @@ namespace CyveZo.Fuse.DeviceManager.UI.ConnectionStateMachine.ConnectStates
                 else if (StateMachine.FrameworkController.DeviceManager.FittingDongleGetType() == _Airlink1Type)
                 {
                     // A type-1 adapter reporting no version is treated as no device at all.
-                    _WarningState = WarningStates.NoCommDeviceFound;
                     result = false;
                 }
 

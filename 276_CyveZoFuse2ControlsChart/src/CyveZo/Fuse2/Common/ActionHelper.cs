@@ -19,20 +19,7 @@ namespace CyveZo.Fuse2.Common
 				return;
 			}
 
-			// Timer fires once after interval ms; Timeout.Infinite disables repeating, so each
-			// request runs its function at most once.
-			Timer timer = null;
-			timer = new Timer(state =>
-			{
-				// A later request or Dispose replaces or clears _Timer, so a callback already queued
-				// skips the function.
-				if (Interlocked.CompareExchange(ref _Timer, null, timer) != timer) return;
-
-				timer.Dispose();
-				function?.Invoke(param).Await();
-			}, null, Timeout.Infinite, Timeout.Infinite);
-			_Timer = timer;
-			timer.Change(interval, Timeout.Infinite);
+			Schedule(interval, () => function?.Invoke(param).Await());
 		}
 
 		/// <summary>
@@ -43,13 +30,26 @@ namespace CyveZo.Fuse2.Common
 			_Timer?.Dispose();
 			_Timer = null;
 
+			Schedule(interval, () => action(param));
+		}
+
+		/// <summary>
+		/// Creates the timer disarmed, stores it in _Timer, then arms it, so the callback always
+		/// sees its own timer in the field. run is called on the timer's thread-pool thread.
+		/// </summary>
+		private void Schedule(int interval, Action run)
+		{
+			// Timer fires once after interval ms; Timeout.Infinite disables repeating, so each
+			// request runs its function at most once.
 			Timer timer = null;
 			timer = new Timer(state =>
 			{
+				// A later request or Dispose replaces or clears _Timer, so a callback already queued
+				// skips the function.
 				if (Interlocked.CompareExchange(ref _Timer, null, timer) != timer) return;
 
 				timer.Dispose();
-				action(param);
+				run();
 			}, null, Timeout.Infinite, Timeout.Infinite);
 			_Timer = timer;
 			timer.Change(interval, Timeout.Infinite);

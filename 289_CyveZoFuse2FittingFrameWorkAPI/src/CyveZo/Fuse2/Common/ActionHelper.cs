@@ -20,16 +20,8 @@ namespace CyveZo.Fuse2.Common
                 await (function?.Invoke(param) ?? Task.CompletedTask);
             else
             {
-                // Period -1 fires once; the function's task is not awaited here.
-                Timer timer = null;
-                timer = new Timer(_ =>
-                {
-                    if (Interlocked.CompareExchange(ref _Timer, null, timer) != timer) return;
-                    timer.Dispose();
-                    function?.Invoke(param);
-                }, null, -1, -1);
-                _Timer = timer;
-                timer.Change(interval, -1);
+                // The function's task is not awaited here.
+                Schedule(interval, () => function?.Invoke(param));
             }
         }
 
@@ -38,12 +30,21 @@ namespace CyveZo.Fuse2.Common
             _Timer?.Dispose();
             _Timer = null;
 
+            Schedule(interval, () => action(param));
+        }
+
+        /// <summary>
+        /// Creates the timer disarmed, stores it in _Timer, then arms it. Period -1 fires once, and
+        /// run is skipped when a later request or Dispose has replaced or cleared _Timer.
+        /// </summary>
+        private void Schedule(int interval, Action run)
+        {
             Timer timer = null;
-            timer = new Timer(s =>
+            timer = new Timer(_ =>
             {
                 if (Interlocked.CompareExchange(ref _Timer, null, timer) != timer) return;
                 timer.Dispose();
-                action(param);
+                run();
             }, null, -1, -1);
             _Timer = timer;
             timer.Change(interval, -1);

@@ -14,7 +14,6 @@ namespace CyveZo.Fuse2.Common
         {
             _Timer?.Dispose();
             _Timer = null;
-            Timer timer = null;
             // Set interval to 0 for immediate execution when necessary (e.g. app exit)
             if (interval <= 0)
             {
@@ -24,21 +23,8 @@ namespace CyveZo.Fuse2.Common
             }
             else
             {
-                timer = new System.Threading.Timer(Callback, null, System.Threading.Timeout.Infinite, System.Threading.Timeout.Infinite);
-                _Timer = timer;
-                timer.Change(interval, System.Threading.Timeout.Infinite);
-            }
-            void Callback(object s)
-            {
-                // A call or Dispose that replaces or nulls the field before the timer fires stops
-                // this callback from running.
-                if (Interlocked.CompareExchange(ref _Timer, null, timer) != timer)
-                {
-                    return; //Debouce timer may already be cancelled by dispatcher
-                }
-                timer.Dispose();
                 // Runs on a thread-pool thread, not the caller's context.
-                function?.Invoke(param).Await();
+                Schedule(interval, () => function?.Invoke(param).Await());
             }
         }
 
@@ -48,18 +34,29 @@ namespace CyveZo.Fuse2.Common
             _Timer = null;
             // A zero interval still goes through the timer here, firing almost at once on the
             // thread pool.
+            Schedule(interval, () => action.Invoke(param));
+        }
+
+        /// <summary>
+        /// Creates the timer disarmed, stores it in _Timer, then arms it. run is called on the
+        /// timer's thread-pool thread.
+        /// </summary>
+        private void Schedule(int interval, Action run)
+        {
             Timer timer = null;
             timer = new System.Threading.Timer(Callback, null, System.Threading.Timeout.Infinite, System.Threading.Timeout.Infinite);
             _Timer = timer;
             timer.Change(interval, System.Threading.Timeout.Infinite);
             void Callback(object s)
             {
+                // A call or Dispose that replaces or nulls the field before the timer fires stops
+                // this callback from running.
                 if (Interlocked.CompareExchange(ref _Timer, null, timer) != timer)
                 {
                     return; //Debouce timer may already be cancelled by dispatcher
                 }
                 timer.Dispose();
-                action.Invoke(param);
+                run();
             }
         }
 
