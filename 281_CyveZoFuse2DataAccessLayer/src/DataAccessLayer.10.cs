@@ -576,12 +576,12 @@ namespace CyveZo.Fuse2.DataAccessLayer
                             }
                             case "GainHandleMid":
                             {
-                                prod.GainHandleMax = gainHandleVal;
+                                prod.GainHandleMid = gainHandleVal;
                                 break;
                             }
                             case "GainHandleMin":
                             {
-                                prod.GainHandleMax = gainHandleVal;
+                                prod.GainHandleMin = gainHandleVal;
                                 break;
                             }
                         }
