@@ -234,10 +234,10 @@ namespace CyveZo.Fuse2.DataAccessLayer
                         }
                         else if (masterProductMarketingFeature.FeatureID == "PreviousGenerationAccessories")
                         {
-                            // This looks at the full master list, not at the features chosen for
-                            // this product. The result is true whenever any of the listed Unite
-                            // ids exists in that list.
-                            needsMarketingFeature &= HasMarketingFeature(allMasterProductFeatures, "UniteTV", "UniteMiniMicrophone", "UnitePhoneClipPlus", "UniteRemoteControl");
+                            // This looks at the features already chosen for this product. The
+                            // result is true whenever any of the listed Unite ids exists in that
+                            // list.
+                            needsMarketingFeature &= HasMarketingFeature(marketingFeatures, "UniteTV", "UniteMiniMicrophone", "UnitePhoneClipPlus", "UniteRemoteControl");
                         }
                         else if (masterProductMarketingFeature.FeatureID == "DigitalVC")
                         {
