@@ -161,7 +161,7 @@ namespace CyveZo.Fuse2.DataAccessLayer
                 // Check if market creation is success.
                 bool doesOldContainProducts =
                     oldMarket?.Families is not null &&
-                    !oldMarket.Families.Any(f => f.Products.Any(p=>p.IsLegacy && (p.DisplayMode == ProductSelectionDisplayMode.VisibleNonActive || p.DisplayMode == ProductSelectionDisplayMode.NotVisibleActive)));
+                    oldMarket.Families.Any(f => f.Products.Any(p=>p.IsLegacy && (p.DisplayMode == ProductSelectionDisplayMode.VisibleNonActive || p.DisplayMode == ProductSelectionDisplayMode.NotVisibleActive)));
                 // Legacy families are merged only when the old market loaded and none of its
                 // legacy products is VisibleNonActive or NotVisibleActive; despite its name,
                 // doesOldContainProducts is true when such a product exists, and then nothing is
