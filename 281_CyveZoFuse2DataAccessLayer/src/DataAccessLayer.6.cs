@@ -113,8 +113,8 @@ namespace CyveZo.Fuse2.DataAccessLayer
                         }
                     }
                     // NonWireless-restricted features are taken for rechargeable devices and also
-                    // for wireless ones.
-                    if (deviceOptions.HasFlag(CyveZo.XPlatform.Common.DeviceOptions.Rechargable) || product.IsWireless)
+                    // for non-wireless ones.
+                    if (deviceOptions.HasFlag(CyveZo.XPlatform.Common.DeviceOptions.Rechargable) || !product.IsWireless)
                     {
                         tempList = productMelodyFeatures.Where(mf => (int)mf.FeatureRestriction == (int)CyveZo.XPlatform.Common.FeatureRestrictionType.NonWireless).ToList();
                         if (tempList != null)
