@@ -108,10 +108,10 @@ namespace CyveZo.Fuse2.DataAccessLayer
                     break;
                 case CyveZo.Fuse3.Shared.Common.ProductSupport.SupportsCrosTx:
                     p.IsCrosTxSupported = IsCROSAvailable ? value : false;
-                    // CrosTx power levels are stripped when CROS transmit support ends up true.
-                    // This differs from the MaRIE branch, which strips on false. Keep each
+                    // CrosTx power levels are stripped when CROS transmit support ends up false,
+                    // in the same way as the MaRIE branch. Keep each
                     // condition in step with its own configuration.
-                    if (p.IsCrosTxSupported == true)
+                    if (p.IsCrosTxSupported == false)
                         RemoveConfigurationIfNeeded(p, DeviceConfiguration.CrosTx);
                     break;
                 case CyveZo.Fuse3.Shared.Common.ProductSupport.SupportsAccelerometer:
