@@ -98,6 +98,7 @@ namespace CyveZo.Fuse2.DataAccessLayer
                     rFeatures = new List<Feature>();
                     foreach (ProductMultiButtonFeature mbf in multiButtonFeatures)
                     {
+                        List<ProductFeatureValue> originalFeatureValues = mbf.FeatureValues?.ToList();
                         if ((int)product.AlgoPackage >= MinimumSpdAlgoPackage)
                         {
                             // Values whose price-point filter does not match the product are
@@ -105,9 +106,8 @@ namespace CyveZo.Fuse2.DataAccessLayer
                             // builds FeatureValue entries for them. ToList is needed because the
                             // source list is changed in the next step.
                             List<ProductFeatureValue> filteredoutFeatureValues = mbf.FeatureValues?.Where(fv => !FilterHelpers.FilterMatches(fv.lPP, product.lPP)).ToList();
-                            // The removal mutates the source feature's value list in place, so
-                            // later loads that reuse the same ProductMultiButtonFeature instance
-                            // no longer see these values.
+                            // The removal mutates the source feature's value list in place; the
+                            // full list is put back once this feature has been processed.
                             filteredoutFeatureValues?.ForEach(filteredoutFeatureValue => { mbf.FeatureValues.Remove(filteredoutFeatureValue); });
                         }
 
@@ -194,6 +194,12 @@ namespace CyveZo.Fuse2.DataAccessLayer
                         }
 
 
+
+                        if (originalFeatureValues != null && mbf.FeatureValues != null)
+                        {
+                            mbf.FeatureValues.Clear();
+                            originalFeatureValues.ForEach(originalFeatureValue => mbf.FeatureValues.Add(originalFeatureValue));
+                        }
 
                         rFeatures.Add(multiButtonFeature);
                     }
@@ -289,10 +295,10 @@ namespace CyveZo.Fuse2.DataAccessLayer
                 {
                     List<Feature> multiButtonFeatures = new List<Feature>();
                     // LoadMultiButtonFeatures returns null when the globals or the button list are
-                    // missing, and AddRange then throws ArgumentNullException.
-                    multiButtonFeatures.AddRange(LoadMultiButtonFeatures(product, FeatureRestrictionType.PERSIST));
+                    // missing; an empty list is added in that case.
+                    multiButtonFeatures.AddRange(LoadMultiButtonFeatures(product, FeatureRestrictionType.PERSIST) ?? new List<Feature>());
 
-                    multiButtonFeatures.AddRange(LoadMultiButtonFeatures(product, FeatureRestrictionType.NON_PERSIST));
+                    multiButtonFeatures.AddRange(LoadMultiButtonFeatures(product, FeatureRestrictionType.NON_PERSIST) ?? new List<Feature>());
                     if (multiButtonFeatures != null && multiButtonFeatures.Count > 0)
                     {
                         // Only the first matching device kind is handled: multi-button before
