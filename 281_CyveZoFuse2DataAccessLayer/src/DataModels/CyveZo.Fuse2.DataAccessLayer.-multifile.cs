@@ -267,7 +267,7 @@ namespace CyveZo.Fuse2.DataAccessLayer.DataModels
                             where g.Count() > 1
                             select g) select p).ToList().ForEach(f =>
                     {
-                        MarketingFeature removeline = MarketingFeatures.Find(x => x.FeatureID.Contains(f.Key));
+                        MarketingFeature removeline = MarketingFeatures.Find(x => x.FeatureID == f.Key);
                         if (removeline != null)
                         {
                             MarketingFeatures.Remove(removeline);
