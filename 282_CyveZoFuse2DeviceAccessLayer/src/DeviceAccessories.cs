@@ -176,7 +176,11 @@ namespace CyveZo.Fuse2.DeviceAccessLayer
                 {
                     if (accessory != null && accessory.IsEnabled && accessory.PairingAction == AccessoryPairingAction.IsCleared)
                     {
-                        clearedAccessories.Add(ConvertToJALLERIXAccessoryType(accessory).Type);
+                        var convertedAccessory = ConvertToJALLERIXAccessoryType(accessory);
+                        if (convertedAccessory != null)
+                        {
+                            clearedAccessories.Add(convertedAccessory.Type);
+                        }
                     }
                 }
             }
@@ -1223,14 +1227,18 @@ namespace CyveZo.Fuse2.DeviceAccessLayer
         }
 
         /// <summary>
-        /// Discoveries of type None are ignored. A type with no conversion gives null, and reading
-        /// its Type then throws.
+        /// Discoveries of type None are ignored. A type with no conversion gives null and is
+        /// ignored as well.
         /// </summary>
         private void HearingInstrument_AccessoryDiscoveredHandler(object sender, AccessoryDiscoveredEventArgs e)
         {
             if (e.Accessory.AccessoryType != RatatoskAccessoryType.Unknown)
             {
                 var accessory = ConvertToJALLERIXAccessoryType(e.Accessory);
+                if (accessory == null)
+                {
+                    return;
+                }
                 if (accessory.Type == FuseAccessoryType.BleTvStreamer1 || accessory.Type == FuseAccessoryType.BleSpouseMicrophone1)
                 {
                     CyveZoLogger.Instance.Log($"BLEPairing:: >>> BLE Accessory Discovered! Type={accessory.Type}, SerialNumber={accessory.SerialNumber}, Name={accessory.BleDeviceName}");
