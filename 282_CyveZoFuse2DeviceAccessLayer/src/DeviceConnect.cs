@@ -433,8 +433,8 @@ namespace CyveZo.Fuse2.DeviceAccessLayer
                     ).ConfigureAwait(false);
                     
                     // If the command gives back null or some other type, cloudIdentityData is null
-                    // here and this line throws.
-                    bleAddress = cloudIdentityData.BluetoothAddress.ConvertToByteArray();
+                    // here and bleAddress stays null.
+                    bleAddress = cloudIdentityData?.BluetoothAddress.ConvertToByteArray();
                 }
                 
                 // Get BleAuthenticationToken
