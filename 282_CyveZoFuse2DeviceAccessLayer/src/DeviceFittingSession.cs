@@ -99,9 +99,15 @@ namespace CyveZo.Fuse2.DeviceAccessLayer
                 // The monitor is paused while the interface initialises, so USB events caused by
                 // that step are not passed on as plug or unplug events.
                 CommunicationDevicesMonitor.Pause();
-                // Wait for initialize to complete before we continue even if initializing takes a long time.             
-                await DeviceCommunicator.Initialize(FittingSession).ConfigureAwait(false);
-                CommunicationDevicesMonitor.Resume();
+                try
+                {
+                    // Wait for initialize to complete before we continue even if initializing takes a long time.             
+                    await DeviceCommunicator.Initialize(FittingSession).ConfigureAwait(false);
+                }
+                finally
+                {
+                    CommunicationDevicesMonitor.Resume();
+                }
 
                 await DeviceCommunicator.Detect(node=>{ deviceDetectedAction.Invoke(node);},expectedNodes, detectTimeout, isExactDetect,multiDetectMaxRetryCount).ConfigureAwait(false);
             }
