@@ -378,12 +378,15 @@ namespace CyveZo.Fuse2.DeviceAccessLayer
                 }
 
                 
-                // One curve is returned per requested curve, indexed into the device array. The
-                // device array must therefore hold at least newGains.Count entries, and it must
-                // not be null.
+                // One curve is returned per requested curve, indexed into the device array. When
+                // the device array is null or shorter, only the curves it holds are returned.
                 int j = 0;
                 foreach (DomainCurve domainCurve in newGains)
                 {
+                    if (compressorGain == null || j >= compressorGain.Length)
+                    {
+                        break;
+                    }
                     Ratatosk.Numeric.Curve ratatoskCurve = compressorGain[j];
                     DomainCurve convertedDomainCurve = CreateDomainCurveFromRatatoskCurve(ratatoskCurve, CurveType.Gain, GetInputLevelBasedOnCurveIndex(j));
                     returnedGains.Add(convertedDomainCurve);
