@@ -637,6 +637,7 @@ internal class DeviceMonitor : DeviceHandler, IDeviceMonitor
 
     DEVICE_NOTIFY_SUBSCRIBE_PARAMETERS _Recipient;
     IntPtr _RecipientPointer;
+    IntPtr _DeviceNotifyHandle;
 
     private void SubscribeToDeviceNotify()
     {
@@ -653,18 +654,25 @@ internal class DeviceMonitor : DeviceHandler, IDeviceMonitor
         _RecipientPointer = System.Runtime.InteropServices.Marshal.AllocHGlobal(System.Runtime.InteropServices.Marshal.SizeOf(_Recipient));
         System.Runtime.InteropServices.Marshal.StructureToPtr(_Recipient, _RecipientPointer, false);
 
-        // The registration handle written to deviceNotify is kept only in this local.
+        // The registration handle written to deviceNotify is kept so UnsubscribeToDeviceNotify can unregister it.
         NativeMethods.PowerRegisterSuspendResumeNotification(DeviceNotifyCallbackFlag, ref _Recipient, ref deviceNotify);
+        _DeviceNotifyHandle = deviceNotify;
 
         SystemEvents.PowerModeChanged += SystemEvents_PowerModeChanged;
     }
 
     /// <summary>
-    /// Clearing the callback does not unregister it with the system; after the memory is freed,
-    /// only the cleared field stands between a late notification and the old callback.
+    /// The registration is removed with the system before the callback is cleared and the
+    /// memory is freed.
     /// </summary>
     private void UnsubscribeToDeviceNotify()
     {
+        if (_DeviceNotifyHandle != IntPtr.Zero)
+        {
+            NativeMethods.PowerUnregisterSuspendResumeNotification(_DeviceNotifyHandle);
+            _DeviceNotifyHandle = IntPtr.Zero;
+        }
+
         _Recipient.Callback = null;
 
         if (_RecipientPointer != IntPtr.Zero)

@@ -1,8 +1,8 @@
 /*
  * Stand-in for the Windows power-management library (powrprof.dll), which only Windows has.
- * It exports the one function that 388's NativeMethods imports: a registration for suspend and
- * resume notifications. It keeps the recipient and hands back a registration handle; this
- * machine has no power events, so the callback is never called.
+ * It exports the registration for suspend and resume notifications that 388's NativeMethods
+ * imports and the unregistration 282's DeviceMonitor imports. It keeps the recipient and hands
+ * back a registration handle; this machine has no power events, so the callback is never called.
  */
 typedef struct
 {
@@ -22,5 +22,16 @@ unsigned int PowerRegisterSuspendResumeNotification(unsigned int flags, DEVICE_N
 
     registered = *recipient;
     *registrationHandle = &registered;
+    return 0; /* ERROR_SUCCESS */
+}
+
+unsigned int PowerUnregisterSuspendResumeNotification(void *registrationHandle)
+{
+    if (registrationHandle != &registered)
+    {
+        return 87; /* ERROR_INVALID_PARAMETER */
+    }
+
+    registered.Callback = 0;
     return 0; /* ERROR_SUCCESS */
 }
