@@ -112,7 +112,7 @@ namespace CyveZo.Fuse2.DeviceAccessLayer
 							// example, with a 40-byte consent entry and 100 bytes of data, 60
 							// bytes are copied into the start of an audiogram buffer of
 							// audiogram.Size; any remaining bytes stay zero.
-							var length = newData.Length - sizeUsed;
+							var length = Math.Min(newData.Length - sizeUsed, (int)audiogram.Size);
 							Buffer.BlockCopy(newData, sizeUsed, audiogramBytes, 0, length);
 							audiogram.Value = audiogramBytes;
 						}
