@@ -295,7 +295,7 @@ namespace CyveZo.Fuse2.DeviceAccessLayer
                 {
                     // On a platform whose name starts with "C6" the mute flag comes only from that
                     // check. Otherwise it follows the per-side rule.
-                    bool shouldMuteWhenStartingProgram = DeviceDetect.GetFittingSessionNode(side)?.Platform?.Name.StartsWith("C6") ?? ShouldMuteWhenStartingProgram(side);
+                    bool shouldMuteWhenStartingProgram = DeviceDetect.GetFittingSessionNode(side)?.Platform?.Name.StartsWith("C6") == true || ShouldMuteWhenStartingProgram(side);
 
                     for (int attempt = 0; attempt < 2; attempt++)
                     {
@@ -1961,13 +1961,13 @@ namespace CyveZo.Fuse2.DeviceAccessLayer
                 for (int i = 0; i < delta; i++)
                 {
                     // The new index follows the highest normal index (1 to 4). If no normal index
-                    // is positive, it follows the highest accessory index. Max throws on an empty
-                    // selection.
-                    int maxIndex = curCollection.Where(x => x.ProgramIndex <= 4).Max(x => x.ProgramIndex);
+                    // is positive, it follows the highest accessory index. An empty selection
+                    // counts as 0.
+                    int maxIndex = curCollection.Where(x => x.ProgramIndex <= 4).Max(x => (int?)x.ProgramIndex) ?? 0;
 
                     if (maxIndex <= 0)
                     {
-                        maxIndex = curCollection.Where(x => x.ProgramIndex > 4).Max(x => x.ProgramIndex);
+                        maxIndex = curCollection.Where(x => x.ProgramIndex > 4).Max(x => (int?)x.ProgramIndex) ?? 0;
                     }
                     CreateProgram(side, maxIndex + 1);
                 }
