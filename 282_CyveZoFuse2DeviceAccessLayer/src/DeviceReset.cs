@@ -100,9 +100,8 @@ namespace CyveZo.Fuse2.DeviceAccessLayer
                 EarSide detectedSide = await DetectDevices(sideToDetect, wirelessOnlySerialLeft, wirelessOnlySerialRight);
 
                 // Authentication tokens are set and a connection is made only when exactly the
-                // requested sides were found. A partial detection leaves rc at
-                // DeviceInformationValidating, so the finally block still records sideToDetect as
-                // connected.
+                // requested sides were found. A partial detection sets a failure status, so the
+                // finally block clears the connected side.
                 if (detectedSide == sideToDetect)
                 {
                     if (sideToDetect.ContainsSide(EarSide.Right))
@@ -112,6 +111,10 @@ namespace CyveZo.Fuse2.DeviceAccessLayer
                         DeviceConnect.SetAuthenticationToken(EarSide.Left, authenticationTokenLeft);
 
                     rc = await DeviceConnect.ConnectAsync(EarSide.None, EarSide.None, EarSide.None, null).ConfigureAwait(false);
+                }
+                else
+                {
+                    rc = CommunicationStatusMessage.ValidationInterruptedByUnknownError;
                 }
             }
             catch (System.Exception ex)
