@@ -1502,7 +1502,7 @@ namespace CyveZo.Fuse2.DeviceAccessLayer
             {
                 if (RightHearingInstrument != null && clearFittingSessionInstrument)
                 {
-                    await ClearHearingInstrument(EarSide.Right, disposeDeviceSessionInstrument).ConfigureAwait(false);
+                    await ClearHearingInstrument(EarSide.Right, false, disposeDeviceSessionInstrument).ConfigureAwait(false);
                 }
 
                 RightHearingInstrument = hearingInstrument;
@@ -1511,7 +1511,7 @@ namespace CyveZo.Fuse2.DeviceAccessLayer
             {
                 if (LeftHearingInstrument != null && clearFittingSessionInstrument)
                 {
-                    await ClearHearingInstrument(EarSide.Left, disposeDeviceSessionInstrument).ConfigureAwait(false);
+                    await ClearHearingInstrument(EarSide.Left, false, disposeDeviceSessionInstrument).ConfigureAwait(false);
                 }
 
                 LeftHearingInstrument = hearingInstrument;
