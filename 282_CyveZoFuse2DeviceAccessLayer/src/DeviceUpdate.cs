@@ -409,7 +409,7 @@ namespace CyveZo.Fuse2.DeviceAccessLayer
 						// The component is found by the full name from GetDeviceOSString. No match
 						// gives a null version rather than an error.
 						var FirmwareAndConfigurationVersions = hi.Program?.BlackboardComponents?.FirstOrDefault(b => b.Name == deviceOSString);
-						var FirmwareRevisionBlackboardProperty = FirmwareAndConfigurationVersions?.Blackboard.Properties.ContainsKey("FirmwareRevision") == true ? hi.Program.Blackboard.Properties["FirmwareRevision"] : null;
+						var FirmwareRevisionBlackboardProperty = FirmwareAndConfigurationVersions?.Blackboard.Properties.ContainsKey("FirmwareRevision") == true ? FirmwareAndConfigurationVersions.Blackboard.Properties["FirmwareRevision"] : null;
 						crypticVersion = FirmwareRevisionBlackboardProperty?.Value?.ToString();
 					}
 				}
