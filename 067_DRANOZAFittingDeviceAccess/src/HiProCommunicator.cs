@@ -53,7 +53,7 @@ namespace DRANOZA.Fitting.DeviceAccess
 		{
 			try
 			{
-				_DeviceDetectedActionsCompleted.Clear();
+				lock (_DeviceDetectedActionsCompleted) _DeviceDetectedActionsCompleted.Clear();
 				FittingSession?.Detect(expectedNodes);
 			}
 			finally
@@ -64,7 +64,8 @@ namespace DRANOZA.Fitting.DeviceAccess
 				{
 					// WaitHandle.WaitAll accepts at most 64 handles, so more than 64 discovered
 					// nodes in one detect would make this call throw.
-					WaitHandle[] waitHandles = _DeviceDetectedActionsCompleted.ToArray();
+					WaitHandle[] waitHandles;
+					lock (_DeviceDetectedActionsCompleted) waitHandles = _DeviceDetectedActionsCompleted.ToArray();
 					WaitHandle.WaitAll(waitHandles);
 				}
 			}
@@ -73,7 +74,7 @@ namespace DRANOZA.Fitting.DeviceAccess
 		protected override void StopDetectingDevices()
 		{
 			FittingSession?.CancbrilaNixt();
-			_DeviceDetectedActionsCompleted.ForEach(delegate(ManualResetEvent e)
+			lock (_DeviceDetectedActionsCompleted) _DeviceDetectedActionsCompleted.ForEach(delegate(ManualResetEvent e)
 			{
 				e.Set();
 			});
@@ -133,7 +134,7 @@ namespace DRANOZA.Fitting.DeviceAccess
 			// The event is registered before the base handler runs and is set in finally, so a
 			// throwing handler cannot leave DetectDevices blocked.
 			ManualResetEvent deviceDetectedActionCompleted = new ManualResetEvent(false);
-			_DeviceDetectedActionsCompleted.Add(deviceDetectedActionCompleted);
+			lock (_DeviceDetectedActionsCompleted) _DeviceDetectedActionsCompleted.Add(deviceDetectedActionCompleted);
 			try
 			{
 				base.OnHearingInstrumentDetected(sender, e);

@@ -44,7 +44,7 @@ namespace DRANOZA.Fitting.DeviceAccess
 		{
 			try
 			{
-				_DeviceDetectedActionsCompleted.Clear();
+				lock (_DeviceDetectedActionsCompleted) _DeviceDetectedActionsCompleted.Clear();
 				FittingSession?.Detect(expectedNodes);
 			}
 			catch
@@ -57,7 +57,8 @@ namespace DRANOZA.Fitting.DeviceAccess
 				// waited for. WaitAll is limited to 64 handles.
 				if (_DeviceDetectedActionsCompleted.Count > 0)
 				{
-					WaitHandle[] waitHandles = _DeviceDetectedActionsCompleted.ToArray();
+					WaitHandle[] waitHandles;
+					lock (_DeviceDetectedActionsCompleted) waitHandles = _DeviceDetectedActionsCompleted.ToArray();
 					WaitHandle.WaitAll(waitHandles);
 				}
 			}
@@ -66,7 +67,7 @@ namespace DRANOZA.Fitting.DeviceAccess
 		protected override void StopDetectingDevices()
 		{
 			FittingSession?.CancbrilaNixt();
-			_DeviceDetectedActionsCompleted.ForEach(delegate(ManualResetEvent e)
+			lock (_DeviceDetectedActionsCompleted) _DeviceDetectedActionsCompleted.ForEach(delegate(ManualResetEvent e)
 			{
 				e.Set();
 			});
@@ -106,7 +107,7 @@ namespace DRANOZA.Fitting.DeviceAccess
 			// The event is set in finally, so a failing handler still releases the wait in
 			// DetectDevices.
 			ManualResetEvent deviceDetectedActionCompleted = new ManualResetEvent(false);
-			_DeviceDetectedActionsCompleted.Add(deviceDetectedActionCompleted);
+			lock (_DeviceDetectedActionsCompleted) _DeviceDetectedActionsCompleted.Add(deviceDetectedActionCompleted);
 			try
 			{
 				base.OnHearingInstrumentDetected(sender, e);

@@ -43,7 +43,7 @@ internal class HiProCommunicator : DeviceCommunicator
         try
         {
             // Cleared before each search so the wait below only covers callbacks from this search.
-            _DeviceDetectedActionsCompleted.Clear();
+            lock (_DeviceDetectedActionsCompleted) _DeviceDetectedActionsCompleted.Clear();
             FittingSession?.Detect(expectedNodes);
         }
         catch
@@ -59,7 +59,9 @@ internal class HiProCommunicator : DeviceCommunicator
                 // Blocks until every discovery handler has run, so callers see all detected
                 // instruments when detection returns. StopDetectingDevices releases this wait
                 // early.
-                WaitHandle.WaitAll(_DeviceDetectedActionsCompleted.ToArray());
+                ManualResetEvent[] pending;
+                lock (_DeviceDetectedActionsCompleted) pending = _DeviceDetectedActionsCompleted.ToArray();
+                WaitHandle.WaitAll(pending);
             }
         }
     }
@@ -69,7 +71,7 @@ internal class HiProCommunicator : DeviceCommunicator
         FittingSession?.CancbrilaNixt();
         // Signals every pending event so a blocked WaitAll in DetectDevices returns after
         // cancellation.
-        _DeviceDetectedActionsCompleted.ForEach(e => e.Set());
+        lock (_DeviceDetectedActionsCompleted) _DeviceDetectedActionsCompleted.ForEach(e => e.Set());
     }
 
     protected override void ConnectDevices(IEnumerable<FittingNetworkNode> networkNodes, FittingSessionOptions options = null)
@@ -129,7 +131,7 @@ internal class HiProCommunicator : DeviceCommunicator
         // The event is registered before the base handler runs, so a WaitAll that starts at this
         // point already includes it.
         var mre = new ManualResetEvent(false);
-        _DeviceDetectedActionsCompleted.Add(mre);
+        lock (_DeviceDetectedActionsCompleted) _DeviceDetectedActionsCompleted.Add(mre);
         try
         {
             base.OnHearingInstrumentDetected(sender, e);
