@@ -85,14 +85,20 @@ namespace DRANOZA.Fitting.DeviceAccess
 			{
 				_BeepTask = Task.Run(delegate
 				{
-					// Detection is paused around the beep and resumed afterwards. Nodes that
-					// cannot authenticate or are in DFU mode get no beep, but still take the 500
-					// ms delay.
+					// Detection is paused around the beep and resumed afterwards, even if Beep
+					// throws. Nodes that cannot authenticate or are in DFU mode get no beep, but
+					// still take the 500 ms delay.
 					if (_FittingDongle != null && node != null && node.CanAuthenticate && node.Mode != FittingNetworkNodeMode.Dfu)
 					{
 						_FittingDongle.PauseDetect();
-						_FittingDongle.Beep(node);
-						_FittingDongle.ResumeDetect();
+						try
+						{
+							_FittingDongle.Beep(node);
+						}
+						finally
+						{
+							_FittingDongle.ResumeDetect();
+						}
 					}
 					Task.Delay(500).Wait();
 				});

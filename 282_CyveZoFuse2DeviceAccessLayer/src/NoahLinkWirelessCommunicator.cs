@@ -82,11 +82,17 @@ internal class NoahLinkWirelessCommunicator : DeviceCommunicator
                     // in Dfu mode.
                     if (node is not null && node.CanAuthenticate && node.Mode is not FittingNetworkNodeMode.Dfu)
                     {
-                        // Detection is paused around the beep and resumed afterwards. If Beep
-                        // throws, ResumeDetect is skipped.
+                        // Detection is paused around the beep and resumed afterwards, even if Beep
+                        // throws.
                         _FittingDongle.PauseDetect();
-                        _FittingDongle.Beep(node);
-                        _FittingDongle.ResumeDetect();
+                        try
+                        {
+                            _FittingDongle.Beep(node);
+                        }
+                        finally
+                        {
+                            _FittingDongle.ResumeDetect();
+                        }
                     }
                 }
                 catch (Exception e)
