@@ -224,17 +224,17 @@ namespace CyveZo.Fuse2.DeviceAccessLayer
             // empty string.
             if (HcpIdType == HcpIdType.HexString)
             {
-                // Zero bytes are dropped, so a short ID padded with zeros comes back without its
-                // padding, as do any zero bytes inside the ID.
-                var hcpIdBytes = _Data.HcpId.Take(ID_SIZE).Where(b=>b != 0x0).ToArray();
+                // Trailing zero bytes are dropped, so a short ID padded with zeros comes back
+                // without its padding, while zero bytes inside the ID are kept.
+                var hcpIdBytes = _Data.HcpId.Take(ID_SIZE).Reverse().SkipWhile(b => b == 0x0).Reverse().ToArray();
                 hcpStoredId = hcpIdBytes != null ? BytesToHexString(hcpIdBytes) : string.Empty;
             }
             else if (HcpIdType == HcpIdType.Guid)
             {
-                // Zero bytes are removed before the Guid constructor, which requires exactly 16
-                // bytes.
-                var hcpIdBytes = _Data.HcpId.Take(GUID_LEN).Where(b => b != 0x0).ToArray();
-                if (hcpIdBytes != null)
+                // All 16 bytes are passed to the Guid constructor, which requires exactly 16
+                // bytes; an all-zero block reads as empty.
+                var hcpIdBytes = _Data.HcpId.Take(GUID_LEN).ToArray();
+                if (hcpIdBytes.Any(b => b != 0x0))
                 {
                     var hcpGuid = new Guid(hcpIdBytes);
                     hcpStoredId = hcpGuid.ToString();
