@@ -25,6 +25,7 @@ namespace CyveZo.Fuse2.DeviceAccessLayer
         private bool _IsCurrentTaskDone = true;
         private bool _IsDisposed = false;
         private readonly string _SideTag = string.Empty;
+        private static readonly object _WorkStartLock = new object();
 
         public Task CurrentTask { get; set; } = Task.CompletedTask;
         public ManualResetEventSlim ManualResetEvent { get; }
@@ -75,9 +76,12 @@ namespace CyveZo.Fuse2.DeviceAccessLayer
                     // started is still running.
                     if (!_Commands.IsEmpty && _IsCurrentTaskDone)
                     {
-                        WaitForOtherSidesToCompleteTheirWork();
+                        lock (_WorkStartLock)
+                        {
+                            WaitForOtherSidesToCompleteTheirWork();
 
-                        NotifyOtherSidesThatWorkHasBegan();
+                            NotifyOtherSidesThatWorkHasBegan();
+                        }
 
                         WaitForPotentialDuplicateWorkItems();
 
