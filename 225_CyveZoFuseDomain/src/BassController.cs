@@ -770,7 +770,7 @@ namespace CyveZo.Fuse.Domain
 		{
 			Double[] frequencies = new Double[] { 0.18, 0.5, 0.75, 1.07, 0.83 };
 			SysCurve curve = _Session.Audiograms[Side].AirConduction;
-			return (frequencies[0] * (Double)curve[250]) + (frequencies[1] * (Double)curve[500]) + (frequencies[2] * (Double)curve[1000]) + (frequencies[3] * (Double)curve[2000]) + ((Double)curve[4000] * frequencies[4]) / 5;
+			return ((frequencies[0] * (Double)curve[250]) + (frequencies[1] * (Double)curve[500]) + (frequencies[2] * (Double)curve[1000]) + (frequencies[3] * (Double)curve[2000]) + ((Double)curve[4000] * frequencies[4])) / 5;
 		}
 
 		private void InitializeDefaultValue(ProgramSlot slot, Boolean bEnForceInit)

@@ -134,10 +134,10 @@ namespace CyveZo.Fuse2.Domain
                 AudiogramCurve airConduction = _Session.Audiograms[side].AirConduction as AudiogramCurve;
                 double[] audiogramCalcValues = { 0.18, 0.50, 0.75, 1.07, 0.83 };
 
-                // Because of operator precedence, the / 5 divides only the 4000 Hz term. Example:
-                // 40 dB at every frequency gives 7.2 + 20 + 30 + 42.8 + 6.64 = 106.64.
-                double result = audiogramCalcValues[0] * airConduction[250] + audiogramCalcValues[1] * airConduction[500] + audiogramCalcValues[2] * airConduction[1000] +
-                                audiogramCalcValues[3] * airConduction[2000] + audiogramCalcValues[4] * airConduction[4000] / 5;
+                // The weighted sum of all five terms is divided by 5. Example:
+                // 40 dB at every frequency gives (7.2 + 20 + 30 + 42.8 + 33.2) / 5 = 26.64.
+                double result = (audiogramCalcValues[0] * airConduction[250] + audiogramCalcValues[1] * airConduction[500] + audiogramCalcValues[2] * airConduction[1000] +
+                                audiogramCalcValues[3] * airConduction[2000] + audiogramCalcValues[4] * airConduction[4000]) / 5;
                 return result;
             }
             return 0;
