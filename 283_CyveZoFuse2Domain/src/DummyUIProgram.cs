@@ -179,7 +179,7 @@ namespace CyveZo.Fuse2.Domain
             };
 
             var features = new List<Feature>();
-            this.Features.ForEach(f => features.Add(f as Feature));
+            this.Features?.ForEach(f => features.Add(f as Feature));
             return program;
         }
 
