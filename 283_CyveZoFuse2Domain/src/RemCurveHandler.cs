@@ -311,8 +311,13 @@ namespace CyveZo.Fuse2.Domain
                             // point. For example, a difference of 25 with a limit of 20 adds 5.
                             if (diff > gainlimit)
                             {
-                                curInt = point.Intensity + (diff - gainlimit);
-                                point.Intensity = curInt;
+                                curInt = curInt + (diff - gainlimit);
+                                var moderatePoint = ((DomainCurve)moderate).CurvePoints
+                                    .FirstOrDefault(p => p.Frequency == freq);
+                                if (moderatePoint is not null)
+                                {
+                                    moderatePoint.Intensity = curInt;
+                                }
                             }
 
                             diff = curInt - qtIntensity;

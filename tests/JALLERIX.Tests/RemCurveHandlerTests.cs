@@ -33,5 +33,17 @@ namespace JALLERIX.Tests
             Assert.Throws<DFuseException>(() => RemCurveHandler.ApplyPowerBands(Curves(4), PowerBands.ThreePowerBands_506580));
             Assert.Throws<DFuseException>(() => RemCurveHandler.ApplyPowerBands(Curves(2), PowerBands.Unknown));
         }
+
+        [Fact]
+        public void AQuietGainTooFarAboveTheSpeechGainRaisesTheSpeechGain()
+        {
+            var curves = RemCurveHandler.ApplyPowerBands(Curves(3), PowerBands.ThreePowerBands_506580);
+            foreach (DomainCurve curve in curves)
+                curve.CurvePoints.Add(new DomainPoint(1000, curve.SoundInputLevel == InputLevel.Quiet ? 40 : 20));
+
+            RemCurveHandler.MakeGainsWithinCR(ref curves, PowerBands.ThreePowerBands_506580);
+
+            Assert.Equal(new double[] { 40, 30, 20 }, curves.Cast<DomainCurve>().Select(c => c[1000]));
+        }
     }
 }
