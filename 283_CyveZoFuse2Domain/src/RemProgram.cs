@@ -216,7 +216,7 @@ public sealed class RemProgram : IDisposable, IRemProgram
       throw ex;
     }
 
-    var responseToCheck = response;
+    var responseToCheck = response.Clone() as DomainCurve;
     // The target is cloned so the subtraction never alters the stored Targets.
     var step1Target = ((Targets.GetCurveByInputLevel(inputLevel)) as DomainCurve).Clone() as DomainCurve;
 
