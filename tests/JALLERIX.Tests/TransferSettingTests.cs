@@ -18,5 +18,16 @@ namespace JALLERIX.Tests
             Assert.Equal(TransferSettingStates.UnSupported, new TransferSetting(strings, "TSG", SettingOrigin.Source, "On").State);
             Assert.Equal(TransferSettingStates.Mismatch, new TransferSetting(strings, "TSG", SettingOrigin.Target, "On").State);
         }
+
+        [Fact]
+        public void TransferSettingStateFollowsAChangedValue()
+        {
+            var setting = new TransferSetting(new StringServiceManager(), "Vent", "Open", "Open");
+            Assert.Equal(TransferSettingStates.Match, setting.State);
+
+            setting.TargetValue = "Closed";
+
+            Assert.Equal(TransferSettingStates.Mismatch, setting.State);
+        }
     }
 }

@@ -87,8 +87,8 @@ namespace CyveZo.Fuse.DeviceManager.UI.Models
         {
             get
             {
-                // State is cached in _State and never reset to Undefined, so after a value changes
-                // the earlier result can persist unless both sides end up equal.
+                // State is recomputed on every read from the current values.
+                _State = TransferSettingStates.Waiting;
                 if (SourceValue == _NotSupported)
                 {
                     _State = TransferSettingStates.Mismatch;
@@ -101,7 +101,7 @@ namespace CyveZo.Fuse.DeviceManager.UI.Models
                     _State = TransferSettingStates.UnSupported;
                 }
 
-                // A fresh instance with both sides present compares values directly: equal gives
+                // With both sides present the values are compared directly: equal gives
                 // Valid, different gives Conflicted.
                 if (_State ==  TransferSettingStates.Waiting)
                 {
