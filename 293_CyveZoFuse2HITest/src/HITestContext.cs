@@ -65,6 +65,7 @@ namespace CyveZo.Fuse2.HITest
         public Task InitiateHITest()
         {
             Initialize();
+            _NavigatedSuperStates.Clear();
 
             // The app-wide monitors are stopped while the test runs, so a lost connection reaches
             // only this context's handlers. RequestTermination starts them again.

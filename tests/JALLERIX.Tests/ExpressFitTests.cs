@@ -15,6 +15,7 @@ using CyveZo.Fuse3.FittingFrameworkAPI.Interfaces;
 using CyveZo.Fuse3.Logging.Interfaces;
 using CyveZo.Fuse3.Shared.Common;
 using DRANOZA.Fitting.Preferences;
+using Prism.Events;
 using Prism.Ioc;
 using Prism.Regions;
 using Xunit;
@@ -87,6 +88,13 @@ namespace JALLERIX.Tests
         private sealed class Save : SaveState
         {
             public Save(IExpressFitContext c, ICyveZoLogger l, IRegionManager r, ISyneNia n) : base(c, l, r, n) { }
+            protected override void HandleMainViewNavigation() { }
+        }
+
+        // The receiver-lost screen with its view's navigation left out.
+        private sealed class ReceiverLost : ReceiverLostConnectionState
+        {
+            public ReceiverLost(IFittingAPIDfsCalibrationHandler d, IExpressFitContext c, ICyveZoLogger l, IRegionManager r, ISystemStateService s, ISyneNia n) : base(d, c, l, r, s, n) { }
             protected override void HandleMainViewNavigation() { }
         }
 
@@ -184,6 +192,22 @@ namespace JALLERIX.Tests
             await context.RaiseActionPerformed(new ParameterCollection { { "Back", true } });
             Assert.False(_Step.IsEnabled);
             Assert.IsType<DeviceDetectionWirelessState>(context.CurrentState);
+        }
+
+        [Fact]
+        public async Task AnExpressFitStartedAgainAfterOneWasLeftGoesToTheReceiverLostScreenWhenAReceiverIsLost()
+        {
+            var context = await ExpressFit(Fake.Of<ISystemStateService>(), Fake.Of<IFittingAPIConnectionHandler>());
+            var registry = (IContainerRegistry)ContainerLocator.Current;
+            registry.RegisterInstance(Fake.Of<IFittingAPIDfsCalibrationHandler>());
+            registry.Register<ReceiverLostConnectionState, ReceiverLost>();
+
+            // The first run left at the detection (back to the launch pad), the same context starts the flow again.
+            await context.RequestTermination();
+            await context.BeginExpressFit(false);
+            ContainerLocator.Container.Resolve<IEventAggregator>().GetEvent<ReceiverConnectionStatusChangedEvent>().Publish(CyveZo.XPlatform.Common.EarSide.Left);
+
+            Assert.IsType<ReceiverLost>(context.CurrentState);
         }
     }
 }

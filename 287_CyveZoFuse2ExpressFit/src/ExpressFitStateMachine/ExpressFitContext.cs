@@ -67,6 +67,7 @@ namespace CyveZo.Fuse2.ExpressFit.ExpressFitStateMachine
         public override void Initialize()
         {
             base.Initialize();
+            _NavigatedSuperStates.Clear();
             Parameters.Add("IsExpressFit", true);
             Parameters.Add("MainRegionName", ExpressFitRegionNames.ExpressFitContent);
             // The context subscribes its own connection-loss handler and then pauses the shared
@@ -156,6 +157,7 @@ namespace CyveZo.Fuse2.ExpressFit.ExpressFitStateMachine
             _SessionHandler.IsInAutoFit = false;
             StopMonitoringConnectionLoss();
             _EventAggregator.GetEvent<ReceiverConnectionStatusChangedEvent>().Unsubscribe(HandleReceiverConnectionLost);
+            _IsMonitoringReceiverConnectionLoss = false;
             _ConnectionMonitor.MonitorConnectionLoss();
             _ReceiverConnectionMonitor.MonitorReceiverConnectionLoss();
         }
@@ -323,6 +325,11 @@ namespace CyveZo.Fuse2.ExpressFit.ExpressFitStateMachine
         private async Task GoBackToPreviousSuperState()
         {
             _NavigatedSuperStates.Pop();
+            if (!_NavigatedSuperStates.Any())
+            {
+                await RequestTermination();
+                return;
+            }
             Type previousSuperState = _NavigatedSuperStates.Peek();
             if (previousSuperState.Equals(InitialState?.GetType()))
             {
