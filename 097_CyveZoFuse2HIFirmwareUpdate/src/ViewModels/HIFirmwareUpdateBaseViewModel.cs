@@ -148,7 +148,7 @@ public abstract class HIFirmwareUpdateBaseViewModel : StateMachineBaseViewModel
     protected override async Task OnExit()
     {
         base.IsBusy = true;
-        await HandleExit().ConfigureAwait(continueOnCapturedContext: false);
+        await HandleExit();
         // Cleanup completes before "Back" is raised, so the next state sees devices already
         // disconnected.
         await base.Context.RaiseActionPerformed(new ParameterCollection { { "Back", true } });

@@ -57,7 +57,7 @@ namespace CyveZo.Fuse2.ExpressFit.ViewModels
         {
             IsBusy = true;
             // The disconnect finishes before the Back action is raised.
-            await HandleExit().ConfigureAwait(false);
+            await HandleExit();
             await Context.RaiseActionPerformed(new ParameterCollection { { "Back", true } });
             IsBusy = false;
         }
