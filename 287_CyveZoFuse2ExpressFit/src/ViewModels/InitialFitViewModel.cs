@@ -72,7 +72,7 @@ namespace CyveZo.Fuse2.ExpressFit.ViewModels
                 var mainContentsPerSide = SideContentProvider.GetSideViewModel(EarSide.Right);
                 // The simulation task is stored on the handler before it is awaited, so other code
                 // can await the same initialization instead of starting its own.
-                _SimulationHandler.ActiveProductsInitialized = Task.Run(async () => await _SimulationHandler.Simulate(RightProductInformation.Product, LeftProductInformation.Product));
+                _SimulationHandler.ActiveProductsInitialized = Task.Run(async () => await _SimulationHandler.Simulate(RightProductInformation?.Product, LeftProductInformation?.Product));
 
                 await _SimulationHandler.ActiveProductsInitialized;
 
