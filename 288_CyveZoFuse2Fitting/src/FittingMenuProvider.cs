@@ -265,7 +265,7 @@ namespace CyveZo.Fuse2.Fitting
 
             var childRuleTarget = targetWuleParent?
                                     .Children?
-                                    .FirstOrDefault(mi => mi.ID == ruleDefault.Id);
+                                    .FirstOrDefault(mi => mi.ID == ruleDefault?.Id);
 
             if (childRuleTarget != null)
             {
@@ -638,23 +638,27 @@ namespace CyveZo.Fuse2.Fitting
                     }
                 default:
                     // The UI is flagged busy around the read, sync and connection teardown, and
-                    // cleared again only after all of them finish; an exception in between leaves
-                    // it flagged busy.
+                    // cleared again once all of them finish, even when one of them throws.
                     _EventAggregator.GetEvent<UIStatusChangedEvent>().Publish(true);
-                    // ConfigureAwait(false) means the rest of this branch, including the event
-                    // publishes, may run off the UI thread.
-                    await ReadAsyncFromDatabase().ConfigureAwait(false);
-                    // Technology level is refreshed only when a Flex device is connected, and
-                    // before the session is synchronized with the device.
-                    if (_ConnectionHandler.IsAnyConnectedFlexDevice())
+                    try
                     {
-                        var activeSide = _SessionProperties.GetActiveProductSide();
-                        UpdatePricePoint(activeSide);
+                        // ConfigureAwait(false) means the rest of this branch, including the event
+                        // publishes, may run off the UI thread.
+                        await ReadAsyncFromDatabase().ConfigureAwait(false);
+                        // Technology level is refreshed only when a Flex device is connected, and
+                        // before the session is synchronized with the device.
+                        if (_ConnectionHandler.IsAnyConnectedFlexDevice())
+                        {
+                            var activeSide = _SessionProperties.GetActiveProductSide();
+                            UpdatePricePoint(activeSide);
+                        }
+                        await _SessionProperties.SynchronizeWithDevice().ConfigureAwait(false);
+                        _EventAggregator.GetEvent<ConnectionTerminatedEvent>().Publish();
                     }
-                    await _SessionProperties.SynchronizeWithDevice().ConfigureAwait(false);
-                    _EventAggregator.GetEvent<ConnectionTerminatedEvent>().Publish();
-
-                    _EventAggregator.GetEvent<UIStatusChangedEvent>().Publish(false);
+                    finally
+                    {
+                        _EventAggregator.GetEvent<UIStatusChangedEvent>().Publish(false);
+                    }
                     break;
             }
         }
