@@ -156,8 +156,8 @@ namespace CyveZo.Fuse2.Fitting.ViewModels
             {
                 _SelectedBaseRuleName = value;
                 // Relies on the rule's Name equalling the string ID of the display name. A null
-                // value throws here, and an unmatched name leaves BaseRule null.
-                BaseRule = BaseRules.FirstOrDefault(r => r.Name == value.StringID.ToString());
+                // value or an unmatched name leaves BaseRule null.
+                BaseRule = value == null ? null : BaseRules.FirstOrDefault(r => r.Name == value.StringID.ToString());
                 RaisePropertyChanged(nameof(SelectedBaseRuleName));
             }
         }
@@ -314,7 +314,7 @@ namespace CyveZo.Fuse2.Fitting.ViewModels
             DecrementButton.AutomationId = TargetRuleAutomationIds.DownArrowUpdateOffsetsAction;
 
             ResetButton.Content = GetString(RunTimeStringIDs.Reset);
-            ResetButton.DisplayContent = IncrementButton.Content;
+            ResetButton.DisplayContent = ResetButton.Content;
             ResetButton.Command = ResetRuleCommand;
             ResetButton.AutomationId = TargetRuleAutomationIds.ResetRuleAction;
         }
