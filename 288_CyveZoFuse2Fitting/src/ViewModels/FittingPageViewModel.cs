@@ -1,5 +1,6 @@
 using System;
 using System.Threading.Tasks;
+using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.ComponentModel;
 using System.Linq;
@@ -1067,6 +1068,7 @@ public class FittingPageViewModel : LandingPageViewModel, IConfirmNavigationRequ
             var activeRegion = _RegionManager.Regions["FittingWholePage"];
             if (activeRegion.ActiveViews.Any())
             {
+                var confirmObjs = new List<IConfirmNavigationRequest>();
                 foreach (var singleObj in activeRegion.ActiveViews)
                 {
                     var confirmObj = singleObj as IConfirmNavigationRequest;
@@ -1074,8 +1076,12 @@ public class FittingPageViewModel : LandingPageViewModel, IConfirmNavigationRequ
                     {
                         confirmObj = (singleObj as FrameworkElement)?.DataContext as IConfirmNavigationRequest;
                     }
-                    confirmObj?.ConfirmNavigationRequest(navigationContext, continuationCallback);
+                    if (confirmObj != null)
+                    {
+                        confirmObjs.Add(confirmObj);
+                    }
                 }
+                ConfirmInSequence(confirmObjs, 0, navigationContext, continuationCallback);
             }
             else
             {
@@ -1087,5 +1093,25 @@ public class FittingPageViewModel : LandingPageViewModel, IConfirmNavigationRequ
         {
             continuationCallback(true);
         }
+    }
+
+    private static void ConfirmInSequence(IList<IConfirmNavigationRequest> confirmObjs, int index, NavigationContext navigationContext, Action<bool> continuationCallback)
+    {
+        if (index >= confirmObjs.Count)
+        {
+            continuationCallback(true);
+            return;
+        }
+        confirmObjs[index].ConfirmNavigationRequest(navigationContext, canNavigate =>
+        {
+            if (canNavigate)
+            {
+                ConfirmInSequence(confirmObjs, index + 1, navigationContext, continuationCallback);
+            }
+            else
+            {
+                continuationCallback(false);
+            }
+        });
     }
 }

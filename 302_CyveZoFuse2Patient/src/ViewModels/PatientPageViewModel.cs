@@ -495,9 +495,10 @@ namespace CyveZo.Fuse2.Patient.ViewModels
         }
         #region INavigationAware Implementation
         /// <summary>
-        /// The request is forwarded to each active child view, or to its DataContext, that confirms
-        /// navigation. With no region or no active views, navigation is allowed at once. Views that
-        /// confirm nothing never call the callback.
+        /// The request is forwarded in turn to each active child view, or to its DataContext, that
+        /// confirms navigation; the callback is called once, with false at the first refusal, else
+        /// with true. With no region, no active views or none that confirm, navigation is allowed
+        /// at once.
         /// </summary>
         public void ConfirmNavigationRequest(NavigationContext navigationContext, Action<bool> continuationCallback)
         {
@@ -506,11 +507,24 @@ namespace CyveZo.Fuse2.Patient.ViewModels
                 var region = _RegionManager.Regions["PatientMainContent"];
                 if (region.ActiveViews.Any())
                 {
-                    foreach (var view in region.ActiveViews)
+                    var confirmers = region.ActiveViews.Select(view => view as IConfirmNavigationRequest ??
+                          (view as FrameworkElement)?.DataContext as IConfirmNavigationRequest).Where(c => c != null).ToList();
+
+                    void ConfirmFrom(int index)
                     {
-                        (view as IConfirmNavigationRequest ??
-                          (view as FrameworkElement)?.DataContext as IConfirmNavigationRequest)?.ConfirmNavigationRequest(navigationContext, continuationCallback);
+                        if (index == confirmers.Count)
+                            continuationCallback.Invoke(true);
+                        else
+                            confirmers[index].ConfirmNavigationRequest(navigationContext, canNavigate =>
+                            {
+                                if (canNavigate)
+                                    ConfirmFrom(index + 1);
+                                else
+                                    continuationCallback.Invoke(false);
+                            });
                     }
+
+                    ConfirmFrom(0);
                 }
                 else
                 {
