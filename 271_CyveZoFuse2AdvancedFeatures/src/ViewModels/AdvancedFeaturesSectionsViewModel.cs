@@ -37,7 +37,7 @@ namespace CyveZo.Fuse2.AdvancedFeatures.ViewModels
             _RegionManager = regionManager;
             _FittingGainHandler = fittingGainHandler;
             // The context is stored on the "MainSystemContent" region so other view models reading
-            // that region share one instance; if the region is absent, FittingContext stays null.
+            // that region share one instance; if the region is absent, a local one is used.
             if (_RegionManager.Regions.ContainsRegionWithName("MainSystemContent"))
             {
                 FittingContext = _RegionManager.Regions["MainSystemContent"].Context as FittingContext;
@@ -46,6 +46,10 @@ namespace CyveZo.Fuse2.AdvancedFeatures.ViewModels
                     FittingContext = new FittingContext();
                     _RegionManager.Regions["MainSystemContent"].Context = FittingContext;
                 }
+            }
+            else
+            {
+                FittingContext = new FittingContext();
             }
         }
 
@@ -61,8 +65,6 @@ namespace CyveZo.Fuse2.AdvancedFeatures.ViewModels
                          _FittingGainHandler.GetCurrentProgramCompressionMode(EarSide.Right);
                 isUILinked = isLeftSameWithRight;
             }
-            // Throws if the "MainSystemContent" region did not exist at construction, because
-            // FittingContext is then null.
             FittingContext.IsUILinked = isUILinked;
         }
     }

@@ -41,8 +41,8 @@ namespace CyveZo.Fuse2.Fitting.ViewModels
             _RegionManager = regionManager;
             _FittingGainHandler = fittingGainHandler;
 
-            // Without that region, FittingContext stays null and Initialize will throw when it
-            // sets IsUILinked.
+            // Without that region, a local FittingContext is used so Initialize can still set
+            // IsUILinked.
             if (_RegionManager.Regions.ContainsRegionWithName("MainSystemContent"))
             {
                 FittingContext = _RegionManager.Regions["MainSystemContent"].Context as FittingContext;
@@ -54,6 +54,10 @@ namespace CyveZo.Fuse2.Fitting.ViewModels
                     FittingContext = new FittingContext();
                     _RegionManager.Regions["MainSystemContent"].Context = FittingContext;
                 }
+            }
+            else
+            {
+                FittingContext = new FittingContext();
             }
         }
 
