@@ -769,9 +769,9 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
             IDeviceInformation lDevInfo = DeviceManager.Get<CyveZo.Fuse2.DeviceAccessLayer.Interfaces.IDeviceDetect>().LeftDeviceInformation;
             if (rDevInfo != null && lDevInfo != null)
             {
-                // Keep when the right address differs from the left's stored partner address; when
-                // they match the accessories are unpaired.
-                retVal = rDevInfo.NetworkAddress != lDevInfo.OtherNetworkAddress;
+                // Keep when the right address matches the left's stored partner address; when
+                // they differ the accessories are unpaired.
+                retVal = rDevInfo.NetworkAddress == lDevInfo.OtherNetworkAddress;
                 SessionAccessoriesStatus = retVal
                     ? AccessoriesStatus.KeepAccessoriesAsIs
                     : AccessoriesStatus.ResetAccessories;
