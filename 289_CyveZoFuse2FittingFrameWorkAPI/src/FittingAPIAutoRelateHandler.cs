@@ -64,6 +64,10 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
                 if (Session.GetActiveProduct(side) is ActiveProduct ap)
                 {
                     Program referenceProgram = ap.AllPrograms?.FirstOrDefault(p => p.ProgramIndex == programIndex) as Program;
+                    if (referenceProgram == null)
+                    {
+                        return;
+                    }
                     // The value is cloned so the destinations do not share the source's value
                     // object. If the source lacks the feature, null is passed to each destination.
                     object featureValue = referenceProgram?.Features?.Find(f => f.FeatureID == featureId) != null ? Utils.Clone(referenceProgram?.Features?.Find(f => f.FeatureID == featureId).FeatureValue) : null;
@@ -74,7 +78,10 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
                         // awaited before the next.
                         await FeaturesHandler.SetFeatureOnProgram(side, destinationIndex, featureId, featureValue, true);
                         var p = ap.AllPrograms?.FirstOrDefault(p => p.ProgramIndex == destinationIndex) as Program;
-                        p.IsAutorelated = true;
+                        if (p != null)
+                        {
+                            p.IsAutorelated = true;
+                        }
                     }
                     referenceProgram.IsAutorelated = true;
                 }
