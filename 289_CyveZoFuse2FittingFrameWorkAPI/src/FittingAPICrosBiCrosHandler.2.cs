@@ -234,10 +234,10 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
             }
             else
             {
-                // When both targets can transmit there is no hardware-decided Tx side, so the
-                // current Tx product is restored first. That clears any Cros-only state before the
-                // user-selected side is applied.
-                if (fromForcedCrosToBothTxCapableProducts || AreBothTxCapableProducts(targetLeftDevice, targetRightDevice))
+                // When a forced Cros setup moves to two targets that can both transmit, there is no
+                // hardware-decided Tx side, so the current Tx product is restored first. That clears
+                // any Cros-only state before the user-selected side is applied.
+                if (fromForcedCrosToBothTxCapableProducts)
                 {
                     await RestoreToOriginalProduct(TxSide);
                 }
@@ -572,8 +572,13 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
                 var rxDomainEnvironment = rxActiveProduct?.SupportedEnvironments
                                                     .FirstOrDefault(ev => ev.EnvironmentID == rxProgram.EnvironmentId);
 
-                // Every Rx program's environment is assumed to be present in
-                // SupportedEnvironments; there is no null check here, unlike the Tx loop.
+                // Rx programs whose environment is not in SupportedEnvironments are skipped, as in
+                // the Tx loop.
+                if (rxDomainEnvironment == null)
+                {
+                    continue;
+                }
+
                 var rxFeatureList = rxDomainEnvironment.Features
                     .Where(f => f != null && _TxHiddenFeatures.Contains(f.FeatureID)).ToList();
 
