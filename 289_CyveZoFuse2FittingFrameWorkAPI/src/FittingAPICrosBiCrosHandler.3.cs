@@ -115,11 +115,9 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
                             foreach (FeatureValue fv in featureTx.FeatureValues)
                             {
                                 // A tx value is removed when the rx input mode has no value with
-                                // the same id. A matching rx value is also ignored when the tx
-                                // feature's default has that id, unless the rx program's
-                                // environment is 9, so a tx default missing from rx can still be
-                                // removed.
-                                if (featureRx.FeatureValues.FirstOrDefault(fvv => fvv.FeatureValueId == fv.FeatureValueId && !LeaveTxInputModeValueForDAI(programRx, featureTx, fv.FeatureValueId)) == null)
+                                // the same id, unless the tx feature's default has that id and
+                                // the rx program's environment is not 9, so the tx default stays.
+                                if (featureRx.FeatureValues.FirstOrDefault(fvv => fvv.FeatureValueId == fv.FeatureValueId) == null && !LeaveTxInputModeValueForDAI(programRx, featureTx, fv.FeatureValueId))
                                 {
                                     fvRemove.Add(fv);
                                 }
