@@ -33,6 +33,7 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
                 var rxFeatureValue = rxFeature.FeatureValue as FeatureValue;
                 txFeature.IsVisible = rxFeature.IsVisible;
 
+                if (rxFeature.FeatureValues != null)
                 foreach (var rxValue in rxFeature.FeatureValues)
                 {
                     if (txFeature.FeatureValues != null && txFeature.FeatureValues.FirstOrDefault(fv => fv.FeatureValueId == rxValue.FeatureValueId) == null)
@@ -46,6 +47,7 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
                 // Removals are collected first because removing from FeatureValues while
                 // enumerating it would throw.
                 var valuesToRemove = new List<FeatureValue>();
+                if (txFeature.FeatureValues != null)
                 foreach (var txValue in txFeature.FeatureValues)
                 {
                     // When Rx has no value list, nothing is removed and Tx keeps its own values.
@@ -63,10 +65,10 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
                 txFeature.UICategory = rxFeature.UICategory;
                 // The default is looked up by id in the Tx list rather than copied, so it is null
                 // when Rx has no default or no matching value.
-                txFeature.DefaultFeatureValue = txFeature.FeatureValues.FirstOrDefault(fv => fv.FeatureValueId == (rxFeature.DefaultFeatureValue as FeatureValue)?.FeatureValueId);
+                txFeature.DefaultFeatureValue = txFeature.FeatureValues?.FirstOrDefault(fv => fv.FeatureValueId == (rxFeature.DefaultFeatureValue as FeatureValue)?.FeatureValueId);
                 txFeature.InitialFitDefaultFeatureValue = rxFeature.InitialFitDefaultFeatureValue;
                 // Same id lookup for the current selection; null if Rx had no value selected.
-                var txFeatureValue = txFeature.FeatureValues.FirstOrDefault(fv => fv.FeatureValueId == rxFeatureValue?.FeatureValueId);
+                var txFeatureValue = txFeature.FeatureValues?.FirstOrDefault(fv => fv.FeatureValueId == rxFeatureValue?.FeatureValueId);
 
                 txFeature.IsVisible = rxFeature.IsVisible;
                 txFeature.FeatureValue = txFeatureValue;
