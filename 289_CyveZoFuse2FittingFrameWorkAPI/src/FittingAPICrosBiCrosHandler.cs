@@ -235,7 +235,7 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
                                 inputModeProgramFeature = inputModeEnvFeature.Clone() as Feature;
                                 program.Features.Add(inputModeProgramFeature);
                             }
-                            else
+                            else if (inputModeEnvFeature != null)
                             {
                                 // Set existing FeatureValues to match the environment
                                 foreach (FeatureValue featureValue in inputModeProgramFeature.FeatureValues)
@@ -281,11 +281,14 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
                             }
 
                             // Update the DefaultValue and FeatureValue to match the environment
-                            inputModeProgramFeature.DefaultFeatureValue = inputModeEnvFeature.DefaultFeatureValue;
-                            // Becomes null when the environment's current value is not among the
-                            // program's values or the environment has no current value.
-                            inputModeProgramFeature.FeatureValue = inputModeProgramFeature.FeatureValues.FirstOrDefault(fv =>
-                                fv.FeatureValueId == (inputModeEnvFeature.FeatureValue as FeatureValue)?.FeatureValueId);
+                            if (inputModeEnvFeature != null)
+                            {
+                                inputModeProgramFeature.DefaultFeatureValue = inputModeEnvFeature.DefaultFeatureValue;
+                                // Becomes null when the environment's current value is not among the
+                                // program's values or the environment has no current value.
+                                inputModeProgramFeature.FeatureValue = inputModeProgramFeature.FeatureValues.FirstOrDefault(fv =>
+                                    fv.FeatureValueId == (inputModeEnvFeature.FeatureValue as FeatureValue)?.FeatureValueId);
+                            }
 
                             // Directionality related features need to be removed if they are not consistent with the environment
                             await RestoreDirectionalityRelatedFeatures(activeProduct, program);
