@@ -171,13 +171,17 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
                     AccessoriesHandler.SessionAccessoriesStatus = AccessoriesStatus.KeepAccessoriesAsIs;
                 }
 
-                // These session-wide values (coupler, gain clamping, fitting type, fitting rule,
-                // stimulus type) are taken from each ear's info space storage before any per-ear
-                // read, so the per-ear reads below work with the instrument's settings.
+                // These session-wide values (coupler, gain clamping, fitting type, fitting rule
+                // when readFittingRule is set, stimulus type) are taken from each ear's info space
+                // storage before any per-ear read, so the per-ear reads below work with the
+                // instrument's settings.
                 UpdateSessionCouplerTypeFromInstruments(side, readFittingRule);
                 UpdateSessionUseGainClampingFromInstruments(side);
                 UpdateSessionFittingTypeFromInstrument(side);
-                UpdateSessionFittingRuleFromInstrument(side);
+                if (readFittingRule)
+                {
+                    UpdateSessionFittingRuleFromInstrument(side);
+                }
                 UpdateSessionStimulusTypeFromInstrument(side);
 
                 // Left is read before right; the session-wide values set by the steps above are
@@ -555,7 +559,7 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
                 // With both ears detected, an ear is still refused unless the two instruments are
                 // paired to each other or this ear is the fitted monaural one next to a fresh
                 // peer.
-                if (retVal && detectedSide.IsBinaural())
+                if (retVal)
                 {
                     if (detectedSide.IsBinaural())
                     {
@@ -1321,9 +1325,9 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
                                 if (domeSizeFeature != null && domeSizeFeature.FeatureValues != null && domeSizeFeature.FeatureValues.Count > 0)
                                 {
                                     // GetInstrumentFeature returns null when the property is
-                                    // missing, and calling ToString on that null throws here; the
-                                    // same applies to the tube length below.
-                                    string deviceDomeSizeFeatureValue = GetInstrumentFeature(activeProduct.EarSide, BLE_FEATURE_ID_EARCONFIG_DOMESIZE).ToString();
+                                    // missing, in which case no value is matched; the same applies
+                                    // to the tube length below.
+                                    string deviceDomeSizeFeatureValue = GetInstrumentFeature(activeProduct.EarSide, BLE_FEATURE_ID_EARCONFIG_DOMESIZE)?.ToString();
                                     FeatureValue deviceDomeSizeFeatureValueObject = domeSizeFeature.FeatureValues.FirstOrDefault(fv => fv.RatatoskID == deviceDomeSizeFeatureValue);
                                     if (deviceDomeSizeFeatureValueObject != null)
                                     {
@@ -1335,7 +1339,7 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
                                 TubeFeature ductFeature = physicalPropertyFeatures.FirstOrDefault(f => f.FeatureID == "JALLERIX.TubeSize") as TubeFeature;
                                 if (ductFeature?.FeatureValues != null && ductFeature.FeatureValues.Count > 0)
                                 {
-                                    string tubeFeatureFeatureValue = GetInstrumentFeature(activeProduct.EarSide, BLE_FEATURE_ID_EARCONFIG_TUBELENGTH).ToString();
+                                    string tubeFeatureFeatureValue = GetInstrumentFeature(activeProduct.EarSide, BLE_FEATURE_ID_EARCONFIG_TUBELENGTH)?.ToString();
                                     TubeFeatureValue tubeFeatureFeatureValueObject = ductFeature.FeatureValues.FirstOrDefault(fv => fv.RatatoskID == tubeFeatureFeatureValue) as TubeFeatureValue;
                                     if (tubeFeatureFeatureValueObject != null)
                                     {
@@ -1647,9 +1651,8 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
                 bool canSupportRC = activeProduct?.ProductStore != null ? activeProduct.ProductStore.IsMFISupported : DeviceSession.IsBLEDevice(side);
 
                 activeProduct.AvailablePrograms.ForEach(ps => ReadRemoteControlProgramNames(ps, side, canSupportRC));
-                // Unlike ReadInfoSpaceProgramFittingData, this line has no null check on
-                // AccessoryPrograms.
-                activeProduct.AccessoryPrograms.ForEach(ps => ReadRemoteControlProgramNames(ps, side, canSupportRC));
+                // As in ReadInfoSpaceProgramFittingData, a null AccessoryPrograms list is skipped.
+                activeProduct.AccessoryPrograms?.ForEach(ps => ReadRemoteControlProgramNames(ps, side, canSupportRC));
             }
         }
 
