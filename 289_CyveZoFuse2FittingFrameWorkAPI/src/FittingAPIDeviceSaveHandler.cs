@@ -1620,7 +1620,7 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
             short pinCode = 0;
             byte pinCodePeriod = 0;
             //If this value is false to manually reset pincode fields.
-            var usePinCodeSelected = _PreferenceService.GetValue<bool>("UsePinCode"); 
+            var usePinCodeSelected = _PreferenceService?.GetValue<bool>("UsePinCode") == true; 
             if (usePinCodeSelected && applyPreferences)
             {
                 // get pinCode value and ensure proper range
