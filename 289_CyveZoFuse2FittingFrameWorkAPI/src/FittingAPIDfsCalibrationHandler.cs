@@ -1278,8 +1278,8 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
                 // NOTE: This return value can be ignored!
                 clearDfsSide = EarSide.None;
                 // Builds the set of sides whose read found no calibration data on the instrument.
-                clearDfsSide.IncludeIf(async () => side.ContainsSide(EarSide.Left) && !await leftTask, EarSide.Left);
-                clearDfsSide.IncludeIf(async () => side.ContainsSide(EarSide.Right) && !await rightTask, EarSide.Right);
+                clearDfsSide.IncludeIf(async () => side.ContainsSide(EarSide.Left) && leftTask != null && !await leftTask, EarSide.Left);
+                clearDfsSide.IncludeIf(async () => side.ContainsSide(EarSide.Right) && rightTask != null && !await rightTask, EarSide.Right);
 
                 // BETA-51671: Checking to see if clearing needs to happen on the other side since the device is now unable to mute.
                 clearDfsSide.Exclude(clearedDfsSide);
