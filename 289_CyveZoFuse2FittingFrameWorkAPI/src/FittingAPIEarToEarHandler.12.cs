@@ -45,13 +45,13 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
                     continue;
 
                 // Step 1: change the other side program to reflect this program's change
-                await SetFeatureOnProgram(EarSide.Left,
+                await SetFeatureOnProgram(otherSideProgram.Side,
                     otherSideProgram.ProgramIndex,
                     feature.FeatureID,
                     Session.IsEarToEarEnabled);
 
                 // Step 2: change the relevant side of the pair to reflect this program's change
-                await SetFeatureOnProgram(EarSide.Right,
+                await SetFeatureOnProgram(program.Side,
                     program.ProgramIndex,
                     feature.FeatureID,
                     Session.IsEarToEarEnabled);
