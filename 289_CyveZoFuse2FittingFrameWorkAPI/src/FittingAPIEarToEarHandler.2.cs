@@ -352,9 +352,8 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
             {
                 Program rightProgram = apRight.AllPrograms[i] as Program;
 
-                // Unlike the check in the natural-directionality scan, the right program is not
-                // null-checked here.
-                if (rightProgram.HasBassValueAvailable())
+                // As in the natural-directionality scan, the right program is null-checked here.
+                if (rightProgram != null && rightProgram.HasBassValueAvailable())
                 {
 
                     Program leftProgram =
