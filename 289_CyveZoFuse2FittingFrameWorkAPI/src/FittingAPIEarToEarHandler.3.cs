@@ -22,11 +22,11 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
             if(programRight == null || programLeft == null)
                 return true;
 
-            // If the 'TSG.NaturalSound' are (Off, Off) or (['Weak', 'Moderate', 'Strong'], ['Weak', 'Moderate', 'Strong'])
+            // If the 'TSG.NaturalSound' are (Off, Off)
             if (BothSidesHaveTSGNaturalSoundWithValue(programRight, programLeft, false))
             {
                 // This branch is taken when both sides agree on TSG.NaturalSound being Off, or
-                // both agree on it not being Off. Each listed TSG feature must then match across
+                // both lack it. Each listed TSG feature must then match across
                 // sides, and a feature missing on either side is skipped.
                 if (!AreSideFeatureValuesTheSame(programRight, programLeft, "TSG.ModulationLevel"))
                     return false;
@@ -126,7 +126,7 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
 
         /// <summary>
         /// Returns true when both sides lack the feature, when both values are Off, or when neither
-        /// is Off. Returns false when only one side has a value or only one side is Off. A missing
+        /// is Off and valueOn is set. Returns false when only one side has a value or only one side is Off. A missing
         /// program is passed as index -1.
         /// </summary>
         private bool BothSidesHaveTSGNaturalSoundWithValue(Program programRight, Program programLeft, bool valueOn)
@@ -143,7 +143,7 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
                 return false;
 
             // TSG Natural Sound is not set to Off on right or on left side, thus retain it as it is
-            if (!tsgNatSoundValueRight.FeatureValueId.Equals("Off", StringComparison.OrdinalIgnoreCase) && !tsgNatSoundValueLeft.FeatureValueId.Equals("Off", StringComparison.OrdinalIgnoreCase))
+            if (valueOn && !tsgNatSoundValueRight.FeatureValueId.Equals("Off", StringComparison.OrdinalIgnoreCase) && !tsgNatSoundValueLeft.FeatureValueId.Equals("Off", StringComparison.OrdinalIgnoreCase))
                 return true;
 
             if (!valueOn && tsgNatSoundValueRight.FeatureValueId.Equals("Off") && tsgNatSoundValueLeft.FeatureValueId.Equals("Off"))
@@ -525,7 +525,7 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
             for (int i = 0; i < programCount; i++)
             {
                 Program prgRight = apRight.AllPrograms[i] as Program;
-                if (prgRight.IsFeatureAvailableAndOn(featureId))
+                if (prgRight != null && prgRight.IsFeatureAvailableAndOn(featureId))
                 {
                     Program prgLeft = apLeft.AllPrograms.FirstOrDefault(a => a.ProgramIndex == prgRight.ProgramIndex) as Program;
                     if (prgLeft != null)
