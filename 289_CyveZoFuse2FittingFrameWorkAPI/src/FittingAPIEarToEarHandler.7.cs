@@ -315,7 +315,7 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
                             // FocusEar, the other side is moved to the id
                             // GetMappedPassiveFeatureValueID returns for it, if that side offers
                             // it.
-                            bool needConditionFeatureValueStateCheck = featureValue.FeatureValueId == (feature.FeatureValue as FeatureValue).FeatureValueId;
+                            bool needConditionFeatureValueStateCheck = featureValue.FeatureValueId == (feature.FeatureValue as FeatureValue)?.FeatureValueId;
                             if (needConditionFeatureValueStateCheck && otherSideFeature.FeatureValue != null)
                             {
                                 if ((otherSideFeature.FeatureValue as FeatureValue)?.FeatureValueId != GetMappedPassiveFeatureValueID(otherSideFeatureValue.FeatureValueId))
@@ -493,7 +493,7 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
 
             featureValue.IsVisible = IsVisibleBasedOnFocusValue(side, featureValue.FeatureValueId);
             if (featureValueOther != null)
-                featureValueOther.IsVisible = IsVisibleBasedOnFocusValue(EarSide.Right, featureValueOriginalOther.FeatureValueId);
+                featureValueOther.IsVisible = IsVisibleBasedOnFocusValue(side, featureValueOriginalOther.FeatureValueId);
         }
         #endregion Private Methods
     }
