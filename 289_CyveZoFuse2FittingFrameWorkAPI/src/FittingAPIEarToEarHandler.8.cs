@@ -70,9 +70,13 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
 
             foreach (var srcFv in src.FeatureValues.Where(fv => fv.FeatureValueId == "FocusEar45" || fv.FeatureValueId == "MonitorEar45"))
             {
-                // destFv is dereferenced without a null check. This holds because dest was checked
-                // above to contain at least one 45 value, though not the same id as srcFv.
+                // dest was checked above to contain at least one 45 value, though not the same id
+                // as srcFv, so a value missing on dest is skipped.
                 var destFv = dest.FeatureValues.FirstOrDefault(fv => fv.FeatureValueId == srcFv.FeatureValueId);
+                if (destFv == null)
+                {
+                    continue;
+                }
 
                 if (bothSidesArePremium)
                 {
