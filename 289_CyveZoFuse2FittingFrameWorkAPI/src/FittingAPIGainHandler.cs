@@ -1954,7 +1954,7 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
         private void ApplyMaxOutputLimit(IActiveProduct ap, DomainCurve curve)
         {
             // As with gain, an unparseable maximum output means no cap.
-            if (ap != null && ap.MaxOutputValue != null && curve != null && double.TryParse(ap.MaxOutputValue, out double dblMaxValue))
+            if (ap != null && ap.MaxOutputValue != null && curve != null && double.TryParse(ap.MaxOutputValue, System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out double dblMaxValue))
             {
                 curve.ApplyMaxLimit(dblMaxValue);
             }
