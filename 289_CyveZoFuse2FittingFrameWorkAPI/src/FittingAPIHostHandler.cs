@@ -479,7 +479,7 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
                     // so the live status survives the swap.
                     var receiverStatus = deviceInformationLeft.ReceiverData?.ReceiverStatus;
                     deviceInformationLeft.ReceiverData = others.LeftReceiverData;
-                    deviceInformationLeft.ReceiverData.ReceiverStatus = receiverStatus;
+                    if (deviceInformationLeft.ReceiverData != null) deviceInformationLeft.ReceiverData.ReceiverStatus = receiverStatus;
                     deviceInformationLeft.ReceiverData?.AcceptReceiverData();
 
                     await DeviceSession.SetDetectableReceiverData(EarSide.Left, deviceInformationLeft.ReceiverData?.CurrentReceiverData);
@@ -494,7 +494,7 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
                 {
                     var receiverStatus = deviceInformationRight.ReceiverData?.ReceiverStatus;
                     deviceInformationRight.ReceiverData = others.RightReceiverData;
-                    deviceInformationRight.ReceiverData.ReceiverStatus = receiverStatus;
+                    if (deviceInformationRight.ReceiverData != null) deviceInformationRight.ReceiverData.ReceiverStatus = receiverStatus;
                     deviceInformationRight.ReceiverData?.AcceptReceiverData();
 
                     await DeviceSession.SetDetectableReceiverData(EarSide.Right, deviceInformationRight.ReceiverData?.CurrentReceiverData);
