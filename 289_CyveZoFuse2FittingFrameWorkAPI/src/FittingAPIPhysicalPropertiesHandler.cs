@@ -82,7 +82,7 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
 			                var deviceDescriptor = this.DeviceDetect.GetDeviceInformation(side);
                             if (deviceDescriptor != null)
 			                {
-			                    if (!deviceDescriptor.IsSimulated)
+			                    if (!deviceDescriptor.IsSimulated && tubeSize != null)
 			                    {
 			                        // A missing receiver record gives null here, so the first
 			                        // listed tube value becomes the default; a length with no
