@@ -59,7 +59,7 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
 					        // covers monaural fits.
 					        if (feature.NeedsBinaural)
 					        {
-						        if (feature.DataType == FeatureDataType.Boolean)
+						        if (!this.Session.IsBinaural && feature.DataType == FeatureDataType.Boolean)
 						        {
 							        // A binaural-only switch is turned off and sent to the device
 							        // at once. The continue keeps the default assignment below
@@ -73,7 +73,7 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
 						        {
 							        // Binaural-only values are hidden rather than removed, so the
 							        // value list keeps its shape.
-							        feature.FeatureValues.Where(fv => fv.NeedsBinaural && fv.IsVisible)
+							        feature.FeatureValues.Where(fv => !this.Session.IsBinaural && fv.NeedsBinaural && fv.IsVisible)
 								        .ToList()
 								        .ForEach(fv => fv.IsVisible = false);
 
