@@ -34,10 +34,18 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
         {
             if (reCalculateAll)
             {
-                // ReCalculateAllPrograms only acts on a single side. With a binaural side nothing
-                // is refitted here, yet the ProgramFitted events below are still raised for each
-                // side whose current program index is not -1.
-                await ReCalculateAllPrograms(side);
+                // ReCalculateAllPrograms only acts on a single side, so it is called once for each
+                // side contained in the given side. The ProgramFitted events below are raised for
+                // each side whose current program index is not -1.
+                if (side.ContainsSide(EarSide.Right))
+                {
+                    await ReCalculateAllPrograms(EarSide.Right);
+                }
+
+                if (side.ContainsSide(EarSide.Left))
+                {
+                    await ReCalculateAllPrograms(EarSide.Left);
+                }
 
                 if (side.ContainsSide(EarSide.Right))
                 {
