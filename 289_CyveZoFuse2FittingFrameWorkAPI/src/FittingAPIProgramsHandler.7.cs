@@ -83,9 +83,9 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
             // Recomputed after the removals: these are source programs whose index is missing on
             // the target. The result is null when nothing is missing.
             additionalPrograms = GetAdditionalPrograms(targetProduct.AccessoryPrograms, sourceProduct.AccessoryPrograms);
-            // ForEachAsync is called on a list that may be null here, since GetAdditionalPrograms
-            // returns null rather than an empty list.
-            await additionalPrograms.ForEachAsync(async p =>
+            // GetAdditionalPrograms returns null rather than an empty list, so a null result is
+            // treated as an empty list here.
+            await (additionalPrograms ?? new List<Program>()).ForEachAsync(async p =>
             {
                 var envId = p.EnvironmentId;
                 var env = targetProduct.SupportedEnvironments.FirstOrDefault(ev => ev.EnvironmentID == envId);
