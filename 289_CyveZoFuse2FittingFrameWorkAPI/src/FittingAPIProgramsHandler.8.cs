@@ -81,7 +81,7 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
 
                     // Starting FW 2.3 RA3 Zephyr/Fuse2.2, if BilatNI feature is reseted to default, 
                     // we should reset also DIFFBEAMSTR and DE-EN features to default as well
-                    needsResetNoiseInSpeech = needsDynamicsNoiseInSpeech
+                    needsResetNoiseInSpeech |= needsDynamicsNoiseInSpeech
                                               && ((f.FeatureValue as FeatureValue)?.FeatureValueId == "Bass7BilateralBeamformer");
 
                     // The check above reads the current value, so it must run before this
