@@ -648,8 +648,8 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
 
                         if (feature.FeatureValue != null)
                         {
-                            // The feature is addressed by its RatatoskID here.
-                            await FeaturesHandler.SetFeatureOnProgram(program.Side, program.ProgramIndex, feature.RatatoskID, feature.FeatureValue, false);
+                            // The feature is addressed by its FeatureID here.
+                            await FeaturesHandler.SetFeatureOnProgram(program.Side, program.ProgramIndex, feature.FeatureID, feature.FeatureValue, false);
                         }
                     }
                     catch (Exception ex)
@@ -718,7 +718,6 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
                     }
                 }
             }
-            sucess = true;
             return sucess;
         }
         #endregion Internal methods
