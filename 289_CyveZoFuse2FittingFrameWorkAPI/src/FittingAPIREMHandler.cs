@@ -1003,7 +1003,8 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
                 var driverConf = _PreferenceService?.GetPreference("RemDriverType");
                 if (driverConf != null)
                 {
-                    var modules = await (HostHandler?.Host as IRemHost)?.GetImc2Modules();
+                    var remHost = HostHandler?.Host as IRemHost;
+                    var modules = remHost != null ? await remHost.GetImc2Modules() : null;
                     if (modules != null && modules.Any())
                     {
                         ResPreferences.PreferenceValue driverToUse = null;
@@ -1126,7 +1127,8 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
             if (_IsRemModulesUpToDateSet)
                 return _IsRemModulesUpToDate;
 
-            IList<Module> modules = await (HostHandler?.Host as IRemHost)?.GetImc2Modules();
+            var remHost = HostHandler?.Host as IRemHost;
+            IList<Module> modules = remHost != null ? await remHost.GetImc2Modules() : null;
             var autoRemConfiguration = AutoREMConfiguration as AutoREMConfiguration;
             if (modules == null || autoRemConfiguration?.ModuleConfigurations == null)
                 return false;
