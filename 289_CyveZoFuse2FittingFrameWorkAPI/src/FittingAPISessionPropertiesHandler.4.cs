@@ -552,10 +552,11 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
 
                                 if (currentFeature?.FeatureValues is not null)
                                 {
-                                    // The app value is matched here without the per-ear remapping
+                                    // The app value is matched here with the same per-ear remapping
                                     // done when flags are set, so a NaturalSound value carrying a
-                                    // side suffix finds no match and its flag stays set.
-                                    FeatureValue? featureValue = currentFeature?.FeatureValues.FirstOrDefault(fv => fv.RatatoskID == featureData.Value);
+                                    // side suffix clears the flag it set.
+                                    string value = GetRemappedFeatureValue(side, featureData);
+                                    FeatureValue? featureValue = currentFeature?.FeatureValues.FirstOrDefault(fv => fv.RatatoskID == value);
                                     if (featureValue != null)
                                         featureValue.IsAppRequestedForRFT = false;
                                 }
@@ -576,7 +577,7 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
                     {
                         // Programs with no app gains keep their current gains; the app gains are
                         // cloned so the later Clear does not empty the gains just assigned.
-                        if (program.GainsFromApp != null)
+                        if (program.GainsFromApp != null && program.GainsFromApp.Count > 0)
                         {
                             program.Gains = Utils.Clone(program.GainsFromApp) as CurveCollection;
                             await this.ProgramsHandler.SetProgramGainToInstrument(program);
