@@ -348,7 +348,7 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
                 {
                     supportsCloudMajorFW =
                         IsOneSideConnectedOneSideSimulated() ? !GetConnectedSide().ReturnOppositeSide().ContainsSide(notSupportedSide) :
-                            (Mode == FittingMode.Counseling && notSupportedSide == EarSide.None);
+                            (Mode == FittingMode.Counseling || notSupportedSide == EarSide.None);
                 }
             }
             return supportsCloudMajorFW;
