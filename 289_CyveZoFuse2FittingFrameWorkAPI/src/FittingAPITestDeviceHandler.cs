@@ -174,7 +174,7 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
                 case SpecificationType.SatisfyTestMode:
                     return(GetSpecifications(side)?.Where(s => s.SpecType.Equals(specificationType.ToString(), StringComparison.OrdinalIgnoreCase) && !s.IsTestModeSpec).ToList()) ?? new List<Specification>();
                 default:
-                    return GetIECSpecifications(side, specificationType, GetSpecifications(side).Where(s => !s.IsTestModeSpec).ToList());
+                    return GetIECSpecifications(side, specificationType, GetSpecifications(side)?.Where(s => !s.IsTestModeSpec).ToList());
             }
         }
 
@@ -226,7 +226,7 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
             else
             {
                 // Only test-mode specs are passed on for building the offsets.
-                var testSpecifications = GetSpecifications(side).Where(s => s.IsTestModeSpec).ToList();
+                var testSpecifications = GetSpecifications(side)?.Where(s => s.IsTestModeSpec).ToList() ?? new List<Specification>();
                 await ConfigureTestProgramAsync(side, programIndex, isTelecoilOn, specificationType, testSpecifications);
                 testProgramWrapper = DevicePrograms.GetProgram(side, programIndex);
             }
@@ -1637,8 +1637,8 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
                 { MUTED, MUTED_PROGRAM_INDEX },
                 { FULL_ON_GAIN, FULL_ON_GAIN_PROGRAM_INDEX },
                 { REFERENCE_TEST_GAIN_ANSI, REF_TEST_GAIN_PROGRAM_INDEX },
-                { OMNI_DIRECTIONAL, FIXED_DIR_PROGRAM_INDEX },
-                { FIXED_DIRECTIONAL, OMNI_DIR_PROGRAM_INDEX },
+                { OMNI_DIRECTIONAL, OMNI_DIR_PROGRAM_INDEX },
+                { FIXED_DIRECTIONAL, FIXED_DIR_PROGRAM_INDEX },
                 { FULL_ON_GAIN_TCOIL, FULL_ON_GAIN_TCOIL_PROGRAM_INDEX },
                 { REFERENCE_TEST_GAIN_ANSI_TELECOIL, REF_TEST_GAIN_TCOIL_PROGRAM_INDEX }
             };
