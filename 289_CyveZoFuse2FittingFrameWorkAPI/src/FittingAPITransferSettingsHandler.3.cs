@@ -65,7 +65,7 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
                         if ((leftProgram.EnvironmentId == 15) ^ (rightProgram.EnvironmentId == 15))
                         {
                             // Non F+L program.
-                            Program nonFocusProgram = leftProgram.EnvironmentId == 15 ? leftProgram : rightProgram;
+                            Program nonFocusProgram = leftProgram.EnvironmentId == 15 ? rightProgram : leftProgram;
 
                             // Hide all directionalities if needed
                             SpeechInNoiseHandler.HideDirectionalitiesInProgram(nonFocusProgram);
