@@ -110,9 +110,8 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
         }
         internal async Task TransferSessionSettingsToTemp(ActiveProduct apSrc, ActiveProduct apDest)
         {
-            // Only the case where both are null returns early; apSrc is dereferenced below, so a
-            // null source with a non-null destination is not handled here.
-            if (apSrc == null && apDest == null)
+            // Returns early when either product is missing, since both are dereferenced below.
+            if (apSrc == null || apDest == null)
                 return;
 
             // Empty programs are pruned first so the copies below work on aligned program lists.
