@@ -312,7 +312,15 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
             // Previous temp products are cleared before new ones are built, and for mixed-platform
             // or legacy transfers the session fitting rules are regenerated, so nothing from an
             // earlier transfer leaks into this one.
-            await ClearLocalTempProductsAsync().ConfigureAwait(false);
+            try
+            {
+                await ClearLocalTempProductsAsync().ConfigureAwait(false);
+            }
+            catch
+            {
+                _UndoRedoService?.Resume();
+                throw;
+            }
             // Any exception inside the transfer is caught, logged and reported as
             // TransferSettingsFailed instead of propagating; callers must inspect the returned
             // status.
@@ -560,8 +568,10 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
         {
             // The CROS-to-non-CROS and Tx-swap checks run only for an original CROS fitting with
             // at least one replaced side, or for a forced-CROS fitting. Otherwise only
-            // non-CROS-to-CROS is considered, and if nothing matches, the previous
-            // _CrosTransferSettingsType value is left unchanged.
+            // non-CROS-to-CROS is considered, and if nothing matches, _CrosTransferSettingsType
+            // keeps its default value.
+            _IsCrosToNonCrosTransfer = false;
+            _CrosTransferSettingsType = default(CrosTransferSettingsType);
             if ((_OriginalFittingType == FittingTypes.eDoubleCros && (productLeft != null || productRight != null)) || IsTransferFromForcedCrosFitting())
             {
                 _IsCrosToNonCrosTransfer = IsCrosToNonCrosTransfer(productLeft, productRight);
