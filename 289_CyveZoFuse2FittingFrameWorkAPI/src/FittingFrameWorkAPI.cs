@@ -356,9 +356,10 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI {
         // If any handler is null, all remaining handlers are recreated, replacing ones that
         // already existed.
         CreateRemainingHandlers(ConfigMan.Instance);
+        handlers = new object[] { Accessories, DeviceRead, DeviceSave, Features, ADL, Gain, EarToEar, SessionProperties, Programs, Reconfiguration, DeviceReset, Satisfy, Simulation, HostHandler, DfsCalibration, Connection, TestDevice, TransferSettings, ConnectionValidation, InSituPreparationHandler, InSituProgramHandler, RemHandler, CrosBiCrosHandler, LockUnlockHandler };
       }
-      // The handlers array was captured before recreation, so the null entries are skipped and the
-      // new handlers are not initialized in this pass. Every non-null entry must derive from
+      // After recreation the handlers array is rebuilt from the current handlers, so the new
+      // handlers are initialized in this pass. Every non-null entry must derive from
       // FittingAPIBase or the cast throws.
       foreach (FittingAPIBase handler in handlers) {
         if (handler != null) {
