@@ -144,8 +144,7 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI.FittingHandlers.Support
                 {
                     retVal[j] = classifiersValues[i++];
                 }
-
-                if (_SpeechInNoiseArrays.Contains(i))
+                else if (_SpeechInNoiseArrays.Contains(i))
                 {
                     retVal[j] = classifiersValues[i++];
                 }
