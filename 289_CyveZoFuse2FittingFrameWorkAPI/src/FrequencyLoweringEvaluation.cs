@@ -159,10 +159,10 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
         private double GetFrequencyLoweringKneePointOnCurrentProgram()
         {
             // Stays double.MinValue when the value is missing or not a string. A failed parse sets
-            // it to 0. Parsing uses the current culture, unlike the compression ratio.
+            // it to 0. Parsing uses the invariant culture, like the compression ratio.
             double frequencyLoweringKneePoints = double.MinValue;
             if (_FrequencyLoweringKneePoints != null)
-                double.TryParse(_FrequencyLoweringKneePoints as string, out frequencyLoweringKneePoints);
+                double.TryParse(_FrequencyLoweringKneePoints as string, NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out frequencyLoweringKneePoints);
 
             return frequencyLoweringKneePoints;
         }
