@@ -261,7 +261,7 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
 			System.Globalization.CultureInfo.CurrentCulture = uiCulture;
 			// First try the UI culture; only if that fails and the current-culture parse succeeds
 			// is the value moved to local time.
-			if(!DateTimeOffset.TryParse(createDateElement.Value, uiCulture, System.Globalization.DateTimeStyles.None, out createDate) && DateTimeOffset.TryParse(createDateElement.Value, out createDate))
+			if(!DateTimeOffset.TryParse(createDateElement.Value, uiCulture, System.Globalization.DateTimeStyles.None, out createDate) && DateTimeOffset.TryParse(createDateElement.Value, culture, System.Globalization.DateTimeStyles.None, out createDate))
 			{
 				 // The date was saved with a local time offset but in another culture.
 				createDate = createDate.ToLocalTime();
