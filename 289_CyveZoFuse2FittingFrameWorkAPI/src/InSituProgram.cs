@@ -111,9 +111,9 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
 
 		private async Task<bool> IsToneDonePlaying()
         {
-            // A device without the ToneDone command reports false, so the wait loops in StartTone
-            // and StopTone never end.
-            bool? isToneDonePlaying = false;
+            // A device without the ToneDone command reports the tone as done, so the wait loops in
+            // StartTone and StopTone end.
+            bool? isToneDonePlaying = true;
 
             if (ProgramWrapper?.CommandExist("InSitu.ToneDone") == true)
             {
@@ -149,6 +149,7 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
                 // and duration to the device; the task is kept so StopTone can wait for it.
                 _ToneStartedTask = _DevicePrograms.Synchronize().ContinueWith(async t =>
                 {
+                    await t;
                     var result = await ProgramWrapper.ExecuteCommandAsync("InSitu.StartTone");
                     return result;
                 }).Unwrap();

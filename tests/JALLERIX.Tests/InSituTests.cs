@@ -1,6 +1,8 @@
+using System;
 using System.Collections.Generic;
 using System.Threading.Tasks;
 using CyveZo.Fuse2.ContextClient;
+using CyveZo.Fuse2.DeviceAccessLayer.Interfaces;
 using CyveZo.Fuse2.Domain.Interfaces;
 using CyveZo.Fuse2.FittingFrameWorkAPI.Interfaces;
 using CyveZo.Fuse2.InSitu;
@@ -8,6 +10,7 @@ using CyveZo.Fuse2.InSitu.ViewModels;
 using CyveZo.Fuse2.UndoRedoService.Interfaces;
 using CyveZo.Fuse3.DomainSupport.Interfaces;
 using CyveZo.Fuse3.FittingFrameworkAPI.Interfaces;
+using CyveZo.Fuse3.Shared.Common;
 using CyveZo.XPlatform.Common;
 using Prism.Ioc;
 using Xunit;
@@ -94,6 +97,30 @@ namespace JALLERIX.Tests
             Assert.Equal(new[] { EarSide.Left }, removed);
             Assert.Equal(new[] { "LaunchPad", "DisconnectBoth", "Void" }, steps);
             Assert.False(preparation.IsBusy);
+        }
+
+        [Fact]
+        public async Task AToneOnAnInstrumentWithoutAToneDoneCommandCompletes()
+        {
+            // The right instrument's in-situ program (289's, as the program handler makes it) starts
+            // tones but has no ToneDone command to report them done.
+            var commands = new List<string>();
+            var program = Fake.Of<IProgramWrapper>(new()
+            {
+                ["CommandExist"] = args => (string)args[0] == "InSitu.StartTone",
+                ["ExecuteCommandAsync"] = args => { commands.Add((string)args[0]); return Task.FromResult<object>(true); },
+            });
+            var devicePrograms = Fake.Of<IDevicePrograms>(new() { ["CreateProgram"] = _ => program });
+            var type = typeof(CyveZo.Fuse2.FittingFrameWorkAPI.FittingFrameWorkAPI).Assembly.GetType("CyveZo.Fuse2.FittingFrameWorkAPI.InSituProgram");
+            var inSitu = Activator.CreateInstance(type, devicePrograms, EarSide.Right, false);
+            var completed = false;
+            type.GetEvent("ToneCompleted").AddEventHandler(inSitu, new EventHandler<EventArgs>((_, _) => completed = true));
+
+            var tone = Task.Run(() => (Task)type.GetMethod("StartTone").Invoke(inSitu, new object[] { InSituToneMode.PureTone, (short)1000, 40.0, 500 }));
+
+            Assert.Same(tone, await Task.WhenAny(tone, Task.Delay(TimeSpan.FromSeconds(10))));
+            Assert.True(completed);
+            Assert.Equal(new[] { "InSitu.StartTone" }, commands);
         }
     }
 }
