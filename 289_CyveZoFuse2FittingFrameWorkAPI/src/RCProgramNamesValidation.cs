@@ -105,9 +105,8 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
                 for (int i = 0; i < progTCALength; i++)
                 {
                     // Telecoil sub-names get keys 6, 7, 8 and so on. They cannot clash with normal
-                    // programs, which stop at 5. Dictionary.Add throws on a key that is already
-                    // present, so a fourth Telecoil name would take key 9, the first streamer key,
-                    // and the streamer loop would then throw.
+                    // programs, which stop at 5. A fourth Telecoil name takes key 9, and the
+                    // streamer keys then start after the last Telecoil key.
                     programNames.Add(_FixedSASStartIndex + i, CohlearImplantTCAPrograms.ElementAt(i));
                 }
             }
@@ -118,15 +117,15 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
             List<string> CohlearImplantStreamingPrograms = null;
             if ((null != progStreamer) && (null != progStreamer.DisplayName))
             {
-                progStreamerIndex = 9; // Streamer program index value
+                progStreamerIndex = Math.Max(_FixedBTBStartIndex, _FixedSASStartIndex + progTCALength); // Streamer program index value
                 CohlearImplantStreamingPrograms = progStreamer.DisplayName.Split(';').ToList();
                 progStreamerLength = CohlearImplantStreamingPrograms.Count;
                 for (int i = 0; i < progStreamerLength; i++)
                 {
-                    // Streamer sub-names get keys starting at 9, for example "A;B" becomes keys 9
-                    // and 10. UpdateProgramNames later reads back the same range from
+                    // Streamer sub-names get keys starting at progStreamerIndex, for example "A;B"
+                    // becomes keys 9 and 10. UpdateProgramNames later reads back the same range from
                     // progStreamerIndex and progStreamerLength.
-                    programNames.Add(_FixedBTBStartIndex + i, CohlearImplantStreamingPrograms.ElementAt(i));
+                    programNames.Add(progStreamerIndex + i, CohlearImplantStreamingPrograms.ElementAt(i));
                 }
             }
 
@@ -259,7 +258,7 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
                             int indexPareEnd = progrmaNames.ElementAt(i).Value.LastIndexOf(")");
                             if (progrmaNames.ElementAt(i).Value.Length <= indexPareEnd + 1)
                             {
-                                progrmaNames.ElementAt(i).Value.Remove(indexPareStart);
+                                progrmaNames[progrmaNames.ElementAt(i).Key] = progrmaNames.ElementAt(i).Value.Remove(indexPareStart);
                             }
                         }
                     }
@@ -328,7 +327,7 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
             // Only BiCROS fittings can make the right ear the leading ear.
             if (_Session.FittingType == FittingTypes.CROS)
             {
-                return _CrosBiCrosHandler?.TxSide == EarSide.Right || _CrosBiCrosHandler.MonauralToCrosTx(EarSide.Left);
+                return _CrosBiCrosHandler?.TxSide == EarSide.Right || (_CrosBiCrosHandler != null && _CrosBiCrosHandler.MonauralToCrosTx(EarSide.Left));
             }
             else
             {
