@@ -1632,11 +1632,12 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
                         // The rounding makes sure that these errors are not recognized as a valid change.
                         foreach (var sesstionRecdReugPoint in sessionData.Measured.CurvePoints)
                         {
-                            // A point that is NaN on either side is skipped. The index is not
-                            // advanced here, so later session points are paired with earlier
+                            // A point that is NaN on either side is skipped. The index is still
+                            // advanced here, so later session points stay paired with their
                             // fitting-data points.
                             if (double.IsNaN(sesstionRecdReugPoint.Intensity) || double.IsNaN(measuredCurve.CurvePoints[i].Intensity))
                             {
+                                i++;
                                 continue;
                             }
 
