@@ -45,6 +45,7 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
         private const string _SerialNumberUnPaired = "0";
         private const string _EnvironmentNameBasic = "Basic";
         static List<DomainEnvironment> _BaseEnvironmentsForLegacyTransfer;
+        static XPlatform.BleIdentifier.AlgoPackage? _BaseEnvironmentsAlgoPackage;
         #endregion
 
         /// <summary>
@@ -1719,11 +1720,12 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
         {
             if (activeproduct == null) return;
 
-            // The base list is cached in a static field on first use. Later calls, even with a
-            // different algo package, reuse the first list.
-            if (_BaseEnvironmentsForLegacyTransfer == null)
+            // The base list is cached in a static field on first use. Later calls reuse it
+            // while the algo package stays the same, and reload it when the package changes.
+            if (_BaseEnvironmentsForLegacyTransfer == null || _BaseEnvironmentsAlgoPackage != algoPackage)
             {
                 _BaseEnvironmentsForLegacyTransfer = GetBaseEnvironmentsForLegacyTransfer(session, algoPackage);
+                _BaseEnvironmentsAlgoPackage = algoPackage;
             }
 
             List<DomainEnvironment> newLegacyEnvironments = new List<DomainEnvironment>();
