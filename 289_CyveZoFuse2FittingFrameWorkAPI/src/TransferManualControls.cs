@@ -72,12 +72,12 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
                     apDest.PBEnabled = apDest.HasDeviceOption(DeviceOptions.PushButton);
                 }
 
-                if (apSrc.ProductStore.IsLEDLightPatternSupported && apDest.ProductStore.IsLEDLightPatternSupported)
+                if (apSrc.ProductStore?.IsLEDLightPatternSupported == true && apDest.ProductStore?.IsLEDLightPatternSupported == true)
                 {
                     apDest.LEDLightPattern = apSrc.LEDLightPattern;
                 }
 
-                if (apSrc.ProductStore.IsAccelerometerSupported && apDest.ProductStore.IsAccelerometerSupported)
+                if (apSrc.ProductStore?.IsAccelerometerSupported == true && apDest.ProductStore?.IsAccelerometerSupported == true)
                 {
                     apDest.AccelerometerOptions = apSrc.AccelerometerOptions;
                 }
