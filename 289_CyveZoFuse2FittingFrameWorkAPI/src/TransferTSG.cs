@@ -120,11 +120,11 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
                         // For Palpatine to Dooku, the mic-enabled flag becomes mute and balance
                         // settings instead of a direct copy. False mutes the mic, true selects the
                         // full balance.
-                        if (!(bool)srcTsgFeature.FeatureValue)
+                        if (srcTsgFeature.FeatureValue is false)
                         {
                             SetTSGMicMuteToTemp(programDest);
                         }
-                        else
+                        else if (srcTsgFeature.FeatureValue is true)
                         {
                             SetTSGMicToFull(programDest);
                         }
@@ -305,11 +305,11 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
             }
             else if (transferSettingsType == TransferSettingsType.DookuToPalpatineType && featureSrc.FeatureID == "TSG.TSGRemoteControlMute")
             {
-                if ((bool)featureSrc.FeatureValue)
+                if (featureSrc.FeatureValue is true)
                 {
                     SetTSGMicMuteToTemp(programDest);
                 }
-                else if (!(bool)featureSrc.FeatureValue)
+                else if (featureSrc.FeatureValue is false)
                 {
                     SetTSGMicToFull(programDest);
                 }
