@@ -104,8 +104,8 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
                 {
                     var quest = new Question();
                     quest.ID = "WRN";
-                    quest.Left = _Session.Patient.WRNLeft.ToString();
-                    quest.Right = _Session.Patient.WRNRight.ToString();
+                    quest.Left = _Session.Patient.WRNLeft.ToString(CultureInfo.InvariantCulture);
+                    quest.Right = _Session.Patient.WRNRight.ToString(CultureInfo.InvariantCulture);
                     question.Question.Add(quest);
                 }
 
@@ -114,8 +114,8 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
                 {
                     var quest = new Question();
                     quest.ID = "SNR";
-                    quest.Left = _Session.Patient.SNRLeft.ToString();
-                    quest.Right = _Session.Patient.SNRRight.ToString();
+                    quest.Left = _Session.Patient.SNRLeft.ToString(CultureInfo.InvariantCulture);
+                    quest.Right = _Session.Patient.SNRRight.ToString(CultureInfo.InvariantCulture);
                     question.Question.Add(quest);
                 }
             }
