@@ -422,6 +422,11 @@ namespace CyveZo.Fuse2.GainAdjustment.ViewModels
 
             // The existing output collection is refilled in place, while the gain curves are
             // replaced with a new collection.
+            if (OutputCurves == null)
+            {
+                OutputCurves = new ObservableCollection<ICurve>();
+            }
+
             OutputCurves.Clear();
 
             // Target curves, drawn first so the gain curves are on top
@@ -649,7 +654,7 @@ namespace CyveZo.Fuse2.GainAdjustment.ViewModels
         {
             // Reevaluated on every transmitter-side change; curves are cleared only when this side
             // becomes the transmitter.
-            IsTxSide = _CrosBiCrosHandler.IsTxSide(eventArgs.Value);
+            IsTxSide = _CrosBiCrosHandler.IsTxSide(Side);
 
             if (FittingCrosTxSide())
             {
@@ -1358,11 +1363,11 @@ namespace CyveZo.Fuse2.GainAdjustment.ViewModels
 
             if (isAudiogramUsedForFitting)
             {
-                key = GetString(RuntimeStrings.InSituAudiogram).StringValue;
+                key = RuntimeStrings.InSituAudiogram;
             }
             else
             {
-                key = GetString(RuntimeStrings.SessionAudiogram).StringValue;
+                key = RuntimeStrings.SessionAudiogram;
             }
 
             return key;

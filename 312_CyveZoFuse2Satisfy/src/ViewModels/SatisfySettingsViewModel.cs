@@ -975,7 +975,7 @@ namespace CyveZo.Fuse2.Satisfy.ViewModels
             // rows are always added.
             if (_FittingRuleHandler?.TargetRule != null)
             {
-                UpdateChartInfo(side, InfoItem("6024", string.Empty, false), InfoItem(string.Empty, GetString(audiogramDescription).StringValue, false), true);
+                UpdateChartInfo(side, InfoItem("6024", string.Empty, false), InfoItem(string.Empty, audiogramDescription, false), true);
             }
 
             UpdateChartInfo(side, InfoItem("5300", string.Empty, false), InfoItem(string.Empty, GetString(uiProgram.IsAutorelated ? RunTimeStringIDs.Yes : RunTimeStringIDs.No).StringValue, false), false);
