@@ -931,16 +931,16 @@ namespace CyveZo.Fuse2.GainAdjustment.ViewModels
         // finish.
         _UndoRedoService?.StartCompositeAction(RunTimeStringIDs.ChangeGains);
 
+        // The accumulated value is taken and cleared before the gains are applied, so a click that
+        // lands while the updates are still running starts a new total.
+        int gainChangeValue = _GainChangeValue;
+        _GainChangeValue = 0;
+
         List<Task> tasks = new List<Task>();
-        if (RightGridViewModel != null ) { tasks.Add(RightGridViewModel.UpdateGains(_GainChangeValue)); }
-        if (LeftGridViewModel != null ) { tasks.Add(LeftGridViewModel.UpdateGains(_GainChangeValue)); }
+        if (RightGridViewModel != null ) { tasks.Add(RightGridViewModel.UpdateGains(gainChangeValue)); }
+        if (LeftGridViewModel != null ) { tasks.Add(LeftGridViewModel.UpdateGains(gainChangeValue)); }
         Task.WhenAll(tasks).Await(()=>
         {
-          // The accumulated value is cleared only after the gains are applied. A click that lands
-          // while the updates are still running adds to the total being applied and is then lost
-          // when it is zeroed here.
-          _GainChangeValue = 0;
-
           _UndoRedoService?.EndCompositeAction();
         });
 
