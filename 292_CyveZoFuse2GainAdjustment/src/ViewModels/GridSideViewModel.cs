@@ -719,7 +719,7 @@ public class GridSideViewModel : BaseSideViewModel
 
     private void UpdateResponseCells()
     {
-        if (CurrentProgram != null)
+        if (CurrentProgram != null && CurveCells != null)
         {
             CurveCollection curves = null;
             if (IsSatisfyActive)
