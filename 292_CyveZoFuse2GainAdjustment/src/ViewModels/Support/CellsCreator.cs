@@ -113,16 +113,17 @@ namespace CyveZo.Fuse2.GainAdjustment.ViewModels.Support
                         && cell.CurveType == curve.CurveType)
                     {
                         // A point at the exact frequency is used as is; otherwise the value is
-                        // interpolated. Math.Round rounds half to even, so 2.5 shows 2 and 3.5
-                        // shows 4.
+                        // interpolated. CR values keep one decimal and others none, rounding half
+                        // away from zero.
+                        var numOfDecimalPoints = curve.CurveType == CurveType.CompressionRatio ? 1 : 0;
                         var curvePoint = curve.CurvePoints.FirstOrDefault(x => x.Frequency == cell.Frequency);
                         if (curvePoint == null)
                         {
-                            cell.Content = Math.Round(DoInterpolation(cell.Frequency, curve.CurvePoints));
+                            cell.Content = Math.Round(DoInterpolation(cell.Frequency, curve.CurvePoints), numOfDecimalPoints, MidpointRounding.AwayFromZero);
                         }
                         else
                         {
-                            cell.Content = Math.Round(curvePoint.Intensity);
+                            cell.Content = Math.Round(curvePoint.Intensity, numOfDecimalPoints, MidpointRounding.AwayFromZero);
                         }
                     }
                 }
