@@ -154,7 +154,7 @@ internal class MappingMatrix
         standardHigherTo9Mapping.Grouping.Add(800, midGroup);
 
         standardHigherTo9Mapping.Grouping.Add(1600, [1500]);
-        standardHigherTo9Mapping.Grouping.Add(2500, [3000]);
+        standardHigherTo9Mapping.Grouping.Add(2500, [2000]);
         standardHigherTo9Mapping.Grouping.Add(3100, [3000]);
         // Keys 5400 and 5000 both feed 4000, and 6000 and 6300 both feed 6000, so two handles can
         // move one channel here.
