@@ -114,10 +114,11 @@ namespace CyveZo.Fuse2.HITest.ViewModels
             if (_TestDeviceHandler.ShouldRestoreSettings)
             {
                 var restoreResult = await _TestDeviceHandler.RestoreSettingsAsync(base.ConcernedSide);
-                // The & is not short-circuit and binds looser than ==, so this means restoreResult
-                // && (connected side equals ConcernedSide). A true restore with only one of two
-                // concerned sides connected still shows the alert.
-                var anySideConnected = (restoreResult & _SessionProperties.GetConnectedSide() == base.ConcernedSide);
+                // A true restore counts as complete when any concerned side is connected.
+                var connectedSide = _SessionProperties.GetConnectedSide();
+                var anySideConnected = restoreResult
+                    && ((connectedSide.ContainsSide(EarSide.Left) && base.ConcernedSide.ContainsSide(EarSide.Left))
+                        || (connectedSide.ContainsSide(EarSide.Right) && base.ConcernedSide.ContainsSide(EarSide.Right)));
                 var state = anySideConnected ? ProgressStates.Good : ProgressStates.Attention;
                 var restorationComplete = anySideConnected ? GetString(RuntimeStrings.SettingsRestored) : GetString(RuntimeStrings.UnableToRestore);
                 var caution = anySideConnected ? RuntimeStrings.RestorationComplete : RuntimeStrings.Caution;
