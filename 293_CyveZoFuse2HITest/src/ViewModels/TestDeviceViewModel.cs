@@ -168,6 +168,7 @@ public class TestDeviceViewModel(
         MaterialSnackbarItem.CloseMaterialSnackbarItems();
         _FixedDirectionalItems!.Clear();
         _OmniDirectionalItems!.Clear();
+        _ProgramList?.Clear();
 
         await RestoreTestDevicesAsync();
     }
@@ -451,9 +452,10 @@ public class TestDeviceViewModel(
         // OnTestProgramSelected.
         selectionViewModel.SelectionChangedCommand = new AnalyticsDelegateCommand(() => OnTestProgramSelected((selectionViewModel.SelectedItem as ISegmentedItemViewModel<ITestProgram>)?.Content!).Await(), TestDeviceAutomationIds.ChangeTestProgram);
 
-        // The list is rebuilt on each call, so after both sides are added it holds only the items
-        // of the side added last, which is Right. EnableDisableItems works on this list.
-        _ProgramList = [];
+        // The list collects the items of every side added, so EnableDisableItems covers both
+        // sides. Only the items added in this call go into this side's control.
+        _ProgramList ??= [];
+        var sideItemsStart = _ProgramList.Count;
 
         var mutePrograms = _ControlsExtendedFactory.CreateSegmentedItemViewModel<ITestProgram>();
         mutePrograms.Content = _TestDeviceHandler.GetTestProgram(side, TestProgramType.Muted)!;
@@ -487,7 +489,7 @@ public class TestDeviceViewModel(
         _ProgramList.Add(programOmniDirectionalOnion);
         _OmniDirectionalItems!.Add(side, programOmniDirectionalOnion);
 
-        selectionViewModel.AddItems(_ProgramList);
+        selectionViewModel.AddItems(_ProgramList.GetRange(sideItemsStart, _ProgramList.Count - sideItemsStart));
 
         viewModel.Content = selectionViewModel;
         // Selecting the first item, which is Muted, runs the selection command. The mute state is
