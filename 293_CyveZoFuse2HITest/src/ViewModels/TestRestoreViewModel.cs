@@ -157,13 +157,13 @@ namespace CyveZo.Fuse2.HITest.ViewModels
             _FittingRightProgramIndex = _TestDeviceHandler.GetCurrentProgramIndex(EarSide.Right);
             _FittingLeftProgramIndex = _TestDeviceHandler.GetCurrentProgramIndex(EarSide.Left);
 
-            // Only the first test preference per side is taken as the initial program; a null list
-            // or no entries leaves the name empty.
-            Preference preference = _TestDeviceHandler.GetTestPreferences(EarSide.Right)?.FirstOrDefault();
-            _CurrentRightProgramName = preference?.Value ?? string.Empty;
+            // Only the first selectable test preference per side is taken as the initial program, by
+            // its Id; a null list or no such entries leaves the name empty.
+            Preference preference = _TestDeviceHandler.GetTestPreferences(EarSide.Right)?.FirstOrDefault(p => p.Value != "None");
+            _CurrentRightProgramName = preference?.GetPreferenceValue().Id ?? string.Empty;
 
-            preference = _TestDeviceHandler.GetTestPreferences(EarSide.Left)?.FirstOrDefault();
-            _CurrentLeftProgramName = preference?.Value ?? string.Empty;
+            preference = _TestDeviceHandler.GetTestPreferences(EarSide.Left)?.FirstOrDefault(p => p.Value != "None");
+            _CurrentLeftProgramName = preference?.GetPreferenceValue().Id ?? string.Empty;
         }
 
         private void AddInteractionContents(EarSide side,  IObjectItemsViewModel itemsViewModel )
@@ -179,7 +179,7 @@ namespace CyveZo.Fuse2.HITest.ViewModels
             string groupName = GetGroupName(side);
             // Entries whose value is "None" are left out, so they never appear as a selectable
             // test program.
-            var preferences = _TestDeviceHandler.GetTestPreferences(side).Where( p => p.Value != "None" ).ToList();
+            var preferences = _TestDeviceHandler.GetTestPreferences(side)?.Where( p => p.Value != "None" ).ToList();
 
             // With no selectable preferences the panel is still added, showing only its title and
             // no radio items.
