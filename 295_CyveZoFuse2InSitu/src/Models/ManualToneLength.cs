@@ -14,7 +14,7 @@ public enum ManualToneLength
     Sec15 = 1500,
 
     [Description("7550")]
-    Sec20 = 2500,
+    Sec20 = 2000,
 
     [Description("7551")]
     Sec30 = 3000,
