@@ -22,6 +22,7 @@ namespace CyveZo.Fuse2.InSitu.ViewModels
         private List<Hertz> _GuidedModeFrequencyOrder;
         private int _BreakingIndex;
         private int _BreakingIndexMAX;
+        private double _GuidedModeNextDecibels;
 
         private readonly Dictionary<GuidedModeKey, GuidedModeResults> _GuidedModeResultsDictionary;
         private Dictionary<Hertz, Hertz> _GuidedModeFrequencyFallbackDictionary;
@@ -94,7 +95,8 @@ namespace CyveZo.Fuse2.InSitu.ViewModels
             {
                 // Removing the extended frequencies first keeps repeated calls from adding
                 // duplicates, and leaves the order unchanged when they are not supported.
-                extendedBandwidthFrequences.ForEach(f => GuidedModeFrequencyOrder.Remove(f));
+                var removedCount = extendedBandwidthFrequences.Count(f => GuidedModeFrequencyOrder.Remove(f));
+                _BreakingIndexMAX -= removedCount;
                 _BreakingIndex = _BreakingIndexMAX;
 
                 if (isExtendedBandWidthSupported)
@@ -333,7 +335,7 @@ namespace CyveZo.Fuse2.InSitu.ViewModels
             // determine if we have passed the 5dB threshold
             var stepSize = _GuidedModeResultsDictionary?.Where(kpv => (kpv.Key.Frequency == gmkTarget.Frequency && kpv.Value.Heard > 0))?.Any() == true ? 5d : 10d;
 
-            double newDecibel; // holds the decibel result
+            double newDecibel = intensity; // holds the decibel result
 
             switch (gmResponse)
             {
@@ -402,6 +404,7 @@ namespace CyveZo.Fuse2.InSitu.ViewModels
                     break;
             }
             
+            _GuidedModeNextDecibels = newDecibel;
             return false;
         }
 
@@ -436,7 +439,7 @@ namespace CyveZo.Fuse2.InSitu.ViewModels
                     _GuidedModeResultsDictionary[gmKey] = results;
                     var tone_handled = await MarkDecibelLevel(GuidedModeResponse.Heard, gmKey, results);
                     if (tone_handled) return;
-                    inSituPoint = new InSituPoint(frequency, (short)decibels - 10);
+                    inSituPoint = new InSituPoint(frequency, _GuidedModeNextDecibels);
                     break;
                 case GuideModeCommands.ToneMissed:
                     if (_GuidedModeResultsDictionary.ContainsKey(gmKey))
@@ -447,10 +450,7 @@ namespace CyveZo.Fuse2.InSitu.ViewModels
                     _GuidedModeResultsDictionary[gmKey] = results;
                     var tone_missed_handled = await MarkDecibelLevel(GuidedModeResponse.Missed, gmKey, results);
                     if (tone_missed_handled) return;
-                    // Once any tone at this frequency has been heard, a miss raises the level by 5
-                    // dB instead of 10.
-                    var skipped = _GuidedModeResultsDictionary?.Where(kpv => (kpv.Key.Frequency == gmKey.Frequency))?.Where(value => value.Value.Heard > 0)?.Any() == true;
-                    inSituPoint = new InSituPoint(frequency, skipped ? (short)decibels + 5 : (short)decibels + 10);
+                    inSituPoint = new InSituPoint(frequency, _GuidedModeNextDecibels);
                     break;
             }
 
