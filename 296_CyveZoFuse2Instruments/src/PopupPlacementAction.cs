@@ -16,8 +16,9 @@ namespace CyveZo.Fuse2.Instruments
         {
             var listBox = AssociatedObject as ListBox;
 
-            // Reads AddedItems[0] directly, so a selection change that adds no items throws here.
-            var selectedItem = (parameter as SelectionChangedEventArgs)?.AddedItems[0];
+            // Reads the first added item, or null when the selection change adds no items.
+            var args = parameter as SelectionChangedEventArgs;
+            var selectedItem = args?.AddedItems.Count > 0 ? args.AddedItems[0] : null;
             Value = listBox?.ItemContainerGenerator.ContainerFromItem(selectedItem);
 
             base.Invoke(parameter);
