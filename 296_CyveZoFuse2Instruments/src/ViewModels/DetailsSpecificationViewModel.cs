@@ -202,7 +202,7 @@ namespace CyveZo.Fuse2.Instruments.ViewModels
                 // The preferred standard is used when it is in the list. Otherwise the first entry
                 // is used. If the list is empty, the default pair is assigned and its Key is null.
                 var st1 = SpecTypes?.FirstOrDefault(s => s.Key == specType.Value) ?? default;
-                if ((SpecTypes != null && SpecTypes.Any() && !SpecTypes.Contains(SelectedSpecType)) || string.IsNullOrEmpty(st1.Key))
+                if ((SpecTypes != null && SpecTypes.Any() && !SpecTypes.Contains(st1)) || string.IsNullOrEmpty(st1.Key))
                 {
                     st1 = SpecTypes.FirstOrDefault();
                 }
