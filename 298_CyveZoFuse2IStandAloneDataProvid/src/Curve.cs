@@ -66,7 +66,7 @@ namespace CyveZo.Fuse2.IStandAloneDataProvider
             {
                 Type = (AudiogramCurveType)CurveType,
                 EarSide = (EarSide)EarSide,
-                CurvePoints = new ObservableCollection<IPoint>(CurvePoints.Select(p => p.ToAudiogramCurvePoint()))
+                CurvePoints = new ObservableCollection<IPoint>(CurvePoints.Select(p => p?.ToAudiogramCurvePoint()))
             };
         }
 
