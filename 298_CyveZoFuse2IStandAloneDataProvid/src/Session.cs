@@ -136,6 +136,8 @@ namespace CyveZo.Fuse2.IStandAloneDataProvider
             // list see the new items. Null or empty input leaves the list empty.
             set
             {
+                if (ReferenceEquals(value, _FittingStorages))
+                    return;
                 FittingStorages.Clear();
                 if (value != null && value.Any())
                     FittingStorages.AddRange(value);
