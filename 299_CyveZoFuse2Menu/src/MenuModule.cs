@@ -54,26 +54,16 @@ public class MenuModule : IModule
             CyveZoLogger.Instance.LogException(e);
         }
 
-        // Registration continues on a background task, so RegisterTypes returns before
-        // IMenuService is registered.
-        RegisterInBackground(container);
-    }
-
-    private static void RegisterInBackground(IUnityContainer container)
-    {
-        Task.Run(() =>
+        try
         {
-            try
-            {
-                // This runs on a pool thread; a resolve of IMenuService that happens before this
-                // line completes will not find this singleton registration.
-                container.RegisterType<IMenuService, MenuService>(new ContainerControlledLifetimeManager());
-            }
-            catch (Exception e)
-            {
-                CyveZoLogger.Instance.LogException(e);
-            }
-        });
+            // IMenuService is registered before RegisterTypes returns, so the singleton
+            // registration is in place before any resolve of IMenuService.
+            container.RegisterType<IMenuService, MenuService>(new ContainerControlledLifetimeManager());
+        }
+        catch (Exception e)
+        {
+            CyveZoLogger.Instance.LogException(e);
+        }
     }
 
     /// <summary>
