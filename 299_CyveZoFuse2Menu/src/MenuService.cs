@@ -447,6 +447,7 @@ public sealed class MenuService : IMenuService, IDisposable
                 item.Parent = newMenuItem;
                 IncludeMenuItem(newMenuItem.Children, item);
                 _PendingMenuItems.Remove(item);
+                AddPendingChildrenOfMenuItemIfAny(item);
             }
         }
     }

@@ -29,5 +29,19 @@ namespace JALLERIX.Tests
             Assert.Equal(new[] { "ClientLocation", "InstrumentsLocation", "FittingLocation", "HelpsLocation", "About", "OtherLocation" },
                 menus.HamburgerMenuItems.Select(c => c.ID));
         }
+
+        [Fact]
+        public void AGrandchildRegisteredBeforeItsParentsJoinsThemWhenTheTopComes()
+        {
+            var menus = new MenuService(null, new EventAggregator(), null);
+
+            menus.RegisterMenu(new CyveZoMenuItem { ID = "Recent", ParentID = "Open" });
+            menus.RegisterMenu(new CyveZoMenuItem { ID = "Open", ParentID = "File" });
+            menus.RegisterMenu(new CyveZoMenuItem { ID = "File" });
+
+            var open = menus.GetMenuItemById("Open", menus.MenuItems);
+            Assert.Equal(new[] { "Recent" }, open.Children.Select(c => c.ID));
+            Assert.Same(open, open.Children[0].Parent);
+        }
     }
 }
