@@ -195,18 +195,6 @@ namespace CyveZo.Fuse2.Noah4Host
         /// <param name="type">The notification type to un-register</param>
         public Task UnregisterAction(Guid identifier, NotificationType? type = null)
         {
-            // Any unregister call unsubscribes from the event for all handlers, not just the one
-            // removed. Handlers that stay in the tables get nothing until RegisterAction is called
-            // again.
-            if (_IsSubscribed)
-            {
-                // Uses the field, not the getter; _IsSubscribed is only true after the getter has
-                // set it.
-                _ModuleAPI.EventReceived -= ModuleAPI_EventReceived;
-
-                _IsSubscribed = false;
-            }
-
             // If ModuleAPI was never accessed, the tables do not exist, so there is nothing to
             // remove.
             if (_NotifyActions == null) return Task.CompletedTask;
@@ -236,6 +224,17 @@ namespace CyveZo.Fuse2.Noah4Host
                 default:
                     if (_NotifyActions.ContainsKey(identifier)) _NotifyActions.Remove(identifier);
                     break;
+            }
+
+            // The event subscription is dropped when no handler is left, or when Guid.Empty is
+            // given, as Dispose does.
+            if (_IsSubscribed && (identifier == Guid.Empty || (_NotifyActions.Count == 0 && _IMCDataReadyActions.Count == 0 && _IMCServerReadyActions.Count == 0 && _IMCCommandReceivedActions.Count == 0 && _IMCStopActions.Count == 0)))
+            {
+                // Uses the field, not the getter; _IsSubscribed is only true after the getter has
+                // set it.
+                _ModuleAPI.EventReceived -= ModuleAPI_EventReceived;
+
+                _IsSubscribed = false;
             }
 
             return Task.CompletedTask;
