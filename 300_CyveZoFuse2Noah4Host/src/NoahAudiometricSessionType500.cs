@@ -514,7 +514,7 @@ namespace CyveZo.Fuse2.Noah4Host
                         {
                             point.IsMasked = true;
                             point.MaskingIntensity = Decimal.ToDouble(item.MaskingLevel);
-                            point.Intensity = point.MaskingIntensity;
+                            point.Intensity = intensity;
                         }
 
                         curve.CurvePoints.Add(point);
@@ -563,7 +563,7 @@ namespace CyveZo.Fuse2.Noah4Host
                         {
                             point.IsMasked = true;
                             point.MaskingIntensity = Decimal.ToDouble(item.MaskingLevel);
-                            point.Intensity = point.MaskingIntensity;
+                            point.Intensity = intensity;
                         }
 
                         curve.CurvePoints.Add(point);
@@ -612,7 +612,7 @@ namespace CyveZo.Fuse2.Noah4Host
                         {
                             point.IsMasked = true;
                             point.MaskingIntensity = Decimal.ToDouble(item.MaskingLevel);
-                            point.Intensity = point.MaskingIntensity;
+                            point.Intensity = intensity;
                         }
 
                         curve.CurvePoints.Add(point);

@@ -475,14 +475,13 @@ namespace CyveZo.Fuse2.Noah4Host
 
                         point.IsNoResponse = tonePoint.TonePointStatus == PointStatus_Type.NoResponse;
 
-                        // When masking is present, the point's intensity is overwritten with the
-                        // masking level; an additional masking point, checked second, overrides
-                        // both.
+                        // When masking is present, the masking level is kept beside the point's
+                        // intensity; an additional masking point, checked second, overrides both
+                        // with its stimulus level.
                         if (tonePoint.MaskingLevelSpecified && tonePoint.MaskingFrequency != null)
                         {
                             point.IsMasked = true;
                             point.MaskingIntensity = Decimal.ToDouble(tonePoint.MaskingLevel);
-                            point.Intensity = point.MaskingIntensity;
                         }
                         if (tonePoint.AdditionalMaskingPoint != null && tonePoint.AdditionalMaskingPoint.AdditionalMaskingPointStatus != PointStatus_Type.CouldNotTest &&
                             tonePoint.AdditionalMaskingPoint.AdditionalMaskingPointStatus != PointStatus_Type.DidNotTest && tonePoint.AdditionalMaskingPoint.AdditionalMaskingPointStatus != PointStatus_Type.NotMeasurable)
@@ -535,7 +534,6 @@ namespace CyveZo.Fuse2.Noah4Host
                         {
                             point.IsMasked = true;
                             point.MaskingIntensity = Decimal.ToDouble(tonePoint.MaskingLevel);
-                            point.Intensity = point.MaskingIntensity;
                         }
                         if (tonePoint.AdditionalMaskingPoint != null && tonePoint.AdditionalMaskingPoint.AdditionalMaskingPointStatus != PointStatus_Type.CouldNotTest &&
                             tonePoint.AdditionalMaskingPoint.AdditionalMaskingPointStatus != PointStatus_Type.DidNotTest && tonePoint.AdditionalMaskingPoint.AdditionalMaskingPointStatus != PointStatus_Type.NotMeasurable)
@@ -588,7 +586,6 @@ namespace CyveZo.Fuse2.Noah4Host
                         {
                             point.IsMasked = true;
                             point.MaskingIntensity = Decimal.ToDouble(tonePoint.MaskingLevel);
-                            point.Intensity = point.MaskingIntensity;
                         }
                         if (tonePoint.AdditionalMaskingPoint != null && tonePoint.AdditionalMaskingPoint.AdditionalMaskingPointStatus != PointStatus_Type.CouldNotTest &&
                             tonePoint.AdditionalMaskingPoint.AdditionalMaskingPointStatus != PointStatus_Type.DidNotTest && tonePoint.AdditionalMaskingPoint.AdditionalMaskingPointStatus != PointStatus_Type.NotMeasurable)

@@ -15,6 +15,7 @@ using CyveZo.XPlatform.Curves;
 using ModuleApiProxyLib;
 using Xunit;
 using static JALLERIX.Tests.LandingPageViewModelTests;
+using FiveHundred = CyveZo.Fuse2.Noah4Host.FiveHundred;
 
 namespace JALLERIX.Tests
 {
@@ -77,6 +78,27 @@ namespace JALLERIX.Tests
             Assert.Empty(audiograms[0].BoneConduction.CurvePoints);
             Assert.Equal(20.0, audiograms[1].BoneConduction.CurvePoints.Single().Intensity);
             Assert.Empty(audiograms[1].GetConventionalACCurve().CurvePoints);
+        }
+
+        [Fact]
+        public void AMaskedDiscomfortLevelInNoahsXmlFormReadsBackAtItsOwnLevel()
+        {
+            var session = new FiveHundred.PRIVEVEXAudiometricStandard
+            {
+                UncomfortableLevel = new[] { new FiveHundred.PRIVEVEXAudiometricStandardUncomfortableLevel
+                {
+                    AudMeasurementConditions = new FiveHundred.AudioMetricMeasurementConditions_Type { StimulusSignalOutput = FiveHundred.SignalOutput_Type.AirConductorLeft, StimulusdBWeighting = FiveHundred.dBweighting_Type.HL },
+                    TonePoints = new[] { new FiveHundred.TonePoints_Type { StimulusFrequency = "1000", StimulusLevel = 100, MaskingFrequency = "1000", MaskingLevel = 60, MaskingLevelSpecified = true } },
+                } },
+            };
+            using var stream = new System.IO.MemoryStream();
+            new System.Xml.Serialization.XmlSerializer(typeof(FiveHundred.PRIVEVEXAudiometricStandard)).Serialize(stream, session);
+
+            var audiograms = new NoahAudiometricSessionType500().ReadAudiograms(stream.ToArray());
+
+            var point = (IAudiogramPoint)audiograms[0].GetConventionalLDLCurve().CurvePoints.Single();
+            Assert.Equal(100, point.Intensity);
+            Assert.Equal(60, point.MaskingIntensity);
         }
 
         [Fact]
