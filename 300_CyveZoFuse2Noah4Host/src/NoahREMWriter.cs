@@ -431,7 +431,7 @@ namespace CyveZo.Fuse2.Noah4Host
 					// The first insertion-gain condition whose level in whole dB equals this
 					// curve's level is reused; if none matches, FirstOrDefault yields a zeroed
 					// condition. Two curves at the same level both take the first one's condition.
-					TRHMeasCond prefMeasCond = _REIRMeasCond.Where(x => ((x.SignalLevel / 10) == (short)Curve.SoundInputLevel)).FirstOrDefault();
+					TRHMeasCond prefMeasCond = _REIRMeasCond.Where(x => ((x.SignalLevel / 10) == (int)inputLevel)).FirstOrDefault();
 
 					// The limit is checked after the lookup, so a sixth curve still costs a lookup
 					// before the loop stops.

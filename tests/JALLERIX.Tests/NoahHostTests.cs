@@ -118,5 +118,16 @@ namespace JALLERIX.Tests
             Assert.Equal(TSignalOutput_REM.so_NU, rem.REUR.MeasCond.SignalOutput);
             Assert.Null(new NoahREMWriter(curves, EarSide.Left, 2003).Write());
         }
+
+        [Fact]
+        public void AnInsertionGainCurveKeepsItsMeasurementConditionInNoahsRemRecord()
+        {
+            var gain = new DomainCurve(CurveType.InsertionGain, new short[] { 500, 1000 }, InputLevel.Soft, 0);
+
+            var rem = new NoahREMWriter(new CurveCollection { gain }, EarSide.Left, 2002, PowerBands.HA3Final).Write().ToTRemData200();
+
+            Assert.Equal(650, rem.REIR[0].MeasCond.SignalLevel);
+            Assert.Equal(TMeasurement_REM.meas_InsertGain_C, rem.REIR[0].MeasCond.Measurement);
+        }
     }
 }
