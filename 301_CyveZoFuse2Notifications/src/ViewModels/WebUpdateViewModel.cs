@@ -502,6 +502,8 @@ namespace CyveZo.Fuse2.Notifications.ViewModels
                     await _WebUpdateSession.PostDownloadEnd
                         (downloadInfo.EventId!, (int)ApiEventErrorCodes.Unhandled_Exception,
                          $"Download Unhandled Exception: {downloadInfo.DownloadUnhandledError}");
+                    MessageBox.Show(errorMessage, errorTitle, MessageBoxButton.OK, MessageBoxImage.Information);
+                    _WebUpdateSession.CurrentState = WebUpdateSession.State.ReadyToDownload;
                 }
                 else if (String.IsNullOrEmpty(downloadInfo.LocalFileName) || !File.Exists(downloadInfo.LocalFileName))
                 {
