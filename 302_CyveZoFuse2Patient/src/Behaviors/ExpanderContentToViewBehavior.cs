@@ -35,6 +35,8 @@ namespace CyveZo.Fuse2.Patient.Behaviors
 
         private Point _MousePos;
 
+        private bool _HasMousePos;
+
         #endregion
 
         #region Methods
@@ -74,7 +76,7 @@ namespace CyveZo.Fuse2.Patient.Behaviors
             AssociatedObject.Collapsed += OnExpanded;
 
             // Only a header that is itself a FrameworkElement is tracked; with a plain string
-            // header the click position stays at its last value.
+            // header no click position is stored and the pointer is left where it is.
             FrameworkElement? button = AssociatedObject.Header as FrameworkElement;
             if (button is not null)
             {
@@ -103,10 +105,15 @@ namespace CyveZo.Fuse2.Patient.Behaviors
             // The position is taken relative to the expander, so it can be mapped back to the
             // screen after scrolling has moved the expander.
             _MousePos = Mouse.GetPosition(AssociatedObject);
+            _HasMousePos = true;
         }
 
         private void OnExpanded(object? sender, RoutedEventArgs e)
         {
+            if (!ReferenceEquals(e.OriginalSource, AssociatedObject))
+            {
+                return;
+            }
             // ContextIdle runs after layout and input are done, so the new expanded size is known
             // before scrolling.
             AssociatedObject.Dispatcher.BeginInvoke(() =>
@@ -171,7 +178,11 @@ namespace CyveZo.Fuse2.Patient.Behaviors
                 ScrollControlToView(AssociatedObject);
                 // The stored header position is mapped to the screen at the expander's new place,
                 // so the pointer stays on the header after the scroll.
-                SetCursor(AssociatedObject.PointToScreen(_MousePos));
+                if (_HasMousePos)
+                {
+                    SetCursor(AssociatedObject.PointToScreen(_MousePos));
+                    _HasMousePos = false;
+                }
 
             }, DispatcherPriority.Render);
         }
