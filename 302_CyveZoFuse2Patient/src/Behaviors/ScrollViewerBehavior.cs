@@ -90,10 +90,10 @@ namespace CyveZo.Fuse2.Patient.Behaviors
                     if (AssociatedObject.Content is Grid contentGrid)
                     {
                         bool scrollDown = e.VerticalChange > 0;
-                        // A change of zero counts as scrolling up.
+                        // A change of zero does not navigate.
                         int nextNavigationIndex = scrollDown ? (currentNavigationIndex + 1) : (currentNavigationIndex - 1);
 
-                        if (nextNavigationIndex >= 0 && nextNavigationIndex < contentGrid.RowDefinitions.Count)
+                        if (e.VerticalChange != 0 && nextNavigationIndex >= 0 && nextNavigationIndex < contentGrid.RowDefinitions.Count)
                         {
                             bool needNavigate = false;
 
