@@ -135,6 +135,7 @@ namespace CyveZo.Fuse2.Patient.Behaviors
                     BringIntoView(item, item);
                     // SizeChanged is hooked only after the first scroll, so the initial layout
                     // pass does not trigger it.
+                    item.SizeChanged -= OnSizeChanged;
                     item.SizeChanged += OnSizeChanged;
                 }, DispatcherPriority.ContextIdle);
             }
