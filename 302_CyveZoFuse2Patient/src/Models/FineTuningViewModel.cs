@@ -74,17 +74,19 @@ public class FineTuningViewModel : BindableBase, IExpanderViewOptimizationViewMo
         // Status and IsReadyToSend derive from RFTStatus, so they are notified here too.
         set
         {
+            var wasClosedSession = IsClosedSession;
+            var wasOpenSession = IsOpenSession;
             DataModel.RFTStatus = value;
             RaisePropertyChanged(nameof(RFTStatus));
             RaisePropertyChanged(nameof(Status));
             RaisePropertyChanged(nameof(IsReadyToSend));
 
-            if (IsClosedSession)
+            if (IsClosedSession != wasClosedSession)
             {
                 RaisePropertyChanged(nameof(IsClosedSession));
             }
 
-            if (IsOpenSession)
+            if (IsOpenSession != wasOpenSession)
             {
                 RaisePropertyChanged(nameof(IsOpenSession));
             }
