@@ -510,12 +510,13 @@ public class ROSDataItemViewModel : BindableBase
                     DeviceFirmwareVersionParser.TryParseFirmwareVersionString(firmwareUpdateViewModel.RFULeft.FirmwareVersion, out firmwareVersion))
             {
                 var leftHIFirmwareVersion = _SessionProperties?.LeftCloudHIFirmwareVersion;
-                IsCloudMajorFirmwareVersionSupported = leftHIFirmwareVersion != null && leftHIFirmwareVersion.Major != firmwareVersion.Major;
-                if (IsCloudMajorFirmwareVersionSupported)
+                var hasSideMismatch = leftHIFirmwareVersion != null && leftHIFirmwareVersion.Major != firmwareVersion.Major;
+                if (hasSideMismatch)
                 {
                     hasMismatch = true;
                     mismatchVersion = firmwareVersion;
                 }
+                IsCloudMajorFirmwareVersionSupported = !hasMismatch;
             }
         }
 
@@ -528,13 +529,14 @@ public class ROSDataItemViewModel : BindableBase
                     DeviceFirmwareVersionParser.TryParseFirmwareVersionString(firmwareUpdateViewModel.RFURight.FirmwareVersion, out firmwareVersion))
             {
                 var rightHIFirmwareVersion = _SessionProperties?.RightCloudHIFirmwareVersion;
-                IsCloudMajorFirmwareVersionSupported = rightHIFirmwareVersion != null && rightHIFirmwareVersion.Major != firmwareVersion.Major;
+                var hasSideMismatch = rightHIFirmwareVersion != null && rightHIFirmwareVersion.Major != firmwareVersion.Major;
                 // If both sides qualify, the left version is used for the tooltip.
-                if (!hasMismatch && IsCloudMajorFirmwareVersionSupported)
+                if (!hasMismatch && hasSideMismatch)
                 {
                     hasMismatch = true;
                     mismatchVersion = firmwareVersion;
                 }
+                IsCloudMajorFirmwareVersionSupported = !hasMismatch;
             }
         }
 
