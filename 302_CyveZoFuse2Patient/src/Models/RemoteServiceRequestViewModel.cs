@@ -115,10 +115,10 @@ namespace CyveZo.Fuse2.Patient.Models
                 RaisePropertyChanged(nameof(Status));
                 RaisePropertyChanged(nameof(IsUnread));
 
-                // Each session flag is raised only when it is now true, so a flag turning false
-                // gets no notification of its own.
-                if (IsClosedSession) RaisePropertyChanged(nameof(IsClosedSession));
-                if (IsOpenSession) RaisePropertyChanged(nameof(IsOpenSession));
+                // Each session flag is raised on every set, so a flag turning false is
+                // notified as well.
+                RaisePropertyChanged(nameof(IsClosedSession));
+                RaisePropertyChanged(nameof(IsOpenSession));
             }
         }
 
