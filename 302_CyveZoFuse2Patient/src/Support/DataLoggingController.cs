@@ -117,7 +117,7 @@ namespace CyveZo.Fuse2.Patient.Support
             UpdateProduct(EarSide.Both);
 
             // Side events can be hooked only after UpdateProduct has created the side view models.
-            // Sides created later are not subscribed here.
+            // Sides created later are hooked by UpdateProduct.
             SubscribeToDataLoggingSideEvents();
             _ADLViewModel.CurrentPrimaryChart = _ADLViewModel.Charts[ADLChart.UseTimePerProgram];
             _ADLViewModel.IsCloudEnabled = _SessionProperties?.IsRftServiceEnabled() ?? false;
@@ -229,12 +229,15 @@ namespace CyveZo.Fuse2.Patient.Support
                     var patientId = _SessionProperties?.Patient?.PatientCloudId;
 
                     _Logger.Log($"GetADLDataFromCloud - Cloud patientId: {patientId}", Category.Debug);
-                    // fittingProduct is null when neither ear has an active product, so
-                    // AlgoPackage would throw here.
+                    // fittingProduct is null when neither ear has an active product, so the
+                    // cloud request is skipped then.
                     var fittingProduct = _SessionProperties?.RightActiveProduct?.ProductStore ?? _SessionProperties?.LeftActiveProduct?.ProductStore;
 
-                    await _CloudServices.ADLServices.GetADL(NumberOfADLItemsToRetrieve, tokenRight, tokenLeft, patientId, fittingProduct.AlgoPackage)
-                    .ConfigureAwait(true);
+                    if (fittingProduct != null)
+                    {
+                        await _CloudServices.ADLServices.GetADL(NumberOfADLItemsToRetrieve, tokenRight, tokenLeft, patientId, fittingProduct.AlgoPackage)
+                        .ConfigureAwait(true);
+                    }
 
                     _ADLViewModel?.LoadComplete();
                 }
@@ -416,6 +419,8 @@ namespace CyveZo.Fuse2.Patient.Support
                         _ADLViewModel.DataLoggingRight = null;
                     }
                 }
+
+                SubscribeToDataLoggingSideEvents();
             }
 
             // Simulated sessions keep their connection flags, since there is no real connection
@@ -610,11 +615,13 @@ namespace CyveZo.Fuse2.Patient.Support
             {
                 if (_ADLViewModel.DataLoggingLeft != null)
                 {
+                    _ADLViewModel.DataLoggingLeft.PropertyChanged -= DataLogging_PropertyChanged;
                     _ADLViewModel.DataLoggingLeft.PropertyChanged += DataLogging_PropertyChanged;
                 }
 
                 if (_ADLViewModel.DataLoggingRight != null)
                 {
+                    _ADLViewModel.DataLoggingRight.PropertyChanged -= DataLogging_PropertyChanged;
                     _ADLViewModel.DataLoggingRight.PropertyChanged += DataLogging_PropertyChanged;
                 }
             }
