@@ -156,9 +156,9 @@ public class ObservationHelper
                 // With the combined classifier two of the seven environments are not shown
                 if (_ClassifierHandleType == ClassifierHandleTypes.ClassifierHandle75)
                 {
-                    // Columns 1 and 3 are dropped, leaving five points to match the five
+                    // Columns 2 and 4 are dropped, leaving five points to match the five
                     // categories built for SevenEnvs.
-                    if (j == 1 || j == 3)
+                    if (j == 2 || j == 4)
                     {
                         continue;
                     }
