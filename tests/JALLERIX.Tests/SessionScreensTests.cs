@@ -293,6 +293,20 @@ namespace JALLERIX.Tests
             Assert.True(player.IsMuted);
         }
 
+        [Fact]
+        public void AnAudiogramSideWithHostAndInstrumentAudiogramsButNoSelectionShowsTheFirstHostAudiogram()
+        {
+            var context = new CyveZo.Fuse2.Patient.Models.AudiogramChangeContext();
+            var host = new Audiogram(EarSide.Left, new DateTime(2024, 5, 1));
+            context.HostAudiograms[EarSide.Left] = new List<IAudiogram> { host };
+            context.InstrumentAudiogram[EarSide.Left] = new Audiogram(EarSide.Left, new DateTime(2024, 4, 1));
+
+            var chart = new CyveZo.Fuse2.Patient.ViewModels.AudiogramViewModel(Fake.Of<CyveZo.Fuse2.StringService.Interfaces.IStringServiceManager>(),
+                Fake.Of<IFittingAPISessionPropertiesHandler>(), context, EarSide.Left);
+            Assert.True(chart.IsSideEnabled);
+            Assert.Same(host, chart.HostAudiogram);
+        }
+
         private static async Task<UdpReceiveResult> Receive(UdpClient client)
         {
             var receive = client.ReceiveAsync();

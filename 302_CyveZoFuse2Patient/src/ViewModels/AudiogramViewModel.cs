@@ -94,9 +94,8 @@ namespace CyveZo.Fuse2.Patient.ViewModels
 				var selectedSessionAudiogram = _AudiogramContext.GetSelectedAudiogramForSide(Side);
 
 				// Prefers the host audiogram whose creation date matches the session's selection;
-				// when none matches, the first one is used. The selection for the side is
-				// dereferenced, so it must not be null here.
-				HostAudiogram = hostAudiograms.FirstOrDefault(a => a.CreationDate == selectedSessionAudiogram.CreationDate) ?? hostAudiograms.First();
+				// when none matches, or there is no selection for the side, the first one is used.
+				HostAudiogram = hostAudiograms.FirstOrDefault(a => selectedSessionAudiogram != null && a.CreationDate == selectedSessionAudiogram.CreationDate) ?? hostAudiograms.First();
 
 				HostCurves = SetCurves(HostAudiogram) ?? new ObservableCollection<ICurve>();
 
