@@ -292,9 +292,9 @@ namespace CyveZo.Fuse2.Patient.ViewModels.DataLogging
             {
                 foreach (ISegmentedItemViewModel<Program> program in Programs.ItemsSource)
                 {
-                    // Selection is matched on Tag, while PopulatePrograms sets Content; items
-                    // whose Tag is not a Program are left as they are.
-                    if (program.Tag is Program value)
+                    // Selection is matched on Content, as set by PopulatePrograms; items
+                    // whose Content is not a Program are left as they are.
+                    if (program.Content is Program value)
                     {
                         program.IsSelected = RegionContext?.CurrentProgram == value;
                     }
