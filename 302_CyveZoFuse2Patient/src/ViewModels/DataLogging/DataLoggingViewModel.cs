@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Linq;
 using System.Threading.Tasks;
@@ -63,6 +64,7 @@ namespace CyveZo.Fuse2.Patient.ViewModels.DataLogging
         private bool _IsSubscribedDataChanged;
         private ADLViewModel _ADLViewModel;
         private SubscriptionToken _ConnectionStatusChangedToken;
+        private readonly HashSet<string> _RegisteredNavigationIds = new HashSet<string>();
 
         public ICommand GenerateAndSaveAsPdfCommand { get; }
 
@@ -431,9 +433,10 @@ namespace CyveZo.Fuse2.Patient.ViewModels.DataLogging
             navItem.Header = GetString(header);
             navItem.NavigationID = regionName;
             navItem.NavigateAction = () => Navigate(regionName);
-            // Every call registers another view factory with the navigation region, and
-            // BuildNavigationItems runs on every navigation to this view.
-            _RegionManager.RegisterViewWithRegion("DataLoggingNavigation", () => navItem);
+            // Each navigation id registers a view factory with the navigation region only once,
+            // although BuildNavigationItems runs on every navigation to this view.
+            if (_RegisteredNavigationIds.Add(regionName))
+                _RegionManager.RegisterViewWithRegion("DataLoggingNavigation", () => navItem);
             return navItem;
         }
 
