@@ -307,6 +307,19 @@ namespace JALLERIX.Tests
             Assert.Same(host, chart.HostAudiogram);
         }
 
+        [Fact]
+        public void APatientAppPassCodeWithAnEmptyBoxCannotBeSaved()
+        {
+            var session = Fake.Of<IFittingAPISessionPropertiesHandler>(new() { ["GetPatientAppCurrentPassCode"] = _ => "123456" });
+            var passCode = new CyveZo.Fuse2.Patient.ViewModels.PassCode.PassCodeViewModel(Fake.Of<CyveZo.Fuse2.StringService.Interfaces.IStringServiceManager>(),
+                null, CyveZoLogger.Instance, null, session);
+
+            passCode.PassCode3 = "9";
+            Assert.True(passCode.SaveCommand.CanExecute(null));
+            passCode.PassCode4 = "";
+            Assert.False(passCode.SaveCommand.CanExecute(null));
+        }
+
         private static async Task<UdpReceiveResult> Receive(UdpClient client)
         {
             var receive = client.ReceiveAsync();

@@ -139,7 +139,7 @@ namespace CyveZo.Fuse2.Patient.ViewModels.PassCode
         }
 
         /// <summary>
-        /// Save is enabled when at least one box holds a number that differs from its cached digit.
+        /// Save is enabled when every box holds one digit and at least one differs from its cached digit.
         /// For example a cache of "123456" with box 3 set to "9" enables it.
         /// </summary>
         private bool CanExecuteSave()
@@ -151,7 +151,15 @@ namespace CyveZo.Fuse2.Patient.ViewModels.PassCode
                    ValidatePassCode(_CachePassCodes[4], PassCode5) ||
                    ValidatePassCode(_CachePassCodes[5], PassCode6);
 
-            return isValidPassCode;
+            bool isComplete = IsSingleDigit(PassCode1) && IsSingleDigit(PassCode2) && IsSingleDigit(PassCode3) &&
+                   IsSingleDigit(PassCode4) && IsSingleDigit(PassCode5) && IsSingleDigit(PassCode6);
+
+            return isValidPassCode && isComplete;
+        }
+
+        private static bool IsSingleDigit(string value)
+        {
+            return value != null && value.Length == 1 && value[0] >= '0' && value[0] <= '9';
         }
 
         private void EditCommandEx()
