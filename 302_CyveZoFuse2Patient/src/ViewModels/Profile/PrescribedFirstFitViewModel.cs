@@ -674,15 +674,18 @@ namespace CyveZo.Fuse2.Patient.ViewModels.Profile
 
             var selectedPercID = GainLevelSetting?.ComboBox?.SelectedItem;
             // Item names are parsed as numbers, so every gain item name must be a numeric string
-            // ID; a missing selection makes long.Parse throw.
-            if (long.Parse(selectedPercID?.Content.Name) == currentPercID)
+            // ID; a missing selection is treated as different from the current percentage.
+            if (selectedPercID != null && long.Parse(selectedPercID.Content.Name) == currentPercID)
             {
                 return;
             }
 
             if (GainLevelSetting?.ComboBox != null)
             {
+                var handleGainChange = _HandlePercetageGainChange;
+                _HandlePercetageGainChange = false;
                 GainLevelSetting.ComboBox.SelectedItem = GainLevelSetting.ComboBox.ItemsSource?.FirstOrDefault(x => long.Parse(x.Content.Name) == currentPercID);
+                _HandlePercetageGainChange = handleGainChange;
                 // A change coming from the session is taken as the new baseline, so it is neither
                 // reported as a user change nor undone on cancel.
                 _PreviousGains = _CachedSessionSavedOrDefaultGains = GainLevelSetting.ComboBox.SelectedItem?.Content;
@@ -1138,9 +1141,9 @@ namespace CyveZo.Fuse2.Patient.ViewModels.Profile
             // raised by the rebuild do not reenter it; every path below subscribes again.
             _EventAggregator.GetEvent<TargetRuleChangedEvent>().Unsubscribe(HandleTargetRuleChangedEvent);
             InitializeTargetRuleBindable(requestedRule);
-            // With no selection, SelectedItem.Content throws while the handler is unsubscribed, so
-            // it is not subscribed again.
-            RulePrefValue selectedTargetRule = TargetRuleSettings?.ComboBox?.SelectedItem.Content as RulePrefValue;
+            // With no selection, the selected rule is null and the handler is subscribed again
+            // below.
+            RulePrefValue selectedTargetRule = TargetRuleSettings?.ComboBox?.SelectedItem?.Content as RulePrefValue;
             if (requestedRule.Id == selectedTargetRule?.Id)
             {
                 _EventAggregator.GetEvent<TargetRuleChangedEvent>().Subscribe(HandleTargetRuleChangedEvent);
@@ -1412,13 +1415,13 @@ namespace CyveZo.Fuse2.Patient.ViewModels.Profile
             // A null programs handler means no framework was given, so nothing is applied or
             // marked as saved.
             if (_ProgramsHandler == null) { return; }
-            _TargetRuleChangedDuringSession = false;
 
             if (HasChangedData())
             {
                 await OnRecalculateRequest();
                 await _SessionHandler.SynchronizeWithDevice();
             }
+            _TargetRuleChangedDuringSession = false;
 
             SetAppliedSavedData();
 
