@@ -487,10 +487,9 @@ namespace CyveZo.Fuse2.Patient.ViewModels.Profile
 
             if (program?.DisplayTargets != null)
             {
-                // The value is the result of HasValidAudiogram, so it is true when the side does
-                // have enough points or in-situ curves are being added, despite the variable's
-                // name.
-                var missingAudiogram = HasValidAudiogram(side);
+                // The value is the negated result of HasValidAudiogram, so it is true when the side
+                // lacks enough points and no in-situ curves are being added.
+                var missingAudiogram = !HasValidAudiogram(side);
                 CurveCollection curvesForProgram = program.DisplayTargets;
                 for (int i = 0; i < curvesForProgram.Count; i++)
                 {
@@ -498,8 +497,8 @@ namespace CyveZo.Fuse2.Patient.ViewModels.Profile
                     if (curve.CurvePoints != null && curve.CurvePoints.Count > 0)
                     {
                         // A curve counts as a real target if any point has an intensity above
-                        // zero, or if the audiogram check passes; when no curve qualifies, the
-                        // side is reset to its initial fit.
+                        // zero, or if the side's audiogram is missing; when no curve qualifies,
+                        // the side is reset to its initial fit.
                         if (curve.CurvePoints.Any(p => p.Intensity > 0) || missingAudiogram)
                         {
                             displayTargetsExist = true;
