@@ -85,7 +85,7 @@ namespace CyveZo.Fuse2.Patient.ViewModels.SpeechTestResult
         /// text. A null or empty value passes this check, which is why emptiness is handled
         /// separately in CanSave.
         /// </summary>
-        [Range(-40, 40, ErrorMessage = RunTimeStringIDs.SNRToolTip)]
+        [Range(-40d, 40d, ErrorMessage = RunTimeStringIDs.SNRToolTip)]
         public string LeftSNR
         {
             get
@@ -105,7 +105,7 @@ namespace CyveZo.Fuse2.Patient.ViewModels.SpeechTestResult
         }
 
         private string _RightSNR;
-        [Range(-40, 40, ErrorMessage = RunTimeStringIDs.SNRToolTip)]
+        [Range(-40d, 40d, ErrorMessage = RunTimeStringIDs.SNRToolTip)]
         public string RightSNR
         {
             get
@@ -123,7 +123,7 @@ namespace CyveZo.Fuse2.Patient.ViewModels.SpeechTestResult
         }
 
         private string _LeftWR;
-        [Range(0, 100, ErrorMessage = RunTimeStringIDs.WRToolTip)]
+        [Range(0d, 100d, ErrorMessage = RunTimeStringIDs.WRToolTip)]
         public string LeftWR
         {
             get
@@ -141,7 +141,7 @@ namespace CyveZo.Fuse2.Patient.ViewModels.SpeechTestResult
         }
 
         private string _RightWR;
-        [Range(0, 100, ErrorMessage = RunTimeStringIDs.WRToolTip)]
+        [Range(0d, 100d, ErrorMessage = RunTimeStringIDs.WRToolTip)]
         public string RightWR
         {
             get
