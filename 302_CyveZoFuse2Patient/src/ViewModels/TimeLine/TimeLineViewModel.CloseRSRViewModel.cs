@@ -106,6 +106,7 @@ namespace CyveZo.Fuse2.Patient.ViewModels.TimeLine
             SaveCommand = new DelegateCommand(() => OnSaveCommandExecuted().Await());
             CloseCommand = new DelegateCommand(() => OnCloseCommandExecuted().Await());
             InitializeStrings();
+            UpdateSelectedClosingReason();
             // Request is the idle state. Saving switches to Processing and always returns here in
             // finally.
             Mode = CloseRSRMode.Request;
