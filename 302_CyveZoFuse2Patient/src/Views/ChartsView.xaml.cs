@@ -43,18 +43,21 @@ namespace CyveZo.Fuse2.Patient.Views
         }
 
         /// <summary>
-        /// Loaded does not remove the chart handlers before adding them, so together with
-        /// ChartLoaded a handler can end up attached twice; Unloaded removes only one copy.
+        /// Loaded removes the chart handlers before adding them, so together with
+        /// ChartLoaded each handler stays attached once; Unloaded removes it.
         /// </summary>
         private void ContentControl_Loaded(object sender, RoutedEventArgs e)
         {
             if (DataContext is ChartsViewModel vm)
             {
+                vm.ChartModelChanged -= ChartsViewmodel_ChartModelChanged;
                 vm.ChartModelChanged += ChartsViewmodel_ChartModelChanged;
             }
             if (_BarChart != null)
             {
+                _BarChart.CategoryClicked -= BarChart_CategoryClicked;
                 _BarChart.CategoryClicked += BarChart_CategoryClicked;
+                _BarChart.FormatXAxisLabel -= BarChart_FormatXAxisLabel;
                 _BarChart.FormatXAxisLabel += BarChart_FormatXAxisLabel;
             }
         }
