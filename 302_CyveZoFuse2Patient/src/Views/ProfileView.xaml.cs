@@ -48,33 +48,30 @@ public partial class ProfileView : IConfirmNavigationRequest
         {
             if (_ViewModel != null && _ViewModel.ProfilePreferencesViewModel is { } profileVM)
             {
-                // A later prompt's result overwrites this one, so only the last prompt run decides
-                // whether to continue.
+                // A refusal here stops navigation and skips any later prompt.
                 shouldConitnue = await profileVM.PromptForFitting();
             }
             // The save prompt runs only when the target is neither the fitting page nor the
             // patient page.
             if (_ViewModel != null && (!string.Equals(navigationContext?.Uri?.OriginalString, _FittingPage, StringComparison.Ordinal) && !string.Equals(navigationContext?.Uri?.OriginalString, "PatientPage", StringComparison.Ordinal)) && _ViewModel.PrescribedFirstFitViewModel is { } prescribedFirstFitVM)
             {
-                shouldConitnue = await prescribedFirstFitVM.ShouldPromptToSaveData();
+                shouldConitnue = shouldConitnue && await prescribedFirstFitVM.ShouldPromptToSaveData();
             }
 
             if (_ViewModel != null && string.Equals(navigationContext?.Uri?.OriginalString, _FittingPage, StringComparison.Ordinal) && _ViewModel.PrescribedFirstFitViewModel is { } prescribedFirstFitVm)
             {
                 // For the fitting page the changes are applied first, then the callback runs on
                 // the UI thread once they finish.
-                prescribedFirstFitVm.ApplyPrescribedFirstFitChanges().Await(()=>
-                {
-                    isActionExecuted = true;
-                    Application.Current.Dispatcher.Invoke(action);
-                });
+                await prescribedFirstFitVm.ApplyPrescribedFirstFitChanges();
+                isActionExecuted = true;
+                Application.Current.Dispatcher.Invoke(action);
             }
         }
 
         var fittingNavigationItem = _SyneNia?.GetNavigationItem("Fitting");
-        // If the apply has already finished and the Fitting item is selected, the callback has run
-        // already and is not run again; otherwise it runs here, possibly before the apply is done.
-        if (isActionExecuted == false || (isActionExecuted && fittingNavigationItem?.IsSelected != true))
+        // If the apply has finished, the callback has run already and is not run again; otherwise
+        // it runs here.
+        if (isActionExecuted == false)
         {
             action();
         }
