@@ -84,7 +84,7 @@ namespace CyveZo.Fuse2.Pediatrics.Support
                     {
                         short frequency = GetFrequencyFromHeaderTitle(curveCell.Content.ToString());
                         double value = 0;
-                        if (double.TryParse(curveCell.Children[0].Content.ToString(), out value))
+                        if (double.TryParse(Convert.ToString(curveCell.Children[0].Content), out value))
                         {
                             points.Add(new DomainPoint(frequency, value));
                         }
