@@ -29,9 +29,9 @@ namespace CyveZo.Fuse2.Pediatrics.ViewModels
         private readonly IUndoRedoService _UndoRedoService;
         private readonly IPreferenceService _PreferenceService;
 
-        private readonly MeasurementMethod _CachedMeasurementMethod;
-        private readonly Transducer _CachedTransducer;
-        private readonly AudiometricMeasurement _CachedAudiometricMeasurement;
+        private MeasurementMethod _CachedMeasurementMethod;
+        private Transducer _CachedTransducer;
+        private AudiometricMeasurement _CachedAudiometricMeasurement;
 
         private readonly IEventAggregator _EventAggregator;
 
@@ -153,8 +153,8 @@ namespace CyveZo.Fuse2.Pediatrics.ViewModels
         #region MeasurementMethod
 
         /// <summary>
-        /// The values are assigned through ref because readonly fields can only be written during
-        /// construction. The method is called from the constructor.
+        /// The values are assigned through ref. The method is called from the constructor and
+        /// again each time the page closes.
         /// </summary>
         private void CacheValues(ref MeasurementMethod measurementMethod, ref Transducer transducer,ref AudiometricMeasurement audiometricMeasurement)
         {
@@ -493,11 +493,13 @@ namespace CyveZo.Fuse2.Pediatrics.ViewModels
             UpdateTranducerIsDirty();
             UpdateAudiometricMeasurementIsDirty();
 
-            // Dirty is only evaluated when the page closes, and _IsDirty is never reset. Once one
-            // close has found a change, every later close in this instance asks again, even if the
-            // clinician has put the original values back.
+            // Dirty is only evaluated when the page closes. Afterwards the flag is cleared and the
+            // snapshot is taken again, so a later close only asks when something changed since.
             if (_IsDirty)
                 RequestRecalculate().Await();
+
+            _IsDirty = false;
+            CacheValues(ref _CachedMeasurementMethod, ref _CachedTransducer, ref _CachedAudiometricMeasurement);
         }
 
         private async Task RequestRecalculate()
