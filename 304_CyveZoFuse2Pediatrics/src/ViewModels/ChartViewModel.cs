@@ -151,7 +151,7 @@ namespace CyveZo.Fuse2.Pediatrics.ViewModels
             StopListeningToCurveChanges();
 
             var measuredCurve = GetChartMeasuredCurve();
-            measuredCurve.CurvePoints.Remove(measuredCurve.CurvePoints.FirstOrDefault(x => x.Frequency == frequency)); ;
+            measuredCurve?.CurvePoints.Remove(measuredCurve.CurvePoints.FirstOrDefault(x => x.Frequency == frequency)); ;
 
             ListenToCurveChanges();
         }
