@@ -244,14 +244,14 @@ namespace CyveZo.Fuse2.Pediatrics.ViewModels
                     };
 
                     // Bound to the "Yes" button: it discards the edits by restoring the cached
-                    // values into the live data, then leaves without recalculating.
+                    // values into the live data, then recalculates only if saved changes remain.
                     Func<Task> cancelAction = () =>
                     {
                         _CacheRemData.ForEach((c) =>
                         {
                             RevertCacheValues(c);
                         });
-                        shouldRecalculate = false;
+                        shouldRecalculate = RemDataHasChanged();
                         return Task.CompletedTask;
                     };
 
