@@ -170,9 +170,9 @@ public abstract partial class RECDREUGBaseViewModel : BaseViewModel, IRegionCont
     {
         if (CenterRECDREUGViewModel != null)
         {
-            var countRight = RightRECDREUGSideViewModel.MeasurementFieldsViewModel?.MeasurementFields?.Count;
+            var countRight = RightRECDREUGSideViewModel?.MeasurementFieldsViewModel?.MeasurementFields?.Count;
             var countLeft = LeftRECDREUGSideViewModel?.MeasurementFieldsViewModel?.MeasurementFields?.Count;
-            if (countRight == countLeft)
+            if (countRight != null && countRight == countLeft)
             {
                 var isMeasuredValueRightEmpty = true; var IsMeasuredValueLeftEmpty = true;
                 for (int i = 0; i < RightRECDREUGSideViewModel.MeasurementFieldsViewModel.MeasurementFields.Count; i++)
