@@ -285,8 +285,8 @@ namespace CyveZo.Fuse2.PhysicalProperties.ViewModels
 
                 LeftSinglePhysicalPropertiesViewModel?.Initialize();
 
-                // Must run after both panels exist, because in the one-side-simulated case it
-                // dereferences both without checking.
+                // Runs after both panels exist, so that in the one-side-simulated case both sides
+                // get their status.
                 UpdateCenterPanelStatus();
 
                 CanModify = _SessionProperties.CanModifySession;
@@ -419,12 +419,18 @@ namespace CyveZo.Fuse2.PhysicalProperties.ViewModels
 
         private void UpdateCenterPanelStatus()
         {
-            // Both panels are assumed to exist here. The methods that clear a side, such as
+            // Either panel may be missing here. The methods that clear a side, such as
             // product clearing and a rebuild after a connection change, all call this afterwards.
             if (_SessionProperties?.IsOneSideConnectedOneSideSimulated() ?? false)
             {
-                LeftSinglePhysicalPropertiesViewModel!.IsSideEnabled = _ConnectionHandler?.ConnectedSide.ContainsSide(EarSide.Left) ?? false;
-                RightSinglePhysicalPropertiesViewModel!.IsSideEnabled = _ConnectionHandler?.ConnectedSide.ContainsSide(EarSide.Right) ?? false;
+                if (LeftSinglePhysicalPropertiesViewModel != null)
+                {
+                    LeftSinglePhysicalPropertiesViewModel.IsSideEnabled = _ConnectionHandler?.ConnectedSide.ContainsSide(EarSide.Left) ?? false;
+                }
+                if (RightSinglePhysicalPropertiesViewModel != null)
+                {
+                    RightSinglePhysicalPropertiesViewModel.IsSideEnabled = _ConnectionHandler?.ConnectedSide.ContainsSide(EarSide.Right) ?? false;
+                }
             }
 
             // With no active product on a side, the options on that panel are hidden.
