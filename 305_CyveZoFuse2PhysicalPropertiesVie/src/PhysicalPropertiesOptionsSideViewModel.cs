@@ -1600,14 +1600,14 @@ namespace CyveZo.Fuse2.PhysicalProperties.ViewModels
         #endregion
 
         /// <summary>
-        /// FirstOrDefault on power levels returns null when no name matches, so reading
-        /// DeviceConfig then throws rather than returning null.
+        /// FirstOrDefault on power levels returns null when no name matches, so the result is
+        /// then null.
         /// </summary>
         internal DeviceConfiguration? GetDeviceConfigurationFromName(ObjectName configurationType)
         {
             DeviceConfiguration? deviceConfiguration = (_Product as Product)?.DevicePowerLevels?
                 .Where(powerLevel => powerLevel.DeviceConfigName == configurationType).ToList()
-                .FirstOrDefault().DeviceConfig;
+                .FirstOrDefault()?.DeviceConfig;
 
             return deviceConfiguration;
         }
