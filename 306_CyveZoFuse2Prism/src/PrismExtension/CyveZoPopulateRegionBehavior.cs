@@ -135,8 +135,11 @@ namespace CyveZo.Fuse2.Prism.PrismExtension
                 //so that we should not open a new window at the second time
                 view = e.GetView();
             }
-            // A null view makes the log call throw, because it reads the type name of the view.
-            AddView(view);
+            // A null view means the type is already in the region, so nothing is added.
+            if (view != null)
+            {
+                AddView(view);
+            }
         }
 
         /// <summary>
