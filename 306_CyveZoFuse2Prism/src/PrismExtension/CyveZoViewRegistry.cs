@@ -212,9 +212,11 @@ namespace CyveZo.Fuse2.Prism.PrismExtension
                 return;
             }
 
-            // This is the declared return type of the delegate's method, so a lambda typed as
-            // Func<object> records object rather than the view's runtime type.
+            // This is the declared return type of the delegate's method. A lambda typed as
+            // Func<object> declares only object, so no type is recorded and lookups build the view.
             Type viewType = getContentDelegate.Method.ReturnType;
+            if (viewType == typeof(object))
+                viewType = null;
 
             lock (_registeredContentLock)
             {
