@@ -98,7 +98,7 @@ namespace CyveZo.Fuse2.Prism.PrismExtension
 				var package = Encoding.ASCII.GetBytes(data);
 				try
 				{
-					task = _UdpClient.SendAsync(package, package.Length);
+					task = _UdpClient.SendAsync(package, package.Length).ContinueWith(t => { var ignored = t.Exception; }, TaskScheduler.Default);
 				}
 				catch (Exception)
 				{ }
