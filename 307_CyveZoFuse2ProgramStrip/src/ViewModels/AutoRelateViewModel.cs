@@ -545,6 +545,8 @@ namespace CyveZo.Fuse2.ProgramStrip.ViewModels
         {
             await RestoreValuesForCompressionLimit(EarSide.Left, sourceIndex);
             await RestoreValuesForCompressionLimit(EarSide.Right, sourceIndex);
+            _CachedCompressionLimitValueLeft = null;
+            _CachedCompressionLimitValueRight = null;
         }
 
         private async Task RestoreValuesForCompressionLimit(EarSide side, int sourceIndex)
