@@ -210,7 +210,7 @@ namespace CyveZo.Fuse2.ProgramStrip.ViewModels
                 {
                     // The slot list is rebuilt here, so ProgramSlotViewModels below refers to the
                     // new slots while programSlotViewModel is the old, now detached object.
-                    await DoInitializePrograms().ConfigureAwait(false);
+                    await DoInitializePrograms();
 
 
                     // After a one-sided delete in a binaural session, selection is reset to the
