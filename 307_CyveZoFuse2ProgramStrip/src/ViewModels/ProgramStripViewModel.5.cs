@@ -612,10 +612,14 @@ namespace CyveZo.Fuse2.ProgramStrip.ViewModels
                 }
                 else
                 {
-                    // An invalid non-wireless slot returns true without applying anything or
-                    // resubscribing events.
+                    // An invalid non-wireless slot returns true without applying anything, after
+                    // resubscribing events if they were muted.
                     if (!await ValidNonWirelessSlot(programSlotViewModel))
                     {
+                        if (unsubscribeFromEvents)
+                        {
+                            SubscribeToEvents();
+                        }
                         return ret;
                     }
 
@@ -632,9 +636,9 @@ namespace CyveZo.Fuse2.ProgramStrip.ViewModels
             var fObjRight = side.ContainsSide(EarSide.Right) ? _Features.GetProgramFeatureValue(EarSide.Right, 1, "AfxdfsInitFree") : null;
             var fObjLeft = side.ContainsSide(EarSide.Left) ? _Features.GetProgramFeatureValue(EarSide.Left, 1, "AfxdfsInitFree") : null;
 
-            // The result is OR-ed, so a failed binaural sync is masked when this call succeeds and
-            // a true sync result is kept when it fails.
-            ret |= await _ProgramsHandler.SetProgramEnvironment(side, selectedProgramIndex, environmentId);
+            // The environment counts as set when this call succeeds, whatever the binaural sync
+            // gave (the non-wireless sync gives false for programs 1 and 2).
+            ret = await _ProgramsHandler.SetProgramEnvironment(side, selectedProgramIndex, environmentId);
 
             if (fObjRight is bool fValueRight)
             {
