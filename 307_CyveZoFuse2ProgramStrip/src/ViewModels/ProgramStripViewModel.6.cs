@@ -48,9 +48,10 @@ namespace CyveZo.Fuse2.ProgramStrip.ViewModels
             var environments = slotViewModel.GetEnvironments();
             Dictionary<short, NavigationItem> navigationItems = new Dictionary<short, NavigationItem>();
 
-            // Later sub-items with the same DataType overwrite earlier ones, so only one item per
-            // environment id is kept.
-            programDisplayItem.SubNavigationItems?.ToList().ForEach(subItem => navigationItems[(short)subItem.DataType] = subItem);
+            // Only environment sub-items are collected, keyed by their environment id, so one item
+            // per environment id is kept.
+            programDisplayItem.SubNavigationItems?.Where(subItem => subItem.Data is EnvironmentOptionsViewModel)
+                .ToList().ForEach(subItem => navigationItems[(short)((EnvironmentOptionsViewModel)subItem.Data).EnvironmentId] = subItem);
             // With no environments and no existing items there is nothing to rebuild, and the
             // display item's enabled and selectable state is left untouched.
             if (!environments.Any() && !navigationItems.Any()) return;
@@ -207,9 +208,11 @@ namespace CyveZo.Fuse2.ProgramStrip.ViewModels
                 }
             }
 
-            // The sub-items are replaced in full, so the ones removed above disappear and the
-            // reused ones are re-added in dictionary order.
-            programDisplayItem.SubNavigationItems?.Clear();
+            // The environment sub-items are replaced in full, so the ones removed above disappear
+            // and the reused ones are re-added in dictionary order, ahead of the commands sub-item.
+            programDisplayItem.SubNavigationItems?.Where(subItem => subItem.Data is EnvironmentOptionsViewModel).ToList()
+                .ForEach(subItem => programDisplayItem.SubNavigationItems.Remove(subItem));
+            var index = 0;
             foreach (var item in navigationItems.Values)
             {
                 // In the default language the header's edit value is copied into its display
@@ -219,13 +222,13 @@ namespace CyveZo.Fuse2.ProgramStrip.ViewModels
                     item.Header.StringValue = item.Header.StringValue;
                 }
 
-                // If SubNavigationItems is null, the null-conditional Clear above does nothing but
-                // this Add throws. A non-empty environment set therefore needs a non-null
+                // If SubNavigationItems is null, the null-conditional removal above does nothing but
+                // this Insert throws. A non-empty environment set therefore needs a non-null
                 // collection.
-                programDisplayItem.SubNavigationItems.Add(item);
+                programDisplayItem.SubNavigationItems.Insert(index++, item);
             }
 
-            var navigationItemsCount = programDisplayItem.SubNavigationItems?.Count ?? 0;
+            var navigationItemsCount = programDisplayItem.SubNavigationItems == null ? 0 : navigationItems.Count;
             if (navigationItemsCount == 0)
             {
                 programDisplayItem.IsEnabled = false;
@@ -237,9 +240,10 @@ namespace CyveZo.Fuse2.ProgramStrip.ViewModels
             // are made unselectable.
             if (navigationItemsCount == 1)
             {
-                programDisplayItem.SubNavigationItems[0].IsSelectable = false;
+                var onlyItem = navigationItems.Values.First();
+                onlyItem.IsSelectable = false;
 
-                if (programDisplayItem.SubNavigationItems[0].Data is EnvironmentOptionsViewModel viewModel)
+                if (onlyItem.Data is EnvironmentOptionsViewModel viewModel)
                 {
                     viewModel.CanSelectSides = false;
                 }
@@ -508,11 +512,11 @@ namespace CyveZo.Fuse2.ProgramStrip.ViewModels
             }
 
             // Item1 of the tuple gates the command and Item2 is the tooltip text. Both are taken
-            // once here.
+            // here for the tooltip.
             var toolTipInfo = CanDeleteProgramTooltip(programSlotViewModel);
 
-            // The command's CanExecute closure holds the toolTipInfo from when the item was
-            // created. Later calls only raise CanExecuteChanged for that first result.
+            // The command's CanExecute asks for the current permission each time. Later calls
+            // raise CanExecuteChanged so it is evaluated again.
             if (removeItem == null)
             {
                 var automationId = ProgramStripAutomationIds.GetProgramSlotCommandsIds(ProgramStripAutomationIds.RemoveProgramSlot, programSlotViewModel.ProgramIndex.ToString(), "");
@@ -523,7 +527,7 @@ namespace CyveZo.Fuse2.ProgramStrip.ViewModels
                     ID = RemoveProgramID,
                     Title = GetString("9652"),
                     Command = new AnalyticsDelegateCommand(() => DeleteProgram(programSlotViewModel).Await(),
-                  () => toolTipInfo.Item1,
+                  () => CanDeleteProgramTooltip(programSlotViewModel).Item1,
                   automationId,
                   Category.Action),
                 };
