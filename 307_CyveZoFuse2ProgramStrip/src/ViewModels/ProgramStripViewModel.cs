@@ -330,9 +330,8 @@ namespace CyveZo.Fuse2.ProgramStrip.ViewModels
                 }
                 else
                 {
-                    // The cached session dummy may be null here, which would then fail at
-                    // IsActivated.
-                    dummyUIProgram = dummyUIProgram.Side == EarSide.Left ? _SessionHandler.LeftDummyUIProgram : _SessionHandler.RightDummyUIProgram;
+                    // When no session dummy is cached yet for that side, the fresh dummy is kept.
+                    dummyUIProgram = (dummyUIProgram.Side == EarSide.Left ? _SessionHandler.LeftDummyUIProgram : _SessionHandler.RightDummyUIProgram) ?? dummyUIProgram;
                 }
 
                 dummyUIProgram.IsActivated = true;
