@@ -212,11 +212,11 @@ namespace CyveZo.Fuse2.ProgramStrip.ViewModels
                 }
 
             }
-            catch
+            catch (Exception ex)
             {
-                // Any failure from any step is logged here, but the exception details are not. The
+                // Any failure from any step is logged here with the exception details. The
                 // finally block still closes the dialog.
-                _Logger.Log("Recalculate - ExecuteRecalculateCommand() exception", Category.Exception);
+                _Logger.Log($"Recalculate - ExecuteRecalculateCommand() exception: {ex}", Category.Exception);
             }
             finally
             {
