@@ -68,7 +68,7 @@ namespace CyveZo.Fuse2.Reconfiguration.ViewModels
             {
                 PhysicalProperties rightPhysicalProperties = GetPhysicalProperties(EarSide.Right);
                 // The captured value is stored, so a later edit does not alter what gets applied.
-                applyActionForRight = async () => { await ApplySelectedPhysicalPropertiesForSide(EarSide.Right, rightPhysicalProperties, true); };
+                applyActionForRight = () => ApplySelectedPhysicalPropertiesForSide(EarSide.Right, rightPhysicalProperties, true).GetAwaiter().GetResult();
                 // Parameter keys are per side; only sides in ConcernedSide are present, so
                 // consumers must handle a missing key.
                 parameters.Add("RightPhysicalProperties", rightPhysicalProperties);
@@ -77,13 +77,14 @@ namespace CyveZo.Fuse2.Reconfiguration.ViewModels
             if (ConcernedSide.ContainsSide(EarSide.Left))
             {
                 PhysicalProperties leftPhysicalProperties = GetPhysicalProperties(EarSide.Left);
-                applyActionForLeft = async () => { await ApplySelectedPhysicalPropertiesForSide(EarSide.Left, leftPhysicalProperties, true); };
+                applyActionForLeft = () => ApplySelectedPhysicalPropertiesForSide(EarSide.Left, leftPhysicalProperties, true).GetAwaiter().GetResult();
                 parameters.Add("LeftPhysicalProperties", leftPhysicalProperties);
             }
 
-            // Fire-and-forget: the action is raised without waiting for the apply, and apply
-            // failures do not reach this method.
+            // The apply runs on a background thread and is awaited before the action is raised,
+            // so apply failures reach this method.
             ApplySelectedPhysicalProperties(applyActionForLeft, applyActionForRight);
+            await applyTask;
             await Context.RaiseActionPerformed(parameters);
 
             await base.OnContinue();
@@ -95,13 +96,15 @@ namespace CyveZo.Fuse2.Reconfiguration.ViewModels
             await base.OnExit();
         }
 
+        private Task applyTask = Task.CompletedTask;
+
         /// <summary>
-        /// The Actions wrap async lambdas (async void), so Invoke returns at the first await; left
-        /// and right can overlap, and exceptions are not caught by Task.Run.
+        /// The Actions complete synchronously, so left and right are applied in turn on a background
+        /// thread; the resulting task is kept so the caller can await it and observe exceptions.
         /// </summary>
         private void ApplySelectedPhysicalProperties(Action applyActionForLeft, Action applyActionForRight)
         {
-            Task.Run(() =>
+            applyTask = Task.Run(() =>
             {
                 applyActionForLeft?.Invoke();
                 applyActionForRight?.Invoke();
