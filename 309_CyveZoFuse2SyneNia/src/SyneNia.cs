@@ -97,9 +97,9 @@ namespace CyveZo.Fuse2.SyneNia
             var items = this.FindAnyNavigationItems(_NavigationItems, x => x.NavigationID == navigationID);
             if (items != null && items.Any())
             {
-                // The cast relies on the sibling list being an ObservableCollection; for a root
-                // item the list found is the root List, and the cast fails there.
-                var observableList = ((ObservableCollection<NavigationItem>)items);
+                // The sibling list is either a child ObservableCollection or the root List; both
+                // are modifiable collections.
+                var observableList = ((ICollection<NavigationItem>)items);
                 if (observableList.Any())
                 {
                     observableList.Remove(items.FirstOrDefault(x => x.NavigationID == navigationID));
@@ -141,7 +141,11 @@ namespace CyveZo.Fuse2.SyneNia
         /// </summary>
         private void SetNavigationAccess(bool enable, string navigationID = "MainScreenNavigation")
         {
-            var mainNavigationItem = _NavigationItems.FirstOrDefault(a => a.NavigationID.Equals(navigationID));
+            var mainNavigationItem = _NavigationItems?.FirstOrDefault(a => a.NavigationID.Equals(navigationID));
+            if (mainNavigationItem == null)
+            {
+                return;
+            }
 
             foreach (var navigationItem in mainNavigationItem.SubNavigationItems.Where(x => !x.IsFeatureDisabled))
             {
