@@ -66,11 +66,11 @@ namespace CyveZo.Fuse2.EllaTor.States
         {
             var parameters = new NavigationParameters();
 
-            // When legacy exit conditions are present, ContainsLegacy is passed as false. When
+            // When legacy exit conditions are present, ContainsLegacy is passed as true. When
             // they are absent, the parameter is left out completely.
             if (Context.Parameters.Has("LegacyExitConditions"))
             {
-                parameters.Add(ContainsLegacy, false);
+                parameters.Add(ContainsLegacy, true);
             }
 
             if (Context.Parameters.Has("IsInstrumentsChange"))
