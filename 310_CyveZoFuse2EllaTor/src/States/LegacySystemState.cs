@@ -28,8 +28,7 @@ namespace CyveZo.Fuse2.EllaTor.States
         private const string Please_Wait = "9957";
 
         /// <summary>
-        /// Optional dependency, so this may be null. Paths that use it check for null, except the
-        /// standalone branch of ReconnectToHost.
+        /// Optional dependency, so this may be null. Paths that use it check for null.
         /// </summary>
         private readonly IHostSwitcher _HostSwitcher;
         private readonly IFittingAPIConnectionHandler _ConnectionHandler;
@@ -239,9 +238,9 @@ namespace CyveZo.Fuse2.EllaTor.States
             // The callback is registered before host initialization, in both branches.
             _HostHandler.SetupNoahCallback();
 
-            if (Context.Parameters.Has("LaunchedFromStandAlone"))
+            if (Context.Parameters.Has("LaunchedFromStandAlone") && _HostSwitcher != null)
             {
-                // This path does not check _HostSwitcher for null.
+                // Matches the launch path, which switches only when _HostSwitcher is present.
                 await _HostSwitcher.RevertHostSwitch().ConfigureAwait(false);
             }
             else
