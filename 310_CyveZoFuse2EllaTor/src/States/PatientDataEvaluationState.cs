@@ -61,10 +61,10 @@ namespace CyveZo.Fuse2.EllaTor.States
         protected override async Task HandleStateActivation()
         {
             await base.HandleStateActivation().ConfigureAwait(false);
-            // Modules are marked ready only after the next state's transition has been awaited, so
-            // they are not flagged during the evaluation itself.
-            await PerformCurrentActiveTransition().ConfigureAwait(false);
+            // Modules are marked ready before the next state's transition is awaited, so the
+            // next state loads the session with its modules ready for initialization.
             _ModuleTypesManager.SetAllModulesToReadyForInitialization(ShouldExcludeModule);
+            await PerformCurrentActiveTransition().ConfigureAwait(false);
         }
         
         private async Task<bool> ShouldStartFittingForExistingSession()
@@ -99,10 +99,10 @@ namespace CyveZo.Fuse2.EllaTor.States
         
         private bool ShouldExcludeModule(string moduleName)
         {
-            var nonProductFittingModules = new [] { NoahModule, AutoREMModule };
+            var nonProductFittingModules = new [] { NoahModule, AutoREMModule, AccessoriesModule, AccessoryPairingModule };
 
-            // Unlike the loading state's filter, accessory modules are not excluded here, so they
-            // become ready for initialization.
+            // Outside a Noah launch, accessory modules are excluded here as in the loading state's
+            // filter, so they do not become ready for initialization.
             return nonProductFittingModules.Contains(moduleName) && 
                    !Context.Parameters.Has("LaunchedFromNoah");
         }
