@@ -156,7 +156,7 @@ namespace CyveZo.Fuse2.EllaTor.States
                 Context.Parameters.Add("InitializeFittingFromSessionSide", _HostHandler.GetFittedSide());
                 Context.Parameters.Add("FromStartup", true);
 
-                _RegionManager
+                await Application.Current.Dispatcher.InvokeAsync(() => _RegionManager
                     
                     // Trigger neccessary views to be created. 
                     .NavigateTo(InitializeFittingFromSessionAllView) 
@@ -165,7 +165,7 @@ namespace CyveZo.Fuse2.EllaTor.States
                     .In("ShellContent", new NavigationParameters
                     {
                         {"Context", Context}
-                    });
+                    }));
             }
             else
             {
