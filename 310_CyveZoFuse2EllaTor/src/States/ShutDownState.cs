@@ -156,8 +156,8 @@ namespace CyveZo.Fuse2.EllaTor.States
         /// </summary>
         private bool ShouldShowHandleSaveOnExit()
         {
-            return _LockUnlockHandler.IsLockUnlockToggleManuallyChanged || 
-                   (!_TestDeviceHandler.IsDeviceSetToFactoryMode &&
+            return _LockUnlockHandler?.IsLockUnlockToggleManuallyChanged == true || 
+                   (_TestDeviceHandler?.IsDeviceSetToFactoryMode != true &&
                     (!Context.PreviousState.GetType().Equals(typeof(LaunchPadPatientLoadedState))
                      || Context.Parameters.Has("IsInstrumentsChange")));
         }
