@@ -20,13 +20,17 @@ namespace CyveZo.Fuse2.EllaTor.States
         { }
 
         /// <summary>
-        /// Nothing is posted when there is no Application.Current. Awaiting a null operation would
-        /// then throw.
+        /// Nothing is posted when there is no Application.Current. A null operation is then not
+        /// awaited.
         /// </summary>
         protected async Task PostOnMainThread(Action action,
             DispatcherPriority? priority = DispatcherPriority.Normal)
         {
-            await Application.Current?.Dispatcher.BeginInvoke(action, priority.Value);
+            var dispatcher = Application.Current?.Dispatcher;
+            if (dispatcher != null)
+            {
+                await dispatcher.BeginInvoke(action, priority.Value);
+            }
         }
 
         public override async Task Activate()
