@@ -211,7 +211,7 @@ public class NoahState : SystemState
         // Window and dialog work has to run on the UI thread. Send priority places it ahead of
         // other queued dispatcher work. The returned task completes only after the dialog closes
         // and the shutdown is requested.
-        await System.Windows.Application.Current.Dispatcher.BeginInvoke(new Func<Task>(async () =>
+        await await System.Windows.Application.Current.Dispatcher.InvokeAsync(new Func<Task>(async () =>
                              {
                                  if (System.Windows.Application.Current.MainWindow is FlatWindow flatWindow)
                                  {
