@@ -124,12 +124,12 @@ namespace CyveZo.Fuse2.EllaTor.Support
         }
 
         /// <summary>
-        /// If groups are already waiting, this one joins the queue behind them. Otherwise it starts
-        /// loading immediately.
+        /// If groups are already waiting or the current group is still loading, this one joins the
+        /// queue behind them. Otherwise it starts loading immediately.
         /// </summary>
         public ModuleLoader ThenContinueToLoad(string groupName)
         {
-            if (_ModulesQueue.Any())
+            if (_ModulesQueue.Any() || (_Modules != null && !AllModulesLoaded(_Modules)))
             {
                 _ModulesQueue.Enqueue(GetModulesInGroup(groupName));
             }
@@ -328,14 +328,14 @@ namespace CyveZo.Fuse2.EllaTor.Support
                 loadNextActionObject?.Action?.Invoke();
             }
 
-            if (loadedModuleName == _Modules.FirstOrDefault())
+            var groupLoaded = _Modules.Contains(loadedModuleName) && AllModulesLoaded(_Modules);
+            if (loadedModuleName == _Modules.FirstOrDefault() && !groupLoaded)
             {
                 InvokeOrderlyAction();
             }
-            // Whenever _Modules is non-empty, this branch runs on the first completion event. The
-            // group is then treated as finished and the next one starts without waiting for the
-            // rest.
-            if (loadedModuleName == _Modules.LastOrDefault() || _Modules.Any())
+            // This branch runs once every module of the current group has loaded; the next group
+            // then starts.
+            if (groupLoaded)
             {
                 InvokeOrderlyAction();
                 _ModuleManager.LoadModuleCompleted -= OnLoadModuleCompleted;
@@ -371,6 +371,11 @@ namespace CyveZo.Fuse2.EllaTor.Support
                 _OrderlyActionsQueue.Dequeue()?.Invoke();
             }
 
+        }
+
+        private bool AllModulesLoaded(List<string> modules)
+        {
+            return !modules.Any(x => _ModuleCatalog.Modules.Any(m => m.ModuleName == x && !m.State.Equals(ModuleState.Initialized)));
         }
     }
 }
