@@ -42,8 +42,14 @@ namespace CyveZo.Fuse2.EllaTor.Support
 
         public override bool Equals(object obj)
         {
-            // The argument is compared with the Action delegate, not with another StateActivity.
+            // The argument is compared with the Action delegate, or with the Action and State of another
+            // StateActivity, so a clone bound to another state is not equal.
             // Without a live action, nothing is equal to this activity.
+            if (obj is StateActivity other)
+            {
+                return (Action?.Equals(other.Action) ?? false) && State == other.State;
+            }
+
             return Action?.Equals(obj) ?? false;
         }
 
