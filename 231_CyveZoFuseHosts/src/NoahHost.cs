@@ -190,8 +190,8 @@ namespace CyveZo.Fuse.Hosts
             _TimeStampSave = Session.Instance.TimestampSave.Value.LocalDateTime;
 
             // REM curves are saved before _TimeStampSave is used elsewhere. Their failures are
-            // logged but do not stop the save.
-            SaveRemAction(_TimeStampSave);
+            // logged and do not stop the save, but the save then reports failure.
+            bool remSaved = SaveRemAction(_TimeStampSave);
 
             var fd = _Session.HostFittingData;
 
@@ -247,7 +247,7 @@ namespace CyveZo.Fuse.Hosts
                 return false;
             }
 
-            return true;
+            return remSaved;
         }
 
         /// <summary>
@@ -1411,12 +1411,14 @@ namespace CyveZo.Fuse.Hosts
             return false;
         }
         
-        private void SaveRemAction(DateTime timestamp)
+        private bool SaveRemAction(DateTime timestamp)
         {
+            bool saved = true;
             foreach (var collection in _REMCurveCollection)
             {
-                SaveRemAction(timestamp, collection.Value, collection.Key, _REMModuleId);
+                saved &= SaveRemAction(timestamp, collection.Value, collection.Key, _REMModuleId);
             }
+            return saved;
         }
 
         private bool SaveRemAction(DateTime timestamp, CurveCollection REMCurves, EarSide Side, int ModuleId)

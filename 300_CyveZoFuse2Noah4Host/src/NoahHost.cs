@@ -641,7 +641,7 @@ public class NoahHost : INoahHost, IRemHost
         {
             // REM curves are written first with the same timestamp, so they land in the fitting's
             // action group.
-            await SaveRemAction(modificationDate.LocalDateTime);
+            if (!await SaveRemAction(modificationDate.LocalDateTime)) { success = false; }
 
             IPersistableHostObject left = _HostHelper.CreatePersistableObject();
             IPersistableHostObject right = _HostHelper.CreatePersistableObject();
@@ -1010,9 +1010,9 @@ public class NoahHost : INoahHost, IRemHost
             {
                 remData = new RealEarMeasurementData(side, dataType);
                 remData.Measured = MeasurementPointPercentilesToDomainCurve(CurveType.REUG, remdataStruct.RealEarData.Unaided.Points);
-                // The ear piece comes from the RECD conditions even for the unaided curve, so
-                // RealEarData.RECD must be present whenever Unaided is.
-                var procedures = CouplerAdapterToAcousticTransformProcedures(remdataStruct.RealEarData.Unaided.MeasurementConditions.CouplerAdapter, remdataStruct.RealEarData.RECD.MeasurementConditions.EarPiece);
+                // The ear piece comes from the RECD conditions even for the unaided curve; without
+                // RECD conditions no transducer is set.
+                var procedures = remdataStruct.RealEarData.RECD?.MeasurementConditions != null ? CouplerAdapterToAcousticTransformProcedures(remdataStruct.RealEarData.Unaided.MeasurementConditions.CouplerAdapter, remdataStruct.RealEarData.RECD.MeasurementConditions.EarPiece) : Acoustic_Transform_Procedures.None;
                 if (procedures != Acoustic_Transform_Procedures.None)
                 {
                     remData.Transducer = procedures;
@@ -1047,7 +1047,7 @@ public class NoahHost : INoahHost, IRemHost
             {
                 remData = new RealEarMeasurementData(side, dataType);
                 remData.Measured = MeasurementPointPercentilesToDomainCurve(CurveType.REUG, remdataStruct.RealEarData.Unaided.Points);
-                var procedures = CouplerAdapterToAcousticTransformProcedures(remdataStruct.RealEarData.Unaided.MeasurementConditions.CouplerAdapter, remdataStruct.RealEarData.RECD.RECDMeasurementConditions.EarPiece);
+                var procedures = remdataStruct.RealEarData.RECD?.RECDMeasurementConditions != null ? CouplerAdapterToAcousticTransformProcedures(remdataStruct.RealEarData.Unaided.MeasurementConditions.CouplerAdapter, remdataStruct.RealEarData.RECD.RECDMeasurementConditions.EarPiece) : Acoustic_Transform_Procedures.None;
                 if (procedures != Acoustic_Transform_Procedures.None)
                 {
                     remData.Transducer = procedures;
@@ -1687,14 +1687,16 @@ public class NoahHost : INoahHost, IRemHost
 
     /// <summary>
     /// Every cached ear is written on each Save. The cache is not cleared here, so a second Save
-    /// writes the same curves again.
+    /// writes the same curves again. False when any ear's curves were not stored.
     /// </summary>
-    private async Task SaveRemAction(DateTime timeStamp)
+    private async Task<bool> SaveRemAction(DateTime timeStamp)
     {
+        bool success = true;
         foreach (var remCurve in _REMCurveCollection)
         {
-            await SaveRemAction(timeStamp, remCurve.Value, remCurve.Key, _REMModuleId);
+            if (!await SaveRemAction(timeStamp, remCurve.Value, remCurve.Key, _REMModuleId)) { success = false; }
         }
+        return success;
     }
 
     private async Task<bool> SaveRemAction(DateTime timestamp,
@@ -2037,15 +2039,19 @@ public class NoahHost : INoahHost, IRemHost
                     int[] Ids = new int[] { (int)(patientId.Value) };
 
                     var setPatient = await ModuleAPI.SetPatientByInfo(Ids);
-                    // A switch counts as success only if the current patient was unknown, no guid
-                    // was given, or the guid matches. Otherwise the code falls through to accept
-                    // whichever patient is current.
+                    if (setPatient.Result == SwitchPatientRes.Done)
+                    {
+                        patient = await ModuleAPI.CurrentPatient(true);
+                    }
+                    // A switch counts as success only if the current patient is unknown, no guid
+                    // was given, or the guid matches. Otherwise the patient is not available.
                     if (setPatient.Result == SwitchPatientRes.Done && (patient == null || guid == null || patient.Guid == guid))
                     {
                         _Logger.Log("SetPatientByInfo returned true. Id=" + setPatient.PatientId, Category.Debug);
                         return true;
                     }
                     _Logger.Log(string.Format("SetPatientByInfo({0}) returned false", patientId.Value), Category.Debug);
+                    return false;
                 }
             }
             else
@@ -2771,6 +2777,7 @@ public class NoahHost : INoahHost, IRemHost
                     catch (Exception ex)
                     {
                         _Logger.LogException(ex);
+                        return new Tuple<bool, bool>(false, isFastViewSaved);
                     }
                     finally
                     {

@@ -57,6 +57,21 @@ namespace JALLERIX.Tests
         }
 
         [Fact]
+        public async Task ATransparentSelectionOfAPatientNoahDoesNotOpenFails()
+        {
+            // The office system (stand-in) switches to no other patient, so its open patient stays the current one.
+            const int moduleId = 4242;
+            var office = ModuleApiLib.Instance;
+            office.OpenPatient = new SharedLib.Models.Patient { Id = 17, FirstName = "Ada", LastName = "Lind" };
+            await office.Connect(moduleId, false, false);
+            var configMan = Fake.Of<IConfigMan>(new() { ["get_NoahModuleId"] = _ => moduleId });
+            var host = new NoahHost(configMan, new HostHelper(), CyveZoLogger.Instance, null);
+            typeof(NoahHost).GetField("_Connected", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(host, true);
+
+            Assert.False(await host.SelectTransparently(18, 0, null, null));
+        }
+
+        [Fact]
         public void AnAudiogramWrittenInNoahsBinaryFormReadsBackPerEar()
         {
             var left = new Audiogram(EarSide.Left, new short[] { 500, 1000, 2000 });

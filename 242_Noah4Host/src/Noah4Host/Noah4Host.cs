@@ -196,6 +196,7 @@ namespace Noah4Host
 
         public bool Save()
         {
+            bool remSaved;
             try
             {
                 // The save timestamp is set once per session and reused, so repeated saves all go
@@ -206,7 +207,7 @@ namespace Noah4Host
                 _TimeStampSave = _Session.TimestampSave.Value.LocalDateTime;
                 // REM actions are added first, so they land in the same action group as the
                 // fitting actions that follow.
-                SaveRemAction(_TimeStampSave);
+                remSaved = SaveRemAction(_TimeStampSave);
                 var fittingData = _Session.HostFittingData;
                 IPersistableHostObject product = new PersistableObject();
                 IPersistableHostObject productR = new PersistableObject();
@@ -254,7 +255,7 @@ namespace Noah4Host
                 ExceptionHandler.HandleException(ex);
                 return false;
             }
-            return true;
+            return remSaved;
         }
 
         #endregion
@@ -1738,14 +1739,16 @@ namespace Noah4Host
 
         /// <summary>
         /// Writes one REM action per ear held in _REMCurveCollection, all sharing the save
-        /// timestamp as their action group.
+        /// timestamp as their action group. False when any ear's curves were not stored.
         /// </summary>
-        private void SaveRemAction(DateTime timeStamp)
+        private bool SaveRemAction(DateTime timeStamp)
         {
+            bool saved = true;
             foreach (KeyValuePair<EarSide, CurveCollection> remcurve in _REMCurveCollection)
             {
-                SaveRemAction(timeStamp, remcurve.Value, remcurve.Key, REMModuleId);
+                saved &= SaveRemAction(timeStamp, remcurve.Value, remcurve.Key, REMModuleId);
             }
+            return saved;
         }
 
         private bool SaveRemAction(DateTime timestamp, CurveCollection REMCurves, EarSide Side, Int32 ModuleId)
