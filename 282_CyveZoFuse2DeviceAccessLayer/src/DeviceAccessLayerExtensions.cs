@@ -139,8 +139,7 @@ namespace CyveZo.Fuse2.DeviceAccessLayer
             {
                 if (fittingSession.IsLeftConnected)
                 {
-                    // Include returns its result without writing it back to connectedSide, so this
-                    // method returns Monaural in all cases.
+                    // Include writes the combined side back to connectedSide.
                     connectedSide.Include(EarSide.Left);
                 }
                 if (fittingSession.IsRightConnected)

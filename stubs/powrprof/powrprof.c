@@ -1,8 +1,8 @@
 /*
  * Stand-in for the Windows power-management library (powrprof.dll), which only Windows has.
- * It exports the registration for suspend and resume notifications that 388's NativeMethods
- * imports and the unregistration 282's DeviceMonitor imports. It keeps the recipient and hands
- * back a registration handle; this machine has no power events, so the callback is never called.
+ * It exports the registration and unregistration for suspend and resume notifications that
+ * 388's NativeMethods imports. It keeps the recipient and hands back a registration handle; this
+ * machine has no power events, so the callback is never called.
  */
 typedef struct
 {
