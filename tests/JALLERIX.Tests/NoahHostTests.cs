@@ -15,6 +15,7 @@ using CyveZo.XPlatform.Curves;
 using ModuleApiProxyLib;
 using Xunit;
 using static JALLERIX.Tests.LandingPageViewModelTests;
+using FiveHundred = CyveZo.Fuse2.Noah4Host.FiveHundred;
 
 namespace JALLERIX.Tests
 {
@@ -56,6 +57,21 @@ namespace JALLERIX.Tests
         }
 
         [Fact]
+        public async Task ATransparentSelectionOfAPatientNoahDoesNotOpenFails()
+        {
+            // The office system (stand-in) switches to no other patient, so its open patient stays the current one.
+            const int moduleId = 4242;
+            var office = ModuleApiLib.Instance;
+            office.OpenPatient = new SharedLib.Models.Patient { Id = 17, FirstName = "Ada", LastName = "Lind" };
+            await office.Connect(moduleId, false, false);
+            var configMan = Fake.Of<IConfigMan>(new() { ["get_NoahModuleId"] = _ => moduleId });
+            var host = new NoahHost(configMan, new HostHelper(), CyveZoLogger.Instance, null);
+            typeof(NoahHost).GetField("_Connected", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(host, true);
+
+            Assert.False(await host.SelectTransparently(18, 0, null, null));
+        }
+
+        [Fact]
         public void AnAudiogramWrittenInNoahsBinaryFormReadsBackPerEar()
         {
             var left = new Audiogram(EarSide.Left, new short[] { 500, 1000, 2000 });
@@ -80,6 +96,27 @@ namespace JALLERIX.Tests
         }
 
         [Fact]
+        public void AMaskedDiscomfortLevelInNoahsXmlFormReadsBackAtItsOwnLevel()
+        {
+            var session = new FiveHundred.PRIVEVEXAudiometricStandard
+            {
+                UncomfortableLevel = new[] { new FiveHundred.PRIVEVEXAudiometricStandardUncomfortableLevel
+                {
+                    AudMeasurementConditions = new FiveHundred.AudioMetricMeasurementConditions_Type { StimulusSignalOutput = FiveHundred.SignalOutput_Type.AirConductorLeft, StimulusdBWeighting = FiveHundred.dBweighting_Type.HL },
+                    TonePoints = new[] { new FiveHundred.TonePoints_Type { StimulusFrequency = "1000", StimulusLevel = 100, MaskingFrequency = "1000", MaskingLevel = 60, MaskingLevelSpecified = true } },
+                } },
+            };
+            using var stream = new System.IO.MemoryStream();
+            new System.Xml.Serialization.XmlSerializer(typeof(FiveHundred.PRIVEVEXAudiometricStandard)).Serialize(stream, session);
+
+            var audiograms = new NoahAudiometricSessionType500().ReadAudiograms(stream.ToArray());
+
+            var point = (IAudiogramPoint)audiograms[0].GetConventionalLDLCurve().CurvePoints.Single();
+            Assert.Equal(100, point.Intensity);
+            Assert.Equal(60, point.MaskingIntensity);
+        }
+
+        [Fact]
         public void RemCurvesWrittenForTheMeasurementModuleReadBackFromNoahsRemRecord()
         {
             var target = new DomainCurve(CurveType.Target, new short[] { 500, 1000 }, InputLevel.Medium, 0);
@@ -95,6 +132,17 @@ namespace JALLERIX.Tests
             Assert.Equal(-32767, rem.Target[1].ManufCode);
             Assert.Equal(TSignalOutput_REM.so_NU, rem.REUR.MeasCond.SignalOutput);
             Assert.Null(new NoahREMWriter(curves, EarSide.Left, 2003).Write());
+        }
+
+        [Fact]
+        public void AnInsertionGainCurveKeepsItsMeasurementConditionInNoahsRemRecord()
+        {
+            var gain = new DomainCurve(CurveType.InsertionGain, new short[] { 500, 1000 }, InputLevel.Soft, 0);
+
+            var rem = new NoahREMWriter(new CurveCollection { gain }, EarSide.Left, 2002, PowerBands.HA3Final).Write().ToTRemData200();
+
+            Assert.Equal(650, rem.REIR[0].MeasCond.SignalLevel);
+            Assert.Equal(TMeasurement_REM.meas_InsertGain_C, rem.REIR[0].MeasCond.Measurement);
         }
     }
 }

@@ -293,6 +293,33 @@ namespace JALLERIX.Tests
             Assert.True(player.IsMuted);
         }
 
+        [Fact]
+        public void AnAudiogramSideWithHostAndInstrumentAudiogramsButNoSelectionShowsTheFirstHostAudiogram()
+        {
+            var context = new CyveZo.Fuse2.Patient.Models.AudiogramChangeContext();
+            var host = new Audiogram(EarSide.Left, new DateTime(2024, 5, 1));
+            context.HostAudiograms[EarSide.Left] = new List<IAudiogram> { host };
+            context.InstrumentAudiogram[EarSide.Left] = new Audiogram(EarSide.Left, new DateTime(2024, 4, 1));
+
+            var chart = new CyveZo.Fuse2.Patient.ViewModels.AudiogramViewModel(Fake.Of<CyveZo.Fuse2.StringService.Interfaces.IStringServiceManager>(),
+                Fake.Of<IFittingAPISessionPropertiesHandler>(), context, EarSide.Left);
+            Assert.True(chart.IsSideEnabled);
+            Assert.Same(host, chart.HostAudiogram);
+        }
+
+        [Fact]
+        public void APatientAppPassCodeWithAnEmptyBoxCannotBeSaved()
+        {
+            var session = Fake.Of<IFittingAPISessionPropertiesHandler>(new() { ["GetPatientAppCurrentPassCode"] = _ => "123456" });
+            var passCode = new CyveZo.Fuse2.Patient.ViewModels.PassCode.PassCodeViewModel(Fake.Of<CyveZo.Fuse2.StringService.Interfaces.IStringServiceManager>(),
+                null, CyveZoLogger.Instance, null, session);
+
+            passCode.PassCode3 = "9";
+            Assert.True(passCode.SaveCommand.CanExecute(null));
+            passCode.PassCode4 = "";
+            Assert.False(passCode.SaveCommand.CanExecute(null));
+        }
+
         private static async Task<UdpReceiveResult> Receive(UdpClient client)
         {
             var receive = client.ReceiveAsync();
