@@ -109,8 +109,8 @@ namespace CyveZo.Fuse2.DataAccessLayer
                 case CyveZo.Fuse3.Shared.Common.ProductSupport.SupportsCrosTx:
                     p.IsCrosTxSupported = IsCROSAvailable ? value : false;
                     // CrosTx power levels are stripped when CROS transmit support ends up false,
-                    // in the same way as the MaRIE branch. Keep each
-                    // condition in step with its own configuration.
+                    // in the same way as the MaRIE branch. Keep each condition in step with its
+                    // own configuration.
                     if (p.IsCrosTxSupported == false)
                         RemoveConfigurationIfNeeded(p, DeviceConfiguration.CrosTx);
                     break;

@@ -26,8 +26,8 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
             if (BothSidesHaveTSGNaturalSoundWithValue(programRight, programLeft, false))
             {
                 // This branch is taken when both sides agree on TSG.NaturalSound being Off, or
-                // both lack it. Each listed TSG feature must then match across
-                // sides, and a feature missing on either side is skipped.
+                // both lack it. Each listed TSG feature must then match across sides, and a
+                // feature missing on either side is skipped.
                 if (!AreSideFeatureValuesTheSame(programRight, programLeft, "TSG.ModulationLevel"))
                     return false;
 
@@ -126,8 +126,8 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI
 
         /// <summary>
         /// Returns true when both sides lack the feature, when both values are Off, or when neither
-        /// is Off and valueOn is set. Returns false when only one side has a value or only one side is Off. A missing
-        /// program is passed as index -1.
+        /// is Off and valueOn is set. Returns false when only one side has a value or only one side
+        /// is Off. A missing program is passed as index -1.
         /// </summary>
         private bool BothSidesHaveTSGNaturalSoundWithValue(Program programRight, Program programLeft, bool valueOn)
         {

@@ -348,15 +348,21 @@ namespace CyveZo.Fuse2.FittingFrameWorkAPI {
     }
 
     public Task InitializeAllHandlers() {
-      return Task.Run(() => Initialize(Accessories, DeviceRead, DeviceSave, Features, ADL, Gain, EarToEar, SessionProperties, Programs, Reconfiguration, DeviceReset, Satisfy, Simulation, HostHandler, DfsCalibration, Connection, TestDevice, TransferSettings, ConnectionValidation, InSituPreparationHandler, InSituProgramHandler, RemHandler, CrosBiCrosHandler, LockUnlockHandler));
+      return Task.Run(() => Initialize(AllHandlers()));
     }
+
+    // Every handler, as the fields hold it when called.
+    private object[] AllHandlers() {
+      return new object[] { Accessories, DeviceRead, DeviceSave, Features, ADL, Gain, EarToEar, SessionProperties, Programs, Reconfiguration, DeviceReset, Satisfy, Simulation, HostHandler, DfsCalibration, Connection, TestDevice, TransferSettings, ConnectionValidation, InSituPreparationHandler, InSituProgramHandler, RemHandler, CrosBiCrosHandler, LockUnlockHandler };
+    }
+
     private void Initialize(params object[] handlers) {
       // if any are null, that probabaly means that we are doing some testing, so just assume we need to create the full complement of handlers
       if (handlers.Any(x => x == null)) {
         // If any handler is null, all remaining handlers are recreated, replacing ones that
         // already existed.
         CreateRemainingHandlers(ConfigMan.Instance);
-        handlers = new object[] { Accessories, DeviceRead, DeviceSave, Features, ADL, Gain, EarToEar, SessionProperties, Programs, Reconfiguration, DeviceReset, Satisfy, Simulation, HostHandler, DfsCalibration, Connection, TestDevice, TransferSettings, ConnectionValidation, InSituPreparationHandler, InSituProgramHandler, RemHandler, CrosBiCrosHandler, LockUnlockHandler };
+        handlers = AllHandlers();
       }
       // After recreation the handlers array is rebuilt from the current handlers, so the new
       // handlers are initialized in this pass. Every non-null entry must derive from

@@ -249,6 +249,30 @@ namespace CyveZo.Fuse2.UICommon
         }
 
         /// <summary>
+        /// Asks each confirmer in turn, from index on; the callback is called once, with false at
+        /// the first refusal, else with true (also when there is none to ask).
+        /// </summary>
+        public static void ConfirmNavigationInTurn(this IList<IConfirmNavigationRequest> confirmers, NavigationContext navigationContext, Action<bool> continuationCallback, int index = 0)
+        {
+            if (index == confirmers.Count)
+            {
+                continuationCallback(true);
+                return;
+            }
+            confirmers[index].ConfirmNavigationRequest(navigationContext, canNavigate =>
+            {
+                if (canNavigate)
+                {
+                    confirmers.ConfirmNavigationInTurn(navigationContext, continuationCallback, index + 1);
+                }
+                else
+                {
+                    continuationCallback(false);
+                }
+            });
+        }
+
+        /// <summary>
         /// Asks the view first, then its nested regions' active views recursively; the first veto
         /// stops the search.
         /// </summary>

@@ -23,11 +23,10 @@ namespace JALLERIX.Tests
     [Collection(nameof(Prism.Ioc.ContainerLocator))]
     public class NoahHostTests
     {
-        [Fact]
-        public async Task AFittingSavedIntoTheOpenPatientsSessionLoadsBack()
+        // The host's Connect reads Noah's installed version from the Windows registry: the office system (a stand-in,
+        // patient 17 open) is connected as Connect connects it and the host is left connected.
+        private static async Task<NoahHost> ConnectedHost()
         {
-            // The host's Connect reads Noah's installed version from the Windows registry: the office system (a stand-in,
-            // a patient open) is connected as Connect connects it and the host is left connected; its save and load run.
             const int moduleId = 4242;
             var office = ModuleApiLib.Instance;
             office.OpenPatient = new SharedLib.Models.Patient { Id = 17, FirstName = "Ada", LastName = "Lind" };
@@ -37,6 +36,13 @@ namespace JALLERIX.Tests
             var configMan = Fake.Of<IConfigMan>(new() { ["get_NoahModuleId"] = _ => moduleId, ["get_StrServiceManager"] = _ => strings });
             var host = new NoahHost(configMan, new HostHelper(), CyveZoLogger.Instance, null);
             typeof(NoahHost).GetField("_Connected", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(host, true);
+            return host;
+        }
+
+        [Fact]
+        public async Task AFittingSavedIntoTheOpenPatientsSessionLoadsBack()
+        {
+            var host = await ConnectedHost();
             var helper = new HostHelper();
             var stored = helper.CreatePersistableObject();
             stored.DataType = HostObjectTypes.FittingData_Left;
@@ -60,13 +66,7 @@ namespace JALLERIX.Tests
         public async Task ATransparentSelectionOfAPatientNoahDoesNotOpenFails()
         {
             // The office system (stand-in) switches to no other patient, so its open patient stays the current one.
-            const int moduleId = 4242;
-            var office = ModuleApiLib.Instance;
-            office.OpenPatient = new SharedLib.Models.Patient { Id = 17, FirstName = "Ada", LastName = "Lind" };
-            await office.Connect(moduleId, false, false);
-            var configMan = Fake.Of<IConfigMan>(new() { ["get_NoahModuleId"] = _ => moduleId });
-            var host = new NoahHost(configMan, new HostHelper(), CyveZoLogger.Instance, null);
-            typeof(NoahHost).GetField("_Connected", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(host, true);
+            var host = await ConnectedHost();
 
             Assert.False(await host.SelectTransparently(18, 0, null, null));
         }

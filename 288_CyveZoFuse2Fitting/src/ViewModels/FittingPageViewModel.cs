@@ -1081,7 +1081,7 @@ public class FittingPageViewModel : LandingPageViewModel, IConfirmNavigationRequ
                         confirmObjs.Add(confirmObj);
                     }
                 }
-                ConfirmInSequence(confirmObjs, 0, navigationContext, continuationCallback);
+                confirmObjs.ConfirmNavigationInTurn(navigationContext, continuationCallback);
             }
             else
             {
@@ -1093,25 +1093,5 @@ public class FittingPageViewModel : LandingPageViewModel, IConfirmNavigationRequ
         {
             continuationCallback(true);
         }
-    }
-
-    private static void ConfirmInSequence(IList<IConfirmNavigationRequest> confirmObjs, int index, NavigationContext navigationContext, Action<bool> continuationCallback)
-    {
-        if (index >= confirmObjs.Count)
-        {
-            continuationCallback(true);
-            return;
-        }
-        confirmObjs[index].ConfirmNavigationRequest(navigationContext, canNavigate =>
-        {
-            if (canNavigate)
-            {
-                ConfirmInSequence(confirmObjs, index + 1, navigationContext, continuationCallback);
-            }
-            else
-            {
-                continuationCallback(false);
-            }
-        });
     }
 }

@@ -115,10 +115,7 @@ namespace CyveZo.Fuse2.HITest.ViewModels
             {
                 var restoreResult = await _TestDeviceHandler.RestoreSettingsAsync(base.ConcernedSide);
                 // A true restore counts as complete when any concerned side is connected.
-                var connectedSide = _SessionProperties.GetConnectedSide();
-                var anySideConnected = restoreResult
-                    && ((connectedSide.ContainsSide(EarSide.Left) && base.ConcernedSide.ContainsSide(EarSide.Left))
-                        || (connectedSide.ContainsSide(EarSide.Right) && base.ConcernedSide.ContainsSide(EarSide.Right)));
+                var anySideConnected = restoreResult && !_SessionProperties.GetConnectedSide().ReturnIntersecting(base.ConcernedSide).IsNoEars();
                 var state = anySideConnected ? ProgressStates.Good : ProgressStates.Attention;
                 var restorationComplete = anySideConnected ? GetString(RuntimeStrings.SettingsRestored) : GetString(RuntimeStrings.UnableToRestore);
                 var caution = anySideConnected ? RuntimeStrings.RestorationComplete : RuntimeStrings.Caution;

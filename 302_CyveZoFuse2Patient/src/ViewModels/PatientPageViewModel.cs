@@ -510,21 +510,7 @@ namespace CyveZo.Fuse2.Patient.ViewModels
                     var confirmers = region.ActiveViews.Select(view => view as IConfirmNavigationRequest ??
                           (view as FrameworkElement)?.DataContext as IConfirmNavigationRequest).Where(c => c != null).ToList();
 
-                    void ConfirmFrom(int index)
-                    {
-                        if (index == confirmers.Count)
-                            continuationCallback.Invoke(true);
-                        else
-                            confirmers[index].ConfirmNavigationRequest(navigationContext, canNavigate =>
-                            {
-                                if (canNavigate)
-                                    ConfirmFrom(index + 1);
-                                else
-                                    continuationCallback.Invoke(false);
-                            });
-                    }
-
-                    ConfirmFrom(0);
+                    confirmers.ConfirmNavigationInTurn(navigationContext, continuationCallback);
                 }
                 else
                 {

@@ -83,8 +83,7 @@ namespace CyveZo.Fuse2.Reconfiguration.ViewModels
 
             // The apply runs on a background thread and is awaited before the action is raised,
             // so apply failures reach this method.
-            ApplySelectedPhysicalProperties(applyActionForLeft, applyActionForRight);
-            await applyTask;
+            await ApplySelectedPhysicalProperties(applyActionForLeft, applyActionForRight);
             await Context.RaiseActionPerformed(parameters);
 
             await base.OnContinue();
@@ -96,15 +95,13 @@ namespace CyveZo.Fuse2.Reconfiguration.ViewModels
             await base.OnExit();
         }
 
-        private Task applyTask = Task.CompletedTask;
-
         /// <summary>
         /// The Actions complete synchronously, so left and right are applied in turn on a background
-        /// thread; the resulting task is kept so the caller can await it and observe exceptions.
+        /// thread; the task is returned so the caller can await it and observe exceptions.
         /// </summary>
-        private void ApplySelectedPhysicalProperties(Action applyActionForLeft, Action applyActionForRight)
+        private Task ApplySelectedPhysicalProperties(Action applyActionForLeft, Action applyActionForRight)
         {
-            applyTask = Task.Run(() =>
+            return Task.Run(() =>
             {
                 applyActionForLeft?.Invoke();
                 applyActionForRight?.Invoke();
