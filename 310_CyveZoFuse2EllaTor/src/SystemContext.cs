@@ -176,7 +176,7 @@ namespace CyveZo.Fuse2.EllaTor
       // A single activity was cloned once per state, so every clone holding the same Action is
       // removed together and it runs only once in all.
       if (activity.IsSingleActivity)
-        _StateActivities.RemoveAll(x => x.Action.Equals(activity.Action));
+        _StateActivities.RemoveAll(x => x.Action?.Equals(activity.Action) ?? false);
       else
         _StateActivities.Remove(activity);
     }
