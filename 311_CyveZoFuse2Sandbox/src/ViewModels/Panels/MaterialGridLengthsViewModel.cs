@@ -40,7 +40,7 @@ namespace CyveZo.Fuse2.Sandbox.ViewModels.Panels
         public bool IsChecked
         {
             get => _IsChecked;
-            set => SetProperty(ref _IsChecked, value);
+            set => SetProperty(ref _IsChecked, value, Checked);
         }
 
         private ICommand _CheckedCommand;

@@ -185,8 +185,8 @@ namespace CyveZo.Fuse2.Sandbox.ViewModels.Panels
         {
             var checkedCommand = new DelegateCommand<MaterialGridLengthsViewModel>(RowContent);
 
-            // Star starts out checked. RowContentGridLength is only set when the command runs, so
-            // it starts as null until something runs the command.
+            // Star starts out checked, and checking it runs the command, so RowContentGridLength
+            // starts as Star.
             RowContentViewModels = new ObservableCollection<MaterialGridLengthsViewModel>
             {
                 new MaterialGridLengthsViewModel(DesignTimeStringIDs.Auto.Item2, MaterialGridLength.AutoMaterialGridLength)
