@@ -138,7 +138,7 @@ public class SatisfyFittingSliderViewModel : BaseViewModel
             {
                 // When both ears are available the slider shows the smaller progress, and the
                 // duration comes from that same ear; on a tie the right ear is used.
-                SatisfyProgressValue = leftProgress < rightProgress ? leftProgress : rightProgress;
+                SetProperty(ref _SatisfyProgressValue, Math.Round((double)(leftProgress < rightProgress ? leftProgress : rightProgress)), nameof(SatisfyProgressValue));
                 duration = leftProgress < rightProgress ? _SatisfyHandler.GetSatisfyDuration(EarSide.Left) : _SatisfyHandler.GetSatisfyDuration(EarSide.Right);
             }
 
