@@ -107,6 +107,27 @@ namespace JALLERIX.Tests
         }
 
         [Fact]
+        public async Task ACloudSaveWithNoPatientInTheSessionStillUploads()
+        {
+            // No patient in the session; the consent cached at sign-in names the cloud patient.
+            var uploaded = new System.Collections.Generic.List<RftPackageModel>();
+            var cloud = Fake.Of<ICloudServices>(new()
+            {
+                ["get_AuthenticationServices"] = _ => Fake.Of<IAuthenticationServices>(new() { ["GetSerializedToken"] = _ => Task.FromResult<SerializableToken>(null) }),
+                ["get_RemoteFineTuningServices"] = _ => Fake.Of<IRemoteFineTuningServices>(new() { ["UploadRemoteFineTuningPackageAsync"] = args => { uploaded.Add((RftPackageModel)args[0]); return Task.FromResult("session-1"); } }),
+            });
+            var consent = new ConsentResultModel { PatientModel = new CyveZo.XPlatform.CloudAgentDesktop.Models.PatientModel { PatientID = "cloud-7" } };
+            var container = Registrations(Fake.Of<IFittingAPISessionPropertiesHandler>(new() { ["get_Patient"] = _ => null }));
+            var registry = (IContainerRegistry)ContainerLocator.Current;
+            registry.RegisterInstance(cloud);
+            registry.RegisterInstance(Fake.Of<IAuthenticationServices>(new() { ["get_CachedConsent"] = _ => consent }));
+            var helper = container.Resolve<ICloudSaveHelper>();
+
+            Assert.Equal("session-1", await helper.SaveToCloud());
+            Assert.Null(Assert.Single(uploaded).PatientInfoModel);
+        }
+
+        [Fact]
         public void APendingRemoteFineTuningPackageReadsBackWithBothAudiograms()
         {
             // The patient's audiograms as the save puts them in the package, kept as a failed upload keeps it

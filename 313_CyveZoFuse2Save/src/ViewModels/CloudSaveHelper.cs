@@ -77,7 +77,7 @@ namespace CyveZo.Fuse2.Save.ViewModels
             if (string.IsNullOrEmpty(cloudPatientID))
             {
                 cloudPatientID = _AuthenticationService.CachedConsent?.PatientModel?.PatientID;
-                if (!string.IsNullOrEmpty(cloudPatientID))
+                if (!string.IsNullOrEmpty(cloudPatientID) && _SessionHandler?.Patient != null)
                 {
                     // Writes the fallback id back to the patient so later steps that read
                     // PatientCloudId see it.
@@ -138,7 +138,7 @@ namespace CyveZo.Fuse2.Save.ViewModels
             if (IsOptionalConsentAccepted(consentModel))
             {
                 PatientModel patientModel = consentModel.PatientModel;
-                if (patientModel != null)
+                if (patientModel != null && _SessionHandler?.Patient != null)
                 {
                     // Uses the patient's cloud id, which SaveToCloud may just have filled from
                     // consent.
