@@ -202,6 +202,11 @@ namespace CyveZo.Fuse2.Save.ViewModels
             catch (Exception e)
             {
                 CyveZoLogger.Instance.LogException(e);
+                await PostOnMainThread(() =>
+                {
+                    IsBusy = false;
+                    SaveResult |= SaveResults.Complete;
+                }).ConfigureAwait(false);
             }
             finally
             {
