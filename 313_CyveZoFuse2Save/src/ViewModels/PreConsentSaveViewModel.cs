@@ -109,7 +109,7 @@ namespace CyveZo.Fuse2.Save.ViewModels
                     // The consent captured earlier by the authentication service is reused here;
                     // this dialog does not ask for consent itself.
                     _ConsentResultModel = _AuthenticationService.CachedConsent;
-                    _Logger.Log($"Consent type: {_ConsentResultModel.Consent.ConsentType}", Category.Information);
+                    _Logger.Log($"Consent type: {_ConsentResultModel?.Consent?.ConsentType}", Category.Information);
 
                     await SubmitConsentAsync();
                 }
