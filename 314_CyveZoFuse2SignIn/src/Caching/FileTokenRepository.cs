@@ -33,10 +33,20 @@ namespace CyveZo.Fuse2.SignIn.Caching
                 if (args == null) return;
 
                 // If the file is missing, null is deserialized, which leaves the cache empty. A
-                // corrupt file, or one written by another user, makes Unprotect throw.
-                args.TokenCache.DeserializeMsalV3(File.Exists(_CacheFilePath)
-                    ? ProtectedData.Unprotect(File.ReadAllBytes(_CacheFilePath), null, DataProtectionScope.CurrentUser)
-                    : null);
+                // corrupt file, or one written by another user, also leaves the cache empty.
+                byte[] data = null;
+                if (File.Exists(_CacheFilePath))
+                {
+                    try
+                    {
+                        data = ProtectedData.Unprotect(File.ReadAllBytes(_CacheFilePath), null, DataProtectionScope.CurrentUser);
+                    }
+                    catch (CryptographicException)
+                    {
+                        data = null;
+                    }
+                }
+                args.TokenCache.DeserializeMsalV3(data);
             }
         }
 
