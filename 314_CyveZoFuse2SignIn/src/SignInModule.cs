@@ -78,7 +78,7 @@ namespace CyveZo.Fuse2.SignIn
                     var publicClientApplication = PublicClientApplicationBuilder
                   .Create(cloudClientId)
                   .WithB2CAuthority($"{cloudLoginUrl}/tfp/{cloudTenant}/{cloudProfile}")
-                  .WithLogging(TestMSALLogging, logLevel: LogLevel.Verbose, enablePiiLogging: true, enableDefaultPlatformLogging: true)
+                  .WithLogging(TestMSALLogging, logLevel: LogLevel.Verbose, enablePiiLogging: false, enableDefaultPlatformLogging: true)
                   .WithRedirectUri(cloudRedirectUri!)
                   .Build();
 
