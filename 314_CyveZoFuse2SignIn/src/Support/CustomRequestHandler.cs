@@ -44,7 +44,7 @@ namespace Cyvezo.Fuse2.SignIn.Support
 
             // A null request, a null URL or a null cloud prefix all count as not cloud, so headers
             // are added only when a prefix is configured.
-            if (request?.Url?.StartsWith(_CloudUri) == true)
+            if (_CloudUri != null && request?.Url?.StartsWith(_CloudUri) == true)
                 isCloudUri = true;
 
             return isCloudUri;
