@@ -43,8 +43,8 @@ namespace CyveZo.Fuse2.SignIn.Support
         /// </summary>
         private static readonly object _NetworkChangedObject = new object();
         /// <summary>
-        /// This flag is set only once, when the class is initialised. IsNetworkCurrentlyAvailable
-        /// therefore keeps that first value and is not updated when availability changes.
+        /// This flag is set when the class is initialised and refreshed whenever the availability
+        /// handler runs.
         /// </summary>
         private static volatile bool _IsNetworkAvailable = IsNetworkAvailable();
         private static EventHandler<StatusChangedEventArgs> _StatusChangedHandler;
@@ -115,6 +115,7 @@ namespace CyveZo.Fuse2.SignIn.Support
         {
             lock (_NetworkChangedObject)
             {
+                _IsNetworkAvailable = IsNetworkAvailable();
                 List<NetworkDeviceObject> newInstalledNics = GetInstalledNics();
 
                 // An inner join on MAC address means adapters that were added or removed raise no
