@@ -95,7 +95,7 @@ namespace CyveZo.Fuse2.SignIn.ViewModels
                 case MigrationState.Undefined:
                 case MigrationState.Failed:
                     ResultMessage = GetString(RunTimeStringIDs.MigrationFailed);
-                    ProgressState = ProgressStates.Progress;
+                    ProgressState = ProgressStates.Error;
                     break;
             }
         }
