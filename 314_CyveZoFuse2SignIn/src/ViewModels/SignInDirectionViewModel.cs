@@ -129,9 +129,15 @@ namespace CyveZo.Fuse2.SignIn.ViewModels
                     }
                     // Adds the entered name to whatever parameters arrived with the navigation, so
                     // "Mode" and "WillExit" travel on with it. NavigationParameters.Add appends
-                    // rather than replaces, so pressing Continue again in the same visit adds
-                    // another "UserName" entry.
-                    _NavigationParameters.Add("UserName", _UsernameOrEmail);
+                    // rather than replaces, so the parameters are copied without any earlier
+                    // "UserName" entry before the current name is added.
+                    var parameters = new NavigationParameters();
+                    foreach (var entry in _NavigationParameters.Where(p => !string.Equals(p.Key, "UserName", StringComparison.Ordinal)))
+                    {
+                        parameters.Add(entry.Key, entry.Value);
+                    }
+                    parameters.Add("UserName", _UsernameOrEmail);
+                    _NavigationParameters = parameters;
 
                     // Only input that passes the e-mail address check goes through the partner
                     // sign-in. Anything else, a plain username for instance, goes to the account
