@@ -811,6 +811,7 @@ namespace CyveZo.Fuse2.SignIn.ViewModels
             SigninState = SignInState.ReadyToLogin;
 
             SecureString token = null;
+            _LoginStatus = null;
             try
             {
                 if (await InternetConnectionHelper.CheckInternetConnection())
@@ -1022,9 +1023,12 @@ namespace CyveZo.Fuse2.SignIn.ViewModels
             {
                 SessionHandler.IsUserSignedIn = true;
                 await SaveStoreIdAndToken(payload);
-                // The telekey status comes from the payload, so this path relies on a non-null
-                // payload.
-                await SessionHandler.UpdateTeleaudiologyStatus(payload.TelekeyStatus).ConfigureAwait(true);
+                // The telekey status comes from the payload, so it is updated only when a payload
+                // exists.
+                if (payload != null)
+                {
+                    await SessionHandler.UpdateTeleaudiologyStatus(payload.TelekeyStatus).ConfigureAwait(true);
+                }
                 await SetCloudHIFirmwareVersionsAsync().ConfigureAwait(true);
 
                 Save();
