@@ -111,6 +111,16 @@ namespace JALLERIX.Tests
         }
 
         [Fact]
+        public async Task CancellingAtThePartnerPageCancelsTheSignInWhenTheDenialComesAsTheError()
+        {
+            var (page, redirected) = PartnerPage();
+
+            page.AddressUri = new Uri("https://app.example.com/redirect?error=access_denied&error_description=AADB2C90091%3a+The+user+has+cancelled+entering+self-asserted+information.");
+            await Assert.ThrowsAsync<TaskCanceledException>(() => redirected.Task);
+            Assert.False(page.HasSignInError);
+        }
+
+        [Fact]
         public void ASignInTheCloudFailsWithAServerErrorIsNotAccepted()
         {
             Assert.Equal(ResultStatus.Unreachable, System.Net.HttpStatusCode.InternalServerError.ToLoginStatus());

@@ -41,8 +41,8 @@ namespace CyveZo.Fuse2.SignIn.ViewModels
         private const string AccessDenied = "access_denied";
         private const string CodeString = "code";
         /// <summary>
-        /// When the access_denied value contains this code, the result is treated as a user
-        /// cancellation and not as an error.
+        /// When the access_denied value, or the error description of an access_denied error, contains
+        /// this code, the result is treated as a user cancellation and not as an error.
         /// </summary>
         private const string CancellationCode = "AADB2C90091";
         private const string Error = "error";
@@ -437,7 +437,7 @@ namespace CyveZo.Fuse2.SignIn.ViewModels
                     {
                         isCodePresent = true;
                     }
-                    else if (key == AccessDenied)
+                    else if (key == AccessDenied || (key == Error && queryParams[key] == AccessDenied))
                     {
                         isAccessDeniedPresent = true;
                     }
@@ -464,7 +464,7 @@ namespace CyveZo.Fuse2.SignIn.ViewModels
                 // once per task.
                 _TaskCompletionSource.SetResult(_AddressUri);
             }
-            else if (isAccessDeniedPresent && queryParams[AccessDenied].Contains(CancellationCode))
+            else if (isAccessDeniedPresent && (queryParams[AccessDenied]?.Contains(CancellationCode) == true || queryParams[ErrorDescription]?.Contains(CancellationCode) == true))
             {
                 Logger.Log("Cloud", "Authentication canceled by user", Category.Info);
                 _TaskCompletionSource.SetCanceled();
