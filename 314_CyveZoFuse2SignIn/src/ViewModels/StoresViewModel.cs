@@ -451,7 +451,7 @@ namespace CyveZo.Fuse2.SignIn.ViewModels
 
                 await _AuthenticationServices.SerializeToken(_Token, storeName, this.StoreId, true, true, _Token?.Email).ConfigureAwait(true);
                 _SessionHandler.IsUserSignedIn = true;
-                await _SessionHandler.UpdateTeleaudiologyStatus(_TelekeyStatus).ConfigureAwait(false);
+                await _SessionHandler.UpdateTeleaudiologyStatus(_TelekeyStatus).ConfigureAwait(true);
 
                 _EventAggregator?.GetEvent<UserSignedInEvent>().Publish(true);
 
