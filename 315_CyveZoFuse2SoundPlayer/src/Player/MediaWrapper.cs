@@ -90,7 +90,7 @@ namespace CyveZo.Fuse2.SoundPlayer.Player
             _ProgramHandler = programHandler;
 
             //Copy Attributes
-            var p = sound.GetType().GetProperties(System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.Instance);
+            var p = sound?.GetType().GetProperties(System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.Instance) ?? new System.Reflection.PropertyInfo[0];
             // Copies every public instance property of the given sound onto this wrapper.
             foreach (var prop in p)
             {
@@ -103,7 +103,8 @@ namespace CyveZo.Fuse2.SoundPlayer.Player
         #endregion
         public void Refresh()
         {
-            // Only raises the change; IsRecommended itself is set once, in the constructor.
+            // Recomputes IsRecommended for the current active programs and raises the change.
+            IsRecommended = GetRecommended();
             NotifyChange("IsRecommended");
         }
 
