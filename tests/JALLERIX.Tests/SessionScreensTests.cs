@@ -294,6 +294,32 @@ namespace JALLERIX.Tests
         }
 
         [Fact]
+        public async Task TheSoundChosenInTheSessionIsChosenAgainOnceTheSoundsHaveLoaded()
+        {
+            var configMan = Fake.Of<IConfigMan>(new()
+            {
+                ["LoadMultiMediaFiles"] = args =>
+                {
+                    var media = (CyveZo.Fuse3.MultiMedia.MultiMedia)args[0];
+                    media.Sounds = new[] { "sounds/restaurant.wav", "sounds/street.wav" }
+                        .Select((path, i) => (CyveZo.Fuse3.MultiMedia.Interfaces.ISound)new CyveZo.Fuse3.MultiMedia.Sound { ID = i, FilePath = path, Name = new ObjectName(-1, path) }).ToList();
+                    return true;
+                },
+            });
+            var session = Fake.Of<IFittingAPISessionPropertiesHandler>(new() { ["get_CurrentMediaFilePath"] = _ => "sounds/street.wav" });
+            var sounds = new SoundsViewModel(Fake.Of<CyveZo.Fuse2.StringService.Interfaces.IStringServiceManager>(), new EventAggregator(), session,
+                Fake.Of<IFittingAPIProgramsHandler>(), CyveZoLogger.Instance, configMan) { InSoundPlayerDialog = true };
+
+            sounds.Initialize();
+            for (var i = 0; i < 100 && !sounds.SoundInitialized; i++)
+            {
+                await Task.Delay(50);
+            }
+
+            Assert.Equal("sounds/street.wav", sounds.CurrentMedia?.FilePath);
+        }
+
+        [Fact]
         public void AnAudiogramSideWithHostAndInstrumentAudiogramsButNoSelectionShowsTheFirstHostAudiogram()
         {
             var context = new CyveZo.Fuse2.Patient.Models.AudiogramChangeContext();

@@ -69,7 +69,7 @@ namespace CyveZo.Fuse2.SoundPlayer.ViewModels
 
                 // Opening the dropdown is one of two triggers for the lazy load; the other is
                 // SoundPlayerOpenedEvent.
-                if(value && !SoundInitialized)
+                if(value && !SoundInitialized && (_InitializeSoundsAsync == null || _InitializeSoundsAsync.IsCompleted))
                 {
                     // The task is stored but never awaited here, so a failure inside
                     // InitializeSounds does not surface in this setter.
@@ -252,8 +252,8 @@ namespace CyveZo.Fuse2.SoundPlayer.ViewModels
             // Starts the load directly, so sounds begin loading even when no event ever arrives.
             OnSoundPlayerOpened(true);
 
-            // The load is asynchronous and may not have finished, so Sounds can still be empty and
-            // the stored path may find no match yet.
+            // Matches only when the sounds are already loaded; a load still running selects the
+            // stored path itself once it has filled Sounds.
             if(_SessionPropertiesHandler.CurrentMediaFilePath != null)
             {
                 CurrentMedia = Sounds.FirstOrDefault(a => a.FilePath == _SessionPropertiesHandler.CurrentMediaFilePath);
@@ -289,8 +289,8 @@ namespace CyveZo.Fuse2.SoundPlayer.ViewModels
         /// </summary>
         private async Task InitializeSounds()
         {
-            // Guards against a second load when both the dropdown and the opened event fire before
-            // SoundInitialized is set.
+            // A finished load is not repeated; a trigger while a load runs is skipped by the
+            // callers, which check the stored load task.
             if (!SoundInitialized) 
             {
                 MediaWrapper[] sounds = null;
@@ -327,8 +327,13 @@ namespace CyveZo.Fuse2.SoundPlayer.ViewModels
                     Categories.Clear();
                     Categories.AddRange(categories);
                 }
-                // Set only after both collections are filled, so a trigger during loading starts a
-                // second load.
+
+                if (_SessionPropertiesHandler.CurrentMediaFilePath != null)
+                {
+                    CurrentMedia = Sounds.FirstOrDefault(a => a.FilePath == _SessionPropertiesHandler.CurrentMediaFilePath);
+                }
+                // Set only after both collections are filled; a trigger during loading is skipped
+                // while the stored load task is still running.
                 SoundInitialized = true;
                 _EventAggregator?.GetEvent<SoundSelectedEvent>()?.Publish();
             }
@@ -366,7 +371,7 @@ namespace CyveZo.Fuse2.SoundPlayer.ViewModels
 
         private void OnSoundPlayerOpened(bool open)
         {
-            if (open && !SoundInitialized)
+            if (open && !SoundInitialized && (_InitializeSoundsAsync == null || _InitializeSoundsAsync.IsCompleted))
             {
                 _InitializeSoundsAsync = InitializeSounds();
             }
