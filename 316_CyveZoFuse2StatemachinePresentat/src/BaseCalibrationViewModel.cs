@@ -402,7 +402,7 @@ namespace CyveZo.Fuse2.StatemachinePresentation.ViewModels
             // properties to be initialized.
             _InitializeOriginalPhysicalProperies = false;
 
-            if (!dialogContext.Canceled && !applied)
+            if (!dialogContext.Canceled && applied)
             {
                 IsDomeChanged = dialogContext.DomesChanged;
             }
