@@ -54,10 +54,10 @@ namespace CyveZo.Fuse2.StatemachinePresentation.Models
 
         public override string ToString()
         {
-            // Throws if PowerLevel is null, which happens when the object was built from null
-            // receiver data.
+            // PowerLevel is null when the object was built from null receiver data, and is then
+            // written as empty.
             return
-                $" {ReceiverType.ToString()} {TubeLength.ToString(CultureInfo.InvariantCulture)} {PowerLevel.ToString(CultureInfo.InvariantCulture)} {ReceiverLabel}";
+                $" {ReceiverType.ToString()} {TubeLength.ToString(CultureInfo.InvariantCulture)} {PowerLevel?.ToString(CultureInfo.InvariantCulture)} {ReceiverLabel}";
         }
 
         private string GetReceiverPowerLevel(ReceiverData receiverData)
