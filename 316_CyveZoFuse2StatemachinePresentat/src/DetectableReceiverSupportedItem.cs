@@ -378,13 +378,13 @@ public class DetectableReceiverSupportedItem : DiscoveredItem
 
     public string GetDeviceNotCompatibleMessage()
     {
-        // This is the default. It is kept when the device firmware is the cause, and also when the
-        // device is neither incompatible for the receiver nor an OTC device.
+        // This is the default. It is kept when the device is neither incompatible for the
+        // receiver nor an OTC device.
         string message = RuntimeStrings.NonCompatiblePPorFFforReceiverMessage;
 
         if (IsDeviceNotCompatibleForReceiver())
         {
-            message = RuntimeStrings.NonCompatiblePPorFFforReceiverMessage;
+            message = RuntimeStrings.DeviceFirmwareNotCompatibleForReceiverMessage;
         }
         else if (Product?.IsOTCDevice() ?? false)
         {
