@@ -794,6 +794,10 @@ namespace CyveZo.Fuse2.StatemachinePresentation.ViewModels
             {
                 DiscoveredItems.Remove(discoveredItem);
             }
+            else if (DiscoveredItems?.OfType<PairedDiscoveredListItem>().FirstOrDefault(x => x.GetItems().Contains(discoveredItem)) is PairedDiscoveredListItem pairedListItem)
+            {
+                ConvertOtherPairedItemToSingleItemInList(pairedListItem, discoveredItem);
+            }
             else
             {
                 IEnumerable<ISelectedDeviceViewModel> selectedDevices = new[] { LeftSelectedDeviceViewModel, RightSelectedDeviceViewModel };
