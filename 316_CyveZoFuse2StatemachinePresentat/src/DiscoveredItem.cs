@@ -389,16 +389,22 @@ namespace CyveZo.Fuse2.StatemachinePresentation.ViewModels
 
         /// <summary>
         /// CanBeep is cleared for the duration of the beep so the command cannot be run again until
-        /// the device call returns. If BeepAsync throws, CanBeep and the in-progress event are not
+        /// the device call returns. If BeepAsync throws, CanBeep and the in-progress event are still
         /// reset.
         /// </summary>
         private async Task OnBeepRequested()
         {
             CanBeep = false;
             _EventAggregator.GetEvent<BeepInProgressEvent>().Publish(true);
-            await ConnectionHandler.BeepAsync(DeviceInformation).ConfigureAwait(true);
-            _EventAggregator.GetEvent<BeepInProgressEvent>().Publish(false);
-            CanBeep = true;
+            try
+            {
+                await ConnectionHandler.BeepAsync(DeviceInformation).ConfigureAwait(true);
+            }
+            finally
+            {
+                _EventAggregator.GetEvent<BeepInProgressEvent>().Publish(false);
+                CanBeep = true;
+            }
         }
 
         private bool CanExecuteBeep()
