@@ -129,9 +129,9 @@ namespace CyveZo.Fuse2.StatemachinePresentation.ViewModels
         /// <param name="navigationContext">The navigation context.</param>
         public override void OnNavigatedTo(NavigationContext navigationContext)
         {
-            // Before initialization completes, the current values are refreshed on every
-            // navigation to this screen. After that, InitializeParametersAsync is what fills them.
-            if (!IsInitialized)
+            // After initialization completes, the current values are refreshed on every
+            // navigation to this screen. Before that, InitializeParametersAsync is what fills them.
+            if (IsInitialized)
             {
                 SetGainAdjustmentProperties();
             }
