@@ -28,9 +28,8 @@ public sealed class InstrumentsMessageHandler : IInstrumentsMessageHandler
     private Dictionary<EarSide, ISelectedDeviceViewModel> _SelectedDeviceViewModels;
     private Dictionary<CanFitBinaural, string> _BinauralMismatchTypeStrings;
     /// <summary>
-    /// Set only by the receiver-type check and never reset here, so once a mismatch warning is
-    /// shown, the default and push-to-select messages stay suppressed until this handler is
-    /// replaced.
+    /// Set only by the receiver-type check and reset on every evaluation, so while a mismatch
+    /// warning is shown, the default and push-to-select messages stay suppressed.
     /// </summary>
     private bool _HasWarning = false;
 
@@ -64,6 +63,7 @@ public sealed class InstrumentsMessageHandler : IInstrumentsMessageHandler
         // Reset on every pass so a problem fixed since the last evaluation no longer blocks the
         // default message.
         HasError = false;
+        _HasWarning = false;
 
         // Checks run only when every ear is assigned and none is being unassigned; with a null
         // map, only the default message is considered.
@@ -150,7 +150,7 @@ public sealed class InstrumentsMessageHandler : IInstrumentsMessageHandler
         var rightReceiver = GetReceiverForSide(EarSide.Right);
         if (leftReceiver?.CurrentReceiverData is not null && rightReceiver?.CurrentReceiverData is not null)
         {
-            // Sets the sticky warning flag but not HasError, so this is a warning that does not
+            // Sets the warning flag but not HasError, so this is a warning that does not
             // stop the later CROS check.
             _HasWarning = hasError = leftReceiver.CurrentReceiverData.ReceiverType != rightReceiver.CurrentReceiverData.ReceiverType;
         }

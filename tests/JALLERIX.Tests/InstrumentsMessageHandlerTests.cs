@@ -10,6 +10,7 @@ using CyveZo.Fuse3.Presentation;
 using CyveZo.Fuse3.Shared.Common;
 using CyveZo.Fuse3.Theme;
 using CyveZo.XPlatform.Common;
+using CyveZo.XPlatform.HardwareExtensions;
 using Prism.Events;
 using Prism.Ioc;
 using Prism.Unity;
@@ -73,6 +74,43 @@ namespace JALLERIX.Tests
                 Assert.Equal("10643", ((ObjectName)_Message.Title.Text).StringValue);
                 Assert.Equal(FontWeight.Bold, _Message.Title.FontWeight);
             }
+        }
+
+        [Fact]
+        public void AReceiverMismatchWarningGoesOnceAnEarIsUnassigned()
+        {
+            var strings = Fake.Of<IStringServiceManager>(new() { ["GetString"] = a => new ObjectName(-1, a[0] as string) });
+            DetectableReceiverData Receiver(ReceiverType type, TransducerSide side) => new(new ReceiverData { ReceiverType = type, Side = side }, new ReceiverStatus());
+            var connection = Fake.Of<IFittingAPIConnectionHandler>(new()
+            {
+                ["get_ConnectedSide"] = _ => EarSide.Right,
+                ["GetDetectedReceiver"] = _ => Receiver(ReceiverType.RIE, TransducerSide.Right),
+            });
+            var validator = Fake.Of<IFittingAPIConnectionValidation>(new() { ["CanDevicesBeFitBinaurally"] = _ => CanFitBinaural.OK });
+            var session = Fake.Of<IFittingAPISessionPropertiesHandler>();
+            DetectableReceiverSupportedItem Item() => new(strings, connection, session, new StatemachinePresentationFactory(strings, null, null, new CyveZo.Fuse3.Bindable.BindableFactory(), null), new PresentationFactory(), new EventAggregator(), null) { Product = Fake.Of<IProduct>() };
+            var leftItem = Item();
+            leftItem.SetDeviceInformation(Fake.Of<IDeviceInformation>(new() { ["get_ReceiverData"] = _ => Receiver(ReceiverType.MaRIE, TransducerSide.Left) }));
+            var leftAssigned = true;
+            var devices = new Dictionary<EarSide, ISelectedDeviceViewModel>
+            {
+                [EarSide.Left] = Fake.Of<ISelectedDeviceViewModel>(new() { ["get_IsAssigned"] = _ => leftAssigned, ["get_DiscoveredItem"] = _ => leftItem }),
+                [EarSide.Right] = Fake.Of<ISelectedDeviceViewModel>(new() { ["get_IsAssigned"] = _ => true, ["get_DiscoveredItem"] = _ => Item() }),
+            };
+            var handler = new InstrumentsMessageHandler(connection, validator, strings, session);
+            handler.Initialize(_Message, devices);
+
+            // Receivers of two types on the two ears: a warning, not an error.
+            handler.EvaluateInstrumentsMessage();
+            Assert.False(handler.HasError);
+            Assert.Equal(ProgressStates.Warning, _Message.Thumbnail.Content);
+            Assert.Equal("10555", ((ObjectName)_Message.Title.Text).StringValue);
+
+            // The left instrument leaves its ear: the pairing message is back.
+            leftAssigned = false;
+            handler.EvaluateInstrumentsMessage();
+            Assert.Equal(ProgressStates.Information, _Message.Thumbnail.Content);
+            Assert.Equal("10643", ((ObjectName)_Message.Title.Text).StringValue);
         }
     }
 }
