@@ -132,7 +132,7 @@ public sealed class SideViewModel : BaseViewModel, ISideViewModel
 
     private void OnReceiverConnectionLost(EarSide side)
     {
-        if (side == _ProductInformation.Side)
+        if (side == _ProductInformation?.Side)
         {
             UpdateDetectableReceiver();
         }
@@ -142,7 +142,7 @@ public sealed class SideViewModel : BaseViewModel, ISideViewModel
     {
         // Matched with ContainsSide rather than equality, unlike connection loss, so a side value
         // that covers this ear also rebuilds the header.
-        if (side.ContainsSide(_ProductInformation.Side))
+        if (_ProductInformation != null && side.ContainsSide(_ProductInformation.Side))
         {
             UpdateDetectableReceiver();
         }
@@ -171,10 +171,16 @@ public sealed class SideViewModel : BaseViewModel, ISideViewModel
     {
         ArgumentValidator.VerifyNonNull(productInformation);
         // The header is rebuilt only when earlier product information is replaced; on the first
-        // call Initialize builds it.
+        // call Initialize builds it, or it is built here when Initialize has already run.
         var updateTitle = _ProductInformation != null;
+        var applyInitialData = !updateTitle && IsInitialized;
         _ProductInformation = productInformation;
-        if (updateTitle && productInformation != null)
+        if (applyInitialData)
+        {
+            Contents.Items.Tag = _ProductInformation.Side;
+            _CurrentTubeLength = _ProductInformation.PhysicalProperties?.Tube?.FeatureValueName ?? GetTubeLengthFromPhysicalProperties();
+        }
+        if ((updateTitle || applyInitialData) && productInformation != null)
         {
             SetInstrumentHeader();
         }
