@@ -349,9 +349,9 @@ public abstract class StateMachineBaseViewModel : FullScreenViewModel, INavigati
 
     protected async Task PostOnMainThread(Func<Task> func, DispatcherPriority? priority = DispatcherPriority.Normal)
     {
-        // The outer await finishes when the dispatcher runs the delegate. Because the lambda is
-        // async, it does not wait for the task that func returns.
-        await Application.Current.Dispatcher.BeginInvoke(async () => await (func?.Invoke() ?? Task.CompletedTask), priority.Value);
+        // The outer await finishes when the dispatcher runs the delegate; the inner await then
+        // waits for the task that func returns.
+        await await Application.Current.Dispatcher.InvokeAsync(() => func?.Invoke() ?? Task.CompletedTask, priority.Value);
     }
 
     protected virtual Task InitializeParametersAsync()
