@@ -33,8 +33,8 @@ namespace CyveZo.Fuse2.Summary.Support
                 }
 
                 // MailWriter and MailMessage.Send are internal to System.Net.Mail, so they are
-                // reached by reflection and depend on those internal signatures; if a signature
-                // changes, a lookup returns null and the next call throws.
+                // reached by reflection and depend on those internal signatures; the older and the
+                // current runtime's signatures are both looked up.
                 Assembly assembly = typeof(SmtpClient).Assembly;
                 Type _mailWriterType = assembly.GetType("System.Net.Mail.MailWriter");
 
@@ -45,18 +45,34 @@ namespace CyveZo.Fuse2.Summary.Support
                     new Type[] { typeof(Stream) },
                     null);
 
-                object writerResult = _mailWriterConstructor.Invoke(new object[] { fileStream });
+                object writerResult = _mailWriterConstructor != null
+                    ? _mailWriterConstructor.Invoke(new object[] { fileStream })
+                    : _mailWriterType.GetConstructor(
+                        BindingFlags.Instance | BindingFlags.NonPublic,
+                        null,
+                        new Type[] { typeof(Stream), typeof(bool) },
+                        null).Invoke(new object[] { fileStream, true });
 
                 var _sendApi = typeof(MailMessage).GetMethod("Send",
                      BindingFlags.Instance | BindingFlags.NonPublic);
 
                 // The two true arguments are passed to the internal Send parameters after the
-                // writer.
-                _sendApi.Invoke(message,
-                  BindingFlags.Instance | BindingFlags.NonPublic,
-                  null,
-                  new object[] { writerResult, true, true },
-                 null);
+                // writer. Where only the generic SendAsync exists, it runs with the synchronous
+                // adapter and is waited for.
+                if (_sendApi != null)
+                {
+                    _sendApi.Invoke(message,
+                      BindingFlags.Instance | BindingFlags.NonPublic,
+                      null,
+                      new object[] { writerResult, true, true },
+                     null);
+                }
+                else
+                {
+                    ((Task)typeof(MailMessage).GetMethod("SendAsync", BindingFlags.Instance | BindingFlags.NonPublic)
+                        .MakeGenericMethod(assembly.GetType("System.Net.SyncReadWriteAdapter"))
+                        .Invoke(message, new object[] { writerResult, true, true, CancellationToken.None })).GetAwaiter().GetResult();
+                }
 
                 var _closedApi = writerResult.GetType().GetMethod("Close", BindingFlags.Instance | BindingFlags.NonPublic);
 
