@@ -368,8 +368,13 @@ namespace CyveZo.Fuse2.Summary.ViewModels
             AddFeatureIdToList(featureIDs, "ImpulseNoiseReduction");
 
             AddFeatureIdToList(featureIDs, "Tel.MicTelDAIBalance");
+            AddFeatureIdToList(featureIDs, "iPhone.MicBalance");
+            AddFeatureIdToList(featureIDs, "BTB.StreamingBTBPhoneBalance");
+            AddFeatureIdToList(featureIDs, "BTB.MicStreamingBTBPhoneBalance");
             // mute features
             AddFeatureIdToList(featureIDs, "Tel.RemoteControlMute.Master");
+            AddFeatureIdToList(featureIDs, "iPhone.RemoteControlMute");
+            AddFeatureIdToList(featureIDs, "BTB.RemoteControlMute.Btb.Phone");
 
             return featureIDs;
         }
