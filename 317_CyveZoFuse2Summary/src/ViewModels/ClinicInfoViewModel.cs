@@ -83,7 +83,7 @@ namespace CyveZo.Fuse2.Summary.ViewModels
                 items.Add(_PreferenceService.GetPreference("ClinicPhone"));
 
                 // The logo value is either a path to an existing file or, otherwise, treated as
-                // Base64 image data; text that is neither makes FromBase64String throw.
+                // Base64 image data; text that is neither leaves the logo empty.
                 string logo = _PreferenceService.GetValue<string>("ClinicLogo");
                 BitmapSource logoBitmap = null;
 
@@ -95,8 +95,15 @@ namespace CyveZo.Fuse2.Summary.ViewModels
                     }
                     else
                     {
-                        byte[] logoBytes = Convert.FromBase64String(logo);
-                        logoBitmap = (BitmapSource)new ImageSourceConverter().ConvertFrom(logoBytes);
+                        try
+                        {
+                            byte[] logoBytes = Convert.FromBase64String(logo);
+                            logoBitmap = (BitmapSource)new ImageSourceConverter().ConvertFrom(logoBytes);
+                        }
+                        catch (FormatException)
+                        {
+                            logoBitmap = null;
+                        }
                     }
                 }
                 // The logo entry is always added, as null when no logo is set, so it stays fourth.
