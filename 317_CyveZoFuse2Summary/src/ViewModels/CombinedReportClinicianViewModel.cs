@@ -80,10 +80,12 @@ public class CombinedReportClinicianViewModel : CombinedReportBaseViewModel, INa
 		// is told to add the same instance.
 		if (SelectedSection != null && SelectedSection.SectionType == SectionType.Clinician)
 		{
-			SelectedSection.IsSelected = true;
-			RemoveSelectedSection(SelectedSection);
+			var section = SelectedSection;
+			section.IsSelected = true;
+			RemoveSelectedSection(section);
 			EventAggregator.GetEvent<CombinedReportSectionEvent>()?.Publish
-				(new CombinedReportSectionEventData(CombinedReportActionType.AddLayoutSection, SelectedSection));
+				(new CombinedReportSectionEventData(CombinedReportActionType.AddLayoutSection, section));
+			base.RemoveSection();
 		}
 	}
 

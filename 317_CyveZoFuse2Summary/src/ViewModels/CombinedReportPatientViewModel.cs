@@ -72,6 +72,7 @@ namespace CyveZo.Fuse2.Summary.ViewModels
                 RemoveSelectedSection(SelectedSection);
                 // The layout page adds this section, and the section leaves this list in exchange.
                 EventAggregator.GetEvent<CombinedReportSectionEvent>()?.Publish(new CombinedReportSectionEventData(CombinedReportActionType.AddLayoutSection, SelectedSection));
+                base.RemoveSection();
             }
         }
 
