@@ -281,7 +281,7 @@ namespace CyveZo.Fuse2.Summary.ViewModels
                 }
                 else if (_SummaryReportSubType == SummaryReportSubType.Both)
                 {
-                    var result = _LayoutSections.Where(x => x.SectionType == SectionType.Both || x.SectionType == SectionType.Patient).ToList();
+                    var result = _LayoutSections.Where(x => x.SectionType == SectionType.Both || x.SectionType == SectionType.Clinician || x.SectionType == SectionType.Patient).ToList();
                     ViewedReportSections = new ObservableCollection<ReportSectionViewModel>(result);
                 }
                 await _SummaryReportService.InitializeReportSectionsAsync(ViewedReportSections);
