@@ -330,8 +330,8 @@ namespace CyveZo.Fuse2.Summary.ViewModels
                 { "DialogId", "ReportDialog" },
                 { "Width", width },
                 { "Height", height },
-                { "ReportLanguage", _SelectedLanguage.PreferenceValue.Id },
-                { "SessionLanguage", _SessionLanguage.Id },
+                { "ReportLanguage", _SelectedLanguage?.PreferenceValue.Id ?? StringService.Language },
+                { "SessionLanguage", _SessionLanguage?.Id ?? StringService.Language },
                 { "ReportType", ReportPrintType },
                 { "ReportLargeFont", IsLargerFontChecked },
                 { "ReportNoFontChange", false },
@@ -343,7 +343,7 @@ namespace CyveZo.Fuse2.Summary.ViewModels
 
             // Awaits generation. IsGeneratingReport stays true until it returns, which also keeps
             // language changes from being applied meanwhile.
-            _XpsReportDocument = await _SummaryReportService.GenerateReportToXps(ReportPrintType, ReportGenerationType.Downloading, dialogParameters, null);
+            _XpsReportDocument = await _SummaryReportService.GenerateReportToXps(ReportPrintType, ReportGenerationType.Previewing, dialogParameters, null);
             IsGeneratingReport = false;
             // Marks the next AfterLanguageChange event to be skipped once, so the selected report
             // language is not reset to the session language.
@@ -379,8 +379,8 @@ namespace CyveZo.Fuse2.Summary.ViewModels
 				{ "Title", GetString(generatedReportTitle) },
                 { "IgnoreBlur", true },
                 { "DialogId", "ReportDialog" },
-                { "ReportLanguage", _SelectedLanguage.PreferenceValue.Id },
-                { "SessionLanguage", _SessionLanguage.Id },
+                { "ReportLanguage", _SelectedLanguage?.PreferenceValue.Id ?? StringService.Language },
+                { "SessionLanguage", _SessionLanguage?.Id ?? StringService.Language },
                 { "ReportType", ReportPrintType },
                 { "ReportLargeFont", IsLargerFontChecked },
                 { "PrintPreview", _SummaryReportService.ReportGenerationType == ReportGenerationType.Previewing },
@@ -489,12 +489,12 @@ namespace CyveZo.Fuse2.Summary.ViewModels
             }
             // The session language is the entry whose id matches the string service's current
             // language. It is sent as "SessionLanguage" with every report request.
-            _SessionLanguage = LanguageCollection.FirstOrDefault(v => v.PreferenceValue.Id == StringService.Language).PreferenceValue;
+            _SessionLanguage = LanguageCollection?.FirstOrDefault(v => v.PreferenceValue.Id == StringService.Language)?.PreferenceValue;
             // The preference's own value names the default language, which SortLanguages moves to
             // the top of the list.
-            if (!string.IsNullOrEmpty(langPreference.Value))
+            if (!string.IsNullOrEmpty(langPreference?.Value))
             {
-                var defaultLang = LanguageCollection.FirstOrDefault(v => v.PreferenceValue.Id == langPreference.Value);
+                var defaultLang = LanguageCollection?.FirstOrDefault(v => v.PreferenceValue.Id == langPreference.Value);
                 if (defaultLang != null)
                 {
                     SortLanguages(defaultLang);
@@ -510,8 +510,8 @@ namespace CyveZo.Fuse2.Summary.ViewModels
                 !useSessionLanguage && !string.IsNullOrEmpty(SummaryModule.CachedReportLanguageId)
                 ? (_SessionLanguage?.Id == SummaryModule.CachedReportLanguageId) ?
                 LanguageCollection.FirstOrDefault(v => v.PreferenceValue.Id == _SessionLanguage.Id)
-                : LanguageCollection.FirstOrDefault(v => v.PreferenceValue.Id == SummaryModule.CachedReportLanguageId)
-                : LanguageCollection.FirstOrDefault(v => v.PreferenceValue.Id == _SessionLanguage.Id);
+                : LanguageCollection?.FirstOrDefault(v => v.PreferenceValue.Id == SummaryModule.CachedReportLanguageId)
+                : LanguageCollection?.FirstOrDefault(v => v.PreferenceValue.Id == _SessionLanguage?.Id);
 
             if (useSessionLanguage)
             {
