@@ -81,6 +81,8 @@ public class DeviceControls : FeaturesTableViewModel
                 // preview would duplicate the table.
                 TableViewModel.TableRows.Clear();
                 await GenerateTableRows();
+                AddTapControlRowIfNeeded();
+                AddLEDPatternRowIfNeeded();
             }
         }
     }
@@ -95,7 +97,7 @@ public class DeviceControls : FeaturesTableViewModel
         }
 
         // Tap control and light rows are appended after the feature rows, so they always come
-        // last; a preview rebuild does not add them again.
+        // last; a preview rebuild adds them again after the regenerated feature rows.
         AddTapControlRowIfNeeded();
         AddLEDPatternRowIfNeeded();
     }
