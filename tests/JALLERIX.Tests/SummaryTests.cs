@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Threading.Tasks;
+using CyveZo.Fuse2.Domain.Interfaces;
 using CyveZo.Fuse2.FittingFrameWorkAPI.Interfaces;
 using CyveZo.Fuse2.StatemachinePresentation;
 using CyveZo.Fuse2.StringService.Interfaces;
@@ -12,6 +13,7 @@ using CyveZo.Fuse3.FittingFrameworkAPI.Interfaces;
 using CyveZo.Fuse3.Logging;
 using CyveZo.Fuse3.Shared.Common;
 using CyveZo.XPlatform.Common;
+using CyveZo.XPlatform.Curves;
 using DRANOZA.Fitting.Preferences;
 using Prism.Ioc;
 using Xunit;
@@ -78,6 +80,22 @@ namespace JALLERIX.Tests
                 Tuple.Create("", "2", "name of Restaurant"),
                 Tuple.Create("", "3", ""),
             }, list.ProgramsList);
+        }
+
+        private static readonly IStringServiceManager Strings = Fake.Of<IStringServiceManager>(new() { ["GetString"] = args => new ObjectName(1, "name of " + args[0]) });
+
+        [Fact]
+        public void ClosingAProgramsGainChartLeavesTheProgramsMaximumGainCurve()
+        {
+            var maximumGains = new CurveCollection { new DomainCurve(CurveType.Unknown, new short[] { 500, 1000 }, InputLevel.Soft, 40) };
+            var program = Fake.Of<IUIProgram>(new() { ["get_DisplayMaximumGains"] = _ => maximumGains });
+            var chart = new GainsChartViewModel(Strings, null, SummaryReportType.FittingSummary, EarSide.Left, Fake.Of<IFittingAPISessionPropertiesHandler>(),
+                null, null, program, Fake.Of<IPreferenceService>(), null, Fake.Of<IFittingAPIFeaturesHandler>());
+            Assert.Contains(maximumGains[0], chart.GainCurves);
+
+            chart.Dispose();
+
+            Assert.Equal(2, maximumGains[0].CurvePoints.Count);
         }
     }
 }

@@ -233,10 +233,10 @@ namespace CyveZo.Fuse2.Summary.ViewModels
             // response sets and the sets without the middle curve.
             IsMediumBandAvailable = true;
 
-            UpdateLinearCompressionMode(_UIProgram.ProgramIndex);
             TargetRule = GetTargetRuleObjectName();
             if (_UIProgram != null)
             {
+                UpdateLinearCompressionMode(_UIProgram.ProgramIndex);
                 // Curves are built before the frequency lowering bar. The two steps share no
                 // state, but both read _UIProgram.
                 InitializeGainCurves();
@@ -254,13 +254,15 @@ namespace CyveZo.Fuse2.Summary.ViewModels
             base.Dispose();
             RemoveStrings(typeof(RunTimeStringIDs));
 
-            // Clears each curve's points and then the collection before dropping the reference.
-            // Null entries in the collection are skipped.
+            // Clears the points of each curve owned by this view model and then the collection before
+            // dropping the reference. Null entries and curves shared with the program are skipped.
             if (GainCurves != null)
             {
                 foreach (var gainCurvej in GainCurves)
                 {
-                    if (gainCurvej != null)
+                    if (gainCurvej != null
+                        && !ReferenceEquals(gainCurvej, _UIProgram?.DisplayMSGClampingCurve)
+                        && !(_UIProgram?.DisplayMaximumGains?.Any(c => ReferenceEquals(c, gainCurvej)) ?? false))
                     {
                         gainCurvej.CurvePoints?.Clear();
                     }
