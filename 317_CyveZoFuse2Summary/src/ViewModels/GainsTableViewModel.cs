@@ -223,6 +223,11 @@ namespace CyveZo.Fuse2.Summary.ViewModels
         {
             get
             {
+                if (_Session == null)
+                {
+                    return new List<short>();
+                }
+
                 // Right is preferred whenever it has an active product. If neither side has one,
                 // product is null and the next line throws.
                 IActiveProduct product = _Session.RightActiveProduct != null ? _Session.RightActiveProduct : _Session.LeftActiveProduct;
