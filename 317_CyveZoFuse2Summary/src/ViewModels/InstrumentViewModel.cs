@@ -209,9 +209,10 @@ namespace CyveZo.Fuse2.Summary.ViewModels
         /// </summary>
         private void OnTxSideChanged(Fuse3.Shared.Common.EventArgs<EarSide> eventArgs)
         {
-            // HearingInstrumentViewModel is dereferenced without a check here, so this handler
-            // relies on the picture view model having been created.
-            HearingInstrumentViewModel.IsCrosOverlayVisible = eventArgs.Value == EarSide;
+            // The overlay is only set once the picture view model exists. OnFittingTypeChanged
+            // sets it again when it creates the picture.
+            if (HearingInstrumentViewModel != null)
+                HearingInstrumentViewModel.IsCrosOverlayVisible = eventArgs.Value == EarSide;
             RefreshProduct(EarSide);
 
         }
