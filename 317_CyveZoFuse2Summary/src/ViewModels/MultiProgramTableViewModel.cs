@@ -267,11 +267,11 @@ namespace CyveZo.Fuse2.Summary.ViewModels
                                 if (TableViewModel?.TableRows != null)
                                 {
                                     // Row 0 is the header row, so depth runs from 1 and value row
-                                    // d takes intValues[d-1]. Capping at the row count keeps
-                                    // indexing inside the array. For example, 4 rows and 5 values
-                                    // give depths 1 to 4, which fill rows 1 to 3 with values 0 to
-                                    // 2 and row 4 with value 3.
-                                    var maxDepths = Math.Min(TableViewModel.TableRows.Count, intValues.Length);
+                                    // d takes intValues[d-1]. Capping at the value row count keeps
+                                    // indexing inside the rows and the array. For example, 4 rows
+                                    // and 5 values give depths 1 to 3, which fill rows 1 to 3 with
+                                    // values 0 to 2.
+                                    var maxDepths = Math.Min(TableViewModel.TableRows.Count - 1, intValues.Length);
                                     for (var depth = 1; depth <= maxDepths; depth++)
                                     {
                                         // This check needs at least a header plus one value row.
