@@ -6,15 +6,18 @@ using CyveZo.Fuse2.FittingFrameWorkAPI.Interfaces;
 using CyveZo.Fuse2.StatemachinePresentation;
 using CyveZo.Fuse2.StringService.Interfaces;
 using CyveZo.Fuse2.Summary;
+using CyveZo.Fuse2.Summary.Events;
 using CyveZo.Fuse2.Summary.Interfaces;
 using CyveZo.Fuse2.Summary.Models;
 using CyveZo.Fuse2.Summary.ViewModels;
+using CyveZo.Fuse3.Domain.Interfaces;
 using CyveZo.Fuse3.FittingFrameworkAPI.Interfaces;
 using CyveZo.Fuse3.Logging;
 using CyveZo.Fuse3.Shared.Common;
 using CyveZo.XPlatform.Common;
 using CyveZo.XPlatform.Curves;
 using DRANOZA.Fitting.Preferences;
+using Prism.Events;
 using Prism.Ioc;
 using Xunit;
 using static JALLERIX.Tests.LandingPageViewModelTests;
@@ -83,6 +86,28 @@ namespace JALLERIX.Tests
         }
 
         private static readonly IStringServiceManager Strings = Fake.Of<IStringServiceManager>(new() { ["GetString"] = args => new ObjectName(1, "name of " + args[0]) });
+
+        [Fact]
+        public void CancellingAPreviewThatClearedTheNextAppointmentPutsThePatientsDateBack()
+        {
+            DateTime? stored = DateTime.Today.AddDays(14);
+            var patient = Fake.Of<IPatient>(new()
+            {
+                ["get_NextVisitDate"] = _ => stored,
+                ["set_NextVisitDate"] = args => stored = (DateTime?)args[0],
+            });
+            var session = Fake.Of<IFittingAPISessionPropertiesHandler>(new() { ["get_Patient"] = _ => patient });
+            var events = new EventAggregator();
+            var appointment = new NextAppointmentViewModel(Strings, null, SummaryReportType.CombinedReport, EarSide.Both, session, events);
+            appointment.Initialize();
+            var section = new ReportSectionViewModel(Strings, null, SummaryReportType.CombinedReport, EarSide.Both) { SectionID = CombinedReportSectionId.NextAppointment };
+
+            events.GetEvent<CombinedReportSectionEvent>().Publish(new CombinedReportSectionEventData(CombinedReportActionType.PreviewSection, section));
+            appointment.NextVisitDate = null;
+            events.GetEvent<CombinedReportSaveEvent>().Publish(new CombinedReportSaveEventData(CombinedReportSectionId.NextAppointment, false));
+
+            Assert.Equal(DateTime.Today.AddDays(14), stored);
+        }
 
         [Fact]
         public void ClosingAProgramsGainChartLeavesTheProgramsMaximumGainCurve()

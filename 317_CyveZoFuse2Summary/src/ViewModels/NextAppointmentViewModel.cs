@@ -103,8 +103,7 @@ namespace CyveZo.Fuse2.Summary.ViewModels
             {
                 if (_SessionProperties?.Patient != null)
                 {
-                    // When no future date is displayed, cancelling does not restore the patient
-                    // date.
+                    // Cancelling restores the patient date whether or not a future date is displayed.
                     if (NextVisitDate != null)
                     {
                         if (!data.CanSave)
@@ -114,6 +113,10 @@ namespace CyveZo.Fuse2.Summary.ViewModels
                             _SessionProperties.Patient.NextVisitDate = _PreviousNextVisitDate;
                             _EventAggregator.GetEvent<CombinedReportHasPatientSectionsEvent>()?.Publish(new CombinedReportHasPatientSectionsEventData(true));
                         }
+                    }
+                    else if (!data.CanSave)
+                    {
+                        _SessionProperties.Patient.NextVisitDate = _PreviousNextVisitDate;
                     }
                 }
             }
