@@ -1375,7 +1375,9 @@ namespace CyveZo.Fuse2.Patient.Support
                     // Share of this program in the side's total use time, in percent. Example: 12
                     // h out of 48 h gives 25.0%. TotalUseTime is at least 10 here because
                     // IsDataValid was checked.
-                    points.Add(new Point(0, dataLoggingSide.Properties.UseTimePerPreset[index] / dataLoggingSide.TotalUseTime * 100));
+                    // An index outside the array counts as no use time.
+                    var useTime = index >= 0 && index < dataLoggingSide.Properties.UseTimePerPreset.Length ? dataLoggingSide.Properties.UseTimePerPreset[index] : 0.0;
+                    points.Add(new Point(0, useTime / dataLoggingSide.TotalUseTime * 100));
                 }
 
                 var chartModel = _ADLViewModel.Charts[ADLChart.UseTimePerProgram];

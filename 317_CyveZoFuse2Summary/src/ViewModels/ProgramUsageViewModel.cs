@@ -238,12 +238,13 @@ namespace CyveZo.Fuse2.Summary.ViewModels
                         IADLProgram adlProgram = adlSide.Programs[i];
                         if (adlProgram != null)
                         {
-                            // ProgramIndex is 1-based. Program 1 reads UseTimePerPreset[0], so
-                            // every index must fall within the array.
+                            // ProgramIndex is 1-based. Program 1 reads UseTimePerPreset[0]. An
+                            // index outside the array counts as no use time.
                             int programIndex = adlProgram.ProgramIndex - 1;
+                            double programUseTime = (programIndex >= 0 && programIndex < adlSide.Properties.UseTimePerPreset.Length) ? adlSide.Properties.UseTimePerPreset[programIndex] : 0.0;
                             // Share of total use time in percent. For example, 30 of a 120 total
                             // gives 25, shown as "25.0%".
-                            chartPoint.Add(new CyveZo.Fuse2.Controls.Chart.Support.Point(0, (adlSide.Properties.UseTimePerPreset[programIndex] / ComputeTotalUseTime(adlSide) * 100)));
+                            chartPoint.Add(new CyveZo.Fuse2.Controls.Chart.Support.Point(0, (programUseTime / ComputeTotalUseTime(adlSide) * 100)));
                         }
                     }
                 }
