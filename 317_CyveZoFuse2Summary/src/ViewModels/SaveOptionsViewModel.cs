@@ -415,9 +415,8 @@ namespace CyveZo.Fuse2.Summary.ViewModels
         void UpdateSelectedSaveMode()
         {
             UpdateAvailableSaveOptions();
-            // In the else branch only the DB box is checked and the other flags stay as they were.
-            // The three checked flags are not cleared there, so a previous selection may remain
-            // alongside it.
+            // In the else branch only the DB box is checked and the other two checked flags are
+            // cleared.
             if (CanModify)
             {
                 SaveToDbHiChecked = true;
@@ -426,6 +425,8 @@ namespace CyveZo.Fuse2.Summary.ViewModels
             }
             else
             {
+                SaveToDbHiChecked = false;
+                SaveToHiChecked = false;
                 SaveToDbChecked = true;
             }            
 
