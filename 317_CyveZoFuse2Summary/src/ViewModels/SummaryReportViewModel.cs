@@ -628,10 +628,12 @@ namespace CyveZo.Fuse2.Summary.ViewModels
             {
                 success = InitializeCombinedReport();
             }
+            else
+            {
+                success = this.LoadReportInfoForReportType();
+            }
 
-            // Short-circuit chain: each loader runs only if the previous one succeeded. When the
-            // root was already loaded, success stays false and none of the loaders run, so the
-            // method returns false.
+            // Short-circuit chain: each loader runs only if the previous one succeeded.
             return success && LoadCombinedReportSection(sectionName) && LoadReportTypeSettings(this._CombinedReportSectionTypeXElement)
                    && LoadAvailableReportArrangementNames(this._CombinedReportSectionTypeXElement) &&
                    LoadSelectedReportArrangementName(this._CombinedReportSectionTypeXElement) && LoadReportArrangementXElement(DEFAULT_SECTIONS, out this._DefaultReportArrangementXElement);
@@ -817,6 +819,7 @@ namespace CyveZo.Fuse2.Summary.ViewModels
             {
                 this.AvailableReportArrangements = new ObservableCollection<String>();
             }
+            this.AvailableReportArrangements.Clear();
             // Every ReportArrangement must carry an ArrangementName attribute, or this throws
             // NullReferenceException.
             rootElement.Descendants(REPORT_ARRANGEMENT_STRING).ToList().ForEach
@@ -1407,7 +1410,7 @@ namespace CyveZo.Fuse2.Summary.ViewModels
             {
                 // The explicit bool cast throws FormatException on a value that is not a boolean,
                 // and returns false when the attribute is absent.
-                reorder = (bool)report.Attribute(CAN_REORDER_SECTIONS_STRING);
+                reorder = (bool?)report.Attribute(CAN_REORDER_SECTIONS_STRING) ?? false;
             }
             // The CanReorderSections property is overwritten as a side effect of this query.
             CanReorderSections = reorder;
@@ -1836,10 +1839,9 @@ namespace CyveZo.Fuse2.Summary.ViewModels
 
                     Rectangle sectionRectangle = this.ConvertControlToPaintedRectangle(itemsControlItemsI, pageSize);
 
-                    // ActualHeight is the panel's arranged height, which does not grow as images
-                    // are added. Overflow is therefore judged against that fixed height, not the
-                    // running total.
-                    double proposedHeight = stackPanelPrintContainer.ActualHeight + sectionRectangle.Height;
+                    // Overflow is judged against the running total of the images already added to
+                    // the panel.
+                    double proposedHeight = stackPanelPrintContainer.Children.OfType<Image>().Sum(image => image.Height) + sectionRectangle.Height;
 
                     // Both vertical margins are counted.
                     if (proposedHeight + (VERTICAL_PRINT_MARGIN * 2) > pageSize.Height)
