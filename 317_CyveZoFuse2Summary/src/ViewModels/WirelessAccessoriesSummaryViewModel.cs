@@ -142,10 +142,10 @@ namespace CyveZo.Fuse2.Summary.ViewModels
         private async Task GenerateTable()
         {
             // Rows are replaced with a fresh list rather than cleared, so the Rows setter raises a
-            // change notification; rows added after that assignment raise none.
+            // change notification; the list is filled before it is assigned.
             Header = new AccessoryListModel(GetString(StringIDs.Name), GetString(StringIDs.Type), GetString(StringIDs.AutoStreaming), AccessoryListType.None);
 
-            Rows = new List<AccessoryListModel>();
+            var rows = new List<AccessoryListModel>();
             // Counts legacy streamers already listed, so the Nth legacy streamer takes the Nth
             // name entry; the list order must match the order the names are stored in.
             int streamerChannel = 0;
@@ -189,8 +189,9 @@ namespace CyveZo.Fuse2.Summary.ViewModels
                     autoStreamingStatus = GetString(StringIDs.Dash);
                 }
                 var accessoryListModel = new AccessoryListModel(accName, accType, autoStreamingStatus, accListType);
-                Rows.Add(accessoryListModel);
+                rows.Add(accessoryListModel);
             }
+            Rows = rows;
         }
 
         private bool IsAutoStreamSupportedForAccessory(FuseAccessory acc)
