@@ -17,6 +17,7 @@ public class ItemsControlDragNDrop : Behavior<ItemsControl>
 {
     private Cursor _CustomCursor;
     private Style _ItemsControlItemContainerStyle;
+    private Style _DraggableItemContainerStyle;
 
     public static readonly DependencyProperty IsContentDraggableProperty =
         DependencyProperty.Register(nameof(IsContentDraggable), typeof(bool), typeof(ItemsControlDragNDrop),
@@ -59,8 +60,8 @@ public class ItemsControlDragNDrop : Behavior<ItemsControl>
 
     protected override void OnAttached()
     {
-        // The behavior edits the control's existing item container style in place, so every setter
-        // added here is shared by all users of that style object.
+        // The behavior keeps the control's existing item container style and adds its setters on a
+        // new style based on it, so the original style object is never edited.
         _ItemsControlItemContainerStyle = AssociatedObject.ItemContainerStyle;
         if (_ItemsControlItemContainerStyle == null)
         {
@@ -69,6 +70,11 @@ public class ItemsControlDragNDrop : Behavior<ItemsControl>
             // ItemsControl.
             AssociatedObject.ItemContainerStyle = new Style(typeof(ContentPresenter));
             _ItemsControlItemContainerStyle = AssociatedObject.ItemContainerStyle;
+        }
+
+        if (IsContentDraggable)
+        {
+            AddStyleSetters();
         }
 
         base.OnAttached();
@@ -83,20 +89,26 @@ public class ItemsControlDragNDrop : Behavior<ItemsControl>
 
     private void AddStyleSetters()
     {
-        if (_ItemsControlItemContainerStyle != null)
+        if (_ItemsControlItemContainerStyle != null && AssociatedObject != null)
         {
-            _ItemsControlItemContainerStyle.Setters.Add(new Setter(UIElement.AllowDropProperty, true));
-            _ItemsControlItemContainerStyle.Setters.Add(new EventSetter(UIElement.MouseDownEvent, new MouseButtonEventHandler(ItemsControlItem_MouseDown)));
-            _ItemsControlItemContainerStyle.Setters.Add(new EventSetter(UIElement.DragOverEvent, new DragEventHandler(ItemsControlItem_DragOver)));
-            _ItemsControlItemContainerStyle.Setters.Add(new EventSetter(UIElement.GiveFeedbackEvent, new GiveFeedbackEventHandler(ItemsControlItem_GiveFeedback)));
+            _DraggableItemContainerStyle = new Style(_ItemsControlItemContainerStyle.TargetType, _ItemsControlItemContainerStyle);
+            _DraggableItemContainerStyle.Setters.Add(new Setter(UIElement.AllowDropProperty, true));
+            _DraggableItemContainerStyle.Setters.Add(new EventSetter(UIElement.MouseDownEvent, new MouseButtonEventHandler(ItemsControlItem_MouseDown)));
+            _DraggableItemContainerStyle.Setters.Add(new EventSetter(UIElement.DragOverEvent, new DragEventHandler(ItemsControlItem_DragOver)));
+            _DraggableItemContainerStyle.Setters.Add(new EventSetter(UIElement.GiveFeedbackEvent, new GiveFeedbackEventHandler(ItemsControlItem_GiveFeedback)));
+            AssociatedObject.ItemContainerStyle = _DraggableItemContainerStyle;
         }
     }
 
     private void RemoveStyleSetters()
     {
-        // Clear removes every setter of the style, including any that were there before this
-        // behavior attached, not only the ones it added.
-        _ItemsControlItemContainerStyle?.Setters.Clear();
+        // Restoring the original container style drops only the setters this behavior added.
+        if (AssociatedObject != null && _DraggableItemContainerStyle != null)
+        {
+            AssociatedObject.ItemContainerStyle = _ItemsControlItemContainerStyle;
+        }
+
+        _DraggableItemContainerStyle = null;
     }
 
     private void ItemsControlItem_MouseDown(object sender, MouseButtonEventArgs e)
@@ -111,8 +123,8 @@ public class ItemsControlDragNDrop : Behavior<ItemsControl>
 
         // Package the data.
         var data = new DataObject();
-        // The full type name is stored as a string so the drop side can rebuild the type with
-        // Type.GetType and fetch the item stored under that type.
+        // The full type name is stored as a string so the drop side can fetch the item, which
+        // SetData stores under that name as its format.
         var itemType = item.GetType();
         var itemTypeName = itemType.FullName;
         data.SetData(itemTypeName);
@@ -146,9 +158,9 @@ public class ItemsControlDragNDrop : Behavior<ItemsControl>
         var contentPresenter = sender as ContentPresenter;
         var container = VisualTreeHelpers.FindAncestor<ItemsControl>(contentPresenter);
         var typeName = e.Data.GetData(typeof(string)) as string;
-        // Type.GetType resolves the name only for types it can find from the name alone; if it
-        // returns null, GetData is called with a null type.
-        var data = e.Data.GetData(Type.GetType(typeName));
+        // The item is stored under its full type name as the data format, so it is fetched by that
+        // name; a drag with no type name yields no item.
+        var data = typeName == null ? null : e.Data.GetData(typeName);
         var itemsSource = container.ItemsSource as IList;
         var dragTargetContentPresenter = sender as ContentPresenter;
         var indexOfData = itemsSource.IndexOf(data);
