@@ -56,13 +56,14 @@ public class ListBoxDragDrop : Behavior<ListBox>
         {
             _ItemContainerStyle = listBox.ItemContainerStyle;
 
-            // A new style is only held in the field and is not assigned to the ListBox, so its
-            // setters reach no item containers.
+            // A new style is created when the ListBox has none, and it is assigned to the ListBox
+            // once its setters are added.
             _ItemContainerStyle ??= new Style(typeof(ListBoxItem));
 
             if (_ItemContainerStyle != null)
             {
                 AddStyleSetters();
+                listBox.ItemContainerStyle = _ItemContainerStyle;
             }
         }
     }
@@ -161,7 +162,14 @@ public class ListBoxDragDrop : Behavior<ListBox>
         var dragTarget = sender as ListBoxItem;
         var container = VisualTreeHelpers.FindAncestor<ListBox>(dragTarget);
         var typeName = e.Data.GetData(typeof(string)) as string;
-        var data = e.Data.GetData(Type.GetType(typeName));
+        var dataType = typeName != null ? Type.GetType(typeName) : null;
+        if (dataType == null)
+        {
+            e.Effects = DragDropEffects.None;
+            e.Handled = true;
+            return;
+        }
+        var data = e.Data.GetData(dataType);
         var dragData = e.Data.GetData(typeof(ListBox)) as ListBox;
 
         // If the the ListBox Tag the same for both source ListBox and target ListBox
@@ -286,12 +294,31 @@ public class ListBoxDragDrop : Behavior<ListBox>
 
     private void RemoveStyleSetters()
     {
+        // A style in use is sealed, so the setters are removed from an unsealed copy that then
+        // replaces it on the ListBox.
+        var isSealed = _ItemContainerStyle.IsSealed;
+        if (isSealed)
+            _ItemContainerStyle = CopyStyle(_ItemContainerStyle);
+
         RemoveSetter(UIElement.AllowDropProperty);
         RemoveSetter(UIElement.PreviewMouseLeftButtonDownEvent);
         RemoveSetter(UIElement.PreviewMouseMoveEvent);
         RemoveSetter(UIElement.DragOverEvent);
         RemoveSetter(UIElement.DropEvent);
         RemoveSetter(UIElement.GiveFeedbackEvent);
+
+        if (isSealed)
+            AssociatedObject.ItemContainerStyle = _ItemContainerStyle;
+    }
+
+    private static Style CopyStyle(Style style)
+    {
+        var copy = new Style(style.TargetType, style.BasedOn) { Resources = style.Resources };
+        foreach (var setter in style.Setters)
+            copy.Setters.Add(setter);
+        foreach (var trigger in style.Triggers)
+            copy.Triggers.Add(trigger);
+        return copy;
     }
 
     private void RemoveSetter(object targetSetter)
