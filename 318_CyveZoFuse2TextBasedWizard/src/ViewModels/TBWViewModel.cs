@@ -806,7 +806,11 @@ namespace CyveZo.Fuse2.TextBasedWizard.ViewModels
                 // finished.
                 dispatcher.BeginInvoke(new Action(() =>
                 {
-                    FittingContext.IsUILinked = _WasUIPreviouslyLinked;
+                    if (_WasUIPreviouslyLinked)
+                    {
+                        FittingContext.IsUILinked = true;
+                        _WasUIPreviouslyLinked = false;
+                    }
                 }));
             }
         }
@@ -1170,7 +1174,7 @@ namespace CyveZo.Fuse2.TextBasedWizard.ViewModels
                             // hence the minus one.
                             var isFeatureAvailable = _FittingApiFeaturesHandler.GetProgramFeatureById(EarSide.Right, "Directionality") != null &&
                                 _FittingApiFeaturesHandler.GetProgramFeatureById(EarSide.Left, "Directionality") != null;
-                            var isProgramSupported = isFeatureAvailable && activeProduct?.AllPrograms[_ProgramHandler.GetCurrentUIProgram(activeProduct.EarSide).ProgramIndex - 1]?.HasFeatureWithValueAvailable("Directionality", solution.FeatureChanges[0].FeatureID) == true;
+                            var isProgramSupported = isFeatureAvailable && activeProduct?.AllPrograms[_ProgramHandler.GetCurrentUIProgram(activeProduct.EarSide).ProgramIndex - 1]?.HasFeatureWithValueAvailable("Directionality", solution.FeatureChanges[0].Value) == true;
 
                             filterOut = !(isFeatureAvailable && isProgramSupported);
                         }
