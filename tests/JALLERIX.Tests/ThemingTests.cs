@@ -2,6 +2,7 @@ using System.Collections.Generic;
 using System.IO;
 using CyveZo.Fuse2.Theming;
 using CyveZo.Fuse2.Theming.Common;
+using CyveZo.Fuse2.Theming.Extensions;
 using CyveZo.Fuse2.Theming.MoveToDLL;
 using CyveZo.Fuse2.Theming.Serializable.Configuration;
 using CyveZo.Fuse2.Theming.ViewModels;
@@ -114,6 +115,20 @@ namespace JALLERIX.Tests
             Assert.Equal((logo, "Default.png"), (brand.ImageSelectionViewModels[0].Value, brand.ImageSelectionViewModels[1].Value));
             Assert.Equal(new[] { ("BrandLogo", logo) }, set);
             Directory.Delete(theme, true);
+        }
+
+        [Fact]
+        public void TheColoursASavedThemeWritesReadBackUnderTheirNames()
+        {
+            // The colour page's save writes the brand colours as C# source; its load reads them
+            // back by name.
+            var source = typeof(CyveZo.Fuse3.Theme.BrandCyveZoColors).UpdateTypeToCSharpString("        public static readonly {0} {1} = new {0}(\"{2}\");");
+            var file = Path.GetTempFileName();
+            File.WriteAllText(file, "public static class BrandCyveZoColors\n{\n" + source + "}\n");
+
+            var colours = SyntaxTreeExtension.LoadCodeAndGetIdentifierAndValue(file);
+            File.Delete(file);
+            Assert.Contains(new KeyValuePair<string, string>("PrimaryTextCyveZoColor", CyveZo.Fuse3.Theme.BrandCyveZoColors.PrimaryTextCyveZoColor.Hex), colours);
         }
     }
 }

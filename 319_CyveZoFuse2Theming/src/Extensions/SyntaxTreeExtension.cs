@@ -89,9 +89,9 @@ namespace CyveZo.Fuse2.Theming.Extensions
         public static string UpdateTypeToCSharpString(this Type type, string format)
         {
             var sb = new StringBuilder();
-            // Selects fields that are public or static. GetValue(null) below reads them as static
-            // values.
-            var fieldInfos = type?.GetRuntimeFields().Where(x => x.IsPublic || x.IsStatic)?.ToList();
+            // Selects static fields that are public or back a static auto-property (private, named
+            // "<Name>k__BackingField"). GetValue(null) below reads them as static values.
+            var fieldInfos = type?.GetRuntimeFields().Where(x => x.IsStatic && (x.IsPublic || x.Name.EndsWith(">k__BackingField", StringComparison.Ordinal)))?.ToList();
             if (fieldInfos != null)
             {
                 for (int i = 0; i < fieldInfos.Count; i++)
@@ -99,7 +99,8 @@ namespace CyveZo.Fuse2.Theming.Extensions
                     var field = fieldInfos[i];
                     if (field != null)
                     {
-                        var fieldName = field.Name;
+                        // A backing field is written under its property's name.
+                        var fieldName = field.Name.Replace("<", string.Empty).Replace(">k__BackingField", string.Empty);
                         var fieldTypeName = field.FieldType?.Name;
                         var fieldValue = field.GetValue(null);
                         // Placeholders in the format are {0} type name and {1} field name, then
