@@ -152,6 +152,17 @@ namespace CyveZo.Fuse2.Theming.ViewModels.Images
                                         // copy that throws is dropped and the loop goes on with
                                         // the next image.
                                         File.Copy(viewModel.Value, saveToPath, true);
+
+                                        //Remove earlier saves of this subtype that use another extension
+                                        foreach (string oldFile in Directory.GetFiles(path))
+                                        {
+                                            if (Path.GetFileNameWithoutExtension(oldFile).Equals(fileName, StringComparison.Ordinal)
+                                                && !oldFile.Equals(saveToPath, StringComparison.OrdinalIgnoreCase)
+                                                && !oldFile.Equals(viewModel.Value, StringComparison.OrdinalIgnoreCase))
+                                            {
+                                                File.Delete(oldFile);
+                                            }
+                                        }
                                     }
                                     catch{}
                                 }
