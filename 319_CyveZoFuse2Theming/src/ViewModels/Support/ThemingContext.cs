@@ -302,21 +302,21 @@ namespace CyveZo.Fuse2.Theming.ViewModels.Support
 
                     if (!CreateDirectory(fontTempDirectory, false))
                     {
-                        out_themePath = null;
+                        return null;
                     }
 
                     string imageTempDirectory = Path.Combine(out_themePath, "Images");
 
                     if (!CreateDirectory(imageTempDirectory, false))
                     {
-                        out_themePath = null;
+                        return null;
                     }
 
                     string imageIconTempDirectory = Path.Combine(out_themePath, "Images", "Icons");
 
                     if (!CreateDirectory(imageIconTempDirectory, false))
                     {
-                        out_themePath = null;
+                        return null;
                     }
 
                     string imageInstallTempDirectory = Path.Combine(out_themePath, "Images", "Install");
