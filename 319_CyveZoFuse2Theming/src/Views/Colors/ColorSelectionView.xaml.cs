@@ -66,7 +66,9 @@ namespace CyveZo.Fuse2.Theming.Views.Colors
         /// </summary>
         private void LaunchColorPickerOrSelection(StringResourceViewModel viewModel)
         {
-            if (CanLaunchColorPickerOrSelection(viewModel))
+            if (CanLaunchColorPickerOrSelection(viewModel) &&
+                _ColorPickerPopupView == null &&
+                _ColorQuickPickerPopupView == null)
             {
                 _CachedStringResourceViewModel = viewModel.Clone() as StringResourceViewModel;
                 _CurrentStringResourceViewModel = viewModel;
