@@ -132,8 +132,9 @@ public partial class ThemingToolView : DialogContentControl, IRegionsContainer
                         // extracting in Load puts them straight into a new temp folder.
                         ZipFile.CreateFromDirectory(temp, dlg.FileName, CompressionLevel.Optimal, false);
                     }
-                    catch
+                    catch (Exception ex)
                     {
+                        System.Windows.MessageBox.Show(ex.Message, dlg.Title, MessageBoxButton.OK, MessageBoxImage.Error);
                     }
                 }
             }
