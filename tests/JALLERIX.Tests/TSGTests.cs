@@ -125,5 +125,24 @@ namespace JALLERIX.Tests
             Assert.Equal((short)10, Stored(program, "TSG.MaxVolIncrease"));
             Assert.Equal(10, ear.VolumeControlMaxIncrease);
         }
+
+        [Fact]
+        public void AnEarTheFittingTypeRestrictsShowsNoCurves()
+        {
+            var restricted = false;
+            var session = Fake.Of<IFittingAPISessionPropertiesHandler>(new()
+            {
+                ["IsSideRestrictedByFittingType"] = _ => restricted,
+                ["get_RightAudiogram"] = _ => null,
+            });
+            var chart = new TSGChartEarSideViewModel(Fake.Of<IFittingAPIProgramsHandler>(), session, null, new StringServiceManager(), Fake.Of<IFittingAPICrosBiCrosHandler>()) { EarSide = EarSide.Right };
+            chart.InitializeCurves();
+            Assert.NotEmpty(chart.TSGCurves);
+
+            // The fitting type changes and restricts this ear, which still has its program.
+            restricted = true;
+            chart.InitializeCurves();
+            Assert.Empty(chart.TSGCurves);
+        }
     }
 }

@@ -157,6 +157,7 @@ namespace CyveZo.Fuse2.TSG.ViewModels
 
             if (!IsDeviceAvailable)
             {
+                ClearCurves();
                 return;
             }
             var isTSGAndBandWidthDefeatured = IsTsgOnAndBandwidthDefeatured();
