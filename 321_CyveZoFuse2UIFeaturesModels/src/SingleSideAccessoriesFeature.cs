@@ -155,11 +155,14 @@ namespace CyveZo.Fuse2.UI.FeaturesModels
             var fv = accessoriesFeature.FeatureValues[newValueIndex - 1];
             if (fv != null)
             {
-                this.FeatureValue = fv;
-                // Writes under this model's FeatureID even when called for the secondary mic level
-                // feature, whose own values only pick fv.
-                await FeaturesHandler.SetFeatureOnCurrentProgram(Side, FeatureID, fv, true);
-                Logger.Log("Feature value changed. Side:" + this.Side.ToString() + ", ID: " + this.FeatureID + ", Value:" + fv.FeatureValueId, Category.Info);
+                if (accessoriesFeature == Feature)
+                {
+                    this.FeatureValue = fv;
+                }
+                // Writes under the FeatureID of the feature passed in, so the secondary mic level
+                // feature is written under its own ID.
+                await FeaturesHandler.SetFeatureOnCurrentProgram(Side, accessoriesFeature.FeatureID, fv, true);
+                Logger.Log("Feature value changed. Side:" + this.Side.ToString() + ", ID: " + accessoriesFeature.FeatureID + ", Value:" + fv.FeatureValueId, Category.Info);
             }
         }
 

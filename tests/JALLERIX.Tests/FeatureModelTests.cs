@@ -4,6 +4,7 @@ using CyveZo.Fuse2.FittingFrameWorkAPI.Interfaces;
 using CyveZo.Fuse2.StringService;
 using CyveZo.Fuse2.UI.FeaturesModels;
 using CyveZo.Fuse3.DomainSupport;
+using CyveZo.Fuse3.DomainSupport.Interfaces;
 using CyveZo.Fuse3.FittingFrameworkAPI.Interfaces;
 using CyveZo.Fuse3.Logging;
 using CyveZo.XPlatform.Common;
@@ -38,6 +39,28 @@ namespace JALLERIX.Tests
         }
 
         [Fact]
+        public void AnAccessoriesLevelIsWrittenToEachMicLevelFeatureUnderItsOwnId()
+        {
+            ContainerLocator.ResetContainer();
+            ContainerLocator.SetContainerExtension(() => new UnityContainerExtension());
+            var written = new List<(string, object)>();
+            var features = Fake.Of<IFittingAPIFeaturesHandler>(new()
+            {
+                ["SetFeatureOnCurrentProgram"] = args => { written.Add(((string)args[1], args[2])); return Task.CompletedTask; }
+            });
+            var primary = MicLevel("MicLevel");
+            var secondary = MicLevel("SecondaryMicLevel");
+            var accessories = new SingleSideAccessoriesFeature(EarSide.Left, new List<IFeature> { primary, secondary }, null, features,
+                CyveZoLogger.Instance, new StringServiceManager(), Fake.Of<IFittingAPISessionPropertiesHandler>());
+            written.Clear();
+
+            accessories.FeatureValueIndex = 2;
+
+            Assert.Equal(new[] { ("MicLevel", (object)primary.FeatureValues[1]), ("SecondaryMicLevel", (object)secondary.FeatureValues[1]) }, written);
+            Assert.Same(primary.FeatureValues[1], accessories.FeatureValue);
+        }
+
+        [Fact]
         public void ATextValueThatMatchesNoneOfTheFeaturesValuesLeavesItsCurrentValue()
         {
             var feature = new Feature { DataType = FeatureDataType.SmartString, FeatureValues = new List<FeatureValue> { new FeatureValue { RatatoskID = "1" } } };
@@ -46,6 +69,12 @@ namespace JALLERIX.Tests
             feature.FeatureValue = "9";
 
             Assert.Equal("1", feature.CurrentFeatureValue);
+        }
+
+        private static Feature MicLevel(string id)
+        {
+            var values = new List<FeatureValue> { new FeatureValue { FeatureValueId = id + ".Low" }, new FeatureValue { FeatureValueId = id + ".High" } };
+            return new Feature { FeatureID = id, DataType = FeatureDataType.FeatureValue, FeatureValues = values, FeatureValue = values[0], IsVisible = true, Enabled = true };
         }
     }
 }
