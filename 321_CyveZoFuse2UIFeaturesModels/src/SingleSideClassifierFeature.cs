@@ -261,9 +261,9 @@ namespace CyveZo.Fuse2.UI.FeaturesModels
         {
             LabelTexts = new ObservableCollection<ObjectName>();
 
-            // The upper bound is exclusive: minimum 1 and maximum 5 give labels "1" to "4", one
-            // fewer than Maximum suggests.
-            for (int i = this.Minimum; i < this.Maximum; i++)
+            // The upper bound is inclusive: minimum 1 and maximum 5 give labels "1" to "5", as
+            // Maximum suggests.
+            for (int i = this.Minimum; i <= this.Maximum; i++)
             {
                 // The labels carry only the number text; the 0 is the same for all.
                 LabelTexts.Add(new ObjectName(0, i.ToString()));
