@@ -79,7 +79,7 @@ namespace CyveZo.Fuse2.UI.FeaturesModels
 		{
 			// FeatureValueIndex is 1-based and GetValueIndex 0-based, hence index - 1; with values
 			// [Low, PerEnv, High], index 2 selects PerEnv. When "PerEnv" is absent GetValueIndex
-			// returns Count - 1, so the last index would also match.
+			// returns -1, so no index matches.
 			return index > 0 && GetValueIndex("PerEnv") == index - 1;
 		}
 		#endregion

@@ -144,11 +144,14 @@ namespace CyveZo.Fuse2.UI.FeaturesModels
 			// multiple devices have a different value for the feature (harder to implement if strings are not accessible).
 			long defaultValueStringID = -1;
 
-			// Uses DefaultValueIndex as a 0-based index into LabelTexts; with the -1 from
-			// GetValueIndex this throws, and it runs before the CROS reset below.
-			Default = new ObjectName(defaultValueStringID,
-					  string.Format($"{StringService.GetString(LabelTexts[DefaultValueIndex].StringValue)} " +
-					  $"({StringService.GetString(StringIDs.Default)})"));
+			// Uses DefaultValueIndex as a 0-based index into LabelTexts; it is skipped for the -1
+			// from GetValueIndex, and it runs before the CROS reset below.
+			if (DefaultValueIndex >= 0)
+			{
+				Default = new ObjectName(defaultValueStringID,
+						  string.Format($"{StringService.GetString(LabelTexts[DefaultValueIndex].StringValue)} " +
+						  $"({StringService.GetString(StringIDs.Default)})"));
+			}
 
 			// On the transmitting side of a binaural CROS fitting, no recommended or default
 			// marker is shown.
@@ -235,8 +238,8 @@ namespace CyveZo.Fuse2.UI.FeaturesModels
 				var fvi = GetValueIndex(fv.FeatureValueId);
 				if (fvi >= 0)
 				{
-					// GetValueIndex is 0-based, the slider 1-based. A missing id returns Count -
-					// 1, not -1, so it is not filtered out here.
+					// GetValueIndex is 0-based, the slider 1-based. A missing id returns -1 and
+					// is filtered out here.
 					FeatureValueIndex = fvi + 1;
 				}
 			}
@@ -262,8 +265,7 @@ namespace CyveZo.Fuse2.UI.FeaturesModels
 
 		#region Public Helpers
 		/// <summary>
-		/// Returns the 0-based position of the id; if it is not found, returns Count - 1 (or -1 for
-		/// an empty list).
+		/// Returns the 0-based position of the id; if it is not found, returns -1.
 		/// </summary>
 		protected int GetValueIndex(string featureId)
 		{
@@ -276,7 +278,7 @@ namespace CyveZo.Fuse2.UI.FeaturesModels
 					return index;
 				}
 			}
-			return index;
+			return -1;
 		}
 		#endregion
 
@@ -414,6 +416,7 @@ namespace CyveZo.Fuse2.UI.FeaturesModels
 			}
 
 			var fv = FeatureValues[newValueIndex - 1];
+			var skipEvents = _bSkipEvents;
 			if (fv != null)
 			{
 				if (_IsInitialized)
@@ -430,7 +433,7 @@ namespace CyveZo.Fuse2.UI.FeaturesModels
 					Logger.Log("Feature value changed. Side:" + Side + ", ID: " + FeatureID + ", Value:" + fv.FeatureValueId,
 					           Category.Information);
 
-					if (!_bSkipEvents)
+					if (!skipEvents)
 					{
 						OnFeatureIndexChanged?.Invoke(this, Side, newValueIndex);
 					}

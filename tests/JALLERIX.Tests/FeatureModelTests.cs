@@ -61,6 +61,25 @@ namespace JALLERIX.Tests
         }
 
         [Fact]
+        public void ASliderGivenAValueItDoesNotListKeepsItsPositionAndWritesNothing()
+        {
+            ContainerLocator.ResetContainer();
+            ContainerLocator.SetContainerExtension(() => new UnityContainerExtension());
+            var written = new List<object>();
+            var features = Fake.Of<IFittingAPIFeaturesHandler>(new()
+            {
+                ["SetFeatureOnCurrentProgram"] = args => { written.Add(args[2]); return Task.CompletedTask; }
+            });
+            var slider = new SingleSideSliderFeature(EarSide.Left, MicLevel("MicLevel"), features, CyveZoLogger.Instance,
+                new StringServiceManager(), Fake.Of<IFittingAPISessionPropertiesHandler>());
+
+            slider.ConvertFeatureValueToIndex(new FeatureValue { FeatureValueId = "MicLevel.Medium" });
+
+            Assert.Equal(1, slider.FeatureValueIndex);
+            Assert.Empty(written);
+        }
+
+        [Fact]
         public void ATextValueThatMatchesNoneOfTheFeaturesValuesLeavesItsCurrentValue()
         {
             var feature = new Feature { DataType = FeatureDataType.SmartString, FeatureValues = new List<FeatureValue> { new FeatureValue { RatatoskID = "1" } } };
