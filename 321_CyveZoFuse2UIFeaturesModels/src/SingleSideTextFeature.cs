@@ -88,7 +88,7 @@ namespace CyveZo.Fuse2.UI.FeaturesModels
             // NAText is the fallback whenever no value or string ID can be found, so the UI always
             // gets some text.
             string newStringID = StringIDs.NAText;
-            if (Feature.DataType == CyveZo.XPlatform.Common.FeatureDataType.Boolean)
+            if (Feature != null && Feature.DataType == CyveZo.XPlatform.Common.FeatureDataType.Boolean)
             {
                 // Use specialized display (on/off) for boolean features
                 bool? value = GetFeatureValue() as bool?;
@@ -150,7 +150,7 @@ namespace CyveZo.Fuse2.UI.FeaturesModels
             if (DisplayValueType == FeatureValueType.Current)
             {
                 // value assigned from current session/program/setting/stage etc.
-                newStringId = ((IFeatureValue)(object)Feature.FeatureValue).FeatureValueStringId;
+                newStringId = ((object)Feature.FeatureValue as IFeatureValue)?.FeatureValueStringId ?? StringIDs.NAText;
             }
             else
             {
