@@ -68,12 +68,18 @@ namespace CyveZo.Fuse2.UI.FeaturesModels
             ToggleSwitch = controlsExtendedFactory?.CreateObjectToggleSwitchViewModel();
 
             // Setup command and value for the check box
-            ToggleSwitch.Command = new AnalyticsDelegateCommand<IObjectToggleSwitchViewModel>(c => ToggleSwitchChanged(c).Await(), string.Empty);
+            if (ToggleSwitch != null)
+            {
+                ToggleSwitch.Command = new AnalyticsDelegateCommand<IObjectToggleSwitchViewModel>(c => ToggleSwitchChanged(c).Await(), string.Empty);
+            }
             // The switch is set only from a boolean current value. Otherwise it keeps the state
             // given by the factory.
             if (Feature != null && Feature.FeatureValue is bool)
             {
-                ToggleSwitch.IsChecked = (bool)(object)Feature.FeatureValue;
+                if (ToggleSwitch != null)
+                {
+                    ToggleSwitch.IsChecked = (bool)(object)Feature.FeatureValue;
+                }
             }
             else if (Feature != null && Feature.CurrentFeatureValue == null && Feature.FeatureValue == null && Feature.DefaultFeatureValue == null && Feature.RecommendedFeatureValue == null && Feature.InitialFitDefaultFeatureValue == null)
             {
