@@ -490,7 +490,14 @@ public class BaseViewModel :
         {
             dialogResult.UpdateDialogResult(DialogParameters);
 
-            await CyveZoDialogService.RaiseRequestCloseDialogAsync(dialogId, dialogResult);
+            if (CyveZoDialogService is not null)
+            {
+                await CyveZoDialogService.RaiseRequestCloseDialogAsync(dialogId, dialogResult);
+            }
+            else if (dialogId == DialogId)
+            {
+                RequestClose?.Invoke(this, new RequestCloseEventArgs(dialogResult));
+            }
         }
     }
 
