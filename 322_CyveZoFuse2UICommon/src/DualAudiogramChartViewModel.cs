@@ -59,8 +59,11 @@ namespace CyveZo.Fuse2.UICommon
             {
                 // The handler is removed before clearing, so clearing does not re-evaluate
                 // IsEnabled on an object being torn down.
-                Curves2.CollectionChanged -= Curves_CollectionChanged;
-                Curves2.ClearCurves();
+                if (Curves2 != null)
+                {
+                    Curves2.CollectionChanged -= Curves_CollectionChanged;
+                    Curves2.ClearCurves();
+                }
                 Curves2 = null;
                 base.Dispose();
             }
@@ -135,7 +138,10 @@ namespace CyveZo.Fuse2.UICommon
             else if (!_IsUpdatingCurves2 && curves != null)
             {
                 _IsUpdatingCurves2 = true;
-                Curves2.CollectionChanged -= Curves_CollectionChanged;
+                if (Curves2 != null)
+                {
+                    Curves2.CollectionChanged -= Curves_CollectionChanged;
+                }
                 Curves2 = curves;
                 // Replacing the collection raises no CollectionChanged, so the enabled state is
                 // refreshed explicitly.
