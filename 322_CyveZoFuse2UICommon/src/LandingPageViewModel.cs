@@ -246,10 +246,9 @@ namespace CyveZo.Fuse2.UICommon
 
         private async Task ShowRECDSnackBar()
         {
-            // When measured RECD exists and there is no fitting data, all suppression checks are
-            // skipped and the snackbar always shows, even if it was shown before or "do not show
-            // again" is set.
-            if (!_SessionHandler.IsMeasuredRECDAvailable() || await _HostHandler.HasFittingData)
+            // When measured RECD exists and there is no fitting data, the snackbar shows unless it
+            // was shown before, "do not show again" is set or showing is skipped.
+            if (!_SessionHandler.IsMeasuredRECDAvailable() || _IsRECDSnackbarShown || _SessionHandler.DoNotShowRECDSnackbar || SkipShowingRECDSnackbar || await _HostHandler.HasFittingData)
             {
                 if (_IsRECDSnackbarShown || !_SessionHandler.IsMeasuredRECDAvailable() || !_HostHandler.TimestampSave.HasValue || _SessionHandler.DoNotShowRECDSnackbar || SkipShowingRECDSnackbar)
                 {

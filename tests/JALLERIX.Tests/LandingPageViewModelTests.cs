@@ -48,8 +48,8 @@ namespace JALLERIX.Tests
 
         private class PatientPage : LandingPageViewModel
         {
-            public PatientPage(IConfigMan configMan, IPreferenceService preferences)
-                : base(null, new StringServiceManager(), null, Fake.Of<IFittingAPISessionPropertiesHandler>(), Fake.Of<IComponentFactory>(), configMan, Fake.Of<IFittingAPIHostHandler>(), preferences, null, null)
+            public PatientPage(IConfigMan configMan, IPreferenceService preferences, IFittingAPISessionPropertiesHandler session = null, IFittingAPIHostHandler host = null)
+                : base(null, new StringServiceManager(), null, session ?? Fake.Of<IFittingAPISessionPropertiesHandler>(), Fake.Of<IComponentFactory>(), configMan, host ?? Fake.Of<IFittingAPIHostHandler>(), preferences, null, null)
             {
             }
 
@@ -76,6 +76,23 @@ namespace JALLERIX.Tests
             Assert.NotNull(page.MaterialSnackbarItem.SnackbarItem);
             Assert.Equal(5000, page.SnackbarTimerMilliseconds);
             Assert.False(changed);
+
+            await page.Land();
+            Assert.Null(page.MaterialSnackbarItem.SnackbarItem);
+        }
+
+        [Fact]
+        public async Task TheRECDNoticeOfANewFittingShowsOnlyOnce()
+        {
+            ContainerLocator.ResetContainer();
+            ContainerLocator.SetContainerExtension(() => new UnityContainerExtension());
+            var session = Fake.Of<IFittingAPISessionPropertiesHandler>(new() { ["IsMeasuredRECDAvailable"] = _ => true });
+            var host = Fake.Of<IFittingAPIHostHandler>(new() { ["get_HasFittingData"] = _ => Task.FromResult(false) });
+            var page = new PatientPage(null, Fake.Of<IPreferenceService>(), session, host);
+
+            await page.Land();
+            Assert.NotNull(page.MaterialSnackbarItem.SnackbarItem);
+            Assert.Equal(20000, page.SnackbarTimerMilliseconds);
 
             await page.Land();
             Assert.Null(page.MaterialSnackbarItem.SnackbarItem);
