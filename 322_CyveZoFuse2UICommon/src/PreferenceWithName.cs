@@ -23,10 +23,10 @@ namespace CyveZo.Fuse2.UICommon
         public PreferenceWithName(Preference preference, IStringServiceManager stringService)
         {
             Preference = preference;
-            // When there is no ID the DefaultValue is used as the lookup key. A null NameId would
-            // throw here, since the first branch dereferences NameId.
+            // When there is no ID the DefaultValue is used as the lookup key. A null NameId
+            // yields a null lookup key here instead of being dereferenced.
             Name = string.IsNullOrEmpty(preference.NameId?.Id)
-                           ? stringService.GetString(preference.NameId.DefaultValue)
+                           ? stringService.GetString(preference.NameId?.DefaultValue)
                            : stringService.GetString(preference.NameId?.Id);
 
             // With null Values the list is left empty instead of throwing.
