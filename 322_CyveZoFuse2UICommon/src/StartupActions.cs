@@ -20,9 +20,8 @@ public static class StartupActions
     {
         foreach (var a in _StartupActions.Where(x => x.Phase == StartupPhase.Phase1)) { a.Action(); }
 
-        // Clearing drops every registered action, including Phase2 ones, so Phase2 actions must be
-        // registered after Phase1 runs.
-        _StartupActions.Clear();
+        // Only Phase1 actions are dropped; Phase2 actions stay held until Phase2 runs.
+        _StartupActions.RemoveAll(x => x.Phase == StartupPhase.Phase1);
     }
 
     public static void ExecutePhase2()
