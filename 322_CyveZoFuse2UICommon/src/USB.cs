@@ -135,7 +135,7 @@ namespace CyveZo.Fuse2.UICommon
             {
                 handleToDeviceInfo = SetupDiGetClassDevs(ref guid, "USB", IntPtr.Zero, (uint)(DiFlags.DIGCF_ALLCLASSES | DiFlags.DIGCF_PRESENT));
                 // INVALID_HANDLE_VALUE (-1) signals that the device set could not be built.
-                if (handleToDeviceInfo.ToInt32() != INVALID_HANDLE_VALUE)
+                if (handleToDeviceInfo.ToInt64() != INVALID_HANDLE_VALUE)
                 {
                     bool success = true;
                     uint i = 0;
@@ -176,23 +176,23 @@ namespace CyveZo.Fuse2.UICommon
                                     // never land in a field.
                                     if (SetupDiGetDeviceRegistryProperty(handleToDeviceInfo, ref infoDev, (uint)SpdrpFlags.SPDRP_ADDRESS, ref regPropType, buffer, BUFFER_SIZE, ref returnLength))
                                     {
-                                        usbDevice.Address = Marshal.PtrToStringAuto(buffer);
+                                        usbDevice.Address = ReadPropertyText(buffer, regPropType, returnLength);
                                     }
                                     if (SetupDiGetDeviceRegistryProperty(handleToDeviceInfo, ref infoDev, (uint)SpdrpFlags.SPDRP_BUSNUMBER, ref regPropType, buffer, BUFFER_SIZE, ref returnLength))
                                     {
-                                        usbDevice.BusNumber = Marshal.PtrToStringAuto(buffer);
+                                        usbDevice.BusNumber = ReadPropertyText(buffer, regPropType, returnLength);
                                     }
                                     if (SetupDiGetDeviceRegistryProperty(handleToDeviceInfo, ref infoDev, (uint)SpdrpFlags.SPDRP_BUSTYPEGUID, ref regPropType, buffer, BUFFER_SIZE, ref returnLength))
                                     {
-                                        usbDevice.BusTypeGuid = Marshal.PtrToStringAuto(buffer);
+                                        usbDevice.BusTypeGuid = ReadPropertyText(buffer, regPropType, returnLength);
                                     }
                                     if (SetupDiGetDeviceRegistryProperty(handleToDeviceInfo, ref infoDev, (uint)SpdrpFlags.SPDRP_CAPABILITIES, ref regPropType, buffer, BUFFER_SIZE, ref returnLength))
                                     {
-                                        usbDevice.Capabilities = Marshal.PtrToStringAuto(buffer);
+                                        usbDevice.Capabilities = ReadPropertyText(buffer, regPropType, returnLength);
                                     }
                                     if (SetupDiGetDeviceRegistryProperty(handleToDeviceInfo, ref infoDev, (uint)SpdrpFlags.SPDRP_CHARACTERISTICS, ref regPropType, buffer, BUFFER_SIZE, ref returnLength))
                                     {
-                                        usbDevice.Characteristics = Marshal.PtrToStringAuto(buffer);
+                                        usbDevice.Characteristics = ReadPropertyText(buffer, regPropType, returnLength);
                                     }
                                     if (SetupDiGetDeviceRegistryProperty(handleToDeviceInfo, ref infoDev, (uint)SpdrpFlags.SPDRP_CLASS, ref regPropType, buffer, BUFFER_SIZE, ref returnLength))
                                     {
@@ -208,7 +208,7 @@ namespace CyveZo.Fuse2.UICommon
                                     }
                                     if (SetupDiGetDeviceRegistryProperty(handleToDeviceInfo, ref infoDev, (uint)SpdrpFlags.SPDRP_CONFIGFLAGS, ref regPropType, buffer, BUFFER_SIZE, ref returnLength))
                                     {
-                                        usbDevice.ConfigFlags = Marshal.PtrToStringAuto(buffer);
+                                        usbDevice.ConfigFlags = ReadPropertyText(buffer, regPropType, returnLength);
                                     }
                                     if (SetupDiGetDeviceRegistryProperty(handleToDeviceInfo, ref infoDev, (uint)SpdrpFlags.SPDRP_DEVICEDESC, ref regPropType, buffer, BUFFER_SIZE, ref returnLength))
                                     {
@@ -216,11 +216,11 @@ namespace CyveZo.Fuse2.UICommon
                                     }
                                     if (SetupDiGetDeviceRegistryProperty(handleToDeviceInfo, ref infoDev, (uint)SpdrpFlags.SPDRP_DEVICE_POWER_DATA, ref regPropType, buffer, BUFFER_SIZE, ref returnLength))
                                     {
-                                        usbDevice.DevicePowerData = Marshal.PtrToStringAuto(buffer);
+                                        usbDevice.DevicePowerData = ReadPropertyText(buffer, regPropType, returnLength);
                                     }
                                     if (SetupDiGetDeviceRegistryProperty(handleToDeviceInfo, ref infoDev, (uint)SpdrpFlags.SPDRP_DEVTYPE, ref regPropType, buffer, BUFFER_SIZE, ref returnLength))
                                     {
-                                        usbDevice.DeviceType = Marshal.PtrToStringAuto(buffer);
+                                        usbDevice.DeviceType = ReadPropertyText(buffer, regPropType, returnLength);
                                     }
                                     if (SetupDiGetDeviceRegistryProperty(handleToDeviceInfo, ref infoDev, (uint)SpdrpFlags.SPDRP_DRIVER, ref regPropType, buffer, BUFFER_SIZE, ref returnLength))
                                     {
@@ -232,7 +232,7 @@ namespace CyveZo.Fuse2.UICommon
                                     }
                                     if (SetupDiGetDeviceRegistryProperty(handleToDeviceInfo, ref infoDev, (uint)SpdrpFlags.SPDRP_EXCLUSIVE, ref regPropType, buffer, BUFFER_SIZE, ref returnLength))
                                     {
-                                        usbDevice.Exclusive = Marshal.PtrToStringAuto(buffer);
+                                        usbDevice.Exclusive = ReadPropertyText(buffer, regPropType, returnLength);
                                     }
                                     if (SetupDiGetDeviceRegistryProperty(handleToDeviceInfo, ref infoDev, (uint)SpdrpFlags.SPDRP_FRIENDLYNAME, ref regPropType, buffer, BUFFER_SIZE, ref returnLength))
                                     {
@@ -240,11 +240,11 @@ namespace CyveZo.Fuse2.UICommon
                                     }
                                     if (SetupDiGetDeviceRegistryProperty(handleToDeviceInfo, ref infoDev, (uint)SpdrpFlags.SPDRP_INSTALL_STATE, ref regPropType, buffer, BUFFER_SIZE, ref returnLength))
                                     {
-                                        usbDevice.InstallState = Marshal.PtrToStringAuto(buffer);
+                                        usbDevice.InstallState = ReadPropertyText(buffer, regPropType, returnLength);
                                     }
                                     if (SetupDiGetDeviceRegistryProperty(handleToDeviceInfo, ref infoDev, (uint)SpdrpFlags.SPDRP_LEGACYBUSTYPE, ref regPropType, buffer, BUFFER_SIZE, ref returnLength))
                                     {
-                                        usbDevice.LegacyBusType = Marshal.PtrToStringAuto(buffer);
+                                        usbDevice.LegacyBusType = ReadPropertyText(buffer, regPropType, returnLength);
                                     }
                                     if (SetupDiGetDeviceRegistryProperty(handleToDeviceInfo, ref infoDev, (uint)SpdrpFlags.SPDRP_LOCATION_INFORMATION, ref regPropType, buffer, BUFFER_SIZE, ref returnLength))
                                     {
@@ -268,19 +268,19 @@ namespace CyveZo.Fuse2.UICommon
                                     }
                                     if (SetupDiGetDeviceRegistryProperty(handleToDeviceInfo, ref infoDev, (uint)SpdrpFlags.SPDRP_REMOVAL_POLICY, ref regPropType, buffer, BUFFER_SIZE, ref returnLength))
                                     {
-                                        usbDevice.RemovalPolicy = Marshal.PtrToStringAuto(buffer);
+                                        usbDevice.RemovalPolicy = ReadPropertyText(buffer, regPropType, returnLength);
                                     }
                                     if (SetupDiGetDeviceRegistryProperty(handleToDeviceInfo, ref infoDev, (uint)SpdrpFlags.SPDRP_REMOVAL_POLICY_HARDWARE_DEFAULT, ref regPropType, buffer, BUFFER_SIZE, ref returnLength))
                                     {
-                                        usbDevice.RemovalPolicyHardwareDefault = Marshal.PtrToStringAuto(buffer);
+                                        usbDevice.RemovalPolicyHardwareDefault = ReadPropertyText(buffer, regPropType, returnLength);
                                     }
                                     if (SetupDiGetDeviceRegistryProperty(handleToDeviceInfo, ref infoDev, (uint)SpdrpFlags.SPDRP_REMOVAL_POLICY_OVERRIDE, ref regPropType, buffer, BUFFER_SIZE, ref returnLength))
                                     {
-                                        usbDevice.RemovalPolicyOverride = Marshal.PtrToStringAuto(buffer);
+                                        usbDevice.RemovalPolicyOverride = ReadPropertyText(buffer, regPropType, returnLength);
                                     }
                                     if (SetupDiGetDeviceRegistryProperty(handleToDeviceInfo, ref infoDev, (uint)SpdrpFlags.SPDRP_SECURITY, ref regPropType, buffer, BUFFER_SIZE, ref returnLength))
                                     {
-                                        usbDevice.Security = Marshal.PtrToStringAuto(buffer);
+                                        usbDevice.Security = ReadPropertyText(buffer, regPropType, returnLength);
                                     }
                                     if (SetupDiGetDeviceRegistryProperty(handleToDeviceInfo, ref infoDev, (uint)SpdrpFlags.SPDRP_SECURITY_SDS, ref regPropType, buffer, BUFFER_SIZE, ref returnLength))
                                     {
@@ -292,7 +292,7 @@ namespace CyveZo.Fuse2.UICommon
                                     }
                                     if (SetupDiGetDeviceRegistryProperty(handleToDeviceInfo, ref infoDev, (uint)SpdrpFlags.SPDRP_UI_NUMBER, ref regPropType, buffer, BUFFER_SIZE, ref returnLength))
                                     {
-                                        usbDevice.UINumber = Marshal.PtrToStringAuto(buffer);
+                                        usbDevice.UINumber = ReadPropertyText(buffer, regPropType, returnLength);
                                     }
                                     if (SetupDiGetDeviceRegistryProperty(handleToDeviceInfo, ref infoDev, (uint)SpdrpFlags.SPDRP_UI_NUMBER_DESC_FORMAT, ref regPropType, buffer, BUFFER_SIZE, ref returnLength))
                                     {
@@ -325,6 +325,23 @@ namespace CyveZo.Fuse2.UICommon
                 Marshal.FreeHGlobal(buffer);
             }
             return items;
+        }
+
+        // Renders a property by its registry type: DWORD as a number, binary as hex bytes,
+        // and anything else as text.
+        private static string ReadPropertyText(IntPtr buffer, uint regPropType, uint length)
+        {
+            switch (regPropType)
+            {
+                case 4: // REG_DWORD
+                    return ((uint)Marshal.ReadInt32(buffer)).ToString();
+                case 3: // REG_BINARY
+                    byte[] bytes = new byte[length];
+                    Marshal.Copy(buffer, bytes, 0, (int)length);
+                    return BitConverter.ToString(bytes);
+                default:
+                    return Marshal.PtrToStringAuto(buffer);
+            }
         }
 
 
