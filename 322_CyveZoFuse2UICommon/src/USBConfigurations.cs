@@ -17,9 +17,9 @@ namespace CyveZo.Fuse2.UICommon
         public override string ToString()
         {
             // Null parts become empty, e.g. VendorID "1234" alone gives
-            // "USB\VID_1234&PID:_&REV_&MI_".
+            // "USB\VID_1234&PID_&REV_&MI_".
             return
-                $"USB\\VID_{VendorID ?? string.Empty}&PID:_{ProductID ?? string.Empty}&REV_{RevisionID ?? string.Empty}&MI_{MultipleInterfaceID ?? string.Empty}";
+                $"USB\\VID_{VendorID ?? string.Empty}&PID_{ProductID ?? string.Empty}&REV_{RevisionID ?? string.Empty}&MI_{MultipleInterfaceID ?? string.Empty}";
 
         }
     }
