@@ -166,9 +166,18 @@ public class FullNameViewModel : ObjectItemsViewModel, IFullNameViewModel
     /// </summary>
     public void ClearConfigurationData()
     {
-        // Only the inline list is emptied; the Tube and DeviceConfiguration runs are dropped from
-        // it and are not added back by the Initialize methods.
+        // The inline list is emptied and the blanked Tube and DeviceConfiguration runs are added
+        // back, so the Initialize methods can fill them again.
         Configuration?.InlineCollection?.Clear();
+        if (Configuration?.InlineCollection != null)
+        {
+            Tube.Text = null;
+            DeviceConfiguration.Text = null;
+            Configuration.InlineCollection.Add(Tube);
+            Configuration.InlineCollection.Add(DeviceConfiguration);
+            Configuration.RefreshInlines();
+            Configuration.InsertSpacesBetweenInlines();
+        }
     }
 
     /// <summary>
