@@ -25,8 +25,8 @@ namespace CyveZo.Fuse3.Component
 
         public T GetSingleActionItem<T>()
         {
-            // Returns default when there is no content, no single item, or the item is not a T.
-            return Content?.GetSingleActionItem() is T actionItem ? actionItem : default;
+            // Returns the first item that is a T, or default when there is no content or no such item.
+            return Content?.GetSingleActionItem(item => item is T) is T actionItem ? actionItem : default;
         }
 
         public T GetActionItemViewModel<T>(Func<object, bool> predicate)
