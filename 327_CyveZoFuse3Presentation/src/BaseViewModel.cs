@@ -309,7 +309,8 @@ namespace CyveZo.Fuse3.Presentation
                 dialogResult.UpdateDialogResult( DialogParameters );
                 // This closes the dialog named by dialogId, which need not be this view model's
                 // own DialogId.
-                await CyveZoDialogService.RaiseRequestCloseDialogAsync( dialogId, dialogResult );
+                if ( CyveZoDialogService != null ) await CyveZoDialogService.RaiseRequestCloseDialogAsync( dialogId, dialogResult );
+                else if ( dialogId == DialogId ) RequestClose?.Invoke( this, new RequestCloseEventArgs( dialogResult ) );
             }
         }
 
