@@ -45,7 +45,13 @@ namespace CyveZo.Fuse3.Theme.Extensions
                     {
                         object overrideValue = fieldInfo.GetValue(null);
 
-                        overrideValue.UpdatePublicOrStaticFieldByName(originalType, fieldInfo.Name);
+                        string name = fieldInfo.Name;
+                        if (name.StartsWith("<") && name.EndsWith(">k__BackingField"))
+                        {
+                            name = name.Substring(1, name.Length - "<>k__BackingField".Length);
+                        }
+
+                        overrideValue.UpdatePublicOrStaticFieldByName(originalType, name);
                     }
                 }
             }
