@@ -117,7 +117,7 @@ public static class BrandBitmapFrames
                 {
                     if (stream != null)
                     {
-                        result = BitmapFrame.Create(stream);
+                        result = BitmapFrame.Create(stream, BitmapCreateOptions.None, BitmapCacheOption.OnLoad);
                     }
                 }
             }
