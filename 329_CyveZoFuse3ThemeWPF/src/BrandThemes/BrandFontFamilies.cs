@@ -171,9 +171,15 @@ namespace CyveZo.Fuse3.Theme.WPF.BrandThemes
         /// <returns></returns>
         private static string GetFontPath()
         {
-            // Resolves the Fonts folder beside the system directory, which is the parent of the
-            // system folder plus "Fonts".
-            return Path.Combine(Directory.GetParent(Environment.GetFolderPath(Environment.SpecialFolder.System)).FullName, FONT_SUBDIRECTORY);
+            // Resolves a per-user Fonts folder under the local application data folder, creating it
+            // when it does not yet exist.
+            string fontPath = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), FONT_SUBDIRECTORY);
+            try
+            {
+                Directory.CreateDirectory(fontPath);
+            }
+            catch { }
+            return fontPath;
         }
 
         /// <summary>
