@@ -24,7 +24,8 @@ namespace CyveZo.Fuse3.Theme.WPF.Converters
             {
                 if (!string.IsNullOrEmpty(markerKeyOrData))
                 {
-                    markerGeometry = Geometry.Parse(markerKeyOrData);
+                    try { markerGeometry = Geometry.Parse(markerKeyOrData); }
+                    catch (FormatException) { markerGeometry = null; }
                     if (markerGeometry?.IsEmpty() ?? true)
                         markerGeometry = Application.Current.Resources[markerKeyOrData] as Geometry;
                 }
