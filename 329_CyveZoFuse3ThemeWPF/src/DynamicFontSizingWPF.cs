@@ -282,7 +282,7 @@ public class DynamicFontSizingWPF : DynamicFontSizing, IDisposable
         // Needed because the timer repeats by default. Without this stop, fonts would be
         // recomputed every 250 ms after the first resize.
         _Timer.Stop();
-        UpdateFonts(_LastSize);
+        Application.Current.Dispatcher.BeginInvoke(new Action(() => UpdateFonts(_LastSize)));
     }
 
     /// <summary>
