@@ -9,13 +9,13 @@ namespace CyveZo.Fuse3.Theme.WPF.Extensions
     public static class ResourcesDictionaryExtensions
     {
         /// <summary>
-        /// Pushes every public or static field of the type into the application resources, keyed by
+        /// Pushes every static field of the type into the application resources, keyed by
         /// field name. With isSafe only keys that already exist with the same runtime type are
         /// replaced.
         /// </summary>
         public static void AddValuesToResourceDictionary(this Type type, bool isSafe = true)
         {
-            List<FieldInfo> properties = type?.GetRuntimeFields()?.Where(x => x.IsPublic || x.IsStatic)?.ToList();
+            List<FieldInfo> properties = type?.GetRuntimeFields()?.Where(x => x.IsStatic)?.ToList();
             if (properties != null)
             {
                 for (int i = 0; i < properties.Count; i++)
@@ -54,7 +54,7 @@ namespace CyveZo.Fuse3.Theme.WPF.Extensions
             // TryFindResource looks through the application's resources; a key that is missing
             // there is skipped, so nothing new is added.
             object resource = Application.Current.TryFindResource(name);
-            if (resource != null && resource.GetType() == value.GetType())
+            if (resource != null && value != null && resource.GetType() == value.GetType())
             {
                 Application.Current.Resources[name] = value;
                 result = true;
