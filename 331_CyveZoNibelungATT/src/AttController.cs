@@ -150,8 +150,7 @@ namespace CyveZo.Nibelung.ATT
             // can be retried.
             if (!_mtuSizeNegotiated)
             {
-                ExchangeMtuRequest((ushort)AttConsts.MaxMTUSize);
-                _mtuSizeNegotiated = true;
+                _mtuSizeNegotiated = ExchangeMtuRequest((ushort)AttConsts.MaxMTUSize) != null;
             }
             else
             {
@@ -193,6 +192,11 @@ namespace CyveZo.Nibelung.ATT
                 var prevMtuSize = MtuSize;
                 var response = SendAttCommand<ExchangeMTUResponse>(ResponseOpcode.ExchangeMtuResponse, packet);
                 Logger.Debug("ExchangeMtuRequest response : {0}", response);
+                if (response == null)
+                {
+                    Logger.Warn("No Exchange MTU response received. MTU Size stays {0}", MtuSize);
+                    return null;
+                }
 
                 // If MtuSize changed while the request was outstanding, for example through a
                 // peer-initiated exchange handled in SlaveInitiatedExchangeMtuSize, that newer
@@ -592,7 +596,7 @@ namespace CyveZo.Nibelung.ATT
 
             var packet = AttProtocolPacking.PackReadBlobRequest(attributeHandle, offset);
             // Unlike ReadRequest, this can return null when the ATT layer gives no response, and
-            // ReadLongValue then fails on response.Data.
+            // ReadLongValue then treats it as an empty part.
             return SendAttCommand<ReadResponse>(ResponseOpcode.ReadBlobResponse, packet, attributeHandle);
         }
 
@@ -1066,7 +1070,7 @@ namespace CyveZo.Nibelung.ATT
             while (true)
             {
                 var response = ReadBlobRequest(valueHandle, offset);
-                var buffer = response.Data.ToArray();
+                var buffer = response?.Data.ToArray() ?? EmptyBuffer;
                 buffers.Add(buffer);
 
                 // A response shorter than MtuSize - 1 bytes ends the read. The Read Blob response
@@ -1106,7 +1110,7 @@ namespace CyveZo.Nibelung.ATT
             while (true)
             {
                 var response = await ReadBlobRequestAsync(valueHandle, offset);
-                var buffer = response.Data.ToArray();
+                var buffer = response?.Data.ToArray() ?? EmptyBuffer;
                 buffers.Add(buffer);
 
                 // Same end condition as ReadLongValue: a part shorter than MtuSize - 1 bytes is
