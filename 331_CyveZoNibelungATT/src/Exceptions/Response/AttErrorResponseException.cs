@@ -85,9 +85,9 @@ namespace CyveZo.Nibelung.ATT.Exceptions.Response
 
             base.GetObjectData(info, context);
             info.AddValue("OpCode", (ushort) OpCode, typeof(ushort));
-            // The enum is boxed under the ushort type, and the constructor above reads it back as
+            // The enum is converted to ushort, and the constructor above reads it back as
             // UInt16.
-            info.AddValue("ErrorCode", ErrorCode, typeof(ushort));
+            info.AddValue("ErrorCode", (ushort) ErrorCode, typeof(ushort));
             info.AddValue("AttrHandle", AttributeHandle.Value, typeof(ushort));
             info.AddValue("ConnHandle", ConnectionHandle.Value, typeof(ushort));
         }
