@@ -302,6 +302,11 @@ namespace CyveZo.Nibelung.Communication
 
                 Logger.Debug($"CloseDown HCI Reset done: {sw.Elapsed.TotalMilliseconds} ms");
             }
+
+            if (_options.AreFeaturesEnabled(FeatureFlags.Afh))
+            {
+                _afhManager.Stop();
+            }
         }
 
         /// <summary>
