@@ -34,8 +34,16 @@ namespace CyveZo.Nibelung.Communication
                 }
                 // Runs only after the reader has stopped, so re-initializing the device and
                 // flushing the read buffer cannot race with the reader for incoming data.
-                controller.AirLink.Device.Initialize();
-                controller.AirLink.AirLinkReadFlushBuffer();
+                try
+                {
+                    controller.AirLink.Device.Initialize();
+                    controller.AirLink.AirLinkReadFlushBuffer();
+                }
+                catch
+                {
+                    controller.Hci.StartReader();
+                    throw;
+                }
                 // Recorded only on success; a failed StopReader throws before this, so no reader
                 // restart is owed.
                 _hciLayer = controller.Hci;
