@@ -53,7 +53,10 @@ namespace CyveZo.Nibelung.Communication
                 if (_throttleEvents != value)
                 {
                     Logger.Debug(value ? "Enable Event Throttling" : "Disable Event Throttling");
-                    _throttleEvents = value;
+                    lock (_eventLock)
+                    {
+                        _throttleEvents = value;
+                    }
                     if (!_throttleEvents)
                     {
                         FlushEvents();
@@ -75,19 +78,38 @@ namespace CyveZo.Nibelung.Communication
             // Created only when the caller blocks; FlushEvents or Dispose sets it, then disposes
             // it.
             ManualResetEvent waitEvent = blockUntilExecuted ? new ManualResetEvent(false) : null;
+            bool queued;
             lock (_eventLock)
             {
                 // Keyed by event type, so a second event of the same type replaces the queued one
                 // and keeps only the newer action, with a newer order number. A blocked caller
                 // whose event is replaced is left waiting until the timeout.
-                _events[eventType] = new ActionEvent(eventAction, waitEvent, _eventIndex++);
+                queued = _throttleEvents;
+                if (queued)
+                {
+                    _events[eventType] = new ActionEvent(eventAction, waitEvent, _eventIndex++);
+                }
+            }
+            if (!queued)
+            {
+                waitEvent?.Dispose();
+                Logger.Debug("Invoking event directly: {0}", eventType);
+                eventAction.Invoke();
+                return;
             }
             if (blockUntilExecuted)
             {
                 Logger.Debug("Block waiting for event to be released: {0}", eventType);
                 // The return value is ignored, so a timeout and a normal release look the same to
                 // the caller.
-                waitEvent.WaitOne(MaxInvokeEventWaitTime);
+                try
+                {
+                    waitEvent.WaitOne(MaxInvokeEventWaitTime);
+                }
+                catch (ObjectDisposedException)
+                {
+                    // The handle is only disposed after it has been set.
+                }
                 Logger.Debug("Unblocking event: {0}", eventType);
             }
         }
