@@ -500,6 +500,10 @@ namespace CyveZo.Nibelung.Communication.IoC
             for (int i = 0; i < parameters.Length; i++)
             {
                 var obj = TryResolve(parameters[i].ParameterType, out found);
+                if (!found && _parent != null)
+                {
+                    obj = _parent.TryResolve(parameters[i].ParameterType, out found);
+                }
                 if (!found)
                 {
                     // One unresolvable parameter rejects this constructor and TryResolveType moves
