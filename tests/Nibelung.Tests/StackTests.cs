@@ -16,6 +16,14 @@ namespace Nibelung.Tests
         private static readonly byte[] DongleAddress = { 0x06, 0x05, 0x04, 0x03, 0x02, 0x01 };
 
         [Fact]
+        public void OptionsWithATimeoutBelowOneSecondArePrinted()
+        {
+            var options = new NibelungOptionsBuilder().WithAttCommandResponseTimeout(TimeSpan.FromMilliseconds(250)).Build();
+
+            Assert.Contains("AttCommandResponseTimeout : (250ms)", options.ToString());
+        }
+
+        [Fact]
         public void DiscoverReportsTheAdvertisingDevice()
         {
             var dongle = new SimulatedDongle(DongleAddress, new byte[256]);

@@ -432,7 +432,7 @@ namespace CyveZo.Nibelung
             {
                 // Below one second only the millisecond part is printed. A zero timeout prints as
                 // "000ms".
-                return "'fff'ms'";
+                return "fff'ms'";
             }
         }
     }
