@@ -404,16 +404,15 @@ namespace CyveZo.Nibelung.Communication.Base
 
         private static string ParseEncryptionChangeEvent(byte[] buffer)
         {
-            if (buffer.Length < 6)
+            if (buffer.Length < 7)
             {
                 return "Malformed Encryption Change Event";
             }
 
             // Parameters are the status at index 3, the handle at indices 4 and 5, and the enable
-            // flag at index 5. The handle is read from index 3, so the logged handle is made up of
-            // the status byte and the low handle byte.
-            ushort connectionHandle = System.BitConverter.ToUInt16(buffer, 3);
-            string enabled = MapEncryptionEnable(buffer[5]);
+            // flag at index 6.
+            ushort connectionHandle = System.BitConverter.ToUInt16(buffer, 4);
+            string enabled = MapEncryptionEnable(buffer[6]);
             return $"Encryption Change Event. Handle: {connectionHandle}, Enabled: {enabled}";
         }
 
@@ -512,11 +511,12 @@ namespace CyveZo.Nibelung.Communication.Base
                 case LegacyCommand:
                 case LegacyPicCommand:
                 case LegacyJalvivikCommand:
-                    // Always true after the length check of 7 above. The legacy opcode is taken
-                    // from index 6, which is the high byte of commandCode.
-                    if (buffer.Length > 6)
+                    // Only a payload longer than the seven header bytes carries an inner legacy
+                    // opcode, at index 7. Without one, the wrapper's own registered name and the
+                    // status are logged.
+                    if (buffer.Length > 7)
                     {
-                        return MapLegacyCommandName (buffer [6], buffer, 7);
+                        return MapLegacyCommandName (buffer [7], buffer, 8);
                     }
                     break;
             }
