@@ -71,9 +71,13 @@ namespace CyveZo.Nibelung.Communication.Base.L2CAP
 
         public IEnumerable<string> GetQueueContent()
         {
-            // Reads the keys without taking _waitLock, so a concurrent Create or Remove can change
+            // Copies the keys under _waitLock, so a concurrent Create or Remove cannot change
             // the dictionary during the copy.
-            var data = _waitObjects.Keys.ToList();
+            List<WaitForL2CapResponse> data;
+            lock (_waitLock)
+            {
+                data = _waitObjects.Keys.ToList();
+            }
             foreach (var wf in data)
             {
                 yield return wf.Opcode.ToString();
