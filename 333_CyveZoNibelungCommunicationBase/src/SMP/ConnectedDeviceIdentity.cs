@@ -145,15 +145,15 @@ namespace CyveZo.Nibelung.Communication.Base.SMP
         [ExcludeFromCodeCoverage]
         public override string ToString()
         {
-            // The LTK is labelled "STK" in this text. Keys are written in full hex.
+            // The LTK is labelled "STK" in this text. Keys are shown only as present or absent.
             return string.Format(
                 "Address: {0}, IRK: {1}, STK: {2}, Ediv: {3:X}, Rand: {4}, CSRK: {5}, Intermediate: {6}, PairingMethod: {7}, PairingVerificationMethod {8}",
                 this.Address,
-                this.HasIrk ? this.Irk.ToHexString(false) : "<n/a>",
-                this.HasLtk ? this.Ltk.ToHexString(false) : "<n/a>",
+                this.HasIrk ? "<set>" : "<n/a>",
+                this.HasLtk ? "<set>" : "<n/a>",
                 this.Ediv,
-                this.HasRand ? this.Rand.ToHexString(false) : "<n/a>",
-                this.HasCsrk ? this.Csrk.ToHexString(false) : "<n/a>",
+                this.HasRand ? "<set>" : "<n/a>",
+                this.HasCsrk ? "<set>" : "<n/a>",
                 this.IsIntermediateDeviceIdentity,
                 this.PairingMethod,
                 this.PairingVerificationMethod);
