@@ -73,10 +73,10 @@ namespace CyveZo.Nibelung.Core
                 throw new ArgumentNullException(nameof(data));
             }
 
-            // The remainder comes from paddedSize, not from data.Length, but the padding is added
-            // to data.Length. Example: chunkSize 16, paddedSize 20 gives remainder 4, so 12 zero
-            // bytes are appended to data.
-            var remainer = paddedSize % chunkSize;
+            // The remainder comes from data.Length, and the padding is added to data.Length.
+            // Example: chunkSize 16, data.Length 20 gives remainder 4, so 12 zero bytes are
+            // appended to data.
+            var remainer = data.Length % chunkSize;
 
             if (remainer == 0)
             {

@@ -90,7 +90,7 @@ namespace CyveZo.Ratatosk.Communication.Windows.Device
             // The remainder is what lies past the last whole chunk, and chunkSize must be
             // non-zero. Example: chunk 64 and size 100 give a remainder of 36, so 28 zero bytes
             // are added to reach 128. An exact multiple returns the input array.
-            var chunksLeft = paddedSize % chunkSize;
+            var chunksLeft = data.Length % chunkSize;
             if (chunksLeft == 0)
             {
                 return data;
