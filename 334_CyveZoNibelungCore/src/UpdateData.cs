@@ -69,7 +69,7 @@ namespace CyveZo.Nibelung.Core
 
             // Only updates that start inside the range are taken, in address order; one starting
             // before address is skipped even if it reaches into the range.
-            foreach (var item in updateData.Where(u => u.Address >= address && u.Address <= endAddress)
+            foreach (var item in updateData.Where(u => u.Address >= address && u.Address < endAddress)
                                            .OrderBy(u => u.Address))
             {
                 // A gap or overlap ends the current chunk. For example, 16 bytes at 0x100 and 16

@@ -1,5 +1,6 @@
 using System.Linq;
 using CyveZo.Nibelung;
+using CyveZo.Nibelung.Core;
 using CyveZo.Nibelung.Updater;
 using NoahLinkDongle;
 using Xunit;
@@ -27,6 +28,16 @@ namespace Nibelung.Tests
                 Assert.Equal(image.Concat(Enumerable.Repeat((byte)0xFF, 20)), read.Data);
                 Assert.False(updater.Read(250, 10).IsSuccess);
             }
+        }
+
+        [Fact]
+        public void FirmwareChunksEndAtTheRequestedRange()
+        {
+            var updates = new[] { new UpdateData(new byte[16], 0x100), new UpdateData(new byte[16], 0x120) };
+
+            var chunks = UpdateData.GetFirmwareChunksToWrite(updates, 0x100, 0x20);
+
+            Assert.Equal(0x100, chunks.Single().Address);
         }
     }
 }
