@@ -514,7 +514,7 @@ namespace CyveZo.Nibelung.GATT.Server
             if (att.FixedSize && newValue.Length > att.MaxValueSize)
                 return ReportError(opcode, handle, AttErrorCode.InvalidAttributeValueLength);
 
-            var valueLen = Math.Min(att.Value.Length, newValue.Length);
+            var valueLen = newValue.Length;
 
             att.Value = newValue.Take(valueLen).ToArray();
 
@@ -557,7 +557,7 @@ namespace CyveZo.Nibelung.GATT.Server
             if (att.FixedSize && newValue.Length > att.MaxValueSize)
                 return;
 
-            var valueLen = Math.Min(att.Value.Length, newValue.Length);
+            var valueLen = newValue.Length;
 
             att.Value = newValue.Take(valueLen).ToArray();
         }
