@@ -51,5 +51,22 @@ namespace Nibelung.Tests
                 Assert.Equal(AdvertisingEventType.ADV_IND, found.EventType);
             }
         }
+
+        [Fact]
+        public void AdvertisingDataIsSentInOrderAndPaddedTo31Bytes()
+        {
+            var dongle = new SimulatedDongle(DongleAddress, new byte[256]);
+            using (var factory = (NibelungAbstractFactory)NibelungAbstractFactory.Create(dongle, false))
+            {
+                factory.Start();
+                Assert.True(factory.Controller.ConnectAndInitialize());
+
+                var data = new byte[] { 0x02, 0x01, 0x06, 0x03, 0x09, 0x48, 0x49 };
+                Assert.True(factory.Controller.Hci.LeSetAdvertisingData((byte)data.Length, data).IsSuccess);
+
+                var command = dongle.Written.Last(w => w.Length > 3 && w[0] == 0x01 && w[1] == 0x08 && w[2] == 0x20);
+                Assert.Equal(new byte[] { (byte)data.Length }.Concat(data).Concat(new byte[31 - data.Length]), command.Skip(4));
+            }
+        }
     }
 }

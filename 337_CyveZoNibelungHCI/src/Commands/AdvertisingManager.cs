@@ -107,7 +107,7 @@ namespace CyveZo.Nibelung.HCI.Commands {
 			byte[] paddedAdvertisingData = BufferHelpers.PadBuffer(advertisingData, advertisingDataLength, 31);
 
 			// Prepare the command data
-			const String format = "HB " /* Opcode */ + "B" /* AdvertisingDataLentgh */ + "31B";
+			const String format = "HB " /* Opcode */ + "B" /* AdvertisingDataLentgh */ + "31b";
 			// The length byte holds the real payload size while the 31-byte field is always sent
 			// in full; a length of 5 still sends 31 data bytes.
 			byte[] buffer = StructPack.Pack(format, CommandOpcode.LeSetAdvertisingData, 0,
