@@ -294,6 +294,10 @@ namespace CyveZo.Nibelung.HCI
 
             EventHandler<EncryptionChangedEventArgs> onEncryptionChangedEvent = delegate(object sender, EncryptionChangedEventArgs args)
             {
+                if (args.ConnectionHandle != ConnectionHandle)
+                {
+                    return;
+                }
                 ControllerLogDebug("Encryption-Changed received");
                 status = LeStartEncryptionStatusCode.OnEncryptionChanged;
                 encryptionStatus = args.EncryptionStatus;
@@ -308,6 +312,10 @@ namespace CyveZo.Nibelung.HCI
             // therefore - the success/failure of the start encryption depends on the success/failure of this event.
             EventHandler<EncryptionKeyRefreshCompleteEventArgs> onEncryptionKeyRefreshCompleteEvent = delegate(object sender, EncryptionKeyRefreshCompleteEventArgs args)
             {
+                if (args.ConnectionHandle != ConnectionHandle)
+                {
+                    return;
+                }
                 ControllerLogDebug("Encryption-Key-Refresh-Complete received");
                 status = LeStartEncryptionStatusCode.OnEncryptionKeyRefreshCompleted;
                 // The key-refresh event only reports success or failure, so that is mapped onto
@@ -351,7 +359,7 @@ namespace CyveZo.Nibelung.HCI
                     // Status values come from whichever event set stopEvent first. A later event
                     // may still overwrite these fields until the handlers are detached in the
                     // finally block.
-                    var result = new StartEncryptionResult(encryptionStatus, status, (byte)statusCode);
+                    var result = new StartEncryptionResult(encryptionStatus, status, (byte)(customErrorCode ?? statusCode));
                     ControllerLogDebug("LeStartEncryptionWaitForResponse: {0}", result);
 
                     return result;
