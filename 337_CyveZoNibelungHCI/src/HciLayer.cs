@@ -414,7 +414,7 @@ namespace CyveZo.Nibelung.HCI
 			var command = StructPack.Pack("HB H"
 					, CommandOpcode.LeReadRemoteUsedFeatures
 					, 0
-					, connectionHandle);
+					, connectionHandle.Value);
             
             PendingCommand secondaryResponse = PrepareSecondaryResponse(CommandOpcode.LeReadRemoteUsedFeatures, connectionHandle.Value);
 			using (NamedLogger.GetCommandStatusLogger(CommandOpcode.LeReadRemoteUsedFeatures))
