@@ -149,7 +149,7 @@ namespace CyveZo.Nibelung.HCI.Manager
       while ( numRetries < numOfLmpRetries ) {
 
         // In case of failure, a 200 ms pause is applied
-        if (lastException != null) {
+        if (numRetries > 0) {
 
           Logger.Debug( "Wait {0} ms before retrying", lmpSleepBetweenRetries );
           Thread.Sleep( lmpSleepBetweenRetries );
