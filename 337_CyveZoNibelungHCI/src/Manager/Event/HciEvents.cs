@@ -105,9 +105,8 @@ namespace CyveZo.Nibelung.HCI.Manager.Event
         /// </summary>
         public void ClearAll()
         {
-            // Resets the invocation lists of the events that existed before the encryption and
-            // payload-timeout events; those three are left subscribed, so a new owner taking over
-            // the connection still receives earlier handlers' encryption callbacks.
+            // Resets the invocation lists of all events, so a new owner taking over
+            // the connection receives only its own handlers' callbacks.
             OnDisconnect = null;
             OnConnectionUpdate = null;
             OnReceivingAdvertisingReports = null;
@@ -115,6 +114,9 @@ namespace CyveZo.Nibelung.HCI.Manager.Event
             OnDataBufferOverflow = null;
             OnDataEcho = null;
             OnLeDataLengthChange = null;
+            OnEncryptionChanged = null;
+            OnEncryptionKeyRefreshComplete = null;
+            OnAuthenticatedPayloadTimeoutExpired = null;
         }
 
         /// <summary>
