@@ -35,9 +35,13 @@ namespace CyveZo.Nibelung.HCI.Manager
             if (response == null) throw new ArgumentNullException(nameof(response));
             CheckNotDisposed();
 
-            // The lookup runs without _commandLock, so a response can race with PrepareCommand
+            // The lookup runs under _commandLock, so a response cannot race with PrepareCommand
             // creating the queue for the same opcode.
-            var issuedCommand = EnsureIssuedCommandExist(opcode) ? _issuedCommands[opcode] : null;
+            PendingCommandQueue issuedCommand;
+            lock (_commandLock)
+            {
+                issuedCommand = EnsureIssuedCommandExist(opcode) ? _issuedCommands[opcode] : null;
+            }
             if (issuedCommand != null)
             {
                 issuedCommand.SignalCommandResponse(response);
@@ -77,7 +81,12 @@ namespace CyveZo.Nibelung.HCI.Manager
 
             // Every opcode queue is asked to cancel the command for this handle; queues without
             // one for the handle do nothing.
-            foreach (var issuedCommand in _issuedCommands)
+            List<KeyValuePair<CommandOpcode, PendingCommandQueue>> issuedCommands;
+            lock (_commandLock)
+            {
+                issuedCommands = new List<KeyValuePair<CommandOpcode, PendingCommandQueue>>(_issuedCommands);
+            }
+            foreach (var issuedCommand in issuedCommands)
             {
                 issuedCommand.Value.CancelPendingCommand(connectionHandleValue, () =>
                     new CommandStatusErrorResponse(issuedCommand.Key, hciErrorCode));
