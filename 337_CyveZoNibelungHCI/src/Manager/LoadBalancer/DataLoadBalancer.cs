@@ -25,6 +25,7 @@ namespace CyveZo.Nibelung.HCI.Manager.LoadBalancer
         private readonly IBufferAllocationStrategy _allocationStrategy;
         private readonly IRemovedConnectionCache _removedConnectionCache;
         private readonly object _connectionsLock;
+        private readonly int _maxDataBuffers;
         /// <summary>
         /// Set by the most recent constructor call; GetLoadBalancerStats reads whichever instance
         /// was built last.
@@ -50,8 +51,7 @@ namespace CyveZo.Nibelung.HCI.Manager.LoadBalancer
         }
 
         /// <summary>
-        /// maxDataBuffers is only range-checked; reallocation passes the fixed value 9 to the
-        /// strategy instead.
+        /// maxDataBuffers is range-checked and passed to the strategy on each reallocation.
         /// </summary>
         public DataLoadBalancer(IBufferAllocationStrategy strategy, IRemovedConnectionCache removedConnectionCache, int maxDataBuffers)
         {
@@ -63,6 +63,7 @@ namespace CyveZo.Nibelung.HCI.Manager.LoadBalancer
             _removedConnectionCache = removedConnectionCache ?? throw new ArgumentNullException("removedConnectionCache");
             _connections = new Dictionary<ConnectionHandle, ConnectionEntry>();
             _connectionsLock = new object();
+            _maxDataBuffers = maxDataBuffers;
             _instance = this;
         }
 
@@ -361,7 +362,7 @@ namespace CyveZo.Nibelung.HCI.Manager.LoadBalancer
                     throw new InvalidOperationException("Load balancer error: Low + High exceeding max");
                 }
 
-                _allocationStrategy.ReallocateBuffers(9, high, low);
+                _allocationStrategy.ReallocateBuffers(_maxDataBuffers, high, low);
 
                 // The strategy may ignore the budget it is given, so the result is checked against
                 // a hard cap of 10. ConfigurableAllocator with 5/5 and three high-priority
