@@ -3,6 +3,7 @@ using CyveZo.Nibelung.ATT;
 using CyveZo.Nibelung.Communication.Base.HCI.Advertising;
 using CyveZo.Nibelung.Communication.Base.HCI.LoadBalancer;
 using CyveZo.Nibelung.Core.Domain;
+using CyveZo.Nibelung.HCI.Manager.PackageReader;
 using Nibelung.Domain;
 using Nibelung.Domain.DataTypes;
 using Xunit;
@@ -65,6 +66,25 @@ namespace Nibelung.Tests
             Assert.Equal(Hex("08" + "0100" + "FFFF" + "BD609526131EA5BC6C44FD7DB96230A5"),
                          AttProtocolPacking.PackReadByTypeRequest(start, end, new Uuid128("A53062B9-7DFD-446C-BCA5-1E13269560BD")));
             Assert.Equal(Hex("0A" + "1200"), AttProtocolPacking.PackReadRequest(new AttributeHandle(0x0012)));
+        }
+
+        [Fact]
+        public void AclPacketLongerThan255BytesIsReadWhole()
+        {
+            var payload = Enumerable.Range(0, 300).Select(i => (byte)i).ToArray();
+            var stream = new System.Collections.Generic.Queue<byte>(Hex("02" + "4020" + "2C01").Concat(payload).Concat(Hex("02" + "4020" + "0100" + "AA")));
+            var received = new System.Collections.Generic.List<byte[]>();
+            var reader = new BlePackageReader
+            {
+                ReadFromDeviceCallback = n => Enumerable.Range(0, n).Select(_ => stream.Dequeue()).ToArray(),
+                ProcessL2CapData = (handle, data, flags, header, info) => received.Add(data)
+            };
+
+            reader.ReadAndProcessData();
+            reader.ReadAndProcessData();
+
+            Assert.Equal(payload, received[0]);
+            Assert.Equal(Hex("AA"), received[1]);
         }
     }
 }

@@ -63,9 +63,8 @@ namespace CyveZo.Nibelung.HCI.Manager.PackageReader
             {
                 return;
             }
-            // Only the low byte of the little-endian length is used, so payloads over 255 bytes
-            // are cut to length mod 256.
-            var totalDataLength = dataInformation[2];
+            // The little-endian length occupies bytes 2-3 of the header.
+            var totalDataLength = BitConverter.ToUInt16(dataInformation, 2);
 
             var connectionHandleAndFlags = BitConverter.ToUInt16(dataInformation, 0);
             // Bits 12-13 hold the packet boundary flag; for example, 0x2001 gives flag 2 and
