@@ -132,17 +132,20 @@ namespace CyveZo.Nibelung.HCI.Manager
             {
                 _disposed = true;
                 List<PendingCommand> values;
-                try
+                lock (_pendingLock)
                 {
-                    // The values are copied first so that the commands are disposed after the
-                    // dictionary is cleared; a failed copy leaves them undisposed.
-                    values = _pendingCommands.Values.ToList();
+                    try
+                    {
+                        // The values are copied first so that the commands are disposed after the
+                        // dictionary is cleared; a failed copy leaves them undisposed.
+                        values = _pendingCommands.Values.ToList();
+                    }
+                    catch (Exception)
+                    {
+                        values = new List<PendingCommand>();
+                    }
+                    _pendingCommands.Clear();
                 }
-                catch (Exception)
-                {
-                    values = new List<PendingCommand>();
-                }
-                _pendingCommands.Clear();
 
                 foreach (var v in values)
                 {
