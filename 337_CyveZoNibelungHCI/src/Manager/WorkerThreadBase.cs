@@ -173,6 +173,7 @@ namespace CyveZo.Nibelung.HCI.Manager
                 // A background thread, so it does not keep the process alive.
                 var thread = new Thread(ThreadMethod) { IsBackground = true };
                 _stoppedEvent = new WaitEvent();
+                IsRunning = true;
                 thread.Start();
             
                 return _startedEvent;
@@ -311,7 +312,7 @@ namespace CyveZo.Nibelung.HCI.Manager
                                     ExceptionDispatchInfo.Capture(ex).Throw();
                                     throw;
                                 }
-                                restartedFromException = true;
+                                restartedFromException = !ct.Token.IsCancellationRequested;
                             }
                         }
 
@@ -328,6 +329,10 @@ namespace CyveZo.Nibelung.HCI.Manager
                     if (Monitor.TryEnter(_workerLock, MaxClosedownWaitTime))
                     {
                         IsRunning = false;
+                        // Reset after each run so a later StartThread begins with a fresh source and no
+                        // external token.
+                        _cts = null;
+                        CancellationToken = CancellationToken.None;
                         try
                         {
                             Logger.Debug("WorkerThreadBase signalling Stop: {0}", _concreteName);
@@ -345,10 +350,6 @@ namespace CyveZo.Nibelung.HCI.Manager
                     }
                 }
             }
-            // Reset after each run so a later StartThread begins with a fresh source and no
-            // external token.
-            _cts = null;
-            CancellationToken = CancellationToken.None;
         }
 
         protected virtual void Dispose(bool disposing)
