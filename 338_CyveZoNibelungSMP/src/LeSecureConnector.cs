@@ -510,7 +510,7 @@ namespace CyveZo.Nibelung.SMP
         private void PasskeyAuthenticationWithMaxBitCountExchanges(byte[] slavePublicKey, int passkey)
         {
             // For passkey from 000000 to 999999 from Lightblue Core Spec
-            var maxNumBytes = passkey.ToString().Length;
+            var maxNumBytes = Math.Max(6, passkey.ToString().Length);
             var maxNumber = (int)Math.Pow(10, maxNumBytes) - 1;
             var rounds = 0;
             for (var tmp = maxNumber; tmp > 0; tmp >>= 1)
