@@ -32,7 +32,7 @@ namespace CyveZo.Nibelung.SMP
             var prand = CryptoToolbox.GetRandomNumber(3);
             // Byte 0 holds the address-type bits; 0x40 makes the top two bits 01, which marks a
             // resolvable private address.
-            prand[0] = 0x40;
+            prand[0] = (byte)((prand[0] & 0x3f) | 0x40);
 
             var hash = CryptoToolbox.Ah(irk, prand);
 
