@@ -82,10 +82,10 @@ namespace CyveZo.OperatingSystem.Dooku2.Controls
             int itemCountNeeded = WirelessConfiguration.DefaultBleTable.Length - bleAccessories.Count;
             if (itemCountNeeded > 0)
             {
-                // Each padding slot repeats the same instance, so a change to one placeholder
-                // shows up in all of them.
-                return bleAccessories.Concat(Enumerable.Repeat(
-                    new SimpleBleAccessory("", 0, new byte[46]), itemCountNeeded));
+                // Each padding slot gets its own instance, so a change to one placeholder
+                // does not show up in the others.
+                return bleAccessories.Concat(Enumerable.Range(0, itemCountNeeded).Select(
+                    _ => new SimpleBleAccessory("", 0, new byte[46]))).ToList();
             }
             return bleAccessories.Take(WirelessConfiguration.DefaultBleTable.Length);
         }

@@ -55,11 +55,11 @@ namespace CyveZo.Ratatosk.Platforms.OperatingSystem.Dooku1
             // changed. An entry of that type that is not a BleAccessory makes the cast null, and
             // Clone then throws.
             var sortedAccessories = accessories.Where(ac => ac.AccessoryType == AccessoryType.S_REMOTECONTROL).Select(ac => new { acc = ac, bleAc = ac as BleAccessory }).Select(a => a.bleAc.Clone() as BleAccessory).ToList();
-            // A positive diff pads the list with empty entries; otherwise the list is cut to the
-            // table length.
+            // A positive diff pads the list with empty entries, each its own instance; otherwise the
+            // list is cut to the table length.
             var diff = WirelessConfiguration.DefaultBleTable.Length - sortedAccessories.Count;
 
-            return diff > 0 ? sortedAccessories.Concat(Enumerable.Repeat(new BleAccessory(string.Empty, 0), diff)) : sortedAccessories.Take(WirelessConfiguration.DefaultBleTable.Length);
+            return diff > 0 ? sortedAccessories.Concat(Enumerable.Range(0, diff).Select(_ => new BleAccessory(string.Empty, 0))).ToList() : sortedAccessories.Take(WirelessConfiguration.DefaultBleTable.Length);
         }
 
         #endregion SortAndLimitBle
