@@ -321,7 +321,7 @@ namespace CyveZo.OperatingSystem.Dooku2.Controls
         {
             // Takes the data starting after the prefix. Its length must equal the latched length,
             // otherwise the read is rejected before pData is touched.
-            byte[] pBuffer = this.GetRange(this.itemCfg_layoutDataOffsetInBytes, this.Size);
+            byte[] pBuffer = this.GetRange(this.itemCfg_layoutDataOffsetInBytes, this.ItemCfg_LengthOfData);
 
             if (pBuffer.Length != this.ItemCfg_LengthOfData)
             {
@@ -339,6 +339,8 @@ namespace CyveZo.OperatingSystem.Dooku2.Controls
                 }
             }
 
+            this.pData = new byte[pBuffer.Length];
+            this.dataPtrSet = true;
             for (int i = 0; i < pBuffer.Length; i++)
             {
                 this.pData[i] = pBuffer[i];
@@ -368,6 +370,7 @@ namespace CyveZo.OperatingSystem.Dooku2.Controls
         {
             // Require this item to be added
             xml.Add(new XAttribute(XmlOffsetAttribute, this.ItemCfg_LayoutDataOffsetInBytes.ToString(CultureInfo.InvariantCulture)));
+            xml.Add(new XAttribute(XmlSwapBytesAttribute, this.ItemCfg_SwapBytesInWords.ToString(CultureInfo.InvariantCulture)));
             // The data is serialized from the unswapped copy, not from the laid-out bytes.
             xml.Add(new XAttribute(XmlCertificateDataAttribute, ArrayStringSerializer<byte>.ToString(this.CertificateData)));
         }

@@ -30,8 +30,8 @@ namespace CyveZo.Ratatosk.Platforms.OperatingSystem.Dooku1
         private const String XmlOffsetAttribute = "ItemCfg_LayoutDataOffsetInBytes";
 
         /// <summary>
-        /// Attribute names in the layout XML; ReadSpecific expects all three, but WriteSpecific
-        /// writes only the offset and the data.
+        /// Attribute names in the layout XML; WriteSpecific writes all three and ReadSpecific
+        /// expects them.
         /// </summary>
         private const String XmlSwapBytesAttribute = "ItemCfg_SwapBytesInWords";
 
@@ -336,9 +336,8 @@ namespace CyveZo.Ratatosk.Platforms.OperatingSystem.Dooku1
         /// </summary>
         public override void AfterRead()
         {
-            // Reads from the offset to the end of the item, so with a nonzero offset the buffer
-            // can come out shorter than the length and throw.
-            Byte[] buffer = base.GetRange(itemCfg_layoutDataOffsetInBytes, this.Size);
+            // Reads the certificate's length from the offset on.
+            Byte[] buffer = base.GetRange(itemCfg_layoutDataOffsetInBytes, ItemCfg_LengthOfData);
             if (buffer.Length != ItemCfg_LengthOfData)
                 throw new LayoutException("Length of layout item read from the HI (=" + buffer.Length + " bytes) does not match expected length (="
                                           + ItemCfg_LengthOfData + " bytes)");
@@ -351,8 +350,8 @@ namespace CyveZo.Ratatosk.Platforms.OperatingSystem.Dooku1
                     buffer.Swap(2 * i, 2 * i + 1);
             }
 
-            // Copies into the existing pData, which must already hold at least the buffer length;
-            // with the placeholder array this index goes out of range.
+            pData = new Byte[buffer.Length];
+            dataPtrSet = true;
             for (int i = 0; i < buffer.Length; i++)
                 pData[i] = buffer[i];
             base.AfterRead();
@@ -395,12 +394,14 @@ namespace CyveZo.Ratatosk.Platforms.OperatingSystem.Dooku1
         /// Currently writes
         /// <ul>
         /// <li><see cref="ItemCfg_LayoutDataOffsetInBytes"/></li>
+        /// <li><see cref="ItemCfg_SwapBytesInWords"/></li>
         /// <li><see cref="CertificateData"/></li>
         /// </ul>
         /// </summary>
         protected override void WriteSpecific(XElement xml)
         {
             xml.Add(new XAttribute(XmlOffsetAttribute, ItemCfg_LayoutDataOffsetInBytes.ToString(CultureInfo.InvariantCulture)));
+            xml.Add(new XAttribute(XmlSwapBytesAttribute, ItemCfg_SwapBytesInWords.ToString(CultureInfo.InvariantCulture)));
             xml.Add(new XAttribute(XmlCertificateDataAttribute, ArrayStringSerializer<Byte>.ToString(CertificateData)));
 
 
