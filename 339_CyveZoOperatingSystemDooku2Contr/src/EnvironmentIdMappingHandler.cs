@@ -15,6 +15,14 @@ namespace CyveZo.OperatingSystem.Dooku2.Controls
         protected string PlatformName { get; set; }
         protected Dictionary<string, long> Mapping { get; set; }
 
+        [ThreadStatic]
+        private static string pendingPlatformName;
+
+        protected EnvironmentIdMappingHandler()
+        {
+            PlatformName = pendingPlatformName;
+        }
+
         public virtual long CalculateLongId(string environmentName)
         {
             if (Mapping.ContainsKey(environmentName))
@@ -36,14 +44,22 @@ namespace CyveZo.OperatingSystem.Dooku2.Controls
         /// </summary>
         public static EnvironmentIdMappingHandler CreateHandler(string brand, string platformName = "")
         {
-            switch (brand)
+            pendingPlatformName = platformName;
+            try
             {
-                case "Obrirex":
-                    return new ObrirexEnvironmentHandler { PlatformName = platformName };
-                case "Fenvora":
-                    return new FenvoraEnvironmentHandler { PlatformName = platformName };
-                default:
-                    return new DefaultEnvironmentHandler { PlatformName = platformName };
+                switch (brand)
+                {
+                    case "Obrirex":
+                        return new ObrirexEnvironmentHandler { PlatformName = platformName };
+                    case "Fenvora":
+                        return new FenvoraEnvironmentHandler { PlatformName = platformName };
+                    default:
+                        return new DefaultEnvironmentHandler { PlatformName = platformName };
+                }
+            }
+            finally
+            {
+                pendingPlatformName = null;
             }
         }
 

@@ -16,6 +16,12 @@ namespace CyveZo.OperatingSystem.Dooku3.Controls
         protected string PlatformName { get; set; }
 
         protected Dictionary<string, long> Mapping { get; set; }
+
+        // The platform name is set before the subclass constructor calls SetMapping, which reads it.
+        protected EnvironmentIdMappingHandler(string platformName)
+        {
+            PlatformName = platformName;
+        }
         
         public virtual long CalculateLongId(string environmentName)
         {
@@ -36,14 +42,14 @@ namespace CyveZo.OperatingSystem.Dooku3.Controls
             switch (brand)
             {
                 case "Obrirex":
-                    return new ObrirexEnvironmentHandler {PlatformName = platformName};
+                    return new ObrirexEnvironmentHandler(platformName);
 
                 case "Fenvora":
-                    return new FenvoraEnvironmentHandler {PlatformName = platformName};
+                    return new FenvoraEnvironmentHandler(platformName);
 
                 default:
                     // Unknown brands fall back to the CyveZo mapping.
-                    return new DefaultEnvironmentHandler {PlatformName = platformName}; // default is brand=CyveZo to support SDK-brands
+                    return new DefaultEnvironmentHandler(platformName); // default is brand=CyveZo to support SDK-brands
             }
         }
 
@@ -84,7 +90,7 @@ namespace CyveZo.OperatingSystem.Dooku3.Controls
 
     internal sealed class ObrirexEnvironmentHandler : EnvironmentIdMappingHandler
     {
-        internal ObrirexEnvironmentHandler()
+        internal ObrirexEnvironmentHandler(string platformName) : base(platformName)
         {
             Brand = "Obrirex";
             SetMapping();
@@ -96,7 +102,7 @@ namespace CyveZo.OperatingSystem.Dooku3.Controls
     {
         private static readonly Logger Logger = LogManager.GetLogger("Ratatosk.EnvironmentIdMappingHandler");
 
-        internal FenvoraEnvironmentHandler()
+        internal FenvoraEnvironmentHandler(string platformName) : base(platformName)
         {
             Brand = "Fenvora";
             SetMapping();
@@ -126,7 +132,7 @@ namespace CyveZo.OperatingSystem.Dooku3.Controls
 
     internal sealed class DefaultEnvironmentHandler : EnvironmentIdMappingHandler
     {
-        internal DefaultEnvironmentHandler()
+        internal DefaultEnvironmentHandler(string platformName) : base(platformName)
         {
             Brand = "CyveZo";
             SetMapping();

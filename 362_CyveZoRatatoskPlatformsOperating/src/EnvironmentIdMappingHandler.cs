@@ -13,6 +13,12 @@ namespace CyveZo.Ratatosk.Platforms.OperatingSystem.Dooku1
 
     protected Dictionary<string, long> Mapping { get; set; }
 
+    // The platform name is set before the subclass constructor calls SetMapping, which reads it.
+    protected EnvironmentIdMappingHandler(string platformName)
+    {
+      PlatformName = platformName;
+    }
+
     public virtual long CalculateLongId(string environmentName)
     {
       if (Mapping.ContainsKey(environmentName))
@@ -35,13 +41,11 @@ namespace CyveZo.Ratatosk.Platforms.OperatingSystem.Dooku1
       switch (brand)
       {
         case "Obrirex":
-          // The object initializer runs after the constructor, so SetMapping inside the
-          // constructor still sees an empty PlatformName and only the brand-only key can match.
-          return new ObrirexEnvironmentHandler() { PlatformName = platformName };
+          return new ObrirexEnvironmentHandler(platformName);
         case "Fenvora":
-          return new FenvoraEnvironmentHandler() { PlatformName = platformName };
+          return new FenvoraEnvironmentHandler(platformName);
         default:
-          return new DefaultEnvironmentHandler() { PlatformName = platformName };
+          return new DefaultEnvironmentHandler(platformName);
       }
     }
 

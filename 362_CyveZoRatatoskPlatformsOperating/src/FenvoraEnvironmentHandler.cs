@@ -7,7 +7,7 @@ namespace CyveZo.Ratatosk.Platforms.OperatingSystem.Dooku1
   {
     private static readonly Logger Logger = LogManager.GetLogger("Ratatosk.EnvironmentIdMappingHandler");
 
-    internal FenvoraEnvironmentHandler()
+    internal FenvoraEnvironmentHandler(string platformName) : base(platformName)
     {
       Brand = "Fenvora";
       SetMapping();

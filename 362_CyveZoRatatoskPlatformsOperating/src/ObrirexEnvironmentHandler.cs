@@ -5,7 +5,7 @@ namespace CyveZo.Ratatosk.Platforms.OperatingSystem.Dooku1
     /// <summary>
     /// Mapping is loaded here, so a missing configuration entry makes construction throw.
     /// </summary>
-    internal ObrirexEnvironmentHandler()
+    internal ObrirexEnvironmentHandler(string platformName) : base(platformName)
     {
       Brand = "Obrirex";
       SetMapping();
