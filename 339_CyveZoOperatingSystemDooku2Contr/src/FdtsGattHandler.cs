@@ -86,6 +86,7 @@ namespace CyveZo.OperatingSystem.Dooku2.Controls
 			Dictionary<string, string> gattGattKeyValuePairs = new Dictionary<string, string>();
 
 			databaseLayoutItem.Read(channel);
+			staticGattDatabaseLayoutItem.Read(channel);
 
 			// Keys are looked up in the writable database first, then in the static one. A key
 			// found in neither maps to an empty string, and a duplicate key throws on Add.

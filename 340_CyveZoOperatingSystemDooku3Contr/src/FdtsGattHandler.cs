@@ -102,6 +102,7 @@ namespace CyveZo.OperatingSystem.Dooku3.Controls
             Dictionary<string, string> gattDictionaryKeyValues = new Dictionary<string, string>();
 
             gattDatabaseLayoutItem.Read(channel);
+            gattDatabaseStaticLayoutItem.Read(channel);
             foreach (var gattkey in gattGattKeys)
             {
                 // Every requested key appears in the result; the value is empty when neither
@@ -115,8 +116,7 @@ namespace CyveZo.OperatingSystem.Dooku3.Controls
                 }
                 else
                 {
-                    // Falls back to the static database without reading it from the device, so its
-                    // in-memory values are returned as they are.
+                    // Falls back to the static database, read from the device above.
                     gattDatabaseLayoutItemEntry = gattDatabaseStaticLayoutItem.Entries.FirstOrDefault(p => p.Name.Equals(gattkey));
                     if (gattDatabaseLayoutItemEntry != null)
                     {

@@ -94,9 +94,9 @@ namespace CyveZo.Ratatosk.Platforms.OperatingSystem.Dooku1
 
       // Read the gattdatabase
       layoutItem1.Read(channel);
+      layoutItem2.Read(channel);
       // Each requested key gets an entry in the result, an empty string if neither layout has it.
-      // The static layout is never read here, so its values come from whatever is already held in
-      // it. Duplicate keys in the list make Add throw.
+      // Duplicate keys in the list make Add throw.
       foreach (string gattlayoutitem in gattGattKeys)
       {
         string str = "";
