@@ -489,8 +489,8 @@ namespace CyveZo.OperatingSystem.Dooku2.Controls
 				foreach (var page in _fittingBlock.Pages.Where(p => !p.IsReadOnly))
 				{
 					// Page offsets are in bytes and RAM addresses in 16-bit words, hence the
-					// halving; e.g. offset 40 and size 8 address word DataAddress + 20 - 4.
-					var memory = MemoryBlock.CreateFromData(_memorySpace, DataAddress + page.Offset/2 - page.PageSize/2,
+					// halving; e.g. offset 40 addresses word DataAddress + 20.
+					var memory = MemoryBlock.CreateFromData(_memorySpace, DataAddress + page.Offset/2,
 						page.PageData);
 
 					memory.Write(channel);

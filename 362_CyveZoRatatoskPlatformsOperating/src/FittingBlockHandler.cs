@@ -347,9 +347,8 @@ namespace CyveZo.Ratatosk.Platforms.OperatingSystem.Dooku1
                 
                 foreach (var page in _fittingBlock.Pages.Where(p => !p.IsReadOnly))
                 {
-                    // The address is in words. Offset and size are both halved, and one page size
-                    // is subtracted, so the page offset marks the end of the page.
-                    var block = MemoryBlock.CreateFromData(_memorySpace, DataAddress + page.Offset / 2 - page.PageSize / 2, page.PageData);
+                    // The address is in words, so the page's byte offset is halved.
+                    var block = MemoryBlock.CreateFromData(_memorySpace, DataAddress + page.Offset / 2, page.PageData);
 
                     block.Write(channel);
                 }

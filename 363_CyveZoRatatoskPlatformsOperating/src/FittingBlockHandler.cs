@@ -557,9 +557,9 @@ namespace CyveZo.Ratatosk.Platforms.OperatingSystem.Palpatine6
             {
                 foreach (var page in this.fittingBlock.Pages.Where(p => !p.IsReadOnly))
                 {
-                    // Each writable page is placed at the RAM base plus (offset - page size) / 2
-                    // words, with offset and size given in bytes.
-                    MemoryBlock.CreateFromData(this.memorySpace, this.DataAddress + (page.Offset / 2) - (page.PageSize / 2), page.PageData).Write(channel);
+                    // Each writable page is placed at the RAM base plus offset / 2 words, with the
+                    // offset given in bytes.
+                    MemoryBlock.CreateFromData(this.memorySpace, this.DataAddress + (page.Offset / 2), page.PageData).Write(channel);
                 }
             }
         }
