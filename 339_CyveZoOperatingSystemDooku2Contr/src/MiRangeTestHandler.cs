@@ -297,6 +297,11 @@ namespace CyveZo.OperatingSystem.Dooku2.Controls
                         }
                     }
                 }
+
+                if ((hybridCertificate.RndFeatures & rd_rpt_flag) == 0)
+                {
+                    throw new FileNotFoundException(string.Format("Could not find an R&D certificate with the RPT flag set for Device ID {0}. Looking for the filename {1} at locations {2}.", deviceIdStr, filename, string.Join(",", pathPossibilities)));
+                }
             }
         }
 
