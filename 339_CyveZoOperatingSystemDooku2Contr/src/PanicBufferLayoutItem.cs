@@ -99,7 +99,7 @@ namespace CyveZo.OperatingSystem.Dooku2.Controls {
                                 // two more, so the rest divided by two is the timestamp count.
                                 int numberOfTimeStamps = (Length - 11) >> 1; // How many entries we could fit / 2
                                 uint pre = start;
-                                i += 2;
+                                i++;
                                 // The loop starts at 1, so it prints one fewer entry than
                                 // numberOfTimeStamps.
                                 for (int j = 1; j < numberOfTimeStamps; j++) {
