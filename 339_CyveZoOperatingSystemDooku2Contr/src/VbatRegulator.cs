@@ -62,8 +62,8 @@ namespace CyveZo.OperatingSystem.Dooku2.Controls
             // round(2048/26) = 79. The result is (79<<8)+26 = 20250.
             var decayPart = Convert.ToInt16(Math.Round(2048 / releasePart));
             var asInt = Convert.ToInt16(releasePart);
-            // Convert.ToInt16 throws OverflowException when the packed value exceeds 32767.
-            var value = Convert.ToInt16((decayPart << 8) + asInt);
+            // The packed value is kept as an unsigned 2-byte value (up to 65535).
+            var value = Convert.ToUInt16((decayPart << 8) + asInt);
             return mySetter(value, DspLimiterName);
         }
 
@@ -77,7 +77,7 @@ namespace CyveZo.OperatingSystem.Dooku2.Controls
             // existing entry and never adds one.
             if (!hardwareInitDataItem.HardwareConfiguration.ContainsKey(key))
                 throw new BlackboardException($"Property {key} wasn't found in LayoutItem {HardwareInitDataItemName} (HardwareConfiguration-section)");
-            hardwareInitDataItem.HardwareConfiguration[key] = Convert.ToInt16(value);
+            hardwareInitDataItem.HardwareConfiguration[key] = unchecked((short)value);
             // Saves to the device immediately on every change.
             hardwareInitDataItem.SaveConfigurableProperties<HardwareInitDataItem>(Blackboard.Program.HearingInstrument.GetId());
             return value;
