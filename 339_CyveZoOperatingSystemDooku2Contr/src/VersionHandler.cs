@@ -188,10 +188,11 @@ namespace CyveZo.OperatingSystem.Dooku2.Controls
                 gattDatabaseItem = (GattDatabaseWithNoBackupItem)Blackboard.LayoutItems[GattDatabaseStaticName];
                 var firmwareEntry = gattDatabaseItem.Entries.SingleOrDefault(p => p.Name.Equals(GattFirmwareVersionName));
                 if (firmwareEntry == null) throw new GattException($"Unable to find entry name {GattFirmwareVersionName}");
-                // VersionNumber runs ReadVersion, but the cache is already filled, so it formats
-                // the current fields. The configuration field is assigned by the caller only after
-                // this method returns.
-                firmwareEntry.Value = VersionNumber;
+                // The string is formatted from the configuration version being written, because
+                // the configuration field is assigned by the caller only after this method returns.
+                firmwareEntry.Value = string.Format("D2{0:D2}{1:D2}C{2:D2}{3:D2}",
+                    _firmwareVersion.Major, _firmwareVersion.Minor,
+                    configurationVersion.Major, configurationVersion.Minor);
             }
             catch (Exception gex)
             {
