@@ -520,7 +520,7 @@ namespace CyveZo.OperatingSystem.Dooku2.Controls
                 bleAccessories = CreateCleanBleTable();
             }
 
-            return proximityAccessories.Cast<Accessory>().Concat(bleAccessories);
+            return (proximityAccessories ?? CreateCleanProximityTable()).Cast<Accessory>().Concat(bleAccessories);
         }
 
         public void PutProximityAccessoriesIntoRam(Channel channel, IEnumerable<Accessory> accessories)

@@ -772,7 +772,7 @@ namespace CyveZo.OperatingSystem.Dooku3.Controls
             var table = Blackboard.Properties["PairingTable"].Value as Accessory[];
             if (table == null) throw new ArgumentNullException("PairingTable must not be null");
             var bleTable = table.OfType<Ble2Accessory>();
-            return proximityTable.Cast<Accessory>().Concat(bleTable);
+            return (proximityTable ?? CreateCleanProximityTable()).Cast<Accessory>().Concat(bleTable);
         }
 
         public void PutProximityAccessoriesIntoRam(Channel channel, IEnumerable<Accessory> accessories)

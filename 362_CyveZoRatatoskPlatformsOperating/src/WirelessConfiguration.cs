@@ -421,7 +421,7 @@ namespace CyveZo.Ratatosk.Platforms.OperatingSystem.Dooku1
             var tmpBlePairingtable = Blackboard.Properties["PairingTable"].Value as Accessory[];
             var blePairingtable = (tmpBlePairingtable != null) ? tmpBlePairingtable.OfType<BleAccessory>() : CreateCleanBleTable();
 
-            return proximitytable.Cast<Accessory>().Concat(blePairingtable);
+            return (proximitytable ?? CreateCleanProximityTable()).Cast<Accessory>().Concat(blePairingtable);
         }
         #endregion
 
