@@ -301,7 +301,7 @@ namespace CyveZo.OperatingSystem.Dooku3.Controls
         /// </summary>    
         public override void AfterRead()
         {
-            var query = GetRange(itemCfg_layoutDataOffsetInBytes, Size);
+            var query = GetRange(itemCfg_layoutDataOffsetInBytes, Size - itemCfg_layoutDataOffsetInBytes);
 
             if (query.Length != ItemCfg_LengthOfData)
             {
@@ -315,6 +315,12 @@ namespace CyveZo.OperatingSystem.Dooku3.Controls
                     query.Swap(2 * i, 2 * i + 1);
                 }
             }
+
+            if (this.pData.Length != query.Length)
+            {
+                this.pData = new byte[query.Length];
+            }
+            dataPtrSet = true;
 
             for (int i = 0; i < query.Length; i++)
             {
