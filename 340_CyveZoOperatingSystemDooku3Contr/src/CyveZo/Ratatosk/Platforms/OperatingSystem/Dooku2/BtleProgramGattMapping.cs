@@ -452,6 +452,13 @@ namespace CyveZo.Ratatosk.Platforms.OperatingSystem.Dooku2
                 return PresetCategory.Unknown;
             }
 
+            // The configured DAI preset number maps to its own GATT slot; 0 or less means no DAI
+            // preset.
+            if (os_DaiPresetNumber > 0 && presetNumber == os_DaiPresetNumber)
+            {
+                return PresetCategory.DaiPreset;
+            }
+
             // Normal presets fill 0 to maximumNumberOfNormalPresets − 1. The special presets
             // follow straight after, in fixed order.
             if (presetNumber < maximumNumberOfNormalPresets)
