@@ -24,7 +24,7 @@ namespace CyveZo.OperatingSystem.Dooku3.Controls.Diagnostic {
             uint calledFromAddr = 0;
             uint interruptAddr = 0;
             uint spOffset = 0;
-            int interruptMaxSpOffset = 0;
+            int interruptMaxSpOffset = -1;
             int blockingInterruptMaxSpOffset = 0;
             bool nextIsCCR = false;
             var sb = new StringBuilder();
@@ -44,7 +44,7 @@ namespace CyveZo.OperatingSystem.Dooku3.Controls.Diagnostic {
                 if (followingSp) {
                     // Words still inside the current frame are labelled by offset from its start,
                     // counting up to the frame size minus one.
-                    if (spOffset < interruptMaxSpOffset) {
+                    if (spOffset <= interruptMaxSpOffset) {
                         sp = " sp + 0x" + spOffset.ToString("x2");
                         spOffset++;
                     } else if (nextIsCCR) {
