@@ -15,7 +15,8 @@ namespace CyveZo.OperatingSystem.Dooku3.Controls.Diagnostic {
             // Directory.GetDirectories does not match a parent step, so ".." is joined onto the
             // path directly.
             if (dir == "..") {
-                return ExpandDirs(Path.Combine(startDir, dir), remainingSubDirs);
+                var parentDir = Path.Combine(startDir, dir);
+                return remainingSubDirs.Length > 0 ? ExpandDirs(parentDir, remainingSubDirs) : new[] { parentDir };
             }
             var dirs = Directory.GetDirectories(startDir, dir);
             var result = new List<string>();
