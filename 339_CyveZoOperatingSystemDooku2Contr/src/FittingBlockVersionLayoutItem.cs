@@ -29,9 +29,8 @@ namespace CyveZo.OperatingSystem.Dooku2.Controls
         private const int SizeFdiVersion = 2;
 
         /// <summary>
-        /// Ten bytes of fields fill a fourteen-byte record. ReadFittingBlockVersion and AfterRead
-        /// compare the leading header word and Size against this value to tell a current record
-        /// from a legacy one.
+        /// Ten bytes of fields fill a fourteen-byte record. AfterRead compares Size against this
+        /// value to tell a current record from a legacy one.
         /// </summary>
         private const short SizeLayoutItem = 14;
 
@@ -110,15 +109,16 @@ namespace CyveZo.OperatingSystem.Dooku2.Controls
         }
 
         /// <summary>
-        /// Only the first two bytes are read first. If they do not equal 14 (the record size), the
-        /// record is treated as legacy and the fixed defaults are used without a full read.
+        /// Only the first two bytes, the structure version, are read first. If they do not hold
+        /// structure version 1, the record is treated as legacy and the fixed defaults are used
+        /// without a full read.
         /// </summary>
         public override Version ReadFittingBlockVersion(Channel channel)
         {
             var header = new byte[SizeStructureVersion];
             channel.Read("Nvram", StartAddress, header);
 
-            if (BitConverter.ToInt16(header, 0) != SizeLayoutItem)
+            if (BitConverter.ToInt16(header, 0) != SupportedStructureVersion)
                 ApplyLegacyVersion();
             else
                 Read(channel);

@@ -112,14 +112,14 @@ namespace CyveZo.OperatingSystem.Dooku3.Controls
         /// <returns></returns>
         public override Version ReadFittingBlockVersion(Channel channel)
         {
-            // Only the first two bytes are read here, and they are taken as a little-endian length
-            // word, not as the structure version.
+            // Only the first two bytes are read here, and they are taken as the little-endian
+            // structure version word.
             var readBufferData = new byte[2];
             channel.Read("Nvram", StartAddress, readBufferData);
-            short layoutItemLength = BitConverter.ToInt16(readBufferData, 0);
+            short structureVersion = BitConverter.ToInt16(readBufferData, 0);
 
             //NEW_Structure_Version
-            if (layoutItemLength != SizeLayoutItem)
+            if (structureVersion != 1)
             {
                 _structureVersion = 1;
                 _tdiMajorVersion = 4;
@@ -129,8 +129,8 @@ namespace CyveZo.OperatingSystem.Dooku3.Controls
                 return new Version(TdiMajorVersion, TdiMinorVersion, CdiVersion, FdiVersion);
             }
 
-            // The full read only happens after the length matches, so AfterRead then parses a
-            // 14-byte item.
+            // The full read only happens after the structure version matches, so AfterRead then
+            // parses a 14-byte item.
             Read(channel);
 
             return new Version(TdiMajorVersion, TdiMinorVersion, CdiVersion, FdiVersion);
