@@ -240,7 +240,7 @@ namespace CyveZo.OperatingSystem.Dooku3.Controls
         uint VarSymToUint(VariableSymbol varSym)
         {
             var tempHighLow = (short[])varSym.Value;
-            return (uint)(tempHighLow[0] | tempHighLow[1] << 16);
+            return (uint)((ushort)tempHighLow[0] | tempHighLow[1] << 16);
         }
 
         string GetDevIdString(Channel channel)
@@ -335,6 +335,8 @@ namespace CyveZo.OperatingSystem.Dooku3.Controls
                         }
                     }
                 }
+
+                throw new FileNotFoundException($"Could not find an R&D certificate with the RPT flag set for Device ID {deviceIdStr}. Looking for the filenames {string.Join(",", namedFiles)} at locations {string.Join(",", paths)}.");
             }
         }
 
