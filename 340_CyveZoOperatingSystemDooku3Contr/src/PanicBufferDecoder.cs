@@ -1346,7 +1346,7 @@ namespace CyveZo.OperatingSystem.Dooku3.Controls
             Footer.AppendLine( string.Format( "Bytes left in panic buffer: {0}", (panicLength - sectionStartIndex)*2 ));
             // The space after the last section should be erased flash, 0xFFFF. The first other
             // word is reported as stray data.
-            for (int i = sectionStartIndex; i < panicLength; i++)
+            for (int i = sectionStartIndex; i < panicLength && i < panicBuffer.Length; i++)
             {
                 if (panicBuffer[i] != 0xffff) // If we come up to the last 0xffff value that will be all fine
                 {

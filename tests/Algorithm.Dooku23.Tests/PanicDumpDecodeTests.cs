@@ -1,4 +1,5 @@
 using System.IO;
+using System.Linq;
 using CyveZo.OperatingSystem.Dooku3.Controls;
 using CyveZo.OperatingSystem.Dooku3.Controls.Diagnostic;
 using Xunit;
@@ -83,6 +84,18 @@ namespace Algorithm.Dooku23.Tests
             Assert.Contains("Panic ID: [0500]", panic);
             Assert.Contains("Panic from assert", panic);
             Assert.Contains("Total number of panics: 1", decoder.ToString());
+        }
+
+        [Fact]
+        public void PanicBufferShorterThan2048WordsDecodes()
+        {
+            // 1024 words of erased flash with the same PANIC section at word 10.
+            var words = Enumerable.Repeat((ushort)0xFFFF, 1024).ToArray();
+            new ushort[] { 4, 8, 1, 0x0500 }.CopyTo(words, 10);
+            var bytes = new byte[words.Length * 2];
+            System.Buffer.BlockCopy(words, 0, bytes, 0, bytes.Length);
+
+            Assert.Contains("Panic ID: [0500]", Assert.Single(new PanicBufferDecoder(bytes).Panics));
         }
     }
 }
