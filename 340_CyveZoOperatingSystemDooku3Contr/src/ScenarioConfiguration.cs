@@ -112,7 +112,7 @@ namespace CyveZo.OperatingSystem.Dooku3.Controls
     [HiddenAttribute]
     public string GetDfuCertificateItemName(Scenario scenarios)
     {
-      return GetCertificateNameFromScenario(scenarios, "CertificateLayoutname");
+      return GetCertificateNameFromScenario(scenarios, "DfuCertificateLayoutname");
     }
 
     [HiddenAttribute]
