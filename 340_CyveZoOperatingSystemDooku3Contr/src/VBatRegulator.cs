@@ -44,8 +44,8 @@ namespace CyveZo.OperatingSystem.Dooku3.Controls
 			var dspLimiterDivint = Convert.ToInt16(Math.Round(2048d/dspLimiterDiv));
 			var dspLimiterThrInt = Convert.ToInt16(dspLimiterDiv);
 			// High byte holds the divider and low byte the threshold: (79<<8)+26 = 20250. Values
-			// that push past Int16 range make Convert throw OverflowException.
-			var dspLimiter = Convert.ToInt16((dspLimiterDivint << 8) + dspLimiterThrInt);
+			// above 127 in the high byte are kept as the same 16-bit pattern.
+			var dspLimiter = unchecked((short)((dspLimiterDivint << 8) + dspLimiterThrInt));
 			return mySetter(dspLimiter, DspLimiterName);
 		}
 

@@ -21,5 +21,14 @@ namespace Algorithm.Dooku23.Tests
             Assert.Equal(written.Checksum, read.Checksum);
             Assert.Throws<ArgumentOutOfRangeException>(() => read.BatteryVariantId = 7);
         }
+
+        [Fact]
+        public void VBatLimiterAtItsMinimumIsPackedIntoTwoBytes()
+        {
+            // 950 mV: release round(50 * 0.232) = 12 in the low byte, decay round(2048 / 12) = 171 in the high byte.
+            Func<int, string, int?> setter = (value, key) => value;
+            Assert.Equal(0xAB0C, (ushort)new VBatRegulator().TriggerCommandLimiterCalc(950, setter));
+            Assert.Equal(0xAB0C, (ushort)new CyveZo.OperatingSystem.Dooku3.Controls.VBatRegulator().TriggerCommandLimiterCalc(950, setter));
+        }
     }
 }
