@@ -905,7 +905,7 @@ namespace CyveZo.OperatingSystem.Dooku3.Controls
                             catch (Exception e)
                             {
                                 LogTrace(
-                                    $"Side: {bleCurrentSide} => Deleting BleBond with PublicAddress={BitConverter.ToString(bleShadowAccessory[0].PublicAddress)} and Id={idOld} failed ({e.InnerException.Message})");
+                                    $"Side: {bleCurrentSide} => Deleting BleBond with PublicAddress={BitConverter.ToString(bleShadowAccessory[0].PublicAddress)} and Id={idOld} failed ({(e.InnerException ?? e).Message})");
 
                                 nextPairingTable.Add(bleAcc.Clone() as Ble2Accessory);
                             }
@@ -999,7 +999,7 @@ namespace CyveZo.OperatingSystem.Dooku3.Controls
                             }
                             catch (Exception ex)
                             {
-                                LogTrace($"Side: {bleCurrentSide} => ERROR: Updating BleBond with PublicAddress={BitConverter.ToString(bleShadowAccessory[0].PublicAddress)}, Id={bleShadowAccessory[0].Id} and IsAutomaticStreamingEnabled={bleAcc.IsAutomaticStreamingEnabled} (param={param})  failed ({ex.InnerException.Message})");
+                                LogTrace($"Side: {bleCurrentSide} => ERROR: Updating BleBond with PublicAddress={BitConverter.ToString(bleShadowAccessory[0].PublicAddress)}, Id={bleShadowAccessory[0].Id} and IsAutomaticStreamingEnabled={bleAcc.IsAutomaticStreamingEnabled} (param={param})  failed ({(ex.InnerException ?? ex).Message})");
                             }
                         }
                     }
