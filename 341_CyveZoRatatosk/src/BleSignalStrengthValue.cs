@@ -86,7 +86,7 @@ namespace CyveZo.Ratatosk
 
         public override int GetHashCode()
         {
-            return Rssi.GetHashCode();
+            return GetNormalizedSignalStrength().GetHashCode();
         }
 
         public override string ToString()

@@ -98,14 +98,7 @@ namespace CyveZo.Ratatosk.Communication
 
         public override int GetHashCode()
         {
-            unchecked
-            {
-                // Folds in the base hash, so equal values only hash alike if the base hash depends
-                // on shared state.
-                var hashCode = base.GetHashCode();
-                hashCode = (hashCode * 397) ^ (int)SignalStrength;
-                return hashCode;
-            }
+            return SignalStrength.GetHashCode();
         }
     }
 }
