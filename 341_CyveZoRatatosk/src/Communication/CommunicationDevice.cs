@@ -241,7 +241,7 @@ namespace CyveZo.Ratatosk.Communication
         {
             get
             {
-                return Enumerator.IsConformant;
+                return Enumerator != null && Enumerator.IsConformant;
             }
         }
 
