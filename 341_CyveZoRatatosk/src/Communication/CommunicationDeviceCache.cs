@@ -290,14 +290,20 @@ namespace CyveZo.Ratatosk.Communication
                 if (!communicationDevice.AvailableChannelSides.Contains(channelId.Side))
                 {
                     // Only a device created by this call is removed from the cache again. A device
-                    // that was already cached stays for its other users. The removed device is not
-                    // closed or disposed here.
+                    // that was already cached stays for its other users. The removed device is
+                    // closed and disposed here.
                     if (isNewDevice)
                     {
                         lock (CacheLock)
                         {
                             Devices.Remove(communicationDevice.CommunicationDeviceId);
                         }
+                        try
+                        {
+                            communicationDevice.Close();
+                        }
+                        catch { }
+                        communicationDevice.Dispose();
                     }
 
                     throw new CommunicationTypeException(string.Format("No such side: {0}", channelId.Side));
