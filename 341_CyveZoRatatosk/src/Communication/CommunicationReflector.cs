@@ -93,9 +93,8 @@ namespace CyveZo.Ratatosk.Communication
 
                 if (communicationAssemblies == null)
                     communicationAssemblies = "CyveZo.Ratatosk.Platforms";
-                // Distinct compares untrimmed names, so " A" and "A" are both loaded; trimming
-                // happens only at load time.
-                foreach (var assemblyName in communicationAssemblies.Split(',').Concat(_additionalAssembliesForReflectionScan).Distinct())
+                // Names are trimmed before Distinct, so " A" and "A" are loaded only once.
+                foreach (var assemblyName in communicationAssemblies.Split(',').Concat(_additionalAssembliesForReflectionScan).Select(n => n.Trim()).Distinct())
                 {
                     // Missing, unloadable or bad-image assemblies are skipped with a warning; any
                     // other load failure aborts the whole scan.
@@ -215,7 +214,10 @@ namespace CyveZo.Ratatosk.Communication
                 DetectDevices();
 
             // Matching is by device name only, against whatever the last detection found.
-            if (!ids.Values.Any(cdid => cdid.Matches(channelId.DeviceId.DeviceName)))
+            bool known;
+            lock (ids)
+                known = ids.Values.Any(cdid => cdid.Matches(channelId.DeviceId.DeviceName));
+            if (!known)
                 throw new UnknownCommunicationDeviceException(Properties.Resources.UnknownCommunicationDevice,
                                                               channelId.DeviceId.DeviceName, "channelId");
 
@@ -552,7 +554,7 @@ namespace CyveZo.Ratatosk.Communication
                         if (enumerators.Count == 0)
                             Rescan();
 
-                        ids.Clear();
+                        var detected = new Dictionary<string, CommunicationDeviceId>();
 
                         foreach (var e in enumerators)
                         {
@@ -564,11 +566,18 @@ namespace CyveZo.Ratatosk.Communication
                                     e.EnumerateDevices();
                                     foreach (var i in e.DeviceIds)
                                     {
-                                        ids.Add(i.Name, i);
+                                        detected.Add(i.Name, i);
                                     }
                                 }
                             }
                             catch { }
+                        }
+
+                        lock (ids)
+                        {
+                            ids.Clear();
+                            foreach (var pair in detected)
+                                ids.Add(pair.Key, pair.Value);
                         }
 
                         // Returns the live dictionary, not a copy; a later detection clears and
