@@ -137,8 +137,8 @@ namespace CyveZo.Ratatosk.Communication
 
         private static string GetDescription(Enum value)
         {
-            // For a value with no named field, GetField returns null and the call below throws.
-            var attributes = value.GetType().GetField(value.ToString()).GetCustomAttribute<DescriptionAttribute>();
+            // For a value with no named field, GetField returns null and so does this method.
+            var attributes = value.GetType().GetField(value.ToString())?.GetCustomAttribute<DescriptionAttribute>();
             return attributes?.Description;
         }
     }
