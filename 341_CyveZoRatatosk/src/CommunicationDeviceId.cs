@@ -183,9 +183,9 @@ namespace CyveZo.Ratatosk
 
         public override int GetHashCode()
         {
-            // Hashes Name although Equals prefers DevicePath when both sides have one, so two ids
-            // with equal paths but different names can be equal yet hash differently.
-            return Name.GetHashCode();
+            // Equals can match ids by DevicePath or by Name, so neither alone gives equal hashes
+            // for all equal ids; a constant keeps every pair of equal ids in the same bucket.
+            return 0;
         }
 
         public override string ToString()
