@@ -7,11 +7,11 @@ namespace CyveZo.Ratatosk
 	{
 		public virtual IReadOnlyDictionary<string, string> GetDisplayProperties()
 		{
-			// Lists every public property by name; a property whose value is null throws here.
+			// Lists every public property by name; a property whose value is null shows as empty.
 			return GetType().
 						GetProperties().ToDictionary(
 						p => p.Name,
-						p => p.GetValue(this).ToString());
+						p => p.GetValue(this)?.ToString() ?? string.Empty);
 		}
 
 		public override string ToString()
