@@ -282,7 +282,7 @@ namespace CyveZo.Ratatosk
             var addressSize = address.Count*8;
             for (var i = 0; i < addressSize; i++)
             {
-                var bit = (address[i/8] & BitPattern[i%8]);
+                var bit = (address[i/8] & BitPattern[i%8]) != 0 ? 1 : 0;
                 if (bit == 0)
                     nZeroes++;
 
