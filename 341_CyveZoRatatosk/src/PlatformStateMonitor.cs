@@ -80,11 +80,10 @@ namespace CyveZo.Ratatosk
 
                 this.monitorInterval = value;
 
-                if (this.timer != null)
+                if (this.timer != null && !this.isStopped)
                 {
                     // A due time of 0 makes the next poll happen at once and then repeat at the
-                    // new interval. This happens even while monitoring is stopped, because the
-                    // timer still exists.
+                    // new interval. This happens only while monitoring is running.
                     this.timer.Change(0, this.monitorInterval);
                 }
             }
@@ -250,9 +249,11 @@ namespace CyveZo.Ratatosk
 
             try
             {
-                // Re-arms the timer even if StopAllMonitors ran during the check, which resumes
-                // polling after a stop.
-                this.timer.Change(this.monitorInterval, this.monitorInterval);
+                // Re-arms the timer unless StopAllMonitors ran during the check.
+                if (!this.isStopped)
+                {
+                    this.timer.Change(this.monitorInterval, this.monitorInterval);
+                }
             }
             catch (ObjectDisposedException)
             {
