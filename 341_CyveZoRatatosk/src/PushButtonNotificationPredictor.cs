@@ -124,7 +124,7 @@ namespace CyveZo.Ratatosk
                     PushButtonNotificationPredictor.Logger.Trace($"ButtonPress is predicted: ButtonPressTime={this.ButtonPressTime}, PushToDetectCounter={this.PushToDetectCounter}, ActualValue={counter}");
                 }
 
-                this.UpdateButtonPressTime(counter);
+                this.UpdateButtonPressTime(dateTime, counter);
                 return true;
             }
 
@@ -146,7 +146,7 @@ namespace CyveZo.Ratatosk
                         PushButtonNotificationPredictor.Logger.Trace($"ButtonPress is predicted: ButtonPressTime={this.ButtonPressTime}, ExpectedValue={expectedCounter}, ActualValue={counter}");
                     }
 
-                    this.UpdateButtonPressTime(counter);
+                    this.UpdateButtonPressTime(dateTime, counter);
                     return true;
                 }
             }
@@ -158,14 +158,14 @@ namespace CyveZo.Ratatosk
         /// Updates the button press time assuming this new recieved actual counter value is the initial value counted after the button has been depressed and then pressed again.
         /// From the counter values we can know the total time button was held, but we do not know the exact time it was pressed for the first time. So the best we can do is to guess...
         /// </summary>
+        /// <param name="dateTime">The estimated time of message arrival.</param>
         /// <param name="counter">The counter.</param>
-        private void UpdateButtonPressTime(int counter)
+        private void UpdateButtonPressTime(DateTime dateTime, int counter)
         {
             this.PushToDetectCounter = counter;
-            // Counts backwards from now by (150 - counter) × 400 ms. For example, a counter of 148
-            // puts the press 800 ms ago. This uses DateTime.Now, not the dateTime that was passed
-            // in.
-            this.ButtonPressTime = DateTime.Now.AddMilliseconds((counter - PushButtonMaxCounter) * MillisecondsPerCounterValue);
+            // Counts backwards from dateTime by (150 - counter) × 400 ms. For example, a counter of 148
+            // puts the press 800 ms before dateTime.
+            this.ButtonPressTime = dateTime.AddMilliseconds((counter - PushButtonMaxCounter) * MillisecondsPerCounterValue);
         }
     }
 }
