@@ -65,9 +65,13 @@ namespace CyveZo.Ratatosk.Communication.Advertisement.Readers
             }
             finally
             {
-                // Handlers are removed once connecting is done, on every path, so they cover the
-                // connect phase only and never stay on the device.
-                UnsubscribeBleEventHandlers(device);
+                // Handlers are removed when connecting did not leave the device connected; on a
+                // connection they stay so they also cover the data transfer, and OnDisconnect
+                // removes them when the connection ends.
+                if (device.State != DeviceState.Connected)
+                {
+                    UnsubscribeBleEventHandlers(device);
+                }
             }
 
         }
@@ -115,6 +119,11 @@ namespace CyveZo.Ratatosk.Communication.Advertisement.Readers
         /// <param name="e"></param>
         private static void OnDisconnect(object sender, DisconnectedEventArgs e)
         {
+            if (sender is IBleDevice bleDevice)
+            {
+                UnsubscribeBleEventHandlers(bleDevice);
+            }
+
             // Only disconnects that the local side did not start are logged; planned ones stay
             // quiet.
             if (!e.TerminatedByLocalHost)

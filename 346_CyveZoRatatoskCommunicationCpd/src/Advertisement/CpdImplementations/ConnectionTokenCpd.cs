@@ -97,8 +97,8 @@ namespace CyveZo.Ratatosk.Communication.Cpd.Advertisement.CpdImplementations
                     // Make sure we only attach the event handlers when connecting
                     try
                     {
-                        // Handlers live only for the connect call, so update requests are refused
-                        // during connection setup and not afterwards.
+                        // Handlers stay while the connection lasts, so update requests are refused
+                        // during the data transfer too; OnDisconnect removes them.
                         SetupBleEventHandlers(device);
 
                         // Intervals are in 1.25 ms units: high priority 10..20 is 12.5..25 ms, low
@@ -107,7 +107,10 @@ namespace CyveZo.Ratatosk.Communication.Cpd.Advertisement.CpdImplementations
                     }
                     finally
                     {
-                        UnsubscribeBleEventHandlers(device);
+                        if (!device.IsConnected)
+                        {
+                            UnsubscribeBleEventHandlers(device);
+                        }
                     }
 
                     Logger.Trace($"Device {device.Address} connected: {device.IsConnected}.");
@@ -170,6 +173,11 @@ namespace CyveZo.Ratatosk.Communication.Cpd.Advertisement.CpdImplementations
         /// </summary>
         private static void OnDisconnect(object sender, DisconnectEventArgs e)
         {
+            if (sender is IBleDevice device)
+            {
+                UnsubscribeBleEventHandlers(device);
+            }
+
             if (!e.TerminatedByLocalHost)
             {
                 Logger.Warn($"Device {e.Address} connection terminated unexpectedly. Reason: {e.ReasonText} (0x{e.Reason:X})");
