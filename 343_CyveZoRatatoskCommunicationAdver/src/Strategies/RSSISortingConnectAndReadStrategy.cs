@@ -273,8 +273,11 @@ namespace CyveZo.Ratatosk.Communication.Advertisement.Strategies
 
                 // A result that is NotConnectible and unread after the time runs out still counts
                 // as completed, because only null counts as failure.
-                nodeInfo.State = connectAndReadCompleted ? NodeState.ConnectAndReadCompleted : NodeState.ConnectAndReadFailed;
-                nodeInfo.ResetNoConnectionRetries();
+                if (connectAndReadCompleted)
+                {
+                    nodeInfo.State = NodeState.ConnectAndReadCompleted;
+                    nodeInfo.ResetNoConnectionRetries();
+                }
                 nodeInfo.HaveDoneConnectAndRead = connectAndReadCompleted;
                 nodeInfo.AdvertisementNode = advertisementNode;
 
@@ -428,6 +431,7 @@ namespace CyveZo.Ratatosk.Communication.Advertisement.Strategies
             var advertisementNode = _host.TryCreateAdvertisementNode(nodeInfo.AdvertisementResult, isKnownNode: false);
             if (advertisementNode == null)
             {
+                nodeInfo.State = NodeState.ConnectAndReadFailed;
                 return;
             }
 #pragma warning disable 4014

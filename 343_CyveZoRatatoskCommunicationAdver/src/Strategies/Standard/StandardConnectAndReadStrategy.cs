@@ -290,6 +290,7 @@ namespace CyveZo.Ratatosk.Communication.Advertisement.Strategies.Standard
             if (advertisementNode == null)
             {
                 Logger.Warn($"Failed to create node from advertisement data: {nodeInfo.BleDevice.DeviceId}");
+                nodeInfo.State = NodeState.ConnectAndReadFailed;
                 return;
             }
 
