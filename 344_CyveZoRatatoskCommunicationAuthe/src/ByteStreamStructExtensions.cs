@@ -639,24 +639,30 @@ namespace CyveZo.Ratatosk.Communication.Authentication
                         bufferIndex = Unpack_UnpackString(buffer, useBufferLengthToEnd ? -1 : repeat, unpacked, bufferIndex);
                         break;
                     case 'I':
-                        // Each repetition adds a separate boxed value to the result, and these
-                        // readers ignore 'r', so the flag carries over.
+                        // Each repetition adds a separate boxed value to the result; with 'r', the
+                        // whole run of bytes is reversed first, matching packing.
+                        var sourceI = reverseNext ? ReverseRun(buffer, bufferIndex, repeat * 4) : buffer;
                         for (int i = 0; i < repeat; i++)
                         {
-                            bufferIndex = Unpack_UnpackInt(buffer, unpacked, bufferIndex, format);
+                            bufferIndex = Unpack_UnpackInt(sourceI, unpacked, bufferIndex, format);
                         }
+                        reverseNext = false;
                         break;
                     case 'H':
+                        var sourceH = reverseNext ? ReverseRun(buffer, bufferIndex, repeat * 2) : buffer;
                         for (int i = 0; i < repeat; i++)
                         {
-                            bufferIndex = Unpack_UnpackShort(buffer, unpacked, bufferIndex, format);
+                            bufferIndex = Unpack_UnpackShort(sourceH, unpacked, bufferIndex, format);
                         }
+                        reverseNext = false;
                         break;
                     case 'L':
+                        var sourceL = reverseNext ? ReverseRun(buffer, bufferIndex, repeat * 8) : buffer;
                         for (int i = 0; i < repeat; i++)
                         {
-                            bufferIndex = Unpack_UnpackULong(buffer, unpacked, bufferIndex, format);
+                            bufferIndex = Unpack_UnpackULong(sourceL, unpacked, bufferIndex, format);
                         }
+                        reverseNext = false;
                         break;
                     case 'x':
                         // formatIndex is passed by ref because a parenthesised sub format is
@@ -678,6 +684,13 @@ namespace CyveZo.Ratatosk.Communication.Authentication
             }
 
             return unpacked.ToArray();
+        }
+
+        private static byte[] ReverseRun(byte[] buffer, int bufferIndex, int length)
+        {
+            var copy = (byte[])buffer.Clone();
+            Array.Reverse(copy, bufferIndex, length);
+            return copy;
         }
 
         private static object TryCreateArray(Type typeOfT, object[] unpacked)

@@ -59,5 +59,11 @@ namespace Ratatosk.Communication.Tests
 
             Assert.Equal(new byte[] { 0, 0, 9, 8 }, StructPack.Pack("2-rH", (ushort)0x0908));
         }
+
+        [Fact]
+        public void StructPackUnpacksAReversedValueAsItWasPacked()
+        {
+            Assert.Equal(new object[] { (ushort)0x0908, (byte)7 }, StructPack.Unpack("2-rHB", new byte[] { 0, 0, 9, 8, 7 }));
+        }
     }
 }
