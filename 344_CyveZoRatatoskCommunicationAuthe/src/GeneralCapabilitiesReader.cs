@@ -31,8 +31,8 @@ namespace CyveZo.Ratatosk.Communication.Authentication
 
 #pragma warning disable SA1502 // Element must not be on a single line
         /// <summary>
-        /// Discovers the service and characteristics, then reads every requested fitting type at
-        /// once. A null or empty fittingTypes means the left and right pair.
+        /// Discovers the service and characteristics, then reads every requested fitting type in
+        /// turn. A null or empty fittingTypes means the left and right pair.
         /// </summary>
         public static async Task<CapabilitiesResult[]> ReadCapabilities(Uuid serviceUuid, IBleDevice device, int[] fittingTypes) { if (serviceUuid == null) { throw new ArgumentNullException("serviceUuid"); } if (device == null) { throw new ArgumentNullException("device"); }
             
@@ -73,9 +73,12 @@ namespace CyveZo.Ratatosk.Communication.Authentication
             if (fittingTypes == null || fittingTypes.Length == 0)
                 fittingTypes = new int[] { (int)FittingType.Left, (int)FittingType.Right }; // Just Pairs.
 
-            // All reads share one characteristic and run concurrently, so their request writes and
-            // reads may interleave. The results keep the order of fittingTypes.
-            return await Task.WhenAll(fittingTypes.Select(ft => capabilitiesReader.ReadCapabilities((ushort)ft))).ConfigureAwait(false);
+            // All reads share one characteristic, so they run one after another and each request
+            // write is followed by its own read. The results keep the order of fittingTypes.
+            var results = new CapabilitiesResult[fittingTypes.Length];
+            for (var i = 0; i < fittingTypes.Length; i++)
+                results[i] = await capabilitiesReader.ReadCapabilities((ushort)fittingTypes[i]).ConfigureAwait(false);
+            return results;
         }
 #pragma warning restore SA1502 // Element must not be on a single line
 
