@@ -199,7 +199,7 @@ namespace CyveZo.Ratatosk.Communication.Helpers
                 BatteryLevel = advertisementNode.BatteryLevel
             };
 
-            fittingNetworkNode.BleIdentifier.SetVersion(advertisementNode.ConfigurationVersion);
+            fittingNetworkNode.BleIdentifier?.SetVersion(advertisementNode.ConfigurationVersion);
             return fittingNetworkNode;
         }
 
