@@ -139,7 +139,7 @@ namespace CyveZo.Ratatosk.Communication.WebLink
             {
                 if (HasMessageTransformer(side))
                 {
-                    _messageTransformers[side] = null;
+                    _messageTransformers.Remove(side);
                 }
             }
         }
