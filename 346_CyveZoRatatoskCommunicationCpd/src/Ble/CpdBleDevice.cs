@@ -289,7 +289,15 @@ namespace CyveZo.Ratatosk.Communication.Cpd.Ble
                         true), token).ConfigureAwait(false);
                 // The call returns a new device object that replaces the wrapped one. Cached
                 // services belong to the previous object, so they are cleared.
+                _bleDevice.OnConnectionParametersUpdateRequested -= OnConnectionParametersUpdateRequested;
+                _bleDevice.OnDisconnect -= OnDisconnect;
+                _bleDevice.OnMtuSizeChanged -= OnMtuSizeChanged;
+                _bleDevice.OnPacketLengthUpdate -= OnPacketLengthUpdate;
                 _bleDevice = newDevice;
+                _bleDevice.OnConnectionParametersUpdateRequested += OnConnectionParametersUpdateRequested;
+                _bleDevice.OnDisconnect += OnDisconnect;
+                _bleDevice.OnMtuSizeChanged += OnMtuSizeChanged;
+                _bleDevice.OnPacketLengthUpdate += OnPacketLengthUpdate;
                 _services.Clear();
                 await NotifyStateChanged(DeviceState.Connected).ConfigureAwait(false);
             }
