@@ -58,5 +58,27 @@ namespace Ratatosk.Communication.Tests
                 Assert.Equal(new byte[] { 9 }, characteristic.Value);
             }
         }
+
+        [Fact]
+        public void ScanForTheFittingServiceFindsAnInstrumentListingItAsIncomplete()
+        {
+            var dongle = new SimulatedDongle(new byte[] { 6, 5, 4, 3, 2, 1 }, new byte[256]);
+            var enumerated = new EnumeratedDevice(new DongleFactory(dongle), dongle.DevicePath, 0, true);
+            using (var manager = new CpdBleManager(CPDevice.Create(enumerated, new DefaultCPDNibelungFactory()), null, null))
+            {
+                var found = new ManualResetEventSlim();
+                manager.DeviceUpdate += (sender, e) => found.Set();
+                manager.StartScanning(TimeSpan.FromSeconds(10), ScanType.Passive, Uuid.Parse("A53062B9-7DFD-446C-BCA5-1E13269560BD")).Wait();
+                for (var i = 0; i < 20 && !found.Wait(100); i++)
+                {
+                    // Flags, then the fitting service in an incomplete list of 128-bit services.
+                    dongle.ReportAdvertising(0x00, 0x01, new byte[] { 0xA1, 0xA2, 0xA3, 0xA4, 0xA5, 0xC6 },
+                                             new byte[] { 0x02, 0x01, 0x06, 0x11, 0x06, 0xBD, 0x60, 0x95, 0x26, 0x13, 0x1E, 0xA5, 0xBC, 0x6C, 0x44, 0xFD, 0x7D, 0xB9, 0x62, 0x30, 0xA5 }, -60);
+                }
+                manager.StopScanning().Wait();
+
+                Assert.Single(manager.FoundDevices);
+            }
+        }
     }
 }

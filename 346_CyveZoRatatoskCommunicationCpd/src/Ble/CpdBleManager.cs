@@ -344,7 +344,7 @@ namespace CyveZo.Ratatosk.Communication.Cpd.Ble
                 return true;
             }
 
-            // Only these three advertisement types are consulted, and the first UUID found in the
+            // Only these four advertisement types are consulted, and the first UUID found in the
             // filter accepts the device.
             var incomplete16BitServiceUID = bleDevice.AdData.DataTypes.GetByType<IncompleteUuid16DataType>();
             if (incomplete16BitServiceUID != null)
@@ -358,10 +358,22 @@ namespace CyveZo.Ratatosk.Communication.Cpd.Ble
                 }
             }
 
-            var incomplete128BitServiceUID = bleDevice.AdData.DataTypes.GetByType<CompleteUuid128DataType>();
+            var incomplete128BitServiceUID = bleDevice.AdData.DataTypes.GetByType<IncompleteUuid128DataType>();
             if (incomplete128BitServiceUID != null)
             {
                 foreach (var uuid in incomplete128BitServiceUID.SelectMany(x => x.RawUuids))
+                {
+                    if (_deviceFilterList.Contains(uuid))
+                    {
+                        return true;
+                    }
+                }
+            }
+
+            var complete128BitServiceUID = bleDevice.AdData.DataTypes.GetByType<CompleteUuid128DataType>();
+            if (complete128BitServiceUID != null)
+            {
+                foreach (var uuid in complete128BitServiceUID.SelectMany(x => x.RawUuids))
                 {
                     if (_deviceFilterList.Contains(uuid))
                     {
