@@ -36,6 +36,8 @@ namespace CyveZo.Ratatosk.Communication.Cpd.FittingAuthentication
                 }
 
                 var cpdBleDevice = CPDHelpers.GetCpdBleDeviceFromAddress(node.Address);
+                if (cpdBleDevice == null)
+                    throw new InvalidOperationException("No BLE device found for node address");
                 var deviceId = DeviceIdHelpers.CreateDeviceIdFromBleDevice(cpdBleDevice);
             
                 //CpdBleDevice doesn't use the manager
