@@ -46,9 +46,8 @@ namespace CyveZo.Ratatosk.Communication.Cpd.Response
             // The length byte is at offset 8 (6 + 2) from index, and the certificate starts at
             // offset 10.
             var certificateStorage = data[index + 6 + 2];
-            // Take stops at the end of the array, so a certificate that runs short yields fewer
-            // bytes rather than an exception.
-            if (data.Length - index <  certificateStorage) throw new ArgumentException("Invalid Certificate data", nameof(data));
+            // A certificate that runs short of its length byte is rejected.
+            if (data.Length - index - 10 <  certificateStorage) throw new ArgumentException("Invalid Certificate data", nameof(data));
             return new FittingAuthCertificateResponse(status, packetInfo, data.Skip(index+10).Take(certificateStorage).ToArray());
         }
 
