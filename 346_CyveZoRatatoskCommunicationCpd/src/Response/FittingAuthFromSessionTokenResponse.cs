@@ -102,7 +102,7 @@ namespace CyveZo.Ratatosk.Communication.Cpd.Response
 
         /// <summary>
         /// Builds a response from a reply payload starting at index. A remaining length of exactly
-        /// 2 is taken as a failure reply, and only the status byte is read. Any other length is
+        /// 2 is taken as a failure reply, and only the error byte is read. Any other length is
         /// unpacked as the full success layout.
         /// </summary>
         public static FittingAuthFromSessionTokenResponse CreateFromData(byte[] data, int index, IncomingPacketInfo packetInfo)
@@ -120,11 +120,11 @@ namespace CyveZo.Ratatosk.Communication.Cpd.Response
             }
 
             var remainingLength = data.Length - index;
-            // Only the first of the two bytes is used; it becomes the status that drives IsSuccess
+            // Only the second of the two bytes is used; the error code becomes the status that drives IsSuccess
             // and ErrorCode.
             if (remainingLength == 2) // <status><error>
             {
-                return new FittingAuthFromSessionTokenResponse((FittingAuthErrorCode)data[index], packetInfo);
+                return new FittingAuthFromSessionTokenResponse((FittingAuthErrorCode)data[index + 1], packetInfo);
             }
 
             // The layout is a status byte, one skipped byte, four 16-byte fields and one 32-byte
