@@ -45,6 +45,15 @@ namespace Ratatosk.Communication.Tests
             Assert.Throws<InvalidOperationException>(() => result.MessageTransformer);
         }
 
+        [Fact]
+        public void ATwoByteKeysReplyFromTheDongleCarriesItsErrorInTheSecondByte()
+        {
+            var reply = CyveZo.Ratatosk.Communication.Cpd.Response.FittingAuthKeysResponse.CreateFromData(new byte[] { 0x01, 0x05 }, 0, null);
+
+            Assert.False(reply.IsSuccess);
+            Assert.Equal(CyveZo.Ratatosk.Communication.Cpd.Response.FittingAuthErrorCode.IndexNotAccepted, reply.ErrorCode);
+        }
+
         private sealed class FakeHsm : IHardwareSecurityModuleAdapter
         {
             public IFittingAuthKeysResponse GetFittingAuthKeys(ushort keyVersion, ushort keyIndex, ushort fittingType, byte[] hiChallenge) => new Keys();

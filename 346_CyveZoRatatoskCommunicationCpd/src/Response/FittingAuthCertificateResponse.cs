@@ -32,12 +32,12 @@ namespace CyveZo.Ratatosk.Communication.Cpd.Response
             if (data == null) throw new ArgumentNullException(nameof(data));
 
             // Fewer than 10 bytes after index cannot hold the header, unless exactly 2 bytes
-            // remain; that case is read as an error reply whose first byte is the error code.
+            // remain; that case is read as an error reply whose second byte is the error code.
             if (index < 0 || data.Length - index < 10)
             {
                 if (data.Length - index == 2)
                 {
-                    return new FittingAuthCertificateResponse((FittingAuthErrorCode)data[index], packetInfo);
+                    return new FittingAuthCertificateResponse((FittingAuthErrorCode)data[index + 1], packetInfo);
                 }
                 throw new ArgumentOutOfRangeException(nameof(index));
             }

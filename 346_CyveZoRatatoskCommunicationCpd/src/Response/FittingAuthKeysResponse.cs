@@ -111,10 +111,10 @@ namespace CyveZo.Ratatosk.Communication.Cpd.Response
             }
 
             var remainingLength = data.Length - index;
-            // The error code is read from the first of the two bytes.
+            // The error code is read from the second of the two bytes.
             if (remainingLength == 2) // <status><error>
             {
-                return new FittingAuthKeysResponse((FittingAuthErrorCode)data[index], packetInfo);
+                return new FittingAuthKeysResponse((FittingAuthErrorCode)data[index + 1], packetInfo);
             }
 
             // The unpack format must stay in the same order as the internal constructor's
