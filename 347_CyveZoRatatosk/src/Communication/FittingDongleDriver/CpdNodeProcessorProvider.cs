@@ -351,7 +351,7 @@ namespace CyveZo.Ratatosk.Communication.FittingDongleDriver
 
         void AdvertisementNodeProcessorOnFatalConnectAndReadError(object sender, Advertisement.FatalConnectAndReadErrorEventArgs e)
         {
-            if (FittingDongle.Logger.IsErrorEnabled)
+            if (FittingDongle.Logger != null && FittingDongle.Logger.IsErrorEnabled)
             {
                 LogError(e.Exception, "Fatal error event from Connect and Read received: " + e.Exception.Message);
             }
