@@ -100,7 +100,7 @@ namespace CyveZo.Ratatosk.Communication
             IDevice device;
             // The BLE path needs both a CPD and a dongle reporting BLE; otherwise the USB path is
             // used even when a CPD was passed.
-            if (cpd != null && enumeratedDevice.DeviceInfo.IsBle)
+            if (cpd != null && enumeratedDevice.DeviceInfo != null && enumeratedDevice.DeviceInfo.IsBle)
             {
                 // Override default CPD settings
                 var timeout = GetDefaultConnectionTimeoutSetting();
