@@ -97,9 +97,9 @@ namespace CyveZo.Ratatosk.FittingDongleDriver.RptService
                             if (v.Data.Length == ExpectedRptReceiveLength) wasExpectedLength = true;
                             // A first byte of zero is read as the device being in test mode; the
                             // second byte then carries the error code.
-                            if (v.Data[0] == 0) wasResponseInExpectedFormat = true;
+                            if (v.Data.Length > 0 && v.Data[0] == 0) wasResponseInExpectedFormat = true;
                             // Handle nonzero error code received after "send command" request
-                            wasSendSuccessful = (v.Data[0] == 0) && (v.Data[1] == 0);
+                            wasSendSuccessful = v.Data.Length > 1 && (v.Data[0] == 0) && (v.Data[1] == 0);
                         }
                         else
                         {
