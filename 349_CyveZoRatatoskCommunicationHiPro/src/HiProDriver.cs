@@ -545,10 +545,12 @@ namespace CyveZo.Ratatosk.Communication.HiPro.Service
                         break;
                     default:
                         // Every task except a lock task holds the COM port lock for its own
-                        // duration and releases it in finally. Lock tasks change the lock state
-                        // themselves.
+                        // duration and releases it in finally, unless the lock was already held.
+                        // Lock tasks change the lock state themselves.
+                        var lockedByTask = false;
                         if(!(_i2CTask is LockI2CTask))
                         {
+                            lockedByTask = !IsLocked;
                             LockMe();
                         }
                         try
@@ -587,7 +589,7 @@ namespace CyveZo.Ratatosk.Communication.HiPro.Service
                         }
                         finally 
                         {
-                            if(!(_i2CTask is LockI2CTask))
+                            if(lockedByTask)
                             {
                                 UnlockMe();
                             }
