@@ -32,12 +32,12 @@ namespace CyveZo.Ratatosk.Communication.Cpd.Response
             if (data == null) throw new ArgumentNullException(nameof(data));
 
             // Fewer than 10 bytes after index cannot hold the header, unless exactly 2 bytes
-            // remain; that case is read as an error reply whose first byte is the error code.
+            // remain; that case is read as an error reply whose second byte is the error code.
             if (index < 0 || data.Length - index < 10)
             {
                 if (data.Length - index == 2)
                 {
-                    return new FittingAuthCertificateResponse((FittingAuthErrorCode)data[index], packetInfo);
+                    return new FittingAuthCertificateResponse((FittingAuthErrorCode)data[index + 1], packetInfo);
                 }
                 throw new ArgumentOutOfRangeException(nameof(index));
             }
@@ -46,9 +46,8 @@ namespace CyveZo.Ratatosk.Communication.Cpd.Response
             // The length byte is at offset 8 (6 + 2) from index, and the certificate starts at
             // offset 10.
             var certificateStorage = data[index + 6 + 2];
-            // Take stops at the end of the array, so a certificate that runs short yields fewer
-            // bytes rather than an exception.
-            if (data.Length - index <  certificateStorage) throw new ArgumentException("Invalid Certificate data", nameof(data));
+            // A certificate that runs short of its length byte is rejected.
+            if (data.Length - index - 10 <  certificateStorage) throw new ArgumentException("Invalid Certificate data", nameof(data));
             return new FittingAuthCertificateResponse(status, packetInfo, data.Skip(index+10).Take(certificateStorage).ToArray());
         }
 
