@@ -40,7 +40,10 @@ namespace CyveZo.Fuse.Library.Services
                 set;
             }
 
-            public string EventName
+            /// <summary>
+            /// The event an event link was made by; null for a property link.
+            /// </summary>
+            public EventDescriptor Event
             {
                 get;
                 set;
@@ -109,7 +112,7 @@ namespace CyveZo.Fuse.Library.Services
 
             dpd.AddValueChanged(obj1, OnValueChanged);
             dpd.AddValueChanged(obj2, OnValueChanged);
-            AddToCollection(obj1, obj2, prop);
+            AddToCollection(obj1, obj2, prop, null);
 
             return true;
         }
@@ -179,27 +182,33 @@ namespace CyveZo.Fuse.Library.Services
                 return;
             }
 
-            EventDescriptor ed = TypeDescriptor.GetEvents(rel.Obj1).Cast<EventDescriptor>().FirstOrDefault(e => e.DisplayName == rel.EventName);
-            if (ed == null)
+            if (rel.Event == null)
                 return;
 
-            Delegate handler = null;
-            if (ed.EventType == typeof(SelectionChangedEventHandler))
-                handler = new SelectionChangedEventHandler(OnEventChanged);
-            else if (ed.EventType == typeof(RoutedEventHandler))
-                handler = new RoutedEventHandler(OnEventChanged);
-            else if (ed.EventType == typeof(TextChangedEventHandler))
-                handler = new TextChangedEventHandler(OnEventChanged);
-            else if (ed.EventType == typeof(EventHandler<DataTransferEventArgs>))
-                handler = new EventHandler<DataTransferEventArgs>(OnEventChanged);
-            else if (ed.EventType == typeof(DependencyPropertyChangedEventHandler))
-                handler = new DependencyPropertyChangedEventHandler(OnEventChanged);
-
+            Delegate handler = CreateEventHandler(rel.Event.EventType);
             if (handler != null)
             {
-                ed.RemoveEventHandler(rel.Obj1, handler);
-                ed.RemoveEventHandler(rel.Obj2, handler);
+                rel.Event.RemoveEventHandler(rel.Obj1, handler);
+                rel.Event.RemoveEventHandler(rel.Obj2, handler);
             }
+        }
+
+        /// <summary>
+        /// Only these five delegate types get a handler; any other type gives null.
+        /// </summary>
+        private Delegate CreateEventHandler(Type eventType)
+        {
+            if (eventType == typeof(SelectionChangedEventHandler))
+                return new SelectionChangedEventHandler(OnEventChanged);
+            if (eventType == typeof(RoutedEventHandler))
+                return new RoutedEventHandler(OnEventChanged);
+            if (eventType == typeof(TextChangedEventHandler))
+                return new TextChangedEventHandler(OnEventChanged);
+            if (eventType == typeof(EventHandler<DataTransferEventArgs>))
+                return new EventHandler<DataTransferEventArgs>(OnEventChanged);
+            if (eventType == typeof(DependencyPropertyChangedEventHandler))
+                return new DependencyPropertyChangedEventHandler(OnEventChanged);
+            return null;
         }
 
         private bool LinkByEvent(DependencyObject obj1, DependencyObject obj2, DependencyProperty prop, string EventName)
@@ -227,35 +236,15 @@ namespace CyveZo.Fuse.Library.Services
                 return false;
 
 
-            // Only these five delegate types get a handler. For any other type none is attached,
-            // yet the pair is still recorded and true returned.
-            if (EventDescript.EventType == typeof(SelectionChangedEventHandler))
+            // For a delegate type CreateEventHandler does not know, no handler is attached, yet
+            // the pair is still recorded and true returned.
+            Delegate handler = CreateEventHandler(EventDescript.EventType);
+            if (handler != null)
             {
-                EventDescript.AddEventHandler(obj1, new SelectionChangedEventHandler(OnEventChanged));
-                EventDescript.AddEventHandler(obj2, new SelectionChangedEventHandler(OnEventChanged));
+                EventDescript.AddEventHandler(obj1, handler);
+                EventDescript.AddEventHandler(obj2, handler);
             }
-            else if (EventDescript.EventType == typeof(RoutedEventHandler))
-            {
-                EventDescript.AddEventHandler(obj1, new RoutedEventHandler(OnEventChanged));
-                EventDescript.AddEventHandler(obj2, new RoutedEventHandler(OnEventChanged));
-            }
-            else if (EventDescript.EventType == typeof(TextChangedEventHandler))
-            {
-                EventDescript.AddEventHandler(obj1, new TextChangedEventHandler(OnEventChanged));
-                EventDescript.AddEventHandler(obj2, new TextChangedEventHandler(OnEventChanged));
-            }
-            else if (EventDescript.EventType == typeof(EventHandler<DataTransferEventArgs>))
-            {
-                EventDescript.AddEventHandler(obj1, new EventHandler<DataTransferEventArgs>(OnEventChanged));
-                EventDescript.AddEventHandler(obj2, new EventHandler<DataTransferEventArgs>(OnEventChanged));
-            }
-            else if (EventDescript.EventType == typeof(DependencyPropertyChangedEventHandler))
-            {
-                EventDescript.AddEventHandler(obj1, new DependencyPropertyChangedEventHandler(OnEventChanged));
-                EventDescript.AddEventHandler(obj2, new DependencyPropertyChangedEventHandler(OnEventChanged));
-            }
-            AddToCollection(obj1, obj2, prop);
-            relationships[relationships.Count - 1].EventName = EventName;
+            AddToCollection(obj1, obj2, prop, EventDescript);
 
             return true;
         }
@@ -294,12 +283,13 @@ namespace CyveZo.Fuse.Library.Services
             RaiseEventChanged(sender);
         }
 
-        private void AddToCollection(DependencyObject obj1, DependencyObject obj2, DependencyProperty prop)
+        private void AddToCollection(DependencyObject obj1, DependencyObject obj2, DependencyProperty prop, EventDescriptor evt)
         {
             Relation rel = new Relation();
             rel.Obj1 = obj1;
             rel.Obj2 = obj2;
             rel.Prop = prop;
+            rel.Event = evt;
 
             relationships.Add(rel);
         }

@@ -117,7 +117,7 @@ namespace CyveZo.Fuse2.Controls.Chart
             }
         }
 
-        private void ReplacePoints(OxyPlot.Series.LineSeries series, List<IPoint> points)
+        private void ReplacePoints(OxyPlot.Series.LineSeries series, IEnumerable<IPoint> points)
         {
             if (series != null)
             {
@@ -125,14 +125,19 @@ namespace CyveZo.Fuse2.Controls.Chart
                 // extending it. A null list leaves the series empty but still refreshes.
                 ClearSeries(series);
 
-                points?.ForEach(p =>
-                    series.Points.Add(new DataPoint(p.Frequency, p.Intensity)));
+                if (points != null)
+                {
+                    foreach (var p in points)
+                    {
+                        series.Points.Add(new DataPoint(p.Frequency, p.Intensity));
+                    }
+                }
 
                 this.PlotModel?.Refresh();
             }
         }
 
-        private void HandleSimulationBarPointsChanged(List<IPoint> points)
+        private void HandleSimulationBarPointsChanged(IEnumerable<IPoint> points)
         {
             // Every existing bar is removed before the new ones are added, so bars never pile up
             // across updates. A null list leaves the chart with no bars.
@@ -145,12 +150,12 @@ namespace CyveZo.Fuse2.Controls.Chart
             PlotModel?.Refresh();
         }
 
-        private void HandleSimulationNormalPointsChanged(List<IPoint> points)
+        private void HandleSimulationNormalPointsChanged(IEnumerable<IPoint> points)
         {
             ReplacePoints(_SimulationNormalSeries, points);
         }
 
-        private void HandleSimulationPatientPointsChanged(List<IPoint> points)
+        private void HandleSimulationPatientPointsChanged(IEnumerable<IPoint> points)
         {
             ReplacePoints(_SimulationPatientSeries, points);
         }

@@ -102,17 +102,16 @@ namespace CyveZo.Fuse2.Controls.Chart
                     break;
 
                 case nameof(SimulationBarPoints):
-                    // The value is read as List<IPoint>. Any other IList<IPoint> is copied into
-                    // a List<IPoint>; only a null value clears the bars or curve.
-                    HandleSimulationBarPointsChanged(e.NewValue as List<IPoint> ?? (e.NewValue as IEnumerable<IPoint>)?.ToList());
+                    // Any IList<IPoint> is taken; only a null value clears the bars or curve.
+                    HandleSimulationBarPointsChanged(e.NewValue as IEnumerable<IPoint>);
                     break;
 
                 case nameof(SimulationNormalPoints):
-                    HandleSimulationNormalPointsChanged(e.NewValue as List<IPoint> ?? (e.NewValue as IEnumerable<IPoint>)?.ToList());
+                    HandleSimulationNormalPointsChanged(e.NewValue as IEnumerable<IPoint>);
                     break;
 
                 case nameof(SimulationPatientPoints):
-                    HandleSimulationPatientPointsChanged(e.NewValue as List<IPoint> ?? (e.NewValue as IEnumerable<IPoint>)?.ToList());
+                    HandleSimulationPatientPointsChanged(e.NewValue as IEnumerable<IPoint>);
                     break;
 
                 default:

@@ -180,11 +180,10 @@ namespace CyveZo.Fuse2.Controls.Extended.WPF
 
         private void TextUrl_KeyUp(object sender, KeyEventArgs e)
         {
-            if(e.Key == Key.Enter && !string.IsNullOrWhiteSpace(_TextUrl.Text)
-                && Uri.TryCreate(_TextUrl.Text, UriKind.Absolute, out var uri))
+            // Navigate ignores text that is not an absolute URI, blank text included.
+            if(e.Key == Key.Enter)
             {
-                // Text that is not an absolute URI is ignored.
-                _Browser?.Navigate(uri);
+                Navigate();
             }
         }
 

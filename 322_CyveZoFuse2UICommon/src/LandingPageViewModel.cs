@@ -246,15 +246,13 @@ namespace CyveZo.Fuse2.UICommon
 
         private async Task ShowRECDSnackBar()
         {
-            // When measured RECD exists and there is no fitting data, the snackbar shows unless it
-            // was shown before, "do not show again" is set or showing is skipped.
-            if (!_SessionHandler.IsMeasuredRECDAvailable() || _IsRECDSnackbarShown || _SessionHandler.DoNotShowRECDSnackbar || SkipShowingRECDSnackbar || await _HostHandler.HasFittingData)
+            // When measured RECD exists, the snackbar shows unless it was shown before, "do not show
+            // again" is set, showing is skipped, or there is fitting data without a save timestamp.
+            if (!_SessionHandler.IsMeasuredRECDAvailable() || _IsRECDSnackbarShown || _SessionHandler.DoNotShowRECDSnackbar || SkipShowingRECDSnackbar
+                || (await _HostHandler.HasFittingData && !_HostHandler.TimestampSave.HasValue))
             {
-                if (_IsRECDSnackbarShown || !_SessionHandler.IsMeasuredRECDAvailable() || !_HostHandler.TimestampSave.HasValue || _SessionHandler.DoNotShowRECDSnackbar || SkipShowingRECDSnackbar)
-                {
-                    MaterialSnackbarItem = MaterialSnackbarItem.CloseMaterialSnackbarItems();
-                    return;
-                }
+                MaterialSnackbarItem = MaterialSnackbarItem.CloseMaterialSnackbarItems();
+                return;
             }
 
             var snackbarHyperlinkContent = _ComponentFactory.CreateLayoutHyperlinkViewModel();

@@ -249,10 +249,26 @@ namespace CyveZo.Fuse2.UICommon
         }
 
         /// <summary>
+        /// Asks in turn each active view of the region, or its DataContext, that confirms
+        /// navigation; the callback is called once, with false at the first refusal, else with true
+        /// (also with no such region, no active views or none that confirm).
+        /// </summary>
+        public static void ConfirmActiveViewsNavigationInTurn(this IRegionManager regionManager, string regionName, NavigationContext navigationContext, Action<bool> continuationCallback)
+        {
+            var confirmers = regionManager.Regions.ContainsRegionWithName(regionName)
+                ? regionManager.Regions[regionName].ActiveViews
+                    .Select(view => view as IConfirmNavigationRequest ?? (view as FrameworkElement)?.DataContext as IConfirmNavigationRequest)
+                    .Where(confirmer => confirmer != null).ToList()
+                : new List<IConfirmNavigationRequest>();
+
+            confirmers.ConfirmNavigationInTurn(navigationContext, continuationCallback);
+        }
+
+        /// <summary>
         /// Asks each confirmer in turn, from index on; the callback is called once, with false at
         /// the first refusal, else with true (also when there is none to ask).
         /// </summary>
-        public static void ConfirmNavigationInTurn(this IList<IConfirmNavigationRequest> confirmers, NavigationContext navigationContext, Action<bool> continuationCallback, int index = 0)
+        private static void ConfirmNavigationInTurn(this IList<IConfirmNavigationRequest> confirmers, NavigationContext navigationContext, Action<bool> continuationCallback, int index = 0)
         {
             if (index == confirmers.Count)
             {

@@ -6,7 +6,7 @@ namespace CyveZo.OperatingSystem.Dooku2.Controls
         /// Brand must be assigned before SetMapping, because SetMapping builds its config keys from
         /// it.
         /// </summary>
-        internal DefaultEnvironmentHandler()
+        internal DefaultEnvironmentHandler(string platformName) : base(platformName)
         {
             Brand = "CyveZo";
             SetMapping();

@@ -15,12 +15,10 @@ namespace CyveZo.OperatingSystem.Dooku2.Controls
         protected string PlatformName { get; set; }
         protected Dictionary<string, long> Mapping { get; set; }
 
-        [ThreadStatic]
-        private static string pendingPlatformName;
-
-        protected EnvironmentIdMappingHandler()
+        // The platform name is set before the subclass constructor calls SetMapping, which reads it.
+        protected EnvironmentIdMappingHandler(string platformName)
         {
-            PlatformName = pendingPlatformName;
+            PlatformName = platformName;
         }
 
         public virtual long CalculateLongId(string environmentName)
@@ -44,22 +42,14 @@ namespace CyveZo.OperatingSystem.Dooku2.Controls
         /// </summary>
         public static EnvironmentIdMappingHandler CreateHandler(string brand, string platformName = "")
         {
-            pendingPlatformName = platformName;
-            try
+            switch (brand)
             {
-                switch (brand)
-                {
-                    case "Obrirex":
-                        return new ObrirexEnvironmentHandler { PlatformName = platformName };
-                    case "Fenvora":
-                        return new FenvoraEnvironmentHandler { PlatformName = platformName };
-                    default:
-                        return new DefaultEnvironmentHandler { PlatformName = platformName };
-                }
-            }
-            finally
-            {
-                pendingPlatformName = null;
+                case "Obrirex":
+                    return new ObrirexEnvironmentHandler(platformName);
+                case "Fenvora":
+                    return new FenvoraEnvironmentHandler(platformName);
+                default:
+                    return new DefaultEnvironmentHandler(platformName);
             }
         }
 

@@ -5,7 +5,7 @@ namespace CyveZo.OperatingSystem.Dooku2.Controls
 {
     internal sealed class FenvoraEnvironmentHandler : EnvironmentIdMappingHandler
     {
-        internal FenvoraEnvironmentHandler()
+        internal FenvoraEnvironmentHandler(string platformName) : base(platformName)
         {
             Brand = "Fenvora";
             SetMapping();

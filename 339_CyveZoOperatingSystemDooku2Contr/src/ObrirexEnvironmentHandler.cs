@@ -8,7 +8,7 @@ namespace CyveZo.OperatingSystem.Dooku2.Controls
         /// Brand must be assigned before SetMapping, because SetMapping builds its config keys from
         /// it.
         /// </summary>
-        internal ObrirexEnvironmentHandler()
+        internal ObrirexEnvironmentHandler(string platformName) : base(platformName)
         {
             Brand = "Obrirex";
             SetMapping();

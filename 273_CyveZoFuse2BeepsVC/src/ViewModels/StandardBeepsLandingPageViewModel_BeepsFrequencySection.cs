@@ -18,11 +18,11 @@ namespace CyveZo.Fuse2.BeepsVC.ViewModels
         private void CreateBeepsFrequencySection()
         {
             // The fields are set first because the core reads _LeftBeepsFrequency through
-            // RemoveNucleusBeepIfNeeded -> IsBimodalSetAsValue. The core returns the same two
-            // features, and this method copies the rest of its result onto the page.
+            // RemoveNucleusBeepIfNeeded -> IsBimodalSetAsValue. This method copies the core's
+            // result onto the page.
             _LeftBeepsFrequency = GetBeepsFrequency(_LeftFeatures);
             _RightBeepsFrequency = GetBeepsFrequency(_RightFeatures);
-            var result = CreateBeepsFrequencySectionCore(_LeftFeatures, _RightFeatures, _Session, StringService);
+            var result = CreateBeepsFrequencySectionCore(_LeftBeepsFrequency, _RightBeepsFrequency, _Session, StringService);
 
             IsBeepsFrequencyEnabled = result.IsBeepsFrequencyEnabled;
             StandardBeepsFrequencyComboBoxOptions = result.ComboBoxOptions;
@@ -30,31 +30,23 @@ namespace CyveZo.Fuse2.BeepsVC.ViewModels
         }
 
         /// <summary>
-        /// Everything the frequency combo box needs. When neither ear has a themes feature, both
-        /// features are null, the section is disabled, the option list is empty and nothing is
-        /// selected.
+        /// Everything the frequency combo box needs. When neither ear has a themes feature, the
+        /// section is disabled, the option list is empty and nothing is selected.
         /// </summary>
         internal record BeepsFrequencySectionResult(
-            IMelodyFeature LeftBeepsFrequency,
-            IMelodyFeature RightBeepsFrequency,
             bool IsBeepsFrequencyEnabled,
             ObservableCollection<FeatureValueViewModel> ComboBoxOptions,
             FeatureValueViewModel SelectedFrequency);
 
         internal BeepsFrequencySectionResult CreateBeepsFrequencySectionCore(
-            List<IMelodyFeature> leftFeatures,
-            List<IMelodyFeature> rightFeatures,
+            IMelodyFeature leftBeepsFrequency,
+            IMelodyFeature rightBeepsFrequency,
             IFittingAPISessionPropertiesHandler session,
             IStringServiceManager stringService)
         {
-            // The themes feature is looked up per ear. A null feature list for an ear gives null
-            // for that ear.
-            var leftBeepsFrequency = GetBeepsFrequency(leftFeatures);
-            var rightBeepsFrequency = GetBeepsFrequency(rightFeatures);
-
             // Neither ear offers themes, so the section is shown disabled with no options.
             if (leftBeepsFrequency == null && rightBeepsFrequency == null)
-                return new BeepsFrequencySectionResult(null, null, false, new ObservableCollection<FeatureValueViewModel>(), null);
+                return new BeepsFrequencySectionResult(false, new ObservableCollection<FeatureValueViewModel>(), null);
 
             // Left wins when both ears have the feature. The option list and the current selection
             // come from that ear only.
@@ -67,10 +59,10 @@ namespace CyveZo.Fuse2.BeepsVC.ViewModels
                 ?? Enumerable.Empty<FeatureValueViewModel>();
             var comboBoxOptions = new ObservableCollection<FeatureValueViewModel>(values);
 
-            // With no options, the features are still returned so writes can reach the ears, but
-            // the combo box stays disabled.
+            // With no options, the combo box stays disabled; the caller's features still let
+            // writes reach the ears.
             if (comboBoxOptions.Count == 0)
-                return new BeepsFrequencySectionResult(leftBeepsFrequency, rightBeepsFrequency, false, comboBoxOptions, null);
+                return new BeepsFrequencySectionResult(false, comboBoxOptions, null);
 
             // "Theme3" is looked up before anything is removed, so the check below sees the full
             // option list.
@@ -99,7 +91,7 @@ namespace CyveZo.Fuse2.BeepsVC.ViewModels
                 ? comboBoxOptions.FirstOrDefault()
                 : comboBoxOptions.FirstOrDefault(x => x.FeatureValue.FeatureValueId == (sideToUse?.FeatureValue as FeatureValue)?.FeatureValueId);
 
-            return new BeepsFrequencySectionResult(leftBeepsFrequency, rightBeepsFrequency, true, comboBoxOptions, selectedFrequency);
+            return new BeepsFrequencySectionResult(true, comboBoxOptions, selectedFrequency);
         }
 
         /// <summary>

@@ -1,6 +1,5 @@
 using System;
 using System.Threading.Tasks;
-using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.ComponentModel;
 using System.Linq;
@@ -1063,35 +1062,6 @@ public class FittingPageViewModel : LandingPageViewModel, IConfirmNavigationRequ
     {
         // false = Reject navigation request
         // true = Approve navigation request
-        if (_RegionManager.Regions.ContainsRegionWithName("FittingWholePage"))
-        {
-            var activeRegion = _RegionManager.Regions["FittingWholePage"];
-            if (activeRegion.ActiveViews.Any())
-            {
-                var confirmObjs = new List<IConfirmNavigationRequest>();
-                foreach (var singleObj in activeRegion.ActiveViews)
-                {
-                    var confirmObj = singleObj as IConfirmNavigationRequest;
-                    if (confirmObj is null)
-                    {
-                        confirmObj = (singleObj as FrameworkElement)?.DataContext as IConfirmNavigationRequest;
-                    }
-                    if (confirmObj != null)
-                    {
-                        confirmObjs.Add(confirmObj);
-                    }
-                }
-                confirmObjs.ConfirmNavigationInTurn(navigationContext, continuationCallback);
-            }
-            else
-            {
-                continuationCallback(true);
-                return;
-            }
-        }
-        else
-        {
-            continuationCallback(true);
-        }
+        _RegionManager.ConfirmActiveViewsNavigationInTurn("FittingWholePage", navigationContext, continuationCallback);
     }
 }

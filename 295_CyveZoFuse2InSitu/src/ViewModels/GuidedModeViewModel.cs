@@ -22,7 +22,6 @@ namespace CyveZo.Fuse2.InSitu.ViewModels
         private List<Hertz> _GuidedModeFrequencyOrder;
         private int _BreakingIndex;
         private int _BreakingIndexMAX;
-        private double _GuidedModeNextDecibels;
 
         private readonly Dictionary<GuidedModeKey, GuidedModeResults> _GuidedModeResultsDictionary;
         private Dictionary<Hertz, Hertz> _GuidedModeFrequencyFallbackDictionary;
@@ -309,10 +308,10 @@ namespace CyveZo.Fuse2.InSitu.ViewModels
         }
 
         /// <summary>
-        /// Returns true when a point has been recorded and the next point already selected, so the
-        /// caller must not change frequency or level afterwards.
+        /// Returns null when a point has been recorded and the next point already selected, so the
+        /// caller must not change frequency or level afterwards; otherwise the next level to play.
         /// </summary>
-        private async Task<bool> MarkDecibelLevel(GuidedModeResponse gmResponse, GuidedModeKey gmkTarget, GuidedModeResults targetResults)
+        private async Task<double?> MarkDecibelLevel(GuidedModeResponse gmResponse, GuidedModeKey gmkTarget, GuidedModeResults targetResults)
         {
             // A threshold is recorded when this level has been heard at least twice and the level
             // 5 dB lower has been missed at least once.
@@ -327,7 +326,7 @@ namespace CyveZo.Fuse2.InSitu.ViewModels
                     AddGuidedInSituPoint(gmkTarget, false);  
                     var inSituPoint = NextGuidedModeInSituPoint(gmkTarget.Frequency);
                     _Parent.SelectNextPoint(inSituPoint);
-                    return true;
+                    return null;
                 }
             }
 
@@ -366,7 +365,7 @@ namespace CyveZo.Fuse2.InSitu.ViewModels
                         AddGuidedInSituPoint(gmkTarget, false);
                         var point = NextGuidedModeInSituPoint(gmkTarget.Frequency);
                         _Parent.SelectNextPoint(point);
-                        return true;
+                        return null;
                     }
                     break;
                 case GuidedModeResponse.Missed:
@@ -393,7 +392,7 @@ namespace CyveZo.Fuse2.InSitu.ViewModels
                         AddGuidedInSituPoint(gmkTarget, true);
                         var point = NextGuidedModeInSituPoint(gmkTarget.Frequency);
                         _Parent.SelectNextPoint(point);
-                        return true;
+                        return null;
                     }
                     // handle guarding for EAR
                     if (newDecibel >= 100 && !_Parent.WasExtendedRangeAccepted)
@@ -404,8 +403,7 @@ namespace CyveZo.Fuse2.InSitu.ViewModels
                     break;
             }
             
-            _GuidedModeNextDecibels = newDecibel;
-            return false;
+            return newDecibel;
         }
 
         #endregion
@@ -437,9 +435,9 @@ namespace CyveZo.Fuse2.InSitu.ViewModels
                     // heard-twice check includes this response.
                     results.Heard++;
                     _GuidedModeResultsDictionary[gmKey] = results;
-                    var tone_handled = await MarkDecibelLevel(GuidedModeResponse.Heard, gmKey, results);
-                    if (tone_handled) return;
-                    inSituPoint = new InSituPoint(frequency, _GuidedModeNextDecibels);
+                    var heardNextDecibels = await MarkDecibelLevel(GuidedModeResponse.Heard, gmKey, results);
+                    if (heardNextDecibels == null) return;
+                    inSituPoint = new InSituPoint(frequency, heardNextDecibels.Value);
                     break;
                 case GuideModeCommands.ToneMissed:
                     if (_GuidedModeResultsDictionary.ContainsKey(gmKey))
@@ -448,9 +446,9 @@ namespace CyveZo.Fuse2.InSitu.ViewModels
                     }
                     results.Missed++;
                     _GuidedModeResultsDictionary[gmKey] = results;
-                    var tone_missed_handled = await MarkDecibelLevel(GuidedModeResponse.Missed, gmKey, results);
-                    if (tone_missed_handled) return;
-                    inSituPoint = new InSituPoint(frequency, _GuidedModeNextDecibels);
+                    var missedNextDecibels = await MarkDecibelLevel(GuidedModeResponse.Missed, gmKey, results);
+                    if (missedNextDecibels == null) return;
+                    inSituPoint = new InSituPoint(frequency, missedNextDecibels.Value);
                     break;
             }
 

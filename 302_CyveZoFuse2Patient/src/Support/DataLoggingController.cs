@@ -114,11 +114,9 @@ namespace CyveZo.Fuse2.Patient.Support
             SetClassifierType();
             CreateCharts();
             CreatePrograms();
+            // UpdateProduct creates the side view models and hooks their events, here and for
+            // sides created later.
             UpdateProduct(EarSide.Both);
-
-            // Side events can be hooked only after UpdateProduct has created the side view models.
-            // Sides created later are hooked by UpdateProduct.
-            SubscribeToDataLoggingSideEvents();
             _ADLViewModel.CurrentPrimaryChart = _ADLViewModel.Charts[ADLChart.UseTimePerProgram];
             _ADLViewModel.IsCloudEnabled = _SessionProperties?.IsRftServiceEnabled() ?? false;
         }

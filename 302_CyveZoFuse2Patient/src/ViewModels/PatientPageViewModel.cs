@@ -502,25 +502,7 @@ namespace CyveZo.Fuse2.Patient.ViewModels
         /// </summary>
         public void ConfirmNavigationRequest(NavigationContext navigationContext, Action<bool> continuationCallback)
         {
-            if (_RegionManager.Regions.ContainsRegionWithName("PatientMainContent"))
-            {
-                var region = _RegionManager.Regions["PatientMainContent"];
-                if (region.ActiveViews.Any())
-                {
-                    var confirmers = region.ActiveViews.Select(view => view as IConfirmNavigationRequest ??
-                          (view as FrameworkElement)?.DataContext as IConfirmNavigationRequest).Where(c => c != null).ToList();
-
-                    confirmers.ConfirmNavigationInTurn(navigationContext, continuationCallback);
-                }
-                else
-                {
-                    continuationCallback.Invoke(true);
-                }
-            }
-            else
-            {
-                continuationCallback.Invoke(true);
-            }
+            _RegionManager.ConfirmActiveViewsNavigationInTurn("PatientMainContent", navigationContext, continuationCallback);
         }
 
         public void OnNavigatedTo(NavigationContext navigationContext)

@@ -68,7 +68,6 @@ public partial class ProfileView : IConfirmNavigationRequest
             }
         }
 
-        var fittingNavigationItem = _SyneNia?.GetNavigationItem("Fitting");
         // If the apply has finished, the callback has run already and is not run again; otherwise
         // it runs here.
         if (isActionExecuted == false)

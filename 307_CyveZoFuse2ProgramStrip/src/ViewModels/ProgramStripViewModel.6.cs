@@ -50,8 +50,8 @@ namespace CyveZo.Fuse2.ProgramStrip.ViewModels
 
             // Only environment sub-items are collected, keyed by their environment id, so one item
             // per environment id is kept.
-            programDisplayItem.SubNavigationItems?.Where(subItem => subItem.Data is EnvironmentOptionsViewModel)
-                .ToList().ForEach(subItem => navigationItems[(short)((EnvironmentOptionsViewModel)subItem.Data).EnvironmentId] = subItem);
+            var environmentSubItems = programDisplayItem.SubNavigationItems?.Where(subItem => subItem.Data is EnvironmentOptionsViewModel).ToList() ?? new List<NavigationItem>();
+            environmentSubItems.ForEach(subItem => navigationItems[(short)((EnvironmentOptionsViewModel)subItem.Data).EnvironmentId] = subItem);
             // With no environments and no existing items there is nothing to rebuild, and the
             // display item's enabled and selectable state is left untouched.
             if (!environments.Any() && !navigationItems.Any()) return;
@@ -210,8 +210,7 @@ namespace CyveZo.Fuse2.ProgramStrip.ViewModels
 
             // The environment sub-items are replaced in full, so the ones removed above disappear
             // and the reused ones are re-added in dictionary order, ahead of the commands sub-item.
-            programDisplayItem.SubNavigationItems?.Where(subItem => subItem.Data is EnvironmentOptionsViewModel).ToList()
-                .ForEach(subItem => programDisplayItem.SubNavigationItems.Remove(subItem));
+            environmentSubItems.ForEach(subItem => programDisplayItem.SubNavigationItems.Remove(subItem));
             var index = 0;
             foreach (var item in navigationItems.Values)
             {
@@ -222,13 +221,13 @@ namespace CyveZo.Fuse2.ProgramStrip.ViewModels
                     item.Header.StringValue = item.Header.StringValue;
                 }
 
-                // If SubNavigationItems is null, the null-conditional removal above does nothing but
-                // this Insert throws. A non-empty environment set therefore needs a non-null
+                // If SubNavigationItems is null, there is nothing to remove above but this Insert
+                // throws. A non-empty environment set therefore needs a non-null
                 // collection.
                 programDisplayItem.SubNavigationItems.Insert(index++, item);
             }
 
-            var navigationItemsCount = programDisplayItem.SubNavigationItems == null ? 0 : navigationItems.Count;
+            var navigationItemsCount = navigationItems.Count;
             if (navigationItemsCount == 0)
             {
                 programDisplayItem.IsEnabled = false;

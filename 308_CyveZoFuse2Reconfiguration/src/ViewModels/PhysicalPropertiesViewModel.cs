@@ -61,14 +61,14 @@ namespace CyveZo.Fuse2.Reconfiguration.ViewModels
         protected override async Task OnContinue()
         {
             ParameterCollection parameters = new ParameterCollection();
-            Action applyActionForLeft = null;
-            Action applyActionForRight = null;
+            Func<Task> applyActionForLeft = null;
+            Func<Task> applyActionForRight = null;
 
             if (ConcernedSide.ContainsSide(EarSide.Right))
             {
                 PhysicalProperties rightPhysicalProperties = GetPhysicalProperties(EarSide.Right);
                 // The captured value is stored, so a later edit does not alter what gets applied.
-                applyActionForRight = () => ApplySelectedPhysicalPropertiesForSide(EarSide.Right, rightPhysicalProperties, true).GetAwaiter().GetResult();
+                applyActionForRight = () => ApplySelectedPhysicalPropertiesForSide(EarSide.Right, rightPhysicalProperties, true);
                 // Parameter keys are per side; only sides in ConcernedSide are present, so
                 // consumers must handle a missing key.
                 parameters.Add("RightPhysicalProperties", rightPhysicalProperties);
@@ -77,7 +77,7 @@ namespace CyveZo.Fuse2.Reconfiguration.ViewModels
             if (ConcernedSide.ContainsSide(EarSide.Left))
             {
                 PhysicalProperties leftPhysicalProperties = GetPhysicalProperties(EarSide.Left);
-                applyActionForLeft = () => ApplySelectedPhysicalPropertiesForSide(EarSide.Left, leftPhysicalProperties, true).GetAwaiter().GetResult();
+                applyActionForLeft = () => ApplySelectedPhysicalPropertiesForSide(EarSide.Left, leftPhysicalProperties, true);
                 parameters.Add("LeftPhysicalProperties", leftPhysicalProperties);
             }
 
@@ -96,15 +96,15 @@ namespace CyveZo.Fuse2.Reconfiguration.ViewModels
         }
 
         /// <summary>
-        /// The Actions complete synchronously, so left and right are applied in turn on a background
-        /// thread; the task is returned so the caller can await it and observe exceptions.
+        /// Left and right are applied in turn on a background thread, each awaited before the next;
+        /// the task is returned so the caller can await it and observe exceptions.
         /// </summary>
-        private Task ApplySelectedPhysicalProperties(Action applyActionForLeft, Action applyActionForRight)
+        private Task ApplySelectedPhysicalProperties(Func<Task> applyActionForLeft, Func<Task> applyActionForRight)
         {
-            return Task.Run(() =>
+            return Task.Run(async () =>
             {
-                applyActionForLeft?.Invoke();
-                applyActionForRight?.Invoke();
+                await (applyActionForLeft?.Invoke() ?? Task.CompletedTask);
+                await (applyActionForRight?.Invoke() ?? Task.CompletedTask);
             });
         }
     }

@@ -68,13 +68,9 @@ namespace CyveZo.Fuse2.SoundPlayer.ViewModels
                 SetProperty(ref _IsDropdownOpen, value);
 
                 // Opening the dropdown is one of two triggers for the lazy load; the other is
-                // SoundPlayerOpenedEvent.
-                if(value && !SoundInitialized && (_InitializeSoundsAsync == null || _InitializeSoundsAsync.IsCompleted))
-                {
-                    // The task is stored but never awaited here, so a failure inside
-                    // InitializeSounds does not surface in this setter.
-                    _InitializeSoundsAsync = InitializeSounds();
-                }
+                // SoundPlayerOpenedEvent. The load task is stored but never awaited, so a failure
+                // inside InitializeSounds does not surface in this setter.
+                OnSoundPlayerOpened(value);
             }
         }
 

@@ -45,11 +45,7 @@ namespace CyveZo.Fuse3.Theme.Extensions
                     {
                         object overrideValue = fieldInfo.GetValue(null);
 
-                        string name = fieldInfo.Name;
-                        if (name.StartsWith("<") && name.EndsWith(">k__BackingField"))
-                        {
-                            name = name.Substring(1, name.Length - "<>k__BackingField".Length);
-                        }
+                        string name = fieldInfo.Name.Replace("<", string.Empty).Replace(">k__BackingField", string.Empty);
 
                         overrideValue.UpdatePublicOrStaticFieldByName(originalType, name);
                     }

@@ -514,9 +514,7 @@ namespace CyveZo.Nibelung.GATT.Server
             if (att.FixedSize && newValue.Length > att.MaxValueSize)
                 return ReportError(opcode, handle, AttErrorCode.InvalidAttributeValueLength);
 
-            var valueLen = newValue.Length;
-
-            att.Value = newValue.Take(valueLen).ToArray();
+            att.Value = newValue;
 
             return new byte[] { 0x13 };
         }
@@ -557,9 +555,7 @@ namespace CyveZo.Nibelung.GATT.Server
             if (att.FixedSize && newValue.Length > att.MaxValueSize)
                 return;
 
-            var valueLen = newValue.Length;
-
-            att.Value = newValue.Take(valueLen).ToArray();
+            att.Value = newValue;
         }
 
         /// <summary>
