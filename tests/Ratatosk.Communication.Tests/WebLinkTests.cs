@@ -2,6 +2,8 @@ using System;
 using System.Collections.Generic;
 using System.Threading.Tasks;
 using CyveZo.Ratatosk.Communication;
+using CyveZo.Ratatosk.Communication.Advertisement;
+using CyveZo.Ratatosk.Communication.Advertisement.AD;
 using CyveZo.Ratatosk.Communication.WebLink;
 using CyveZo.XPlatform.Ble.Contracts;
 using CyveZo.XPlatform.Ble.Contracts.Events;
@@ -36,6 +38,26 @@ namespace Ratatosk.Communication.Tests
         }
 
         [Fact]
+        public void ADetectionThatRunsItsFullDurationIsReportedAsNotCancelled()
+        {
+            CommunicationReflector.Instance.AddAdditionalAssemblyForReflectionScan(typeof(WebLink).Assembly.GetName().Name);
+            CommunicationReflector.Instance.Rescan();
+            var enumerator = CommunicationReflector.Instance.GetEnumerator<WebLinkEnumerator>();
+
+            using var remote = new RemoteCommunication();
+            remote.RegisterBleManager(new IdleBleManager(), null, 1, new IdleProcessorFactory(), null);
+            using var device = Assert.IsAssignableFrom<WebLink>(enumerator.CreateDevice(enumerator.DeviceIds[0]));
+            var completed = new TaskCompletionSource<NetworkDiscoveryCompletedEventArgs>();
+            device.NetworkDiscoveryCompletedHandler += (_, e) => completed.TrySetResult(e);
+
+            device.DiscoverStart(new DiscoverStartOptions(TimeSpan.FromMilliseconds(300)));
+
+            Assert.True(completed.Task.Wait(TimeSpan.FromSeconds(10)));
+            Assert.Null(completed.Task.Result.Error);
+            Assert.False(completed.Task.Result.Canceled);
+        }
+
+        [Fact]
         public async Task OnlyWebLinkChannelsAreRegistered()
         {
             using var remote = new RemoteCommunication();
@@ -51,6 +73,21 @@ namespace Ratatosk.Communication.Tests
             public Task SendAsync(string data) => Task.CompletedTask;
 
             public event EventHandler<DataReceivedEventArgs> DataReceived { add { } remove { } }
+        }
+
+        private sealed class IdleProcessorFactory : IAdvertisementNodeProcessorFactory
+        {
+            public IAdvertisementNodeProcessor Create(ScanParameters scanParameters) => new IdleProcessor();
+        }
+
+        private sealed class IdleProcessor : IAdvertisementNodeProcessor
+        {
+            public event EventHandler<NodeProcessedEventArgs> NodeProcessed { add { } remove { } }
+            public event EventHandler<CyveZo.Ratatosk.Communication.Advertisement.FatalConnectAndReadErrorEventArgs> FatalConnectAndReadError { add { } remove { } }
+            public void Start() { }
+            public void Stop() { }
+            public bool Process(IBleDevice device, IAdStore adStore) => false;
+            public void Dispose() { }
         }
 
         private sealed class IdleBleManager : IBleManager

@@ -171,19 +171,19 @@ namespace CyveZo.Ratatosk.Communication.WebLink
 
         protected override void StartDetect(DiscoverStartOptions discoverStartOptions, bool resume)
         {
-            // The publisher and processor are rebuilt before the busy check, so a rejected second
-            // start still replaces the running detection's publisher and processor.
+            // The publisher and processor are rebuilt after the busy check, so a rejected second
+            // start leaves the running detection's publisher and processor in place.
             lock (_detectionTaskLock)
             {
-                var nlogLogger = new NLogLoggerFactory().CreateLogger("NodeProcessor");
-                _nodePublisher = new NodePublisher(discoverStartOptions.NodePublishingMode, discoverStartOptions.NodePublishingRules, nlogLogger);
-                _nodePublisher.OnPublishNode += NodePublisherOnOnPublishNode;
-                _nodeProcessor = new NodeProcessor(_nodePublisher, nlogLogger);
-
                 if (IsDetectBusy)
                 {
                     throw new InvalidOperationException("A discovery is already in operation");
                 }
+
+                var nlogLogger = new NLogLoggerFactory().CreateLogger("NodeProcessor");
+                _nodePublisher = new NodePublisher(discoverStartOptions.NodePublishingMode, discoverStartOptions.NodePublishingRules, nlogLogger);
+                _nodePublisher.OnPublishNode += NodePublisherOnOnPublishNode;
+                _nodeProcessor = new NodeProcessor(_nodePublisher, nlogLogger);
 
                 Open();
 
@@ -232,6 +232,7 @@ namespace CyveZo.Ratatosk.Communication.WebLink
         private void DetectionOperation(TimeSpan duration, CancellationToken token)
         {
             Exception caught = null;
+            var cancelled = false;
             try
             {
                 _advertisementNodeProcessor = _advertisementNodeProcessorFactory.Create(CreateScanParameters(duration));
@@ -281,6 +282,7 @@ namespace CyveZo.Ratatosk.Communication.WebLink
                 // Unsubscribed first so no device update reaches a processor that is being
                 // stopped.
                 BleManager.DeviceUpdate -= BleManagerOnDeviceUpdate;
+                cancelled = _cancellationToken.IsCancellationRequested;
 
                 try
                 {
@@ -293,12 +295,12 @@ namespace CyveZo.Ratatosk.Communication.WebLink
                 }
             }
 
-            // Cancellation is taken from the shared token, so a stop through DiscoverStop also
-            // reports the run as cancelled.
+            // Cancellation is read before StopDiscovering cancels the shared token, so only a stop
+            // from outside the run reports it as cancelled.
             var nwDiscoveryCompletedEventArgs = new NetworkDiscoveryCompletedEventArgs(
                 GetDiscoveredFittingNetworkNodes(),
                 caught,
-                _cancellationToken.IsCancellationRequested);
+                cancelled);
 
             ReportCompletion(nwDiscoveryCompletedEventArgs);
         }
