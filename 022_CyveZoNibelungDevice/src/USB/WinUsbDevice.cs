@@ -185,7 +185,15 @@ namespace CyveZo.Nibelung.Device.USB
             InitializeDevice();
             IsInitialized = true;
 
-            InitializeWinUsb();
+            try
+            {
+                InitializeWinUsb();
+            }
+            catch
+            {
+                CloseDown(false);
+                throw;
+            }
 
             if (Logger.IsDebugEnabled)
             {
@@ -709,8 +717,8 @@ namespace CyveZo.Nibelung.Device.USB
 
         /// <summary>
         /// Completes the read task for the three outcomes of an overlapped WinUsb_ReadPipe call:
-        /// synchronous success, queued (pending) or immediate failure. Only the pending case leaves
-        /// the overlapped structure alive for the completion callback to free.
+        /// synchronous success, queued (pending) or immediate failure. Success and the pending case
+        /// leave the overlapped structure alive for the completion callback to free.
         /// </summary>
         private unsafe Task<AsyncReadResult> HandleAsyncReadResponse(bool completedSynchronously, NativeOverlapped* nativeOverlapped, byte[] buffer)
         {
@@ -724,30 +732,10 @@ namespace CyveZo.Nibelung.Device.USB
                 return Task.FromResult<AsyncReadResult>(new AsyncReadResult(EmptyBuffer));
             }
 
-            // If we are completed synchronously, we can unpack and free the nativeOverlapped struct early - and just return already
             if (completedSynchronously)
             {
-                // Unpack must come before Free; on the synchronous path the completion callback is
-                // still expected to free the structure if it fires, so this path frees it early
-                // only on success.
-                Overlapped.Unpack(nativeOverlapped);
-
-                int bytesRead = GetOverlappedReadBytes(nativeOverlapped, tcs);
-                // GetOverlappedReadBytes faults the task instead of throwing, so the fault is
-                // checked here; on that path the structure is unpacked but not freed.
-                if (tcs.Task.IsFaulted)
-                {
-                    return tcs.Task;
-                }
-
-                // The NativeOverlapped struct is being freed here
-                Overlapped.Free(nativeOverlapped);
-
-                // Create and set the read result
-                AsyncReadResult result = new AsyncReadResult(buffer, bytesRead);
-                tcs.TrySetResult(result);
-
-                // Return the already-completed task 
+                // The handle is bound to the thread pool, so a completion packet is still queued.
+                // The Pack callback settles the task and frees the overlapped structure.
                 return tcs.Task;
             }
 

@@ -231,7 +231,15 @@ namespace CyveZo.Ratatosk.Communication.Windows.Device
             IsInitialized = true;
             
             // USB initial packet exchange
-            InitializeWinUsb();
+            try
+            {
+                InitializeWinUsb();
+            }
+            catch
+            {
+                CloseDown(false);
+                throw;
+            }
 
             if (Logger.IsDebugEnabled)
             {
@@ -863,21 +871,8 @@ namespace CyveZo.Ratatosk.Communication.Windows.Device
 
             if (completedSynchronously)
             {
-                // Unpack comes before the byte count is read. On a fault the native structure is
-                // not freed on this path.
-                Overlapped.Unpack(nativeOverlapped);
-                var bytesRead = GetOverlappedReadBytes(nativeOverlapped, tcs);
-
-                // exception has happened in GetOverlappedReadBytes
-                if (tcs.Task.IsFaulted)
-                {
-                    return tcs.Task;
-                }
-
-                Overlapped.Free(nativeOverlapped);
-                var result = new AsyncReadResult(buffer, bytesRead);
-                tcs.TrySetResult(result);
-                
+                // The handle is bound to the thread pool, so a completion packet is still queued.
+                // The Pack callback settles the task and frees the overlapped structure.
                 return tcs.Task;
             }
             
