@@ -84,7 +84,12 @@ namespace CyveZo.Ratatosk.Communication.Windows.DeviceChangeNotification
             {
                 return;
             }
-            foreach (var pair in toBeNotified)
+            List<KeyValuePair<ManagementObjectHandler, Pair<int, int>>> snapshot;
+            lock (toBeNotified)
+            {
+                snapshot = new List<KeyValuePair<ManagementObjectHandler, Pair<int, int>>>(toBeNotified);
+            }
+            foreach (var pair in snapshot)
             {
                 if (pair.Value.First == vid)
                 {
@@ -211,7 +216,10 @@ namespace CyveZo.Ratatosk.Communication.Windows.DeviceChangeNotification
             this.asyncOperation = AsyncOperationManager.CreateOperation(null);
             // Each instance is its own key, so one handler holds exactly one vendor and product
             // registration.
-            toBeNotified.Add(this, new Pair<int, int>(vid, pid));
+            lock (toBeNotified)
+            {
+                toBeNotified.Add(this, new Pair<int, int>(vid, pid));
+            }
         }
 
         public void Dispose()
@@ -222,7 +230,10 @@ namespace CyveZo.Ratatosk.Communication.Windows.DeviceChangeNotification
 
         protected virtual void Dispose(bool disposing)
         {
-            toBeNotified.Remove(this);
+            lock (toBeNotified)
+            {
+                toBeNotified.Remove(this);
+            }
             // The last handler to leave stops the shared watcher. The next constructor recreates
             // it through the null check.
             if (0 == toBeNotified.Count && null != w0)
