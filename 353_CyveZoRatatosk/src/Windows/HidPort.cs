@@ -70,7 +70,7 @@ namespace CyveZo.Ratatosk.Windows
                 0, // No overlapped access
                 IntPtr.Zero);
 
-            if (writeHandle.IsInvalid || NativeMethods.GetLastError() != IsSuccess)
+            if (writeHandle.IsInvalid)
                 throw new ArgumentException("Can't open port");
 
             // Flags 0 makes I/O synchronous, so Read blocks until the device sends a report.
@@ -83,7 +83,7 @@ namespace CyveZo.Ratatosk.Windows
                 0, // No overlapped access
                 IntPtr.Zero);
 
-            if (readHandle.IsInvalid || NativeMethods.GetLastError() != IsSuccess)
+            if (readHandle.IsInvalid)
             {
                 // Without this, the write handle from the first open would stay open when the
                 // second open fails.
