@@ -425,7 +425,7 @@ namespace CyveZo.Ratatosk.Dbms
                 {
                     builder.InitialCatalog = settings["InitialCatalog"];
                 }
-                if (!string.IsNullOrEmpty(settings["AttachDBFilename"]))
+                if (settings.Existance("AttachDBFilename"))
                 {
                     builder.AttachDBFilename = settings["AttachDBFilename"];
                 }

@@ -34,11 +34,14 @@ namespace CyveZo.Ratatosk
                     }
 
                     var settings = RatatoskConfiguration.GetSettings();
-                    if (!settings.Existance("AttachDBFilename"))
+                    if (!settings.Existance("AttachDBFilename") && !settings.Existance("InitialCatalog"))
                     {
                         throw new ConfigurationException("Connection setup bad - Not both InitialCatalog and AttachDBFileName can be empty");
                     }
-                    SetServerTypeFromConnectionString(settings.Value<string>("AttachDBFilename"));
+                    if (settings.Existance("AttachDBFilename"))
+                    {
+                        SetServerTypeFromConnectionString(settings.Value<string>("AttachDBFilename"));
+                    }
                     SetServerTypeFromConfig(settings);
                     IDbmsConnectionStringBuilder dbmsConnectionController;
                     int dbmsVersion;
@@ -453,7 +456,9 @@ namespace CyveZo.Ratatosk
                 .Select((col) => "[" + col.ColumnName + "] = " + SqlUtilities.RowValueToDbString(row, col) + " ");
             update.Append("SET " + string.Join(", ", values.ToArray()));
             update.Append(" WHERE " + parentName + "Id = " +
-                          SqlUtilities.RowValueToDbString(row, row.Table.Columns[parentName + "Id"]));
+                          SqlUtilities.RowValueToDbString(row, row.Table.Columns[parentName + "Id"]) +
+                          " AND " + childName + "Id = " +
+                          SqlUtilities.RowValueToDbString(row, row.Table.Columns[childName + "Id"]));
             using (var cmd = connection.CreateCommand(update.ToString()))
             {
                 cmd.ExecuteNonQuery();
@@ -813,7 +818,7 @@ namespace CyveZo.Ratatosk
         internal static void SetKeyValuePairs<TR, TS>(string propertyName, DataRow parentRow, Dictionary<TR, TS> dictionary, RatatoskSqlConnection connection)
         {
             var tableName = parentRow.Table.TableName + propertyName;
-            foreach (DataRow r in SelectAll(connection, tableName, new KeyValuePair<string, string>(parentRow.Table.TableName + "Id", parentRow.Field<Guid>("Id").ToString())))
+            foreach (DataRow r in SelectAll(connection, tableName, new KeyValuePair<string, string>(parentRow.Table.TableName.Replace(DatabaseTablePrefix, "") + "Id", parentRow.Field<Guid>("Id").ToString())))
             {
                 Remove(tableName, r);
             }

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Data;
 using System.IO;
 using System.Linq;
@@ -76,6 +77,41 @@ namespace Ratatosk.Product.Tests
 
             Assert.Equal(0x40, item.StartAddress);
             Assert.Equal("ProductIdentification", item.DisplayName);
+        }
+
+        [Fact]
+        public void WritingOneParentsRelationOrKeyValuePairsLeavesTheOtherRowsAlone()
+        {
+            var team = Guid.NewGuid();
+            var other = Guid.NewGuid();
+            var first = Guid.NewGuid();
+            var second = Guid.NewGuid();
+            CreateTable("Team", "[Id] UniqueIdentifier, [Name] NVarChar(256)");
+            CreateTable("Player", "[Id] UniqueIdentifier, [Name] NVarChar(256)");
+            CreateTable("TeamPlayer", "[TeamId] UniqueIdentifier, [PlayerId] UniqueIdentifier, [Position] Int");
+            CreateTable("TeamSettings", "[TeamId] UniqueIdentifier, [Setting] NVarChar(256), [Value] NVarChar(256)");
+            Insert("Team", team, "Team");
+            Insert("Team", other, "Other");
+            Insert("Player", first, "First");
+            Insert("Player", second, "Second");
+            Insert("TeamPlayer", team, first, 1);
+            Insert("TeamPlayer", team, second, 2);
+            Insert("TeamSettings", team, "Colour", "Red");
+            Insert("TeamSettings", other, "Colour", "Blue");
+
+            using (var connection = RatatoskSqlConnection.Create())
+            {
+                var teamRow = SqlDataPopulator.SelectAll(connection, "Team").First(r => r.Field<Guid>("Id") == team);
+                var firstRow = SqlDataPopulator.SelectAll(connection, "Player").First(r => r.Field<Guid>("Id") == first);
+                SqlDataPopulator.InsertOrUpdateRelation(teamRow, firstRow, new { Position = 5 }, connection);
+                SqlDataPopulator.SetKeyValuePairs("Settings", teamRow, new Dictionary<string, string> { { "Colour", "Green" } }, connection);
+
+                var positions = SqlDataPopulator.SelectAll(connection, "TeamPlayer").ToDictionary(r => r.Field<Guid>("PlayerId"), r => Convert.ToInt32(r["Position"]));
+                Assert.Equal(5, positions[first]);
+                Assert.Equal(2, positions[second]);
+                var colours = SqlDataPopulator.SelectAll(connection, "TeamSettings").Select(r => r.Field<string>("Value")).OrderBy(v => v);
+                Assert.Equal(new[] { "Blue", "Green" }, colours);
+            }
         }
 
         private static void CreateTable(string name, string columns)
