@@ -107,6 +107,10 @@ namespace CyveZo.Ratatosk
             // recursively parse the xml. Determine the raw array lengths as well as the state of the serialized data.
             RecursiveDeserialize(reader, -1, lengths, rawvalues);
 
+            // turn the per-dimension item totals into the length of each dimension
+            for (var k = lengths.Count - 1; k > 0; k--)
+                if (lengths[k - 1] > 0) lengths[k] /= lengths[k - 1];
+
             // build an array with the parsed lengths
             var array = Array.CreateInstance(elementType, lengths.ToArray());
             var indices = new int[lengths.Count];
@@ -135,45 +139,46 @@ namespace CyveZo.Ratatosk
         /// </param>
         private void RecursiveDeserialize(XmlReader reader, int dim, IList<int> lengths, ICollection<object> values)
         {
-            if (reader.EOF) return; // finished reading xml
-
-            // On closing an ArrayItem the reader steps up one level and keeps parsing siblings; at
-            // the root level it stops.
-            if (reader.NodeType == XmlNodeType.EndElement) // end of an ArrayItem xml tag
+            // One pass of the loop per xml node, so long arrays do not grow the stack.
+            while (!reader.EOF) // until finished reading xml
             {
-                reader.ReadEndElement();
-                if (dim > 0) // this is not yet the root tag, so go up a level
-                    RecursiveDeserialize(reader, dim - 1, lengths, values);
-
-                return;
-            }
-
-            if (reader.Name == Tag) // a new dimension level was reached
-            {
-                // Lengths are recorded only while no value has been read yet, so only the first
-                // path down to a value adds dimensions. Later ArrayItem tags reuse the dimensions
-                // already found.
-                if (values.Count == 0)
+                // On closing an ArrayItem the reader steps up one level and keeps parsing siblings; at
+                // the root level it stops.
+                if (reader.NodeType == XmlNodeType.EndElement) // end of an ArrayItem xml tag
                 {
-                    lengths.Add(0); // add a new dimension length
-                    dim++;
+                    reader.ReadEndElement();
+                    if (dim <= 0) // this is the root tag
+                        return;
+
+                    dim--; // go up a level
+                    continue;
                 }
 
-                // go down one xml level
-                reader.Read();
-                RecursiveDeserialize(reader, dim, lengths, values);
-                return;
+                if (reader.Name == Tag) // a new dimension level was reached
+                {
+                    // Each ArrayItem below the root is counted as an item of its parent dimension.
+                    // A dimension is added the first time its depth is reached; later ArrayItem tags
+                    // reuse the dimensions already found.
+                    if (dim >= 0) lengths[dim]++;
+                    dim++;
+                    if (dim == lengths.Count)
+                    {
+                        lengths.Add(0); // add a new dimension length
+                    }
+
+                    // go down one xml level
+                    reader.Read();
+                    continue;
+                }
+
+                // now do the actual deserialization
+                serializer = new XmlSerializer(elementType);
+
+                // Totals are counted per dimension; for a 2x3 array the innermost dimension counts
+                // all 6 values and the outer one 2 items, and Deserialize divides them into lengths.
+                lengths[dim]++;
+                values.Add(serializer.Deserialize(reader));
             }
-
-            // now do the actual deserialization
-            serializer = new XmlSerializer(elementType);
-
-            // Only the innermost dimension's length is counted here; for a 2x3 array this counts
-            // all 6 values, while the outer length stays at 0.
-            lengths[dim]++;
-            values.Add(serializer.Deserialize(reader));
-
-            RecursiveDeserialize(reader, dim, lengths, values);
         }
 
         /// <summary>
@@ -195,13 +200,13 @@ namespace CyveZo.Ratatosk
         {
             // Values are consumed from the front in row-major order, matching the order Serialize
             // wrote them.
-            if (values.Count == 0) return;
+            while (values.Count > 0)
+            {
+                array.SetValue(values[0], indices);
+                values.RemoveAt(0);
 
-            array.SetValue(values[0], indices);
-            values.RemoveAt(0);
-
-            NextIndex(lengths, indices);
-            RecursiveConvertToArray(array, lengths, values, indices);
+                NextIndex(lengths, indices);
+            }
         }
 
         /// <summary>
