@@ -1,9 +1,11 @@
 using System;
+using System.Collections.Generic;
 using System.Linq;
 using System.Threading;
 using CyveZo.Nibelung.Core.Device;
 using CyveZo.Ratatosk.Communication.Cpd.Ble;
 using CyveZo.XPlatform.Ble.Contracts;
+using CyveZo.XPlatform.Ble.Contracts.Events;
 using Nibelung.CPD;
 using Nibelung.CPD.Device;
 using Nibelung.CPD.Factory;
@@ -78,6 +80,23 @@ namespace Ratatosk.Communication.Tests
                 manager.StopScanning().Wait();
 
                 Assert.Single(manager.FoundDevices);
+            }
+        }
+
+        [Fact]
+        public void AScanStateHandlerThatThrowsDoesNotKeepTheEventFromTheHandlersAfterIt()
+        {
+            var dongle = new SimulatedDongle(new byte[] { 6, 5, 4, 3, 2, 1 }, new byte[256]);
+            var enumerated = new EnumeratedDevice(new DongleFactory(dongle), dongle.DevicePath, 0, true);
+            using (var manager = new CpdBleManager(CPDevice.Create(enumerated, new DefaultCPDNibelungFactory()), null, null))
+            {
+                var states = new List<ScanState>();
+                manager.ScanStateChanged += (sender, e) => throw new InvalidOperationException("first handler");
+                manager.ScanStateChanged += (sender, e) => states.Add(e.State);
+
+                Assert.Throws<AggregateException>(() => manager.StartScanning(TimeSpan.FromSeconds(10), ScanType.Passive).Wait());
+
+                Assert.Equal(new[] { ScanState.Scanning }, states);
             }
         }
     }

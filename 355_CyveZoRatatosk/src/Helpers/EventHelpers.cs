@@ -1,5 +1,6 @@
 using System;
 using System.Linq;
+using System.Runtime.ExceptionServices;
 using System.Threading.Tasks;
 using NLog;
 using CyveZo.Ratatosk.Extensions;
@@ -257,6 +258,7 @@ namespace CyveZo.Ratatosk.Helpers
             await Task.Run(() =>
             {
                 var args = createArgs();
+                Exception firstError = null;
                 foreach (var client in clients)
                 {
                     try
@@ -266,10 +268,17 @@ namespace CyveZo.Ratatosk.Helpers
                     catch(Exception e)
                     {
                         logger.Error(e, "Invoking user event '" + eventType + "' threw exception: " + e.Message);
-                        // The rethrow ends the loop. Later subscribers are skipped and the awaited
-                        // task faults with this exception.
-                        throw;
+                        // The first failure is rethrown after all subscribers have run, so the
+                        // awaited task faults with that exception.
+                        if (firstError == null)
+                        {
+                            firstError = e;
+                        }
                     }
+                }
+                if (firstError != null)
+                {
+                    ExceptionDispatchInfo.Capture(firstError).Throw();
                 }
             }).ConfigureAwait(false);
         }
