@@ -1,6 +1,8 @@
 using System;
 using System.Collections.Generic;
+using System.Threading;
 using CyveZo.Ratatosk;
+using CyveZo.Ratatosk.ResourceManaging;
 using Xunit;
 
 namespace Ratatosk.Communication.Tests
@@ -26,6 +28,36 @@ namespace Ratatosk.Communication.Tests
             var dictionarySerializer = new DictionarySerializer<int, int>();
             var dictionary = new Dictionary<int, int> { { 1, 10 }, { 2, 20 } };
             Assert.Equal(dictionary, dictionarySerializer.FromString(dictionarySerializer.ToString(dictionary)));
+        }
+
+        [Fact]
+        public void ANamedMutexLeftByADeadHolderIsFreeAgainOnceItsNextOwnerDisposesIt()
+        {
+            var name = "Ratatosk.Tests." + Guid.NewGuid().ToString("N");
+            var holder = new Thread(() => new Mutex(false, name).WaitOne());
+            holder.Start();
+            holder.Join();
+
+            var abandoned = new DesktopWaitOnMutex(name);
+            abandoned.SafeWaitOne(TimeSpan.FromSeconds(5));
+            abandoned.Dispose();
+
+            Exception error = null;
+            var next = new Thread(() =>
+            {
+                try
+                {
+                    using var mutex = new DesktopWaitOnMutex(name);
+                    mutex.SafeWaitOne(TimeSpan.FromSeconds(1));
+                }
+                catch (Exception e)
+                {
+                    error = e;
+                }
+            });
+            next.Start();
+            next.Join();
+            Assert.Null(error);
         }
 
         [Fact]

@@ -36,7 +36,8 @@ namespace CyveZo.Ratatosk.ResourceManaging
 				catch (AbandonedMutexException)
 				{
 					// Ok, weait abandoned - means the last wager died without pulsing the signal
-					// So what can we do about it, right - nothing!
+					// The mutex is still owned by this thread, so record that for Dispose.
+					_didEnter = true;
 					return;
 				}
 
