@@ -41,21 +41,22 @@ namespace CyveZo.Ratatosk.ResourceManaging
 
             if (File.Exists(resource)) return new FileStream(resource, FileMode.Open, FileAccess.Read);
 
-            // The fallback returns a manifest resource name, not a file path, so the File.Exists
-            // check after it only passes when a file of that name also exists.
-            var fullpath = this.LocateResource(resource, Array.Empty<string>());
-            if (!File.Exists(fullpath))
+            // The fallback returns a manifest resource name, which is opened from the assembly
+            // that embeds it.
+            var fullpath = this.LocateResource(path, Array.Empty<string>());
+            var stream = AppDomain.CurrentDomain.GetAssemblies().Select(assembly => assembly.GetManifestResourceStream(fullpath)).FirstOrDefault(s => s != null);
+            if (stream == null)
             {
                 throw new FileNotFoundException(path);
             }
-            return new FileStream(fullpath, FileMode.Open, FileAccess.Read);
+            return stream;
 	    }
 
         public override string LocateResource(string path, string[] extensions)
         {
             // Exact, case sensitive match against the embedded resource names of every loaded
-            // assembly; extensions are ignored.
-            var manifestResource = AppDomain.CurrentDomain.GetAssemblies().SelectMany(assembly => assembly.GetManifestResourceNames()).FirstOrDefault(res => res == path);
+            // assembly, either as given or with one of the extensions appended.
+            var manifestResource = AppDomain.CurrentDomain.GetAssemblies().SelectMany(assembly => assembly.GetManifestResourceNames()).FirstOrDefault(res => res == path || (extensions != null && extensions.Any(ext => res == path + ext)));
             if(manifestResource!=null) return manifestResource;
 
             throw new FileNotFoundException(path);
