@@ -449,9 +449,8 @@ namespace CyveZo.Ratatosk
         {
             public override string Serialize(object value)
             {
-                // Only major and minor are written; build and revision are dropped, so "1.2.3"
-                // comes back as "1.2".
-                return ((Version)value).ToString(2);
+                // All defined components are written, so "1.2.3" comes back as "1.2.3".
+                return ((Version)value).ToString();
             }
 
             public override object Deserialize(string text)

@@ -31,6 +31,13 @@ namespace Ratatosk.Communication.Tests
         }
 
         [Fact]
+        public void AVersionWithBuildAndRevisionRoundTrips()
+        {
+            var serializer = ValueSerializer.CreateSerializer(typeof(Version));
+            Assert.Equal(new Version(1, 2, 3, 4), serializer.Deserialize(serializer.Serialize(new Version(1, 2, 3, 4))));
+        }
+
+        [Fact]
         public void ANamedMutexLeftByADeadHolderIsFreeAgainOnceItsNextOwnerDisposesIt()
         {
             var name = "Ratatosk.Tests." + Guid.NewGuid().ToString("N");
