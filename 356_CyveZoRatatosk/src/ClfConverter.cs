@@ -78,7 +78,7 @@ namespace CyveZo.Ratatosk
 					using (StreamReader sReader = new StreamReader(csReader))
 					{
 						string decryptedFirmware = sReader.ReadToEnd();
-						return new MemoryStream(Encoding.ASCII.GetBytes(decryptedFirmware));
+						return new MemoryStream(Encoding.UTF8.GetBytes(decryptedFirmware));
 					}
 				}
 			}
