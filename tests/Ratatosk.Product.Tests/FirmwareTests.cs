@@ -59,5 +59,41 @@ namespace Ratatosk.Product.Tests
             Assert.Equal("Xram", gain.MemorySpace.Name);
             Assert.Equal(0x10, gain.Address);
         }
+
+        [Fact]
+        public void ATruncatedDebugSectionDoesNotHangTheLoad()
+        {
+            // The test ELF with a .debug_abbrev section that ends inside a LEB128 value.
+            var path = WriteElf();
+            var bytes = File.ReadAllBytes(path);
+            int shoff = BitConverter.ToInt32(bytes, 32), shnum = BitConverter.ToUInt16(bytes, 48), shstrndx = BitConverter.ToUInt16(bytes, 50);
+            var headers = new byte[40 * (shnum + 1)];
+            Array.Copy(bytes, shoff, headers, 0, 40 * shnum);
+            int namesAt = BitConverter.ToInt32(headers, 40 * shstrndx + 16), namesSize = BitConverter.ToInt32(headers, 40 * shstrndx + 20);
+            var names = new byte[namesSize];
+            Array.Copy(bytes, namesAt, names, 0, namesSize);
+            var stream = new MemoryStream();
+            var w = new BinaryWriter(stream);
+            w.Write(bytes);
+            w.Write(names); w.Write(Encoding.ASCII.GetBytes(".debug_abbrev\0"));
+            w.Write((byte)0x80);
+            BitConverter.GetBytes(bytes.Length).CopyTo(headers, 40 * shstrndx + 16);
+            BitConverter.GetBytes(namesSize + 14).CopyTo(headers, 40 * shstrndx + 20);
+            BitConverter.GetBytes(namesSize).CopyTo(headers, 40 * shnum);
+            BitConverter.GetBytes(1).CopyTo(headers, 40 * shnum + 4);
+            BitConverter.GetBytes((int)stream.Position - 1).CopyTo(headers, 40 * shnum + 16);
+            BitConverter.GetBytes(1).CopyTo(headers, 40 * shnum + 20);
+            var sectionsAt = (int)stream.Position;
+            w.Write(headers);
+            var elf = stream.ToArray();
+            BitConverter.GetBytes(sectionsAt).CopyTo(elf, 32);
+            BitConverter.GetBytes((ushort)(shnum + 1)).CopyTo(elf, 48);
+            File.WriteAllBytes(path, elf);
+
+            var load = System.Threading.Tasks.Task.Run(() => new Firmware(path));
+
+            Assert.True(load.Wait(TimeSpan.FromSeconds(10)));
+            Assert.Equal(0x10, load.Result.Variables["gain"].Address);
+        }
     }
 }

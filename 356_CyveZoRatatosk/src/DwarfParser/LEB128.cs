@@ -17,6 +17,8 @@ namespace CyveZo.Ratatosk.DwarfParser
             do
             {
                 b = (ulong)stream.ReadByte();
+                if (b == ulong.MaxValue)
+                    throw new EndOfStreamException();
 
                 result |= ((b & 0x7f) << shift);
                 shift += 7;
@@ -36,6 +38,8 @@ namespace CyveZo.Ratatosk.DwarfParser
             do
             {
                 b = stream.ReadByte();
+                if (b == -1)
+                    throw new EndOfStreamException();
                 result |= (long)((b & 0x7f) << shift);
                 shift += 7;
             }
