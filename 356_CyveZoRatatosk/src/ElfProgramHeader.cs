@@ -259,7 +259,7 @@ namespace CyveZo.Ratatosk
                 // For example, vaddr 0x12000 >> 2 gives 18432, minus 10240 gives 8192, divided by
                 // 4096 gives slot 2. Below 10240 the uint subtraction wraps, the int cast turns it
                 // negative, and no slot is set.
-                var slotNumber = (int)ss / 4096;
+                var slotNumber = (int)ss < 0 ? -1 : (int)ss / 4096;
 
                 // Checking the W variants first matters, because "XMEM.XMEMW" also contains
                 // "XMEM".
