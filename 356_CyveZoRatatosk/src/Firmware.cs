@@ -284,6 +284,10 @@ namespace CyveZo.Ratatosk
                 variables = null;
 
                 _isLocalVariablesEnabled = value;
+                if (this._path != null)
+                {
+                    this._firmwareParser = FirmwareParser.CreateParser(path: this._path, isLocalVariablesEnabled: value);
+                }
             }
         }
 

@@ -61,6 +61,21 @@ namespace Ratatosk.Product.Tests
         }
 
         [Fact]
+        public void LocalVariablesAppearOnceEnabled()
+        {
+            var path = WriteElf();
+            var bytes = File.ReadAllBytes(path);
+            bytes[148] = 0x01; // "gain" becomes a local object symbol
+            File.WriteAllBytes(path, bytes);
+            var firmware = new Firmware(path);
+            Assert.False(firmware.Variables.ContainsKey("gain"));
+
+            firmware.IsLocalVariablesEnabled = true;
+
+            Assert.True(firmware.Variables.ContainsKey("gain"));
+        }
+
+        [Fact]
         public void ATruncatedDebugSectionDoesNotHangTheLoad()
         {
             // The test ELF with a .debug_abbrev section that ends inside a LEB128 value.
