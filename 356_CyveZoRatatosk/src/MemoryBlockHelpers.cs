@@ -69,7 +69,7 @@ namespace CyveZo.Ratatosk
                         var ybyte = (short)nexty[count + nexty.Address + yadj];
                         // Each word holds X in the low 16 bits and Y in the high 16 bits before
                         // the halves are swapped.
-                        var val = ExConversions.SwapUpperAndLower16Bits(xbyte | (ybyte << 16));
+                        var val = ExConversions.SwapUpperAndLower16Bits((xbyte & 0xFFFF) | (ybyte << 16));
                         mem.Add(val);
                         count++;
                     }

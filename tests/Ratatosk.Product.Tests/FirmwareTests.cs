@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Linq;
 using System.Text;
 using CyveZo.Ratatosk;
 using Xunit;
@@ -109,6 +110,17 @@ namespace Ratatosk.Product.Tests
 
             Assert.True(load.Wait(TimeSpan.FromSeconds(10)));
             Assert.Equal(0x10, load.Result.Variables["gain"].Address);
+        }
+
+        [Fact]
+        public void XyMapKeepsTheYHalfBesideANegativeXWord()
+        {
+            var x = MemoryBlock.CreateFromData(new MemorySpace("Xram", 2), 0x10, new short[] { unchecked((short)0x8001) });
+            var y = MemoryBlock.CreateFromData(new MemorySpace("Yram", 2), 0x10, new short[] { 0x0002 });
+
+            var xy = MemoryBlockHelpers.BuildXyMap(new[] { x, y }).Single(b => b.MemorySpace.Name == "Xyram");
+
+            Assert.Equal(unchecked((int)0x80010002), (int)xy[0x10]);
         }
     }
 }
