@@ -123,7 +123,8 @@ namespace CyveZo.Ratatosk.NvramLayout
             }
 
             // The segment path does not clear earlier chunks, so repeated calls append and the
-            // checksum is folded on top of the previous state.
+            // checksum is recomputed over all chunks.
+            this.calculator = new SyndromeCalculator();
             CalculateChecksumMultipleChunks(Chunks);
         }
 
