@@ -318,9 +318,9 @@ namespace CyveZo.Ratatosk.NvramLayout
 			var filteredDataToBeSent = totalSet.Where(p => !configNames.Contains(p.Key)).ToList();
 			base.SetCustomData(filteredDataToBeSent);
 
-			// When there are no other keys, the method returns early, so configuration entries are
-			// not applied in that case.
-			if (!filteredDataToBeSent.Any())
+			// When there are no configuration keys, the method returns early as there is nothing
+			// more to apply.
+			if (!totalSet.Any(p => configNames.Contains(p.Key)))
 			{
 				return;
 			}
