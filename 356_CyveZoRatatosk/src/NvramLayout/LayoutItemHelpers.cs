@@ -26,9 +26,9 @@ namespace CyveZo.Ratatosk.NvramLayout
                 throw new CommunicationException(Properties.Resources.PlatformNotSetOnChannel);
             }
 
-            // The item end passed on is start plus size, one past its last byte, and the protected
+            // The item end passed on is start plus size minus one, its last byte, and the protected
             // end is compared inclusively.
-            return channel.Platform.UsingFlashWriteProtection && LayoutItemHelpers.IsWithinAddressRange(item.StartAddress, item.StartAddress + (int)item.Size, channel.Platform.FlashWriteProtectedStart, channel.Platform.FlashWriteProtectedEnd);
+            return channel.Platform.UsingFlashWriteProtection && LayoutItemHelpers.IsWithinAddressRange(item.StartAddress, item.StartAddress + (int)item.Size - 1, channel.Platform.FlashWriteProtectedStart, channel.Platform.FlashWriteProtectedEnd);
 
         }
 
