@@ -456,6 +456,7 @@ namespace CyveZo.Ratatosk.NvramLayout
 				// When no page is active, giving the first page version 0 makes it the active
 				// page.
 				this.Pages.First().Version = 0;
+				this.Pages.First().PayloadSize = this.ConfiguredPayloadSize;
 			}
 			else
 			{
