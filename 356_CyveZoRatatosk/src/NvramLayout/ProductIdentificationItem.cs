@@ -377,7 +377,7 @@ namespace CyveZo.Ratatosk.NvramLayout
                 // Names longer than 32 characters are cut to 32 here, while the cache keeps the
                 // full trimmed text. The getter may therefore return a longer name than the one
                 // stored.
-                string toSet = value.Substring(0, Math.Min(DeviceNameLength, valueT.Length));
+                string toSet = valueT.Substring(0, Math.Min(DeviceNameLength, valueT.Length));
                 // The stored name is right-padded with spaces so that all 32 bytes are overwritten
                 // and no old characters remain.
                 toSet = toSet.PadRight(DeviceNameLength, ' ').CharacterSwap();
