@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using CyveZo.Ratatosk;
 
 namespace CyveZo.Ratatosk.NvramLayout
@@ -70,7 +71,7 @@ namespace CyveZo.Ratatosk.NvramLayout
         public ProductionTestDataItem() : base("ProductionTestData", START, SIZE, false)
         {
             // The date is stored as 20 characters in "u" form. Unlike the product identification
-            // date, it is read back without an invariant culture or a UTC assumption.
+            // date, it is read back with an invariant culture but without a UTC assumption.
             TestDate = new DateTimeOffset(DateTime.Now);
             FacilityId = 0;
             StationId = "";
@@ -84,9 +85,9 @@ namespace CyveZo.Ratatosk.NvramLayout
         /// </summary>
         public DateTimeOffset TestDate
         {
-            // Parsing uses the current culture. Text written in "u" form, for example "2020-01-31
+            // Parsing uses the invariant culture. Text written in "u" form, for example "2020-01-31
             // 12:00:00Z", still parses as a fixed pattern.
-            get { return DateTimeOffset.Parse(GetString(TestDateOffset, 20)); }
+            get { return DateTimeOffset.Parse(GetString(TestDateOffset, 20), CultureInfo.InvariantCulture); }
             set { SetData(TestDateOffset, value.ToString("u"), 20); }
         }
 
