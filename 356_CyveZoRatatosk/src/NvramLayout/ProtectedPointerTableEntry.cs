@@ -136,15 +136,14 @@ namespace CyveZo.Ratatosk.NvramLayout
 
             set
             {
-                // The range check applies only while the current word count is nonzero; otherwise
-                // an oversized value is truncated by the byte cast. Values that are not multiples
+                // An oversized value is rejected before the byte cast. Values that are not multiples
                 // of 4 are rounded down: 10 bytes becomes 2 words.
-                if ((value / 4) > byte.MaxValue && this.Num32BitWords != 0)
+                if ((value / 4) > byte.MaxValue)
                 {
                     throw new ArgumentOutOfRangeException("ReadLengthInBytes");
                 }
 
-                // The byte cast keeps the low 8 bits, so 1024 bytes (256 words) becomes 0.
+                // The range check above keeps the word count within the byte range, so the cast is exact.
                 this.Num32BitWords = (byte)(value / 4);
             }
         }
