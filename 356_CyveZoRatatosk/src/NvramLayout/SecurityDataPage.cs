@@ -272,9 +272,8 @@ namespace CyveZo.Ratatosk.NvramLayout
                        address + HeaderSizeInBytes);
                 }
             }
-            // Replaces the existing bytes after the header, up to PayloadSize of them, with the
-            // payload just read.
-            ReplaceRange(HeaderSizeInBytes, PayloadSize, payload);
+            // Replaces all existing bytes after the header with the payload just read.
+            ReplaceRange(HeaderSizeInBytes, this.Data.Count() - HeaderSizeInBytes, payload);
 
             //preserve crc32
             var origCrc32 = new List<byte>(this.Crc32);
