@@ -63,5 +63,16 @@ namespace Ratatosk.Product.Tests
 
             Assert.Throws<LayoutException>(() => new FixedSizeLayoutItem("Settings", 64, 10).Read(Block(nvram)));
         }
+
+        [Fact]
+        public void AProductIdentificationGoesIntoALayoutThatHasNone()
+        {
+            var layout = new StorageLayout();
+            var item = new ProductIdentificationItem();
+
+            layout.ProductIdentificationItem = item;
+
+            Assert.Same(item, layout.ProductIdentificationItem);
+        }
     }
 }

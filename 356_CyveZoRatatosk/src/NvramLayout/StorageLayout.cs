@@ -277,7 +277,7 @@ namespace CyveZo.Ratatosk.NvramLayout
 
                 // The old item must be removed first, because Add throws on a second item with the
                 // same DisplayName.
-                Remove(ProductIdentificationItem); // Existing element should be removed before new is added.
+                if (ProductIdentificationItem != null) Remove(ProductIdentificationItem); // Existing element should be removed before new is added.
                 // The owner is set through ReflectionHelper rather than through the property.
                 ReflectionHelper.SetProperty(value, "StorageLayout", this);
                 Add(value);
