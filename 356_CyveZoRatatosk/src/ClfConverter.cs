@@ -19,7 +19,7 @@ namespace CyveZo.Ratatosk
 				new XAttribute("Name", fw.Name),
 				new XAttribute("ProcessorType", fw.ProcessorType.ToString()),
 				new XAttribute("EntryPoint", "0x" + fw.EntryPoint.ToString("x5")),
-				new XAttribute("ElfVersion", fw.ElfVersion?.ToString() ?? "Unknown version"),
+				new XAttribute("ElfVersion", (fw.ElfVersion ?? new Version()).ToString()),
 				new XAttribute("OriginalPath", fw.Path),
 				fw.Certificate?.ToXml(),
 				VariableSymbol.Serialize(fw.Variables),
