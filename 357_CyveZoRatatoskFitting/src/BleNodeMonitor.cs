@@ -304,8 +304,13 @@ namespace CyveZo.Ratatosk.Fitting
                 try
                 {
                     // Errors from cleanup are swallowed so the original exception is the one
-                    // rethrown.
-                    Unsubscribe();
+                    // rethrown. The flag is set so handlers registered before the failure are
+                    // removed.
+                    lock (_lock)
+                    {
+                        _subscribed = true;
+                        Unsubscribe();
+                    }
                 }
                 catch
                 {
