@@ -81,24 +81,24 @@ namespace CyveZo.Ratatosk.Fitting.Workflows
             var bleIdDecoder = new BleIdentifier(bleIdentifier);
 
             // Write entire structure of 4 bytes
-            if (ReconfigurationValues.PricePointInfo != null && ReconfigurationValues.BleIdentifier == null)
+            var overrideIdentifier = ReconfigurationValues.BleIdentifier;
+            if (ReconfigurationValues.PricePointInfo != null && overrideIdentifier == null)
             {
                 // A price point given without an explicit identifier is merged into the
-                // instrument's current identifier. The result is stored back into
-                // ReconfigurationValues, so the side handled second reuses the first side's
-                // identifier.
+                // instrument's current identifier. The result is kept for this side only,
+                // so each side uses its own identifier.
                 bleIdDecoder.PricePoint = ReconfigurationValues.PricePointInfo.Value;
-                ReconfigurationValues.BleIdentifier = bleIdDecoder.ToBleIdentifier();
+                overrideIdentifier = bleIdDecoder.ToBleIdentifier();
             }
 
             // GetBytes on the identifier gives 4 bytes in the machine's byte order. Without an
             // override, the current value is written back unchanged.
             var bleIdentifierBytes = BitConverter.GetBytes(bleIdentifier).ToList();
 
-            if (ReconfigurationValues.BleIdentifier != null)
+            if (overrideIdentifier != null)
             {
-                item.BleIdentifier = ReconfigurationValues.BleIdentifier.Value;
-                bleIdentifierBytes = BitConverter.GetBytes(ReconfigurationValues.BleIdentifier.Value).ToList();
+                item.BleIdentifier = overrideIdentifier.Value;
+                bleIdentifierBytes = BitConverter.GetBytes(overrideIdentifier.Value).ToList();
             }
 
             if (ReconfigurationValues.DeviceConfiguration != null)
