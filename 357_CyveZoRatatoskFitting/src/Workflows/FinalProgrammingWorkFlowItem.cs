@@ -69,7 +69,10 @@ namespace CyveZo.Ratatosk.Fitting.Workflows
                         Product.FittingSessionExceptions.FinalProgrammingErrorCode.CreateChannelException, ex);
                 }
 
-                instrument.FinalProgramming(channel);
+                using (channel)
+                {
+                    instrument.FinalProgramming(channel);
+                }
                 FittingSession.LogTrace($"Done final programming on {side} side");
 
                 // When we do final programming, we don't know if what is running 
