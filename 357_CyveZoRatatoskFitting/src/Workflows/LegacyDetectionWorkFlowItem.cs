@@ -60,6 +60,12 @@ namespace CyveZo.Ratatosk.Fitting.Workflows
                // a new one.
                detectionIsDone.Reset();
                _fatalScanControllerException = null;
+               lock (isDoneLock)
+               {
+                  isDone = false;
+                  doCancel = false;
+                  error = null;
+               }
                SetupHandlers(FittingSession);
                FittingSession.LogTrace("FittingSession is starting the detection");
                FittingSession.CommunicationDevice.Detect(new DiscoverStartOptions(Duration).WithPrimedNodes(NodesToLookFor)
@@ -232,11 +238,11 @@ namespace CyveZo.Ratatosk.Fitting.Workflows
          lock (isDoneLock)
          {
             FittingSession.LogTrace("FittingSession got the discovery completed event");
+            // The error is written before isDone and the event are set so the waiting thread
+            // sees it after either.
+            error = e.Error;
             isDone = true;
          }
-         // The error is written before the event is set so the waiting thread sees it after
-         // waking.
-         error = e.Error;
          detectionIsDone.SafeSet();
       }
 
