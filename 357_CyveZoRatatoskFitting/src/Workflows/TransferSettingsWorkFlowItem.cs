@@ -75,7 +75,7 @@ namespace CyveZo.Ratatosk.Fitting.Workflows
                 }
             }
 
-            RaiseProgressEvent("TransferSettings", 100);
+            RaiseProgressEvent(100, "TransferSettings");
         }
 
         private void TransferSettingsProgressSide(Side side, int prc, string description)
