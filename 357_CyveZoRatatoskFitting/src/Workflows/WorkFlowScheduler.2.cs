@@ -33,6 +33,7 @@ namespace CyveZo.Ratatosk.Fitting.Workflows
         private readonly string _monitorName;
         private ConcurrentBag<Exception> errors;
         private int numberOfCurrentlyExecutingItems;
+        private int runId;
 
         public WorkFlowScheduler(string monitorName = null)
         {
@@ -57,6 +58,7 @@ namespace CyveZo.Ratatosk.Fitting.Workflows
             // Errors are reset per run; item completion events and event handler failures land
             // here.
             errors = new ConcurrentBag<Exception>();
+            runId++;
             try
             {
                 while (sequence.HasElements)
@@ -129,7 +131,9 @@ namespace CyveZo.Ratatosk.Fitting.Workflows
 
         private void ParallelExecute(IEnumerable<WorkFlowItem> items, TimeSpan timeout)
         {
-            numberOfCurrentlyExecutingItems = 0;
+            var itemArray = items.ToArray();
+            numberOfCurrentlyExecutingItems = itemArray.Length;
+            var run = runId;
 
             // The token bounds both task start-up and the wait; on expiry unfinished tasks keep
             // running.
@@ -137,12 +141,11 @@ namespace CyveZo.Ratatosk.Fitting.Workflows
 
             try
             {
-                Task.WaitAll(items.Select(item => 
+                Task.WaitAll(itemArray.Select(item => 
                         Task.Run(() =>
                         {
-                            item.OnProgressChanged += (s, e) => { OnWorkFlowItemProgressChanged(e as WorkFlowItemProgressEventArgs); };
-                            item.OnOperationCompleted += (s, e) => { OnWorkFlowItemCompleted(e); };
-                            Interlocked.Increment(ref numberOfCurrentlyExecutingItems);
+                            item.OnProgressChanged += (s, e) => { if (run == Volatile.Read(ref runId)) OnWorkFlowItemProgressChanged(e as WorkFlowItemProgressEventArgs); };
+                            item.OnOperationCompleted += (s, e) => { if (run == Volatile.Read(ref runId)) OnWorkFlowItemCompleted(e); };
                             try
                             {
                                 item.Execute();
