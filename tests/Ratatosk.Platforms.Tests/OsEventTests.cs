@@ -80,6 +80,32 @@ namespace Ratatosk.Platforms.Tests
                 Assert.Empty(instrument.Handled);
             }
         }
+
+        [Fact]
+        public void AnEventTheInstrumentRejectsIsNotTakenAsSent()
+        {
+            using var channel = Channel.CreateChannel(new EventRejectingInstrument(), Side.Left);
+            channel.Platform = new C7Platform();
+            var operation = new CyveZo.Ratatosk.HiCommandingService.HiCommandingServiceReadOperation(52, 52, new byte[2],
+                default(CyveZo.XPlatform.Ble.Contracts.Uuid), new byte[] { 1, 2 }, false, data => true);
+
+            Assert.Throws<CommunicationException>(() => operation.Execute(channel, TimeSpan.FromSeconds(5)));
+        }
+    }
+
+    /// <summary>
+    /// A wired instrument whose host buffer answers an event with a non-acknowledge and reports
+    /// every awaited event as done.
+    /// </summary>
+    public sealed class EventRejectingInstrument : SimulatedCommunicationDevice
+    {
+        private byte[] reply = Array.Empty<byte>();
+
+        protected override void SendCore(Side side, byte address, byte[] array, int offset, int count) =>
+            reply = array[offset] == 0x52 ? new byte[] { 0x52, 0x15 } : new byte[] { array[offset], 0x02, 0, 0 };
+
+        protected override void ReceiveCore(Side side, byte address, byte[] array, int offset, int count) =>
+            Array.Copy(reply, 0, array, offset, Math.Min(count, reply.Length));
     }
 
     /// <summary>

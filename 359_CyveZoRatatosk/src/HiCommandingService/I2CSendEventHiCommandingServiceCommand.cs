@@ -74,9 +74,9 @@ namespace CyveZo.Ratatosk.HiCommandingService
                             "Response - {" + returnData.ToHexString() + "}");
                     }
 
-                    // The result of AckCheck is ignored here, so only an exception thrown from it
-                    // turns into a CommunicationException.
-                    AckCheck(returnData, commandBytes[0], platform);
+                    // A false result or an exception from AckCheck turns into a CommunicationException.
+                    if (!AckCheck(returnData, commandBytes[0], platform))
+                        throw new InvalidOperationException("Acknowledgement check failed.");
                 }
                 catch (Exception e)
                 {
