@@ -30,6 +30,21 @@ namespace Ratatosk.Platforms.Tests
         }
 
         [Fact]
+        public void PramWithTwoByteWordsReadsBackOneWordAnInt()
+        {
+            var instrument = new LolaInstrument(pramAddressDepth: 2);
+            using var channel = Channel.CreateChannel(instrument, Side.Left);
+            channel.Platform = new Coyote5Platform();
+
+            var words = new[] { 0x1122, 2, 3 };
+            channel.Write("Pram", 0x10, words);
+            var read = new int[4];
+            channel.Read("Pram", 0x10, read, 1, 3);
+
+            Assert.Equal(new[] { 0, 0x1122, 2, 3 }, read);
+        }
+
+        [Fact]
         public void NvramWriteAcrossAPageContinuesAtTheNextPage()
         {
             var instrument = new LolaInstrument();
@@ -50,14 +65,15 @@ namespace Ratatosk.Platforms.Tests
         /// </summary>
         private sealed class LolaInstrument : BluetoothCommunicationDevice, IBluetoothLowEnergyDevice
         {
-            private readonly Dictionary<SpaceMarker, MemoryInfo> _info = new Dictionary<SpaceMarker, MemoryInfo>
-            {
-                [SpaceMarker.Pram] = new MemoryInfo(SpaceMarker.Pram, MemoryInfo.LolaMemoryProtocol.None, 4, 1, 4, 0, 16, 16, 4096),
-                [SpaceMarker.Nvram] = new MemoryInfo(SpaceMarker.Nvram, MemoryInfo.LolaMemoryProtocol.LolaPaged, 1, 2, 2, 16, 16, 16, 4096),
-            };
+            private readonly Dictionary<SpaceMarker, MemoryInfo> _info;
 
-            public LolaInstrument()
+            public LolaInstrument(byte pramAddressDepth = 4)
             {
+                _info = new Dictionary<SpaceMarker, MemoryInfo>
+                {
+                    [SpaceMarker.Pram] = new MemoryInfo(SpaceMarker.Pram, MemoryInfo.LolaMemoryProtocol.None, pramAddressDepth, 1, pramAddressDepth, 0, 16, 16, 4096),
+                    [SpaceMarker.Nvram] = new MemoryInfo(SpaceMarker.Nvram, MemoryInfo.LolaMemoryProtocol.LolaPaged, 1, 2, 2, 16, 16, 16, 4096),
+                };
                 Enumerator = new Coyote4Chip.NoEnumerator();
                 CommunicationDeviceId = new CommunicationDeviceId("LolaInstrument");
             }

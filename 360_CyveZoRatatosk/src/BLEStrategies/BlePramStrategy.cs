@@ -113,12 +113,17 @@ namespace CyveZo.Ratatosk.BLEStrategies
 
             var data = BleDirectAccessHelpers.ExecuteRead(device, memoryInfo, side, address, count);
 
-            // Buffer.BlockCopy takes a byte offset, so the word offset is scaled by the word size;
-            // with a 4-byte word, offset 3 becomes byte 12.
-            var offs = offset * memoryInfo.WordSize;
+            // Each word of WordSize bytes in the machine's byte order is widened to one int, the
+            // inverse of the packing done by Write; missing upper bytes are zero.
+            var wordSize = memoryInfo.WordSize;
             // Copies the whole reply, so the reply must not be longer than count words or the copy
             // runs past the checked range.
-            Buffer.BlockCopy(data, 0, array, offs, data.Length);
+            for (var i = 0; i < data.Length / wordSize; i++)
+            {
+                var word = new byte[sizeof(int)];
+                Buffer.BlockCopy(data, i * wordSize, word, 0, wordSize);
+                array[offset + i] = BitConverter.ToInt32(word, 0);
+            }
         }
 
         /// <summary>
