@@ -166,9 +166,9 @@ namespace CyveZo.Ratatosk.C7Strategies
                     batch.Receive(0x28, values);
                     batch.Execute();
 
-                    // Copying stops at the end of the caller's list, which discards the padding
+                    // Copying stops at the end of the requested range, which discards the padding
                     // byte of an odd count.
-                    for (int i = 0; i < values.Length && offset < array.Count; i++)
+                    for (int i = 0; i < values.Length && 2 * bytesRead + i < count; i++)
                         array[offset++] = values[i];
                     bytesRead += wordsThisRead;
                 }
