@@ -85,7 +85,7 @@ namespace CyveZo.Ratatosk.Communication
 
                 default:
                     // This value is not in BootIndicatorValues, so the timeout message below
-                    // throws KeyNotFoundException instead of the CommunicationException.
+                    // reports it as an unknown BootIndicator value.
                     waitingBootStatus = (short)0x11E2;
                     break;
             }
@@ -142,7 +142,7 @@ namespace CyveZo.Ratatosk.Communication
                 if ((DateTime.Now - started).TotalMilliseconds > totalTimeout)
                 {
                     throw new CommunicationException(side, "Boot timeout: Expected BootIndicator (0x{0:X4}: '{1}') - timed out when it was (0x{2:X4}: '{3}')",
-                        waitingBootStatus, BootIndicatorValues[waitingBootStatus], bootRunStatus[0], GetBootIndicatorValue(bootRunStatus[0]));
+                        waitingBootStatus, GetBootIndicatorValue(waitingBootStatus), bootRunStatus[0], GetBootIndicatorValue(bootRunStatus[0]));
                 }
             }
         }
