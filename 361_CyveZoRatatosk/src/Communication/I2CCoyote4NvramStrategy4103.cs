@@ -409,9 +409,9 @@ namespace CyveZo.Ratatosk.Communication
       bool useIsi = this.ShouldUseIsi(side, address, this.device.CommunicationDeviceId, count);
       if (useIsi)
       {
-        // The array is passed from offset to its end, not trimmed to count, so bytes after offset
-        // + count are written too when a page boundary allows.
-        this.WriteUsingIsiTable(side, address, array.Skip(offset).ToArray(), CommonCoyote4Constants.FlashPageSize);
+        // The array is passed from offset and trimmed to count, so only the requested bytes are
+        // written.
+        this.WriteUsingIsiTable(side, address, array.Skip(offset).Take(count).ToArray(), CommonCoyote4Constants.FlashPageSize);
       }
       else if (UseOsForNvAccess(this.device.CommunicationDeviceId, side))
       {
