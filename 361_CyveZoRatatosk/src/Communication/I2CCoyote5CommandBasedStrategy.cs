@@ -178,7 +178,7 @@ namespace CyveZo.Ratatosk.Communication
 				{
 					if (wordsToWrite < maxPayloadInWords)
 					{
-						paddingCount = AdjustPadding(wordsToWrite, device, sizeof(byte));
+						paddingCount = AdjustPadding(wordsToWrite / 2, device, sizeof(short));
 					}
 					// Only the final chunk is sent to this location; all earlier chunks go to the
 					// first location.
