@@ -287,8 +287,9 @@ namespace CyveZo.Ratatosk.Platforms.OperatingSystem.Dooku1
             {
                 // On failure every slot is cleared and the exception is kept for GetErrorState
                 // instead of being thrown.
-                for (Int32 i = 0; i < this._presetTable.Table.Length; ++i)
-                    _presetTable[i] = 0;
+                if (this._presetTable != null)
+                    for (Int32 i = 0; i < this._presetTable.Table.Length; ++i)
+                        _presetTable[i] = 0;
                 _errorState = e;
             }
         }
