@@ -354,6 +354,7 @@ namespace CyveZo.OperatingSystem.Dooku2.Controls
         private void BleReadProximityPairingTableFromRam(Channel channel)
         {
             currentSide = channel.Side;
+            bleReadPairingTableResult = null;
             // The handler is subscribed and the event is reset before the request is written.
             // Otherwise a fast reply could arrive before anyone is listening, or an old signal
             // could satisfy the wait.
@@ -369,10 +370,12 @@ namespace CyveZo.OperatingSystem.Dooku2.Controls
                 channel.WriteGatt(BleFitCharacteristics.EventName, cmdBytes);
                 Logger.Trace("I {0} has sent the proximity pairing table read request.", channel.Side);
 
-                // The wait uses the AccessoryPairingTimeOut property. Its result is not checked,
-                // so after a timeout the method goes on and proximityPairingTable keeps its
-                // previous value, which may be null.
-                readRequestDone.Wait((short)Blackboard.Properties["AccessoryPairingTimeOut"].Value);
+                // The wait uses the AccessoryPairingTimeOut property. If the table has not
+                // arrived by then, a ProductException is thrown.
+                if (!readRequestDone.Wait((short)Blackboard.Properties["AccessoryPairingTimeOut"].Value))
+                {
+                    throw new ProductException(String.Format("{0} did not receive the proximity pairing table in time.", channel.Side));
+                }
                 Logger.Trace("I {0} has receieved the proximity pairing table.", channel.Side);
             }
             finally

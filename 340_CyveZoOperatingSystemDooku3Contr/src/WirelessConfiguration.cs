@@ -673,6 +673,7 @@ namespace CyveZo.OperatingSystem.Dooku3.Controls
         private void BleReadProximityPairingTableFromRam(Channel channel)
         {
             currentSide = channel.Side;
+            bleReadPairingTableResult = null;
             channel.SubscribeNotification(BleFitCharacteristics.NotifyName, PairingTableReceived);
             readRequestDone.Reset();
             try
@@ -682,9 +683,11 @@ namespace CyveZo.OperatingSystem.Dooku3.Controls
                 LogTrace($"{channel.Side} is sending proximity pairing table read request: {bleReadRequestData.ToHexString()}");
                 channel.WriteGatt(BleFitCharacteristics.EventName, bleReadRequestData);
                 LogTrace($"{channel.Side} has sent the proximity pairing table read request.");
-                // The wait result is not checked, so after a timeout the previously cached table
-                // is still used.
-                readRequestDone.Wait(Blackboard.Properties["AccessoryPairingTimeOut"].Value.Cast<short>());
+                // After a timeout without the table, a ProductException is thrown.
+                if (!readRequestDone.Wait(Blackboard.Properties["AccessoryPairingTimeOut"].Value.Cast<short>()))
+                {
+                    throw new ProductException($"{channel.Side} did not receive the proximity pairing table in time.");
+                }
                 LogTrace($"{channel.Side} has receieved the proximity pairing table.");
             }
             finally

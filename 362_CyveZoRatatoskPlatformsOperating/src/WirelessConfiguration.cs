@@ -247,6 +247,7 @@ namespace CyveZo.Ratatosk.Platforms.OperatingSystem.Dooku1
         private void BleReadProximityPairingTableFromRam(Channel channel)
         {
             currentSide = channel.Side;
+            bleReadPairingTableResult = null;
             // The handler is subscribed before the request is sent, so a fast reply is not missed.
             channel.SubscribeNotification(BleFitCharacteristics.NotifyName, PairingTableReceived);
 
@@ -266,9 +267,12 @@ namespace CyveZo.Ratatosk.Platforms.OperatingSystem.Dooku1
                 Logger.Trace("I {0} is sending proximity pairing table read request: {1}", channel.Side, request.ToHexString());
                 channel.WriteGatt(BleFitCharacteristics.EventName, request);
                 Logger.Trace("I {0} has sent the proximity pairing table read request.", channel.Side);
-                // The wait gives up after 5000 ms whether or not the table arrived. In that case
-                // proximityPairingTable keeps whatever value it held before.
-                readRequestDone.Wait(5000);
+                // The wait gives up after 5000 ms. If the table has not arrived by then, a
+                // ProductException is thrown.
+                if (!readRequestDone.Wait(5000))
+                {
+                    throw new ProductException(String.Format("{0} did not receive the proximity pairing table in time.", channel.Side));
+                }
                 Logger.Trace("I {0} has receieved the proximity pairing table.", channel.Side);
             }
             finally
