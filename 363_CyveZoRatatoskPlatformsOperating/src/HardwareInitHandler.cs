@@ -150,7 +150,7 @@ namespace CyveZo.Ratatosk.Platforms.OperatingSystem.Palpatine6
                 if (item.HardwareConfiguration.ContainsKey("osEventAutophoneTimeOut"))
                 {
                     Int16 timeout = item.HardwareConfiguration["osEventAutophoneTimeOut"];
-                    Blackboard.Properties["Os.AutophoneReleaseThreshold"].Value = ShortToButtonString(timeout);
+                    Blackboard.Properties["Os.AutophoneReleaseThreshold"].Value = (float)timeout;
                 }
             }
         }
@@ -164,7 +164,7 @@ namespace CyveZo.Ratatosk.Platforms.OperatingSystem.Palpatine6
                 .FirstOrDefault(x => x is HardwareInitDataItem) as HardwareInitDataItem;
             if (item != null)
             {
-                // The casts assume the property values are boxed Int16 or null. A boxed Int32
+                // This cast assumes the property value is a boxed Int16 or null. A boxed Int32
                 // would make the unboxing throw InvalidCastException.
                 Int16? osMicrophonePreAmp = (Int16?)Blackboard.Properties["Os.MicrophonePreAmp"].Value;
                 // Values are written only for keys the layout already defines, so no new entries
@@ -173,24 +173,24 @@ namespace CyveZo.Ratatosk.Platforms.OperatingSystem.Palpatine6
                 {
                     item.HardwareConfiguration["osMicrophonePreAmp"] = osMicrophonePreAmp.Value;
                 }
-                Int16? osButtonShortThreshold = (Int16?)Blackboard.Properties["Os.ButtonShortThreshold"].Value;
+                Int32? osButtonShortThreshold = (Int32?)Blackboard.Properties["Os.ButtonShortThreshold"].Value;
                 if (osButtonShortThreshold != null && item.HardwareConfiguration.ContainsKey("osButtonShortThreshold"))
                 {
                     // The product is cast back to Int16 and is unchecked by default, so it wraps
                     // if it exceeds 32767.
                     item.HardwareConfiguration["osButtonShortThreshold"] = (Int16)(osButtonShortThreshold * 1000);
                 }
-                Int16? osButtonLongThreshold = (Int16?)Blackboard.Properties["Os.ButtonLongThreshold"].Value;
+                Int32? osButtonLongThreshold = (Int32?)Blackboard.Properties["Os.ButtonLongThreshold"].Value;
                 if (osButtonLongThreshold != null && item.HardwareConfiguration.ContainsKey("osButtonLongThreshold"))
                 {
                     item.HardwareConfiguration["osButtonLongThreshold"] = (Int16)(osButtonLongThreshold * 1000);
                 }
-                Int16? osButtonVolumeShortThreshold = (Int16?)Blackboard.Properties["Os.VolumeUpDownShortThreshold"].Value;
+                Int32? osButtonVolumeShortThreshold = (Int32?)Blackboard.Properties["Os.VolumeUpDownShortThreshold"].Value;
                 if (osButtonVolumeShortThreshold != null && item.HardwareConfiguration.ContainsKey("osButtonVolumeShortThreshold"))
                 {
                     item.HardwareConfiguration["osButtonVolumeShortThreshold"] = (Int16)(osButtonVolumeShortThreshold * 1000);
                 }
-                Int16? osButtonVolumeLongThreshold = (Int16?)Blackboard.Properties["Os.VolumeUpDownLongThreshold"].Value;
+                Int32? osButtonVolumeLongThreshold = (Int32?)Blackboard.Properties["Os.VolumeUpDownLongThreshold"].Value;
                 if (osButtonVolumeLongThreshold != null && item.HardwareConfiguration.ContainsKey("osButtonVolumeLongThreshold"))
                 {
                     item.HardwareConfiguration["osButtonVolumeLongThreshold"] = (Int16)(osButtonVolumeLongThreshold * 1000);
@@ -227,11 +227,10 @@ namespace CyveZo.Ratatosk.Platforms.OperatingSystem.Palpatine6
                     if (mask != null) item.HardwareConfiguration["osButtonGMRMask"] = mask.Value;
                 }
 
-                string osTimeoutStr = (string)Blackboard.Properties["Os.AutophoneReleaseThreshold"].Value;
-                if (osTimeoutStr != null && item.HardwareConfiguration.ContainsKey("osEventAutophoneTimeOut"))
+                float? osTimeout = (float?)Blackboard.Properties["Os.AutophoneReleaseThreshold"].Value;
+                if (osTimeout != null && item.HardwareConfiguration.ContainsKey("osEventAutophoneTimeOut"))
                 {
-                    Int16? timeout = ButtonStringToShort(osTimeoutStr);
-                    if (timeout != null) item.HardwareConfiguration["osButtonVolUpMask"] = timeout.Value;
+                    item.HardwareConfiguration["osEventAutophoneTimeOut"] = Convert.ToInt16(osTimeout.Value);
                 }
                 // A single write after all fields are updated. If an earlier step throws, nothing
                 // reaches the device.
