@@ -18,7 +18,7 @@ namespace CyveZo.Ratatosk.Platforms.OperatingSystem.Palpatine6
         }
 
         /// <summary>
-        /// Returns true with the sample when the flag is nonzero. A failed read returns false with
+        /// Returns true with the sample when the flag is zero. A failed read returns false with
         /// int.MinValue.
         /// </summary>
         public Pair<bool, int> IsBatteryOkWithAnswer(Channel channel)
@@ -31,7 +31,7 @@ namespace CyveZo.Ratatosk.Platforms.OperatingSystem.Palpatine6
             {
                 flag.Read(channel);
                 var sample = (short)flag.Value;
-                return new Pair<bool, int>(sample != 0, sample);
+                return new Pair<bool, int>(sample == 0, sample);
             }
             catch
             {

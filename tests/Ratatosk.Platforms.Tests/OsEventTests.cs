@@ -91,6 +91,25 @@ namespace Ratatosk.Platforms.Tests
 
             Assert.Throws<CommunicationException>(() => operation.Execute(channel, TimeSpan.FromSeconds(5)));
         }
+
+        [Fact]
+        public void APalpatine6BatteryIsOkOnlyWhileItsLowBatteryFlagIsClear()
+        {
+            var firmware = new Firmware(global::TestSupport.TestElf.WriteElf("VY_MsgEvent", "osMsgEventParam", "VX_BootIndicator", "osBattLowBatFlagSample"));
+            var instrument = new Instrument(firmware, booted: true);
+            var handler = new Palpatine6.LowBatHandler();
+            var blackboard = new Blackboard(firmware);
+            blackboard.Add(handler);
+            blackboard.Initialize();
+            using (var channel = Channel.CreateChannel(instrument, Side.Left))
+            {
+                channel.Platform = new C7Platform();
+                Assert.True(handler.IsBatteryOk(channel));
+
+                instrument.Write(firmware.Variables["osBattLowBatFlagSample"].Address, 1);
+                Assert.False(handler.IsBatteryOk(channel));
+            }
+        }
     }
 
     /// <summary>
