@@ -12,7 +12,7 @@ namespace CyveZo.Ratatosk.Platforms.OperatingSystem.Palpatine6
 	/// Configures the wireless rules
 	///
 	[Property("Os.IsWirelessVolumeSyncEnabled", typeof(bool), DefaultValue = true, FromConfiguration = true, IsVisibleOn = "GlobalPropertiesProgram", IsShared = true)]
-	[PropertyAttribute("Os.PairingTableVersion", typeof(int), DefaultValue = 3, MinValue = 2, MaxValue = 2)]
+	[PropertyAttribute("Os.PairingTableVersion", typeof(int), DefaultValue = 3, MinValue = 2, MaxValue = 3)]
 	[Property("Os.WirelessMode", typeof(string), DefaultValue = "Disabled", AllowedValues = new [] { "Disabled", "FlightModeDisabled", "FlightModeNotButtonInitiated", "FlightModeButtonInitiated" }, FromConfiguration = true, IsVisibleOn = "GlobalPropertiesProgram")]
 	[Property("Os.IsMirrorServiceEnabled", typeof(bool), DefaultValue = true, FromConfiguration = true, IsVisibleOn = "GlobalPropertiesProgram")]
 	[Property("Os.IsBleEnabled", typeof(bool), DefaultValue = true, FromConfiguration = true, IsVisibleOn = "GlobalPropertiesProgram")]
