@@ -267,6 +267,7 @@ namespace CyveZo.Ratatosk.Product
                 throw new ArgumentOutOfRangeException(nameof(duration), "Duration must be greater than 10 seconds");
             }
 
+            var workItem = new WorkItem(duration, left, right);
             this.duration = duration;
             isRunning = true;
             DoStop = false;
@@ -292,7 +293,6 @@ namespace CyveZo.Ratatosk.Product
                 _cancellationTokenSource = new CancellationTokenSource();
             }
 
-            var workItem = new WorkItem(this.duration, left, right);
             Task.Factory.StartNew(()=> { WorkerThreadStart(workItem); }, _cancellationTokenSource.Token, TaskCreationOptions.LongRunning, TaskScheduler.Default);
         }
 
@@ -591,16 +591,16 @@ namespace CyveZo.Ratatosk.Product
                     // poll and discovery being cleared.
                     InnerWork(right, left, rightChannel, leftChannel, oldTable, errorTable);
 
-                    // A shallow copy: it shares the Accessory objects with oldTable, so SetFrom on
-                    // either affects both.
-                    var oldTablePlusErrors = new List<Accessory>(oldTable);
+                    // A copy with cloned Accessory objects, so SetFrom on one list does not
+                    // affect the other.
+                    var oldTablePlusErrors = new List<Accessory>(oldTable.Select(a => (Accessory) a.Clone()));
                     for (var index = 0; index < left.PairingTableLength; index++)
                     {
                         // If the address could not be written to the hearing instrument then update entry it to indicate 'failure'
                         if (errorTable[index])
                         {
-                            // Because the two lists share objects, the second SetFrom overwrites
-                            // the first, so the shared entry ends with the error marker.
+                            // Each list holds its own objects, so the HIs get a cleared address
+                            // and the stored table gets the error marker.
                             oldTable.ElementAt(index).SetFrom(new Accessory(oldTable.ElementAt(index).AccessoryType, new NetworkAddress(NetworkAddress.ClearedAddress)));
                             oldTablePlusErrors.ElementAt(index).SetFrom(new Accessory(oldTable.ElementAt(index).AccessoryType, new NetworkAddress(NetworkAddress.ErrorInAddress)));
                         }
