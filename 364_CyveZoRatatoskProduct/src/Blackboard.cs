@@ -461,7 +461,7 @@ namespace CyveZo.Ratatosk.Product
                     }
                 }
                 // in case that an adapter command exists in the system, before this property is created.
-                else if (adapters.ContainsKey(p.Name))
+                if (adapters.ContainsKey(p.Name))
                 {
                     p.AddAdapter(adapters[p.Name]);
                 }

@@ -1,3 +1,4 @@
+using System;
 using System.Collections.ObjectModel;
 using System.Linq;
 using CyveZo.Ratatosk;
@@ -22,6 +23,50 @@ namespace Ratatosk.Product.Tests
         }
     }
 
+    public class CombiningComponent : BlackboardComponent
+    {
+        public int Combine(Channel channel, short tens, short units)
+        {
+            return tens * 10 + units;
+        }
+    }
+
+    public class GainWatcherBase : BlackboardComponent
+    {
+        public short LastGain { get; private set; }
+
+        [Trigger("Gain")]
+        public virtual void OnGain(short gain)
+        {
+            LastGain = gain;
+        }
+    }
+
+    public class GainWatcher : GainWatcherBase
+    {
+        public override void OnGain(short gain)
+        {
+            base.OnGain(gain);
+        }
+    }
+
+    public class GainLimiter : BlackboardComponent
+    {
+        public short LastGain { get; private set; }
+
+        [Trigger("Gain")]
+        public void OnGain(short gain)
+        {
+            LastGain = gain;
+        }
+
+        [Adapter("Gain")]
+        public short Limit(short gain)
+        {
+            return Math.Min(gain, (short)5);
+        }
+    }
+
     public class BlackboardTests
     {
         [Fact]
@@ -39,6 +84,45 @@ namespace Ratatosk.Product.Tests
             Assert.Equal("Xram", block.MemorySpace.Name);
             Assert.Equal(0x10, block.Address);
             Assert.Equal(new short[] { 7, -7 }, (short[])block.Data);
+        }
+
+        [Fact]
+        public void AnOnlineCommandInvokedWithoutAChannelGetsTheGivenParametersInOrder()
+        {
+            var blackboard = new Blackboard(new Firmware(FirmwareTests.WriteElf()));
+            blackboard.Add(new CombiningComponent());
+            blackboard.Initialize();
+
+            Assert.Equal(12, blackboard.Commands["CombiningComponent.Combine"].Invoke((short)1, (short)2));
+        }
+
+        [Fact]
+        public void APropertyAddedAfterItsTriggerAndAdapterGetsBoth()
+        {
+            var blackboard = new Blackboard(new Firmware(FirmwareTests.WriteElf()));
+            var limiter = new GainLimiter();
+            blackboard.Add(limiter);
+            blackboard.Add(new GainComponent());
+            blackboard.Initialize();
+
+            blackboard.Properties["Gain"].Value = (short)7;
+
+            Assert.Equal((short)5, blackboard.Properties["Gain"].Value);
+            Assert.Equal((short)5, limiter.LastGain);
+        }
+
+        [Fact]
+        public void AnOverriddenTriggerRunsWhenItsPropertyChanges()
+        {
+            var blackboard = new Blackboard(new Firmware(FirmwareTests.WriteElf()));
+            var watcher = new GainWatcher();
+            blackboard.Add(new GainComponent());
+            blackboard.Add(watcher);
+            blackboard.Initialize();
+
+            blackboard.Properties["Gain"].Value = (short)7;
+
+            Assert.Equal((short)7, watcher.LastGain);
         }
     }
 }
