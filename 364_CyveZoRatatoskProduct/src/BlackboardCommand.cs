@@ -209,9 +209,8 @@ namespace CyveZo.Ratatosk.Product
                     throw new BlackboardException("A command marked as a 'Trigger' must not have any return value. Command was '{0}' in '{1}'",
                                         command.Name, component.Name);
                 }
-                // Only the marker declared on the method itself is read here, while the IsDefined
-                // check above also accepts inherited markers.
-                var triggerAttribute = method.GetCustomAttribute<TriggerAttribute>(inherit: false);
+                // The marker is read including inherited ones, matching the IsDefined check above.
+                var triggerAttribute = method.GetCustomAttribute<TriggerAttribute>(inherit: true);
                 command.IsTrigger = true;
                 command.TriggerPropertyName = triggerAttribute.PropertyName;
             }
@@ -230,7 +229,7 @@ namespace CyveZo.Ratatosk.Product
                     throw new BlackboardException("A command marked as an 'Adapter' the return type({0}) must equal to the parameter type({1}). Command was '{2}' in '{3}'",
                                         method.ReturnType, parameterType, command.Name, component.Name);
                 }
-                var adapterAttribute = method.GetCustomAttribute<AdapterAttribute>(inherit: false);
+                var adapterAttribute = method.GetCustomAttribute<AdapterAttribute>(inherit: true);
                 command.IsAdapter = true;
                 command.AdapterPropertyName = adapterAttribute.PropertyName;
             }
@@ -286,10 +285,10 @@ namespace CyveZo.Ratatosk.Product
             }
             else
             {
-                // Online commands get a null in place of the Channel; parameters[i] is read from
-                // index 1, so the caller's array must hold a placeholder at index 0.
+                // Online commands get a null in place of the Channel, followed by the caller's
+                // parameters, which exclude the Channel.
                 args.Add(null); //simulating a channel parameter. - No mock needed for invoking offline properties
-                for (int i = 1; i < numberOfParameters; i++) args.Add(parameters[i]);
+                for (int i = 1; i < numberOfParameters; i++) args.Add(parameters[i - 1]);
             }
 
             var invokeParameters = args.ToArray();
