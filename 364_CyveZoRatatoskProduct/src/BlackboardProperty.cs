@@ -638,7 +638,9 @@ namespace CyveZo.Ratatosk.Product
                 MinValue = this.MinimumValue,
                 MustNotBeNull = this.MustNotBeNull,
                 Description = this.Description,
-                IsNotForPreset = this.IsNotForPreset
+                IsNotForPreset = this.IsNotForPreset,
+                BinauralSynchronizeTo = this.BinauralSynchronizeTo,
+                UseEqualForComparison = this.UseEqualForComparison
             };
 
             // Bool and enum lists are left out because creation rebuilds them. A copied list on a
